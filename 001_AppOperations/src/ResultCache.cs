@@ -1,0 +1,33 @@
+namespace App.Operations
+{
+	/// <summary>
+	/// Per-table and per-alias lookups that share one creation time, so they all expire together.
+	/// </summary>
+	internal sealed class ResultCache
+	{
+		public Lookup<string, ItemList<MelmeTro.MIRORELItem>> RowsByTable = new Lookup<string, ItemList<MelmeTro.MIRORELItem>>();
+
+		public Lookup<string, ItemList<MelmeTro.MIRORELItem>> RowsByAlias = new Lookup<string, ItemList<MelmeTro.MIRORELItem>>();
+
+		public Lookup<string, MelmeTro.MIRORELItem> ItemsByTable = new Lookup<string, MelmeTro.MIRORELItem>();
+
+		public Lookup<string, MelmeTro.MIRORELItem> ItemsByAlias = new Lookup<string, MelmeTro.MIRORELItem>();
+
+		public Lookup<string, MelmeTro.MIRORELItem> ItemsByKey = new Lookup<string, MelmeTro.MIRORELItem>();
+
+		public Lookup<string, MelmeTro.MIRORELItem> ItemsByName = new Lookup<string, MelmeTro.MIRORELItem>();
+
+		private long createdAt = Clock.CurrentUnixMillis();
+
+		/// <summary>
+		/// True once more than the given number of seconds has passed since construction; a cache
+		/// exactly at the limit is not yet expired. With 30 seconds, it expires after 30000 ms.
+		/// </summary>
+		public bool IsExpired(int seconds)
+		{
+			long num = Clock.CurrentUnixMillis() - this.createdAt;
+			// Widen to long before multiplying so large second counts cannot overflow int.
+			return num > (long)seconds * (long)1000;
+		}
+	}
+}

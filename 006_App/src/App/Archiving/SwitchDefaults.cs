@@ -1,0 +1,14 @@
+namespace App.Archiving
+{
+	internal static class SwitchDefaults
+	{
+		/// <summary>
+		/// Always returns false, for use as a fixed default switch value.
+		/// </summary>
+		public static bool AlwaysFalse()
+		{
+			bool b = false;
+			return b;
+		}
+	}
+}

@@ -1,0 +1,151 @@
+using System;
+
+namespace App.Archiving {
+	internal sealed class Tokenizer {
+
+		public Tokenizer(string expression) {
+			this.expression = expression;
+			position = 0;
+			this.state = -1;
+		}
+
+		public string NextToken() {
+			if (ExpressionUtil.IsEmpty(this.expression)) {
+				return this.expression;
+			}
+			// Each call resets state; the first non-space character decides whether the token is
+			// an operand (2) or operator (1).
+			this.state = -1;
+			TextBuilder buf = new TextBuilder();
+			for (;position < this.expression.Length; ) {
+				char c = this.expression[position];
+				if (Char.IsWhiteSpace(c)) {
+				}
+				else if (Char.IsDigit(c) || c=='.' || c=='@') {
+					if (this.state == -1) {
+						this.state = 2;
+					}
+					if (this.state == 2){
+						// A leading dot gets a zero, so ".5" becomes "0.5".
+						if (c == '.' && buf.Length() == 0) {
+							buf.Append('0');
+						}
+						buf.Append(c);
+					} else if (this.state == 1) {
+						// Unreachable in practice, since operator tokens return as soon as they
+						// are read.
+						return buf.GetText();
+					}
+				}
+				else if (Char.IsLetter(c)){
+					if (this.state == -1) {
+						this.state = 2;
+					}
+					if (buf.Length() > 0) {
+						buf.Append(c);
+					} else {
+						// "true" and "false", matched case-insensitively at the start of a word,
+						// become the literals "1" and "0".
+						if (this.Match("true")) {
+							return "1";
+						}
+						if (this.Match("false")) {
+							return "0";
+						}
+						buf.Append(c);
+					}
+				}
+				else {
+					if (this.state == -1) {
+						this.state = 1;
+					}
+					if (this.state == 1) {
+						// Operators are at most two characters; TryAppend takes the second one
+						// only if it forms a known pair such as "**", "<=" or "&&".
+						buf.Append(c);
+
+						switch (c) {
+							case '*':
+							this.TryAppend(buf, '*');
+							break;
+
+							case '<':
+							this.TryAppend(buf, '=');
+							break;
+
+							case '>':
+							this.TryAppend(buf, '=');
+							break;
+
+							case '=':
+							if (!this.TryAppend(buf, '=')) {
+								// A single "=" is not an operator; the reported position is
+								// one-based.
+								throw new ExpressionException(position+1, "Unknown operator.");
+							}
+							break;
+
+							case '!':
+							this.TryAppend(buf, '=');
+							break;
+
+							case '&':
+							this.TryAppend(buf, '&');
+							break;
+
+							case '|':
+							this.TryAppend(buf, '|');
+							break;
+						}
+						position++;
+						return buf.GetText();
+					}
+					// An operator character ends a pending operand without being consumed, so the
+					// next call reads it.
+					if (this.state == 2) {
+						return buf.GetText();
+					}
+				}
+				position++;
+			}
+			return buf.GetText();
+		}
+
+		public int GetPosition() {
+			return position;
+		}
+
+		public int GetState() {
+			return this.state;
+		}
+
+		private bool Match(string word) {
+			int len = word.Length;
+			int end = position + len;
+			if (this.expression.Length >= end) {
+				// Substring is called with an end index here, matching its use with position and
+				// end.
+				if (StringUtil.Substring(this.expression, position, end).ToLower().Equals(word.ToLower())) {
+					position = end;
+					return true;
+				}
+			}
+			return false;
+		}
+
+		private bool TryAppend(TextBuilder buf, char next) {
+			if (position + 1 < this.expression.Length && this.expression[position+1] == next){
+				buf.Append(next);
+				position++;
+				return true;
+			}
+			return false;
+		}
+
+		private string expression;
+
+		private int position;
+
+		private int state;
+	}
+}

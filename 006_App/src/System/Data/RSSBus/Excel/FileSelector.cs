@@ -1,0 +1,55 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+using System.Drawing.Design;
+
+
+
+namespace System.Data.RSSBus.Excel{
+	/// <summary>
+	/// Property-grid editor that opens a modal file picker.
+	/// </summary>
+	public class FileSelector : UITypeEditor
+    {
+
+        public override UITypeEditorEditStyle GetEditStyle (ITypeDescriptorContext context)
+        {
+            return UITypeEditorEditStyle.Modal;
+        }
+
+        public override object EditValue (ITypeDescriptorContext context, IServiceProvider provider, object value) 
+        {
+			// The result is read whether or not the dialog was accepted, so cancelling yields an
+			// empty name and the previous value is replaced.
+			FileDialog fd = new OpenFileDialog();
+			fd.ShowDialog();
+			
+			return fd.FileName;
+        }
+    }
+
+    /*
+     * FolderSelector
+     *
+     * A UITypeEditor displaying a dialog for choosing a folder.
+     */
+
+    public class FolderSelector : UITypeEditor
+    {
+
+        public override UITypeEditorEditStyle GetEditStyle (ITypeDescriptorContext context)
+        {
+            return UITypeEditorEditStyle.Modal;
+        }
+
+        public override object EditValue (ITypeDescriptorContext context, IServiceProvider provider, object value) 
+        {
+			// As with the file picker, cancelling returns an empty path instead of the incoming
+			// value.
+			FolderBrowserDialog fd = new FolderBrowserDialog();
+			fd.ShowDialog();
+			return fd.SelectedPath;
+        }
+
+    }
+}

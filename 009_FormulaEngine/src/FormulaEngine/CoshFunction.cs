@@ -1,0 +1,35 @@
+using System;
+namespace FormulaEngine
+{
+    /// <summary>
+    /// COSH returns the hyperbolic cosine; large inputs overflow to infinity, which is handed to
+    /// ToValueOrError.
+    /// </summary>
+    internal sealed class CoshFunction : SpreadsheetFunction
+    {
+        // COSH
+
+        public override object Evaluate(object[] args, FeatureFlags flags)
+        {
+            double[] number = new double[1];
+
+            return !FormulaUtil.TryGetDouble(args[0], number, flags.IsEnabled())
+                ? (object)ErrorValue.InvalidValue
+                : FormulaUtil.ToValueOrError(Math.Cosh(number[0]));
+        }
+
+        public override int MaxArgs()
+        {
+            return 1;
+        }
+        public override int MinArgs()
+        {
+            return 1;
+        }
+
+        public override string FunctionName()
+        {
+            return "COSH";
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+namespace FormulaEngine
+{
+    /// <summary>
+    /// HOUR returns the hour 0..23 of a value that converts to a date and time; anything else gives
+    /// the invalid-value error.
+    /// </summary>
+    internal sealed class HourFunction : SpreadsheetFunction
+    {
+        // HOUR
+
+        public override object Evaluate(object[] args, FeatureFlags flags)
+        {
+            DateTime[] dateTime = new DateTime[1];
+            // The result is the DateTime hour as an int.
+            return !FormulaUtil.TryGetDateTime(args[0], dateTime, flags.IsEnabled(), true)
+                ? (object)ErrorValue.InvalidValue
+                : dateTime[0].Hour;
+        }
+
+        public override int MaxArgs()
+        {
+            return 1;
+        }
+        public override int MinArgs()
+        {
+            return 1;
+        }
+
+        public override string FunctionName()
+        {
+            return "HOUR";
+        }
+    }
+}

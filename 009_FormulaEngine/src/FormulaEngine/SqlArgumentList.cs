@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Text;
+
+namespace FormulaEngine
+{
+	/// <summary>
+	/// Parenthesized value list; quoted items are wrapped in single quotes without escaping inner
+	/// quotes.
+	/// </summary>
+	internal class SqlArgumentList : ColumnSpec
+	{
+		public SqlArgumentList() : base("", ValueKind.List)
+		{
+		}
+
+		public void Add(ColumnSpec value)
+		{
+			this.items.Add(value);
+		}
+
+		public override string ToString()
+		{
+			StringBuilder stringBuilder = new StringBuilder();
+			stringBuilder.Append("(");
+			for (int i = 0; i < this.items.GetCount(); i++)
+			{
+				ColumnSpec item = this.items.ElementAt(i);
+				if (i > 0)
+				{
+					stringBuilder.Append(",");
+				}
+				if (item.IsQuoted)
+				{
+					stringBuilder.Append("'").Append(item.Value).Append("'");
+				}
+				else
+				{
+					stringBuilder.Append(item.Value);
+				}
+			}
+			stringBuilder.Append(")");
+			string result = stringBuilder.ToString();
+			return result;
+		}
+
+		private ListWrapper<ColumnSpec> items = new ListWrapper<ColumnSpec>();
+	}
+}

@@ -1,0 +1,36 @@
+using System.Data.Common;
+using MelmeTro;
+using MelmeTro.SqliteOps;
+
+namespace MelmeTro.SqliteOps {
+	/// <summary>
+	/// Lists database views through the driver's schema query, restricted to the VIEW type.
+	/// </summary>
+	public class ListViews : SqliteDbBase, RSBOperation {
+		public string Info() {
+			return "<rsb:info desc='Lists the views in the database.'>" +
+				"<input name=database source='sqlite_datafile' desc='The path to the Sqlite database file.' required='TRUE'/>" +
+				GetCONNInfo("sqlite", "", false, false) +
+				NamespaceDeclaration("sqlite", "SqliteOps", "") +
+				OutputDeclaration("sqlite", "name", "The name of the view.") + 
+			"</rsb:info>";
+		}
+		
+		/// <summary>
+		/// Executes the RSB Script element.
+		/// </summary>
+		/// <param name="ctx">The RSB Context.</param>
+		public void Exec(RSBContext ctx) {
+
+			string dbUrl = GetSqliteDbUrl(ctx);
+			
+			// The CRUD class must match the connection string form produced for the chosen driver.
+			SqliteOpsx.SqliteDatabase crud = (IsUseNative())? (SqliteOpsx.SqliteDatabase)(new SqliteNativeDbCrud(4)) : (new SqliteDbCrud(4));
+
+			crud.SetCredentials(this.GetProvider(ctx), dbUrl, this.GetUser(ctx), this.GetPassword(ctx));
+
+			// Visit the callback with resulting rows.
+			crud.CallRaw(ctx, "QueryViews", new object[] {null, null, null, new [] {"VIEW"}, "View"});
+		}
+	}
+}

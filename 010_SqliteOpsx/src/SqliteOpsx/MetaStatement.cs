@@ -1,0 +1,36 @@
+using MelmeTro;
+
+namespace SqliteOpsx
+{
+	/// <summary>
+	/// Parses METAQUERY followed by a name, which is quoted as a string literal when rendered.
+	/// </summary>
+	public class MetaStatement : SqlSelectParser
+	{
+		public string Name;
+
+		public MetaStatement()
+		{
+		}
+
+		public MetaStatement(SqlParser parser)
+		{
+			this.Name = parser.NextTokenText();
+			ReadColumnNames(parser);
+		}
+
+		public override string RenderPrefix(SqlParameterFormatter formatter)
+		{
+			string sql = "METAQUERY " + SqlParser.RenderToken(new Token(this.Name, TokenKind.StringLiteral), formatter);
+			return sql;
+		}
+
+		protected internal override SqlSelectParser Clone()
+		{
+			// The clone has no Name, so rendering it quotes a null name.
+			SqlSelectParser clone = new MetaStatement();
+			return clone;
+		}
+    }
+
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Data.Common;
+
+using MelmeTro;
+
+
+
+namespace SqliteOpsx
+{		
+// ------------------------------------------------
+//	ErrorFactory2
+// ------------------------------------------------
+	/// <summary>
+	/// Static class containing utility functions for sqlite operations.
+	/// </summary>
+	public class ErrorFactory2
+	{
+		/// <summary>
+		/// Formats a message with the given arguments.
+		/// </summary>
+		/// <param name="res"></param>
+		/// <param name="args"></param>
+		/// <returns></returns>
+		private static String FormatMessage( String res, Object[] args )
+		{
+			String msg = "";
+			// An empty or missing format gives an empty message instead of calling String.Format.
+			if (!InputHelper.H(res)) msg = String.Format(res,args);
+			
+			return msg;
+		}
+		
+		/// <summary>
+		/// Returns a message based on a resource name/string format, translated
+		/// through the strings resources when another language is used.
+		/// </summary>
+		/// <param name="strings"></param>
+		/// <param name="res"></param>
+		/// <param name="args"></param>
+		/// <returns></returns>
+		public static String FormatMessage( o strings, String res, Object[] args )
+		{
+			String theString = res;			
+			// Translation is tried only when a language other than the default is set and a
+			// strings source is given; otherwise res is used as it is.
+			if (strings != null && LANG != DefaultLanguage) theString = strings.v(LANG,theString);
+			// args must not be null, as its length is read; with no arguments the text is returned
+			// untouched, so braces in it need no escaping.
+			if (args.Length > 0) theString = FormatMessage(theString, args);			
+			return theString;
+		}
+		
+		/// <summary>
+		/// Returns a new MelmeTroException based on a resource name/string format 
+		/// that must point to a value in the strings resources file.
+		/// </summary>
+		/// <param name="strings"></param>
+		/// <param name="errCode"></param>
+		/// <param name="res"></param>
+		/// <param name="args"></param>
+		public static RSBException CreateException( o strings, String errCode, String res, Object[] args  )
+		{
+			return CreateExceptionWithCause( strings, errCode, res, null, args );
+		}
+		
+		/// <summary>
+		/// Returns a new RSBException based on a resource name/string format 
+		/// that must point to a value in the strings resources file.
+		/// </summary>
+		/// <param name="strings"></param>
+		/// <param name="errCode"></param>
+		/// <param name="res"></param>
+		/// <param name="ex"></param>
+		/// <param name="args"></param>
+		public static RSBException CreateExceptionWithCause( o strings, String errCode, String res, Exception ex, Object[] args  )
+		{
+			String theString = FormatMessage(strings, res, args);
+			RSBException rbe = new RSBException( errCode, theString, ex ); 
+			// Details from the cause are attached only when there is one; the exception still
+			// carries the cause even without them.
+			if (ex != null) QueryParameter.SetDetails( rbe, InputHelper.D(ex), 766, 719 ); 
+			return rbe;
+		}
+		
+		/// <summary>
+		/// Language name as defined in strings.xml file of the default lang.
+		/// </summary>
+		public static String DefaultLanguage = "en";
+		
+		/// <summary>
+		/// Language name as defined in strings.xml file of the japanese.
+		/// </summary>
+		public static String JapaneseLanguage = "jp";
+		/// <summary>
+		/// LANG starts as the default language and is never changed here, so messages are not
+		/// translated.
+		/// </summary>
+		private static String LANG = DefaultLanguage;
+	}	
+
+	/// <summary>
+	/// Wraps sqlite exceptions in a flexible to use type.
+	/// </summary>
+	public class SqliteUtilityException : RSBException
+	{
+		/// <summary>
+		/// Creates a new instance of a SqliteUtilityException.
+		/// </summary>
+		/// <param name="msg">Exception message.</param>
+		public SqliteUtilityException( String msg ) : base("",msg ){}
+	}
+
+}

@@ -1,0 +1,7 @@
+namespace App.Metadata {
+  public class AdoOperationBase {
+    public virtual void SetConnection(CacheConnection connection)
+    {
+    }
+  }
+}

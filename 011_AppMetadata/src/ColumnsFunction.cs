@@ -1,0 +1,48 @@
+namespace App.Metadata
+{
+    /// <summary>
+    /// COLUMNS: the column count of a range or array argument. A scalar gives ErrorValue.Value.
+    /// </summary>
+    internal sealed class ColumnsFunction : ArgFunction
+    {
+        public override bool AcceptsCount(int count)
+        {
+            bool result = true;
+            return result;
+        }
+        public override object Evaluate(object[] args, ScanOptions options)
+        {
+            ValueGrid grid = args[0] as ValueGrid;
+            if (grid == null)
+            {
+                return ErrorValue.Value;
+            }
+            return grid.ColumnCount();
+        }
+        public override int GetMinArgs()
+        {
+            int result = 1;
+            return result;
+        }
+        public override int GetMaxArgs()
+        {
+            int result = 1;
+            return result;
+        }
+        public override string GetName()
+        {
+            string result = "COLUMNS";
+            return result;
+        }
+        public override bool IsScalar()
+        {
+            bool result = false;
+            return result;
+        }
+        public override bool AcceptsReference()
+        {
+            bool result = true;
+            return result;
+        }
+    }
+}

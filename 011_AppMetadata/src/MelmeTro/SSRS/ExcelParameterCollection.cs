@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using Microsoft.ReportingServices.DataProcessing;
+using System.Collections;
+using System.Data.RSSBus.Excel;
+
+namespace MelmeTro.SSRS
+{
+    /// <summary>
+    /// Holds copies of parameters. Adding to this collection does not change the provider
+    /// collection it was built from.
+    /// </summary>
+    public class ExcelParameterCollection : IDataParameterCollection
+    {
+        private List<ExcelParameter> m_collection = new System.Collections.Generic.List<ExcelParameter>();
+
+        public ExcelParameterCollection(System.Data.RSSBus.Excel.ExcelParameterCollection collection)
+        {
+            foreach (System.Data.RSSBus.Excel.ExcelParameter param in collection)
+            {
+                m_collection.Add(new ExcelParameter(param));
+            }
+        }
+
+        #region IDataParameterCollection Members
+
+        /// <summary>
+        /// Copies the incoming parameter's name and value and returns the new item's index; for
+        /// example, the third item added gets 2.
+        /// </summary>
+        public int Add(IDataParameter parameter)
+        {
+            m_collection.Add(new ExcelParameter(parameter.ParameterName, parameter.Value));
+            return m_collection.Count - 1;
+        }
+
+        #endregion
+
+        #region IEnumerable Members
+
+        public IEnumerator GetEnumerator()
+        {
+            IEnumerator collection = m_collection.GetEnumerator();
+            return collection;
+        }
+
+        #endregion
+    }
+}

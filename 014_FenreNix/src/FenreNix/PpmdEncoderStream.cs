@@ -1,0 +1,99 @@
+namespace FenreNix {
+    /// <summary>This class implements a PPMd compression stream.</summary>
+    /// <remarks>This class implements a PPMd compression stream.</remarks>
+    internal sealed class PpmdEncoderStream : CodecBase {
+        private bool propertiesWritten;
+
+        /// <summary>The PPMd settings.</summary>
+        /// <remarks>The PPMd settings.</remarks>
+        private Ya.w settings;
+
+        /// <summary>
+        /// The 16 and 64 defaults are overwritten at once by the b and d arguments.
+        /// </summary>
+        public PpmdEncoderStream(int b, int d) {
+            settings = new Ya.w();
+            propertiesWritten = false;
+            settings.K = 16;
+            settings.i = 64;
+            settings.K = b;
+            settings.i = d;
+            Bits = new BitBuffer();
+            State = 0;
+            TotalBytes = 0L;
+            WorkBuffer = new byte[MaxUInt16];
+            base.HeadPosition = 0;
+            TailPosition = 0;
+            this.Reset();
+        }
+
+        public override int ProcessBytes(byte[] b, int d, int f) {
+            try {
+                switch (State) {
+                    case 0: {
+                        // Packs K-1 into the low four bits and i-1 from bit 4 up, then writes it
+                        // as two bytes, low byte first. With K=16 and i=64 this is 15 | (63 << 4)
+                        // = 1023, written as 255 then 3.
+                        int parameter = MaxUInt16 & ((settings.K - 1) | ((settings.i - 1) << 4));
+                        Bits.WriteBits(parameter & 255, 8);
+                        Bits.WriteBits((parameter >> 8) & 255, 8);
+                        settings.g = new ac(settings.K, settings.i);
+                        // The model's allocation must succeed before any data is encoded; failure
+                        // raises code 153.
+                        if (!settings.g.D(0L)) {
+                            throw new CodecException(153, "Memory allocation for PPMd failed!");
+                        }
+                        // Header done; later calls enter case 3 and go straight to encoding.
+                        State = 3;
+                        break;
+                    }
+
+                    // Final state: writes the header only if no data call has written it yet,
+                    // builds the model if still missing, then flushes the model with an empty
+                    // input.
+                    case 1: {
+                        if (!propertiesWritten) {
+                            int parameter = MaxUInt16 & ((settings.K - 1) | ((settings.i - 1) << 4));
+                            Bits.WriteBits(parameter & 255, 8);
+                            Bits.WriteBits((parameter >> 8) & 255, 8);
+                        }
+                        if (settings.g == null) {
+                            settings.g = new ac(settings.K, settings.i);
+                            if (!settings.g.D(0L)) {
+                                throw new CodecException(153, "Memory allocation for PPMd failed!");
+                            }
+                        }
+                        ac.R flushStream = new ac.R();
+                        settings.g.I(flushStream, Bits);
+                        int flushedBytes = CopyOut(b, d, f);
+                        State = 2;
+                        // State 2 is terminal; later calls fall to the default and return 0.
+                        propertiesWritten = false;
+                        return flushedBytes;
+                    }
+
+                    case 3: {
+                        break;
+                    }
+
+                    default: {
+                        return 0;
+                    }
+                }
+                // Marks the header as written so a following case 1 does not write it a second
+                // time.
+                propertiesWritten = true;
+                ac.R ppmdInStream = new ac.R(this);
+                int status = settings.g.I(ppmdInStream, Bits);
+                int numBytes = CopyOut(b, d, f);
+                // A status of 1 from the model ends the stream the same way a flush does.
+                if (status == 1) {
+                    State = 2;
+                }
+                return numBytes;
+            } catch (System.Exception) {
+                throw new CodecException(101, "Error encoding data.");
+            }
+        }
+    }
+}

@@ -1,0 +1,618 @@
+using System;
+
+namespace FenreNix
+{
+
+
+	/// <summary>
+	/// Base for the key factories. A subclass turns a KeySpec into a public or private key object
+	/// and throws when the spec is the wrong kind.
+	/// </summary>
+	internal abstract class KeyAlgorithm
+	{
+
+		public abstract IPublicKey CreatePublicKey(KeySpec spec);
+
+		public abstract IPrivateKey CreatePrivateKey(KeySpec spec);
+
+		protected string Algorithm;
+
+		protected KeyAlgorithm ( string algorithm) {
+			Algorithm = algorithm;
+		}
+
+		/// <summary>
+		/// Goes through SelectFactory with no provider, so an unknown name throws here too rather
+		/// than returning null.
+		/// </summary>
+		public static KeyAlgorithm GetFactory(string algorithm) {
+			object factory = SelectFactory(algorithm, null);
+			KeyAlgorithm result = factory as KeyAlgorithm;
+			return result;
+		}
+
+		/// <summary>
+		/// Matching goes only by name: "RSA" or "DSA". Any other name, including null, throws. The
+		/// provider argument is not used to choose a factory; it is only handed to the new factory
+		/// as its Algorithm value.
+		/// </summary>
+		public static KeyAlgorithm SelectFactory(string algorithm, string provider) {
+			object factory;
+			bool notRsa = !StringMatcher.StringEquals<string, string>(algorithm, "RSA", 'Ò', 'Æ');
+			if (notRsa==false) {
+				factory = new RsaKeyFactory(provider);
+			} else {
+				bool notDsa = !StringMatcher.StringEquals<string, string>(algorithm, "DSA", '͖', '͂');
+				if (notDsa==false) {
+					factory = new DsaKeyFactory(provider);
+				} else {
+					throw new Exception("Unknown private key algorithm: " + algorithm);
+				}
+			}
+			return (KeyAlgorithm)factory;
+		}
+
+internal sealed class OperationState
+{
+internal bool IsSet;
+internal OperationState()
+{
+}
+}
+	}
+
+ 	/// <summary>
+ 	/// Holds an RSA public pair. RsaPublicKeyImpl reads the first value as the modulus and the
+ 	/// second as the exponent, so callers must keep that order.
+ 	/// </summary>
+ 	internal sealed class PublicKeySpec : KeySpec
+	{
+		private BigNumber secondKey;
+
+		private AesKeyDerivation.Holder firstKey;
+
+		public PublicKeySpec(BigNumber first, BigNumber second) {
+			firstKey = new AesKeyDerivation.Holder();
+			object emptyFirst = null;
+			firstKey.Value = emptyFirst as BigNumber;
+			secondKey = null;
+			object firstValue = (object)first;
+			firstKey.Value = firstValue as BigNumber;
+			secondKey = second;
+		}
+
+		public BigNumber GetFirstKey() {
+			object value = firstKey.Value;
+			return value as BigNumber;
+		}
+
+		public BigNumber GetSecondKey() {
+			object value = secondKey;
+			return (BigNumber)value;
+		}
+
+	}
+	
+	/// <summary>
+	/// Despite its name, the constructor stores a modulus and a public exponent. The private
+	/// exponent and the two primes are left for the CRT subclass to fill in.
+	/// </summary>
+	internal class PrivateKeySpec : KeySpec
+	{
+		private DsaKey.DsaParams parameters;
+
+		internal BigNumber PrivateExponent;
+
+		internal BigNumber Prime1;
+
+		internal BigNumber Prime2;
+
+		public PrivateKeySpec(BigNumber modulus, BigNumber publicExponent) {
+			parameters = new DsaKey.DsaParams();
+			object emptyPrimary = null;
+			parameters.Primary = emptyPrimary as BigNumber;
+			object emptySecondary = null;
+			parameters.Secondary = emptySecondary as BigNumber;
+			object modulusValue = (object)modulus;
+			parameters.Primary = (BigNumber)modulusValue;
+			object exponentValue = (object)publicExponent;
+			parameters.Secondary = exponentValue as BigNumber;
+		}
+
+		public BigNumber GetModulus() {
+			object value = parameters.Primary;
+			return (BigNumber)value;
+		}
+
+		public BigNumber GetPublicExponent() {
+			object value = parameters.Secondary;
+			return (BigNumber)value;
+		}
+
+	}
+	
+	internal sealed class PrivateCrtKeySpec : PrivateKeySpec
+	{
+		private RsaPrivateKey.KeyComponents components;
+		/// <summary>
+		/// The arguments are not in the usual modulus, exponent, private exponent order: dp comes
+		/// second and the public exponent third. Callers must pass them exactly in this order,
+		/// because every value is a BigNumber and a swap still compiles.
+		/// </summary>
+		public PrivateCrtKeySpec(BigNumber modulus, BigNumber dp, BigNumber publicExponent, BigNumber dq, BigNumber privateExponent, BigNumber coefficient, BigNumber prime1, BigNumber prime2) : base(modulus, publicExponent) {
+			components = new RsaPrivateKey.KeyComponents();
+			object emptyFirst = null;
+			components.First = emptyFirst as BigNumber;
+			object emptySecond = null;
+			components.Second = emptySecond as BigNumber;
+			base.PrivateExponent = null;
+			object emptyThird = null;
+			components.Third = emptyThird as BigNumber;
+			Prime1 = null;
+			Prime2 = null;
+			object dpValue = (object)dp;
+			components.First = (BigNumber)dpValue;
+			object dqValue = (object)dq;
+			components.Second = dqValue as BigNumber;
+			base.PrivateExponent = privateExponent;
+			object coefficientValue = (object)coefficient;
+			components.Third = (BigNumber)coefficientValue;
+			Prime1 = prime1;
+			Prime2 = prime2;
+		}
+
+		public BigNumber GetDp() {
+			object value = components.First;
+			return value as BigNumber;
+		}
+
+		public BigNumber GetDq() {
+			object value = components.Second;
+			return value as BigNumber;
+		}
+
+		public BigNumber GetPrivateExponent() {
+			object value = base.PrivateExponent;
+			return (BigNumber)value;
+		}
+
+		public BigNumber GetCoefficient() {
+			object value = components.Third;
+			return value as BigNumber;
+		}
+
+		public BigNumber GetPrime1() {
+			object value = Prime1;
+			return value as BigNumber;
+		}
+
+		public BigNumber GetPrime2() {
+			object value = Prime2;
+			return (BigNumber)value;
+		}
+
+	}
+	
+	internal sealed class RsaKeyFactory : KeyAlgorithm
+	{
+		internal RsaKeyFactory() : base(null) {
+		}
+
+		internal RsaKeyFactory(string algorithm) : base(algorithm) {
+		}
+
+		/// <summary>
+		/// Accepts only a PublicKeySpec. Its first value is used as the modulus and its second as
+		/// the public exponent.
+		/// </summary>
+		public override IPublicKey CreatePublicKey(KeySpec spec) {
+			IBytesSource key;
+			bool isPublicSpec = (object)spec is PublicKeySpec;
+			if (!isPublicSpec) {
+				throw new Exception("KeySpec must be an RSA public key spec.");
+			}
+			key = new RsaKeyFactory.RsaPublicKeyImpl((PublicKeySpec)(object)spec);
+			return (object)key as IPublicKey;
+		}
+
+		/// <summary>
+		/// Accepts a PrivateKeySpec or its CRT subclass. Anything else throws.
+		/// </summary>
+		public override IPrivateKey CreatePrivateKey(KeySpec spec) {
+			IBytesSource key;
+			bool isPrivateSpec = (object)spec is PrivateKeySpec;
+			if (!isPrivateSpec) {
+				throw new Exception("KeySpec must be an RSA private key spec.");
+			}
+			// The CRT test has to come after the general check and pick the CRT form first,
+			// because PrivateCrtKeySpec derives from PrivateKeySpec and would otherwise be built
+			// as a plain private key, dropping the CRT parts.
+			isPrivateSpec = !((object)spec is PrivateCrtKeySpec);
+			if (!isPrivateSpec) {
+				key = new RsaKeyFactory.RsaPrivateCrtKeyImpl((PrivateCrtKeySpec)(object)spec);
+			} else {
+				key = new RsaKeyFactory.RsaPrivateKeyImpl((PrivateKeySpec)(object)spec);
+			}
+			return (object)key as IPrivateKey;
+		}
+
+		private sealed class RsaPublicKeyImpl : IStateReader, IPublicKey, IBytesSource, IStateProvider
+		{
+			private DsaKey.DsaParams parameters;
+
+			internal RsaPublicKeyImpl(PublicKeySpec spec) {
+				parameters = new DsaKey.DsaParams();
+				object emptyPrimary = null;
+				parameters.Primary = (BigNumber)emptyPrimary;
+				object emptySecondary = null;
+				parameters.Secondary = (BigNumber)emptySecondary;
+				object firstValue = (object)spec.GetFirstKey();
+				parameters.Primary = firstValue as BigNumber;
+				object secondValue = (object)spec.GetSecondKey();
+				parameters.Secondary = (BigNumber)secondValue;
+			}
+
+			public BigNumber GetReaderState() {
+				object value = parameters.Secondary;
+				return (BigNumber)value;
+			}
+
+			public BigNumber GetState() {
+				object value = parameters.Primary;
+				return value as BigNumber;
+			}
+
+			public byte[] GetBytes() {
+				object codec = new BerCodec();
+				(codec as BerCodec).WriteObjectIdText("1.2.840.113549.1.1.1");
+				((object)codec as BerCodec).WriteNull();
+				System.Array algorithmId = ((object)codec as BerCodec).ToEncodedBytes();
+				// Builds the key body: the modulus, then the public exponent, each with tag 2
+				// (INTEGER), closed into a sequence.
+				codec = new BerCodec();
+				((BerCodec)codec).WriteTaggedBytes(parameters.Primary.l(), 2);
+				(codec as BerCodec).WriteTaggedBytes(parameters.Secondary.l(), 2);
+				((object)codec as BerCodec).BeginSequence();
+				System.Array keyBytes = ((object)codec as BerCodec).ToEncodedBytes();
+				// A DER BIT STRING starts with one byte giving the count of unused trailing bits.
+				// The body is whole bytes, so the array is one byte longer, the body is copied in
+				// from offset 1, and byte 0 is set to zero.
+				System.Array bitString = new byte[(keyBytes as byte[]).Length + 1];
+				ZipArchive.M<System.Array, System.Array>(keyBytes as byte[], 0, (object)bitString as byte[], 1, (keyBytes as byte[]).Length, 930, 945);
+				((object)bitString as byte[])[0] = 0;
+				// Outer structure: the algorithm identifier under tag 48 (SEQUENCE) and the bit
+				// string under tag 3, closed into one sequence.
+				codec = new BerCodec();
+				(codec as BerCodec).WriteTaggedBytes((algorithmId as byte[]), 48);
+				(codec as BerCodec).WriteTaggedBytes((bitString as byte[]), 3);
+				((object)codec as BerCodec).BeginSequence();
+				System.Array encoded = ((object)codec as BerCodec).ToEncodedBytes();
+				return (byte[])encoded;
+			}
+
+			public override int GetHashCode() {
+				int hash = base.GetHashCode();
+				return (int)hash;
+			}
+
+			public override bool Equals(object other) {
+				IStateProvider candidate;
+				bool result;
+				// Any IStateReader can match, not just this class. The match compares the modulus
+				// and public exponent by value.
+				bool notReader = !(other is IStateReader);
+				if (notReader) {
+					result = false;
+				} else {
+					candidate = (IStateReader)other;
+					result = (EqualitySettings.AreEqual<object, object>(((IStateReader)(object)candidate).GetState(), parameters.Primary, 473, 'Ʈ') && EqualitySettings.AreEqual<object, object>(((IStateReader)(object)candidate).GetReaderState(), parameters.Secondary, 794, 'ͭ'));
+				}
+				return result;
+			}
+
+		}
+
+		private sealed class RsaPrivateKeyImpl : IStateOutput, IPrivateKey, IBytesSource, IStateProvider
+		{
+			private BigNumber state;
+
+			private AesKeyDerivation.Holder outputHolder;
+
+			internal RsaPrivateKeyImpl(PrivateKeySpec spec) {
+				outputHolder = new AesKeyDerivation.Holder();
+				state = null;
+				object emptyOutput = null;
+				outputHolder.Value = emptyOutput as BigNumber;
+				state = spec.GetModulus();
+				object outputValue = (object)spec.GetPublicExponent();
+				outputHolder.Value = outputValue as BigNumber;
+			}
+
+			public BigNumber GetOutputState() {
+				object value = outputHolder.Value;
+				return value as BigNumber;
+			}
+
+			public BigNumber GetState() {
+				object value = state;
+				return (BigNumber)value;
+			}
+
+			public byte[] GetBytes() {
+				object bytes = null;
+				return (byte[])bytes;
+			}
+
+
+			public override int GetHashCode() {
+				int hash = base.GetHashCode();
+				return (int)hash;
+			}
+
+			public override bool Equals(object other) {
+				IPrivateKey candidate;
+				bool result;
+				// Any IStateOutput matches when its modulus and public exponent equal this key's
+				// by value. A CRT private key also implements IStateOutput, so it can compare
+				// equal here on those two values alone.
+				bool notOutput = !(other is IStateOutput);
+				if (notOutput) {
+					result = false;
+				} else {
+					candidate = (IStateOutput)other;
+					result = (EqualitySettings.AreEqual<object, object>(((IStateOutput)(object)candidate).GetState(), state, 586, 'Ƚ') && EqualitySettings.AreEqual<object, object>(((IStateOutput)(object)candidate).GetOutputState(), outputHolder.Value, 945, 'φ'));
+				}
+				return result;
+			}
+
+		}
+
+		private sealed class RsaPrivateCrtKeyImpl : IFullState, IStateOutput, IPrivateKey, IBytesSource, IStateProvider
+		{
+			private BigNumber tertiaryState;
+
+			private BigNumber backupState;
+
+			private BigNumber sharedState;
+
+			private AspNetServerHost.PathSettings settings;
+
+			/// <summary>
+			/// Each field is cleared first and then assigned from the spec. Values are held by
+			/// reference, not checked; null parts pass through, and GetBytes will then fail on
+			/// them.
+			/// </summary>
+			internal RsaPrivateCrtKeyImpl(PrivateCrtKeySpec spec) {
+				settings = new AspNetServerHost.PathSettings();
+				object emptyPrimary = null;
+				settings.PrimaryFilter = (BigNumber)emptyPrimary;
+				object emptySecondary = null;
+				settings.SecondaryFilter = emptySecondary as BigNumber;
+				object emptyTertiary = null;
+				settings.TertiaryFilter = emptyTertiary as BigNumber;
+				object emptyQuaternary = null;
+				settings.QuaternaryFilter = (BigNumber)emptyQuaternary;
+				tertiaryState = null;
+				backupState = null;
+				object emptyQuinary = null;
+				settings.QuinaryFilter = emptyQuinary as BigNumber;
+				sharedState = null;
+				object modulusValue = (object)spec.GetModulus();
+				settings.PrimaryFilter = (BigNumber)modulusValue;
+				object exponentValue = (object)spec.GetPublicExponent();
+				settings.SecondaryFilter = (BigNumber)exponentValue;
+				object dpValue = (object)spec.GetDp();
+				settings.TertiaryFilter = (BigNumber)dpValue;
+				object dqValue = (object)spec.GetDq();
+				settings.QuaternaryFilter = (BigNumber)dqValue;
+				tertiaryState = spec.GetPrivateExponent();
+				backupState = spec.GetCoefficient();
+				object prime1Value = (object)spec.GetPrime1();
+				settings.QuinaryFilter = (BigNumber)prime1Value;
+				sharedState = spec.GetPrime2();
+			}
+
+			/// <summary>
+			/// Maps each component to its accessor. TertiaryFilter holds dp, QuaternaryFilter holds
+			/// dq, QuinaryFilter holds prime1, sharedState holds prime2, tertiaryState holds the
+			/// private exponent, and backupState holds the coefficient.
+			/// </summary>
+			public BigNumber GetPrimaryState() {
+				object value = settings.TertiaryFilter;
+				return (BigNumber)value;
+			}
+
+			public BigNumber GetSecondaryState() {
+				object value = settings.QuaternaryFilter;
+				return (BigNumber)value;
+			}
+
+			public BigNumber GetTertiaryState() {
+				object value = tertiaryState;
+				return (BigNumber)value;
+			}
+
+			public BigNumber GetBackupState() {
+				object value = backupState;
+				return (BigNumber)value;
+			}
+
+			public BigNumber GetCachedState() {
+				object value = settings.QuinaryFilter;
+				return value as BigNumber;
+			}
+
+			public BigNumber GetSharedState() {
+				object value = sharedState;
+				return value as BigNumber;
+			}
+
+			public BigNumber GetOutputState() {
+				object value = settings.SecondaryFilter;
+				return value as BigNumber;
+			}
+
+			public BigNumber GetState() {
+				object value = settings.PrimaryFilter;
+				return value as BigNumber;
+			}
+
+			public byte[] GetBytes() {
+				// Encodes the RSA algorithm identifier as an OID followed by an explicit NULL
+				// parameter. Both encoders put this in front of the key.
+				object codec = new BerCodec();
+				(codec as BerCodec).WriteObjectIdText("1.2.840.113549.1.1.1");
+				((object)codec as BerCodec).WriteNull();
+				System.Array algorithmId = ((object)codec as BerCodec).ToEncodedBytes();
+				// Builds the inner key body: a zero version integer, then the modulus, dp, the
+				// public exponent, dq, the private exponent, the coefficient, prime1 and prime2,
+				// each with tag 2 (INTEGER), then closes them into a sequence. Code that parses
+				// this output must expect the same field order.
+				codec = new BerCodec();
+				((BerCodec)codec).WriteInteger(0);
+				(codec as BerCodec).WriteTaggedBytes(settings.PrimaryFilter.l(), 2);
+				(codec as BerCodec).WriteTaggedBytes(settings.TertiaryFilter.l(), 2);
+				(codec as BerCodec).WriteTaggedBytes(settings.SecondaryFilter.l(), 2);
+				(codec as BerCodec).WriteTaggedBytes(settings.QuaternaryFilter.l(), 2);
+				(codec as BerCodec).WriteTaggedBytes(tertiaryState.l(), 2);
+				(codec as BerCodec).WriteTaggedBytes(backupState.l(), 2);
+				(codec as BerCodec).WriteTaggedBytes(settings.QuinaryFilter.l(), 2);
+				(codec as BerCodec).WriteTaggedBytes(sharedState.l(), 2);
+				((object)codec as BerCodec).BeginSequence();
+				System.Array keyBytes = ((object)codec as BerCodec).ToEncodedBytes();
+				// Builds the outer wrapper: a zero version, the algorithm identifier under tag 48
+				// (SEQUENCE), and the key body under tag 4 (OCTET STRING), all closed into one
+				// sequence.
+				codec = new BerCodec();
+				((BerCodec)codec).WriteInteger(0);
+				(codec as BerCodec).WriteTaggedBytes((algorithmId as byte[]), 48);
+				(codec as BerCodec).WriteTaggedBytes((keyBytes as byte[]), 4);
+				((object)codec as BerCodec).BeginSequence();
+				System.Array encoded = ((BerCodec)codec).ToEncodedBytes();
+				return (byte[])encoded;
+			}
+
+			public override int GetHashCode() {
+				int hash = base.GetHashCode();
+				return (int)hash;
+			}
+
+			public override bool Equals(object other) {
+				object candidate;
+				bool result;
+				// Every one of the eight components must match: the modulus, dp, the public
+				// exponent, dq, the private exponent, the coefficient, prime1 and prime2.
+				bool notFullState = !(other is IFullState);
+				if (notFullState) {
+					result = false;
+				} else {
+					candidate = (IFullState)other;
+					result = (EqualitySettings.AreEqual<object, object>(((IFullState)(object)candidate).GetState(), settings.PrimaryFilter, 838, '̱') && EqualitySettings.AreEqual<object, object>(((IFullState)(object)candidate).GetPrimaryState(), settings.TertiaryFilter, 141, 'ú') && EqualitySettings.AreEqual<object, object>(((IFullState)(object)candidate).GetOutputState(), settings.SecondaryFilter, 861, '̪') && EqualitySettings.AreEqual<object, object>(((IFullState)(object)candidate as IFullState).GetSecondaryState(), settings.QuaternaryFilter, 8, '\u007F') && EqualitySettings.AreEqual<object, object>(((IFullState)(object)candidate as IFullState).GetTertiaryState(), tertiaryState, 780, 'ͻ') && EqualitySettings.AreEqual<object, object>(((IFullState)(object)candidate as IFullState).GetBackupState(), backupState, 101, '\u0012') && ((IFullState)(object)candidate as IFullState).GetCachedState().Equals((object)settings.QuinaryFilter) && ((IFullState)(object)candidate as IFullState).GetSharedState().Equals((object)sharedState));
+				}
+				return result;
+			}
+
+		}
+
+	}
+	
+	/// <summary>
+	/// Holds the DSA domain parameters p, q and g together with the public value y. The constructor
+	/// takes them in the order p, q, g, y.
+	/// </summary>
+	internal sealed class DsaPublicKeySpec : KeySpec
+	{
+		private BigNumber prime;
+
+		private BigNumber subprime;
+
+		private BigNumber generator;
+
+		private AesKeyDerivation.Holder valueHolder;
+
+		public DsaPublicKeySpec(BigNumber primeValue, BigNumber subprimeValue, BigNumber generatorValue, BigNumber publicValue) {
+			valueHolder = new AesKeyDerivation.Holder();
+			prime = null;
+			subprime = null;
+			generator = null;
+			object emptyValue = null;
+			valueHolder.Value = emptyValue as BigNumber;
+			prime = primeValue;
+			subprime = subprimeValue;
+			generator = generatorValue;
+			object keyValue = (object)publicValue;
+			valueHolder.Value = (BigNumber)keyValue;
+		}
+
+		public BigNumber GetPrime() {
+			object value = prime;
+			return value as BigNumber;
+		}
+
+		public BigNumber GetSubprime() {
+			object value = subprime;
+			return value as BigNumber;
+		}
+
+		public BigNumber GetGenerator() {
+			object value = generator;
+			return (BigNumber)value;
+		}
+
+		public BigNumber GetValue() {
+			object value = valueHolder.Value;
+			return value as BigNumber;
+		}
+
+	}
+	
+	internal sealed class DsaPrivateKeySpec : KeySpec
+	{
+		private BigNumber prime;
+
+		private BigNumber subprime;
+
+		private BigNumber generator;
+
+		private AesKeyDerivation.Holder privateValueHolder;
+
+		/// <summary>
+		/// Unlike the public spec, the private value comes first, then p, q and g.
+		/// </summary>
+		public DsaPrivateKeySpec(BigNumber privateValue, BigNumber primeValue, BigNumber subprimeValue, BigNumber generatorValue) {
+			privateValueHolder = new AesKeyDerivation.Holder();
+			object emptyValue = null;
+			privateValueHolder.Value = emptyValue as BigNumber;
+			prime = null;
+			subprime = null;
+			generator = null;
+			object keyValue = (object)privateValue;
+			privateValueHolder.Value = keyValue as BigNumber;
+			prime = primeValue;
+			subprime = subprimeValue;
+			generator = generatorValue;
+		}
+
+		public BigNumber GetPrivateValue() {
+			object value = privateValueHolder.Value;
+			return (BigNumber)value;
+		}
+
+		public BigNumber GetPrime() {
+			object value = prime;
+			return value as BigNumber;
+		}
+
+		public BigNumber GetSubprime() {
+			object value = subprime;
+			return value as BigNumber;
+		}
+
+		public BigNumber GetGenerator() {
+			object value = generator;
+			return (BigNumber)value;
+		}
+
+	}
+	
+}

@@ -1,0 +1,32 @@
+namespace shared30b { internal sealed partial  class  TripleDesEcbTransform : BlockEncryptTransform {
+
+ internal TripleDesEcbTransform (byte[] key ,byte[] iv ,System.Security.Cryptography.CipherMode mode ,System.Security.Cryptography.PaddingMode padding ) : base ( iv ,8 ,8 ,mode ,padding ) 
+{
+	keySchedule1 =new uint [32];
+	keySchedule2 =new uint [32];
+
+	keySchedule3 =new uint [32];
+	NarrowBlockCore .B (key ,0,keySchedule1 );
+	NarrowBlockCore .B (key ,8,keySchedule2 );
+	// A 24-byte key gives three separate schedules. Any other length reuses the first schedule as
+	// the third, so a 16-byte key runs bytes 0–7, then 8–15, then 0–7 again.
+	var  hasThirdKey =key .Length ==24;
+	if (hasThirdKey )
+	{
+		keySchedule3 =new uint [32];
+		NarrowBlockCore .B (key ,16,keySchedule3 );
+	}
+	else
+	{
+		keySchedule3 =keySchedule1 ;
+	}
+	ai =true ;
+	aj =true ;
+
+}
+ protected  override   void  ProcessBlocks ()
+{
+	CipherCore .X (ao ,keySchedule1 ,keySchedule2 ,keySchedule3 );
+}
+}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace MelmeTro.System
+{
+    [Serializable]
+    public class RecordIdentity
+	{
+        public String PKV;
+        public String PKF;
+	}
+}

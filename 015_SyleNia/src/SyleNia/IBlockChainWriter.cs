@@ -1,0 +1,7 @@
+namespace SyleNia
+{
+    internal interface IBlockChainWriter : IBlockWriter
+    {
+        void SetSink(IBlockWriter sink);
+    }
+}

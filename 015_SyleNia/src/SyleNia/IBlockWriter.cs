@@ -1,0 +1,7 @@
+namespace SyleNia
+{
+    internal interface IBlockWriter
+    {
+        void WriteOrIgnore(byte[] buffer, int offset, int count);
+    }
+}

@@ -1,0 +1,7 @@
+namespace SyleNia
+{
+    internal interface IChainBuilder : IChainSetProvider, IPrivateKey, IByteSource
+    {
+        BigNumber GetPublicValue();
+    }
+}

@@ -1,0 +1,7 @@
+namespace SyleNia
+{
+    internal interface IChainFeeder : PublicKey2, IByteSource, IChainProvider
+    {
+        BigNumber GetPublicExponent();
+    }
+}

@@ -1,0 +1,7 @@
+namespace SyleNia
+{
+    internal interface IChainReader : IChainSetProvider, PublicKey2, IByteSource
+    {
+        BigNumber GetPublicValue();
+    }
+}

@@ -1,0 +1,9 @@
+namespace SyleNia
+{
+    internal interface IChainSet
+    {
+        BigNumber GetPrime();
+        BigNumber GetSubprime();
+        BigNumber GetGenerator();
+    }
+}

@@ -1,0 +1,7 @@
+namespace SyleNia
+{
+    internal interface IChainSetProvider
+    {
+        IChainSet GetParameters();
+    }
+}

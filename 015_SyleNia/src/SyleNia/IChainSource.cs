@@ -1,0 +1,7 @@
+namespace SyleNia
+{
+    internal interface IChainSource : IPrivateKey, IByteSource, IChainProvider
+    {
+        BigNumber GetPrivateExponent();
+    }
+}

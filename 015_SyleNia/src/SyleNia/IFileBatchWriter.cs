@@ -1,0 +1,7 @@
+namespace SyleNia
+{
+    internal interface IFileBatchWriter : IArchiveEntryWriter
+    {
+        void WriteBatch(int index, string[] names);
+    }
+}

@@ -1,0 +1,9 @@
+namespace SyleNia
+{
+    internal interface IFileListing
+    {
+        string[] GetEntries();
+
+        bool HasMore();
+    }
+}

@@ -1,0 +1,9 @@
+namespace SyleNia
+{
+    internal interface IFilter
+    {
+        bool Accept(
+            FileHandle file,
+            string name);
+    }
+}

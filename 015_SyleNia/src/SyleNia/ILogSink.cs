@@ -1,0 +1,7 @@
+namespace SyleNia
+{
+    internal interface ILogSink
+    {
+        void Log(int level, string message);
+    }
+}

@@ -1,0 +1,7 @@
+namespace SyleNia
+{
+    internal interface IPositionSource
+    {
+        long GetPosition();
+    }
+}

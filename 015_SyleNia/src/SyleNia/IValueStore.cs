@@ -1,0 +1,13 @@
+namespace SyleNia
+{
+    internal interface IValueStore
+    {
+        void SetValue(object value);
+
+        object GetValue();
+
+        string GetName();
+
+        int GetIndex();
+    }
+}

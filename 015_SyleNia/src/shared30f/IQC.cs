@@ -1,0 +1,27 @@
+namespace shared30f
+{
+using System;
+
+class IQC : MelmeTro.RSBException
+{
+ public IQC ( string message) : base( "", message ) {
+}
+/// <summary>
+/// A null inner failure gives an empty message instead of throwing.
+/// </summary>
+public IQC ( Exception inner) : base( "", inner == null ? "" : inner . Message, inner ) {
+}
+/// <summary>
+/// Returns the message-loop state only when the two characters XOR to 63; otherwise false.
+/// </summary>
+internal static bool g ( char first, char second)
+ {
+ bool result = false;
+ if ( ( first ^ second ) - 63 == 0 )
+ {
+ result = System . Windows . Forms . Application . MessageLoop;
+ }
+ return result;
+}
+}
+}

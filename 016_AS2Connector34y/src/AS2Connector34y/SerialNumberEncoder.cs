@@ -1,0 +1,6 @@
+namespace AS2Connector34y
+{
+	internal sealed class SerialNumberEncoder : PrimitiveEncoderBase
+	{
+	}
+}

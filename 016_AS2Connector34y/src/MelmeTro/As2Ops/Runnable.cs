@@ -1,0 +1,8 @@
+namespace MelmeTro.As2Ops {
+  /// <summary>
+  /// A single parameterless unit of work.
+  /// </summary>
+  public interface Runnable {
+    void Run();
+  }
+}

@@ -1,0 +1,26 @@
+using System;
+using MelmeTro;
+using AS2Connector34y;
+
+namespace MelmeTro.As2connectorOps
+{
+	public  class EdiUnloadFile : RSBOperation
+	{
+		public String Info()
+		{
+			return obj.Info();
+		}
+
+		public void Exec(RSBContext ctx)
+		{
+			int[] errorCode = new int[1];
+			LicenseValidator.ValidateLicense(ctx, new String[1], errorCode);
+			if (errorCode[0] > 0)
+				obj.Exec(ctx);
+			else
+				throw Util.CreateException("EdiUnloadFile", "Unloading EDI file, which is a paid feature. Please purchase a license in order to unloading EDI file.");
+		}
+
+		EndOperation obj = new EndOperation();
+	}
+}

@@ -1,0 +1,30 @@
+using System;
+using MelmeTro;
+using AS2Connector34y;
+
+namespace MelmeTro.As2connectorOps
+{
+	public  class TestAutomateSendURL : RSBOperation
+	{
+		public String Info() {
+			return "<rsb:info desc='Test automate send URL.'><ns prefix='fa' name='http://www.melmetro.com/ns?As2connectorOps/v2/'/><input name='url' desc='Automate send url.' required='true'/><input name='localsettingsfeed' desc='Local settings feed.' /></rsb:info>";
+		}
+
+		public void Exec(RSBContext ctx) {
+			LicenseValidator.CheckLicense(ctx);
+
+			string url = ctx.GetInput("url");
+			if (!FileHelper.IsEmpty(url)) {
+				try {
+					LocalSettingsFeed settings = new LocalSettingsFeed(ctx);
+					As2Helper.SetSslUrl(url, settings.AutomationCertPath());
+				}
+				catch (Exception thr) {
+					throw new TaskException(thr);
+				}
+			}
+
+			ctx.PushItem();
+		}
+	}
+}

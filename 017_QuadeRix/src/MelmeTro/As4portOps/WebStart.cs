@@ -1,0 +1,14 @@
+using QuadeRix;
+using MelmeTro;
+
+namespace MelmeTro.As4portOps {
+    public class WebStart : RSBOperation {
+        public string Info() {
+            return "<rsb:info desc='Called when the Web application is started.'></rsb:info>";
+        }
+
+        public void Exec(RSBContext context) {
+
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Collections;
+using MelmeTro;
+using QuadeRix;
+
+
+
+namespace MelmeTro.IdocportOps
+{
+	/// <summary>
+	/// Called when the Web application is ended.
+	/// </summary>
+	public class WebEnd : RSBOperation
+	{
+		public string Info()
+		{
+			return "<rsb:info desc='Called when the Web application is ended.'></rsb:info>";
+		}
+
+		public void Exec(RSBContext context)
+		{
+			QuadeRix.PortRegistry.StopAll();
+		}
+
+	}
+
+
+
+	/// <summary>
+	/// Called when the Web application is started.
+	/// </summary>
+	public class WebStart : RSBOperation
+	{
+		public string Info()
+		{
+			object info = "";
+			info = "<rsb:info desc='Called when the Web application is started.'></rsb:info>";
+			return (string)info;
+		}
+
+		public void Exec(RSBContext context)
+		{
+			try
+			{
+				// End all running port service
+				QuadeRix.PortRegistry.StopAll();
+
+				// get all port settings
+				object portRecordset = QuadeRix.DbHelper.ReadDataPath(context);
+
+				// select all port for searching
+				object portSettings = QuadeRix.Port2.ListPorts((string)portRecordset, "IDOC");
+				
+				IEnumerator enumPorts = ((TypedList<QuadeRix.Port2>)portSettings).GetEnumerator();
+
+				try
+				{
+					// start a server for each enabled port that does not use SOAP.
+					while(enumPorts.MoveNext() == true)
+					{
+						QuadeRix.Port2 rowPortInfo = (System.Object)enumPorts.Current as QuadeRix.Port2;
+						
+						if(QuadeRix.FileUtils.ParseBool(rowPortInfo.GetValue("receiverenabled"), (bool)false) && !string.Equals(((QuadeRix.IdocConnection)rowPortInfo).GetConnectionType(), "SOAP", StringComparison.OrdinalIgnoreCase))
+						{
+							RSBItem item = context.CreateItem();
+							item.SetAttr("portId", rowPortInfo.GetPortId());
+							context.Call(new MelmeTro.IdocportOps.StartServer(), item);
+						}
+					}
+				}
+				finally
+				{
+					IDisposable disposable = enumPorts as IDisposable;
+					if(disposable != null)
+					{
+						disposable.Dispose();
+					}
+				}
+			}
+			catch(Exception e)
+			{
+				RSBLogService logService;
+				logService = (RSBLogService)context.GetService("log.service");
+				if(logService as RSBLogService != null)
+				{
+					(logService as RSBLogService).LogError(e as System.Exception);
+				}
+			}
+		}
+	}
+}

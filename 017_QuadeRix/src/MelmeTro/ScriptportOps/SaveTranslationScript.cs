@@ -1,0 +1,25 @@
+using System.Web;
+using MelmeTro;
+
+namespace MelmeTro.ScriptportOps
+{
+  public class SaveTranslationScript : RSBOperation  
+  {    
+    public string Info()
+    {
+      return  @"<rsb:info desc='List template file(s).'><input name=portid      desc='Port ID' required=true /><input name=data        desc='Script data' /></rsb:info>";
+    }
+
+    // **************************************
+    // Execute
+    // **************************************  
+    public void Exec(RSBContext context)
+    {
+			QuadeRix.Port2 portConfig = (QuadeRix.ScriptPort)QuadeRix.Port2.GetPort(QuadeRix.DbHelper.ReadDataPath(context), context.GetInput("portid"));
+			string data = QuadeRix.FileUtils.DefaultIfEmpty(context.GetInput("data"), "");
+      // Save the data to a file (no validation).
+			QuadeRix.FileUtils.EnsureDirectory(QuadeRix.FileUtils.NormalizePath(((QuadeRix.ScriptPort)portConfig).GetScriptPath()));
+			QuadeRix.FileUtils.WriteTextFile(context, data, ((QuadeRix.ScriptPort)portConfig).GetScriptPath(), false);
+    }
+  }
+}

@@ -1,0 +1,18 @@
+namespace MelmeTro.SftpportOps
+{
+    /// <summary>
+    /// WebStart is called when the Web application is started.
+    /// </summary>
+    public class WebStart : RSBOperation
+    {
+        public string Info()
+        {
+            return "<rsb:info desc='Called when the Web application is started.'>" +
+                    "</rsb:info>";
+        }
+
+        public void Exec(RSBContext context)
+        {
+        }
+    }
+}

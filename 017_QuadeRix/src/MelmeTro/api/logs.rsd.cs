@@ -1,0 +1,93 @@
+namespace MelmeTro.api {
+  using System;
+  using System.Security.Cryptography;
+  using QuadeRix;
+  
+
+  /// <summary>
+  /// Read-only list endpoint for log entries. It answers GET only and is limited to the admin roles
+  /// given in the constructor.
+  /// </summary>
+  internal sealed class logs_rsd : HelpPageBase, IKeywordResolver{
+    
+    public logs_rsd() 
+      : base(null, null, null, "*") {
+      OperationInfo info = new OperationInfo("logs.rsd");
+      info.SetDefaultValidate(true);
+      info.Connect("<rsb:info title=\"Logs\" description=\"Retrieves application logs for the application.\" treatas=\"list\" >\n" +
+"<attr name=\"Id\" description=\"The Id of the log message.\" xs:type=\"integer\" key=\"true\" required=\"False\" />\n" +
+"<attr name=\"Type\" description=\"The type of the log message.\" xs:type=\"string\" required=\"False\" />\n" +
+"<attr name=\"Timestamp\" description=\"The time when the event occurred.\" xs:type=\"datetime\" required=\"False\" />\n" +
+"<attr name=\"Script\" description=\"The app causing the error.\" xs:type=\"string\" required=\"False\" />\n" +
+"<attr name=\"Message\" description=\"The message.\" xs:type=\"string\" required=\"False\" />\n" +
+"</rsb:info>");
+      info.SetMethods("get");
+      this.D(info);
+
+      // Both role names are listed so that either group grants access.
+      RestrictKeyword methodRoleMap = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, this.b());
+      S(methodRoleMap);
+
+    }
+
+    /// <summary>
+    /// The referer check runs before the frame header and before any data is fetched, so a rejected
+    /// request returns only a 403 status.
+    /// </summary>
+    protected internal override void Exec(ScriptContext ctxi){
+      
+      { IFileAccessor rsbContextInfo = ContextFactory.CreateWrapper();
+        if( rsbContextInfo != null && ctxi.Format.khb.E() <= 1){
+          IFileInfoReader request = rsbContextInfo.CreateRequest();
+          if((request != null)){
+            {
+              string referer = request.GetFormValue("referer");
+              { string host = request.GetFormValue("host");
+                // Allowed only when the referer is non-empty and matches the "://" + host value
+                // built from the request. An empty referer is rejected, and a null host is treated
+                // as empty.
+                if (!(!RsbUtilities.IsNullOrEmpty(referer) && Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", (null == host) ? "" : host, 1002, 973), 244, 227))) {
+                  IDirectoryWriter response = rsbContextInfo.CreateResponse();
+                  if ((response != null)) {
+                    response.SetStatusCode2(403);
+                  }
+    
+                  return;
+                }
+              }
+            }
+          }
+        }
+      }
+
+      { IFileAccessor rsbContextInfo = ContextFactory.CreateWrapper();
+        if(rsbContextInfo != null && ctxi.Format.khb.E() <= 1){
+          IDirectoryWriter response = rsbContextInfo.CreateResponse();
+          response.SetHeader("X-Frame-Options", "SAMEORIGIN");
+        }
+      }
+      {//<do>
+        // The log query runs in a child root that receives this page's settings, so the call to
+        // appGetAppLogs sees the same context.
+        HelpPageBase doRoot = new HelpPageBase("get", null, null, "*", 
+          new ItemCallback(delegate(ScriptContext ctxi_1){
+            QuadeRix.RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetAppLogs", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, this.I(), this.b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi_1);
+          })
+          , null, null);
+        doRoot.v(this.b());
+        doRoot.L(this.I());
+        
+        HelpPageBase.ApplyContext(doRoot, ctxi);
+      }
+    }
+
+    public HelpPageBase GetRootKeyWord(){
+      HelpPageBase rootKeyWord = this;
+      return rootKeyWord;
+    }
+
+    public void ExecRSB(ScriptContext ctxi) {
+      HelpPageBase.ApplyContext(this, ctxi);
+    }
+  }
+}

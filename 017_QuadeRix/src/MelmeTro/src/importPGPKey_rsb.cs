@@ -1,0 +1,78 @@
+using MelmeTro;
+using QuadeRix;
+
+namespace MelmeTro.src 
+{
+  /// <summary>
+  /// <b>importPGPKey.rsb</b>
+  /// <p>Import the PGP key.</p>
+  /// <p>Inputs</p>
+  /// <ul>
+	/// <li><b>PortId</b> Port ID.
+	/// <li> <i>required</i>
+	/// <li><b>InputName</b> The name of the form input when imprting the certificate from a form.
+  /// </ul>
+  /// </summary>
+internal sealed class importPGPKey_rsb : HelpPageBase, IKeywordResolver
+{
+	public importPGPKey_rsb() :base(null, null, null, "*")
+	{
+		OperationInfo  __r;
+	  OperationInfo info;
+	  __r = info = new OperationInfo("importPGPKey.rsb");
+		info.SetDefaultValidate(true);
+		__r.Connect(@"<rsb:info title=""PGPKeys"" description=""Import the PGP key."" treatas=""list"" >
+<input name=""PortId"" description=""Port ID"" required=""True"" />
+<input name=""InputName"" description=""The name of the form input when imprting the certificate from a form."" required=""False"" />
+</rsb:info>");
+		info.SetMethods("");
+		D(info);	
+	}
+		
+	// Exec method for importPGPKey
+	protected internal override void Exec(ScriptContext ctxi)
+	{
+	  IFileAccessor  accessor;
+	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1)
+	  { 
+		  IFileInfoReader  request;
+		  if ((request = accessor.CreateRequest()) != null)
+		  {
+			  string  referer, host;
+			  referer = request.GetFormValue("referer");
+			  host = request.GetFormValue("host");
+			  if (RsbUtilities.IsNullOrEmpty(referer) || !Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>(@"://", host == null ? "" : host, 842, 877), 511, 488))
+			  {
+				  IDirectoryWriter  response;
+				  if ((response = accessor.CreateResponse()) != null)
+				  {          
+            response.SetStatusCode2(403);
+				  }          
+				  return;
+			  }
+		  }
+	  }
+	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1)
+	  { 
+		  IDirectoryWriter  response;
+		  response = accessor.CreateResponse();
+		  response.SetHeader("X-Frame-Options", "SAMEORIGIN");
+	  }
+
+		// rsb:call op="openpgpportImportPGPKey"
+		RSBCallKeyWord.Execute(new RSBCallKeyWord("openpgpportImportPGPKey",null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, true), ctxi);
+	}
+		
+	public HelpPageBase GetRootKeyWord()
+	{ 
+		HelpPageBase  root;
+		root = this;
+		return root;
+	}
+	
+	public void ExecRSB(ScriptContext ctxi)
+	{
+		HelpPageBase.H(this, ctxi);
+	}
+}
+}

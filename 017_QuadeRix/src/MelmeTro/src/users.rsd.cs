@@ -1,0 +1,117 @@
+using System;
+using System.Web;
+using System.Xml.Xsl;
+
+using QuadeRix;
+
+namespace MelmeTro.src {
+ /// <summary>
+ /// Users endpoint: one page serves list, create, update and delete, chosen by HTTP method through
+ /// the handlers built in Exec.
+ /// </summary>
+ internal sealed class users_rsd : HelpPageBase, IKeywordResolver {
+  public users_rsd() : base(null, null, null, "*") {
+   OperationInfo eng = new OperationInfo("users.rsd");
+   eng.SetDefaultValidate(true);
+   eng.Connect(@"<rsb:info title=""Users"" description=""Retrieves users that can access the API."" treatas=""list"" >
+<attr name=""User"" description=""The user identifier."" xs:type=""string"" required=""False"" />
+<attr name=""Authtoken"" description=""The authtoken of the user."" xs:type=""string"" required=""False"" />
+<attr name=""Active"" description=""The user active."" xs:type=""string"" required=""False"" />
+<attr name=""Privileges#"" description=""The HTTP methods the user is allowed to access."" xs:type=""string"" required=""False"" />
+<attr name=""maxrequest"" description=""The Max request the user is allowed to access."" xs:type=""string"" required=""False"" />
+<attr name=""maxconcurrent"" description=""The Max concurrent that are allowed for this user."" xs:type=""string"" required=""False"" />
+</rsb:info>");
+   // Must stay in step with the verbs of the four handlers below; "put,merge,patch" all reach the
+   // update handler.
+   eng.SetMethods("get, post, put,merge,patch, delete");
+   setEngine(eng);
+  }
+
+  protected internal override void Exec(ScriptContext ctxi) {
+    IFileAccessor ctx = ContextFactory.GetCurrentContext();
+    
+    // The same-site check runs only for a top-level request with a live context; a page called
+    // from another page (call stack deeper than one) skips it.
+    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Parent.CallStack.Size() > 1;
+    if (!___rsbRSD_cond1) {
+      IFileInfoReader requestItem___rsbRSD_1 = ctx.CreateRequest();
+      Boolean ___rsbRSD_cond2 = requestItem___rsbRSD_1 != null;
+      if (___rsbRSD_cond2) {
+        // The referring page and host are read through GetFormValue, so both come from the request
+        // rather than from configuration.
+        String ___rsbRSD_R1 = requestItem___rsbRSD_1.GetFormValue("referer");
+        String ___rsbRSD_R2 = requestItem___rsbRSD_1.GetFormValue("host");
+        // Rejects when the referer is missing or empty, or when IsAllowedOrigin fails against
+        // "://" joined with the host, e.g. host "srv:8080" gives "://srv:8080". A null host
+        // becomes an empty string here.
+        ___rsbRSD_cond2 = RsbUtilities.IsNullOrEmpty2(___rsbRSD_R1) || !Extensions.IsAllowedOrigin<string, string>(___rsbRSD_R1, PathAndCryptoSupport.Concat2<string, string>("://", ___rsbRSD_R2 == null ? "" : ___rsbRSD_R2, 79, 104), 442, 429);
+        if (___rsbRSD_cond2) {
+          IDirectoryWriter responseItem___rsbRSD_1 = ctx.CreateResponse();
+          if (responseItem___rsbRSD_1 != null) {
+            // A 403 is set only when a response object exists; the method returns either way, so
+            // no handler runs after a failed check.
+            responseItem___rsbRSD_1.SetStatusCode2(403);
+          }
+          return;
+        }
+      }
+    }
+    
+    // The context is fetched again and the nested-call test repeated, so the header rule matches
+    // the check above.
+    IFileAccessor rssctx = ContextFactory.GetCurrentContext();
+    ___rsbRSD_cond1 = rssctx == null || ctxi.Parent.CallStack.Size() > 1;
+    if (!___rsbRSD_cond1) {
+      IDirectoryWriter response = rssctx.CreateResponse();
+      // Lets the page be framed only by pages from the same origin.
+      response.SetHeader("X-Frame-Options", "SAMEORIGIN");
+    }
+    
+    // Each handler binds one verb set to one app operation and emits its results as "out" items;
+    // the request string and encoding are copied from this page before the context is applied.
+    HelpPageBase getUsers = new HelpPageBase("get", null, null, "*", new ItemCallback((crsbctxi) => {
+                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appGetUsers", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                  PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
+                }), null, null, null), crsbctxi);
+                }), null, null);
+    getUsers.setRequestString(getRequestString());
+    getUsers.setEncoding(getEncoding());
+    HelpPageBase.ApplyContext(getUsers, ctxi);
+    
+    HelpPageBase createUser = new HelpPageBase("post", null, null, "*", new ItemCallback((crsbctxi) => {
+                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appCreateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                  PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
+                }), null, null, null), crsbctxi);
+                }), null, null);
+    createUser.setRequestString(getRequestString());
+    createUser.setEncoding(getEncoding());
+    HelpPageBase.ApplyContext(createUser, ctxi);
+    
+    // A single handler covers put, merge and patch, so all three run appUpdateUser.
+    HelpPageBase updateUser = new HelpPageBase("put,merge,patch", null, null, "*", new ItemCallback((crsbctxi) => {
+                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appUpdateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                  PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
+                }), null, null, null), crsbctxi);
+                }), null, null);
+    updateUser.setRequestString(getRequestString());
+    updateUser.setEncoding(getEncoding());
+    HelpPageBase.ApplyContext(updateUser, ctxi);
+    
+    HelpPageBase deleteUser = new HelpPageBase("delete", null, null, "*", new ItemCallback((crsbctxi) => {
+                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appDeleteUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                  PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
+                }), null, null, null), crsbctxi);
+                }), null, null);
+    deleteUser.setRequestString(getRequestString());
+    deleteUser.setEncoding(getEncoding());
+    HelpPageBase.ApplyContext(deleteUser, ctxi);
+  }
+  public HelpPageBase GetRootKeyWord() {
+   HelpPageBase eng = this;
+   return eng;
+  }
+  public void ExecRSB(ScriptContext ctxi) {
+   HelpPageBase.ApplyContext(this, ctxi);
+  }
+ }
+}

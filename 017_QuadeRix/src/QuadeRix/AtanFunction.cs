@@ -1,0 +1,48 @@
+using System;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// Spreadsheet ATAN function taking exactly one numeric argument.
+	/// </summary>
+	internal sealed class AtanFunction : ScalarFunction
+	{
+		public override Object Evaluate(Object[] args, bool coerce)
+		{
+			Object result;
+			double[] value = new double[1];
+
+			// A conversion failure yields #VALUE! without calling the math helper.
+			if (CellValueConverter.TryGetDouble(args[0], value, coerce) == false)
+			{
+				result = ExcelError.Value;
+			}
+			else
+			{
+				result = CellValueConverter.ToCellValue(SegmentList.ApplyMathFunction(value[0], 722, 'ˑ'));
+			}
+			return result;
+		}
+
+		public override int GetMinArgs()
+		{
+			int result;
+			result = 1;
+			return result;
+		}
+
+		public override int GetMaxArgs()
+		{
+			int result;
+			result = 1;
+			return result;
+		}
+
+		public override String GetName()
+		{
+			Object result;
+			result = "ATAN";
+			return result as String;
+		}
+	}
+}

@@ -1,0 +1,39 @@
+namespace QuadeRix
+{
+    /// <summary>
+    /// Reads bytes one at a time from the source. When the source reports U(), the inflater is
+    /// first told via NN().
+    /// </summary>
+    internal sealed class AuthReadStream : StreamWrapper
+    {
+        private NWg source;
+
+        private Pkcs7VerifyStream.SignerHolder holder;
+
+        public AuthReadStream(NWg input, NWK inflater)
+        {
+			this.holder = new Pkcs7VerifyStream.SignerHolder();
+            source = null;
+            object empty = null;
+
+            this.holder.Payload = empty as NWK;
+            source = input;
+            InflateStream stream = inflater;
+
+            this.holder.Payload = (NWK)(object)stream;
+        }
+
+        public override int ReadByte()
+        {
+            int result;
+
+            if (source.U())
+            {
+                this.holder.Payload.NN();
+            }
+            result = source.b(8);
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,47 @@
+namespace QuadeRix
+{
+	/// <summary>
+	/// This class registers the TAN function, with exactly one argument.
+	/// </summary>
+	internal sealed class Buffers : ScalarFunction
+	{
+		public override object Evaluate(object[] args, bool coerce)
+		{
+			double[] number = new double[1];
+			bool flag = CellValueConverter.TryGetDouble(args[0], number, coerce);
+			object result;
+			if (!flag)
+			{
+				result = ExcelError.Value;
+			}
+			else
+			{
+				result = CellValueConverter.ToCellValue(CDataMySqlProvider.EvaluateTrigFunction(number[0], 103, 31));
+			}
+			return result;
+		}
+
+		public override int GetMinArgs()
+		{
+			int count = 1;
+			return count;
+		}
+
+		public override int GetMaxArgs()
+		{
+			int count = 1;
+			return count;
+		}
+
+		public override string GetName()
+		{
+			string name = "TAN";
+			return name;
+		}
+
+		internal sealed class PacketBuffer
+		{
+			internal byte[] data;
+		}
+	}
+}

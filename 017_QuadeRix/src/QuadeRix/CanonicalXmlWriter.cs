@@ -1,0 +1,772 @@
+using System;
+namespace QuadeRix {
+internal sealed class CanonicalXmlWriter : XmlStackWriter {
+  protected internal const int ModeNone = 0;
+  protected internal const int ModeElement = 1;
+  private bool FEndsWithNewLine;
+  private StringList FPrivateNamespaces;
+  private MacData.MacState FParserState;
+
+  public CanonicalXmlWriter(object Caller, object Config) : base(Caller, Config) {
+    FParserState = new MacData.MacState();
+    FPrivateNamespaces = new StringList();
+    elementStack = new ElementList();
+    InitializeInternalVariables();
+  }
+
+  public int GetSigningCertificate() {
+    int value = pendingCount;
+    return value;
+  }
+
+  public void SetMode2(int value) {
+    pendingCount = value;
+    SetBuffering(ShouldWriteOutput());
+  }
+
+  public string IsAppendMode() {
+    string value = GetTimeoutValue();
+    return value;
+  }
+
+  public void GetAttributeValueByName(string value) {
+    ReadFile(value);
+  }
+
+  public string GetCharCount() {
+    JoinTokens(FPrivateNamespaces, " ", outputBuffer);
+    string value = outputBuffer.y();
+    return value;
+  }
+
+  public void ParseInt(string value) {
+    FPrivateNamespaces.w();
+    if (value != null && ((SessionBase)this).AddSignedElementId(value) != 0) {
+      CopyTokensUntilEnd(value, " ", FPrivateNamespaces);
+    }
+  }
+
+  public bool IsEscapeEnabled() {
+    bool value = hasContent;
+    return value;
+  }
+
+  public void SetEscapeEnabled(bool value) {
+    hasContent = value;
+  }
+
+  public bool IsNormalizing() {
+    bool value = isSaved;
+    return value;
+  }
+
+  public void SetNormalizing(bool value) {
+    isSaved = value;
+  }
+
+  private void InitializeInternalVariables() {
+    pendingCount = 0;
+    isRoot = false;
+    FEndsWithNewLine = false;
+    FParserState.Count = 0;
+    nestingLevel = 0;
+    elementStack.Clear();
+    hasContent = false;
+    isSaved = true;
+  }
+
+  private string Trim(string lStr) {
+    TextBuffer lSB = new TextBuffer();
+    int i;
+    char c;
+    if (isSaved) {
+      for (i = 0; i < ((SessionBase)this).AddSignedElementId(lStr); i += 1) {
+        c = lStr[i];
+        if (c == '\r') {
+          if (((i + 1) < ((SessionBase)this).AddSignedElementId(lStr)) && (lStr[i + 1] == '\n')) {
+            continue;
+          }
+          c = '\n';
+        }
+        lSB.z(c);
+      }
+      lStr = lSB.y();
+    }
+    TextBuffer lUnescaped = new TextBuffer();
+    UnEscapeAmpersandCodes(lStr, lUnescaped);
+    lStr = lUnescaped.y();
+    if (GetFirstBuffer() == 0) {
+      for (i = 0; i < ((SessionBase)this).AddSignedElementId(lStr); i += 1) {
+        if (!IsWhitespace(lStr[i])) {
+          break;
+        }
+      }
+      if (i >= ((SessionBase)this).AddSignedElementId(lStr)) {
+        return "";
+      }
+      lStr = EncodingHelper.SubstringFrom(lStr, i);
+    }
+    TextBuffer lSB2 = new TextBuffer();
+    for (i = 0; i < ((SessionBase)this).AddSignedElementId(lStr); i += 1) {
+      c = lStr[i];
+      if (c == '\r') {
+        lSB2.o("");
+      } else {
+        lSB2.z(c);
+      }
+    }
+    outputBuffer.L(lSB2.y());
+    return outputBuffer.y();
+  }
+
+  private string xmlDetailsRemoved(string lValue) {
+    TextBuffer sb = new TextBuffer();
+    int state = 0;
+    int i;
+    for (i = 0; i < ((SessionBase)this).AddSignedElementId(lValue); i += 1) {
+      char c = lValue[i];
+      switch (state) {
+      case 0:
+        if (c == '<') {
+          sb.z(c);
+          state = 1;
+        }
+        break;
+      case 1:
+        if (c == '?') {
+          sb.z(c);
+          state = 2;
+        }
+        break;
+      case 2:
+        if (!IsWhitespace(c)) {
+          sb.z(c);
+          if (c == '?') {
+            state = 6;
+          } else {
+            state = 3;
+          }
+        }
+        break;
+      case 3:
+        if (c == '\r') {
+          if (((i + 1) < ((SessionBase)this).AddSignedElementId(lValue)) && (lValue[i + 1] == '\n')) {
+            if (isSaved) {
+              sb.z('\n');
+            } else {
+              sb.o(SessionBase.NewLine);
+            }
+            i += 1;
+          } else {
+            sb.z(isSaved ? '\n' : c);
+          }
+          state = 4;
+        } else if (c == '\n') {
+          sb.z(c);
+          state = 4;
+        } else if (IsWhitespace(c)) {
+          state = 5;
+        } else {
+          sb.z(c);
+        }
+        break;
+      case 4:
+        sb.z(c);
+        if (c == '?') {
+          state = 6;
+        }
+        break;
+      case 6:
+        sb.z(c);
+        if (c == '>') {
+          state = 7;
+        } else {
+          state = 3;
+        }
+        break;
+      case 7:
+        break;
+      case 5:
+        if (!IsWhitespace(c)) {
+          if (c == '?') {
+            sb.z(c);
+            state = 6;
+          } else {
+            sb.z(' ');
+            sb.z(c);
+            state = 3;
+          }
+        }
+        break;
+      }
+    }
+    outputBuffer.L(sb.y());
+    return outputBuffer.y();
+  }
+
+  private string Escaper(string pKind, string pValue, string pElement) {
+    TextBuffer plReturnStr = new TextBuffer();
+    plReturnStr.L(pValue);
+    if (ContainsAnyText(pKind, "CDATA")) {
+      plReturnStr.NX("&", "&amp;");
+      plReturnStr.NX("<", "&lt;");
+      plReturnStr.NX(">", "&gt;");
+    } else {
+      plReturnStr.L(pElement);
+    }
+    outputBuffer.L(plReturnStr.y());
+    return outputBuffer.y();
+  }
+
+  private void GetElementNameAndRemainingElement(StringList pValue, StringList pNames, StringList pRemainder, StringList pValueRemainder) {
+    TextBuffer remainderSb = new TextBuffer();
+    StringPairMap element = PeekElement() as StringPairMap;
+    element.CopyKeysTo(pValue);
+    element.CopyValues(pNames);
+    GetOpenElementNamespaces(pValue);
+    SortNamespaces(pValue);
+    SortAttributes(pNames);
+    int i;
+    for (i = 0; i < pValue.S(); i += 1) {
+      if (ContainsAnyText(pValue.G(i), "")) {
+        pRemainder.q("");
+      } else {
+        escapeAttributeValue(GetAttributeValueNs(pValue.G(i), true), remainderSb);
+        pRemainder.q(remainderSb.y());
+      }
+    }
+    for (i = 0; i < pNames.S(); i += 1) {
+      escapeAttributeValue(AddSignedElementId(pNames.G(i)), remainderSb);
+      pValueRemainder.q(remainderSb.y());
+    }
+  }
+
+  private void WriteCloseElement(string pElementName, TextBuffer pFormatedString) {
+    pFormatedString.o("</");
+    pFormatedString.o(pElementName);
+    pFormatedString.o(">");
+  }
+
+  private void SortNamespaces(StringList pList) {
+    TextBuffer first = new TextBuffer();
+    TextBuffer second = new TextBuffer();
+    for (int pass = 0; pass < pList.S() - 1; pass += 1) {
+      for (int j = 0; j < pList.S() - pass - 1; j += 1) {
+        first.L(pList.G(j));
+        second.L(pList.G(j + 1));
+        if (CompareOrdinal(first.y(), second.y()) >= 0) {
+          pList.H(j, second.y());
+          pList.H(j + 1, first.y());
+        }
+      }
+    }
+  }
+
+  private void SortAttributes(StringList pList) {
+    TextBuffer firstPrefix = new TextBuffer();
+    TextBuffer firstLocal = new TextBuffer();
+    TextBuffer secondPrefix = new TextBuffer();
+    TextBuffer secondLocal = new TextBuffer();
+    TextBuffer first = new TextBuffer();
+    TextBuffer second = new TextBuffer();
+    for (int pass = 0; pass < pList.S() - 1; pass += 1) {
+      for (int j = 0; j < pList.S() - pass - 1; j += 1) {
+        first.L(pList.G(j));
+        second.L(pList.G(j + 1));
+        SplitPrefixedName(first.y(), firstPrefix, firstLocal);
+        SplitPrefixedName(second.y(), secondPrefix, secondLocal);
+        bool inOrder = (firstPrefix.dn("") || !secondPrefix.dn("")) && (!firstPrefix.dn("") || !secondPrefix.dn("") || CompareOrdinal(firstLocal.y(), secondLocal.y()) < 0);
+        if (!inOrder) {
+          pList.H(j, second.y());
+          pList.H(j + 1, first.y());
+        }
+        if (!(firstPrefix.dn("") || secondPrefix.dn(""))) {
+          firstPrefix.L(GetAttributeValueNs(FormatWithDelimiter("xmlns:", firstPrefix.y()), true));
+          secondPrefix.L(GetAttributeValueNs(FormatWithDelimiter("xmlns:", secondPrefix.y()), true));
+          inOrder = CompareOrdinal(firstPrefix.y(), secondPrefix.y()) <= 0 && (CompareOrdinal(firstPrefix.y(), secondPrefix.y()) != 0 || !(CompareOrdinal(firstLocal.y(), secondLocal.y()) > 0));
+          if (!inOrder) {
+            pList.H(j, second.y());
+            pList.H(j + 1, first.y());
+          }
+        }
+      }
+    }
+  }
+
+  private void escapeAttributeValue(string pValue, TextBuffer plvReturnStr) {
+    TextBuffer source = new TextBuffer();
+    TextBuffer unescaped = new TextBuffer();
+    plvReturnStr.L();
+    source.L(pValue);
+    UnEscapeAmpersandCodes(source.y(), unescaped);
+    pValue = unescaped.y();
+    int i;
+    for (i = 0; i < ((SessionBase)this).AddSignedElementId(pValue); i += 1) {
+      char lTemp = pValue[i];
+      if (lTemp == '"') {
+        plvReturnStr.o("&quot;");
+      } else if (NeedToEscapeAmpersandCode(lTemp)) {
+        EAC(plvReturnStr, lTemp);
+      } else {
+        plvReturnStr.z(lTemp);
+      }
+    }
+  }
+
+  private void GetOpenElementNamespaces(StringList pValue) {
+    StringPairMap element = PeekElement() as StringPairMap;
+    int i;
+    if (ShouldWriteOutput()) {
+      ResourceList resources = FindResourcesAtLevel(nestingLevel);
+      if (resources == null) {
+        pValue.w();
+      } else {
+        resources.CopyTo(pValue);
+      }
+      if (FPrivateNamespaces.S() > 0) {
+        TextBuffer value = new TextBuffer();
+        TextBuffer prefix = new TextBuffer();
+        StringList declared = new StringList();
+        ApplyAttributes(declared);
+        StringList matched = new StringList();
+        for (i = 0; i < FPrivateNamespaces.S(); i += 1) {
+          prefix.L("");
+          prefix.o(FPrivateNamespaces.G(i));
+          value.L();
+          element.TryGetValue(prefix.y(), value);
+          if (value.j() > 0 && pValue.b(prefix.y()) < 0) {
+            pValue.q(prefix.y());
+            matched.y(i);
+          } else {
+            int index = declared.b(prefix.y());
+            if (index != -1) {
+              value.L(GetAttributeValueNs(prefix.y(), false));
+              if (value.j() > 0 && pValue.b(prefix.y()) < 0) {
+                pValue.q(prefix.y());
+                matched.y(i);
+              }
+            }
+          }
+        }
+        if (matched.S() > 0) {
+          StringList remaining = new StringList();
+          for (i = 0; i < FPrivateNamespaces.S(); i += 1) {
+            bool found = false;
+            for (int k = 0; k < matched.S(); k += 1) {
+              if (matched.k(k) == i) {
+                found = true;
+                break;
+              }
+            }
+            if (!found) {
+              remaining.q(FPrivateNamespaces.G(i));
+            }
+          }
+          FPrivateNamespaces.w();
+          for (i = 0; i < remaining.S(); i += 1) {
+            FPrivateNamespaces.q(remaining.G(i));
+          }
+        }
+      }
+    } else {
+      if (element.GetFlag()) {
+        StringList declared = new StringList();
+        ApplyAttributes(declared);
+        for (i = 0; i < declared.S(); i += 1) {
+          string prefix = declared.G(i);
+          TextBuffer existing = new TextBuffer();
+          if (!element.TryGetValue(prefix, existing)) {
+            element.AddEntry(prefix, GetAttributeValueNs(prefix, false));
+            pValue.q(prefix);
+          }
+        }
+      }
+      TextBuffer value = new TextBuffer();
+      for (i = 0; i < pValue.S(); i += 1) {
+        string prefix = pValue.G(i);
+        if (!(element.TryGetValue(prefix, value) && !IsNamespaceDeclaredInScope(prefix, value.y()))) {
+          pValue.H(i, "");
+        }
+      }
+    }
+  }
+
+  private int UnEscapeAmpersandCode(string pText, int pStart, TextBuffer pResult) {
+    int length = ((SessionBase)this).AddSignedElementId(pText);
+    int end, code, pos;
+    char ch;
+    if (pStart + 5 < length && ContainsText(SubstringRange(pText, pStart, pStart + 6), "&apos;")) {
+      pResult.L("'");
+      return pStart + 6;
+    }
+    if (pStart + 5 < length && ContainsText(SubstringRange(pText, pStart, pStart + 6), "&quot;")) {
+      pResult.L("\"");
+      return pStart + 6;
+    }
+    if (pStart + 3 >= length) {
+      return -1;
+    }
+    if (ContainsText(SubstringRange(pText, pStart, pStart + 3), "&#x")) {
+      end = IndexOfText(pText, ";", pStart + 3);
+      if (end < 0) {
+        return -1;
+      }
+      code = 0;
+      for (pos = pStart + 3; pos < end; pos += 1) {
+        ch = pText[pos];
+        if (ch >= '0' && ch <= '9') {
+          code = code * 16 + (ch - '0');
+        } else if (ch >= 'a' && ch <= 'f') {
+          code = code * 16 + (ch - 'a' + 10);
+        } else if (ch >= 'A' && ch <= 'F') {
+          code = code * 16 + (ch - 'A' + 10);
+        } else {
+          return -1;
+        }
+      }
+      if (code > 255) {
+        return -1;
+      }
+      pResult.L();
+      pResult.z((char)code);
+      return end + 1;
+    }
+    if (ContainsText(SubstringRange(pText, pStart, pStart + 2), "&#")) {
+      end = IndexOfText(pText, ";", pStart + 2);
+      if (end < 0) {
+        return -1;
+      }
+      code = 0;
+      for (pos = pStart + 2; pos < end; pos += 1) {
+        ch = pText[pos];
+        if (ch >= '0' && ch <= '9') {
+          code = code * 10 + (ch - '0');
+        } else {
+          return -1;
+        }
+      }
+      if (code > 255) {
+        return -1;
+      }
+      pResult.L();
+      pResult.z((char)code);
+      return end + 1;
+    }
+    return -1;
+  }
+
+  private void UnEscapeAmpersandCodes(string pText, TextBuffer pResult) {
+    TextBuffer decoded = new TextBuffer();
+    while (true) {
+      int index = IndexOfText(pText, "&", 0);
+      if (index < 0) {
+        pResult.o(pText);
+        return;
+      }
+      pResult.o(SubstringRange(pText, 0, index));
+      int next = UnEscapeAmpersandCode(pText, index, decoded);
+      if (next < 0) {
+        pResult.o("&");
+        pText = SubstringFrom(pText, index + 1);
+      } else {
+        pResult.o(decoded.y());
+        pText = SubstringFrom(pText, next);
+      }
+    }
+  }
+
+  private void EAC(TextBuffer pStr, char ch) {
+    pStr.o("&#x");
+    StringList hexChars = new StringList();
+    string[] digits = {"0",
+                       "1",
+                       "2",
+                       "3",
+                       "4",
+                       "5",
+                       "6",
+                       "7",
+                       "8",
+                       "9",
+                       "A",
+                       "B",
+                       "C",
+                       "D",
+                       "E",
+                       "F"};
+    int charCasted = ch & 0xff;
+    int cur;
+    for (; (charCasted > 0); ) {
+      cur = charCasted % 16;
+      charCasted /= 16;
+      hexChars.q(digits[cur]);
+    }
+    for (int j = hexChars.S() - 1; (j >= 0); j -= 1) {
+      pStr.o(hexChars.G(j));
+    }
+    pStr.o(";");
+  }
+
+  private void WriteOpenElement(string pElementName, StringList pValue, StringList pRemainder, StringList pText, StringList pRemainderText, TextBuffer pFormatedString) {
+    pFormatedString.o("<");
+    pFormatedString.o(pElementName);
+    int i;
+    for (i = 0; i < pValue.S(); i += 1) {
+      if (!ContainsText(pValue.G(i), "")) {
+        pFormatedString.o(" ");
+        pFormatedString.o(pValue.G(i));
+        pFormatedString.o("=\"");
+        pFormatedString.o(pText.G(i));
+        pFormatedString.o("\"");
+      }
+    }
+    for (i = 0; i < pRemainder.S(); i += 1) {
+      pFormatedString.o(" ");
+      pFormatedString.o(pRemainder.G(i));
+      pFormatedString.o("=\"");
+      pFormatedString.o(pRemainderText.G(i));
+      pFormatedString.o("\"");
+    }
+    pFormatedString.o(">");
+  }
+
+  private bool NeedToEscapeAmpersandCode(char ch) {
+    int code = ch;
+    bool result = code == 127 || code >= 0 && code <= 31;
+    return result;
+  }
+
+  private bool IsNamespaceDeclaredInScope(string pPrefix, string pUri) {
+    StringPairMap element = PeekElement() as StringPairMap;
+    if (element.GetFlag()) {
+      return false;
+    }
+    TextBuffer value = new TextBuffer();
+    bool reachedTop = false;
+    for (int level = GetFirstBuffer() - 2; level >= 0; level -= 1) {
+      if (reachedTop) {
+        break;
+      }
+      StringPairMap ancestor = NotifyLevel(level) as StringPairMap;
+      if (ancestor.GetFlag()) {
+        reachedTop = true;
+      }
+      if (ancestor.TryGetValue(pPrefix, value)) {
+        return value.dn(pUri);
+      }
+    }
+    return ((SessionBase)this).AddSignedElementId(pUri) == 0;
+  }
+
+  private bool ShouldWriteOutput() {
+    bool value = pendingCount == 3 || pendingCount == 2;
+    return value;
+  }
+
+  private ResourceList FindResourcesForElement(StringPairMap pElement) {
+    for (int index = elementStack.GetCount() - 1; index >= 0; index -= 1) {
+      ResourceList resources = (ResourceList)elementStack.GetItem(index);
+      if ((object)resources.GetProfile() == (object)pElement) {
+        return resources;
+      }
+    }
+    return null;
+  }
+
+  private ResourceList FindResourcesAtLevel(int pLevel) {
+    for (int index = elementStack.GetCount() - 1; index >= 0; index -= 1) {
+      ResourceList resources = (ResourceList)elementStack.GetItem(index);
+      if (resources.GetIndex() == pLevel) {
+        return resources;
+      }
+    }
+    return null;
+  }
+
+  private void RemoveResources(ResourceList pResources) {
+    for (int index = elementStack.GetCount() - 1; index >= 0; index -= 1) {
+      ResourceList resources = (ResourceList)elementStack.GetItem(index);
+      if ((object)resources == (object)pResources) {
+        elementStack.RemoveAtIndex(index);
+        return;
+      }
+    }
+  }
+
+  private void TrackNamespaces(int ApiRegion) {
+    int i;
+    if (ApiRegion == 1) {
+      StringList prefixes = new StringList();
+      elementStack.Add(new ResourceList());
+      ResourceList resources = (ResourceList)elementStack.GetLast();
+      StringPairMap element = PeekElement() as StringPairMap;
+      resources.SetProfile(element);
+      resources.SetIndex(nestingLevel);
+      CollectPrefixes(element, prefixes);
+      for (i = 0; i < prefixes.S(); i += 1) {
+        if (!IsNamespaceRendered(prefixes.G(i))) {
+          resources.AddIfMissing(prefixes.G(i));
+        }
+      }
+      if (FPrivateNamespaces.S() > 0) {
+        StringList keys = new StringList();
+        element.CopyKeysTo(keys);
+        for (i = 0; i < keys.S(); i += 1) {
+          TextBuffer prefix = new TextBuffer();
+          prefix.L(keys.G(i));
+          if (prefix.dE("")) {
+            prefix.L(SubstringFrom(prefix.y(), 5));
+            if (prefix.dE(":")) {
+              prefix.L(SubstringFrom(prefix.y(), 1));
+            }
+          }
+          if (FPrivateNamespaces.b(prefix.y()) != -1) {
+            resources.AddIfMissing(keys.G(i));
+          }
+        }
+      }
+    } else if (ApiRegion == 2) {
+      StringPairMap element = PeekElement() as StringPairMap;
+      ResourceList resources = FindResourcesForElement(element);
+      if (resources.Count() == 0) {
+        RemoveResources(resources);
+      }
+    }
+  }
+
+  private void CollectPrefixes(StringPairMap pElement, StringList pPrefixes) {
+    TextBuffer name = new TextBuffer();
+    TextBuffer prefix = new TextBuffer();
+    StringList values = new StringList();
+    pPrefixes.w();
+    int colon = -1;
+    pElement.CopyValues(values);
+    for (int i = 0; i < values.S(); i += 1) {
+      prefix.L("");
+      name.L(values.G(i));
+      colon = name.dq(":");
+      if (colon > 0) {
+        name.H(0, colon);
+        prefix.o(":");
+        prefix.o(name.y());
+        if (pPrefixes.b(prefix.y()) < 0) {
+          pPrefixes.q(prefix.y());
+        }
+      }
+    }
+    prefix.L("");
+    name.L(pElement.GetText());
+    colon = name.dq(":");
+    if (colon > 0) {
+      name.H(0, colon);
+      prefix.o(":");
+      prefix.o(name.y());
+    }
+    if (pPrefixes.b(prefix.y()) < 0) {
+      pPrefixes.q(prefix.y());
+    }
+  }
+
+  private bool IsNamespaceRendered(string pPrefix) {
+    for (int level = GetFirstBuffer() - 2; level >= 0; level -= 1) {
+      StringPairMap ancestor = NotifyLevel(level) as StringPairMap;
+      ResourceList resources = FindResourcesForElement(ancestor);
+      if (resources != null && resources.Contains(pPrefix)) {
+        TextBuffer value = new TextBuffer();
+        value.L(FindPrefixAt(pPrefix, level));
+        return value.dn(GetAttributeValueNs(pPrefix, true));
+      }
+    }
+    return ContainsAnyText("", GetAttributeValueNs(pPrefix, true));
+  }
+
+  protected internal override void HandleNode(int ApiRegion, string Data, string NodeKind, string ElementName, string CloseElementName) {
+    if (ApiRegion == 1) {
+      nestingLevel += 1;
+    }
+    if (ShouldWriteOutput() && FParserState.Count == 0) {
+      TrackNamespaces(ApiRegion);
+    } else if (ApiRegion == 1) {
+      StringList ValueElement = new StringList();
+      StringList NamesElement = new StringList();
+      StringList RemainderElement = new StringList();
+      StringList ValueRemainderElement = new StringList();
+      TextBuffer tString = new TextBuffer();
+      GetElementNameAndRemainingElement(ValueElement,
+                                        NamesElement,
+                                        RemainderElement,
+                                        ValueRemainderElement);
+      WriteOpenElement(ElementName,
+                       ValueElement,
+                       NamesElement,
+                       RemainderElement,
+                       ValueRemainderElement,
+                       tString);
+      WriteNodeText(ApiRegion, tString.y());
+    } else if (ApiRegion == 2) {
+      TextBuffer lResult = new TextBuffer();
+      WriteCloseElement(CloseElementName, lResult);
+      WriteNodeText(ApiRegion, lResult.y());
+    } else if (ApiRegion == 5) {
+      TextBuffer instruction = new TextBuffer();
+      instruction.L(xmlDetailsRemoved(Data));
+      if (instruction.bd("xml version")) {
+        return;
+      }
+      if (instruction.j() == 0) {
+        return;
+      }
+      WriteNodeText(ApiRegion, instruction.y());
+    } else if (ApiRegion == 3) {
+      if (pendingCount == 1 || pendingCount == 3 || pendingCount == 5) {
+        WriteNodeText(ApiRegion, Data);
+      }
+    } else if (ApiRegion == 0) {
+      WriteNodeText(ApiRegion, Trim(Data));
+    } else if (ApiRegion == 6) {
+      WriteNodeText(ApiRegion, Escaper(NodeKind, ElementName, Data));
+    } else if (ApiRegion == 4) {
+      if (hasContent) {
+        WriteNodeText(ApiRegion, Trim(Data));
+      }
+    }
+  }
+
+  protected internal override void FinishDocument() {
+    if (ShouldWriteOutput()) {
+      if (FParserState.Count == 0) {
+        FParserState.Count = 1;
+        nestingLevel = 0;
+        ReleaseOutput();
+        GetSignatureAlgorithm();
+      } else {
+        FParserState.Count = 0;
+        nestingLevel = 0;
+        elementStack.Clear();
+        base.FinishDocument();
+      }
+    } else {
+      base.FinishDocument();
+    }
+  }
+
+  protected internal override void WriteNodeText(int pApiRegion, string pOString) {
+    if ((pApiRegion == 5 || pApiRegion == 3) && GetFirstBuffer() == 0) {
+      if (FEndsWithNewLine) {
+        WriteRaw("\n");
+      }
+      WriteRaw(pOString);
+      isRoot = true;
+    } else {
+      if (isRoot && ((SessionBase)this).AddSignedElementId(pOString) > 0) {
+        WriteRaw("\n");
+        isRoot = false;
+      }
+      WriteRaw(pOString);
+    }
+    if (!FEndsWithNewLine && ((SessionBase)this).AddSignedElementId(pOString) > 0) {
+      FEndsWithNewLine = true;
+    }
+  }
+}
+}

@@ -1,0 +1,21 @@
+using MelmeTro;
+
+namespace QuadeRix
+{
+  /// <summary>
+  /// Node of an AND/OR tree. Evaluate returns object so a node can reduce to a bool or to a
+  /// condition.
+  /// </summary>
+  public abstract class Condition
+  {
+    public abstract bool IsEmpty();
+
+    public abstract Condition Clone();
+
+    public abstract void AppendTo(TextBuilder builder, IdentifierQuoter quoter);
+
+    public abstract object Evaluate(IKeyResolver resolver);
+
+    public abstract void Visit(IKeyResolver resolver);
+  }
+}

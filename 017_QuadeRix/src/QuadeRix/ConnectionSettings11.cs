@@ -1,0 +1,2504 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Drawing.Design;
+using System.IO;
+using System.Management;
+using System.Web;
+using System.Data;
+using System.Windows.Forms.Design;
+using System.Windows.Forms;
+using MelmeTro;
+
+
+namespace QuadeRix {
+	internal class ConnectionSettings11: SettingsBase, IRecordReader2, IClientSession, IDisposable {
+		
+		public const int AuthBasic = 0;
+		public const int AuthDigest = 1;
+		public const int AuthProprietary = 2;
+		public const int AuthNone = 3;
+		public const int AuthNtlm = 4;
+		public const int AuthNegotiate = 5;
+		public const int AuthOAuth = 6;
+		
+		public const int PrimaryMode = 0;
+		public const int SecondaryMode = 1;
+		public const int TertiaryMode = 2;
+		
+		public ConnectionSettings11(): this(null){}
+		
+		private PathAndCryptoSupport session = null;
+		private IUpdateWriter listener = null;
+		
+		public ConnectionSettings11(IUpdateWriter writer) {
+			listener = writer;
+			try {
+				session = new PathAndCryptoSupport(this, this);
+				session.QR("");
+				session.QL("");
+				session.Qc(0);
+				session.QK(0);
+				((TransferConnection)session).SetTargetFilePath("");
+				session.Qp("");
+				session.SetTimeout(60);
+				session.Qs(0);
+				session.yf("");
+				session.Qa("");
+				
+			} catch (ConnectionException) {
+				
+			}
+		}
+		
+		public void Dispose() {
+			if (session != null) {
+				session.Dispose();
+				session = null;
+			}
+		}
+		
+		public void SetListener(IUpdateWriter writer) {
+			listener = writer;
+		}
+		
+		public string GetHost() {
+			object result = session.UT();
+			return (string)result;
+		}
+		
+		public void SetHost(string value) {
+			try {
+				session.QR((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetUser() {
+			object result = session.Uk();
+			return (string)result;
+		}
+		
+		public void SetUser(string value) {
+			try {
+				session.QL((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetAuthScheme() {
+			int result = session.Ul();
+			return result;
+		}
+		
+		public string GetAuthSchemeName() {
+			object result;
+			try {
+				int value = GetAuthScheme();
+				switch (value) {
+					case 0:
+						result = "BASIC";
+						break;
+					case 1:
+						result = "DIGEST";
+						break;
+					case 2:
+						result = "PROPRIETARY";
+						break;
+					case 3:
+						result = "NONE";
+						break;
+					case 4:
+						result = "NTLM";
+						break;
+					case 5:
+						result = "NEGOTIATE";
+						break;
+					case 6:
+						result = "OAUTH";
+						break;
+					default:
+						throw new ConnectionException("The Enum value '" + value + "' is invalid.");
+				}
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+			return (string)result;
+		}
+		
+		public void SetAuthScheme(int value) {
+			try {
+				session.Qc((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetAuthSchemeByName(string value) {
+			try {
+				if (value == null) {
+					throw new ConnectionException("The Enum string value can't be null.");
+				}
+				object name = EnumParser.TrimText<string>(value, 965, 972);
+				if ((object)name is string) {
+					if (LookupTables.LookupTable316 == null) {
+						LookupTables.LookupTable316 = new Dictionary<string, int>(7) {
+							{"BASIC", 0},
+							{"DIGEST", 1},
+							{"PROPRIETARY", 2},
+							{"NONE", 3},
+							{"NTLM", 4},
+							{"NEGOTIATE", 5},
+							{"OAUTH", 6},
+						};
+					}
+					int index;
+					if (LookupTables.LookupTable316.TryGetValue((string)name, out index)) {
+						switch (index)
+						{
+							case 0:
+								this.SetAuthScheme(0);
+								return;
+							case 1:
+								this.SetAuthScheme(1);
+								return;
+							case 2:
+								this.SetAuthScheme(2);
+								return;
+							case 3:
+								this.SetAuthScheme(3);
+								return;
+							case 4:
+								this.SetAuthScheme(4);
+								return;
+							case 5:
+								this.SetAuthScheme(5);
+								return;
+							case 6:
+								this.SetAuthScheme(6);
+								return;
+						}
+					}
+				}
+				throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public bool IsEnabled() {
+			bool result = session.TH();
+			return result;
+		}
+		
+		public void SetEnabled(bool value) {
+			try {
+				session.Uj((bool)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetDomain() {
+			object result = session.Uo();
+			return (string)result;
+		}
+		
+		public void SetDomain(string value) {
+			try {
+				session.Qd((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void RemoveHeaderAt(int index) {
+			((ArrayList)session.fX()).RemoveAt((int)index);
+		}
+		
+		public void ClearHeaders() {
+			((ArrayList)session.fX()).Clear();
+		}
+		
+		public void AddEmptyHeader() {
+			((ArrayList)session.fX()).Add((object)new Cookie());
+		}
+		
+		public void AddHeader(string name, string value) {
+			((ArrayList)session.fX()).Add((object)new Cookie(name, value));
+		}
+		
+		public int GetHeaderCount() {
+			int result = ((ArrayList)session.fX()).Count;
+			return result;
+		}
+		
+		public string GetHeaderName(int index) {
+			object result = (string)((Cookie)((ArrayList)session.fX())[index]).GetDomain();
+			return (string)result;
+		}
+		
+		public string GetHeaderValue(int index) {
+			object result = (string)((Cookie)((ArrayList)session.fX())[index]).GetExpires();
+			return (string)result;
+		}
+		
+		public string GetHeaderText(int index) {
+			object result = (string)((Cookie)((ArrayList)session.fX())[index]).GetName();
+			return (string)result;
+		}
+		
+		public void SetHeaderText(int index, string value) {
+			try {
+				((Cookie)((ArrayList)session.fX())[index]).SetName((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetHeaderKey(int index) {
+			object result = (string)((Cookie)((ArrayList)session.fX())[index]).GetFrameworkLabel();
+			return (string)result;
+		}
+		
+		public bool IsHeaderFlagged(int index) {
+			bool result = ((Cookie)((ArrayList)session.fX())[index]).GetSecure();
+			return result;
+		}
+		
+		public string GetHeaderLabel(int index) {
+			object result = (string)((Cookie)((ArrayList)session.fX())[index]).GetValue();
+			return (string)result;
+		}
+		
+		public void SetHeaderLabel(int index, string value) {
+			try {
+				((Cookie)((ArrayList)session.fX())[index]).SetValue((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void RemoveFileAt(int index) {
+			((ArrayList)session.GetFileVars()).RemoveAt((int)index);
+		}
+		
+		public void ClearFiles() {
+			((ArrayList)session.GetFileVars()).Clear();
+		}
+		
+		public void AddEmptyFile() {
+			((ArrayList)session.GetFileVars()).Add((object)new FormDataPart());
+		}
+		
+		public void AddFile(string name, string path) {
+			((ArrayList)session.GetFileVars()).Add((object)new FormDataPart(name, path));
+		}
+		
+		public void AddFileStream(string name, Stream stream) {
+			((ArrayList)session.GetFileVars()).Add((object)new FormDataPart(name, (StreamWrapper)stream));
+		}
+		
+		public void AddFileBytes(string name, byte[] data) {
+			((ArrayList)session.GetFileVars()).Add((object)new FormDataPart(name, data != null ? (byte[])data.Clone() : null));
+		}
+		
+		public int GetFileCount() {
+			int result = ((ArrayList)session.GetFileVars()).Count;
+			return result;
+		}
+		
+		public string GetFileName(int index) {
+			object result = (string)((FormDataPart)((ArrayList)session.GetFileVars())[index]).GetContentType();
+			return (string)result;
+		}
+		
+		public void SetFileName(int index, string value) {
+			try {
+				((FormDataPart)((ArrayList)session.GetFileVars())[index]).SetContentType((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetFileDataText(int index) {
+			object result = (string)((FormDataPart)((ArrayList)session.GetFileVars())[index]).GetFieldName();
+			return (string)result;
+		}
+		
+		public void SetFileDataText(int index, string value) {
+			try {
+				((FormDataPart)((ArrayList)session.GetFileVars())[index]).SetContentId((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetFileBytes(int index, byte[] data) {
+			try {
+				((FormDataPart)((ArrayList)session.GetFileVars())[index]).SetBytes(data != null ? (byte[])data.Clone() : null);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetFileBytesRange(int index, byte[] data, int offset, int length) {
+			try {
+				((FormDataPart)((ArrayList)session.GetFileVars())[index]).SetBytes((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetFileBase64(int index, string value) {
+			try {
+				((FormDataPart)((ArrayList)session.GetFileVars())[index]).SetBytes((byte[])EncodingHelper.EncodeDefault((string)value));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public Stream GetFileStream(int index) {
+			object result = (Stream)((FormDataPart)((ArrayList)session.GetFileVars())[index]).GetFile();
+			return (Stream)result;
+		}
+		
+		public void SetFileStream(int index, Stream stream) {
+			try {
+				((FormDataPart)((ArrayList)session.GetFileVars())[index]).SetFile((StreamWrapper)stream);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetFileContentType(int index) {
+			object result = (string)((FormDataPart)((ArrayList)session.GetFileVars())[index]).GetFrameworkLabel();
+			return (string)result;
+		}
+		
+		public void SetFileContentType(int index, string value) {
+			try {
+				((FormDataPart)((ArrayList)session.GetFileVars())[index]).SetName((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void ResetRequestState() {
+			try {
+				session.Us(new FirewallSettings());
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public bool IsProxyEnabled() {
+			bool result = session.HK().GetFrameworkLabel();
+			return result;
+		}
+		
+		public void SetProxyEnabled(bool value) {
+			try {
+				session.HK().SetAutoDetect((bool)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetProxyType() {
+			int result = session.HK().GetFirewallType();
+			return result;
+		}
+		
+		public string GetProxyTypeName() {
+			object result;
+			try {
+				int value = GetProxyType();
+				switch (value) {
+					case 0:
+						result = "NONE";
+						break;
+					case 1:
+						result = "TUNNEL";
+						break;
+					case 2:
+						result = "SOCKS4";
+						break;
+					case 3:
+						result = "SOCKS5";
+						break;
+					default:
+						throw new ConnectionException("The Enum value '" + value + "' is invalid.");
+				}
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+			return (string)result;
+		}
+		
+		public void SetProxyType(int value) {
+			try {
+				session.HK().SetFirewallType((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetProxyTypeByName(string value) {
+			try {
+				if (value == null) {
+					throw new ConnectionException("The Enum string value can't be null.");
+				}
+				object name = EnumParser.TrimText<string>(value, 780, 773);
+				if ((string)name != null) {
+					if ((string)(object)name == "NONE") {
+						SetProxyType(0);
+					}
+					else if ((string)(object)name == "TUNNEL") {
+						SetProxyType(1);
+					}
+					else if ((string)(object)name == "SOCKS4") {
+						SetProxyType(2);
+					}
+					else if ((string)(object)name == "SOCKS5") {
+						SetProxyType(3);
+					}
+					else
+						throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+				}
+				else
+					throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetProxyHost() {
+			object result = session.HK().GetHost();
+			return (string)result;
+		}
+		
+		public void SetProxyHost(string value) {
+			try {
+				session.HK().SetHost((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetProxyUser() {
+			object result = session.HK().GetPassword();
+			return (string)result;
+		}
+		
+		public void SetProxyUser(string value) {
+			try {
+				session.HK().SetPassword((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetProxyPort() {
+			int result = session.HK().GetPort();
+			return result;
+		}
+		
+		public void SetProxyPort(int value) {
+			try {
+				session.HK().SetPort((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetProxyPassword() {
+			object result = session.HK().GetUser();
+			return (string)result;
+		}
+		
+		public void SetProxyPassword(string value) {
+			try {
+				session.HK().SetUser((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetRedirectPolicy() {
+			int result = session.fw();
+			return result;
+		}
+		
+		public string GetRedirectPolicyName() {
+			object result;
+			try {
+				int value = GetRedirectPolicy();
+				switch (value) {
+					case 0:
+						result = "NEVER";
+						break;
+					case 1:
+						result = "ALWAYS";
+						break;
+					case 2:
+						result = "SAME_SCHEME";
+						break;
+					default:
+						throw new ConnectionException("The Enum value '" + value + "' is invalid.");
+				}
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+			return (string)result;
+		}
+		
+		public void SetRedirectPolicy(int value) {
+			try {
+				session.QK((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetRedirectPolicyByName(string value) {
+			try {
+				if (value == null) {
+					throw new ConnectionException("The Enum string value can't be null.");
+				}
+				object name = EnumParser.TrimText<string>(value, 757, 764);
+				if ((string)name != null) {
+					if ((string)(object)name == "NEVER") {
+						SetRedirectPolicy(0);
+					}
+					else if ((string)(object)name == "ALWAYS") {
+						SetRedirectPolicy(1);
+					}
+					else if ((string)(object)name == "SAME_SCHEME") {
+						SetRedirectPolicy(2);
+					}
+					else
+						throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+				}
+				else
+					throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void RemoveCookieAt(int index) {
+			((ArrayList)session.GetFormVars()).RemoveAt((int)index);
+		}
+		
+		public void ClearCookies() {
+			((ArrayList)session.GetFormVars()).Clear();
+		}
+		
+		public void AddEmptyCookie() {
+			((ArrayList)session.GetFormVars()).Add((object)new FormField());
+		}
+		
+		public void AddCookie(string name, string value) {
+			((ArrayList)session.GetFormVars()).Add((object)new FormField(name, value));
+		}
+		
+		public int GetCookieCount() {
+			int result = ((ArrayList)session.GetFormVars()).Count;
+			return result;
+		}
+		
+		public string GetCookieName(int index) {
+			object result = (string)((FormField)((ArrayList)session.GetFormVars())[index]).GetFrameworkLabel();
+			return (string)result;
+		}
+		
+		public void SetCookieName(int index, string value) {
+			try {
+				((FormField)((ArrayList)session.GetFormVars())[index]).SetName((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetCookieValue(int index) {
+			object result = (string)((FormField)((ArrayList)session.GetFormVars())[index]).GetDispositionType();
+			return (string)result;
+		}
+		
+		public void SetCookieValue(int index, string value) {
+			try {
+				((FormField)((ArrayList)session.GetFormVars())[index]).SetBoundary((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetSessionName() {
+			object result = session.UB();
+			return (string)result;
+		}
+		
+		public void SetBaseUrl(string value) {
+			try {
+				session.Qt((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public bool IsRetryEnabled() {
+			bool result = session.UD();
+			return result;
+		}
+		
+		public string GetOptionalText() {
+			object result = ((TransferConnection)session).GetTargetFilePath();
+			return (string)result;
+		}
+		
+		public void SetOptionalText(string value) {
+			try {
+				((TransferConnection)session).SetTargetFilePath((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetUrl() {
+			object result = session.uK();
+			return (string)result;
+		}
+		
+		public void SetUrl(string value) {
+			try {
+				session.uM((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetAgent() {
+			object result = session.fD();
+			return (string)result;
+		}
+		
+		public void SetAgent(string value) {
+			try {
+				session.Qj((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetRequestHeaderCount() {
+			int result = ((ArrayList)session.fo()).Count;
+			return result;
+		}
+		
+		public string GetRequestHeaderName(int index) {
+			object result = (string)((TextAccumulator2)((ArrayList)session.fo())[index]).GetFrameworkLabel();
+			return (string)result;
+		}
+		
+		public void SetRequestHeaderName(int index, string value) {
+			try {
+				((TextAccumulator2)((ArrayList)session.fo())[index]).SetText((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetRequestHeaderValue(int index) {
+			object result = (string)((TextAccumulator2)((ArrayList)session.fo())[index]).GetBuffer();
+			return (string)result;
+		}
+		
+		public void SetRequestHeaderValue(int index, string value) {
+			try {
+				((TextAccumulator2)((ArrayList)session.fo())[index]).SetBuffer((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetRequestBody() {
+			object result = session.Ur();
+			return (string)result;
+		}
+		
+		public void SetRequestBody(string value) {
+			try {
+				session.Qp((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddDefaultEndpoint() {
+			try {
+				session.QH(new ProxySettings2());
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddEndpoint(string host, int port) {
+			try {
+				session.QH(new ProxySettings2((string)host, port));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddEndpointWithCredentials(string host, int port, string user, string password) {
+			try {
+				session.QH(new ProxySettings2((string)host, port, (string)user, (string)password));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetEndpointKind() {
+			int result = session.UX().GetFrameworkLabel();
+			return result;
+		}
+		
+		public string GetEndpointKindName() {
+			object result;
+			try {
+				int value = GetEndpointKind();
+				switch (value) {
+					case 0:
+						result = "BASIC";
+						break;
+					case 1:
+						result = "DIGEST";
+						break;
+					case 2:
+						result = "PROPRIETARY";
+						break;
+					case 3:
+						result = "NONE";
+						break;
+					case 4:
+						result = "NTLM";
+						break;
+					case 5:
+						result = "NEGOTIATE";
+						break;
+					default:
+						throw new ConnectionException("The Enum value '" + value + "' is invalid.");
+				}
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+			return (string)result;
+		}
+		
+		public void SetEndpointKind(int value) {
+			try {
+				session.UX().SetStatus((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetEndpointKindByName(string value) {
+			try {
+				if (value == null) {
+					throw new ConnectionException("The Enum string value can't be null.");
+				}
+				object name = EnumParser.TrimText<string>(value, 201, 192);
+				if ((object)name is string) {
+					if (LookupTables.LookupTable317 == null) {
+						LookupTables.LookupTable317 = new Dictionary<string, int>(6) {
+							{"BASIC", 0},
+							{"DIGEST", 1},
+							{"PROPRIETARY", 2},
+							{"NONE", 3},
+							{"NTLM", 4},
+							{"NEGOTIATE", 5},
+						};
+					}
+					int index;
+					if (LookupTables.LookupTable317.TryGetValue((string)name, out index)) {
+						switch (index)
+						{
+							case 0:
+								this.SetEndpointKind(0);
+								return;
+							case 1:
+								this.SetEndpointKind(1);
+								return;
+							case 2:
+								this.SetEndpointKind(2);
+								return;
+							case 3:
+								this.SetEndpointKind(3);
+								return;
+							case 4:
+								this.SetEndpointKind(4);
+								return;
+							case 5:
+								this.SetEndpointKind(5);
+								return;
+						}
+					}
+				}
+				throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public bool IsEndpointFlagged() {
+			bool result = session.UX().IsEnabled();
+			return result;
+		}
+		
+		public void SetEndpointFlag(bool value) {
+			try {
+				session.UX().SetEnabled((bool)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetEndpointName() {
+			object result = session.UX().GetPassword();
+			return (string)result;
+		}
+		
+		public void SetEndpointName(string value) {
+			try {
+				session.UX().SetPassword((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetEndpointPort() {
+			int result = session.UX().GetPort();
+			return result;
+		}
+		
+		public void SetEndpointPort(int value) {
+			try {
+				session.UX().SetPort((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetEndpointHost() {
+			object result = session.UX().GetServerUrl();
+			return (string)result;
+		}
+		
+		public void SetEndpointHost(string value) {
+			try {
+				session.UX().SetServerUrl((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetEndpointMode() {
+			int result = session.UX().GetMode();
+			return result;
+		}
+		
+		public string GetEndpointModeName() {
+			object result;
+			try {
+				int value = GetEndpointMode();
+				switch (value) {
+					case 0:
+						result = "AUTOMATIC";
+						break;
+					case 1:
+						result = "ALWAYS";
+						break;
+					case 2:
+						result = "NEVER";
+						break;
+					case 3:
+						result = "TUNNEL";
+						break;
+					default:
+						throw new ConnectionException("The Enum value '" + value + "' is invalid.");
+				}
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+			return (string)result;
+		}
+		
+		public void SetEndpointMode(int value) {
+			try {
+				session.UX().SetMode((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetEndpointModeByName(string value) {
+			try {
+				if (value == null) {
+					throw new ConnectionException("The Enum string value can't be null.");
+				}
+				object name = EnumParser.TrimText<string>(value, 805, 812);
+				if ((object)name is string) {
+					if ((string)(object)name == "AUTOMATIC") {
+						SetEndpointMode(0);
+					}
+					else if ((string)(object)name == "ALWAYS") {
+						SetEndpointMode(1);
+					}
+					else if ((string)(object)name == "NEVER") {
+						SetEndpointMode(2);
+					}
+					else if ((string)(object)name == "TUNNEL") {
+						SetEndpointMode(3);
+					}
+					else
+						throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+				}
+				else
+					throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetEndpointTag() {
+			object result = session.UX().GetUserName();
+			return (string)result;
+		}
+		
+		public void SetEndpointTag(string value) {
+			try {
+				session.UX().SetUserName((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetEndpointData() {
+			object result = session.fU();
+			return (string)result;
+		}
+		
+		public void SetEndpointData(string value) {
+			try {
+				session.Qw((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddEmptyCertificate() {
+			try {
+				session.Uf(new CertificateRecord());
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddCertificateFile(string path) {
+			try {
+				session.Uf(new CertificateRecord((string)path));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddCertificateBytes(byte[] data) {
+			try {
+				session.Uf(new CertificateRecord(data != null ? (byte[])data.Clone() : null));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddCertificate(int storeType, string store, string password, string subject) {
+			try {
+				session.Uf(new CertificateRecord((int)storeType, (string)store, (string)password, (string)subject));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddCertificateWithBytes(int storeType, string store, string password, byte[] data) {
+			try {
+				session.Uf(new CertificateRecord((int)storeType, (string)store, (string)password, data != null ? (byte[])data.Clone() : null));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddCertificateFromBytes(int storeType, byte[] store, string password, string subject) {
+			try {
+				session.Uf(new CertificateRecord((int)storeType, store != null ? (byte[])store.Clone() : null, (string)password, (string)subject));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddCertificateBytePair(int storeType, byte[] store, string password, byte[] data) {
+			try {
+				session.Uf(new CertificateRecord((int)storeType, store != null ? (byte[])store.Clone() : null, (string)password, data != null ? (byte[])data.Clone() : null));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetCertificateSubject() {
+			object result = session.HM().GetValidFromText();
+			return (string)result;
+		}
+		
+		public byte[] GetCertificateData() {
+			object result = (byte[])session.HM().GetExportData();
+			return (byte[])result;
+		}
+		
+		public void SetCertificateData(byte[] data) {
+			try {
+				session.HM().LoadFromData(data != null ? (byte[])data.Clone() : null);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetCertificateDataRange(byte[] data, int offset, int length) {
+			try {
+				session.HM().LoadFromData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetCertificateDataText(string value) {
+			try {
+				session.HM().LoadFromData((byte[])EncodingHelper.EncodeDefault((string)value));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetCertificatePassword() {
+			object result = session.HM().GetValidToText();
+			return (string)result;
+		}
+		
+		public string GetCertificateAlias() {
+			object result = session.HM().GetEnhancedKeyUsage();
+			return (string)result;
+		}
+		
+		public void SetCertificatePassword(string value) {
+			try {
+				session.HM().SetEnhancedKeyUsage((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetCertificateUser() {
+			object result = session.HM().GetSshPublicKey();
+			return (string)result;
+		}
+		
+		public string GetCertificateDomain() {
+			object result = session.HM().GetSerialNumber();
+			return (string)result;
+		}
+		
+		public string GetCertificateThumbprint() {
+			object result = session.HM().GetTextData();
+			return (string)result;
+		}
+		
+		public bool IsCertificateValid() {
+			bool result = session.HM().HasPrivateKey();
+			return result;
+		}
+		
+		public string GetCertificateIssuer() {
+			object result = session.HM().GetKeyContainer();
+			return (string)result;
+		}
+		
+		public string GetCertificateSerial() {
+			object result = session.HM().GetCharData();
+			return (string)result;
+		}
+		
+		public string GetCertificateFriendlyName() {
+			object result = session.HM().GetKeyAlgorithmName();
+			return (string)result;
+		}
+		
+		public void SetCertificateFriendlyName(string value) {
+			try {
+				session.HM().SetKeyAlgorithm((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetCertificateVersion() {
+			int result = session.HM().GetVersion();
+			return result;
+		}
+		
+		public string GetCertificateKeyName() {
+			object result = session.HM().GetFriendlyName();
+			return (string)result;
+		}
+		
+		public string GetCertificateExpiry() {
+			object result = session.HM().GetSubjectSummary();
+			return (string)result;
+		}
+		
+		public byte[] GetCertificateRawData() {
+			object result = (byte[])session.HM().GetStoreBytes();
+			return (byte[])result;
+		}
+		
+		public void SetCertificateRawData(byte[] data) {
+			try {
+				session.HM().SetStoreData(data != null ? (byte[])data.Clone() : null);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetCertificateRawDataRange(byte[] data, int offset, int length) {
+			try {
+				session.HM().SetStoreData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetCertificateRawText(string value) {
+			try {
+				session.HM().SetStoreData((byte[])EncodingHelper.EncodeDefault((string)value));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetCertificateSource() {
+			object result = session.HM().GetDotNetLabelText();
+			return (string)result;
+		}
+		
+		public void SetCertificateSource(string value) {
+			try {
+				session.HM().SetStorePath((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetCertificateStoreKind() {
+			int result = session.HM().GetStoreType();
+			return result;
+		}
+		
+		public string GetCertificateStoreKindName() {
+			object result;
+			try {
+				int value = this.GetCertificateStoreKind();
+				switch (value) {
+					case 0:
+						result = "USER";
+						break;
+					case 1:
+						result = "MACHINE";
+						break;
+					case 2:
+						result = "PFXFILE";
+						break;
+					case 3:
+						result = "PFXBLOB";
+						break;
+					case 4:
+						result = "JKSFILE";
+						break;
+					case 5:
+						result = "JKSBLOB";
+						break;
+					case 6:
+						result = "PEMKEY_FILE";
+						break;
+					case 7:
+						result = "PEMKEY_BLOB";
+						break;
+					case 8:
+						result = "PUBLIC_KEY_FILE";
+						break;
+					case 9:
+						result = "PUBLIC_KEY_BLOB";
+						break;
+					case 10:
+						result = "SSHPUBLIC_KEY_BLOB";
+						break;
+					case 11:
+						result = "P7BFILE";
+						break;
+					case 12:
+						result = "P7BBLOB";
+						break;
+					case 13:
+						result = "SSHPUBLIC_KEY_FILE";
+						break;
+					case 14:
+						result = "PPKFILE";
+						break;
+					case 15:
+						result = "PPKBLOB";
+						break;
+					case 16:
+						result = "XMLFILE";
+						break;
+					case 17:
+						result = "XMLBLOB";
+						break;
+					default:
+						throw new ConnectionException("The Enum value '" + value + "' is invalid.");
+				}
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+			return (string)result;
+		}
+		
+		public void SetCertificateStoreKind(int value) {
+			try {
+				session.HM().SetStoreType((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetCertificateStoreKindByName(string value) {
+			try {
+				if (value == null) {
+					throw new ConnectionException("The Enum string value can't be null.");
+				}
+				object name = EnumParser.TrimText<string>(value, 607, 598);
+				if ((string)name != null) {
+					if (LookupTables.LookupTable318 == null) {
+						LookupTables.LookupTable318 = new Dictionary<string, int>(18) {
+							{"USER", 0},
+							{"MACHINE", 1},
+							{"PFXFILE", 2},
+							{"PFXBLOB", 3},
+							{"JKSFILE", 4},
+							{"JKSBLOB", 5},
+							{"PEMKEY_FILE", 6},
+							{"PEMKEY_BLOB", 7},
+							{"PUBLIC_KEY_FILE", 8},
+							{"PUBLIC_KEY_BLOB", 9},
+							{"SSHPUBLIC_KEY_BLOB", 10},
+							{"P7BFILE", 11},
+							{"P7BBLOB", 12},
+							{"SSHPUBLIC_KEY_FILE", 13},
+							{"PPKFILE", 14},
+							{"PPKBLOB", 15},
+							{"XMLFILE", 16},
+							{"XMLBLOB", 17},
+						};
+					}
+					int index;
+					if (LookupTables.LookupTable318.TryGetValue((string)name, out index)) {
+						switch (index)
+						{
+							case 0:
+								SetCertificateStoreKind(0);
+								return;
+							case 1:
+								SetCertificateStoreKind(1);
+								return;
+							case 2:
+								SetCertificateStoreKind(2);
+								return;
+							case 3:
+								SetCertificateStoreKind(3);
+								return;
+							case 4:
+								SetCertificateStoreKind(4);
+								return;
+							case 5:
+								SetCertificateStoreKind(5);
+								return;
+							case 6:
+								SetCertificateStoreKind(6);
+								return;
+							case 7:
+								SetCertificateStoreKind(7);
+								return;
+							case 8:
+								SetCertificateStoreKind(8);
+								return;
+							case 9:
+								SetCertificateStoreKind(9);
+								return;
+							case 10:
+								SetCertificateStoreKind(10);
+								return;
+							case 11:
+								SetCertificateStoreKind(11);
+								return;
+							case 12:
+								SetCertificateStoreKind(12);
+								return;
+							case 13:
+								SetCertificateStoreKind(13);
+								return;
+							case 14:
+								SetCertificateStoreKind(14);
+								return;
+							case 15:
+								SetCertificateStoreKind(15);
+								return;
+							case 16:
+								SetCertificateStoreKind(16);
+								return;
+							case 17:
+								SetCertificateStoreKind(17);
+								return;
+						}
+					}
+				}
+				throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetCertificateLocation() {
+			object result = session.HM().GetSubjectName();
+			return (string)result;
+		}
+		
+		public void SetCertificateLocation(string value) {
+			try {
+				session.HM().LoadBySubject((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetCertificateAuthority() {
+			object result = session.HM().GetSubjectAltNameText();
+			return (string)result;
+		}
+		
+		public string GetCertificateIdentity() {
+			object result = session.HM().GetThumbprintText();
+			return (string)result;
+		}
+		
+		public string GetCertificateKeyId() {
+			object result = session.HM().GetIssuerText();
+			return (string)result;
+		}
+		
+		public string GetCertificateOwner() {
+			object result = session.HM().GetKeyUsageText();
+			return (string)result;
+		}
+		
+		public void SetCertificateOwner(string value) {
+			try {
+				session.HM().SetKeyUsageText((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetCertificateMaxLength() {
+			int result = session.HM().GetKeyUsageFlags();
+			return result;
+		}
+		
+		public void SetCertificateMaxLength(int value) {
+			try {
+				session.HM().SetKeyUsageFlags((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetCertificateFormat() {
+			object result = session.HM().GetPrivateKeyName();
+			return (string)result;
+		}
+		
+		public void AddEmptyKeyStore() {
+			try {
+				session.uC(new CertificateRecord());
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddKeyStoreFile(string path) {
+			try {
+				session.uC(new CertificateRecord((string)path));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddKeyStoreBytes(byte[] data) {
+			try {
+				session.uC(new CertificateRecord(data != null ? (byte[])data.Clone() : null));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddKeyStore(int storeType, string store, string password, string subject) {
+			try {
+				session.uC(new CertificateRecord((int)storeType, (string)store, (string)password, (string)subject));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddKeyStoreWithBytes(int storeType, string store, string password, byte[] data) {
+			try {
+				session.uC(new CertificateRecord((int)storeType, (string)store, (string)password, data != null ? (byte[])data.Clone() : null));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddKeyStoreFromBytes(int storeType, byte[] store, string password, string subject) {
+			try {
+				session.uC(new CertificateRecord((int)storeType, store != null ? (byte[])store.Clone() : null, (string)password, (string)subject));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void AddKeyStoreBytePair(int storeType, byte[] store, string password, byte[] data) {
+			try {
+				session.uC(new CertificateRecord((int)storeType, store != null ? (byte[])store.Clone() : null, (string)password, data != null ? (byte[])data.Clone() : null));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetSecondaryCertificateSubject() {
+			object result = session.ug().GetValidFromText();
+			return (string)result;
+		}
+		
+		public byte[] GetSecondaryCertificateData() {
+			object result = (byte[])session.ug().GetExportData();
+			return (byte[])result;
+		}
+		
+		public void SetSecondaryCertificateData(byte[] data) {
+			try {
+				session.ug().LoadFromData(data != null ? (byte[])data.Clone() : null);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetSecondaryCertificateDataRange(byte[] data, int offset, int length) {
+			try {
+				session.ug().LoadFromData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetSecondaryCertificateDataText(string value) {
+			try {
+				session.ug().LoadFromData((byte[])EncodingHelper.EncodeDefault((string)value));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetSecondaryCertificatePassword() {
+			object result = session.ug().GetValidToText();
+			return (string)result;
+		}
+		
+		public string GetSecondaryCertificateAlias() {
+			object result = session.ug().GetEnhancedKeyUsage();
+			return (string)result;
+		}
+		
+		public void SetSecondaryCertificatePassword(string value) {
+			try {
+				session.ug().SetEnhancedKeyUsage((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetSecondaryCertificateUser() {
+			object result = session.ug().GetSshPublicKey();
+			return (string)result;
+		}
+		
+		public string GetSecondaryCertificateDomain() {
+			object result = session.ug().GetSerialNumber();
+			return (string)result;
+		}
+		
+		public string GetSecondaryCertificateThumbprint() {
+			object result = session.ug().GetTextData();
+			return (string)result;
+		}
+		
+		public bool IsSecondaryCertificateValid() {
+			bool result = session.ug().HasPrivateKey();
+			return result;
+		}
+		
+		public string GetSecondaryCertificateIssuer() {
+			object result = session.ug().GetKeyContainer();
+			return (string)result;
+		}
+		
+		public string GetSecondaryCertificateSerial() {
+			object result = session.ug().GetCharData();
+			return (string)result;
+		}
+		
+		public string GetSecondaryCertificateFriendlyName() {
+			object result = session.ug().GetKeyAlgorithmName();
+			return (string)result;
+		}
+		
+		public void SetSecondaryCertificateFriendlyName(string value) {
+			try {
+				session.ug().SetKeyAlgorithm((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetSecondaryCertificateVersion() {
+			int result = session.ug().GetVersion();
+			return result;
+		}
+		
+		public string GetSecondaryCertificateKeyName() {
+			object result = session.ug().GetFriendlyName();
+			return (string)result;
+		}
+		
+		public string GetSecondaryCertificateExpiry() {
+			object result = session.ug().GetSubjectSummary();
+			return (string)result;
+		}
+		
+		public byte[] GetSecondaryCertificateRawData() {
+			object result = (byte[])session.ug().GetStoreBytes();
+			return (byte[])result;
+		}
+		
+		public void SetSecondaryCertificateRawData(byte[] data) {
+			try {
+				session.ug().SetStoreData(data != null ? (byte[])data.Clone() : null);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetSecondaryCertificateRawDataRange(byte[] data, int offset, int length) {
+			try {
+				session.ug().SetStoreData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetSecondaryCertificateRawText(string value) {
+			try {
+				session.ug().SetStoreData((byte[])EncodingHelper.EncodeDefault((string)value));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetSecondaryCertificateSource() {
+			object result = session.ug().GetDotNetLabelText();
+			return (string)result;
+		}
+		
+		public void SetSecondaryCertificateSource(string value) {
+			try {
+				session.ug().SetStorePath((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetSecondaryCertificateStoreKind() {
+			int result = session.ug().GetStoreType();
+			return result;
+		}
+		
+		public string GetSecondaryCertificateStoreKindName() {
+			object result;
+			try {
+				int value = this.GetSecondaryCertificateStoreKind();
+				switch (value) {
+					case 0:
+						result = "USER";
+						break;
+					case 1:
+						result = "MACHINE";
+						break;
+					case 2:
+						result = "PFXFILE";
+						break;
+					case 3:
+						result = "PFXBLOB";
+						break;
+					case 4:
+						result = "JKSFILE";
+						break;
+					case 5:
+						result = "JKSBLOB";
+						break;
+					case 6:
+						result = "PEMKEY_FILE";
+						break;
+					case 7:
+						result = "PEMKEY_BLOB";
+						break;
+					case 8:
+						result = "PUBLIC_KEY_FILE";
+						break;
+					case 9:
+						result = "PUBLIC_KEY_BLOB";
+						break;
+					case 10:
+						result = "SSHPUBLIC_KEY_BLOB";
+						break;
+					case 11:
+						result = "P7BFILE";
+						break;
+					case 12:
+						result = "P7BBLOB";
+						break;
+					case 13:
+						result = "SSHPUBLIC_KEY_FILE";
+						break;
+					case 14:
+						result = "PPKFILE";
+						break;
+					case 15:
+						result = "PPKBLOB";
+						break;
+					case 16:
+						result = "XMLFILE";
+						break;
+					case 17:
+						result = "XMLBLOB";
+						break;
+					default:
+						throw new ConnectionException("The Enum value '" + value + "' is invalid.");
+				}
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+			return (string)result;
+		}
+		
+		public void SetSecondaryCertificateStoreKind(int value) {
+			try {
+				session.ug().SetStoreType((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetSecondaryCertificateStoreKindByName(string value) {
+			try {
+				if (value == null) {
+					throw new ConnectionException("The Enum string value can't be null.");
+				}
+				object name = EnumParser.TrimText<string>(value, 559, 550);
+				if ((string)name != null) {
+					if (LookupTables.LookupTable319 == null) {
+						LookupTables.LookupTable319 = new Dictionary<string, int>(18) {
+							{"USER", 0},
+							{"MACHINE", 1},
+							{"PFXFILE", 2},
+							{"PFXBLOB", 3},
+							{"JKSFILE", 4},
+							{"JKSBLOB", 5},
+							{"PEMKEY_FILE", 6},
+							{"PEMKEY_BLOB", 7},
+							{"PUBLIC_KEY_FILE", 8},
+							{"PUBLIC_KEY_BLOB", 9},
+							{"SSHPUBLIC_KEY_BLOB", 10},
+							{"P7BFILE", 11},
+							{"P7BBLOB", 12},
+							{"SSHPUBLIC_KEY_FILE", 13},
+							{"PPKFILE", 14},
+							{"PPKBLOB", 15},
+							{"XMLFILE", 16},
+							{"XMLBLOB", 17},
+						};
+					}
+					int index;
+					if (LookupTables.LookupTable319.TryGetValue((string)name, out index)) {
+						switch (index)
+						{
+							case 0:
+								SetSecondaryCertificateStoreKind(0);
+								return;
+							case 1:
+								SetSecondaryCertificateStoreKind(1);
+								return;
+							case 2:
+								SetSecondaryCertificateStoreKind(2);
+								return;
+							case 3:
+								SetSecondaryCertificateStoreKind(3);
+								return;
+							case 4:
+								SetSecondaryCertificateStoreKind(4);
+								return;
+							case 5:
+								SetSecondaryCertificateStoreKind(5);
+								return;
+							case 6:
+								SetSecondaryCertificateStoreKind(6);
+								return;
+							case 7:
+								SetSecondaryCertificateStoreKind(7);
+								return;
+							case 8:
+								SetSecondaryCertificateStoreKind(8);
+								return;
+							case 9:
+								SetSecondaryCertificateStoreKind(9);
+								return;
+							case 10:
+								SetSecondaryCertificateStoreKind(10);
+								return;
+							case 11:
+								SetSecondaryCertificateStoreKind(11);
+								return;
+							case 12:
+								SetSecondaryCertificateStoreKind(12);
+								return;
+							case 13:
+								SetSecondaryCertificateStoreKind(13);
+								return;
+							case 14:
+								SetSecondaryCertificateStoreKind(14);
+								return;
+							case 15:
+								SetSecondaryCertificateStoreKind(15);
+								return;
+							case 16:
+								SetSecondaryCertificateStoreKind(16);
+								return;
+							case 17:
+								SetSecondaryCertificateStoreKind(17);
+								return;
+						}
+					}
+				}
+				throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetSecondaryCertificateLocation() {
+			object result = session.ug().GetSubjectName();
+			return (string)result;
+		}
+		
+		public void SetSecondaryCertificateLocation(string value) {
+			try {
+				session.ug().LoadBySubject((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetSecondaryCertificateAuthority() {
+			object result = session.ug().GetSubjectAltNameText();
+			return (string)result;
+		}
+		
+		public string GetSecondaryCertificateIdentity() {
+			object result = session.ug().GetThumbprintText();
+			return (string)result;
+		}
+		
+		public string GetSecondaryCertificateKeyId() {
+			object result = session.ug().GetIssuerText();
+			return (string)result;
+		}
+		
+		public string GetSecondaryCertificateOwner() {
+			object result = session.ug().GetKeyUsageText();
+			return (string)result;
+		}
+		
+		public void SetSecondaryCertificateOwner(string value) {
+			try {
+				session.ug().SetKeyUsageText((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetSecondaryCertificateMaxLength() {
+			int result = session.ug().GetKeyUsageFlags();
+			return result;
+		}
+		
+		public void SetSecondaryCertificateMaxLength(int value) {
+			try {
+				session.ug().SetKeyUsageFlags((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetSecondaryCertificateFormat() {
+			object result = session.ug().GetPrivateKeyName();
+			return (string)result;
+		}
+		
+		public string GetTertiaryCertificateSubject() {
+			object result = session.Hw().GetValidFromText();
+			return (string)result;
+		}
+		
+		public byte[] GetTertiaryCertificateData() {
+			object result = (byte[])session.Hw().GetExportData();
+			return (byte[])result;
+		}
+		
+		public void SetTertiaryCertificateData(byte[] data) {
+			try {
+				session.Hw().LoadFromData(data != null ? (byte[])data.Clone() : null);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetTertiaryCertificateDataRange(byte[] data, int offset, int length) {
+			try {
+				session.Hw().LoadFromData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetTertiaryCertificateDataText(string value) {
+			try {
+				session.Hw().LoadFromData((byte[])EncodingHelper.EncodeDefault((string)value));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetTertiaryCertificatePassword() {
+			object result = session.Hw().GetValidToText();
+			return (string)result;
+		}
+		
+		public string GetTertiaryCertificateAlias() {
+			object result = session.Hw().GetEnhancedKeyUsage();
+			return (string)result;
+		}
+		
+		public void SetTertiaryCertificatePassword(string value) {
+			try {
+				session.Hw().SetEnhancedKeyUsage((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetTertiaryCertificateUser() {
+			object result = session.Hw().GetSshPublicKey();
+			return (string)result;
+		}
+		
+		public string GetTertiaryCertificateDomain() {
+			object result = session.Hw().GetSerialNumber();
+			return (string)result;
+		}
+		
+		public string GetTertiaryCertificateThumbprint() {
+			object result = session.Hw().GetTextData();
+			return (string)result;
+		}
+		
+		public bool IsTertiaryCertificateValid() {
+			bool result = session.Hw().HasPrivateKey();
+			return result;
+		}
+		
+		public string GetTertiaryCertificateIssuer() {
+			object result = session.Hw().GetKeyContainer();
+			return (string)result;
+		}
+		
+		public string GetTertiaryCertificateSerial() {
+			object result = session.Hw().GetCharData();
+			return (string)result;
+		}
+		
+		public string GetTertiaryCertificateFriendlyName() {
+			object result = session.Hw().GetKeyAlgorithmName();
+			return (string)result;
+		}
+		
+		public void SetTertiaryCertificateFriendlyName(string value) {
+			try {
+				session.Hw().SetKeyAlgorithm((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetTertiaryCertificateVersion() {
+			int result = session.Hw().GetVersion();
+			return result;
+		}
+		
+		public string GetTertiaryCertificateKeyName() {
+			object result = session.Hw().GetFriendlyName();
+			return (string)result;
+		}
+		
+		public string GetTertiaryCertificateExpiry() {
+			object result = session.Hw().GetSubjectSummary();
+			return (string)result;
+		}
+		
+		public byte[] GetTertiaryCertificateRawData() {
+			object result = (byte[])session.Hw().GetStoreBytes();
+			return (byte[])result;
+		}
+		
+		public void SetTertiaryCertificateRawData(byte[] data) {
+			try {
+				session.Hw().SetStoreData(data != null ? (byte[])data.Clone() : null);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetTertiaryCertificateRawDataRange(byte[] data, int offset, int length) {
+			try {
+				session.Hw().SetStoreData((byte[])EncodingHelper.SliceBytes((byte[])data, (int)offset, (int)length));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetTertiaryCertificateRawText(string value) {
+			try {
+				session.Hw().SetStoreData((byte[])EncodingHelper.EncodeDefault((string)value));
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetTertiaryCertificateSource() {
+			object result = session.Hw().GetDotNetLabelText();
+			return (string)result;
+		}
+		
+		public void SetTertiaryCertificateSource(string value) {
+			try {
+				session.Hw().SetStorePath((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetTertiaryCertificateStoreKind() {
+			int result = session.Hw().GetStoreType();
+			return result;
+		}
+		
+		public string GetTertiaryCertificateStoreKindName() {
+			object result;
+			try {
+				int value = GetTertiaryCertificateStoreKind();
+				switch (value) {
+					case 0:
+						result = "USER";
+						break;
+					case 1:
+						result = "MACHINE";
+						break;
+					case 2:
+						result = "PFXFILE";
+						break;
+					case 3:
+						result = "PFXBLOB";
+						break;
+					case 4:
+						result = "JKSFILE";
+						break;
+					case 5:
+						result = "JKSBLOB";
+						break;
+					case 6:
+						result = "PEMKEY_FILE";
+						break;
+					case 7:
+						result = "PEMKEY_BLOB";
+						break;
+					case 8:
+						result = "PUBLIC_KEY_FILE";
+						break;
+					case 9:
+						result = "PUBLIC_KEY_BLOB";
+						break;
+					case 10:
+						result = "SSHPUBLIC_KEY_BLOB";
+						break;
+					case 11:
+						result = "P7BFILE";
+						break;
+					case 12:
+						result = "P7BBLOB";
+						break;
+					case 13:
+						result = "SSHPUBLIC_KEY_FILE";
+						break;
+					case 14:
+						result = "PPKFILE";
+						break;
+					case 15:
+						result = "PPKBLOB";
+						break;
+					case 16:
+						result = "XMLFILE";
+						break;
+					case 17:
+						result = "XMLBLOB";
+						break;
+					default:
+						throw new ConnectionException("The Enum value '" + value + "' is invalid.");
+				}
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+			return (string)result;
+		}
+		
+		public void SetTertiaryCertificateStoreKind(int value) {
+			try {
+				session.Hw().SetStoreType((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetTertiaryCertificateStoreKindByName(string value) {
+			try {
+				if (value == null) {
+					throw new ConnectionException("The Enum string value can't be null.");
+				}
+				object name = EnumParser.TrimText<string>(value, 861, 852);
+				if ((string)name != null) {
+					if (LookupTables.LookupTable320 == null) {
+						LookupTables.LookupTable320 = new Dictionary<string, int>(18) {
+							{"USER", 0},
+							{"MACHINE", 1},
+							{"PFXFILE", 2},
+							{"PFXBLOB", 3},
+							{"JKSFILE", 4},
+							{"JKSBLOB", 5},
+							{"PEMKEY_FILE", 6},
+							{"PEMKEY_BLOB", 7},
+							{"PUBLIC_KEY_FILE", 8},
+							{"PUBLIC_KEY_BLOB", 9},
+							{"SSHPUBLIC_KEY_BLOB", 10},
+							{"P7BFILE", 11},
+							{"P7BBLOB", 12},
+							{"SSHPUBLIC_KEY_FILE", 13},
+							{"PPKFILE", 14},
+							{"PPKBLOB", 15},
+							{"XMLFILE", 16},
+							{"XMLBLOB", 17},
+						};
+					}
+					int index;
+					if (LookupTables.LookupTable320.TryGetValue((string)name, out index)) {
+						switch (index)
+						{
+							case 0:
+								this.SetTertiaryCertificateStoreKind(0);
+								return;
+							case 1:
+								this.SetTertiaryCertificateStoreKind(1);
+								return;
+							case 2:
+								this.SetTertiaryCertificateStoreKind(2);
+								return;
+							case 3:
+								this.SetTertiaryCertificateStoreKind(3);
+								return;
+							case 4:
+								this.SetTertiaryCertificateStoreKind(4);
+								return;
+							case 5:
+								this.SetTertiaryCertificateStoreKind(5);
+								return;
+							case 6:
+								this.SetTertiaryCertificateStoreKind(6);
+								return;
+							case 7:
+								this.SetTertiaryCertificateStoreKind(7);
+								return;
+							case 8:
+								this.SetTertiaryCertificateStoreKind(8);
+								return;
+							case 9:
+								this.SetTertiaryCertificateStoreKind(9);
+								return;
+							case 10:
+								this.SetTertiaryCertificateStoreKind(10);
+								return;
+							case 11:
+								this.SetTertiaryCertificateStoreKind(11);
+								return;
+							case 12:
+								this.SetTertiaryCertificateStoreKind(12);
+								return;
+							case 13:
+								this.SetTertiaryCertificateStoreKind(13);
+								return;
+							case 14:
+								this.SetTertiaryCertificateStoreKind(14);
+								return;
+							case 15:
+								this.SetTertiaryCertificateStoreKind(15);
+								return;
+							case 16:
+								this.SetTertiaryCertificateStoreKind(16);
+								return;
+							case 17:
+								this.SetTertiaryCertificateStoreKind(17);
+								return;
+						}
+					}
+				}
+				throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetTertiaryCertificateLocation() {
+			object result = session.Hw().GetSubjectName();
+			return (string)result;
+		}
+		
+		public void SetTertiaryCertificateLocation(string value) {
+			try {
+				session.Hw().LoadBySubject((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetTertiaryCertificateAuthority() {
+			object result = session.Hw().GetSubjectAltNameText();
+			return (string)result;
+		}
+		
+		public string GetTertiaryCertificateIdentity() {
+			object result = session.Hw().GetThumbprintText();
+			return (string)result;
+		}
+		
+		public string GetTertiaryCertificateKeyId() {
+			object result = session.Hw().GetIssuerText();
+			return (string)result;
+		}
+		
+		public string GetTertiaryCertificateOwner() {
+			object result = session.Hw().GetKeyUsageText();
+			return (string)result;
+		}
+		
+		public void SetTertiaryCertificateOwner(string value) {
+			try {
+				session.Hw().SetKeyUsageText((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public int GetTertiaryCertificateMaxLength() {
+			int result = session.Hw().GetKeyUsageFlags();
+			return result;
+		}
+		
+		public void SetTertiaryCertificateMaxLength(int value) {
+			try {
+				session.Hw().SetKeyUsageFlags((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetTertiaryCertificateFormat() {
+			object result = session.Hw().GetPrivateKeyName();
+			return (string)result;
+		}
+		
+		public string GetRawValue() {
+			object result = session.fp();
+			return (string)result;
+		}
+		
+		public int GetRawCount() {
+			int result = session.GetTimeoutSeconds();
+			return result;
+		}
+		
+		public void SetRawCount(int value) {
+			try {
+				session.SetTimeout((int)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public byte[] GetRawData() {
+			object result = (byte[])session.fj();
+			return (byte[])result;
+		}
+		
+		public long GetRawLong() {
+			long result = session.fa();
+			return result;
+		}
+		
+		public void SetRawLong(long value) {
+			try {
+				session.Qs((long)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetRawName() {
+			object result = session.fg();
+			return (string)result;
+		}
+		
+		public string GetRawText() {
+			object result = session.Up();
+			return (string)result;
+		}
+		
+		public void SetRawText(string value) {
+			try {
+				session.yf((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string GetRawTag() {
+			object result = session.Ue();
+			return (string)result;
+		}
+		
+		public void SetRawTag(string value) {
+			try {
+				session.Qa((string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetRawPair(string name, string value) {
+			try {
+				session.h((string)name, (string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetRawKeyValue(string name, string value) {
+			try {
+				session.AddFileVar((string)name, (string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetRawNamedValue(string name, string value) {
+			try {
+				session.AddFormVar((string)name, (string)value);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public string ResolveRawValue(string name) {
+			object result;
+			try {
+				result = (string)session.GetConfigValue((string)name);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+			return (string)result;
+		}
+		
+		public void InitializeRaw() {
+			try {
+				session.WaitShort();
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void ResetRaw() {
+			try {
+				session.Finish();
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void ApplyRaw() {
+			try {
+				session.Reset();
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void CommitRaw() {
+			try {
+				session.SendMultipart();
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public void SetRawSource(string url) {
+			try {
+				session.SendToUrl((string)url);
+			} catch (ConnectionException ex) {
+				throw new MelmeTroException(ex);
+			}
+		}
+		
+		public virtual void OnProgress(int code, string text) {
+			if (listener != null) {
+				listener.xR(code, text);
+			}
+		}
+		
+		public virtual void OnMessage(string name, int code, string text) {
+			if (listener != null) {
+				listener.Nh(name, code, text);
+			}
+		}
+		
+		public virtual void OnWarning(int code, string text) {
+			if (listener != null) {
+				listener.xf(code, text);
+			}
+		}
+		
+		public virtual void OnClosed(int code) {
+			if (listener != null) {
+				listener.fg(code);
+			}
+		}
+		
+		public virtual void OnSessionOpened(int code, string text) {
+			if (listener != null) {
+				listener.xV(code, text);
+			}
+		}
+		
+		public virtual void OnNotice(string name, string text) {
+			if (listener != null) {
+				listener.xZ(name, text);
+			}
+		}
+		
+		public virtual void OnFlagsReceived(string text, bool[] flags) {
+			if (listener != null) {
+				listener.Ri(text, flags);
+			}
+		}
+		
+		public virtual void OnComplete(string first, string second, string third, string fourth, string fifth, bool flag) {
+			if (listener != null) {
+				listener.QB(first, second, third, fourth, fifth, flag);
+			}
+		}
+		
+		public virtual void OnPayloadPrepared(byte[] data, string first, string second, string third, bool[] flags) {
+			if (listener != null) {
+				listener.Bi(data, first, second, third, flags);
+			}
+		}
+		
+		public virtual void OnNameChanged(string text) {
+			if (listener != null) {
+				listener.fh(text);
+			}
+		}
+		
+		public virtual void OnAbort(int code) {
+			if (listener != null) {
+				listener.fa(code);
+			}
+		}
+		
+		public virtual void OnFileReceived(string name, int code, string text) {
+			if (listener != null) {
+				listener.Na(name, code, text);
+			}
+		}
+		
+		public virtual void OnDataBlock(int code, long position, int length, byte[] data) {
+			if (listener != null) {
+				listener.Bp(code, position, length, data);
+			}
+		}
+		
+		public virtual void OnError(int code) {
+			if (listener != null) {
+				listener.fK(code);
+			}
+		}
+	}
+}

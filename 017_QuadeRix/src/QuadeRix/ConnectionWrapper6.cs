@@ -1,0 +1,1156 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace QuadeRix {
+  internal class ConnectionWrapper6 : IFileWriteSink, IDisposable {
+    public const int AuthBasic = 0;
+    public const int AuthDigest = 1;
+    public const int AuthProprietary = 2;
+    public const int AuthNone = 3;
+    public const int AuthNtlm = 4;
+    public const int AuthNegotiate = 5;
+    public const int AuthOAuth = 6;
+    public const int RedirectNever = 0;
+    public const int RedirectAlways = 1;
+    public const int RedirectSameScheme = 2;
+    private SecureConnection.ConnectionState2 state;
+    public ConnectionWrapper6() : this(null) { }
+    public ConnectionWrapper6(IRangeSink listener) {
+      state = new SecureConnection.ConnectionState2();
+      state.Session = null;
+      state.Config = null;
+      state.Config = listener;
+      try {
+        state.Session = new ISoapClientEngine(this, this);
+        state.Session.QR("");
+        state.Session.Qn(false);
+        state.Session.QL("");
+        state.Session.Qc(0);
+        state.Session.QK(0);
+        ((TransferConnection) state.Session).SetTargetFilePath("");
+        state.Session.Qp("");
+        state.Session.y("");
+        state.Session.uu(60);
+        state.Session.Qs(0L);
+        state.Session.yf("");
+        state.Session.Qa("");
+      }
+      catch (ConnectionException) { }
+    }
+    public void Dispose() {
+      if (state.Session != null) {
+        state.Session.Dispose();
+        state.Session = null;
+      }
+    }
+    public void SetEventListener(IRangeSink listener) {
+      state.Config = listener;
+    }
+    public string GetLastResponse() {
+      return (string) state.Session.UT();
+    }
+    public void SetUsername(string value) {
+      try {
+        state.Session.QR(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public bool IsConnected() {
+      return state.Session.Ug();
+    }
+    public void SetSecure(bool value) {
+      try {
+        state.Session.Qn(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetServerName() {
+      return (string) ((TransferConnection) state.Session).GetLocalFilePath();
+    }
+    public void SetLocalPath(string value) {
+      try {
+        state.Session.D(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetContent() {
+      return (string) state.Session.Uk();
+    }
+    public void SetHost(string value) {
+      try {
+        state.Session.QL(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public int GetAuthType() {
+      return state.Session.Ul();
+    }
+    public string GetAuthTypeName() {
+      int authType;
+      try {
+        authType = GetAuthType();
+        switch (authType) {
+          case 0: return "BASIC";
+          case 1: return "DIGEST";
+          case 2: return "PROPRIETARY";
+          case 3: return "NONE";
+          case 4: return "NTLM";
+          case 5: return "NEGOTIATE";
+          case 6: return "OAUTH";
+          default:
+            throw new ConnectionException("The Enum value '" + authType + "' is invalid.");
+        }
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetAuthType(int value) {
+      try {
+        state.Session.Qc(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetAuthTypeName(string value) {
+      try {
+        if (value == null)
+          throw new ConnectionException("The Enum string value can't be null.");
+        object name = EnumParser.TrimText<string>(value, 154, 147);
+        if (name is string) {
+          if (LookupTables.LookupTable331 == null) {
+            var names = new Dictionary<string, int>(7);
+            names.Add("BASIC", 0);
+            names.Add("DIGEST", 1);
+            names.Add("PROPRIETARY", 2);
+            names.Add("NONE", 3);
+            names.Add("NTLM", 4);
+            names.Add("NEGOTIATE", 5);
+            names.Add("OAUTH", 6);
+            LookupTables.LookupTable331 = names;
+          }
+          int index;
+          if (LookupTables.LookupTable331.TryGetValue((string) name, out index)) {
+            switch (index) {
+              case 0: {
+                  SetAuthType(0);
+                  return;
+                }
+              case 1: {
+                  SetAuthType(1);
+                  return;
+                }
+              case 2: {
+                  SetAuthType(2);
+                  return;
+                }
+              case 3: {
+                  SetAuthType(3);
+                  return;
+                }
+              case 4: {
+                  SetAuthType(4);
+                  return;
+                }
+              case 5: {
+                  SetAuthType(5);
+                  return;
+                }
+              case 6: {
+                  SetAuthType(6);
+                  return;
+                }
+            }
+          }
+        }
+        throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public bool IsAuthenticated() {
+      return state.Session.TH();
+    }
+    public void SetKeepAlive(bool value) {
+      try {
+        state.Session.Uj(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetDirectory() {
+      return state.Session.Uo() as string;
+    }
+    public void SetDirectory(string value) {
+      try {
+        state.Session.Qd(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void RemoveHeader(int index) {
+      BusException.RemoveItemAt<ArrayList>(state.Session.fX(), index, '̇', '́');
+    }
+    public void ClearHeaders() {
+      ListClearer.ClearList<ArrayList>(state.Session.fX(), ' ', 's');
+    }
+    public void AppendEmptyHeader() {
+      SessionHandler.CollectState<ArrayList, object>(state.Session.fX(), new Cookie(), 720, 693);
+    }
+    public void AddHeader(string name, string value) {
+      SessionHandler.CollectState<ArrayList, object>(state.Session.fX(), new Cookie(name, value), 369, 276);
+    }
+    public int GetHeaderCount() {
+      return Pop3Connection.CountItems<ArrayList>(state.Session.fX(), 644, 'ˈ');
+    }
+    public string GetHeaderName(int index) {
+      return (string) ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, 'ȟ', 558)).GetDomain();
+    }
+    public string GetHeaderValue(int index) {
+      return ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, 'V', 103)).GetExpires() as string;
+    }
+    public string GetHeaderText(int index) {
+      return (string) ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, 'ɿ', 590)).GetName();
+    }
+    public void SetHeaderValue(int index, string value) {
+      try {
+        ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, 'ź', 331)).SetName(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetHeaderRaw(int index) {
+      return ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, '̄', 821)).GetFrameworkLabel() as string;
+    }
+    public bool IsHeaderSet(int index) {
+      return ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, 'ǡ', 464)).GetSecure();
+    }
+    public string GetHeaderTag(int index) {
+      return (string) ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, '̵', 772)).GetValue();
+    }
+    public void SetHeaderName(int index, string value) {
+      try {
+        ((Cookie) ListItemGetter.x<ArrayList>(state.Session.fX(), index, 'æ', 215)).SetValue(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void ResetSession() {
+      try {
+        state.Session.Us(new FirewallSettings());
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public bool IsProxyEnabled() {
+      return state.Session.HK().GetFrameworkLabel();
+    }
+    public void SetProxyEnabled(bool value) {
+      try {
+        state.Session.HK().SetAutoDetect(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public int GetProxyType() {
+      return state.Session.HK().GetFirewallType();
+    }
+    public string GetProxyTypeName() {
+      int proxyType;
+      try {
+        proxyType = GetProxyType();
+        switch (proxyType) {
+          case 0: return "NONE";
+          case 1: return "TUNNEL";
+          case 2: return "SOCKS4";
+          case 3: return "SOCKS5";
+          default:
+            throw new ConnectionException("The Enum value '" + proxyType + "' is invalid.");
+        }
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetProxyType(int value) {
+      try {
+        state.Session.HK().SetFirewallType(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetProxyTypeName(string value) {
+      try {
+        if (value == null)
+          throw new ConnectionException("The Enum string value can't be null.");
+        object name = EnumParser.TrimText<string>(value, 61, 52);
+        if (name is string) {
+          if (((string) name).Equals("NONE")) {
+            SetProxyType(0);
+            return;
+          }
+          if (((string) name).Equals("TUNNEL")) {
+            SetProxyType(1);
+            return;
+          }
+          if (((string) name).Equals("SOCKS4")) {
+            SetProxyType(2);
+            return;
+          }
+          if (((string) name).Equals("SOCKS5")) {
+            SetProxyType(3);
+            return;
+          }
+        }
+        throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetProxyServer() {
+      return state.Session.HK().GetHost() as string;
+    }
+    public void SetProxyServer(string value) {
+      try {
+        state.Session.HK().SetHost(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetProxyUser() {
+      return state.Session.HK().GetPassword() as string;
+    }
+    public void SetProxyUser(string value) {
+      try {
+        state.Session.HK().SetPassword(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public int GetProxyPort() {
+      return state.Session.HK().GetPort();
+    }
+    public void SetProxyPort(int value) {
+      try {
+        state.Session.HK().SetPort(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetProxyPassword() {
+      return state.Session.HK().GetUser() as string;
+    }
+    public void SetProxyPassword(string value) {
+      try {
+        state.Session.HK().SetUser(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public int GetRedirectPolicy() {
+      return state.Session.fw();
+    }
+    public string GetRedirectPolicyName() {
+      int policy;
+      try {
+        policy = GetRedirectPolicy();
+        switch (policy) {
+          case 0: return "NEVER";
+          case 1: return "ALWAYS";
+          case 2: return "SAME_SCHEME";
+          default:
+            throw new ConnectionException("The Enum value '" + policy + "' is invalid.");
+        }
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetRedirectPolicy(int value) {
+      try {
+        state.Session.QK(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetRedirectPolicyName(string value) {
+      try {
+        if (value == null)
+          throw new ConnectionException("The Enum string value can't be null.");
+        object name = EnumParser.TrimText<string>(value, 782, 775);
+        if (name is string) {
+          if (((string) name).Equals("NEVER")) {
+            SetRedirectPolicy(0);
+            return;
+          }
+          if (((string) name).Equals("ALWAYS")) {
+            SetRedirectPolicy(1);
+            return;
+          }
+          if (((string) name).Equals("SAME_SCHEME")) {
+            SetRedirectPolicy(2);
+            return;
+          }
+        }
+        throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetProxyBypass() {
+      return state.Session.UB() as string;
+    }
+    public void SetProxyBypass(string value) {
+      try {
+        state.Session.Qt(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetCertificate() {
+      return state.Session.fc() as string;
+    }
+    public void SetCertificate(string value) {
+      try {
+        state.Session.dd(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public bool IsCompressed() {
+      return state.Session.UD();
+    }
+    public string GetCharset() {
+      return state.Session.fq() as string;
+    }
+    public void SetCharset(string value) {
+      try {
+        state.Session.Qe(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetUserAgent() {
+      return (string) ((TransferConnection) state.Session).GetTargetFilePath();
+    }
+    public void SetUserAgent(string value) {
+      try {
+        ((TransferConnection) state.Session).SetTargetFilePath(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetReferer() {
+      return (string) state.Session.uK();
+    }
+    public void SetReferer(string value) {
+      try {
+        state.Session.uM(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetAcceptLanguage() {
+      return (string) state.Session.fD();
+    }
+    public void SetAcceptLanguage(string value) {
+      try {
+        state.Session.Qj(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public int GetCookieCount() {
+      return Pop3Connection.CountItems<ArrayList>(state.Session.fo(), 252, '°');
+    }
+    public string GetCookieValue(int index) {
+      return (string) ((TextAccumulator2) ListItemGetter.x<ArrayList>(state.Session.fo(), index, '̷', 774)).GetFrameworkLabel();
+    }
+    public void SetCookieValue(int index, string value) {
+      try {
+        ((TextAccumulator2) ListItemGetter.x<ArrayList>(state.Session.fo(), index, 'Â', 243)).SetText(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetCookieName(int index) {
+      return ((TextAccumulator2) ListItemGetter.x<ArrayList>(state.Session.fo(), index, '˹', 712)).GetBuffer() as string;
+    }
+    public void SetCookieName(int index, string value) {
+      try {
+        ((TextAccumulator2) ListItemGetter.x<ArrayList>(state.Session.fo(), index, 'Ɔ', 439)).SetBuffer(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetOrigin() {
+      return state.Session.Ur() as string;
+    }
+    public void SetOrigin(string value) {
+      try {
+        state.Session.Qp(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public byte[] GetBodyBytes() {
+      return state.Session.Us() as byte[];
+    }
+    public void SetBodyBytes(byte[] value) {
+      try {
+        state.Session.Qy(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetBodyBytesRange(byte[] value, int offset, int length) {
+      try {
+        state.Session.Qy(EncodingHelper.SliceBytes(value, offset, length));
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetBodyText(string value) {
+      try {
+        state.Session.Qy(EncodingHelper.EncodeDefault(value));
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetFormData() {
+      return state.Session.ff() as string;
+    }
+    public void SetFormData(string value) {
+      try {
+        state.Session.QV(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void ClearFormFields() {
+      try {
+        state.Session.QH(new ProxySettings2());
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void AddFormField(string name, int port) {
+      try {
+        state.Session.QH(new ProxySettings2(name, port));
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void AddFormFieldDetailed(string name, int port, string user, string password) {
+      try {
+        state.Session.QH(new ProxySettings2(name, port, user, password));
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public int GetSslVersion() {
+      return state.Session.UX().GetFrameworkLabel();
+    }
+    public string GetSslVersionName() {
+      int version;
+      try {
+        version = GetSslVersion();
+        switch (version) {
+          case 0: return "BASIC";
+          case 1: return "DIGEST";
+          case 2: return "PROPRIETARY";
+          case 3: return "NONE";
+          case 4: return "NTLM";
+          case 5: return "NEGOTIATE";
+          default:
+            throw new ConnectionException("The Enum value '" + version + "' is invalid.");
+        }
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetSslVersion(int value) {
+      try {
+        state.Session.UX().SetStatus(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetSslVersionName(string value) {
+      try {
+        if (value == null)
+          throw new ConnectionException("The Enum string value can't be null.");
+        object name = EnumParser.TrimText<string>(value, 651, 642);
+        if (name is string) {
+          if (LookupTables.LookupTable332 == null) {
+            var names = new Dictionary<string, int>(6);
+            names.Add("BASIC", 0);
+            names.Add("DIGEST", 1);
+            names.Add("PROPRIETARY", 2);
+            names.Add("NONE", 3);
+            names.Add("NTLM", 4);
+            names.Add("NEGOTIATE", 5);
+            LookupTables.LookupTable332 = names;
+          }
+          int index;
+          if (LookupTables.LookupTable332.TryGetValue((string) name, out index)) {
+            switch (index) {
+              case 0: {
+                  SetSslVersion(0);
+                  return;
+                }
+              case 1: {
+                  SetSslVersion(1);
+                  return;
+                }
+              case 2: {
+                  SetSslVersion(2);
+                  return;
+                }
+              case 3: {
+                  SetSslVersion(3);
+                  return;
+                }
+              case 4: {
+                  SetSslVersion(4);
+                  return;
+                }
+              case 5: {
+                  SetSslVersion(5);
+                  return;
+                }
+            }
+          }
+        }
+        throw new ConnectionException("The Enum string value '" + value + "' is invalid.");
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public bool IsSslVerify() {
+      return state.Session.UX().IsEnabled();
+    }
+    public void SetSslVerify(bool value) {
+      try {
+        state.Session.UX().SetEnabled(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetSslCertPath() {
+      return state.Session.UX().GetPassword() as string;
+    }
+    public void SetSslCertPath(string value) {
+      try {
+        state.Session.UX().SetPassword(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public int GetSslPort() {
+      return state.Session.UX().GetPort();
+    }
+    public void SetSslPort(int value) {
+      try {
+        state.Session.UX().SetPort(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetSslKeyPath() {
+      return (string) state.Session.UX().GetServerUrl();
+    }
+    public void SetSslKeyPath(string value) {
+      try {
+        state.Session.UX().SetServerUrl(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetSslKeyPassword() {
+      return (string) state.Session.UX().GetUserName();
+    }
+    public void SetSslKeyPassword(string value) {
+      try {
+        state.Session.UX().SetUserName(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetSslCipher() {
+      return state.Session.U() as string;
+    }
+    public void SetSslCipher(string value) {
+      try {
+        state.Session.y(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetSslCiphers() {
+      return state.Session.fU() as string;
+    }
+    public void SetSslCiphers(string value) {
+      try {
+        state.Session.Qw(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetSslCaPath() {
+      return state.Session.fp() as string;
+    }
+    public int GetTimeout() {
+      return state.Session.Is();
+    }
+    public void SetTimeout(int value) {
+      try {
+        state.Session.uu(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public byte[] GetSslCaBytes() {
+      return state.Session.fj() as byte[];
+    }
+    public long GetMaxSize() {
+      return state.Session.fa();
+    }
+    public void SetMaxSize(long value) {
+      try {
+        state.Session.Qs(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetBlockSize() {
+      return state.Session.fg() as string;
+    }
+    public string GetIdentity() {
+      return state.Session.Up() as string;
+    }
+    public void SetIdentity(string value) {
+      try {
+        state.Session.yf(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetStatus() {
+      return state.Session.Ua() as string;
+    }
+    public void SetStatusHint(string value) {
+      try {
+        state.Session.yz(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public int GetBufferSize() {
+      return state.Session.Uw();
+    }
+    public void SetBufferSize(int value) {
+      try {
+        state.Session.yu(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetLocalAddress() {
+      return state.Session.Un() as string;
+    }
+    public void SetLocalAddress(string value) {
+      try {
+        state.Session.yK(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetRemoteAddress() {
+      return state.Session.UV() as string;
+    }
+    public void SetRemoteAddress(string value) {
+      try {
+        state.Session.ys(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetDescription() {
+      return (string) state.Session.Ue();
+    }
+    public void SetDescription(string value) {
+      try {
+        state.Session.Qa(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetParameter(string name, string value) {
+      try {
+        state.Session.h(name, value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public string GetParameter(string name) {
+      try {
+        return (string) state.Session.b(name);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetExtra(string value) {
+      try {
+        state.Session.j(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void Connect() {
+      try {
+        state.Session.Ih();
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetProtocol(string value) {
+      try {
+        state.Session.up(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetPath(string value) {
+      try {
+        state.Session.z(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void Disconnect() {
+      try {
+        state.Session.uB();
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetStreamName(string value) {
+      try {
+        state.Session.ut(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void SetUrl(string value) {
+      try {
+        state.Session.ux(value);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void Close() {
+      try {
+        state.Session.o();
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void UploadStream(System.IO.Stream stream) {
+      try {
+        state.Session.yQ((StreamWrapper) stream);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public void DownloadStream(System.IO.Stream stream) {
+      try {
+        state.Session.yy((StreamWrapper) stream);
+      }
+      catch (ConnectionException ex) {
+        throw new ErrorCodeException(ex);
+      }
+    }
+    public virtual void OnMessage(int code, string text) {
+      if (state.Config != null)
+        state.Config.OnNoteReceived(code, text);
+    }
+    public virtual void WriteRecord(string name, int code, string text) {
+      if (state.Config != null)
+        state.Config.OnTagUpdated(name, code, text);
+    }
+    public virtual void OnData(int code, string text) {
+      if (state.Config != null)
+        state.Config.OnNameChanged(code, text);
+    }
+    public virtual void ClearRow(int code) {
+      if (state.Config != null)
+        state.Config.OnCodeReceived(code);
+    }
+    public virtual void OnResult(int code, string text) {
+      if (state.Config != null)
+        state.Config.OnLabelChanged(code, text);
+    }
+    public virtual void WriteText(string name, string text) {
+      if (state.Config != null)
+        state.Config.OnPairReceived(name, text);
+    }
+    public virtual void OnFlags(string name, bool[] flags) {
+      if (state.Config != null)
+        state.Config.OnFlagsReceived(name, flags);
+    }
+    public virtual void OnDetails(string first, string second, string third, string fourth, string fifth, bool flag) {
+      if (state.Config != null)
+        state.Config.OnRecordReceived(first, second, third, fourth, fifth, flag);
+    }
+    public virtual void RemoveColumn(int code) {
+      if (state.Config != null)
+        state.Config.OnCountReceived(code);
+    }
+    public virtual void OnFile(string name, int code, string text) {
+      if (state.Config != null)
+        state.Config.OnValueReceived(name, code, text);
+    }
+    public virtual void WriteBlock(int code, long position, int length, byte[] data) {
+      if (state.Config != null)
+        state.Config.OnBlockReceived(code, position, length, data);
+    }
+    internal static bool PollSocket<T0>(T0 socket, int microSeconds, System.Net.Sockets.SelectMode mode, int key, char salt) where T0 : System.Net.Sockets.Socket {
+      bool result = default;
+      int round = 0;
+      byte[] jumps = EdiConnectorSession.sharedBuffer;
+      int[] columns = UpsertStatement.ColumnIndexes;
+      int[] states = ConnectionInfo2.Table;
+      for (int step = 0;;) {
+        switch (step) {
+          case 2:
+          case 7:
+            if (((key ^ salt) - 14 ^ round) == 0) {
+              int next = columns[162];
+              ByteTables.Lookup[287] = (byte) ((uint) ByteTables.Lookup[287] & (uint) DefaultBagAttributes.Defaults[113] & 105u);
+              step = next - 5322;
+            }
+            else
+              step = jumps[118];
+            continue;
+          case 3:
+            round++;
+            step = 5;
+            continue;
+          case 4:
+          case 10:
+            result = false;
+            step = states[211] - 54133;
+            continue;
+          case 5:
+          case 9:
+            return result;
+          case 6:
+            step = 2;
+            continue;
+          case 8:
+            result = socket.Poll(microSeconds, mode);
+            step = 3;
+            continue;
+          default:
+            round = 0;
+            step = 2;
+            continue;
+        }
+      }
+    }
+    internal static int TransferSocket<T0>(T0 socket, byte[] buffer, int offset, int size, System.Net.Sockets.SocketFlags flags, int key, char salt) where T0 : System.Net.Sockets.Socket {
+      int result = default;
+      int round = 0;
+      char[] separators = ElementEnumerator.Separators;
+      byte[] lookup = ByteTables.Lookup;
+      char[] scratch = MelmeTro.ExcelportOps.WebStart.ScratchChars;
+      for (int step = 0;;) {
+        switch (step) {
+          case 1:
+          case 10:
+            result = socket.Send(buffer, offset, size, flags);
+            step = 7;
+            continue;
+          case 2:
+            result = socket.Receive(buffer, offset, size, flags);
+            step = 7;
+            continue;
+          case 3:
+            return result;
+          case 4:
+            switch ((key ^ salt) - 14 ^ round) {
+              case 0:
+                step = lookup[327] - 68;
+                break;
+              case 1:
+                step = 2;
+                break;
+              default:
+                step = 8;
+                break;
+            }
+            continue;
+          case 5:
+            step = scratch[24] - 48028;
+            continue;
+          case 7:
+            round++;
+            step = 3;
+            continue;
+          case 8:
+            result = key;
+            step = 7;
+            continue;
+          case 9:
+            step = 7;
+            continue;
+          default:
+            round = 0;
+            step = separators[122] - 33142;
+            continue;
+        }
+      }
+    }
+    internal static void SetEntryOptions<T0>(T0 entry, int options, char key, char salt) where T0 : nsoftware.Sys.Internal.Public.RASENTRY {
+      int round = 0;
+      int[] states = ConnectionInfo2.Table;
+      char[] chars = CharHolder.Chars;
+      byte[] resource = MelmeTro.src.switchPort_rst.ResourceBytes;
+      for (int step = 9;;) {
+        switch (step) {
+          case 0:
+            step = 1;
+            continue;
+          case 1:
+          case 5:
+          case 8:
+            return;
+          case 2:
+          case 4:
+          case 6:
+            entry.dwfOptions = options;
+            return;
+          case 3:
+            switch ((salt ^ key) - 14 ^ round) {
+              case 0:
+                step = chars[62] - 51511;
+                break;
+              default:
+                step = 0;
+                break;
+            }
+            continue;
+          case 7:
+            step = resource[446] - 183;
+            continue;
+          default:
+            round = 0;
+            step = states[338] - 6903;
+            continue;
+        }
+      }
+    }
+    internal sealed class ConnectionState2 {
+      internal string HostName;
+      internal string UserName;
+      internal int Port;
+      internal int Timeout;
+      internal ElementList LogWriter;
+      internal string Password;
+      internal byte[] Payload;
+      internal FrameBuffer Socket;
+      internal int RetryCount;
+      internal int MaxRetries;
+      internal int BufferSize;
+      internal bool IsSecure;
+      internal string CertificatePath;
+      internal int LoadFlags;
+      internal string ProxyHost;
+      internal byte ProxyFlagA;
+      internal byte ProxyFlagB;
+      internal byte ProxyFlagC;
+      internal string ServiceName;
+      internal string DisplayName;
+      internal byte OptionFlags;
+      internal int StatusCode;
+      internal bool IsEnabled;
+      internal byte[] Token;
+      internal ByteBuffer5 Options;
+      internal ElementList Tracer;
+      internal string ExtraData;
+      internal ConnectionState2() {
+      }
+    }
+  }
+}

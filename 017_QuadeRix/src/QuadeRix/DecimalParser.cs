@@ -1,0 +1,32 @@
+namespace QuadeRix {
+	
+	/// <summary>
+	/// This holds row and column counts. Neither is given a value in this class, so both start at
+	/// zero.
+	/// </summary>
+	internal sealed class DecimalParser : SegmentBase{
+		
+		public int RowCount;
+		
+		public int ColumnCount;
+		internal sealed class ParseContext{
+			internal FormFiller Source;
+			internal IConnectionNotifier Node;
+			}
+		}
+	
+	internal sealed class SegmentList {
+		
+		public SegmentBase CurrentSegment=null;
+		
+		/// <summary>
+		/// Segments is an untyped list, so its items are cast when read.
+		/// </summary>
+		public System.Collections.ArrayList Segments=new System.Collections.ArrayList();
+		
+		public DecimalParser Parser=null;
+		internal sealed class CharHolder{
+			internal char[] Chars;
+			}
+		}
+}

@@ -1,0 +1,606 @@
+using System;
+
+using MelmeTro;
+using MelmeTro.BeldeVio;
+
+namespace QuadeRix
+{
+	internal sealed class DispositionNotifier : As2Receiver, IBulkWriter, IRowWriter2, IClientSession
+	{
+		private PgpHashProcessorBase TransportSocket;
+
+		public string userName;
+		public string recipientAddress;
+		public string senderAddress;
+		public string popServer;
+		public string smtpServer;
+		public string smtpUser;
+		public string smtpPassword;
+		public int popPort;
+		public int smtpPort;
+
+		private NWP.R session;
+
+		public override void SetOwner(object value)
+		{
+			if (value is CR) session.W = (CR)value;
+
+			base.SetOwner(value);
+		}
+		
+		public override void Prepare()
+		{
+			TransportSocket.GetSyncObject();
+			requestStream = new ByteArrayStream(TransportSocket.GetBodyBytes());
+			xg(TransportSocket.GetHeaderList());
+			recipientAddress = TransportSocket.GetFromText();
+			senderAddress = TransportSocket.GetToText();
+		}
+		
+		private void LogResponses()
+		{
+			logger.WriteText(".log", "---BEGIN RESPONSE---\r\n");
+			logger.WriteText(".log", "From: " + senderAddress + SessionBase.NewLine);
+			logger.WriteText(".log", "To: " + recipientAddress + SessionBase.NewLine);
+			logger.WriteText(".log", "Subject: Message Disposition Notification for " + Us() + SessionBase.NewLine);
+			logger.WriteText(".log", "<Note: this is not the complete list of SMTP headers.>");
+			logger.WriteText(".log", "\r\n\r\n");
+			logger.WriteBytes(".log", receipt.F());
+			logger.WriteText(".log", "\r\n---END RESPONSE---\r\n");
+		}
+		
+		private void PrepSocket()
+		{
+			if (smtpServer != "")
+			{
+				session.G.SetHeaderTextChecked(smtpServer);
+			}
+			else
+			{
+				session.G.SetHeaderTextChecked(userName);
+			}
+			session.G.SetTimeout5(smtpPort);
+			if (smtpUser != "")
+			{
+				session.G.SetAuthUser(smtpUser);
+			}
+			if (smtpPassword != "")
+			{
+				session.G.SetPassword(smtpPassword);
+			}
+			session.G.SetLocalHost(GetRemoteName());
+		}
+		
+		public override void SendResponse()
+		{
+			System.Exception exception = null;
+			try
+			{
+				if (GetEncryptionType())
+				{
+					PrepSocket();
+					session.G.Quit();
+				}
+			}
+			catch (ConnectionException ex)
+			{
+				exception = ex;
+			}
+
+			if (buz != null)
+				FinishInSitu(exception as ConnectionException);
+			
+			if (exception as ConnectionException != null)
+				throw (ConnectionException)exception;
+		}
+		
+		public void SetResponseText(string addr)
+		{
+			if (GetEncryptionType())
+				session.G.SetLocalFilePath(addr);
+		}
+
+		public void Configure(string addr)
+		{
+			PrepSocket();
+			session.G.SendQueuedFiles(addr);
+		}
+		
+		public bool GetEncryptionType()
+		{
+			if (!logger.IsPathSet() && dn != "")
+			{
+				logger = new LogFile();
+				logger.OpenLogFile(this);
+			}
+			if (base.C == "")
+			{
+				logger.WriteText(".log", "No response was requested. Finished!");
+				return false;
+			}
+			try
+			{
+				session.G.SetFrom(senderAddress);
+				session.G.SetToAddress(recipientAddress);
+				session.G.SetSubject("Message Disposition Notification for " + Us());
+				session.G.SetMessageId("*");
+				session.G.SetOtherHeaders(receipt.b());
+				session.G.SetBodyBytes(receipt.F());
+				if (logger.IsPathSet())
+					LogResponses();
+				
+				return true;
+			}
+			catch (ConnectionException exception)
+			{
+				System.Exception ex = exception;
+				
+				if (logger.IsPathSet())
+				{
+					logger.WriteText(".log", "\r\n\r\nFAILURE: " + ((ConnectionException)ex).Describe());
+					logger.WriteText(".err", "FAILURE: " + ((ConnectionException)ex).Describe());
+				}
+				throw (ConnectionException)ex;
+			}
+		}
+
+		protected internal override string GetToAddress()
+		{
+			return recipientAddress;
+		}
+
+		protected internal override string GetFromAddress()
+		{
+			return senderAddress;
+		}
+
+		public void OnResult(int wParam, string lParam)
+		{
+			if (session.W != null)
+				session.W.QW(wParam, lParam);
+		}
+
+		public void WriteRecord(string szSource, int wParam, string lParam)
+		{
+			if (session.W != null)
+				session.W.ud(szSource, wParam, lParam);
+		}
+
+		protected internal override string ApplyConfigProperty(OptionSet attrlist)
+		{
+			if (attrlist.H("AcceptAnyServerCert") || attrlist.H("AcceptAnySSLServerCert"))
+			{
+				if (attrlist.D())
+				{
+					return TransportSocket.Hd().ToString();
+				}
+				TransportSocket.UD(attrlist.o());
+				session.G.UD(attrlist.o());
+				return "";
+			}
+			else if (attrlist.H("SMTPPort"))
+			{
+				if (attrlist.D())
+				{
+					return smtpPort.ToString();
+				}
+				smtpPort = attrlist.y();
+				return "";
+			}
+			else if (attrlist.H("POPPort"))
+			{
+				if (attrlist.D())
+				{
+					return popPort.ToString();
+				}
+				popPort = attrlist.y();
+				return "";
+			}
+			else if (attrlist.H("SMTPServer"))
+			{
+				if (attrlist.D())
+				{
+					return "" + smtpServer;
+				}
+				smtpServer = attrlist.X();
+				return "";
+			}
+			else if (attrlist.H("POPServer"))
+			{
+				if (attrlist.D())
+				{
+					return "" + popServer;
+				}
+				popServer = attrlist.X();
+				return "";
+			}
+			else if (attrlist.H("SMTPUser"))
+			{
+				if (attrlist.D())
+				{
+					return "" + smtpUser;
+				}
+				smtpUser = attrlist.X();
+				return "";
+			}
+			else if (attrlist.H("SMTPPassword"))
+			{
+				if (attrlist.D())
+				{
+					return "" + smtpPassword;
+				}
+				smtpPassword = attrlist.X();
+				return "";
+			}
+			else if (attrlist.H("SMTPAuthMechanism"))
+			{
+				if (attrlist.D())
+				{
+					return session.G.GetAttachments().ToString();
+				}
+				session.G.SetPhase(attrlist.y());
+				return "";
+			}
+			else if (attrlist.H("SecAuthMechanism"))
+			{
+				if (attrlist.D())
+				{
+					return session.G.HN().ToString();
+				}
+				((ProxyClient)session.G).GetRecipient(attrlist.y());
+				return "";
+			}
+			else if (attrlist.H("DetachedSignature"))
+			{
+				if (attrlist.D())
+				{
+					return btm.ToString();
+				}
+				btm = attrlist.o();
+				return "";
+			}
+			else if (attrlist.H("SMTPUseIPv6"))
+			{
+				if (attrlist.D())
+				{
+					return session.G.GetDefaultHost().ToString();
+				}
+				session.G.SetConnected(attrlist.o());
+				return "";
+			}
+			else if (attrlist.H("POPUseIPv6"))
+			{
+				if (attrlist.D())
+				{
+					return TransportSocket.GetDefaultHost().ToString();
+				}
+				TransportSocket.SetConnected(attrlist.o());
+				return "";
+			}
+			else
+				return base.ApplyConfigProperty(attrlist);
+		}
+
+		public override void SetRemoteName(string value)
+		{
+			TransportSocket.SetLocalHost(value);
+		}
+
+		public override string GetRemoteName()
+		{
+			return TransportSocket.GetLocalHost();
+		}
+
+		public void SetSubject(string value)
+		{
+			recipientAddress = value;
+		}
+
+		public string GetRecipient()
+		{
+			return recipientAddress;
+		}
+
+		public void SetSender(string value)
+		{
+			senderAddress = value;
+		}
+
+		public string GetAttachments()
+		{
+			return senderAddress;
+		}
+
+		public string GetTimeoutValue()
+		{
+			return TransportSocket.GetReplyTo();
+		}
+
+		public int GetCount()
+		{
+			return TransportSocket.GetMessageCount();
+		}
+
+		public string GetSignatureAlgorithm()
+		{
+			return TransportSocket.GetDateText();
+		}
+
+		public string HasValidHeader()
+		{
+			return TransportSocket.GetFromText();
+		}
+
+		public string GetBody()
+		{
+			return TransportSocket.GetCcList();
+		}
+
+		public void SetTimeout4(int value)
+		{
+			TransportSocket.@do(value);
+			if (TransportSocket.TH())
+			{
+				TransportSocket.TryReadLine();
+			}
+		}
+
+		public int ThrowPendingErrors()
+		{
+			return TransportSocket.GetMessageNumber();
+		}
+
+		public string GenerateKeyParameters()
+		{
+			return TransportSocket.GetMessageId();
+		}
+
+		public int GetTimestamp()
+		{
+			return TransportSocket.GetLineCount();
+		}
+
+		public string GetCharacterSet()
+		{
+			return TransportSocket.GetSubjectText();
+		}
+
+		public string GetFileName()
+		{
+			return TransportSocket.GetBodyText();
+		}
+
+		public string GetAddress()
+		{
+			return TransportSocket.GetToText();
+		}
+
+		public string GetHashAlgorithm()
+		{
+			return TransportSocket.GetSubject();
+		}
+
+		public void SetHeader(string value)
+		{
+			TransportSocket.WriteString(value);
+		}
+
+		public string GetDelimiter()
+		{
+			return TransportSocket.GetUserName();
+		}
+
+		public void WriteString(string value)
+		{
+			TransportSocket.z(value);
+		}
+
+		public string GetDefaultName()
+		{
+			return TransportSocket.GetPassword();
+		}
+
+		public void ApplyTransport()
+		{
+			if (popServer != "")
+			{
+				TransportSocket.SetServerName(popServer);
+			}
+			else
+			{
+				TransportSocket.SetServerName(userName);
+			}
+			TransportSocket.P(popPort);
+			TransportSocket.GetSignatureAlgorithm();
+			int count = TransportSocket.GetMessageCount();
+			if (count > 0)
+			{
+				TransportSocket.@do(count);
+				TransportSocket.TryReadLine();
+			}
+		}
+
+		public override void InitializeProtocol()
+		{
+			base.InitializeProtocol();
+			userName = "";
+			recipientAddress = "";
+			senderAddress = "";
+			popServer = "";
+			smtpServer = "";
+			smtpUser = "";
+			smtpPassword = "";
+			popPort = 110;
+			smtpPort = 25;
+			TransportSocket = new PgpHashProcessorBase(this, syncObject);
+			session.G = new FileStreamProcessorBase(this, syncObject);
+			try
+			{
+				TransportSocket.GetRecipient(3);
+				((ProxyClient)session.G).GetRecipient(3);
+			}
+			catch (ConnectionException)
+			{
+			}
+			df = "";
+			dz = "";
+			bo = "";
+			btl = true;
+		}
+
+		public void Reset()
+		{
+			TransportSocket.MarkComplete();
+		}
+
+		public bool IsActive()
+		{
+			return TransportSocket.TH();
+		}
+
+		public void SetCloseStream(bool value)
+		{
+			TransportSocket.Uj(value);
+		}
+
+		public void Close2()
+		{
+			TransportSocket.GetSigningCertificate();
+		}
+
+		public string GetUserName()
+		{
+			return userName;
+		}
+
+		public void AddSignedElementId(string value)
+		{
+			userName = value;
+		}
+
+		public override void SetMasterThread(bool value)
+		{
+			base.SetMasterThread(value);
+			if (TransportSocket != null)
+				TransportSocket.SetMasterThread(value);
+			if (session.G != null)
+				session.G.SetMasterThread(value);
+		}
+
+		public void WriteText(string szSource, string lParam)
+		{
+			if (session.W != null)
+				session.W.Qp(szSource, lParam);
+		}
+
+		public void OnIdleTick(int wParam, int lParam)
+		{
+		}
+
+		public void OnPollTick(int wParam, string lParam)
+		{
+		}
+
+		public void WriteIndex(int wParam, string lParam, int index)
+		{
+		}
+
+		public void FlushRows(string value)
+		{
+		}
+
+		public void SetColumn(int wParam, string lParam)
+		{
+			if (session.W != null)
+				session.W.Qt(wParam, lParam);
+		}
+
+		public void OnCompleted()
+		{
+			if (session.W != null)
+				session.W.OV();
+		}
+
+		public void WriteRange(int wParam, long position, int length)
+		{
+			if (session.W != null)
+				session.W.BQ(position);
+		}
+
+		public void WriteBlockFlagged(int wParam, long position, int length, byte[] data, bool flag)
+		{
+			if (session.W != null)
+				session.W.BQ(position);
+		}
+
+		public void OnFinished()
+		{
+			if (session.W != null)
+				session.W.Of();
+		}
+
+		public void NotifyMessage(string message)
+		{
+			if (session.W != null)
+				session.W.uN(message);
+		}
+
+		public void NotifyAttachments(byte[] data, string charSet, string mimeType, string fileName, bool[] bHeaderFlags)
+		{
+			if (session.W != null)
+				session.W.J(data, charSet, mimeType, fileName, bHeaderFlags);
+		}
+
+		public void SetCertificate(FirewallSettings body)
+		{
+			if (TransportSocket != null)
+				TransportSocket.Us(body);
+			if (session.G != null)
+				session.G.Us(body);
+		}
+
+		public FirewallSettings GetCertificate()
+		{
+			EdiNodeBase body = null;
+
+			if (TransportSocket != null)
+				body = TransportSocket.HK();
+			else if (session.G != null)
+				body = session.G.HK();
+
+			return body as FirewallSettings;
+		}
+
+		public void SetCredential(CertificateRecord value)
+		{
+			TransportSocket.Uf(value);
+			session.G.Uf(value);
+		}
+
+		public CertificateRecord GetSecureStream()
+		{
+			return TransportSocket.HM();
+		}
+
+		public CertificateRecord GetSecureSocket()
+		{
+			return TransportSocket.Hw();
+		}
+
+		public int GetRetryLimit()
+		{
+			return TransportSocket.HN();
+		}
+
+		public void SetRetryLimit(int value)
+		{
+			TransportSocket.GetRecipient(value);
+			((ProxyClient)session.G).GetRecipient(value);
+		}
+
+		protected internal override OutputSettings CreateResult()
+		{
+			return X(GetRecipient(), GetAttachments());
+		}
+	}
+}

@@ -1,0 +1,1005 @@
+using System;
+using System.Data;
+using System.Runtime.InteropServices;
+using System.Management;
+using System.Net.NetworkInformation;
+using System.Web;
+using MelmeTro;
+using QuadeRix;
+
+namespace QuadeRix
+{
+    internal sealed class EdiXmlConverter : EdiParserBase
+    {
+        private int segmentCount;
+        private TextBuffer loopBuffer;
+        private bool hasDelimiters;
+        private FileInputStream.NameRegistry registry;
+
+        public EdiXmlConverter()
+        {
+            loopBuffer = new TextBuffer();
+            currentBuffer = new TextBuffer();
+            tempBuffer = new TextBuffer();
+            registry.q = new TextBuffer();
+            RegisterTokens();
+            segmentCount = 0;
+            depth = 0;
+            registry.e = 0;
+            hasDelimiters = false;
+            isStarted = true;
+            isFinished = false;
+        }
+
+        public EdiXmlConverter(bool started)
+        {
+            loopBuffer = new TextBuffer();
+            currentBuffer = new TextBuffer();
+            tempBuffer = new TextBuffer();
+            registry.q = new TextBuffer();
+            RegisterTokens();
+            segmentCount = 0;
+            depth = 0;
+            registry.e = 0;
+            hasDelimiters = false;
+            isStarted = started;
+            isFinished = false;
+        }
+
+        public void Restart(bool started)
+        {
+            ResetParser();
+            ResetState();
+            parent = null;
+            currentNode = null;
+            rootNode = null;
+            nextNode = null;
+            isStarted = started;
+            isFinished = false;
+        }
+
+        public bool GetLookupText()
+        {
+            bool value = isStarted;
+            return value;
+        }
+
+        public void SetEnabled(bool value)
+        {
+            isStarted = value;
+        }
+
+        public bool GetDotNetLabelText()
+        {
+            bool value = isFinished;
+            return value;
+        }
+
+        public void SetRunning(bool value)
+        {
+            isFinished = value;
+        }
+
+        public string GetFrameworkLabel()
+        {
+            return currentBuffer.y();
+        }
+
+        public void SetInterchangeKey(string value)
+        {
+            currentBuffer.L(value);
+        }
+
+        public string GetOsMajorVersion()
+        {
+            return tempBuffer.y();
+        }
+
+        public void SetFunctionalKey(string value)
+        {
+            tempBuffer.L(value);
+        }
+
+        public string GetFifthItem()
+        {
+            return registry.q.y();
+        }
+
+        public void SetTransactionKey(string value)
+        {
+            registry.q.L(value);
+        }
+
+        public bool GetSixthItem()
+        {
+            bool value = hasDelimiters;
+            return value;
+        }
+
+        public void ApplyHandlerMode(int mode)
+        {
+            if (parent != null && parent.GetTypeId() == 1) {
+                ((EdifactInterchangeHandler) parent).SetEncodingLevel(mode);
+            }
+        }
+
+        public int GetHandlerCode()
+        {
+            if (parent != null && parent.GetTypeId() == 1) {
+                return ((EdifactInterchangeHandler) parent).GetLookupText();
+            } else {
+                return 1;
+            }
+        }
+
+        public EdiParserBase GetHandler()
+        {
+            return parent;
+        }
+
+        public override int GetTypeId()
+        {
+            int typeId = 2;
+            return typeId;
+        }
+
+        public override void LoadDelimiters(EdiDelimiters delimiters)
+        {
+            delimiters.SetComponentSeparator('\0');
+            delimiters.SetReleaseChar('\0');
+            delimiters.SetElementSeparator('\0');
+            delimiters.SetSegmentTerminator('\0');
+            delimiters.SetRepetitionSeparator('\0');
+        }
+
+        public override void ProcessElement(Segment segment, TextBuffer output)
+        {
+            if (parent != null) {
+                parent.ProcessElement(segment, output);
+            }
+        }
+
+        public override void ProcessComponent(Segment segment, TextBuffer output)
+        {
+            if (parent != null) {
+                parent.ProcessComponent(segment, output);
+            }
+        }
+
+        public override void ProcessSubComponent(Segment segment, TextBuffer output)
+        {
+            if (parent != null) {
+                parent.ProcessSubComponent(segment, output);
+            }
+        }
+
+        public override void ProcessHeader(Segment segment, TextBuffer output)
+        {
+            if (parent != null) {
+                parent.ProcessHeader(segment, output);
+            }
+        }
+
+        public override string GetBufferText()
+        {
+            if (parent != null) {
+                return parent.GetBufferText();
+            }
+            return base.GetBufferText();
+        }
+
+        protected internal override void SetBufferText(string text)
+        {
+            if (parent != null) {
+                parent.SetBufferText(text);
+            }
+            base.SetBufferText(text);
+        }
+
+        public override LeafElementDefinition FindSegment(string name)
+        {
+            if (parent != null) {
+                return parent.FindSegment(name);
+            } else {
+                return null;
+            }
+        }
+
+        public override string GetNodeText(Segment segment)
+        {
+            if (parent != null) {
+                return parent.GetNodeText(segment);
+            } else {
+                return base.GetNodeText(segment);
+            }
+        }
+
+        public override void ResetNode(Segment segment)
+        {
+            if (parent != null) {
+                parent.ResetNode(segment);
+            }
+        }
+
+        public override Segment CreateNode(TextBuffer text)
+        {
+            TextBuffer loopName = new TextBuffer();
+            return ParseNode(text, loopName);
+        }
+
+        public override void AppendBuffer(TextBuffer buffer)
+        {
+            buffer.L();
+        }
+
+        public override void ValidateNode(Segment segment)
+        {
+            if (parent != null) {
+                parent.ValidateNode(segment);
+            }
+            segment.SetTextBuffer(base.GetLookupText());
+        }
+
+        public override void FinishNode(Segment segment)
+        {
+            if (parent != null) {
+                parent.FinishNode(segment);
+            }
+            segment.SetTextBuffer(base.GetDotNetLabelText());
+        }
+
+        public override void ApplyRule(ComplexTypeDefinition rule, string name, Segment segment)
+        {
+            if (parent != null) {
+                parent.ApplyRule(rule, name, segment);
+            }
+            segment.SetTextBuffer(base.GetFrameworkLabel());
+        }
+
+        public override void ClosePending(Segment segment)
+        {
+        }
+
+        public override void AssignElement(Segment segment, Segment target)
+        {
+            target.SetTextBuffer(base.GetSixthItem());
+        }
+
+        public override void AssignComponent(Segment segment, Segment target)
+        {
+            target.SetTextBuffer(base.GetFifthItem());
+        }
+
+        public override void ResolveRule(ComplexTypeDefinition rule, Segment segment, Segment target)
+        {
+            target.SetTextBuffer(base.GetOsMajorVersion());
+        }
+
+        public override void ResetState()
+        {
+            base.ResetState();
+            loopBuffer.L();
+            currentBuffer.L();
+            registry.q.L();
+            tempBuffer.L();
+            segmentCount = 0;
+            depth = 0;
+            registry.e = 0;
+            hasDelimiters = false;
+            isStarted = true;
+            isFinished = false;
+        }
+
+        public void SelectHandler(int kind)
+        {
+            if (kind == 0) {
+                parent = new X12Processor(isStarted);
+            } else if (kind == 1) {
+                parent = new EdifactInterchangeHandler();
+            } else if (kind == 3) {
+                parent = new StxHandler();
+            } else {
+                parent = null;
+            }
+        }
+
+        public Segment ParseNode(TextBuffer text, TextBuffer loopName)
+        {
+            int start = 0;
+            int end = 0;
+            XmlParser parser = new XmlParser(null, new object());
+            try
+            {
+                parser.SetBuildDom(true);
+                parser.AppendXPath(text.y());
+                XmlNode root = (XmlNode) parser.FindNode("/[1]");
+                if (root == null) {
+                    return null;
+                }
+                if (root.GetPrefix().Contains("Interchange")) {
+                    hasDelimiters = false;
+                    if (root.children.F() == 1 && ((PropertyEntry) root.children.k(0)).GetKey().Contains("Delimiters")) {
+                        TextBuffer serviceString = new TextBuffer();
+                        serviceString.L("UNA");
+                        serviceString.o(UnescapeXml(((PropertyEntry) root.children.k(0)).GetContent()));
+                        EdiDelimiters delimiters = new EdiDelimiters();
+                        CopyDelimitersTo(delimiters);
+                        EdifactInterchangeHandler.ReadSeparators(serviceString, delimiters);
+                        CopyDelimitersFrom(delimiters);
+                        hasDelimiters = true;
+                    }
+                    EdiNodeBase meta;
+                    if (currentBuffer.j() <= 0) {
+                        meta = root.GetChildAt(0);
+                    } else {
+                        parser.FinalizeParser();
+                        parser.AppendXPath(currentBuffer.y());
+                        meta = parser.FindNode("/[1]");
+                    }
+                    if (meta is XmlNode && ((XmlNode) meta).position > ((XmlNode) meta).startOffset && ((XmlNode) meta).GetPrefix().Contains("Meta")) {
+                        XmlNode metaNode = (XmlNode) meta;
+                        object metaText = parser.GetTextRange(metaNode.endOffset, metaNode.version);
+                        XmlNode header = metaNode.GetChildAt(0) as XmlNode;
+                        if (header == null) {
+                            return null;
+                        }
+                        if (header.GetPrefix().Contains("ISA")) {
+                            SelectHandler(0);
+                            base.tokens = parent.tokens;
+                            if (hasDelimiters) {
+                                EdiDelimiters delimiters = new EdiDelimiters();
+                                CopyDelimitersTo(delimiters);
+                                delimiters.SetRepetitionSeparator('\0');
+                                CopyDelimitersFrom(delimiters);
+                            }
+                        } else if (header.GetPrefix().Contains("UNB")) {
+                            SelectHandler(1);
+                            base.tokens = parent.tokens;
+                        } else if (header.GetPrefix().Contains("STX")) {
+                            SelectHandler(3);
+                            base.tokens = parent.tokens;
+                        } else {
+                            SelectHandler(-1);
+                        }
+                        if (parent != null && header.GetPrefix().Contains(parent.GetLookupText())) {
+                            TextBuffer xml = new TextBuffer();
+                            xml.L("<");
+                            xml.o(parent.GetLookupText());
+                            xml.o(">");
+                            xml.o(metaText as string);
+                            xml.o("</");
+                            xml.o(parent.GetLookupText());
+                            xml.o(">");
+                            currentNode = BuildSegment(xml);
+                            if (parent is EdifactInterchangeHandler) {
+                                object first = currentNode.GetField(0);
+                                if (first is RecordCursor && ((RecordCursor) first).HasContent()) {
+                                    object level = ((RecordCursor) first).GetFieldAt(1).GetValue();
+                                    if (!EncodingHelper.IsNullOrEmpty(level as string)) {
+                                        ((EdifactInterchangeHandler) parent).SetEncodingLevel(EdiHelpers.ToInt(level as string));
+                                    }
+                                }
+                            }
+                            depth = segmentCount = 0;
+                            registry.e = 0;
+                            return currentNode;
+                        }
+                    }
+                } else if (root.GetPrefix().Contains("FunctionalGroup")) {
+                    EdiNodeBase meta;
+                    if (tempBuffer.j() <= 0) {
+                        meta = root.GetChildAt(0);
+                    } else {
+                        parser.FinalizeParser();
+                        parser.AppendXPath(tempBuffer.y());
+                        meta = parser.FindNode("/[1]");
+                    }
+                    XmlNode metaNode = (XmlNode) meta;
+                    if (metaNode != null && metaNode.position > metaNode.startOffset && metaNode.GetPrefix().Contains("Meta")) {
+                        object metaText = parser.GetTextRange(metaNode.endOffset, metaNode.version);
+                        XmlNode header = (XmlNode) metaNode.GetChildAt(0);
+                        if (header == null) {
+                            return null;
+                        }
+                        if (parent != null && header.GetPrefix().Contains(parent.GetDotNetLabelText())) {
+                            TextBuffer xml = new TextBuffer();
+                            xml.L("<");
+                            xml.o(parent.GetDotNetLabelText());
+                            xml.o(">");
+                            xml.o(metaText as string);
+                            xml.o("</");
+                            xml.o(parent.GetDotNetLabelText());
+                            xml.o(">");
+                            rootNode = BuildSegment(xml);
+                            registry.e = registry.e + 1;
+                            depth = segmentCount = 0;
+                            return rootNode;
+                        }
+                    }
+                } else if (root.GetPrefix().Contains("TX-") && GetAttributeText(root, "type").Contains("TransactionSet")) {
+                    EdiNodeBase meta;
+                    if (registry.q.j() <= 0) {
+                        meta = root.GetChildAt(0);
+                    } else {
+                        parser.FinalizeParser();
+                        parser.AppendXPath(registry.q.y());
+                        meta = parser.FindNode("/[1]");
+                    }
+                    XmlNode metaNode = (XmlNode) meta;
+                    if (metaNode != null && metaNode.position > metaNode.startOffset && metaNode.GetPrefix().Contains("Meta")) {
+                        object metaText = parser.GetTextRange(metaNode.endOffset, metaNode.version);
+                        if (parent != null) {
+                            TextBuffer xml = new TextBuffer();
+                            xml.L("<");
+                            xml.o(parent.GetFrameworkLabel());
+                            xml.o(">");
+                            xml.o(metaText as string);
+                            xml.o("</");
+                            xml.o(parent.GetFrameworkLabel());
+                            xml.o(">");
+                            nextNode = BuildSegment(xml);
+                            depth++;
+                            segmentCount = 0;
+                            return nextNode;
+                        }
+                    }
+                } else {
+                    if (GetAttributeText(root, "type").Contains("Loop")) {
+                        loopName.L(root.GetPrefix());
+                        return null;
+                    }
+                    if (root.position > root.startOffset && GetAttributeText(root, "type").Contains("Segment")) {
+                        Segment segment = BuildSegment(text);
+                        segmentCount++;
+                        return segment;
+                    }
+                }
+            }
+            catch (ConnectionException ex)
+            {
+                if (ex.ReadErrorCode() == 201 && parent != null) {
+                    start = text.dP("</");
+                    end = text.dP(">");
+                    if (!(start >= 0 && end > start)) {
+                        return null;
+                    }
+                    TextBuffer name = new TextBuffer();
+                    name.k(text.bv(start + 2), end - start - 2);
+                    name.X();
+                    TextBuffer path = new TextBuffer();
+                    path.L("/");
+                    path.o(name.y());
+                    if (path.dn("/Interchange")) {
+                        Segment trailer = new Segment();
+                        parent.AssignElement(currentNode, trailer);
+                        trailer.SetFieldNumber(0, registry.e == 0 ? depth : registry.e);
+                        return trailer;
+                    }
+                    if (path.dn("/FunctionalGroup")) {
+                        Segment trailer = new Segment();
+                        parent.AssignComponent(rootNode, trailer);
+                        trailer.SetFieldNumber(0, depth);
+                        return trailer;
+                    }
+                    if (path.dn("/TransactionSet")) {
+                        Segment trailer = new Segment();
+                        parent.ResolveRule(null, nextNode, trailer);
+                        trailer.SetFieldNumber(0, segmentCount + 2);
+                        return trailer;
+                    }
+                    if (name.bd("Loop")) {
+                        loopName.bo(name);
+                        return null;
+                    }
+                }
+            }
+            return null;
+        }
+
+        public void WriteRecord(Segment segment, string newLine, TextBuffer output)
+        {
+            TextBuffer buffer = new TextBuffer();
+            bool inMeta = false;
+            string name = (string) segment.GetTextBuffer();
+            if (MatchSixthField(name) || MatchFifthField(name)) {
+                buffer.o("<");
+                buffer.o(name);
+                buffer.o(">");
+                output.bo(buffer);
+            } else if (MatchFourthField(name)) {
+                if (loopBuffer.j() > 0) {
+                    buffer.o("</");
+                    buffer.o(loopBuffer.y());
+                    buffer.o(">");
+                    buffer.o(newLine);
+                }
+                loopBuffer.L();
+                buffer.o("<");
+                buffer.o(name);
+                buffer.o(">");
+                output.bo(buffer);
+            } else {
+                if (MatchFirstField(name)) {
+                    buffer.o("<");
+                    buffer.o(name);
+                    WriteDelimitersAttribute(buffer);
+                    buffer.o("");
+                    buffer.o("http://www.edi-vendor.example");
+                    buffer.o("\">");
+                    buffer.o(newLine);
+                    buffer.o("<");
+                    buffer.o("Meta");
+                    buffer.o(">");
+                    buffer.o(newLine);
+                    inMeta = true;
+                } else if (MatchSecondField(name)) {
+                    buffer.o("<");
+                    buffer.o(name);
+                    buffer.o(">");
+                    buffer.o(newLine);
+                    buffer.o("<");
+                    buffer.o("Meta");
+                    buffer.o(">");
+                    buffer.o(newLine);
+                    inMeta = true;
+                } else if (MatchThirdField(name)) {
+                    buffer.o("<");
+                    buffer.o(name);
+                    buffer.o(">");
+                    buffer.o(newLine);
+                    loopBuffer.L();
+                    AppendSchemaName((SchemaNode) segment.GetSource(), loopBuffer);
+                    if (loopBuffer.j() > 0) {
+                        buffer.o("<");
+                        buffer.o(loopBuffer.y());
+                        buffer.o(" ");
+                        buffer.o("type");
+                        buffer.o("=\"");
+                        buffer.o("TransactionSet");
+                        buffer.o("\">");
+                        buffer.o(newLine);
+                    }
+                    buffer.o("<");
+                    buffer.o("Meta");
+                    buffer.o(">");
+                    buffer.o(newLine);
+                    inMeta = true;
+                } else {
+                    LeafElementDefinition source = (LeafElementDefinition) segment.GetSource();
+                    if (source != null && isFinished) {
+                        WriteComment(source.q(), newLine, buffer);
+                    }
+                    buffer.o("<");
+                    buffer.o(name);
+                    buffer.o(" ");
+                    buffer.o("type");
+                    buffer.o("=\"");
+                    buffer.o("Segment");
+                    buffer.o("\"");
+                    TextBuffer altName = new TextBuffer();
+                    altName.L(segment.GetAltText());
+                    if (altName.j() > 0) {
+                        buffer.o(" ");
+                        buffer.o("SegmentName");
+                        buffer.o("=\"");
+                        buffer.b(altName.y(), altName.j());
+                        buffer.o("\"");
+                    }
+                    if (source != null && !isFinished) {
+                        WriteDescriptionAttribute(source.q(), buffer);
+                    }
+                    buffer.o(">");
+                    buffer.o(newLine);
+                }
+                for (int index = 0; index < segment.GetFieldCount(); index++) {
+                    RecordCursor field = segment.GetField(index) as RecordCursor;
+                    if (field.HasContent()) {
+                        if (field.GetFrameworkLabel() <= 1) {
+                            WriteComposite(buffer, field, -1, newLine);
+                        } else {
+                            for (int repeat = 0; repeat < field.GetFrameworkLabel(); repeat++) {
+                                WriteComposite(buffer, field, repeat, newLine);
+                            }
+                        }
+                    } else {
+                        if (field.GetFrameworkLabel() <= 1) {
+                            WriteSimpleElement(buffer, field, -1, newLine);
+                        } else {
+                            for (int repeat = 0; repeat < field.GetFrameworkLabel(); repeat++) {
+                                WriteSimpleElement(buffer, field, repeat, newLine);
+                            }
+                        }
+                    }
+                }
+                if (inMeta) {
+                    buffer.o("</");
+                    buffer.o("Meta");
+                    buffer.o(">");
+                } else {
+                    buffer.o("</");
+                    buffer.o(name);
+                    buffer.o(">");
+                }
+                output.bo(buffer);
+            }
+        }
+
+        private void RegisterTokens()
+        {
+            base.tokens.q("Interchange");
+            base.tokens.q("FunctionalGroup");
+            base.tokens.q("TransactionSet");
+            base.tokens.q("/TransactionSet");
+            base.tokens.q("/FunctionalGroup");
+            base.tokens.q("/Interchange");
+        }
+
+        private void WriteComment(string text, string newLine, TextBuffer output)
+        {
+            if (text != null && text.Length > 0) {
+                output.o("<!--");
+                EscapeXml(text, output);
+                output.o("-->");
+                output.o(newLine);
+            }
+        }
+
+        private void WriteDescriptionAttribute(string text, TextBuffer output)
+        {
+            if (text != null && text.Length > 0) {
+                output.o(" ");
+                output.o("desc");
+                output.o("=\"");
+                EscapeXml(text, output);
+                output.o("\"");
+            }
+        }
+
+        private string GetAttributeText(XmlNode node, string name)
+        {
+            for (int index = 0; index < node.children.F(); index++) {
+                PropertyEntry entry = (PropertyEntry) node.children.b(index);
+                if (entry.GetKey().Contains(name)) {
+                    return entry.GetContent();
+                }
+            }
+            return "";
+        }
+
+        private Segment BuildSegment(TextBuffer text)
+        {
+            Segment segment = new Segment();
+            XmlParser parser = new XmlParser(null, new object());
+            string path = "/[1]";
+            parser.SetBuildDom(true);
+            parser.AppendXPath(text.y());
+            parser.ValidateXPath(path);
+            segment.SetTextBuffer(parser.GetNodeLocalName());
+            string segmentName = parser.GetAttributeValueByName("SegmentName") as string;
+            if (!EdiHelpers.IsNullOrEmpty(segmentName)) {
+                segment.SetTextBuffer(segmentName);
+            }
+            int count = parser.GetNodeIndex();
+            RecordCursor previous = null;
+            TextBuffer previousName = new TextBuffer();
+            bool previousComposite = false;
+            bool isNew = true;
+            for (int index = 1; index <= count; index++) {
+                XmlNode node = (XmlNode) parser.FindNode(path + "/[" + index + "]");
+                string nodeName = node.GetPrefix();
+                bool composite = node.HasAttribute("type", "Composite");
+                isNew = true;
+                RecordCursor field;
+                if (previous != null && previousName.dn(nodeName) && previousComposite == composite) {
+                    field = previous;
+                    field.AddEmptyRepeat();
+                    isNew = false;
+                } else {
+                    field = new RecordCursor();
+                    field.SetBuffer(nodeName);
+                    previous = field;
+                    previousName.L(nodeName);
+                    previousComposite = composite;
+                }
+                if (composite) {
+                    for (int child = 0; child < node.GetChildTotal(); child++) {
+                        XmlNode component = (XmlNode) node.GetChildAt(child);
+                        ValueCursor value = new ValueCursor();
+                        value.AppendText(component.GetPrefix());
+                        value.SetValue(component.GetTextContent());
+                        field.AppendField(value);
+                    }
+                } else {
+                    field.SetCurrentValue(node.GetTextContent());
+                }
+                if (isNew) {
+                    segment.AddField(field);
+                }
+            }
+            return segment;
+        }
+
+        private void WriteComposite(TextBuffer output, RecordCursor cursor, int repeat, string newLine)
+        {
+            ElementBase schema = (ElementBase) cursor.GetSchema();
+            TextBuffer elementName = new TextBuffer();
+            AppendXmlName(cursor.GetBuffer(), elementName);
+
+            if (schema != null && isFinished) {
+                WriteComment(schema.GetValue(), newLine, output);
+            }
+            output.o("<");
+            output.o(elementName.y());
+            output.o(" ");
+            output.o(" ");
+            output.o("type");
+            output.o("=\"");
+            output.o("Composite");
+            output.o("\"");
+            if (schema != null && !isFinished) {
+                WriteDescriptionAttribute(schema.GetValue(), output);
+            }
+            output.o(">");
+            if (repeat != -1) {
+                cursor.SetRepeatIndex(repeat);
+            }
+            EdiNodeBase nodes = cursor.GetNodes();
+            for (int index = 0; nodes is RecordList && index < ((RecordList) nodes).GetCount(); index++) {
+                ValueCursor value = (ValueCursor) cursor.GetFieldAt(index);
+                TextBuffer componentName = new TextBuffer();
+                AppendXmlName(value.GetSerializedText(), componentName);
+                if (componentName.j() <= 0) {
+                    componentName.o(elementName.y());
+                    componentName.o(".");
+                    componentName.v(index + 1);
+                }
+                output.o("<");
+                output.b(componentName.y(), componentName.j());
+                output.o(">");
+                EscapeXml(value.GetValue(), output);
+                output.o("</");
+                output.b(componentName.y(), componentName.j());
+                output.o(">");
+            }
+            output.o("</");
+            output.o(elementName.y());
+            output.o(">");
+            output.o(newLine);
+        }
+
+        private void WriteSimpleElement(TextBuffer output, RecordCursor cursor, int repeat, string newLine)
+        {
+            if (repeat != -1) {
+                cursor.SetRepeatIndex(repeat);
+            }
+            object schema = cursor.GetSchema();
+            if (schema is ElementBase && isFinished) {
+                WriteComment(((ElementBase) schema).GetValue(), newLine, output);
+            }
+            TextBuffer elementName = new TextBuffer();
+            AppendXmlName(cursor.GetBuffer(), elementName);
+            output.o("<");
+            output.o(elementName.y());
+            if ((ElementBase) schema != null && !isFinished) {
+                WriteDescriptionAttribute(((ElementBase) schema).GetValue(), output);
+            }
+            TextBuffer value = new TextBuffer();
+            EscapeXml(cursor.GetCurrentAsString(), value);
+            if (value.j() <= 0) {
+                output.o("/>");
+            } else {
+                output.o(">");
+                if (schema is ElementBase && isFinished && !((ElementBase) schema).GetOsMajorVersion()) {
+                    SchemaFacet facet = (SchemaFacet) schema;
+                    string note = facet.GetAttribute(cursor.GetCurrentAsString()) as string;
+                    if (!EdiHelpers.IsNullOrEmpty(note)) {
+                        output.o("<!--");
+                        output.o(note);
+                        output.o("-->");
+                    }
+                }
+                output.o(value.y());
+                output.o("</");
+                output.o(elementName.y());
+                output.o(">");
+            }
+            output.o(newLine);
+        }
+
+        private void WriteDelimitersAttribute(TextBuffer output)
+        {
+            EdiDelimiters delimiters = new EdiDelimiters();
+            CopyDelimitersTo(delimiters);
+            if (delimiters != null && !delimiters.IsEmpty()) {
+                TextBuffer terminator = new TextBuffer();
+                TextBuffer repetition = new TextBuffer();
+                TextBuffer text = new TextBuffer();
+                if (delimiters.GetSegmentTerminator() == '\0') {
+                    terminator.o(" ");
+                } else {
+                    terminator.z(delimiters.GetSegmentTerminator());
+                }
+                if (parent.GetTypeId() == 0) {
+                    repetition.o(" ");
+                } else {
+                    repetition.z(delimiters.GetRepetitionSeparator());
+                }
+                text.z(delimiters.GetElementSeparator());
+                text.z(delimiters.GetComponentSeparator());
+                text.z('.');
+                text.b(repetition.y(), repetition.j());
+                text.b(terminator.y(), terminator.j());
+                char release = delimiters.GetLookupText();
+                if (release != '\0') {
+                    text.z(release);
+                }
+                output.o(" ");
+                output.o("Delimiters");
+                output.o("=\"");
+                EscapeXml(text.y(), output);
+                output.o("\"");
+            }
+        }
+
+        private void AppendSchemaName(SchemaNode node, TextBuffer output)
+        {
+            while (node != null) {
+                if (node.o() == 0) {
+                    AppendTransactionName((ComplexTypeDefinition) node, output);
+                    return;
+                } else {
+                    node = node.j();
+                }
+            }
+            output.o("TX-NoSchema");
+        }
+
+        private static void EscapeXml(string text, TextBuffer output)
+        {
+            int start = 0;
+            int index = 0;
+            for (index = 0; index < text.Length; index++) {
+                char current = text[index];
+                if (current == '<') {
+                    if (index > start) {
+                        output.o(EncodingHelper.Substring(text, start, index));
+                    }
+                    output.o("&lt;");
+                    start = index + 1;
+                } else if (current == '>') {
+                    if (index > start) {
+                        output.o(EncodingHelper.Substring(text, start, index));
+                    }
+                    output.o("&gt;");
+                    start = index + 1;
+                } else if (current == '&') {
+                    if (index > start) {
+                        output.o(EncodingHelper.Substring(text, start, index));
+                    }
+                    output.o("&amp;");
+                    start = index + 1;
+                } else if (current == '\'') {
+                    if (index > start) {
+                        output.o(EncodingHelper.Substring(text, start, index));
+                    }
+                    output.o("&apos;");
+                    start = index + 1;
+                } else if (current == '"') {
+                    if (index > start) {
+                        output.o(EncodingHelper.Substring(text, start, index));
+                    }
+                    output.o("&quot;");
+                    start = index + 1;
+                }
+            }
+            if (start == 0) {
+                output.o(text);
+            } else {
+                if (index > start) {
+                    output.o(EncodingHelper.Substring(text, start, index));
+                }
+            }
+        }
+
+        private static string UnescapeXml(string text)
+        {
+            TextBuffer3 result = new TextBuffer3();
+            int start = 0;
+            int index = 0;
+            for (index = 0; index < text.Length; index++) {
+                char current = text[index];
+                if (current == '&') {
+                    int end = text.IndexOf(";", index);
+                    if (end > index) {
+                        string entity = EncodingHelper.Substring(text, index, end + 1);
+                        if (entity.Contains("&lt;")) {
+                            if (index > start) {
+                                result.AppendString(EncodingHelper.Substring(text, start, index));
+                            }
+                            result.AppendString("<");
+                            index = end;
+                            start = end + 1;
+                        } else if (entity.Contains("&gt;")) {
+                            if (index > start) {
+                                result.AppendString(EncodingHelper.Substring(text, start, index));
+                            }
+                            result.AppendString(">");
+                            index = end;
+                            start = end + 1;
+                        } else if (entity.Contains("&amp;")) {
+                            if (index > start) {
+                                result.AppendString(EncodingHelper.Substring(text, start, index));
+                            }
+                            result.AppendString("&");
+                            index = end;
+                            start = end + 1;
+                        } else if (entity.Contains("&apos;")) {
+                            if (index > start) {
+                                result.AppendString(EncodingHelper.Substring(text, start, index));
+                            }
+                            result.AppendString("'");
+                            index = end;
+                            start = end + 1;
+                        } else if (entity.Contains("&quot;")) {
+                            if (index > start) {
+                                result.AppendString(EncodingHelper.Substring(text, start, index));
+                            }
+                            result.AppendString("\"");
+                            index = end;
+                            start = end + 1;
+                        }
+                    }
+                }
+            }
+            if (start == 0) {
+                return text;
+            } else {
+                if (index > start) {
+                    result.AppendString(EncodingHelper.Substring(text, start, index));
+                }
+                return result.ToText();
+            }
+        }
+
+        private static void AppendXmlName(string name, TextBuffer output)
+        {
+            if (EdiHelpers.IsNullOrEmpty(name)) {
+                return;
+            }
+            char current = name[0];
+            if (!(current == '_') && !EdiHelpers.IsBasicSymbol(current)) {
+                output.z('_');
+            }
+            output.z(current);
+            for (int index = 1; index < name.Length; index++) {
+                current = name[index];
+                if (EdiHelpers.IsBasicSymbol(current) || EdiHelpers.IsAllowedChar(current) || current == '-' || current == '_' || current == '.') {
+                    output.z(current);
+                }
+                else {
+                    output.z('_');
+                }
+            }
+        }
+
+        public static void AppendTransactionName(ComplexTypeDefinition schema, TextBuffer output)
+        {
+            TextBuffer name = new TextBuffer();
+            schema.q(name);
+            output.o("TX-");
+            output.b(name.y(), name.j());
+        }
+
+        internal sealed class ConversionContext
+        {
+            internal UntypedList Source;
+            internal IFolderNavigator Target;
+            internal IFolderLookup Buffer;
+            internal UntypedList Fallback;
+
+            internal ConversionContext()
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,201 @@
+namespace QuadeRix
+{
+    internal sealed class Encryptor : XmlCryptoAlgorithms
+    {
+        private XmlStackWriter outputWriter;
+        private StringJoinOperation desCipher;
+        private CredentialOperation aesCipher;
+        private RequestMessage tripleDesCipher;
+        private TreeFileWriter.WriteContext writeContext;
+
+        public void Encrypt(XmlStackWriter writer, ByteBuffer key, string algorithm)
+        {
+            TextBuffer2 iv = new TextBuffer2();
+            outputWriter = writer;
+            GenerateIv(algorithm, iv);
+            writeContext.Target.L();
+            primaryBuffer.L(algorithm);
+            writeContext.Source.L();
+            int keySize;
+            if (writer != null)
+            {
+                SetTarget(writer.GetTarget());
+            }
+
+            SetDefaultNamespace("Starting to encrypt data.");
+            SetDefaultNamespace(FormatWithOneArg("Algorithm: {0}.", algorithm));
+            if (ContainsText(primaryBuffer.y(), Aes128Name) || ContainsText(primaryBuffer.y(), Aes192Name) || ContainsText(primaryBuffer.y(), Aes256Name))
+            {
+                aesCipher = new CredentialOperation(null, new object());
+                keySize = 128;
+                if (ContainsText(primaryBuffer.y(), Aes192Name))
+                {
+                    keySize = 192;
+                }
+
+                if (ContainsText(primaryBuffer.y(), Aes256Name))
+                {
+                    keySize = 256;
+                }
+
+                aesCipher.KeySize(keySize);
+                aesCipher.SetExplicitKey(key.o());
+                aesCipher.SetDerivedKey(iv.A());
+            }
+            else if (ContainsText(primaryBuffer.y(), DesName))
+            {
+                desCipher = new StringJoinOperation(null, new object());
+                desCipher.SetExplicitKey(key.o());
+                desCipher.SetDerivedKey(iv.A());
+            }
+            else
+            {
+                tripleDesCipher = new RequestMessage(null, new object());
+                tripleDesCipher.SetExplicitKey(key.o());
+                tripleDesCipher.SetDerivedKey(iv.A());
+            }
+
+            writeContext.Header.n(iv.A(), iv.j());
+        }
+
+        public void ParseIntValue2(string text)
+        {
+            EncryptChunk(EncodingHelper.EncodeDefault(text), false);
+        }
+
+        public void EncryptBlock(StreamWrapper input, StreamWrapper output, bool writeIv)
+        {
+            if (ContainsText(primaryBuffer.y(), Aes128Name) || ContainsText(primaryBuffer.y(), Aes192Name) || ContainsText(primaryBuffer.y(), Aes256Name))
+            {
+                if (writeIv)
+                {
+                    output.Write(aesCipher.GetOutput());
+                }
+
+                aesCipher.SetInputSource(input);
+                aesCipher.SetOutputSink(output);
+                aesCipher.EncryptFile();
+            }
+            else if (ContainsText(primaryBuffer.y(), DesName))
+            {
+                if (writeIv)
+                {
+                    output.Write(desCipher.GetOutput());
+                }
+
+                desCipher.SetInputSource(input);
+                desCipher.SetOutputSink(output);
+                desCipher.EncryptFile();
+            }
+            else
+            {
+                if (writeIv)
+                {
+                    output.Write(tripleDesCipher.GetOutput());
+                }
+
+                tripleDesCipher.SetInputSource(input);
+                tripleDesCipher.SetOutputSink(output);
+                tripleDesCipher.EncryptFile();
+            }
+        }
+
+        public void Finish()
+        {
+            EncryptChunk(SessionBase.emptyBytes, true);
+            SetDefaultNamespace("Encrypting finished.");
+            SetCulture(FormatWithOneArg("Encrypt result: {0}", writeContext.Source.y()));
+            writeContext.Source.L();
+        }
+
+        public string GetSigningCertificate()
+        {
+            return writeContext.Target.y();
+        }
+
+        private void EncryptChunk(byte[] data, bool final)
+        {
+            byte[] output;
+            int length;
+            if (ContainsText(primaryBuffer.y(), Aes128Name) || ContainsText(primaryBuffer.y(), Aes192Name) || ContainsText(primaryBuffer.y(), Aes256Name))
+            {
+                output = aesCipher.Encrypt(data, final);
+            }
+            else if (ContainsText(primaryBuffer.y(), DesName))
+            {
+                output = desCipher.Encrypt(data, final);
+            }
+            else
+            {
+                output = tripleDesCipher.Encrypt(data, final);
+            }
+
+            if (output.Length > 0)
+            {
+                writeContext.Header.U(output);
+                length = writeContext.Header.r() / 3 * 3;
+                TextBuffer2 text = new TextBuffer2();
+                ByteBuffer chunk = new ByteBuffer();
+                if (final)
+                {
+                    length = writeContext.Header.r();
+                }
+
+                chunk.n(writeContext.Header.o(), length);
+                text.L(EncodingHelper.DecodePlatformText(EncodingHelper.ProcessBytes(chunk.o(), false)));
+                SkipOrAdvance(writeContext.Header, length);
+                TraceEncrypted(text.y());
+                if (outputWriter != null)
+                {
+                    outputWriter.WriteNodeText(0, text.y());
+                }
+                else
+                {
+                    writeContext.Target.o(text.y());
+                }
+            }
+        }
+
+        private void TraceEncrypted(string text)
+        {
+            if (GetTarget() != null && GetTarget().GetLogLevel() == 3)
+            {
+                writeContext.Source.o(text);
+            }
+        }
+
+        private void GenerateIv(string algorithm, TextBuffer2 iv)
+        {
+            int size = 0;
+            if (ContainsText(algorithm, Aes128Name) || ContainsText(algorithm, Aes192Name) || ContainsText(algorithm, Aes256Name))
+            {
+                size = 128;
+            }
+
+            if (ContainsText(algorithm, DesName) || ContainsText(algorithm, TripleDesName))
+            {
+                size = 64;
+            }
+
+            size /= 8;
+            iv.L();
+            CryptoHelpers.AppendInt(iv, size);
+        }
+
+        internal sealed class EncryptionInfo
+        {
+            internal ElementList KeyCertificate;
+            internal TextBuffer2 CipherData;
+            internal TextBuffer2 DigestData;
+            internal TextBuffer2 EncryptionMethod;
+            internal TextBuffer2 KeyValue;
+            internal TextBuffer2 Nonce;
+            internal int KeySize;
+            internal bool IsOaep;
+            internal IFileTransferEvents Signature;
+            internal EncryptionInfo()
+            {
+            }
+        }
+    }
+}

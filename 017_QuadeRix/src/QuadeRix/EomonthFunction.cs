@@ -1,0 +1,60 @@
+using System;
+using MelmeTro;
+using MelmeTro.Formatters;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// Scalar function EOMONTH, producing a date shifted by a month count.
+	/// </summary>
+	internal sealed class EomonthFunction : ScalarFunction
+	{
+  public EomonthFunction()
+        {
+        }
+        #region overrides
+        public override object Evaluate(object[] Functions, bool strict)
+        {
+            DateTime[] dates = { new DateTime() };
+            int[] months = { 0 };
+
+            // Unlike EDATE, a start date that does not convert yields #NUM! rather than #VALUE!.
+            if ( !CellValueConverter.TryGetDateTime(Functions[0], dates, strict, true) )
+            {
+                return ExcelError.Number;
+            }
+
+            if ( !CellValueConverter.TryGetInt(Functions[1], months as int[], strict) )
+            {
+                return ExcelError.Value;
+            }
+
+            // The shared ExcelDate.Default instance is mutated step by step, so the order of these
+            // calls matters.
+            ExcelDate.Default.Replace(dates[0]);
+            ExcelDate.Default.AddYears(months[0]);
+            ExcelDate.Default.AddMonths(ExcelDate.Default.DaysInMonth() - ExcelDate.Default.Day());
+
+            return ExcelDate.Default.GetValue();
+        }
+
+        #region API methods
+        public override int GetMinArgs()
+        {
+            return 2; // 2 arguments
+        }
+
+        public override int GetMaxArgs()
+        {
+            return 2;
+        }
+
+        public override string GetName()
+        {
+            return "EOMONTH";
+        }
+        #endregion
+        #endregion
+
+	}
+}

@@ -1,0 +1,9 @@
+namespace QuadeRix
+{
+	internal sealed class EventAdapter : ODataClient
+	{
+	    public EventAdapter(object owner, object config) : base(owner, config)
+		{
+		}
+	}
+}

@@ -1,0 +1,60 @@
+namespace QuadeRix
+{
+	/// <summary>
+	/// Describes a field by name, width and length, plus whether it is required.
+	/// </summary>
+	internal sealed class FieldSpec : EdiNodeBase
+	{
+		private bool required;
+		private string name;
+		private int width;
+		private int length;
+
+		public FieldSpec(string name, int width, int length,
+			bool required)
+		{
+			this.name = name;
+			this.width = width;
+			this.length = length;
+			this.required = required;
+		}
+
+		public FieldSpec()
+		{
+			name = "";
+			width = 0;
+			length = 0;
+			required = false;
+		}
+
+		public string GetName()
+		{
+			return name;
+		}
+
+		public int GetWidth()
+		{
+			return width;
+		}
+
+		public int GetLength()
+		{
+			return length;
+		}
+
+		public bool IsRequired2()
+		{
+			return required;
+		}
+
+		/// <summary>
+		/// A shallow copy is enough because every field is a string or a value type.
+		/// </summary>
+		public override object Clone()
+		{
+			object copy;
+			copy = MemberwiseClone();
+			return copy;
+		}
+	}
+}

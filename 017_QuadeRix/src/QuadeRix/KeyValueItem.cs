@@ -1,0 +1,8 @@
+namespace QuadeRix
+{
+    internal class KeyValueItem
+    {
+        public string Name;
+        public string Value;
+    }
+}

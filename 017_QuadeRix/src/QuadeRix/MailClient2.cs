@@ -1,0 +1,3293 @@
+namespace QuadeRix {
+    using System;
+    using System.Collections;
+    using System.Collections.Generic;
+    using System.IO;
+
+    /// <summary>
+    /// Mail component that wraps a mail session and exposes its settings and operations.
+    /// </summary>
+    internal class MailClient2 : ConnectionBase8, IRowWriter2, IClientSession, IDisposable {
+
+        #region Events
+
+        private ISessionStatusSink _events;
+        #endregion
+
+        /// <summary>
+        /// Authentication mechanism values.
+        /// </summary>
+        public const int AuthUserPassword = 0;
+
+        public const int AuthCramMd5 = 1;
+
+        public const int AuthNtlm = 2;
+
+        public const int AuthSaslPlain = 4;
+
+        public const int AuthKerberos = 6;
+
+        public const int AuthXOAuth2 = 7;
+
+        /// <summary>
+        /// Firewall type values.
+        /// </summary>
+        public const int FirewallNone = 0;
+
+        public const int FirewallTunnel = 1;
+
+        public const int FirewallSocks4 = 2;
+
+        public const int FirewallSocks5 = 3;
+
+        /// <summary>
+        /// Message priority values.
+        /// </summary>
+        public const int PriorityUnspecified = 0;
+
+        public const int PriorityHigh = 1;
+
+        public const int PriorityNormal = 2;
+
+        public const int PriorityLow = 3;
+
+        /// <summary>
+        /// Message sensitivity values.
+        /// </summary>
+        public const int SensitivityUnspecified = 0;
+
+        public const int SensitivityPersonal = 1;
+
+        public const int SensitivityPrivate = 2;
+
+        public const int SensitivityCompanyConfidential = 3;
+
+        /// <summary>
+        /// Message importance values.
+        /// </summary>
+        public const int ImportanceUnspecified = 0;
+
+        public const int ImportanceNormal = 1;
+
+        public const int ImportanceUrgent = 2;
+
+        public const int ImportanceNonUrgent = 3;
+
+        private dKY.SessionHolder session;
+
+        /// <summary>
+        /// Creates a new instance of MailClient2.
+        /// </summary>
+        public MailClient2() : 
+                this(null) {
+        }
+
+        /// <summary>
+        /// Creates a new instance of MailClient2 with the specified events handler.
+        /// </summary>
+        public MailClient2(ISessionStatusSink events) {
+            // Cleared first so the field reads null if the session object below is never created.
+            this.session.o = null;
+            this._events = events;
+            try {
+                // The component passes itself twice, so the session reports back through the event
+                // methods at the end of this class.
+                this.session.o = new FileStreamProcessorBase(this, this);
+                // Starting defaults follow. A ConnectionException from any of them is swallowed
+                // below, so construction still finishes with whatever defaults were applied before
+                // the failure.
+                this.session.o.SetPhase(0);
+                this.session.o.SetBccAddress("");
+                this.session.o.SetCcAddress("");
+                this.session.o.SetReturnReceipt("");
+                this.session.o.SetFrom("");
+                this.session.o.SetImportance(0);
+                this.session.o.SetHeaderTextChecked("");
+                this.session.o.SetBodyText("");
+                this.session.o.SetPriority(0);
+                this.session.o.SetDispositionTo("");
+                this.session.o.SetReplyTo("");
+                this.session.o.SetReturnPath("");
+                this.session.o.SetToAddress("");
+                this.session.o.SetSensitivity(0);
+                ((ProxyClient)this.session.o).GetRecipient(0);
+                this.session.o.SetSubject("");
+                // The default timeout is 60.
+                this.session.o.SetTimeout(60);
+            }
+            catch (ConnectionException) {
+            }
+
+        }
+
+        /// <summary>
+        /// Disposes of the resources used by the instance.
+        /// </summary>
+        public void Dispose() {
+            // Disposing clears the field, so a second Dispose call does nothing. Any other member
+            // used afterwards will dereference null.
+            if ((this.session.o != null)) {
+                this.session.o.Dispose();
+                this.session.o = null;
+            }
+
+        }
+
+        /// <summary>
+        /// Sets the events handler for the component.
+        /// </summary>
+        public void SetEventSink(ISessionStatusSink events) {
+            // A null sink is allowed. Every event method below then returns without doing
+            // anything.
+            this._events = events;
+        }
+
+        public bool IsTlsEnabled() {
+            bool result = this.session.o.GetUseEhlo();
+            return result;
+        }
+
+        public void SetTlsEnabled(bool value) {
+            try {
+                this.session.o.SetUseEhlo(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Returns the authentication mechanism code.
+        /// </summary>
+        public int GetAuthSchemeCode() {
+            // The stored code is one of 0, 1, 2, 4, 6 or 7, matching the Auth constants. The
+            // values 3 and 5 are unused.
+            int result = this.session.o.GetAttachments();
+            return result;
+        }
+
+        /// <summary>
+        /// Returns the authentication mechanism name.
+        /// </summary>
+        public string GetAuthScheme() {
+            try {
+                {
+                    // Any code outside the six Auth constants, including 3 and 5, reaches the
+                    // default branch and is raised as an MelmeTroException.
+                    int value = this.GetAuthSchemeCode();
+                    switch (value) {
+                        case 0:
+                            return "USER_PASSWORD";
+                        case 1:
+                            return "CRAMMD5";
+                        case 2:
+                            return "NTLM";
+                        case 4:
+                            return "SASLPLAIN";
+                        case 6:
+                            return "KERBEROS";
+                        case 7:
+                            return "XOAUTH2";
+                        default:
+                            throw new ConnectionException("The Enum value \'" + value + "\' is invalid.");
+                    }
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Sets the authentication mechanism code.
+        /// </summary>
+        public void SetAuthSchemeCode(int value) {
+            try {
+                // The value is passed through as given and is not checked against the Auth
+                // constants here.
+                this.session.o.SetPhase(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Sets the authentication mechanism by name.
+        /// </summary>
+        public void SetAuthScheme(string value) {
+            try {
+                // A null name is rejected before parsing, and the rejection is wrapped like any
+                // other failure.
+                if ((value == null)) {
+                    throw new ConnectionException("The Enum string value can\'t be null.");
+                }
+                // When TrimText returns null, the name counts as invalid.
+                string enumValue = EnumParser.TrimText<string>(value, 587, 578);
+                if ((enumValue != null)) {
+                    // The table is built lazily the first time it is needed and is then shared by
+                    // every instance.
+                    if ((LookupTables.LookupTable291 == null)) {
+                        // These values are table positions, not auth codes. The switch below
+                        // translates them. For example, "SASLPLAIN" sits at position 3 and is
+                        // stored as code 4.
+                        LookupTables.LookupTable291 = new Dictionary<string, int>(6) {
+                                {
+                                    "USER_PASSWORD",
+                                    0
+                                },
+                                {
+                                    "CRAMMD5",
+                                    1
+                                },
+                                {
+                                    "NTLM",
+                                    2
+                                },
+                                {
+                                    "SASLPLAIN",
+                                    3
+                                },
+                                {
+                                    "KERBEROS",
+                                    4
+                                },
+                                {
+                                    "XOAUTH2",
+                                    5
+                                }};
+                    }
+                    int enumPos;
+                    // Lookup is by exact, case-sensitive key. A name that is not found falls
+                    // through to the invalid-value exception.
+                    if (LookupTables.LookupTable291.TryGetValue(enumValue, out enumPos)) {
+                        switch (enumPos) {
+                            case 0:
+                                this.SetAuthSchemeCode(0);
+                                return;
+                            case 1:
+                                this.SetAuthSchemeCode(1);
+                                return;
+                            case 2:
+                                this.SetAuthSchemeCode(2);
+                                return;
+                            // Positions 3, 4 and 5 map to codes 4, 6 and 7 to skip the unused
+                            // codes. Keep this switch in step with GetAuthScheme.
+                            case 3:
+                                this.SetAuthSchemeCode(4);
+                                return;
+                            case 4:
+                                this.SetAuthSchemeCode(6);
+                                return;
+                            case 5:
+                                this.SetAuthSchemeCode(7);
+                                return;
+                        }
+                    }
+                }
+                // This is reached for a null parse result and for any unknown name.
+                throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetHost() {
+            // A result that is not a string makes this cast throw InvalidCastException. Getters
+            // are not wrapped in MelmeTroException.
+            IComparable result = this.session.o.GetBccAddress();
+            return ((string)(result));
+        }
+
+        public void SetHost(string value) {
+            try {
+                this.session.o.SetBccAddress(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetUserName() {
+            object result = this.session.o.GetCcAddress();
+            return ((string)(result));
+        }
+
+        public void SetUserName(string value) {
+            try {
+                this.session.o.SetCcAddress(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetDomain(string value) {
+            try {
+                this.session.o.SetHostName(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public bool GetRequireAuth() {
+            bool result = this.session.o.TH();
+            return result;
+        }
+
+        public void SetRequireAuth(bool value) {
+            try {
+                this.session.o.Uj(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetPassword() {
+            ICloneable result = this.session.o.GetReturnReceipt();
+            return ((string)(result));
+        }
+
+        public void SetPassword(string value) {
+            try {
+                this.session.o.SetReturnReceipt(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Replaces the firewall settings with new defaults.
+        /// </summary>
+        public void ExecuteCommand() {
+            try {
+                // This replaces the whole firewall settings object with a fresh default one, so
+                // host, port, user and type set earlier are lost.
+                this.session.o.Us(new FirewallSettings());
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public bool IsProxyEnabled() {
+            // Every proxy accessor goes through the object returned by HK(), so the proxy settings
+            // live on that object and not on this component.
+            bool result = this.session.o.HK().GetFrameworkLabel();
+            return result;
+        }
+
+        public void SetProxyEnabled(bool value) {
+            try {
+                this.session.o.HK().SetAutoDetect(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Returns the firewall type code.
+        /// </summary>
+        public int GetProxyCode() {
+            int result = this.session.o.HK().GetFirewallType();
+            return result;
+        }
+
+        /// <summary>
+        /// Returns the firewall type name.
+        /// </summary>
+        public string GetProxyType() {
+            try {
+                {
+                    // Codes 0 to 3 match the Firewall constants. Anything else is raised as
+                    // invalid.
+                    int value = this.GetProxyCode();
+                    switch (value) {
+                        case 0:
+                            return "NONE";
+                        case 1:
+                            return "TUNNEL";
+                        case 2:
+                            return "SOCKS4";
+                        case 3:
+                            return "SOCKS5";
+                        default:
+                            throw new ConnectionException("The Enum value \'" + value + "\' is invalid.");
+                    }
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Sets the firewall type code.
+        /// </summary>
+        public void SetProxyCode(int value) {
+            try {
+                this.session.o.HK().SetFirewallType(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Sets the firewall type by name.
+        /// </summary>
+        public void SetProxyType(string value) {
+            try {
+                if ((value == null)) {
+                    throw new ConnectionException("The Enum string value can\'t be null.");
+                }
+                // Names are compared exactly after TrimText, with no case folding. A null parse
+                // result skips every branch and is reported as invalid.
+                System.IConvertible enumValue = EnumParser.TrimText<string>(value, 232, 225);
+                if ((enumValue != null)) {
+                    if (enumValue.Equals("NONE")) {
+                        this.SetProxyCode(0);
+                        return;
+                    }
+                    if (enumValue.Equals("TUNNEL")) {
+                        this.SetProxyCode(1);
+                        return;
+                    }
+                    if (enumValue.Equals("SOCKS4")) {
+                        this.SetProxyCode(2);
+                        return;
+                    }
+                    if (enumValue.Equals("SOCKS5")) {
+                        this.SetProxyCode(3);
+                        return;
+                    }
+                }
+                throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// The host name or IP address of the firewall.
+        /// </summary>
+        public string GetProxyHost() {
+            IEquatable<string> result = this.session.o.HK().GetHost();
+            return ((string)(result));
+        }
+
+        public void SetProxyHost(string value) {
+            try {
+                this.session.o.HK().SetHost(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// The password used to log into the firewall.
+        /// </summary>
+        public string GetProxyExtra() {
+            IEnumerable result = this.session.o.HK().GetPassword();
+            return ((string)(result));
+        }
+
+        public void SetProxyExtra(string value) {
+            try {
+                this.session.o.HK().SetPassword(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// The TCP port for the firewall.
+        /// </summary>
+        public int GetProxyPort() {
+            int result = this.session.o.HK().GetPort();
+            return result;
+        }
+
+        public void SetProxyPort(int value) {
+            try {
+                this.session.o.HK().SetPort(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// The user ID for the firewall.
+        /// </summary>
+        public string GetProxyUser() {
+            IEquatable<string> result = this.session.o.HK().GetUser();
+            return ((string)(result));
+        }
+
+        public void SetProxyUser(string value) {
+            try {
+                this.session.o.HK().SetUser(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetDescription() {
+            IEquatable<string> result = this.session.o.GetFrom();
+            return ((string)(result));
+        }
+
+        public void SetDescription(string value) {
+            try {
+                this.session.o.SetFrom(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public bool IsFlagged() {
+            bool result = this.session.o.IsIdle();
+            return result;
+        }
+
+        /// <summary>
+        /// The message priority code:
+        /// 
+        /// <ul>
+        /// <li>UNSPECIFIED (0)</li>
+        /// <li>HIGH (1)</li> 
+        /// <li>NORMAL (2)</li>
+        /// <li>LOW (3)</li>
+        /// </ul>
+        /// </summary>
+        public int GetPriorityCode() {
+            // The priority code is read from the session's importance slot. The setter below
+            // writes the same slot, so the two stay consistent.
+            int result = this.session.o.GetImportance();
+            return result;
+        }
+
+        /// <summary>
+        /// The message priority name.
+        /// </summary>
+        public string GetPriority() {
+            try {
+                {
+                    int value = this.GetPriorityCode();
+                    switch (value) {
+                        case 0:
+                            return "UNSPECIFIED";
+                        case 1:
+                            return "HIGH";
+                        case 2:
+                            return "NORMAL";
+                        case 3:
+                            return "LOW";
+                        default:
+                            throw new ConnectionException("The Enum value \'" + value + "\' is invalid.");
+                    }
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetPriorityCode(int value) {
+            try {
+                this.session.o.SetImportance(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetPriority(string value) {
+            try {
+                if ((value == null)) {
+                    throw new ConnectionException("The Enum string value can\'t be null.");
+                }
+                // The same parse rules apply as for the proxy type: null input is rejected, and a
+                // null parse result or unknown name is invalid.
+                IEnumerable enumValue = EnumParser.TrimText<string>(value, 488, 481);
+                if ((enumValue != null)) {
+                    if (enumValue.Equals("UNSPECIFIED")) {
+                        this.SetPriorityCode(0);
+                        return;
+                    }
+                    else {
+                        if (enumValue.Equals("HIGH")) {
+                            this.SetPriorityCode(1);
+                            return;
+                        }
+                        else {
+                            if (((enumValue).Equals("NORMAL"))) {
+                                this.SetPriorityCode(2);
+                                return;
+                            }
+                            else {
+                                if (((enumValue).Equals("LOW"))) {
+                                    this.SetPriorityCode(3);
+                                    return;
+                                }
+                                else {
+                                    throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+                                }
+                            }
+                        }
+                    }
+                }
+                else {
+                    throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetLabel() {
+            object result = this.session.o.GetResponseText();
+            return ((string)(result));
+        }
+
+        public string GetBody() {
+            IEnumerable<char> result = this.session.o.GetLocalHost();
+            return ((string)(result));
+        }
+
+        public void SetBody(string value) {
+            try {
+                this.session.o.SetLocalHost(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public int GetPartCount() {
+            int result = this.session.o.GetConnectionState();
+            return result;
+        }
+
+        public void SetPartIndex(int value) {
+            try {
+                this.session.o.SetTimeout5(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetMessageId() {
+            IComparable result = this.session.o.GetHostName();
+            return ((string)(result));
+        }
+
+        public void SetMessageId(string value) {
+            try {
+                this.session.o.SetHeaderTextChecked(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Returns the message body as a byte array.
+        /// </summary>
+        public byte[] GetData() {
+            object result = this.session.o.GetBodyBytes();
+            return ((byte[])(result));
+        }
+
+        /// <summary>
+        /// Sets the message body as a byte array.
+        /// </summary>
+        public void SetData(byte[] value) {
+            try {
+                this.session.o.SetBodyBytes(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Sets the message body from a range of a byte array.
+        /// </summary>
+        public void SetDataRange(byte[] data, int offset, int count) {
+            try {
+                // The slice is taken before it is handed to the session. Offset and count are
+                // checked by SliceBytes, and any ConnectionException from that check is wrapped.
+                this.session.o.SetBodyBytes(EncodingHelper.SliceBytes(data, offset, count));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Sets the message body from a string.
+        /// </summary>
+        public void SetDataText(string value) {
+            try {
+                // The string is encoded with EncodeDefault before it is stored as body bytes.
+                this.session.o.SetBodyBytes(EncodingHelper.EncodeDefault(value));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetCharset() {
+            ICloneable result = this.session.o.GetDate();
+            return ((string)(result));
+        }
+
+        public void SetCharset(string value) {
+            try {
+                this.session.o.SetDate(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public int GetEntryCount() {
+            // Entries are items of GetRecipients(). Records are items of GetRecipientList(). These
+            // are two separate lists.
+            int result = Pop3Connection.CountItems<ArrayList>(this.session.o.GetRecipients(), 833, '\u030D');
+            return result;
+        }
+
+        public string GetEntryName(int itemIndex) {
+            // The item is cast to TextAccumulator2, so GetRecipients() must hold only that type or
+            // the cast throws.
+            IConvertible result = ((TextAccumulator2)ListItemGetter.x<ArrayList>(this.session.o.GetRecipients(), itemIndex, '\u0126', 279)).GetFrameworkLabel();
+            return ((string)(result));
+        }
+
+        public void SetEntryName(int itemIndex, string value) {
+            try {
+                ((TextAccumulator2)ListItemGetter.x<ArrayList>(this.session.o.GetRecipients(), itemIndex, '\u009D', 172)).SetText(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetEntryValue(int itemIndex) {
+            ICloneable result = ((TextAccumulator2)ListItemGetter.x<ArrayList>(this.session.o.GetRecipients(), itemIndex, '\u0228', 537)).GetBuffer();
+            return ((string)(result));
+        }
+
+        public void SetEntryValue(int itemIndex, string value) {
+            try {
+                ((TextAccumulator2)ListItemGetter.x<ArrayList>(this.session.o.GetRecipients(), itemIndex, '5', 4)).SetBuffer(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSender() {
+            IEnumerable result = this.session.o.GetHeaders();
+            return ((string)(result));
+        }
+
+        public string GetReplyTo() {
+            IEnumerable result = this.session.o.GetMessageId();
+            return ((string)(result));
+        }
+
+        public void SetReplyTo(string value) {
+            try {
+                this.session.o.SetMessageId(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void RemoveRecordAt(int itemIndex) {
+            // Removal, clearing and adding are not wrapped, so a failure surfaces with its
+            // original exception type.
+            BusException.RemoveItemAt<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u00F3', '\u00B5');
+        }
+
+        public void ClearRecords() {
+            ListClearer.ClearList<ArrayList>(this.session.o.GetRecipientList(), '\u0100', '\u0153');
+        }
+
+        public void AddRecord() {
+            // A blank DisplayText is appended, and its fields are filled later by index through
+            // the SetRecord* methods.
+            SessionHandler.AddToList<ArrayList, object>(this.session.o.GetRecipientList(), new DisplayText(), 232, 141);
+        }
+
+        public void AddNamedRecord(string value) {
+            SessionHandler.AddToList<ArrayList, object>(this.session.o.GetRecipientList(), new DisplayText(value), 1021, 920);
+        }
+
+        public void AddIndexedRecord(string value, int length) {
+            SessionHandler.AddToList<ArrayList, object>(this.session.o.GetRecipientList(), new DisplayText(value, length), 630, 531);
+        }
+
+        public int GetRecordCount() {
+            int result = Pop3Connection.CountItems<ArrayList>(this.session.o.GetRecipientList(), 840, '\u0304');
+            return result;
+        }
+
+        public string GetRecordName(int itemIndex) {
+            // Items in GetRecipientList() are cast to DisplayText. Every add method above only
+            // ever inserts that type.
+            object result = ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u013F', 270)).GetFragment();
+            return ((string)(result));
+        }
+
+        public void SetRecordName(int itemIndex, string value) {
+            try {
+                ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u0266', 599)).SetFragment(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetRecordValue(int itemIndex) {
+            IEnumerable result = ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u031E', 815)).GetValue();
+            return ((string)(result));
+        }
+
+        public void SetRecordValue(int itemIndex, string value) {
+            try {
+                ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, ';', 10)).SetValue(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetRecordLabel(int itemIndex) {
+            object result = ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u012A', 283)).GetSeparator();
+            return ((string)(result));
+        }
+
+        public void SetRecordLabel(int itemIndex, string value) {
+            try {
+                ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u02C4', 757)).SetSeparator(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public int GetRecordFlag(int itemIndex) {
+            int result = ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u02D3', 738)).GetCount();
+            return result;
+        }
+
+        public void SetRecordFlag(int itemIndex, int value) {
+            try {
+                ((DisplayText)ListItemGetter.x<ArrayList>(this.session.o.GetRecipientList(), itemIndex, '\u02B1', 640)).SetCount(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetTag() {
+            IComparable result = this.session.o.GetBodyText();
+            return ((string)(result));
+        }
+
+        public void SetTag(string value) {
+            try {
+                this.session.o.SetBodyText(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetComments() {
+            IEnumerable result = this.session.o.GetMessageText();
+            return ((string)(result));
+        }
+
+        public void SetComments(string value) {
+            try {
+                this.session.o.SetOtherHeaders(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetReference() {
+            IEnumerable<char> result = this.session.o.GetPassword();
+            return ((string)(result));
+        }
+
+        public void SetReference(string value) {
+            try {
+                this.session.o.SetPassword(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// The message importance code:
+        /// 
+        /// <ul>
+        /// <li>UNSPECIFIED (0)</li>
+        /// <li>NORMAL (1)</li>
+        /// <li>URGENT (2)</li>
+        /// <li>NON_URGENT (3)</li>
+        /// </ul>
+        /// </summary>
+        public int GetImportanceCode() {
+            // Importance is read from the session's priority slot, the mirror of the priority
+            // accessors above.
+            int result = this.session.o.GetPriority();
+            return result;
+        }
+
+        /// <summary>
+        /// The message importance name.
+        /// </summary>
+        public string GetImportance() {
+            try {
+                {
+                    int value = this.GetImportanceCode();
+                    switch (value) {
+                        case 0:
+                            return "UNSPECIFIED";
+                        case 1:
+                            return "NORMAL";
+                        case 2:
+                            return "URGENT";
+                        case 3:
+                            return "NON_URGENT";
+                        default:
+                            throw new ConnectionException("The Enum value \'" + value + "\' is invalid.");
+                    }
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetImportanceCode(int value) {
+            try {
+                this.session.o.SetPriority(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetImportance(string value) {
+            try {
+                if ((value == null)) {
+                    throw new ConnectionException("The Enum string value can\'t be null.");
+                }
+                // Only the four exact names are accepted, and each maps to the code in its list
+                // position.
+                IEquatable<string> enumValue = EnumParser.TrimText<string>(value, 971, 962);
+                if ((enumValue != null)) {
+                    if (((enumValue).Equals("UNSPECIFIED"))) {
+                        this.SetImportanceCode(0);
+                        return;
+                    }
+                    else {
+                        if (((enumValue).Equals("NORMAL"))) {
+                            this.SetImportanceCode(1);
+                            return;
+                        }
+                        else {
+                            if (((enumValue).Equals("URGENT"))) {
+                                this.SetImportanceCode(2);
+                                return;
+                            }
+                            else {
+                                if (((enumValue).Equals("NON_URGENT"))) {
+                                    this.SetImportanceCode(3);
+                                    return;
+                                }
+                                else {
+                                    throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+                                }
+                            }
+                        }
+                    }
+                }
+                else {
+                    throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetLanguage() {
+            IConvertible result = this.session.o.GetDispositionTo();
+            return ((string)(result));
+        }
+
+        public void SetLanguage(string value) {
+            try {
+                this.session.o.SetDispositionTo(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetCulture() {
+            IConvertible result = this.session.o.GetReplyTo();
+            return ((string)(result));
+        }
+
+        public void SetCulture(string value) {
+            try {
+                this.session.o.SetReplyTo(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetLocale() {
+            ICloneable result = this.session.o.GetReturnPath();
+            return ((string)(result));
+        }
+
+        public void SetLocale(string value) {
+            try {
+                this.session.o.SetReturnPath(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetCategory() {
+            ICloneable result = this.session.o.GetToAddress();
+            return ((string)(result));
+        }
+
+        public void SetCategory(string value) {
+            try {
+                this.session.o.SetToAddress(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// The message sensitivity code:
+        /// 
+        /// <ul>
+        /// <li>UNSPECIFIED (0)</li>
+        /// <li>PERSONAL (1)</li>
+        /// <li>PRIVATE (2)</li>
+        /// <li>COMPANY_CONFIDENTIAL (3)</li>
+        /// </ul>
+        /// </summary>
+        public int GetSensitivityCode() {
+            // Codes 0 to 3 match the Sensitivity constants.
+            int result = this.session.o.GetSensitivity();
+            return result;
+        }
+
+        /// <summary>
+        /// The message sensitivity name.
+        /// </summary>
+        public string GetSensitivity() {
+            try {
+                {
+                    int value = this.GetSensitivityCode();
+                    switch (value) {
+                        case 0:
+                            return "UNSPECIFIED";
+                        case 1:
+                            return "PERSONAL";
+                        case 2:
+                            return "PRIVATE";
+                        case 3:
+                            return "COMPANY_CONFIDENTIAL";
+                        default:
+                            throw new ConnectionException("The Enum value \'" + value + "\' is invalid.");
+                    }
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSensitivityCode(int value) {
+            try {
+                this.session.o.SetSensitivity(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSensitivity(string value) {
+            try {
+                if ((value == null)) {
+                    throw new ConnectionException("The Enum string value can\'t be null.");
+                }
+                IConvertible enumValue = EnumParser.TrimText<string>(value, 156, 149);
+                if ((enumValue != null)) {
+                    if (enumValue.Equals("UNSPECIFIED")) {
+                        this.SetSensitivityCode(0);
+                        return;
+                    }
+                    else {
+                        if (((enumValue).Equals("PERSONAL"))) {
+                            this.SetSensitivityCode(1);
+                            return;
+                        }
+                        else {
+                            if (((enumValue).Equals("PRIVATE"))) {
+                                this.SetSensitivityCode(2);
+                                return;
+                            }
+                            else {
+                                if (((enumValue).Equals("COMPANY_CONFIDENTIAL"))) {
+                                    this.SetSensitivityCode(3);
+                                    return;
+                                }
+                                else {
+                                    throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+                                }
+                            }
+                        }
+                    }
+                }
+                else {
+                    throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetEmptyFile() {
+            try {
+                // Each SetFile overload replaces the certificate passed to Uf with a newly built
+                // CertificateRecord.
+                this.session.o.Uf(new CertificateRecord());
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetFileName(string value) {
+            try {
+                this.session.o.Uf(new CertificateRecord(value));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetFileData(byte[] value) {
+            try {
+                // A null array is passed on as null. Any other array goes through CloneObject, so
+                // the record is not built from the caller's array reference.
+                this.session.o.Uf(new CertificateRecord(((byte[])(value != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(value, 965, 'ψ')))
+                                    : null))));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetFileFull(int storeType, string store, string password, string subject) {
+            try {
+                this.session.o.Uf(new CertificateRecord(storeType, store, password, subject));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetFileFullData(int storeType, string store, string password, byte[] data) {
+            try {
+                // Only the byte arrays go through CloneObject. The strings and the store type are
+                // passed as given.
+                this.session.o.Uf(new CertificateRecord(storeType, store, password, ((byte[])(data != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(data, 24, '\u0015')))
+                                    : null))));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetFileMixedA(int storeType, byte[] store, string password, string subject) {
+            try {
+                this.session.o.Uf(new CertificateRecord(storeType, ((byte[])(store != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(store, 633, 'ɴ')))
+                                    : null)), password, subject));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetFileMixedB(int storeType, byte[] store, string password, byte[] data) {
+            try {
+                this.session.o.Uf(new CertificateRecord(storeType, ((byte[])(store != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(store, 446, 'Ƴ')))
+                                    : null)), password, ((byte[])(data != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(data, 545, 'Ȭ')))
+                                    : null))));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetAttachmentName() {
+            // All Attachment accessors act on the certificate object returned by HM(). Setting a
+            // field there changes that object directly.
+            IConvertible result = this.session.o.HM().GetValidFromText();
+            return ((string)(result));
+        }
+
+        public byte[] GetAttachmentBytes() {
+            Array result = this.session.o.HM().GetExportData();
+            return ((byte[])(result));
+        }
+
+        public void SetAttachmentBytes(byte[] buf) {
+            try {
+                // Data loaded this way goes through CloneObject. A null buffer is passed as null.
+                this.session.o.HM().LoadFromData(((byte[])(buf != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(buf, 150, '\u009B')))
+                                    : null)));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetAttachmentSlice(byte[] buf, int offset, int count) {
+            try {
+                this.session.o.HM().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetAttachmentText(string value) {
+            try {
+                this.session.o.HM().LoadFromData(EncodingHelper.EncodeDefault(value));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetAttachmentKey() {
+            IComparable result = this.session.o.HM().GetValidToText();
+            return ((string)(result));
+        }
+
+        public string GetAttachmentMime() {
+            IComparable result = this.session.o.HM().GetEnhancedKeyUsage();
+            return ((string)(result));
+        }
+
+        public void SetAttachmentPath(string value) {
+            try {
+                this.session.o.HM().SetEnhancedKeyUsage(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetAttachmentSource() {
+            object result = this.session.o.HM().GetSshPublicKey();
+            return ((string)(result));
+        }
+
+        public string GetAttachmentOwner() {
+            IEquatable<string> result = this.session.o.HM().GetSerialNumber();
+            return ((string)(result));
+        }
+
+        public string GetAttachmentLabel() {
+            IComparable result = this.session.o.HM().GetTextData();
+            return ((string)(result));
+        }
+
+        public bool IsAttachmentInline() {
+            bool result = this.session.o.HM().HasPrivateKey();
+            return result;
+        }
+
+        public string GetAttachmentDescription() {
+            IEnumerable<char> result = this.session.o.HM().GetKeyContainer();
+            return ((string)(result));
+        }
+
+        public string GetAttachmentTitle() {
+            IComparable result = this.session.o.HM().GetCharData();
+            return ((string)(result));
+        }
+
+        public string GetAttachmentRef() {
+            object result = this.session.o.HM().GetKeyAlgorithmName();
+            return ((string)(result));
+        }
+
+        public void SetAttachmentRef(string value) {
+            try {
+                this.session.o.HM().SetKeyAlgorithm(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public int GetAttachmentCount() {
+            int result = this.session.o.HM().GetVersion();
+            return result;
+        }
+
+        public string GetAttachmentTag() {
+            object result = this.session.o.HM().GetFriendlyName();
+            return ((string)(result));
+        }
+
+        public string GetAttachmentCode() {
+            IComparable result = this.session.o.HM().GetSubjectSummary();
+            return ((string)(result));
+        }
+
+        public byte[] GetAttachmentRaw() {
+            object result = this.session.o.HM().GetStoreBytes();
+            return ((byte[])(result));
+        }
+
+        public void SetAttachmentRaw(byte[] buf) {
+            try {
+                this.session.o.HM().SetStoreData(((byte[])(buf != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(buf, 407, 'ƚ')))
+                                    : null)));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetAttachmentRawSlice(byte[] buf, int offset, int count) {
+            try {
+                this.session.o.HM().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetAttachmentRawText(string value) {
+            try {
+                this.session.o.HM().SetStoreData(EncodingHelper.EncodeDefault(value));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetAttachmentLink() {
+            IConvertible result = this.session.o.HM().GetDotNetLabelText();
+            return ((string)(result));
+        }
+
+        public void SetAttachmentLink(string value) {
+            try {
+                this.session.o.HM().SetStorePath(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// The certificate store type code.
+        /// </summary>
+        public int GetAttachmentKind() {
+            int result = this.session.o.HM().GetStoreType();
+            return result;
+        }
+
+        /// <summary>
+        /// The certificate store type name.
+        /// </summary>
+        public string GetAttachmentKindName() {
+            try {
+                {
+                    // Store type codes run from 0 to 17. This list must match the lookup table in
+                    // SetAttachmentKindName.
+                    int value = this.GetAttachmentKind();
+                    switch (value) {
+                        case 0:
+                            return "USER";
+                        case 1:
+                            return "MACHINE";
+                        case 2:
+                            return "PFXFILE";
+                        case 3:
+                            return "PFXBLOB";
+                        case 4:
+                            return "JKSFILE";
+                        case 5:
+                            return "JKSBLOB";
+                        case 6:
+                            return "PEMKEY_FILE";
+                        case 7:
+                            return "PEMKEY_BLOB";
+                        case 8:
+                            return "PUBLIC_KEY_FILE";
+                        case 9:
+                            return "PUBLIC_KEY_BLOB";
+                        case 10:
+                            return "SSHPUBLIC_KEY_BLOB";
+                        case 11:
+                            return "P7BFILE";
+                        case 12:
+                            return "P7BBLOB";
+                        case 13:
+                            return "SSHPUBLIC_KEY_FILE";
+                        case 14:
+                            return "PPKFILE";
+                        case 15:
+                            return "PPKBLOB";
+                        case 16:
+                            return "XMLFILE";
+                        case 17:
+                            return "XMLBLOB";
+                        default:
+                            throw new ConnectionException("The Enum value \'" + value + "\' is invalid.");
+                    }
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetAttachmentKind(int value) {
+            try {
+                this.session.o.HM().SetStoreType(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetAttachmentKindName(string value) {
+            try {
+                if ((value == null)) {
+                    throw new ConnectionException("The Enum string value can\'t be null.");
+                }
+                // Here the table value is the code itself, so no translation step is needed.
+                string enumValue = EnumParser.TrimText<string>(value, 50, 59);
+                if ((enumValue != null)) {
+                    // The table is built lazily and shared. The Span and Signature setters build
+                    // tables with the same content of their own.
+                    if ((LookupTables.LookupTable292 == null)) {
+                        LookupTables.LookupTable292 = new Dictionary<string, int>(18) {
+                                {
+                                    "USER",
+                                    0
+                                },
+                                {
+                                    "MACHINE",
+                                    1
+                                },
+                                {
+                                    "PFXFILE",
+                                    2
+                                },
+                                {
+                                    "PFXBLOB",
+                                    3
+                                },
+                                {
+                                    "JKSFILE",
+                                    4
+                                },
+                                {
+                                    "JKSBLOB",
+                                    5
+                                },
+                                {
+                                    "PEMKEY_FILE",
+                                    6
+                                },
+                                {
+                                    "PEMKEY_BLOB",
+                                    7
+                                },
+                                {
+                                    "PUBLIC_KEY_FILE",
+                                    8
+                                },
+                                {
+                                    "PUBLIC_KEY_BLOB",
+                                    9
+                                },
+                                {
+                                    "SSHPUBLIC_KEY_BLOB",
+                                    10
+                                },
+                                {
+                                    "P7BFILE",
+                                    11
+                                },
+                                {
+                                    "P7BBLOB",
+                                    12
+                                },
+                                {
+                                    "SSHPUBLIC_KEY_FILE",
+                                    13
+                                },
+                                {
+                                    "PPKFILE",
+                                    14
+                                },
+                                {
+                                    "PPKBLOB",
+                                    15
+                                },
+                                {
+                                    "XMLFILE",
+                                    16
+                                },
+                                {
+                                    "XMLBLOB",
+                                    17
+                                }};
+                    }
+                    int enumPos;
+                    if (LookupTables.LookupTable292.TryGetValue(enumValue, out enumPos)) {
+                        // Every table entry lies in 0 to 17, so this check only matters if the
+                        // table is edited.
+                        if (enumPos >= 0 && enumPos <= 17) {
+                            this.SetAttachmentKind(enumPos);
+                            return;
+                        }
+                    }
+                }
+                throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetAttachmentNote() {
+            IEnumerable result = this.session.o.HM().GetSubjectName();
+            return ((string)(result));
+        }
+
+        public void SetAttachmentNote(string value) {
+            try {
+                // The certificate is loaded by subject rather than by storing the value as a
+                // field.
+                this.session.o.HM().LoadBySubject(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetAttachmentTag2() {
+            IEquatable<string> result = this.session.o.HM().GetSubjectAltNameText();
+            return ((string)(result));
+        }
+
+        public string GetAttachmentSpan() {
+            object result = this.session.o.HM().GetThumbprintText();
+            return ((string)(result));
+        }
+
+        public string GetAttachmentUnit() {
+            IEquatable<string> result = this.session.o.HM().GetIssuerText();
+            return ((string)(result));
+        }
+
+        public string GetAttachmentOffset() {
+            object result = this.session.o.HM().GetKeyUsageText();
+            return ((string)(result));
+        }
+
+        public void SetAttachmentOffset(string value) {
+            try {
+                this.session.o.HM().SetKeyUsageText(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public int GetAttachmentSize() {
+            int result = this.session.o.HM().GetKeyUsageFlags();
+            return result;
+        }
+
+        public void SetAttachmentSize(int value) {
+            try {
+                this.session.o.HM().SetKeyUsageFlags(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetAttachmentFormat() {
+            IEnumerable result = this.session.o.HM().GetPrivateKeyName();
+            return ((string)(result));
+        }
+
+        public void AddEmptyAttachment() {
+            try {
+                // The uC overloads add a certificate record, while Uf above replaces one.
+                this.session.o.uC(new CertificateRecord());
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void AddNamedAttachment(string value) {
+            try {
+                this.session.o.uC(new CertificateRecord(value));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void AddBytesAttachment(byte[] value) {
+            try {
+                this.session.o.uC(new CertificateRecord(((byte[])(value != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(value, 346, 'ŗ')))
+                                    : null))));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void AddFullAttachment(int storeType, string store, string password, string subject) {
+            try {
+                this.session.o.uC(new CertificateRecord(storeType, store, password, subject));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void AddFullAttachmentBytes(int storeType, string store, string password, byte[] data) {
+            try {
+                this.session.o.uC(new CertificateRecord(storeType, store, password, ((byte[])(data != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(data, 268, 'ā')))
+                                    : null))));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void AddMixedAttachment(int storeType, byte[] store, string password, string subject) {
+            try {
+                this.session.o.uC(new CertificateRecord(storeType, ((byte[])(store != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(store, 632, 'ɵ')))
+                                    : null)), password, subject));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void AddMixedAttachmentBytes(int storeType, byte[] store, string password, byte[] data) {
+            try {
+                this.session.o.uC(new CertificateRecord(storeType, ((byte[])(store != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(store, 408, 'ƕ')))
+                                    : null)), password, ((byte[])(data != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(data, 933, 'Ψ')))
+                                    : null))));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSpanName() {
+            // Span accessors act on the object returned by ug(), following the same pattern as the
+            // Attachment ones.
+            IEnumerable<char> result = this.session.o.ug().GetValidFromText();
+            return ((string)(result));
+        }
+
+        public byte[] GetSpanBytes() {
+            Array result = this.session.o.ug().GetExportData();
+            return ((byte[])(result));
+        }
+
+        public void SetSpanBytes(byte[] value) {
+            try {
+                this.session.o.ug().LoadFromData(((byte[])(value != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(value, 303, 'Ģ')))
+                                    : null)));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSpanSlice(byte[] buf, int offset, int count) {
+            try {
+                this.session.o.ug().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSpanText(string value) {
+            try {
+                this.session.o.ug().LoadFromData(EncodingHelper.EncodeDefault(value));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSpanKey() {
+            object result = this.session.o.ug().GetValidToText();
+            return ((string)(result));
+        }
+
+        public string GetSpanMime() {
+            IEquatable<string> result = this.session.o.ug().GetEnhancedKeyUsage();
+            return ((string)(result));
+        }
+
+        public void SetSpanPath(string value) {
+            try {
+                this.session.o.ug().SetEnhancedKeyUsage(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSpanSource() {
+            IEquatable<string> result = this.session.o.ug().GetSshPublicKey();
+            return ((string)(result));
+        }
+
+        public string GetSpanOwner() {
+            IEnumerable result = this.session.o.ug().GetSerialNumber();
+            return ((string)(result));
+        }
+
+        public string GetSpanLabel() {
+            object result = this.session.o.ug().GetTextData();
+            return ((string)(result));
+        }
+
+        public bool IsSpanInline() {
+            bool result = this.session.o.ug().HasPrivateKey();
+            return result;
+        }
+
+        public string GetSpanDescription() {
+            IEquatable<string> result = this.session.o.ug().GetKeyContainer();
+            return ((string)(result));
+        }
+
+        public string GetSpanTitle() {
+            IEnumerable<char> result = this.session.o.ug().GetCharData();
+            return ((string)(result));
+        }
+
+        public string GetSpanRef() {
+            IComparable<string> result = this.session.o.ug().GetKeyAlgorithmName();
+            return ((string)(result));
+        }
+
+        public void SetSpanRef(string value) {
+            try {
+                this.session.o.ug().SetKeyAlgorithm(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public int GetSpanCount() {
+            int result = this.session.o.ug().GetVersion();
+            return result;
+        }
+
+        public string GetSpanTag() {
+            ICloneable result = this.session.o.ug().GetFriendlyName();
+            return ((string)(result));
+        }
+
+        public string GetSpanCode() {
+            IEquatable<string> result = this.session.o.ug().GetSubjectSummary();
+            return ((string)(result));
+        }
+
+        public byte[] GetSpanRaw() {
+            Array result = this.session.o.ug().GetStoreBytes();
+            return ((byte[])(result));
+        }
+
+        public void SetSpanRaw(byte[] buf) {
+            try {
+                this.session.o.ug().SetStoreData(((byte[])(buf != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(buf, 516, 'ȉ')))
+                                    : null)));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSpanRawSlice(byte[] buf, int offset, int count) {
+            try {
+                this.session.o.ug().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSpanRawText(string value) {
+            try {
+                this.session.o.ug().SetStoreData(EncodingHelper.EncodeDefault(value));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSpanLink() {
+            IEnumerable result = this.session.o.ug().GetDotNetLabelText();
+            return ((string)(result));
+        }
+
+        public void SetSpanLink(string value) {
+            try {
+                this.session.o.ug().SetStorePath(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public int GetSpanKind() {
+            int result = this.session.o.ug().GetStoreType();
+            return result;
+        }
+
+        public string GetSpanKindName() {
+            try {
+                {
+                    int value = this.GetSpanKind();
+                    switch (value) {
+                        case 0:
+                            return "USER";
+                        case 1:
+                            return "MACHINE";
+                        case 2:
+                            return "PFXFILE";
+                        case 3:
+                            return "PFXBLOB";
+                        case 4:
+                            return "JKSFILE";
+                        case 5:
+                            return "JKSBLOB";
+                        case 6:
+                            return "PEMKEY_FILE";
+                        case 7:
+                            return "PEMKEY_BLOB";
+                        case 8:
+                            return "PUBLIC_KEY_FILE";
+                        case 9:
+                            return "PUBLIC_KEY_BLOB";
+                        case 10:
+                            return "SSHPUBLIC_KEY_BLOB";
+                        case 11:
+                            return "P7BFILE";
+                        case 12:
+                            return "P7BBLOB";
+                        case 13:
+                            return "SSHPUBLIC_KEY_FILE";
+                        case 14:
+                            return "PPKFILE";
+                        case 15:
+                            return "PPKBLOB";
+                        case 16:
+                            return "XMLFILE";
+                        case 17:
+                            return "XMLBLOB";
+                        default:
+                            throw new ConnectionException("The Enum value \'" + value + "\' is invalid.");
+                    }
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSpanKind(int value) {
+            try {
+                this.session.o.ug().SetStoreType(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSpanKindName(string value) {
+            try {
+                if ((value == null)) {
+                    throw new ConnectionException("The Enum string value can\'t be null.");
+                }
+                string enumValue = EnumParser.TrimText<string>(value, 628, 637);
+                if ((enumValue != null)) {
+                    if ((LookupTables.LookupTable293 == null)) {
+                        LookupTables.LookupTable293 = new Dictionary<string, int>(18) {
+                                {
+                                    "USER",
+                                    0
+                                },
+                                {
+                                    "MACHINE",
+                                    1
+                                },
+                                {
+                                    "PFXFILE",
+                                    2
+                                },
+                                {
+                                    "PFXBLOB",
+                                    3
+                                },
+                                {
+                                    "JKSFILE",
+                                    4
+                                },
+                                {
+                                    "JKSBLOB",
+                                    5
+                                },
+                                {
+                                    "PEMKEY_FILE",
+                                    6
+                                },
+                                {
+                                    "PEMKEY_BLOB",
+                                    7
+                                },
+                                {
+                                    "PUBLIC_KEY_FILE",
+                                    8
+                                },
+                                {
+                                    "PUBLIC_KEY_BLOB",
+                                    9
+                                },
+                                {
+                                    "SSHPUBLIC_KEY_BLOB",
+                                    10
+                                },
+                                {
+                                    "P7BFILE",
+                                    11
+                                },
+                                {
+                                    "P7BBLOB",
+                                    12
+                                },
+                                {
+                                    "SSHPUBLIC_KEY_FILE",
+                                    13
+                                },
+                                {
+                                    "PPKFILE",
+                                    14
+                                },
+                                {
+                                    "PPKBLOB",
+                                    15
+                                },
+                                {
+                                    "XMLFILE",
+                                    16
+                                },
+                                {
+                                    "XMLBLOB",
+                                    17
+                                }};
+                    }
+                    int enumPos;
+                    if (LookupTables.LookupTable293.TryGetValue(enumValue, out enumPos)) {
+                        if (enumPos >= 0 && enumPos <= 17) {
+                            this.SetSpanKind(enumPos);
+                            return;
+                        }
+                    }
+                }
+                throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSpanNote() {
+            IComparable result = this.session.o.ug().GetSubjectName();
+            return ((string)(result));
+        }
+
+        public void SetSpanNote(string value) {
+            try {
+                this.session.o.ug().LoadBySubject(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSpanTag2() {
+            IComparable<string> result = this.session.o.ug().GetSubjectAltNameText();
+            return ((string)(result));
+        }
+
+        public string GetSpanSpan() {
+            IComparable result = this.session.o.ug().GetThumbprintText();
+            return ((string)(result));
+        }
+
+        public string GetSpanUnit() {
+            object result = this.session.o.ug().GetIssuerText();
+            return ((string)(result));
+        }
+
+        public string GetSpanOffset() {
+            IEnumerable result = this.session.o.ug().GetKeyUsageText();
+            return ((string)(result));
+        }
+
+        public void SetSpanOffset(string value) {
+            try {
+                this.session.o.ug().SetKeyUsageText(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public int GetSpanSize() {
+            int result = this.session.o.ug().GetKeyUsageFlags();
+            return result;
+        }
+
+        public void SetSpanSize(int value) {
+            try {
+                this.session.o.ug().SetKeyUsageFlags(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSpanFormat() {
+            IComparable result = this.session.o.ug().GetPrivateKeyName();
+            return ((string)(result));
+        }
+
+        public string GetSignatureName() {
+            // Signature accessors act on the object returned by Hw(), following the same pattern.
+            object result = this.session.o.Hw().GetValidFromText();
+            return ((string)(result));
+        }
+
+        public byte[] GetSignatureBytes() {
+            object result = this.session.o.Hw().GetExportData();
+            return ((byte[])(result));
+        }
+
+        public void SetSignatureBytes(byte[] value) {
+            try {
+                this.session.o.Hw().LoadFromData(((byte[])(value != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(value, 115, '~')))
+                                    : null)));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSignatureSlice(byte[] buf, int offset, int count) {
+            try {
+                this.session.o.Hw().LoadFromData(EncodingHelper.SliceBytes(buf, offset, count));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSignatureText(string value) {
+            try {
+                this.session.o.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSignatureKey() {
+            IComparable result = this.session.o.Hw().GetValidToText();
+            return ((string)(result));
+        }
+
+        public string GetSignatureMime() {
+            IEnumerable<char> result = this.session.o.Hw().GetEnhancedKeyUsage();
+            return ((string)(result));
+        }
+
+        public void SetSignaturePath(string value) {
+            try {
+                this.session.o.Hw().SetEnhancedKeyUsage(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSignatureSource() {
+            object result = this.session.o.Hw().GetSshPublicKey();
+            return ((string)(result));
+        }
+
+        public string GetSignatureOwner() {
+            IComparable result = this.session.o.Hw().GetSerialNumber();
+            return ((string)(result));
+        }
+
+        public string GetSignatureLabel() {
+            IConvertible result = this.session.o.Hw().GetTextData();
+            return ((string)(result));
+        }
+
+        public bool IsSignatureInline() {
+            bool result = this.session.o.Hw().HasPrivateKey();
+            return result;
+        }
+
+        public string GetSignatureDescription() {
+            IComparable<string> result = this.session.o.Hw().GetKeyContainer();
+            return ((string)(result));
+        }
+
+        public string GetSignatureTitle() {
+            IEnumerable result = this.session.o.Hw().GetCharData();
+            return ((string)(result));
+        }
+
+        public string GetSignatureRef() {
+            IComparable result = this.session.o.Hw().GetKeyAlgorithmName();
+            return ((string)(result));
+        }
+
+        public void SetSignatureRef(string value) {
+            try {
+                this.session.o.Hw().SetKeyAlgorithm(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public int GetSignatureCount() {
+            int result = this.session.o.Hw().GetVersion();
+            return result;
+        }
+
+        public string GetSignatureTag() {
+            IComparable<string> result = this.session.o.Hw().GetFriendlyName();
+            return ((string)(result));
+        }
+
+        public string GetSignatureCode() {
+            object result = this.session.o.Hw().GetSubjectSummary();
+            return ((string)(result));
+        }
+
+        public byte[] GetSignatureRaw() {
+            object result = this.session.o.Hw().GetStoreBytes();
+            return ((byte[])(result));
+        }
+
+        public void SetSignatureRaw(byte[] buf) {
+            try {
+                this.session.o.Hw().SetStoreData(((byte[])(buf != null
+                                    ? ((byte[])(SinkBase.CloneObject<Array>(buf, 400, 'Ɲ')))
+                                    : null)));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSignatureRawSlice(byte[] buf, int offset, int count) {
+            try {
+                this.session.o.Hw().SetStoreData(EncodingHelper.SliceBytes(buf, offset, count));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSignatureRawText(string value) {
+            try {
+                this.session.o.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSignatureLink() {
+            IEquatable<string> result = this.session.o.Hw().GetDotNetLabelText();
+            return ((string)(result));
+        }
+
+        public void SetSignatureLink(string value) {
+            try {
+                this.session.o.Hw().SetStorePath(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public int GetSignatureKind() {
+            int result = this.session.o.Hw().GetStoreType();
+            return result;
+        }
+
+        public string GetSignatureKindName() {
+            try {
+                {
+                    int value = this.GetSignatureKind();
+                    switch (value) {
+                        case 0:
+                            return "USER";
+                        case 1:
+                            return "MACHINE";
+                        case 2:
+                            return "PFXFILE";
+                        case 3:
+                            return "PFXBLOB";
+                        case 4:
+                            return "JKSFILE";
+                        case 5:
+                            return "JKSBLOB";
+                        case 6:
+                            return "PEMKEY_FILE";
+                        case 7:
+                            return "PEMKEY_BLOB";
+                        case 8:
+                            return "PUBLIC_KEY_FILE";
+                        case 9:
+                            return "PUBLIC_KEY_BLOB";
+                        case 10:
+                            return "SSHPUBLIC_KEY_BLOB";
+                        case 11:
+                            return "P7BFILE";
+                        case 12:
+                            return "P7BBLOB";
+                        case 13:
+                            return "SSHPUBLIC_KEY_FILE";
+                        case 14:
+                            return "PPKFILE";
+                        case 15:
+                            return "PPKBLOB";
+                        case 16:
+                            return "XMLFILE";
+                        case 17:
+                            return "XMLBLOB";
+                        default:
+                            throw new ConnectionException("The Enum value \'" + value + "\' is invalid.");
+                    }
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSignatureKind(int value) {
+            try {
+                this.session.o.Hw().SetStoreType(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSignatureKindName(string value) {
+            try {
+                if ((value == null)) {
+                    throw new ConnectionException("The Enum string value can\'t be null.");
+                }
+                string enumValue = EnumParser.TrimText<string>(value, 37, 44);
+                if ((enumValue != null)) {
+                    if ((LookupTables.LookupTable294 == null)) {
+                        LookupTables.LookupTable294 = new Dictionary<string, int>(18) {
+                                {
+                                    "USER",
+                                    0
+                                },
+                                {
+                                    "MACHINE",
+                                    1
+                                },
+                                {
+                                    "PFXFILE",
+                                    2
+                                },
+                                {
+                                    "PFXBLOB",
+                                    3
+                                },
+                                {
+                                    "JKSFILE",
+                                    4
+                                },
+                                {
+                                    "JKSBLOB",
+                                    5
+                                },
+                                {
+                                    "PEMKEY_FILE",
+                                    6
+                                },
+                                {
+                                    "PEMKEY_BLOB",
+                                    7
+                                },
+                                {
+                                    "PUBLIC_KEY_FILE",
+                                    8
+                                },
+                                {
+                                    "PUBLIC_KEY_BLOB",
+                                    9
+                                },
+                                {
+                                    "SSHPUBLIC_KEY_BLOB",
+                                    10
+                                },
+                                {
+                                    "P7BFILE",
+                                    11
+                                },
+                                {
+                                    "P7BBLOB",
+                                    12
+                                },
+                                {
+                                    "SSHPUBLIC_KEY_FILE",
+                                    13
+                                },
+                                {
+                                    "PPKFILE",
+                                    14
+                                },
+                                {
+                                    "PPKBLOB",
+                                    15
+                                },
+                                {
+                                    "XMLFILE",
+                                    16
+                                },
+                                {
+                                    "XMLBLOB",
+                                    17
+                                }};
+                    }
+                    int enumPos;
+                    if (LookupTables.LookupTable294.TryGetValue(enumValue, out enumPos)) {
+                        if (enumPos >= 0 && enumPos <= 17) {
+                            this.SetSignatureKind(enumPos);
+                            return;
+                        }
+                    }
+                }
+                throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSignatureNote() {
+            IEnumerable result = this.session.o.Hw().GetSubjectName();
+            return ((string)(result));
+        }
+
+        public void SetSignatureNote(string value) {
+            try {
+                this.session.o.Hw().LoadBySubject(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSignatureTag2() {
+            object result = this.session.o.Hw().GetSubjectAltNameText();
+            return ((string)(result));
+        }
+
+        public string GetSignatureSpan() {
+            object result = this.session.o.Hw().GetThumbprintText();
+            return ((string)(result));
+        }
+
+        public string GetSignatureUnit() {
+            IConvertible result = this.session.o.Hw().GetIssuerText();
+            return ((string)(result));
+        }
+
+        public string GetSignatureOffset() {
+            IComparable<string> result = this.session.o.Hw().GetKeyUsageText();
+            return ((string)(result));
+        }
+
+        public void SetSignatureOffset(string value) {
+            try {
+                this.session.o.Hw().SetKeyUsageText(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public int GetSignatureSize() {
+            int result = this.session.o.Hw().GetKeyUsageFlags();
+            return result;
+        }
+
+        public void SetSignatureSize(int value) {
+            try {
+                this.session.o.Hw().SetKeyUsageFlags(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSignatureFormat() {
+            IComparable<string> result = this.session.o.Hw().GetPrivateKeyName();
+            return ((string)(result));
+        }
+
+        /// <summary>
+        /// The SSL start mode code:
+        /// 
+        /// <ul>
+        /// <li>AUTOMATIC (0)</li>
+        /// <li>IMPLICIT (1)</li>
+        /// <li>EXPLICIT (2)</li>
+        /// <li>NONE (3)</li>
+        /// </ul>
+        /// </summary>
+        public int GetSslModeCode() {
+            // Codes 0 to 3 follow the list above. The constructor writes 0 through
+            // SetSslModeCode's path.
+            int result = this.session.o.HN();
+            return result;
+        }
+
+        /// <summary>
+        /// The SSL start mode name.
+        /// </summary>
+        public string GetSslMode() {
+            try {
+                {
+                    int value = this.GetSslModeCode();
+                    switch (value) {
+                        case 0:
+                            return "AUTOMATIC";
+                        case 1:
+                            return "IMPLICIT";
+                        case 2:
+                            return "EXPLICIT";
+                        case 3:
+                            return "NONE";
+                        default:
+                            throw new ConnectionException("The Enum value \'" + value + "\' is invalid.");
+                    }
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSslModeCode(int value) {
+            try {
+                ((ProxyClient)this.session.o).GetRecipient(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSslMode(string value) {
+            try {
+                if ((value == null)) {
+                    throw new ConnectionException("The Enum string value can\'t be null.");
+                }
+                // Only the four exact names are accepted, mapping to codes 0 to 3 in list order.
+                IEnumerable<char> enumValue = EnumParser.TrimText<string>(value, 291, 298);
+                if ((enumValue != null)) {
+                    if (((enumValue).Equals("AUTOMATIC"))) {
+                        this.SetSslModeCode(0);
+                        return;
+                    }
+                    else {
+                        if (((enumValue).Equals("IMPLICIT"))) {
+                            this.SetSslModeCode(1);
+                            return;
+                        }
+                        else {
+                            if (((enumValue).Equals("EXPLICIT"))) {
+                                this.SetSslModeCode(2);
+                                return;
+                            }
+                            else {
+                                if (((enumValue).Equals("NONE"))) {
+                                    this.SetSslModeCode(3);
+                                    return;
+                                }
+                                else {
+                                    throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+                                }
+                            }
+                        }
+                    }
+                }
+                else {
+                    throw new ConnectionException(("The Enum string value \'" + (value + "\' is invalid.")));
+                }
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetFirewallPolicy() {
+            IComparable result = this.session.o.GetSubject();
+            return ((string)(result));
+        }
+
+        public void SetCommand(string value) {
+            try {
+                this.session.o.SetSubject(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public int GetSessionFlags() {
+            int result = this.session.o.GetTimeoutSeconds();
+            return result;
+        }
+
+        public void SetTimeout(int value) {
+            try {
+                this.session.o.SetTimeout(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSessionLabel() {
+            IComparable result = this.session.o.GetAuthUser();
+            return ((string)(result));
+        }
+
+        public void SetSessionLabel(string value) {
+            try {
+                this.session.o.SetAuthUser(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSessionValue(string path) {
+            try {
+                // A ConnectionException from the lookup is wrapped. A non-string result makes the
+                // cast throw, and that is not wrapped.
+                object result = this.session.o.GetConfigValue(path);
+                return ((string)(result));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Connects to the mail server.
+        /// </summary>
+        public void ResetSession() {
+            try {
+                // Errors from connect, disconnect, quit and send all reach callers only as
+                // MelmeTroException.
+                this.session.o.Connect();
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Disconnects from the mail server.
+        /// </summary>
+        public void ClearSession() {
+            try {
+                this.session.o.Disconnect();
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void CommitSession() {
+            try {
+                this.session.o.WaitShort();
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSessionKey(string value) {
+            try {
+                this.session.o.AddSignedElementId(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void RefreshSession() {
+            try {
+                this.session.o.Abort();
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetSessionPath(string value) {
+            try {
+                this.session.o.SendQueuedFiles(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public string GetSessionPath(string value) {
+            try {
+                ICloneable result = this.session.o.SetLocalFilePath(value);
+                return ((string)(result));
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void CloseSession() {
+            try {
+                this.session.o.ResetSession();
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Quits the mail session.
+        /// </summary>
+        public void FlushSession() {
+            try {
+                this.session.o.Quit();
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void StopSession() {
+            try {
+                this.session.o.SendSaml();
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Sends the message.
+        /// </summary>
+        public void PauseSession() {
+            try {
+                this.session.o.SendSend();
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void DisposeSession() {
+            try {
+                this.session.o.SendSoml();
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        /// <summary>
+        /// Sets the stream that supplies the message body.
+        /// </summary>
+        public void SetStream(Stream value) {
+            try {
+                // The stream must be a StreamWrapper, or this cast throws InvalidCastException.
+                // That exception is not caught by the ConnectionException handler.
+                this.session.o.SetBodyStream((StreamWrapper)value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public void SetStreamName(string value) {
+            try {
+                this.session.o.AddVerifyRecipient(value);
+            }
+            catch (ConnectionException ex) {
+                {
+                    throw new MelmeTroException(ex);
+                }
+            }
+
+        }
+
+        public virtual void WriteRecord(string text, int code, string detail) {
+            // Each event method forwards to the sink only when one is set. Without a sink the
+            // event is dropped.
+            if((this._events != null))
+            {
+                this._events.OnProgress(text, code, detail);
+            }
+        }
+
+        public virtual void ClearRow(int value) {
+            if((this._events != null))
+            {
+                this._events.OnTimeout(value);
+            }
+        }
+
+        public virtual void OnResult(int code, string text) {
+            if((this._events != null))
+            {
+                this._events.OnWarning(code, text);
+            }
+        }
+
+        public virtual void FlushRows(string text) {
+            if((this._events != null))
+            {
+                this._events.OnInfo(text);
+            }
+        }
+
+        public virtual void SetColumn(int code, string text) {
+            if((this._events != null))
+            {
+                this._events.OnResult(code, text);
+            }
+        }
+
+        /// <summary>
+        /// The data and flags arrays are passed to the sink as they are, so a sink that writes to
+        /// them affects the caller's arrays.
+        /// </summary>
+        public virtual void NotifyData(byte[] data, string first, string second, string third, bool[] flags) {
+            if((this._events != null))
+            {
+                this._events.OnData(data, first, second, third, flags);
+            }
+        }
+
+        public virtual void NotifyPath(string text) {
+            if((this._events != null))
+            {
+                this._events.OnMessage(text);
+            }
+        }
+
+        public virtual void RemoveColumn(int value) {
+            if((this._events != null))
+            {
+                this._events.OnCounter(value);
+            }
+        }
+
+        /// <summary>
+        /// Progress is forwarded unchanged: direction, byte count and percent.
+        /// </summary>
+        public virtual void WriteRange(int direction, long bytes, int percent) {
+            if((this._events != null))
+            {
+                this._events.OnRangeUpdate(direction, bytes, percent);
+            }
+        }
+    }
+}

@@ -1,0 +1,2836 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+
+namespace QuadeRix
+{
+    internal class SolviTiaion4 : IConnectionOptions, IFileWriteSink, IClientSession, IDisposable
+    {
+        public const int AuthBasic = 0;
+        public const int AuthDigest = 1;
+        public const int AuthProprietary = 2;
+        public const int AuthNone = 3;
+        public const int AuthNtlm = 4;
+        public const int AuthNegotiate = 5;
+        public const int AuthOauth = 6;
+        public const int RedirectNever = 0;
+        public const int RedirectAlways = 1;
+        public const int RedirectSameScheme = 2;
+        private SshClient2.ClientState state;
+
+        public SolviTiaion4()
+            : this(null)
+        {
+        }
+
+        public SolviTiaion4(IMessageWriter handler)
+        {
+            state.k = null;
+            state.V = handler;
+            try
+            {
+                state.k = new BusConnection(this, this);
+                state.k.QR("");
+                state.k.Qn(false);
+                state.k.QL("");
+                state.k.Qc(0);
+                state.k.QK(0);
+                ((TransferConnection)state.k).SetTargetFilePath("");
+                state.k.Qp("");
+                state.k.y("");
+                state.k.uu(60);
+                state.k.Qs(0L);
+                state.k.yf("");
+                state.k.Qa("");
+            }
+            catch (ConnectionException)
+            {
+            }
+        }
+
+        public void Dispose()
+        {
+            if (state.k != null)
+            {
+                state.k.Dispose();
+                state.k = null;
+            }
+        }
+
+        public void SetEventHandler(IMessageWriter handler)
+        {
+            state.V = handler;
+        }
+
+        public string GetUser()
+        {
+            return state.k.UT();
+        }
+
+        public void SetUser(string user)
+        {
+            try
+            {
+                state.k.QR(user);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public bool IsReady()
+        {
+            return state.k.Ug();
+        }
+
+        public void SetSslEnabled(bool enabled)
+        {
+            try
+            {
+                state.k.Qn(enabled);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetPassword()
+        {
+            return ((TransferConnection)state.k).GetLocalFilePath();
+        }
+
+        public void SetPassword(string password)
+        {
+            try
+            {
+                state.k.D(password);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSessionToken()
+        {
+            return state.k.Uk();
+        }
+
+        public void SetAccount(string account)
+        {
+            try
+            {
+                state.k.QL(account);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetAuthScheme()
+        {
+            return state.k.Ul();
+        }
+
+        public string GetAuthSchemeName()
+        {
+            try
+            {
+                int scheme = GetAuthScheme();
+                switch (scheme)
+                {
+                case AuthBasic:
+                    return "BASIC";
+                case AuthDigest:
+                    return "DIGEST";
+                case AuthProprietary:
+                    return "PROPRIETARY";
+                case AuthNone:
+                    return "NONE";
+                case AuthNtlm:
+                    return "NTLM";
+                case AuthNegotiate:
+                    return "NEGOTIATE";
+                case AuthOauth:
+                    return "OAUTH";
+                default:
+                    throw new ConnectionException(Asn1BitString.JoinValues<object, object, object>("The Enum value '", scheme, "' is invalid.", 203, 171));
+                }
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetAuthScheme(int scheme)
+        {
+            try
+            {
+                state.k.Qc(scheme);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetAuthSchemeName(string name)
+        {
+            try
+            {
+                if (name == null)
+                {
+                    throw new ConnectionException("The Enum string value can't be null.");
+                }
+                string key = EnumParser.TrimText<string>(name, 311, 318);
+                if (key != null)
+                {
+                    if (LookupTables.LookupTable239 == null)
+                    {
+                        LookupTables.LookupTable239 = new Dictionary<string, int>(7)
+                        {
+                            { "BASIC", 0 },
+                            { "DIGEST", 1 },
+                            { "PROPRIETARY", 2 },
+                            { "NONE", 3 },
+                            { "NTLM", 4 },
+                            { "NEGOTIATE", 5 },
+                            { "OAUTH", 6 },
+                        };
+                    }
+                    int scheme;
+                    if (LookupTables.LookupTable239.TryGetValue(key, out scheme))
+                    {
+                        SetAuthScheme(scheme);
+                        return;
+                    }
+                }
+                throw new ConnectionException(TransferPump.ReplaceText<string, string, string>("The Enum string value '", name, "' is invalid.", '\u03B1', '\u03BA'));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public bool IsEnabled()
+        {
+            return state.k.TH();
+        }
+
+        public void SetLogEnabled(bool enabled)
+        {
+            try
+            {
+                state.k.Uj(enabled);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetRealm()
+        {
+            return state.k.Uo();
+        }
+
+        public void SetRealm(string realm)
+        {
+            try
+            {
+                state.k.Qd(realm);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void RemoveEntry(int index)
+        {
+            BusException.RemoveItemAt<ArrayList>(state.k.fX(), index, '\u0270', '\u0236');
+        }
+
+        public void ClearEntries()
+        {
+            ListClearer.ClearList<ArrayList>(state.k.fX(), '\u02C5', '\u0296');
+        }
+
+        public void AddEmptyEntry()
+        {
+            SessionHandler.CollectState<ArrayList, object>(state.k.fX(), new Cookie(), 523, 622);
+        }
+
+        public void AddEntry(string name, string value)
+        {
+            SessionHandler.CollectState<ArrayList, object>(state.k.fX(), new Cookie(name, value), 436, 465);
+        }
+
+        public int GetEntryCount()
+        {
+            return Pop3Connection.CountItems<ArrayList>(state.k.fX(), 192, '\u008C');
+        }
+
+        public string GetEntryText(int index)
+        {
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u035A', 875)).GetDomain();
+        }
+
+        public string GetEntryName(int index)
+        {
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u014C', 381)).GetExpires();
+        }
+
+        public string GetEntryData(int index)
+        {
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u001F', 46)).GetName();
+        }
+
+        public void SetEntryData(int index, string value)
+        {
+            try
+            {
+                ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u0271', 576)).SetName(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetEntryKind(int index)
+        {
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u01B8', 393)).GetFrameworkLabel();
+        }
+
+        public bool IsEntryEnabled(int index)
+        {
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u03CA', 1019)).GetSecure();
+        }
+
+        public string GetEntryLabel(int index)
+        {
+            return ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u02F8', 713)).GetValue();
+        }
+
+        public void SetEntryLabel(int index, string value)
+        {
+            try
+            {
+                ((Cookie)ListItemGetter.x<ArrayList>(state.k.fX(), index, '\u0391', 928)).SetValue(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void ResetHeaders()
+        {
+            try
+            {
+                state.k.Us(new FirewallSettings());
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public bool IsCacheEnabled()
+        {
+            return state.k.HK().GetFrameworkLabel();
+        }
+
+        public void SetCacheEnabled(bool enabled)
+        {
+            try
+            {
+                state.k.HK().SetAutoDetect(enabled);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetProxyType()
+        {
+            return state.k.HK().GetFirewallType();
+        }
+
+        public string GetProxyTypeName()
+        {
+            try
+            {
+                int type = GetProxyType();
+                switch (type)
+                {
+                case 0:
+                    return "NONE";
+                case 1:
+                    return "TUNNEL";
+                case 2:
+                    return "SOCKS4";
+                case 3:
+                    return "SOCKS5";
+                default:
+                    throw new ConnectionException(Asn1BitString.JoinValues<object, object, object>("The Enum value '", type, "' is invalid.", 640, 736));
+                }
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetProxyType(int type)
+        {
+            try
+            {
+                state.k.HK().SetFirewallType(type);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetProxyTypeName(string name)
+        {
+            try
+            {
+                if (name == null)
+                {
+                    throw new ConnectionException("The Enum string value can't be null.");
+                }
+                string key = EnumParser.TrimText<string>(name, 416, 425);
+                if (key != null)
+                {
+                    if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(key, "NONE", '\u03CD', '\u03F0'))
+                    {
+                        SetProxyType(0);
+                        return;
+                    }
+                    if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(key, "TUNNEL", '\u032C', '\u0311'))
+                    {
+                        SetProxyType(1);
+                        return;
+                    }
+                    if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(key, "SOCKS4", '\u0241', '\u027C'))
+                    {
+                        SetProxyType(2);
+                        return;
+                    }
+                    if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(key, "SOCKS5", '\u035E', '\u0363'))
+                    {
+                        SetProxyType(3);
+                        return;
+                    }
+                }
+                throw new ConnectionException(string.Concat("The Enum string value '", name, "' is invalid."));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetProxyHost()
+        {
+            return state.k.HK().GetHost();
+        }
+
+        public void SetProxyHost(string host)
+        {
+            try
+            {
+                state.k.HK().SetHost(host);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetProxyUser()
+        {
+            return state.k.HK().GetPassword();
+        }
+
+        public void SetProxyUser(string user)
+        {
+            try
+            {
+                state.k.HK().SetPassword(user);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetProxyPort()
+        {
+            return state.k.HK().GetPort();
+        }
+
+        public void SetProxyPort(int port)
+        {
+            try
+            {
+                state.k.HK().SetPort(port);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetProxyPassword()
+        {
+            return state.k.HK().GetUser();
+        }
+
+        public void SetProxyPassword(string password)
+        {
+            try
+            {
+                state.k.HK().SetUser(password);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetRedirectPolicy()
+        {
+            return state.k.fw();
+        }
+
+        public string GetRedirectPolicyName()
+        {
+            try
+            {
+                int policy = GetRedirectPolicy();
+                switch (policy)
+                {
+                case RedirectNever:
+                    return "NEVER";
+                case RedirectAlways:
+                    return "ALWAYS";
+                case RedirectSameScheme:
+                    return "SAME_SCHEME";
+                default:
+                    throw new ConnectionException(Asn1BitString.JoinValues<object, object, object>("The Enum value '", policy, "' is invalid.", 959, 991));
+                }
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetRedirectPolicy(int policy)
+        {
+            try
+            {
+                state.k.QK(policy);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetRedirectPolicyName(string name)
+        {
+            try
+            {
+                if (name == null)
+                {
+                    throw new ConnectionException("The Enum string value can't be null.");
+                }
+                string key = EnumParser.TrimText<string>(name, 150, 159);
+                if (key != null)
+                {
+                    if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(key, "NEVER", '\u0312', '\u032F'))
+                    {
+                        SetRedirectPolicy(RedirectNever);
+                        return;
+                    }
+                    if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(key, "ALWAYS", '\u00F7', '\u00CA'))
+                    {
+                        SetRedirectPolicy(RedirectAlways);
+                        return;
+                    }
+                    if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(key, "SAME_SCHEME", '\u02EC', '\u02D1'))
+                    {
+                        SetRedirectPolicy(RedirectSameScheme);
+                        return;
+                    }
+                }
+                throw new ConnectionException(string.Concat("The Enum string value '", name, "' is invalid."));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetCookie()
+        {
+            return state.k.UB();
+        }
+
+        public void SetCookie(string cookie)
+        {
+            try
+            {
+                state.k.Qt(cookie);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetContentType()
+        {
+            return state.k.fc();
+        }
+
+        public void SetContentType(string contentType)
+        {
+            try
+            {
+                state.k.dd(contentType);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public bool IsSecure()
+        {
+            return state.k.UD();
+        }
+
+        public string GetLocale()
+        {
+            return state.k.fq();
+        }
+
+        public void SetLocale(string locale)
+        {
+            try
+            {
+                state.k.Qe(locale);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetCharset()
+        {
+            return ((TransferConnection)state.k).GetTargetFilePath();
+        }
+
+        public void SetCharset(string charset)
+        {
+            try
+            {
+                ((TransferConnection)state.k).SetTargetFilePath(charset);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetBody()
+        {
+            return state.k.uK();
+        }
+
+        public void SetBody(string body)
+        {
+            try
+            {
+                state.k.uM(body);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetHeader()
+        {
+            return state.k.fD();
+        }
+
+        public void SetHeader(string header)
+        {
+            try
+            {
+                state.k.Qj(header);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetFieldCount()
+        {
+            return Pop3Connection.CountItems<ArrayList>(state.k.fo(), 19, '_');
+        }
+
+        public string GetFieldName(int index)
+        {
+            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.k.fo(), index, '\u0394', 933)).GetFrameworkLabel();
+        }
+
+        public void SetFieldName(int index, string name)
+        {
+            try
+            {
+                ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.k.fo(), index, '2', 3)).SetText(name);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetFieldValue(int index)
+        {
+            return ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.k.fo(), index, 'A', 112)).GetBuffer();
+        }
+
+        public void SetFieldValue(int index, string value)
+        {
+            try
+            {
+                ((TextAccumulator2)ListItemGetter.x<ArrayList>(state.k.fo(), index, '\u039C', 941)).SetBuffer(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetTarget()
+        {
+            return state.k.Ur();
+        }
+
+        public void SetTarget(string target)
+        {
+            try
+            {
+                state.k.Qp(target);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public byte[] GetPayload()
+        {
+            return state.k.Us();
+        }
+
+        public void SetPayload(byte[] payload)
+        {
+            try
+            {
+                state.k.Qy(payload);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetPayloadRange(byte[] data, int offset, int length)
+        {
+            try
+            {
+                state.k.Qy(EncodingHelper.SliceBytes(data, offset, length));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetPayloadText(string text)
+        {
+            try
+            {
+                state.k.Qy(EncodingHelper.EncodeDefault(text));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetFormData()
+        {
+            return state.k.ff();
+        }
+
+        public void SetFormData(string formData)
+        {
+            try
+            {
+                state.k.QV(formData);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void ClearQueryParams()
+        {
+            try
+            {
+                state.k.QH(new ProxySettings2());
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void AddQueryParam(string name, int value)
+        {
+            try
+            {
+                state.k.QH(new ProxySettings2(name, value));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void AddQueryParamFull(string name, int value, string user, string password)
+        {
+            try
+            {
+                state.k.QH(new ProxySettings2(name, value, user, password));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetTimeout()
+        {
+            return state.k.UX().GetFrameworkLabel();
+        }
+
+        public string GetTimeoutName()
+        {
+            try
+            {
+                int timeout = GetTimeout();
+                switch (timeout)
+                {
+                case AuthBasic:
+                    return "BASIC";
+                case AuthDigest:
+                    return "DIGEST";
+                case AuthProprietary:
+                    return "PROPRIETARY";
+                case AuthNone:
+                    return "NONE";
+                case AuthNtlm:
+                    return "NTLM";
+                case AuthNegotiate:
+                    return "NEGOTIATE";
+                default:
+                    throw new ConnectionException(Asn1BitString.JoinValues<object, object, object>("The Enum value '", timeout, "' is invalid.", 864, 768));
+                }
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetTimeout(int timeout)
+        {
+            try
+            {
+                state.k.UX().SetStatus(timeout);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetTimeoutName(string name)
+        {
+            try
+            {
+                if (name == null)
+                {
+                    throw new ConnectionException("The Enum string value can't be null.");
+                }
+                string key = EnumParser.TrimText<string>(name, 941, 932);
+                if (key != null)
+                {
+                    if (LookupTables.LookupTable240 == null)
+                    {
+                        LookupTables.LookupTable240 = new Dictionary<string, int>(6)
+                        {
+                            { "BASIC", 0 },
+                            { "DIGEST", 1 },
+                            { "PROPRIETARY", 2 },
+                            { "NONE", 3 },
+                            { "NTLM", 4 },
+                            { "NEGOTIATE", 5 },
+                        };
+                    }
+                    int timeout;
+                    if (LookupTables.LookupTable240.TryGetValue(key, out timeout))
+                    {
+                        this.SetTimeout(timeout);
+                        return;
+                    }
+                }
+                throw new ConnectionException(TransferPump.ReplaceText<string, string, string>("The Enum string value '", name, "' is invalid.", '\u00C7', '\u00CC'));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public bool IsVerified()
+        {
+            return state.k.UX().IsEnabled();
+        }
+
+        public void SetVerified(bool verified)
+        {
+            try
+            {
+                state.k.UX().SetEnabled(verified);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetVersion()
+        {
+            return state.k.UX().GetPassword();
+        }
+
+        public void SetVersion(string version)
+        {
+            try
+            {
+                state.k.UX().SetPassword(version);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetMaxRetries()
+        {
+            return state.k.UX().GetPort();
+        }
+
+        public void SetMaxRetries(int retries)
+        {
+            try
+            {
+                state.k.UX().SetPort(retries);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetStatus()
+        {
+            return state.k.UX().GetServerUrl();
+        }
+
+        public void SetStatus(string status)
+        {
+            try
+            {
+                state.k.UX().SetServerUrl(status);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetMode()
+        {
+            return state.k.UX().GetMode();
+        }
+
+        public string GetModeName()
+        {
+            try
+            {
+                int mode = GetMode();
+                switch (mode)
+                {
+                case 0:
+                    return "AUTOMATIC";
+                case 1:
+                    return "ALWAYS";
+                case 2:
+                    return "NEVER";
+                case 3:
+                    return "TUNNEL";
+                default:
+                    throw new ConnectionException(Asn1BitString.JoinValues<object, object, object>("The Enum value '", mode, "' is invalid.", 994, 898));
+                }
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetMode(int mode)
+        {
+            try
+            {
+                state.k.UX().SetMode(mode);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetModeName(string name)
+        {
+            try
+            {
+                if (name == null)
+                {
+                    throw new ConnectionException("The Enum string value can't be null.");
+                }
+                string key = EnumParser.TrimText<string>(name, 583, 590);
+                if (key != null)
+                {
+                    if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(key, "AUTOMATIC", '\u0362', '\u035F'))
+                    {
+                        SetMode(0);
+                        return;
+                    }
+                    if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(key, "ALWAYS", '\u0113', '\u012E'))
+                    {
+                        SetMode(1);
+                        return;
+                    }
+                    if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(key, "NEVER", '\u0356', '\u036B'))
+                    {
+                        SetMode(2);
+                        return;
+                    }
+                    if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(key, "TUNNEL", '\u0135', '\u0108'))
+                    {
+                        SetMode(3);
+                        return;
+                    }
+                }
+                throw new ConnectionException(string.Concat("The Enum string value '", name, "' is invalid."));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetKeyStore()
+        {
+            return state.k.UX().GetUserName();
+        }
+
+        public void SetKeyStore(string keyStore)
+        {
+            try
+            {
+                state.k.UX().SetUserName(keyStore);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetStoreName()
+        {
+            return state.k.U();
+        }
+
+        public void SetStoreName(string storeName)
+        {
+            try
+            {
+                state.k.y(storeName);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetStorePassword()
+        {
+            return state.k.fU();
+        }
+
+        public void SetStorePassword(string password)
+        {
+            try
+            {
+                state.k.Qw(password);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void ClearKeyEntry()
+        {
+            try
+            {
+                state.k.Uf(new CertificateRecord());
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void AddKeyEntry(string subject)
+        {
+            try
+            {
+                state.k.Uf(new CertificateRecord(subject));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetKeyBytes(byte[] data)
+        {
+            try
+            {
+                state.k.Uf(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 401, '\u019C') : null));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void AddKeyEntryDetails(int storeType, string store, string password, string subject)
+        {
+            try
+            {
+                state.k.Uf(new CertificateRecord(storeType, store, password, subject));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void AddKeyBlob(int storeType, string store, string password, byte[] encoded)
+        {
+            try
+            {
+                state.k.Uf(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 105, 'd') : null));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void AddKeyFileDetails(int storeType, byte[] store, string password, string subject)
+        {
+            try
+            {
+                state.k.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 372, '\u0179') : null, password, subject));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void AddKeyPair(int storeType, byte[] store, string password, byte[] encoded)
+        {
+            try
+            {
+                state.k.Uf(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 648, '\u0285') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 887, '\u037A') : null));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetCertSubject()
+        {
+            return state.k.HM().GetValidFromText();
+        }
+
+        public byte[] GetCertData()
+        {
+            return state.k.HM().GetExportData();
+        }
+
+        public void SetCertData(byte[] data)
+        {
+            try
+            {
+                state.k.HM().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 369, '\u017C') : null);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetCertDataRange(byte[] data, int offset, int length)
+        {
+            try
+            {
+                state.k.HM().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetCertText(string text)
+        {
+            try
+            {
+                state.k.HM().LoadFromData(EncodingHelper.EncodeDefault(text));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetCertIssuer()
+        {
+            return state.k.HM().GetValidToText();
+        }
+
+        public string GetCertThumbprint()
+        {
+            return state.k.HM().GetEnhancedKeyUsage();
+        }
+
+        public void SetCertThumbprint(string value)
+        {
+            try
+            {
+                state.k.HM().SetEnhancedKeyUsage(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetCertSerial()
+        {
+            return state.k.HM().GetSshPublicKey();
+        }
+
+        public string GetCertName()
+        {
+            return state.k.HM().GetSerialNumber();
+        }
+
+        public string GetCertPath()
+        {
+            return state.k.HM().GetTextData();
+        }
+
+        public bool IsCertValid()
+        {
+            return state.k.HM().HasPrivateKey();
+        }
+
+        public string GetCertKey()
+        {
+            return state.k.HM().GetKeyContainer();
+        }
+
+        public string GetCertPassword()
+        {
+            return state.k.HM().GetCharData();
+        }
+
+        public string GetCertAlias()
+        {
+            return state.k.HM().GetKeyAlgorithmName();
+        }
+
+        public void SetCertAlias(string value)
+        {
+            try
+            {
+                state.k.HM().SetKeyAlgorithm(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetCertVersion()
+        {
+            return state.k.HM().GetVersion();
+        }
+
+        public string GetCertFingerprint()
+        {
+            return state.k.HM().GetFriendlyName();
+        }
+
+        public string GetCertExpiry()
+        {
+            return state.k.HM().GetSubjectSummary();
+        }
+
+        public byte[] GetCertBytes()
+        {
+            return state.k.HM().GetStoreBytes();
+        }
+
+        public void SetCertBytes(byte[] data)
+        {
+            try
+            {
+                state.k.HM().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 742, '\u02EB') : null);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetCertBytesRange(byte[] data, int offset, int length)
+        {
+            try
+            {
+                state.k.HM().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetCertHex(string text)
+        {
+            try
+            {
+                state.k.HM().SetStoreData(EncodingHelper.EncodeDefault(text));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetCertBase()
+        {
+            return state.k.HM().GetDotNetLabelText();
+        }
+
+        public void SetCertBase(string value)
+        {
+            try
+            {
+                state.k.HM().SetStorePath(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetKeyType()
+        {
+            return state.k.HM().GetStoreType();
+        }
+
+        public string GetKeyTypeName()
+        {
+            try
+            {
+                int type = GetKeyType();
+                switch (type)
+                {
+                case 0:
+                    return "USER";
+                case 1:
+                    return "MACHINE";
+                case 2:
+                    return "PFXFILE";
+                case 3:
+                    return "PFXBLOB";
+                case 4:
+                    return "JKSFILE";
+                case 5:
+                    return "JKSBLOB";
+                case 6:
+                    return "PEMKEY_FILE";
+                case 7:
+                    return "PEMKEY_BLOB";
+                case 8:
+                    return "PUBLIC_KEY_FILE";
+                case 9:
+                    return "PUBLIC_KEY_BLOB";
+                case 10:
+                    return "SSHPUBLIC_KEY_BLOB";
+                case 11:
+                    return "P7BFILE";
+                case 12:
+                    return "P7BBLOB";
+                case 13:
+                    return "SSHPUBLIC_KEY_FILE";
+                case 14:
+                    return "PPKFILE";
+                case 15:
+                    return "PPKBLOB";
+                case 16:
+                    return "XMLFILE";
+                case 17:
+                    return "XMLBLOB";
+                default:
+                    throw new ConnectionException(Asn1BitString.JoinValues<object, object, object>("The Enum value '", type, "' is invalid.", 243, 147));
+                }
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetKeyType(int type)
+        {
+            try
+            {
+                state.k.HM().SetStoreType(type);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetKeyTypeName(string name)
+        {
+            try
+            {
+                if (name == null)
+                {
+                    throw new ConnectionException("The Enum string value can't be null.");
+                }
+                string key = EnumParser.TrimText<string>(name, 830, 823);
+                if (key != null)
+                {
+                    if (LookupTables.LookupTable241 == null)
+                    {
+                        LookupTables.LookupTable241 = new Dictionary<string, int>(18)
+                        {
+                            { "USER", 0 },
+                            { "MACHINE", 1 },
+                            { "PFXFILE", 2 },
+                            { "PFXBLOB", 3 },
+                            { "JKSFILE", 4 },
+                            { "JKSBLOB", 5 },
+                            { "PEMKEY_FILE", 6 },
+                            { "PEMKEY_BLOB", 7 },
+                            { "PUBLIC_KEY_FILE", 8 },
+                            { "PUBLIC_KEY_BLOB", 9 },
+                            { "SSHPUBLIC_KEY_BLOB", 10 },
+                            { "P7BFILE", 11 },
+                            { "P7BBLOB", 12 },
+                            { "SSHPUBLIC_KEY_FILE", 13 },
+                            { "PPKFILE", 14 },
+                            { "PPKBLOB", 15 },
+                            { "XMLFILE", 16 },
+                            { "XMLBLOB", 17 },
+                        };
+                    }
+                    int type;
+                    if (LookupTables.LookupTable241.TryGetValue(key, out type))
+                    {
+                        SetKeyType(type);
+                        return;
+                    }
+                }
+                throw new ConnectionException(TransferPump.ReplaceText<string, string, string>("The Enum string value '", name, "' is invalid.", '\u0129', '\u0122'));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetKeyAlias()
+        {
+            return state.k.HM().GetSubjectName();
+        }
+
+        public void SetKeyAlias(string subject)
+        {
+            try
+            {
+                state.k.HM().LoadBySubject(subject);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetKeyPassword()
+        {
+            return state.k.HM().GetSubjectAltNameText();
+        }
+
+        public string GetKeyHash()
+        {
+            return state.k.HM().GetThumbprintText();
+        }
+
+        public string GetKeyHost()
+        {
+            return state.k.HM().GetIssuerText();
+        }
+
+        public string GetKeyUser()
+        {
+            return state.k.HM().GetKeyUsageText();
+        }
+
+        public void SetKeyUser(string value)
+        {
+            try
+            {
+                state.k.HM().SetKeyUsageText(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetKeyCount()
+        {
+            return state.k.HM().GetKeyUsageFlags();
+        }
+
+        public void SetKeyCount(int value)
+        {
+            try
+            {
+                state.k.HM().SetKeyUsageFlags(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetKeyFile()
+        {
+            return state.k.HM().GetPrivateKeyName();
+        }
+
+        public void ClearKeyFile()
+        {
+            try
+            {
+                state.k.uC(new CertificateRecord());
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetKeyFile(string subject)
+        {
+            try
+            {
+                state.k.uC(new CertificateRecord(subject));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetKeyFileBytes(byte[] data)
+        {
+            try
+            {
+                state.k.uC(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 698, '\u02B7') : null));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void AddKeyFile(int storeType, string store, string password, string subject)
+        {
+            try
+            {
+                state.k.uC(new CertificateRecord(storeType, store, password, subject));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void AddKeyFileBytes(int storeType, string store, string password, byte[] encoded)
+        {
+            try
+            {
+                state.k.uC(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 375, '\u017A') : null));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void AddKeyFileDataPath(int storeType, byte[] store, string password, string subject)
+        {
+            try
+            {
+                state.k.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 724, '\u02D9') : null, password, subject));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void AddKeyPairBytes(int storeType, byte[] store, string password, byte[] encoded)
+        {
+            try
+            {
+                state.k.uC(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 422, '\u01AB') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 360, '\u0165') : null));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignature()
+        {
+            return state.k.ug().GetValidFromText();
+        }
+
+        public byte[] GetSignatureBytes()
+        {
+            return state.k.ug().GetExportData();
+        }
+
+        public void SetSignatureBytes(byte[] data)
+        {
+            try
+            {
+                state.k.ug().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 382, '\u0173') : null);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSignatureRange(byte[] data, int offset, int length)
+        {
+            try
+            {
+                state.k.ug().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSignatureText(string text)
+        {
+            try
+            {
+                state.k.ug().LoadFromData(EncodingHelper.EncodeDefault(text));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignatureHash()
+        {
+            return state.k.ug().GetValidToText();
+        }
+
+        public string GetSignatureName()
+        {
+            return state.k.ug().GetEnhancedKeyUsage();
+        }
+
+        public void SetSignatureAlias(string value)
+        {
+            try
+            {
+                state.k.ug().SetEnhancedKeyUsage(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignatureKey()
+        {
+            return state.k.ug().GetSshPublicKey();
+        }
+
+        public string GetSignatureType()
+        {
+            return state.k.ug().GetSerialNumber();
+        }
+
+        public string GetSignatureData()
+        {
+            return state.k.ug().GetTextData();
+        }
+
+        public bool IsSignatureValid()
+        {
+            return state.k.ug().HasPrivateKey();
+        }
+
+        public string GetSignatureOwner()
+        {
+            return state.k.ug().GetKeyContainer();
+        }
+
+        public string GetSignatureIssuer()
+        {
+            return state.k.ug().GetCharData();
+        }
+
+        public string GetSignatureSubject()
+        {
+            return state.k.ug().GetKeyAlgorithmName();
+        }
+
+        public void SetSignatureSubject(string value)
+        {
+            try
+            {
+                state.k.ug().SetKeyAlgorithm(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetSignatureVersion()
+        {
+            return state.k.ug().GetVersion();
+        }
+
+        public string GetSignatureAlgo()
+        {
+            return state.k.ug().GetFriendlyName();
+        }
+
+        public string GetSignatureCert()
+        {
+            return state.k.ug().GetSubjectSummary();
+        }
+
+        public byte[] GetSignatureRaw()
+        {
+            return state.k.ug().GetStoreBytes();
+        }
+
+        public void SetSignatureRaw(byte[] data)
+        {
+            try
+            {
+                state.k.ug().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 785, '\u031C') : null);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSignatureRawRange(byte[] data, int offset, int length)
+        {
+            try
+            {
+                state.k.ug().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSignatureRawText(string text)
+        {
+            try
+            {
+                state.k.ug().SetStoreData(EncodingHelper.EncodeDefault(text));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignatureDigest()
+        {
+            return state.k.ug().GetDotNetLabelText();
+        }
+
+        public void SetSignatureDigest(string value)
+        {
+            try
+            {
+                state.k.ug().SetStorePath(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetSignatureKind()
+        {
+            return state.k.ug().GetStoreType();
+        }
+
+        public string GetSignatureKindName()
+        {
+            try
+            {
+                int kind = GetSignatureKind();
+                switch (kind)
+                {
+                case 0:
+                    return "USER";
+                case 1:
+                    return "MACHINE";
+                case 2:
+                    return "PFXFILE";
+                case 3:
+                    return "PFXBLOB";
+                case 4:
+                    return "JKSFILE";
+                case 5:
+                    return "JKSBLOB";
+                case 6:
+                    return "PEMKEY_FILE";
+                case 7:
+                    return "PEMKEY_BLOB";
+                case 8:
+                    return "PUBLIC_KEY_FILE";
+                case 9:
+                    return "PUBLIC_KEY_BLOB";
+                case 10:
+                    return "SSHPUBLIC_KEY_BLOB";
+                case 11:
+                    return "P7BFILE";
+                case 12:
+                    return "P7BBLOB";
+                case 13:
+                    return "SSHPUBLIC_KEY_FILE";
+                case 14:
+                    return "PPKFILE";
+                case 15:
+                    return "PPKBLOB";
+                case 16:
+                    return "XMLFILE";
+                case 17:
+                    return "XMLBLOB";
+                default:
+                    throw new ConnectionException(Asn1BitString.JoinValues<object, object, object>("The Enum value '", kind, "' is invalid.", 775, 871));
+                }
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSignatureKind(int kind)
+        {
+            try
+            {
+                state.k.ug().SetStoreType(kind);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSignatureKindName(string name)
+        {
+            try
+            {
+                if (name == null)
+                {
+                    throw new ConnectionException("The Enum string value can't be null.");
+                }
+                string key = EnumParser.TrimText<string>(name, 450, 459);
+                if (key != null)
+                {
+                    if (LookupTables.LookupTable242 == null)
+                    {
+                        LookupTables.LookupTable242 = new Dictionary<string, int>(18)
+                        {
+                            { "USER", 0 },
+                            { "MACHINE", 1 },
+                            { "PFXFILE", 2 },
+                            { "PFXBLOB", 3 },
+                            { "JKSFILE", 4 },
+                            { "JKSBLOB", 5 },
+                            { "PEMKEY_FILE", 6 },
+                            { "PEMKEY_BLOB", 7 },
+                            { "PUBLIC_KEY_FILE", 8 },
+                            { "PUBLIC_KEY_BLOB", 9 },
+                            { "SSHPUBLIC_KEY_BLOB", 10 },
+                            { "P7BFILE", 11 },
+                            { "P7BBLOB", 12 },
+                            { "SSHPUBLIC_KEY_FILE", 13 },
+                            { "PPKFILE", 14 },
+                            { "PPKBLOB", 15 },
+                            { "XMLFILE", 16 },
+                            { "XMLBLOB", 17 },
+                        };
+                    }
+                    int kind;
+                    if (LookupTables.LookupTable242.TryGetValue(key, out kind))
+                    {
+                        SetSignatureKind(kind);
+                        return;
+                    }
+                }
+                throw new ConnectionException(TransferPump.ReplaceText<string, string, string>("The Enum string value '", name, "' is invalid.", '\u033A', '\u0331'));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignatureFormat()
+        {
+            return state.k.ug().GetSubjectName();
+        }
+
+        public void SetSignatureFormat(string subject)
+        {
+            try
+            {
+                state.k.ug().LoadBySubject(subject);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignatureTag()
+        {
+            return state.k.ug().GetSubjectAltNameText();
+        }
+
+        public string GetSignatureScope()
+        {
+            return state.k.ug().GetThumbprintText();
+        }
+
+        public string GetSignatureId()
+        {
+            return state.k.ug().GetIssuerText();
+        }
+
+        public string GetSignatureSerial()
+        {
+            return state.k.ug().GetKeyUsageText();
+        }
+
+        public void SetSignatureSerial(string value)
+        {
+            try
+            {
+                state.k.ug().SetKeyUsageText(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetSignatureLength()
+        {
+            return state.k.ug().GetKeyUsageFlags();
+        }
+
+        public void SetSignatureLength(int value)
+        {
+            try
+            {
+                state.k.ug().SetKeyUsageFlags(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignatureNonce()
+        {
+            return state.k.ug().GetPrivateKeyName();
+        }
+
+        public string GetSignatureSalt()
+        {
+            return state.k.Hw().GetValidFromText();
+        }
+
+        public byte[] GetSignatureSaltBytes()
+        {
+            return state.k.Hw().GetExportData();
+        }
+
+        public void SetSignatureSaltBytes(byte[] data)
+        {
+            try
+            {
+                state.k.Hw().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 417, '\u01AC') : null);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSignatureSaltRange(byte[] data, int offset, int length)
+        {
+            try
+            {
+                state.k.Hw().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSignatureSaltText(string text)
+        {
+            try
+            {
+                state.k.Hw().LoadFromData(EncodingHelper.EncodeDefault(text));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignatureIv()
+        {
+            return state.k.Hw().GetValidToText();
+        }
+
+        public string GetSignatureTimestamp()
+        {
+            return state.k.Hw().GetEnhancedKeyUsage();
+        }
+
+        public void SetSignatureTimestamp(string value)
+        {
+            try
+            {
+                state.k.Hw().SetEnhancedKeyUsage(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignatureNonceText()
+        {
+            return state.k.Hw().GetSshPublicKey();
+        }
+
+        public string GetSignatureFlags()
+        {
+            return state.k.Hw().GetSerialNumber();
+        }
+
+        public string GetSignatureMode()
+        {
+            return state.k.Hw().GetTextData();
+        }
+
+        public bool IsSignatureSigned()
+        {
+            return state.k.Hw().HasPrivateKey();
+        }
+
+        public string GetSignatureAlgorithm()
+        {
+            return state.k.Hw().GetKeyContainer();
+        }
+
+        public string GetSignatureHashAlgo()
+        {
+            return state.k.Hw().GetCharData();
+        }
+
+        public string GetSignatureEncoding()
+        {
+            return state.k.Hw().GetKeyAlgorithmName();
+        }
+
+        public void SetSignatureEncoding(string value)
+        {
+            try
+            {
+                state.k.Hw().SetKeyAlgorithm(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetSignatureRounds()
+        {
+            return state.k.Hw().GetVersion();
+        }
+
+        public string GetSignatureSecret()
+        {
+            return state.k.Hw().GetFriendlyName();
+        }
+
+        public string GetSignatureSeed()
+        {
+            return state.k.Hw().GetSubjectSummary();
+        }
+
+        public byte[] GetSignatureSeedBytes()
+        {
+            return state.k.Hw().GetStoreBytes();
+        }
+
+        public void SetSignatureSeedBytes(byte[] data)
+        {
+            try
+            {
+                state.k.Hw().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 300, '\u0121') : null);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSignatureSeedRange(byte[] data, int offset, int length)
+        {
+            try
+            {
+                state.k.Hw().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSignatureSeedText(string text)
+        {
+            try
+            {
+                state.k.Hw().SetStoreData(EncodingHelper.EncodeDefault(text));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignaturePrefix()
+        {
+            return state.k.Hw().GetDotNetLabelText();
+        }
+
+        public void SetSignaturePrefix(string value)
+        {
+            try
+            {
+                state.k.Hw().SetStorePath(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetSignatureSuffix()
+        {
+            return state.k.Hw().GetStoreType();
+        }
+
+        public string GetSignatureContainer()
+        {
+            try
+            {
+                int container = this.GetSignatureSuffix();
+                switch (container)
+                {
+                case 0:
+                    return "USER";
+                case 1:
+                    return "MACHINE";
+                case 2:
+                    return "PFXFILE";
+                case 3:
+                    return "PFXBLOB";
+                case 4:
+                    return "JKSFILE";
+                case 5:
+                    return "JKSBLOB";
+                case 6:
+                    return "PEMKEY_FILE";
+                case 7:
+                    return "PEMKEY_BLOB";
+                case 8:
+                    return "PUBLIC_KEY_FILE";
+                case 9:
+                    return "PUBLIC_KEY_BLOB";
+                case 10:
+                    return "SSHPUBLIC_KEY_BLOB";
+                case 11:
+                    return "P7BFILE";
+                case 12:
+                    return "P7BBLOB";
+                case 13:
+                    return "SSHPUBLIC_KEY_FILE";
+                case 14:
+                    return "PPKFILE";
+                case 15:
+                    return "PPKBLOB";
+                case 16:
+                    return "XMLFILE";
+                case 17:
+                    return "XMLBLOB";
+                default:
+                    throw new ConnectionException(Asn1BitString.JoinValues<object, object, object>("The Enum value '", container, "' is invalid.", 807, 839));
+                }
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSignatureContainer(int container)
+        {
+            try
+            {
+                state.k.Hw().SetStoreType(container);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSignatureContainerName(string name)
+        {
+            try
+            {
+                if (name == null)
+                {
+                    throw new ConnectionException("The Enum string value can't be null.");
+                }
+                string key = EnumParser.TrimText<string>(name, 259, 266);
+                if (key != null)
+                {
+                    if (LookupTables.LookupTable243 == null)
+                    {
+                        LookupTables.LookupTable243 = new Dictionary<string, int>(18)
+                        {
+                            { "USER", 0 },
+                            { "MACHINE", 1 },
+                            { "PFXFILE", 2 },
+                            { "PFXBLOB", 3 },
+                            { "JKSFILE", 4 },
+                            { "JKSBLOB", 5 },
+                            { "PEMKEY_FILE", 6 },
+                            { "PEMKEY_BLOB", 7 },
+                            { "PUBLIC_KEY_FILE", 8 },
+                            { "PUBLIC_KEY_BLOB", 9 },
+                            { "SSHPUBLIC_KEY_BLOB", 10 },
+                            { "P7BFILE", 11 },
+                            { "P7BBLOB", 12 },
+                            { "SSHPUBLIC_KEY_FILE", 13 },
+                            { "PPKFILE", 14 },
+                            { "PPKBLOB", 15 },
+                            { "XMLFILE", 16 },
+                            { "XMLBLOB", 17 },
+                        };
+                    }
+                    int container;
+                    if (LookupTables.LookupTable243.TryGetValue(key, out container))
+                    {
+                        this.SetSignatureContainer(container);
+                        return;
+                    }
+                }
+                throw new ConnectionException(TransferPump.ReplaceText<string, string, string>("The Enum string value '", name, "' is invalid.", '\u0083', '\u0088'));
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignatureLabel()
+        {
+            return state.k.Hw().GetSubjectName();
+        }
+
+        public void SetSignatureLabel(string subject)
+        {
+            try
+            {
+                state.k.Hw().LoadBySubject(subject);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignatureTitle()
+        {
+            return state.k.Hw().GetSubjectAltNameText();
+        }
+
+        public string GetSignatureOwnerId()
+        {
+            return state.k.Hw().GetThumbprintText();
+        }
+
+        public string GetSignatureSignerId()
+        {
+            return state.k.Hw().GetIssuerText();
+        }
+
+        public string GetSignatureCaption()
+        {
+            return state.k.Hw().GetKeyUsageText();
+        }
+
+        public void SetSignatureCaption(string value)
+        {
+            try
+            {
+                state.k.Hw().SetKeyUsageText(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetSignatureWeight()
+        {
+            return state.k.Hw().GetKeyUsageFlags();
+        }
+
+        public void SetSignatureWeight(int value)
+        {
+            try
+            {
+                state.k.Hw().SetKeyUsageFlags(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetSignatureNote()
+        {
+            return state.k.Hw().GetPrivateKeyName();
+        }
+
+        public string GetSignatureComment()
+        {
+            return state.k.fp();
+        }
+
+        public int GetResponseCode()
+        {
+            return state.k.Is();
+        }
+
+        public void SetResponseCode(int code)
+        {
+            try
+            {
+                state.k.uu(code);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public byte[] GetResponseBody()
+        {
+            return state.k.fj();
+        }
+
+        public long GetContentLength()
+        {
+            return state.k.fa();
+        }
+
+        public void SetContentLength(long length)
+        {
+            try
+            {
+                state.k.Qs(length);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetContentEncoding()
+        {
+            return state.k.fg();
+        }
+
+        public string GetUserAgent()
+        {
+            return state.k.Up();
+        }
+
+        public void SetUserAgent(string userAgent)
+        {
+            try
+            {
+                state.k.yf(userAgent);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetReferer()
+        {
+            return state.k.Ua();
+        }
+
+        public void SetReferer(string referer)
+        {
+            try
+            {
+                state.k.yz(referer);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public int GetAttempts()
+        {
+            return state.k.Uw();
+        }
+
+        public void SetAttempts(int attempts)
+        {
+            try
+            {
+                state.k.yu(attempts);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetAccept()
+        {
+            return state.k.Un();
+        }
+
+        public void SetAccept(string accept)
+        {
+            try
+            {
+                state.k.yK(accept);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetAcceptEncoding()
+        {
+            return state.k.UV();
+        }
+
+        public void SetAcceptEncoding(string encoding)
+        {
+            try
+            {
+                state.k.ys(encoding);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string GetAcceptLanguage()
+        {
+            return state.k.Ue();
+        }
+
+        public void SetAcceptLanguage(string language)
+        {
+            try
+            {
+                state.k.Qa(language);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetHeaderPair(string name, string value)
+        {
+            try
+            {
+                state.k.h(name, value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public string LookupHeader(string name)
+        {
+            string value;
+            try
+            {
+                value = state.k.b(name);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+            return value;
+        }
+
+        public void RemoveHeader(string name)
+        {
+            try
+            {
+                state.k.j(name);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void ResetSession()
+        {
+            try
+            {
+                state.k.Ih();
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSessionKey(string key)
+        {
+            try
+            {
+                state.k.up(key);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSessionToken(string token)
+        {
+            try
+            {
+                state.k.z(token);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void ClearCookies()
+        {
+            try
+            {
+                state.k.uB();
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSessionName(string name)
+        {
+            try
+            {
+                state.k.ut(name);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetSessionValue(string value)
+        {
+            try
+            {
+                state.k.ux(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void Flush()
+        {
+            try
+            {
+                state.k.o();
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetInputStream(Stream stream)
+        {
+            try
+            {
+                state.k.yQ((StreamWrapper)stream);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public void SetOutputStream(Stream stream)
+        {
+            try
+            {
+                state.k.yy((StreamWrapper)stream);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroException(ex);
+            }
+        }
+
+        public virtual void OnMessage(int code, string text)
+        {
+            if (state.V != null)
+            {
+                state.V.SendCode(code, text);
+            }
+        }
+
+        public virtual void WriteRecord(string name, int index, string value)
+        {
+            if (state.V != null)
+            {
+                state.V.SendFrame(name, index, value);
+            }
+        }
+
+        public virtual void OnData(int code, string text)
+        {
+            if (state.V != null)
+            {
+                state.V.SendStatus(code, text);
+            }
+        }
+
+        public virtual void ClearRow(int row)
+        {
+            if (state.V != null)
+            {
+                state.V.Acknowledge(row);
+            }
+        }
+
+        public virtual void OnResult(int code, string text)
+        {
+            if (state.V != null)
+            {
+                state.V.SendNotice(code, text);
+            }
+        }
+
+        public virtual void WriteText(string name, string value)
+        {
+            if (state.V != null)
+            {
+                state.V.SendPair(name, value);
+            }
+        }
+
+        public virtual void OnFlags(string text, bool[] flags)
+        {
+            if (state.V != null)
+            {
+                state.V.SendFlags(text, flags);
+            }
+        }
+
+        public virtual void OnDetails(string first, string second, string third, string fourth, string fifth, bool flag)
+        {
+            if (state.V != null)
+            {
+                state.V.SendRecord(first, second, third, fourth, fifth, flag);
+            }
+        }
+
+        public virtual void NotifyPayload(byte[] data, string first, string second, string third, bool[] flags)
+        {
+            if (state.V != null)
+            {
+                state.V.SendBinary(data, first, second, third, flags);
+            }
+        }
+
+        public virtual void NotifyAbort(string text)
+        {
+            if (state.V != null)
+            {
+                state.V.SendCommand(text);
+            }
+        }
+
+        public virtual void RemoveColumn(int column)
+        {
+            if (state.V != null)
+            {
+                state.V.Reset(column);
+            }
+        }
+
+        public virtual void OnFile(string name, int index, string value)
+        {
+            if (state.V != null)
+            {
+                state.V.SendEvent(name, index, value);
+            }
+        }
+
+        public virtual void WriteBlock(int direction, long position, int length, byte[] data)
+        {
+            if (state.V != null)
+            {
+                state.V.SendBlock(direction, position, length, data);
+            }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using System.IO.Compression;
+
+namespace QuadeRix
+{
+    /// <summary>
+    /// Adds fields for writer, headers, signing and text buffers to the session. The constructor
+    /// does no setup of its own, so all of these start out null or false.
+    /// </summary>
+    internal class MelmeTroSessionState : MelmeTroSession
+    {
+        internal IDocumentWriter connection;
+        internal ElementList headers;
+        internal RequestSigner config;
+        internal TextBuffer2 primaryBuffer;
+        internal TextBuffer2 secondaryBuffer;
+        internal TextBuffer2 tertiaryBuffer;
+        internal TextBuffer2 fallbackBuffer;
+        internal TextBuffer2 cacheBuffer;
+        internal bool isReady = false;
+        public MelmeTroSessionState(object owner, object context) : base(owner, context) {}
+    }
+}

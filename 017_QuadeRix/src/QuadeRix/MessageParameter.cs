@@ -1,0 +1,51 @@
+namespace QuadeRix
+{
+    internal sealed class MessageParameter : EdiNodeBase
+    {
+        internal const int StateInitial = 0;
+        internal const int StateReady = 1;
+        private int timeout;
+        private CDataMySqlProvider.ProviderInfo nameInfo = new CDataMySqlProvider.ProviderInfo();
+        /// <summary>
+        /// Defaults to an empty name and a zero timeout.
+        /// </summary>
+        public MessageParameter()
+          : this("", 0)
+        {
+        }
+        public MessageParameter(string name)
+          : this(name, 0)
+        {
+        }
+        /// <summary>
+        /// Both values are stored as given, with no check, so an empty name or a zero or negative
+        /// timeout is kept.
+        /// </summary>
+        public MessageParameter(string name, int timeout)
+        {
+            this.nameInfo.Value = name;
+            this.timeout = timeout;
+        }
+        public string GetName()
+        {
+            // Yields null when the stored value is not a string, rather than throwing.
+            return this.nameInfo.Value as string;
+        }
+        public int GetTimeout()
+        {
+            return this.timeout;
+        }
+        public void SetName(string name)
+        {
+            this.nameInfo.Value = name;
+        }
+        public void SetTimeout(int timeout)
+        {
+            this.timeout = timeout;
+        }
+        public override object Clone()
+        {
+            return this.MemberwiseClone();
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System.Data.Common;
+using System.Data.SqlTypes;
+using MelmeTro;
+using MelmeTro.RSBImpl;
+using MelmeTro.BeldeVio;
+using MelmeTro.src;
+namespace QuadeRix
+{
+	/// <summary>
+	/// Holds a name plus two text values kept in a receive slot.
+	/// </summary>
+	internal sealed class NameTextHolder : EdiNodeBase
+	{
+		private TextBuffer2 nameText;
+
+		private UdpConnection.ReceiveSlot slot;
+
+		public NameTextHolder()
+		{
+			slot = new UdpConnection.ReceiveSlot();
+			nameText = new TextBuffer2();
+			// The slot's buffers must exist before Reset clears them.
+			slot.c = new TextBuffer2();
+			slot.s = new TextBuffer2();
+			Reset();
+		}
+
+		private void Reset()
+		{
+			nameText.L();
+			slot.c.L();
+			slot.s.L();
+		}
+
+		public string GetDotNetLabelText()
+		{
+			string result = nameText.y();
+			return result;
+		}
+
+		public void SetName(string value)
+		{
+			nameText.L(value);
+		}
+
+		public string GetFrameworkLabel()
+		{
+			string result = slot.c.y();
+			return result;
+		}
+
+		public void SetText(string value)
+		{
+			slot.c.L(value);
+		}
+
+		public string GetOsMajorVersion()
+		{
+			string result = slot.s.y();
+			return result;
+		}
+
+		public void SetHint(string value)
+		{
+			slot.s.L(value);
+		}
+
+		internal sealed class ByteHolder
+		{
+			internal byte[] Bytes;
+
+			internal ByteHolder()
+			{
+			}
+		}
+	}
+}

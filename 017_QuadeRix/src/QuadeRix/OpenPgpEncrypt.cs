@@ -1,0 +1,1054 @@
+using System;
+using System.Collections;
+using System.Security.Cryptography;
+using System.IO;
+using MelmeTro;
+using System.Security.Cryptography.X509Certificates;
+using nsoftware.Sys.Internal.Public;
+
+namespace QuadeRix
+{
+	internal class PgpStreamProcessorBase : MimeMessageWriter
+	{
+		internal PgpProcessor Host;
+		internal bool ClearSignature;
+		internal IRemoteWriter Callbacks;
+		public PgpStreamProcessorBase(System.Object owner, System.Object context) : base(owner, context)
+		{
+		}
+	}
+	internal class PgpProcessorBase : MimeMessage2
+	{
+		internal PgpProcessor Host;
+		internal bool ClearSignature;
+		internal TextBuffer2 Message;
+		public PgpProcessorBase(System.Object owner, System.Object context) : base(owner, context)
+		{
+		}
+	}
+	internal sealed class PgpSigningProcessor : PgpProcessorBase, ProcessEventSink
+	{
+		private bool processAttachments;
+		private PolicyInformation.ValueHolder callbackHolder;
+		public PgpSigningProcessor(System.Object owner, System.Object context) : base(owner, context)
+		{
+			callbackHolder = new PolicyInformation.ValueHolder();
+			Message = new TextBuffer2();
+			callbackHolder.Value = null;
+			Host = new PgpProcessor(this, context);
+			if (owner is IRemoteReader)
+			{
+				callbackHolder.Value = (IRemoteReader)owner;
+			}
+			processAttachments = false;
+			ClearSignature = true;
+			Message.L();
+		}
+		public System.String GetAttachments()
+		{
+			System.Object value = Host.GetDefaultAlgorithm();
+			return (System.String)value;
+		}
+		public void GetConfigValue(System.String value)
+		{
+			Host.v(value);
+		}
+		public System.String GetSigningCertificate2()
+		{
+			System.Object value = Host.GetDefaultCompression();
+			return value as System.String;
+		}
+		public void SetOutputPath(System.String value)
+		{
+			Host.E(value);
+		}
+		public System.String GetSigningCertificate()
+		{
+			System.Object value = Host.GetPassphraseHash();
+			return value as System.String;
+		}
+		public void SetUserId(System.String value)
+		{
+			Host.c(value);
+		}
+		public ElementList HasValidHeader()
+		{
+			System.Object value = Host.GetSignatureAlgorithm();
+			return (ElementList)value;
+		}
+		public ElementList GetFileSize()
+		{
+			System.Object value = Host.GetRecipientList();
+			return (ElementList)value;
+		}
+		public void IsDeliveryMode()
+		{
+			Execute(1);
+		}
+		public void GetDefaultHost()
+		{
+			Execute(0);
+		}
+		public void MarkComplete()
+		{
+			Execute(2);
+		}
+		protected internal override System.String ApplyConfigProperty(OptionSet option)
+		{
+			System.Object result;
+			if (option.H("processAttachments"))
+			{
+				if (option.D())
+				{
+					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)processAttachments, 22, 27);
+					return result as System.String;
+				}
+				processAttachments = option.o();
+			}
+			else
+			{
+				if (option.H("Comment"))
+				{
+					if (option.D())
+					{
+						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.y(), 233, 206);
+						return result as System.String;
+					}
+					Message.L(option.w());
+				}
+				else
+				{
+					if (option.H("ClearSignature"))
+					{
+						if (option.D())
+						{
+							result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)ClearSignature, 1010, 1023);
+							return result as System.String;
+						}
+						ClearSignature = option.o();
+					}
+					else
+					{
+						if (option.H("CompressionLevel") || option.H("") || option.H("LogLevel") || option.H("VersionHeader") || option.H("AutoSelectDSASignatureHashAlgorithm"))
+						{
+							result = Host.wg(option);
+							return result as System.String;
+						}
+						result = base.ApplyConfigProperty(option);
+						return result as System.String;
+					}
+				}
+			}
+			result = System.String.Empty;
+			return (System.String)result;
+		}
+		protected internal override System.Boolean IsMultipartEnabled()
+		{
+			System.Boolean result = default(System.Boolean);
+			result = false;
+			return result;
+		}
+		private void ProcessMessage(int mode)
+		{
+			TextBuffer2 buffer = new TextBuffer2();
+			buffer.P(TextHelper.H(GetRecipients()));
+			Host.wu((StreamWrapper)null);
+			Host.I((System.String)null);
+			Host.F(buffer.A());
+			PgpMessageTools.ApplyOutputMode(Host, mode, ClearSignature, buffer);
+			SendCommand(buffer.y());
+		}
+		private void ProcessAttachments(int mode)
+		{
+			ProcessMessage(mode);
+			Host.j(false);
+			if (mode == 1)
+			{
+				Host.w(true);
+			}
+			else
+			{
+				Host.w(false);
+			}
+			int count = SendSend();
+			bool fromStream = false;
+			long available = 0L;
+			int i;
+			for (i = 0; i < count; i = i + 1)
+			{
+				if (EncodeStream.GetStringLength<System.String>(GetAttachment(i).IsDirty2(), 161, 150) > 0)
+				{
+					fromStream = false;
+					Host.I(GetAttachment(i).IsDirty2());
+					Host.wu((StreamWrapper)null);
+				}
+				else
+				{
+					fromStream = true;
+					try
+					{
+						available = GetAttachment(i).GetAttachmentInfo().GetAvailable();
+					}
+					catch (System.IO.IOException managedException)
+					{
+						throw new ConnectionException(managedException);
+					}
+					Host.b("CloseInputStreamAfterProcess=false");
+					Host.wu(GetAttachment(i).GetAttachmentInfo());
+					Host.I((System.String)null);
+				}
+				Host.F(SessionBase.emptyBytes);
+				Host.AddSignedElementId((System.String)null);
+				if (mode == 1 || mode == 2)
+				{
+					if (mode == 1)
+					{
+						Host.SetModeSignStart();
+					}
+					else
+					{
+						Host.SetModeCompress();
+					}
+					System.String fileName = GetAttachment(i).GetFileName();
+					GetAttachment(i).SetAttachmentInfo(new ByteArrayStream(Host.GetInputMessageBytes()));
+					GetAttachment(i).SetFileName(PathAndCryptoSupport.JoinPaths<System.String, System.String>(fileName, ".pgp", 559, 520));
+					if (TextHelper2.Matches<System.String, System.String>(GetAttachment(i).GetFrameworkLabel(), fileName, 500, 451))
+					{
+						GetAttachment(i).SetName(PathAndCryptoSupport.JoinPaths<System.String, System.String>(fileName, ".pgp", 609, 582));
+					}
+				}
+				else
+				{
+					if (mode == 0)
+					{
+						Host.D(true);
+						Host.SetModeEncrypt();
+						SessionHandler.CollectState<System.Collections.ArrayList, System.Object>(SendSaml(), new Attachment(PathAndCryptoSupport.JoinPaths<System.String, System.String>(GetAttachment(i).GetFileName(), ".sig", 808, 783), new ByteArrayStream(Host.GetInputMessageBytes())), 181, 208);
+						if (fromStream)
+						{
+							try
+							{
+								GetAttachment(i).GetAttachmentInfo().SeekTo(-available);
+							}
+							catch (System.IO.IOException managedException)
+							{
+								throw new ConnectionException(managedException);
+							}
+						}
+					}
+				}
+			}
+		}
+		private void Execute(int mode)
+		{
+			Host.j(true);
+			PgpMessageTools.SetHeaders(Host, Message.y(), ((SessionBase)this).GetSigningCertificate());
+			if (processAttachments)
+			{
+				ProcessAttachments(mode);
+			}
+			else
+			{
+				ProcessMessage(mode);
+			}
+		}
+		public void OnProgress(System.String name, System.String value, System.String[] values)
+		{
+			if (callbackHolder.Value != null)
+			{
+				callbackHolder.Value.OnMessageReceived(name, value, values);
+			}
+		}
+		public void OnMessage5(System.String message)
+		{
+			if (callbackHolder.Value != null)
+			{
+				callbackHolder.Value.OnAuthenticated(message);
+			}
+		}
+		public void OnBytesProcessed(System.Int64 bytesProcessed, System.Int32 percentDone, System.Int32 total, System.Boolean[] cancel)
+		{
+			if (callbackHolder.Value != null)
+			{
+				callbackHolder.Value.OnTimeout(bytesProcessed, percentDone);
+			}
+		}
+		public void OnFileStart(System.String name, System.String value)
+		{
+		}
+		public void OnFileEnd(System.String name, System.String first, System.String second)
+		{
+		}
+		public void OnError(System.String message, System.Int32 code)
+		{
+		}
+	}
+	internal sealed class PgpEncryptionProcessor : PgpStreamProcessorBase, ProcessEventSink
+	{
+		private MelmeTro.api.requests_rsd.ConfigHolder config;
+		public PgpEncryptionProcessor(System.Object owner, System.Object context) : base(owner, context)
+		{
+			MelmeTro.api.requests_rsd.ConfigHolder _tmp858 = new MelmeTro.api.requests_rsd.ConfigHolder();
+			config = _tmp858;
+			TextBuffer2 _tmp859 = new TextBuffer2();
+			config.Options = _tmp859;
+			Callbacks = null;
+			PgpProcessor _tmp860 = new PgpProcessor(this, context);
+			Host = _tmp860;
+			if (owner is IRemoteWriter)
+			{
+				Callbacks = (IRemoteWriter)owner;
+			}
+			ClearSignature = false;
+			bool _tmp862 = true;
+			config.IsEnabled = _tmp862;
+			config.Options.L();
+		}
+		public System.String CloseStreams()
+		{
+			System.Object _tmp853 = Host.GetDefaultAlgorithm();
+			return _tmp853 as System.String;
+		}
+		public void SetPassphrase(System.String value)
+		{
+			Host.v(value);
+		}
+		public System.String GetDefaultHost()
+		{
+			System.Object _tmp854 = Host.GetDefaultCompression();
+			return (System.String)_tmp854;
+		}
+		public void SetTargetFilePath(System.String value)
+		{
+			Host.E(value);
+		}
+		public System.String HasValidHeader()
+		{
+			System.Object _tmp855 = Host.GetPassphraseHash();
+			return _tmp855 as System.String;
+		}
+		public void EnsureParentDirectory(System.String value)
+		{
+			Host.c(value);
+		}
+		public ElementList GetOutputStream()
+		{
+			System.Object _tmp856 = Host.GetSignatureAlgorithm();
+			return _tmp856 as ElementList;
+		}
+		public ElementList TryReadLine()
+		{
+			System.Object _tmp857 = Host.GetRecipientList();
+			return (ElementList)_tmp857;
+		}
+		public void GetAttachments()
+		{
+			Execute(1);
+		}
+		public void GetSigningCertificate()
+		{
+			Execute(0);
+		}
+		public void GetResponseText()
+		{
+			Execute(2);
+		}
+		protected internal override System.String ApplyConfigProperty(OptionSet option)
+		{
+			System.Object result;
+			if (option.H("processAttachments"))
+			{
+				if (option.D())
+				{
+					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)ClearSignature, 617, 612);
+					return result as System.String;
+				}
+				ClearSignature = option.o();
+			}
+			else
+			{
+				if (option.H("Comment"))
+				{
+					if (option.D())
+					{
+						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", config.Options.y(), 50, 21);
+						return result as System.String;
+					}
+					config.Options.L(option.w());
+				}
+				else
+				{
+					if (option.H("ClearSignature"))
+					{
+						if (option.D())
+						{
+							result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)config.IsEnabled, 164, 169);
+							return result as System.String;
+						}
+						config.IsEnabled = option.o();
+					}
+					else
+					{
+						if (option.H("CompressionLevel") || option.H("EncryptionAlgorithm") || option.H("LogLevel") || option.H("VersionHeader") || option.H("AutoSelectDSASignatureHashAlgorithm"))
+						{
+							result = Host.wg(option);
+							return result as System.String;
+						}
+						result = base.ApplyConfigProperty(option);
+						return result as System.String;
+					}
+				}
+			}
+			result = System.String.Empty;
+			return (System.String)result;
+		}
+		protected internal override System.Boolean IsTempFileEnabled()
+		{
+			System.Boolean result = default(System.Boolean);
+			result = false;
+			return result;
+		}
+		private void ProcessMessage(int mode)
+		{
+			TextBuffer2 buffer = new TextBuffer2();
+			buffer.P(TextHelper.H(GetRecipientList()));
+			Host.wu((StreamWrapper)null);
+			Host.I((System.String)null);
+			Host.F(buffer.A());
+			PgpMessageTools.ApplyOutputMode(Host, mode, config.IsEnabled, buffer);
+			SetToAddress(buffer.y());
+		}
+		private void ProcessAttachments(int mode)
+		{
+			ProcessMessage(mode);
+			if (mode == 1)
+			{
+				Host.w(true);
+				Host.j(true);
+			}
+			else
+			{
+				Host.j(false);
+				Host.w(false);
+			}
+			int count = GetHeaders();
+			bool fromStream = false;
+			long available = 0L;
+			int i;
+			for (i = 0; i < count; i = i + 1)
+			{
+				if (EncodeStream.GetStringLength<System.String>(GetAttachment(i).IsDirty2(), 736, 727) > 0)
+				{
+					fromStream = false;
+					Host.I(GetAttachment(i).IsDirty2());
+					Host.wu((StreamWrapper)null);
+				}
+				else
+				{
+					fromStream = true;
+					try
+					{
+						available = GetAttachment(i).GetAttachmentInfo().GetAvailable();
+					}
+					catch (System.IO.IOException managedException)
+					{
+						throw new ConnectionException(managedException);
+					}
+					Host.b("CloseInputStreamAfterProcess=false");
+					Host.wu(GetAttachment(i).GetAttachmentInfo());
+					Host.I((System.String)null);
+				}
+				Host.F(SessionBase.emptyBytes);
+				Host.AddSignedElementId((System.String)null);
+				if (mode == 1 || mode == 2)
+				{
+					if (mode == 1)
+					{
+						Host.SetModeSignStart();
+					}
+					else
+					{
+						Host.SetModeCompress();
+					}
+					GetAttachment(i).SetAttachmentInfo(new ByteArrayStream(Host.GetInputMessageBytes()));
+					GetAttachment(i).SetFileName(PathAndCryptoSupport.JoinPaths<System.String, System.String>(GetAttachment(i).GetFileName(), ".pgp", 346, 381));
+				}
+				else
+				{
+					if (mode == 0)
+					{
+						Host.D(true);
+						Host.SetModeEncrypt();
+						SessionHandler.CollectState<System.Collections.ArrayList, System.Object>(GetRecipients(), new Attachment(PathAndCryptoSupport.JoinPaths<System.String, System.String>(GetAttachment(i).GetFileName(), ".sig", 538, 573), new ByteArrayStream(Host.GetInputMessageBytes())), 79, 42);
+						if (fromStream)
+						{
+							try
+							{
+								GetAttachment(i).GetAttachmentInfo().SeekTo(-available);
+							}
+							catch (System.IO.IOException managedException)
+							{
+								throw new ConnectionException(managedException);
+							}
+						}
+					}
+				}
+			}
+		}
+		private void Execute(int mode)
+		{
+			Host.j(true);
+			PgpMessageTools.SetHeaders(Host, config.Options.y(), ((SessionBase)this).GetSigningCertificate());
+			if (ClearSignature)
+			{
+				ProcessAttachments(mode);
+			}
+			else
+			{
+				ProcessMessage(mode);
+			}
+		}
+		public void OnProgress(System.String name, System.String value, System.String[] values)
+		{
+			if (Callbacks != null)
+			{
+				Callbacks.ForwardListEvent(name, value, values);
+			}
+		}
+		public void OnMessage6(System.String message)
+		{
+			if (Callbacks != null)
+			{
+				Callbacks.Ms(message);
+			}
+		}
+		public void OnBytesProcessed(System.Int64 bytesProcessed, System.Int32 percentDone, System.Int32 total, System.Boolean[] cancel)
+		{
+			if (Callbacks != null)
+			{
+				Callbacks.ForwardProgressEvent(bytesProcessed, percentDone);
+			}
+		}
+		public void OnFileStart(System.String name, System.String value)
+		{
+		}
+		public void OnFileEnd(System.String name, System.String first, System.String second)
+		{
+		}
+		public void OnError(System.String message, System.Int32 code)
+		{
+		}
+	}
+	internal class PgpVerifyProcessorBase : ImapClient
+	{
+		internal PgpProcessor Host;
+		internal MimeMessage Verifier;
+		internal bool ClearSignature;
+		internal TextBuffer2 Message;
+		internal IRemoteSession Callbacks;
+		public PgpVerifyProcessorBase(System.Object owner, System.Object context) : base(owner, context)
+		{
+		}
+		internal sealed class ProcessorContext
+		{
+			internal Ec2Client Context;
+			internal ProcessorContext()
+			{
+			}
+		}
+	}
+	internal sealed class PgpVerifyProcessor : PgpVerifyProcessorBase, ProcessEventSink
+	{
+		public PgpVerifyProcessor(System.Object owner, System.Object context) : base(owner, context)
+		{
+			TextBuffer2 _tmp915 = new TextBuffer2();
+			Message = _tmp915;
+			Callbacks = null;
+			PgpProcessor _tmp916 = new PgpProcessor(this, context);
+			Host = _tmp916;
+			if (owner is IRemoteSession)
+			{
+				Callbacks = (IRemoteSession)owner;
+			}
+			MimeMessage _tmp917 = new MimeMessage(owner, context);
+			Verifier = _tmp917;
+			ClearSignature = true;
+			Message.L();
+		}
+		public System.String GetState()
+		{
+			System.Object _tmp910 = Host.GetPassphraseHash();
+			return (System.String)_tmp910;
+		}
+		public void SetUserId(System.String value)
+		{
+			Host.c(value);
+		}
+		public ElementList GetAttachments()
+		{
+			System.Object _tmp911 = Host.GetSignatureAlgorithm();
+			return (ElementList)_tmp911;
+		}
+		public ElementList MarkComplete()
+		{
+			System.Object _tmp912 = Host.GetRecipientList();
+			return _tmp912 as ElementList;
+		}
+		public ElementList HasValidHeader()
+		{
+			System.Object _tmp913 = Host.GetKeyList();
+			return (ElementList)_tmp913;
+		}
+		public void GetLocalFilePath()
+		{
+			ProcessMessage();
+		}
+		public void GetDefaultHost()
+		{
+			ProcessMessage();
+		}
+		public void GetTimeoutValue()
+		{
+			ProcessMessage();
+		}
+		protected internal override System.String ApplyConfigProperty(OptionSet option)
+		{
+			System.Object result;
+			if (option.H("processAttachments"))
+			{
+				if (option.D())
+				{
+					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)ClearSignature, 609, 620);
+					return result as System.String;
+				}
+				ClearSignature = option.o();
+			}
+			else
+			{
+				if (option.H("Comment"))
+				{
+					if (option.D())
+					{
+						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.y(), 956, 923);
+						return result as System.String;
+					}
+				}
+				else
+				{
+					if (option.H("LogLevel") || option.H("RequireValidSignature") || option.H("VersionHeader") || option.H(""))
+					{
+						result = Host.wg(option);
+						return (System.String)result;
+					}
+					result = base.ApplyConfigProperty(option);
+					return (System.String)result;
+				}
+			}
+			result = System.String.Empty;
+			return (System.String)result;
+		}
+		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
+		internal struct CryptoHandleState
+		{
+			internal System.Boolean IsValid;
+			internal System.Int32 Offset;
+			internal System.Int32 Length;
+			internal System.String Name;
+			internal ByteBuffer6 Input;
+			internal ByteBuffer6 Output;
+			internal nsoftware.Sys.Internal.Public.SecHandle Handle;
+			internal System.Object Payload;
+			internal EntryCache Source;
+			internal System.Boolean IsOpen;
+		}
+		private void ProcessMessage()
+		{
+			System.Object obj = new TextBuffer2();
+			Verifier.SetHeaders(Du());
+			Verifier.SetBody(pO());
+			Verifier.GetHashAlgorithm();
+			if (PgpMessageTools.ContainsSignature(Verifier))
+			{
+				PgpMessageTools.WriteEncodedMessage(Verifier, Host, ClearSignature, TextHelper.L(), Message, (obj as TextBuffer2));
+				L((obj as TextBuffer2).A(), false);
+			}
+			else
+			{
+				throw new ConnectionException(136, "The required message of OpenPGP could not be found.");
+			}
+		}
+		public void OnProgress(System.String name, System.String value, System.String[] values)
+		{
+			if (Callbacks != null)
+			{
+				Callbacks.OnAttachmentAdded(name, value, values);
+			}
+		}
+		public void OnMessage2(System.String message)
+		{
+			if (Callbacks != null)
+			{
+				Callbacks.OnFolderCreated(message);
+			}
+		}
+		public void OnBytesProcessed(System.Int64 bytesProcessed, System.Int32 percentDone, System.Int32 total, System.Boolean[] cancel)
+		{
+			if (Callbacks != null)
+			{
+				Callbacks.OnSizeChanged(bytesProcessed, percentDone);
+			}
+		}
+		public void OnFileStart(System.String name, System.String value)
+		{
+			if (Callbacks != null)
+			{
+				Callbacks.OnDateChanged(name, value);
+			}
+		}
+		public void OnFileEnd(System.String name, System.String first, System.String second)
+		{
+			if (Callbacks != null)
+			{
+				Callbacks.OnRecipientChanged(name, first, second);
+			}
+		}
+		public void OnError(System.String message, System.Int32 code)
+		{
+			if (Callbacks != null)
+			{
+				Callbacks.OnQuotaChanged(message, code);
+			}
+		}
+	}
+	internal class PgpHashProcessorBase : Pop3Session
+	{
+		internal bool ClearSignature;
+		internal TextBuffer2 Message;
+		public PgpHashProcessorBase(System.Object owner, System.Object context) : base(owner, context)
+		{
+		}
+	}
+	internal sealed class PgpDecryptProcessor : PgpHashProcessorBase, ProcessEventSink
+	{
+		private PgpProcessor processor;
+		private MimeMessage mimeMessage;
+		private ConnectionSettings10.Holder callbackHolder;
+		public PgpDecryptProcessor(System.Object owner, System.Object context) : base(owner, context)
+		{
+			ConnectionSettings10.Holder _tmp885 = new ConnectionSettings10.Holder();
+			callbackHolder = _tmp885;
+			TextBuffer2 _tmp886 = new TextBuffer2();
+			Message = _tmp886;
+			callbackHolder.context = null;
+			PgpProcessor _tmp887 = new PgpProcessor(this, context);
+			processor = _tmp887;
+			if (owner is IRemoteQuery)
+			{
+				callbackHolder.context = (IRemoteQuery)owner;
+			}
+			MimeMessage _tmp888 = new MimeMessage(owner, context);
+			mimeMessage = _tmp888;
+			ClearSignature = true;
+			Message.L();
+		}
+		public System.String GetAttachments()
+		{
+			System.Object _tmp881 = processor.GetPassphraseHash();
+			return _tmp881 as System.String;
+		}
+		public void SetUserId(System.String value)
+		{
+			processor.c(value);
+		}
+		public ElementList GetOutputStream()
+		{
+			System.Object _tmp882 = processor.GetSignatureAlgorithm();
+			return _tmp882 as ElementList;
+		}
+		public ElementList HasValidHeader()
+		{
+			System.Object _tmp883 = processor.GetRecipientList();
+			return (ElementList)_tmp883;
+		}
+		public ElementList RetrieveMessage()
+		{
+			System.Object _tmp884 = processor.GetKeyList();
+			return _tmp884 as ElementList;
+		}
+		public void GetDefaultHost()
+		{
+			ProcessMessage();
+		}
+		public void ThrowPendingErrors()
+		{
+			ProcessMessage();
+		}
+		public void MarkComplete()
+		{
+			ProcessMessage();
+		}
+		protected internal override System.String ApplyConfigProperty(OptionSet option)
+		{
+			System.Object result;
+			if (option.H("processAttachments"))
+			{
+				if (option.D())
+				{
+					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)ClearSignature, 494, 483);
+					return (System.String)result;
+				}
+				ClearSignature = option.o();
+			}
+			else
+			{
+				if (option.H("Comment"))
+				{
+					if (option.D())
+					{
+						result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.y(), 894, 857);
+						return (System.String)result;
+					}
+				}
+				else
+				{
+					if (option.H("LogLevel") || option.H("RequireValidSignature") || option.H("VersionHeader") || option.H(""))
+					{
+						result = processor.wg(option);
+						return (System.String)result;
+					}
+					result = base.ApplyConfigProperty(option);
+					return (System.String)result;
+				}
+			}
+			result = System.String.Empty;
+			return (System.String)result;
+		}
+		private void ProcessMessage()
+		{
+			System.Object obj = new TextBuffer2();
+			mimeMessage.SetHeaders(GetHeaderList());
+			mimeMessage.SetBody(GetBodyBytes());
+			mimeMessage.GetHashAlgorithm();
+			if (PgpMessageTools.ContainsSignature(mimeMessage))
+			{
+				PgpMessageTools.WriteEncodedMessage(mimeMessage, processor, ClearSignature, TextHelper.L(), Message, (obj as TextBuffer2));
+				AppendBody((obj as TextBuffer2).A());
+			}
+			else
+			{
+				throw new ConnectionException(136, "The required message of OpenPGP could not be found.");
+			}
+		}
+		public void OnProgress(System.String name, System.String value, System.String[] values)
+		{
+			if (callbackHolder.context != null)
+			{
+				callbackHolder.context.OnList(name, value, values);
+			}
+		}
+		public void OnMessage4(System.String message)
+		{
+			if (callbackHolder.context != null)
+			{
+				callbackHolder.context.OnPath(message);
+			}
+		}
+		public void OnBytesProcessed(System.Int64 bytesProcessed, System.Int32 percentDone, System.Int32 total, System.Boolean[] cancel)
+		{
+			if (callbackHolder.context != null)
+			{
+				callbackHolder.context.OnBytes(bytesProcessed, percentDone);
+			}
+		}
+		public void OnFileStart(System.String name, System.String value)
+		{
+			if (callbackHolder.context != null)
+			{
+				callbackHolder.context.OnInfo(name, value);
+			}
+		}
+		public void OnFileEnd(System.String name, System.String first, System.String second)
+		{
+			if (callbackHolder.context != null)
+			{
+				callbackHolder.context.OnData(name, first, second);
+			}
+		}
+		public void OnError(System.String message, System.Int32 code)
+		{
+			if (callbackHolder.context != null)
+			{
+				callbackHolder.context.OnLine(message, code);
+			}
+		}
+	}
+	internal class FileStreamProcessorBase : SmtpSession
+	{
+		internal TextBuffer2 Message;
+		internal IRemoteTransfer Callbacks;
+		public FileStreamProcessorBase(System.Object owner, System.Object context) : base(owner, context)
+		{
+		}
+	}
+	internal sealed class PgpClearSignProcessor : FileStreamProcessorBase, ProcessEventSink
+	{
+		private ProgressInputSource.afy signer;
+		public PgpClearSignProcessor(System.Object owner, System.Object context) : base(owner, context)
+		{
+			ProgressInputSource.afy _tmp914 = new ProgressInputSource.afy();
+			signer = _tmp914;
+			TextBuffer2 _tmp918 = new TextBuffer2();
+			Message = _tmp918;
+			IRemoteTransfer _tmp919 = null;
+			Callbacks = _tmp919;
+			PgpKeyBase _tmp920 = new PgpProcessor(this, context);
+			signer.I = (PgpProcessor)_tmp920;
+			if (owner is IRemoteTransfer)
+			{
+				Callbacks = (IRemoteTransfer)owner;
+			}
+			signer.I.j(true);
+			bool _tmp922 = true;
+			signer.q = _tmp922;
+			Message.L();
+		}
+		public System.String ListenLoop()
+		{
+			System.Object _tmp906 = signer.I.GetDefaultAlgorithm();
+			return (System.String)_tmp906;
+		}
+		public void SetPassphrase(System.String value)
+		{
+			signer.I.v(value);
+		}
+		public System.String GetResponseText()
+		{
+			System.Object _tmp907 = signer.I.GetDefaultCompression();
+			return (System.String)_tmp907;
+		}
+		public void SendCommand(System.String value)
+		{
+			signer.I.E(value);
+		}
+		public System.String GetState()
+		{
+			System.Object _tmp908 = signer.I.GetPassphraseHash();
+			return _tmp908 as System.String;
+		}
+		public void SetCulture(System.String value)
+		{
+			signer.I.c(value);
+		}
+		public ElementList GetDefaultHost()
+		{
+			System.Object _tmp909 = signer.I.GetSignatureAlgorithm();
+			return (ElementList)_tmp909;
+		}
+		public ElementList CloseStreams()
+		{
+			System.Object _tmp910 = signer.I.GetRecipientList();
+			return (ElementList)_tmp910;
+		}
+		public void Sign()
+		{
+			Execute(1);
+		}
+		public void TryReadLine()
+		{
+			Execute(0);
+		}
+		public void GetSyncObject()
+		{
+			Execute(2);
+		}
+		protected internal override System.String ApplyConfigProperty(OptionSet option)
+		{
+			System.Object result;
+			if (option.H("Comment"))
+			{
+				if (option.D())
+				{
+					result = PathAndCryptoSupport.JoinPaths<System.String, System.String>("", Message.y(), 136, 175);
+					return result as System.String;
+				}
+				Message.L(option.w());
+			}
+			else
+			{
+				if (option.H("ClearSignature"))
+				{
+					if (option.D())
+					{
+						result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)signer.q, 946, 959);
+						return result as System.String;
+					}
+					PgpClearSignProcessor _tmp911 = this;
+					System.Boolean _tmp912 = option.o();
+					_tmp911.signer.q = _tmp912;
+				}
+				else
+				{
+					if (option.H("CompressionLevel") || option.H("EncryptionAlgorithm") || option.H("LogLevel") || option.H("VersionHeader") || option.H("AutoSelectDSASignatureHashAlgorithm"))
+					{
+						result = signer.I.wg(option);
+						return result as System.String;
+					}
+					result = base.ApplyConfigProperty(option);
+					return result as System.String;
+				}
+			}
+			result = System.String.Empty;
+			return (System.String)result;
+		}
+		private void Execute(int mode)
+		{
+			System.Object obj = new TextBuffer2();
+			System.Object obj2 = null;
+			signer.I.j(true);
+			PgpMessageTools.SetHeaders(signer.I, Message.y(), ((SessionBase)this).GetSigningCertificate());
+			signer.I.wu((StreamWrapper)null);
+			obj2 = GetBodyBytes();
+			signer.I.I((System.String)null);
+			signer.I.F(obj2 as System.Byte[]);
+			PgpMessageTools.ApplyOutputMode(signer.I, mode, signer.q, (obj as TextBuffer2));
+			SetBodyBytes((obj as TextBuffer2).A());
+		}
+		public void OnProgress(System.String name, System.String value, System.String[] values)
+		{
+			if (Callbacks != null)
+			{
+				Callbacks.ForwardMultipart(name, value, values);
+			}
+		}
+		public void OnMessage3(System.String message)
+		{
+			if (Callbacks != null)
+			{
+				Callbacks.ForwardDetail(message);
+			}
+		}
+		public void OnBytesProcessed(System.Int64 bytesProcessed, System.Int32 percentDone, System.Int32 total, System.Boolean[] cancel)
+		{
+			if (Callbacks != null)
+			{
+				Callbacks.ForwardBytes(bytesProcessed, percentDone);
+			}
+		}
+		public void OnFileStart(System.String name, System.String value)
+		{
+		}
+		public void OnFileEnd(System.String name, System.String first, System.String second)
+		{
+		}
+		public void OnError(System.String message, System.Int32 code)
+		{
+		}
+		internal sealed class OutputState
+		{
+			internal EventDispatcher Stream;
+			internal OutputState()
+			{
+			}
+		}
+	}
+}

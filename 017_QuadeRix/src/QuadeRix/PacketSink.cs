@@ -1,0 +1,39 @@
+namespace QuadeRix
+{
+  internal sealed class PacketSink : TarArchiveComponent
+  {
+    internal TextBuffer2 Target;
+
+    public PacketSink(object owner, object context)
+      : base(owner, context)
+    {
+      Target = null;
+    }
+
+    /// <summary>
+    /// Streaming is switched on exactly when a target is present, so clearing the target also turns
+    /// streaming off.
+    /// </summary>
+    public void SetTarget(TextBuffer2 target)
+    {
+      Target = target;
+      ((ArchiveOperation)this).SetStreamingEnabled(Target != null);
+    }
+
+    public void IsStreamingEnabled()
+    {
+      Yf();
+      SetTarget(null);
+    }
+
+    protected internal override void RaiseProgress(byte[] data, string name, long position, int length)
+    {
+      if (Target != null)
+      {
+        // Archive output is forwarded to the target only while one is set; with no target the data
+        // is dropped.
+        Target.b(data);
+      }
+    }
+  }
+}

@@ -1,0 +1,26 @@
+namespace QuadeRix
+{
+	internal sealed class PathFilter : NUM
+	{
+		private CDataMySqlProvider.ProviderInfo pattern = null;
+
+		public PathFilter()
+		{
+			pattern = new CDataMySqlProvider.ProviderInfo();
+			pattern.Value = "*";
+		}
+
+		public PathFilter(string mask)
+		{
+			pattern = new CDataMySqlProvider.ProviderInfo();
+			pattern.Value = "*";
+			pattern.Value = mask;
+		}
+
+		public bool IsBeforeCutoff(FileInfoWrapper file, string name)
+		{
+			FileInfoWrapper entry = new FileInfoWrapper(file.Rf(), name);
+			return entry.RZ() && RsbUtilities.EqualsInvariant(name, pattern.Value);
+		}
+	}
+}

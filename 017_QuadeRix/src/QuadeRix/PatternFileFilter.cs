@@ -1,0 +1,31 @@
+using MelmeTro;
+namespace QuadeRix {
+    internal sealed class PatternFileFilter : NUM {
+        private EvdeFenMySqlProvider.ProviderInfo filter;
+
+        public PatternFileFilter() {
+            this.filter = new EvdeFenMySqlProvider.ProviderInfo();
+            this.filter.Value = "*";
+        }
+
+        /// <summary>
+        /// A null pattern replaces the "*" default.
+        /// </summary>
+        public PatternFileFilter(string pattern) {
+            this.filter = new EvdeFenMySqlProvider.ProviderInfo();
+            this.filter.Value = "*";
+            string value = pattern;
+            this.filter.Value = value;
+        }
+
+        /// <summary>
+        /// True only when the named entry passes RV() and its name equals the pattern exactly, so
+        /// "*" matches only an entry literally named "*".
+        /// </summary>
+        public bool IsBeforeCutoff(FileInfoWrapper file, string name) {
+            FileInfoWrapper entry = new FileInfoWrapper(file.Rf(), name);
+            bool matches = entry.RV() && MirorelUtilities.EqualsInvariant(name, this.filter.Value);
+            return matches;
+        }
+    }
+}

@@ -1,0 +1,3088 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace QuadeRix
+{
+
+    internal sealed class PgpProcessor : PgpKeyBase, ILongWriter, IKeyedWriter
+    {
+
+        private const int ModeNone = 0;
+        private const int ModeReset = 1;
+        private const int ModeEncrypt = 2;
+        private const int ModeSign = 3;
+        private const int ModeSignAndEncrypt = 4;
+        private const int ModeDecrypt = 5;
+        private const int ModeVerify = 6;
+        private const int ModeDecryptAndVerify = 7;
+        private const int ModeDecodeOnly = 8;
+
+        private const int StateNone = 0;
+        private const int StateEncrypted = 1;
+        private const int StateSigned = 2;
+        private const int StateCompressed = 3;
+        private const int StateLiteral = 4;
+        private const int StateOnePass = 5;
+
+        private const int VerifySucceeded = 0;
+        private const int VerifyFailed = 1;
+        private const int VerifyKeyNotFound = 2;
+
+        private const int ProgressUpdate = 0;
+        private const int ProgressRead = 1;
+        private const int ProgressWrite = 2;
+
+	    private ElementList recipientKeys;
+
+	    private TextBuffer2 outputMessage;
+
+	    private TextBuffer2 publicKeyringFile;
+
+	    private bool clearSign;
+
+	    private TextBuffer2 outputFile;
+
+	    private StreamWrapper inputStream;
+
+	    private ProcessEventSink eventSink;
+	    private StreamWrapper outputStream;
+
+	    private TextBuffer2 selectedHashAlgorithm;
+
+	    private TextBuffer2 selectedCompression;
+
+	    private TextBuffer2 pgpZipDir;
+
+	    private int logLevel;
+
+	    private long bytesProcessed;
+
+	    private bool useMemoryMode;
+
+	    private bool autoSelectCipher;
+
+	    private bool autoSelectMac;
+
+	    private bool writeToProgressEvent;
+
+	    private bool allowOldPacketType;
+
+	    private MessageParser.ParseFrame options;
+
+	    public PgpProcessor(System.Object owner, System.Object context) : base(context)
+        {
+			if(owner is ProcessEventSink)
+			{
+				eventSink = (ProcessEventSink)owner;
+			}
+			else
+			{
+				eventSink = null;
+			}
+			
+			userIds = new ElementList();
+			recipientKeys = new ElementList();
+			signatures = new ElementList();
+			subkeys = new ElementList();
+			options.Element = new TextBuffer2();
+		    base.fingerprintBuffer = new TextBuffer2();
+		    base.nameBuffer = new TextBuffer2();
+		    base.emailBuffer = new TextBuffer2();
+		    commentBuffer = new TextBuffer2();
+		    outputMessage = new TextBuffer2();
+		    outputFile = new TextBuffer2();
+		    base.keyIdBuffer = new TextBuffer2();
+		    options.Parent = new TextBuffer2();
+		    this.trustLevel = new PacketSink(owner, context);
+		    base.canCertify = false;
+		    base.isDisabled = false;
+		    inputStream = null;
+		    this.outputStream = null;
+		    base.isRevoked = true;
+		    base.isExpired = true;
+		    publicKeyringFile = new TextBuffer2();
+		    trustBuffer = new TextBuffer2();
+		    selectedHashAlgorithm = new TextBuffer2();
+		    ownerBuffer = new TextBuffer2();
+		    selectedCompression = new TextBuffer2();
+		    pgpZipDir = new TextBuffer2();
+		    passphraseBuffer = new TextBuffer2();
+		    useMemoryMode = false;
+		    allowOldPacketType = false;
+		    options.IsComplete = false;
+		    preferenceIndex = 0;
+		    options.Counter = 0;
+		    expirationTime = 0L;
+		    ResetState();
+	    }
+
+        public bool GetTimeoutValue()
+        {
+            return base.canEncrypt;
+        }
+
+        public void SetAsciiArmor(bool value)
+        {
+            base.canEncrypt = value;
+        }
+
+        public bool IsClearSignedMode()
+        {
+            return clearSign;
+        }
+
+        public void SetClearSignature(bool value)
+        {
+            clearSign = value;
+        }
+
+        public string GetEncryptionAlgorithm()
+        {
+            if (selectedCompression.j() > 0)
+            {
+                return selectedCompression.y();
+            }
+            return GetDefaultAlgorithm();
+        }
+
+        public string GetDefaultAlgorithm()
+        {
+            return options.Element.y();
+        }
+
+        public void SetCompressionMethod(string value)
+        {
+            options.Element.L(value);
+        }
+
+        public bool IsDetachedSignature()
+        {
+            return base.isPrimary;
+        }
+
+        public void SetDetachedSignature(bool value)
+        {
+            base.isPrimary = value;
+        }
+
+        public string GetInputFileName()
+        {
+            return base.nameBuffer.y();
+        }
+
+        public void SetPassphrase(string value)
+        {
+            base.nameBuffer.L(value);
+        }
+
+        public string GetCompressionAlgorithm()
+        {
+            if (ownerBuffer.j() > 0)
+            {
+                return ownerBuffer.y();
+            }
+            return GetDefaultCompression();
+        }
+
+        public string GetDefaultCompression()
+        {
+            return base.emailBuffer.y();
+        }
+
+        public void StringToString(string value)
+        {
+            base.emailBuffer.L(value);
+        }
+
+        public bool IsOverwriteAllowed()
+        {
+            return base.canSign;
+        }
+
+        public void SetOverwrite(bool value)
+        {
+            base.canSign = value;
+        }
+
+        public ElementList GetSignatureAlgorithm()
+        {
+            return userIds;
+        }
+
+        public ElementList GetSigningCertificate()
+        {
+            return subkeys;
+        }
+
+        public ElementList GetRecipientList()
+        {
+            return recipientKeys;
+        }
+
+        public ElementList GetKeyList()
+        {
+            return signatures;
+        }
+
+        public byte[] GetInputMessage()
+        {
+            return commentBuffer.A();
+        }
+
+        public void SetInputMessage(byte[] value)
+        {
+            commentBuffer.P(value);
+        }
+
+        public byte[] GetInputMessageBytes()
+        {
+            return outputMessage.A();
+        }
+
+        public void SetOutputMessage(byte[] value)
+        {
+            outputMessage.P(value);
+        }
+
+        public string GetPublicKeyring()
+        {
+            return base.keyIdBuffer.y();
+        }
+
+        public void SetInputFile(string value)
+        {
+            base.keyIdBuffer.L(value);
+        }
+
+        public string GetOutputFileName()
+        {
+            return outputFile.y();
+        }
+
+        public void AddSignedElementId(string value)
+        {
+            outputFile.L(value);
+        }
+
+        public string GetPassphraseHash()
+        {
+            return base.fingerprintBuffer.y();
+        }
+
+        public void SetHashAlgorithm(string value)
+        {
+            base.fingerprintBuffer.L(value);
+        }
+
+        public string GetSigningAlgorithm()
+        {
+            if (selectedHashAlgorithm.j() > 0)
+            {
+                return selectedHashAlgorithm.y();
+            }
+            return GetPassphraseHash();
+        }
+
+        public void SetDetachedSignatureData(string value)
+        {
+            options.Parent.L(value);
+            if (options.Parent.j() >= 2 && PgpUtil.Sq(options.Parent.bu(0)) && PgpUtil.Sq(options.Parent.bu(1)) && !PgpUtil.SR(options.Parent.y()))
+            {
+                options.Parent.L();
+                PgpUtil.z(value, options.Parent);
+            }
+        }
+
+        public int GetLogLevel()
+        {
+            return logLevel;
+        }
+
+        public void SetLogLevel(int value)
+        {
+            logLevel = value;
+        }
+
+        public void SetModeDecodeStart()
+        {
+            RunMode(ModeDecrypt);
+        }
+
+        public void SetModeEncodeStart()
+        {
+            RunMode(ModeDecryptAndVerify);
+        }
+
+        public void SetModeSignStart()
+        {
+            RunMode(ModeEncrypt);
+        }
+
+        public void SetModeDecodeEnd()
+        {
+            RunMode(ModeDecodeOnly);
+        }
+
+        public void SetModeEncodeOnly()
+        {
+            RunMode(ModeReset);
+        }
+
+        public void SetInputStream(StreamWrapper stream)
+        {
+            inputStream = stream;
+        }
+
+        public void SetOutputStream(StreamWrapper stream)
+        {
+            outputStream = stream;
+        }
+
+        public void SetModeEncrypt()
+        {
+            RunMode(ModeSign);
+        }
+
+        public void SetModeCompress()
+        {
+            RunMode(ModeSignAndEncrypt);
+        }
+
+        public void SetModeVerify()
+        {
+            RunMode(ModeVerify);
+        }
+
+        public string Config(OptionSet option)
+        {
+            return ApplyConfigProperty(option);
+        }
+
+        protected internal override string ApplyConfigProperty(OptionSet option)
+        {
+            if (option.H("DetachedSignatureData") && !option.D())
+            {
+                SetDetachedSignatureData(option.w());
+            }
+            else if (option.H("VersionHeader"))
+            {
+                if (option.D())
+                {
+                    return PgpUtil.o();
+                }
+                PgpUtil.S(option.w());
+            }
+            else if (option.H("KeyIdLength"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)PgpUtil.fyb, 821, 824) as string;
+                }
+                PgpUtil.fyb = option.y() == 8 ? 8 : 4;
+            }
+            else if (option.H("CloseInputStreamAfterProcess"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)base.isRevoked, 302, 291) as string;
+                }
+                base.isRevoked = option.o();
+            }
+            else if (option.H("CloseOutputStreamAfterProcess"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)base.isExpired, 601, 596) as string;
+                }
+                base.isExpired = option.o();
+            }
+            else if (option.H("RequireValidSignature"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)options.IsGroup, 668, 657) as string;
+                }
+                options.IsGroup = option.o();
+            }
+            else if (option.H(""))
+            {
+                if (option.D())
+                {
+                    return GetInputFileName();
+                }
+                SetPassphrase(option.w());
+            }
+            else if (option.H("LogLevel"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)logLevel, 678, 683) as string;
+                }
+                logLevel = option.y();
+            }
+            else if (option.H("CompressionLevel"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)base.algorithmCode, 869, 872) as string;
+                }
+                base.algorithmCode = option.y();
+            }
+            else if (option.H("UseMemoryMode"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)useMemoryMode, 982, 987) as string;
+                }
+                useMemoryMode = option.o();
+            }
+            else if (option.H("PublicKeyringFile"))
+            {
+                if (option.D())
+                {
+                    return publicKeyringFile.y();
+                }
+                publicKeyringFile.L(option.w());
+            }
+            else if (option.H("SecretKeyringFile"))
+            {
+                if (option.D())
+                {
+                    return trustBuffer.y();
+                }
+                trustBuffer.L(option.w());
+            }
+            else if (option.H("AutoSelectDSASignatureHashAlgorithm"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)options.IsSegment, 694, 699) as string;
+                }
+                options.IsSegment = option.o();
+            }
+            else if (option.H("AutoSelectAlgorithms"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)options.IsMessage, 65, 76) as string;
+                }
+                options.IsMessage = option.o();
+                isSecret = options.IsMessage;
+                autoSelectCipher = options.IsMessage;
+                autoSelectMac = options.IsMessage;
+            }
+            else if (option.H("AutoSelectCompressionAlgorithm"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)isSecret, 812, 801) as string;
+                }
+                isSecret = option.o();
+            }
+            else if (option.H("AutoSelectCipherAlgorithm"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)autoSelectCipher, 360, 357) as string;
+                }
+                autoSelectCipher = option.o();
+            }
+            else if (option.H("AutoSelectMACAlgorithm"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)autoSelectMac, 582, 587) as string;
+                }
+                autoSelectMac = option.o();
+            }
+            else if (option.H("PGPZipDir"))
+            {
+                if (option.D())
+                {
+                    return pgpZipDir.y();
+                }
+                pgpZipDir.L(option.w());
+            }
+            else if (option.H("ReadFromProgressEvent"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)options.IsCodeList, SessionBase.CodeRecordError, 290) as string;
+                }
+                options.IsCodeList = option.o();
+            }
+            else if (option.H("WriteToProgressEvent"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)writeToProgressEvent, 759, 762) as string;
+                }
+                writeToProgressEvent = option.o();
+            }
+            else if (option.H("ProgressEventThreshold"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)options.Counter, 1003, 998) as string;
+                }
+                options.Counter = option.y();
+            }
+            else if (option.H("AllowEmptyInput"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)base.isLocked, 913, 924) as string;
+                }
+                base.isLocked = option.o();
+            }
+            else if (option.H("UseFipsCompliantAlgorithms"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)PgpUtil.q(), 883, 894) as string;
+                }
+                PgpUtil.w(option.o());
+            }
+            else if (option.H("RecursiveDecryptMode"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)preferenceIndex, 568, 565) as string;
+                }
+                preferenceIndex = option.y();
+            }
+            else if (option.H("SplitHeaders"))
+            {
+                if (option.D())
+                {
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)options.HasChildren, 60, 49) as string;
+                }
+                options.HasChildren = option.o();
+            }
+            else if (option.H("AllowOldPacketType"))
+            {
+                if (option.D())
+                {
+                    return string.Concat("", allowOldPacketType);
+                }
+                allowOldPacketType = option.o();
+            }
+            else if (option.H("Filename"))
+            {
+                if (option.D())
+                {
+                    return string.Concat("", passphraseBuffer.y());
+                }
+                passphraseBuffer.L(option.w());
+            }
+            else
+            {
+                return base.ApplyConfigProperty(option);
+            }
+            return "";
+        }
+
+        private void RunMode(int mode)
+        {
+            if (base.keyLength != ModeNone)
+            {
+                throw new ConnectionException(129, PgpUtil.Sy(129));
+            }
+            ConnectionException error = null;
+            try
+            {
+                base.keyLength = mode;
+                if (base.keyLength != ModeNone && base.keyLength != ModeReset)
+                {
+                    OpenStreams();
+                }
+                switch (base.keyLength)
+                {
+                    case ModeNone:
+                    case ModeReset:
+                        ResetState();
+                        break;
+                    case ModeEncrypt:
+                    case ModeSign:
+                    case ModeSignAndEncrypt:
+                        LogInfo("Starting PGP message encoding");
+                        SelectAlgorithms();
+                        if (useMemoryMode)
+                        {
+                            EncodeInMemory();
+                        }
+                        else
+                        {
+                            EncodeStreaming();
+                        }
+                        LogInfo("Finished PGP message encoding");
+                        break;
+                    case ModeDecrypt:
+                    case ModeVerify:
+                    case ModeDecryptAndVerify:
+                    case ModeDecodeOnly:
+                        LogInfo("Starting PGP message decoding");
+                        if (preferenceIndex == 2)
+                        {
+                            options.IsComplete = false;
+                        }
+                        else if (preferenceIndex == 1)
+                        {
+                            options.IsComplete = true;
+                        }
+                        if (useMemoryMode)
+                        {
+                            DecodeInMemory();
+                        }
+                        else
+                        {
+                            DecodeStreaming();
+                        }
+                        LogInfo("Finished PGP message decoding");
+                        break;
+                }
+            }
+            catch (ConnectionException ex)
+            {
+                error = ex;
+            }
+            finally
+            {
+                if (error != null)
+                {
+                    this.ReportError(error.ReadErrorCode(), error.Describe());
+                }
+                if (base.keyLength != ModeNone && base.keyLength != ModeReset)
+                {
+                    CloseStreams();
+                }
+                base.keyLength = ModeNone;
+            }
+            if (error != null)
+            {
+                throw error;
+            }
+        }
+
+        private void ResetState()
+        {
+            base.keyLength = ModeNone;
+            base.isPrimary = false;
+            clearSign = false;
+            base.fingerprintBuffer.L("SHA1");
+            base.nameBuffer.L();
+            base.emailBuffer.L("AES128");
+            options.Element.L("zip");
+            commentBuffer.L();
+            outputMessage.L();
+            base.keyIdBuffer.L();
+            outputFile.L();
+            publicKeyringFile.L("pubring.gpg");
+            trustBuffer.L("secring.gpg");
+            selectedHashAlgorithm.L();
+            ownerBuffer.L();
+            selectedCompression.L();
+            pgpZipDir.L();
+            this.trustLevel.IsStreamingEnabled();
+            passphraseBuffer.L();
+            base.canEncrypt = false;
+            base.canSign = false;
+            ListClearer.ClearList<ArrayList>(recipientKeys, 'ǀ', 'Ɠ');
+            ListClearer.ClearList<ArrayList>(userIds, '͈', '̛');
+            ListClearer.ClearList<ArrayList>(signatures, 'Ș', 'ɋ');
+            ListClearer.ClearList<ArrayList>(subkeys, 'Û', '\u0088');
+            base.canCertify = false;
+            base.isDisabled = false;
+            logLevel = 1;
+            options.IsGroup = true;
+            base.algorithmCode = 4;
+            creationTime = 0L;
+            bytesProcessed = 0L;
+            expirationTime = 0L;
+            options.IsSegment = true;
+            options.IsMessage = false;
+            isSecret = false;
+            autoSelectCipher = false;
+            autoSelectMac = false;
+            options.IsCodeList = false;
+            writeToProgressEvent = false;
+            base.isVerified = false;
+            base.isLocked = false;
+            options.HasChildren = true;
+            hasPassphrase = true;
+        }
+
+        private void OpenStreams()
+        {
+            TextBuffer2 message = new TextBuffer2();
+            creationTime = bytesProcessed = 0L;
+            expirationTime = 0L;
+            base.isVerified = false;
+            if (!writeToProgressEvent && this.outputStream == null && outputFile.j() > 0 && !base.canSign && PgpUtil.SR(outputFile.y()))
+            {
+                throw new ConnectionException(135, "OutputFile already exists and Overwrite is False.");
+            }
+            if (pgpZipDir.j() > 0 && (base.keyLength == ModeEncrypt || base.keyLength == ModeSign || base.keyLength == ModeSignAndEncrypt))
+            {
+                if (base.keyIdBuffer.j() > 0 && !base.canSign && PgpUtil.SR(base.keyIdBuffer.y()))
+                {
+                    throw new ConnectionException(135, "PGPZip temp file already exists and Overwrite is False.");
+                }
+                this.trustLevel.IsStreamingEnabled();
+                this.trustLevel.SetCreateDirectories(base.canSign);
+                message.L("Starting to compress PGPZip files \"");
+                message.o(pgpZipDir.y());
+                message.o("\" to ");
+                if (base.keyIdBuffer.j() > 0)
+                {
+                    this.trustLevel.SetArchivePath(base.keyIdBuffer.y());
+                    message.o("\"");
+                    message.o(base.keyIdBuffer.y());
+                    message.o("\"");
+                }
+                else
+                {
+                    commentBuffer.L();
+                    this.trustLevel.SetTarget(commentBuffer);
+                    message.o("memory");
+                }
+                LogInfo(message.y());
+                this.trustLevel.GetConfigValue(pgpZipDir.y());
+                this.trustLevel.Prepare();
+                LogInfo("Finished compressing PGPZip files");
+            }
+            base.canCertify = base.isDisabled = false;
+            if (options.IsCodeList)
+            {
+                LogVerbose("Starting to read data from Progress event");
+                inputStream = new ProgressInputSource(this);
+                base.canCertify = true;
+            }
+            else if (inputStream == null)
+            {
+                if (base.keyIdBuffer.j() > 0)
+                {
+                    try
+                    {
+                        LogInfo(TransferPump.ReplaceText<string, string, string>("Starting to read data from \"", base.keyIdBuffer.y(), "\"", 'ȵ', 'Ⱦ'));
+                        inputStream = new FileReadStream(base.keyIdBuffer.y());
+                    }
+                    catch (FileNotFoundException ex)
+                    {
+                        throw new ConnectionException(115, PathAndCryptoSupport.JoinPaths<string, string>("An I/O exception has occurred: ", ConnectionException.GetExceptionText(ex), 475, 508));
+                    }
+                }
+                else
+                {
+                    LogVerbose("Starting to read data from InputMessage property");
+                    inputStream = new ByteArrayStream(commentBuffer.A());
+                }
+                base.canCertify = true;
+            }
+            else
+            {
+                LogVerbose("Starting to read data from InputStream property");
+                base.canCertify = base.isRevoked;
+            }
+            try
+            {
+                creationTime = inputStream.GetAvailable();
+            }
+            catch (Exception)
+            {
+                creationTime = -1L;
+            }
+            if (writeToProgressEvent)
+            {
+                LogVerbose("Starting to write data to Progress event");
+                this.outputStream = new ProgressOutputSink(this);
+                base.isDisabled = true;
+            }
+            else if (this.outputStream == null)
+            {
+                if (outputFile.j() > 0)
+                {
+                    try
+                    {
+                        LogInfo(TransferPump.ReplaceText<string, string, string>("Starting to write data to \"", outputFile.y(), "\"", 'ΐ', 'Λ'));
+                        this.outputStream = new FileWriteStream(outputFile.y());
+                    }
+                    catch (FileNotFoundException ex)
+                    {
+                        throw new ConnectionException(116, PathAndCryptoSupport.JoinPaths<string, string>("An I/O exception has occurred: ", ConnectionException.GetExceptionText(ex), 316, 283));
+                    }
+                }
+                else
+                {
+                    LogVerbose("Starting to write data to OutputMessage property");
+                    this.outputStream = new MemoryBufferStream();
+                }
+                base.isDisabled = true;
+            }
+            else
+            {
+                LogVerbose("Starting to write data to OutputStream property");
+                base.isDisabled = base.isExpired;
+            }
+        }
+
+        private void CloseStreams()
+        {
+            TextBuffer2 message = new TextBuffer2();
+            if (base.keyIdBuffer.j() > 0)
+            {
+                message.L("Finished reading data from file \"");
+                message.o(base.keyIdBuffer.y());
+                message.o("\"");
+                LogInfo(message.y());
+            }
+            else
+            {
+                LogVerbose("Finished reading data");
+            }
+            if (outputFile.j() > 0)
+            {
+                message.L("Finished writing data to file \"");
+                message.o(outputFile.y());
+                message.o("\"");
+                LogInfo(message.y());
+            }
+            else
+            {
+                LogVerbose("Finished writing data");
+            }
+            try
+            {
+                if (base.canCertify && inputStream != null)
+                {
+                    LogDebug("Closing input stream");
+                    inputStream.Flush();
+                    inputStream = null;
+                }
+                if (base.isDisabled && this.outputStream != null)
+                {
+                    LogDebug("Closing output stream");
+                    if (this.outputStream is MemoryBufferStream)
+                    {
+                        outputMessage.P(((MemoryBufferStream)this.outputStream).ToArray2());
+                    }
+                    this.outputStream.Flush();
+                    this.outputStream = null;
+                }
+            }
+            catch (IOException)
+            {
+                throw new ConnectionException(116, "Error writing data.");
+            }
+            if (pgpZipDir.j() > 0 && (base.keyLength == ModeDecrypt || base.keyLength == ModeVerify || base.keyLength == ModeDecryptAndVerify))
+            {
+                this.trustLevel.IsStreamingEnabled();
+                this.trustLevel.SetCreateDirectories(base.canSign);
+                this.trustLevel.SetBasePath(pgpZipDir.y());
+                message.L("Starting to extract PGPZip files from ");
+                if (outputFile.j() > 0)
+                {
+                    this.trustLevel.SetArchivePath(outputFile.y());
+                    message.o("\"");
+                    message.o(outputFile.y());
+                    message.o("\"");
+                }
+                else
+                {
+                    this.trustLevel.ReadFromBytes(outputMessage.A());
+                    message.o("memory");
+                }
+                message.o(" to \"");
+                message.o(pgpZipDir.y());
+                message.o("\"");
+                bool ready = false;
+                try
+                {
+                    this.trustLevel.Reset2();
+                    ready = true;
+                }
+                catch (ConnectionException)
+                {
+                }
+                if (ready)
+                {
+                    LogInfo(message.y());
+                    ((ArchiveExtractorBase)this.trustLevel).GetArchivePath();
+                    LogInfo("Finished extracting PGPZip files");
+                }
+            }
+        }
+
+        private void SelectAlgorithms()
+        {
+            selectedHashAlgorithm.bo(base.fingerprintBuffer);
+            selectedCompression.bo(options.Element);
+            ownerBuffer.bo(base.emailBuffer);
+            TextBuffer2 buffer = new TextBuffer2();
+            byte compression = PgpUtil.SC(GetDefaultAlgorithm());
+            bool sign = base.keyLength == ModeSign || base.keyLength == ModeSignAndEncrypt;
+            bool encrypt = base.keyLength == ModeEncrypt || base.keyLength == ModeSignAndEncrypt;
+            if (encrypt && PgpUtil.Sv(GetDefaultCompression()) == 0)
+            {
+                encrypt = false;
+            }
+            if (sign && (options.IsSegment || autoSelectMac || isSecret))
+            {
+                byte hash = 0;
+                ElementList keys = userIds;
+                for (int i = 0; i < keys.GetCount(); i++)
+                {
+                    PgpKey key = (PgpKey)keys.GetItem(i);
+                    if (!key.HasSecretKey())
+                    {
+                        continue;
+                    }
+                    if (autoSelectMac)
+                    {
+                        buffer.L();
+                        key.WriteSubkeyList(buffer);
+                        hash = (byte)buffer.bu(0);
+                    }
+                    if (!encrypt && isSecret)
+                    {
+                        buffer.L();
+                        key.WriteUserIdList(buffer);
+                        compression = (byte)buffer.bu(0);
+                    }
+                    if (options.IsSegment)
+                    {
+                        if (hash == 0)
+                        {
+                            hash = PgpUtil.Sh(GetPassphraseHash());
+                        }
+                        hash = PgpUtil.q(key.GetName(), key.GetValidityDays(), hash);
+                    }
+                }
+                if (options.IsSegment || autoSelectMac)
+                {
+                    selectedHashAlgorithm.L(PgpUtil.Si(hash));
+                    buffer.L("Automatically selected signature hash algorithm: \"");
+                    buffer.o(selectedHashAlgorithm.y());
+                    buffer.o("\"");
+                    LogInfo(buffer.y());
+                }
+            }
+            if (encrypt)
+            {
+                byte cipher = 0;
+                ElementList keys = recipientKeys;
+                for (int i = 0; i < keys.GetCount(); i++)
+                {
+                    PgpKey key = (PgpKey)keys.GetItem(i);
+                    if (!(key.HasPublicKey() || key.HasSecretKey()))
+                    {
+                        continue;
+                    }
+                    if (autoSelectCipher)
+                    {
+                        buffer.L();
+                        key.WritePrimaryKey(buffer);
+                        cipher = (byte)buffer.bu(0);
+                    }
+                    if (isSecret)
+                    {
+                        buffer.L();
+                        key.WriteUserIdList(buffer);
+                        compression = (byte)buffer.bu(0);
+                    }
+                    if (allowOldPacketType)
+                    {
+                        if (key.GetSecretKeyFlags() == 0)
+                        {
+                            hasPassphrase = false;
+                        }
+                    }
+                }
+                if (autoSelectCipher)
+                {
+                    ownerBuffer.L(PgpUtil.Sz(cipher));
+                    buffer.L("Automatically selected encryption algorithm: \"");
+                    buffer.o(ownerBuffer.y());
+                    buffer.o("\"");
+                    LogInfo(buffer.y());
+                }
+            }
+            if (isSecret)
+            {
+                selectedCompression.L(PgpUtil.Se(compression));
+                buffer.L("Automatically selected compression method: \"");
+                buffer.o(selectedCompression.y());
+                buffer.o("\"");
+                LogInfo(buffer.y());
+            }
+        }
+
+        private void DecodeStreaming()
+        {
+            bool detached = false;
+            bool clearSigned = false;
+            PgpArmorCodec armor = new PgpArmorCodec();
+            ListClearer.ClearList<ArrayList>(subkeys, 'Į', 'Ž');
+            if (options.Parent != null && options.Parent.j() > 0 && (base.keyLength == ModeVerify || base.keyLength == ModeDecryptAndVerify))
+            {
+                detached = true;
+                LogInfo("Detached signature is present");
+                if (PgpUtil.SR(options.Parent.y()))
+                {
+                    TextBuffer2 data = new TextBuffer2();
+                    data.L("Read deatched signature data from: \"");
+                    data.b(options.Parent.y(), options.Parent.j());
+                    data.o("\"");
+                    LogInfo(data.y());
+                    data.L();
+                    PgpUtil.j(options.Parent.y(), data);
+                    options.Parent.bo(data);
+                }
+                LogVerbose("Checking if detached signature is ASCII armored or not");
+                if (PgpUtil.Su(options.Parent.A()[0]))
+                {
+                    LogVerbose("Detached signature is ASCII armored, starting to decode");
+                    armor.DecodeFrom(options.Parent, false);
+                    LogVerbose("ASCII armored decoding complete");
+                    if (armor.GetBlockType() != 5)
+                    {
+                        throw new ConnectionException(119, "Not a signature message.");
+                    }
+                    VerifyDetachedSignature(armor.GetOsMajorVersion(), armor.GetBinaryLength());
+                }
+                else
+                {
+                    LogVerbose("Detached signature is not ASCII armored");
+                    VerifyDetachedSignature(options.Parent.A(), options.Parent.j());
+                }
+                options.Parent.L();
+            }
+            else
+            {
+                armor.SetProgressSink(this);
+                armor.DecodeStream(inputStream, base.isLocked);
+            }
+            if (armor.GetBlockType() != 99)
+            {
+                LogVerbose("Starting to read message headers");
+                for (int i = 0; i < armor.GetHeaderCount(); i++)
+                {
+                    SessionHandler.CollectState<ArrayList, object>(subkeys, new TextAccumulator2(armor.GetHeaderName(i), armor.GetHeaderValue(i)), 101, 0);
+                }
+                LogVerbose("Finished reading message headers");
+            }
+            if (preferenceIndex == 0)
+            {
+                options.IsComplete = false;
+                int count = armor.GetHeaderCount();
+                for (int i = 0; i < count; i++)
+                {
+                    TextBuffer2 header = new TextBuffer2();
+                    header.L(armor.GetHeaderValue(i));
+                    if (header.dq("PGP Command Line") >= 0)
+                    {
+                        options.IsComplete = true;
+                        LogVerbose("Found special version header, will recursive decode the message.");
+                        break;
+                    }
+                }
+            }
+            if (!detached && armor.GetBlockType() != 99)
+            {
+                LogVerbose("Message is ASCII armored, starting to decode");
+                if (armor.GetBlockType() == 6)
+                {
+                    clearSigned = true;
+                    VerifyClearSignedStream(armor);
+                }
+                else if (armor.GetBlockType() == 5)
+                {
+                    throw new ConnectionException(119, "No signed message.");
+                }
+            }
+            if (!detached && !clearSigned)
+            {
+                SessionState3 state = new SessionState3();
+                LogInfo("Starting to read packets");
+                ReadPackets((IByteCounter)armor, base.keyLength == ModeDecodeOnly, base.keyLength == ModeDecrypt || base.keyLength == ModeDecryptAndVerify, base.keyLength == ModeVerify || base.keyLength == ModeDecryptAndVerify, state);
+                LogInfo("Finished reading packets");
+            }
+        }
+
+        private void ReadPackets(IByteCounter source, bool decodeOnly, bool decrypt, bool verify, SessionState3 state)
+        {
+            int packetState = StateNone;
+            ElementList packets = new ElementList();
+            ElementList signaturePackets = new ElementList();
+            byte[] buffer = new byte[131072];
+            while (true)
+            {
+                int index = packets.GetCount();
+                LogVerbose("Reading next packet");
+                KeyRingIo.I(source, packets);
+                if (packets.GetCount() <= index)
+                {
+                    LogVerbose("No more packets");
+                    break;
+                }
+                PgpPacket packet = (PgpPacket)packets.GetItem(index);
+                LogPacket(packet);
+                if (packetState == StateNone)
+                {
+                    int tag = packet.GetTag();
+                    if (tag == 1 || tag == 3 || tag == 9 || tag == 18)
+                    {
+                        packetState = StateEncrypted;
+                        LogInfo("Found encrypted packet");
+                    }
+                    else if (tag == 2)
+                    {
+                        packetState = StateSigned;
+                        LogInfo("Found signed packet");
+                    }
+                    else if (tag == 4)
+                    {
+                        packetState = StateOnePass;
+                        LogInfo("Found one-pass signature packet");
+                    }
+                    else if (tag == 8)
+                    {
+                        packetState = StateCompressed;
+                        LogInfo("Found compressed packet");
+                    }
+                    else if (tag == 11)
+                    {
+                        packetState = StateLiteral;
+                        LogInfo("Found literal packet");
+                    }
+                    else if (tag == 10)
+                    {
+                        LogInfo("Skip marker packet");
+                    }
+                    else
+                    {
+                        throw new ConnectionException(123, "Unknown PGP message type");
+                    }
+                }
+                switch (packetState)
+                {
+                    case StateEncrypted:
+                        if (packet.GetTag() == 1)
+                        {
+                            TextBuffer2 keyId = new TextBuffer2();
+                            CipherWriter sessionKey = (CipherWriter)packet;
+                            keyId.L();
+                            PgpUtil.Xs(sessionKey.j(), 8, keyId);
+                            this.OnRecipientInfo(keyId.y(), PgpUtil.Sp(sessionKey.y()));
+                        }
+                        else if (packet.GetTag() == 9 || packet.GetTag() == 18)
+                        {
+                            if (decodeOnly)
+                            {
+                                return;
+                            }
+                            DecryptStreamingPacket(packet, packets, decodeOnly, decrypt, verify, state);
+                        }
+                        break;
+                    case StateSigned:
+                    case StateLiteral:
+                        if (packet.GetTag() == 11)
+                        {
+                            LogInfo("Starting to output message");
+                            LiteralDataPacket literal = (LiteralDataPacket)packet;
+                            if (options.IsComplete)
+                            {
+                                try
+                                {
+                                    LogInfo("trying to recursive decode.");
+                                    SessionState3 nested = new SessionState3();
+                                    ReadPackets((IByteCounter)literal, decodeOnly, decrypt, verify, nested);
+                                }
+                                catch (Exception)
+                                {
+                                    LogInfo("Rrecursive decode fail, rolling back.");
+                                    literal.ResetRead();
+                                }
+                            }
+                            try
+                            {
+                                int read;
+                                do
+                                {
+                                    read = literal.ReadDecoded(buffer, 131072);
+                                    if (read > 0)
+                                    {
+                                        if (verify)
+                                        {
+                                            if (state.Options3.GetCount() <= 0)
+                                            {
+                                                for (int i = 0; i < 7; i++)
+                                                {
+                                                    state.Logger.@do(PgpConstants2.PreferredHashAlgorithms[i]);
+                                                    HashAlgorithm hash = PgpUtil.q((int)PgpConstants2.PreferredHashAlgorithms[i]);
+                                                    SessionHandler.CollectState<ArrayList, object>(state.Options3, hash, 441, 476);
+                                                }
+                                            }
+                                            try
+                                            {
+                                                for (int i = 0; i < state.Options3.GetCount(); i++)
+                                                {
+                                                    PgpUtil.U((HashAlgorithm)state.Options3.GetItem(i), buffer, 0, read);
+                                                }
+                                            }
+                                            catch (CryptographicException ex)
+                                            {
+                                                throw new ConnectionException(ex);
+                                            }
+                                        }
+                                        this.outputStream.WriteBlock(buffer, 0, read);
+                                    }
+                                } while (read >= 0);
+                            }
+                            catch (IOException ex)
+                            {
+                                throw new ConnectionException(ex, 116, "Error writing data.");
+                            }
+                            passphraseBuffer.L(literal.b());
+                            LogInfo("Finished outputting message");
+                            for (int i = 0; i < signaturePackets.GetCount(); i++)
+                            {
+                                LogInfo("Starting to verify message");
+                                PgpVerifierKey signature = (PgpVerifierKey)signaturePackets.GetItem(i);
+                                VerifyWithHash(signature, state.Logger, state.Options3);
+                                LogInfo("Finished verifying message");
+                                ListClearer.ClearList<ArrayList>(signaturePackets, '̒', '́');
+                            }
+                        }
+                        else if (verify && packet.GetTag() == 2)
+                        {
+                            if (state.RetryCount <= 0)
+                            {
+                                PgpVerifierKey signature = (PgpVerifierKey)packet;
+                                int hashId = signature.L();
+                                SessionHandler.CollectState<ArrayList, object>(signaturePackets, packet, 640, 741);
+                                state.Logger.@do((byte)(hashId & 255));
+                                HashAlgorithm hash = PgpUtil.q(hashId);
+                                SessionHandler.CollectState<ArrayList, object>(state.Options3, hash, 566, 595);
+                            }
+                            else
+                            {
+                                LogInfo("Starting to verify message");
+                                state.RetryCount--;
+                                VerifyWithHash((PgpVerifierKey)packet, state.Logger, state.Options3);
+                                LogInfo("Finished verifying message");
+                            }
+                        }
+                        break;
+                    case StateCompressed:
+                        if (packet.GetTag() == 8)
+                        {
+                            LogInfo("Starting to decompress message");
+                            ReadPackets((IByteCounter)(CompressedDataPacket)packet, decodeOnly, decrypt, verify, state);
+                            LogInfo("Finished decompressing message");
+                        }
+                        break;
+                    case StateOnePass:
+                        LogInfo("Found One-pass signature, starting to compute hash");
+                        if (verify)
+                        {
+                            state.RetryCount++;
+                            DataWriter onePass = (DataWriter)packet;
+                            state.Logger.@do((byte)(onePass.D() & 255));
+                            HashAlgorithm hash = PgpUtil.q(onePass.D());
+                            SessionHandler.CollectState<ArrayList, object>(state.Options3, hash, 277, 368);
+                        }
+                        packetState = StateNone;
+                        break;
+                }
+            }
+            if (state.RetryCount > 0 || signaturePackets.GetCount() > 0)
+            {
+                throw new ConnectionException(134, "Unsupported signature structure.");
+            }
+        }
+
+        private void DecryptStreamingPacket(PgpPacket packet, ElementList packets, bool decodeOnly, bool decrypt, bool verify, SessionState3 state)
+        {
+            TextBuffer2 keyId = new TextBuffer2();
+            TextBuffer2 sessionKey = new TextBuffer2();
+            byte algorithm = 0;
+            for (int i = 0; sessionKey.j() <= 0 && i < packets.GetCount(); i++)
+            {
+                PgpPacket item = (PgpPacket)packets.GetItem(i);
+                if (item.GetTag() == 1)
+                {
+                    CipherWriter encrypted = (CipherWriter)item;
+                    keyId.L();
+                    PgpUtil.Xs(encrypted.j(), 8, keyId);
+                    PgpKey key = this.FindDecryptionKey(keyId.y(), false);
+                    if (key != null)
+                    {
+                        key.SetKeyContext(this);
+                        key.ApplyKeyFilter(encrypted);
+                        sessionKey.S(encrypted.S(), encrypted.U());
+                        algorithm = encrypted.G();
+                    }
+                }
+                else if (item.GetTag() == 3)
+                {
+                    if (!PgpUtil.SF(GetInputFileName()))
+                    {
+                        SymmetricKeyEncSessionPacket symmetric = (SymmetricKeyEncSessionPacket)item;
+                        symmetric.DecryptSessionKey(GetInputFileName(), sessionKey);
+                        algorithm = symmetric.GetSymmetricAlgorithm();
+                    }
+                }
+            }
+            TextBuffer2 message = new TextBuffer2();
+            message.L("Symmetric algorithm is: ");
+            message.o(PgpUtil.Sz(algorithm));
+            LogInfo(message.y());
+            for (int i = 0; sessionKey.j() <= 0 && i < packets.GetCount(); i++)
+            {
+                PgpPacket item = (PgpPacket)packets.GetItem(i);
+                if (item.GetTag() == 1)
+                {
+                    CipherWriter encrypted = (CipherWriter)item;
+                    keyId.L();
+                    PgpUtil.Xs(encrypted.j(), 8, keyId);
+                    PgpKey key = this.FindDecryptionKey(keyId.y(), true);
+                    if (key != null)
+                    {
+                        key.SetKeyContext(this);
+                        key.ApplyKeyFilter(encrypted);
+                        sessionKey.S(encrypted.S(), encrypted.U());
+                        algorithm = encrypted.G();
+                    }
+                }
+            }
+            if (sessionKey.j() <= 0)
+            {
+                throw new ConnectionException(130, "The required decryption key was not specified.");
+            }
+            if (!PgpUtil.z(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
+            {
+                TextBuffer2 error = new TextBuffer2();
+                error.L("Unsupported symmetric algorithm: ");
+                error.o(PgpUtil.Sz(algorithm));
+                error.o(".");
+                throw new ConnectionException(125, error.y());
+            }
+            LogVerbose("Decrypted packets:");
+            if (packet.GetTag() == 9)
+            {
+                SymmetricEncDataPacket data = (SymmetricEncDataPacket)packet;
+                data.DecryptPrefix(sessionKey.A(), sessionKey.j(), (int)algorithm);
+                ReadPackets((IByteCounter)data, decodeOnly, decrypt, verify, state);
+            }
+            else if (packet.GetTag() == 18)
+            {
+                SymmetricEncIntegrityPacket data = (SymmetricEncIntegrityPacket)packet;
+                data.VerifyPrefix(sessionKey.A(), sessionKey.j(), algorithm);
+                ReadPackets((IByteCounter)data, decodeOnly, decrypt, verify, state);
+                data.VerifyTrailer();
+            }
+        }
+
+        private void VerifyClearSignedStream(PgpArmorCodec armor)
+        {
+            TextBuffer2 message = new TextBuffer2();
+            TextBuffer2 hashHeaders = new TextBuffer2();
+            hashHeaders.L(armor.GetHashHeaders());
+            ElementList hashes = new ElementList();
+            TextBuffer2 hashIds = new TextBuffer2();
+            if (hashHeaders.j() > 0)
+            {
+                int end = 0;
+                int start = 0;
+                TextBuffer2 name = new TextBuffer2();
+                do
+                {
+                    start = end;
+                    end = hashHeaders.L(",", start);
+                    end = end < 0 ? hashHeaders.j() : end;
+                    name.k(hashHeaders.bv(start), end - start);
+                    name.b();
+                    hashIds.@do(PgpUtil.Sh(name.y()));
+                    HashAlgorithm hash = PgpUtil.q((int)PgpUtil.Sh(name.y()));
+                    SessionHandler.CollectState<ArrayList, object>(hashes, hash, 149, 240);
+                    end++;
+                } while (end <= hashHeaders.j());
+            }
+            else
+            {
+                for (int i = 0; i < 7; i++)
+                {
+                    hashIds.@do(PgpConstants2.PreferredHashAlgorithms[i]);
+                    HashAlgorithm hash = PgpUtil.q((int)PgpConstants2.PreferredHashAlgorithms[i]);
+                    SessionHandler.CollectState<ArrayList, object>(hashes, hash, 17, 116);
+                }
+            }
+            byte[] buffer = new byte[131072];
+            TextBuffer2 line = new TextBuffer2();
+            TextBuffer2 pending = new TextBuffer2();
+            int read = 0;
+            do
+            {
+                try
+                {
+                    read = armor.ReadDecodedWithFlag(buffer, 131072, true);
+                    if (read > 0)
+                    {
+                        line.L();
+                        PgpUtil.o(buffer, read, false, line, pending);
+                        for (int i = 0; i < hashes.GetCount(); i++)
+                        {
+                            PgpUtil.U((HashAlgorithm)hashes.GetItem(i), line.A(), 0, line.j());
+                        }
+                        this.outputStream.WriteBlock(buffer, 0, read);
+                    }
+                    else
+                    {
+                        TextBuffer2 rest = new TextBuffer2();
+                        PgpUtil.H(pending, rest);
+                        if (rest.j() > 0)
+                        {
+                            for (int i = 0; i < hashes.GetCount(); i++)
+                            {
+                                PgpUtil.X((HashAlgorithm)hashes.GetItem(i), rest.A(), rest.j());
+                            }
+                        }
+                    }
+                }
+                catch (IOException ex)
+                {
+                    throw new ConnectionException(ex, 116, "Error writing data.");
+                }
+                catch (CryptographicException ex)
+                {
+                    throw new ConnectionException(ex);
+                }
+            } while (read >= 0);
+            TextBuffer2 signatureData = new TextBuffer2();
+            do
+            {
+                read = armor.ReadDecodedWithFlag(buffer, 131072, false);
+                if (read > 0)
+                {
+                    signatureData.F(buffer, read);
+                }
+            } while (read >= 0);
+            ElementList packets = new ElementList();
+            KeyRingIo.c(packets, signatureData.A(), signatureData.j());
+            message.L("Packets in clear signature: count = ");
+            message.v(packets.GetCount());
+            LogVerbose(message.y());
+            LogPackets(packets);
+            for (int i = 0; i < packets.GetCount(); i++)
+            {
+                PgpPacket packet = (PgpPacket)packets.GetItem(i);
+                if (packet.GetTag() == 2)
+                {
+                    VerifyWithHash((PgpVerifierKey)packet, hashIds, hashes);
+                }
+            }
+        }
+
+        private void VerifySignature(PgpVerifierKey signature, HashAlgorithm hash)
+        {
+            TextBuffer2 keyId = new TextBuffer2();
+            PgpUtil.Xs(signature.yh(), 8, keyId);
+            OnSignatureInfo(keyId.y(), PgpUtil.Si(signature.L()), PgpUtil.Sp(signature.q()));
+            int result = VerifyKeyNotFound;
+            PgpKey key = FindVerifyingKey(keyId.y());
+            if (key != null)
+            {
+                bool valid = key.VerifyData(signature, keyId.y(), hash);
+                result = valid ? VerifySucceeded : VerifyFailed;
+            }
+            if (options.IsGroup)
+            {
+                if (result == VerifyKeyNotFound)
+                {
+                    throw new ConnectionException(114, "The required signer key could not be found.");
+                }
+                if (result == VerifyFailed)
+                {
+                    throw new ConnectionException(119, "The signature could not be verified.");
+                }
+            }
+            this.ReportSignatureResult(keyId.y(), result);
+        }
+
+        private void VerifyDetachedSignature(byte[] data, int length)
+        {
+            ElementList packets = new ElementList();
+            TextBuffer2 message = new TextBuffer2();
+            KeyRingIo.c(packets, data, length);
+            message.L("Packets in detached signature: count = ");
+            message.v(packets.GetCount());
+            LogVerbose(message.y());
+            LogPackets(packets);
+            ElementList hashes = new ElementList();
+            for (int i = 0; i < packets.GetCount(); i++)
+            {
+                PgpPacket packet = (PgpPacket)packets.GetItem(i);
+                if (packet.GetTag() == 2)
+                {
+                    HashAlgorithm hash = PgpUtil.q(((PgpVerifierKey)packet).L());
+                    SessionHandler.CollectState<ArrayList, object>(hashes, hash, 131, 230);
+                }
+            }
+            try
+            {
+                byte[] buffer = new byte[131072];
+                bool hasData = false;
+                int read;
+                while ((read = inputStream.Read(buffer)) > 0)
+                {
+                    hasData = true;
+                    for (int i = 0; i < hashes.GetCount(); i++)
+                    {
+                        PgpUtil.U((HashAlgorithm)hashes.GetItem(i), buffer, 0, read);
+                    }
+                    this.outputStream.WriteBlock(buffer, 0, read);
+                    UpdateProgress(read);
+                }
+                if (!base.isLocked && !hasData)
+                {
+                    throw new ConnectionException(141, PgpUtil.Sy(141));
+                }
+            }
+            catch (IOException ex)
+            {
+                throw new ConnectionException(115, PathAndCryptoSupport.JoinPaths<string, string>("An I/O exception has occurred: ", ConnectionException.GetExceptionText(ex), SessionBase.CodeRecordError, 264));
+            }
+            catch (CryptographicException ex)
+            {
+                throw new ConnectionException(ex);
+            }
+            int hashIndex = 0;
+            for (int i = 0; i < packets.GetCount(); i++)
+            {
+                PgpPacket packet = (PgpPacket)packets.GetItem(i);
+                if (packet.GetTag() == 2)
+                {
+                    HashAlgorithm hash = (HashAlgorithm)hashes.GetItem(hashIndex++);
+                    this.VerifySignature((PgpVerifierKey)packet, hash);
+                }
+            }
+        }
+
+        private void DecodeInMemory()
+        {
+            TextBuffer2 data = new TextBuffer2();
+            bool detached = false;
+            if (options.Parent != null && options.Parent.j() > 0 && (base.keyLength == ModeVerify || base.keyLength == ModeDecryptAndVerify))
+            {
+                detached = true;
+                LogInfo("Detached signature is present, starting to verify detached signature");
+                if (PgpUtil.SR(options.Parent.y()))
+                {
+                    TextBuffer2 signature = new TextBuffer2();
+                    signature.L("Read deatched signature data from: \"");
+                    signature.b(options.Parent.y(), options.Parent.j());
+                    signature.o("\"");
+                    LogInfo(signature.y());
+                    signature.L();
+                    PgpUtil.j(options.Parent.y(), signature);
+                    options.Parent.bo(signature);
+                }
+                data.bo(options.Parent);
+                options.Parent.L();
+            }
+            else
+            {
+                ReadAll(inputStream, data);
+                if (!base.isLocked && data.j() <= 0)
+                {
+                    throw new ConnectionException(141, PgpUtil.Sy(141));
+                }
+            }
+            if (data.j() <= 0)
+            {
+                return;
+            }
+            ListClearer.ClearList<ArrayList>(subkeys, 'þ', '\u00AD');
+            if (PgpUtil.Su(data.A()[0]))
+            {
+                PgpArmorCodec armor = new PgpArmorCodec();
+                LogInfo("Message is ASCII armored, starting to decode ASCII armor");
+                armor.DecodeFrom(data, false);
+                data.S(armor.GetOsMajorVersion(), armor.GetBinaryLength());
+                for (int i = 0; i < armor.GetHeaderCount(); i++)
+                {
+                    SessionHandler.CollectState<ArrayList, object>(subkeys, new TextAccumulator2(armor.GetHeaderName(i), armor.GetHeaderValue(i)), 259, 358);
+                }
+                if (armor.GetBlockType() == 6)
+                {
+                    this.VerifyClearSignedText(armor.GetArmorText(), armor.GetOsMajorVersion(), armor.GetBinaryLength());
+                    return;
+                }
+                if (armor.GetBlockType() == 5)
+                {
+                    if (detached)
+                    {
+                        VerifyDetachedSignature(armor.GetOsMajorVersion(), armor.GetBinaryLength());
+                    }
+                    else
+                    {
+                        throw new ConnectionException(119, "Not a signed message.");
+                    }
+                    return;
+                }
+                if (preferenceIndex == 0)
+                {
+                    options.IsComplete = false;
+                    int count = armor.GetHeaderCount();
+                    for (int i = 0; i < count; i++)
+                    {
+                        TextBuffer2 header = new TextBuffer2();
+                        header.L(armor.GetHeaderValue(i));
+                        if (header.dq("PGP Command Line") >= 0)
+                        {
+                            options.IsComplete = true;
+                            LogVerbose("Found special Version header, will recursive decode the message.");
+                            break;
+                        }
+                    }
+                }
+            }
+            else if (detached)
+            {
+                VerifyDetachedSignature(data.A(), data.j());
+            }
+            ElementList packets = new ElementList();
+            KeyRingIo.c(packets, data.A(), data.j());
+            LogInfo("Starting to decode packets");
+            LogPackets(packets);
+            DecodePackets(packets, base.keyLength == ModeDecodeOnly, base.keyLength == ModeDecrypt || base.keyLength == ModeDecryptAndVerify, base.keyLength == ModeVerify || base.keyLength == ModeDecryptAndVerify);
+            LogInfo("Finished decoding packets");
+        }
+
+        private void DecodePackets(ElementList packets, bool decodeOnly, bool decrypt, bool verify)
+        {
+            if (packets == null || packets.GetCount() <= 0)
+            {
+                return;
+            }
+            int packetState = StateNone;
+            int start = 0;
+            TextBuffer2 message = new TextBuffer2();
+            for (int index = 0; index <= packets.GetCount(); index++)
+            {
+                PgpPacket packet = index < packets.GetCount() ? (PgpPacket)packets.GetItem(index) : null;
+                switch (packetState)
+                {
+                    case StateNone:
+                        if (packet == null)
+                        {
+                            return;
+                        }
+                        if (packet.GetTag() == 1 || packet.GetTag() == 3 || packet.GetTag() == 9 || packet.GetTag() == 18)
+                        {
+                            packetState = StateEncrypted;
+                            LogInfo("Found encrypted packet");
+                        }
+                        else if (packet.GetTag() == 2 || packet.GetTag() == 4)
+                        {
+                            packetState = StateSigned;
+                            LogInfo("Found signed packet");
+                        }
+                        else if (packet.GetTag() == 8)
+                        {
+                            packetState = StateCompressed;
+                            LogInfo("Found compressed packet");
+                        }
+                        else if (packet.GetTag() == 11)
+                        {
+                            packetState = StateLiteral;
+                            LogInfo("Found literal packet");
+                        }
+                        else if (packet.GetTag() == 10)
+                        {
+                            LogInfo("Skip marker packet");
+                        }
+                        else
+                        {
+                            throw new ConnectionException(123, "Unknown PGP message type");
+                        }
+                        if (packetState != StateNone)
+                        {
+                            start = index;
+                            index--;
+                        }
+                        break;
+                    case StateEncrypted:
+                        if (!(packet != null && (packet.GetTag() == 1 || packet.GetTag() == 3 || packet.GetTag() == 9 || packet.GetTag() == 18)))
+                        {
+                            if (decodeOnly || decrypt)
+                            {
+                                ElementList decrypted = new ElementList();
+                                LogInfo("Starting to decrypt message");
+                                DecryptPackets(packets, start, index, decodeOnly, decrypted);
+                                while (index > start)
+                                {
+                                    packets.RemoveAtIndex(start);
+                                    index--;
+                                }
+                                for (int i = 0; i < decrypted.GetCount(); i++)
+                                {
+                                    packets.InsertItem(decrypted.GetItem(i), index + i);
+                                }
+                                LogInfo("Finished decrypting message");
+                            }
+                            packetState = StateNone;
+                            index--;
+                        }
+                        break;
+                    case StateSigned:
+                        if (verify && packet != null)
+                        {
+                            LogInfo("Starting to verify message");
+                            if (packet.GetTag() == 4)
+                            {
+                                LiteralDataPacket literal = null;
+                                int depth = 0;
+                                int position;
+                                for (position = index; position < packets.GetCount(); position++)
+                                {
+                                    PgpPacket item = (PgpPacket)packets.GetItem(position);
+                                    if (item.GetTag() == 4)
+                                    {
+                                        depth++;
+                                    }
+                                    else if (item.GetTag() == 11)
+                                    {
+                                        literal = (LiteralDataPacket)item;
+                                    }
+                                    else if (item.GetTag() == 2)
+                                    {
+                                        depth--;
+                                        if (depth == 0)
+                                        {
+                                            break;
+                                        }
+                                    }
+                                }
+                                if (!(literal != null && position < packets.GetCount()))
+                                {
+                                    throw new ConnectionException(134, "Unsupported signature structure.");
+                                }
+                                this.VerifyLiteral((PgpVerifierKey)packets.GetItem(position), literal);
+                                packets.RemoveAtIndex(position);
+                                packets.RemoveAtIndex(index);
+                                packetState = StateNone;
+                                index--;
+                            }
+                            else if (packet.GetTag() == 2)
+                            {
+                                if (index + 1 < packets.GetCount())
+                                {
+                                    PgpPacket next = (PgpPacket)packets.GetItem(index + 1);
+                                    if (next.GetTag() == 11)
+                                    {
+                                        this.VerifyLiteral((PgpVerifierKey)packet, (LiteralDataPacket)next);
+                                        packets.RemoveAtIndex(index);
+                                        packetState = StateNone;
+                                        index--;
+                                    }
+                                }
+                            }
+                            LogInfo("Finished verifying message");
+                        }
+                        break;
+                    case StateCompressed:
+                        if (packet != null && packet.GetTag() == 8)
+                        {
+                            ElementList decompressed = new ElementList();
+                            TextBuffer2 data = new TextBuffer2();
+                            LogInfo("Starting to decompress message");
+                            ((CompressedDataPacket)packet).Compress(data);
+                            KeyRingIo.c(decompressed, data.A(), data.j());
+                            message.L("Decompressed packets: count = ");
+                            message.v(decompressed.GetCount());
+                            LogVerbose(message.y());
+                            LogPackets(decompressed);
+                            packets.RemoveAtIndex(index);
+                            for (int i = 0; i < decompressed.GetCount(); i++)
+                            {
+                                packets.InsertItem(decompressed.GetItem(i), index + i);
+                            }
+                            packetState = StateNone;
+                            index--;
+                            LogInfo("Finished decompressing message");
+                        }
+                        break;
+                    case StateLiteral:
+                        if (packet != null && packet.GetTag() == 11)
+                        {
+                            LogInfo("Starting to output message");
+                            LiteralDataPacket literal = (LiteralDataPacket)packet;
+                            bool recursed = false;
+                            if (options.IsComplete)
+                            {
+                                try
+                                {
+                                    LogInfo("trying to recursive decode.");
+                                    ElementList nested = new ElementList();
+                                    KeyRingIo.c(nested, literal.v(), literal.y());
+                                    LogInfo("Starting to decode packets");
+                                    LogPackets(packets);
+                                    DecodePackets(nested, decodeOnly, decrypt, verify);
+                                    recursed = true;
+                                }
+                                catch (Exception)
+                                {
+                                    LogInfo("Rrecursive decode finished.");
+                                }
+                            }
+                            if (!recursed)
+                            {
+                                try
+                                {
+                                    this.outputStream.WriteBlock(literal.v(), 0, literal.y());
+                                }
+                                catch (IOException ex)
+                                {
+                                    throw new ConnectionException(ex, 116, "Error writing data.");
+                                }
+                                passphraseBuffer.L(literal.b());
+                                LogInfo("Finished outputing message");
+                            }
+                        }
+                        break;
+                }
+            }
+        }
+
+        private void VerifyWithHash(PgpVerifierKey signature, TextBuffer2 hashIds, ElementList hashes)
+        {
+            for (int i = 0; i < hashIds.j(); i++)
+            {
+                if (signature.L() == (hashIds.bu(i) & 255))
+                {
+                    HashAlgorithm hash = PgpUtil.T((HashAlgorithm)hashes.GetItem(i));
+                    this.VerifySignature(signature, hash);
+                    return;
+                }
+            }
+            throw new ConnectionException(119, "Cannot find hash value.");
+        }
+
+        private void VerifyLiteral(PgpVerifierKey signature, LiteralDataPacket literal)
+        {
+            HashAlgorithm hash = PgpUtil.q(signature.L());
+            try
+            {
+                PgpUtil.X(hash, literal.v(), literal.y());
+            }
+            catch (CryptographicException ex)
+            {
+                throw new ConnectionException(ex);
+            }
+            this.VerifySignature(signature, hash);
+        }
+
+        private void VerifyClearSignedText(string armorText, byte[] data, int length)
+        {
+            TextBuffer2 text = new TextBuffer2();
+            TextBuffer2 message = new TextBuffer2();
+            PgpUtil.k(text, armorText);
+            try
+            {
+                this.outputStream.WriteBlock(text.A(), 0, text.j());
+            }
+            catch (IOException ex)
+            {
+                throw new ConnectionException(ex, 116, "Error writing data.");
+            }
+            ElementList packets = new ElementList();
+            KeyRingIo.c(packets, data, length);
+            message.L("Packets in clear signature: count = ");
+            message.v(packets.GetCount());
+            LogVerbose(message.y());
+            LogPackets(packets);
+            TextBuffer2 canonical = new TextBuffer2();
+            LiteralDataPacket literal = new LiteralDataPacket();
+            PgpUtil.H(text, canonical);
+            literal.A(canonical.A(), canonical.j());
+            literal.o(116);
+            for (int i = 0; i < packets.GetCount(); i++)
+            {
+                PgpPacket packet = (PgpPacket)packets.GetItem(i);
+                if (packet.GetTag() == 2)
+                {
+                    this.VerifyLiteral((PgpVerifierKey)packet, literal);
+                }
+            }
+        }
+
+        private void DecryptPackets(ElementList packets, int start, int end, bool decodeOnly, ElementList decrypted)
+        {
+            TextBuffer2 keyId = new TextBuffer2();
+            for (int i = start; i < end; i++)
+            {
+                PgpPacket packet = (PgpPacket)packets.GetItem(i);
+                if (packet.GetTag() == 1)
+                {
+                    CipherWriter encrypted = (CipherWriter)packet;
+                    keyId.L();
+                    PgpUtil.Xs(encrypted.j(), 8, keyId);
+                    this.OnRecipientInfo(keyId.y(), PgpUtil.Sp(encrypted.y()));
+                }
+            }
+            if (decodeOnly)
+            {
+                return;
+            }
+            TextBuffer2 sessionKey = new TextBuffer2();
+            byte algorithm = 0;
+            for (int i = start; sessionKey.j() <= 0 && i < end; i++)
+            {
+                PgpPacket packet = (PgpPacket)packets.GetItem(i);
+                if (packet.GetTag() == 1)
+                {
+                    CipherWriter encrypted = (CipherWriter)packet;
+                    keyId.L();
+                    PgpUtil.Xs(encrypted.j(), 8, keyId);
+                    PgpKey key = this.FindDecryptionKey(keyId.y(), false);
+                    if (key != null)
+                    {
+                        key.SetKeyContext(this);
+                        key.ApplyKeyFilter(encrypted);
+                        sessionKey.S(encrypted.S(), encrypted.U());
+                        algorithm = encrypted.G();
+                    }
+                }
+                else if (packet.GetTag() == 3)
+                {
+                    if (!PgpUtil.SF(GetInputFileName()))
+                    {
+                        SymmetricKeyEncSessionPacket symmetric = (SymmetricKeyEncSessionPacket)packet;
+                        symmetric.DecryptSessionKey(GetInputFileName(), sessionKey);
+                        algorithm = symmetric.GetSymmetricAlgorithm();
+                    }
+                }
+            }
+            TextBuffer2 message = new TextBuffer2();
+            message.L("Symmetric algorithm is: ");
+            message.o(PgpUtil.Sz(algorithm));
+            LogInfo(message.y());
+            for (int i = start; sessionKey.j() <= 0 && i < end; i++)
+            {
+                PgpPacket packet = (PgpPacket)packets.GetItem(i);
+                if (packet.GetTag() == 1)
+                {
+                    CipherWriter encrypted = (CipherWriter)packet;
+                    keyId.L();
+                    PgpUtil.Xs(encrypted.j(), 8, keyId);
+                    PgpKey key = this.FindDecryptionKey(keyId.y(), true);
+                    if (key != null)
+                    {
+                        key.SetKeyContext(this);
+                        key.ApplyKeyFilter(encrypted);
+                        sessionKey.S(encrypted.S(), encrypted.U());
+                        algorithm = encrypted.G();
+                    }
+                }
+            }
+            if (sessionKey.j() <= 0)
+            {
+                throw new ConnectionException(130, "The required decryption key was not specified.");
+            }
+            if (!PgpUtil.z(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
+            {
+                TextBuffer2 error = new TextBuffer2();
+                error.L("Unsupported symmetric algorithm: ");
+                error.o(PgpUtil.Sz(algorithm));
+                error.o(".");
+                throw new ConnectionException(125, error.y());
+            }
+            LogVerbose("Decrypted packets:");
+            TextBuffer2 plain = new TextBuffer2();
+            for (int i = start; i < end; i++)
+            {
+                PgpPacket packet = (PgpPacket)packets.GetItem(i);
+                plain.L();
+                if (packet.GetTag() == 9)
+                {
+                    SymmetricEncDataPacket data = (SymmetricEncDataPacket)packet;
+                    data.DecryptInto(sessionKey.A(), sessionKey.j(), algorithm, plain);
+                }
+                else if (packet.GetTag() == 18)
+                {
+                    SymmetricEncIntegrityPacket data = (SymmetricEncIntegrityPacket)packet;
+                    data.DecryptAndVerify(sessionKey.A(), sessionKey.j(), algorithm, plain);
+                    data.VerifyTrailer();
+                }
+                if (plain.j() > 0)
+                {
+                    KeyRingIo.c(decrypted, plain.A(), plain.j());
+                }
+            }
+            LogPackets(decrypted);
+        }
+
+        private void EncodeStreaming()
+        {
+            bool sign = base.keyLength == ModeSign || base.keyLength == ModeSignAndEncrypt;
+            if (sign && clearSign)
+            {
+                LogInfo("Clear signature selected, encryption and compression will be ignored");
+                ClearSignStreaming();
+                return;
+            }
+            if (sign && base.isPrimary)
+            {
+                EncodeInMemory();
+                return;
+            }
+            PgpArmorCodec armor = new PgpArmorCodec();
+            AddHeaders(armor);
+            armor.SetWrapLines(options.HasChildren);
+            armor.SetBlockType(GetTimeoutValue() ? 0 : 99);
+            armor.BeginEncode(this.outputStream);
+            bool compress = PgpUtil.SC(GetEncryptionAlgorithm()) != 0;
+            bool encrypt = base.keyLength == ModeEncrypt || base.keyLength == ModeSignAndEncrypt;
+            if (encrypt && PgpUtil.Sv(GetDefaultCompression()) == 0)
+            {
+                encrypt = false;
+            }
+            IStreamControl target = (IStreamControl)armor;
+            TextBuffer2 message = new TextBuffer2();
+            SymmetricEncDataPacket encrypted = new SymmetricEncDataPacket();
+            SymmetricEncIntegrityPacket protectedPacket = new SymmetricEncIntegrityPacket();
+            CompressedDataPacket compressed = new CompressedDataPacket();
+            if (encrypt)
+            {
+                message.L("Starting to encrypt, encryption algorithm is ");
+                message.o(GetCompressionAlgorithm());
+                LogInfo(message.y());
+                if (hasPassphrase)
+                {
+                    protectedPacket.SetSink(target);
+                    this.WriteSessionKeys(target, protectedPacket);
+                    target = (IStreamControl)protectedPacket;
+                }
+                else
+                {
+                    encrypted.SetSink(target);
+                    this.WriteSessionKeys(target, encrypted);
+                    target = (IStreamControl)encrypted;
+                }
+            }
+            if (compress)
+            {
+                message.L("Starting to compress, compression algorithm is ");
+                message.o(GetEncryptionAlgorithm());
+                LogInfo(message.y());
+                compressed.SetSink(target);
+                compressed.SetLevel(base.algorithmCode);
+                compressed.SetAlgorithm(PgpUtil.SC(GetEncryptionAlgorithm()));
+                LogPacket(compressed);
+                target = (IStreamControl)compressed;
+            }
+            ElementList signers = userIds;
+            HashAlgorithm hash = null;
+            if (sign)
+            {
+                message.L("Starting one pass signature, signing algorithm is ");
+                message.o(GetSigningAlgorithm());
+                LogInfo(message.y());
+                byte hashId = PgpUtil.Sh(GetSigningAlgorithm());
+                if (!PgpUtil.z(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
+                {
+                    TextBuffer2 error = new TextBuffer2();
+                    error.L("Unsupported signing algorithm: ");
+                    error.o(GetSigningAlgorithm());
+                    error.o(".");
+                    throw new ConnectionException(126, error.y());
+                }
+                TextBuffer2 data = new TextBuffer2();
+                ElementList packets = new ElementList();
+                hash = PgpUtil.q((int)hashId);
+                AddSignaturePackets(hash, signers, packets, true, false);
+                LogPackets(packets);
+                KeyRingIo.m(packets, data);
+                target.WriteBytes(data.A(), data.j());
+            }
+            LogInfo("Starting to write PGPLiteralDataPacket");
+            LiteralDataPacket literal = new LiteralDataPacket();
+            if (passphraseBuffer.j() > 0)
+            {
+                literal.L(passphraseBuffer.y());
+            }
+            else if (base.keyIdBuffer.j() > 0)
+            {
+                PgpUtil.I(base.keyIdBuffer.y(), passphraseBuffer);
+                literal.L(passphraseBuffer.y());
+            }
+            literal.SetSink(target);
+            LogPacket(literal);
+            int read = 0;
+            byte[] buffer = new byte[131072];
+            bool hasData = false;
+            do
+            {
+                try
+                {
+                    read = inputStream.ReadBlock(buffer, 0, 131072);
+                }
+                catch (IOException ex)
+                {
+                    throw new ConnectionException(115, PathAndCryptoSupport.JoinPaths<string, string>("An I/O exception has occurred: ", ConnectionException.GetExceptionText(ex), 436, 403));
+                }
+                if (read > 0)
+                {
+                    hasData = true;
+                    literal.WriteBytes(buffer, read);
+                    if (sign)
+                    {
+                        try
+                        {
+                            PgpUtil.X(hash, buffer, read);
+                        }
+                        catch (CryptographicException ex)
+                        {
+                            throw new ConnectionException(ex);
+                        }
+                    }
+                }
+                UpdateProgress(read);
+            } while (read >= 0);
+            if (!base.isLocked && !hasData)
+            {
+                throw new ConnectionException(141, PgpUtil.Sy(141));
+            }
+            literal.FinishEncode(false);
+            LogInfo("Finished writing PGPLiteralDataPacket");
+            if (sign)
+            {
+                message.L("Starting signing, signing algorithm is ");
+                message.o(GetSigningAlgorithm());
+                LogInfo(message.y());
+                TextBuffer2 data = new TextBuffer2();
+                ElementList packets = new ElementList();
+                AddSignaturePackets(hash, signers, packets, false, true);
+                LogPackets(packets);
+                KeyRingIo.m(packets, data);
+                target.WriteBytes(data.A(), data.j());
+                LogInfo("Finished signing");
+            }
+            target.FinishEncode(true);
+            if (compress)
+            {
+                LogInfo("Finished compressing data");
+            }
+            if (encrypt)
+            {
+                LogInfo("Finished encrypting data");
+            }
+        }
+
+        private void WriteSessionKeys(IStreamControl target, CompressedPacketBase packet)
+        {
+            byte algorithm = PgpUtil.Sv(GetCompressionAlgorithm());
+            if (algorithm == 0)
+            {
+                return;
+            }
+            if (!PgpUtil.z(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
+            {
+                TextBuffer2 error = new TextBuffer2();
+                error.L("Unsupported symmetric algorithm: ");
+                error.o(GetCompressionAlgorithm());
+                error.o(".");
+                throw new ConnectionException(125, error.y());
+            }
+            TextBuffer2 sessionKey = new TextBuffer2();
+            ElementList packets = new ElementList();
+            this.CreateSessionKeyPackets(packets, sessionKey);
+            LogPackets(packets);
+            TextBuffer2 data = new TextBuffer2();
+            KeyRingIo.m(packets, data);
+            target.WriteBytes(data.A(), data.j());
+            if (hasPassphrase)
+            {
+                ((SymmetricEncIntegrityPacket)packet).InitializeDecryption(sessionKey.A(), sessionKey.j(), (int)algorithm);
+            }
+            else
+            {
+                ((SymmetricEncDataPacket)packet).PrepareResyncCipher(sessionKey.A(), sessionKey.j(), algorithm);
+            }
+        }
+
+        private void ClearSignStreaming()
+        {
+            byte hashId = PgpUtil.Sh(GetSigningAlgorithm());
+            if (!PgpUtil.z(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
+            {
+                TextBuffer2 error = new TextBuffer2();
+                error.L("Unsupported signing algorithm: ");
+                error.o(GetSigningAlgorithm());
+                error.o(".");
+                throw new ConnectionException(126, error.y());
+            }
+            PgpArmorCodec armor = new PgpArmorCodec();
+            AddHeaders(armor);
+            armor.SetBlockType(6);
+            armor.SetHashHeaders(GetSigningAlgorithm());
+            HashAlgorithm hash = PgpUtil.q((int)hashId);
+            armor.BeginEncode(this.outputStream);
+            LogInfo("Starting to write message");
+            int read = 0;
+            byte[] buffer = new byte[131072];
+            bool hasData = false;
+            TextBuffer2 canonical = new TextBuffer2();
+            TextBuffer2 escaped = new TextBuffer2();
+            TextBuffer2 pending = new TextBuffer2();
+            do
+            {
+                try
+                {
+                    read = inputStream.ReadBlock(buffer, 0, 131072);
+                }
+                catch (IOException ex)
+                {
+                    throw new ConnectionException(115, PathAndCryptoSupport.JoinPaths<string, string>("An I/O exception has occurred: ", ConnectionException.GetExceptionText(ex), 367, 328));
+                }
+                if (read > 0)
+                {
+                    hasData = true;
+                    armor.WriteBuffered(buffer, read, true);
+                    try
+                    {
+                        canonical.L();
+                        escaped.L();
+                        PgpUtil.b(buffer, read, escaped);
+                        PgpUtil.o(escaped.A(), escaped.j(), false, canonical, pending);
+                        PgpUtil.X(hash, canonical.A(), canonical.j());
+                    }
+                    catch (CryptographicException ex)
+                    {
+                        throw new ConnectionException(ex);
+                    }
+                }
+                else
+                {
+                    TextBuffer2 rest = new TextBuffer2();
+                    escaped.L();
+                    PgpUtil.b(pending.A(), pending.j(), escaped);
+                    PgpUtil.H(escaped, rest);
+                    if (rest.j() > 0)
+                    {
+                        try
+                        {
+                            PgpUtil.X(hash, rest.A(), rest.j());
+                        }
+                        catch (CryptographicException ex)
+                        {
+                            throw new ConnectionException(ex);
+                        }
+                    }
+                }
+                UpdateProgress(read);
+            } while (read >= 0);
+            if (!base.isLocked && !hasData)
+            {
+                throw new ConnectionException(141, PgpUtil.Sy(141));
+            }
+            LogInfo("Finished writing message");
+            TextBuffer2 message = new TextBuffer2();
+            message.L("Starting signing, signing algorithm is ");
+            message.o(GetSigningAlgorithm());
+            LogInfo(message.y());
+            ElementList signers = userIds;
+            ElementList packets = new ElementList();
+            AddSignaturePackets(hash, signers, packets, false, true);
+            LogInfo("Finished signing");
+            TextBuffer2 data = new TextBuffer2();
+            KeyRingIo.m(packets, data);
+            armor.WriteBytes(data.A(), data.j());
+            armor.FinishEncode(true);
+        }
+
+        private void AddSignaturePackets(HashAlgorithm hash, ElementList signers, ElementList packets, bool onePass, bool signature)
+        {
+            if (!onePass && !signature)
+            {
+                return;
+            }
+            if (onePass && signature)
+            {
+                throw new ConnectionException(508, "Should not happen!");
+            }
+            byte hashId = PgpUtil.Sh(GetSigningAlgorithm());
+            int count = 0;
+            for (int i = 0; i < signers.GetCount(); i++)
+            {
+                PgpKey key = (PgpKey)signers.GetItem(i);
+                if (!key.HasSecretKey())
+                {
+                    continue;
+                }
+                count++;
+                if (onePass)
+                {
+                    for (int j = 0; j < packets.GetCount(); j++)
+                    {
+                        PgpPacket packet = (PgpPacket)packets.GetItem(j);
+                        if (packet.GetTag() == 4)
+                        {
+                            ((DataWriter)packet).L(true);
+                        }
+                    }
+                    DataWriter header = new DataWriter();
+                    key.SetPreferredCipher(hashId, header);
+                    SessionHandler.CollectState<ArrayList, object>(packets, header, 841, 812);
+                }
+                if (signature)
+                {
+                    PgpVerifierKey signaturePacket = new PgpVerifierKey();
+                    HashAlgorithm copy = PgpUtil.T(hash);
+                    key.SetKeyContext(this);
+                    key.SignData(copy, hashId, signaturePacket);
+                    SessionHandler.CollectState<ArrayList, object>(packets, signaturePacket, 3, 102);
+                }
+            }
+            if (count == 0)
+            {
+                throw new ConnectionException(120, "A signing key was not specified.");
+            }
+        }
+
+        private void EncodeInMemory()
+        {
+            bool sign = base.keyLength == ModeSign || base.keyLength == ModeSignAndEncrypt;
+            if (sign && clearSign)
+            {
+                LogInfo("Clear signature selected, encryption and compression will be ignored");
+                ClearSignInMemory();
+                return;
+            }
+            ElementList packets = new ElementList();
+            if (base.isPrimary)
+            {
+                LogInfo("Detached signature selected, encryption and compression will be ignored");
+                CreateDetachedSignatures(packets);
+            }
+            else
+            {
+                bool compress = PgpUtil.SC(GetEncryptionAlgorithm()) != 0;
+                bool encrypt = base.keyLength == ModeEncrypt || base.keyLength == ModeSignAndEncrypt;
+                if (encrypt && PgpUtil.Sv(GetDefaultCompression()) == 0)
+                {
+                    encrypt = false;
+                }
+                LiteralDataPacket literal = new LiteralDataPacket();
+                TextBuffer2 data = new TextBuffer2();
+                LogInfo("Starting to build PGPLiteralDataPacket");
+                ReadAll(inputStream, data);
+                if (!base.isLocked && data.j() <= 0)
+                {
+                    throw new ConnectionException(141, PgpUtil.Sy(141));
+                }
+                if (passphraseBuffer.j() > 0)
+                {
+                    literal.L(passphraseBuffer.y());
+                }
+                else if (base.keyIdBuffer.j() > 0)
+                {
+                    PgpUtil.I(base.keyIdBuffer.y(), passphraseBuffer);
+                    literal.L(passphraseBuffer.y());
+                }
+                literal.A(data.A(), data.j());
+                LogPacket(literal);
+                LogInfo("Finished building PGPLiteralDataPacket");
+                TextBuffer2 message = new TextBuffer2();
+                if (sign)
+                {
+                    message.L("Starting signing, signing algorithm is ");
+                    message.o(GetSigningAlgorithm());
+                    LogInfo(message.y());
+                    ListClearer.ClearList<ArrayList>(packets, 'Š', 'ĳ');
+                    SignLiteral(literal, packets);
+                    LogPackets(packets);
+                    LogInfo("Finished signing");
+                }
+                else
+                {
+                    SessionHandler.CollectState<ArrayList, object>(packets, literal, 109, 8);
+                }
+                if (compress)
+                {
+                    message.L("Starting to compress, compression algorithm is ");
+                    message.o(GetEncryptionAlgorithm());
+                    LogInfo(message.y());
+                    CompressedDataPacket compressed = new CompressedDataPacket();
+                    TextBuffer2 plain = new TextBuffer2();
+                    compressed.SetLevel(base.algorithmCode);
+                    compressed.SetAlgorithm(PgpUtil.SC(GetEncryptionAlgorithm()));
+                    KeyRingIo.m(packets, plain);
+                    compressed.Decompress(plain.A(), plain.j());
+                    ListClearer.ClearList<ArrayList>(packets, 'ɬ', 'ȿ');
+                    SessionHandler.CollectState<ArrayList, object>(packets, compressed, 772, 865);
+                    LogPackets(packets);
+                    LogInfo("Finished compressing data");
+                }
+                if (encrypt)
+                {
+                    message.L("Starting to encrypt, encryption algorithm is ");
+                    message.o(GetCompressionAlgorithm());
+                    LogInfo(message.y());
+                    EncryptPackets(packets);
+                    LogPackets(packets);
+                    LogInfo("Finished encrypting data");
+                }
+            }
+            LogInfo("Starting to write output");
+            LogPackets(packets);
+            TextBuffer2 output = new TextBuffer2();
+            KeyRingIo.m(packets, output);
+            ListClearer.ClearList<ArrayList>(packets, 'ɿ', 'Ȭ');
+            if (GetTimeoutValue())
+            {
+                PgpArmorCodec armor = new PgpArmorCodec();
+                AddHeaders(armor);
+                armor.SetWrapLines(options.HasChildren);
+                armor.SetBlockType(base.isPrimary ? 5 : 0);
+                armor.SetBinaryData(output.A(), output.j());
+                output.L();
+                armor.WriteArmor(output);
+            }
+            try
+            {
+                this.outputStream.WriteBlock(output.A(), 0, output.j());
+            }
+            catch (IOException ex)
+            {
+                TextBuffer2 error = new TextBuffer2();
+                error.L("An I/O exception has occurred: ");
+                error.o(ConnectionException.GetExceptionText(ex));
+                throw new ConnectionException(116, error.y());
+            }
+            LogInfo("Finished writing output");
+        }
+
+        private void AddHeaders(PgpArmorCodec armor)
+        {
+            for (int i = 0; i < subkeys.GetCount(); i++)
+            {
+                TextAccumulator2 header = (TextAccumulator2)subkeys.GetItem(i);
+                string name = header.GetFrameworkLabel();
+                string value = header.GetBuffer();
+                if (armor.FindHeaderIndex(name) < 0)
+                {
+                    int count = armor.GetHeaderCount();
+                    armor.SetHeaderCount(count + 1);
+                    armor.SetHeaderName(count, name);
+                    armor.SetHeaderValue(count, value);
+                }
+            }
+        }
+
+        private void CreateDetachedSignatures(ElementList packets)
+        {
+            byte hashId = PgpUtil.Sh(GetSigningAlgorithm());
+            if (!PgpUtil.z(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
+            {
+                TextBuffer2 error = new TextBuffer2();
+                error.L("Unsupported signing algorithm: ");
+                error.o(GetSigningAlgorithm());
+                error.o(".");
+                throw new ConnectionException(126, error.y());
+            }
+            ElementList signers = userIds;
+            int count = 0;
+            ElementList hashes = new ElementList();
+            TextBuffer2 usable = new TextBuffer2();
+            for (int i = 0; i < signers.GetCount(); i++)
+            {
+                PgpKey key = (PgpKey)signers.GetItem(i);
+                if (key.HasSecretKey())
+                {
+                    HashAlgorithm hash = PgpUtil.q((int)hashId);
+                    usable.@do(1);
+                    SessionHandler.CollectState<ArrayList, object>(hashes, hash, 483, 390);
+                    count++;
+                }
+                else
+                {
+                    SessionHandler.CollectState<ArrayList, object>(hashes, null, 224, 133);
+                    usable.@do(0);
+                }
+            }
+            if (count == 0)
+            {
+                throw new ConnectionException(120, "A signing key was not specified.");
+            }
+            try
+            {
+                byte[] buffer = new byte[131072];
+                bool hasData = false;
+                int read;
+                while ((read = inputStream.Read(buffer)) > 0)
+                {
+                    hasData = true;
+                    for (int i = 0; i < hashes.GetCount(); i++)
+                    {
+                        if (usable.bu(i) != 0 && hashes.GetItem(i) != null)
+                        {
+                            PgpUtil.U((HashAlgorithm)hashes.GetItem(i), buffer, 0, read);
+                        }
+                    }
+                    UpdateProgress(read);
+                }
+                if (!base.isLocked && !hasData)
+                {
+                    throw new ConnectionException(141, PgpUtil.Sy(141));
+                }
+            }
+            catch (IOException ex)
+            {
+                throw new ConnectionException(115, PathAndCryptoSupport.JoinPaths<string, string>("An I/O exception has occurred: ", ConnectionException.GetExceptionText(ex), 393, 430));
+            }
+            catch (CryptographicException ex)
+            {
+                throw new ConnectionException(ex);
+            }
+            for (int i = 0; i < signers.GetCount(); i++)
+            {
+                PgpKey key = (PgpKey)signers.GetItem(i);
+                if (key.HasSecretKey())
+                {
+                    PgpVerifierKey signature = new PgpVerifierKey();
+                    key.SetKeyContext(this);
+                    key.SignData((HashAlgorithm)hashes.GetItem(i), hashId, signature);
+                    SessionHandler.CollectState<ArrayList, object>(packets, signature, 876, 777);
+                }
+            }
+        }
+
+        private void ClearSignInMemory()
+        {
+            TextBuffer2 data = new TextBuffer2();
+            TextBuffer2 canonical = new TextBuffer2();
+            TextBuffer2 escaped = new TextBuffer2();
+            LiteralDataPacket literal = new LiteralDataPacket();
+            ReadAll(inputStream, data);
+            PgpUtil.b(data.A(), data.j(), escaped);
+            PgpUtil.H(escaped, canonical);
+            if (!base.isLocked && canonical.j() <= 0)
+            {
+                throw new ConnectionException(141, PgpUtil.Sy(141));
+            }
+            literal.A(canonical.A(), canonical.j());
+            literal.o(116);
+            ElementList signaturePackets = new ElementList();
+            ElementList packets = new ElementList();
+            SignLiteral(literal, packets);
+            for (int i = 0; i < packets.GetCount(); i++)
+            {
+                PgpPacket packet = (PgpPacket)packets.GetItem(i);
+                if (packet.GetTag() == 2)
+                {
+                    SessionHandler.CollectState<ArrayList, object>(signaturePackets, packet, 670, 763);
+                }
+            }
+            PgpArmorCodec armor = new PgpArmorCodec();
+            TextBuffer2 text = new TextBuffer2();
+            TextBuffer2 output = new TextBuffer2();
+            AddHeaders(armor);
+            armor.SetBlockType(6);
+            PgpUtil.w(text, data.A(), 0, data.j());
+            armor.SetArmorText(text.y());
+            armor.SetHashHeaders(GetSigningAlgorithm());
+            escaped.L();
+            KeyRingIo.m(signaturePackets, escaped);
+            armor.SetBinaryData(escaped.A(), escaped.j());
+            armor.WriteArmor(output);
+            try
+            {
+                this.outputStream.WriteBlock(output.A(), 0, output.j());
+            }
+            catch (IOException ex)
+            {
+                TextBuffer2 error = new TextBuffer2();
+                error.L("An I/O exception has occurred: ");
+                error.o(ConnectionException.GetExceptionText(ex));
+                throw new ConnectionException(ex, 116, error.y());
+            }
+        }
+
+        private void SignLiteral(LiteralDataPacket literal, ElementList packets)
+        {
+            byte hashId = PgpUtil.Sh(GetSigningAlgorithm());
+            if (!PgpUtil.z(PgpConstants2.PreferredHashAlgorithms, 7, hashId))
+            {
+                TextBuffer2 error = new TextBuffer2();
+                error.L("Unsupported signing algorithm: ");
+                error.o(GetSigningAlgorithm());
+                error.o(".");
+                throw new ConnectionException(126, error.y());
+            }
+            ElementList signers = userIds;
+            int count = 0;
+            SessionHandler.CollectState<ArrayList, object>(packets, literal, 239, 138);
+            for (int i = 0; i < signers.GetCount(); i++)
+            {
+                PgpKey key = (PgpKey)signers.GetItem(i);
+                if (!key.HasSecretKey())
+                {
+                    continue;
+                }
+                DataWriter header = new DataWriter();
+                key.SetPreferredCipher(hashId, header);
+                HashAlgorithm hash = PgpUtil.q((int)hashId);
+                try
+                {
+                    PgpUtil.X(hash, literal.v(), literal.y());
+                }
+                catch (CryptographicException ex)
+                {
+                    throw new ConnectionException(ex);
+                }
+                PgpVerifierKey signature = new PgpVerifierKey();
+                key.SetKeyContext(this);
+                key.SignData(hash, hashId, signature);
+                count++;
+                for (int j = 0; j < packets.GetCount(); j++)
+                {
+                    PgpPacket packet = (PgpPacket)packets.GetItem(j);
+                    if (packet.GetTag() == 4)
+                    {
+                        ((DataWriter)packet).L(true);
+                    }
+                    else if (packet.GetTag() == 11)
+                    {
+                        packets.InsertItem(signature, j + 1);
+                        packets.InsertItem(header, j);
+                        break;
+                    }
+                }
+            }
+            if (count == 0)
+            {
+                throw new ConnectionException(120, "A signing key was not specified.");
+            }
+        }
+
+        private void EncryptPackets(ElementList packets)
+        {
+            byte algorithm = PgpUtil.Sv(GetCompressionAlgorithm());
+            if (algorithm == 0)
+            {
+                return;
+            }
+            if (!PgpUtil.z(PgpConstants2.PreferredSymmetricAlgorithms, 8, algorithm))
+            {
+                TextBuffer2 error = new TextBuffer2();
+                error.L("Unsupported symmetric algorithm: ");
+                error.o(GetCompressionAlgorithm());
+                error.o(".");
+                throw new ConnectionException(125, error.y());
+            }
+            TextBuffer2 plain = new TextBuffer2();
+            KeyRingIo.m(packets, plain);
+            ListClearer.ClearList<ArrayList>(packets, '¿', 'ì');
+            TextBuffer2 sessionKey = new TextBuffer2();
+            this.CreateSessionKeyPackets(packets, sessionKey);
+            if (hasPassphrase)
+            {
+                SymmetricEncIntegrityPacket packet = new SymmetricEncIntegrityPacket();
+                packet.EncryptWithMdc(sessionKey.A(), sessionKey.j(), (int)algorithm, plain.A(), plain.j());
+                SessionHandler.CollectState<ArrayList, object>(packets, packet, 155, 254);
+            }
+            else
+            {
+                SymmetricEncDataPacket packet = new SymmetricEncDataPacket();
+                packet.DecryptChunk(sessionKey.A(), sessionKey.j(), (int)algorithm, plain.A(), plain.j());
+                packets.Add(packet);
+            }
+        }
+
+        private void CreateSessionKeyPackets(ElementList packets, TextBuffer2 sessionKey)
+        {
+            byte algorithm = PgpUtil.Sv(GetCompressionAlgorithm());
+            if (!PgpUtil.SF(GetInputFileName()))
+            {
+                SymmetricKeyEncSessionPacket packet = new SymmetricKeyEncSessionPacket();
+                packet.SetSymmetricAlgorithm(algorithm);
+                packet.DecryptSessionKey(GetInputFileName(), sessionKey);
+                SessionHandler.CollectState<ArrayList, object>(packets, packet, 30, 123);
+            }
+            else
+            {
+                int keySize = PgpUtil.Sg(algorithm) / 8;
+                sessionKey.L();
+                PgpUtil.y(sessionKey, keySize);
+                ElementList recipients = recipientKeys;
+                int count = 0;
+                for (int i = 0; i < recipients.GetCount(); i++)
+                {
+                    PgpKey key = (PgpKey)recipients.GetItem(i);
+                    if (key.HasPublicKey() || key.HasSecretKey())
+                    {
+                        count++;
+                        CipherWriter packet = new CipherWriter();
+                        packet.S(algorithm);
+                        packet.w(sessionKey.A(), sessionKey.j());
+                        key.ApplyPublicKeyFilter(packet);
+                        SessionHandler.CollectState<ArrayList, object>(packets, packet, 181, 208);
+                    }
+                }
+                if (count == 0)
+                {
+                    throw new ConnectionException(123, "An encryption key was not specified.");
+                }
+            }
+        }
+
+        private PgpKey FindVerifyingKey(string keyId)
+        {
+            ElementList keys = signatures;
+            for (int i = 0; i < keys.GetCount(); i++)
+            {
+                PgpKey key = (PgpKey)keys.GetItem(i);
+                if (key.ContainsSignatureUser(keyId) && key.GetPublicPacket() != null)
+                {
+                    return key;
+                }
+            }
+            TextBuffer2 text = new TextBuffer2();
+            for (int i = 0; i < keys.GetCount(); i++)
+            {
+                PgpKey key = (PgpKey)keys.GetItem(i);
+                text.L(key.GetRawText());
+                if (text.dn("*"))
+                {
+                    PgpKey subkey = key.FindKeyById(keyId);
+                    if (subkey != null && subkey.GetPublicPacket() != null)
+                    {
+                        return subkey;
+                    }
+                }
+            }
+            return null;
+        }
+
+        private PgpKey FindDecryptionKey(string keyId, bool wildcard)
+        {
+            ElementList keys = userIds;
+            for (int i = 0; i < keys.GetCount(); i++)
+            {
+                PgpKey key = (PgpKey)keys.GetItem(i);
+                if (key.ContainsSignatureUser(keyId) && key.HasSecretKey())
+                {
+                    return key;
+                }
+            }
+            if (!wildcard)
+            {
+                return null;
+            }
+            TextBuffer2 text = new TextBuffer2();
+            for (int i = 0; i < keys.GetCount(); i++)
+            {
+                PgpKey key = (PgpKey)keys.GetItem(i);
+                text.L(key.GetRawText());
+                if (text.dn("*"))
+                {
+                    PgpKey subkey = key.FindKeyById(keyId);
+                    if (subkey != null && subkey.HasSecretKey())
+                    {
+                        return subkey;
+                    }
+                }
+            }
+            return null;
+        }
+
+        private void LogInfo(string message)
+        {
+            if (logLevel >= 1)
+            {
+                OnStatusMessage(message);
+            }
+        }
+
+        private void LogVerbose(string message)
+        {
+            if (logLevel >= 2)
+            {
+                OnStatusMessage(message);
+            }
+        }
+
+        private void LogDebug(string message)
+        {
+            if (logLevel >= 3)
+            {
+                OnStatusMessage(message);
+            }
+        }
+
+        private void LogPackets(ElementList packets)
+        {
+            if (logLevel >= 2)
+            {
+                TextBuffer2 text = new TextBuffer2();
+                PgpPacket.WriteSubpackets(text, packets, logLevel >= 3);
+                OnStatusMessage(text.y());
+            }
+        }
+
+        private void LogPacket(PgpPacket packet)
+        {
+            if (logLevel >= 2)
+            {
+                OnStatusMessage(logLevel >= 3 ? EdiHelpers.FormatAsString<object>(packet, '̛', 861) : packet.Describe());
+            }
+        }
+
+        private int AddProgress(long count)
+        {
+            bytesProcessed += count;
+            int percent = -1;
+            if (creationTime > 0L)
+            {
+                percent = (int)(bytesProcessed * 100L / creationTime);
+                if (percent > 100)
+                {
+                    percent = 100;
+                }
+            }
+            return percent;
+        }
+
+        public override void DerivePassphraseKey(string user, string keyId, string[] passphrase)
+        {
+            TryPassphrase(user, keyId, passphrase);
+        }
+
+        public void OnReadProgress(TextBuffer2 data)
+        {
+            if (base.isVerified)
+            {
+                return;
+            }
+            if (!options.IsCodeList)
+            {
+                throw new ConnectionException(508, "ReadFromProgressEvent is false, should not happen");
+            }
+            bool[] flags = new bool[1];
+            flags[0] = base.isVerified;
+            int percent = AddProgress(0L);
+            OnProgress(bytesProcessed, percent, ProgressRead, flags);
+            data.bo(commentBuffer);
+            commentBuffer.L();
+        }
+
+        public void OnWriteProgress(TextBuffer2 data)
+        {
+            if (!writeToProgressEvent)
+            {
+                throw new ConnectionException(508, "WriteToProgressEvent is false, should not happen");
+            }
+            outputMessage.F(data.A(), data.j());
+            bool[] flags = new bool[1];
+            flags[0] = data.j() <= 0;
+            int percent = AddProgress(0L);
+            if (FireProgress((long)outputMessage.j(), bytesProcessed, percent, ProgressWrite, flags))
+            {
+                outputMessage.L();
+            }
+        }
+
+        private static void ReadAll(StreamWrapper stream, TextBuffer2 data)
+        {
+            int read = 0;
+            byte[] buffer = new byte[131072];
+            try
+            {
+                while ((read = stream.Read(buffer)) > 0)
+                {
+                    data.F(buffer, read);
+                }
+            }
+            catch (IOException ex)
+            {
+                throw new ConnectionException(115, PathAndCryptoSupport.JoinPaths<string, string>("An I/O exception has occurred: ", ConnectionException.GetExceptionText(ex), 555, 524));
+            }
+        }
+
+        public void TryPassphrase(string user, string keyId, string[] passphrase)
+        {
+            TextBuffer2 id = new TextBuffer2();
+            TextBuffer2 message = new TextBuffer2();
+            message.L("Trying passphrase for key(");
+            message.o(user);
+            message.o(", id=");
+            message.o(keyId);
+            message.o(")");
+            LogVerbose(message.y());
+            id.L(keyId);
+            PgpUtil.o(id);
+            OnPassphrase(user, id.y(), passphrase);
+        }
+
+        public void OnRecipientInfo(string keyId, string algorithm)
+        {
+            TextBuffer2 id = new TextBuffer2();
+            TextBuffer2 message = new TextBuffer2();
+            message.L("Found recipient info. Key id is \"");
+            message.o(keyId);
+            message.o("\", public key algorithm is \"");
+            message.o(algorithm);
+            message.o("\"");
+            LogVerbose(message.y());
+            id.L(keyId);
+            PgpUtil.o(id);
+            OnRecipientKeyInfo(id.y(), algorithm);
+        }
+
+        public void OnSignatureInfo(string keyId, string hashAlgorithm, string publicKeyAlgorithm)
+        {
+            TextBuffer2 id = new TextBuffer2();
+            TextBuffer2 message = new TextBuffer2();
+            message.L("Found signature info. Key id is \"");
+            message.o(keyId);
+            message.o("\", signing algorithm is \"");
+            message.o(hashAlgorithm);
+            message.o("\", public key algorithm is \"");
+            message.o(publicKeyAlgorithm);
+            message.o("\"");
+            LogVerbose(message.y());
+            id.L(keyId);
+            PgpUtil.o(id);
+            this.OnSignatureKeyInfo(id.y(), hashAlgorithm, publicKeyAlgorithm);
+        }
+
+        public void ReportSignatureResult(string keyId, int result)
+        {
+            TextBuffer2 id = new TextBuffer2();
+            TextBuffer2 message = new TextBuffer2();
+            message.L("The signature of key(id=");
+            message.o(keyId);
+            message.o(") ");
+            switch (result)
+            {
+                case VerifySucceeded:
+                    message.o("verification succeeded");
+                    break;
+                case VerifyFailed:
+                    message.o("verification failed");
+                    break;
+                case VerifyKeyNotFound:
+                    message.o("required key could not be found");
+                    break;
+            }
+            LogVerbose(message.y());
+            id.L(keyId);
+            PgpUtil.o(id);
+            OnSignatureStatus(id.y(), result);
+        }
+
+        public void ReportError(int code, string description)
+        {
+            TextBuffer2 message = new TextBuffer2();
+            message.L("Error[");
+            message.v(code);
+            message.o("]: ");
+            message.o(description);
+            LogInfo(message.y());
+            OnResult(code, description);
+        }
+
+        private bool FireProgress(long count, long total, int percent, int direction, bool[] flags)
+        {
+            expirationTime = expirationTime + count;
+            bool skip;
+            if (expirationTime < options.Counter && percent < 100)
+            {
+                skip = !flags[0];
+            }
+            else
+            {
+                skip = false;
+            }
+            if (!skip)
+            {
+                OnProgress(total, percent, direction, flags);
+                expirationTime = 0L;
+                return true;
+            }
+            return false;
+        }
+
+        public void UpdateProgress(long count)
+        {
+            if (count <= 0L)
+            {
+                return;
+            }
+            bool[] flags = new bool[1];
+            int percent = AddProgress(count);
+            FireProgress(count, bytesProcessed, percent, ProgressUpdate, flags);
+        }
+
+        public override void OnResult(int code, string description)
+        {
+            if (eventSink != null)
+            {
+                eventSink.O(code, description);
+            }
+        }
+
+        public void OnPassphrase(string user, string keyId, string[] passphrase)
+        {
+            if (eventSink != null)
+            {
+                eventSink.ui(user, keyId, passphrase);
+            }
+        }
+
+        public void OnRecipientKeyInfo(string keyId, string algorithm)
+        {
+            if (eventSink != null)
+            {
+                eventSink.QN(keyId, algorithm);
+            }
+        }
+
+        public void OnSignatureKeyInfo(string keyId, string hashAlgorithm, string publicKeyAlgorithm)
+        {
+            if (eventSink != null)
+            {
+                eventSink.uu(keyId, hashAlgorithm, publicKeyAlgorithm);
+            }
+        }
+
+        public void OnSignatureStatus(string keyId, int result)
+        {
+            if (eventSink != null)
+            {
+                eventSink.Ql(keyId, result);
+            }
+        }
+
+        public void OnStatusMessage(string message)
+        {
+            if (eventSink != null)
+            {
+                eventSink.Yg(message);
+            }
+        }
+
+        public void OnProgress(long total, int percent, int direction, bool[] flags)
+        {
+            if (eventSink != null)
+            {
+                eventSink.K(total, percent, direction, flags);
+            }
+        }
+    }
+}

@@ -1,0 +1,602 @@
+using MelmeTro.FtpportOps.WebStart;
+using MelmeTro.PortOps;
+using System;
+using System.IO;
+using System.Net;
+using System.Runtime.InteropServices;
+
+namespace QuadeRix {
+    /// <summary>
+    /// Wraps one ProxyClient held in host.inw and the optional listener held in host.y. Setters
+    /// translate ConnectionException into ErrorCodeException; getters do not.
+    /// </summary>
+    internal class ProxyConnection : IHeaderParser, IDisposable {
+        private ClientHost host;
+
+        /// <summary>
+        /// Plain state container; no logic is shown.
+        /// </summary>
+        internal sealed class SessionState2 {
+            internal bool isOpen;
+            internal StreamWrapper stream;
+            internal bool isDisposed;
+            internal bool isReady;
+            internal LineReader3 transferMode;
+            internal int bufferSize;
+            internal IMessageWriter2 cursor;
+
+            internal SessionState2() {
+            }
+        }
+
+        /// <summary>
+        /// Auto layout is allowed because this struct is only used inside managed code, never
+        /// passed to native code.
+        /// </summary>
+        [StructLayout(LayoutKind.Auto)]
+        internal struct SessionSlot {
+            internal ConnectionHost session;
+        }
+
+        public ProxyConnection() : this((IStreamSink)null) {
+        }
+
+        /// <summary>
+        /// host.y may be null. Default-setting failures are swallowed, so construction never throws
+        /// a ConnectionException.
+        /// </summary>
+        public ProxyConnection(IStreamSink sink) {
+            host.inw = null;
+            host.y = null;
+            host.y = sink;
+            try {
+                // This instance is passed as both callback arguments, which routes the client's
+                // events into the Notify methods below.
+                host.inw = new ProxyClient(this, this);
+                host.inw.UI(new byte[0]);
+                host.inw.fp(false);
+                host.inw.fq(true);
+                host.inw.SetLocalPort(0);
+                host.inw.SetHeaderText("");
+                host.inw.Uc(0);
+                // SetTimeout(60) sets the value that GetRetries later reads through
+                // GetTimeoutSeconds.
+                host.inw.SetTimeout(60);
+            }
+            catch (ConnectionException) {
+            }
+        }
+
+        /// <summary>
+        /// Nulling host.inw makes a repeated Dispose call harmless; any other call after Dispose
+        /// throws NullReferenceException.
+        /// </summary>
+        public void Dispose() {
+            if (host.inw != null) {
+                host.inw.Dispose();
+                host.inw = null;
+            }
+        }
+
+        public void SetListener(IStreamSink sink) {
+            host.y = sink;
+        }
+
+        public bool IsAvailable() {
+            return host.inw.Tu();
+        }
+
+        public void SetAutoClose(bool value) {
+            try {
+                host.inw.Uk(value);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public int GetLimit() {
+            return host.inw.TO();
+        }
+
+        public bool IsEnabled() {
+            return host.inw.TH();
+        }
+
+        public void SetVerbose(bool value) {
+            try {
+                host.inw.Uj(value);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void WriteData(byte[] data) {
+            try {
+                host.inw.UT(data);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void WriteSegment(byte[] data, int offset, int length) {
+            try {
+                host.inw.UT(EncodingHelper.SliceBytes(data, offset, length));
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void WriteText(string text) {
+            try {
+                host.inw.UT(EncodingHelper.EncodeDefault(text));
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public byte[] ReadData() {
+            return (byte[])host.inw.TN();
+        }
+
+        public void SendData(byte[] data) {
+            try {
+                host.inw.UI(data);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void SendSegment(byte[] data, int offset, int length) {
+            try {
+                host.inw.UI(EncodingHelper.SliceBytes(data, offset, length));
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void SendText(string text) {
+            try {
+                host.inw.UI(EncodingHelper.EncodeDefault(text));
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        /// <summary>
+        /// A new FirewallSettings object is passed, replacing the current firewall settings with
+        /// default ones.
+        /// </summary>
+        public void SendDefault() {
+            try {
+                host.inw.Us(new FirewallSettings());
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        /// <summary>
+        /// The firewall members act on the object returned by HK(), so they all read and change the
+        /// same settings.
+        /// </summary>
+        public bool IsOptionSet() {
+            return host.inw.HK().GetFrameworkLabel();
+        }
+
+        public void SetOptionFlag(bool value) {
+            try {
+                host.inw.HK().SetAutoDetect(value);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public int GetOptionValue() {
+            return host.inw.HK().GetFirewallType();
+        }
+
+        /// <summary>
+        /// Maps the numbers 0 to 3 onto their names. Any other value throws, and the exception
+        /// reaches the caller as an ErrorCodeException, for example 4 gives "The Enum value '4' is
+        /// invalid."
+        /// </summary>
+        public string GetProxyType() {
+            try {
+                int num = GetOptionValue();
+                switch (num) {
+                    case 0:
+                        return "NONE";
+                    case 1:
+                        return "TUNNEL";
+                    case 2:
+                        return "SOCKS4";
+                    case 3:
+                        return "SOCKS5";
+                    default:
+                        throw new ConnectionException("The Enum value '" + num + "' is invalid.");
+                }
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        /// <summary>
+        /// The mode is not range-checked here; a value outside 0 to 3 makes GetProxyType throw
+        /// later.
+        /// </summary>
+        public void SetProxyMode(int mode) {
+            try {
+                host.inw.HK().SetFirewallType(mode);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        /// <summary>
+        /// Null is rejected first, then the text is trimmed and compared against the four names. A
+        /// null result from trimming, or any other text, falls through to the invalid-value
+        /// exception, which quotes the original untrimmed text.
+        /// </summary>
+        public void SetProxyTypeFromText(string text) {
+            try {
+                if (text == null) {
+                    throw new ConnectionException("The Enum string value can't be null.");
+                }
+                string value = EnumParser.TrimText<string>(text, 824, 817);
+                if (value != null) {
+                    if (SendFileOpBase.AreEqual<string, string>(value, "NONE", 'ȓ', 'Ȯ')) {
+                        // SetProxyMode translates its own errors, so this method can also throw an
+                        // ErrorCodeException that came from there.
+                        SetProxyMode(0);
+                        return;
+                    }
+                    if (SendFileOpBase.AreEqual<string, string>(value, "TUNNEL", '®', '\u0093')) {
+                        SetProxyMode(1);
+                        return;
+                    }
+                    if (SendFileOpBase.AreEqual<string, string>(value, "SOCKS4", '¬', '\u0091')) {
+                        SetProxyMode(2);
+                        return;
+                    }
+                    if (SendFileOpBase.AreEqual<string, string>(value, "SOCKS5", 'Ʋ', 'Ə')) {
+                        SetProxyMode(3);
+                        return;
+                    }
+                }
+                throw new ConnectionException("The Enum string value '" + text + "' is invalid.");
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        /// <summary>
+        /// This returns GetHost of the firewall settings, even though the method is named for the
+        /// user.
+        /// </summary>
+        public string GetProxyUser() {
+            return (string)host.inw.HK().GetHost();
+        }
+
+        public void SetProxyHost(string value) {
+            try {
+                host.inw.HK().SetHost(value);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public string GetProxyPassword() {
+            return (string)host.inw.HK().GetPassword();
+        }
+
+        public void SetProxyPassword(string value) {
+            try {
+                host.inw.HK().SetPassword(value);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public int GetProxyPort() {
+            return host.inw.HK().GetPort();
+        }
+
+        public void SetProxyPort(int port) {
+            try {
+                host.inw.HK().SetPort(port);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        /// <summary>
+        /// This returns GetUser of the firewall settings, even though the method is named for the
+        /// address; SetProxyAddress likewise calls SetUser.
+        /// </summary>
+        public string GetProxyAddress() {
+            return (string)host.inw.HK().GetUser();
+        }
+
+        public void SetProxyAddress(string value) {
+            try {
+                host.inw.HK().SetUser(value);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public bool IsAutoConnect() {
+            return host.inw.TJ();
+        }
+
+        public void SetAutoConnect(bool value) {
+            try {
+                host.inw.fp(value);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public bool IsSslEnabled() {
+            return host.inw.TG();
+        }
+
+        public void SetSslEnabled(bool value) {
+            try {
+                host.inw.fq(value);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public string GetDefaultPath() {
+            return (string)host.inw.GetLocalHost();
+        }
+
+        public void SetDefaultPath(string path) {
+            try {
+                host.inw.SetLocalHost(path);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        /// <summary>
+        /// GetTimeout and SetTimeout go to the local port; GetRetries and SetRetries go to the
+        /// timeout instead.
+        /// </summary>
+        public int GetTimeout() {
+            return host.inw.GetLocalPort();
+        }
+
+        public void SetTimeout(int value) {
+            try {
+                host.inw.SetLocalPort(value);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        /// <summary>
+        /// Reads Hx, while the setter writes through SetHeaderText; the constructor starts this
+        /// value as an empty string.
+        /// </summary>
+        public string GetLogFile() {
+            return (string)host.inw.Hx();
+        }
+
+        public void SetLogFile(string path) {
+            try {
+                host.inw.SetHeaderText(path);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public int GetBufferLength() {
+            return host.inw.Hi();
+        }
+
+        public void SetBufferLength(int length) {
+            try {
+                host.inw.Uc(length);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public bool IsLoggingEnabled() {
+            return host.inw.GetHashAlgorithm();
+        }
+
+        public void SetLoggingEnabled(bool value) {
+            try {
+                host.inw.SetOverwriteFlag(value);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public int GetRetries() {
+            return host.inw.GetTimeoutSeconds();
+        }
+
+        public void SetRetries(int count) {
+            try {
+                host.inw.SetTimeout(count);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public string GetRemoteFile(string name) {
+            try {
+                return (string)host.inw.b(name);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void SetRemoteFileInfo(string name, int value) {
+            try {
+                host.inw.b(name, value);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void Reconnect() {
+            try {
+                host.inw.HC();
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void Abort() {
+            try {
+                host.inw.WaitShort();
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public string GetServerBanner() {
+            try {
+                return (string)host.inw.Hf();
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void ResetSession() {
+            try {
+                host.inw.Abort();
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void WriteRawData(byte[] data) {
+            try {
+                host.inw.Ua(data);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void WriteRawText(string text) {
+            try {
+                host.inw.UM(text);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void SendRawText(string text) {
+            try {
+                host.inw.SetDate(text);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        /// <summary>
+        /// The cast throws InvalidCastException unless the stream is a StreamWrapper, and that
+        /// exception is not translated.
+        /// </summary>
+        public void SendStream(Stream stream) {
+            try {
+                host.inw.Ur((StreamWrapper)stream);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public void ReceiveStream(Stream stream) {
+            try {
+                host.inw.Ue((StreamWrapper)stream);
+            }
+            catch (ConnectionException e) {
+                throw new ErrorCodeException(e);
+            }
+        }
+
+        public virtual void NotifyStarted(int code, string text) {
+            if (host.y != null) {
+                host.y.OnStarted(code, text);
+            }
+        }
+
+        public virtual void NotifyRecordChanged(string name, int index, string value) {
+            if (host.y != null) {
+                host.y.OnRecordChanged(name, index, value);
+            }
+        }
+
+        public virtual void NotifyDataReceived(byte[] data, bool last) {
+            if (host.y != null) {
+                host.y.OnDataReceived(data, last);
+            }
+        }
+
+        public virtual void NotifyMessage(int code, string text) {
+            if (host.y != null) {
+                host.y.OnMessage(code, text);
+            }
+        }
+
+        public virtual void NotifyWarning(int code, string text) {
+            if (host.y != null) {
+                host.y.OnWarning(code, text);
+            }
+        }
+
+        public virtual void NotifyFinished() {
+            if (host.y != null) {
+                host.y.OnFinished();
+            }
+        }
+
+        /// <summary>
+        /// key and check are unused; this simply returns the request's Headers collection.
+        /// </summary>
+        internal static WebHeaderCollection GetRequestHeaders<T0>(T0 request, char key, int check) where T0 : WebRequest {
+            return request.Headers;
+        }
+    }
+}

@@ -1,0 +1,1231 @@
+using System;
+using System.Security.Cryptography;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Runtime;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using MelmeTro;
+
+namespace QuadeRix {
+/// <summary>
+/// Holds queue settings. Strings default to empty, the timeout to 0 and both flags to false.
+/// </summary>
+internal sealed class QueueOptions : System.ICloneable {
+
+	public const int StatusUnknown = 0;
+
+	public const int StatusPending = 1;
+
+	public const int StatusActive = 2;
+
+	public const int StatusSuspended = 3;
+
+	public const int StatusClosed = 4;
+
+	public const int StatusDeleted = 5;
+
+	private TransportOptions.TransportState state;
+
+	public QueueOptions () {
+		state = new TransportOptions.TransportState();
+		state.Header = new TextBuffer2();
+		state.Body = new TextBuffer2();
+		state.Trailer = new TextBuffer2();
+		state.Footer = new TextBuffer2();
+		state.Extra = new TextBuffer2();
+		state.Tail = new TextBuffer2();
+		state.Header.L("");
+		state.Body.L("");
+		state.Trailer.L("");
+		state.Footer.L("");
+		state.Extra.L("");
+		state.Tail.L("");
+		state.Length = 0;
+		state.IsChunked = false;
+		state.IsFinal = false;
+	}
+
+	public QueueOptions (string name, string url, string arn, string region, int timeout, bool enabled, string label, string tag, bool hidden) {
+		state = new TransportOptions.TransportState();
+		state.Header = new TextBuffer2();
+		state.Body = new TextBuffer2();
+		state.Trailer = new TextBuffer2();
+		state.Footer = new TextBuffer2();
+		state.Extra = new TextBuffer2();
+		state.Tail = new TextBuffer2();
+		state.Header.L(name);
+		state.Body.L(url);
+		state.Trailer.L(arn);
+		state.Footer.L(region);
+		state.Extra.L(label);
+		state.Tail.L(tag);
+		state.Length = timeout;
+		state.IsChunked = enabled;
+		state.IsFinal = hidden;
+	}
+
+	public string GetLabel () {
+		return state.Extra.y() as string;
+	}
+
+	public string GetTag () {
+		return (string)state.Tail.y();
+	}
+
+	public string GetRegion () {
+		return state.Footer.y() as string;
+	}
+
+	public string GetArn () {
+		return state.Trailer.y() as string;
+	}
+
+	public string GetName () {
+		return state.Header.y() as string;
+	}
+
+	public string GetUrl () {
+		return state.Body.y() as string;
+	}
+
+	public int GetTimeout () {
+		return state.Length;
+	}
+
+	public bool IsEnabled () {
+		return state.IsChunked;
+	}
+
+	public bool IsHidden () {
+		return state.IsFinal;
+	}
+
+	public void SetLabel (string value) {
+		state.Extra.L(value);
+	}
+
+	public void SetTag (string value) {
+		state.Tail.L(value);
+	}
+
+	public void SetRegion (string value) {
+		state.Footer.L(value);
+	}
+
+	public void SetArn (string value) {
+		state.Trailer.L(value);
+	}
+
+	public void SetName (string value) {
+		state.Header.L(value);
+	}
+
+	public void SetUrl (string value) {
+		state.Body.L(value);
+	}
+
+	public void SetTimeout (int value) {
+		state.Length = value;
+	}
+
+	public void SetEnabled (bool value) {
+		state.IsChunked = value;
+	}
+
+	public void SetHidden (bool value) {
+		state.IsFinal = value;
+	}
+
+	/// <summary>
+	/// Builds a new instance from the current values, so the copy gets its own buffers.
+	/// </summary>
+	public object Clone () {
+		return new QueueOptions(state.Header.y(), state.Body.y(), state.Trailer.y(), state.Footer.y(), state.Length, state.IsChunked, state.Extra.y(), state.Tail.y(), state.IsFinal);
+	}
+}
+
+/// <summary>
+/// Holds MDN receipt settings. Strings default to empty and numbers to 0.
+/// </summary>
+internal sealed class ReceiveMdnSettings : System.ICloneable {
+
+	private TextBuffer2 messageId;
+
+	private TextBuffer2 originator;
+
+	private TextBuffer2 disposition;
+
+	private int retryCount;
+
+	private MelmeTro.As2portOps.ReceiveMDN.ParseBuffer details;
+
+	public ReceiveMdnSettings () {
+		messageId = new TextBuffer2();
+		originator = new TextBuffer2();
+		details.k = new TextBuffer2();
+		details.V = new TextBuffer2();
+		details.E = new TextBuffer2();
+		disposition = new TextBuffer2();
+		messageId.L("");
+		originator.L("");
+		details.k.L("");
+		details.V.L("");
+		details.E.L("");
+		disposition.L("");
+		details.p = 0;
+		details.j = 0;
+		retryCount = 0;
+		details.q = false;
+	}
+
+	public ReceiveMdnSettings (string messageIdValue, string originatorValue, string recipient, string subject, string address, string dispositionValue, int timeoutSeconds, int port, int retries, bool signed) {
+		messageId = new TextBuffer2();
+		originator = new TextBuffer2();
+		details.k = new TextBuffer2();
+		details.V = new TextBuffer2();
+		details.E = new TextBuffer2();
+		disposition = new TextBuffer2();
+		messageId.L(messageIdValue);
+		originator.L(originatorValue);
+		details.k.L(recipient);
+		details.V.L(subject);
+		details.E.L(address);
+		disposition.L(dispositionValue);
+		details.p = timeoutSeconds;
+		details.j = port;
+		retryCount = retries;
+		details.q = signed;
+	}
+
+	public string GetMessageId () {
+		return messageId.y() as string;
+	}
+
+	public string GetAddress () {
+		return (string)details.E.y();
+	}
+
+	public string GetRecipient () {
+		return (string)details.k.y();
+	}
+
+	public string GetDisposition () {
+		return (string)disposition.y();
+	}
+
+	public string GetOriginator () {
+		return (string)originator.y();
+	}
+
+	public string GetSubject () {
+		return details.V.y() as string;
+	}
+
+	public int GetPort () {
+		return details.j;
+	}
+
+	public int GetRetryCount () {
+		return retryCount;
+	}
+
+	public int GetTimeoutSeconds () {
+		return details.p;
+	}
+
+	public bool IsSigned () {
+		return details.q;
+	}
+
+	public void SetMessageId (string value) {
+		messageId.L(value);
+	}
+
+	public void SetAddress (string value) {
+		details.E.L(value);
+	}
+
+	public void SetRecipient (string value) {
+		details.k.L(value);
+	}
+
+	public void SetDisposition (string value) {
+		disposition.L(value);
+	}
+
+	public void SetOriginator (string value) {
+		originator.L(value);
+	}
+
+	public void SetSubject (string value) {
+		details.V.L(value);
+	}
+
+	public void SetPort (int value) {
+		details.j = value;
+	}
+
+	public void SetRetryCount (int value) {
+		retryCount = value;
+	}
+
+	public void SetTimeoutSeconds (int value) {
+		details.p = value;
+	}
+
+	public void SetSigned (bool value) {
+		details.q = value;
+	}
+
+	/// <summary>
+	/// Builds a new instance from the current values, so the copy gets its own buffers.
+	/// </summary>
+	public object Clone () {
+		return new ReceiveMdnSettings(messageId.y(), originator.y(), details.k.y(), details.V.y(), details.E.y(), disposition.y(), details.p, details.j, retryCount, details.q);
+	}
+}
+
+internal sealed class SqsClient : SignedQueryRequest {
+
+	private const string HttpUrl = "http://queue.amazonaws.com/";
+
+	private const string HttpsUrl = "https://queue.amazonaws.com/";
+
+	private ElementList messages;
+
+	private ElementList messageAttributes;
+
+	private TextBuffer2 buffer;
+
+	private int visibilityTimeout;
+
+	internal TextBuffer2 requestId;
+
+	private Encryptor.EncryptionInfo settings;
+
+	public SqsClient (object listener, object context) : base(listener, context) {
+		settings = new Encryptor.EncryptionInfo();
+		messages = new ElementList();
+		settings.KeyCertificate = new ElementList();
+		ArgumentItems = new ElementList();
+		messageAttributes = new ElementList();
+		buffer = new TextBuffer2();
+		settings.CipherData = new TextBuffer2();
+		settings.DigestData = new TextBuffer2();
+		settings.EncryptionMethod = new TextBuffer2();
+		settings.KeyValue = new TextBuffer2();
+		settings.Nonce = new TextBuffer2();
+		settings.Signature = null;
+		requestId = new TextBuffer2();
+		if (listener is IFileTransferEvents)
+		{
+			settings.Signature = (IFileTransferEvents)listener;
+		}
+		((ProxyClient)this).hasListener = true;
+		// The signing version must be set before GetAccessKeyId runs, because PrepareRequest
+		// inside it branches on this value.
+		SigningVersion.L("4");
+		// A ConnectionException during the initial reset is swallowed, so construction always
+		// completes.
+		try
+		{
+			GetAccessKeyId();
+		}
+		catch (ConnectionException)
+		{
+		}
+	}
+
+	public ElementList GetMessages () {
+		return ArgumentItems;
+	}
+
+	public void SetMessages (ElementList list) {
+		ArgumentItems = list;
+	}
+
+	public int SetQueueNamePrefix (string prefix) {
+		return settings.CipherData.L(prefix);
+	}
+
+	public int IndexOfAction (string value) {
+		return buffer.L(value);
+	}
+
+	public int SetVisibilityTimeout (int timeout) {
+		visibilityTimeout = timeout;
+		return 0;
+	}
+
+	public int SetMaxMessages (int count) {
+		settings.KeySize = count;
+		return 0;
+	}
+
+	/// <summary>
+	/// Rewrites the endpoint URL each time it is called, replacing any URL set through the "Url"
+	/// property.
+	/// </summary>
+	public int SetUseHttps (bool useHttps) {
+		settings.IsOaep = useHttps;
+		if (settings.IsOaep)
+		{
+			settings.KeyValue.L("https://queue.amazonaws.com/");
+		}
+		else
+		{
+			settings.KeyValue.L("http://queue.amazonaws.com/");
+		}
+		return 0;
+	}
+
+	public string ResetRequest () {
+		return settings.CipherData.y() as string;
+	}
+
+	public string GetBuffer () {
+		return (string)buffer.y();
+	}
+
+	public int GetPath () {
+		return visibilityTimeout;
+	}
+
+	public int GetMaxMessages () {
+		return settings.KeySize;
+	}
+
+	public ElementList GetServiceName () {
+		return messages;
+	}
+
+	public ElementList GetRegion () {
+		return (ElementList)settings.KeyCertificate;
+	}
+
+	/// <summary>
+	/// Restores defaults: clears the message attributes, uses the plain HTTP endpoint, API version
+	/// "2009-02-01", error paths for code and message, service "sqs", one message per receive and a
+	/// visibility timeout of 0.
+	/// </summary>
+	public int GetAccessKeyId () {
+		ListClearer.ClearList<ArrayList>(messageAttributes, '\u027B', '\u0228');
+		settings.KeyValue.L("http://queue.amazonaws.com/");
+		IndexOfApiVersion("2009-02-01");
+		IndexOfUrl(settings.KeyValue.y());
+		base.IndexOfAction("/ErrorResponse/Error/Code");
+		IndexOfEndpoint("/ErrorResponse/Error/Message");
+		SetServiceName("sqs");
+		IndexOfApiVersion("2009-02-01");
+		base.ResetRequest();
+		PrepareRequest();
+		// The flag is cleared first, and then SetUseHttps(false) rewrites the endpoint URL to
+		// match it.
+		settings.IsOaep = false;
+		SetUseHttps(false);
+		settings.KeySize = 1;
+		visibilityTimeout = 0;
+		return 0;
+	}
+
+	public void CheckInterrupted () {
+		((ISoapClientEngine)this).o();
+	}
+
+	private int SendAction (string queuePath) {
+		TextBuffer2 url = new TextBuffer2();
+		TextBuffer2 path = new TextBuffer2();
+		url.L(settings.KeyValue.y());
+		// A trailing slash is guaranteed so the queue path appended or set afterwards joins the
+		// endpoint as one segment.
+		if (!url.dy("/"))
+		{
+			url.o("/");
+		}
+		if (queuePath != null)
+		{
+			path.L(queuePath);
+		}
+		// Signing version "4" sets the path, region and headers separately before building the
+		// query URL. Any other version appends the path to the endpoint and sends a plain GET.
+		if (SigningVersion.dn("4"))
+		{
+			SetPath(path.y());
+			IndexOfUrl(url.y());
+			ResolveRegion();
+			UseGetMethod();
+			AddVersionHeader();
+			// The payload hash must be computed before ApplySigV4Headers, because that call reads
+			// the hash back from settings.Nonce.
+			AddPayloadHashHeader();
+			ApplySigV4Headers(settings.Nonce.y());
+			BuildQueryUrl();
+		}
+		else
+		{
+			url.b(path.A());
+			IndexOfUrl(url.y());
+			SendGetRequest();
+		}
+		return 0;
+	}
+
+	private void PrepareRequest () {
+		if (SigningVersion.dn("4"))
+		{
+			ResetV4Request();
+		}
+		else
+		{
+			AddSignatureParameters();
+		}
+	}
+
+	private void AddParameter (string name, string value) {
+		if (SigningVersion.dn("4"))
+		{
+			base.AddStringParam(name, value, "");
+		}
+		else
+		{
+			signer.V(name, value);
+		}
+	}
+
+	private void AddIntValue (string name, int value) {
+		if (SigningVersion.dn("4"))
+		{
+			AddIntParam(name, value, 0);
+		}
+		else
+		{
+			signer.E(name, value);
+		}
+	}
+
+	private int AddAttributeList (string name, ElementList attributes, bool namesOnly) {
+		int result;
+		if (SigningVersion.dn("4"))
+		{
+			result = AddMessageAttributes(name, attributes, namesOnly);
+		}
+		else
+		{
+			result = signer.f(name, attributes, namesOnly);
+		}
+		return result;
+	}
+
+	private void ResetV4Request () {
+		ClearQueryState();
+		SetPath("");
+	}
+
+	private void UseGetMethod () {
+		SetHttpMethod("GET");
+	}
+
+	private void AddVersionHeader () {
+		TextBuffer2 header = new TextBuffer2();
+		ClearParams();
+		// With service name "sqs" this builds the header name "x-amz-sqs-version".
+		header.o("x-amz-");
+		header.o(base.GetServiceName());
+		header.o("-version");
+		AddHeader(header.y(), base.GetApiVersion());
+	}
+
+	private void AddPayloadHashHeader () {
+		TextBuffer2 payload = new TextBuffer2();
+		// settings.Nonce is emptied and then refilled with the SHA-256 of the payload. It holds
+		// that value until the next request.
+		settings.Nonce.L();
+		ParseResponseStream(payload);
+		HashSha256(payload, settings.Nonce);
+		AddHeader("x-amz-content-sha256", settings.Nonce.y());
+	}
+
+	private void ResolveRegion () {
+		TextBuffer2 host = new TextBuffer2();
+		host.P(settings.KeyValue.A());
+		host.z();
+		// The legacy host and the named regional hosts each map to a fixed region. For any other
+		// host, "us-east-1" is used only when the check on the current region returns 0; otherwise
+		// the region already set stays.
+		if (host.bd("queue.amazonaws.com"))
+		{
+			SetRegion("us-east-1");
+		}
+		else if (host.bd("sqs.us-east-1.amazonaws.com"))
+		{
+			SetRegion("us-east-1");
+		}
+		else if (host.bd("sqs.us-west-1.amazonaws.com"))
+		{
+			SetRegion("us-west-1");
+		}
+		else if (host.bd("sqs.us-west-2.amazonaws.com"))
+		{
+			SetRegion("us-west-2");
+		}
+		else if (host.bd("sqs.eu-west-1.amazonaws.com"))
+		{
+			SetRegion("eu-west-1");
+		}
+		else if (host.bd("sqs.eu-central-1.amazonaws.com"))
+		{
+			SetRegion("eu-central-1");
+		}
+		else if (host.bd("sqs.ap-southeast-1.amazonaws.com"))
+		{
+			SetRegion("ap-southeast-1");
+		}
+		else if (host.bd("sqs.ap-northeast-1.amazonaws.com"))
+		{
+			SetRegion("ap-northeast-1");
+		}
+		else if (host.bd("sqs.ap-southeast-2.amazonaws.com"))
+		{
+			SetRegion("ap-southeast-2");
+		}
+		else if (host.bd("sqs.ap-northeast-2.amazonaws.com"))
+		{
+			SetRegion("ap-northeast-2");
+		}
+		else if (host.bd("sqs.sa-east-1.amazonaws.com"))
+		{
+			SetRegion("sa-east-1");
+		}
+		else if (host.bd("sqs.cn-north-1.amazonaws.com"))
+		{
+			SetRegion("cn-north-1");
+		}
+		else if (((SessionBase)this).AddSignedElementId(base.GetRegion()) == 0)
+		{
+			SetRegion("us-east-1");
+		}
+	}
+
+	public int GetUrl () {
+		PrepareRequest();
+		// The queue list is rebuilt on every call; results from earlier listings are discarded.
+		ListClearer.ClearList<ArrayList>(settings.KeyCertificate, '\u0246', '\u0215');
+		AddParameter("Action", "ListQueues");
+		// An empty prefix leaves QueueNamePrefix out, so all queues are listed.
+		if (settings.CipherData.j() > 0)
+		{
+			AddParameter("QueueNamePrefix", settings.CipherData.y());
+		}
+		SendAction(null);
+		cache.wf("/ListQueuesResponse/ListQueuesResult");
+		int count = cache.Od();
+		// Result children are addressed by 1-based index.
+		int index = 1;
+		while (index <= count)
+		{
+			TextBuffer2 path = new TextBuffer2();
+			TextBuffer2 url = new TextBuffer2();
+			TextBuffer2 name = new TextBuffer2();
+			QueueAttribute queue = new QueueAttribute();
+			path.L("/ListQueuesResponse/ListQueuesResult/[");
+			path.v(index);
+			path.o("]");
+			cache.wf(path.y());
+			url.L(cache.Os());
+			name.L(url.y());
+			// The name is the text after the position Nb returns; the +1 drops the slash itself.
+			name.db(url.Nb('/', 8) + 1);
+			FireQueue(name.y(), url.y());
+			queue.SetName(name.y());
+			queue.SetValue(url.y());
+			SessionHandler.CollectState<ArrayList, object>(settings.KeyCertificate, queue, 638, 539);
+			index++;
+		}
+		return 0;
+	}
+
+	public string CreateQueue (string queueName) {
+		PrepareRequest();
+		AddParameter("Action", "CreateQueue");
+		AddParameter("QueueName", queueName);
+		// Any value below 0 omits DefaultVisibilityTimeout, so the queue default applies. After a
+		// reset the value is 0, and 0 is sent.
+		if (visibilityTimeout > -1)
+		{
+			TextBuffer2 timeout = new TextBuffer2();
+			timeout.v(visibilityTimeout);
+			AddParameter("DefaultVisibilityTimeout", timeout.y());
+		}
+		SendAction(null);
+		cache.wf("/CreateQueueResponse/CreateQueueResult/QueueUrl");
+		settings.DigestData.L(cache.Os());
+		// The queue URL is cut the same way as in the listing, so the returned value is the name
+		// part, not the full URL.
+		settings.DigestData.db(settings.DigestData.Nb('/', 8) + 1);
+		return (string)settings.DigestData.y();
+	}
+
+	public string SendMessage (string queuePath, string body) {
+		PrepareRequest();
+		AddParameter("Action", "SendMessage");
+		AddParameter("MessageBody", body);
+		// namesOnly is false here, so attribute names, types and values are sent with the message.
+		AddAttributeList("MessageAttribute", messageAttributes, false);
+		SendAction(queuePath);
+		cache.wf("/SendMessageResponse/SendMessageResult/MessageId");
+		settings.EncryptionMethod.L(cache.Os());
+		return settings.EncryptionMethod.y() as string;
+	}
+
+	public string ChangeMessageVisibility (string queuePath, string receiptHandle, int timeout) {
+		PrepareRequest();
+		AddParameter("Action", "ChangeMessageVisibility");
+		AddIntValue("VisibilityTimeout", timeout);
+		AddParameter("ReceiptHandle", receiptHandle);
+		SendAction(queuePath);
+		cache.wf("/ChangeMessageVisibilityResponse/ResponseMetadata/RequestId");
+		requestId.L(cache.Os());
+		return requestId.y() as string;
+	}
+
+	public string AddStringParam (string queuePath, string attributeName, string attributeValue) {
+		PrepareRequest();
+		AddParameter("Action", "SetQueueAttributes");
+		// Only one attribute is set per call, always as entry 1.
+		AddParameter("Attribute.1.Name", attributeName);
+		AddParameter("Attribute.1.Value", attributeValue);
+		SendAction(queuePath);
+		cache.wf("/SetQueueAttributesResponse/ResponseMetadata/RequestId");
+		requestId.L(cache.Os());
+		return requestId.y() as string;
+	}
+
+	public string GetQueueAttributes (string queuePath) {
+		PrepareRequest();
+		AddParameter("Action", "GetQueueAttributes");
+		AddParameter("AttributeName", "All");
+		SendAction(queuePath);
+		cache.wf("/GetQueueAttributesResponse/ResponseMetadata/RequestId");
+		requestId.L(cache.Os());
+		cache.wf("/GetQueueAttributesResponse/GetQueueAttributesResult");
+		int count = cache.Od();
+		int index = 1;
+		while (index <= count)
+		{
+			// Each attribute is read relative to the result node: "[i]/Name", then "../Value",
+			// then "../../" to return for the next index.
+			object path = Asn1BitString.JoinValues<object, object, object>("[", (object)index, "]/Name", 185, 217);
+			cache.wf((string)path);
+			string name = cache.Os();
+			cache.wf("../Value");
+			string value = cache.Os();
+			cache.wf("../../");
+			// Attributes are appended and never cleared here, so repeated calls add to the entries
+			// already in the list.
+			if (ArgumentItems == null)
+			{
+				ArgumentItems = new ElementList();
+			}
+			SolviTiaion6 attribute = new SolviTiaion6();
+			attribute.SetName(name);
+			attribute.SetValue(value);
+			ArgumentItems.AddItem(attribute);
+			index++;
+		}
+		return (string)requestId.y();
+	}
+
+	public string AddPermission (string queuePath, string label, string accountId, string actionName) {
+		PrepareRequest();
+		AddParameter("Action", "AddPermission");
+		AddParameter("Label", label);
+		// Grants a single account a single action per call.
+		AddParameter("AWSAccountId.1", accountId);
+		AddParameter("ActionName.1", actionName);
+		SendAction(queuePath);
+		cache.wf("/AddPermissionResponse/ResponseMetadata/RequestId");
+		requestId.L(cache.Os());
+		return (string)requestId.y();
+	}
+
+	public string RemovePermission (string queuePath, string label) {
+		PrepareRequest();
+		AddParameter("Action", "RemovePermission");
+		AddParameter("Label", label);
+		SendAction(queuePath);
+		cache.wf("/RemovePermissionResponse/ResponseMetadata/RequestId");
+		requestId.L(cache.Os());
+		return requestId.y() as string;
+	}
+
+	public int ReceiveMessage (string queuePath) {
+		TextBuffer2 maxMessages = new TextBuffer2();
+		PrepareRequest();
+		// The received-message list is cleared on every call, so it holds only the latest batch.
+		ListClearer.ClearList<ArrayList>(messages, '\u02A8', '\u02FB');
+		AddParameter("Action", "ReceiveMessage");
+		maxMessages.v(settings.KeySize);
+		AddParameter("MaxNumberOfMessages", maxMessages.y());
+		// namesOnly is true here, so only attribute names are sent, selecting which attributes the
+		// service returns.
+		AddAttributeList("MessageAttributeName", messageAttributes, true);
+		// As in CreateQueue, a negative timeout leaves VisibilityTimeout out of the request.
+		if (visibilityTimeout > -1)
+		{
+			TextBuffer2 timeout = new TextBuffer2();
+			timeout.v(visibilityTimeout);
+			AddParameter("VisibilityTimeout", timeout.y());
+		}
+		SendAction(queuePath);
+		cache.wf("/ReceiveMessageResponse/ReceiveMessageResult");
+		int count = cache.Od();
+		int index = 1;
+		while (index <= count)
+		{
+			TextBuffer2 messageId = new TextBuffer2();
+			TextBuffer2 receiptHandle = new TextBuffer2();
+			TextBuffer2 body = new TextBuffer2();
+			TextBuffer2 md5 = new TextBuffer2();
+			TextBuffer2 path = new TextBuffer2();
+			SqsMessage message = new SqsMessage();
+			path.L("/ReceiveMessageResponse/ReceiveMessageResult/[");
+			path.v(index);
+			path.o("]/MessageId");
+			cache.wf(path.y());
+			messageId.L(cache.Os());
+			path.L("/ReceiveMessageResponse/ReceiveMessageResult/[");
+			path.v(index);
+			path.o("]/ReceiptHandle");
+			cache.wf(path.y());
+			receiptHandle.L(cache.Os());
+			path.L("/ReceiveMessageResponse/ReceiveMessageResult/[");
+			path.v(index);
+			path.o("]/Body");
+			cache.wf(path.y());
+			body.L(cache.Os());
+			path.L("/ReceiveMessageResponse/ReceiveMessageResult/[");
+			path.v(index);
+			path.o("]/MD5OfBody");
+			cache.wf(path.y());
+			md5.L(cache.Os());
+			path.L("/ReceiveMessageResponse/ReceiveMessageResult/[");
+			path.v(index);
+			path.o("]/MessageAttribute");
+			// Attributes are walked by 1-based index until no element exists at the next index, so
+			// a message without MessageAttribute skips this block entirely.
+			if (cache.wt(path.y()))
+			{
+				int attributeIndex = 1;
+				path.o("[");
+				// prefixLength marks the path just after "[", so each pass cuts back to it and
+				// appends the next index. For example, ".../MessageAttribute[" plus 2 plus "]".
+				int prefixLength = path.j();
+				path.v(attributeIndex);
+				path.o("]");
+				while (cache.wt(path.y()))
+				{
+					TextBuffer2 name = new TextBuffer2();
+					TextBuffer2 dataType = new TextBuffer2();
+					TextBuffer2 value = new TextBuffer2();
+					// baseLength marks ".../MessageAttribute[n]", so each child path (Name,
+					// Value/DataType, value) is built from the same base rather than stacked on
+					// the previous one.
+					int baseLength = path.j();
+					path.o("/Name");
+					cache.wf(path.y());
+					name.L(cache.Os());
+					path.bt(baseLength);
+					path.o("/Value/DataType");
+					cache.wf(path.y());
+					dataType.L(cache.Os());
+					// A type index of 2 selects the BinaryValue element; every other data type is
+					// read from StringValue.
+					path.bt(baseLength);
+					int typeIndex = FieldValue.GetTypeIndex(dataType.y());
+					if (typeIndex == 2)
+					{
+						path.o("/Value/BinaryValue");
+					}
+					else
+					{
+						path.o("/Value/StringValue");
+					}
+					cache.wf(path.y());
+					value.L(cache.Os());
+					// Only attributes already present in messageAttributes by name receive the
+					// returned type and value. Names the response carries that are not in the list
+					// are dropped, and with duplicate names only the first match is updated.
+					for (int i = 0; i < messageAttributes.GetCount(); i++)
+					{
+						FieldValue attribute = (FieldValue)messageAttributes.GetItem(i);
+						if (((SessionBase)this).CompareOrdinal(attribute.GetName(), name.y()) == 0)
+						{
+							attribute.SetDataType(typeIndex);
+							attribute.SetValueText(value.y());
+							break;
+						}
+					}
+					attributeIndex++;
+					path.bt(prefixLength);
+					path.v(attributeIndex);
+					path.o("]");
+				}
+			}
+			FireMessage(messageId.y(), receiptHandle.y(), body.y(), md5.y());
+			message.SetReceiptHandle(body.y());
+			message.SetMessageId(messageId.y());
+			message.SetMd5(md5.y());
+			message.SetBody(receiptHandle.y());
+			SessionHandler.CollectState<ArrayList, object>(messages, message, 908, 1001);
+			index++;
+		}
+		return 0;
+	}
+
+	public int DeleteQueue (string queuePath) {
+		PrepareRequest();
+		AddParameter("Action", "DeleteQueue");
+		// No response element is read; the return value is always 0.
+		SendAction(queuePath);
+		return 0;
+	}
+
+	public int DeleteMessage (string queuePath, string receiptHandle) {
+		PrepareRequest();
+		AddParameter("Action", "DeleteMessage");
+		AddParameter("ReceiptHandle", receiptHandle);
+		SendAction(queuePath);
+		return 0;
+	}
+
+	public int PurgeQueue (string queuePath) {
+		PrepareRequest();
+		AddParameter("Action", "PurgeQueue");
+		SendAction(queuePath);
+		return 0;
+	}
+
+	protected internal override string ApplyProperty (OptionSet options) {
+		if (options.H("Url"))
+		{
+			if (options.D())
+			{
+				return settings.KeyValue.y();
+			}
+			settings.KeyValue.L(options.X());
+			return "";
+		}
+		if (options.H("MessageAttributeCount"))
+		{
+			if (options.D())
+			{
+				return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)messageAttributes.GetCount(), 173, 160);
+			}
+			// Shrinking trims the list, and growing appends empty FieldValue entries. The count is
+			// re-read after each append so the loop stops at newCount.
+			int count = messageAttributes.GetCount();
+			int newCount = options.y();
+			if (count > newCount)
+			{
+				messageAttributes.TrimTo(newCount);
+			}
+			else
+			{
+				while (count < newCount)
+				{
+					FieldValue attribute = new FieldValue();
+					SessionHandler.CollectState<ArrayList, object>(messageAttributes, attribute, 840, 813);
+					count = messageAttributes.GetCount();
+				}
+			}
+			return "";
+		}
+		if (options.H("MessageAttributeName"))
+		{
+			int index = options.q();
+			// An index past the end returns an empty string and changes nothing.
+			if (index >= messageAttributes.GetCount())
+			{
+				return "";
+			}
+			FieldValue attribute = (FieldValue)messageAttributes.GetItem(index);
+			if (options.D())
+			{
+				return attribute.GetName();
+			}
+			attribute.SetName(options.w());
+			return "";
+		}
+		if (options.H("MessageAttributeDataType"))
+		{
+			int index = options.q();
+			if (index >= messageAttributes.GetCount())
+			{
+				return "";
+			}
+			FieldValue attribute = (FieldValue)messageAttributes.GetItem(index);
+			if (options.D())
+			{
+				return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)attribute.GetDataType(), 97, 108);
+			}
+			attribute.SetDataType(options.y());
+			return "";
+		}
+		if (options.H("MessageAttributeValue"))
+		{
+			int index = options.q();
+			if (index >= messageAttributes.GetCount())
+			{
+				return "";
+			}
+			FieldValue attribute = (FieldValue)messageAttributes.GetItem(index);
+			if (options.D())
+			{
+				return attribute.GetValueText();
+			}
+			attribute.SetValueText(options.w());
+			return "";
+		}
+		// PurgeQueue acts only when the property is set, and the value is taken as the queue path.
+		// Reading it falls through to the base class.
+		if (options.H("PurgeQueue"))
+		{
+			if (!options.D())
+			{
+				PurgeQueue(options.w());
+				return "";
+			}
+		}
+		// Any property not handled above is passed to the base class.
+		return base.ApplyProperty(options);
+	}
+
+	/// <summary>
+	/// The base handler runs first. The listener is notified only if it implemented
+	/// IFileTransferEvents at construction.
+	/// </summary>
+	public override void OnStatusMessage (int code, string text) {
+		base.OnStatusMessage(code, text);
+		if (settings.Signature != null)
+		{
+			settings.Signature.uV(code, text);
+		}
+	}
+
+	private void FireMessage (string messageId, string receiptHandle, string body, string md5) {
+		if (settings.Signature != null)
+		{
+			settings.Signature.e(messageId, receiptHandle, body, md5);
+		}
+	}
+
+	private void FireQueue (string name, string url) {
+		if (settings.Signature != null)
+		{
+			settings.Signature.uZ(name, url);
+		}
+	}
+
+	public override void OnWarningMessage (int code, string text) {
+		base.OnWarningMessage(code, text);
+		if (settings.Signature != null)
+		{
+			settings.Signature.ux(code, text);
+		}
+	}
+
+	public override void OnInfoMessage (int code, string text) {
+		base.OnInfoMessage(code, text);
+		if (settings.Signature != null)
+		{
+			settings.Signature.uR(code, text);
+		}
+	}
+
+	public override void OnNamedValue (string name, string value) {
+		base.OnNamedValue(name, value);
+		if (settings.Signature != null)
+		{
+			settings.Signature.uf(name, value);
+		}
+	}
+
+	public override void OnIntValue (int value) {
+		base.OnIntValue(value);
+		if (settings.Signature != null)
+		{
+			settings.Signature.Os(value);
+		}
+	}
+
+	public override void OnCounter (int value) {
+		base.OnCounter(value);
+		if (settings.Signature != null)
+		{
+			settings.Signature.OC(value);
+		}
+	}
+
+	public override void OnBinaryData (int direction, long total, int percent, byte[] data) {
+		base.OnBinaryData(direction, total, percent, data);
+		if (settings.Signature != null)
+		{
+			settings.Signature.M(direction, total, percent, data);
+		}
+	}
+
+	public override void OnTaggedValue (string tag, int code, string text) {
+		base.OnTaggedValue(tag, code, text);
+		if (settings.Signature != null)
+		{
+			settings.Signature.h(tag, code, text);
+		}
+	}
+
+	public override void OnTextValue (string text) {
+		base.OnTextValue(text);
+		if (settings.Signature != null)
+		{
+			settings.Signature.ON(text);
+		}
+	}
+
+	public override void OnFlagArray (byte[] data, string first, string second, string third, bool[] flags) {
+		base.OnFlagArray(data, first, second, third, flags);
+		if (settings.Signature != null)
+		{
+			settings.Signature.t(data, first, second, third, flags);
+		}
+	}
+}
+
+internal sealed class SqsMessage : System.ICloneable {
+
+	private TextBuffer2 body;
+
+	private StreamAdapter.StreamBuffers fields;
+
+	public SqsMessage () {
+		fields = new StreamAdapter.StreamBuffers();
+		fields.Primary = new TextBuffer2();
+		fields.Secondary = new TextBuffer2();
+		fields.Tertiary = new TextBuffer2();
+		body = new TextBuffer2();
+	}
+
+	public SqsMessage (string messageId, string bodyValue, string receiptHandle, string md5) {
+		fields = new StreamAdapter.StreamBuffers();
+		fields.Primary = new TextBuffer2();
+		fields.Secondary = new TextBuffer2();
+		fields.Tertiary = new TextBuffer2();
+		body = new TextBuffer2();
+		fields.Secondary.L(messageId);
+		body.L(bodyValue);
+		fields.Primary.L(receiptHandle);
+		fields.Tertiary.L(md5);
+	}
+
+	public string GetReceiptHandle () {
+		return fields.Primary.y() as string;
+	}
+
+	public string GetMessageId () {
+		return (string)fields.Secondary.y();
+	}
+
+	public string GetMd5 () {
+		return fields.Tertiary.y() as string;
+	}
+
+	public string GetBody () {
+		return (string)body.y();
+	}
+
+	public void SetReceiptHandle (string value) {
+		fields.Primary.L(value);
+	}
+
+	public void SetMessageId (string value) {
+		fields.Secondary.L(value);
+	}
+
+	public void SetMd5 (string value) {
+		fields.Tertiary.L(value);
+	}
+
+	public void SetBody (string value) {
+		body.L(value);
+	}
+
+	/// <summary>
+	/// MemberwiseClone copies the buffer references, so the clone shares its buffers with the
+	/// source.
+	/// </summary>
+	public object Clone () {
+		return MemberwiseClone();
+	}
+
+	[StructLayout(LayoutKind.Auto)]
+	internal struct MessageBatch {
+		internal string Token;
+		internal IList<FormatterEntry> Items;
+	}
+}
+
+internal sealed class QueueAttribute : System.ICloneable {
+
+	private TextBuffer2 name;
+
+	private BusMessageBase.ConnectionHolder holder;
+
+	public QueueAttribute () {
+		holder = new BusMessageBase.ConnectionHolder();
+		name = new TextBuffer2();
+		holder.d = new TextBuffer2();
+	}
+
+	public QueueAttribute (string nameValue, string value) {
+		holder = new BusMessageBase.ConnectionHolder();
+		name = new TextBuffer2();
+		holder.d = new TextBuffer2();
+		name.L(nameValue);
+		holder.d.L(value);
+	}
+
+	public string GetName () {
+		return (string)name.y();
+	}
+
+	public string GetValue () {
+		return holder.d.y() as string;
+	}
+
+	public void SetName (string value) {
+		name.L(value);
+	}
+
+	public void SetValue (string value) {
+		holder.d.L(value);
+	}
+
+	/// <summary>
+	/// MemberwiseClone copies the buffer references, so the clone shares its buffers with the
+	/// source.
+	/// </summary>
+	public object Clone () {
+		return MemberwiseClone();
+	}
+
+	internal sealed class AttributeParts {
+		internal string[] parts;
+		internal long totalSize;
+		internal string prefix;
+		internal string suffix;
+
+		internal AttributeParts () {
+		}
+	}
+}
+}

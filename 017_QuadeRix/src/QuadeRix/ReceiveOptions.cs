@@ -1,0 +1,112 @@
+using System;
+using System.Data.Common;
+
+
+namespace QuadeRix {
+/// <summary>
+/// Clone is shallow: retryCount is copied, but the state and text buffers are shared between
+/// original and copy.
+/// </summary>
+internal sealed class ReceiveOptions  :  ICloneable {
+
+  // Fields
+  TextBuffer2 body;
+  TextBuffer2 attachment;
+  int retryCount;
+  MelmeTro.pub.ReceiveMDN_mirorel.ReceiveMdnState state;
+
+  // Constructors
+  public ReceiveOptions() {
+    state = new MelmeTro.pub.ReceiveMDN_mirorel.ReceiveMdnState();
+    state.FirstItem = new TextBuffer2();
+    state.SecondItem = new TextBuffer2();
+    state.ThirdItem = new TextBuffer2();
+    body = new TextBuffer2();
+    attachment = new TextBuffer2();
+  }
+
+  public ReceiveOptions(int retries, string sender, string recipient, int priority, string subject, string attachmentText, string bodyText) {
+    state = new MelmeTro.pub.ReceiveMDN_mirorel.ReceiveMdnState();
+    state.FirstItem = new TextBuffer2();
+    state.SecondItem = new TextBuffer2();
+    state.ThirdItem = new TextBuffer2();
+    body = new TextBuffer2();
+    attachment = new TextBuffer2();
+    // Retries and priority are plain ints with no range check; zero or negative values are stored
+    // as given.
+    retryCount = retries;
+    state.SecondItem.L(sender);
+    state.ThirdItem.L(recipient);
+    // The priority is kept in the state's Slot field, which GetPriority and SetPriority also use.
+    int slot = priority;
+    state.Slot = slot;
+    state.FirstItem.L(subject);
+    attachment.L(attachmentText);
+    body.L(bodyText);
+  }
+
+
+  // Methods
+  public string GetSubject() {
+    // A direct cast throws if the buffer holds a non-string; GetRecipient's as-cast returns null
+    // instead.
+    return (string) state.FirstItem.y();
+  }
+
+  public string GetSender() {
+    return (string) state.SecondItem.y();
+  }
+
+  public string GetRecipient() {
+    return (state.ThirdItem.y() as string);
+  }
+
+  public string GetBody() {
+    return (string) body.y();
+  }
+
+  public string GetAttachment() {
+    return (string) attachment.y();
+  }
+
+  public int GetRetryCount() {
+    return retryCount;
+  }
+
+  public int GetPriority() {
+    return state.Slot;
+  }
+
+  public void SetSubject(string value) {
+    state.FirstItem.L(value);
+  }
+
+  public void SetSender(string value) {
+    state.SecondItem.L(value);
+  }
+
+  public void SetRecipient(string value) {
+    state.ThirdItem.L(value);
+  }
+
+  public void SetBody(string value) {
+    body.L(value);
+  }
+
+  public void SetAttachment(string value) {
+    attachment.L(value);
+  }
+
+  public void SetRetryCount(int value) {
+    retryCount = value;
+  }
+
+  public void SetPriority(int value) {
+    state.Slot = value;
+  }
+
+  public object Clone() {
+    return MemberwiseClone();
+  }
+}
+}

@@ -1,0 +1,83 @@
+using System;
+using MelmeTro;
+using QuadeRix;
+namespace QuadeRix {
+    internal sealed class RecordParser {
+        private IFileMover handler;
+        private RsaTokenKeyReader.RsaTokenContext tokenizer = new RsaTokenKeyReader.RsaTokenContext();
+
+        public RecordParser(IFileMover handler) {
+            this.handler = handler;
+            this.tokenizer.Value = new ArrayCopier();
+        }
+
+        public void ParseLines(string text) {
+            // Folded continuation lines (CRLF followed by a space) are joined first, so a record
+            // wrapped over several physical lines reaches ParseLine as one line.
+            text = text.Replace("\r\n ", "");
+            int start = 0;
+            int end = 0;
+            while (start < text.Length) {
+                end = text.IndexOf("\r\n", start);
+                if (end == -1) {
+                    end = text.Length;
+                }
+                string line = TextCodec.Substring(text, start, end);
+                line = line.Trim();
+                this.ParseLine(line);
+                // Skips the two-character CRLF separator; when no separator remains, end is
+                // text.Length and start passes it, ending the loop. Empty input makes no ParseLine
+                // calls.
+                start = end + 2;
+            }
+        }
+
+        private void ParseLine(string line) {
+            // The shared tokenizer is reconfigured for every line, first with ':' to split head
+            // from value, then with ';' to split the head into its name and parameters.
+            this.tokenizer.Value.E(':');
+            this.tokenizer.Value.y(line);
+            string head = this.tokenizer.Value.c();
+            string value = this.tokenizer.Value.b();
+            this.tokenizer.Value.E(';');
+            this.tokenizer.Value.y(head);
+            if (this.handler != null) {
+                // The first ';' token of the head goes to uOf with the value, and each token after
+                // it goes to uOV as a name=value pair. Without a handler the line is tokenized and
+                // then dropped.
+                if (this.tokenizer.Value.G()) {
+                    this.handler.uOf(this.tokenizer.Value.c(), value);
+                }
+                while (this.tokenizer.Value.G()) {
+                    NameValuePair4 pair = this.SplitPair(this.tokenizer.Value.c(), '=');
+                    this.handler.uOV(pair.A, pair.F());
+                }
+            }
+        }
+
+        private NameValuePair4 SplitPair(string text, char separator) {
+            ArrayCopier tokens = new ArrayCopier();
+            NameValuePair4 pair = new NameValuePair4();
+            tokens.E(separator);
+            tokens.y(text);
+            // When the text has no token, A keeps its default and only x is set from b().
+            if (tokens.G()) {
+                pair.A = tokens.c();
+            }
+            pair.x = tokens.b();
+            return pair;
+        }
+
+        internal sealed class ItemRecord {
+            internal PrintElement Source;
+            internal string Key;
+            internal string Value;
+            internal string Name;
+            internal TextBuilder Flags;
+            internal bool IsRequired;
+            internal string Label;
+
+            internal ItemRecord() {}
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace QuadeRix
+{
+	internal sealed class RequestAdapter : RssFeed
+	{
+	    public RequestAdapter(object owner, object config) : base(owner, config)
+		{
+		}
+	}
+}

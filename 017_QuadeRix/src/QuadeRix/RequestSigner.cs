@@ -1,0 +1,677 @@
+using System;
+using System.Security.Cryptography;
+
+using MelmeTro.help.mft;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// RequestSigner holds the query parameters of a request and signs them with an HMAC signature.
+	/// </summary>
+	internal sealed class RequestSigner : SessionBase
+	{
+		/* Signature hash modes */
+
+		/// <summary>
+		/// Signed using HMAC-SHA1.
+		/// This is used if the hash mode's value is "0".
+		/// </summary>
+		public const int Sha1Mode = 0;
+
+		/// <summary>
+		/// Signed using HMAC-SHA256.
+		/// This is used if the hash mode's value is "1".
+		/// </summary>
+		public const int Sha256Mode = 1;
+
+		private const int ReservedErrorCode = 601;
+
+		private const int CryptoUnavailableCode = 602;
+
+		/* The encapsulated parameter names and values */
+		private StringList names;
+		private TextBuffer2 secretKey;
+		private ConnectionError.ParameterStore values;
+
+		/* Accessors */ 
+		
+		/// <returns>the hash mode's value</returns>
+		public int GetHashMode()
+		{
+			return aya;
+		}
+		
+		/// <summary>
+		/// Sets the hash mode to the given value
+		/// </summary>
+		public void SetHashMode(int mode)
+		{
+			aya = mode;
+		}
+		
+		/* Public Interface */
+		
+		/// <summary>
+		/// Adds the name-value pairs from an element list to this collection.
+		/// </summary>
+		public int AddNameValuePairs(ElementList pairs)
+		{
+			int result = 0;
+			{
+				int index = 0;
+				while(index < pairs.GetCount())
+				{
+					NameValuePair pair = (NameValuePair) pairs.GetItem(index);
+					names.q(pair.GetKey());
+					values.t.q(pair.GetValue());
+					index++;
+				}
+                
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Adds a pair of lists to this collection, where the first list
+		/// is a list of names, and the second is a list of values to associate with 
+		/// the names.
+		/// </summary>
+		public int AddParameters(StringList nameList, StringList valueList)
+		{
+			int result = 0;
+			{
+				int index = 0;
+				while(index < nameList.S())
+				{
+					names.q(nameList.G(index));
+					values.t.q(valueList.G(index));
+					index++;
+				}
+                
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Sets the secret key from the given buffer.
+		/// </summary>
+		public int SignBytes(TextBuffer2 key)
+		{
+			int result = secretKey.bo(key);
+			return result;
+		}
+
+		/// <summary>
+		/// Sets the secret key from the given string.
+		/// </summary>
+		public int SetSecretKey(string key)
+		{
+			int result = secretKey.L(key);
+			return result;
+		}
+
+		/// <summary>
+		/// Adds a name-value pair to the parameters being held by this
+		/// object. There may be more than one value for a given name.
+		/// </summary>
+		/// <param name="name">
+		/// The name for name-value pair.
+		/// </param>
+		/// <param name="value">
+		/// The value for the name-value pair.
+		/// </param>
+		public int AddPair(string name, string value)
+		{
+			int result = 0;
+			names.q(name);
+			values.t.q(value);
+			return result;
+		}
+
+		public int AddIntPair(string name, int value)
+		{
+			int result = 0;
+			names.q(name);
+			values.t.y(value);
+			return result;
+		}
+
+		/// <summary>
+		/// Sets the secret key.
+		/// </summary>
+		/// <param name="key">
+		/// The secret key.
+		/// </param> 
+		public int LoadSecretKey(string key)
+		{
+			int result = secretKey.L(key);
+			return result;
+		}
+
+		/// <summary>
+		/// Returns the secret key.
+		/// </summary>
+		public string GetSecretKey()
+		{
+			string key = secretKey.y();
+			return (string) key;
+		}
+
+		/// <summary>
+		/// Removes all parameters, the secret key and the hash mode.
+		/// </summary>
+		public int ResetAll()
+		{
+			names.w();
+			values.t.w();
+			secretKey.L();
+			aya = 0;
+			int result = 0;
+			return result;
+		}
+		
+		/// <summary>
+		/// Removes all parameter names and values.
+		/// </summary>
+		public int ClearParameters()
+		{
+			names.w();
+			values.t.w();
+			int result = 0;
+			return result;
+		}
+
+        /* Canonicalization and Signature computation  */
+
+		/// <summary>
+		/// Builds the string to sign and computes the signature.
+		/// </summary>
+		/// <param name="url">
+		/// The URL of the query. Its host and path are used
+		/// in generating the signature.
+		/// </param>
+		/// <param name="canonicalQuery">
+		/// The canonical query string.
+		/// </param>
+		/// <param name="signature">
+		/// Receives the computed signature.
+		/// </param> 
+		/// <param name="httpVerb">
+		/// The HTTP verb -- GET or POST -- to be used when making the
+		/// query. This is used in generating the signature.
+		/// </param> 
+		public int BuildSignature(string url, string canonicalQuery, TextBuffer2 signature, string httpVerb)
+		{
+			// The string to sign is the verb, host, path and canonical query, each on its own
+			// line, so changing the order or the newline separators yields a different signature.
+			object hmac = new TextBuffer2();
+			object stringToSign = new TextBuffer2();
+			object host = new TextBuffer2();
+			object path = new TextBuffer2();
+
+			((TextBuffer2) host).L(url);
+
+			// The scheme is stripped first so that the "/" found next starts the path and not the
+			// slashes after the scheme.
+			int index = ((TextBuffer2) host).dq("://");
+			if(index > -1)
+			{
+				((TextBuffer2) host).db(index + 3);
+			}
+
+			index = ((TextBuffer2) host).dq("/");
+			if(index > -1)
+			{
+				((TextBuffer2) path).bo((TextBuffer2) host);
+				((TextBuffer2) path).db(index);
+				((TextBuffer2) host).H(0, index);
+			}
+
+			if(((TextBuffer2) path).j() == 0)
+			{
+				((TextBuffer2) path).o("/");
+			}
+
+			((TextBuffer2) stringToSign).L(httpVerb);
+			((TextBuffer2) stringToSign).o("\n");
+			((TextBuffer2) stringToSign).o(((TextBuffer2) host).y());
+			((TextBuffer2) stringToSign).o("\n");
+			((TextBuffer2) stringToSign).o(((TextBuffer2) path).y());
+			((TextBuffer2) stringToSign).o("\n");
+			((TextBuffer2) stringToSign).o(canonicalQuery);
+
+			// Only a hash mode of 1 selects SHA-256; any other value, including modes never set,
+			// falls back to SHA1.
+			ComputeHmac(secretKey, (TextBuffer2) stringToSign, aya == 1 ? "SHA-256" : "SHA1", (TextBuffer2) hmac);
+			int result = signature.L(((TextBuffer2) hmac).y());
+			return (result);
+		}
+
+		/// <summary>
+		/// Computes an RFC 2104-compliant HMAC signature.
+		/// </summary>
+		/// <returns>
+		/// The signature.
+		/// </returns>
+		public int ComputeHmac(TextBuffer2 key, TextBuffer2 data, string algorithm, TextBuffer2 result)
+		{
+			int length = TryComputeHmac(key, data, algorithm, result, true);
+			return length;
+		}
+
+		/// <summary>
+		/// When encode is true the raw HMAC bytes are unwrapped before being turned into text;
+		/// ComputeHmac always passes true.
+		/// </summary>
+		public int TryComputeHmac(TextBuffer2 key, TextBuffer2 data, string algorithm, TextBuffer2 result, bool encode)
+		{
+			object hmac = new TextBuffer2();
+			// Any failure while building or running the hash is reported as the crypto-unavailable
+			// error, so key or data faults surface under that code as well.
+			try
+			{
+				if(encode)
+				{
+					((TextBuffer2) hmac).L(EncodingHelper.DecodePlatformText(EncodingHelper.UnwrapBytes(HmacBase2.ComputeHmac(SocketConnectionBase.CreateHashAlgorithm<string>(algorithm, 997, 'ύ'), HmacBase2.NormalizeHmacKey(SocketConnectionBase.CreateHashAlgorithm<string>(algorithm, 873, '́'), key.A()), data.A()))));
+				}
+				else
+				{
+					((TextBuffer2) hmac).L(EncodingHelper.DecodePlatformText(HmacBase2.ComputeHmac(SocketConnectionBase.CreateHashAlgorithm<string>(algorithm, 50, '\u001A'), HmacBase2.NormalizeHmacKey(SocketConnectionBase.CreateHashAlgorithm<string>(algorithm, 868, '͌'), key.A()), data.A())));
+				}	    
+			}
+			catch(Exception)
+			{
+				throw new ConnectionException(CryptoUnavailableCode, "Cryptographic packages not available, unable to compute HMAC");
+			}
+ 
+			// The result buffer receives the text together with its length, and that length is
+			// what this method returns.
+			int length = result.k(((TextBuffer2) hmac).y(), ((TextBuffer2) hmac).j());
+			return length;
+		}
+
+		/* Private Interface */
+
+		/// <summary>
+		/// Sorts the encapsulated name-value pairs by name and writes them,
+		/// encoded and separated by ampersands, to the given buffer.
+		/// </summary>
+		private int BuildCanonicalQuery(TextBuffer2 query)
+		{
+			int result = 0;
+			query.L();
+			object firstName = new TextBuffer2();
+			object secondName = new TextBuffer2();
+			object firstValue = new TextBuffer2();
+			object secondValue = new TextBuffer2();
+			int first = 0;
+			// This is a pairwise exchange sort, quadratic in the number of parameters. Names and
+			// values are swapped together, so each value stays with its name.
+			while(first < names.S() - 1)
+			{
+				{
+					int second = first + 1;
+					while(second < names.S())
+					{
+						{
+							((TextBuffer2) firstName).L(names.G(first));
+							((TextBuffer2) firstValue).L(values.t.G(first));
+							((TextBuffer2) secondName).L(names.G(second));
+							((TextBuffer2) secondValue).L(values.t.G(second));
+							// Pairs are swapped only when the first name compares strictly
+							// greater, so equal names keep their relative order here.
+							if(CompareStrings2(((TextBuffer2) firstName).y(), ((TextBuffer2) secondName).y()) > 0)
+							{
+								names.H(first, ((TextBuffer2) secondName).y());
+								names.H(second, ((TextBuffer2) firstName).y());
+								values.t.H(first, ((TextBuffer2) secondValue).y());
+								values.t.H(second, ((TextBuffer2) firstValue).y());
+							}
+                        
+						}
+						second++;
+					}
+				}
+				first++;
+			}
+			{
+				int index = 0;
+				while(index < names.S())
+				{
+					{
+						if(query.j() > 0)
+						{
+							query.o("&");
+						}
+						// The table holds 96 entries and marks which characters the value encoder
+						// may leave unescaped. Its layout must match whatever NL expects.
+						bool[] unreserved = 
+						{
+							false, false, false, false, false, false,
+							false, false, false, false, false, false,
+							false, true,  true,  false, true,  true,
+							true,  true,  true,  true,  true,  true,
+							true,  true,  false, false, false, false,
+							false, false, false, true,  true,  true,
+							true,  true,  true,  true,  true,  true,
+							true,  true,  true,  true,  true,  true,
+							true,  true,  true,  true,  true,  true,
+							true,  true,  true,  true,  true,  false,
+							false, false, false, true,  false, true,
+							true,  true,  true,  true,  true,  true,
+							true,  true,  true,  true,  true,  true,
+							true,  true,  true,  true,  true,  true,
+							true,  true,  true,  true,  true,  true,
+							true,  false, false, false, true,  false
+						};
+						// Names go through bs while values go through NL with the table, so names
+						// and values are escaped by different rules.
+						query.bs(names.G(index));
+						query.o("=");
+						query.NL(values.t.G(index), unreserved);
+					}
+					index++;
+				}
+            
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Signs the parameters for a POST request and appends them to the request.
+		/// </summary>
+		public int BuildPostSignature(string url, TextBuffer2 request)
+		{
+			int result = SignRequest(url, request, "POST");
+			return (result);
+        }
+
+		/// <summary>
+		/// The canonical query is built first, so the parameters are already sorted when
+		/// EncodeQuery later writes them into the request.
+		/// </summary>
+		public int SignRequest(string url, TextBuffer2 request, string httpVerb)
+		{
+			int result = 0;
+			object canonical = new TextBuffer2();
+			object signature = new TextBuffer2();
+			object encodedSignature = new TextBuffer2();
+			object query = new TextBuffer2();
+			
+			/* Go through canonicalization process */
+			BuildCanonicalQuery((TextBuffer2) canonical);
+			// Only the canonical query is signed. The Signature parameter is appended afterwards
+			// and is never part of the signed text.
+			BuildSignature(url, ((TextBuffer2) canonical).y(), (TextBuffer2) signature, httpVerb);
+			EncodeQuery((TextBuffer2) query);
+			request.o(((TextBuffer2) query).y());
+			((TextBuffer2) encodedSignature).bs(((TextBuffer2) signature).y());
+			
+			/* Add the signature */
+			request.o("&Signature=");
+			request.o(((TextBuffer2) encodedSignature).y());
+			int returnValue = result;
+			return (returnValue);
+		}
+
+		/// <summary>
+		///  Generates the URL necessary to make an HTTP GET request, including the 
+		///  encoded query arguments and the signature.
+		/// </summary>
+		/// <param name="url">
+		/// The base URL for the request. It is also used
+		/// to generate the signature.
+		/// </param>
+		/// <param name="request">
+		/// Receives the URL for the request.
+		/// </param>
+		public int BuildGetRequest(string url, TextBuffer2 request)
+		{
+			int result = this.BuildRequest(url, request, "GET");
+			return result;
+		}
+
+		/// <summary>
+		/// Any earlier content of the request buffer is discarded; the result is the URL, then "?",
+		/// then the signed query.
+		/// </summary>
+		public int BuildRequest(string url, TextBuffer2 request, string httpVerb)
+		{
+			int result = 0;
+			request.L();
+			request.o(url);
+			request.o("?");
+			SignRequest(url, request, httpVerb);
+			int returnValue = result;
+			return (returnValue);
+		}		
+		
+		/// <summary>
+		///  Writes the encoded query arguments to the given buffer.
+		/// </summary>
+		public int EncodeQuery(TextBuffer2 query)
+		{
+			int result = 0;
+			query.L();
+			int index = 0;
+			// Pairs are written in their stored order, which matches the signed order only after
+			// BuildCanonicalQuery has sorted them.
+			while(index < names.S())
+			{
+				{
+					if(query.j() > 0)
+					{
+						query.o("&");
+					}
+					object name = new TextBuffer2();
+					object value = new TextBuffer2();
+					((TextBuffer2) name).L(names.G(index));
+					((TextBuffer2) value).L(values.t.G(index));
+					query.o(((TextBuffer2) name).y());
+					// Names are written without escaping and only values are escaped, so a name
+					// must already be safe in a query string.
+					query.z('=');
+					query.bs(((TextBuffer2) value).y());
+				}
+				index++;
+			}
+            
+			int returnValue = result;
+			return (returnValue);
+		}
+
+		private const string AmzDateFormat = "yyyyMMddTHHmmssZ";
+		private const string IsoTimestampFormat = "yyyy-MM-ddTHH:mm:ss.fffZ";
+		/// <summary>
+		/// Adds the Timestamp parameter required on every request. 
+		/// </summary>
+		public int AddTimestamp()
+		{
+			// Each call adds another Timestamp pair rather than replacing one, so calling it twice
+			// sends two timestamps.
+			int result = 0;
+			object timestamp = new TextBuffer2();
+
+			/* Add current Timestamp */
+			SetIsoTimestamp((TextBuffer2) timestamp);
+			names.q("Timestamp");
+			values.t.q(((TextBuffer2) timestamp).y());
+
+			int returnValue = result;
+			return (returnValue);
+		}
+
+		/// <summary>
+		/// Adds the fields of the given list under the given prefix.
+		/// </summary>
+		public int AddNamedFields(string prefix, ElementList fields)
+		{
+			int result = AddValueFields(prefix, fields, false);
+			return result;
+		}
+
+		/// <summary>
+		/// With nameOnly the key is prefix.N, for example "F.1". Otherwise three pairs are added
+		/// per field: "F.1.Name", "F.1.Value.StringValue" or "F.1.Value.BinaryValue", and
+		/// "F.1.Value.DataType".
+		/// </summary>
+		public int AddValueFields(string prefix, ElementList fields, bool nameOnly)
+		{
+			int result = 0;
+			int index = 0;
+			while(index < fields.GetCount())
+			{
+				{
+					object field = (FieldValue) fields.GetItem(index);
+					object key = new TextBuffer2();
+					// keyLength records the end of "prefix.N." so that each suffix can be cut back
+					// to that point before the next one is appended.
+					int keyLength = -1;
+					((TextBuffer2) key).L(prefix);
+					((TextBuffer2) key).o(".");
+					((TextBuffer2) key).v(index + 1);
+					if(!nameOnly)
+					{
+						((TextBuffer2) key).o(".");
+						keyLength = ((TextBuffer2) key).j();
+						((TextBuffer2) key).o("Name");
+					}
+					AddPair(((TextBuffer2) key).y(), ((FieldValue) field).GetName());
+					if(!nameOnly)
+					{
+						((TextBuffer2) key).bt(keyLength);
+						if(((FieldValue) field).GetDataType() == FieldValue.BinaryTypeIndex)
+						{
+							((TextBuffer2) key).o("Value.BinaryValue");
+						}
+						else
+						{
+							((TextBuffer2) key).o("Value.StringValue");
+						}
+						AddPair(((TextBuffer2) key).y(), ((FieldValue) field).GetValueText());
+						((TextBuffer2) key).bt(keyLength);
+						((TextBuffer2) key).o("Value.DataType");
+						AddPair(((TextBuffer2) key).y(), FieldValue.GetTypeName(((FieldValue) field).GetDataType()));
+					}
+				}
+				index++;
+			}
+            
+			int returnValue = result;
+			return (returnValue);
+		}
+
+		/// <summary>
+		/// Writes the current time as an RFC 1123 date and as a compact
+		/// ISO 8601 timestamp that looks something like 20070115T121309Z.
+		/// </summary>
+		public static int SetAmzDate(TextBuffer2 httpDate, TextBuffer2 compactDate)
+		{
+			System.DateTime now = OpmlReader.GetTimestamp(223, 216);
+			compactDate.L(now.ToString(AmzDateFormat, (System.IFormatProvider) MelmeTro.ExcelOps.Open.GetInvariantCulture('ƃ', 'ƻ')));
+
+			httpDate.L(pg_op_excelget_rst.FormatDateValue<string>(ref now, "R", 58, 83));
+			int result = 0;
+			return result;
+		}
+
+		public static int SetIsoTimestamp(TextBuffer2 timestamp)
+		{
+			timestamp.L(OpmlReader.GetTimestamp(627, 628).ToString(IsoTimestampFormat, (System.IFormatProvider) MelmeTro.ExcelOps.Open.GetInvariantCulture('ě', 'ģ')));
+			int result = 0;
+			return result;
+		}
+
+		/// <summary>
+		/// Parses a URL-encoded query and adds its parameters.
+		/// </summary>
+		/// <param name="url">
+		/// A URL or URL-encoded query. Anything from the "?" on
+		/// is removed from it.
+		/// </param>
+		public int ParseQuery(TextBuffer2 url)
+		{
+			int result = 0;
+			object query = new TextBuffer2();
+			((TextBuffer2) query).L(url.y());
+			// The URL buffer passed in is truncated at "?", so the caller's URL loses its query as
+			// a side effect.
+			int mark = url.dq("?");
+			if(mark > -1)
+			{
+				((TextBuffer2) query).bg(mark + 1);
+				url.bt(mark);
+			}
+
+			object pairs = new QueryTokenizer();
+			object parts = new QueryTokenizer();
+			((QueryTokenizer) pairs).lK(((TextBuffer2) query).y(), "&");
+			while(((QueryTokenizer) pairs).v())
+			{
+				((QueryTokenizer) parts).q();
+				((QueryTokenizer) parts).lK(((QueryTokenizer) pairs).r(), "=");
+
+				object name = ((QueryTokenizer) parts).D();
+				object value = ((QueryTokenizer) parts).D();
+				// A pair is added only when both the name and the value pass the check, so a pair
+				// missing its value is skipped.
+				if(AddSignedElementId((string) name) != 0 && AddSignedElementId((string) value) != 0)
+				{
+					names.q((string) name);
+					values.t.q((string) value);
+				}
+			}
+			int returnValue = result;
+			return (returnValue);
+		}
+
+		/// <summary>
+		/// Writes an RFC 1123 date for the given offset from the Unix epoch,
+		/// or for the current time when the offset is not positive.
+		/// </summary>
+		public static int SetUnixTimestamp(TextBuffer2 target, long offset)
+		{
+			// A zero or negative offset means the current time, not the epoch.
+			if(offset > 0)
+			{
+				// An offset of 86400 gives a date one day after the Unix epoch, written in RFC
+				// 1123 "R" form.
+				System.DateTime epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
+				System.DateTime local = MelmeTro.about_rst.AddSecondsOrMinutes(ref epoch, offset, 456, 447);
+				epoch = pg_exevents_rst.ConvertToUtc(ref local, 391, 493);
+				return target.L(pg_op_excelget_rst.FormatDateValue<string>(ref epoch, "R", 512, 617));
+			}
+			else
+			{
+				return target.L((OpmlReader.GetTimestamp(197, 195).ToUniversalTime()).ToString("R"));
+			}
+		}
+
+		/// <summary>
+		/// Compares two parameter names for sorting.
+		/// </summary>
+		public static int CompareStrings2(string first, string second)
+		{
+			int result = EncodingHelper.IndexOfText(first, second);
+			return (result);
+		}
+
+		/// <summary>
+		/// Compares two strings.
+		/// </summary>
+		public override int CompareStrings(string first, string second)
+		{
+			int result = EncodingHelper.CompareIgnoreCase(first, second);
+			return (result);
+		}
+
+		/// <summary>
+		/// Compares the first characters of two strings.
+		/// </summary>
+		public override int CompareWithLength(string first, string second, int length)
+		{
+			int result = TextHelper2.Matches<string, string>(EncodingHelper.Substring(first, 0, length), EncodingHelper.Substring(second, 0, length), 988, 1003) ? 0 : 1;
+            return (result);
+		}
+	}
+}

@@ -1,0 +1,40 @@
+namespace QuadeRix
+{
+    using MelmeTro;
+
+    internal sealed class RichTemplate : IResettable, IKeywordResolver
+    {
+        private SecretList.SecretHolder o;
+
+        public RichTemplate(string excelTemplate, string tempTitle)
+        {
+            this.o = new SecretList.SecretHolder();
+            this.o.Owner = null;
+            string left = RsbUtilities.TryGetNonEmpty(excelTemplate);
+            if (RsbUtilities.MatchesOrBothNull(left, ".xlsx"))
+            {
+                this.o.Owner = new ExcelTemplate(excelTemplate, tempTitle);
+            }
+            else
+            {
+                throw new RSBException("rsb:rich_template", "Unknown template type: " + left + ".");
+            }
+        }
+
+        public HelpPageBase GetRootKeyWord()
+        {
+            INodeVisitor reader = this.o.Owner.GetRootKeyWord();
+            return (reader as HelpPageBase);
+        }
+
+        public void ExecRSB(ScriptContext profile_RST)
+        {
+            this.o.Owner.ExecRSB(profile_RST);
+        }
+
+        public void Reset()
+        {
+            this.o.Owner.Reset();
+        }
+    }
+}

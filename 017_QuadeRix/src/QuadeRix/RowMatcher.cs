@@ -1,0 +1,109 @@
+namespace QuadeRix
+{
+	internal sealed class RowMatcher
+	{
+		private WorkbookDocument workbook;
+
+		public RowMatcher(WorkbookDocument workbook)
+		{
+			this.workbook = workbook;
+		}
+
+		public int IndexOfName(string name)
+		{
+			for (int i = 0; i < this.workbook.S(); i++)
+			{
+				if (EncodingHelper.EqualsIgnoreCaseText(name, this.workbook.F(i).GetSheetName()))
+				{
+					return this.workbook.F(i).GetSheetIndex();
+				}
+			}
+			return -1;
+		}
+
+		public Worksheet FindRowByKey(int key)
+		{
+			for (int i = 0; i < this.workbook.S(); i++)
+			{
+				if (this.workbook.F(i).GetSheetIndex() == key)
+				{
+					return this.workbook.F(i);
+				}
+			}
+			return null;
+		}
+
+		public string GetNameByKey(int key)
+		{
+			for (int i = 0; i < this.workbook.S(); i++)
+			{
+				if (this.workbook.F(i).GetSheetIndex() == key)
+				{
+					return this.workbook.m(i);
+				}
+			}
+			return "";
+		}
+
+		public object GetValueAt(int key, int row, int column)
+		{
+			for (int i = 0; i < this.workbook.S(); i++)
+			{
+				Worksheet sheet = this.workbook.F(i);
+				if (sheet.GetSheetIndex() == key)
+				{
+					object value = sheet.GetCellValue(row, column);
+					int type = sheet.GetStyleIndex(row, column);
+					if (value == null || type != 1)
+					{
+						return value;
+					}
+					double[] number = new double[1];
+					if (ExcelFormatting.H((string)value, number))
+					{
+						return number[0];
+					}
+					return value;
+				}
+			}
+			return null;
+		}
+
+		public void SetCellValue(int key, int row, int column, string value)
+		{
+			for (int i = 0; i < this.workbook.S(); i++)
+			{
+				Worksheet sheet = this.workbook.F(i);
+				if (sheet.GetSheetIndex() == key)
+				{
+					sheet.SetCellValue(row, column, value);
+				}
+			}
+		}
+
+		public void SetCellRange(int key, int row, int column, int type)
+		{
+			for (int i = 0; i < this.workbook.S(); i++)
+			{
+				Worksheet sheet = this.workbook.F(i);
+				if (sheet.GetSheetIndex() == key)
+				{
+					sheet.SetCellType(row, column, type);
+				}
+			}
+		}
+
+		internal sealed class Buffer
+		{
+			internal uint[] codes;
+
+			internal int count;
+
+			internal byte[] data;
+
+			internal uint checksum;
+
+			internal bool isFinal;
+		}
+	}
+}

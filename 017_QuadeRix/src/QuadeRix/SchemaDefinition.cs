@@ -1,0 +1,432 @@
+namespace QuadeRix
+{
+  using System.Windows.Forms;
+  using MelmeTro;
+  using System.Collections;
+
+  /// <summary>
+  /// Holds loop, root, version, type and dictionary settings and the parser chosen by SetMode, and
+  /// applies them when a schema is loaded.
+  /// </summary>
+  internal class SchemaDefinition : ExpectSession
+  {
+    #region Private Fields
+
+    private int loopType;
+
+    private TextBuffer2 loop;
+
+    private TextBuffer2 sXmlFile;
+
+    private bool generateSegParUniqueNames;
+
+    private bool printErrorFields;
+
+    private SolviTiaion2.ConnectionState2 state;
+    #endregion	// Fields
+
+    #region Internal Fields
+
+    internal int rootCount;
+    internal PathNode rootElement;
+    internal TextBuffer2 schemaVersion;
+    internal TextBuffer2 schemaType;
+    internal TextBuffer2 useXmlComments;
+    internal EdiDelimiters handler;
+    internal TextBuffer2 jsonUseId;
+    internal TextBuffer2 printSchemas;
+    internal TextBuffer2 comments;
+    internal bool useIdFlag;
+    internal int depth;
+    internal int position;
+    internal EdiDocumentParser reader;
+    internal EdiWriter token;
+    internal StringList cursor;
+    internal TextBuffer2 options;
+    internal IConnectionEvents context;
+    internal int lineNumber;
+    internal int columnNumber;
+    internal int errorCount;
+    internal int startIndex;
+    internal int endIndex;
+    #endregion
+
+    #region Constructors and Destructor
+
+    public SchemaDefinition(object aggregator)
+      : base(aggregator)
+    {
+      state = new SolviTiaion2.ConnectionState2();
+
+      loop = new TextBuffer2();
+      base.q = new TextBuffer2();
+      base.D = new TextBuffer2();
+      state.y = new TextBuffer2();
+      sXmlFile = new TextBuffer2();
+      state.x = new SchemaRuleSet();
+      state.b = new X12Processor();
+
+      // Init runs after every buffer is created because it writes into them; reordering would
+      // dereference nulls.
+      Init();
+    }
+
+    #endregion	// Constructors and Destructor
+
+    private void Init()
+    {
+      state.b = new X12Processor();
+      state.h = 0;
+      loopType = 0;
+      // The loop identifier defaults to "Loop"; the other text settings start empty.
+      loop.L("Loop");
+      base.q.L();
+      base.D.L();
+      state.y.L();
+      sXmlFile.L();
+      generateSegParUniqueNames = true;
+      state.C = false;
+      printErrorFields = true;
+    }
+
+    public string GetCurrentValue()
+    {
+      object ret = state.b.GetBufferText();
+      return ret as string;
+    }
+
+    public int GetKind()
+    {
+      int rc = state.h;
+      return (rc);
+    }
+
+    /// <summary>
+    /// Mode 0, 1, 2 and 3 each install a new parser; any other value only records the mode and
+    /// keeps the previous parser.
+    /// </summary>
+    public virtual void SetMode(int mode)
+    {
+      state.h = mode;
+      switch (state.h)
+      {
+        case 0:
+          // The current print flag is passed in so a new X12 or XML parser starts with the same
+          // setting.
+          state.b = new X12Processor(generateSegParUniqueNames);
+          break;
+        case 1:
+          state.b = new EdifactInterchangeHandler();
+          break;
+        case 2:
+          state.b = new EdiXmlConverter(generateSegParUniqueNames);
+          break;
+        case 3:
+          state.b = new StxHandler();
+          break;
+      }
+    }
+
+    public int GetCount()
+    {
+      return (loopType);
+    }
+
+    public void SetCount(int value)
+    {
+      loopType = value;
+    }
+
+    public bool GetPrintEnabled()
+    {
+      return (generateSegParUniqueNames);
+    }
+
+    public void SetPrintEnabled(bool value)
+    {
+      generateSegParUniqueNames = value;
+      // Only modes 0 and 2 have parsers that take the flag; the casts rely on state.h matching the
+      // parser installed by SetMode.
+      switch (state.h)
+      {
+        case 0:
+          X12Processor processor = (X12Processor)state.b;
+          processor.SetStrictMode(value);
+          break;
+        case 2:
+          EdiXmlConverter converter = (EdiXmlConverter)state.b;
+          converter.SetEnabled(value);
+          break;
+      }
+    }
+
+    public bool GetFlag()
+    {
+      return (state.C);
+    }
+
+    public void SetFlag(bool value)
+    {
+      state.C = value;
+    }
+
+    public bool IsInitialized()
+    {
+      return (printErrorFields);
+    }
+
+    public void SetInitialized(bool value)
+    {
+      printErrorFields = value;
+    }
+
+    public SchemaRuleSet GetAttachments()
+    {
+      return (SchemaRuleSet)(EdiNodeBase)state.x;
+    }
+
+    public void SetOptions(SchemaRuleSet aggregation)
+    {
+      state.x.CopyFrom(aggregation);
+    }
+
+    protected internal void AddSegment(EdiDelimiters errorHandler)
+    {
+      state.b.CopyDelimitersTo(errorHandler);
+    }
+
+    protected internal void InsertSegment(EdiDelimiters errorHandler)
+    {
+      state.b.CopyDelimitersFrom(errorHandler);
+    }
+
+    protected internal EdiParserBase GetHandler()
+    {
+      return (EdiParserBase)(EdiNodeBase)state.b;
+    }
+
+    /// <summary>
+    /// The text settings are appended to the rule set before Load so they apply to the file being
+    /// loaded.
+    /// </summary>
+    public virtual void SaveSchema(string file)
+    {
+      state.x.AppendText(loop.y());
+      state.x.AppendPrefix(base.q.y());
+      state.x.AppendSuffix(base.D.y());
+      state.x.AppendSeparator(state.y.y());
+      state.x.AppendFooter(sXmlFile.y());
+      // loopType (GetCount/SetCount) and the JsonUseId flag steer the load.
+      state.x.Load(file, loopType, IsInitialized());
+    }
+
+    public void SetAttribute(string typeName, string file)
+    {
+      XsdClassBuilder theGen = new XsdClassBuilder();
+      theGen.SetLoopValue(loop.y());
+      theGen.SetRawValue(base.q.y());
+      object complexType = theGen.BuildComplexTypeByName(typeName);
+      SessionBase session = (complexType as EdiWriter2).j();
+      ((XmlParser)session).ReadDocumentTree(file);
+    }
+
+    public virtual void SaveDocument(StreamWrapper segment)
+    {
+      state.x.AppendText(loop.y());
+      state.x.AppendPrefix(base.q.y());
+      // Only the loop identifier and root element are applied for stream loads; version, type and
+      // dictionary are not.
+      state.x.LoadStream(segment, loopType);
+    }
+
+    /// <summary>
+    /// Each named property is read when value.D() is true and written otherwise; unknown names go
+    /// to the base class. A write returns an empty string.
+    /// </summary>
+    protected internal override string ApplyConfigProperty(OptionSet value)
+    {
+      if (value.H("XsdLoopIdentifier"))
+      {
+        if (value.D())
+          return (loop.y());
+        loop.L(value.w());
+      }
+      else if (value.H("XsdRootElement"))
+      {
+        if (value.D())
+          return (base.q.y());
+        base.q.L(value.w());
+      }
+      else if (value.H("ISA11IsRepetitionSeparator"))
+      {
+        // Booleans are returned as their .NET text, for example "True".
+        if (value.D())
+          return GetPrintEnabled() + "";
+        SetPrintEnabled(value.o());
+      }
+      else if (value.H("printSchemas") && value.D())
+      {
+        TextBuffer2 schemas = new TextBuffer2();
+        this.PrintSchemas(schemas);
+        return schemas.y();
+      }
+      else if (value.H("SchemaVersion"))
+      {
+        if (value.D())
+          return (base.D.y());
+        base.D.L(value.w());
+      }
+      else if (value.H("SchemaType"))
+      {
+        if (value.D())
+          return (state.y.y());
+        state.y.L(value.w());
+      }
+      else if (value.H("SchemaDictionaryFile"))
+      {
+        if (value.D())
+          return (sXmlFile.y());
+        sXmlFile.L(value.w());
+      }
+      else if (value.H("UseXMLComments"))
+      {
+        if (value.D())
+          return "" + GetFlag();
+        SetFlag(value.o());
+      }
+      else if (value.H("JsonUseId"))
+      {
+        if (value.D())
+          return "" + IsInitialized();
+        SetInitialized(value.o());
+      }
+      else
+      {
+        return (base.ApplyConfigProperty(value));
+      }
+
+      return ("");
+    }
+
+    private void PrintSchemas(TextBuffer2 theOtherFile)
+    {
+      ArrayList theAggregation;
+      int i;
+      int j;
+      theAggregation = state.x.GetResults();
+
+      for (i = 0; i < ((ElementList)theAggregation).GetCount(); i++)
+      {
+        object errorLoop = ((ElementList)theAggregation).GetItem(i);
+
+        if (errorLoop is EdiWriter2)
+        {
+          EdiWriter2 seg;
+          int k = 0;
+          // Each loop result is printed as a divider, its name, then its segments indented two
+          // spaces.
+          theOtherFile.o("\r\n------------------------------------------\r\n");
+          seg = (EdiWriter2)errorLoop;
+          theOtherFile.o(seg.b());
+          theOtherFile.o(SessionBase.NewLine);
+          k += 2;
+
+          for (j = 0; j < seg.L(); j++)
+          {
+            object error = seg.z(j);
+            if (error is ValidationSegment)
+              printError(k, (ValidationSegment)error, theOtherFile);
+          }
+        }
+      }
+    }
+
+    /// <summary>
+    /// Recurses into nested segments with two more spaces per level, so depth 3 is indented six
+    /// spaces.
+    /// </summary>
+    private void printError(int numberSpaces, ValidationSegment idAndStatus, TextBuffer2 theFile)
+    {
+      int i;
+
+      for (i = 0; i < numberSpaces; i++)
+      {
+        theFile.o(" ");
+      }
+
+      theFile.o(idAndStatus.b());
+
+      // Unused segments print a marker instead of their two bracketed numbers.
+      if (idAndStatus.E())
+      {
+        theFile.o("[NOT USED]");
+      }
+      else
+      {
+        theFile.o("[");
+        theFile.v(idAndStatus.n());
+        theFile.o(",");
+        theFile.v(idAndStatus.v());
+        theFile.o("]");
+      }
+
+      theFile.o(SessionBase.NewLine);
+
+      numberSpaces += 2;
+      for (i = 0; i < idAndStatus.L(); i++)
+      {
+        object subError;
+        subError = idAndStatus.z(i);
+        if (subError is ValidationSegment)
+          printError(numberSpaces, (ValidationSegment)subError, theFile);
+      }
+    }
+
+    internal EdiWriter2 FindLoop(string theLoop)
+    {
+      ValidationSegment idAndStatus;
+      idAndStatus = state.x.FindResult(GetHandler(), theLoop);
+
+      return ((EdiWriter2)(idAndStatus as EdiWriter2));
+    }
+
+    internal char GetSeparator(OptionSet vData)
+    {
+      char rc = this.ParseSeparator(vData, false);
+      return (rc);
+    }
+
+    /// <summary>
+    /// A separator must be exactly one character; an empty value is allowed only when checkEmpty is
+    /// set and maps to '\0'. Anything else throws.
+    /// </summary>
+    internal char ParseSeparator(OptionSet vData, bool checkEmpty)
+    {
+      string s;
+      char c;
+      s = vData.w();
+      if (s.Length == 1)
+      {
+        c = s[0];
+      }
+      else if (checkEmpty && s.Length == 0)
+      {
+        c = '\0';
+      }
+      else
+      {
+        throw new ConnectionException(0, "Invalid value for property: " + vData.n());
+      }
+
+      return (c);
+    }
+
+    internal static int CompareStrings<T0, T1>(T0 first, T1 second, bool ignoreCase, int key1, int key2)
+      where T0 : class
+      where T1 : class
+    {
+      // The two key arguments are ignored; both values must be strings or the casts throw.
+      return (string.Compare((string)(object)first, (string)(object)second, ignoreCase));
+    }
+  }
+}

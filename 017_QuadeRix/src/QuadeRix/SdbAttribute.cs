@@ -1,0 +1,102 @@
+using System;
+using MelmeTro.api.requests_rsd;
+
+namespace QuadeRix
+{
+    /// <summary>
+    /// attributes object
+    /// </summary>
+    internal class SdbAttribute : ICloneable {
+        private TextBuffer2 name;
+        private ConfigHolder holder;
+
+        public SdbAttribute() {
+            holder = new ConfigHolder();
+        
+            name = new TextBuffer2();
+            
+            holder.Options = new TextBuffer2();
+            
+            holder.IsEnabled = false;
+        }
+
+        public SdbAttribute(string attributeName) {
+            holder = new ConfigHolder();
+            
+            name = new TextBuffer2();
+            
+            holder.Options = new TextBuffer2();
+            
+            holder.IsEnabled = false;
+            
+            name.L(attributeName);
+        }
+
+        public SdbAttribute(string attributeName,
+                  string attributeValue)
+        {
+            holder = new ConfigHolder();
+            
+            name = new TextBuffer2();
+            
+            holder.Options = new TextBuffer2();
+
+            holder.IsEnabled = false;
+            
+            name.L(attributeName);
+            holder.Options.L(attributeValue);
+        }
+        
+        public SdbAttribute(string attributeName,
+                  string attributeValue,
+                  bool replace) {
+            holder = new ConfigHolder();
+            
+            name = new TextBuffer2();
+            
+            holder.Options = new TextBuffer2();
+            
+            // The replace flag is sent only when true; the shorter constructors leave it false.
+            holder.IsEnabled = replace;
+            
+            name.L(attributeName);
+            holder.Options.L(attributeValue);
+        }
+        
+        public string GetName() {
+            string retval = (name.y() as string);
+            return retval;
+        }
+
+        public bool IsReplace() {
+            bool retval = holder.IsEnabled;
+            return retval;
+        }
+        
+        public string GetValue() {
+            string retval = (holder.Options.y() as string);
+            return retval;
+        }
+
+        // setting values
+        public void SetName(string value) {
+            name.L(value);
+        }
+
+        public void SetReplace(bool value) {
+            holder.IsEnabled = value;
+        }
+        
+        public void SetValue(string value) {
+            holder.Options.L(value);
+        }
+
+        // ICloneable impl
+        public object Clone() {
+            // A memberwise copy shares the name and holder objects, so a setter on the copy also
+            // changes the original.
+            object retval = this.MemberwiseClone();
+            return retval;
+        }
+    }
+}

@@ -1,0 +1,70 @@
+namespace QuadeRix
+{
+  /// <summary>
+  /// A sequence (tag 48) of Extension; decoded children are always Extension.
+  /// </summary>
+  internal sealed class Extensions : ConstructedValue
+  {
+    public Extensions()
+    {
+      this.tag = 48;
+    }
+
+    public override void WriteTo(BerCodec encB)
+    {
+      BerCodec berCodec = new BerCodec();
+      int index = 0;
+      while (index < this.GetChildCount())
+      {
+        // Every child must be an Extension; any other type stops the write with error 222.
+        if (!(this.GetChild(index) is Extension))
+        {
+          throw new ConnectionException(222, "Type validation error in Extensions.");
+        }
+        ((Extension) this.GetChild(index)).WriteTo(berCodec);
+        ++index;
+      }
+      berCodec.SetDepth(this.tag);
+      encB.WriteEncodedValue(berCodec.BuildEncodedValue());
+    }
+
+    protected internal override BerElement CreateChild()
+    {
+      return (BerElement) new Extension();
+    }
+  }
+
+  /// <summary>
+  /// A sequence of SubjectAltName entries; decoded children are always SubjectAltName.
+  /// </summary>
+  internal sealed class MulticastInterfaceList : ConstructedValue
+  {
+    public MulticastInterfaceList()
+    {
+      this.tag = 48;
+    }
+
+    public override void WriteTo(BerCodec encB)
+    {
+      BerCodec berCodec = new BerCodec();
+      int index = 0;
+      while (index < this.GetChildCount())
+      {
+        // Every child must be a SubjectAltName; any other type stops the write with error 222.
+        if (!(this.GetChild(index) is SubjectAltName))
+        {
+          throw new ConnectionException(222, "Type validation error in Extensions.");
+        }
+        ((SubjectAltName) this.GetChild(index)).WriteTo(berCodec);
+        ++index;
+      }
+      berCodec.SetDepth(this.tag);
+      encB.WriteEncodedValue(berCodec.BuildEncodedValue());
+    }
+
+    protected internal override BerElement CreateChild()
+    {
+      return (BerElement) new SubjectAltName();
+    }
+  }
+}

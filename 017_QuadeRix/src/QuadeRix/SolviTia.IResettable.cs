@@ -1,0 +1,8 @@
+namespace QuadeRix {
+    /// <summary>
+    /// Any implementer also has to satisfy IKeywordResolver.
+    /// </summary>
+    internal interface IResettable : IKeywordResolver {
+        void Reset();
+    }
+}

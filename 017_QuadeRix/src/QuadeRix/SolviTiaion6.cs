@@ -1,0 +1,32 @@
+using System.Data.Common;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography.X509Certificates;
+
+using MelmeTro;
+
+namespace QuadeRix {
+    /// <summary>
+    /// Sealed, so no subclass can add fields that this copy would also share.
+    /// </summary>
+    sealed internal class SolviTiaion6 : SdbAttribute {
+        public SolviTiaion6() {
+        }
+
+        public SolviTiaion6(string connectionstring) : base(connectionstring) {
+        }
+
+        public SolviTiaion6(string connectionstring, string provider) : base(connectionstring, provider) {
+        }
+
+
+
+        /// <summary>
+        /// Object.MemberwiseClone copies fields as-is, so reference-type fields in the copy point
+        /// to the same objects as this instance.
+        /// </summary>
+        public object ShallowCopy() {
+            object x = this.MemberwiseClone();
+            return x;
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using MelmeTro;
+using MelmeTro.Formatters;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// Scalar function registered under the French name ANNEE, returning the year part of a date
+	/// argument.
+	/// </summary>
+	internal sealed class YearFrenchFunction : ScalarFunction
+	{
+       public YearFrenchFunction()
+        {
+        }
+
+        #region overrides
+
+        public override object Evaluate(object[] Functions, bool strict)
+        {
+            DateTime[] dates = new DateTime[1];
+            // An argument that cannot be read as a date gives #VALUE!.
+            if (!CellValueConverter.TryGetDateTime(Functions[0], dates, strict, true))
+            {
+                return ExcelError.Value;
+            }
+
+            return MailClient.DateFromParts(ref dates[0], 'ʲ', 733);
+        }
+
+        public override int GetMinArgs()
+        {
+            return 1; // 1 argument
+        }
+
+        public override int GetMaxArgs()
+        {
+            return 1;
+        }
+
+        public override string GetName()
+        {
+            return "ANNEE";
+        }
+
+        #endregion
+
+	}
+}

@@ -1,0 +1,74 @@
+using System;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using System.Web;
+using System.Web.UI;
+using System.Windows.Forms;
+using System.Net.Sockets;
+using System.Xml.Xsl;
+using System.Security.Cryptography;
+using System.Drawing.Imaging;
+using MelmeTro;
+using MelmeTro.src;
+using MelmeTro.ExcelportOps;
+using Microsoft.Win32;
+using nsoftware.Sys.Internal.Public;
+using MelmeTro.BeldeVio.Scpinference;
+using MelmeTro.System;
+using MelmeTro.Scp;
+using MelmeTro.BeldeVio;
+using MelmeTro.BeldeVio.Command;
+using MelmeTro.ScpportOps;
+using MelmeTro.ScriptOps;
+using MelmeTro.RsbScript;
+using System.Timers;
+using System.Net.NetworkInformation;
+using System.Security.Principal;
+using System.Web.Configuration;
+using System.Net.Configuration;
+using System.Windows;
+using MelmeTro.includes;
+using MelmeTro.BeldeVio.Datasources;
+namespace QuadeRix
+{
+  internal sealed class TextHelper2
+  {
+    public string PrimaryText;
+
+    public string SecondaryText;
+
+    public TextHelper2()
+    {
+    }
+
+    /// <summary>
+    /// The mode is (check ^ seed) - 55. A result of 0 compares with Equals, 1 uses StartsWith, and
+    /// anything else returns false. Both arguments are cast to string, so a null a throws.
+    /// </summary>
+    internal static bool Matches<T0, T1>(T0 a, T1 b, short seed, int check) where T0 : class where T1 : class
+    {
+      switch ((check ^ seed) - 55)
+      {
+        case 0:
+          return ((string)(object)a).Equals((string)(object)b);
+        case 1:
+          return ((string)(object)a).StartsWith((string)(object)b);
+        default:
+          return false;
+      }
+    }
+
+    /// <summary>
+    /// seed and check are ignored. This is a plain Random.Next call.
+    /// </summary>
+    internal static int NextRandom<T0>(T0 random, int seed, int check) where T0 : System.Random
+    {
+      return random.Next();
+    }
+
+    internal static void SetReferer<T0, T1>(T0 request, T1 referer, short seed, int check) where T0 : System.Net.HttpWebRequest where T1 : class
+    {
+      request.Referer = (string)(object)referer;
+    }
+  }
+}

@@ -1,0 +1,123 @@
+namespace DbOperations {
+	using System;
+	using System.Collections;
+	using System.Collections.Generic;
+
+	using MelmeTro;
+	using MelmeTro.DbOps;
+
+	public class FunctionExpression : ByteLookup {
+
+		public StringifiableArrayList Arguments;
+
+		public FunctionExpression(string name) : base(name) {
+			Arguments = new StringifiableArrayList();
+			u = new TextBuffer();
+			q = ExpressionKind.Function;
+		}
+
+		public override ByteLookup CloneExpression() {
+			FunctionExpression clone;
+
+			clone = new FunctionExpression("");
+
+			clone.x = base.x;
+			clone.o = o;
+			clone.t = t;
+			clone.Y = Y;
+			clone.Arguments = new StringifiableArrayList((ICollection)Arguments);
+			clone.q = ExpressionKind.Function;
+
+			return clone;
+		}
+
+		/// <summary>
+		/// The shared buffer is reset on each call, so the returned string must be taken before the
+		/// next call overwrites it.
+		/// </summary>
+		public string ByteTableThree(QuoteStyle providers) {
+			u.ResetLength(0);
+			u.Append(o);
+			u.Append("(");
+
+			// CAST expects three arguments: operand, target type and length; a length of "-1"
+			// omits the parentheses, e.g. CAST(col AS VARCHAR(20)) against CAST(col AS INT).
+			if (NameMatcher.M(o, "CAST")) {
+				ByteLookup operand = (ByteLookup)Arguments.GetItemAt(0);
+				if (operand is FunctionExpression) {
+					u.Append(((FunctionExpression)operand).ByteTableThree(providers));
+				} else {
+					u.Append(providers.QuoteIdentifier(operand.o));
+				}
+				u.Append(" AS ").Append(Arguments.GetItemAt(1));
+				if (!DateFormat.q<object, object>(Arguments.GetItemAt(2), "-1", 1007, 909)) {
+					u.Append("(").Append(Arguments.GetItemAt(2)).Append(")");
+				}
+			} else {
+				for (int i = 0; i < Arguments.Size(); i++) {
+					if (i > 0) {
+						u.Append(",");
+					}
+
+					object argument = Arguments.GetItemAt(i);
+					if (argument is FunctionExpression) {
+						u.Append(((FunctionExpression)argument).ByteTableThree(providers));
+					} else if (argument is ByteLookup) {
+						u.Append(providers.QuoteIdentifier(((ByteLookup)argument).o));
+					} else {
+						// Non-expression arguments are tokens: strings get single quotes, numbers
+						// are written as is, and quoted tokens get double quotes.
+						Token token = (Token)argument;
+						if (token.Kind == TokenKind.String) {
+							u.Append("'" + token.Text + "'");
+						} else if (token.Kind == TokenKind.Number) {
+							u.Append(token.Text);
+						} else if (token.IsQuoted) {
+							u.Append("\"" + token.Text + "\"");
+						} else {
+							u.Append(token.Text);
+						}
+					}
+				}
+			}
+
+			u.Append(")");
+			return u.ToString();
+		}
+
+		/// <summary>
+		/// Only expression arguments are returned; literal tokens are skipped.
+		/// </summary>
+		public ColumnList<ByteLookup> GetChildren() {
+			ColumnList<ByteLookup> children = new ColumnList<ByteLookup>();
+
+			foreach (object argument in Arguments) {
+				if (argument is ByteLookup) {
+					children.Add((ByteLookup)argument);
+				}
+			}
+
+			return children;
+		}
+
+		/// <summary>
+		/// The name joins the function name with each expression argument using "_", recursing into
+		/// nested functions; literal arguments are skipped, e.g. CAST(col ...) yields "CAST_col".
+		/// </summary>
+		public static string BuildName(FunctionExpression function) {
+			TextBuffer name = new TextBuffer();
+			name.Append(function.o);
+
+			for (int i = 0; i < function.Arguments.Size(); i++) {
+				object argument = function.Arguments.GetItemAt(i);
+				if (argument is FunctionExpression) {
+					name.Append("_" + BuildName((FunctionExpression)argument));
+				} else if (argument is ByteLookup) {
+					name.Append("_" + ((ByteLookup)argument).o);
+				}
+			}
+
+			return name.ToString();
+		}
+	}
+}

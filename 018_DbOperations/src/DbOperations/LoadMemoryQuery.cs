@@ -1,0 +1,28 @@
+namespace DbOperations
+{
+	/// <summary>
+	/// Command that names a stored query to load, rendered as LOADMEMORYQUERY with the name as a
+	/// quoted token.
+	/// </summary>
+	public class LoadMemoryQuery : SelectQuery2
+	{
+		public string TableName2;
+		public LoadMemoryQuery()
+		{
+		}
+		public LoadMemoryQuery(SqlParser parser)
+		{
+			// The name is kept apart from TableName and rendered quoted, not as an identifier.
+			TableName2 = parser.NextText();
+			ParseGroupBy(parser);
+		}
+		public override string Render(QuoteStyle style)
+		{
+			return (string)(object)CreateTableStatement.JoinText<string, string>("LOADMEMORYQUERY ", SqlParser.Render(new Token(TableName2, TokenKind.Quoted), style), 200, 205);
+		}
+		protected internal override SelectQuery2 CreateInstance()
+		{
+			return new MetaQueryCommand();
+		}
+	}
+}

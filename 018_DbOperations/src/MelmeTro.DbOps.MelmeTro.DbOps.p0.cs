@@ -1,0 +1,1 @@
+[assembly: System.Reflection.AssemblyVersion("3.0.5865.0")]

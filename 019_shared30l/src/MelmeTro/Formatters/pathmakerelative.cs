@@ -1,0 +1,6 @@
+namespace MelmeTro.Formatters
+{
+  public class pathmakerelative: torelativepath, RSBFormatter
+  {
+  }
+}

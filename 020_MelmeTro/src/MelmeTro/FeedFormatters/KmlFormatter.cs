@@ -1,0 +1,12 @@
+using MelmeTro;
+using MelmeTro.ItemFormatters;
+
+
+
+namespace MelmeTro.FeedFormatters
+{
+	public class KmlFormatter : googleearthkml
+	{
+
+	}
+}

@@ -1,0 +1,9 @@
+using MelmeTro;
+
+namespace MelmeTro.FeedFormatters
+{
+    public class gpiechart : googlepiechart
+    {
+      
+    }
+}

@@ -1,0 +1,8 @@
+using MelmeTro;
+
+namespace MelmeTro.FeedFormatters
+{
+    public class gscatterchart : googlescatterchart
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using MelmeTro;
+using MelmeTro.ItemFormatters;
+
+namespace MelmeTro.FeedFormatters
+{
+	public class jsonitemlist : tojsonitemlist
+	{
+	}
+}

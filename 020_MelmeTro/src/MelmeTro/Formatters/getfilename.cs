@@ -1,0 +1,27 @@
+namespace MelmeTro.Formatters
+{
+    /// <summary>
+    /// Engine formatter mapping an attribute value to the file name portion of a path; Info
+    /// supplies the usage text shown in the engine's help.
+    /// </summary>
+    public class getfilename : SingleValueNotNullFormatter, RSBFormatter
+    {
+        public string Info()
+        {
+            return
+                "<rsb:info title='[rss:attr | " + FormatUtil.OT(this) +
+                "()]' desc='Returns the file name from the path represented by the attribute value.'>" +
+                "<ns prefix='Path'           name='http://formatters.example/formatters/path' />" +
+                "<output desc='The name of the file including the file extension.'/>" +
+                "</rsb:info>";
+        }
+
+        public override string Format(string aval, string[] param)
+        {
+                // Returns an empty string rather than null when either FormatUtil check matches
+                // the value.
+                return FormatUtil.X(aval) || FormatUtil.K(aval) ? "" : islower.ExtractPathPart(aval, 633, 566);
+            
+        }
+    }
+}

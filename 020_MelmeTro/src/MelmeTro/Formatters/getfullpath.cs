@@ -1,0 +1,110 @@
+using System;
+using System.Security;
+using System.IO;
+using System.Web;
+using Formattersu;
+
+namespace MelmeTro.Formatters
+{
+	public class getfullpath : SingleValueNotNullFormatter, MIRORELFormatter
+	{
+		public string Info()
+		{
+			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.OT(this) + "()]' desc='Returns the absolute path for the specified path string.'><ns prefix='Path'           name='http://www.melmetro.com/formatters/path' /><output desc='The fully qualified location path.'/></mirorel:info>";
+			return x;
+		}
+
+		public override string Format(string aval, string[] param)
+		{
+			string rv;
+
+			// Empty input yields an empty string rather than being resolved.
+			if (!FormatterUtil.X(aval))
+			{
+				rv = FormatterUtil.s(PathResolver.ResolvePath(aval));
+			}
+			else
+			{
+				rv = "";
+			}
+
+			return rv;
+
+		}
+	}
+
+	/// <summary>
+	/// Alias of getfullpath under a shorter name.
+	/// </summary>
+	public class fullpath : getfullpath
+	{
+		public fullpath()
+		{
+		}
+	}
+
+	public class getcwd : MIRORELFormatter
+	{
+		public string Info()
+		{
+			string x = "<mirorel:info title='[rss:attr | getcwd()]' desc='Returns the" +
+			" current working directory.'><ns prefix='Path'           name='http://www.melmetro.com/formatters/path' />" +
+			"<output desc='The current working directory.'/></mirorel:info>";
+
+			return x;
+		}
+
+		/// <summary>
+		/// Implements the formatter interface directly and ignores both the value and the
+		/// parameters.
+		/// </summary>
+		public string Format(string[] aval, string[] param)
+		{
+			try
+			{
+				string rval = Environment.CurrentDirectory;
+				return rval;
+			}
+			catch (IOException ex)
+			{
+				// Only IOException is wrapped; other exceptions from reading the directory
+				// propagate unchanged.
+				throw new MIRORELException(FormatterUtil.OT(this), "Could not get current directory: " + FormatterUtil.OX(ex));
+			}
+		}
+	}
+
+	public class getlength : SingleValueNotNullFormatter, MIRORELFormatter
+	{
+		public string Info()
+		{
+			string x = "<mirorel:info title='[rss:attr | getlength()]' desc='Returns the" +
+			" number of characters in the attribute value.'><ns prefix=String         name=" +
+			"http://www.melmetro.com/formatters/string" + " /><output desc='The number of characters.'/></mirorel:info>";
+
+			return x;
+		}
+
+		public override string Format(string aval, string[] param)
+		{
+			// Empty input is reported as length 0 instead of dereferencing the value.
+			return FormatterUtil.X(aval) ? FormatterUtil.I(0) : FormatterUtil.I(aval.Length);
+		}
+	}
+
+	public class getrootpath : SingleValueNotNullFormatter, MIRORELFormatter
+	{
+		public string Info()
+		{
+			string x = "<mirorel:info title='[rss:attr | " + FormatterUtil.OT(this) + "()]' " + "desc='Returns the root directory for the specified path string.'><ns prefix='Path' " + "          name='http://www.melmetro.com/formatters/path' /><output desc='The root directory path.'" + "/></mirorel:info>";
+			return x;
+		}
+
+		public override string Format(string aval, string[] param)
+		{
+			// Empty input yields an empty string rather than being passed to b.
+			return FormatterUtil.X(aval) ? "" : FormatterUtil.b(aval);
+		}
+	}
+
+}

@@ -1,0 +1,10 @@
+using MelmeTro;
+using SQL = MelmeTro.SQL;
+using MelmeTro.DAO;
+
+namespace MelmeTro.Formatters
+{
+  public class ifequal : equals
+  {
+  }
+}

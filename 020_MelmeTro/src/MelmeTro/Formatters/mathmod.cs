@@ -1,0 +1,9 @@
+namespace MelmeTro.Formatters
+{
+	/// <summary>
+	/// Summary description for mathmod.
+	/// </summary>
+	public class mathmod:modulus
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace MelmeTro.Formatters
+{
+	/// <summary>
+	/// Summary description for mathsub.
+	/// </summary>
+	public class mathsub:subtract
+	{
+	}
+}

@@ -1,0 +1,12 @@
+namespace MelmeTro.Formatters
+{
+	/// <summary>
+	/// An alias for lsplit that adds no behaviour of its own.
+	/// </summary>
+	public class split : lsplit
+	{
+		public split()
+		{
+		}
+	}
+}

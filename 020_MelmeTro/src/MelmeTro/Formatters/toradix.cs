@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using MelmeTro;
+
+namespace MelmeTro.Formatters
+{
+	public class toradix: SingleValueNotNullFormatter, RSBFormatter
+	{
+		static string mask = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz";
+
+		public string Info()
+		{
+			string ret = "<rsb:info title='[rss:attr | \" + Utilities.getClassName(this) + \"([outputformat][, inputformat])]' desc='Convert and radix base number to any other radix base number(between 2 and 62).'><input name='inputformat' desc=''/><input name='outputformat' desc=''/><output desc=''/></rsb:info>";
+			return ret;
+		}
+
+		public override string Format(string aval, string[] param)
+		{
+			int outRadix, inputRadix;
+			long decimalValue;
+			string ret;
+			if(param.Length < 1)
+				throw new RSBException(this.GetType(), "You must set at least one parameter.");
+			try
+			{
+				outRadix = Utilities.ToInt(param[0]);
+				inputRadix = param.Length > 1 ? Utilities.ToInt(param[1]) : 10;
+				decimalValue = InputToDecimal(aval, inputRadix);
+				ret = DecimalToOutput(decimalValue, outRadix);
+			}
+			catch(System.Exception ex)
+			{
+				throw new RSBException(this.GetType(), Utilities.GetMessage(ex));
+			}
+			return ret;
+		}
+
+		public static string DecimalToOutput(long number, int N)
+		{
+			long value = number;
+			Stack<string> stack = new Stack<string>();
+			StringBuilder sb = new StringBuilder(0);
+			while(value != 0)
+			{
+				// Digits come out least significant first, so the stack reverses them. A remainder
+				// outside the mask, from a negative number or a base over 62, throws, and Format
+				// reports it as a formatter error.
+				stack.Push(mask[(int)(value % N)] + "");
+				value /= N;
+			}
+			while(stack.Count > 0)
+			{
+				sb.Append(stack.Pop());
+			}
+			// Zero gives no loop passes and is written as "0".
+			string ret = sb.Length == 0 ? "0" : sb.ToString();
+			return ret;
+		}
+
+		public static long InputToDecimal(string number, int N)
+		{
+			char[] caInput = number.ToCharArray();
+			int len = caInput.Length;
+			long value = 0;
+			if(N != 10)
+			{			
+				long xp = 1;
+				int i;
+				int readval;
+				for(i = len - 1; i >= 0; i--)
+				{
+					// Lookup is case-sensitive: 'A' is 10 and 'a' is 36. For example, "FF" in base
+					// 16 is 15*1 + 15*16 = 255.
+					readval = mask.IndexOf(caInput[i]);
+					value += readval * xp;
+					xp *= N;
+				}
+			}
+			else
+			{
+				// Base ten input is parsed directly rather than through the mask.
+				value = Utilities.ToLong(number);
+			}
+			return value;
+		}
+	}
+}

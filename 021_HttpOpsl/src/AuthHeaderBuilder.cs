@@ -1,0 +1,111 @@
+using System;
+using System.Text;
+using System.Security.Cryptography;
+
+namespace HttpOpsl
+{
+    public class AuthHeaderBuilder
+    {
+        /**
+         * Gets the authorization header string given the parts.
+         */
+        public static string CreateSignedUrl(OAuthSettings settings, string method, string url)
+        {
+            HashComputer f = new HashComputer(settings.Nh());
+            f.SetRealm(settings.N());
+
+            f.SetTokenSecret(settings.i());
+
+            f.SetSignatureMethod(settings.e());
+            f.SetConsumerKeyValue(settings.A());
+
+            f.SetConsumerSecret(settings.p());
+
+            f.SetVersion(settings.w());
+            f.SetNonceValue(settings.t());
+
+            f.SetLogFile(settings.d());
+            f.SetVerbosity(settings.o());
+
+            f.SetKeyBytes(settings.NB());
+
+            // These attributes reach the request item only when the signer was built with a
+            // context; otherwise they are dropped.
+            ApplyConnectionSettings(f, settings);
+
+            try
+            {
+                // Only a failure in this setter is wrapped in WrappedBusException.
+                f.SetConsumerKey(settings.B());
+            }
+            catch (Exception e)
+            {
+                throw new WrappedBusException(e);
+            }
+
+            f.SetOAuthToken(settings.k());
+            f.SetPostBody(settings.l());
+
+            return f.BuildAuthenticatedUrl(method, url);
+        }
+
+
+
+
+
+        /**
+         * Url encodes a string according to the spec.
+         */
+        public static string UrlEncode(string value)
+        {
+            byte[] bytes = null;
+
+            // value must not be null, since UTF8Encoding.GetBytes throws on null.
+            bytes = new UTF8Encoding().GetBytes(value);
+
+            StringBuilder sb = new StringBuilder();
+
+            for (int j = 0; j < bytes.Length; j++)
+            {
+                byte current = bytes[j];
+                char ch = (char)current;
+                // Unreserved characters stay as they are, and every other UTF-8 byte becomes %XX
+                // in upper-case hex: space becomes %20 and "é" becomes %C3%A9. Bytes from 0x80
+                // upward never match the list, so multi-byte characters are always encoded.
+                if ("abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789-_.~".IndexOf(ch) >= 0)
+                {
+                    sb.Append(ch);
+                }
+                else
+                {
+                    sb.Append("%" + Convert.ToString((current > 0 ? current : current + 256), 16).ToUpper().PadLeft(2, '0'));
+                }
+            }
+            return sb.ToString();
+        }
+
+
+
+        /// <summary>
+        /// Each value is passed to the request item as a named attribute.
+        /// </summary>
+        private static void ApplyConnectionSettings(HashComputer signer, OAuthSettings settings)
+        {
+            signer.SetAttribute("SSLCert", settings.Z());
+            signer.SetAttribute("firewall_server", settings.Nw());
+            signer.SetAttribute("firewall_type", settings.NN());
+            signer.SetAttribute("firewall_user", settings.NY());
+            signer.SetAttribute("firewall_password", settings.Ni());
+            signer.SetAttribute("firewall_port", settings.NQ());
+            signer.SetAttribute("proxy_auto", settings.NA());
+            signer.SetAttribute("proxy_authscheme", settings.NU());
+            signer.SetAttribute("proxy_ssltype", settings.Nk());
+            signer.SetAttribute("proxy_server", settings.NV());
+            signer.SetAttribute("proxy_user", settings.Nl());
+            signer.SetAttribute("proxy_password", settings.Nx());
+            signer.SetAttribute("proxy_port", settings.Ne());
+            signer.SetAttribute("recordtofile", settings.NF());
+        
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace HttpOpsl {
+internal sealed class StringEncoder : Asn1Tagged {
+    public StringEncoder() {
+    }
+}
+} // namespace HttpOpsl

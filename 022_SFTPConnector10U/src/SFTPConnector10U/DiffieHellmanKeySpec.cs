@@ -1,0 +1,64 @@
+namespace SFTPConnector10U
+{
+	
+	/// <summary>
+	/// The four values are kept in the order passed and returned by GetFirst to GetFourth; the
+	/// second and fourth live in the shared record.
+	/// </summary>
+	internal sealed class DiffieHellmanKeySpec : KeySpec
+	{
+		private BigNumber first, third;
+		private HashBlockFinalizer.W m;
+		
+		public DiffieHellmanKeySpec(BigNumber modulus, BigNumber exponent, BigNumber p1, BigNumber p2)
+		{
+			m = new HashBlockFinalizer.W();
+			first = null;
+			m.D = null;
+			third = null;
+			m.g = null;
+			first = modulus;
+			m.D = exponent;
+			third = p1;
+			m.g = p2;
+		}
+		
+		public BigNumber GetFirst()
+		{
+			object tmp = first;
+			return tmp as BigNumber;
+		}
+		
+		public BigNumber GetSecond()
+		{
+			object tmp = m.D;
+			return tmp as BigNumber;
+		}
+		
+		public BigNumber GetThird()
+		{
+			object tmp = third;
+			return tmp as BigNumber;
+		}
+		
+		public BigNumber GetFourth()
+		{
+			object tmp = m.g;
+			return tmp as BigNumber;
+		}
+		
+		/// <summary>
+		/// Selector is (key2 XOR key1) - 127: 0 searches values, 1 searches keys, anything else
+		/// returns false.
+		/// </summary>
+		internal static bool HasEntry<T0, T1>(T0 table, T1 entry, char key1, int key2) where T0 : System.Collections.Hashtable
+		{
+			int selector = (key2 ^ key1) - 127;
+			if (selector == 0)
+				return table.ContainsValue((object)entry);
+			if (selector == 1)
+				return table.Contains((object)entry);
+			return false;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace SFTPConnector10U {
+/// <summary>
+/// Octet-string element with no extra members, used as a separate type for one alternative.
+/// </summary>
+internal sealed class EmptyChoice : AsnOctetStringElement {
+  public EmptyChoice() {
+  }
+}
+}

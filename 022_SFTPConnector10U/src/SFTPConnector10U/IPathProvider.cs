@@ -1,0 +1,10 @@
+using System;
+namespace SFTPConnector10U {
+    public interface IPathProvider
+    {
+
+        string[] GetBanner();
+
+        Boolean IsAvailable();
+    }
+}

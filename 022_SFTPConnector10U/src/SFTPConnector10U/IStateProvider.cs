@@ -1,0 +1,7 @@
+namespace SFTPConnector10U {
+    internal interface IStateProvider
+    {
+
+        IStateActions Parameters();
+    }
+}

@@ -1,0 +1,103 @@
+using nsoftware.Sys.Internal.Public;
+using System.Security.Cryptography.X509Certificates;
+
+namespace SmtpOpsu
+{
+    internal sealed class DigestAlgorithmIdentifier : AsnBase
+    {
+        #region "Public Fields"
+
+        // Fields
+        internal SignatureAlgorithm HashAlgorithm = new SignatureAlgorithm();
+        internal SignerInfo EncryptionAlgorithm = new SignerInfo();
+        internal SignatureAlgorithm KeyAlgorithm = new SignatureAlgorithm();
+
+        #endregion
+
+        #region "Public Methods"
+
+        // Constructors
+        public DigestAlgorithmIdentifier()
+            : base()
+        {
+            h = 48;
+            HashAlgorithm.Identifier.D = "1.3.14.3.2.26";
+        }
+
+        protected internal override void lS()
+        { }
+
+        protected internal override int Decode(byte[] a, int c)
+        {
+            object d = null;
+            bool flag = W(a, c) == 160;
+            if (flag)
+            {
+                d = new AsnElement();
+                (d as AsnElement).r(160);
+                c = (d as AsnElement).ReadFrom(a, c);
+                HashAlgorithm = new SignatureAlgorithm();
+                HashAlgorithm.v((d as AsnElement).qc);
+            }
+            flag = W(a, c) == 161;
+            if (flag)
+            {
+                d = new AsnElement();
+                (d as AsnElement).r(161);
+                c = ((AsnElement)d).ReadFrom(a, c);
+                EncryptionAlgorithm = new SignerInfo();
+                EncryptionAlgorithm.v((d as AsnElement).qc);
+            }
+            flag = W(a, c) == 162;
+            if (flag)
+            {
+                d = new AsnElement();
+                (d as AsnElement).r(162);
+                c = ((AsnElement)d).ReadFrom(a, c);
+                KeyAlgorithm = new SignatureAlgorithm();
+                KeyAlgorithm.v((d as AsnElement).qc);
+            }
+            K = true;
+            int int_0 = c;
+            return int_0;
+        }
+
+        public override void Encode(Asn1Codec a)
+        {
+            object c = new Asn1Codec();
+            if (!NodeLocation.MatchesText<string, string>(HashAlgorithm.Identifier.D, "1.3.14.3.2.26", 572, 'ȃ'))
+            {
+                object d = new Asn1Codec();
+                HashAlgorithm.Encode((Asn1Codec)d);
+                ((Asn1Codec)d).SetIdentifier(160);
+                ((Asn1Codec)c).WriteEncoded((d as Asn1Codec).BuildEncoding());
+            }
+            if (!NodeLocation.MatchesText<string, string>(EncryptionAlgorithm.DigestAlgorithm.Identifier.D, "1.3.14.3.2.26", 281, 'Ħ'))
+            {
+                object d = new Asn1Codec();
+                EncryptionAlgorithm.Encode(d as Asn1Codec);
+                ((Asn1Codec)d).SetIdentifier(161);
+                (c as Asn1Codec).WriteEncoded(((Asn1Codec)d).BuildEncoding());
+            }
+            {
+                object d = new Asn1Codec();
+                KeyAlgorithm.Encode(d as Asn1Codec);
+                (d as Asn1Codec).SetIdentifier(162);
+                (c as Asn1Codec).WriteEncoded(((Asn1Codec)d).BuildEncoding());
+            }
+            (c as Asn1Codec).SetIdentifier(h);
+            a.WriteEncoded((c as Asn1Codec).BuildEncoding());
+        }
+
+        #endregion
+
+        #region "Internal Types"
+
+        internal sealed class DigestFieldSet
+        {
+            internal uint[] Digest;
+        }
+
+        #endregion
+    }
+}

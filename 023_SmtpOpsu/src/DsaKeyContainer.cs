@@ -1,0 +1,10 @@
+namespace SmtpOpsu
+{
+    /// <summary>
+    /// Private key contract with domain parameters and a private value.
+    /// </summary>
+    internal interface DsaKeyContainer : DsaKeyInfo, IPrivateKey, IEncodableKey
+    {
+        BigNum PrivateValue();
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+namespace SmtpOpsu
+{
+	
+	internal sealed class EnvelopeMessage : AsnElement
+	{
+		
+		internal AuthMessage Header = new AuthMessage();
+		
+		internal SignatureAlgorithm Body = new SignatureAlgorithm();
+		
+		internal ValueFrame Footer = new ValueFrame();
+		public EnvelopeMessage()
+		{
+			base.h = 48;
+		}
+		public override void Encode(Asn1Codec codec)
+		{
+			Asn1Codec inner = new Asn1Codec();
+			Header.Encode(inner);
+			Body.Encode(inner);
+			Footer.Encode(inner);
+			inner.SetIdentifier(base.h);
+			codec.WriteEncoded(inner.BuildEncoding());
+		}
+		protected internal override int Decode(byte[] data, int offset)
+		{
+			offset = Header.ReadFrom(data, offset);
+			int result;
+			bool ok = Header.K;
+			if (!ok)
+			{
+				result = offset;
+			}
+			else
+			{
+				offset = Body.ReadFrom(data, offset);
+				ok = Body.K;
+				if (!ok)
+				{
+					result = offset;
+				}
+				else
+				{
+					offset = Footer.ReadFrom(data, offset);
+					ok = Footer.K;
+					if (!ok)
+					{
+						result = offset;
+					}
+					else
+					{
+						offset = this.X(data, offset);
+						result = offset;
+					}
+				}
+			}
+			return result;
+		}
+		
+		internal static bool PointersDiffer(IntPtr first, IntPtr second, int seed1, int seed2)
+		{
+			return first != second;
+		}
+	}
+}

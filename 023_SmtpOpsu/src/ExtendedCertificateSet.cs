@@ -1,0 +1,65 @@
+namespace SmtpOpsu
+{
+    /// <summary>
+    /// SEQUENCE of three parts; Encode and Decode must keep the same order or data written here
+    /// will not read back.
+    /// </summary>
+    internal sealed class ExtendedCertificateSet : AsnElement
+    {
+        internal RecipientInfoSet CertificateSet = new RecipientInfoSet();
+        internal CryptoHelper RevocationSet = new CryptoHelper();
+        internal ValueFrame SignerSet = new ValueFrame();
+        public ExtendedCertificateSet()
+        {
+            h = 48;
+        }
+
+        public override void Encode(Asn1Codec output)
+        {
+            object sequence = new Asn1Codec();
+            CertificateSet.Encode((Asn1Codec)sequence);
+            this.RevocationSet.Encode((Asn1Codec)sequence);
+            SignerSet.Encode((Asn1Codec)sequence);
+            ((Asn1Codec)sequence).SetIdentifier(h);
+            output.WriteEncoded(((Asn1Codec)sequence).BuildEncoding());
+        }
+
+        protected internal override int Decode(byte[] data, int offset)
+        {
+            offset = CertificateSet.ReadFrom(data, offset);
+            int result;
+            // Each part must be complete before the next is read; otherwise the offset reached is
+            // returned unchanged for a retry.
+            bool complete = CertificateSet.K;
+            if (!complete)
+            {
+                result = offset;
+            }
+            else
+            {
+                offset = this.RevocationSet.ReadFrom(data, offset);
+                complete = this.RevocationSet.K;
+                if (!complete)
+                {
+                    result = offset;
+                }
+                else
+                {
+                    offset = SignerSet.ReadFrom(data, offset);
+                    complete = SignerSet.K;
+                    if (!complete)
+                    {
+                        result = offset;
+                    }
+                    else
+                    {
+                        // Reached only when all three parts are complete.
+                        offset = this.X(data, offset);
+                        result = offset;
+                    }
+                }
+            }
+            return result;
+        }
+    }
+}

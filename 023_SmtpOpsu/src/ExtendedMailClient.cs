@@ -1,0 +1,31 @@
+namespace SmtpOpsu
+{
+    /// <summary>
+    /// Adds only a constructor that takes an ISmtpHost. The host is cast to ISmtpOperation, so a
+    /// non-null host that does not implement it throws InvalidCastException.
+    /// </summary>
+    internal class ExtendedMailClient : MailClient
+    {
+        public ExtendedMailClient()
+            : this((ISmtpHost)null)
+        {
+        }
+
+        public ExtendedMailClient(ISmtpHost host)
+            : base((ISmtpOperation)host)
+        {
+        }
+
+        /// <summary>
+        /// Holds one BigNum, left at its default until something assigns it.
+        /// </summary>
+        internal sealed class ConnectionState
+        {
+            internal BigNum connection;
+
+            internal ConnectionState()
+            {
+            }
+        }
+    }
+}

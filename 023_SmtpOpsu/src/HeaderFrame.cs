@@ -1,0 +1,18 @@
+namespace SmtpOpsu
+{
+    /// <summary>
+    /// Same byte encoding as KeyFrame, under tag 12.
+    /// </summary>
+    internal sealed class HeaderFrame : AsnElement
+    {
+        public HeaderFrame()
+        {
+            h = 12;
+        }
+
+        public override void Encode(Asn1Codec codec)
+        {
+            codec.WriteTaggedBytes(qc, h);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace SmtpOpsu
+{
+    /// <summary>
+    /// Gives access to the key's domain parameters.
+    /// </summary>
+    internal interface IEcKeyData
+    {
+        EcDomainParameters Params();
+    }
+}

@@ -1,0 +1,1769 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace SmtpOpsu
+{
+    internal sealed class MarkupParser : CodecBase
+    {
+        /// <summary>
+        /// RE to read the name/value pairs of an xml declaration.
+        /// </summary>
+        private static PatternMatcher regexNameValidate;
+
+        /// <summary>
+        /// A look up table that stores bit flags for each character: 1 whitespace, 2 name start, 4 name char.
+        /// </summary>
+        public static byte[] CharFlags;
+
+        private string elementName;
+        protected internal StringBuilder Buffer;
+        private bool strict;
+        private bool buildDom;
+        private bool cacheContent;
+        protected internal ExtendedArrayList OpenElements;
+        private NamespaceScopes namespaceScopes;
+        protected internal ExtendedArrayList NamespaceBindings;
+        private bool resolveXPathOnSet;
+        protected internal ExtendedArrayList Attributes;
+        protected internal NavigationNode currentNode;
+        protected internal NavigationNode pendingTextNode;
+        private NavigationNode lastResolvedNode;
+        private bool reportLineBreaks;
+        private bool inScript;
+        private bool errorOnEmptyAttr;
+        private int position;
+        private int segmentStart;
+        private int segmentEnd;
+        private int tokenStart;
+        private int entityStart;
+        private int tagStart;
+        private bool allowLeadingDigit;
+        private bool keepPrefixes;
+        private bool suppressEntityEvents;
+        private int entityMode;
+        private Stack<NodeLocation> locationStack;
+        private TbsCertificate.CertificateFields state;
+
+        /// <summary>
+        /// Initializes the static look up table covering all char values.
+        /// </summary>
+        static MarkupParser()
+        {
+            regexNameValidate = new PatternMatcher("(\\w*)=(\"|\')?((?:(?<=\')[^\']*)|(?:(?<=\")[^\"]*)|[\\w]*)\\2?");
+
+            CharFlags = new byte[65536];
+            CharFlags[' '] |= (byte)1;
+            CharFlags[9] |= (byte)1;
+            CharFlags[10] |= (byte)1;
+            CharFlags[13] |= (byte)1;
+            CharFlags[12] |= (byte)1;
+
+            CharFlags[':'] |= (byte)6;
+            CharFlags['_'] |= (byte)6;
+            for (int index = 65; index <= 90; ++index)
+                CharFlags[index] |= (byte)6;
+            for (int index = 97; index <= 122; ++index)
+                CharFlags[index] |= (byte)6;
+            for (int index = 192; index <= 214; ++index)
+                CharFlags[index] |= (byte)6;
+            for (int index = 216; index <= 246; ++index)
+                CharFlags[index] |= (byte)6;
+            for (int index = 248; index <= 767; ++index)
+                CharFlags[index] |= (byte)6;
+            for (int index = 880; index <= 893; ++index)
+                CharFlags[index] |= (byte)6;
+            for (int index = 895; index <= 8191; ++index)
+                CharFlags[index] |= (byte)6;
+            for (int index = 8204; index <= 8205; ++index)
+                CharFlags[index] |= (byte)6;
+            for (int index = 8304; index <= 8591; ++index)
+                CharFlags[index] |= (byte)6;
+            for (int index = 11264; index <= 12271; ++index)
+                CharFlags[index] |= (byte)6;
+            for (int index = 12289; index <= 55295; ++index)
+                CharFlags[index] |= (byte)6;
+            for (int index = 63744; index <= 64975; ++index)
+                CharFlags[index] |= (byte)6;
+            for (int index = 65008; index <= 65533; ++index)
+                CharFlags[index] |= (byte)6;
+
+            CharFlags[45] |= (byte)4;
+            CharFlags[46] |= (byte)4;
+            CharFlags[183] |= (byte)4;
+            for (int index = 48; index <= 57; ++index)
+                CharFlags[index] |= (byte)4;
+            for (int index = 768; index <= 879; ++index)
+                CharFlags[index] |= (byte)4;
+            for (int index = 8255; index <= 8256; ++index)
+                CharFlags[index] |= (byte)4;
+        }
+
+        /// <summary>
+        /// Creates a xml Parser.
+        /// </summary>
+        /// <param name="handler">receives the events of the parser when it is an IMailBuilder.</param>
+        /// <param name="owner">passed on to the base class.</param>
+        public MarkupParser(object handler, object owner)
+            : base(owner)
+        {
+            state = new TbsCertificate.CertificateFields();
+            R = CharFlags;
+            state.Length = 0;
+            state.Tag = null;
+            elementName = null;
+            sc = null;
+            Buffer = null;
+            strict = false;
+            buildDom = false;
+            cacheContent = true;
+            state.IsConstructed = false;
+            OpenElements = null;
+            NamespaceBindings = null;
+            state.IsDefinite = true;
+            sf = "";
+            resolveXPathOnSet = true;
+            Attributes = null;
+            currentNode = null;
+            pendingTextNode = null;
+            w = 3;
+            reportLineBreaks = true;
+            inScript = false;
+            base.B = false;
+            errorOnEmptyAttr = false;
+            position = 0;
+            state.Buffer = new global::TextBuilder();
+            state.HasValue = false;
+            si = null;
+            sj = true;
+            allowLeadingDigit = false;
+            state.IsIndefinite = false;
+            keepPrefixes = true;
+            suppressEntityEvents = false;
+            state.IsValid = false;
+            entityMode = 0;
+            G = "";
+            locationStack = new Stack<NodeLocation>();
+            if (handler is IMailBuilder)
+                si = (IMailBuilder)handler;
+            Initialize();
+        }
+
+        /// <summary>
+        /// Releases all ressources held by this parser.
+        /// </summary>
+        public override void DisposeResources(bool disposing)
+        {
+            OpenElements = null;
+            namespaceScopes = null;
+            Attributes = null;
+            NamespaceBindings = null;
+            state.Tag = null;
+            currentNode = null;
+            pendingTextNode = null;
+            Buffer = null;
+            base.DisposeResources(disposing);
+        }
+
+        //-- Properties Implementations ------------------------------------------------
+        protected internal override string ApplyConfig(ConfigSource filter)
+        {
+            string status;
+            if (filter.G("IgnoreBadAttributePrefixes"))
+            {
+                if (!filter.W())
+                {
+                    status = ""; SetIgnoreBadAttributePrefixes(filter.r());
+                }
+                else
+                {
+                    status = "" + IsMonoRuntime();
+                }
+            }
+            else if (filter.G("IgnoreBadElementPrefixes"))
+            {
+                if (!filter.W())
+                {
+                    status = ""; SetIgnoreBadElementPrefixes(filter.r());
+                }
+                else
+                {
+                    status = "" + IgnoreBadElementPrefixes();
+                }
+            }
+            else if (filter.G("CacheContent"))
+            {
+                if (!filter.W())
+                {
+                    status = ""; SetReportingText(filter.r());
+                }
+                else
+                {
+                    status = "" + IsReportingText();
+                }
+            }
+            else if (filter.G("HTMLComments"))
+            {
+                if (!filter.W())
+                {
+                    status = ""; state.IsConstructed = filter.r();
+                }
+                else
+                {
+                    status = "" + state.IsConstructed;
+                }
+            }
+            else if (filter.G("ResolveXPathOnSet"))
+            {
+                if (!filter.W())
+                {
+                    status = ""; resolveXPathOnSet = filter.r();
+                }
+                else
+                {
+                    status = "" + resolveXPathOnSet;
+                }
+            }
+            else if (filter.G("CustomNamespace"))
+            {
+                status = "";
+                if (!filter.W())
+                {
+                    AddNamespace(filter.N());
+                }
+            }
+            else if (filter.G("PreserveWhitespace"))
+            {
+                if (!filter.W())
+                {
+                    status = ""; base.B = filter.r();
+                }
+                else
+                {
+                    status = "" + base.B;
+                }
+            }
+            else
+            {
+                if (filter.G("ErrorOnEmptyAttr"))
+                {
+                    if (!filter.W())
+                    {
+                        status = "";
+                        errorOnEmptyAttr = filter.r();
+                    }
+                    else
+                        status = "" + errorOnEmptyAttr;
+                }
+                else if (filter.G("HasXPath") && !filter.W())
+                {
+                    status = "" + HasNode(filter.N());
+                }
+                else if (filter.G("CheckPendingException"))
+                {
+                    if (!filter.W())
+                    {
+                        status = "";
+                        sj = filter.r();
+                    }
+                    else
+                        status = "" + sj;
+                }
+
+                else if (filter.G("AllowLeadingDigit"))
+                {
+                    if (!filter.W())
+                    {
+                        status = "";
+                        EnableLeadingDigits(filter.r());
+                    }
+                    else
+                        status = "" + IsLeadingDigitAllowed();
+                }
+
+                else if (filter.G("XContents") && filter.W())
+                {
+                    status = IsPlatformBypassed();
+                }
+                else if (filter.G("RawText") && filter.W())
+                {
+                    status = GetMarkupText();
+                }
+                else
+                {
+                    status = base.ApplyConfig(filter);
+                }
+            }
+            return status;
+        }
+
+        /// <summary>
+        /// Declares a namespace given as "prefix:uri".
+        /// </summary>
+        public void AddNamespace(string name)
+        {
+            int index = name.IndexOf(":");
+            if (index > -1)
+            {
+                string prefix = name.Substring(0, index);
+                string uri = name.Substring(index + 1);
+                NamespaceNode qname = new NamespaceNode(uri, prefix);
+                if (state.IsDefinite == true)
+                {
+                    NamespaceBindings.Add(qname);
+                }
+                int count = locationStack.Count;
+                if (count > 0)
+                {
+                    foreach (NodeLocation location in locationStack)
+                    {
+                        if (location.Uri == prefix && location.Directory == "")
+                            location.Directory = uri;
+                    }
+                }
+                else
+                    namespaceScopes.AddNamespace(qname);
+            }
+        }
+
+        /// <summary>
+        /// Wether to ignore namespaces for prefixes on attributes that haven't been defined.
+        /// </summary>
+        public void SetIgnoreBadAttributePrefixes(bool status)
+        {
+            w = (status ? (w | 1) : (w & ~1));
+        }
+
+        /// <summary>
+        /// Whether this parser is ignoring namespaces for prefixes on attributes that haven't been defined.
+        /// </summary>
+        public bool IsMonoRuntime()
+        {
+            return ((w & 1) != 0);
+        }
+
+        /// <summary>
+        /// Wether to ignore namespaces for prefixes on elements that haven't been defined.
+        /// </summary>
+        public void SetIgnoreBadElementPrefixes(bool status)
+        {
+            w = (status ? (w | 2) : (w & ~2));
+        }
+
+        /// <summary>
+        /// Whether this parser is ignoring namespaces for prefixes on elements that haven't been defined.
+        /// </summary>
+        public bool IgnoreBadElementPrefixes()
+        {
+            return ((w & 2) != 0);
+        }
+
+        /// <summary>
+        /// Retrieves the raw markup of the current segment.
+        /// </summary>
+        public string GetMarkupText()
+        {
+            return Buffer.ToString(segmentStart, segmentEnd - segmentStart);
+        }
+
+        /// <summary>
+        /// Retrieves the pending character data.
+        /// </summary>
+        public string GetSegmentText()
+        {
+            return Buffer.ToString(l, base.j - l);
+        }
+
+        /// <summary>
+        /// Retrieves the text of the current token.
+        /// </summary>
+        public string GetTokenText()
+        {
+            return Buffer.ToString(tokenStart, base.I - tokenStart);
+        }
+
+        /// <summary>
+        /// Retrieves the value of the current attribute, including resolved entity references.
+        /// </summary>
+        public string GetCharacterDataText()
+        {
+            string result;
+            if (state.HasValue)
+            {
+                if (tokenStart < base.I)
+                {
+                    state.Buffer.bg(Buffer.ToString(tokenStart, base.I - tokenStart));
+                }
+                result = state.Buffer.N();
+            }
+            else
+            {
+                result = base.I <= tokenStart ? "" : Buffer.ToString(tokenStart, base.I - tokenStart);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Returns a substring from the buffer that is being parsed.
+        /// </summary>
+        /// <param name="start">Starting character index for the substring.</param>
+        /// <param name="end">Ending character index for the substring.</param>
+        /// <returns>Substring from the parser data source.</returns>
+        public string GetSubstring(int start, int end)
+        {
+            return Buffer.ToString(start, end - start);
+        }
+
+        private void Initialize()
+        {
+            OpenElements = new ExtendedArrayList();
+            namespaceScopes = new NamespaceScopes();
+            Attributes = new ExtendedArrayList();
+            NamespaceBindings = new ExtendedArrayList();
+            ResetState();
+        }
+
+        private void ResetState()
+        {
+            state.Length = 0;
+            inScript = false;
+            elementName = "";
+            sc = "";
+            position = 0;
+            tagStart = 0;
+            segmentStart = 0;
+            segmentEnd = 0;
+            l = 0;
+            base.j = 0;
+            tokenStart = 0;
+            base.I = 0;
+            entityStart = 0;
+            state.Offset = 0;
+            OpenElements.Clear();
+            namespaceScopes.Reset();
+            currentNode = null;
+            pendingTextNode = null;
+            Attributes.Clear();
+            NamespaceBindings.Clear();
+            state.Tag = new StringInternPool();
+            Buffer = new StringBuilder();
+            SetStringValue("utf-8");
+        }
+
+        public void WriteText(string text)
+        {
+            AppendText(text);
+        }
+
+        public void ThrowPendingErrors()
+        {
+            Restart();
+        }
+
+        public void SetReportingText(bool status)
+        {
+            cacheContent = status;
+        }
+
+        public bool IsReportingText()
+        {
+            return cacheContent;
+        }
+
+        internal void AddAttribute(string name, string namespaceUri, string prefix, string value)
+        {
+            Attributes.Add(new XmlAttribute(name, namespaceUri, prefix, value));
+        }
+
+        public bool IsLeadingDigitAllowed()
+        {
+            return allowLeadingDigit;
+        }
+
+        /// <summary>
+        /// Whether element and attribute names may begin with a digit.
+        /// </summary>
+        public void EnableLeadingDigits(bool allow)
+        {
+            if (allow)
+            {
+                CopyCharFlags();
+                for (int index = 48; index < 58; index++)
+                    R[index] |= 2;
+            }
+            allowLeadingDigit = allow;
+        }
+
+        public void SetFragmentMode(bool status)
+        {
+            buildDom = status;
+            if (status)
+            {
+                strict = true;
+                cacheContent = true;
+            }
+            else
+            {
+                cacheContent = false;
+            }
+        }
+
+        /// <summary>
+        /// Adds text to the input and parses it.
+        /// </summary>
+        public void AppendText(string text)
+        {
+            state.Text = "";
+            if (cacheContent)
+                Buffer.Append(text);
+            else
+                AppendToBuffer(text);
+            Scan(position + text.Length);
+        }
+
+        /// <summary>
+        /// Adds characters to the input and parses them.
+        /// </summary>
+        public void AppendChars(char[] chars, int start, int count)
+        {
+            if (chars != null && start >= 0)
+            {
+                state.Text = "";
+                if (start + count > chars.Length)
+                    count = chars.Length - start;
+                if (cacheContent)
+                    Buffer.Append(new string(chars, start, count));
+                else
+                    AppendToBuffer(new string(chars, start, count));
+                state.Text = "";
+                Scan(position + count);
+            }
+        }
+
+        /// <summary>
+        /// Flushes the pending text and resets the parser.
+        /// </summary>
+        public void Restart()
+        {
+            if (!(l < base.j || state.Length != 8 && state.Length != 0 && state.Length != 14))
+                base.j = position;
+            FlushText(0);
+            ResetState();
+            sf = "";
+            state.Text = "";
+            lastResolvedNode = null;
+            SetError(null);
+        }
+
+        internal void CheckEndState(bool requireDom)
+        {
+            segmentEnd = position;
+            if (!(l < base.j || state.Length != 8 && state.Length != 0 && state.Length != 14))
+                base.j = position;
+            FlushText(2);
+            if (strict && OpenElements.GetSize() > 0)
+                throw new SmtpException(206, "Document contains unbalanced elements.");
+            if (buildDom && requireDom && currentNode == null)
+                throw new SmtpException(210, "DOM tree unavailable: no XML markup was found in input text.");
+            if (state.Length != 0 && state.Length != 8)
+                throw new SmtpException(205, "Invalid end state for parser.");
+        }
+
+        /// <summary>
+        /// Retrieves the content of the pending node.
+        /// </summary>
+        /// <returns>the content or an empty string if none is available.</returns>
+        public string IsPlatformBypassed()
+        {
+            if (pendingTextNode != null && cacheContent)
+                return GetRange(pendingTextNode.Depth, pendingTextNode.Generation);
+            return "";
+        }
+
+        public string GetRange(int start, int end)
+        {
+            return Buffer.ToString(start, end - start);
+        }
+
+        /// <summary>
+        /// Whether a node exists for the path.
+        /// </summary>
+        public bool HasNode(string path)
+        {
+            if (path == null || path == "" || path == "." || currentNode == null)
+                return false;
+
+            NavigationNode node = ResolveNode(path);
+
+            if (node == null)
+                return false;
+
+            return true;
+        }
+
+        /// <summary>
+        /// Retrieves the node in the document represented by the path.
+        /// </summary>
+        /// <param name="path">the path of the node you are trying to find.</param>
+        /// <returns>The node if found, otherwise null is returned.</returns>
+        public NavigationNode ResolveNode(string path)
+        {
+            if (path == state.Text && state.Text.StartsWith("/"))
+                return lastResolvedNode;
+
+            state.Text = path;
+            bool hasPrefix = false;
+            if (path.StartsWith(""))
+            {
+                hasPrefix = true;
+                path = path.Substring(1);
+            }
+            NavigationNode node;
+            if (!hasPrefix && pendingTextNode != null)
+                node = pendingTextNode;
+            else
+                node = currentNode;
+            PathExpression expression = new PathExpression(path, "/");
+            if (expression.o() && node != null)
+                node = node.Select(expression, hasPrefix);
+            lastResolvedNode = node;
+            return node;
+        }
+
+        private void AppendResolvedText(string text)
+        {
+            if (text.Length > 0)
+            {
+                ReportCharacters(text);
+                if (buildDom && currentNode != null)
+                    currentNode.Text = currentNode.Text + text;
+                segmentStart = segmentEnd;
+                l = base.j;
+            }
+        }
+
+        /// <summary>
+        /// Reports the pending character data. Mode 1 reports it as a text run,
+        /// mode 2 and 3 split off trailing whitespace.
+        /// </summary>
+        private void FlushText(int mode)
+        {
+            string text;
+            int end;
+            if (l < base.j)
+            {
+                switch (mode)
+                {
+                    case 0:
+                        text = GetSegmentText();
+                        ReportCharacters(text);
+                        if (buildDom && currentNode != null)
+                            currentNode.Text = currentNode.Text + text;
+                        break;
+                    case 1:
+                        ReportTextRun(GetSegmentText());
+                        break;
+                    case 2:
+                        end = base.j;
+                        if (!base.B)
+                        {
+                            while (end > l && (R[Buffer[end - 1]] & 1) != 0)
+                                end--;
+                        }
+                        if (end > l)
+                        {
+                            text = Buffer.ToString(l, end - l);
+                            ReportCharacters(text);
+                            if (buildDom && currentNode != null)
+                                currentNode.Text = currentNode.Text + text;
+                        }
+                        if (end < base.j)
+                            ReportTextRun(Buffer.ToString(end, base.j - end));
+                        break;
+                    case 3:
+                        end = base.j;
+                        while (end > l && (R[Buffer[end - 1]] & 1) != 0)
+                            end--;
+                        if (end > l)
+                        {
+                            text = Buffer.ToString(l, end - l);
+                            ReportCharacters(text);
+                            segmentStart = segmentEnd;
+                            if (buildDom && currentNode != null)
+                                currentNode.Text += text;
+                        }
+                        l = end;
+                        return;
+                }
+                segmentStart = segmentEnd;
+                l = base.j;
+            }
+            else if (base.B || state.Length != 8)
+            {
+                l = position;
+            }
+        }
+
+        /// <summary>
+        /// Resolves a predefined entity or a character reference.
+        /// </summary>
+        private void DecodeEntity(StringBuilder source, int start, int end, global::TextBuilder value)
+        {
+            int length = end - start;
+            if (length == 2 && source[start] == 'l' && source[start + 1] == 't')
+                value.bg('<');
+            else if (length == 2 && source[start] == 'g' && source[start + 1] == 't')
+                value.bg('>');
+            else if (length == 3 && source[start] == 'a' && source[start + 1] == 'm' && source[start + 2] == 'p')
+                value.bg('&');
+            else if (length == 4 && source[start] == 'a' && source[start + 1] == 'p' && source[start + 2] == 'o' && source[start + 3] == 's')
+                value.bg('\'');
+            else if (length == 4 && source[start] == 'q' && source[start + 1] == 'u' && source[start + 2] == 'o' && source[start + 3] == 't')
+                value.bg('"');
+            else if (length > 0 && source[start] == '#')
+            {
+                try
+                {
+                    if (source[start + 1] == 'x')
+                        value.bg((char)CertificateCodec.ParseHexLong(source.ToString(start + 2, end - (start + 2))));
+                    else
+                        value.bg((char)int.Parse(source.ToString(start + 1, end - (start + 1))));
+                }
+                catch (Exception)
+                {
+                    // an invalid character reference stays unresolved
+                }
+            }
+        }
+
+        /// <summary>
+        /// Resolves an entity reference with the predefined values,
+        /// or keeps it as written.
+        /// </summary>
+        private string ResolveEntity(char ch)
+        {
+            global::TextBuilder buf = new global::TextBuilder(16);
+
+            if (buildDom || entityMode == 1)
+            {
+                DecodeEntity(Buffer, entityStart, state.Offset, buf);
+            }
+            if (buf.U() == 0)
+            {
+                string refName = GetSubstring(entityStart, state.Offset);
+                buf.bg('&');
+                buf.bg(refName);
+                if (ch == ';')
+                {
+                    buf.bg(ch);
+                }
+            }
+            if (!suppressEntityEvents)
+            {
+                ReportEntityReference(GetSubstring(entityStart, state.Offset), buf);
+            }
+            return buf.N();
+        }
+
+        private void BeginElementName()
+        {
+            elementName = state.Tag.Intern(Buffer, tokenStart, base.I);
+            tokenStart = position;
+            sc = "";
+            if (strict)
+            {
+                namespaceScopes.PushScope();
+                OpenElements.AddItem(elementName);
+            }
+        }
+
+        private void EndAttributeName()
+        {
+            sc = state.Tag.Intern(Buffer, tokenStart, base.I);
+            tokenStart = position;
+        }
+
+        private void EndAttribute()
+        {
+            if (strict && sc.StartsWith(""))
+            {
+                string prefix = "";
+                int index = sc.IndexOf(":");
+                if (index > 0)
+                    prefix = sc.Substring(index + 1);
+                string uri = GetTokenText();
+                NamespaceNode node = new NamespaceNode(uri, prefix);
+                if (state.IsDefinite)
+                    NamespaceBindings.Add(node);
+                namespaceScopes.AddNamespace(node);
+                for (int attr = 0; attr < Attributes.GetSize(); attr++)
+                {
+                    XmlAttribute attribute = (XmlAttribute)Attributes.ItemAt(attr);
+                    if (attribute != null && prefix == attribute.GetQualifiedName())
+                        attribute.SetNamespaceUri(uri);
+                }
+                CompareOrdinal(prefix, uri);
+            }
+            else if (state.IsValid)
+            {
+                NotifyDocType(sc, GetCharacterDataText());
+            }
+            else
+            {
+                NodeLocation location;
+                try
+                {
+                    location = CreateAttributeLocation(sc);
+                }
+                catch (SmtpException)
+                {
+                    location = new NodeLocation(sc);
+                }
+                AddAttribute(location.Name, location.Directory, location.Uri, GetCharacterDataText());
+            }
+            sc = "";
+            tokenStart = position;
+            state.HasValue = false;
+        }
+
+        private void EmptyElement()
+        {
+            StartElement(true);
+            EndElement(true);
+        }
+
+        private void StartElement(bool isEmpty)
+        {
+            if (elementName.Length == 6 && CertificateCodec.EqualsIgnoreCase("SCRIPT", elementName))
+                inScript = true;
+            if (buildDom || strict)
+            {
+                NodeLocation location;
+                if (strict)
+                    location = LocateElement(elementName, true);
+                else
+                    location = new NodeLocation(keepPrefixes ? elementName : StripPrefix(elementName));
+                ReportStartElement(location.Directory, location.Name, elementName, isEmpty);
+                if (buildDom)
+                    currentNode = new NavigationNode(currentNode, location, Attributes, NamespaceBindings, tagStart, position);
+            }
+            else
+            {
+                ReportStartElement("", keepPrefixes ? elementName : StripPrefix(elementName), elementName, isEmpty);
+            }
+            segmentStart = segmentEnd;
+            if (!state.IsValid)
+                Attributes = new ExtendedArrayList();
+        }
+
+        private void EndElement(bool isEmpty)
+        {
+            FlushText(0);
+            string name = isEmpty ? elementName : state.Tag.Intern(Buffer, tokenStart, base.I);
+            if (inScript && CertificateCodec.EqualsIgnoreCase(name, "SCRIPT"))
+                inScript = false;
+            if (buildDom || strict)
+            {
+                NodeLocation location;
+                if (strict)
+                    location = LocateElement(name, false);
+                else
+                    location = new NodeLocation(keepPrefixes ? name : StripPrefix(name));
+                ReportEndElement(location.Directory, location.Name, name, isEmpty);
+                if (buildDom && currentNode != null)
+                {
+                    currentNode.Ordinal = position;
+                    if (isEmpty)
+                        currentNode.Generation = currentNode.Depth;
+                    else
+                        currentNode.Generation = tagStart;
+                    if (base.B && currentNode.GetText().Length == 0 && currentNode.Generation > currentNode.Depth)
+                    {
+                        bool allWhitespace = true;
+                        for (int index = currentNode.Depth; allWhitespace && index < currentNode.Generation; index++)
+                        {
+                            if ((R[Buffer[index]] & 1) == 0)
+                                allWhitespace = false;
+                        }
+                        string content = GetRange(currentNode.Depth, currentNode.Generation);
+                        if (allWhitespace)
+                            currentNode.SetText(content);
+                    }
+                    NavigationNode parent = currentNode.GetParent();
+                    if (parent != null)
+                    {
+                        parent.AppendChild(currentNode);
+                        currentNode = parent;
+                    }
+                }
+                if (strict)
+                {
+                    if (OpenElements.IsEmpty() || !object.Equals(name, OpenElements.GetLast()))
+                        throw new SmtpException(201, "Unbalanced element tag: " + name);
+                    OpenElements.RemoveAtIndex(OpenElements.GetSize() - 1);
+                    List<NamespaceNode> scope = namespaceScopes.GetCurrentScope() as List<NamespaceNode>;
+                    if (scope != null)
+                    {
+                        for (int index = 0; index < scope.Count; index++)
+                            ReportAttributeValue(scope[index].GetUri());
+                    }
+                    namespaceScopes.PopScope();
+                }
+            }
+            else
+            {
+                ReportEndElement("", keepPrefixes ? name : StripPrefix(name), name, isEmpty);
+            }
+            tokenStart = position;
+            segmentStart = segmentEnd;
+        }
+
+        private void CommentEnd()
+        {
+            FlushText(0);
+            ReportComment(GetTokenText());
+            segmentStart = segmentEnd;
+        }
+
+        private void XmlDeclarationEnd()
+        {
+            FlushText(0);
+            string declaration = tokenStart < base.I ? GetSubstring(tokenStart, base.I) : "";
+            int index = declaration.IndexOf(" ");
+            if (index > -1)
+            {
+                string pairs = declaration.Substring(index + 1);
+                MatchEnumerator match = regexNameValidate.P(pairs) as MatchEnumerator;
+                if (match.HasMatch())
+                {
+                    do
+                    {
+                        string name = match.GetGroupValue(1);
+                        string value = match.GetGroupValue(3);
+                        if (CertificateCodec.EqualsIgnoreCase(name, "encoding"))
+                            G = value;
+                        if (state.IsValid)
+                            NotifyDocType(name, value);
+                        else
+                            Attributes.Add(new XmlAttribute(name, "", "", value));
+                    } while (match.MoveNext());
+                }
+            }
+            ReportXmlDecl(declaration);
+            if (!state.IsValid)
+                Attributes.Clear();
+            segmentStart = segmentEnd;
+            tokenStart = position;
+        }
+
+        private void DeclarationEnd()
+        {
+            FlushText(0);
+            ReportCData(GetTokenText());
+            segmentStart = segmentEnd;
+        }
+
+        private void SectionEnd()
+        {
+            string kind = GetTokenText();
+            string content = "";
+            if (base.j > l)
+                content = GetSegmentText();
+            ReportProcessingInstruction(TextNormalizer.H<string>(kind, 275, 335), content);
+            if (buildDom && kind == "CDATA" && currentNode != null)
+                currentNode.Text = currentNode.Text + content;
+            segmentStart = segmentEnd;
+            l = position;
+            tokenStart = position;
+        }
+
+        private NodeLocation LocateElement(string name, bool opening)
+        {
+            NodeLocation location = null;
+            if (opening)
+            {
+                location = CreateLocation(name);
+                locationStack.Push(location);
+            }
+            else
+            {
+                try
+                {
+                    location = locationStack.Peek();
+                }
+                catch (Exception)
+                {
+                    throw new SmtpException(201, "Unbalanced element tag: " + name);
+                }
+                if (location.Source == name)
+                    locationStack.Pop();
+                else
+                    location = CreateLocation(name);
+            }
+            return location;
+        }
+
+        private NodeLocation CreateLocation(string name)
+        {
+            int index = name.IndexOf(':');
+            string localName;
+            string prefix;
+            if (index > 0)
+            {
+                localName = name.Substring(index + 1);
+                prefix = name.Substring(0, index);
+            }
+            else
+            {
+                localName = name;
+                prefix = "";
+            }
+            string uri = ResolveElementPrefix(prefix);
+            return new NodeLocation(prefix, localName, uri, name);
+        }
+
+        private string ResolveElementPrefix(string prefix)
+        {
+            NamespaceNode node = namespaceScopes.FindNamespaceNode(prefix);
+            if (node == null)
+            {
+                string message = "Unknown element prefix (can't find namespace).";
+                if (!IgnoreBadElementPrefixes())
+                    throw new SmtpException(202, message);
+                OnResult(202, message);
+                return "";
+            }
+            return node.GetUri();
+        }
+
+        private string ResolveAttributePrefix(string prefix)
+        {
+            if (prefix == null || prefix.Length == 0)
+                return "";
+            NamespaceNode node = namespaceScopes.FindNamespaceNode(prefix);
+            if (node == null)
+            {
+                string message = "Unknown attribute prefix (can't find namespace).";
+                if (!IsMonoRuntime())
+                    throw new SmtpException(203, message);
+                OnResult(203, message);
+                return "";
+            }
+            return node.GetUri();
+        }
+
+        private string StripPrefix(string name)
+        {
+            int index = name.IndexOf(':');
+            return index > 0 ? name.Substring(index + 1) : name;
+        }
+
+        /// <summary>
+        /// Drops the consumed part of the buffer and appends new text.
+        /// </summary>
+        private void AppendToBuffer(string text)
+        {
+            if (state.Length == 0 && l < segmentStart)
+            {
+                Buffer.Remove(0, l);
+                segmentStart = l;
+            }
+            else if (segmentStart > 0)
+            {
+                Buffer.Remove(0, segmentStart < Buffer.Length ? segmentStart : Buffer.Length);
+            }
+            if (segmentStart > 0)
+            {
+                tokenStart = tokenStart < segmentStart ? 0 : tokenStart - segmentStart;
+                base.I = base.I < segmentStart ? 0 : base.I - segmentStart;
+                l = l < segmentStart ? 0 : l - segmentStart;
+                base.j = base.j < segmentStart ? 0 : base.j - segmentStart;
+                segmentEnd = segmentEnd < segmentStart ? 0 : segmentEnd - segmentStart;
+                position = position < segmentStart ? 0 : position - segmentStart;
+                entityStart = entityStart < segmentStart ? 0 : entityStart - segmentStart;
+                state.Offset = state.Offset < segmentStart ? 0 : state.Offset - segmentStart;
+                segmentStart = 0;
+            }
+            Buffer.Append(text);
+        }
+
+        private NodeLocation CreateAttributeLocation(string name)
+        {
+            string localName = name;
+            string uri = "";
+            string prefix = "";
+            int index = name.IndexOf(':');
+            if (index > 0)
+            {
+                prefix = name.Substring(0, index);
+                if (prefix == "xml")
+                    uri = "http://www.w3.org/XML/1998/namespace";
+                localName = name.Substring(index + 1);
+            }
+            uri = ResolveAttributePrefix(prefix);
+            return new NodeLocation(prefix, localName, uri, name);
+        }
+
+        private void Scan(int end)
+        {
+            ScanTo(end);
+            if (sj)
+                base.ThrowPendingErrors();
+        }
+
+        /// <summary>
+        /// Runs the scanner state machine over the buffer up to the given index.
+        /// </summary>
+        private void ScanTo(int end)
+        {
+            while (position != end)
+            {
+                char ch = Buffer[position++];
+
+                if (state.Length == 8)
+                {
+                    // whitespace after a tag
+                    if ((R[ch] & 1) != 0)
+                        continue;
+                    if (ch == '<' || !base.B)
+                    {
+                        segmentEnd = position - 1;
+                        base.j = position - 1;
+                        tokenStart = position - 1;
+                        FlushText(1);
+                    }
+                    state.Length = 0;
+                }
+                else if (state.Length == 2)
+                {
+                    // character after '<'
+                    tagStart = position - 2;
+                    if ((R[ch] & 2) == 0 && ch != '/' && ch != '?' && ch != '!')
+                    {
+                        l = position - 2;
+                        state.Length = 0;
+                        position--;
+                        continue;
+                    }
+                    state.Length = 1;
+                }
+                else if (state.Length == 13)
+                {
+                    // end tag name
+                    if (Buffer[position - 2] == '/' && (R[ch] & 2) == 0)
+                    {
+                        l--;
+                        state.Length = 0;
+                        position--;
+                        continue;
+                    }
+                    if ((R[ch] & 4) != 0)
+                        continue;
+                    state.Length = 29;
+                    base.I = position - 1;
+                }
+
+                switch (state.Length)
+                {
+                    case 0:
+                        // character data
+                        if (ch == '&' && !state.IsIndefinite)
+                        {
+                            base.j = position - 1;
+                            entityStart = position;
+                            state.Length = 14;
+                        }
+                        else if (ch == '<')
+                        {
+                            segmentEnd = position - 1;
+                            base.j = position - 1;
+                            tokenStart = position;
+                            FlushText(2);
+                            state.Length = 2;
+                        }
+                        else if (ch == '\n' && reportLineBreaks)
+                        {
+                            segmentEnd = position;
+                            base.j = position;
+                            FlushText(3);
+                        }
+                        break;
+
+                    case 1:
+                        // start tag name
+                        if ((R[ch] & 4) != 0)
+                            break;
+                        segmentEnd = position;
+                        if (ch == '!')
+                        {
+                            tokenStart = position;
+                            FlushText(0);
+                            state.Length = 22;
+                            break;
+                        }
+                        if (ch == '?')
+                        {
+                            tokenStart = position;
+                            FlushText(0);
+                            state.Length = 21;
+                            break;
+                        }
+                        if (ch == '/' && Buffer[position - 2] == '<')
+                        {
+                            state.Length = 13;
+                            tokenStart = position;
+                            break;
+                        }
+                        if (inScript)
+                        {
+                            l--;
+                            state.Length = 0;
+                            position--;
+                            break;
+                        }
+                        base.I = position - 1;
+                        BeginElementName();
+                        if (ch == '>')
+                        {
+                            l = position;
+                            if (Buffer[position - 2] == '/')
+                                EmptyElement();
+                            else
+                                StartElement(false);
+                            state.Length = 8;
+                        }
+                        else
+                            state.Length = 3;
+                        break;
+
+                    case 3:
+                        // between attributes
+                        if ((R[ch] & 1) != 0 || ch == '/')
+                        {
+                            l = position;
+                            break;
+                        }
+                        if (ch == '>')
+                        {
+                            segmentEnd = position;
+                            l = position;
+                            if (Buffer[position - 2] == '/')
+                                EmptyElement();
+                            else
+                                StartElement(false);
+                            state.Length = 8;
+                        }
+                        else
+                        {
+                            tokenStart = position - 1;
+                            state.Length = 4;
+                        }
+                        break;
+
+                    case 4:
+                    {
+                        // attribute name
+                        bool isSpace = (R[ch] & 1) != 0;
+                        bool isClose = ch == '>';
+                        bool isEquals = ch == '=';
+                        bool isSlash = ch == '/';
+                        if (!isSpace && !isClose && !isEquals && !isSlash)
+                            break;
+                        base.I = position - 1;
+                        EndAttributeName();
+                        if (isSpace)
+                        {
+                            state.Length = 5;
+                            tokenStart = position;
+                        }
+                        else if (isEquals)
+                        {
+                            state.Length = 6;
+                        }
+                        else
+                        {
+                            base.I = position - 1;
+                            EndAttribute();
+                            if (isClose)
+                            {
+                                l = position;
+                                if (Buffer[position - 2] == '/')
+                                    EmptyElement();
+                                else
+                                    StartElement(false);
+                                state.Length = 8;
+                            }
+                            else
+                                state.Length = 5;
+                        }
+                        break;
+                    }
+
+                    case 5:
+                        // after an attribute name
+                        if ((R[ch] & 1) != 0)
+                            break;
+                        tokenStart = position - 1;
+                        switch (ch)
+                        {
+                            case '>':
+                                segmentEnd = position;
+                                base.I = position - 1;
+                                EndAttribute();
+                                if (Buffer[position - 2] == '/')
+                                    EmptyElement();
+                                else
+                                    StartElement(false);
+                                state.Length = 8;
+                                break;
+                            case '=':
+                                state.Length = 6;
+                                break;
+                            default:
+                                base.I = position - 1;
+                                EndAttribute();
+                                tokenStart = position - 1;
+                                state.Length = 4;
+                                break;
+                        }
+                        break;
+
+                    case 6:
+                        // after '='
+                        if ((R[ch] & 1) != 0)
+                            break;
+                        switch (ch)
+                        {
+                            case '>':
+                                if (strict)
+                                    throw new SmtpException(204, "Invalid XML markup.");
+                                segmentEnd = position;
+                                base.I = position - 1;
+                                EndAttribute();
+                                if (Buffer[position - 2] == '/')
+                                    EmptyElement();
+                                else
+                                    StartElement(false);
+                                state.Length = 8;
+                                break;
+                            case '\'':
+                                state.Length = 11;
+                                tokenStart = position;
+                                break;
+                            case '"':
+                                state.Length = 12;
+                                tokenStart = position;
+                                break;
+                            case '&':
+                                state.Length = 15;
+                                entityStart = position;
+                                state.HasValue = true;
+                                state.Buffer.N(0);
+                                break;
+                            default:
+                                tokenStart = position - 1;
+                                state.Length = 7;
+                                break;
+                        }
+                        break;
+
+                    case 7:
+                    {
+                        // unquoted attribute value
+                        bool isClose = ch == '>';
+                        if (ch == '&')
+                        {
+                            state.Length = 15;
+                            entityStart = position;
+                            break;
+                        }
+                        if ((R[ch] & 1) == 0 && !isClose)
+                            break;
+                        base.I = position - 1;
+                        bool selfClosing = Buffer[position - 2] == '/';
+                        if (isClose && selfClosing)
+                            base.I = position - 2;
+                        segmentEnd = position;
+                        EndAttribute();
+                        if (isClose)
+                        {
+                            l = position;
+                            if (selfClosing)
+                                EmptyElement();
+                            else
+                                StartElement(false);
+                            state.Length = 8;
+                        }
+                        else
+                            state.Length = 3;
+                        break;
+                    }
+
+                    case 11:
+                        // single-quoted attribute value
+                        if (ch == '&' && !state.IsIndefinite)
+                        {
+                            if (!state.HasValue)
+                            {
+                                state.HasValue = true;
+                                state.Buffer.N(0);
+                            }
+                            base.I = position - 1;
+                            entityStart = position;
+                            state.Length = 16;
+                        }
+                        else if (ch == '\'')
+                        {
+                            base.I = position - 1;
+                            EndAttribute();
+                            state.Length = 3;
+                        }
+                        break;
+
+                    case 12:
+                        // double-quoted attribute value
+                        if (ch == '&' && !state.IsIndefinite)
+                        {
+                            if (!state.HasValue)
+                            {
+                                state.HasValue = true;
+                                state.Buffer.N(0);
+                            }
+                            base.I = position - 1;
+                            entityStart = position;
+                            state.Length = 17;
+                        }
+                        else if (ch == '"')
+                        {
+                            base.I = position - 1;
+                            EndAttribute();
+                            state.Length = 3;
+                        }
+                        break;
+
+                    case 14:
+                    {
+                        // entity reference in character data
+                        if ((R[ch] & 4) != 0 || ch == '#')
+                            break;
+                        segmentEnd = position;
+                        state.Offset = position - 1;
+                        FlushText(0);
+                        string value = ResolveEntity(ch);
+                        base.j = position;
+                        AppendResolvedText(value);
+                        state.Length = 0;
+                        if (ch != ';')
+                            position--;
+                        break;
+                    }
+
+                    case 15:
+                    {
+                        // entity reference in an unquoted attribute value
+                        if ((R[ch] & 4) != 0 || ch == '#')
+                            break;
+                        segmentEnd = position;
+                        state.Offset = position - 1;
+                        string value = ResolveEntity(ch);
+                        if (base.I > tokenStart)
+                            state.Buffer.bg(GetSubstring(tokenStart, base.I));
+                        state.Buffer.bg(value);
+                        state.Length = 7;
+                        if (ch != ';')
+                            position--;
+                        else
+                            tokenStart = position;
+                        break;
+                    }
+
+                    case 16:
+                    {
+                        // entity reference in a single-quoted attribute value
+                        if ((R[ch] & 4) != 0 || ch == '#')
+                            break;
+                        segmentEnd = position;
+                        state.Offset = position - 1;
+                        string value = ResolveEntity(ch);
+                        state.Buffer.bg(GetSubstring(tokenStart, base.I));
+                        state.Buffer.bg(value);
+                        state.Length = 11;
+                        if (ch != ';')
+                            position--;
+                        else
+                            tokenStart = position;
+                        break;
+                    }
+
+                    case 17:
+                    {
+                        // entity reference in a double-quoted attribute value
+                        if ((R[ch] & 4) != 0 || ch == '#')
+                            break;
+                        segmentEnd = position;
+                        state.Offset = position - 1;
+                        string value = ResolveEntity(ch);
+                        state.Buffer.bg(GetSubstring(tokenStart, base.I));
+                        state.Buffer.bg(value);
+                        state.Length = 12;
+                        if (ch != ';')
+                            position--;
+                        else
+                            tokenStart = position;
+                        break;
+                    }
+
+                    case 21:
+                        // xml declaration
+                        if (ch == '>' && Buffer[position - 2] == '?')
+                        {
+                            segmentEnd = position;
+                            base.I = position - 2;
+                            XmlDeclarationEnd();
+                            state.Length = 8;
+                        }
+                        break;
+
+                    case 19:
+                        if (ch == '-')
+                        {
+                            tokenStart = position;
+                            state.Length = 20;
+                        }
+                        else
+                            state.Length = 23;
+                        break;
+
+                    case 20:
+                        // comment
+                        if (ch == '-')
+                            state.Length = 30;
+                        break;
+
+                    case 30:
+                        if (ch == '-')
+                        {
+                            segmentEnd = position + 1;
+                            base.I = position - 2;
+                            CommentEnd();
+                            state.Length = 31;
+                        }
+                        else
+                            state.Length = 20;
+                        break;
+
+                    case 31:
+                        // after the end of a comment
+                        if (state.IsConstructed)
+                        {
+                            if (ch == '-')
+                            {
+                                state.Length = 19;
+                                break;
+                            }
+                            if (SmtpTcpConnection.IsWordBoundary(ch, 1016, 981))
+                                break;
+                        }
+                        if (ch != '>')
+                            throw new SmtpException(204, "Invalid XML: extra characters in comment declaration.");
+                        l = position;
+                        state.Length = 8;
+                        break;
+
+                    case 25:
+                        if (ch == '[')
+                        {
+                            state.Length = 24;
+                            l = position;
+                            base.I = position - 1;
+                        }
+                        else if (ch == '>' && Buffer[position - 2] == ']')
+                        {
+                            segmentEnd = position;
+                            base.I = position - 2;
+                            SectionEnd();
+                            state.Length = 0;
+                        }
+                        break;
+
+                    case 24:
+                        // section content
+                        if (ch == '>' && Buffer[position - 2] == ']' && Buffer[position - 3] == ']')
+                        {
+                            segmentEnd = position;
+                            base.j = position - 3;
+                            SectionEnd();
+                            state.Length = 0;
+                        }
+                        break;
+
+                    case 22:
+                        // after "<!"
+                        switch (ch)
+                        {
+                            case '[':
+                                tokenStart = position;
+                                state.Length = 25;
+                                break;
+                            case '-':
+                                state.Length = 19;
+                                break;
+                            case '>':
+                                l = position;
+                                state.Length = 8;
+                                break;
+                            default:
+                                state.Length = 23;
+                                break;
+                        }
+                        break;
+
+                    case 23:
+                        // declaration
+                        switch (ch)
+                        {
+                            case '>':
+                                segmentEnd = position;
+                                base.I = position - 1;
+                                DeclarationEnd();
+                                state.Length = 8;
+                                break;
+                            case '[':
+                                state.Length = 28;
+                                break;
+                            case '"':
+                                state.Length = 27;
+                                break;
+                            case '\'':
+                                state.Length = 26;
+                                break;
+                        }
+                        break;
+
+                    case 28:
+                        if (ch == ']')
+                            state.Length = 23;
+                        break;
+
+                    case 26:
+                        if (ch == '\'')
+                            state.Length = 23;
+                        break;
+
+                    case 27:
+                        if (ch == '"')
+                            state.Length = 23;
+                        break;
+
+                    case 29:
+                        // after the end tag name
+                        if ((R[ch] & 1) == 0)
+                        {
+                            segmentEnd = position;
+                            EndElement(false);
+                            state.Length = ch != '>' ? 18 : 8;
+                        }
+                        break;
+
+                    case 18:
+                        if (strict)
+                            throw new SmtpException(204, "Invalid XML markup.");
+                        if (ch == '>')
+                            state.Length = 0;
+                        break;
+                }
+            }
+        }
+
+        private void CopyCharFlags()
+        {
+            if (R == CharFlags)
+            {
+                R = new byte[CharFlags.Length];
+                SystemUtil.CopyArray(CharFlags, 0, R, 0, CharFlags.Length);
+            }
+        }
+
+        public void ReportCharacters(string text)
+        {
+            if (si != null)
+                si.AppendEscapedText(text);
+        }
+
+        public void CompareOrdinal(string prefix, string uri)
+        {
+            if (si != null)
+                si.OnDocType(prefix, uri);
+        }
+
+        public void ReportAttributeValue(string text)
+        {
+            if (si != null)
+                si.OnXmlDeclaration(text);
+        }
+
+        public void ReportTextRun(string text)
+        {
+            if (si != null)
+                si.AppendRawText(text);
+        }
+
+        public void ReportEntityReference(string name, global::TextBuilder text)
+        {
+            if (si != null)
+            {
+                string[] value = new string[1];
+                value[0] = text.N();
+                si.DecodeEntity(name, value);
+                text.N(0);
+                text.bg(value[0]);
+            }
+        }
+
+        public void ReportStartElement(string namespaceUri, string localName, string qualifiedName, bool isEmpty)
+        {
+            if (si != null)
+                si.AddStartTag(namespaceUri, localName, qualifiedName, isEmpty);
+        }
+
+        public void ReportEndElement(string namespaceUri, string localName, string qualifiedName, bool isEmpty)
+        {
+            if (si != null)
+                si.AddEndTag(namespaceUri, localName, qualifiedName, isEmpty);
+        }
+
+        public void NotifyDocType(string name, string value)
+        {
+        }
+
+        public void ReportXmlDecl(string text)
+        {
+            if (si != null)
+                si.AddProcessingInstruction(text);
+        }
+
+        public void ReportComment(string text)
+        {
+            if (si != null)
+                si.AddComment(text);
+        }
+
+        public void ReportProcessingInstruction(string kind, string content)
+        {
+            if (si != null)
+                si.AddConditionalComment(kind, content);
+        }
+
+        public void ReportCData(string text)
+        {
+            if (si != null)
+                si.AddDeclaration(text);
+        }
+
+        public override void OnResult(int code, string message)
+        {
+            if (si != null)
+                si.OnLine(code, message);
+        }
+    }
+}

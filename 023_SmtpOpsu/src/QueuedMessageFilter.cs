@@ -1,0 +1,19 @@
+namespace SmtpOpsu
+{
+  /// <summary>
+  /// Accepts only entries whose name matches ".queued"; entry is not examined.
+  /// </summary>
+  internal sealed class QueuedMessageFilter : FilterBase
+  {
+    public bool HasQueuedFile(FileEntry entry, string name)
+    {
+      bool fK = NodeLocation.MatchesText<string, string>(name, ".queued", 685, '˭');
+      return fK;
+    }
+
+    internal sealed class RetryState
+    {
+      internal int attempts;
+    }
+  }
+}

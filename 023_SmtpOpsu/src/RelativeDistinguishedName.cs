@@ -1,0 +1,42 @@
+using System;
+
+namespace SmtpOpsu
+{
+    internal sealed class RelativeDistinguishedName : FrameStream
+    {
+        #region "Public Methods"
+
+        // Constructors
+        public RelativeDistinguishedName()
+            : base()
+        {
+            ((AsnElement)this).h = 49;
+        }
+
+        public override void Encode(Asn1Codec a)
+        {
+            object c = new Asn1Codec();
+            int i_0 = 0;
+            while (i_0 < Frames.i())
+            {
+                bool b = Frames.E(i_0) is RecordEncoder;
+                if (b == false)
+                {
+                    throw new SmtpException(222, "Type validation error in RDNSequence.");
+                }
+                ((RecordEncoder)Frames.E(i_0)).Encode(c as Asn1Codec);
+                i_0++;
+            }
+            ((Asn1Codec)c).SetIdentifier(h);
+            a.WriteEncoded((c as Asn1Codec).BuildEncoding());
+        }
+
+        protected internal override AsnElement CreateFrame()
+        {
+            object a = new RecordEncoder();
+            return a as AsnElement;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,53 @@
+using System.Text.RegularExpressions;
+
+namespace SmtpOpsu
+{
+	internal sealed class SafeContentsSet : FrameStream
+	{
+		public SafeContentsSet()
+		{
+			h = 48;
+		}
+
+		/// <summary>
+		/// Every frame must be a Pkcs12Bag; any other type aborts encoding with error 222, possibly
+		/// after earlier bags were written.
+		/// </summary>
+		public override void Encode(Asn1Codec writer)
+		{
+			object codec = new Asn1Codec();
+			int index = 0;
+			while (index < Frames.i())
+			{
+				if (!(Frames.E(index) is Pkcs12Bag))
+				{
+					throw new SmtpException(222, "Type validation error in SafeContents.");
+				}
+				((Pkcs12Bag)Frames.E(index)).Encode((Asn1Codec)codec);
+				index++;
+			}
+			((Asn1Codec)codec).SetIdentifier(h);
+			writer.WriteEncoded(((Asn1Codec)codec).BuildEncoding());
+		}
+
+		/// <summary>
+		/// Decoding makes each element of the sequence a Pkcs12Bag.
+		/// </summary>
+		protected internal override AsnElement CreateFrame()
+		{
+			object frame = new Pkcs12Bag();
+			return (AsnElement)frame;
+		}
+
+		internal sealed class SafeBagAttributes
+		{
+			internal RegexOptions Options;
+
+			internal string Label;
+
+			internal SafeBagAttributes()
+			{
+			}
+		}
+	}
+}

@@ -1,0 +1,127 @@
+using System;
+namespace SmtpOpsu
+{
+	
+	internal sealed class SessionMessage : AsnElement
+	{
+		internal VersionNumber Version = new VersionNumber();
+		
+		internal BuilderCharReader Flags = new BuilderCharReader();
+		
+		internal BuilderCharReader Sender = new BuilderCharReader();
+		
+		internal BuilderCharReader Recipient = new BuilderCharReader();
+		
+		internal BuilderCharReader Subject = new BuilderCharReader();
+		
+		internal BuilderCharReader Body = new BuilderCharReader();
+		
+		internal BuilderCharReader Timestamp = new BuilderCharReader();
+		
+		internal BuilderCharReader Priority = new BuilderCharReader();
+		
+		internal BuilderCharReader Extension = new BuilderCharReader();
+		
+		internal PrimeInfoList Options = new PrimeInfoList();
+		
+		private bool optionsChecked = false;
+		public SessionMessage()
+		{
+			base.h = 48;
+		}
+		public override void Encode(Asn1Codec codec)
+		{
+			Asn1Codec inner = new Asn1Codec();
+			Version.Encode(inner);
+			Flags.Encode(inner);
+			Sender.Encode(inner);
+			Recipient.Encode(inner);
+			Subject.Encode(inner);
+			Body.Encode(inner);
+			Timestamp.Encode(inner);
+			Priority.Encode(inner);
+			Extension.Encode(inner);
+			bool skip = !Options.t();
+			if (!skip)
+			{
+				Options.r(160);
+				Options.Encode(inner);
+			}
+			inner.SetIdentifier(base.h);
+			codec.WriteEncoded(inner.BuildEncoding());
+		}
+		protected internal override int Decode(byte[] data, int offset)
+		{
+			offset = Version.ReadFrom(data, offset);
+			if (!Version.K)
+			{
+				return offset;
+			}
+			offset = Flags.ReadFrom(data, offset);
+			if (!Flags.K)
+			{
+				return offset;
+			}
+			offset = Sender.ReadFrom(data, offset);
+			if (!Sender.K)
+			{
+				return offset;
+			}
+			offset = Recipient.ReadFrom(data, offset);
+			if (!Recipient.K)
+			{
+				return offset;
+			}
+			offset = Subject.ReadFrom(data, offset);
+			if (!Subject.K)
+			{
+				return offset;
+			}
+			offset = Body.ReadFrom(data, offset);
+			if (!Body.K)
+			{
+				return offset;
+			}
+			offset = Timestamp.ReadFrom(data, offset);
+			if (!Timestamp.K)
+			{
+				return offset;
+			}
+			offset = Priority.ReadFrom(data, offset);
+			if (!Priority.K)
+			{
+				return offset;
+			}
+			offset = Extension.ReadFrom(data, offset);
+			if (!Extension.K)
+			{
+				return offset;
+			}
+			if (!optionsChecked)
+			{
+				if (offset >= data.Length)
+				{
+					return this.X(data, offset);
+				}
+				this.CheckOptions(data, offset);
+			}
+			if (Options.t())
+			{
+				offset = Options.ReadFrom(data, offset);
+			}
+			return this.X(data, offset);
+		}
+		private void CheckOptions(byte[] data, int offset)
+		{
+			if (W(data, offset) == 48)
+			{
+				Options.N(true);
+			}
+			optionsChecked = true;
+		}
+		internal static bool TryParseUri<T0>(T0 text, UriKind kind, ref Uri uri, short seed1, short seed2) where T0 : class
+		{
+			return Uri.TryCreate(text as string, kind, out uri);
+		}
+	}
+}

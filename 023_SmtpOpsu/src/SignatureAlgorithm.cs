@@ -1,0 +1,101 @@
+namespace SmtpOpsu
+{
+    internal class SignatureAlgorithm : AsnElement
+    {
+        #region "Public Fields"
+
+        // Fields
+        internal AsnBase Identifier;
+        public AsnElement Parameters;
+
+        #endregion
+
+        #region "Public Methods"
+
+        // Constructors
+        public SignatureAlgorithm()
+            : base()
+        {
+            Identifier = new AsnBase();
+            Parameters = new AsnElement();
+            base.F = false;
+            h = 48;
+            Parameters.o(false);
+            Parameters.N(true);
+        }
+
+        public override void Encode(Asn1Codec a)
+        {
+            object c = new Asn1Codec();
+            Identifier.Encode((Asn1Codec)c);
+            if (Parameters.t())
+            {
+                Parameters.Encode((Asn1Codec)c);
+            }
+            (c as Asn1Codec).SetIdentifier(h);
+            a.WriteEncoded((c as Asn1Codec).BuildEncoding());
+        }
+
+        protected internal override int Decode(byte[] a, int c)
+        {
+            c = Identifier.ReadFrom(a, c);
+            bool flag = Identifier.K && (!G || c + 1 < a.Length);
+            if (!flag)
+            {
+                return c;
+            }
+            if (!base.F)
+            {
+                ApplyLengthCheck(Identifier.I + Identifier.M, a, c);
+            }
+            if (Parameters.t())
+            {
+                if (NodeLocation.MatchesText<string, string>(Identifier.D, "1.2.840.113549.1.1.10", 593, 'ɮ'))
+                {
+                    Parameters = new AlgorithmSet();
+                }
+                else if (NodeLocation.MatchesText<string, string>(Identifier.D, "1.2.840.10045.2.1", 783, '̰'))
+                {
+                    Parameters = new AsnBase();
+                }
+                else if (NodeLocation.MatchesText<string, string>(Identifier.D, "1.2.840.113549.1.1.7", 593, 'ɮ'))
+                {
+                    Parameters = new DigestAlgorithmIdentifier();
+                }
+                else if (NodeLocation.MatchesText<string, string>(Identifier.D, "1.2.840.113549.1.1.9", 774, '̹'))
+                {
+                    Parameters = new KeyFrame();
+                }
+                c = Parameters.ReadFrom(a, c);
+                if (!Parameters.K)
+                {
+                    return c;
+                }
+                Parameters.U();
+            }
+            c = this.X(a, c);
+            return c;
+        }
+
+        protected internal void ApplyLengthCheck(int a, byte[] c, int d)
+        {
+            if (G)
+            {
+                if (W(c, d) == 0 && W(c, d + 1) == 0)
+                {
+                    Parameters.N(false);
+                }
+            }
+            else
+            {
+                if (a >= M)
+                {
+                    Parameters.N(false);
+                }
+            }
+            base.F = true;
+        }
+
+        #endregion
+    }
+}

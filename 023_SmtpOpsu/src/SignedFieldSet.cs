@@ -1,0 +1,74 @@
+using System.Runtime.InteropServices;
+
+namespace SmtpOpsu
+{
+    internal sealed class SignedFieldSet : AsnElement
+    {
+        #region "Public Fields"
+
+        // Fields
+        internal OptionalRdnSequence OptionalRdnPart = new OptionalRdnSequence();
+        internal ObjectCloner CloneHelper = new ObjectCloner();
+
+        #endregion
+
+        #region "Public Methods"
+
+        // Constructors
+        public SignedFieldSet()
+            : base()
+        {
+            h = 48;
+        }
+
+        public override void Encode(Asn1Codec a)
+        {
+            object c = new Asn1Codec();
+            OptionalRdnPart.Encode(c as Asn1Codec);
+            CloneHelper.Encode((Asn1Codec)c);
+            (c as Asn1Codec).SetIdentifier(h);
+            a.WriteEncoded((c as Asn1Codec).BuildEncoding());
+        }
+
+        protected internal override int Decode(byte[] a, int c)
+        {
+            c = OptionalRdnPart.ReadFrom(a, c);
+            bool flag = OptionalRdnPart.K;
+            if (!flag)
+            {
+                return c;
+            }
+            c = CloneHelper.ReadFrom(a, c);
+            flag = CloneHelper.K;
+            if (!flag)
+            {
+                return c;
+            }
+            c = this.X(a, c);
+            return c;
+        }
+
+        #endregion
+
+        #region "Internal Types"
+
+        internal sealed class DigestState
+        {
+            internal uint[] Hash0;
+            internal uint[] Hash1;
+            internal uint[] Hash2;
+        }
+
+        [StructLayout(LayoutKind.Auto)]
+        internal struct FieldDescriptor
+        {
+            internal string Name;
+            internal string Value;
+            internal bool IsCritical;
+            internal string Oid;
+            internal bool IsPresent;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,108 @@
+using System;
+using System.Collections;
+
+namespace SmtpOpsu {
+	/// <summary>
+	/// Windows SSPI sign-on helpers. Every context and credential passed in as object must hold a
+	/// SecHandle; the casts throw otherwise.
+	/// </summary>
+	internal sealed class SspiAuth {
+		public SspiAuth() { }
+
+		internal static string QueryCredentialAttribute<T0>(T0 handle, char check1, char check2) where T0 : nsoftware.Sys.Internal.Public.SecHandle {
+			return nsoftware.Sys.Internal.Public.SystemNTLM.QueryCredentialsAttrNames((nsoftware.Sys.Internal.Public.SecHandle)handle) as string;
+		}
+		internal sealed class AuthState {
+			internal bool IsComplete;
+
+			internal int Attempts;
+
+			internal AuthState() {
+			}
+		}
+		public static byte[] WrapMessage(object context, bool encrypt, byte[] data, int sequence) {
+			object handle = (nsoftware.Sys.Internal.Public.SecHandle)context;
+			System.Array result = EncryptedRsaKey.EncryptMessage((nsoftware.Sys.Internal.Public.SecHandle)handle, encrypt, data, sequence, 'Ɏ', 'ȣ');
+			return result as byte[];
+		}
+		public static string QueryAttributeName(object context) {
+			object handle = (nsoftware.Sys.Internal.Public.SecHandle)context;
+			object name = EncryptedEcPrivateKey.GetContextAttrNames((nsoftware.Sys.Internal.Public.SecHandle)handle, '\u0060', 'D');
+			return name as string;
+		}
+		public static byte[] UnwrapMessage(object context, byte[] data, int sequence, ref bool encrypted) {
+			object handle = (nsoftware.Sys.Internal.Public.SecHandle)context;
+			System.Array result = XteaEncryptor.DecryptSecureMessage((nsoftware.Sys.Internal.Public.SecHandle)handle, data, sequence, ref encrypted, 59, 19);
+			return (byte[])result;
+		}
+		public static string QueryUserName(object credentials) {
+			object handle = (nsoftware.Sys.Internal.Public.SecHandle)credentials;
+			object name = QueryCredentialAttribute((nsoftware.Sys.Internal.Public.SecHandle)handle, 'Ũ', 'Č');
+			return name as string;
+		}
+		/// <summary>
+		/// Runs one step of the SSPI handshake and returns the next token, or null if none was
+		/// made. The handles are passed by ref because the call may create or replace them; they
+		/// are copied back into credentials and securityContext only when no exception is thrown.
+		/// </summary>
+		public static byte[] GetAuthToken(string auth, string remoteHost, string user, string domain, string password, byte[] inputToken, bool serverSide, ref object credentials, ref object securityContext, object schannelContext, bool extendedProtection, int flags, TextBuilder log) {
+			log.bg("Getting authentication token (System SSPI).").bg("\r\n");
+			try {
+				log.bg("Parameters:").bg("\r\n");
+				log.bg("\tauth=\"").bg(auth).bg("\", remote host=\"").bg(remoteHost).bg("\"");
+				log.bg(", user=\"").bg(user).bg("\", domain=\"").bg(domain).bg("\"");
+				// Logs only the password length, never its text.
+				log.bg(", password(len)=\"").bg((password == null) ? "null" : GenericValues.V<object, object>("", (object)LimitedStream.GetStringLength(password, 626, 635), 318, 'Ġ')).bg("\"");
+				log.bg(", server side=\"").bg((object)serverSide).bg("\", credentials=\"").bg((credentials == null) ? "null" : BagEntry.D<object>(credentials, 74, 79)).bg("\"");
+				log.bg(", security context=\"").bg((securityContext == null) ? "null" : BagEntry.D<object>(securityContext, 831, 826)).bg("\", schannel context=\"").bg((schannelContext == null) ? "null" : BagEntry.D<object>(schannelContext, 190, 187)).bg("\"");
+				log.bg(", extended protection=\"").bg((object)extendedProtection).bg("\", flags=\"").bg((object)flags).bg("\"").bg("\r\n");
+				// An empty input token is treated like null and is not logged.
+				if (!(inputToken == null || !(inputToken.Length > 0))) {
+					log.bg("Input token - ");
+					NtlmAuthenticator2.LogNtlmToken(inputToken, log);
+				}
+				nsoftware.Sys.Internal.Public.SecHandle credHandle = (nsoftware.Sys.Internal.Public.SecHandle)credentials;
+				nsoftware.Sys.Internal.Public.SecHandle contextHandle = (nsoftware.Sys.Internal.Public.SecHandle)securityContext;
+				nsoftware.Sys.Internal.Public.SecHandle schannelHandle = (nsoftware.Sys.Internal.Public.SecHandle)schannelContext;
+				object token = NtlmAuthenticator.W(auth, remoteHost, user, domain, password, inputToken, serverSide, ref credHandle, ref contextHandle, ref schannelHandle, extendedProtection, flags, 884, '͋');
+				if (token is byte[] && ((byte[])token).Length > 0) {
+					log.bg("Generated token - ");
+					NtlmAuthenticator2.LogNtlmToken((byte[])token, log);
+				}
+				// Looked up after the token call so the updated context and credential handles are
+				// used.
+				IEnumerable systemUser = ResolveUserName(contextHandle, credHandle);
+				if (!CertificateCodec.IsEmptyText(systemUser as string)) {
+					log.bg("\tSystem User: ").bg(systemUser as string).bg("\r\n");
+				}
+				credentials = credHandle;
+				securityContext = contextHandle;
+				return token as byte[];
+			} finally {
+				log.bg("Finished getting authentication token (System SSPI).").bg("\r\n");
+			}
+		}
+		/// <summary>
+		/// Prefers the name from the security context and falls back to the credential name when
+		/// that is empty. The result may still be empty or null.
+		/// </summary>
+		public static string ResolveUserName(object context, object credentials) {
+			IComparable<string> name = (IComparable<string>)QueryAttributeName(context);
+			if (!(!CertificateCodec.IsEmptyText(name as string))) {
+				name = (IComparable<string>)QueryUserName(credentials);
+			}
+			return (string)name;
+		}
+		/// <summary>
+		/// Releases both handles, then writes them back so the caller's references match the
+		/// released values.
+		/// </summary>
+		public static void RefreshHandles(ref object credentials, ref object context) {
+			nsoftware.Sys.Internal.Public.SecHandle credHandle = (nsoftware.Sys.Internal.Public.SecHandle)credentials;
+			nsoftware.Sys.Internal.Public.SecHandle contextHandle = (nsoftware.Sys.Internal.Public.SecHandle)context;
+			SecurityContext.ReleaseHandles(ref credHandle, ref contextHandle, 559, 573);
+			credentials = credHandle;
+			context = contextHandle;
+		}
+	}
+}

@@ -1,0 +1,59 @@
+namespace SmtpOpsu
+{
+	internal sealed class TripleMessage : AsnElement
+	{
+		
+		internal BuilderCharReader FirstItem = new BuilderCharReader();
+		
+		internal BuilderCharReader SecondItem = new BuilderCharReader();
+		
+		internal BuilderCharReader ThirdItem = new BuilderCharReader();
+		public TripleMessage()
+		{
+			h = 48;
+		}
+		public override void Encode(Asn1Codec codec)
+		{
+			Asn1Codec inner = new Asn1Codec();
+			FirstItem.Encode(inner);
+			SecondItem.Encode(inner);
+			ThirdItem.Encode(inner);
+			inner.SetIdentifier(h);
+			codec.WriteEncoded(inner.BuildEncoding());
+		}
+		protected internal override int Decode(byte[] data, int offset)
+		{
+			offset = FirstItem.ReadFrom(data, offset);
+			int result;
+			bool ok = FirstItem.K;
+			if (!ok)
+			{
+				result = offset;
+			}
+			else
+			{
+				offset = SecondItem.ReadFrom(data, offset);
+				ok = SecondItem.K;
+				if (!ok)
+				{
+					result = offset;
+				}
+				else
+				{
+					offset = ThirdItem.ReadFrom(data, offset);
+					ok = ThirdItem.K;
+					if (!ok)
+					{
+						result = offset;
+					}
+					else
+					{
+						offset = this.X(data, offset);
+						result = offset;
+					}
+				}
+			}
+			return result;
+		}
+	}
+}

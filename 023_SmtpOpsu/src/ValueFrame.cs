@@ -1,0 +1,47 @@
+namespace SmtpOpsu
+{
+    internal sealed class ValueFrame : AsnElement
+    {
+        public ValueFrame()
+        {
+            h = 3;
+        }
+
+        public ValueFrame(byte[] data)
+        {
+            h = 3;
+            qc = data;
+        }
+
+        /// <summary>
+        /// Goes through WriteBitString rather than WriteTaggedBytes, so the codec applies its
+        /// bit-string layout to qc.
+        /// </summary>
+        public override void Encode(Asn1Codec codec)
+        {
+            codec.WriteBitString(qc, h);
+        }
+
+        /// <summary>
+        /// Throws NullReferenceException when first is a null reference; boxes value types.
+        /// </summary>
+        internal static bool ValuesEqual<T0, T1>(T0 first, T1 second, short check1, int check2)
+        {
+            return first.Equals(second);
+        }
+
+        /// <summary>
+        /// Plain holder for one set of login details; all fields start as null.
+        /// </summary>
+        internal sealed class Credentials
+        {
+            internal string UserName;
+            internal string Password;
+            internal string Domain;
+
+            internal Credentials()
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,547 @@
+namespace zalvodor
+{
+	using System;
+	using System.Runtime.InteropServices;
+	using nsoftware.Sys.Internal.Public;
+	
+	internal sealed class SspiAuthContext : ByteTable
+	{
+		private const uint dsGetDcName = 0U;
+		private const uint DS_RETURN_DNS_NAME = 1073741824U;
+		private const string KERBEROS = "Kerberos";
+		private const string NTLM = "NTLM";
+		
+		[DllImport("Netapi32.dll", CharSet=CharSet.Unicode)]
+		private static extern uint DsGetDcName(string UncServerName, string Domain, IntPtr DomainGuid, string SiteName, uint flags, out IntPtr pDomainControllerInfo);
+		[DllImport("Netapi32.dll", CharSet=CharSet.Unicode)]
+		private static extern int NetApiBufferFree(IntPtr handle);
+		
+		private CFLib.H packageInfo;
+		private static bool cachingEnabled = false;
+		private static ContextRegistry contextRegistry = new ContextRegistry();
+		/// <summary>
+		/// Lifetime in seconds for cache entries created from now on.
+		/// </summary>
+		private static int cacheLifetime = 3600;
+		public bool UsesKerberos()
+		{
+			return SystemNTLM.StringsEqual(this.packageInfo.m, KERBEROS, 976, 'ξ');
+		}
+		public void SetPackageName(string a)
+		{
+			this.packageInfo.m = a;
+		}
+		public static void SetCachingEnabled(bool a)
+		{
+			cachingEnabled = a;
+		}
+		public static bool IsCachingEnabled()
+		{
+			return cachingEnabled;
+		}
+		public static void CloseAllContexts()
+		{
+			contextRegistry.CloseAll();
+		}
+		public static int GetCacheLifetime()
+		{
+			return cacheLifetime;
+		}
+		public static void SetCacheLifetime(int a)
+		{
+			cacheLifetime = a;
+		}
+		public static string GetDomainControllerName(string[] a)
+		{
+			System.IntPtr ptr = System.IntPtr.Zero;
+			uint num;
+			try {
+				num = DsGetDcName(null, null, System.IntPtr.Zero, null, DS_RETURN_DNS_NAME, out ptr);
+				if (num != 0U)
+				{
+					string sOutArg = RtlLib.FormatString<object, string, object>("Could not query for the Domain Controller information ({0:X8}): {1}", (object) num, NativeMethods.FormatErrorMessage((int) num), 828, 784) as string;
+					throw new SystemException(sOutArg);
+				}
+				bz mbz = (bz) Marshal.PtrToStructure(ptr, typeof(bz));
+				// The optional array is an out slot: when it has at least one element, element 0
+				// receives the field U with backslashes trimmed, and a null or empty array is left
+				// alone.
+				if ((a != null) && (a.Length > 0))
+				{
+					a[0] = CSystemCrypto.TrimText(mbz.U, new char[] { '\\' }, 865, 869);
+				}
+				return mbz.T;
+			} finally {
+				if (SystemNTLM.CompareHandles(ptr, System.IntPtr.Zero, 'ɯ', 529))
+				{
+					NetApiBufferFree(ptr);
+				}
+			}
+			
+		}
+		
+		/// <summary>
+		/// New contexts default to the Kerberos package until SetPackageName changes it.
+		/// </summary>
+		public SspiAuthContext()
+		{
+			this.packageInfo = new CFLib.H();
+			base.h = null;
+			this.d = null;
+			this.di = null;
+			this.o = null;
+			this.u = null;
+			this.dj = null;
+			this.dk = null;
+			this.packageInfo.m = KERBEROS;
+		}
+		// Clean up mess
+		public override void Dispose()
+		{
+			// A context that took its credentials from the cache must not free them here: it
+			// deletes only its own security context and drops its reference, leaving the shared
+			// handle to ContextRegistry.CloseAll.
+			if (this.dk != null) {
+				if (this.d != null) {
+					SecurityBase.DeleteSecurityContext(this.d);
+					this.d = null;
+				}
+				this.dk.Release();
+				this.dk = null;
+				base.h = null;
+			} else {
+				ByteTable.t(ref base.h, ref this.d);
+			}
+		}
+		public void UpdateContextCache(bool a)
+		{
+			if (cachingEnabled) {
+				// An entry is created only once the handshake has succeeded (a is true) and no
+				// entry is held yet; the AddRef here is this context's own reference, dropped
+				// again in Dispose.
+				if (this.dk == null && a) {
+					this.dk = new ContextEntry(this.o, this.dj, this.di, base.h);
+					this.dk.AddRef();
+					this.dk.SetInitialized(true);
+					// Keeping the entry registered but marking it uninitialized makes IsValid
+					// false, so FindContext stops handing it out while holders keep their
+					// references.
+					contextRegistry.RemoveContext(this.dk);
+				} else if (this.dk != null && !a) {
+					this.dk.SetInitialized(false);
+				}
+			}
+		}
+		
+		
+		// Set client identification info
+		public void SetCredentials(string a, string i, string j)
+		{
+			this.o = a;
+			this.u = j;
+			this.dj = i;
+		}
+		
+		
+		public void InitializeContext(string a, bool i)
+		{
+			this.di = a;
+			if (base.h == null) {
+				if (cachingEnabled) {
+					// Cached entries are looked up by the key built from the values set in
+					// SetCredentials plus the target passed here, so a changed target or identity
+					// never reuses another entry.
+					this.dk = contextRegistry.FindContext(this.o, this.dj, this.di);
+					if (this.dk != null) {
+						this.dk.AddRef();
+						base.h = this.dk.GetCredentialsHandle();
+						// A reused entry supplies only the credentials handle; each context still
+						// starts from a fresh security context handle of its own.
+						this.d = new SecHandle();
+						return;
+					}
+				}
+			}
+			// Runs when there is no cached hit, or when only one of the two handles exists.
+			if (base.h == null || this.d == null) {
+				ByteTable.m(a, this.packageInfo.m, this.o, this.dj, this.u, i, ref base.h, ref this.d);
+			}
+		}
+		// Get authenticated client username
+		public string GetUserName()
+		{
+			object sOutArg;
+			// Before any context exists the name is the empty string rather than an error.
+			if (this.d == null)
+			{
+				sOutArg = "";
+			}
+			else if (this.UsesKerberos())
+			{
+				sOutArg = this.GetNativeUserName();
+			}
+			else
+			{
+				sOutArg = this.GetContextUserName();
+			}
+			return sOutArg as string;
+		}
+		// Check/retrieve token
+		public IntPtr GetSecurityToken()
+		{
+			IntPtr hToken;
+			int result;
+			// Without a security context there is no token, and IntPtr.Zero is returned instead of
+			// throwing.
+			if (this.d == null)
+			{
+				return IntPtr.Zero;
+			}
+			hToken = IntPtr.Zero;
+			result = SecurityBase.QuerySecurityContextToken(this.d, out hToken);
+			// A handle returned from here must be passed to CloseToken by the caller.
+			if (result != 0)
+			{
+				throw new SystemException(RtlLib.FormatString<object, string, object>("Error consuming security token ({0:X8}): {1}", (object) result, NativeMethods.GetLastErrorMessage(), 297, 261) as string);
+			}
+			return hToken;
+		}
+		// Release an acquired token
+		public void CloseToken(IntPtr a)
+		{
+			// A zero handle is skipped, so CloseToken accepts the value GetSecurityToken returns
+			// when no context exists.
+			if (SystemNTLM.CompareHandles(a, IntPtr.Zero, 'ʢ', 733)) return;
+			SecurityBase.CloseHandle(a);
+		}
+		public bool NegotiateToken(string a, bool i, bool j, byte[] l, out byte[] w)
+		{
+			w = null;
+			if (base.h == null || this.d == null)
+			{
+				this.InitializeContext(a, j);
+			}
+			// Returns the result of the token exchange step; w is null until that step assigns it.
+			return n(this.packageInfo.m, a, i, l, j, ref base.h, ref this.d, out w);
+		}
+		public byte[] WrapMessage(byte[] a)
+		{
+			return D(a, 0U) as byte[];
+		}
+		public void VerifyMessage(byte[] a, byte[] i)
+		{
+			O(a, 0U, i);
+		}
+		// Find Domain Controller name
+		public string QueryDomainController(string a)
+		{
+			IntPtr hdomainControllerInfo = IntPtr.Zero;
+			uint num;
+			try {
+				num = DsGetDcName(a, null, System.IntPtr.Zero, null, DS_RETURN_DNS_NAME, out hdomainControllerInfo);
+				if (num != 0U)
+				{
+					// If the lookup through the given server fails, it is retried once against the
+					// local machine's domain before giving up.
+					num = DsGetDcName(null, null, System.IntPtr.Zero, null, DS_RETURN_DNS_NAME, out hdomainControllerInfo);
+				}
+				if (num != 0U)
+				{
+					string sOutArg = RtlLib.FormatString<object, string, object>("Could not query for the Domain Controller information ({0:X8}): {1}", (object) num, NativeMethods.FormatErrorMessage((int) num), 582, 618) as string;
+					throw new SystemException(sOutArg);
+				}
+				bz mbz = (bz) Marshal.PtrToStructure(hdomainControllerInfo, typeof(bz));
+				return mbz.T;
+			} finally {
+				if (SystemNTLM.CompareHandles(hdomainControllerInfo, System.IntPtr.Zero, 'ʉ', 759)) {
+					NetApiBufferFree(hdomainControllerInfo);
+				}
+			}
+			
+		}
+		// Helper function
+		private unsafe int QueryNativeNames(SecHandle a, uint i, ref UJ j)
+		{
+			// The structure is pinned so its address stays fixed while the native call writes into
+			// it.
+			fixed (UJ* j_ptr = &j) {
+				return SecurityBase.QueryContextAttributes(a, i, (void*)j_ptr);
+			}
+		}
+		
+		
+		// Helper function
+		private unsafe int QueryNames(SecHandle a, uint i, ref Ub j)
+		{
+			fixed (Ub* j_ptr = &j) {
+				return SecurityBase.QueryContextAttributes(a, i, (void*)j_ptr);
+			}
+		}
+		
+		
+		// Private helper functions
+		private unsafe string GetNativeUserName()
+		{
+			UJ mUJ = new UJ();
+			int num = QueryNativeNames(d, 13U, ref mUJ);
+			if (num != 0) {
+				string sOutArg = RtlLib.FormatString<object, string, object>("Could not query for authenticated user name ({0:X8}): {1}", (object) num, NativeMethods.FormatErrorMessage(num), 890, 854) as string;
+				throw new SystemException(sOutArg);
+			}
+			object result;
+			try {
+				if (SystemNTLM.CompareHandles(mUJ.B, System.IntPtr.Zero, 'ó', 141))
+				{
+					return SystemIPHlpAPI.PtrToAnsiString(mUJ.B, 630, 528) as string;
+				}
+			} finally {
+				if (SystemNTLM.CompareHandles(mUJ.B, System.IntPtr.Zero, '\u0006', 120))
+				{
+					SecurityBase.FreeContextBuffer(CSystemException.ToVoidPointer(ref mUJ.B, 109, 81));
+				}
+				if (SystemNTLM.CompareHandles(mUJ.N, System.IntPtr.Zero, 'ƥ', 475))
+				{
+					SecurityBase.FreeContextBuffer(mUJ.N.ToPointer());
+				}
+			}
+			// Reached only when the query succeeded but returned no name buffer.
+			result = "";
+			return Convert.ToString(result);
+		}
+		
+		private unsafe string GetContextUserName()
+		{
+			Ub mUb = new Ub();
+			int num = QueryNames(d, 1U, ref mUb);
+			if (num != 0) {
+				string sOutArg = RtlLib.FormatString<object, string, object>("Could not query for authenticated user name ({0:X8}): {1}", (object) num, NativeMethods.FormatErrorMessage(num), 98, 78) as string;
+				throw new SystemException(sOutArg);
+			}
+			object result;
+			try {
+				if (SystemNTLM.CompareHandles(mUb.E, System.IntPtr.Zero, '(', 86))
+				{
+					return SystemIPHlpAPI.PtrToAnsiString(mUb.E, 110, 8) as string;
+				}
+			} finally {
+				if (SystemNTLM.CompareHandles(mUb.E, System.IntPtr.Zero, 'ɟ', 545))
+				{
+					SecurityBase.FreeContextBuffer(CSystemException.ToVoidPointer(ref mUb.E, 161, 157));
+				}
+			}
+			result = "";
+			return Convert.ToString(result);
+		}
+	}
+	
+	internal sealed class ContextRegistry
+	{
+		private System.Collections.ArrayList entries = new System.Collections.ArrayList();
+		public void RemoveContext(ContextEntry a)
+		{
+			lock (this) {
+				this.entries.Add((object) a);
+			}
+		}
+		public ContextEntry FindContext(string a, string c, string d)
+		{
+			lock (this) {
+				string u = ContextEntry.BuildKey(a, c, d);
+				foreach (System.Object item in this.entries) {
+					ContextEntry entry = (ContextEntry) item;
+					// Returns the first entry whose key matches and which is initialized and not
+					// yet expired; returns null when none does.
+					if (SystemNTLM.StringsEqual(u, entry.GetName(), 211, '½') && entry.IsValid()) {
+						return entry;
+					}
+				}
+				return null;
+			}
+		}
+		public void CloseAll()
+		{
+			lock (this) {
+				// Walks backwards so RemoveAt does not shift entries that are still to be checked.
+				for (int d = this.entries.Count - 1; d >= 0; d--) {
+					ContextEntry a = (ContextEntry) this.entries[d];
+					// Entries that are both valid and referenced are kept; expired, uninitialized
+					// or unreferenced ones are removed and their credentials freed.
+					if (!(a.IsValid() && a.IsInUse())) {
+						this.entries.RemoveAt(d);
+						a.FreeCredentials();
+					}
+				}
+			}
+		}
+	}
+	internal sealed class ContextEntry
+	{
+		private bool initialized;
+		private SecHandle credentialsHandle;
+		private object syncRoot;
+		private SecurityBase.b info;
+		public ContextEntry(string a, string c, string d, SecHandle g)
+		{
+			this.info = new SecurityBase.b();
+			this.syncRoot = new object();
+			System.DateTime i;
+			string j = ContextEntry.BuildKey(a, c, d);
+			this.info.d = j;
+			this.credentialsHandle = g;
+			this.initialized = false;
+			i = CAPIBlob.GetCurrentTime('ϋ', 'ϟ');
+			// The expiry is fixed when the entry is created: with the default lifetime of 3600
+			// seconds, an entry made at 10:00:00 expires at 11:00:00. Later changes to the
+			// lifetime do not affect existing entries.
+			System.DateTime l = CIPHLPDLL.AddSecondsToDate(ref i, SspiAuthContext.GetCacheLifetime(), '\u0383', 'Ρ');
+			this.info.x = l;
+		}
+		public string GetName()
+		{
+			object a = this.info.d;
+			return a as string;
+		}
+		public SecHandle GetCredentialsHandle()
+		{
+			object a = this.credentialsHandle;
+			return (SecHandle) a;
+		}
+		public int AddRef()
+		{
+			lock (this.syncRoot) {
+				ContextEntry d = this;
+				int c;
+				c = this.info.j = (this.info.j + 1);
+				d.info.j = c;
+				return c;
+			}
+		}
+		public void Release()
+		{
+			lock (this.syncRoot) {
+				ContextEntry g = this;
+				int c;
+				c = (g.info.j - 1);
+				g.info.j = c;
+			}
+		}
+		public bool IsInUse()
+		{
+			lock (this.syncRoot) {
+				return (this.info.j > 0);
+			}
+		}
+		public bool IsValid()
+		{
+			lock (this.syncRoot) {
+				return this.initialized && SMIMECryptProv.e(this.info.x, CAPIBlob.GetCurrentTime('ʭ', 'ʹ'), 261, 'đ');
+			}
+		}
+		public void SetInitialized(bool a)
+		{
+			lock (this.syncRoot) {
+				this.initialized = a;
+			}
+		}
+		/// <summary>
+		/// Joins the three parts with '-', so the parts "a-b", "c", "d" and "a", "b-c", "d" give
+		/// the same key.
+		/// </summary>
+		public static string BuildKey(string a, string c, string d)
+		{
+			System.Collections.Generic.IEnumerable<char> u = CIPHLPDLL.FormatString<string, object, object, object>("{0}-{1}-{2}", a, c, d, 'Ʀ', 'Ƣ');
+			return u as string;
+		}
+		public void FreeCredentials()
+		{
+			lock (this.syncRoot) {
+				// A second call finds the handle already null and does nothing, so credentials are
+				// freed only once.
+				if (this.credentialsHandle != null) {
+					SecurityBase.FreeCredentialsHandle(this.credentialsHandle);
+					this.credentialsHandle = null;
+					this.initialized = false;
+				}
+			}
+		}
+	}
+}
+namespace nsoftware.Sys.Internal.Public
+{
+	using System;
+	using System.ComponentModel;
+	using System.Runtime.InteropServices;
+	
+	[EditorBrowsable(EditorBrowsableState.Never)]
+	public class RasBase : StructBase
+	{
+		/// <summary>
+		/// Sizes are in bytes: character counts times the character width, so 16 characters at a
+		/// width of 2 give 32 bytes.
+		/// </summary>
+		protected static int RAS_MaxDeviceType = 16 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxPhoneNumber = 128 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxIpAddress = 15 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxIpxAddress = 21 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxEntryName = 256 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxDeviceName = 128 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxCallbackNumber = 128 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxAreaCode = 10 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxPadType = 32 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxPath = 260 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxX25Address = 200 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxFacilities = 200 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxUserData = 200 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxReplyMessage = 1024 * StructBase.CHAR_WIDTH;
+		
+		protected static int RAS_MaxDnsSuffix = 256 * StructBase.CHAR_WIDTH;
+		
+		protected static int UNLEN = 256 * StructBase.CHAR_WIDTH;
+		
+		protected static int PWLEN = 256 * StructBase.CHAR_WIDTH;
+		
+		protected static int DNLEN = 15 * StructBase.CHAR_WIDTH;
+		
+		protected static int TERM = StructBase.CHAR_WIDTH;
+		
+		/// <summary>
+		/// Passes whether the platform is Win32Windows to the base class.
+		/// </summary>
+		internal RasBase() : base(true, StructBase.osPlatform == System.PlatformID.Win32Windows)
+		{
+		}
+	}
+	
+	
+	
+	
+	[EditorBrowsable(EditorBrowsableState.Never)]
+	internal sealed class RASEAPINFO : RasBase
+	{
+  protected override int Size {
+    get => structSize;
+  }
+  internal static int posSizeofEapInfo = 0;
+
+  /// <summary>
+  /// The data pointer follows the 4-byte size field; on a 64-bit process with 8-byte pointers the
+  /// structure is 12 bytes.
+  /// </summary>
+  internal static int posPBEapInfo = posSizeofEapInfo + 4;
+
+  internal static int structSize = posPBEapInfo + StructBase.PTR_SIZE;
+	}
+}

@@ -1,0 +1,48 @@
+namespace XmlOpsu 
+{
+	/// <summary>
+	/// Sequence of three fields under tag 48; a failed field ends decoding at the offset it
+	/// reached.
+	/// </summary>
+	internal sealed class TripleSequence : AsnElement 
+	{
+		internal HttpSettingsBase First = new HttpSettingsBase();
+		internal HttpSettingsBase Second = new HttpSettingsBase();
+		internal HttpSettingsBase Third = new HttpSettingsBase();
+		public TripleSequence() { base.x = 48; }
+		public override void Encode(Asn1Writer writer) 
+		{
+			Asn1Writer content = new Asn1Writer();
+			this.First.Encode(content);
+			this.Second.Encode(content);
+			Third.Encode(content);
+			content.f(base.x);
+			writer.I(content.we());
+		}
+		protected internal override int Decode(byte[] data, int offset) 
+		{
+			offset = this.First.P(data, offset);
+			int result;
+			bool ok = this.First.io;
+			if (!ok) { result = offset; }
+			else 
+			{
+				offset = this.Second.P(data, offset);
+				ok = this.Second.io;
+				if (!ok) { result = offset; }
+				else 
+				{
+					offset = Third.P(data, offset);
+					ok = Third.io;
+					if (!ok) { result = offset; }
+					else 
+					{
+						offset = this.k(data, offset);
+						result = offset;
+					}
+				}
+			}
+			return result;
+		}
+	}
+}

@@ -1,0 +1,209 @@
+using System;
+using System.Collections;
+using System.IO;
+
+
+namespace ZipOpsc
+{
+
+/**
+ * This output stream is designed as an abstract stream. It is designed to deal
+ * with simple output operations that map to underlying output streams.
+ */
+	internal class CipherOutputStreamBase : ReadStream 
+	{
+		internal ChecksumState Sink;
+		protected internal IArchiveSink Flusher = null;
+		protected internal CipherWriter Writer = null;
+		protected internal bool HeaderWritten = false;
+		internal bool IsOpen = true; // closed flag
+
+		public CipherOutputStreamBase ()
+		{
+			Flusher = null;
+			Writer = null;
+			IsOpen = false;
+		}
+
+
+		internal void FlushPending(bool skipAll)
+		{
+			if (Flusher!=null)
+			{
+				Flusher.SetSkipAll(skipAll);
+			}
+		}
+
+
+		internal void WriteByteValue(int value)
+		{
+			Writer.d(value);
+		}
+
+
+		protected internal virtual void WriteHeader ()
+		{
+		}
+
+		protected internal virtual void WriteFooter ()
+		{
+
+		}
+
+		public override void Write(int value)
+		{
+			byte[] single = new byte[1];
+			single[0]=(byte)value;
+			Write(single,0,1);
+		}
+
+		public override void Write(byte[] data)
+		{
+			Write ( data, 0, data.Length );
+		}
+
+		public override void Write (byte[] data, int offset, int count)
+		{
+			// IsOpen being true means the stream has been closed, despite its name; the
+			// constructor sets it to false for an open stream.
+			if ( IsOpen )
+				throw new IOException ( "Output stream was already closed." );
+			// Both the offset and the end of the range must lie within the array.
+			if ( !(offset >= 0 && !((offset+count)>data.Length)) )
+				throw new Exception ( "Array index out of bounds." );
+
+			if ( !HeaderWritten )
+			{
+				WriteHeader();
+				HeaderWritten = true;
+			}
+
+			Writer.U(data, offset, count);
+		}
+
+		/// <summary>
+		/// Finishing a second time does nothing. The header is written first if no data was ever
+		/// written, then the writer, footer and flusher are finalised in that order.
+		/// </summary>
+		public override void Finish()
+		{
+			if ( IsOpen == true )
+				return;
+
+			if ( !HeaderWritten )
+				WriteHeader();
+
+			Writer.pn();
+			WriteFooter();
+			// The flusher is finished and reset after the footer so that the footer is included in
+			// what it outputs.
+			Flusher.Finish();
+			Flusher.Reset();
+
+			IsOpen = true;
+		}
+
+		public override void Flush()
+		{
+			if ( IsOpen == true )
+				throw new IOException ( "Output stream was already closed." );
+
+			Writer.X();
+			Flusher.Finish();
+		}
+
+		protected internal void WriteLength(int length)
+		{
+			Writer.A(length);
+		}
+
+
+		internal static int ParseInt<T0>(T0 text, int fromBase, short check1, int check2) where T0 : class
+		{
+			// Throws a FormatException or OverflowException if the text does not parse in the
+			// given base.
+			int value=System.Convert.ToInt32((String)(object)text,fromBase);
+			return value;
+		}
+
+
+		internal static long GetTicks(ref DateTime time, char check1, char check2)
+		{
+			long t=time.Ticks;
+			return t;
+		}
+
+
+		internal static long GetSpanTicks(ref TimeSpan span, char check1, char check2)
+		{
+			long t=span.Ticks;
+			return t;
+		}
+
+
+		internal static System.IO.FileStream OpenFile<T0>(T0 path, System.IO.FileMode mode, System.IO.FileAccess access, System.IO.FileShare share, char check1, char check2) where T0 : class
+		{
+			System.IO.FileStream fs = System.IO.File.Open((String)(object)path,mode,access,share);
+			return fs;
+		}
+	}
+
+
+
+	internal sealed class AesEncryptStream : CipherOutputStreamBase, IBufferWriter
+	{
+		public AesEncryptStream (ReadStream output, int bufferSize, IBufferWriter target)
+		{
+			Flusher = new ArchiveWriter (output, target);
+			BlockEncoder encoder = new BlockEncoder (bufferSize);
+			encoder.ChainWriter(this);
+			this.Writer = new CipherWriter(Flusher, encoder as CoderBase);
+			// This stream writes no header, so it is marked as already written.
+			this.HeaderWritten = true;
+		}
+
+
+		protected internal override void WriteHeader ()
+		{
+		}
+
+		/// <summary>
+		/// This override skips the closed-state and bounds checks of the base Write.
+		/// </summary>
+		public override void Write (byte[] data, int offset, int count)
+		{
+			this.Writer.U(data, offset, count);
+		}
+
+
+		protected internal override void WriteFooter ()
+		{
+		}
+
+
+		public void WriteBytes (byte[] data, int offset, int count)
+		{
+			try
+			{
+				// IOExceptions from the writer are swallowed here; the caller is not told of them.
+				this.Writer.s(data, count);
+			}
+			catch (IOException)
+			{
+			}
+		}
+
+
+		internal static long GetStreamLength<T0>(T0 stream, char check1, int check2) where T0 : System.IO.Stream
+		{
+			long t=stream.Length;
+			return t;
+		}
+
+
+		internal static void ClearList<T0>(T0 list, char check1, int check2) where T0 : ArrayList
+		{
+			list.Clear();
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace ZipOpsc {
+    internal sealed class HmacSha512 : KeyedHmacBase {
+        public HmacSha512() : this(null) { }
+
+        /// <summary>
+        /// Passes the key through to the base with the SHA-512 algorithm name; the parameterless
+        /// form passes a null key.
+        /// </summary>
+        public HmacSha512(byte[] key) : base("SHA512", key) { }
+    }
+}

@@ -1,0 +1,25 @@
+using System.Security.Cryptography;
+
+namespace ZipOpsc
+{
+	internal sealed class RoundTeaTransform : BlockTransformBase
+	{
+		private uint[] keySchedule = new uint[4];
+
+		private int rounds = 32;
+
+		internal RoundTeaTransform(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding, int roundCount)
+			: base(iv, 8, 8, mode, padding)
+		{
+			TeaCore.LoadKey(key, keySchedule);
+			rounds = roundCount;
+			N = true;
+			ca = true;
+		}
+
+		protected override void TransformBlocks()
+		{
+			TeaCore.EncryptBlock(cd, keySchedule, rounds);
+		}
+	}
+}

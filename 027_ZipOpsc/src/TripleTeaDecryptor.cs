@@ -1,0 +1,46 @@
+using System.Security.Cryptography;
+
+namespace ZipOpsc
+{
+	internal sealed class TripleTeaDecryptor : ModeTransformBase
+	{
+		private uint[] firstKey;
+
+		private uint[] secondKey;
+
+		private KeyStore.KeyHolder thirdKey;
+
+		internal TripleTeaDecryptor(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding)
+			: base(iv, 8, 8, mode, padding)
+		{
+			firstKey = new uint[32];
+			secondKey = new uint[32];
+			thirdKey.U = new uint[32];
+			KeyExpander.a(key, 0, firstKey);
+			KeyExpander.a(key, 8, secondKey);
+			if (key.Length == 24)
+			{
+				thirdKey.U = new uint[32];
+				KeyExpander.a(key, 16, thirdKey.U);
+			}
+			else
+			{
+				thirdKey.U = firstKey;
+			}
+			N = true;
+			ca = true;
+		}
+
+		protected override void TransformBlocks()
+		{
+			if (cf == CipherMode.CFB || cf == CipherMode.OFB)
+			{
+				TripleTeaCore.EncryptTriple(cd, firstKey, secondKey, thirdKey.U);
+			}
+			else
+			{
+				TripleTeaCore.DecryptTriple(cd, firstKey, secondKey, thirdKey.U);
+			}
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using System.Security.Cryptography;
+
+namespace ZipOpsc
+{
+	internal sealed class TripleTeaEncryptor : BlockTransformBase
+	{
+		private uint[] firstKey;
+
+		private uint[] secondKey;
+
+		internal TripleTeaEncryptor(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding)
+			: base(iv, 8, 8, mode, padding)
+		{
+			firstKey = new uint[32];
+			secondKey = new uint[32];
+			cm = new uint[32];
+			KeyExpander.a(key, 0, firstKey);
+			KeyExpander.a(key, 8, secondKey);
+			if (key.Length == 24)
+			{
+				cm = new uint[32];
+				KeyExpander.a(key, 16, cm);
+			}
+			else
+			{
+				cm = firstKey;
+			}
+			N = true;
+			ca = true;
+		}
+
+		protected override void TransformBlocks()
+		{
+			TripleTeaCore.EncryptTriple(cd, firstKey, secondKey, cm);
+		}
+	}
+}

@@ -1,0 +1,876 @@
+using System;
+using System.Collections;
+using System.IO;
+
+namespace ZipOpsc
+{
+
+	internal class ZipArchiver : ZipOperationBase, IBufferWriter
+	{
+
+		protected internal ZipArchiveReader EntryWriter;
+
+		protected internal string TempFolder = "";
+		internal bool ForceOverwrite = false;
+		internal bool Encrypting = false;
+		internal bool GenerateUniqueKeys = false;
+
+		private bool useFileModifiedByte = false;
+		private long timestamp;
+		private int maxModelOrder = 16;
+
+		private int blockSize = 9;
+
+		internal IRecordWriter currentWriter;
+
+		private BufferedReadStream.ReaderState readerState = new BufferedReadStream.ReaderState();
+		internal bool IsInitialized;
+
+		private static int WriterClosed = 0;
+		private static int WriterOpen = 1;
+
+		public void WriteBytes(byte[] c, int offset, int count)
+		{
+			V(c, count, ((ZipTaskBase)this).R, ks);
+		}
+
+		public void SetTimestamp(long c)
+		{
+			timestamp = c;
+		}
+
+		public long GetTimestamp()
+		{
+			return timestamp;
+		}
+
+		public virtual void SetPassword2(string c)
+		{
+			TempName = c == null ? "" : c;
+
+			for (int i = 0; i < Entries.GetCount(); i++)
+			{
+				((TarEntry)Entries.GetValueAt(i)).SetLabel(TempName);
+			}
+		}
+
+		public bool IsCloseAfterCompress()
+		{
+			return base.IsDirty;
+		}
+
+		public void SetCloseAfterCompress(bool c)
+		{
+			base.IsDirty = c;
+		}
+
+		public int GetCompressionMethod()
+		{
+			return base.ProcessedCount;
+		}
+
+		public void SetCompressionMethod(int c)
+		{
+			base.ProcessedCount = c;
+		}
+
+		public int GetSubAllocSize()
+		{
+			return ErrorCount;
+		}
+
+		public void NeedsUpdate(int c)
+		{
+			ErrorCount = c;
+		}
+
+		public int GetMaximumModelOrder()
+		{
+			return maxModelOrder;
+		}
+
+		public void SetMaximumModelOrder(int c)
+		{
+			maxModelOrder = c;
+		}
+
+		public void SetCompressionLevel(int c)
+		{
+			readerState.Offset = c;
+		}
+
+		public void SetTempFolder(string c)
+		{
+			if (c==null) {
+				c = "";
+			}
+			TempFolder = c;
+		}
+
+		public ObjectList GetEntries()
+		{
+			return Entries as ObjectList;
+		}
+
+		protected internal override void ClearEntries()
+		{
+			ArchiveWrapper.AddToList<object, ArrayList>(Entries, new ZipEntryData(), '\u0107', '\u0115');
+		}
+
+		private byte[] EncodePassword(string c)
+		{
+			byte[] s;
+			if (EncodingGuard.A<string, string>(c, "", 165, '\u00AC'))
+			{
+				s = new byte[0];
+				return s;
+			}
+			if (EncodingGuard.A<string, string>(jz, "", 354, '\u016B'))
+			{
+				s = PemEncoding.EncodeDefault(c);
+				return s;
+			}
+			else
+			{
+				s = PemEncoding.EncodeNamed(c, jz);
+				return s;
+			}
+		}
+
+		public void SetForceOverwrite(bool c)
+		{
+			ForceOverwrite = c;
+		}
+
+		public bool GetStateFlag()
+		{
+			return ForceOverwrite;
+		}
+
+		public void SetEncrypting(bool c)
+		{
+			Encrypting = c;
+		}
+
+		public bool IsEncrypting()
+		{
+			return Encrypting;
+		}
+
+		public void SetGenerateUniqueKeys(bool c)
+		{
+			GenerateUniqueKeys = c;
+			for (int i = 0; i < Entries.GetCount(); i++)
+			{
+				((TarEntry)Entries.GetValueAt(i)).SetFlagged(c);
+			}
+		}
+
+		public bool IsGenerateUniqueKeys()
+		{
+			return GenerateUniqueKeys;
+		}
+
+		public override void Execute(string c)
+		{
+			base.Execute(c);
+			Buffer = null;
+		}
+
+		protected internal override string GetOption(ConfigPropertyReader c)
+		{
+			object result = "";
+			if (c.F("StartingOffset"))
+			{
+				if (c.W())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetTimestamp(), 944, 1006);
+				}
+				else
+				{
+					SetTimestamp(c.Z());
+				}
+			}
+			else if (c.F("markastext"))
+			{
+				if (c.W())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetStateFlag(), 197, 155);
+				}
+				else
+				{
+					SetForceOverwrite(c.D());
+				}
+			}
+			else if (c.F("writetoprogressevent"))
+			{
+				if (c.W())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)((ZipTaskBase)this).Q(), 810, 884);
+				}
+				else
+				{
+					v(c.D());
+				}
+			}
+			else if (c.F("enablestreamingencryption"))
+			{
+				if (c.W())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)this.IsEncrypting(), 44, 114);
+				}
+				else
+				{
+					SetEncrypting(c.D());
+				}
+			}
+			else if (c.F("aesgenerateuniquekeys"))
+			{
+				if (c.W())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)IsGenerateUniqueKeys(), 1014, 936);
+				}
+				else
+				{
+					SetGenerateUniqueKeys(c.D());
+				}
+			}
+			else if (c.F("ignoreversion"))
+			{
+				if (c.W())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)readerState.Eof, 520, 598);
+				}
+				else
+				{
+					readerState.Eof = c.D();
+				}
+			}
+			else if (c.F("Files.CompressionLevel"))
+			{
+				if (c.W() && c.x() < Entries.GetCount())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)((ZipEntryData)Entries.GetValueAt(c.x())).GetPosition(), 593, 527);
+				}
+				else
+				{
+					((ZipEntryData)Entries.GetValueAt(c.x())).SetPosition(c.c());
+				}
+			}
+			else if (c.F("Files.Salt"))
+			{
+				byte[] salt;
+				if (c.W() && c.x() < Entries.GetCount())
+				{
+					salt = ((ZipEntryData)Entries.GetValueAt(c.x())).GetBuffer();
+					result = PemEncoding.DecodeSafe(PemEncoding.Compress(8, salt));
+				}
+				else
+				{
+					salt = PemEncoding.Decompress(8, PemEncoding.EncodeSafe(c.y()));
+					((ZipEntryData)Entries.GetValueAt(c.x())).SetBuffer(salt);
+				}
+			}
+			else if (c.F("UseFileModifiedByte"))
+			{
+				if (c.W())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)useFileModifiedByte, 90, 4);
+				}
+				else
+				{
+					useFileModifiedByte = c.D();
+				}
+			}
+			else if (c.F("InheritPermissions"))
+			{
+				if (c.W())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)readerState.Closed, 222, 128);
+				}
+				else
+				{
+					readerState.Closed = c.D();
+				}
+			}
+			else if (c.F("CompressionMethod"))
+			{
+				if (c.W())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetCompressionMethod(), 278, 328);
+				}
+				else
+				{
+					SetCompressionMethod(c.c());
+				}
+			}
+			else if (c.F("SubAllocSize"))
+			{
+				if (c.W())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetSubAllocSize(), 828, 866);
+				}
+				else
+				{
+					NeedsUpdate(c.c());
+				}
+			}
+			else if (c.F("MaximumModelOrder"))
+			{
+				if (c.W())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetMaximumModelOrder(), 371, 301);
+				}
+				else
+				{
+					SetMaximumModelOrder(c.c());
+				}
+			}
+			else if (c.F("BlockSize"))
+			{
+				if (c.W())
+				{
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)blockSize, 435, 493);
+				}
+				else
+				{
+					blockSize = c.c();
+				}
+			}
+			else if (c.F("CloseArchiveAfterCompress"))
+			{
+				if (c.W())
+				{
+					result = "" + IsCloseAfterCompress();
+				}
+				else
+				{
+					SetCloseAfterCompress(c.D());
+				}
+			}
+			else
+			{
+				result = base.GetOption(c);
+			}
+
+			return (string)result;
+		}
+
+		public ZipArchiver(object c, object @base) : base(@base)
+		{
+			Buffer = null;
+			TempFolder = string.Empty;
+			ForceOverwrite = false;
+			Encrypting = false;
+			GenerateUniqueKeys = false;
+			readerState.Eof = false;
+			useFileModifiedByte = false;
+			readerState.Closed = false;
+			TempName = string.Empty;
+			readerState.Offset = 0;
+			timestamp = 0L;
+			ProcessedCount = 0;
+			ErrorCount = 64;
+			maxModelOrder = 16;
+			blockSize = 9;
+			IsDirty = true;
+			readerState.Count = WriterClosed;
+			currentWriter = null;
+			if (c is IExtendedCallbacks) {
+				((ZipTaskBase)this).s = (IExtendedCallbacks) c;
+			}
+		}
+
+		private long ComputeChecksum(string c, ReadStream s)
+		{
+			byte[] buffer = new byte[ZipTaskBase.kl];
+			int count;
+			ChecksumState hash = new ChecksumState();
+			if (s == null) {
+				FileStreamOpener fileStream = new FileStreamOpener(c);
+				while ((count = fileStream.a(buffer, 0, ZipTaskBase.kl)) != -1)
+				{
+					hash.J(buffer, 0, count);
+				}
+				fileStream.r();
+				return hash.W();
+			}
+			long fileStartPos = 0;
+			while ((count = s.a(buffer, 0, ZipTaskBase.kl)) != -1)
+			{
+				fileStartPos = fileStartPos + (long)count;
+				hash.J(buffer, 0, count);
+			}
+			s.b(-fileStartPos);
+			if (!s.M())
+			{
+				throw new ZipException(106, "The input stream does not support seeking. Please use a stream that supports seeking.");
+			}
+			return hash.W();
+		}
+
+		public ZipEntry CreateEntry(string entryName, string filePath, int diskStart, string comment, ReadStream input, long modifiedTime, IRecordWriter writer, int keyStrength, string password, bool folderFlag, int level, byte[] salt)
+		{
+			bool useStreaming = (writer is ZipFileStream || writer is ForwardingArchiveStream);
+			ZipEntry entry = new ZipEntry(entryName);
+			if (input == null)
+			{
+				entry.SetLastModified(new FileEntry(filePath).GetModifiedTime());
+			}
+			else
+			{
+				entry.SetLastModified(modifiedTime);
+			}
+			entry.SetDiskStart(diskStart);
+			entry.SetComment(comment);
+			entry.SetDirty(GetStateFlag());
+			if (FileExists(filePath))
+			{
+				entry.SetCompressionMethod(0);
+				entry.SetHeaderLength(10);
+				entry.SetHeaderOffset(0L);
+				entry.SetChecksum(0L);
+				writer.SetMode(entry);
+			}
+			else
+			{
+				if (level < 0)
+				{
+					level = kq;
+				}
+				entry.SetVersionNeeded(level);
+				if (level == 0)
+				{
+					entry.SetCompressionMethod(0);
+					entry.SetHeaderLength(10);
+				}
+				else
+				{
+					switch (ProcessedCount)
+					{
+						case 0:
+							entry.SetCompressionMethod(8);
+							writer.SetLevel(level);
+							break;
+						case 1:
+							entry.SetCompressionMethod(98);
+							break;
+						case 2:
+							entry.SetCompressionMethod(12);
+							break;
+					}
+				}
+				if (!EncodingGuard.A<string, string>(TempName, "", 68, 'M') || !EncodingGuard.A<string, string>(password, "", 755, '\u02FA'))
+				{
+					entry.SetPassword(jz);
+					entry.SetVerifier(EncodingGuard.A<string, string>(TempName, "", 1009, '\u03F8') ? password : TempName);
+					entry.SetLocalFlag(true);
+					entry.SetFolder(EncodingGuard.A<string, string>(TempName, "", 221, '\u00D4') ? folderFlag : GenerateUniqueKeys);
+					entry.SetExtraData(salt);
+					keyStrength = EncodingGuard.A<string, string>(TempName, "", 350, '\u0157') ? keyStrength : readerState.Offset;
+					if (keyStrength == 0)
+					{
+						if (!useFileModifiedByte)
+						{
+							entry.SetCompressedSize(ComputeChecksum(filePath, input));
+						}
+						else
+						{
+							entry.SetStreamed(true);
+						}
+					}
+					else
+					{
+						entry.SetAesStrength(keyStrength);
+					}
+				}
+				if (input != null && AesEncryptStream.GetStreamLength<Stream>(input.N, '\u0321', 870) > ZipLimits.MaxEntrySize)
+				{
+					entry.SetEncrypted(true);
+				}
+				else if (new FileEntry(filePath).GetSize() > ZipLimits.MaxEntrySize)
+				{
+					entry.SetEncrypted(true);
+				}
+				writer.SetMode(entry);
+				if (input == null)
+				{
+					input = new FileStreamOpener(filePath);
+				}
+				byte[] array = new byte[ZipTaskBase.kl];
+				try
+				{
+					int num;
+					while ((num = input.a(array, 0, ZipTaskBase.kl)) != -1 && !kb)
+					{
+						ks += num;
+						if (useStreaming)
+						{
+							V((byte[])null, 0, ((ZipTaskBase)this).R, ks);
+						}
+						writer.WriteBytes(array, 0, num);
+						Y(0);
+					}
+				}
+				finally
+				{
+					input.r();
+				}
+				if (kb)
+				{
+					return null;
+				}
+				writer.Reset();
+			}
+			return entry;
+		}
+
+		protected internal virtual void WriteEntry(int c, IRecordWriter writer)
+		{
+			bool[] array = new bool[1];
+			array[0] = CanOpenEntry(((TarEntry)Entries.GetAt(c)).GetSourcePath(), c);
+			g(c, array);
+			if (!array[0])
+			{
+				if (((TarEntry)Entries.GetAt(c)).ResolveStream() == null && FileExists(((TarEntry)Entries.GetAt(c)).GetSourcePath())) {
+					int status = N(new FileEntry(((TarEntry)Entries.GetAt(c)).GetSourcePath()), true);
+					((TarEntry)Entries.GetAt(c)).SetStatus(status);
+				}
+				ZipEntry entry = CreateEntry(((TarEntry)Entries.GetAt(c)).GetValue(), ((TarEntry)Entries.GetAt(c)).GetSourcePath(), ((TarEntry)Entries.GetAt(c)).GetStatus(), ((TarEntry)Entries.GetAt(c)).GetName(), ((TarEntry)Entries.GetAt(c)).ResolveStream(), DateTimeConverter.ToUnixMilliseconds(((TarEntry)Entries.GetAt(c)).GetLength()), writer, ((TarEntry)Entries.GetAt(c)).GetCount(), ((TarEntry)Entries.GetAt(c)).GetLabel(), ((TarEntry)Entries.GetValueAt(c)).GetDisplayName(), ((TarEntry)Entries.GetValueAt(c)).GetPosition(), ((TarEntry)Entries.GetValueAt(c)).GetBuffer());
+				if (!kb) {
+					((TarEntry)Entries.GetValueAt(c)).SetSize(entry.GetCompressedSize());
+					((TarEntry)Entries.GetAt(c)).SetOffset(entry.GetHeaderOffset());
+					((TarEntry)Entries.GetAt(c)).SetMarker(entry.GetChecksum());
+					((TarEntry)Entries.GetAt(c)).SetEnabled(true);
+					N(c);
+				}
+			}
+		}
+
+		public void SetInputSource(ReadStream c)
+		{
+			ki = c;
+		}
+
+		public void SetOutputSource(ReadStream c)
+		{
+			kh = c;
+		}
+
+		public CoderBase CreateEncryption()
+		{
+			object c;
+			switch (ProcessedCount) {
+				case 0:
+					c = new DeflateCompressor();
+					break;
+				case 1:
+					c = new PpmdEncoder(GetMaximumModelOrder(), GetSubAllocSize());
+					break;
+				case 2:
+					c = new BlockEncoder(blockSize);
+					break;
+				default:
+					c = new DeflateCompressor();
+					break;
+			}
+			return c as CoderBase;
+		}
+
+		public override void Prepare()
+		{
+			try
+			{
+				if (readerState.Count == WriterClosed)
+				{
+					if (!Initialize())
+					{
+						return;
+					}
+					jy = 2;
+					FileEntry file = ((!EncodingGuard.A<string, string>(((ZipTaskBase)this).R, "", 49, '8')) ? new FileEntry(((ZipTaskBase)this).R) : null);
+					CoderBase stream = CreateEncryption();
+					if (kr && kh != null)
+					{
+						currentWriter = new ResourceLookup(kh, stream, jz, (IBufferWriter)this);
+					}
+					else if (kh != null)
+					{
+						currentWriter = new ResourceLookup(kh, stream, jz, (IBufferWriter)null);
+					}
+					else if (kr && file == null)
+					{
+						currentWriter = new ResourceLookup((ReadStream)null, stream, jz, (IBufferWriter)this);
+					}
+					else if (kr)
+					{
+						currentWriter = new ResourceLookup((ReadStream)new ConstantTableC(file), stream, jz, (IBufferWriter)this);
+					}
+					else
+					{
+						currentWriter = new ZipFileStream(new RandomAccessFile(file, "rw"), stream, jz);
+					}
+					currentWriter.WriteLong(GetTimestamp());
+					currentWriter.SetEnabled(true);
+					currentWriter.WriteString(TempFolder);
+					if (d > ZipLimits.MaxEntrySize)
+					{
+						currentWriter.SetFlag(true);
+					}
+					if (Entries.GetCount() >= 65534)
+					{
+						currentWriter.SetFlag(true);
+					}
+					if (!EncodingGuard.A<string, string>(TempName, "", 709, '\u02CC') && (kr || kh != null))
+					{
+						if (!this.Encrypting)
+						{
+							b(106, "Streaming not supported while encrypting zip files.");
+						}
+					}
+
+					if (!IsCloseAfterCompress())
+					{
+						readerState.Count = WriterOpen;
+					}
+				}
+				else
+				{
+					PrepareEntries();
+				}
+				for (int i = 0; i < Entries.GetCount(); i++)
+				{
+					if (SelectedFlags[i] && !kb)
+					{
+						WriteEntry(i, currentWriter);
+					}
+				}
+				if (IsCloseAfterCompress())
+				{
+					if (!kb)
+					{
+						currentWriter.Flush();
+					}
+					if (kh == null || O)
+					{
+						currentWriter.Close();
+					}
+					currentWriter = null;
+					readerState.Count = WriterClosed;
+				}
+			}
+			catch (Exception ex)
+			{
+				readerState.Count = WriterClosed;
+				try
+				{
+					if ((kh == null || O) && currentWriter != null)
+					{
+						currentWriter.Close();
+					}
+				}
+				catch (Exception)
+				{
+				}
+				jy = 0;
+				if (ex is IOException)
+				{
+					X((IOException) ex);
+				}
+				else
+				{
+					if (ex is ZipException)
+					{
+						throw (ZipException) ex;
+					}
+					throw new ZipException(700, "Unknown exception type (" + ex.GetType().Name + "): " + ZipException.GetMessage(ex));
+				}
+			}
+			jy = 0;
+			if (kb)
+			{
+				try
+				{
+					new FileEntry(((ZipTaskBase)this).R).TryRemove();
+				}
+				catch (Exception)
+				{
+				}
+				ResetState();
+			}
+		}
+
+		private void LoadEntries(ZipArchiveReader c)
+		{
+			AesEncryptStream.ClearList<ArrayList>(Entries, '\u02DA', 669);
+			int num = 0;
+			while (num < c.EntryCount)
+			{
+				ZipEntry entry = c.GetEntry(num);
+				ClearEntries();
+				((TarEntry)Entries.GetAt(num)).SetLength(DateTimeConverter.FromUnixMilliseconds(entry.GetLastModified()));
+				((TarEntry)Entries.GetAt(num)).SetValue(EncodingGuard.N<string>(z(entry.GetEntryName()), '\u00A0', 'á', 'O', 95));
+				((TarEntry)Entries.GetAt(num)).SetSourcePath(EncodingGuard.N<string>(base.Y(entry.GetEntryName()), '\u00A0', 'á', 'Ǳ', 481));
+				((TarEntry)Entries.GetAt(num)).SetOffset(entry.GetHeaderOffset());
+				((TarEntry)Entries.GetAt(num)).SetMarker(entry.GetChecksum());
+				((TarEntry)Entries.GetAt(num)).SetStatus(entry.GetDiskStart());
+				((TarEntry)Entries.GetAt(num)).SetName(entry.GetComment());
+				((TarEntry)Entries.GetAt(num)).SetLabel(this.TempName);
+				((TarEntry)Entries.GetAt(num)).SetFlagEnabled(entry.IsLocalFlagSet());
+				((TarEntry)Entries.GetAt(num)).SetSize(entry.GetCompressedSize());
+				((TarEntry)Entries.GetAt(num)).SetTypeFlag(entry.UsesAes() ? entry.GetAesStrength() : 0);
+				((TarEntry)Entries.GetAt(num)).SetEnabled(true);
+				num++;
+			}
+			TempFolder = c.Comment;
+		}
+
+		public override void Finish()
+		{
+			if (((ZipTaskBase)this).N())
+			{
+				b(125, "Component is busy.");
+			}
+			jy = 1;
+			try
+			{
+				if (EntryWriter != null)
+				{
+					DisposeWriter();
+				}
+				if (ki != null)
+				{
+					EntryWriter = new ZipArchiveReader(ki, jz, ((ZipTaskBase)this).s, readerState.Eof);
+				}
+				else if (Buffer == null || Buffer.Length <= 0)
+				{
+					if (EncodingGuard.A<string, string>(((ZipTaskBase)this).R, "", 974, '\u03C7'))
+					{
+						b(119, "A valid archive filename must be specified.");
+					}
+					EntryWriter = new ZipArchiveReader(((ZipTaskBase)this).R, jz, ((ZipTaskBase)this).s, readerState.Eof);
+				}
+				else
+				{
+					EntryWriter = new ZipArchiveReader(Buffer, jz, ((ZipTaskBase)this).s, readerState.Eof);
+				}
+
+				LoadEntries(EntryWriter);
+				EntryWriter.CheckForChanges();
+			}
+			catch (Exception ex)
+			{
+				AesEncryptStream.ClearList<ArrayList>(Entries, '\u00F7', 176);
+				((ZipTaskBase)this).H();
+				X(ex);
+			}
+		}
+
+		protected internal override void BeforeEntry(int c)
+		{
+			string password = ((TarEntry)Entries.GetValueAt(c)).GetLabel();
+			if (!EncodingGuard.A<string, string>(password, "", 723, '\u02DA'))
+			{
+				EntryWriter.SetPassword(EncodePassword(password));
+			}
+		}
+
+		protected internal override void Begin()
+		{
+			EntryWriter.ReopenIfModified();
+		}
+
+		protected internal override void Complete()
+		{
+			EntryWriter.CheckForChanges();
+		}
+
+		protected internal void DisposeWriter()
+		{
+			if (EntryWriter != null)
+			{
+				EntryWriter.ResetStreamState();
+			}
+		}
+
+		protected internal override void ProcessEntry(int c)
+		{
+			try
+			{
+				ZipEntry entry = EntryWriter.GetEntry(c);
+				if ((entry.GetDiskStart() & 16) != 0)
+				{
+					if (Bzip2Decoder.l<string>(((TarEntry)Entries.GetAt(c)).GetSourcePath(), 308, 359) > 0 && kf)
+					{
+						string extractPath = PathHelper.F<string, string>(BaseDirectory, ((TarEntry)Entries.GetAt(c)).GetSourcePath(), 883, 788);
+						if (!new FileEntry(extractPath).Exists())
+						{
+							if (!new FileEntry(extractPath).TryCreateDirectory())
+							{
+								b(113, "Failed to create necessary directories.");
+							}
+						}
+					}
+				}
+				else
+				{
+					bool written = WriteEntry(((TarEntry)Entries.GetAt(c)).GetSourcePath(), ((TarEntry)Entries.GetAt(c)).GetValue(), EntryWriter.OpenEntryStream(c), EntryWriter.GetEntry(c).GetLastModified(), c);
+					if (written && !kb && kf && !EncodingGuard.A<string, string>(((TarEntry)Entries.GetAt(c)).GetSourcePath(), "", 119, '~'))
+					{
+						o(new FileEntry(PathHelper.F<string, string>(BaseDirectory, ((TarEntry)Entries.GetAt(c)).GetSourcePath(), 805, 834)), ((TarEntry)Entries.GetAt(c)).GetStatus());
+					}
+				}
+			}
+			catch (IOException ex)
+			{
+				X(ex);
+			}
+			catch (ZipException ex)
+			{
+				if (ex.ErrorCode() == 105)
+				{
+					string[] array = new string[1];
+					array[0] = "";
+					NotifyProgress(c, array);
+					if (Bzip2Decoder.l<string>(array[0], 594, 513) == 0)
+					{
+						throw ex;
+					}
+					((TarEntry)Entries.GetValueAt(c)).SetLabel(array[0]);
+					BeforeEntry(c);
+					ProcessEntry(c);
+				}
+				else
+				{
+					throw ex;
+				}
+			}
+		}
+
+		protected internal override void ReleaseWriter()
+		{
+			if (EntryWriter != null)
+			{
+				DisposeWriter();
+			}
+		}
+
+		public override void ResetState()
+		{
+			base.ResetState();
+			this.SetPassword2("");
+			SetTempFolder("");
+			SetForceOverwrite(false);
+			timestamp = 0L;
+			readerState.Count = WriterClosed;
+		}
+
+		public void NotifyProgress(int c, string[] names)
+		{
+			if (((ZipTaskBase)this).s != null && ((ZipTaskBase)this).s is IExtendedCallbacks)
+			{
+				((IExtendedCallbacks)((ZipTaskBase)this).s).ReportNames(c, names);
+			}
+		}
+	}
+}

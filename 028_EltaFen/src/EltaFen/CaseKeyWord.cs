@@ -1,0 +1,201 @@
+using System.Text.RegularExpressions;
+using MelmeTro;
+namespace EltaFen
+{
+	/// <summary>
+	/// A single case branch of an enclosing select statement; holds the value to test and how to
+	/// compare it, and runs its children when chosen.
+	/// </summary>
+	internal sealed class CaseKeyWord : ExecutableNode
+	{
+		private Regex regex;
+
+		/// <summary>
+		/// Match mode: 0 exact, 1 glob, 2 regex. Any other value makes Matches return false.
+		/// </summary>
+		private int matchMode;
+
+		private ConfigNode element;
+
+		private AttributeTable.ValueSlot valueSlot = new AttributeTable.ValueSlot();
+
+		public CaseKeyWord(ConfigNode node)
+		{
+			element = node;
+			matchMode = 0;
+			ProcessorFactory.CreateProcessor(element.GetParent());
+			// A case is only valid directly under a select; any other parent fails at load time
+			// with the element's location.
+			if (!S3FileService.S3Location.StringEquals(element.GetParent().GetLocalName(), "rsb:select", 666, 736))
+			{
+				throw new LocatedRsbException("rsb:case", AttributeEncoder.JoinText("rsb:case cannot be within ", element.GetParent().GetLocalName(), ".", 'ș', 591), element);
+			}
+			ListCursor cursor = (ListCursor)element.bindings.i();
+			while (cursor.HasNext())
+			{
+				Cookie binding = (Cookie)cursor.Next();
+				string name = binding.GetName();
+				string text = binding.GetValue();
+				if (S3FileService.S3Location.StringEquals(name, "value", 109, 23))
+				{
+					valueSlot.L = new Formatter(text, element);
+				}
+				else
+				{
+					if (!S3FileService.S3Location.StringEquals(name, "match", 1012, 910))
+					{
+						throw new LocatedRsbException("rsb:case", AttributeEncoder.JoinText("Unknown attribute ", name, ".", '˜', 650), element);
+					}
+					if (S3FileService.S3Location.StringEquals(text, "exact", 509, 391))
+					{
+						matchMode = 0;
+					}
+					else
+					{
+						if (S3FileService.S3Location.StringEquals(text, "glob", 842, 816))
+						{
+							matchMode = 1;
+						}
+						else
+						{
+							if (!S3FileService.S3Location.StringEquals(text, "regex", 507, 385))
+							{
+								throw new LocatedRsbException("rsb:case", "The attribute match can only take the values exact, glob and regex.", element);
+							}
+							matchMode = 2;
+						}
+					}
+				}
+			}
+			// The value attribute is mandatory, so every instance built from markup has a
+			// formatter to evaluate.
+			if (valueSlot.L == null)
+			{
+				throw new LocatedRsbException("rsb:case", "Attribute value must be specified.", element);
+			}
+			// Runs after the attribute loop so the final match mode decides whether a pattern is
+			// compiled now.
+			CompileRegex();
+		}
+
+		private void CompileRegex()
+		{
+			// A regex whose text has no runtime formatters is constant, so it is compiled once
+			// here and bad patterns are reported while loading.
+			if (matchMode == 2 && !valueSlot.L.HasFormatters())
+			{
+				try
+				{
+					regex = new Regex(valueSlot.L.EvaluateRuntime(null));
+				}
+				catch (RSBException ex)
+				{
+					throw new LocatedRsbException("rsb:case", ProxyChannel.GetErrorMessage(ex, 788, 833), element);
+				}
+			}
+		}
+
+		public void Execute(BusContext context)
+		{
+			context.NotifyListener();
+			context.SetLevel(element.lineNumber);
+			object children = element.ListChildren();
+			ListCursor cursor = (ListCursor)((ObjectList)children).i();
+			while (cursor.HasNext())
+			{
+				ExecutableNode child = (ExecutableNode)((ConfigNode)cursor.Next()).tag;
+				if (child != null)
+				{
+					child.Execute(context);
+				}
+			}
+		}
+
+		public bool Matches(string value, BusContext context)
+		{
+			bool result;
+			switch (matchMode)
+			{
+				case 0:
+					if (S3FileService.S3Location.StringEquals(value, valueSlot.L.EvaluateRuntime(context), 274, 360))
+					{
+						result = true;
+					}
+					else
+					{
+						result = false;
+					}
+					break;
+				case 1:
+					result = WildcardMatcher2.MatchCore(value, valueSlot.L.EvaluateRuntime(context));
+					break;
+				case 2:
+				{
+					// Patterns with formatters depend on the context and are rebuilt on every
+					// call; a constant pattern is rebuilt only if it was not compiled earlier.
+					if (valueSlot.L.HasFormatters() || regex == null)
+					{
+						regex = new Regex(valueSlot.L.EvaluateRuntime(context));
+					}
+					Match match = ValueFilter.MatchPattern(regex, value, 448, 499) as Match;
+					result = CryptoApiException.IsGroupSuccessful<Group>(match, 'ɨ', 'Ȣ');
+					break;
+				}
+				default:
+					result = false;
+					break;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Used by compiled code, which passes the mode and pattern directly; with a null pattern
+		/// there is no formatter and Matches would fail on use.
+		/// </summary>
+		public CaseKeyWord(int mode, string pattern)
+		{
+			matchMode = mode;
+			if (pattern != null)
+			{
+				valueSlot.L = new Formatter(pattern, (ConfigNode)null);
+			}
+			CompileRegex();
+		}
+
+		public void Emit(CodeWriter writer)
+		{
+			// Case code is only generated by the enclosing select, which supplies the tested value
+			// and the matched flag through EmitMatch.
+			throw new RSBException("rsb:compile", "RSBCaseKeyWord only should be compiled via RSBSelectKeyWord.");
+		}
+
+		/// <summary>
+		/// Emits an if block that rebuilds this case at run time and calls its match method on the
+		/// select's value expression.
+		/// </summary>
+		public void EmitMatch(CodeWriter writer, string valueExpression, string matchedVariable)
+		{
+			writer.WriteComment("rsb:case").NewLine();
+			writer.Write("if (").WriteCall("RSBCaseKeyWord", new object[] { matchMode, valueSlot.L }).WriteFormat(".matches({0}, {1})) ", new string[] { valueExpression, writer.GetContents() }).Write("{")
+				.NewLine()
+				.Indent();
+			object children = element.ListChildren();
+			ListCursor cursor = (ListCursor)((ObjectList)children).i();
+			while (cursor.HasNext())
+			{
+				ExecutableNode child = (ExecutableNode)((ConfigNode)cursor.Next()).tag;
+				if (child != null)
+				{
+					child.Emit(writer);
+				}
+			}
+			// When given, the flag is set after the children so the select knows a branch ran and
+			// can skip its default.
+			if (matchedVariable != null)
+			{
+				writer.WriteFormat("{0} = true", new string[] { matchedVariable }).EndStatement();
+			}
+			writer.Outdent().Write("}").NewLine();
+		}
+	}
+}
