@@ -1,7 +1,6 @@
 using System;
 using System.Security.Cryptography;
 using MelmeTro;
-using MelmeTro.System;
 
 namespace HttpOpsl 
 {

@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using MelmeTro;
-using MelmeTro.System;
 using System.Collections.Generic;
 
 namespace HttpOpsl

@@ -1,5 +1,4 @@
 using MelmeTro.AppServer;
-using MelmeTro.System;
 using System.Configuration.Install;
 using System.IO;
 using System.Security.Cryptography;

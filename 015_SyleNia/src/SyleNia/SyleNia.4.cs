@@ -7,7 +7,6 @@ namespace SyleNia {
 	using System.ServiceProcess;
 	using System.Web;
 	using MelmeTro;
-	using MelmeTro.System;
 	using System.Security.Cryptography.X509Certificates;
 	using System.Collections.Specialized;
 	using System.Runtime.InteropServices;

@@ -6,7 +6,6 @@ using vcm;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Management;
-using MelmeTro.System;
 using QuadeRix;
 using System.ComponentModel.Design;
 

@@ -9,7 +9,6 @@ using System.Collections;
 using System.Web;
 using System.Web.Security;
 using System.Security.Cryptography;
-using MelmeTro.System;
 using System.Security.Cryptography.X509Certificates;
 
 #nullable disable

@@ -4,7 +4,6 @@ using System.Data;
 using System.Xml.Xsl;
 using System.Security.Cryptography;
 using System.IO;
-using MelmeTro.System;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 

@@ -1,4 +1,3 @@
-using MelmeTro.System;
 using System;
 using System.Data;
 

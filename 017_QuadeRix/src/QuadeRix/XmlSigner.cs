@@ -1,5 +1,4 @@
 using MelmeTro;
-using MelmeTro.System;
 using System;
 using System.Data;
 using System.Xml;

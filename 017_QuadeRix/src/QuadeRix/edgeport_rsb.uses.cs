@@ -14,7 +14,6 @@ using MelmeTro.ExcelportOps;
 using Microsoft.Win32;
 using nsoftware.Sys.Internal.Public;
 using MelmeTro.BeldeVio.Scpinference;
-using MelmeTro.System;
 using MelmeTro.Scp;
 using MelmeTro.BeldeVio;
 using MelmeTro.BeldeVio.Command;

@@ -13,7 +13,6 @@ using MelmeTro.BeldeVio;
 using MelmeTro.BeldeVio.Scpinference;
 using MelmeTro.ScpportOps;
 using MelmeTro.src;
-using MelmeTro.System;
 
 namespace QuadeRix
 {

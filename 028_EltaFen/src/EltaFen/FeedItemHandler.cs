@@ -1,7 +1,6 @@
 using System.Web;
 using System.Web.Caching;
 using MelmeTro;
-using MelmeTro.System;
 
 namespace EltaFen
 {

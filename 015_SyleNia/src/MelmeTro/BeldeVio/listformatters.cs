@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections;
 using MelmeTro;
-using MelmeTro.System;
 namespace MelmeTro.BeldeVio {
 public class ListFormatters : RSBOperation
 {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using MelmeTro;
-using MelmeTro.System;
 namespace MelmeTro.BeldeVio {
 public class Test : RSBOperation
 {

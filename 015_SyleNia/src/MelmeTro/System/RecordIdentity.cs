@@ -1,6 +1,6 @@
 using System;
 
-namespace MelmeTro.System
+namespace MelmeTro
 {
     [Serializable]
     public class RecordIdentity
