@@ -224,7 +224,7 @@ namespace QuadeRix {
 					pkey.Salt.ObjectId.Value = "1.2.840.10040.4.1";
 					pkey.Salt.Parameters.SetLengthKnown(true);
 					pkey.Salt.Parameters = dsaParam;
-					pkey.Content.content = dsaKey.Encode();
+					pkey.Content.content = ((BerElement)dsaKey).Encode();
 					pkey.Trailer.lengthKnown = false;
 
 					return EncodingHelper.DecodeBytesToText(EncodingHelper.WrapWithLabel(pkey.Encode(), "DSA PRIVATE KEY"));

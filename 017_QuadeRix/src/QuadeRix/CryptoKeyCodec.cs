@@ -1041,7 +1041,7 @@ namespace QuadeRix
 					parameters.Second.i = CryptoKeyCodec.PrependZeroIfNegative(dSAParameters.Q);
 					BitStringDecoder publicKey = new BitStringDecoder();
 					publicKey.content = CryptoKeyCodec.PrependZeroIfNegative(dSAParameters.Y);
-					encoded = publicKey.Encode();
+					encoded = ((BerElement)publicKey).Encode();
 					byte[] array2 = new byte[encoded.Length + 1];
 					UtilityHelpers.CopyArray(encoded, 0, array2, 1, encoded.Length);
 					certificate.SignedData.s.R.i.b = "1.2.840.10040.4.1";

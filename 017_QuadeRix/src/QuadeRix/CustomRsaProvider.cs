@@ -494,7 +494,7 @@ namespace QuadeRix
 					throw new CryptographicException("Invalid RSA paramete: D cannot be zero.");
 				}
 			}
-			if (this.enforceKeySizes && !CryptoHelper2.IsValidKeySize(base.LegalKeySizesValue, newModulus.b()))
+			if (this.enforceKeySizes && !CryptoHelper2.IsValidKeySize(base.LegalKeySizesValue, newModulus.v()))
 			{
 				CryptoHelper2.ThrowInvalidKeySize(base.LegalKeySizesValue);
 			}

@@ -1,8 +1,8 @@
 namespace QuadeRix {
     internal interface IReaderSource {
         /// <summary>
-        /// Returns a BigNumber, despite what the method name suggests.
+        /// Returns the key's modulus, despite what the method name suggests.
         /// </summary>
-        BigNumber GetReader();
+        BigIntegerValue GetReader();
     }
 }

@@ -1,0 +1,165 @@
+using System;
+using Numeric = System.Numerics.BigInteger;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// Immutable arbitrary-precision integer of the RSA and DSA key classes, CustomRsaProvider and
+	/// the key agreement.
+	/// </summary>
+	internal sealed class BigIntegerValue
+	{
+		/// <summary>Zero.</summary>
+		internal static readonly BigIntegerValue V = new BigIntegerValue(Numeric.Zero);
+
+		/// <summary>One.</summary>
+		internal static readonly BigIntegerValue kda = new BigIntegerValue(Numeric.One);
+
+		private readonly Numeric value;
+
+		private BigIntegerValue(Numeric value)
+		{
+			this.value = value;
+		}
+
+		/// <summary>A sign (-1, 0, 1) and a big-endian magnitude.</summary>
+		public BigIntegerValue(int signum, byte[] magnitude) : this(BigIntegerMath.FromMagnitude(signum, magnitude))
+		{
+		}
+
+		/// <summary>A big-endian two's-complement value.</summary>
+		public BigIntegerValue(byte[] value) : this(BigIntegerMath.FromTwosComplement(value))
+		{
+		}
+
+		public BigIntegerValue(string value) : this(BigIntegerMath.Parse(value, 10))
+		{
+		}
+
+		/// <summary>A probable prime of bitLength bits.</summary>
+		public BigIntegerValue(int bitLength, int certainty, Random random) : this(BigIntegerMath.ProbablePrime(bitLength, certainty, random))
+		{
+		}
+
+		/// <summary>The magnitude as big-endian 32-bit words.</summary>
+		internal int[] avz
+		{
+			get { return BigIntegerMath.ToWords(this.value); }
+		}
+
+		/// <summary>ValueOf.</summary>
+		internal static BigIntegerValue o(long value)
+		{
+			return new BigIntegerValue(new Numeric(value));
+		}
+
+		/// <summary>Add.</summary>
+		internal BigIntegerValue R(BigIntegerValue other)
+		{
+			return new BigIntegerValue(this.value + other.value);
+		}
+
+		/// <summary>Add.</summary>
+		internal BigIntegerValue v(BigIntegerValue other)
+		{
+			return R(other);
+		}
+
+		/// <summary>Subtract.</summary>
+		internal BigIntegerValue D(BigIntegerValue other)
+		{
+			return new BigIntegerValue(this.value - other.value);
+		}
+
+		/// <summary>Multiply.</summary>
+		internal BigIntegerValue o(BigIntegerValue other)
+		{
+			return new BigIntegerValue(this.value * other.value);
+		}
+
+		/// <summary>Mod: the least non-negative residue.</summary>
+		internal BigIntegerValue q(BigIntegerValue modulus)
+		{
+			return new BigIntegerValue(BigIntegerMath.Mod(this.value, modulus.value));
+		}
+
+		/// <summary>ModPow.</summary>
+		internal BigIntegerValue c(BigIntegerValue exponent, BigIntegerValue modulus)
+		{
+			return new BigIntegerValue(BigIntegerMath.ModPow(this.value, exponent.value, modulus.value));
+		}
+
+		/// <summary>ModInverse.</summary>
+		internal BigIntegerValue wj(BigIntegerValue modulus)
+		{
+			return new BigIntegerValue(BigIntegerMath.ModInverse(this.value, modulus.value));
+		}
+
+		/// <summary>BitLength, without the sign bit.</summary>
+		internal int v()
+		{
+			return BigIntegerMath.BitLength(this.value);
+		}
+
+		/// <summary>Probable-prime test to the given certainty.</summary>
+		internal bool v(int certainty, Random random)
+		{
+			return BigIntegerMath.IsProbablePrime(this.value, certainty, random);
+		}
+
+		/// <summary>CompareTo: -1, 0 or 1.</summary>
+		internal int wN(BigIntegerValue other)
+		{
+			return this.value.CompareTo(other.value);
+		}
+
+		/// <summary>ToString in a radix.</summary>
+		internal string wq(int radix)
+		{
+			return BigIntegerMath.ToString(this.value, radix);
+		}
+
+		/// <summary>ToByteArray: big-endian two's complement.</summary>
+		internal byte[] A()
+		{
+			return BigIntegerMath.ToTwosComplement(this.value);
+		}
+
+		internal byte[] b()
+		{
+			return A();
+		}
+
+		public byte[] ToByteArray()
+		{
+			return A();
+		}
+
+		/// <summary>BigNumber is the same integer under another name in other files.</summary>
+		public static implicit operator BigNumber(BigIntegerValue number)
+		{
+			return number == null ? null : BigNumber.From(number.value);
+		}
+
+		internal static BigIntegerValue From(Numeric value)
+		{
+			return new BigIntegerValue(value);
+		}
+
+		public override bool Equals(object obj)
+		{
+			BigIntegerValue other = obj as BigIntegerValue;
+			return other != null && other.value.Equals(this.value);
+		}
+
+		public override int GetHashCode()
+		{
+			return this.value.GetHashCode();
+		}
+
+		public override string ToString()
+		{
+			return BigIntegerMath.ToString(this.value, 10);
+		}
+	}
+}

@@ -1,0 +1,205 @@
+using System;
+using Numeric = System.Numerics.BigInteger;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// Immutable arbitrary-precision integer of the RSA, DSA, ElGamal and Diffie-Hellman code.
+	/// </summary>
+	internal sealed class BigNumber
+	{
+		/// <summary>Zero.</summary>
+		internal static readonly BigNumber awg = new BigNumber(Numeric.Zero);
+
+		/// <summary>One.</summary>
+		internal static readonly BigNumber D = new BigNumber(Numeric.One);
+
+		private readonly Numeric value;
+
+		private BigNumber(Numeric value)
+		{
+			this.value = value;
+		}
+
+		/// <summary>A sign (-1, 0, 1) and a big-endian magnitude.</summary>
+		public BigNumber(int signum, byte[] magnitude) : this(BigIntegerMath.FromMagnitude(signum, magnitude))
+		{
+		}
+
+		/// <summary>A big-endian two's-complement value.</summary>
+		public BigNumber(byte[] value) : this(BigIntegerMath.FromTwosComplement(value))
+		{
+		}
+
+		public BigNumber(string value) : this(BigIntegerMath.Parse(value, 10))
+		{
+		}
+
+		public BigNumber(string value, int radix) : this(BigIntegerMath.Parse(value, radix))
+		{
+		}
+
+		/// <summary>A random value in [0, 2^numBits).</summary>
+		public BigNumber(int numBits, Random random) : this(BigIntegerMath.RandomBits(numBits, random))
+		{
+		}
+
+		/// <summary>A probable prime of bitLength bits.</summary>
+		public BigNumber(int bitLength, int certainty, Random random) : this(BigIntegerMath.ProbablePrime(bitLength, certainty, random))
+		{
+		}
+
+		internal BigNumber(Hg magnitude, int sign) : this(sign < 0 ? -magnitude.ToNumeric() : magnitude.ToNumeric())
+		{
+		}
+
+		/// <summary>ValueOf.</summary>
+		internal static BigNumber o(long value)
+		{
+			return new BigNumber(new Numeric(value));
+		}
+
+		/// <summary>Add.</summary>
+		internal BigNumber R(BigNumber other)
+		{
+			return new BigNumber(this.value + other.value);
+		}
+
+		/// <summary>Subtract.</summary>
+		internal BigNumber n(BigNumber other)
+		{
+			return new BigNumber(this.value - other.value);
+		}
+
+		/// <summary>Multiply.</summary>
+		internal BigNumber v(BigNumber other)
+		{
+			return new BigNumber(this.value * other.value);
+		}
+
+		/// <summary>Mod: the least non-negative residue.</summary>
+		internal BigNumber q(BigNumber modulus)
+		{
+			return new BigNumber(BigIntegerMath.Mod(this.value, modulus.value));
+		}
+
+		/// <summary>ModPow.</summary>
+		internal BigNumber Y(BigNumber exponent, BigNumber modulus)
+		{
+			return new BigNumber(BigIntegerMath.ModPow(this.value, exponent.value, modulus.value));
+		}
+
+		/// <summary>ModInverse.</summary>
+		internal BigNumber L(BigNumber modulus)
+		{
+			return new BigNumber(BigIntegerMath.ModInverse(this.value, modulus.value));
+		}
+
+		internal BigNumber ModInverse(BigNumber modulus)
+		{
+			return L(modulus);
+		}
+
+		/// <summary>Pow.</summary>
+		internal BigNumber w(int exponent)
+		{
+			return new BigNumber(Numeric.Pow(this.value, exponent));
+		}
+
+		/// <summary>ShiftLeft.</summary>
+		internal BigNumber P(int bits)
+		{
+			return new BigNumber(this.value << bits);
+		}
+
+		/// <summary>Gcd.</summary>
+		internal BigNumber x(BigNumber other)
+		{
+			return new BigNumber(Numeric.GreatestCommonDivisor(this.value, other.value));
+		}
+
+		/// <summary>IntValue: the low 32 bits.</summary>
+		internal int x()
+		{
+			return unchecked((int)(uint)(this.value & uint.MaxValue));
+		}
+
+		/// <summary>BitLength, without the sign bit.</summary>
+		internal int v()
+		{
+			return BigIntegerMath.BitLength(this.value);
+		}
+
+		internal int BitLength()
+		{
+			return v();
+		}
+
+		/// <summary>CompareTo: -1, 0 or 1.</summary>
+		internal int dh(BigNumber other)
+		{
+			return this.value.CompareTo(other.value);
+		}
+
+		/// <summary>TestBit.</summary>
+		internal bool dR(int bit)
+		{
+			return !((this.value >> bit) & Numeric.One).IsZero;
+		}
+
+		/// <summary>IsProbablePrime.</summary>
+		internal bool da(int certainty)
+		{
+			return BigIntegerMath.IsProbablePrime(this.value, certainty, new Random());
+		}
+
+		/// <summary>ToString in a radix.</summary>
+		internal string ds(int radix)
+		{
+			return BigIntegerMath.ToString(this.value, radix);
+		}
+
+		/// <summary>ToByteArray: big-endian two's complement.</summary>
+		internal byte[] b()
+		{
+			return BigIntegerMath.ToTwosComplement(this.value);
+		}
+
+		public byte[] ToByteArray()
+		{
+			return b();
+		}
+
+		internal Numeric ToNumeric()
+		{
+			return this.value;
+		}
+
+		/// <summary>BigIntegerValue is the same integer under another name in other files.</summary>
+		public static implicit operator BigIntegerValue(BigNumber number)
+		{
+			return number == null ? null : BigIntegerValue.From(number.value);
+		}
+
+		internal static BigNumber From(Numeric value)
+		{
+			return new BigNumber(value);
+		}
+
+		public override bool Equals(object obj)
+		{
+			BigNumber other = obj as BigNumber;
+			return other != null && other.value.Equals(this.value);
+		}
+
+		public override int GetHashCode()
+		{
+			return this.value.GetHashCode();
+		}
+
+		public override string ToString()
+		{
+			return BigIntegerMath.ToString(this.value, 10);
+		}
+	}
+}
