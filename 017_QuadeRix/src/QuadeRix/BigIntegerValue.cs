@@ -101,6 +101,17 @@ namespace QuadeRix
 			return BigIntegerMath.BitLength(this.value);
 		}
 
+		internal int BitLength()
+		{
+			return v();
+		}
+
+		/// <summary>The low 32 bits.</summary>
+		internal int IntValue()
+		{
+			return unchecked((int)(uint)(this.value & uint.MaxValue));
+		}
+
 		/// <summary>Probable-prime test to the given certainty.</summary>
 		internal bool v(int certainty, Random random)
 		{

@@ -82,14 +82,14 @@ namespace QuadeRix
 		/// Reads a BER-encoded RSA private key sequence. Element 0 is read and not used; elements 1
 		/// to 8 fill the key in sequence order.
 		/// </summary>
-		internal static RsaKey ReadRsaKeyStruct(byte[] encoded, bool reverseBytes)
+		internal static nsoftware.Sys.Internal.Public.RsaKey ReadRsaKeyStruct(byte[] encoded, bool reverseBytes)
 		{
 			try
 			{
 				BerCodec codec = new BerCodec(encoded);
 				codec.TruncateToValue();
 				codec.ReadBytesAt(0);
-				RsaKey result = default(RsaKey);
+				nsoftware.Sys.Internal.Public.RsaKey result = default(nsoftware.Sys.Internal.Public.RsaKey);
 				result.modulus = codec.ReadBytesAt(1);
 				result.publicExponent = (uint)codec.ReadUInt32At(2);
 				result.privateExponent = codec.ReadBytesAt(3);

@@ -1227,14 +1227,14 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
     }
 
 
-    private RsaPrivateKey GetRsaPrivateKey () {
+    private IRsaPrivateKeyParts GetRsaPrivateKey () {
         {
             Object key = this.GetPrivateKey();
-            bool flag = key is RsaPrivateKey;
+            bool flag = key is IRsaPrivateKeyParts;
             if (!flag) {
                 throw new ConnectionException(0, "Private key found with algorithm other than RSA.");
             }
-            RsaPrivateKey rsaKey = (RsaPrivateKey)key;
+            IRsaPrivateKeyParts rsaKey = (IRsaPrivateKeyParts)key;
             return rsaKey;
         }
     }
@@ -1242,7 +1242,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public Byte[] GetRsaModulus () {
         {
-            Object modulus = this.GetRsaPrivateKey().a().b();
+            Object modulus = this.GetRsaPrivateKey().GetReader().b();
             return modulus as Byte[];
         }
     }
@@ -1250,7 +1250,7 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     public Byte[] GetRsaExponent () {
         {
-            Object exponent = this.GetRsaPrivateKey().g().b();
+            Object exponent = this.GetRsaPrivateKey().GetPrivateExponent().b();
             return exponent as Byte[];
         }
     }
@@ -1296,29 +1296,29 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
                 if (flag) {
                     flag = this.GetKeyKind() == 1;
                     if (flag) {
-                        Object rsaKey = (RsaKey)publicKey;
+                        Object rsaKey = (IRsaPublicKeyParts)publicKey;
                         flag = rsaKey == null && this.GetStoreText().Length > 0;
                         if (flag) {
                             Object fromPem = new CertificateRecord(EncodingHelper.EncodePlatformText(this.GetStoreText()));
-                            rsaKey = (RsaKey)(Object)((CertificateRecord)fromPem).GetPublicKey();
+                            rsaKey = (IRsaPublicKeyParts)(Object)((CertificateRecord)fromPem).GetPublicKey();
                         }
-                        flag = rsaKey is RsaKey;
+                        flag = rsaKey is IRsaPublicKeyParts;
                         if (flag) {
                             (buffer as PacketBuffer2).WriteString("ssh-rsa");
-                            (buffer as PacketBuffer2).WriteFrame(((RsaKey)rsaKey).h().b());
-                            (buffer as PacketBuffer2).WriteFrame(((RsaKey)rsaKey).g().b());
+                            (buffer as PacketBuffer2).WriteFrame(((IRsaPublicKeyParts)rsaKey).GetPublicExponent().b());
+                            (buffer as PacketBuffer2).WriteFrame(((IRsaPublicKeyParts)rsaKey).GetReader().b());
                         }
                     } else {
                         flag = this.GetKeyKind() == 2;
                         if (flag) {
-                            Object dsaKey = (DsaKey)publicKey;
-                            flag = dsaKey is DsaKey;
+                            Object dsaKey = (IDsaPublicKeyParts)publicKey;
+                            flag = dsaKey is IDsaPublicKeyParts;
                             if (flag) {
                                 (buffer as PacketBuffer2).WriteString("");
-                                (buffer as PacketBuffer2).WriteFrame(((DsaKey)dsaKey).ui().f().b());
-                                (buffer as PacketBuffer2).WriteFrame(((DsaKey)dsaKey).ui().V().b());
-                                (buffer as PacketBuffer2).WriteFrame(((DsaKey)dsaKey).ui().Z().b());
-                                (buffer as PacketBuffer2).WriteFrame(((DsaKey)dsaKey).uQ().b());
+                                (buffer as PacketBuffer2).WriteFrame(((IDsaPublicKeyParts)dsaKey).GetParameters().GetP().b());
+                                (buffer as PacketBuffer2).WriteFrame(((IDsaPublicKeyParts)dsaKey).GetParameters().GetQ().b());
+                                (buffer as PacketBuffer2).WriteFrame(((IDsaPublicKeyParts)dsaKey).GetParameters().GetG().b());
+                                (buffer as PacketBuffer2).WriteFrame(((IDsaPublicKeyParts)dsaKey).GetY().b());
                             }
                         }
                     }

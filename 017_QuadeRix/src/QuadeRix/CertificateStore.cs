@@ -374,18 +374,18 @@ internal sealed class CertificateStore: SessionBase
 							if (this.details.Owner.GetKeyKind() == 1)
 							{
 								buffer.WriteString("ssh-rsa");
-								RsaKey rsaKey = (RsaKey)(object)this.details.Owner.GetPublicKey();
-								buffer.WriteFrame(rsaKey.h().b());
-								buffer.WriteFrame(rsaKey.g().b());
+								IRsaPublicKeyParts rsaKey = (IRsaPublicKeyParts)(object)this.details.Owner.GetPublicKey();
+								buffer.WriteFrame(rsaKey.GetPublicExponent().b());
+								buffer.WriteFrame(rsaKey.GetReader().b());
 							}
 							else if (this.details.Owner.GetKeyKind() == 2)
 							{
 								buffer.WriteString("");
-								DsaKey dsaKey = (DsaKey)(object)this.details.Owner.GetPublicKey();
-								buffer.WriteFrame(dsaKey.ui().f().b());
-								buffer.WriteFrame(dsaKey.ui().V().b());
-								buffer.WriteFrame(dsaKey.ui().Z().b());
-								buffer.WriteFrame(dsaKey.uQ().b());
+								IDsaPublicKeyParts dsaKey = (IDsaPublicKeyParts)(object)this.details.Owner.GetPublicKey();
+								buffer.WriteFrame(dsaKey.GetParameters().GetP().b());
+								buffer.WriteFrame(dsaKey.GetParameters().GetQ().b());
+								buffer.WriteFrame(dsaKey.GetParameters().GetG().b());
+								buffer.WriteFrame(dsaKey.GetY().b());
 							}
 							if (format == "SSH2PublicKey")
 							{

@@ -649,8 +649,8 @@ namespace QuadeRix {
 
 			// The signing key is chosen by the friendly name or subject that FindCertificate
 			// recorded as owner.
-			RsaPrivateKey privateKey = (RsaPrivateKey)(object)GetPrivateKey(certificateInfo.GetOwner(), storePassword.Value);
-			RsaKey publicKey = (RsaKey)(object)GetPublicKey2(lookupSubject, lookupKeyData);
+			IRsaPrivateKeyParts privateKey = (IRsaPrivateKeyParts)(object)GetPrivateKey(certificateInfo.GetOwner(), storePassword.Value);
+			IRsaPublicKeyParts publicKey = (IRsaPublicKeyParts)(object)GetPublicKey2(lookupSubject, lookupKeyData);
 			if (privateKey == null && publicKey == null)
 				return null;
 
@@ -658,14 +658,14 @@ namespace QuadeRix {
 			// The public key parameters are set first, and the private key values then overwrite
 			// the modulus and add D and the CRT parameters.
 			if (ExportPublicKeyPem(lookupSubject, lookupKeyData).Length > 0) {
-				rsaParams.Modulus = ToBytes(publicKey.GetModulus());
+				rsaParams.Modulus = ToBytes(publicKey.GetReader());
 				rsaParams.Exponent = ToBytes(publicKey.GetPublicExponent());
 			}
 			if (HasPrivateKey(certificateInfo.GetOwner())) {
-				rsaParams.Modulus = ToBytes(privateKey.GetModulus());
+				rsaParams.Modulus = ToBytes(privateKey.GetReader());
 				rsaParams.D = ToBytes(privateKey.GetPrivateExponent());
-				if (privateKey is IKeyData) {
-					IKeyData crtKey = (IKeyData)privateKey;
+				if (privateKey is IRsaPrivateCrtKeyParts) {
+					IRsaPrivateCrtKeyParts crtKey = (IRsaPrivateCrtKeyParts)privateKey;
 					rsaParams.Exponent = ToBytes(crtKey.GetPublicExponent());
 					rsaParams.P = ToBytes(crtKey.GetPrime1());
 					rsaParams.Q = ToBytes(crtKey.GetPrime2());

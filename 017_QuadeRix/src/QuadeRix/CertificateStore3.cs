@@ -1165,10 +1165,10 @@ namespace QuadeRix
       byte[] keyBlob = null;
       if (keyObject is RsaKeyBase)
       {
-        IKeyData key = (IKeyData)keyObject.NativeKey;
+        IRsaPrivateCrtKeyParts key = (IRsaPrivateCrtKeyParts)keyObject.NativeKey;
         // Rounds the modulus bit length up to whole bytes, expressed in bits. For example, 2047
         // bits gives (2047+7)/8*8 = 2048.
-        int bits = (key.GetModulus().BitLength() + 7) / 8 * 8;
+        int bits = (key.GetReader().BitLength() + 7) / 8 * 8;
         ByteBuffer5 buffer = new ByteBuffer5();
         // Builds a PRIVATEKEYBLOB for CryptImportKey. Its layout must match what GetPrivateKey
         // parses: header, "RSA2" magic, bit length, public exponent, then little-endian fields of
@@ -1179,7 +1179,7 @@ namespace QuadeRix
         buffer.Append(MelmeTro.help.mft.pg_serveriis7dot5_rst.IntToBytes(key.GetPublicExponent().IntValue(), 215, 203));
         // ToByteArray is big-endian and may carry a leading sign byte. After reversal that byte
         // sits at the end, so taking only the first bits/8 bytes drops it.
-        buffer.AppendRange(Reverse(key.GetModulus().ToByteArray()), 0, bits / 8);
+        buffer.AppendRange(Reverse(key.GetReader().ToByteArray()), 0, bits / 8);
         buffer.AppendRange(Reverse(key.GetPrime1().ToByteArray()), 0, bits / 16);
         buffer.AppendRange(Reverse(key.GetPrime2().ToByteArray()), 0, bits / 16);
         buffer.AppendRange(Reverse(key.GetExponent1().ToByteArray()), 0, bits / 16);

@@ -287,8 +287,8 @@ namespace QuadeRix
 		}
 		public static object ExportRsaPrivateKey(CertificateRecord certificate)
 		{
-			RsaPrivateKey privateKey = (RsaPrivateKey)certificate.GetPrivateKey();
-			RsaKey publicKey = (RsaKey)certificate.GetPublicKey();
+			IRsaPrivateKeyParts privateKey = (IRsaPrivateKeyParts)certificate.GetPrivateKey();
+			IRsaPublicKeyParts publicKey = (IRsaPublicKeyParts)certificate.GetPublicKey();
 			if (EncodeStream.GetStringLength(certificate.GetStoreText(), 815, 792) <= 0)
 			{
 				publicKey = null;
@@ -299,7 +299,7 @@ namespace QuadeRix
 			}
 			return CryptoKeyCodec.BuildRsaParameters(privateKey, publicKey);
 		}
-		public static object BuildRsaParameters(RsaPrivateKey privateKey, RsaKey publicKey)
+		public static object BuildRsaParameters(IRsaPrivateKeyParts privateKey, IRsaPublicKeyParts publicKey)
 		{
 			object result;
 			if (privateKey == null && publicKey == null)
@@ -311,22 +311,22 @@ namespace QuadeRix
 				RSAParameters rSAParameters = default(RSAParameters);
 				if (publicKey != null)
 				{
-					rSAParameters.Modulus = CryptoKeyCodec.ToBytes(publicKey.g());
-					rSAParameters.Exponent = CryptoKeyCodec.ToBytes(publicKey.h());
+					rSAParameters.Modulus = CryptoKeyCodec.ToBytes(publicKey.GetReader());
+					rSAParameters.Exponent = CryptoKeyCodec.ToBytes(publicKey.GetPublicExponent());
 				}
 				if (privateKey != null)
 				{
-					rSAParameters.Modulus = CryptoKeyCodec.ToBytes(privateKey.g());
-					rSAParameters.D = CryptoKeyCodec.ToBytes(privateKey.a());
-					if (privateKey is IKeyData)
+					rSAParameters.Modulus = CryptoKeyCodec.ToBytes(privateKey.GetReader());
+					rSAParameters.D = CryptoKeyCodec.ToBytes(privateKey.GetPrivateExponent());
+					if (privateKey is IRsaPrivateCrtKeyParts)
 					{
-						IKeyData keyData = (IKeyData)privateKey;
-						rSAParameters.Exponent = CryptoKeyCodec.ToBytes(keyData.K());
-						rSAParameters.P = CryptoKeyCodec.ToBytes(keyData.W());
-						rSAParameters.Q = CryptoKeyCodec.ToBytes(keyData.p());
-						rSAParameters.DP = CryptoKeyCodec.ToBytes(keyData.t());
-						rSAParameters.DQ = CryptoKeyCodec.ToBytes(keyData.x());
-						rSAParameters.InverseQ = CryptoKeyCodec.ToBytes(keyData.R());
+						IRsaPrivateCrtKeyParts keyData = (IRsaPrivateCrtKeyParts)privateKey;
+						rSAParameters.Exponent = CryptoKeyCodec.ToBytes(keyData.GetPublicExponent());
+						rSAParameters.P = CryptoKeyCodec.ToBytes(keyData.GetPrime1());
+						rSAParameters.Q = CryptoKeyCodec.ToBytes(keyData.GetPrime2());
+						rSAParameters.DP = CryptoKeyCodec.ToBytes(keyData.GetExponent1());
+						rSAParameters.DQ = CryptoKeyCodec.ToBytes(keyData.GetExponent2());
+						rSAParameters.InverseQ = CryptoKeyCodec.ToBytes(keyData.GetCoefficient());
 					}
 				}
 				result = rSAParameters;
@@ -336,7 +336,7 @@ namespace QuadeRix
 		public static object ExportDsaPrivateKey(CertificateRecord certificate)
 		{
 			IDsaPrivateKeyParts privateKey = (IDsaPrivateKeyParts)certificate.GetPrivateKey();
-			DsaKey publicKey = (DsaKey)certificate.GetPublicKey();
+			IDsaPublicKeyParts publicKey = (IDsaPublicKeyParts)certificate.GetPublicKey();
 			if (EncodeStream.GetStringLength(certificate.GetStoreText(), 987, 1004) <= 0)
 			{
 				publicKey = null;
@@ -347,7 +347,7 @@ namespace QuadeRix
 			}
 			return CryptoKeyCodec.BuildDsaParameters(privateKey, publicKey);
 		}
-		public static object BuildDsaParameters(IDsaPrivateKeyParts privateKey, DsaKey publicKey)
+		public static object BuildDsaParameters(IDsaPrivateKeyParts privateKey, IDsaPublicKeyParts publicKey)
 		{
 			object result;
 			if (privateKey == null && publicKey == null)
@@ -360,19 +360,19 @@ namespace QuadeRix
 				IDsaParameters parameters = null;
 				if (publicKey != null)
 				{
-					dSAParameters.Y = CryptoKeyCodec.ToBytes(publicKey.uQ());
-					parameters = publicKey.ui();
+					dSAParameters.Y = CryptoKeyCodec.ToBytes(publicKey.GetY());
+					parameters = publicKey.GetParameters();
 				}
 				if (privateKey != null)
 				{
-					dSAParameters.X = CryptoKeyCodec.ToBytes(privateKey.uu());
-					parameters = privateKey.ui();
+					dSAParameters.X = CryptoKeyCodec.ToBytes(privateKey.GetX());
+					parameters = privateKey.GetParameters();
 				}
 				if (parameters != null)
 				{
-					dSAParameters.P = CryptoKeyCodec.ToBytes(parameters.f());
-					dSAParameters.G = CryptoKeyCodec.ToBytes(parameters.Z());
-					dSAParameters.Q = CryptoKeyCodec.ToBytes(parameters.V());
+					dSAParameters.P = CryptoKeyCodec.ToBytes(parameters.GetP());
+					dSAParameters.G = CryptoKeyCodec.ToBytes(parameters.GetG());
+					dSAParameters.Q = CryptoKeyCodec.ToBytes(parameters.GetQ());
 				}
 				result = dSAParameters;
 			}

@@ -185,9 +185,9 @@ namespace QuadeRix
 			CertificateChoice choice = new CertificateChoice ();
 			object parameters;
 			if (key.GetKeyTypeValue () == 2) {
-				parameters = CryptoKeyCodec.BuildDsaParameters ((IDsaPrivateKeyParts)key.GetNativeKey (), (DsaKey)key.GetProviderKey ());
+				parameters = CryptoKeyCodec.BuildDsaParameters ((IDsaPrivateKeyParts)key.GetNativeKey (), (IDsaPublicKeyParts)key.GetProviderKey ());
 			} else {
-				parameters = CryptoKeyCodec.BuildRsaParameters ((RsaPrivateKey)key.GetNativeKey (), (RsaKey)key.GetProviderKey ());
+				parameters = CryptoKeyCodec.BuildRsaParameters ((IRsaPrivateKeyParts)key.GetNativeKey (), (IRsaPublicKeyParts)key.GetProviderKey ());
 			}
 			try {
 				choice.Certificate = CryptoKeyCodec.BuildPkcs8Info (parameters, PathAndCryptoSupport.JoinPaths<string, string> ("CN=pem_key_", EncodingHelper.GetDefaultText (), 595, 628), 1, 365, null, null, "SHA1");

@@ -1068,18 +1068,18 @@ namespace QuadeRix
 			}
 
 			System.Security.Cryptography.RSAParameters r = new System.Security.Cryptography.RSAParameters();
-			RsaPrivateKey result = (RsaPrivateKey)b.GetPrivateKey();
-			r.Modulus = ToUnsignedBytes(result.GetModulus());
+			IRsaPrivateKeyParts result = (IRsaPrivateKeyParts)b.GetPrivateKey();
+			r.Modulus = ToUnsignedBytes(result.GetReader());
 			r.D = ToUnsignedBytes(result.GetPrivateExponent());
-			if (result is IKeyData)
+			if (result is IRsaPrivateCrtKeyParts)
 			{
-				IKeyData nodeInfo = (IKeyData)result;
+				IRsaPrivateCrtKeyParts nodeInfo = (IRsaPrivateCrtKeyParts)result;
                 r.Exponent = ToUnsignedBytes(nodeInfo.GetPublicExponent());
-                r.P = ToUnsignedBytes(nodeInfo.GetP());
-                r.Q = ToUnsignedBytes(nodeInfo.GetQ());
-                r.DP = ToUnsignedBytes(nodeInfo.GetDP());
-                r.DQ = ToUnsignedBytes(nodeInfo.GetDQ());
-                r.InverseQ = ToUnsignedBytes(nodeInfo.GetInverseQ());
+                r.P = ToUnsignedBytes(nodeInfo.GetPrime1());
+                r.Q = ToUnsignedBytes(nodeInfo.GetPrime2());
+                r.DP = ToUnsignedBytes(nodeInfo.GetExponent1());
+                r.DQ = ToUnsignedBytes(nodeInfo.GetExponent2());
+                r.InverseQ = ToUnsignedBytes(nodeInfo.GetCoefficient());
 			}
 			return r;
 		}
@@ -1101,13 +1101,13 @@ namespace QuadeRix
 				}
 				else
 				{
-					RsaKey t = (RsaKey)b.GetPublicKey();
+					IRsaPublicKeyParts t = (IRsaPublicKeyParts)b.GetPublicKey();
 
 					System.Security.Cryptography.RSAParameters q = new System.Security.Cryptography.RSAParameters();
 					if (t != null)
 					{
-						q.Modulus=ToUnsignedBytes(t.GetModulus());
-						q.Exponent=ToUnsignedBytes(t.GetExponent());
+						q.Modulus=ToUnsignedBytes(t.GetReader());
+						q.Exponent=ToUnsignedBytes(t.GetPublicExponent());
 					}
 					r=q;
 				}
@@ -1163,7 +1163,7 @@ namespace QuadeRix
 
 			if (b != null && b.GetKeyKind() == 2)
 			{
-				DsaKey result = (DsaKey)b.GetPublicKey();
+				IDsaPublicKeyParts result = (IDsaPublicKeyParts)b.GetPublicKey();
 				if (result != null)
 				{
 					System.Security.Cryptography.DSAParameters r=new System.Security.Cryptography.DSAParameters();
