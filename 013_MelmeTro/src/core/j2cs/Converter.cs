@@ -2026,4 +2026,94 @@ namespace MelmeTro.core.j2cs
       }
     }
   }
+
+  // summary:
+  //     Typed form of JavaArrayList; foreach walks it through JavaArrayListEnum.
+  public class JavaArrayList<T> : System.Collections.Generic.List<T>
+  {
+    public int Size()
+    {
+      return Count;
+    }
+
+    public new JavaArrayListEnum<T> GetEnumerator()
+    {
+      return new JavaArrayListEnum<T>(this);
+    }
+  }
+
+  // summary:
+  //     String and byte conversions in the manner of Java: platform bytes are ISO-8859-1 (one
+  //     byte a character), integers are written big-endian.
+  internal class Converter
+  {
+    internal static Encoding GetDefaultEncoding()
+    {
+      return Encoding.UTF8;
+    }
+
+    internal static byte[] GetPlatformBytes(String str)
+    {
+      return Encoding.GetEncoding("ISO-8859-1").GetBytes(str);
+    }
+
+    internal static String GetPlatformString(byte[] bytes)
+    {
+      return GetPlatformString(bytes, 0, bytes.Length);
+    }
+
+    internal static String GetPlatformString(byte[] bytes, int offset, int length)
+    {
+      return GetString(bytes, offset, length, "ISO-8859-1");
+    }
+
+    internal static byte[] GetBytes(String str, String encoding)
+    {
+      return Encoding.GetEncoding(encoding).GetBytes(str);
+    }
+
+    internal static String GetString(byte[] bytes, int offset, int length, String encoding)
+    {
+      return Encoding.GetEncoding(encoding).GetString(bytes, offset, length);
+    }
+
+    internal static byte[] GetBytes(int value)
+    {
+      return IntToBytes(value, 4);
+    }
+
+    internal static byte[] IntToBytes(int value, int length)
+    {
+      return LongToBytes(value, length);
+    }
+
+    internal static byte[] LongToBytes(long value, int length)
+    {
+      byte[] bytes = new byte[length];
+      for (int i = length - 1; i >= 0; i--)
+      {
+        bytes[i] = (byte)value;
+        value >>= 8;
+      }
+      return bytes;
+    }
+
+    internal static byte[] GetNormalizedCopy(byte[] bytes, int offset, int length)
+    {
+      byte[] copy = new byte[length];
+      JavaSystem.Arraycopy(bytes, offset, copy, 0, length);
+      return copy;
+    }
+
+    // File names from the file system may come decomposed; they are compared composed.
+    internal static String GetNormalizedString(String str)
+    {
+      return str.Normalize();
+    }
+
+    internal static String GetSubstring(String str, int start)
+    {
+      return str.Substring(start);
+    }
+  }
 }
