@@ -52,7 +52,7 @@ namespace App.Operations
 			SqliteDatabase database = null;			
 			try 
 			{
-				// Clumsy code to wrap all the exceptions with MIRORELException.
+				// Clumsy code to wrap all the exceptions with RSBException.
 				database = CacheDatabase.sM(databasePath);
 								
 				CacheDatabase.sH(database);
@@ -76,7 +76,7 @@ namespace App.Operations
 			}
 			catch(System.Exception ex)
 			{
-				throw new MIRORELException(CacheNamespace, ex.Message);
+				throw new RSBException(CacheNamespace, ex.Message);
 			}
 			finally 
 			{
@@ -104,7 +104,7 @@ namespace App.Operations
 			
 			try 
 			{
-				// Clumsy code to wrap all the exceptions with MIRORELException.
+				// Clumsy code to wrap all the exceptions with RSBException.
 				database = CacheDatabase.sM(databasePath);
 				
 				CacheDatabase.sH(database);
@@ -127,7 +127,7 @@ namespace App.Operations
 			}
 			catch(System.Exception ex)
 			{
-				throw new MIRORELException(CacheNamespace, ex.Message);
+				throw new RSBException(CacheNamespace, ex.Message);
 			}
 			finally 
 			{
@@ -172,7 +172,7 @@ namespace App.Operations
 			}
 			catch(System.Exception ex)
 			{				
-				throw new MIRORELException(CacheNamespace, ex.Message);
+				throw new RSBException(CacheNamespace, ex.Message);
 			}			
 		}
 
@@ -223,13 +223,13 @@ namespace App.Operations
 					{
 						item.sg("*");
 					}
-					catch(MIRORELException) 
+					catch(RSBException) 
 					{}
 				}
 			}
 			catch(System.Exception ex)
 			{				
-				throw new MIRORELException(CacheNamespace, ex.Message);
+				throw new RSBException(CacheNamespace, ex.Message);
 			}
 			
 		}
@@ -269,7 +269,7 @@ namespace App.Operations
 			}
 			catch(System.Exception ex)
 			{				
-				throw new MIRORELException(CacheNamespace, ex.Message);
+				throw new RSBException(CacheNamespace, ex.Message);
 			}						
 		}
 
@@ -313,7 +313,7 @@ namespace App.Operations
 			}
 			catch(System.Exception ex)
 			{				
-				throw new MIRORELException(CacheNamespace, ex.Message);
+				throw new RSBException(CacheNamespace, ex.Message);
 			}
 		}
 
@@ -366,7 +366,7 @@ namespace App.Operations
 				}
 				catch(System.Exception ex)
 				{					
-					throw new MIRORELException(CacheNamespace, ex.Message);
+					throw new RSBException(CacheNamespace, ex.Message);
 				}
 			}
 			
@@ -400,7 +400,7 @@ namespace App.Operations
 			}
 			catch(System.Exception ex)
 			{
-				throw new MIRORELException(CacheNamespace, ex.Message);
+				throw new RSBException(CacheNamespace, ex.Message);
 
 			}
 		}

@@ -5,17 +5,17 @@ namespace App.Operations
 	/// </summary>
 	internal sealed class ResultCache
 	{
-		public Lookup<string, ItemList<MelmeTro.MIRORELItem>> RowsByTable = new Lookup<string, ItemList<MelmeTro.MIRORELItem>>();
+		public Lookup<string, ItemList<MelmeTro.RSBItem>> RowsByTable = new Lookup<string, ItemList<MelmeTro.RSBItem>>();
 
-		public Lookup<string, ItemList<MelmeTro.MIRORELItem>> RowsByAlias = new Lookup<string, ItemList<MelmeTro.MIRORELItem>>();
+		public Lookup<string, ItemList<MelmeTro.RSBItem>> RowsByAlias = new Lookup<string, ItemList<MelmeTro.RSBItem>>();
 
-		public Lookup<string, MelmeTro.MIRORELItem> ItemsByTable = new Lookup<string, MelmeTro.MIRORELItem>();
+		public Lookup<string, MelmeTro.RSBItem> ItemsByTable = new Lookup<string, MelmeTro.RSBItem>();
 
-		public Lookup<string, MelmeTro.MIRORELItem> ItemsByAlias = new Lookup<string, MelmeTro.MIRORELItem>();
+		public Lookup<string, MelmeTro.RSBItem> ItemsByAlias = new Lookup<string, MelmeTro.RSBItem>();
 
-		public Lookup<string, MelmeTro.MIRORELItem> ItemsByKey = new Lookup<string, MelmeTro.MIRORELItem>();
+		public Lookup<string, MelmeTro.RSBItem> ItemsByKey = new Lookup<string, MelmeTro.RSBItem>();
 
-		public Lookup<string, MelmeTro.MIRORELItem> ItemsByName = new Lookup<string, MelmeTro.MIRORELItem>();
+		public Lookup<string, MelmeTro.RSBItem> ItemsByName = new Lookup<string, MelmeTro.RSBItem>();
 
 		private long createdAt = Clock.CurrentUnixMillis();
 

@@ -26,7 +26,7 @@ namespace App.Operations
 		/// <summary>
 		/// Holds the exception.
 		/// </summary>
-		private MIRORELException error = null;
+		private RSBException error = null;
 
 		private AttributeWriter attributeWriter = new AttributeWriter();
 
@@ -135,7 +135,7 @@ namespace App.Operations
 			}
 			catch(System.Exception ex)
 			{
-				throw new MIRORELException("mirorel:soap_repsonse", "Unable to write SOAP to the response." +
+				throw new RSBException("mirorel:soap_repsonse", "Unable to write SOAP to the response." +
 					"The write failed because of the following error." + ExceptionFormatter.sM(ex));
 			}
 		}
@@ -149,7 +149,7 @@ namespace App.Operations
 		/// </summary>
 		/// <param name="context">The current request.</param>
 		/// <param name="error">The error to report.</param>
-		public void SetError(RequestContext context, MIRORELException error)
+		public void SetError(RequestContext context, RSBException error)
 		{
 			this.error = error;
 		}

@@ -105,7 +105,7 @@ namespace App.Operations
 					else
 					{
 						ItemList<string> columns = this.GetColumnNames();
-						ItemList<MelmeTro.MIRORELItem> items = this.FetchItems(singleRow, parameters);
+						ItemList<MelmeTro.RSBItem> items = this.FetchItems(singleRow, parameters);
 						affected[0] = -1;
 						result = new QueryResult(this.tableName, columns, items, this.session);
 					}
@@ -122,7 +122,7 @@ namespace App.Operations
 		private void CreateTable()
 		{
 			string text = SchemaHelper.TablesSysTable + "." + SchemaHelper.RsdExtension;
-			MelmeTro.MIRORELItem schemaItem = this.session.GetSchemaItems(text, true).sj(0);
+			MelmeTro.RSBItem schemaItem = this.session.GetSchemaItems(text, true).sj(0);
 			string attr = schemaItem.GetAttr("info:methods");
 			bool flag = attr == null || !attr.ToLower().Contains("post");
 			if (flag)
@@ -130,7 +130,7 @@ namespace App.Operations
 				throw new System.Exception("The query cannot be executed: [CREATE TABLE] is not supported.");
 			}
 			Eo createStatement = this.statement.I();
-			ItemList<MelmeTro.MIRORELItem> tables = this.session.u(SchemaObjectKind.Table, createStatement.acb);
+			ItemList<MelmeTro.RSBItem> tables = this.session.u(SchemaObjectKind.Table, createStatement.acb);
 			flag = (tables.ns() > 0);
 			if (flag)
 			{
@@ -157,7 +157,7 @@ namespace App.Operations
 		private void DropTable()
 		{
 			string text = SchemaHelper.TablesSysTable + "." + SchemaHelper.RsdExtension;
-			MelmeTro.MIRORELItem schemaItem = this.session.GetSchemaItems(text, true).sj(0);
+			MelmeTro.RSBItem schemaItem = this.session.GetSchemaItems(text, true).sj(0);
 			string attr = schemaItem.GetAttr("info:methods");
 			bool flag = attr == null || !attr.ToLower().Contains("delete");
 			if (flag)
@@ -165,7 +165,7 @@ namespace App.Operations
 				throw new System.Exception("The query cannot be executed: [DROP TABLE] is not supported.");
 			}
 			EX dropStatement = this.statement.u();
-			ItemList<MelmeTro.MIRORELItem> tables = this.session.u(SchemaObjectKind.Table, dropStatement.acb);
+			ItemList<MelmeTro.RSBItem> tables = this.session.u(SchemaObjectKind.Table, dropStatement.acb);
 			flag = (tables.ns() <= 0);
 			if (flag)
 			{
@@ -189,7 +189,7 @@ namespace App.Operations
 		/// Resolves the target name, builds the value set, runs it on the connection and returns
 		/// the rows. When singleRow is set, at most one row comes back.
 		/// </summary>
-		private ItemList<MelmeTro.MIRORELItem> FetchItems(bool singleRow, ItemList<ParameterItem> parameters)
+		private ItemList<MelmeTro.RSBItem> FetchItems(bool singleRow, ItemList<ParameterItem> parameters)
 		{
 			CacheConnection connection = this.session;
 			connection.sM();
@@ -209,13 +209,13 @@ namespace App.Operations
 			bool flag3 = this.commandType != 4 && this.statement.z() == null;
 			if (!flag3)
 			{
-				ItemList<MelmeTro.MIRORELItem> procedures = connection.P(SchemaObjectKind.Procedure);
+				ItemList<MelmeTro.RSBItem> procedures = connection.P(SchemaObjectKind.Procedure);
 				bool notFound = true;
-				using (SafeEnumerator<MelmeTro.MIRORELItem> enumerator = procedures.sz())
+				using (SafeEnumerator<MelmeTro.RSBItem> enumerator = procedures.sz())
 				{
 					while (enumerator.MoveNext())
 					{
-						MelmeTro.MIRORELItem current = enumerator.Current;
+						MelmeTro.RSBItem current = enumerator.Current;
 						string attr = current.GetAttr(SchemaHelper.TableItemNameAttr);
 						flag3 = (attr != null && StringHelper.su(attr, text));
 						if (flag3)
@@ -248,7 +248,7 @@ namespace App.Operations
 				flag3 = (this.statement.adk == null);
 				if (flag3)
 				{
-					throw new MIRORELException("", "Invalid statement for the command type specified.");
+					throw new RSBException("", "Invalid statement for the command type specified.");
 				}
 				flag3 = (tableFlag[0]);
 				if (flag3)
@@ -324,7 +324,7 @@ namespace App.Operations
 					}
 					parameters = bound;
 				}
-				ItemList<MelmeTro.MIRORELItem> tableColumns = this.session.GetTableItems(this.tableName);
+				ItemList<MelmeTro.RSBItem> tableColumns = this.session.GetTableItems(this.tableName);
 				// Parameter names that begin with digits, with or without "@", are taken as column
 				// positions. "@2" becomes the name of column index 2. Indexes past the column
 				// count keep their name, and the pattern never matches 0.
@@ -361,7 +361,7 @@ namespace App.Operations
 			bool flag9 = results.ItemCount() > 0 && mode != ExecutionMode.Passthrough && operation == 0;
 			if (flag9)
 			{
-				MelmeTro.MIRORELItem lastItem = (MelmeTro.MIRORELItem)results.ItemAt(results.ItemCount() - 1);
+				MelmeTro.RSBItem lastItem = (MelmeTro.RSBItem)results.ItemAt(results.ItemCount() - 1);
 				connection.t(lastItem, values, resolvedName, connection.primaryParameters);
 			}
 			bool flag10 = singleRow && results.ItemCount() > 1;
@@ -406,8 +406,8 @@ namespace App.Operations
 			bool flag4 = !flag && !flag2 && !flag3;
 			if (flag4)
 			{
-				Lookup<string, ItemList<MelmeTro.MIRORELItem>> columnsByTable = new Lookup<string, ItemList<MelmeTro.MIRORELItem>>();
-				Lookup<string, ItemList<MelmeTro.MIRORELItem>> schemaByTable = new Lookup<string, ItemList<MelmeTro.MIRORELItem>>();
+				Lookup<string, ItemList<MelmeTro.RSBItem>> columnsByTable = new Lookup<string, ItemList<MelmeTro.RSBItem>>();
+				Lookup<string, ItemList<MelmeTro.RSBItem>> schemaByTable = new Lookup<string, ItemList<MelmeTro.RSBItem>>();
 				columnsByTable.sQ(source.acb.ToLower(), this.session.z(source.acb));
 				schemaByTable.sQ(source.acb.ToLower(), this.session.sg(source.acb));
 				flag4 = (source.acf.ns() > 0);
@@ -457,13 +457,13 @@ namespace App.Operations
 						bool flag6 = settings.t(text2).Equals("") || !settings.n(text2);
 						Lookup<string, int> keyColumns = new Lookup<string, int>();
 						this.CollectConditionParameters(values, source.acc, parameters, columnsByTable, schemaByTable, flag6, keyColumns);
-						ItemList<MelmeTro.MIRORELItem> tableColumns = columnsByTable.sj(source.acb.ToLower());
+						ItemList<MelmeTro.RSBItem> tableColumns = columnsByTable.sj(source.acb.ToLower());
 						int num = 0;
-						using (SafeEnumerator<MelmeTro.MIRORELItem> enumerator3 = tableColumns.sz())
+						using (SafeEnumerator<MelmeTro.RSBItem> enumerator3 = tableColumns.sz())
 						{
 							while (enumerator3.MoveNext())
 							{
-								MelmeTro.MIRORELItem current3 = enumerator3.Current;
+								MelmeTro.RSBItem current3 = enumerator3.Current;
 								flag4 = DataUtils.sy(current3.GetAttr(SchemaHelper.IsKeyAttr), false);
 								if (flag4)
 								{
@@ -495,12 +495,12 @@ namespace App.Operations
 			}
 		}
 
-		private void CollectConditionParameters(ValueCollector values, Condition condition, ItemList<ParameterItem> parameters, Lookup<string, ItemList<MelmeTro.MIRORELItem>> columnsByTable, Lookup<string, ItemList<MelmeTro.MIRORELItem>> schemaByTable)
+		private void CollectConditionParameters(ValueCollector values, Condition condition, ItemList<ParameterItem> parameters, Lookup<string, ItemList<MelmeTro.RSBItem>> columnsByTable, Lookup<string, ItemList<MelmeTro.RSBItem>> schemaByTable)
 		{
 			this.CollectConditionParameters(values, condition, parameters, columnsByTable, schemaByTable, false, null);
 		}
 
-		private void CollectConditionParameters(ValueCollector values, Condition condition, ItemList<ParameterItem> parameters, Lookup<string, ItemList<MelmeTro.MIRORELItem>> columnsByTable, Lookup<string, ItemList<MelmeTro.MIRORELItem>> schemaByTable, bool keysOnly, Lookup<string, int> keyColumns)
+		private void CollectConditionParameters(ValueCollector values, Condition condition, ItemList<ParameterItem> parameters, Lookup<string, ItemList<MelmeTro.RSBItem>> columnsByTable, Lookup<string, ItemList<MelmeTro.RSBItem>> schemaByTable, bool keysOnly, Lookup<string, int> keyColumns)
 		{
 			bool flag = condition is Comparison;
 			if (flag)
@@ -515,13 +515,13 @@ namespace App.Operations
 				flag = (keyColumns != null);
 				if (flag)
 				{
-					ItemList<MelmeTro.MIRORELItem> columns = columnsByTable.sj(this.statement.adk.acb.ToLower());
+					ItemList<MelmeTro.RSBItem> columns = columnsByTable.sj(this.statement.adk.acb.ToLower());
 					bool isKey = false;
-					using (SafeEnumerator<MelmeTro.MIRORELItem> enumerator = columns.sz())
+					using (SafeEnumerator<MelmeTro.RSBItem> enumerator = columns.sz())
 					{
 						while (enumerator.MoveNext())
 						{
-							MelmeTro.MIRORELItem current = enumerator.Current;
+							MelmeTro.RSBItem current = enumerator.Current;
 							string text = SchemaHelper.GetColumnName(current);
 							flag = comparison.ada.Equals(text);
 							if (flag)
@@ -561,11 +561,11 @@ namespace App.Operations
 		/// pick that table's column lists. The first bound value for a column wins; later
 		/// placeholders for the same column are ignored.
 		/// </summary>
-		private void AddColumnValue(ValueCollector values, string column, ConstantExpression value, ItemList<ParameterItem> parameters, Lookup<string, ItemList<MelmeTro.MIRORELItem>> columnsByTable, Lookup<string, ItemList<MelmeTro.MIRORELItem>> schemaByTable, bool append)
+		private void AddColumnValue(ValueCollector values, string column, ConstantExpression value, ItemList<ParameterItem> parameters, Lookup<string, ItemList<MelmeTro.RSBItem>> columnsByTable, Lookup<string, ItemList<MelmeTro.RSBItem>> schemaByTable, bool append)
 		{
 			string text = this.statement.adk.acb.ToLower();
-			ItemList<MelmeTro.MIRORELItem> columns = columnsByTable.sj(text);
-			ItemList<MelmeTro.MIRORELItem> schemaColumns = schemaByTable.sj(text);
+			ItemList<MelmeTro.RSBItem> columns = columnsByTable.sj(text);
+			ItemList<MelmeTro.RSBItem> schemaColumns = schemaByTable.sj(text);
 			int num = column.IndexOf('.');
 			bool flag = num > -1;
 			if (flag)
@@ -613,7 +613,7 @@ namespace App.Operations
 		/// <summary>
 		/// Values that fail to parse are returned unchanged, and so are empty or null values.
 		/// </summary>
-		private string FormatNumericValue(ItemList<MelmeTro.MIRORELItem> columns, string column, string value)
+		private string FormatNumericValue(ItemList<MelmeTro.RSBItem> columns, string column, string value)
 		{
 			bool flag = value != null && value.Length > 0;
 			string result;
@@ -661,7 +661,7 @@ namespace App.Operations
 		/// Returns "" when the column is not found or any lookup fails. A table prefix before the
 		/// first '.' is ignored.
 		/// </summary>
-		private string GetColumnAttribute(ItemList<MelmeTro.MIRORELItem> columns, string column, string attribute)
+		private string GetColumnAttribute(ItemList<MelmeTro.RSBItem> columns, string column, string attribute)
 		{
 			try
 			{
@@ -671,11 +671,11 @@ namespace App.Operations
 				{
 					column = StringHelper.sI(column, num + 1);
 				}
-				using (SafeEnumerator<MelmeTro.MIRORELItem> enumerator = columns.sz())
+				using (SafeEnumerator<MelmeTro.RSBItem> enumerator = columns.sz())
 				{
 					while (enumerator.MoveNext())
 					{
-						MelmeTro.MIRORELItem current = enumerator.Current;
+						MelmeTro.RSBItem current = enumerator.Current;
 						string text = SchemaHelper.GetColumnName(current);
 						bool flag2 = StringHelper.su(column, text);
 						if (flag2)
@@ -753,14 +753,14 @@ namespace App.Operations
 			// statement fetches its rows, invalidates the table's cached query results, stores the
 			// rows as the table's cached items, and reports a count of 1.
 			bool flag = this.statement.w() != null || this.statement.D() != null;
-			ItemList<MelmeTro.MIRORELItem> columns;
-			ItemList<MelmeTro.MIRORELItem> items;
-			Lookup<string, ItemList<MelmeTro.MIRORELItem>> columnsByTable;
+			ItemList<MelmeTro.RSBItem> columns;
+			ItemList<MelmeTro.RSBItem> items;
+			Lookup<string, ItemList<MelmeTro.RSBItem>> columnsByTable;
 			if (flag)
 			{
-				columns = new ItemList<MelmeTro.MIRORELItem>();
-				items = new ItemList<MelmeTro.MIRORELItem>();
-				columnsByTable = new Lookup<string, ItemList<MelmeTro.MIRORELItem>>();
+				columns = new ItemList<MelmeTro.RSBItem>();
+				items = new ItemList<MelmeTro.RSBItem>();
+				columnsByTable = new Lookup<string, ItemList<MelmeTro.RSBItem>>();
 				flag = (this.tableName != null && this.tableName.Length > 0);
 				if (flag)
 				{

@@ -223,7 +223,7 @@ namespace App.Operations
 			.sj("</complexType>\r\n")
 
 			// item. attributes.
-			.sj("<complexType name='MIRORELItem'>\r\n")
+			.sj("<complexType name='RSBItem'>\r\n")
 			.sj("<sequence>\r\n")
 			.sj("<element name='Attr' type='tns:MIRORELAttr' minOccurs='0' maxOccurs='unbounded' />\r\n")
 			.sj("</sequence>\r\n")
@@ -265,7 +265,7 @@ namespace App.Operations
 
 			// MIRORELCallResponse.
 			.sj("<complexType name='").sj(responseName ).sj("'><sequence>\r\n")
-			.sj("<element name='Item' type='tns:MIRORELItem' minOccurs='0' maxOccurs='unbounded'/>" )
+			.sj("<element name='Item' type='tns:RSBItem' minOccurs='0' maxOccurs='unbounded'/>" )
 			.sj("</sequence></complexType>\r\n")
 			.sj("<element name='" ).sj(responseName ).sj("' type='tns:" ).sj(responseName ).sj("' />\r\n")
 			

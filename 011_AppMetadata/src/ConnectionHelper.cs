@@ -22,7 +22,7 @@ namespace App.Metadata
         {
         }
 
-        public void Attach(ProviderBase provider, MIRORELContext context)
+        public void Attach(ProviderBase provider, RSBContext context)
         {
         }
     }

@@ -14,7 +14,7 @@ namespace App.Metadata
     {
         internal ItemDescriptor Owner;
 
-        abstract public List<MIRORELItem> GetItems();
+        abstract public List<RSBItem> GetItems();
 
         abstract public object GetValue(int index);
 
@@ -42,7 +42,7 @@ namespace App.Metadata
     /// </summary>
     sealed class ListResultSource : ResultSource
     {
-        List<MIRORELItem> items;
+        List<RSBItem> items;
         int count;
 
         /// <summary>
@@ -54,11 +54,11 @@ namespace App.Metadata
         }
 
         internal ListResultSource(int count)
-            : this(count, new List<MIRORELItem>())
+            : this(count, new List<RSBItem>())
         {
         }
 
-        internal ListResultSource(int count, List<MIRORELItem> items)
+        internal ListResultSource(int count, List<RSBItem> items)
         {
             // The given list is kept as is, not copied, so later changes to it show through
             // GetItems.
@@ -71,7 +71,7 @@ namespace App.Metadata
             return count;
         }
 
-        public override List<MIRORELItem> GetItems()
+        public override List<RSBItem> GetItems()
         {
             return items;
         }

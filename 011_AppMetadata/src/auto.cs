@@ -705,7 +705,7 @@ namespace MelmeTro.Formatters
         public static string FSQLMATH = "<ns prefix=SqlMath        name=http://www.vendor.example/formatters/string />";
     }
 
-    public class AbsFormatter : function, MIRORELFormatter
+    public class AbsFormatter : function, RSBFormatter
     {
         public string Info()
         {
@@ -722,7 +722,7 @@ namespace MelmeTro.Formatters
             double[] values;
             if (param.Length != 1)
             {
-                throw new MIRORELException("ABS", "Formatter accepts 1 valued parameter.");
+                throw new RSBException("ABS", "Formatter accepts 1 valued parameter.");
             }
             values = new double[1];
 
@@ -736,7 +736,7 @@ namespace MelmeTro.Formatters
         }
     }
 
-    public class acos : function, MIRORELFormatter
+    public class acos : function, RSBFormatter
     {
         public string Info()
         {
@@ -753,7 +753,7 @@ namespace MelmeTro.Formatters
             float[] values;
             if (param.Length != 1)
             {
-                throw new MIRORELException("ACOS", "Formatter accepts 1 valued parameter.");
+                throw new RSBException("ACOS", "Formatter accepts 1 valued parameter.");
             }
             values = new float[1];
 
@@ -770,7 +770,7 @@ namespace MelmeTro.Formatters
         }
     }
 
-    public class ascii : function, MIRORELFormatter
+    public class ascii : function, RSBFormatter
     {
         public string Info()
         {
@@ -795,7 +795,7 @@ namespace MelmeTro.Formatters
         }
     }
 
-    public class asin : function, MIRORELFormatter
+    public class asin : function, RSBFormatter
     {
         public string Info()
         {
@@ -808,7 +808,7 @@ namespace MelmeTro.Formatters
             double[] values;
             if (param.Length != 1)
             {
-                throw new MIRORELException("ASIN", "Formatter accepts 1 valued parameter.");
+                throw new RSBException("ASIN", "Formatter accepts 1 valued parameter.");
             }
             values = new double[1];
 
@@ -822,7 +822,7 @@ namespace MelmeTro.Formatters
         }
     }
 
-    public class atan : function, MIRORELFormatter
+    public class atan : function, RSBFormatter
     {
         public string Info()
         {
@@ -835,7 +835,7 @@ namespace MelmeTro.Formatters
             double[] values;
             if (param.Length != 1)
             {
-                throw new MIRORELException("ATAN", "Formatter accepts 1 valued parameter.");
+                throw new RSBException("ATAN", "Formatter accepts 1 valued parameter.");
             }
 
             values = new double[1];
@@ -850,7 +850,7 @@ namespace MelmeTro.Formatters
         }
     }
 
-    public class Atan2Formatter : function, MIRORELFormatter
+    public class Atan2Formatter : function, RSBFormatter
     {
         public string Info()
         {
@@ -863,7 +863,7 @@ namespace MelmeTro.Formatters
             double[] values;
             if (param.Length != 2)
             {
-                throw new MIRORELException("ATN2", "Formatter accepts 2 valued parameter.");
+                throw new RSBException("ATN2", "Formatter accepts 2 valued parameter.");
             }
 
             values = new double[1];
@@ -896,7 +896,7 @@ namespace MelmeTro.Formatters
         }
     }
 
-    public class ceiling2 : function, MIRORELFormatter
+    public class ceiling2 : function, RSBFormatter
     {
         public string Info()
         {
@@ -913,7 +913,7 @@ namespace MelmeTro.Formatters
             double[] values;
             if (param.Length < 1)
             {
-                throw new MIRORELException("CEILING", "Formatter accepts at least 1 valued parameter.");
+                throw new RSBException("CEILING", "Formatter accepts at least 1 valued parameter.");
             }
 
             values = new double[1];
@@ -928,7 +928,7 @@ namespace MelmeTro.Formatters
         }
     }
 
-    public class char2 : function, MIRORELFormatter
+    public class char2 : function, RSBFormatter
     {
         public string Info()
         {
@@ -946,7 +946,7 @@ namespace MelmeTro.Formatters
             int code;
             if (param.Length != 1)
             {
-                throw new MIRORELException("CHAR", "Formatter accepts 1 valued parameter.");
+                throw new RSBException("CHAR", "Formatter accepts 1 valued parameter.");
             }
 
             if (param[0] == null)
@@ -973,7 +973,7 @@ namespace MelmeTro.Formatters
         }
     }
 
-    public class charindex : function, MIRORELFormatter
+    public class charindex : function, RSBFormatter
     {
         public string Info()
         {
@@ -990,12 +990,12 @@ namespace MelmeTro.Formatters
             string result;
             if (param.Length < 2)
             {
-                throw new MIRORELException(App.Metadata.Utility.GetTypeName(this), "Formatter accepts at least 2 valued parameter.");
+                throw new RSBException(App.Metadata.Utility.GetTypeName(this), "Formatter accepts at least 2 valued parameter.");
             }
 
             if (param.Length > 3)
             {
-                throw new MIRORELException(App.Metadata.Utility.GetTypeName(this), "Formatter accepts at most 3 valued parameter.");
+                throw new RSBException(App.Metadata.Utility.GetTypeName(this), "Formatter accepts at most 3 valued parameter.");
             }
 
             if (param.Length == 2)
@@ -1013,7 +1013,7 @@ namespace MelmeTro.Formatters
         static lfind finder = new lfind();
     }
 
-    public class concat : function, MIRORELFormatter
+    public class concat : function, RSBFormatter
     {
         public string Info()
         {
@@ -1032,7 +1032,7 @@ namespace MelmeTro.Formatters
         }
     }
 
-    public class cos : function, MIRORELFormatter
+    public class cos : function, RSBFormatter
     {
         public string Info()
         {
@@ -1045,7 +1045,7 @@ namespace MelmeTro.Formatters
             double[] values;
             if (param.Length < 1)
             {
-                throw new MIRORELException("COS", "Formatter accepts at least 1 valued parameter.");
+                throw new RSBException("COS", "Formatter accepts at least 1 valued parameter.");
             }
 
             values = new double[1];
@@ -1060,7 +1060,7 @@ namespace MelmeTro.Formatters
         }
     }
 
-    public class cot : function, MIRORELFormatter
+    public class cot : function, RSBFormatter
     {
         public string Info()
         {
@@ -1077,7 +1077,7 @@ namespace MelmeTro.Formatters
             double[] values;
             if (param.Length < 1)
             {
-                throw new MIRORELException("COT", "Formatter accepts 1 valued parameter.");
+                throw new RSBException("COT", "Formatter accepts 1 valued parameter.");
             }
             values = new double[1];
 
@@ -1091,7 +1091,7 @@ namespace MelmeTro.Formatters
         }
     }
 
-    public class current_timestamp : function, MIRORELFormatter
+    public class current_timestamp : function, RSBFormatter
     {
         public virtual string Info()
         {
@@ -1107,7 +1107,7 @@ namespace MelmeTro.Formatters
             string result;
             if (param.Length > 0)
             {
-                throw new MIRORELException(App.Metadata.Utility.GetTypeName(this), "Formatter has no arguments.");
+                throw new RSBException(App.Metadata.Utility.GetTypeName(this), "Formatter has no arguments.");
             }
 
             result = dateFormatter.Format("", new string[0]);
@@ -1117,7 +1117,7 @@ namespace MelmeTro.Formatters
         static DateFormatter dateFormatter = new DateFormatter();
     }
 
-    public class dateadd2 : function, MIRORELFormatter
+    public class dateadd2 : function, RSBFormatter
     {
         public string Info()
         {
@@ -1173,7 +1173,7 @@ namespace MelmeTro.Formatters
         /// <summary>
         /// Takes the datepart, a signed integer count, the date text and an optional output format.
         /// Argument count, number parsing and date parsing failures are all rethrown as
-        /// MIRORELException carrying the offending text.
+        /// RSBException carrying the offending text.
         /// </summary>
         public override string Format(string[] param)
         {
@@ -1182,12 +1182,12 @@ namespace MelmeTro.Formatters
             string result;
             if (param.Length < 3)
             {
-                throw new MIRORELException(App.Metadata.Utility.GetTypeName(this), "Formatter accepts at least 3 valued parameter.");
+                throw new RSBException(App.Metadata.Utility.GetTypeName(this), "Formatter accepts at least 3 valued parameter.");
             }
 
             if (param.Length > 4)
             {
-                throw new MIRORELException(App.Metadata.Utility.GetTypeName(this), "Formatter accepts at most 4 valued parameter.");
+                throw new RSBException(App.Metadata.Utility.GetTypeName(this), "Formatter accepts at most 4 valued parameter.");
             }
 
             number = 0;
@@ -1198,7 +1198,7 @@ namespace MelmeTro.Formatters
             }
             catch (System.Exception)
             {
-                throw new MIRORELException(App.Metadata.Utility.GetTypeName(this), "You must provide an integer for number. Provided: [" + param[1] + "].");
+                throw new RSBException(App.Metadata.Utility.GetTypeName(this), "You must provide an integer for number. Provided: [" + param[1] + "].");
             }
 
             try
@@ -1207,7 +1207,7 @@ namespace MelmeTro.Formatters
             }
             catch (System.Exception)
             {
-                throw new MIRORELException(App.Metadata.Utility.GetTypeName(this), "The value is not a valid datetime string. Provided: [" + param[2] + "].");
+                throw new RSBException(App.Metadata.Utility.GetTypeName(this), "The value is not a valid datetime string. Provided: [" + param[2] + "].");
             }
 
             string format = null;
@@ -1281,12 +1281,12 @@ namespace MelmeTro.Formatters
                     break;
                 case 11:
                     // microsecond
-                    throw new MIRORELException("dateadd", "Microsecond is not yet supported.");
+                    throw new RSBException("dateadd", "Microsecond is not yet supported.");
                 // Microsecond and nanosecond are recognised dateparts but are rejected here. This
                 // keeps them apart from unknown names, which get InvalidDatePartException.
                 case 12:
                     // nanosecond
-                    throw new MIRORELException("dateadd", "Nanosecond is not yet supported.");
+                    throw new RSBException("dateadd", "Nanosecond is not yet supported.");
                 default:
                     throw new App.Metadata.InvalidDatePartException("Invalid datepart string. [" + str + "].");
             }

@@ -537,7 +537,7 @@ namespace App.Feeds
                 return this.FallbackExecutor.b(mode, parameters, affectedRows);
             }
 
-            KeyedList<string, ObjectList<MIRORELItem>> tables = new KeyedList<string, ObjectList<MIRORELItem>>();
+            KeyedList<string, ObjectList<RSBItem>> tables = new KeyedList<string, ObjectList<RSBItem>>();
 
             try
             {
@@ -595,7 +595,7 @@ namespace App.Feeds
 
                 behavior = BehaviorMapper.P(mode);
 
-                ObjectList<MIRORELItem> rows = new ObjectList<MIRORELItem>();
+                ObjectList<RSBItem> rows = new ObjectList<RSBItem>();
                 // In schema-only mode no rows are read, and the result carries an empty row list
                 // together with the table metadata.
                 if (mode != SchemaOnlyMode)
@@ -604,7 +604,7 @@ namespace App.Feeds
                     rows = ColumnHelpers.cx(reader);
                 }
 
-                return new CachedResult((List<MIRORELItem>)rows, tables, (QueryModel)this.CurrentCommand.o(), this.Session, true);
+                return new CachedResult((List<RSBItem>)rows, tables, (QueryModel)this.CurrentCommand.o(), this.Session, true);
             }
             finally
             {
@@ -1284,7 +1284,7 @@ namespace App.Feeds
                 connection.cq();
                 string table = CurrentCommand.cH().aeh;
                 IDataReader reader = connection.c(CurrentCommand.cH().b, CommandBehavior.KeyInfo, Parameters);
-                ObjectList<MIRORELItem> columns = new ObjectList<MIRORELItem>();
+                ObjectList<RSBItem> columns = new ObjectList<RSBItem>();
                 try
                 {
                     // The column lookup is attempted, but neither a failure nor its result changes

@@ -896,7 +896,7 @@ namespace App.Feeds {
                 OperationAttribute attribute = (OperationAttribute)Attributes.GetItem(index);
                 FormatTarget target = PathHelper.ParseTarget(attribute.Name);
                 if (target == null) {
-                    throw new MIRORELException("mirorel:info_check", "Info could not be processed. An invalid attribute name '" + attribute.Name + "' was used.");
+                    throw new RSBException("mirorel:info_check", "Info could not be processed. An invalid attribute name '" + attribute.Name + "' was used.");
                 }
                 if (attribute.IsKey) {
                     keyNames.Add(target.Name);
@@ -911,7 +911,7 @@ namespace App.Feeds {
                     }
                     int count = input.CountValues(target.Name, true);
                     if (count > 1) {
-                        throw new MIRORELException("mirorel:info_check","The data table " + OperationName + " expects a single value for the attribute '" + attribute.Name + "'. More than one value was provided.");
+                        throw new RSBException("mirorel:info_check","The data table " + OperationName + " expects a single value for the attribute '" + attribute.Name + "'. More than one value was provided.");
                     }
                     if (value == null) {
                         value = input.Get(target.Name);
@@ -933,7 +933,7 @@ namespace App.Feeds {
                                 }
                             }
                             if (position == attribute.Values.GetCount()) {
-                                throw new MIRORELException("mirorel:info_check", "The data table " + OperationName + " expects one of the following as a value for the attribute '" + attribute.Name + "'. The eligible values are: " + eligible);
+                                throw new RSBException("mirorel:info_check", "The data table " + OperationName + " expects one of the following as a value for the attribute '" + attribute.Name + "'. The eligible values are: " + eligible);
                             }
                         }
                     }
@@ -941,7 +941,7 @@ namespace App.Feeds {
                 } else if (target.IsArray) {
                     ItemList values = input.GetValues(target.Key, true);
                     if (attribute.Required && (values == null || values.GetCount() == 0)) {
-                        throw new MIRORELException("mirorel:info_check", "The attribute '" + attribute.Name + "' is required by '" + OperationName + "'.");
+                        throw new RSBException("mirorel:info_check", "The attribute '" + attribute.Name + "' is required by '" + OperationName + "'.");
                     }
                     if (values != null) {
                         for (int valueIndex = 0; valueIndex < values.GetCount(); valueIndex++) {
@@ -959,14 +959,14 @@ namespace App.Feeds {
                                     }
                                 }
                                 if (position == attribute.Values.GetCount()) {
-                                    throw new MIRORELException("mirorel:info_check", "The operation " + OperationName + " expects one of the following as a value for the attribute '" + attribute.Name + "'. The eligible values are: " + eligible);
+                                    throw new RSBException("mirorel:info_check", "The operation " + OperationName + " expects one of the following as a value for the attribute '" + attribute.Name + "'. The eligible values are: " + eligible);
                                 }
                             }
                         }
                     }
                     result.Add(target.Key, values);
                 } else {
-                    throw new MIRORELException("mirorel:info_check", "Info could not be processed. An invalid attribute name '" + attribute.Name + "' was used.");
+                    throw new RSBException("mirorel:info_check", "Info could not be processed. An invalid attribute name '" + attribute.Name + "' was used.");
                 }
             }
             if (keyNames.GetCount() == 1 && result.Get((String)keyNames.GetItem(0)) == null) {
@@ -998,7 +998,7 @@ namespace App.Feeds {
                 OperationAttribute attribute = (OperationAttribute)Inputs.GetItem(index);
                 FormatTarget target = PathHelper.ParseTarget(attribute.Name);
                 if (target == null) {
-                    throw new MIRORELException("mirorel:info_check", "Info could not be processed. An invalid attribute name '" + attribute.Name + "' was used.");
+                    throw new RSBException("mirorel:info_check", "Info could not be processed. An invalid attribute name '" + attribute.Name + "' was used.");
                 }
                 if (!target.IsArray && !target.IsWildcard) {
                     int count = input.CountValues(target.Key, true);
@@ -1021,12 +1021,12 @@ namespace App.Feeds {
                                 }
                             }
                             if (position == attribute.Values.GetCount()) {
-                                throw new MIRORELException("mirorel:info_check", "The operation " + OperationName + " expects one of the following as a value for the attribute '" + attribute.Name + "'. The eligible values are: " + eligible);
+                                throw new RSBException("mirorel:info_check", "The operation " + OperationName + " expects one of the following as a value for the attribute '" + attribute.Name + "'. The eligible values are: " + eligible);
                             }
                         }
                         result.Add(target.Key, input.Get(target.Key));
                     } else if (count > 1) {
-                        throw new MIRORELException("mirorel:info_check", "The operation " + OperationName + " expects a single value for the attribute '" + attribute.Name + "'. More than one value was provided.");
+                        throw new RSBException("mirorel:info_check", "The operation " + OperationName + " expects a single value for the attribute '" + attribute.Name + "'. More than one value was provided.");
                     }
                     if (!found && !PathHelper.IsEmpty(attribute.Source)) {
                         String sourceValue = null;
@@ -1044,12 +1044,12 @@ namespace App.Feeds {
                         found = true;
                     }
                     if (attribute.Required && !found) {
-                        throw new MIRORELException("mirorel:info_check", "The attribute '" + attribute.Name + "' is required by '" + OperationName + "'.");
+                        throw new RSBException("mirorel:info_check", "The attribute '" + attribute.Name + "' is required by '" + OperationName + "'.");
                     }
                 } else if (target.IsArray) {
                     ItemList values = input.GetValues(target.Key, true);
                     if (attribute.Required && (values == null || values.GetCount() == 0)) {
-                        throw new MIRORELException("mirorel:info_check", "The attribute '" + attribute.Name + "' is required by '" + OperationName + "'.");
+                        throw new RSBException("mirorel:info_check", "The attribute '" + attribute.Name + "' is required by '" + OperationName + "'.");
                     }
                     if (values != null) {
                         for (int valueIndex = 0; valueIndex < values.GetCount(); valueIndex++) {
@@ -1067,7 +1067,7 @@ namespace App.Feeds {
                                     }
                                 }
                                 if (position == attribute.Values.GetCount()) {
-                                    throw new MIRORELException("mirorel:info_check", "The operation " + OperationName + " expects one of the following as a value for the attribute '" + attribute.Name + "'. The eligible values are: " + eligible);
+                                    throw new RSBException("mirorel:info_check", "The operation " + OperationName + " expects one of the following as a value for the attribute '" + attribute.Name + "'. The eligible values are: " + eligible);
                                 }
                             }
                         }
@@ -1076,7 +1076,7 @@ namespace App.Feeds {
                 } else {
                     ItemList matches = input.FindNames(attribute.Name, true);
                     if (attribute.Required && matches.GetCount() == 0) {
-                        throw new MIRORELException("mirorel:info_check", "Atleast one attribute matching '" + attribute.Name + "' is required to call the operation '" + OperationName + "'.");
+                        throw new RSBException("mirorel:info_check", "Atleast one attribute matching '" + attribute.Name + "' is required to call the operation '" + OperationName + "'.");
                     }
                     for (int matchIndex = 0; matchIndex < matches.GetCount(); matchIndex++) {
                         String match = (String)matches.GetItem(matchIndex);
@@ -1094,7 +1094,7 @@ namespace App.Feeds {
                                         }
                                     }
                                     if (position == attribute.Values.GetCount()) {
-                                        throw new MIRORELException("mirorel:info_check", "The operation " + OperationName + " expects one of the following as a value for the attribute '" + attribute.Name + "'. The eligible values are: " + eligible);
+                                        throw new RSBException("mirorel:info_check", "The operation " + OperationName + " expects one of the following as a value for the attribute '" + attribute.Name + "'. The eligible values are: " + eligible);
                                     }
                                 }
                             }

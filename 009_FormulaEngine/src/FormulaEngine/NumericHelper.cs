@@ -136,22 +136,22 @@ namespace FormulaEngine
 
 		public static void ThrowCastToFloat(string source, string value)
 		{
-			throw new MIRORELException(source, "Unable to cast [" + value + "] to a float.");
+			throw new RSBException(source, "Unable to cast [" + value + "] to a float.");
 		}
 
 		public static void ThrowCastToInt(string source, string value)
 		{
-			throw new MIRORELException(source, "Unable to cast [" + value + "] to an integer.");
+			throw new RSBException(source, "Unable to cast [" + value + "] to an integer.");
 		}
 
 		public static void ThrowCastToNumber(string source, string value)
 		{
-			throw new MIRORELException(source, "Unable to cast [" + value + "] to number.");
+			throw new RSBException(source, "Unable to cast [" + value + "] to number.");
 		}
 
 		public static void ThrowNotPositive(string source, string value)
 		{
-			throw new MIRORELException(source, "You must provide a positive number for this argument. Provided: [" + value + "].");
+			throw new RSBException(source, "You must provide a positive number for this argument. Provided: [" + value + "].");
 		}
 
 		/// <summary>

@@ -16,7 +16,7 @@ namespace shared30E
 		}
 
 		/// <summary>
-		/// Any failure is reported as a MIRORELException with a message naming the directory; such
+		/// Any failure is reported as a RSBException with a message naming the directory; such
 		/// an exception already thrown passes through unchanged.
 		/// </summary>
 		public static void CreateDirectory(string path)
@@ -146,22 +146,22 @@ namespace shared30E
 
 		public static void ThrowMirorelError(string message)
 		{
-			throw new MelmeTro.MIRORELException((string)null, message);
+			throw new MelmeTro.RSBException((string)null, message);
 		}
 
 		/// <summary>
-		/// Keeps the original MIRORELException and its message; any other exception is replaced by
+		/// Keeps the original RSBException and its message; any other exception is replaced by
 		/// one carrying the given message, losing the original.
 		/// </summary>
 		public static void RethrowAsMirorelError(Exception error, string message)
 		{
-			if (error is MelmeTro.MIRORELException)
+			if (error is MelmeTro.RSBException)
 			{
-				throw (MelmeTro.MIRORELException)error;
+				throw (MelmeTro.RSBException)error;
 			}
 			else
 			{
-				throw new MelmeTro.MIRORELException((string)null, message);
+				throw new MelmeTro.RSBException((string)null, message);
 			}
 		}
 

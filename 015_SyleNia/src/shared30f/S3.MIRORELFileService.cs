@@ -12,7 +12,7 @@ using System.Security.Cryptography;
 
 namespace shared30f
 {
-    internal sealed partial class S3FileService : MIRORELFileService
+    internal sealed partial class S3FileService : RSBFileService
     {
         public const char ReadFlag = 'r';
         public const char WriteFlag = 'w';
@@ -103,9 +103,9 @@ namespace shared30f
         private void ValidateMode(string mode)
         {
             if (mode.IndexOf(ReadFlag) >= 0 && mode.IndexOf(WriteFlag) >= 0)
-                throw new MIRORELException("s3:FileService", "Opening a file in Read/Write mode is not supported");
+                throw new RSBException("s3:FileService", "Opening a file in Read/Write mode is not supported");
             if (mode.IndexOf(AppendFlag) >= 0)
-                throw new MIRORELException("s3:FileService", "Append mode not supported at this time");
+                throw new RSBException("s3:FileService", "Append mode not supported at this time");
         }
         internal sealed class S3Resource
         {
@@ -279,11 +279,11 @@ namespace shared30f
                 // every S3Resource built from a URI can sign.
                 if (string.IsNullOrEmpty(this.secretKey))
                 {
-                    throw new MIRORELException("s3:FileService", "The AWS SecretKey is required on the query string");
+                    throw new RSBException("s3:FileService", "The AWS SecretKey is required on the query string");
                 }
                 if (string.IsNullOrEmpty(this.accessKey))
                 {
-                    throw new MIRORELException("s3:FileService", "The AWS AccessKey is required on the query string");
+                    throw new RSBException("s3:FileService", "The AWS AccessKey is required on the query string");
                 }
                 if (!string.IsNullOrEmpty(secretKey))
                 {
@@ -362,7 +362,7 @@ namespace shared30f
                 catch (WebException webException)
                 {
                     // A failure with no response, such as DNS or timeout, is rethrown as is. A
-                    // failure with a response body becomes a MIRORELException built from S3's XML
+                    // failure with a response body becomes a RSBException built from S3's XML
                     // error.
                     if (webException.Response == null)
                         throw;
@@ -469,7 +469,7 @@ namespace shared30f
                         }
                     }
                 }
-                return new MIRORELException("s3:FileService", string.Format("({0}) {1}", code, message));
+                return new RSBException("s3:FileService", string.Format("({0}) {1}", code, message));
             }
         }
     }

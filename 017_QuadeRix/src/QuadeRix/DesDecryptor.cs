@@ -38,7 +38,7 @@ namespace QuadeRix
 
 		internal sealed class ContextHolder
 		{
-			internal MIRORELContext context;
+			internal RSBContext context;
 
 			internal ContextHolder()
 			{

@@ -86,18 +86,18 @@ namespace QuadeRix {
         }
 
         public static void ThrowError(string message) {
-            throw new MIRORELException((string)null, message);
+            throw new RSBException((string)null, message);
         }
 
         /// <summary>
-        /// Errors that are already MIRORELException pass through with their own message; all
+        /// Errors that are already RSBException pass through with their own message; all
         /// others are replaced by the given message, and the original detail is lost.
         /// </summary>
         public static void RethrowOrWrap(Exception error, string message) {
-            if (error is MIRORELException) {
-                throw (MIRORELException)error;
+            if (error is RSBException) {
+                throw (RSBException)error;
             }
-            throw new MIRORELException((string)null, message);
+            throw new RSBException((string)null, message);
         }
 
         /// <summary>

@@ -348,13 +348,13 @@ namespace shared30l
 						catch (BreakStatementException) // stop by the "break" tag
 						{
 						}
-						catch (MelmeTro.MIRORELException ex)
+						catch (MelmeTro.RSBException ex)
 						{
 							HandleError(ex, session);
 						}
 						catch (Exception ex)
 						{
-							MelmeTro.MIRORELException error = new MelmeTro.MIRORELException("system", ServiceException.DescribeException(ex));
+							MelmeTro.RSBException error = new MelmeTro.RSBException("system", ServiceException.DescribeException(ex));
 							HandleError(error, session);
 						}
 					}
@@ -526,7 +526,7 @@ namespace shared30l
 		/// error handled stops the search. With no handlers, or none that handle it, the error is
 		/// rethrown.
 		/// </summary>
-		private void HandleError(MelmeTro.MIRORELException error, QuerySession session)
+		private void HandleError(MelmeTro.RSBException error, QuerySession session)
 		{
 			bool handled = false;
 			for ( int i = 0; i < catchHandlers.GetCount(); i++ )
@@ -719,7 +719,7 @@ namespace shared30l
 
 		public override void Process(QuerySession session)
 		{
-			throw new MelmeTro.MIRORELException("mirorel:script_connector", "MelmeTro connectors cannot be executed by themselves, execute the operation inside.");
+			throw new MelmeTro.RSBException("mirorel:script_connector", "MelmeTro connectors cannot be executed by themselves, execute the operation inside.");
 		}
 
 		/// <summary>
@@ -874,7 +874,7 @@ namespace shared30l
 			}
 			catch (Exception ex)
 			{
-				throw new MelmeTro.MIRORELException("mirorel:console_repsonse", "Unable to write to the console.The write failed because of the following error." + ServiceException.DescribeException(ex));
+				throw new MelmeTro.RSBException("mirorel:console_repsonse", "Unable to write to the console.The write failed because of the following error." + ServiceException.DescribeException(ex));
 			}
 		}
 
@@ -927,7 +927,7 @@ namespace shared30l
 			return string.Format(format, text);
 		}
 
-		public void Fail(QuerySession session, MelmeTro.MIRORELException error)
+		public void Fail(QuerySession session, MelmeTro.RSBException error)
 		{
 			string description = "";
 			description = description + ServiceException.ExtractMessage(error, 151, 136);

@@ -1,6 +1,6 @@
 namespace shared30v
 {
-	internal sealed partial class ContentFileService : MelmeTro.MIRORELFileService
+	internal sealed partial class ContentFileService : MelmeTro.RSBFileService
 	{
 		private sealed partial class ContentStream : System.IO.Stream
 		{

@@ -1,6 +1,6 @@
 namespace shared30v
 {
-	internal sealed partial class HttpPostFileService : MelmeTro.MIRORELFileService
+	internal sealed partial class HttpPostFileService : MelmeTro.RSBFileService
 	{
 		private sealed partial class HttpPostStream : System.IO.Stream
 		{

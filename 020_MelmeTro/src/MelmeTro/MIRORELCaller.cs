@@ -8,13 +8,13 @@ namespace MelmeTro {
 		/// Sends attributes set on one item and gathers the reply into a second item through the
 		/// callback.
 		/// </summary>
-		public class MIRORELCaller : MIRORELCallback {
-			private     MelmeTro.core.MIRORELItem local_item;
-			private     MelmeTro.core.MIRORELItem server_item;
+		public class MIRORELCaller : RSBCallback {
+			private     MelmeTro.core.RSBItem local_item;
+			private     MelmeTro.core.RSBItem server_item;
 			private     bool has_value;
-			private     MelmeTro.core.MIRORELContext ctx;
+			private     MelmeTro.core.RSBContext ctx;
 
-			public MIRORELCaller(MIRORELContext ctx) {
+			public MIRORELCaller(RSBContext ctx) {
 this.ctx = ctx;
 local_item = ctx.CreateItem();
 server_item = ctx.CreateItem();
@@ -35,13 +35,13 @@ server_item = ctx.CreateItem();
 			public void Call(String op) {
 				// A new header item and fault item are made on each call and are not kept
 				// afterwards.
-				MelmeTro.core.MIRORELItem header_item = ctx.CreateItem();
-				MelmeTro.core.MIRORELItem fault_item = ctx.CreateItem();
+				MelmeTro.core.RSBItem header_item = ctx.CreateItem();
+				MelmeTro.core.RSBItem fault_item = ctx.CreateItem();
 				ctx.Call(op, local_item, this, header_item, fault_item);	}
 
 
 //Callback method
-			public void FireItem(core.MIRORELItem item) {
+			public void FireItem(core.RSBItem item) {
 				// Each fired item is copied over the same reply item, so after several fires
 				// GetAttr reads what the last one copied.
 				if(server_item != null) {

@@ -132,12 +132,12 @@ internal sealed class RssResponseWriter : EntryCollection, FeedBase
         }
         catch (Exception e)
         {
-            throw new MIRORELException("mirorel:rss_repsonse", "Unable to write RSS to the response." +
+            throw new RSBException("mirorel:rss_repsonse", "Unable to write RSS to the response." +
               "The write failed because of the following error." + ArchiveException.k(e));
         }
     }
 
-    public void WriteError(BusContext b, MIRORELException d)
+    public void WriteError(BusContext b, RSBException d)
     {
         string message = "" + d.Message;
         if (state.L == false)
@@ -146,12 +146,12 @@ internal sealed class RssResponseWriter : EntryCollection, FeedBase
             Document.yO("rss:title", "Error: " + message);
             Document.yO(
               "rss:description",
-              "Error Code: " + MelmeTro.FeedOps.Union.A<MIRORELException>(d, 389, 453) + " -- Error Description: " +
+              "Error Code: " + MelmeTro.FeedOps.Union.A<RSBException>(d, 389, 453) + " -- Error Description: " +
               message);
             this.WriteHeader(b, null);
             state.L = true;
         }
-        output.Append("<mirorel:ecode>" + ValueConverter.Q(MelmeTro.FeedOps.Union.A<MIRORELException>(d, 430, 494)) + "</mirorel:ecode>");
+        output.Append("<mirorel:ecode>" + ValueConverter.Q(MelmeTro.FeedOps.Union.A<RSBException>(d, 430, 494)) + "</mirorel:ecode>");
         output.Append("<mirorel:emessage>" + ValueConverter.Q(message) + "</mirorel:emessage>");
         this.FlushOutput(b);
     }

@@ -72,7 +72,7 @@ namespace App.Archiving
 		{
 			return this.eventManager;
 		}
-		public void ApplyRequestHeaders(MIRORELContext context, Hashtable headers)
+		public void ApplyRequestHeaders(RSBContext context, Hashtable headers)
 		{
 			RequestProcessor processor = ((ContextAdapter)context).GetProcessor();
 			AttributeCollection input = processor.GetItem(RequestProcessor.InputItemName);
@@ -116,7 +116,7 @@ namespace App.Archiving
 			processor.ApplyFormats();
 			ContextFactory.ApplyQueryString(processor);
 		}
-		public void ApplyItem(MIRORELContext context, MIRORELItem item)
+		public void ApplyItem(RSBContext context, RSBItem item)
 		{
 			RequestProcessor processor = ((ContextAdapter)context).GetProcessor();
 			AttributeCollection input = processor.GetItem(RequestProcessor.InputItemName);
@@ -126,7 +126,7 @@ namespace App.Archiving
 			processor.ApplyFormats();
 			ContextFactory.ApplyQueryString(processor);
 		}
-		public MIRORELContext CreateContext(ScriptRequest request, OutputWriter output, OutputWriter stream)
+		public RSBContext CreateContext(ScriptRequest request, OutputWriter output, OutputWriter stream)
 		{
 			RequestProcessor processor = null;
 			processor = new RequestProcessor(this, request, output, stream);

@@ -96,7 +96,7 @@ namespace App.Archiving
 				this.operation = new ServiceOperation(UrlHelpers.GetFileNameFromPath(this.node.Document.FilePath));
 				this.operation.Initialize(str);
 			}
-			catch (MIRORELException ex)
+			catch (RSBException ex)
 			{
 				// Engine errors from parsing the description are rethrown tied to this element so
 				// the script location is reported.

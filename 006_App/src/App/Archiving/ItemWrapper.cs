@@ -7,7 +7,7 @@ namespace App.Archiving
 	/// Script-facing wrapper for an item. Every write throws ReadOnlyItemException unless
 	/// SetWritable(true) was called.
 	/// </summary>
-	internal sealed class ItemWrapper : MIRORELItem
+	internal sealed class ItemWrapper : RSBItem
 	{
 		private AttributeCollection item;
 		private string prefix = null;
@@ -29,7 +29,7 @@ namespace App.Archiving
 			}
 			this.item.Remove(name);
 		}
-		public void CopyFrom(MIRORELItem other)
+		public void CopyFrom(RSBItem other)
 		{
 			if (!this.writable)
 			{
@@ -42,7 +42,7 @@ namespace App.Archiving
 			}
 			else
 			{
-				throw new MIRORELException("mirorel:item", "The item specified to copy the values from is not an MelmeTro item.");
+				throw new RSBException("mirorel:item", "The item specified to copy the values from is not an MelmeTro item.");
 			}
 			AttributeCollection source = wrapper.GetNode();
 			this.item.SetValues(source.GetValues());

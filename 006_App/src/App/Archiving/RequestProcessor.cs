@@ -185,7 +185,7 @@ namespace App.Archiving
 					}
 				}
 			}
-			catch (MIRORELException)
+			catch (RSBException)
 			{
 			}
 		}
@@ -214,7 +214,7 @@ namespace App.Archiving
 		{
 			return this.formatters.CreateFeedFormatter(name, this);
 		}
-		public MIRORELFormatter GetFormatter(string name)
+		public RSBFormatter GetFormatter(string name)
 		{
 			return this.formatters.CreateFormatter(name, this);
 		}
@@ -232,7 +232,7 @@ namespace App.Archiving
 				// items can still be returned.
 				if (text[0] == '_')
 				{
-					throw new MIRORELException("mirorel:create_item", "Item names starting with the character '_' are reserved for internal items.Such items cannot be created.");
+					throw new RSBException("mirorel:create_item", "Item names starting with the character '_' are reserved for internal items.Such items cannot be created.");
 				}
 				item = new AttributeCollection();
 				this.GetItemTable().Put(text, item);
@@ -255,7 +255,7 @@ namespace App.Archiving
 			}
 			return item;
 		}
-		public MIRORELItemFormatter GetItemFormatter(string name)
+		public RSBItemFormatter GetItemFormatter(string name)
 		{
 			return this.formatters.CreateItemFormatter(name, this);
 		}
@@ -269,7 +269,7 @@ namespace App.Archiving
 				string itemName = UrlHelpers.ToItemName(name);
 				return (AttributeCollection)this.GetItemTable().Get(itemName);
 			}
-			catch (MIRORELException)
+			catch (RSBException)
 			{
 			}
 			return null;
@@ -282,7 +282,7 @@ namespace App.Archiving
 		{
 			return this.Response.Store;
 		}
-		public MIRORELOperation GetOperation(string name)
+		public RSBOperation GetOperation(string name)
 		{
 			return this.formatters.CreateOperation(name, this);
 		}
@@ -432,7 +432,7 @@ namespace App.Archiving
 					this.Response.Format = Constants.MobileFormat;
 				}
 			}
-			catch (MIRORELException)
+			catch (RSBException)
 			{
 			}
 
@@ -658,7 +658,7 @@ namespace App.Archiving
 						}
 					}
 				}
-				catch (MIRORELException)
+				catch (RSBException)
 				{
 				}
 			}

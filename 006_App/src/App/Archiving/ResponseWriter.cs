@@ -28,10 +28,10 @@ namespace App.Archiving
 			}
 			catch (IOException ex)
 			{
-				throw new MIRORELException("mirorel:write_response", "The MelmeTro Engine failed to write to the response because of the following error. " + ExceptionFormatter.Format(ex));
+				throw new RSBException("mirorel:write_response", "The MelmeTro Engine failed to write to the response because of the following error. " + ExceptionFormatter.Format(ex));
 			}
 		}
-		public void Fail(RequestProcessor processor, MIRORELException error)
+		public void Fail(RequestProcessor processor, RSBException error)
 		{
 			try
 			{
@@ -45,7 +45,7 @@ namespace App.Archiving
 			}
 			catch (IOException ex)
 			{
-				throw new MIRORELException("mirorel:write_response", "The MelmeTro Engine failed to write to the response because of the following error. " + ExceptionFormatter.Format(ex));
+				throw new RSBException("mirorel:write_response", "The MelmeTro Engine failed to write to the response because of the following error. " + ExceptionFormatter.Format(ex));
 			}
 		}
 		public void Finish(RequestProcessor processor)

@@ -8,7 +8,7 @@ namespace MelmeTro.Formatters {
 	/// Compares the attribute value with the first parameter value and returns true
 	/// (or ifequals) if it they are equal and false (or ifnotequals) if they are not.
 	/// </summary>
-	public class equals : SingleValueNotNullFormatter, MIRORELFormatter {
+	public class equals : SingleValueNotNullFormatter, RSBFormatter {
 
 		public string Info()
 		{
@@ -28,7 +28,7 @@ namespace MelmeTro.Formatters {
 			string retfalse = Core.FALSE;
 
 			if ( param.Length < 1 ) {
-				throw new MIRORELException(this.GetType().Name, "Formatter accepts single valued parameter at least.");
+				throw new RSBException(this.GetType().Name, "Formatter accepts single valued parameter at least.");
 			}
 
 			if ( param.Length > 1 ) {

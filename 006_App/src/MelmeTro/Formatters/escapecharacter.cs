@@ -5,7 +5,7 @@ namespace MelmeTro.Formatters {
 	/// [rss:attr | escapecharacter(toescape, escapewith)]
 	/// Escapes toescape with escapewith.
 	/// </summary>
-	public class escapecharacter : SingleValueNotNullFormatter, MIRORELFormatter {
+	public class escapecharacter : SingleValueNotNullFormatter, RSBFormatter {
 
 		public string Info()
 		{
@@ -23,10 +23,10 @@ namespace MelmeTro.Formatters {
 		public override string Format( string value, string[] param )
 		{
 			if (param.Length < 2 ) {
-				throw new MIRORELException(this.GetType().Name, "You passed an incorrect number of arguments to "+this.GetType().Name);
+				throw new RSBException(this.GetType().Name, "You passed an incorrect number of arguments to "+this.GetType().Name);
 			}
 			if (param[0].Length == 0 || param[1].Length == 0) {
-				throw new MIRORELException(this.GetType().Name, "You passed incorrect arguments to "+this.GetType().Name);
+				throw new RSBException(this.GetType().Name, "You passed incorrect arguments to "+this.GetType().Name);
 			}
 
 			string ret = Core.EMPTY;

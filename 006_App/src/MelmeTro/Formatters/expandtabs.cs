@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters {
 	/// the tabsize specified by the parameter is not given, a default tab size of
 	/// 8 characters is used.
 	/// </summary>
-	public class expandtabs : SingleValueNotNullFormatter, MIRORELFormatter {
+	public class expandtabs : SingleValueNotNullFormatter, RSBFormatter {
 
 		public string Info()
 		{

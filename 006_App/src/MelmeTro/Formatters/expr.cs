@@ -5,7 +5,7 @@ namespace MelmeTro.Formatters {
 	/// <summary>
 	/// [rss:attr | expr(expression)] Evaluate mathematical expression.
 	/// </summary>
-	public class expr : SingleValueFormatter, MIRORELFormatter {
+	public class expr : SingleValueFormatter, RSBFormatter {
 
 		public string Info()
 		{
@@ -18,7 +18,7 @@ namespace MelmeTro.Formatters {
 		public override string Format( string aval, string[] param )
 		{
 			if ( param.Length < 1 ) {
-				throw new MIRORELException(this.GetType().Name, "Formatter accepts single valued parameter.");
+				throw new RSBException(this.GetType().Name, "Formatter accepts single valued parameter.");
 			}
 
 			string s = param[0];

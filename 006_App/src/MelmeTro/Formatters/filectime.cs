@@ -6,7 +6,7 @@ namespace MelmeTro.Formatters {
 	/// [rss:attr | filectime()]
 	/// Returns the creation time of a file represented by the attribute value.
 	/// </summary>
-	public class getfilectime : SingleValueNotNullFormatter, MIRORELFormatter {
+	public class getfilectime : SingleValueNotNullFormatter, RSBFormatter {
 
 		public string Info()
 		{

@@ -6,7 +6,7 @@ namespace MelmeTro.Formatters {
 	/// [rss:attr | fileext()]
 	/// Returns the file extension from the path represented by attribute value.
 	/// </summary>
-	public class getfileext : SingleValueNotNullFormatter, MIRORELFormatter {
+	public class getfileext : SingleValueNotNullFormatter, RSBFormatter {
 
 		public string Info()
 		{

@@ -7,7 +7,7 @@ namespace MelmeTro.Formatters {
 	/// Returns the last modification time of a file represented by the
 	/// attribute value.
 	/// </summary>
-	public class getfilemtime : SingleValueNotNullFormatter, MIRORELFormatter {
+	public class getfilemtime : SingleValueNotNullFormatter, RSBFormatter {
 
 		public string Info()
 		{

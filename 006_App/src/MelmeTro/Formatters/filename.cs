@@ -6,7 +6,7 @@ namespace MelmeTro.Formatters {
 	/// [rss:attr | filename()]
 	/// Returns the file name from the path represented by attribute value.
 	/// </summary>
-	public class getfilename : SingleValueNotNullFormatter, MIRORELFormatter {
+	public class getfilename : SingleValueNotNullFormatter, RSBFormatter {
 
 		public string Info()
 		{

@@ -6,7 +6,7 @@ namespace MelmeTro.Formatters {
 	/// [rss:attr | filesize()]
 	/// Returns the file size from the path represented by attribute value.
 	/// </summary>
-	public class getfilesize : SingleValueNotNullFormatter, MIRORELFormatter {
+	public class getfilesize : SingleValueNotNullFormatter, RSBFormatter {
 
 		public string Info()
 		{

@@ -6,7 +6,7 @@ namespace MelmeTro.Formatters {
 	/// [rss:attr | filetimenow()]
 	/// Returns the current system filetime date and time.
 	/// </summary>
-	public class filetimenow : SingleValueFormatter, MIRORELFormatter {
+	public class filetimenow : SingleValueFormatter, RSBFormatter {
 
 		public string Info()
 		{

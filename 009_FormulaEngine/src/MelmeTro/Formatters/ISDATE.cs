@@ -10,7 +10,7 @@ namespace MelmeTro.Formatters
 	/// ISDATE: reports "1" or "0" and never throws for unparseable input, only for a wrong argument
 	/// count.
 	/// </summary>
-	public class isdate : function, MIRORELFormatter
+	public class isdate : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -21,9 +21,9 @@ namespace MelmeTro.Formatters
 		public override String Format(String[] param)
 		{
 			if (param.Length < 1)
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Formatter accepts at least 1 valued parameter.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Formatter accepts at least 1 valued parameter.");
 			if (param.Length > 2)
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Formatter accepts at most 2 valued parameter.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Formatter accepts at most 2 valued parameter.");
 
 			String srcDatetime = param[0];
 			String sFormat = "";

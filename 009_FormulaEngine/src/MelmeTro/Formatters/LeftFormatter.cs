@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// LEFT: returns at most the first N characters.
 	/// </summary>
-	public class LeftFormatter : function, MIRORELFormatter
+	public class LeftFormatter : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
 		public override string Format(string[] param)
 		{
 			if (param.Length != 2)
-				throw new MIRORELException("left", "Formatter accepts 2 valued parameter.");
+				throw new RSBException("left", "Formatter accepts 2 valued parameter.");
 
 			// A null string passes through as null before the count is checked.
 			if (param[0] == null) return null;
@@ -37,7 +37,7 @@ namespace MelmeTro.Formatters
 			catch (Exception) { }
 
 			// A count of zero is allowed and yields an empty string.
-			if (position < 0) throw new MIRORELException("left", "You must provide a positive number for count.");
+			if (position < 0) throw new RSBException("left", "You must provide a positive number for count.");
 
 
 			// Calculating the length

@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// LEN: checks the count and hands the value to the shared length operation.
 	/// </summary>
-	public class LengthFormatter : function, MIRORELFormatter {
+	public class LengthFormatter : function, RSBFormatter {
 		private static getlength getlengthOP = new getlength();
 
 		public string Info()
@@ -21,7 +21,7 @@ namespace MelmeTro.Formatters
 		public override string Format(String[] param)
 		{
 			if (param.Length != 1)
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Formatter accepts 1 valued parameter.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Formatter accepts 1 valued parameter.");
 
 			return getlengthOP.Format(param[0]);
 		}

@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// LOG10: zero gives negative infinity and negatives give NaN rather than an error.
 	/// </summary>
-	public class Log10Formatter : function, MIRORELFormatter
+	public class Log10Formatter : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -21,7 +21,7 @@ namespace MelmeTro.Formatters
 		{
 			// Extra arguments beyond the first are ignored.
 			if (param.Length < 1)
-				throw new MIRORELException("LOG10", "Formatter accepts at least 1 valued parameter.");
+				throw new RSBException("LOG10", "Formatter accepts at least 1 valued parameter.");
 
 			// Getting the first argument
 			double[] pDouble = new double[1];

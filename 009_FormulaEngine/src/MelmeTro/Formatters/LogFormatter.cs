@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// LOG: natural logarithm unless a base is given, computed as ln(x) / ln(base).
 	/// </summary>
-	public class LogFormatter : function, MIRORELFormatter
+	public class LogFormatter : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
 		public override string Format(string[] param)
 		{
 			if (param.Length < 1)
-				throw new MIRORELException("LOG", "Formatter accepts at least 1 valued parameter.");
+				throw new RSBException("LOG", "Formatter accepts at least 1 valued parameter.");
 
 
 			// Getting the first argument

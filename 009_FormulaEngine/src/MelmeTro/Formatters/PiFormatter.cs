@@ -6,7 +6,7 @@ using FormulaEngine;
 
 namespace MelmeTro.Formatters
 {
-	public class PiFormatter : function, MIRORELFormatter
+	public class PiFormatter : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -18,7 +18,7 @@ namespace MelmeTro.Formatters
 		{
 			// Rejects any argument.
 			if (param.Length != 0)
-				throw new MIRORELException("LOG", "Formatter does not have valued parameter.");
+				throw new RSBException("LOG", "Formatter does not have valued parameter.");
 
 			// Converted with the current culture's number formatting.
 			return (System.Math.PI) + "";

@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// SMALLDATETIMEFROMPARTS: each part must parse as an integer; seconds are always 0.
 	/// </summary>
-	public class smalldatetimefromparts : function, MIRORELFormatter
+	public class smalldatetimefromparts : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
 		public override string Format(string[] param)
 		{
 			if (param.Length != 5)
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Formatter accepts 5 valued parameter.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Formatter accepts 5 valued parameter.");
 
 			// parsing the year
 			int iYear = 0;
@@ -30,7 +30,7 @@ namespace MelmeTro.Formatters
 			}
 			catch (Exception ex)
 			{
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Year is not a valid value.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Year is not a valid value.");
 			}
 
 			// parsing the month
@@ -41,7 +41,7 @@ namespace MelmeTro.Formatters
 			}
 			catch (Exception ex)
 			{
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Month is not a valid value.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Month is not a valid value.");
 			}
 
 			// parsing the day
@@ -52,7 +52,7 @@ namespace MelmeTro.Formatters
 			}
 			catch (Exception ex)
 			{
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Day is not a valid value.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Day is not a valid value.");
 			}
 
 			// parsing the hour
@@ -63,7 +63,7 @@ namespace MelmeTro.Formatters
 			}
 			catch (Exception ex)
 			{
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Hour is not a valid value.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Hour is not a valid value.");
 			}
 
 			// parsing the minute
@@ -74,7 +74,7 @@ namespace MelmeTro.Formatters
 			}
 			catch (Exception ex)
 			{
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Minute is not a valid value.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Minute is not a valid value.");
 			}
 
 			// Range checks on the parts are left to FlexibleDateTime, and the output always

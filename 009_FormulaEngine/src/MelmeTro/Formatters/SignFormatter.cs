@@ -8,7 +8,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// SIGN: returns "1", "0" or "-1"; NaN falls through to "1".
 	/// </summary>
-	public class SignFormatter : function, MIRORELFormatter
+	public class SignFormatter : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -19,7 +19,7 @@ namespace MelmeTro.Formatters
 		public override string Format(string[] param)
 		{
 			if (param.Length != 1)
-				throw new MIRORELException("SIGN", "Formatter accepts 1 valued parameter.");
+				throw new RSBException("SIGN", "Formatter accepts 1 valued parameter.");
 
 			// Getting the first argument
 			double[] pDouble = new double[1];

@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// SIN: the angle is taken in radians.
 	/// </summary>
-	public class SineFormatter : function, MIRORELFormatter
+	public class SineFormatter : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
 		public override string Format(string[] param)
 		{
 			if (param.Length != 1)
-				throw new MIRORELException("SIN", "Formatter accepts 1 valued parameter.");
+				throw new RSBException("SIN", "Formatter accepts 1 valued parameter.");
 
 			// Getting the float
 			double[] pDouble = new double[1];

@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// LOWER: a null input yields null; lowercasing follows the current culture.
 	/// </summary>
-	public class lower : function, MIRORELFormatter
+	public class lower : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
 		public override string Format(string[] param)
 		{
 			if (param.Length != 1)
-				throw new MIRORELException("lower", "Formatter accepts 1 valued parameter.");
+				throw new RSBException("lower", "Formatter accepts 1 valued parameter.");
 
 
 			if (param[0] == null) return null;

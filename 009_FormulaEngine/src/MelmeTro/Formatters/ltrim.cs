@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// LTRIM: checks the count and hands the value to the shared trim-start operation.
 	/// </summary>
-	public class ltrim : function, MIRORELFormatter {
+	public class ltrim : function, RSBFormatter {
 		private static trimstart trimstartOP = new trimstart();
 
 		public string Info()
@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
 		public override String Format(String[] param)
 		{
 			if (param.Length != 1)
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Formatter accepts 1 valued parameter.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Formatter accepts 1 valued parameter.");
 
 
 			return trimstartOP.Format(param[0]);

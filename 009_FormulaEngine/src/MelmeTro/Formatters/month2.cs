@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// MONTH: checks the argument count and hands the single value to the shared month operation.
 	/// </summary>
-	public class month2 : function, MIRORELFormatter
+	public class month2 : function, RSBFormatter
 	{
 		private static month monthOP = new month();
 
@@ -22,7 +22,7 @@ namespace MelmeTro.Formatters
 		public override String Format(String[] param)
 		{
 			if (param.Length != 1)
-				throw new MIRORELException("MONTH", "Formatter accepts 1 valued parameter.");
+				throw new RSBException("MONTH", "Formatter accepts 1 valued parameter.");
 
 
 			return monthOP.Format(param[0]);

@@ -6,7 +6,7 @@ using FormulaEngine;
 
 namespace MelmeTro.Formatters
 {
-	public class nchar : function, MIRORELFormatter {
+	public class nchar : function, RSBFormatter {
 		public string Info()
 		{
 			string sXML = @"<mirorel:info title='NCHAR(integer_expression)' desc='Returns the Unicode character with the specified integer code, as defined by the Unicode standard.'>"+FSQLSTRING+@"<input name='integer_expression' desc='An integer from 0 through 255. ' req=true/><output desc='The Unicode character specified by the parameter.'/></mirorel:info>";
@@ -15,7 +15,7 @@ namespace MelmeTro.Formatters
 		public override string Format(String[] param)
 		{
 			if (param.Length != 1)
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Formatter accepts 1 valued parameter.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Formatter accepts 1 valued parameter.");
 
 
 			// A null code yields a one-character string holding the NUL character, not null.

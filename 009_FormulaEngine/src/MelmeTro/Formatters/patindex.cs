@@ -11,7 +11,7 @@ namespace MelmeTro.Formatters
 	/// PATINDEX: supports only a % at the start, the end or both; the pattern text is otherwise
 	/// used as a regular expression.
 	/// </summary>
-	public class patindex : function, MIRORELFormatter {
+	public class patindex : function, RSBFormatter {
 		public string Info()
 		{
 			string sXML = @"<mirorel:info title='PATINDEX(pattern, expression)' desc='Returns the starting position of the first occurrence of a pattern in a specified expression. Returns zero if the pattern is not found.'>"+FSQLSTRING+@"<input name='pattern' desc='A character expression that contains the sequence to be found. The Wildcard character % can be used only at the start or end of the expression.' req='true'/><input name='expression' desc='Is an expression, typically a column that is searched for the specified pattern.' req='true'/><output desc='The starting position of the first occurrence of a pattern in a specified expression.' xs:type='int'/></mirorel:info>";

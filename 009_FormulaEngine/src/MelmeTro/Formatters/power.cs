@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// POWER: both arguments must parse as doubles; the result is Math.Pow as text.
 	/// </summary>
-	public class power : function, MIRORELFormatter
+	public class power : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
 		public override string Format(string[] param)
 		{
 			if (param.Length != 2)
-				throw new MIRORELException("POWER", "Formatter accepts 2 valued parameter.");
+				throw new RSBException("POWER", "Formatter accepts 2 valued parameter.");
 
 			
 			// Getting the first argument

@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// QUOTENAME: wraps the string in a delimiter pair and doubles each closing delimiter found
 	/// inside it.
 	/// </summary>
-	public class quotename : function, MIRORELFormatter
+	public class quotename : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -20,9 +20,9 @@ namespace MelmeTro.Formatters
 		public override string Format(string[] param)
 		{
 			if (param.Length < 1)
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Formatter accepts at least 1 valued parameter.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Formatter accepts at least 1 valued parameter.");
 			if (param.Length > 2)
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Formatter accepts at most 2 valued parameter.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Formatter accepts at most 2 valued parameter.");
 
 
 

@@ -8,7 +8,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// RADIANS: converts degrees to radians.
 	/// </summary>
-	public class radians : function, MIRORELFormatter
+	public class radians : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
 		{
 			// Extra arguments beyond the first are ignored.
 			if (param.Length < 1)
-				throw new MIRORELException("RADIANS", "Formatter accepts 1 valued parameter.");
+				throw new RSBException("RADIANS", "Formatter accepts 1 valued parameter.");
 
 			// Getting the first argument
 			double[] pDouble = new double[1];

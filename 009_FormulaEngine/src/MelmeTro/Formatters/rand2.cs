@@ -8,7 +8,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// RAND: with no argument the seed comes from the clock; with one it must be an integer.
 	/// </summary>
-	public class rand2 : function, MIRORELFormatter
+	public class rand2 : function, RSBFormatter
 	{
 		public string Info()
 		{

@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// REPLACE: requires exactly three arguments and hands them to the shared replace operation.
 	/// </summary>
-	public class replace2 : function, MIRORELFormatter
+	public class replace2 : function, RSBFormatter
 	{
 		private static replace replaceOP = new replace();
 
@@ -21,7 +21,7 @@ namespace MelmeTro.Formatters
 		public override string Format(String[] param)
 		{
 			if (param == null || param.Length != 3)
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Formatter accepts 3 valued parameter.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Formatter accepts 3 valued parameter.");
 		    // Any null argument yields null without calling the operation.
 		    if (param[0] == null || param[1] == null || param[2] == null)
 			{

@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// REPLICATE: repeats the string count times.
 	/// </summary>
-	public class replicate : function, MIRORELFormatter
+	public class replicate : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
 		public override string Format(String[] param)
 		{
 			if (param.Length != 2)
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Formatter accepts 2 valued parameter.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Formatter accepts 2 valued parameter.");
 
 			// A null string gives an empty string, not null.
 			if (param[0] == null) return "";
@@ -35,7 +35,7 @@ namespace MelmeTro.Formatters
 			{
 				// A count that is not an integer throws, while a count below 1 is a valid input
 				// that returns null.
-				throw new MIRORELException("replicate", "You must provide a positive number for repeat count.");
+				throw new RSBException("replicate", "You must provide a positive number for repeat count.");
 			}
 
 			if (count < 1) return null;

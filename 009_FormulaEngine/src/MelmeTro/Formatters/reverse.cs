@@ -8,7 +8,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// REVERSE: a null input yields null; otherwise the characters come back in reverse order.
 	/// </summary>
-	public class reverse : function, MIRORELFormatter
+	public class reverse : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -19,7 +19,7 @@ namespace MelmeTro.Formatters
 		public override string Format(string[] param)
 		{
 			if (param.Length != 1)
-				throw new MIRORELException("reverse", "Formatter accepts 1 valued parameter.");
+				throw new RSBException("reverse", "Formatter accepts 1 valued parameter.");
 
 			if (param[0] == null) return null;
 			TextBuilder sb = new TextBuilder(param[0]);

@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// RIGHT: returns at most the last N characters.
 	/// </summary>
-	public class right : function, MIRORELFormatter
+	public class right : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
 		public override string Format(string[] param)
 		{
 			if (param.Length != 2)
-				throw new MIRORELException("left", "Formatter accepts 2 valued parameter.");
+				throw new RSBException("left", "Formatter accepts 2 valued parameter.");
 
 			if (param[0] == null) return null;
 			string str = param[0];
@@ -35,7 +35,7 @@ namespace MelmeTro.Formatters
 			}
 			catch (Exception) { }
 
-			if (position < 0) throw new MIRORELException("right", "You must provide a positive number for count.");
+			if (position < 0) throw new RSBException("right", "You must provide a positive number for count.");
 
 
 			// Calculating the length

@@ -10,7 +10,7 @@ namespace MelmeTro.Formatters
 	/// ROUND: rounds or truncates to a given number of places, keeping as many decimals in the
 	/// output as the input had.
 	/// </summary>
-	public class round2 : function, MIRORELFormatter
+	public class round2 : function, RSBFormatter
 	{
 		public string Info()
 		{
@@ -21,9 +21,9 @@ namespace MelmeTro.Formatters
 		public override string Format(string[] param)
 		{
 			if (param.Length < 2)
-				throw new MIRORELException("ROUND", "Formatter accepts at least 2 valued parameter.");
+				throw new RSBException("ROUND", "Formatter accepts at least 2 valued parameter.");
 			if (param.Length > 3)
-				throw new MIRORELException("ROUND", "Formatter accepts at most 3 valued parameter.");
+				throw new RSBException("ROUND", "Formatter accepts at most 3 valued parameter.");
 
 
 

@@ -9,7 +9,7 @@ namespace MelmeTro.Formatters
 	/// <summary>
 	/// RTRIM: checks the count and hands the value to the shared trim-end operation.
 	/// </summary>
-	public class rtrim : function, MIRORELFormatter
+	public class rtrim : function, RSBFormatter
 	{
 		private static trimend trimendOP = new trimend();
 
@@ -22,7 +22,7 @@ namespace MelmeTro.Formatters
 		public override String Format(String[] param)
 		{
 			if (param.Length != 1)
-				throw new MIRORELException(GeneralHelper.GetTypeName(this), "Formatter accepts 1 valued parameter.");
+				throw new RSBException(GeneralHelper.GetTypeName(this), "Formatter accepts 1 valued parameter.");
 
 
 			return trimendOP.Format(param[0]);

@@ -10,7 +10,7 @@ namespace MelmeTro.BeldeVio
 	/// <summary>
 	/// Lists the operations available in the assembly
 	/// </summary>
-	public class ListOperations : MIRORELOperation
+	public class ListOperations : RSBOperation
 	{
         bool isSource = false;
         
@@ -20,7 +20,7 @@ namespace MelmeTro.BeldeVio
 
         #region Utility Methods
 
-        private void AddSinmpleOpDetails(MIRORELContext context, ConnectorInfo opInfo, string mask, string connectorName)
+        private void AddSinmpleOpDetails(RSBContext context, ConnectorInfo opInfo, string mask, string connectorName)
         {
             string connName = "";
             int colon = opInfo.TypeName.LastIndexOf('.');
@@ -69,7 +69,7 @@ namespace MelmeTro.BeldeVio
         #endregion
 
 
-        public void Exec(MIRORELContext context)
+        public void Exec(RSBContext context)
         {
             ScriptContext connection = (ScriptContext)((OperationContext)context).GetServerContext();
             string mask = context.GetInput("mask");

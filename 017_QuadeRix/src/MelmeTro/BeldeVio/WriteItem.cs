@@ -2,21 +2,21 @@ using System;
 using MelmeTro;
 using QuadeRix;
 namespace MelmeTro.BeldeVio {
-    public class WriteItem : MIRORELOperation {
+    public class WriteItem : RSBOperation {
         public string Info() {
             return "<mirorel:info desc='Reads an mirorel item from a file.'>" + ProfileHelper.MirorelNamespaceDecl + "<input name=file desc='The path of the file to write the item to.' required='true'/><input name=overwrite desc='Determines whether to overwrite the file if exists.' def='true' /><input name=format desc='The format of the file to output.' values='XML,JSON,RSS,ATOM,VCARD' def='XML'/><input name=prefix desc='The prefix used to filter the attributes.' def='*'/><input name=cardpropertyonly desc='Indicates whether to output vCard pre-defined properties only.' def='false'/><output name=file desc='The path of the file.'/></mirorel:info>";
         }
 
-        public void Exec(MIRORELContext context) {
+        public void Exec(RSBContext context) {
             string file = (string)context.GetInput("file");
             if (MirorelUtilities.IsNullOrEmpty(file)) {
-                throw new MIRORELException("mirorel:read", "The file name cannot be null.");
+                throw new RSBException("mirorel:read", "The file name cannot be null.");
             }
             // A file that already exists is rejected only when overwrite parses as false.
             bool overwrite = ReadOnlyItemException.ParseBool<string>((string)context.GetInput("overwrite"), 360, 304);
             FileInfoWrapper info = new FileInfoWrapper(file);
             if (info.Re() && !overwrite) {
-                throw new MIRORELException("mirorel:write", "File exists and overwrite is set to false.");
+                throw new RSBException("mirorel:write", "File exists and overwrite is set to false.");
             }
             ContentWriter content = ContentWriter.b(context);
             ArchiveWriter2 stream = null;
@@ -30,7 +30,7 @@ namespace MelmeTro.BeldeVio {
                 content.uJC(writer);
                 WriterHelper.y<System.IO.TextWriter>(writer, 391, 502);
             } catch (Exception) {
-                throw new MIRORELException("mirorel:read", "Unable to open the file.");
+                throw new RSBException("mirorel:read", "Unable to open the file.");
             } finally {
                 // Writer and stream are closed in that order, and errors during close are
                 // swallowed so they never hide the outcome of the try block.

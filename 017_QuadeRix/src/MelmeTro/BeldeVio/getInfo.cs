@@ -13,14 +13,14 @@ namespace MelmeTro.BeldeVio
 	/// <summary>
 	/// GetInfo operation to get meta information about an operation.
 	/// </summary>
-	public class GetInfo : MIRORELOperation
+	public class GetInfo : RSBOperation
 	{
 		public GetInfo()
 		{
 		}
 
         	#region public methods
-		public void Exec(MIRORELContext context)
+		public void Exec(RSBContext context)
 		{
 
 			ScriptContext connection = (ScriptContext)((OperationContext)context).GetServerContext();
@@ -62,7 +62,7 @@ namespace MelmeTro.BeldeVio
                     Stream str;
                     str = ((Assembly)obj).GetManifestResourceStream((string)opName);
 					if(str as Stream == null)
-                        throw new MIRORELException("getinfo:invalid_resource", "The resource '" + opName + "' was not found or it has syntactical errors.");
+                        throw new RSBException("getinfo:invalid_resource", "The resource '" + opName + "' was not found or it has syntactical errors.");
                     
                     reader = new StreamReader(str);
                     string rssText = (string)reader.ReadToEnd();
@@ -78,7 +78,7 @@ namespace MelmeTro.BeldeVio
 				}
 				catch (Exception)
 				{
-					throw new MIRORELException("getinfo:invalid_resource", "The resource '" + opName + "' was not found or it has syntactical errors.");
+					throw new RSBException("getinfo:invalid_resource", "The resource '" + opName + "' was not found or it has syntactical errors.");
 				}
 			}
 			else
@@ -196,7 +196,7 @@ namespace MelmeTro.BeldeVio
 						}
 						catch (Exception ee)
 						{
-							throw new MIRORELException("mirorel:getinfo", "Could not get the Info for the script '" + opName + "' because of the following error. " + ee.Message);
+							throw new RSBException("mirorel:getinfo", "Could not get the Info for the script '" + opName + "' because of the following error. " + ee.Message);
 						}
 
 						if (script != null && script.RootKeyWordNode != null)
@@ -215,7 +215,7 @@ namespace MelmeTro.BeldeVio
 							return;
 						}
 
-						throw new MIRORELException("getinfo:invalid_script", "The script '" + opName + "' was not found or it has syntactical errors.");
+						throw new RSBException("getinfo:invalid_script", "The script '" + opName + "' was not found or it has syntactical errors.");
 					}
 
 					libraryName = opInfo.Key;

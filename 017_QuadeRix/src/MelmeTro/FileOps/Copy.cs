@@ -3,13 +3,13 @@ using System.IO;
 using MelmeTro;
 using QuadeRix;
 namespace MelmeTro.FileOps {
-    public class Copy : MIRORELOperation {
+    public class Copy : RSBOperation {
         internal string sourcePath = null;
         internal string mask = null;
         internal bool sourceIsFile = false;
         internal bool overwrite = false;
         internal bool recurse = false;
-        internal MIRORELContext context = null;
+        internal RSBContext context = null;
         internal IFileService fileSystem = null;
 
         public string Info() {
@@ -21,7 +21,7 @@ namespace MelmeTro.FileOps {
         /// directory with a mask, then copies. Fields hold this state for CopyFile and
         /// CopyDirectory, so an instance can run only one Exec at a time.
         /// </summary>
-        public void Exec(MIRORELContext a) {
+        public void Exec(RSBContext a) {
             this.context = a;
             this.sourceIsFile = false;
             // force serves two purposes here: it creates missing destination directories and it
@@ -36,7 +36,7 @@ namespace MelmeTro.FileOps {
                 source = FileHelper.ReadFileText(a.MapPath((string)a.GetInput("source")), "utf-8");
                 destination = FileHelper.ReadFileText(a.MapPath((string)a.GetInput("destination")), "utf-8");
             } catch (Exception e) {
-                throw new MIRORELException("file:copy", FileHelper.GetErrorMessage(e));
+                throw new RSBException("file:copy", FileHelper.GetErrorMessage(e));
             }
             this.mask = (string)a.GetInput("mask");
             IFileService service = (RoutingFileService)a.GetService("file.service");
@@ -76,7 +76,7 @@ namespace MelmeTro.FileOps {
                     try {
                         this.mask = service.GetFileName(source);
                     } catch (IOException) {
-                        throw new MIRORELException("file:copy", "Could not get source mask");
+                        throw new RSBException("file:copy", "Could not get source mask");
                     }
                 }
             }

@@ -3,28 +3,28 @@ using System.IO;
 using MelmeTro;
 using QuadeRix;
 namespace MelmeTro.FileOps {
-    public class Create : MIRORELOperation {
+    public class Create : RSBOperation {
         private bool force = false;
 
         public string Info() {
             return "<mirorel:info desc='Creates a text file, and optionally writes to it.'><ns prefix='file' name='http://www.melmetro.com/ns?FileOps/2.0'/><input name=force desc='If force is set to true, the operation will create missing directories.' values='true,false' def='true'/><input name=file desc='The name of the file to be created.' required=true/><input name=data desc='The data to be written in the file.' default=''/><input name=mode desc='The mode of writing.' values='truncate,append' default='truncate'/><input name=encoding desc='The encoding of the file.' default='UTF-8' /><output name=file desc='The full path of the file created.'/><output name=cdate desc='The creation date of the file.'/></mirorel:info>";
         }
 
-        public void Exec(MIRORELContext a) {
+        public void Exec(RSBContext a) {
             string path;
             try {
                 path = FileHelper.ReadFileText(a.MapPath((string)a.GetInput("file")), "utf-8");
             } catch (Exception e) {
-                throw new MIRORELException("file:create", FileHelper.GetErrorMessage(e));
+                throw new RSBException("file:create", FileHelper.GetErrorMessage(e));
             }
             // GetFileName may throw IOException for a path it cannot split, which is reported as
             // file:create.
-            MIRORELFileService service = (RoutingFileService)a.GetService("file.service");
+            RSBFileService service = (RoutingFileService)a.GetService("file.service");
             string fileName;
             try {
                 fileName = service.GetFileName(path);
             } catch (IOException e) {
-                throw new MIRORELException("file:create", FileHelper.GetErrorMessage(e));
+                throw new RSBException("file:create", FileHelper.GetErrorMessage(e));
             }
             this.force = ReadOnlyItemException.ParseBool<string>((string)a.GetInput("force"), 112, 40);
             // A file name that is null, empty or "." is refused before anything is written.

@@ -3,21 +3,21 @@ using MelmeTro;
 using System.IO;
 using QuadeRix;
 namespace MelmeTro.FileOps {
-    public class Delete : MIRORELOperation {
-        internal MIRORELContext context;
+    public class Delete : RSBOperation {
+        internal RSBContext context;
 
         public string Info() {
             return "<mirorel:info desc='Deletes a file or directory.'><ns prefix='file' name='http://www.melmetro.com/ns?FileOps/2.0'/><input name=file desc='The name of the file or directory to be deleted.' required=true/><output name=file desc='The name of the file or directory that got deleted.'/></mirorel:info>";
         }
 
-        public void Exec(MIRORELContext a) {
+        public void Exec(RSBContext a) {
             this.context = a;
             IFileService service = (RoutingFileService)a.GetService("file.service");
             string path;
             try {
                 path = FileHelper.ReadFileText(a.MapPath((string)a.GetInput("file")), "utf-8");
             } catch (Exception e) {
-                throw new MIRORELException("file:delete", FileHelper.GetErrorMessage(e));
+                throw new RSBException("file:delete", FileHelper.GetErrorMessage(e));
             }
             string type = "";
             try {
@@ -28,7 +28,7 @@ namespace MelmeTro.FileOps {
                 }
                 type = service.GetFileType(path, "");
             } catch (IOException e) {
-                throw new MIRORELException("file:delte", FileHelper.GetErrorMessage(e));
+                throw new RSBException("file:delte", FileHelper.GetErrorMessage(e));
             }
             if (TextHelper2.Matches<string, string>(type, "file", 342, 353)) {
                 try {
@@ -71,7 +71,7 @@ namespace MelmeTro.FileOps {
                 // earlier array.
                 this.DeleteEntries(service.ListFiles(directory, "*", "dir"));
             } catch (IOException e) {
-                throw new MIRORELException("file:delete", FileHelper.GetErrorMessage(e));
+                throw new RSBException("file:delete", FileHelper.GetErrorMessage(e));
             }
         }
 

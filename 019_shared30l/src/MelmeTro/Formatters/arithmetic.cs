@@ -3,7 +3,7 @@ namespace MelmeTro.Formatters {
   using System.Web;
   using System.Web.UI;
 
-  public class toabsolutepath : SingleValueNotNullFormatter, MIRORELFormatter {
+  public class toabsolutepath : SingleValueNotNullFormatter, RSBFormatter {
     private string formatterName = "toabsolutepath";
 
     public String Info() {
@@ -12,7 +12,7 @@ namespace MelmeTro.Formatters {
 
     public override string Format(string aval, string[] param) {
       if (MIRORELHttpModule.Current == null)
-        throw new MIRORELException(formatterName, "The formatter " + formatterName + " can only be called from a web server containing a valid HTTP Context.");
+        throw new RSBException(formatterName, "The formatter " + formatterName + " can only be called from a web server containing a valid HTTP Context.");
 
       // Null, empty and rooted values get a "~" prefix so MapPath resolves them against the
       // application root, e.g. "/data/a.xml" becomes "~/data/a.xml" and "" becomes "~", the root
@@ -24,16 +24,16 @@ namespace MelmeTro.Formatters {
       try {
         serverpath = System.Web.HttpContext.Current.Server.MapPath(aval);
       } catch {
-        throw new MIRORELException(formatterName, "The formatter " + formatterName + " can only be called from a web server containing a valid HTTP Context.");
+        throw new RSBException(formatterName, "The formatter " + formatterName + " can only be called from a web server containing a valid HTTP Context.");
       }
 
       return serverpath;
     }
   }
 
-  public class pathtoabsolute: toabsolutepath, MIRORELFormatter {}
+  public class pathtoabsolute: toabsolutepath, RSBFormatter {}
 
-  public class tourl : MIRORELFormatter {
+  public class tourl : RSBFormatter {
     public string Info() {
       return "<mirorel:info title='[rss:attr | tourl([encodeslashes][,host])]' desc='Converts the path represented by the attribute value into a valid url.'><ns prefix='Path'           name=http://www.melmetro.com/formatters/path /><input name='encodeslashes' desc='Whether to encode slashes' default='true'/><input name='host' desc='The host of url.'/><output desc='A valid url for the current excecution.'/></mirorel:info>";
     }
@@ -46,7 +46,7 @@ namespace MelmeTro.Formatters {
 
       //The formatter can only be called from a web server containing a valid HTTP Context.
       if (MIRORELHttpModule.Current == null)
-        throw new MIRORELException(this.GetType().Name, "The formatter " + this.GetType().Name + " can only be called from a web server containing a valid HTTP Context.");
+        throw new RSBException(this.GetType().Name, "The formatter " + this.GetType().Name + " can only be called from a web server containing a valid HTTP Context.");
 
       try {
         //Get the host.
@@ -131,12 +131,12 @@ namespace MelmeTro.Formatters {
         return url;
       }
       catch {
-        throw new MIRORELException(this.GetType().Name, "The formatter " + this.GetType().Name + " can only be called from a web server containing a valid HTTP Context.");
+        throw new RSBException(this.GetType().Name, "The formatter " + this.GetType().Name + " can only be called from a web server containing a valid HTTP Context.");
       }
     }
   }
 
-  public class urlresolve : SingleValueNotNullFormatter, MIRORELFormatter {
+  public class urlresolve : SingleValueNotNullFormatter, RSBFormatter {
     public string Info() {
       return "<mirorel:info title='[rss:attr | urlresolve()]' desc='Makes a relative path relative to the application root.'><ns prefix=HTML             name=http://www.melmetro.com/formatters/html /><output desc='Relative file path.'/></mirorel:info>";
     }

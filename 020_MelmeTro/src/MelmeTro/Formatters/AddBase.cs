@@ -13,7 +13,7 @@ using MelmeTro.Formatters.filter;
 
 namespace MelmeTro.Formatters
 {
-	public class AddBase : SingleValueNotNullFormatter, MIRORELFormatter
+	public class AddBase : SingleValueNotNullFormatter, RSBFormatter
 	{
 		// rss:attr tag info
 		public string Info()

@@ -5,7 +5,7 @@ namespace MelmeTro.Formatters
     /// Returns the current default date formatted by the optional first parameter. The attribute
     /// value is ignored, so it derives from SingleValueFormatter rather than the not-null variant.
     /// </summary>
-    public class Comparer : SingleValueFormatter, MIRORELFormatter
+    public class Comparer : SingleValueFormatter, RSBFormatter
     {
         public  string Info()
         {

@@ -12,7 +12,7 @@ namespace MelmeTro.Formatters
 
 		/// <summary>
 		/// Accepts exactly one non-null value; both wrong cases and any failure inside Format are
-		/// rethrown as MIRORELException with this formatter's name.
+		/// rethrown as RSBException with this formatter's name.
 		/// </summary>
 		public string Format(string[] aval, string[] param)
 		{
@@ -20,11 +20,11 @@ namespace MelmeTro.Formatters
 			{
 				if (aval.Length > 1)
 				{
-					throw new MIRORELException(Formattersu.FormatUtil.OT(this), "This formatter accepts only single valued attributes.");
+					throw new RSBException(Formattersu.FormatUtil.OT(this), "This formatter accepts only single valued attributes.");
 				}
 				else if (aval.Length < 1 || aval[0] == null)
 				{
-					throw new MIRORELException(Formattersu.FormatUtil.OT(this), "The attribute does not exist. This formatter cannot be called with nonexistent attributes.");
+					throw new RSBException(Formattersu.FormatUtil.OT(this), "The attribute does not exist. This formatter cannot be called with nonexistent attributes.");
 				}
 				else
 				{
@@ -33,7 +33,7 @@ namespace MelmeTro.Formatters
 			}
 			catch (Exception e)
 			{
-				throw new MIRORELException(Formattersu.FormatUtil.OT(this), Formattersu.FormatUtil.OX(e));
+				throw new RSBException(Formattersu.FormatUtil.OT(this), Formattersu.FormatUtil.OX(e));
 			}
 		}
 

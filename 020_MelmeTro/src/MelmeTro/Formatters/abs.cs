@@ -12,7 +12,7 @@ using MelmeTro.Formatters.filter;
 
 namespace MelmeTro.Formatters
 {
-	public class abs : SingleValueNotNullFormatter, MIRORELFormatter
+	public class abs : SingleValueNotNullFormatter, RSBFormatter
 	{
 		// rss:attr tag info
 		public string Info()

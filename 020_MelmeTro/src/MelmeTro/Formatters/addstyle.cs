@@ -10,7 +10,7 @@ using MelmeTro.Formatters.xml;
 
 namespace MelmeTro.Formatters
 {
-	public class addstyle : SingleValueNotNullFormatter, MIRORELFormatter
+	public class addstyle : SingleValueNotNullFormatter, RSBFormatter
 	{
 		// rss:attr tag info
 		public string Info()
@@ -31,7 +31,7 @@ namespace MelmeTro.Formatters
 			// base Format.
 			if(param.Length < 1)
 			{
-				throw new MIRORELException(Formattersu.FormatUtil.OT(this), "You must set one parameter.");
+				throw new RSBException(Formattersu.FormatUtil.OT(this), "You must set one parameter.");
 			}
 
 			// The style is attribute-encoded and the value HTML-encoded so neither can close the

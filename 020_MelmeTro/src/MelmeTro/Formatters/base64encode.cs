@@ -4,7 +4,7 @@ namespace MelmeTro.Formatters
     /// <summary>
     /// Formatter that encodes the attribute text through the inherited Base64Encode helper.
     /// </summary>
-    public class base64encode : SingleValueNotNullFormatter, MIRORELFormatter
+    public class base64encode : SingleValueNotNullFormatter, RSBFormatter
     {
         public  string Info()
         {

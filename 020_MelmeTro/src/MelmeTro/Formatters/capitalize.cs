@@ -5,7 +5,7 @@ namespace MelmeTro.Formatters
     /// Formatter that upper-cases only the first character and leaves the rest of the value
     /// unchanged.
     /// </summary>
-    public class capitalize : SingleValueNotNullFormatter, MIRORELFormatter
+    public class capitalize : SingleValueNotNullFormatter, RSBFormatter
     {
         public  string Info()
         {

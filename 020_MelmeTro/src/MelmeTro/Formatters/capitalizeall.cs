@@ -1,7 +1,7 @@
 using System;
 namespace MelmeTro.Formatters
 {
-    public class capitalizeall : SingleValueNotNullFormatter, MIRORELFormatter
+    public class capitalizeall : SingleValueNotNullFormatter, RSBFormatter
     {
         public  string Info()
         {

@@ -10,7 +10,7 @@ namespace MelmeTro.Formatters
     /// Draws the attribute text warped on a hatched 140x50 bitmap with dot noise. The JPEG goes to
     /// the HTTP response, or to the file named by the only parameter.
     /// </summary>
-    public class captcha : SingleValueNotNullFormatter, MIRORELFormatter
+    public class captcha : SingleValueNotNullFormatter, RSBFormatter
     {
         int width = 140;
         int height = 50;
@@ -112,7 +112,7 @@ namespace MelmeTro.Formatters
                     bitmap.Save(HttpContext.Current.Response.OutputStream, ImageFormat.Jpeg);
                 }else
                 {
-                    throw new MIRORELException("Captcha", "To use Captcha outside of web context, please provide a filename");
+                    throw new RSBException("Captcha", "To use Captcha outside of web context, please provide a filename");
                 }
                 return ""; 
             }

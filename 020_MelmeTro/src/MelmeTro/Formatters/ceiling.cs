@@ -5,7 +5,7 @@ namespace MelmeTro.Formatters
     /// Rounds a numeric attribute up to the next integer, using the inherited GetParamDouble with 0
     /// as the fallback.
     /// </summary>
-    public class ceiling : SingleValueNotNullFormatter, MIRORELFormatter
+    public class ceiling : SingleValueNotNullFormatter, RSBFormatter
     {
         public  string Info()
         {

@@ -1,6 +1,6 @@
 namespace MelmeTro.Formatters
 {
-    public class center : SingleValueNotNullFormatter, MIRORELFormatter
+    public class center : SingleValueNotNullFormatter, RSBFormatter
     {
         public  string Info()
         {
@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
         public override	string Format(string aval, string[] param)
         {
             if (param.Length < 1)
-                throw new MIRORELException(GetType().Name, "You must set one parameter.");
+                throw new RSBException(GetType().Name, "You must set one parameter.");
 
             char padchar = ' ';
             // Only the first character of the second parameter is used.

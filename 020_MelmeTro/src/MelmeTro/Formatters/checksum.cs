@@ -4,7 +4,7 @@ namespace MelmeTro.Formatters
     /// <summary>
     /// Computes a single modulo-10 check digit over the attribute's characters.
     /// </summary>
-    public class checksum : SingleValueNotNullFormatter, MIRORELFormatter
+    public class checksum : SingleValueNotNullFormatter, RSBFormatter
     {
         const int GS1_128 = 0;
 
@@ -28,7 +28,7 @@ namespace MelmeTro.Formatters
             {
                 if (!String.Equals("GS1-128", param[0]))
                 {
-                    throw new MIRORELException("checksum", "Unknown checksum type: " + param[0] + ".");
+                    throw new RSBException("checksum", "Unknown checksum type: " + param[0] + ".");
                 }
             }
 

@@ -5,7 +5,7 @@ namespace MelmeTro.Formatters
     /// Compares the attribute date with a parameter date, or with the default date when the
     /// parameter is absent.
     /// </summary>
-    public class compare : SingleValueNotNullFormatter, MIRORELFormatter
+    public class compare : SingleValueNotNullFormatter, RSBFormatter
     {
         public  string Info()
         {
@@ -43,7 +43,7 @@ namespace MelmeTro.Formatters
             }
             catch (Exception e)
             {
-                throw new MIRORELException(GetType().Name, e.Message);
+                throw new RSBException(GetType().Name, e.Message);
             }
         }
     }

@@ -4,7 +4,7 @@ namespace MelmeTro.Formatters
     /// <summary>
     /// Yields caller-chosen strings instead of true/false when extra parameters are given.
     /// </summary>
-    public class contains : SingleValueNotNullFormatter, MIRORELFormatter
+    public class contains : SingleValueNotNullFormatter, RSBFormatter
     {
         public  string Info() {
             string strInfo = "<mirorel:info title='[rss:attr | " + GetType().Name + "(value[, ifcontains][, ifnotcontains])]' desc='Returns true (or ifcontains) if the attribute value contains the parameter value, false (or ifnotcontains) otherwise.'>";
@@ -23,7 +23,7 @@ namespace MelmeTro.Formatters
             string ifnotcontains = MelmeTro.Formatters.Core.FALSE;
 
             if (param.Length < 1)
-                throw new MIRORELException(GetType().Name, "You must set at least one parameter.");
+                throw new RSBException(GetType().Name, "You must set at least one parameter.");
 
             if (param.Length > 1)
                 ifcontains = param[1];

@@ -5,7 +5,7 @@ namespace MelmeTro.Formatters
     /// <summary>
     /// Counts occurrences of the first parameter in the attribute value.
     /// </summary>
-    public class count : SingleValueNotNullFormatter, MIRORELFormatter
+    public class count : SingleValueNotNullFormatter, RSBFormatter
     {
         public  string Info()
         {
@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
         public override	string Format(string aval, string[] param)
         {
             if (param.Length < 1)
-                throw new MIRORELException(GetType().Name, "You must set at least one parameter.");
+                throw new RSBException(GetType().Name, "You must set at least one parameter.");
 
             string rex = param[0];
             int o = 0, pos = 0;

@@ -3,7 +3,7 @@ namespace MelmeTro.Formatters
     /// <summary>
     /// Delegates entirely to the inherited CSVEscape helper.
     /// </summary>
-    public class csvescape : SingleValueNotNullFormatter, MIRORELFormatter
+    public class csvescape : SingleValueNotNullFormatter, RSBFormatter
     {
         public  string Info()
         {

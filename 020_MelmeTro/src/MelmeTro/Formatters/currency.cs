@@ -6,7 +6,7 @@ namespace MelmeTro.Formatters
     /// <summary>
     /// Formats a number as en-US currency with a configurable number of decimals.
     /// </summary>
-    public class currency : SingleValueNotNullFormatter, MIRORELFormatter
+    public class currency : SingleValueNotNullFormatter, RSBFormatter
     {
         public  string Info()
         {

@@ -4,7 +4,7 @@ namespace MelmeTro.Formatters
     /// <summary>
     /// Adds a signed count of a chosen interval to the attribute date and formats the result.
     /// </summary>
-    public class dateadd : SingleValueNotNullFormatter, MIRORELFormatter
+    public class dateadd : SingleValueNotNullFormatter, RSBFormatter
     {
         public  string Info()
         {
@@ -65,7 +65,7 @@ namespace MelmeTro.Formatters
                 else if (interval.Equals("millisecond"))
                     retval.AddDays(value);
                 else
-                    throw new MIRORELException(GetType().Name, "Wrong interval specified.");
+                    throw new RSBException(GetType().Name, "Wrong interval specified.");
 
                 // A null format leaves the output to FormatDefault's own default.
                 return retval.FormatDefault(outputformat);
@@ -73,7 +73,7 @@ namespace MelmeTro.Formatters
             }
             catch (Exception e)
             {
-                throw new MIRORELException(GetType().Name, e.Message);
+                throw new RSBException(GetType().Name, e.Message);
             }
         }
     }

@@ -3,7 +3,7 @@ using System.Xml.XPath;
 using MelmeTro;
 using Formattersu;
 namespace MelmeTro.Formatters {
-public class datediff : SingleValueNotNullFormatter, MIRORELFormatter {
+public class datediff : SingleValueNotNullFormatter, RSBFormatter {
 		public string Info() {
 		string info = $@"<mirorel:info title='[rss:attr | {FormatterUtil.GetTypeName(this)}([interval][, value][, inputformat])]' desc='Returns the difference (in units specified by the first parameter) between now and the date specified by the second parameter.'><ns prefix='Date'           name=http://www.vendor.example/formatters/date /><input name='interval' desc='The optional interval you want the result in. Specify day, hour, minute, second, or millisecond.' default='Minute' values='Day,Hour,Minute,Second,Millisecond'/><input name='value' desc='The optional string representation of the date to compare with attribute value. Default is now.'/><input name='inputformat' desc='The optional input format specifier. Default is autodetected.'/><output desc='The difference between the two dates.'/></mirorel:info>";
 		return (info);
@@ -57,7 +57,7 @@ public class datediff : SingleValueNotNullFormatter, MIRORELFormatter {
 			string result = FormatterUtil.ToText(date.Difference(compareDate, unit));
 			return (result);
 		} catch (Exception exc) {
-			throw new MIRORELException(FormatterUtil.GetTypeName(this), FormatterUtil.GetInnerException(exc));
+			throw new RSBException(FormatterUtil.GetTypeName(this), FormatterUtil.GetInnerException(exc));
 		}
 	}
 }

@@ -4,7 +4,7 @@ using Formattersu;
 
 namespace MelmeTro.Formatters
 {
-	public class floor : SingleValueNotNullFormatter, MIRORELFormatter
+	public class floor : SingleValueNotNullFormatter, RSBFormatter
 	{
 		public string Info()
 		{

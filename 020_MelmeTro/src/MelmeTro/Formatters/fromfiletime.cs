@@ -5,7 +5,7 @@ using Formattersu;
 
 namespace MelmeTro.Formatters
 {
-	public class fromfiletime : SingleValueNotNullFormatter, MIRORELFormatter
+	public class fromfiletime : SingleValueNotNullFormatter, RSBFormatter
 	{
 		public string Info()
 		{
@@ -28,7 +28,7 @@ namespace MelmeTro.Formatters
 			catch (Exception ex)
 			{
 				// Any conversion or formatting failure is reported under this formatter's name.
-				throw new MIRORELException(FormatterUtil.OT(this), FormatterUtil.OX(ex));
+				throw new RSBException(FormatterUtil.OT(this), FormatterUtil.OX(ex));
 			}
 		}
 

@@ -6,7 +6,7 @@ using Formattersu;
 
 namespace MelmeTro.Formatters
 {
-	public class getfullpath : SingleValueNotNullFormatter, MIRORELFormatter
+	public class getfullpath : SingleValueNotNullFormatter, RSBFormatter
 	{
 		public string Info()
 		{
@@ -43,7 +43,7 @@ namespace MelmeTro.Formatters
 		}
 	}
 
-	public class getcwd : MIRORELFormatter
+	public class getcwd : RSBFormatter
 	{
 		public string Info()
 		{
@@ -69,12 +69,12 @@ namespace MelmeTro.Formatters
 			{
 				// Only IOException is wrapped; other exceptions from reading the directory
 				// propagate unchanged.
-				throw new MIRORELException(FormatterUtil.OT(this), "Could not get current directory: " + FormatterUtil.OX(ex));
+				throw new RSBException(FormatterUtil.OT(this), "Could not get current directory: " + FormatterUtil.OX(ex));
 			}
 		}
 	}
 
-	public class getlength : SingleValueNotNullFormatter, MIRORELFormatter
+	public class getlength : SingleValueNotNullFormatter, RSBFormatter
 	{
 		public string Info()
 		{
@@ -92,7 +92,7 @@ namespace MelmeTro.Formatters
 		}
 	}
 
-	public class getrootpath : SingleValueNotNullFormatter, MIRORELFormatter
+	public class getrootpath : SingleValueNotNullFormatter, RSBFormatter
 	{
 		public string Info()
 		{

@@ -3,7 +3,7 @@ using MelmeTro;
 
 namespace MelmeTro.Formatters
 {
-	public class googlemeter : MIRORELFormatter
+	public class googlemeter : RSBFormatter
 	{
 		public string Info()
 		{

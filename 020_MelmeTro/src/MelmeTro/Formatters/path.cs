@@ -17,7 +17,7 @@ namespace MelmeTro.Formatters
 		}
 	}
 
-	public class getfilesize : SingleValueNotNullFormatter, MIRORELFormatter
+	public class getfilesize : SingleValueNotNullFormatter, RSBFormatter
 	{
 		public string Info()
 		{
@@ -49,7 +49,7 @@ namespace MelmeTro.Formatters
 		}
 	}
 
-	public class filetimenow : SingleValueFormatter, MIRORELFormatter
+	public class filetimenow : SingleValueFormatter, RSBFormatter
 	{
 		public string Info()
 		{
@@ -67,7 +67,7 @@ namespace MelmeTro.Formatters
 		}
 	}
 
-	public class lfind : SingleValueNotNullFormatter, MIRORELFormatter
+	public class lfind : SingleValueNotNullFormatter, RSBFormatter
 	{
 		public string Info()
 		{
@@ -82,7 +82,7 @@ namespace MelmeTro.Formatters
 			// The substring to search for is required, so an empty parameter list is rejected
 			// before any indexing.
 			if (param.Length < 1)
-				throw new MIRORELException(FormatterUtil.OT(this), "You must set at least one parameter.");
+				throw new RSBException(FormatterUtil.OT(this), "You must set at least one parameter.");
 
 			startIndex = (param.Length > 1) ? FormatterUtil.c(param[1], 0) : 0;
 
@@ -112,7 +112,7 @@ namespace MelmeTro.Formatters
 		}
 	}
 
-	public class flattenxml : SingleValueFormatter, MIRORELFormatter
+	public class flattenxml : SingleValueFormatter, RSBFormatter
 	{
 
 		public string Info()

@@ -8,12 +8,12 @@ using MelmeTro;
 namespace MelmeTro.BeldeVio
 {
 	/// <summary>
-	/// Serializes an MIRORELItem into a vCard component.
+	/// Serializes an RSBItem into a vCard component.
 	/// </summary>
 	internal sealed class MIRORELItemVCardSerializer : MIRORELItemSerializer, IVCardpEvents
 	{
 		private StringBuilder mResult;
-		private MIRORELException lastError = null;
+		private RSBException lastError = null;
 		private string lastProperty = "";
 
 		private bool cardpropertyonly = false;
@@ -95,7 +95,7 @@ namespace MelmeTro.BeldeVio
 		{
 			Guard();
 
-			MIRORELContext ctx = this.GetContext();
+			RSBContext ctx = this.GetContext();
 
 			bool isCardp = !(ctx.GetInput("cardpropertyonly").Equals("false"));
 
@@ -170,7 +170,7 @@ namespace MelmeTro.BeldeVio
 			}
 			catch (Exception e) 
 			{
-				lastError = new MIRORELException("mirorel:write", e.Message);
+				lastError = new RSBException("mirorel:write", e.Message);
 			}
 
 			if (lastError != null) 
@@ -181,7 +181,7 @@ namespace MelmeTro.BeldeVio
 
 		private void WriteProperty(StreamWriter writer, string property, bool isKnownProperty) 
 		{
-			MIRORELContext ctx = this.GetContext();
+			RSBContext ctx = this.GetContext();
 
 			int count = ctx.GetInputCount(property);
 				
@@ -200,7 +200,7 @@ namespace MelmeTro.BeldeVio
 
 		private void WriteProperty(StreamWriter writer, string property, int index, bool isKnownProperty) 
 		{
-			MIRORELContext ctx = this.GetContext();
+			RSBContext ctx = this.GetContext();
 			string name = property;
 			string parameterName = property.ToUpper();
 				
@@ -278,7 +278,7 @@ namespace MelmeTro.BeldeVio
 		{
 			Guard();
 
-			MIRORELContext ctx = this.GetContext();
+			RSBContext ctx = this.GetContext();
 			cardpropertyonly = !(ctx.GetInput("cardpropertyonly").Equals("false"));
 			CVCardp __Vcardp = new CVCardp(this);
 	
@@ -294,7 +294,7 @@ namespace MelmeTro.BeldeVio
 			} 
 			catch (Exception) 
 			{
-				throw new MIRORELException("mirorel:read", "Unable to read from the file.");
+				throw new RSBException("mirorel:read", "Unable to read from the file.");
 			}
 
 			__Vcardp.Do_Input(input.ToString());
@@ -328,7 +328,7 @@ namespace MelmeTro.BeldeVio
 				counter.Increment();
 			}
 
-			MIRORELContext ctx = this.GetContext();
+			RSBContext ctx = this.GetContext();
 
 			Tokenizer tokens = new Tokenizer();
 
@@ -557,13 +557,13 @@ namespace MelmeTro.BeldeVio
 					SetOutput(ctx, name+"#"+counter.count, value);
 				}
 			} 
-			catch (MIRORELException e) 
+			catch (RSBException e) 
 			{
 				lastError = e;
 			}
 		}
 
-		private void SetOutput(MIRORELContext ctx, string name, string value) 
+		private void SetOutput(RSBContext ctx, string name, string value) 
 		{
 			try 
 			{
@@ -573,7 +573,7 @@ namespace MelmeTro.BeldeVio
 					ctx.SetOutput(name, value);
 				}
 			} 
-			catch (MIRORELException e) 
+			catch (RSBException e) 
 			{
 				lastError = e;
 			}
@@ -581,7 +581,7 @@ namespace MelmeTro.BeldeVio
 
 		public void FireParameter(string parameter, string value) 
 		{
-			MIRORELContext ctx = GetContext();
+			RSBContext ctx = GetContext();
 			if (ctx != null) 
 			{
 				PrivateCounter counter = (PrivateCounter)propertyCounter[lastProperty];
@@ -589,7 +589,7 @@ namespace MelmeTro.BeldeVio
 				{
 					ctx.SetOutput(lastProperty+"_"+parameter+"#"+counter.count, value);
 				} 
-				catch (MIRORELException e) 
+				catch (RSBException e) 
 				{
 					lastError = e;
 				}

@@ -12,9 +12,9 @@ namespace MelmeTro.FileOps
 	/// Lists a folder's entries as feed items, one item per entry, with the entry's details set as
 	/// outputs before each push.
 	/// </summary>
-	public class ListDir : MIRORELOperation, MIRORELCallback
+	public class ListDir : RSBOperation, RSBCallback
 	{
-		private MIRORELContext _ctx;
+		private RSBContext _ctx;
 		private bool _listFiles= true;
 		private bool _listDirs= true;
 		private bool _recurse= false;
@@ -45,14 +45,14 @@ namespace MelmeTro.FileOps
 
 		private void ProcessRDDirectory(string path)
 		{
-			MIRORELItem query = _ctx.CreateItem();
-			MIRORELItem resources = _ctx.CreateItem();
+			RSBItem query = _ctx.CreateItem();
+			RSBItem resources = _ctx.CreateItem();
 			query.SetAttr("path", _ctx.GetInput("file"));
 
 			_ctx.Call("rdListBlobs", query, this, resources, null);
 		}
 
-		public void FireItem(MIRORELItem item) {}
+		public void FireItem(RSBItem item) {}
 
 		/// <summary>
 		/// Files are pushed before folders for each folder, and with recursion a folder's own
@@ -116,7 +116,7 @@ namespace MelmeTro.FileOps
 		internal sealed class ListingState
 		{
 			internal bool HasMore;
-			internal MIRORELException Error;
+			internal RSBException Error;
 			internal EntryCollection EntryList;
 			internal ObjectList Options;
 		}

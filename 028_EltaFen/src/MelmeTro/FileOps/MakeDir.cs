@@ -11,7 +11,7 @@ namespace MelmeTro.FileOps
 	/// When successful, it will push an item that will contain 
 	/// the full path and the creation date of the created directory.
 	/// </summary>
-	public class MakeDir : MIRORELOperation
+	public class MakeDir : RSBOperation
 	{ 
 		public string Info() 
 		{
@@ -29,9 +29,9 @@ namespace MelmeTro.FileOps
 
 		/// <summary>
 		/// Creates the folder and pushes one item with its path and creation time; any failure
-		/// surfaces as a MIRORELException.
+		/// surfaces as a RSBException.
 		/// </summary>
-		public void Exec(MIRORELContext ctx) 
+		public void Exec(RSBContext ctx) 
 		{
 			IFileService rfs = (FileServiceRouter)ctx.GetService("file.service");
 			string path;
@@ -41,9 +41,9 @@ namespace MelmeTro.FileOps
 			}
 			catch (Exception e)
 			{
-				// Errors from mapping or transcoding the path are rethrown as MIRORELException so
+				// Errors from mapping or transcoding the path are rethrown as RSBException so
 				// callers see a single exception type.
-				throw new MIRORELException("file:MakeDir", FileUtils.GetExceptionMessage(e));
+				throw new RSBException("file:MakeDir", FileUtils.GetExceptionMessage(e));
 			}
 
 			string options = "";

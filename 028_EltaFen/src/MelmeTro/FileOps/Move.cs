@@ -8,12 +8,12 @@ namespace MelmeTro.FileOps
 	/// <summary>
 	/// Moves a file or directory to the path specified.
 	/// </summary>
-	public class Move : MIRORELOperation
+	public class Move : RSBOperation
 	{
 		internal string _sdir = null;
 		internal bool _isFile = false;
 		internal bool _force = false;
-		internal MIRORELContext _ctx = null;
+		internal RSBContext _ctx = null;
 		internal IFileService _rfs = null;
 
 		public string Info() 

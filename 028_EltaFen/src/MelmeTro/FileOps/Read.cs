@@ -8,7 +8,7 @@ namespace MelmeTro.FileOps
 	/// <summary>
 	/// Reads a text file and pushes the data out.
 	/// </summary>
-	public class Read : MIRORELOperation
+	public class Read : RSBOperation
 	{ 
 		public string Info() 
 		{
@@ -27,9 +27,9 @@ namespace MelmeTro.FileOps
 		/// Reads the whole file into memory, decodes it once in the chosen encoding, and pushes it
 		/// as a single item.
 		/// </summary>
-		public void Exec(MIRORELContext ctx) 
+		public void Exec(RSBContext ctx) 
 		{
-			MIRORELFileService svc = (FileServiceRouter)ctx.GetService("file.service");
+			RSBFileService svc = (FileServiceRouter)ctx.GetService("file.service");
 			string path;
 			try
 			{
@@ -37,7 +37,7 @@ namespace MelmeTro.FileOps
 			}
 			catch (Exception e)
 			{
-				throw new MIRORELException("file:read", FileUtils.GetExceptionMessage(e));
+				throw new RSBException("file:read", FileUtils.GetExceptionMessage(e));
 			}
 			string fileName;
 			string data = "";
@@ -67,7 +67,7 @@ namespace MelmeTro.FileOps
 			}
 			catch (IOException e)
 			{
-				throw new MIRORELException("file:read", FileUtils.GetExceptionMessage(e));
+				throw new RSBException("file:read", FileUtils.GetExceptionMessage(e));
 			}
 
 			ctx.SetOutput("data", data);

@@ -9,7 +9,7 @@ namespace MelmeTro.FileOps
 	/// <summary>
 	/// Reads a text file and pushes the data out.
 	/// </summary>
-	public class ReadLine : MIRORELOperation
+	public class ReadLine : RSBOperation
 	{ 
 		public string Info() 
 		{
@@ -30,7 +30,7 @@ namespace MelmeTro.FileOps
 		/// Pushes one item for each separator found, numbering lines from 1, then pushes whatever
 		/// follows the last separator as a final line.
 		/// </summary>
-		public void Exec(MIRORELContext ctx) 
+		public void Exec(RSBContext ctx) 
 		{
 			IFileService svc = (FileServiceRouter)ctx.GetService("file.service");
 			string path;
@@ -40,7 +40,7 @@ namespace MelmeTro.FileOps
 			}
 			catch (Exception e)
 			{
-				throw new MIRORELException("file:readLine", FileUtils.GetExceptionMessage(e));
+				throw new RSBException("file:readLine", FileUtils.GetExceptionMessage(e));
 			}
 			string fileName;
 			string separator="\n";
@@ -81,7 +81,7 @@ namespace MelmeTro.FileOps
 			}
 			catch (IOException e)
 			{
-				throw new MIRORELException("file:read", FileUtils.GetExceptionMessage(e));
+				throw new RSBException("file:read", FileUtils.GetExceptionMessage(e));
 			}
 		}
 		/// <summary>

@@ -115,7 +115,7 @@ namespace Community.CsharpSqlite.SQLiteClient
             return ((string)(object)text).EndsWith((string)(object)value, comparison);
         }
 
-        internal static void SetErrorDetails<T0, T1>(T1 exception, T0 details, short reserved1, short reserved2) where T0 : class where T1 : MelmeTro.MIRORELException
+        internal static void SetErrorDetails<T0, T1>(T1 exception, T0 details, short reserved1, short reserved2) where T0 : class where T1 : MelmeTro.RSBException
         {
             exception.SetDetails((string)(object)details);
         }
