@@ -9,10 +9,10 @@ namespace MelmeTro {
 		/// callback.
 		/// </summary>
 		public class MIRORELCaller : RSBCallback {
-			private     MelmeTro.core.RSBItem local_item;
-			private     MelmeTro.core.RSBItem server_item;
+			private     MelmeTro.RSBItem local_item;
+			private     MelmeTro.RSBItem server_item;
 			private     bool has_value;
-			private     MelmeTro.core.RSBContext ctx;
+			private     MelmeTro.RSBContext ctx;
 
 			public MIRORELCaller(RSBContext ctx) {
 this.ctx = ctx;
@@ -35,13 +35,13 @@ server_item = ctx.CreateItem();
 			public void Call(String op) {
 				// A new header item and fault item are made on each call and are not kept
 				// afterwards.
-				MelmeTro.core.RSBItem header_item = ctx.CreateItem();
-				MelmeTro.core.RSBItem fault_item = ctx.CreateItem();
+				MelmeTro.RSBItem header_item = ctx.CreateItem();
+				MelmeTro.RSBItem fault_item = ctx.CreateItem();
 				ctx.Call(op, local_item, this, header_item, fault_item);	}
 
 
 //Callback method
-			public void FireItem(core.RSBItem item) {
+			public void FireItem(RSBItem item) {
 				// Each fired item is copied over the same reply item, so after several fires
 				// GetAttr reads what the last one copied.
 				if(server_item != null) {

@@ -4,12 +4,8 @@ using System.Web;
 using Formattersu;
 using MelmeTro.FeedFormatters;
 using MelmeTro.ItemFormatters;
-using MelmeTro.SchemaFormatters;
-using MelmeTro.Util;
 using System.Collections;
-using MelmeTro.MIRORELConfiguration;
 
-using MelmeTro.Formatters.filter;
 
 namespace MelmeTro.Formatters
 {

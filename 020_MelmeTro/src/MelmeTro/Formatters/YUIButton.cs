@@ -2,14 +2,6 @@ using System;
 using System.Text;
 using MelmeTro;
 using System.Web;
-using MelmeTro.Library.Settings;
-using MelmeTro.Library.Connection.Http;
-using MelmeTro.Library.Generic;
-using MelmeTro.Library;
-using MelmeTro.Library.Utilities;
-using MelmeTro.Library.Formatters.Data.Retriever;
-using MelmeTro.Library.FeedDesign;
-using MelmeTro.Library.Formatters;
 
 namespace MelmeTro.Formatters
 {

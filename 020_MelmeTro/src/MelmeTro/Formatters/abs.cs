@@ -4,11 +4,7 @@ using System.Web;
 using Formattersu;
 using MelmeTro.FeedFormatters;
 using MelmeTro.ItemFormatters;
-using MelmeTro.SchemaFormatters;
-using MelmeTro.Util;
-using MelmeTro.MIRORELConfiguration;
 
-using MelmeTro.Formatters.filter;
 
 namespace MelmeTro.Formatters
 {

@@ -1,12 +1,8 @@
 using System.Web;
 using Formattersu;
 using MelmeTro.ItemFormatters;
-using MelmeTro.SchemaFormatters;
-using MelmeTro.Util;
-using MelmeTro.MIRORELConfiguration;
 using MelmeTro.FeedFormatters;
 
-using MelmeTro.Formatters.xml;
 
 namespace MelmeTro.Formatters
 {

@@ -36,5 +36,15 @@ namespace MelmeTro.Formatters
             string outs = (aval.IndexOf(param[0]) >=0) ? ifcontains : ifnotcontains;
             return outs;
         }
+
+        /// <summary>
+        /// Holds the text, read cursor and last token kind of Formattersu.ExpressionParser.
+        /// </summary>
+        internal sealed class ContainsState
+        {
+            internal string Text;
+            internal int Start;
+            internal int Limit;
+        }
     }
 }

@@ -59,5 +59,13 @@ namespace MelmeTro.Formatters
 
 			return rvalue;
 		}
+
+		/// <summary>
+		/// Holds the list behind Formattersu.ResultStack.
+		/// </summary>
+		internal sealed class Holder
+		{
+			internal System.Collections.ArrayList Items;
+		}
 	}
 }

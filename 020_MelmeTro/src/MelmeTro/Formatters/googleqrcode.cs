@@ -1,7 +1,5 @@
 using System;
 using MelmeTro;
-using SQL = MelmeTro.SQL;
-using MelmeTro.DAO;
 
 namespace MelmeTro.Formatters
 {

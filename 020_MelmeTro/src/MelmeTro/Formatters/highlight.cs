@@ -2,8 +2,6 @@ using System;
 using System.Collections.Specialized;
 using System.Text.RegularExpressions;
 using MelmeTro;
-using SQL = MelmeTro.SQL;
-using MelmeTro.DAO;
 
 namespace MelmeTro.Formatters
 {

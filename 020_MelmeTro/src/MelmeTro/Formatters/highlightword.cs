@@ -1,8 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 using MelmeTro;
-using SQL = MelmeTro.SQL;
-using MelmeTro.DAO;
 
 namespace MelmeTro.Formatters
 {

@@ -1,6 +1,4 @@
 using MelmeTro;
-using SQL = MelmeTro.SQL;
-using MelmeTro.DAO;
 
 namespace MelmeTro.Formatters
 {

@@ -89,5 +89,13 @@ namespace MelmeTro.Formatters
 
 			return ret;
 		}
+
+		/// <summary>
+		/// Holds the read position of Formattersu.ListCursor.
+		/// </summary>
+		internal sealed class PathState
+		{
+			internal int Position;
+		}
 	}
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
-using MelmeTro.Formatters.Formattersu;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
