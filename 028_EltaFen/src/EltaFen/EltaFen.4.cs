@@ -123,9 +123,9 @@ namespace EltaFen
         public const int ItemFormatterKind = 3;
         public const int FeedFormatterKind = 4;
         public const int ScriptKind = 5;
-        public const string FormattersPrefix = "RSSBus.Formatters.";
-        public const string FeedFormattersPrefix = "RSSBus.FeedFormatters.";
-        public const string ItemFormattersPrefix = "RSSBus.ItemFormatters.";
+        public const string FormattersPrefix = "MelmeTro.Formatters.";
+        public const string FeedFormattersPrefix = "MelmeTro.FeedFormatters.";
+        public const string ItemFormattersPrefix = "MelmeTro.ItemFormatters.";
 
         private AsnInteger.NameEntry entry = new AsnInteger.NameEntry();
 
@@ -212,10 +212,10 @@ namespace EltaFen
 
         /// <summary>
         /// Candidate names are tried in a fixed order, and the first type that creates an instance
-        /// of the requested kind wins. The order is the alias as given, then "RSSBus." plus the
-        /// alias. For the three formatter kinds it goes on to "RSSBus.Formatters." plus the alias,
+        /// of the requested kind wins. The order is the alias as given, then "MelmeTro." plus the
+        /// alias. For the three formatter kinds it goes on to "MelmeTro.Formatters." plus the alias,
         /// its normalized form and the normalized raw name. Item formatters then try the same forms
-        /// under "RSSBus.ItemFormatters.". Feed formatters try "RSSBus.FeedFormatters." with the
+        /// under "MelmeTro.ItemFormatters.". Feed formatters try "MelmeTro.FeedFormatters." with the
         /// alias, the lower-cased alias and the lower-cased raw name. Reordering the steps changes
         /// which type wins when several names resolve.
         /// </summary>
@@ -232,11 +232,11 @@ namespace EltaFen
             object instance = CreateIfKind((MethodResolver)loader.lD(alias, kind), kind);
             if (instance == null)
             {
-                instance = CreateIfKind(loader.lD(EventDispatcher.JoinPair<string, string>("RSSBus.", alias, 371, 311), kind) as MethodResolver, kind);
+                instance = CreateIfKind(loader.lD(EventDispatcher.JoinPair<string, string>("MelmeTro.", alias, 371, 311), kind) as MethodResolver, kind);
                 if (instance == null)
                 {
                     instance = CreateIfKind((MethodResolver)loader.lD(alias, kind), kind);
-                    // Operations never get past the "RSSBus." attempt, because the prefixed
+                    // Operations never get past the "MelmeTro." attempt, because the prefixed
                     // formatter names apply only to formatter kinds.
                     if (instance == null && (kind == FormatterKind || kind == ItemFormatterKind || kind == FeedFormatterKind))
                     {
@@ -267,7 +267,7 @@ namespace EltaFen
                             if (instance == null)
                             {
                                 // For example, alias "Atom" is tried here as
-                                // "RSSBus.FeedFormatters.atom".
+                                // "MelmeTro.FeedFormatters.atom".
                                 instance = CreateIfKind((MethodResolver)loader.lD(FeedFormattersPrefix + alias.ToLowerInvariant(), kind), kind);
                             }
                             if (instance == null)

@@ -368,7 +368,7 @@ namespace EltaFen
                 else
                 {
                     // With no class, the call goes to the built-in function library.
-                    pClass = "RSSBus.BeldeVio.RSBFunctions";
+                    pClass = "MelmeTro.BeldeVio.RSBFunctions";
                 }
 
                 // The evaluated variables are the function's arguments in order. They are null if

@@ -140,8 +140,8 @@ namespace EltaFen {
             if (((j == 2) 
                         || ((j == 3) 
                         || (j == 4))) 
-                        && ((ad = w.IndexOf("RSSBus.Formatters.")) != -1)) {
-                w = ByteConverter.SubstringFrom(w, (ad + "RSSBus.Formatters.".Length)).ToLower();
+                        && ((ad = w.IndexOf("MelmeTro.Formatters.")) != -1)) {
+                w = ByteConverter.SubstringFrom(w, (ad + "MelmeTro.Formatters.".Length)).ToLower();
             }
             return w;
         }

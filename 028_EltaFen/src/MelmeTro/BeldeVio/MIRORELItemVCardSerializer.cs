@@ -10,7 +10,7 @@ namespace MelmeTro.BeldeVio
 	/// <summary>
 	/// Serializes an RSBItem into a vCard component.
 	/// </summary>
-	internal sealed class MIRORELItemVCardSerializer : MIRORELItemSerializer, IVCardpEvents
+	internal sealed class RSBItemVCardSerializer : RSBItemSerializer, IVCardpEvents
 	{
 		private StringBuilder mResult;
 		private RSBException lastError = null;
@@ -25,7 +25,7 @@ namespace MelmeTro.BeldeVio
 		private static Hashtable KnownProperties;
 		private static object NONEVALUE = new Object();
 
-		static MIRORELItemVCardSerializer() 
+		static RSBItemVCardSerializer() 
 		{
 			KnownProperties = new Hashtable(41);
 			// general
