@@ -20,11 +20,11 @@ namespace FenreNix
 			_aspNetHost = new AspNetServerHost();
 		}
 
-		public bool ProtocolSupported {
+		public bool Enable {
 			get { return true; }
 		}
 
-		public bool IsStarted {
+		public bool Started {
 			get { return _started; }
 		}
 
@@ -57,6 +57,8 @@ namespace FenreNix
 				_aspNetHost.SetRestartPending(
 					(config.GetValue("requestclientcert") != null && ((string) config.GetValue("requestclientcert")).ToLower() == "true"));
 					
+				if (config.GetValue("hostname") != null)
+					_aspNetHost.SetHostName(config.GetValue("hostname"));
 				_aspNetHost.SetBindPort(ACast.getInt32((string) plainport));
 				_aspNetHost.SetPort(ACast.getInt32((string) sslport));
 				string applicationPath = Directory.GetParent(typeof(AspNetListener).Assembly.Location).Parent.FullName;

@@ -227,7 +227,7 @@ namespace FenreNix {
         this.running = true;
         bool d = this.listenerState.listener.IsListening;
         if (!d) {
-          IO.t("#(Re)Starting server.");
+          Debugger.TR("#(Re)Starting server.");
           this.listenerState.Prefix = IntStack.ResolveFullPath(this.listenerState.Prefix, 293, 'Ů');
           d = string.IsNullOrEmpty(this.listenerState.Path);
           if (!d) {
@@ -285,7 +285,7 @@ namespace FenreNix {
         }
 
         this.InitializeApplication();
-        IO.t("#(Re)Start successful.");
+        Debugger.TR("#(Re)Start successful.");
       }
     }
 
@@ -294,7 +294,7 @@ namespace FenreNix {
     /// StartServer.
     /// </summary>
     public void StopServer() {
-      IO.t("#Stopping server.");
+      Debugger.TR("#Stopping server.");
       this.running = false;
       this.listenerState.listener.Stop();
       this.listenerState.listener.Close();
@@ -309,19 +309,19 @@ namespace FenreNix {
       try {
         // The format string skips index 6, so the seventh argument is passed but not written to
         // the log.
-        IO.G("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{7} {8}", new object[] {
+        Debugger.TR("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{7} {8}", new object[] {
           TripleDesCrypto.GetTimestamp('R', 69),
-          c.b(),
-          c.y(),
-          c.Q(),
-          c.V(),
-          c.Z(),
-          c.F(),
+          c.GetRemoteAddress(),
+          c.GetRemotePort(),
+          c.GetHttpVerbName(),
+          c.GetRawUrl(),
+          c.GetHttpVersion(),
+          c.GetLocalAddress(),
           d,
           f
         });
       } catch (Exception ex) {
-        IO.b(new StringBuilder().Append("Error logging request: ").Append(NativeHelpers.GetExceptionMessage(ex, 'ˆ', 'ʅ')).ToString());
+        Debugger.D(new StringBuilder().Append("Error logging request: ").Append(NativeHelpers.GetExceptionMessage(ex, 'ˆ', 'ʅ')).ToString());
       }
     }
 
@@ -334,12 +334,12 @@ namespace FenreNix {
           this.listenerState.Ready = true;
           this.frameworkPath = this.GetFrameworkPath();
           this.aspNetHost = (MelmeTro.core.CAspNetHost)ApplicationHost.CreateApplicationHost(typeof(MelmeTro.core.CAspNetHost), this.listenerState.Host, this.listenerState.Prefix);
-          this.aspNetHost.j = this.listenerState.Host;
-          this.aspNetHost.y = IntStack.ResolveFullPath(this.listenerState.Prefix, 381, 'Ķ');
-          this.aspNetHost.m = this.frameworkPath;
+          this.aspNetHost.VirtualDir = this.listenerState.Host;
+          this.aspNetHost.ApplicationPath = IntStack.ResolveFullPath(this.listenerState.Prefix, 381, 'Ķ');
+          this.aspNetHost.MachineInstallDirectory = this.frameworkPath;
           // frameworkPath must already end in a backslash for these config paths to be valid.
-          this.aspNetHost.a = new StringBuilder().Append(this.frameworkPath).Append("CONFIG\\machine.config").ToString();
-          this.aspNetHost.d = new StringBuilder().Append(this.frameworkPath).Append("CONFIG\\web.config").ToString();
+          this.aspNetHost.MachineConfigPath = new StringBuilder().Append(this.frameworkPath).Append("CONFIG\\machine.config").ToString();
+          this.aspNetHost.RootWebConfigPath = new StringBuilder().Append(this.frameworkPath).Append("CONFIG\\web.config").ToString();
           // When the hosted domain unloads, OnAppDomainUnloaded is reached through serverRef and
           // rebuilds the host.
           this.aspNetHost.o.DomainUnload += new EventHandler(this.serverRef.I);
@@ -363,14 +363,14 @@ namespace FenreNix {
         RsaKeyHelper warmUpRequest = new RsaKeyHelper(this, new object());
         warmUpRequest.QR(1);
         warmUpRequest.A(url.ToString());
-        IO.t("Application initialization was successful.");
+        Debugger.TR("Application initialization was successful.");
       } catch (Exception ex) {
-        IO.W("Application initialization failed {0}", ex.Message);
+        Debugger.W("Application initialization failed {0}", new object[] { ex.Message });
       }
     }
 
     public void OnAppDomainUnloaded(object c, EventArgs d) {
-      IO.t("ASP.NET AppDomain unloaded. Reloading...");
+      Debugger.TR("ASP.NET AppDomain unloaded. Reloading...");
       this.InitializeApplication();
     }
 
@@ -387,11 +387,11 @@ namespace FenreNix {
           object obj = null;
           try {
             obj = this.listenerState.listener.EndGetContext(c);
-            IO.W("Connection request accepted from {0}", ((HttpListenerContext)obj).Request.UserAgent);
+            Debugger.W("Connection request accepted from {0}", new object[] { ((HttpListenerContext)obj).Request.UserAgent });
             // Requests are handled on the thread pool so the accept callback returns quickly.
             ThreadPool.QueueUserWorkItem(new WaitCallback(this.ProcessRequest), (HttpListenerContext)obj);
           } catch (Exception ex) {
-            IO.S("EndGetContext() failed {0}", new object[] {
+            Debugger.D("EndGetContext() failed {0}", new object[] {
               NativeHelpers.GetExceptionMessage(ex, '¿', 'ü')
             });
           } finally {
@@ -417,7 +417,7 @@ namespace FenreNix {
         cHTTPContextWrapper = new MelmeTro.core.CHTTPContextWrapper(httpListenerContext, this.GetAuthSchemes(), this.GetAppName(), this.IsRestartPending());
         this.aspNetHost.g(cHTTPContextWrapper);
       } catch (Exception ex) {
-        IO.S("ProcessRequest() failed {0}", new object[] {
+        Debugger.D("ProcessRequest() failed {0}", new object[] {
           NativeHelpers.GetExceptionMessage(ex, '\u008D', 'Î')
         });
         // If the hosted domain was unloaded, the host is rebuilt and the same wrapper is
@@ -429,13 +429,13 @@ namespace FenreNix {
             this.InitializeApplication();
             this.aspNetHost.g(cHTTPContextWrapper);
           } catch (Exception ex2) {
-            IO.S("ProcessRequest() failed {0}", new object[] {
+            Debugger.D("ProcessRequest() failed {0}", new object[] {
               NativeHelpers.GetExceptionMessage(ex2, 'Μ', 'ϟ')
             });
             flag = cHTTPContextWrapper != null;
             if (flag) {
-              cHTTPContextWrapper.H(500, "Internal Server Error.");
-              cHTTPContextWrapper.A();
+              cHTTPContextWrapper.SendStatus(500, "Internal Server Error.");
+              cHTTPContextWrapper.Close();
             }
           }
         } else {
@@ -443,8 +443,8 @@ namespace FenreNix {
           // left as is.
           flag = cHTTPContextWrapper != null;
           if (flag) {
-            cHTTPContextWrapper.H(500, "Internal Server Error.");
-            cHTTPContextWrapper.A();
+            cHTTPContextWrapper.SendStatus(500, "Internal Server Error.");
+            cHTTPContextWrapper.Close();
           }
         }
       }

@@ -116,7 +116,7 @@ namespace FenreNix
 			string result = (string) base.GetFilePath();
 
 			if (result.Contains(".torratia/")) 
-				result = (string) result.Substring(0, result.IndexOf(".torratia/") + 4);
+				result = (string) result.Substring(0, result.IndexOf(".torratia/") + ".torratia".Length);
 
 			return result;
 		}
@@ -168,10 +168,10 @@ namespace FenreNix
 				result = host.ApplicationPath + path;
 			}
 
-			result = result.Replace("/", @"\");
+			result = result.Replace('/', Path.DirectorySeparatorChar);
 
-			if (result.Contains(".torratia\\")) {
-				result = (string) result.Substring(0, result.IndexOf(".torratia\\") + 4);
+			if (result.Contains(".torratia" + Path.DirectorySeparatorChar)) {
+				result = (string) result.Substring(0, result.IndexOf(".torratia" + Path.DirectorySeparatorChar) + ".torratia".Length);
 			}
 
 			return result;

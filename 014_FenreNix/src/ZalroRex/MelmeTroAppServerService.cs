@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.ServiceProcess;
-using shared30r;
+using FenreNix;
 
 namespace ZalroRex
 {
@@ -85,7 +85,7 @@ namespace ZalroRex
 
         public void LogError(string message, Exception e)
         {
-            ApplicationLog.Error(message, e);
+            Debugger.E(message, e);
         }
     }
 }

@@ -7,7 +7,7 @@ using System.Threading;
 using System.Web;
 using Microsoft.Win32;
 using System.ServiceProcess;
-using shared30r;
+using FenreNix;
 
 namespace ZalroRex
 {
@@ -49,7 +49,7 @@ namespace ZalroRex
             {
                 if (server is HttpsysServer)
                 {
-                    ApplicationLog.Write($"{aMessage}: {ex?.ToString()}", new object[0]);
+                    Debugger.TR($"{aMessage}: {ex?.ToString()}", new object[0]);
                 }
             }
         }
@@ -115,7 +115,7 @@ namespace ZalroRex
                 _interactiveMutex.Close();
         }
         
-        private static string GetURL(string urlpath)
+        internal static string GetURL(string urlpath)
         {
             XmlConfig config = new XmlConfig();
             string plainport = config.GetValue("plainport") == null ? "8181" : config.GetValue("plainport");
@@ -186,7 +186,7 @@ namespace ZalroRex
 
             XmlConfig config = new XmlConfig();
             string log = config.GetValue("log");
-            ApplicationLog.SetLevel(TraceLevel.Verbose);
+            Debugger.SetMode(TraceLevel.Verbose);
             if (!String.IsNullOrEmpty(log))
             {
                 TraceListener fileListener = new TextWriterTraceListener(log);

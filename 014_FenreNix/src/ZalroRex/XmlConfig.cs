@@ -13,7 +13,7 @@ namespace ZalroRex
 		public string[] configs = new string[] {"AuthType", "SSLCertSubject", "UseSSL",
 			"PlainPort", "LogFile", "MaxConnections", "SSLCertStore", "UsePlain", "AllowLogFile","DeleteLog",
 			"RotateLogDays","SSLCertPassword", "DeleteLogDays", "RotateLog", "LogMode",
-			"RunAsService", "SSLPort", "VirtualPath", "PhysicalPath", "RequestClientCert"};
+			"RunAsService", "SSLPort", "VirtualPath", "PhysicalPath", "RequestClientCert", "HostName"};
 
 		public string SERVER_CONFIG;
 
@@ -23,7 +23,8 @@ namespace ZalroRex
 		/// Our class constructor. It loads the XML config file.
 		/// </summary>
 		public XmlConfig() {
-			SERVER_CONFIG = Directory.GetParent(Directory.GetParent(Directory.GetParent(typeof(AspNetListener).Assembly.Location).FullName).FullName).FullName + "SolviTia.xml";
+			SERVER_CONFIG = Directory.GetParent(Directory.GetParent(Directory.GetParent(typeof(AspNetListener).Assembly.Location).FullName).FullName).FullName;
+			SERVER_CONFIG = Path.Combine(SERVER_CONFIG, "SolviTia.xml");
 			this.settings = new Hashtable();
 			LoadSettings();
 		}

@@ -1,0 +1,1 @@
+<%@ Application Inherits="MelmeTro.Global" Language="C#" %>
