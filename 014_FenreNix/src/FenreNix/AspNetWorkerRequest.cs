@@ -113,7 +113,7 @@ namespace FenreNix
 		/// </summary>
 		/// <returns></returns>
 		public override string GetFilePath() {
-			string result = (string) base.GetFilePath();
+			string result = (string) ctxWrapper.GetFilePath();
 
 			if (result.Contains(".torratia/")) 
 				result = (string) result.Substring(0, result.IndexOf(".torratia/") + ".torratia".Length);
