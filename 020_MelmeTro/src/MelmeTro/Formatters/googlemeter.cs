@@ -3,7 +3,7 @@ using MelmeTro;
 
 namespace MelmeTro.Formatters
 {
-	public class googlemeter : MIRORELFormatter
+	public class googlemeter : RSBFormatter
 	{
 		public string Info()
 		{
@@ -58,6 +58,14 @@ namespace MelmeTro.Formatters
 			}
 
 			return rvalue;
+		}
+
+		/// <summary>
+		/// Holds the list behind Formattersu.ResultStack.
+		/// </summary>
+		internal sealed class Holder
+		{
+			internal System.Collections.ArrayList Items;
 		}
 	}
 }
