@@ -1,0 +1,79 @@
+using System;
+using QuadeRix;
+using Xunit;
+
+namespace MelmeTro.Server.Tests
+{
+    public class Part017CryptoTests
+    {
+        // Textbook RSA: p = 61, q = 53, n = 3233, e = 17, d = 2753; 65 encrypts to 2790.
+        [Fact]
+        public void BigNumberRsaKnownAnswerAsRsaOaepProviderComputesIt()
+        {
+            BigNumber p = BigNumber.o(61), q = BigNumber.o(53), e = BigNumber.o(17);
+            BigNumber n = p.v(q);
+            BigNumber pMinusOne = p.n(BigNumber.D), qMinusOne = q.n(BigNumber.D);
+            BigNumber d = e.L(pMinusOne.v(qMinusOne));
+            Assert.Equal("2753", d.ToString());
+
+            BigNumber cipher = BigNumber.o(65).Y(e, n);
+            Assert.Equal("2790", cipher.ToString());
+
+            // The CRT private operation of RsaOaepProvider.PrivateKeyOperation.
+            BigNumber resultP = cipher.Y(e.L(pMinusOne), p);
+            BigNumber resultQ = cipher.Y(e.L(qMinusOne), q);
+            BigNumber factor = resultP.n(resultQ).v(q.L(p)).q(p);
+            Assert.Equal("65", resultQ.R(q.v(factor)).ToString());
+            Assert.Equal(12, n.v());
+        }
+
+        [Fact]
+        public void BigIntegerValueRsaKnownAnswerAsCustomRsaProviderComputesIt()
+        {
+            BigIntegerValue n = new BigIntegerValue("3233"), e = new BigIntegerValue("17");
+            BigIntegerValue phi = new BigIntegerValue("60").o(new BigIntegerValue("52"));
+            Assert.Equal("2753", e.wj(phi).ToString());
+            // 2790 = 0x0AE6: big-endian bytes, no sign byte needed.
+            Assert.Equal(new byte[] { 0x0A, 0xE6 }, new BigIntegerValue(1, new byte[] { 65 }).c(e, n).A());
+            Assert.Equal(-1, e.wN(n));
+            BigNumber asBigNumber = e;
+            Assert.Equal(BigNumber.o(17), asBigNumber);
+        }
+
+        // M127 = 2^127 - 1 is prime (Fermat: a^(p-1) = 1 mod p); 2^127 + 1 is divisible by 3.
+        [Fact]
+        public void MultiWordModPowAndPrimalityOfMersenne127()
+        {
+            BigNumber m127 = BigNumber.o(2).w(127).n(BigNumber.D);
+            Assert.Equal("170141183460469231731687303715884105727", m127.ToString());
+            Assert.Equal("7fffffffffffffffffffffffffffffff", m127.ds(16));
+            Assert.Equal(BigNumber.D, new BigNumber("123456789123456789", 10).Y(m127.n(BigNumber.D), m127));
+            Assert.True(m127.da(20));
+            Assert.False(m127.R(BigNumber.o(2)).da(20));
+            Assert.Equal(BigNumber.o(3), m127.R(BigNumber.o(2)).x(BigNumber.o(3)));
+        }
+
+        [Fact]
+        public void ByteFormsFollowAsn1IntegerRules()
+        {
+            // Sign and magnitude: 0x80 needs a leading zero byte to stay positive.
+            Assert.Equal(new byte[] { 0x00, 0x80 }, new BigNumber(1, new byte[] { 0x80 }).b());
+            // Two's complement: 0xFF is -1, and a negative exponent raises the inverse.
+            Assert.Equal("-1", new BigNumber(new byte[] { 0xFF }).ToString());
+            Assert.Equal("3", BigNumber.o(5).Y(new BigNumber(new byte[] { 0xFF }), BigNumber.o(7)).ToString());
+            Assert.Equal("255", new BigNumber("ff", 16).ToString());
+            Assert.Throws<ArithmeticException>(() => BigNumber.o(6).L(BigNumber.o(9)));
+            Assert.Throws<FormatException>(() => new BigNumber("12x4"));
+        }
+
+        [Fact]
+        public void ProbablePrimeHasTheRequestedBitLength()
+        {
+            Random random = new Random(17);
+            BigIntegerValue prime = new BigIntegerValue(128, 100, random);
+            Assert.Equal(128, prime.v());
+            Assert.True(prime.v(100, random));
+            Assert.False(prime.o(new BigIntegerValue("3")).v(100, random));
+        }
+    }
+}
