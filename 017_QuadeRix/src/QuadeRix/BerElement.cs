@@ -30,6 +30,19 @@ namespace QuadeRix
 			return result;
 		}
 
+		/// <summary>IsLengthKnown, as some callers name it.</summary>
+		internal bool o()
+		{
+			return IsLengthKnown();
+		}
+
+		/// <summary>The content bytes, as some callers name them.</summary>
+		internal byte[] i
+		{
+			get { return this.content; }
+			set { this.content = value; }
+		}
+
 		public virtual void WriteTo(BerCodec encoder)
 		{
 			encoder.WriteBytesTagged(this.content, this.tag);

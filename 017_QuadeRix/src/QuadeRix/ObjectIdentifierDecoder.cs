@@ -94,5 +94,18 @@ namespace QuadeRix
 		}
 
 		internal string Oid;
+
+		/// <summary>The dotted identifier, as some callers name it.</summary>
+		internal string Value
+		{
+			get { return this.Oid; }
+			set { this.Oid = value; }
+		}
+
+		internal string b
+		{
+			get { return this.Oid; }
+			set { this.Oid = value; }
+		}
 	}
 }
