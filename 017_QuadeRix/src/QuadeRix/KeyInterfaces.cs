@@ -26,13 +26,13 @@ namespace QuadeRix
 	}
 
 	/// <summary>An RSA public key: GetReader gives the modulus.</summary>
-	internal interface IRsaPublicKeyParts : IReaderSource
+	internal interface IRsaPublicKeyParts : IReaderSource, DsaNativeKey
 	{
 		BigIntegerValue GetPublicExponent();
 	}
 
 	/// <summary>An RSA private key: GetReader gives the modulus.</summary>
-	internal interface IRsaPrivateKeyParts : IReaderSource
+	internal interface IRsaPrivateKeyParts : IReaderSource, IKeyInfo
 	{
 		BigIntegerValue GetPrivateExponent();
 	}
@@ -62,12 +62,12 @@ namespace QuadeRix
 		IDsaParameters GetParameters();
 	}
 
-	internal interface IDsaPublicKeyParts : IDsaKey
+	internal interface IDsaPublicKeyParts : IDsaKey, DsaNativeKey
 	{
 		BigIntegerValue GetY();
 	}
 
-	internal interface IDsaPrivateKeyParts : IDsaKey
+	internal interface IDsaPrivateKeyParts : IDsaKey, IKeyInfo
 	{
 		BigIntegerValue GetX();
 	}

@@ -8,6 +8,12 @@ namespace MelmeTro.IdocportOps
 	/// </summary>
 	public class StartServer : RSBOperation
 	{
+		/// <summary>Holds one key value for the key classes of RsaKeyFactory and DsaKeyFactory.</summary>
+		internal sealed class ServerHolder
+		{
+			internal BigIntegerValue Server;
+		}
+
 		public string Info()
 		{
 			return "<rsb:info desc='Start IDoc Server.'><input name='PortId'  desc='The Port Id.' required='true' /></rsb:info>";
