@@ -16,11 +16,6 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	public const int CompressionNone = 0;
 	public const int CompressionZlib = 1;
 
-	/// <summary>first.Equals(second); the last two arguments are not used.</summary>
-	internal static bool ValuesEqual<T0, T1>(T0 first, T1 second, int check1, int check2) {
-		return first.Equals(second);
-	}
-
 	/// <summary>
 	/// These values match the integers that GetSslModeName and SetSslModeName map to "AUTOMATIC",
 	/// "IMPLICIT", "EXPLICIT" and "NONE".
