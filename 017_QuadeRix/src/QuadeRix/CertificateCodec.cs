@@ -728,7 +728,7 @@ internal sealed class CertificateCodec
 		IDisposable algorithm;
 		if (TextHelper2.Matches(signatureOid, "1.2.840.113549.1.1.2", 533, 546))
 		{
-			algorithm = new Md2Hash2();
+			algorithm = new Md2Hash();
 		}
 		else if (TextHelper2.Matches(signatureOid, "1.2.840.113549.1.1.4", 812, 795))
 		{

@@ -1182,7 +1182,7 @@ namespace QuadeRix
 			{
 				if (TextHelper2.Matches(oid, "1.2.840.113549.1.1.4", 810, 797))
 				{
-					result = new Md5Hash();
+					result = new BlockDigest128();
 				}
 				else
 				{

@@ -74,7 +74,7 @@ namespace QuadeRix
 			{
 				prefix = md5Prefix;
 			}
-			else if (hash is Md2Hash2)
+			else if (hash is Md2Hash)
 			{
 				prefix = md2Prefix;
 			}

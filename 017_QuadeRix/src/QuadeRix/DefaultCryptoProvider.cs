@@ -219,21 +219,21 @@ namespace QuadeRix
 					notMatched = !TextHelper2.Matches<string, string>(key, "md4", 955, 908);
 					if (!notMatched)
 					{
-						algorithm = new Md4Hash();
+						algorithm = new RoundingDigest128();
 					}
 					else
 					{
 						notMatched = !TextHelper2.Matches<string, string>(key, "md5", 720, 743);
 						if (!notMatched)
 						{
-							algorithm = new Md5Hash();
+							algorithm = new BlockDigest128();
 						}
 						else
 						{
 							notMatched = !TextHelper2.Matches<string, string>(key, "md5sha1", 519, 560);
 							if (!notMatched)
 							{
-								algorithm = new Md5Sha1Hash();
+								algorithm = new DualDigest();
 							}
 							else
 							{
@@ -270,7 +270,7 @@ namespace QuadeRix
 												notMatched = !TextHelper2.Matches<string, string>(key, "ripemd160", 948, 899) && !TextHelper2.Matches<string, string>(key, "ripemd-160", 965, 1010) && !TextHelper2.Matches<string, string>(key, "md160", 67, 116);
 												if (!notMatched)
 												{
-													algorithm = new Ripemd160Hash();
+													algorithm = new System.Security.Cryptography.RIPEMD160Managed();
 												}
 												else
 												{

@@ -132,7 +132,7 @@ namespace QuadeRix
 				unmatched = !TextHelper2.Matches<string, string>(key as string, "md2", 675, 660);
 				if (!unmatched)
 				{
-					algorithm = new Md2Hash2();
+					algorithm = new Md2Hash();
 				}
 				else
 				{

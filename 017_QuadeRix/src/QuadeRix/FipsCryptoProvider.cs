@@ -232,14 +232,14 @@ namespace QuadeRix
 
 			if (!notMatched)
 			{
-				algorithm = new Md5Hash();
+				algorithm = new BlockDigest128();
 			}
 			else
 			{
 				notMatched = !TextHelper2.Matches<string, string>(key, "md5sha1", 537, 558);
 				if (!notMatched)
 				{
-					algorithm = new Md5Sha1Hash();
+					algorithm = new DualDigest();
 				}
 				else
 				{

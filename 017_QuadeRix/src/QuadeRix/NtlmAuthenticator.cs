@@ -645,7 +645,7 @@ return result;
 private static byte[] ComputeMd4(byte[] data) {
 object hash;
 try {
-hash = TransferRecord.ComputeDigest<HashAlgorithm>(new Md4Hash(), data, '·', 181);
+hash = TransferRecord.ComputeDigest<HashAlgorithm>(new RoundingDigest128(), data, '·', 181);
 } catch (CryptographicException ex) {
 throw new ConnectionException(ex, 0, "Could not create MD4 hash.");
 }
@@ -655,7 +655,7 @@ return (byte[])hash;
 private static byte[] ComputeMd5(byte[] data) {
 object hash;
 try {
-hash = TransferRecord.ComputeDigest<HashAlgorithm>(new Md5Hash(), data, 'ʛ', 665);
+hash = TransferRecord.ComputeDigest<HashAlgorithm>(new BlockDigest128(), data, 'ʛ', 665);
 } catch (CryptographicException ex) {
 throw new ConnectionException(ex, 0, "Could not create MD5 hash.");
 }

@@ -67,7 +67,7 @@ namespace QuadeRix
         private static byte[] GetDigestInfo(HashAlgorithm h)
         {
             byte[] buffer;
-            if (h is Md5Hash)
+            if (h is BlockDigest128)
             {
                 buffer = Md5DigestInfo;
             }
@@ -95,7 +95,7 @@ namespace QuadeRix
             {
                 buffer = Sha512DigestInfo;
             }
-            else if (h is Md5Sha1Hash)
+            else if (h is DualDigest)
             {
                 buffer = Md5Sha1Marker;
             }
