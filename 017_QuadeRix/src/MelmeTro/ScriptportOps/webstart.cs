@@ -14,7 +14,7 @@ namespace MelmeTro.ScriptportOps
 		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
 		internal struct DsaParamFields
 		{
-			internal BigNumber G;
+			internal BigNumber g;
 
 			internal BigNumber Y;
 		}

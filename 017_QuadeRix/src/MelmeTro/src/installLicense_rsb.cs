@@ -103,5 +103,21 @@ public HelpPageBase GetRootKeyWord() {
 public void ExecRSB(ScriptContext ctxi) {
 	HelpPageBase.ApplyContext(this, ctxi);
 }
+
+	/// <summary>
+	/// The values an RSA private CRT key of RsaKeyFactory keeps: modulus (Source), private exponent
+	/// (Target), public exponent (Buffer), first prime (Cursor), prime exponents (Marker, Anchor) and
+	/// coefficient (Sentinel).
+	/// </summary>
+	internal struct LicenseFieldSet
+	{
+		internal BigIntegerValue Source;
+		internal BigIntegerValue Target;
+		internal BigIntegerValue Buffer;
+		internal BigIntegerValue Cursor;
+		internal BigIntegerValue Marker;
+		internal BigIntegerValue Anchor;
+		internal BigIntegerValue Sentinel;
+	}
 }
 }
