@@ -26,7 +26,7 @@ namespace SysOpsi
         {
             // PtrToStructure copies the native memory at pointer into a new managed object, so
             // that memory must be laid out as structureType.
-            return System.Runtime.InteropServices.Marshal.PtrToStructure(pointer, structureType);
+            return System.Runtime.InteropServices.Marshal.PtrToStructure(pointer, (System.Type)structureType);
         }
 
         internal static System.Management.ManagementObjectCollection.ManagementObjectEnumerator GetObjectEnumerator<T0>(T0 collection, char key, int salt)

@@ -14,7 +14,7 @@ namespace MelmeTro.SysOps
             string info =
             @"
         <rsb:info desc='Summarizes features installed on the target computer(s)'>"
-            + NSRef + Input
+            + NS + COMPUTER
             + @"
                                          <output name=computer desc='The name of the computer from which this data was extracted.'/>
         <output name=feature desc='Feature name.'/>
@@ -115,7 +115,7 @@ namespace MelmeTro.SysOps
                             ctx.SetOutput("vend", vend);
                             ctx.SetOutput("ver", ver);
                             ctx.SetOutput("desc", desc);
-                            ctx.PushItem(feature);
+                            ctx.PushItem(feature, null);
 
                         }
                     }
@@ -124,6 +124,11 @@ namespace MelmeTro.SysOps
                 osSearcher.Dispose();
 
             }
+        }
+
+        internal static object GetPropertyValue<T0>(T0 property, int key, int salt) where T0 : PropertyData
+        {
+            return property.Value;
         }
     }
 }

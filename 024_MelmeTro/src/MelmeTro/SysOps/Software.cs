@@ -12,8 +12,8 @@ namespace MelmeTro.SysOps
             string info =
             @"
             <rsb:info desc='Summarizes the software installed on the target computer(s).'>"
-            + NSRef
-            + Input
+            + NS
+            + COMPUTER
             + @"
                                          <output name=computer desc='The name of the computer from which this data was extracted.'/>
             <output name=name desc='The common name of the product.'/>
@@ -129,10 +129,15 @@ namespace MelmeTro.SysOps
                 ctx.SetOutput("date", InstallDate);
                 ctx.SetOutput("info", Info);
 
-                ctx.PushItem(Product);
+                ctx.PushItem(Product, null);
             }
             sOpenSubKey.Close();
 
+        }
+
+        internal static string GetPropertyName<T0>(T0 property, char key, char salt) where T0 : System.Management.PropertyData
+        {
+            return property.Name;
         }
     }
 }

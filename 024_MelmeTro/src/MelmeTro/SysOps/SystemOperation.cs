@@ -173,6 +173,37 @@ namespace MelmeTro.SysOps
             return result;
         }
 
+        /// <summary>
+        /// Reads a value as T, with null read as "".
+        /// </summary>
+        public T Get<T>(object obj) {
+            return (T)Convert.ChangeType(GetValue(obj), typeof(T));
+        }
+
+        public string CheckLicense(string data) {
+            return SysOpsi.ByteTables.SignLicense(data);
+        }
+
+        /// <summary>
+        /// The key pair picks what value sets: XOR 15 the source, 16 the log name, 17 writes it as
+        /// an entry.
+        /// </summary>
+        internal static void WriteEventLogEntry<T0, T1>(T0 log, T1 value, int key, int salt) where T0 : System.Diagnostics.EventLog where T1 : class
+        {
+            switch ((key ^ salt) - 15)
+            {
+                case 0:
+                    log.Source = value as string;
+                    break;
+                case 1:
+                    log.Log = value as string;
+                    break;
+                default:
+                    log.WriteEntry(value as string);
+                    break;
+            }
+        }
+
         internal sealed class ServerEntry
         {
             internal string Host;
