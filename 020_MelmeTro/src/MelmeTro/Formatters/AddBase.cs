@@ -4,16 +4,12 @@ using System.Web;
 using Formattersu;
 using MelmeTro.FeedFormatters;
 using MelmeTro.ItemFormatters;
-using MelmeTro.SchemaFormatters;
-using MelmeTro.Util;
 using System.Collections;
-using MelmeTro.MIRORELConfiguration;
 
-using MelmeTro.Formatters.filter;
 
 namespace MelmeTro.Formatters
 {
-	public class AddBase : SingleValueNotNullFormatter, MIRORELFormatter
+	public class AddBase : SingleValueNotNullFormatter, RSBFormatter
 	{
 		// rss:attr tag info
 		public string Info()

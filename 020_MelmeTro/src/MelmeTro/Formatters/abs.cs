@@ -4,15 +4,11 @@ using System.Web;
 using Formattersu;
 using MelmeTro.FeedFormatters;
 using MelmeTro.ItemFormatters;
-using MelmeTro.SchemaFormatters;
-using MelmeTro.Util;
-using MelmeTro.MIRORELConfiguration;
 
-using MelmeTro.Formatters.filter;
 
 namespace MelmeTro.Formatters
 {
-	public class abs : SingleValueNotNullFormatter, MIRORELFormatter
+	public class abs : SingleValueNotNullFormatter, RSBFormatter
 	{
 		// rss:attr tag info
 		public string Info()
