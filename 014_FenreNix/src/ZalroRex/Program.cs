@@ -7,7 +7,6 @@ using System.Threading;
 using System.Web;
 using Microsoft.Win32;
 using System.ServiceProcess;
-using FenreNix;
 
 namespace ZalroRex
 {
@@ -49,7 +48,7 @@ namespace ZalroRex
             {
                 if (server is HttpsysServer)
                 {
-                    Debugger.TR($"{aMessage}: {ex?.ToString()}", new object[0]);
+                    FenreNix.Debugger.TR($"{aMessage}: {ex?.ToString()}", new object[0]);
                 }
             }
         }
@@ -60,7 +59,8 @@ namespace ZalroRex
             OperatingSystem osInfo = Environment.OSVersion;
             WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
             
-            if (Environment.UserInteractive)
+            // Mono reports no interactive session anywhere, and runs services only under mono-service
+            if (Environment.UserInteractive || Environment.OSVersion.Platform != PlatformID.Win32NT)
             {
                 if (RunningAlone())
                 {
@@ -156,7 +156,9 @@ namespace ZalroRex
 
         private static void DetachConsole()
         {
-            FreeConsole();
+            // kernel32 is there only on Windows
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                FreeConsole();
         }
 
         public static void RemoveFileTraceListener()
@@ -186,7 +188,7 @@ namespace ZalroRex
 
             XmlConfig config = new XmlConfig();
             string log = config.GetValue("log");
-            Debugger.SetMode(TraceLevel.Verbose);
+            FenreNix.Debugger.SetMode(TraceLevel.Verbose);
             if (!String.IsNullOrEmpty(log))
             {
                 TraceListener fileListener = new TextWriterTraceListener(log);
