@@ -3,9 +3,9 @@ using System.Collections;
 using System.Security.Cryptography;
 
 namespace FenreNix {
-    internal sealed class WinZipAesStream: ByteStream
+    internal sealed class WinZipAesStream: ByteSink
     {
-        private ByteStream source;
+        private ByteSink source;
         private SymmetricAlgorithm cipher=null;
         private ICryptoTransform decryptor=null;
         private long remaining=0;
@@ -18,7 +18,7 @@ namespace FenreNix {
         /// password, and leaves decryptor ready for the payload. Length is the entry's total stored
         /// size.
         /// </summary>
-        public WinZipAesStream(ByteStream input,byte[] password,long length)
+        public WinZipAesStream(ByteSink input,byte[] password,long length)
         {
             i=0;
             // Every failure inside this block, including input that ends early, surfaces as

@@ -77,7 +77,7 @@ namespace FenreNix
         /// Stream-backed archive. Like the byte-array form it has no path, so RemoveEntries and
         /// SaveEntries cannot be used on it.
         /// </summary>
-        public ZipArchiveFile(ByteStream stream, string encoding, IChunkWriter handler, bool lenient) : this(handler)
+        public ZipArchiveFile(ByteSink stream, string encoding, IChunkWriter handler, bool lenient) : this(handler)
         {
             this.state.y = lenient;
             this.TextEncoding = encoding;
@@ -1158,7 +1158,7 @@ namespace FenreNix
         /// Layers are applied in order: bounded slice, decryption, then decompression with a CRC
         /// check.
         /// </summary>
-        public ByteStream OpenEntryStream(int index)
+        public ByteSink OpenEntryStream(int index)
         {
             if (this.Entries == null)
             {
@@ -1168,7 +1168,7 @@ namespace FenreNix
             long dataOffset = this.ValidateLocalHeader(entry, index);
             int method = entry.GetCompressionMethod();
             // The slice length is the compressed size.
-            ByteStream stream = new SegmentStream(this.ArchiveStream, dataOffset, entry.GetDataOffset());
+            ByteSink stream = new SegmentStream(this.ArchiveStream, dataOffset, entry.GetDataOffset());
             if (entry.IsStreamed())
             {
                 if (this.Password.Length == 0)
