@@ -12,6 +12,15 @@ namespace FenreNix
 	{
 		protected internal Stream o;
 
+		/// <summary>
+		/// A byte sink that reads and writes the given stream.
+		/// </summary>
+		public static explicit operator ByteSink(Stream stream) {
+			ByteSink sink = new ByteSink();
+			sink.o = stream;
+			return sink;
+		}
+
 		public virtual int ReadByte() {
 			byte[] one = new byte[1];
 			return Read(one, 0, 1) <= 0 ? -1 : one[0];
