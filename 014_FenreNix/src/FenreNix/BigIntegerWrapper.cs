@@ -8,7 +8,7 @@ namespace FenreNix
 	/// Signed arbitrary-precision integer of the key exchanges and the RSA and DSA keys. Byte
 	/// arrays are big-endian; ToByteArray gives the shortest two's complement form. Some members
 	/// stand under two names, as their callers name them (A and Subtract, I and Mod, V and Add,
-	/// z and ModPow, l and ToByteArray).
+	/// z and ModPow, l and ToByteArray). BigNumber is another name of this class.
 	/// </summary>
 	internal sealed class BigIntegerWrapper : IComparable
 	{

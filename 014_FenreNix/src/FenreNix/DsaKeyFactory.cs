@@ -38,25 +38,25 @@ namespace FenreNix {
         /// constructor.
         /// </summary>
         private sealed class DsaDomainParameters: IStateTriple {
-            private BigNumber readState = null;
-            private BigNumber writeState = null;
-            private BigNumber syncState = null;
-            internal DsaDomainParameters(BigNumber first, BigNumber second, BigNumber third) {
+            private BigIntegerWrapper readState = null;
+            private BigIntegerWrapper writeState = null;
+            private BigIntegerWrapper syncState = null;
+            internal DsaDomainParameters(BigIntegerWrapper first, BigIntegerWrapper second, BigIntegerWrapper third) {
                 readState = first;
                 writeState = second;
                 syncState = third;
             }
-            public BigNumber GetReadState() {
+            public BigIntegerWrapper GetReadState() {
                 object value = this.readState;
-                return (BigNumber) value;
+                return (BigIntegerWrapper) value;
             }
-            public BigNumber GetWriteState() {
+            public BigIntegerWrapper GetWriteState() {
                 object value = writeState;
-                return value as BigNumber;
+                return value as BigIntegerWrapper;
             }
-            public BigNumber GetSyncState() {
+            public BigIntegerWrapper GetSyncState() {
                 object value = syncState;
-                return value as BigNumber;
+                return value as BigIntegerWrapper;
             }
         }
       
@@ -65,7 +65,7 @@ namespace FenreNix {
         /// subject-public-key-info structure.
         /// </summary>
         private sealed class DsaPublicKey: IDuplexChannel, IStateSetProvider, IPublicKey, IBytesSource {
-            private BigNumber keyValue;
+            private BigIntegerWrapper keyValue;
             private Ya.KeyHolder holder;
             /// <summary>
             /// The triple's read, write and sync slots are taken from the spec in the order shown,
@@ -80,9 +80,9 @@ namespace FenreNix {
                 object parameters = new DsaKeyFactory.DsaDomainParameters(spec.GetSubprime(), spec.GetGenerator(), spec.GetValue());
                 this.holder.w = parameters as IStateTriple;
             }
-            public BigNumber GetChannelState() {
+            public BigIntegerWrapper GetChannelState() {
                 object value = this.keyValue;
-                return value as BigNumber;
+                return value as BigIntegerWrapper;
             }
             public IStateTriple GetStates() {
                 object states = this.holder.w;
@@ -143,7 +143,7 @@ namespace FenreNix {
         /// private-key-info structure.
         /// </summary>
         private sealed class DsaPrivateKey: IRecordChannel, IStateSetProvider, IPrivateKey, IBytesSource {
-            private BigNumber keyValue;
+            private BigIntegerWrapper keyValue;
             private Ya.KeyHolder holder;
             internal DsaPrivateKey(DsaPrivateKeySpec spec) {
                 this.holder = new Ya.KeyHolder();
@@ -156,9 +156,9 @@ namespace FenreNix {
                 object parameters = new DsaKeyFactory.DsaDomainParameters(spec.GetPrime(), spec.GetSubprime(), spec.GetGenerator());
                 this.holder.w = parameters as IStateTriple;
             }
-            public BigNumber GetRecordState() {
+            public BigIntegerWrapper GetRecordState() {
                 object value = this.keyValue;
-                return (BigNumber) value;
+                return (BigIntegerWrapper) value;
             }
             public IStateTriple GetStates() {
                 object states = this.holder.w;

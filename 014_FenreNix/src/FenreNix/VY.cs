@@ -67,28 +67,28 @@ internal OperationState()
  	/// </summary>
  	internal sealed class PublicKeySpec : KeySpec
 	{
-		private BigNumber secondKey;
+		private BigIntegerWrapper secondKey;
 
 		private AesKeyDerivation.Holder firstKey;
 
-		public PublicKeySpec(BigNumber first, BigNumber second) {
+		public PublicKeySpec(BigIntegerWrapper first, BigIntegerWrapper second) {
 			firstKey = new AesKeyDerivation.Holder();
 			object emptyFirst = null;
-			firstKey.Value = emptyFirst as BigNumber;
+			firstKey.Value = emptyFirst as BigIntegerWrapper;
 			secondKey = null;
 			object firstValue = (object)first;
-			firstKey.Value = firstValue as BigNumber;
+			firstKey.Value = firstValue as BigIntegerWrapper;
 			secondKey = second;
 		}
 
-		public BigNumber GetFirstKey() {
+		public BigIntegerWrapper GetFirstKey() {
 			object value = firstKey.Value;
-			return value as BigNumber;
+			return value as BigIntegerWrapper;
 		}
 
-		public BigNumber GetSecondKey() {
+		public BigIntegerWrapper GetSecondKey() {
 			object value = secondKey;
-			return (BigNumber)value;
+			return (BigIntegerWrapper)value;
 		}
 
 	}
@@ -101,32 +101,32 @@ internal OperationState()
 	{
 		private DsaKey.DsaParams parameters;
 
-		internal BigNumber PrivateExponent;
+		internal BigIntegerWrapper PrivateExponent;
 
-		internal BigNumber Prime1;
+		internal BigIntegerWrapper Prime1;
 
-		internal BigNumber Prime2;
+		internal BigIntegerWrapper Prime2;
 
-		public PrivateKeySpec(BigNumber modulus, BigNumber publicExponent) {
+		public PrivateKeySpec(BigIntegerWrapper modulus, BigIntegerWrapper publicExponent) {
 			parameters = new DsaKey.DsaParams();
 			object emptyPrimary = null;
-			parameters.Primary = emptyPrimary as BigNumber;
+			parameters.Primary = emptyPrimary as BigIntegerWrapper;
 			object emptySecondary = null;
-			parameters.Secondary = emptySecondary as BigNumber;
+			parameters.Secondary = emptySecondary as BigIntegerWrapper;
 			object modulusValue = (object)modulus;
-			parameters.Primary = (BigNumber)modulusValue;
+			parameters.Primary = (BigIntegerWrapper)modulusValue;
 			object exponentValue = (object)publicExponent;
-			parameters.Secondary = exponentValue as BigNumber;
+			parameters.Secondary = exponentValue as BigIntegerWrapper;
 		}
 
-		public BigNumber GetModulus() {
+		public BigIntegerWrapper GetModulus() {
 			object value = parameters.Primary;
-			return (BigNumber)value;
+			return (BigIntegerWrapper)value;
 		}
 
-		public BigNumber GetPublicExponent() {
+		public BigIntegerWrapper GetPublicExponent() {
 			object value = parameters.Secondary;
-			return (BigNumber)value;
+			return (BigIntegerWrapper)value;
 		}
 
 	}
@@ -137,58 +137,58 @@ internal OperationState()
 		/// <summary>
 		/// The arguments are not in the usual modulus, exponent, private exponent order: dp comes
 		/// second and the public exponent third. Callers must pass them exactly in this order,
-		/// because every value is a BigNumber and a swap still compiles.
+		/// because every value is a BigIntegerWrapper and a swap still compiles.
 		/// </summary>
-		public PrivateCrtKeySpec(BigNumber modulus, BigNumber dp, BigNumber publicExponent, BigNumber dq, BigNumber privateExponent, BigNumber coefficient, BigNumber prime1, BigNumber prime2) : base(modulus, publicExponent) {
+		public PrivateCrtKeySpec(BigIntegerWrapper modulus, BigIntegerWrapper dp, BigIntegerWrapper publicExponent, BigIntegerWrapper dq, BigIntegerWrapper privateExponent, BigIntegerWrapper coefficient, BigIntegerWrapper prime1, BigIntegerWrapper prime2) : base(modulus, publicExponent) {
 			components = new RsaPrivateKey.KeyComponents();
 			object emptyFirst = null;
-			components.First = emptyFirst as BigNumber;
+			components.First = emptyFirst as BigIntegerWrapper;
 			object emptySecond = null;
-			components.Second = emptySecond as BigNumber;
+			components.Second = emptySecond as BigIntegerWrapper;
 			base.PrivateExponent = null;
 			object emptyThird = null;
-			components.Third = emptyThird as BigNumber;
+			components.Third = emptyThird as BigIntegerWrapper;
 			Prime1 = null;
 			Prime2 = null;
 			object dpValue = (object)dp;
-			components.First = (BigNumber)dpValue;
+			components.First = (BigIntegerWrapper)dpValue;
 			object dqValue = (object)dq;
-			components.Second = dqValue as BigNumber;
+			components.Second = dqValue as BigIntegerWrapper;
 			base.PrivateExponent = privateExponent;
 			object coefficientValue = (object)coefficient;
-			components.Third = (BigNumber)coefficientValue;
+			components.Third = (BigIntegerWrapper)coefficientValue;
 			Prime1 = prime1;
 			Prime2 = prime2;
 		}
 
-		public BigNumber GetDp() {
+		public BigIntegerWrapper GetDp() {
 			object value = components.First;
-			return value as BigNumber;
+			return value as BigIntegerWrapper;
 		}
 
-		public BigNumber GetDq() {
+		public BigIntegerWrapper GetDq() {
 			object value = components.Second;
-			return value as BigNumber;
+			return value as BigIntegerWrapper;
 		}
 
-		public BigNumber GetPrivateExponent() {
+		public BigIntegerWrapper GetPrivateExponent() {
 			object value = base.PrivateExponent;
-			return (BigNumber)value;
+			return (BigIntegerWrapper)value;
 		}
 
-		public BigNumber GetCoefficient() {
+		public BigIntegerWrapper GetCoefficient() {
 			object value = components.Third;
-			return value as BigNumber;
+			return value as BigIntegerWrapper;
 		}
 
-		public BigNumber GetPrime1() {
+		public BigIntegerWrapper GetPrime1() {
 			object value = Prime1;
-			return value as BigNumber;
+			return value as BigIntegerWrapper;
 		}
 
-		public BigNumber GetPrime2() {
+		public BigIntegerWrapper GetPrime2() {
 			object value = Prime2;
-			return (BigNumber)value;
+			return (BigIntegerWrapper)value;
 		}
 
 	}
@@ -243,23 +243,23 @@ internal OperationState()
 			internal RsaPublicKeyImpl(PublicKeySpec spec) {
 				parameters = new DsaKey.DsaParams();
 				object emptyPrimary = null;
-				parameters.Primary = (BigNumber)emptyPrimary;
+				parameters.Primary = (BigIntegerWrapper)emptyPrimary;
 				object emptySecondary = null;
-				parameters.Secondary = (BigNumber)emptySecondary;
+				parameters.Secondary = (BigIntegerWrapper)emptySecondary;
 				object firstValue = (object)spec.GetFirstKey();
-				parameters.Primary = firstValue as BigNumber;
+				parameters.Primary = firstValue as BigIntegerWrapper;
 				object secondValue = (object)spec.GetSecondKey();
-				parameters.Secondary = (BigNumber)secondValue;
+				parameters.Secondary = (BigIntegerWrapper)secondValue;
 			}
 
-			public BigNumber GetReaderState() {
+			public BigIntegerWrapper GetReaderState() {
 				object value = parameters.Secondary;
-				return (BigNumber)value;
+				return (BigIntegerWrapper)value;
 			}
 
-			public BigNumber GetState() {
+			public BigIntegerWrapper GetState() {
 				object value = parameters.Primary;
-				return value as BigNumber;
+				return value as BigIntegerWrapper;
 			}
 
 			public byte[] GetBytes() {
@@ -314,7 +314,7 @@ internal OperationState()
 
 		private sealed class RsaPrivateKeyImpl : IStateOutput, IPrivateKey, IBytesSource, IStateProvider
 		{
-			private BigNumber state;
+			private BigIntegerWrapper state;
 
 			private AesKeyDerivation.Holder outputHolder;
 
@@ -322,20 +322,20 @@ internal OperationState()
 				outputHolder = new AesKeyDerivation.Holder();
 				state = null;
 				object emptyOutput = null;
-				outputHolder.Value = emptyOutput as BigNumber;
+				outputHolder.Value = emptyOutput as BigIntegerWrapper;
 				state = spec.GetModulus();
 				object outputValue = (object)spec.GetPublicExponent();
-				outputHolder.Value = outputValue as BigNumber;
+				outputHolder.Value = outputValue as BigIntegerWrapper;
 			}
 
-			public BigNumber GetOutputState() {
+			public BigIntegerWrapper GetOutputState() {
 				object value = outputHolder.Value;
-				return value as BigNumber;
+				return value as BigIntegerWrapper;
 			}
 
-			public BigNumber GetState() {
+			public BigIntegerWrapper GetState() {
 				object value = state;
-				return (BigNumber)value;
+				return (BigIntegerWrapper)value;
 			}
 
 			public byte[] GetBytes() {
@@ -369,11 +369,11 @@ internal OperationState()
 
 		private sealed class RsaPrivateCrtKeyImpl : IFullState, IStateOutput, IPrivateKey, IBytesSource, IStateProvider
 		{
-			private BigNumber tertiaryState;
+			private BigIntegerWrapper tertiaryState;
 
-			private BigNumber backupState;
+			private BigIntegerWrapper backupState;
 
-			private BigNumber sharedState;
+			private BigIntegerWrapper sharedState;
 
 			private AspNetServerHost.PathSettings settings;
 
@@ -385,30 +385,30 @@ internal OperationState()
 			internal RsaPrivateCrtKeyImpl(PrivateCrtKeySpec spec) {
 				settings = new AspNetServerHost.PathSettings();
 				object emptyPrimary = null;
-				settings.PrimaryFilter = (BigNumber)emptyPrimary;
+				settings.PrimaryFilter = (BigIntegerWrapper)emptyPrimary;
 				object emptySecondary = null;
-				settings.SecondaryFilter = emptySecondary as BigNumber;
+				settings.SecondaryFilter = emptySecondary as BigIntegerWrapper;
 				object emptyTertiary = null;
-				settings.TertiaryFilter = emptyTertiary as BigNumber;
+				settings.TertiaryFilter = emptyTertiary as BigIntegerWrapper;
 				object emptyQuaternary = null;
-				settings.QuaternaryFilter = (BigNumber)emptyQuaternary;
+				settings.QuaternaryFilter = (BigIntegerWrapper)emptyQuaternary;
 				tertiaryState = null;
 				backupState = null;
 				object emptyQuinary = null;
-				settings.QuinaryFilter = emptyQuinary as BigNumber;
+				settings.QuinaryFilter = emptyQuinary as BigIntegerWrapper;
 				sharedState = null;
 				object modulusValue = (object)spec.GetModulus();
-				settings.PrimaryFilter = (BigNumber)modulusValue;
+				settings.PrimaryFilter = (BigIntegerWrapper)modulusValue;
 				object exponentValue = (object)spec.GetPublicExponent();
-				settings.SecondaryFilter = (BigNumber)exponentValue;
+				settings.SecondaryFilter = (BigIntegerWrapper)exponentValue;
 				object dpValue = (object)spec.GetDp();
-				settings.TertiaryFilter = (BigNumber)dpValue;
+				settings.TertiaryFilter = (BigIntegerWrapper)dpValue;
 				object dqValue = (object)spec.GetDq();
-				settings.QuaternaryFilter = (BigNumber)dqValue;
+				settings.QuaternaryFilter = (BigIntegerWrapper)dqValue;
 				tertiaryState = spec.GetPrivateExponent();
 				backupState = spec.GetCoefficient();
 				object prime1Value = (object)spec.GetPrime1();
-				settings.QuinaryFilter = (BigNumber)prime1Value;
+				settings.QuinaryFilter = (BigIntegerWrapper)prime1Value;
 				sharedState = spec.GetPrime2();
 			}
 
@@ -417,44 +417,44 @@ internal OperationState()
 			/// dq, QuinaryFilter holds prime1, sharedState holds prime2, tertiaryState holds the
 			/// private exponent, and backupState holds the coefficient.
 			/// </summary>
-			public BigNumber GetPrimaryState() {
+			public BigIntegerWrapper GetPrimaryState() {
 				object value = settings.TertiaryFilter;
-				return (BigNumber)value;
+				return (BigIntegerWrapper)value;
 			}
 
-			public BigNumber GetSecondaryState() {
+			public BigIntegerWrapper GetSecondaryState() {
 				object value = settings.QuaternaryFilter;
-				return (BigNumber)value;
+				return (BigIntegerWrapper)value;
 			}
 
-			public BigNumber GetTertiaryState() {
+			public BigIntegerWrapper GetTertiaryState() {
 				object value = tertiaryState;
-				return (BigNumber)value;
+				return (BigIntegerWrapper)value;
 			}
 
-			public BigNumber GetBackupState() {
+			public BigIntegerWrapper GetBackupState() {
 				object value = backupState;
-				return (BigNumber)value;
+				return (BigIntegerWrapper)value;
 			}
 
-			public BigNumber GetCachedState() {
+			public BigIntegerWrapper GetCachedState() {
 				object value = settings.QuinaryFilter;
-				return value as BigNumber;
+				return value as BigIntegerWrapper;
 			}
 
-			public BigNumber GetSharedState() {
+			public BigIntegerWrapper GetSharedState() {
 				object value = sharedState;
-				return value as BigNumber;
+				return value as BigIntegerWrapper;
 			}
 
-			public BigNumber GetOutputState() {
+			public BigIntegerWrapper GetOutputState() {
 				object value = settings.SecondaryFilter;
-				return value as BigNumber;
+				return value as BigIntegerWrapper;
 			}
 
-			public BigNumber GetState() {
+			public BigIntegerWrapper GetState() {
 				object value = settings.PrimaryFilter;
-				return value as BigNumber;
+				return value as BigIntegerWrapper;
 			}
 
 			public byte[] GetBytes() {
@@ -522,95 +522,95 @@ internal OperationState()
 	/// </summary>
 	internal sealed class DsaPublicKeySpec : KeySpec
 	{
-		private BigNumber prime;
+		private BigIntegerWrapper prime;
 
-		private BigNumber subprime;
+		private BigIntegerWrapper subprime;
 
-		private BigNumber generator;
+		private BigIntegerWrapper generator;
 
 		private AesKeyDerivation.Holder valueHolder;
 
-		public DsaPublicKeySpec(BigNumber primeValue, BigNumber subprimeValue, BigNumber generatorValue, BigNumber publicValue) {
+		public DsaPublicKeySpec(BigIntegerWrapper primeValue, BigIntegerWrapper subprimeValue, BigIntegerWrapper generatorValue, BigIntegerWrapper publicValue) {
 			valueHolder = new AesKeyDerivation.Holder();
 			prime = null;
 			subprime = null;
 			generator = null;
 			object emptyValue = null;
-			valueHolder.Value = emptyValue as BigNumber;
+			valueHolder.Value = emptyValue as BigIntegerWrapper;
 			prime = primeValue;
 			subprime = subprimeValue;
 			generator = generatorValue;
 			object keyValue = (object)publicValue;
-			valueHolder.Value = (BigNumber)keyValue;
+			valueHolder.Value = (BigIntegerWrapper)keyValue;
 		}
 
-		public BigNumber GetPrime() {
+		public BigIntegerWrapper GetPrime() {
 			object value = prime;
-			return value as BigNumber;
+			return value as BigIntegerWrapper;
 		}
 
-		public BigNumber GetSubprime() {
+		public BigIntegerWrapper GetSubprime() {
 			object value = subprime;
-			return value as BigNumber;
+			return value as BigIntegerWrapper;
 		}
 
-		public BigNumber GetGenerator() {
+		public BigIntegerWrapper GetGenerator() {
 			object value = generator;
-			return (BigNumber)value;
+			return (BigIntegerWrapper)value;
 		}
 
-		public BigNumber GetValue() {
+		public BigIntegerWrapper GetValue() {
 			object value = valueHolder.Value;
-			return value as BigNumber;
+			return value as BigIntegerWrapper;
 		}
 
 	}
 	
 	internal sealed class DsaPrivateKeySpec : KeySpec
 	{
-		private BigNumber prime;
+		private BigIntegerWrapper prime;
 
-		private BigNumber subprime;
+		private BigIntegerWrapper subprime;
 
-		private BigNumber generator;
+		private BigIntegerWrapper generator;
 
 		private AesKeyDerivation.Holder privateValueHolder;
 
 		/// <summary>
 		/// Unlike the public spec, the private value comes first, then p, q and g.
 		/// </summary>
-		public DsaPrivateKeySpec(BigNumber privateValue, BigNumber primeValue, BigNumber subprimeValue, BigNumber generatorValue) {
+		public DsaPrivateKeySpec(BigIntegerWrapper privateValue, BigIntegerWrapper primeValue, BigIntegerWrapper subprimeValue, BigIntegerWrapper generatorValue) {
 			privateValueHolder = new AesKeyDerivation.Holder();
 			object emptyValue = null;
-			privateValueHolder.Value = emptyValue as BigNumber;
+			privateValueHolder.Value = emptyValue as BigIntegerWrapper;
 			prime = null;
 			subprime = null;
 			generator = null;
 			object keyValue = (object)privateValue;
-			privateValueHolder.Value = keyValue as BigNumber;
+			privateValueHolder.Value = keyValue as BigIntegerWrapper;
 			prime = primeValue;
 			subprime = subprimeValue;
 			generator = generatorValue;
 		}
 
-		public BigNumber GetPrivateValue() {
+		public BigIntegerWrapper GetPrivateValue() {
 			object value = privateValueHolder.Value;
-			return (BigNumber)value;
+			return (BigIntegerWrapper)value;
 		}
 
-		public BigNumber GetPrime() {
+		public BigIntegerWrapper GetPrime() {
 			object value = prime;
-			return value as BigNumber;
+			return value as BigIntegerWrapper;
 		}
 
-		public BigNumber GetSubprime() {
+		public BigIntegerWrapper GetSubprime() {
 			object value = subprime;
-			return value as BigNumber;
+			return value as BigIntegerWrapper;
 		}
 
-		public BigNumber GetGenerator() {
+		public BigIntegerWrapper GetGenerator() {
 			object value = generator;
-			return (BigNumber)value;
+			return (BigIntegerWrapper)value;
 		}
 
 	}
