@@ -76,7 +76,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
   }
 
   private string Trim(string lStr) {
-    TextBuffer lSB = new TextBuffer();
+    TextBuffer2 lSB = new TextBuffer2();
     int i;
     char c;
     if (isSaved) {
@@ -92,7 +92,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
       }
       lStr = lSB.y();
     }
-    TextBuffer lUnescaped = new TextBuffer();
+    TextBuffer2 lUnescaped = new TextBuffer2();
     UnEscapeAmpersandCodes(lStr, lUnescaped);
     lStr = lUnescaped.y();
     if (GetFirstBuffer() == 0) {
@@ -106,7 +106,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
       }
       lStr = EncodingHelper.SubstringFrom(lStr, i);
     }
-    TextBuffer lSB2 = new TextBuffer();
+    TextBuffer2 lSB2 = new TextBuffer2();
     for (i = 0; i < ((SessionBase)this).AddSignedElementId(lStr); i += 1) {
       c = lStr[i];
       if (c == '\r') {
@@ -120,7 +120,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
   }
 
   private string xmlDetailsRemoved(string lValue) {
-    TextBuffer sb = new TextBuffer();
+    TextBuffer2 sb = new TextBuffer2();
     int state = 0;
     int i;
     for (i = 0; i < ((SessionBase)this).AddSignedElementId(lValue); i += 1) {
@@ -205,7 +205,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
   }
 
   private string Escaper(string pKind, string pValue, string pElement) {
-    TextBuffer plReturnStr = new TextBuffer();
+    TextBuffer2 plReturnStr = new TextBuffer2();
     plReturnStr.L(pValue);
     if (ContainsAnyText(pKind, "CDATA")) {
       plReturnStr.NX("&", "&amp;");
@@ -219,7 +219,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
   }
 
   private void GetElementNameAndRemainingElement(StringList pValue, StringList pNames, StringList pRemainder, StringList pValueRemainder) {
-    TextBuffer remainderSb = new TextBuffer();
+    TextBuffer2 remainderSb = new TextBuffer2();
     StringPairMap element = PeekElement() as StringPairMap;
     element.CopyKeysTo(pValue);
     element.CopyValues(pNames);
@@ -241,15 +241,15 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     }
   }
 
-  private void WriteCloseElement(string pElementName, TextBuffer pFormatedString) {
+  private void WriteCloseElement(string pElementName, TextBuffer2 pFormatedString) {
     pFormatedString.o("</");
     pFormatedString.o(pElementName);
     pFormatedString.o(">");
   }
 
   private void SortNamespaces(StringList pList) {
-    TextBuffer first = new TextBuffer();
-    TextBuffer second = new TextBuffer();
+    TextBuffer2 first = new TextBuffer2();
+    TextBuffer2 second = new TextBuffer2();
     for (int pass = 0; pass < pList.S() - 1; pass += 1) {
       for (int j = 0; j < pList.S() - pass - 1; j += 1) {
         first.L(pList.G(j));
@@ -263,12 +263,12 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
   }
 
   private void SortAttributes(StringList pList) {
-    TextBuffer firstPrefix = new TextBuffer();
-    TextBuffer firstLocal = new TextBuffer();
-    TextBuffer secondPrefix = new TextBuffer();
-    TextBuffer secondLocal = new TextBuffer();
-    TextBuffer first = new TextBuffer();
-    TextBuffer second = new TextBuffer();
+    TextBuffer2 firstPrefix = new TextBuffer2();
+    TextBuffer2 firstLocal = new TextBuffer2();
+    TextBuffer2 secondPrefix = new TextBuffer2();
+    TextBuffer2 secondLocal = new TextBuffer2();
+    TextBuffer2 first = new TextBuffer2();
+    TextBuffer2 second = new TextBuffer2();
     for (int pass = 0; pass < pList.S() - 1; pass += 1) {
       for (int j = 0; j < pList.S() - pass - 1; j += 1) {
         first.L(pList.G(j));
@@ -293,9 +293,9 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     }
   }
 
-  private void escapeAttributeValue(string pValue, TextBuffer plvReturnStr) {
-    TextBuffer source = new TextBuffer();
-    TextBuffer unescaped = new TextBuffer();
+  private void escapeAttributeValue(string pValue, TextBuffer2 plvReturnStr) {
+    TextBuffer2 source = new TextBuffer2();
+    TextBuffer2 unescaped = new TextBuffer2();
     plvReturnStr.L();
     source.L(pValue);
     UnEscapeAmpersandCodes(source.y(), unescaped);
@@ -324,8 +324,8 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
         resources.CopyTo(pValue);
       }
       if (FPrivateNamespaces.S() > 0) {
-        TextBuffer value = new TextBuffer();
-        TextBuffer prefix = new TextBuffer();
+        TextBuffer2 value = new TextBuffer2();
+        TextBuffer2 prefix = new TextBuffer2();
         StringList declared = new StringList();
         ApplyAttributes(declared);
         StringList matched = new StringList();
@@ -374,14 +374,14 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
         ApplyAttributes(declared);
         for (i = 0; i < declared.S(); i += 1) {
           string prefix = declared.G(i);
-          TextBuffer existing = new TextBuffer();
+          TextBuffer2 existing = new TextBuffer2();
           if (!element.TryGetValue(prefix, existing)) {
             element.AddEntry(prefix, GetAttributeValueNs(prefix, false));
             pValue.q(prefix);
           }
         }
       }
-      TextBuffer value = new TextBuffer();
+      TextBuffer2 value = new TextBuffer2();
       for (i = 0; i < pValue.S(); i += 1) {
         string prefix = pValue.G(i);
         if (!(element.TryGetValue(prefix, value) && !IsNamespaceDeclaredInScope(prefix, value.y()))) {
@@ -391,7 +391,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     }
   }
 
-  private int UnEscapeAmpersandCode(string pText, int pStart, TextBuffer pResult) {
+  private int UnEscapeAmpersandCode(string pText, int pStart, TextBuffer2 pResult) {
     int length = ((SessionBase)this).AddSignedElementId(pText);
     int end, code, pos;
     char ch;
@@ -455,8 +455,8 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     return -1;
   }
 
-  private void UnEscapeAmpersandCodes(string pText, TextBuffer pResult) {
-    TextBuffer decoded = new TextBuffer();
+  private void UnEscapeAmpersandCodes(string pText, TextBuffer2 pResult) {
+    TextBuffer2 decoded = new TextBuffer2();
     while (true) {
       int index = IndexOfText(pText, "&", 0);
       if (index < 0) {
@@ -475,7 +475,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     }
   }
 
-  private void EAC(TextBuffer pStr, char ch) {
+  private void EAC(TextBuffer2 pStr, char ch) {
     pStr.o("&#x");
     StringList hexChars = new StringList();
     string[] digits = {"0",
@@ -507,7 +507,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     pStr.o(";");
   }
 
-  private void WriteOpenElement(string pElementName, StringList pValue, StringList pRemainder, StringList pText, StringList pRemainderText, TextBuffer pFormatedString) {
+  private void WriteOpenElement(string pElementName, StringList pValue, StringList pRemainder, StringList pText, StringList pRemainderText, TextBuffer2 pFormatedString) {
     pFormatedString.o("<");
     pFormatedString.o(pElementName);
     int i;
@@ -541,7 +541,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
     if (element.GetFlag()) {
       return false;
     }
-    TextBuffer value = new TextBuffer();
+    TextBuffer2 value = new TextBuffer2();
     bool reachedTop = false;
     for (int level = GetFirstBuffer() - 2; level >= 0; level -= 1) {
       if (reachedTop) {
@@ -612,7 +612,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
         StringList keys = new StringList();
         element.CopyKeysTo(keys);
         for (i = 0; i < keys.S(); i += 1) {
-          TextBuffer prefix = new TextBuffer();
+          TextBuffer2 prefix = new TextBuffer2();
           prefix.L(keys.G(i));
           if (prefix.dE("")) {
             prefix.L(SubstringFrom(prefix.y(), 5));
@@ -635,8 +635,8 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
   }
 
   private void CollectPrefixes(StringPairMap pElement, StringList pPrefixes) {
-    TextBuffer name = new TextBuffer();
-    TextBuffer prefix = new TextBuffer();
+    TextBuffer2 name = new TextBuffer2();
+    TextBuffer2 prefix = new TextBuffer2();
     StringList values = new StringList();
     pPrefixes.w();
     int colon = -1;
@@ -672,7 +672,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
       StringPairMap ancestor = NotifyLevel(level) as StringPairMap;
       ResourceList resources = FindResourcesForElement(ancestor);
       if (resources != null && resources.Contains(pPrefix)) {
-        TextBuffer value = new TextBuffer();
+        TextBuffer2 value = new TextBuffer2();
         value.L(FindPrefixAt(pPrefix, level));
         return value.dn(GetAttributeValueNs(pPrefix, true));
       }
@@ -691,7 +691,7 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
       StringList NamesElement = new StringList();
       StringList RemainderElement = new StringList();
       StringList ValueRemainderElement = new StringList();
-      TextBuffer tString = new TextBuffer();
+      TextBuffer2 tString = new TextBuffer2();
       GetElementNameAndRemainingElement(ValueElement,
                                         NamesElement,
                                         RemainderElement,
@@ -704,11 +704,11 @@ internal sealed class CanonicalXmlWriter : XmlStackWriter {
                        tString);
       WriteNodeText(ApiRegion, tString.y());
     } else if (ApiRegion == 2) {
-      TextBuffer lResult = new TextBuffer();
+      TextBuffer2 lResult = new TextBuffer2();
       WriteCloseElement(CloseElementName, lResult);
       WriteNodeText(ApiRegion, lResult.y());
     } else if (ApiRegion == 5) {
-      TextBuffer instruction = new TextBuffer();
+      TextBuffer2 instruction = new TextBuffer2();
       instruction.L(xmlDetailsRemoved(Data));
       if (instruction.bd("xml version")) {
         return;

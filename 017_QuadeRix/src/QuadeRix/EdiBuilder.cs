@@ -108,7 +108,7 @@ namespace QuadeRix
 			// "N103", because one display name would not tell the copies apart.
 			if (node.GetOrdinal() > 1)
 			{
-				TextBuffer buffer = new TextBuffer();
+				TextBuffer2 buffer = new TextBuffer2();
 				EdiHelpers.AppendZeroPadded2(prefix, index, buffer);
 				composite.SetName(buffer.y());
 			}
@@ -145,7 +145,7 @@ namespace QuadeRix
 			SchemaFacet element = new SchemaFacet();
 			if (node.GetOrdinal() > 1)
 			{
-				TextBuffer buffer = new TextBuffer();
+				TextBuffer2 buffer = new TextBuffer2();
 				EdiHelpers.AppendZeroPadded2(prefix, index, buffer);
 				element.SetName(buffer.y());
 			}
@@ -181,7 +181,7 @@ namespace QuadeRix
 		/// </summary>
 		private int ResolveType(string type)
 		{
-			TextBuffer buffer = new TextBuffer();
+			TextBuffer2 buffer = new TextBuffer2();
 			buffer.L(type);
 			int returnValue;
 			if (buffer.dv("string"))

@@ -12,16 +12,16 @@ namespace QuadeRix
     internal sealed class EdiXmlConverter : EdiParserBase
     {
         private int segmentCount;
-        private TextBuffer loopBuffer;
+        private TextBuffer2 loopBuffer;
         private bool hasDelimiters;
         private FileInputStream.NameRegistry registry;
 
         public EdiXmlConverter()
         {
-            loopBuffer = new TextBuffer();
-            currentBuffer = new TextBuffer();
-            tempBuffer = new TextBuffer();
-            registry.q = new TextBuffer();
+            loopBuffer = new TextBuffer2();
+            currentBuffer = new TextBuffer2();
+            tempBuffer = new TextBuffer2();
+            registry.q = new TextBuffer2();
             RegisterTokens();
             segmentCount = 0;
             depth = 0;
@@ -33,10 +33,10 @@ namespace QuadeRix
 
         public EdiXmlConverter(bool started)
         {
-            loopBuffer = new TextBuffer();
-            currentBuffer = new TextBuffer();
-            tempBuffer = new TextBuffer();
-            registry.q = new TextBuffer();
+            loopBuffer = new TextBuffer2();
+            currentBuffer = new TextBuffer2();
+            tempBuffer = new TextBuffer2();
+            registry.q = new TextBuffer2();
             RegisterTokens();
             segmentCount = 0;
             depth = 0;
@@ -152,28 +152,28 @@ namespace QuadeRix
             delimiters.SetRepetitionSeparator('\0');
         }
 
-        public override void ProcessElement(Segment segment, TextBuffer output)
+        public override void ProcessElement(Segment segment, TextBuffer2 output)
         {
             if (parent != null) {
                 parent.ProcessElement(segment, output);
             }
         }
 
-        public override void ProcessComponent(Segment segment, TextBuffer output)
+        public override void ProcessComponent(Segment segment, TextBuffer2 output)
         {
             if (parent != null) {
                 parent.ProcessComponent(segment, output);
             }
         }
 
-        public override void ProcessSubComponent(Segment segment, TextBuffer output)
+        public override void ProcessSubComponent(Segment segment, TextBuffer2 output)
         {
             if (parent != null) {
                 parent.ProcessSubComponent(segment, output);
             }
         }
 
-        public override void ProcessHeader(Segment segment, TextBuffer output)
+        public override void ProcessHeader(Segment segment, TextBuffer2 output)
         {
             if (parent != null) {
                 parent.ProcessHeader(segment, output);
@@ -221,13 +221,13 @@ namespace QuadeRix
             }
         }
 
-        public override Segment CreateNode(TextBuffer text)
+        public override Segment CreateNode(TextBuffer2 text)
         {
-            TextBuffer loopName = new TextBuffer();
+            TextBuffer2 loopName = new TextBuffer2();
             return ParseNode(text, loopName);
         }
 
-        public override void AppendBuffer(TextBuffer buffer)
+        public override void AppendBuffer(TextBuffer2 buffer)
         {
             buffer.L();
         }
@@ -303,7 +303,7 @@ namespace QuadeRix
             }
         }
 
-        public Segment ParseNode(TextBuffer text, TextBuffer loopName)
+        public Segment ParseNode(TextBuffer2 text, TextBuffer2 loopName)
         {
             int start = 0;
             int end = 0;
@@ -319,7 +319,7 @@ namespace QuadeRix
                 if (root.GetPrefix().Contains("Interchange")) {
                     hasDelimiters = false;
                     if (root.children.F() == 1 && ((PropertyEntry) root.children.k(0)).GetKey().Contains("Delimiters")) {
-                        TextBuffer serviceString = new TextBuffer();
+                        TextBuffer2 serviceString = new TextBuffer2();
                         serviceString.L("UNA");
                         serviceString.o(UnescapeXml(((PropertyEntry) root.children.k(0)).GetContent()));
                         EdiDelimiters delimiters = new EdiDelimiters();
@@ -362,7 +362,7 @@ namespace QuadeRix
                             SelectHandler(-1);
                         }
                         if (parent != null && header.GetPrefix().Contains(parent.GetLookupText())) {
-                            TextBuffer xml = new TextBuffer();
+                            TextBuffer2 xml = new TextBuffer2();
                             xml.L("<");
                             xml.o(parent.GetLookupText());
                             xml.o(">");
@@ -402,7 +402,7 @@ namespace QuadeRix
                             return null;
                         }
                         if (parent != null && header.GetPrefix().Contains(parent.GetDotNetLabelText())) {
-                            TextBuffer xml = new TextBuffer();
+                            TextBuffer2 xml = new TextBuffer2();
                             xml.L("<");
                             xml.o(parent.GetDotNetLabelText());
                             xml.o(">");
@@ -429,7 +429,7 @@ namespace QuadeRix
                     if (metaNode != null && metaNode.position > metaNode.startOffset && metaNode.GetPrefix().Contains("Meta")) {
                         object metaText = parser.GetTextRange(metaNode.endOffset, metaNode.version);
                         if (parent != null) {
-                            TextBuffer xml = new TextBuffer();
+                            TextBuffer2 xml = new TextBuffer2();
                             xml.L("<");
                             xml.o(parent.GetFrameworkLabel());
                             xml.o(">");
@@ -463,10 +463,10 @@ namespace QuadeRix
                     if (!(start >= 0 && end > start)) {
                         return null;
                     }
-                    TextBuffer name = new TextBuffer();
+                    TextBuffer2 name = new TextBuffer2();
                     name.k(text.bv(start + 2), end - start - 2);
                     name.X();
-                    TextBuffer path = new TextBuffer();
+                    TextBuffer2 path = new TextBuffer2();
                     path.L("/");
                     path.o(name.y());
                     if (path.dn("/Interchange")) {
@@ -496,9 +496,9 @@ namespace QuadeRix
             return null;
         }
 
-        public void WriteRecord(Segment segment, string newLine, TextBuffer output)
+        public void WriteRecord(Segment segment, string newLine, TextBuffer2 output)
         {
-            TextBuffer buffer = new TextBuffer();
+            TextBuffer2 buffer = new TextBuffer2();
             bool inMeta = false;
             string name = (string) segment.GetTextBuffer();
             if (MatchSixthField(name) || MatchFifthField(name)) {
@@ -576,7 +576,7 @@ namespace QuadeRix
                     buffer.o("=\"");
                     buffer.o("Segment");
                     buffer.o("\"");
-                    TextBuffer altName = new TextBuffer();
+                    TextBuffer2 altName = new TextBuffer2();
                     altName.L(segment.GetAltText());
                     if (altName.j() > 0) {
                         buffer.o(" ");
@@ -634,7 +634,7 @@ namespace QuadeRix
             base.tokens.q("/Interchange");
         }
 
-        private void WriteComment(string text, string newLine, TextBuffer output)
+        private void WriteComment(string text, string newLine, TextBuffer2 output)
         {
             if (text != null && text.Length > 0) {
                 output.o("<!--");
@@ -644,7 +644,7 @@ namespace QuadeRix
             }
         }
 
-        private void WriteDescriptionAttribute(string text, TextBuffer output)
+        private void WriteDescriptionAttribute(string text, TextBuffer2 output)
         {
             if (text != null && text.Length > 0) {
                 output.o(" ");
@@ -666,7 +666,7 @@ namespace QuadeRix
             return "";
         }
 
-        private Segment BuildSegment(TextBuffer text)
+        private Segment BuildSegment(TextBuffer2 text)
         {
             Segment segment = new Segment();
             XmlParser parser = new XmlParser(null, new object());
@@ -681,7 +681,7 @@ namespace QuadeRix
             }
             int count = parser.GetNodeIndex();
             RecordCursor previous = null;
-            TextBuffer previousName = new TextBuffer();
+            TextBuffer2 previousName = new TextBuffer2();
             bool previousComposite = false;
             bool isNew = true;
             for (int index = 1; index <= count; index++) {
@@ -719,10 +719,10 @@ namespace QuadeRix
             return segment;
         }
 
-        private void WriteComposite(TextBuffer output, RecordCursor cursor, int repeat, string newLine)
+        private void WriteComposite(TextBuffer2 output, RecordCursor cursor, int repeat, string newLine)
         {
             ElementBase schema = (ElementBase) cursor.GetSchema();
-            TextBuffer elementName = new TextBuffer();
+            TextBuffer2 elementName = new TextBuffer2();
             AppendXmlName(cursor.GetBuffer(), elementName);
 
             if (schema != null && isFinished) {
@@ -746,7 +746,7 @@ namespace QuadeRix
             EdiNodeBase nodes = cursor.GetNodes();
             for (int index = 0; nodes is RecordList && index < ((RecordList) nodes).GetCount(); index++) {
                 ValueCursor value = (ValueCursor) cursor.GetFieldAt(index);
-                TextBuffer componentName = new TextBuffer();
+                TextBuffer2 componentName = new TextBuffer2();
                 AppendXmlName(value.GetSerializedText(), componentName);
                 if (componentName.j() <= 0) {
                     componentName.o(elementName.y());
@@ -767,7 +767,7 @@ namespace QuadeRix
             output.o(newLine);
         }
 
-        private void WriteSimpleElement(TextBuffer output, RecordCursor cursor, int repeat, string newLine)
+        private void WriteSimpleElement(TextBuffer2 output, RecordCursor cursor, int repeat, string newLine)
         {
             if (repeat != -1) {
                 cursor.SetRepeatIndex(repeat);
@@ -776,14 +776,14 @@ namespace QuadeRix
             if (schema is ElementBase && isFinished) {
                 WriteComment(((ElementBase) schema).GetValue(), newLine, output);
             }
-            TextBuffer elementName = new TextBuffer();
+            TextBuffer2 elementName = new TextBuffer2();
             AppendXmlName(cursor.GetBuffer(), elementName);
             output.o("<");
             output.o(elementName.y());
             if ((ElementBase) schema != null && !isFinished) {
                 WriteDescriptionAttribute(((ElementBase) schema).GetValue(), output);
             }
-            TextBuffer value = new TextBuffer();
+            TextBuffer2 value = new TextBuffer2();
             EscapeXml(cursor.GetCurrentAsString(), value);
             if (value.j() <= 0) {
                 output.o("/>");
@@ -806,14 +806,14 @@ namespace QuadeRix
             output.o(newLine);
         }
 
-        private void WriteDelimitersAttribute(TextBuffer output)
+        private void WriteDelimitersAttribute(TextBuffer2 output)
         {
             EdiDelimiters delimiters = new EdiDelimiters();
             CopyDelimitersTo(delimiters);
             if (delimiters != null && !delimiters.IsEmpty()) {
-                TextBuffer terminator = new TextBuffer();
-                TextBuffer repetition = new TextBuffer();
-                TextBuffer text = new TextBuffer();
+                TextBuffer2 terminator = new TextBuffer2();
+                TextBuffer2 repetition = new TextBuffer2();
+                TextBuffer2 text = new TextBuffer2();
                 if (delimiters.GetSegmentTerminator() == '\0') {
                     terminator.o(" ");
                 } else {
@@ -841,7 +841,7 @@ namespace QuadeRix
             }
         }
 
-        private void AppendSchemaName(SchemaNode node, TextBuffer output)
+        private void AppendSchemaName(SchemaNode node, TextBuffer2 output)
         {
             while (node != null) {
                 if (node.o() == 0) {
@@ -854,7 +854,7 @@ namespace QuadeRix
             output.o("TX-NoSchema");
         }
 
-        private static void EscapeXml(string text, TextBuffer output)
+        private static void EscapeXml(string text, TextBuffer2 output)
         {
             int start = 0;
             int index = 0;
@@ -961,7 +961,7 @@ namespace QuadeRix
             }
         }
 
-        private static void AppendXmlName(string name, TextBuffer output)
+        private static void AppendXmlName(string name, TextBuffer2 output)
         {
             if (EdiHelpers.IsNullOrEmpty(name)) {
                 return;
@@ -982,9 +982,9 @@ namespace QuadeRix
             }
         }
 
-        public static void AppendTransactionName(ComplexTypeDefinition schema, TextBuffer output)
+        public static void AppendTransactionName(ComplexTypeDefinition schema, TextBuffer2 output)
         {
-            TextBuffer name = new TextBuffer();
+            TextBuffer2 name = new TextBuffer2();
             schema.q(name);
             output.o("TX-");
             output.b(name.y(), name.j());

@@ -19,7 +19,7 @@ namespace QuadeRix
 		/// </summary>
 		public static PropertyEntry CreateIntField(string name, int value)
 		{
-			TextBuffer buffer = new TextBuffer();
+			TextBuffer2 buffer = new TextBuffer2();
 			buffer.v(value);
 			PropertyEntry entry = new PropertyEntry(name, "", "", buffer.y());
 			return entry;
@@ -47,8 +47,8 @@ namespace QuadeRix
 		public TextAccumulator()
 		{
 			holder = new BusMessageBase.ConnectionHolder();
-			holder.d = new TextBuffer();
-			this.Data = new TextBuffer();
+			holder.d = new TextBuffer2();
+			this.Data = new TextBuffer2();
 			Groups = new ElementList();
 			Index = 1;
 			Repeat = 1;
@@ -147,15 +147,15 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class ElementInfo : EdiNodeBase
 	{
-		private TextBuffer name;
+		private TextBuffer2 name;
 		private Hashtable table;
 		private RoundUpImplementation.RuntimeStore store;
 
 		public ElementInfo()
 		{
 			store = new RoundUpImplementation.RuntimeStore();
-			this.name = new TextBuffer();
-			this.Tag = new TextBuffer();
+			this.name = new TextBuffer2();
+			this.Tag = new TextBuffer2();
 		}
 
 		public string GetName()

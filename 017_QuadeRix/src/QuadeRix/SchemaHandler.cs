@@ -84,7 +84,7 @@ namespace QuadeRix
 					current.SetMinOccurs(EdiHelpers.ToInt(entry.GetContent()));
 				else if (entry.MatchesKey("maxOccurs"))
 				{
-					TextBuffer anss = new TextBuffer();
+					TextBuffer2 anss = new TextBuffer2();
 					anss.L(entry.GetContent());
 					anss.z();
 					// The text is normalised before the check, and unbounded is stored as -1.
@@ -102,7 +102,7 @@ namespace QuadeRix
 
 		public override void OnElementStart(string name, string qName, string localName, bool fromParse)
 		{
-			TextBuffer tagName = new TextBuffer();
+			TextBuffer2 tagName = new TextBuffer2();
 
 			// The enclosing level is read before this tag pushes its own.
 			int parentType = GenerateKeyParameters();
@@ -139,7 +139,7 @@ namespace QuadeRix
 
 		public override void OnElementEnd(string name, string qName, string localName, bool fromParse)
 		{
-			TextBuffer tagName = new TextBuffer();
+			TextBuffer2 tagName = new TextBuffer2();
 			tagName.L(localName);
 			tagName.z();
 			if (tagName.dn("data"))

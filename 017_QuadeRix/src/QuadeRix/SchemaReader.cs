@@ -43,7 +43,7 @@ namespace QuadeRix
 
 		private SchemaNode ReadNode(XmlNode node)
 		{
-			TextBuffer buffer = new TextBuffer();
+			TextBuffer2 buffer = new TextBuffer2();
 			buffer.L(node.GetPrefix());
 			SchemaNode result;
 			// Tags are matched on the node prefix, so only prefixes beginning with seg or loop are
@@ -88,7 +88,7 @@ namespace QuadeRix
 			{
 				rule.AddItem(qualifier);
 			}
-			TextBuffer parser = new TextBuffer();
+			TextBuffer2 parser = new TextBuffer2();
 			parser.L(GetAttribute(node, "subjects"));
 			// Subjects are comma-separated, and each token becomes one rule item after the
 			// qualifier.
@@ -102,7 +102,7 @@ namespace QuadeRix
 
 		private ElementBase ReadElement(XmlNode node)
 		{
-			TextBuffer buffer = new TextBuffer();
+			TextBuffer2 buffer = new TextBuffer2();
 			buffer.L(node.GetPrefix());
 			ElementBase element;
 			if (buffer.dn("sde"))
@@ -117,7 +117,7 @@ namespace QuadeRix
 		private SchemaFacet ReadSimple(XmlNode node)
 		{
 			SchemaFacet simple = new SchemaFacet();
-			TextBuffer enumParser = new TextBuffer();
+			TextBuffer2 enumParser = new TextBuffer2();
 			simple.SetName(GetAttribute(node, "name"));
 			simple.SetBaseIndex(GetIntAttribute(node, "type"));
 			((ElementBase)simple).SetMinOccurs(GetIntAttribute(node, "minOccurs"));

@@ -29,7 +29,7 @@ namespace QuadeRix
         private const string EdifactD5 = "EFACT_DependencyNote_D5";
         private const string EdifactD6 = "EFACT_DependencyNote_D6";
         private const string EdifactD7 = "EFACT_DependencyNote_D7";
-        private TextBuffer rootElementName;
+        private TextBuffer2 rootElementName;
         private ReceiveFileState state;
 
         /// <summary>
@@ -38,8 +38,8 @@ namespace QuadeRix
         /// </summary>
         internal XsdClassBuilder()
         {
-            state.Channel = new TextBuffer();
-            rootElementName = new TextBuffer();
+            state.Channel = new TextBuffer2();
+            rootElementName = new TextBuffer2();
             state.Channel.L("Loop");
         }
 
@@ -138,8 +138,8 @@ namespace QuadeRix
         private void AddReferencedElement(SchemaNode parent, XmlNode node)
         {
             string reference = GetAttribute(node, RefAttribute);
-            TextBuffer xpath = new TextBuffer();
-            TextBuffer notes = new TextBuffer();
+            TextBuffer2 xpath = new TextBuffer2();
+            TextBuffer2 notes = new TextBuffer2();
             xpath.L("/schema/element[@name='");
             xpath.o(reference);
             xpath.o("']");
@@ -176,7 +176,7 @@ namespace QuadeRix
         private SchemaNode AddLoop(SchemaNode parent, XmlNode node)
         {
             ChildElementDefinition loop = new ChildElementDefinition();
-            TextBuffer notes = new TextBuffer();
+            TextBuffer2 notes = new TextBuffer2();
             notes.L(GetNotes(node));
             loop.m(GetAttribute(node, NameAttribute));
             loop.j(GetMinOccurs(node));
@@ -255,7 +255,7 @@ namespace QuadeRix
 
         private int GetRuleMode(string designator)
         {
-            TextBuffer text = new TextBuffer();
+            TextBuffer2 text = new TextBuffer2();
             text.L(designator);
             int mode;
             // X12 designators are compared by dn while EDIFACT notes use dE; the first matching
@@ -339,7 +339,7 @@ namespace QuadeRix
         {
             string typeName = GetAttribute(node, TypeAttribute);
             ElementBase element;
-            TextBuffer xpath = new TextBuffer();
+            TextBuffer2 xpath = new TextBuffer2();
             xpath.L("/schema/complexType[@name='");
             xpath.o(typeName);
             xpath.o("']");
@@ -366,7 +366,7 @@ namespace QuadeRix
             element.SetName(GetAttribute(node, NameAttribute));
             element.SetMinOccurs(GetMinOccurs(node));
             element.SetMaxOccurs(GetMaxOccurs(node));
-            TextBuffer notes = new TextBuffer();
+            TextBuffer2 notes = new TextBuffer2();
             notes.L(GetNotes(node));
             if (notes.j() > 0)
             {
@@ -392,7 +392,7 @@ namespace QuadeRix
             element.SetName(GetAttribute(node, NameAttribute));
             element.SetMinOccurs(GetMinOccurs(node));
             element.SetMaxOccurs(GetMaxOccurs(node));
-            TextBuffer notes = new TextBuffer();
+            TextBuffer2 notes = new TextBuffer2();
             notes.L(GetNotes(node));
             // Unlike the typed and referenced paths, inline elements always have their notes set,
             // even when empty.
@@ -403,7 +403,7 @@ namespace QuadeRix
         private ElementBase BuildReferencedElement(XmlNode node)
         {
             string reference = GetAttribute(node, RefAttribute);
-            TextBuffer xpath = new TextBuffer();
+            TextBuffer2 xpath = new TextBuffer2();
             xpath.L("/schema/element[@name='");
             xpath.o(reference);
             xpath.o("']");
@@ -414,7 +414,7 @@ namespace QuadeRix
             ElementBase element = BuildElement(target);
             element.SetMinOccurs(GetMinOccurs(node));
             element.SetMaxOccurs(GetMaxOccurs(node));
-            TextBuffer notes = new TextBuffer();
+            TextBuffer2 notes = new TextBuffer2();
             notes.L(GetNotes(node));
             if (notes.j() > 0)
             {
@@ -530,14 +530,14 @@ namespace QuadeRix
 
         private bool IsLoop(string name)
         {
-            TextBuffer text = new TextBuffer();
+            TextBuffer2 text = new TextBuffer2();
             text.L(name);
             return text.dq(state.Channel.y()) >= 0;
         }
 
         private string GetSegmentTag(string name)
         {
-            TextBuffer text = new TextBuffer();
+            TextBuffer2 text = new TextBuffer2();
             text.L(name);
             int index = text.dj('_');
             if (index > 0)
@@ -552,7 +552,7 @@ namespace QuadeRix
         /// </summary>
         private int GetMinOccurs(XmlNode node)
         {
-            TextBuffer text = new TextBuffer();
+            TextBuffer2 text = new TextBuffer2();
             text.L(GetAttribute(node, "minOccurs"));
             if (text.j() == 0)
             {
@@ -567,7 +567,7 @@ namespace QuadeRix
         /// </summary>
         private int GetMaxOccurs(XmlNode node)
         {
-            TextBuffer text = new TextBuffer();
+            TextBuffer2 text = new TextBuffer2();
             text.L(GetAttribute(node, MaxOccursAttribute));
             if (text.j() == 0)
             {
@@ -657,7 +657,7 @@ namespace QuadeRix
 
         private int GetDataType(string typeName)
         {
-            TextBuffer text = new TextBuffer();
+            TextBuffer2 text = new TextBuffer2();
             text.L(typeName);
             int dataType;
             // Substring match tested in order, so "ID" is checked before the single letters it
