@@ -28,5 +28,10 @@ public class AddressUtil {
 		}
 		return null;
 	}
+
+	internal static void ApplyPadding<T0>(T0 algorithm, System.Security.Cryptography.PaddingMode padding, int key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+	{
+		algorithm.Padding = padding;
+	}
 }
 }

@@ -617,6 +617,11 @@ namespace QuadeRix
 			object location = NumericValue.I<HttpResponse>(holder.Response, 424, 500);
 			return location as string;
 		}
+
+		internal static void ReleaseLock<T0>(T0 lockObject, int key1, int key2)
+		{
+			System.Threading.Monitor.Exit(lockObject);
+		}
 	}
 	internal sealed class SessionWrapper2 : IPathListReader
 	{

@@ -3040,5 +3040,10 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 			listener.OnBlock(direction, position, percent, data);
 		}
 	}
+
+	internal static bool ValuesEqual<T0, T1>(T0 first, T1 second, int key1, int key2)
+	{
+		return ((object)first).Equals(second);
+	}
 }
 }

@@ -373,5 +373,10 @@ namespace QuadeRix
 			}
 			throw new ConnectionException(error, 1099, error.Message);
 		}
+
+		internal static string FormatAsString<T0>(T0 value, int key1, int key2)
+		{
+			return value.ToString();
+		}
 	}
 }

@@ -99,6 +99,11 @@ namespace QuadeRix
 		{
 			return a.Mode;
 		}
+
+		internal static int GetLength<T0>(T0 text, int key1, int key2) where T0 : class
+		{
+			return ((string)(object)text).Length;
+		}
 	}
 
 	internal sealed class BitBuffer

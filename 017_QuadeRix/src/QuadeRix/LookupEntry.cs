@@ -56,5 +56,10 @@ namespace QuadeRix
             {
             }
         }
+
+    	internal static bool IsDifferent(System.IntPtr first, System.IntPtr second, int key1, int key2)
+    	{
+    		return first != second;
+    	}
     }
 }

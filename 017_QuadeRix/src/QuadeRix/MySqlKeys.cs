@@ -16,5 +16,10 @@ namespace QuadeRix
 		public MySqlKeys()
 		{
 		}
+
+		internal static System.Collections.IEnumerator GetItemEnumerator<T0>(T0 list, int key1, int key2) where T0 : System.Collections.ArrayList
+		{
+			return list.GetEnumerator();
+		}
 	}
 }

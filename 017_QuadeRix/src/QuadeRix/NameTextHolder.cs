@@ -73,5 +73,10 @@ namespace QuadeRix
 			{
 			}
 		}
+
+		internal static bool ContainsValue<T0, T1>(T1 list, T0 value, int key1, int key2) where T1 : System.Collections.ArrayList
+		{
+			return list.Contains(value);
+		}
 	}
 }

@@ -222,5 +222,16 @@ namespace QuadeRix {
 				handlers.OnRecord(level, text, type, title, url, xmlUrl, htmlUrl, created, description, otherAttributes);
 			}
 		}
+
+		internal static string SliceFrom<T0>(T0 text, int start, int key1, int key2) where T0 : class
+		{
+			return ((string)(object)text).Substring(start);
+		}
+
+		/// <summary>The keys select the clock: 7 (their exclusive or) for universal time, else local time.</summary>
+		internal static System.DateTime GetTimestamp(int key1, int key2)
+		{
+			return (key1 ^ key2) == 7 ? System.DateTime.UtcNow : System.DateTime.Now;
+		}
 	}
 }

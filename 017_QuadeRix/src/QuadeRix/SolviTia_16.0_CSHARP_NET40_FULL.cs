@@ -23,5 +23,15 @@ public virtual void OnClosed(string reason) {
 }
 protected SessionHandler() {
 }
+
+	internal static int CollectState<T0, T1>(T0 list, T1 item, int key1, int key2) where T0 : System.Collections.ArrayList
+	{
+		return list.Add(item);
+	}
+
+	internal static int AddToList<T0, T1>(T0 list, T1 item, int key1, int key2) where T0 : System.Collections.ArrayList
+	{
+		return list.Add(item);
+	}
 }
 }

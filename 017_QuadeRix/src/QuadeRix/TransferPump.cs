@@ -536,5 +536,20 @@ namespace QuadeRix {
 			this.SetState(StateDraining);
 			base.OnError(code, description);
 		}
+
+		/// <summary>The keys select the operation: 12 (their exclusive or) replaces second with third in first; else the three are joined.</summary>
+		internal static string ReplaceText<T0, T1, T2>(T0 first, T1 second, T2 third, int key1, int key2) where T0 : class where T1 : class where T2 : class
+		{
+			if ((key1 ^ key2) == 12)
+			{
+				return ((string)(object)first).Replace((string)(object)second, (string)(object)third);
+			}
+			return string.Concat((string)(object)first, (string)(object)second, (string)(object)third);
+		}
+
+		internal static string FormatMessage<T0, T1, T2>(T0 first, T1 second, T2 third, int key1, int key2) where T0 : class where T1 : class where T2 : class
+		{
+			return string.Concat((string)(object)first, (string)(object)second, (string)(object)third);
+		}
 	}
 }

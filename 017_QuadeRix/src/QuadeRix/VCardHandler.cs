@@ -714,5 +714,10 @@ namespace QuadeRix {
 				return this.input.Substring(this.cursor.Count + this.length);
 			return "";
 		}
+
+		internal static void o<T0, T1>(T0 source, int sourceIndex, T1 destination, int destinationIndex, int length, int key1, int key2)
+		{
+			System.Array.Copy((System.Array)(object)source, sourceIndex, (System.Array)(object)destination, destinationIndex, length);
+		}
 	}
 }

@@ -337,5 +337,10 @@ namespace QuadeRix
                 events.OnError(aa, ac);
             }
         }
+
+    	internal static bool IsSameHandle(System.IntPtr first, System.IntPtr second, int key1, int key2)
+    	{
+    		return first == second;
+    	}
     }
 }

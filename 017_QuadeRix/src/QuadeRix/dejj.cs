@@ -461,5 +461,10 @@ namespace QuadeRix
 		}
 
 		internal byte[] Bits = new byte[0];
+
+		internal static string JoinValues<T0, T1, T2>(T0 first, T1 second, T2 third, int key1, int key2)
+		{
+			return string.Concat(first, second, third);
+		}
 	}
 }

@@ -42,5 +42,10 @@ namespace MelmeTro.DatabaseOps
       ctx.SetOutput ("Content"  , FileUtils.ReadAllText (fileName) );
       ctx.PushItem ();           
       }
+
+  	internal static bool MatchesSuffix<T0, T1>(T0 text, T1 suffix, int key1, int key2) where T0 : class where T1 : class
+  	{
+  		return ((string)(object)text).EndsWith((string)(object)suffix);
+  	}
   }
 }

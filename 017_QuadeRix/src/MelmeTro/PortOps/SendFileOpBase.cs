@@ -351,5 +351,15 @@ namespace MelmeTro.PortOps
 			i = FileUtils.CombineRelativePath(portInfo.z(), message.GetMessageId());
 			return i as string;
 		}
+
+		internal static bool AreEqual<T0, T1>(T0 first, T1 second, int key1, int key2) where T0 : class where T1 : class
+		{
+			return string.Equals((string)(object)first, (string)(object)second);
+		}
+
+		internal static bool AreEqual(string first, string second)
+		{
+			return string.Equals(first, second);
+		}
 	}
 }

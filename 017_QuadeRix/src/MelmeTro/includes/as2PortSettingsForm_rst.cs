@@ -102,6 +102,11 @@ else {
 QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n              <option value=\"[out3.name]\">[out3.name]</option>", false, false), ctxi_1);
 }
 }
+
+    	internal static string ConcatArgsAsString(object[] parts, int key1, int key2)
+    	{
+    		return string.Concat(parts);
+    	}
     }
 }
 

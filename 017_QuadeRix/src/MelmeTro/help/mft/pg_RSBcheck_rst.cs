@@ -54,5 +54,10 @@ internal sealed class pg_RSBcheck_rst : HelpPageBase, IKeywordResolver{
     // All context handling is delegated to the base class.
     HelpPageBase.ApplyContext(this, ctxi);
   }
+
+	internal static long ParseLong<T0>(T0 text, int key1, int key2) where T0 : class
+	{
+		return long.Parse((string)(object)text);
+	}
 }
 }
