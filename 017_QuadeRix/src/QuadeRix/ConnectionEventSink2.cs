@@ -61,5 +61,11 @@ namespace QuadeRix {
 		/// </summary>
 		protected ConnectionEventSink2() {
 		}
+
+		/// <summary>The keys select the part: 15 (their exclusive or) for the details, else the code.</summary>
+		internal static string ComposeErrorText<T0>(T0 exception, int key1, int key2) where T0 : MelmeTro.RSBException
+		{
+			return (key1 ^ key2) == 15 ? exception.GetDetails() : exception.GetCode();
+		}
 	}
 }

@@ -961,7 +961,7 @@ namespace QuadeRix
             {
                 // Read failures are rethrown as ConnectionException 751, so callers handle one
                 // exception type.
-                throw new ConnectionException(751, ConnectionException.FormatException(eX));
+                throw new ConnectionException(751, ConnectionException.GetExceptionText(eX));
             }
         }
 

@@ -1171,7 +1171,7 @@ namespace QuadeRix {
 						}
 						catch (Exception ex)
 						{
-							throw new ConnectionException(FileError, PathAndCryptoSupport.Concat2<string, string>("Error encoding file: ", ConnectionException.FormatException(ex), 864, 839));
+							throw new ConnectionException(FileError, PathAndCryptoSupport.Concat2<string, string>("Error encoding file: ", ConnectionException.GetExceptionText(ex), 864, 839));
 						}
 					}
 					finally
@@ -1837,7 +1837,7 @@ namespace QuadeRix {
 				}
 				catch (Exception ex)
 				{
-					OnResult(VersionError, TransferPump.FormatMessage<string, string, string>("Failed to get the size of upload stream.(", ConnectionException.FormatException(ex), ")", 'P', '['));
+					OnResult(VersionError, TransferPump.FormatMessage<string, string, string>("Failed to get the size of upload stream.(", ConnectionException.GetExceptionText(ex), ")", 'P', '['));
 					size = 0;
 				}
 			}
@@ -1849,7 +1849,7 @@ namespace QuadeRix {
 				}
 				catch (Exception ex)
 				{
-					OnResult(VersionError, TransferPump.FormatMessage<string, string, string>("Failed to get the size of sending file.(", ConnectionException.FormatException(ex), ")", 'G', 'L'));
+					OnResult(VersionError, TransferPump.FormatMessage<string, string, string>("Failed to get the size of sending file.(", ConnectionException.GetExceptionText(ex), ")", 'G', 'L'));
 					size = 0;
 				}
 			}
@@ -1923,7 +1923,7 @@ namespace QuadeRix {
 			}
 			catch (Exception ex)
 			{
-				string message = ConnectionException.FormatException(ex);
+				string message = ConnectionException.GetExceptionText(ex);
 				if (transferState.IsDirty)
 				{
 					throw new ConnectionException(ProcessingError, message);
@@ -2175,7 +2175,7 @@ namespace QuadeRix {
 				}
 				catch (Exception ex)
 				{
-					throw new ConnectionException(FileError, PathAndCryptoSupport.Concat2<string, string>("Error sending files specified: ", ConnectionException.FormatException(ex), 41, 14));
+					throw new ConnectionException(FileError, PathAndCryptoSupport.Concat2<string, string>("Error sending files specified: ", ConnectionException.GetExceptionText(ex), 41, 14));
 				}
 			}
 			finally
@@ -2330,7 +2330,7 @@ namespace QuadeRix {
 			}
 			catch (Exception ex)
 			{
-				throw new ConnectionException(PacketBuildError, PathAndCryptoSupport.Concat2<string, string>("Error building packet to send: ", ConnectionException.FormatException(ex), 142, 169));
+				throw new ConnectionException(PacketBuildError, PathAndCryptoSupport.Concat2<string, string>("Error building packet to send: ", ConnectionException.GetExceptionText(ex), 142, 169));
 			}
 			if (readBack)
 			{
@@ -2406,7 +2406,7 @@ namespace QuadeRix {
 			}
 			catch (Exception ex)
 			{
-				throw new ConnectionException(ProtocolError, PathAndCryptoSupport.Concat2<string, string>("Authentication failed: ", ConnectionException.FormatException(ex), 354, 325));
+				throw new ConnectionException(ProtocolError, PathAndCryptoSupport.Concat2<string, string>("Authentication failed: ", ConnectionException.GetExceptionText(ex), 354, 325));
 			}
 			PacketBuffer packet = new PacketBuffer(true);
 			packet.WriteText("S");
@@ -2783,7 +2783,7 @@ namespace QuadeRix {
 				}
 				catch (Exception ex)
 				{
-					throw new ConnectionException(PacketBuildError, PathAndCryptoSupport.Concat2<string, string>("Error sending packet: ", ConnectionException.FormatException(ex), 675, 644));
+					throw new ConnectionException(PacketBuildError, PathAndCryptoSupport.Concat2<string, string>("Error sending packet: ", ConnectionException.GetExceptionText(ex), 675, 644));
 				}
 			}
 		}
@@ -2810,8 +2810,8 @@ namespace QuadeRix {
 			}
 			catch (Exception ex)
 			{
-				OnResult(FileError, PathAndCryptoSupport.Concat2<string, string>("Error closing file: ", ConnectionException.FormatException(ex), 298, 269));
-				throw new ConnectionException(FileError, PathAndCryptoSupport.Concat2<string, string>("Error closing file: ", ConnectionException.FormatException(ex), 848, 887));
+				OnResult(FileError, PathAndCryptoSupport.Concat2<string, string>("Error closing file: ", ConnectionException.GetExceptionText(ex), 298, 269));
+				throw new ConnectionException(FileError, PathAndCryptoSupport.Concat2<string, string>("Error closing file: ", ConnectionException.GetExceptionText(ex), 848, 887));
 			}
 			changeDirection = true;
 			bool[] flags = new bool[1];
@@ -2865,7 +2865,7 @@ namespace QuadeRix {
 							parts[1] = ":";
 							parts[2] = OdetteFtpHelper.GetSessionAbortText(33);
 							parts[3] = " (";
-							parts[4] = ConnectionException.FormatException(ex);
+							parts[4] = ConnectionException.GetExceptionText(ex);
 							parts[5] = ")";
 							OnResult(ProtocolError, MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(parts, 592, '\u0213'));
 							failed = true;
@@ -2909,7 +2909,7 @@ namespace QuadeRix {
 							parts[1] = ":";
 							parts[2] = OdetteFtpHelper.GetSessionAbortText(32);
 							parts[3] = " (";
-							parts[4] = ConnectionException.FormatException(ex);
+							parts[4] = ConnectionException.GetExceptionText(ex);
 							parts[5] = ")";
 							OnResult(ProtocolError, MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(parts, 533, '\u0256'));
 							failed = true;
@@ -2982,7 +2982,7 @@ namespace QuadeRix {
 							parts[1] = ":";
 							parts[2] = OdetteFtpHelper.GetSessionAbortText(31);
 							parts[3] = " (";
-							parts[4] = ConnectionException.FormatException(ex);
+							parts[4] = ConnectionException.GetExceptionText(ex);
 							parts[5] = ")";
 							OnResult(ProtocolError, MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(parts, 977, '\u0392'));
 							failed = true;
@@ -3055,8 +3055,8 @@ namespace QuadeRix {
 			}
 			catch (Exception ex)
 			{
-				OnResult(FileError, "Error processing file: " + ConnectionException.FormatException(ex));
-				throw new ConnectionException(FileError, "Error processing file: " + ConnectionException.FormatException(ex));
+				OnResult(FileError, "Error processing file: " + ConnectionException.GetExceptionText(ex));
+				throw new ConnectionException(FileError, "Error processing file: " + ConnectionException.GetExceptionText(ex));
 			}
 			return fileName;
 		}
@@ -3094,8 +3094,8 @@ namespace QuadeRix {
 			}
 			catch (Exception ex)
 			{
-				OnResult(FileError, PathAndCryptoSupport.Concat2<string, string>("Error writing data to file: ", ConnectionException.FormatException(ex), 396, 427));
-				throw new ConnectionException(FileError, string.Concat("Error writing data to file: ", ConnectionException.FormatException(ex)));
+				OnResult(FileError, PathAndCryptoSupport.Concat2<string, string>("Error writing data to file: ", ConnectionException.GetExceptionText(ex), 396, 427));
+				throw new ConnectionException(FileError, string.Concat("Error writing data to file: ", ConnectionException.GetExceptionText(ex)));
 			}
 		}
 

@@ -81,7 +81,7 @@ namespace QuadeRix
 		/// </summary>
 		public static bool EqualsIgnoreCase(string first, string second)
 		{
-			return FileUtils.yI(first, second);
+			return FileUtils.EqualsIgnoreCase(first, second);
 		}
 
 		public static string NormalizeText(string text)
@@ -2247,13 +2247,13 @@ namespace QuadeRix
 				headers.SetAttr("Vary", "Origin");
 			}
 
-			if (FileUtils.yI(method, "get") == true
+			if (FileUtils.EqualsIgnoreCase(method, "get") == true
 				&& FileUtils.IsNullOrEmpty(request.GetFormValue("Cookie") as string) == true
 				&& TextCodec.EqualsIgnoreCase(allowCredentials, "true")) {
 				headers.SetAttr("Access-Control-Allow-Credentials", "true");
 			}
 
-			if (FileUtils.yI(method, "options") == true) {
+			if (FileUtils.EqualsIgnoreCase(method, "options") == true) {
 				contextItem.SetAttr("settings:outputFormat", "raw_response_bytes");
 				return true;
 			}

@@ -398,7 +398,7 @@ namespace QuadeRix
             try {
                 ae = new FileWrapper(ac).Duplicate();
             } catch (IOException af) {
-                String ah = "Cannot open LocalFile: "+ConnectionException.FormatException(af);
+                String ah = "Cannot open LocalFile: "+ConnectionException.GetExceptionText(af);
                 ForwardError(SessionBase.CodeRecordError, ah, ac, "", ad);
                 return;
             }
@@ -463,7 +463,7 @@ namespace QuadeRix
             try {
                 ae = new FileReadStream(aa);
             } catch (IOException af) {
-				String ah = "Cannot open LocalFile: "+ConnectionException.FormatException(af);
+				String ah = "Cannot open LocalFile: "+ConnectionException.GetExceptionText(af);
 				throw new ConnectionException(SessionBase.CodeRecordError, ah);
             }
 
@@ -565,7 +565,7 @@ namespace QuadeRix
 
                 NextResponse();
             } catch (IOException au) {
-                String ax = "Cannot read file: "+ConnectionException.FormatException(au);
+                String ax = "Cannot read file: "+ConnectionException.GetExceptionText(au);
                 throw new ConnectionException(SessionBase.CodeReadError, ax);
             } catch (ConnectionException ay) {
                 // Before rethrowing, one final reply is read so a pending server error line does
@@ -855,7 +855,7 @@ namespace QuadeRix
                             try {
                                 gew = new FileWriteStream(scpState.d, !scpState.R);
                             } catch (IOException kv) {
-                                String kx = "Cannot create file: "+ConnectionException.FormatException(kv);
+                                String kx = "Cannot create file: "+ConnectionException.GetExceptionText(kv);
                                 ReportOrThrow(new ConnectionException(306, kx), "", "", "", ae);
                                 SendWarning(kx);
                                 continue;
@@ -1166,7 +1166,7 @@ namespace QuadeRix
                 }catch (IOException ag) {
 					// A write failure is stored in lastError rather than thrown, because this runs
 					// on the channel data path; the wait loop in Download picks it up.
-					String ai = "Cannot write LocalFile: "+ConnectionException.FormatException(ag);
+					String ai = "Cannot write LocalFile: "+ConnectionException.GetExceptionText(ag);
 					((SessionBase) this).lastError = new ConnectionException(304, ai);
 					scpState.n = false;
 				}

@@ -31,7 +31,7 @@ namespace MelmeTro.AppOps
 						object option = FileUtils.w(EdiHelpers.FormatAsString<object>(((DataResult)obj).GetValue(1), 'ʞ', 728), false, '+', false);
 						// An empty or missing name input returns every connection; otherwise
 						// non-matching rows are skipped.
-						if (!FileUtils.IsNullOrEmpty(a3 as string) && !FileUtils.yI(a3 as string, (string)obj2))
+						if (!FileUtils.IsNullOrEmpty(a3 as string) && !FileUtils.EqualsIgnoreCase(a3 as string, (string)obj2))
 						{
 							continue;
 						}

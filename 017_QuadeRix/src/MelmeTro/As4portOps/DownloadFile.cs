@@ -85,7 +85,7 @@ namespace MelmeTro.As4portOps
           asyncSender.Fi();
           if (asyncSender.uy() > 0)
           {
-            if (FileUtils.yI(asyncSender.fi(0), "rfc1767.edi"))
+            if (FileUtils.EqualsIgnoreCase(asyncSender.fi(0), "rfc1767.edi"))
             {
               message.SetFileName(message.GetMessageId() + ".xml");
             }
@@ -105,7 +105,7 @@ namespace MelmeTro.As4portOps
                 try
                 {
                   string fileName = LocalFileName(asyncSender.fi(j), message.GetMessageId() + "-" + j);
-                  if (FileUtils.yI(fileName, "rfc1767.edi"))
+                  if (FileUtils.EqualsIgnoreCase(fileName, "rfc1767.edi"))
                   {
                     fileName = message.GetMessageId() + "-" + j + ".xml";
                   }
@@ -127,7 +127,7 @@ namespace MelmeTro.As4portOps
         {
           if (ex is MelmeTroErrorException && ((MelmeTroErrorException)ex).GetErrorCode() == EmptyPullErrorCode &&
             asyncSender.uv() == 1 &&
-            FileUtils.yI(asyncSender.fg(0), "EBMS:0006"))
+            FileUtils.EqualsIgnoreCase(asyncSender.fg(0), "EBMS:0006"))
           {
             if (!asyncRcvrProf.LogRequests())
             {
@@ -235,9 +235,9 @@ namespace MelmeTro.As4portOps
       try
       {
         string path = FileUtils.ToStringOrEmpty(strProfileName);
-        if (FileUtils.yI(path, ".log"))
+        if (FileUtils.EqualsIgnoreCase(path, ".log"))
           return true;
-        if (FileUtils.yI(path, ".eml") && string.Equals(FileUtils.GetPathName(strProfileName), impExtension))
+        if (FileUtils.EqualsIgnoreCase(path, ".eml") && string.Equals(FileUtils.GetPathName(strProfileName), impExtension))
           return true;
         return false;
       }
@@ -357,7 +357,7 @@ namespace MelmeTro.As4portOps
         }
       }
       //ENTSOG
-      if (FileUtils.yI(asyncRcvrProf.BusinessProfile(), "ENTSOG"))
+      if (FileUtils.EqualsIgnoreCase(asyncRcvrProf.BusinessProfile(), "ENTSOG"))
       {
         asyncSender.vg("ENTSOG");
       }

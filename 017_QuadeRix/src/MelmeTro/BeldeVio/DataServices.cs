@@ -39,7 +39,7 @@ namespace MelmeTro.BeldeVio
 						trace.uOe("bytes", string.Concat((object)"", (object)request.GetContentLength()));
 					}
 
-					bool toJson = FileUtils.yI(cxt.GetInput("ds:defaultformat"), "json");
+					bool toJson = FileUtils.EqualsIgnoreCase(cxt.GetInput("ds:defaultformat"), "json");
 
 					// define default format according to client Accept headers (if any)
 					if (request != null)
@@ -64,11 +64,11 @@ namespace MelmeTro.BeldeVio
 					if (!RsbUtilities.IsNullOrEmpty(format))
 					{
 						format = format.ToLower();
-						if (FileUtils.yI(format, "atom"))
+						if (FileUtils.EqualsIgnoreCase(format, "atom"))
 						{
 							toJson = false;
 						}
-						else if (FileUtils.yI(format, "json"))
+						else if (FileUtils.EqualsIgnoreCase(format, "json"))
 						{
 							toJson = true;
 						}
@@ -182,7 +182,7 @@ namespace MelmeTro.BeldeVio
 
 					string tablepath = DS_ResolveOperation(cxt, entityName);
 					EntityInfo tableformat = DS_GetTableFormat(cxt, tablepath);
-					bool isAdhoc = FileUtils.yI(".rsb", FileUtils.ToStringOrEmpty(tablepath));
+					bool isAdhoc = FileUtils.EqualsIgnoreCase(".rsb", FileUtils.ToStringOrEmpty(tablepath));
 					string cid = isAdhoc ? entityName : tableformat.x;
 
 					trace.uOe("table", cid);
@@ -251,27 +251,27 @@ namespace MelmeTro.BeldeVio
 					}
 					else
 					{
-						if (!isSingle && !FileUtils.yI(tableformat.j, "singleton") &&
-							(FileUtils.yI(httpmethod, "delete") ||
-							FileUtils.yI(httpmethod, "put") ||
-							FileUtils.yI(httpmethod, "merge") ||
-							FileUtils.yI(httpmethod, "patch")))
+						if (!isSingle && !FileUtils.EqualsIgnoreCase(tableformat.j, "singleton") &&
+							(FileUtils.EqualsIgnoreCase(httpmethod, "delete") ||
+							FileUtils.EqualsIgnoreCase(httpmethod, "put") ||
+							FileUtils.EqualsIgnoreCase(httpmethod, "merge") ||
+							FileUtils.EqualsIgnoreCase(httpmethod, "patch")))
 							throw new RSBException("dataservices", "Update and Delete only available for a single entity.");
 
 						if (!FileUtils.IsNullOrEmpty(odPitem.uOC("odata:sharepoint", true)))
 						{
 							DS_SharePointOperation(fSvrCon, odPitem, tablepath);
 						}
-						else if (FileUtils.yI(httpmethod, "get")) // read
+						else if (FileUtils.EqualsIgnoreCase(httpmethod, "get")) // read
 						{
 							odPitem.uOe("odata:serverpagingsize", cxt.GetInput("ds:serverpagingsize"));
 							DS_QueryTable(fSvrCon, odPitem, tablepath, odpath, tableformat, toJson);
 						}
-						else if (FileUtils.yI(httpmethod, "post") ||
-							FileUtils.yI(httpmethod, "delete") ||
-							FileUtils.yI(httpmethod, "put") ||
-							FileUtils.yI(httpmethod, "merge") ||
-							FileUtils.yI(httpmethod, "patch"))
+						else if (FileUtils.EqualsIgnoreCase(httpmethod, "post") ||
+							FileUtils.EqualsIgnoreCase(httpmethod, "delete") ||
+							FileUtils.EqualsIgnoreCase(httpmethod, "put") ||
+							FileUtils.EqualsIgnoreCase(httpmethod, "merge") ||
+							FileUtils.EqualsIgnoreCase(httpmethod, "patch"))
 						{
 							DS_CallAdhocOperation(fSvrCon, odPitem, tablepath, null);
 						}
@@ -538,7 +538,7 @@ namespace MelmeTro.BeldeVio
 			if (parts is string[] && ((string[])parts).Length > 1)
 			{
 				string[] segments = (string[])parts;
-				if (FileUtils.yI(segments[1], "$count"))
+				if (FileUtils.EqualsIgnoreCase(segments[1], "$count"))
 				{
 					context.GetFormatting().p = "null";
 					result = new CountOrValueResult();
@@ -551,7 +551,7 @@ namespace MelmeTro.BeldeVio
 					odPitem.uOe("odata:select", segments[1]);
 					result = new CountOrValueResult();
 					result.l = segments[1];
-					if (segments.Length > 2 && FileUtils.yI(segments[2], "$value"))
+					if (segments.Length > 2 && FileUtils.EqualsIgnoreCase(segments[2], "$value"))
 					{
 						isRawValue = true;
 					}

@@ -94,7 +94,7 @@ namespace MelmeTro.PortOps
                     
                     for (System.Int32 z = 0; (z < filterCols.CountItems()); z++) {
                         BinaryCondition2 col = (BinaryCondition2)filterCols.PeekAt(z);
-                        if (FileUtils.yI(col.leftToken.h, "PortId")) {
+                        if (FileUtils.EqualsIgnoreCase(col.leftToken.h, "PortId")) {
                             if (!TextHelper2.Matches(col.operatorText, "=", 982, 993) && !TextHelper2.Matches(col.operatorText, "<>", 845, 890)) {
                                 throw new RSBException("GetFiles", PathAndCryptoSupport.JoinPaths("PortId can only be filtered with the \'eq\' and \'ne\' operators: ", filter, 285, 314));
                             } else {
@@ -104,29 +104,29 @@ namespace MelmeTro.PortOps
                                 portIdVal = query.FilterValues.PeekAt(z).h;
                                 portIdOp = col.operatorText;
                             }
-                        } else if (FileUtils.yI(col.leftToken.h, "Folder")) {
+                        } else if (FileUtils.EqualsIgnoreCase(col.leftToken.h, "Folder")) {
                             if (!TextHelper2.Matches(col.operatorText, "=", 293, 274)) {
                                 throw new RSBException("GetFiles", PathAndCryptoSupport.JoinPaths("Folder can only be filtered with the \'eq\' operator: ", filter, 500, 467));
                             } else {
                                 
                                 folderVal = query.FilterValues.PeekAt(z).h;
                             }
-                        } else if (FileUtils.yI(col.leftToken.h, "TimeCreated")) {
+                        } else if (FileUtils.EqualsIgnoreCase(col.leftToken.h, "TimeCreated")) {
                             if (!TextHelper2.Matches(col.operatorText, ">", 838, 881)) {
                                 throw new RSBException("GetFiles", PathAndCryptoSupport.JoinPaths("TimeCreated can only be filtered with the \'gt\' operator: ", filter, 309, 274));
                             } else {
                                 
                                 timeCreatedAfterVal = query.FilterValues.PeekAt(z).h;
                             }
-                        } else if (FileUtils.yI(col.leftToken.h, "Filename")) {
-                            if (!TextHelper2.Matches(col.operatorText, "=", 581, 626) && !TextHelper2.Matches(col.operatorText, "<>", 102, 81) && !FileUtils.yI(col.operatorText, "LIKE") && !FileUtils.yI(col.operatorText, "NOT LIKE")) {
+                        } else if (FileUtils.EqualsIgnoreCase(col.leftToken.h, "Filename")) {
+                            if (!TextHelper2.Matches(col.operatorText, "=", 581, 626) && !TextHelper2.Matches(col.operatorText, "<>", 102, 81) && !FileUtils.EqualsIgnoreCase(col.operatorText, "LIKE") && !FileUtils.EqualsIgnoreCase(col.operatorText, "NOT LIKE")) {
                                 throw new RSBException("GetFiles", PathAndCryptoSupport.JoinPaths("Filename can only be filtered with the \'eq\', \'ne\', \'startswith\', \'endswith\', \'substringof\' and \'contains\' operator: ", filter, 121, 94));
                             } else {
                                 
                                 filenameVal = query.FilterValues.PeekAt(z).h;
                                 filenameOp = col.operatorText;
                             }
-                        } else if (FileUtils.yI(col.leftToken.h, "Filesize")) {
+                        } else if (FileUtils.EqualsIgnoreCase(col.leftToken.h, "Filesize")) {
                             if (!TextHelper2.Matches(col.operatorText, "=", 134, 177) && !TextHelper2.Matches(col.operatorText, "<>", 656, 679) && !TextHelper2.Matches(col.operatorText, ">", 705, 758) && !TextHelper2.Matches(col.operatorText, ">=", 732, 747) && !TextHelper2.Matches(col.operatorText, "<", 246, 193) && !TextHelper2.Matches(col.operatorText, "<=", 466, 485)) {
                                 throw new RSBException("GetFiles", PathAndCryptoSupport.JoinPaths("Filesize can only be filtered with the \'eq\', \'ne\', \'gt\', \'ge\', \'lt\' and \'le\' operator: ", filter, 868, 835));
                             } else {
@@ -299,21 +299,21 @@ namespace MelmeTro.PortOps
                         if (!(FileUtils.IsNullOrEmpty(filenameVal) || FileUtils.IsNullOrEmpty(filenameVal))) {
                             System.String filename2 = touch.GetFileName();
                             System.String tmpFilenameVal = FileUtils.FirstNonEmpty(filenameVal, "%", "");
-                            if (FileUtils.yI(filenameOp, "=")) {
+                            if (FileUtils.EqualsIgnoreCase(filenameOp, "=")) {
                                 if (!TextHelper2.Matches(filename2, filenameVal, 616, 607)) {
                                     continue;
                                 }
-                            } else if (FileUtils.yI(filenameOp, "<>")) {
+                            } else if (FileUtils.EqualsIgnoreCase(filenameOp, "<>")) {
                                 if (TextHelper2.Matches(filename2, filenameVal, 547, 532)) {
                                     continue;
                                 }
                             }
                             
-                            if (FileUtils.yI(filenameOp, "LIKE") || FileUtils.yI(filenameOp, "NOT LIKE")) {
+                            if (FileUtils.EqualsIgnoreCase(filenameOp, "LIKE") || FileUtils.EqualsIgnoreCase(filenameOp, "NOT LIKE")) {
                                 // Backslash escapes are removed from the pattern before it is
                                 // compared with file names.
                                 tmpFilenameVal = convertWildcard(tmpFilenameVal);
-                                System.Boolean notLike = FileUtils.yI(filenameOp, "NOT LIKE");
+                                System.Boolean notLike = FileUtils.EqualsIgnoreCase(filenameOp, "NOT LIKE");
                                 
                                 // The position of '%' in the LIKE pattern selects the test. "%x%"
                                 // means contains, "%x" means ends with, and "x%" means starts
