@@ -97,7 +97,7 @@ namespace QuadeRix
         /// </summary>
         public static Regex MacAddressPattern = new Regex(@"(\w{2}:){15}\w{2}", RegexOptions.Compiled);
 
-        public class CertificateFileFilter : NUM
+        public class CertificateFileFilter : ICutoffChecker
         {
             private static string[] PublicExtensions = new string[] { ".crt", ".cer", ".der", ".p7b", ".pem" };
             private static string[] PrivateExtensions = new string[] { ".pfx", ".p12", ".pem" };

@@ -173,6 +173,9 @@ namespace QuadeRix {
         /// </summary>
         bool IsBeforeCutoff(FileInfoWrapper file, string cutoff);
     }
+    /// <summary>A filter of a folder's entries, by the folder and the entry's name.</summary>
+    internal interface FileFilterBase : ICutoffChecker {
+    }
     /// <summary>
     /// This interface is public, so it is part of the assembly's exposed surface. Changing a member
     /// breaks implementers outside this assembly, not just the ones here.

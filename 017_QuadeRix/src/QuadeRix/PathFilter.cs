@@ -1,6 +1,6 @@
 namespace QuadeRix
 {
-	internal sealed class PathFilter : NUM
+	internal sealed class PathFilter : ICutoffChecker
 	{
 		private CDataMySqlProvider.ProviderInfo pattern = null;
 

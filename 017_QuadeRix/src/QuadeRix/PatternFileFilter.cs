@@ -1,6 +1,6 @@
 using MelmeTro;
 namespace QuadeRix {
-    internal sealed class PatternFileFilter : NUM {
+    internal sealed class PatternFileFilter : ICutoffChecker {
         private EvdeFenMySqlProvider.ProviderInfo filter;
 
         public PatternFileFilter() {

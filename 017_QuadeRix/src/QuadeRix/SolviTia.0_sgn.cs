@@ -5,7 +5,7 @@ namespace QuadeRix {
     /// Filter used when listing entries of kind "file". It accepts a name only when it refers to a
     /// file and equals the pattern exactly, with no wildcard expansion.
     /// </summary>
-    internal sealed class WildcardFilter : NUM {
+    internal sealed class WildcardFilter : ICutoffChecker {
         private string pattern = "*";
 
         public WildcardFilter()

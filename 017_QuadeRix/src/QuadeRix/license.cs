@@ -108,7 +108,7 @@ namespace QuadeRix
   /// <summary>
   /// Matches a file by name against a pattern that defaults to "*".
   /// </summary>
-  internal sealed class PatternFilter : NUM
+  internal sealed class PatternFilter : ICutoffChecker
   {
     private CDataMySqlProvider.ProviderInfo pattern;
 

@@ -163,7 +163,7 @@ namespace MelmeTro.PortOps
         /// <summary>
         /// Retention is counted in whole days: 7 days gives a cutoff of now minus 604800 seconds.
         /// </summary>
-        private class CutoffFilter : NUM
+        private class CutoffFilter : ICutoffChecker
         {
             private Extensions.TimeValue cutoff = new Extensions.TimeValue();
 
