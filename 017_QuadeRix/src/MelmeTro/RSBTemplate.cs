@@ -18,7 +18,7 @@ namespace MelmeTro
 
 			QuadeRix.ScriptContext la = ((QuadeRix.OperationContext)((object)eng.context)).GetServerContext();
 
-			if(string.Equals(la.Format.G, "info"))
+			if(string.Equals(la.Format.SerialNumber, "info"))
 			{
 				eng.SetResponseStream(this.Context.Response.OutputStream);
 			}

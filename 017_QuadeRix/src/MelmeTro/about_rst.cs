@@ -24,7 +24,7 @@ namespace MelmeTro
 				apply_liResponse.SetHeader("X-Frame-Options", "SAMEORIGIN");
 			}
 			// Add include file
-			IncludeHandler include = new IncludeHandler("includes/config.rst", null, GetFileName());
+			IncludeHandler include = new IncludeHandler("includes/config.rst", null, I());
 			IncludeHandler.Include(include, ctxi);
 			// Add inline code
 			PrintElement text = new PrintElement("\r\n\r\n<h3 class=\"title\">Thank You</h3>\r\n<p>\r\n  Thank you for choosing MelmeTro Connect. You have selected one of the best solutions available for secure EDI communication.\r\n</p>\r\n<p>\r\n  We realize that you have a choice among EDI solutions. By choosing MelmeTro you are counting on us to be a key component in your business and expect us to provide you with ongoing enhancements, support, and innovative products. We will do our best to meet your expectations!\r\n</p>\r\n<p>\r\n  You will always find MelmeTro Connect and any updates to the product at our website - <a target=\"_blank\" href=\"http://www.vendor.example\">www.vendor.example</a>\r\n</p>\r\n\r\n<h3 class=\"title\">Single Port (Partner) - FREE</h3>\r\n<p>\r\n  MelmeTro Connect is free to use with a single port or trading partner. There are absolutely no extra fees or annual maintenance requirements for using this application with a single port. A license is required to use the application with multiple ports.\r\n</p>\r\n\r\n<h3 class=\"title\">Licensing Information</h3>\r\n", false, false);
@@ -47,7 +47,7 @@ namespace MelmeTro
 			// Each item from portGetLicenseInfo is mapped into "lic" by MapLicenseInfo. A failure
 			// goes to HandleLicenseError, which renders an alert and lets the rest of the page
 			// still render.
-			RSBCallKeyWord.Execute2(new RSBCallKeyWord("portGetLicenseInfo", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, GetFileName(), GetBasePath(), null, null, null, null, null, null, false, null, new ItemCallback(MapLicenseInfo),
+			RSBCallKeyWord.Execute2(new RSBCallKeyWord("portGetLicenseInfo", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback(MapLicenseInfo),
 				null, null, new ErrorCallback(HandleLicenseError)
 			 ), ctxi);
 			// Add inline code
@@ -71,10 +71,10 @@ namespace MelmeTro
 				PrintElement.RenderTemplate(text_5, ctxi);
 			}
 			// Add include file
-			IncludeHandler include_6 = new IncludeHandler("includes/installLicenseModal.rst", null, GetFileName());
+			IncludeHandler include_6 = new IncludeHandler("includes/installLicenseModal.rst", null, I());
 			IncludeHandler.Include(include_6, ctxi);
 			// Add include file
-			IncludeHandler include_7 = new IncludeHandler("includes/installTrialModal.rst", null, GetFileName());
+			IncludeHandler include_7 = new IncludeHandler("includes/installTrialModal.rst", null, I());
 			IncludeHandler.Include(include_7, ctxi);
 		}
 		public HelpPageBase GetRootKeyWord()

@@ -49,31 +49,31 @@ if (apply_liRequest != null && ctxi.Format.Nesting.GetLevel() <= 1) {
 // path and file name are copied so the call resolves relative to this resource.
 HelpPageBase get = new HelpPageBase("get", null, null, "*", 
 	new ItemCallback(delegate (ScriptContext ctxi_1)
-	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appGetAllowedIPs",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,GetFileName(),GetBasePath(),null,null,null,null,null,null,false,null,new ItemCallback(PushGetResult),null,null,null		), ctxi_1);
+	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appGetAllowedIPs",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushGetResult),null,null,null		), ctxi_1);
 	}),	null, null );
-		get.SetBasePath(GetBasePath());
-		get.SetFileName(GetFileName());
+		get.v(b());
+		get.L(I());
 		HelpPageBase.ApplyContext(get, ctxi);
 HelpPageBase post = new HelpPageBase("post", null, null, "*", 
 	new ItemCallback(delegate (ScriptContext ctxi_1)
-	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appCreateAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,GetFileName(),GetBasePath(),null,null,null,null,null,null,false,null,new ItemCallback(PushPostResult),null,null,null		), ctxi_1);
+	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appCreateAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushPostResult),null,null,null		), ctxi_1);
 	}),	null, null );
-		post.SetBasePath(GetBasePath());
-		post.SetFileName(GetFileName());
+		post.v(b());
+		post.L(I());
 		HelpPageBase.ApplyContext(post, ctxi);
 HelpPageBase put = new HelpPageBase("put,merge,patch", null, null, "*", 
 	new ItemCallback(delegate (ScriptContext ctxi_1)
-	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appUpdateAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,GetFileName(),GetBasePath(),null,null,null,null,null,null,false,null,new ItemCallback(PushPutResult),null,null,null		), ctxi_1);
+	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appUpdateAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushPutResult),null,null,null		), ctxi_1);
 	}),	null, null );
-		put.SetBasePath(GetBasePath());
-		put.SetFileName(GetFileName());
+		put.v(b());
+		put.L(I());
 		HelpPageBase.ApplyContext(put, ctxi);
 HelpPageBase delete = new HelpPageBase("delete", null, null, "*", 
 	new ItemCallback(delegate (ScriptContext ctxi_1)
-	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appDeleteAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,GetFileName(),GetBasePath(),null,null,null,null,null,null,false,null,new ItemCallback(PushDeleteResult),null,null,null		), ctxi_1);
+	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appDeleteAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushDeleteResult),null,null,null		), ctxi_1);
 	}),	null, null );
-		delete.SetBasePath(GetBasePath());
-		delete.SetFileName(GetFileName());
+		delete.v(b());
+		delete.L(I());
 		HelpPageBase.ApplyContext(delete, ctxi);
 		}
 public HelpPageBase GetRootKeyWord() { return this; }

@@ -579,11 +579,7 @@ namespace QuadeRix {
     }
     internal interface IKeywordResolver {
         HelpPageBase GetRootKeyWord();
-        /// <summary>
-        /// The member name is used exactly as written, because implementers and callers bind to
-        /// this exact identifier.
-        /// </summary>
-        void ExecMIROREL(ScriptContext context);
+        void ExecRSB(ScriptContext context);
     }
     internal interface INodeVisitor {
         void AttachChild(XPathNode node);

@@ -1,3 +1,4 @@
+using QuadeRix;
 using System;
 using System.IO;
 using System.Reflection;

@@ -37,7 +37,7 @@ namespace MelmeTro.api {
 			}
 			{
 				// Access is limited to the listed admin accounts and groups.
-				RestrictKeyword vo_accounts = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, GetAccounts());
+				RestrictKeyword vo_accounts = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, b());
 				Register(vo_accounts);
 			}
 
@@ -79,11 +79,11 @@ namespace MelmeTro.api {
 				HelpPageBase objRSB = new HelpPageBase("post", null, null, "*", new ItemCallback((ScriptContext context) => {
 					// The result of the call goes into "_meta", and the page's inputs and accounts
 					// are passed along with it.
-					RSBCallKeyWord action_0 = new RSBCallKeyWord("portGetTransactionDetails", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, GetThisObject(), GetAccounts(), null, null, null, null, null, null, true, null, null, null, null, null);
+					RSBCallKeyWord action_0 = new RSBCallKeyWord("portGetTransactionDetails", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, true, null, null, null, null, null);
 					 RSBCallKeyWord.Execute2(action_0, context);
 				}), null, null);
-				objRSB.SetAccounts(GetAccounts());
-				objRSB.SetParent(GetThisObject());
+				objRSB.v(b());
+				objRSB.L(I());
 				HelpPageBase.ApplyContext(objRSB, ctxi);
 		}
 		public HelpPageBase GetRootKeyWord()

@@ -70,7 +70,7 @@ internal sealed class importProfiles_rsb : HelpPageBase, IKeywordResolver
 		}, null, null);
 	  post.v(b());
 	  post.L(I());
-		HelpPageBase.H(post, ctxi);
+		HelpPageBase.ApplyContext(post, ctxi);
 	}
 		
 	public HelpPageBase GetRootKeyWord()
@@ -82,7 +82,7 @@ internal sealed class importProfiles_rsb : HelpPageBase, IKeywordResolver
 	
 	public void ExecRSB(ScriptContext ctxi)
 	{
-		HelpPageBase.H(this, ctxi);
+		HelpPageBase.ApplyContext(this, ctxi);
 	}
 }
 }

@@ -83,16 +83,16 @@ namespace MelmeTro.api {
       HelpPageBase getBlock = new HelpPageBase("get", null, null, "*", new ItemCallback(delegate (ScriptContext ctxi_1) { RSBCallKeyWord.Execute(new RSBCallKeyWord(@"portGetProfile", null, null, @"_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, true, (ItemCallback)null, (ItemCallback)null, (ItemCallback)null, (ItemCallback)null, (ErrorCallback)null), ctxi_1); return; }), (ErrorCallback)null, (ItemCallback)null);
       getBlock.v(b());
       getBlock.L(I());
-      HelpPageBase.H(getBlock, ctxi);
+      HelpPageBase.ApplyContext(getBlock, ctxi);
       // Bound to put, merge and patch; all three are handled the same way by portSetProfile.
       HelpPageBase setBlock = new HelpPageBase("put,merge,patch", null, null, "*", new ItemCallback(delegate (ScriptContext ctxi_1) { RSBCallKeyWord.Execute(new RSBCallKeyWord(@"portSetProfile", null, null, @"_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, true, (ItemCallback)null, (ItemCallback)null, (ItemCallback)null, (ItemCallback)null, (ErrorCallback)null), ctxi_1); return; }), (ErrorCallback)null, (ItemCallback)null);
       setBlock.v(b());
       setBlock.L(I());
-      HelpPageBase.H(setBlock, ctxi);
+      HelpPageBase.ApplyContext(setBlock, ctxi);
     }
 
     public HelpPageBase GetRootKeyWord () { return this; }
-    public void ExecRSB (ScriptContext ctxi) { HelpPageBase.H(this, ctxi); }
+    public void ExecRSB (ScriptContext ctxi) { HelpPageBase.ApplyContext(this, ctxi); }
     /// <summary>
     /// Each call returns a new generator, which the caller owns and must dispose. The extra
     /// arguments are ignored.

@@ -32,7 +32,7 @@ namespace MelmeTro.api
 		// Only GET is accepted for this listing.
 		attrs.SetMethods("get");
 		this.initializeTables(attrs);
-        RestrictKeyword lUser = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, this.getSource());
+        RestrictKeyword lUser = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, this.b());
         this.addUser(lUser);
     }
 
@@ -79,12 +79,12 @@ namespace MelmeTro.api
 		HelpPageBase subrsb = new HelpPageBase("get", null, null, "*", new ItemCallback(
 			delegate(ScriptContext ctxi_1)
 			{
-				RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetRequestLogs", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, this.getSymTab(), this.getSource(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi_1);
+				RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetRequestLogs", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, this.I(), this.b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi_1);
 				return;
 			}
 		), null, null);
-		subrsb.addSource(this.getSource());
-		subrsb.setSymTab(this.getSymTab());
+		subrsb.v(this.b());
+		subrsb.L(this.I());
 		HelpPageBase.ApplyContext(subrsb, ctxi);
 		return;
 	}

@@ -27,7 +27,7 @@ namespace MelmeTro.api
 		attrs.SetMethods("");
 		this.initializeTables(attrs);
         // Limits the page to the admin role or the melmetro_admin and Administrators groups.
-        RestrictKeyword lUser = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, this.getSource());
+        RestrictKeyword lUser = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, this.b());
         this.addUser(lUser);
     }
 
@@ -65,7 +65,7 @@ namespace MelmeTro.api
 		}
 
 		// Runs only after the referer check, so a cross-site form post cannot trigger a restart.
-		RSBCallKeyWord.Execute(new RSBCallKeyWord("portRestartFile", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, this.getSymTab(), this.getSource(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi);
+		RSBCallKeyWord.Execute(new RSBCallKeyWord("portRestartFile", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, this.I(), this.b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi);
 		return;
 	}
 

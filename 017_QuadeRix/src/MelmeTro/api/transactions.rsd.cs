@@ -20,7 +20,7 @@ namespace MelmeTro.api
 			__defInfo.SetMethods((string)("get, delete"));
 			SetDefInfo(__defInfo);
 			// The allowed groups are one comma-separated string: melmetro_admin and Administrators.
-			RestrictKeyword __defAccount = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, RefInfo());
+			RestrictKeyword __defAccount = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, b());
 			SetDefAccount(__defAccount);
 		}
 		protected internal override void Exec(ScriptContext ctxi)
@@ -58,23 +58,23 @@ namespace MelmeTro.api
 			// both methods use the same attribute schema and admin restriction.
 			HelpPageBase get = new HelpPageBase("get", null, null, "*", delegate(ScriptContext ctx) {
 
-				RSBCallKeyWord.Execute(new RSBCallKeyWord("portGetTransactionLogs", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null,DefInfo(),RefInfo(),null, null, null, null, null, null,true, null, null, null, null, null), ctx);
+				RSBCallKeyWord.Execute(new RSBCallKeyWord("portGetTransactionLogs", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null,I(),b(),null, null, null, null, null, null,true, null, null, null, null, null), ctx);
 			}
 			, null, null);
 			// Access info is set before ApplyContext, so the restriction is in place when the
 			// handler runs.
-			get.SetDefAccess(RefInfo());
-			get.SetInfo(DefInfo());
+			get.v(b());
+			get.L(I());
 			HelpPageBase.ApplyContext(get, ctxi);
 			// Delete is applied after get on the same context; each handler is named by its
 			// method.
 			HelpPageBase delete = new HelpPageBase("delete", null, null, "*", delegate(ScriptContext ctx) {
 
-				RSBCallKeyWord.Execute(new RSBCallKeyWord("portDeleteTransactionLogs", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null,DefInfo(),RefInfo(),null, null, null, null, null, null,true, null, null, null, null, null), ctx);
+				RSBCallKeyWord.Execute(new RSBCallKeyWord("portDeleteTransactionLogs", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null,I(),b(),null, null, null, null, null, null,true, null, null, null, null, null), ctx);
 			}
 			, null, null);
-			delete.SetDefAccess(RefInfo());
-			delete.SetInfo(DefInfo());
+			delete.v(b());
+			delete.L(I());
 			HelpPageBase.ApplyContext(delete, ctxi);
 		}
 		public HelpPageBase GetRootKeyWord()

@@ -189,7 +189,7 @@ namespace MelmeTro.includes
 		{
 			HelpPageBase keyword = this;return keyword;
 		}
-		public void ExecMIROREL(ScriptContext ctxi)
+		public void ExecRSB(ScriptContext ctxi)
 		{
 			HelpPageBase.ApplyContext(this, ctxi);
 		}
@@ -361,7 +361,7 @@ namespace MelmeTro.includes
 		{
 			HelpPageBase keyword = this;return keyword;
 		}
-		public void ExecMIROREL(ScriptContext ctxi)
+		public void ExecRSB(ScriptContext ctxi)
 		{
 			HelpPageBase.ApplyContext(this, ctxi);
 		}

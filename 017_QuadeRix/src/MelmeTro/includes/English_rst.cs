@@ -1,3 +1,4 @@
+using QuadeRix;
 using System.Configuration;
 using System.Web;
 using System.Web.Security;

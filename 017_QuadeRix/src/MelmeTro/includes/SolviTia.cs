@@ -73,7 +73,7 @@ namespace MelmeTro.includes {
         }
 
         public void ExecRSB(QuadeRix.ScriptContext ctxi) {
-            QuadeRix.HelpPageBase.H(this, ctxi);
+            QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace MelmeTro.includes {
         }
 
         public void ExecRSB(QuadeRix.ScriptContext ctxi) {
-            QuadeRix.HelpPageBase.H(this, ctxi);
+            QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
         }
     }
 }
@@ -196,15 +196,15 @@ namespace MelmeTro.api {
             eleHandler_3_2 = new QuadeRix.HelpPageBase("get", null, null, "*", ctxi_1 => {QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord("portGetCertificates", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi_1); }, null, null);
             eleHandler_3_2.v(b());
             eleHandler_3_2.L(I());
-            QuadeRix.HelpPageBase.H(eleHandler_3_2, ctxi);
+            QuadeRix.HelpPageBase.ApplyContext(eleHandler_3_2, ctxi);
             eleHandler_4_2 = new QuadeRix.HelpPageBase("post", null, null, "*", ctxi_1 => {QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord("portSetCertificate", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi_1); }, null, null);
             eleHandler_4_2.v(b());
             eleHandler_4_2.L(I());
-            QuadeRix.HelpPageBase.H(eleHandler_4_2, ctxi);
+            QuadeRix.HelpPageBase.ApplyContext(eleHandler_4_2, ctxi);
             eleHandler_5_2 = new QuadeRix.HelpPageBase("delete", null, null, "*", ctxi_1 => {QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord("portDeleteCertificate", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi_1); }, null, null);
             eleHandler_5_2.v(b());
             eleHandler_5_2.L(I());
-            QuadeRix.HelpPageBase.H(eleHandler_5_2, ctxi);
+            QuadeRix.HelpPageBase.ApplyContext(eleHandler_5_2, ctxi);
         }
 
         public QuadeRix.HelpPageBase GetRootKeyWord() {
@@ -212,7 +212,7 @@ namespace MelmeTro.api {
         }
 
         public void ExecRSB(QuadeRix.ScriptContext ctxi) {
-            QuadeRix.HelpPageBase.H(this, ctxi);
+            QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
         }
 
         /// <summary>
@@ -294,7 +294,7 @@ namespace MelmeTro.includes {
         }
 
         public void ExecRSB(QuadeRix.ScriptContext ctxi) {
-            QuadeRix.HelpPageBase.H(this, ctxi);
+            QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
         }
 
         private static void SetFreeFlag(QuadeRix.ScriptContext ctxi_1) {

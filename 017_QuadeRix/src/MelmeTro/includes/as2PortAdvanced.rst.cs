@@ -88,7 +88,7 @@ namespace MelmeTro.includes
       // Local folder fields come from a shared template placed between the reliability and
       // alternate-profile sections. It renders into the same form, so its inputs are saved with
       // this PUT.
-      IncludeHandler.Include(new IncludeHandler("LocalFolders.rst", null, GetTemplatePath()), ctxi);
+      IncludeHandler.Include(new IncludeHandler("LocalFolders.rst", null, I()), ctxi);
       // The certificate select's onchange and its certificate attribute point at the matching
       // password field by selector. The subject-container names the alert div where the chosen
       // certificate's subject is shown, so these ids must stay in step with the div above.
@@ -124,7 +124,7 @@ namespace MelmeTro.includes
       // the upload option already written around this call.
       RSBCallKeyWord.Execute2(new RSBCallKeyWord("../api/certificates.rsd", "input", "out1", "_meta",
         null, null, null, null, null, null, null, null, null, null, null, null, null,
-        GetTemplatePath(), GetTemplateName(),
+        I(), GetTemplateName(),
         null, null, null, null, null, null,
         false, null, alternateCertificateCallback, null, null, null), ctxi);
       // Closes the alternate certificate list with an upload entry whose reserved value
@@ -174,7 +174,7 @@ namespace MelmeTro.includes
       // WriteSslClientCertificateOption into the SSL client certificate list.
       RSBCallKeyWord.Execute2(new RSBCallKeyWord("../api/certificates.rsd", "input", "out2", "_meta",
         null, null, null, null, null, null, null, null, null, null, null, null, null,
-        GetTemplatePath(), GetTemplateName(),
+        I(), GetTemplateName(),
         null, null, null, null, null, null,
         false, null, sslClientCertificateCallback, null, null, null), ctxi);
       // Writes the end of the SSL client list, then the HTTP authentication fields. The

@@ -53,7 +53,7 @@ namespace MelmeTro.includes {
 		
 		public void ExecRSB(ScriptContext ctxi) {
 			// ExecRSB hands this page and the context to HelpPageBase.H.
-			HelpPageBase.H(this, ctxi);
+			HelpPageBase.ApplyContext(this, ctxi);
 		}
 		
 		/// <summary>

@@ -54,7 +54,7 @@ public HelpPageBase GetRootKeyWord() {
 /// Passes this page and the context to H.
 /// </summary>
 public void ExecRSB(ScriptContext ctxi) {
-H(this, ctxi);
+ApplyContext(this, ctxi);
 }
 
 #endregion

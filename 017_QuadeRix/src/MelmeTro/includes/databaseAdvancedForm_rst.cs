@@ -48,7 +48,7 @@ public HelpPageBase GetRootKeyWord() {
  return this;
 }
 public void ExecRSB(ScriptContext ctxi) {
-H(this, ctxi);
+ApplyContext(this, ctxi);
 }
 
 #endregion

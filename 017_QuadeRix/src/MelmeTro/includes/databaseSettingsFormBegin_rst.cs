@@ -37,7 +37,7 @@ public HelpPageBase GetRootKeyWord() {
  return this;
 }
 public void ExecRSB(ScriptContext ctxi) {
-H(this, ctxi);
+ApplyContext(this, ctxi);
 }
 
 #endregion

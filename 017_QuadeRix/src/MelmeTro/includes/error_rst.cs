@@ -1,3 +1,4 @@
+using QuadeRix;
 using System.Web;
 using System.Web.Security;
 using System.Web.SessionState;

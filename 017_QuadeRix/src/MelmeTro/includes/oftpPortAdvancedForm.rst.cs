@@ -475,7 +475,7 @@ namespace MelmeTro.includes
         /// <summary>
         /// Hands this page and the given context to ApplyContext.
         /// </summary>
-        public void ExecMIROREL(QuadeRix.ScriptContext ctxi)
+        public void ExecRSB(QuadeRix.ScriptContext ctxi)
         {
             QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
         }

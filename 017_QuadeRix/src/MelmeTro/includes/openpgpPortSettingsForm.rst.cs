@@ -1,3 +1,4 @@
+using QuadeRix;
 using System;
 using System.Web;
 using MelmeTro;
@@ -43,8 +44,8 @@ internal sealed class openpgpPortSettingsForm_rst : HelpPageBase, IKeywordResolv
             }
             // Both modal includes are emitted before the form so that the create and import
             // buttons below find the modal elements already in the page.
-            IncludeHandler.Include(new IncludeHandler(@"createPGPKeyModal.rst", null, GetScriptPath()), ctxi);
-            IncludeHandler.Include(new IncludeHandler(@"importPGPKeytModal.rst", null, GetScriptPath()), ctxi);
+            IncludeHandler.Include(new IncludeHandler(@"createPGPKeyModal.rst", null, I()), ctxi);
+            IncludeHandler.Include(new IncludeHandler(@"importPGPKeytModal.rst", null, I()), ctxi);
             // Encode-only groups get the hidden class when the saved operation is decode, and the
             // algorithm selects start disabled unless their matching checkbox is saved as true, so
             // the first render matches what the client script would produce.
@@ -185,8 +186,8 @@ internal sealed class openpgpPortSettingsForm_rst : HelpPageBase, IKeywordResolv
                 string callTarget = @"openpgpportListPGPKey?portid=[port.portid]";
                 string outputName = @"out1";
                 string metaName = @"_meta";
-                string scriptPath = GetScriptPath();
-                string scriptName = GetScriptName();
+                string scriptPath = I();
+                string scriptName = b();
                 bool flag = false;
                 // Runs once per key row from the listing; [_index] keeps the userid, keyid and
                 // hassecretkey of the same key aligned under one index so later loops can read

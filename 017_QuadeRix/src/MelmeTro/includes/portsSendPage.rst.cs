@@ -1,3 +1,4 @@
+using QuadeRix;
 #pragma warning disable 1591
 #region MelmeTro.includes.portsSendPage_rst
 

@@ -284,7 +284,7 @@ namespace MelmeTro.includes {
     /// <summary>
     /// Passes this page to H and does nothing else.
     /// </summary>
-    public void ExecRSB (ScriptContext ctxi) { HelpPageBase.H(this, ctxi); }
+    public void ExecRSB (ScriptContext ctxi) { HelpPageBase.ApplyContext(this, ctxi); }
     /// <summary>
     /// True only for positive infinity. NaN, negative infinity and finite values give false. The
     /// short and char arguments are not read.

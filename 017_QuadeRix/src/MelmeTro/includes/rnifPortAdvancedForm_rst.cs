@@ -35,7 +35,7 @@ namespace MelmeTro.includes
 		// the PUT to ports.rsd targets the port that is currently shown.
 		PrintElement out_ = new PrintElement("<form class=\"form-horizontal form-settings sync-changes\" id=\"rnifPortAdvanced\" name=\"rnifPortAdvanced\" role=\"form\" action=\"api/ports.rsd\" method=\"PUT\" autocomplete=\"off\" data-success-message=\"Port profile was successfully saved.\">\r\n\r\n  <div id=\"paidMention\">\r\n    <i><small>*These features are not available in the free version. Click <a href=\"http://www.vendor.example/order/\" target=\"_blank\">here</a> for other licensing options.</small></i>\r\n  </div>\r\n\r\n  <input type=\"password\" name=\"no-password\" class=\"rsb-form-nosubmit\" value=\"\" style=\"display:none\"/>\r\n  <input type=\"hidden\" name=\"portid\" id=\"advancedPortId\" value=\"[page.currentportid]\"/>\r\n\r\n  <h4 class=\"page-header\">Local Folders*</h4>\r\n\r\n  [SaveChanges()]\r\n", false, false);
 		PrintElement.WriteOutput(out_, ctxi);
-		IncludeHandler include_ = new IncludeHandler(@"LocalFolders.rst", null, this.getSymTab());
+		IncludeHandler include_ = new IncludeHandler(@"LocalFolders.rst", null, this.I());
 		// LocalFolders.rst is written between the two fixed parts of the form and shares this
 		// symbol table, so its fields become part of the same form.
 		IncludeHandler.ExecuteIncluded(include_, ctxi);

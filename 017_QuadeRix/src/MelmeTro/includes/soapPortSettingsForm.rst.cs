@@ -24,10 +24,10 @@ namespace MelmeTro.includes {
       // settings.publicdomain is bound to the port's own value before the includes below run, so
       // pageurl.rst can build URLs from it.
       SetTag.AddLanguageEntry(new SetTag(null, "settings.publicdomain", "[port.publicdomain]", null, null), ctxi);
-      IncludeHandler.Include(new IncludeHandler("pageurl.rst", null, GetSourcePath()), ctxi);
+      IncludeHandler.Include(new IncludeHandler("pageurl.rst", null, I()), ctxi);
       // eventSamples.rst supplies the sample.* snippets that the script editor, its fallback and
       // the snippet menu rely on.
-      IncludeHandler.Include(new IncludeHandler("eventSamples.rst", null, GetSourcePath()), ctxi);
+      IncludeHandler.Include(new IncludeHandler("eventSamples.rst", null, I()), ctxi);
       // The form posts with PUT to api/ports.rsd and is tagged sync-changes, so unsaved edits are
       // tracked on the client side. The hidden password field marked rsb-form-nosubmit is never
       // sent, and it sits before the real inputs.
@@ -35,7 +35,7 @@ namespace MelmeTro.includes {
       // The endpoint script is fetched by the current endpoint name, and the result lands in the
       // "output" item. The closing textarea tag must come straight after this call, because
       // whatever the call renders becomes the editor's initial text.
-      RSBCallKeyWord.Execute2(new RSBCallKeyWord("soapportGetEndpoint?Name=[port.endpoint]", null, "output", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, GetSourcePath(), GetSourceName(), null, null, null, null, null, null, false, null, new ItemCallback(delegate(ScriptContext ctxi_1) {
+      RSBCallKeyWord.Execute2(new RSBCallKeyWord("soapportGetEndpoint?Name=[port.endpoint]", null, "output", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback(delegate(ScriptContext ctxi_1) {
         // A saved endpoint whose content is blank after trimming shows the HTML-encoded sample
         // script instead. Otherwise the stored content is written into the textarea as returned,
         // without the htmlencode filter that the sample gets.
@@ -46,7 +46,7 @@ namespace MelmeTro.includes {
         PrintElement.RenderTemplate(new PrintElement("[sample.endpointScript | htmlencode]", false, false), ctxi_1);
       }), null), ctxi);
       PrintElement.RenderTemplate(new PrintElement("\r\n      </textarea>\r\n    </div>\r\n  </div>\r\n\r\n  <h4 class=\"page-header\">Local Folders*</h4>\r\n", false, false), ctxi);
-      IncludeHandler.Include(new IncludeHandler("LocalFolders.rst", null, GetSourcePath()), ctxi);
+      IncludeHandler.Include(new IncludeHandler("LocalFolders.rst", null, I()), ctxi);
       // The beforeSubmit handler saves the endpoint synchronously (async: false), so the returned
       // status can cancel the port save. It only posts when the editor has undo history or the
       // endpoint name differs from its default value. For example, renaming "orders" to "orders2"

@@ -20,7 +20,7 @@ namespace MelmeTro.includes {
         }
       }
       // All of the SQL Server advanced fields come from the shared database form.
-      IncludeHandler.Include(new IncludeHandler("databaseAdvancedForm.rst", null, GetSourcePath()), ctxi);
+      IncludeHandler.Include(new IncludeHandler("databaseAdvancedForm.rst", null, I()), ctxi);
     }
     public HelpPageBase GetRootKeyWord() { return this; }
     public void ExecRSB(ScriptContext ctxi) { HelpPageBase.ApplyContext(this, ctxi); }

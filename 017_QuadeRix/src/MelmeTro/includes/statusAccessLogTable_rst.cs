@@ -114,7 +114,7 @@ HelpPageBase root = this;
 return root;
 }
 public void ExecRSB(ScriptContext ctxi) {
-HelpPageBase.H(this, ctxi);
+HelpPageBase.ApplyContext(this, ctxi);
 }
 }
 }

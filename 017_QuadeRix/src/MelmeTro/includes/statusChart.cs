@@ -70,7 +70,7 @@ HelpPageBase root = this;
 return root;
 }
 public void ExecRSB(ScriptContext ctxi) {
-HelpPageBase.H(this, ctxi);
+HelpPageBase.ApplyContext(this, ctxi);
 }
 /// <summary>
 /// Writes the script that puts each row in an hourly bucket, x = floor((time - mindate)/1h), which

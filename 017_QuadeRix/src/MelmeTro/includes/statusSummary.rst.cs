@@ -152,7 +152,7 @@ return rootKeyword;
 }
 public void ExecRSB (ScriptContext ctxi)
 {
-HelpPageBase.H(this, ctxi);
+HelpPageBase.ApplyContext(this, ctxi);
 }
 internal sealed class PageState
 {

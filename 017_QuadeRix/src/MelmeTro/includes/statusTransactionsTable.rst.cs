@@ -147,7 +147,7 @@ return rootKeyword;
 }
 public void ExecRSB (ScriptContext ctxi)
 {
-HelpPageBase.H(this, ctxi);
+HelpPageBase.ApplyContext(this, ctxi);
 }
 }
 }

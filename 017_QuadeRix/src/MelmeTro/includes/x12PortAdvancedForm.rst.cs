@@ -26,7 +26,7 @@ namespace MelmeTro.includes {
     
     // Begin and end includes must stay in this order around the template, since they open and
     // close the shared form.
-    IncludeHandler.Include(new IncludeHandler("ediAdvancedFormBegin.rst", null, getEncoding()), ctxi);
+    IncludeHandler.Include(new IncludeHandler("ediAdvancedFormBegin.rst", null, I()), ctxi);
     // The class "hidden" is added to the EDI group when the type is x12toxml and to the XML group
     // when it is xmltox12, compared in lower case. An empty edisuffix selects NONE, while an empty
     // xmlsuffix selects CRLF.
@@ -56,7 +56,7 @@ namespace MelmeTro.includes {
     </div>
   </div>
 ", false, false), ctxi);
-    IncludeHandler.Include(new IncludeHandler("ediAdvancedFormEnd.rst", null, getEncoding()), ctxi);
+    IncludeHandler.Include(new IncludeHandler("ediAdvancedFormEnd.rst", null, I()), ctxi);
   }
   public HelpPageBase GetRootKeyWord() {
    HelpPageBase eng = this;

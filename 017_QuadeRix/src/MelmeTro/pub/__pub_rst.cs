@@ -28,8 +28,8 @@ namespace MelmeTro.pub {
 		// The separator starts empty, so the first sample field gets no leading comma. CollectInfo
 		// switches it to "," after each field it adds.
 		SetTag.AddLanguageEntry(new SetTag((string) null, "tmp.comma", "", (string) null, (string) null), ctxi) ;
-		IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/config.rst", (string) null, GetScriptPath()), ctxi) ;
-		IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/pageurl.rst", (string) null, GetScriptPath()), ctxi) ;
+		IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/config.rst", (string) null, I()), ctxi) ;
+		IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/pageurl.rst", (string) null, I()), ctxi) ;
 		SetTag.AddLanguageEntry(new SetTag((string) null, "page.url", "[page.puburl]api.torratia", (string) null, (string) null), ctxi) ;
 		// This is the default script path for the singleton. FindSingletonScript replaces it with
 		// the listed script when a listed name matches the singleton exactly.
@@ -37,7 +37,7 @@ namespace MelmeTro.pub {
 		RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetAPI", (string) null, "out", "_meta",
 			(string) null, (string) null, (string) null, (string) null, (string) null, (string) null, (string) null,
 			(string) null, (string) null, (string) null, (string) null, (string) null, (string) null,
-			GetScriptPath(), GetBaseDirectory(),
+			I(), b(),
 			(string) null, (string) null, (string) null, (string) null, (string) null, (string) null,
 			false, (ItemCallback) null, new ItemCallback(FindSingletonScript), (ItemCallback) null, (ItemCallback) null, (ErrorCallback) null), ctxi) ;
 		// Both the "date" and "datetime" samples use this full timestamp format, so a date field
@@ -49,7 +49,7 @@ namespace MelmeTro.pub {
 		RSBCallKeyWord.Execute(new RSBCallKeyWord("rsbGetInfo", "rsb", (string) null, "_meta", (string) null, (string) null, "info",
 			(string) null, (string) null, (string) null, (string) null, (string) null,
 			(string) null, (string) null, (string) null, (string) null, (string) null,
-			GetScriptPath(), GetBaseDirectory(),
+			I(), b(),
 			(string) null, (string) null, (string) null, (string) null, (string) null, (string) null,
 			false, (ItemCallback) null, new ItemCallback(CollectInfo), (ItemCallback) null, (ItemCallback) null, (ErrorCallback) null), ctxi) ;
 		// CollectInfo has already run, so this fires only when no field produced a sample. Without
@@ -88,13 +88,13 @@ PrintElement.WriteOutput(new PrintElement("\r\n    <h4>Properties</h4>\r\n    \r
 		RSBCallKeyWord.Execute(new RSBCallKeyWord("[_feeds.info]", (string) null, (string) null, "_meta",
 			(string) null, (string) null, (string) null, (string) null, (string) null, (string) null, (string) null,
 			(string) null, (string) null, (string) null, (string) null, (string) null, (string) null,
-			GetScriptPath(), GetBaseDirectory(),
+			I(), b(),
 			(string) null, (string) null, (string) null, (string) null, (string) null, (string) null,
 			false, (ItemCallback) null, new ItemCallback(WritePropertyRow), (ItemCallback) null, (ItemCallback) null, (ErrorCallback) null), ctxi) ;
 PrintElement.WriteOutput(new PrintElement("\r\n      \r\n      </tbody>\r\n    </table>", false, false), ctxi) ;
 		} // if
 PrintElement.WriteOutput(new PrintElement("\r\n</div>\r\n  ", false, false), ctxi) ;
-		IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/api-format.rst", (string) null, GetScriptPath()), ctxi) ;
+		IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/api-format.rst", (string) null, I()), ctxi) ;
 // This keeps the plus/minus icon in step with each panel's open or closed state.
 PrintElement.WriteOutput(new PrintElement("\r\n  \r\n<script>\r\n$('#accordion .panel-collapse').on('shown.bs.collapse', function () {\r\n  $(this).prev().find(\"i\").removeClass(\"fa fa-plus\").addClass(\"fa fa-minus\");\r\n});\r\n\r\n$('#accordion .panel-collapse').on('hidden.bs.collapse', function () {\r\n  $(this).prev().find(\"i\").removeClass(\"fa fa-minus\").addClass(\"fa fa-plus\");\r\n});\r\n</script>\r\n", false, false), ctxi) ;
 		}

@@ -28,12 +28,12 @@ namespace MelmeTro.pub {
 			// an earlier value.
 			SetCaptured(ctxi, "page.key", null);
 			SetCaptured(ctxi, "page.exkey", null);
-			IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/config.rst", null, GetScriptPath()), ctxi);
-			IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/pageurl.rst", null, GetScriptPath()), ctxi);
+			IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/config.rst", null, I()), ctxi);
+			IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/pageurl.rst", null, I()), ctxi);
 			Set(ctxi, "page.url", "[page.puburl]api.torratia");
 			Set(ctxi, "rsb.name", "~/api/[resource].rsd");
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetAPI",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,
-			   GetScriptPath(),GetScriptName(),null,null,null,null,null,null,false,null,
+			   I(),b(),null,null,null,null,null,null,false,null,
 			   ctxi_1 => {
 			      // The resource script defaults to ~/api/[resource].rsd and is only replaced when
 			      // the API list contains an entry with the same name.
@@ -43,7 +43,7 @@ namespace MelmeTro.pub {
 			// Must be set before the metadata call, whose date samples read this format.
 			Set(ctxi, "page.datetimeformat", "yyyy-MM-dd'T'HH:mm:ss.fffzzz");
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("rsbGetInfo","rsb",null,"_meta",null,null,"info",null,null,null,null,null,null,null,null,null,null,
-			   GetScriptPath(),GetScriptName(),null,null,null,null,null,null,false,null,
+			   I(),b(),null,null,null,null,null,null,false,null,
 			   ctxi_1 => {
 			      // The summary row supplies the page name, description and the comma-separated
 			      // method list tested before printing POST, PUT and DELETE panels.
@@ -200,7 +200,7 @@ namespace MelmeTro.pub {
 			// Properties are listed from a second metadata call, so every data field appears here,
 			// not just those chosen for samples.
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("[_feeds.info]",null,null,"_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,
-			   GetScriptPath(),GetScriptName(),null,null,null,null,null,null,false,null,
+			   I(),b(),null,null,null,null,null,null,false,null,
 			   ctxi_1 => {
 			      if (AttrEquals(ctxi_1, "info:type", "data")) {
 			         Print(ctxi_1, "\r\n          <tr>\r\n            <td>\r\n              [info:name]");
@@ -226,7 +226,7 @@ namespace MelmeTro.pub {
 			      }
 			   },null,null,null), ctxi);
 			Print(ctxi, "\r\n    \r\n    </tbody>\r\n  </table>\r\n</div>\r\n");
-			IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/api-format.rst", null, GetScriptPath()), ctxi);
+			IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/api-format.rst", null, I()), ctxi);
 			Print(ctxi, "\r\n  \r\n<script>\r\n$('#accordion .panel-collapse').on('shown.bs.collapse', function () {\r\n  $(this).prev().find(\"i\").removeClass(\"fa fa-plus\").addClass(\"fa fa-minus\");\r\n});\r\n\r\n$('#accordion .panel-collapse').on('hidden.bs.collapse', function () {\r\n  $(this).prev().find(\"i\").removeClass(\"fa fa-minus\").addClass(\"fa fa-plus\");\r\n});\r\n</script>\r\n");
 		}
 

@@ -21,8 +21,8 @@ namespace MelmeTro.pub
 			}
 			// Both includes must run before page.url is set, because its value refers to
 			// [page.puburl].
-			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("~/includes/config.rst", null, GetScriptPath()), ctxi);
-			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("~/includes/pageurl.rst", null, GetScriptPath()), ctxi);
+			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("~/includes/config.rst", null, I()), ctxi);
+			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("~/includes/pageurl.rst", null, I()), ctxi);
 			// This must come before the HTML below, which expands [page.url] in the heading and in
 			// both request examples.
 			QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.url", "[page.puburl]api.torratia/$swagger", null, null), ctxi);
@@ -199,7 +199,7 @@ namespace MelmeTro.includes
 ", false, false), ctxi);
 			// The LocalFolders.rst output falls between the two writes. Its fields therefore end
 			// up inside this form, after [SaveChanges()], and are submitted with it.
-			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("LocalFolders.rst", null, GetScriptPath()), ctxi);
+			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("LocalFolders.rst", null, I()), ctxi);
 			// Excluded extensions are one comma-separated string, for example ".tmp,.exe". The
 			// value is HTML-encoded before being written into the attribute.
 			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
@@ -293,7 +293,7 @@ namespace MelmeTro.includes
 			// Set just before the call below. That call is given the "input" prefix and passes on
 			// input.category with the value "Private".
 			QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "input.category", "Private", null, null), ctxi);
-			string scriptUrl = "../api/certificates.rsd", inputPrefix = "input", itemName = "out1", metaPrefix = "_meta", scriptPath = GetScriptPath(), scriptBase = GetScriptBase();
+			string scriptUrl = "../api/certificates.rsd", inputPrefix = "input", itemName = "out1", metaPrefix = "_meta", scriptPath = I(), scriptBase = GetScriptBase();
 			bool flag = false;
 			// The callback delegate is built on the first render and reused afterwards.
 			if (itemCallback == null)

@@ -71,7 +71,7 @@ public HelpPageBase GetRootKeyWord() {
  return this;
 }
 public void ExecRSB(ScriptContext ctxi) {
-H(this, ctxi);
+ApplyContext(this, ctxi);
 }
 
 #endregion

@@ -81,7 +81,7 @@ namespace MelmeTro.src {
 				}
 				// The language file has to be included before the tests below, because every
 				// "[lang.…]" value is resolved from the entries it defines.
-				IncludeHandler action_0 = new IncludeHandler("../includes/English.rst", null, GetThisObject());
+				IncludeHandler action_0 = new IncludeHandler("../includes/English.rst", null, I());
 				 IncludeHandler.Include(action_0, ctxi);
 				// Result "3" is the failure path. Every other result value goes to the else
 				// branch.

@@ -72,7 +72,7 @@ internal sealed class importPGPKey_rsb : HelpPageBase, IKeywordResolver
 	
 	public void ExecRSB(ScriptContext ctxi)
 	{
-		HelpPageBase.H(this, ctxi);
+		HelpPageBase.ApplyContext(this, ctxi);
 	}
 }
 }

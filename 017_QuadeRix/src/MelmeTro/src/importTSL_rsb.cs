@@ -81,7 +81,7 @@ internal sealed class importTSL_rsb : HelpPageBase, IKeywordResolver
 	
 	public void ExecRSB(ScriptContext ctxi)
 	{
-		HelpPageBase.H(this, ctxi);
+		HelpPageBase.ApplyContext(this, ctxi);
 	}
 
 	private static void OnGetProfileItem(ScriptContext ctxi_1)

@@ -63,7 +63,7 @@ namespace MelmeTro.src
 
 		// Reached only after the referer check has passed or been skipped as a nested call, so the
 		// reset never runs on a rejected request.
-		RSBCallKeyWord.Execute(new RSBCallKeyWord("databaseResetHistory", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, this.getSymTab(), this.getSource(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi);
+		RSBCallKeyWord.Execute(new RSBCallKeyWord("databaseResetHistory", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, this.I(), this.b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi);
 		return;
 	}
 

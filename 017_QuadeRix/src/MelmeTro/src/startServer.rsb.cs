@@ -46,12 +46,12 @@ namespace MelmeTro.src {
       // With a PortType given, the operation name is built in lowercase. For example, "IDoc"
       // becomes idocportStartServer.
       if (CheckStatement.HasValue(new CheckStatement(null, "PortType", "hasvalue", null, null, null, null), ctxi)) {
-        RSBCallKeyWord.Execute2(new RSBCallKeyWord("[PortType | tolower]portStartServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, GetSourcePath(), GetSourceName(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
+        RSBCallKeyWord.Execute2(new RSBCallKeyWord("[PortType | tolower]portStartServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
       } else {
         // Without a PortType, the OFTP server is restarted. The stop call runs before the start
         // call, and reversing the order would start it while the old instance is still running.
-        RSBCallKeyWord.Execute2(new RSBCallKeyWord("oftpportStopServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, GetSourcePath(), GetSourceName(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
-        RSBCallKeyWord.Execute2(new RSBCallKeyWord("oftpportOftpStartServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, GetSourcePath(), GetSourceName(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
+        RSBCallKeyWord.Execute2(new RSBCallKeyWord("oftpportStopServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
+        RSBCallKeyWord.Execute2(new RSBCallKeyWord("oftpportOftpStartServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
       }
     }
     public HelpPageBase GetRootKeyWord() { return this; }

@@ -45,7 +45,7 @@ namespace MelmeTro.src {
       SetTag.AddLanguageEntry(new SetTag(null, "input.type", "AS2", null, null), ctxi);
       // The AS2 profile is looked up with input.type set just above. Its settings are stored in
       // the "o" item through the same swap-and-restore pattern.
-      RSBCallKeyWord.Execute2(new RSBCallKeyWord("~/api/profile.rsd", "input", "o", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, GetSourcePath(), GetSourceName(), null, null, null, null, null, null, false, null, new ItemCallback(delegate(ScriptContext ctxi_1) {
+      RSBCallKeyWord.Execute2(new RSBCallKeyWord("~/api/profile.rsd", "input", "o", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback(delegate(ScriptContext ctxi_1) {
         StreamBuffer srm1;
         InputStream prw1 = null;
         try {
@@ -62,7 +62,7 @@ namespace MelmeTro.src {
       // The heartbeat interval is read from the settings item filled in by the profile callback.
       // This means the profile call must finish before timerStart runs.
       SetTag.AddLanguageEntry(new SetTag(null, "input.interval", "[settings.heartbeatinterval]", null, null), ctxi);
-      RSBCallKeyWord.Execute2(new RSBCallKeyWord("timerStart", "input", null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, GetSourcePath(), GetSourceName(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
+      RSBCallKeyWord.Execute2(new RSBCallKeyWord("timerStart", "input", null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
     }
     public HelpPageBase GetRootKeyWord() { return this; }
     public void ExecRSB(ScriptContext ctxi) { HelpPageBase.ApplyContext(this, ctxi); }

@@ -54,7 +54,7 @@ namespace MelmeTro.src
 				// SAMEORIGIN lets only pages from this origin frame the response.
 				o.SetHeader("X-Frame-Options", "SAMEORIGIN");
 			}
-			RSBCallKeyWord.Execute(new RSBCallKeyWord("portTestConnection", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null,DefInfo(),RefInfo(),null, null, null, null, null, null,true, null, null, null, null, null), ctxi);
+			RSBCallKeyWord.Execute(new RSBCallKeyWord("portTestConnection", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null,I(),b(),null, null, null, null, null, null,true, null, null, null, null, null), ctxi);
 		}
 		public HelpPageBase GetRootKeyWord()
 		{

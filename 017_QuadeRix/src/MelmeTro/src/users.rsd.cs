@@ -70,40 +70,40 @@ namespace MelmeTro.src {
     // Each handler binds one verb set to one app operation and emits its results as "out" items;
     // the request string and encoding are copied from this page before the context is applied.
     HelpPageBase getUsers = new HelpPageBase("get", null, null, "*", new ItemCallback((crsbctxi) => {
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appGetUsers", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appGetUsers", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
                   PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
                 }), null, null, null), crsbctxi);
                 }), null, null);
-    getUsers.setRequestString(getRequestString());
-    getUsers.setEncoding(getEncoding());
+    getUsers.v(b());
+    getUsers.L(I());
     HelpPageBase.ApplyContext(getUsers, ctxi);
     
     HelpPageBase createUser = new HelpPageBase("post", null, null, "*", new ItemCallback((crsbctxi) => {
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appCreateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appCreateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
                   PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
                 }), null, null, null), crsbctxi);
                 }), null, null);
-    createUser.setRequestString(getRequestString());
-    createUser.setEncoding(getEncoding());
+    createUser.v(b());
+    createUser.L(I());
     HelpPageBase.ApplyContext(createUser, ctxi);
     
     // A single handler covers put, merge and patch, so all three run appUpdateUser.
     HelpPageBase updateUser = new HelpPageBase("put,merge,patch", null, null, "*", new ItemCallback((crsbctxi) => {
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appUpdateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appUpdateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
                   PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
                 }), null, null, null), crsbctxi);
                 }), null, null);
-    updateUser.setRequestString(getRequestString());
-    updateUser.setEncoding(getEncoding());
+    updateUser.v(b());
+    updateUser.L(I());
     HelpPageBase.ApplyContext(updateUser, ctxi);
     
     HelpPageBase deleteUser = new HelpPageBase("delete", null, null, "*", new ItemCallback((crsbctxi) => {
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appDeleteUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appDeleteUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
                   PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
                 }), null, null, null), crsbctxi);
                 }), null, null);
-    deleteUser.setRequestString(getRequestString());
-    deleteUser.setEncoding(getEncoding());
+    deleteUser.v(b());
+    deleteUser.L(I());
     HelpPageBase.ApplyContext(deleteUser, ctxi);
   }
   public HelpPageBase GetRootKeyWord() {

@@ -40,7 +40,7 @@ namespace MelmeTro.src {
     // directory can validate the path.
     if (CheckStatement.HasValue(new CheckStatement(null, "portid", "hasvalue", null, null, null, null), ctxi)) {
       SetTag.AddLanguageEntry(new SetTag(null, "input.portid", "[portid]", null, null), ctxi);
-      RSBCallKeyWord.Execute2(new RSBCallKeyWord("portGetPorts", "input", "port", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((crsbctxi) => {
+      RSBCallKeyWord.Execute2(new RSBCallKeyWord("portGetPorts", "input", "port", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((crsbctxi) => {
                 // Send, receive, sent and log folders are each tested with ischild against the
                 // requested file.
                 if (MatchElement.Evaluate(new MatchElement("true", 0, "[input.file | ischild('[port.sendfolder]')]"), crsbctxi)) {
@@ -60,7 +60,7 @@ namespace MelmeTro.src {
     // The input type is set before the profile lookup, so portGetProfile receives it with the
     // other inputs.
     SetTag.AddLanguageEntry(new SetTag(null, "input.type", "Application", null, null), ctxi);
-    RSBCallKeyWord.Execute2(new RSBCallKeyWord("portGetProfile", "input", "profile", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((crsbctxi) => {
+    RSBCallKeyWord.Execute2(new RSBCallKeyWord("portGetProfile", "input", "profile", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((crsbctxi) => {
                 // A profile without a data directory adds no allowed folder, so the test is
                 // skipped rather than run against an empty path.
                 if (CheckStatement.HasValue(new CheckStatement(null, "profile.datadirectory", "hasvalue", null, null, null, null), crsbctxi)) {

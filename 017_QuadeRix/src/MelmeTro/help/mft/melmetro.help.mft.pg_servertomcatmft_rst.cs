@@ -1,3 +1,4 @@
+using QuadeRix;
 namespace MelmeTro.help.mft
 {
    /// <summary>

@@ -1,3 +1,4 @@
+using QuadeRix;
 using System;
 
 namespace MelmeTro.help.mft

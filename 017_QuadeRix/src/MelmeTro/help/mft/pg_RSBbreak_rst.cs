@@ -144,7 +144,7 @@ namespace MelmeTro.help.mft {
         /// requires the method even though the page has no parameters of its own.
         /// </summary>
         public void ExecRSB(ScriptContext ctxi) {
-            H(this, ctxi);
+            ApplyContext(this, ctxi);
         }
         /// <summary>
         /// Generic helper whose result comes only from value's own GetHashCode. The key and seed

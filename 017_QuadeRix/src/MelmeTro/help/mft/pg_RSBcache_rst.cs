@@ -159,7 +159,7 @@ namespace MelmeTro.help.mft {
         /// H, matching the other help pages.
         /// </summary>
         public void ExecRSB(ScriptContext ctxi) {
-            H(this, ctxi);
+            ApplyContext(this, ctxi);
         }
         /// <summary>
         /// Sets a protocol on a Kerberos object from the nsoftware library. T1 is constrained to a

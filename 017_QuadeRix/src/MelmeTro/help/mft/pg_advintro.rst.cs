@@ -76,7 +76,7 @@ namespace MelmeTro.help.mft {
       /// Delegates to the shared base handler with this page as the target.
       /// </summary>
       public void ExecRSB(QuadeRix.ScriptContext ctxi) {
-         QuadeRix.HelpPageBase.H(this, ctxi);
+         QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
       }
       /// <summary>
       /// Returns false without converting unless check2 XOR check1 equals 103, for example 100 ^ 3

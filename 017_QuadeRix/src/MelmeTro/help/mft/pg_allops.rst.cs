@@ -57,7 +57,7 @@ namespace MelmeTro.help.mft {
       /// Hands the page and context to the base class's shared routine.
       /// </summary>
       public void ExecRSB(QuadeRix.ScriptContext ctxi) {
-         QuadeRix.HelpPageBase.H(this, ctxi);
+         QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
       }
    }
 }

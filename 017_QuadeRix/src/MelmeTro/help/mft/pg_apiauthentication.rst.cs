@@ -55,7 +55,7 @@ namespace MelmeTro.help.mft {
       /// Runs the page through the base class's shared routine.
       /// </summary>
       public void ExecRSB(QuadeRix.ScriptContext ctxi) {
-         QuadeRix.HelpPageBase.H(this, ctxi);
+         QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
       }
       
       /// <summary>

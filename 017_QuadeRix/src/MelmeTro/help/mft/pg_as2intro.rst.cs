@@ -21,6 +21,6 @@ public HelpPageBase GetRootKeyWord(){return this;}
 /// Entry used by keyword resolution; it routes through the shared base helper instead of calling
 /// Exec directly.
 /// </summary>
-public void ExecRSB(ScriptContext ctxi){HelpPageBase.H(this,ctxi);}
+public void ExecRSB(ScriptContext ctxi){HelpPageBase.ApplyContext(this,ctxi);}
 }
 }

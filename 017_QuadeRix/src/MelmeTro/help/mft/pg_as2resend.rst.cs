@@ -17,6 +17,6 @@ public HelpPageBase GetRootKeyWord(){return this;}
 /// <summary>
 /// Delegates to the base helper so that this page is run the same way as every other help page.
 /// </summary>
-public void ExecRSB(ScriptContext ctxi){HelpPageBase.H(this,ctxi);}
+public void ExecRSB(ScriptContext ctxi){HelpPageBase.ApplyContext(this,ctxi);}
 }
 }

@@ -16,6 +16,6 @@ public HelpPageBase GetRootKeyWord(){return this;}
 /// <summary>
 /// Runs through the shared base handler rather than through Exec directly.
 /// </summary>
-public void ExecRSB(ScriptContext ctxi){HelpPageBase.H(this,ctxi);}
+public void ExecRSB(ScriptContext ctxi){HelpPageBase.ApplyContext(this,ctxi);}
 }
 }

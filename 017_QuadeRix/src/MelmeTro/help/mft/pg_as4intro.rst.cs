@@ -14,6 +14,6 @@ public HelpPageBase GetRootKeyWord(){return this;}
 /// <summary>
 /// Shared base entry point for keyword-driven execution.
 /// </summary>
-public void ExecRSB(ScriptContext ctxi){HelpPageBase.H(this,ctxi);}
+public void ExecRSB(ScriptContext ctxi){HelpPageBase.ApplyContext(this,ctxi);}
 }
 }

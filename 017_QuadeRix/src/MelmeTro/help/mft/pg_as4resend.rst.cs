@@ -16,7 +16,7 @@ public HelpPageBase GetRootKeyWord(){return this;}
 /// <summary>
 /// Uses the base helper so that this page runs the same way as the others.
 /// </summary>
-public void ExecRSB(ScriptContext ctxi){HelpPageBase.H(this,ctxi);}
+public void ExecRSB(ScriptContext ctxi){HelpPageBase.ApplyContext(this,ctxi);}
 /// <summary>
 /// A nested holder with a label, a target and an enabled flag. Its fields are internal and mutable,
 /// and its constructor sets none of them, so they start as null, null and false.

@@ -1,3 +1,4 @@
+using QuadeRix;
 using MelmeTro;
 
 namespace MelmeTro.help.mft

@@ -106,6 +106,6 @@ internal sealed class pg_op_exceldelete_rst : HelpPageBase, IKeywordResolver {
 	/// Delegates to the inherited H, passing this page and the current context.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi) {
-		H(this,ctxi);
+		ApplyContext(this,ctxi);
 	}
 }}

@@ -90,6 +90,6 @@ internal sealed class pg_op_excelget_rst : HelpPageBase, IKeywordResolver {
 	/// Runs the base H with this page.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi) {
-		H(this,ctxi);
+		ApplyContext(this,ctxi);
 	}
 }}

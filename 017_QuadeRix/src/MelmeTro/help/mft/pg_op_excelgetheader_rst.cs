@@ -104,6 +104,6 @@ internal sealed class pg_op_excelgetheader_rst : HelpPageBase, IKeywordResolver 
 	/// Hands the page and context to the base-class H.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi) {
-		H(this,ctxi);
+		ApplyContext(this,ctxi);
 	}
 }}

@@ -106,6 +106,6 @@ internal sealed class pg_op_excelinsert_rst : HelpPageBase, IKeywordResolver {
 	/// Delegates to the inherited H with this page and the context.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi) {
-		H(this,ctxi);
+		ApplyContext(this,ctxi);
 	}
 }}

@@ -84,6 +84,6 @@ internal sealed class pg_op_excellistsheets_rst : HelpPageBase, IKeywordResolver
 	/// Calls the base H for this page.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi) {
-		H(this,ctxi);
+		ApplyContext(this,ctxi);
 	}
 }}

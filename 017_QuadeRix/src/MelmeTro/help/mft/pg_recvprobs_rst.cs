@@ -153,7 +153,7 @@ namespace MelmeTro.help.mft {
         /// pages, because the resolver interface dispatches through it.
         /// </summary>
         public void ExecRSB(ScriptContext ctxi) {
-            H(this, ctxi);
+            ApplyContext(this, ctxi);
         }
     }
 }
