@@ -25,7 +25,7 @@ AddOperationInfo(RUNNER);
 }
 		protected internal override void Exec ( ScriptContext ctxi )
 		{
-IFileAccessor apply_liRequest = ContextFactory.GetCurrentContext();
+IFileAccessor apply_liRequest = ContextFactory.CreateWrapper();
 // The referer check applies only to a top-level request with a current context. Nested executions
 // skip it.
 if (apply_liRequest != null && ctxi.Format.Nesting.GetLevel() <= 1) {
@@ -40,7 +40,7 @@ if (apply_liRequest != null && ctxi.Format.Nesting.GetLevel() <= 1) {
 	}
 }
 }
-		IFileAccessor apply_liRequest_1 = ContextFactory.GetCurrentContext();
+		IFileAccessor apply_liRequest_1 = ContextFactory.CreateWrapper();
 		if (apply_liRequest_1 != null && ctxi.Format.Nesting.GetLevel() <= 1) {
 			IDirectoryWriter apply_liResponse_1 = apply_liRequest_1.CreateResponse();
 			apply_liResponse_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -49,28 +49,28 @@ if (apply_liRequest != null && ctxi.Format.Nesting.GetLevel() <= 1) {
 // path and file name are copied so the call resolves relative to this resource.
 HelpPageBase get = new HelpPageBase("get", null, null, "*", 
 	new ItemCallback(delegate (ScriptContext ctxi_1)
-	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appGetAllowedIPs",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushGetResult),null,null,null		), ctxi_1);
+	{RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetAllowedIPs",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushGetResult),null,null,null		), ctxi_1);
 	}),	null, null );
 		get.v(b());
 		get.L(I());
 		HelpPageBase.ApplyContext(get, ctxi);
 HelpPageBase post = new HelpPageBase("post", null, null, "*", 
 	new ItemCallback(delegate (ScriptContext ctxi_1)
-	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appCreateAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushPostResult),null,null,null		), ctxi_1);
+	{RSBCallKeyWord.Execute(new RSBCallKeyWord("appCreateAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushPostResult),null,null,null		), ctxi_1);
 	}),	null, null );
 		post.v(b());
 		post.L(I());
 		HelpPageBase.ApplyContext(post, ctxi);
 HelpPageBase put = new HelpPageBase("put,merge,patch", null, null, "*", 
 	new ItemCallback(delegate (ScriptContext ctxi_1)
-	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appUpdateAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushPutResult),null,null,null		), ctxi_1);
+	{RSBCallKeyWord.Execute(new RSBCallKeyWord("appUpdateAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushPutResult),null,null,null		), ctxi_1);
 	}),	null, null );
 		put.v(b());
 		put.L(I());
 		HelpPageBase.ApplyContext(put, ctxi);
 HelpPageBase delete = new HelpPageBase("delete", null, null, "*", 
 	new ItemCallback(delegate (ScriptContext ctxi_1)
-	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appDeleteAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushDeleteResult),null,null,null		), ctxi_1);
+	{RSBCallKeyWord.Execute(new RSBCallKeyWord("appDeleteAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushDeleteResult),null,null,null		), ctxi_1);
 	}),	null, null );
 		delete.v(b());
 		delete.L(I());
@@ -86,7 +86,7 @@ public HelpPageBase GetRootKeyWord() { return this; }
 /// </summary>
 private static void PushGetResult(ScriptContext ctxi_2)
 		{
-			PushElement.Emit(new PushElement(
+			PushElement.PushItem(new PushElement(
 				"out",
 				null,
 				null,
@@ -97,7 +97,7 @@ private static void PushGetResult(ScriptContext ctxi_2)
 		}
 		private static void PushPostResult(ScriptContext ctxi_2)
 		{
-			PushElement.Emit(new PushElement(
+			PushElement.PushItem(new PushElement(
 				"out",
 				null,
 				null,
@@ -108,7 +108,7 @@ private static void PushGetResult(ScriptContext ctxi_2)
 		}
 		private static void PushPutResult(ScriptContext ctxi_2)
 		{
-			PushElement.Emit(new PushElement(
+			PushElement.PushItem(new PushElement(
 				"out",
 				null,
 				null,
@@ -119,7 +119,7 @@ private static void PushGetResult(ScriptContext ctxi_2)
 		}
 		private static void PushDeleteResult(ScriptContext ctxi_2)
 		{
-			PushElement.Emit(new PushElement(
+			PushElement.PushItem(new PushElement(
 				"out",
 				null,
 				null,

@@ -30,12 +30,12 @@ PrintElement.WriteOutput(new PrintElement("<div class=\"row\">\r\n  <div id=\"ap
 // tmp.found is a per-section flag. Each section resets it to false, the first matching item prints
 // the heading and opening list tag, and the closing tag is printed only if it became true. A
 // section with no matching scripts prints nothing.
-SetTag.AddLanguageEntry(new SetTag(null, "tmp.found", "false", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "tmp.found", "false", null, null), ctxi);
 RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetAPI", null, "list", "_meta", null, null, "apifeed", null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
 }
 {
-SetTag.AddLanguageEntry(new SetTag(null, "sort.feed", "[_feeds.apifeed]", null, null), ctxi);
-SetTag.AddLanguageEntry(new SetTag(null, "sort.sort", "name", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "sort.feed", "[_feeds.apifeed]", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "sort.sort", "name", null, null), ctxi);
 // The feed is sorted by name in place before it is listed, so resources, actions and events each
 // appear in alphabetical order.
 RSBCallKeyWord.Execute(new RSBCallKeyWord("feedSort", "sort", null, "_meta", null, null, "apifeed", null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
@@ -48,24 +48,24 @@ RSBCallKeyWord.Execute(new RSBCallKeyWord("[_feeds.apifeed]", null, "list", "_me
 // it returns.
 if (IfStatement.Evaluate(new IfStatement(null, null, "notnull", null, "'[list.script | endswith('.rsd') | tolower]' == 'true'", null), ctxi_1)) {
 if (IfStatement.Evaluate(new IfStatement(null, null, "notnull", null, "'[tmp.found]' == 'false'", null), ctxi_1)) {
-SetTag.AddLanguageEntry(new SetTag(null, "tmp.found", "true", null, null), ctxi_1);
+SetTag.Execute(new SetTag(null, "tmp.found", "true", null, null), ctxi_1);
 PrintElement.WriteOutput(new PrintElement("\r\n          <h4 id=\"api-resources-title\" class=\"title\">\r\n            Resources\r\n          </h4>\r\n          <ul id=\"api-resources\" class=\"api-list list-unstyled\">", false, false), ctxi_1);
 }
-SetTag.AddLanguageEntry(new SetTag(null, "info.name", "[list.script]", null, null), ctxi_1);
+SetTag.Execute(new SetTag(null, "info.name", "[list.script]", null, null), ctxi_1);
 RSBCallKeyWord.Execute(new RSBCallKeyWord("rsbGetInfo", "info", null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, infoCallback ?? (infoCallback = new ItemCallback(WriteResourceLink)), null, null, null), ctxi_1);
 }
 }), null, null, null), ctxi);
 if (IfStatement.Evaluate(new IfStatement(null, null, "notnull", null, "'[tmp.found]' == 'true'", null), ctxi)) PrintElement.WriteOutput(new PrintElement("\r\n      </ul>", false, false), ctxi);
 }
 {
-SetTag.AddLanguageEntry(new SetTag(null, "tmp.found", "false", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "tmp.found", "false", null, null), ctxi);
 // The same sorted feed is walked again for actions and then for events. Each pass filters by
 // extension in its callback.
 RSBCallKeyWord.Execute(new RSBCallKeyWord("[_feeds.apifeed]", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, actionsCallback ?? (actionsCallback = new ItemCallback(WriteActionLink)), null, null, null), ctxi);
 if (IfStatement.Evaluate(new IfStatement(null, null, "notnull", null, "'[tmp.found]' == 'true'", null), ctxi)) PrintElement.WriteOutput(new PrintElement("\r\n      </ul>", false, false), ctxi);
 }
 {
-SetTag.AddLanguageEntry(new SetTag(null, "tmp.found", "false", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "tmp.found", "false", null, null), ctxi);
 RSBCallKeyWord.Execute(new RSBCallKeyWord("[_feeds.apifeed]", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, eventsCallback ?? (eventsCallback = new ItemCallback(WriteEventLink)), null, null, null), ctxi);
 if (IfStatement.Evaluate(new IfStatement(null, null, "notnull", null, "'[tmp.found]' == 'true'", null), ctxi)) PrintElement.WriteOutput(new PrintElement("\r\n      </ul>", false, false), ctxi);
 }
@@ -90,7 +90,7 @@ public void ExecRSB(ScriptContext ctxi) {HelpPageBase.ApplyContext(this, ctxi); 
 private static void WriteActionLink(ScriptContext ctxi_1) {
 if (IfStatement.Evaluate(new IfStatement(null, null, "notnull", null, "'[script | endswith('.rsb') | tolower]' == 'true'", null), ctxi_1)) {
 if (IfStatement.Evaluate(new IfStatement(null, null, "notnull", null, "'[tmp.found]' == 'false'", null), ctxi_1)) {
-SetTag.AddLanguageEntry(new SetTag(null, "tmp.found", "true", null, null), ctxi_1);
+SetTag.Execute(new SetTag(null, "tmp.found", "true", null, null), ctxi_1);
 PrintElement.WriteOutput(new PrintElement("\r\n          <h4 id=\"api-actions-title\" class=\"title\">\r\n            Actions\r\n          </h4>\r\n          <ul id=\"api-actions\" class=\"api-list list-unstyled\">", false, false), ctxi_1);
 }
 PrintElement.WriteOutput(new PrintElement("\r\n        <li><a href='#[name | htmlencode]' onclick='rsb.api.loadAction(\"[name | htmlencode]\");'>/api.torratia/[name | htmlencode]</a></li>", false, false), ctxi_1);
@@ -102,7 +102,7 @@ PrintElement.WriteOutput(new PrintElement("\r\n        <li><a href='#[name | htm
 private static void WriteEventLink(ScriptContext ctxi_1) {
 if (IfStatement.Evaluate(new IfStatement(null, null, "notnull", null, "'[script | endswith('.rse') | tolower]' == 'true'", null), ctxi_1)) {
 if (IfStatement.Evaluate(new IfStatement(null, null, "notnull", null, "'[tmp.found]' == 'false'", null), ctxi_1)) {
-SetTag.AddLanguageEntry(new SetTag(null, "tmp.found", "true", null, null), ctxi_1);
+SetTag.Execute(new SetTag(null, "tmp.found", "true", null, null), ctxi_1);
 PrintElement.WriteOutput(new PrintElement("\r\n          <h4 id=\"api-events-title\" class=\"title\">\r\n            Events\r\n          </h4>\r\n          <ul id=\"api-events\" class=\"api-list list-unstyled\">", false, false), ctxi_1);
 }
 PrintElement.WriteOutput(new PrintElement("\r\n        <li><a href='#[script | filename | htmlencode]' onclick='rsb.api.loadEvent(\"[script | filename | htmlencode]\");'>/api/[script | filename | htmlencode]</a></li>", false, false), ctxi_1);

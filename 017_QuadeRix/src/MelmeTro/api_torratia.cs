@@ -39,7 +39,7 @@ protected internal override void Exec(ScriptContext ctxi) {
 #pragma warning restore 219
 // Response buffering is turned off before any output, so data-service results can stream instead
 // of being held until the end.
-SetTag.AddLanguageEntry(new SetTag(null, "_response.buffer", "false", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "_response.buffer", "false", null, null), ctxi);
 }
 {
 #pragma warning disable 219
@@ -68,21 +68,21 @@ RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetAPI", null, null, "_meta", null
 #pragma warning restore 219
 // Each OData setting is copied only when it has a value, so an unset setting leaves the data
 // service's own default in place rather than overriding it with an empty string.
-if ((CheckStatement.EvaluateValue(new CheckStatement(null, "_settings.ODataPagingSize", "hasvalue", null, null, null, null), ctxi))) SetTag.AddLanguageEntry(new SetTag(null, "_input.ds:serverpagingsize", "[_settings.ODataPagingSize]", null, null), ctxi);
+if ((CheckStatement.EvaluateValue(new CheckStatement(null, "_settings.ODataPagingSize", "hasvalue", null, null, null, null), ctxi))) SetTag.Execute(new SetTag(null, "_input.ds:serverpagingsize", "[_settings.ODataPagingSize]", null, null), ctxi);
 }
 {
 #pragma warning disable 219
 #pragma warning restore 219
 #pragma warning disable 219
 #pragma warning restore 219
-if ((CheckStatement.EvaluateValue(new CheckStatement(null, "_settings.ODataDefaultFormat", "hasvalue", null, null, null, null), ctxi))) SetTag.AddLanguageEntry(new SetTag(null, "_input.ds:defaultformat", "[_settings.ODataDefaultFormat]", null, null), ctxi);
+if ((CheckStatement.EvaluateValue(new CheckStatement(null, "_settings.ODataDefaultFormat", "hasvalue", null, null, null, null), ctxi))) SetTag.Execute(new SetTag(null, "_input.ds:defaultformat", "[_settings.ODataDefaultFormat]", null, null), ctxi);
 }
 {
 #pragma warning disable 219
 #pragma warning restore 219
 #pragma warning disable 219
 #pragma warning restore 219
-if ((CheckStatement.EvaluateValue(new CheckStatement(null, "_settings.ODataDefaultVersion", "hasvalue", null, null, null, null), ctxi))) SetTag.AddLanguageEntry(new SetTag(null, "_input.ds:defaultversion", "[_settings.ODataDefaultVersion]", null, null), ctxi);
+if ((CheckStatement.EvaluateValue(new CheckStatement(null, "_settings.ODataDefaultVersion", "hasvalue", null, null, null, null), ctxi))) SetTag.Execute(new SetTag(null, "_input.ds:defaultversion", "[_settings.ODataDefaultVersion]", null, null), ctxi);
 }
 {
 #pragma warning disable 219
@@ -117,7 +117,7 @@ try {
 #pragma warning restore 219
 #pragma warning disable 219
 #pragma warning restore 219
-SetTag.AddLanguageEntry(new SetTag(null, "notify.message", "[_description]", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "notify.message", "[_description]", null, null), ctxi);
 RSBCallKeyWord.Execute(new RSBCallKeyWord("appNotify", "notify", null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
 ThrowElement.Throw(new ThrowElement("[_code]", "[_description]", ""), ctxi);
 } finally {
@@ -141,17 +141,17 @@ public HelpPageBase GetRootKeyWord() {return this;
 public void ExecRSB(ScriptContext ctxi) {HelpPageBase.ApplyContext(this, ctxi); }private static void SetApiInputs(ScriptContext ctxi_1) {
 #pragma warning disable 219
 #pragma warning restore 219
-SetTag.AddLanguageEntry(new SetTag(null, "_input.ds:operation#", "[script]", null, null), ctxi_1);
+SetTag.Execute(new SetTag(null, "_input.ds:operation#", "[script]", null, null), ctxi_1);
 #pragma warning disable 219
 #pragma warning restore 219
 // The name arrives URL-encoded and is decoded here; connection and table use the def formatter.
-SetTag.AddLanguageEntry(new SetTag(null, "_input.ds:name#", "[name | urldecode]", null, null), ctxi_1);
+SetTag.Execute(new SetTag(null, "_input.ds:name#", "[name | urldecode]", null, null), ctxi_1);
 #pragma warning disable 219
 #pragma warning restore 219
-SetTag.AddLanguageEntry(new SetTag(null, "_input.ds:connection#", "[connection | def]", null, null), ctxi_1);
+SetTag.Execute(new SetTag(null, "_input.ds:connection#", "[connection | def]", null, null), ctxi_1);
 #pragma warning disable 219
 #pragma warning restore 219
-SetTag.AddLanguageEntry(new SetTag(null, "_input.ds:table#", "[table | def]", null, null), ctxi_1);
+SetTag.Execute(new SetTag(null, "_input.ds:table#", "[table | def]", null, null), ctxi_1);
 }
 private static void PushDefault(ScriptContext ctxi_1) {
 #pragma warning disable 219

@@ -12,7 +12,7 @@ internal sealed class default_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordReso
       QuadeRix.IDirectoryWriter response = accessor.CreateResponse();
       response.SetHeader("X-Frame-Options", "SAMEORIGIN");
     }
-    QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.redirect", "status.rst", null, null), ctxi);
+    QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.redirect", "status.rst", null, null), ctxi);
     try {
       {
         string lst0 = "portGetLicenseInfo";
@@ -27,7 +27,7 @@ internal sealed class default_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordReso
             if (QuadeRix.CheckStatement.EvaluateValue(check, ctxi_1)) {
             }
             else {
-              QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.redirect", "about.rst", null, null), ctxi_1);
+              QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.redirect", "about.rst", null, null), ctxi_1);
             }
           });
         }
@@ -47,7 +47,7 @@ internal sealed class default_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordReso
       if (!lbl1 && QuadeRix.CatchStatement.TryCatch(catcher, lRE1, ctxi)) {
         lbl1 = true;
         try {
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.redirect", "about.rst", null, null), ctxi);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.redirect", "about.rst", null, null), ctxi);
         } finally {
           QuadeRix.CatchStatement.Cleanup(catcher, ctxi);
         }
@@ -56,7 +56,7 @@ internal sealed class default_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordReso
         throw lRE1;
       }
     }
-    QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "_response.redirect", "[page.redirect]", null, null), ctxi);
+    QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "_response.redirect", "[page.redirect]", null, null), ctxi);
   }
   public QuadeRix.HelpPageBase GetRootKeyWord() {
     QuadeRix.HelpPageBase rootKeyWord;

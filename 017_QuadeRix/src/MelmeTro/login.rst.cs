@@ -32,14 +32,14 @@ namespace MelmeTro {
       // Saving "returl" in the session keeps it across the credential POST, which does not carry
       // it.
       if ((QuadeRix.CheckStatement.EvaluateValue(new CheckStatement(null, "returl", "hasvalue", null, null, null, null), ctxi))) {
-        QuadeRix.SetTag.AddLanguageEntry(new SetTag(null, "_session.returl", "[returl]", null, null), ctxi);
+        QuadeRix.SetTag.Execute(new SetTag(null, "_session.returl", "[returl]", null, null), ctxi);
       }
-      QuadeRix.SetTag.AddLanguageEntry(new SetTag(null, "action", "[action | def('')]", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new SetTag(null, "action", "[action | def('')]", null, null), ctxi);
       // Both checks are needed: a missing value skips the redirect, and only the exact text
       // "true", case ignored, redirects to unauth.rst.
       if ((QuadeRix.CheckStatement.EvaluateValue(new CheckStatement(null, "_request.auth:isauthenticated", "hasvalue", null, null, null, null), ctxi))) {
         if ((QuadeRix.IfStatement.Evaluate(new IfStatement(null, "_request.auth:isauthenticated", "equalsignorecase", "true", null, null), ctxi))) {
-          QuadeRix.SetTag.AddLanguageEntry(new SetTag(null, "_response.redirect", "unauth.rst", null, null), ctxi);
+          QuadeRix.SetTag.Execute(new SetTag(null, "_response.redirect", "unauth.rst", null, null), ctxi);
         }
       }
 
@@ -55,7 +55,7 @@ namespace MelmeTro {
         
 
         string value0 = QuadeRix.FileUtils.BytesToUtf8(sb0.ToArray());
-        QuadeRix.SetTag.AddLanguageEntry(new SetCodeTag("pg", "user", value0, null, null), ctxi);
+        QuadeRix.SetTag.Execute(new SetCodeTag("pg", "user", value0, null, null), ctxi);
       } finally {
         ctxi.SetConfigField(sub0);
       }
@@ -65,7 +65,7 @@ namespace MelmeTro {
         if ((QuadeRix.CheckStatement.EvaluateValue(new CheckStatement(null, "_request.server:REMOTE_ADDR", "hasvalue", null, null, null, null), ctxi))) {
           if ((QuadeRix.IfStatement.Evaluate(new IfStatement(null, "_request.server:LOCAL_ADDR", "notequals", "", null, null), ctxi))) {
             if ((QuadeRix.IfStatement.Evaluate(new IfStatement(null, "_request.server:LOCAL_ADDR", "equals", "[_request.server:REMOTE_ADDR]", null, null), ctxi))) {
-              QuadeRix.SetTag.AddLanguageEntry(new SetTag("pg", "user", "admin", null, null), ctxi);
+              QuadeRix.SetTag.Execute(new SetTag("pg", "user", "admin", null, null), ctxi);
             }
           }
         }
@@ -85,7 +85,7 @@ namespace MelmeTro {
             , ctxi);
             
         string value1 = QuadeRix.FileUtils.BytesToUtf8(sb1.ToArray());
-        QuadeRix.SetTag.AddLanguageEntry(new SetCodeTag("pg", "script", value1, null, null), ctxi);
+        QuadeRix.SetTag.Execute(new SetCodeTag("pg", "script", value1, null, null), ctxi);
       } finally {
         ctxi.SetConfigField(sub1);
       }

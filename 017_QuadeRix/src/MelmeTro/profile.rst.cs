@@ -47,7 +47,7 @@ namespace MelmeTro {
 				previousInput = ctxi.GetConfigField ();
 				ctxi.SetConfigField (buffer);
 				settingsText = QuadeRix.FileUtils.BytesToUtf8 (buffer.ToArray ());
-				QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetCodeTag ("settings", (string)null, settingsText, (string)null, (string)null), ctxi);
+				QuadeRix.SetTag.Execute (new QuadeRix.SetCodeTag ("settings", (string)null, settingsText, (string)null, (string)null), ctxi);
 			}
 			finally {
 				// The original config field is restored whether or not reading the settings
@@ -57,7 +57,7 @@ namespace MelmeTro {
 
 		// input.type chooses which profile the shared profile.rsd call returns. It must be set
 		// before each call, because all five calls use the same input name.
-		QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "input.type", "Application", (string)null, (string)null), ctxi);
+		QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "input.type", "Application", (string)null, (string)null), ctxi);
 		{
 			string operation = "~/api/profile.rsd";
 			string inputName = "input";
@@ -78,7 +78,7 @@ namespace MelmeTro {
 		}
 		// The call is the same as above with input.type switched to AS2. Its result lands in
 		// as2Settings.
-		QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "input.type", "AS2", (string)null, (string)null), ctxi);
+		QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "input.type", "AS2", (string)null, (string)null), ctxi);
 		{
 			string operation = "~/api/profile.rsd";
 			string inputName = "input";
@@ -95,7 +95,7 @@ namespace MelmeTro {
 			QuadeRix.RSBCallKeyWord.Execute (new QuadeRix.RSBCallKeyWord (operation, inputName, outputName, metaName, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, sourceName, sourcePath, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, flag, (QuadeRix.ItemCallback)null, as2ProfileCallback, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ErrorCallback)null), ctxi);
 		}
 		// The OFTP profile is loaded the same way into oftpSettings.
-		QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "input.type", "OFTP", (string)null, (string)null), ctxi);
+		QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "input.type", "OFTP", (string)null, (string)null), ctxi);
 		{
 			string operation = "~/api/profile.rsd";
 			string inputName = "input";
@@ -112,7 +112,7 @@ namespace MelmeTro {
 			QuadeRix.RSBCallKeyWord.Execute (new QuadeRix.RSBCallKeyWord (operation, inputName, outputName, metaName, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, sourceName, sourcePath, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, flag, (QuadeRix.ItemCallback)null, oftpProfileCallback, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ErrorCallback)null), ctxi);
 		}
 		// The RNIF profile is loaded the same way into rnifSettings.
-		QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "input.type", "RNIF", (string)null, (string)null), ctxi);
+		QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "input.type", "RNIF", (string)null, (string)null), ctxi);
 		{
 			string operation = "~/api/profile.rsd";
 			string inputName = "input";
@@ -129,7 +129,7 @@ namespace MelmeTro {
 			QuadeRix.RSBCallKeyWord.Execute (new QuadeRix.RSBCallKeyWord (operation, inputName, outputName, metaName, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, sourceName, sourcePath, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, flag, (QuadeRix.ItemCallback)null, rnifProfileCallback, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ErrorCallback)null), ctxi);
 		}
 		// The AS4 profile is loaded the same way into as4Settings.
-		QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "input.type", "AS4", (string)null, (string)null), ctxi);
+		QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "input.type", "AS4", (string)null, (string)null), ctxi);
 		{
 			string operation = "~/api/profile.rsd";
 			string inputName = "input";
@@ -147,7 +147,7 @@ namespace MelmeTro {
 		}
 		// page.isfree starts as "true". OnLicenseInfo then overwrites it from the license result,
 		// and OnLicenseError sets it to "false" if the call fails.
-		QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.isfree", "true", (string)null, (string)null), ctxi);
+		QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.isfree", "true", (string)null, (string)null), ctxi);
 		{
 			// This call takes no input, so the input name passed below is null.
 			string operation = "portGetLicenseInfo";
@@ -221,7 +221,7 @@ namespace MelmeTro {
 				previousInput = ctxi_1.GetConfigField ();
 				ctxi_1.SetConfigField (buffer);
 				string text = QuadeRix.FileUtils.BytesToUtf8 (buffer.ToArray ());
-				QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetCodeTag ("settings", (string)null, text, (string)null, "o"), ctxi_1);
+				QuadeRix.SetTag.Execute (new QuadeRix.SetCodeTag ("settings", (string)null, text, (string)null, "o"), ctxi_1);
 			}
 			 finally {
 				// The finally block restores the caller's config field, so the next profile call
@@ -239,7 +239,7 @@ namespace MelmeTro {
 				previousInput = ctxi_1.GetConfigField ();
 				ctxi_1.SetConfigField (buffer);
 				string text = QuadeRix.FileUtils.BytesToUtf8 (buffer.ToArray ());
-				QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetCodeTag ("as2Settings", (string)null, text, (string)null, "o"), ctxi_1);
+				QuadeRix.SetTag.Execute (new QuadeRix.SetCodeTag ("as2Settings", (string)null, text, (string)null, "o"), ctxi_1);
 			}
 			 finally {
 				ctxi_1.SetConfigField (previousInput);
@@ -255,7 +255,7 @@ namespace MelmeTro {
 				previousInput = ctxi_1.GetConfigField ();
 				ctxi_1.SetConfigField (buffer);
 				string text = QuadeRix.FileUtils.BytesToUtf8 (buffer.ToArray ());
-				QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetCodeTag ("oftpSettings", (string)null, text, (string)null, "o"), ctxi_1);
+				QuadeRix.SetTag.Execute (new QuadeRix.SetCodeTag ("oftpSettings", (string)null, text, (string)null, "o"), ctxi_1);
 			}
 			 finally {
 				ctxi_1.SetConfigField (previousInput);
@@ -271,7 +271,7 @@ namespace MelmeTro {
 				previousInput = ctxi_1.GetConfigField ();
 				ctxi_1.SetConfigField (buffer);
 				string text = QuadeRix.FileUtils.BytesToUtf8 (buffer.ToArray ());
-				QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetCodeTag ("rnifSettings", (string)null, text, (string)null, "o"), ctxi_1);
+				QuadeRix.SetTag.Execute (new QuadeRix.SetCodeTag ("rnifSettings", (string)null, text, (string)null, "o"), ctxi_1);
 			}
 			 finally {
 				ctxi_1.SetConfigField (previousInput);
@@ -287,7 +287,7 @@ namespace MelmeTro {
 				previousInput = ctxi_1.GetConfigField ();
 				ctxi_1.SetConfigField (buffer);
 				string text = QuadeRix.FileUtils.BytesToUtf8 (buffer.ToArray ());
-				QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetCodeTag ("as4Settings", (string)null, text, (string)null, "o"), ctxi_1);
+				QuadeRix.SetTag.Execute (new QuadeRix.SetCodeTag ("as4Settings", (string)null, text, (string)null, "o"), ctxi_1);
 			}
 			 finally {
 				ctxi_1.SetConfigField (previousInput);
@@ -297,7 +297,7 @@ namespace MelmeTro {
 		/// page.isfree is copied from the isfree field of the license result "out".
 		/// </summary>
 		private static void OnLicenseInfo (QuadeRix.ScriptContext ctxi_1) {
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.isfree", "[out.isfree]", (string)null, (string)null), ctxi_1);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.isfree", "[out.isfree]", (string)null, (string)null), ctxi_1);
 		}
 		/// <summary>
 		/// The "*" catch matches any error. When it matches, the error is recorded as page.isfree =
@@ -310,7 +310,7 @@ namespace MelmeTro {
 			if(!handled && QuadeRix.CatchStatement.TryCatch (catchStatement, exr, ctxi_1)) {
 				handled = true;
 				try {
-					QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.isfree", "false", (string)null, (string)null), ctxi_1);
+					QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.isfree", "false", (string)null, (string)null), ctxi_1);
 				}
 				 finally {
 					// The catch state is cleaned up even if setting page.isfree throws.

@@ -29,7 +29,7 @@ namespace MelmeTro.BeldeVio
 					httpmethod = FileUtils.qw(httpmethod);
 					trace.uOe("method", FileUtils.qJ(httpmethod));
 
-					object rcon = ContextFactory.GetCurrentContext() == null ? null : ContextFactory.GetCurrentContext().WR();
+					object rcon = ContextFactory.CreateWrapper() == null ? null : ContextFactory.CreateWrapper().WR();
 					IFileInfoReader request = rcon as IFileInfoReader;
 					if (request != null)
 					{
@@ -599,7 +599,7 @@ namespace MelmeTro.BeldeVio
 					}
 					else if (result.f == null)
 					{
-						ContextFactory.GetCurrentContext().Wf().uJi(404);
+						ContextFactory.CreateWrapper().Wf().uJi(404);
 					}
 				}
 				catch (Exception ex)

@@ -13,7 +13,7 @@ pro.Connect("<rsb:info title=\"CreateCertificate\" description=\"Create the publ
         }
 
         protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
-            QuadeRix.IFileAccessor ctx = QuadeRix.ContextFactory.GetCurrentContext();
+            QuadeRix.IFileAccessor ctx = QuadeRix.ContextFactory.CreateWrapper();
             if (ctx != null && ctxi.Format.khb.E() <= 1) {
                 QuadeRix.IFileInfoReader request = ctx.CreateRequest();
                 if (request != null) {
@@ -28,13 +28,13 @@ pro.Connect("<rsb:info title=\"CreateCertificate\" description=\"Create the publ
                     }
                 }
             }
-            QuadeRix.IFileAccessor ctx_1 = QuadeRix.ContextFactory.GetCurrentContext();
+            QuadeRix.IFileAccessor ctx_1 = QuadeRix.ContextFactory.CreateWrapper();
             if (ctx_1 != null && ctxi.Format.khb.E() <= 1) {
                 QuadeRix.IDirectoryWriter response_1 = ctx_1.CreateResponse();
                 response_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
             }
             QuadeRix.HelpPageBase execMeta = new QuadeRix.HelpPageBase("post", null, null, "*", new QuadeRix.ItemCallback((QuadeRix.ScriptContext ctxi_1) => {
-                QuadeRix.RSBCallKeyWord.Execute2(new QuadeRix.RSBCallKeyWord("portCreateCertificate", (string)null, (string)null, "_meta", (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, I(), b(), null, null, null, null, null, null, true, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ErrorCallback)null), ctxi_1);
+                QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord("portCreateCertificate", (string)null, (string)null, "_meta", (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, I(), b(), null, null, null, null, null, null, true, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ErrorCallback)null), ctxi_1);
                 return;
             }), (QuadeRix.ErrorCallback)null, (QuadeRix.ItemCallback)null);
             execMeta.v(b());

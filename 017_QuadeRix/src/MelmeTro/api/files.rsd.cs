@@ -118,13 +118,13 @@ namespace MelmeTro.api
 
 		private void AddFiles(ScriptContext ctxi)
 		{
-			SetTag.AddLanguageEntry(new SetTag(null,"Overwrite","false",null,null),ctxi);
+			SetTag.Execute(new SetTag(null,"Overwrite","false",null,null),ctxi);
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("portSetFiles",null,null, "_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,true, null, null, null, null,null),ctxi);
 		}
 
 		private void OverwriteFiles(ScriptContext ctxi)
 		{
-			SetTag.AddLanguageEntry(new SetTag(null,"Overwrite","true",null,null),ctxi);
+			SetTag.Execute(new SetTag(null,"Overwrite","true",null,null),ctxi);
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("portSetFiles",null,null, "_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,true, null, null, null, null,null),ctxi);
 		}
 

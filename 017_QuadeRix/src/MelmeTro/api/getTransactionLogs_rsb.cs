@@ -49,7 +49,7 @@ namespace MelmeTro.api {
 		/// </summary>
 		protected internal override void Exec (ScriptContext ctxi)
 		{
-				IFileAccessor vo_api_fileApi = ContextFactory.GetCurrentContext();
+				IFileAccessor vo_api_fileApi = ContextFactory.CreateWrapper();
 				if(vo_api_fileApi != null && ctxi.Format.Nesting.GetLevel() <= 1)
 				{
 					IFileInfoReader vo_objRequest = vo_api_fileApi.CreateRequest();
@@ -68,7 +68,7 @@ namespace MelmeTro.api {
 						}
 					}
 				}
-				IFileAccessor vo_api_fileApi2 = ContextFactory.GetCurrentContext();
+				IFileAccessor vo_api_fileApi2 = ContextFactory.CreateWrapper();
 				if(vo_api_fileApi2 != null && ctxi.Format.Nesting.GetLevel() <= 1)
 				{
 					IDirectoryWriter vo_objResponse = vo_api_fileApi2.CreateResponse();
@@ -80,7 +80,7 @@ namespace MelmeTro.api {
 					// The result of the call goes into "_meta", and the page's inputs and accounts
 					// are passed along with it.
 					RSBCallKeyWord action_0 = new RSBCallKeyWord("portGetTransactionDetails", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, true, null, null, null, null, null);
-					 RSBCallKeyWord.Execute2(action_0, context);
+					 RSBCallKeyWord.Execute(action_0, context);
 				}), null, null);
 				objRSB.v(b());
 				objRSB.L(I());

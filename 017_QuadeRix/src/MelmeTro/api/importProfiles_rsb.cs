@@ -66,7 +66,7 @@ internal sealed class importProfiles_rsb : HelpPageBase, IKeywordResolver
 		// rsb:post action=""
 		HelpPageBase  post = new HelpPageBase("post", null, null, "*", delegate(ScriptContext ctxi_1) 
 		{
-			RSBCallKeyWord.Execute(new RSBCallKeyWord("portImportProfiles",null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, true), ctxi_1);
+			RSBCallKeyWord.Execute(new RSBCallKeyWord("portImportProfiles",null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi_1);
 		}, null, null);
 	  post.v(b());
 	  post.L(I());

@@ -29,7 +29,7 @@ internal sealed class ports_rsd : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolv
     }
 
     protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
-        QuadeRix.IFileAccessor responsei = QuadeRix.ContextFactory.GetCurrentContext();
+        QuadeRix.IFileAccessor responsei = QuadeRix.ContextFactory.CreateWrapper();
         // The referer check runs only when a current context exists and the format value is at
         // most 1; otherwise the request goes straight on to the method rules.
         if(responsei != null && (ctxi.Format.khb.E() <= 1))
@@ -53,7 +53,7 @@ internal sealed class ports_rsd : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolv
                 }
             }
         }
-        QuadeRix.IFileAccessor responsex = QuadeRix.ContextFactory.GetCurrentContext();
+        QuadeRix.IFileAccessor responsex = QuadeRix.ContextFactory.CreateWrapper();
         // The context is fetched again rather than reusing the one above, under the same format
         // condition, so the header is set only when the referer check also applied.
         if(responsex != null && (ctxi.Format.khb.E() <= 1))

@@ -44,7 +44,7 @@ namespace MelmeTro.includes
 				ctxi.SetConfigField(me);
 				// "page" is set to the UTF-8 text of the buffer, which is empty here because
 				// nothing is written between the swap and this call.
-				SetTag.AddLanguageEntry(new SetCodeTag("page", null, 
+				SetTag.Execute(new SetCodeTag("page", null, 
 				FileUtils.BytesToUtf8(me.ToArray()), 
 				null, null), ctxi);
 			}
@@ -54,7 +54,7 @@ namespace MelmeTro.includes
 			}
 			// page.linkbase keeps its current value if it has one; "def" with no argument falls
 			// back to a default, so every later asset URL can prefix it safely.
-			SetTag.AddLanguageEntry(new SetTag(null, "page.linkbase",
+			SetTag.Execute(new SetTag(null, "page.linkbase",
 			@"[page.linkbase | def]", 
 			null, null), ctxi);
     		PrintElement.WriteOutput(new PrintElement(@"

@@ -84,35 +84,35 @@ namespace MelmeTro.includes
                 // The port is read first because later steps use it: page.localhost strips ":port"
                 // from the host, and the default-port check compares it. With no SERVER_PORT the
                 // value falls back to 8001.
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.port", "[_request.server:SERVER_PORT | def(\'8001\') | tolower]", null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.port", "[_request.server:SERVER_PORT | def(\'8001\') | tolower]", null, null), ctxi);
                 // Removes the ":port" suffix from the Host header so the port is not doubled when
                 // page.puburl appends it again. Example: "Admin.Local:8001" becomes "admin.local"
                 // when page.port is 8001.
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.localhost", "[_request.server:HTTP_HOST | def(\'localhost\') | tolower | regexreplace(\'(:[page.port])\',\'\')]", null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.localhost", "[_request.server:HTTP_HOST | def(\'localhost\') | tolower | regexreplace(\'(:[page.port])\',\'\')]", null, null), ctxi);
                 // HTTPS is "off" or empty for plain connections; only "OFF" (after uppercasing)
                 // yields "http", any other value appends "s".
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.protocol", "http[_request.server:HTTPS | toupper | equals(\'OFF\', \'\', \'s\')]", null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.protocol", "http[_request.server:HTTPS | toupper | equals(\'OFF\', \'\', \'s\')]", null, null), ctxi);
                 // Resolves the application root to an absolute URL and strips the scheme prefix,
                 // leaving "host[:port]/path/". This relies on page.protocol already being set.
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.virtualdir", "[null | def(\'~/\') | tourl(false) | replace(\'[page.protocol]://\',\'\')]", null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.virtualdir", "[null | def(\'~/\') | tourl(false) | replace(\'[page.protocol]://\',\'\')]", null, null), ctxi);
                 // Position just past the first slash, i.e. where the virtual directory path begins
                 // after the host part.
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "tmp.idx", "[page.virtualdir | find(\'/\') | add(\'1\')]", null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "tmp.idx", "[page.virtualdir | find(\'/\') | add(\'1\')]", null, null), ctxi);
                 // If nothing follows the first slash (application at the site root), the virtual
                 // directory becomes empty. Example: "host/app/" with tmp.idx 5 keeps "app/";
                 // "host/" gives "".
                 if ((QuadeRix.MatchElement.IsMatch(new QuadeRix.MatchElement("true", 0, "[page.virtualdir | getlength() | greaterthan(\'[tmp.idx]\') | tolower()]"), ctxi) == true))
                 {
-                    QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.virtualdir", "[page.virtualdir | substring(\'[tmp.idx]\')]", null, null), ctxi);
+                    QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.virtualdir", "[page.virtualdir | substring(\'[tmp.idx]\')]", null, null), ctxi);
                 }
                 else
                 {
-                    QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.virtualdir", "", null, null), ctxi);
+                    QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.virtualdir", "", null, null), ctxi);
                 }
 
                 // The request host is the default public domain; a non-empty PublicDomain from the
                 // stored profile overrides it below.
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.publicdomain", "[page.localhost]", null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.publicdomain", "[page.localhost]", null, null), ctxi);
                 // The profile is fetched only when no settings item exists yet, so a caller that
                 // already set settings skips the lookup.
                 if ((QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement("settings", null, "notnull", null, null, null), ctxi) == false))
@@ -121,7 +121,7 @@ namespace MelmeTro.includes
                     {
                         // portGetProfile is asked for the AS2 profile; its PublicDomain is the one
                         // used for the console URL.
-                        QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "input.type", "AS2", null, null), ctxi);
+                        QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "input.type", "AS2", null, null), ctxi);
                         string vttsvar_path = "portGetProfile";
                         string vttsvar_oinput = "input";
                         string vttsvar_odata = "profile";
@@ -180,18 +180,18 @@ namespace MelmeTro.includes
 
                 if ((QuadeRix.CheckStatement.EvaluateValue(new QuadeRix.CheckStatement(null, "settings.PublicDomain", "hasvalue", null, null, null, null), ctxi) == true))
                 {
-                    QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.publicdomain", "[settings.PublicDomain]", null, null), ctxi);
+                    QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.publicdomain", "[settings.PublicDomain]", null, null), ctxi);
                 }
 
                 // Ports 80 for http and 443 for https count as default and are omitted from
                 // page.puburl; every other combination, including https on 80, keeps the explicit
                 // port.
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.defaultport", "false", null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.defaultport", "false", null, null), ctxi);
                 if ((QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "page.protocol", "equalsignorecase", "http", null, null), ctxi) == true))
                 {
                     if ((QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "page.port", "equals", "80", null, null), ctxi) == true))
                     {
-                        QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.defaultport", "true", null, null), ctxi);
+                        QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.defaultport", "true", null, null), ctxi);
                     }
                 }
 
@@ -199,17 +199,17 @@ namespace MelmeTro.includes
                 {
                     if ((QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "page.port", "equals", "443", null, null), ctxi) == true))
                     {
-                        QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.defaultport", "true", null, null), ctxi);
+                        QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.defaultport", "true", null, null), ctxi);
                     }
                 }
 
                 if ((QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "page.defaultport", "equals", "false", null, null), ctxi) == true))
                 {
-                    QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.puburl", "[page.protocol]://[page.publicdomain]:[page.port]/[page.virtualdir]", null, null), ctxi);
+                    QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.puburl", "[page.protocol]://[page.publicdomain]:[page.port]/[page.virtualdir]", null, null), ctxi);
                 }
                 else
                 {
-                    QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.puburl", "[page.protocol]://[page.publicdomain]/[page.virtualdir]", null, null), ctxi);
+                    QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.puburl", "[page.protocol]://[page.publicdomain]/[page.virtualdir]", null, null), ctxi);
                 }
         }
 
@@ -236,7 +236,7 @@ namespace MelmeTro.includes
                 QuadeRix.StreamBuffer smem_ = new QuadeRix.StreamBuffer();
                 originaloscript_ = ctxi_1.GetConfigField();
                 ctxi_1.SetConfigField(smem_);
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag("settings", null, QuadeRix.FileUtils.BytesToUtf8(smem_.ToArray()), null, "profile"), ctxi_1);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag("settings", null, QuadeRix.FileUtils.BytesToUtf8(smem_.ToArray()), null, "profile"), ctxi_1);
             }
             finally
             {

@@ -29,7 +29,7 @@ namespace MelmeTro.includes {
             // the tag is not assigned here. The page script later reads page.publicdomain to
             // rewrite the receiving URL while the user types.
             if (QuadeRix.CheckStatement.EvaluateValue(new QuadeRix.CheckStatement(null, "as4Settings.PublicDomain", "hasvalue", null, null, null, null), ctxi)) {
-                QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "settings.publicdomain", "[as4Settings.PublicDomain]", null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "settings.publicdomain", "[as4Settings.PublicDomain]", null, null), ctxi);
             }
             // The included page is expected to supply the page.* values, such as page.puburl, that
             // the markup below uses. It therefore has to run before the form is printed.
@@ -41,7 +41,7 @@ namespace MelmeTro.includes {
             // The certificate call below takes its category from the "input" item, so this value
             // must be set before that call. Set to Private, it narrows the list to certificates
             // with a private key.
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "input.category", "Private", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "input.category", "Private", null, null), ctxi);
             // The callback is created on first use and then reused by every render. Because it is
             // a static field, all instances share it.
             if (certificateOptionCallback == null) {
@@ -258,29 +258,29 @@ namespace MelmeTro.includes {
                 httpResponseBase_0_1 = httpContext_1.CreateResponse();
                 httpResponseBase_0_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
             }
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.title", "MelmeTro | Connect", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.name", "MelmeTro Connect", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.target", "mft", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.title", "MelmeTro | Connect", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.name", "MelmeTro Connect", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.target", "mft", null, null), ctxi);
             // The "#" suffix appends to a list, so tabs and tablinks are paired by position.
             // Adding, removing or reordering an entry in one list means doing the same in the
             // other, or the titles and links drift apart.
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.tabs#", "Status", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.tabs#", "Ports", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.tabs#", "Profile", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.tabs#", "Help", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.tabs#", "About", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.tablinks#", "status.rst", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.tablinks#", "ports.rst", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.tablinks#", "profile.rst", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.tabs#", "Status", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.tabs#", "Ports", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.tabs#", "Profile", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.tabs#", "Help", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.tabs#", "About", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.tablinks#", "status.rst", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.tablinks#", "ports.rst", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.tablinks#", "profile.rst", null, null), ctxi);
             // The Help link uses [app.target], which is set above to "mft", giving "help/mft/".
             // The target has to be set before this line.
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.tablinks#", "help/[app.target]/", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.tablinks#", "about.rst", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.companyshort", "MelmeTro", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.company", "MelmeTro &trade;", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.companyslogan", "Integration Your Way", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.licprod", "ARYB", null, null), ctxi);
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.licfile", "SolviTia.lic", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.tablinks#", "help/[app.target]/", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.tablinks#", "about.rst", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.companyshort", "MelmeTro", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.company", "MelmeTro &trade;", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.companyslogan", "Integration Your Way", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.licprod", "ARYB", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.licfile", "SolviTia.lic", null, null), ctxi);
             if (licenseInfoCallback == null) {
                 licenseInfoCallback = new QuadeRix.ItemCallback(SetFreeFlag);
             }
@@ -299,7 +299,7 @@ namespace MelmeTro.includes {
 
         private static void SetFreeFlag(QuadeRix.ScriptContext ctxi_1) {
             // app.isfree falls back to "false" when the license result has no isfree value.
-            QuadeRix.SetTag.y(new QuadeRix.SetTag(null, "app.isfree", "[out.isfree | def('false')]", null, null), ctxi_1);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "app.isfree", "[out.isfree | def('false')]", null, null), ctxi_1);
         }
 
         internal sealed class LicenseInfoState {

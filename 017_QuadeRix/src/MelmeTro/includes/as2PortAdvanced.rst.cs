@@ -17,7 +17,7 @@ namespace MelmeTro.includes
     }
 
     protected internal override void Exec(ScriptContext ctxi) {
-      IFileAccessor webResponse = ContextFactory.GetCurrentContext();
+      IFileAccessor webResponse = ContextFactory.CreateWrapper();
       // The anti-framing header is set only when a web context exists and at most one format
       // context is active. That appears to keep the header from being set again when this form is
       // rendered inside another page's response.
@@ -33,7 +33,7 @@ namespace MelmeTro.includes
       // unchecked box still overwrites a stored "true". The restart warning starts hidden only
       // when the stored useas2restart lowercases to "false"; any other stored value, including
       // empty, shows it.
-      PrintElement.RenderTemplate(new PrintElement(@"<form class=""form-horizontal form-settings sync-changes"" id=""as2PortAdvanced"" name=""as2PortAdvanced"" role=""form"" action=""api/ports.rsd"" method=""PUT"" autocomplete=""off"" data-success-message=""Port profile was successfully saved."">
+      PrintElement.WriteOutput(new PrintElement(@"<form class=""form-horizontal form-settings sync-changes"" id=""as2PortAdvanced"" name=""as2PortAdvanced"" role=""form"" action=""api/ports.rsd"" method=""PUT"" autocomplete=""off"" data-success-message=""Port profile was successfully saved."">
 
   <div id=""paidMention"">
     <i><small>*These features are not available in the free version. Click <a href=""http://www.vendor.example/order/"" target=""_blank"">here</a> for other licensing options.</small></i>
@@ -88,11 +88,11 @@ namespace MelmeTro.includes
       // Local folder fields come from a shared template placed between the reliability and
       // alternate-profile sections. It renders into the same form, so its inputs are saved with
       // this PUT.
-      IncludeHandler.Include(new IncludeHandler("LocalFolders.rst", null, I()), ctxi);
+      IncludeHandler.ExecuteIncluded(new IncludeHandler("LocalFolders.rst", null, I()), ctxi);
       // The certificate select's onchange and its certificate attribute point at the matching
       // password field by selector. The subject-container names the alert div where the chosen
       // certificate's subject is shown, so these ids must stay in step with the div above.
-      PrintElement.RenderTemplate(new PrintElement(@"
+      PrintElement.WriteOutput(new PrintElement(@"
 
   <h4 class=""page-header"">Alternate Local Profile*</h4>
 
@@ -113,7 +113,7 @@ namespace MelmeTro.includes
       // Sets input.category to "Private" just before the certificate query. The call below reads
       // the "input" item, so this line is what limits the listing to private-key certificates;
       // moving it after the call would change which certificates appear.
-      SetTag.AddLanguageEntry(new SetTag(null, "input.category", "Private", null, null), ctxi);
+      SetTag.Execute(new SetTag(null, "input.category", "Private", null, null), ctxi);
       // The delegate is cached in a static field and built on the first render only; later
       // requests reuse the same ItemCallback.
       if(alternateCertificateCallback == null) {
@@ -122,7 +122,7 @@ namespace MelmeTro.includes
       // Queries the certificate list and calls WriteAlternateCertificateOption once per returned
       // row, with that row exposed as out1. The returned options land between the blank option and
       // the upload option already written around this call.
-      RSBCallKeyWord.Execute2(new RSBCallKeyWord("../api/certificates.rsd", "input", "out1", "_meta",
+      RSBCallKeyWord.Execute(new RSBCallKeyWord("../api/certificates.rsd", "input", "out1", "_meta",
         null, null, null, null, null, null, null, null, null, null, null, null, null,
         I(), GetTemplateName(),
         null, null, null, null, null, null,
@@ -131,7 +131,7 @@ namespace MelmeTro.includes
       // rsb:uploadCert is handled by checkCertSelection rather than saved as a certificate name.
       // It then writes the SSL client section, which follows the same select, password and
       // subject-alert layout.
-      PrintElement.RenderTemplate(new PrintElement(@"
+      PrintElement.WriteOutput(new PrintElement(@"
         <option value=""rsb:uploadCert"" style=""color:#428bca;"">&nbsp;+ Upload Certificate</option>
       </select>
     </div>
@@ -166,13 +166,13 @@ namespace MelmeTro.includes
         <option value="""" [port.sslclientcertificate | equals('', 'selected', '')]></option>", false, false), ctxi);
       // Sets the category again right before the second query, so this list also holds only
       // private certificates, whatever happened to the "input" item after the first listing.
-      SetTag.AddLanguageEntry(new SetTag(null, "input.category", "Private", null, null), ctxi);
+      SetTag.Execute(new SetTag(null, "input.category", "Private", null, null), ctxi);
       if(sslClientCertificateCallback == null) {
         sslClientCertificateCallback = new ItemCallback(WriteSslClientCertificateOption);
       }
       // Second certificate query, with rows exposed as out2 and rendered by
       // WriteSslClientCertificateOption into the SSL client certificate list.
-      RSBCallKeyWord.Execute2(new RSBCallKeyWord("../api/certificates.rsd", "input", "out2", "_meta",
+      RSBCallKeyWord.Execute(new RSBCallKeyWord("../api/certificates.rsd", "input", "out2", "_meta",
         null, null, null, null, null, null, null, null, null, null, null, null, null,
         I(), GetTemplateName(),
         null, null, null, null, null, null,
@@ -180,7 +180,7 @@ namespace MelmeTro.includes
       // Writes the end of the SSL client list, then the HTTP authentication fields. The
       // custom-header hidden input starts empty because the beforeSubmit script fills it from the
       // rendered rows at save time.
-      PrintElement.RenderTemplate(new PrintElement(@"
+      PrintElement.WriteOutput(new PrintElement(@"
         <option value=""rsb:uploadCert"" style=""color:#428bca;"">&nbsp;+ Upload Certificate</option>
       </select>
     </div>
@@ -240,7 +240,7 @@ namespace MelmeTro.includes
 ", false, false), ctxi);
       // Resets the header counter before parsing, so the count reflects only this port's stored
       // headers.
-      SetTag.AddLanguageEntry(new SetTag(null, "page.customheadercount", "0", null, null), ctxi);
+      SetTag.Execute(new SetTag(null, "page.customheadercount", "0", null, null), ctxi);
       if(customHeaderParseCallback == null) {
         customHeaderParseCallback = new ItemCallback(ParseCustomHeader);
       }
@@ -253,12 +253,12 @@ namespace MelmeTro.includes
       // render no inputs at all. Seeding one empty name/value pair with count 1 always gives the
       // user one blank row to type into.
       if(IfStatement.Evaluate(new IfStatement(null, "page.customheadercount", "equals", "0", null, null), ctxi)) {
-        SetTag.AddLanguageEntry(new SetTag(null, "page.customheadername#", "", null, null), ctxi);
-        SetTag.AddLanguageEntry(new SetTag(null, "page.customheadervalue#", "", null, null), ctxi);
-        SetTag.AddLanguageEntry(new SetTag(null, "page.customheadercount", "1", null, null), ctxi);
+        SetTag.Execute(new SetTag(null, "page.customheadername#", "", null, null), ctxi);
+        SetTag.Execute(new SetTag(null, "page.customheadervalue#", "", null, null), ctxi);
+        SetTag.Execute(new SetTag(null, "page.customheadercount", "1", null, null), ctxi);
       }
       // Writes the column headings for the rows that follow.
-      PrintElement.RenderTemplate(new PrintElement(@"
+      PrintElement.WriteOutput(new PrintElement(@"
 
   <div id=""customHTTPHeaders"">
     <div class=""form-group"">
@@ -278,7 +278,7 @@ namespace MelmeTro.includes
       // with "," into the hidden sslenabledprotocols input; for SSLv3 and TLSv1.2 checked, that
       // gives "SSLv3,TLSv1.2". After a successful save, the restart state is copied to elements
       // outside this form.
-      PrintElement.RenderTemplate(new PrintElement(@"
+      PrintElement.WriteOutput(new PrintElement(@"
   </div>
 
   <div class=""form-group"" ispaid=""true"">
@@ -494,10 +494,10 @@ namespace MelmeTro.includes
       // selected. If no name matches, the blank option written earlier stays selected when the
       // saved value is empty.
       if(IfStatement.Evaluate(new IfStatement(null, "out1.name", "equals", "[port.alternatecertificate]", null, null), ctxi)) {
-        PrintElement.RenderTemplate(new PrintElement(@"
+        PrintElement.WriteOutput(new PrintElement(@"
             <option value=""[out1.name]"" selected>[out1.name]</option>", false, false), ctxi);
       } else {
-        PrintElement.RenderTemplate(new PrintElement(@"
+        PrintElement.WriteOutput(new PrintElement(@"
               <option value=""[out1.name]"">[out1.name]</option>", false, false), ctxi);
       }
     }
@@ -510,10 +510,10 @@ namespace MelmeTro.includes
       // and the port's sslclientcertificate value. Each list uses its own prefix so the two
       // certificate queries do not overwrite each other's current row.
       if(IfStatement.Evaluate(new IfStatement(null, "out2.name", "equals", "[port.sslclientcertificate]", null, null), ctxi)) {
-        PrintElement.RenderTemplate(new PrintElement(@"
+        PrintElement.WriteOutput(new PrintElement(@"
             <option value=""[out2.name]"" selected>[out2.name]</option>", false, false), ctxi);
       } else {
-        PrintElement.RenderTemplate(new PrintElement(@"
+        PrintElement.WriteOutput(new PrintElement(@"
               <option value=""[out2.name]"">[out2.name]</option>", false, false), ctxi);
       }
     }
@@ -527,14 +527,14 @@ namespace MelmeTro.includes
       // Bumps the running count once per parsed entry. The row template reads this count to hide
       // the remove button when only one row exists, so it must be final before any row is written.
       // That holds here because all parsing finishes before the row loop starts.
-      SetTag.AddLanguageEntry(new SetTag(null, "page.customheadercount", "[page.customheadercount | add('1')]", null, null), ctxi);
+      SetTag.Execute(new SetTag(null, "page.customheadercount", "[page.customheadercount | add('1')]", null, null), ctxi);
       // Stores the part of the entry before the first "=" as this entry's header name, appended to
       // the page.customheadername list via the "#" suffix. For "X-Id=abc" the name is "X-Id".
-      SetTag.AddLanguageEntry(new SetTag(null, "page.customheadername#", "[_value | split('=', 1)]", null, null), ctxi);
+      SetTag.Execute(new SetTag(null, "page.customheadername#", "[_value | split('=', 1)]", null, null), ctxi);
       // Stores the second "="-separated part as the value, for "X-Id=abc" that is "abc". The row
       // template looks it up by the same index as the name, so names and values must be appended
       // in matching order.
-      SetTag.AddLanguageEntry(new SetTag(null, "page.customheadervalue#", "[_value | split('=', 2)]", null, null), ctxi);
+      SetTag.Execute(new SetTag(null, "page.customheadervalue#", "[_value | split('=', 2)]", null, null), ctxi);
     }
 
     /// <summary>
@@ -544,7 +544,7 @@ namespace MelmeTro.includes
     /// pair always stays on the form.
     /// </summary>
     private static void WriteCustomHeaderRow(ScriptContext ctxi) {
-      PrintElement.RenderTemplate(new PrintElement(@"
+      PrintElement.WriteOutput(new PrintElement(@"
       <div class=""form-group custom-item-group"" ispaid=""true"">
         <div class=""col-sm-3"">
           <input type=""text"" class=""form-control item-key"" id=""customheadername#[_index]"" placeholder=""Header"" value=""[_value | htmlencode]""/>

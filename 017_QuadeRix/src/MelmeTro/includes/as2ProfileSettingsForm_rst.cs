@@ -29,7 +29,7 @@ protected internal override void Exec(ScriptContext ctxi) {
  // settings.publicdomain is only assigned when the stored public domain has a value. If it is
  // empty, the earlier value, if any, stays in place.
  if (CheckStatement.EvaluateValue(new CheckStatement(null, "as2Settings.PublicDomain", "hasvalue", null, null, null, null), ctxi)) {
- SetTag.AddLanguageEntry(new SetTag(null, "settings.publicdomain", "[as2Settings.PublicDomain]", null, null), ctxi);
+ SetTag.Execute(new SetTag(null, "settings.publicdomain", "[as2Settings.PublicDomain]", null, null), ctxi);
  }
 
 	// Runs before any markup that uses page.puburl, so the page URL values are available to the
@@ -72,7 +72,7 @@ protected internal override void Exec(ScriptContext ctxi) {
         <option [as2Settings.privatekeypath | equals('', 'selected', '')]></option>"
 , false, false), ctxi);
 	// Must be set before the certificate call below, which reads it as its input.
-	SetTag.AddLanguageEntry(new SetTag(null, "input.category", "Private", null, null), ctxi);
+	SetTag.Execute(new SetTag(null, "input.category", "Private", null, null), ctxi);
 	// Lists the private certificates. The "input.category" value set just before this call is what
 	// it reads, so that assignment must come first. Each row is bound as "out1" and handed to
 	// WritePrivateKeyOption, which writes one option between the blank option and the upload
@@ -106,7 +106,7 @@ protected internal override void Exec(ScriptContext ctxi) {
 , false, false), ctxi);
 	// Set again before the rollover listing, so this call does not rely on the value left by the
 	// first one.
-	SetTag.AddLanguageEntry(new SetTag(null, "input.category", "Private", null, null), ctxi);
+	SetTag.Execute(new SetTag(null, "input.category", "Private", null, null), ctxi);
 	// Same listing as the private certificate select, also bound as "out1". Rows go to
 	// WriteRolloverKeyOption, so the preselected entry follows the saved rollover path instead of
 	// the main one.
@@ -138,11 +138,11 @@ protected internal override void Exec(ScriptContext ctxi) {
     <div class=""col-sm-4"">"
 , false, false), ctxi);
  if (CheckStatement.EvaluateValue(new CheckStatement(null, "as2Settings.asynchronousmdnurl", "hasvalue", null, null, null, null), ctxi)) {
- SetTag.AddLanguageEntry(new SetTag(null, "page.mdnurl", "[as2Settings.asynchronousmdnurl]", null, null), ctxi);
+ SetTag.Execute(new SetTag(null, "page.mdnurl", "[as2Settings.asynchronousmdnurl]", null, null), ctxi);
  } else {
 	// The concatenation adds no separator, so page.puburl must end with "/" for the path to be
 	// well formed.
-	SetTag.AddLanguageEntry(new SetTag(null, "page.mdnurl", "[page.puburl]pub/ReceiveMDN.rsb", null, null), ctxi);
+	SetTag.Execute(new SetTag(null, "page.mdnurl", "[page.puburl]pub/ReceiveMDN.rsb", null, null), ctxi);
  }
 
 	// The MDN field is required, which is why a default is filled in above when none is stored.
@@ -188,7 +188,7 @@ protected internal override void Exec(ScriptContext ctxi) {
 , false, false), ctxi);
 	// This overrides the "Private" category set for the two earlier listings. Without it, the
 	// public select would list private certificates.
-	SetTag.AddLanguageEntry(new SetTag(null, "input.category", "Public", null, null), ctxi);
+	SetTag.Execute(new SetTag(null, "input.category", "Public", null, null), ctxi);
 	// Public certificate listing. It is bound as "out2" so that WritePublicKeyOption reads its own
 	// row name.
 	RSBCallKeyWord.Execute(new RSBCallKeyWord("../api/certificates.rsd", "input", "out2", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, WritePublicKeyOption, null, null, null), ctxi);

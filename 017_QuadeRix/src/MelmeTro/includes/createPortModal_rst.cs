@@ -26,7 +26,7 @@ internal sealed class createPortModal_rst: HelpPageBase,IKeywordResolver{
 /// exists and ctxi.Format.khb.E() is at most 1.
 /// </summary>
 protected internal override void Exec(ScriptContext ctxi) {
-IFileAccessor fileAccessor=ContextFactory.GetCurrentContext();
+IFileAccessor fileAccessor=ContextFactory.CreateWrapper();
 // With no current context there is no response to carry a header, so the markup is still written
 // but without the frame option.
 bool skip=(fileAccessor==null)||(ctxi.Format.khb.E()>1);

@@ -24,7 +24,7 @@ internal sealed class databaseAdvancedForm_rst: HelpPageBase,IKeywordResolver{
 /// ctxi.Format.khb.E() exceeds 1.
 /// </summary>
 protected internal override void Exec(ScriptContext ctxi) {
-IFileAccessor fileAccessor=ContextFactory.GetCurrentContext();
+IFileAccessor fileAccessor=ContextFactory.CreateWrapper();
 bool skip=(fileAccessor==null)||(ctxi.Format.khb.E()>1);
 if(!skip){
 IDirectoryWriter response=fileAccessor.CreateResponse();

@@ -21,7 +21,7 @@ internal sealed class databaseSettingsFormBegin_rst: HelpPageBase,IKeywordResolv
 #region SUPPORT!
 
 protected internal override void Exec(ScriptContext ctxi) {
-IFileAccessor fileAccessor=ContextFactory.GetCurrentContext();
+IFileAccessor fileAccessor=ContextFactory.CreateWrapper();
 bool skip=(fileAccessor==null)||(ctxi.Format.khb.E()>1);
 if(!skip){
 IDirectoryWriter response=fileAccessor.CreateResponse();

@@ -528,7 +528,7 @@ namespace MelmeTro.includes {
 				try  {
 					// Clearing the value here is what moves the later check into the "Do not
 					// route" branch.
-					SetTag.AddLanguageEntry(new SetTag((string)null, "port.routeackstoport", "", (string)null, (string)null), ctxi_1);
+					SetTag.Execute(new SetTag((string)null, "port.routeackstoport", "", (string)null, (string)null), ctxi_1);
 				} finally {
 					// Cleanup runs even when clearing the value throws, so the catch scope is
 					// closed on both paths.

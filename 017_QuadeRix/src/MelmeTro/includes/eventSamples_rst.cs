@@ -24,7 +24,7 @@ namespace MelmeTro.includes
 		
 		protected internal override void Exec(QuadeRix.ScriptContext ctxi)
 		{			
-			QuadeRix.IFileAccessor rw = QuadeRix.ContextFactory.GetCurrentContext();
+			QuadeRix.IFileAccessor rw = QuadeRix.ContextFactory.CreateWrapper();
 			if (rw != null && ctxi.Format.OutputStack.Depth() <= 1)
 			{
 				QuadeRix.IDirectoryWriter res = rw.CreateResponse();
@@ -39,11 +39,11 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<!-- NOTE: Do not edit rsb:info -->", false, false), ctxi);
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<!-- NOTE: Do not edit rsb:info -->", false, false), ctxi);
                 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.comm:info", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.comm:info", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -61,7 +61,7 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:info]
 <rsb:info title=""Before Send"" desc=""This event is fired before sending a file."">
   <input name=""PortId""        desc=""The id of the port that is sending file."" />
@@ -74,7 +74,7 @@ namespace MelmeTro.includes
                 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.beforeSend", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.beforeSend", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -91,7 +91,7 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:info]
 <rsb:info title=""After Send""     desc=""This event is fired after sending a file."">
   <input name=""PortId""           desc=""The id of the port that sent file."" />
@@ -101,19 +101,19 @@ namespace MelmeTro.includes
                 
 					if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null,@"port.porttype","equalsignorecase",@"as2", null, null), ctxi))
 					{
-						QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+						QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
   <input name=""IsSynchronous""    desc=""The MDN delivery mode of the send message."" />
   <input name=""AS2MessageId""     desc=""The AS2 Id of the send message containing the file."" />
   <input name=""OriginalFilename"" desc=""The name of the file that was sent. If the file was renamed when it was moved to the Sent directory, this will retain the original value of the filename."" />", false, false), ctxi);
 					}
 					if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null,@"port.porttype","equalsignorecase",@"rnif", null, null), ctxi))
 					{
-						QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+						QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
   <input name=""PIPCode""          desc=""The PIP Code of the transaction."" />
   <input name=""PIPVersion""       desc=""The PIP Version of the transaction."" />
   <input name=""PIPInstanceID""    desc=""The PIP Instance ID of the transaction."" />", false, false), ctxi);
 					}
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
   <input name=""MessageId""        desc=""The Id of the send message containing the file."" />
   <input name=""ErrorMessage""     desc=""If an error occurred, this will contain the error message."" />
 </rsb:info>
@@ -122,7 +122,7 @@ namespace MelmeTro.includes
                 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.afterSend", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.afterSend", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -139,7 +139,7 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:info]
 <rsb:info title=""After Receive""  desc=""This event is fired after receiving a file."">
   <input name=""PortId""           desc=""The id of the port that is receiving file."" />
@@ -150,19 +150,19 @@ namespace MelmeTro.includes
                 
 					if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null,@"port.porttype","equalsignorecase",@"as2", null, null), ctxi))
 					{
-						QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+						QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
   <input name=""IncomingFilename"" desc=""The filename that was included in the Content-Disposition header for the AS2 payload. This value will be empty if the sender does not support Filename Preservation."" />
   <input name=""AS2MessageId""     desc=""The AS2 Id of the transaction."" />", false, false), ctxi);
 					}
 					if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null,@"port.porttype","equalsignorecase",@"rnif", null, null), ctxi))
 					{
-						QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+						QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
   <input name=""PIPCode""          desc=""The PIP Code of the transaction."" />
   <input name=""PIPVersion""       desc=""The PIP Version of the transaction."" />
   <input name=""PIPInstanceID""    desc=""The PIP Instance ID of the transaction."" />
   <input name=""MessageDigest""    desc=""The base-64 encoded hash of the received data."" />", false, false), ctxi);
 					}
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
   <input name=""ErrorMessage""     desc=""If an error occurred, this will contain the error message."" />
 </rsb:info>
 
@@ -170,7 +170,7 @@ namespace MelmeTro.includes
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.afterReceive", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.afterReceive", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -188,7 +188,7 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:info]
 <rsb:info title=""Custom Script"" desc=""This script will be executed when a file is processed."">
   <input name=""PortId""        desc=""The id of this port."" />
@@ -203,7 +203,7 @@ namespace MelmeTro.includes
                 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.translationScript", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.translationScript", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -220,7 +220,7 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 <rsb:script xmlns:rsb=""http://www.scriptvendor.example/ns/rsbscript/2"">
   " + "\r\n" + @"  <rsb:info title=""SampleEndpoint"" desc=""Sample endpoint."">
     <input  name=""SampleInput""     desc=""Sample input.""  xs:type=""string""/>
@@ -232,7 +232,7 @@ namespace MelmeTro.includes
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.endpointScript", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.endpointScript", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -253,12 +253,12 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 <!-- Code goes here -->", false, false), ctxi);
                 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.comm:goes", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.comm:goes", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -276,12 +276,12 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 <!-- Log Information -->", false, false), ctxi);
                 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.comm:loginfo", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.comm:loginfo", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -299,12 +299,12 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 <!-- Move File -->", false, false), ctxi);
                 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.comm:move", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.comm:move", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -322,12 +322,12 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 <!-- Execute Batch File -->", false, false), ctxi);
                 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.comm:batch", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.comm:batch", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -345,12 +345,12 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 <!-- Send Email -->", false, false), ctxi);
                 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.comm:email", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.comm:email", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -368,12 +368,12 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 <!-- Send Message to Port -->", false, false), ctxi);
                 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.comm:send", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.comm:send", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -391,12 +391,12 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 <!-- Read XML -->", false, false), ctxi);
                 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.comm:readXml", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.comm:readXml", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -414,12 +414,12 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 <!-- Call Template File -->", false, false), ctxi);
                 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.comm:callTemplate", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.comm:callTemplate", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -437,7 +437,7 @@ namespace MelmeTro.includes
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                         
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:loginfo]
 <rsb:set attr=""_log.info"">
 PortId          = \[PortId\]
@@ -448,7 +448,7 @@ FilePath        = \[FilePath\]
                         
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.info:beforeSend", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.info:beforeSend", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -466,7 +466,7 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:loginfo]
 <rsb:set attr=""_log.info"">
 PortId          = \[PortId\]
@@ -476,19 +476,19 @@ FilePath        = \[FilePath\]", false, false), ctxi);
 
 					if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, @"port.porttype", "equalsignorecase", @"as2", null, null), ctxi))
 					{
-						QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+						QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 OriginalFilename = \[OriginalFilename\]
 IsSynchronous   = \[IsSynchronous\]
 AS2MessageId    = \[AS2MessageId\]", false, false), ctxi);
 					}
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 MessageId       = \[MessageId\]
 ErrorMessage    = \[ErrorMessage\]
 </rsb:set>", false, false), ctxi);
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.info:afterSend", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.info:afterSend", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -506,7 +506,7 @@ ErrorMessage    = \[ErrorMessage\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:loginfo]
 <rsb:set attr=""_log.info"">
 PortId          = \[PortId\]
@@ -517,17 +517,17 @@ MessageId       = \[MessageId\]", false, false), ctxi);
 
 					if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, @"port.porttype", "equalsignorecase", @"as2", null, null), ctxi))
 					{
-						QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+						QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 IncomingFilename = \[IncomingFilename\]
 AS2MessageId    = \[AS2MessageId\]", false, false), ctxi);
 					}
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 ErrorMessage    = \[ErrorMessage\]
 </rsb:set>", false, false), ctxi);
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.info:afterReceive", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.info:afterReceive", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -545,7 +545,7 @@ ErrorMessage    = \[ErrorMessage\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
                         
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:loginfo]
 <rsb:set attr=""_log.info"">
 PortId          = \[PortId\]
@@ -555,7 +555,7 @@ FilePath        = \[FilePath\]
                         
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.info:script", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.info:script", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -573,7 +573,7 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:move]
 <rsb:set attr=""Source""       value=""\[FilePath\]"" />
 <rsb:set attr=""Destination""  value=""C:\\\\temp\\\\\[Filename\]"" />
@@ -581,7 +581,7 @@ FilePath        = \[FilePath\]
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.windows:move", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.windows:move", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -599,7 +599,7 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:move]
 <rsb:set attr=""Source""       value=""\[FilePath\]"" />
 <rsb:set attr=""Destination""  value=""C:\\\\temp\\\\\[FilePath | filename\]"" />
@@ -607,7 +607,7 @@ FilePath        = \[FilePath\]
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.windows:move_script", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.windows:move_script", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -625,7 +625,7 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:batch]
 <rsb:set attr=""Name""       value=""C:\\\\temp\\\\myfile.bat"" />
 <rsb:set attr=""Arguments""  value='""\[FilePath\]""' />
@@ -633,7 +633,7 @@ FilePath        = \[FilePath\]
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.windows:batch", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.windows:batch", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -651,7 +651,7 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:move]
 <rsb:set attr=""Source""       value=""\[FilePath\]"" />
 <rsb:set attr=""Destination""  value=""/temp/\[Filename\]"" />
@@ -659,7 +659,7 @@ FilePath        = \[FilePath\]
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.unix:move", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.unix:move", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -677,7 +677,7 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:move]
 <rsb:set attr=""Source""       value=""\[FilePath\]"" />
 <rsb:set attr=""Destination""  value=""/temp/\[FilePath | filename\]"" />
@@ -685,7 +685,7 @@ FilePath        = \[FilePath\]
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.unix:move_script", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.unix:move_script", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -703,7 +703,7 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:batch]
 <rsb:set attr=""Directory""  value=""/temp/"" />
 <rsb:set attr=""Name""       value=""/temp/myfile.sh"" />
@@ -712,7 +712,7 @@ FilePath        = \[FilePath\]
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.unix:batch", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.unix:batch", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -730,13 +730,13 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:send]
 <rsb:send port=""PORT_ID""/>", false, false), ctxi);
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.send", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.send", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -754,13 +754,13 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 <rsb:set attr=""Message""    value=""File \[Filename\] was processed.""/>
 <rsb:call op=""appSendEmail"" />", false, false), ctxi);
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.email:base", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.email:base", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -771,13 +771,13 @@ FilePath        = \[FilePath\]
 				
 			if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, @"_about.env", "equals", @"net", null, null), ctxi))
 			{
-				QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "sample.move", @"[sample.windows:move]", null, null), ctxi);
-				QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "sample.move_script", @"[sample.windows:move_script]", null, null), ctxi);
-				QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "sample.batch", @"[sample.windows:batch]", null, null), ctxi);
+				QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "sample.move", @"[sample.windows:move]", null, null), ctxi);
+				QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "sample.move_script", @"[sample.windows:move_script]", null, null), ctxi);
+				QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "sample.batch", @"[sample.windows:batch]", null, null), ctxi);
 			}
 			else
 			{
-				QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "propname", @"os.name", null, null), ctxi);
+				QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "propname", @"os.name", null, null), ctxi);
 				string callName = "sysGetProperty";
 				string callScope = "_meta";
 				string callSource = I();
@@ -805,14 +805,14 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:email]
 <rsb:set attr=""Subject""    value=""Before Send""/>
 [sample.email:base | trimstart]", false, false), ctxi);
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.email:beforeSend", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.email:beforeSend", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -830,14 +830,14 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:email]
 <rsb:set attr=""Subject""    value=""After Send""/>
 [sample.email:base | trimstart]", false, false), ctxi);
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.email:afterSend", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.email:afterSend", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -855,14 +855,14 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:email]
 <rsb:set attr=""Subject""    value=""After Receive""/>
 [sample.email:base | trimstart]", false, false), ctxi);
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.email:afterReceive", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.email:afterReceive", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -880,7 +880,7 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:email]
 <rsb:set attr=""Subject""    value=""Custom Script""/>
 <rsb:set attr=""Message""    value=""File \[FilePath | filename\] was processed.""/>
@@ -888,7 +888,7 @@ FilePath        = \[FilePath\]
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.email:script", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.email:script", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -906,7 +906,7 @@ FilePath        = \[FilePath\]
 					__old_out = ctxi.GetConfigField();
 					ctxi.SetConfigField(__out);
 
-					QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+					QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 [sample.comm:readXml]
 <rsb:set attr=""input.uri"" value=""\[FilePath\]""/>
 <rsb:call op=""xmlOpen"" input=""input"">
@@ -927,7 +927,7 @@ FilePath        = \[FilePath\]
 
 					{
 						string scriptContent = QuadeRix.FileUtils.BytesToUtf8(__out.ToArray());
-						QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "sample.readXml", scriptContent, null, null), ctxi);
+						QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "sample.readXml", scriptContent, null, null), ctxi);
 					}
 				}
 				finally
@@ -952,15 +952,15 @@ FilePath        = \[FilePath\]
 		{
 			if (QuadeRix.MatchElement.IsMatch(new QuadeRix.MatchElement(@"true", 0, "[propvalue | startswith(\"Windows\", \"true\", \"false\")]"), ctxi_1))
 			{
-				QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "sample.move", @"[sample.windows:move]", null, null), ctxi_1);
-				QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "sample.move_script", @"[sample.windows:move_script]", null, null), ctxi_1);
-				QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "sample.batch", @"[sample.windows:batch]", null, null), ctxi_1);
+				QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "sample.move", @"[sample.windows:move]", null, null), ctxi_1);
+				QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "sample.move_script", @"[sample.windows:move_script]", null, null), ctxi_1);
+				QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "sample.batch", @"[sample.windows:batch]", null, null), ctxi_1);
 			}
 			else
 			{
-				QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "sample.move", @"[sample.unix:move]", null, null), ctxi_1);
-				QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "sample.move_script", @"[sample.unix:move_script]", null, null), ctxi_1);
-				QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "sample.batch", @"[sample.unix:batch]", null, null), ctxi_1);
+				QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "sample.move", @"[sample.unix:move]", null, null), ctxi_1);
+				QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "sample.move_script", @"[sample.unix:move_script]", null, null), ctxi_1);
+				QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "sample.batch", @"[sample.unix:batch]", null, null), ctxi_1);
 			}
 		}
 	}

@@ -56,7 +56,7 @@ namespace MelmeTro.includes
         <option value="""" [port.templatefile | equals('', 'selected', '')]></option>", false, false), ctxi);
 
             UnsetElement.Unset(new UnsetElement("input",null,null),ctxi);
-			SetTag.AddLanguageEntry(new SetTag(null,"input.portid","[port.portid]",null,null),ctxi);
+			SetTag.Execute(new SetTag(null,"input.portid","[port.portid]",null,null),ctxi);
 			if(templateOptionCallback == null)
 			{
 				templateOptionCallback = new ItemCallback(WriteTemplateOption);

@@ -22,7 +22,7 @@ namespace MelmeTro.includes {
 		/// appends to the output, so moving a block moves it on the page.
 		/// </summary>
 		protected internal override void Exec(ScriptContext ctxi) {
-			IFileAccessor page = ContextFactory.GetCurrentContext();
+			IFileAccessor page = ContextFactory.CreateWrapper();
 			// The header is set only when a page context exists and FileUnsafeChars has at most
 			// one entry. It is set before the first write, so it is in place ahead of any body
 			// output.
@@ -56,7 +56,7 @@ namespace MelmeTro.includes {
         <option value="""" [port.sslclientcert | equals('', 'selected', '')]></option>", false, false), ctxi);
 			// The certificate call below is given "input" as its data path, so this category entry
 			// must be set before that call runs.
-			SetTag.AddLanguageEntry(new SetTag(null, "input.category", "Private", null, null), ctxi);
+			SetTag.Execute(new SetTag(null, "input.category", "Private", null, null), ctxi);
 			string uriCtx = "../api/certificates.rsd";
 			string dataPath = "input";
 			// RenderCertificateOption reads each item as out1.name, so this alias and the callback

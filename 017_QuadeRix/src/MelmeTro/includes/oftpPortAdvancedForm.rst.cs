@@ -34,7 +34,7 @@ namespace MelmeTro.includes
         
         protected internal override void Exec(QuadeRix.ScriptContext ctxi)
         {
-            QuadeRix.IFileAccessor httpContext = QuadeRix.ContextFactory.GetCurrentContext();
+            QuadeRix.IFileAccessor httpContext = QuadeRix.ContextFactory.CreateWrapper();
             // The X-Frame-Options header is set only when a current context exists and the format
             // value is at most 1. For other formats the page is rendered without the header.
             if (((httpContext != null) 
@@ -46,7 +46,7 @@ namespace MelmeTro.includes
             // The two hidden password inputs carry the class mirorel-form-nosubmit. Every
             // certificate select begins with an empty option that is selected when the stored
             // value is empty, so a blank setting round-trips as blank.
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("<form class=\"form-horizontal form-settings sync-changes\" id=\"oftpPortAdvanced\" name" +
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("<form class=\"form-horizontal form-settings sync-changes\" id=\"oftpPortAdvanced\" name" +
                         "=\"oftpPortAdvanced\" role=\"form\" action=\"api/ports.rsd\" method=\"PUT\" autocomplete=\"" +
                         "off\" data-success-message=\"Port profile was saved.\">\r\n\r\n  <div id=\"paidMention\">" +
                         "\r\n    <i><small>*These features are not available in the free version. Click <a" +
@@ -66,13 +66,13 @@ namespace MelmeTro.includes
             // certificate lists below all read that feed through [_feeds.publiccertfeed] rather
             // than each calling the certificates API again. This call must therefore run before
             // the first of those lists is rendered.
-            QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "input.category", "Public", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "input.category", "Public", null, null), ctxi);
             QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord("../api/certificates.rsd", "input", null, "_meta", null, null, "publiccertfeed", null,
                         null, null, null, null, null, null, null, null, null, I(), b(), null, null,
                         null, null, null, null, false, null, null, null, null, null), ctxi);
             // The alert div whose id ends in subject is the target named by the select's
             // subject-container attribute. Its id must stay in step with that attribute.
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n\r\n  <div class=\"alert alert-dismissible fade in hidden\" id=\"authchallengecertsu" +
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n\r\n  <div class=\"alert alert-dismissible fade in hidden\" id=\"authchallengecertsu" +
                         "bject\"><button type=\"button\" class=\"close\" onclick=\"$(this).parent().hide();\">" +
                         "<span aria-hidden=\"true\">&times;</span><span class=\"sr-only\">Close</span></button" +
                         "><content></content></div>\r\n\r\n  <div class=\"form-group\">\r\n    <label for=\"auth" +
@@ -102,7 +102,7 @@ namespace MelmeTro.includes
             // The Upload Certificate entry is rendered after the feed options, so it is always the
             // last option in the list. Its value mirorel:uploadCert is a sentinel that the
             // select's onchange handler receives, not a certificate name.
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
                         "rtificate</option>\r\n      </select>\r\n    </div>\r\n  </div>\r\n\r\n  <div class=\"al" +
                         "ert alert-dismissible fade in hidden\" id=\"signcertsubject\"><button type=\"button\"" +
                         " class=\"close\" onclick=\"$(this).parent().hide();\"><span aria-hidden=\"true\">&times;" +
@@ -129,7 +129,7 @@ namespace MelmeTro.includes
                 signCertCallback = new QuadeRix.ItemCallback(WriteSignCertOption);
             }
             QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord(signFeed, null, signOutput, signMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, signCallerPath, signCallerBase, null, null, null, null, null, null, signFlag, null, signCertCallback, null, null, null), ctxi);
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
                         "rtificate</option>\r\n      </select>\r\n    </div>\r\n  </div>\r\n\r\n  <div class=\"al" +
                         "ert alert-dismissible fade in hidden\" id=\"receiptsigncertsubject\"><button type=" +
                         "\"button\" class=\"close\" onclick=\"$(this).parent().hide();\"><span aria-hidden=\"true" +
@@ -155,7 +155,7 @@ namespace MelmeTro.includes
                 receiptSignCertCallback = new QuadeRix.ItemCallback(WriteReceiptSignCertOption);
             }
             QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord(receiptFeed, null, receiptOutput, receiptMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, receiptCallerPath, receiptCallerBase, null, null, null, null, null, null, receiptFlag, null, receiptSignCertCallback, null, null, null), ctxi);
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
                         "rtificate</option>\r\n      </select>\r\n    </div>\r\n  </div>\r\n\r\n  <div class=\"al" +
                         "ert alert-dismissible fade in hidden\" id=\"rollovercertsubject\"><button type=\"bu" +
                         "tton\" class=\"close\" onclick=\"$(this).parent().hide();\"><span aria-hidden=\"true\">&ti" +
@@ -181,7 +181,7 @@ namespace MelmeTro.includes
                 rolloverCertCallback = new QuadeRix.ItemCallback(WriteRolloverCertOption);
             }
             QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord(rolloverFeed, null, rolloverOutput, rolloverMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, rolloverCallerPath, rolloverCallerBase, null, null, null, null, null, null, rolloverFlag, null, rolloverCertCallback, null, null, null), ctxi);
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
                         "rtificate</option>\r\n      </select>\r\n    </div>\r\n  </div>\r\n\r\n  <div class=\"al" +
                         "ert alert-dismissible fade in hidden\" id=\"rolloversigncertsubject\"><button type" +
                         "=\"button\" class=\"close\" onclick=\"$(this).parent().hide();\"><span aria-hidden=\"true" +
@@ -211,7 +211,7 @@ namespace MelmeTro.includes
             // The alternate identity fields carry ispaid="true". The certificate select's password
             // selector names the alternatecertpassword input, which is rendered later in this
             // form, so that id must stay unchanged.
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
                         "rtificate</option>\r\n      </select>\r\n    </div>\r\n  </div>\r\n\r\n  <h4 class=\"page" +
                         "-header\"><span data-toggle=\"popover\" data-html=\"true\" data-trigger=\"hover\" data-c" +
                         "ontent=\"You may configure an alternate local ODETTE Identifier and/or Private K" +
@@ -248,7 +248,7 @@ namespace MelmeTro.includes
             // The category is set to Private just before this list is loaded, so that it offers
             // private key certificates. The public feed fetched near the top of the form was
             // loaded under the Public category and cannot be reused here.
-            QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "input.category", "Private", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "input.category", "Private", null, null), ctxi);
             // Unlike the shared public lists, this one calls the certificates API directly with
             // the Private category that was just set. Each row is exposed as out1 for
             // WriteAlternateCertOption.
@@ -267,7 +267,7 @@ namespace MelmeTro.includes
             QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord(alternateSource, alternateInput, alternateOutput, alternateMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, alternateCallerPath, alternateCallerBase, null, null, null, null, null, null, alternateFlag, null, alternateCertCallback, null, null, null), ctxi);
             // The password input id must match the selector given in the alternatecert select's
             // certificate attribute.
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
                         "rtificate</option>\r\n      </select>\r\n    </div>\r\n  </div>\r\n\r\n  <div class=\"fo" +
                         "rm-group\">\r\n    <label for=\"alternatecertpassword\" class=\"col-sm-3 control-labe" +
                         "l\">Certificate Password:</label>\r\n    <div class=\"col-sm-3\">\r\n      <input type=\"" +
@@ -292,7 +292,7 @@ namespace MelmeTro.includes
             // The category is set to Private again before the SSL client list is loaded. The call
             // is repeated here so that this list does not depend on the setting made for the
             // alternate certificate list above.
-            QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "input.category", "Private", null, null), ctxi);
+            QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "input.category", "Private", null, null), ctxi);
             // The SSL client list calls the certificates API directly with the Private category.
             // Each row is exposed as out2 for WriteSslClientCertOption.
             string sslSource = "../api/certificates.rsd";
@@ -313,7 +313,7 @@ namespace MelmeTro.includes
             QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord(sslSource, sslInput, sslOutput, sslMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, sslCallerPath, sslCallerBase, null, null, null, null, null, null, sslFlag, null, sslClientCertCallback, null, null, null), ctxi);
             // The password input id must match the selector given in the sslclientcert select's
             // certificate attribute.
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
                         "rtificate</option>\r\n      </select>\r\n    </div>\r\n  </div>\r\n\r\n  <div class=\"fo" +
                         "rm-group\">\r\n    <label for=\"sslclientcertpassword\" class=\"col-sm-3 control-label" +
                         "\">Certificate Password:</label>\r\n    <div class=\"col-sm-3\">\r\n      <input type=\"p" +
@@ -324,12 +324,12 @@ namespace MelmeTro.includes
                         " </div>\r\n\r\n  <h4 class=\"page-header\">Local Folders*</h4>\r\n", false, false), ctxi);
             // Local folder fields come from LocalFolders.rst, which is included in place here. Its
             // fields therefore become part of this same form and are saved with it.
-            QuadeRix.IncludeHandler.Include(new QuadeRix.IncludeHandler("LocalFolders.rst", null, I()), ctxi);
+            QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("LocalFolders.rst", null, I()), ctxi);
             // The Boolean selects compare the stored value lowercased, and the algorithm select
             // compares it uppercased, so stored values differing only in case still preselect the
             // right option. A stored value matching none of the options leaves nothing marked
             // selected.
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n\r\n  <h4 class=\"page-header\"><span data-toggle=\"popover\" data-html=\"true\" data-t" +
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n\r\n  <h4 class=\"page-header\"><span data-toggle=\"popover\" data-html=\"true\" data-t" +
                         "rigger=\"hover\" data-content=\"This setting should be used to automatically conf" +
                         "igure received certificates from your trading partner. There are four fields t" +
                         "he application can use to identify a certificate\'s usage : subject, issuer, us" +
@@ -436,7 +436,7 @@ namespace MelmeTro.includes
             // Any other value, including a missing one, takes the else branch.
             if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "page.isfree", "equalsignorecase", "false", null, null), ctxi))
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n    <div class=\"form-group\">\r\n      <label for=\"maxfilestoupload\" class=\"c" +
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n    <div class=\"form-group\">\r\n      <label for=\"maxfilestoupload\" class=\"c" +
                             "ol-sm-3 control-label\">Max Files To Upload*:</label>\r\n      <div class=\"col" +
                             "-sm-2\">\r\n        <input type=\"text\" class=\"form-control\" name=\"maxfilestoup" +
                             "load\" id=\"maxfilestoupload\" data-toggle=\"popover\" data-html=\"true\" data-trigge" +
@@ -449,7 +449,7 @@ namespace MelmeTro.includes
             {
                 // In the restricted branch the field always shows 1 and carries ispaid, whatever
                 // value is stored for the port.
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n      <div class=\"form-group\">\r\n        <label for=\"maxfilestoupload\" clas" +
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n      <div class=\"form-group\">\r\n        <label for=\"maxfilestoupload\" clas" +
                             "s=\"col-sm-3 control-label\">Max Files To Upload*:</label>\r\n        <div class" +
                             "=\"col-sm-2\">\r\n          <input type=\"text\" class=\"form-control\" name=\"maxfilesto" +
                             "upload\" id=\"maxfilestoupload\" data-toggle=\"popover\" data-html=\"true\" data-trig" +
@@ -460,7 +460,7 @@ namespace MelmeTro.includes
             }
             // This closes the form opened in the first template. Everything rendered between the
             // two belongs to the single oftpPortAdvanced form.
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n</form>", false, false), ctxi);
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n</form>", false, false), ctxi);
         }
         
         /// <summary>
@@ -490,11 +490,11 @@ namespace MelmeTro.includes
         {
             if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "out1.name", "equals", "[port.authchallengecert]", null, null), ctxi))
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n            <option value=\"[out1.name]\" selected>[out1.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n            <option value=\"[out1.name]\" selected>[out1.name]</option>", false, false), ctxi);
             }
             else
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n              <option value=\"[out1.name]\">[out1.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n              <option value=\"[out1.name]\">[out1.name]</option>", false, false), ctxi);
             }
         }
         
@@ -505,11 +505,11 @@ namespace MelmeTro.includes
         {
             if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "out1.name", "equals", "[port.signcert]", null, null), ctxi))
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n            <option value=\"[out1.name]\" selected>[out1.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n            <option value=\"[out1.name]\" selected>[out1.name]</option>", false, false), ctxi);
             }
             else
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n              <option value=\"[out1.name]\">[out1.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n              <option value=\"[out1.name]\">[out1.name]</option>", false, false), ctxi);
             }
         }
         
@@ -521,11 +521,11 @@ namespace MelmeTro.includes
         {
             if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "out1.name", "equals", "[port.receiptsigncert]", null, null), ctxi))
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n            <option value=\"[out1.name]\" selected>[out1.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n            <option value=\"[out1.name]\" selected>[out1.name]</option>", false, false), ctxi);
             }
             else
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n              <option value=\"[out1.name]\">[out1.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n              <option value=\"[out1.name]\">[out1.name]</option>", false, false), ctxi);
             }
         }
         
@@ -537,11 +537,11 @@ namespace MelmeTro.includes
         {
             if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "out1.name", "equals", "[port.rollovercert]", null, null), ctxi))
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n            <option value=\"[out1.name]\" selected>[out1.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n            <option value=\"[out1.name]\" selected>[out1.name]</option>", false, false), ctxi);
             }
             else
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n              <option value=\"[out1.name]\">[out1.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n              <option value=\"[out1.name]\">[out1.name]</option>", false, false), ctxi);
             }
         }
         
@@ -553,11 +553,11 @@ namespace MelmeTro.includes
         {
             if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "out1.name", "equals", "[port.rolloversigncert]", null, null), ctxi))
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n            <option value=\"[out1.name]\" selected>[out1.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n            <option value=\"[out1.name]\" selected>[out1.name]</option>", false, false), ctxi);
             }
             else
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n              <option value=\"[out1.name]\">[out1.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n              <option value=\"[out1.name]\">[out1.name]</option>", false, false), ctxi);
             }
         }
         
@@ -569,11 +569,11 @@ namespace MelmeTro.includes
         {
             if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "out1.name", "equals", "[port.alternatecert]", null, null), ctxi))
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n            <option value=\"[out1.name]\" selected>[out1.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n            <option value=\"[out1.name]\" selected>[out1.name]</option>", false, false), ctxi);
             }
             else
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n              <option value=\"[out1.name]\">[out1.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n              <option value=\"[out1.name]\">[out1.name]</option>", false, false), ctxi);
             }
         }
         
@@ -585,11 +585,11 @@ namespace MelmeTro.includes
         {
             if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "out2.name", "equals", "[port.sslclientcert]", null, null), ctxi))
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n            <option value=\"[out2.name]\" selected>[out2.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n            <option value=\"[out2.name]\" selected>[out2.name]</option>", false, false), ctxi);
             }
             else
             {
-                QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement("\r\n              <option value=\"[out2.name]\">[out2.name]</option>", false, false), ctxi);
+                QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n              <option value=\"[out2.name]\">[out2.name]</option>", false, false), ctxi);
             }
         }
         

@@ -29,7 +29,7 @@ internal sealed class openpgpPortSettingsForm_rst : HelpPageBase, IKeywordResolv
         /// order for the markup to stay well formed.
         /// </summary>
         protected internal override void Exec(ScriptContext ctxi) {
-            IFileAccessor context = ContextFactory.GetCurrentContext();
+            IFileAccessor context = ContextFactory.CreateWrapper();
             // A missing context or an rss depth above one means this form is being included inside
             // another page, so response headers belong to the outer page and are left alone.
             bool isNested = ((context == null) 
@@ -44,12 +44,12 @@ internal sealed class openpgpPortSettingsForm_rst : HelpPageBase, IKeywordResolv
             }
             // Both modal includes are emitted before the form so that the create and import
             // buttons below find the modal elements already in the page.
-            IncludeHandler.Include(new IncludeHandler(@"createPGPKeyModal.rst", null, I()), ctxi);
-            IncludeHandler.Include(new IncludeHandler(@"importPGPKeytModal.rst", null, I()), ctxi);
+            IncludeHandler.ExecuteIncluded(new IncludeHandler(@"createPGPKeyModal.rst", null, I()), ctxi);
+            IncludeHandler.ExecuteIncluded(new IncludeHandler(@"importPGPKeytModal.rst", null, I()), ctxi);
             // Encode-only groups get the hidden class when the saved operation is decode, and the
             // algorithm selects start disabled unless their matching checkbox is saved as true, so
             // the first render matches what the client script would produce.
-            PrintElement.RenderTemplate(new PrintElement(@"
+            PrintElement.WriteOutput(new PrintElement(@"
 
 <form class=""form-horizontal form-settings sync-changes"" id=""openpgpPortSettings"" name=""openpgpPortSettings"" role=""form"" action=""api/ports.rsd"" method=""PUT"" autocomplete=""off"" data-success-message=""Port profile was saved."">
   
@@ -196,21 +196,21 @@ internal sealed class openpgpPortSettingsForm_rst : HelpPageBase, IKeywordResolv
                     // The user Id is stored as the option value, so the saved encryption,
                     // verification, decryption and signing key settings hold user Ids rather than
                     // key Ids.
-                    SetTag.AddLanguageEntry(new SetTag(null, @"pgpkeys.userid#[_index]", @"[out1.userid]", null, null), ctxi_1);
-                    SetTag.AddLanguageEntry(new SetTag(null, @"pgpkeys.keyid#[_index]", @"[out1.keyid]", null, null), ctxi_1);
+                    SetTag.Execute(new SetTag(null, @"pgpkeys.userid#[_index]", @"[out1.userid]", null, null), ctxi_1);
+                    SetTag.Execute(new SetTag(null, @"pgpkeys.keyid#[_index]", @"[out1.keyid]", null, null), ctxi_1);
                     // Kept as text; the decryption and signing loops compare it case-insensitively
                     // against True, so any other value, empty included, keeps the key out of those
                     // selects.
-                    SetTag.AddLanguageEntry(new SetTag(null, @"pgpkeys.hassecretkey#[_index]", @"[out1.hassecretkey]", null, null), ctxi_1);
+                    SetTag.Execute(new SetTag(null, @"pgpkeys.hassecretkey#[_index]", @"[out1.hassecretkey]", null, null), ctxi_1);
                 };
                 // Rows land in out1 and metadata in _meta; the per-row callback is what fills
                 // pgpkeys, so with no keys returned the selects below render only their Not
                 // Specified entry.
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord(callTarget, null, outputName, metaName, null, null, null, null, null, null, null, null, null, null, null, null, null, scriptPath, scriptName, null, null, null, null, null, null, flag, null, storeKey, null, null, null), ctxi);
+                RSBCallKeyWord.Execute(new RSBCallKeyWord(callTarget, null, outputName, metaName, null, null, null, null, null, null, null, null, null, null, null, null, null, scriptPath, scriptName, null, null, null, null, null, null, flag, null, storeKey, null, null, null), ctxi);
             }
             // The Not Specified option has an empty value so a port with no key chosen saves an
             // empty key setting.
-            PrintElement.RenderTemplate(new PrintElement(@"
+            PrintElement.WriteOutput(new PrintElement(@"
 
   <div class=""form-group encode-group [port.operation | tolower | equals('decode', 'hidden')]"">
     <label for=""encryptionkeyid"" class=""col-sm-3 control-label"">Encryption Key:</label>
@@ -223,10 +223,10 @@ internal sealed class openpgpPortSettingsForm_rst : HelpPageBase, IKeywordResolv
                 // The stored setting is compared with the raw user Id, while the value and label
                 // are HTML-encoded, so a user Id containing markup characters still matches its
                 // saved setting.
-                PrintElement.RenderTemplate(new PrintElement(@"
+                PrintElement.WriteOutput(new PrintElement(@"
           <option value=""[pgpkeys.userid#[_index] | htmlencode]"" [port.encryptionkeyid | equals('[pgpkeys.userid#[_index]]', 'selected', '')]>[pgpkeys.userid#[_index] | htmlencode]</option>", false, false), ctxi_1);
             }, null), ctxi);
-            PrintElement.RenderTemplate(new PrintElement(@"
+            PrintElement.WriteOutput(new PrintElement(@"
       </select>
     </div>
     
@@ -245,10 +245,10 @@ internal sealed class openpgpPortSettingsForm_rst : HelpPageBase, IKeywordResolv
             // Verification uses only the public key, so every stored key is listed here without
             // filtering.
             EnumKeyword.ExecuteItem(new EnumKeyword(null, @"pgpkeys.userid", null, null, null, null, null, null, false, null, delegate (ScriptContext ctxi_1) {
-                PrintElement.RenderTemplate(new PrintElement(@"
+                PrintElement.WriteOutput(new PrintElement(@"
           <option value=""[pgpkeys.userid#[_index] | htmlencode]"" [port.verificationkeyid | equals('[pgpkeys.userid#[_index]]', 'selected', '')]>[pgpkeys.userid#[_index] | htmlencode]</option>", false, false), ctxi_1);
             }, null), ctxi);
-            PrintElement.RenderTemplate(new PrintElement(@"
+            PrintElement.WriteOutput(new PrintElement(@"
       </select>
     </div>
     
@@ -268,13 +268,13 @@ internal sealed class openpgpPortSettingsForm_rst : HelpPageBase, IKeywordResolv
             // offered here; public-only keys stay available for encryption and verification.
             EnumKeyword.ExecuteItem(new EnumKeyword(null, @"pgpkeys.userid", null, null, null, null, null, null, false, null, delegate (ScriptContext ctxi_1) {
                 if (IfStatement.Evaluate(new IfStatement(null, @"pgpkeys.hassecretkey#[_index]", @"equalsignorecase", @"True", null, null), ctxi_1)) {
-                    PrintElement.RenderTemplate(new PrintElement(@"
+                    PrintElement.WriteOutput(new PrintElement(@"
             <option value=""[pgpkeys.userid#[_index] | htmlencode]"" [port.decryptionkeyid | equals('[pgpkeys.userid#[_index]]', 'selected', '')]>[pgpkeys.userid#[_index] | htmlencode]</option>", false, false), ctxi_1);
                 }
             }, null), ctxi);
             // The passphrase field is filled from the saved port value, so re-saving the form
             // without touching it keeps the stored passphrase.
-            PrintElement.RenderTemplate(new PrintElement(@"
+            PrintElement.WriteOutput(new PrintElement(@"
       </select>
     </div>
     <label for=""decryptionkeypassphrase"" class=""col-sm-1 control-label"">Passphrase:</label>
@@ -304,11 +304,11 @@ internal sealed class openpgpPortSettingsForm_rst : HelpPageBase, IKeywordResolv
             // the decryption list does.
             EnumKeyword.ExecuteItem(new EnumKeyword(null, @"pgpkeys.userid", null, null, null, null, null, null, false, null, delegate (ScriptContext ctxi_1) {
                 if (IfStatement.Evaluate(new IfStatement(null, @"pgpkeys.hassecretkey#[_index]", @"equalsignorecase", @"True", null, null), ctxi_1)) {
-                    PrintElement.RenderTemplate(new PrintElement(@"
+                    PrintElement.WriteOutput(new PrintElement(@"
             <option value=""[pgpkeys.userid#[_index] | htmlencode]"" [port.signingkeyid | equals('[pgpkeys.userid#[_index]]', 'selected', '')]>[pgpkeys.userid#[_index] | htmlencode]</option>", false, false), ctxi_1);
                 }
             }, null), ctxi);
-            PrintElement.RenderTemplate(new PrintElement(@"
+            PrintElement.WriteOutput(new PrintElement(@"
       </select>
     </div>
     <label for=""signingkeypassphrase"" class=""col-sm-1 control-label"">Passphrase:</label>
@@ -323,7 +323,7 @@ internal sealed class openpgpPortSettingsForm_rst : HelpPageBase, IKeywordResolv
             // The client script below also adds keys from the create and import modals to all four
             // selects, skipping any whose text already matches, so the page stays current without
             // a reload.
-            PrintElement.RenderTemplate(new PrintElement(@"
+            PrintElement.WriteOutput(new PrintElement(@"
     <div class=""btn-group"">
       <button type=""button"" class=""btn btn-default dropdown-toggle"" data-toggle=""dropdown"" aria-haspopup=""true"" aria-expanded=""false"">
         <i class=""fa fa-lock""></i> Import/Export <span class=""caret""></span>

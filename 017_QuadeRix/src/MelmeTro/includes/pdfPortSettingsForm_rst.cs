@@ -50,7 +50,7 @@ namespace MelmeTro.includes
                 // Clears any input item left by earlier calls so pdfportListTemplate receives only
                 // the port id set next.
                 QuadeRix.UnsetElement.Unset(new QuadeRix.UnsetElement("input", null, null), ctxi);
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "input.portid", "[port.portid]", null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "input.portid", "[port.portid]", null, null), ctxi);
                 string vttsvar_path = "pdfportListTemplate";
                 string vttsvar_oinput = "input";
                 string vttsvar_odata = "out1";

@@ -42,7 +42,7 @@ sealed class portsSendPage_rst : HelpPageBase, IKeywordResolver {
 		RSBException exr = null;
 		bool fl;
 		
-		var accessor = ContextFactory.GetCurrentContext ();
+		var accessor = ContextFactory.CreateWrapper ();
 		// The SAMEORIGIN frame header is only set when a current context exists and the format
 		// check passes. It stops pages on other origins from framing this tab.
 		if (accessor != null && ctxi.Format.khb.E () <= 1) {
@@ -86,9 +86,9 @@ sealed class portsSendPage_rst : HelpPageBase, IKeywordResolver {
     <ul class=""dropdown-menu"" role=""menu"">", false, false), ctxi);
 		// The default is true, and it is overridden with "false" for excel, script, sqlserver,
 		// mysql, oracle, pdf and soap ports.
-		SetTag.AddLanguageEntry (new SetTag (null, "page.hasTestFile", "true", null, null), ctxi);
+		SetTag.Execute (new SetTag (null, "page.hasTestFile", "true", null, null), ctxi);
 		if (MatchElement.IsMatch (new MatchElement ("excel|script|sqlserver|mysql|oracle|pdf|soap", 2, "[port.porttype | tolower]"), ctxi)) {
-			SetTag.AddLanguageEntry (new SetTag (null, "page.hasTestFile", "false", null, null), ctxi);
+			SetTag.Execute (new SetTag (null, "page.hasTestFile", "false", null, null), ctxi);
 		}
 		if (CheckStatement.EvaluateValue (new CheckStatement (null, null, "hasvalue", null, null, null, "[page.hasTestFile]"), ctxi)) {
 			PrintElement.WriteOutput (new PrintElement (@"
@@ -294,11 +294,11 @@ sealed class portsSendPage_rst : HelpPageBase, IKeywordResolver {
 				// The page size sent to the listing matches pageLength in the table options, so
 				// the embedded first page holds as many files as the table shows. For example,
 				// with 50 records per page, at most 50 unsent files are embedded.
-				SetTag.AddLanguageEntry (new SetTag (null, "_meta.odata:top", "[_session.recordsperpage]", null, null), ctxi);
+				SetTag.Execute (new SetTag (null, "_meta.odata:top", "[_session.recordsperpage]", null, null), ctxi);
 			}
 			// A count of -1 asks the listing for a total as well as items. That total comes back
 			// as a row without portid, which WriteFileItem turns into a count-only entry.
-			SetTag.AddLanguageEntry (new SetTag (null, "_meta.odata:count", "-1", null, null), ctxi);
+			SetTag.Execute (new SetTag (null, "_meta.odata:count", "-1", null, null), ctxi);
 			// The delegates are static and created only on first use, then reused by every later
 			// render of this page.
 			if (fileItemCallback == null) {
@@ -350,9 +350,9 @@ sealed class portsSendPage_rst : HelpPageBase, IKeywordResolver {
 		// The port types are wrapped in tildes, and the lookup searches for "~type~", so only
 		// whole names match. For example, "as2" finds "~as2~" in "~as2~oftp~", but a type that is
 		// only part of a name does not.
-		SetTag.AddLanguageEntry (new SetTag (null, "mdncheckvalue", "~as2~oftp~", null, null), ctxi);
-		SetTag.AddLanguageEntry (new SetTag (null, "cemcheckvalue", "~as2~oftp~", null, null), ctxi);
-		SetTag.AddLanguageEntry (new SetTag (null, "ackcheckvalue", "~x12~edifact~", null, null), ctxi);
+		SetTag.Execute (new SetTag (null, "mdncheckvalue", "~as2~oftp~", null, null), ctxi);
+		SetTag.Execute (new SetTag (null, "cemcheckvalue", "~as2~oftp~", null, null), ctxi);
+		SetTag.Execute (new SetTag (null, "ackcheckvalue", "~x12~edifact~", null, null), ctxi);
 		PrintElement.WriteOutput (new PrintElement (@"
     var filterHtml = '<select class=""form-control input-sm"" onchange=""$(\'#sendTable\').DataTable().ajax.reload()""><option>All</option><option>Sent</option><option>Unsent</option><option>Send Error</option>' +
     '[port.porttype | toLower | equals(""x12"", ""<option>Send Warning</option>"", """")]' +

@@ -19,7 +19,7 @@ namespace MelmeTro.includes
   sealed internal class rnifPortSettingsForm_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver {
     public rnifPortSettingsForm_rst() : base(null, null, null, @"*") { }
     protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
-      QuadeRix.IFileAccessor currentUser_ = QuadeRix.ContextFactory.GetCurrentContext();
+      QuadeRix.IFileAccessor currentUser_ = QuadeRix.ContextFactory.CreateWrapper();
       // The frame header is sent only when a current context exists and the format value is at
       // most 1, so it is skipped where there is no response to write to.
       if ((null != currentUser_) && !(ctxi.Format.khb.E() > 1))
@@ -34,7 +34,7 @@ namespace MelmeTro.includes
     // any new markup placed between these calls lands inside the select. Bracketed expressions are
     // resolved from the port item at render time. The hidden display:none password field is marked
     // nosubmit so it is never posted with the form.
-    QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<form class=""form-horizontal form-settings sync-changes"" id=""rnifPortSettings"" name=""rnifPortSettings"" role=""form"" action=""api/ports.rsd"" method=""PUT"" autocomplete=""off"" data-success-message=""Port profile was saved."">
+    QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<form class=""form-horizontal form-settings sync-changes"" id=""rnifPortSettings"" name=""rnifPortSettings"" role=""form"" action=""api/ports.rsd"" method=""PUT"" autocomplete=""off"" data-success-message=""Port profile was saved."">
   
   <input type=""password"" name=""no-password"" class=""rsb-form-nosubmit"" value="""" style=""display:none""/>
   <input type=""hidden"" name=""portid"" id=""settingsPortId"" value=""[page.currentportid]""/>
@@ -192,15 +192,15 @@ namespace MelmeTro.includes
         <option value="""" [port.encryptioncertificate | equals('', 'selected', '')]></option>", false, false), ctxi);
       // input.category is set again right before each certificate call instead of once for the
       // page. This keeps each list on the Public category even if an earlier call changed input.
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, @"input.category", @"Public", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, @"input.category", @"Public", null, null), ctxi);
       // Each row returned for the public category invokes WriteEncryptionCertificateOption with
       // the row bound as out1. The store's options therefore sit between the blank entry and the
       // upload entry, and the upload entry always stays last.
-      QuadeRix.RSBCallKeyWord.Execute2(new QuadeRix.RSBCallKeyWord(@"../api/certificates.rsd", @"input", @"out1", @"_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new QuadeRix.ItemCallback(WriteEncryptionCertificateOption), null, null, null), ctxi);
+      QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord(@"../api/certificates.rsd", @"input", @"out1", @"_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new QuadeRix.ItemCallback(WriteEncryptionCertificateOption), null, null, null), ctxi);
       // Closes the encryption select opened in the first block and opens the verification select.
       // "rsb:uploadCert" is a sentinel value that the onchange handler reacts to; it is not a
       // certificate name.
-      QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+      QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
         <option value=""rsb:uploadCert"" style=""color:#428bca;"">&nbsp;+ Upload Certificate</option>
       </select>
     </div>
@@ -214,13 +214,13 @@ namespace MelmeTro.includes
       <select class=""form-control"" name=""verificationcertificate"" id=""verificationcertificate"" placeholder=""Verification Certificate"" data-toggle=""popover"" data-html=""true"" data-trigger=""hover"" data-content=""This field may be ignored for most trading partners, since generally the same certificate is used for encrypting and signing data. If no certificate is specified, the application will use the encryption certificate for verifying signatures."" onchange=""javascript:rsb.connect.checkCertSelection($(this));"" verificationcertificate='{}' subject-container=""verificationcertificatesubject"">
         <option value="""" [port.verificationcertificate | equals('', 'selected', '')]></option>", false, false), ctxi);
       // Same reset as for the encryption list, so the verification list queries the same category.
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, @"input.category", @"Public", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, @"input.category", @"Public", null, null), ctxi);
       // Fills the verification certificate list. A blank choice is a valid saved value; the form's
       // help text says the encryption certificate is then used for verifying signatures.
-      QuadeRix.RSBCallKeyWord.Execute2(new QuadeRix.RSBCallKeyWord(@"../api/certificates.rsd", @"input", @"out1", @"_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new QuadeRix.ItemCallback(WriteVerificationCertificateOption), null, null, null), ctxi);
+      QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord(@"../api/certificates.rsd", @"input", @"out1", @"_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new QuadeRix.ItemCallback(WriteVerificationCertificateOption), null, null, null), ctxi);
       // Closes the verification select and opens the SSL server select. That select also offers
       // "*" for accepting any server certificate.
-      QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+      QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
         <option value=""rsb:uploadCert"" style=""color:#428bca;"">&nbsp;+ Upload Certificate</option>
       </select>
     </div>
@@ -236,15 +236,15 @@ namespace MelmeTro.includes
         <option value=""*"" [port.sslservercertificate | equals('*', 'selected', '')]>Any Certificate</option>", false, false), ctxi);
       // Same reset as for the other lists, so all three dropdowns show the same set of
       // certificates.
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, @"input.category", @"Public", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, @"input.category", @"Public", null, null), ctxi);
       // Fills the SSL server list after the blank and "*" options. A certificate whose name is "*"
       // would match the same saved value as Any Certificate and both options would render
       // selected.
-      QuadeRix.RSBCallKeyWord.Execute2(new QuadeRix.RSBCallKeyWord(@"../api/certificates.rsd", @"input", @"out1", @"_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new QuadeRix.ItemCallback(WriteSslServerCertificateOption), null, null, null), ctxi);
+      QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord(@"../api/certificates.rsd", @"input", @"out1", @"_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new QuadeRix.ItemCallback(WriteSslServerCertificateOption), null, null, null), ctxi);
       // Closes the SSL select and renders the automation and resend settings. The unchecked
       // checkboxes post "false" through data-uncheckvalue, and retry values of 0 carry the
       // meanings given in their help text.
-      QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+      QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
         <option value=""rsb:uploadCert"" style=""color:#428bca;"">&nbsp;+ Upload Certificate</option>
       </select>
     </div>
@@ -309,11 +309,11 @@ namespace MelmeTro.includes
       // exactly. A saved name no longer in the store gets no option of its own, so the empty entry
       // or nothing shows as chosen.
       if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, @"out1.name", @"equals", @"[port.encryptioncertificate]", null, null), ctxi_1)) {
-      QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+      QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
             <option value=""[out1.name]"" selected>[out1.name]</option>", false, false), ctxi_1);
       }
       else {
-        QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+        QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
               <option value=""[out1.name]"">[out1.name]</option>", false, false), ctxi_1);
       }
       }
@@ -323,11 +323,11 @@ namespace MelmeTro.includes
     /// </summary>
     static void WriteVerificationCertificateOption(QuadeRix.ScriptContext ctxi_1) {
       if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, @"out1.name", @"equals", @"[port.verificationcertificate]", null, null), ctxi_1)) {
-      QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+      QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
             <option value=""[out1.name]"" selected>[out1.name]</option>", false, false), ctxi_1);
       }
       else {
-        QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+        QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
               <option value=""[out1.name]"">[out1.name]</option>", false, false), ctxi_1);
       }
       }
@@ -336,11 +336,11 @@ namespace MelmeTro.includes
     /// </summary>
     static void WriteSslServerCertificateOption(QuadeRix.ScriptContext ctxi_1) {
       if (QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, @"out1.name", @"equals", @"[port.sslservercertificate]", null, null), ctxi_1)) {
-      QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+      QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
             <option value=""[out1.name]"" selected>[out1.name]</option>", false, false), ctxi_1);
       }
       else {
-        QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+        QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
               <option value=""[out1.name]"">[out1.name]</option>", false, false), ctxi_1);
       }
       }

@@ -34,7 +34,7 @@ internal sealed class rnifProfileSettingsForm_rst : HelpPageBase, IKeywordResolv
         // an empty setting leaves any earlier value of that entry alone.
         if (CheckStatement.EvaluateValue(new CheckStatement(((string)(null)), "rnifSettings.PublicDomain", "hasvalue", ((string)(null)), 
                     ((string)(null)), ((string)(null)), ((string)(null))), ctxi)) {
-            SetTag.AddLanguageEntry(new SetTag(((string)(null)), "settings.publicdomain", "[rnifSettings.PublicDomain]", ((string)(null)), 
+            SetTag.Execute(new SetTag(((string)(null)), "settings.publicdomain", "[rnifSettings.PublicDomain]", ((string)(null)), 
                     ((string)(null))), ctxi);
         }
         // Included before the markup because the form text below uses [page.puburl] and
@@ -79,7 +79,7 @@ internal sealed class rnifProfileSettingsForm_rst : HelpPageBase, IKeywordResolv
                 false, false), ctxi);
         // Sets the category passed to the certificate listing call, so only certificates in the
         // Private category are offered.
-        SetTag.AddLanguageEntry(new SetTag(((string)(null)), "input.category", "Private", ((string)(null)), 
+        SetTag.Execute(new SetTag(((string)(null)), "input.category", "Private", ((string)(null)), 
                     ((string)(null))), ctxi);
         string callUrl = "../api/certificates.rsd";
         string inputName = "input";

@@ -74,7 +74,7 @@ namespace MelmeTro.includes
 			// Clears any "input" item left from earlier calls, so only portid is passed to the
 			// script lookup.
 			UnsetElement.Unset(new UnsetElement("input", null, null), ctxi);
-			SetTag.AddLanguageEntry(new SetTag(null, "input.portid", "[port.portid]", null, null), ctxi);
+			SetTag.Execute(new SetTag(null, "input.portid", "[port.portid]", null, null), ctxi);
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("scriptportGetTranslationScript", "input", "output", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, (ItemCallback) delegate(ScriptContext ctxi_1)
 			{
 				// A saved script that trims to empty is treated like a missing one and replaced by

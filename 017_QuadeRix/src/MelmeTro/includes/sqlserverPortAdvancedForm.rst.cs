@@ -10,7 +10,7 @@ namespace MelmeTro.includes {
     public sqlserverPortAdvancedForm_rst() : base(null, null, null, "*") {
     }
     protected internal override void Exec(ScriptContext ctxi) {
-      IFileAccessor rsp = ContextFactory.GetCurrentContext();
+      IFileAccessor rsp = ContextFactory.CreateWrapper();
       // The X-Frame-Options header is added only when this form is the outermost page. When it is
       // included elsewhere, the host page controls framing.
       if (ctxi.Format.CallStack.GetDepth() <= 1 && rsp != null) {
@@ -20,7 +20,7 @@ namespace MelmeTro.includes {
         }
       }
       // All of the SQL Server advanced fields come from the shared database form.
-      IncludeHandler.Include(new IncludeHandler("databaseAdvancedForm.rst", null, I()), ctxi);
+      IncludeHandler.ExecuteIncluded(new IncludeHandler("databaseAdvancedForm.rst", null, I()), ctxi);
     }
     public HelpPageBase GetRootKeyWord() { return this; }
     public void ExecRSB(ScriptContext ctxi) { HelpPageBase.ApplyContext(this, ctxi); }

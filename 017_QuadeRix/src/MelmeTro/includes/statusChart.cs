@@ -24,9 +24,9 @@ response.SetHeader("X-Frame-Options","SAMEORIGIN");
 }
 // maxdate is now, and mindate is one day earlier. The filter excludes both ends, so a row stamped
 // exactly at either bound is not counted.
-SetTag.y(new SetTag(null,"page.maxdate","[null | now('s')]",null,null), ctxi);
-SetTag.y(new SetTag(null,"page.mindate","[page.maxdate | dateadd('Day', '-1', 's')]",null,null), ctxi);
-SetTag.y(new SetTag(null,"_meta.odata:filter","Timestamp lt '[page.maxdate]' and Timestamp gt '[page.mindate]'",null,null), ctxi);
+SetTag.Execute(new SetTag(null,"page.maxdate","[null | now('s')]",null,null), ctxi);
+SetTag.Execute(new SetTag(null,"page.mindate","[page.maxdate | dateadd('Day', '-1', 's')]",null,null), ctxi);
+SetTag.Execute(new SetTag(null,"_meta.odata:filter","Timestamp lt '[page.maxdate]' and Timestamp gt '[page.mindate]'",null,null), ctxi);
 PrintElement.WriteOutput(new PrintElement(@"
 
 <div class=""form-result-static alert alert-dismissible fade in hidden"" id=""chartError""><button type=""button"" class=""close"" onclick=""$(this).parent().hide();""><span aria-hidden=""true"">&times;</span><span class=""sr-only"">Close</span></button><content></content></div>

@@ -13,19 +13,19 @@ internal sealed class statusSummary_rst : HelpPageBase, IKeywordResolver
 /// </summary>
 private static ItemCallback sentCountCallback = delegate (ScriptContext ctx)
 {
-SetTag.y(new SetTag(null, "page.sentCount", "[out.count]", null, null), ctx);
+SetTag.Execute(new SetTag(null, "page.sentCount", "[out.count]", null, null), ctx);
 };
 private static ItemCallback sendErrorCountCallback = delegate (ScriptContext ctx)
 {
-SetTag.y(new SetTag(null, "page.esendCount", "[out.count]", null, null), ctx);
+SetTag.Execute(new SetTag(null, "page.esendCount", "[out.count]", null, null), ctx);
 };
 private static ItemCallback receivedCountCallback = delegate (ScriptContext ctx)
 {
-SetTag.y(new SetTag(null, "page.receivedCount", "[out.count]", null, null), ctx);
+SetTag.Execute(new SetTag(null, "page.receivedCount", "[out.count]", null, null), ctx);
 };
 private static ItemCallback receiveErrorCountCallback = delegate (ScriptContext ctx)
 {
-SetTag.y(new SetTag(null, "page.ereceiveCount", "[out.count]", null, null), ctx);
+SetTag.Execute(new SetTag(null, "page.ereceiveCount", "[out.count]", null, null), ctx);
 };
 private static ItemCallback licenseInfoCallback = delegate (ScriptContext ctx)
 {
@@ -87,32 +87,32 @@ directoryWriter.SetHeader("X-Frame-Options", "SAMEORIGIN");
 }
 // The window is the 24 hours before now, not the calendar day: at 10:00 it covers 10:00 yesterday
 // to 10:00 today, with both ends excluded.
-SetTag.y(new SetTag(null, "page.maxdate", "[null | now('s')]", null, null), ctxi);
-SetTag.y(new SetTag(null, "page.mindate", "[page.maxdate | dateadd('Day', '-1', 's')]", null, null), ctxi);
-SetTag.y(new SetTag(null, "page.filter", "Timestamp lt '[page.maxdate]' and Timestamp gt '[page.mindate]'", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "page.maxdate", "[null | now('s')]", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "page.mindate", "[page.maxdate | dateadd('Day', '-1', 's')]", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "page.filter", "Timestamp lt '[page.maxdate]' and Timestamp gt '[page.mindate]'", null, null), ctxi);
 // Every count starts at 0 so a query that returns no rows, or never reaches its callback, still
 // leaves a number for the badges and the sum.
-SetTag.y(new SetTag(null, "page.totalCount", "0", null, null), ctxi);
-SetTag.y(new SetTag(null, "page.sentCount", "0", null, null), ctxi);
-SetTag.y(new SetTag(null, "page.receivedCount", "0", null, null), ctxi);
-SetTag.y(new SetTag(null, "page.esendCount", "0", null, null), ctxi);
-SetTag.y(new SetTag(null, "page.ereceiveCount", "0", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "page.totalCount", "0", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "page.sentCount", "0", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "page.receivedCount", "0", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "page.esendCount", "0", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "page.ereceiveCount", "0", null, null), ctxi);
 // Asks the log service for a row count rather than rows; the filter is then overwritten before
 // each of the four calls that share _meta.
-SetTag.y(new SetTag(null, "_meta.odata:count", "true", null, null), ctxi);
-SetTag.y(new SetTag(null, "_meta.odata:filter", "[page.filter] and Status eq 'Sent'", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "_meta.odata:count", "true", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "_meta.odata:filter", "[page.filter] and Status eq 'Sent'", null, null), ctxi);
 RSBCallKeyWord.Execute(new RSBCallKeyWord("portGetTransactionLogs", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, sentCountCallback, null, null, null), ctxi);
 // MDN errors count as send failures, and receive warnings as receptions, so each status falls in
 // exactly one badge.
-SetTag.y(new SetTag(null, "_meta.odata:filter", "[page.filter] and (Status eq 'Send Error' or Status eq 'MDN Error')", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "_meta.odata:filter", "[page.filter] and (Status eq 'Send Error' or Status eq 'MDN Error')", null, null), ctxi);
 RSBCallKeyWord.Execute(new RSBCallKeyWord("portGetTransactionLogs", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, sendErrorCountCallback, null, null, null), ctxi);
-SetTag.y(new SetTag(null, "_meta.odata:filter", "[page.filter] and (Status eq 'Received' or Status eq 'Receive Warning')", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "_meta.odata:filter", "[page.filter] and (Status eq 'Received' or Status eq 'Receive Warning')", null, null), ctxi);
 RSBCallKeyWord.Execute(new RSBCallKeyWord("portGetTransactionLogs", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, receivedCountCallback, null, null, null), ctxi);
-SetTag.y(new SetTag(null, "_meta.odata:filter", "[page.filter] and Status eq 'Receive Error'", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "_meta.odata:filter", "[page.filter] and Status eq 'Receive Error'", null, null), ctxi);
 RSBCallKeyWord.Execute(new RSBCallKeyWord("portGetTransactionLogs", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, receiveErrorCountCallback, null, null, null), ctxi);
 // The total is only the sum of these four groups, so statuses such as pending or processing are
 // not included in it.
-SetTag.y(new SetTag(null, "page.totalCount", "[page.sentCount | add('[page.esendCount]') | add('[page.receivedCount]') | add('[page.ereceiveCount]')]", null, null), ctxi);
+SetTag.Execute(new SetTag(null, "page.totalCount", "[page.sentCount | add('[page.esendCount]') | add('[page.receivedCount]') | add('[page.ereceiveCount]')]", null, null), ctxi);
 PrintElement.WriteOutput(new PrintElement(@"
 
 <div class=""form-result-static alert alert-dismissible fade in hidden"" id=""summaryError""><button type=""button"" class=""close"" onclick=""$(this).parent().hide();""><span aria-hidden=""true"">&times;</span><span class=""sr-only"">Close</span></button><content></content></div>

@@ -13,7 +13,7 @@ namespace MelmeTro.includes
 #line hidden
         protected internal override void Exec(QuadeRix.ScriptContext ctxi)
         {
-            QuadeRix.IFileAccessor httpres = QuadeRix.ContextFactory.GetCurrentContext();
+            QuadeRix.IFileAccessor httpres = QuadeRix.ContextFactory.CreateWrapper();
             // The anti-framing header is set only when the call-stack depth is at most 1, that is,
             // when this page runs at the top level and not as an include of another page. An
             // including page owns the response and its own headers, and setting the header again
@@ -21,7 +21,7 @@ namespace MelmeTro.includes
             // SAMEORIGIN still lets the page be framed by pages of the same origin, so the admin
             // UI can embed it while other sites cannot.
             if ((httpres != null) && (ctxi.Format.CallStack.GetDepth() <= 1)) httpres.CreateResponse().SetHeader("X-Frame-Options", "SAMEORIGIN");
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<div class=""modal fade bs-example-modal-lg"" id=""templateEditorModal"" tabindex=""-1"" role=""dialog"" aria-labelledby=""templateEditorModalLabel"" aria-hidden=""true"" data-keyboard='false' data-backdrop='static'>
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<div class=""modal fade bs-example-modal-lg"" id=""templateEditorModal"" tabindex=""-1"" role=""dialog"" aria-labelledby=""templateEditorModalLabel"" aria-hidden=""true"" data-keyboard='false' data-backdrop='static'>
   <div class=""modal-dialog modal-lg"" onclick=""rsb.stopPropagation(event)"">
     <div class=""modal-content"">
       <div class=""modal-header"">

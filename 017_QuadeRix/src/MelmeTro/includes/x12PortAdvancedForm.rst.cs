@@ -14,7 +14,7 @@ namespace MelmeTro.includes {
   /// the port's translation type, wrapped by the shared begin and end fragments.
   /// </summary>
   protected internal override void Exec(ScriptContext ctxi) {
-    IFileAccessor ctx = ContextFactory.GetCurrentContext();
+    IFileAccessor ctx = ContextFactory.CreateWrapper();
     
     // The framing header is set only for a top-level request with a live context, not when this
     // fragment is included by another page.
@@ -26,11 +26,11 @@ namespace MelmeTro.includes {
     
     // Begin and end includes must stay in this order around the template, since they open and
     // close the shared form.
-    IncludeHandler.Include(new IncludeHandler("ediAdvancedFormBegin.rst", null, I()), ctxi);
+    IncludeHandler.ExecuteIncluded(new IncludeHandler("ediAdvancedFormBegin.rst", null, I()), ctxi);
     // The class "hidden" is added to the EDI group when the type is x12toxml and to the XML group
     // when it is xmltox12, compared in lower case. An empty edisuffix selects NONE, while an empty
     // xmlsuffix selects CRLF.
-    PrintElement.RenderTemplate(new PrintElement(@"
+    PrintElement.WriteOutput(new PrintElement(@"
 
   <div class=""form-group edi-suffix-group [port.translationtype | tolower | equals('x12toxml', 'hidden', '')]"">
     <label for=""edisuffix"" class=""col-sm-3 control-label"">Suffix:</label>
@@ -56,7 +56,7 @@ namespace MelmeTro.includes {
     </div>
   </div>
 ", false, false), ctxi);
-    IncludeHandler.Include(new IncludeHandler("ediAdvancedFormEnd.rst", null, I()), ctxi);
+    IncludeHandler.ExecuteIncluded(new IncludeHandler("ediAdvancedFormEnd.rst", null, I()), ctxi);
   }
   public HelpPageBase GetRootKeyWord() {
    HelpPageBase eng = this;

@@ -24,16 +24,16 @@ namespace MelmeTro.pub {
 		}
 		// The sample-body counter starts at 1. Only fields counted while it is below 4 go into the
 		// sample, so it holds at most three fields.
-		SetTag.AddLanguageEntry(new SetTag((string) null, "tmp.count", "1", (string) null, (string) null), ctxi) ;
+		SetTag.Execute(new SetTag((string) null, "tmp.count", "1", (string) null, (string) null), ctxi) ;
 		// The separator starts empty, so the first sample field gets no leading comma. CollectInfo
 		// switches it to "," after each field it adds.
-		SetTag.AddLanguageEntry(new SetTag((string) null, "tmp.comma", "", (string) null, (string) null), ctxi) ;
+		SetTag.Execute(new SetTag((string) null, "tmp.comma", "", (string) null, (string) null), ctxi) ;
 		IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/config.rst", (string) null, I()), ctxi) ;
 		IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/pageurl.rst", (string) null, I()), ctxi) ;
-		SetTag.AddLanguageEntry(new SetTag((string) null, "page.url", "[page.puburl]api.torratia", (string) null, (string) null), ctxi) ;
+		SetTag.Execute(new SetTag((string) null, "page.url", "[page.puburl]api.torratia", (string) null, (string) null), ctxi) ;
 		// This is the default script path for the singleton. FindSingletonScript replaces it with
 		// the listed script when a listed name matches the singleton exactly.
-		SetTag.AddLanguageEntry(new SetTag((string) null, "rsb.name", "~/api/[singleton].rsd", (string) null, (string) null), ctxi) ;
+		SetTag.Execute(new SetTag((string) null, "rsb.name", "~/api/[singleton].rsd", (string) null, (string) null), ctxi) ;
 		RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetAPI", (string) null, "out", "_meta",
 			(string) null, (string) null, (string) null, (string) null, (string) null, (string) null, (string) null,
 			(string) null, (string) null, (string) null, (string) null, (string) null, (string) null,
@@ -42,10 +42,10 @@ namespace MelmeTro.pub {
 			false, (ItemCallback) null, new ItemCallback(FindSingletonScript), (ItemCallback) null, (ItemCallback) null, (ErrorCallback) null), ctxi) ;
 		// Both the "date" and "datetime" samples use this full timestamp format, so a date field
 		// also shows a time part.
-		SetTag.AddLanguageEntry(new SetTag((string) null, "page.datetimeformat", "yyyy-MM-dd'T'HH:mm:ss.fffzzz", (string) null, (string) null), ctxi) ;
+		SetTag.Execute(new SetTag((string) null, "page.datetimeformat", "yyyy-MM-dd'T'HH:mm:ss.fffzzz", (string) null, (string) null), ctxi) ;
 		// This stays false until CollectInfo meets a "data" entry. It decides whether the
 		// Properties table is written at all.
-		SetTag.AddLanguageEntry(new SetTag((string) null, "page.hasattrs", "false", (string) null, (string) null), ctxi) ;
+		SetTag.Execute(new SetTag((string) null, "page.hasattrs", "false", (string) null, (string) null), ctxi) ;
 		RSBCallKeyWord.Execute(new RSBCallKeyWord("rsbGetInfo", "rsb", (string) null, "_meta", (string) null, (string) null, "info",
 			(string) null, (string) null, (string) null, (string) null, (string) null,
 			(string) null, (string) null, (string) null, (string) null, (string) null,
@@ -64,7 +64,7 @@ InputStream f;
 		// instead of going to the page.
 		ctxi.SetConfigField(prts = new StreamBuffer()) ;
 		PrintElement.WriteOutput(new PrintElement("\"Property1\": 1, \"Property2\": \"Two\"", false, false), ctxi) ;
-		SetTag.AddLanguageEntry(new SetCodeTag((string) null, "page.resp", FileUtils.BytesToUtf8(prts.ToArray()), (string) null, (string) null), ctxi) ;
+		SetTag.Execute(new SetCodeTag((string) null, "page.resp", FileUtils.BytesToUtf8(prts.ToArray()), (string) null, (string) null), ctxi) ;
 		} finally {
 		// Restoring in finally keeps later output on the page even if the write or assignment
 		// throws.
@@ -117,7 +117,7 @@ internal ResponseHolder() {}
 			// The comparison is an exact string match on the name. With no match, rsb.name keeps
 			// the path set in Exec.
 			if(IfStatement.Evaluate(new IfStatement((string) null, (string) null, "notnull", (string) null, "'[out.name]' == '[singleton]'", (string) null), ctxi_1)) {
-		SetTag.AddLanguageEntry(new SetTag((string) null, "rsb.name", "[out.script]", (string) null, (string) null), ctxi_1) ;
+		SetTag.Execute(new SetTag((string) null, "rsb.name", "[out.script]", (string) null, (string) null), ctxi_1) ;
 		} // if
      }
 
@@ -125,15 +125,15 @@ internal ResponseHolder() {}
 			// Only the "summary" entry carries the record's name, description and method list.
 			// Field entries are handled below.
 			if(IfStatement.Evaluate(new IfStatement((string) null, "info:type", "equals", "summary", (string) null, (string) null), ctxi_1)) {
-		SetTag.AddLanguageEntry(new SetTag((string) null, "page.name", "[info:name]", (string) null, (string) null), ctxi_1) ;
-		SetTag.AddLanguageEntry(new SetTag((string) null, "page.description", "[info:description]", (string) null, (string) null), ctxi_1) ;
+		SetTag.Execute(new SetTag((string) null, "page.name", "[info:name]", (string) null, (string) null), ctxi_1) ;
+		SetTag.Execute(new SetTag((string) null, "page.description", "[info:description]", (string) null, (string) null), ctxi_1) ;
 		// The method list is split on commas, and each item is appended to page.methods for the
 		// PUT check in Exec.
 		EnumKeyword.ExecuteItem(new EnumKeyword((string) null, (string) null, (string) null, ",", (string) null, (string) null, "[info:methods]", (string) null, false, (ItemCallback) null, new ItemCallback(AddMethod), (ItemCallback) null), ctxi_1) ;
 		} // if
 
 			if(IfStatement.Evaluate(new IfStatement((string) null, "info:type", "equals", "data", (string) null, (string) null), ctxi_1)) {
-		SetTag.AddLanguageEntry(new SetTag((string) null, "page.hasattrs", "true", (string) null, (string) null), ctxi_1) ;
+		SetTag.Execute(new SetTag((string) null, "page.hasattrs", "true", (string) null, (string) null), ctxi_1) ;
 		// With the counter starting at 1, fields one to three pass this check and later ones are
 		// skipped. The counter and separator are updated only inside this branch, so once it
 		// reaches 4 nothing more changes.
@@ -141,7 +141,7 @@ internal ResponseHolder() {}
 		bool done = false ;
 		// The datatype is lowercased before matching, so "Integer" and "INTEGER" both hit the
 		// integer case.
-		string @string = SelectTag.GetValue(new SelectTag("[info:datatype | tolower]", (string) null), ctxi_1) ;
+		string @string = SelectTag.Evaluate(new SelectTag("[info:datatype | tolower]", (string) null), ctxi_1) ;
 		// With no datatype, no case is tried and done stays false, so the field falls through to
 		// the "_1" string sample.
 		if (@string != null) {
@@ -158,7 +158,7 @@ InputStream f;
 		// front. After fields Id (integer) and Name (text), page.resp is  "Id": 1, "Name":
 		// "Name_1".
 		PrintElement.WriteOutput(new PrintElement("[page.resp | def][tmp.comma] \"[info:name]\": 1", false, false), ctxi_1) ;
-		SetTag.AddLanguageEntry(new SetCodeTag((string) null, "page.resp", FileUtils.BytesToUtf8(prts.ToArray()), (string) null, (string) null), ctxi_1) ;
+		SetTag.Execute(new SetCodeTag((string) null, "page.resp", FileUtils.BytesToUtf8(prts.ToArray()), (string) null, (string) null), ctxi_1) ;
 		} finally {
 		ctxi_1.SetConfigField(f) ;
 		}
@@ -175,7 +175,7 @@ InputStream f;
 		// The sample value is the current time when the page is rendered, so it changes on every
 		// request.
 		PrintElement.WriteOutput(new PrintElement("[page.resp | def][tmp.comma] \"[info:name]\": \"[null | now('[page.datetimeformat]')]\"", false, false), ctxi_1) ;
-		SetTag.AddLanguageEntry(new SetCodeTag((string) null, "page.resp", FileUtils.BytesToUtf8(prts.ToArray()), (string) null, (string) null), ctxi_1) ;
+		SetTag.Execute(new SetCodeTag((string) null, "page.resp", FileUtils.BytesToUtf8(prts.ToArray()), (string) null, (string) null), ctxi_1) ;
 		} finally {
 		ctxi_1.SetConfigField(f) ;
 		}
@@ -190,7 +190,7 @@ InputStream f;
 	try {
 		ctxi_1.SetConfigField(prts = new StreamBuffer()) ;
 		PrintElement.WriteOutput(new PrintElement("[page.resp | def][tmp.comma] \"[info:name]\": \"[null | now('[page.datetimeformat]')]\"", false, false), ctxi_1) ;
-		SetTag.AddLanguageEntry(new SetCodeTag((string) null, "page.resp", FileUtils.BytesToUtf8(prts.ToArray()), (string) null, (string) null), ctxi_1) ;
+		SetTag.Execute(new SetCodeTag((string) null, "page.resp", FileUtils.BytesToUtf8(prts.ToArray()), (string) null, (string) null), ctxi_1) ;
 		} finally {
 		ctxi_1.SetConfigField(f) ;
 		}
@@ -208,15 +208,15 @@ InputStream f;
 	try {
 		ctxi_1.SetConfigField(prts = new StreamBuffer()) ;
 		PrintElement.WriteOutput(new PrintElement("[page.resp | def][tmp.comma] \"[info:name]\": \"[info:name]_1\"", false, false), ctxi_1) ;
-		SetTag.AddLanguageEntry(new SetCodeTag((string) null, "page.resp", FileUtils.BytesToUtf8(prts.ToArray()), (string) null, (string) null), ctxi_1) ;
+		SetTag.Execute(new SetCodeTag((string) null, "page.resp", FileUtils.BytesToUtf8(prts.ToArray()), (string) null, (string) null), ctxi_1) ;
 		} finally {
 		ctxi_1.SetConfigField(f) ;
 		}
 		}
 	} // if
 	// From the second counted field on, each sample entry is preceded by a comma.
-	SetTag.AddLanguageEntry(new SetTag((string) null, "tmp.comma", ",", (string) null, (string) null), ctxi_1) ;
-	SetTag.AddLanguageEntry(new SetTag((string) null, "tmp.count", "[tmp.count | add('1')]", (string) null, (string) null), ctxi_1) ;
+	SetTag.Execute(new SetTag((string) null, "tmp.comma", ",", (string) null, (string) null), ctxi_1) ;
+	SetTag.Execute(new SetTag((string) null, "tmp.count", "[tmp.count | add('1')]", (string) null, (string) null), ctxi_1) ;
 	} // if
 	} // if
      }
@@ -242,7 +242,7 @@ PrintElement.WriteOutput(new PrintElement("\r\n              </td>\r\n          
 	private static void AddMethod(ScriptContext ctxi_2) {
 		// The trailing "#" appends to the array rather than overwriting it, so every method from
 		// the list is kept.
-		SetTag.AddLanguageEntry(new SetTag((string) null, "page.methods#", "[_value]", (string) null, (string) null), ctxi_2) ;
+		SetTag.Execute(new SetTag((string) null, "page.methods#", "[_value]", (string) null, (string) null), ctxi_2) ;
 	}
 
 	private static void WriteValue(ScriptContext ctxi_2) {

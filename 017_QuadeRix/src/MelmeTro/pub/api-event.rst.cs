@@ -73,10 +73,10 @@ namespace MelmeTro.pub
             IncludeHandler.ExecuteIncluded(include, ctxi);
             // tmp.sep starts empty so the first input name gets no leading space. OnInfo switches
             // it to a space after the first append.
-            SetTag.AddLanguageEntry(new SetTag((string)null, "tmp.sep", "", null, null), ctxi);
+            SetTag.Execute(new SetTag((string)null, "tmp.sep", "", null, null), ctxi);
             // tmp.incount starts at 1 and OnInfo appends only while it is below 3. So at most two
             // input names reach page.inItem: counts 1 and 2 pass, 3 stops.
-            SetTag.AddLanguageEntry(new SetTag((string)null, "tmp.incount", "1", null, null), ctxi);
+            SetTag.Execute(new SetTag((string)null, "tmp.incount", "1", null, null), ctxi);
             savedField = null;
             try
             {
@@ -87,7 +87,7 @@ namespace MelmeTro.pub
                 savedField = ctxi.GetConfigField();
                 ctxi.SetConfigField(buffer);
                 inItem = FileUtils.BytesToUtf8(buffer.ToArray());
-                SetTag.AddLanguageEntry(new SetCodeTag(null, "page.inItem", inItem, null, null), ctxi);
+                SetTag.Execute(new SetCodeTag(null, "page.inItem", inItem, null, null), ctxi);
             }
             finally
             {
@@ -96,7 +96,7 @@ namespace MelmeTro.pub
 
             // Default script name. OnApiOutput replaces it with the matching script when an API
             // entry's name plus ".rse" equals the event.
-            SetTag.AddLanguageEntry(new SetTag(null, "rsb.name", "~/api/[event]", null, null), ctxi);
+            SetTag.Execute(new SetTag(null, "rsb.name", "~/api/[event]", null, null), ctxi);
             apiCall = new RSBCallKeyWord("appGetAPI", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, apiOutputCallback, null, null, null);
             RSBCallKeyWord.Execute(apiCall, ctxi);
             // Must run before the header print, because that text uses page.description and
@@ -133,7 +133,7 @@ namespace MelmeTro.pub
             skip = !IfStatement.Evaluate(new IfStatement(null, null, "notnull", null, "'[out.name].rse' == '[event]'", null), ctxi);
             if (!skip)
             {
-                SetTag.AddLanguageEntry(new SetTag((string)null, "rsb.name", "[out.script]", null, null), ctxi);
+                SetTag.Execute(new SetTag((string)null, "rsb.name", "[out.script]", null, null), ctxi);
             }
         }
 
@@ -158,9 +158,9 @@ namespace MelmeTro.pub
             if (!skip)
             {
                 setTag = new SetTag(null, "page.name", "[info:name]", null, null);
-                SetTag.AddLanguageEntry(setTag, ctxi);
+                SetTag.Execute(setTag, ctxi);
                 setTag = new SetTag(null, "page.description", "[info:description]", null, null);
-                SetTag.AddLanguageEntry(setTag, ctxi);
+                SetTag.Execute(setTag, ctxi);
                 // info:methods is split on commas, and OnMethod adds each piece to page.methods#.
                 methods = new EnumKeyword(null, null, null, ",", null, null, "[info:methods]", null, false, null, methodCallback, null);
                 EnumKeyword.ExecuteItem(methods, ctxi);
@@ -184,17 +184,17 @@ namespace MelmeTro.pub
                         print = new PrintElement("[page.inItem | def][tmp.sep]\\[[info:name]\\]", false, false);
                         PrintElement.WriteOutput(print, ctxi);
                         inItem = FileUtils.BytesToUtf8(buffer.ToArray());
-                        SetTag.AddLanguageEntry(new SetCodeTag(null, "page.inItem", inItem, null, null), ctxi);
+                        SetTag.Execute(new SetCodeTag(null, "page.inItem", inItem, null, null), ctxi);
                     }
                     finally
                     {
                         ctxi.SetConfigField(savedField);
                     }
 
-                    SetTag.AddLanguageEntry(new SetTag(null, "tmp.sep", " ", null, null), ctxi);
+                    SetTag.Execute(new SetTag(null, "tmp.sep", " ", null, null), ctxi);
                     // Must follow the append, so the count check above sees how many names are
                     // already stored.
-                    SetTag.AddLanguageEntry(new SetTag(null, "tmp.incount", "[tmp.incount | add('1')]", null, null), ctxi);
+                    SetTag.Execute(new SetTag(null, "tmp.incount", "[tmp.incount | add('1')]", null, null), ctxi);
                 }
             }
         }
@@ -241,7 +241,7 @@ namespace MelmeTro.pub
 
         private static void OnMethod(ScriptContext ctxi)
         {
-            SetTag.AddLanguageEntry(new SetTag((string)null, "page.methods#", "[_value]", null, null), ctxi);
+            SetTag.Execute(new SetTag((string)null, "page.methods#", "[_value]", null, null), ctxi);
         }
 
 

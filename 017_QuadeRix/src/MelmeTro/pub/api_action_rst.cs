@@ -38,7 +38,7 @@ namespace MelmeTro.pub
 
     protected internal override void Exec(QuadeRix.ScriptContext ctxi)
     {
-      QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.GetCurrentContext();
+      QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.CreateWrapper();
       bool skip;
       // The X-Frame-Options header is set only when a current context exists and the format value
       // is at most 1. Otherwise no response writer is created here.
@@ -52,10 +52,10 @@ namespace MelmeTro.pub
       }
       // The counters start at 1 so the first sample integer is 1. The comma strings start empty so
       // the first sample field has no leading comma.
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "tmp.incount", "1", null, null), ctxi);
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "tmp.outcount", "1", null, null), ctxi);
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "tmp.incomma", "", null, null), ctxi);
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "tmp.outcomma", "", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "tmp.incount", "1", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "tmp.outcount", "1", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "tmp.incomma", "", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "tmp.outcomma", "", null, null), ctxi);
       {
         // This block and the two after it redirect page output into an empty buffer, store the
         // captured text as page.key, page.inItem and page.outItem, and restore the previous target
@@ -71,7 +71,7 @@ namespace MelmeTro.pub
           previous = ctxi.GetConfigField();
           ctxi.SetConfigField(buffer);
           text = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.key", text, null, null), ctxi);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.key", text, null, null), ctxi);
         }
         finally
         {
@@ -89,7 +89,7 @@ namespace MelmeTro.pub
           previous = ctxi.GetConfigField();
           ctxi.SetConfigField(buffer);
           text = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.inItem", text, null, null), ctxi);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.inItem", text, null, null), ctxi);
         }
         finally
         {
@@ -107,7 +107,7 @@ namespace MelmeTro.pub
           previous = ctxi.GetConfigField();
           ctxi.SetConfigField(buffer);
           text = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.outItem", text, null, null), ctxi);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.outItem", text, null, null), ctxi);
         }
         finally
         {
@@ -118,10 +118,10 @@ namespace MelmeTro.pub
       // on page.puburl.
       QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("~/includes/config.rst", null, I()), ctxi);
       QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("~/includes/pageurl.rst", null, I()), ctxi);
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.url", "[page.puburl]api.torratia", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.url", "[page.puburl]api.torratia", null, null), ctxi);
       // This is the default script path, used when no appGetAPI entry has a name equal to the
       // action.
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "rsb.name", "~/api/[action].rsb", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "rsb.name", "~/api/[action].rsb", null, null), ctxi);
       // The callback delegates are static and created on first use, then reused on every later
       // render. Two renders racing here can only create equal delegates.
       if ((apiEntryCallback == null))
@@ -134,7 +134,7 @@ namespace MelmeTro.pub
       QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord("appGetAPI", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, apiEntryCallback, null, null, null), ctxi);
       // The quoted T keeps a literal T between date and time, so the pattern yields values like
       // 2000-01-02T03:04:05.678+01:00.
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.datetimeformat", "yyyy-MM-dd\'T\'HH:mm:ss.fffzzz", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.datetimeformat", "yyyy-MM-dd\'T\'HH:mm:ss.fffzzz", null, null), ctxi);
       if ((infoEntryCallback == null))
       {
         infoEntryCallback = new QuadeRix.ItemCallback(OnInfoEntry);
@@ -156,7 +156,7 @@ namespace MelmeTro.pub
           ctxi.SetConfigField(buffer);
           QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("{[page.outItem]}", false, false), ctxi);
           text = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.outItem", text, null, null), ctxi);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.outItem", text, null, null), ctxi);
         }
         finally
         {
@@ -280,7 +280,7 @@ $.ajax({
       {
         // Only the entry whose name equals the current action overrides rsb.name. If several
         // match, the last one wins.
-        QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "rsb.name", "[out.script]", null, null), ctxi);
+        QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "rsb.name", "[out.script]", null, null), ctxi);
       }
     }
     
@@ -292,8 +292,8 @@ $.ajax({
       skip = !(QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "info:type", "equals", "summary", null, null), ctxi));
       if ((skip == false))
       {
-        QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.name", "[info:name]", null, null), ctxi);
-        QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.description", "[info:description]", null, null), ctxi);
+        QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.name", "[info:name]", null, null), ctxi);
+        QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.description", "[info:description]", null, null), ctxi);
         if ((methodValueCallback == null))
         {
           methodValueCallback = new QuadeRix.ItemCallback(OnMethodValue);
@@ -313,7 +313,7 @@ $.ajax({
           bool handled;
           string dataType;
           handled = false;
-          dataType = QuadeRix.SelectTag.P(new QuadeRix.SelectTag("[info:datatype | tolower]", null), ctxi);
+          dataType = QuadeRix.SelectTag.Evaluate(new QuadeRix.SelectTag("[info:datatype | tolower]", null), ctxi);
           skip = (dataType == null);
           if ((skip == false))
           {
@@ -334,7 +334,7 @@ $.ajax({
                 // new pair, so the whole text replaces page.inItem.
                 QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("[page.inItem | def][tmp.incomma] \"[info:name]\": [tmp.incount]", false, false), ctxi);
                 text = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.inItem", text, null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.inItem", text, null, null), ctxi);
               }
               finally
               {
@@ -358,7 +358,7 @@ $.ajax({
                 // sample format can differ from the output samples.
                 QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("[page.inItem | def][tmp.incomma] \"[info:name]\": \"[now | now]\"", false, false), ctxi);
                 text = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.inItem", text, null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.inItem", text, null, null), ctxi);
               }
               finally
               {
@@ -385,7 +385,7 @@ $.ajax({
               // It renders the field name plus the count, for example "city": "city_3".
               QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("[page.inItem | def][tmp.incomma] \"[info:name]\": \"[info:name]_[tmp.incount]\"", false, false), ctxi);
               text = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-              QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.inItem", text, null, null), ctxi);
+              QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.inItem", text, null, null), ctxi);
             }
             finally
             {
@@ -394,8 +394,8 @@ $.ajax({
           }
           // The separator is empty only before the first emitted field. Setting it here means
           // every later field gets a leading comma and the JSON never starts with one.
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "tmp.incomma", ",", null, null), ctxi);
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "tmp.incount", "[tmp.incount | add(\'1\')]", null, null), ctxi);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "tmp.incomma", ",", null, null), ctxi);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "tmp.incount", "[tmp.incount | add(\'1\')]", null, null), ctxi);
         }
       }
       skip = !(QuadeRix.IfStatement.Evaluate(new QuadeRix.IfStatement(null, "info:type", "equals", "output", null, null), ctxi));
@@ -409,7 +409,7 @@ $.ajax({
           bool handled;
           string dataType;
           handled = false;
-          dataType = QuadeRix.SelectTag.P(new QuadeRix.SelectTag("[info:datatype | tolower]", null), ctxi);
+          dataType = QuadeRix.SelectTag.Evaluate(new QuadeRix.SelectTag("[info:datatype | tolower]", null), ctxi);
           skip = (dataType == null);
           if ((skip == false))
           {
@@ -427,7 +427,7 @@ $.ajax({
                 ctxi.SetConfigField(buffer);
                 QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("[page.outItem | def][tmp.outcomma] \"[info:name]\": [tmp.outcount]", false, false), ctxi);
                 text = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.outItem", text, null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.outItem", text, null, null), ctxi);
               }
               finally
               {
@@ -452,7 +452,7 @@ $.ajax({
                 // resolves to nothing.
                 QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("[page.outItem | def][tmp.outcomma] \"[info:name]\": \"[null | now(\'[page.datetimeformat]\')]\"", false, false), ctxi);
                 text = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.outItem", text, null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.outItem", text, null, null), ctxi);
               }
               finally
               {
@@ -476,7 +476,7 @@ $.ajax({
                 ctxi.SetConfigField(buffer);
                 QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("[page.outItem | def][tmp.outcomma] \"[info:name]\": \"[null | now(\'[page.datetimeformat]\')]\"", false, false), ctxi);
                 text = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.outItem", text, null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.outItem", text, null, null), ctxi);
               }
               finally
               {
@@ -499,15 +499,15 @@ $.ajax({
               ctxi.SetConfigField(buffer);
               QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("[page.outItem | def][tmp.outcomma] \"[info:name]\": \"[info:name]_[tmp.outcount]\"", false, false), ctxi);
               text = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-              QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.outItem", text, null, null), ctxi);
+              QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.outItem", text, null, null), ctxi);
             }
             finally
             {
               ctxi.SetConfigField(previous);
             }
           }
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "tmp.outcomma", ",", null, null), ctxi);
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "tmp.outcount", "[tmp.outcount | add(\'1\')]", null, null), ctxi);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "tmp.outcomma", ",", null, null), ctxi);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "tmp.outcount", "[tmp.outcount | add(\'1\')]", null, null), ctxi);
         }
       }
     }
@@ -568,7 +568,7 @@ $.ajax({
     {
       // The trailing # makes page.methods an array, so each call adds a value instead of replacing
       // the last one.
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.methods#", "[_value]", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.methods#", "[_value]", null, null), ctxi);
     }
     
     private static void OnInputValue(QuadeRix.ScriptContext ctxi)

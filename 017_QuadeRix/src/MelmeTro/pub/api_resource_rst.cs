@@ -65,7 +65,7 @@ namespace MelmeTro.pub {
 			         if (IsTrue(ctxi_1, "[info:iskey]")) {
 			            Set(ctxi_1, "tmp.key#", "[info:name]");
 			            bool exkey = false;
-			            string datatype = SelectTag.GetValue(new SelectTag("[info:datatype | tolower]", null), ctxi_1);
+			            string datatype = SelectTag.Evaluate(new SelectTag("[info:datatype | tolower]", null), ctxi_1);
 			            if (datatype != null) {
 			               if (IsCase(ctxi_1, datatype, "integer")) {
 			                  SetCaptured(ctxi_1, "tmp.exkey#", "1");
@@ -91,7 +91,7 @@ namespace MelmeTro.pub {
 			         // required one.
 			         if (IsTrue(ctxi_1, "[tmp.readcount] < 4 || ![info:isnullable|def('true')] || [info:required|def('false')]")) {
 			            bool resp = false;
-			            string datatype = SelectTag.GetValue(new SelectTag("[info:datatype | tolower]", null), ctxi_1);
+			            string datatype = SelectTag.Evaluate(new SelectTag("[info:datatype | tolower]", null), ctxi_1);
 			            if (datatype != null) {
 			               if (IsCase(ctxi_1, datatype, "integer")) {
 			                  // Each captured value appends to the previous one, with readcomma
@@ -136,7 +136,7 @@ namespace MelmeTro.pub {
 			            // Read-only fields are never shown in POST or PUT bodies.
 			            if (IsTrue(ctxi_1, "![info:isreadonly]")) {
 			               bool resp = false;
-			               string datatype = SelectTag.GetValue(new SelectTag("[info:datatype | tolower]", null), ctxi_1);
+			               string datatype = SelectTag.Evaluate(new SelectTag("[info:datatype | tolower]", null), ctxi_1);
 			               if (datatype != null) {
 			                  if (IsCase(ctxi_1, datatype, "integer")) {
 			                     SetCaptured(ctxi_1, "page.pdata", "[page.pdata | def][tmp.writecomma] \"[info:name]\": 1");
@@ -239,7 +239,7 @@ namespace MelmeTro.pub {
 		}
 
 		private static void Set(ScriptContext ctx, string name, string value) {
-			SetTag.AddLanguageEntry(new SetTag(null, name, value, null, null), ctx);
+			SetTag.Execute(new SetTag(null, name, value, null, null), ctx);
 		}
 
 		/// <summary>
@@ -257,7 +257,7 @@ namespace MelmeTro.pub {
 			   if (text != null)
 			      Print(ctx, text);
 			   string value = FileUtils.BytesToUtf8(buffer.ToArray());
-			   SetTag.AddLanguageEntry(new SetCodeTag(null, name, value, null, null), ctx);
+			   SetTag.Execute(new SetCodeTag(null, name, value, null, null), ctx);
 			} finally {
 			   ctx.SetConfigField(saved);
 			}

@@ -19,7 +19,7 @@ namespace MelmeTro.pub
       IFileAccessor header;
       bool defHeader;
 
-      header = ContextFactory.GetCurrentContext();
+      header = ContextFactory.CreateWrapper();
       // The header is set only when a current context exists and khb.E() is at most 1; otherwise
       // the page renders without touching the response.
       defHeader = header != null &&
@@ -34,18 +34,18 @@ namespace MelmeTro.pub
       }
       // The config and pageurl includes must run before page.url is set, because its value is
       // built from page.puburl.
-      IncludeHandler.Include(new IncludeHandler("~/includes/config.rst", null, 
+      IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/config.rst", null, 
          I()), ctxi);
-      IncludeHandler.Include(new IncludeHandler("~/includes/pageurl.rst", null, 
+      IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/pageurl.rst", null, 
          I()), ctxi);
 
       /* Path for API service endpoints on the server */
-      SetTag.AddLanguageEntry(new SetTag(null, "page.url", 
+      SetTag.Execute(new SetTag(null, "page.url", 
          "[page.puburl]api.torratia", null, null),
          ctxi);
       // Square-bracket tokens such as [page.url] are expanded when rendered; the escaped brackets
       // around the value arrays are printed as literal JSON brackets.
-      PrintElement.RenderTemplate(new PrintElement(
+      PrintElement.WriteOutput(new PrintElement(
 "\r\n\r\n <h3 class=\"title\">/api.torratia</h3>\r\n" +
 "  \r\n" +
 "  <p id=\"api-desc\">The service discovery endpoint. This URL will list all the available resources and actions for the API. Resources are defined as EntitySet items and actions are defined as FunctionImport items.</p>\r\n" +
@@ -93,7 +93,7 @@ namespace MelmeTro.pub
          false, false), ctxi);
 
       // The format include comes after the examples so its content is rendered below them.
-      IncludeHandler.Include(new IncludeHandler("~/includes/api-format.rst",
+      IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/api-format.rst",
               null, 
               I()), ctxi);
 

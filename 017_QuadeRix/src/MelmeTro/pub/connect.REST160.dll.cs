@@ -25,7 +25,7 @@ namespace MelmeTro.pub
 			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("~/includes/pageurl.rst", null, I()), ctxi);
 			// This must come before the HTML below, which expands [page.url] in the heading and in
 			// both request examples.
-			QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.url", "[page.puburl]api.torratia/$swagger", null, null), ctxi);
+			QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.url", "[page.puburl]api.torratia/$swagger", null, null), ctxi);
 			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 
  <h3 class=""title"">/api.torratia/$swagger</h3>
@@ -114,7 +114,7 @@ namespace MelmeTro.pub
 				// HTML expands that value twice, once in the cURL example and once in the
 				// JavaScript example.
 				string responseText = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-				QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.response", responseText, null, null), ctxi);
+				QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.response", responseText, null, null), ctxi);
 				} finally
 				{
 				// The original output is restored even if rendering fails. Without this, the rest
@@ -292,7 +292,7 @@ namespace MelmeTro.includes
         <option [port.privatekeypath | equals('', 'selected', '')]></option>", false, false), ctxi);
 			// Set just before the call below. That call is given the "input" prefix and passes on
 			// input.category with the value "Private".
-			QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "input.category", "Private", null, null), ctxi);
+			QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "input.category", "Private", null, null), ctxi);
 			string scriptUrl = "../api/certificates.rsd", inputPrefix = "input", itemName = "out1", metaPrefix = "_meta", scriptPath = I(), scriptBase = GetScriptBase();
 			bool flag = false;
 			// The callback delegate is built on the first render and reused afterwards.

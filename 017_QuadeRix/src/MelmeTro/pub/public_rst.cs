@@ -35,7 +35,7 @@ namespace MelmeTro.pub {
 				previousInput = ctxi.GetConfigField ();
 				ctxi.SetConfigField (buffer);
 				settingsText = QuadeRix.FileUtils.BytesToUtf8 (buffer.ToArray ());
-				QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetCodeTag ("settings", (string)null, settingsText, (string)null, (string)null), ctxi);
+				QuadeRix.SetTag.Execute (new QuadeRix.SetCodeTag ("settings", (string)null, settingsText, (string)null, (string)null), ctxi);
 			}
 			finally {
 				ctxi.SetConfigField (previousInput);
@@ -43,7 +43,7 @@ namespace MelmeTro.pub {
 
 		// portGetProfile is asked for the AS2 profile, and its result replaces "settings" through
 		// OnProfile.
-		QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "input.type", "AS2", (string)null, (string)null), ctxi);
+		QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "input.type", "AS2", (string)null, (string)null), ctxi);
 		{
 			string operation = "portGetProfile";
 			string inputName = "input";
@@ -69,8 +69,8 @@ namespace MelmeTro.pub {
 				// Only the file-name part of PublicKeyPath is combined with DataDirectory. For
 				// example, a PublicKeyPath of "keys/pub.cer" with DataDirectory "D:\data" gives
 				// "D:\data\pub.cer".
-				QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "file", "[settings.DataDirectory | pathcombine([settings.PublicKeyPath | filename])]", (string)null, (string)null), ctxi);
-				QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "fileName", "[settings.PublicKeyPath | filename]", (string)null, (string)null), ctxi);
+				QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "file", "[settings.DataDirectory | pathcombine([settings.PublicKeyPath | filename])]", (string)null, (string)null), ctxi);
+				QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "fileName", "[settings.PublicKeyPath | filename]", (string)null, (string)null), ctxi);
 				QuadeRix.IncludeHandler.ExecuteIncluded (new QuadeRix.IncludeHandler ("../src/view.rst", (string)null, I ()), ctxi);
 				// This ends page execution after the file view runs, so no header, table or footer
 				// is written after the certificate.
@@ -79,18 +79,18 @@ namespace MelmeTro.pub {
 
 			QuadeRix.IncludeHandler.ExecuteIncluded (new QuadeRix.IncludeHandler ("~/includes/pageurl.rst", (string)null, I ()), ctxi);
 			// page.puburl is set by the pageurl.rst include above, so that include must run first.
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.receiveurl", "[page.puburl]pub/Receive.rsb", (string)null, (string)null), ctxi);
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.banner", "[settings.PublicProfileBanner | def]", (string)null, (string)null), ctxi);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.receiveurl", "[page.puburl]pub/Receive.rsb", (string)null, (string)null), ctxi);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.banner", "[settings.PublicProfileBanner | def]", (string)null, (string)null), ctxi);
 			// The identifier is HTML-encoded before it is placed in the table, unlike the other
 			// values.
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.as2id", "[settings.AS2Identifier | htmlencode]", (string)null, (string)null), ctxi);
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.asyncmdnurl", "[settings.AsynchronousMDNURL]", (string)null, (string)null), ctxi);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.as2id", "[settings.AS2Identifier | htmlencode]", (string)null, (string)null), ctxi);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.asyncmdnurl", "[settings.AsynchronousMDNURL]", (string)null, (string)null), ctxi);
 			// Without a PublicKeyPath, the subject and download values stay unset. The template
 			// then falls back to an empty subject and "public.rst#".
 			if(QuadeRix.CheckStatement.EvaluateValue (new QuadeRix.CheckStatement ((string)null, "settings.PublicKeyPath", "hasvalue", (string)null, (string)null, (string)null, (string)null), ctxi)) {
 				// The certificate name is passed to portGetCertificates through the temporary
 				// "tmpcert" input.
-				QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "tmpcert.name", "[settings.PublicKeyPath]", (string)null, (string)null), ctxi);
+				QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "tmpcert.name", "[settings.PublicKeyPath]", (string)null, (string)null), ctxi);
 				{
 					string operation = "portGetCertificates";
 					string inputName = "tmpcert";
@@ -113,18 +113,18 @@ namespace MelmeTro.pub {
 		else {
 			// These placeholders replace every published value, so the template renders with no
 			// settings data.
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.banner", "The profile settings for this partner are unpublished.", (string)null, (string)null), ctxi);
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.as2id", "Unpublished", (string)null, (string)null), ctxi);
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.receiveurl", "Unpublished", (string)null, (string)null), ctxi);
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.asyncmdnurl", "Unpublished", (string)null, (string)null), ctxi);
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.subject", "Unpublished", (string)null, (string)null), ctxi);
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.download", "public.rst#", (string)null, (string)null), ctxi);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.banner", "The profile settings for this partner are unpublished.", (string)null, (string)null), ctxi);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.as2id", "Unpublished", (string)null, (string)null), ctxi);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.receiveurl", "Unpublished", (string)null, (string)null), ctxi);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.asyncmdnurl", "Unpublished", (string)null, (string)null), ctxi);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.subject", "Unpublished", (string)null, (string)null), ctxi);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.download", "public.rst#", (string)null, (string)null), ctxi);
 		}
 
 		// config.rst runs before the header, and page.linkbase is set before header.rst, which is
 		// printed with it.
 		QuadeRix.IncludeHandler.ExecuteIncluded (new QuadeRix.IncludeHandler ("../includes/config.rst", (string)null, I ()), ctxi);
-		QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.linkbase", "../", (string)null, (string)null), ctxi);
+		QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.linkbase", "../", (string)null, (string)null), ctxi);
 		QuadeRix.IncludeHandler.ExecuteIncluded (new QuadeRix.IncludeHandler ("../includes/header.rst", (string)null, I ()), ctxi);
 		// The bracketed names are filled from the page values set above. The backslash-escaped
 		// brackets print as literal brackets around the link.
@@ -150,7 +150,7 @@ namespace MelmeTro.pub {
 				previousInput = ctxi_1.GetConfigField ();
 				ctxi_1.SetConfigField (buffer);
 				string text = QuadeRix.FileUtils.BytesToUtf8 (buffer.ToArray ());
-				QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetCodeTag ("settings", (string)null, text, (string)null, "o"), ctxi_1);
+				QuadeRix.SetTag.Execute (new QuadeRix.SetCodeTag ("settings", (string)null, text, (string)null, "o"), ctxi_1);
 			}
 			 finally {
 				ctxi_1.SetConfigField (previousInput);
@@ -161,8 +161,8 @@ namespace MelmeTro.pub {
 		/// item, the template defaults apply.
 		/// </summary>
 		private static void OnCertificate (QuadeRix.ScriptContext ctxi_1) {
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.subject", "[Subject]", (string)null, (string)null), ctxi_1);
-			QuadeRix.SetTag.AddLanguageEntry (new QuadeRix.SetTag ((string)null, "page.download", "public.rst?download=cert", (string)null, (string)null), ctxi_1);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.subject", "[Subject]", (string)null, (string)null), ctxi_1);
+			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.download", "public.rst?download=cert", (string)null, (string)null), ctxi_1);
 		}
 	}
 }

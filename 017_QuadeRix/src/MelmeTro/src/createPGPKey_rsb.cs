@@ -11,7 +11,7 @@ pro.Connect("<rsb:info title=\"CreatePGPKey\" description=\"Create the PGP key.\
         }
 
         protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
-            QuadeRix.IFileAccessor ctx = QuadeRix.ContextFactory.GetCurrentContext();
+            QuadeRix.IFileAccessor ctx = QuadeRix.ContextFactory.CreateWrapper();
             if (ctx != null && ctxi.Format.khb.E() <= 1) {
                 QuadeRix.IFileInfoReader request = ctx.CreateRequest();
                 if (request != null) {
@@ -26,12 +26,12 @@ pro.Connect("<rsb:info title=\"CreatePGPKey\" description=\"Create the PGP key.\
                     }
                 }
             }
-            QuadeRix.IFileAccessor ctx_1 = QuadeRix.ContextFactory.GetCurrentContext();
+            QuadeRix.IFileAccessor ctx_1 = QuadeRix.ContextFactory.CreateWrapper();
             if (ctx_1 != null && ctxi.Format.khb.E() <= 1) {
                 QuadeRix.IDirectoryWriter response_1 = ctx_1.CreateResponse();
                 response_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
             }
-            QuadeRix.RSBCallKeyWord.Execute2(new QuadeRix.RSBCallKeyWord("openpgpportCreatePGPKey", (string)null, (string)null, "_meta", (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, I(), b(), null, null, null, null, null, null, true, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ErrorCallback)null), ctxi);
+            QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord("openpgpportCreatePGPKey", (string)null, (string)null, "_meta", (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, I(), b(), null, null, null, null, null, null, true, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ErrorCallback)null), ctxi);
         }
 
         public QuadeRix.HelpPageBase GetRootKeyWord() {

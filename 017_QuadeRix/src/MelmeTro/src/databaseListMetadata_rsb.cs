@@ -31,7 +31,7 @@ D(info);
 /// returns nothing.
 /// </summary>
 protected internal override void Exec(ScriptContext ctxi) {
-IFileAccessor fileAccessor=ContextFactory.GetCurrentContext();
+IFileAccessor fileAccessor=ContextFactory.CreateWrapper();
 bool skip=(fileAccessor==null)||(ctxi.Format.khb.E()>1);
 if(!skip){
 IFileInfoReader 	request =fileAccessor.CreateRequest();
@@ -51,7 +51,7 @@ return;
 }
 }
 }
-IFileAccessor 	currentAccessor =ContextFactory.GetCurrentContext();
+IFileAccessor 	currentAccessor =ContextFactory.CreateWrapper();
 skip=(currentAccessor==null)||(ctxi.Format.khb.E()>1);
 if(!skip){
 IDirectoryWriter 	frameResponse =currentAccessor.CreateResponse();

@@ -32,7 +32,7 @@ internal sealed class downloadMessage_rst : QuadeRix.HelpPageBase, QuadeRix.IKey
       QuadeRix.IDirectoryWriter response1 = accessor1.CreateResponse();
       response1.SetHeader("X-Frame-Options", "SAMEORIGIN");
     }
-    QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "unpackcontent", "true", null, null), ctxi);
+    QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "unpackcontent", "true", null, null), ctxi);
     string lst0 = "portGetMessageInfo";
     string lst1 = "output";
     string lst2 = "_meta";
@@ -43,11 +43,11 @@ internal sealed class downloadMessage_rst : QuadeRix.HelpPageBase, QuadeRix.IKey
       messageCallback = new QuadeRix.ItemCallback(delegate (QuadeRix.ScriptContext ctxi_1) {
         QuadeRix.CheckStatement check = new QuadeRix.CheckStatement(null, null, "hasvalue", null, null, null, "[contentfile | def | getlength | greaterthan('0')]");
         if (QuadeRix.CheckStatement.EvaluateValue(check, ctxi_1)) {
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "_httpheaders.Pragma", "no-cache", null, null), ctxi_1);
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "_httpheaders.Connection", "close", null, null), ctxi_1);
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "_httpheaders.Content-Type", "application/force-download; charset=utf-8", null, null), ctxi_1);
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "_httpheaders.Content-Disposition", "inline; filename=[fileName | def('download') | urldecode]", null, null), ctxi_1);
-          QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "_response.writefile", "[contentfile]", null, null), ctxi_1);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "_httpheaders.Pragma", "no-cache", null, null), ctxi_1);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "_httpheaders.Connection", "close", null, null), ctxi_1);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "_httpheaders.Content-Type", "application/force-download; charset=utf-8", null, null), ctxi_1);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "_httpheaders.Content-Disposition", "inline; filename=[fileName | def('download') | urldecode]", null, null), ctxi_1);
+          QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "_response.writefile", "[contentfile]", null, null), ctxi_1);
         }
         else {
           QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        Can't Find Message Content.", false, false), ctxi_1);

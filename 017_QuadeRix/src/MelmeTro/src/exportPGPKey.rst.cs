@@ -41,10 +41,10 @@ namespace MelmeTro.src
 					response.SetHeader("X-Frame-Options", "SAMEORIGIN");
 				}
 			}
-			SetTag.AddLanguageEntry(new SetTag(null,"_httpheaders.Pragma","no-cache",null,null),ctxi);
-			SetTag.AddLanguageEntry(new SetTag(null,"_httpheaders.Connection","close",null,null),ctxi);
-			SetTag.AddLanguageEntry(new SetTag(null,"_httpheaders.Content-Type","application/force-download; charset=utf-8",null,null),ctxi);
-			SetTag.AddLanguageEntry(new SetTag(null,"_httpheaders.Content-Disposition","inline; filename=[fileName | urldecode]",null,null),ctxi);
+			SetTag.Execute(new SetTag(null,"_httpheaders.Pragma","no-cache",null,null),ctxi);
+			SetTag.Execute(new SetTag(null,"_httpheaders.Connection","close",null,null),ctxi);
+			SetTag.Execute(new SetTag(null,"_httpheaders.Content-Type","application/force-download; charset=utf-8",null,null),ctxi);
+			SetTag.Execute(new SetTag(null,"_httpheaders.Content-Disposition","inline; filename=[fileName | urldecode]",null,null),ctxi);
 			if(publicKeyCallback == null)
 			{
 				publicKeyCallback = new ItemCallback(WritePublicKey);

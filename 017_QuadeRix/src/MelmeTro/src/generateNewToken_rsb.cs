@@ -65,7 +65,7 @@ __h.SetStatusCode2(403);
             }
 // The output is an assignment followed by a push. The token exists only once the "result" item is
 // pushed.
-QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag("result", "authtoken", "[foo | randomtext('20')]", null, null), ctxi);
+QuadeRix.SetTag.Execute(new QuadeRix.SetTag("result", "authtoken", "[foo | randomtext('20')]", null, null), ctxi);
 QuadeRix.PushElement.PushItem(new QuadeRix.PushElement("result", null, null, null, null, null), ctxi);
 			#endregion
 		}

@@ -60,7 +60,7 @@ internal sealed class importPGPKey_rsb : HelpPageBase, IKeywordResolver
 	  }
 
 		// rsb:call op="openpgpportImportPGPKey"
-		RSBCallKeyWord.Execute(new RSBCallKeyWord("openpgpportImportPGPKey",null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, true), ctxi);
+		RSBCallKeyWord.Execute(new RSBCallKeyWord("openpgpportImportPGPKey",null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi);
 	}
 		
 	public HelpPageBase GetRootKeyWord()

@@ -59,17 +59,17 @@ internal sealed class importTSL_rsb : HelpPageBase, IKeywordResolver
 	  }
 
 		// rsb:var name="input.type" value="OFTP" 
-		SetTag.y(new SetTag(null, "input.type","OFTP", null, null), ctxi);
+		SetTag.Execute(new SetTag(null, "input.type","OFTP", null, null), ctxi);
 		// rsb:call op="portGetProfile" input="input" out="out1" OutputMetaName="_meta" 
-		RSBCallKeyWord.Execute(new RSBCallKeyWord("portGetProfile","input", "out1", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, false, null, getProfileCallback = getProfileCallback ?? new ItemCallback(OnGetProfileItem)), ctxi);
+		RSBCallKeyWord.Execute(new RSBCallKeyWord("portGetProfile","input", "out1", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, false, null, getProfileCallback = getProfileCallback ?? new ItemCallback(OnGetProfileItem), null, null, null), ctxi);
 		// rsb:var name="http.url" value="https://www.odette.org/TSL/TSL_OFTP2.XML" 
-		SetTag.y(new SetTag(null, "http.url","https://www.odette.org/TSL/TSL_OFTP2.XML", null, null), ctxi);
+		SetTag.Execute(new SetTag(null, "http.url","https://www.odette.org/TSL/TSL_OFTP2.XML", null, null), ctxi);
 		// rsb:call op="httpGet" input="http" out="out" OutputMetaName="_meta" 
-		RSBCallKeyWord.Execute(new RSBCallKeyWord("httpGet","http", "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, false, null, httpGetCallback = httpGetCallback ?? new ItemCallback(OnHttpGetItem)), ctxi);
+		RSBCallKeyWord.Execute(new RSBCallKeyWord("httpGet","http", "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, false, null, httpGetCallback = httpGetCallback ?? new ItemCallback(OnHttpGetItem), null, null, null), ctxi);
 		// rsb:var name="input.trustedcerts" value="[http.localfile]" 
-		SetTag.y(new SetTag(null, "input.trustedcerts","[http.localfile]", null, null), ctxi);
+		SetTag.Execute(new SetTag(null, "input.trustedcerts","[http.localfile]", null, null), ctxi);
 		// rsb:call op="portSetProfile" input="input" OutputMetaName="_meta" 
-		RSBCallKeyWord.Execute(new RSBCallKeyWord("portSetProfile","input", null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, false), ctxi);
+		RSBCallKeyWord.Execute(new RSBCallKeyWord("portSetProfile","input", null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
 	}
 		
 	public HelpPageBase GetRootKeyWord()
@@ -87,13 +87,13 @@ internal sealed class importTSL_rsb : HelpPageBase, IKeywordResolver
 	private static void OnGetProfileItem(ScriptContext ctxi_1)
 	{
 		// rsb:var name="http.localfile" value="[out1.datadirectory | pathcombine('TSL_List.xml')]"
-		SetTag.y(new SetTag(null, "http.localfile", "[out1.datadirectory | pathcombine('TSL_List.xml')]", null, null), ctxi_1);
+		SetTag.Execute(new SetTag(null, "http.localfile", "[out1.datadirectory | pathcombine('TSL_List.xml')]", null, null), ctxi_1);
 	}
 
 	private static void OnHttpGetItem(ScriptContext ctxi_1)
 	{
 		// rsb:var name="result" value="Successful"
-		SetTag.y(new SetTag(null, "result", "Successful", null, null), ctxi_1);
+		SetTag.Execute(new SetTag(null, "result", "Successful", null, null), ctxi_1);
 		PushElement.PushItem(new PushElement(null, null, null, null, null, null), ctxi_1);
 	}
 }

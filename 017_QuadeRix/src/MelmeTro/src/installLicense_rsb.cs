@@ -73,17 +73,17 @@ protected internal override void Exec(ScriptContext ctxi) {{
 		// Everywhere else the product gets "-V" and the file name is lowercased.
 		if(IfStatement.Evaluate(new IfStatement((string)null, (string)null, "notnull", (string)null, "'[_about.env | tolower]' == 'net'", (string)null), ctxi)) {
 			{
-			SetTag.AddLanguageEntry(new SetTag((string)null, "install.product", "[app.licprod]-A", (string)null, (string)null), ctxi);
+			SetTag.Execute(new SetTag((string)null, "install.product", "[app.licprod]-A", (string)null, (string)null), ctxi);
 			}
 			{
-			SetTag.AddLanguageEntry(new SetTag((string)null, "install.file", "[app.licfile]", (string)null, (string)null), ctxi);
+			SetTag.Execute(new SetTag((string)null, "install.file", "[app.licfile]", (string)null, (string)null), ctxi);
 			}
 		} else {
 			{
-			SetTag.AddLanguageEntry(new SetTag((string)null, "install.product", "[app.licprod]-V", (string)null, (string)null), ctxi);
+			SetTag.Execute(new SetTag((string)null, "install.product", "[app.licprod]-V", (string)null, (string)null), ctxi);
 			}
 			{
-			SetTag.AddLanguageEntry(new SetTag((string)null, "install.file", "[app.licfile | tolower]", (string)null, (string)null), ctxi);
+			SetTag.Execute(new SetTag((string)null, "install.file", "[app.licfile | tolower]", (string)null, (string)null), ctxi);
 			}
 		}
 	}

@@ -62,9 +62,9 @@ internal sealed class renderTemplate_rsb : HelpPageBase, IKeywordResolver
             webRsp_2 = webCtxi_2.CreateResponse();
             webRsp_2.SetHeader( "X-Frame-Options", "SAMEORIGIN");
         }
-        SetTag.AddLanguageEntry( new SetTag( null, "input.PortId", "[PortId]", null, null), ctxi);
-        SetTag.AddLanguageEntry( new SetTag( null, "input.MessageId", "[MessageId]", null, null), ctxi);
-        SetTag.AddLanguageEntry( new SetTag( null, "input.FilePath", "[FilePath]", null, null), ctxi);
+        SetTag.Execute( new SetTag( null, "input.PortId", "[PortId]", null, null), ctxi);
+        SetTag.Execute( new SetTag( null, "input.MessageId", "[MessageId]", null, null), ctxi);
+        SetTag.Execute( new SetTag( null, "input.FilePath", "[FilePath]", null, null), ctxi);
         TemplateRenderer.RenderTemplate( new TemplateRenderer( "[Template]", null, "input", null, null, "[OutputPath]", null, false, I(), null, null), ctxi);
     }
 

@@ -50,9 +50,9 @@ protected internal override void Exec(global::QuadeRix.ScriptContext ctxi)
 		try
 		{
 		#line 6
-		global::QuadeRix.SetTag.AddLanguageEntry(new global::QuadeRix.SetTag(null,@"out.result",@"true",null,null), ctxi);
+		global::QuadeRix.SetTag.Execute(new global::QuadeRix.SetTag(null,@"out.result",@"true",null,null), ctxi);
 		#line 7
-		global::QuadeRix.SetTag.AddLanguageEntry(new global::QuadeRix.SetTag(null,@"out.message",@"Event '[name]' was saved.",null,null), ctxi);
+		global::QuadeRix.SetTag.Execute(new global::QuadeRix.SetTag(null,@"out.message",@"Event '[name]' was saved.",null,null), ctxi);
 		#line 9
 		global::QuadeRix.RSBCallKeyWord.Execute(new global::QuadeRix.RSBCallKeyWord(@"portSaveEvent",null,null,@"_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),this.b(),null,null,null,null,null,null,false,null,null,null,null,null), ctxi);
 		}
@@ -78,9 +78,9 @@ protected internal override void Exec(global::QuadeRix.ScriptContext ctxi)
 				try
 				{
 					#line 12
-					global::QuadeRix.SetTag.AddLanguageEntry(new global::QuadeRix.SetTag(null,@"out.result",@"false",null,null), ctxi);
+					global::QuadeRix.SetTag.Execute(new global::QuadeRix.SetTag(null,@"out.result",@"false",null,null), ctxi);
 					#line 13
-					global::QuadeRix.SetTag.AddLanguageEntry(new global::QuadeRix.SetTag(null,@"out.message",@"Save event [name] failed. [_description].",null,null), ctxi);
+					global::QuadeRix.SetTag.Execute(new global::QuadeRix.SetTag(null,@"out.message",@"Save event [name] failed. [_description].",null,null), ctxi);
 				}
 				finally
 				{

@@ -58,7 +58,7 @@ namespace MelmeTro.src
 			}
 			// Stored only in the session, so the value lasts as long as the user's session and
 			// does not affect other users.
-			SetTag.AddLanguageEntry(new SetTag(null, "_session.recordsperpage", "[count]", null, null), ctxi);
+			SetTag.Execute(new SetTag(null, "_session.recordsperpage", "[count]", null, null), ctxi);
 		}
 		public HelpPageBase GetRootKeyWord()
 		{

@@ -16,7 +16,7 @@ namespace MelmeTro.src {
       SetOperationInfo(bge);
     }
     protected internal override void Exec(ScriptContext ctxi) {
-      IFileAccessor rsp = ContextFactory.GetCurrentContext();
+      IFileAccessor rsp = ContextFactory.CreateWrapper();
       // The referer check applies only to direct calls. Calls nested inside another script skip
       // it.
       if (rsp != null && ctxi.Format.CallStack.GetDepth() <= 1) {
@@ -36,7 +36,7 @@ namespace MelmeTro.src {
           }
         }
       }
-      IFileAccessor rsp1 = ContextFactory.GetCurrentContext();
+      IFileAccessor rsp1 = ContextFactory.CreateWrapper();
       if (ctxi.Format.CallStack.GetDepth() <= 1 && rsp1 != null) {
         IDirectoryWriter gho = rsp1.CreateResponse();
         if (gho != null) {
@@ -45,13 +45,13 @@ namespace MelmeTro.src {
       }
       // With a PortType given, the operation name is built in lowercase. For example, "IDoc"
       // becomes idocportStartServer.
-      if (CheckStatement.HasValue(new CheckStatement(null, "PortType", "hasvalue", null, null, null, null), ctxi)) {
-        RSBCallKeyWord.Execute2(new RSBCallKeyWord("[PortType | tolower]portStartServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
+      if (CheckStatement.EvaluateValue(new CheckStatement(null, "PortType", "hasvalue", null, null, null, null), ctxi)) {
+        RSBCallKeyWord.Execute(new RSBCallKeyWord("[PortType | tolower]portStartServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
       } else {
         // Without a PortType, the OFTP server is restarted. The stop call runs before the start
         // call, and reversing the order would start it while the old instance is still running.
-        RSBCallKeyWord.Execute2(new RSBCallKeyWord("oftpportStopServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
-        RSBCallKeyWord.Execute2(new RSBCallKeyWord("oftpportOftpStartServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
+        RSBCallKeyWord.Execute(new RSBCallKeyWord("oftpportStopServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
+        RSBCallKeyWord.Execute(new RSBCallKeyWord("oftpportOftpStartServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
       }
     }
     public HelpPageBase GetRootKeyWord() { return this; }

@@ -22,7 +22,7 @@ namespace MelmeTro.src {
     public startTimer_rsb() : base(null, null, null, "*") {
     }
     protected internal override void Exec(ScriptContext ctxi) {
-      IFileAccessor rsp = ContextFactory.GetCurrentContext();
+      IFileAccessor rsp = ContextFactory.CreateWrapper();
       if (ctxi.Format.CallStack.GetDepth() <= 1 && rsp != null) {
         IDirectoryWriter gho1 = rsp.CreateResponse();
         if (gho1 != null) {
@@ -38,14 +38,14 @@ namespace MelmeTro.src {
         prw = ctxi.GetConfigField();
         ctxi.SetConfigField(srm);
         string settingsText = FileUtils.BytesToUtf8(srm.ToArray());
-        SetTag.AddLanguageEntry(new SetCodeTag("settings", null, settingsText, null, null), ctxi);
+        SetTag.Execute(new SetCodeTag("settings", null, settingsText, null, null), ctxi);
       } finally {
         ctxi.SetConfigField(prw);
       }
-      SetTag.AddLanguageEntry(new SetTag(null, "input.type", "AS2", null, null), ctxi);
+      SetTag.Execute(new SetTag(null, "input.type", "AS2", null, null), ctxi);
       // The AS2 profile is looked up with input.type set just above. Its settings are stored in
       // the "o" item through the same swap-and-restore pattern.
-      RSBCallKeyWord.Execute2(new RSBCallKeyWord("~/api/profile.rsd", "input", "o", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback(delegate(ScriptContext ctxi_1) {
+      RSBCallKeyWord.Execute(new RSBCallKeyWord("~/api/profile.rsd", "input", "o", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback(delegate(ScriptContext ctxi_1) {
         StreamBuffer srm1;
         InputStream prw1 = null;
         try {
@@ -53,16 +53,16 @@ namespace MelmeTro.src {
           prw1 = ctxi_1.GetConfigField();
           ctxi_1.SetConfigField(srm1);
           string content = FileUtils.BytesToUtf8(srm1.ToArray());
-          SetTag.AddLanguageEntry(new SetCodeTag("settings", null, content, null, "o"), ctxi_1);
+          SetTag.Execute(new SetCodeTag("settings", null, content, null, "o"), ctxi_1);
         } finally {
           ctxi_1.SetConfigField(prw1);
         }
       }), null, null, null), ctxi);
-      SetTag.AddLanguageEntry(new SetTag(null, "input.url", "portAutomationService", null, null), ctxi);
+      SetTag.Execute(new SetTag(null, "input.url", "portAutomationService", null, null), ctxi);
       // The heartbeat interval is read from the settings item filled in by the profile callback.
       // This means the profile call must finish before timerStart runs.
-      SetTag.AddLanguageEntry(new SetTag(null, "input.interval", "[settings.heartbeatinterval]", null, null), ctxi);
-      RSBCallKeyWord.Execute2(new RSBCallKeyWord("timerStart", "input", null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
+      SetTag.Execute(new SetTag(null, "input.interval", "[settings.heartbeatinterval]", null, null), ctxi);
+      RSBCallKeyWord.Execute(new RSBCallKeyWord("timerStart", "input", null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
     }
     public HelpPageBase GetRootKeyWord() { return this; }
     public void ExecRSB(ScriptContext ctxi) { HelpPageBase.ApplyContext(this, ctxi); }

@@ -38,10 +38,10 @@ namespace MelmeTro.src {
         headers.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }
 
-      if (new CheckStatement(null, "newport", "hasvalue", null, null, null, null).EvaluateValue(ctxi))
-        (new SetTag(null, "_session.currentport", "[newport]", null, null)).AddLanguageEntry(ctxi);
+      if (CheckStatement.EvaluateValue(new CheckStatement(null, "newport", "hasvalue", null, null, null, null), ctxi))
+        SetTag.Execute(new SetTag(null, "_session.currentport", "[newport]", null, null), ctxi);
       else
-        (new UnsetElement(null, "_session.currentport", null)).Unset(ctxi);
+        UnsetElement.Unset(new UnsetElement(null, "_session.currentport", null), ctxi);
 
     }
 
@@ -51,7 +51,7 @@ namespace MelmeTro.src {
     }
 
     public void ExecRSB(ScriptContext ctxi) {
-      ApplyContext(ctxi);
+      ApplyContext(this, ctxi);
     }
   }
 }

@@ -28,7 +28,7 @@ namespace MelmeTro.src {
   }
 
   protected internal override void Exec(ScriptContext ctxi) {
-    IFileAccessor ctx = ContextFactory.GetCurrentContext();
+    IFileAccessor ctx = ContextFactory.CreateWrapper();
     
     // The same-site check runs only for a top-level request with a live context; a page called
     // from another page (call stack deeper than one) skips it.
@@ -59,7 +59,7 @@ namespace MelmeTro.src {
     
     // The context is fetched again and the nested-call test repeated, so the header rule matches
     // the check above.
-    IFileAccessor rssctx = ContextFactory.GetCurrentContext();
+    IFileAccessor rssctx = ContextFactory.CreateWrapper();
     ___rsbRSD_cond1 = rssctx == null || ctxi.Parent.CallStack.Size() > 1;
     if (!___rsbRSD_cond1) {
       IDirectoryWriter response = rssctx.CreateResponse();
@@ -70,8 +70,8 @@ namespace MelmeTro.src {
     // Each handler binds one verb set to one app operation and emits its results as "out" items;
     // the request string and encoding are copied from this page before the context is applied.
     HelpPageBase getUsers = new HelpPageBase("get", null, null, "*", new ItemCallback((crsbctxi) => {
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appGetUsers", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
-                  PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
+                RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetUsers", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                  PushElement.PushItem(new PushElement("out", null, null, null, null, null), pushctxi);
                 }), null, null, null), crsbctxi);
                 }), null, null);
     getUsers.v(b());
@@ -79,8 +79,8 @@ namespace MelmeTro.src {
     HelpPageBase.ApplyContext(getUsers, ctxi);
     
     HelpPageBase createUser = new HelpPageBase("post", null, null, "*", new ItemCallback((crsbctxi) => {
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appCreateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
-                  PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
+                RSBCallKeyWord.Execute(new RSBCallKeyWord("appCreateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                  PushElement.PushItem(new PushElement("out", null, null, null, null, null), pushctxi);
                 }), null, null, null), crsbctxi);
                 }), null, null);
     createUser.v(b());
@@ -89,8 +89,8 @@ namespace MelmeTro.src {
     
     // A single handler covers put, merge and patch, so all three run appUpdateUser.
     HelpPageBase updateUser = new HelpPageBase("put,merge,patch", null, null, "*", new ItemCallback((crsbctxi) => {
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appUpdateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
-                  PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
+                RSBCallKeyWord.Execute(new RSBCallKeyWord("appUpdateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                  PushElement.PushItem(new PushElement("out", null, null, null, null, null), pushctxi);
                 }), null, null, null), crsbctxi);
                 }), null, null);
     updateUser.v(b());
@@ -98,8 +98,8 @@ namespace MelmeTro.src {
     HelpPageBase.ApplyContext(updateUser, ctxi);
     
     HelpPageBase deleteUser = new HelpPageBase("delete", null, null, "*", new ItemCallback((crsbctxi) => {
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appDeleteUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
-                  PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
+                RSBCallKeyWord.Execute(new RSBCallKeyWord("appDeleteUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                  PushElement.PushItem(new PushElement("out", null, null, null, null, null), pushctxi);
                 }), null, null, null), crsbctxi);
                 }), null, null);
     deleteUser.v(b());

@@ -37,15 +37,15 @@ internal sealed class ReceiveFile_rsb : HelpPageBase, IKeywordResolver
             webRsp_1.SetHeader( "X-Frame-Options", "SAMEORIGIN");
         }
         if(IfStatement.Evaluate( new IfStatement( null, "_request.server:REQUEST_METHOD", "equalsignorecase", "GET", null, null), ctxi)) {
-            SetTag.AddLanguageEntry( new SetTag( null, "status", "The page was loaded successfully.", null, null), ctxi);
+            SetTag.Execute( new SetTag( null, "status", "The page was loaded successfully.", null, null), ctxi);
             PushElement.PushItem( new PushElement( null, null, null, null, null, null), ctxi);
             return;
         }
         if(CheckStatement.EvaluateValue( new CheckStatement( "_httpheaders", "AS2-From", "hasvalue", null, null, null, null), ctxi)) {
-            SetTag.AddLanguageEntry( new SetTag( null, "_context.settings:outputformat", "null", null, null), ctxi);
-            SetTag.AddLanguageEntry( new SetTag( null, "AS2Identifier", "[_httpheaders.AS2-From | def | replace('\"','')]", null, null), ctxi);
-            SetTag.AddLanguageEntry( new SetTag( null, "as2from", "[_httpheaders.AS2-From | def | replace('\"','')]", null, null), ctxi);
-            SetTag.AddLanguageEntry( new SetTag( null, "as2to", "[_httpheaders.AS2-To | def | replace('\"','')]", null, null), ctxi);
+            SetTag.Execute( new SetTag( null, "_context.settings:outputformat", "null", null, null), ctxi);
+            SetTag.Execute( new SetTag( null, "AS2Identifier", "[_httpheaders.AS2-From | def | replace('\"','')]", null, null), ctxi);
+            SetTag.Execute( new SetTag( null, "as2from", "[_httpheaders.AS2-From | def | replace('\"','')]", null, null), ctxi);
+            SetTag.Execute( new SetTag( null, "as2to", "[_httpheaders.AS2-To | def | replace('\"','')]", null, null), ctxi);
             RSBCallKeyWord.Execute( new RSBCallKeyWord( "as2portReceiveFile", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi);
             return;
         }

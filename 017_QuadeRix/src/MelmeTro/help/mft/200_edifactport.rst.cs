@@ -21,7 +21,7 @@ namespace MelmeTro.help.mft
   {
     public pg_edifactport_rst () : base (( string) null,( string) null,( string) null, "*") {}protected internal override void Exec( QuadeRix.ScriptContext ctxi)
     {
-      QuadeRix.IFileAccessor response31 = QuadeRix.ContextFactory.GetCurrentContext();
+      QuadeRix.IFileAccessor response31 = QuadeRix.ContextFactory.CreateWrapper();
       QuadeRix.IDirectoryWriter httpHeaders31 ;
       // The header is applied only when a current context exists and khb's E() is at most 1. In
       // every other case the page renders with no X-Frame-Options header at all.
@@ -33,7 +33,7 @@ namespace MelmeTro.help.mft
             // The layout elements opened here are left open on purpose. The body string that
             // follows is the one that closes them, so the two strings must be kept paired and in
             // this order.
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />
 <link rel=""stylesheet"" type=""text/css"" href=""../lib/tree.css"" />
@@ -60,7 +60,7 @@ namespace MelmeTro.help.mft
 ", false, false),  (ctxi) );
        // The doubled quotes are the verbatim-string escape and render as single quotes around the
        // translation type names. This string also ends the layout and loads the help scripts.
-       QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<p>The EDIFACT port is capable of generating EDIFACT files from XML or generating XML from EDIFACT files.  
+       QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<p>The EDIFACT port is capable of generating EDIFACT files from XML or generating XML from EDIFACT files.  
 </p>
 
 <p>
@@ -107,8 +107,8 @@ namespace MelmeTro.help.mft
 ", false, false),  (ctxi) );
         // These markers follow the full page, so anything that looks for them will find them after
         // the closing table.
-        QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false),  (ctxi) );
-        QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false),  (ctxi) );
+        QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false),  (ctxi) );
+        QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false),  (ctxi) );
     }
     /// <summary>
     /// Returns this instance as the root keyword.

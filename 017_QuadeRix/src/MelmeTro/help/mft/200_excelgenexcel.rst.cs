@@ -16,7 +16,7 @@ namespace MelmeTro.help.mft
   {
     public pg_excelgenexcel_rst () : base (( string) null,( string) null,( string) null, "*") {}protected internal override void Exec( QuadeRix.ScriptContext ctxi)
     {
-      QuadeRix.IFileAccessor response31 = QuadeRix.ContextFactory.GetCurrentContext();
+      QuadeRix.IFileAccessor response31 = QuadeRix.ContextFactory.CreateWrapper();
       QuadeRix.IDirectoryWriter httpHeaders31 ;
       // Setting the header depends on two conditions: there must be a current context to build a
       // response from, and khb's E() must not exceed 1. If either fails, nothing is set.
@@ -27,7 +27,7 @@ namespace MelmeTro.help.mft
             httpHeaders31.SetHeader("X-Frame-Options","SAMEORIGIN");}
             // This opens the layout table and content divs, which the next string closes. Only the
             // h1 title differs from the sibling pages.
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />
 <link rel=""stylesheet"" type=""text/css"" href=""../lib/tree.css"" />
@@ -55,7 +55,7 @@ namespace MelmeTro.help.mft
        // The link to pg_scripting.rst and the img paths are relative to this help folder, so
        // moving the page breaks them. This string also closes the layout and loads the help
        // scripts.
-       QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<p>Excel templates use <a href=""pg_scripting.rst"">Scripting</a> to parse the XML documents placed in the Send folder for the port and generate the new Excel sheet.  Let's look at a simple example of how this works.</p>
+       QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<p>Excel templates use <a href=""pg_scripting.rst"">Scripting</a> to parse the XML documents placed in the Send folder for the port and generate the new Excel sheet.  Let's look at a simple example of how this works.</p>
 
 <p>In the screenshot below, you will notice that the comments contain some scripting to parse values from the XML document.</p>
 
@@ -107,8 +107,8 @@ namespace MelmeTro.help.mft
 
 ", false, false),  (ctxi) );
         // The begin and end marker strings are emitted after the whole page, in this order.
-        QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false),  (ctxi) );
-        QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false),  (ctxi) );
+        QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false),  (ctxi) );
+        QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false),  (ctxi) );
     }
     /// <summary>
     /// Supplies this page as the root keyword.

@@ -16,7 +16,7 @@ namespace MelmeTro.help.mft
   {
     public pg_edifactacks_rst () : base (( string) null,( string) null,( string) null, "*") {}protected internal override void Exec( QuadeRix.ScriptContext ctxi)
     {
-      QuadeRix.IFileAccessor response31 = QuadeRix.ContextFactory.GetCurrentContext();
+      QuadeRix.IFileAccessor response31 = QuadeRix.ContextFactory.CreateWrapper();
       QuadeRix.IDirectoryWriter httpHeaders31 ;
       // No header is set when there is no current context, because CreateResponse needs one. It is
       // also skipped when khb's E() returns more than 1.
@@ -27,7 +27,7 @@ namespace MelmeTro.help.mft
             httpHeaders31.SetHeader("X-Frame-Options","SAMEORIGIN");}
             // This opens the layout table, wrapper and content elements, which the following
             // string closes. Both strings must be emitted in this order.
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />
 <link rel=""stylesheet"" type=""text/css"" href=""../lib/tree.css"" />
@@ -54,7 +54,7 @@ namespace MelmeTro.help.mft
 ", false, false),  (ctxi) );
        // This renders the body text and then closes every element opened above. Changing the
        // structure of one string means changing the other as well.
-       QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<p>Acknowledgements can be automatically generated and processed by the application. There are two commonly requested types of acknowledgements that are used in EDIFACT communications.  Both of the acknowledgements types below are an EDIFACT CONTRL message.  
+       QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<p>Acknowledgements can be automatically generated and processed by the application. There are two commonly requested types of acknowledgements that are used in EDIFACT communications.  Both of the acknowledgements types below are an EDIFACT CONTRL message.  
 
 
 <h2>Interchange Acknowledgements</h2>
@@ -96,8 +96,8 @@ namespace MelmeTro.help.mft
 
 ", false, false),  (ctxi) );
         // The begin and end markers are emitted after the closing scripts, not around the content.
-        QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false),  (ctxi) );
-        QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false),  (ctxi) );
+        QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false),  (ctxi) );
+        QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false),  (ctxi) );
     }
     /// <summary>
     /// The page acts as its own root keyword.

@@ -18,7 +18,7 @@ namespace MelmeTro.help.mft
   {
     public pg_edifactacksrecipient_rst () : base (( string) null,( string) null,( string) null, "*") {}protected internal override void Exec( QuadeRix.ScriptContext ctxi)
     {
-      QuadeRix.IFileAccessor response31 = QuadeRix.ContextFactory.GetCurrentContext();
+      QuadeRix.IFileAccessor response31 = QuadeRix.ContextFactory.CreateWrapper();
       QuadeRix.IDirectoryWriter httpHeaders31 ;
       // The anti-framing header is skipped when there is no current context, since CreateResponse
       // would have nothing to call on. It is also skipped when the format value reported by khb
@@ -30,7 +30,7 @@ namespace MelmeTro.help.mft
             httpHeaders31.SetHeader("X-Frame-Options","SAMEORIGIN");}
             // This opens the whlayout table and the content div. They stay open until the next
             // render call closes them, so the two strings must always be emitted in this order.
-            QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+            QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />
 <link rel=""stylesheet"" type=""text/css"" href=""../lib/tree.css"" />
@@ -57,7 +57,7 @@ namespace MelmeTro.help.mft
 ", false, false),  (ctxi) );
        // This body closes every element opened above and then loads the help scripts. Any tag
        // added to the opening string needs a matching close in this string.
-       QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<p>
+       QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<p>
 <h2>Generating Acknowledgements</h2>
 
 When an EDIFACT->XML port is processing received messages from the originator and generating XML, you can tell the port to automatically generate CONTRL acknowledgements by selecting the acknowledgement checkboxes in the Settings tab.  You must route these acknowledgements to an XML->EDIFACT port to generate the EDIFACT acknowledgement: In the Route ACKs to Port menu, select the XML->EDIFACT port that generates EDIFACT documents for this partner. 
@@ -97,8 +97,8 @@ As shown in the above diagram, when a partner sends a message where an acknowled
 ", false, false),  (ctxi) );
         // These marker strings are written after the layout has closed, so they always appear at
         // the very end of the output.
-        QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false),  (ctxi) );
-        QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false),  (ctxi) );
+        QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false),  (ctxi) );
+        QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false),  (ctxi) );
     }
     /// <summary>
     /// Returns this page as its own root keyword.

@@ -26,7 +26,7 @@ namespace MelmeTro.help.mft
       QuadeRix.IDirectoryWriter c;
       // Both conditions must hold. If the context lookup returns null, the second test is skipped
       // because of the short-circuit, and the page renders without the header.
-      if (((b = QuadeRix.ContextFactory.GetCurrentContext()) != null) && ctxi.Format.khb.E() <= 1)
+      if (((b = QuadeRix.ContextFactory.CreateWrapper()) != null) && ctxi.Format.khb.E() <= 1)
       {
         // The response is created only inside this branch and is not kept after it. Output itself
         // goes through the context passed in.
@@ -35,7 +35,7 @@ namespace MelmeTro.help.mft
         c.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }
       // Regular text content
-      QuadeRix.PrintElement.RenderTemplate(new 
+      QuadeRix.PrintElement.WriteOutput(new 
         QuadeRix.PrintElement(
         @"
 
@@ -123,12 +123,12 @@ Define missing title attributes.
 ", false, false), ctxi); 
     
       // Regular text content
-      QuadeRix.PrintElement.RenderTemplate(new 
+      QuadeRix.PrintElement.WriteOutput(new 
         QuadeRix.PrintElement(
         "<! -- BEGIN CONTENT -->", false, false), ctxi); 
     
       // Regular text content
-      QuadeRix.PrintElement.RenderTemplate(new 
+      QuadeRix.PrintElement.WriteOutput(new 
         QuadeRix.PrintElement(
         "<! -- END CONTENT -->", false, false), ctxi); 
     }

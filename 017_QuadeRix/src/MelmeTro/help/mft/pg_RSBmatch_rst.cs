@@ -26,7 +26,7 @@ namespace MelmeTro.help.mft
       QuadeRix.IDirectoryWriter c;
       // The frame header is set only when there is a current context and the format check gives 1
       // or less. Otherwise no response is created and only the HTML is rendered.
-      if (((b = QuadeRix.ContextFactory.GetCurrentContext()) != null) && ctxi.Format.khb.E() <= 1)
+      if (((b = QuadeRix.ContextFactory.CreateWrapper()) != null) && ctxi.Format.khb.E() <= 1)
       {
         // The response has to exist before SetHeader is called. Headers apply only before the body
         // is written, so this block must stay ahead of the first RenderTemplate call.
@@ -36,7 +36,7 @@ namespace MelmeTro.help.mft
         c.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }
       // Regular text content
-      QuadeRix.PrintElement.RenderTemplate(new 
+      QuadeRix.PrintElement.WriteOutput(new 
         QuadeRix.PrintElement(
         @"
 
@@ -124,12 +124,12 @@ namespace MelmeTro.help.mft
 ", false, false), ctxi); 
     
       // Regular text content
-      QuadeRix.PrintElement.RenderTemplate(new 
+      QuadeRix.PrintElement.WriteOutput(new 
         QuadeRix.PrintElement(
         "<! -- BEGIN CONTENT -->", false, false), ctxi); 
     
       // Regular text content
-      QuadeRix.PrintElement.RenderTemplate(new 
+      QuadeRix.PrintElement.WriteOutput(new 
         QuadeRix.PrintElement(
         "<! -- END CONTENT -->", false, false), ctxi); 
     }

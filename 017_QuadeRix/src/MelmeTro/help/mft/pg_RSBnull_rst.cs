@@ -24,7 +24,7 @@ namespace MelmeTro.help.mft
       QuadeRix.IDirectoryWriter c;
       // The format check works with the short-circuit after the context test, so it runs only when
       // a current context exists.
-      if (((b = QuadeRix.ContextFactory.GetCurrentContext()) != null) && ctxi.Format.khb.E() <= 1)
+      if (((b = QuadeRix.ContextFactory.CreateWrapper()) != null) && ctxi.Format.khb.E() <= 1)
       {
         // A new response is created only to carry the header, and it is not used after this block.
         c = b.CreateResponse();
@@ -32,7 +32,7 @@ namespace MelmeTro.help.mft
         c.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }
       // Regular text content
-      QuadeRix.PrintElement.RenderTemplate(new 
+      QuadeRix.PrintElement.WriteOutput(new 
         QuadeRix.PrintElement(
         @"
 
@@ -120,12 +120,12 @@ Define missing title attributes.
 ", false, false), ctxi); 
     
       // Regular text content
-      QuadeRix.PrintElement.RenderTemplate(new 
+      QuadeRix.PrintElement.WriteOutput(new 
         QuadeRix.PrintElement(
         "<! -- BEGIN CONTENT -->", false, false), ctxi); 
     
       // Regular text content
-      QuadeRix.PrintElement.RenderTemplate(new 
+      QuadeRix.PrintElement.WriteOutput(new 
         QuadeRix.PrintElement(
         "<! -- END CONTENT -->", false, false), ctxi); 
     }

@@ -28,7 +28,7 @@ namespace MelmeTro.help.mft
         protected internal override void Exec(ScriptContext ctxi)
         {
                           
-            IFileAccessor rsp = ContextFactory.GetCurrentContext();
+            IFileAccessor rsp = ContextFactory.CreateWrapper();
             // The header is skipped when there is no current context or when ctxi.Format.khb.E()
             // exceeds 1, so the page can still render without one, for example as nested or
             // non-HTTP output.
@@ -47,7 +47,7 @@ namespace MelmeTro.help.mft
 // The page body is one fixed string with no values from the request, so nothing here needs
 // escaping. Its stylesheet and script paths are relative, so the page relies on being served two
 // levels below the ui folder and one level below lib.
-PrintElement.RenderTemplate(new PrintElement(
+PrintElement.WriteOutput(new PrintElement(
 "\r\n" +
 "\r\n" +
 "<link rel=\"stylesheet\" type=\"text/css\" href=\"../../ui/common/css/help.css\" />\r\n" +
@@ -186,8 +186,8 @@ PrintElement.RenderTemplate(new PrintElement(
 // The BEGIN and END CONTENT markers are written after the body as two separate calls with nothing
 // between them, so any handling that looks for text between them finds it empty. Keep their order,
 // BEGIN first, if text is ever placed between them.
-PrintElement.RenderTemplate(new PrintElement("<! -- BEGIN CONTENT -->", false, false), ctxi);
-PrintElement.RenderTemplate(new PrintElement("<! -- END CONTENT -->", false, false), ctxi);
+PrintElement.WriteOutput(new PrintElement("<! -- BEGIN CONTENT -->", false, false), ctxi);
+PrintElement.WriteOutput(new PrintElement("<! -- END CONTENT -->", false, false), ctxi);
    }
         
         /// <summary>

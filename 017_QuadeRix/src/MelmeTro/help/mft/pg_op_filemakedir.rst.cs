@@ -118,6 +118,6 @@ PrintElement.WriteOutput(new PrintElement(@"<! -- END CONTENT -->",false,false),
 	/// Only forwards the context to the base.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi)
-	{ base.ApplyContext(ctxi); return; }
+	{ ApplyContext(this, ctxi); return; }
 	}
 }

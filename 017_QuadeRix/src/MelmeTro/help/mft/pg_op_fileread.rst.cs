@@ -116,7 +116,7 @@ PrintElement.WriteOutput(new PrintElement(@"<! -- END CONTENT -->",false,false),
 	/// Hands the context to the base.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi)
-	{ base.ApplyContext(ctxi); return; }
+	{ ApplyContext(this, ctxi); return; }
 	/// <summary>
 	/// Holds a regex match collection with start and end indexes and a found flag. It is
 	/// constructed empty, so every field starts at its default.

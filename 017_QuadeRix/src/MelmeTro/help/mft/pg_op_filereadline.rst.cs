@@ -117,6 +117,6 @@ PrintElement.WriteOutput(new PrintElement(@"<! -- END CONTENT -->",false,false),
 	/// Delegates the context to the base class.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi)
-	{ base.ApplyContext(ctxi); return; }
+	{ ApplyContext(this, ctxi); return; }
 	}
 }

@@ -121,6 +121,6 @@ PrintElement.WriteOutput(new PrintElement(@"<! -- END CONTENT -->",false,false),
 	/// Only applies the context through the base.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi)
-	{ base.ApplyContext(ctxi); return; }
+	{ ApplyContext(this, ctxi); return; }
 	}
 }

@@ -23,7 +23,7 @@ namespace MelmeTro.help.mft
           {
             /******** Inline script Element ********/
 			QuadeRix.IFileAccessor ctxt;
-			ctxt = QuadeRix.ContextFactory.GetCurrentContext();
+			ctxt = QuadeRix.ContextFactory.CreateWrapper();
 			
 			// The header is added only when a current context exists and ctxi.Format.khb.E() is at
 			// most 1. Otherwise the page still renders, just without the header.
@@ -38,7 +38,7 @@ namespace MelmeTro.help.mft
 			// The stylesheet and script paths are relative to the page URL, so moving the page
 			// changes which files they resolve to. Doubled quotes inside the verbatim string each
 			// produce a single quote in the output.
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />
 <link rel=""stylesheet"" type=""text/css"" href=""../lib/tree.css"" />
@@ -103,8 +103,8 @@ namespace MelmeTro.help.mft
 
 
 ", false, false), ctxi);
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false), ctxi);
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false), ctxi);
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false), ctxi);
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false), ctxi);
           }
 		
 

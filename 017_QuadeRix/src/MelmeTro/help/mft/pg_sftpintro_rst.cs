@@ -24,7 +24,7 @@ namespace MelmeTro.help.mft
           {
             /******** Inline script Element ********/
 			QuadeRix.IFileAccessor ctxt;
-			ctxt = QuadeRix.ContextFactory.GetCurrentContext();
+			ctxt = QuadeRix.ContextFactory.CreateWrapper();
 			
 			// Both conditions must hold. With no current context there is no response to set a
 			// header on, so the page renders without one.
@@ -36,7 +36,7 @@ namespace MelmeTro.help.mft
 			}
 			// Only the heading and the paragraph differ from the sibling pages. The surrounding
 			// table ids and the relative links are shared and should stay in step.
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />
 <link rel=""stylesheet"" type=""text/css"" href=""../lib/tree.css"" />
@@ -85,8 +85,8 @@ namespace MelmeTro.help.mft
 
 
 ", false, false), ctxi);
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false), ctxi);
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false), ctxi);
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false), ctxi);
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false), ctxi);
           }
 		
 

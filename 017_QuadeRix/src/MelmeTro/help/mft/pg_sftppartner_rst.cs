@@ -25,7 +25,7 @@ namespace MelmeTro.help.mft
           {
             /******** Inline script Element ********/
 			QuadeRix.IFileAccessor ctxt;
-			ctxt = QuadeRix.ContextFactory.GetCurrentContext();
+			ctxt = QuadeRix.ContextFactory.CreateWrapper();
 			
 			// A null context skips only the header. The help text is still written, so callers
 			// always receive the full page.
@@ -42,7 +42,7 @@ namespace MelmeTro.help.mft
 			// default port 22 and the retry and attempt settings is documentation only: nothing in
 			// this class reads or enforces those values. The relative link depth assumes the page
 			// sits two levels below the ui folder.
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />
 <link rel=""stylesheet"" type=""text/css"" href=""../lib/tree.css"" />
@@ -166,8 +166,8 @@ Once you have confirmed that you are able to manually upload files to the server
 
 
 ", false, false), ctxi);
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false), ctxi);
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false), ctxi);
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false), ctxi);
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false), ctxi);
           }
 		
 

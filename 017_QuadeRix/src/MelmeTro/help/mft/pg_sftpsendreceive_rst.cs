@@ -23,7 +23,7 @@ namespace MelmeTro.help.mft
           {
             /******** Inline script Element ********/
 			QuadeRix.IFileAccessor ctxt;
-			ctxt = QuadeRix.ContextFactory.GetCurrentContext();
+			ctxt = QuadeRix.ContextFactory.CreateWrapper();
 			
 			// The header is added only when a current context exists and ctxi.Format.khb.E() is 1
 			// or less. In every other case the body is still written.
@@ -35,7 +35,7 @@ namespace MelmeTro.help.mft
 			}
 			// The three-step test procedure in the body is an ordered list, so reordering the list
 			// items changes the order of steps the reader is told to follow.
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />
 <link rel=""stylesheet"" type=""text/css"" href=""../lib/tree.css"" />
@@ -106,8 +106,8 @@ namespace MelmeTro.help.mft
 
 
 ", false, false), ctxi);
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false), ctxi);
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false), ctxi);
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false), ctxi);
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false), ctxi);
           }
 		
 
