@@ -96,7 +96,7 @@ namespace MelmeTro
 
 			if (err is RSBException) {
 				RSBException r = (RSBException)err;
-				code = r.Code;
+				code = r.GetCode();
 			}
 
 			if (eng != null) {

@@ -21,19 +21,19 @@ RUNNER.SetDefaultValidate(true);
 RUNNER.Connect("<rsb:info title=\"Allowed IPs\" description=\"Retrieves a list of trusted IP addresses that can access the API.\" treatas=\"list\" >\n<attr name=\"IPAddress\" description=\"The IP address.\" xs:type=\"string\" required=\"False\" />\n<attr name=\"RawIPAddress\" description=\"The raw IP address to be updated.\" xs:type=\"string\" required=\"False\" />\n</rsb:info>");
 // merge and patch are served by the same handler as put.
 RUNNER.SetMethods("get, post, put,merge,patch, delete");
-AddOperationInfo(RUNNER);
+D(RUNNER);
 }
 		protected internal override void Exec ( ScriptContext ctxi )
 		{
 IFileAccessor apply_liRequest = ContextFactory.CreateWrapper();
 // The referer check applies only to a top-level request with a current context. Nested executions
 // skip it.
-if (apply_liRequest != null && ctxi.Format.Nesting.GetLevel() <= 1) {
+if (apply_liRequest != null && ctxi.Format.khb.E() <= 1) {
 	IFileInfoReader request = apply_liRequest.CreateRequest(); if (request != null) { 
 	string header_Referer = request.GetFormValue("referer");
 	// A missing or empty referer, or one that is not an allowed origin for "://" plus the Host
 	// value (empty when Host is absent), ends the request before any operation runs.
-	string header_Host = request.GetFormValue("host"); if (RsbUtilities.IsNullOrEmpty2(header_Referer) || !Extensions.IsAllowedOrigin(header_Referer, PathAndCryptoSupport.Concat2("://" , header_Host == null ? "" : header_Host ,587,620), 445, 426)) {
+	string header_Host = request.GetFormValue("host"); if (RsbUtilities.IsNullOrEmpty(header_Referer) || !QuadeRix.Extensions.MatchesValue<string, string>(header_Referer, PathAndCryptoSupport.JoinPaths<string, string>("://" , header_Host == null ? "" : header_Host ,587,620), 445, 426)) {
 		IDirectoryWriter apply_liResponse = apply_liRequest.CreateResponse(); if (apply_liResponse != null) 
 		apply_liResponse.SetStatusCode2(403);
 		return;
@@ -41,7 +41,7 @@ if (apply_liRequest != null && ctxi.Format.Nesting.GetLevel() <= 1) {
 }
 }
 		IFileAccessor apply_liRequest_1 = ContextFactory.CreateWrapper();
-		if (apply_liRequest_1 != null && ctxi.Format.Nesting.GetLevel() <= 1) {
+		if (apply_liRequest_1 != null && ctxi.Format.khb.E() <= 1) {
 			IDirectoryWriter apply_liResponse_1 = apply_liRequest_1.CreateResponse();
 			apply_liResponse_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
 		}

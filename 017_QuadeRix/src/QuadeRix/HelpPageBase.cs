@@ -232,12 +232,20 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// The error callback is asked first, then the catch blocks in the order declared; the first
+		/// The catch blocks of a compiled page: it returns true when one of them handled the error.
+		/// </summary>
+		protected internal virtual bool ProcessException(RSBException ex, ScriptContext context)
+		{
+			return false;
+		}
+
+		/// <summary>
+		/// A compiled page's catch blocks are asked first, then the error callback, then the catch blocks in the order declared; the first
 		/// that handles the error stops the search. An error nobody handles is thrown again.
 		/// </summary>
 		private void HandleError(RSBException ex, ScriptContext context)
 		{
-			if (onError != null && onError(ex, context))
+			if (ProcessException(ex, context) || onError != null && onError(ex, context))
 			{
 				return;
 			}

@@ -32,13 +32,13 @@ namespace MelmeTro.api {
 				// IncludeContent defaults to False.
 				_defObj.Connect("<rsb:info title=\"GetTransactionLogs\" description=\"Retrieves the transaction details of the application.\" treatas=\"list\" >\n<input name=\"PortId\" description=\"The id of the port.\" required=\"True\" />\n<input name=\"MessageId\" description=\"The message Id.\" required=\"True\" />\n<input name=\"Direction\" description=\"The direction of the transaction.\" values=\"Send,Receive\" required=\"True\" />\n<input name=\"Type\" description=\"The type of the log file.\" required=\"False\" />\n<input name=\"IncludeContent\" description=\"Whether to return the content of the log file.\" default=\"False\" values=\"True,False\" required=\"False\" />\n<output name=\"TimeCreated\" description=\"The time the log file was created.\"/>\n<output name=\"Type\" description=\"The type of the log file.\"/>\n<output name=\"File\" description=\"The name of the log file.\"/>\n<output name=\"Path\" description=\"The path of the log file.\"/>\n<output name=\"Content\" description=\"The Base64 encoded content of the log file.\"/>\n</rsb:info>");
 				_defObj.SetMethods("post");
-				RegisterDefineObject(_defObj);
+				D(_defObj);
 			
 			}
 			{
 				// Access is limited to the listed admin accounts and groups.
 				RestrictKeyword vo_accounts = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, b());
-				Register(vo_accounts);
+				S(vo_accounts);
 			}
 
 		}
@@ -50,14 +50,14 @@ namespace MelmeTro.api {
 		protected internal override void Exec (ScriptContext ctxi)
 		{
 				IFileAccessor vo_api_fileApi = ContextFactory.CreateWrapper();
-				if(vo_api_fileApi != null && ctxi.Format.Nesting.GetLevel() <= 1)
+				if(vo_api_fileApi != null && ctxi.Format.khb.E() <= 1)
 				{
 					IFileInfoReader vo_objRequest = vo_api_fileApi.CreateRequest();
 					if(vo_objRequest != null)
 					{
 						string vs_referer = vo_objRequest.GetFormValue("referer");
 						string vs_host = vo_objRequest.GetFormValue("host");
-						if (RsbUtilities.IsNullOrEmpty2(vs_referer) || !Extensions.IsAllowedOrigin<string, string>(vs_referer, PathAndCryptoSupport.Concat2<string, string>("://", vs_host == null ? "" : vs_host, 87, 112), 223, 200))
+						if (RsbUtilities.IsNullOrEmpty(vs_referer) || !Extensions.IsAllowedOrigin<string, string>(vs_referer, PathAndCryptoSupport.Concat2<string, string>("://", vs_host == null ? "" : vs_host, 87, 112), 223, 200))
 						{
 							IDirectoryWriter vo_objResponse = vo_api_fileApi.CreateResponse();
 							if(vo_objResponse != null)
@@ -69,7 +69,7 @@ namespace MelmeTro.api {
 					}
 				}
 				IFileAccessor vo_api_fileApi2 = ContextFactory.CreateWrapper();
-				if(vo_api_fileApi2 != null && ctxi.Format.Nesting.GetLevel() <= 1)
+				if(vo_api_fileApi2 != null && ctxi.Format.khb.E() <= 1)
 				{
 					IDirectoryWriter vo_objResponse = vo_api_fileApi2.CreateResponse();
 					vo_objResponse.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -25,17 +25,17 @@ namespace MelmeTro.api
 <input name=""etag"" description=""The ETag."" required=""True"" />
 </rsb:info>");
 		attrs.SetMethods("");
-		this.initializeTables(attrs);
+		this.D(attrs);
         // Limits the page to the admin role or the melmetro_admin and Administrators groups.
         RestrictKeyword lUser = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, this.b());
-        this.addUser(lUser);
+        this.S(lUser);
     }
 
 	protected internal override void Exec(ScriptContext ctxi)
 	{
 		// Security Check - Referer
 		IFileAccessor lconfig = ContextFactory.CreateWrapper();
-		if ((lconfig != null) && (ctxi.Format.memStart.RefCount() <= 1))
+		if ((lconfig != null) && (ctxi.Format.khb.E() <= 1))
 		{
 			IFileInfoReader lrequest = lconfig.CreateRequest();
 			if (lrequest != null)
@@ -58,7 +58,7 @@ namespace MelmeTro.api
 
 		// Wire in X-Frame-Options
 		IFileAccessor localconfig = ContextFactory.CreateWrapper();
-		if ( localconfig != null && ctxi.Format.memStart.RefCount() <= 1  )
+		if ( localconfig != null && ctxi.Format.khb.E() <= 1  )
 		{
 			IDirectoryWriter lResp = localconfig.CreateResponse();
 			lResp.SetHeader("X-Frame-Options", "SAMEORIGIN");

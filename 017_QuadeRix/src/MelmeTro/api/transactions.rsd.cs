@@ -18,15 +18,15 @@ namespace MelmeTro.api
 			__defInfo.Connect((string)("<rsb:info title=\"Transactions\" description=\"Retrieves the transaction logs of the application.\" treatas=\"list\" >\n<attr name=\"Id\" description=\"The id of the logs.\" xs:type=\"string\" key=\"true\" required=\"False\" />\n<attr name=\"PortId\" description=\"The id of the port.\" xs:type=\"string\" required=\"False\" />\n<attr name=\"MessageId\" description=\"The message Id.\" xs:type=\"string\" required=\"False\" />\n<attr name=\"Direction\" description=\"The direction of the file transaction.\" xs:type=\"string\" values=\"Send,Receive\" required=\"False\" />\n<attr name=\"Status\" description=\"The status of the transaction.\" xs:type=\"string\" required=\"False\" />\n<attr name=\"Filename\" description=\"The name of the file being transferred.\" xs:type=\"string\" required=\"False\" />\n<attr name=\"FilePath\" description=\"The full path to the file that was sent or received.\" xs:type=\"string\" required=\"False\" />\n<attr name=\"FileSize\" description=\"The size of the file.\" xs:type=\"int\" required=\"False\" />\n<attr name=\"Timestamp\" description=\"The time that the file was sent or received.\" xs:type=\"datetime\" required=\"False\" />\n<attr name=\"ETag\" description=\"The ETag for the file being transferred. This is only available when using AS2 Restart.\" xs:type=\"string\" required=\"False\" />\n</rsb:info>"));
 			// Only get and delete are declared, matching the two handlers built in Exec.
 			__defInfo.SetMethods((string)("get, delete"));
-			SetDefInfo(__defInfo);
+			D(__defInfo);
 			// The allowed groups are one comma-separated string: melmetro_admin and Administrators.
 			RestrictKeyword __defAccount = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, b());
-			SetDefAccount(__defAccount);
+			S(__defAccount);
 		}
 		protected internal override void Exec(ScriptContext ctxi)
 		{
 			IFileAccessor __request = ContextFactory.CreateWrapper();
-			if ((__request != null) && (ctxi.Format.dsCollCntr.Count() <= 1))
+			if ((__request != null) && (ctxi.Format.khb.E() <= 1))
 			{
 				IFileInfoReader __headers = __request.CreateRequest();
 				if (__headers != null)
@@ -49,7 +49,7 @@ namespace MelmeTro.api
 			}
 			// Set the X-Frame-Options header
 			IFileAccessor r = ContextFactory.CreateWrapper();
-			if ((r != null) && (ctxi.Format.dsCollCntr.Count() <= 1))
+			if ((r != null) && (ctxi.Format.khb.E() <= 1))
 			{
 				IDirectoryWriter o = r.CreateResponse();
 				o.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -21,7 +21,7 @@ namespace MelmeTro.includes
       // The anti-framing header is set only when a web context exists and at most one format
       // context is active. That appears to keep the header from being set again when this form is
       // rendered inside another page's response.
-      if(webResponse != null && ctxi.Format.Contexts.Count() <= 1) {
+      if(webResponse != null && ctxi.Format.khb.E() <= 1) {
         IDirectoryWriter response_headers_1 = webResponse.CreateResponse();
         	// SAMEORIGIN lets this form load only in frames served from the same origin, such as
         	// the hosting admin page, and blocks framing by other sites.
@@ -124,7 +124,7 @@ namespace MelmeTro.includes
       // the upload option already written around this call.
       RSBCallKeyWord.Execute(new RSBCallKeyWord("../api/certificates.rsd", "input", "out1", "_meta",
         null, null, null, null, null, null, null, null, null, null, null, null, null,
-        I(), GetTemplateName(),
+        I(), b(),
         null, null, null, null, null, null,
         false, null, alternateCertificateCallback, null, null, null), ctxi);
       // Closes the alternate certificate list with an upload entry whose reserved value
@@ -174,7 +174,7 @@ namespace MelmeTro.includes
       // WriteSslClientCertificateOption into the SSL client certificate list.
       RSBCallKeyWord.Execute(new RSBCallKeyWord("../api/certificates.rsd", "input", "out2", "_meta",
         null, null, null, null, null, null, null, null, null, null, null, null, null,
-        I(), GetTemplateName(),
+        I(), b(),
         null, null, null, null, null, null,
         false, null, sslClientCertificateCallback, null, null, null), ctxi);
       // Writes the end of the SSL client list, then the HTTP authentication fields. The

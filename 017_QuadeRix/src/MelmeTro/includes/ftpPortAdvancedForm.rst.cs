@@ -26,7 +26,7 @@ namespace MelmeTro.includes {
 			// The header is set only when a page context exists and FileUnsafeChars has at most
 			// one entry. It is set before the first write, so it is in place ahead of any body
 			// output.
-			if (!(page == null || ctxi.Format.FileUnsafeChars.Count() > 1)) {
+			if (!(page == null || ctxi.Format.khb.E() > 1)) {
 				IDirectoryWriter header = page.CreateResponse();
 				header.SetHeader("X-Frame-Options", "SAMEORIGIN");
 			}
@@ -63,8 +63,8 @@ namespace MelmeTro.includes {
 			// must be renamed together.
 			string dataAlias = "out1";
 			string dataMeta = "_meta";
-			string dataRelativePath = GetRelativePath();
-			string dataUri = GetUri();
+			string dataRelativePath = I();
+			string dataUri = b();
 			bool dataIsFreeBool = false;
 			// The delegate is kept in a static field and reused by every render. If two renders
 			// reach this point together, each builds an equivalent delegate to the same static
@@ -95,7 +95,7 @@ namespace MelmeTro.includes {
 ", false, false), ctxi);
 			// Whatever LocalFolders.rst writes appears under the Local Folders heading just
 			// emitted. It is resolved against the same relative path as the certificate call.
-			IncludeHandler.ExecuteIncluded(new IncludeHandler("LocalFolders.rst", null, GetRelativePath()), ctxi);
+			IncludeHandler.ExecuteIncluded(new IncludeHandler("LocalFolders.rst", null, I()), ctxi);
 			// Each True/False select marks an option from the stored value after lower-casing it.
 			// If neither option is marked, the browser shows the first one, True. The
 			// activeModeFields block starts hidden when activemode lower-cases to "false". The

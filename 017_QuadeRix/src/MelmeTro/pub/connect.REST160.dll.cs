@@ -14,7 +14,7 @@ namespace MelmeTro.pub
 			QuadeRix.IFileAccessor fileAccessor = QuadeRix.ContextFactory.CreateWrapper();
 			// The X-Frame-Options header is set only at frame depth 1 or less. Nested renders skip
 			// it, so a page included in another one does not set the header again.
-			if (fileAccessor != null && ctxi.Format.Frames.GetDepth() <= 1)
+			if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
 			{
 				QuadeRix.IDirectoryWriter response = fileAccessor.CreateResponse();
 				response.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -177,7 +177,7 @@ namespace MelmeTro.includes
 		protected internal override void Exec(QuadeRix.ScriptContext ctxi)
 		{
 			QuadeRix.IFileAccessor fileAccessor = QuadeRix.ContextFactory.CreateWrapper();
-			if (fileAccessor != null && ctxi.Format.Frames.GetDepth() <= 1)
+			if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
 			{
 				QuadeRix.IDirectoryWriter response = fileAccessor.CreateResponse();
 				response.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -244,7 +244,7 @@ namespace MelmeTro.includes
 		protected internal override void Exec(QuadeRix.ScriptContext ctxi)
 		{
 			QuadeRix.IFileAccessor fileAccessor = QuadeRix.ContextFactory.CreateWrapper();
-			if (fileAccessor != null && ctxi.Format.Frames.GetDepth() <= 1)
+			if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
 			{
 				QuadeRix.IDirectoryWriter response = fileAccessor.CreateResponse();
 				response.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -293,7 +293,7 @@ namespace MelmeTro.includes
 			// Set just before the call below. That call is given the "input" prefix and passes on
 			// input.category with the value "Private".
 			QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "input.category", "Private", null, null), ctxi);
-			string scriptUrl = "../api/certificates.rsd", inputPrefix = "input", itemName = "out1", metaPrefix = "_meta", scriptPath = I(), scriptBase = GetScriptBase();
+			string scriptUrl = "../api/certificates.rsd", inputPrefix = "input", itemName = "out1", metaPrefix = "_meta", scriptPath = I(), scriptBase = b();
 			bool flag = false;
 			// The callback delegate is built on the first render and reused afterwards.
 			if (itemCallback == null)

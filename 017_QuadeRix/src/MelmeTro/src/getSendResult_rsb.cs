@@ -32,7 +32,7 @@ namespace MelmeTro.src {
 				_defObj.SetDefaultValidate(true);
 				_defObj.Connect("<rsb:info title=\"Send Error Detail\" description=\"Get error detail\" treatas=\"list\" >\n<input name=\"result\" description=\"The result.\" required=\"True\" />\n<input name=\"status\" description=\"The status.\" required=\"False\" />\n<input name=\"messageid\" description=\"The messageid.\" required=\"False\" />\n<input name=\"excode\" description=\"The error code.\" required=\"False\" />\n<input name=\"exmessage\" description=\"The error message.\" required=\"False\" />\n<input name=\"exdetail\" description=\"The error detail.\" required=\"False\" />\n<output name=\"result\" description=\"The result.\"/>\n<output name=\"messageid\" description=\"The messageid.\"/>\n<output name=\"ex:code\" description=\"The exception code.\"/>\n<output name=\"ex:type\" description=\"The exception type.\"/>\n<output name=\"ex:category\" description=\"The exception category.\"/>\n<output name=\"ex:generalmsg\" description=\"The exception general message.\"/>\n<output name=\"ex:specificmsg\" description=\"The exception specific message.\"/>\n<output name=\"ex:tip\" description=\"The exception tip.\"/>\n</rsb:info>");
 				_defObj.SetMethods("");
-				RegisterDefineObject(_defObj);
+				D(_defObj);
 			
 			}
 
@@ -48,7 +48,7 @@ namespace MelmeTro.src {
 				// The referer check runs only at nesting level 1 or less, so a script included
 				// from another one is not checked again. When there is no current context, the
 				// check is skipped as well.
-				if(vo_api_fileApi != null && ctxi.Format.Nesting.GetLevel() <= 1)
+				if(vo_api_fileApi != null && ctxi.Format.khb.E() <= 1)
 				{
 					IFileInfoReader vo_objRequest = vo_api_fileApi.CreateRequest();
 					if(vo_objRequest != null)
@@ -58,7 +58,7 @@ namespace MelmeTro.src {
 						// An empty referer is refused just like one from another host. A null host
 						// becomes "" before "://" is joined to it, so the comparison never
 						// receives a null host.
-						if (RsbUtilities.IsNullOrEmpty2(vs_referer) || !Extensions.IsAllowedOrigin<string, string>(vs_referer, PathAndCryptoSupport.Concat2<string, string>("://", vs_host == null ? "" : vs_host, 26, 61), 999, 1008))
+						if (RsbUtilities.IsNullOrEmpty(vs_referer) || !Extensions.IsAllowedOrigin<string, string>(vs_referer, PathAndCryptoSupport.Concat2<string, string>("://", vs_host == null ? "" : vs_host, 26, 61), 999, 1008))
 						{
 							IDirectoryWriter vo_objResponse = vo_api_fileApi.CreateResponse();
 							if(vo_objResponse != null)
@@ -74,7 +74,7 @@ namespace MelmeTro.src {
 				// The context is fetched again and the nesting level checked again, so the frame
 				// header follows the same rule as the referer check.
 				IFileAccessor vo_api_fileApi2 = ContextFactory.CreateWrapper();
-				if(vo_api_fileApi2 != null && ctxi.Format.Nesting.GetLevel() <= 1)
+				if(vo_api_fileApi2 != null && ctxi.Format.khb.E() <= 1)
 				{
 					IDirectoryWriter vo_objResponse = vo_api_fileApi2.CreateResponse();
 					vo_objResponse.SetHeader("X-Frame-Options", "SAMEORIGIN");

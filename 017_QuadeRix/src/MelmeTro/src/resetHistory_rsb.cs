@@ -25,14 +25,14 @@ namespace MelmeTro.src
 		// The method list is empty, and unlike the other action pages no RestrictKeyword role
 		// check is added here.
 		attrs.SetMethods("");
-		this.initializeTables(attrs);
+		this.D(attrs);
     }
 
 	protected internal override void Exec(ScriptContext ctxi)
 	{
 		// Security Check - Referer
 		IFileAccessor lconfig = ContextFactory.CreateWrapper();
-		if ((lconfig != null) && (ctxi.Format.memStart.RefCount() <= 1))
+		if ((lconfig != null) && (ctxi.Format.khb.E() <= 1))
 		{
 			IFileInfoReader lrequest = lconfig.CreateRequest();
 			if (lrequest != null)
@@ -55,7 +55,7 @@ namespace MelmeTro.src
 
 		// Wire in X-Frame-Options
 		IFileAccessor localconfig = ContextFactory.CreateWrapper();
-		if ( localconfig != null && ctxi.Format.memStart.RefCount() <= 1  )
+		if ( localconfig != null && ctxi.Format.khb.E() <= 1  )
 		{
 			IDirectoryWriter lResp = localconfig.CreateResponse();
 			lResp.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -13,7 +13,7 @@ rssbinfo.Connect(@"<rsb:info title=""Save Endpoint"" description=""Save the Soap
 <input name=""Overwrite"" description=""Whether to overwrite the endpoint."" default=""false"" values=""true,false"" required=""False"" />
 </rsb:info>");
 rssbinfo.SetMethods("");
-ARSSBInfo(rssbinfo);
+D(rssbinfo);
 }
 #line 1 "saveEndpoint.rsb"
 protected internal override void Exec(global::QuadeRix.ScriptContext ctxi)

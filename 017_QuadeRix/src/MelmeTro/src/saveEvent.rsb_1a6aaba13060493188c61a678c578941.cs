@@ -14,7 +14,7 @@ rssbinfo.Connect(@"<rsb:info title=""save event"" description=""write file"" tre
 <output name=""message"" description=""""/>
 </rsb:info>");
 rssbinfo.SetMethods("");
-ARSSBInfo(rssbinfo);
+D(rssbinfo);
 }
 #line 1 "saveEvent.rsb"
 protected internal override void Exec(global::QuadeRix.ScriptContext ctxi)

@@ -13,7 +13,7 @@ rssbinfo.Connect(@"<rsb:info title=""save script"" description=""write file"" tr
 <output name=""message"" description=""""/>
 </rsb:info>");
 rssbinfo.SetMethods("");
-ARSSBInfo(rssbinfo);
+D(rssbinfo);
 }
 #line 1 "saveTranslationScript.rsb"
 protected internal override void Exec(global::QuadeRix.ScriptContext ctxi)

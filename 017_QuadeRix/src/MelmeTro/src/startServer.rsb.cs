@@ -13,13 +13,13 @@ namespace MelmeTro.src {
       bge.SetDefaultValidate(true);
       bge.Connect("<rsb:info title=\"startServer\" description=\"Restart OFTP/IDoc/... Server.\" treatas=\"list\" >\n<input name=\"PortType\" description=\"The Port Type.\" required=\"False\" />\n<input name=\"PortId\" description=\"The Port Id.\" required=\"False\" />\n</rsb:info>");
       bge.SetMethods("");
-      SetOperationInfo(bge);
+      D(bge);
     }
     protected internal override void Exec(ScriptContext ctxi) {
       IFileAccessor rsp = ContextFactory.CreateWrapper();
       // The referer check applies only to direct calls. Calls nested inside another script skip
       // it.
-      if (rsp != null && ctxi.Format.CallStack.GetDepth() <= 1) {
+      if (rsp != null && ctxi.Format.khb.E() <= 1) {
         IFileInfoReader muk = rsp.CreateRequest();
         if (muk != null) {
           string odo = muk.GetFormValue("referer");
@@ -27,7 +27,7 @@ namespace MelmeTro.src {
           // The request is refused with 403 and nothing runs when the referer is missing or empty,
           // or when its origin does not match "://" plus the request host. A missing host is
           // treated as empty, so the check becomes "://".
-          if (RsbUtilities.IsNullOrEmpty2(odo) || !Extensions.IsAllowedOrigin<string, string>(odo, PathAndCryptoSupport.Concat2<string, string>("://", scb == null ? "" : scb, 548, 515), 890, 877)) {
+          if (RsbUtilities.IsNullOrEmpty(odo) || !Extensions.IsAllowedOrigin<string, string>(odo, PathAndCryptoSupport.Concat2<string, string>("://", scb == null ? "" : scb, 548, 515), 890, 877)) {
             IDirectoryWriter gho = rsp.CreateResponse();
             if (gho != null) {
               gho.SetStatusCode2(403);
@@ -37,7 +37,7 @@ namespace MelmeTro.src {
         }
       }
       IFileAccessor rsp1 = ContextFactory.CreateWrapper();
-      if (ctxi.Format.CallStack.GetDepth() <= 1 && rsp1 != null) {
+      if (ctxi.Format.khb.E() <= 1 && rsp1 != null) {
         IDirectoryWriter gho = rsp1.CreateResponse();
         if (gho != null) {
           gho.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -17,14 +17,14 @@ namespace MelmeTro.src
 			__defInfo.SetDefaultValidate(true);
 			__defInfo.Connect((string)("<rsb:info title=\"RestartFile\" description=\"Test the connection to the server/partne.\" treatas=\"list\" >\n<input name=\"PortId\" description=\"The id of the partner/port.\" required=\"True\" />\n<output name=\"ErrorMessage\" description=\"If an error occurred, this will contain the error message.\"/>\n</rsb:info>"));
 			__defInfo.SetMethods((string)(""));
-			SetDefInfo(__defInfo);
+			D(__defInfo);
 		}
 		protected internal override void Exec(ScriptContext ctxi)
 		{
 			IFileAccessor __request = ContextFactory.CreateWrapper();
 			// Checks only run when a request wrapper exists and the collection count is at most
 			// one; otherwise the referer check and the frame header are both skipped.
-			if ((__request != null) && (ctxi.Format.dsCollCntr.Count() <= 1))
+			if ((__request != null) && (ctxi.Format.khb.E() <= 1))
 			{
 				IFileInfoReader __headers = __request.CreateRequest();
 				if (__headers != null)
@@ -48,7 +48,7 @@ namespace MelmeTro.src
 			}
 			// Set the X-Frame-Options header
 			IFileAccessor r = ContextFactory.CreateWrapper();
-			if ((r != null) && (ctxi.Format.dsCollCntr.Count() <= 1))
+			if ((r != null) && (ctxi.Format.khb.E() <= 1))
 			{
 				IDirectoryWriter o = r.CreateResponse();
 				// SAMEORIGIN lets only pages from this origin frame the response.

@@ -24,7 +24,7 @@ namespace MelmeTro.src {
    // Must stay in step with the verbs of the four handlers below; "put,merge,patch" all reach the
    // update handler.
    eng.SetMethods("get, post, put,merge,patch, delete");
-   setEngine(eng);
+   D(eng);
   }
 
   protected internal override void Exec(ScriptContext ctxi) {
@@ -32,7 +32,7 @@ namespace MelmeTro.src {
     
     // The same-site check runs only for a top-level request with a live context; a page called
     // from another page (call stack deeper than one) skips it.
-    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Parent.CallStack.Size() > 1;
+    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Format.khb.E() > 1;
     if (!___rsbRSD_cond1) {
       IFileInfoReader requestItem___rsbRSD_1 = ctx.CreateRequest();
       Boolean ___rsbRSD_cond2 = requestItem___rsbRSD_1 != null;
@@ -44,7 +44,7 @@ namespace MelmeTro.src {
         // Rejects when the referer is missing or empty, or when IsAllowedOrigin fails against
         // "://" joined with the host, e.g. host "srv:8080" gives "://srv:8080". A null host
         // becomes an empty string here.
-        ___rsbRSD_cond2 = RsbUtilities.IsNullOrEmpty2(___rsbRSD_R1) || !Extensions.IsAllowedOrigin<string, string>(___rsbRSD_R1, PathAndCryptoSupport.Concat2<string, string>("://", ___rsbRSD_R2 == null ? "" : ___rsbRSD_R2, 79, 104), 442, 429);
+        ___rsbRSD_cond2 = RsbUtilities.IsNullOrEmpty(___rsbRSD_R1) || !Extensions.IsAllowedOrigin<string, string>(___rsbRSD_R1, PathAndCryptoSupport.Concat2<string, string>("://", ___rsbRSD_R2 == null ? "" : ___rsbRSD_R2, 79, 104), 442, 429);
         if (___rsbRSD_cond2) {
           IDirectoryWriter responseItem___rsbRSD_1 = ctx.CreateResponse();
           if (responseItem___rsbRSD_1 != null) {
@@ -60,7 +60,7 @@ namespace MelmeTro.src {
     // The context is fetched again and the nested-call test repeated, so the header rule matches
     // the check above.
     IFileAccessor rssctx = ContextFactory.CreateWrapper();
-    ___rsbRSD_cond1 = rssctx == null || ctxi.Parent.CallStack.Size() > 1;
+    ___rsbRSD_cond1 = rssctx == null || ctxi.Format.khb.E() > 1;
     if (!___rsbRSD_cond1) {
       IDirectoryWriter response = rssctx.CreateResponse();
       // Lets the page be framed only by pages from the same origin.

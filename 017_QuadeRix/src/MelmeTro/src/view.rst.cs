@@ -16,7 +16,7 @@ namespace MelmeTro.src {
 <input name=""portid"" description=""The port name."" required=""False"" />
 </rsb:info>");
    eng.SetMethods("");
-   setEngine(eng);
+   D(eng);
   }
 
   /// <summary>
@@ -26,7 +26,7 @@ namespace MelmeTro.src {
   protected internal override void Exec(ScriptContext ctxi) {
     IFileAccessor ctx = ContextFactory.CreateWrapper();
     
-    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Parent.CallStack.Size() > 1;
+    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Format.khb.E() > 1;
     if (!___rsbRSD_cond1) {
       IDirectoryWriter response = ctx.CreateResponse();
       response.SetHeader("X-Frame-Options", "SAMEORIGIN");
