@@ -119,6 +119,16 @@ namespace QuadeRix
 				context.Format.SerialNumber = null;
 				return;
 			}
+			// The info checks the inputs (required ones, listed values, defaults); a data script
+			// (.rsd, .torratia) reads them as the attributes of a table.
+			if (page.info != null)
+			{
+				string path = page.fileBeingParsed == null ? "" : page.fileBeingParsed.ToLower();
+				ChannelInfo input = path.EndsWith(".rsd") || path.EndsWith(".torratia")
+					? page.info.BuildRequest(context.PeekPrimaryItem(), context)
+					: page.info.BuildInfoItem(context.PeekPrimaryItem(), context);
+				context.GetOrCreateItem(ScriptContext.Input).CopyFrom(input, false);
+			}
 			try
 			{
 				if (page.cache != null)
