@@ -8,7 +8,6 @@ namespace MelmeTro
 	using System.Web.Caching;
 	using System.Web.SessionState;
 	using MelmeTro;
-	using MelmeTro.DataProvider;
 	using QuadeRix;
 
 	internal sealed class about_rst : HelpPageBase, IKeywordResolver

@@ -7,7 +7,6 @@ namespace MelmeTro {
 	using System.Web.Caching;
 	using System.Web.SessionState;
 	using MelmeTro;
-	using MelmeTro.DataProvider;
 	using QuadeRix;
 	
 	#region resource

@@ -67,7 +67,7 @@ namespace MelmeTro.includes
             // than each calling the certificates API again. This call must therefore run before
             // the first of those lists is rendered.
             QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "input.category", "Public", null, null), ctxi);
-            QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord("../api/certificates.rsd", "input", null, "_meta", null, null, "publiccertfeed", null,
+            QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord("../api/certificates.rsd", "input", null, "_meta", null, null, "publiccertfeed", null,
                         null, null, null, null, null, null, null, null, null, I(), b(), null, null,
                         null, null, null, null, false, null, null, null, null, null), ctxi);
             // The alert div whose id ends in subject is the target named by the select's
@@ -98,7 +98,7 @@ namespace MelmeTro.includes
             {
                 authChallengeCertCallback = new QuadeRix.ItemCallback(WriteAuthChallengeCertOption);
             }
-            QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord(authFeed, null, authOutput, authMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, authCallerPath, authCallerBase, null, null, null, null, null, null, authFlag, null, authChallengeCertCallback, null, null, null), ctxi);
+            QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord(authFeed, null, authOutput, authMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, authCallerPath, authCallerBase, null, null, null, null, null, null, authFlag, null, authChallengeCertCallback, null, null, null), ctxi);
             // The Upload Certificate entry is rendered after the feed options, so it is always the
             // last option in the list. Its value mirorel:uploadCert is a sentinel that the
             // select's onchange handler receives, not a certificate name.
@@ -128,7 +128,7 @@ namespace MelmeTro.includes
             {
                 signCertCallback = new QuadeRix.ItemCallback(WriteSignCertOption);
             }
-            QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord(signFeed, null, signOutput, signMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, signCallerPath, signCallerBase, null, null, null, null, null, null, signFlag, null, signCertCallback, null, null, null), ctxi);
+            QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord(signFeed, null, signOutput, signMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, signCallerPath, signCallerBase, null, null, null, null, null, null, signFlag, null, signCertCallback, null, null, null), ctxi);
             QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
                         "rtificate</option>\r\n      </select>\r\n    </div>\r\n  </div>\r\n\r\n  <div class=\"al" +
                         "ert alert-dismissible fade in hidden\" id=\"receiptsigncertsubject\"><button type=" +
@@ -154,7 +154,7 @@ namespace MelmeTro.includes
             {
                 receiptSignCertCallback = new QuadeRix.ItemCallback(WriteReceiptSignCertOption);
             }
-            QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord(receiptFeed, null, receiptOutput, receiptMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, receiptCallerPath, receiptCallerBase, null, null, null, null, null, null, receiptFlag, null, receiptSignCertCallback, null, null, null), ctxi);
+            QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord(receiptFeed, null, receiptOutput, receiptMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, receiptCallerPath, receiptCallerBase, null, null, null, null, null, null, receiptFlag, null, receiptSignCertCallback, null, null, null), ctxi);
             QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
                         "rtificate</option>\r\n      </select>\r\n    </div>\r\n  </div>\r\n\r\n  <div class=\"al" +
                         "ert alert-dismissible fade in hidden\" id=\"rollovercertsubject\"><button type=\"bu" +
@@ -180,7 +180,7 @@ namespace MelmeTro.includes
             {
                 rolloverCertCallback = new QuadeRix.ItemCallback(WriteRolloverCertOption);
             }
-            QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord(rolloverFeed, null, rolloverOutput, rolloverMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, rolloverCallerPath, rolloverCallerBase, null, null, null, null, null, null, rolloverFlag, null, rolloverCertCallback, null, null, null), ctxi);
+            QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord(rolloverFeed, null, rolloverOutput, rolloverMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, rolloverCallerPath, rolloverCallerBase, null, null, null, null, null, null, rolloverFlag, null, rolloverCertCallback, null, null, null), ctxi);
             QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
                         "rtificate</option>\r\n      </select>\r\n    </div>\r\n  </div>\r\n\r\n  <div class=\"al" +
                         "ert alert-dismissible fade in hidden\" id=\"rolloversigncertsubject\"><button type" +
@@ -207,7 +207,7 @@ namespace MelmeTro.includes
             {
                 rolloverSignCertCallback = new QuadeRix.ItemCallback(WriteRolloverSignCertOption);
             }
-            QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord(rolloverSignFeed, null, rolloverSignOutput, rolloverSignMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, rolloverSignCallerPath, rolloverSignCallerBase, null, null, null, null, null, null, rolloverSignFlag, null, rolloverSignCertCallback, null, null, null), ctxi);
+            QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord(rolloverSignFeed, null, rolloverSignOutput, rolloverSignMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, rolloverSignCallerPath, rolloverSignCallerBase, null, null, null, null, null, null, rolloverSignFlag, null, rolloverSignCertCallback, null, null, null), ctxi);
             // The alternate identity fields carry ispaid="true". The certificate select's password
             // selector names the alternatecertpassword input, which is rendered later in this
             // form, so that id must stay unchanged.
@@ -264,7 +264,7 @@ namespace MelmeTro.includes
             {
                 alternateCertCallback = new QuadeRix.ItemCallback(WriteAlternateCertOption);
             }
-            QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord(alternateSource, alternateInput, alternateOutput, alternateMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, alternateCallerPath, alternateCallerBase, null, null, null, null, null, null, alternateFlag, null, alternateCertCallback, null, null, null), ctxi);
+            QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord(alternateSource, alternateInput, alternateOutput, alternateMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, alternateCallerPath, alternateCallerBase, null, null, null, null, null, null, alternateFlag, null, alternateCertCallback, null, null, null), ctxi);
             // The password input id must match the selector given in the alternatecert select's
             // certificate attribute.
             QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +
@@ -310,7 +310,7 @@ namespace MelmeTro.includes
             {
                 sslClientCertCallback = new QuadeRix.ItemCallback(WriteSslClientCertOption);
             }
-            QuadeRix.MIRORELCallKeyWord.Execute2(new QuadeRix.MIRORELCallKeyWord(sslSource, sslInput, sslOutput, sslMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, sslCallerPath, sslCallerBase, null, null, null, null, null, null, sslFlag, null, sslClientCertCallback, null, null, null), ctxi);
+            QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord(sslSource, sslInput, sslOutput, sslMeta, null, null, null, null, null, null, null, null, null, null, null, null, null, sslCallerPath, sslCallerBase, null, null, null, null, null, null, sslFlag, null, sslClientCertCallback, null, null, null), ctxi);
             // The password input id must match the selector given in the sslclientcert select's
             // certificate attribute.
             QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        <option value=\"mirorel:uploadCert\" style=\"color:#428bca;\">&nbsp;+ Upload Ce" +

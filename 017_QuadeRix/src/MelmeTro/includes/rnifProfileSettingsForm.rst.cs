@@ -1,7 +1,6 @@
 namespace MelmeTro.includes {
 using System.Web;
 using MelmeTro;
-using MelmeTro.Conf;
 using QuadeRix;
 /// <summary>
 /// Renders the RNIF profile settings form and the script that keeps the shown receiving URL in step

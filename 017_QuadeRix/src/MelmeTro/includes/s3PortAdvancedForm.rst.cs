@@ -2,7 +2,6 @@ namespace MelmeTro.includes {
 using System.IO;
 using System.Web;
 using MelmeTro;
-using MelmeTro.Conf;
 using QuadeRix;
 using System.Net.Sockets;
 /// <summary>

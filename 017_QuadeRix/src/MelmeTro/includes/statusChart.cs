@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using QuadeRix;
 
-using QuadeRix.Web;
 namespace MelmeTro.includes
 {
 /// <summary>

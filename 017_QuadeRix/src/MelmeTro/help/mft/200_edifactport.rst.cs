@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 
-using PushbackReader = QuadeRix.lYs;
 
 using QuadeRix;
 namespace MelmeTro.help.mft

@@ -4,7 +4,6 @@ using System.Net.Mail;
 using System.Data.Common;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
-using PushbackReader = QuadeRix.lYs;
 using QuadeRix;
 namespace MelmeTro.help.mft
 {

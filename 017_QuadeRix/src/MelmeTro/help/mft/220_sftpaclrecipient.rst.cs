@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 
-using PushbackReader = QuadeRix.lYs;
 
 using QuadeRix;
 namespace MelmeTro.help.mft

@@ -8,17 +8,14 @@ namespace MelmeTro.help.mft
     
     using System.Data.Common;
     
-    using SDG.Linq;
     
     
     using QuadeRix;
     
-    using QuadeRix.IHH;
     
     
     
     
-    using QuadeRix.rss.DataSource;
     
     
     /// <summary>
