@@ -1,15 +1,16 @@
 namespace MelmeTro
 {
 	/// <summary>
-	/// Shared layout page: runs the config and header includes, renders the page's own content,
-	/// then the footer include, all against the same script context.
+	/// Shared layout page of the web root (the compiled ".rst", which RSBTemplate wraps around each
+	/// page of the root folder): runs the config and header includes, renders the page's own
+	/// content, then the footer include, all against the same script context.
 	/// </summary>
-	internal sealed class DefaultLayoutPage : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver
+	internal sealed class _rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver
 	{
 		/// <summary>
 		/// Same base arguments as the help pages; the "*" is passed through unchanged.
 		/// </summary>
-		public DefaultLayoutPage() : base(null, null, null, "*") {}
+		public _rst() : base(null, null, null, "*") {}
 
 		protected internal override void Exec(QuadeRix.ScriptContext ctxi)
 		{

@@ -48,7 +48,7 @@ namespace MelmeTro
 				string fe = System.IO.Path.GetDirectoryName(jg);
 				string ig = fe + ".rst";
 
-				if(la.GetProcessor().uOx(QuadeRix.CodeWriter.ToClassNameSimple(ig) + "._rst",5) != null)
+				if(la.GetProcessor().uOx(QuadeRix.CodeWriter.ToClassNameSimple(ig) + "." + QuadeRix.CodeWriter.ToClassNameFromFile(ig),5) != null)
 				{
 					QuadeRix.ChannelInfo igc = la.GetOrCreateItem("_master");
 					la.Format.A.Add("_master");
