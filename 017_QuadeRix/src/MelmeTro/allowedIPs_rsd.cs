@@ -7,7 +7,6 @@ namespace MelmeTro {
 	using System.Web.Caching;
 	using System.Web.SessionState;
 	using MelmeTro;
-	using MelmeTro.DataProvider;
 	using QuadeRix;
 	
 	#region resource
@@ -21,27 +20,27 @@ RUNNER.SetDefaultValidate(true);
 RUNNER.Connect("<rsb:info title=\"Allowed IPs\" description=\"Retrieves a list of trusted IP addresses that can access the API.\" treatas=\"list\" >\n<attr name=\"IPAddress\" description=\"The IP address.\" xs:type=\"string\" required=\"False\" />\n<attr name=\"RawIPAddress\" description=\"The raw IP address to be updated.\" xs:type=\"string\" required=\"False\" />\n</rsb:info>");
 // merge and patch are served by the same handler as put.
 RUNNER.SetMethods("get, post, put,merge,patch, delete");
-AddOperationInfo(RUNNER);
+D(RUNNER);
 }
 		protected internal override void Exec ( ScriptContext ctxi )
 		{
-IFileAccessor apply_liRequest = ContextFactory.GetCurrentContext();
+IFileAccessor apply_liRequest = ContextFactory.CreateWrapper();
 // The referer check applies only to a top-level request with a current context. Nested executions
 // skip it.
-if (apply_liRequest != null && ctxi.Format.Nesting.GetLevel() <= 1) {
+if (apply_liRequest != null && ctxi.Format.khb.E() <= 1) {
 	IFileInfoReader request = apply_liRequest.CreateRequest(); if (request != null) { 
 	string header_Referer = request.GetFormValue("referer");
 	// A missing or empty referer, or one that is not an allowed origin for "://" plus the Host
 	// value (empty when Host is absent), ends the request before any operation runs.
-	string header_Host = request.GetFormValue("host"); if (RsbUtilities.IsNullOrEmpty2(header_Referer) || !Extensions.IsAllowedOrigin(header_Referer, PathAndCryptoSupport.Concat2("://" , header_Host == null ? "" : header_Host ,587,620), 445, 426)) {
+	string header_Host = request.GetFormValue("host"); if (RsbUtilities.IsNullOrEmpty(header_Referer) || !QuadeRix.Extensions.MatchesValue<string, string>(header_Referer, PathAndCryptoSupport.JoinPaths<string, string>("://" , header_Host == null ? "" : header_Host ,587,620), 445, 426)) {
 		IDirectoryWriter apply_liResponse = apply_liRequest.CreateResponse(); if (apply_liResponse != null) 
 		apply_liResponse.SetStatusCode2(403);
 		return;
 	}
 }
 }
-		IFileAccessor apply_liRequest_1 = ContextFactory.GetCurrentContext();
-		if (apply_liRequest_1 != null && ctxi.Format.Nesting.GetLevel() <= 1) {
+		IFileAccessor apply_liRequest_1 = ContextFactory.CreateWrapper();
+		if (apply_liRequest_1 != null && ctxi.Format.khb.E() <= 1) {
 			IDirectoryWriter apply_liResponse_1 = apply_liRequest_1.CreateResponse();
 			apply_liResponse_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
 		}
@@ -49,31 +48,31 @@ if (apply_liRequest != null && ctxi.Format.Nesting.GetLevel() <= 1) {
 // path and file name are copied so the call resolves relative to this resource.
 HelpPageBase get = new HelpPageBase("get", null, null, "*", 
 	new ItemCallback(delegate (ScriptContext ctxi_1)
-	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appGetAllowedIPs",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,GetFileName(),GetBasePath(),null,null,null,null,null,null,false,null,new ItemCallback(PushGetResult),null,null,null		), ctxi_1);
+	{RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetAllowedIPs",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushGetResult),null,null,null		), ctxi_1);
 	}),	null, null );
-		get.SetBasePath(GetBasePath());
-		get.SetFileName(GetFileName());
+		get.v(b());
+		get.L(I());
 		HelpPageBase.ApplyContext(get, ctxi);
 HelpPageBase post = new HelpPageBase("post", null, null, "*", 
 	new ItemCallback(delegate (ScriptContext ctxi_1)
-	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appCreateAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,GetFileName(),GetBasePath(),null,null,null,null,null,null,false,null,new ItemCallback(PushPostResult),null,null,null		), ctxi_1);
+	{RSBCallKeyWord.Execute(new RSBCallKeyWord("appCreateAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushPostResult),null,null,null		), ctxi_1);
 	}),	null, null );
-		post.SetBasePath(GetBasePath());
-		post.SetFileName(GetFileName());
+		post.v(b());
+		post.L(I());
 		HelpPageBase.ApplyContext(post, ctxi);
 HelpPageBase put = new HelpPageBase("put,merge,patch", null, null, "*", 
 	new ItemCallback(delegate (ScriptContext ctxi_1)
-	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appUpdateAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,GetFileName(),GetBasePath(),null,null,null,null,null,null,false,null,new ItemCallback(PushPutResult),null,null,null		), ctxi_1);
+	{RSBCallKeyWord.Execute(new RSBCallKeyWord("appUpdateAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushPutResult),null,null,null		), ctxi_1);
 	}),	null, null );
-		put.SetBasePath(GetBasePath());
-		put.SetFileName(GetFileName());
+		put.v(b());
+		put.L(I());
 		HelpPageBase.ApplyContext(put, ctxi);
 HelpPageBase delete = new HelpPageBase("delete", null, null, "*", 
 	new ItemCallback(delegate (ScriptContext ctxi_1)
-	{RSBCallKeyWord.Execute2(new RSBCallKeyWord("appDeleteAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,GetFileName(),GetBasePath(),null,null,null,null,null,null,false,null,new ItemCallback(PushDeleteResult),null,null,null		), ctxi_1);
+	{RSBCallKeyWord.Execute(new RSBCallKeyWord("appDeleteAllowedIP",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,new ItemCallback(PushDeleteResult),null,null,null		), ctxi_1);
 	}),	null, null );
-		delete.SetBasePath(GetBasePath());
-		delete.SetFileName(GetFileName());
+		delete.v(b());
+		delete.L(I());
 		HelpPageBase.ApplyContext(delete, ctxi);
 		}
 public HelpPageBase GetRootKeyWord() { return this; }
@@ -86,7 +85,7 @@ public HelpPageBase GetRootKeyWord() { return this; }
 /// </summary>
 private static void PushGetResult(ScriptContext ctxi_2)
 		{
-			PushElement.Emit(new PushElement(
+			PushElement.PushItem(new PushElement(
 				"out",
 				null,
 				null,
@@ -97,7 +96,7 @@ private static void PushGetResult(ScriptContext ctxi_2)
 		}
 		private static void PushPostResult(ScriptContext ctxi_2)
 		{
-			PushElement.Emit(new PushElement(
+			PushElement.PushItem(new PushElement(
 				"out",
 				null,
 				null,
@@ -108,7 +107,7 @@ private static void PushGetResult(ScriptContext ctxi_2)
 		}
 		private static void PushPutResult(ScriptContext ctxi_2)
 		{
-			PushElement.Emit(new PushElement(
+			PushElement.PushItem(new PushElement(
 				"out",
 				null,
 				null,
@@ -119,7 +118,7 @@ private static void PushGetResult(ScriptContext ctxi_2)
 		}
 		private static void PushDeleteResult(ScriptContext ctxi_2)
 		{
-			PushElement.Emit(new PushElement(
+			PushElement.PushItem(new PushElement(
 				"out",
 				null,
 				null,

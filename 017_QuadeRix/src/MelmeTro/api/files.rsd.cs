@@ -49,7 +49,7 @@ namespace MelmeTro.api
 					string referer = request.GetFormValue("referer");
 					string host = request.GetFormValue("host");
 					bool accepted = !RsbUtilities.IsNullOrEmpty(referer) && 
-						Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", host == null ? "" : host, 374, 337), 998, 1009);
+						QuadeRix.Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", host == null ? "" : host, 374, 337), 998, 1009);
 					if(!accepted)
 					{
 						IDirectoryWriter response = context.CreateResponse();
@@ -118,13 +118,13 @@ namespace MelmeTro.api
 
 		private void AddFiles(ScriptContext ctxi)
 		{
-			SetTag.AddLanguageEntry(new SetTag(null,"Overwrite","false",null,null),ctxi);
+			SetTag.Execute(new SetTag(null,"Overwrite","false",null,null),ctxi);
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("portSetFiles",null,null, "_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,true, null, null, null, null,null),ctxi);
 		}
 
 		private void OverwriteFiles(ScriptContext ctxi)
 		{
-			SetTag.AddLanguageEntry(new SetTag(null,"Overwrite","true",null,null),ctxi);
+			SetTag.Execute(new SetTag(null,"Overwrite","true",null,null),ctxi);
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("portSetFiles",null,null, "_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,true, null, null, null, null,null),ctxi);
 		}
 
