@@ -25,7 +25,7 @@ namespace MelmeTro.AppOps
 		//
 		protected internal string BeginTransaction(RSBContext ctx, String provider, String connection, String transactionId)
 		{
-			RSBItem[] items = SqlOps.Deps.ExecQuery(ctx, provider, connection, transactionId);
+			RSBItem[] items = QuadeRix.SqliteOperations.BeginTransactionRows(ctx, provider, connection, transactionId);
 
 			if (items != null && items.Length > 0)
 			{
@@ -41,7 +41,7 @@ namespace MelmeTro.AppOps
 
 		protected internal void EndTransaction(RSBContext ctx, String provider, String connection, String transactionId, bool isCommit)
 		{
-			SqlOps.Deps.ExecNonQuery(ctx, provider, connection, transactionId, isCommit);
+			QuadeRix.SqliteOperations.EndTransactionRows(ctx, provider, connection, transactionId, isCommit);
 		}
 	}
 }

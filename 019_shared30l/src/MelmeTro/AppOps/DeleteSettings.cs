@@ -39,13 +39,13 @@ namespace MelmeTro.AppOps
 					
 					param.SetAttr("paramvalue", ((string) group).Replace("'", "''"), 1);
 					
-					Object command = "DELETE FROM evdefen_properties WHERE group_id IN (SELECT evdefen_groups.id AS group_id FROM evdefen_groups, evdefen_apps WHERE evdefen_groups.group_name=@group AND evdefen_apps.app_name=@app AND evdefen_groups.app_id=evdefen_apps.id)";
+					Object command = "DELETE FROM cdata_properties WHERE group_id IN (SELECT cdata_groups.id AS group_id FROM cdata_groups, cdata_apps WHERE cdata_groups.group_name=@group AND cdata_apps.app_name=@app AND cdata_groups.app_id=cdata_apps.id)";
 					
-					SqlOps.Deps.ExecQuery(ctx, (String)provider, (String)conn, (String)command, "", param);
+					QuadeRix.SqliteOperations.QueryRowsWithParent(ctx, (String)provider, (String)conn, (String)command, "", param);
 					
-					command = "DELETE FROM evdefen_groups WHERE group_name=@group AND app_id=(SELECT evdefen_apps.id FROM evdefen_apps WHERE evdefen_apps.app_name=@app)";
+					command = "DELETE FROM cdata_groups WHERE group_name=@group AND app_id=(SELECT cdata_apps.id FROM cdata_apps WHERE cdata_apps.app_name=@app)";
 					
-					SqlOps.Deps.ExecQuery(ctx, (String)provider, (String)conn, (String)command, "", param);
+					QuadeRix.SqliteOperations.QueryRowsWithParent(ctx, (String)provider, (String)conn, (String)command, "", param);
 					
 					ctx.SetOutput("success", "true");
 				}

@@ -43,9 +43,9 @@ namespace MelmeTro.AppOps
 					
 					param.SetAttr("paramvalue", ((string) app).Replace("'", "''"), 1);
 					
-					Object command = "SELECT evdefen_properties.* FROM evdefen_properties,evdefen_apps,evdefen_groups WHERE evdefen_groups.group_name=@group AND evdefen_apps.app_name=@app AND evdefen_groups.app_id=evdefen_apps.id AND evdefen_properties.group_id=evdefen_groups.id";
+					Object command = "SELECT cdata_properties.* FROM cdata_properties,cdata_apps,cdata_groups WHERE cdata_groups.group_name=@group AND cdata_apps.app_name=@app AND cdata_groups.app_id=cdata_apps.id AND cdata_properties.group_id=cdata_groups.id";
 					
-					RSBItem[] items1 = SqlOps.Deps.ExecQuery(ctx, (string)provider, (string) conn, (string)command, "", param);
+					RSBItem[] items1 = QuadeRix.SqliteOperations.QueryRowsWithParent(ctx, (string)provider, (string) conn, (string)command, "", param);
 					
 					if (items1 != null && items1.Length > 0)
 					{
@@ -66,7 +66,7 @@ namespace MelmeTro.AppOps
 				}
 				catch (System.Exception ex)
 				{
-					throw new RSBException(ex.JoinMessages());
+					throw new RSBException("GetSettings", ex.JoinMessages());
 				}
 			}
 			

@@ -49,12 +49,12 @@ namespace MelmeTro.AppOps
 
 			constr = ctx.GetInput("conn");
 			app = ctx.GetInput("app").Trim();
-			group = shared30q.zx.TR(ctx.GetInput("group"), "");
+			group = ctx.GetInput("group").else_Null("");
 			dbProvider = ctx.GetInput("provider");
-			other = shared30q.zx.TR(ctx.GetInput("other"), "");
+			other = ctx.GetInput("other").else_Null("");
 
 
-			if (shared30q.zx.iT(constr) || shared30q.zx.iT(app))
+			if (String.IsNullOrWhiteSpace(constr) || String.IsNullOrWhiteSpace(app))
 				Warning(ctx, "The app name and connection string must be set.");
 			else
 			{
@@ -65,11 +65,11 @@ namespace MelmeTro.AppOps
                     attrs = (RSBItem)ctx.CreateItem();
                     attrs.SetAttr("paramname", "app", 0);
                     attrs.SetAttr("paramvalue", app.ToString().Replace("'", "''"), 0);
-					dts = shared30q.fI.I(ctx, dbProvider, constr, "SELECT id FROM cdata_apps WHERE app_name=@app", ta as string, attrs);
+					dts = QuadeRix.SqliteOperations.QueryRowsWithParent(ctx, dbProvider, constr, "SELECT id FROM cdata_apps WHERE app_name=@app", ta as string, attrs);
 					if (((RSBItem[])dts).Length == 0)
 					{
-						shared30q.fI.I(ctx, dbProvider, constr, "INSERT INTO cdata_apps (app_name) VALUES (@app)", (string)ta, (RSBItem)attrs);
-						dts = shared30q.fI.I(ctx, dbProvider, constr, "SELECT id FROM cdata_apps WHERE app_name=@app", ta as string, attrs);
+						QuadeRix.SqliteOperations.QueryRowsWithParent(ctx, dbProvider, constr, "INSERT INTO cdata_apps (app_name) VALUES (@app)", (string)ta, (RSBItem)attrs);
+						dts = QuadeRix.SqliteOperations.QueryRowsWithParent(ctx, dbProvider, constr, "SELECT id FROM cdata_apps WHERE app_name=@app", ta as string, attrs);
 					}
 					appId = ((RSBItem[])dts)[0].GetAttr("id");
 
@@ -79,25 +79,25 @@ namespace MelmeTro.AppOps
 					attrs.SetAttr("paramvalue", group.ToString().Replace("'", "''"), 0);
                     attrs.SetAttr("paramname", "appid", 1);
 					attrs.SetAttr("paramvalue", appId.ToString().Replace("'", "''"), 1);
-					dts = shared30q.fI.I(ctx, dbProvider, constr, "SELECT id FROM cdata_groups WHERE group_name=@group AND app_id=@appid", (string)ta, (RSBItem)attrs);
+					dts = QuadeRix.SqliteOperations.QueryRowsWithParent(ctx, dbProvider, constr, "SELECT id FROM cdata_groups WHERE group_name=@group AND app_id=@appid", (string)ta, (RSBItem)attrs);
 					if (dts.Length == 0)
 					{
-						shared30q.fI.I(ctx, dbProvider, constr, "INSERT INTO cdata_groups (group_name, app_id) VALUES (@group, @appid)", ta as string, attrs);
-						dts = shared30q.fI.I(ctx, dbProvider, constr, "SELECT id FROM cdata_groups WHERE group_name=@group AND app_id=@appid", ta as string, attrs);
+						QuadeRix.SqliteOperations.QueryRowsWithParent(ctx, dbProvider, constr, "INSERT INTO cdata_groups (group_name, app_id) VALUES (@group, @appid)", ta as string, attrs);
+						dts = QuadeRix.SqliteOperations.QueryRowsWithParent(ctx, dbProvider, constr, "SELECT id FROM cdata_groups WHERE group_name=@group AND app_id=@appid", ta as string, attrs);
 					}
 					groupId = ((RSBItem[])dts)[0].GetAttr("id");
 
 					// insert settings into app conn section table.
 					WriteAppRecords(ctx, dbProvider, constr, (string)groupId, other as string, "rec:", (string)ta);
 					if (AppRecords.Length > 0)
-						shared30q.fI.G(ctx, dbProvider, constr, "INSERT OR REPLACE INTO cdata_properties(group_id, prop_name, prop_value, other) " + AppRecords.ToString(), (string)ta, (RSBItem)null, 2);
+						QuadeRix.SqliteOperations.BuildQueryRows(ctx, dbProvider, constr, "INSERT OR REPLACE INTO cdata_properties(group_id, prop_name, prop_value, other) " + AppRecords.ToString(), (string)ta, (RSBItem)null, 2);
 
 					success = true;
 					ctx.SetOutput("SetSettings", "Settings save success.");
 				}
 				catch(Exception e)
 				{
-					Warning(ctx, "Settings save failed. " + shared30q.zx.OD(e));
+					Warning(ctx, "Settings save failed. " + e.JoinMessages());
 				}
 				finally
 				{
@@ -124,7 +124,7 @@ namespace MelmeTro.AppOps
 					attrs.SetAttr("paramvalue", groupId.ToString().Replace("'", "''"), 0);
 					attrs.SetAttr("paramname", "attrs", 1);
 					attrs.SetAttr("paramvalue", (((String)pname).ToString().Replace("'", "''")) + "#%", 1);
-					shared30q.fI.G(ctx, dbProvider, conn, "DELETE FROM cdata_properties WHERE group_id=@group AND prop_name LIKE @attrs", ts, (RSBItem)attrs, 2);
+					QuadeRix.SqliteOperations.BuildQueryRows(ctx, dbProvider, conn, "DELETE FROM cdata_properties WHERE group_id=@group AND prop_name LIKE @attrs", ts, (RSBItem)attrs, 2);
 					for(int j=0; j<vln; j++)
 					{
 						object objValue = ctx.GetInputItem().GetAttr(((string[])keys)[i], j);
