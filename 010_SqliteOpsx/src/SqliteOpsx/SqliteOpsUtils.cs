@@ -38,12 +38,12 @@ namespace SqliteOpsx
 		/// <param name="res"></param>
 		/// <param name="args"></param>
 		/// <returns></returns>
-		public static String FormatMessage( o strings, String res, Object[] args )
+		public static String FormatMessage( DbOperations.INameResolver strings, String res, Object[] args )
 		{
 			String theString = res;			
 			// Translation is tried only when a language other than the default is set and a
 			// strings source is given; otherwise res is used as it is.
-			if (strings != null && LANG != DefaultLanguage) theString = strings.v(LANG,theString);
+			if (strings != null && LANG != DefaultLanguage) theString = strings.Resolve(LANG,theString);
 			// args must not be null, as its length is read; with no arguments the text is returned
 			// untouched, so braces in it need no escaping.
 			if (args.Length > 0) theString = FormatMessage(theString, args);			
@@ -58,7 +58,7 @@ namespace SqliteOpsx
 		/// <param name="errCode"></param>
 		/// <param name="res"></param>
 		/// <param name="args"></param>
-		public static RSBException CreateException( o strings, String errCode, String res, Object[] args  )
+		public static RSBException CreateException( DbOperations.INameResolver strings, String errCode, String res, Object[] args  )
 		{
 			return CreateExceptionWithCause( strings, errCode, res, null, args );
 		}
@@ -72,7 +72,7 @@ namespace SqliteOpsx
 		/// <param name="res"></param>
 		/// <param name="ex"></param>
 		/// <param name="args"></param>
-		public static RSBException CreateExceptionWithCause( o strings, String errCode, String res, Exception ex, Object[] args  )
+		public static RSBException CreateExceptionWithCause( DbOperations.INameResolver strings, String errCode, String res, Exception ex, Object[] args  )
 		{
 			String theString = FormatMessage(strings, res, args);
 			RSBException rbe = new RSBException( errCode, theString, ex ); 
