@@ -11,13 +11,13 @@ pro.Connect("<rsb:info title=\"CreatePGPKey\" description=\"Create the PGP key.\
         }
 
         protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
-            QuadeRix.IFileAccessor ctx = QuadeRix.ContextFactory.GetCurrentContext();
+            QuadeRix.IFileAccessor ctx = QuadeRix.ContextFactory.CreateWrapper();
             if (ctx != null && ctxi.Format.khb.E() <= 1) {
                 QuadeRix.IFileInfoReader request = ctx.CreateRequest();
                 if (request != null) {
                     string referer = request.GetFormValue("referer");
                     string host = request.GetFormValue("host");
-                    if (!QuadeRix.RsbUtilities.IsNullOrEmpty2(referer) && QuadeRix.Extensions.IsAllowedOrigin<string,string>(referer, QuadeRix.PathAndCryptoSupport.Concat2<string,string>("://", (host == null ? "" : host), 191, 152), 473, 462)) {
+                    if (!QuadeRix.RsbUtilities.IsNullOrEmpty(referer) && QuadeRix.Extensions.IsAllowedOrigin<string,string>(referer, QuadeRix.PathAndCryptoSupport.Concat2<string,string>("://", (host == null ? "" : host), 191, 152), 473, 462)) {
                         QuadeRix.IDirectoryWriter response = ctx.CreateResponse();
                         if (response != null) {
                             response.SetStatusCode2(403);
@@ -26,12 +26,12 @@ pro.Connect("<rsb:info title=\"CreatePGPKey\" description=\"Create the PGP key.\
                     }
                 }
             }
-            QuadeRix.IFileAccessor ctx_1 = QuadeRix.ContextFactory.GetCurrentContext();
+            QuadeRix.IFileAccessor ctx_1 = QuadeRix.ContextFactory.CreateWrapper();
             if (ctx_1 != null && ctxi.Format.khb.E() <= 1) {
                 QuadeRix.IDirectoryWriter response_1 = ctx_1.CreateResponse();
                 response_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
             }
-            QuadeRix.RSBCallKeyWord.Execute2(new QuadeRix.RSBCallKeyWord("openpgpportCreatePGPKey", (string)null, (string)null, "_meta", (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, I(), b(), null, null, null, null, null, null, true, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ErrorCallback)null), ctxi);
+            QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord("openpgpportCreatePGPKey", (string)null, (string)null, "_meta", (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, I(), b(), null, null, null, null, null, null, true, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ErrorCallback)null), ctxi);
         }
 
         public QuadeRix.HelpPageBase GetRootKeyWord() {

@@ -24,15 +24,15 @@ namespace MelmeTro.src {
    // Must stay in step with the verbs of the four handlers below; "put,merge,patch" all reach the
    // update handler.
    eng.SetMethods("get, post, put,merge,patch, delete");
-   setEngine(eng);
+   D(eng);
   }
 
   protected internal override void Exec(ScriptContext ctxi) {
-    IFileAccessor ctx = ContextFactory.GetCurrentContext();
+    IFileAccessor ctx = ContextFactory.CreateWrapper();
     
     // The same-site check runs only for a top-level request with a live context; a page called
     // from another page (call stack deeper than one) skips it.
-    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Parent.CallStack.Size() > 1;
+    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Format.khb.E() > 1;
     if (!___rsbRSD_cond1) {
       IFileInfoReader requestItem___rsbRSD_1 = ctx.CreateRequest();
       Boolean ___rsbRSD_cond2 = requestItem___rsbRSD_1 != null;
@@ -44,7 +44,7 @@ namespace MelmeTro.src {
         // Rejects when the referer is missing or empty, or when IsAllowedOrigin fails against
         // "://" joined with the host, e.g. host "srv:8080" gives "://srv:8080". A null host
         // becomes an empty string here.
-        ___rsbRSD_cond2 = RsbUtilities.IsNullOrEmpty2(___rsbRSD_R1) || !Extensions.IsAllowedOrigin<string, string>(___rsbRSD_R1, PathAndCryptoSupport.Concat2<string, string>("://", ___rsbRSD_R2 == null ? "" : ___rsbRSD_R2, 79, 104), 442, 429);
+        ___rsbRSD_cond2 = RsbUtilities.IsNullOrEmpty(___rsbRSD_R1) || !Extensions.IsAllowedOrigin<string, string>(___rsbRSD_R1, PathAndCryptoSupport.Concat2<string, string>("://", ___rsbRSD_R2 == null ? "" : ___rsbRSD_R2, 79, 104), 442, 429);
         if (___rsbRSD_cond2) {
           IDirectoryWriter responseItem___rsbRSD_1 = ctx.CreateResponse();
           if (responseItem___rsbRSD_1 != null) {
@@ -59,8 +59,8 @@ namespace MelmeTro.src {
     
     // The context is fetched again and the nested-call test repeated, so the header rule matches
     // the check above.
-    IFileAccessor rssctx = ContextFactory.GetCurrentContext();
-    ___rsbRSD_cond1 = rssctx == null || ctxi.Parent.CallStack.Size() > 1;
+    IFileAccessor rssctx = ContextFactory.CreateWrapper();
+    ___rsbRSD_cond1 = rssctx == null || ctxi.Format.khb.E() > 1;
     if (!___rsbRSD_cond1) {
       IDirectoryWriter response = rssctx.CreateResponse();
       // Lets the page be framed only by pages from the same origin.
@@ -70,40 +70,40 @@ namespace MelmeTro.src {
     // Each handler binds one verb set to one app operation and emits its results as "out" items;
     // the request string and encoding are copied from this page before the context is applied.
     HelpPageBase getUsers = new HelpPageBase("get", null, null, "*", new ItemCallback((crsbctxi) => {
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appGetUsers", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
-                  PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
+                RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetUsers", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                  PushElement.PushItem(new PushElement("out", null, null, null, null, null), pushctxi);
                 }), null, null, null), crsbctxi);
                 }), null, null);
-    getUsers.setRequestString(getRequestString());
-    getUsers.setEncoding(getEncoding());
+    getUsers.v(b());
+    getUsers.L(I());
     HelpPageBase.ApplyContext(getUsers, ctxi);
     
     HelpPageBase createUser = new HelpPageBase("post", null, null, "*", new ItemCallback((crsbctxi) => {
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appCreateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
-                  PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
+                RSBCallKeyWord.Execute(new RSBCallKeyWord("appCreateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                  PushElement.PushItem(new PushElement("out", null, null, null, null, null), pushctxi);
                 }), null, null, null), crsbctxi);
                 }), null, null);
-    createUser.setRequestString(getRequestString());
-    createUser.setEncoding(getEncoding());
+    createUser.v(b());
+    createUser.L(I());
     HelpPageBase.ApplyContext(createUser, ctxi);
     
     // A single handler covers put, merge and patch, so all three run appUpdateUser.
     HelpPageBase updateUser = new HelpPageBase("put,merge,patch", null, null, "*", new ItemCallback((crsbctxi) => {
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appUpdateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
-                  PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
+                RSBCallKeyWord.Execute(new RSBCallKeyWord("appUpdateUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                  PushElement.PushItem(new PushElement("out", null, null, null, null, null), pushctxi);
                 }), null, null, null), crsbctxi);
                 }), null, null);
-    updateUser.setRequestString(getRequestString());
-    updateUser.setEncoding(getEncoding());
+    updateUser.v(b());
+    updateUser.L(I());
     HelpPageBase.ApplyContext(updateUser, ctxi);
     
     HelpPageBase deleteUser = new HelpPageBase("delete", null, null, "*", new ItemCallback((crsbctxi) => {
-                RSBCallKeyWord.Execute2(new RSBCallKeyWord("appDeleteUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, getEncoding(), getRequestString(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
-                  PushElement.Emit(new PushElement("out", null, null, null, null, null), pushctxi);
+                RSBCallKeyWord.Execute(new RSBCallKeyWord("appDeleteUser", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
+                  PushElement.PushItem(new PushElement("out", null, null, null, null, null), pushctxi);
                 }), null, null, null), crsbctxi);
                 }), null, null);
-    deleteUser.setRequestString(getRequestString());
-    deleteUser.setEncoding(getEncoding());
+    deleteUser.v(b());
+    deleteUser.L(I());
     HelpPageBase.ApplyContext(deleteUser, ctxi);
   }
   public HelpPageBase GetRootKeyWord() {
