@@ -636,6 +636,12 @@ namespace QuadeRix {
 		 : base("MD5",b) {
 		}
 
+        protected override System.Security.Cryptography.HashAlgorithm CreateHashAlgorithm(string algorithmName)
+		{
+			System.IDisposable hashAlgorithm=CryptoHelper.CreateHashAlgorithm(algorithmName);
+			return (System.Security.Cryptography.HashAlgorithm)hashAlgorithm;
+		}
+
 		[StructLayout(LayoutKind.Auto)]
 		internal struct RequestState {
 

@@ -1204,22 +1204,4 @@ namespace QuadeRix
 			return k;
 		}
 	}
-	/// <summary>
-	/// class that inherits from <code>HmacBase</code> to compute the MD5 HMAC
-	/// </summary>
-	internal sealed class HmacMd5 : HmacBase
-	{
-		/// <summary>
-		/// initialize the MD5 algorithm
-		/// </summary>
-		public HmacMd5(byte[] key)
-            : base("MD5", key)
-		{}
-
-        protected override System.Security.Cryptography.HashAlgorithm CreateHashAlgorithm(string algorithmName)
-		{
-			System.IDisposable hashAlgorithm=CryptoHelper.CreateHashAlgorithm(algorithmName);
-			return (System.Security.Cryptography.HashAlgorithm)hashAlgorithm;
-		}
-	}
 }
