@@ -16,7 +16,7 @@ namespace QuadeRix {
 	internal sealed class AuthenticatedSafe : BerElement {
 		internal SafeContentsInfo SafeBags = new SafeContentsInfo();
 		internal ContentInfoParser ContentInfos = new ContentInfoParser();
-		internal DefaultSequenceCodec Version = new DefaultSequenceCodec();
+		internal IntegerDecoder Version = new IntegerDecoder();
 		private bool probed = false;
 		public AuthenticatedSafe() {
 			tag = 48;	// SEQUENCE

@@ -36,6 +36,13 @@ namespace QuadeRix
 			return IsLengthKnown();
 		}
 
+		/// <summary>Whether the element is present (lengthKnown), as some callers name it.</summary>
+		internal bool u
+		{
+			get { return this.lengthKnown; }
+			set { this.lengthKnown = value; }
+		}
+
 		/// <summary>The content bytes, as some callers name them.</summary>
 		internal byte[] i
 		{

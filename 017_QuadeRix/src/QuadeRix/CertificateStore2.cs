@@ -614,11 +614,11 @@ namespace QuadeRix {
 			certificate.DigestAlgorithm.ObjectId.Value = "1.2.840.113549.1.1.5";
 
 			ConstructedValue attributes = requestInfo.First.Attributes;
-			if (attributes is AttributeSetOfCodec && ((AttributeSetOfCodec)attributes).GetChildCount() > 0) {
+			if (attributes is PrivateKeyAttributes && ((PrivateKeyAttributes)attributes).GetChildCount() > 0) {
 				certificate.SignedData.ExtensionsTag.lengthKnown = true;
 				Extensions extensions = new Extensions();
-				for (int index = 0; index < ((AttributeSetOfCodec)attributes).GetChildCount(); index++) {
-					MacData attribute = (MacData)((AttributeSetOfCodec)attributes).GetChild(index);
+				for (int index = 0; index < ((PrivateKeyAttributes)attributes).GetChildCount(); index++) {
+					MacData attribute = (MacData)((PrivateKeyAttributes)attributes).GetChild(index);
 					// Extension request attribute
 					if (attribute.Version.Value == "1.2.840.113549.1.9.14") {
 						BerElement value = (BerElement)attribute.Data.GetChild(0);

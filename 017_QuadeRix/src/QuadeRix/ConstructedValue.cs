@@ -26,6 +26,12 @@ namespace QuadeRix
 			SessionHandler.CollectState<System.Collections.ArrayList, object>(this.Children, child, 244, 145);
 		}
 
+		/// <summary>AddChild, as some callers name it.</summary>
+		internal void A(BerElement child)
+		{
+			AddChild(child);
+		}
+
 		public int GetChildCount()
 		{
 			int result = this.Children.GetCount();

@@ -11,7 +11,7 @@ namespace QuadeRix
 	{
 		public const int ContentTypeErrorCode = 224;
 		private IBlockWriter2 output;
-		internal DefaultNullCodec ContentInfo = new DefaultNullCodec();
+		internal ObjectIdentifierDecoder ContentInfo = new ObjectIdentifierDecoder();
 		internal TaggedParameterCodec ContentHandler = new TaggedParameterCodec(160);
 		public ContentInfoParser()
 		{

@@ -997,7 +997,7 @@ namespace QuadeRix
 				text = "1.2.840.10040.4.1";
 				text2 = "1.2.840.10040.4.3";
 			}
-			DefaultSequenceCodec version = new DefaultSequenceCodec();
+			IntegerDecoder version = new IntegerDecoder();
 			version.y = 2;
 			ContentSequenceParser certificate = new ContentSequenceParser();
 			certificate.SignedData.l.q = version;

@@ -17,10 +17,10 @@ namespace QuadeRix {
 		/// SEQUENCE of version, salt and content, plus an optional [0] constructed trailer (tag
 		/// 160) that is written only when present.
 		/// </summary>
-		internal DefaultSequenceCodec Version = new DefaultSequenceCodec();
+		internal IntegerDecoder Version = new IntegerDecoder();
 		internal RasEntryBuilder Salt = new RasEntryBuilder();
 		internal ObjectToString Content = new ObjectToString();
-		internal AttributeSetOfCodec Trailer = new AttributeSetOfCodec();
+		internal PrivateKeyAttributes Trailer = new PrivateKeyAttributes();
 		private bool probed = false;
 		public EncryptedData() : base() {
 			tag = 48;				// SEQUENCE

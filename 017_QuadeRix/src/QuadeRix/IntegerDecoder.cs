@@ -35,6 +35,13 @@ namespace QuadeRix
 
 		internal int IntegerValue;
 
+		/// <summary>IntegerValue, as some callers name it.</summary>
+		internal int y
+		{
+			get { return this.IntegerValue; }
+			set { this.IntegerValue = value; }
+		}
+
 		private const int MaxLength = 4;
 	}
 }

@@ -14,7 +14,13 @@ namespace QuadeRix {
 	/// has no optional fields.
 	/// </summary>
 	internal class MacData : BerElement {
-		internal AlgorithmIdentifierCodec Version = new AlgorithmIdentifierCodec();
+		/// <summary>A counter or small state value that other classes keep.</summary>
+		internal struct MacState
+		{
+			internal int Count;
+		}
+
+		internal ObjectIdentifierDecoder Version = new ObjectIdentifierDecoder();
 		internal AttributeSetCodec Data = new AttributeSetCodec();
 		public MacData() : base() {
 			tag = 48;				// SEQUENCE

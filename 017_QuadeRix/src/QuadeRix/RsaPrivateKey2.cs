@@ -6,7 +6,7 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class RsaPrivateKey2 : BerElement
 	{
-		internal DefaultSequenceCodec Version;
+		internal IntegerDecoder Version;
 
 		internal BitStringDecoder Modulus;
 
@@ -28,7 +28,7 @@ namespace QuadeRix
 
 		public RsaPrivateKey2()
 		{
-			this.Version = new DefaultSequenceCodec();
+			this.Version = new IntegerDecoder();
 			this.Modulus = new BitStringDecoder();
 			this.PublicExponent = new BitStringDecoder();
 			this.PrivateExponent = new BitStringDecoder();

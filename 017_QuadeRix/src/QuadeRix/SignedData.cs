@@ -6,7 +6,7 @@ namespace QuadeRix
   /// </summary>
   internal sealed class SignedData : BerElement
   {
-    internal DefaultSequenceCodec Version;
+    internal IntegerDecoder Version;
     internal DigestAlgorithmSet DigestAlgorithms;
     internal ContentInfoParser ContentData;
     internal CertificateSet Certificates;
@@ -16,7 +16,7 @@ namespace QuadeRix
 
     public SignedData()
     {
-      this.Version = new DefaultSequenceCodec();
+      this.Version = new IntegerDecoder();
       this.DigestAlgorithms = new DigestAlgorithmSet();
       this.ContentData = new ContentInfoParser();
       this.Certificates = new CertificateSet();
@@ -32,7 +32,7 @@ namespace QuadeRix
 
     public SignedData(IBlockWriter2 writer)
     {
-      this.Version = new DefaultSequenceCodec();
+      this.Version = new IntegerDecoder();
       this.DigestAlgorithms = new DigestAlgorithmSet();
       this.ContentData = new ContentInfoParser();
       this.Certificates = new CertificateSet();

@@ -50,7 +50,7 @@ namespace QuadeRix
 			OptionalFieldA.SetLengthKnown(false);
 			OptionalFieldB.SetLengthKnown(false);
 			this.OptionalFieldC.SetLengthKnown(false);
-			this.Version.InnerCodec = new DefaultSequenceCodec();
+			this.Version.InnerCodec = new IntegerDecoder();
 		}
 		public override void WriteTo(BerCodec writer)
 		{

@@ -6,10 +6,10 @@ namespace QuadeRix
   /// </summary>
   internal sealed class SignerInfo : BerElement
   {
-    internal DefaultSequenceCodec Version;
+    internal IntegerDecoder Version;
     internal TbsCodec SignerIdentifier;
     internal DigestAlgorithm DigestAlgorithm;
-    internal AttributeSetOfCodec SignedAttributes;
+    internal PrivateKeyAttributes SignedAttributes;
     internal SignatureAlgorithm SignatureAlgorithm;
     internal SignatureValue SignatureValue;
     internal NoValidationDecoder UnsignedAttributes;
@@ -18,10 +18,10 @@ namespace QuadeRix
     public SignerInfo()
     {
       this.unsignedChecked = new PdfDocument.PdfFlags();
-      this.Version = new DefaultSequenceCodec();
+      this.Version = new IntegerDecoder();
       this.SignerIdentifier = new TbsCodec();
       this.DigestAlgorithm = new DigestAlgorithm();
-      this.SignedAttributes = new AttributeSetOfCodec();
+      this.SignedAttributes = new PrivateKeyAttributes();
       this.SignatureAlgorithm = new SignatureAlgorithm();
       this.SignatureValue = new SignatureValue();
       this.UnsignedAttributes = new NoValidationDecoder();

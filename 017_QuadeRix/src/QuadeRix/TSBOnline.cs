@@ -48,7 +48,7 @@ namespace QuadeRix
   /// </summary>
   internal sealed class ContentInfo : BerElement
   {
-    internal DefaultSequenceCodec Version = new DefaultSequenceCodec();
+    internal IntegerDecoder Version = new IntegerDecoder();
     internal StatementTypeKind ContentType = new StatementTypeKind();
     internal ContentInfoParser Content = new ContentInfoParser();
 
@@ -101,7 +101,7 @@ namespace QuadeRix
   /// </summary>
   internal sealed class VersionedSet : BerElement
   {
-    internal DefaultSequenceCodec Version = new DefaultSequenceCodec();
+    internal IntegerDecoder Version = new IntegerDecoder();
     internal PrivateKeyCodec Body = new PrivateKeyCodec();
 
     public VersionedSet()

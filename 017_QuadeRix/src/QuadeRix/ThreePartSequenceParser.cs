@@ -21,12 +21,12 @@ namespace QuadeRix
 			internal string Issuer;
 			internal IntPtr Handle;
 		}
-		internal DefaultSequenceCodec Header;
+		internal IntegerDecoder Header;
 		internal ContentSequenceParser ContentSequence;
 		internal NoValidationDecoder OptionalTail;
 		public ThreePartSequenceParser()
 		{
-			Header = new DefaultSequenceCodec();
+			Header = new IntegerDecoder();
 			ContentSequence = new ContentSequenceParser();
 			OptionalTail = new NoValidationDecoder();
 			tag = 48;
