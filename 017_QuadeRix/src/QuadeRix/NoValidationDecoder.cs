@@ -12,6 +12,13 @@ namespace QuadeRix
 			this.validateOnRead = false;
 		}
 
+		/// <summary>The tag, as some callers name it.</summary>
+		internal int q
+		{
+			get { return this.tag; }
+			set { this.tag = value; }
+		}
+
 		protected internal override void OnDecoded()
 		{
 			this.CopyTagFromInput();
