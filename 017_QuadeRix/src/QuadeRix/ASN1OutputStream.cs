@@ -1143,9 +1143,9 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.WriteBytesTagged(IpAddressHelper.GetAddressBytes(IpAddressHelper.Resolve(address)), tag);
+				this.WriteBytesTagged(EltaFen.DnsResolver.GetAddressBytes(EltaFen.DnsResolver.Resolve(address)), tag);
 			}
-			catch (HostUnknownException)
+			catch (EltaFen.HostUnknownException)
 			{
 				throw new ConnectionException(BerCodec.EncodingErrorCode, "Error encoding: IPAddress not known.");
 			}

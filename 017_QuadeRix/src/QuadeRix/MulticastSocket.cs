@@ -124,7 +124,7 @@ namespace QuadeRix
                             address = ((address.Length != 0) ? address : "0");
                         }
                         // Only the first resolved address is used.
-                        byte[] interfaceBytes = IpAddressHelper.GetAddressBytes(OlapCubeCommand.GetHostAddresses(ElseElement.ResolveHost(address, 761, 685), '˺', 'ʍ')[0]);
+                        byte[] interfaceBytes = EltaFen.DnsResolver.GetAddressBytes(OlapCubeCommand.GetHostAddresses(ElseElement.ResolveHost(address, 761, 685), '˺', 'ʍ')[0]);
                         Ix.i(this.socket, this.useIPv6 ? SocketOptionLevel.IPv6 : SocketOptionLevel.IP, SocketOptionName.MulticastInterface, interfaceBytes, 's', 16);
                     }
                     catch (Exception ex)

@@ -297,7 +297,7 @@ namespace QuadeRix
                     // resolve is never replaced.
                     if (serverSocket == null && (localhost == null || EncodeStream.GetStringLength((string)localhost, 772, 705) == 0) && FallbackEnabled)
                     {
-                        localip = IpAddressHelper.GetLocalAddress();
+                        localip = EltaFen.DnsResolver.ResolveLocalHost();
                         serverSocket = new Socket(MelmeTro.api.importProfiles_rsb.GetAddressFamily(localip, '5', 'v'), SocketType.Stream, ProtocolType.Tcp);
                     }
                 }
