@@ -27,7 +27,7 @@ D(RUNNER);
 IFileAccessor apply_liRequest = ContextFactory.CreateWrapper();
 // The referer check applies only to a top-level request with a current context. Nested executions
 // skip it.
-if (apply_liRequest != null && ctxi.Format.khb.E() <= 1) {
+if (apply_liRequest != null && ctxi.Format.Validity.Depth() <= 1) {
 	IFileInfoReader request = apply_liRequest.CreateRequest(); if (request != null) { 
 	string header_Referer = request.GetFormValue("referer");
 	// A missing or empty referer, or one that is not an allowed origin for "://" plus the Host
@@ -40,7 +40,7 @@ if (apply_liRequest != null && ctxi.Format.khb.E() <= 1) {
 }
 }
 		IFileAccessor apply_liRequest_1 = ContextFactory.CreateWrapper();
-		if (apply_liRequest_1 != null && ctxi.Format.khb.E() <= 1) {
+		if (apply_liRequest_1 != null && ctxi.Format.Validity.Depth() <= 1) {
 			IDirectoryWriter apply_liResponse_1 = apply_liRequest_1.CreateResponse();
 			apply_liResponse_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
 		}

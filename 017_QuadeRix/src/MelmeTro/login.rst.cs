@@ -22,9 +22,9 @@ namespace MelmeTro {
     /// </summary>
     protected internal override void Exec(ScriptContext ctxi){
       { IFileAccessor rsbContextInfo = ContextFactory.CreateWrapper();
-        // The frame header is set only when a wrapper exists and the format value is at most 1;
+        // The frame header is set only when a wrapper exists and the keyword depth is at most 1;
         // otherwise the page renders without it.
-        if( rsbContextInfo != null && ctxi.Format.khb.E() <= 1){
+        if( rsbContextInfo != null && ctxi.Format.Validity.Depth() <= 1){
           IDirectoryWriter response = rsbContextInfo.CreateResponse();
           response.SetHeader("X-Frame-Options", "SAMEORIGIN");
         }

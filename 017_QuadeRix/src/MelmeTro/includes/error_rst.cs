@@ -31,7 +31,7 @@ namespace MelmeTro.includes
 			IFileAccessor accessor = ContextFactory.CreateWrapper();
 			// Framing is restricted only when this page is at the top of the stack, the same rule
 			// the language page follows.
-			bool hasWebContext = accessor != null && ctxi.Format.khb.E() <= 1;
+			bool hasWebContext = accessor != null && ctxi.Format.Validity.Depth() <= 1;
 
 			if(hasWebContext)
 				accessor.CreateResponse().SetHeader("X-Frame-Options","SAMEORIGIN");

@@ -8,15 +8,15 @@ namespace MelmeTro.includes {
         }
         
         /// <summary>
-        /// Writes the dialog markup and its upload script through RenderTemplate, passing ctxi on
+        /// Writes the dialog markup and its upload script through WriteOutput, passing ctxi on
         /// for output.
         /// </summary>
         protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
             QuadeRix.IFileAccessor m_httpResponse = QuadeRix.ContextFactory.CreateWrapper();
             QuadeRix.IDirectoryWriter method;
             // The frame header is skipped when there is no current context or when E() on
-            // ctxi.Format.khb exceeds 1; otherwise it is set before any markup is written.
-            bool flag = ((m_httpResponse == null) || (ctxi.Format.khb.E() > 1));
+            // ctxi.Format.Validity exceeds 1; otherwise it is set before any markup is written.
+            bool flag = ((m_httpResponse == null) || (ctxi.Format.Validity.Depth() > 1));
             if (!flag) {
                 method = m_httpResponse.CreateResponse();
                 // SAMEORIGIN lets only pages from this same origin frame the dialog, so other

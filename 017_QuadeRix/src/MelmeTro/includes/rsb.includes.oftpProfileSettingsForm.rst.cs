@@ -22,9 +22,9 @@ namespace MelmeTro.includes
     {
       QuadeRix.IFileAccessor a=QuadeRix.ContextFactory.CreateWrapper();
       QuadeRix.IDirectoryWriter d;
-      // The frame header is written only when a file accessor exists and the format value is at
+      // The frame header is written only when a file accessor exists and the keyword depth is at
       // most 1. Otherwise the page is rendered without X-Frame-Options.
-      bool e = ((a == null) || (ctxi.Format.khb.E() > 1));
+      bool e = ((a == null) || (ctxi.Format.Validity.Depth() > 1));
       if(!e)
       {
         d = a.CreateResponse();

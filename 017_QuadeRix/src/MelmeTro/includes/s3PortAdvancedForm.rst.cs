@@ -19,10 +19,10 @@ internal sealed class s3PortAdvancedForm_rst : HelpPageBase, IKeywordResolver {
     protected internal override void Exec(ScriptContext ctxi) {
         IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
         IDirectoryWriter headerWriter;
-        // The frame header is only set when a response wrapper exists and the format value is at
+        // The frame header is only set when a response wrapper exists and the keyword depth is at
         // most 1.
         if (((fileAccessor != null) 
-                    && (ctxi.Format.khb.E() <= 1))) {
+                    && (ctxi.Format.Validity.Depth() <= 1))) {
             headerWriter = fileAccessor.CreateResponse();
             headerWriter.SetHeader("X-Frame-Options", "SAMEORIGIN");
         }

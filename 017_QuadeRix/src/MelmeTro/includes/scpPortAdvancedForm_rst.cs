@@ -11,9 +11,9 @@ namespace MelmeTro.includes {
     public scpPortAdvancedForm_rst() : base(null,null,null,"*") {}
     protected internal override void Exec(ScriptContext ctxi) {
       IFileAccessor lAa=ContextFactory.CreateWrapper();
-      // The frame header is set only when a response wrapper exists and the format value is at
+      // The frame header is set only when a response wrapper exists and the keyword depth is at
       // most 1; otherwise the page is written without it.
-      if (lAa != null && ctxi.Format.khb.E()<=1) {
+      if (lAa != null && ctxi.Format.Validity.Depth()<=1) {
         IDirectoryWriter lBa=lAa.CreateResponse();
         lBa.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }

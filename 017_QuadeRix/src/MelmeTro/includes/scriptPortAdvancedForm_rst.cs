@@ -11,8 +11,8 @@ namespace MelmeTro.includes {
     protected internal override void Exec(ScriptContext ctxi) {
       IFileAccessor lAa = ContextFactory.CreateWrapper();
       // This uses the same condition for the frame header as the full form: a wrapper must exist
-      // and the format value must be at most 1.
-      if (lAa != null && ctxi.Format.khb.E() <= 1) {
+      // and the keyword depth must be at most 1.
+      if (lAa != null && ctxi.Format.Validity.Depth() <= 1) {
         IDirectoryWriter lBa = lAa.CreateResponse();
         lBa.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }

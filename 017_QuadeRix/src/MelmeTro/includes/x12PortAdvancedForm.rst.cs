@@ -18,7 +18,7 @@ namespace MelmeTro.includes {
     
     // The framing header is set only for a top-level request with a live context, not when this
     // fragment is included by another page.
-    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Format.khb.E() > 1;
+    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Format.Validity.Depth() > 1;
     if (!___rsbRSD_cond1) {
       IDirectoryWriter response = ctx.CreateResponse();
       response.SetHeader("X-Frame-Options", "SAMEORIGIN");

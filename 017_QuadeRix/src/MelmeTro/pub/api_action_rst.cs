@@ -40,10 +40,10 @@ namespace MelmeTro.pub
     {
       QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.CreateWrapper();
       bool skip;
-      // The X-Frame-Options header is set only when a current context exists and the format value
+      // The X-Frame-Options header is set only when a current context exists and the keyword depth
       // is at most 1. Otherwise no response writer is created here.
       skip = (((accessor == null)
-            || (ctxi.Format.khb.E() > 1)));
+            || (ctxi.Format.Validity.Depth() > 1)));
       if ((skip == false))
       {
         QuadeRix.IDirectoryWriter writer;

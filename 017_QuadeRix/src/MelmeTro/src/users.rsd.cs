@@ -32,7 +32,7 @@ namespace MelmeTro.src {
     
     // The same-site check runs only for a top-level request with a live context; a page called
     // from another page (call stack deeper than one) skips it.
-    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Format.khb.E() > 1;
+    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Format.Validity.Depth() > 1;
     if (!___rsbRSD_cond1) {
       IFileInfoReader requestItem___rsbRSD_1 = ctx.CreateRequest();
       Boolean ___rsbRSD_cond2 = requestItem___rsbRSD_1 != null;
@@ -60,7 +60,7 @@ namespace MelmeTro.src {
     // The context is fetched again and the nested-call test repeated, so the header rule matches
     // the check above.
     IFileAccessor rssctx = ContextFactory.CreateWrapper();
-    ___rsbRSD_cond1 = rssctx == null || ctxi.Format.khb.E() > 1;
+    ___rsbRSD_cond1 = rssctx == null || ctxi.Format.Validity.Depth() > 1;
     if (!___rsbRSD_cond1) {
       IDirectoryWriter response = rssctx.CreateResponse();
       // Lets the page be framed only by pages from the same origin.
@@ -68,7 +68,7 @@ namespace MelmeTro.src {
     }
     
     // Each handler binds one verb set to one app operation and emits its results as "out" items;
-    // the request string and encoding are copied from this page before the context is applied.
+    // the script path and folder are copied from this page before the context is applied.
     HelpPageBase getUsers = new HelpPageBase("get", null, null, "*", new ItemCallback((crsbctxi) => {
                 RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetUsers", null, "out", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback((pushctxi) => {
                   PushElement.PushItem(new PushElement("out", null, null, null, null, null), pushctxi);

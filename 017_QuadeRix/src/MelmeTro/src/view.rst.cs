@@ -26,7 +26,7 @@ namespace MelmeTro.src {
   protected internal override void Exec(ScriptContext ctxi) {
     IFileAccessor ctx = ContextFactory.CreateWrapper();
     
-    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Format.khb.E() > 1;
+    Boolean ___rsbRSD_cond1 = ctx == null || ctxi.Format.Validity.Depth() > 1;
     if (!___rsbRSD_cond1) {
       IDirectoryWriter response = ctx.CreateResponse();
       response.SetHeader("X-Frame-Options", "SAMEORIGIN");

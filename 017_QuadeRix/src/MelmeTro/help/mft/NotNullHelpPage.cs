@@ -17,7 +17,7 @@ namespace MelmeTro.help.mft
 
     /// <summary>
     /// Sets the frame header when it applies, then writes the body, then the empty BEGIN and END
-    /// content markers in that order. Moving the header after any RenderTemplate call could leave
+    /// content markers in that order. Moving the header after any WriteOutput call could leave
     /// it unsent once output has started.
     /// </summary>
     protected internal override void Exec(QuadeRix.ScriptContext ctxi)
@@ -26,7 +26,7 @@ namespace MelmeTro.help.mft
       QuadeRix.IDirectoryWriter c;
       // Both conditions must hold. If the context lookup returns null, the second test is skipped
       // because of the short-circuit, and the page renders without the header.
-      if (((b = QuadeRix.ContextFactory.CreateWrapper()) != null) && ctxi.Format.khb.E() <= 1)
+      if (((b = QuadeRix.ContextFactory.CreateWrapper()) != null) && ctxi.Format.Validity.Depth() <= 1)
       {
         // The response is created only inside this branch and is not kept after it. Output itself
         // goes through the context passed in.

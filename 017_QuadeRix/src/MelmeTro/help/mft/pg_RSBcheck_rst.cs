@@ -25,11 +25,11 @@ internal sealed class pg_RSBcheck_rst : HelpPageBase, IKeywordResolver{
   {
     IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
     // Same condition as the other help pages. The frame header is sent only when a context exists
-    // and khb.E() is at most 1, and the body is rendered either way.
-    if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+    // and Validity.Depth() is at most 1, and the body is rendered either way.
+    if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
     {
       IDirectoryWriter writer = fileAccessor.CreateResponse();
-      // The header has to be set before RenderTemplate writes the body below, because headers
+      // The header has to be set before WriteOutput writes the body below, because headers
       // cannot follow output that has already been sent.
       writer.SetHeader ("X-Frame-Options", "SAMEORIGIN");
     }

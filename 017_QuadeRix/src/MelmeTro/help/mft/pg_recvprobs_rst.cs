@@ -27,9 +27,9 @@ namespace MelmeTro.help.mft {
             // The wrapper may be null, for example when no file-access context is available. In
             // that case the page is still written, just without the frame restriction.
             IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
-            // The header is set only when a wrapper exists and ctxi.Format.khb.E() is at most 1.
+            // The header is set only when a wrapper exists and ctxi.Format.Validity.Depth() is at most 1.
             // For larger values it is skipped, and the page body is still emitted unchanged.
-            if (fileAccessor != null && ctxi.Format.khb.E() <= 1) {
+            if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1) {
                 // The response object is obtained only inside this guard, so nothing touches it
                 // when the accessor is missing.
                 IDirectoryWriter response = fileAccessor.CreateResponse();
@@ -149,7 +149,7 @@ namespace MelmeTro.help.mft {
         }        
         /// <summary>
         /// This is the script-engine entry point. It hands this page and the context to the
-        /// inherited H, which is expected to reach Exec. Keep the signature the same as the sibling
+        /// inherited ApplyContext, which is expected to reach Exec. Keep the signature the same as the sibling
         /// pages, because the resolver interface dispatches through it.
         /// </summary>
         public void ExecRSB(ScriptContext ctxi) {

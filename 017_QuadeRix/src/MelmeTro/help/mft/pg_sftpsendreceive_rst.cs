@@ -16,7 +16,7 @@ namespace MelmeTro.help.mft
           }
 
           /// <summary>
-          /// The frame header must be set before the first RenderTemplate call, because once body
+          /// The frame header must be set before the first WriteOutput call, because once body
           /// output starts the header can no longer be added.
           /// </summary>
           protected internal override void Exec (QuadeRix.ScriptContext ctxi)
@@ -25,9 +25,9 @@ namespace MelmeTro.help.mft
 			QuadeRix.IFileAccessor ctxt;
 			ctxt = QuadeRix.ContextFactory.CreateWrapper();
 			
-			// The header is added only when a current context exists and ctxi.Format.khb.E() is 1
+			// The header is added only when a current context exists and ctxi.Format.Validity.Depth() is 1
 			// or less. In every other case the body is still written.
-			if (ctxt != null && ctxi.Format.khb.E() <= 1) {
+			if (ctxt != null && ctxi.Format.Validity.Depth() <= 1) {
 				QuadeRix.IDirectoryWriter httpResponse;
 				
 				httpResponse = ctxt.CreateResponse();
