@@ -33,7 +33,7 @@ namespace MelmeTro {
 				string jg = this.Context.Request.FilePath.Replace ("~/","");
 				string ig = QuadeRix.CodeWriter.ToClassNameFromFile(jg);
 
-				if (((QuadeRix.OperationContext)((object)eng.context)).GetServerContext().GetProcessor().uOx(QuadeRix.CodeWriter.ToClassNameSimple(jg) + "." + ig,5) != null)
+				if (((QuadeRix.OperationContext)((object)eng.context)).GetServerContext().GetProcessor().ResolveType(QuadeRix.CodeWriter.ToClassNameSimple(jg) + "." + ig,5) != null)
 				{
 					eng.Call("compiled://" + jg);
 				}

@@ -48,7 +48,7 @@ namespace MelmeTro
 				string fe = System.IO.Path.GetDirectoryName(jg);
 				string ig = fe + ".rst";
 
-				if(la.GetProcessor().uOx(QuadeRix.CodeWriter.ToClassNameSimple(ig) + "." + QuadeRix.CodeWriter.ToClassNameFromFile(ig),5) != null)
+				if(la.GetProcessor().ResolveType(QuadeRix.CodeWriter.ToClassNameSimple(ig) + "." + QuadeRix.CodeWriter.ToClassNameFromFile(ig),5) != null)
 				{
 					QuadeRix.ChannelInfo igc = la.GetOrCreateItem("_master");
 					la.Format.A.Add("_master");
@@ -58,7 +58,7 @@ namespace MelmeTro
 				else
 				{
 
-					if(la.GetProcessor().uOx(QuadeRix.CodeWriter.ToClassNameSimple(jg) + "." + QuadeRix.CodeWriter.ToClassNameFromFile(jg),5) != null)
+					if(la.GetProcessor().ResolveType(QuadeRix.CodeWriter.ToClassNameSimple(jg) + "." + QuadeRix.CodeWriter.ToClassNameFromFile(jg),5) != null)
 					{
 						eng.Call("compiled://" + jg);
 					}

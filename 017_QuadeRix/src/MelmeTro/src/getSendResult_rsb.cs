@@ -58,7 +58,7 @@ namespace MelmeTro.src {
 						// An empty referer is refused just like one from another host. A null host
 						// becomes "" before "://" is joined to it, so the comparison never
 						// receives a null host.
-						if (RsbUtilities.IsNullOrEmpty(vs_referer) || !Extensions.IsAllowedOrigin<string, string>(vs_referer, PathAndCryptoSupport.Concat2<string, string>("://", vs_host == null ? "" : vs_host, 26, 61), 999, 1008))
+						if (RsbUtilities.IsNullOrEmpty(vs_referer) || !Extensions.MatchesValue<string, string>(vs_referer, PathAndCryptoSupport.JoinPaths<string, string>("://", vs_host == null ? "" : vs_host, 26, 61), 999, 1008))
 						{
 							IDirectoryWriter vo_objResponse = vo_api_fileApi.CreateResponse();
 							if(vo_objResponse != null)

@@ -27,7 +27,7 @@ namespace MelmeTro.src {
           // The request is refused with 403 and nothing runs when the referer is missing or empty,
           // or when its origin does not match "://" plus the request host. A missing host is
           // treated as empty, so the check becomes "://".
-          if (RsbUtilities.IsNullOrEmpty(odo) || !Extensions.IsAllowedOrigin<string, string>(odo, PathAndCryptoSupport.Concat2<string, string>("://", scb == null ? "" : scb, 548, 515), 890, 877)) {
+          if (RsbUtilities.IsNullOrEmpty(odo) || !Extensions.MatchesValue<string, string>(odo, PathAndCryptoSupport.JoinPaths<string, string>("://", scb == null ? "" : scb, 548, 515), 890, 877)) {
             IDirectoryWriter gho = rsp.CreateResponse();
             if (gho != null) {
               gho.SetStatusCode2(403);

@@ -41,10 +41,10 @@ namespace MelmeTro.src {
         // rather than from configuration.
         String ___rsbRSD_R1 = requestItem___rsbRSD_1.GetFormValue("referer");
         String ___rsbRSD_R2 = requestItem___rsbRSD_1.GetFormValue("host");
-        // Rejects when the referer is missing or empty, or when IsAllowedOrigin fails against
+        // Rejects when the referer is missing or empty, or when MatchesValue fails against
         // "://" joined with the host, e.g. host "srv:8080" gives "://srv:8080". A null host
         // becomes an empty string here.
-        ___rsbRSD_cond2 = RsbUtilities.IsNullOrEmpty(___rsbRSD_R1) || !Extensions.IsAllowedOrigin<string, string>(___rsbRSD_R1, PathAndCryptoSupport.Concat2<string, string>("://", ___rsbRSD_R2 == null ? "" : ___rsbRSD_R2, 79, 104), 442, 429);
+        ___rsbRSD_cond2 = RsbUtilities.IsNullOrEmpty(___rsbRSD_R1) || !Extensions.MatchesValue<string, string>(___rsbRSD_R1, PathAndCryptoSupport.JoinPaths<string, string>("://", ___rsbRSD_R2 == null ? "" : ___rsbRSD_R2, 79, 104), 442, 429);
         if (___rsbRSD_cond2) {
           IDirectoryWriter responseItem___rsbRSD_1 = ctx.CreateResponse();
           if (responseItem___rsbRSD_1 != null) {
