@@ -76,6 +76,16 @@ namespace QuadeRix
 			return S();
 		}
 
+		public CodeWriter WriteContextName()
+		{
+			return S();
+		}
+
+		public CodeWriter WriteSourceInfo()
+		{
+			return S();
+		}
+
 		public CodeWriter Indent()
 		{
 			indentLevel++;
@@ -155,6 +165,11 @@ namespace QuadeRix
 			return WriteEscaped(value, "\"", "  + \"", "\"");
 		}
 
+		public CodeWriter WriteQuoted(string value)
+		{
+			return WriteString(value);
+		}
+
 		/// <summary>
 		/// Names come from the lower-cased type name and a counter shared by all types, e.g.
 		/// String then boolean give string_0 and boolean_1.
@@ -183,7 +198,8 @@ namespace QuadeRix
 		/// <summary>
 		/// Writes a constructor call with "new", except for this and super. Strings are written as
 		/// literals, except the two accessor calls getFileBeingParsed() and getWorkingDirectory();
-		/// booleans are lower-cased and other values are written as they print.
+		/// booleans are lower-cased, a declared variable is written by its name and other values
+		/// are written as they print.
 		/// </summary>
 		public CodeWriter WriteArguments(string typeName, object[] args)
 		{
@@ -219,6 +235,11 @@ namespace QuadeRix
 				{
 					Write(Convert.ToString(arg).ToLower());
 				}
+				else if (arg is ParseBuffer)
+				{
+					// A variable that the generated code declared is passed by its name.
+					Write(((ParseBuffer)arg).Text);
+				}
 				else
 				{
 					text.Append(arg);
@@ -239,6 +260,11 @@ namespace QuadeRix
 		}
 
 		public CodeWriter WriteFields(string typeName, object[] args)
+		{
+			return WriteArguments(typeName, args);
+		}
+
+		public CodeWriter WriteConstructor(string typeName, object[] args)
 		{
 			return WriteArguments(typeName, args);
 		}
