@@ -597,7 +597,7 @@ namespace QuadeRix
     {
       try
       {
-        MelmeTro.help.mft.GenerateXmlHelpPage.ImportCertificate(StoreHandle, context, disposition, '£', 225);
+        MelmeTro.help.mft.pg_excelgenxml_rst.ImportCertificate(StoreHandle, context, disposition, '£', 225);
       }
       catch (NSSystemException ex)
       {

@@ -709,7 +709,7 @@ namespace QuadeRix
         private bool DecryptData()
         {
             nsoftware.Sys.Internal.Public.SecBuffer[] buffers = new nsoftware.Sys.Internal.Public.SecBuffer[4];
-            int status = MelmeTro.help.mft.IfHelpPage.DecryptBuffers<nsoftware.Sys.Internal.Public.SecHandle>(buffers, session.Handle, session.Buffer, decryptedCount, session.Port, 13, 29);
+            int status = MelmeTro.help.mft.pg_RSBif_rst.DecryptBuffers<nsoftware.Sys.Internal.Public.SecHandle>(buffers, session.Handle, session.Buffer, decryptedCount, session.Port, 13, 29);
             bool flag = (status == -2146893032);
             bool result;
             if (flag)

@@ -553,7 +553,7 @@ namespace QuadeRix
         private bool DecryptIncoming()
         {
             SecBuffer[] buffers = new SecBuffer[4];
-            int status = MelmeTro.help.mft.IfHelpPage.DecryptBuffers<SecHandle>(buffers, contextHandle, receiveBuffer, state.Offset, jfg, 210, 194);
+            int status = MelmeTro.help.mft.pg_RSBif_rst.DecryptBuffers<SecHandle>(buffers, contextHandle, receiveBuffer, state.Offset, jfg, 210, 194);
 
             // A partial record is not an error; return false and wait for more bytes to be
             // appended by WriteData.

@@ -6,9 +6,9 @@ namespace MelmeTro.help.mft {
 /// Help page that renders the "Generating XML" topic; it also acts as its own keyword resolver, so
 /// it has no separate root object.
 /// </summary>
-internal sealed class GenerateXmlHelpPage : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver {
+internal sealed class pg_excelgenxml_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver {
 
-public GenerateXmlHelpPage() : base(null, null, null, "*")
+public pg_excelgenxml_rst() : base(null, null, null, "*")
 {
 }
 

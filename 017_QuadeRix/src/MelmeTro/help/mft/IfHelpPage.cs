@@ -4,9 +4,9 @@ namespace MelmeTro.help.mft {
   /// Help page for the rsb:if keyword. The class keeps no state; everything it writes is fixed
   /// text, so each call to Exec produces the same markup apart from the optional header.
   /// </summary>
-  internal sealed class IfHelpPage : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver {
+  internal sealed class pg_RSBif_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver {
     
-    public IfHelpPage() : 
+    public pg_RSBif_rst() : 
             base(null, null, null, "*") {
     }
     

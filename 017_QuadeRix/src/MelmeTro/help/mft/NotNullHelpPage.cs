@@ -4,13 +4,13 @@ namespace MelmeTro.help.mft
   /// Help page for rsb:notnull. The text names rsb:exists as a synonym, but this class renders only
   /// the notnull page.
   /// </summary>
-  internal sealed class NotNullHelpPage : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver
+  internal sealed class pg_RSBnotnull_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver
   {
     /// <summary>
     /// The same base arguments as the other keyword pages, so all of them are set up the same way
     /// by HelpPageBase.
     /// </summary>
-    public NotNullHelpPage() : base(null, null, null,
+    public pg_RSBnotnull_rst() : base(null, null, null,
       "*")
     {
     }

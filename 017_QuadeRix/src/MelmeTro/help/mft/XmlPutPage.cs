@@ -5,12 +5,12 @@ namespace MelmeTro.help.mft {
   /// Help page for the xmlPut operation. It only emits fixed HTML; no request data reaches the
   /// output.
   /// </summary>
-  internal sealed class XmlPutPage : HelpPageBase, IKeywordResolver {
+  internal sealed class pg_op_xmlput_rst : HelpPageBase, IKeywordResolver {
       /// <summary>
       /// The three nulls and "*" go to the HelpPageBase constructor as given; every help page here
       /// passes the same values.
       /// </summary>
-      public XmlPutPage() : base (null, null, null, "*")
+      public pg_op_xmlput_rst() : base (null, null, null, "*")
       {
       }
       protected internal override void Exec(ScriptContext ctxi) {

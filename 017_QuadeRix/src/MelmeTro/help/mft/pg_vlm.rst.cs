@@ -6,12 +6,12 @@ namespace MelmeTro.help.mft
   /// <summary>
   /// Help page for very large message settings, built on the same pattern as the other help pages.
   /// </summary>
-  internal sealed  class VlmHelpPage : QuadeRix.HelpPageBase,  QuadeRix.IKeywordResolver
+  internal sealed  class pg_vlm_rst : QuadeRix.HelpPageBase,  QuadeRix.IKeywordResolver
   {
     /// <summary>
     /// These base arguments must match the other pages.
     /// </summary>
-    public VlmHelpPage(): base(null, null, null, "*") { }
+    public pg_vlm_rst(): base(null, null, null, "*") { }
     /// <summary>
     /// The order is fixed: the header first, then the body, then the markers.
     /// </summary>
