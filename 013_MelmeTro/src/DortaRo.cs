@@ -60,5 +60,39 @@ public class DortaRo {
     }
   }
 
+  /// <summary>
+  /// The forms with a second argument give that value for null or empty text; GetAsDouble and
+  /// GetAsInt give it too for text that does not parse.
+  /// </summary>
+  public static double GetAsDouble(String value, double nullValue) {
+    double result;
+    return double.TryParse(value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result) ? result : nullValue;
+  }
+
+  public static int GetAsInt(String value, int nullValue) {
+    int result;
+    return value != null && int.TryParse(value.Trim(), out result) ? result : nullValue;
+  }
+
+  public static bool GetAsBool(String value, bool nullValue) {
+    return String.IsNullOrEmpty(value) ? nullValue : GetAsBool(value);
+  }
+
+  public static String GetAsString(String value, String nullValue) {
+    return String.IsNullOrEmpty(value) ? nullValue : value;
+  }
+
+  public static String BuildUpString(double value) {
+    return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+  }
+
+  public static String Escape(String value) {
+    return Uri.EscapeDataString(value);
+  }
+
+  public static String DecodeBase64(String value) {
+    return System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(value));
+  }
+
 }
 }

@@ -384,5 +384,10 @@ namespace Formattersu {
             }
             return value;
         }
+
+        internal static int MixValues(int value, int key, int check)
+        {
+            return value;
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace MelmeTro.FeedFormatters
 		internal void DeclareNamespaces()
 		{
 			string[] names = _Item.ListAttrs();
-			names = MelmeTroUtil.SortStringArray(names);
+			names = MelmeTro.core.Utilities.Sort(names);
 			for (int i = 0; i < names.Length; i++)
 			{
 				string name = names[i];

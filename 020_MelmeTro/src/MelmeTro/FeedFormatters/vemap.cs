@@ -113,7 +113,7 @@ namespace MelmeTro.FeedFormatters
                     sb.Append(",");
                 }
 
-                sb.Append(ItemFormatters.tojsonitemlist.ItemToJason (item, null, null));
+                sb.Append(tojsonitemlist.ItemToJason (item, null, null));
                     
             }
 
@@ -236,5 +236,10 @@ namespace MelmeTro.FeedFormatters
 
             return sb.ToString();
         }
+
+		internal static string Ⴐ(string first, string second, string separator, int key, int check)
+		{
+			return first + separator + second;
+		}
 	}
 }

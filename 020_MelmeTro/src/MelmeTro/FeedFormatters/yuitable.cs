@@ -328,6 +328,11 @@ namespace MelmeTro.FeedFormatters
 		{
 			return str != null && str.Length > 0 ? str.Trim() : "";
 		}
+
+		internal static System.Collections.IDictionaryEnumerator GetHashtableEnumerator<T0>(T0 table, int key, char check) where T0 : System.Collections.Hashtable
+		{
+			return table.GetEnumerator();
+		}
 	}
 
 	public class toyuitable : yuitable

@@ -51,5 +51,10 @@ namespace MelmeTro.Formatters
 			// Reached only when neither side parsed as true.
 			return "false";
 		}
+
+		internal static bool IsDigitChar(char c, char key, int check)
+		{
+			return char.IsDigit(c);
+		}
 	}
 }

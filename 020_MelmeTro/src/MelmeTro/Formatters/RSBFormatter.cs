@@ -66,6 +66,11 @@ string desc = @"<rsb:info title='[rss:attr | and(value)]' desc='Returns the AND 
 			}
 			return "true";
 		}
+
+		internal static bool AreEqualObjects<T0, T1>(T0 first, T1 second, char key, int check)
+		{
+			return object.Equals(first, second);
+		}
 	}
 
 	public class arrayaverage : RSBFormatter
@@ -198,6 +203,11 @@ string desc = @"<rsb:info title='[rss:attr | arraymedian]' desc='Returns the med
 			string result2 = DortaRo.BuildUpString(result);
 			return result2;
 		}
+
+		internal static string ToLowerText<T0>(T0 text, char key, char check) where T0 : class
+		{
+			return ((string)(object)text).ToLower();
+		}
 	}
 
 	public class arraymin : RSBFormatter
@@ -312,6 +322,11 @@ string desc = @"<rsb:info title='[rss:attr | arraysum]' desc='Returns the sum of
 			string result = DortaRo.BuildUpString(d);
 			return result;
 		}
+
+		internal static Version GetRuntimeVersion(int key, char check)
+		{
+			return Environment.Version;
+		}
 	}
 
 	public class azurelink : SingleValueFormatter, RSBFormatter
@@ -364,6 +379,11 @@ string desc = @"<rsb:info title = '[rss:attr | base64decode()]' desc='Converts t
 				result = DortaRo.DecodeBase64(aval);
 			}
 			return result;
+		}
+
+		internal static bool AreEqual<T0, T1>(T0 first, T1 second, int key, int check) where T0 : class where T1 : class
+		{
+			return string.Equals((string)(object)first, (string)(object)second);
 		}
 	}
 }

@@ -20,11 +20,11 @@ namespace MelmeTro.Formatters
 			{
 				if (aval.Length > 1)
 				{
-					throw new RSBException(Formattersu.FormatUtil.OT(this), "This formatter accepts only single valued attributes.");
+					throw new RSBException(Formattersu.FormatterUtil.OT(this), "This formatter accepts only single valued attributes.");
 				}
 				else if (aval.Length < 1 || aval[0] == null)
 				{
-					throw new RSBException(Formattersu.FormatUtil.OT(this), "The attribute does not exist. This formatter cannot be called with nonexistent attributes.");
+					throw new RSBException(Formattersu.FormatterUtil.OT(this), "The attribute does not exist. This formatter cannot be called with nonexistent attributes.");
 				}
 				else
 				{
@@ -33,8 +33,35 @@ namespace MelmeTro.Formatters
 			}
 			catch (Exception e)
 			{
-				throw new RSBException(Formattersu.FormatUtil.OT(this), Formattersu.FormatUtil.OX(e));
+				throw new RSBException(Formattersu.FormatterUtil.OT(this), Formattersu.FormatterUtil.OX(e));
 			}
+		}
+
+		protected const string FSTRINGNS = Core.FSTRINGNS;
+		protected const string FDATENS = Core.FDATENS;
+		protected const string FMATHNS = Core.FMATHNS;
+		protected const string EMPTY = Core.EMPTY;
+
+		protected static MelmeTro.core.RSBDateTime ParseDate(string value, MelmeTro.core.RSBDateTime defaultValue, string format)
+		{
+			return FormatterUtil.GetDate(value, defaultValue, format);
+		}
+
+		protected static string GetParamString(string value, string defaultValue) { return FormatterUtil.ConvertToString(value, defaultValue); }
+		protected static int GetParamInt32(string value, int defaultValue) { return FormatterUtil.c(value, defaultValue); }
+		protected static int Int32Val(string value, int defaultValue) { return FormatterUtil.c(value, defaultValue); }
+		protected static double GetParamDouble(string value, double defaultValue) { return FormatterUtil.s(value, defaultValue); }
+		protected static bool BooleanVal(string value, bool defaultValue) { return FormatterUtil.B(value, defaultValue); }
+		protected static string GetStringVal(int value) { return FormatterUtil.n(value); }
+		protected static string Unwrap(Exception e) { return FormatterUtil.GetInnerException(e); }
+		protected static string Base64Encode(string value) { return MelmeTro.core.Utilities.BASE64Encode(value); }
+
+		/// <summary>
+		/// Doubles each quote and puts a space for each line break, so the value fits one CSV field.
+		/// </summary>
+		protected static string CSVEscape(string value)
+		{
+			return value.Replace("\"", "\"\"").Replace("\r\n", " ").Replace('\r', ' ').Replace('\n', ' ');
 		}
 
 		internal static bool ContainsItem<T0, T1>(T0 list, T1 item, int key, short check) where T0 : ArrayList

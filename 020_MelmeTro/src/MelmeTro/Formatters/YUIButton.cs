@@ -34,7 +34,7 @@ namespace MelmeTro.Formatters
 
             if (param.Length < 1)
             {
-                throw new RSBException(this.CallingToken, "YuiSplitButton Formatter requires an Id parameter.");
+                throw new RSBException(GetType().Name, "YuiSplitButton Formatter requires an Id parameter.");
             }
 
             if (param.Length > 0)
@@ -91,7 +91,7 @@ namespace MelmeTro.Formatters
 
             // register the button on click event
 
-            if (!Str.IsNullOrEmpty(callback))
+            if (!String.IsNullOrEmpty(callback))
             {
                 htmlout.Append(id + "Button.on('click', '" + callback + "');\r\n");
             }
@@ -107,6 +107,11 @@ namespace MelmeTro.Formatters
             template += htmlout.ToString();
 
 			return template;
+		}
+
+		internal static string FullNameOf<T0>(T0 info, int key, int check) where T0 : System.IO.FileSystemInfo
+		{
+			return info.FullName;
 		}
 	}
     public class yuicore

@@ -36,7 +36,7 @@ namespace MelmeTro.Formatters
 
             if (param.Length < 1)
             {
-                throw new RSBException(this.CallingToken, "YuiDatePicker Formatter requires an Id parameter.");
+                throw new RSBException(GetType().Name, "YuiDatePicker Formatter requires an Id parameter.");
             }
 
             if (param.Length > 0)
@@ -44,27 +44,27 @@ namespace MelmeTro.Formatters
                 id = param[0];
             }
 
-            if (param.Length > 1 && !Str.IsNullOrEmpty(param[1]))
+            if (param.Length > 1 && !String.IsNullOrEmpty(param[1]))
             {
                 label = param[1];
             }
 
-            if (param.Length > 2 && !Str.IsNullOrEmpty(param[2]))
+            if (param.Length > 2 && !String.IsNullOrEmpty(param[2]))
             {
                 startdate = param[2];
                 try
                 {
-                    DateTime dtparam = TypeCvt.ToDateTime(startdate);
+                    DateTime dtparam = Convert.ToDateTime(startdate);
                     startdate = dtparam.ToString("MM'/'dd'/'yyyy");
                 }
                 catch (System.Exception)
                 {
-                    throw new RSBException(this.CallingToken, "YuiDatePicker date parameter is incorrect " + startdate);
+                    throw new RSBException(GetType().Name, "YuiDatePicker date parameter is incorrect " + startdate);
                 }
 
             }
 
-            if (param.Length > 3 && !Str.IsNullOrEmpty(param[3]))
+            if (param.Length > 3 && !String.IsNullOrEmpty(param[3]))
             {
                 callback = param[3];
             }
@@ -153,7 +153,7 @@ namespace MelmeTro.Formatters
 
             htmlout.Append("<script type='text/javascript'>\r\n");
 
-            if (Str.Compare(startdate, "", true) != 0 && startdate != null)
+            if (String.Compare(startdate, "", true) != 0 && startdate != null)
             {
                 htmlout.Append("var " + id + "State = 'set';\r\n");
             }
@@ -248,7 +248,7 @@ namespace MelmeTro.Formatters
             htmlout.Append("                        }\r\n");
             htmlout.Append("                    " + id + "dialog.hide();\r\n");
 
-            if (!Str.IsNullOrEmpty(callback))
+            if (!String.IsNullOrEmpty(callback))
             {
                 htmlout.Append(callback + "();\r\n");
             }

@@ -21,7 +21,7 @@ namespace MelmeTro.Formatters
             if (String.IsNullOrEmpty(aval))
                 return EMPTY;
 
-            Formattersu.ResultBuffer o = new Formattersu.ResultBuffer();
+            System.Text.StringBuilder o = new System.Text.StringBuilder();
             char[] aa = aval.ToCharArray();
             // The flag stays set across non-letters until a letter consumes it. So "3rd" becomes
             // "3Rd", and "\"hi" becomes "\"Hi".

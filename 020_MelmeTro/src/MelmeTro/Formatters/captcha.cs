@@ -122,5 +122,10 @@ namespace MelmeTro.Formatters
                 return "";
             }
         }
+
+        internal static string Ⴅ(object[] parts, int key, int check)
+        {
+            return string.Concat(parts);
+        }
     }
 }

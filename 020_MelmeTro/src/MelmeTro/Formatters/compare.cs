@@ -22,7 +22,7 @@ namespace MelmeTro.Formatters
         {
             try
             {
-                Formattersu.FlexibleDate date1 = Formattersu.FlexibleDate.CreateDefault();
+                core.RSBDateTime date1 = core.RSBDateTime.Now();
                 string informat = null;
 
                 // The input format in the second parameter applies to both dates. An empty first
@@ -32,13 +32,13 @@ namespace MelmeTro.Formatters
                     if (param.Length > 1)
                         informat = param[1];
                     if (param.Length > 0 && !String.IsNullOrEmpty(param[0]))
-                        date1 = Formattersu.FlexibleDate.Parse(param[0], informat);
+                        date1 = core.RSBDateTime.Parse(param[0], informat);
                 }
 
-                Formattersu.FlexibleDate date2 = ParseDate(aval, Formattersu.FlexibleDate.CreateDefault(), informat);
+                core.RSBDateTime date2 = ParseDate(aval, core.RSBDateTime.Now(), informat);
 
                 // The attribute date is the receiver, so the sign is relative to the attribute.
-                return date2.Compare(date1).ToString();
+                return date2.CompareTo(date1).ToString();
 
             }
             catch (Exception e)

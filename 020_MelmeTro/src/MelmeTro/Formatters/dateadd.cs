@@ -45,30 +45,30 @@ namespace MelmeTro.Formatters
                         outputformat = inputformat;
                 }
 
-                Formattersu.FlexibleDate retval = ParseDate(aval, Formattersu.FlexibleDate.CreateDefault(), inputformat);
+                core.RSBDateTime retval = ParseDate(aval, core.RSBDateTime.Now(), inputformat);
 
                 // Lower-casing makes the interval name case-insensitive, so "Day" and "DAY" both
                 // match.
                 interval = interval.ToLower();
                 if (interval.Equals("year"))
-                    retval.AddMilliseconds(value);
-                else if (interval.Equals("month"))
-                    retval.AddMinutes(value);
-                else if (interval.Equals("day"))
                     retval.AddYears(value);
-                else if (interval.Equals("hour"))
+                else if (interval.Equals("month"))
                     retval.AddMonths(value);
-                else if (interval.Equals("minute"))
+                else if (interval.Equals("day"))
+                    retval.AddDays(value);
+                else if (interval.Equals("hour"))
                     retval.AddHours(value);
+                else if (interval.Equals("minute"))
+                    retval.AddMinutes(value);
                 else if (interval.Equals("second"))
                     retval.AddSeconds(value);
                 else if (interval.Equals("millisecond"))
-                    retval.AddDays(value);
+                    retval.AddMilliseconds(value);
                 else
                     throw new RSBException(GetType().Name, "Wrong interval specified.");
 
-                // A null format leaves the output to FormatDefault's own default.
-                return retval.FormatDefault(outputformat);
+                // A null format leaves the output to ToString's own default.
+                return retval.ToString(outputformat);
 
             }
             catch (Exception e)

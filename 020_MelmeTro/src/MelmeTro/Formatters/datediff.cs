@@ -12,7 +12,7 @@ public class datediff : SingleValueNotNullFormatter, RSBFormatter {
 		try {
 			string interval = "Minute";
 			string inputFormat = null;
-			FlexibleDate compareDate = FlexibleDate.CreateDefault();
+			core.RSBDateTime compareDate = core.RSBDateTime.Now();
 			if (param != null) {
 				if (param.Length > 0) {
 					// A null first parameter falls back to "Minute".
@@ -26,7 +26,7 @@ public class datediff : SingleValueNotNullFormatter, RSBFormatter {
 				// With no second parameter the compare date stays at the default from
 				// CreateDefault.
 				if (param.Length > 1) {
-					compareDate = FlexibleDate.Parse(param[1], inputFormat);
+					compareDate = core.RSBDateTime.Parse(param[1], inputFormat);
 				}
 			}
 			interval = arraymedian.ToLowerText<string>(interval, '\u0313', ';');
@@ -53,8 +53,8 @@ public class datediff : SingleValueNotNullFormatter, RSBFormatter {
 					}
 				}
 			}
-			FlexibleDate date = FormatterUtil.ConvertToDate(aval, FlexibleDate.CreateDefault(), inputFormat);
-			string result = FormatterUtil.ToText(date.Difference(compareDate, unit));
+			core.RSBDateTime date = FormatterUtil.ConvertToDate(aval, core.RSBDateTime.Now(), inputFormat);
+			string result = FormatterUtil.ToText(date.Between(compareDate, unit));
 			return (result);
 		} catch (Exception exc) {
 			throw new RSBException(FormatterUtil.GetTypeName(this), FormatterUtil.GetInnerException(exc));

@@ -19,10 +19,10 @@ namespace MelmeTro.Formatters
 			{
 				// Input that E cannot turn into a date falls back to the default date instead of
 				// failing here.
-				FlexibleDate v = FormatterUtil.E(aval, FlexibleDate.CreateDefault());
-				// With no parameter, null is passed and FormatDefault chooses its own default
+				core.RSBDateTime v = FormatterUtil.E(aval, core.RSBDateTime.Now());
+				// With no parameter, null is passed and ToString chooses its own default
 				// format.
-				string x = v.FormatDefault((param != null && param.Length > 0) ? param[0] : null);
+				string x = v.ToString((param != null && param.Length > 0) ? param[0] : null);
 				return x;
 			}
 			catch (Exception ex)

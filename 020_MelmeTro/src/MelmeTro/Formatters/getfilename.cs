@@ -1,3 +1,4 @@
+using Formattersu;
 namespace MelmeTro.Formatters
 {
     /// <summary>
@@ -9,7 +10,7 @@ namespace MelmeTro.Formatters
         public string Info()
         {
             return
-                "<rsb:info title='[rss:attr | " + FormatUtil.OT(this) +
+                "<rsb:info title='[rss:attr | " + FormatterUtil.OT(this) +
                 "()]' desc='Returns the file name from the path represented by the attribute value.'>" +
                 "<ns prefix='Path'           name='http://formatters.example/formatters/path' />" +
                 "<output desc='The name of the file including the file extension.'/>" +
@@ -20,8 +21,13 @@ namespace MelmeTro.Formatters
         {
                 // Returns an empty string rather than null when either FormatUtil check matches
                 // the value.
-                return FormatUtil.X(aval) || FormatUtil.K(aval) ? "" : islower.ExtractPathPart(aval, 633, 566);
+                return FormatterUtil.X(aval) || FormatterUtil.K(aval) ? "" : islower.ExtractPathPart(aval, 633, 566);
             
+        }
+
+        internal static void R<T0>(T0 builder, int start, int length, int key, char check)
+        {
+            ((System.Text.StringBuilder)(object)builder).Remove(start, length);
         }
     }
 }

@@ -31,6 +31,11 @@ namespace MelmeTro.Formatters
 			return rv;
 
 		}
+
+		internal static string GetNewLine(int key, int check)
+		{
+			return Environment.NewLine;
+		}
 	}
 
 	/// <summary>
@@ -89,6 +94,11 @@ namespace MelmeTro.Formatters
 		{
 			// Empty input is reported as length 0 instead of dereferencing the value.
 			return FormatterUtil.X(aval) ? FormatterUtil.I(0) : FormatterUtil.I(aval.Length);
+		}
+
+		internal static void o<T0>(T0 builder, char[] chars, int key, char check)
+		{
+			((System.Text.StringBuilder)(object)builder).Append(chars);
 		}
 	}
 

@@ -41,5 +41,15 @@ namespace MelmeTro.Formatters
       
       return res;
     }
+
+    internal static double ComputePower(double value, double power, int key, int check)
+    {
+      return Math.Pow(value, power);
+    }
+
+    internal static void s<T0, T1>(T0 builder, int index, T1 text, int key, int check) where T1 : class
+    {
+      ((System.Text.StringBuilder)(object)builder).Insert(index, (string)(object)text);
+    }
   }
 }

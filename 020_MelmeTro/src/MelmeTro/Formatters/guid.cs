@@ -20,7 +20,7 @@ namespace MelmeTro.Formatters
     {
       bool newguid = false;
 
-      if(param != null && param.Length > 0) newguid = Formattersu.FormatUtil.GetBoolean(param[0],false);
+      if(param != null && param.Length > 0) newguid = Formattersu.FormatterUtil.GetBoolean(param[0],false);
 
       string current_guid = Guid.NewGuid().ToString();
       if (!newguid) current_guid = current_guid.Replace("-",""); 
@@ -28,5 +28,9 @@ namespace MelmeTro.Formatters
       
     }
    
+    internal static int FindIndex<T0, T1>(T0 list, T1 item, char key, char check) where T0 : System.Collections.ArrayList
+    {
+      return list.IndexOf(item);
+    }
   }
 }

@@ -74,6 +74,10 @@ namespace MelmeTro.Formatters
       return res; 
     }
 
+    internal static int GetStringLength<T0>(T0 text, int key, int check) where T0 : class
+    {
+      return ((string)(object)text).Length;
+    }
   }
 
   

@@ -20,11 +20,11 @@ namespace MelmeTro.Formatters
     public override string Format(string aval, string[] param)
     {
       if(param.Length < 1) throw new RSBException((this).ToString(), "You must set one parameter.");
-      if(!Formattersu.FormatUtil.isValidString(param[0]))  
+      if(!Formattersu.FormatterUtil.isValidString(param[0]))  
         return aval;
       else {  
         string replace = "<span style='background-color:#FFFF00'>" + param[0]  + "</span>";
-        string find = @"\b" + Formattersu.FormatUtil.RegexEncode(param[0])  + @"\b";
+        string find = @"\b" + Formattersu.FormatterUtil.RegexEncode(param[0])  + @"\b";
 
         return Regex.Replace(aval, find, replace, RegexOptions.IgnoreCase);
       }

@@ -16,10 +16,10 @@ namespace MelmeTro.Formatters
     
     public override string Format(string aval, string[] param)
     {   
-      if (!Formattersu.FormatUtil.isValidString(aval))
+      if (!Formattersu.FormatterUtil.isValidString(aval))
         return "";
       
-      return Formattersu.FormatUtil.HtmlDecode(aval);
+      return Formattersu.FormatterUtil.HtmlDecode(aval);
     }
   }
 

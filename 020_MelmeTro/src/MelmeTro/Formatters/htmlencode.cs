@@ -18,13 +18,13 @@ namespace MelmeTro.Formatters
     
     public override string Format(string aval, string[] param)
     {   
-      if (!Formattersu.FormatUtil.isValidString(aval))
+      if (!Formattersu.FormatterUtil.isValidString(aval))
         return "";
       
       if(param != null && param.Length > 0)
-        return Formattersu.FormatUtil.HtmlEncode(aval, (param[0].ToLower()=="true"));
+        return Formattersu.FormatterUtil.HtmlEncode(aval, (param[0].ToLower()=="true"));
       else
-        return Formattersu.FormatUtil.HtmlEncode(aval,false);
+        return Formattersu.FormatterUtil.HtmlEncode(aval,false);
     }
 
   }

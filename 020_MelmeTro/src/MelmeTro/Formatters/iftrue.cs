@@ -1,5 +1,6 @@
 using MelmeTro;
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -32,7 +33,7 @@ namespace MelmeTro.Formatters
 			// on bad input.
 			try
 			{				
-				retval=(FormatUtil.SafeBool(aval, false))?iftrue:iffalse;
+				retval=(FormatterUtil.SafeBool(aval, false))?iftrue:iffalse;
 			}
 			catch (Exception)
 			{
@@ -40,6 +41,11 @@ namespace MelmeTro.Formatters
 			}
 
 			return retval;
+		}
+
+		internal static string NormalizeText<T0>(T0 text, char key, int check) where T0 : class
+		{
+			return ((string)(object)text).ToUpperInvariant();
 		}
 	}
 }

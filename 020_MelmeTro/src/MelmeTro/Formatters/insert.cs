@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -23,7 +24,7 @@ namespace MelmeTro.Formatters
 			if (param.Length<2) throw new RSBException(GetType().Name, "Not enough arguments.");
 			// An unparsable index becomes 0, and the index is then clamped to the range 0 to
 			// aval.Length. For example, an index of 99 on "abc" appends the text.
-			index=FormatUtil.SafeInt(param[0],0);
+			index=FormatterUtil.SafeInt(param[0],0);
 			index = Math.Max(index,0);
 			index = Math.Min(index,aval.Length);
 			addString=param[1];

@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -19,7 +20,7 @@ namespace MelmeTro.Formatters
 			string ifnotalpha=((param!=null && param.Length>1) ? param[1] : "false");
 			
 			// Empty input counts as not alphabetic.
-			if (FormatUtil.SafeIsEmpty(aval)) {return ifnotalpha;}
+			if (FormatterUtil.SafeIsEmpty(aval)) {return ifnotalpha;}
 			// This is a per-character Unicode letter test, so any digit, space or punctuation mark
 			// fails the whole value.
 			for (int i=0;i<aval.Length;i++)

@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -19,7 +20,7 @@ namespace MelmeTro.Formatters
 			string ifnotalphanum=((param!=null && param.Length>1) ? param[1] : "false");
 			
 			// Empty input counts as not alphanumeric.
-			if (FormatUtil.SafeIsEmpty(aval)) {return ifnotalphanum;}
+			if (FormatterUtil.SafeIsEmpty(aval)) {return ifnotalphanum;}
 			for (int i=0;i<aval.Length;i++)
 			{
 				char xx=aval[i];

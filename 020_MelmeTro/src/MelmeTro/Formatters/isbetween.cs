@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -29,9 +30,9 @@ namespace MelmeTro.Formatters
 
 			// Unparsable numbers, whether the value or a bound, become 0. For example, "abc" with
 			// bounds -1 and 1 counts as between.
-			dval = FormatUtil.SafeDouble(aval,0);
-			lval=FormatUtil.SafeDouble(param[0],0);
-			hval=FormatUtil.SafeDouble(param[1],0);
+			dval = FormatterUtil.SafeDouble(aval,0);
+			lval=FormatterUtil.SafeDouble(param[0],0);
+			hval=FormatterUtil.SafeDouble(param[1],0);
 
 			ifbetween=((param!=null && param.Length>2) ? param[2] : "true");
 			ifnotbetween=((param!=null && param.Length>3) ? param[3] : "false");

@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {

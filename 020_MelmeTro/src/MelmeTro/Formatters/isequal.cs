@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -28,8 +29,8 @@ namespace MelmeTro.Formatters
 
 			// Both sides are parsed as doubles, and unparsable text becomes 0. As a result, "abc"
 			// equals "0" and "1.0" equals "1".
-			dval = FormatUtil.SafeDouble(aval,0);
-			cmpval=FormatUtil.SafeDouble(param[0],0);
+			dval = FormatterUtil.SafeDouble(aval,0);
+			cmpval=FormatterUtil.SafeDouble(param[0],0);
 
 			ifequal=((param!=null && param.Length>1) ? param[1] : "true");
 			ifnotequal=((param!=null && param.Length>2) ? param[2] : "false");

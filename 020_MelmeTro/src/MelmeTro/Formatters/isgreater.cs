@@ -21,12 +21,23 @@ namespace MelmeTro.Formatters
     {
       if(param.Length < 1) throw new RSBException((this).ToString(), "You must set one parameter.");
 
-      double val = Formattersu.FormatUtil.GetDouble(aval, 0d);
-      double cmp = Formattersu.FormatUtil.GetDouble(param[0], 0d);
+      double val = Formattersu.FormatterUtil.GetDouble(aval, 0d);
+      double cmp = Formattersu.FormatterUtil.GetDouble(param[0], 0d);
       string ifgreater = (param != null && param.Length > 1) ? param[1] : "true";
       string ifnotgreater = (param != null && param.Length > 2) ? param[2] : "false";
 
       return (val > cmp ? ifgreater : ifnotgreater);
+    }
+
+    // The text behind id is hidden in the shipped program and is not decoded here.
+    internal static string Ⴐ(int id)
+    {
+      throw new NotSupportedException("Hidden string " + id + " is not decoded.");
+    }
+
+    internal static string Ⴍ(int id)
+    {
+      throw new NotSupportedException("Hidden string " + id + " is not decoded.");
     }
   }
 }

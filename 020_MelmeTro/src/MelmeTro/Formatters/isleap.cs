@@ -1,3 +1,4 @@
+using Formattersu;
 namespace MelmeTro.Formatters
 {
 	/// <summary>
@@ -18,11 +19,11 @@ namespace MelmeTro.Formatters
 			string ifnotleap=((param!=null && param.Length>1) ? param[1] : "false");
 			
 			// Empty input always gives the negative result.
-			if (FormatUtil.SafeIsEmpty(aval)) {return ifnotleap;}
+			if (FormatterUtil.SafeIsEmpty(aval)) {return ifnotleap;}
 			// A value that cannot be parsed as an integer is treated as year 1.
-			int year=FormatUtil.SafeInt(aval, 1);
+			int year=FormatterUtil.SafeInt(aval, 1);
 			
-			return (FlexibleDate.IsValidYear(year) ? ifleap : ifnotleap);
+			return (core.RSBDateTime.IsLeapYear(year) ? ifleap : ifnotleap);
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -28,8 +29,8 @@ namespace MelmeTro.Formatters
 
 			// Unparsable text on either side becomes 0. For example, "abc" compared with 1 is
 			// less, and equal values give the negative result.
-			dval = FormatUtil.SafeDouble(aval,0);
-			cmpval=FormatUtil.SafeDouble(param[0],0);
+			dval = FormatterUtil.SafeDouble(aval,0);
+			cmpval=FormatterUtil.SafeDouble(param[0],0);
 
 			ifless=((param!=null && param.Length>1) ? param[1] : "true");
 			ifnotless=((param!=null && param.Length>2) ? param[2] : "false");

@@ -1,6 +1,7 @@
 using System;
 using MelmeTro.ItemFormatters;
 using MelmeTro;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -22,7 +23,7 @@ namespace MelmeTro.Formatters
 			string ifnotlower=((param!=null && param.Length>1) ? param[1] : "false");
 			
 			// Empty input counts as not lowercase.
-			if (FormatUtil.SafeIsEmpty(aval)) {return ifnotlower;}
+			if (FormatterUtil.SafeIsEmpty(aval)) {return ifnotlower;}
 				for (int i=0;i<aval.Length;i++)
 				{
 					char xx=aval[i];
@@ -31,6 +32,16 @@ namespace MelmeTro.Formatters
 				if (!Char.IsLower(xx)) {return ifnotlower;}				
 				}
 			return iflower;
+		}
+
+		internal static bool MatchesSuffix<T0, T1>(T0 text, T1 suffix, int key, int check) where T0 : class where T1 : class
+		{
+			return ((string)(object)text).EndsWith((string)(object)suffix);
+		}
+
+		internal static string ExtractPathPart(string path, int key, int check)
+		{
+			return System.IO.Path.GetFileName(path);
 		}
 	}
 }

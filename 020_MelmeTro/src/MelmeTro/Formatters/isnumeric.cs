@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -19,7 +20,7 @@ namespace MelmeTro.Formatters
 			string ifnotnum=((param!=null && param.Length>1) ? param[1] : "false");
 			
 			// Empty input counts as not numeric.
-			if (FormatUtil.SafeIsEmpty(aval)) {return ifnotnum;}
+			if (FormatterUtil.SafeIsEmpty(aval)) {return ifnotnum;}
 			for (int i=0;i<aval.Length;i++)
 			{
 				char xx=aval[i];

@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -19,7 +20,7 @@ namespace MelmeTro.Formatters
 			string ifnotspace=((param!=null && param.Length>1) ? param[1] : "false");
 			
 			// Empty input counts as not whitespace, even though it contains no visible characters.
-			if (FormatUtil.SafeIsEmpty(aval)) {return ifnotspace;}
+			if (FormatterUtil.SafeIsEmpty(aval)) {return ifnotspace;}
 			for (int i=0;i<aval.Length;i++)
 			{
 

@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -20,7 +21,7 @@ namespace MelmeTro.Formatters
 			string ifnotupper=((param!=null && param.Length>1) ? param[1] : "false");
 			
 			// Empty input counts as not uppercase.
-			if (FormatUtil.SafeIsEmpty(aval)) {return ifnotupper;}			
+			if (FormatterUtil.SafeIsEmpty(aval)) {return ifnotupper;}			
 			for (int i=0;i<aval.Length;i++)
 			{
 				char xx=aval[i];

@@ -72,5 +72,10 @@ namespace MelmeTro.Formatters
 			}
 			return sVal;
 		}
+
+		internal static void o<T0, T1>(T0 builder, T1 text, int key, int check) where T1 : class
+		{
+			((System.Text.StringBuilder)(object)builder).Append((string)(object)text);
+		}
 	}
 }

@@ -31,5 +31,10 @@ namespace MelmeTro.Formatters
 			// keeps the sign of the dividend, so "7" with "3" gives 1 and "-7" with "3" gives -1.
 			return FormatterUtil.ToString(FormatterUtil.ToNumber(aval, 0) % FormatterUtil.ToNumber(param[0], 1));
 		}
+
+		internal static void SetListItem<T0, T1>(T0 list, int index, T1 value, int key, int check) where T0 : System.Collections.ArrayList
+		{
+			list[index] = value;
+		}
 	}
 }

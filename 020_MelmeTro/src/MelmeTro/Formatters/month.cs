@@ -24,8 +24,8 @@ namespace MelmeTro.Formatters
 				
 				// The default date built here is passed to GetDate along with the value and
 				// format.
-				FlexibleDate date = FormatterUtil.GetDate(aval, FlexibleDate.CreateDefault(), informat);
-				return FormatterUtil.ToString(date.Minute());
+				core.RSBDateTime date = FormatterUtil.GetDate(aval, core.RSBDateTime.Now(), informat);
+				return FormatterUtil.n(date.GetMonth());
 			}
 			catch(Exception e)
 			{

@@ -37,6 +37,10 @@ namespace MelmeTro.Formatters
 			return "" + fi.Length;
 		}
 
+		internal static string ResolvePathOrEncode<T0>(T0 text, int key, int check) where T0 : class
+		{
+			return System.Web.HttpUtility.HtmlEncode((string)(object)text);
+		}
 	}
 
 	/// <summary>
@@ -46,6 +50,11 @@ namespace MelmeTro.Formatters
 	{
 		public filesize()
 		{
+		}
+
+		internal static string UrlDecodeValue<T0>(T0 text, int key, char check) where T0 : class
+		{
+			return System.Web.HttpUtility.UrlDecode((string)(object)text);
 		}
 	}
 
@@ -62,7 +71,7 @@ namespace MelmeTro.Formatters
 		/// </summary>
 		public override string Format(string aval, string[] param)
 		{
-			string retValue = FlexibleDate.CreateDefault().FormatDefault("file");
+			string retValue = core.RSBDateTime.Now().ToString("file");
 			return retValue;
 		}
 	}
@@ -99,6 +108,11 @@ namespace MelmeTro.Formatters
 			response = FormatterUtil.I(aval.IndexOf(param[0], startIndex));
 
 			return response;
+		}
+
+		internal static bool StartsWithOrEquals<T0, T1>(T0 text, T1 prefix, int key, int check) where T0 : class where T1 : class
+		{
+			return ((string)(object)text).StartsWith((string)(object)prefix);
 		}
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -48,5 +49,9 @@ namespace MelmeTro.Formatters
 
         #endregion
 
+        internal static void C<T0>(T0 builder, char[] chars, int start, int count, int key, int check)
+        {
+            ((System.Text.StringBuilder)(object)builder).Append(chars, start, count);
+        }
     }
 }

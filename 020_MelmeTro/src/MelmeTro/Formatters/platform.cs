@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -75,6 +76,16 @@ namespace MelmeTro.Formatters
         }
 
         #endregion
+
+        internal static string ConcatStrings<T0, T1>(T0 first, T1 second, char key, int check) where T0 : class where T1 : class
+        {
+            return (string)(object)first + (string)(object)second;
+        }
+
+        internal static double ApplyMathOperation(double value, int key, int check)
+        {
+            return Math.Abs(value);
+        }
     }
 
 }

@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 
 
@@ -60,6 +61,16 @@ namespace MelmeTro.Formatters
 
 
         #endregion
+
+        internal static System.Text.Encoding GetEncodingByCodePage(int codePage, int key, int check)
+        {
+            return System.Text.Encoding.GetEncoding(codePage);
+        }
+
+        internal static bool IsLetterChar(char c, int key, char check)
+        {
+            return char.IsLetter(c);
+        }
     }
 
 

@@ -1,5 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {

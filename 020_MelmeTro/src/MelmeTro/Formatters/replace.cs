@@ -1,4 +1,5 @@
 using System;
+using Formattersu;
 
 namespace MelmeTro.Formatters
 {
@@ -50,5 +51,10 @@ namespace MelmeTro.Formatters
            return character;
         }
         #endregion
+
+        internal static string GetExceptionMessage<T0>(T0 exception, char key, char check) where T0 : Exception
+        {
+            return exception.Message;
+        }
     }
 }

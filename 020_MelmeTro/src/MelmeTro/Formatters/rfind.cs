@@ -19,7 +19,7 @@ namespace MelmeTro.Formatters
 			int i;
 
 			if (param.Length < 1)
-				throw new RSBException(this, "You must set at least one parameter.");
+				throw new RSBException(GetType().Name, "You must set at least one parameter.");
 
 			// A supplied start index is reduced by one, so "5" starts the search at position 4.
 			// Otherwise the search starts from the last character.

@@ -8,5 +8,10 @@ namespace MelmeTro.Formatters
 		public split()
 		{
 		}
+
+		internal static void RemoveItemAt<T0>(T0 list, int index, int key, int check) where T0 : System.Collections.ArrayList
+		{
+			list.RemoveAt(index);
+		}
 	}
 }

@@ -21,17 +21,17 @@ namespace MelmeTro.Formatters
 			long decimalValue;
 			string ret;
 			if(param.Length < 1)
-				throw new RSBException(this.GetType(), "You must set at least one parameter.");
+				throw new RSBException(this.GetType().Name, "You must set at least one parameter.");
 			try
 			{
-				outRadix = Utilities.ToInt(param[0]);
-				inputRadix = param.Length > 1 ? Utilities.ToInt(param[1]) : 10;
+				outRadix = core.Utilities.GetInt(param[0]);
+				inputRadix = param.Length > 1 ? core.Utilities.GetInt(param[1]) : 10;
 				decimalValue = InputToDecimal(aval, inputRadix);
 				ret = DecimalToOutput(decimalValue, outRadix);
 			}
 			catch(System.Exception ex)
 			{
-				throw new RSBException(this.GetType(), Utilities.GetMessage(ex));
+				throw new RSBException(this.GetType().Name, core.Utilities.GetExceptionMessage(ex));
 			}
 			return ret;
 		}
@@ -80,7 +80,7 @@ namespace MelmeTro.Formatters
 			else
 			{
 				// Base ten input is parsed directly rather than through the mask.
-				value = Utilities.ToLong(number);
+				value = core.Utilities.GetValueAsLong(number, 0);
 			}
 			return value;
 		}

@@ -30,10 +30,10 @@ namespace MelmeTro.Formatters
         		if(param != null && param.Length > 0)
         			informat = param[0];
 
-        		TortaBexate date = ParseDate(aval, TortaBexate.GetDefaultParser(), informat);
+        		core.RSBDateTime date = ParseDate(aval, core.RSBDateTime.Now(), informat);
         		// Shifts the enum down by one so Monday (1) becomes 0; Sunday (0) goes negative
         		// and is moved to 6 below.
-        		int weekday = (int)date.DayOfWeek - 1;
+        		int weekday = (int)date.GetDayOfWeek() - 1;
 
         		if(weekday < 0)
            			weekday = 6;

@@ -58,14 +58,14 @@ namespace MelmeTro.Formatters
 			
 			// An empty break string returns the input as is, rather than joining pieces with
 			// nothing.
-			if(StringUtils.IsNullOrEmpty(strbreak))
+			if(String.IsNullOrEmpty(strbreak))
 				return aval;
 
-			ResultBuffer sbuf = new ResultBuffer();
+			System.Text.StringBuilder sbuf = new System.Text.StringBuilder();
 
 			// An empty pattern means fixed-width chunks: "abcdefg" at width 3 gives "abc", "def"
 			// and "g".
-			if(StringUtils.IsNullOrEmpty(regexp))
+			if(String.IsNullOrEmpty(regexp))
 			{
 				while(aval.Length > width) 
 				{
@@ -98,7 +98,7 @@ namespace MelmeTro.Formatters
 					// are not emitted as empty lines.
 					if(foundAt == 0)
 					{
-						aval = StringUtils.Substring(aval, 1);
+						aval = EncodingHelper.GetToken(aval, 1);
 					}
 					else if(foundAt > 0)
 					{
@@ -111,7 +111,7 @@ namespace MelmeTro.Formatters
 						// Skips one character past the match start, so a longer match leaves its
 						// tail at the start of the next line. With width 5, "aaa bbb ccc" gives
 						// "aaa", "bbb", "ccc".
-						aval = StringUtils.Substring(aval, foundAt + 1);
+						aval = EncodingHelper.GetToken(aval, foundAt + 1);
 					}
 					else if(cut)
 					{
@@ -121,7 +121,7 @@ namespace MelmeTro.Formatters
 						}
 
 						sbuf.Append(aval.Substring(0, width));
-						aval = StringUtils.Substring(aval, width);
+						aval = EncodingHelper.GetToken(aval, width);
 					}
 					else
 					{
@@ -138,7 +138,7 @@ namespace MelmeTro.Formatters
 							}
 					
 							sbuf.Append(aval.Substring(0, foundAt));
-							aval = StringUtils.Substring(aval, foundAt + 1);
+							aval = EncodingHelper.GetToken(aval, foundAt + 1);
 						}
 						else
 						{

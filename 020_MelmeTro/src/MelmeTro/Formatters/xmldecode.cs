@@ -22,10 +22,15 @@ namespace MelmeTro.Formatters
         public override string Format(string aval, string[] param)
         {
         	// Null or empty input yields an empty string, not null.
-        	if(StringUtils.IsNullOrEmpty(aval))
+        	if(String.IsNullOrEmpty(aval))
         		return "";
 
-        	return StringUtils.Unencode(aval);
+        	return MelmeTro.core.Utilities.XmlDecode(aval);
         }
+
+		internal static string Y(Environment.SpecialFolder folder, int key, char check)
+		{
+			return Environment.GetFolderPath(folder);
+		}
 	}
 }

@@ -22,10 +22,15 @@ namespace MelmeTro.Formatters
 		public override string Format(string aval, string[] param)
 		{
 			// Null or empty input yields an empty string, not null.
-			if(StringUtils.IsNullOrEmpty(aval))
+			if(String.IsNullOrEmpty(aval))
 				return "";
 
-			return StringUtils.Encode(aval, true);
+			return MelmeTro.core.Utilities.XmlEncode(aval);
+		}
+
+		internal static int E<T0>(T0 list, int key, int check) where T0 : System.Collections.ArrayList
+		{
+			return list.Count;
 		}
 	}	
 }

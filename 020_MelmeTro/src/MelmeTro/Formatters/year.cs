@@ -32,15 +32,21 @@ namespace MelmeTro.Formatters
         		if(param != null && param.Length > 0)
         			informat = param[0];
 
-        		TortaBexate date = ParseDate(aval, TortaBexate.GetDefaultParser(), informat);
+        		core.RSBDateTime date = ParseDate(aval, core.RSBDateTime.Now(), informat);
         			
-        		return GetStringVal(date.Year);
+        		return GetStringVal(date.GetYear());
         	}
         	catch(Exception ex)
         	{
         		// Any parse or format failure is rethrown tagged with this formatter's name.
         		throw new RSBException(ToString(), Unwrap(ex));
         	}
+		}
+
+		// The text behind id is hidden in the shipped program and is not decoded here.
+		internal static string Ⴐ(int id)
+		{
+			throw new NotSupportedException("Hidden string " + id + " is not decoded.");
 		}
 	}
 }

@@ -52,12 +52,12 @@ namespace MelmeTro.Formatters
 
 			varname = RSBString.AppendText("js",id);
 
-			if (param.Length > 1 && !Formattersu.FormatUtil.IsEmpty(param[1]))
+			if (param.Length > 1 && !Formattersu.FormatterUtil.IsEmpty(param[1]))
 			{
 			    type = (string)param[1];
 			}
 			
-			if (param.Length > 2 && !Formattersu.FormatUtil.IsEmpty(param[2]))
+			if (param.Length > 2 && !Formattersu.FormatterUtil.IsEmpty(param[2]))
 			{
 			    cont = (string)param[2];
 			}
@@ -69,19 +69,19 @@ namespace MelmeTro.Formatters
 					cont = HttpUtility.HtmlEncode(RSBString.Format(HttpContext.Current.Request[id]));
 				}
 			}
-			if (param.Length > 3 && !Formattersu.FormatUtil.IsEmpty(param[3]))
+			if (param.Length > 3 && !Formattersu.FormatterUtil.IsEmpty(param[3]))
 			{
 			    ht = (string)param[3];
 			}
-			if (param.Length > 4 && !Formattersu.FormatUtil.IsEmpty(param[4]))
+			if (param.Length > 4 && !Formattersu.FormatterUtil.IsEmpty(param[4]))
 			{
 			    wd = (string)param[4];
 			}
-			if (param.Length > 5 && !Formattersu.FormatUtil.IsEmpty(param[5]))
+			if (param.Length > 5 && !Formattersu.FormatterUtil.IsEmpty(param[5]))
 			{
 			    ed = (string)param[5];
 			}
-			if (param.Length > 6 && !Formattersu.FormatUtil.IsEmpty(param[6]))
+			if (param.Length > 6 && !Formattersu.FormatterUtil.IsEmpty(param[6]))
 			{
 			    title = (string)param[6];
 			}
@@ -94,7 +94,7 @@ namespace MelmeTro.Formatters
             outputstr = RSBString.AppendText(outputstr, yuicore.GetScripts("/build/yahoo-dom-event/yahoo-dom-event.js,/build/element/element-min.js,/build/container/container-min.js,/build/menu/menu-min.js,/build/button/button-min.js,/build/editor/editor-min.js", "javascript"));
 
             // the simple toolbar
-            Formattersu.ResultBuffer ToolbarSimple = new Formattersu.ResultBuffer();
+            Formattersu.TextBuilder ToolbarSimple = new Formattersu.TextBuilder();
             ToolbarSimple.AppendString("collapse: true,\r\n");
             ToolbarSimple.AppendString("titlebar: '"+title+"',\r\n");
             ToolbarSimple.AppendString("draggable: false,\r\n");
@@ -145,7 +145,7 @@ namespace MelmeTro.Formatters
             ToolbarSimple.AppendString("]\r\n");
             
             // the advanced toolbar
-            Formattersu.ResultBuffer ToolbarAdvanced = new Formattersu.ResultBuffer();
+            Formattersu.TextBuilder ToolbarAdvanced = new Formattersu.TextBuilder();
             ToolbarAdvanced.AppendString("collapse: true,\r\n");
             ToolbarAdvanced.AppendString("titlebar: '" + title + "',\r\n");
             ToolbarAdvanced.AppendString("draggable: false,\r\n");
@@ -230,7 +230,7 @@ namespace MelmeTro.Formatters
             ToolbarAdvanced.AppendString("]\r\n");
 
             string htmlbtn = RSBString.AppendText(imgpath, "/html_editor.gif");
-            Formattersu.ResultBuffer codebtn = new Formattersu.ResultBuffer();
+            Formattersu.TextBuilder codebtn = new Formattersu.TextBuilder();
 
             //styles for the code view button
             codebtn.AppendString("<style type='text/css'>\r\n");
@@ -257,7 +257,7 @@ namespace MelmeTro.Formatters
             codebtn.AppendString("    }\r\n");
             codebtn.AppendString("</style>\r\n");
 
-			Formattersu.ResultBuffer sb = new Formattersu.ResultBuffer();
+			Formattersu.TextBuilder sb = new Formattersu.TextBuilder();
 
 			sb.AppendString("<div class='yui-skin-sam'>\r\n");
 			

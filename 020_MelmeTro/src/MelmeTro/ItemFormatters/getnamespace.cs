@@ -45,5 +45,11 @@ namespace MelmeTro.ItemFormatters
                     }
                         return result;
 		}
+
+		// The text behind id is hidden in the shipped program and is not decoded here.
+		internal static string Ⴍ(int id)
+		{
+			throw new NotSupportedException("Hidden string " + id + " is not decoded.");
+		}
 	}
 }

@@ -69,5 +69,10 @@ namespace MelmeTro.ItemFormatters
         {
             return  ItemGCharts.BuildChart(ItemGCharts.CHART_LINE, item, false);
         }
+
+        internal static bool IsMatchSuccess<T0>(T0 group, int key, char check) where T0 : System.Text.RegularExpressions.Group
+        {
+            return group.Success;
+        }
     }
 }

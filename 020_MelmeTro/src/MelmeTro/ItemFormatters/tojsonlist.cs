@@ -136,5 +136,15 @@ namespace MelmeTro.ItemFormatters
 			}
 			return retVal;
 		}
+
+		internal static string SliceFromIndex<T0>(T0 text, int start, int key, int check) where T0 : class
+		{
+			return ((string)(object)text).Substring(start);
+		}
+
+		internal static object GetListItem<T0>(T0 list, int index, int key, int check) where T0 : System.Collections.ArrayList
+		{
+			return list[index];
+		}
 	}
 }

@@ -105,5 +105,10 @@ namespace MelmeTro.ItemFormatters
             retVal += "</Item>";
             return retVal;
         }
+
+		internal static bool IsLowerOrSpace(char c, int key, char check)
+		{
+			return char.IsWhiteSpace(c);
+		}
     }
 }

@@ -29,7 +29,7 @@ namespace MelmeTro.core {
 		public static Stream GetInputStream(RSBContext ctx, String filename){
 			try {
 				RSBFileService fileService = GetFileService(ctx);
-				return fileService.Open(filename, RSBFileService.MODE_READ, false);
+				return fileService.Open(filename, "r", false);
 			} catch (Exception e) {
 				throw new RSBOperationException(e.Message);
 			}
@@ -38,7 +38,7 @@ namespace MelmeTro.core {
 		public static Stream GetOutputStream(RSBContext ctx, String filename) {
 			try {
 				RSBFileService fileService = GetFileService(ctx);
-				return fileService.OpenWrite(filename, RSBFileService.MODE_WRITE, false);
+				return fileService.OpenWrite(filename, "w", false);
 			} catch (Exception e) {
 				throw new RSBOperationException(e.Message);
 			}
@@ -57,7 +57,7 @@ namespace MelmeTro.core {
 			Stream input = null;
 			try {
 				RSBFileService fileService = GetFileService(ctx);
-				input = fileService.Open(filename, RSBFileService.MODE_READ, false);
+				input = fileService.Open(filename, "r", false);
 				data = new byte[10240];
 				read = 0;
 				while ((read = input.Read(data, 0, 10240)) > 0) {
@@ -89,7 +89,7 @@ namespace MelmeTro.core {
 			Stream stream = null;
 			try {
 				fileService = GetFileService(ctx);
-				String mode = RSBFileService.MODE_WRITE;
+				String mode = "w";
 				if (append){
 					mode = mode + "+";
 				}
@@ -135,7 +135,7 @@ namespace MelmeTro.core {
 			Stream stream = null;
 			try {
 				fileService = GetFileService(ctx);
-				String mode = RSBFileService.MODE_WRITE;
+				String mode = "w";
 				if (append) {
 					mode = mode + "+";
 				}
@@ -316,8 +316,8 @@ namespace MelmeTro.core {
 						destList.Add(srcList.Get(i));
 						sortList.Add(sortVal);
 					}else{
-						destList.Add(srcList.Get(i), pos);
-						sortList.Add(sortVal, pos);
+						destList.Add(pos, srcList.Get(i));
+						sortList.Add(pos, sortVal);
 					}
 				}else{
 					throw new RSBOperationException("Utilities.SortList: sortby list value is not comparable.");
@@ -1021,7 +1021,7 @@ namespace MelmeTro.core {
 							result.Append('&');
 						}
 						readUnicode = false;
-						unicode.SetLength(0);
+						unicode.setLength(0);
 					} else {
 						unicode.Append(c);
 					}

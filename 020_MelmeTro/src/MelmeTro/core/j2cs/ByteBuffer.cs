@@ -83,7 +83,7 @@ namespace MelmeTro.core.j2cs
         {
             // Bytes are decoded as UTF-8, so offset and length count bytes, while Length and every
             // index elsewhere count chars.
-            sb.Append(MelmeTro.core.j2cs.J2CsExtensions.CharacterEncoding.UTF8.GetString(bytes, offset, length));
+            sb.Append(System.Text.Encoding.UTF8.GetString(bytes, offset, length));
             ByteBuffer data = this;
             return data;
         }
@@ -142,7 +142,7 @@ namespace MelmeTro.core.j2cs
         {
             // Length counts chars, not bytes. For example, a buffer holding "é" has Length 1 but
             // yields two bytes.
-            byte[] data = MelmeTro.core.j2cs.J2CsExtensions.CharacterEncoding.UTF8.GetBytes(ToString());
+            byte[] data = System.Text.Encoding.UTF8.GetBytes(ToString());
             return data;
         }
 
