@@ -25,17 +25,17 @@ namespace MelmeTro.api
 <input name=""etag"" description=""The ETag."" required=""True"" />
 </rsb:info>");
 		attrs.SetMethods("");
-		this.initializeTables(attrs);
+		this.D(attrs);
         // Limits the page to the admin role or the melmetro_admin and Administrators groups.
-        RestrictKeyword lUser = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, this.getSource());
-        this.addUser(lUser);
+        RestrictKeyword lUser = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, this.b());
+        this.S(lUser);
     }
 
 	protected internal override void Exec(ScriptContext ctxi)
 	{
 		// Security Check - Referer
 		IFileAccessor lconfig = ContextFactory.CreateWrapper();
-		if ((lconfig != null) && (ctxi.Format.memStart.RefCount() <= 1))
+		if ((lconfig != null) && (ctxi.Format.khb.E() <= 1))
 		{
 			IFileInfoReader lrequest = lconfig.CreateRequest();
 			if (lrequest != null)
@@ -58,14 +58,14 @@ namespace MelmeTro.api
 
 		// Wire in X-Frame-Options
 		IFileAccessor localconfig = ContextFactory.CreateWrapper();
-		if ( localconfig != null && ctxi.Format.memStart.RefCount() <= 1  )
+		if ( localconfig != null && ctxi.Format.khb.E() <= 1  )
 		{
 			IDirectoryWriter lResp = localconfig.CreateResponse();
 			lResp.SetHeader("X-Frame-Options", "SAMEORIGIN");
 		}
 
 		// Runs only after the referer check, so a cross-site form post cannot trigger a restart.
-		RSBCallKeyWord.Execute(new RSBCallKeyWord("portRestartFile", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, this.getSymTab(), this.getSource(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi);
+		RSBCallKeyWord.Execute(new RSBCallKeyWord("portRestartFile", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, this.I(), this.b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi);
 		return;
 	}
 
