@@ -477,7 +477,7 @@ namespace FenreNix
 			try
 			{
 				Encryptor = new AesCtrKeystream(CipherKey);
-				Hmac = new ZipAesHmac(MacKey);
+				Hmac = new xc(MacKey);
 				PpmdEncoderStream.ResetAlgorithm<HashAlgorithm>(Hmac, 648, 648);
 			}
 			catch (Exception ex)
@@ -498,7 +498,7 @@ namespace FenreNix
 
 		internal AesCtrKeystream Encryptor = null;
 
-		internal ZipAesHmac Hmac = null;
+		internal xc Hmac = null;
 
 		internal int BytesWritten = 0;
 
