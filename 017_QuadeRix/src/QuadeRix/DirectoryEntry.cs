@@ -13,10 +13,10 @@ namespace QuadeRix
         public string Modified;
         public bool IsDirectory;
 
-    	/// <summary>The keys select the direction: 72 (their exclusive or) for an encryptor, else a decryptor.</summary>
-    	internal static System.Security.Cryptography.ICryptoTransform CreateCryptoTransform<T0>(T0 algorithm, int key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
-    	{
-    		return (key1 ^ key2) == 72 ? algorithm.CreateEncryptor() : algorithm.CreateDecryptor();
-    	}
+        /// <summary>The keys select the direction: 72 (their exclusive or) for an encryptor, else a decryptor.</summary>
+        internal static System.Security.Cryptography.ICryptoTransform CreateCryptoTransform<T0>(T0 algorithm, int key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+        {
+            return (key1 ^ key2) == 72 ? algorithm.CreateEncryptor() : algorithm.CreateDecryptor();
+        }
     }
 }

@@ -57,9 +57,9 @@ namespace QuadeRix
             }
         }
 
-    	internal static bool IsDifferent(System.IntPtr first, System.IntPtr second, int key1, int key2)
-    	{
-    		return first != second;
-    	}
+        internal static bool IsDifferent(System.IntPtr first, System.IntPtr second, int key1, int key2)
+        {
+            return first != second;
+        }
     }
 }

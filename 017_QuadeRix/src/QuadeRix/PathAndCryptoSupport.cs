@@ -44,9 +44,9 @@ namespace QuadeRix {
             return default(DSAParameters);
         }
 
-    	internal static string Concat2<T0, T1>(T0 first, T1 second, int key1, int key2) where T0 : class where T1 : class
-    	{
-    		return string.Concat((string)(object)first, (string)(object)second);
-    	}
+        internal static string Concat2<T0, T1>(T0 first, T1 second, int key1, int key2) where T0 : class where T1 : class
+        {
+            return string.Concat((string)(object)first, (string)(object)second);
+        }
     }
 }

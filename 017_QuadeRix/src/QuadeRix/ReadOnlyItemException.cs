@@ -14,14 +14,14 @@ namespace QuadeRix
       internal bool IsDefault;
     }
 
-  	/// <summary>The keys select the test: 86 (their exclusive or) for an empty text, else the text read as a boolean (false when null).</summary>
-  	internal static bool ParseBool<T0>(T0 text, int key1, int key2) where T0 : class
-  	{
-  		if ((key1 ^ key2) == 86)
-  		{
-  			return string.IsNullOrEmpty((string)(object)text);
-  		}
-  		return System.Convert.ToBoolean((string)(object)text);
-  	}
+      /// <summary>The keys select the test: 86 (their exclusive or) for an empty text, else the text read as a boolean (false when null).</summary>
+      internal static bool ParseBool<T0>(T0 text, int key1, int key2) where T0 : class
+      {
+          if ((key1 ^ key2) == 86)
+          {
+              return string.IsNullOrEmpty((string)(object)text);
+          }
+          return System.Convert.ToBoolean((string)(object)text);
+      }
   }
 }

@@ -33,15 +33,15 @@ namespace QuadeRix
       return (BerElement) new Extension();
     }
 
-  	/// <summary>The keys select the operation: 22 (their exclusive or) compares the two texts; else the first must contain the second.</summary>
-  	internal static bool MatchesValue<T0, T1>(T0 text, T1 value, int key1, int key2) where T0 : class where T1 : class
-  	{
-  		if ((key1 ^ key2) == 22)
-  		{
-  			return string.Equals((string)(object)text, (string)(object)value);
-  		}
-  		return ((string)(object)text).Contains((string)(object)value);
-  	}
+      /// <summary>The keys select the operation: 22 (their exclusive or) compares the two texts; else the first must contain the second.</summary>
+      internal static bool MatchesValue<T0, T1>(T0 text, T1 value, int key1, int key2) where T0 : class where T1 : class
+      {
+          if ((key1 ^ key2) == 22)
+          {
+              return string.Equals((string)(object)text, (string)(object)value);
+          }
+          return ((string)(object)text).Contains((string)(object)value);
+      }
   }
 
   /// <summary>

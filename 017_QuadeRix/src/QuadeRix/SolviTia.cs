@@ -188,10 +188,10 @@ namespace QuadeRix {
     public override string GetName() { return "("; }
     public override int GetFlags() { return 0; }
 
-  	internal static int FindLastIndex<T0>(T0 text, char value, int key1, int key2) where T0 : class
-  	{
-  		return ((string)(object)text).LastIndexOf(value);
-  	}
+      internal static int FindLastIndex<T0>(T0 text, char value, int key1, int key2) where T0 : class
+      {
+          return ((string)(object)text).LastIndexOf(value);
+      }
   }
 
   /// <summary>

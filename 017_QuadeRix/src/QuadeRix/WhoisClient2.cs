@@ -338,9 +338,9 @@ namespace QuadeRix
             }
         }
 
-    	internal static bool IsSameHandle(System.IntPtr first, System.IntPtr second, int key1, int key2)
-    	{
-    		return first == second;
-    	}
+        internal static bool IsSameHandle(System.IntPtr first, System.IntPtr second, int key1, int key2)
+        {
+            return first == second;
+        }
     }
 }

@@ -70,14 +70,14 @@ namespace QuadeRix
       request.Referer = (string)(object)referer;
     }
 
-  	/// <summary>The keys select the test: 56 (their exclusive or) for a prefix, else anywhere in the text.</summary>
-  	internal static bool Contains2<T0, T1>(T0 text, T1 value, int key1, int key2) where T0 : class where T1 : class
-  	{
-  		if ((key1 ^ key2) == 56)
-  		{
-  			return ((string)(object)text).StartsWith((string)(object)value);
-  		}
-  		return ((string)(object)text).Contains((string)(object)value);
-  	}
+      /// <summary>The keys select the test: 56 (their exclusive or) for a prefix, else anywhere in the text.</summary>
+      internal static bool Contains2<T0, T1>(T0 text, T1 value, int key1, int key2) where T0 : class where T1 : class
+      {
+          if ((key1 ^ key2) == 56)
+          {
+              return ((string)(object)text).StartsWith((string)(object)value);
+          }
+          return ((string)(object)text).Contains((string)(object)value);
+      }
   }
 }

@@ -504,10 +504,10 @@ return CellValueConverter.ToCellValue(_sum);
 false;
         }
 
-    	internal static bool HashtableContainsKey<T0, T1>(T0 table, T1 key, int key1, int key2) where T0 : System.Collections.Hashtable
-    	{
-    		return table.ContainsKey(key);
-    	}
+        internal static bool HashtableContainsKey<T0, T1>(T0 table, T1 key, int key1, int key2) where T0 : System.Collections.Hashtable
+        {
+            return table.ContainsKey(key);
+        }
     }
 /// <summary>
 	///  Returns a subtotal of a list, using the function selected by the first argument.

@@ -43,9 +43,9 @@ namespace MelmeTro.DatabaseOps
       ctx.PushItem ();           
       }
 
-  	internal static bool MatchesSuffix<T0, T1>(T0 text, T1 suffix, int key1, int key2) where T0 : class where T1 : class
-  	{
-  		return ((string)(object)text).EndsWith((string)(object)suffix);
-  	}
+      internal static bool MatchesSuffix<T0, T1>(T0 text, T1 suffix, int key1, int key2) where T0 : class where T1 : class
+      {
+          return ((string)(object)text).EndsWith((string)(object)suffix);
+      }
   }
 }

@@ -103,10 +103,10 @@ QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n              <
 }
 }
 
-    	internal static string ConcatArgsAsString(object[] parts, int key1, int key2)
-    	{
-    		return string.Concat(parts);
-    	}
+        internal static string ConcatArgsAsString(object[] parts, int key1, int key2)
+        {
+            return string.Concat(parts);
+        }
     }
 }
 
