@@ -1,0 +1,129 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using MelmeTro.FeedFormatters;
+using MelmeTro.Formatters;
+using Xunit;
+
+namespace MelmeTro.Server.Tests
+{
+    public class Part020Tests
+    {
+        // The engine calls a value formatter through RSBFormatter with the attribute's values.
+        private static string Run(RSBFormatter formatter, string value, params string[] param)
+        {
+            return formatter.Format(new[] { value }, param);
+        }
+
+        [Fact]
+        public void DateFormattersAddReadAndCompareTheRightParts()
+        {
+            Assert.Equal("2024-02-01", Run(new dateadd(), "2024-01-31 10:00:00", "day", "1", "yyyy-MM-dd"));
+            Assert.Equal("2024-01-31 11", Run(new dateadd(), "2024-01-31 10:00:00", "hour", "1", "yyyy-MM-dd HH"));
+            Assert.Equal("2024-02-29", Run(new dateadd(), "2024-01-29", "MONTH", "1", "yyyy-MM-dd"));
+            Assert.Equal("3", Run(new month(), "2024-03-15 10:20:00"));
+            Assert.Equal("2024", Run(new year(), "2024-03-15"));
+            Assert.Equal("4", Run(new weekday(), "2024-03-15"));
+            Assert.Equal("36", Run(new datediff(), "2024-01-02 12:00:00", "hour", "2024-01-01 00:00:00"));
+            Assert.Equal("true", Run(new isleap(), "2024"));
+            Assert.Equal("false", Run(new isleap(), "2023"));
+        }
+
+        [Fact]
+        public void NumberFormattersFallBackToTheirDefaultsOnText()
+        {
+            Assert.Equal("2.5", Run(new abs(), "-2.5"));
+            Assert.Equal("6", Run(new AddBase(), "5", "x"));
+            Assert.Equal("6", Run(new AddBase(), "5"));
+            Assert.Equal("4", new arraymedian().Format(new[] { "9", "1", "5", "3" }, new string[0]));
+            Assert.Equal("2", new arrayaverage().Format(new[] { "2", "4", "x" }, new string[0]));
+            Assert.Equal("true", Run(new isgreater(), "10", "9"));
+        }
+
+        [Fact]
+        public void StringFormattersEscapeForTheirTargets()
+        {
+            Assert.Equal("say \"\"hi\"\" now", Run(new csvescape(), "say \"hi\"\nnow"));
+            Assert.Equal("\"a\\\"b\"", Run(new jsonescape(), "a\"b"));
+            Assert.Equal("a&lt;b&gt;", Run(new htmlencode(), "a<b>"));
+            Assert.Equal("x&nbsp;y", Run(new htmlencode(), "x y", "true"));
+            Assert.Equal("b", Run(new lsplit(), "a,b,c", ",", "2"));
+            Assert.Equal("c", Run(new lsplit(), "a,b,c", ",", "-1"));
+        }
+
+        [Fact]
+        public void WrongArgumentsAreReportedAsRSBExceptionNamingTheFormatter()
+        {
+            RSBException e = Assert.Throws<RSBException>(() => Run(new dateadd(), "2024-01-31", "fortnight", "1"));
+            Assert.Contains("Wrong interval", e.Message);
+            e = Assert.Throws<RSBException>(() => new abs().Format(new[] { "1", "2" }, new string[0]));
+            Assert.Contains("single valued", e.Message);
+            e = Assert.Throws<RSBException>(() => new abs().Format(new string[] { null }, new string[0]));
+            Assert.Contains("does not exist", e.Message);
+            Assert.Throws<RSBException>(() => Run(new lsplit(), "a,b", ","));
+        }
+
+        [Fact]
+        public void CsvFeedFormatterWritesAHeaderThenOneQuotedLinePerItem()
+        {
+            GalveMexFormatter csv = new csv();
+            string output = csv.FeedStart(new FakeItem(), new string[0])
+                + csv.FormatItem(new FakeItem("name", "a.txt", "size", "12", "_hidden", "x"))
+                + csv.FormatItem(new FakeItem("name", "b\r\n.txt", "size", "3"))
+                + csv.FeedEnd();
+            Assert.Equal("\"name\",\"size\"\r\n\"a.txt\",\"12\"\r\n\"b.txt\",\"3\"\r\n", output);
+        }
+
+        [Fact]
+        public void JsonFeedFormatterWritesOneObjectPerItemWithNumericAttributesUnquoted()
+        {
+            GalveMexFormatter json = new tojsonitemlist();
+            string output = json.FeedStart(new FakeItem("attrs", "name size", "numeric", "size"), new string[0])
+                + json.FormatItem(new FakeItem("name", "a", "size", "12"))
+                + json.FormatItem(new FakeItem("name", "b\"", "size", "3"))
+                + json.FeedEnd();
+            Assert.Equal("[{\"name\":\"a\",\"size\":12},{\"name\":\"b\\\"\",\"size\":3}]", output.Replace("\n", "").Replace("\t", ""));
+        }
+    }
+
+    /// <summary>
+    /// An item as the engine hands it to a formatter: named attributes, each with its values.
+    /// </summary>
+    internal class FakeItem : RSBItem
+    {
+        private readonly List<string> names = new List<string>();
+        private readonly Dictionary<string, List<string>> values = new Dictionary<string, List<string>>();
+
+        public FakeItem(params string[] pairs)
+        {
+            for (int i = 0; i < pairs.Length; i += 2) AppendAttr(pairs[i], pairs[i + 1]);
+        }
+
+        public string GetAttr(string attr) { return GetAttr(attr, 0); }
+        public string GetAttr(string attr, int index) { List<string> v; return values.TryGetValue(attr, out v) && index < v.Count ? v[index] : null; }
+        public int GetAttrCount(string attr) { List<string> v; return values.TryGetValue(attr, out v) ? v.Count : 0; }
+        public string[] ListAttrs() { return names.ToArray(); }
+        public string[] ListAttrs(string prefix) { return prefix == "*" ? ListAttrs() : names.FindAll(n => n.StartsWith(prefix)).ToArray(); }
+        public void SetAttr(string name, string value) { if (!values.ContainsKey(name)) names.Add(name); values[name] = new List<string> { value }; }
+        public void AppendAttr(string name, string value) { if (!values.ContainsKey(name)) { names.Add(name); values[name] = new List<string>(); } values[name].Add(value); }
+        public void CopyFrom(RSBItem item) { foreach (string n in item.ListAttrs()) for (int i = 0; i < item.GetAttrCount(n); i++) AppendAttr(n, item.GetAttr(n, i)); }
+
+        public string GetNamespace(string prefix) { throw new NotSupportedException(); }
+        public void SetNamespace(string prefix, string ns) { throw new NotSupportedException(); }
+        public void SetAttr(string name, string value, int index) { throw new NotSupportedException(); }
+        public void SetAttr(int index, string value) { throw new NotSupportedException(); }
+        public void SetAttr(int index, string value, int arrayIndex) { throw new NotSupportedException(); }
+        public void ClearAttrs(string prefix) { throw new NotSupportedException(); }
+        public void UseVectorItem(bool type) { throw new NotSupportedException(); }
+        public bool IsVectorItem() { return false; }
+        public Hashtable GetKeyIndex() { throw new NotSupportedException(); }
+        public void SetKeyIndex(Hashtable h) { throw new NotSupportedException(); }
+        public ArrayList GetValues() { throw new NotSupportedException(); }
+        public void SetValues(ArrayList v) { throw new NotSupportedException(); }
+        public int GetAttrIndex(string attr) { return names.IndexOf(attr); }
+        public void SetAttrValues(string name, ArrayList value) { throw new NotSupportedException(); }
+        public string GetAttr(int index) { return GetAttr(names[index]); }
+        public string GetAttr(int index, int arrayIndex) { return GetAttr(names[index], arrayIndex); }
+        public int GetAttrCount(int index) { return GetAttrCount(names[index]); }
+    }
+}
