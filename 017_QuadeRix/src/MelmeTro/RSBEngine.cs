@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Text;
 using System.Web;
@@ -87,6 +88,10 @@ public class RSBEngine : IDisposable {
 
   public RSBItem CreateItem() {
     return context.CreateItem();
+  }
+
+  public void SetInput(Hashtable args) {
+    appHost.ApplyInputParams(context, args);
   }
 
   public void SetInput(RSBItem args) {
