@@ -92,6 +92,7 @@ namespace MelmeTro.Server.Tests
     internal class FakeItem : RSBItem
     {
         private readonly List<string> names = new List<string>();
+        public string Title;
         private readonly Dictionary<string, List<string>> values = new Dictionary<string, List<string>>();
 
         public FakeItem(params string[] pairs)
