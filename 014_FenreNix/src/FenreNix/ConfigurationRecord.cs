@@ -4,6 +4,13 @@ namespace FenreNix {
     /// in a ListenerConfig rather than in own fields.
     /// </summary>
     internal sealed class ConfigurationRecord {
+        /// <summary>
+        /// The length of a text.
+        /// </summary>
+        internal static int GetHeaderIndex<T0>(T0 text, int key1, int key2) where T0 : class {
+            return ((string)(object)text).Length;
+        }
+
         private byte[] payload;
 
         private string contentType;

@@ -1017,6 +1017,16 @@ namespace FenreNix
     }
     internal sealed class IntStack
     {
+        /// <summary>
+        /// The full path of a folder, ending in a separator, so that a relative path can follow
+        /// it directly.
+        /// </summary>
+        internal static string ResolveFullPath(string path, int key1, char key2)
+        {
+            string full = System.IO.Path.GetFullPath(path);
+            return full.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) ? full : full + System.IO.Path.DirectorySeparatorChar;
+        }
+
         private const int InitialCapacity = 16;
         private int capacity;
         private ContentCodec.Cursor cursor;

@@ -568,6 +568,10 @@ internal OperationState()
 	
 	internal sealed class DsaPrivateKeySpec : KeySpec
 	{
+		internal static int D(System.Diagnostics.FileVersionInfo info, int key1, int key2) {
+			return info.FileBuildPart;
+		}
+
 		private BigIntegerWrapper prime;
 
 		private BigIntegerWrapper subprime;
