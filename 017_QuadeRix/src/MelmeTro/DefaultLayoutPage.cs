@@ -1,23 +1,24 @@
 namespace MelmeTro
 {
 	/// <summary>
-	/// Shared layout page: runs the config and header includes, renders the page's own content,
-	/// then the footer include, all against the same script context.
+	/// Shared layout page of the web root (the compiled ".rst", which RSBTemplate wraps around each
+	/// page of the root folder): runs the config and header includes, renders the page's own
+	/// content, then the footer include, all against the same script context.
 	/// </summary>
-	internal sealed class DefaultLayoutPage : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver
+	internal sealed class _rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver
 	{
 		/// <summary>
 		/// Same base arguments as the help pages; the "*" is passed through unchanged.
 		/// </summary>
-		public DefaultLayoutPage() : base(null, null, null, "*") {}
+		public _rst() : base(null, null, null, "*") {}
 
 		protected internal override void Exec(QuadeRix.ScriptContext ctxi)
 		{
 			QuadeRix.IFileAccessor opctx_3 = QuadeRix.ContextFactory.CreateWrapper();
 
-			// The header is only set when a wrapper exists and this format value is at most 1;
+			// The header is only set when a wrapper exists and this keyword depth is at most 1;
 			// otherwise rendering continues without it.
-			if (opctx_3 != null && ctxi.Format.khb.E() <= 1)
+			if (opctx_3 != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				QuadeRix.IDirectoryWriter http_1 = opctx_3.CreateResponse();
 				// Set before any include writes output, so the header goes out ahead of the body.

@@ -37,7 +37,7 @@ namespace MelmeTro.api
 			
 			IFileAccessor context = ContextFactory.CreateWrapper();
 			if(context != null 
-					&& ctxi.Format.khb.E() <= 1)
+					&& ctxi.Format.Validity.Depth() <= 1)
 			{
 				IFileInfoReader request = context.CreateRequest();
 				if(request != null)
@@ -45,7 +45,7 @@ namespace MelmeTro.api
 					string referer = request.GetFormValue("referer");
 					string host = request.GetFormValue("host");
 					bool accepted = !RsbUtilities.IsNullOrEmpty(referer) && 
-						Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", host == null ? "" : host, 607, 632), 315, 300);
+						QuadeRix.Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", host == null ? "" : host, 607, 632), 315, 300);
 					if(!accepted)
 					{
 						IDirectoryWriter response = context.CreateResponse();
@@ -59,7 +59,7 @@ namespace MelmeTro.api
 			}
 			IFileAccessor context2 = ContextFactory.CreateWrapper();
 			if(context2 != null 
-					&& ctxi.Format.khb.E() <= 1)
+					&& ctxi.Format.Validity.Depth() <= 1)
 			{
 				IDirectoryWriter response2 = context2.CreateResponse();
 				if(response2 != null)

@@ -41,7 +41,7 @@ namespace MelmeTro.api
 			
 			IFileAccessor context = ContextFactory.CreateWrapper();
 			if(context != null 
-					&& ctxi.Format.khb.E() <= 1)
+					&& ctxi.Format.Validity.Depth() <= 1)
 			{
 				IFileInfoReader request = context.CreateRequest();
 				if(request != null)
@@ -49,7 +49,7 @@ namespace MelmeTro.api
 					string referer = request.GetFormValue("referer");
 					string host = request.GetFormValue("host");
 					bool accepted = !RsbUtilities.IsNullOrEmpty(referer) && 
-						Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", host == null ? "" : host, 374, 337), 998, 1009);
+						QuadeRix.Extensions.MatchesValue<string, string>(referer, PathAndCryptoSupport.JoinPaths<string, string>("://", host == null ? "" : host, 374, 337), 998, 1009);
 					if(!accepted)
 					{
 						IDirectoryWriter response = context.CreateResponse();
@@ -63,7 +63,7 @@ namespace MelmeTro.api
 			}
 			IFileAccessor context2 = ContextFactory.CreateWrapper();
 			if(context2 != null 
-					&& ctxi.Format.khb.E() <= 1)
+					&& ctxi.Format.Validity.Depth() <= 1)
 			{
 				IDirectoryWriter response2 = context2.CreateResponse();
 				if(response2 != null)
@@ -118,13 +118,13 @@ namespace MelmeTro.api
 
 		private void AddFiles(ScriptContext ctxi)
 		{
-			SetTag.AddLanguageEntry(new SetTag(null,"Overwrite","false",null,null),ctxi);
+			SetTag.Execute(new SetTag(null,"Overwrite","false",null,null),ctxi);
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("portSetFiles",null,null, "_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,true, null, null, null, null,null),ctxi);
 		}
 
 		private void OverwriteFiles(ScriptContext ctxi)
 		{
-			SetTag.AddLanguageEntry(new SetTag(null,"Overwrite","true",null,null),ctxi);
+			SetTag.Execute(new SetTag(null,"Overwrite","true",null,null),ctxi);
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("portSetFiles",null,null, "_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,true, null, null, null, null,null),ctxi);
 		}
 

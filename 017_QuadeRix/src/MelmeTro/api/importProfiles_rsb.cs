@@ -37,7 +37,7 @@ internal sealed class importProfiles_rsb : HelpPageBase, IKeywordResolver
 	protected internal override void Exec(ScriptContext ctxi)
 	{
 	  IFileAccessor  accessor;
-	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1)
+	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1)
 	  { 
 		  IFileInfoReader  request;
 		  if ((request = accessor.CreateRequest()) != null)
@@ -56,7 +56,7 @@ internal sealed class importProfiles_rsb : HelpPageBase, IKeywordResolver
 			  }
 		  }
 	  }
-	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1)
+	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1)
 	  { 
 		  IDirectoryWriter  response;
 		  response = accessor.CreateResponse();
@@ -66,11 +66,11 @@ internal sealed class importProfiles_rsb : HelpPageBase, IKeywordResolver
 		// rsb:post action=""
 		HelpPageBase  post = new HelpPageBase("post", null, null, "*", delegate(ScriptContext ctxi_1) 
 		{
-			RSBCallKeyWord.Execute(new RSBCallKeyWord("portImportProfiles",null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, true), ctxi_1);
+			RSBCallKeyWord.Execute(new RSBCallKeyWord("portImportProfiles",null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi_1);
 		}, null, null);
 	  post.v(b());
 	  post.L(I());
-		HelpPageBase.H(post, ctxi);
+		HelpPageBase.ApplyContext(post, ctxi);
 	}
 		
 	public HelpPageBase GetRootKeyWord()
@@ -82,7 +82,7 @@ internal sealed class importProfiles_rsb : HelpPageBase, IKeywordResolver
 	
 	public void ExecRSB(ScriptContext ctxi)
 	{
-		HelpPageBase.H(this, ctxi);
+		HelpPageBase.ApplyContext(this, ctxi);
 	}
 }
 }

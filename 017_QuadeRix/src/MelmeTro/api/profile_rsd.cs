@@ -53,7 +53,7 @@ namespace MelmeTro.api {
     /// </summary>
     protected internal override void Exec (ScriptContext ctxi) {
       IFileAccessor accessor = ContextFactory.CreateWrapper();
-      if ((accessor != null && ctxi.Format.khb.E() <= 1)) {
+      if ((accessor != null && ctxi.Format.Validity.Depth() <= 1)) {
         IFileInfoReader request = accessor.CreateRequest();
         if ((request != null)) {
           string referer = request.GetFormValue("referer");
@@ -75,7 +75,7 @@ namespace MelmeTro.api {
       IFileAccessor headerAccessor = ContextFactory.CreateWrapper();
       // The header is set before either block writes output. SAMEORIGIN keeps the response out of
       // frames from other origins.
-      if ((headerAccessor != null && ctxi.Format.khb.E() <= 1)) {
+      if ((headerAccessor != null && ctxi.Format.Validity.Depth() <= 1)) {
         IDirectoryWriter response = headerAccessor.CreateResponse();
         response.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }
@@ -83,16 +83,16 @@ namespace MelmeTro.api {
       HelpPageBase getBlock = new HelpPageBase("get", null, null, "*", new ItemCallback(delegate (ScriptContext ctxi_1) { RSBCallKeyWord.Execute(new RSBCallKeyWord(@"portGetProfile", null, null, @"_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, true, (ItemCallback)null, (ItemCallback)null, (ItemCallback)null, (ItemCallback)null, (ErrorCallback)null), ctxi_1); return; }), (ErrorCallback)null, (ItemCallback)null);
       getBlock.v(b());
       getBlock.L(I());
-      HelpPageBase.H(getBlock, ctxi);
+      HelpPageBase.ApplyContext(getBlock, ctxi);
       // Bound to put, merge and patch; all three are handled the same way by portSetProfile.
       HelpPageBase setBlock = new HelpPageBase("put,merge,patch", null, null, "*", new ItemCallback(delegate (ScriptContext ctxi_1) { RSBCallKeyWord.Execute(new RSBCallKeyWord(@"portSetProfile", null, null, @"_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, true, (ItemCallback)null, (ItemCallback)null, (ItemCallback)null, (ItemCallback)null, (ErrorCallback)null), ctxi_1); return; }), (ErrorCallback)null, (ItemCallback)null);
       setBlock.v(b());
       setBlock.L(I());
-      HelpPageBase.H(setBlock, ctxi);
+      HelpPageBase.ApplyContext(setBlock, ctxi);
     }
 
     public HelpPageBase GetRootKeyWord () { return this; }
-    public void ExecRSB (ScriptContext ctxi) { HelpPageBase.H(this, ctxi); }
+    public void ExecRSB (ScriptContext ctxi) { HelpPageBase.ApplyContext(this, ctxi); }
     /// <summary>
     /// Each call returns a new generator, which the caller owns and must dispose. The extra
     /// arguments are ignored.

@@ -26,9 +26,9 @@ namespace MelmeTro.includes
 			InputStream	savedInput = null
 			;
 			IFileAccessor	accessor = ContextFactory.CreateWrapper();
-    		// The frame header is only set when a wrapper exists and khb.E() is at most 1; with no
+    		// The frame header is only set when a wrapper exists and Validity.Depth() is at most 1; with no
     		// wrapper the page still renders, just without the header.
-    		if (!(accessor == null || ctxi.Format.khb.E() > 1)) {response = accessor.CreateResponse();  response.SetHeader("X-Frame-Options", "SAMEORIGIN");}
+    		if (!(accessor == null || ctxi.Format.Validity.Depth() > 1)) {response = accessor.CreateResponse();  response.SetHeader("X-Frame-Options", "SAMEORIGIN");}
     
 			PrintElement.WriteOutput(new PrintElement(@"<!DOCTYPE html PUBLIC ""-//W3C//DTD XHTML 1.0 Transitional//EN"" ""http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd"">", false,false), ctxi);
 			PrintElement.WriteOutput(new PrintElement(@"
@@ -44,7 +44,7 @@ namespace MelmeTro.includes
 				ctxi.SetConfigField(me);
 				// "page" is set to the UTF-8 text of the buffer, which is empty here because
 				// nothing is written between the swap and this call.
-				SetTag.AddLanguageEntry(new SetCodeTag("page", null, 
+				SetTag.Execute(new SetCodeTag("page", null, 
 				FileUtils.BytesToUtf8(me.ToArray()), 
 				null, null), ctxi);
 			}
@@ -54,7 +54,7 @@ namespace MelmeTro.includes
 			}
 			// page.linkbase keeps its current value if it has one; "def" with no argument falls
 			// back to a default, so every later asset URL can prefix it safely.
-			SetTag.AddLanguageEntry(new SetTag(null, "page.linkbase",
+			SetTag.Execute(new SetTag(null, "page.linkbase",
 			@"[page.linkbase | def]", 
 			null, null), ctxi);
     		PrintElement.WriteOutput(new PrintElement(@"
@@ -189,7 +189,7 @@ namespace MelmeTro.includes
 		{
 			HelpPageBase keyword = this;return keyword;
 		}
-		public void ExecMIROREL(ScriptContext ctxi)
+		public void ExecRSB(ScriptContext ctxi)
 		{
 			HelpPageBase.ApplyContext(this, ctxi);
 		}
@@ -218,8 +218,8 @@ namespace MelmeTro.includes
 			;
 			IFileAccessor	accessor = ContextFactory.CreateWrapper();
     		// Same frame-header rule as the page header: only set when a wrapper exists and
-    		// khb.E() is at most 1.
-    		if (!(accessor == null || ctxi.Format.khb.E() > 1)) {response = accessor.CreateResponse();  response.SetHeader("X-Frame-Options", "SAMEORIGIN");}
+    		// Validity.Depth() is at most 1.
+    		if (!(accessor == null || ctxi.Format.Validity.Depth() > 1)) {response = accessor.CreateResponse();  response.SetHeader("X-Frame-Options", "SAMEORIGIN");}
     
 			// The hidden password input is marked no-submit and appears to be there to absorb
 			// browser password autofill so it does not land on the real fields. The portid input
@@ -361,7 +361,7 @@ namespace MelmeTro.includes
 		{
 			HelpPageBase keyword = this;return keyword;
 		}
-		public void ExecMIROREL(ScriptContext ctxi)
+		public void ExecRSB(ScriptContext ctxi)
 		{
 			HelpPageBase.ApplyContext(this, ctxi);
 		}

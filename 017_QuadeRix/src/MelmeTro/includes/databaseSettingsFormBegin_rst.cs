@@ -21,8 +21,8 @@ internal sealed class databaseSettingsFormBegin_rst: HelpPageBase,IKeywordResolv
 #region SUPPORT!
 
 protected internal override void Exec(ScriptContext ctxi) {
-IFileAccessor fileAccessor=ContextFactory.GetCurrentContext();
-bool skip=(fileAccessor==null)||(ctxi.Format.khb.E()>1);
+IFileAccessor fileAccessor=ContextFactory.CreateWrapper();
+bool skip=(fileAccessor==null)||(ctxi.Format.Validity.Depth()>1);
 if(!skip){
 IDirectoryWriter response=fileAccessor.CreateResponse();
 response.SetHeader("X-Frame-Options","SAMEORIGIN");
@@ -37,7 +37,7 @@ public HelpPageBase GetRootKeyWord() {
  return this;
 }
 public void ExecRSB(ScriptContext ctxi) {
-H(this, ctxi);
+ApplyContext(this, ctxi);
 }
 
 #endregion

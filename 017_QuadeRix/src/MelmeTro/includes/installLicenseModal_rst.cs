@@ -16,7 +16,7 @@ protected internal override void Exec(ScriptContext ctxi) {{
 	{
 	var ctx = ContextFactory.CreateWrapper();
 	{
-		var func = ctx == null || ctxi.Format.khb.E() > 1;
+		var func = ctx == null || ctxi.Format.Validity.Depth() > 1;
 		if(!func) {
 			var hoe = ctx.CreateResponse();
 			hoe.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -84,17 +84,17 @@ protected internal override void Exec(ScriptContext ctxi) {{
 				// install.
 				if(IfStatement.Evaluate(new IfStatement((string)null, (string)null, "notnull", (string)null, "'[_about.env | tolower]' == 'net'", (string)null), ctxi)) {
 					{
-					SetTag.AddLanguageEntry(new SetTag((string)null, "install.product", "[app.licprod]-A", (string)null, (string)null), ctxi);
+					SetTag.Execute(new SetTag((string)null, "install.product", "[app.licprod]-A", (string)null, (string)null), ctxi);
 					}
 					{
-					SetTag.AddLanguageEntry(new SetTag((string)null, "install.file", "[app.licfile]", (string)null, (string)null), ctxi);
+					SetTag.Execute(new SetTag((string)null, "install.file", "[app.licfile]", (string)null, (string)null), ctxi);
 					}
 				} else {
 					{
-					SetTag.AddLanguageEntry(new SetTag((string)null, "install.product", "[app.licprod]-V", (string)null, (string)null), ctxi);
+					SetTag.Execute(new SetTag((string)null, "install.product", "[app.licprod]-V", (string)null, (string)null), ctxi);
 					}
 					{
-					SetTag.AddLanguageEntry(new SetTag((string)null, "install.file", "[app.licfile | tolower]", (string)null, (string)null), ctxi);
+					SetTag.Execute(new SetTag((string)null, "install.file", "[app.licfile | tolower]", (string)null, (string)null), ctxi);
 					}
 				}
 			}

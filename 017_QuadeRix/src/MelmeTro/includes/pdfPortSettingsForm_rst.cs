@@ -15,7 +15,7 @@ namespace MelmeTro.includes
             QuadeRix.IFileAccessor head_rsbvariable_ = QuadeRix.ContextFactory.CreateWrapper();
             QuadeRix.IDirectoryWriter vttsvar_header;
             if ((((head_rsbvariable_ != null) 
-                        && ctxi.Format.khb.E() <= 1)))
+                        && ctxi.Format.Validity.Depth() <= 1)))
             {
                 vttsvar_header = head_rsbvariable_.CreateResponse();
                 vttsvar_header.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -50,7 +50,7 @@ namespace MelmeTro.includes
                 // Clears any input item left by earlier calls so pdfportListTemplate receives only
                 // the port id set next.
                 QuadeRix.UnsetElement.Unset(new QuadeRix.UnsetElement("input", null, null), ctxi);
-                QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "input.portid", "[port.portid]", null, null), ctxi);
+                QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "input.portid", "[port.portid]", null, null), ctxi);
                 string vttsvar_path = "pdfportListTemplate";
                 string vttsvar_oinput = "input";
                 string vttsvar_odata = "out1";

@@ -8,7 +8,7 @@ namespace MelmeTro.includes {
       QuadeRix.IDirectoryWriter response = null;
       // The frame header is only set when a response wrapper is available and the shown condition
       // allows it. Otherwise the page renders without it.
-      bool skip = (fileAccessor == null) || (ctxi.Format.khb.E() > 1);
+      bool skip = (fileAccessor == null) || (ctxi.Format.Validity.Depth() > 1);
       if (!skip) {
         response = fileAccessor.CreateResponse();
         // SAMEORIGIN lets only pages from the same origin embed this page in a frame.
@@ -33,11 +33,11 @@ namespace MelmeTro.includes {
         QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n          pageLength: [_session.recordsperpage],", false, false), ctxi);
       }
       QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n      rowCallback: function (row, data) {\r\n        if (data\\[\"status\"\\] == \"Receive Error\") {\r\n          $(row).children(\".status\").addClass(\"text-danger\");\r\n        } else if (data\\[\"status\"\\] == \"Receive Warning\" || data\\[\"status\"\\] == \"Processing\") {\r\n          $(row).children(\".status\").addClass(\"text-warning\");\r\n        } else if (data\\[\"status\"\\] == \"Received\") {\r\n          $(row).children(\".status\").addClass(\"text-success\");\r\n        }\r\n        $(row).children(\"td:first\").html(\'<input type=\"checkbox\">\').click(rsb.portsReceive.inToggleSelected);\r\n        if (data\\[\"messageid\"\\] != null) {", false, false), ctxi);
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "infocheckvalue", "~x12~excel~edifact~openpgp~", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "infocheckvalue", "~x12~excel~edifact~openpgp~", null, null), ctxi);
       // inforesult is "true" when the port type is absent from the tilde list (lfind gives -1) and
       // "false" when present. The tildes keep matches whole: "x12" finds "~x12~", but "x1" would
       // not match. For example, an edifact port gets "false".
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "inforesult", "[infocheckvalue | lfind(~[port.porttype | toLower]~) | equals(-1, \"true\", \"false\")]", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "inforesult", "[infocheckvalue | lfind(~[port.porttype | toLower]~) | equals(-1, \"true\", \"false\")]", null, null), ctxi);
       QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n          var logInfo = $(\\[\r\n            $(\'<input type=\"hidden\" name=\"messageid\"/>\').val(data\\[\"messageid\"\\])\\[0\\],\r\n            $(\'<input type=\"hidden\" name=\"direction\" value=\"Receive\"/>\')\\[0\\],\r\n            $(\'<input type=\"hidden\" name=\"filename\"/>\').val(data\\[\"filename\"\\])\\[0\\],\r\n            $(\'<input type=\"hidden\" name=\"filepath\"/>\').val(data\\[\"filepath\"\\])\\[0\\]\r\n          \\]);", false, false), ctxi);
       // For the listed types ("false"), the second cell only holds the hidden inputs. Every other
       // type also gets the plus icon, the details click and the message-info click.
@@ -58,8 +58,8 @@ namespace MelmeTro.includes {
       // Delete because the redrawn rows start unchecked. drawCallback also clears the toggle-all
       // box so it matches.
       QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n        }\r\n      },\r\n      order: \\[\\[ 2, \'desc\' \\]\\],\r\n      columns: \\[\r\n        {\r\n          orderable: false,\r\n          width: \"5px\",\r\n          data: null,\r\n          className: \"details-control center\",\r\n        },\r\n        {\r\n          orderable: false,\r\n          width: \"5px\",\r\n          data: \"messageid\",\r\n          className: \"details-control center\",\r\n        },\r\n        { \r\n          data: \"timestamp\",\r\n          render: rsb.formatTimestamp,\r\n          width: \"120px\",\r\n          className: \"center hidden-xxs\",\r\n        },\r\n        { \r\n          data: \"status\",\r\n          width: \"120px\",\r\n          className: \"center status\"\r\n        },\r\n        { \r\n          data: \"portid\",\r\n          width: \"75px\",\r\n          className: \"center\",\r\n          visible: false\r\n        },\r\n        { \r\n          data: \"direction\",\r\n          width: \"75px\",\r\n          className: \"center\",\r\n          visible: false\r\n        },\r\n        {\r\n          data: \"filename\"\r\n        },\r\n        {\r\n          data: \"filepath\",\r\n          visible: false\r\n        },\r\n        { \r\n          data: \"filesize\",\r\n          render: rsb.connect.formatFileSize,\r\n          width: \"100px\",\r\n          className: \"center hidden-xs\"\r\n        }\r\n      \\],\r\n      preAjax: function(opt)  {\r\n        opt\\[\"requestData\"\\] = { \"$filter\": filter };\r\n        var status = $(\"#receiveTableContainer div.table-filter select\").val();\r\n        if (status && status != \"All\") {\r\n          if (status.indexOf(\"CEM\") > -1) {\r\n            status = status.replace(/CEM /g, \"\");\r\n            opt\\[\"requestData\"\\]\\[\"$filter\"\\] += \" and (Filename eq \'CEM Request\' or Filename eq \'CEM Response\')\";\r\n          } else {\r\n            opt\\[\"requestData\"\\]\\[\"$filter\"\\] += \" and (Filename ne \'CEM Request\' and Filename ne \'CEM Response\')\";\r\n          }\r\n          opt\\[\"requestData\"\\]\\[\"$filter\"\\] += \" and Status eq \'\" + status + \"\'\";\r\n        }\r\n      },\r\n      drawCallback: function(settings) {\r\n        $(\"#receiveToggleAll\").removeAttr(\"checked\");\r\n      },\r\n      afterAjax: function(settings) {\r\n        $(\"#btn-in-delete\").attr(\"disabled\", \"true\");\r\n      }\r\n    };\r\n    rsb.initTable($(\"#receiveTable\"), \"api/transactions.rsd\", $(\"#receiveError\"), options);\r\n    $(\"#receiveTable #receiveToggleAll\").change(rsb.portsReceive.inToggleSelected);", false, false), ctxi);
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "rcvsinglecheckvalue", "~x12~excel~edifact~", null, null), ctxi);
-      QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "rcvcemcheckvalue", "~as2~oftp~", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "rcvsinglecheckvalue", "~x12~excel~edifact~", null, null), ctxi);
+      QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "rcvcemcheckvalue", "~as2~oftp~", null, null), ctxi);
       // Error and warning options appear only for types outside x12/excel/edifact. CEM options
       // appear only for as2/oftp. preAjax strips "CEM " from the chosen option. For example, "CEM
       // Received Error" becomes Status eq 'Received Error' plus a Filename test for 'CEM Request'

@@ -20,7 +20,7 @@ namespace MelmeTro.includes
 			IFileAccessor n = ContextFactory.CreateWrapper();
 			// Headers are only touched when a response wrapper exists and the output nesting level
 			// is at most 1. This keeps included or nested renders from writing headers.
-			bool q_1 = n == null || ctxi.Format.khb.E() > 1;
+			bool q_1 = n == null || ctxi.Format.Validity.Depth() > 1;
 			if (!q_1)
 			{
 				IDirectoryWriter u_2 = n.CreateResponse();
@@ -74,7 +74,7 @@ namespace MelmeTro.includes
 			// Clears any "input" item left from earlier calls, so only portid is passed to the
 			// script lookup.
 			UnsetElement.Unset(new UnsetElement("input", null, null), ctxi);
-			SetTag.AddLanguageEntry(new SetTag(null, "input.portid", "[port.portid]", null, null), ctxi);
+			SetTag.Execute(new SetTag(null, "input.portid", "[port.portid]", null, null), ctxi);
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("scriptportGetTranslationScript", "input", "output", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, (ItemCallback) delegate(ScriptContext ctxi_1)
 			{
 				// A saved script that trims to empty is treated like a missing one and replaced by

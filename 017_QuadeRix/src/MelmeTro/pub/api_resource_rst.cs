@@ -14,7 +14,7 @@ namespace MelmeTro.pub {
 			IFileAccessor obj2 = ContextFactory.CreateWrapper();
 			// The frame header is only set for the outermost page; nested includes share the
 			// response and must not set it again.
-			if (obj2 != null && ctxi.Format.OutputStack.GetDepth() <= 1) {
+			if (obj2 != null && ctxi.Format.Validity.Depth() <= 1) {
 			   IDirectoryWriter response = obj2.CreateResponse();
 			   response.SetHeader("X-Frame-Options","SAMEORIGIN");
 			}
@@ -28,12 +28,12 @@ namespace MelmeTro.pub {
 			// an earlier value.
 			SetCaptured(ctxi, "page.key", null);
 			SetCaptured(ctxi, "page.exkey", null);
-			IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/config.rst", null, GetScriptPath()), ctxi);
-			IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/pageurl.rst", null, GetScriptPath()), ctxi);
+			IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/config.rst", null, I()), ctxi);
+			IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/pageurl.rst", null, I()), ctxi);
 			Set(ctxi, "page.url", "[page.puburl]api.torratia");
 			Set(ctxi, "rsb.name", "~/api/[resource].rsd");
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("appGetAPI",null,"out","_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,
-			   GetScriptPath(),GetScriptName(),null,null,null,null,null,null,false,null,
+			   I(),b(),null,null,null,null,null,null,false,null,
 			   ctxi_1 => {
 			      // The resource script defaults to ~/api/[resource].rsd and is only replaced when
 			      // the API list contains an entry with the same name.
@@ -43,7 +43,7 @@ namespace MelmeTro.pub {
 			// Must be set before the metadata call, whose date samples read this format.
 			Set(ctxi, "page.datetimeformat", "yyyy-MM-dd'T'HH:mm:ss.fffzzz");
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("rsbGetInfo","rsb",null,"_meta",null,null,"info",null,null,null,null,null,null,null,null,null,null,
-			   GetScriptPath(),GetScriptName(),null,null,null,null,null,null,false,null,
+			   I(),b(),null,null,null,null,null,null,false,null,
 			   ctxi_1 => {
 			      // The summary row supplies the page name, description and the comma-separated
 			      // method list tested before printing POST, PUT and DELETE panels.
@@ -65,7 +65,7 @@ namespace MelmeTro.pub {
 			         if (IsTrue(ctxi_1, "[info:iskey]")) {
 			            Set(ctxi_1, "tmp.key#", "[info:name]");
 			            bool exkey = false;
-			            string datatype = SelectTag.GetValue(new SelectTag("[info:datatype | tolower]", null), ctxi_1);
+			            string datatype = SelectTag.Evaluate(new SelectTag("[info:datatype | tolower]", null), ctxi_1);
 			            if (datatype != null) {
 			               if (IsCase(ctxi_1, datatype, "integer")) {
 			                  SetCaptured(ctxi_1, "tmp.exkey#", "1");
@@ -91,7 +91,7 @@ namespace MelmeTro.pub {
 			         // required one.
 			         if (IsTrue(ctxi_1, "[tmp.readcount] < 4 || ![info:isnullable|def('true')] || [info:required|def('false')]")) {
 			            bool resp = false;
-			            string datatype = SelectTag.GetValue(new SelectTag("[info:datatype | tolower]", null), ctxi_1);
+			            string datatype = SelectTag.Evaluate(new SelectTag("[info:datatype | tolower]", null), ctxi_1);
 			            if (datatype != null) {
 			               if (IsCase(ctxi_1, datatype, "integer")) {
 			                  // Each captured value appends to the previous one, with readcomma
@@ -136,7 +136,7 @@ namespace MelmeTro.pub {
 			            // Read-only fields are never shown in POST or PUT bodies.
 			            if (IsTrue(ctxi_1, "![info:isreadonly]")) {
 			               bool resp = false;
-			               string datatype = SelectTag.GetValue(new SelectTag("[info:datatype | tolower]", null), ctxi_1);
+			               string datatype = SelectTag.Evaluate(new SelectTag("[info:datatype | tolower]", null), ctxi_1);
 			               if (datatype != null) {
 			                  if (IsCase(ctxi_1, datatype, "integer")) {
 			                     SetCaptured(ctxi_1, "page.pdata", "[page.pdata | def][tmp.writecomma] \"[info:name]\": 1");
@@ -200,7 +200,7 @@ namespace MelmeTro.pub {
 			// Properties are listed from a second metadata call, so every data field appears here,
 			// not just those chosen for samples.
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("[_feeds.info]",null,null,"_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,
-			   GetScriptPath(),GetScriptName(),null,null,null,null,null,null,false,null,
+			   I(),b(),null,null,null,null,null,null,false,null,
 			   ctxi_1 => {
 			      if (AttrEquals(ctxi_1, "info:type", "data")) {
 			         Print(ctxi_1, "\r\n          <tr>\r\n            <td>\r\n              [info:name]");
@@ -226,7 +226,7 @@ namespace MelmeTro.pub {
 			      }
 			   },null,null,null), ctxi);
 			Print(ctxi, "\r\n    \r\n    </tbody>\r\n  </table>\r\n</div>\r\n");
-			IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/api-format.rst", null, GetScriptPath()), ctxi);
+			IncludeHandler.ExecuteIncluded(new IncludeHandler("~/includes/api-format.rst", null, I()), ctxi);
 			Print(ctxi, "\r\n  \r\n<script>\r\n$('#accordion .panel-collapse').on('shown.bs.collapse', function () {\r\n  $(this).prev().find(\"i\").removeClass(\"fa fa-plus\").addClass(\"fa fa-minus\");\r\n});\r\n\r\n$('#accordion .panel-collapse').on('hidden.bs.collapse', function () {\r\n  $(this).prev().find(\"i\").removeClass(\"fa fa-minus\").addClass(\"fa fa-plus\");\r\n});\r\n</script>\r\n");
 		}
 
@@ -239,7 +239,7 @@ namespace MelmeTro.pub {
 		}
 
 		private static void Set(ScriptContext ctx, string name, string value) {
-			SetTag.AddLanguageEntry(new SetTag(null, name, value, null, null), ctx);
+			SetTag.Execute(new SetTag(null, name, value, null, null), ctx);
 		}
 
 		/// <summary>
@@ -257,7 +257,7 @@ namespace MelmeTro.pub {
 			   if (text != null)
 			      Print(ctx, text);
 			   string value = FileUtils.BytesToUtf8(buffer.ToArray());
-			   SetTag.AddLanguageEntry(new SetCodeTag(null, name, value, null, null), ctx);
+			   SetTag.Execute(new SetCodeTag(null, name, value, null, null), ctx);
 			} finally {
 			   ctx.SetConfigField(saved);
 			}

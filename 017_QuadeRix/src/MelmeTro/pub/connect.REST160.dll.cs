@@ -14,18 +14,18 @@ namespace MelmeTro.pub
 			QuadeRix.IFileAccessor fileAccessor = QuadeRix.ContextFactory.CreateWrapper();
 			// The X-Frame-Options header is set only at frame depth 1 or less. Nested renders skip
 			// it, so a page included in another one does not set the header again.
-			if (fileAccessor != null && ctxi.Format.Frames.GetDepth() <= 1)
+			if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				QuadeRix.IDirectoryWriter response = fileAccessor.CreateResponse();
 				response.SetHeader("X-Frame-Options", "SAMEORIGIN");
 			}
 			// Both includes must run before page.url is set, because its value refers to
 			// [page.puburl].
-			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("~/includes/config.rst", null, GetScriptPath()), ctxi);
-			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("~/includes/pageurl.rst", null, GetScriptPath()), ctxi);
+			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("~/includes/config.rst", null, I()), ctxi);
+			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("~/includes/pageurl.rst", null, I()), ctxi);
 			// This must come before the HTML below, which expands [page.url] in the heading and in
 			// both request examples.
-			QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "page.url", "[page.puburl]api.torratia/$swagger", null, null), ctxi);
+			QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "page.url", "[page.puburl]api.torratia/$swagger", null, null), ctxi);
 			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 
  <h3 class=""title"">/api.torratia/$swagger</h3>
@@ -114,7 +114,7 @@ namespace MelmeTro.pub
 				// HTML expands that value twice, once in the cURL example and once in the
 				// JavaScript example.
 				string responseText = QuadeRix.FileUtils.BytesToUtf8(buffer.ToArray());
-				QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetCodeTag(null, "page.response", responseText, null, null), ctxi);
+				QuadeRix.SetTag.Execute(new QuadeRix.SetCodeTag(null, "page.response", responseText, null, null), ctxi);
 				} finally
 				{
 				// The original output is restored even if rendering fails. Without this, the rest
@@ -177,7 +177,7 @@ namespace MelmeTro.includes
 		protected internal override void Exec(QuadeRix.ScriptContext ctxi)
 		{
 			QuadeRix.IFileAccessor fileAccessor = QuadeRix.ContextFactory.CreateWrapper();
-			if (fileAccessor != null && ctxi.Format.Frames.GetDepth() <= 1)
+			if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				QuadeRix.IDirectoryWriter response = fileAccessor.CreateResponse();
 				response.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -199,7 +199,7 @@ namespace MelmeTro.includes
 ", false, false), ctxi);
 			// The LocalFolders.rst output falls between the two writes. Its fields therefore end
 			// up inside this form, after [SaveChanges()], and are submitted with it.
-			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("LocalFolders.rst", null, GetScriptPath()), ctxi);
+			QuadeRix.IncludeHandler.ExecuteIncluded(new QuadeRix.IncludeHandler("LocalFolders.rst", null, I()), ctxi);
 			// Excluded extensions are one comma-separated string, for example ".tmp,.exe". The
 			// value is HTML-encoded before being written into the attribute.
 			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
@@ -244,7 +244,7 @@ namespace MelmeTro.includes
 		protected internal override void Exec(QuadeRix.ScriptContext ctxi)
 		{
 			QuadeRix.IFileAccessor fileAccessor = QuadeRix.ContextFactory.CreateWrapper();
-			if (fileAccessor != null && ctxi.Format.Frames.GetDepth() <= 1)
+			if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				QuadeRix.IDirectoryWriter response = fileAccessor.CreateResponse();
 				response.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -292,8 +292,8 @@ namespace MelmeTro.includes
         <option [port.privatekeypath | equals('', 'selected', '')]></option>", false, false), ctxi);
 			// Set just before the call below. That call is given the "input" prefix and passes on
 			// input.category with the value "Private".
-			QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "input.category", "Private", null, null), ctxi);
-			string scriptUrl = "../api/certificates.rsd", inputPrefix = "input", itemName = "out1", metaPrefix = "_meta", scriptPath = GetScriptPath(), scriptBase = GetScriptBase();
+			QuadeRix.SetTag.Execute(new QuadeRix.SetTag(null, "input.category", "Private", null, null), ctxi);
+			string scriptUrl = "../api/certificates.rsd", inputPrefix = "input", itemName = "out1", metaPrefix = "_meta", scriptPath = I(), scriptBase = b();
 			bool flag = false;
 			// The callback delegate is built on the first render and reused afterwards.
 			if (itemCallback == null)

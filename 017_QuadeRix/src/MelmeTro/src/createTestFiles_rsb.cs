@@ -31,8 +31,8 @@ D(info);
 /// files are created. Only after that is the frame header set and the work delegated.
 /// </summary>
 protected internal override void Exec(ScriptContext ctxi) {
-IFileAccessor fileAccessor=ContextFactory.GetCurrentContext();
-bool skip=(fileAccessor==null)||(ctxi.Format.khb.E()>1);
+IFileAccessor fileAccessor=ContextFactory.CreateWrapper();
+bool skip=(fileAccessor==null)||(ctxi.Format.Validity.Depth()>1);
 if(!skip){
 IFileInfoReader 	request =fileAccessor.CreateRequest();
 skip=(request==null);
@@ -53,8 +53,8 @@ return;
 }
 }
 }
-IFileAccessor 	currentAccessor =ContextFactory.GetCurrentContext();
-skip=(currentAccessor==null)||(ctxi.Format.khb.E()>1);
+IFileAccessor 	currentAccessor =ContextFactory.CreateWrapper();
+skip=(currentAccessor==null)||(ctxi.Format.Validity.Depth()>1);
 if(!skip){
 IDirectoryWriter 	frameResponse =currentAccessor.CreateResponse();
 frameResponse.SetHeader("X-Frame-Options","SAMEORIGIN");
@@ -68,7 +68,7 @@ public HelpPageBase GetRootKeyWord() {
  return this;
 }
 public void ExecRSB(ScriptContext ctxi) {
-H(this, ctxi);
+ApplyContext(this, ctxi);
 }
 
 #endregion

@@ -33,7 +33,7 @@ internal sealed class importPGPKey_rsb : HelpPageBase, IKeywordResolver
 	protected internal override void Exec(ScriptContext ctxi)
 	{
 	  IFileAccessor  accessor;
-	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1)
+	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1)
 	  { 
 		  IFileInfoReader  request;
 		  if ((request = accessor.CreateRequest()) != null)
@@ -52,7 +52,7 @@ internal sealed class importPGPKey_rsb : HelpPageBase, IKeywordResolver
 			  }
 		  }
 	  }
-	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1)
+	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1)
 	  { 
 		  IDirectoryWriter  response;
 		  response = accessor.CreateResponse();
@@ -60,7 +60,7 @@ internal sealed class importPGPKey_rsb : HelpPageBase, IKeywordResolver
 	  }
 
 		// rsb:call op="openpgpportImportPGPKey"
-		RSBCallKeyWord.Execute(new RSBCallKeyWord("openpgpportImportPGPKey",null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, true), ctxi);
+		RSBCallKeyWord.Execute(new RSBCallKeyWord("openpgpportImportPGPKey",null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), this.b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi);
 	}
 		
 	public HelpPageBase GetRootKeyWord()
@@ -72,7 +72,7 @@ internal sealed class importPGPKey_rsb : HelpPageBase, IKeywordResolver
 	
 	public void ExecRSB(ScriptContext ctxi)
 	{
-		HelpPageBase.H(this, ctxi);
+		HelpPageBase.ApplyContext(this, ctxi);
 	}
 }
 }

@@ -13,12 +13,12 @@ rssbinfo.Connect(@"<rsb:info title=""save script"" description=""write file"" tr
 <output name=""message"" description=""""/>
 </rsb:info>");
 rssbinfo.SetMethods("");
-ARSSBInfo(rssbinfo);
+D(rssbinfo);
 }
 #line 1 "saveTranslationScript.rsb"
 protected internal override void Exec(global::QuadeRix.ScriptContext ctxi)
 {global::QuadeRix.IFileAccessor accessor=global::QuadeRix.ContextFactory.CreateWrapper();
-		if(accessor != null && ctxi.Format.khb.E() <= 1)
+		if(accessor != null && ctxi.Format.Validity.Depth() <= 1)
 		{
 			global::QuadeRix.IFileInfoReader request=accessor.CreateRequest();
 			if(request!=null)
@@ -39,7 +39,7 @@ protected internal override void Exec(global::QuadeRix.ScriptContext ctxi)
 		}
 		
 		global::QuadeRix.IFileAccessor frameAccessor=global::QuadeRix.ContextFactory.CreateWrapper();
-		if(frameAccessor != null && ctxi.Format.khb.E() <= 1)
+		if(frameAccessor != null && ctxi.Format.Validity.Depth() <= 1)
 		{
 			global::QuadeRix.IDirectoryWriter frameResponse=frameAccessor.CreateResponse();
 			frameResponse.SetHeader(@"X-Frame-Options",@"SAMEORIGIN");
@@ -49,9 +49,9 @@ protected internal override void Exec(global::QuadeRix.ScriptContext ctxi)
 		try
 		{
 		#line 6
-		global::QuadeRix.SetTag.AddLanguageEntry(new global::QuadeRix.SetTag(null,@"out.result",@"true",null,null), ctxi);
+		global::QuadeRix.SetTag.Execute(new global::QuadeRix.SetTag(null,@"out.result",@"true",null,null), ctxi);
 		#line 7
-		global::QuadeRix.SetTag.AddLanguageEntry(new global::QuadeRix.SetTag(null,@"out.message",@"Script was saved.",null,null), ctxi);
+		global::QuadeRix.SetTag.Execute(new global::QuadeRix.SetTag(null,@"out.message",@"Script was saved.",null,null), ctxi);
 		#line 9
 		global::QuadeRix.RSBCallKeyWord.Execute(new global::QuadeRix.RSBCallKeyWord(@"scriptportSaveTranslationScript",null,null,@"_meta",null,null,null,null,null,null,null,null,null,null,null,null,null,I(),b(),null,null,null,null,null,null,false,null,null,null,null,null), ctxi);
 		}
@@ -77,9 +77,9 @@ protected internal override void Exec(global::QuadeRix.ScriptContext ctxi)
 				try
 				{
 					#line 12
-					global::QuadeRix.SetTag.AddLanguageEntry(new global::QuadeRix.SetTag(null,@"out.result",@"false",null,null), ctxi);
+					global::QuadeRix.SetTag.Execute(new global::QuadeRix.SetTag(null,@"out.result",@"false",null,null), ctxi);
 					#line 13
-					global::QuadeRix.SetTag.AddLanguageEntry(new global::QuadeRix.SetTag(null,@"out.message",@"Save script failed. [_description].",null,null), ctxi);
+					global::QuadeRix.SetTag.Execute(new global::QuadeRix.SetTag(null,@"out.message",@"Save script failed. [_description].",null,null), ctxi);
 				}
 				finally
 				{

@@ -17,7 +17,7 @@ namespace MelmeTro.src {
 
     protected internal override void Exec(ScriptContext ctxi) {
       IFileAccessor hResp = ContextFactory.CreateWrapper();
-      if (hResp != null && ctxi.Format.khb.E() <= 1) {
+      if (hResp != null && ctxi.Format.Validity.Depth() <= 1) {
         IFileInfoReader req = hResp.CreateRequest();
         if (req != null) {
           string referer = req.GetFormValue("referer");
@@ -33,15 +33,15 @@ namespace MelmeTro.src {
       }
 
       IFileAccessor hResp2 = ContextFactory.CreateWrapper();
-      if (hResp2 != null && ctxi.Format.khb.E() <= 1) {
+      if (hResp2 != null && ctxi.Format.Validity.Depth() <= 1) {
         IDirectoryWriter headers = hResp2.CreateResponse();
         headers.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }
 
-      if (new CheckStatement(null, "newport", "hasvalue", null, null, null, null).EvaluateValue(ctxi))
-        (new SetTag(null, "_session.currentport", "[newport]", null, null)).AddLanguageEntry(ctxi);
+      if (CheckStatement.EvaluateValue(new CheckStatement(null, "newport", "hasvalue", null, null, null, null), ctxi))
+        SetTag.Execute(new SetTag(null, "_session.currentport", "[newport]", null, null), ctxi);
       else
-        (new UnsetElement(null, "_session.currentport", null)).Unset(ctxi);
+        UnsetElement.Unset(new UnsetElement(null, "_session.currentport", null), ctxi);
 
     }
 
@@ -51,7 +51,7 @@ namespace MelmeTro.src {
     }
 
     public void ExecRSB(ScriptContext ctxi) {
-      ApplyContext(ctxi);
+      ApplyContext(this, ctxi);
     }
   }
 }

@@ -29,7 +29,7 @@ namespace MelmeTro.help.mft
 	  var ciax = ContextFactory.CreateWrapper();
       // The anti-framing header depends on both a non-null wrapper and E() being no greater than
       // 1.
-      if (!(ciax==null || ctxi.Format.khb.E() > 1)) { var HHSX = ciax.CreateResponse(); HHSX.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
+      if (!(ciax==null || ctxi.Format.Validity.Depth() > 1)) { var HHSX = ciax.CreateResponse(); HHSX.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
 PrintElement.WriteOutput(new PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />
@@ -116,7 +116,7 @@ PrintElement.WriteOutput(new PrintElement(@"<! -- END CONTENT -->",false,false),
 	/// Hands the context to the base.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi)
-	{ base.ApplyContext(ctxi); return; }
+	{ ApplyContext(this, ctxi); return; }
 	/// <summary>
 	/// Holds a regex match collection with start and end indexes and a found flag. It is
 	/// constructed empty, so every field starts at its default.
