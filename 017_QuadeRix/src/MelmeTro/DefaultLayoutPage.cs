@@ -17,7 +17,7 @@ namespace MelmeTro
 
 			// The header is only set when a wrapper exists and this format value is at most 1;
 			// otherwise rendering continues without it.
-			if (opctx_3 != null && ctxi.Format.khb.E() <= 1)
+			if (opctx_3 != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				QuadeRix.IDirectoryWriter http_1 = opctx_3.CreateResponse();
 				// Set before any include writes output, so the header goes out ahead of the body.

@@ -20,7 +20,7 @@ namespace MelmeTro
 			IFileAccessor r = ContextFactory.CreateWrapper();
 			// The frame header is only set when a request wrapper exists and the collection count
 			// is at most one.
-			if ((r != null) && (ctxi.Format.dsCollCntr.Count() <= 1))
+			if ((r != null) && (ctxi.Format.Validity.Depth() <= 1))
 			{
 				IDirectoryWriter res = r.CreateResponse();
 				res.SetHeader("X-Frame-Options", "SAMEORIGIN");

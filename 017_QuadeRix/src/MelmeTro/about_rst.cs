@@ -19,7 +19,7 @@ namespace MelmeTro
 			IFileAccessor apply_liRequest = ContextFactory.GetCurrentContext();
 			// The frame header is set only for a top-level request with a current context. Nested
 			// executions (level above 1) leave the response headers alone.
-			if (apply_liRequest != null && ctxi.Format.Nesting.GetLevel() <= 1) {
+			if (apply_liRequest != null && ctxi.Format.Validity.Depth() <= 1) {
 				IDirectoryWriter apply_liResponse = apply_liRequest.CreateResponse();
 				apply_liResponse.SetHeader("X-Frame-Options", "SAMEORIGIN");
 			}

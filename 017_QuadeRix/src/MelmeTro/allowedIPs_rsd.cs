@@ -28,7 +28,7 @@ AddOperationInfo(RUNNER);
 IFileAccessor apply_liRequest = ContextFactory.GetCurrentContext();
 // The referer check applies only to a top-level request with a current context. Nested executions
 // skip it.
-if (apply_liRequest != null && ctxi.Format.Nesting.GetLevel() <= 1) {
+if (apply_liRequest != null && ctxi.Format.Validity.Depth() <= 1) {
 	IFileInfoReader request = apply_liRequest.CreateRequest(); if (request != null) { 
 	string header_Referer = request.GetFormValue("referer");
 	// A missing or empty referer, or one that is not an allowed origin for "://" plus the Host
@@ -41,7 +41,7 @@ if (apply_liRequest != null && ctxi.Format.Nesting.GetLevel() <= 1) {
 }
 }
 		IFileAccessor apply_liRequest_1 = ContextFactory.GetCurrentContext();
-		if (apply_liRequest_1 != null && ctxi.Format.Nesting.GetLevel() <= 1) {
+		if (apply_liRequest_1 != null && ctxi.Format.Validity.Depth() <= 1) {
 			IDirectoryWriter apply_liResponse_1 = apply_liRequest_1.CreateResponse();
 			apply_liResponse_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
 		}

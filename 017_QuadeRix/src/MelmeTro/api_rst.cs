@@ -22,7 +22,7 @@ protected internal override void Exec(ScriptContext ctxi) {
 IFileAccessor accessor = ContextFactory.CreateWrapper();
 // The same-origin frame header is set only when a file accessor exists and the format value is at
 // most 1.
-if ((accessor != null) && (ctxi.Format.khb.E() <= 1)) accessor.CreateResponse().SetHeader("X-Frame-Options", "SAMEORIGIN");
+if ((accessor != null) && (ctxi.Format.Validity.Depth() <= 1)) accessor.CreateResponse().SetHeader("X-Frame-Options", "SAMEORIGIN");
 {
 PrintElement.WriteOutput(new PrintElement("<div class=\"row\">\r\n  <div id=\"api-toc-container\" class=\"col-sm-3\">\r\n    \r\n    <h4 id=\"api-events-title\" class=\"title\">\r\n      Discovery\r\n    </h4>\r\n    <ul id=\"api-events\" class=\"api-list list-unstyled\">\r\n      <li><a href='#service' onclick='rsb.api.loadService();'>/api.torratia</a></li>\r\n      <li><a href='#metadata' onclick='rsb.api.loadMetadata();'>/api.torratia/$metadata</a></li>\r\n      <li><a href='#swagger' onclick='rsb.api.loadSwagger();'>/api.torratia/$swagger</a></li>\r\n    </ul>\r\n    ", false, false), ctxi);
 }

@@ -8,7 +8,7 @@ internal sealed class default_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordReso
   private static QuadeRix.ItemCallback licenseCallback;
   protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
     QuadeRix.IFileAccessor accessor= QuadeRix.ContextFactory.CreateWrapper();
-    if (accessor != null && ctxi.Format.khb.E() <= 1) {
+    if (accessor != null && ctxi.Format.Validity.Depth() <= 1) {
       QuadeRix.IDirectoryWriter response = accessor.CreateResponse();
       response.SetHeader("X-Frame-Options", "SAMEORIGIN");
     }

@@ -24,7 +24,7 @@ namespace MelmeTro {
       { IFileAccessor rsbContextInfo = ContextFactory.CreateWrapper();
         // The frame header is set only when a wrapper exists and the format value is at most 1;
         // otherwise the page renders without it.
-        if( rsbContextInfo != null && ctxi.Format.khb.E() <= 1){
+        if( rsbContextInfo != null && ctxi.Format.Validity.Depth() <= 1){
           IDirectoryWriter response = rsbContextInfo.CreateResponse();
           response.SetHeader("X-Frame-Options", "SAMEORIGIN");
         }

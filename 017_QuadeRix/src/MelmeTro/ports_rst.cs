@@ -9,7 +9,7 @@ namespace MelmeTro
 
 		protected internal override void Exec(ScriptContext ctxi) {
 			IFileAccessor accessor = ContextFactory.GetCurrentContext();
-			if (!(accessor == null || ctxi.Format.khb.E() > 1)) {
+			if (!(accessor == null || ctxi.Format.Validity.Depth() > 1)) {
 				IDirectoryWriter response = accessor.CreateResponse();
 				response.SetHeader("X-Frame-Options", "SAMEORIGIN");
 			}
@@ -236,7 +236,7 @@ namespace MelmeTro.includes
 
 		protected internal override void Exec(ScriptContext ctxi) {
 			IFileAccessor accessor = ContextFactory.GetCurrentContext();
-			if (!(accessor == null || ctxi.Format.khb.E() > 1)) {
+			if (!(accessor == null || ctxi.Format.Validity.Depth() > 1)) {
 				IDirectoryWriter response = accessor.CreateResponse();
 				response.SetHeader("X-Frame-Options", "SAMEORIGIN");
 			}

@@ -33,7 +33,7 @@ namespace MelmeTro {
 			string settingsText;
 			// The frame header is set only when a wrapper exists and the format check yields 1 or
 			// less. In every other case the page renders without it.
-			if (!(fileAccessor == null || ctxi.Format.khb.E () > 1)) {
+			if (!(fileAccessor == null || ctxi.Format.Validity.Depth() > 1)) {
 				response = fileAccessor.CreateResponse ();
 				response.SetHeader ("X-Frame-Options", "SAMEORIGIN");
 			}

@@ -14,7 +14,7 @@ namespace MelmeTro {
 
     protected internal override void Exec(ScriptContext ctxi) {
       IFileAccessor hResp = ContextFactory.CreateWrapper();
-      if (hResp != null && ctxi.Format.khb.E() <= 1) {
+      if (hResp != null && ctxi.Format.Validity.Depth() <= 1) {
         IDirectoryWriter headers = hResp.CreateResponse();
         headers.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }

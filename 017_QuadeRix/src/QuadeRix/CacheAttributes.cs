@@ -39,7 +39,7 @@ namespace QuadeRix
 		public override string GetAttr(string pName, bool pReturnType)
 		{
 			string result = null;
-			HelpPageBase page = (HelpPageBase)BackupConnection.Format.khb.A();
+			HelpPageBase page = (HelpPageBase)BackupConnection.Format.Validity.A();
 
 			// The user name is returned only when the wrapper is an IFileAccessor and the name is
 			// a non-empty string; otherwise DefaultValue, an empty string, is returned.

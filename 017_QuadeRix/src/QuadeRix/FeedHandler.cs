@@ -48,7 +48,7 @@ namespace QuadeRix
                 string opName = top.uOC("_opname", false);
                 if (opName != null)
                 {
-                    this.writers.W = (OperationInfo)context.Format.c.k(opName);
+                    this.writers.W = (OperationInfo)context.Format.Operations.Get(opName);
                 }
                 if (!(this.writers.W == null))
                 {

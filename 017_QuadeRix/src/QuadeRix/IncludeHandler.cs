@@ -72,18 +72,18 @@ namespace QuadeRix
         IKeywordResolver engine = handler.LoadEngine(context, handler.fileExpr.EvaluateRequired(context));
         if (engine != null) 
         {
-          if (context.Format.khb.E() > 200) 
+          if (context.Format.Validity.Depth() > 200) 
           {
             throw new RsbScriptException("rsb:include", "Unable to include file because scripts circular references.", handler.state.Context);
           }
-          context.Format.khb.P(engine);
+          context.Format.Validity.P(engine);
           try 
           {
             engine.ExecRSB(context);
           }
           finally 
           {
-            context.Format.khb.P();
+            context.Format.Validity.P();
           }
         }
       }

@@ -96,9 +96,9 @@ namespace QuadeRix
 				this.Record = hlOp.PeekBaseItem();
 			}
 
-			if (hlOp.Format.khb.E() > 0)
+			if (hlOp.Format.Validity.Depth() > 0)
 			{
-				HelpPageBase page = (HelpPageBase)hlOp.Format.khb.A();
+				HelpPageBase page = (HelpPageBase)hlOp.Format.Validity.A();
 
 				if (page != null)
 				{
@@ -111,7 +111,7 @@ namespace QuadeRix
 
 				if (op as string != null)
 				{
-					this.dataOperation = (OperationInfo)hlOp.Format.c.k((string)op);
+					this.dataOperation = (OperationInfo)hlOp.Format.Operations.Get((string)op);
 				}
 			}
 

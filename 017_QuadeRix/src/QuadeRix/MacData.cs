@@ -39,5 +39,11 @@ namespace QuadeRix {
 				return(offset);
 			return(SkipEndOfContents(data, offset));
 		}
+
+		/// <summary>The counter that a stack or a cursor keeps beside its list.</summary>
+		internal sealed class MacState
+		{
+			internal int Count;
+		}
 	}
 }

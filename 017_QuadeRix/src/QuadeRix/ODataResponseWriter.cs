@@ -109,9 +109,9 @@ namespace QuadeRix
             feedTitle = baseItem.GetAttr(TitleAnnotation);
             this.containerName = baseItem.GetAttr(ContainerAnnotation);
 
-            if (context.Format.Entities.GetCount() > 0)
+            if (context.Format.Validity.Depth() > 0)
             {
-                HelpPageBase entity = (HelpPageBase)context.Format.Entities.Peek();
+                HelpPageBase entity = (HelpPageBase)context.Format.Validity.Peek();
                 if (entity != null)
                     entityType = entity.GetOperation();
             }

@@ -136,5 +136,17 @@ namespace QuadeRix
 
 			internal bool Completed;
 		}
+
+		// The short names its callers use.
+
+		public int E() { return Depth(); }
+
+		public object A(int index) { return GetItemAt(index); }
+
+		public object A() { return Peek(); }
+
+		public void P(object item) { Push(item); }
+
+		public object P() { return Pop(); }
 	}
 }

@@ -42,8 +42,8 @@ namespace QuadeRix
 
 			string title = "";
 
-			if(context.Format.Elements.Count() > 0){
-				HelpPageBase page = (HelpPageBase)context.Format.Elements.Peek();
+			if(context.Format.Validity.Depth() > 0){
+				HelpPageBase page = (HelpPageBase)context.Format.Validity.Peek();
 				if(page != null)
 					operation = page.GetOperation();
 			}

@@ -563,9 +563,9 @@ namespace QuadeRix
          {
             RootItem = context.PeekBaseItem();
          }
-         if (context.Format.Handlers.GetCount() > 0)
+         if (context.Format.Validity.Depth() > 0)
          {
-            HelpPageBase page = (HelpPageBase)context.Format.Handlers.Peek();
+            HelpPageBase page = (HelpPageBase)context.Format.Validity.Peek();
             if (page != null)
             {
                this.state.Handler = page.GetOperation();

@@ -606,7 +606,7 @@ namespace QuadeRix
 			state.Kind = a;
 			// The root keyword is pushed onto the format's stack here and popped in the finally
 			// block, so the two always stay balanced.
-			state.Kind.Format.khb.P((object)root.GetRootKeyWord());
+			state.Kind.Format.Validity.P((object)root.GetRootKeyWord());
 			// With suppress set, the config source and field are shared with the child context and
 			// copied back afterwards.
 			if (suppress)
@@ -653,7 +653,7 @@ namespace QuadeRix
 				{
 					state.Kind.PopItem();
 				}
-				state.Kind.Format.khb.P();
+				state.Kind.Format.Validity.P();
 				if (suppress)
 				{
 					a.configSource = context.configSource;
@@ -734,7 +734,7 @@ namespace QuadeRix
 		/// </summary>
 		public override void ReadFile(ScriptContext a, bool suppress)
 		{
-			a.Format.khb.P((object)root.GetRootKeyWord());
+			a.Format.Validity.P((object)root.GetRootKeyWord());
 			var anObj = a.GetOrCreateItem("_input");
 			(anObj as ChannelInfo).udl(inputs);
 			results = new UntypedList();
@@ -757,7 +757,7 @@ namespace QuadeRix
 			finally
 			{
 				a.PopService();
-				a.Format.khb.P();
+				a.Format.Validity.P();
 			}
 		}
 

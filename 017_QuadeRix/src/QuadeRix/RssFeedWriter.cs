@@ -25,9 +25,9 @@ namespace QuadeRix
     {
       HelpPageBase page;
       if (Context == null) Context = context.PeekBaseItem();
-      if (context.Format.khb.E() > 0)
+      if (context.Format.Validity.Depth() > 0)
       {
-        page = (HelpPageBase)context.Format.khb.A();
+        page = (HelpPageBase)context.Format.Validity.A();
         if (page != null)
         {
           operationInfo = page.E();
@@ -38,7 +38,7 @@ namespace QuadeRix
         var operationName = Context.uOC("_opname", false);
         if (operationName as string != null)
         {
-          operationInfo = (OperationInfo)context.Format.c.k(operationName as string);
+          operationInfo = (OperationInfo)context.Format.Operations.Get(operationName as string);
         }
       }
     }

@@ -53,9 +53,9 @@ namespace QuadeRix
 			{
 				context.LookupItem("").uOM("Content-Disposition", "attachment; filename=" + fileName);
 			}
-			if (context.Format.khb.E() > 0)
+			if (context.Format.Validity.Depth() > 0)
 			{
-				HelpPageBase entity = (HelpPageBase)context.Format.khb.A();
+				HelpPageBase entity = (HelpPageBase)context.Format.Validity.A();
 				if (entity != null)
 				{
 					operation = entity.E();
@@ -66,7 +66,7 @@ namespace QuadeRix
 				string operationName = (string)element.uOC("_opname", false);
 				if (operationName != null)
 				{
-					operation = (OperationInfo)context.Format.c.k(operationName);
+					operation = (OperationInfo)context.Format.Operations.Get(operationName);
 				}
 			}
 

@@ -86,10 +86,10 @@ namespace QuadeRix
 				this.Options = p.PeekBaseItem();
 			}
 			this.entryState.Text = (this.Options.udt("_method") as string);
-			condition = p.Format.khb.E() <= 0;
+			condition = p.Format.Validity.Depth() <= 0;
 			if (!condition)
 			{
-				HelpPageBase entity = (HelpPageBase)p.Format.khb.A();
+				HelpPageBase entity = (HelpPageBase)p.Format.Validity.A();
 				condition = !(entity is HelpPageBase);
 				if (!condition)
 				{
@@ -102,7 +102,7 @@ namespace QuadeRix
 				condition = operationName == null;
 				if (!condition)
 				{
-					this.entityType = (OperationInfo)p.Format.c.k(operationName);
+					this.entityType = (OperationInfo)p.Format.Operations.Get(operationName);
 				}
 			}
 			condition = this.Options == null || this.Options.udt(ODataResponseWriter.TitleAnnotation) == null;

@@ -772,6 +772,12 @@ namespace QuadeRix
 			return q;
 		}
 		#endregion
+
+		public object k(object a) { return Get(a); }
+		public object b(object a, object d) { return Set(a, d); }
+		public object E(object a) { return RemoveKey(a); }
+		public ListCursor D() { return KeyList(); }
+		public ICollection U() { return GetKeys(); }
 	}
 	/// <summary>
 	/// Represents a collection of certain strongly typed key-and-value pairs that are organized based on

@@ -235,9 +235,9 @@ if (this.data.Channel==null)
 
 // A keyword on the format stack takes priority. Otherwise the operation is looked up by the
 // channel's _opname value, if it has one.
-if (a.Format.Keywords.GetCount()>0)
+if (a.Format.Validity.Depth()>0)
 {
-	ISyntaxVisitor b=(HelpPageBase)a.Format.Keywords.Peek();if ((object)b as HelpPageBase!=null)
+	ISyntaxVisitor b=(HelpPageBase)a.Format.Validity.Peek();if ((object)b as HelpPageBase!=null)
 {
 	operation=((HelpPageBase)b).GetOperationInfo();
 }

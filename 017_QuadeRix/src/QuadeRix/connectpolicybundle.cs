@@ -657,20 +657,20 @@ namespace QuadeRix
                 if (TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(ixpath, '̖', 781), "info", 435, 388))
                 {
                     InfoMessage = e;
-                    Logger.Send(Context.Format.x, "info", e);
+                    Logger.Send(Context.Format.Name, "info", e);
 		            return;
                 }
 
                 if (TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(ixpath, 'ȉ', 530), "error", 106, 93))
                 {
                     ErrorMessage = e;
-                    Logger.Send(Context.Format.x, "error", e);
+                    Logger.Send(Context.Format.Name, "error", e);
                     return;
                 }
                 if (TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(ixpath, 'ƴ', 431), "warning", 53, 2))
                 {
                     WarningMessage = e;
-		            Logger.Send(Context.Format.x, "warning", e);
+		            Logger.Send(Context.Format.Name, "warning", e);
                     return;
                 }
             }

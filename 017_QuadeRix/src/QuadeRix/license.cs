@@ -82,6 +82,38 @@ namespace QuadeRix
     {
       return nsoftware.Sys.Internal.Public.CertLib.GetPublicKeyBlob(keyInfo) as byte[];
     }
+
+    // The state a script context keeps while it runs, by the names the engine reads it under.
+    public string D;
+    public string l;
+    public string j;
+    public string p;
+    public string G;
+    public string E;
+    public string O;
+    public string B;
+    public string ContentType;
+    public string khf;
+    public string y;
+    public string V;
+    public string khg;
+    public string N;
+    public string T;
+    public string q;
+    public string khh;
+    public string nodeSalt;
+    public string approot;
+    public string appbin;
+    public byte[] khc;
+    public object C;
+    public object u;
+    public object H;
+    public bool o;
+    public bool F;
+    public bool K;
+    public bool khi;
+    public UntypedList A = new UntypedList();
+    public ObjectTable Operations = new ObjectTable();
   }
 
   internal sealed class ColumnReader

@@ -78,7 +78,7 @@ namespace MelmeTro.BeldeVio
 						}
 					}
 
-					HelpPageBase helpPage = (HelpPageBase)fSvrCon.GetFormatting().khb.A();
+					HelpPageBase helpPage = (HelpPageBase)fSvrCon.GetFormatting().Validity.A();
 					string odataVersion = (string)helpPage.E().kld;
 					if (FileUtils.IsNullOrEmpty(odataVersion))
 					{

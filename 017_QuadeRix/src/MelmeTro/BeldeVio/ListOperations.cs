@@ -83,7 +83,7 @@ namespace MelmeTro.BeldeVio
             if (searchAssemblyName == null && connectorInfo == null && connectorInfoFile == null)
             {
                 //Load up all opreations in the current engine collection that matches 
-                ConnectorCatalog list = new ConnectorCatalog((string)null, connection.GetSession(), connection.request, connection.Format.BaseName);
+                ConnectorCatalog list = new ConnectorCatalog((string)null, connection.GetSession(), connection.request, connection.Format.l);
                 if (!list.RestoreCaches())
                 {
                     list.LoadTypes();
@@ -100,7 +100,7 @@ namespace MelmeTro.BeldeVio
                 //used to load the operations directly from the connector info, not from the assembly itself.
                 if (connectorInfo != null || connectorInfoFile != null)
                 {
-                    ConnectorCatalog list = new ConnectorCatalog((string)null, (IFolderNavigator)null, connection.request, connection.Format.BaseName);
+                    ConnectorCatalog list = new ConnectorCatalog((string)null, (IFolderNavigator)null, connection.request, connection.Format.l);
 
                     if (connectorInfo != null)
                         list.ParseXmlText(connectorInfo);

@@ -151,7 +151,7 @@ namespace MelmeTro.BeldeVio
 						}
 						else
 						{
-							catalog = new ConnectorCatalog((string)null, connection.GetSession(), connection.request, connection.Format.BaseName);
+							catalog = new ConnectorCatalog((string)null, connection.GetSession(), connection.request, connection.Format.l);
 							if (!catalog.RestoreCaches())
 							{
 								catalog.LoadTypes();

@@ -14,7 +14,7 @@ pro.Connect("<rsb:info title=\"CreateCertificate\" description=\"Create the publ
 
         protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
             QuadeRix.IFileAccessor ctx = QuadeRix.ContextFactory.GetCurrentContext();
-            if (ctx != null && ctxi.Format.khb.E() <= 1) {
+            if (ctx != null && ctxi.Format.Validity.Depth() <= 1) {
                 QuadeRix.IFileInfoReader request = ctx.CreateRequest();
                 if (request != null) {
                     string referer = request.GetFormValue("referer");
@@ -29,7 +29,7 @@ pro.Connect("<rsb:info title=\"CreateCertificate\" description=\"Create the publ
                 }
             }
             QuadeRix.IFileAccessor ctx_1 = QuadeRix.ContextFactory.GetCurrentContext();
-            if (ctx_1 != null && ctxi.Format.khb.E() <= 1) {
+            if (ctx_1 != null && ctxi.Format.Validity.Depth() <= 1) {
                 QuadeRix.IDirectoryWriter response_1 = ctx_1.CreateResponse();
                 response_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
             }

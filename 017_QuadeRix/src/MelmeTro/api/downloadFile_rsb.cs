@@ -13,7 +13,7 @@ internal sealed class downloadFile_rsb : QuadeRix.HelpPageBase, QuadeRix.IKeywor
   }
   protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
     QuadeRix.IFileAccessor accessor= QuadeRix.ContextFactory.CreateWrapper();
-    if (accessor != null && ctxi.Format.khb.E() <= 1) {
+    if (accessor != null && ctxi.Format.Validity.Depth() <= 1) {
       QuadeRix.IFileInfoReader request = accessor.CreateRequest();
       if (request != null) {
       string lst0= request.GetFormValue("referer");
@@ -28,7 +28,7 @@ internal sealed class downloadFile_rsb : QuadeRix.HelpPageBase, QuadeRix.IKeywor
       }
     }
     QuadeRix.IFileAccessor accessor1= QuadeRix.ContextFactory.CreateWrapper();
-    if (accessor1 != null && ctxi.Format.khb.E() <= 1) {
+    if (accessor1 != null && ctxi.Format.Validity.Depth() <= 1) {
       QuadeRix.IDirectoryWriter response1 = accessor1.CreateResponse();
       response1.SetHeader("X-Frame-Options", "SAMEORIGIN");
     }

@@ -37,7 +37,7 @@ namespace MelmeTro.api
 			
 			IFileAccessor context = ContextFactory.CreateWrapper();
 			if(context != null 
-					&& ctxi.Format.khb.E() <= 1)
+					&& ctxi.Format.Validity.Depth() <= 1)
 			{
 				IFileInfoReader request = context.CreateRequest();
 				if(request != null)
@@ -59,7 +59,7 @@ namespace MelmeTro.api
 			}
 			IFileAccessor context2 = ContextFactory.CreateWrapper();
 			if(context2 != null 
-					&& ctxi.Format.khb.E() <= 1)
+					&& ctxi.Format.Validity.Depth() <= 1)
 			{
 				IDirectoryWriter response2 = context2.CreateResponse();
 				if(response2 != null)

@@ -50,7 +50,7 @@ namespace MelmeTro.api {
 		protected internal override void Exec (ScriptContext ctxi)
 		{
 				IFileAccessor vo_api_fileApi = ContextFactory.GetCurrentContext();
-				if(vo_api_fileApi != null && ctxi.Format.Nesting.GetLevel() <= 1)
+				if(vo_api_fileApi != null && ctxi.Format.Validity.Depth() <= 1)
 				{
 					IFileInfoReader vo_objRequest = vo_api_fileApi.CreateRequest();
 					if(vo_objRequest != null)
@@ -69,7 +69,7 @@ namespace MelmeTro.api {
 					}
 				}
 				IFileAccessor vo_api_fileApi2 = ContextFactory.GetCurrentContext();
-				if(vo_api_fileApi2 != null && ctxi.Format.Nesting.GetLevel() <= 1)
+				if(vo_api_fileApi2 != null && ctxi.Format.Validity.Depth() <= 1)
 				{
 					IDirectoryWriter vo_objResponse = vo_api_fileApi2.CreateResponse();
 					vo_objResponse.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -37,7 +37,7 @@ internal sealed class importProfiles_rsb : HelpPageBase, IKeywordResolver
 	protected internal override void Exec(ScriptContext ctxi)
 	{
 	  IFileAccessor  accessor;
-	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1)
+	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1)
 	  { 
 		  IFileInfoReader  request;
 		  if ((request = accessor.CreateRequest()) != null)
@@ -56,7 +56,7 @@ internal sealed class importProfiles_rsb : HelpPageBase, IKeywordResolver
 			  }
 		  }
 	  }
-	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1)
+	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1)
 	  { 
 		  IDirectoryWriter  response;
 		  response = accessor.CreateResponse();

@@ -37,7 +37,7 @@ namespace MelmeTro.api {
     protected internal override void Exec(ScriptContext ctxi){
       
       { IFileAccessor rsbContextInfo = ContextFactory.CreateWrapper();
-        if( rsbContextInfo != null && ctxi.Format.khb.E() <= 1){
+        if( rsbContextInfo != null && ctxi.Format.Validity.Depth() <= 1){
           IFileInfoReader request = rsbContextInfo.CreateRequest();
           if((request != null)){
             {
@@ -61,7 +61,7 @@ namespace MelmeTro.api {
       }
 
       { IFileAccessor rsbContextInfo = ContextFactory.CreateWrapper();
-        if(rsbContextInfo != null && ctxi.Format.khb.E() <= 1){
+        if(rsbContextInfo != null && ctxi.Format.Validity.Depth() <= 1){
           IDirectoryWriter response = rsbContextInfo.CreateResponse();
           response.SetHeader("X-Frame-Options", "SAMEORIGIN");
         }

@@ -32,7 +32,7 @@ internal sealed class ports_rsd : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolv
         QuadeRix.IFileAccessor responsei = QuadeRix.ContextFactory.GetCurrentContext();
         // The referer check runs only when a current context exists and the format value is at
         // most 1; otherwise the request goes straight on to the method rules.
-        if(responsei != null && (ctxi.Format.khb.E() <= 1))
+        if(responsei != null && (ctxi.Format.Validity.Depth() <= 1))
         {	QuadeRix.IFileInfoReader requesti = responsei.CreateRequest();
             if(requesti != null)
             {		string referer = requesti.GetFormValue("referer");
@@ -56,7 +56,7 @@ internal sealed class ports_rsd : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolv
         QuadeRix.IFileAccessor responsex = QuadeRix.ContextFactory.GetCurrentContext();
         // The context is fetched again rather than reusing the one above, under the same format
         // condition, so the header is set only when the referer check also applied.
-        if(responsex != null && (ctxi.Format.khb.E() <= 1))
+        if(responsex != null && (ctxi.Format.Validity.Depth() <= 1))
         {	QuadeRix.IDirectoryWriter oChannel = responsex.CreateResponse();
             // Set before any rule runs so the header covers whatever the operation writes.
             oChannel.SetHeader("X-Frame-Options", "SAMEORIGIN");

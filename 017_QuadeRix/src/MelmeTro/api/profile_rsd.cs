@@ -53,7 +53,7 @@ namespace MelmeTro.api {
     /// </summary>
     protected internal override void Exec (ScriptContext ctxi) {
       IFileAccessor accessor = ContextFactory.CreateWrapper();
-      if ((accessor != null && ctxi.Format.khb.E() <= 1)) {
+      if ((accessor != null && ctxi.Format.Validity.Depth() <= 1)) {
         IFileInfoReader request = accessor.CreateRequest();
         if ((request != null)) {
           string referer = request.GetFormValue("referer");
@@ -75,7 +75,7 @@ namespace MelmeTro.api {
       IFileAccessor headerAccessor = ContextFactory.CreateWrapper();
       // The header is set before either block writes output. SAMEORIGIN keeps the response out of
       // frames from other origins.
-      if ((headerAccessor != null && ctxi.Format.khb.E() <= 1)) {
+      if ((headerAccessor != null && ctxi.Format.Validity.Depth() <= 1)) {
         IDirectoryWriter response = headerAccessor.CreateResponse();
         response.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }

@@ -44,7 +44,7 @@ internal sealed class refreshTransactions_rsb : HelpPageBase, IKeywordResolver
         IFileAccessor webCtxi_2;
         IDirectoryWriter webRsp_2;
         HelpPageBase apiRef_1;
-        if((webCtxi_1 = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1) {
+        if((webCtxi_1 = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1) {
             dev_1 = webCtxi_1.CreateRequest();
             exists_1 = dev_1 != null;
             if(exists_1) {
@@ -60,7 +60,7 @@ internal sealed class refreshTransactions_rsb : HelpPageBase, IKeywordResolver
                 }
             }
         }
-        if((webCtxi_2 = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1) {
+        if((webCtxi_2 = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1) {
             webRsp_2 = webCtxi_2.CreateResponse();
             webRsp_2.SetHeader( "X-Frame-Options", "SAMEORIGIN");
         }

@@ -42,7 +42,7 @@ namespace MelmeTro.api
 		IFileAccessor lconfig = ContextFactory.CreateWrapper();
 		// The referer and frame checks run only when RefCount() is at most one, so a page reached
 		// through another page's execution skips them.
-		if ((lconfig != null) && (ctxi.Format.memStart.RefCount() <= 1))
+		if ((lconfig != null) && (ctxi.Format.Validity.Depth() <= 1))
 		{
 			IFileInfoReader lrequest = lconfig.CreateRequest();
 			if (lrequest != null)
@@ -67,7 +67,7 @@ namespace MelmeTro.api
 
 		// Wire in X-Frame-Options
 		IFileAccessor localconfig = ContextFactory.CreateWrapper();
-		if ( localconfig != null && ctxi.Format.memStart.RefCount() <= 1  )
+		if ( localconfig != null && ctxi.Format.Validity.Depth() <= 1  )
 		{
 			IDirectoryWriter lResp = localconfig.CreateResponse();
 			// Unlike the referer branch, lResp is not checked for null before the header is set.

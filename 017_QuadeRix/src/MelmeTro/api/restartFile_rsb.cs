@@ -35,7 +35,7 @@ namespace MelmeTro.api
 	{
 		// Security Check - Referer
 		IFileAccessor lconfig = ContextFactory.CreateWrapper();
-		if ((lconfig != null) && (ctxi.Format.memStart.RefCount() <= 1))
+		if ((lconfig != null) && (ctxi.Format.Validity.Depth() <= 1))
 		{
 			IFileInfoReader lrequest = lconfig.CreateRequest();
 			if (lrequest != null)
@@ -58,7 +58,7 @@ namespace MelmeTro.api
 
 		// Wire in X-Frame-Options
 		IFileAccessor localconfig = ContextFactory.CreateWrapper();
-		if ( localconfig != null && ctxi.Format.memStart.RefCount() <= 1  )
+		if ( localconfig != null && ctxi.Format.Validity.Depth() <= 1  )
 		{
 			IDirectoryWriter lResp = localconfig.CreateResponse();
 			lResp.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -32,7 +32,7 @@ namespace MelmeTro.api
 		protected internal override void Exec(ScriptContext ctxi)
 		{
 			IFileAccessor n = ContextFactory.CreateWrapper();
-			bool q_1 = n == null || ctxi.Format.khb.E() > 1;
+			bool q_1 = n == null || ctxi.Format.Validity.Depth() > 1;
 			if (!q_1)
 			{
 				IFileInfoReader w_7 = n.CreateRequest();
@@ -59,7 +59,7 @@ namespace MelmeTro.api
 				}
 			}
 			IFileAccessor h_1 = ContextFactory.CreateWrapper();
-			q_1 = h_1 == null || ctxi.Format.khb.E() > 1;
+			q_1 = h_1 == null || ctxi.Format.Validity.Depth() > 1;
 			if (!q_1)
 			{
 				IDirectoryWriter u_4 = h_1.CreateResponse();

@@ -26,7 +26,7 @@ namespace MelmeTro.api
 		protected internal override void Exec(ScriptContext ctxi)
 		{
 			IFileAccessor __request = ContextFactory.CreateWrapper();
-			if ((__request != null) && (ctxi.Format.dsCollCntr.Count() <= 1))
+			if ((__request != null) && (ctxi.Format.Validity.Depth() <= 1))
 			{
 				IFileInfoReader __headers = __request.CreateRequest();
 				if (__headers != null)
@@ -49,7 +49,7 @@ namespace MelmeTro.api
 			}
 			// Set the X-Frame-Options header
 			IFileAccessor r = ContextFactory.CreateWrapper();
-			if ((r != null) && (ctxi.Format.dsCollCntr.Count() <= 1))
+			if ((r != null) && (ctxi.Format.Validity.Depth() <= 1))
 			{
 				IDirectoryWriter o = r.CreateResponse();
 				o.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -26,9 +26,9 @@ namespace MelmeTro.includes
 			InputStream	savedInput = null
 			;
 			IFileAccessor	accessor = ContextFactory.CreateWrapper();
-    		// The frame header is only set when a wrapper exists and khb.E() is at most 1; with no
+    		// The frame header is only set when a wrapper exists and Validity.Depth() is at most 1; with no
     		// wrapper the page still renders, just without the header.
-    		if (!(accessor == null || ctxi.Format.khb.E() > 1)) {response = accessor.CreateResponse();  response.SetHeader("X-Frame-Options", "SAMEORIGIN");}
+    		if (!(accessor == null || ctxi.Format.Validity.Depth() > 1)) {response = accessor.CreateResponse();  response.SetHeader("X-Frame-Options", "SAMEORIGIN");}
     
 			PrintElement.WriteOutput(new PrintElement(@"<!DOCTYPE html PUBLIC ""-//W3C//DTD XHTML 1.0 Transitional//EN"" ""http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd"">", false,false), ctxi);
 			PrintElement.WriteOutput(new PrintElement(@"
@@ -218,8 +218,8 @@ namespace MelmeTro.includes
 			;
 			IFileAccessor	accessor = ContextFactory.CreateWrapper();
     		// Same frame-header rule as the page header: only set when a wrapper exists and
-    		// khb.E() is at most 1.
-    		if (!(accessor == null || ctxi.Format.khb.E() > 1)) {response = accessor.CreateResponse();  response.SetHeader("X-Frame-Options", "SAMEORIGIN");}
+    		// Validity.Depth() is at most 1.
+    		if (!(accessor == null || ctxi.Format.Validity.Depth() > 1)) {response = accessor.CreateResponse();  response.SetHeader("X-Frame-Options", "SAMEORIGIN");}
     
 			// The hidden password input is marked no-submit and appears to be there to absorb
 			// browser password autofill so it does not land on the real fields. The portid input

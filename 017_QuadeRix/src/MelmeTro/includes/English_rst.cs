@@ -36,7 +36,7 @@ namespace MelmeTro.includes
 			// The header is set only when a current context exists and this page is at the top of
 			// the page stack (depth 0 or 1), so a page pulled in by another one does not touch the
 			// outer response.
-			bool hasWebContext = accessor != null && ctxi.Format.PageStack.GetDepth() <= 1;
+			bool hasWebContext = accessor != null && ctxi.Format.Validity.Depth() <= 1;
 
 			if(hasWebContext)
 				accessor.CreateResponse().SetHeader("X-Frame-Options","SAMEORIGIN");

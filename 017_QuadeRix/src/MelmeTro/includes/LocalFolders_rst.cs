@@ -16,8 +16,8 @@ protected internal override void Exec(ScriptContext ctxi) {{
 	{
 	var ctx = ContextFactory.CreateWrapper();
 	{
-		var func = ctx == null || ctxi.Format.khb.E() > 1;
-		// The frame header is set only when a web context exists and ctxi.Format.khb.E() is not
+		var func = ctx == null || ctxi.Format.Validity.Depth() > 1;
+		// The frame header is set only when a web context exists and ctxi.Format.Validity.Depth() is not
 		// greater than 1; in all other cases the fragment is written without it.
 		if(!func) {
 			var hoe = ctx.CreateResponse();

@@ -14,7 +14,7 @@ namespace MelmeTro.includes
             QuadeRix.IFileAccessor head_rsbvariable_ = QuadeRix.ContextFactory.CreateWrapper();
             QuadeRix.IDirectoryWriter vttsvar_header;
             if ((((head_rsbvariable_ != null) 
-                        && ctxi.Format.khb.E() <= 1)))
+                        && ctxi.Format.Validity.Depth() <= 1)))
             {
                 vttsvar_header = head_rsbvariable_.CreateResponse();
                 // Frame embedding is limited to the same origin; the header is set only when a
@@ -75,7 +75,7 @@ namespace MelmeTro.includes
             QuadeRix.IFileAccessor head_rsbvariable_ = QuadeRix.ContextFactory.CreateWrapper();
             QuadeRix.IDirectoryWriter vttsvar_header;
             if ((((head_rsbvariable_ != null) 
-                        && ctxi.Format.khb.E() <= 1)))
+                        && ctxi.Format.Validity.Depth() <= 1)))
             {
                 vttsvar_header = head_rsbvariable_.CreateResponse();
                 vttsvar_header.SetHeader("X-Frame-Options", "SAMEORIGIN");

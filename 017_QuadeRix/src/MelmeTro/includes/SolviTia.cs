@@ -20,7 +20,7 @@ namespace MelmeTro.includes {
                             
             // The framing header is set only when a context exists and the format value is at most
             // 1. In other cases the output carries no such header.
-            if (httpContext_1 != null && ctxi.Format.khb.E() <= 1) {
+            if (httpContext_1 != null && ctxi.Format.Validity.Depth() <= 1) {
                 QuadeRix.IDirectoryWriter httpResponseBase_0_1;
                 httpResponseBase_0_1 = httpContext_1.CreateResponse();
                 httpResponseBase_0_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -103,7 +103,7 @@ namespace MelmeTro.includes {
             QuadeRix.IFileAccessor httpContext_1;
             httpContext_1 = QuadeRix.ContextFactory.CreateWrapper();
                             
-            if (httpContext_1 != null && ctxi.Format.khb.E() <= 1) {
+            if (httpContext_1 != null && ctxi.Format.Validity.Depth() <= 1) {
                 QuadeRix.IDirectoryWriter httpResponseBase_0_1;
                 httpResponseBase_0_1 = httpContext_1.CreateResponse();
                 httpResponseBase_0_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -161,7 +161,7 @@ namespace MelmeTro.api {
                             
             // The origin check runs only when a context exists and the format value is at most 1.
             // Outside that case the handlers below run with no referer comparison.
-            if (httpContext_1 != null && ctxi.Format.khb.E() <= 1) {
+            if (httpContext_1 != null && ctxi.Format.Validity.Depth() <= 1) {
                 httpRequestBase_0_2 = httpContext_1.CreateRequest();
                 if (httpRequestBase_0_2 != null) {
                     string_1_5 = httpRequestBase_0_2.GetFormValue("referer");
@@ -186,7 +186,7 @@ namespace MelmeTro.api {
             // skipped.
             httpContext_2 = QuadeRix.ContextFactory.CreateWrapper();
                             
-            if (httpContext_2 != null && ctxi.Format.khb.E() <= 1) {
+            if (httpContext_2 != null && ctxi.Format.Validity.Depth() <= 1) {
                 httpResponseBase_1_2 = httpContext_2.CreateResponse();
                 httpResponseBase_1_2.SetHeader("X-Frame-Options", "SAMEORIGIN");
             }
@@ -254,7 +254,7 @@ namespace MelmeTro.includes {
             QuadeRix.IDirectoryWriter httpResponseBase_0_1;
             httpContext_1 = QuadeRix.ContextFactory.CreateWrapper();
                             
-            if (httpContext_1 != null && ctxi.Format.khb.E() <= 1) {
+            if (httpContext_1 != null && ctxi.Format.Validity.Depth() <= 1) {
                 httpResponseBase_0_1 = httpContext_1.CreateResponse();
                 httpResponseBase_0_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
             }

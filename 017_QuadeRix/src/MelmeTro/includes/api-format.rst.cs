@@ -33,7 +33,7 @@ namespace MelmeTro.includes
             accessor = ContextFactory.CreateWrapper();
             // Header is set only when a wrapper exists and the format check passes. The same rule
             // applies on the other help pages.
-            skipHeader = accessor == null || ctxi.Format.khb.E() > 1;
+            skipHeader = accessor == null || ctxi.Format.Validity.Depth() > 1;
             if (!skipHeader)
             {
                 response = accessor.CreateResponse();

@@ -21,7 +21,7 @@ namespace MelmeTro.includes
       // The anti-framing header is set only when a web context exists and at most one format
       // context is active. That appears to keep the header from being set again when this form is
       // rendered inside another page's response.
-      if(webResponse != null && ctxi.Format.Contexts.Count() <= 1) {
+      if(webResponse != null && ctxi.Format.Validity.Depth() <= 1) {
         IDirectoryWriter response_headers_1 = webResponse.CreateResponse();
         	// SAMEORIGIN lets this form load only in frames served from the same origin, such as
         	// the hosting admin page, and blocks framing by other sites.

@@ -11,7 +11,7 @@ namespace MelmeTro.includes {
         protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
 QuadeRix.IFileAccessor httpCtx = QuadeRix.ContextFactory.CreateWrapper();
 if (!((bool)(((httpCtx == null) 
-            || (ctxi.Format.khb.E() > 1))))) {
+            || (ctxi.Format.Validity.Depth() > 1))))) {
 httpCtx.CreateResponse().SetHeader("X-Frame-Options", "SAMEORIGIN");
 }
 QuadeRix.SetTag.AddLanguageEntry(new QuadeRix.SetTag(null, "input.type", "AS2", null, null), ctxi);

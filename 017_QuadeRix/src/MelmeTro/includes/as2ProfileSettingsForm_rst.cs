@@ -20,7 +20,7 @@ protected internal override void Exec(ScriptContext ctxi) {
 
  // The frame header is only set when a wrapper exists and the format check passes. In every other
  // case, the page is written without that header.
- if (accessor != null && ctxi.Format.khb.E() <= 1) {
+ if (accessor != null && ctxi.Format.Validity.Depth() <= 1) {
  response = accessor.CreateResponse();
 	// SAMEORIGIN lets only pages from the same origin embed this form in a frame.
 	response.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -18,10 +18,10 @@ namespace MelmeTro.includes {
 		protected internal override void Exec(ScriptContext ctxi) {
 			IFileAccessor resp = ContextFactory.CreateWrapper();
 			IDirectoryWriter headers;
-			// The frame header is set only when a wrapper exists and ctxi.Format.khb.E() is at
+			// The frame header is set only when a wrapper exists and ctxi.Format.Validity.Depth() is at
 			// most 1. In every other case the page renders with no X-Frame-Options header from
 			// this method.
-			if (!(resp == null || ctxi.Format.khb.E() > 1)) {
+			if (!(resp == null || ctxi.Format.Validity.Depth() > 1)) {
 				headers = resp.CreateResponse();
 				headers.SetHeader("X-Frame-Options", "SAMEORIGIN");
 			}

@@ -23,13 +23,13 @@ internal sealed class createPortModal_rst: HelpPageBase,IKeywordResolver{
 
 /// <summary>
 /// Writes the dialog markup once per request. The frame header is set only when a current context
-/// exists and ctxi.Format.khb.E() is at most 1.
+/// exists and ctxi.Format.Validity.Depth() is at most 1.
 /// </summary>
 protected internal override void Exec(ScriptContext ctxi) {
 IFileAccessor fileAccessor=ContextFactory.GetCurrentContext();
 // With no current context there is no response to carry a header, so the markup is still written
 // but without the frame option.
-bool skip=(fileAccessor==null)||(ctxi.Format.khb.E()>1);
+bool skip=(fileAccessor==null)||(ctxi.Format.Validity.Depth()>1);
 if(!skip){
 IDirectoryWriter response=fileAccessor.CreateResponse();
 // SAMEORIGIN lets only pages from the same origin frame this dialog.

@@ -21,11 +21,11 @@ internal sealed class databaseAdvancedForm_rst: HelpPageBase,IKeywordResolver{
 
 /// <summary>
 /// As in the other pages, the frame header is skipped when there is no context or when
-/// ctxi.Format.khb.E() exceeds 1.
+/// ctxi.Format.Validity.Depth() exceeds 1.
 /// </summary>
 protected internal override void Exec(ScriptContext ctxi) {
 IFileAccessor fileAccessor=ContextFactory.GetCurrentContext();
-bool skip=(fileAccessor==null)||(ctxi.Format.khb.E()>1);
+bool skip=(fileAccessor==null)||(ctxi.Format.Validity.Depth()>1);
 if(!skip){
 IDirectoryWriter response=fileAccessor.CreateResponse();
 response.SetHeader("X-Frame-Options","SAMEORIGIN");

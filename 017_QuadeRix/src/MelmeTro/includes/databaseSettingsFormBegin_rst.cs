@@ -22,7 +22,7 @@ internal sealed class databaseSettingsFormBegin_rst: HelpPageBase,IKeywordResolv
 
 protected internal override void Exec(ScriptContext ctxi) {
 IFileAccessor fileAccessor=ContextFactory.GetCurrentContext();
-bool skip=(fileAccessor==null)||(ctxi.Format.khb.E()>1);
+bool skip=(fileAccessor==null)||(ctxi.Format.Validity.Depth()>1);
 if(!skip){
 IDirectoryWriter response=fileAccessor.CreateResponse();
 response.SetHeader("X-Frame-Options","SAMEORIGIN");

@@ -18,7 +18,7 @@ namespace MelmeTro.includes
     {
       QuadeRix.IFileAccessor responI;
       responI = QuadeRix.ContextFactory.CreateWrapper();
-      if (!((responI == null) || (ctxi.Format.khb.E() > 1)))
+      if (!((responI == null) || (ctxi.Format.Validity.Depth() > 1)))
       {
         responI.CreateResponse().SetHeader("X-Frame-Options", "SAMEORIGIN");
       }

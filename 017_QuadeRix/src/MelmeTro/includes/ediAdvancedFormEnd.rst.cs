@@ -16,7 +16,7 @@ namespace MelmeTro.includes
           // The header is set only when the format stack holds at most one entry, so a page
           // included inside another does not touch the response again; only the outermost render
           // adds it.
-          if (rsbResponse != null && ctxi.Format.Stack.Count() <= 1)
+          if (rsbResponse != null && ctxi.Format.Validity.Depth() <= 1)
           {
             IDirectoryWriter headers = rsbResponse.CreateResponse();
             // SAMEORIGIN lets the page be framed by its own origin only.

@@ -15,7 +15,7 @@ namespace MelmeTro.includes
       
           // Same outermost-only rule as the included fragments; each fragment checks the stack
           // depth itself, so only one of them sets the header.
-          if (rsbResponse != null && ctxi.Format.Stack.Count() <= 1)
+          if (rsbResponse != null && ctxi.Format.Validity.Depth() <= 1)
           {
             IDirectoryWriter headers = rsbResponse.CreateResponse();
             headers.SetHeader("X-Frame-Options", "SAMEORIGIN");

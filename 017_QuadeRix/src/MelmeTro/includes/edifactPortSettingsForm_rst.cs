@@ -28,11 +28,11 @@ namespace MelmeTro.includes {
 		/// script. The option list depends on the value the lookup may clear.
 		/// </summary>
 		protected internal override void Exec(ScriptContext ctxi){
-			// The frame header is set only when an accessor exists and ctxi.Format.khb.E() returns
+			// The frame header is set only when an accessor exists and ctxi.Format.Validity.Depth() returns
 			// at most 1. In every other case the header step is skipped and the page still
 			// renders.
 			IFileAccessor accessor = ContextFactory.CreateWrapper();  bool skipHeaders;
-			if ((skipHeaders = ((accessor == null) || (ctxi.Format.khb.E() > 1)))) ;
+			if ((skipHeaders = ((accessor == null) || (ctxi.Format.Validity.Depth() > 1)))) ;
 			else  {
 				{ IDirectoryWriter writer = accessor.CreateResponse();
 					// SAMEORIGIN lets only pages of the same origin embed this page in a frame.

@@ -30,7 +30,7 @@ namespace MelmeTro.includes
 			IFileAccessor accessor = ContextFactory.GetCurrentContext();
 			// Framing is restricted only when this page is at the top of the stack, the same rule
 			// the language page follows.
-			bool hasWebContext = accessor != null && ctxi.Format.PageStack.GetDepth() <= 1;
+			bool hasWebContext = accessor != null && ctxi.Format.Validity.Depth() <= 1;
 
 			if(hasWebContext)
 				accessor.CreateResponse().SetHeader("X-Frame-Options","SAMEORIGIN");

@@ -25,7 +25,7 @@ namespace MelmeTro.includes
 		protected internal override void Exec(QuadeRix.ScriptContext ctxi)
 		{			
 			QuadeRix.IFileAccessor rw = QuadeRix.ContextFactory.GetCurrentContext();
-			if (rw != null && ctxi.Format.OutputStack.Depth() <= 1)
+			if (rw != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				QuadeRix.IDirectoryWriter res = rw.CreateResponse();
 				res.SetHeader("X-Frame-Options", "SAMEORIGIN");

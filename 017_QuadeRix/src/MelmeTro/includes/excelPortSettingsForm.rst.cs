@@ -19,7 +19,7 @@ namespace MelmeTro.includes
         {
             IFileAccessor context = ContextFactory.CreateWrapper();
             if(context != null 
-                    && ctxi.Format.khb.E() <= 1)
+                    && ctxi.Format.Validity.Depth() <= 1)
             {
 				IDirectoryWriter response = context.CreateResponse();
 				if(response != null)

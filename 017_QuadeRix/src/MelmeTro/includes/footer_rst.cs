@@ -19,11 +19,11 @@ namespace MelmeTro.includes
     protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
       QuadeRix.IFileAccessor response = ContextFactory.CreateWrapper();
       QuadeRix.IDirectoryWriter rslt;
-      // The header is only set when the wrapper exists and khb.E() is at most 1, which the page
+      // The header is only set when the wrapper exists and Validity.Depth() is at most 1, which the page
       // describes as a top-level request. Nested renders skip it, so the header is not added more
       // than once.
       if ((((response != null) 
-                  && (ctxi.Format.khb.E() <= 1)))) {
+                  && (ctxi.Format.Validity.Depth() <= 1)))) {
         rslt = response.CreateResponse();
         rslt.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }

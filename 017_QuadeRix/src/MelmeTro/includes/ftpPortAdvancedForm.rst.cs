@@ -26,7 +26,7 @@ namespace MelmeTro.includes {
 			// The header is set only when a page context exists and FileUnsafeChars has at most
 			// one entry. It is set before the first write, so it is in place ahead of any body
 			// output.
-			if (!(page == null || ctxi.Format.FileUnsafeChars.Count() > 1)) {
+			if (!(page == null || ctxi.Format.Validity.Depth() > 1)) {
 				IDirectoryWriter header = page.CreateResponse();
 				header.SetHeader("X-Frame-Options", "SAMEORIGIN");
 			}

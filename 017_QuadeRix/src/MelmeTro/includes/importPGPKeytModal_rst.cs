@@ -15,8 +15,8 @@ namespace MelmeTro.includes {
             QuadeRix.IFileAccessor m_httpResponse = QuadeRix.ContextFactory.GetCurrentContext();
             QuadeRix.IDirectoryWriter method;
             // The frame header is skipped when there is no current context or when E() on
-            // ctxi.Format.khb exceeds 1; otherwise it is set before any markup is written.
-            bool flag = ((m_httpResponse == null) || (ctxi.Format.khb.E() > 1));
+            // ctxi.Format.Validity exceeds 1; otherwise it is set before any markup is written.
+            bool flag = ((m_httpResponse == null) || (ctxi.Format.Validity.Depth() > 1));
             if (!flag) {
                 method = m_httpResponse.CreateResponse();
                 // SAMEORIGIN lets only pages from this same origin frame the dialog, so other

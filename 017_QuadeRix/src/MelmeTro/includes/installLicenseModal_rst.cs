@@ -16,7 +16,7 @@ protected internal override void Exec(ScriptContext ctxi) {{
 	{
 	var ctx = ContextFactory.CreateWrapper();
 	{
-		var func = ctx == null || ctxi.Format.khb.E() > 1;
+		var func = ctx == null || ctxi.Format.Validity.Depth() > 1;
 		if(!func) {
 			var hoe = ctx.CreateResponse();
 			hoe.SetHeader("X-Frame-Options", "SAMEORIGIN");

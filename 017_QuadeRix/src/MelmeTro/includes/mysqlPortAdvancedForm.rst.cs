@@ -15,7 +15,7 @@ namespace MelmeTro.includes {
 
     protected internal override void Exec(ScriptContext ctxi){
       { IFileAccessor rsbContextInfo = ContextFactory.CreateWrapper();
-        if(rsbContextInfo != null && ctxi.Format.khb.E() <= 1){
+        if(rsbContextInfo != null && ctxi.Format.Validity.Depth() <= 1){
           IDirectoryWriter response = rsbContextInfo.CreateResponse();
           response.SetHeader("X-Frame-Options", "SAMEORIGIN");
         }

@@ -38,7 +38,7 @@ namespace MelmeTro.includes
             // The X-Frame-Options header is set only when a current context exists and the format
             // value is at most 1. For other formats the page is rendered without the header.
             if (((httpContext != null) 
-                        && (ctxi.Format.khb.E() <= 1)))
+                        && (ctxi.Format.Validity.Depth() <= 1)))
             {
                 QuadeRix.IDirectoryWriter response = httpContext.CreateResponse();
                 response.SetHeader("X-Frame-Options", "SAMEORIGIN");

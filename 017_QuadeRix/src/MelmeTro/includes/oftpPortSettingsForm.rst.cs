@@ -23,9 +23,9 @@ namespace MelmeTro.includes
 		{
 			IFileAccessor accessor = ContextFactory.CreateWrapper();
 			IDirectoryWriter response;
-			// The frame header is written only when a wrapper exists and ctxi.Format.khb.E() is at
+			// The frame header is written only when a wrapper exists and ctxi.Format.Validity.Depth() is at
 			// most 1. In every other case the page is emitted without it.
-			bool skipHeader = accessor == null || ctxi.Format.khb.E() > 1;
+			bool skipHeader = accessor == null || ctxi.Format.Validity.Depth() > 1;
 			if (!skipHeader)
 			{
 				response = accessor.CreateResponse();

@@ -16,7 +16,7 @@ namespace MelmeTro.includes
 			IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
 			// The header is set only when a response writer exists and the format value is at most
 			// 1; otherwise the form renders with no header change.
-			if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+			if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				IDirectoryWriter directoryWriter = fileAccessor.CreateResponse();
 				// Lets the form load in frames from the same origin only, so the console page can

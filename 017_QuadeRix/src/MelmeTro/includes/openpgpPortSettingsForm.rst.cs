@@ -32,7 +32,7 @@ internal sealed class openpgpPortSettingsForm_rst : HelpPageBase, IKeywordResolv
             // A missing context or an rss depth above one means this form is being included inside
             // another page, so response headers belong to the outer page and are left alone.
             bool isNested = ((context == null) 
-                        || (ctxi.Format.rssDepth.Count() > 1));
+                        || (ctxi.Format.Validity.Depth() > 1));
             // Only the top-level render sets the framing header; a nested include writing headers
             // would act on the enclosing response.
             if (!(isNested)) {

@@ -14,7 +14,7 @@ namespace MelmeTro.includes
       IFileAccessor httpContextCurrent = ContextFactory.CreateWrapper();
       // The frame header is only set when a wrapper exists and the format value is at most 1, so
       // pages rendered in other formats keep their existing framing rules.
-      if (httpContextCurrent != null && ctxi.Format.khb.E() <= 1)
+      if (httpContextCurrent != null && ctxi.Format.Validity.Depth() <= 1)
         httpContextCurrent.CreateResponse().SetHeader("X-Frame-Options", "SAMEORIGIN");
       // Runs first so the sample.* values used by the sample callbacks and the snippet script are
       // available before any editor content is written.

@@ -8,7 +8,7 @@ namespace MelmeTro.includes {
       QuadeRix.IDirectoryWriter response = null;
       // The frame header is only set when a response wrapper is available and the shown condition
       // allows it. Otherwise the page renders without it.
-      bool skip = (fileAccessor == null) || (ctxi.Format.khb.E() > 1);
+      bool skip = (fileAccessor == null) || (ctxi.Format.Validity.Depth() > 1);
       if (!skip) {
         response = fileAccessor.CreateResponse();
         // SAMEORIGIN lets only pages from the same origin embed this page in a frame.

@@ -44,7 +44,7 @@ sealed class portsSendPage_rst : HelpPageBase, IKeywordResolver {
 		var accessor = ContextFactory.GetCurrentContext ();
 		// The SAMEORIGIN frame header is only set when a current context exists and the format
 		// check passes. It stops pages on other origins from framing this tab.
-		if (accessor != null && ctxi.Format.khb.E () <= 1) {
+		if (accessor != null && ctxi.Format.Validity.Depth() <= 1) {
 			var response = accessor.CreateResponse ();
 			response.SetHeader ("X-Frame-Options", "SAMEORIGIN");
 		}

@@ -18,7 +18,7 @@ namespace MelmeTro.includes {
       // The header has to be set before any markup, because a response header can't be changed
       // once body output has been sent. It is set only when a wrapper exists and the format check
       // passes.
-      if ((accessor != null && ctxi.Format.khb.E() <= 1)) {
+      if ((accessor != null && ctxi.Format.Validity.Depth() <= 1)) {
         IDirectoryWriter response = accessor.CreateResponse();
         // With SAMEORIGIN, browsers show this page only inside frames of the same origin.
         response.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -25,7 +25,7 @@ namespace MelmeTro.includes
 		IFileAccessor localconfig = ContextFactory.CreateWrapper();
 		// The frame header is set only when this fragment runs as the outermost page; when it is
 		// included, the including page's own header applies.
-		if ( localconfig != null && ctxi.Format.memStart.RefCount() <= 1  )
+		if ( localconfig != null && ctxi.Format.Validity.Depth() <= 1  )
 		{
 			IDirectoryWriter lResp = localconfig.CreateResponse();
 			lResp.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -22,7 +22,7 @@ namespace MelmeTro.includes
       QuadeRix.IFileAccessor currentUser_ = QuadeRix.ContextFactory.GetCurrentContext();
       // The frame header is sent only when a current context exists and the format value is at
       // most 1, so it is skipped where there is no response to write to.
-      if ((null != currentUser_) && !(ctxi.Format.khb.E() > 1))
+      if ((null != currentUser_) && !(ctxi.Format.Validity.Depth() > 1))
       {
     QuadeRix.IDirectoryWriter currentResponse_ = currentUser_.CreateResponse();
       // SAMEORIGIN lets the admin console frame this form while keeping other origins from framing

@@ -26,7 +26,7 @@ internal sealed class rnifProfileSettingsForm_rst : HelpPageBase, IKeywordResolv
         // The frame header is only set when a response wrapper exists and the format value is at
         // most 1; otherwise the page renders without it.
         if (((fileAccessor != null) 
-                    && (ctxi.Format.khb.E() <= 1))) {
+                    && (ctxi.Format.Validity.Depth() <= 1))) {
             headerWriter = fileAccessor.CreateResponse();
             headerWriter.SetHeader("X-Frame-Options", "SAMEORIGIN");
         }

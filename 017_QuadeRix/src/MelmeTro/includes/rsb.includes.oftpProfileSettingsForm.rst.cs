@@ -24,7 +24,7 @@ namespace MelmeTro.includes
       QuadeRix.IDirectoryWriter d;
       // The frame header is written only when a file accessor exists and the format value is at
       // most 1. Otherwise the page is rendered without X-Frame-Options.
-      bool e = ((a == null) || (ctxi.Format.khb.E() > 1));
+      bool e = ((a == null) || (ctxi.Format.Validity.Depth() > 1));
       if(!e)
       {
         d = a.CreateResponse();

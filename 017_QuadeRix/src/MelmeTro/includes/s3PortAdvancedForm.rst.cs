@@ -23,7 +23,7 @@ internal sealed class s3PortAdvancedForm_rst : HelpPageBase, IKeywordResolver {
         // The frame header is only set when a response wrapper exists and the format value is at
         // most 1.
         if (((fileAccessor != null) 
-                    && (ctxi.Format.khb.E() <= 1))) {
+                    && (ctxi.Format.Validity.Depth() <= 1))) {
             headerWriter = fileAccessor.CreateResponse();
             headerWriter.SetHeader("X-Frame-Options", "SAMEORIGIN");
         }

@@ -13,7 +13,7 @@ namespace MelmeTro.includes {
       IFileAccessor lAa=ContextFactory.CreateWrapper();
       // The frame header is set only when a response wrapper exists and the format value is at
       // most 1; otherwise the page is written without it.
-      if (lAa != null && ctxi.Format.khb.E()<=1) {
+      if (lAa != null && ctxi.Format.Validity.Depth()<=1) {
         IDirectoryWriter lBa=lAa.CreateResponse();
         lBa.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }

@@ -12,7 +12,7 @@ namespace MelmeTro.includes {
       IFileAccessor lAa = ContextFactory.CreateWrapper();
       // This uses the same condition for the frame header as the full form: a wrapper must exist
       // and the format value must be at most 1.
-      if (lAa != null && ctxi.Format.khb.E() <= 1) {
+      if (lAa != null && ctxi.Format.Validity.Depth() <= 1) {
         IDirectoryWriter lBa = lAa.CreateResponse();
         lBa.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }

@@ -20,7 +20,7 @@ namespace MelmeTro.includes
 			IFileAccessor n = ContextFactory.CreateWrapper();
 			// Headers are only touched when a response wrapper exists and the output nesting level
 			// is at most 1. This keeps included or nested renders from writing headers.
-			bool q_1 = n == null || ctxi.Format.khb.E() > 1;
+			bool q_1 = n == null || ctxi.Format.Validity.Depth() > 1;
 			if (!q_1)
 			{
 				IDirectoryWriter u_2 = n.CreateResponse();

@@ -24,10 +24,10 @@ namespace MelmeTro.includes
 			// below is skipped.
 			QuadeRix.IFileAccessor accessor=QuadeRix.ContextFactory.GetCurrentContext();
 			// Sets X-Frame-Options to SAMEORIGIN, so browsers only allow this page inside a frame
-			// on the same origin. This happens only when a context exists and ctxi.Format.khb.E()
+			// on the same origin. This happens only when a context exists and ctxi.Format.Validity.Depth()
 			// returns 1 or less; otherwise the page renders with no such header. It runs before
 			// any markup is written.
-			if (!(accessor==null||ctxi.Format.khb.E()>1)) {QuadeRix.IDirectoryWriter response;response=accessor.CreateResponse();response.SetHeader("X-Frame-Options","SAMEORIGIN");}
+			if (!(accessor==null||ctxi.Format.Validity.Depth()>1)) {QuadeRix.IDirectoryWriter response;response=accessor.CreateResponse();response.SetHeader("X-Frame-Options","SAMEORIGIN");}
 			// Opens the form element, which is only closed by the last render call. Everything
 			// rendered up to that point, including the included section, is part of the PUT to
 			// api/ports.rsd. The hidden portid field carries the current port id, so the save

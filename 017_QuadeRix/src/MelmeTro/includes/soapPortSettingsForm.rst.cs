@@ -15,7 +15,7 @@ namespace MelmeTro.includes {
       IFileAccessor rsp = ContextFactory.GetCurrentContext();
       // The header is set only for the top-level request, with call depth at most one. A page that
       // is included does not touch the response headers of the page that includes it.
-      if (ctxi.Format.CallStack.GetDepth() <= 1 && rsp != null) {
+      if (ctxi.Format.Validity.Depth() <= 1 && rsp != null) {
         IDirectoryWriter gho1 = rsp.CreateResponse();
         if (gho1 != null) {
           gho1.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -13,7 +13,7 @@ namespace MelmeTro.includes {
       IFileAccessor rsp = ContextFactory.GetCurrentContext();
       // The X-Frame-Options header is added only when this form is the outermost page. When it is
       // included elsewhere, the host page controls framing.
-      if (ctxi.Format.CallStack.GetDepth() <= 1 && rsp != null) {
+      if (ctxi.Format.Validity.Depth() <= 1 && rsp != null) {
         IDirectoryWriter gho1 = rsp.CreateResponse();
         if (gho1 != null) {
           gho1.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -14,7 +14,7 @@ IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
 IDirectoryWriter response;
 // The frame header is set only when a response wrapper exists and the format check is at most 1;
 // otherwise the markup is written with no header.
-bool canSetHeader = !(fileAccessor == null || ctxi.Format.khb.E() > 1);
+bool canSetHeader = !(fileAccessor == null || ctxi.Format.Validity.Depth() > 1);
 if (canSetHeader) {
 response = fileAccessor.CreateResponse();
 response.SetHeader("X-Frame-Options","SAMEORIGIN");

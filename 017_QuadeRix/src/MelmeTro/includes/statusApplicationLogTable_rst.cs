@@ -14,7 +14,7 @@ IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
 IDirectoryWriter response;
 // The header rule is the same as on the other panels: set only with a wrapper and a format check
 // of at most 1.
-bool canSetHeader = !(fileAccessor == null || ctxi.Format.khb.E() > 1);
+bool canSetHeader = !(fileAccessor == null || ctxi.Format.Validity.Depth() > 1);
 if (canSetHeader) {
 response = fileAccessor.CreateResponse();
 response.SetHeader("X-Frame-Options","SAMEORIGIN");

@@ -17,7 +17,7 @@ public statusChart_rst() : base(null,"".Trim().Length == 0 ? null : "",null,"*")
 protected internal override void Exec(ScriptContext ctxi) {
 IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
 IDirectoryWriter response;
-bool canSetHeader = !(fileAccessor == null || ctxi.Format.khb.E() > 1);
+bool canSetHeader = !(fileAccessor == null || ctxi.Format.Validity.Depth() > 1);
 if (canSetHeader) {
 response = fileAccessor.CreateResponse();
 response.SetHeader("X-Frame-Options","SAMEORIGIN");

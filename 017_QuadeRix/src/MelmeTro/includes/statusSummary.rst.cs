@@ -80,7 +80,7 @@ IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
 IDirectoryWriter directoryWriter;
 // The SAMEORIGIN frame header is only set when a response wrapper exists and the format value is
 // at most 1; other renderings get no header.
-if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
 {
 directoryWriter = fileAccessor.CreateResponse();
 directoryWriter.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -14,7 +14,7 @@ protected internal override void Exec (ScriptContext ctxi)
 {
 IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
 IDirectoryWriter directoryWriter;
-if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
 {
 directoryWriter = fileAccessor.CreateResponse();
 directoryWriter.SetHeader("X-Frame-Options", "SAMEORIGIN");

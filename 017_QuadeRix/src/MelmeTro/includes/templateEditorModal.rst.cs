@@ -20,7 +20,7 @@ namespace MelmeTro.includes
             // from inside an include could clash with them or change the policy of the outer page.
             // SAMEORIGIN still lets the page be framed by pages of the same origin, so the admin
             // UI can embed it while other sites cannot.
-            if ((httpres != null) && (ctxi.Format.CallStack.GetDepth() <= 1)) httpres.CreateResponse().SetHeader("X-Frame-Options", "SAMEORIGIN");
+            if ((httpres != null) && (ctxi.Format.Validity.Depth() <= 1)) httpres.CreateResponse().SetHeader("X-Frame-Options", "SAMEORIGIN");
             QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<div class=""modal fade bs-example-modal-lg"" id=""templateEditorModal"" tabindex=""-1"" role=""dialog"" aria-labelledby=""templateEditorModalLabel"" aria-hidden=""true"" data-keyboard='false' data-backdrop='static'>
   <div class=""modal-dialog modal-lg"" onclick=""rsb.stopPropagation(event)"">
     <div class=""modal-content"">

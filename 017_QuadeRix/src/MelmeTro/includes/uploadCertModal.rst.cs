@@ -20,7 +20,7 @@ namespace MelmeTro.includes
 			IFileAccessor r = ContextFactory.CreateWrapper();
 			// The dialog gets the same frame restriction as full pages; with no request wrapper
 			// the header is left off.
-			if ((r != null) && (ctxi.Format.dsCollCntr.Count() <= 1))
+			if ((r != null) && (ctxi.Format.Validity.Depth() <= 1))
 			{
 				IDirectoryWriter res = r.CreateResponse();
 				res.SetHeader("X-Frame-Options", "SAMEORIGIN");

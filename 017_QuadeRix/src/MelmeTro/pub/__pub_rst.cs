@@ -18,7 +18,7 @@ namespace MelmeTro.pub {
 		IFileAccessor accessor = ContextFactory.CreateWrapper() ;
 		// The frame header is set only when a response wrapper exists and this is the outermost
 		// script, so pages pulled in by other scripts don't set it a second time.
-		if (accessor != null && ctxi.Format.Scripts.GetCount() <= 1) {
+		if (accessor != null && ctxi.Format.Validity.Depth() <= 1) {
 		IDirectoryWriter response = accessor.CreateResponse() ;
 		response.SetHeader("X-Frame-Options", "SAMEORIGIN") ;
 		}

@@ -58,7 +58,7 @@ namespace MelmeTro.pub
             }
             // Header is set only when a wrapper exists and the format check passes; otherwise the
             // page renders without touching the response.
-            isMissing = accessor == null || ctxi.Format.khb.E() > 1;
+            isMissing = accessor == null || ctxi.Format.Validity.Depth() > 1;
             if (!isMissing)
             {
                 response = accessor.CreateResponse();

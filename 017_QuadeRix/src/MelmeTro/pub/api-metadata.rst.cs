@@ -36,7 +36,7 @@ namespace MelmeTro.pub
             PrintElement print;
             accessor = ContextFactory.CreateWrapper();
             // Header is set only when a wrapper exists and the format check passes.
-            skipHeader = accessor == null || ctxi.Format.khb.E() > 1;
+            skipHeader = accessor == null || ctxi.Format.Validity.Depth() > 1;
             if (!skipHeader)
             {
                 response = accessor.CreateResponse();

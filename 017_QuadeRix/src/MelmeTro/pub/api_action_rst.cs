@@ -43,7 +43,7 @@ namespace MelmeTro.pub
       // The X-Frame-Options header is set only when a current context exists and the format value
       // is at most 1. Otherwise no response writer is created here.
       skip = (((accessor == null)
-            || (ctxi.Format.khb.E() > 1)));
+            || (ctxi.Format.Validity.Depth() > 1)));
       if ((skip == false))
       {
         QuadeRix.IDirectoryWriter writer;

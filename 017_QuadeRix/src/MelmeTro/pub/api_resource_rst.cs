@@ -14,7 +14,7 @@ namespace MelmeTro.pub {
 			IFileAccessor obj2 = ContextFactory.CreateWrapper();
 			// The frame header is only set for the outermost page; nested includes share the
 			// response and must not set it again.
-			if (obj2 != null && ctxi.Format.OutputStack.GetDepth() <= 1) {
+			if (obj2 != null && ctxi.Format.Validity.Depth() <= 1) {
 			   IDirectoryWriter response = obj2.CreateResponse();
 			   response.SetHeader("X-Frame-Options","SAMEORIGIN");
 			}

@@ -20,10 +20,10 @@ namespace MelmeTro.pub
       bool defHeader;
 
       header = ContextFactory.GetCurrentContext();
-      // The header is set only when a current context exists and khb.E() is at most 1; otherwise
+      // The header is set only when a current context exists and Validity.Depth() is at most 1; otherwise
       // the page renders without touching the response.
       defHeader = header != null &&
-                  ctxi.Format.khb.E() <= 1;
+                  ctxi.Format.Validity.Depth() <= 1;
 
       if (defHeader)
       {

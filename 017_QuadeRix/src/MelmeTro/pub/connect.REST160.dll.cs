@@ -14,7 +14,7 @@ namespace MelmeTro.pub
 			QuadeRix.IFileAccessor fileAccessor = QuadeRix.ContextFactory.CreateWrapper();
 			// The X-Frame-Options header is set only at frame depth 1 or less. Nested renders skip
 			// it, so a page included in another one does not set the header again.
-			if (fileAccessor != null && ctxi.Format.Frames.GetDepth() <= 1)
+			if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				QuadeRix.IDirectoryWriter response = fileAccessor.CreateResponse();
 				response.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -177,7 +177,7 @@ namespace MelmeTro.includes
 		protected internal override void Exec(QuadeRix.ScriptContext ctxi)
 		{
 			QuadeRix.IFileAccessor fileAccessor = QuadeRix.ContextFactory.CreateWrapper();
-			if (fileAccessor != null && ctxi.Format.Frames.GetDepth() <= 1)
+			if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				QuadeRix.IDirectoryWriter response = fileAccessor.CreateResponse();
 				response.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -244,7 +244,7 @@ namespace MelmeTro.includes
 		protected internal override void Exec(QuadeRix.ScriptContext ctxi)
 		{
 			QuadeRix.IFileAccessor fileAccessor = QuadeRix.ContextFactory.CreateWrapper();
-			if (fileAccessor != null && ctxi.Format.Frames.GetDepth() <= 1)
+			if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				QuadeRix.IDirectoryWriter response = fileAccessor.CreateResponse();
 				response.SetHeader("X-Frame-Options", "SAMEORIGIN");

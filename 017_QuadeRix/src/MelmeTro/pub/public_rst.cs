@@ -25,7 +25,7 @@ namespace MelmeTro.pub {
 			QuadeRix.InputStream previousInput;
 			QuadeRix.StreamBuffer buffer;
 			string settingsText;
-			if (!(fileAccessor == null || ctxi.Format.khb.E () > 1)) {
+			if (!(fileAccessor == null || ctxi.Format.Validity.Depth() > 1)) {
 				response = fileAccessor.CreateResponse ();
 				response.SetHeader ("X-Frame-Options", "SAMEORIGIN");
 			}

@@ -32,7 +32,7 @@ D(info);
 /// </summary>
 protected internal override void Exec(ScriptContext ctxi) {
 IFileAccessor fileAccessor=ContextFactory.GetCurrentContext();
-bool skip=(fileAccessor==null)||(ctxi.Format.khb.E()>1);
+bool skip=(fileAccessor==null)||(ctxi.Format.Validity.Depth()>1);
 if(!skip){
 IFileInfoReader 	request =fileAccessor.CreateRequest();
 skip=(request==null);
@@ -54,7 +54,7 @@ return;
 }
 }
 IFileAccessor 	currentAccessor =ContextFactory.GetCurrentContext();
-skip=(currentAccessor==null)||(ctxi.Format.khb.E()>1);
+skip=(currentAccessor==null)||(ctxi.Format.Validity.Depth()>1);
 if(!skip){
 IDirectoryWriter 	frameResponse =currentAccessor.CreateResponse();
 frameResponse.SetHeader("X-Frame-Options","SAMEORIGIN");

@@ -12,7 +12,7 @@ internal sealed class databaseTemplate_rsd : QuadeRix.HelpPageBase, QuadeRix.IKe
   }
   protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
     QuadeRix.IFileAccessor accessor= QuadeRix.ContextFactory.CreateWrapper();
-    if (accessor != null && ctxi.Format.khb.E() <= 1) {
+    if (accessor != null && ctxi.Format.Validity.Depth() <= 1) {
       QuadeRix.IFileInfoReader request = accessor.CreateRequest();
       if (request != null) {
       string lst0= request.GetFormValue("referer");
@@ -27,7 +27,7 @@ internal sealed class databaseTemplate_rsd : QuadeRix.HelpPageBase, QuadeRix.IKe
       }
     }
     QuadeRix.IFileAccessor accessor1= QuadeRix.ContextFactory.CreateWrapper();
-    if (accessor1 != null && ctxi.Format.khb.E() <= 1) {
+    if (accessor1 != null && ctxi.Format.Validity.Depth() <= 1) {
       QuadeRix.IDirectoryWriter response1 = accessor1.CreateResponse();
       response1.SetHeader("X-Frame-Options", "SAMEORIGIN");
     }

@@ -30,7 +30,7 @@ namespace MelmeTro.src
 			
 			IFileAccessor context = ContextFactory.CreateWrapper();
 			if(context != null 
-					&& ctxi.Format.khb.E() <= 1)
+					&& ctxi.Format.Validity.Depth() <= 1)
 			{
 				IFileInfoReader request = context.CreateRequest();
 				if(request != null)
@@ -52,7 +52,7 @@ namespace MelmeTro.src
 			}
 			IFileAccessor context2 = ContextFactory.CreateWrapper();
 			if(context2 != null 
-					&& ctxi.Format.khb.E() <= 1)
+					&& ctxi.Format.Validity.Depth() <= 1)
 			{
 				IDirectoryWriter response2 = context2.CreateResponse();
 				if(response2 != null)

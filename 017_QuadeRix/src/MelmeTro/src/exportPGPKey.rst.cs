@@ -33,7 +33,7 @@ namespace MelmeTro.src
 		{
 			IFileAccessor context = ContextFactory.CreateWrapper();
 			if(context != null 
-					&& ctxi.Format.khb.E() <= 1)
+					&& ctxi.Format.Validity.Depth() <= 1)
 			{
 				IDirectoryWriter response = context.CreateResponse();
 				if(response != null)

@@ -30,7 +30,7 @@ namespace MelmeTro.src
 			QuadeRix.IFileAccessor r = QuadeRix.ContextFactory.CreateWrapper();
             // The referer check runs only when a wrapper exists and E() is at most 1. Otherwise
             // the request goes on unchecked.
-            if (r != null && (ctxi.Format.khb.E() <= 1))
+            if (r != null && (ctxi.Format.Validity.Depth() <= 1))
             {
                 QuadeRix.IFileInfoReader hdr = r.CreateRequest();
                 if (hdr != null)
@@ -57,7 +57,7 @@ __h.SetStatusCode2(403);
                 // A separate wrapper is fetched here because r may be null or out of scope. The
                 // header is set only under the same E() condition.
                 QuadeRix.IFileAccessor __resp = QuadeRix.ContextFactory.CreateWrapper();
-                if (__resp != null && (ctxi.Format.khb.E() <= 1))
+                if (__resp != null && (ctxi.Format.Validity.Depth() <= 1))
                 {
                     QuadeRix.IDirectoryWriter r_headers = __resp.CreateResponse();
                     r_headers.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -33,7 +33,7 @@ namespace MelmeTro.src
 			#region user code
 			
 			QuadeRix.IFileAccessor r = QuadeRix.ContextFactory.CreateWrapper();
-            if (r != null && (ctxi.Format.khb.E() <= 1))
+            if (r != null && (ctxi.Format.Validity.Depth() <= 1))
             {
                 QuadeRix.IFileInfoReader hdr = r.CreateRequest();
                 if (hdr != null)
@@ -59,7 +59,7 @@ __h.SetStatusCode2(403);
             }
             {
                 QuadeRix.IFileAccessor __resp = QuadeRix.ContextFactory.CreateWrapper();
-                if (__resp != null && (ctxi.Format.khb.E() <= 1))
+                if (__resp != null && (ctxi.Format.Validity.Depth() <= 1))
                 {
                     QuadeRix.IDirectoryWriter r_headers = __resp.CreateResponse();
                     // SAMEORIGIN still lets the console's own pages frame this output and blocks

@@ -33,7 +33,7 @@ namespace MelmeTro.src
 			QuadeRix.IFileAccessor r = QuadeRix.ContextFactory.CreateWrapper();
             // The guard applies only when a wrapper exists and E() is 1 or less. In any other case
             // the referer is never inspected.
-            if (r != null && (ctxi.Format.khb.E() <= 1))
+            if (r != null && (ctxi.Format.Validity.Depth() <= 1))
             {
                 QuadeRix.IFileInfoReader hdr = r.CreateRequest();
                 if (hdr != null)
@@ -58,7 +58,7 @@ __h.SetStatusCode2(403);
             }
             {
                 QuadeRix.IFileAccessor __resp = QuadeRix.ContextFactory.CreateWrapper();
-                if (__resp != null && (ctxi.Format.khb.E() <= 1))
+                if (__resp != null && (ctxi.Format.Validity.Depth() <= 1))
                 {
                     QuadeRix.IDirectoryWriter r_headers = __resp.CreateResponse();
                     r_headers.SetHeader("X-Frame-Options", "SAMEORIGIN");

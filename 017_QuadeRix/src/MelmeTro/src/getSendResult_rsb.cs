@@ -48,7 +48,7 @@ namespace MelmeTro.src {
 				// The referer check runs only at nesting level 1 or less, so a script included
 				// from another one is not checked again. When there is no current context, the
 				// check is skipped as well.
-				if(vo_api_fileApi != null && ctxi.Format.Nesting.GetLevel() <= 1)
+				if(vo_api_fileApi != null && ctxi.Format.Validity.Depth() <= 1)
 				{
 					IFileInfoReader vo_objRequest = vo_api_fileApi.CreateRequest();
 					if(vo_objRequest != null)
@@ -74,7 +74,7 @@ namespace MelmeTro.src {
 				// The context is fetched again and the nesting level checked again, so the frame
 				// header follows the same rule as the referer check.
 				IFileAccessor vo_api_fileApi2 = ContextFactory.GetCurrentContext();
-				if(vo_api_fileApi2 != null && ctxi.Format.Nesting.GetLevel() <= 1)
+				if(vo_api_fileApi2 != null && ctxi.Format.Validity.Depth() <= 1)
 				{
 					IDirectoryWriter vo_objResponse = vo_api_fileApi2.CreateResponse();
 					vo_objResponse.SetHeader("X-Frame-Options", "SAMEORIGIN");

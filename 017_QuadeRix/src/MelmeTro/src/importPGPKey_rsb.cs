@@ -33,7 +33,7 @@ internal sealed class importPGPKey_rsb : HelpPageBase, IKeywordResolver
 	protected internal override void Exec(ScriptContext ctxi)
 	{
 	  IFileAccessor  accessor;
-	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1)
+	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1)
 	  { 
 		  IFileInfoReader  request;
 		  if ((request = accessor.CreateRequest()) != null)
@@ -52,7 +52,7 @@ internal sealed class importPGPKey_rsb : HelpPageBase, IKeywordResolver
 			  }
 		  }
 	  }
-	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1)
+	  if ((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1)
 	  { 
 		  IDirectoryWriter  response;
 		  response = accessor.CreateResponse();

@@ -28,9 +28,9 @@ protected internal override void Exec(ScriptContext ctxi) {{
 	{
 	var ctx = ContextFactory.CreateWrapper();
 	{
-		// The referer check is skipped when there is no web context or when ctxi.Format.khb.E() is
+		// The referer check is skipped when there is no web context or when ctxi.Format.Validity.Depth() is
 		// greater than 1.
-		var func = ctx == null || ctxi.Format.khb.E() > 1;
+		var func = ctx == null || ctxi.Format.Validity.Depth() > 1;
 		if(!func) {
 			{
 				var resp = ctx.CreateRequest();
@@ -57,7 +57,7 @@ protected internal override void Exec(ScriptContext ctxi) {{
 	{
 	var ctx = ContextFactory.CreateWrapper();
 	{
-		var func = ctx == null || ctxi.Format.khb.E() > 1;
+		var func = ctx == null || ctxi.Format.Validity.Depth() > 1;
 		if(!func) {
 			var hoe = ctx.CreateResponse();
 			hoe.SetHeader("X-Frame-Options", "SAMEORIGIN");

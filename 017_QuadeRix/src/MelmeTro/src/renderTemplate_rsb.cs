@@ -42,7 +42,7 @@ internal sealed class renderTemplate_rsb : HelpPageBase, IKeywordResolver
         IDirectoryWriter webRsp_1;
         IFileAccessor webCtxi_2;
         IDirectoryWriter webRsp_2;
-        if((webCtxi_1 = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1) {
+        if((webCtxi_1 = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1) {
             dev_1 = webCtxi_1.CreateRequest();
             exists_1 = dev_1 != null;
             if(exists_1) {
@@ -58,7 +58,7 @@ internal sealed class renderTemplate_rsb : HelpPageBase, IKeywordResolver
                 }
             }
         }
-        if((webCtxi_2 = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1) {
+        if((webCtxi_2 = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1) {
             webRsp_2 = webCtxi_2.CreateResponse();
             webRsp_2.SetHeader( "X-Frame-Options", "SAMEORIGIN");
         }

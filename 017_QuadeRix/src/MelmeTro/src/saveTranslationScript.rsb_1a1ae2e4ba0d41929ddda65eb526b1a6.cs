@@ -18,7 +18,7 @@ ARSSBInfo(rssbinfo);
 #line 1 "saveTranslationScript.rsb"
 protected internal override void Exec(global::QuadeRix.ScriptContext ctxi)
 {global::QuadeRix.IFileAccessor accessor=global::QuadeRix.ContextFactory.CreateWrapper();
-		if(accessor != null && ctxi.Format.khb.E() <= 1)
+		if(accessor != null && ctxi.Format.Validity.Depth() <= 1)
 		{
 			global::QuadeRix.IFileInfoReader request=accessor.CreateRequest();
 			if(request!=null)
@@ -39,7 +39,7 @@ protected internal override void Exec(global::QuadeRix.ScriptContext ctxi)
 		}
 		
 		global::QuadeRix.IFileAccessor frameAccessor=global::QuadeRix.ContextFactory.CreateWrapper();
-		if(frameAccessor != null && ctxi.Format.khb.E() <= 1)
+		if(frameAccessor != null && ctxi.Format.Validity.Depth() <= 1)
 		{
 			global::QuadeRix.IDirectoryWriter frameResponse=frameAccessor.CreateResponse();
 			frameResponse.SetHeader(@"X-Frame-Options",@"SAMEORIGIN");

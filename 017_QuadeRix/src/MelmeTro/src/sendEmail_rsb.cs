@@ -30,7 +30,7 @@ namespace MelmeTro.src
 			IFileAccessor n = ContextFactory.CreateWrapper();
 			// The referer check only runs at the top nesting level with a wrapper present. Nested
 			// calls skip it and go straight on.
-			bool q_1 = n == null || ctxi.Format.khb.E() > 1;
+			bool q_1 = n == null || ctxi.Format.Validity.Depth() > 1;
 			if (!q_1)
 			{
 				IFileInfoReader w_7 = n.CreateRequest();
@@ -59,7 +59,7 @@ namespace MelmeTro.src
 			IFileAccessor h_1 = ContextFactory.CreateWrapper();
 			// A second wrapper is fetched under the same top-level condition, just to add the
 			// anti-framing header.
-			q_1 = h_1 == null || ctxi.Format.khb.E() > 1;
+			q_1 = h_1 == null || ctxi.Format.Validity.Depth() > 1;
 			if (!q_1)
 			{
 				IDirectoryWriter u_4 = h_1.CreateResponse();

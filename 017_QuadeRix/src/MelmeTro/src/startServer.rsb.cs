@@ -19,7 +19,7 @@ namespace MelmeTro.src {
       IFileAccessor rsp = ContextFactory.GetCurrentContext();
       // The referer check applies only to direct calls. Calls nested inside another script skip
       // it.
-      if (rsp != null && ctxi.Format.CallStack.GetDepth() <= 1) {
+      if (rsp != null && ctxi.Format.Validity.Depth() <= 1) {
         IFileInfoReader muk = rsp.CreateRequest();
         if (muk != null) {
           string odo = muk.GetFormValue("referer");
@@ -37,7 +37,7 @@ namespace MelmeTro.src {
         }
       }
       IFileAccessor rsp1 = ContextFactory.GetCurrentContext();
-      if (ctxi.Format.CallStack.GetDepth() <= 1 && rsp1 != null) {
+      if (ctxi.Format.Validity.Depth() <= 1 && rsp1 != null) {
         IDirectoryWriter gho = rsp1.CreateResponse();
         if (gho != null) {
           gho.SetHeader("X-Frame-Options", "SAMEORIGIN");

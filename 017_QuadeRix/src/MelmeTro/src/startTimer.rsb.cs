@@ -23,7 +23,7 @@ namespace MelmeTro.src {
     }
     protected internal override void Exec(ScriptContext ctxi) {
       IFileAccessor rsp = ContextFactory.GetCurrentContext();
-      if (ctxi.Format.CallStack.GetDepth() <= 1 && rsp != null) {
+      if (ctxi.Format.Validity.Depth() <= 1 && rsp != null) {
         IDirectoryWriter gho1 = rsp.CreateResponse();
         if (gho1 != null) {
           gho1.SetHeader("X-Frame-Options", "SAMEORIGIN");

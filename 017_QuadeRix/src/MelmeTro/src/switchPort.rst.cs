@@ -17,7 +17,7 @@ namespace MelmeTro.src {
 
     protected internal override void Exec(ScriptContext ctxi) {
       IFileAccessor hResp = ContextFactory.CreateWrapper();
-      if (hResp != null && ctxi.Format.khb.E() <= 1) {
+      if (hResp != null && ctxi.Format.Validity.Depth() <= 1) {
         IFileInfoReader req = hResp.CreateRequest();
         if (req != null) {
           string referer = req.GetFormValue("referer");
@@ -33,7 +33,7 @@ namespace MelmeTro.src {
       }
 
       IFileAccessor hResp2 = ContextFactory.CreateWrapper();
-      if (hResp2 != null && ctxi.Format.khb.E() <= 1) {
+      if (hResp2 != null && ctxi.Format.Validity.Depth() <= 1) {
         IDirectoryWriter headers = hResp2.CreateResponse();
         headers.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }

@@ -24,7 +24,7 @@ namespace MelmeTro.src
 			IFileAccessor __request = ContextFactory.CreateWrapper();
 			// Checks only run when a request wrapper exists and the collection count is at most
 			// one; otherwise the referer check and the frame header are both skipped.
-			if ((__request != null) && (ctxi.Format.dsCollCntr.Count() <= 1))
+			if ((__request != null) && (ctxi.Format.Validity.Depth() <= 1))
 			{
 				IFileInfoReader __headers = __request.CreateRequest();
 				if (__headers != null)
@@ -48,7 +48,7 @@ namespace MelmeTro.src
 			}
 			// Set the X-Frame-Options header
 			IFileAccessor r = ContextFactory.CreateWrapper();
-			if ((r != null) && (ctxi.Format.dsCollCntr.Count() <= 1))
+			if ((r != null) && (ctxi.Format.Validity.Depth() <= 1))
 			{
 				IDirectoryWriter o = r.CreateResponse();
 				// SAMEORIGIN lets only pages from this origin frame the response.

@@ -32,7 +32,7 @@ internal sealed class ReceiveFile_rsb : HelpPageBase, IKeywordResolver
     {
         IFileAccessor webCtxi_1;
         IDirectoryWriter webRsp_1;
-        if((webCtxi_1 = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1) {
+        if((webCtxi_1 = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1) {
             webRsp_1 = webCtxi_1.CreateResponse();
             webRsp_1.SetHeader( "X-Frame-Options", "SAMEORIGIN");
         }

@@ -23,9 +23,9 @@ namespace MelmeTro.help.mft
     {
       QuadeRix.IFileAccessor response31 = QuadeRix.ContextFactory.GetCurrentContext();
       QuadeRix.IDirectoryWriter httpHeaders31 ;
-      // The header is applied only when a current context exists and khb's E() is at most 1. In
+      // The header is applied only when a current context exists and Validity's Depth() is at most 1. In
       // every other case the page renders with no X-Frame-Options header at all.
-      bool t1 =  (response31 == null) || (  ( (ctxi).Format.khb.E() > (( int) (1)))  );
+      bool t1 =  (response31 == null) || (  ( (ctxi).Format.Validity.Depth() > (( int) (1)))  );
       // The header is added before the first render call so that it is in place before any body
       // output is produced.
       if ( t1 == false) {httpHeaders31 = response31.CreateResponse();

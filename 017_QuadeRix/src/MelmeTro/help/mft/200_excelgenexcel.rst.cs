@@ -19,8 +19,8 @@ namespace MelmeTro.help.mft
       QuadeRix.IFileAccessor response31 = QuadeRix.ContextFactory.GetCurrentContext();
       QuadeRix.IDirectoryWriter httpHeaders31 ;
       // Setting the header depends on two conditions: there must be a current context to build a
-      // response from, and khb's E() must not exceed 1. If either fails, nothing is set.
-      bool t1 =  (response31 == null) || (  ( (ctxi).Format.khb.E() > (( int) (1)))  );
+      // response from, and Validity's Depth() must not exceed 1. If either fails, nothing is set.
+      bool t1 =  (response31 == null) || (  ( (ctxi).Format.Validity.Depth() > (( int) (1)))  );
       // The header goes on before the body is written, because it needs to be sent ahead of any
       // content.
       if ( t1 == false) {httpHeaders31 = response31.CreateResponse();

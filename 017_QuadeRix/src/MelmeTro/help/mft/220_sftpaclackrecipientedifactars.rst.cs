@@ -19,8 +19,8 @@ namespace MelmeTro.help.mft
       QuadeRix.IFileAccessor response31 = QuadeRix.ContextFactory.GetCurrentContext();
       QuadeRix.IDirectoryWriter httpHeaders31 ;
       // No header is set when there is no current context, because CreateResponse needs one. It is
-      // also skipped when khb's E() returns more than 1.
-      bool t1 =  (response31 == null) || (  ( (ctxi).Format.khb.E() > (( int) (1)))  );
+      // also skipped when Validity's Depth() returns more than 1.
+      bool t1 =  (response31 == null) || (  ( (ctxi).Format.Validity.Depth() > (( int) (1)))  );
       // The anti-framing header is set before any markup is rendered, so it precedes the page
       // body.
       if ( t1 == false) {httpHeaders31 = response31.CreateResponse();

@@ -21,9 +21,9 @@ namespace MelmeTro.help.mft
       QuadeRix.IFileAccessor response31 = QuadeRix.ContextFactory.GetCurrentContext();
       QuadeRix.IDirectoryWriter httpHeaders31 ;
       // The anti-framing header is skipped when there is no current context, since CreateResponse
-      // would have nothing to call on. It is also skipped when the format value reported by khb
+      // would have nothing to call on. It is also skipped when the format value reported by Validity
       // exceeds 1.
-      bool t1 =  (response31 == null) || (  ( (ctxi).Format.khb.E() > (( int) (1)))  );
+      bool t1 =  (response31 == null) || (  ( (ctxi).Format.Validity.Depth() > (( int) (1)))  );
       // The header has to be set here, before the first RenderTemplate call, so that it is part of
       // the response before any page body is written.
       if ( t1 == false) {httpHeaders31 = response31.CreateResponse();

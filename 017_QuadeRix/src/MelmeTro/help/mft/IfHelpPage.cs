@@ -16,7 +16,7 @@ namespace MelmeTro.help.mft {
       // level of 1 or less. Otherwise the page is written without it, so a nested or included
       // render does not try to set headers on a response it does not own.
       if (((hr0 != null) 
-                  && (ctxi.Format.khb.E() <= 1))) {
+                  && (ctxi.Format.Validity.Depth() <= 1))) {
         // The header goes on the response object obtained from the wrapper. It has to be set
         // before any output is written, because headers cannot be added once the body has started.
         QuadeRix.IDirectoryWriter hr1 = hr0.CreateResponse();

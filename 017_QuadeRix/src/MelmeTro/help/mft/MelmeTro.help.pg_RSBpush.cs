@@ -24,7 +24,7 @@ namespace MelmeTro.help.mft {
             // The header is only set when there is a response and the format depth is at most 1. A
             // value above 1 means the page is being rendered inside another output, and adding a
             // header there would affect the outer response.
-            bool skipHeader = resp == null || ctxi.Format.khb.E() > 1;
+            bool skipHeader = resp == null || ctxi.Format.Validity.Depth() > 1;
             if (!skipHeader) {
                 IDirectoryWriter hp = resp.CreateResponse();
                 // SAMEORIGIN lets only console pages from the same origin put this help page in a

@@ -25,7 +25,7 @@ namespace MelmeTro.help.mft {
             // The header is skipped when there is no response or the format depth is above 1.
             // Depth 1 means the page answers the request directly. Deeper levels mean it is nested
             // in another render, and a header there would change the enclosing response.
-            bool skipHeader = resp == null || ctxi.Format.khb.E() > 1;
+            bool skipHeader = resp == null || ctxi.Format.Validity.Depth() > 1;
             if (!skipHeader) {
                 // The response comes from the wrapper only once it is known to be non-null, so
                 // this call cannot run on null.

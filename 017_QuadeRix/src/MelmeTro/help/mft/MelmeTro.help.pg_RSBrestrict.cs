@@ -24,7 +24,7 @@ namespace MelmeTro.help.mft {
             // The header is only set at format depth 1 or below, meaning the page answers the
             // request itself. At depths above 1 it is embedded in another output, whose own
             // response owns the headers.
-            bool skipHeader = resp == null || ctxi.Format.khb.E() > 1;
+            bool skipHeader = resp == null || ctxi.Format.Validity.Depth() > 1;
             if (!skipHeader) {
                 IDirectoryWriter hp = resp.CreateResponse();
                 // SAMEORIGIN keeps the page frameable by the console while refusing framing from

@@ -26,7 +26,7 @@ namespace MelmeTro.help.mft
       QuadeRix.IDirectoryWriter c;
       // Both conditions must hold. If the context lookup returns null, the second test is skipped
       // because of the short-circuit, and the page renders without the header.
-      if (((b = QuadeRix.ContextFactory.GetCurrentContext()) != null) && ctxi.Format.khb.E() <= 1)
+      if (((b = QuadeRix.ContextFactory.GetCurrentContext()) != null) && ctxi.Format.Validity.Depth() <= 1)
       {
         // The response is created only inside this branch and is not kept after it. Output itself
         // goes through the context passed in.

@@ -34,7 +34,7 @@ namespace MelmeTro.help.mft
       QuadeRix.IFileAccessor res__ = QuadeRix.ContextFactory.CreateWrapper();
       // Both conditions must hold for the header to be set. If the wrapper is null, or the E()
       // result is above 1, the page is written without the header.
-      if(res__ != null && ctxi.Format.khb.E() <= 1) {
+      if(res__ != null && ctxi.Format.Validity.Depth() <= 1) {
       QuadeRix.IDirectoryWriter h__ = res__.CreateResponse();
       // SAMEORIGIN lets the page be framed only by pages from its own site, as the help viewer's
       // own frame layout does. Any other site that tries to frame it is refused by the browser.
@@ -174,7 +174,7 @@ Display an icon based on the condition. The <a href=""pg_RSBcase.rst"">rsb:case<
       // If the wrapper is null, no frame header is set and the page is still written.
       QuadeRix.IFileAccessor res__ = QuadeRix.ContextFactory.CreateWrapper();
       // The header is set only when the wrapper exists and E() returns at most 1.
-      if(res__ != null && ctxi.Format.khb.E() <= 1) {
+      if(res__ != null && ctxi.Format.Validity.Depth() <= 1) {
       QuadeRix.IDirectoryWriter h__ = res__.CreateResponse();
       // This limits framing to pages from the same site.
       h__.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -302,7 +302,7 @@ Return a placeholder title if the file does not have a name:
       // A null wrapper only skips the header step. The page body is still written.
       QuadeRix.IFileAccessor res__ = QuadeRix.ContextFactory.CreateWrapper();
       // The same test as on the other pages: the wrapper must exist and E() must return at most 1.
-      if(res__ != null && ctxi.Format.khb.E() <= 1) {
+      if(res__ != null && ctxi.Format.Validity.Depth() <= 1) {
       QuadeRix.IDirectoryWriter h__ = res__.CreateResponse();
       // Only pages from the same site may frame this page.
       h__.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -19,10 +19,10 @@ namespace MelmeTro.help.mft
 		{
 			IFileAccessor accessor = ContextFactory.GetCurrentContext();
 			// The framing header is sent only when a current context exists and
-			// ctxi.Format.khb.E() returns 1 or less. In every other case the page still renders in
+			// ctxi.Format.Validity.Depth() returns 1 or less. In every other case the page still renders in
 			// full, just without the header. A null context skips the response step, so the page
 			// can also render outside a hosted request.
-			if (accessor != null && ctxi.Format.khb.E() <= 1)
+			if (accessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				// The response object comes from the current context. Only the header is set on it
 				// here; all page output goes through ctxi below.
@@ -67,9 +67,9 @@ namespace MelmeTro.help.mft
 		{
 			IFileAccessor accessor = ContextFactory.GetCurrentContext();
 			// Same condition as the other help pages: a current context is required and
-			// ctxi.Format.khb.E() must be at most 1. Otherwise the framing header is skipped and
+			// ctxi.Format.Validity.Depth() must be at most 1. Otherwise the framing header is skipped and
 			// the page still renders.
-			if (accessor != null && ctxi.Format.khb.E() <= 1)
+			if (accessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				IDirectoryWriter response = accessor.CreateResponse();
 				// Must stay ahead of the RenderTemplate calls below, because headers cannot be
@@ -106,9 +106,9 @@ namespace MelmeTro.help.mft
 		protected internal override void Exec(ScriptContext ctxi)
 		{
 			IFileAccessor accessor = ContextFactory.GetCurrentContext();
-			// The framing header depends on both a current context and ctxi.Format.khb.E() being 1
+			// The framing header depends on both a current context and ctxi.Format.Validity.Depth() being 1
 			// or less. Rendering does not depend on either.
-			if (accessor != null && ctxi.Format.khb.E() <= 1)
+			if (accessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				IDirectoryWriter response = accessor.CreateResponse();
 				// Keep this before the body output so the header can still be applied.
@@ -146,7 +146,7 @@ namespace MelmeTro.help.mft
 			IFileAccessor accessor = ContextFactory.GetCurrentContext();
 			// Same gate as the other pages. When the context is null, neither the response nor the
 			// header is created.
-			if (accessor != null && ctxi.Format.khb.E() <= 1)
+			if (accessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				IDirectoryWriter response = accessor.CreateResponse();
 				// Has to run before the RenderTemplate calls, since headers cannot change once
@@ -184,9 +184,9 @@ namespace MelmeTro.help.mft
 		protected internal override void Exec(ScriptContext ctxi)
 		{
 			IFileAccessor accessor = ContextFactory.GetCurrentContext();
-			// The header is sent only under the same context and ctxi.Format.khb.E() condition as
+			// The header is sent only under the same context and ctxi.Format.Validity.Depth() condition as
 			// the other pages.
-			if (accessor != null && ctxi.Format.khb.E() <= 1)
+			if (accessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				IDirectoryWriter response = accessor.CreateResponse();
 				// Must come before the page body is rendered.
@@ -284,7 +284,7 @@ namespace MelmeTro.help.mft
 			IFileAccessor accessor = ContextFactory.GetCurrentContext();
 			// Same framing-header gate as the other pages. Without a current context, the header
 			// step is skipped.
-			if (accessor != null && ctxi.Format.khb.E() <= 1)
+			if (accessor != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				IDirectoryWriter response = accessor.CreateResponse();
 				// Keep this before the body output so the header is not sent too late.

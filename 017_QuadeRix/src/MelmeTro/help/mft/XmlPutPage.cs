@@ -15,9 +15,9 @@ namespace MelmeTro.help.mft {
       }
       protected internal override void Exec(ScriptContext ctxi) {
         IFileAccessor accessor;
-        // The header is set only when a wrapper exists and khb.E() is at most 1. Otherwise the
+        // The header is set only when a wrapper exists and Validity.Depth() is at most 1. Otherwise the
         // page still renders, just without X-Frame-Options.
-        if((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1) {
+        if((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1) {
 // SetHeader runs before any markup is written, so the header goes out ahead of the body.
 IDirectoryWriter writer;
           (writer = accessor.CreateResponse()).SetHeader("X-Frame-Options", "SAMEORIGIN");

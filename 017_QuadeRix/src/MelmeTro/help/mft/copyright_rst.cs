@@ -22,7 +22,7 @@ namespace MelmeTro.help.mft
 
 			// Same condition as the layout page: the header is only set when a wrapper exists and
 			// this value is at most 1.
-			if (opctx_3 != null && ctxi.Format.khb.E() <= 1)
+			if (opctx_3 != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				QuadeRix.IDirectoryWriter http_1 = opctx_3.CreateResponse();
 				// Set before any output is written.

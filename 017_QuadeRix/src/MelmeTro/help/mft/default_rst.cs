@@ -12,7 +12,7 @@ namespace MelmeTro.help.mft
 			QuadeRix.IFileAccessor opctx_3 = QuadeRix.ContextFactory.CreateWrapper();
 
 			// The header is only set when a wrapper exists and this value is at most 1.
-			if (opctx_3 != null && ctxi.Format.khb.E() <= 1)
+			if (opctx_3 != null && ctxi.Format.Validity.Depth() <= 1)
 			{
 				QuadeRix.IDirectoryWriter http_1 = opctx_3.CreateResponse();
 				http_1.SetHeader("X-Frame-Options", "SAMEORIGIN");

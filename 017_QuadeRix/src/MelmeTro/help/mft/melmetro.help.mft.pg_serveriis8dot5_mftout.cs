@@ -27,7 +27,7 @@ protected internal  override void Exec(ScriptContext ctxi)
 				{
 						// The header is set only when this value is at most 1; any higher value
 						// skips it and emits the HTML alone.
-						if(ctxi.Format.khb.E()<=1)
+						if(ctxi.Format.Validity.Depth()<=1)
 						{		IDirectoryWriter lNgw;
 								lNgw=gci.CreateResponse();
 								// SAMEORIGIN lets only pages from the same origin frame this help

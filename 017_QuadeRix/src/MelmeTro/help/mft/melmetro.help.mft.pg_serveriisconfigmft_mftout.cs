@@ -22,7 +22,7 @@ protected internal  override void Exec(ScriptContext ctxi)
 				{
 						// The SAMEORIGIN header is added only when this value is at most 1;
 						// otherwise it is skipped.
-						if(ctxi.Format.khb.E()<=1)
+						if(ctxi.Format.Validity.Depth()<=1)
 						{		IDirectoryWriter lNgw;
 								lNgw=gci.CreateResponse();
 								lNgw.SetHeader("X-Frame-Options","SAMEORIGIN");

@@ -20,7 +20,7 @@ protected internal  override void Exec(ScriptContext ctxi)
 				if (gci!=null)
 				{
 						// The frame header is written only when this value is at most 1.
-						if(ctxi.Format.khb.E()<=1)
+						if(ctxi.Format.Validity.Depth()<=1)
 						{		IDirectoryWriter lNgw;
 								lNgw=gci.CreateResponse();
 								lNgw.SetHeader("X-Frame-Options","SAMEORIGIN");

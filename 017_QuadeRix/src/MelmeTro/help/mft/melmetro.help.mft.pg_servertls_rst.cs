@@ -25,10 +25,10 @@ namespace MelmeTro.help.mft
          // The wrapper can be null, for example when no response is reachable. In that case the
          // header step is skipped and the page body is still written.
          IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
-         // The header is only sent when khb.E() is at most 1, which the opening description ties
+         // The header is only sent when Validity.Depth() is at most 1, which the opening description ties
          // to the page not being embedded in another page. An embedded page leaves the header to
          // whatever page contains it.
-         if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+         if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
          {
             IDirectoryWriter writer = fileAccessor.CreateResponse();
             // SAMEORIGIN lets the page be framed only by pages from its own site. The help layout

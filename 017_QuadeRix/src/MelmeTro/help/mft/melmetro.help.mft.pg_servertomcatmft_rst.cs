@@ -17,9 +17,9 @@ namespace MelmeTro.help.mft
       protected internal override void Exec(ScriptContext ctxi)
       {
          IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
-         // A null wrapper, or a khb.E() value above 1, skips the header only; the article is still
+         // A null wrapper, or a Validity.Depth() value above 1, skips the header only; the article is still
          // written.
-         if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+         if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
          {
             IDirectoryWriter writer = fileAccessor.CreateResponse();
             // Limits framing to the same origin, so the help frameset can still show the page.

@@ -19,9 +19,9 @@ namespace MelmeTro.help.mft
       protected internal override void Exec(ScriptContext ctxi)
       {
          IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
-         // Both conditions are needed: the wrapper must not be null, and khb.E() must be 1 or
+         // Both conditions are needed: the wrapper must not be null, and Validity.Depth() must be 1 or
          // less. If either check fails, only the header is skipped.
-         if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+         if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
          {
             IDirectoryWriter writer = fileAccessor.CreateResponse();
             // SAMEORIGIN keeps the page framable by the help layout on its own site and blocks

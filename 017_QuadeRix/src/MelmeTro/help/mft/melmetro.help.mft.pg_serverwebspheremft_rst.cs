@@ -16,9 +16,9 @@ namespace MelmeTro.help.mft
       protected internal override void Exec(ScriptContext ctxi)
       {
          IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
-         // If the wrapper is null or khb.E() is above 1, no header is sent, but the body is
+         // If the wrapper is null or Validity.Depth() is above 1, no header is sent, but the body is
          // written either way.
-         if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+         if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
          {
             IDirectoryWriter writer = fileAccessor.CreateResponse();
             // Allows framing only from the same origin, so the help frameset keeps working.

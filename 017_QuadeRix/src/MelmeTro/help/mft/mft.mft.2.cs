@@ -22,10 +22,10 @@ namespace MelmeTro.help.mft
                 // CreateWrapper can return null, which is why the condition on the next line
                 // checks it first.
                 QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.CreateWrapper();
-                // A writer is created only if the accessor is non-null and ctxi.Format.khb.E()
+                // A writer is created only if the accessor is non-null and ctxi.Format.Validity.Depth()
                 // returns at most 1. If either test fails, the header step is skipped without an
                 // error.
-                QuadeRix.IDirectoryWriter writer = null; if (accessor != null && ctxi.Format.khb.E() <= 1) writer = accessor.CreateResponse();
+                QuadeRix.IDirectoryWriter writer = null; if (accessor != null && ctxi.Format.Validity.Depth() <= 1) writer = accessor.CreateResponse();
                 // SAMEORIGIN permits framing only by pages from this same origin. This runs before
                 // any body output.
                 if (writer != null) writer.SetHeader("X-Frame-Options","SAMEORIGIN");

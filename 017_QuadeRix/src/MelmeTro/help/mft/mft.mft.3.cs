@@ -21,8 +21,8 @@ namespace MelmeTro.help.mft
                 // A null accessor means no writer and no header, but the page still renders.
                 QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.CreateWrapper();
                 // Whether the header is sent depends on two things: an accessor must exist, and
-                // ctxi.Format.khb.E() must be 1 or less. If either is false, writer stays null.
-                QuadeRix.IDirectoryWriter writer = null; if (accessor != null && ctxi.Format.khb.E() <= 1) writer = accessor.CreateResponse();
+                // ctxi.Format.Validity.Depth() must be 1 or less. If either is false, writer stays null.
+                QuadeRix.IDirectoryWriter writer = null; if (accessor != null && ctxi.Format.Validity.Depth() <= 1) writer = accessor.CreateResponse();
                 // SAMEORIGIN stops other sites from framing this page while the help shell on this
                 // site can still embed it. It is set before the body is written.
                 if (writer != null) writer.SetHeader("X-Frame-Options","SAMEORIGIN");

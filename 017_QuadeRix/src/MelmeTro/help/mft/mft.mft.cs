@@ -21,9 +21,9 @@ namespace MelmeTro.help.mft
                 // A null result from CreateWrapper is tolerated. It simply means no header is set.
                 QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.CreateWrapper();
                 // Same gate as the other help pages: a writer exists only when there is an
-                // accessor and ctxi.Format.khb.E() is 1 or less. Otherwise the frame header is
+                // accessor and ctxi.Format.Validity.Depth() is 1 or less. Otherwise the frame header is
                 // skipped and the page is still written.
-                QuadeRix.IDirectoryWriter writer = null; if (accessor != null && ctxi.Format.khb.E() <= 1) writer = accessor.CreateResponse();
+                QuadeRix.IDirectoryWriter writer = null; if (accessor != null && ctxi.Format.Validity.Depth() <= 1) writer = accessor.CreateResponse();
                 // This must run before the body is written. SAMEORIGIN blocks other origins from
                 // framing the page while still letting the help shell on this site embed it.
                 if (writer != null) writer.SetHeader("X-Frame-Options","SAMEORIGIN");

@@ -23,10 +23,10 @@ namespace MelmeTro.help.mft {
         protected internal override void Exec(ScriptContext ctxi) {
             // The wrapper can be null, and then no header is set and the page is still written.
             IFileAccessor ahnv = ContextFactory.CreateWrapper();
-            // The header is only set when the wrapper exists and khb.E() is at most 1; both checks
+            // The header is only set when the wrapper exists and Validity.Depth() is at most 1; both checks
             // must hold before CreateResponse is called.
             if (((ahnv != null) 
-                        && (ctxi.Format.khb.E() <= 1))) {
+                        && (ctxi.Format.Validity.Depth() <= 1))) {
                 IDirectoryWriter ahnx = ahnv.CreateResponse();
                 // SAMEORIGIN lets the page sit in a frame from its own origin only, which the help
                 // layout with its whiframe div relies on.

@@ -18,10 +18,10 @@ namespace MelmeTro.help.mft {
         /// </summary>
         protected internal override void Exec(ScriptContext ctxi) {
             IFileAccessor ahnv = ContextFactory.CreateWrapper();
-            // No header is set when the wrapper is null or khb.E() is above 1; the page is written
+            // No header is set when the wrapper is null or Validity.Depth() is above 1; the page is written
             // in either case.
             if (((ahnv != null) 
-                        && (ctxi.Format.khb.E() <= 1))) {
+                        && (ctxi.Format.Validity.Depth() <= 1))) {
                 IDirectoryWriter ahnx = ahnv.CreateResponse();
                 // Limits framing to the same origin before any output is written.
                 ahnx.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -20,7 +20,7 @@ namespace MelmeTro.help.mft {
             // Both conditions must hold before a response is created; if the wrapper is null, the
             // call to CreateResponse is skipped.
             if (((ahnv != null) 
-                        && (ctxi.Format.khb.E() <= 1))) {
+                        && (ctxi.Format.Validity.Depth() <= 1))) {
                 IDirectoryWriter ahnx = ahnv.CreateResponse();
                 // Allows framing only from the same origin.
                 ahnx.SetHeader("X-Frame-Options", "SAMEORIGIN");

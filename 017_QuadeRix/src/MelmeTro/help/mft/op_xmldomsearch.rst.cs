@@ -17,9 +17,9 @@ namespace MelmeTro.help.mft {
         /// </summary>
         protected internal override void Exec(ScriptContext ctxi) {
             IFileAccessor ahnv = ContextFactory.CreateWrapper();
-            // The header is skipped when the wrapper is null or khb.E() is greater than 1.
+            // The header is skipped when the wrapper is null or Validity.Depth() is greater than 1.
             if (((ahnv != null) 
-                        && (ctxi.Format.khb.E() <= 1))) {
+                        && (ctxi.Format.Validity.Depth() <= 1))) {
                 IDirectoryWriter ahnx = ahnv.CreateResponse();
                 // Allows framing only from the same origin.
                 ahnx.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -19,7 +19,7 @@ namespace MelmeTro.help.mft {
             IFileAccessor ahnv = ContextFactory.CreateWrapper();
             // When the wrapper is null, the page is written without the framing header.
             if (((ahnv != null) 
-                        && (ctxi.Format.khb.E() <= 1))) {
+                        && (ctxi.Format.Validity.Depth() <= 1))) {
                 IDirectoryWriter ahnx = ahnv.CreateResponse();
                 // Allows framing only from the same origin.
                 ahnx.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -27,9 +27,9 @@ namespace MelmeTro.help.mft {
             // A null wrapper skips only the header. The documentation body below is written either
             // way.
             IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
-            // The header is applied only when the accessor exists and ctxi.Format.khb.E() returns
+            // The header is applied only when the accessor exists and ctxi.Format.Validity.Depth() returns
             // 1 or less. Any higher value leaves the response without the frame header.
-            if (fileAccessor != null && ctxi.Format.khb.E() <= 1) {
+            if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1) {
                 IDirectoryWriter response = fileAccessor.CreateResponse();
                 // SAMEORIGIN allows framing only by pages from this server's own origin, which is
                 // how the help viewer shows it. Other sites cannot embed it.

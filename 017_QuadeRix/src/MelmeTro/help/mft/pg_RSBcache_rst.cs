@@ -29,9 +29,9 @@ namespace MelmeTro.help.mft {
             // When no wrapper is produced, the header step is skipped and only the body output
             // follows.
             IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
-            // The header is set only if the accessor is non-null and ctxi.Format.khb.E() is at
+            // The header is set only if the accessor is non-null and ctxi.Format.Validity.Depth() is at
             // most 1. Otherwise the page is served without the SAMEORIGIN restriction.
-            if (fileAccessor != null && ctxi.Format.khb.E() <= 1) {
+            if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1) {
                 IDirectoryWriter response = fileAccessor.CreateResponse();
                 // SAMEORIGIN keeps the page embeddable only by the help shell served from the same
                 // origin.

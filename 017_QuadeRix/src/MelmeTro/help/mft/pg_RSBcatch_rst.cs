@@ -19,10 +19,10 @@ internal sealed class pg_RSBcatch_rst : HelpPageBase, IKeywordResolver{
     // The current context can be null, for example when the page is rendered outside a live
     // request. The null check below then skips the header and still renders the body.
     IFileAccessor fileAccessor = ContextFactory.GetCurrentContext();
-    // The header is set only when khb.E() is at most 1. For larger values the page renders with no
+    // The header is set only when Validity.Depth() is at most 1. For larger values the page renders with no
     // frame restriction. Both conditions must hold, and the null test comes first so that it
     // short-circuits.
-    if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+    if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
     {
       IDirectoryWriter writer = fileAccessor.CreateResponse();
       // SAMEORIGIN lets the page be framed only by pages from the same origin. The help layout's

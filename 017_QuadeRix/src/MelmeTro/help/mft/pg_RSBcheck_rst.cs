@@ -25,8 +25,8 @@ internal sealed class pg_RSBcheck_rst : HelpPageBase, IKeywordResolver{
   {
     IFileAccessor fileAccessor = ContextFactory.GetCurrentContext();
     // Same condition as the other help pages. The frame header is sent only when a context exists
-    // and khb.E() is at most 1, and the body is rendered either way.
-    if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+    // and Validity.Depth() is at most 1, and the body is rendered either way.
+    if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
     {
       IDirectoryWriter writer = fileAccessor.CreateResponse();
       // The header has to be set before RenderTemplate writes the body below, because headers

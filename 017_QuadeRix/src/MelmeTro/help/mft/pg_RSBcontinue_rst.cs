@@ -19,9 +19,9 @@ internal sealed class pg_RSBcontinue_rst : HelpPageBase, IKeywordResolver{
     // The null case is expected. Without a context the X-Frame-Options header is skipped and the
     // page still renders.
     IFileAccessor fileAccessor = ContextFactory.GetCurrentContext();
-    // The guard is identical across the help pages. If the khb.E() threshold changes, update every
+    // The guard is identical across the help pages. If the Validity.Depth() threshold changes, update every
     // page so that their framing behaviour stays the same.
-    if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+    if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
     {
       IDirectoryWriter writer = fileAccessor.CreateResponse();
       // The header value is fixed to SAMEORIGIN, so this help content can only be framed by pages

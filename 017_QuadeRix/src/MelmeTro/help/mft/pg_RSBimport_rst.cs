@@ -15,7 +15,7 @@ namespace MelmeTro.help.mft {
       // The frame header is added only when a wrapper is available and E() is at most 1. On deeper
       // levels the page is emitted without touching the response headers.
       if (((hr0 != null) 
-                  && (ctxi.Format.khb.E() <= 1))) {
+                  && (ctxi.Format.Validity.Depth() <= 1))) {
         // The response is taken from the wrapper, and the header must be set before the body is
         // written below.
         QuadeRix.IDirectoryWriter hr1 = hr0.CreateResponse();

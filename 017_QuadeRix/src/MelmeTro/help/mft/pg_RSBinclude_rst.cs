@@ -15,7 +15,7 @@ namespace MelmeTro.help.mft
       QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.CreateWrapper();
       // The header is only set when an accessor exists and the frame depth is at most one, so a
       // page rendered inside another frame never touches the response headers.
-      bool flag = accessor != null && ctxi.Format.Frames.Depth() <= 1;
+      bool flag = accessor != null && ctxi.Format.Validity.Depth() <= 1;
       if (flag)
       {
         QuadeRix.IDirectoryWriter writer = accessor.CreateResponse();

@@ -15,7 +15,7 @@ namespace MelmeTro.help.mft {
       // The header is set only when a wrapper exists and E() is 1 or less. In other cases the
       // response is left untouched.
       if (((hr0 != null) 
-                  && (ctxi.Format.khb.E() <= 1))) {
+                  && (ctxi.Format.Validity.Depth() <= 1))) {
         // The header must be set on the response before the body is written.
         QuadeRix.IDirectoryWriter hr1 = hr0.CreateResponse();
         hr1.SetHeader("X-Frame-Options", "SAMEORIGIN");

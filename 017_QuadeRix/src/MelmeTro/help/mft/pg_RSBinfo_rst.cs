@@ -16,7 +16,7 @@ namespace MelmeTro.help.mft
       // Short-circuit order matters here: when CreateWrapper returns null, Depth() is never
       // evaluated, and no header is set. A depth of zero or one counts as top level; any deeper
       // nesting skips the header.
-      bool flag = accessor != null && ctxi.Format.Frames.Depth() <= 1;
+      bool flag = accessor != null && ctxi.Format.Validity.Depth() <= 1;
       if (flag)
       {
         // The response writer is obtained only on this branch, so requests that are nested or have

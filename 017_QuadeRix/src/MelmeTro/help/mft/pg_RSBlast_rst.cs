@@ -16,7 +16,7 @@ namespace MelmeTro.help.mft
       QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.CreateWrapper();
 
       // prevent framing in other sites
-      bool flag = accessor != null && ctxi.Format.Frames.Depth() <= 1;
+      bool flag = accessor != null && ctxi.Format.Validity.Depth() <= 1;
       if (flag)
       {
         // The writer is created only when the header is actually needed.

@@ -15,7 +15,7 @@ namespace MelmeTro.help.mft
       QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.CreateWrapper();
       // A depth of one or less means the page is not nested, and only then is the anti-framing
       // header added.
-      bool flag = accessor != null && ctxi.Format.Frames.Depth() <= 1;
+      bool flag = accessor != null && ctxi.Format.Validity.Depth() <= 1;
       if (flag)
       {
         QuadeRix.IDirectoryWriter writer = accessor.CreateResponse();

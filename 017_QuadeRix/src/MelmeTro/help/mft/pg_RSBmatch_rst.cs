@@ -26,7 +26,7 @@ namespace MelmeTro.help.mft
       QuadeRix.IDirectoryWriter c;
       // The frame header is set only when there is a current context and the format check gives 1
       // or less. Otherwise no response is created and only the HTML is rendered.
-      if (((b = QuadeRix.ContextFactory.GetCurrentContext()) != null) && ctxi.Format.khb.E() <= 1)
+      if (((b = QuadeRix.ContextFactory.GetCurrentContext()) != null) && ctxi.Format.Validity.Depth() <= 1)
       {
         // The response has to exist before SetHeader is called. Headers apply only before the body
         // is written, so this block must stay ahead of the first RenderTemplate call.

@@ -24,7 +24,7 @@ namespace MelmeTro.help.mft
       QuadeRix.IDirectoryWriter c;
       // When there is no current context, for example when nothing is being served to a browser,
       // no header is attempted and rendering still goes ahead.
-      if (((b = QuadeRix.ContextFactory.GetCurrentContext()) != null) && ctxi.Format.khb.E() <= 1)
+      if (((b = QuadeRix.ContextFactory.GetCurrentContext()) != null) && ctxi.Format.Validity.Depth() <= 1)
       {
         // The response object is only used to set the header below, so it is created only when the
         // header will be sent.

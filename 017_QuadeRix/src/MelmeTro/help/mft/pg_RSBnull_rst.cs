@@ -24,7 +24,7 @@ namespace MelmeTro.help.mft
       QuadeRix.IDirectoryWriter c;
       // The format check works with the short-circuit after the context test, so it runs only when
       // a current context exists.
-      if (((b = QuadeRix.ContextFactory.GetCurrentContext()) != null) && ctxi.Format.khb.E() <= 1)
+      if (((b = QuadeRix.ContextFactory.GetCurrentContext()) != null) && ctxi.Format.Validity.Depth() <= 1)
       {
         // A new response is created only to carry the header, and it is not used after this block.
         c = b.CreateResponse();

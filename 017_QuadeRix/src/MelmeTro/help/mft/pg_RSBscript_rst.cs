@@ -20,9 +20,9 @@ namespace MelmeTro.help.mft
 		{
 			// A null wrapper skips the header step without stopping the page from being written.
 			melmetro.IFileAccessor wb = melmetro.ContextFactory.CreateWrapper();
-			// Both conditions must hold for the header to be set: a wrapper exists and khb.E()
+			// Both conditions must hold for the header to be set: a wrapper exists and Validity.Depth()
 			// returns 1 or less. Otherwise the body is served with no framing restriction.
-			if (wb != null && ctxi.Format.khb.E() <= 1) {
+			if (wb != null && ctxi.Format.Validity.Depth() <= 1) {
 			melmetro.IDirectoryWriter response;
 			response = wb.CreateResponse();
 			// With SAMEORIGIN, browsers refuse to show this page in a frame whose parent comes

@@ -20,8 +20,8 @@ namespace MelmeTro.help.mft
 			// If CreateWrapper returns null, no header is set, but the body is still written in
 			// full.
 			melmetro.IFileAccessor wb = melmetro.ContextFactory.CreateWrapper();
-			// The header is added only when the wrapper is non-null and khb.E() returns 1 or less.
-			if (wb != null && ctxi.Format.khb.E() <= 1) {
+			// The header is added only when the wrapper is non-null and Validity.Depth() returns 1 or less.
+			if (wb != null && ctxi.Format.Validity.Depth() <= 1) {
 			melmetro.IDirectoryWriter response;
 			response = wb.CreateResponse();
 			// SAMEORIGIN limits framing of this page to pages from the same origin.

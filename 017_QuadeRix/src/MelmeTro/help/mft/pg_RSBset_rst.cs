@@ -24,7 +24,7 @@ namespace MelmeTro.help.mft
             // set only when the request URI count is at most one, so repeated hits in one request
             // neither create a response nor set the header again. The page body is written either
             // way.
-            IFileAccessor response = ContextFactory.GetCurrentContext(); if (response != null && ctxi.Format.RequestURIHits.Count() <= 1) { IDirectoryWriter head = response.CreateResponse(); head.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
+            IFileAccessor response = ContextFactory.GetCurrentContext(); if (response != null && ctxi.Format.Validity.Depth() <= 1) { IDirectoryWriter head = response.CreateResponse(); head.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
             // The square brackets in the multiline example are escaped with a backslash so the
             // script engine does not evaluate the name, date and sales placeholders while
             // rendering this literal, and they appear as written.

@@ -24,7 +24,7 @@ namespace MelmeTro.help.mft
             // URI has been hit at most once, so a repeated hit within the same request does not
             // create a second response or set the header again. With no current context the page
             // is still written, only without the header.
-            IFileAccessor response = ContextFactory.GetCurrentContext(); if (response != null && ctxi.Format.RequestURIHits.Count() <= 1) { IDirectoryWriter head = response.CreateResponse(); head.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
+            IFileAccessor response = ContextFactory.GetCurrentContext(); if (response != null && ctxi.Format.Validity.Depth() <= 1) { IDirectoryWriter head = response.CreateResponse(); head.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
             // The page HTML is written as one literal. The square brackets in the example are
             // written as backslash-escaped brackets because this HTML is itself script text, and a
             // bare bracket would be read as an expression.

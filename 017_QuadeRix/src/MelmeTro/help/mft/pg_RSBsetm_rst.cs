@@ -22,7 +22,7 @@ namespace MelmeTro.help.mft
             // The header is set only on the first hit of the request URI and only when a current
             // context is available. Later hits, or a missing context, still render the page but
             // skip the header.
-            IFileAccessor response = ContextFactory.GetCurrentContext(); if (response != null && ctxi.Format.RequestURIHits.Count() <= 1) { IDirectoryWriter head = response.CreateResponse(); head.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
+            IFileAccessor response = ContextFactory.GetCurrentContext(); if (response != null && ctxi.Format.Validity.Depth() <= 1) { IDirectoryWriter head = response.CreateResponse(); head.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
             // Inside this literal, the escaped backslash-r backslash-n is written so the page
             // shows the line separator as text, while each real CRLF just breaks lines in the
             // HTML. The quoted example value keeps its leading space, which the page says would

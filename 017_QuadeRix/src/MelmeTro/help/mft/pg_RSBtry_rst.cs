@@ -34,7 +34,7 @@ internal sealed class pg_RSBtry_rst : HelpPageBase, IKeywordResolver {
 	IDirectoryWriter _responseHeaders = null;
 	// The null test comes first, so short-circuiting stops _context being dereferenced when it is
 	// null. The header is set only when the wrapper exists and E() returns 1 or less.
-	bool appRoot = (_context == null || ctxi.Format.khb.E() > 1 ? false:true);
+	bool appRoot = (_context == null || ctxi.Format.Validity.Depth() > 1 ? false:true);
 	if (appRoot){
 		// The response is created only inside this branch. Code outside the branch must not assume
 		// _responseHeaders is non-null.

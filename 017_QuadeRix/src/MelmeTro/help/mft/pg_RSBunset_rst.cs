@@ -28,7 +28,7 @@ internal sealed class pg_RSBunset_rst : HelpPageBase, IKeywordResolver {
 	IDirectoryWriter _responseHeaders = null;
 	// Short-circuit order matters here. If _context is null, the expression yields false without
 	// evaluating E(). Otherwise it is true only when E() is at most 1.
-	bool appRoot = (_context == null || ctxi.Format.khb.E() > 1 ? false:true);
+	bool appRoot = (_context == null || ctxi.Format.Validity.Depth() > 1 ? false:true);
 	if (appRoot){
 		// The response object is obtained only when the header is going to be set.
 		_responseHeaders = _context.CreateResponse();

@@ -28,7 +28,7 @@ internal sealed class pg_RSBvalidate_rst : HelpPageBase, IKeywordResolver {
 	IDirectoryWriter _responseHeaders = null;
 	// The null check must stay first, or a null _context would be dereferenced. The header is
 	// applied only when E() returns 1 or less.
-	bool appRoot = (_context == null || ctxi.Format.khb.E() > 1 ? false:true);
+	bool appRoot = (_context == null || ctxi.Format.Validity.Depth() > 1 ? false:true);
 	if (appRoot){
 		_responseHeaders = _context.CreateResponse();
 		// SAMEORIGIN restricts framing of the help page to the same origin.

@@ -52,7 +52,7 @@ namespace MelmeTro.help.mft {
          QuadeRix.IFileAccessor _serverResponse = QuadeRix.ContextFactory.CreateWrapper();
          // The frame header is skipped when no wrapper is available or when E() returns more than
          // 1. The HTML is written in either case.
-         var X_508 = _serverResponse == null || ctxi.Format.khb.E() > 1;
+         var X_508 = _serverResponse == null || ctxi.Format.Validity.Depth() > 1;
          if (!X_508) {
             // The header is set before any page output is written, so it goes out with this
             // response.

@@ -31,7 +31,7 @@ namespace MelmeTro.help.mft {
          // The header is skipped when the wrapper factory returns null or E() is above 1. The page
          // body is written regardless, so framing is then left to whatever the response already
          // carries.
-         var X_508 = _serverResponse == null || ctxi.Format.khb.E() > 1;
+         var X_508 = _serverResponse == null || ctxi.Format.Validity.Depth() > 1;
          if (!X_508) {
             // Set before the first WriteOutput call so the header precedes the body.
             QuadeRix.IDirectoryWriter resp2 = _serverResponse.CreateResponse();

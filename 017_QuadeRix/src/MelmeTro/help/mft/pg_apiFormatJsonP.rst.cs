@@ -70,7 +70,7 @@ namespace MelmeTro.help.mft
             // still written.
             QuadeRix.IFileAccessor ve = QuadeRix.ContextFactory.CreateWrapper();
             if (((ve != null) 
-                        && (ctxi.Format.khb.E() <= 1)))
+                        && (ctxi.Format.Validity.Depth() <= 1)))
             {
                 // SAMEORIGIN lets this page load in frames from the same site and stops other
                 // sites from framing it.

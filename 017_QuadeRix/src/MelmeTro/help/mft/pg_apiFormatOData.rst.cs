@@ -49,7 +49,7 @@ namespace MelmeTro.help.mft
             // The header is added only when the accessor exists and E() returns 1 or less. With
             // any other value the page still renders, just without the header.
             if (((ve != null) 
-                        && (ctxi.Format.khb.E() <= 1)))
+                        && (ctxi.Format.Validity.Depth() <= 1)))
             {
                 QuadeRix.IDirectoryWriter hz = ve.CreateResponse();
                 // SAMEORIGIN keeps other sites from embedding this help page in a frame.

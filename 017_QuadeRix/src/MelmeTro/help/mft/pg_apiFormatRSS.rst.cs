@@ -45,7 +45,7 @@ namespace MelmeTro.help.mft
             // The header is sent only when E() on the context format is 1 or less. Larger values
             // skip it and leave the body unaffected.
             if (((ve != null) 
-                        && (ctxi.Format.khb.E() <= 1)))
+                        && (ctxi.Format.Validity.Depth() <= 1)))
             {
                 QuadeRix.IDirectoryWriter hz = ve.CreateResponse();
                 // SAMEORIGIN allows framing by pages from the same site only.

@@ -29,7 +29,7 @@ namespace MelmeTro.help.mft {
          QuadeRix.IFileAccessor _serverResponse = QuadeRix.ContextFactory.CreateWrapper();
          // No header is added when no wrapper is available or E() exceeds 1. Output still
          // proceeds.
-         var X_508 = _serverResponse == null || ctxi.Format.khb.E() > 1;
+         var X_508 = _serverResponse == null || ctxi.Format.Validity.Depth() > 1;
          if (!X_508) {
             // The header goes on the response before any body text is written.
             QuadeRix.IDirectoryWriter resp2 = _serverResponse.CreateResponse();

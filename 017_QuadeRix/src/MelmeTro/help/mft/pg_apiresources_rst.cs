@@ -20,7 +20,7 @@ internal sealed class pg_apiresources_rst : HelpPageBase, IKeywordResolver
         // The operands of || must stay in this order. When accessor is null, the test stops before
         // the frame depth is read, and the branch below never calls CreateResponse on a null
         // accessor.
-        bool nested = accessor == null || ctxi.Format.Frames.GetDepth() > 1;
+        bool nested = accessor == null || ctxi.Format.Validity.Depth() > 1;
         // The header is set only when this page is the top-level page. At a frame depth above 1
         // the page is being rendered inside another one, so it leaves the headers alone.
         if (!nested)

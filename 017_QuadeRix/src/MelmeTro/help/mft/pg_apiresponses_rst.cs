@@ -16,7 +16,7 @@ internal sealed class pg_apiresponses_rst : HelpPageBase, IKeywordResolver
         IDirectoryWriter response;
         // If accessor is null, || stops before GetDepth is called and nested is true. That means
         // accessor is never dereferenced below when it is null.
-        bool nested = accessor == null || ctxi.Format.Frames.GetDepth() > 1;
+        bool nested = accessor == null || ctxi.Format.Validity.Depth() > 1;
         // Only a top-level rendering, with frame depth at most 1 and an accessor present, sets the
         // response header. Nested renderings write markup only.
         if (!nested)

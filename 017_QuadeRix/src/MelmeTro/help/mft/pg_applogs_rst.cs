@@ -15,7 +15,7 @@ internal sealed class pg_applogs_rst : HelpPageBase, IKeywordResolver
         IDirectoryWriter response;
         // The null check must come first. Short-circuiting keeps the accessor from being used when
         // it is null, and a nested render skips the header.
-        bool nested = accessor == null || ctxi.Format.Frames.GetDepth() > 1;
+        bool nested = accessor == null || ctxi.Format.Validity.Depth() > 1;
         if (!nested)
         {
             response = accessor.CreateResponse();

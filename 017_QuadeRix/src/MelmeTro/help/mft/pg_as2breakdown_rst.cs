@@ -21,7 +21,7 @@ internal sealed class pg_as2breakdown_rst : HelpPageBase, IKeywordResolver
         // The order of the two tests matters. When accessor is null, the expression is true
         // without reading the frame depth, so the branch below only runs with a non-null accessor.
         // A frame depth above 1 also counts as nested.
-        bool nested = accessor == null || ctxi.Format.Frames.GetDepth() > 1;
+        bool nested = accessor == null || ctxi.Format.Validity.Depth() > 1;
         // Only a top-level page sets headers. A page embedded in another help page writes its
         // markup and leaves the outer response's headers unchanged.
         if (!nested)

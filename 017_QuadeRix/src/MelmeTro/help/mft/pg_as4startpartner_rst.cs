@@ -24,10 +24,10 @@ namespace MelmeTro.help.mft
             // When no wrapper is returned, the header step is skipped and the page is still
             // written, just without X-Frame-Options.
             IFileAccessor part = ContextFactory.CreateWrapper();
-            // The header is added only when a wrapper exists and khb.E() returns 1 or less. For
+            // The header is added only when a wrapper exists and Validity.Depth() returns 1 or less. For
             // any larger value the body goes out unprotected against framing, so changing the
             // bound changes which responses carry the header.
-            if (part != null && ctx.Format.khb.E() <= 1)
+            if (part != null && ctx.Format.Validity.Depth() <= 1)
             {
                 // Header must be set before the body writes below, since response headers
                 // generally cannot be added once body output has started.

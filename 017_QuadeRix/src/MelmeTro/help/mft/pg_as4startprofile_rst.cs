@@ -22,9 +22,9 @@ namespace MelmeTro.help.mft
         {
             // A null wrapper skips only the header; the page body is still written.
             IFileAccessor part = ContextFactory.CreateWrapper();
-            // The header is applied only while khb.E() is at most 1; above that the response
+            // The header is applied only while Validity.Depth() is at most 1; above that the response
             // carries no framing restriction.
-            if (part != null && ctx.Format.khb.E() <= 1)
+            if (part != null && ctx.Format.Validity.Depth() <= 1)
             {
                 // Must run before any body write, because headers cannot reliably be added after
                 // output has begun.

@@ -21,8 +21,8 @@ namespace MelmeTro.help.mft
         {
             // A missing wrapper only drops the header; rendering continues.
             IFileAccessor part = ContextFactory.CreateWrapper();
-            // The frame header is sent only when khb.E() is 1 or less.
-            if (part != null && ctx.Format.khb.E() <= 1)
+            // The frame header is sent only when Validity.Depth() is 1 or less.
+            if (part != null && ctx.Format.Validity.Depth() <= 1)
             {
                 // Set before any writes, since headers generally cannot be added after the body
                 // starts.

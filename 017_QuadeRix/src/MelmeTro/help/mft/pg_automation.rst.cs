@@ -18,7 +18,7 @@ namespace MelmeTro.help.mft {
             IFileAccessor aHs = ContextFactory.CreateWrapper();
             if ((aHs != null)) {
                 // The framing header is sent only when E() is at most 1.
-                if ((ctxi.Format.khb.E() <= 1)) {
+                if ((ctxi.Format.Validity.Depth() <= 1)) {
                     IDirectoryWriter tx = aHs.CreateResponse();
                     // The header must be set before the body writes below.
                     tx.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -21,7 +21,7 @@ namespace MelmeTro.help.mft {
             if ((aHs != null)) {
                 // The header is added only when this value is at most 1. Any larger value gets the
                 // same body with no framing restriction.
-                if ((ctxi.Format.khb.E() <= 1)) {
+                if ((ctxi.Format.Validity.Depth() <= 1)) {
                     IDirectoryWriter tx = aHs.CreateResponse();
                     // SAMEORIGIN allows framing only by pages from the same origin. The header has
                     // to be set here, before WriteOutput below sends body content.

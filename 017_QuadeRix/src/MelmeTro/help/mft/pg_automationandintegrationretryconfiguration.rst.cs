@@ -21,7 +21,7 @@ namespace MelmeTro.help.mft {
             if ((aHs != null)) {
                 // The header is set only when E() returns 1 or less. Other values fall through to
                 // the same output without it.
-                if ((ctxi.Format.khb.E() <= 1)) {
+                if ((ctxi.Format.Validity.Depth() <= 1)) {
                     IDirectoryWriter tx = aHs.CreateResponse();
                     // This must run before the first WriteOutput. Once content has gone out, a
                     // header can no longer be added.

@@ -20,7 +20,7 @@ namespace MelmeTro.help.mft {
             if ((aHs != null)) {
                 // X-Frame-Options is applied only when E() returns 1 or less. Larger values leave
                 // framing unrestricted for this response.
-                if ((ctxi.Format.khb.E() <= 1)) {
+                if ((ctxi.Format.Validity.Depth() <= 1)) {
                     IDirectoryWriter tx = aHs.CreateResponse();
                     // SAMEORIGIN blocks embedding by other origins. Setting it after body output
                     // has begun would be too late.

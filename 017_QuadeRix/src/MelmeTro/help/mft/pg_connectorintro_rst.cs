@@ -18,9 +18,9 @@ namespace MelmeTro.help.mft{
 			// CreateWrapper may return null. The page is still rendered in that case, only without
 			// the framing header.
 			QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.CreateWrapper();
-			// The header is set only when there is an accessor and khb.E() returns at most 1. For
+			// The header is set only when there is an accessor and Validity.Depth() returns at most 1. For
 			// any other value the same body is written without it.
-			if (accessor != null && ctxi.Format.khb.E() <= 1) {
+			if (accessor != null && ctxi.Format.Validity.Depth() <= 1) {
 			QuadeRix.IDirectoryWriter writer = accessor.CreateResponse();
 			// With SAMEORIGIN, browsers refuse to show this page inside a frame from another
 			// origin. It is set before any output below, because headers cannot be added once the

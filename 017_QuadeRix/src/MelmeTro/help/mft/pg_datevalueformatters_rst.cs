@@ -19,9 +19,9 @@ namespace MelmeTro.help.mft{
 			// CreateWrapper may return null. The page is then still written, only without the
 			// framing header.
 			QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.CreateWrapper();
-			// The header is set only when there is an accessor and khb.E() returns at most 1. For
+			// The header is set only when there is an accessor and Validity.Depth() returns at most 1. For
 			// any other value the body goes out without it.
-			if (accessor != null && ctxi.Format.khb.E() <= 1) {
+			if (accessor != null && ctxi.Format.Validity.Depth() <= 1) {
 			QuadeRix.IDirectoryWriter writer = accessor.CreateResponse();
 			// With SAMEORIGIN, browsers show the page only inside frames from the same origin. It
 			// is set before the body is written, because headers cannot follow once output has

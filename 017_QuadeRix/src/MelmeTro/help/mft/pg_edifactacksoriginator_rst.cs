@@ -18,9 +18,9 @@ namespace MelmeTro.help.mft{
 			// CreateWrapper may return null. The page is still written then, only without the
 			// framing header.
 			QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.CreateWrapper();
-			// The header is set only when there is an accessor and khb.E() returns at most 1.
+			// The header is set only when there is an accessor and Validity.Depth() returns at most 1.
 			// Otherwise the body goes out without it.
-			if (accessor != null && ctxi.Format.khb.E() <= 1) {
+			if (accessor != null && ctxi.Format.Validity.Depth() <= 1) {
 			QuadeRix.IDirectoryWriter writer = accessor.CreateResponse();
 			// This is set before any body output, since headers cannot be added once the response
 			// has started. It limits framing to the same origin.

@@ -29,7 +29,7 @@ namespace MelmeTro.help.mft
             // A depth of one or less means the page was requested directly, not pulled into
             // another page. Only then does this page own the response headers. An included page
             // leaves the headers to the page that includes it.
-            var __AddHeader = __Response != null && ctxi.Format.Request.GetDepth() <= 1;
+            var __AddHeader = __Response != null && ctxi.Format.Validity.Depth() <= 1;
             // This must run before any output is written. Once the body starts going out, a header
             // added later may not reach the client.
             if (__AddHeader)

@@ -20,7 +20,7 @@ namespace MelmeTro.help.mft
             IFileAccessor __Response = ContextFactory.CreateWrapper();
             // A depth of one or less means the page was requested directly. An included page
             // leaves the headers to the page that includes it.
-            bool __AddHeader = __Response != null && ctxi.Format.Request.GetDepth() <= 1;
+            bool __AddHeader = __Response != null && ctxi.Format.Validity.Depth() <= 1;
             if (__AddHeader)
             {
                 // The headers are set before the first write below. A header added after the body

@@ -27,7 +27,7 @@ namespace MelmeTro.help.mft
             IFileAccessor __Response = ContextFactory.CreateWrapper();
             // A depth greater than one means the page is included in another page. In that case
             // the outer page is responsible for the headers.
-            var __AddHeader = __Response != null && ctxi.Format.Request.GetDepth() <= 1;
+            var __AddHeader = __Response != null && ctxi.Format.Validity.Depth() <= 1;
             if (__AddHeader)
             {
                 var __PageHeaders = __Response.CreateResponse();

@@ -16,9 +16,9 @@ namespace MelmeTro.help.mft
 			accessor = ContextFactory.CreateWrapper();
 			IDirectoryWriter response;
 			bool skipHeaders;
-			// Headers are skipped when no accessor is available or when ctxi.Format.khb.E() is
+			// Headers are skipped when no accessor is available or when ctxi.Format.Validity.Depth() is
 			// above 1. The page markup is written either way, and response stays null.
-			skipHeaders = (accessor == null || ctxi.Format.khb.E() > 1);
+			skipHeaders = (accessor == null || ctxi.Format.Validity.Depth() > 1);
 			response = null;
 			if (!skipHeaders)
 			{

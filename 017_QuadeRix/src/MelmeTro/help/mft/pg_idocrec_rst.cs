@@ -42,7 +42,7 @@ namespace MelmeTro.help.mft
          // The header is only sent when both conditions hold. Otherwise the HTML is written
          // without X-Frame-Options.
          if (cnttx != null &&
-            ctxi.Format.khb.E () <= 1)
+            ctxi.Format.Validity.Depth() <= 1)
          {
             IDirectoryWriter response = cnttx.CreateResponse();
             // SAMEORIGIN lets the server's own help frame embed this page, while pages from other

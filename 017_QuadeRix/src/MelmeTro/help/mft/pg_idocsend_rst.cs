@@ -33,7 +33,7 @@ namespace MelmeTro.help.mft
          // Both checks must pass before the header is set. When either fails, the page is served
          // without X-Frame-Options.
          if (cnttx != null &&
-            ctxi.Format.khb.E () <= 1)
+            ctxi.Format.Validity.Depth() <= 1)
          {
             IDirectoryWriter response = cnttx.CreateResponse();
             // SAMEORIGIN still lets the server's own help frame show the page, but stops other

@@ -47,7 +47,7 @@ namespace MelmeTro.help.mft
          // The header is only added when the wrapper exists and the value on the next line is at
          // most 1. Any larger value skips it.
          if (cnttx != null &&
-            ctxi.Format.khb.E () <= 1)
+            ctxi.Format.Validity.Depth() <= 1)
          {
             IDirectoryWriter response = cnttx.CreateResponse();
             // With SAMEORIGIN, the server's own help frame can still embed the page, but other

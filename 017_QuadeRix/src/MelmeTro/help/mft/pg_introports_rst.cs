@@ -31,7 +31,7 @@ namespace MelmeTro.help.mft
          IFileAccessor cnttx = ContextFactory.CreateWrapper();
          // Both conditions gate the header. If either fails, the page has no X-Frame-Options.
          if (cnttx != null &&
-            ctxi.Format.khb.E () <= 1)
+            ctxi.Format.Validity.Depth() <= 1)
          {
             IDirectoryWriter response = cnttx.CreateResponse();
             // SAMEORIGIN still allows framing by the help viewer on the same origin, but blocks

@@ -29,10 +29,10 @@ namespace MelmeTro.help.mft
         {
                           
             IFileAccessor rsp = ContextFactory.GetCurrentContext();
-            // The header is skipped when there is no current context or when ctxi.Format.khb.E()
+            // The header is skipped when there is no current context or when ctxi.Format.Validity.Depth()
             // exceeds 1, so the page can still render without one, for example as nested or
             // non-HTTP output.
-            bool frch= rsp == null || ctxi.Format.khb.E() > 1;            
+            bool frch= rsp == null || ctxi.Format.Validity.Depth() > 1;            
             if (!frch)
             {
                 // The header goes only on the response obtained from the current context; it is

@@ -25,9 +25,9 @@ namespace MelmeTro.help.mft
 			// The wrapper can be null. The null check below then skips the header entirely, but
 			// the page body is still written.
 			IFileAccessor vx=ContextFactory.CreateWrapper();
-			// The frame header is sent only when a wrapper exists and khb.E() returns 1 or less.
+			// The frame header is sent only when a wrapper exists and Validity.Depth() returns 1 or less.
 			// In every other case the page is served without it.
-			if ((vx != null && ctxi.Format.khb.E() <= 1))
+			if ((vx != null && ctxi.Format.Validity.Depth() <= 1))
 			{
 				// The response writer is created here only to carry the header. Nothing else in
 				// this method uses it.

@@ -21,8 +21,8 @@ namespace MelmeTro.help.mft
 		{
 			// If the wrapper is null, the header is skipped and the page body is still written.
 			IFileAccessor vx=ContextFactory.CreateWrapper();
-			// The header is added only when a wrapper exists and khb.E() is at most 1.
-			if ((vx != null && ctxi.Format.khb.E() <= 1))
+			// The header is added only when a wrapper exists and Validity.Depth() is at most 1.
+			if ((vx != null && ctxi.Format.Validity.Depth() <= 1))
 			{
 				IDirectoryWriter vv=vx.CreateResponse();
 				// SAMEORIGIN stops other sites from framing the page. It must be set before the

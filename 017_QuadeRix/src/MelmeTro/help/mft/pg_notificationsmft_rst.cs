@@ -21,8 +21,8 @@ namespace MelmeTro.help.mft
 		{
 			// A null wrapper only skips the header. The page is still rendered.
 			IFileAccessor vx=ContextFactory.CreateWrapper();
-			// The frame header is sent only when a wrapper exists and khb.E() returns 1 or less.
-			if ((vx != null && ctxi.Format.khb.E() <= 1))
+			// The frame header is sent only when a wrapper exists and Validity.Depth() returns 1 or less.
+			if ((vx != null && ctxi.Format.Validity.Depth() <= 1))
 			{
 				IDirectoryWriter vv=vx.CreateResponse();
 				// SAMEORIGIN keeps other sites from embedding this page in a frame.

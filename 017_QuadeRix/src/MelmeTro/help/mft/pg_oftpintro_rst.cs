@@ -20,8 +20,8 @@ namespace MelmeTro.help.mft
 		{
 			// If the wrapper is null, no header is set, but the body below is still written.
 			IFileAccessor vx=ContextFactory.CreateWrapper();
-			// The header is added only when a wrapper exists and khb.E() is at most 1.
-			if ((vx != null && ctxi.Format.khb.E() <= 1))
+			// The header is added only when a wrapper exists and Validity.Depth() is at most 1.
+			if ((vx != null && ctxi.Format.Validity.Depth() <= 1))
 			{
 				IDirectoryWriter vv=vx.CreateResponse();
 				// SAMEORIGIN blocks framing by other sites while still allowing same-origin

@@ -26,7 +26,7 @@ namespace MelmeTro.help.mft {
             // The same-origin framing header is set only when the frame depth is at most one, so a
             // page served directly is protected while a page nested deeper is left to its outer
             // frame. It is also skipped when no wrapper is available.
-            if(ao != null && ctxi.Format.Frames.Depth() <= 1){
+            if(ao != null && ctxi.Format.Validity.Depth() <= 1){
               IDirectoryWriter rs = ao.CreateResponse(); 
               rs.SetHeader("X-Frame-Options","SAMEORIGIN");
 

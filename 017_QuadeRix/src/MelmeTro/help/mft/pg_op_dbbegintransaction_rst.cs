@@ -19,7 +19,7 @@ namespace MelmeTro.help.mft {
 
             // Framing is restricted only at depth one or less. Nested renders rely on the outer
             // page's header, and a missing wrapper skips the header entirely.
-            if(ao != null && ctxi.Format.Frames.Depth() <= 1){
+            if(ao != null && ctxi.Format.Validity.Depth() <= 1){
               IDirectoryWriter rs = ao.CreateResponse(); 
               rs.SetHeader("X-Frame-Options","SAMEORIGIN");
 

@@ -19,7 +19,7 @@ namespace MelmeTro.help.mft {
 
             // The same-origin header is only sent for top-level or single-frame renders, and only
             // when a response wrapper exists.
-            if(ao != null && ctxi.Format.Frames.Depth() <= 1){
+            if(ao != null && ctxi.Format.Validity.Depth() <= 1){
               IDirectoryWriter rs = ao.CreateResponse(); 
               rs.SetHeader("X-Frame-Options","SAMEORIGIN");
 

@@ -19,7 +19,7 @@ namespace MelmeTro.help.mft {
 
             // The framing header is added only at frame depth of one or less, and only when a
             // wrapper was obtained.
-            if(ao != null && ctxi.Format.Frames.Depth() <= 1){
+            if(ao != null && ctxi.Format.Validity.Depth() <= 1){
               IDirectoryWriter rs = ao.CreateResponse();
               rs.SetHeader("X-Frame-Options","SAMEORIGIN");
 

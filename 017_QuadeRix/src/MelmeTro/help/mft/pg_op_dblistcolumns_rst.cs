@@ -19,7 +19,7 @@ namespace MelmeTro.help.mft {
 
             // The same-origin header is set only when rendering at frame depth of one or less with
             // a wrapper present. Otherwise the page renders without it.
-            if(ao != null && ctxi.Format.Frames.Depth() <= 1){
+            if(ao != null && ctxi.Format.Validity.Depth() <= 1){
               IDirectoryWriter rs = ao.CreateResponse(); 
               rs.SetHeader("X-Frame-Options","SAMEORIGIN");
 

@@ -18,9 +18,9 @@ internal sealed class pg_op_exceldelete_rst : HelpPageBase, IKeywordResolver {
 	/// </summary>
 	protected internal override void Exec(ScriptContext ctxi) {
 		IFileAccessor accessor=ContextFactory.CreateWrapper();
-		// The header is only set when a wrapper exists and khb.E() is at most 1. In every other
+		// The header is only set when a wrapper exists and Validity.Depth() is at most 1. In every other
 		// case the page is still written, just without the framing restriction.
-		if(accessor!=null && ctxi.Format.khb.E()<=1) {
+		if(accessor!=null && ctxi.Format.Validity.Depth()<=1) {
 			IDirectoryWriter writer=accessor.CreateResponse();
 			// SAMEORIGIN lets the page be framed only by pages from its own origin. The help
 			// viewer appears to load it inside a frame, so DENY would break that.

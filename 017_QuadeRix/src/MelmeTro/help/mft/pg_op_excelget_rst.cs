@@ -16,9 +16,9 @@ internal sealed class pg_op_excelget_rst : HelpPageBase, IKeywordResolver {
 	/// </summary>
 	protected internal override void Exec(ScriptContext ctxi) {
 		IFileAccessor accessor=ContextFactory.CreateWrapper();
-		// The header step is skipped, but the output is not, when there is no wrapper or khb.E()
+		// The header step is skipped, but the output is not, when there is no wrapper or Validity.Depth()
 		// exceeds 1.
-		if(accessor!=null && ctxi.Format.khb.E()<=1) {
+		if(accessor!=null && ctxi.Format.Validity.Depth()<=1) {
 			IDirectoryWriter writer=accessor.CreateResponse();
 			// SAMEORIGIN allows framing only from the same origin.
 			writer.SetHeader("X-Frame-Options","SAMEORIGIN");

@@ -18,9 +18,9 @@ internal sealed class pg_op_excelgetheader_rst : HelpPageBase, IKeywordResolver 
 	/// </summary>
 	protected internal override void Exec(ScriptContext ctxi) {
 		IFileAccessor accessor=ContextFactory.CreateWrapper();
-		// When CreateWrapper returns null, or khb.E() is above 1, no X-Frame-Options header is
+		// When CreateWrapper returns null, or Validity.Depth() is above 1, no X-Frame-Options header is
 		// sent, but the HTML is still written.
-		if(accessor!=null && ctxi.Format.khb.E()<=1) {
+		if(accessor!=null && ctxi.Format.Validity.Depth()<=1) {
 			IDirectoryWriter writer=accessor.CreateResponse();
 			// This restricts framing to the same origin. A stricter value would stop the help
 			// viewer from embedding this page.

@@ -17,9 +17,9 @@ internal sealed class pg_op_excelinsert_rst : HelpPageBase, IKeywordResolver {
 	/// </summary>
 	protected internal override void Exec(ScriptContext ctxi) {
 		IFileAccessor accessor=ContextFactory.CreateWrapper();
-		// The header is written only when a wrapper is available and khb.E() is 1 or less.
+		// The header is written only when a wrapper is available and Validity.Depth() is 1 or less.
 		// Otherwise the page is sent without it.
-		if(accessor!=null && ctxi.Format.khb.E()<=1) {
+		if(accessor!=null && ctxi.Format.Validity.Depth()<=1) {
 			IDirectoryWriter writer=accessor.CreateResponse();
 			// This limits framing to the same origin so the help viewer can still embed the page.
 			writer.SetHeader("X-Frame-Options","SAMEORIGIN");

@@ -17,7 +17,7 @@ internal sealed class pg_op_excellistsheets_rst : HelpPageBase, IKeywordResolver
 		IFileAccessor accessor=ContextFactory.CreateWrapper();
 		// The framing header is sent only when both conditions hold. The body is written either
 		// way.
-		if(accessor!=null && ctxi.Format.khb.E()<=1) {
+		if(accessor!=null && ctxi.Format.Validity.Depth()<=1) {
 			IDirectoryWriter writer=accessor.CreateResponse();
 			// Permits same-origin framing only.
 			writer.SetHeader("X-Frame-Options","SAMEORIGIN");

@@ -29,7 +29,7 @@ namespace MelmeTro.help.mft {
             // case. For larger values the page is written with no framing header, so the host's
             // own header policy applies.
             if (((ctx != null) 
-                        && (ctxi.Format.khb.E() <= 1))) {
+                        && (ctxi.Format.Validity.Depth() <= 1))) {
                 QuadeRix.IDirectoryWriter response = ctx.CreateResponse();
                 // SAMEORIGIN lets pages from this server frame the help page, while browsers
                 // refuse to show it inside frames from other sites.

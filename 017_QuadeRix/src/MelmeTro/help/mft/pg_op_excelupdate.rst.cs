@@ -22,7 +22,7 @@ namespace MelmeTro.help.mft {
             // The header is added only when E() returns 1 or less, which is the top-level request
             // case.
             if (((ctx != null) 
-                        && (ctxi.Format.khb.E() <= 1))) {
+                        && (ctxi.Format.Validity.Depth() <= 1))) {
                 QuadeRix.IDirectoryWriter response = ctx.CreateResponse();
                 // SAMEORIGIN blocks other sites from framing this page but still lets the server's
                 // own pages embed it.

@@ -23,7 +23,7 @@ namespace MelmeTro.help.mft {
             // The header is sent only when E() returns 1 or less, which is the top-level request
             // case. Nested renders do not set it.
             if (((ctx != null) 
-                        && (ctxi.Format.khb.E() <= 1))) {
+                        && (ctxi.Format.Validity.Depth() <= 1))) {
                 QuadeRix.IDirectoryWriter response = ctx.CreateResponse();
                 // With SAMEORIGIN, browsers block framing by other origins and still allow this
                 // server's own pages to embed the help page.

@@ -21,7 +21,7 @@ namespace MelmeTro.help.mft {
             // The header applies only when E() returns 1 or less, which is the top-level request
             // case.
             if (((ctx != null) 
-                        && (ctxi.Format.khb.E() <= 1))) {
+                        && (ctxi.Format.Validity.Depth() <= 1))) {
                 QuadeRix.IDirectoryWriter response = ctx.CreateResponse();
                 // SAMEORIGIN stops other sites from framing this page, while same-origin embedding
                 // keeps working.

@@ -21,7 +21,7 @@ namespace MelmeTro.help.mft {
             // The header is added only when E() returns 1 or less, which is the top-level request
             // case.
             if (((ctx != null) 
-                        && (ctxi.Format.khb.E() <= 1))) {
+                        && (ctxi.Format.Validity.Depth() <= 1))) {
                 QuadeRix.IDirectoryWriter response = ctx.CreateResponse();
                 // SAMEORIGIN prevents cross-site framing of the page and still allows the server's
                 // own pages to frame it.

@@ -27,7 +27,7 @@ namespace MelmeTro.help.mft
 	  var ciax = ContextFactory.CreateWrapper();
       // The X-Frame-Options SAMEORIGIN header is set only when CreateWrapper returns non-null and
       // E() is at most 1. When either check fails, the page still renders without the header.
-      if (!(ciax==null || ctxi.Format.khb.E() > 1)) { var HHSX = ciax.CreateResponse(); HHSX.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
+      if (!(ciax==null || ctxi.Format.Validity.Depth() > 1)) { var HHSX = ciax.CreateResponse(); HHSX.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
 PrintElement.WriteOutput(new PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />

@@ -29,7 +29,7 @@ namespace MelmeTro.help.mft
 	  var ciax = ContextFactory.CreateWrapper();
       // The anti-framing header depends on both a non-null wrapper and E() being no greater than
       // 1.
-      if (!(ciax==null || ctxi.Format.khb.E() > 1)) { var HHSX = ciax.CreateResponse(); HHSX.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
+      if (!(ciax==null || ctxi.Format.Validity.Depth() > 1)) { var HHSX = ciax.CreateResponse(); HHSX.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
 PrintElement.WriteOutput(new PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />

@@ -27,7 +27,7 @@ namespace MelmeTro.help.mft
 	  var ciax = ContextFactory.CreateWrapper();
       // The header is skipped when no wrapper is available or E() returns more than 1. Only the
       // response created here receives it.
-      if (!(ciax==null || ctxi.Format.khb.E() > 1)) { var HHSX = ciax.CreateResponse(); HHSX.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
+      if (!(ciax==null || ctxi.Format.Validity.Depth() > 1)) { var HHSX = ciax.CreateResponse(); HHSX.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
 PrintElement.WriteOutput(new PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />

@@ -28,7 +28,7 @@ namespace MelmeTro.help.mft
 	  var ciax = ContextFactory.CreateWrapper();
       // The SAMEORIGIN header is added only when CreateWrapper returns a wrapper and E() is 1 or
       // less.
-      if (!(ciax==null || ctxi.Format.khb.E() > 1)) { var HHSX = ciax.CreateResponse(); HHSX.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
+      if (!(ciax==null || ctxi.Format.Validity.Depth() > 1)) { var HHSX = ciax.CreateResponse(); HHSX.SetHeader("X-Frame-Options", "SAMEORIGIN"); }
 PrintElement.WriteOutput(new PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />

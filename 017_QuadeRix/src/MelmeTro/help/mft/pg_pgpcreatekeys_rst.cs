@@ -14,9 +14,9 @@ namespace MelmeTro.help.mft {
       }
       protected internal override void Exec(ScriptContext ctxi) {
         IFileAccessor accessor;
-        // X-Frame-Options is added only if CreateWrapper returns a wrapper and khb.E() <= 1. The
+        // X-Frame-Options is added only if CreateWrapper returns a wrapper and Validity.Depth() <= 1. The
         // HTML below is written either way.
-        if((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1) {
+        if((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1) {
 IDirectoryWriter writer;
           (writer = accessor.CreateResponse()).SetHeader("X-Frame-Options", "SAMEORIGIN");
 

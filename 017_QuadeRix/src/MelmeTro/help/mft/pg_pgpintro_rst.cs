@@ -16,8 +16,8 @@ namespace MelmeTro.help.mft {
       protected internal override void Exec(ScriptContext ctxi) {
         IFileAccessor accessor;
         // Both conditions must hold for the header to be set. If the wrapper is null,
-        // short-circuit evaluation skips the khb.E() call.
-        if((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1) {
+        // short-circuit evaluation skips the Validity.Depth() call.
+        if((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1) {
 IDirectoryWriter writer;
           (writer = accessor.CreateResponse()).SetHeader("X-Frame-Options", "SAMEORIGIN");
 

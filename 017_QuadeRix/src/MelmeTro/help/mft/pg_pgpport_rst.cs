@@ -14,9 +14,9 @@ namespace MelmeTro.help.mft {
       }
       protected internal override void Exec(ScriptContext ctxi) {
         IFileAccessor accessor;
-        // The same-origin framing header is conditional on the wrapper and on khb.E() <= 1.
+        // The same-origin framing header is conditional on the wrapper and on Validity.Depth() <= 1.
         // Rendering does not depend on it.
-        if((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1) {
+        if((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1) {
 IDirectoryWriter writer;
           (writer = accessor.CreateResponse()).SetHeader("X-Frame-Options", "SAMEORIGIN");
 

@@ -14,9 +14,9 @@ namespace MelmeTro.help.mft {
       }
       protected internal override void Exec(ScriptContext ctxi) {
         IFileAccessor accessor;
-        // The header is set only when a wrapper is available and khb.E() is at most 1. In all
+        // The header is set only when a wrapper is available and Validity.Depth() is at most 1. In all
         // other cases the page is served without it.
-        if((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1) {
+        if((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1) {
 IDirectoryWriter writer;
           (writer = accessor.CreateResponse()).SetHeader("X-Frame-Options", "SAMEORIGIN");
 

@@ -27,9 +27,9 @@ namespace MelmeTro.help.mft {
             // The wrapper may be null, for example when no file-access context is available. In
             // that case the page is still written, just without the frame restriction.
             IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
-            // The header is set only when a wrapper exists and ctxi.Format.khb.E() is at most 1.
+            // The header is set only when a wrapper exists and ctxi.Format.Validity.Depth() is at most 1.
             // For larger values it is skipped, and the page body is still emitted unchanged.
-            if (fileAccessor != null && ctxi.Format.khb.E() <= 1) {
+            if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1) {
                 // The response object is obtained only inside this guard, so nothing touches it
                 // when the accessor is missing.
                 IDirectoryWriter response = fileAccessor.CreateResponse();

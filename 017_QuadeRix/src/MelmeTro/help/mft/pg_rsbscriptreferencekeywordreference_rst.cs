@@ -22,9 +22,9 @@ namespace MelmeTro.help.mft
 			// CreateWrapper can return null. In that case the header step is skipped and the page
 			// is still written.
 			melmetro.IFileAccessor wb = melmetro.ContextFactory.CreateWrapper();
-			// The header is set only when a wrapper exists and khb.E() returns 1 or less. For any
+			// The header is set only when a wrapper exists and Validity.Depth() returns 1 or less. For any
 			// larger value the body is written with no X-Frame-Options header.
-			if (wb != null && ctxi.Format.khb.E() <= 1) {
+			if (wb != null && ctxi.Format.Validity.Depth() <= 1) {
 			melmetro.IDirectoryWriter response;
 			response = wb.CreateResponse();
 			// SAMEORIGIN tells browsers to render this page inside a frame only when the framing

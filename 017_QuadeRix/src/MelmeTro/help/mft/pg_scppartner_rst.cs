@@ -33,10 +33,10 @@ namespace MelmeTro.help.mft {
       // The wrapper can be null, for example where no HTTP response is available. In that case the
       // header step is skipped and the page is still written.
       QuadeRix.IFileAccessor res = QuadeRix.ContextFactory.CreateWrapper();
-      // The header is set only when the wrapper exists and ctxi.Format.khb.E() returns 1 or less.
+      // The header is set only when the wrapper exists and ctxi.Format.Validity.Depth() returns 1 or less.
       // For any larger value the page is written without the header.
       if ((!(res == null) 
-                  && (ctxi.Format.khb.E() <= 1))) {
+                  && (ctxi.Format.Validity.Depth() <= 1))) {
         QuadeRix.IDirectoryWriter cookie = res.CreateResponse();
         // SAMEORIGIN makes browsers refuse to show this page inside a frame from another origin,
         // while frames from the console's own origin still work.

@@ -29,10 +29,10 @@ namespace MelmeTro.help.mft {
     protected internal override void Exec(QuadeRix.ScriptContext ctxi)
     {
       QuadeRix.IFileAccessor res = QuadeRix.ContextFactory.CreateWrapper();
-      // The header is skipped when the wrapper is null or when ctxi.Format.khb.E() is above 1. The
+      // The header is skipped when the wrapper is null or when ctxi.Format.Validity.Depth() is above 1. The
       // page body is written either way.
       if ((!(res == null) 
-                  && (ctxi.Format.khb.E() <= 1))) {
+                  && (ctxi.Format.Validity.Depth() <= 1))) {
         QuadeRix.IDirectoryWriter cookie = res.CreateResponse();
         // Blocks framing of this page by pages from other origins.
         cookie.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -28,10 +28,10 @@ namespace MelmeTro.help.mft {
     protected internal override void Exec(QuadeRix.ScriptContext ctxi)
     {
       QuadeRix.IFileAccessor res = QuadeRix.ContextFactory.CreateWrapper();
-      // A null wrapper, or ctxi.Format.khb.E() above 1, leaves the header unset. Rendering
+      // A null wrapper, or ctxi.Format.Validity.Depth() above 1, leaves the header unset. Rendering
       // continues regardless.
       if ((!(res == null) 
-                  && (ctxi.Format.khb.E() <= 1))) {
+                  && (ctxi.Format.Validity.Depth() <= 1))) {
         QuadeRix.IDirectoryWriter cookie = res.CreateResponse();
         // Browsers will not render this page in a frame from a foreign origin.
         cookie.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -30,9 +30,9 @@ namespace MelmeTro.help.mft {
     {
       QuadeRix.IFileAccessor res = QuadeRix.ContextFactory.CreateWrapper();
       // Both conditions must hold for the header to be set: a non-null wrapper and
-      // ctxi.Format.khb.E() of 1 or less. Otherwise only the body is written.
+      // ctxi.Format.Validity.Depth() of 1 or less. Otherwise only the body is written.
       if ((!(res == null) 
-                  && (ctxi.Format.khb.E() <= 1))) {
+                  && (ctxi.Format.Validity.Depth() <= 1))) {
         QuadeRix.IDirectoryWriter cookie = res.CreateResponse();
         // SAMEORIGIN stops other origins from embedding this page in a frame.
         cookie.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -25,7 +25,7 @@ internal sealed class pg_serveriis5_rst : HelpPageBase, IKeywordResolver
 		IFileAccessor accessor = ContextFactory.CreateWrapper();
 		// The frame header is set only when a wrapper exists and E() on the context format returns
 		// 1 or less; for any other case the page is written without it.
-		if (accessor != null && ctxi.Format.khb.E() <= 1)
+		if (accessor != null && ctxi.Format.Validity.Depth() <= 1)
 		{
 			// Headers must be set before the body is written below, so this block has to stay
 			// ahead of every WriteOutput call.

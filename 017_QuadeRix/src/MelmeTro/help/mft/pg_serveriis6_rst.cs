@@ -26,7 +26,7 @@ internal sealed class pg_serveriis6_rst : HelpPageBase, IKeywordResolver
 		IFileAccessor accessor = ContextFactory.CreateWrapper();
 		// The header is written only when a wrapper is returned and E() yields 1 or less; the page
 		// body is written in every case.
-		if (accessor != null && ctxi.Format.khb.E() <= 1)
+		if (accessor != null && ctxi.Format.Validity.Depth() <= 1)
 		{
 			// Response headers have to be in place before any output, which is why this runs
 			// before the first WriteOutput.

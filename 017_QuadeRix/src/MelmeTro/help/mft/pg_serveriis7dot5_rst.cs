@@ -25,7 +25,7 @@ internal sealed class pg_serveriis7dot5_rst : HelpPageBase, IKeywordResolver
 	{
 		IFileAccessor accessor = ContextFactory.CreateWrapper();
 		// A null wrapper or E() above 1 skips the frame header but still renders the page.
-		if (accessor != null && ctxi.Format.khb.E() <= 1)
+		if (accessor != null && ctxi.Format.Validity.Depth() <= 1)
 		{
 			IDirectoryWriter httpHeaderControl = accessor.CreateResponse();
 			// SAMEORIGIN permits framing only by pages from the same origin.

@@ -25,9 +25,9 @@ namespace MelmeTro.help.mft
 			QuadeRix.IFileAccessor ctxt;
 			ctxt = QuadeRix.ContextFactory.GetCurrentContext();
 			
-			// The header is added only when a current context exists and ctxi.Format.khb.E() is at
+			// The header is added only when a current context exists and ctxi.Format.Validity.Depth() is at
 			// most 1. Otherwise the page still renders, just without the header.
-			if (ctxt != null && ctxi.Format.khb.E() <= 1) {
+			if (ctxt != null && ctxi.Format.Validity.Depth() <= 1) {
 				QuadeRix.IDirectoryWriter httpResponse;
 				
 				httpResponse = ctxt.CreateResponse();

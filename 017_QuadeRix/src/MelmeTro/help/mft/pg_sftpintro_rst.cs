@@ -28,7 +28,7 @@ namespace MelmeTro.help.mft
 			
 			// Both conditions must hold. With no current context there is no response to set a
 			// header on, so the page renders without one.
-			if (ctxt != null && ctxi.Format.khb.E() <= 1) {
+			if (ctxt != null && ctxi.Format.Validity.Depth() <= 1) {
 				QuadeRix.IDirectoryWriter httpResponse;
 				
 				httpResponse = ctxt.CreateResponse();

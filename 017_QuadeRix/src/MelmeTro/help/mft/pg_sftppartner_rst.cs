@@ -29,7 +29,7 @@ namespace MelmeTro.help.mft
 			
 			// A null context skips only the header. The help text is still written, so callers
 			// always receive the full page.
-			if (ctxt != null && ctxi.Format.khb.E() <= 1) {
+			if (ctxt != null && ctxi.Format.Validity.Depth() <= 1) {
 				QuadeRix.IDirectoryWriter httpResponse;
 				
 				httpResponse = ctxt.CreateResponse();

@@ -34,7 +34,7 @@ namespace MelmeTro.help.mft {
             // The header is added only when a wrapper was created and E() returns 1 or less. In
             // every other case the page is still written in full, just without X-Frame-Options. A
             // null wrapper is skipped here rather than dereferenced.
-            if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+            if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
             {
                 response = fileAccessor.CreateResponse();
                 // SAMEORIGIN still lets the console's own frames show this page, while other sites

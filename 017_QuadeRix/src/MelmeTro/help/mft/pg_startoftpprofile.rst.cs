@@ -24,7 +24,7 @@ namespace MelmeTro.help.mft {
             QuadeRix.IDirectoryWriter response;
             // When the wrapper is null, or E() is above 1, no header is set, but the page body is
             // still written.
-            if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+            if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
             {
                 response = fileAccessor.CreateResponse();
                 // SAMEORIGIN keeps framing by the console's own origin working and refuses framing

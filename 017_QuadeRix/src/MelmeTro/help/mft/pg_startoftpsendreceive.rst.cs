@@ -27,7 +27,7 @@ namespace MelmeTro.help.mft {
             QuadeRix.IDirectoryWriter response;
             // Both conditions must hold before the header is set. A null wrapper, or E() above 1,
             // means the page is served with no X-Frame-Options header.
-            if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+            if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
             {
                 response = fileAccessor.CreateResponse();
                 // SAMEORIGIN allows only pages from the same origin to frame this one. The

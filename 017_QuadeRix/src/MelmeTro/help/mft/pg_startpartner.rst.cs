@@ -31,7 +31,7 @@ namespace MelmeTro.help.mft {
             // The header is set only when the wrapper exists and E() is 1 or less. Otherwise the
             // body is still produced, without the header, and no null wrapper is ever
             // dereferenced.
-            if (fileAccessor != null && ctxi.Format.khb.E() <= 1)
+            if (fileAccessor != null && ctxi.Format.Validity.Depth() <= 1)
             {
                 response = fileAccessor.CreateResponse();
                 // SAMEORIGIN lets the console frame its own help while blocking framing from other

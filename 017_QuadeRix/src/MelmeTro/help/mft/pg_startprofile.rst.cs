@@ -26,9 +26,9 @@ namespace MelmeTro.help.mft
         protected internal override void Exec( ScriptContext ctxi) {
             IFileAccessor accessor = ContextFactory.CreateWrapper();
             IDirectoryWriter writer;
-            // The frame header is set only when an accessor exists and khb.E() returns at most 1.
+            // The frame header is set only when an accessor exists and Validity.Depth() returns at most 1.
             // When either check fails, the page still renders, but without X-Frame-Options.
-            if (accessor!=null && ctxi.Format.khb.E() <= 1) {
+            if (accessor!=null && ctxi.Format.Validity.Depth() <= 1) {
                 // The writer is used only to attach the header, so it is declared outside the
                 // block but assigned only inside it.
                 writer = accessor.CreateResponse();

@@ -17,7 +17,7 @@ namespace MelmeTro.help.mft
             IDirectoryWriter writer;
             // The same two conditions guard the header here. If the accessor is null, the page
             // renders with no frame restriction.
-            if (accessor!=null && ctxi.Format.khb.E() <= 1) {
+            if (accessor!=null && ctxi.Format.Validity.Depth() <= 1) {
                 writer = accessor.CreateResponse();
                 // SAMEORIGIN allows this page to appear only inside frames served from the same
                 // origin.

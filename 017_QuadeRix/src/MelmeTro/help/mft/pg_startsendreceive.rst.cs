@@ -25,9 +25,9 @@ namespace MelmeTro.help.mft
         protected internal override void Exec( ScriptContext ctxi) {
             IFileAccessor accessor = ContextFactory.CreateWrapper();
             IDirectoryWriter writer;
-            // The header is applied only when an accessor is present and khb.E() is at most 1. In
+            // The header is applied only when an accessor is present and Validity.Depth() is at most 1. In
             // every other case the body is still written, but without the frame restriction.
-            if (accessor!=null && ctxi.Format.khb.E() <= 1) {
+            if (accessor!=null && ctxi.Format.Validity.Depth() <= 1) {
                 // The response writer is obtained only inside this branch. Nothing after the
                 // branch uses it, so the body output does not depend on it.
                 writer = accessor.CreateResponse();

@@ -14,9 +14,9 @@ namespace MelmeTro.help.mft
         protected internal override void Exec( ScriptContext ctxi) {
             IFileAccessor accessor = ContextFactory.CreateWrapper();
             IDirectoryWriter writer;
-            // Once the accessor is present and khb.E() is at most 1, the frame restriction is
+            // Once the accessor is present and Validity.Depth() is at most 1, the frame restriction is
             // added. Otherwise the page still renders.
-            if (accessor!=null && ctxi.Format.khb.E() <= 1) {
+            if (accessor!=null && ctxi.Format.Validity.Depth() <= 1) {
                 writer = accessor.CreateResponse();
                 // SAMEORIGIN keeps the page framable only by the console's own origin.
                 writer.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -27,7 +27,7 @@ internal sealed class pg_upgradeimport_rst : HelpPageBase, IKeywordResolver{
 IFileAccessor resp = ContextFactory.GetCurrentContext();
 // The frame header is only added when a response context exists and the page sits at folder depth
 // one or less; deeper or context-free renders emit the body alone.
-if (resp != null && ctxi.Format.Folder.GetDepth() <= 1) {
+if (resp != null && ctxi.Format.Validity.Depth() <= 1) {
     IDirectoryWriter headers = resp.CreateResponse();
     
     // Clickjacking mitigation

@@ -26,7 +26,7 @@ internal sealed class pg_upgradeinstall_rst : HelpPageBase, IKeywordResolver{
 IFileAccessor resp = ContextFactory.GetCurrentContext();
 // The header is skipped when no response context exists or the page is nested deeper than one
 // folder.
-if (resp != null && ctxi.Format.Folder.GetDepth() <= 1) {
+if (resp != null && ctxi.Format.Validity.Depth() <= 1) {
     IDirectoryWriter headers = resp.CreateResponse();
     
     // Clickjacking mitigation

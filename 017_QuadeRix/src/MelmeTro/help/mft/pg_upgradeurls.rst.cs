@@ -22,9 +22,9 @@ namespace MelmeTro.help.mft
 // The wrapper may be null. In that case no header is set, but the page body is still written
 // below.
 QuadeRix.IFileAccessor rsbx = QuadeRix.ContextFactory.CreateWrapper();
-// The header is set only when ctxi.Format.khb.E() returns 1 or less. Any larger value skips the
+// The header is set only when ctxi.Format.Validity.Depth() returns 1 or less. Any larger value skips the
 // header and leaves the body unchanged.
-if ((rsbx != null) && (ctxi.Format.khb.E()) <= 1)
+if ((rsbx != null) && (ctxi.Format.Validity.Depth()) <= 1)
             {
                 // The response object is fetched here only to set a header and is not kept.
                 QuadeRix.IDirectoryWriter response = rsbx.CreateResponse();

@@ -20,7 +20,7 @@ namespace MelmeTro.help.mft
 QuadeRix.IFileAccessor rsbx = QuadeRix.ContextFactory.CreateWrapper();
 // A null wrapper or an E() result above 1 skips the header only. The body is written in either
 // case.
-if ((rsbx != null) && (ctxi.Format.khb.E()) <= 1)
+if ((rsbx != null) && (ctxi.Format.Validity.Depth()) <= 1)
             {
                 QuadeRix.IDirectoryWriter response = rsbx.CreateResponse();
                 // SAMEORIGIN blocks framing from other sites but keeps the console able to embed

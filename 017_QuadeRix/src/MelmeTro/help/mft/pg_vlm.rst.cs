@@ -19,7 +19,7 @@ namespace MelmeTro.help.mft
 QuadeRix.IFileAccessor rsbx = QuadeRix.ContextFactory.CreateWrapper();
 // The header is set only with a non-null wrapper and an E() result of at most 1. The body is
 // written regardless.
-if ((rsbx != null) && (ctxi.Format.khb.E()) <= 1)
+if ((rsbx != null) && (ctxi.Format.Validity.Depth()) <= 1)
             {
                 QuadeRix.IDirectoryWriter response = rsbx.CreateResponse();
                 // SAMEORIGIN prevents other sites from framing the page.

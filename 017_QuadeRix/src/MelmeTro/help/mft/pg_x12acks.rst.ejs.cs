@@ -11,9 +11,9 @@ internal sealed class pg_x12acks_rst : HelpPageBase, IKeywordResolver {
 public pg_x12acks_rst() : base(null,null,null,"*") {}
 protected internal override void Exec(ScriptContext ctxi){
 IFileAccessor accessor=ContextFactory.CreateWrapper();
-// The X-Frame-Options header goes out only when a wrapper was obtained and E() on the format's khb
+// The X-Frame-Options header goes out only when a wrapper was obtained and Depth() on the format's Validity
 // is at most 1. A null accessor skips the header instead of failing.
-IDirectoryWriter writer;bool boolA=accessor==null || ctxi.Format.khb.E()>1;if (!boolA){writer=accessor.CreateResponse();writer.SetHeader("X-Frame-Options","SAMEORIGIN");}
+IDirectoryWriter writer;bool boolA=accessor==null || ctxi.Format.Validity.Depth()>1;if (!boolA){writer=accessor.CreateResponse();writer.SetHeader("X-Frame-Options","SAMEORIGIN");}
 // The stylesheet and script paths are relative to this page's location. The literal also closes a
 // paragraph that it never opened, and the browser tolerates this.
 PrintElement.WriteOutput(new PrintElement("\r\n\r\n" +

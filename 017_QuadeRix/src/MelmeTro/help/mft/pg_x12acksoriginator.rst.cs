@@ -18,7 +18,7 @@ namespace MelmeTro.help.mft
     protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
 QuadeRix.IFileAccessor rsbx = QuadeRix.ContextFactory.CreateWrapper();
 // A null wrapper or an E() result above 1 leaves the header unset but still writes the page.
-if ((rsbx != null) && (ctxi.Format.khb.E()) <= 1)
+if ((rsbx != null) && (ctxi.Format.Validity.Depth()) <= 1)
             {
                 QuadeRix.IDirectoryWriter response = rsbx.CreateResponse();
                 // SAMEORIGIN stops other sites from framing the page.

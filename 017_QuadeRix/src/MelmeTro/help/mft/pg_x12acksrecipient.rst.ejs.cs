@@ -11,9 +11,9 @@ internal sealed class pg_x12acksrecipient_rst : HelpPageBase, IKeywordResolver {
 public pg_x12acksrecipient_rst() : base(null,null,null,"*") {}
 protected internal override void Exec(ScriptContext ctxi){
 IFileAccessor accessor=ContextFactory.CreateWrapper();
-// The frame header is set only when a wrapper exists and E() on ctxi.Format.khb returns 1 or less.
+// The frame header is set only when a wrapper exists and Depth() on ctxi.Format.Validity returns 1 or less.
 // If either check fails, no response object is created and the page is written without the header.
-IDirectoryWriter writer;bool boolA=accessor==null || ctxi.Format.khb.E()>1;if (!boolA){writer=accessor.CreateResponse();writer.SetHeader("X-Frame-Options","SAMEORIGIN");}
+IDirectoryWriter writer;bool boolA=accessor==null || ctxi.Format.Validity.Depth()>1;if (!boolA){writer=accessor.CreateResponse();writer.SetHeader("X-Frame-Options","SAMEORIGIN");}
 // The relative links assume this page sits two levels below the ui folder and one level below lib.
 // Moving the page means changing every href and src in this block.
 PrintElement.WriteOutput(new PrintElement("\r\n\r\n" +

@@ -9,9 +9,9 @@ internal sealed class pg_x12intro_rst : HelpPageBase, IKeywordResolver {
 public pg_x12intro_rst() : base(null,null,null,"*") {}
 protected internal override void Exec(ScriptContext ctxi){
 IFileAccessor accessor=ContextFactory.CreateWrapper();
-// The frame header is skipped when no wrapper exists or when E() on khb exceeds 1. In both cases
+// The frame header is skipped when no wrapper exists or when Depth() on Validity exceeds 1. In both cases
 // the HTML is still written.
-IDirectoryWriter writer;bool boolA=accessor==null || ctxi.Format.khb.E()>1;if (!boolA){writer=accessor.CreateResponse();writer.SetHeader("X-Frame-Options","SAMEORIGIN");}
+IDirectoryWriter writer;bool boolA=accessor==null || ctxi.Format.Validity.Depth()>1;if (!boolA){writer=accessor.CreateResponse();writer.SetHeader("X-Frame-Options","SAMEORIGIN");}
 // This page keeps the shared layout and script includes even though it has no code samples.
 // Keeping the markup identical across pages lets help.js and the stylesheets treat every page the
 // same way.

@@ -24,9 +24,9 @@ namespace MelmeTro.help.mft
                 // available.
                 QuadeRix.IFileAccessor accessor = QuadeRix.ContextFactory.CreateWrapper();
                 // The response writer is requested only when an accessor was created and
-                // ctxi.Format.khb.E() returns 1 or less. In every other case writer stays null and
+                // ctxi.Format.Validity.Depth() returns 1 or less. In every other case writer stays null and
                 // no header is sent.
-                QuadeRix.IDirectoryWriter writer = null; if (accessor != null && ctxi.Format.khb.E() <= 1) writer = accessor.CreateResponse();
+                QuadeRix.IDirectoryWriter writer = null; if (accessor != null && ctxi.Format.Validity.Depth() <= 1) writer = accessor.CreateResponse();
                 // SAMEORIGIN lets pages from this same site frame the help page but makes browsers
                 // refuse framing by any other origin. The header has to be set here, before the
                 // page body is written below, so it reaches the response ahead of the content.
