@@ -13,13 +13,13 @@ pro.Connect("<rsb:info title=\"CreateCertificate\" description=\"Create the publ
         }
 
         protected internal override void Exec(QuadeRix.ScriptContext ctxi) {
-            QuadeRix.IFileAccessor ctx = QuadeRix.ContextFactory.GetCurrentContext();
+            QuadeRix.IFileAccessor ctx = QuadeRix.ContextFactory.CreateWrapper();
             if (ctx != null && ctxi.Format.Validity.Depth() <= 1) {
                 QuadeRix.IFileInfoReader request = ctx.CreateRequest();
                 if (request != null) {
                     string referer = request.GetFormValue("referer");
                     string host = request.GetFormValue("host");
-                    if (!QuadeRix.RsbUtilities.IsNullOrEmpty2(referer) && QuadeRix.Extensions.IsAllowedOrigin<string,string>(referer, QuadeRix.PathAndCryptoSupport.Concat2<string,string>("://", (host == null ? "" : host), 167, 128), 917, 898)) {
+                    if (!QuadeRix.RsbUtilities.IsNullOrEmpty(referer) && QuadeRix.Extensions.MatchesValue<string, string>(referer, QuadeRix.PathAndCryptoSupport.JoinPaths<string, string>("://", (host == null ? "" : host), 167, 128), 917, 898)) {
                         QuadeRix.IDirectoryWriter response = ctx.CreateResponse();
                         if (response != null) {
                             response.SetStatusCode2(403);
@@ -28,13 +28,13 @@ pro.Connect("<rsb:info title=\"CreateCertificate\" description=\"Create the publ
                     }
                 }
             }
-            QuadeRix.IFileAccessor ctx_1 = QuadeRix.ContextFactory.GetCurrentContext();
+            QuadeRix.IFileAccessor ctx_1 = QuadeRix.ContextFactory.CreateWrapper();
             if (ctx_1 != null && ctxi.Format.Validity.Depth() <= 1) {
                 QuadeRix.IDirectoryWriter response_1 = ctx_1.CreateResponse();
                 response_1.SetHeader("X-Frame-Options", "SAMEORIGIN");
             }
             QuadeRix.HelpPageBase execMeta = new QuadeRix.HelpPageBase("post", null, null, "*", new QuadeRix.ItemCallback((QuadeRix.ScriptContext ctxi_1) => {
-                QuadeRix.RSBCallKeyWord.Execute2(new QuadeRix.RSBCallKeyWord("portCreateCertificate", (string)null, (string)null, "_meta", (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, I(), b(), null, null, null, null, null, null, true, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ErrorCallback)null), ctxi_1);
+                QuadeRix.RSBCallKeyWord.Execute(new QuadeRix.RSBCallKeyWord("portCreateCertificate", (string)null, (string)null, "_meta", (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, (string)null, I(), b(), null, null, null, null, null, null, true, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ItemCallback)null, (QuadeRix.ErrorCallback)null), ctxi_1);
                 return;
             }), (QuadeRix.ErrorCallback)null, (QuadeRix.ItemCallback)null);
             execMeta.v(b());

@@ -25,10 +25,10 @@ namespace MelmeTro.api
 <input name=""etag"" description=""The ETag."" required=""True"" />
 </rsb:info>");
 		attrs.SetMethods("");
-		this.initializeTables(attrs);
+		this.D(attrs);
         // Limits the page to the admin role or the melmetro_admin and Administrators groups.
-        RestrictKeyword lUser = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, this.getSource());
-        this.addUser(lUser);
+        RestrictKeyword lUser = new RestrictKeyword(0, "admin", "melmetro_admin,Administrators", null, true, this.b());
+        this.S(lUser);
     }
 
 	protected internal override void Exec(ScriptContext ctxi)
@@ -65,7 +65,7 @@ namespace MelmeTro.api
 		}
 
 		// Runs only after the referer check, so a cross-site form post cannot trigger a restart.
-		RSBCallKeyWord.Execute(new RSBCallKeyWord("portRestartFile", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, this.getSymTab(), this.getSource(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi);
+		RSBCallKeyWord.Execute(new RSBCallKeyWord("portRestartFile", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, this.I(), this.b(), null, null, null, null, null, null, true, null, null, null, null, null), ctxi);
 		return;
 	}
 

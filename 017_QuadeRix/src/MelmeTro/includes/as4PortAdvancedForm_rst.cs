@@ -52,8 +52,8 @@ namespace MelmeTro.includes {
 		}
 		
 		public void ExecRSB(ScriptContext ctxi) {
-			// ExecRSB hands this page and the context to HelpPageBase.H.
-			HelpPageBase.H(this, ctxi);
+			// ExecRSB hands this page and the context to HelpPageBase.ApplyContext.
+			HelpPageBase.ApplyContext(this, ctxi);
 		}
 		
 		/// <summary>

@@ -26,7 +26,7 @@ internal sealed class createPortModal_rst: HelpPageBase,IKeywordResolver{
 /// exists and ctxi.Format.Validity.Depth() is at most 1.
 /// </summary>
 protected internal override void Exec(ScriptContext ctxi) {
-IFileAccessor fileAccessor=ContextFactory.GetCurrentContext();
+IFileAccessor fileAccessor=ContextFactory.CreateWrapper();
 // With no current context there is no response to carry a header, so the markup is still written
 // but without the frame option.
 bool skip=(fileAccessor==null)||(ctxi.Format.Validity.Depth()>1);
@@ -51,10 +51,10 @@ public HelpPageBase GetRootKeyWord() {
  return this;
 }
 /// <summary>
-/// Passes this page and the context to H.
+/// Passes this page and the context to ApplyContext.
 /// </summary>
 public void ExecRSB(ScriptContext ctxi) {
-H(this, ctxi);
+ApplyContext(this, ctxi);
 }
 
 #endregion

@@ -282,9 +282,9 @@ namespace MelmeTro.includes {
     /// </summary>
     public HelpPageBase GetRootKeyWord () { return this; }
     /// <summary>
-    /// Passes this page to H and does nothing else.
+    /// Passes this page to ApplyContext and does nothing else.
     /// </summary>
-    public void ExecRSB (ScriptContext ctxi) { HelpPageBase.H(this, ctxi); }
+    public void ExecRSB (ScriptContext ctxi) { HelpPageBase.ApplyContext(this, ctxi); }
     /// <summary>
     /// True only for positive infinity. NaN, negative infinity and finite values give false. The
     /// short and char arguments are not read.

@@ -2,7 +2,6 @@ namespace MelmeTro.includes {
 using System.IO;
 using System.Web;
 using MelmeTro;
-using MelmeTro.Conf;
 using QuadeRix;
 using System.Net.Sockets;
 /// <summary>
@@ -20,7 +19,7 @@ internal sealed class s3PortAdvancedForm_rst : HelpPageBase, IKeywordResolver {
     protected internal override void Exec(ScriptContext ctxi) {
         IFileAccessor fileAccessor = ContextFactory.CreateWrapper();
         IDirectoryWriter headerWriter;
-        // The frame header is only set when a response wrapper exists and the format value is at
+        // The frame header is only set when a response wrapper exists and the keyword depth is at
         // most 1.
         if (((fileAccessor != null) 
                     && (ctxi.Format.Validity.Depth() <= 1))) {

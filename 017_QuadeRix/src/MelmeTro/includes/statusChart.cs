@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using QuadeRix;
 
-using QuadeRix.Web;
 namespace MelmeTro.includes
 {
 /// <summary>
@@ -24,9 +23,9 @@ response.SetHeader("X-Frame-Options","SAMEORIGIN");
 }
 // maxdate is now, and mindate is one day earlier. The filter excludes both ends, so a row stamped
 // exactly at either bound is not counted.
-SetTag.y(new SetTag(null,"page.maxdate","[null | now('s')]",null,null), ctxi);
-SetTag.y(new SetTag(null,"page.mindate","[page.maxdate | dateadd('Day', '-1', 's')]",null,null), ctxi);
-SetTag.y(new SetTag(null,"_meta.odata:filter","Timestamp lt '[page.maxdate]' and Timestamp gt '[page.mindate]'",null,null), ctxi);
+SetTag.Execute(new SetTag(null,"page.maxdate","[null | now('s')]",null,null), ctxi);
+SetTag.Execute(new SetTag(null,"page.mindate","[page.maxdate | dateadd('Day', '-1', 's')]",null,null), ctxi);
+SetTag.Execute(new SetTag(null,"_meta.odata:filter","Timestamp lt '[page.maxdate]' and Timestamp gt '[page.mindate]'",null,null), ctxi);
 PrintElement.WriteOutput(new PrintElement(@"
 
 <div class=""form-result-static alert alert-dismissible fade in hidden"" id=""chartError""><button type=""button"" class=""close"" onclick=""$(this).parent().hide();""><span aria-hidden=""true"">&times;</span><span class=""sr-only"">Close</span></button><content></content></div>
@@ -70,7 +69,7 @@ HelpPageBase root = this;
 return root;
 }
 public void ExecRSB(ScriptContext ctxi) {
-HelpPageBase.H(this, ctxi);
+HelpPageBase.ApplyContext(this, ctxi);
 }
 /// <summary>
 /// Writes the script that puts each row in an hourly bucket, x = floor((time - mindate)/1h), which

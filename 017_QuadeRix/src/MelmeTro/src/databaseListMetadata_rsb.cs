@@ -31,7 +31,7 @@ D(info);
 /// returns nothing.
 /// </summary>
 protected internal override void Exec(ScriptContext ctxi) {
-IFileAccessor fileAccessor=ContextFactory.GetCurrentContext();
+IFileAccessor fileAccessor=ContextFactory.CreateWrapper();
 bool skip=(fileAccessor==null)||(ctxi.Format.Validity.Depth()>1);
 if(!skip){
 IFileInfoReader 	request =fileAccessor.CreateRequest();
@@ -51,7 +51,7 @@ return;
 }
 }
 }
-IFileAccessor 	currentAccessor =ContextFactory.GetCurrentContext();
+IFileAccessor 	currentAccessor =ContextFactory.CreateWrapper();
 skip=(currentAccessor==null)||(ctxi.Format.Validity.Depth()>1);
 if(!skip){
 IDirectoryWriter 	frameResponse =currentAccessor.CreateResponse();
@@ -71,7 +71,7 @@ public HelpPageBase GetRootKeyWord() {
  return this;
 }
 public void ExecRSB(ScriptContext ctxi) {
-H(this, ctxi);
+ApplyContext(this, ctxi);
 }
 
 #endregion

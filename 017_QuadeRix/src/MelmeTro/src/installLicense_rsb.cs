@@ -73,17 +73,17 @@ protected internal override void Exec(ScriptContext ctxi) {{
 		// Everywhere else the product gets "-V" and the file name is lowercased.
 		if(IfStatement.Evaluate(new IfStatement((string)null, (string)null, "notnull", (string)null, "'[_about.env | tolower]' == 'net'", (string)null), ctxi)) {
 			{
-			SetTag.AddLanguageEntry(new SetTag((string)null, "install.product", "[app.licprod]-A", (string)null, (string)null), ctxi);
+			SetTag.Execute(new SetTag((string)null, "install.product", "[app.licprod]-A", (string)null, (string)null), ctxi);
 			}
 			{
-			SetTag.AddLanguageEntry(new SetTag((string)null, "install.file", "[app.licfile]", (string)null, (string)null), ctxi);
+			SetTag.Execute(new SetTag((string)null, "install.file", "[app.licfile]", (string)null, (string)null), ctxi);
 			}
 		} else {
 			{
-			SetTag.AddLanguageEntry(new SetTag((string)null, "install.product", "[app.licprod]-V", (string)null, (string)null), ctxi);
+			SetTag.Execute(new SetTag((string)null, "install.product", "[app.licprod]-V", (string)null, (string)null), ctxi);
 			}
 			{
-			SetTag.AddLanguageEntry(new SetTag((string)null, "install.file", "[app.licfile | tolower]", (string)null, (string)null), ctxi);
+			SetTag.Execute(new SetTag((string)null, "install.file", "[app.licfile | tolower]", (string)null, (string)null), ctxi);
 			}
 		}
 	}
@@ -103,5 +103,21 @@ public HelpPageBase GetRootKeyWord() {
 public void ExecRSB(ScriptContext ctxi) {
 	HelpPageBase.ApplyContext(this, ctxi);
 }
+
+	/// <summary>
+	/// The values an RSA private CRT key of RsaKeyFactory keeps: modulus (Source), private exponent
+	/// (Target), public exponent (Buffer), first prime (Cursor), prime exponents (Marker, Anchor) and
+	/// coefficient (Sentinel).
+	/// </summary>
+	internal struct LicenseFieldSet
+	{
+		internal BigIntegerValue Source;
+		internal BigIntegerValue Target;
+		internal BigIntegerValue Buffer;
+		internal BigIntegerValue Cursor;
+		internal BigIntegerValue Marker;
+		internal BigIntegerValue Anchor;
+		internal BigIntegerValue Sentinel;
+	}
 }
 }

@@ -17,7 +17,7 @@ namespace MelmeTro.src
 			__defInfo.SetDefaultValidate(true);
 			__defInfo.Connect((string)("<rsb:info title=\"RestartFile\" description=\"Test the connection to the server/partne.\" treatas=\"list\" >\n<input name=\"PortId\" description=\"The id of the partner/port.\" required=\"True\" />\n<output name=\"ErrorMessage\" description=\"If an error occurred, this will contain the error message.\"/>\n</rsb:info>"));
 			__defInfo.SetMethods((string)(""));
-			SetDefInfo(__defInfo);
+			D(__defInfo);
 		}
 		protected internal override void Exec(ScriptContext ctxi)
 		{
@@ -54,7 +54,7 @@ namespace MelmeTro.src
 				// SAMEORIGIN lets only pages from this origin frame the response.
 				o.SetHeader("X-Frame-Options", "SAMEORIGIN");
 			}
-			RSBCallKeyWord.Execute(new RSBCallKeyWord("portTestConnection", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null,DefInfo(),RefInfo(),null, null, null, null, null, null,true, null, null, null, null, null), ctxi);
+			RSBCallKeyWord.Execute(new RSBCallKeyWord("portTestConnection", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null,I(),b(),null, null, null, null, null, null,true, null, null, null, null, null), ctxi);
 		}
 		public HelpPageBase GetRootKeyWord()
 		{

@@ -140,11 +140,11 @@ namespace MelmeTro.help.mft {
             return root;
         }        
         /// <summary>
-        /// Delegates to the inherited H with this page as the keyword. The resolver interface
+        /// Delegates to the inherited ApplyContext with this page as the keyword. The resolver interface
         /// requires the method even though the page has no parameters of its own.
         /// </summary>
         public void ExecRSB(ScriptContext ctxi) {
-            H(this, ctxi);
+            ApplyContext(this, ctxi);
         }
         /// <summary>
         /// Generic helper whose result comes only from value's own GetHashCode. The key and seed

@@ -156,10 +156,10 @@ namespace MelmeTro.help.mft {
         }        
         /// <summary>
         /// Entry point used by the resolver. It passes this page and the context to the inherited
-        /// H, matching the other help pages.
+        /// ApplyContext, matching the other help pages.
         /// </summary>
         public void ExecRSB(ScriptContext ctxi) {
-            H(this, ctxi);
+            ApplyContext(this, ctxi);
         }
         /// <summary>
         /// Sets a protocol on a Kerberos object from the nsoftware library. T1 is constrained to a

@@ -26,17 +26,17 @@ namespace MelmeTro.help.mft
       QuadeRix.IDirectoryWriter c;
       // The frame header is set only when there is a current context and the format check gives 1
       // or less. Otherwise no response is created and only the HTML is rendered.
-      if (((b = QuadeRix.ContextFactory.GetCurrentContext()) != null) && ctxi.Format.Validity.Depth() <= 1)
+      if (((b = QuadeRix.ContextFactory.CreateWrapper()) != null) && ctxi.Format.Validity.Depth() <= 1)
       {
         // The response has to exist before SetHeader is called. Headers apply only before the body
-        // is written, so this block must stay ahead of the first RenderTemplate call.
+        // is written, so this block must stay ahead of the first WriteOutput call.
         c = b.CreateResponse();
         // SAMEORIGIN lets only pages from the same origin show this help in a frame, and other
         // sites' frames are refused.
         c.SetHeader("X-Frame-Options", "SAMEORIGIN");
       }
       // Regular text content
-      QuadeRix.PrintElement.RenderTemplate(new 
+      QuadeRix.PrintElement.WriteOutput(new 
         QuadeRix.PrintElement(
         @"
 
@@ -124,12 +124,12 @@ namespace MelmeTro.help.mft
 ", false, false), ctxi); 
     
       // Regular text content
-      QuadeRix.PrintElement.RenderTemplate(new 
+      QuadeRix.PrintElement.WriteOutput(new 
         QuadeRix.PrintElement(
         "<! -- BEGIN CONTENT -->", false, false), ctxi); 
     
       // Regular text content
-      QuadeRix.PrintElement.RenderTemplate(new 
+      QuadeRix.PrintElement.WriteOutput(new 
         QuadeRix.PrintElement(
         "<! -- END CONTENT -->", false, false), ctxi); 
     }

@@ -103,9 +103,9 @@ internal sealed class pg_op_exceldelete_rst : HelpPageBase, IKeywordResolver {
 		return root;
 	}
 	/// <summary>
-	/// Delegates to the inherited H, passing this page and the current context.
+	/// Delegates to the inherited ApplyContext, passing this page and the current context.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi) {
-		H(this,ctxi);
+		ApplyContext(this,ctxi);
 	}
 }}

@@ -87,9 +87,9 @@ internal sealed class pg_op_excelget_rst : HelpPageBase, IKeywordResolver {
 		return root;
 	}
 	/// <summary>
-	/// Runs the base H with this page.
+	/// Runs the base ApplyContext with this page.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi) {
-		H(this,ctxi);
+		ApplyContext(this,ctxi);
 	}
 }}

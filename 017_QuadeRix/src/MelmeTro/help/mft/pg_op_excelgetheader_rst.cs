@@ -101,9 +101,9 @@ internal sealed class pg_op_excelgetheader_rst : HelpPageBase, IKeywordResolver 
 		return root;
 	}
 	/// <summary>
-	/// Hands the page and context to the base-class H.
+	/// Hands the page and context to the base-class ApplyContext.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi) {
-		H(this,ctxi);
+		ApplyContext(this,ctxi);
 	}
 }}

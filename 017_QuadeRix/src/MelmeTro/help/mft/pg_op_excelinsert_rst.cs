@@ -103,9 +103,9 @@ internal sealed class pg_op_excelinsert_rst : HelpPageBase, IKeywordResolver {
 		return root;
 	}
 	/// <summary>
-	/// Delegates to the inherited H with this page and the context.
+	/// Delegates to the inherited ApplyContext with this page and the context.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi) {
-		H(this,ctxi);
+		ApplyContext(this,ctxi);
 	}
 }}

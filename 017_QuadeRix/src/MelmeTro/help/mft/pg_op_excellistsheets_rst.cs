@@ -81,9 +81,9 @@ internal sealed class pg_op_excellistsheets_rst : HelpPageBase, IKeywordResolver
 		return root;
 	}
 	/// <summary>
-	/// Calls the base H for this page.
+	/// Calls the base ApplyContext for this page.
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi) {
-		H(this,ctxi);
+		ApplyContext(this,ctxi);
 	}
 }}

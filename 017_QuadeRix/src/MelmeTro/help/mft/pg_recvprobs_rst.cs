@@ -149,11 +149,11 @@ namespace MelmeTro.help.mft {
         }        
         /// <summary>
         /// This is the script-engine entry point. It hands this page and the context to the
-        /// inherited H, which is expected to reach Exec. Keep the signature the same as the sibling
+        /// inherited ApplyContext, which is expected to reach Exec. Keep the signature the same as the sibling
         /// pages, because the resolver interface dispatches through it.
         /// </summary>
         public void ExecRSB(ScriptContext ctxi) {
-            H(this, ctxi);
+            ApplyContext(this, ctxi);
         }
     }
 }

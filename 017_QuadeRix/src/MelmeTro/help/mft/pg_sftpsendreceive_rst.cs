@@ -16,14 +16,14 @@ namespace MelmeTro.help.mft
           }
 
           /// <summary>
-          /// The frame header must be set before the first RenderTemplate call, because once body
+          /// The frame header must be set before the first WriteOutput call, because once body
           /// output starts the header can no longer be added.
           /// </summary>
           protected internal override void Exec (QuadeRix.ScriptContext ctxi)
           {
             /******** Inline script Element ********/
 			QuadeRix.IFileAccessor ctxt;
-			ctxt = QuadeRix.ContextFactory.GetCurrentContext();
+			ctxt = QuadeRix.ContextFactory.CreateWrapper();
 			
 			// The header is added only when a current context exists and ctxi.Format.Validity.Depth() is 1
 			// or less. In every other case the body is still written.
@@ -35,7 +35,7 @@ namespace MelmeTro.help.mft
 			}
 			// The three-step test procedure in the body is an ordered list, so reordering the list
 			// items changes the order of steps the reader is told to follow.
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"
 
 <link rel=""stylesheet"" type=""text/css"" href=""../../ui/common/css/help.css"" />
 <link rel=""stylesheet"" type=""text/css"" href=""../lib/tree.css"" />
@@ -106,8 +106,8 @@ namespace MelmeTro.help.mft
 
 
 ", false, false), ctxi);
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false), ctxi);
-			QuadeRix.PrintElement.RenderTemplate(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false), ctxi);
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- BEGIN CONTENT -->", false, false), ctxi);
+			QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<! -- END CONTENT -->", false, false), ctxi);
           }
 		
 

@@ -11,7 +11,7 @@ internal sealed class pg_x12acksrecipient_rst : HelpPageBase, IKeywordResolver {
 public pg_x12acksrecipient_rst() : base(null,null,null,"*") {}
 protected internal override void Exec(ScriptContext ctxi){
 IFileAccessor accessor=ContextFactory.CreateWrapper();
-// The frame header is set only when a wrapper exists and Depth() on ctxi.Format.Validity returns 1 or less.
+// The frame header is set only when a wrapper exists and E() on ctxi.Format.Validity returns 1 or less.
 // If either check fails, no response object is created and the page is written without the header.
 IDirectoryWriter writer;bool boolA=accessor==null || ctxi.Format.Validity.Depth()>1;if (!boolA){writer=accessor.CreateResponse();writer.SetHeader("X-Frame-Options","SAMEORIGIN");}
 // The relative links assume this page sits two levels below the ui folder and one level below lib.
