@@ -55,7 +55,7 @@ namespace SqliteOpsx
 		/// <summary>
 		/// A comparison is always a leaf; its operands are never nested criteria.
 		/// </summary>
-		public override bool IsLeaf()
+		public override bool IsConstant()
 		{
 			return true;
 		}
@@ -72,7 +72,7 @@ namespace SqliteOpsx
 			return copy;
 		}
 
-		public override void WriteSql(SqlBuilder sb, SqlParameterFormatter formatter)
+		public override void AppendSql(SqlBuilder sb, SqlParameterFormatter formatter)
 		{
 			sb.Append("(");
 			WriteLhs(sb, formatter);

@@ -133,5 +133,10 @@ namespace SqliteOpsx
         }
 
         #endregion
+
+        internal static string[] SplitText(string text, char[] separators, int key1, int key2)
+        {
+            return text.Split(separators);
+        }
     }
 }

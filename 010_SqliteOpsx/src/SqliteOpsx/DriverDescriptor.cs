@@ -271,7 +271,7 @@ namespace SqliteOpsx
 		/// <summary>
 		/// Returns the mapping created for the object
 		/// </summary>
-		protected internal ParamMap GetRecType(int populatedType, RSBContext context)
+		protected internal ColumnAliasSet GetRecType(int populatedType, RSBContext context)
 		{
 			return _GetRecMap(populatedType, "rectype", context);
 		}
@@ -279,18 +279,18 @@ namespace SqliteOpsx
 		/// <summary>
 		/// Returns the mapping created for the object
 		/// </summary>
-		protected internal ParamMap GetNewType(int populatedType, RSBContext context)
+		protected internal ColumnAliasSet GetNewType(int populatedType, RSBContext context)
 		{
 			return _GetRecMap(populatedType, "newtype", context);
 		}
 
-		private ParamMap _GetRecMap(int populatedType, string name, RSBContext context)
+		private ColumnAliasSet _GetRecMap(int populatedType, string name, RSBContext context)
 		{
-			ParamMap recMap = ReadAttributes(context, name, false);
+			ColumnAliasSet recMap = ReadAttributes(context, name, false);
 
 			// Unlike ReadAttributes, this always returns a map, empty when no attributes were
 			// given.
-			ParamMap newMap = new ParamMap();
+			ColumnAliasSet newMap = new ColumnAliasSet();
 
 			if (recMap != null)
 			{
@@ -323,7 +323,7 @@ namespace SqliteOpsx
 		/// <summary>
 		/// Returns the attribute map for the new objects
 		/// </summary>
-		protected internal ParamMap GetNewRecord(RSBContext context)
+		protected internal ColumnAliasSet GetNewRecord(RSBContext context)
 		{
 			return ReadAttributes(context, "new", true);
 		}
@@ -331,7 +331,7 @@ namespace SqliteOpsx
 		/// <summary>
 		/// Returns the attribute map for the record objects
 		/// </summary>
-		protected internal ParamMap GetRecord(RSBContext context)
+		protected internal ColumnAliasSet GetRecord(RSBContext context)
 		{
 			return ReadAttributes(context, "rec", true);
 		}
@@ -339,7 +339,7 @@ namespace SqliteOpsx
 		/// <summary>
 		/// Returns the attribute map for op definitions
 		/// </summary>
-		protected internal ParamMap GetOp(RSBContext context)
+		protected internal ColumnAliasSet GetOp(RSBContext context)
 		{
 			return ReadAttributes(context, "op", true);
 		}
@@ -347,7 +347,7 @@ namespace SqliteOpsx
 		/// <summary>
 		/// Returns the attribute map for map definitions
 		/// </summary>
-		protected internal ParamMap GetMap(RSBContext context)
+		protected internal ColumnAliasSet GetMap(RSBContext context)
 		{
 			return ReadAttributes(context, "map", true);
 		}
@@ -355,9 +355,9 @@ namespace SqliteOpsx
 		/// <summary>
 		/// Returns the attribute map for the inputs with the given prefix
 		/// </summary>
-		protected internal ParamMap ReadAttributes(RSBContext context, string type, bool strip)
+		protected internal ColumnAliasSet ReadAttributes(RSBContext context, string type, bool strip)
 		{
-			ParamMap map = null;
+			ColumnAliasSet map = null;
 
 			// Returns null rather than an empty map when no "type:*" attribute exists, so callers
 			// must check for null.
@@ -365,7 +365,7 @@ namespace SqliteOpsx
 
 			if (items != null && items.Length > 0)
 			{
-				map = new ParamMap();
+				map = new ColumnAliasSet();
 
 				for (int i = 0; items != null && i < items.Length; i++)
 				{
@@ -462,5 +462,9 @@ namespace SqliteOpsx
 		}
         #endregion
 
+		internal static bool EqualsWithMask(object first, object second, int key1, int key2)
+		{
+			return object.Equals(first, second);
+		}
 	}
 }

@@ -60,5 +60,10 @@ namespace SqliteOpsx
 
 			return cmd.ToString();
 		}
+
+		internal static double ParseDouble(string text, int key1, int key2)
+		{
+			return double.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+		}
 	}
 }

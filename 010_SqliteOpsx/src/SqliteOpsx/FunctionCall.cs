@@ -21,7 +21,7 @@ namespace SqliteOpsx
 			Kind = ColumnKind.Function;
 		}
 
-		public override ColumnAssignment Copy()
+		public override ColumnAssignment Clone()
 		{
 			FunctionCall copy = new FunctionCall("");
 			copy.TableName = TableName;

@@ -65,7 +65,7 @@ namespace SqliteOpsx
 				cmd.Append(" WHERE ");
 				// The whole criteria tree is written here directly, unlike DeleteStatement which
 				// goes through WriteWhereClause.
-				WhereClause.WriteSql(cmd, formatter);
+				WhereClause.AppendSql(cmd, formatter);
 			}
 
 			return cmd.ToString();

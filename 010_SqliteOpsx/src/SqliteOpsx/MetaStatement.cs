@@ -31,6 +31,11 @@ namespace SqliteOpsx
 			SqlSelectParser clone = new MetaStatement();
 			return clone;
 		}
+
+		internal static int GetHashOf(object value, int key1, int key2)
+		{
+			return value.GetHashCode();
+		}
     }
 
 }

@@ -412,10 +412,10 @@ namespace SqliteOpsx
 			char[] separators = {
 				'.'
 			};
-			parts = DbConnectionBase.SplitText(column.Qualifier, separators, 622, 567);
+			parts = DbConnectionBase.SplitText(column.Name, separators, 622, 567);
 			// The qualifier is cleared before rebuilding, so the += below appends to an empty
 			// string. If splitting yields no parts, the qualifier stays empty.
-			column.Qualifier = "";
+			column.Name = "";
 			if (parts.Length > 0)
 			{
 				if (parts.Length > 1)
@@ -435,11 +435,11 @@ namespace SqliteOpsx
 					if (statement.Options.W() > 0)
 					{
 						tableName = NameSanitizer.ResolveTableAlias(parts[parts.Length - 2], statement);
-						column.Qualifier = MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(parts[parts.Length - 2], ".", 755, 644);
+						column.Name = MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(parts[parts.Length - 2], ".", 755, 644);
 						column.Name = tableName;
 					}
 				}
-				column.Qualifier += parts[parts.Length - 1];
+				column.Name += parts[parts.Length - 1];
 			}
 		}
 

@@ -117,7 +117,7 @@ namespace SqliteOpsx
 
         protected internal void WriteWhereClause(SqlBuilder sql, SqlParameterFormatter flags)
         {
-            WhereClause.WriteSql(sql, flags);
+            WhereClause.AppendSql(sql, flags);
         }
 
         protected internal void ReadColumnNames(SqlParser parser)
@@ -183,7 +183,7 @@ namespace SqliteOpsx
         /// </summary>
         private string MakeUniqueAlias(ColumnAliasSet oAliases, string sColumn, bool bPrequotedIdentifier)
         {
-            sColumn = bPrequotedIdentifier ? sColumn : NameSanitizer.b(sColumn);
+            sColumn = bPrequotedIdentifier ? sColumn : NameSanitizer.StripSchemaPrefix(sColumn);
 
             string sTest = sColumn;
             int index = 1;
@@ -485,18 +485,18 @@ namespace SqliteOpsx
             if (oCriteria is CompoundCriteria)
             {
                 CompoundCriteria oBinaryExpression = (CompoundCriteria)oCriteria;
-                switch (oBinaryExpression.v)
+                switch (oBinaryExpression.Operator)
                 {
                     case CriteriaOperator.And:
-                        oBinaryExpression.v = CriteriaOperator.Or;
-                        NegateCriteria(oBinaryExpression.nr);
-                        NegateCriteria(oBinaryExpression.a);
+                        oBinaryExpression.Operator = CriteriaOperator.Or;
+                        NegateCriteria(oBinaryExpression.Left);
+                        NegateCriteria(oBinaryExpression.Right);
                         break;
 
                     case CriteriaOperator.Or:
-                        oBinaryExpression.v = CriteriaOperator.And;
-                        NegateCriteria(oBinaryExpression.nr);
-                        NegateCriteria(oBinaryExpression.a);
+                        oBinaryExpression.Operator = CriteriaOperator.And;
+                        NegateCriteria(oBinaryExpression.Left);
+                        NegateCriteria(oBinaryExpression.Right);
                         break;
                 }
             }

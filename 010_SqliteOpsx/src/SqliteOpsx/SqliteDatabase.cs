@@ -1032,7 +1032,7 @@ namespace SqliteOpsx
 				query = "INSERT INTO " + query.Substring(23);
 			}
 			try {
-				statement = NameSanitizer.Parse(query).Statement;
+				statement = NameSanitizer.ParseStatement(query).Command;
 			} catch (Exception) {
 				throw new SqliteUtilityException(unparsable);
 			}
@@ -1069,7 +1069,7 @@ namespace SqliteOpsx
 		private static bool IsParameterizedCriteria(Criteria criteria) {
 			if ((object)criteria is BinaryExpression) {
 				BinaryExpression binary = (BinaryExpression)(object)criteria;
-				if (binary != null && binary.rightToken != null && !binary.rightToken.IsParameter()) {
+				if (binary != null && binary.rightToken != null && !binary.rightToken.IsNameOrParameter()) {
 					if (binary.operatorText == "IS" || (binary.operatorText == "IS NOT" && object.Equals(binary.rightToken, "NULL"))) {
 						return true;
 					}
@@ -1094,7 +1094,7 @@ namespace SqliteOpsx
 			if (columns != null) {
 				for (int i = 0; i < columns.Size(); i++) {
 					ColumnAssignment item = columns.Get(i);
-					if (!(item == null || item.Value == null || item.Value.IsParameter())) {
+					if (!(item == null || item.Value == null || item.Value.IsNameOrParameter())) {
 						return false;
 					}
 				}

@@ -13,7 +13,7 @@ namespace SqliteOpsx
 	/// <summary>
 	/// Static class containing utility functions for sqlite operations.
 	/// </summary>
-	public class ErrorFactory2
+	public class ErrorFactory
 	{
 		/// <summary>
 		/// Formats a message with the given arguments.
@@ -26,7 +26,6 @@ namespace SqliteOpsx
 			String msg = "";
 			// An empty or missing format gives an empty message instead of calling String.Format.
 			if (!InputHelper.H(res)) msg = String.Format(res,args);
-			
 			return msg;
 		}
 		
@@ -96,6 +95,28 @@ namespace SqliteOpsx
 		/// translated.
 		/// </summary>
 		private static String LANG = DefaultLanguage;
+
+		// The statements call these with no strings resolver: a and Format give the message,
+		// P and Create the exception.
+		public static String a( String res, params Object[] args )
+		{
+			return FormatMessage( (DbOperations.INameResolver)null, res, args );
+		}
+
+		public static String Format( String res, params Object[] args )
+		{
+			return FormatMessage( (DbOperations.INameResolver)null, res, args );
+		}
+
+		public static RSBException P( String errCode, String res, params Object[] args )
+		{
+			return CreateException( null, errCode, res, args );
+		}
+
+		public static RSBException Create( String errCode, String res, params Object[] args )
+		{
+			return CreateException( null, errCode, res, args );
+		}
 	}	
 
 	/// <summary>
@@ -108,6 +129,21 @@ namespace SqliteOpsx
 		/// </summary>
 		/// <param name="msg">Exception message.</param>
 		public SqliteUtilityException( String msg ) : base("",msg ){}
+
+		internal static string Concatenate(string first, string second, string third, int key1, int key2)
+		{
+			return string.Concat(first, second, third);
+		}
+
+		internal static System.Text.Encoding GetUtf8Encoding(int key1, int key2)
+		{
+			return System.Text.Encoding.UTF8;
+		}
+
+		internal static byte[] EncodeToBytes(System.Text.Encoding encoding, string text, int key1, int key2)
+		{
+			return encoding.GetBytes(text);
+		}
 	}
 
 }

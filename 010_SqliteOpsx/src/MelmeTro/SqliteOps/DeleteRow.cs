@@ -45,5 +45,15 @@ namespace MelmeTro.SqliteOps {
 			// Execute and set output.
 			crud.DeleteRows(ctx, GetTable(ctx));
 		}
+
+		internal static string ToText(object value, int key1, int key2)
+		{
+			return value.ToString();
+		}
+
+		internal static string ConcatValues(object first, object second, int key1, int key2)
+		{
+			return string.Concat(first, second);
+		}
 	}
 }

@@ -58,7 +58,7 @@ namespace MelmeTro.SqliteOps {
 			ctx.Call(GetFeed(ctx), ctx.CreateItem(), this, ctx.CreateItem ());
 
 			// Set the affected table and the number of inserted rows.
-			string targetTable = _crud.GetIdentifierQuoter().S(_tableName);
+			string targetTable = _crud.GetIdentifierQuoter().QuoteIfNeeded(_tableName);
 
 			// Outputs are set only after all items are processed, so rowsinserted is the sum of
 			// every FireItem insert, e.g. three items inserting one row each give 3.

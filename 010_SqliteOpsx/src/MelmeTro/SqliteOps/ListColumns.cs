@@ -34,5 +34,15 @@ namespace MelmeTro.SqliteOps {
 			// Visit the callback with resulting rows.
 			crud.CallRaw(ctx, "QueryColumns", new object[] {null, null, GetTable(ctx), null, "Column"});
 		}
+
+		internal static bool MatchesEnding(string first, string second, int key1, int key2)
+		{
+			return string.Equals(first, second);
+		}
+
+		internal static string ConcatLines(string[] parts, int key1, int key2)
+		{
+			return string.Concat(parts);
+		}
 	}
 }

@@ -506,6 +506,11 @@ namespace MelmeTro.SqliteOps
 			// state untouched.
 			SetState(1);
 		}
+
+		internal static int AddOrIndexOf(System.Collections.ArrayList list, object item, int key1, int key2)
+		{
+			return list.Add(item);
+		}
 	}
 #endregion
 
@@ -519,6 +524,16 @@ namespace MelmeTro.SqliteOps
 
 		protected override DbParameter getDBParamter(String name, DbType sqlParamType) {
 			return new SQLiteParameter(name, sqlParamType);
+		}
+
+		internal static string ConcatStrings(string first, string second, int key1, int key2)
+		{
+			return string.Concat(first, second);
+		}
+
+		internal static bool IsDigitChar(char value, int key1, int key2)
+		{
+			return char.IsDigit(value);
 		}
 	}
 #endregion

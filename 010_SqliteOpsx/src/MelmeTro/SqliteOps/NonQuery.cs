@@ -167,5 +167,10 @@ namespace MelmeTro.SqliteOps
         }
 
         #endregion
+
+        internal static string TailOfString(string text, int startIndex, int key1, int key2)
+        {
+            return text.Substring(startIndex);
+        }
     }
 }

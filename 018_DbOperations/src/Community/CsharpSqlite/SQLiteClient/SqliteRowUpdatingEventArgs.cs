@@ -54,5 +54,13 @@ namespace Community.CsharpSqlite.SQLiteClient
         {
             return handle.IsInvalid;
         }
+
+        /// <summary>
+        /// The full path of a database file.
+        /// </summary>
+        internal static string W(string path, int reserved1, int reserved2)
+        {
+            return System.IO.Path.GetFullPath(path);
+        }
     }
 }

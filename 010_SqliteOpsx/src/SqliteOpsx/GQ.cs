@@ -1,0 +1,13 @@
+namespace SqliteOpsx
+{
+    /// <summary>
+    /// Reads an optional input as text, empty when it is not given.
+    /// </summary>
+    internal static class GQ
+    {
+        public static string b(string value)
+        {
+            return value == null ? "" : value;
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System.Text;
+
+namespace SqliteOpsx
+{
+    /// <summary>
+    /// Builds SQL text; Append and v add a value and return the builder, G and GetLength give the
+    /// length so far.
+    /// </summary>
+    public class SqlBuilder
+    {
+        private StringBuilder text;
+
+        public SqlBuilder()
+        {
+            text = new StringBuilder();
+        }
+
+        public SqlBuilder(string value)
+        {
+            text = new StringBuilder(value);
+        }
+
+        public SqlBuilder Append(object value)
+        {
+            text.Append(value);
+            return this;
+        }
+
+        public SqlBuilder v(object value)
+        {
+            text.Append(value);
+            return this;
+        }
+
+        public int G()
+        {
+            return text.Length;
+        }
+
+        public int GetLength()
+        {
+            return text.Length;
+        }
+
+        public void SetLength(int length)
+        {
+            text.Length = length;
+        }
+
+        public override string ToString()
+        {
+            return text.ToString();
+        }
+    }
+}

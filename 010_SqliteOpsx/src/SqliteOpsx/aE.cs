@@ -1,0 +1,16 @@
+namespace SqliteOpsx
+{
+    /// <summary>
+    /// A CACHE statement; the tokens after the keyword are kept as they were read.
+    /// </summary>
+    public class aE : SqlSelectParser
+    {
+        public aE(SqlParser parser)
+        {
+            for (Token token = parser.NextToken(); !token.IsEmpty(); token = parser.NextToken())
+            {
+                Tokens.Add(token);
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Community.CsharpSqlite.SQLiteClient
+{
+    /// <summary>
+    /// Text helpers of the SQLite client that the SqliteOps statements call.
+    /// </summary>
+    public partial class SqliteCommand
+    {
+        internal static string f(string text, int reserved1, int reserved2)
+        {
+            return text.ToLower();
+        }
+
+        internal static string NormalizeCase(string text, int reserved1, int reserved2)
+        {
+            return text.ToLower();
+        }
+
+        internal static string N(object first, string second, object third, int reserved1, int reserved2)
+        {
+            return string.Concat(first, second, third);
+        }
+    }
+}
