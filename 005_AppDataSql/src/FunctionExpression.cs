@@ -21,7 +21,7 @@ namespace App.Data.Sql
 
 		public FunctionExpression(string name):base(name)
 		{
-			base.Direction = ItemKind.FUNCTION;
+			base.Kind = ItemKind.FUNCTION;
 		}
 
 		public override Assignment Clone()
@@ -35,7 +35,7 @@ namespace App.Data.Sql
 
 			FunctionCopy.Arguments = new ObjectList((ICollection)Arguments);
 
-			FunctionCopy.Direction = ItemKind.FUNCTION;	// Make sure this is a FUNCTION!
+			FunctionCopy.Kind = ItemKind.FUNCTION;	// Make sure this is a FUNCTION!
 
 			Assignment copy = FunctionCopy;
 

@@ -53,9 +53,9 @@ namespace App.Data.Sql {
                 for (int index = 0; index < SelectItems.CountItems(); index++) {
                     // A "*" on either side would make positional pairing impossible, so it is
                     // rejected.
-                    if (SelectItems.GetAt(index).dz.Equals("*") || selectStatement.SelectItems.GetAt(index).dz.Equals("*")) throw new Exception("Column name '*' cannot be used for UPDATE-SELECT query.");
+                    if (SelectItems.GetAt(index).Name.Equals("*") || selectStatement.SelectItems.GetAt(index).Name.Equals("*")) throw new Exception("Column name '*' cannot be used for UPDATE-SELECT query.");
                     // Each select item takes the name of the target column at the same position.
-                    selectStatement.SelectItems.GetAt(index).H = SelectItems.GetAt(index).dz;
+                    selectStatement.SelectItems.GetAt(index).Alias = SelectItems.GetAt(index).Name;
                 }
             } else {
                 this.ParseSelectItem(tokenizer);
@@ -80,7 +80,7 @@ namespace App.Data.Sql {
                 builder.Append("(");
                 for (int index = 0; index < SelectItems.CountItems(); index++) {
                     if (index > 0) builder.Append(",");
-                    builder.Append(formatter.FormatName(SelectItems.GetAt(index).dz));
+                    builder.Append(formatter.FormatName(SelectItems.GetAt(index).Name));
                 }
                 builder.Append(") ").Append(selectStatement.ToSqlWith(formatter));
             } else {
@@ -89,11 +89,11 @@ namespace App.Data.Sql {
                 builder.Append(" SET ");
                 for (int index = 0; index < SelectItems.CountItems(); index++) {
                     if (index > 0) builder.Append(", ");
-                    builder.Append(formatter.FormatName(SelectItems.GetAt(index).dz)).Append(" = ");
+                    builder.Append(formatter.FormatName(SelectItems.GetAt(index).Name)).Append(" = ");
                     // Parameter values are written as parameter references; all other values go
                     // through Tokenizer.FormatValue for literal formatting.
-                    if (SelectItems.GetAt(index).ea.IsParameter()) builder.Append(SelectItems.GetAt(index).ea.Format(formatter));
-                    else builder.Append(Tokenizer.FormatValue(SelectItems.GetAt(index).ea, formatter));
+                    if (SelectItems.GetAt(index).Value.IsParameter()) builder.Append(SelectItems.GetAt(index).Value.Format(formatter));
+                    else builder.Append(Tokenizer.FormatValue(SelectItems.GetAt(index).Value, formatter));
                 }
                 if (WhereCriteria != null) {
                     builder.Append(" WHERE ");

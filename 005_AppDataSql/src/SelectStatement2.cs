@@ -105,28 +105,28 @@ namespace App.Data.Sql
                 }
                 // The ORDER BY entries collected by ParseOrderBy are held in FromItems, and each
                 // is written as name and direction, for example "Price DESC, Name ASC".
-                if (this.FromItems.Q() > 0)
+                if (this.FromItems.CountItems() > 0)
                 {
                     builder.Append(" ORDER BY ");
-                    for (i = 0; i < this.FromItems.Q(); i++)
+                    for (i = 0; i < this.FromItems.CountItems(); i++)
                     {
                         if (i > 0)
                         {
                             builder.Append(", ");
                         }
-                        builder.Append(formatter.FormatName(this.FromItems.H(i).s)).Append(" ").Append(this.GetDirectionText(this.FromItems.H(i).ew));
+                        builder.Append(formatter.FormatName(this.FromItems.GetAt(i).Name)).Append(" ").Append(this.GetDirectionText(this.FromItems.GetAt(i).ColumnType));
                     }
                 }
-                if (this.GroupByColumns.Q() > 0)
+                if (this.GroupByColumns.CountItems() > 0)
                 {
                     builder.Append(" GROUP BY ");
-                    for (i = 0; i < this.GroupByColumns.Q(); i++)
+                    for (i = 0; i < this.GroupByColumns.CountItems(); i++)
                     {
                         if (i > 0)
                         {
                             builder.Append(", ");
                         }
-                        builder.Append(formatter.FormatName(this.GroupByColumns.H(i).Text));
+                        builder.Append(formatter.FormatName(this.GroupByColumns.GetAt(i).Text));
                     }
                 }
                 // LIMIT is written only if it was not already written as TOP and the formatter
@@ -235,15 +235,15 @@ namespace App.Data.Sql
                 }
 
                 this.ParseTableReference(tokenizer, tables, naturalJoin);
-                JoinInfo join = new JoinInfo();
-                join.s = joinType;
+                TableReference2 join = new TableReference2();
+                join.Alias = joinType;
                 // ParseTableReference has just pushed the joined table, so popping here pairs the
                 // join with that table. An empty stack gives an empty name.
-                join.N = tables.GetSize() > 0 ? tables.Pop() : "";
+                join.TableName = tables.GetSize() > 0 ? tables.Pop() : "";
                 tokenizer.ExpectWord("ON");
                 // Each join must have an ON condition, and the condition is parsed by the base
                 // criteria parser.
-                join.es = base.ParseCriteria(tokenizer);
+                join.Condition = base.ParseCriteria(tokenizer);
                 this.OrderByItems.Add(join);
             }
         }
@@ -266,7 +266,7 @@ namespace App.Data.Sql
                 this.Prefix = tables.Pop();
             }
 
-            if (this.Aliases.P() <= 0)
+            if (this.Aliases.GetCount() <= 0)
             {
                 // CreateError throws by itself, so this line raises even though its result is not
                 // thrown.
@@ -290,9 +290,9 @@ namespace App.Data.Sql
                 // which is popped off the stack.
                 if (naturalJoin[0])
                 {
-                    JoinInfo join = new JoinInfo();
-                    join.s = "NATURAL";
-                    join.N = tables.GetSize() > 0 ? tables.Pop() : "";
+                    TableReference2 join = new TableReference2();
+                    join.Alias = "NATURAL";
+                    join.TableName = tables.GetSize() > 0 ? tables.Pop() : "";
                     this.OrderByItems.Add(join);
                 }
 
@@ -398,7 +398,7 @@ namespace App.Data.Sql
                 }
 
                 // The alias is an empty string when none was given.
-                this.Aliases.H(table, alias);
+                this.Aliases.SetValue(table, alias);
                 tables.Push(table);
                 result = true;
             }

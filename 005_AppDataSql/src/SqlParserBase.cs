@@ -11,13 +11,13 @@ namespace App.Data.Sql
     {
         private string tableName;
         public TypedTable<string, string> Aliases = new TypedTable<string, string>();
-        public ListWrapper<SelectItem> SelectItems = new ListWrapper<SelectItem>();
+        public ListWrapper<Assignment> SelectItems = new ListWrapper<Assignment>();
         public string Prefix = "";
-        public Criterion WhereCriteria = null;
-        public Criterion HavingCriteria = null;
-        public ListWrapper<FromItem> FromItems = new ListWrapper<FromItem>();
+        public SqlExpression WhereCriteria = null;
+        public SqlExpression HavingCriteria = null;
+        public ListWrapper<OrderByItem> FromItems = new ListWrapper<OrderByItem>();
         public ListWrapper<Token> GroupByColumns = new ListWrapper<Token>();
-        public ListWrapper<JoinInfo> OrderByItems = new ListWrapper<JoinInfo>();
+        public ListWrapper<TableReference2> OrderByItems = new ListWrapper<TableReference2>();
         public bool IsDistinct = false;
         public bool IsTopLevel = false;
         public bool HasExpressions = false;
@@ -58,11 +58,11 @@ namespace App.Data.Sql
         protected internal void AppendSelectItems(StringBuilder sql, NameFormatter formatter)
         {
             bool needsComma = false;
-            using (WrapperEnumerator<SelectItem> items = SelectItems.CreateEnumerator())
+            using (WrapperEnumerator<Assignment> items = SelectItems.CreateEnumerator())
             {
                 while (items.MoveNext())
                 {
-                    SelectItem item = items.Current;
+                    Assignment item = items.Current;
                     if (needsComma)
                     {
                         sql.Append(", ");
@@ -86,7 +86,7 @@ namespace App.Data.Sql
                     }
                     else if (item.Kind == ItemKind.Function)
                     {
-                        sql.Append(((FunctionCall)item).GetExpression());
+                        sql.Append(((FunctionExpression)item).ToSql());
                         if (!(item.Alias == null || item.Alias.Equals("")))
                         {
                             sql.Append(" AS ").Append(formatter.FormatName(item.Alias));
@@ -108,7 +108,7 @@ namespace App.Data.Sql
         /// </summary>
         protected internal void AppendWhere(StringBuilder sql, NameFormatter formatter)
         {
-            WhereCriteria.AppendSql(sql, formatter);
+            WhereCriteria.WriteTo(sql, formatter);
         }
 
         /// <summary>
@@ -118,11 +118,11 @@ namespace App.Data.Sql
         protected internal void CollectColumnNames(Tokenizer tokenizer)
         {
             Token token = tokenizer.Current();
-            if (token.Kind == TokenKind.Reference)
+            if (token.Kind == SqlValueKind.COMMENT)
             {
                 ReferencedNames.Add(token.Text);
             }
-            while (tokenizer.PeekToken().Kind == TokenKind.Reference)
+            while (tokenizer.PeekToken().Kind == SqlValueKind.COMMENT)
             {
                 Token next = tokenizer.NextToken();
                 ReferencedNames.Add(next.Text);
@@ -140,9 +140,9 @@ namespace App.Data.Sql
             Token token = tokenizer.NextToken();
             while (true)
             {
-                SelectItem item = ParseSelectItem(tokenizer);
+                Assignment item = ParseSelectItem(tokenizer);
                 AssignUniqueAlias(usedAliases, item);
-                if (item is FunctionCall)
+                if (item is FunctionExpression)
                 {
                     HasExpressions = true;
                 }
@@ -166,7 +166,7 @@ namespace App.Data.Sql
         /// <summary>
         /// Uses the item name when no alias was given, so a plain column is aliased after itself.
         /// </summary>
-        private void AssignUniqueAlias(ObjectTable usedAliases, SelectItem item)
+        private void AssignUniqueAlias(ObjectTable usedAliases, Assignment item)
         {
             if (item.Alias == null || item.Alias.Equals(""))
             {
@@ -184,7 +184,7 @@ namespace App.Data.Sql
         /// </summary>
         private string MakeUniqueName(ObjectTable usedAliases, string name)
         {
-            string baseName = name = IdentifierUtil.Sanitize(name);
+            string baseName = name = CommandNode.StripQualifier(name);
             int suffix = 1;
             // Suffixes are appended to the sanitized base, not to the previous attempt, so "x1" is
             // followed by "x2", not "x12".
@@ -202,7 +202,7 @@ namespace App.Data.Sql
             ListCursor cursor = names.GetKeyCursor();
             while (cursor.HasNext())
             {
-                if (EncodingHelper.EqualsIgnoreCase(NumberParser.ToText(cursor.NextItem()), name))
+                if (EncodingHelper.EqualsIgnoreCase(Conversions.ToText(cursor.NextItem()), name))
                 {
                     return true;
                 }
@@ -214,13 +214,13 @@ namespace App.Data.Sql
         /// Parses one item starting at the current token and leaves the tokenizer on the token
         /// after the item and any alias.
         /// </summary>
-        protected internal SelectItem ParseSelectItem(Tokenizer tokenizer)
+        protected internal Assignment ParseSelectItem(Tokenizer tokenizer)
         {
             // One-element array that the recursive parser uses to hand back the item it built.
-            SelectItem[] result = new SelectItem[1];
+            Assignment[] result = new Assignment[1];
             ParseColumnOrFunction(tokenizer, true, tableName, result);
-            SelectItem item = result[0];
-            item.TableName = tableName;
+            Assignment item = result[0];
+            item.Owner = tableName;
             Token next = tokenizer.NextToken();
             if (next.Equals("as"))
             {
@@ -234,11 +234,11 @@ namespace App.Data.Sql
         /// Parses a column, a table-qualified column, a function call or a constant; the item goes
         /// into result[0] and the return value is the last token consumed.
         /// </summary>
-        protected internal Token ParseColumnOrFunction(Tokenizer tokenizer, bool useCurrent, string table, SelectItem[] result)
+        protected internal Token ParseColumnOrFunction(Tokenizer tokenizer, bool useCurrent, string table, Assignment[] result)
         {
-            result[0] = new SelectItem("");
+            result[0] = new Assignment("");
             Token token = useCurrent ? tokenizer.Current() : tokenizer.NextToken();
-            if (token.Kind == TokenKind.Reference)
+            if (token.Kind == SqlValueKind.COMMENT)
             {
                 ReferencedNames.Add(token.Text);
                 token = tokenizer.NextToken();
@@ -260,7 +260,7 @@ namespace App.Data.Sql
             }
             else if (next.Equals("("))
             {
-                FunctionCall function = new FunctionCall("");
+                FunctionExpression function = new FunctionExpression("");
                 function.Name = tokenizer.Current().Text;
                 // Inside EXPR the tokenizer matches keywords and parameters may follow each other
                 // without commas.
@@ -284,10 +284,10 @@ namespace App.Data.Sql
                     }
                     // Identifiers are parsed recursively, so nested calls and qualified names are
                     // allowed as parameters.
-                    if (next.Kind == TokenKind.Identifier && !next.IsParameter())
+                    if (next.Kind == SqlValueKind.NONE && !next.IsParameter())
                     {
                         token = ParseColumnOrFunction(tokenizer, true, table, result);
-                        function.Parameters.Add(result[0]);
+                        function.Arguments.Add(result[0]);
                         expectParameter = false;
                         // A CAST parameter is followed by AS type and an optional (length[,
                         // scale]); missing values are stored as -1 so CAST always has three extra
@@ -296,17 +296,17 @@ namespace App.Data.Sql
                         {
                             tokenizer.ExpectToken("AS");
                             Token dataType = tokenizer.NextToken();
-                            if (dataType.Kind != TokenKind.Identifier)
+                            if (dataType.Kind != SqlValueKind.NONE)
                             {
                                 throw tokenizer.CreateError("Syntax error near [" + dataType + "]. Expected datatype.");
                             }
-                            Token length = new Token("-1", TokenKind.Number);
-                            Token scale = new Token("-1", TokenKind.Number);
+                            Token length = new Token("-1", SqlValueKind.NUMBER);
+                            Token scale = new Token("-1", SqlValueKind.NUMBER);
                             if (tokenizer.PeekToken().Equals("("))
                             {
                                 tokenizer.NextToken();
                                 length = tokenizer.NextToken();
-                                if (length.Kind != TokenKind.Number)
+                                if (length.Kind != SqlValueKind.NUMBER)
                                 {
                                     throw tokenizer.CreateError("Syntax error near [" + length + "]. Expected length.");
                                 }
@@ -314,23 +314,23 @@ namespace App.Data.Sql
                                 {
                                     tokenizer.NextToken();
                                     scale = tokenizer.NextToken();
-                                    if (scale.Kind != TokenKind.Number)
+                                    if (scale.Kind != SqlValueKind.NUMBER)
                                     {
                                         throw tokenizer.CreateError("Syntax error near [" + scale + "]. Expected scale.");
                                     }
                                 }
                                 tokenizer.ExpectToken(")");
                             }
-                            function.Parameters.Add(dataType);
-                            function.Parameters.Add(length);
-                            function.Parameters.Add(scale);
+                            function.Arguments.Add(dataType);
+                            function.Arguments.Add(length);
+                            function.Arguments.Add(scale);
                         }
                     }
                     else if (next.IsSymbol(","))
                     {
                         // A comma is allowed only after a parameter, so a leading or doubled comma
                         // is rejected.
-                        if (function.Parameters.Size() == 0 || expectParameter)
+                        if (function.Arguments.GetCount() == 0 || expectParameter)
                         {
                             throw tokenizer.CreateError("Unexpected delimiter '" + next.Text + "' found.");
                         }
@@ -338,14 +338,14 @@ namespace App.Data.Sql
                     }
                     else
                     {
-                        if (!matchKeywords && function.Parameters.Size() > 0 && !expectParameter)
+                        if (!matchKeywords && function.Arguments.GetCount() > 0 && !expectParameter)
                         {
                             throw tokenizer.CreateError("Expected ',', found '" + next.Text + "'.");
                         }
-                        function.Parameters.Add(next);
+                        function.Arguments.Add(next);
                         // After an operator token another operand is expected, so no comma is
                         // needed before it.
-                        expectParameter = next.Kind == TokenKind.Operator;
+                        expectParameter = next.Kind == SqlValueKind.OPERATOR;
                     }
                     // Restored every pass because the nested parse above may turn keyword matching
                     // off.
@@ -356,15 +356,15 @@ namespace App.Data.Sql
                 tokenizer.MatchKeywords = false;
             }
 
-            SelectItem item = result[0];
-            if (item is FunctionCall)
+            Assignment item = result[0];
+            if (item is FunctionExpression)
             {
                 if (!(item.Alias != null && item.Alias.Length > 0))
                 {
-                    item.Alias = FunctionCall.DefaultAlias((FunctionCall)item);
+                    item.Alias = FunctionExpression.BuildKey((FunctionExpression)item);
                 }
             }
-            else if (token.Kind != TokenKind.Identifier)
+            else if (token.Kind != SqlValueKind.NONE)
             {
                 item.Name = item.Alias = "Column" + SelectItems.CountItems();
                 item.Value = token;
@@ -404,15 +404,15 @@ namespace App.Data.Sql
         /// parentheses on the operator stack; parsing stops at the first token that cannot continue
         /// the expression.
         /// </summary>
-        protected internal Criterion ParseCriteria(Tokenizer tokenizer)
+        protected internal SqlExpression ParseCriteria(Tokenizer tokenizer)
         {
             Token token = tokenizer.PeekToken();
             if (token.IsEmpty())
             {
                 throw tokenizer.CreateError("Unexpected end of statement found; expected criteria after 'WHERE'.");
             }
-            TypedStack<Criterion> operands = new TypedStack<Criterion>();
-            TypedStack<OperatorKind> operators = new TypedStack<OperatorKind>();
+            TypedStack<SqlExpression> operands = new TypedStack<SqlExpression>();
+            TypedStack<SqlLogicalOperator> operators = new TypedStack<SqlLogicalOperator>();
             bool lastWasOperand = false;
             int depth = 0;
             while (true)
@@ -422,8 +422,8 @@ namespace App.Data.Sql
                 {
                     break;
                 }
-                OperatorKind op = ParseOperator(token.Text);
-                if (op == OperatorKind.None)
+                SqlLogicalOperator op = ParseOperator(token.Text);
+                if (op == SqlLogicalOperator.None)
                 {
                     // Two operands in a row mean the expression has ended, for example at ORDER
                     // BY.
@@ -438,23 +438,23 @@ namespace App.Data.Sql
                 {
                     lastWasOperand = false;
                     tokenizer.NextToken();
-                    if (op == OperatorKind.OpenParen)
+                    if (op == SqlLogicalOperator.OpenParen)
                     {
                         depth++;
                         operators.Push(op);
                     }
-                    else if (op == OperatorKind.Not)
+                    else if (op == SqlLogicalOperator.Not)
                     {
                         operators.Push(op);
                     }
-                    else if (op == OperatorKind.CloseParen)
+                    else if (op == SqlLogicalOperator.CloseParen)
                     {
                         depth--;
                         bool matched = false;
                         while (operators.GetSize() > 0)
                         {
-                            OperatorKind top = operators.Pop();
-                            if (top == OperatorKind.OpenParen)
+                            SqlLogicalOperator top = operators.Pop();
+                            if (top == SqlLogicalOperator.OpenParen)
                             {
                                 matched = true;
                                 break;
@@ -476,13 +476,13 @@ namespace App.Data.Sql
                         // and parsing stops unless AND, OR or an operator follows.
                         if (depth == 0)
                         {
-                            if (operators.GetSize() > 0 && operators.Peek() == OperatorKind.Not)
+                            if (operators.GetSize() > 0 && operators.Peek() == SqlLogicalOperator.Not)
                             {
                                 operators.Pop();
                                 NegateCriteria(operands.Peek());
                             }
                             token = tokenizer.PeekToken();
-                            if (!(token.Equals("AND") || token.Equals("OR") || token.Kind == TokenKind.Operator))
+                            if (!(token.Equals("AND") || token.Equals("OR") || token.Kind == SqlValueKind.OPERATOR))
                             {
                                 break;
                             }
@@ -492,9 +492,9 @@ namespace App.Data.Sql
                     {
                         while (operators.GetSize() > 0)
                         {
-                            OperatorKind top = operators.Peek();
+                            SqlLogicalOperator top = operators.Peek();
                             // Pops and applies waiting operators while the new one ranks above
-                            // them in the OperatorKind order, then pushes it.
+                            // them in the SqlLogicalOperator order, then pushes it.
                             if (op <= top)
                             {
                                 break;
@@ -510,8 +510,8 @@ namespace App.Data.Sql
             // was never closed.
             while (operators.GetSize() > 0)
             {
-                OperatorKind top = operators.Pop();
-                if (top == OperatorKind.CloseParen || top == OperatorKind.OpenParen)
+                SqlLogicalOperator top = operators.Pop();
+                if (top == SqlLogicalOperator.CloseParen || top == SqlLogicalOperator.OpenParen)
                 {
                     throw tokenizer.CreateError("Found '(' with no matching ')'.");
                 }
@@ -524,20 +524,20 @@ namespace App.Data.Sql
         /// Negates in place using De Morgan's laws: AND and OR swap and both sides are negated;
         /// comparison operators are swapped for their opposites.
         /// </summary>
-        protected internal void NegateCriteria(Criterion criteria)
+        protected internal void NegateCriteria(SqlExpression criteria)
         {
-            if (criteria is CompoundCriterion)
+            if (criteria is SqlLogical)
             {
-                CompoundCriterion compound = (CompoundCriterion)criteria;
+                SqlLogical compound = (SqlLogical)criteria;
                 switch (compound.Operator)
                 {
-                    case OperatorKind.And:
-                        compound.Operator = OperatorKind.Or;
+                    case SqlLogicalOperator.And:
+                        compound.Operator = SqlLogicalOperator.Or;
                         NegateCriteria(compound.Left);
                         NegateCriteria(compound.Right);
                         break;
-                    case OperatorKind.Or:
-                        compound.Operator = OperatorKind.And;
+                    case SqlLogicalOperator.Or:
+                        compound.Operator = SqlLogicalOperator.And;
                         NegateCriteria(compound.Left);
                         NegateCriteria(compound.Right);
                         break;
@@ -545,7 +545,7 @@ namespace App.Data.Sql
             }
             else
             {
-                ComparisonCriterion comparison = (ComparisonCriterion)criteria;
+                SqlComparison comparison = (SqlComparison)criteria;
                 if (comparison.Operator.Equals("="))
                 {
                     comparison.Operator = "!=";
@@ -587,60 +587,60 @@ namespace App.Data.Sql
             }
         }
 
-        protected internal void ApplyOperator(TypedStack<Criterion> operands, OperatorKind op)
+        protected internal void ApplyOperator(TypedStack<SqlExpression> operands, SqlLogicalOperator op)
         {
             // NOT rewrites the top operand in place rather than building a new node.
-            if (op == OperatorKind.Not)
+            if (op == SqlLogicalOperator.Not)
             {
                 NegateCriteria(operands.Peek());
             }
             else
             {
-                Criterion right = operands.Pop();
-                Criterion left = operands.Pop();
-                CompoundCriterion compound = new CompoundCriterion(op, left, right);
+                SqlExpression right = operands.Pop();
+                SqlExpression left = operands.Pop();
+                SqlLogical compound = new SqlLogical(op, left, right);
                 operands.Push(compound);
             }
         }
 
-        protected internal OperatorKind ParseOperator(string text)
+        protected internal SqlLogicalOperator ParseOperator(string text)
         {
             if (EncodingHelper.EqualsIgnoreCase(text, "and"))
             {
-                return OperatorKind.And;
+                return SqlLogicalOperator.And;
             }
             if (EncodingHelper.EqualsIgnoreCase(text, "not"))
             {
-                return OperatorKind.Not;
+                return SqlLogicalOperator.Not;
             }
             if (EncodingHelper.EqualsIgnoreCase(text, "or"))
             {
-                return OperatorKind.Or;
+                return SqlLogicalOperator.Or;
             }
             if (text.Equals("("))
             {
-                return OperatorKind.OpenParen;
+                return SqlLogicalOperator.OpenParen;
             }
             if (text.Equals(")"))
             {
-                return OperatorKind.CloseParen;
+                return SqlLogicalOperator.CloseParen;
             }
-            return OperatorKind.None;
+            return SqlLogicalOperator.None;
         }
 
         /// <summary>
         /// Parses "left op value", folding IS NOT, NOT LIKE and NOT IN into one operator; a bare
         /// function call followed by AND or OR stands alone as a criterion.
         /// </summary>
-        protected internal Criterion ParseComparison(Tokenizer tokenizer)
+        protected internal SqlExpression ParseComparison(Tokenizer tokenizer)
         {
-            SelectItem[] result = new SelectItem[1];
+            Assignment[] result = new Assignment[1];
             Token left = ParseColumnOrFunction(tokenizer, false, tableName, result);
             Token op = tokenizer.PeekToken();
-            bool isFunction = result[0] is FunctionCall;
+            bool isFunction = result[0] is FunctionExpression;
             if ((op.Equals("AND") || op.Equals("OR")) && isFunction)
             {
-                return new ComparisonCriterion((FunctionCall)result[0], "", new Token("", TokenKind.Literal));
+                return new SqlComparison((FunctionExpression)result[0], "", new Token("", SqlValueKind.VALUE));
             }
 
             tokenizer.NextToken();
@@ -650,7 +650,7 @@ namespace App.Data.Sql
                 if (EncodingHelper.EqualsIgnoreCase("NOT", next.Text))
                 {
                     tokenizer.NextToken();
-                    op = new Token("IS NOT", TokenKind.Operator);
+                    op = new Token("IS NOT", SqlValueKind.OPERATOR);
                 }
             }
             if (EncodingHelper.EqualsIgnoreCase("NOT", op.Text))
@@ -659,12 +659,12 @@ namespace App.Data.Sql
                 if (EncodingHelper.EqualsIgnoreCase("LIKE", next.Text))
                 {
                     tokenizer.NextToken();
-                    op = new Token("NOT LIKE", TokenKind.Operator);
+                    op = new Token("NOT LIKE", SqlValueKind.OPERATOR);
                 }
                 else if (EncodingHelper.EqualsIgnoreCase("IN", next.Text))
                 {
                     tokenizer.NextToken();
-                    op = new Token("NOT IN", TokenKind.Operator);
+                    op = new Token("NOT IN", SqlValueKind.OPERATOR);
                 }
             }
             Token value = tokenizer.NextToken();
@@ -693,7 +693,7 @@ namespace App.Data.Sql
                             // parameter; commas are dropped.
                             if (value.Equals(Token.Placeholder))
                             {
-                                list.AddToken(new Token("@" + NextParameterIndex++, TokenKind.Identifier));
+                                list.AddToken(new Token("@" + NextParameterIndex++, SqlValueKind.NONE));
                             }
                             else if (!value.Equals(","))
                             {
@@ -724,7 +724,7 @@ namespace App.Data.Sql
                     }
                     else
                     {
-                        value = new Token("(" + subquery.ToString() + ")", TokenKind.Literal);
+                        value = new Token("(" + subquery.ToString() + ")", SqlValueKind.VALUE);
                     }
                 }
                 else
@@ -745,11 +745,11 @@ namespace App.Data.Sql
             // follows the order in the text.
             if (value.Equals(Token.Placeholder))
             {
-                value = new Token("@" + NextParameterIndex++, TokenKind.Identifier);
+                value = new Token("@" + NextParameterIndex++, SqlValueKind.NONE);
             }
             return isFunction
-                ? new ComparisonCriterion((FunctionCall)result[0], op.Text, value)
-                : new ComparisonCriterion(left, op.Text, value);
+                ? new SqlComparison((FunctionExpression)result[0], op.Text, value)
+                : new SqlComparison(left, op.Text, value);
         }
     }
 }

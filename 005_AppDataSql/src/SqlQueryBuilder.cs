@@ -120,22 +120,22 @@ namespace App.Data.Sql
         }
         public Assignment(string owner, string name, string alias, Token value)
         {
-            this.Direction = default(ItemKind);
+            this.Kind = default(ItemKind);
             this.Owner = owner;
             this.Name = name;
             this.Alias = alias;
             this.Value = value;
         }
         /// <summary>
-        /// The constructors reset Direction to its default, so the copy must set it explicitly.
+        /// The constructors reset Kind to its default, so the copy must set it explicitly.
         /// </summary>
         public virtual Assignment Clone()
         {
             Assignment copy = new Assignment(this.Owner, this.Name, this.Alias, this.Value);
-            copy.Direction = this.Direction;
+            copy.Kind = this.Kind;
             return copy;
         }
-        public ItemKind Direction = default(ItemKind);
+        public ItemKind Kind = default(ItemKind);
     }
     /// <summary>
     /// An empty Size or DefaultValue means that clause was absent. A column stays nullable unless

@@ -501,7 +501,7 @@ namespace App.Data.Sql
                 {
                     // Text the number parser rejects, such as "12abc", becomes a VALUE token
                     // instead of a NUMBER.
-                    NumberParser.H(number.ToString(), 0d);
+                    Conversions.ParseDoubleOrDefault(number.ToString(), 0d);
                     token = new Token(number.ToString(), SqlValueKind.NUMBER);
                 }
                 catch (Exception)
