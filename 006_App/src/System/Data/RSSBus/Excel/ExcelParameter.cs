@@ -29,7 +29,7 @@ namespace System.Data.RSSBus.Excel
 				if (value == null)
 					DbType = System.Data.DbType.Object;
 				else
-					DbType = App.Archiving.TypeMapper.GetTypeCode(value.GetType());
+					DbType = App.Data.Sql.TypeMapper.ToDbType(value.GetType());
 			}
 		}
 
