@@ -28,5 +28,16 @@ namespace MelmeTro.Server.Tests
             parameter.Value = DateTime.Now;
             Assert.Equal(DbType.DateTime, parameter.DbType);
         }
+
+        [Fact]
+        public void FileFormattersLookAtThePath()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            Assert.Equal("yes", new MelmeTro.Formatters.fileexists().Format(file, new[] { "yes", "no" }));
+            Assert.Equal("no", new MelmeTro.Formatters.fileexists().Format(file + ".missing", new[] { "yes", "no" }));
+            System.IO.File.Delete(file);
+            Assert.Equal(".xlsx", new MelmeTro.Formatters.getfileext().Format("/tmp/book.xlsx", new string[0]));
+            Assert.Equal("a  b", new MelmeTro.Formatters.expandtabs().Format("a\tb", new[] { "2" }));
+        }
     }
 }

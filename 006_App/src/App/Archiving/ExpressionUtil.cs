@@ -16,6 +16,11 @@ namespace App.Archiving {
 			return s == null || s.Length == 0;
 		}
 
+		public static bool FileExists(string path)
+		{
+			return System.IO.File.Exists(path);
+		}
+
 		/// <summary>
 		/// Reads an integer in invariant culture; text that does not parse gives the default.
 		/// </summary>

@@ -5,7 +5,7 @@ namespace MelmeTro.Formatters {
 	/// [rss:attr | fileexists([ifexist][, ifnotexist])]
 	/// Returns true(or ifexist) if the file exists, false(or ifnotexist) otherwise.
 	/// </summary>
-	public class fileexists : SingleValueNotNullFormatter, RSBFormatter {
+	public partial class fileexists : SingleValueNotNullFormatter, RSBFormatter {
 
 		public string Info()
 		{
