@@ -50,14 +50,14 @@ namespace MelmeTro.api {
 		protected internal override void Exec (ScriptContext ctxi)
 		{
 				IFileAccessor vo_api_fileApi = ContextFactory.CreateWrapper();
-				if(vo_api_fileApi != null && ctxi.Format.khb.E() <= 1)
+				if(vo_api_fileApi != null && ctxi.Format.Validity.Depth() <= 1)
 				{
 					IFileInfoReader vo_objRequest = vo_api_fileApi.CreateRequest();
 					if(vo_objRequest != null)
 					{
 						string vs_referer = vo_objRequest.GetFormValue("referer");
 						string vs_host = vo_objRequest.GetFormValue("host");
-						if (RsbUtilities.IsNullOrEmpty(vs_referer) || !Extensions.IsAllowedOrigin<string, string>(vs_referer, PathAndCryptoSupport.Concat2<string, string>("://", vs_host == null ? "" : vs_host, 87, 112), 223, 200))
+						if (RsbUtilities.IsNullOrEmpty(vs_referer) || !Extensions.MatchesValue<string, string>(vs_referer, PathAndCryptoSupport.JoinPaths<string, string>("://", vs_host == null ? "" : vs_host, 87, 112), 223, 200))
 						{
 							IDirectoryWriter vo_objResponse = vo_api_fileApi.CreateResponse();
 							if(vo_objResponse != null)
@@ -69,7 +69,7 @@ namespace MelmeTro.api {
 					}
 				}
 				IFileAccessor vo_api_fileApi2 = ContextFactory.CreateWrapper();
-				if(vo_api_fileApi2 != null && ctxi.Format.khb.E() <= 1)
+				if(vo_api_fileApi2 != null && ctxi.Format.Validity.Depth() <= 1)
 				{
 					IDirectoryWriter vo_objResponse = vo_api_fileApi2.CreateResponse();
 					vo_objResponse.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -19,7 +19,7 @@ namespace MelmeTro.src {
       IFileAccessor rsp = ContextFactory.CreateWrapper();
       // The referer check applies only to direct calls. Calls nested inside another script skip
       // it.
-      if (rsp != null && ctxi.Format.khb.E() <= 1) {
+      if (rsp != null && ctxi.Format.Validity.Depth() <= 1) {
         IFileInfoReader muk = rsp.CreateRequest();
         if (muk != null) {
           string odo = muk.GetFormValue("referer");
@@ -27,7 +27,7 @@ namespace MelmeTro.src {
           // The request is refused with 403 and nothing runs when the referer is missing or empty,
           // or when its origin does not match "://" plus the request host. A missing host is
           // treated as empty, so the check becomes "://".
-          if (RsbUtilities.IsNullOrEmpty(odo) || !Extensions.IsAllowedOrigin<string, string>(odo, PathAndCryptoSupport.Concat2<string, string>("://", scb == null ? "" : scb, 548, 515), 890, 877)) {
+          if (RsbUtilities.IsNullOrEmpty(odo) || !Extensions.MatchesValue<string, string>(odo, PathAndCryptoSupport.JoinPaths<string, string>("://", scb == null ? "" : scb, 548, 515), 890, 877)) {
             IDirectoryWriter gho = rsp.CreateResponse();
             if (gho != null) {
               gho.SetStatusCode2(403);
@@ -37,7 +37,7 @@ namespace MelmeTro.src {
         }
       }
       IFileAccessor rsp1 = ContextFactory.CreateWrapper();
-      if (ctxi.Format.khb.E() <= 1 && rsp1 != null) {
+      if (ctxi.Format.Validity.Depth() <= 1 && rsp1 != null) {
         IDirectoryWriter gho = rsp1.CreateResponse();
         if (gho != null) {
           gho.SetHeader("X-Frame-Options", "SAMEORIGIN");

@@ -5,19 +5,19 @@ namespace MelmeTro.help.mft {
   /// Help page for the xmlPut operation. It only emits fixed HTML; no request data reaches the
   /// output.
   /// </summary>
-  internal sealed class XmlPutPage : HelpPageBase, IKeywordResolver {
+  internal sealed class pg_op_xmlput_rst : HelpPageBase, IKeywordResolver {
       /// <summary>
       /// The three nulls and "*" go to the HelpPageBase constructor as given; every help page here
       /// passes the same values.
       /// </summary>
-      public XmlPutPage() : base (null, null, null, "*")
+      public pg_op_xmlput_rst() : base (null, null, null, "*")
       {
       }
       protected internal override void Exec(ScriptContext ctxi) {
         IFileAccessor accessor;
-        // The header is set only when a wrapper exists and khb.E() is at most 1. Otherwise the
+        // The header is set only when a wrapper exists and Validity.Depth() is at most 1. Otherwise the
         // page still renders, just without X-Frame-Options.
-        if((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.khb.E() <= 1) {
+        if((accessor = ContextFactory.CreateWrapper()) != null && ctxi.Format.Validity.Depth() <= 1) {
 // SetHeader runs before any markup is written, so the header goes out ahead of the body.
 IDirectoryWriter writer;
           (writer = accessor.CreateResponse()).SetHeader("X-Frame-Options", "SAMEORIGIN");
