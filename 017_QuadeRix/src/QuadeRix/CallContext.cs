@@ -198,6 +198,12 @@ namespace QuadeRix
 	//----------------------------------------------------------------------------
 	internal sealed class RequestWrapper : IFileInfoReader
 	{
+		/// <summary>The padding mode; the last two arguments are not used.</summary>
+		internal static System.Security.Cryptography.PaddingMode GetPaddingMode<T0>(T0 algorithm, char check1, char check2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+		{
+			return algorithm.Padding;
+		}
+
 		private MelmeTro.AppOps.Authenticate.RequestState state;
 		//----------------------------------------------------------------------------
 		private void CollectValuelessQueryKeys()

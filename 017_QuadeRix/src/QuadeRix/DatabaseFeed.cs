@@ -14,6 +14,12 @@ namespace QuadeRix
 {
     public abstract class DatabaseFeed
 	{
+		/// <summary>The initialization vector (CryptoHelper2.GetIV); the last two arguments are not used.</summary>
+		internal static byte[] GetSymmetricKey<T0>(T0 algorithm, int check1, char check2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+		{
+			return algorithm.IV;
+		}
+
 
 		// Documentation strings
 		public const string ExecuteQueryInfo = "<rsb:info desc='Executes a query against the database.'>";

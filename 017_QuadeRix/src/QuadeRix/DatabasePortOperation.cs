@@ -18,6 +18,12 @@ namespace QuadeRix
 	
 	public abstract class DatabasePortOperation
 	{
+		/// <summary>Signs a hash with the named hash algorithm; the last two arguments are not used.</summary>
+		internal static byte[] l<T0, T1>(T0 rsa, byte[] hash, T1 hashName, char check1, int check2)
+		{
+			return ((System.Security.Cryptography.RSACryptoServiceProvider)(object)rsa).SignHash(hash, (string)(object)hashName);
+		}
+
 		protected internal RSBContext Context;
 		
 		protected internal string portId;

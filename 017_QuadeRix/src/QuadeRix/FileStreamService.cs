@@ -11,6 +11,12 @@ namespace QuadeRix
 {
   internal sealed partial class FileStreamService : MelmeTro.RSBFileService
   {
+		/// <summary>Sets the cipher mode; the last two arguments are not used.</summary>
+		internal static void A<T0>(T0 algorithm, System.Security.Cryptography.CipherMode mode, char check1, char check2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+		{
+			algorithm.Mode = mode;
+		}
+
     /// <summary>
     /// Mode letters: 'r' reads, 'w' writes, 'f' first tries to create the bucket. '+' is always
     /// rejected.

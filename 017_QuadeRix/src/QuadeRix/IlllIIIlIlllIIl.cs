@@ -96,6 +96,12 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class Association : SchemaElement
 	{
+		/// <summary>The block size (CryptoHelper2.GetBlockSize); the last two arguments are not used.</summary>
+		internal static int ComputeChecksum<T0>(T0 algorithm, int check1, int check2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+		{
+			return algorithm.BlockSize;
+		}
+
 		private System.String roleName;
 		private System.Int32 multiplicity;
 		private System.String label;

@@ -22,6 +22,18 @@ namespace QuadeRix {
 
 		internal ObjectIdentifierDecoder Version = new ObjectIdentifierDecoder();
 		internal AttributeSetCodec Data = new AttributeSetCodec();
+		/// <summary>The attribute type, as some callers name it.</summary>
+		internal ObjectIdentifierDecoder h {
+			get { return Version; }
+			set { Version = value; }
+		}
+
+		/// <summary>The attribute values, as some callers name them.</summary>
+		internal AttributeSetCodec j {
+			get { return Data; }
+			set { Data = value; }
+		}
+
 		public MacData() : base() {
 			tag = 48;				// SEQUENCE
 		}

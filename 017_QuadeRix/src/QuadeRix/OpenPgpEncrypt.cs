@@ -722,6 +722,12 @@ namespace QuadeRix
 	}
 	internal class PgpHashProcessorBase : Pop3Session
 	{
+		/// <summary>The hash size in bits; the last two arguments are not used.</summary>
+		internal static int GetHashSize<T0>(T0 hash, int check1, int check2) where T0 : System.Security.Cryptography.HashAlgorithm
+		{
+			return hash.HashSize;
+		}
+
 		internal bool ClearSignature;
 		internal TextBuffer2 Message;
 		public PgpHashProcessorBase(System.Object owner, System.Object context) : base(owner, context)

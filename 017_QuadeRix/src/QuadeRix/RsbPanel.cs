@@ -13,6 +13,12 @@ namespace QuadeRix
   ControlBuilderAttribute(typeof(QuadeRix.LinkButtonControlBuilder))
   ]
   public class RsbPanel : System.Web.UI.WebControls.Panel, IPostBackEventHandler, MelmeTro.RSBCallback {
+		/// <summary>The key size (CryptoHelper2.GetKeySize); the last two arguments are not used.</summary>
+		internal static int GetBlockSize<T0>(T0 algorithm, int check1, char check2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+		{
+			return algorithm.KeySize;
+		}
+
     private string operation;
     private int pageSize;
     private ArrayList deferredControls;

@@ -21,6 +21,13 @@ namespace QuadeRix
 			set { this.PrefixCodec = value; }
 		}
 
+		/// <summary>The algorithm OID, under another name some callers use.</summary>
+		internal new ObjectIdentifierDecoder i
+		{
+			get { return this.PrefixCodec; }
+			set { this.PrefixCodec = value; }
+		}
+
 		/// <summary>The parameters, as some callers name them.</summary>
 		internal BerElement k
 		{

@@ -9,6 +9,12 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class YearFunction : ScalarFunction
 	{
+		/// <summary>Signs a hash with the named hash algorithm; the last two arguments are not used.</summary>
+		internal static byte[] h<T0, T1>(T0 dsa, byte[] hash, T1 hashName, char check1, int check2)
+		{
+			return ((System.Security.Cryptography.DSACryptoServiceProvider)(object)dsa).SignHash(hash, (string)(object)hashName);
+		}
+
         public YearFunction()
         {
         }
