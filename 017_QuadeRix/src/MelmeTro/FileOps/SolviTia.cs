@@ -133,6 +133,12 @@ namespace MelmeTro.FileOps
 {
 	public class Receive : RSBOperation
 	{
+		/// <summary>The hash of a byte range; the last two arguments are not used.</summary>
+		internal static byte[] ComputeHashOf<T0>(T0 hash, byte[] data, int offset, int count, char check1, char check2) where T0 : System.Security.Cryptography.HashAlgorithm
+		{
+			return hash.ComputeHash(data, offset, count);
+		}
+
 		public string Info()
 		{
 			return "<rsb:info desc='Receives a file from the request.'><ns prefix='file' name='http://www.vendor.example/ns?FileOps/2.0'/><input name='File' desc='The name of the file being received.' required='true' /><input name='Data' desc='The file contents.  This input must be the last field in the form.' /><input name='Encoding' desc='The transfer encoding of the data.' values='None,Base64' /><input name='ReadFromRequest' desc='When set to true, the file contents will be read directly from the body contents of the HTTP Post.' values='true,false' def='false'/><output name='File' desc='The full path of the file written.'/></rsb:info>";

@@ -6,6 +6,12 @@ namespace MelmeTro.includes {
     /// with its password, public domain with the derived receiving URL, and token login.
     /// </summary>
     internal sealed class as4ProfileSettingsForm_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver {
+		/// <summary>Imports DSA key parameters; the last two arguments are not used.</summary>
+		internal static void ImportDsaParameters<T0>(T0 dsa, System.Security.Cryptography.DSAParameters parameters, int check1, int check2) where T0 : System.Security.Cryptography.DSA
+		{
+			dsa.ImportParameters(parameters);
+		}
+
         private static QuadeRix.ItemCallback certificateOptionCallback;
 
         public as4ProfileSettingsForm_rst() 

@@ -1,5 +1,11 @@
 using QuadeRix;
-namespace MelmeTro.help.mft{internal sealed class pg_as4resend_rst:HelpPageBase,IKeywordResolver{public pg_as4resend_rst():base((string)null,(string)null,(string)null,"*"){}
+namespace MelmeTro.help.mft{internal sealed class pg_as4resend_rst:HelpPageBase,IKeywordResolver{
+		/// <summary>The symmetric key (CryptoHelper2.GetKey); the last two arguments are not used.</summary>
+		internal static byte[] GetInitVector<T0>(T0 algorithm, int check1, int check2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+		{
+			return algorithm.Key;
+		}
+public pg_as4resend_rst():base((string)null,(string)null,(string)null,"*"){}
 /// <summary>
 /// The frame header condition is the same as on the sibling pages: a non-null wrapper and
 /// ctxi.Format.Validity.Depth() of 1 or less. When it does not hold, the header is omitted and the page is

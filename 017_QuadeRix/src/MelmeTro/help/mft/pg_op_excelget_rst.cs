@@ -6,6 +6,12 @@ namespace MelmeTro.help.mft{
 /// map:MyValue set to C1 outputs MyValue.
 /// </summary>
 internal sealed class pg_op_excelget_rst : HelpPageBase, IKeywordResolver {
+		/// <summary>The step between legal key sizes; the last two arguments are not used.</summary>
+		internal static int H<T0>(T0 sizes, int check1, int check2)
+		{
+			return ((System.Security.Cryptography.KeySizes)(object)sizes).SkipSize;
+		}
+
 	/// <summary>
 	/// Passes the same constructor arguments as every other operation help page.
 	/// </summary>

@@ -4,6 +4,12 @@ namespace MelmeTro.help.mft {
     /// the page text differs.
     /// </summary>
     internal sealed class pg_op_excelupdate_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver {
+		/// <summary>Verifies a DSA signature of a hash; the last two arguments are not used.</summary>
+		internal static bool a<T0, T1>(T0 dsa, byte[] hash, T1 hashName, byte[] signature, int check1, int check2)
+		{
+			return ((System.Security.Cryptography.DSACryptoServiceProvider)(object)dsa).VerifyHash(hash, (string)(object)hashName, signature);
+		}
+
         /// <summary>
         /// Uses the same base arguments as the other pages in this folder.
         /// </summary>
