@@ -84,6 +84,19 @@ namespace MelmeTro.Server.Tests
                 + json.FeedEnd();
             Assert.Equal("[{\"name\":\"a\",\"size\":12},{\"name\":\"b\\\"\",\"size\":3}]", output.Replace("\n", "").Replace("\t", ""));
         }
+
+        [Fact]
+        public void CalendarFeedFormatterWritesOneEventPerItemFoldingLongLines()
+        {
+            GalveMexFormatter ical = new ICalendarFormatter();
+            string output = ical.FeedStart(new FakeItem("rss:title", "Team"), new string[0])
+                + ical.FormatItem(new FakeItem("rss:title", "Review", "rss:pubDate", "2024-01-31 10:30:00", "rss:description", new string('d', 80)))
+                + ical.FeedEnd();
+            Assert.StartsWith("BEGIN:VCALENDAR\r\n", output);
+            Assert.Contains("X-WR-CALNAME:Team\r\n", output);
+            Assert.Contains("DTSTART;VALUE=DATE:20240131T103000\r\nDTEND;VALUE=DATE:20240201T103000\r\n", output);
+            Assert.Contains("DESCRIPTION:" + new string('d', 63) + "\r\n " + new string('d', 17) + "\r\n", output);
+        }
     }
 
     /// <summary>

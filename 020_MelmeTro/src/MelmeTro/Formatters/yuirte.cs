@@ -50,7 +50,7 @@ namespace MelmeTro.Formatters
 			    id = (string)param[0];
             }
 
-			varname = RSBString.AppendText("js",id);
+			varname = String.Concat("js",id);
 
 			if (param.Length > 1 && !Formattersu.FormatterUtil.IsEmpty(param[1]))
 			{
@@ -66,7 +66,7 @@ namespace MelmeTro.Formatters
 			{
 				if (HttpContext.Current.Request[id] != null)
 				{
-					cont = HttpUtility.HtmlEncode(RSBString.Format(HttpContext.Current.Request[id]));
+					cont = HttpUtility.HtmlEncode(HttpContext.Current.Request[id]);
 				}
 			}
 			if (param.Length > 3 && !Formattersu.FormatterUtil.IsEmpty(param[3]))
@@ -90,8 +90,8 @@ namespace MelmeTro.Formatters
                 imgpath = (string)param[7];
             }
             //our dependencies
-            outputstr = RSBString.AppendText(outputstr, yuicore.GetScripts("/build/menu/assets/skins/sam/menu.css,/build/button/assets/skins/sam/button.css,/build/fonts/fonts-min.css,/build/container/assets/skins/sam/container.css,/build/editor/assets/skins/sam/editor.css","css"));
-            outputstr = RSBString.AppendText(outputstr, yuicore.GetScripts("/build/yahoo-dom-event/yahoo-dom-event.js,/build/element/element-min.js,/build/container/container-min.js,/build/menu/menu-min.js,/build/button/button-min.js,/build/editor/editor-min.js", "javascript"));
+            outputstr = String.Concat(outputstr, yuicore.GetScripts("/build/menu/assets/skins/sam/menu.css,/build/button/assets/skins/sam/button.css,/build/fonts/fonts-min.css,/build/container/assets/skins/sam/container.css,/build/editor/assets/skins/sam/editor.css","css"));
+            outputstr = String.Concat(outputstr, yuicore.GetScripts("/build/yahoo-dom-event/yahoo-dom-event.js,/build/element/element-min.js,/build/container/container-min.js,/build/menu/menu-min.js,/build/button/button-min.js,/build/editor/editor-min.js", "javascript"));
 
             // the simple toolbar
             Formattersu.TextBuilder ToolbarSimple = new Formattersu.TextBuilder();
@@ -229,7 +229,7 @@ namespace MelmeTro.Formatters
             ToolbarAdvanced.AppendString("    }\r\n");
             ToolbarAdvanced.AppendString("]\r\n");
 
-            string htmlbtn = RSBString.AppendText(imgpath, "/html_editor.gif");
+            string htmlbtn = String.Concat(imgpath, "/html_editor.gif");
             Formattersu.TextBuilder codebtn = new Formattersu.TextBuilder();
 
             //styles for the code view button
