@@ -28,9 +28,9 @@ protected internal override void Exec(ScriptContext ctxi) {{
 	{
 	var ctx = ContextFactory.CreateWrapper();
 	{
-		// The referer check is skipped when there is no web context or when ctxi.Format.khb.E() is
+		// The referer check is skipped when there is no web context or when ctxi.Format.Validity.Depth() is
 		// greater than 1.
-		var func = ctx == null || ctxi.Format.khb.E() > 1;
+		var func = ctx == null || ctxi.Format.Validity.Depth() > 1;
 		if(!func) {
 			{
 				var resp = ctx.CreateRequest();
@@ -57,7 +57,7 @@ protected internal override void Exec(ScriptContext ctxi) {{
 	{
 	var ctx = ContextFactory.CreateWrapper();
 	{
-		var func = ctx == null || ctxi.Format.khb.E() > 1;
+		var func = ctx == null || ctxi.Format.Validity.Depth() > 1;
 		if(!func) {
 			var hoe = ctx.CreateResponse();
 			hoe.SetHeader("X-Frame-Options", "SAMEORIGIN");
@@ -103,5 +103,21 @@ public HelpPageBase GetRootKeyWord() {
 public void ExecRSB(ScriptContext ctxi) {
 	HelpPageBase.ApplyContext(this, ctxi);
 }
+
+	/// <summary>
+	/// The values an RSA private CRT key of RsaKeyFactory keeps: modulus (Source), private exponent
+	/// (Target), public exponent (Buffer), first prime (Cursor), prime exponents (Marker, Anchor) and
+	/// coefficient (Sentinel).
+	/// </summary>
+	internal struct LicenseFieldSet
+	{
+		internal BigIntegerValue Source;
+		internal BigIntegerValue Target;
+		internal BigIntegerValue Buffer;
+		internal BigIntegerValue Cursor;
+		internal BigIntegerValue Marker;
+		internal BigIntegerValue Anchor;
+		internal BigIntegerValue Sentinel;
+	}
 }
 }
