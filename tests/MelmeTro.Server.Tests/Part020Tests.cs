@@ -49,6 +49,10 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("x&nbsp;y", Run(new htmlencode(), "x y", "true"));
             Assert.Equal("b", Run(new lsplit(), "a,b,c", ",", "2"));
             Assert.Equal("c", Run(new lsplit(), "a,b,c", ",", "-1"));
+            Assert.Equal("yes", Run(new ifmatches(), "report-7.csv", "rep*-<0-9>.?sv", "yes", "no"));
+            Assert.Equal("no", Run(new ifmatches(), "report.txt", "*.csv", "yes", "no"));
+            Assert.Equal("true", Run(new ischild(), "/tmp/a/b.txt", "/tmp/a"));
+            Assert.Equal("false", Run(new ischild(), "/tmp/ab.txt", "/tmp/a/"));
         }
 
         [Fact]
