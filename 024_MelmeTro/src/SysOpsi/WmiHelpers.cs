@@ -45,8 +45,11 @@ namespace SysOpsi
 
         internal static void ApplyCredentials<T0, T1>(T0 options, T1 value, char key, int salt) where T0 : System.Management.ConnectionOptions where T1 : class
         {
-            options.Username = (string)(object)value;
-            options.Password = (string)(object)value;
+            // The key pair picks the field: XOR 88 the user name, any other the password.
+            if ((key ^ salt) == 88)
+                options.Username = (string)(object)value;
+            else
+                options.Password = (string)(object)value;
         }
     }
 }
