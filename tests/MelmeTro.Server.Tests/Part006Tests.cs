@@ -39,5 +39,27 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(".xlsx", new MelmeTro.Formatters.getfileext().Format("/tmp/book.xlsx", new string[0]));
             Assert.Equal("a  b", new MelmeTro.Formatters.expandtabs().Format("a\tb", new[] { "2" }));
         }
+    
+        [Fact]
+        public void ExprFormatterEvaluatesItsSelfTestCases()
+        {
+            string[][] cases = {
+                new[] { "12+34+56+78+90", "270" }, new[] { "-15*2+3*(1+2)", "-21" },
+                new[] { "1+((2-3)*4/5%(6+7)-8)*9", "-78.2" }, new[] { "-1--1", "0" },
+                new[] { "1.1+2.2-3.3*4.4/5.5%6.6", "0.6600000000000001" }, new[] { "~1|2&3^4", "-2" },
+                new[] { "true || true && false", "true" }, new[] { "1>=2 || 3!=4 && 5<=5", "true" },
+                new[] { "1+2-3* 4/5 >=6<=7>8 <9&&10||11& 12|13**14%15^(16+17)", "true" },
+                new[] { "!!!!true+~~~~~2", "-2" }, new[] { "3**3*2", "54" },
+            };
+            string failed = "";
+            foreach (string[] c in cases)
+            {
+                string result = new MelmeTro.Formatters.expr().Format("", new[] { c[0] });
+                if (result != c[1]) failed += c[0] + " gave " + result + "; ";
+            }
+            Assert.Equal("", failed);
+            Exception e = Assert.ThrowsAny<Exception>(() => new MelmeTro.Formatters.expr().Format("", new[] { "1+(2" }));
+            Assert.StartsWith("Invalid expression syntax.", e.Message);
+        }
     }
 }

@@ -8,6 +8,8 @@ namespace App.Archiving {
 	/// </summary>
 	internal static class ExpressionUtil {
 
+		public static readonly string NewLine = Environment.NewLine;
+
 		/// <summary>
 		/// Null and "" both count as empty.
 		/// </summary>
@@ -28,6 +30,34 @@ namespace App.Archiving {
 		{
 			int value;
 			return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
+		}
+
+		/// <summary>
+		/// Reads a number in invariant culture; text that does not parse gives the default.
+		/// </summary>
+		public static double ParseDouble(string s, double defaultValue)
+		{
+			double value;
+			return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
+		}
+
+		/// <summary>
+		/// Whole numbers print without a decimal point; others with the fewest digits that read
+		/// back to the same double.
+		/// </summary>
+		public static string FormatNumber(double value)
+		{
+			if (value == Math.Floor(value) && Math.Abs(value) < 1e15)
+				return ((long)value).ToString(CultureInfo.InvariantCulture);
+			string text = value.ToString("G15", CultureInfo.InvariantCulture);
+			for (int digits = 16; digits <= 17 && double.Parse(text, CultureInfo.InvariantCulture) != value; digits++)
+				text = value.ToString("G" + digits, CultureInfo.InvariantCulture);
+			return text;
+		}
+
+		public static string GetMessage(Exception e)
+		{
+			return e.Message;
 		}
 
 		/// <summary>

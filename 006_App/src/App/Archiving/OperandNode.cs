@@ -19,7 +19,7 @@ namespace App.Archiving {
 				// "@pN" refers to parameters[N-1]; without parameters or with a bad index the
 				// reference fails with an exception.
 				if (this.text.StartsWith("@p")) {
-					string ptext = StringUtil.Substring(this.text, 2);
+					string ptext = App.Data.Sql.EncodingHelper.SubstringFrom(this.text, 2);
 					int index = ExpressionUtil.ToInt(ptext, -1) - 1;
 					if (parameters != null && parameters.Length > 0 && index > -1) {
 						return ExpressionUtil.ParseDouble(parameters[index], 0);

@@ -16,7 +16,7 @@ namespace App.Archiving {
 			// Each call resets state; the first non-space character decides whether the token is
 			// an operand (2) or operator (1).
 			this.state = -1;
-			TextBuilder buf = new TextBuilder();
+			App.Data.Sql.TextBuilder buf = new App.Data.Sql.TextBuilder();
 			for (;position < this.expression.Length; ) {
 				char c = this.expression[position];
 				if (Char.IsWhiteSpace(c)) {
@@ -27,22 +27,22 @@ namespace App.Archiving {
 					}
 					if (this.state == 2){
 						// A leading dot gets a zero, so ".5" becomes "0.5".
-						if (c == '.' && buf.Length() == 0) {
-							buf.Append('0');
+						if (c == '.' && buf.GetLength() == 0) {
+							buf.AppendChar('0');
 						}
-						buf.Append(c);
+						buf.AppendChar(c);
 					} else if (this.state == 1) {
 						// Unreachable in practice, since operator tokens return as soon as they
 						// are read.
-						return buf.GetText();
+						return buf.ToText();
 					}
 				}
 				else if (Char.IsLetter(c)){
 					if (this.state == -1) {
 						this.state = 2;
 					}
-					if (buf.Length() > 0) {
-						buf.Append(c);
+					if (buf.GetLength() > 0) {
+						buf.AppendChar(c);
 					} else {
 						// "true" and "false", matched case-insensitively at the start of a word,
 						// become the literals "1" and "0".
@@ -52,7 +52,7 @@ namespace App.Archiving {
 						if (this.Match("false")) {
 							return "0";
 						}
-						buf.Append(c);
+						buf.AppendChar(c);
 					}
 				}
 				else {
@@ -62,7 +62,7 @@ namespace App.Archiving {
 					if (this.state == 1) {
 						// Operators are at most two characters; TryAppend takes the second one
 						// only if it forms a known pair such as "**", "<=" or "&&".
-						buf.Append(c);
+						buf.AppendChar(c);
 
 						switch (c) {
 							case '*':
@@ -98,17 +98,17 @@ namespace App.Archiving {
 							break;
 						}
 						position++;
-						return buf.GetText();
+						return buf.ToText();
 					}
 					// An operator character ends a pending operand without being consumed, so the
 					// next call reads it.
 					if (this.state == 2) {
-						return buf.GetText();
+						return buf.ToText();
 					}
 				}
 				position++;
 			}
-			return buf.GetText();
+			return buf.ToText();
 		}
 
 		public int GetPosition() {
@@ -125,7 +125,7 @@ namespace App.Archiving {
 			if (this.expression.Length >= end) {
 				// Substring is called with an end index here, matching its use with position and
 				// end.
-				if (StringUtil.Substring(this.expression, position, end).ToLower().Equals(word.ToLower())) {
+				if (App.Data.Sql.EncodingHelper.SubstringRange(this.expression, position, end).ToLower().Equals(word.ToLower())) {
 					position = end;
 					return true;
 				}
@@ -133,9 +133,9 @@ namespace App.Archiving {
 			return false;
 		}
 
-		private bool TryAppend(TextBuilder buf, char next) {
+		private bool TryAppend(App.Data.Sql.TextBuilder buf, char next) {
 			if (position + 1 < this.expression.Length && this.expression[position+1] == next){
-				buf.Append(next);
+				buf.AppendChar(next);
 				position++;
 				return true;
 			}
