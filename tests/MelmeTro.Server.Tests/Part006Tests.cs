@@ -35,6 +35,7 @@ namespace MelmeTro.Server.Tests
             string file = System.IO.Path.GetTempFileName();
             Assert.Equal("yes", new MelmeTro.Formatters.fileexists().Format(file, new[] { "yes", "no" }));
             Assert.Equal("no", new MelmeTro.Formatters.fileexists().Format(file + ".missing", new[] { "yes", "no" }));
+            Assert.Equal(System.IO.File.GetLastWriteTime(file).ToString("s"), new MelmeTro.Formatters.filemtime().Format(file, new string[0]));
             System.IO.File.Delete(file);
             Assert.Equal(".xlsx", new MelmeTro.Formatters.getfileext().Format("/tmp/book.xlsx", new string[0]));
             Assert.Equal("a  b", new MelmeTro.Formatters.expandtabs().Format("a\tb", new[] { "2" }));
