@@ -54,5 +54,14 @@ namespace QuadeRix
         #endregion
         #endregion
 
+
+		/// <summary>What an operation runner keeps of the context it runs a script in.</summary>
+		internal sealed class PowerState
+		{
+			internal ScriptContext Kind;
+			internal ChannelInfo Low;
+			internal ChannelInfo High;
+			internal string[] Names;
+		}
 	}
 }

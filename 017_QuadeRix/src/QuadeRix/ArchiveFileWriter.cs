@@ -112,5 +112,10 @@ namespace QuadeRix
 		{
 			this.Writer.SetOffset(offset);
 		}
+
+		internal static System.Reflection.ParameterInfo[] GetParameters<T0>(T0 method, int key1, int key2) where T0 : System.Reflection.MethodBase
+		{
+			return method.GetParameters();
+		}
 	}
 }

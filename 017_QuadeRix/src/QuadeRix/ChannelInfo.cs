@@ -1066,5 +1066,6 @@ namespace QuadeRix
   public void uOg(string b, string d) { SetCustomAttribute(b, d); }
   public string udg(string b) { return GetCustomAttribute(b); }
   public ObjectTable Wt() { return GetCustomAttributes(); }
+  public ChannelInfo uOO(string b, bool d) { return CopyAttributes(b, d); }
  }
 }

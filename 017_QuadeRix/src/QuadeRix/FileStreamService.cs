@@ -395,5 +395,10 @@ namespace QuadeRix
         throw new RSBException(ProtocolName + ":FileService", "Append mode not supported at this time");
       }
     }
+
+      internal static object y<T0>(T0 type, int key1, int key2) where T0 : System.Type
+      {
+          return System.Activator.CreateInstance(type);
+      }
   }
 }

@@ -1085,5 +1085,15 @@ namespace QuadeRix
 			}
 			return errorCode;
 		}
+
+		/// <summary>The keys select the operation: 45 (their exclusive or) lower-cases a name, else the path is made full.</summary>
+		internal static string BuildPath<T0>(T0 text, int key1, int key2) where T0 : class
+		{
+			if ((key1 ^ key2) == 45)
+			{
+				return ((string)(object)text).ToLowerInvariant();
+			}
+			return System.IO.Path.GetFullPath((string)(object)text);
+		}
 	}
 }

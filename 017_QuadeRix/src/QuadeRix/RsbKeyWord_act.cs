@@ -450,9 +450,9 @@ namespace QuadeRix
 					}
 					if (ex is RSBException)
 					{
-						if ((ex as RSBException).Info() == null || (ex as RSBException).Info().Length == 0)
+						if ((ex as RSBException).GetDetails() == null || (ex as RSBException).GetDetails().Length == 0)
 						{
-							throw new RSBException(RsbUtilities.ToEntityName(target.o), (ex as RSBException).Message, (ex as RSBException).Info());
+							throw new RSBException(RsbUtilities.ToEntityName(target.o), (ex as RSBException).Message, (ex as RSBException).GetDetails());
 						}
 						throw (RSBException)ex;
 					}
@@ -563,7 +563,7 @@ namespace QuadeRix
 				else
 				{
 					string appPath = RsbUtilities.ResolveAppPath(state.Names[0]);
-					if (a.GetProcessor().uOx(TransferPump.ReplaceText<string, string, string>(CodeWriter.ToClassNameSimple(appPath), ".", CodeWriter.ToClassNameFromFile(appPath), '\u014b', '\u0140'), 5) != null)
+					if (a.GetProcessor().ResolveType(TransferPump.ReplaceText<string, string, string>(CodeWriter.ToClassNameSimple(appPath), ".", CodeWriter.ToClassNameFromFile(appPath), '\u014b', '\u0140'), 5) != null)
 					{
 						root = new FileScript(appPath, charSet);
 					}

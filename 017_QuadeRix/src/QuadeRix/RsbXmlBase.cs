@@ -1055,20 +1055,20 @@ namespace QuadeRix {
 			}
 
 			if (!IsVectorMode()) {
-				// Outside vector mode each part around "@" is passed through FileUtils.DD
+				// Outside vector mode each part around "@" is passed through FileUtils.ToSafeIdentifier
 				// separately, so the "@" separators are kept.
 				if (SocketSupport.IndexOfChar<string>(name, '@', 136, 206) > 0) {
 					string[] parts = FileUtils.SplitByString(name, "@");
 					TextBuilder builder = new TextBuilder();
 					for (int i = 0; i < parts.Length; i++) {
-						builder.Append(FileUtils.DD(parts[i]));
+						builder.Append(FileUtils.ToSafeIdentifier(parts[i]));
 						if (i < parts.Length - 1)
 							builder.Append("@");
 					}
 					name = EdiHelpers.FormatAsString<object>(builder, 'Ń', 261);
 				}
 				else {
-					name = FileUtils.DD(name);
+					name = FileUtils.ToSafeIdentifier(name);
 				}
 			}
 

@@ -54,7 +54,7 @@ namespace QuadeRix
 			// constructor reads its error state.
 			ownerContext.owner = connection;
 			request = connection.GetDispatcher();
-			session = connection.F();
+			session = connection.GetFolderNavigator();
 			invoker = connection.GetSession();
 			registry = new FormatterLoader();
 			SetConfigField(input);

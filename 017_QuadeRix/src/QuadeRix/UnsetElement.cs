@@ -149,5 +149,11 @@ namespace QuadeRix
 			object[] args = new object[3] { itemName, tagAndAttribute.Primary, nsPrefix };
 			rt.WriteFields(tp, args).Write(", ").WriteContext().Write(")").EndStatement();
 		}
+
+		/// <summary>The connection a script context belongs to.</summary>
+		internal struct UnsetContext
+		{
+			internal RsbConnection2 owner;
+		}
 	}
 }

@@ -166,7 +166,7 @@ namespace QuadeRix
 					string name = key;
 					if (RsbUtilities.ParseUri(key) == null)
 					{
-						name = FileUtils.DD(key);
+						name = FileUtils.ToSafeIdentifier(key);
 					}
 					object value = pg_advintro_rst.LookupHashtableItem<object, Hashtable>(parameters, key, '̦', 845);
 					if (value is string)

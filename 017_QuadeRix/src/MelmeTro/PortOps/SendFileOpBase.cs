@@ -361,5 +361,12 @@ namespace MelmeTro.PortOps
 		{
 			return string.Equals(first, second);
 		}
+
+		/// <summary>The attribute table of a vector item and whether its names compare with case.</summary>
+		internal struct LockInfo
+		{
+			internal ObjectTable q;
+			internal bool U;
+		}
 	}
 }

@@ -1,0 +1,13 @@
+namespace QuadeRix
+{
+	internal partial class XmlPathReader
+	{
+		/// <summary>The operation an operation runner calls: its name (o), its class name (a) and the operation (h).</summary>
+		internal struct q
+		{
+			internal string o;
+			internal string a;
+			internal MelmeTro.RSBOperation h;
+		}
+	}
+}
