@@ -1,4 +1,7 @@
 using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using QuadeRix;
 using Xunit;
 
@@ -74,6 +77,37 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(128, prime.v());
             Assert.True(prime.v(100, random));
             Assert.False(prime.o(new BigIntegerValue("3")).v(100, random));
+        }
+            private static string Hex(byte[] bytes)
+        {
+            return BitConverter.ToString(bytes).Replace("-", "").ToLowerInvariant();
+        }
+
+        // RFC 4231 case 2 and RFC 2202 case 6 (a key longer than the block is hashed first), as
+        // S3Connection and RequestSigner sign requests.
+        [Fact]
+        public void HmacBase2GivesTheRfcKnownAnswers()
+        {
+            HashAlgorithm sha256 = SHA256.Create();
+            byte[] key = HmacBase2.NormalizeHmacKey(sha256, Encoding.ASCII.GetBytes("Jefe"));
+            Assert.Equal("5bdcc146bf60754e6a042426089575c75a003f089d2739839dec58b964ec3843",
+                Hex(HmacBase2.ComputeHmac(sha256, key, Encoding.ASCII.GetBytes("what do ya want for nothing?"))));
+
+            HashAlgorithm sha1 = SHA1.Create();
+            byte[] longKey = HmacBase2.NormalizeHmacKey(sha1, Enumerable.Repeat((byte)0xaa, 80).ToArray());
+            Assert.Equal("aa4ae5e15272d00e95705637ce8a3b55ed402112",
+                Hex(HmacBase2.ComputeHmac(sha1, longKey, Encoding.ASCII.GetBytes("Test Using Larger Than Block-Size Key - Hash Key First"))));
+        }
+
+        // RFC 2202 HMAC-MD5 cases 2 and 6, through the HMAC that HmacMd52 uses.
+        [Fact]
+        public void HmacBase3GivesTheRfcKnownAnswers()
+        {
+            HashAlgorithm md5 = MD5.Create();
+            Assert.Equal("750c783e6ab0b503eaa86e310a5db738",
+                Hex(HmacBase3.ComputeHmac(md5, HmacBase3.NormalizeKey(md5, Encoding.ASCII.GetBytes("Jefe")), Encoding.ASCII.GetBytes("what do ya want for nothing?"))));
+            Assert.Equal("6b1ab7fe4bd7bf8f0b62e6ce61b9d0cd",
+                Hex(HmacBase3.ComputeHmac(md5, HmacBase3.NormalizeKey(md5, Enumerable.Repeat((byte)0xaa, 80).ToArray()), Encoding.ASCII.GetBytes("Test Using Larger Than Block-Size Key - Hash Key First"))));
         }
     }
 }
