@@ -14,12 +14,6 @@ namespace QuadeRix {
 	/// has no optional fields.
 	/// </summary>
 	internal class MacData : BerElement {
-		/// <summary>A counter or small state value that other classes keep.</summary>
-		internal struct MacState
-		{
-			internal int Count;
-		}
-
 		internal ObjectIdentifierDecoder Version = new ObjectIdentifierDecoder();
 		internal AttributeSetCodec Data = new AttributeSetCodec();
 		/// <summary>The attribute type, as some callers name it.</summary>
