@@ -146,7 +146,7 @@ namespace QuadeRix {
                                 this.context.Buffer[i] = ((uint) this.buffer[i * 4] << 24) & 0xFF000000;
                                 this.context.Buffer[i] |= ((uint) this.buffer[i * 4 + 1] << 16) & 0xFF0000;
                                 this.context.Buffer[i] |= ((uint) this.buffer[i * 4 + 2] << 8) & 0xFF00;
-                                this.context.Buffer[i] |= this.buffer[i * 4 + 3] & 0xFF;
+                                this.context.Buffer[i] |= (uint)(this.buffer[i * 4 + 3] & 0xFF);
                         }
                         for (int i = 16; i < 80; i++) {
           var mixed = this.context.Buffer[i-3] ^ this.context.Buffer[i-8] ^ this.context.Buffer[i-14] ^ this.context.Buffer[i-16];

@@ -153,7 +153,7 @@ namespace QuadeRix {
                                 schedule[i] |= ((ulong) this.context.Payload[i * 8 + 4] << 24) & 0x00000000FF000000;
                                 schedule[i] |= ((ulong) this.context.Payload[i * 8 + 5] << 16) & 0x0000000000FF0000;
                                 schedule[i] |= ((ulong) this.context.Payload[i * 8 + 6] << 8) & 0x000000000000FF00;
-                                schedule[i] |= this.context.Payload[i * 8 + 7] & 0xFF;
+                                schedule[i] |= (ulong)(this.context.Payload[i * 8 + 7] & 0xFF);
                         }
                         for (int i = 16; i < 80; i++) {
                                 ulong word15=schedule[i-15];
