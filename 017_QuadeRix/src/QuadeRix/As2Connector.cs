@@ -979,7 +979,7 @@ namespace QuadeRix
 			public ReceiveFileFilter(string excludedExtensions)
 			{
 				holder = new LiteralDataPacket.EventQueueHolder();
-				holder.Items = new UntypedList();
+				holder.l = new UntypedList();
 				if (!FileUtils.IsNullOrEmpty(excludedExtensions))
 				{
 					string[] extensions = FileUtils.SplitValues(TransferEventsBase.EncodeValue<string>(excludedExtensions, 'ǳ', 488), true, ",");
@@ -988,7 +988,7 @@ namespace QuadeRix
 						// Empty entries in the exclusion list are dropped.
 						if (!FileUtils.IsNullOrEmpty(extension) && TextHelper2.Matches<string, string>(extension, FileUtils.ToStringOrEmpty(extension), 523, 572))
 						{
-							SessionHandler.CollectState<ArrayList, object>(holder.Items, extension, 234, 143);
+							SessionHandler.CollectState<ArrayList, object>(holder.l, extension, 234, 143);
 						}
 					}
 				}
@@ -1004,12 +1004,12 @@ namespace QuadeRix
 			public bool IsNotListed(FileInfoWrapper file)
 			{
 				// True when the file's converted path is not one of the listed entries.
-				return ListIndexer.IndexOf<object, ArrayList>(holder.Items, FileUtils.ToStringOrEmpty(TransferEventsBase.EncodeValue<string>(file.GetPath(), '͜', 839)), 840, '̖') == -1;
+				return ListIndexer.IndexOf<object, ArrayList>(holder.l, FileUtils.ToStringOrEmpty(TransferEventsBase.EncodeValue<string>(file.GetPath(), '͜', 839)), 840, '̖') == -1;
 			}
 
 			public bool IsListEmpty()
 			{
-				return holder.Items.IsEmpty();
+				return holder.l.IsEmpty();
 			}
 		}
 	}

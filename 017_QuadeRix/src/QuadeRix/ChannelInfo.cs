@@ -162,7 +162,7 @@ namespace QuadeRix
     System.IComparable<string> n = (string)((object)e1 as UntypedList).GetAt(i);
     if ( vectorStorage ) 
     {
-     ((ChannelInfo)g).SetAttributeValue ( (n as string), new UntypedList ( (System.Collections.ICollection)FindValues ((string)(n), d) ) );
+     ((ChannelInfo)g).SetAttributeValues ( (n as string), new UntypedList ( (System.Collections.ICollection)FindValues ((string)(n), d) ) );
     }
     else 
     {
@@ -659,7 +659,7 @@ namespace QuadeRix
     { 
      for (int i = 0; i < childHolder.l.CountItems () ; i ++)
      {
-      System.Collections.IList tag_it = (ChannelInfo)childHolder.l.GetAt ( i );
+      object tag_it = (ChannelInfo)childHolder.l.GetAt ( i );
       f = (tag_it as ChannelInfo).FindValues ( b, d );
       if ( ( (UntypedList)(object)f ) != null )
       {

@@ -22,7 +22,7 @@ namespace QuadeRix
 			queueHolder = new LiteralDataPacket.EventQueueHolder();
 			Running = false;
 			this.connection = connection;
-			queueHolder.Queue = queue;
+			queueHolder.l = queue;
 		}
 		public void Run()
 		{
@@ -48,24 +48,24 @@ namespace QuadeRix
 					continue;
 				}
 
-				UntypedList queue = queueHolder.Queue;
+				UntypedList queue = queueHolder.l;
 				MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(queue, '˵', 732);
 				try
 				{
-					if (queueHolder.Queue.CountItems() > 0)
+					if (queueHolder.l.CountItems() > 0)
 					{
 						// Events are taken oldest first, one at a time, and the lock is released
 						// before the script runs so triggers are not blocked by it.
-						evt = (ScriptEvent) queueHolder.Queue.PeekAt(0);
-						queueHolder.Queue.RemoveIndex(0);
+						evt = (ScriptEvent) queueHolder.l.PeekAt(0);
+						queueHolder.l.RemoveIndex(0);
 					}
 					else
 					{
 						idleCount++;
-						NetworkHelpers.Reserve(queueHolder.Queue, 100);
+						NetworkHelpers.Reserve(queueHolder.l, 100);
 					}
 
-					NetworkHelpers.Release(queueHolder.Queue);
+					NetworkHelpers.Release(queueHolder.l);
 				}
 				finally
 				{
@@ -110,12 +110,12 @@ namespace QuadeRix
 						info.SetAttribute("timestamp", Logger.Timestamp());
 						ScriptEvent errorEvent = new ScriptEvent(RsbConnection2.LogOperation, info, null, null, null);
 
-						UntypedList errorQueue = queueHolder.Queue;
+						UntypedList errorQueue = queueHolder.l;
 						MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(errorQueue, 'ϧ', 974);
 						try
 						{
-							SessionHandler.CollectState<ArrayList, object>(queueHolder.Queue, errorEvent, 938, 975);
-							NetworkHelpers.Release(queueHolder.Queue);
+							SessionHandler.CollectState<ArrayList, object>(queueHolder.l, errorEvent, 938, 975);
+							NetworkHelpers.Release(queueHolder.l);
 						}
 						finally
 						{

@@ -544,7 +544,7 @@ namespace QuadeRix
 
         internal string GetAttributeName(int xtm)
         {
-            NodeBase2 outerItem = (ServerEntry)attributeList.GetAt(xtm);
+            object outerItem = (ServerEntry)attributeList.GetAt(xtm);
             return ((ServerEntry)(object)outerItem).GetExtra();
         }
 
