@@ -41,7 +41,7 @@ namespace QuadeRix
 
 		internal sealed class PacketBuffer
 		{
-			internal byte[] data;
+			internal byte[] t;
 		}
 	}
 }

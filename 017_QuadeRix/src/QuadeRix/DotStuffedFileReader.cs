@@ -87,7 +87,7 @@ namespace QuadeRix
 
         internal sealed class ReaderHolder
         {
-            internal IQueueReader Reader;
+            internal IQueueReader x;
         }
 
         [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]

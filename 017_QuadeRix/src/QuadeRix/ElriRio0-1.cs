@@ -890,7 +890,7 @@ namespace QuadeRix
         [StructLayout(LayoutKind.Auto)]
         internal struct HandleHolder
         {
-            internal OlapCubeCommand command;
+            internal OlapCubeCommand q;
         }
 
         /// <summary>

@@ -345,7 +345,7 @@ namespace QuadeRix
     }
 
     internal sealed class KeyStoreHolder {
-      internal CertificateStore Context;
+      internal CertificateStore b;
       internal KeyStoreHolder() {
       }
     }
@@ -642,7 +642,7 @@ namespace QuadeRix
     }
 
     internal sealed class ProtocolSession {
-      internal MessageSender Value;
+      internal MessageSender Sender;
       internal ProtocolSession() {
       }
     }

@@ -395,7 +395,7 @@ namespace QuadeRix {
     }
 
     internal sealed class ParseState {
-      internal TextBuffer3 buffer;
+      internal TextBuffer3 o;
 
       internal ParseState() {
       }

@@ -1526,7 +1526,7 @@ namespace QuadeRix
 
 		internal sealed class SocketHolder
 		{
-			internal Socket Socket;
+			internal Socket a;
 
 			internal SocketHolder()
 			{
