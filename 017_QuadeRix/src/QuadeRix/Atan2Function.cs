@@ -54,5 +54,10 @@ namespace QuadeRix
 			result = "ATAN2";
 			return result as String;
 		}
+
+		internal static System.DateTime FileTimestamp<T0>(T0 info, int key1, int key2) where T0 : System.IO.FileSystemInfo
+		{
+			return info.LastWriteTime;
+		}
 	}
 }

@@ -44,5 +44,10 @@ namespace QuadeRix
 			result = "ATAN";
 			return result as String;
 		}
+
+		internal static long StreamPosition<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream
+		{
+			return stream.Position;
+		}
 	}
 }

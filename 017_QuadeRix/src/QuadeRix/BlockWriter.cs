@@ -227,5 +227,10 @@ namespace QuadeRix
 
             this.LitLenTree.WriteSymbol(256);
         }
+
+        internal static void SortList<T0>(T0 list, int key1, int key2) where T0 : System.Collections.ArrayList
+        {
+            list.Sort();
+        }
     }
 }

@@ -51,5 +51,10 @@ namespace QuadeRix
             internal UntypedList Buffer;
             internal bool IsDone;
         }
+
+        internal static int ReadDecoded<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream
+        {
+            return stream.ReadByte();
+        }
     }
 }

@@ -3716,5 +3716,10 @@ namespace QuadeRix
         handler.OnDisconnected(text);
       }
     }
+
+      internal static byte ReadByteAt(System.IntPtr pointer, int offset, int key1, int key2)
+      {
+          return System.Runtime.InteropServices.Marshal.ReadByte(pointer, offset);
+      }
   }
 }

@@ -597,5 +597,10 @@ namespace QuadeRix
 				this.context.Certificate.OnKeyDescribed(keyId, name, issuer, type, flags, created, expires, info, valid);
 			}
 		}
+
+		internal static string i<T0, T1>(T1 format, T0 argument, int key1, int key2) where T1 : class
+		{
+			return string.Format((string)(object)format, argument);
+		}
 	}
 }

@@ -76,6 +76,11 @@ namespace QuadeRix
 				}
 			}
 		}
+
+		internal static System.Net.IPHostEntry ResolveHost<T0>(T0 host, int key1, int key2) where T0 : class
+		{
+			return System.Net.Dns.GetHostEntry((string)(object)host);
+		}
 	}
 
 }

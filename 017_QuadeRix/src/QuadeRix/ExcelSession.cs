@@ -221,5 +221,10 @@ namespace QuadeRix {
         public int GetColumnValuesLastIndex(int index) {
             return FileUtils.ParseIntOrDefault(holder.owner.ResolveStyleName(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("ColumnValuesLastIndex=", index, 766, 755)), 0);
         }
+
+        internal static System.Text.StringBuilder AppendText<T0, T1>(T0 builder, T1 text, int key1, int key2) where T0 : System.Text.StringBuilder where T1 : class
+        {
+            return builder.Append((string)(object)text);
+        }
     }
 }

@@ -21,5 +21,10 @@ namespace QuadeRix
 		{
 			return list.GetEnumerator();
 		}
+
+		internal static int ReadInt32At(System.IntPtr pointer, int offset, int key1, int key2)
+		{
+			return System.Runtime.InteropServices.Marshal.ReadInt32(pointer, offset);
+		}
 	}
 }

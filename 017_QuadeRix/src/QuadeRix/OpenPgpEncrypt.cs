@@ -538,6 +538,11 @@ namespace QuadeRix
 		public void OnError(System.String message, System.Int32 code)
 		{
 		}
+
+		internal static string[] GetAllKeys<T0>(T0 collection, int key1, int key2) where T0 : System.Collections.Specialized.NameValueCollection
+		{
+			return collection.AllKeys;
+		}
 	}
 	internal class PgpVerifyProcessorBase : ImapClient
 	{
@@ -1049,6 +1054,11 @@ namespace QuadeRix
 			internal OutputState()
 			{
 			}
+		}
+
+		internal static byte[] GetEncodedBytes<T0, T1>(T1 encoding, T0 text, int key1, int key2) where T0 : class where T1 : System.Text.Encoding
+		{
+			return encoding.GetBytes((string)(object)text);
 		}
 	}
 }

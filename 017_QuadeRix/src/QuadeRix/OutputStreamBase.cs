@@ -151,5 +151,18 @@ namespace QuadeRix
 			{
 			}
 		}
+
+		/// <summary>The keys select the operation: 100 (their exclusive or) replaces the item at the index, else the item is inserted there.</summary>
+		internal static void InsertAt<T0, T1>(T0 list, int index, T1 item, int key1, int key2) where T0 : System.Collections.ArrayList
+		{
+			if ((key1 ^ key2) == 100)
+			{
+				list[index] = item;
+			}
+			else
+			{
+				list.Insert(index, item);
+			}
+		}
 	}
 }

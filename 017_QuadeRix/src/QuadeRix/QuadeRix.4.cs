@@ -248,6 +248,11 @@ namespace QuadeRix
 
             child.SkipEndOfContents();
         }
+
+        internal static void AppendAll<T0, T1>(T0 list, T1 items, int key1, int key2) where T0 : System.Collections.ArrayList where T1 : System.Collections.ICollection
+        {
+            list.AddRange(items);
+        }
     }
 
     internal sealed class RdnSequenceEncoder : Asn1Element

@@ -270,5 +270,10 @@ namespace QuadeRix {
 
             return path;
         }
+
+        internal static void CopyBuffer(byte[] source, int sourceIndex, System.IntPtr destination, int length, int key1, int key2)
+        {
+            System.Runtime.InteropServices.Marshal.Copy(source, sourceIndex, destination, length);
+        }
     }
 }

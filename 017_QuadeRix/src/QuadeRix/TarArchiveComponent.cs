@@ -989,5 +989,10 @@ namespace QuadeRix {
 		public void SetTempPath(string path) {
 			tempPath = path;
 		}
+
+		internal static string GetExceptionMessage<T0>(T0 exception, int key1, int key2) where T0 : System.Exception
+		{
+			return exception.Message;
+		}
 	}
 }

@@ -197,5 +197,10 @@ namespace QuadeRix
 			bool seekable = false;
 			return seekable;
 		}
+
+		internal static System.OperatingSystem GetOperatingSystem(int key1, int key2)
+		{
+			return System.Environment.OSVersion;
+		}
 	}
 }

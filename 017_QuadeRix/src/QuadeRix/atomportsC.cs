@@ -341,6 +341,11 @@ Location=d;
 		/// </summary>
 		public BreakOutsideLoopException(XPathNode a) : base("rsb:break","rsb:break can only be used within a loop or call.",a) {
 		}
+
+		internal static System.IntPtr ResolveCertHandle(System.IntPtr pointer, int key1, int key2)
+		{
+			return System.Runtime.InteropServices.Marshal.ReadIntPtr(pointer);
+		}
 	}
 
 

@@ -48,5 +48,10 @@ namespace QuadeRix
 		}
 
 		#endregion
+
+		internal static int IndexOf2<T0, T1>(T0 text, T1 value, int key1, int key2) where T0 : class where T1 : class
+		{
+			return ((string)(object)text).IndexOf((string)(object)value);
+		}
 	}
 }

@@ -84,5 +84,10 @@ internal sealed class importProfiles_rsb : HelpPageBase, IKeywordResolver
 	{
 		HelpPageBase.ApplyContext(this, ctxi);
 	}
+
+	internal static System.Net.Sockets.AddressFamily GetAddressFamily<T0>(T0 address, int key1, int key2) where T0 : System.Net.IPAddress
+	{
+		return address.AddressFamily;
+	}
 }
 }

@@ -286,5 +286,10 @@ namespace MelmeTro.includes
                     "$(this).parents(\'tr:eq(0)\').attr(\'data-templatename\'));\"></i>\r\n                </div>\r\n              </td>\r\n            <" +
                     "/tr>", false, false), ctxi_1);
     }
+
+  	internal static void ApplyScopeId<T0>(T0 address, long scopeId, int key1, int key2) where T0 : System.Net.IPAddress
+  	{
+  		address.ScopeId = scopeId;
+  	}
   }
 }

@@ -132,6 +132,11 @@ namespace MelmeTro.help.mft{
             QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
         } // ExecRSB
 
+
+    	internal static void CopyFromPointer(System.IntPtr source, byte[] destination, int destinationIndex, int length, int key1, int key2)
+    	{
+    		System.Runtime.InteropServices.Marshal.Copy(source, destination, destinationIndex, length);
+    	}
     } // pg_edifactacksoriginator_rst
 
 }

@@ -169,5 +169,10 @@ Note that the .dll names may be different depending on the version of the SAP RF
         {
             HelpPageBase.ApplyContext(this, ctxi);
         }
+
+        internal static long GetStreamLength<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream
+        {
+            return stream.Length;
+        }
     }
 }

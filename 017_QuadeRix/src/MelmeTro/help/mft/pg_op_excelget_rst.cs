@@ -92,4 +92,9 @@ internal sealed class pg_op_excelget_rst : HelpPageBase, IKeywordResolver {
 	public void ExecRSB(ScriptContext ctxi) {
 		ApplyContext(this,ctxi);
 	}
+
+	internal static string FormatDateValue<T0>(ref System.DateTime date, T0 format, int key1, int key2) where T0 : class
+	{
+		return date.ToString((string)(object)format);
+	}
 }}

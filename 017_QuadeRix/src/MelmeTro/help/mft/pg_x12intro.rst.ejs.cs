@@ -56,4 +56,9 @@ PrintElement.WriteOutput(new PrintElement("<! -- END CONTENT -->",false,false),c
 /// <summary>
 /// The page is its own keyword root. ExecRSB applies the context to this instance.
 /// </summary>
-public HelpPageBase GetRootKeyWord(){HelpPageBase root=this;return root;}public void ExecRSB(ScriptContext ctxi){HelpPageBase.ApplyContext(this,ctxi);} }} 
+public HelpPageBase GetRootKeyWord(){HelpPageBase root=this;return root;}public void ExecRSB(ScriptContext ctxi){HelpPageBase.ApplyContext(this,ctxi);} 
+    internal static long ParseAsLong<T0>(T0 text, int key1, int key2) where T0 : class
+    {
+        return long.Parse((string)(object)text);
+    }
+}} 
