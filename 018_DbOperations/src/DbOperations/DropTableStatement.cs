@@ -74,5 +74,12 @@ namespace DbOperations {
 
 			return sql.ToString();
 		}
+
+		/// <summary>
+		/// The isolation level a transaction was begun with.
+		/// </summary>
+		internal struct TransactionOptions {
+			internal System.Data.IsolationLevel IsolationLevel;
+		}
 	}
 }

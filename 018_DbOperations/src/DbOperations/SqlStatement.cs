@@ -280,7 +280,7 @@ namespace DbOperations
                 }
             }
 
-            foreach (ByteSource expr in stmt.Columns)
+            foreach (ByteLookup expr in stmt.Columns)
             {
                 SetTablesInFrom(expr, stmt, TableNames);
             }
@@ -367,17 +367,17 @@ namespace DbOperations
                     text.RightToken.Text = SetTablesInField(text.RightToken, stmt, TableNames);
 
                 if (text.LeftExpression != null)
-                    SetTablesInFrom((ByteSource)text.LeftExpression, stmt, TableNames);
+                    SetTablesInFrom((ByteLookup)text.LeftExpression, stmt, TableNames);
             }
         }
 
-        static void SetTablesInFrom(ByteSource H, SelectQuery2 stmt, ExpressionList<string> TableNames)
+        static void SetTablesInFrom(ByteLookup H, SelectQuery2 stmt, ExpressionList<string> TableNames)
         {
             // Function arguments are qualified recursively, so a column nested in a call is
             // checked too.
             if (H is FunctionExpression)
             {
-                foreach (ByteSource fromItem in ((FunctionExpression)H).GetChildren())
+                foreach (ByteLookup fromItem in ((FunctionExpression)H).GetChildren())
                 {
                     SetTablesInFrom(fromItem, stmt, TableNames);
                 }
@@ -440,7 +440,7 @@ namespace DbOperations
             return newText;
         }
 
-        static void SetTablesInColumn(ByteSource expr, SelectQuery2 stmt, ExpressionList<string> TableNames)
+        static void SetTablesInColumn(ByteLookup expr, SelectQuery2 stmt, ExpressionList<string> TableNames)
         {
             // Quoted column names are not split or checked.
             if (expr.NameToken.IsQuoted)

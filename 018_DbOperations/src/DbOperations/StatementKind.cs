@@ -1,0 +1,30 @@
+namespace DbOperations
+{
+	/// <summary>
+	/// The kind of a parsed statement, from its first keyword.
+	/// </summary>
+	public enum StatementKind
+	{
+		TSQL_OP_NONE,
+		TSQL_OP_INVALID,
+		TSQL_OP_SELECT,
+		TSQL_OP_DELETE,
+		TSQL_OP_INSERT,
+		TSQL_OP_REPLACE,
+		TSQL_OP_UPDATE,
+		TSQL_OP_CACHE,
+		TSQL_OP_CHECKQUERY,
+		TSQL_OP_REPLICATE,
+		TSQL_OP_GETDELETED,
+		TSQL_OP_METAQUERY,
+		TSQL_OP_MEMORYQUERY,
+		TSQL_OP_LOADMEMORYQUERY,
+		TSQL_OP_RESET,
+		TSQL_OP_EXEC,
+		TSQL_OP_CALL,
+		TSQL_OP_CREATE,
+		TSQL_OP_DROP,
+		TSQL_OP_COMMIT,
+		TSQL_OP_TRANSFORM
+	}
+}
