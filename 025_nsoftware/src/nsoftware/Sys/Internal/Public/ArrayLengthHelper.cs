@@ -10,7 +10,7 @@ namespace nsoftware.Sys.Internal.Public {
         /// Thin wrappers around service lookup, address parsing, list access and delegate binding.
         /// The key and salt parameters are never read, so callers may pass any value.
         /// </summary>
-        public class ArrayLengthHelper
+        internal class ArrayLengthHelper
         {
                 /// <summary>
                 /// Passes straight through to zalvodor.HH; the servent comes from GetServiceByName
@@ -74,7 +74,7 @@ namespace nsoftware.Sys.Internal.Public {
         /// assigned once, in the static constructor, and code elsewhere only reads them.
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never)]
-        public sealed class Ras
+        internal sealed class Ras
         {
                 public delegate int RasConnectionNotificationDelegate(IntPtr hrasconn, IntPtr hEvent, int dwFlags);
 
@@ -249,7 +249,7 @@ namespace nsoftware.Sys.Internal.Public {
         /// method of the same name on CSystemCrypto.
         /// </summary>
         [EditorBrowsable(EditorBrowsableState.Never)]
-        public class SystemCrypto
+        internal class SystemCrypto
         {
                 public delegate IntPtr CryptGetSignerCertificateCallbackDelegate(IntPtr pvGetArg, uint dwCertEncodingType, IntPtr pSignerId, IntPtr hMsgCertStore);
                 internal static int[] CryptoTable;

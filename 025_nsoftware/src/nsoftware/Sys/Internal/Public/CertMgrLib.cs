@@ -12,7 +12,7 @@ namespace nsoftware.Sys.Internal.Public
     /// order and ref semantics must match the helper signatures exactly.
     /// </summary>
     [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-    public class CertMgrLib
+    internal class CertMgrLib
     {
         /// <summary>
         /// certInfo is passed by ref so the helper can write the signature algorithm into the

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 namespace nsoftware.Sys.Internal.Public
 {
 	[System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
-	public sealed class IpHelperNative
+	internal sealed class IpHelperNative
 	{
         private const string IPHLPAPI = "iphlpapi";
 

@@ -110,7 +110,7 @@ namespace nsoftware.Sys.Internal.Public {
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public class RtlLib {
+    internal class RtlLib {
         public static string FormatLastError() {
             return Win32Platform.GetLastErrorMessage();
         }
@@ -141,7 +141,7 @@ namespace nsoftware.Sys.Internal.Public {
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public class CAPIBlob {
+    internal class CAPIBlob {
         private CryptBlobHolder blob = null;
 
         /// <summary>

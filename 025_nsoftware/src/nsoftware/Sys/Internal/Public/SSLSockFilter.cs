@@ -11,7 +11,7 @@ namespace nsoftware.Sys.Internal.Public
     /// stream.
     /// </summary>
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public class SSLSockFilter
+    internal class SSLSockFilter
     {
 
         /// <summary>

@@ -10,7 +10,7 @@ namespace nsoftware.Sys.Internal.Public
 	/// <summary>
 	/// Static facade over ByteTable for SSPI authentication tokens and message protection.
 	/// </summary>
-	public class SystemNTLM
+	internal class SystemNTLM
     {
 
         public static void FreeHandles(ref SecHandle credentials, ref SecHandle securityContext)

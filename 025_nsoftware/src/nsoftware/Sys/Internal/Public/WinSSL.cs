@@ -5,7 +5,7 @@ using zalvodor;
 namespace nsoftware.Sys.Internal.Public
 {
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	public class WinSSL
+	internal class WinSSL
 	{
 		public const int X509_ASN_ENCODING = 1;
 		public const int PKCS_7_ASN_ENCODING = 0x10000;
@@ -330,7 +330,7 @@ namespace nsoftware.Sys.Internal.Public
 	}
 
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	public class CertLib
+	internal class CertLib
 	{
 		public static SecHandle AcquireCredentials(int enabledProtocols, bool clientMode, bool authenticateClients, bool useDefaultCredentials, int cipherStrength, string enabledCipherSuites, string provider, IntPtr certificate, SecHandle credentials)
 		{
