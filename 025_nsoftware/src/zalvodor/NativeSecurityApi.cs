@@ -7,7 +7,7 @@ namespace zalvodor {
 	using System.Security;
 	using System.Security.Cryptography;
 	using nsoftware.Sys.Internal.Public;
-	using nsoftware.Sys.Internal.Public.WinSSL;
+	using static nsoftware.Sys.Internal.Public.WinSSL;
 	
 	/// <summary>
 	/// Static P/Invoke declarations for SSPI, CryptoAPI and certificate-store calls. Most entry

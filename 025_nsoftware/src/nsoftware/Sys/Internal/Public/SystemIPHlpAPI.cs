@@ -9,7 +9,7 @@ namespace nsoftware.Sys.Internal.Public
     /// <summary>
     /// Static facade over IpAddressHelper for adapter, DHCP, DNS and ARP queries.
     /// </summary>
-    public class SystemIPHlpAPI
+    internal class SystemIPHlpAPI
     {
 
         /// <summary>
