@@ -943,7 +943,7 @@ namespace QuadeRix
                     }
                     else
                     {
-                        SocketConnectionBase.InitializeCipher<SymmetricAlgorithm>((this).Algorithm, (this).InitVector.A(), 456, 'Ǡ');
+                        (this).Algorithm.IV = (this).InitVector.A();
                     }
                 }
 

@@ -75,7 +75,7 @@ namespace QuadeRix
 
         public static void SetIV(SymmetricAlgorithm algorithm, byte[] iv)
         {
-            SocketConnectionBase.InitializeCipher<SymmetricAlgorithm>(algorithm, iv, 0x33d, '\u0314');
+            algorithm.IV = iv;
         }
 
         public static byte[] GetIV(SymmetricAlgorithm algorithm)

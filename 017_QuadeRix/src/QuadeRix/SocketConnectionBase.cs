@@ -1281,7 +1281,6 @@ namespace QuadeRix
 
         internal static void InitializeCipher<T0>(T0 algorithm, byte[] keyBytes, short seed, char marker) where T0 : SymmetricAlgorithm
         {
-            algorithm.IV = keyBytes;
             algorithm.Key = keyBytes;
         }
         internal static HashAlgorithm CreateHashAlgorithm<T0>(T0 name, short seed, char marker) where T0 : class
