@@ -109,5 +109,14 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("6b1ab7fe4bd7bf8f0b62e6ce61b9d0cd",
                 Hex(HmacBase3.ComputeHmac(md5, HmacBase3.NormalizeKey(md5, Enumerable.Repeat((byte)0xaa, 80).ToArray()), Encoding.ASCII.GetBytes("Test Using Larger Than Block-Size Key - Hash Key First"))));
         }
-    }
+    
+        // MD2 and SHA-3, the hashes DefaultCryptoProvider creates by name, on the served package.
+        [Fact]
+        public void Md2AndSha3GiveTheirKnownAnswers()
+        {
+            byte[] abc = Encoding.ASCII.GetBytes("abc");
+            Assert.Equal("da853b0d3f88d99b30283a69e6ded6bb", Hex(new Md2Hash().ComputeHash(abc)));
+            Assert.Equal("3a985da74fe225b2045c172d6bd390bd855f086e3e9d525b46bfe24511431532", Hex(new Sha3256Hash().ComputeHash(abc)));
+        }
+}
 }
