@@ -7,13 +7,13 @@ namespace QuadeRix
 	internal sealed class ZipDecryptStream : StreamWrapper
 	{
 		internal StreamWrapper Inner;
-		internal CipherKeys Keys;
+		internal ZipCrypto Keys;
 		internal long CheckHigh;
 		internal long CheckLow;
 		public ZipDecryptStream(StreamWrapper inner, byte[] password, long checkHigh, long checkLow)
 		{
 			this.Inner = inner;
-			this.Keys = new CipherKeys(password);
+			this.Keys = new ZipCrypto(password);
 			this.CheckHigh = checkHigh;
 			this.CheckLow = checkLow;
 			this.ReadHeader();
@@ -27,7 +27,7 @@ namespace QuadeRix
 				int value = this.Inner.ReadByte();
 				if (index == 11)
 				{
-					byte check = (byte)(value ^ this.Keys.H());
+					byte check = (byte)(value ^ this.Keys.GetKeyStreamByte());
 					byte high = (byte)(this.CheckHigh >> 24);
 					byte low = (byte)(this.CheckLow >> 8);
 					// Either the high byte of the check value or its second byte is accepted, so
@@ -37,7 +37,7 @@ namespace QuadeRix
 						throw new ConnectionException(105, "The password supplied is incorrect.");
 					}
 				}
-				this.Keys.E((byte)(value ^ this.Keys.H()));
+				this.Keys.UpdateKeys((byte)(value ^ this.Keys.GetKeyStreamByte()));
 			}
 		}
 		public override int ReadByte()
@@ -52,8 +52,8 @@ namespace QuadeRix
 			{
 				// Keys are updated with the plain byte, not the cipher byte; swapping these breaks
 				// decryption.
-				result = (value & 255 ^ (int)this.Keys.H());
-				this.Keys.E((byte)result);
+				result = (value & 255 ^ (int)this.Keys.GetKeyStreamByte());
+				this.Keys.UpdateKeys((byte)result);
 				result &= 255;
 			}
 			return result;
@@ -63,8 +63,8 @@ namespace QuadeRix
 			int count = this.Inner.ReadBlock(buffer, offset, length);
 			for (int index = 0; index < count; index++)
 			{
-				buffer[offset + index] = (byte)((int)buffer[offset + index] & 255 ^ (int)this.Keys.H());
-				this.Keys.E(buffer[offset + index]);
+				buffer[offset + index] = (byte)((int)buffer[offset + index] & 255 ^ (int)this.Keys.GetKeyStreamByte());
+				this.Keys.UpdateKeys(buffer[offset + index]);
 			}
 			return count;
 		}

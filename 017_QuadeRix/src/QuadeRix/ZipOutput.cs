@@ -47,7 +47,7 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 		/// </summary>
 		private void InitEncryptionHeader(byte[] password, long crc, int dosTime, bool useTime)
 		{
-			base.Keys = new CipherKeys(password);
+			base.Keys = new ZipCrypto(password);
 			encryptionHeader = new byte[12];
 			using (System.Security.Cryptography.RandomNumberGenerator random = System.Security.Cryptography.RandomNumberGenerator.Create())
 			{
@@ -69,7 +69,7 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 			}
 			for (index = 0; index < 12; index++)
 			{
-				encrypted = (byte)(encryptionHeader[index] ^ base.Keys.NextKeyByte());
+				encrypted = (byte)(encryptionHeader[index] ^ base.Keys.GetKeyStreamByte());
 				base.Keys.UpdateKeys(encryptionHeader[index]);
 				encryptionHeader[index] = encrypted;
 			}
@@ -439,7 +439,7 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 				{
 					for (index = offset; index < offset + count; index++)
 					{
-						encrypted = (byte)(buffer[index] ^ base.Keys.NextKeyByte());
+						encrypted = (byte)(buffer[index] ^ base.Keys.GetKeyStreamByte());
 						base.Keys.UpdateKeys(buffer[index]);
 						buffer[index] = encrypted;
 					}

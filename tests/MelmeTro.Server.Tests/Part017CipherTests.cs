@@ -1,0 +1,151 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using QuadeRix;
+using Xunit;
+
+namespace MelmeTro.Server.Tests
+{
+    public class Part017CipherTests
+    {
+        private static byte[] Bytes(string hex)
+        {
+            return Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
+        }
+
+        private static string Hex(byte[] data)
+        {
+            return BitConverter.ToString(data).Replace("-", "").ToLowerInvariant();
+        }
+
+        private static string EncryptBlock(SymmetricAlgorithm algorithm, string key, string plain)
+        {
+            algorithm.Mode = CipherMode.ECB;
+            algorithm.Padding = PaddingMode.None;
+            algorithm.KeySize = key.Length * 4;
+            using (ICryptoTransform encryptor = algorithm.CreateEncryptor(Bytes(key), null))
+            {
+                return Hex(encryptor.TransformFinalBlock(Bytes(plain), 0, plain.Length / 2));
+            }
+        }
+
+        // One block of each cipher DefaultCryptoProvider creates by name: FIPS 81 (DES), RFC 2268
+        // (RC2, 64 effective bits), RFC 2144 B.1 (CAST5), Schneier's table (Blowfish), the Twofish
+        // paper's zero-key vector, and the zero-key TEA and XTEA vectors.
+        [Fact]
+        public void BlockCiphersGiveTheirKnownAnswers()
+        {
+            Assert.Equal("3fa40e8a984d4815", EncryptBlock(new DesAlgorithm(), "0123456789abcdef", "4e6f772069732074"));
+            Assert.Equal("278b27e42e2f0d49", EncryptBlock(new Rc2Algorithm(), "ffffffffffffffff", "ffffffffffffffff"));
+            Assert.Equal("30649edf9be7d2c2", EncryptBlock(new Rc2Algorithm(), "3000000000000000", "1000000000000001"));
+            Assert.Equal("238b4fe5847e44b2", EncryptBlock(new Cast5Algorithm(), "0123456712345678234567893456789a", "0123456789abcdef"));
+            Assert.Equal("51866fd5b85ecb8a", EncryptBlock(new BlowfishAlgorithm(), "ffffffffffffffff", "ffffffffffffffff"));
+            Assert.Equal("9f589f5cf6122c32b6bfec2f2ae8c35a", EncryptBlock(new TwofishAlgorithm(), "00000000000000000000000000000000", "00000000000000000000000000000000"));
+            Assert.Equal("41ea3a0a94baa940", EncryptBlock(new TeaAlgorithm(), "00000000000000000000000000000000", "0000000000000000"));
+            Assert.Equal("dee9d4d8f7131ed9", EncryptBlock(new XteaAlgorithm(), "00000000000000000000000000000000", "0000000000000000"));
+        }
+
+        // The RC2 key size is the effective key length (RFC 2268): one 16-byte key with 64 and with
+        // 128 effective bits.
+        [Fact]
+        public void Rc2KeySizeIsTheEffectiveKeyLength()
+        {
+            Rc2Algorithm rc2 = new Rc2Algorithm { Mode = CipherMode.ECB, Padding = PaddingMode.None };
+            byte[] key = Bytes("88bca90e90875a7f0f79c384627bafb2");
+            rc2.KeySize = 64;
+            Assert.Equal("1a807d272bbe5db1", Hex(rc2.CreateEncryptor(key, null).TransformFinalBlock(new byte[8], 0, 8)));
+            rc2.KeySize = 128;
+            Assert.Equal("2269552ab0f85ca6", Hex(rc2.CreateEncryptor(key, null).TransformFinalBlock(new byte[8], 0, 8)));
+        }
+
+        // CBC with PKCS #7 padding, through CryptoStream in pieces, matches the framework's DES and
+        // Triple DES, and decrypts back; a second message on the same transform starts from the IV.
+        [Theory]
+        [InlineData("des")]
+        [InlineData("3des")]
+        public void CbcPaddedMatchesTheFrameworkAndTheTransformIsReusable(string name)
+        {
+            SymmetricAlgorithm ours = name == "des" ? (SymmetricAlgorithm)new DesAlgorithm() : new TripleDesAlgorithm();
+            SymmetricAlgorithm framework = name == "des" ? (SymmetricAlgorithm)new DESCryptoServiceProvider() : new TripleDESCryptoServiceProvider();
+            byte[] key = Bytes(name == "des" ? "0123456789abcdef" : "0123456789abcdef23456789abcdef01456789abcdef0123");
+            byte[] iv = Bytes("1234567890abcdef");
+            byte[] plain = Encoding.ASCII.GetBytes("The quick brown fox jumps over the lazy dog");
+            byte[] expected = framework.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
+
+            ICryptoTransform encryptor = ours.CreateEncryptor(key, iv);
+            Assert.Equal(Hex(expected), Hex(Run(encryptor, plain, 5)));
+            Assert.Equal(Hex(expected), Hex(Run(encryptor, plain, 16)));
+            Assert.Equal(plain, Run(ours.CreateDecryptor(key, iv), expected, 7));
+
+            byte[] damaged = (byte[])expected.Clone();
+            damaged[damaged.Length - 1] ^= 1;
+            Assert.ThrowsAny<CryptographicException>(() => ours.CreateDecryptor(key, iv).TransformFinalBlock(damaged, 0, damaged.Length));
+        }
+
+        private static byte[] Run(ICryptoTransform transform, byte[] data, int piece)
+        {
+            using (System.IO.MemoryStream output = new System.IO.MemoryStream())
+            {
+                CryptoStream stream = new CryptoStream(output, transform, CryptoStreamMode.Write);
+                for (int offset = 0; offset < data.Length; offset += piece)
+                {
+                    stream.Write(data, offset, Math.Min(piece, data.Length - offset));
+                }
+                stream.FlushFinalBlock();
+                return output.ToArray();
+            }
+        }
+
+        // CFB with an 8-bit feedback (the framework's default for DES) takes any length without
+        // padding; the framework pads each one-byte block, so its first bytes are the same.
+        [Fact]
+        public void CfbEightBitMatchesTheFramework()
+        {
+            byte[] key = Bytes("0123456789abcdef"), iv = Bytes("1234567890abcdef");
+            byte[] plain = Encoding.ASCII.GetBytes("odd length text");
+            DESCryptoServiceProvider framework = new DESCryptoServiceProvider { Mode = CipherMode.CFB, FeedbackSize = 8, Padding = PaddingMode.PKCS7 };
+            DesAlgorithm ours = new DesAlgorithm { Mode = CipherMode.CFB, FeedbackSize = 8, Padding = PaddingMode.None };
+            byte[] expected = framework.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length).Take(plain.Length).ToArray();
+            Assert.Equal(Hex(expected), Hex(ours.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length)));
+            Assert.Equal(plain, ours.CreateDecryptor(key, iv).TransformFinalBlock(expected, 0, expected.Length));
+        }
+
+        // RFC 1321 "abc"; the copy that H gives goes on from the data hashed so far.
+        [Fact]
+        public void Md5HashKnownAnswerAndCopyKeepsItsState()
+        {
+            Md5Hash md5 = new Md5Hash();
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Hex(md5.ComputeHash(Encoding.ASCII.GetBytes("abc"))));
+
+            md5.TransformBlock(Encoding.ASCII.GetBytes("a"), 0, 1, null, 0);
+            Md5Hash copy = md5.H();
+            copy.TransformFinalBlock(Encoding.ASCII.GetBytes("bc"), 0, 2);
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Hex(copy.Hash));
+            md5.TransformFinalBlock(new byte[0], 0, 0);
+            Assert.Equal("0cc175b9c0f1b6a831c399e269772661", Hex(md5.Hash));
+        }
+
+        // PBKDF2 of KeyDerivation's "hmac" names: RFC 6070 case 1 (HMAC-SHA1) and RFC 7914 section
+        // 11 (HMAC-SHA256), the hash picked from the name.
+        [Fact]
+        public void HmacHashDerivesWithTheNamedHmac()
+        {
+            HmacHash sha1 = new HmacHash();
+            sha1.y("hmacsha1");
+            sha1.L(160);
+            sha1.x(Encoding.ASCII.GetBytes("password"));
+            sha1.q(1);
+            sha1.b(Encoding.ASCII.GetBytes("salt"));
+            Assert.Equal("0c60c80f961f0e71f3a9b524af6012062fe037a6", Hex(sha1.v()));
+
+            HmacHash sha256 = new HmacHash();
+            sha256.y("HMAC-SHA256");
+            sha256.L(512);
+            sha256.x(Encoding.ASCII.GetBytes("passwd"));
+            sha256.q(1);
+            sha256.b(Encoding.ASCII.GetBytes("salt"));
+            Assert.Equal("55ac046e56e3089fec1691c22544b605f94185216dde0465e68b9d57c20dacbc49ca9cccf179b645991664b39d77ef317c71b845b1e30bd509112041d3a19783", Hex(sha256.v()));
+        }
+    }
+}
