@@ -147,5 +147,37 @@ namespace MelmeTro.Server.Tests
             sha256.b(Encoding.ASCII.GetBytes("salt"));
             Assert.Equal("55ac046e56e3089fec1691c22544b605f94185216dde0465e68b9d57c20dacbc49ca9cccf179b645991664b39d77ef317c71b845b1e30bd509112041d3a19783", Hex(sha256.v()));
         }
+
+        // DSA as CryptoKeyCodec and CertificateCodec use it: a new 512-bit key signs data (f, r and
+        // s of 20 bytes each), the framework's DSA verifies it with the exported key, and the
+        // framework's signature verifies here after import (l); a changed byte fails, and the DER
+        // format (q(1)) verifies too.
+        [Fact]
+        public void DsaAlgorithmSignaturesInteroperateWithTheFramework()
+        {
+            DsaAlgorithm dsa = new DsaAlgorithm { KeySize = 512 };
+            byte[] data = Encoding.ASCII.GetBytes("certificate body");
+            byte[] signature = dsa.f(data);
+            Assert.Equal(40, signature.Length);
+            Assert.True(dsa.D(data, signature));
+
+            byte[] hash = SHA1.Create().ComputeHash(data);
+            DSACryptoServiceProvider framework = new DSACryptoServiceProvider();
+            framework.ImportParameters(dsa.N(false));
+            Assert.True(framework.VerifyHash(hash, "SHA1", signature));
+
+            DSACryptoServiceProvider signer = new DSACryptoServiceProvider(512);
+            DsaAlgorithm verifier = new DsaAlgorithm();
+            verifier.l(signer.ExportParameters(false));
+            byte[] frameworkSignature = signer.SignHash(hash, "SHA1");
+            Assert.True(verifier.U(hash, "SHA1", frameworkSignature));
+            frameworkSignature[5] ^= 1;
+            Assert.False(verifier.U(hash, "SHA1", frameworkSignature));
+
+            dsa.q(1);
+            byte[] der = dsa.q(hash, "SHA1");
+            Assert.Equal(0x30, der[0]);
+            Assert.True(dsa.U(hash, "SHA1", der));
+        }
     }
 }

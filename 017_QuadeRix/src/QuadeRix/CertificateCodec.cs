@@ -531,9 +531,9 @@ internal sealed class CertificateCodec
 		}
 		else if (TextHelper2.Matches(keyAlgorithm, "1.2.840.10040.4.1", 925, 938))
 		{
-			provider = new CustomDsaProvider();
+			provider = new DsaAlgorithm();
 			MelmeTro.src.databaseListMetadata_mirorel.ApplyKeySize<AsymmetricAlgorithm>(provider, keySize, 85, 110);
-			DSAParameters dsaParameters = ((CustomDsaProvider)provider).ExportKeyParameters(true);
+			DSAParameters dsaParameters = ((DsaAlgorithm)provider).N(true);
 			privateKey = EncodeDsaPrivateKey(dsaParameters);
 		}
 		TaggedSequence pbeParameters = new TaggedSequence();
@@ -608,7 +608,7 @@ internal sealed class CertificateCodec
 		}
 		else if (TextHelper2.Matches(keyAlgorithm, "1.2.840.10040.4.1", 725, 738))
 		{
-			DSAParameters publicParameters = ((CustomDsaProvider)provider).ExportKeyParameters(false);
+			DSAParameters publicParameters = ((DsaAlgorithm)provider).N(false);
 			PublicKeyInfo domain = new PublicKeyInfo();
 			domain.PublicKey.Magnitude = ToUnsignedInteger(publicParameters.G);
 			domain.Algorithm.Magnitude = ToUnsignedInteger(publicParameters.P);
@@ -653,9 +653,9 @@ internal sealed class CertificateCodec
 			{
 				certificate.AlgorithmField.ObjectId.Oid = signatureOid;
 				DSAParameters issuerParameters = (DSAParameters)ToDsaParameters(issuer);
-				CustomDsaProvider signer = new CustomDsaProvider();
-				signer.ImportKeyParameters(issuerParameters);
-				byte[] signature = signer.ComputeSignature(certificate.CertificateField.Encode2()) as byte[];
+				DsaAlgorithm signer = new DsaAlgorithm();
+				signer.l(issuerParameters);
+				byte[] signature = signer.f(certificate.CertificateField.Encode2()) as byte[];
 				ModulusExponent signatureValue = new ModulusExponent();
 				signatureValue.Modulus.Magnitude = DataCodec.SliceBytes(signature, 0, 20);
 				signatureValue.Exponent.Magnitude = DataCodec.SliceBytes(signature, 20, 20);
@@ -670,7 +670,7 @@ internal sealed class CertificateCodec
 		else if (TextHelper2.Matches(keyAlgorithm, "1.2.840.10040.4.1", 385, 438))
 		{
 			certificate.AlgorithmField.ObjectId.Oid = signatureOid;
-			byte[] signature = ((CustomDsaProvider)provider).ComputeSignature(certificate.CertificateField.Encode2()) as byte[];
+			byte[] signature = ((DsaAlgorithm)provider).f(certificate.CertificateField.Encode2()) as byte[];
 			ModulusExponent signatureValue = new ModulusExponent();
 			signatureValue.Modulus.Magnitude = DataCodec.SliceBytes(signature, 0, 20);
 			signatureValue.Exponent.Magnitude = DataCodec.SliceBytes(signature, 20, 20);

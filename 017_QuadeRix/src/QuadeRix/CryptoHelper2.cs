@@ -329,9 +329,9 @@ namespace QuadeRix
                 }
                 else
                 {
-                    llF provider = (llF) (object) dsa;
-                    provider.uON((DSAParameters) keyParameters);
-                    signature = provider.y(data, hashAlgorithm);
+                    DsaAlgorithm provider = (DsaAlgorithm) (object) dsa;
+                    provider.l((DSAParameters) keyParameters);
+                    signature = provider.q(data, hashAlgorithm);
                 }
             }
             else
@@ -394,9 +394,9 @@ namespace QuadeRix
                     }
                     else
                     {
-                        llF provider = (llF) (object) dsa;
-                        provider.uON((DSAParameters) keyParameters);
-                        valid = provider.k(data, hashAlgorithm, signature);
+                        DsaAlgorithm provider = (DsaAlgorithm) (object) dsa;
+                        provider.l((DSAParameters) keyParameters);
+                        valid = provider.U(data, hashAlgorithm, signature);
                     }
                 }
             }

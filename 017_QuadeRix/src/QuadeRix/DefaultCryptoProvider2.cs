@@ -108,7 +108,7 @@ namespace QuadeRix
 				unmatched = !TextHelper2.Matches<string, string>(key as string, "dsa", 721, 742);
 				if (!unmatched)
 				{
-					algorithm = new CustomDsaProvider();
+					algorithm = new DsaAlgorithm();
 				}
 				else
 				{
