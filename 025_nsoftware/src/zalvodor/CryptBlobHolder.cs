@@ -21,6 +21,30 @@ namespace zalvodor {
 			blob.cbData = 0;
 		}
 		
+		/// <summary>
+		/// Points the blob at a new zero-filled unmanaged block of size bytes.
+		/// </summary>
+		internal void Allocate(int size)
+		{
+			blob.pbData = nsoftware.Sys.Internal.Private.StaticStructBase.MALLOC(size);
+			blob.cbData = size;
+		}
+		
+		/// <summary>
+		/// Puts the DER encoding of the distinguished name (such as "CN=host, O=org") in the blob.
+		/// </summary>
+		internal void EncodeName(string name)
+		{
+			buffer.Data = new System.Security.Cryptography.X509Certificates.X500DistinguishedName(name).RawData;
+			Allocate(buffer.Data.Length);
+			System.Runtime.InteropServices.Marshal.Copy(buffer.Data, 0, blob.pbData, buffer.Data.Length);
+		}
+		
+		internal static int w(System.Version version, int unused1, int unused2)
+		{
+			return version.Minor;
+		}
+		
 		internal CRYPT_BLOB GetBlob()
 		{
 			// CRYPT_BLOB is a struct, so callers receive a copy.

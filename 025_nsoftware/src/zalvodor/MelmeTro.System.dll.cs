@@ -8,7 +8,7 @@ namespace zalvodor {
     /// <summary>
     /// Helpers for reading certificate fields and working with certificate stores.
     /// </summary>
-    internal sealed class CertificateHelpers
+    internal sealed partial class CertificateHelpers
     {
         /// <summary>
         /// Placeholders are day, month, year, hour, minute and second. Day and time parts are

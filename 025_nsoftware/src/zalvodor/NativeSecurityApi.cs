@@ -353,6 +353,41 @@ namespace zalvodor {
 		}
 		
 		/// <summary>
+		/// The display name of an object identifier or algorithm key, or null when none is known.
+		/// </summary>
+		internal static unsafe string CryptFindOidInfoString(uint keyType, byte[] key, int groupId)
+		{
+			OidInfo* info = CryptFindOidInfo(keyType, key, groupId);
+			return info == null ? null : Marshal.PtrToStringUni(info->pwszName);
+		}
+		
+		/// <summary>
+		/// Links the certificate to the private key in the named container of the default
+		/// provider of the given type (the CERT_KEY_PROV_INFO_PROP_ID property).
+		/// </summary>
+		internal static unsafe bool CertSetCertificateContextProperty(IntPtr certificate, uint providerType, uint keyFlags, char[] container)
+		{
+			fixed (char* containerPointer = container)
+			{
+				PropertyBuffer keyInfo = default(PropertyBuffer);
+				keyInfo.J = containerPointer;
+				keyInfo.B = providerType;
+				keyInfo.N = keyFlags;
+				// AT_KEYEXCHANGE
+				keyInfo.dwKeySpec = 1;
+				return CertSetCertificateContextProperty((CERT_CONTEXT*)certificate, 2, 0, &keyInfo);
+			}
+		}
+		
+		/// <summary>
+		/// Reverses the whole array in place (CryptoAPI numbers are little-endian).
+		/// </summary>
+		internal static void f<T0>(T0 array, char unused1, int unused2)
+		{
+			Array.Reverse((Array) (object) array);
+		}
+		
+		/// <summary>
 		/// The two trailing parameters are ignored and do not affect the result.
 		/// </summary>
 		internal static IntPtr IntToIntPtr(int value, short unused1, char unused2)

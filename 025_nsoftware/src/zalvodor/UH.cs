@@ -336,6 +336,14 @@ namespace zalvodor
 	
 	internal sealed class ContextRegistry
 	{
+		internal static unsafe IntPtr PointerToHandle(void* pointer, char unused1, int unused2)
+		{
+			return new IntPtr(pointer);
+		}
+		internal static int CompareInstance(string first, string second, char unused1, int unused2)
+		{
+			return string.Compare(first, second);
+		}
 		private System.Collections.ArrayList entries = new System.Collections.ArrayList();
 		public void RemoveContext(ContextEntry a)
 		{

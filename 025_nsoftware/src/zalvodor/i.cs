@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 using nsoftware.Sys.Internal.Public;
 
 namespace zalvodor {
-	internal sealed class SecurityBufferHelpers {
+	internal sealed partial class SecurityBufferHelpers {
 		internal static unsafe int ApplyShutdownToken(ref SecBuffer inSecBuf, ref SecHandle inSecHandle) {
 			SecBufferDesc sbd = default(SecBufferDesc);
 			uint value = 1;

@@ -4,6 +4,12 @@ using System.Runtime.InteropServices;
 namespace nsoftware.Sys.Internal.Public {
 	[System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
 	internal sealed class CICMPDLL {
+		internal static PlatformID e<T0>(T0 system, char unused1, int unused2) {
+			return ((OperatingSystem) (object) system).Platform;
+		}
+		internal static void M(System.Text.StringBuilder builder, int index, string value, char unused1, char unused2) {
+			builder.Insert(index, value);
+		}
 		private const string ICMPDLL_NT = "icmp";
 		private const string IPHLPAPI_CE = "iphlpapi";
 

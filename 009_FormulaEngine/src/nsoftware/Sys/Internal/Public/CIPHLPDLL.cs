@@ -4,6 +4,12 @@ using System.Runtime.InteropServices;
 namespace nsoftware.Sys.Internal.Public {
 	[System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
 	internal sealed class CIPHLPDLL {
+		internal static DateTime AddSecondsToDate(ref DateTime date, double seconds, char unused1, char unused2) {
+			return date.AddSeconds(seconds);
+		}
+		internal static string FormatString<T0, T1, T2, T3>(T0 format, T1 arg0, T2 arg1, T3 arg2, char unused1, char unused2) where T0 : class {
+			return string.Format(format as string, arg0, arg1, arg2);
+		}
 		private const string IPHLPAPI = "iphlpapi";
 
 		[DllImport("iphlpapi", EntryPoint="IcmpCreateFile")]

@@ -13,22 +13,22 @@ namespace nsoftware.Sys.Internal.Public {
         internal class ArrayLengthHelper
         {
                 /// <summary>
-                /// Passes straight through to zalvodor.HH; the servent comes from GetServiceByName
+                /// Passes straight through to zalvodor.ServiceLookup; the servent comes from GetServiceByName
                 /// or GetServiceByPort.
                 /// </summary>
                 public static string GetAliases(servent sv)
                 {
-                        return zalvodor.HH.g(sv);
+                        return zalvodor.ServiceLookup.GetServiceAliases(sv);
                 }
 
                 public static servent GetServiceByName(string name, string protocol)
                 {
-                        return zalvodor.HH.f(name, protocol);
+                        return zalvodor.ServiceLookup.FindServiceByName(name, protocol);
                 }
 
                 public static servent GetServiceByPort(int port, string protocol)
                 {
-                        return zalvodor.HH.t(port, protocol);
+                        return zalvodor.ServiceLookup.FindServiceByPort(port, protocol);
                 }
 
 

@@ -10,6 +10,14 @@ namespace nsoftware.Sys.Internal.Public
     public class Kerberos
     {
         private zalvodor.SspiAuthContext kerberos = null;
+        /// <summary>
+        /// Inserts the character at index of the builder.
+        /// </summary>
+        internal static void t(System.Text.StringBuilder builder, int index, char value, int reserved1, char reserved2)
+        {
+            builder.Insert(index, value);
+        }
+
         public Kerberos()
         {
             this.kerberos = new zalvodor.SspiAuthContext();

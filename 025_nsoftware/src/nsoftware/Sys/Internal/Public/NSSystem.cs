@@ -10,6 +10,10 @@ using System.Diagnostics;
 namespace nsoftware.Sys.Internal.Public {
     [EditorBrowsable(EditorBrowsableState.Never)]
     public class NSSystem {
+        internal static int I(Version version, int reserved1, int reserved2) {
+            return version.Major;
+        }
+
         public static IntPtr AllocHLocal(int size) {
             return NativeMethods.AllocateLocalMemory(size);
         }

@@ -15,6 +15,11 @@ namespace nsoftware.Sys.Internal.Public
         {
         }
 
+        internal static string P(string text, int reserved1, int reserved2)
+        {
+            return text.ToUpper();
+        }
+
         public string GetMessage()
         {
             return base.Message;

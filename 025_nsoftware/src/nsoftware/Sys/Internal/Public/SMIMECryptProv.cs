@@ -4,6 +4,14 @@ namespace nsoftware.Sys.Internal.Public
 
     public class SMIMECryptProv
     {
+        /// <summary>
+        /// Whether the first time lies after the second.
+        /// </summary>
+        internal static bool e(DateTime first, DateTime second, int reserved1, char reserved2)
+        {
+            return first > second;
+        }
+
         private const uint NTE_BAD_KEYSET = 0x80090016;
         private const int PROV_DH_SCHANNEL = 0x12;
         private const int PROV_DSS = 3;

@@ -217,6 +217,78 @@ namespace nsoftware.Sys.Internal.Public
 				}
 			}
 		}
+		/// <summary>
+		/// Verifies the signed message; cbMsg receives the length of its content.
+		/// </summary>
+		internal unsafe static bool CryptVerifyMessageSignature(ref CRYPT_VERIFY_MESSAGE_PARA VerifyPara, uint dwSignerIndex, byte[] message, ref int cbMsg, IntPtr ppSignerCert)
+		{
+			CERT_CONTEXT* signerCert = (CERT_CONTEXT*)(void*)ppSignerCert;
+			fixed (byte* messagePtr = message)
+			{
+				int length = cbMsg;
+				bool verified = zalvodor.NativeSecurityApi.CryptVerifyMessageSignature(ref VerifyPara, dwSignerIndex, messagePtr, message.Length, null, &length, &signerCert);
+				cbMsg = length;
+				return verified;
+			}
+		}
+
+		/// <summary>
+		/// Verifies the signed message and writes its content into msgbuf, which holds cbMsg bytes.
+		/// </summary>
+		internal unsafe static bool CryptVerifyMessageSignature(ref CRYPT_VERIFY_MESSAGE_PARA VerifyPara, uint dwSignerIndex, byte[] message, byte[] msgbuf, int cbMsg, IntPtr ppSignerCert)
+		{
+			CERT_CONTEXT* signerCert = (CERT_CONTEXT*)(void*)ppSignerCert;
+			fixed (byte* messagePtr = message)
+			{
+				fixed (byte* contentPtr = msgbuf)
+				{
+					return zalvodor.NativeSecurityApi.CryptVerifyMessageSignature(ref VerifyPara, dwSignerIndex, messagePtr, message.Length, contentPtr, &cbMsg, &signerCert);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Signs blockToSign with the certificate's key under the hash algorithm (an object
+		/// identifier); the certificate goes into the message when includeCert is set, and the
+		/// content is left out of it for a detached signature.
+		/// </summary>
+		internal unsafe static byte[] SignMessageCore(byte[] blockToSign, byte[] ignoredPrecomputedHash, IntPtr certHandle, bool includeCert, byte[] hashAlgorithm, bool detachedSignature)
+		{
+			CERT_CONTEXT* signerCert = (CERT_CONTEXT*)(void*)certHandle;
+			fixed (byte* hashOidPtr = hashAlgorithm)
+			{
+				fixed (byte* blockPtr = blockToSign)
+				{
+					CRYPT_SIGN_MESSAGE_PARA para = default(CRYPT_SIGN_MESSAGE_PARA);
+					para.cbSize = sizeof(CRYPT_SIGN_MESSAGE_PARA);
+					para.dwMsgEncodingType = 65537;
+					para.pSigningCert = signerCert;
+					para.HashAlgorithm.pszObjId = hashOidPtr;
+					if (includeCert)
+					{
+						para.cMsgCert = 1;
+						para.rgpMsgCert = &signerCert;
+					}
+					byte* toBeSigned = blockPtr;
+					int toBeSignedLength = blockToSign.Length;
+					int signedLength = 0;
+					if (!zalvodor.NativeSecurityApi.CryptSignMessage(&para, detachedSignature, 1, &toBeSigned, &toBeSignedLength, null, &signedLength))
+					{
+						throw new NSSystemException(RtlLib.GetLastError().ToString() + ": " + RtlLib.FormatLastError());
+					}
+					byte[] signedBytes = new byte[signedLength];
+					fixed (byte* signedPtr = signedBytes)
+					{
+						if (!zalvodor.NativeSecurityApi.CryptSignMessage(&para, detachedSignature, 1, &toBeSigned, &toBeSignedLength, signedPtr, &signedLength))
+						{
+							throw new NSSystemException(RtlLib.GetLastError().ToString() + ": " + RtlLib.FormatLastError());
+						}
+					}
+					Array.Resize(ref signedBytes, signedLength);
+					return signedBytes;
+				}
+			}
+		}
 		internal static int ComputeLength<T0>(T0 text, int key1, short key2) where T0 : class
 		{
 			return ((string)(object)text).Length;

@@ -31,10 +31,10 @@ namespace nsoftware.Sys.Internal.Public
 			internal int j;
 		}
 
-		[DllImport("secur32.dll", CharSet = CharSet.Unicode)]
+		[DllImport("secur32.dll")]
 		internal static extern unsafe int AcquireCredentialsHandle(string pszPrincipal, string pszPackage, uint fCredentialUse, void* pvLogonId, void* pAuthData, uint pGetKeyFn, uint pvGetKeyArgument, SecHandle phCredential, void* ptsExpiry);
 
-		[DllImport("secur32.dll", CharSet = CharSet.Unicode)]
+		[DllImport("secur32.dll")]
 		internal static extern unsafe int InitializeSecurityContext(SecHandle phCredential, SecHandle phContext, string pszTargetName, uint fContextReq, uint Reserved1, uint TargetDataRep, SecBufferDesc* pInput, uint Reserved2, SecHandle phNewContext, SecBufferDesc* pOutput, ref uint pfContextAttr, ref ulong ptsExpiry);
 
 		[DllImport("secur32.dll")]
@@ -49,7 +49,7 @@ namespace nsoftware.Sys.Internal.Public
 		[DllImport("secur32.dll")]
 		internal static extern unsafe int FreeContextBuffer(void* pvContextBuffer);
 
-		[DllImport("secur32.dll", CharSet = CharSet.Unicode)]
+		[DllImport("secur32.dll")]
 		internal static extern unsafe int QueryContextAttributes(SecHandle phContext, uint ulAttribute, void* pBuffer);
 
 		[DllImport("secur32.dll")]
