@@ -103,7 +103,7 @@ namespace zalvodor {
 
         /// <summary>
         /// The first certificate of the store whose encoding equals encoded, or (when encoded is
-        /// null) whose subject contains every comma-separated part of subject, ignoring case; with
+        /// null) whose subject contains subject (every certificate for "" or "*"); with
         /// preferPrivateKey a match that has a private key wins over one that has none.
         /// </summary>
         internal static unsafe IntPtr FindCertificate(IntPtr store, string subject, byte[] encoded, bool preferPrivateKey)
@@ -113,7 +113,7 @@ namespace zalvodor {
             while ((current = CertEnumCertificatesInStore(store, current)) != null)
             {
                 IntPtr handle = (IntPtr)current;
-                bool matches = encoded != null ? EncodingEquals(current, encoded) : SubjectMatches(GetSubject(handle), subject);
+                bool matches = encoded != null ? EncodingEquals(current, encoded) : (subject == null || subject == "" || subject == "*" || ListContainsValue(subject, GetSubject(handle)));
                 if (!matches) continue;
                 if (!preferPrivateKey || GetPrivateKeyContainer(handle) != "")
                 {
@@ -135,24 +135,17 @@ namespace zalvodor {
             return true;
         }
 
-        private static bool SubjectMatches(string certificateSubject, string subject)
-        {
-            if (subject == null || subject == "" || subject == "*") return true;
-            string lowered = certificateSubject.ToLower();
-            foreach (string part in subject.ToLower().Split(','))
-            {
-                if (lowered.IndexOf(part.Trim()) < 0) return false;
-            }
-            return true;
-        }
-
+        /// <summary>
+        /// The certificate of the store with the issuer (its name=value pairs in any order) and
+        /// the serial number (hexadecimal, spaces ignored).
+        /// </summary>
         internal static unsafe IntPtr FindCertificateByIssuer(IntPtr store, string issuer, string serialNumber)
         {
             CERT_CONTEXT* current = null;
             while ((current = CertEnumCertificatesInStore(store, current)) != null)
             {
                 IntPtr handle = (IntPtr)current;
-                if (SubjectMatches(GetIssuer(handle), issuer) && string.Compare(GetSerialNumber(handle), serialNumber.Replace(" ", ""), true) == 0)
+                if (ParseNameValuePairs(GetIssuer(handle)) == ParseNameValuePairs(issuer) && string.Compare(GetSerialNumber(handle), serialNumber.Replace(" ", ""), true) == 0)
                 {
                     return (IntPtr)NativeSecurityApi.CertDuplicateCertificateContext(current);
                 }

@@ -7,8 +7,8 @@ namespace nsoftware.Sys.Internal.Public {
 		internal static PlatformID e<T0>(T0 system, char unused1, int unused2) {
 			return ((OperatingSystem) (object) system).Platform;
 		}
-		internal static void M(System.Text.StringBuilder builder, int index, string value, char unused1, char unused2) {
-			builder.Insert(index, value);
+		internal static void M(System.Text.StringBuilder builder, int position, string value, char unused1, char unused2) {
+			builder.Append(value);
 		}
 		private const string ICMPDLL_NT = "icmp";
 		private const string IPHLPAPI_CE = "iphlpapi";

@@ -11,11 +11,11 @@ namespace nsoftware.Sys.Internal.Public
     {
         private zalvodor.SspiAuthContext kerberos = null;
         /// <summary>
-        /// Inserts the character at index of the builder.
+        /// Appends the character; position (its place in the current item) is not used.
         /// </summary>
-        internal static void t(System.Text.StringBuilder builder, int index, char value, int reserved1, char reserved2)
+        internal static void t(System.Text.StringBuilder builder, int position, char value, int reserved1, char reserved2)
         {
-            builder.Insert(index, value);
+            builder.Append(value);
         }
 
         public Kerberos()
