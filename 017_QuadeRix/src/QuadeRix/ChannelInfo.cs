@@ -162,7 +162,7 @@ namespace QuadeRix
     System.IComparable<string> n = (string)((object)e1 as UntypedList).GetAt(i);
     if ( vectorStorage ) 
     {
-     ((ChannelInfo)g).SetAttributeValue ( (n as string), new UntypedList ( (System.Collections.ICollection)FindValues ((string)(n), d) ) );
+     ((ChannelInfo)g).SetAttributeValues ( (n as string), new UntypedList ( (System.Collections.ICollection)FindValues ((string)(n), d) ) );
     }
     else 
     {
@@ -659,7 +659,7 @@ namespace QuadeRix
     { 
      for (int i = 0; i < childHolder.l.CountItems () ; i ++)
      {
-      System.Collections.IList tag_it = (ChannelInfo)childHolder.l.GetAt ( i );
+      object tag_it = (ChannelInfo)childHolder.l.GetAt ( i );
       f = (tag_it as ChannelInfo).FindValues ( b, d );
       if ( ( (UntypedList)(object)f ) != null )
       {
@@ -1066,5 +1066,6 @@ namespace QuadeRix
   public void uOg(string b, string d) { SetCustomAttribute(b, d); }
   public string udg(string b) { return GetCustomAttribute(b); }
   public ObjectTable Wt() { return GetCustomAttributes(); }
+  public ChannelInfo uOO(string b, bool d) { return CopyAttributes(b, d); }
  }
 }
