@@ -1,0 +1,130 @@
+using System;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// The byte buffer that the cipher stages, decoders and RFC tables fill and read. Text set
+	/// or appended is held one byte a character (Latin-1), as TextBuffer2 holds it.
+	/// </summary>
+	internal class ByteBuffer
+	{
+		private readonly TextBuffer2 bytes = new TextBuffer2();
+
+		public byte[] o()
+		{
+			return bytes.A();
+		}
+
+		public byte[] GetBytes()
+		{
+			return bytes.A();
+		}
+
+		public int r()
+		{
+			return bytes.j();
+		}
+
+		public int GetLength()
+		{
+			return bytes.j();
+		}
+
+		public string F()
+		{
+			return bytes.y();
+		}
+
+		public void y()
+		{
+			bytes.L();
+		}
+
+		public void Clear()
+		{
+			bytes.L();
+		}
+
+		public void j(byte[] data)
+		{
+			bytes.P(data);
+		}
+
+		public void SetBytes(byte[] data)
+		{
+			bytes.P(data);
+		}
+
+		public void n(byte[] data, int length)
+		{
+			bytes.S(data, length);
+		}
+
+		public void Set(byte[] data, int length)
+		{
+			bytes.S(data, length);
+		}
+
+		public void U(byte[] data, int length)
+		{
+			bytes.F(data, length);
+		}
+
+		public int c(string text)
+		{
+			return bytes.L(text);
+		}
+
+		public int SetText(string text)
+		{
+			return bytes.L(text);
+		}
+
+		public void q(string text)
+		{
+			bytes.o(text);
+		}
+
+		public void Us(TextBuffer2 text)
+		{
+			bytes.bo(text);
+		}
+
+		/// <summary>Decodes the base64 text in place into its bytes.</summary>
+		public void c()
+		{
+			bytes.iA();
+		}
+
+		public void Decode()
+		{
+			bytes.iA();
+		}
+
+		public bool Uq(string prefix)
+		{
+			return bytes.dE(prefix);
+		}
+
+		/// <summary>Keeps the length bytes from start.</summary>
+		public void w(int start, int length)
+		{
+			bytes.H(start, start + length);
+		}
+
+		public void I(int count)
+		{
+			bytes.db(count);
+		}
+
+		public void Uk(int count)
+		{
+			bytes.db(count);
+		}
+
+		public byte[] Uj(int start)
+		{
+			return bytes.by(start);
+		}
+	}
+}
