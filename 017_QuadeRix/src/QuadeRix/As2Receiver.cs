@@ -3300,5 +3300,10 @@ namespace QuadeRix {
         private static string LogOptionPayload = "payload";
         private static string LogOptionMdn = "mdn";
         private static string SupportedFeatures = "CEM, multiple-attachments";
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            NotifyAttachments(certificate, subject, issuer, status, accept);
+        }
     }
 }

@@ -2507,5 +2507,15 @@ namespace QuadeRix
 				this.listenerHolder.Key.OnWarning(message);
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			Broadcast(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			Track(message);
+		}
 	}
 }

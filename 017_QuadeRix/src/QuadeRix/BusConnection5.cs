@@ -3979,5 +3979,15 @@ namespace QuadeRix
                 throw new ErrorCodeException2(ex);
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            OnBinaryData(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            OnNotice(message);
+        }
     }
 }

@@ -1336,6 +1336,11 @@ namespace QuadeRix
             {
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            NotifyAttachments(certificate, subject, issuer, status, accept);
+        }
     }
 
     /// 
@@ -1354,6 +1359,11 @@ namespace QuadeRix
 
         public NullListener()
         {
+        }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            NotifyAttachments(certificate, subject, issuer, status, accept);
         }
     }
 }

@@ -2449,5 +2449,15 @@ namespace QuadeRix {
         this.state.kaz.ReportError(message);
       }
     }
+
+      void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+      {
+          OnReceive(certificate, subject, issuer, status, accept);
+      }
+
+      void IClientSession.uN(string message)
+      {
+          OnMessage(message);
+      }
   }
 }

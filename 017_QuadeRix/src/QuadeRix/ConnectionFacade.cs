@@ -3844,6 +3844,16 @@ namespace QuadeRix
         }
 
         #endregion
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            ForwardSetBytesFlags(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            ForwardSetText(message);
+        }
     }
     #endregion
 }

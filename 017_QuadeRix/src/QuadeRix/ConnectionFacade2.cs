@@ -2529,5 +2529,15 @@ namespace QuadeRix {
                 this.pair.Second.OnDataReceived(direction, position, length, data);
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            ForwardEntries(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            ForwardPath(message);
+        }
     }
 }

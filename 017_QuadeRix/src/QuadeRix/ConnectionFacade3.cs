@@ -2824,5 +2824,15 @@ namespace QuadeRix
 				this.handlerHolder.Algorithm.OnPacketReceived(id, p, a, data, boolit);
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			RaiseTransfer(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			RaiseNotice(message);
+		}
 	}
 }

@@ -3045,5 +3045,15 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	{
 		return ((object)first).Equals(second);
 	}
+
+	void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+	{
+		NotifyData(certificate, subject, issuer, status, accept);
+	}
+
+	void IClientSession.uN(string message)
+	{
+		NotifyMessage(message);
+	}
 }
 }

@@ -3323,5 +3323,15 @@ namespace QuadeRix
                 _context.Context.OnProgressChanged(direction, bytes, percent);
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            ForwardBlockEvent(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            OnMessage(message);
+        }
     }
 }

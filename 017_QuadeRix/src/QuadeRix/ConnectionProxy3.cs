@@ -2356,5 +2356,15 @@ namespace QuadeRix
         internal static System.Globalization.UnicodeCategory GetCharCategory(char value, int key, short salt) {
             return char.GetUnicodeCategory(value);
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            OnBodySent(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            OnErrorText(message);
+        }
     }
 }

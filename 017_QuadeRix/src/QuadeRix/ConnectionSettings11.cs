@@ -2500,5 +2500,15 @@ namespace QuadeRix {
 				listener.fK(code);
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			OnPayloadPrepared(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			OnNameChanged(message);
+		}
 	}
 }

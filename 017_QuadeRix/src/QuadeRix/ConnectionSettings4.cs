@@ -3917,5 +3917,15 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
       listener.OnRangeUpdate(direction, position, percent);
     }
   }
+
+    void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+    {
+        ForwardDataChunk(certificate, subject, issuer, status, accept);
+    }
+
+    void IClientSession.uN(string message)
+    {
+        ForwardStatusText(message);
+    }
 }
 }

@@ -3312,5 +3312,15 @@ namespace QuadeRix
                 m_d.OnNamedNumber(t, d);
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            OnSignature(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            OnName(message);
+        }
     }
 }

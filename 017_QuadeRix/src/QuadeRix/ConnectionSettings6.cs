@@ -2693,5 +2693,15 @@ namespace QuadeRix {
 				_eventInfo.context.ReceiveEntry(address, port, credentials);
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			NotifyBinaryDetails(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			NotifyResult(message);
+		}
 	}
 }

@@ -3223,6 +3223,16 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		}
 	}
 	#endregion
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			onPayload(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			onTopic(message);
+		}
 	}
 
 }

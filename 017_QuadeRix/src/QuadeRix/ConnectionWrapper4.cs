@@ -3721,5 +3721,15 @@ namespace QuadeRix
       {
           return System.Runtime.InteropServices.Marshal.ReadByte(pointer, offset);
       }
+
+      void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+      {
+          ForwardJ(certificate, subject, issuer, status, accept);
+      }
+
+      void IClientSession.uN(string message)
+      {
+          ForwardUN(message);
+      }
   }
 }

@@ -2342,5 +2342,15 @@ namespace QuadeRix {
 				listener.OnBytesTransferred(direction, bytes, percent);
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			OnReceive(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			OnMessage(message);
+		}
 	}
 }

@@ -2655,5 +2655,15 @@ namespace QuadeRix
 		}
 
 		#endregion
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			OnPayload(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			OnError(message);
+		}
 	}
 }

@@ -3312,6 +3312,16 @@ namespace QuadeRix
 				eventsClassListener.OnDataReceived(direction, bytesCompleted, bytesTotal, bytes);
 			}
 		}
+
+    	void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+    	{
+    		OnBodyEvent(certificate, subject, issuer, status, accept);
+    	}
+
+    	void IClientSession.uN(string message)
+    	{
+    		OnCommandEvent(message);
+    	}
     }
 }
 #pragma warning restore 1591

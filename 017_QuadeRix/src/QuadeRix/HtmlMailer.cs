@@ -3116,5 +3116,15 @@ namespace QuadeRix
                     return -1;
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            OnReceive(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            OnMessage(message);
+        }
     }
 }

@@ -2428,6 +2428,16 @@ namespace QuadeRix
         {
             internal string Value;
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            OnPayloadChanged(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            OnTargetChanged(message);
+        }
     }
 }
 

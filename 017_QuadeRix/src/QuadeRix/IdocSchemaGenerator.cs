@@ -2107,5 +2107,15 @@ namespace QuadeRix
                 Mode = FormatDefault;
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            SendBuffer(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            SetFieldName(message);
+        }
     }
 }

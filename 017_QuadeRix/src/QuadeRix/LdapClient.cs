@@ -2796,5 +2796,15 @@ namespace QuadeRix
                 listener.OnClosed(message);
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            OnAddResult(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            OnAbandon(message);
+        }
     }
 }

@@ -4006,5 +4006,15 @@ namespace QuadeRix
 				}
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			OnAttachmentData(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			OnFolderRenamed(message);
+		}
 	}
 }

@@ -3289,5 +3289,15 @@ namespace QuadeRix {
                 this._events.OnRangeUpdate(direction, bytes, percent);
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            NotifyData(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            NotifyPath(message);
+        }
     }
 }

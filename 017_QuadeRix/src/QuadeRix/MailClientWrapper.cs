@@ -2264,5 +2264,15 @@ namespace QuadeRix {
       internal HandlerSet() {
       }
     }
+
+      void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+      {
+          OnDataReceived(certificate, subject, issuer, status, accept);
+      }
+
+      void IClientSession.uN(string message)
+      {
+          OnWarning(message);
+      }
   }
 }

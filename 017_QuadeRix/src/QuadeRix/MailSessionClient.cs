@@ -3126,5 +3126,15 @@ public virtual void OnTransfer(int code, long position, int length){
 	return;
 }
 
+
+	void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+	{
+		RaiseDataEvent(certificate, subject, issuer, status, accept);
+	}
+
+	void IClientSession.uN(string message)
+	{
+		RaiseMessageEvent(message);
+	}
 }
 }

@@ -2832,5 +2832,15 @@ namespace QuadeRix
                 state.V.SendBlock(direction, position, length, data);
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            NotifyPayload(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            NotifyAbort(message);
+        }
     }
 }

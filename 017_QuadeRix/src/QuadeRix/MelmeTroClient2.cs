@@ -3146,5 +3146,15 @@ namespace QuadeRix
 			{
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			OnMessageReceived(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			OnStatusChanged(message);
+		}
 	}
 }

@@ -2502,5 +2502,15 @@ namespace QuadeRix {
         this.sinkHolder.Value.WriteBlob(direction, first, second, third, fourth, size, data);
       }
     }
+
+      void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+      {
+          NotifyDataReceived(certificate, subject, issuer, status, accept);
+      }
+
+      void IClientSession.uN(string message)
+      {
+          NotifyPathChanged(message);
+      }
   }
 }

@@ -4877,6 +4877,16 @@ namespace QuadeRix{
             eventSink.Bu(code, position, length, data);
          }
           }
+
+   	void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+   	{
+   		OnBlobReceived(certificate, subject, issuer, status, accept);
+   	}
+
+   	void IClientSession.uN(string message)
+   	{
+   		OnNoticeReceived(message);
+   	}
    }
 	#endregion MelmeTroClient5
 }

@@ -864,5 +864,10 @@ namespace QuadeRix {
             return outcome;
         }
 
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            OnAttachment(certificate, subject, issuer, status, accept);
+        }
     }
 }

@@ -162,5 +162,15 @@ messageText = "";
 this.sourceAddress = "";
 extraInfo = "";
 	}
+
+	void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+	{
+		ValidateRequest(certificate, subject, issuer, status, accept);
+	}
+
+	void IClientSession.uN(string message)
+	{
+		AppendLine(message);
+	}
 }
 }

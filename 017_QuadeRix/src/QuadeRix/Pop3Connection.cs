@@ -2288,5 +2288,15 @@ namespace QuadeRix
 			}
 			return table;
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			RaiseDataReceived(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			RaiseNotify(message);
+		}
 	}
 }

@@ -2675,5 +2675,15 @@ namespace QuadeRix
 		{
 			if (handler != null) handler.OnBytesTransferred(Count, LastCumulativeSize, NotifierType);
 		}
+
+    	void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+    	{
+    		NotifyDataReceived(certificate, subject, issuer, status, accept);
+    	}
+
+    	void IClientSession.uN(string message)
+    	{
+    		NotifyText(message);
+    	}
     }
 }

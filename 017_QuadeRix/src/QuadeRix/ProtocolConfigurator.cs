@@ -3779,5 +3779,15 @@ namespace QuadeRix
 				listener.SetTimeout(value);
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			OnData(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			OnText(message);
+		}
 	}
 }

@@ -3508,5 +3508,15 @@ namespace QuadeRix
 				listener.OnSizeReport(direction, bytes, percent);
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			OnDataReceived(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			OnDisconnected(message);
+		}
 	}
 }

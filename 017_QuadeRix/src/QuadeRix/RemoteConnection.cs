@@ -2506,5 +2506,15 @@ namespace QuadeRix
 			}
 		}
 
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			OnFileInfo(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			OnPath(message);
+		}
 	}
 }

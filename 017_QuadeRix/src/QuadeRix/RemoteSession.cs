@@ -3725,5 +3725,15 @@ namespace QuadeRix
 			{
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			OnPayloadReceived(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			OnMessageReceived(message);
+		}
 	}
 }

@@ -3043,5 +3043,15 @@ namespace QuadeRix
 				this.state.Events.OnEnd(text);
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			OnReceivedBatch(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			OnReceivedNotice(message);
+		}
 	}
 }

@@ -4104,5 +4104,15 @@ namespace QuadeRix
                 this.listenerHolder.Target.Bh(direction, position, percent, data);
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            OnDataTransferred(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            OnMessageReceived(message);
+        }
     }
 }

@@ -1362,5 +1362,15 @@ namespace QuadeRix {
             internal ConnectionState2() {
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            OnRecordReceived(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            OnNameReceived(message);
+        }
     }
 }

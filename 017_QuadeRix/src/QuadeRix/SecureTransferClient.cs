@@ -1040,5 +1040,15 @@ namespace QuadeRix {
 			internal RegexCache() {
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			OnDataReceived(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			OnNameReceived(message);
+		}
 	}
 }

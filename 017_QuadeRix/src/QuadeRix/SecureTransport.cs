@@ -2503,5 +2503,15 @@ namespace QuadeRix
 		/// The provider is owned by this object through this cache, and Dispose releases it.
 		/// </summary>
 		ConnectionStringParser.ParserCache cache;
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			NotifyResult(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			NotifyPrompt(message);
+		}
 	}
 }

@@ -2388,5 +2388,15 @@ namespace QuadeRix {
 				listener.ht(name, data);
 			}
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			OnPayload(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			OnDirectory(message);
+		}
 	}
 }

@@ -1765,5 +1765,15 @@ namespace QuadeRix
 			if(m_sink != null) 
 				m_sink.Log(param0);
 		}
+
+			void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+			{
+				NotifyFileTransfer(certificate, subject, issuer, status, accept);
+			}
+
+			void IClientSession.uN(string message)
+			{
+				NotifyTextEvent(message);
+			}
 		}   
 }

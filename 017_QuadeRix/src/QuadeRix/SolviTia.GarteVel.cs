@@ -3358,5 +3358,15 @@ namespace QuadeRix
                 eventSink.OnLength(bytes);
             }
         }
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            OnDataReceived(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            OnMessageReceived(message);
+        }
     }
 }

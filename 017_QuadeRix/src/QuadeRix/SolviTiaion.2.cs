@@ -5574,5 +5574,15 @@ namespace QuadeRix
 			if (eventSink != null)
 				eventSink.OnPacketReceived(code, position, length, data);
 		}
+
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+		{
+			ForwardBytesEvent(certificate, subject, issuer, status, accept);
+		}
+
+		void IClientSession.uN(string message)
+		{
+			ForwardTextEvent(message);
+		}
 	}
 }

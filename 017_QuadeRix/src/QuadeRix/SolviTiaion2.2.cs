@@ -2380,5 +2380,15 @@ namespace QuadeRix {
   internal static bool VerifyMessageSignature(ref CRYPT_VERIFY_MESSAGE_PARA verifyParameter, uint signerIndex, byte[] signedData, byte[] decodedData, int decodedLength, IntPtr signerCertificate, char marker, int seed) {
     return SystemCrypto.CryptVerifyMessageSignature(ref verifyParameter, signerIndex, signedData, decodedData, decodedLength, signerCertificate);
   }
+
+	void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+	{
+		OnData(certificate, subject, issuer, status, accept);
+	}
+
+	void IClientSession.uN(string message)
+	{
+		OnStatus(message);
+	}
 }
 }

@@ -2358,6 +2358,16 @@ namespace QuadeRix
                  features );
         }
         #endregion
+
+        void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+        {
+            OnData(certificate, subject, issuer, status, accept);
+        }
+
+        void IClientSession.uN(string message)
+        {
+            OnTextReceived(message);
+        }
     }
 }
 
