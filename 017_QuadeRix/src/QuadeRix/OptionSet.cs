@@ -222,21 +222,21 @@ namespace QuadeRix
         public bool IsGetter() { return IsPresent(); }
         public bool IsGetRequest() { return IsPresent(); }
         public bool IsSet() { return IsPresent(); }
-        public string o() { return GetValue(); }
+        public bool o() { return GetBool(); }
         public string U() { return GetValue(); }
         public string GetString() { return GetValue(); }
         public string GetStringValue() { return GetValue(); }
         public string GetText() { return GetValue(); }
         public string ToText() { return GetValue(); }
         public string n() { return GetName(); }
-        public bool w() { return GetBool(); }
+        public string w() { return GetValue(); }
         public bool GetBoolValue() { return GetBool(); }
         public bool ToBool() { return GetBool(); }
         public int y() { return GetInt(); }
         public int GetIntValue() { return GetInt(); }
         public int ToInt() { return GetInt(); }
         public int GetInt32() { return GetInt(); }
-        public long X() { return GetLong(); }
+        public string X() { return GetRawValue(); }
         public long c() { return GetLong(); }
         public int q() { return GetIndex(); }
     }

@@ -795,5 +795,22 @@ namespace QuadeRix
         {
             throw ExceptionFactory.j("SqlException", "Malformed SQL Statement: {0}\r\nStatement:{1}", new object[] { message, text });
         }
+
+        // The other names its callers use for the members above.
+
+        public Token D() { return PeekToken(); }
+        public Token Peek() { return PeekToken(); }
+        public Token v() { return ReadNextToken(); }
+        public Token Next() { return ReadNextToken(); }
+        public Token NextToken() { return ReadNextToken(); }
+        public Token A() { return CurrentToken(); }
+        public Token Current() { return CurrentToken(); }
+        public void P(string word) { ExpectWord(word); }
+        public void Expect(string word) { ExpectWord(word); }
+        public void ExpectKeyword(string word) { ExpectWord(word); }
+        public Exception j(string message) { return CreateError(message); }
+        public Exception Error(string message) { return CreateError(message); }
+        public string GetStatement() { return SqlText(); }
+        public bool IsAtEnd() { return AtEnd(); }
     }
 }

@@ -157,6 +157,18 @@ namespace QuadeRix
 
 		internal int processedCount;
 
+		// The tokenizer's state, the element name being read, whether the DOM is built, the option
+		// bits and the count of characters read.
+		private int Bz;
+
+		private string ayb;
+
+		private bool F;
+
+		private int px;
+
+		private int pB;
+
 		public XmlParser(object listener, object owner) : base(owner)
 		{
 			this.parseState = new ProtocolHandlerBase.ParseState();
@@ -2575,5 +2587,17 @@ namespace QuadeRix
 		private static bool nonEmptyElement = false;
 
 		private static ListingPatternParser AttributePattern = new ListingPatternParser("(\\w*)=(\"|')?((?:(?<=')[^']*)|(?:(?<=\")[^\"]*)|[\\w]*)\\2?");
+
+		// The other names its callers use for the members above.
+
+		public void wf(string xpath) { ValidateXPath(xpath); }
+		public void setAnsXmlPath(string xpath) { ValidateXPath(xpath); }
+		public bool isValidPath(string xpath) { return ExistsNode(xpath); }
+		public string getTagValue() { return GetNodeTextCache(); }
+		public string Os() { return GetNodeTextCache(); }
+		public int getAnsXMLNodesCount() { return GetNodeIndex(); }
+		public int Od() { return GetNodeIndex(); }
+		public ElementList Ql() { return GetChildNodes(); }
+		public string H(string name) { return GetAttributeValueByName(name); }
 	}
 }
