@@ -119,5 +119,10 @@ if (IfStatement.Evaluate(new IfStatement(null, null, "notnull", null, "[info:pro
 else PrintElement.WriteOutput(new PrintElement("\r\n                <li><a href='#[list.name | htmlencode]' onclick='rsb.api.loadResource(\"[list.name | htmlencode]\");'>/api.torratia/[list.name | htmlencode]</a></li>", false, false), ctxi_2);
 }
 }
+
+	internal static void MoveFile<T0, T1>(T0 source, T1 destination, int key1, int key2) where T0 : class where T1 : class
+	{
+		System.IO.File.Move((string)(object)source, (string)(object)destination);
+	}
 }
 }

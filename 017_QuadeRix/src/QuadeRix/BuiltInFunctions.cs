@@ -664,5 +664,10 @@ namespace QuadeRix
         {
             return "UPPER";
         }
+
+        internal static string ReadColumnName<T0>(T0 column, int key1, int key2) where T0 : System.Data.DataColumn
+        {
+            return column.ColumnName;
+        }
     }
 }

@@ -226,5 +226,10 @@ namespace QuadeRix {
         {
             return builder.Append((string)(object)text);
         }
+
+        internal static System.Text.StringBuilder N<T0, T1>(T0 builder, T1 text, int key1, int key2) where T0 : System.Text.StringBuilder where T1 : class
+        {
+            return builder.Append((string)(object)text);
+        }
     }
 }

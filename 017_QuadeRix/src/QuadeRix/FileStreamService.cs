@@ -400,5 +400,10 @@ namespace QuadeRix
       {
           return System.Activator.CreateInstance(type);
       }
+
+      internal static object CreateInstance<T0>(T0 type, int key1, int key2) where T0 : System.Type
+      {
+          return System.Activator.CreateInstance(type);
+      }
   }
 }

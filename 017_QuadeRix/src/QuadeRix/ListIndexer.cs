@@ -142,5 +142,10 @@ namespace QuadeRix
     {
       return value.Ticks;
     }
+
+      internal static int Y<T0, T1>(T1 list, T0 item, int key1, int key2) where T1 : System.Collections.ArrayList
+      {
+          return list.IndexOf(item);
+      }
   }
 }

@@ -362,6 +362,11 @@ internal abstract class ElementBase : EdiNodeBase
     minOccurs = a.GetMinOccurs();
     Size = a.GetFrameworkLabel();
   }
+
+    internal static System.Guid CreateGuid(int key1, int key2)
+    {
+        return System.Guid.NewGuid();
+    }
 }
 
 internal sealed class SequenceElement : ElementBase

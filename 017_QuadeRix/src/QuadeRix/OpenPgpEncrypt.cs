@@ -894,6 +894,11 @@ namespace QuadeRix
 		public FileStreamProcessorBase(System.Object owner, System.Object context) : base(owner, context)
 		{
 		}
+
+		internal static void SetStreamLength<T0>(T0 stream, long length, int key1, int key2) where T0 : System.IO.Stream
+		{
+			stream.SetLength(length);
+		}
 	}
 	internal sealed class PgpClearSignProcessor : FileStreamProcessorBase, ProcessEventSink
 	{

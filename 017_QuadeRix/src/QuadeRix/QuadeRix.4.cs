@@ -396,6 +396,11 @@ namespace QuadeRix
         public FormatEncoder()
         {
         }
+
+        internal static string FormatString<T0>(T0 format, object[] args, int key1, int key2) where T0 : class
+        {
+            return string.Format((string)(object)format, args);
+        }
     }
 
     internal sealed class IdentityFormatEncoder : Asn1Element
@@ -754,6 +759,11 @@ namespace QuadeRix
             }
 
             child.SkipEndOfContents();
+        }
+
+        internal static long SeekStream<T0>(T0 stream, long offset, System.IO.SeekOrigin origin, int key1, int key2) where T0 : System.IO.Stream
+        {
+            return stream.Seek(offset, origin);
         }
     }
 

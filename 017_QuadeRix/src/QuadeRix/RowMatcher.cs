@@ -105,5 +105,10 @@ namespace QuadeRix
 
 			internal bool isFinal;
 		}
+
+		internal static System.PlatformID GetPlatform<T0>(T0 system, int key1, int key2) where T0 : System.OperatingSystem
+		{
+			return system.Platform;
+		}
 	}
 }

@@ -540,5 +540,10 @@ namespace QuadeRix
 				SetState(3);
 			}
 		}
+
+		internal static object LookupValue(System.Collections.IDictionary table, object key, int key1, int key2)
+		{
+			return table[key];
+		}
 	}
 }

@@ -149,6 +149,11 @@ namespace QuadeRix
 
 			return sb.ToString();
 		}
+
+		internal static System.Version y<T0>(T0 system, int key1, int key2) where T0 : System.OperatingSystem
+		{
+			return system.Version;
+		}
 	}
 }
 

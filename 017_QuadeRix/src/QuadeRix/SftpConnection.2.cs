@@ -116,6 +116,11 @@ namespace QuadeRix
 		public virtual void Dispose4(bool disposing)
 		{
 		}
+
+		internal static System.Security.Cryptography.ICryptoTransform CreateDecryptor<T0>(T0 algorithm, byte[] key, byte[] iv, int key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+		{
+			return algorithm.CreateDecryptor(key, iv);
+		}
 	}
 
 	internal class CodecBase2 : CipherRunner

@@ -1532,5 +1532,10 @@ namespace QuadeRix
 			{
 			}
 		}
+
+		internal static string[] GetFilesMatching(string path, string pattern, int key1, int key2)
+		{
+			return System.IO.Directory.GetFiles(path, pattern);
+		}
 	}
 }

@@ -719,5 +719,10 @@ namespace QuadeRix {
 		{
 			System.Array.Copy((System.Array)(object)source, sourceIndex, (System.Array)(object)destination, destinationIndex, length);
 		}
+
+		internal static void Copy<T0, T1>(T0 source, int sourceIndex, T1 destination, int destinationIndex, int length, int key1, int key2)
+		{
+			System.Array.Copy((System.Array)(object)source, sourceIndex, (System.Array)(object)destination, destinationIndex, length);
+		}
 	}
 }

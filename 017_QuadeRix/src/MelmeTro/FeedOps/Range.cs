@@ -82,5 +82,10 @@ namespace MelmeTro.FeedOps
 			}
 			CurrentIndex++;
 		}
+
+		internal static int ResolveErrorCode(int key1, int key2)
+		{
+			return System.Runtime.InteropServices.Marshal.GetLastWin32Error();
+		}
 	}
 }

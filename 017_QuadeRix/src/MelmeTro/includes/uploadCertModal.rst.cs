@@ -41,5 +41,10 @@ namespace MelmeTro.includes
 		{
 			HelpPageBase.ApplyContext(this, ctxi);
 		}
+
+		internal static string GetDirectoryOf<T0>(T0 path, int key1, int key2) where T0 : class
+		{
+			return System.IO.Path.GetDirectoryName((string)(object)path);
+		}
 	} //end uploadCertModal_rst
 }

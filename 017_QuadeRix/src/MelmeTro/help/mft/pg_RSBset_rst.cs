@@ -54,5 +54,10 @@ namespace MelmeTro.help.mft
             HelpPageBase.ApplyContext(this, ctxi);
         }
 
+
+        internal static string ConsumeReader<T0>(T0 reader, int key1, int key2) where T0 : System.IO.TextReader
+        {
+            return reader.ReadToEnd();
+        }
     }
 }

@@ -119,5 +119,10 @@ PrintElement.WriteOutput(new PrintElement(@"<! -- END CONTENT -->",false,false),
 	/// </summary>
 	public void ExecRSB(ScriptContext ctxi)
 	{ ApplyContext(this, ctxi); return; }
+
+		internal static bool IsStreamSeekable<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream
+		{
+			return stream.CanSeek;
+		}
 	}
 }
