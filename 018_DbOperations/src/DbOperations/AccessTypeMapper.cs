@@ -108,7 +108,7 @@ namespace DbOperations
 
 		public override string GetRenameSql(string oldName, string newName)
 		{
-			throw A.W(404);
+			throw DbErrors.Create(404);
 		}
 
 		public override string GetPagedSql(SqlStatement statement)

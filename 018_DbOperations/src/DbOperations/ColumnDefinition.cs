@@ -14,5 +14,14 @@ namespace DbOperations
 		public bool AllowNull = true;
 		public bool PrimaryKey = false;
 		public bool Unique = false;
+		/// <summary>
+		/// Constraint text written with the column, such as an inline PRIMARY KEY AUTOINCREMENT.
+		/// </summary>
+		public string Constraint = "";
+
+		public string TypeName
+		{
+			get { return DataType; }
+		}
 	}
 }

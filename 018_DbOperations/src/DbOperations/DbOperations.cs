@@ -377,6 +377,16 @@ namespace DbOperations
 		{
 			internal IDataReader DataReader;
 		}
+
+		internal static int q(System.Text.StringBuilder builder, int reserved1, int reserved2)
+		{
+			return builder.Length;
+		}
+
+		internal static System.Text.StringBuilder I(System.Text.StringBuilder builder, int index, string value, int reserved1, int reserved2)
+		{
+			return builder.Insert(index, value);
+		}
 	}
 
 	/// <summary>
@@ -610,7 +620,7 @@ namespace DbOperations
 				return false;
 			}
 
-			for (int i = 0; i < expression.Arguments.Count(); i++)
+			for (int i = 0; i < expression.Arguments.GetCount(); i++)
 			{
 				object argument = expression.Arguments.GetItem(i);
 				if (argument is FunctionExpression)

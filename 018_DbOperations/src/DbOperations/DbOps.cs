@@ -526,9 +526,9 @@ namespace DbOperations
 #endregion // DateUtil
 
 #region RSBException
-    public class Messages2
+    public class Messages
     {
-        public Messages2()
+        public Messages()
         {
         }
 
@@ -573,7 +573,7 @@ namespace DbOperations
         public static MelmeTro.RSBException CreateError(INameResolver a, string c,
             string format, object[] d)
         {
-            Exception e = Messages2.BuildError(a, c, format,
+            Exception e = Messages.BuildError(a, c, format,
                 null, d);
 
             return e as MelmeTro.RSBException;
@@ -585,7 +585,7 @@ namespace DbOperations
             string t;
             MelmeTro.RSBException ret;
 
-            t = Messages2.Localize(a, d, g);
+            t = Messages.Localize(a, d, g);
             ret = new MelmeTro.RSBException(c, @t, e);
 
             if (e != null)
@@ -596,7 +596,24 @@ namespace DbOperations
 
             return ret as MelmeTro.RSBException;
         }
-        private static string currentLanguage = Messages2.EnglishCode;
+        private static string currentLanguage = Messages.EnglishCode;
+
+        // The statements call these with no name resolver: c and Format give the message, q the
+        // exception.
+        public static string c(string format, params object[] args)
+        {
+            return Localize(null, format, args);
+        }
+
+        public static string Format(string format, params object[] args)
+        {
+            return Localize(null, format, args);
+        }
+
+        public static MelmeTro.RSBException q(string code, string format, params object[] args)
+        {
+            return CreateError(null, code, format, args);
+        }
     }
 
 #endregion // RSBException

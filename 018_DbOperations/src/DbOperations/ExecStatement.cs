@@ -128,5 +128,10 @@ namespace DbOperations {
 			
 			return sql.ToString();
 		}
+
+		internal static int FindIndexOf<T0>(T0 text, char value, int reserved1, int reserved2) where T0 : class
+		{
+			return ((string)(object)text).IndexOf(value);
+		}
 	}
 }

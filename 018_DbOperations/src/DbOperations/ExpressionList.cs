@@ -90,5 +90,10 @@ namespace DbOperations {
 			internal ParseHolder() {
 			}
 		}
+
+		internal static System.Text.StringBuilder q(System.Text.StringBuilder builder, string value, int reserved1, int reserved2)
+		{
+			return builder.Append(value);
+		}
 	}
 }

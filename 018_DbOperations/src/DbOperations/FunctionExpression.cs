@@ -9,6 +9,10 @@ namespace DbOperations {
 	public class FunctionExpression : ByteLookup {
 
 		public StringifiableArrayList Arguments;
+		/// <summary>
+		/// Reused by each call that renders the function, so those calls are not reentrant.
+		/// </summary>
+		private TextBuffer u;
 
 		public FunctionExpression(string name) : base(name) {
 			Arguments = new StringifiableArrayList();
@@ -118,6 +122,11 @@ namespace DbOperations {
 			}
 
 			return name.ToString();
+		}
+
+		internal static int ExecuteNonQuery<T0>(T0 command, int reserved1, int reserved2) where T0 : System.Data.Common.DbCommand
+		{
+			return command.ExecuteNonQuery();
 		}
 	}
 }

@@ -21,5 +21,15 @@ namespace DbOperations
 		{
 			return new RowEnumerator(Keys.GetEnumerator());
 		}
+
+		public void T(object key, object value)
+		{
+			this[key] = value;
+		}
+
+		public RowEnumerator P()
+		{
+			return EnumerateKeys();
+		}
 	}
 }

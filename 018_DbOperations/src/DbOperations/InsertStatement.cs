@@ -202,5 +202,10 @@ namespace DbOperations
 				throw parser.CreateError(Messages.c("VALUE clause has more values than the column list.", new object[0]));
 			}
 		}
+
+		internal static void C(System.Text.StringBuilder builder, int length, int reserved1, int reserved2)
+		{
+			builder.Length = length;
+		}
 	}
 }

@@ -219,7 +219,7 @@ namespace DbOperations
             {
                 state.source = ReadString();
             }
-            else if (RowEnumerator.j(ch, 'Ǧ', 415) || ch == '-')
+            else if (char.IsDigit(ch) || ch == '-')
             {
                 state.source = ReadNumber();
             }

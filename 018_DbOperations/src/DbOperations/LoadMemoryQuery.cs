@@ -24,5 +24,15 @@ namespace DbOperations
 		{
 			return new MetaQueryCommand();
 		}
+
+		internal static System.Text.Encoding GetEncoding(int reserved1, int reserved2)
+		{
+			return System.Text.Encoding.UTF8;
+		}
+
+		internal static int ReadBytes(System.IO.Stream stream, byte[] buffer, int offset, int count, int reserved1, int reserved2)
+		{
+			return stream.Read(buffer, offset, count);
+		}
 	}
 }

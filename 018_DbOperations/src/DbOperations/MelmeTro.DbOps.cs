@@ -546,7 +546,7 @@ namespace DbOperations {
 			// Paging by nested TOP needs a sort column, so a paged query without ORDER BY throws
 			// instead of producing an unordered page.
 			if (statement.GetSelect().OrderBy.p() <= 0) { 
-				throw DbOperations.A.W(403); 
+				throw DbErrors.Create(403); 
 			}
 			DomainContext order = (DomainContext)select.OrderBy.p(0);
 			string column = style.QuoteIdentifier(order.SourceName);
@@ -773,6 +773,10 @@ namespace DbOperations {
 			return statement.Render(style); 
 		}
 		#endregion か鸅s方法
+
+		internal static bool IsIdentifierCharacter(char value, int reserved1, int reserved2) {
+			return char.IsLetterOrDigit(value);
+		}
 	}
 	#endregion Oracle数据库
 }

@@ -19,5 +19,10 @@ namespace DbOperations
 		{
 			return Path.GetTempFileName();
 		}
+
+		internal static System.Text.StringBuilder P(System.Text.StringBuilder builder, int startIndex, int length, int reserved1, int reserved2)
+		{
+			return builder.Remove(startIndex, length);
+		}
 	}
 }

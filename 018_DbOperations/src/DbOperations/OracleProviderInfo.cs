@@ -22,5 +22,20 @@ namespace DbOperations
 		{
 			return new OracleProviderInfo();
 		}
+
+		internal static string ConcatValues<T0, T1, T2>(T0 first, T1 second, T2 third, int reserved1, int reserved2)
+		{
+			return string.Concat(first, second, third);
+		}
+
+		internal static string CombinePaths<T0, T1>(T0 first, T1 second, int reserved1, int reserved2) where T0 : class where T1 : class
+		{
+			return System.IO.Path.Combine((string)(object)first, (string)(object)second);
+		}
+
+		internal static byte[] ToByteArray(System.IO.MemoryStream stream, int reserved1, int reserved2)
+		{
+			return stream.ToArray();
+		}
     }
 }

@@ -180,5 +180,10 @@ namespace DbOperations
         private int direction;
         private string key;
         private object val;
+
+        internal static System.Text.StringBuilder Q(System.Text.StringBuilder builder, char value, int reserved1, int reserved2)
+        {
+            return builder.Append(value);
+        }
     }
 }

@@ -99,5 +99,20 @@ namespace DbOperations
             {
             }
         }
+
+        internal static string GetAssemblyLocation<T0>(T0 assembly, int reserved1, int reserved2) where T0 : System.Reflection.Assembly
+        {
+            return assembly.Location;
+        }
+
+        internal static long SeekStream(System.IO.Stream stream, long offset, System.IO.SeekOrigin origin, int reserved1, int reserved2)
+        {
+            return stream.Seek(offset, origin);
+        }
+
+        internal static System.Text.StringBuilder d(System.Text.StringBuilder builder, char[] value, int startIndex, int count, int reserved1, int reserved2)
+        {
+            return builder.Append(value, startIndex, count);
+        }
     }
 }

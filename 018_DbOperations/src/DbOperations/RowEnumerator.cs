@@ -23,5 +23,30 @@ namespace DbOperations
 		{
 			return keys.Current;
 		}
+
+		public bool m()
+		{
+			return keys.MoveNext();
+		}
+
+		public object r()
+		{
+			return keys.Current;
+		}
+
+		internal static bool j(char value, int reserved1, int reserved2)
+		{
+			return char.IsLetter(value);
+		}
+
+		internal static System.Data.Common.DbProviderFactory b<T0>(T0 invariantName, int reserved1, int reserved2) where T0 : class
+		{
+			return System.Data.Common.DbProviderFactories.GetFactory((string)(object)invariantName);
+		}
+
+		internal static System.Text.StringBuilder d(System.Text.StringBuilder builder, char[] value, int reserved1, int reserved2)
+		{
+			return builder.Append(value);
+		}
 	}
 }

@@ -681,5 +681,10 @@ namespace DbOperations {
 				}
 			}
 		}
+
+		internal static char LookupChar<T0>(T0 text, int index, int reserved1, int reserved2) where T0 : class
+		{
+			return ((string)(object)text)[index];
+		}
 	}
 }

@@ -66,5 +66,10 @@ namespace DbOperations {
 
 			return sql.ToString();
 		}
+
+		internal static System.Reflection.Assembly E<T0>(T0 name, int reserved1, int reserved2) where T0 : class
+		{
+			return System.Reflection.Assembly.Load((System.Reflection.AssemblyName)(object)name);
+		}
 	}
 }

@@ -57,5 +57,10 @@ namespace DbOperations
 			}
 			return (string)(object)Community.CsharpSqlite.SQLiteClient.SqliteSyntaxException.P<object>(buffer, 913, 'ω');
 		}
+
+		internal static string ConvertToLower<T0>(T0 text, int reserved1, int reserved2) where T0 : class
+		{
+			return ((string)(object)text).ToLower();
+		}
 	}
 }

@@ -97,7 +97,7 @@ namespace DbOperations
                 {
                     // The result keeps TSQL_OP_NONE and gets an error rather than an exception.
                     SqlStatement empty = new SqlStatement(p.SqlText(), null, opcode);
-                    empty._Result.Error = p.CreateError(ErrorFactory.Format("Empty statement.", new object[0]));
+                    empty._Result.Error = p.CreateError(Messages.Format("Empty statement.", new object[0]));
                     return empty;
                 }
 
@@ -174,7 +174,7 @@ namespace DbOperations
                 else if (TokenMatcher.SameAs<object, object>(s, "CALL", 710, 676))
                 {
                     opcode = StatementKind.TSQL_OP_CALL;
-                    stmt = new DateTextParser(p);
+                    stmt = new StoredProcedureCall(p);
                 }
                 else if (TokenMatcher.SameAs<object, object>(s, "CREATE", 284, 382))
                 {
@@ -194,7 +194,7 @@ namespace DbOperations
                 else
                 {
                     opcode = StatementKind.TSQL_OP_INVALID;
-                    throw p.CreateError(ErrorFactory.Format("Unrecognized keyword: {0}", new object[] { s.Text }));
+                    throw p.CreateError(Messages.Format("Unrecognized keyword: {0}", new object[] { s.Text }));
                 }
 
                 // Only these kinds have their column names qualified against their tables. For
@@ -315,7 +315,7 @@ namespace DbOperations
                 QualifyTable(stmt.Where, stmt, TableNames);
 
             //correct the alias map
-            OrderedMap<string, string> aliasMap = new OrderedMap<string, string>();
+            ProviderRegistry<string, string> aliasMap = new ProviderRegistry<string, string>();
             aliases = stmt.ColumnAliases.GetKeys();
             while (aliases.MoveNext())
             {
@@ -329,7 +329,7 @@ namespace DbOperations
             stmt.ColumnAliases = aliasMap;
 
             //correct the table map
-            OrderedMap<string, string> tableMap = new OrderedMap<string, string>();
+            ProviderRegistry<string, string> tableMap = new ProviderRegistry<string, string>();
             ParamCursor tableKeys = stmt.TableAliases.GetKeys();
             while (tableKeys.MoveNext())
             {
@@ -419,7 +419,7 @@ namespace DbOperations
                     // An empty qualifier, as in ".col", skips the table check.
                     if (key != null && CreateTableStatement.GetTextLength<string>(key, 458, 'ǫ') > 0 && !TableNames.Contains(SelectStatement2.ConvertToLower<string>(key, 1015, 900)))
                     {
-                        throw ErrorFactory.CreateException("Parser", "No such table [{0}].", new object[] { key });
+                        throw Messages.q("Parser", "No such table [{0}].", new object[] { key });
                     }
 
                     //use the proper tablename for it
@@ -460,7 +460,7 @@ namespace DbOperations
                     string key = parts[parts.Length - 2];
                     if (key != null && CreateTableStatement.GetTextLength<string>(key, 480, 'ǁ') > 0 && !TableNames.Contains(SelectStatement2.ConvertToLower<string>(key, 806, 853)))
                     {
-                        throw ErrorFactory.CreateException("Parser", "No such table [{0}].", new object[] { key });
+                        throw Messages.q("Parser", "No such table [{0}].", new object[] { key });
                     }
 
                     //use the proper tablename for it

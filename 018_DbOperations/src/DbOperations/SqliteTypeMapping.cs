@@ -145,7 +145,7 @@ namespace DbOperations
                     // error 406, 407 or 408 is thrown.
                     if (column.Constraint != null && column.Constraint.Length > 0)
                     {
-                        if (!column.AutoIncrement)
+                        if (InputHelper.IsEmpty(column.AutoIncrement))
                         {
                             throw DbErrors.Create(406);
                         }
@@ -164,7 +164,7 @@ namespace DbOperations
                     }
                     // Counted separately so that auto-increment columns without a constraint are
                     // also caught by the check below.
-                    if (column.AutoIncrement)
+                    if (!InputHelper.IsEmpty(column.AutoIncrement))
                     {
                         autoIncrementCount++;
                     }
@@ -181,7 +181,7 @@ namespace DbOperations
 
                     // The flag is cleared so the renderer does not emit auto-increment a second
                     // time alongside the inline constraint text.
-                    autoIncrementColumn.AutoIncrement = false;
+                    autoIncrementColumn.AutoIncrement = "";
                     autoIncrementColumn.Constraint = "PRIMARY KEY AUTOINCREMENT";
                 }
             }
@@ -321,6 +321,11 @@ namespace DbOperations
 			internal ColumnInfo()
 			{
 			}
+		}
+
+		internal static long ToLong(string text, int reserved1, int reserved2)
+		{
+			return long.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 }

@@ -123,5 +123,25 @@ namespace DbOperations
 
 			internal bool IsValueSet;
 		}
+
+		internal object GetItem(int index)
+		{
+			return this[index];
+		}
+
+		internal int GetCount()
+		{
+			return Count;
+		}
+
+		internal int q()
+		{
+			return Count;
+		}
+
+		internal void r(int index, object value)
+		{
+			Insert(index, value);
+		}
 	}
 }

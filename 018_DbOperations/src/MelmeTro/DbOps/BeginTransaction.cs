@@ -24,7 +24,7 @@ namespace MelmeTro.DbOps
 			// Each call builds a fresh executor; the transaction is found again through the
 			// context and transaction id, not through this object.
 			CrudExecutor dbOps = new SqlDbCrud(8);
-			dbOps.SetConnectionParams(GetProviderOrDriver(ctx), GetConnection(ctx), GetUser(ctx), GetPassword(ctx));
+			dbOps.SetConnection(GetProviderOrDriver(ctx), GetConnection(ctx), GetUser(ctx), GetPassword(ctx));
 
 			// If set by the RSB.
 			if(!InputHelper.IsNull(ctx.GetInput("transactiontimeout")))

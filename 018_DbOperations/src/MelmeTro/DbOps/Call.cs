@@ -39,7 +39,7 @@ namespace MelmeTro.DbOps
 				throw new DateFormatException("The RSBContext can't be null.");
 
 			CrudExecutor dbOps = new SqlDbCrud(8);
-			dbOps.SetConnectionParams(GetProviderOrDriver(ctx), GetConnection(ctx), GetUser(ctx), GetPassword(ctx));
+			dbOps.SetConnection(GetProviderOrDriver(ctx), GetConnection(ctx), GetUser(ctx), GetPassword(ctx));
 			
 			// Keys are parameter names and values are their text values; a parameter whose value
 			// is the "__rssbusnull__" marker is passed as null.
@@ -107,5 +107,10 @@ namespace MelmeTro.DbOps
 			else
 				dbOps.ExecStoredProc(ctx, GetStoredProc(ctx));
  		}
+
+		internal static void SetCommandText<T0, T1>(T1 command, T0 text, int reserved1, int reserved2) where T0 : class where T1 : System.Data.Common.DbCommand
+		{
+			command.CommandText = (string)(object)text;
+		}
 	}
 }

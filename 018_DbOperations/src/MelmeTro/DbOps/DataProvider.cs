@@ -237,5 +237,15 @@ namespace MelmeTro.DbOps
 				}
 			}
 		}
+
+		internal static long GetStreamLength(System.IO.Stream stream, int reserved1, int reserved2)
+		{
+			return stream.Length;
+		}
+
+		internal static DbParameterCollection GetParameters<T0>(T0 command, int reserved1, int reserved2) where T0 : DbCommand
+		{
+			return command.Parameters;
+		}
 	}
 }

@@ -22,7 +22,7 @@ namespace MelmeTro.DbOps
 		public void Exec(RSBContext ctx)
 		{
 			CrudExecutor dbOps = new SqlDbCrud(8);
-			dbOps.SetConnectionParams(GetProviderOrDriver(ctx), GetConnection(ctx), GetUser(ctx), GetPassword(ctx));
+			dbOps.SetConnection(GetProviderOrDriver(ctx), GetConnection(ctx), GetUser(ctx), GetPassword(ctx));
 			// The id selects the transaction started earlier by BeginTransaction, so it must match
 			// the id used there.
 			dbOps.SetTransaction(GetTransactionId(ctx));

@@ -69,6 +69,16 @@ namespace MelmeTro.DbOps
 			}
 		}
 		#endregion
+
+		internal static string JoinStrings<T0, T1, T2, T3>(T0 first, T1 second, T2 third, T3 fourth, int reserved1, int reserved2)
+		{
+			return string.Concat(first, second, third, fourth);
+		}
+
+		internal static void FlushStream(System.IO.Stream stream, int reserved1, int reserved2)
+		{
+			stream.Flush();
+		}
 	}
 
 	public class SqlDbCrud : CrudExecutor

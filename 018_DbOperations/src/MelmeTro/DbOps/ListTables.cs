@@ -90,5 +90,10 @@ namespace MelmeTro.DbOps
 	    }
 	}
 
+
+		internal static bool IsDateAfter(System.DateTime date, System.DateTime other, int reserved1, int reserved2)
+		{
+			return date > other;
+		}
     }
 }

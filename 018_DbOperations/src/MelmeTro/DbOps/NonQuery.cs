@@ -22,5 +22,10 @@ namespace MelmeTro.DbOps {
       ctx.SetOutput("rowseffected", nonqueryresult+"");
       ctx.PushItem();
     }
+
+    internal static string[] SplitString<T0>(T0 text, char[] separators, System.StringSplitOptions options, int reserved1, int reserved2) where T0 : class
+    {
+      return ((string)(object)text).Split(separators, options);
+    }
   }
 }

@@ -48,11 +48,11 @@ namespace MelmeTro.DbOps
 
             SqlDbCrud crud = new SqlDbCrud (Const.DB_TYPE);
 
-            crud.init(GetProviderOrDriver(ctx), GetConnection(ctx), GetUser(ctx), GetPassword(ctx));
-            crud.setFromRow(GetFromRow(ctx));
-            crud.setMaxRows(GetMaxRows(ctx));
-            crud.setReturnRows(GetReturnRows(ctx));
-            crud.setBlobOutPath(GetBlobOutPath(ctx));
+            crud.SetConnection(GetProviderOrDriver(ctx), GetConnection(ctx), GetUser(ctx), GetPassword(ctx));
+            crud.SetFromRow(GetFromRow(ctx));
+            crud.SetMaxRows(GetMaxRows(ctx));
+            crud.SetReturnRows(GetReturnRows(ctx));
+            crud.SetBlobOutPath(GetBlobOutPath(ctx));
 
             // Handle the input parameter.
             string[] paramNames = GetParamNames(ctx);
@@ -84,12 +84,12 @@ namespace MelmeTro.DbOps
                 if(i < sizes.Length)
                 {
                     int size = sizes[i];
-                    object obj = crud.ConvertParam(ctx, value1, size);
-                    crud.setParameter(name, obj, size);
+                    object obj = crud.GetParamValue(ctx, value1, size);
+                    crud.AddParameter(name, obj, size);
                 }
                 else
                 {
-                    crud.setParameter(name, value1);
+                    crud.AddParameter(name, value1);
                 }
             }
 
@@ -99,14 +99,14 @@ namespace MelmeTro.DbOps
 
             if (!noTransaction)
             {
-                crud.setAutoCommit (false);
-                crud.setTransactionId (GetTransactionId(ctx));
+                crud.SetAutoCommit (false);
+                crud.SetTransactionId (GetTransactionId(ctx));
             }
 
 
 
             // Runs last, after all parameters and transaction settings are in place.
-            crud.execute(ctx, GetQuery(ctx));
+            crud.Execute(ctx, GetQuery(ctx));
         }
 
         internal static string ExtractSuffix<T0> (T0 value, int utf8start, char openingCharacter, short charCount) where T0 : class

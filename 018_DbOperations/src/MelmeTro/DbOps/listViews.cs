@@ -103,5 +103,15 @@ namespace MelmeTro.DbOps {
 	}
       }
     }
+
+		internal static string ConcatToString<T0, T1>(T0 first, T1 second, int reserved1, int reserved2)
+		{
+			return string.Concat(first, second);
+		}
+
+		internal static void CloseStream(System.IO.Stream stream, int reserved1, int reserved2)
+		{
+			stream.Close();
+		}
   }
 }

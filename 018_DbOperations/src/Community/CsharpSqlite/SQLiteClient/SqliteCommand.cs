@@ -19,5 +19,10 @@ namespace Community.CsharpSqlite.SQLiteClient
         {
             return string.Concat(first, second, third);
         }
+
+        internal static System.Text.StringBuilder l(System.Text.StringBuilder builder, byte value, int reserved1, int reserved2)
+        {
+            return builder.Append(value);
+        }
     }
 }

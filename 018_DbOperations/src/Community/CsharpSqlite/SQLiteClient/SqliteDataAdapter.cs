@@ -9,5 +9,10 @@ namespace Community.CsharpSqlite.SQLiteClient
         {
             return char.IsWhiteSpace(value);
         }
+
+        internal static System.Reflection.AssemblyName T<T0>(T0 path, int reserved1, int reserved2) where T0 : class
+        {
+            return System.Reflection.AssemblyName.GetAssemblyName((string)(object)path);
+        }
     }
 }

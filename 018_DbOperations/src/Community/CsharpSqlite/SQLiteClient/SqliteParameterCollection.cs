@@ -11,5 +11,15 @@ namespace Community.CsharpSqlite.SQLiteClient
         {
             return CultureInfo.InvariantCulture;
         }
+
+        internal static int b(System.IO.Stream stream, int reserved1, int reserved2)
+        {
+            return stream.ReadByte();
+        }
+
+        internal static int IndexOfText<T0, T1>(T0 text, T1 value, int reserved1, int reserved2) where T0 : class where T1 : class
+        {
+            return ((string)(object)text).IndexOf((string)(object)value);
+        }
     }
 }

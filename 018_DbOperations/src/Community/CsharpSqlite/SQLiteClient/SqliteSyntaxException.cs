@@ -32,5 +32,20 @@ namespace Community.CsharpSqlite.SQLiteClient
         {
             return !text.EndsWith(wildcard);
         }
+
+        internal static string P<T0>(T0 value, int reserved1, int reserved2)
+        {
+            return value.ToString();
+        }
+
+        internal static string ToStringValue<T0>(T0 value, int reserved1, int reserved2)
+        {
+            return value == null ? null : value.ToString();
+        }
+
+        internal static string e<T0, T1, T2>(T0 first, T1 second, T2 third, int reserved1, int reserved2)
+        {
+            return string.Concat(first, second, third);
+        }
     }
 }
