@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.Data;
+using System.Globalization;
+using System.IO;
 using MelmeTro;
 
 namespace DbOperations
@@ -278,12 +280,21 @@ namespace DbOperations
 							string title = null;
 							for (int c = 0; c < count; c++)
 							{
-								string value = cursor.GetFieldString(c);
+								object value = cursor.GetFieldValue(c);
+								string name = cursor.GetFieldName(c);
+								if (value is byte[] && !string.IsNullOrEmpty(blobOutPath))
+								{
+									string path = Path.Combine(blobOutPath, Guid.NewGuid().ToString());
+									File.WriteAllBytes(path, (byte[])value);
+									context.SetOutput(GetPrefixDbBlob() + ":" + name, path);
+									continue;
+								}
+								string formatted = FormatValue(value);
 								if (c == 0)
 								{
-									title = value;
+									title = formatted;
 								}
-								context.SetOutput(cursor.GetFieldName(c), value);
+								context.SetOutput(name, formatted);
 							}
 							context.PushItem(title, null);
 						}
@@ -333,6 +344,27 @@ namespace DbOperations
 			}
 			Command.SetSqlText(text);
 			Command.SetCommandType(commandType);
+		}
+
+		/// <summary>
+		/// A database null is empty text, a date is written as yyyy-MM-dd HH:mm:ss.fff and binary
+		/// data as base64.
+		/// </summary>
+		private static string FormatValue(object value)
+		{
+			if (value == null || value is DBNull)
+			{
+				return "";
+			}
+			if (value is DateTime)
+			{
+				return ((DateTime)value).ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
+			}
+			if (value is byte[])
+			{
+				return Convert.ToBase64String((byte[])value);
+			}
+			return Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
 
 		private void Release()
