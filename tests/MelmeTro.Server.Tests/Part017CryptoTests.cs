@@ -1,4 +1,7 @@
 using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using QuadeRix;
 using Xunit;
 
@@ -75,5 +78,45 @@ namespace MelmeTro.Server.Tests
             Assert.True(prime.v(100, random));
             Assert.False(prime.o(new BigIntegerValue("3")).v(100, random));
         }
-    }
+            private static string Hex(byte[] bytes)
+        {
+            return BitConverter.ToString(bytes).Replace("-", "").ToLowerInvariant();
+        }
+
+        // RFC 4231 case 2 and RFC 2202 case 6 (a key longer than the block is hashed first), as
+        // S3Connection and RequestSigner sign requests.
+        [Fact]
+        public void HmacBase2GivesTheRfcKnownAnswers()
+        {
+            HashAlgorithm sha256 = SHA256.Create();
+            byte[] key = HmacBase2.NormalizeHmacKey(sha256, Encoding.ASCII.GetBytes("Jefe"));
+            Assert.Equal("5bdcc146bf60754e6a042426089575c75a003f089d2739839dec58b964ec3843",
+                Hex(HmacBase2.ComputeHmac(sha256, key, Encoding.ASCII.GetBytes("what do ya want for nothing?"))));
+
+            HashAlgorithm sha1 = SHA1.Create();
+            byte[] longKey = HmacBase2.NormalizeHmacKey(sha1, Enumerable.Repeat((byte)0xaa, 80).ToArray());
+            Assert.Equal("aa4ae5e15272d00e95705637ce8a3b55ed402112",
+                Hex(HmacBase2.ComputeHmac(sha1, longKey, Encoding.ASCII.GetBytes("Test Using Larger Than Block-Size Key - Hash Key First"))));
+        }
+
+        // RFC 2202 HMAC-MD5 cases 2 and 6, through the HMAC that HmacMd52 uses.
+        [Fact]
+        public void HmacBase3GivesTheRfcKnownAnswers()
+        {
+            HashAlgorithm md5 = MD5.Create();
+            Assert.Equal("750c783e6ab0b503eaa86e310a5db738",
+                Hex(HmacBase3.ComputeHmac(md5, HmacBase3.NormalizeKey(md5, Encoding.ASCII.GetBytes("Jefe")), Encoding.ASCII.GetBytes("what do ya want for nothing?"))));
+            Assert.Equal("6b1ab7fe4bd7bf8f0b62e6ce61b9d0cd",
+                Hex(HmacBase3.ComputeHmac(md5, HmacBase3.NormalizeKey(md5, Enumerable.Repeat((byte)0xaa, 80).ToArray()), Encoding.ASCII.GetBytes("Test Using Larger Than Block-Size Key - Hash Key First"))));
+        }
+    
+        // MD2 and SHA-3, the hashes DefaultCryptoProvider creates by name, on the served package.
+        [Fact]
+        public void Md2AndSha3GiveTheirKnownAnswers()
+        {
+            byte[] abc = Encoding.ASCII.GetBytes("abc");
+            Assert.Equal("da853b0d3f88d99b30283a69e6ded6bb", Hex(new Md2Hash().ComputeHash(abc)));
+            Assert.Equal("3a985da74fe225b2045c172d6bd390bd855f086e3e9d525b46bfe24511431532", Hex(new Sha3256Hash().ComputeHash(abc)));
+        }
+}
 }
