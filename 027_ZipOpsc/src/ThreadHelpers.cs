@@ -1,0 +1,19 @@
+namespace ZipOpsc
+{
+	/// <summary>
+	/// The small state holders that SessionConfiguration, ZipOperationBase and TransformBase keep
+	/// their flags in.
+	/// </summary>
+	internal sealed class ThreadHelpers
+	{
+		internal sealed class x
+		{
+			internal bool A;
+		}
+
+		internal sealed class DisposeState
+		{
+			internal bool IsDisposed;
+		}
+	}
+}
