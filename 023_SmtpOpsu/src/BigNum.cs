@@ -163,9 +163,9 @@ namespace SmtpOpsu
             return Mod(modulus);
         }
 
-        public BigNum j(int bits)
+        public BigNum j(int exponent)
         {
-            return new BigNum(value << bits);
+            return new BigNum(BigInteger.Pow(value, exponent));
         }
 
         public BigNum ModPow(BigNum exponent, BigNum modulus)

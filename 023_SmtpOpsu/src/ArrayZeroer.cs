@@ -1,0 +1,206 @@
+using System;
+using System.Security.Cryptography;
+
+namespace SmtpOpsu
+{
+	/// <summary>
+	/// Shared helpers of the cipher, hash and key code: algorithms by name, random bytes, key size
+	/// checks, the unsigned bytes of a BigNum and the prime search of DSA key generation. Several
+	/// helpers are called under two names.
+	/// </summary>
+	internal sealed class ArrayZeroer
+	{
+		private static readonly RandomNumberGenerator Random = RandomNumberGenerator.Create();
+
+		internal static byte[] q(int count)
+		{
+			byte[] bytes = new byte[count];
+			Random.GetBytes(bytes);
+			return bytes;
+		}
+
+		internal static byte[] CreateRandomBytes(int count)
+		{
+			return q(count);
+		}
+
+		internal static byte[] GetRandomBytes(int count)
+		{
+			return q(count);
+		}
+
+		internal static byte[] o(RandomNumberGenerator random, int count)
+		{
+			byte[] bytes = new byte[count];
+			random.GetBytes(bytes);
+			return bytes;
+		}
+
+		internal static RandomNumberGenerator o(string name)
+		{
+			return RandomNumberGenerator.Create(name);
+		}
+
+		internal static RandomNumberGenerator U(string name)
+		{
+			return o(name);
+		}
+
+		internal static void K(RandomNumberGenerator random, byte[] data)
+		{
+			random.GetBytes(data);
+		}
+
+		internal static void C(RandomNumberGenerator random, byte[] data, int offset, int count)
+		{
+			byte[] bytes = o(random, count);
+			Array.Copy(bytes, 0, data, offset, count);
+		}
+
+		/// <summary>
+		/// Fills count bytes from offset with random bytes (the padding of PKCS #1 blocks).
+		/// </summary>
+		internal static void FillRandom(byte[] data, int offset, int count)
+		{
+			C(Random, data, offset, count);
+		}
+
+		internal static void P(byte[] data, int offset, int count)
+		{
+			FillRandom(data, offset, count);
+		}
+
+		internal static HashAlgorithm i(string name)
+		{
+			return HashAlgorithm.Create(name);
+		}
+
+		internal static object Y(HashAlgorithm hash)
+		{
+			return hash.Hash;
+		}
+
+		internal static int X(HashAlgorithm hash)
+		{
+			return hash.HashSize;
+		}
+
+		internal static long X(long value, int bits)
+		{
+			return value >> bits;
+		}
+
+		internal static long v(long value, int bits)
+		{
+			return (long)((ulong)value >> bits);
+		}
+
+		internal static SymmetricAlgorithm r(string name)
+		{
+			return SymmetricAlgorithm.Create(name);
+		}
+
+		internal static SymmetricAlgorithm CreateAlgorithm(string name)
+		{
+			return r(name);
+		}
+
+		internal static void F(SymmetricAlgorithm algorithm, CipherMode mode)
+		{
+			algorithm.Mode = mode;
+		}
+
+		internal static void SetMode(SymmetricAlgorithm algorithm, CipherMode mode)
+		{
+			F(algorithm, mode);
+		}
+
+		internal static void S(SymmetricAlgorithm algorithm, PaddingMode padding)
+		{
+			algorithm.Padding = padding;
+		}
+
+		internal static void SetPadding(SymmetricAlgorithm algorithm, PaddingMode padding)
+		{
+			S(algorithm, padding);
+		}
+
+		internal static void SetEffectiveKeySize(SymmetricAlgorithm algorithm, int bits)
+		{
+			((RC2)algorithm).EffectiveKeySize = bits;
+		}
+
+		internal static bool h(KeySizes[] legalSizes, int size)
+		{
+			foreach (KeySizes sizes in legalSizes)
+			{
+				if (size >= sizes.MinSize && size <= sizes.MaxSize && (sizes.SkipSize == 0 ? size == sizes.MinSize : (size - sizes.MinSize) % sizes.SkipSize == 0))
+					return true;
+			}
+			return false;
+		}
+
+		internal static bool IsLegalKeySize(KeySizes[] legalSizes, int size)
+		{
+			return h(legalSizes, size);
+		}
+
+		internal static void N(KeySizes[] legalSizes)
+		{
+			throw new CryptographicException("Illegal key size.");
+		}
+
+		internal static void ThrowIllegalKeySize(KeySizes[] legalSizes)
+		{
+			N(legalSizes);
+		}
+
+		/// <summary>
+		/// The magnitude big-endian, without the sign byte that ToByteArray puts before a leading
+		/// byte of 0x80 or more.
+		/// </summary>
+		internal static byte[] B(BigNum value)
+		{
+			byte[] bytes = value.ToByteArray();
+			if (bytes.Length > 1 && bytes[0] == 0)
+			{
+				byte[] magnitude = new byte[bytes.Length - 1];
+				Array.Copy(bytes, 1, magnitude, 0, magnitude.Length);
+				return magnitude;
+			}
+			return bytes;
+		}
+
+		internal static byte[] GetBytes(BigNum value)
+		{
+			return B(value);
+		}
+
+		internal static byte[] e(byte[] data)
+		{
+			return (byte[])data.Clone();
+		}
+
+		/// <summary>
+		/// A probable prime p from min to max with p mod modulus == residue, searched upward from
+		/// a random start; null when none is found before max or within 4096 candidates.
+		/// </summary>
+		internal static BigNum g(BigNum min, BigNum max, BigNum residue, BigNum modulus, Random random)
+		{
+			BigNum start = min.R(new BigNum(max.t(min).P() + 8, random).z(max.t(min).R(BigNum.C)));
+			BigNum candidate = start.t(start.z(modulus)).R(residue);
+			if (candidate.ht(min) < 0)
+				candidate = candidate.R(modulus);
+			BigNum two = BigNum.O(2);
+			if (candidate.z(two).U() == 0)
+				candidate = candidate.R(modulus);
+			BigNum step = modulus.z(two).U() == 0 ? modulus : modulus.v(two);
+			for (int tries = 0; tries < 4096 && candidate.ht(max) <= 0; tries++, candidate = candidate.R(step))
+			{
+				if (candidate.U(100, random))
+					return candidate;
+			}
+			return null;
+		}
+	}
+}
