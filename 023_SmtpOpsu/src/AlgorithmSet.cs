@@ -19,7 +19,7 @@ namespace SmtpOpsu
             // Default for the certificate digest field when none is decoded.
             CertificateDigest.t = 20;
             SignatureDigest.t = 1;
-            h = 48;
+            ExpectedTag = 48;
         }
         protected internal override int Decode(byte[] data, int offset)
         {
@@ -103,7 +103,7 @@ namespace SmtpOpsu
             SignatureDigest.Encode(part as Asn1Codec);
             ((Asn1Codec)part).SetIdentifier(163);
             ((Asn1Codec)sequence).WriteEncoded((part as Asn1Codec).BuildEncoding());
-            ((Asn1Codec)sequence).SetIdentifier(h);
+            ((Asn1Codec)sequence).SetIdentifier(ExpectedTag);
             output.WriteEncoded((sequence as Asn1Codec).BuildEncoding());
         }
 

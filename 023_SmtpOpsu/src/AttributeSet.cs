@@ -4,7 +4,7 @@ namespace SmtpOpsu
 	{
 		public AttributeSet()
 		{
-			h = 49;
+			ExpectedTag = 49;
 		}
 
 		/// <summary>
@@ -23,7 +23,7 @@ namespace SmtpOpsu
 				((Pkcs12SafeBag)Frames.E(index)).Encode((Asn1Codec)codec);
 				index++;
 			}
-			(codec as Asn1Codec).SetIdentifier(h);
+			(codec as Asn1Codec).SetIdentifier(ExpectedTag);
 			writer.WriteEncoded((codec as Asn1Codec).BuildEncoding());
 		}
 

@@ -12,7 +12,7 @@ namespace SmtpOpsu
 		internal SetOfAttributeValues Token = new SetOfAttributeValues();
 		public AuthMessage()
 		{
-			h = 48;
+			ExpectedTag = 48;
 			Token.h = 160;
 		}
 		public override void Encode(Asn1Codec codec)
@@ -22,7 +22,7 @@ namespace SmtpOpsu
 			Domain.Encode(inner);
 			Scope.Encode(inner);
 			Token.Encode(inner);
-			inner.SetIdentifier(h);
+			inner.SetIdentifier(ExpectedTag);
 			codec.WriteEncoded(inner.BuildEncoding());
 		}
 		protected internal override int Decode(byte[] data, int offset)

@@ -18,7 +18,7 @@ namespace SmtpOpsu
 			Data = new ContentInfoDecoder();
 			Mac = new MacDataEncoder();
 			base.i = false;
-			h = 48;
+			ExpectedTag = 48;
 		}
 
 		public override void Encode(Asn1Codec writer)
@@ -32,7 +32,7 @@ namespace SmtpOpsu
 			{
 				Mac.Encode(codec as Asn1Codec);
 			}
-			((Asn1Codec)codec).SetIdentifier(h);
+			((Asn1Codec)codec).SetIdentifier(ExpectedTag);
 			writer.WriteEncoded(((Asn1Codec)codec).BuildEncoding());
 		}
 

@@ -9,7 +9,7 @@ namespace SmtpOpsu
     {
         public BufferFrame()
         {
-            h = 22;
+            ExpectedTag = 22;
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace SmtpOpsu
             Version.Encode((Asn1Codec)c);
             Attributes.Encode((Asn1Codec)c);
             this.PublicKey.Encode(c as Asn1Codec);
-            ((Asn1Codec)c).SetIdentifier(h);
+            ((Asn1Codec)c).SetIdentifier(ExpectedTag);
             a.WriteEncoded(((Asn1Codec)c).BuildEncoding());
         }
 

@@ -4,7 +4,7 @@ namespace SmtpOpsu
 	{
 		public ContentInfoSet()
 		{
-			h = 48;
+			ExpectedTag = 48;
 		}
 
 		/// <summary>
@@ -23,7 +23,7 @@ namespace SmtpOpsu
 				((ContentInfoDecoder)Frames.E(index)).Encode((Asn1Codec)codec);
 				index++;
 			}
-			(codec as Asn1Codec).SetIdentifier(h);
+			(codec as Asn1Codec).SetIdentifier(ExpectedTag);
 			writer.WriteEncoded((codec as Asn1Codec).BuildEncoding());
 		}
 

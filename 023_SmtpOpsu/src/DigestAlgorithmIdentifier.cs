@@ -20,7 +20,7 @@ namespace SmtpOpsu
         public DigestAlgorithmIdentifier()
             : base()
         {
-            h = 48;
+            ExpectedTag = 48;
             HashAlgorithm.Identifier.D = "1.3.14.3.2.26";
         }
 
@@ -85,7 +85,7 @@ namespace SmtpOpsu
                 (d as Asn1Codec).SetIdentifier(162);
                 (c as Asn1Codec).WriteEncoded(((Asn1Codec)d).BuildEncoding());
             }
-            (c as Asn1Codec).SetIdentifier(h);
+            (c as Asn1Codec).SetIdentifier(ExpectedTag);
             a.WriteEncoded((c as Asn1Codec).BuildEncoding());
         }
 

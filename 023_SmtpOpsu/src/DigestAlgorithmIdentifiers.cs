@@ -11,7 +11,7 @@ namespace SmtpOpsu
     {
         public DigestAlgorithmIdentifiers()
         {
-            h = 49;
+            ExpectedTag = 49;
         }
 
         public override void Encode(Asn1Codec output)
@@ -31,7 +31,7 @@ namespace SmtpOpsu
                 // Entries are written in list order.
                 index = index + 1;
             }
-            (set as Asn1Codec).SetIdentifier(h);
+            (set as Asn1Codec).SetIdentifier(ExpectedTag);
             output.WriteEncoded((set as Asn1Codec).BuildEncoding());
         }
 

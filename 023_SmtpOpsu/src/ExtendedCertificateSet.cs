@@ -11,7 +11,7 @@ namespace SmtpOpsu
         internal ValueFrame SignerSet = new ValueFrame();
         public ExtendedCertificateSet()
         {
-            h = 48;
+            ExpectedTag = 48;
         }
 
         public override void Encode(Asn1Codec output)
@@ -20,7 +20,7 @@ namespace SmtpOpsu
             CertificateSet.Encode((Asn1Codec)sequence);
             this.RevocationSet.Encode((Asn1Codec)sequence);
             SignerSet.Encode((Asn1Codec)sequence);
-            ((Asn1Codec)sequence).SetIdentifier(h);
+            ((Asn1Codec)sequence).SetIdentifier(ExpectedTag);
             output.WriteEncoded(((Asn1Codec)sequence).BuildEncoding());
         }
 

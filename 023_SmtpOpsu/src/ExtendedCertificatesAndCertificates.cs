@@ -13,7 +13,7 @@ namespace SmtpOpsu
     {
         public ExtendedCertificatesAndCertificates()
         {
-            h = 49;
+            ExpectedTag = 49;
         }
 
         public override void Encode(Asn1Codec output)
@@ -34,7 +34,7 @@ namespace SmtpOpsu
                 ((ExtendedCertificateOrCertificate)Frames.E(index)).Encode(set as Asn1Codec);
                 index = index + 1;
             }
-            (set as Asn1Codec).SetIdentifier(h);
+            (set as Asn1Codec).SetIdentifier(ExpectedTag);
             output.WriteEncoded((set as Asn1Codec).BuildEncoding());
         }
 

@@ -25,7 +25,7 @@ internal sealed class ExtensionListEncoder : FrameStream {
       }
       ((ExtensionSequence)Frames.ItemAt(i)).Encode(vData);
     }
-    vData.SetIdentifier(Tag);
+    vData.SetIdentifier(ExpectedTag);
     data.WriteEncoded(vData.BuildEncoding());
   }
 

@@ -32,7 +32,7 @@ internal sealed class ExtensionSequence : AsnElement {
         CriticalFlag.Encode(vData);
       }
     Value.Encode(vData);
-    vData.SetIdentifier(Tag);
+    vData.SetIdentifier(ExpectedTag);
     data.WriteEncoded(vData.BuildEncoding());
   }
 #pragma warning disable

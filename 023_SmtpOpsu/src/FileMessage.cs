@@ -11,14 +11,14 @@ namespace SmtpOpsu
 		internal BuilderCharReader Value = new BuilderCharReader();
 		public FileMessage()
 		{
-			h = 48;
+			ExpectedTag = 48;
 		}
 		public override void Encode(Asn1Codec codec)
 		{
 			Asn1Codec inner = new Asn1Codec();
 			Label.Encode(inner);
 			Value.Encode(inner);
-			inner.SetIdentifier(h);
+			inner.SetIdentifier(ExpectedTag);
 			codec.WriteEncoded(inner.BuildEncoding());
 		}
 		protected internal override int Decode(byte[] data, int offset)

@@ -25,7 +25,7 @@ namespace SmtpOpsu
             progress = new QueuedMessageFilter.RetryState();
             progress.attempts = 0;
             Frames = new ExtendedArrayList();
-            h = 49;
+            ExpectedTag = 49;
         }
 
         public void AddFrame(AsnElement frame)

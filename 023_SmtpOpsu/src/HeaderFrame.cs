@@ -7,12 +7,12 @@ namespace SmtpOpsu
     {
         public HeaderFrame()
         {
-            h = 12;
+            ExpectedTag = 12;
         }
 
         public override void Encode(Asn1Codec codec)
         {
-            codec.WriteTaggedBytes(qc, h);
+            codec.WriteTaggedBytes(qc, ExpectedTag);
         }
     }
 }

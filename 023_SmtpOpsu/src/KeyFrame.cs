@@ -13,12 +13,12 @@ namespace SmtpOpsu
         /// </summary>
         public KeyFrame()
         {
-            h = 4;
+            ExpectedTag = 4;
         }
 
         public KeyFrame(byte[] data)
         {
-            h = 4;
+            ExpectedTag = 4;
             qc = data;
         }
 
@@ -28,7 +28,7 @@ namespace SmtpOpsu
         /// </summary>
         public override void Encode(Asn1Codec codec)
         {
-            codec.WriteTaggedBytes(qc, h);
+            codec.WriteTaggedBytes(qc, ExpectedTag);
         }
 
         /// <summary>

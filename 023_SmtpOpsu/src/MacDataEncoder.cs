@@ -17,7 +17,7 @@ namespace SmtpOpsu
 
 		public MacDataEncoder()
 		{
-			h = 48;
+			ExpectedTag = 48;
 		}
 
 		public override void Encode(Asn1Codec writer)
@@ -31,7 +31,7 @@ namespace SmtpOpsu
 			{
 				Iterations.Encode(codec as Asn1Codec);
 			}
-			(codec as Asn1Codec).SetIdentifier(h);
+			(codec as Asn1Codec).SetIdentifier(ExpectedTag);
 			writer.WriteEncoded(((Asn1Codec)codec).BuildEncoding());
 		}
 

@@ -11,13 +11,13 @@ namespace SmtpOpsu
         public OptionalTaggedValue()
             : base()
         {
-            h = 160;
+            ExpectedTag = 160;
         }
 
         public OptionalTaggedValue(int a)
             : base()
         {
-            h = a;
+            ExpectedTag = a;
         }
 
         public override void Encode(Asn1Codec a)
@@ -25,7 +25,7 @@ namespace SmtpOpsu
             object c = new Asn1Codec();
             {
                 this.Wrapped.Encode(c as Asn1Codec);
-                ((Asn1Codec)c).SetIdentifier(h);
+                ((Asn1Codec)c).SetIdentifier(ExpectedTag);
                 a.WriteEncoded(((Asn1Codec)c).BuildEncoding());
             }
         }

@@ -20,7 +20,7 @@ internal sealed class OtherName : AsnElement {
     Asn1Codec vData = new Asn1Codec();
     ObjectId.Encode(vData);
     Content.Encode(vData);
-    vData.SetIdentifier(Tag);
+    vData.SetIdentifier(ExpectedTag);
     data.WriteEncoded(vData.BuildEncoding());
   }
 

@@ -10,14 +10,14 @@ namespace SmtpOpsu
 		internal BuilderCharReader RightItem = new BuilderCharReader();
 		public PairMessage()
 		{
-			h = 48;
+			ExpectedTag = 48;
 		}
 		public override void Encode(Asn1Codec codec)
 		{
 			Asn1Codec inner = new Asn1Codec();
 			LeftItem.Encode(inner);
 			RightItem.Encode(inner);
-			inner.SetIdentifier(h);
+			inner.SetIdentifier(ExpectedTag);
 			codec.WriteEncoded(inner.BuildEncoding());
 		}
 		protected internal override int Decode(byte[] data, int offset)

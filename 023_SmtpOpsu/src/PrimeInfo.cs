@@ -11,7 +11,7 @@ namespace SmtpOpsu
 		internal IntegerField CoefficientValue = new IntegerField();
 		public PrimeInfo()
 		{
-			h = 48;
+			ExpectedTag = 48;
 		}
 		public override void Encode(Asn1Codec codec)
 		{
@@ -19,7 +19,7 @@ namespace SmtpOpsu
 			PrimeValue.Encode(inner);
 			ExponentValue.Encode(inner);
 			CoefficientValue.Encode(inner);
-			inner.SetIdentifier(h);
+			inner.SetIdentifier(ExpectedTag);
 			codec.WriteEncoded(inner.BuildEncoding());
 		}
 		protected internal override int Decode(byte[] data, int offset)

@@ -6,7 +6,7 @@ namespace SmtpOpsu
 	{
 		public PrimeInfoList()
 		{
-			h = 48;
+			ExpectedTag = 48;
 		}
 		public override void Encode(Asn1Codec codec)
 		{
@@ -19,7 +19,7 @@ namespace SmtpOpsu
 				}
 				((PrimeInfo)Frames.ItemAt(index)).Encode(inner);
 			}
-			inner.SetIdentifier(h);
+			inner.SetIdentifier(ExpectedTag);
 			codec.WriteEncoded(inner.BuildEncoding());
 		}
 		

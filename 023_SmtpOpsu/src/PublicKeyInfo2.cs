@@ -17,7 +17,7 @@ namespace SmtpOpsu
         public PublicKeyInfo2()
             : base()
         {
-            h = 48;
+            ExpectedTag = 48;
             KeyBits = new DataContentInfo();
             KeyBits.r(128);
         }
@@ -25,7 +25,7 @@ namespace SmtpOpsu
         public PublicKeyInfo2(ContextArgs a)
             : base()
         {
-            h = 48;
+            ExpectedTag = 48;
             KeyBits = new DataContentInfo(a);
             KeyBits.r(160);
         }
@@ -36,7 +36,7 @@ namespace SmtpOpsu
             this.Algorithm.Encode((Asn1Codec)c);
             KeyParameters.Encode(c as Asn1Codec);
             KeyBits.Encode((Asn1Codec)c);
-            ((Asn1Codec)c).SetIdentifier(h);
+            ((Asn1Codec)c).SetIdentifier(ExpectedTag);
             a.WriteEncoded((c as Asn1Codec).BuildEncoding());
         }
 

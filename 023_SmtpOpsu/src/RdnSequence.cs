@@ -30,7 +30,7 @@ namespace SmtpOpsu
                 ((RelativeDistinguishedName)Frames.E(i_0)).Encode((Asn1Codec)c);
                 i_0++;
             }
-            (c as Asn1Codec).SetIdentifier(h);
+            (c as Asn1Codec).SetIdentifier(ExpectedTag);
             a.WriteEncoded((c as Asn1Codec).BuildEncoding());
         }
 

@@ -13,7 +13,7 @@ namespace SmtpOpsu
         internal FlagField Trailer = new FlagField();
         public RecipientInfoSet()
         {
-            h = 48;
+            ExpectedTag = 48;
         }
 
         public override void Encode(Asn1Codec output)
@@ -22,7 +22,7 @@ namespace SmtpOpsu
             Header.Encode((Asn1Codec)sequence);
             Body.Encode(sequence as Asn1Codec);
             Trailer.Encode((Asn1Codec)sequence);
-            (sequence as Asn1Codec).SetIdentifier(h);
+            (sequence as Asn1Codec).SetIdentifier(ExpectedTag);
             output.WriteEncoded(((Asn1Codec)sequence).BuildEncoding());
         }
 

@@ -6,7 +6,7 @@ namespace SmtpOpsu
 	{
 		public SafeContentsSet()
 		{
-			h = 48;
+			ExpectedTag = 48;
 		}
 
 		/// <summary>
@@ -26,7 +26,7 @@ namespace SmtpOpsu
 				((Pkcs12Bag)Frames.E(index)).Encode((Asn1Codec)codec);
 				index++;
 			}
-			((Asn1Codec)codec).SetIdentifier(h);
+			((Asn1Codec)codec).SetIdentifier(ExpectedTag);
 			writer.WriteEncoded(((Asn1Codec)codec).BuildEncoding());
 		}
 

@@ -31,7 +31,7 @@ namespace SmtpOpsu
                 ((ContentTypeInfo)Frames.E(i_0)).Encode(c as Asn1Codec);
                 i_0++;
             }
-            ((Asn1Codec)c).SetIdentifier(h);
+            ((Asn1Codec)c).SetIdentifier(ExpectedTag);
             a.WriteEncoded((c as Asn1Codec).BuildEncoding());
         }
 

@@ -19,7 +19,7 @@ namespace SmtpOpsu
             Identifier = new AsnBase();
             Parameters = new AsnElement();
             base.F = false;
-            h = 48;
+            ExpectedTag = 48;
             Parameters.o(false);
             Parameters.N(true);
         }
@@ -32,7 +32,7 @@ namespace SmtpOpsu
             {
                 Parameters.Encode((Asn1Codec)c);
             }
-            (c as Asn1Codec).SetIdentifier(h);
+            (c as Asn1Codec).SetIdentifier(ExpectedTag);
             a.WriteEncoded((c as Asn1Codec).BuildEncoding());
         }
 

@@ -18,7 +18,7 @@ namespace SmtpOpsu
         public SignedFieldSet()
             : base()
         {
-            h = 48;
+            ExpectedTag = 48;
         }
 
         public override void Encode(Asn1Codec a)
@@ -26,7 +26,7 @@ namespace SmtpOpsu
             object c = new Asn1Codec();
             OptionalRdnPart.Encode(c as Asn1Codec);
             CloneHelper.Encode((Asn1Codec)c);
-            (c as Asn1Codec).SetIdentifier(h);
+            (c as Asn1Codec).SetIdentifier(ExpectedTag);
             a.WriteEncoded((c as Asn1Codec).BuildEncoding());
         }
 

@@ -56,7 +56,7 @@ namespace SmtpOpsu
       unsignedChecked = false;
       // 48 is the DER identifier for a constructed SEQUENCE. 160 and 161 are the context-specific
       // constructed tags [0] and [1].
-      Tag = 48;
+      ExpectedTag = 48;
       Attributes.SetPresent(false);
       UnsignedAttributes.SetPresent(false);
       Attributes.Tag = 160;
@@ -88,7 +88,7 @@ namespace SmtpOpsu
         UnsignedAttributes.SetImplicitTag(161);
         UnsignedAttributes.Encode(inner);
       }
-      inner.SetIdentifier(Tag);
+      inner.SetIdentifier(ExpectedTag);
       writer.WriteEncoded(inner.BuildEncoding());
     }
 
@@ -165,7 +165,7 @@ namespace SmtpOpsu
     public SignerInfos()
     {
       // 49 is the DER identifier for a constructed SET, which holds the signer entries.
-      Tag = 49;
+      ExpectedTag = 49;
     }
 
     /// <summary>
@@ -182,7 +182,7 @@ namespace SmtpOpsu
           throw new SmtpException(222, "Type validation error in SignerInfos.");
         info.Encode(inner);
       }
-      inner.SetIdentifier(Tag);
+      inner.SetIdentifier(ExpectedTag);
       writer.WriteEncoded(inner.BuildEncoding());
     }
 
@@ -230,7 +230,7 @@ namespace SmtpOpsu
       SignerInfos = new SignerInfos();
       OptionalRead = false;
       crlsChecked.IsSet = false;
-      Tag = 48;
+      ExpectedTag = 48;
       Certificates.Tag = 160;
       Crls.SetPresent(false);
     }
@@ -251,7 +251,7 @@ namespace SmtpOpsu
       OptionalRead = false;
       crlsChecked.IsSet = false;
       Content = new ContentInfoDecoder(args);
-      Tag = 48;
+      ExpectedTag = 48;
       Certificates.Tag = 160;
       Crls.SetPresent(false);
     }
@@ -280,7 +280,7 @@ namespace SmtpOpsu
         Crls.Encode(inner);
       }
       SignerInfos.Encode(inner);
-      inner.SetIdentifier(Tag);
+      inner.SetIdentifier(ExpectedTag);
       writer.WriteEncoded(inner.BuildEncoding());
     }
 
@@ -370,7 +370,7 @@ namespace SmtpOpsu
 
     public CertificateChoice()
     {
-      Tag = 48;
+      ExpectedTag = 48;
     }
 
     public override void Encode(Asn1Codec writer)
@@ -378,7 +378,7 @@ namespace SmtpOpsu
       Asn1Codec inner = new Asn1Codec();
       CertificateBody.Encode(inner);
       Loader.Encode(inner);
-      inner.SetIdentifier(Tag);
+      inner.SetIdentifier(ExpectedTag);
       writer.WriteEncoded(inner.BuildEncoding());
     }
 
@@ -458,7 +458,7 @@ namespace SmtpOpsu
 
     public CertificateList()
     {
-      Tag = 48;
+      ExpectedTag = 48;
     }
 
     /// <summary>
@@ -467,7 +467,7 @@ namespace SmtpOpsu
     /// </summary>
     public CertificateList(ContextArgs args)
     {
-      Tag = 48;
+      ExpectedTag = 48;
       Content = new ContentInfoDecoder(args);
     }
 
@@ -477,7 +477,7 @@ namespace SmtpOpsu
       Version.Encode(inner);
       Writer.Encode(inner);
       Content.Encode(inner);
-      inner.SetIdentifier(Tag);
+      inner.SetIdentifier(ExpectedTag);
       writer.WriteEncoded(inner.BuildEncoding());
     }
 
@@ -507,7 +507,7 @@ namespace SmtpOpsu
 
     public ContentInfo()
     {
-      Tag = 48;
+      ExpectedTag = 48;
     }
 
     public override void Encode(Asn1Codec writer)
@@ -515,7 +515,7 @@ namespace SmtpOpsu
       Asn1Codec inner = new Asn1Codec();
       Version.Encode(inner);
       Payload.Encode(inner);
-      inner.SetIdentifier(Tag);
+      inner.SetIdentifier(ExpectedTag);
       writer.WriteEncoded(inner.BuildEncoding());
     }
 

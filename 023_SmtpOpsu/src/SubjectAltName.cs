@@ -20,10 +20,10 @@ internal sealed class SubjectAltName : AsnElement {
 
   public override void Encode(Asn1Codec data) {
     Asn1Codec vData = new Asn1Codec();
-    vData.SetIdentifier(Tag);
+    vData.SetIdentifier(ExpectedTag);
     // Only the context number is kept, for example tag 130 gives 2.
-    TagNumber = Tag & 15;
-    switch ((Tag & 15)) {
+    TagNumber = ExpectedTag & 15;
+    switch ((ExpectedTag & 15)) {
       case 1:
       case 2:
       case 6:
@@ -43,7 +43,7 @@ internal sealed class SubjectAltName : AsnElement {
         break;
       // Other names (0) can be read but not written.
       default:
-        throw new SmtpException("SubjectAltName:" + Convert.ToString(Tag) + " not supported.");
+        throw new SmtpException("SubjectAltName:" + Convert.ToString(ExpectedTag) + " not supported.");
     }
 
     data.WriteEncoded(vData.BuildEncoding());
@@ -81,7 +81,7 @@ internal sealed class SubjectAltName : AsnElement {
         break;
     }
     // For an unsupported kind tempObj stays null, so the next line fails.
-    Tag = newTagType | 128;
+    ExpectedTag = newTagType | 128;
 
     tempObj.SetTag(GetTagType(data, count));
     count = tempObj.ReadFrom(data, count);

@@ -25,7 +25,7 @@ internal sealed class SubjectAltNameListEncoder : FrameStream {
       }
       ((SubjectAltName)Frames.ItemAt(i)).Encode(vData);
     }
-    vData.SetIdentifier(Tag);
+    vData.SetIdentifier(ExpectedTag);
     data.WriteEncoded(vData.BuildEncoding());
   }
 

@@ -34,7 +34,7 @@ namespace SmtpOpsu
                 ((TbsCertificate)Frames.E(i_0)).Encode(c as Asn1Codec);
                 i_0++;
             }
-            (c as Asn1Codec).SetIdentifier(h);
+            (c as Asn1Codec).SetIdentifier(ExpectedTag);
             a.WriteEncoded(((Asn1Codec)c).BuildEncoding());
         }
 

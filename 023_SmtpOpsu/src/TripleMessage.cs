@@ -10,7 +10,7 @@ namespace SmtpOpsu
 		internal BuilderCharReader ThirdItem = new BuilderCharReader();
 		public TripleMessage()
 		{
-			h = 48;
+			ExpectedTag = 48;
 		}
 		public override void Encode(Asn1Codec codec)
 		{
@@ -18,7 +18,7 @@ namespace SmtpOpsu
 			FirstItem.Encode(inner);
 			SecondItem.Encode(inner);
 			ThirdItem.Encode(inner);
-			inner.SetIdentifier(h);
+			inner.SetIdentifier(ExpectedTag);
 			codec.WriteEncoded(inner.BuildEncoding());
 		}
 		protected internal override int Decode(byte[] data, int offset)

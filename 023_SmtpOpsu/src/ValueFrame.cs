@@ -4,12 +4,12 @@ namespace SmtpOpsu
     {
         public ValueFrame()
         {
-            h = 3;
+            ExpectedTag = 3;
         }
 
         public ValueFrame(byte[] data)
         {
-            h = 3;
+            ExpectedTag = 3;
             qc = data;
         }
 
@@ -19,7 +19,7 @@ namespace SmtpOpsu
         /// </summary>
         public override void Encode(Asn1Codec codec)
         {
-            codec.WriteBitString(qc, h);
+            codec.WriteBitString(qc, ExpectedTag);
         }
 
         /// <summary>
