@@ -210,118 +210,118 @@ namespace SmtpOpsu {
 
       // Each key is handled in both directions: when W() is true the current value is returned as
       // text, otherwise the value from cfg is stored. Unknown keys fall through to the base class.
-      if (cfg.G("CertValidityTime")) {
-        if (cfg.W()) {
+      if (cfg.NameEquals("CertValidityTime")) {
+        if (cfg.IsBare()) {
           str = GenericValues.V<object, object>("", this.GetValidityDays(), 245, '\u00EB');
         } else {
-          this.SetValidityDays(cfg.s());
+          this.SetValidityDays(cfg.AsInt());
         }
       }
-      else if (cfg.G("CertValidityOffset")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("CertValidityOffset")) {
+        if (cfg.IsBare()) {
           str = GenericValues.V<object, object>("", this.validityOffset, 712, '\u02D6');
         } else {
-          this.validityOffset = cfg.s();
+          this.validityOffset = cfg.AsInt();
         }
       }
-      else if (cfg.G("CertKeyLength")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("CertKeyLength")) {
+        if (cfg.IsBare()) {
           str = GenericValues.V<object, object>("", this.GetStringValue(), 80, 'N');
         } else {
-          this.SetKeyLength(cfg.s());
+          this.SetKeyLength(cfg.AsInt());
         }
       }
-      else if (cfg.G("CSP")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("CSP")) {
+        if (cfg.IsBare()) {
           str = this.GetCsp();
         } else {
-          this.SetCsp(cfg.N());
+          this.SetCsp(cfg.GetValueText());
         }
       }
-      else if (cfg.G("CertKeyType")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("CertKeyType")) {
+        if (cfg.IsBare()) {
           str = GenericValues.V<object, object>("", this.GetKeyType(), 752, '\u02EE');
         } else {
-          this.SetKeyType(cfg.s());
+          this.SetKeyType(cfg.AsInt());
         }
       }
-      else if (cfg.G("CertFriendlyName")) {
+      else if (cfg.NameEquals("CertFriendlyName")) {
         // CertFriendlyName is read-only here; setting it does nothing, and reading it with no
         // certificate returns an empty string.
-        if (cfg.W() && this.certificate != null) {
+        if (cfg.IsBare() && this.certificate != null) {
           str = this.certificate.GetSerialNumber();
         }
       }
-      else if (cfg.G("CertificateOutputFormat")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("CertificateOutputFormat")) {
+        if (cfg.IsBare()) {
           str = CertificateCodec.JoinWithSeparator(this.certificateOutputFormats, "|");
         } else {
           // Formats are '|'-separated, and empty entries are dropped when split.
-          this.certificateOutputFormats = CertificateCodec.SplitTextIgnoreEmpty(cfg.N(), "|", true);
+          this.certificateOutputFormats = CertificateCodec.SplitTextIgnoreEmpty(cfg.GetValueText(), "|", true);
         }
       }
-      else if (cfg.G("ExportFormat")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("ExportFormat")) {
+        if (cfg.IsBare()) {
           str = CertificateCodec.JoinWithSeparator(this.exportFormats, "|");
         } else {
-          this.exportFormats = CertificateCodec.SplitTextIgnoreEmpty(cfg.N(), "|", true);
+          this.exportFormats = CertificateCodec.SplitTextIgnoreEmpty(cfg.GetValueText(), "|", true);
         }
       }
-      else if (cfg.G("CertComment")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("CertComment")) {
+        if (cfg.IsBare()) {
           str = this.comment;
         } else {
           object newComment;
 
-          newComment = cfg.N();
+          newComment = cfg.GetValueText();
           this.comment = newComment as string;
         }
       }
-      else if (cfg.G("ImportCertAction")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("ImportCertAction")) {
+        if (cfg.IsBare()) {
           str = GenericValues.V<object, object>("", this.importCertAction, 1014, '\u03E8');
         } else {
-          this.importCertAction = cfg.s();
+          this.importCertAction = cfg.AsInt();
         }
       }
-      else if (cfg.G("CertSignatureAlgorithm")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("CertSignatureAlgorithm")) {
+        if (cfg.IsBare()) {
           str = this.GetSignatureAlgorithm();
         } else {
-          this.ApplyConfigString(cfg.N());
+          this.ApplyConfigString(cfg.GetValueText());
         }
       }
-      else if (cfg.G("ReplaceKey")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("ReplaceKey")) {
+        if (cfg.IsBare()) {
           str = GenericValues.V<object, object>("", this.replaceKey, 837, '\u035B');
         } else {
           bool newReplaceKey;
 
-          newReplaceKey = cfg.r();
+          newReplaceKey = cfg.AsBool();
           this.replaceKey = newReplaceKey;
         }
       }
-      else if (cfg.G("KeyFormat")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("KeyFormat")) {
+        if (cfg.IsBare()) {
           str = GenericValues.V<object, object>("", CertificateFormatter.xz, 536, '\u0206');
         } else {
           // KeyFormat is a static field on CertificateFormatter, so setting it affects every
           // instance.
-          CertificateFormatter.xz = cfg.s();
+          CertificateFormatter.xz = cfg.AsInt();
         }
       }
-      else if (cfg.G("RequestSubjectAltNames")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("RequestSubjectAltNames")) {
+        if (cfg.IsBare()) {
           str = this.requestSubjectAltNames;
         } else {
           object altNames;
 
-          altNames = cfg.j();
+          altNames = cfg.GetRawValue();
           this.requestSubjectAltNames = altNames as string;
         }
       }
-      else if (cfg.G("CertUsageFlags")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("CertUsageFlags")) {
+        if (cfg.IsBare()) {
           str = this.certificate == null ? "0" : GenericValues.V<object, object>("", this.certificate.GetKeyUsageFlags(), 871, '\u0379');
         } else if (this.certificate != null) {
           // The read-only flag is forced on for the update and restored afterwards in finally, so
@@ -329,53 +329,53 @@ namespace SmtpOpsu {
           bool original = this.certificate.IsReadOnly();
           try {
             this.certificate.SetReadOnly(true);
-            this.certificate.SetKeyUsageFlags(cfg.s());
+            this.certificate.SetKeyUsageFlags(cfg.AsInt());
           } finally {
             this.certificate.SetReadOnly(original);
           }
         }
       }
-      else if (cfg.G("CertUsage")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("CertUsage")) {
+        if (cfg.IsBare()) {
           str = this.certificate == null ? "" : this.certificate.GetKeyUsages();
         } else if (this.certificate != null) {
           bool original = this.certificate.IsReadOnly();
           try {
             this.certificate.SetReadOnly(true);
-            this.certificate.SetKeyUsages(cfg.N());
+            this.certificate.SetKeyUsages(cfg.GetValueText());
           } finally {
             this.certificate.SetReadOnly(original);
           }
         }
       }
-      else if (cfg.G("SubjectAltNames")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("SubjectAltNames")) {
+        if (cfg.IsBare()) {
           str = this.certificate == null ? "" : this.certificate.GetSubjectAlternativeName();
         } else if (this.certificate != null) {
           bool original = this.certificate.IsReadOnly();
           try {
             this.certificate.SetReadOnly(true);
-            this.certificate.SetSubjectAlternativeName(cfg.N());
+            this.certificate.SetSubjectAlternativeName(cfg.GetValueText());
           } finally {
             this.certificate.SetReadOnly(original);
           }
         }
       }
-      else if (cfg.G("CertIsGenerated") && cfg.W()) {
+      else if (cfg.NameEquals("CertIsGenerated") && cfg.IsBare()) {
         str = GenericValues.V<object, object>("", (this.certificate != null && this.certificate.IsArchived()), 1016, '\u03E6');
       }
-      else if (cfg.G("ExportedCert")) {
+      else if (cfg.NameEquals("ExportedCert")) {
         // ExportedCert is returned for reads and writes alike. ASCII-only content is transformed
         // before decoding; other bytes are decoded as they are.
         str = CertificateCodec.DecodeAsciiOrLatin(CertificateCodec.IsAsciiOnly(this.exportedCert) ? CertificateCodec.TransformBytes(8, this.exportedCert) : this.exportedCert);
       }
-      else if (cfg.G("CACertFilePaths")) {
-        if (cfg.W()) {
+      else if (cfg.NameEquals("CACertFilePaths")) {
+        if (cfg.IsBare()) {
           str = this.caFilePaths;
         } else {
           object paths;
 
-          paths = cfg.j();
+          paths = cfg.GetRawValue();
           this.caFilePaths = paths as string;
         }
       } else {

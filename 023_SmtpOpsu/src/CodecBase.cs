@@ -309,60 +309,60 @@ namespace SmtpOpsu
 		/// </summary>
 		protected internal virtual string ApplyConfig(ConfigSource a)
 		{
-			if (a.G("UsePlatformSecurityAPI"))
+			if (a.NameEquals("UsePlatformSecurityAPI"))
 			{
-				if (a.W())
+				if (a.IsBare())
 				{
 					return GenericValues.V<object, object>("", (object)CodecBase.UsePlatformSecurityApi, 430, 'ư');
 				}
-				CodecBase.SetPlatformSecurity(a.r());
+				CodecBase.SetPlatformSecurity(a.AsBool());
 			}
-			else if (a.G("UseInternalSecurityAPI") || a.G("UseManagedSecurityAPI"))
+			else if (a.NameEquals("UseInternalSecurityAPI") || a.NameEquals("UseManagedSecurityAPI"))
 			{
-				if (a.W())
+				if (a.IsBare())
 				{
 					return GenericValues.V<object, object>("", (object)!CodecBase.UsePlatformSecurityApi, 363, 'ŵ');
 				}
 				// These names are the inverse of UsePlatformSecurityAPI, so their values are
 				// negated both when read and when set.
-				CodecBase.SetPlatformSecurity(!a.r());
+				CodecBase.SetPlatformSecurity(!a.AsBool());
 			}
-			else if (a.G("UseFIPSCompliantAPI"))
+			else if (a.NameEquals("UseFIPSCompliantAPI"))
 			{
-				if (a.W())
+				if (a.IsBare())
 				{
 					return GenericValues.V<object, object>("", (object)CodecBase.UseFipsCompliantApi, 893, 'ͣ');
 				}
-				CodecBase.UseFipsCompliantApi = a.r();
+				CodecBase.UseFipsCompliantApi = a.AsBool();
 				Cy.R(CodecBase.UseFipsCompliantApi);
 			}
-			else if (a.G("CryptoProvider"))
+			else if (a.NameEquals("CryptoProvider"))
 			{
-				if (a.W())
+				if (a.IsBare())
 				{
 					return Cy.W().b();
 				}
-				Cy.M(a.N());
+				Cy.M(a.GetValueText());
 			}
-			else if (a.G("charset") || a.G("encoding"))
+			else if (a.NameEquals("charset") || a.NameEquals("encoding"))
 			{
-				if (a.W())
+				if (a.IsBare())
 				{
 					return this.GetStringValue();
 				}
-				this.SetStringValue(a.j());
+				this.SetStringValue(a.GetRawValue());
 			}
-			else if (a.G("charsetmode"))
+			else if (a.NameEquals("charsetmode"))
 			{
-				if (a.W())
+				if (a.IsBare())
 				{
 					return GenericValues.V<object, object>("", (object)this.GetIntValue(), 811, '̵');
 				}
-				this.SetIntValue(a.s());
+				this.SetIntValue(a.AsInt());
 			}
 			else
 			{
-				throw new SmtpException(202, "Unknown config property name \"" + a.P() + "\".");
+				throw new SmtpException(202, "Unknown config property name \"" + a.GetName() + "\".");
 			}
 			return "";
 		}

@@ -177,6 +177,11 @@ sealed class ConfigSource
 		}
 	}
 
+	internal static void D<T0>(T0 a, int c, int d) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+	{
+		a.GenerateKey();
+	}
+
 	public long AsLong()
 	{
 		string text = value.ToLower().Trim();

@@ -144,74 +144,74 @@ namespace SmtpOpsu {
             this.threadUICulture = value;
         }
         protected internal override string ApplyConfig(ConfigSource setting) {
-            if (setting.IsNamed("AbsoluteTimeout")) {
-                if (setting.IsQuery()) {
+            if (setting.NameEquals("AbsoluteTimeout")) {
+                if (setting.IsBare()) {
                     return GenericValues.Concat<object, object>("", (object)GetAbsoluteTimeout(), 573, 'ȣ');
                 }
-                this.SetAbsoluteTimeout(setting.GetBool());
+                this.SetAbsoluteTimeout(setting.AsBool());
             }
-            else if (setting.IsNamed("UseMasterThread")) {
-                if (setting.IsQuery()) {
+            else if (setting.NameEquals("UseMasterThread")) {
+                if (setting.IsBare()) {
                     return GenericValues.Concat<object, object>("", (object)this.GetUseMasterThread(), 316, 'Ģ');
                 }
-                this.SetUseMasterThread(setting.GetBool());
+                this.SetUseMasterThread(setting.AsBool());
             }
-            else if (setting.IsNamed("SynchronizeEvents")) {
-                if (setting.IsQuery()) {
+            else if (setting.NameEquals("SynchronizeEvents")) {
+                if (setting.IsBare()) {
                     return GenericValues.Concat<object, object>("", (object)this.IsWindowsPlatform(), 768, '̞');
                 }
-                this.SetSynchronizeEvents(setting.GetBool());
+                this.SetSynchronizeEvents(setting.AsBool());
             }
-            else if (setting.IsNamed("TimeoutInMilliseconds")) {
-                if (setting.IsQuery()) {
+            else if (setting.NameEquals("TimeoutInMilliseconds")) {
+                if (setting.IsBare()) {
                     return GenericValues.Concat<object, object>("", (object)(this.TimeoutScale == 1), 60, '"');
                 }
                 // TimeoutScale converts Retries into milliseconds: 1 when the option is on, so
                 // Retries count milliseconds, and 1000 otherwise, so Retries count seconds.
-                this.TimeoutScale = setting.GetBool() ? 1 : 1000;
+                this.TimeoutScale = setting.AsBool() ? 1 : 1000;
             }
-            else if (setting.IsNamed("GuiAvailable")) {
-                if (setting.IsQuery()) {
+            else if (setting.NameEquals("GuiAvailable")) {
+                if (setting.IsBare()) {
                     return GenericValues.Concat<object, object>("", (object)CanReuse(), 263, 'ę');
                 }
-                this.SetLegacyFlag(setting.GetBool());
+                this.SetLegacyFlag(setting.AsBool());
             }
-            else if (setting.IsNamed("RecordToFile")) {
-                if (setting.IsQuery()) {
+            else if (setting.NameEquals("RecordToFile")) {
+                if (setting.IsBare()) {
                     return this.ThrowPendingErrors();
                 }
-                this.SetRecordFile(setting.GetString());
+                this.SetRecordFile(setting.GetValueText());
             }
-            else if (setting.IsNamed("RecordToString")) {
-                if (setting.IsQuery()) {
+            else if (setting.NameEquals("RecordToString")) {
+                if (setting.IsBare()) {
                     return (this.RecordBuffer == null ? "" : CertificateCodec.DecodeDefault(this.RecordBuffer.ToArray()));
                 }
                 // Any value other than "on", compared without regard to case, switches string
                 // recording off and discards what was recorded.
-                if (CertificateCodec.EqualsIgnoreCase(setting.GetValue(), "on")) {
+                if (CertificateCodec.EqualsIgnoreCase(setting.GetValueText(), "on")) {
                     this.RecordBuffer = new ByteBuffer();
                 }
                 else {
                     this.RecordBuffer = null;
                 }
             }
-            else if (setting.IsNamed("UseCustomAWTEventQueue")) {
-                if (setting.IsQuery()) {
+            else if (setting.NameEquals("UseCustomAWTEventQueue")) {
+                if (setting.IsBare()) {
                     return GenericValues.Concat<object, object>("", (object)GetUseCustomEventQueue(), 305, 'į');
                 }
-                this.SetUseCustomEventQueue(setting.GetBool());
+                this.SetUseCustomEventQueue(setting.AsBool());
             }
-            else if (setting.IsNamed("ThreadCulture")) {
-                if (setting.IsQuery()) {
+            else if (setting.NameEquals("ThreadCulture")) {
+                if (setting.IsBare()) {
                     return this.GetThreadCulture();
                 }
-                this.ApplyConfigString(setting.GetString());
+                this.ApplyConfigString(setting.GetValueText());
             }
-            else if (setting.IsNamed("ThreadUICulture")) {
-                if (setting.IsQuery()) {
+            else if (setting.NameEquals("ThreadUICulture")) {
+                if (setting.IsBare()) {
                     return this.GetEncodingMode();
                 }
-                this.SetThreadUICulture(setting.GetString());
+                this.SetThreadUICulture(setting.GetValueText());
             }
             else {
                 return base.ApplyConfig(setting);

@@ -413,83 +413,83 @@ namespace SmtpOpsu
         {
             int nIndex;
 
-            if (changingproperty.G("CurrentDirectory"))
+            if (changingproperty.NameEquals("CurrentDirectory"))
             {
-                if (changingproperty.W())
+                if (changingproperty.IsBare())
                 {
                     return GetCurrentDirectory();
                 }
-                SetCurrentDirectory(changingproperty.N());
+                SetCurrentDirectory(changingproperty.GetValueText());
             }
-            else if (changingproperty.G("TempFilePath"))
+            else if (changingproperty.NameEquals("TempFilePath"))
             {
-                if (changingproperty.W())
+                if (changingproperty.IsBare())
                 {
                     return GetTempFilePath();
                 }
-                SetTempFilePath(changingproperty.N());
+                SetTempFilePath(changingproperty.GetValueText());
             }
-            else if (changingproperty.G("OuterMimeContentType"))
+            else if (changingproperty.NameEquals("OuterMimeContentType"))
             {
-                if (changingproperty.W())
+                if (changingproperty.IsBare())
                 {
                     return GetOuterMimeContentType();
                 }
-                SetOuterMimeContentType(changingproperty.N());
+                SetOuterMimeContentType(changingproperty.GetValueText());
             }
-            else if (changingproperty.G("OverrideFilename"))
+            else if (changingproperty.NameEquals("OverrideFilename"))
             {
-                if (changingproperty.W())
+                if (changingproperty.IsBare())
                 {
                     return "" + GetOverrideFilename();
                 }
-                SetOverrideFilename(changingproperty.r());
+                SetOverrideFilename(changingproperty.AsBool());
             }
-            else if (changingproperty.G("AttachmentType"))
+            else if (changingproperty.NameEquals("AttachmentType"))
             {
-                nIndex = changingproperty.y();
-                if (changingproperty.W())
+                nIndex = changingproperty.ReadCount();
+                if (changingproperty.IsBare())
                 {
                     return ((AttachmentPart)bccList.ItemAt(nIndex)).s();
                 }
-                ((AttachmentPart)bccList.ItemAt(nIndex)).B(changingproperty.N());
+                ((AttachmentPart)bccList.ItemAt(nIndex)).B(changingproperty.GetValueText());
             }
-            else if (changingproperty.G("MessageTextEncoding"))
+            else if (changingproperty.NameEquals("MessageTextEncoding"))
             {
-                if (changingproperty.W())
+                if (changingproperty.IsBare())
                 {
                     return "" + m_nMessageTextEncoding;
                 }
-                m_nMessageTextEncoding = changingproperty.s();
+                m_nMessageTextEncoding = changingproperty.AsInt();
             }
-            else if (changingproperty.G("MessageHeadersString") && changingproperty.W())
+            else if (changingproperty.NameEquals("MessageHeadersString") && changingproperty.IsBare())
             {
                 return GetMessageText();
             }
-            else if (changingproperty.G("TransferText") && changingproperty.W())
+            else if (changingproperty.NameEquals("TransferText") && changingproperty.IsBare())
             {
                 return CertificateCodec.DecodeAsciiOrLatin(m_abyAttachmentData);
             }
-            else if (changingproperty.G("HTMLComments"))
+            else if (changingproperty.NameEquals("HTMLComments"))
             {
                 return m_hyperlinkParser.ApplyConfig(changingproperty);
             }
-            else if (changingproperty.G("UseTempFile"))
+            else if (changingproperty.NameEquals("UseTempFile"))
             {
-                if (changingproperty.W())
+                if (changingproperty.IsBare())
                 {
                     return "" + GetStreamLength();
                 }
-                SetUseTempFile(changingproperty.r());
+                SetUseTempFile(changingproperty.AsBool());
             }
-            else if (changingproperty.G("AttachmentEncoding"))
+            else if (changingproperty.NameEquals("AttachmentEncoding"))
             {
-                nIndex = changingproperty.y();
-                if (changingproperty.W())
+                nIndex = changingproperty.ReadCount();
+                if (changingproperty.IsBare())
                 {
                     return "" + ((AttachmentPart)bccList.ItemAt(nIndex)).B();
                 }
-                ((AttachmentPart)bccList.ItemAt(nIndex)).M(changingproperty.s());
+                ((AttachmentPart)bccList.ItemAt(nIndex)).M(changingproperty.AsInt());
             }
             else
             {

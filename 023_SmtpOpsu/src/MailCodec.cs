@@ -122,73 +122,73 @@ namespace SmtpOpsu
 			IsWindowsPlatform();
 		}
 
-		protected internal override string ApplyConfig(ConfigReader config)
+		protected internal override string ApplyConfig(ConfigSource config)
 		{
-			if (config.G("MaxFileSize"))
+			if (config.NameEquals("MaxFileSize"))
 			{
-				if (config.W())
+				if (config.IsBare())
 					return "" + GetUseMasterThread();
-				SetDataSize(config.G());
+				SetDataSize(config.NameEquals());
 			}
-			else if (config.G("HMACKey"))
+			else if (config.NameEquals("HMACKey"))
 			{
-				if (config.W())
+				if (config.IsBare())
 					return ThrowInterrupted();
-				ApplyConfigString(config.N());
+				ApplyConfigString(config.GetValueText());
 			}
-			else if (config.G("HMACAlgorithm"))
+			else if (config.NameEquals("HMACAlgorithm"))
 			{
-				if (config.W())
+				if (config.IsBare())
 					return GetHmacAlgorithm();
-				SetHmacAlgorithm(config.N());
+				SetHmacAlgorithm(config.GetValueText());
 			}
-			else if (config.G("Base64LineLength"))
+			else if (config.NameEquals("Base64LineLength"))
 			{
-				if (config.W())
+				if (config.IsBare())
 					return "" + GetEncodingMode();
-				SetLineLength(config.s());
+				SetLineLength(config.AsInt());
 			}
-			else if (config.G("Base64LineBreak"))
+			else if (config.NameEquals("Base64LineBreak"))
 			{
-				if (config.W())
+				if (config.IsBare())
 					return "" + GetBase64LineBreak();
-				SetBase64LineBreak(config.r());
+				SetBase64LineBreak(config.AsBool());
 			}
-			else if (config.G("UseModifiedUTF7"))
+			else if (config.NameEquals("UseModifiedUTF7"))
 			{
-				if (config.W())
+				if (config.IsBare())
 					return "" + GetUseModifiedUtf7();
-				SetUseModifiedUtf7(config.r());
+				SetUseModifiedUtf7(config.AsBool());
 			}
-			else if (config.G("UseExtendedHexBase32"))
+			else if (config.NameEquals("UseExtendedHexBase32"))
 			{
-				if (config.W())
+				if (config.IsBare())
 					return "" + GetUseExtendedHexBase32();
-				SetUseExtendedHexBase32(config.r());
+				SetUseExtendedHexBase32(config.AsBool());
 			}
-			else if (config.G("RequireBase64Chars"))
+			else if (config.NameEquals("RequireBase64Chars"))
 			{
-				if (config.W())
+				if (config.IsBare())
 					return "" + GetRequireBase64Chars();
-				SetRequireBase64Chars(config.r());
+				SetRequireBase64Chars(config.AsBool());
 			}
-			else if (config.G("HandleProgress"))
+			else if (config.NameEquals("HandleProgress"))
 			{
-				if (config.W())
+				if (config.IsBare())
 					return "" + handleProgress;
-				handleProgress = config.r();
+				handleProgress = config.AsBool();
 			}
-			else if (config.G("URLUnreservedChars"))
+			else if (config.NameEquals("URLUnreservedChars"))
 			{
-				if (config.W())
+				if (config.IsBare())
 					return GetUrlUnreservedChars();
-				SetUrlUnreservedChars(config.N());
+				SetUrlUnreservedChars(config.GetValueText());
 			}
-			else if (config.G("EncodeHash"))
+			else if (config.NameEquals("EncodeHash"))
 			{
-				if (config.W())
+				if (config.IsBare())
 					return "" + options.o;
-				options.o = config.r();
+				options.o = config.AsBool();
 			}
 			else
 			{

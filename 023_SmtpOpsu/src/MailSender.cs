@@ -146,111 +146,111 @@ namespace SmtpOpsu
 			base.SetTransferMode(mode);
 		}
 
-		protected internal override string ApplySetting(ConfigReader setting)
+		protected internal override string ApplySetting(ConfigSource setting)
 		{
-			if (setting.Matches("KeepQueue"))
+			if (setting.NameEquals("KeepQueue"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return "" + settings.IsValid;
 				}
-				settings.IsValid = setting.GetBool();
+				settings.IsValid = setting.AsBool();
 			}
-			else if (setting.Matches("MaxHeaderLength"))
+			else if (setting.NameEquals("MaxHeaderLength"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return "" + GetMaxHeaderLength();
 				}
-				SetMaxHeaderLength(setting.GetInt());
+				SetMaxHeaderLength(setting.AsInt());
 			}
-			else if (setting.Matches("AllowEmptyTo"))
+			else if (setting.NameEquals("AllowEmptyTo"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return "" + GetAllowEmptyTo();
 				}
-				SetAllowEmptyTo(setting.GetBool());
+				SetAllowEmptyTo(setting.AsBool());
 			}
-			else if (setting.Matches("Hello"))
+			else if (setting.NameEquals("Hello"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return "" + GetHelloName();
 				}
-				SetHelloName(setting.GetString());
+				SetHelloName(setting.GetValueText());
 			}
-			else if (setting.Matches("StopOnBccErrors"))
+			else if (setting.NameEquals("StopOnBccErrors"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return "" + stopOnBccErrors;
 				}
-				stopOnBccErrors = setting.GetBool();
+				stopOnBccErrors = setting.AsBool();
 			}
-			else if (setting.Matches("StopOnToErrors"))
+			else if (setting.NameEquals("StopOnToErrors"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return "" + isClosing;
 				}
-				isClosing = setting.GetBool();
+				isClosing = setting.AsBool();
 			}
-			else if (setting.Matches("StopOnCcErrors"))
+			else if (setting.NameEquals("StopOnCcErrors"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return "" + stopOnCcErrors;
 				}
-				stopOnCcErrors = setting.GetBool();
+				stopOnCcErrors = setting.AsBool();
 			}
-			else if (setting.Matches("OtherHeaders"))
+			else if (setting.NameEquals("OtherHeaders"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return GetHeaders();
 				}
-				SetHeaders(setting.GetText());
+				SetHeaders(setting.GetValueText());
 			}
-			else if (setting.Matches("ReturnPath"))
+			else if (setting.NameEquals("ReturnPath"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return GetReturnPath();
 				}
-				SetReturnPath(setting.GetText());
+				SetReturnPath(setting.GetValueText());
 			}
-			else if (setting.Matches("FoldHeaders"))
+			else if (setting.NameEquals("FoldHeaders"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return "" + isEncrypted;
 				}
-				isEncrypted = setting.GetBool();
+				isEncrypted = setting.AsBool();
 			}
-			else if (setting.Matches("AuthorizationIdentity"))
+			else if (setting.NameEquals("AuthorizationIdentity"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return "" + encodingName;
 				}
-				encodingName = setting.GetString();
+				encodingName = setting.GetValueText();
 			}
-			else if (setting.Matches("MessageIdAlgorithm"))
+			else if (setting.NameEquals("MessageIdAlgorithm"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return messageIdAlgorithm;
 				}
-				messageIdAlgorithm = setting.GetString();
+				messageIdAlgorithm = setting.GetValueText();
 			}
-			else if (setting.Matches("SendRSET"))
+			else if (setting.NameEquals("SendRSET"))
 			{
-				if (setting.IsGet())
+				if (setting.IsBare())
 				{
 					return string.Concat("", sendRset);
 				}
-				sendRset = setting.GetBool();
+				sendRset = setting.AsBool();
 			}
 			else
 			{

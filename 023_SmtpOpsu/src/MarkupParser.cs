@@ -169,74 +169,74 @@ namespace SmtpOpsu
         protected internal override string ApplyConfig(ConfigSource filter)
         {
             string status;
-            if (filter.G("IgnoreBadAttributePrefixes"))
+            if (filter.NameEquals("IgnoreBadAttributePrefixes"))
             {
-                if (!filter.W())
+                if (!filter.IsBare())
                 {
-                    status = ""; SetIgnoreBadAttributePrefixes(filter.r());
+                    status = ""; SetIgnoreBadAttributePrefixes(filter.AsBool());
                 }
                 else
                 {
                     status = "" + IsMonoRuntime();
                 }
             }
-            else if (filter.G("IgnoreBadElementPrefixes"))
+            else if (filter.NameEquals("IgnoreBadElementPrefixes"))
             {
-                if (!filter.W())
+                if (!filter.IsBare())
                 {
-                    status = ""; SetIgnoreBadElementPrefixes(filter.r());
+                    status = ""; SetIgnoreBadElementPrefixes(filter.AsBool());
                 }
                 else
                 {
                     status = "" + IgnoreBadElementPrefixes();
                 }
             }
-            else if (filter.G("CacheContent"))
+            else if (filter.NameEquals("CacheContent"))
             {
-                if (!filter.W())
+                if (!filter.IsBare())
                 {
-                    status = ""; SetReportingText(filter.r());
+                    status = ""; SetReportingText(filter.AsBool());
                 }
                 else
                 {
                     status = "" + IsReportingText();
                 }
             }
-            else if (filter.G("HTMLComments"))
+            else if (filter.NameEquals("HTMLComments"))
             {
-                if (!filter.W())
+                if (!filter.IsBare())
                 {
-                    status = ""; state.IsConstructed = filter.r();
+                    status = ""; state.IsConstructed = filter.AsBool();
                 }
                 else
                 {
                     status = "" + state.IsConstructed;
                 }
             }
-            else if (filter.G("ResolveXPathOnSet"))
+            else if (filter.NameEquals("ResolveXPathOnSet"))
             {
-                if (!filter.W())
+                if (!filter.IsBare())
                 {
-                    status = ""; resolveXPathOnSet = filter.r();
+                    status = ""; resolveXPathOnSet = filter.AsBool();
                 }
                 else
                 {
                     status = "" + resolveXPathOnSet;
                 }
             }
-            else if (filter.G("CustomNamespace"))
+            else if (filter.NameEquals("CustomNamespace"))
             {
                 status = "";
-                if (!filter.W())
+                if (!filter.IsBare())
                 {
-                    AddNamespace(filter.N());
+                    AddNamespace(filter.GetValueText());
                 }
             }
-            else if (filter.G("PreserveWhitespace"))
+            else if (filter.NameEquals("PreserveWhitespace"))
             {
-                if (!filter.W())
+                if (!filter.IsBare())
                 {
-                    status = ""; base.B = filter.r();
+                    status = ""; base.B = filter.AsBool();
                 }
                 else
                 {
@@ -245,47 +245,47 @@ namespace SmtpOpsu
             }
             else
             {
-                if (filter.G("ErrorOnEmptyAttr"))
+                if (filter.NameEquals("ErrorOnEmptyAttr"))
                 {
-                    if (!filter.W())
+                    if (!filter.IsBare())
                     {
                         status = "";
-                        errorOnEmptyAttr = filter.r();
+                        errorOnEmptyAttr = filter.AsBool();
                     }
                     else
                         status = "" + errorOnEmptyAttr;
                 }
-                else if (filter.G("HasXPath") && !filter.W())
+                else if (filter.NameEquals("HasXPath") && !filter.IsBare())
                 {
-                    status = "" + HasNode(filter.N());
+                    status = "" + HasNode(filter.GetValueText());
                 }
-                else if (filter.G("CheckPendingException"))
+                else if (filter.NameEquals("CheckPendingException"))
                 {
-                    if (!filter.W())
+                    if (!filter.IsBare())
                     {
                         status = "";
-                        sj = filter.r();
+                        sj = filter.AsBool();
                     }
                     else
                         status = "" + sj;
                 }
 
-                else if (filter.G("AllowLeadingDigit"))
+                else if (filter.NameEquals("AllowLeadingDigit"))
                 {
-                    if (!filter.W())
+                    if (!filter.IsBare())
                     {
                         status = "";
-                        EnableLeadingDigits(filter.r());
+                        EnableLeadingDigits(filter.AsBool());
                     }
                     else
                         status = "" + IsLeadingDigitAllowed();
                 }
 
-                else if (filter.G("XContents") && filter.W())
+                else if (filter.NameEquals("XContents") && filter.IsBare())
                 {
                     status = IsPlatformBypassed();
                 }
-                else if (filter.G("RawText") && filter.W())
+                else if (filter.NameEquals("RawText") && filter.IsBare())
                 {
                     status = GetMarkupText();
                 }

@@ -132,123 +132,123 @@ namespace SmtpOpsu
 		/// </summary>
 		protected internal override string ApplyConfig(ConfigSource rec)
 		{
-			if (rec.G("TempFilePath"))
+			if (rec.NameEquals("TempFilePath"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					return GetTempFilePath();
 				}
 
-				SetThreadUICulture(rec.N());
+				SetThreadUICulture(rec.GetValueText());
 			}
-			else if (rec.G("MaxParts"))
+			else if (rec.NameEquals("MaxParts"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					return Convert.ToString(GetLastError());
 				}
 
-				SetMaxParts(rec.s());
+				SetMaxParts(rec.AsInt());
 			}
-			else if (rec.G("IncludeHeaders"))
+			else if (rec.NameEquals("IncludeHeaders"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					return Convert.ToString(m_boolIncludeHeaders);
 				}
 
-				m_boolIncludeHeaders = rec.r();
+				m_boolIncludeHeaders = rec.AsBool();
 			}
-			else if (rec.G("RequireVersionHeader"))
+			else if (rec.NameEquals("RequireVersionHeader"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					return Convert.ToString(m_options.isReady);
 				}
 
-				m_options.isReady = rec.r();
+				m_options.isReady = rec.AsBool();
 			}
-			else if (rec.G("DontFoldHeaders"))
+			else if (rec.NameEquals("DontFoldHeaders"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					return Convert.ToString(GetAbsoluteTimeout());
 				}
 
-				SetDontFoldHeaders(rec.r());
+				SetDontFoldHeaders(rec.AsBool());
 			}
-			else if (rec.G("FoldHeaders"))
+			else if (rec.NameEquals("FoldHeaders"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					// FoldHeaders is the inverse of DontFoldHeaders and stores the same flag.
 					return Convert.ToString(!GetAbsoluteTimeout());
 				}
 
-				SetDontFoldHeaders(!rec.r());
+				SetDontFoldHeaders(!rec.AsBool());
 			}
-			else if (rec.G("DontQuoteBoundary"))
+			else if (rec.NameEquals("DontQuoteBoundary"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					return Convert.ToString(UpdateStartTicks());
 				}
 
-				SetDontQuoteBoundary(rec.r());
+				SetDontQuoteBoundary(rec.AsBool());
 			}
-			else if (rec.G("AllowBlankLineBeforeHeaders"))
+			else if (rec.NameEquals("AllowBlankLineBeforeHeaders"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					return Convert.ToString(GetAllowBlankLineBeforeHeaders());
 				}
 
-				SetAllowBlankLineBeforeHeaders(rec.r());
+				SetAllowBlankLineBeforeHeaders(rec.AsBool());
 			}
-			else if (rec.G("IgnoreInvalidQPEncoding"))
+			else if (rec.NameEquals("IgnoreInvalidQPEncoding"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					return Convert.ToString(m_options.isStrictMode);
 				}
 
-				m_options.isStrictMode = rec.r();
+				m_options.isStrictMode = rec.AsBool();
 			}
-			else if (rec.G("AutoJapaneseCharset"))
+			else if (rec.NameEquals("AutoJapaneseCharset"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					return Convert.ToString(GetAutoJapaneseCharset());
 				}
 
-				SetAutoJapaneseCharset(rec.r());
+				SetAutoJapaneseCharset(rec.AsBool());
 			}
-			else if (rec.G("AllowMissingBoundary"))
+			else if (rec.NameEquals("AllowMissingBoundary"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					return Convert.ToString(GetStringValue());
 				}
 
-				SetManagedOnly(rec.r());
+				SetManagedOnly(rec.AsBool());
 			}
-			else if (rec.G("SanitizeFilename"))
+			else if (rec.NameEquals("SanitizeFilename"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					return Convert.ToString(IsMonoRuntime());
 				}
 
-				SetSanitizeFilename(rec.r());
+				SetSanitizeFilename(rec.AsBool());
 			}
-			else if (rec.G("AlternateCharsetNames"))
+			else if (rec.NameEquals("AlternateCharsetNames"))
 			{
-				if (rec.W())
+				if (rec.IsBare())
 				{
 					return m_options.description;
 				}
 
-				m_options.description = rec.j() as string;
+				m_options.description = rec.GetRawValue() as string;
 			}
 			else
 			{
