@@ -14,8 +14,8 @@ namespace SmtpOpsu
         internal IntegerField SignatureDigest = new IntegerField();
         public AlgorithmSet()
         {
-            DigestAlgorithm.Identifier.D = "1.3.14.3.2.26"; // SHA-1.
-            DigestAlgorithm.Parameters.N(false);
+            DigestAlgorithm.Identifier.Oid = "1.3.14.3.2.26"; // SHA-1.
+            DigestAlgorithm.Parameters.SetAllowEmpty(false);
             // Default for the certificate digest field when none is decoded.
             CertificateDigest.t = 20;
             SignatureDigest.t = 1;
@@ -31,36 +31,36 @@ namespace SmtpOpsu
             if (!skip)
             {
                 element = new AsnElement();
-                ((AsnElement)element).r(160);
+                ((AsnElement)element).SetTag(160);
                 offset = ((AsnElement)element).ReadFrom(data, offset);
-                DigestAlgorithm.v(((AsnElement)element).qc);
+                DigestAlgorithm.v(((AsnElement)element).Content);
             }
 
             skip = !(W(data, offset) == 161);
             if (!skip)
             {
                 element = new AsnElement();
-                ((AsnElement)element).r(161);
+                ((AsnElement)element).SetTag(161);
                 offset = ((AsnElement)element).ReadFrom(data, offset);
-                SignerInfo.v((element as AsnElement).qc);
+                SignerInfo.v((element as AsnElement).Content);
             }
 
             skip = !(W(data, offset) == 162);
             if (!skip)
             {
                 element = new AsnElement();
-                (element as AsnElement).r(162);
+                (element as AsnElement).SetTag(162);
                 offset = (element as AsnElement).ReadFrom(data, offset);
-                CertificateDigest.v((element as AsnElement).qc);
+                CertificateDigest.v((element as AsnElement).Content);
             }
 
             skip = !(W(data, offset) == 163);
             if (!skip)
             {
                 element = new AsnElement();
-                (element as AsnElement).r(163);
+                (element as AsnElement).SetTag(163);
                 offset = (element as AsnElement).ReadFrom(data, offset);
-                SignatureDigest.v((element as AsnElement).qc);
+                SignatureDigest.v((element as AsnElement).Content);
             }
 
             // Set even when no field was present, so an empty sequence still counts as fully
@@ -75,7 +75,7 @@ namespace SmtpOpsu
             object part;
             // Fields [0] and [1] are left out while they hold the SHA-1 default, so a
             // default-valued structure encodes without them.
-            bool skip = DigestAlgorithm == null || NodeLocation.MatchesText<string, string>(DigestAlgorithm.Identifier.D, "1.3.14.3.2.26", 926, 'Ρ');
+            bool skip = DigestAlgorithm == null || NodeLocation.MatchesText<string, string>(DigestAlgorithm.Identifier.Oid, "1.3.14.3.2.26", 926, 'Ρ');
             if (!skip)
             {
                 part = new Asn1Codec();
@@ -85,7 +85,7 @@ namespace SmtpOpsu
             }
 
             // A null SignerInfo or a null digest inside it also drops field [1].
-            skip = SignerInfo == null || SignerInfo.DigestAlgorithm == null || NodeLocation.MatchesText<string, string>(SignerInfo.DigestAlgorithm.Identifier.D, "1.3.14.3.2.26", 458, 'ǵ');
+            skip = SignerInfo == null || SignerInfo.DigestAlgorithm == null || NodeLocation.MatchesText<string, string>(SignerInfo.DigestAlgorithm.Identifier.Oid, "1.3.14.3.2.26", 458, 'ǵ');
             if (!skip)
             {
                 part = new Asn1Codec();

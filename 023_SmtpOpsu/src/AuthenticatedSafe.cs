@@ -17,7 +17,7 @@ namespace SmtpOpsu
 			Version = new VersionNumber();
 			Data = new ContentInfoDecoder();
 			Mac = new MacDataEncoder();
-			base.i = false;
+			base.HasTrailer = false;
 			ExpectedTag = 48;
 		}
 
@@ -57,7 +57,7 @@ namespace SmtpOpsu
 				{
 					// The check of what follows the contents runs once per instance; base.i
 					// remembers it was done.
-					flag = base.i;
+					flag = base.HasTrailer;
 					if (!flag)
 					{
 						// When the contents end the input, decoding stops here with no MAC and no
@@ -90,7 +90,7 @@ namespace SmtpOpsu
 			{
 				Mac.N(true);
 			}
-			base.i = true;
+			base.HasTrailer = true;
 		}
 	}
 }

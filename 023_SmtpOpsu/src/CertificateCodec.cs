@@ -890,7 +890,7 @@ namespace SmtpOpsu
 
     internal static Encoding DefaultEncoding()
     {
-      return (AsnBase.g(308, 315)) as Encoding;
+      return (AsnBase.GetTextEncoding(308, 315)) as Encoding;
     }
 
 		internal static string DecodeRangeDefault(byte[] data, int offset, int count)

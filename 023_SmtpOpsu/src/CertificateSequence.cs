@@ -23,14 +23,14 @@ namespace SmtpOpsu
         public CertificateSequence()
             : base()
         {
-            ((AsnElement)this).h = 48;
+            ((AsnElement)this).ExpectedTag = 48;
             this.PublicKey = new PublicKeyInfo2();
         }
 
         public CertificateSequence(ContextArgs a)
             : base()
         {
-            ((AsnElement)this).h = 48;
+            ((AsnElement)this).ExpectedTag = 48;
             this.PublicKey = new PublicKeyInfo2(a);
         }
 

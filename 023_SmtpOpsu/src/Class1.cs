@@ -323,16 +323,16 @@ namespace SmtpOpsu
                 {
                     object value = (attribute as Pkcs12SafeBag).AttributeValues.FrameAt(0);
 
-                    Array raw = (value as AsnElement).RawBytes;
+                    Array raw = (value as AsnElement).Content;
 
                     // local key id
-                    if (oid == "1.2.840.113549.1.9.21" && (value as AsnElement).Tag == 4)
+                    if (oid == "1.2.840.113549.1.9.21" && (value as AsnElement).ActualTag == 4)
                     {
                         return "" + CertificateCodec.ReadBigEndianInt(raw as byte[], 0, (raw as byte[]).Length);
                     }
                     
                     // friendly name
-                    if (oid == "1.2.840.113549.1.9.20" && (value as AsnElement).Tag == 30)
+                    if (oid == "1.2.840.113549.1.9.20" && (value as AsnElement).ActualTag == 30)
                     {
                         object name = CertificateCodec.DecodeTextOrThrow(raw as byte[], "UTF-16BE");
 

@@ -16,7 +16,7 @@ namespace SmtpOpsu
 
 		public ContentTypeInfo()
 		{
-			base.h = 48;
+			base.ExpectedTag = 48;
 		}
 
 		public override void Encode(Asn1Codec writer)

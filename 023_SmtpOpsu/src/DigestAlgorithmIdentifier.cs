@@ -21,7 +21,7 @@ namespace SmtpOpsu
             : base()
         {
             ExpectedTag = 48;
-            HashAlgorithm.Identifier.D = "1.3.14.3.2.26";
+            HashAlgorithm.Identifier.Oid = "1.3.14.3.2.26";
         }
 
         protected internal override void lS()
@@ -34,28 +34,28 @@ namespace SmtpOpsu
             if (flag)
             {
                 d = new AsnElement();
-                (d as AsnElement).r(160);
+                (d as AsnElement).SetTag(160);
                 c = (d as AsnElement).ReadFrom(a, c);
                 HashAlgorithm = new SignatureAlgorithm();
-                HashAlgorithm.v((d as AsnElement).qc);
+                HashAlgorithm.v((d as AsnElement).Content);
             }
             flag = W(a, c) == 161;
             if (flag)
             {
                 d = new AsnElement();
-                (d as AsnElement).r(161);
+                (d as AsnElement).SetTag(161);
                 c = ((AsnElement)d).ReadFrom(a, c);
                 EncryptionAlgorithm = new SignerInfo();
-                EncryptionAlgorithm.v((d as AsnElement).qc);
+                EncryptionAlgorithm.v((d as AsnElement).Content);
             }
             flag = W(a, c) == 162;
             if (flag)
             {
                 d = new AsnElement();
-                (d as AsnElement).r(162);
+                (d as AsnElement).SetTag(162);
                 c = ((AsnElement)d).ReadFrom(a, c);
                 KeyAlgorithm = new SignatureAlgorithm();
-                KeyAlgorithm.v((d as AsnElement).qc);
+                KeyAlgorithm.v((d as AsnElement).Content);
             }
             K = true;
             int int_0 = c;
@@ -65,14 +65,14 @@ namespace SmtpOpsu
         public override void Encode(Asn1Codec a)
         {
             object c = new Asn1Codec();
-            if (!NodeLocation.MatchesText<string, string>(HashAlgorithm.Identifier.D, "1.3.14.3.2.26", 572, 'ȃ'))
+            if (!NodeLocation.MatchesText<string, string>(HashAlgorithm.Identifier.Oid, "1.3.14.3.2.26", 572, 'ȃ'))
             {
                 object d = new Asn1Codec();
                 HashAlgorithm.Encode((Asn1Codec)d);
                 ((Asn1Codec)d).SetIdentifier(160);
                 ((Asn1Codec)c).WriteEncoded((d as Asn1Codec).BuildEncoding());
             }
-            if (!NodeLocation.MatchesText<string, string>(EncryptionAlgorithm.DigestAlgorithm.Identifier.D, "1.3.14.3.2.26", 281, 'Ħ'))
+            if (!NodeLocation.MatchesText<string, string>(EncryptionAlgorithm.DigestAlgorithm.Identifier.Oid, "1.3.14.3.2.26", 281, 'Ħ'))
             {
                 object d = new Asn1Codec();
                 EncryptionAlgorithm.Encode(d as Asn1Codec);

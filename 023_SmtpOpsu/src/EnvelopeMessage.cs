@@ -12,7 +12,7 @@ namespace SmtpOpsu
 		internal ValueFrame Footer = new ValueFrame();
 		public EnvelopeMessage()
 		{
-			base.h = 48;
+			base.ExpectedTag = 48;
 		}
 		public override void Encode(Asn1Codec codec)
 		{
@@ -20,7 +20,7 @@ namespace SmtpOpsu
 			Header.Encode(inner);
 			Body.Encode(inner);
 			Footer.Encode(inner);
-			inner.SetIdentifier(base.h);
+			inner.SetIdentifier(base.ExpectedTag);
 			codec.WriteEncoded(inner.BuildEncoding());
 		}
 		protected internal override int Decode(byte[] data, int offset)

@@ -21,14 +21,14 @@ internal sealed class ExtensionSequence : AsnElement {
     CriticalFlag = new AsnElement();
     Value = new KeyFrame();
     criticalChecked.IsSet = false;
-    base.Tag = 48;
+    base.ActualTag = 48;
     CriticalFlag.SetTag(1);
   }
 
   public override void Encode(Asn1Codec data) {
     Asn1Codec vData = new Asn1Codec();
     Identifier.Encode(vData);
-      if (CriticalFlag.IsPresent()) {
+      if (CriticalFlag.IsAllowEmpty()) {
         CriticalFlag.Encode(vData);
       }
     Value.Encode(vData);
@@ -43,7 +43,7 @@ internal sealed class ExtensionSequence : AsnElement {
   protected internal override int Decode(byte[] data, int count) {
 
     count = Identifier.ReadFrom(data, count);
-    if (!Identifier.IsValid) {
+    if (!Identifier.IsComplete) {
       return count;
     }
     if (!criticalChecked.IsSet) {
@@ -55,7 +55,7 @@ internal sealed class ExtensionSequence : AsnElement {
       CheckCriticalFlag(data, count);
     }
 
-    if (CriticalFlag.IsPresent()) {
+    if (CriticalFlag.IsAllowEmpty()) {
       count = CriticalFlag.ReadFrom(data, count);
     }
     count = Value.ReadFrom(data, count);
@@ -72,10 +72,10 @@ internal sealed class ExtensionSequence : AsnElement {
     // Tag 1 is the boolean that CriticalFlag was given in the constructor; any other tag means the
     // flag was omitted.
     if (GetTagType(data, count) == 1) {
-      CriticalFlag.SetPresent(true);
+      CriticalFlag.SetAllowEmpty(true);
     }
     else {
-      CriticalFlag.SetPresent(false);
+      CriticalFlag.SetAllowEmpty(false);
     }
     criticalChecked.IsSet = true;
   }

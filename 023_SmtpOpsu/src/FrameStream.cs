@@ -53,7 +53,7 @@ namespace SmtpOpsu
             {
                 int count = Frames.GetSize();
                 AsnElement frame;
-                if (count <= 0 || FrameAt(count - 1).K)
+                if (count <= 0 || FrameAt(count - 1).IsComplete)
                 {
                     frame = CreateFrame();
                     Frames.Add(frame);
@@ -64,16 +64,16 @@ namespace SmtpOpsu
                 }
                 // Resets the child's state before reading, both for a new child and for one being
                 // resumed.
-                frame.o(false);
+                frame.SetCheckLength(false);
                 offset = frame.ReadFrom(data, offset);
-                if (!frame.K)
+                if (!frame.IsComplete)
                 {
                     return offset;
                 }
-                frame.U();
+                frame.CaptureTag();
                 // Adds the child's header length and content length to the running total. For
                 // example, I=2 and M=5 add 7.
-                offset = AdvancePosition(frame.I + frame.M, data, offset);
+                offset = AdvancePosition(frame.HeaderLength + frame.ContentLength, data, offset);
             }
             return offset;
         }

@@ -23,7 +23,7 @@ namespace SmtpOpsu
         public override int ReadFrom(byte[] a, int c)
         {
             int result;
-            bool flag = base.K;
+            bool flag = base.IsComplete;
             if (flag)
             {
                 result = c;

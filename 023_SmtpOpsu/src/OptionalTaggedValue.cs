@@ -47,7 +47,7 @@ namespace SmtpOpsu
                     this.Wrapped = new AsnElement();
                 }
                 c = this.Wrapped.ReadFrom(a, c);
-                flag = this.Wrapped.K;
+                flag = this.Wrapped.IsComplete;
                 if (flag)
                 {
                     c = this.X(a, c);
@@ -71,7 +71,7 @@ namespace SmtpOpsu
                 this.Wrapped = d;
             }
             c = this.Wrapped.ReadFrom(a, c);
-            flag = this.Wrapped.K;
+            flag = this.Wrapped.IsComplete;
             if (flag)
             {
                 c = this.X(a, c);

@@ -13,7 +13,7 @@ internal sealed class OtherName : AsnElement {
   internal OptionalTaggedValue Content = new OptionalTaggedValue(160);
 
   public OtherName() : base () {
-    base.Tag = 48;
+    base.ActualTag = 48;
   }
 
   public override void Encode(Asn1Codec data) {
@@ -27,7 +27,7 @@ internal sealed class OtherName : AsnElement {
 #pragma warning disable
   protected internal override int Decode(byte[] data, int count) {
     count = ObjectId.ReadFrom(data, count);
-    if (!ObjectId.IsValid) {
+    if (!ObjectId.IsComplete) {
       return count;
     }
     object valueElement;
@@ -35,13 +35,13 @@ internal sealed class OtherName : AsnElement {
 
     // The parser used for the wrapped value depends on the identifier: text for the first one, raw
     // bytes for the second.
-    if (NodeLocation.MatchesText<string, string>(ObjectId.Value, "1.3.6.1.4.1.311.20.2.3", 740, '\u02DB')) {
+    if (NodeLocation.MatchesText<string, string>(ObjectId.Oid, "1.3.6.1.4.1.311.20.2.3", 740, '\u02DB')) {
       count = Content.ParseWithField(data, count, new HeaderFrame());
       if (!Content.IsValid) {
         return count;
       }
     } 
-    else if (NodeLocation.MatchesText<string, string>(ObjectId.Value, "1.3.6.1.4.1.311.25.1", 676, '\u029B')) {
+    else if (NodeLocation.MatchesText<string, string>(ObjectId.Oid, "1.3.6.1.4.1.311.25.1", 676, '\u029B')) {
       count = Content.ParseWithField(data, count, new KeyFrame());
       if (!Content.IsValid) {
         return count;
@@ -50,7 +50,7 @@ internal sealed class OtherName : AsnElement {
     else {
       // The exception is only created, never thrown, so an unknown identifier still decodes, with
       // Content left unread.
-      valueElement = new SmtpException(224, "Unrecognized Content-Type object identifier " + ObjectId.Value);
+      valueElement = new SmtpException(224, "Unrecognized Content-Type object identifier " + ObjectId.Oid);
     }
     count = this.Check(data, count);
     return count;

@@ -19,7 +19,7 @@ namespace SmtpOpsu
 			Payload = new OptionalTaggedValue(160);
 			Attributes = new AttributeSet();
 			b = false;
-			base.h = 48;
+			base.ExpectedTag = 48;
 		}
 
 		public override void Encode(Asn1Codec writer)
@@ -35,7 +35,7 @@ namespace SmtpOpsu
 				Attributes.r(49);
 				Attributes.Encode((Asn1Codec)codec);
 			}
-			((Asn1Codec)codec).SetIdentifier(base.h);
+			((Asn1Codec)codec).SetIdentifier(base.ExpectedTag);
 			writer.WriteEncoded((codec as Asn1Codec).BuildEncoding());
 		}
 

@@ -13,7 +13,7 @@ namespace SmtpOpsu
         public RdnSequence()
             : base()
         {
-            ((AsnElement)this).h = 48;
+            ((AsnElement)this).ExpectedTag = 48;
         }
 
         public override void Encode(Asn1Codec a)

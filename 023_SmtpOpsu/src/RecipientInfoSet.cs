@@ -48,7 +48,7 @@ namespace SmtpOpsu
                 else
                 {
                     offset = Trailer.ReadFrom(data, offset);
-                    complete = Trailer.K;
+                    complete = Trailer.IsComplete;
                     if (!complete)
                     {
                         result = offset;

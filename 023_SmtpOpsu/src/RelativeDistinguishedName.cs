@@ -10,7 +10,7 @@ namespace SmtpOpsu
         public RelativeDistinguishedName()
             : base()
         {
-            ((AsnElement)this).h = 49;
+            ((AsnElement)this).ExpectedTag = 49;
         }
 
         public override void Encode(Asn1Codec a)

@@ -27,7 +27,7 @@ namespace SmtpOpsu
 		private bool optionsChecked = false;
 		public SessionMessage()
 		{
-			base.h = 48;
+			base.ExpectedTag = 48;
 		}
 		public override void Encode(Asn1Codec codec)
 		{
@@ -47,7 +47,7 @@ namespace SmtpOpsu
 				Options.r(160);
 				Options.Encode(inner);
 			}
-			inner.SetIdentifier(base.h);
+			inner.SetIdentifier(base.ExpectedTag);
 			codec.WriteEncoded(inner.BuildEncoding());
 		}
 		protected internal override int Decode(byte[] data, int offset)

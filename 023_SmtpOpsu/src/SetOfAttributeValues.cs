@@ -14,7 +14,7 @@ namespace SmtpOpsu
         public SetOfAttributeValues()
             : base()
         {
-            ((AsnElement)this).h = 49;
+            ((AsnElement)this).ExpectedTag = 49;
         }
 
         public override void Encode(Asn1Codec a)

@@ -18,17 +18,17 @@ namespace SmtpOpsu
         {
             Identifier = new AsnBase();
             Parameters = new AsnElement();
-            base.F = false;
+            base.IsFinal = false;
             ExpectedTag = 48;
-            Parameters.o(false);
-            Parameters.N(true);
+            Parameters.SetCheckLength(false);
+            Parameters.SetAllowEmpty(true);
         }
 
         public override void Encode(Asn1Codec a)
         {
             object c = new Asn1Codec();
             Identifier.Encode((Asn1Codec)c);
-            if (Parameters.t())
+            if (Parameters.IsAllowEmpty())
             {
                 Parameters.Encode((Asn1Codec)c);
             }
@@ -39,39 +39,39 @@ namespace SmtpOpsu
         protected internal override int Decode(byte[] a, int c)
         {
             c = Identifier.ReadFrom(a, c);
-            bool flag = Identifier.K && (!G || c + 1 < a.Length);
+            bool flag = Identifier.IsComplete && (!G || c + 1 < a.Length);
             if (!flag)
             {
                 return c;
             }
-            if (!base.F)
+            if (!base.IsFinal)
             {
-                ApplyLengthCheck(Identifier.I + Identifier.M, a, c);
+                ApplyLengthCheck(Identifier.HeaderLength + Identifier.ContentLength, a, c);
             }
-            if (Parameters.t())
+            if (Parameters.IsAllowEmpty())
             {
-                if (NodeLocation.MatchesText<string, string>(Identifier.D, "1.2.840.113549.1.1.10", 593, 'ɮ'))
+                if (NodeLocation.MatchesText<string, string>(Identifier.Oid, "1.2.840.113549.1.1.10", 593, 'ɮ'))
                 {
                     Parameters = new AlgorithmSet();
                 }
-                else if (NodeLocation.MatchesText<string, string>(Identifier.D, "1.2.840.10045.2.1", 783, '̰'))
+                else if (NodeLocation.MatchesText<string, string>(Identifier.Oid, "1.2.840.10045.2.1", 783, '̰'))
                 {
                     Parameters = new AsnBase();
                 }
-                else if (NodeLocation.MatchesText<string, string>(Identifier.D, "1.2.840.113549.1.1.7", 593, 'ɮ'))
+                else if (NodeLocation.MatchesText<string, string>(Identifier.Oid, "1.2.840.113549.1.1.7", 593, 'ɮ'))
                 {
                     Parameters = new DigestAlgorithmIdentifier();
                 }
-                else if (NodeLocation.MatchesText<string, string>(Identifier.D, "1.2.840.113549.1.1.9", 774, '̹'))
+                else if (NodeLocation.MatchesText<string, string>(Identifier.Oid, "1.2.840.113549.1.1.9", 774, '̹'))
                 {
                     Parameters = new KeyFrame();
                 }
                 c = Parameters.ReadFrom(a, c);
-                if (!Parameters.K)
+                if (!Parameters.IsComplete)
                 {
                     return c;
                 }
-                Parameters.U();
+                Parameters.CaptureTag();
             }
             c = this.X(a, c);
             return c;
@@ -83,17 +83,17 @@ namespace SmtpOpsu
             {
                 if (W(c, d) == 0 && W(c, d + 1) == 0)
                 {
-                    Parameters.N(false);
+                    Parameters.SetAllowEmpty(false);
                 }
             }
             else
             {
                 if (a >= M)
                 {
-                    Parameters.N(false);
+                    Parameters.SetAllowEmpty(false);
                 }
             }
-            base.F = true;
+            base.IsFinal = true;
         }
 
         #endregion

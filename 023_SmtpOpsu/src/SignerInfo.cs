@@ -13,12 +13,12 @@ namespace SmtpOpsu
         internal DigestAlgorithmIdentifier2 DigestAlgorithm = new DigestAlgorithmIdentifier2();
         public SignerInfo()
         {
-            Identifier.D = "1.2.840.113549.1.1.8";
+            Identifier.Oid = "1.2.840.113549.1.1.8";
             // The digest identifier object itself becomes the parameters, so later changes to
             // DigestAlgorithm show up in the encoding.
             Parameters = this.DigestAlgorithm;
-            this.DigestAlgorithm.Parameters.N(false);
-            this.DigestAlgorithm.Identifier.D = "1.3.14.3.2.26";
+            this.DigestAlgorithm.Parameters.SetAllowEmpty(false);
+            this.DigestAlgorithm.Identifier.Oid = "1.3.14.3.2.26";
         }
 
         /// <summary>

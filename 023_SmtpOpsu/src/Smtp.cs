@@ -58,9 +58,9 @@ namespace SmtpOpsu
       // constructed tags [0] and [1].
       ExpectedTag = 48;
       Attributes.SetPresent(false);
-      UnsignedAttributes.SetPresent(false);
+      UnsignedAttributes.SetAllowEmpty(false);
       Attributes.Tag = 160;
-      UnsignedAttributes.Tag = 161;
+      UnsignedAttributes.ExpectedTag = 161;
     }
 
     /// <summary>
@@ -83,9 +83,9 @@ namespace SmtpOpsu
       }
       Signature.Encode(inner);
       AuthHelper.Encode(inner);
-      if (UnsignedAttributes.IsPresent())
+      if (UnsignedAttributes.IsAllowEmpty())
       {
-        UnsignedAttributes.SetImplicitTag(161);
+        UnsignedAttributes.SetTag(161);
         UnsignedAttributes.Encode(inner);
       }
       inner.SetIdentifier(ExpectedTag);
@@ -130,7 +130,7 @@ namespace SmtpOpsu
       {
         if (!unsignedChecked)
           ReadUnsignedFlag(data, offset);
-        if (UnsignedAttributes.IsPresent())
+        if (UnsignedAttributes.IsAllowEmpty())
           offset = UnsignedAttributes.ReadFrom(data, offset);
       }
       return CompleteDecode(data, offset);
@@ -150,7 +150,7 @@ namespace SmtpOpsu
       // The unsigned attributes test masks with 160 rather than comparing for equality. For
       // example, 0xA1 & 0xA0 = 0xA0 counts as present, and so would any other octet with both of
       // those bits set.
-      UnsignedAttributes.SetPresent((PeekTag(data, offset) & 160) == 160);
+      UnsignedAttributes.SetAllowEmpty((PeekTag(data, offset) & 160) == 160);
       unsignedChecked = true;
     }
 
@@ -232,7 +232,7 @@ namespace SmtpOpsu
       crlsChecked.IsSet = false;
       ExpectedTag = 48;
       Certificates.Tag = 160;
-      Crls.SetPresent(false);
+      Crls.SetAllowEmpty(false);
     }
 
     /// <summary>
@@ -253,7 +253,7 @@ namespace SmtpOpsu
       Content = new ContentInfoDecoder(args);
       ExpectedTag = 48;
       Certificates.Tag = 160;
-      Crls.SetPresent(false);
+      Crls.SetAllowEmpty(false);
     }
 
     /// <summary>
@@ -274,9 +274,9 @@ namespace SmtpOpsu
         Certificates.SetImplicitTag(160);
         Certificates.Encode(inner);
       }
-      if (Crls.IsPresent())
+      if (Crls.IsAllowEmpty())
       {
-        Crls.SetImplicitTag(161);
+        Crls.SetTag(161);
         Crls.Encode(inner);
       }
       SignerInfos.Encode(inner);
@@ -316,7 +316,7 @@ namespace SmtpOpsu
       }
       // The CRLs are read only when the peeked tag was exactly 161. Otherwise the offset is
       // unchanged for SignerInfos.
-      if (Crls.IsPresent())
+      if (Crls.IsAllowEmpty())
         offset = Crls.ReadFrom(data, offset);
       offset = SignerInfos.ReadFrom(data, offset);
       if (!SignerInfos.IsDecoded)
@@ -332,7 +332,7 @@ namespace SmtpOpsu
 
     private void ReadCrlsFlag(byte[] data, int offset)
     {
-      Crls.SetPresent(PeekTag(data, offset) == 161);
+      Crls.SetAllowEmpty(PeekTag(data, offset) == 161);
       crlsChecked.IsSet = true;
     }
 

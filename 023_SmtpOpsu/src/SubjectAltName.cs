@@ -15,7 +15,7 @@ internal sealed class SubjectAltName : AsnElement {
   internal int TagNumber = 0;
 
   public SubjectAltName() : base () {
-    base.Tag = 160;
+    base.ActualTag = 160;
   }
 
   public override void Encode(Asn1Codec data) {
@@ -86,13 +86,13 @@ internal sealed class SubjectAltName : AsnElement {
     tempObj.SetTag(GetTagType(data, count));
     count = tempObj.ReadFrom(data, count);
 
-    if (!tempObj.IsValid) {
+    if (!tempObj.IsComplete) {
       return startCount;
     }
     // A user principal name is kept as text up to the first zero byte, or the whole value if it
     // has none.
-    if (this.Tag == 128 && NodeLocation.MatchesText<string, string>(((OtherName)tempObj).ObjectId.Value, "1.3.6.1.4.1.311.20.2.3", 457, '\u01F6')) {
-      byte[] OID = ((OtherName)tempObj).Content.Wrapped.ValueBytes;
+    if (this.Tag == 128 && NodeLocation.MatchesText<string, string>(((OtherName)tempObj).ObjectId.Oid, "1.3.6.1.4.1.311.20.2.3", 457, '\u01F6')) {
+      byte[] OID = ((OtherName)tempObj).Content.Wrapped.Content;
       int index = 0;
       for (index = 0; index < OID.Length && OID[index] != 0 ; index++) {
       }
@@ -101,18 +101,18 @@ internal sealed class SubjectAltName : AsnElement {
     else {
       if (newTagType == 7) {
         // Only four-byte IPv4 addresses are accepted; a 16-byte address raises error 446.
-        if (tempObj.ValueBytes.Length != 4) {
+        if (tempObj.Content.Length != 4) {
           throw new SmtpException(446, "Error decoding.");
         }
-        Text = (Convert.ToString(tempObj.ValueBytes[0] & 0xFF) + "." + Convert.ToString(tempObj.ValueBytes[1] & 0xFF) + "." + Convert.ToString(tempObj.ValueBytes[2] & 0xFF) + "." + Convert.ToString(tempObj.ValueBytes[3] & 0xFF));
+        Text = (Convert.ToString(tempObj.Content[0] & 0xFF) + "." + Convert.ToString(tempObj.Content[1] & 0xFF) + "." + Convert.ToString(tempObj.Content[2] & 0xFF) + "." + Convert.ToString(tempObj.Content[3] & 0xFF));
       }
       else {
-        Text = CertificateCodec.DecodeDefault(tempObj.ValueBytes);
+        Text = CertificateCodec.DecodeDefault(tempObj.Content);
       }
     }
 
-    isCritical = tempObj.isCritical;
-    hasFullDER = tempObj.hasFullDER;
+    isCritical = tempObj.IsConstructed;
+    hasFullDER = tempObj.IsTagged;
 
     count = this.Check(data, count);
     return count;

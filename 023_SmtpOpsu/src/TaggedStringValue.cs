@@ -8,7 +8,7 @@ namespace SmtpOpsu
         public TaggedStringValue()
             : base()
         {
-            ((AsnElement)this).h = 160;
+            ((AsnElement)this).ExpectedTag = 160;
         }
 
         #endregion

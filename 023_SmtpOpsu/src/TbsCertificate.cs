@@ -21,7 +21,7 @@ namespace SmtpOpsu
         public TbsCertificate()
             : base()
         {
-            base.h = 48;
+            base.ExpectedTag = 48;
         }
 
         public override void Encode(Asn1Codec a)
@@ -31,7 +31,7 @@ namespace SmtpOpsu
             SerialNumber.Encode(c as Asn1Codec);
             Validity.Encode((Asn1Codec)c);
             Subject.Encode(c as Asn1Codec);
-            (c as Asn1Codec).SetIdentifier(base.h);
+            (c as Asn1Codec).SetIdentifier(base.ExpectedTag);
             a.WriteEncoded((c as Asn1Codec).BuildEncoding());
         }
 

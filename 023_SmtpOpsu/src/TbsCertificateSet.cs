@@ -17,7 +17,7 @@ namespace SmtpOpsu
         public TbsCertificateSet()
             : base()
         {
-            ((AsnElement)this).h = 49;
+            ((AsnElement)this).ExpectedTag = 49;
         }
 
         public override void Encode(Asn1Codec a)

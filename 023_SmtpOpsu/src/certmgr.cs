@@ -529,8 +529,8 @@ namespace SmtpOpsu {
         {
             AsnElement pm = new AsnElement();
             // Tag 48 (0x30) is a DER SEQUENCE, so the DSA parameters are wrapped as one.
-            pm.r(48);
-            pm.v(c.PublicKey.EncodedParameters.RawData);
+            pm.SetTag(48);
+            pm.DecodeExact(c.PublicKey.EncodedParameters.RawData);
 
             Byte[] keyBytes = c.GetPublicKey();
             Byte[] r = new Byte[keyBytes.Length + 1];
