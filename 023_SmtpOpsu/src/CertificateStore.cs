@@ -466,7 +466,7 @@ namespace SmtpOpsu {
       } finally {
         status.Reset();
       }
-      return BagEntry.D<object>(this.outputWriter, 525, 520) as string;
+      return BagEntry.FormatValue<object>(this.outputWriter, 525, 520) as string;
     }
 
     private ICertificateStore CreateStoreHandler() {

@@ -46,7 +46,7 @@ namespace SmtpOpsu
 
 		internal void InsertAt(object item, int index)
 		{
-			BagEntry.InsertValue<object, ArrayList>(this, index, item, 44, 41);
+			BagEntry.InsertItem<object, ArrayList>(this, index, item, 44, 41);
 		}
 
 		internal void AddItem(object item)
@@ -129,7 +129,7 @@ namespace SmtpOpsu
 					RandomKeyDecryptor.AppendText<string, StringBuilder>(builder, ", ", 993, 950);
 				}
 				RandomKeyDecryptor.AppendText<string, StringBuilder>(builder,
-					BagEntry.ToText<object>(
+					BagEntry.FormatValue<object>(
 					BlowfishEncryptor.GetArrayListItem<ArrayList>(this, i, 109, 61), 613, 608), 508, 427);
 			}
 			builder.Append(']');

@@ -258,7 +258,7 @@ namespace SmtpOpsu {
 					}
 
 					public string GetText() {
-						return (string)BagEntry.ToText<object>(Text, 639, 634);
+						return (string)BagEntry.FormatValue<object>(Text, 639, 634);
 					}
 
 					public void SetText(string text) {

@@ -69,7 +69,7 @@ namespace SmtpOpsu
 
 		public static string ResolveAddressString(string host, bool ipv6)
 		{
-			object address = BagEntry.D<object>(ResolveAddress(host, ipv6), 841, 844);
+			object address = BagEntry.FormatValue<object>(ResolveAddress(host, ipv6), 841, 844);
 			return address as string;
 		}
 

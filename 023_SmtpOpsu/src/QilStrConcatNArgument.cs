@@ -108,6 +108,10 @@ namespace SmtpOpsu {
 						return path;
 					}
 
+					internal static bool MatchesText<T0, T1>(T0 a, T1 b, int c, int d) where T0 : class where T1 : class {
+						return (a as string).EndsWith(b as string);
+					}
+
 					public bool MatchesLocation(string location) {
 						return CertificateCodec.EqualsIgnoreCase(Source, location)
 							|| CertificateCodec.EqualsIgnoreCase(Name, location)

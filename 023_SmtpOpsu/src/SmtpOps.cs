@@ -26,12 +26,12 @@ namespace SmtpOpsu
 
 		public virtual TextBuilder Append(object value)
 		{
-			return this.Append(BagEntry.ToText<object>(value, 118, 115));
+			return this.Append(BagEntry.FormatValue<object>(value, 118, 115));
 		}
 
 		public virtual TextBuilder Append(TextBuilder value)
 		{
-			return this.Append(BagEntry.ToText<object>(value, 576, 581));
+			return this.Append(BagEntry.FormatValue<object>(value, 576, 581));
 		}
 
 		public virtual TextBuilder Append(byte[] value)
@@ -77,12 +77,12 @@ namespace SmtpOpsu
 
 		public virtual byte[] ToByteArray()
 		{
-			return Encodings.GetUtf8Bytes(BagEntry.ToText<object>(this, 592, 597));
+			return Encodings.GetUtf8Bytes(BagEntry.FormatValue<object>(this, 592, 597));
 		}
 
 		public override string ToString()
 		{
-			return BagEntry.ToText<object>(this.builder, 385, 388);
+			return BagEntry.FormatValue<object>(this.builder, 385, 388);
 		}
 	}
 
@@ -361,7 +361,7 @@ namespace SmtpOpsu
 			}
 			if (null != this.privates.Context)
 			{
-				this.privates.Context.Write(BagEntry.ToText<object>(builder, 962, 967), cs);
+				this.privates.Context.Write(BagEntry.FormatValue<object>(builder, 962, 967), cs);
 			}
 			if (!this.privates.IsRunning)
 			{
@@ -624,7 +624,7 @@ namespace SmtpOpsu
 			if (this.bytesWrittenSinceLastFileCheck + this.args.ReceivedBytes >= this.args.SentBytes)
 			{
 				this.EndLogFile();
-				PathHelper.RotateFile(this.logFilePath);
+				PathHelper.RenameWithTimestamp(this.logFilePath);
 				this.OpenLogFile();
 			}
 		}

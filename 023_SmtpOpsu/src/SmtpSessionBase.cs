@@ -74,7 +74,7 @@ namespace SmtpOpsu
 				Context.SetOutput("ssl:subject", certificateInfo.Domain);
 				Context.SetOutput("ssl:serialnum", serialNumber);
 			}
-			if (!PathHelper.E(Context.GetInput("showsslstatus")) && ContentTypeEncoder.PathExists<string>(Context.GetInput("showsslstatus"), 1020, 915) && SslStatusMessages != null)
+			if (!PathHelper.IsNullOrEmpty(Context.GetInput("showsslstatus")) && ContentTypeEncoder.PathExists<string>(Context.GetInput("showsslstatus"), 1020, 915) && SslStatusMessages != null)
 			{
 				for (int i = 0; i < SslStatusMessages.GetCount(); i++)
 					Context.SetOutput("ssl:status#", (string)SslStatusMessages.GetItemAt(i));
@@ -95,13 +95,13 @@ namespace SmtpOpsu
 		{
 			try
 			{
-				if (!PathHelper.E(logFile))
+				if (!PathHelper.IsNullOrEmpty(logFile))
 				{
 					Logger logger = Logger.GetInstance(logFile) as Logger;
 					if (logger != null)
 					{
 						logger.Log(4, "User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}",
-							new string[] { trustedCert, PathHelper.L(serverCert), PathHelper.i(accepted) });
+							new string[] { trustedCert, PathHelper.L(serverCert), PathHelper.BoolToString(accepted) });
 					}
 				}
 			}
@@ -230,7 +230,7 @@ namespace SmtpOpsu
 		{
 			try
 			{
-				if (!PathHelper.E(Context.GetInput("showlog")) && ContentTypeEncoder.PathExists<string>(Context.GetInput("showlog"), 839, 808))
+				if (!PathHelper.IsNullOrEmpty(Context.GetInput("showlog")) && ContentTypeEncoder.PathExists<string>(Context.GetInput("showlog"), 839, 808))
 					Context.SetOutput("log#", message);
 			}
 			catch (Exception){}
@@ -274,10 +274,10 @@ namespace SmtpOpsu
 			try
 			{
 				string logFile = Context.GetInput("logfile");
-				if (!PathHelper.E(logFile))
+				if (!PathHelper.IsNullOrEmpty(logFile))
 				{
 					Logger logger = (Logger)Logger.GetInstance(logFile);
-					if (!PathHelper.E(Context.GetInput("connectionid")))
+					if (!PathHelper.IsNullOrEmpty(Context.GetInput("connectionid")))
 					{
 						logger.Log(5, "[Connection {0}] [SSLStatus]: {1}",
 							new string[] { Context.GetInput("connectionid"), message });

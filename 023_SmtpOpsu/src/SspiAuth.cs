@@ -53,8 +53,8 @@ namespace SmtpOpsu {
 				log.bg(", user=\"").bg(user).bg("\", domain=\"").bg(domain).bg("\"");
 				// Logs only the password length, never its text.
 				log.bg(", password(len)=\"").bg((password == null) ? "null" : GenericValues.V<object, object>("", (object)LimitedStream.GetStringLength(password, 626, 635), 318, 'Ġ')).bg("\"");
-				log.bg(", server side=\"").bg((object)serverSide).bg("\", credentials=\"").bg((credentials == null) ? "null" : BagEntry.D<object>(credentials, 74, 79)).bg("\"");
-				log.bg(", security context=\"").bg((securityContext == null) ? "null" : BagEntry.D<object>(securityContext, 831, 826)).bg("\", schannel context=\"").bg((schannelContext == null) ? "null" : BagEntry.D<object>(schannelContext, 190, 187)).bg("\"");
+				log.bg(", server side=\"").bg((object)serverSide).bg("\", credentials=\"").bg((credentials == null) ? "null" : BagEntry.FormatValue<object>(credentials, 74, 79)).bg("\"");
+				log.bg(", security context=\"").bg((securityContext == null) ? "null" : BagEntry.FormatValue<object>(securityContext, 831, 826)).bg("\", schannel context=\"").bg((schannelContext == null) ? "null" : BagEntry.FormatValue<object>(schannelContext, 190, 187)).bg("\"");
 				log.bg(", extended protection=\"").bg((object)extendedProtection).bg("\", flags=\"").bg((object)flags).bg("\"").bg("\r\n");
 				// An empty input token is treated like null and is not logged.
 				if (!(inputToken == null || !(inputToken.Length > 0))) {

@@ -43,7 +43,7 @@ namespace MelmeTro.SmtpOps
 			info.Append("<input name=queueDir        desc='The location on disk where the message will be written before sending.' />");
 			info.Append("<output name=messageid      desc='The ID for the message as returned from the server.' />");
 			info.Append("</rsb:info>");
-			return SmtpOpsu.BagEntry.ToText<object>(info, 230, 227);
+			return SmtpOpsu.BagEntry.FormatValue<object>(info, 230, 227);
 		}
 
 
@@ -57,12 +57,12 @@ namespace MelmeTro.SmtpOps
 				client.SetLogLevel(GetStartMode());
 				string server = Context.GetInput("smtpserver");
 
-				if ((SmtpOpsu.PathHelper.IsEmpty(server)))
+				if ((SmtpOpsu.PathHelper.IsNullOrEmpty(server)))
 				{
 					server = Context.GetInput("server");
 				}
 
-				if ((SmtpOpsu.PathHelper.IsEmpty(server)))
+				if ((SmtpOpsu.PathHelper.IsNullOrEmpty(server)))
 				{
 					throw new SmtpOpsu.SmtpOpsException2("The attribute smtpserver is required by smtpSendMessage.");
 				}
@@ -71,13 +71,13 @@ namespace MelmeTro.SmtpOps
 				client.SetBufferSize((int)SmtpOpsu.DesDecryptor.ParseLongValue<string>(ctx.GetInput("smtpport"), '\u03FF', 940));
 
 				String localHost = ctx.GetInput("localhost");
-				if ((!SmtpOpsu.PathHelper.IsEmpty(localHost)))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(localHost)))
 				{
 					client.SetCharset(localHost);
 				}
 
 				String timeout = ctx.GetInput("timeout");
-				if ((!SmtpOpsu.PathHelper.IsEmpty(timeout)))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(timeout)))
 				{
 					client.SetProxyPort(SmtpOpsu.ParameterSequence.ParseInt<string>(timeout, 743, 751));
 				}
@@ -86,26 +86,26 @@ namespace MelmeTro.SmtpOps
 				client.GetServerReply("UseTempFile=false");
 
 				String recordFile = ctx.GetInput("recordtofile");
-				if ((!SmtpOpsu.PathHelper.IsEmpty(recordFile)))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(recordFile)))
 				{
 					client.GetServerReply("RecordToFile=\"" + recordFile + "\"");
 				}
 
-				if ((!SmtpOpsu.PathHelper.IsEmpty(ctx.GetInput("firewall_server"))))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(ctx.GetInput("firewall_server"))))
 				{
 					client.Submit();
 					client.SetOptionText(ctx.GetInput("firewall_server"));
 					String firewallPort = ctx.GetInput("firewall_port");
-					if ((!SmtpOpsu.PathHelper.IsEmpty(firewallPort)))
+					if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(firewallPort)))
 					{
 						client.SetPortNumber(SmtpOpsu.ParameterSequence.ParseInt<string>(firewallPort, 180, 188));
 					}
 
-					if ((!SmtpOpsu.PathHelper.IsEmpty(ctx.GetInput("firewall_user"))))
+					if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(ctx.GetInput("firewall_user"))))
 					{
 						client.SetAuthMethod(ctx.GetInput("firewall_user"));
 						String password  = ctx.GetInput("firewall_password");
-						if ((!SmtpOpsu.PathHelper.IsEmpty(password)))
+						if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(password)))
 						{
 							client.SetSecurityMode(password);
 						}
@@ -184,24 +184,24 @@ namespace MelmeTro.SmtpOps
 				}
 
 				String deliveryNotification = ctx.GetInput("deliverynotification");
-				if ((!SmtpOpsu.PathHelper.IsEmpty(deliveryNotification)))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(deliveryNotification)))
 				{
 					client.SetHost(deliveryNotification);
 				}
 
 				client.SetBody(ctx.GetInput("readreceipt"));
 
-				if ((!SmtpOpsu.PathHelper.IsEmpty(ctx.GetInput("user"))))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(ctx.GetInput("user"))))
 				{
 					client.SetProxyUser(ctx.GetInput("user"));
 					String password  = ctx.GetInput("password");
-					if ((!SmtpOpsu.PathHelper.IsEmpty(password)))
+					if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(password)))
 					{
 						client.SetCcRecipient(password);
 					}
 				}
 
-				if ((!SmtpOpsu.PathHelper.IsEmpty(ctx.GetInput("authmechanism"))))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(ctx.GetInput("authmechanism"))))
 				{
 					String authMechanism = ctx.GetInput("authmechanism");
 					if ((SmtpOpsu.PathHelper.EqualsIgnoreCase(authMechanism, "UserPassword")))
@@ -230,22 +230,22 @@ namespace MelmeTro.SmtpOps
 					}
 				}
 
-				if ((!SmtpOpsu.PathHelper.IsEmpty(ctx.GetInput("authorizationidentity"))))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(ctx.GetInput("authorizationidentity"))))
 				{
 					client.GetServerReply("AuthorizationIdentity=" + ctx.GetInput("authorizationidentity"));
 				}
 
-				if ((!SmtpOpsu.PathHelper.IsEmpty(ctx.GetInput("cc"))))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(ctx.GetInput("cc"))))
 				{
 					client.SetPassword(ctx.GetInput("cc"));
 				}
 
-				if ((!SmtpOpsu.PathHelper.IsEmpty(ctx.GetInput("bcc"))))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(ctx.GetInput("bcc"))))
 				{
 					client.SetUserName(ctx.GetInput("bcc"));
 				}
 
-				if ((SmtpOpsu.PathHelper.IsEmpty(ctx.GetInput("from"))))
+				if ((SmtpOpsu.PathHelper.IsNullOrEmpty(ctx.GetInput("from"))))
 				{
 					client.SetFromAddress(ctx.GetInput("user"));
 				}
@@ -255,19 +255,19 @@ namespace MelmeTro.SmtpOps
 				}
 
 				String to = ctx.GetInput("to");
-				if ((!SmtpOpsu.PathHelper.IsEmpty(to)))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(to)))
 				{
 					client.SetSignature(to);
 				}
 
 				String subject = ctx.GetInput("subject");
-				if ((!SmtpOpsu.PathHelper.IsEmpty(subject)))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(subject)))
 				{
 					client.SetProxyHost(subject);
 				}
 
 				String charset = ctx.GetInput("charset");
-				if ((!SmtpOpsu.PathHelper.IsEmpty(charset)))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(charset)))
 				{
 					client.GetServerReply("Charset=" + charset);
 				}
@@ -281,11 +281,11 @@ namespace MelmeTro.SmtpOps
 
 				String text = ctx.GetInput("text");
 				String html = ctx.GetInput("html");
-				if ((!SmtpOpsu.PathHelper.IsEmpty(html)))
+				if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(html)))
 				{
 					client.SetSubject(html);
 				}
-				else if ((!SmtpOpsu.PathHelper.IsEmpty(text)))
+				else if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(text)))
 				{
 					client.SetContentType(text);
 				}
@@ -302,7 +302,7 @@ namespace MelmeTro.SmtpOps
 
 					String attachment = ctx.GetInput("attachment", i);
 
-					if ((!SmtpOpsu.PathHelper.IsEmpty(ctx.GetInput("attachmentdata", i))))
+					if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(ctx.GetInput("attachmentdata", i))))
 					{
 						attachmentData = ctx.GetInput("attachmentdata", i);
 						fromFile = false;
@@ -312,11 +312,11 @@ namespace MelmeTro.SmtpOps
 					{
 						if ((fromFile))
 						{
-							client.AddHeader(SmtpOpsu.PathHelper.FirstNonEmpty(ctx.GetInput("attachmentname", i), SmtpOpsu.PathHelper.GetFileName(attachment)), ctx.MapPath(attachment));
+							client.AddHeader(SmtpOpsu.PathHelper.IfEmpty(ctx.GetInput("attachmentname", i), SmtpOpsu.PathHelper.GetFileName(attachment)), ctx.MapPath(attachment));
 						}
 						else
 						{
-							attachmentStream = new SmtpOpsu.DirectoryListing(SmtpOpsu.PathHelper.FromBase64(attachmentData));
+							attachmentStream = new SmtpOpsu.DirectoryListing(SmtpOpsu.PathHelper.FromBase64String(attachmentData));
 							client.AddAttachment(attachment, attachmentStream);
 						}
 					}
@@ -327,7 +327,7 @@ namespace MelmeTro.SmtpOps
 				}
 
 				String queueDir = Context.GetInput("queueDir");
-				if ((SmtpOpsu.PathHelper.IsEmpty(queueDir)))
+				if ((SmtpOpsu.PathHelper.IsNullOrEmpty(queueDir)))
 				{
 					client.Reset();
 				}
@@ -357,7 +357,7 @@ namespace MelmeTro.SmtpOps
 			String sslMode = Context.GetInput("sslmode");
 			String port = Context.GetInput("smtpport");
 
-			if (SmtpOpsu.PathHelper.EqualsIgnoreCase(sslMode, "none") && !SmtpOpsu.PathHelper.IsEmpty(port) && (SmtpOpsu.NodeLocation.MatchesText<string, string>(port, "465", 639, '\u0240') || SmtpOpsu.NodeLocation.MatchesText<string, string>(port, "587", 522, '\u0235')))
+			if (SmtpOpsu.PathHelper.EqualsIgnoreCase(sslMode, "none") && !SmtpOpsu.PathHelper.IsNullOrEmpty(port) && (SmtpOpsu.NodeLocation.MatchesText<string, string>(port, "465", 639, '\u0240') || SmtpOpsu.NodeLocation.MatchesText<string, string>(port, "587", 522, '\u0235')))
 			{
 				return 2;
 			}
@@ -407,10 +407,10 @@ namespace MelmeTro.SmtpOps
 				if (Context != null)
 				{
 					String logFile = Context.GetInput("logfile");
-					int verbosity = SmtpOpsu.PathHelper.ToInt(Context.GetInput("verbosity"), 0);
+					int verbosity = SmtpOpsu.PathHelper.ParseInt(Context.GetInput("verbosity"), 0);
 					String connectionId = Context.GetInput("connectionid");
 
-					if ((!SmtpOpsu.PathHelper.IsEmpty(connectionId)))
+					if ((!SmtpOpsu.PathHelper.IsNullOrEmpty(connectionId)))
 					{
 						prefix = SmtpOpsu.PathHelper.Format("[Connection: {0}]\t{1}", new string[] { connectionId, prefix });
 					}
