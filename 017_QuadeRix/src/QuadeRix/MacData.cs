@@ -14,14 +14,20 @@ namespace QuadeRix {
 	/// has no optional fields.
 	/// </summary>
 	internal class MacData : BerElement {
-		/// <summary>A counter or small state value that other classes keep.</summary>
-		internal struct MacState
-		{
-			internal int Count;
-		}
-
 		internal ObjectIdentifierDecoder Version = new ObjectIdentifierDecoder();
 		internal AttributeSetCodec Data = new AttributeSetCodec();
+		/// <summary>The attribute type, as some callers name it.</summary>
+		internal ObjectIdentifierDecoder h {
+			get { return Version; }
+			set { Version = value; }
+		}
+
+		/// <summary>The attribute values, as some callers name them.</summary>
+		internal AttributeSetCodec j {
+			get { return Data; }
+			set { Data = value; }
+		}
+
 		public MacData() : base() {
 			tag = 48;				// SEQUENCE
 		}

@@ -538,6 +538,11 @@ namespace QuadeRix
 		public void OnError(System.String message, System.Int32 code)
 		{
 		}
+
+		internal static string[] GetAllKeys<T0>(T0 collection, int key1, int key2) where T0 : System.Collections.Specialized.NameValueCollection
+		{
+			return collection.AllKeys;
+		}
 	}
 	internal class PgpVerifyProcessorBase : ImapClient
 	{
@@ -722,6 +727,12 @@ namespace QuadeRix
 	}
 	internal class PgpHashProcessorBase : Pop3Session
 	{
+		/// <summary>The hash size in bits; the last two arguments are not used.</summary>
+		internal static int GetHashSize<T0>(T0 hash, int check1, int check2) where T0 : System.Security.Cryptography.HashAlgorithm
+		{
+			return hash.HashSize;
+		}
+
 		internal bool ClearSignature;
 		internal TextBuffer2 Message;
 		public PgpHashProcessorBase(System.Object owner, System.Object context) : base(owner, context)
@@ -1049,6 +1060,11 @@ namespace QuadeRix
 			internal OutputState()
 			{
 			}
+		}
+
+		internal static byte[] GetEncodedBytes<T0, T1>(T1 encoding, T0 text, int key1, int key2) where T0 : class where T1 : System.Text.Encoding
+		{
+			return encoding.GetBytes((string)(object)text);
 		}
 	}
 }
