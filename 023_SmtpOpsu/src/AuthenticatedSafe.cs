@@ -17,8 +17,8 @@ namespace SmtpOpsu
 			Version = new VersionNumber();
 			Data = new ContentInfoDecoder();
 			Mac = new MacDataEncoder();
-			base.i = false;
-			h = 48;
+			base.HasTrailer = false;
+			ExpectedTag = 48;
 		}
 
 		public override void Encode(Asn1Codec writer)
@@ -32,7 +32,7 @@ namespace SmtpOpsu
 			{
 				Mac.Encode(codec as Asn1Codec);
 			}
-			((Asn1Codec)codec).SetIdentifier(h);
+			((Asn1Codec)codec).SetIdentifier(ExpectedTag);
 			writer.WriteEncoded(((Asn1Codec)codec).BuildEncoding());
 		}
 
@@ -57,7 +57,7 @@ namespace SmtpOpsu
 				{
 					// The check of what follows the contents runs once per instance; base.i
 					// remembers it was done.
-					flag = base.i;
+					flag = base.HasTrailer;
 					if (!flag)
 					{
 						// When the contents end the input, decoding stops here with no MAC and no
@@ -90,7 +90,7 @@ namespace SmtpOpsu
 			{
 				Mac.N(true);
 			}
-			base.i = true;
+			base.HasTrailer = true;
 		}
 	}
 }
