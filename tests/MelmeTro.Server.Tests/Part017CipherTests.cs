@@ -32,7 +32,7 @@ namespace MelmeTro.Server.Tests
 
         // One block of each cipher DefaultCryptoProvider creates by name: FIPS 81 (DES), RFC 2268
         // (RC2, 64 effective bits), RFC 2144 B.1 (CAST5), Schneier's table (Blowfish), the Twofish
-        // paper's zero-key vector, and the zero-key TEA and XTEA vectors.
+        // paper's zero-key vector, and the zero-key TEA, XTEA and XXTEA vectors.
         [Fact]
         public void BlockCiphersGiveTheirKnownAnswers()
         {
@@ -44,6 +44,19 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("9f589f5cf6122c32b6bfec2f2ae8c35a", EncryptBlock(new TwofishAlgorithm(), "00000000000000000000000000000000", "00000000000000000000000000000000"));
             Assert.Equal("41ea3a0a94baa940", EncryptBlock(new TeaAlgorithm(), "00000000000000000000000000000000", "0000000000000000"));
             Assert.Equal("dee9d4d8f7131ed9", EncryptBlock(new XteaAlgorithm(), "00000000000000000000000000000000", "0000000000000000"));
+            Assert.Equal("053704ab575d8c80", EncryptBlock(new XxteaAlgorithm(), "00000000000000000000000000000000", "0000000000000000"));
+        }
+
+        // XXTEA takes a block of any number of words: a three-word block in CBC goes and comes back.
+        [Fact]
+        public void XxteaWiderBlockRoundTrips()
+        {
+            XxteaAlgorithm xxtea = new XxteaAlgorithm { BlockSize = 96, Padding = PaddingMode.PKCS7 };
+            byte[] key = Bytes("0123456789abcdef0123456789abcdef"), iv = Bytes("000102030405060708090a0b");
+            byte[] plain = Encoding.ASCII.GetBytes("twenty-five bytes of text");
+            byte[] cipher = xxtea.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
+            Assert.Equal(36, cipher.Length);
+            Assert.Equal(plain, xxtea.CreateDecryptor(key, iv).TransformFinalBlock(cipher, 0, cipher.Length));
         }
 
         // The RC2 key size is the effective key length (RFC 2268): one 16-byte key with 64 and with
