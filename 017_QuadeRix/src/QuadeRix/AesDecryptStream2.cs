@@ -10,22 +10,22 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class AesDecryptStream2 : InputStream
 	{
-		public AesDecryptStream2(InputStream inStr, byte[] mPwd, int mKeyLen, long encSize, AesParameters2 keyParams)
+		public AesDecryptStream2(InputStream inStr, byte[] mPwd, int mKeyLen, long encSize, CryptoSessionKeys keyParams)
 		{
 			try
 			{
 				this.Inner = inStr;
 				this.Footer = new byte[10];
-				this.Params = new AesParameters(mKeyLen);
-				this.Salt = new byte[this.Params.T()];
+				this.Params = new AesKeySettings(mKeyLen);
+				this.Salt = new byte[this.Params.GetIvLength()];
 				// Salt length depends on the key length, so Params must be built before the salt
 				// is read.
-				inStr.Read(this.Salt, 0, this.Params.T());
+				inStr.Read(this.Salt, 0, this.Params.GetIvLength());
 				inStr.Read(this.PasswordCheck, 0, 2);
-				keyParams.j(mPwd, this.Salt, this.Params);
-				this.Key = keyParams.y();
-				this.AuthKey = keyParams.b();
-				byte[] x = keyParams.q() as byte[];
+				keyParams.DeriveKeys(mPwd, this.Salt, this.Params);
+				this.Key = keyParams.GetSessionKey();
+				this.AuthKey = keyParams.GetSessionIv();
+				byte[] x = keyParams.GetMacKey() as byte[];
 				// A mismatch here means a wrong password; failing now avoids decrypting and only
 				// detecting it at the footer.
 				bool flag = DataCodec.BytesEqual(x, this.PasswordCheck);
@@ -33,7 +33,7 @@ namespace QuadeRix
 				{
 					throw new ProtocolException(105, "The password is missing or incorrect.");
 				}
-				this.Aes = new AesCipher(this.Key);
+				this.Aes = new AesCtrKeystream(this.Key);
 				this.Hmac = new HmacContext(this.AuthKey);
 				SshClient2.InitializeHash<HashAlgorithm>(this.Hmac, 854, '\u032e');
 			}
@@ -97,7 +97,7 @@ namespace QuadeRix
 						flag = count > num3 + num2;
 						if (flag)
 						{
-							num3 = this.RoundUp(count - num2, this.Aes.y());
+							num3 = this.RoundUp(count - num2, this.Aes.GetBlockSize());
 						}
 						flag = num3 > this.Buffer.Length - this.BufferEnd;
 						if (flag)
@@ -133,7 +133,7 @@ namespace QuadeRix
 						this.Finished = true;
 						// The final chunk may be a partial block; rounding up lets the cipher call
 						// cover it whole.
-						num5 = this.RoundUp(num5, this.Aes.y());
+						num5 = this.RoundUp(num5, this.Aes.GetBlockSize());
 						for (int i = 0; i < 10; i++)
 						{
 							int num6 = this.Inner.ReadByte();
@@ -171,7 +171,7 @@ namespace QuadeRix
 					{
 						throw new IOException(ProtocolException.GetMessage(ex));
 					}
-					this.Aes.y(this.Buffer, num, num5);
+					this.Aes.ApplyKeystreamRange(this.Buffer, num, num5);
 					num2 = this.BufferEnd - this.BufferPos;
 					flag = num2 < count;
 					if (flag)
@@ -254,9 +254,9 @@ namespace QuadeRix
 
 		internal byte[] AuthKey = null;
 
-		internal AesCipher Aes = null;
+		internal AesCtrKeystream Aes = null;
 
-		internal AesParameters Params = null;
+		internal AesKeySettings Params = null;
 
 		internal byte[] Buffer = new byte[16000];
 

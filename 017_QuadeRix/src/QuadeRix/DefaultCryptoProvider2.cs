@@ -254,7 +254,7 @@ namespace QuadeRix
 						unmatched = !TextHelper2.Matches<string, string>((object)key as string, "rc2", 296, 287);
 						if (!unmatched)
 						{
-							algorithm = new Rc2Cipher();
+							algorithm = new Rc2Algorithm();
 						}
 						else
 						{

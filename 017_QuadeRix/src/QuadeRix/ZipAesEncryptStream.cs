@@ -10,21 +10,21 @@ namespace QuadeRix
     {
         public const int KeySize16 = 16;
 
-        private void InitializeCipher(int method, byte[] password, AesParameters2 parameters)
+        private void InitializeCipher(int method, byte[] password, CryptoSessionKeys parameters)
         {
-            AesParameters keyParameters = new AesParameters(method);
-            parameters.b(password, keyParameters);
-            this.Salt = parameters.L();
-            this.AuthKey = parameters.y();
-            EncryptionKey = parameters.b();
-            this.PasswordVerifier = parameters.q();
+            AesKeySettings keyParameters = new AesKeySettings(method);
+            parameters.DeriveKeysWithSalt(password, keyParameters);
+            this.Salt = parameters.GetSalt();
+            this.AuthKey = parameters.GetSessionKey();
+            EncryptionKey = parameters.GetSessionIv();
+            this.PasswordVerifier = parameters.GetMacKey();
 
             // create the underlying cipher and the authentication code
             try
             {
                 // The order of the key fields passed here must match what the parameters object
                 // returns; swapping them breaks both encryption and the authentication code.
-                this.Cipher = new AesCipher(this.AuthKey);
+                this.Cipher = new AesCtrKeystream(this.AuthKey);
                 Hmac = new HmacContext(EncryptionKey);
                 // The authentication code must be started before any ciphertext is written,
                 // because every encrypted block is fed into it.
@@ -38,7 +38,7 @@ namespace QuadeRix
         internal byte[] EncryptionKey = null;
         internal byte[] Salt = null;
         internal byte[] PasswordVerifier = null;
-        internal AesCipher Cipher = null;
+        internal AesCtrKeystream Cipher = null;
         internal HmacContext Hmac = null;
         internal int BytesWritten = 0;
         internal bool Finished = false;
@@ -48,7 +48,7 @@ namespace QuadeRix
         /// <summary> Creates an AES encryption stream that writes the salt and
         /// password verifier to the given sink.
         /// </summary>
-        public ZipAesEncryptStream(IReadBuffer sink, int method, byte[] password, AesParameters2 parameters) : base()
+        public ZipAesEncryptStream(IReadBuffer sink, int method, byte[] password, CryptoSessionKeys parameters) : base()
         {
             Sink = sink;
             try { InitializeCipher(method, password, parameters); }
@@ -94,7 +94,7 @@ namespace QuadeRix
                     BlockFill += fill;
                     if (BlockFill == 16)
                     {
-                        this.Cipher.E(Block);
+                        this.Cipher.ApplyKeystream(Block);
                         byte[] hashOutput = new byte[Block.Length];
                         Hmac.TransformBlock(Block, 0, Block.Length, hashOutput, 0);
                         Sink.WriteBlocks(Block, 0, 16);
@@ -111,7 +111,7 @@ namespace QuadeRix
                     {
                         // A copy is encrypted so the caller's buffer is left as it was.
                         byte[] chunk = (byte[])DataCodec.SliceBytes(buffer, offset, whole);
-                        this.Cipher.E(chunk);
+                        this.Cipher.ApplyKeystream(chunk);
                         Hmac.TransformBlock(chunk, 0, chunk.Length, chunk, 0);
                         Sink.WriteBlocks(chunk, 0, chunk.Length);
                     }
@@ -149,7 +149,7 @@ namespace QuadeRix
                 // authenticated and written, so no padding reaches the archive.
                 if (BlockFill > 0)
                 {
-                    this.Cipher.E(Block);
+                    this.Cipher.ApplyKeystream(Block);
                     Hmac.TransformBlock(Block, 0, BlockFill, Block, 0);
                     Sink.WriteBlocks(Block, 0, BlockFill);
                 }
