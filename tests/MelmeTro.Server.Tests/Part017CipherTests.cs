@@ -30,6 +30,35 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // The block function DesEncryptor and DesDecryptor run: the FIPS 81 answer, then blocks under
+        // several keys against the framework's DES, both ways.
+        [Fact]
+        public void DesCipherBlockFunctionMatchesTheFramework()
+        {
+            uint[] schedule = new uint[32];
+            byte[] block = Bytes("4e6f772069732074");
+            DesCipher.CreateKeySchedule(Bytes("000123456789abcdef"), 1, schedule);
+            DesCipher.EncryptBlock(block, schedule);
+            Assert.Equal("3fa40e8a984d4815", Hex(block));
+
+            Random random = new Random(17);
+            for (int i = 0; i < 20; i++)
+            {
+                byte[] key = new byte[8], plain = new byte[8];
+                random.NextBytes(key);
+                random.NextBytes(plain);
+                if (DES.IsWeakKey(key) || DES.IsSemiWeakKey(key)) continue;
+                DESCryptoServiceProvider framework = new DESCryptoServiceProvider { Mode = CipherMode.ECB, Padding = PaddingMode.None };
+                byte[] expected = framework.CreateEncryptor(key, null).TransformFinalBlock(plain, 0, 8);
+                DesCipher.CreateKeySchedule(key, 0, schedule);
+                byte[] work = (byte[])plain.Clone();
+                DesCipher.EncryptBlock(work, schedule);
+                Assert.Equal(Hex(expected), Hex(work));
+                DesCipher.DecryptBlock(work, schedule);
+                Assert.Equal(Hex(plain), Hex(work));
+            }
+        }
+
         // One block of each cipher DefaultCryptoProvider creates by name: FIPS 81 (DES), RFC 2268
         // (RC2, 64 effective bits), RFC 2144 B.1 (CAST5), Schneier's table (Blowfish), the Twofish
         // paper's zero-key vector, and the zero-key TEA, XTEA and XXTEA vectors.

@@ -6,7 +6,7 @@ using Org.BouncyCastle.Crypto.Parameters;
 namespace QuadeRix
 {
 	/// <summary>DES (64-bit key, 64-bit block), on the engine of BouncyCastle.Cryptography.</summary>
-	internal sealed class DesAlgorithm : BlockEngineAlgorithm
+	internal class DesAlgorithm : BlockEngineAlgorithm
 	{
 		public DesAlgorithm() : base(64, 64, new KeySizes(64, 64, 0))
 		{
