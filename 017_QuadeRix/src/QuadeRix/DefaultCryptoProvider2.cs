@@ -190,14 +190,14 @@ namespace QuadeRix
 				unmatched = !TextHelper2.Matches<string, string>((object)key as string, "hmacmd5", 183, 128);
 				if (!unmatched)
 				{
-					algorithm = new HmacMd5Algorithm();
+					algorithm = new HmacMd5();
 				}
 				else
 				{
 					unmatched = !TextHelper2.Matches<string, string>((object)key as string, "hmacsha256", 788, 803);
 					if (!unmatched)
 					{
-						algorithm = new HmacSha256Algorithm();
+						algorithm = new HmacSha256();
 					}
 					else
 					{
