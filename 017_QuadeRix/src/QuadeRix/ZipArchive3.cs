@@ -16,7 +16,7 @@ namespace QuadeRix
 		internal long CentralDirectoryOffset;
 
 		private bool tolerant=false;
-		internal AesParameters2 Encryption = null;
+		internal CryptoSessionKeys Encryption = null;
 		internal ZipEntry[] Entries;
 		internal DataStream Reader;
 		internal String EncodingName = "", Comment = "", FileName = "";
@@ -514,7 +514,7 @@ namespace QuadeRix
 						flag2 = Encryption == null;
 						if (flag2)
 						{
-							Encryption = new AesParameters2();
+							Encryption = new CryptoSessionKeys();
 						}
 					}
 				}

@@ -18,7 +18,7 @@ namespace QuadeRix
         public const int FlagTrailer = 4;
         public const int FlagFeature = 8;
         internal byte[] EncryptionHeader = null;
-        private AesParameters2 aesParameters = null;
+        private CryptoSessionKeys aesParameters = null;
         private Crc32Calculator crc = null;
         internal long EntryStart = 0;
         internal long ArchiveOffset = 0;
@@ -265,14 +265,14 @@ namespace QuadeRix
                 {
                     if (this.aesParameters == null)
                     {
-                        this.aesParameters = new AesParameters2();
+                        this.aesParameters = new CryptoSessionKeys();
                         // The parameters object is created once and reused for later entries.
-                        this.aesParameters.j(!entry.IsExtracted());
+                        this.aesParameters.SetReuseSalt(!entry.IsExtracted());
                     }
                     if (entry.GetVerifier() != null && entry.GetVerifier().Length > 0)
                     {
-                        this.aesParameters.S = entry.GetVerifier();
-                        this.aesParameters.j(true);
+                        this.aesParameters.salt = entry.GetVerifier();
+                        this.aesParameters.SetReuseSalt(true);
                     }
                     jyh = new ZipAesEncryptStream(jyh, entry.GetEncryptionMethod(), entry.DeriveKey(), this.aesParameters);
                     // Clearing the traditional keys keeps Write from applying them on top of AES.
