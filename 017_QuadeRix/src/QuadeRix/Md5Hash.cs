@@ -24,6 +24,13 @@ namespace QuadeRix
 			return copy;
 		}
 
+		/// <summary>The keys select the value: 94 (their exclusive or) the largest size; else the smallest.</summary>
+		internal static int w<T0>(T0 sizes, int key1, char key2)
+		{
+			KeySizes range = (KeySizes)(object)sizes;
+			return (key1 ^ key2) == 94 ? range.MaxSize : range.MinSize;
+		}
+
 		public override void Initialize()
 		{
 			this.digest.Reset();
