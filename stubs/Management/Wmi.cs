@@ -116,7 +116,8 @@ namespace System.Management
             foreach (Process p in Process.GetProcesses())
             {
                 Dictionary<string, object> row = new Dictionary<string, object>();
-                row["Name"] = p.ProcessName;
+                try { row["Name"] = p.ProcessName; }
+                catch (SystemException) { continue; } // the process ended while the list was read
                 row["Description"] = p.ProcessName;
                 row["ProcessId"] = (uint)p.Id;
                 row["CommandLine"] = Read(() => File.ReadAllText("/proc/" + p.Id + "/cmdline").Replace('\0', ' ').Trim());
