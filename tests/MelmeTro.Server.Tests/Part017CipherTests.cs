@@ -59,6 +59,32 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // The AES block function the AES transforms run: FIPS 197 appendix C for 128 and 256-bit
+        // keys, both ways; and "aes" of DefaultCryptoProvider2 in CBC against the framework's AES.
+        [Fact]
+        public void KeyScheduleCipherGivesTheFips197Answers()
+        {
+            foreach (string[] vector in new[] {
+                new[] { "000102030405060708090a0b0c0d0e0f", "69c4e0d86a7b0430d8cdb78070b4c55a" },
+                new[] { "000102030405060708090a0b0c0d0e0f101112131415161718191a1b1c1d1e1f", "8ea2b7ca516745bfeafc49904b496089" } })
+            {
+                uint[] encrypt = new uint[64], decrypt = new uint[64];
+                int rounds = KeyScheduleCipher.b(Bytes(vector[0]), encrypt, decrypt);
+                byte[] block = Bytes("00112233445566778899aabbccddeeff");
+                KeyScheduleCipher.n(block, encrypt, rounds);
+                Assert.Equal(vector[1], Hex(block));
+                KeyScheduleCipher.v(block, decrypt, rounds);
+                Assert.Equal("00112233445566778899aabbccddeeff", Hex(block));
+            }
+
+            byte[] key = Bytes("2b7e151628aed2a6abf7158809cf4f3c2b7e151628aed2a6"), iv = Bytes("000102030405060708090a0b0c0d0e0f");
+            byte[] plain = Encoding.ASCII.GetBytes("The quick brown fox jumps over the lazy dog");
+            byte[] expected = new RijndaelManaged().CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
+            KeyScheduleCipher aes = new KeyScheduleCipher();
+            Assert.Equal(Hex(expected), Hex(aes.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length)));
+            Assert.Equal(plain, aes.CreateDecryptor(key, iv).TransformFinalBlock(expected, 0, expected.Length));
+        }
+
         // One block of each cipher DefaultCryptoProvider creates by name: FIPS 81 (DES), RFC 2268
         // (RC2, 64 effective bits), RFC 2144 B.1 (CAST5), Schneier's table (Blowfish), the Twofish
         // paper's zero-key vector, and the zero-key TEA, XTEA and XXTEA vectors.
