@@ -20,6 +20,12 @@ namespace QuadeRix
 
         MelmeTro.PortOps.DeleteTransactionLogs.ExecState state;
 
+        /// <summary>A flag its holders set and test (whether a step was done or is on).</summary>
+        internal sealed class PdfFlags
+        {
+            internal bool enabled;
+        }
+
         public PdfObject FindObject(int objectNumber, int generation)
         {
             if (state.localEndpoint == null || state.localEndpoint.GetCount() <= 0)
