@@ -4,6 +4,11 @@ namespace QuadeRix
 {
 	internal sealed class CronHelpers
 	{
+		/// <summary>Makes a new random key (GenerateKey); the last two arguments are not used.</summary>
+		internal static void FillSymmetricKey<T0>(T0 algorithm, int check1, int check2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+		{
+			algorithm.GenerateKey();
+		}
 
 		/// <summary>
 		/// Null and "" both count as empty.
