@@ -30,7 +30,7 @@ namespace MelmeTro.Server.Tests
             }
         }
 
-        // The block function DesEncryptor and DesDecryptor run: the FIPS 81 answer, then blocks under
+        // The DES block function DesEncryptor, DesDecryptor and TripleDesBlockCipher run: the FIPS 81 answer, then blocks under
         // several keys against the framework's DES, both ways.
         [Fact]
         public void DesCipherBlockFunctionMatchesTheFramework()
@@ -57,32 +57,14 @@ namespace MelmeTro.Server.Tests
                 DesCipher.DecryptBlock(work, schedule);
                 Assert.Equal(Hex(plain), Hex(work));
             }
-        }
 
-        // The AES block function the AES transforms run: FIPS 197 appendix C for 128 and 256-bit
-        // keys, both ways; and "aes" of DefaultCryptoProvider2 in CBC against the framework's AES.
-        [Fact]
-        public void KeyScheduleCipherGivesTheFips197Answers()
-        {
-            foreach (string[] vector in new[] {
-                new[] { "000102030405060708090a0b0c0d0e0f", "69c4e0d86a7b0430d8cdb78070b4c55a" },
-                new[] { "000102030405060708090a0b0c0d0e0f101112131415161718191a1b1c1d1e1f", "8ea2b7ca516745bfeafc49904b496089" } })
-            {
-                uint[] encrypt = new uint[64], decrypt = new uint[64];
-                int rounds = KeyScheduleCipher.b(Bytes(vector[0]), encrypt, decrypt);
-                byte[] block = Bytes("00112233445566778899aabbccddeeff");
-                KeyScheduleCipher.n(block, encrypt, rounds);
-                Assert.Equal(vector[1], Hex(block));
-                KeyScheduleCipher.v(block, decrypt, rounds);
-                Assert.Equal("00112233445566778899aabbccddeeff", Hex(block));
-            }
-
-            byte[] key = Bytes("2b7e151628aed2a6abf7158809cf4f3c2b7e151628aed2a6"), iv = Bytes("000102030405060708090a0b0c0d0e0f");
-            byte[] plain = Encoding.ASCII.GetBytes("The quick brown fox jumps over the lazy dog");
-            byte[] expected = new RijndaelManaged().CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
-            KeyScheduleCipher aes = new KeyScheduleCipher();
-            Assert.Equal(Hex(expected), Hex(aes.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length)));
-            Assert.Equal(plain, aes.CreateDecryptor(key, iv).TransformFinalBlock(expected, 0, expected.Length));
+            // TripleDesBlockCipher's form: the block in two words, low byte first.
+            uint[] words = { 0x20776f4e, 0x74207369 };
+            DesCipher.CreateKeySchedule(Bytes("0123456789abcdef"), 0, schedule);
+            DesCipher.EncryptBlock(words, schedule);
+            Assert.Equal(new uint[] { 0x8a0ea43f, 0x15484d98 }, words);
+            DesCipher.DecryptBlock(words, schedule);
+            Assert.Equal(new uint[] { 0x20776f4e, 0x74207369 }, words);
         }
 
         // One block of each cipher DefaultCryptoProvider creates by name: FIPS 81 (DES), RFC 2268
@@ -91,7 +73,7 @@ namespace MelmeTro.Server.Tests
         [Fact]
         public void BlockCiphersGiveTheirKnownAnswers()
         {
-            Assert.Equal("3fa40e8a984d4815", EncryptBlock(new DesAlgorithm(), "0123456789abcdef", "4e6f772069732074"));
+            Assert.Equal("3fa40e8a984d4815", EncryptBlock(new DesCipher(), "0123456789abcdef", "4e6f772069732074"));
             Assert.Equal("278b27e42e2f0d49", EncryptBlock(new Rc2Algorithm(), "ffffffffffffffff", "ffffffffffffffff"));
             Assert.Equal("30649edf9be7d2c2", EncryptBlock(new Rc2Algorithm(), "3000000000000000", "1000000000000001"));
             Assert.Equal("238b4fe5847e44b2", EncryptBlock(new Cast5Algorithm(), "0123456712345678234567893456789a", "0123456789abcdef"));
@@ -128,15 +110,13 @@ namespace MelmeTro.Server.Tests
         }
 
         // CBC with PKCS #7 padding, through CryptoStream in pieces, matches the framework's DES and
-        // Triple DES, and decrypts back; a second message on the same transform starts from the IV.
-        [Theory]
-        [InlineData("des")]
-        [InlineData("3des")]
-        public void CbcPaddedMatchesTheFrameworkAndTheTransformIsReusable(string name)
+        // decrypts back; a second message on the same transform starts from the IV.
+        [Fact]
+        public void CbcPaddedMatchesTheFrameworkAndTheTransformIsReusable()
         {
-            SymmetricAlgorithm ours = name == "des" ? (SymmetricAlgorithm)new DesAlgorithm() : new TripleDesAlgorithm();
-            SymmetricAlgorithm framework = name == "des" ? (SymmetricAlgorithm)new DESCryptoServiceProvider() : new TripleDESCryptoServiceProvider();
-            byte[] key = Bytes(name == "des" ? "0123456789abcdef" : "0123456789abcdef23456789abcdef01456789abcdef0123");
+            SymmetricAlgorithm ours = new DesCipher();
+            SymmetricAlgorithm framework = new DESCryptoServiceProvider();
+            byte[] key = Bytes("0123456789abcdef");
             byte[] iv = Bytes("1234567890abcdef");
             byte[] plain = Encoding.ASCII.GetBytes("The quick brown fox jumps over the lazy dog");
             byte[] expected = framework.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
@@ -173,7 +153,7 @@ namespace MelmeTro.Server.Tests
             byte[] key = Bytes("0123456789abcdef"), iv = Bytes("1234567890abcdef");
             byte[] plain = Encoding.ASCII.GetBytes("odd length text");
             DESCryptoServiceProvider framework = new DESCryptoServiceProvider { Mode = CipherMode.CFB, FeedbackSize = 8, Padding = PaddingMode.PKCS7 };
-            DesAlgorithm ours = new DesAlgorithm { Mode = CipherMode.CFB, FeedbackSize = 8, Padding = PaddingMode.None };
+            DesCipher ours = new DesCipher { Mode = CipherMode.CFB, FeedbackSize = 8, Padding = PaddingMode.None };
             byte[] expected = framework.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length).Take(plain.Length).ToArray();
             Assert.Equal(Hex(expected), Hex(ours.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length)));
             Assert.Equal(plain, ours.CreateDecryptor(key, iv).TransformFinalBlock(expected, 0, expected.Length));

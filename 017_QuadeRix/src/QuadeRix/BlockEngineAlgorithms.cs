@@ -5,32 +5,6 @@ using Org.BouncyCastle.Crypto.Parameters;
 
 namespace QuadeRix
 {
-	/// <summary>DES (64-bit key, 64-bit block), on the engine of BouncyCastle.Cryptography.</summary>
-	internal class DesAlgorithm : BlockEngineAlgorithm
-	{
-		public DesAlgorithm() : base(64, 64, new KeySizes(64, 64, 0))
-		{
-		}
-
-		protected override IBlockCipher CreateEngine()
-		{
-			return new DesEngine();
-		}
-	}
-
-	/// <summary>Triple DES with a two- or three-part key (128 or 192 bits).</summary>
-	internal sealed class TripleDesAlgorithm : BlockEngineAlgorithm
-	{
-		public TripleDesAlgorithm() : base(64, 192, new KeySizes(128, 192, 64))
-		{
-		}
-
-		protected override IBlockCipher CreateEngine()
-		{
-			return new DesEdeEngine();
-		}
-	}
-
 	/// <summary>RC2; the key size is the effective key length in bits.</summary>
 	internal sealed class Rc2Algorithm : BlockEngineAlgorithm
 	{

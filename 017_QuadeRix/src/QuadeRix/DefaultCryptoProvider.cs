@@ -453,7 +453,7 @@ namespace QuadeRix
 				notMatched = !TextHelper2.Matches<string, string>(key, "3des", 633, 590) && !TextHelper2.Matches<string, string>(key, "tripledes", 981, 994);
 				if (!notMatched)
 				{
-					algorithm = new TripleDesAlgorithm();
+					algorithm = new TripleDesBlockCipher();
 				}
 				else
 				{
@@ -462,7 +462,7 @@ namespace QuadeRix
 					notMatched = !TextHelper2.Matches<string, string>(key, "des", 118, 65);
 					if (!notMatched)
 					{
-						algorithm = new DesAlgorithm();
+						algorithm = new DesCipher();
 					}
 					else
 					{

@@ -231,7 +231,7 @@ namespace QuadeRix
 			bool unmatched = !TextHelper2.Matches<string, string>((object)key as string, "aes", 393, 446);
 			if (!unmatched)
 			{
-				algorithm = new KeyScheduleCipher();
+				algorithm = new RijndaelCore();
 			}
 			else
 			{

@@ -1,10 +1,15 @@
+using System.Security.Cryptography;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Engines;
+
 namespace QuadeRix
 {
 	/// <summary>
-	/// DES (FIPS 46-3): the algorithm, and the block function that DesEncryptor and DesDecryptor run
-	/// over a key schedule of 32 words, two 24-bit halves of each round's 48-bit subkey.
+	/// DES (FIPS 46-3): the algorithm (on the engine of BouncyCastle.Cryptography), and the block function that DesEncryptor, DesDecryptor and
+	/// TripleDesBlockCipher run over a key schedule of 32 words, two 24-bit halves of each round's
+	/// 48-bit subkey.
 	/// </summary>
-	internal sealed class DesCipher : DesAlgorithm
+	internal sealed class DesCipher : BlockEngineAlgorithm
 	{
 		private static readonly byte[] InitialPermutation = {
 			58, 50, 42, 34, 26, 18, 10, 2, 60, 52, 44, 36, 28, 20, 12, 4,
@@ -60,6 +65,15 @@ namespace QuadeRix
 			}
 		}
 
+		public DesCipher() : base(64, 64, new KeySizes(64, 64, 0))
+		{
+		}
+
+		protected override IBlockCipher CreateEngine()
+		{
+			return new DesEngine();
+		}
+
 		/// <summary>The 16 round subkeys of the 8 key bytes at offset, two words each.</summary>
 		internal static void CreateKeySchedule(byte[] key, int offset, uint[] schedule)
 		{
@@ -85,6 +99,30 @@ namespace QuadeRix
 		internal static void DecryptBlock(byte[] block, uint[] schedule)
 		{
 			Crypt(block, schedule, true);
+		}
+
+		/// <summary>Encrypts the block held in two words, bytes packed low byte first (TripleDesBlockCipher's form).</summary>
+		internal static void EncryptBlock(uint[] words, uint[] schedule)
+		{
+			CryptWords(words, schedule, false);
+		}
+
+		/// <summary>Decrypts the block held in two words, bytes packed low byte first.</summary>
+		internal static void DecryptBlock(uint[] words, uint[] schedule)
+		{
+			CryptWords(words, schedule, true);
+		}
+
+		private static void CryptWords(uint[] words, uint[] schedule, bool decrypt)
+		{
+			byte[] block = new byte[8];
+			for (int i = 0; i < 8; i++)
+			{
+				block[i] = (byte)(words[i / 4] >> (8 * (i % 4)));
+			}
+			Crypt(block, schedule, decrypt);
+			words[0] = (uint)(block[0] | block[1] << 8 | block[2] << 16 | block[3] << 24);
+			words[1] = (uint)(block[4] | block[5] << 8 | block[6] << 16 | block[7] << 24);
 		}
 
 		private static void Crypt(byte[] block, uint[] schedule, bool decrypt)

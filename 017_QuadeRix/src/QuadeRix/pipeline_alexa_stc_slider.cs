@@ -420,14 +420,14 @@ namespace QuadeRix {
 
             // The key schedule returns the round count it used, which replaces the default 10. Per
             // this class, the key may be 128 to 256 bits in 64-bit steps.
-            rounds = KeyScheduleCipher.b(key, roundKeys, new uint[64]);
+            rounds = RijndaelCore.ExpandKey(key, roundKeys, new uint[64]);
 
             reusable = true;
             multiBlock = true;
         }
 
         protected override void EncryptBlock() {
-            KeyScheduleCipher.n(registerBlock, roundKeys, rounds);
+            RijndaelCore.EncryptBlock(registerBlock, roundKeys, rounds);
         }
 
     }
@@ -582,9 +582,9 @@ namespace QuadeRix {
             // decryptor keeps the encryption schedule for them and the inverse schedule for ECB
             // and CBC. The branch here must agree with the one in DecryptBlock.
             if (mode == System.Security.Cryptography.CipherMode.CFB || mode == System.Security.Cryptography.CipherMode.OFB)
-                roundCount = KeyScheduleCipher.b(key, decryptKeys, new uint[64]);
+                roundCount = RijndaelCore.ExpandKey(key, decryptKeys, new uint[64]);
             else
-                roundCount = KeyScheduleCipher.b(key, new uint[64], decryptKeys);
+                roundCount = RijndaelCore.ExpandKey(key, new uint[64], decryptKeys);
 
             reusable = true;
             multiBlock = true;
@@ -594,9 +594,9 @@ namespace QuadeRix {
             // Same mode test as the constructor: decryptKeys holds the forward schedule in CFB and
             // OFB, so the forward routine is called, and the inverse routine is used otherwise.
             if (mode == System.Security.Cryptography.CipherMode.CFB || mode == System.Security.Cryptography.CipherMode.OFB)
-                KeyScheduleCipher.n(registerBlock, decryptKeys, roundCount);
+                RijndaelCore.EncryptBlock(registerBlock, decryptKeys, roundCount);
             else
-                KeyScheduleCipher.v(registerBlock, decryptKeys, roundCount);
+                RijndaelCore.DecryptBlock(registerBlock, decryptKeys, roundCount);
         }
         internal sealed class DecryptRequestInfo
         {

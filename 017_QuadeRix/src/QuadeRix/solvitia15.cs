@@ -601,8 +601,8 @@ namespace QuadeRix
 			keyBufferB = new uint[32];
 			keyBufferC = new uint[32];
 
-			llR.L(key, 0, keyBufferA);
-			llR.L(key, 8, keyBufferB);
+			DesCipher.CreateKeySchedule(key, 0, keyBufferA);
+			DesCipher.CreateKeySchedule(key, 8, keyBufferB);
 
 			// Perform EDE sequence using 2 or 3 keys
 			if (key.Length == 24)
@@ -610,7 +610,7 @@ namespace QuadeRix
 				// This replaces the array already created above; for 16-byte keys the third
 				// schedule is the same array as the first.
 				keyBufferC = new uint[32];
-				llR.L(key, 16, keyBufferC);
+				DesCipher.CreateKeySchedule(key, 16, keyBufferC);
 			}
 			else
 				keyBufferC = keyBufferA;
@@ -644,8 +644,8 @@ namespace QuadeRix
 			keyB = new uint[32];
 			keyC.Words = new uint[32];
 
-			llR.L(key, 0, workKeys);
-			llR.L(key, 8, keyB);
+			DesCipher.CreateKeySchedule(key, 0, workKeys);
+			DesCipher.CreateKeySchedule(key, 8, keyB);
 
 			// Perform EDE sequence using 2 or 3 keys
 			if (key.Length == 24)
@@ -653,7 +653,7 @@ namespace QuadeRix
 				// Allocated again on purpose; with two keys, keyC.Words shares the first key's
 				// schedule, so the sequence is K1-K2-K1.
 				keyC.Words = new uint[32];
-				llR.L(key, 16, keyC.Words);
+				DesCipher.CreateKeySchedule(key, 16, keyC.Words);
 			}
 			else
 				keyC.Words = workKeys;
@@ -696,9 +696,9 @@ namespace QuadeRix
 
 			// Encrypt-decrypt-encrypt order; DecryptBlock must apply the inverse steps with the
 			// keys in reverse order.
-			llR.X(words, key);
-			llR.o(words, key2);
-			llR.X(words, key3);
+			DesCipher.EncryptBlock(words, key);
+			DesCipher.DecryptBlock(words, key2);
+			DesCipher.EncryptBlock(words, key3);
 
 			// Unpack integers to bytes
 			for (bytepos = pos = 0; pos < 2; ++pos)
@@ -727,9 +727,9 @@ namespace QuadeRix
 					| (((uint)block[bytepos++]<<24) & 0xff000000);
 
 			// Exact inverse of EncryptBlock: key3 first, key last, with X and o swapped.
-			llR.o(words, key3);
-			llR.X(words, key2);
-			llR.o(words, key);
+			DesCipher.DecryptBlock(words, key3);
+			DesCipher.EncryptBlock(words, key2);
+			DesCipher.DecryptBlock(words, key);
 
 			// Unpack integers to bytes
 			for (bytepos = pos = 0; pos < 2; ++pos)
