@@ -30,8 +30,8 @@ namespace MelmeTro.Server.Tests
             }
         }
 
-        // The DES block function DesEncryptor, DesDecryptor and TripleDesBlockCipher run: the FIPS 81 answer, then blocks under
-        // several keys against the framework's DES, both ways.
+        // The DES block function DesEncryptor, DesDecryptor and TripleDesBlockCipher run: the FIPS 81
+        // answer, then blocks under several keys against the framework's DES, both ways.
         [Fact]
         public void DesCipherBlockFunctionMatchesTheFramework()
         {
