@@ -10,6 +10,12 @@ namespace QuadeRix
 		private TextBuilder output = new TextBuilder();
 		private TypedTable<string, string> settings = new TypedTable<string, string>();
 		private OperationInfo operation = null;
+
+		/// <summary>A list held for its owner (DefaultCryptoProvider's asymmetric algorithm names).</summary>
+		internal sealed class ColumnBuffer
+		{
+			internal System.Collections.IList Items;
+		}
 		private ObjectTable keyColumns = new ObjectTable();
 		private string tableName = "";
 
