@@ -378,19 +378,19 @@ namespace SmtpOpsu
       if (data == null)
         return "";
 
-      GenericValues sb = new GenericValues();
+      TextBuilder sb = new TextBuilder();
       for (int i = 0; i < data.Length; i++)
       {
         // Each byte is in the range 0 to 255, so its two-digit hex form is exact. Bytes {0x0A,
         // 0xFF} with a space separator give "0A FF".
-        sb.bg(CertificateCodec.IntToPaddedHex(data[i]));
+        sb.Append(CertificateCodec.IntToPaddedHex(data[i]));
 
         // The separator goes only between items, never after the last one.
         if (i < data.Length - 1)
-          sb.bg(separator);
+          sb.Append(separator);
       }
 
-      return sb.N();
+      return sb.ToString();
     }
 
     public static byte[] UnwrapCertificate(byte[] data)
@@ -438,9 +438,9 @@ namespace SmtpOpsu
       // Builds dashCount dashes, plus spaces that pad up to five characters. With dashCount 3 the
       // begin line reads "--- BEGIN X ---". With the usual 5 there is no padding.
       for (int i = 0; i < dashCount; i++)
-        dashes = GenericValues.V<object, object>(dashes as string, (object)'-', 681, 'ʷ');
+        dashes = TextBuilder.Concat<object, object>(dashes as string, (object)'-', 681, 'ʷ');
       for (int i = dashCount; i < 5; i++)
-        padding = GenericValues.V<object, object>(padding, (object)' ', 124, 'b');
+        padding = TextBuilder.Concat<object, object>(padding, (object)' ', 124, 'b');
 
       byte[] beginLine = EncodeAscii(
         LineJoiner.W(
@@ -717,18 +717,18 @@ namespace SmtpOpsu
     //===================================================
     // Substring with Beginning & Ending Index
     //
-    public static char CharAtBuilder(GenericValues builder, int index)
+    public static char CharAtBuilder(TextBuilder builder, int index)
     {
        return (builder.v(index));
     }
 
-    public static string SubstringBuilder(GenericValues builder, int start, int end)
+    public static string SubstringBuilder(TextBuilder builder, int start, int end)
     {
       return
         (builder.t(start, end - start)) as string;
     }
 
-    public static string SuffixBuilder(GenericValues builder, int start)
+    public static string SuffixBuilder(TextBuilder builder, int start)
     {
       return
         (SubstringBuilder(builder, start, builder.U())) as string;
@@ -1093,12 +1093,12 @@ namespace SmtpOpsu
       string[] values, string separator
     )
     {
-      GenericValues sb = new GenericValues();
+      TextBuilder sb = new TextBuilder();
       // The separator is attached to every value except the last.
       for (int i = 0; i < values.Length; i++)
-        sb.bg(ContentTypeInfo.ConcatStrings<string, string>(values[i], i < values.Length - 1 ? separator : "", 607, 613));
+        sb.Append(ContentTypeInfo.ConcatStrings<string, string>(values[i], i < values.Length - 1 ? separator : "", 607, 613));
 
-      return sb.N() as string;
+      return sb.ToString() as string;
     }
 
     public static bool IsEmptyText(string text)

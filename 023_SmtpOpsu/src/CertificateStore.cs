@@ -212,21 +212,21 @@ namespace SmtpOpsu {
       // text, otherwise the value from cfg is stored. Unknown keys fall through to the base class.
       if (cfg.NameEquals("CertValidityTime")) {
         if (cfg.IsBare()) {
-          str = GenericValues.V<object, object>("", this.GetValidityDays(), 245, '\u00EB');
+          str = TextBuilder.Concat<object, object>("", this.GetValidityDays(), 245, '\u00EB');
         } else {
           this.SetValidityDays(cfg.AsInt());
         }
       }
       else if (cfg.NameEquals("CertValidityOffset")) {
         if (cfg.IsBare()) {
-          str = GenericValues.V<object, object>("", this.validityOffset, 712, '\u02D6');
+          str = TextBuilder.Concat<object, object>("", this.validityOffset, 712, '\u02D6');
         } else {
           this.validityOffset = cfg.AsInt();
         }
       }
       else if (cfg.NameEquals("CertKeyLength")) {
         if (cfg.IsBare()) {
-          str = GenericValues.V<object, object>("", this.GetStringValue(), 80, 'N');
+          str = TextBuilder.Concat<object, object>("", this.GetStringValue(), 80, 'N');
         } else {
           this.SetKeyLength(cfg.AsInt());
         }
@@ -240,7 +240,7 @@ namespace SmtpOpsu {
       }
       else if (cfg.NameEquals("CertKeyType")) {
         if (cfg.IsBare()) {
-          str = GenericValues.V<object, object>("", this.GetKeyType(), 752, '\u02EE');
+          str = TextBuilder.Concat<object, object>("", this.GetKeyType(), 752, '\u02EE');
         } else {
           this.SetKeyType(cfg.AsInt());
         }
@@ -279,7 +279,7 @@ namespace SmtpOpsu {
       }
       else if (cfg.NameEquals("ImportCertAction")) {
         if (cfg.IsBare()) {
-          str = GenericValues.V<object, object>("", this.importCertAction, 1014, '\u03E8');
+          str = TextBuilder.Concat<object, object>("", this.importCertAction, 1014, '\u03E8');
         } else {
           this.importCertAction = cfg.AsInt();
         }
@@ -293,7 +293,7 @@ namespace SmtpOpsu {
       }
       else if (cfg.NameEquals("ReplaceKey")) {
         if (cfg.IsBare()) {
-          str = GenericValues.V<object, object>("", this.replaceKey, 837, '\u035B');
+          str = TextBuilder.Concat<object, object>("", this.replaceKey, 837, '\u035B');
         } else {
           bool newReplaceKey;
 
@@ -303,7 +303,7 @@ namespace SmtpOpsu {
       }
       else if (cfg.NameEquals("KeyFormat")) {
         if (cfg.IsBare()) {
-          str = GenericValues.V<object, object>("", CertificateFormatter.xz, 536, '\u0206');
+          str = TextBuilder.Concat<object, object>("", CertificateFormatter.xz, 536, '\u0206');
         } else {
           // KeyFormat is a static field on CertificateFormatter, so setting it affects every
           // instance.
@@ -322,7 +322,7 @@ namespace SmtpOpsu {
       }
       else if (cfg.NameEquals("CertUsageFlags")) {
         if (cfg.IsBare()) {
-          str = this.certificate == null ? "0" : GenericValues.V<object, object>("", this.certificate.GetKeyUsageFlags(), 871, '\u0379');
+          str = this.certificate == null ? "0" : TextBuilder.Concat<object, object>("", this.certificate.GetKeyUsageFlags(), 871, '\u0379');
         } else if (this.certificate != null) {
           // The read-only flag is forced on for the update and restored afterwards in finally, so
           // the certificate's original state survives even if the setter throws.
@@ -362,7 +362,7 @@ namespace SmtpOpsu {
         }
       }
       else if (cfg.NameEquals("CertIsGenerated") && cfg.IsBare()) {
-        str = GenericValues.V<object, object>("", (this.certificate != null && this.certificate.IsArchived()), 1016, '\u03E6');
+        str = TextBuilder.Concat<object, object>("", (this.certificate != null && this.certificate.IsArchived()), 1016, '\u03E6');
       }
       else if (cfg.NameEquals("ExportedCert")) {
         // ExportedCert is returned for reads and writes alike. ASCII-only content is transformed

@@ -313,7 +313,7 @@ namespace SmtpOpsu
 			{
 				if (a.IsBare())
 				{
-					return GenericValues.V<object, object>("", (object)CodecBase.UsePlatformSecurityApi, 430, 'ư');
+					return TextBuilder.Concat<object, object>("", (object)CodecBase.UsePlatformSecurityApi, 430, 'ư');
 				}
 				CodecBase.SetPlatformSecurity(a.AsBool());
 			}
@@ -321,7 +321,7 @@ namespace SmtpOpsu
 			{
 				if (a.IsBare())
 				{
-					return GenericValues.V<object, object>("", (object)!CodecBase.UsePlatformSecurityApi, 363, 'ŵ');
+					return TextBuilder.Concat<object, object>("", (object)!CodecBase.UsePlatformSecurityApi, 363, 'ŵ');
 				}
 				// These names are the inverse of UsePlatformSecurityAPI, so their values are
 				// negated both when read and when set.
@@ -331,7 +331,7 @@ namespace SmtpOpsu
 			{
 				if (a.IsBare())
 				{
-					return GenericValues.V<object, object>("", (object)CodecBase.UseFipsCompliantApi, 893, 'ͣ');
+					return TextBuilder.Concat<object, object>("", (object)CodecBase.UseFipsCompliantApi, 893, 'ͣ');
 				}
 				CodecBase.UseFipsCompliantApi = a.AsBool();
 				Cy.R(CodecBase.UseFipsCompliantApi);
@@ -356,7 +356,7 @@ namespace SmtpOpsu
 			{
 				if (a.IsBare())
 				{
-					return GenericValues.V<object, object>("", (object)this.GetIntValue(), 811, '̵');
+					return TextBuilder.Concat<object, object>("", (object)this.GetIntValue(), 811, '̵');
 				}
 				this.SetIntValue(a.AsInt());
 			}

@@ -61,27 +61,27 @@ sealed class ConfigSource
 						i++;
 						if(value[i] == 'r')
 						{
-							stringBuilder.bg('\r');
+							stringBuilder.Append('\r');
 						}
 						else if(value[i] == 'n')
 						{
-							stringBuilder.bg('\n');
+							stringBuilder.Append('\n');
 						}
 						else if(value[i] == 't')
 						{
-							stringBuilder.bg('\t');
+							stringBuilder.Append('\t');
 						}
 						else
 						{
-							stringBuilder.bg(value[i]);
+							stringBuilder.Append(value[i]);
 						}
 					}
 					else
 					{
-						stringBuilder.bg(value[i]);
+						stringBuilder.Append(value[i]);
 					}
 				}
-				value = stringBuilder.N();
+				value = stringBuilder.ToString();
 			}
 		}
 		num = name.IndexOf("[");

@@ -49,7 +49,7 @@ namespace SmtpOpsu
             internal object owner;
             internal int version;
             internal bool isValid;
-            internal GenericValues cipher;
+            internal TextBuilder cipher;
         }
     }
     #endregion

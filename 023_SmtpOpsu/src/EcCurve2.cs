@@ -462,7 +462,7 @@ namespace SmtpOpsu
             even = (LimitedStream.GetStringLength<string>(hex, 27, 18)&1)==0;
             if (!(even))
             {
-                hex = GenericValues.V<object, object>('0', hex, 754, 'ˬ');
+                hex = TextBuilder.Concat<object, object>('0', hex, 754, 'ˬ');
             }
 
             position = 0;

@@ -146,25 +146,25 @@ namespace SmtpOpsu {
         protected internal override string ApplyConfig(ConfigSource setting) {
             if (setting.NameEquals("AbsoluteTimeout")) {
                 if (setting.IsBare()) {
-                    return GenericValues.Concat<object, object>("", (object)GetAbsoluteTimeout(), 573, 'ȣ');
+                    return TextBuilder.Concat<object, object>("", (object)GetAbsoluteTimeout(), 573, 'ȣ');
                 }
                 this.SetAbsoluteTimeout(setting.AsBool());
             }
             else if (setting.NameEquals("UseMasterThread")) {
                 if (setting.IsBare()) {
-                    return GenericValues.Concat<object, object>("", (object)this.GetUseMasterThread(), 316, 'Ģ');
+                    return TextBuilder.Concat<object, object>("", (object)this.GetUseMasterThread(), 316, 'Ģ');
                 }
                 this.SetUseMasterThread(setting.AsBool());
             }
             else if (setting.NameEquals("SynchronizeEvents")) {
                 if (setting.IsBare()) {
-                    return GenericValues.Concat<object, object>("", (object)this.IsWindowsPlatform(), 768, '̞');
+                    return TextBuilder.Concat<object, object>("", (object)this.IsWindowsPlatform(), 768, '̞');
                 }
                 this.SetSynchronizeEvents(setting.AsBool());
             }
             else if (setting.NameEquals("TimeoutInMilliseconds")) {
                 if (setting.IsBare()) {
-                    return GenericValues.Concat<object, object>("", (object)(this.TimeoutScale == 1), 60, '"');
+                    return TextBuilder.Concat<object, object>("", (object)(this.TimeoutScale == 1), 60, '"');
                 }
                 // TimeoutScale converts Retries into milliseconds: 1 when the option is on, so
                 // Retries count milliseconds, and 1000 otherwise, so Retries count seconds.
@@ -172,7 +172,7 @@ namespace SmtpOpsu {
             }
             else if (setting.NameEquals("GuiAvailable")) {
                 if (setting.IsBare()) {
-                    return GenericValues.Concat<object, object>("", (object)CanReuse(), 263, 'ę');
+                    return TextBuilder.Concat<object, object>("", (object)CanReuse(), 263, 'ę');
                 }
                 this.SetLegacyFlag(setting.AsBool());
             }
@@ -197,7 +197,7 @@ namespace SmtpOpsu {
             }
             else if (setting.NameEquals("UseCustomAWTEventQueue")) {
                 if (setting.IsBare()) {
-                    return GenericValues.Concat<object, object>("", (object)GetUseCustomEventQueue(), 305, 'į');
+                    return TextBuilder.Concat<object, object>("", (object)GetUseCustomEventQueue(), 305, 'į');
                 }
                 this.SetUseCustomEventQueue(setting.AsBool());
             }

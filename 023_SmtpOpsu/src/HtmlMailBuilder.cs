@@ -49,8 +49,8 @@ namespace SmtpOpsu
             m_abyAttachmentData = CodecBase.EmptyBytes;
             password2 = "";
             dataStream2 = null;
-            logBuilder = new GenericValues();
-            dataBuilder = new GenericValues();
+            logBuilder = new TextBuilder();
+            dataBuilder = new TextBuilder();
             m_hyperlinkParser = new MarkupParser(this, SyncObject);
             m_hyperlinkParser.ApplyConfigString("HTMLComments=true");
         }
@@ -152,7 +152,7 @@ namespace SmtpOpsu
 
                 if (nParts == 1 && dataBuilder.U() == 0)
                 {
-                    SetBodyText(logBuilder.N());
+                    SetBodyText(logBuilder.ToString());
                     SetHeadersRaw(GetHeaders());
                 }
                 else
@@ -173,11 +173,11 @@ namespace SmtpOpsu
 
                         pMimeMessage.i(GetIntValue());
                         pMimeMessage.SetContentSubtype("multipart/alternative");
-                        pMimeMessage.SetPartBytes(0, SyncLock.X(logBuilder.N()));
+                        pMimeMessage.SetPartBytes(0, SyncLock.X(logBuilder.ToString()));
                         pMimeMessage.SetPartContentId(0, "text/plain");
                         pMimeMessage.SetPartSize(0, m_nMessageTextEncoding);
 
-                        pMimeMessage.SetPartBytes(1, SyncLock.X(dataBuilder.N()));
+                        pMimeMessage.SetPartBytes(1, SyncLock.X(dataBuilder.ToString()));
                         pMimeMessage.SetPartSize(1, m_nMessageTextEncoding);
                         pMimeMessage.SetPartContentId(1, "text/html");
 
@@ -221,11 +221,11 @@ namespace SmtpOpsu
                                 pMimeMessageParent.SetPartSize(0, 1);
                             }
                             pMimeMessageParent.SetPartContentId(0, "text/plain");
-                            pMimeMessageParent.SetPartBytes(0, (logBuilder == null) ? CodecBase.EmptyBytes : SyncLock.X(logBuilder.N()));
+                            pMimeMessageParent.SetPartBytes(0, (logBuilder == null) ? CodecBase.EmptyBytes : SyncLock.X(logBuilder.ToString()));
                         }
                         else
                         {
-                            SetBodyText(logBuilder.N());
+                            SetBodyText(logBuilder.ToString());
                         }
                     }
 
@@ -536,8 +536,8 @@ namespace SmtpOpsu
         private void InitHtml()
         {
             StopHtml();
-            logBuilder.N(0);
-            dataBuilder.N(0);
+            logBuilder.ToString(0);
+            dataBuilder.ToString(0);
             isQueued = false;
             lastReply = "";
             m_hyperlinkParser.Restart();
@@ -568,7 +568,7 @@ namespace SmtpOpsu
                         }
                         else
                         {
-                            dataBuilder.p(arO, 0, nCharsRead);
+                            dataBuilder.Append(arO, 0, nCharsRead);
                         }
                     }
                 }
@@ -589,7 +589,7 @@ namespace SmtpOpsu
                             }
                             else
                             {
-                                dataBuilder.p(arO, 0, nCharsRead);
+                                dataBuilder.Append(arO, 0, nCharsRead);
                             }
                         }
                     }
@@ -668,7 +668,7 @@ namespace SmtpOpsu
 
         private string GetContentIDFromHTML(string strFilename)
         {
-            GenericValues objContentID = new GenericValues();
+            TextBuilder objContentID = new TextBuilder();
             char ch;
 
             for (int nChar = 0; nChar < LimitedStream.GetStringLength<string>(strFilename, 151, 158); nChar++)
@@ -676,14 +676,14 @@ namespace SmtpOpsu
                 ch = BufferFrame.ReadCharAt<string>(strFilename, nChar, 99, 69);
                 if (SmtpTcpConnection.IsWordBoundary(ch, 262, 296))
                 {
-                    objContentID.bg(ch);
+                    objContentID.Append(ch);
                 }
                 else
                 {
-                    objContentID.bg((object)(int)ch);
+                    objContentID.Append((object)(int)ch);
                 }
             }
-            return objContentID.N() as string;
+            return objContentID.ToString() as string;
         }
 
         private int FindFilenameInAttachments(string strFilename, ExtendedArrayList pAttachments)
@@ -760,10 +760,10 @@ namespace SmtpOpsu
 
         public void AppendText(string strText)
         {
-            logBuilder.N(0);
+            logBuilder.ToString(0);
             if (strText != null)
             {
-                logBuilder.bg(strText);
+                logBuilder.Append(strText);
             }
         }
 
@@ -874,10 +874,10 @@ namespace SmtpOpsu
 
                 if (chChar == '\r' || chChar == '\n' || chChar == '\t' || chChar == ' ')
                 {
-                    dataBuilder.bg(chChar);
+                    dataBuilder.Append(chChar);
                     if (isQueued)
                     {
-                        logBuilder.bg(chChar);
+                        logBuilder.Append(chChar);
                     }
                     else
                     {
@@ -885,7 +885,7 @@ namespace SmtpOpsu
                         {
                             continue;
                         }
-                        logBuilder.bg(' ');
+                        logBuilder.Append(' ');
                     }
                     bBlankOut = true;
                 }
@@ -893,43 +893,43 @@ namespace SmtpOpsu
                 {
                     if (chChar == '\u0001')
                     {
-                        logBuilder.bg('<');
+                        logBuilder.Append('<');
                         bBlankOut = false;
-                        dataBuilder.bg("&lt;");
+                        dataBuilder.Append("&lt;");
                         continue;
                     }
                     if (chChar == '\u0002')
                     {
-                        logBuilder.bg('>');
+                        logBuilder.Append('>');
                         bBlankOut = false;
-                        dataBuilder.bg("&gt;");
+                        dataBuilder.Append("&gt;");
                         continue;
                     }
                     if (chChar == '\u0003')
                     {
-                        logBuilder.bg('&');
+                        logBuilder.Append('&');
                         bBlankOut = false;
-                        dataBuilder.bg("&amp;");
+                        dataBuilder.Append("&amp;");
                         continue;
                     }
                     if (chChar == '\u0004')
                     {
-                        logBuilder.bg(' ');
+                        logBuilder.Append(' ');
                         bBlankOut = true;
-                        dataBuilder.bg("&nbsp;");
+                        dataBuilder.Append("&nbsp;");
                         continue;
                     }
                     if (chChar == '\u0005')
                     {
-                        logBuilder.bg('"');
+                        logBuilder.Append('"');
                         bBlankOut = false;
-                        dataBuilder.bg("&quot;");
+                        dataBuilder.Append("&quot;");
                         continue;
                     }
 
-                    logBuilder.bg(chChar);
+                    logBuilder.Append(chChar);
                     bBlankOut = false;
-                    dataBuilder.bg(chChar);
+                    dataBuilder.Append(chChar);
                 }
             }
         }
@@ -949,10 +949,10 @@ namespace SmtpOpsu
                 char chChar = CertificateCodec.CharAtBuilder(logBuilder, logBuilder.U() - 1);
                 if (!(chChar == ' ' || chChar == '\n'))
                 {
-                    logBuilder.bg(' ');
+                    logBuilder.Append(' ');
                 }
             }
-            dataBuilder.bg(text);
+            dataBuilder.Append(text);
         }
 
         public void DecodeEntity(string oChar, string[] result)
@@ -981,7 +981,7 @@ namespace SmtpOpsu
 
         public void AddStartTag(string lpszTagName, string lpszFullTag, string uTagNameLength, bool bHasEmbeddedSlash)
         {
-            dataBuilder.bg("<").bg(uTagNameLength);
+            dataBuilder.Append("<").bg(uTagNameLength);
 
             bool bIsImageOfSomeKind = CertificateCodec.EqualsIgnoreCase(uTagNameLength, "IMG");
             bool bIsCSSImage = CertificateCodec.EqualsIgnoreCase(uTagNameLength, "LINK");
@@ -1000,7 +1000,7 @@ namespace SmtpOpsu
                 {
                     strValue = CertificateCodec.SubstringFrom(strValue, 8);
                 }
-                dataBuilder.bg(" " + strName);
+                dataBuilder.Append(" " + strName);
                 if (LimitedStream.GetStringLength<string>(strValue, 470, 479) > 0)
                 {
                     bool bHasImage = XOAuth2Mechanism.IndexOfText<string, string>(strValue, "://", '\u0219', 548) >= 0;
@@ -1009,37 +1009,37 @@ namespace SmtpOpsu
                         bHasImage = XOAuth2Mechanism.IndexOfText<string, string>(lastReply, "://", '\u0238', 517) >= 0;
                     }
                     char chQuote = (XOAuth2Mechanism.IndexOfText<string, string>(strValue, "\"", '\u0273', 590) > 0) ? '\'' : '"';
-                    dataBuilder.bg("=" + chQuote);
+                    dataBuilder.Append("=" + chQuote);
                     if (bIsImageOfSomeKind && !bHasImage && CertificateCodec.EqualsIgnoreCase(strName, "SRC"))
                     {
                         if (NoMoreElementsException.MatchesPrefix<string, string>(strValue, "data:", 275, 326))
                         {
-                            dataBuilder.bg(strValue);
+                            dataBuilder.Append(strValue);
                         }
                         else
                         {
-                            dataBuilder.bg("cid:" + GetImageContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
+                            dataBuilder.Append("cid:" + GetImageContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
                         }
                     }
                     else if (bIsCSSImage && !bHasImage && CertificateCodec.EqualsIgnoreCase(strName, "HREF") && BufferFrame.ReadCharAt<string>(strValue, 0, 80, 118) != '/')
                     {
-                        dataBuilder.bg("cid:" + GetCSSContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
+                        dataBuilder.Append("cid:" + GetCSSContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
                     }
                     else if (bIsBody && !bHasImage && CertificateCodec.EqualsIgnoreCase(strName, "BACKGROUND"))
                     {
                         if (IsImageType(strValue))
                         {
-                            dataBuilder.bg("cid:" + GetImageContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
+                            dataBuilder.Append("cid:" + GetImageContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
                         }
                         else
                         {
-                            dataBuilder.bg("cid:" + GetCSSContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
+                            dataBuilder.Append("cid:" + GetCSSContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
                         }
                     }
                     else if (bIsBase && CertificateCodec.EqualsIgnoreCase(strName, "HREF"))
                     {
                         lastReply = strValue;
-                        dataBuilder.bg(strValue);
+                        dataBuilder.Append(strValue);
                     }
                     else
                     {
@@ -1049,36 +1049,36 @@ namespace SmtpOpsu
                             switch (arrChars[nValueChar])
                             {
                                 case '\u0001':
-                                    dataBuilder.bg("&lt;");
+                                    dataBuilder.Append("&lt;");
                                     break;
                                 case '\u0002':
-                                    dataBuilder.bg("&gt;");
+                                    dataBuilder.Append("&gt;");
                                     break;
                                 case '\u0003':
-                                    dataBuilder.bg("&amp;");
+                                    dataBuilder.Append("&amp;");
                                     break;
                                 case '\u0004':
-                                    dataBuilder.bg("&nbsp;");
+                                    dataBuilder.Append("&nbsp;");
                                     break;
                                 case '\u0005':
-                                    dataBuilder.bg("&quot;");
+                                    dataBuilder.Append("&quot;");
                                     break;
                                 default:
-                                    dataBuilder.bg(arrChars[nValueChar]);
+                                    dataBuilder.Append(arrChars[nValueChar]);
                                     break;
                             }
                         }
                     }
 
-                    dataBuilder.bg(chQuote);
+                    dataBuilder.Append(chQuote);
                 }
             }
 
-            dataBuilder.bg(">");
+            dataBuilder.Append(">");
 
             if (CertificateCodec.EqualsIgnoreCase(uTagNameLength, "P"))
             {
-                logBuilder.bg("\r\n\r\n");
+                logBuilder.Append("\r\n\r\n");
             }
             else if (CertificateCodec.EqualsIgnoreCase(uTagNameLength, "BR")
                 || CertificateCodec.EqualsIgnoreCase(uTagNameLength, "LI")
@@ -1098,7 +1098,7 @@ namespace SmtpOpsu
                 || CertificateCodec.EqualsIgnoreCase(uTagNameLength, "OL")
                 || CertificateCodec.EqualsIgnoreCase(uTagNameLength, "TR"))
             {
-                logBuilder.bg("\r\n");
+                logBuilder.Append("\r\n");
             }
 
             if (CertificateCodec.EqualsIgnoreCase(uTagNameLength, "TD")
@@ -1107,7 +1107,7 @@ namespace SmtpOpsu
                 || CertificateCodec.EqualsIgnoreCase(uTagNameLength, "DT")
                 || CertificateCodec.EqualsIgnoreCase(uTagNameLength, "DD"))
             {
-                logBuilder.bg("  ");
+                logBuilder.Append("  ");
             }
         }
 
@@ -1120,35 +1120,35 @@ namespace SmtpOpsu
 
             if (!bHasEmbeddedSlash)
             {
-                dataBuilder.bg("</" + uTagNameLength + ">");
+                dataBuilder.Append("</" + uTagNameLength + ">");
             }
         }
 
         public void AddProcessingInstruction(string lpszPIText)
         {
-            dataBuilder.bg("<?" + lpszPIText + ">");
+            dataBuilder.Append("<?" + lpszPIText + ">");
         }
 
         public void AddComment(string strComment)
         {
-            dataBuilder.bg("<!--" + strComment + "-->");
+            dataBuilder.Append("<!--" + strComment + "-->");
         }
 
         public void AddConditionalComment(string strCondition, string text)
         {
             if (NoMoreElementsException.MatchesPrefix<string, string>(AttachmentPart.V<string>(strCondition, 918, 955), "if", 970, 927) || CertificateCodec.EqualsIgnoreCase(strCondition, "endif"))
             {
-                dataBuilder.bg("<![" + strCondition + "]>");
+                dataBuilder.Append("<![" + strCondition + "]>");
             }
             else
             {
-                dataBuilder.bg("<![ " + strCondition + " [" + text + "]]>");
+                dataBuilder.Append("<![ " + strCondition + " [" + text + "]]>");
             }
         }
 
         public void AddDeclaration(string text)
         {
-            dataBuilder.bg("<!" + text + ">");
+            dataBuilder.Append("<!" + text + ">");
         }
 
         private bool IsImageType(string strImageFilename)

@@ -355,7 +355,7 @@ namespace SmtpOpsu
 
 		internal string ParseEnvelope()
 		{
-			GenericValues builder = null;
+			TextBuilder builder = null;
 			int index;
 			int length;
 			int state = 1;
@@ -387,7 +387,7 @@ namespace SmtpOpsu
 							fileMode = CertificateCodec.SubstringRange(text, 0, index);
 							state = 3;
 							length = text.Length - (index + 1);
-							builder = new GenericValues();
+							builder = new TextBuilder();
 							text = ReadLineText(index + 1, length);
 						}
 						else
@@ -405,7 +405,7 @@ namespace SmtpOpsu
 							if (text.IndexOf("\r\n", StringComparison.Ordinal) + 1 == index)
 								index--;
 
-							text = builder.N() + CertificateCodec.SubstringRange(text, 0, index);
+							text = builder.ToString() + CertificateCodec.SubstringRange(text, 0, index);
 
 							string folder = NodeLocation.MatchesText(fileName, CodecBase.Backslash, 918, 'ϖ') ? fileName : "";
 							fileName = folder + text;
@@ -417,7 +417,7 @@ namespace SmtpOpsu
 						}
 
 						int textLength = text.Length;
-						builder.bg(CertificateCodec.SubstringRange(text, 0, textLength - 1));
+						builder.Append(CertificateCodec.SubstringRange(text, 0, textLength - 1));
 						text = ReadLineText(textLength - 1, 1);
 
 						if (text.Length == 1)
@@ -1702,8 +1702,8 @@ namespace SmtpOpsu
 			}
 
 			string text = CertificateCodec.DecodeAsciiOrLatin(data.ToArray());
-			GenericValues result = new GenericValues();
-			GenericValues entity = new GenericValues();
+			TextBuilder result = new TextBuilder();
+			TextBuilder entity = new TextBuilder();
 			bool inEntity = false;
 
 			for (int i = 0; i < text.Length; i++)
@@ -1714,40 +1714,40 @@ namespace SmtpOpsu
 				{
 					if (c == ';')
 					{
-						string name = entity.N();
+						string name = entity.ToString();
 
 						if (name.StartsWith("#", StringComparison.Ordinal))
 						{
 							int codePoint = ParameterSequence.ParseInt(CertificateCodec.SubstringFrom(name, 1), 274, 282);
-							result.bg(FromCodePoint(codePoint));
+							result.Append(FromCodePoint(codePoint));
 						}
 						else if (CertificateCodec.EqualsIgnoreCase(name, "lt"))
 						{
-							result.bg('<');
+							result.Append('<');
 						}
 						else if (CertificateCodec.EqualsIgnoreCase(name, "gt"))
 						{
-							result.bg('>');
+							result.Append('>');
 						}
 						else if (CertificateCodec.EqualsIgnoreCase(name, "apos"))
 						{
-							result.bg('\'');
+							result.Append('\'');
 						}
 						else if (CertificateCodec.EqualsIgnoreCase(name, "quot"))
 						{
-							result.bg('"');
+							result.Append('"');
 						}
 						else if (CertificateCodec.EqualsIgnoreCase(name, "amp"))
 						{
-							result.bg('&');
+							result.Append('&');
 						}
 
 						inEntity = false;
-						entity.N(0);
+						entity.ToString(0);
 					}
 					else
 					{
-						entity.bg(c);
+						entity.Append(c);
 					}
 				}
 				else if (c == '&')
@@ -1756,14 +1756,14 @@ namespace SmtpOpsu
 				}
 				else
 				{
-					result.bg(c);
+					result.Append(c);
 				}
 			}
 
 			if (entity.U() > 0)
-				result.bg(entity.N());
+				result.Append(entity.ToString());
 
-			OutputStream.Write(SyncLock.X(result.N()));
+			OutputStream.Write(SyncLock.X(result.ToString()));
 		}
 
 		private void EncodeHtmlEntities()
@@ -1783,7 +1783,7 @@ namespace SmtpOpsu
 			if (text == null)
 				return;
 
-			GenericValues result = new GenericValues(text.Length);
+			TextBuilder result = new TextBuilder(text.Length);
 
 			for (int i = 0; i < text.Length; i++)
 			{
@@ -1793,7 +1793,7 @@ namespace SmtpOpsu
 				{
 					if (c < 256 || i >= text.Length - 1)
 					{
-						result.bg("&#" + (int)c + ";");
+						result.Append("&#" + (int)c + ";");
 					}
 					else
 					{
@@ -1801,12 +1801,12 @@ namespace SmtpOpsu
 
 						if (char.IsSurrogatePair(c, low))
 						{
-							result.bg("&#" + ToCodePoint(c, low) + ";");
+							result.Append("&#" + ToCodePoint(c, low) + ";");
 							i++;
 						}
 						else
 						{
-							result.bg("&#" + (int)c + ";");
+							result.Append("&#" + (int)c + ";");
 						}
 					}
 				}
@@ -1815,28 +1815,28 @@ namespace SmtpOpsu
 					switch (c)
 					{
 						case '<':
-							result.bg("&lt;");
+							result.Append("&lt;");
 							break;
 						case '>':
-							result.bg("&gt;");
+							result.Append("&gt;");
 							break;
 						case '\'':
-							result.bg("&apos;");
+							result.Append("&apos;");
 							break;
 						case '"':
-							result.bg("&quot;");
+							result.Append("&quot;");
 							break;
 						case '&':
-							result.bg("&amp;");
+							result.Append("&amp;");
 							break;
 						default:
-							result.bg(c);
+							result.Append(c);
 							break;
 					}
 				}
 			}
 
-			OutputStream.Write(CertificateCodec.EncodeDefault(result.N()));
+			OutputStream.Write(CertificateCodec.EncodeDefault(result.ToString()));
 		}
 
 		private static int ToCodePoint(char high, char low)
@@ -1882,7 +1882,7 @@ namespace SmtpOpsu
 			if (options.e)
 				markers[0] = 38;
 
-			GenericValues result = new GenericValues();
+			TextBuilder result = new TextBuilder();
 			ByteBuffer encoded = new ByteBuffer();
 			bool inBase64 = false;
 			AsnWriter decoder = new AsnWriter();
@@ -1903,7 +1903,7 @@ namespace SmtpOpsu
 				int value = source.ReadByte();
 
 				if (value < 0)
-					return result.N();
+					return result.ToString();
 
 				byte b = (byte)(value & 127);
 
@@ -1921,7 +1921,7 @@ namespace SmtpOpsu
 						if (toStream)
 							OutputStream.Write(markers[0]);
 						else
-							result.bg((char)(markers[0] & 255));
+							result.Append((char)(markers[0] & 255));
 					}
 					else
 					{
@@ -1932,15 +1932,15 @@ namespace SmtpOpsu
 						decoder.D();
 						DecodeBase64Stream(chunk, decoder, false);
 						byte[] chars = decoder.X();
-						GenericValues segment = new GenericValues();
+						TextBuilder segment = new TextBuilder();
 
 						for (int i = 0; i < chars.Length; i += 2)
-							segment.bg((char)((chars[i] & 255) << 8 | chars[i + 1] & 255));
+							segment.Append((char)((chars[i] & 255) << 8 | chars[i + 1] & 255));
 
 						if (toStream)
-							OutputStream.Write(CertificateCodec.EncodeDefault(segment.N()));
+							OutputStream.Write(CertificateCodec.EncodeDefault(segment.ToString()));
 						else
-							result.bg(segment.N());
+							result.Append(segment.ToString());
 					}
 				}
 				else if (!inBase64)
@@ -1948,7 +1948,7 @@ namespace SmtpOpsu
 					if (toStream)
 						OutputStream.Write(b);
 					else
-						result.bg((char)(b & 255));
+						result.Append((char)(b & 255));
 				}
 				else
 				{
@@ -2152,18 +2152,18 @@ namespace SmtpOpsu
 
 		private string BuildYencBeginLine(int part, int line, long size, string name)
 		{
-			GenericValues builder = new GenericValues("=ybegin");
+			TextBuilder builder = new TextBuilder("=ybegin");
 
 			if (part > 0)
-				builder.bg(" part=" + part);
+				builder.Append(" part=" + part);
 
-			builder.bg(" line=" + line);
-			builder.bg(" size=" + size);
+			builder.Append(" line=" + line);
+			builder.Append(" size=" + size);
 
 			if (name.Length > 0)
-				builder.bg(" name=" + name);
+				builder.Append(" name=" + name);
 
-			return builder.N();
+			return builder.ToString();
 		}
 
 		private string BuildYencEndLine(long size, Crc32Checksum crc)

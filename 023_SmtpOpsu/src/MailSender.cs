@@ -25,8 +25,8 @@ namespace SmtpOpsu
 		internal string lastReply;
 		internal ExtendedArrayList ccList;
 		internal ExtendedArrayList bccList;
-		internal GenericValues logBuilder;
-		internal GenericValues dataBuilder;
+		internal TextBuilder logBuilder;
+		internal TextBuilder dataBuilder;
 		internal string serverName;
 		internal string queuePath;
 		internal string userName;
@@ -594,7 +594,7 @@ namespace SmtpOpsu
 				return;
 			}
 
-			GenericValues headers = new GenericValues();
+			TextBuilder headers = new TextBuilder();
 
 			string recipients = Disconnect();
 			if (recipients.Length > 0)
@@ -731,7 +731,7 @@ namespace SmtpOpsu
 				headers.Append(GetHeaders());
 			}
 
-			statusText = headers.GetText();
+			statusText = headers.ToString();
 			pendingCommands = ParseRecipients(statusText);
 		}
 		#endregion

@@ -392,9 +392,9 @@ namespace SmtpOpsu
             {
                 if (tokenStart < base.I)
                 {
-                    state.Buffer.bg(Buffer.ToString(tokenStart, base.I - tokenStart));
+                    state.Buffer.Append(Buffer.ToString(tokenStart, base.I - tokenStart));
                 }
-                result = state.Buffer.N();
+                result = state.Buffer.ToString();
             }
             else
             {
@@ -1358,7 +1358,7 @@ namespace SmtpOpsu
                                 state.Length = 15;
                                 entityStart = position;
                                 state.HasValue = true;
-                                state.Buffer.N(0);
+                                state.Buffer.ToString(0);
                                 break;
                             default:
                                 tokenStart = position - 1;
@@ -1406,7 +1406,7 @@ namespace SmtpOpsu
                             if (!state.HasValue)
                             {
                                 state.HasValue = true;
-                                state.Buffer.N(0);
+                                state.Buffer.ToString(0);
                             }
                             base.I = position - 1;
                             entityStart = position;
@@ -1427,7 +1427,7 @@ namespace SmtpOpsu
                             if (!state.HasValue)
                             {
                                 state.HasValue = true;
-                                state.Buffer.N(0);
+                                state.Buffer.ToString(0);
                             }
                             base.I = position - 1;
                             entityStart = position;
@@ -1467,8 +1467,8 @@ namespace SmtpOpsu
                         state.Offset = position - 1;
                         string value = ResolveEntity(ch);
                         if (base.I > tokenStart)
-                            state.Buffer.bg(GetSubstring(tokenStart, base.I));
-                        state.Buffer.bg(value);
+                            state.Buffer.Append(GetSubstring(tokenStart, base.I));
+                        state.Buffer.Append(value);
                         state.Length = 7;
                         if (ch != ';')
                             position--;
@@ -1485,8 +1485,8 @@ namespace SmtpOpsu
                         segmentEnd = position;
                         state.Offset = position - 1;
                         string value = ResolveEntity(ch);
-                        state.Buffer.bg(GetSubstring(tokenStart, base.I));
-                        state.Buffer.bg(value);
+                        state.Buffer.Append(GetSubstring(tokenStart, base.I));
+                        state.Buffer.Append(value);
                         state.Length = 11;
                         if (ch != ';')
                             position--;
@@ -1503,8 +1503,8 @@ namespace SmtpOpsu
                         segmentEnd = position;
                         state.Offset = position - 1;
                         string value = ResolveEntity(ch);
-                        state.Buffer.bg(GetSubstring(tokenStart, base.I));
-                        state.Buffer.bg(value);
+                        state.Buffer.Append(GetSubstring(tokenStart, base.I));
+                        state.Buffer.Append(value);
                         state.Length = 12;
                         if (ch != ';')
                             position--;

@@ -90,7 +90,7 @@ namespace SmtpOpsu
 
 		public void AppendMatch(TextBuilder builder, string replacement)
 		{
-			builder.bg(HmacSha256.GetMatchResult<string, Match>(this.current, replacement, '\u010B', 319));
+			builder.Append(HmacSha256.GetMatchResult<string, Match>(this.current, replacement, '\u010B', 319));
 		}
 
 		public string GetRemainder()
@@ -103,7 +103,7 @@ namespace SmtpOpsu
             // The do loop appends the current match before testing, so without any match it would
             // still call AppendMatch once with no current match.
             this.Reset();
-            builder.bg(this.GetSegment());
+            builder.Append(this.GetSegment());
 
             // Only the text before the first match is copied; text between later matches isn't
             // appended.
@@ -111,7 +111,7 @@ namespace SmtpOpsu
                 this.AppendMatch(builder, replacement);
             } while( this.MoveNext() );
 
-            builder.bg(this.GetRemainder());
+            builder.Append(this.GetRemainder());
             // Resets again afterwards so the enumerator is back at the first match for later use.
             this.Reset();
         }
@@ -120,7 +120,7 @@ namespace SmtpOpsu
 		{
 			object builder = new TextBuilder();
 			this.AppendReplaced((TextBuilder)builder, replacement);
-			return (builder as TextBuilder).N() as string;
+			return (builder as TextBuilder).ToString() as string;
 		}
 	}
 }

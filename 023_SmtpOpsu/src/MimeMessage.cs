@@ -746,7 +746,7 @@ namespace SmtpOpsu
 				part.B("multipart/mixed");
 			}
 
-			GenericValues text = new GenericValues();
+			TextBuilder text = new TextBuilder();
 			ExtendedArrayList headers = part.L() as ExtendedArrayList;
 			if (part == Monitor)
 			{
@@ -766,15 +766,15 @@ namespace SmtpOpsu
 				// Headers are folded near 70 columns unless DontFoldHeaders is set.
 				if (!m_options.isLocked)
 				{
-					text.bg(SyncLock.D(name, header.GetValue(), 70));
+					text.Append(SyncLock.D(name, header.GetValue(), 70));
 				}
 				else
 				{
-					text.bg(name + header.GetValue());
+					text.Append(name + header.GetValue());
 				}
-				text.bg("\r\n");
+				text.Append("\r\n");
 			}
-			return (string)text.N();
+			return (string)text.ToString();
 		}
 
 		private void _ParseHeaders(MimePart part)

@@ -15,7 +15,7 @@ namespace SmtpOpsu
 
 		public static System.Threading.Thread CreateThread()
 		{
-			return GenericValues.P(566, 530) as System.Threading.Thread;
+			return TextBuilder.P(566, 530) as System.Threading.Thread;
 		}
 
 		public static void Release(object target)

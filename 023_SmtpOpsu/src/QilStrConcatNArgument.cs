@@ -64,7 +64,7 @@ namespace SmtpOpsu {
 							builder.Append(QualifiedName + ":");
 						char quote = Value.IndexOf("\"") >= 0 ? '\'' : '"';
 						builder.Append(string.Concat(new object[] { LocalName, "=", quote, Value, quote }));
-						return (string)builder.GetText();
+						return (string)builder.ToString();
 					}
 
 					public override object Clone() {

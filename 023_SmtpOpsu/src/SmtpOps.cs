@@ -41,7 +41,7 @@ namespace SmtpOpsu
 
 		public virtual TextBuilder Append(byte[] value, int startIndex, int length)
 		{
-			GenericValues.AppendText<StringBuilder>(this.builder, ListHelper.DecodeBytes<Encoding>(Encodings.GetEncoding(), value, startIndex, length, '\u000B', 'c'), '3', '\'');
+			TextBuilder.AppendText<StringBuilder>(this.builder, ListHelper.DecodeBytes<Encoding>(Encodings.GetEncoding(), value, startIndex, length, '\u000B', 'c'), '3', '\'');
 			return this;
 		}
 
@@ -73,6 +73,36 @@ namespace SmtpOpsu
 		{
 			RsaCrtKeySpec.AppendChars<StringBuilder>(this.builder, chArray, startIndex, count, 149, 137);
 			return this;
+		}
+
+		public virtual int U()
+		{
+			return this.builder.Length;
+		}
+
+		public virtual char v(int index)
+		{
+			return this.builder[index];
+		}
+
+		public virtual string t(int startIndex, int length)
+		{
+			return this.builder.ToString(startIndex, length);
+		}
+
+		internal static string Concat<T0, T1>(T0 a, T1 b, int c, int d)
+		{
+			return string.Concat(a, b);
+		}
+
+		internal static Thread P(int c, int d)
+		{
+			return Thread.CurrentThread;
+		}
+
+		internal static void AppendText<T0>(T0 a, string b, int c, int d) where T0 : StringBuilder
+		{
+			a.Append(b);
 		}
 
 		public virtual byte[] ToByteArray()

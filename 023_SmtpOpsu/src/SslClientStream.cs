@@ -1172,7 +1172,7 @@ namespace SmtpOpsu
 		}
 		private string DescribeCipherSuites(byte[] data)
 		{
-			GenericValues obj = new GenericValues();
+			TextBuilder obj = new TextBuilder();
 			try
 			{
 				PacketBuffer obj2 = new PacketBuffer();
@@ -1187,26 +1187,26 @@ namespace SmtpOpsu
 				obj2.ReadBytes(obj2.ReadByte());
 				// The cipher suite list length is in bytes, and each suite takes 2 bytes.
 				int num = obj2.ReadInt16() / 2;
-				obj.bg("Cipher Suites:\r\n    ");
+				obj.Append("Cipher Suites:\r\n    ");
 				for (int i = 0; i < num; i++)
 				{
 					int val = obj2.ReadInt16() & 0xFFFF;
 					if (i > 0)
 					{
-						obj.bg(";\r\n    ");
+						obj.Append(";\r\n    ");
 					}
-					obj.bg(CipherSuite.GetSuiteName(val));
+					obj.Append(CipherSuite.GetSuiteName(val));
 				}
 			}
 			catch
 			{
-				obj.N(0);
+				obj.ToString(0);
 			}
-			return obj.N() as string;
+			return obj.ToString() as string;
 		}
 		private string DescribeSelectedSuite(byte[] data)
 		{
-			GenericValues obj = new GenericValues();
+			TextBuilder obj = new TextBuilder();
 			try
 			{
 				PacketBuffer obj2 = new PacketBuffer();
@@ -1220,49 +1220,49 @@ namespace SmtpOpsu
 				obj2.ReadBytes(32);
 				obj2.ReadBytes(obj2.ReadByte());
 				int num = obj2.ReadInt16() & 0xFFFF;
-				obj.bg("Selected Cipher Suite: ");
-				obj.bg(CipherSuite.GetSuiteName(num));
+				obj.Append("Selected Cipher Suite: ");
+				obj.Append(CipherSuite.GetSuiteName(num));
 			}
 			catch
 			{
-				obj.N(0);
+				obj.ToString(0);
 			}
-			return obj.N() as string;
+			return obj.ToString() as string;
 		}
 		private string DescribeVersion(byte[] data)
 		{
-			GenericValues obj = new GenericValues();
+			TextBuilder obj = new TextBuilder();
 			try
 			{
 				PacketBuffer obj2 = new PacketBuffer();
 				obj2.SetData(data);
 				obj2.ReadByte();
 				int num = obj2.ReadInt16();
-				obj.bg("Selected TLS Version: ");
+				obj.Append("Selected TLS Version: ");
 				switch (num)
 				{
 				case 771:
-					obj.bg("TLS1.2");
+					obj.Append("TLS1.2");
 					break;
 				case 770:
-					obj.bg("TLS1.1");
+					obj.Append("TLS1.1");
 					break;
 				case 769:
-					obj.bg("TLS1.0");
+					obj.Append("TLS1.0");
 					break;
 				case 768:
-					obj.bg("SSL3.0");
+					obj.Append("SSL3.0");
 					break;
 				default:
-					obj.bg("Unknown (" + num + ")");
+					obj.Append("Unknown (" + num + ")");
 					break;
 				}
 			}
 			catch
 			{
-				obj.N(0);
+				obj.ToString(0);
 			}
-			return obj.N() as string;
+			return obj.ToString() as string;
 		}
 		/// <summary>
 		/// Reports which protocols are enabled. Each version uses two bits, one for client and one

@@ -46,19 +46,19 @@ namespace SmtpOpsu {
 		/// are copied back into credentials and securityContext only when no exception is thrown.
 		/// </summary>
 		public static byte[] GetAuthToken(string auth, string remoteHost, string user, string domain, string password, byte[] inputToken, bool serverSide, ref object credentials, ref object securityContext, object schannelContext, bool extendedProtection, int flags, TextBuilder log) {
-			log.bg("Getting authentication token (System SSPI).").bg("\r\n");
+			log.Append("Getting authentication token (System SSPI).").bg("\r\n");
 			try {
-				log.bg("Parameters:").bg("\r\n");
-				log.bg("\tauth=\"").bg(auth).bg("\", remote host=\"").bg(remoteHost).bg("\"");
-				log.bg(", user=\"").bg(user).bg("\", domain=\"").bg(domain).bg("\"");
+				log.Append("Parameters:").bg("\r\n");
+				log.Append("\tauth=\"").bg(auth).bg("\", remote host=\"").bg(remoteHost).bg("\"");
+				log.Append(", user=\"").bg(user).bg("\", domain=\"").bg(domain).bg("\"");
 				// Logs only the password length, never its text.
-				log.bg(", password(len)=\"").bg((password == null) ? "null" : GenericValues.V<object, object>("", (object)LimitedStream.GetStringLength(password, 626, 635), 318, 'Ġ')).bg("\"");
-				log.bg(", server side=\"").bg((object)serverSide).bg("\", credentials=\"").bg((credentials == null) ? "null" : BagEntry.FormatValue<object>(credentials, 74, 79)).bg("\"");
-				log.bg(", security context=\"").bg((securityContext == null) ? "null" : BagEntry.FormatValue<object>(securityContext, 831, 826)).bg("\", schannel context=\"").bg((schannelContext == null) ? "null" : BagEntry.FormatValue<object>(schannelContext, 190, 187)).bg("\"");
-				log.bg(", extended protection=\"").bg((object)extendedProtection).bg("\", flags=\"").bg((object)flags).bg("\"").bg("\r\n");
+				log.Append(", password(len)=\"").bg((password == null) ? "null" : TextBuilder.Concat<object, object>("", (object)LimitedStream.GetStringLength(password, 626, 635), 318, 'Ġ')).bg("\"");
+				log.Append(", server side=\"").bg((object)serverSide).bg("\", credentials=\"").bg((credentials == null) ? "null" : BagEntry.FormatValue<object>(credentials, 74, 79)).bg("\"");
+				log.Append(", security context=\"").bg((securityContext == null) ? "null" : BagEntry.FormatValue<object>(securityContext, 831, 826)).bg("\", schannel context=\"").bg((schannelContext == null) ? "null" : BagEntry.FormatValue<object>(schannelContext, 190, 187)).bg("\"");
+				log.Append(", extended protection=\"").bg((object)extendedProtection).bg("\", flags=\"").bg((object)flags).bg("\"").bg("\r\n");
 				// An empty input token is treated like null and is not logged.
 				if (!(inputToken == null || !(inputToken.Length > 0))) {
-					log.bg("Input token - ");
+					log.Append("Input token - ");
 					NtlmAuthenticator2.LogNtlmToken(inputToken, log);
 				}
 				nsoftware.Sys.Internal.Public.SecHandle credHandle = (nsoftware.Sys.Internal.Public.SecHandle)credentials;
@@ -66,20 +66,20 @@ namespace SmtpOpsu {
 				nsoftware.Sys.Internal.Public.SecHandle schannelHandle = (nsoftware.Sys.Internal.Public.SecHandle)schannelContext;
 				object token = NtlmAuthenticator.W(auth, remoteHost, user, domain, password, inputToken, serverSide, ref credHandle, ref contextHandle, ref schannelHandle, extendedProtection, flags, 884, '͋');
 				if (token is byte[] && ((byte[])token).Length > 0) {
-					log.bg("Generated token - ");
+					log.Append("Generated token - ");
 					NtlmAuthenticator2.LogNtlmToken((byte[])token, log);
 				}
 				// Looked up after the token call so the updated context and credential handles are
 				// used.
 				IEnumerable systemUser = ResolveUserName(contextHandle, credHandle);
 				if (!CertificateCodec.IsEmptyText(systemUser as string)) {
-					log.bg("\tSystem User: ").bg(systemUser as string).bg("\r\n");
+					log.Append("\tSystem User: ").bg(systemUser as string).bg("\r\n");
 				}
 				credentials = credHandle;
 				securityContext = contextHandle;
 				return token as byte[];
 			} finally {
-				log.bg("Finished getting authentication token (System SSPI).").bg("\r\n");
+				log.Append("Finished getting authentication token (System SSPI).").bg("\r\n");
 			}
 		}
 		/// <summary>

@@ -89,7 +89,7 @@ namespace SmtpOpsu
             internal bool IsDefinite;
             internal string Text;
             internal int Offset;
-            internal GenericValues Buffer;
+            internal TextBuilder Buffer;
             internal bool HasValue;
             internal bool IsIndefinite;
             internal bool IsValid;

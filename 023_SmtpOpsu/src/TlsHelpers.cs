@@ -112,7 +112,7 @@ namespace SmtpOpsu
                 char ch = dn[i];
                 if (quoted) {
                     if (escaped) {
-                        current = GenericValues.Concat<object, object>(current as string, (object)ch, 834, '͜');
+                        current = TextBuilder.Concat<object, object>(current as string, (object)ch, 834, '͜');
                         escaped = false;
                     } else
                     if (ch == '\\') {
@@ -121,20 +121,20 @@ namespace SmtpOpsu
                     if (ch == '"') {
                         quoted = false;
                     } else {
-                        current = GenericValues.Concat<object, object>(current as string, (object)ch, 385, 'Ɵ');
+                        current = TextBuilder.Concat<object, object>(current as string, (object)ch, 385, 'Ɵ');
                     }
 
                 } else {
                     if (escaped) {
                         if (IsSpecialDnChar(ch)) {
-                            current = GenericValues.Concat<object, object>((string)current, (object)ch, 864, ';');
+                            current = TextBuilder.Concat<object, object>((string)current, (object)ch, 864, ';');
                             escaped = false;
                         } else
                         if (LimitedStream.GetStringLength<string>((string)(object)hex, 588, 581) == 0) {
-                            hex = GenericValues.Concat<object, object>((string)(object)hex, (object)ch, 583, 'ə');
+                            hex = TextBuilder.Concat<object, object>((string)(object)hex, (object)ch, 583, 'ə');
                         } else {
-                            hex = GenericValues.Concat<object, object>((object)hex as string, (object)ch, 159, '\u0081');
-                            current = GenericValues.Concat<object, object>((string)current, (object)(char)ParseCharCode((object)hex as string), 597, 'ɋ');
+                            hex = TextBuilder.Concat<object, object>((object)hex as string, (object)ch, 159, '\u0081');
+                            current = TextBuilder.Concat<object, object>((string)current, (object)(char)ParseCharCode((object)hex as string), 597, 'ɋ');
                             escaped = false;
                         }
 
@@ -150,7 +150,7 @@ namespace SmtpOpsu
                     if (ch == '"') {
                         quoted = true;
                     } else {
-                        current = GenericValues.Concat<object, object>(current as string, (object)ch, 670, 'ʀ');
+                        current = TextBuilder.Concat<object, object>(current as string, (object)ch, 670, 'ʀ');
                     }
 
                 }
@@ -258,7 +258,7 @@ namespace SmtpOpsu
             case 2056:
                 return "ed448";
             default:
-                return GenericValues.Concat<object, object>((object)scheme, "", 817, '̯');
+                return TextBuilder.Concat<object, object>((object)scheme, "", 817, '̯');
             }
         }
         internal static string GetHashAlgorithmName(int scheme)
@@ -294,7 +294,7 @@ namespace SmtpOpsu
                     hash = "SHA512";
                     break;
                 default:
-                    throw new SmtpException(GenericValues.Concat<object, object>("Unknown signature scheme:", (object)scheme, 891, 'ͥ'));
+                    throw new SmtpException(TextBuilder.Concat<object, object>("Unknown signature scheme:", (object)scheme, 891, 'ͥ'));
                 }
 
                 return (object)hash as string;
@@ -360,7 +360,7 @@ namespace SmtpOpsu
             case 30:
                 return "ecdhe_x448";
             default:
-                return GenericValues.Concat<object, object>("Unknown group name for id: ", (object)group, 654, 'ʐ');
+                return TextBuilder.Concat<object, object>("Unknown group name for id: ", (object)group, 654, 'ʐ');
             }
         }
         internal static int GetNamedGroupKeySize(int group)
@@ -383,7 +383,7 @@ namespace SmtpOpsu
             case 25:
                 return 521;
             default:
-                throw new SmtpException(GenericValues.Concat<object, object>("Not supported gid:", (object)group, 868, 'ͺ'));
+                throw new SmtpException(TextBuilder.Concat<object, object>("Not supported gid:", (object)group, 868, 'ͺ'));
             }
         }
         public static byte[] MasterSecretLabel = CertificateCodec.EncodeAscii("master secret");

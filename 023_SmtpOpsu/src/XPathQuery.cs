@@ -116,7 +116,7 @@ namespace SmtpOpsu {
 						if (!names.Password.Equals("xmlns"))
 							builder.Append(":" + names.Password);
 						builder.Append("=\"" + names.HashName + "\"");
-						return (string)builder.GetText();
+						return (string)builder.ToString();
 					}
 
 					public override object Clone() {
