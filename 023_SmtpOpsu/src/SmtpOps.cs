@@ -100,9 +100,9 @@ namespace SmtpOpsu
 			return Thread.CurrentThread;
 		}
 
-		internal static void AppendText<T0>(T0 a, string b, int c, int d) where T0 : StringBuilder
+		internal static void AppendText<T0>(T0 a, string b, int c, int d)
 		{
-			a.Append(b);
+			((StringBuilder)(object)a).Append(b);
 		}
 
 		public virtual byte[] ToByteArray()
