@@ -27,45 +27,45 @@ namespace SmtpOpsu
             int result;
             // Each field is read only when its context tag is next, so absent fields keep their
             // constructor defaults and fields must appear in tag order.
-            bool skip = !(W(data, offset) == 160);
+            bool skip = !(ReadByte(data, offset) == 160);
             if (!skip)
             {
                 element = new AsnElement();
                 ((AsnElement)element).SetTag(160);
                 offset = ((AsnElement)element).ReadFrom(data, offset);
-                DigestAlgorithm.v(((AsnElement)element).Content);
+                DigestAlgorithm.DecodeExact(((AsnElement)element).Content);
             }
 
-            skip = !(W(data, offset) == 161);
+            skip = !(ReadByte(data, offset) == 161);
             if (!skip)
             {
                 element = new AsnElement();
                 ((AsnElement)element).SetTag(161);
                 offset = ((AsnElement)element).ReadFrom(data, offset);
-                SignerInfo.v((element as AsnElement).Content);
+                SignerInfo.DecodeExact((element as AsnElement).Content);
             }
 
-            skip = !(W(data, offset) == 162);
+            skip = !(ReadByte(data, offset) == 162);
             if (!skip)
             {
                 element = new AsnElement();
                 (element as AsnElement).SetTag(162);
                 offset = (element as AsnElement).ReadFrom(data, offset);
-                CertificateDigest.v((element as AsnElement).Content);
+                CertificateDigest.DecodeExact((element as AsnElement).Content);
             }
 
-            skip = !(W(data, offset) == 163);
+            skip = !(ReadByte(data, offset) == 163);
             if (!skip)
             {
                 element = new AsnElement();
                 (element as AsnElement).SetTag(163);
                 offset = (element as AsnElement).ReadFrom(data, offset);
-                SignatureDigest.v((element as AsnElement).Content);
+                SignatureDigest.DecodeExact((element as AsnElement).Content);
             }
 
             // Set even when no field was present, so an empty sequence still counts as fully
             // decoded.
-            K = true;
+            IsComplete = true;
             result = offset;
             return result;
         }

@@ -29,7 +29,7 @@ namespace SmtpOpsu
 		{
 			offset = Identity.ReadFrom(data, offset);
 			int result;
-			bool ok = Identity.K;
+			bool ok = Identity.IsComplete;
 			if (!ok)
 			{
 				result = offset;
@@ -37,7 +37,7 @@ namespace SmtpOpsu
 			else
 			{
 				offset = Domain.ReadFrom(data, offset);
-				ok = Domain.K;
+				ok = Domain.IsComplete;
 				if (!ok)
 				{
 					result = offset;
@@ -53,14 +53,14 @@ namespace SmtpOpsu
 					else
 					{
 						offset = Token.ReadFrom(data, offset);
-						ok = Token.K;
+						ok = Token.IsComplete;
 						if (!ok)
 						{
 							result = offset;
 						}
 						else
 						{
-							offset = this.X(data, offset);
+							offset = this.SkipEndOfContent(data, offset);
 							result = offset;
 						}
 					}

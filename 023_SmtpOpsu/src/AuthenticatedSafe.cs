@@ -40,7 +40,7 @@ namespace SmtpOpsu
 		{
 			offset = Version.ReadFrom(data, offset);
 			int result;
-			bool flag = Version.K;
+			bool flag = Version.IsComplete;
 			if (!flag)
 			{
 				result = offset;
@@ -74,7 +74,7 @@ namespace SmtpOpsu
 					{
 						offset = Mac.ReadFrom(data, offset);
 					}
-					offset = this.X(data, offset);
+					offset = this.SkipEndOfContent(data, offset);
 					result = offset;
 				}
 			}
@@ -85,7 +85,7 @@ namespace SmtpOpsu
 		{
 			// A following SEQUENCE tag (48) marks MAC data as present; any other byte leaves it
 			// absent.
-			bool flag = !(W(data, offset) == 48);
+			bool flag = !(ReadByte(data, offset) == 48);
 			if (!flag)
 			{
 				Mac.N(true);

@@ -47,24 +47,24 @@ namespace SmtpOpsu
         protected internal override int Decode(byte[] a, int c)
         {
             c = Version.ReadFrom(a, c);
-            bool flag = Version.K;
+            bool flag = Version.IsComplete;
             if (!flag)
             {
                 return c;
             }
             c = Attributes.ReadFrom(a, c);
-            flag = Attributes.K;
+            flag = Attributes.IsComplete;
             if (!flag)
             {
                 return c;
             }
             c = this.PublicKey.ReadFrom(a, c);
-            flag = this.PublicKey.K;
+            flag = this.PublicKey.IsComplete;
             if (!flag)
             {
                 return c;
             }
-            c = this.X(a, c);
+            c = this.SkipEndOfContent(a, c);
             return c;
         }
 

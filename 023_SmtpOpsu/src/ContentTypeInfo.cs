@@ -47,7 +47,7 @@ namespace SmtpOpsu
 				}
 				else
 				{
-					offset = this.X(data, offset);
+					offset = this.SkipEndOfContent(data, offset);
 					result = offset;
 				}
 			}

@@ -30,34 +30,34 @@ namespace SmtpOpsu
         protected internal override int Decode(byte[] a, int c)
         {
             object d = null;
-            bool flag = W(a, c) == 160;
+            bool flag = ReadByte(a, c) == 160;
             if (flag)
             {
                 d = new AsnElement();
                 (d as AsnElement).SetTag(160);
                 c = (d as AsnElement).ReadFrom(a, c);
                 HashAlgorithm = new SignatureAlgorithm();
-                HashAlgorithm.v((d as AsnElement).Content);
+                HashAlgorithm.DecodeExact((d as AsnElement).Content);
             }
-            flag = W(a, c) == 161;
+            flag = ReadByte(a, c) == 161;
             if (flag)
             {
                 d = new AsnElement();
                 (d as AsnElement).SetTag(161);
                 c = ((AsnElement)d).ReadFrom(a, c);
                 EncryptionAlgorithm = new SignerInfo();
-                EncryptionAlgorithm.v((d as AsnElement).Content);
+                EncryptionAlgorithm.DecodeExact((d as AsnElement).Content);
             }
-            flag = W(a, c) == 162;
+            flag = ReadByte(a, c) == 162;
             if (flag)
             {
                 d = new AsnElement();
                 (d as AsnElement).SetTag(162);
                 c = ((AsnElement)d).ReadFrom(a, c);
                 KeyAlgorithm = new SignatureAlgorithm();
-                KeyAlgorithm.v((d as AsnElement).Content);
+                KeyAlgorithm.DecodeExact((d as AsnElement).Content);
             }
-            K = true;
+            IsComplete = true;
             int int_0 = c;
             return int_0;
         }

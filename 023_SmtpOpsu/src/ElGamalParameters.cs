@@ -10,6 +10,11 @@ namespace SmtpOpsu
     public byte[] Y = (byte[]) null;
     public byte[] X = (byte[]) null;
 
+    internal static void b<T0, T1>(T0 a, int c, T1 d, int e, int f, int g, int h)
+    {
+      System.Array.Copy((System.Array)(object)a, c, (System.Array)(object)d, e, f);
+    }
+
     /// <summary>
     /// The option is set only when f XOR g equals 125; otherwise the call does nothing.
     /// </summary>

@@ -27,7 +27,7 @@ namespace SmtpOpsu
 		{
 			offset = Header.ReadFrom(data, offset);
 			int result;
-			bool ok = Header.K;
+			bool ok = Header.IsComplete;
 			if (!ok)
 			{
 				result = offset;
@@ -35,7 +35,7 @@ namespace SmtpOpsu
 			else
 			{
 				offset = Body.ReadFrom(data, offset);
-				ok = Body.K;
+				ok = Body.IsComplete;
 				if (!ok)
 				{
 					result = offset;
@@ -43,14 +43,14 @@ namespace SmtpOpsu
 				else
 				{
 					offset = Footer.ReadFrom(data, offset);
-					ok = Footer.K;
+					ok = Footer.IsComplete;
 					if (!ok)
 					{
 						result = offset;
 					}
 					else
 					{
-						offset = this.X(data, offset);
+						offset = this.SkipEndOfContent(data, offset);
 						result = offset;
 					}
 				}

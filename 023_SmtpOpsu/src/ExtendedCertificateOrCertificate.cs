@@ -15,7 +15,7 @@ namespace SmtpOpsu
         {
             Certificate = null;
             ExtendedCertificate = null;
-            this.v = false;
+            this.DecodeExact = false;
         }
 
         public override void Encode(Asn1Codec output)
@@ -45,7 +45,7 @@ namespace SmtpOpsu
         public override int ReadFrom(byte[] data, int offset)
         {
             // Once complete, further calls consume nothing.
-            bool pending = !K;
+            bool pending = !IsComplete;
             if (!pending)
             {
                 return offset;
@@ -54,7 +54,7 @@ namespace SmtpOpsu
             ExtendedCertificate = null;
             // The flag v records that a choice was made, so a resumed read keeps the same
             // alternative instead of checking the tag again.
-            bool skip = this.v;
+            bool skip = this.DecodeExact;
             if (!skip)
             {
                 // With no bytes left, nothing is chosen yet and the offset is returned so the
@@ -65,19 +65,19 @@ namespace SmtpOpsu
                     return offset;
                 }
 
-                skip = !(this.W(data, offset) == 160);
+                skip = !(this.ReadByte(data, offset) == 160);
                 if (!skip)
                 {
                     ExtendedCertificate = new ExtendedCertificateSet();
-                    this.v = true;
+                    this.DecodeExact = true;
                 }
                 else
                 {
-                    skip = !(this.W(data, offset) == 48);
+                    skip = !(this.ReadByte(data, offset) == 48);
                     if (!skip)
                     {
                         Certificate = new CertificateSet();
-                        this.v = true;
+                        this.DecodeExact = true;
                     }
                     else
                     {
@@ -94,9 +94,9 @@ namespace SmtpOpsu
                 offset = ExtendedCertificate.ReadFrom(data, offset);
                 // Mirrors the progress state of the chosen alternative, so callers see this
                 // element as complete only when it is.
-                I = ExtendedCertificate.I;
-                M = ExtendedCertificate.M;
-                K = ExtendedCertificate.K;
+                HeaderLength = ExtendedCertificate.HeaderLength;
+                ContentLength = ExtendedCertificate.ContentLength;
+                IsComplete = ExtendedCertificate.IsComplete;
             }
             else
             {
@@ -104,9 +104,9 @@ namespace SmtpOpsu
                 if (!skip)
                 {
                     offset = Certificate.ReadFrom(data, offset);
-                    I = Certificate.I;
-                    M = Certificate.M;
-                    K = Certificate.K;
+                    HeaderLength = Certificate.I;
+                    ContentLength = Certificate.M;
+                    IsComplete = Certificate.K;
                 }
             }
 

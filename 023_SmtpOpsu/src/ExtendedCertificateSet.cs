@@ -30,7 +30,7 @@ namespace SmtpOpsu
             int result;
             // Each part must be complete before the next is read; otherwise the offset reached is
             // returned unchanged for a retry.
-            bool complete = CertificateSet.K;
+            bool complete = CertificateSet.IsComplete;
             if (!complete)
             {
                 result = offset;
@@ -46,7 +46,7 @@ namespace SmtpOpsu
                 else
                 {
                     offset = SignerSet.ReadFrom(data, offset);
-                    complete = SignerSet.K;
+                    complete = SignerSet.IsComplete;
                     if (!complete)
                     {
                         result = offset;
@@ -54,7 +54,7 @@ namespace SmtpOpsu
                     else
                     {
                         // Reached only when all three parts are complete.
-                        offset = this.X(data, offset);
+                        offset = this.SkipEndOfContent(data, offset);
                         result = offset;
                     }
                 }

@@ -59,7 +59,7 @@ internal sealed class ExtensionSequence : AsnElement {
       count = CriticalFlag.ReadFrom(data, count);
     }
     count = Value.ReadFrom(data, count);
-    if (!Value.IsValid) {
+    if (!Value.IsComplete) {
       return count;
     }
 
@@ -71,7 +71,7 @@ internal sealed class ExtensionSequence : AsnElement {
   private void CheckCriticalFlag(byte[] data, int count) {
     // Tag 1 is the boolean that CriticalFlag was given in the constructor; any other tag means the
     // flag was omitted.
-    if (GetTagType(data, count) == 1) {
+    if (ReadByte(data, count) == 1) {
       CriticalFlag.SetAllowEmpty(true);
     }
     else {

@@ -25,7 +25,7 @@ namespace SmtpOpsu
 		{
 			offset = Label.ReadFrom(data, offset);
 			int result;
-			bool ok = Label.K;
+			bool ok = Label.IsComplete;
 			if (!ok)
 			{
 				result = offset;
@@ -33,14 +33,14 @@ namespace SmtpOpsu
 			else
 			{
 				offset = Value.ReadFrom(data, offset);
-				ok = Value.K;
+				ok = Value.IsComplete;
 				if (!ok)
 				{
 					result = offset;
 				}
 				else
 				{
-					offset = this.X(data, offset);
+					offset = this.SkipEndOfContent(data, offset);
 					result = offset;
 				}
 			}

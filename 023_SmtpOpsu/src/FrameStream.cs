@@ -49,7 +49,7 @@ namespace SmtpOpsu
         /// </summary>
         protected internal override int Decode(byte[] data, int offset)
         {
-            while (!K)
+            while (!IsComplete)
             {
                 int count = Frames.GetSize();
                 AsnElement frame;
@@ -83,19 +83,19 @@ namespace SmtpOpsu
             progress.attempts += length;
             // With G set, the end is marked by two zero bytes, and both are consumed. Otherwise
             // the stream is complete once the child totals reach M.
-            if (G)
+            if (IsIndefinite)
             {
                 // Checks that two bytes remain, so a marker split across buffers is not read past
                 // the end.
-                if (data.Length > offset + 1 && W(data, offset) == 0 && W(data, offset + 1) == 0)
+                if (data.Length > offset + 1 && ReadByte(data, offset) == 0 && ReadByte(data, offset + 1) == 0)
                 {
-                    K = true;
+                    IsComplete = true;
                     offset += 2;
                 }
             }
-            else if (progress.attempts >= M)
+            else if (progress.attempts >= ContentLength)
             {
-                K = true;
+                IsComplete = true;
             }
             return offset;
         }

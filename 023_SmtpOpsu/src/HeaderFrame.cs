@@ -12,7 +12,7 @@ namespace SmtpOpsu
 
         public override void Encode(Asn1Codec codec)
         {
-            codec.WriteTaggedBytes(qc, ExpectedTag);
+            codec.WriteTaggedBytes(Content, ExpectedTag);
         }
     }
 }

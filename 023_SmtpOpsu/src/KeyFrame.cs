@@ -19,7 +19,7 @@ namespace SmtpOpsu
         public KeyFrame(byte[] data)
         {
             ExpectedTag = 4;
-            qc = data;
+            Content = data;
         }
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace SmtpOpsu
         /// </summary>
         public override void Encode(Asn1Codec codec)
         {
-            codec.WriteTaggedBytes(qc, ExpectedTag);
+            codec.WriteTaggedBytes(Content, ExpectedTag);
         }
 
         /// <summary>

@@ -526,6 +526,11 @@ namespace SmtpOpsu
 		*/
 	internal sealed class DsaEncodedKey : DsaKeyBase
 	{
+		internal static int TransformHashBlock<T0>(T0 a, byte[] c, int d, int e, byte[] f, int g, int h, int i) where T0 : System.Security.Cryptography.HashAlgorithm
+		{
+			return a.TransformBlock(c, d, e, f, g);
+		}
+
 		internal DsaEncodedKey(byte[] key, String password)
 		{
 			try

@@ -39,7 +39,7 @@ namespace SmtpOpsu
 		{
 			offset = Integer.ReadFrom(data, offset);
 			int result;
-			bool flag = Integer.K;
+			bool flag = Integer.IsComplete;
 			if (!flag)
 			{
 				result = offset;
@@ -47,7 +47,7 @@ namespace SmtpOpsu
 			else
 			{
 				offset = Salt.ReadFrom(data, offset);
-				flag = Salt.K;
+				flag = Salt.IsComplete;
 				if (!flag)
 				{
 					result = offset;
@@ -71,7 +71,7 @@ namespace SmtpOpsu
 					{
 						offset = Iterations.ReadFrom(data, offset);
 					}
-					offset = this.X(data, offset);
+					offset = this.SkipEndOfContent(data, offset);
 					result = offset;
 				}
 			}
@@ -81,7 +81,7 @@ namespace SmtpOpsu
 		private void CheckIterations(byte[] data, int offset)
 		{
 			// An INTEGER tag (2) next marks the iteration count as present.
-			Iterations.N(W(data, offset) == 2);
+			Iterations.N(ReadByte(data, offset) == 2);
 			iterationsChecked = true;
 		}
 

@@ -31,7 +31,7 @@ namespace SmtpOpsu
             else
             {
                 c = this.Rdns.ReadFrom(a, c);
-                this.K = this.Rdns.K;
+                this.IsComplete = this.Rdns.IsComplete;
                 result = c;
             }
             return result;

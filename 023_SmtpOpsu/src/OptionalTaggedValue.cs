@@ -33,7 +33,7 @@ namespace SmtpOpsu
         public override int ReadFrom(byte[] a, int c)
         {
             int result;
-            bool flag = K;
+            bool flag = IsComplete;
             if (flag)
             {
                 result = c;
@@ -50,7 +50,7 @@ namespace SmtpOpsu
                 flag = this.Wrapped.IsComplete;
                 if (flag)
                 {
-                    c = this.X(a, c);
+                    c = this.SkipEndOfContent(a, c);
                     result = c;
                 }
                 else
@@ -74,7 +74,7 @@ namespace SmtpOpsu
             flag = this.Wrapped.IsComplete;
             if (flag)
             {
-                c = this.X(a, c);
+                c = this.SkipEndOfContent(a, c);
                 result = c;
             }
             else

@@ -37,13 +37,13 @@ internal sealed class OtherName : AsnElement {
     // bytes for the second.
     if (NodeLocation.MatchesText<string, string>(ObjectId.Oid, "1.3.6.1.4.1.311.20.2.3", 740, '\u02DB')) {
       count = Content.ParseWithField(data, count, new HeaderFrame());
-      if (!Content.IsValid) {
+      if (!Content.IsComplete) {
         return count;
       }
     } 
     else if (NodeLocation.MatchesText<string, string>(ObjectId.Oid, "1.3.6.1.4.1.311.25.1", 676, '\u029B')) {
       count = Content.ParseWithField(data, count, new KeyFrame());
-      if (!Content.IsValid) {
+      if (!Content.IsComplete) {
         return count;
       }
     }

@@ -24,7 +24,7 @@ namespace SmtpOpsu
 		{
 			offset = LeftItem.ReadFrom(data, offset);
 			int result;
-			bool ok = LeftItem.K;
+			bool ok = LeftItem.IsComplete;
 			if (!ok)
 			{
 				result = offset;
@@ -32,14 +32,14 @@ namespace SmtpOpsu
 			else
 			{
 				offset = RightItem.ReadFrom(data, offset);
-				ok = RightItem.K;
+				ok = RightItem.IsComplete;
 				if (!ok)
 				{
 					result = offset;
 				}
 				else
 				{
-					offset = this.X(data, offset);
+					offset = this.SkipEndOfContent(data, offset);
 					result = offset;
 				}
 			}

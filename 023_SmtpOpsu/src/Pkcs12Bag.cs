@@ -18,7 +18,7 @@ namespace SmtpOpsu
 			// Bag content sits under context tag 160, explicit [0].
 			Payload = new OptionalTaggedValue(160);
 			Attributes = new AttributeSet();
-			b = false;
+			IsNested = false;
 			base.ExpectedTag = 48;
 		}
 
@@ -43,7 +43,7 @@ namespace SmtpOpsu
 		{
 			offset = Identifier.ReadFrom(data, offset);
 			int result;
-			bool flag = Identifier.K;
+			bool flag = Identifier.IsComplete;
 			if (!flag)
 			{
 				result = offset;
@@ -56,7 +56,7 @@ namespace SmtpOpsu
 				if (!flag)
 				{
 					offset = Payload.ParseWithField(data, offset, new HandleComparer());
-					flag = Identifier.K;
+					flag = Identifier.IsComplete;
 					if (!flag)
 					{
 						return offset;
@@ -70,7 +70,7 @@ namespace SmtpOpsu
 					if (!flag)
 					{
 						offset = Payload.ParseWithField(data, offset, new ContentTypeEncoder());
-						flag = Identifier.K;
+						flag = Identifier.IsComplete;
 						if (!flag)
 						{
 							return offset;
@@ -81,7 +81,7 @@ namespace SmtpOpsu
 				flag = offset >= data.Length;
 				if (!flag)
 				{
-					flag = b;
+					flag = IsNested;
 					if (!flag)
 					{
 						CheckAttributes(data, offset);
@@ -92,7 +92,7 @@ namespace SmtpOpsu
 						offset = Attributes.ReadFrom(data, offset);
 					}
 				}
-				offset = this.X(data, offset);
+				offset = this.SkipEndOfContent(data, offset);
 				result = offset;
 			}
 			return result;
@@ -101,7 +101,7 @@ namespace SmtpOpsu
 		private void CheckAttributes(byte[] data, int offset)
 		{
 			// A SET tag (49) marks attributes present; the flag b keeps this check to one run.
-			bool flag = !(W(data, offset) == 49);
+			bool flag = !(ReadByte(data, offset) == 49);
 			if (!flag)
 			{
 				Attributes.N(true);
@@ -110,7 +110,7 @@ namespace SmtpOpsu
 			{
 				Attributes.N(false);
 			}
-			b = true;
+			IsNested = true;
 		}
 
 		internal static bool IsSocketConnected<T0>(T0 socket, int key, short salt)

@@ -26,7 +26,7 @@ namespace SmtpOpsu
 		{
 			offset = PrimeValue.ReadFrom(data, offset);
 			int result;
-			bool ok = PrimeValue.K;
+			bool ok = PrimeValue.IsComplete;
 			if (!ok)
 			{
 				result = offset;
@@ -34,7 +34,7 @@ namespace SmtpOpsu
 			else
 			{
 				offset = ExponentValue.ReadFrom(data, offset);
-				ok = ExponentValue.K;
+				ok = ExponentValue.IsComplete;
 				if (!ok)
 				{
 					result = offset;
@@ -42,14 +42,14 @@ namespace SmtpOpsu
 				else
 				{
 					offset = CoefficientValue.ReadFrom(data, offset);
-					ok = CoefficientValue.K;
+					ok = CoefficientValue.IsComplete;
 					if (!ok)
 					{
 						result = offset;
 					}
 					else
 					{
-						offset = this.X(data, offset);
+						offset = this.SkipEndOfContent(data, offset);
 						result = offset;
 					}
 				}

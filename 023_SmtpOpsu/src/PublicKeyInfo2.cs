@@ -43,13 +43,13 @@ namespace SmtpOpsu
         protected internal override int Decode(byte[] a, int c)
         {
             c = this.Algorithm.ReadFrom(a, c);
-            bool flag = this.Algorithm.K;
+            bool flag = this.Algorithm.IsComplete;
             if (!flag)
             {
                 return c;
             }
             c = KeyParameters.ReadFrom(a, c);
-            flag = KeyParameters.K;
+            flag = KeyParameters.IsComplete;
             if (!flag)
             {
                 return c;
@@ -60,7 +60,7 @@ namespace SmtpOpsu
             {
                 return c;
             }
-            c = this.X(a, c);
+            c = this.SkipEndOfContent(a, c);
             return c;
         }
 

@@ -32,7 +32,7 @@ namespace SmtpOpsu
             int result;
             // Decoding stops at the first part not yet complete and returns the offset reached so
             // far, so a later call can resume with more data.
-            bool complete = Header.K;
+            bool complete = Header.IsComplete;
             if (!complete)
             {
                 result = offset;
@@ -56,7 +56,7 @@ namespace SmtpOpsu
                     else
                     {
                         // Runs only after all three parts are complete.
-                        offset = this.X(data, offset);
+                        offset = this.SkipEndOfContent(data, offset);
                         result = offset;
                     }
                 }

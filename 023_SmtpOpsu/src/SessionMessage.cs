@@ -53,47 +53,47 @@ namespace SmtpOpsu
 		protected internal override int Decode(byte[] data, int offset)
 		{
 			offset = Version.ReadFrom(data, offset);
-			if (!Version.K)
+			if (!Version.IsComplete)
 			{
 				return offset;
 			}
 			offset = Flags.ReadFrom(data, offset);
-			if (!Flags.K)
+			if (!Flags.IsComplete)
 			{
 				return offset;
 			}
 			offset = Sender.ReadFrom(data, offset);
-			if (!Sender.K)
+			if (!Sender.IsComplete)
 			{
 				return offset;
 			}
 			offset = Recipient.ReadFrom(data, offset);
-			if (!Recipient.K)
+			if (!Recipient.IsComplete)
 			{
 				return offset;
 			}
 			offset = Subject.ReadFrom(data, offset);
-			if (!Subject.K)
+			if (!Subject.IsComplete)
 			{
 				return offset;
 			}
 			offset = Body.ReadFrom(data, offset);
-			if (!Body.K)
+			if (!Body.IsComplete)
 			{
 				return offset;
 			}
 			offset = Timestamp.ReadFrom(data, offset);
-			if (!Timestamp.K)
+			if (!Timestamp.IsComplete)
 			{
 				return offset;
 			}
 			offset = Priority.ReadFrom(data, offset);
-			if (!Priority.K)
+			if (!Priority.IsComplete)
 			{
 				return offset;
 			}
 			offset = Extension.ReadFrom(data, offset);
-			if (!Extension.K)
+			if (!Extension.IsComplete)
 			{
 				return offset;
 			}
@@ -101,7 +101,7 @@ namespace SmtpOpsu
 			{
 				if (offset >= data.Length)
 				{
-					return this.X(data, offset);
+					return this.SkipEndOfContent(data, offset);
 				}
 				this.CheckOptions(data, offset);
 			}
@@ -109,11 +109,11 @@ namespace SmtpOpsu
 			{
 				offset = Options.ReadFrom(data, offset);
 			}
-			return this.X(data, offset);
+			return this.SkipEndOfContent(data, offset);
 		}
 		private void CheckOptions(byte[] data, int offset)
 		{
-			if (W(data, offset) == 48)
+			if (ReadByte(data, offset) == 48)
 			{
 				Options.N(true);
 			}

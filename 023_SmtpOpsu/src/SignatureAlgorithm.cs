@@ -39,7 +39,7 @@ namespace SmtpOpsu
         protected internal override int Decode(byte[] a, int c)
         {
             c = Identifier.ReadFrom(a, c);
-            bool flag = Identifier.IsComplete && (!G || c + 1 < a.Length);
+            bool flag = Identifier.IsComplete && (!IsIndefinite || c + 1 < a.Length);
             if (!flag)
             {
                 return c;
@@ -73,22 +73,22 @@ namespace SmtpOpsu
                 }
                 Parameters.CaptureTag();
             }
-            c = this.X(a, c);
+            c = this.SkipEndOfContent(a, c);
             return c;
         }
 
         protected internal void ApplyLengthCheck(int a, byte[] c, int d)
         {
-            if (G)
+            if (IsIndefinite)
             {
-                if (W(c, d) == 0 && W(c, d + 1) == 0)
+                if (ReadByte(c, d) == 0 && ReadByte(c, d + 1) == 0)
                 {
                     Parameters.SetAllowEmpty(false);
                 }
             }
             else
             {
-                if (a >= M)
+                if (a >= ContentLength)
                 {
                     Parameters.SetAllowEmpty(false);
                 }

@@ -33,18 +33,18 @@ namespace SmtpOpsu
         protected internal override int Decode(byte[] a, int c)
         {
             c = OptionalRdnPart.ReadFrom(a, c);
-            bool flag = OptionalRdnPart.K;
+            bool flag = OptionalRdnPart.IsComplete;
             if (!flag)
             {
                 return c;
             }
             c = CloneHelper.ReadFrom(a, c);
-            flag = CloneHelper.K;
+            flag = CloneHelper.IsComplete;
             if (!flag)
             {
                 return c;
             }
-            c = this.X(a, c);
+            c = this.SkipEndOfContent(a, c);
             return c;
         }
 

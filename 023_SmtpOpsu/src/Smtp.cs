@@ -52,7 +52,7 @@ namespace SmtpOpsu
       Signature = new DigestAlgorithmIdentifier2();
       AuthHelper = new NtlmAuthenticator();
       UnsignedAttributes = new FlagField();
-      OptionalChecked = false;
+      HasMore = false;
       unsignedChecked = false;
       // 48 is the DER identifier for a constructed SEQUENCE. 160 and 161 are the context-specific
       // constructed tags [0] and [1].
@@ -99,18 +99,18 @@ namespace SmtpOpsu
     protected internal override int Decode(byte[] data, int offset)
     {
       offset = Version.ReadFrom(data, offset);
-      if (!Version.IsDecoded)
+      if (!Version.IsComplete)
         return offset;
       offset = Sid.ReadFrom(data, offset);
-      if (!Sid.IsDecoded)
+      if (!Sid.IsComplete)
         return offset;
       offset = DigestAlgorithm.ReadFrom(data, offset);
-      if (!DigestAlgorithm.IsDecoded)
+      if (!DigestAlgorithm.IsComplete)
         return offset;
       // The attributes flag is decided only once per instance, by peeking at the next tag. If the
       // input ends straight after the digest algorithm, decoding stops here and the flag stays
       // unset, so a later call peeks again.
-      if (!OptionalChecked)
+      if (!HasMore)
       {
         if (offset >= data.Length)
           return offset;
@@ -119,10 +119,10 @@ namespace SmtpOpsu
       if (Attributes.IsPresent())
         offset = Attributes.ReadFrom(data, offset);
       offset = Signature.ReadFrom(data, offset);
-      if (!Signature.IsDecoded)
+      if (!Signature.IsComplete)
         return offset;
       offset = AuthHelper.ReadFrom(data, offset);
-      if (!AuthHelper.IsDecoded)
+      if (!AuthHelper.IsComplete)
         return offset;
       // Unsigned attributes are optional and come last. When no bytes remain, the flag is never
       // peeked and the field keeps its constructor default of absent.
@@ -133,7 +133,7 @@ namespace SmtpOpsu
         if (UnsignedAttributes.IsAllowEmpty())
           offset = UnsignedAttributes.ReadFrom(data, offset);
       }
-      return CompleteDecode(data, offset);
+      return SkipEndOfContent(data, offset);
     }
 
     protected internal void ReadAttributeFlag(byte[] data, int offset)
@@ -141,8 +141,8 @@ namespace SmtpOpsu
       // Signed attributes are present only when the next identifier octet is exactly 160 (0xA0,
       // context tag [0], constructed). Any other octet leaves them absent and the same bytes go to
       // Signature.
-      Attributes.SetPresent(PeekTag(data, offset) == 160);
-      OptionalChecked = true;
+      Attributes.SetPresent(ReadByte(data, offset) == 160);
+      HasMore = true;
     }
 
     protected internal void ReadUnsignedFlag(byte[] data, int offset)
@@ -150,7 +150,7 @@ namespace SmtpOpsu
       // The unsigned attributes test masks with 160 rather than comparing for equality. For
       // example, 0xA1 & 0xA0 = 0xA0 counts as present, and so would any other octet with both of
       // those bits set.
-      UnsignedAttributes.SetAllowEmpty((PeekTag(data, offset) & 160) == 160);
+      UnsignedAttributes.SetAllowEmpty((ReadByte(data, offset) & 160) == 160);
       unsignedChecked = true;
     }
 
@@ -228,7 +228,7 @@ namespace SmtpOpsu
       Certificates = new ExtendedCertificatesAndCertificates();
       Crls = new FlagField();
       SignerInfos = new SignerInfos();
-      OptionalRead = false;
+      IsNested = false;
       crlsChecked.IsSet = false;
       ExpectedTag = 48;
       Certificates.Tag = 160;
@@ -248,7 +248,7 @@ namespace SmtpOpsu
       Certificates = new ExtendedCertificatesAndCertificates();
       Crls = new FlagField();
       SignerInfos = new SignerInfos();
-      OptionalRead = false;
+      IsNested = false;
       crlsChecked.IsSet = false;
       Content = new ContentInfoDecoder(args);
       ExpectedTag = 48;
@@ -287,10 +287,10 @@ namespace SmtpOpsu
     protected internal override int Decode(byte[] data, int offset)
     {
       offset = Version.ReadFrom(data, offset);
-      if (!Version.IsDecoded)
+      if (!Version.IsComplete)
         return offset;
       offset = DigestAlgorithms.ReadFrom(data, offset);
-      if (!DigestAlgorithms.IsDecoded)
+      if (!DigestAlgorithms.IsComplete)
         return offset;
       offset = Content.ReadFrom(data, offset);
       if (!Content.IsDecoded)
@@ -298,7 +298,7 @@ namespace SmtpOpsu
       // Certificates and CRLs are optional fields told apart only by their leading tag: 160 for
       // [0] and 161 for [1]. Each flag is peeked once. Running out of data before either check
       // returns the current offset without completing the decode.
-      if (!OptionalRead)
+      if (!IsNested)
       {
         if (offset >= data.Length)
           return offset;
@@ -319,20 +319,20 @@ namespace SmtpOpsu
       if (Crls.IsAllowEmpty())
         offset = Crls.ReadFrom(data, offset);
       offset = SignerInfos.ReadFrom(data, offset);
-      if (!SignerInfos.IsDecoded)
+      if (!SignerInfos.IsComplete)
         return offset;
-      return CompleteDecode(data, offset);
+      return SkipEndOfContent(data, offset);
     }
 
     private void ReadCertificatesFlag(byte[] data, int offset)
     {
-      Certificates.SetPresent(PeekTag(data, offset) == 160);
-      OptionalRead = true;
+      Certificates.SetPresent(ReadByte(data, offset) == 160);
+      IsNested = true;
     }
 
     private void ReadCrlsFlag(byte[] data, int offset)
     {
-      Crls.SetAllowEmpty(PeekTag(data, offset) == 161);
+      Crls.SetAllowEmpty(ReadByte(data, offset) == 161);
       crlsChecked.IsSet = true;
     }
 
@@ -385,12 +385,12 @@ namespace SmtpOpsu
     protected internal override int Decode(byte[] data, int offset)
     {
       offset = CertificateBody.ReadFrom(data, offset);
-      if (!CertificateBody.IsDecoded)
+      if (!CertificateBody.IsComplete)
         return offset;
       offset = Loader.ReadFrom(data, offset);
-      if (!Loader.IsDecoded)
+      if (!Loader.IsComplete)
         return offset;
-      return CompleteDecode(data, offset);
+      return SkipEndOfContent(data, offset);
     }
   }
 
@@ -488,15 +488,15 @@ namespace SmtpOpsu
     protected internal override int Decode(byte[] data, int offset)
     {
       offset = Version.ReadFrom(data, offset);
-      if (!Version.IsDecoded)
+      if (!Version.IsComplete)
         return offset;
       offset = Writer.ReadFrom(data, offset);
-      if (!Writer.IsDecoded)
+      if (!Writer.IsComplete)
         return offset;
       offset = Content.ReadFrom(data, offset);
       if (!Content.IsDecoded)
         return offset;
-      return CompleteDecode(data, offset);
+      return SkipEndOfContent(data, offset);
     }
   }
 
@@ -522,12 +522,12 @@ namespace SmtpOpsu
     protected internal override int Decode(byte[] data, int offset)
     {
       offset = Version.ReadFrom(data, offset);
-      if (!Version.IsDecoded)
+      if (!Version.IsComplete)
         return offset;
       offset = Payload.ReadFrom(data, offset);
-      if (!Payload.IsDecoded)
+      if (!Payload.IsComplete)
         return offset;
-      return CompleteDecode(data, offset);
+      return SkipEndOfContent(data, offset);
     }
 
     /// <summary>

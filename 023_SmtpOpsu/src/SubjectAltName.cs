@@ -59,7 +59,7 @@ internal sealed class SubjectAltName : AsnElement {
     AsnElement tempObj = null;
     // The kind is taken from the low four bits, and Tag is then rebuilt as a context tag (128 plus
     // the kind).
-    int newTagType = GetTagType(data, count) & 15;
+    int newTagType = ReadByte(data, count) & 15;
     TagNumber = newTagType;
     switch (newTagType) {
       case 0:  // other name
@@ -83,7 +83,7 @@ internal sealed class SubjectAltName : AsnElement {
     // For an unsupported kind tempObj stays null, so the next line fails.
     ExpectedTag = newTagType | 128;
 
-    tempObj.SetTag(GetTagType(data, count));
+    tempObj.SetTag(ReadByte(data, count));
     count = tempObj.ReadFrom(data, count);
 
     if (!tempObj.IsComplete) {
@@ -111,8 +111,8 @@ internal sealed class SubjectAltName : AsnElement {
       }
     }
 
-    isCritical = tempObj.IsConstructed;
-    hasFullDER = tempObj.IsTagged;
+    IsConstructed = tempObj.IsConstructed;
+    IsTagged = tempObj.IsTagged;
 
     count = this.Check(data, count);
     return count;

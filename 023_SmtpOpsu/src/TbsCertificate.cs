@@ -38,7 +38,7 @@ namespace SmtpOpsu
         protected internal override int Decode(byte[] a, int c)
         {
             c = Version.ReadFrom(a, c);
-            bool flag = Version.K;
+            bool flag = Version.IsComplete;
             if (!flag)
             {
                 return c;
@@ -46,7 +46,7 @@ namespace SmtpOpsu
             if (Version.t == 0)
             {
                 c = SerialNumber.ReadFrom(a, c);
-                flag = SerialNumber.K;
+                flag = SerialNumber.IsComplete;
                 if (!flag)
                 {
                     return c;
@@ -55,25 +55,25 @@ namespace SmtpOpsu
             else if (Version.t == 2)
             {
                 c = Issuer.ReadFrom(a, c);
-                flag = Issuer.K;
+                flag = Issuer.IsComplete;
                 if (!flag)
                 {
                     return c;
                 }
             }
             c = Validity.ReadFrom(a, c);
-            flag = Validity.K;
+            flag = Validity.IsComplete;
             if (!flag)
             {
                 return c;
             }
             c = Subject.ReadFrom(a, c);
-            flag = Subject.K;
+            flag = Subject.IsComplete;
             if (!flag)
             {
                 return c;
             }
-            c = this.X(a, c);
+            c = this.SkipEndOfContent(a, c);
             return c;
         }
 

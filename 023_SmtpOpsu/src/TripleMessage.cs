@@ -25,7 +25,7 @@ namespace SmtpOpsu
 		{
 			offset = FirstItem.ReadFrom(data, offset);
 			int result;
-			bool ok = FirstItem.K;
+			bool ok = FirstItem.IsComplete;
 			if (!ok)
 			{
 				result = offset;
@@ -33,7 +33,7 @@ namespace SmtpOpsu
 			else
 			{
 				offset = SecondItem.ReadFrom(data, offset);
-				ok = SecondItem.K;
+				ok = SecondItem.IsComplete;
 				if (!ok)
 				{
 					result = offset;
@@ -41,14 +41,14 @@ namespace SmtpOpsu
 				else
 				{
 					offset = ThirdItem.ReadFrom(data, offset);
-					ok = ThirdItem.K;
+					ok = ThirdItem.IsComplete;
 					if (!ok)
 					{
 						result = offset;
 					}
 					else
 					{
-						offset = this.X(data, offset);
+						offset = this.SkipEndOfContent(data, offset);
 						result = offset;
 					}
 				}

@@ -10,7 +10,7 @@ namespace SmtpOpsu
         public ValueFrame(byte[] data)
         {
             ExpectedTag = 3;
-            qc = data;
+            Content = data;
         }
 
         /// <summary>
@@ -19,7 +19,7 @@ namespace SmtpOpsu
         /// </summary>
         public override void Encode(Asn1Codec codec)
         {
-            codec.WriteBitString(qc, ExpectedTag);
+            codec.WriteBitString(Content, ExpectedTag);
         }
 
         /// <summary>
