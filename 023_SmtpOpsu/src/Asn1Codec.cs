@@ -790,7 +790,7 @@ namespace SmtpOpsu
 		public static bool IsWellFormed(byte[] a)
 		{
 			ExtendedArrayList f = new ExtendedArrayList();
-			ListHelper.E<System.Collections.ArrayList, object>(f, a, 'v', '\u001E');
+			ListHelper.AddItem<System.Collections.ArrayList, object>(f, a, 'v', '\u001E');
 			while (f.GetSize() > 0)
 			{
 				byte[] l = (byte[])f.ItemAt(0);
@@ -845,11 +845,11 @@ namespace SmtpOpsu
 					}
 					if (w != null)
 					{
-						ListHelper.E<System.Collections.ArrayList, object>(f, w, 'ɉ', 'ȡ');
+						ListHelper.AddItem<System.Collections.ArrayList, object>(f, w, 'ɉ', 'ȡ');
 					}
 					if (x != null)
 					{
-						ListHelper.E<System.Collections.ArrayList, object>(f, x, 'ƌ', 'Ǥ');
+						ListHelper.AddItem<System.Collections.ArrayList, object>(f, x, 'ƌ', 'Ǥ');
 					}
 				}
 				catch (Exception)

@@ -8,6 +8,11 @@ namespace SmtpOpsu
 	/// </summary>
 	internal sealed class AttachmentPart : MimePart
 	{
+		internal static string V<T0>(T0 a, int c, int d) where T0 : class
+		{
+			return (a as string).ToLower();
+		}
+
     #region Ctor
 
 		public AttachmentPart() : this(String.Empty, String.Empty, null, String.Empty)

@@ -14,13 +14,13 @@ namespace SmtpOpsu
 		{
 			object codec = new Asn1Codec();
 			int index = 0;
-			while (index < Frames.i())
+			while (index < Frames.GetSize())
 			{
-				if (!(Frames.E(index) is Pkcs12SafeBag))
+				if (!(Frames.ItemAt(index) is Pkcs12SafeBag))
 				{
 					throw new SmtpException(222, "Type validation error in PKCS12AttrSet.");
 				}
-				((Pkcs12SafeBag)Frames.E(index)).Encode((Asn1Codec)codec);
+				((Pkcs12SafeBag)Frames.ItemAt(index)).Encode((Asn1Codec)codec);
 				index++;
 			}
 			(codec as Asn1Codec).SetIdentifier(ExpectedTag);

@@ -112,7 +112,7 @@ namespace SmtpOpsu
                         CertificateEntry2 entry = new CertificateEntry2();
                         entry.Certificate = DecodeCertificate(CertificateFormatter.mV(CertificateCodec.EncodeDefault(body)));
                         entry.LocalKeyId = GetCommonName(entry.Certificate);
-                        ListHelper.E<System.Collections.ArrayList, object>(entries, entry, 'ʇ', '˯');
+                        ListHelper.AddItem<System.Collections.ArrayList, object>(entries, entry, 'ʇ', '˯');
                     }
                     else
                     {
@@ -137,7 +137,7 @@ namespace SmtpOpsu
                     CertificateEntry2 entry = new CertificateEntry2();
                     entry.Certificate = DecodeCertificate(CertificateFormatter.mV(data));
                     entry.LocalKeyId = GetCommonName(entry.Certificate);
-                    ListHelper.E<System.Collections.ArrayList, object>(entries, entry, 'Β', 'Ϻ');
+                    ListHelper.AddItem<System.Collections.ArrayList, object>(entries, entry, 'Β', 'Ϻ');
                 }
                 catch (SmtpException ex)
                 {
@@ -211,7 +211,7 @@ namespace SmtpOpsu
                     CertificateEntry2 entry = new CertificateEntry2();
                     entry.Certificate = DecodeCertificate(CertificateFormatter.mV(data));
                     entry.LocalKeyId = GetCommonName(entry.Certificate);
-                    ListHelper.E<System.Collections.ArrayList, object>(entries, entry, '̻', '͓');
+                    ListHelper.AddItem<System.Collections.ArrayList, object>(entries, entry, '̻', '͓');
                 }
                 catch (SmtpException)
                 {
@@ -302,7 +302,7 @@ namespace SmtpOpsu
                     CertificateEntry2 entry = new CertificateEntry2();
                     entry.Certificate = DecodeCertificate(CertificateCodec.FromBase64String(certificateNode.GetText()));
                     entry.LocalKeyId = GetCommonName(entry.Certificate);
-                    ListHelper.E<System.Collections.ArrayList, object>(certificates, entry, 'ϒ', 'κ');
+                    ListHelper.AddItem<System.Collections.ArrayList, object>(certificates, entry, 'ϒ', 'κ');
                 }
             }
             else if (node.IsNameTest("RSAKeyValue"))
@@ -342,7 +342,7 @@ namespace SmtpOpsu
 
                 // A key is added for every RSAKeyValue element, even if it held only public
                 // fields.
-                ListHelper.E<System.Collections.ArrayList, object>(keys, new RsaParametersKey(parameters, owner), '̐', '\u0378');
+                ListHelper.AddItem<System.Collections.ArrayList, object>(keys, new RsaParametersKey(parameters, owner), '̐', '\u0378');
             }
             else if (node.IsNameTest("DSAKeyValue"))
             {
@@ -374,7 +374,7 @@ namespace SmtpOpsu
                 }
 
                 // The DSA element produces a DsaPrivateKey even when X is missing.
-                ListHelper.E<System.Collections.ArrayList, object>(keys, new DsaPrivateKey(parameters, owner), '̔', 'ͼ');
+                ListHelper.AddItem<System.Collections.ArrayList, object>(keys, new DsaPrivateKey(parameters, owner), '̔', 'ͼ');
             }
             else
             {
@@ -1555,7 +1555,7 @@ namespace SmtpOpsu
 
             if (selected != null)
             {
-                ListHelper.E<System.Collections.ArrayList, object>(chain, new Certificate(CertificateCodec.ExtractPemBlock(GetKeyBytes(selected), "CERTIFICATE")), 'Ϡ', 'Έ');
+                ListHelper.AddItem<System.Collections.ArrayList, object>(chain, new Certificate(CertificateCodec.ExtractPemBlock(GetKeyBytes(selected), "CERTIFICATE")), 'Ϡ', 'Έ');
                 AppendIssuerChain(selected, chain);
             }
 
@@ -1590,7 +1590,7 @@ namespace SmtpOpsu
                         {
                             // The first verified issuer is appended, and the search restarts from
                             // that issuer. Candidates that throw during the check are skipped.
-                            ListHelper.E<System.Collections.ArrayList, object>(chain, candidate, '̹', '͑');
+                            ListHelper.AddItem<System.Collections.ArrayList, object>(chain, candidate, '̹', '͑');
                             AppendIssuerChain(entry.Certificate, chain);
                             return;
                         }

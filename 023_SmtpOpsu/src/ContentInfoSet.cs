@@ -14,13 +14,13 @@ namespace SmtpOpsu
 		{
 			object codec = new Asn1Codec();
 			int index = 0;
-			while (index < Frames.i())
+			while (index < Frames.GetSize())
 			{
-				if (!(Frames.E(index) is ContentInfoDecoder))
+				if (!(Frames.ItemAt(index) is ContentInfoDecoder))
 				{
 					throw new SmtpException(222, "Type validation error in ContentInfos.");
 				}
-				((ContentInfoDecoder)Frames.E(index)).Encode((Asn1Codec)codec);
+				((ContentInfoDecoder)Frames.ItemAt(index)).Encode((Asn1Codec)codec);
 				index++;
 			}
 			(codec as Asn1Codec).SetIdentifier(ExpectedTag);

@@ -18,16 +18,16 @@ namespace SmtpOpsu
         {
             object set = new Asn1Codec();
             int index = 0;
-            while (index < Frames.i())
+            while (index < Frames.GetSize())
             {
-                bool valid = Frames.E(index) is DigestAlgorithmIdentifier2;
+                bool valid = Frames.ItemAt(index) is DigestAlgorithmIdentifier2;
                 if (!valid)
                 {
                     throw new SmtpException(222,
                         "Type validation error in DigestAlgorithmIdentifiers.");
                 }
 
-                ((DigestAlgorithmIdentifier2)Frames.E(index)).Encode(set as Asn1Codec);
+                ((DigestAlgorithmIdentifier2)Frames.ItemAt(index)).Encode(set as Asn1Codec);
                 // Entries are written in list order.
                 index = index + 1;
             }

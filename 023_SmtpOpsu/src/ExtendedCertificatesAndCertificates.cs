@@ -20,18 +20,18 @@ namespace SmtpOpsu
         {
             object set = new Asn1Codec();
             int index = 0;
-            while (index < Frames.i())
+            while (index < Frames.GetSize())
             {
                 // The check accepts any AsnElement, but the cast below needs
                 // ExtendedCertificateOrCertificate, so any other element type makes the cast
                 // throw.
-                bool valid = Frames.E(index) is AsnElement;
+                bool valid = Frames.ItemAt(index) is AsnElement;
                 if (!valid)
                 {
                     throw new SmtpException(222, "Type validation error in ExtendedCertificatesAndCertificates.");
                 }
 
-                ((ExtendedCertificateOrCertificate)Frames.E(index)).Encode(set as Asn1Codec);
+                ((ExtendedCertificateOrCertificate)Frames.ItemAt(index)).Encode(set as Asn1Codec);
                 index = index + 1;
             }
             (set as Asn1Codec).SetIdentifier(ExpectedTag);

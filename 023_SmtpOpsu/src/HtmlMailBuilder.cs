@@ -162,14 +162,14 @@ namespace SmtpOpsu
 
                     for (int n = 0; n < nParts; ++n)
                     {
-                        ListHelper.E<ArrayList, object>(pMimeMessageParent.GetPartList(), new MimePart(), '\u01FF', '\u0197');
+                        ListHelper.AddItem<ArrayList, object>(pMimeMessageParent.GetPartList(), new MimePart(), '\u01FF', '\u0197');
                     }
 
                     if (dataBuilder.U() > 0)
                     {
                         pMimeMessage = new MimeMessage(null, SyncObject);
-                        ListHelper.E<ArrayList, object>(pMimeMessage.GetPartList(), new MimePart(), '\u0107', '\u016F');
-                        ListHelper.E<ArrayList, object>(pMimeMessage.GetPartList(), new MimePart(), 'b', '\n');
+                        ListHelper.AddItem<ArrayList, object>(pMimeMessage.GetPartList(), new MimePart(), '\u0107', '\u016F');
+                        ListHelper.AddItem<ArrayList, object>(pMimeMessage.GetPartList(), new MimePart(), 'b', '\n');
 
                         pMimeMessage.i(GetIntValue());
                         pMimeMessage.SetContentSubtype("multipart/alternative");
@@ -711,15 +711,15 @@ namespace SmtpOpsu
 
                 if (CertificateCodec.EqualsIgnoreCase(strExtension, ".GIF"))
                 {
-                    ListHelper.E<ArrayList, object>(pAttachments, new BinaryValue(strImage, GetContentIDFromHTML(strImage), "image/gif"), '\u00CD', '\u00A5');
+                    ListHelper.AddItem<ArrayList, object>(pAttachments, new BinaryValue(strImage, GetContentIDFromHTML(strImage), "image/gif"), '\u00CD', '\u00A5');
                 }
                 else if (CertificateCodec.EqualsIgnoreCase(strExtension, ".JPG") || CertificateCodec.EqualsIgnoreCase(strExtension, ".JPEG"))
                 {
-                    ListHelper.E<ArrayList, object>(pAttachments, new BinaryValue(strImage, GetContentIDFromHTML(strImage), "image/jpeg"), '\u018C', '\u01E4');
+                    ListHelper.AddItem<ArrayList, object>(pAttachments, new BinaryValue(strImage, GetContentIDFromHTML(strImage), "image/jpeg"), '\u018C', '\u01E4');
                 }
                 else
                 {
-                    ListHelper.E<ArrayList, object>(pAttachments, new BinaryValue(strImage, GetContentIDFromHTML(strImage), "application/binary"), '\u010A', '\u0162');
+                    ListHelper.AddItem<ArrayList, object>(pAttachments, new BinaryValue(strImage, GetContentIDFromHTML(strImage), "application/binary"), '\u010A', '\u0162');
                 }
 
                 nIndex = pAttachments.GetSize() - 1;
@@ -981,7 +981,7 @@ namespace SmtpOpsu
 
         public void AddStartTag(string lpszTagName, string lpszFullTag, string uTagNameLength, bool bHasEmbeddedSlash)
         {
-            dataBuilder.Append("<").bg(uTagNameLength);
+            dataBuilder.Append("<").Append(uTagNameLength);
 
             bool bIsImageOfSomeKind = CertificateCodec.EqualsIgnoreCase(uTagNameLength, "IMG");
             bool bIsCSSImage = CertificateCodec.EqualsIgnoreCase(uTagNameLength, "LINK");

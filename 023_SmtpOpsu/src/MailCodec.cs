@@ -38,13 +38,13 @@ namespace SmtpOpsu
 		private string urlUnreservedChars;
 		internal bool[] urlSafeChars;
 		private bool upperCaseHex;
-		private CodecOptions options;
+		private ScaleFactor.CodecOptions options;
 
 		public MailCodec(object listener, object owner) : base(owner)
 		{
-			options = new CodecOptions();
-			options.o = true;
-			options.S = true;
+			options = new ScaleFactor.CodecOptions();
+			options.IsComplete = true;
+			options.IsReady = true;
 
 			urlSafeChars = new bool[96];
 			foreach (char c in "-.0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ_abcdefghijklmnopqrstuvwxyz~")
@@ -53,7 +53,7 @@ namespace SmtpOpsu
 			upperCaseHex = false;
 
 			if (listener is IProgressListener)
-				options.d = (IProgressListener)listener;
+				options.Parent = (IProgressListener)listener;
 
 			IsWindowsPlatform();
 		}
@@ -63,44 +63,44 @@ namespace SmtpOpsu
 		/// </summary>
 		public void IsWindowsPlatform()
 		{
-			options.Q = CodecBase.EmptyBytes;
-			options.P = "SHA1";
-			options.t = 0;
+			options.Buffer = CodecBase.EmptyBytes;
+			options.Name = "SHA1";
+			options.Offset = 0;
 
 			InputStream = null;
 			OutputStream = null;
 
 			progressStep = 1;
 			LineNumber = 1;
-			options.G = 0;
+			options.Count = 0;
 			handleProgress = true;
-			options.J = false;
+			options.IsClosed = false;
 
 			Action = 0;
 			fileName = "";
 			fileMode = "755";
 			encodedData = CodecBase.EmptyBytes;
 			decodedData = CodecBase.EmptyBytes;
-			options.a = "";
+			options.Label = "";
 			decodedFile = "";
 			userInputStream = null;
-			options.l = null;
+			options.Owner = null;
 			closeInput = false;
-			options.m = false;
+			options.IsValid = false;
 			outputToFile = false;
 			lineLength = 76;
-			options.F = false;
+			options.IsCancelled = false;
 			maxFileSize = 0L;
 
 			bufferIndex = 0;
 			readPosition = -1;
 			writePosition = -1;
 
-			options.c = 0L;
-			options.n = 128;
+			options.Timestamp = 0L;
+			options.Length = 128;
 			crcMode = 2;
-			options.Y = 0;
-			options.e = false;
+			options.Position = 0;
+			options.IsDirty = false;
 			useExtendedHex = false;
 			requireBase64Chars = true;
 
@@ -187,8 +187,8 @@ namespace SmtpOpsu
 			else if (config.NameEquals("EncodeHash"))
 			{
 				if (config.IsBare())
-					return "" + options.o;
-				options.o = config.AsBool();
+					return "" + options.IsComplete;
+				options.IsComplete = config.AsBool();
 			}
 			else
 			{
@@ -278,42 +278,42 @@ namespace SmtpOpsu
 
 		public string ThrowInterrupted()
 		{
-			return CertificateCodec.DecodeDefault(options.Q);
+			return CertificateCodec.DecodeDefault(options.Buffer);
 		}
 
 		public void ApplyConfigString(string value)
 		{
 			if (value == null || value.Length == 0)
 			{
-				options.Q = CodecBase.EmptyBytes;
+				options.Buffer = CodecBase.EmptyBytes;
 			}
 			else
 			{
-				options.Q = CertificateCodec.EncodeDefault(value);
+				options.Buffer = CertificateCodec.EncodeDefault(value);
 
-				if (options.Q.Length > 2 && options.Q[0] == 48 && (options.Q[1] == 120 || options.Q[1] == 88))
-					options.Q = DecodeHexBytes(options.Q, 2, options.Q.Length - 2);
+				if (options.Buffer.Length > 2 && options.Buffer[0] == 48 && (options.Buffer[1] == 120 || options.Buffer[1] == 88))
+					options.Buffer = DecodeHexBytes(options.Buffer, 2, options.Buffer.Length - 2);
 			}
 		}
 
 		public string GetHmacAlgorithm()
 		{
-			return options.P;
+			return options.Name;
 		}
 
 		public void SetHmacAlgorithm(string value)
 		{
-			options.P = value;
+			options.Name = value;
 		}
 
 		public bool GetUseModifiedUtf7()
 		{
-			return options.e;
+			return options.IsDirty;
 		}
 
 		public void SetUseModifiedUtf7(bool value)
 		{
-			options.e = value;
+			options.IsDirty = value;
 		}
 
 		public bool GetUseExtendedHexBase32()
@@ -338,7 +338,7 @@ namespace SmtpOpsu
 
 		public void SetEncodeHash(bool value)
 		{
-			options.o = value;
+			options.IsComplete = value;
 		}
 
 		private string ReadLineText(int start, int count)
@@ -449,7 +449,7 @@ namespace SmtpOpsu
 		{
 			FileEntry file = new FileEntry(path);
 
-			if (!options.J && file.Exists())
+			if (!options.IsClosed && file.Exists())
 				throw new SmtpException(8, "File \"" + path + "\" exists and Overwrite is set to false.");
 
 			if (!file.Exists())
@@ -470,7 +470,7 @@ namespace SmtpOpsu
 
 		private void OpenEncodedOutputFile(string path)
 		{
-			OutputStream = new OverwriteFileWriter(path, maxFileSize, options.J);
+			OutputStream = new OverwriteFileWriter(path, maxFileSize, options.IsClosed);
 		}
 
 		private void CloseStreams()
@@ -486,7 +486,7 @@ namespace SmtpOpsu
 
 			try
 			{
-				if (options.m && OutputStream != null)
+				if (options.IsValid && OutputStream != null)
 					OutputStream.Flush();
 			}
 			catch (IOException)
@@ -506,10 +506,10 @@ namespace SmtpOpsu
 		{
 			lock (SyncObject)
 			{
-				if (options.t != 0)
+				if (options.Offset != 0)
 					throw new SmtpException(9, "Control is busy.");
 
-				options.t = mode;
+				options.Offset = mode;
 			}
 
 			if (progressStep != 0)
@@ -522,16 +522,16 @@ namespace SmtpOpsu
 				try
 				{
 					InputStream = userInputStream;
-					OutputStream = options.l;
-					closeInput = options.m = false;
+					OutputStream = options.Owner;
+					closeInput = options.IsValid = false;
 
 					switch (mode)
 					{
 						case 1:
 							if (InputStream == null)
 							{
-								if (options.a.Length > 0)
-									InputStream = new FileReadStream(options.a);
+								if (options.Label.Length > 0)
+									InputStream = new FileReadStream(options.Label);
 								else
 									InputStream = new ByteArrayStream(encodedData);
 
@@ -558,19 +558,19 @@ namespace SmtpOpsu
 									OutputStream = new AsnWriter();
 								}
 
-								options.m = true;
+								options.IsValid = true;
 							}
 
 							if (progressStep != 0)
 							{
 								try
 								{
-									options.G = InputStream.GetRemainingLength();
+									options.Count = InputStream.GetRemainingLength();
 								}
 								catch (Exception)
 								{
 									OnResult(20, "The specified stream does not support Available().");
-									options.G = 0;
+									options.Count = 0;
 								}
 							}
 
@@ -617,7 +617,7 @@ namespace SmtpOpsu
 							}
 
 							if (InputStream is FileReadStream)
-								options.Y = ((FileReadStream)InputStream).GetAttemptCount();
+								options.Position = ((FileReadStream)InputStream).GetAttemptCount();
 
 							if (OutputStream is AsnWriter)
 								decodedData = ((AsnWriter)OutputStream).X();
@@ -647,10 +647,10 @@ namespace SmtpOpsu
 
 							if (OutputStream == null)
 							{
-								if (options.a.Length > 0)
+								if (options.Label.Length > 0)
 								{
-									options.Y = 0;
-									OpenEncodedOutputFile(options.a);
+									options.Position = 0;
+									OpenEncodedOutputFile(options.Label);
 									outputToFile = true;
 								}
 								else
@@ -658,19 +658,19 @@ namespace SmtpOpsu
 									OutputStream = new AsnWriter();
 								}
 
-								options.m = true;
+								options.IsValid = true;
 							}
 
 							if (progressStep != 0)
 							{
 								try
 								{
-									options.G = InputStream.GetRemainingLength();
+									options.Count = InputStream.GetRemainingLength();
 								}
 								catch (Exception)
 								{
 									OnResult(20, "The specified stream does not support Available().");
-									options.G = 0;
+									options.Count = 0;
 								}
 							}
 
@@ -678,7 +678,7 @@ namespace SmtpOpsu
 							{
 								case 0:
 									if (outputToFile && fileName.Length == 0)
-										fileName = options.a;
+										fileName = options.Label;
 									else if (!outputToFile && fileName.Length == 0)
 										throw new SmtpException(7, "No FileName is provided.");
 
@@ -732,7 +732,7 @@ namespace SmtpOpsu
 							}
 
 							if (OutputStream is OverwriteFileWriter)
-								options.Y = ((OverwriteFileWriter)OutputStream).GetUniqueSuffix();
+								options.Position = ((OverwriteFileWriter)OutputStream).GetUniqueSuffix();
 
 							if (OutputStream is AsnWriter)
 								encodedData = ((AsnWriter)OutputStream).X();
@@ -747,19 +747,19 @@ namespace SmtpOpsu
 			finally
 			{
 				CloseStreams();
-				options.t = 0;
+				options.Offset = 0;
 				outputToFile = false;
 			}
 		}
 
 		private void UpdateProgress()
 		{
-			if (!handleProgress || progressStep == 0 || options.G == 0)
+			if (!handleProgress || progressStep == 0 || options.Count == 0)
 				return;
 
 			try
 			{
-				int percent = (options.G - InputStream.GetRemainingLength()) * 100 / options.G;
+				int percent = (options.Count - InputStream.GetRemainingLength()) * 100 / options.Count;
 
 				while (percent >= progressStep * LineNumber)
 				{
@@ -802,22 +802,22 @@ namespace SmtpOpsu
 
 		public bool GetBase64LineBreak()
 		{
-			return options.S;
+			return options.IsReady;
 		}
 
 		public void SetBase64LineBreak(bool value)
 		{
-			options.S = value;
+			options.IsReady = value;
 		}
 
 		internal void EncodeBase64Wrapped()
 		{
-			EncodeBase64Stream(InputStream, OutputStream, options.S, false, true);
+			EncodeBase64Stream(InputStream, OutputStream, options.IsReady, false, true);
 		}
 
 		internal void EncodeBase64()
 		{
-			EncodeBase64Stream(InputStream, OutputStream, options.S, true, false);
+			EncodeBase64Stream(InputStream, OutputStream, options.IsReady, true, false);
 		}
 
 		private static char GetBase64Char(int value, bool urlSafe)
@@ -1539,7 +1539,7 @@ namespace SmtpOpsu
 				HashAlgorithm hash = ArrayZeroer.i(algorithm);
 				byte[] result = hash.ComputeHash(InputStream.BaseStream);
 
-				if (options.o)
+				if (options.IsComplete)
 					OutputStream.Write(ToHexString(result, upperCaseHex));
 				else
 					OutputStream.Write(result);
@@ -1879,7 +1879,7 @@ namespace SmtpOpsu
 		{
 			byte[] markers = new byte[] { 43, 45 };
 
-			if (options.e)
+			if (options.IsDirty)
 				markers[0] = 38;
 
 			TextBuilder result = new TextBuilder();
@@ -1952,7 +1952,7 @@ namespace SmtpOpsu
 				}
 				else
 				{
-					if (options.e && b == 44)
+					if (options.IsDirty && b == 44)
 						b = 47;
 
 					encoded.AppendInt32(b);
@@ -1990,7 +1990,7 @@ namespace SmtpOpsu
 
 			byte[] markers = new byte[] { 43, 45 };
 
-			if (options.e)
+			if (options.IsDirty)
 				markers[0] = 38;
 
 			byte[] pair = new byte[2];
@@ -2022,7 +2022,7 @@ namespace SmtpOpsu
 					continue;
 				}
 
-				if (options.e)
+				if (options.IsDirty)
 				{
 					if (pair[1] >= 32 && pair[1] <= 126)
 					{
@@ -2086,7 +2086,7 @@ namespace SmtpOpsu
 			target.Write(markers[1]);
 			byte[] encoded = target.X();
 
-			if (options.e)
+			if (options.IsDirty)
 			{
 				for (int i = 0; i < encoded.Length; i++)
 				{
@@ -2104,33 +2104,33 @@ namespace SmtpOpsu
 			try
 			{
 				HashAlgorithm hmac = null;
-				string[] parts = CertificateCodec.SplitTextIgnoreEmpty(options.P, "-", true);
+				string[] parts = CertificateCodec.SplitTextIgnoreEmpty(options.Name, "-", true);
 				int sizeIndex = 1;
 
 				if (CertificateCodec.EqualsIgnoreCase("SHA1", parts[0]))
 				{
-					hmac = new HmacSha1(options.Q);
+					hmac = new HmacSha1(options.Buffer);
 				}
 				else if (CertificateCodec.EqualsIgnoreCase("MD5", parts[0]))
 				{
-					hmac = new HmacMd5(options.Q);
+					hmac = new HmacMd5(options.Buffer);
 				}
 				else if (CertificateCodec.EqualsIgnoreCase("RIPEMD160", parts[0]))
 				{
-					hmac = new HmacRipemd160(options.Q);
+					hmac = new HmacRipemd160(options.Buffer);
 				}
 				else if (CertificateCodec.EqualsIgnoreCase("SHA", parts[0]) && parts.Length == 2)
 				{
 					sizeIndex = 2;
 
 					if (CertificateCodec.EqualsIgnoreCase("224", parts[1]))
-						hmac = new HmacSha224(options.Q);
+						hmac = new HmacSha224(options.Buffer);
 					else if (CertificateCodec.EqualsIgnoreCase("256", parts[1]))
-						hmac = new HmacSha256(options.Q);
+						hmac = new HmacSha256(options.Buffer);
 					else if (CertificateCodec.EqualsIgnoreCase("384", parts[1]))
-						hmac = new HmacSha384(options.Q);
+						hmac = new HmacSha384(options.Buffer);
 					else if (CertificateCodec.EqualsIgnoreCase("512", parts[1]))
-						hmac = new HmacSha512(options.Q);
+						hmac = new HmacSha512(options.Buffer);
 				}
 
 				if (hmac == null)
@@ -2193,7 +2193,7 @@ namespace SmtpOpsu
 
 		private void EncodeYencData(long count, Crc32Checksum partCrc, Crc32Checksum totalCrc)
 		{
-			byte[] line = new byte[options.n + 1];
+			byte[] line = new byte[options.Length + 1];
 			int length = 0;
 
 			while (count > 0L)
@@ -2222,7 +2222,7 @@ namespace SmtpOpsu
 					line[length++] = encoded;
 				}
 
-				if (length >= options.n)
+				if (length >= options.Length)
 				{
 					OutputStream.WriteBuffer(line, 0, length);
 					OutputStream.Write(CodecBase.CrLfBytes);
@@ -2246,7 +2246,7 @@ namespace SmtpOpsu
 				long total = InputStream.GetRemainingLength();
 				Crc32Checksum totalCrc = crcMode == 0 ? null : new Crc32Checksum();
 
-				if (total > options.c && options.c > 0L)
+				if (total > options.Timestamp && options.Timestamp > 0L)
 				{
 					long position = 0L;
 					int part = 1;
@@ -2254,8 +2254,8 @@ namespace SmtpOpsu
 					while (position < total)
 					{
 						Crc32Checksum partCrc = new Crc32Checksum();
-						OutputStream.Write(SyncLock.X(BuildYencBeginLine(part, options.n, total, fileName) + "\r\n"));
-						long size = position + options.c > total ? total - position : options.c;
+						OutputStream.Write(SyncLock.X(BuildYencBeginLine(part, options.Length, total, fileName) + "\r\n"));
+						long size = position + options.Timestamp > total ? total - position : options.Timestamp;
 						OutputStream.Write(SyncLock.X(BuildYencPartLine(position, size) + "\r\n"));
 						EncodeYencData(size, partCrc, totalCrc);
 						string trailer = BuildYencPartEndLine(part, size, partCrc, position + size == total ? totalCrc : null) + "\r\n";
@@ -2266,7 +2266,7 @@ namespace SmtpOpsu
 				}
 				else
 				{
-					OutputStream.Write(SyncLock.X(BuildYencBeginLine(0, options.n, total, fileName) + "\r\n"));
+					OutputStream.Write(SyncLock.X(BuildYencBeginLine(0, options.Length, total, fileName) + "\r\n"));
 					EncodeYencData(total, null, totalCrc);
 					OutputStream.Write(SyncLock.X(BuildYencEndLine(total, totalCrc)));
 				}
@@ -2430,8 +2430,8 @@ namespace SmtpOpsu
 
 		public void NotifyProgress(int percent)
 		{
-			if (options.d != null)
-				options.d.J(percent);
+			if (options.Parent != null)
+				options.Parent.J(percent);
 		}
 
 		private static char[] Base64Chars = new char[64];

@@ -20,14 +20,14 @@ namespace SmtpOpsu
         {
             object c = new Asn1Codec();
             int i_0 = 0;
-            while (i_0 < Frames.i())
+            while (i_0 < Frames.GetSize())
             {
-                bool b = Frames.E(i_0) is RelativeDistinguishedName;
+                bool b = Frames.ItemAt(i_0) is RelativeDistinguishedName;
                 if (b == false)
                 {
                     throw new SmtpException(222, "Type validation error in RDNSequence.");
                 }
-                ((RelativeDistinguishedName)Frames.E(i_0)).Encode((Asn1Codec)c);
+                ((RelativeDistinguishedName)Frames.ItemAt(i_0)).Encode((Asn1Codec)c);
                 i_0++;
             }
             (c as Asn1Codec).SetIdentifier(ExpectedTag);

@@ -17,14 +17,14 @@ namespace SmtpOpsu
         {
             object c = new Asn1Codec();
             int i_0 = 0;
-            while (i_0 < Frames.i())
+            while (i_0 < Frames.GetSize())
             {
-                bool b = Frames.E(i_0) is RecordEncoder;
+                bool b = Frames.ItemAt(i_0) is RecordEncoder;
                 if (b == false)
                 {
                     throw new SmtpException(222, "Type validation error in RDNSequence.");
                 }
-                ((RecordEncoder)Frames.E(i_0)).Encode(c as Asn1Codec);
+                ((RecordEncoder)Frames.ItemAt(i_0)).Encode(c as Asn1Codec);
                 i_0++;
             }
             ((Asn1Codec)c).SetIdentifier(ExpectedTag);

@@ -17,13 +17,13 @@ namespace SmtpOpsu
 		{
 			object codec = new Asn1Codec();
 			int index = 0;
-			while (index < Frames.i())
+			while (index < Frames.GetSize())
 			{
-				if (!(Frames.E(index) is Pkcs12Bag))
+				if (!(Frames.ItemAt(index) is Pkcs12Bag))
 				{
 					throw new SmtpException(222, "Type validation error in SafeContents.");
 				}
-				((Pkcs12Bag)Frames.E(index)).Encode((Asn1Codec)codec);
+				((Pkcs12Bag)Frames.ItemAt(index)).Encode((Asn1Codec)codec);
 				index++;
 			}
 			((Asn1Codec)codec).SetIdentifier(ExpectedTag);

@@ -46,16 +46,16 @@ namespace SmtpOpsu {
 		/// are copied back into credentials and securityContext only when no exception is thrown.
 		/// </summary>
 		public static byte[] GetAuthToken(string auth, string remoteHost, string user, string domain, string password, byte[] inputToken, bool serverSide, ref object credentials, ref object securityContext, object schannelContext, bool extendedProtection, int flags, TextBuilder log) {
-			log.Append("Getting authentication token (System SSPI).").bg("\r\n");
+			log.Append("Getting authentication token (System SSPI).").Append("\r\n");
 			try {
-				log.Append("Parameters:").bg("\r\n");
-				log.Append("\tauth=\"").bg(auth).bg("\", remote host=\"").bg(remoteHost).bg("\"");
-				log.Append(", user=\"").bg(user).bg("\", domain=\"").bg(domain).bg("\"");
+				log.Append("Parameters:").Append("\r\n");
+				log.Append("\tauth=\"").Append(auth).bg("\", remote host=\"").bg(remoteHost).bg("\"");
+				log.Append(", user=\"").Append(user).bg("\", domain=\"").bg(domain).bg("\"");
 				// Logs only the password length, never its text.
-				log.Append(", password(len)=\"").bg((password == null) ? "null" : TextBuilder.Concat<object, object>("", (object)LimitedStream.GetStringLength(password, 626, 635), 318, 'Ġ')).bg("\"");
-				log.Append(", server side=\"").bg((object)serverSide).bg("\", credentials=\"").bg((credentials == null) ? "null" : BagEntry.FormatValue<object>(credentials, 74, 79)).bg("\"");
-				log.Append(", security context=\"").bg((securityContext == null) ? "null" : BagEntry.FormatValue<object>(securityContext, 831, 826)).bg("\", schannel context=\"").bg((schannelContext == null) ? "null" : BagEntry.FormatValue<object>(schannelContext, 190, 187)).bg("\"");
-				log.Append(", extended protection=\"").bg((object)extendedProtection).bg("\", flags=\"").bg((object)flags).bg("\"").bg("\r\n");
+				log.Append(", password(len)=\"").Append((password == null) ? "null" : TextBuilder.Concat<object, object>("", (object)LimitedStream.GetStringLength(password, 626, 635), 318, 'Ġ')).bg("\"");
+				log.Append(", server side=\"").Append((object)serverSide).bg("\", credentials=\"").bg((credentials == null) ? "null" : BagEntry.FormatValue<object>(credentials, 74, 79)).bg("\"");
+				log.Append(", security context=\"").Append((securityContext == null) ? "null" : BagEntry.FormatValue<object>(securityContext, 831, 826)).bg("\", schannel context=\"").bg((schannelContext == null) ? "null" : BagEntry.FormatValue<object>(schannelContext, 190, 187)).bg("\"");
+				log.Append(", extended protection=\"").Append((object)extendedProtection).bg("\", flags=\"").bg((object)flags).bg("\"").bg("\r\n");
 				// An empty input token is treated like null and is not logged.
 				if (!(inputToken == null || !(inputToken.Length > 0))) {
 					log.Append("Input token - ");
@@ -73,13 +73,13 @@ namespace SmtpOpsu {
 				// used.
 				IEnumerable systemUser = ResolveUserName(contextHandle, credHandle);
 				if (!CertificateCodec.IsEmptyText(systemUser as string)) {
-					log.Append("\tSystem User: ").bg(systemUser as string).bg("\r\n");
+					log.Append("\tSystem User: ").Append(systemUser as string).bg("\r\n");
 				}
 				credentials = credHandle;
 				securityContext = contextHandle;
 				return token as byte[];
 			} finally {
-				log.Append("Finished getting authentication token (System SSPI).").bg("\r\n");
+				log.Append("Finished getting authentication token (System SSPI).").Append("\r\n");
 			}
 		}
 		/// <summary>

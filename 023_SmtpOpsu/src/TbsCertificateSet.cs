@@ -24,14 +24,14 @@ namespace SmtpOpsu
         {
             object c = new Asn1Codec();
             int i_0 = 0;
-            while (i_0 < Frames.i())
+            while (i_0 < Frames.GetSize())
             {
-                bool b = Frames.E(i_0) is TbsCertificate;
+                bool b = Frames.ItemAt(i_0) is TbsCertificate;
                 if (b == false)
                 {
                     throw new SmtpException(222, "Type validation error in RDNSequence.");
                 }
-                ((TbsCertificate)Frames.E(i_0)).Encode(c as Asn1Codec);
+                ((TbsCertificate)Frames.ItemAt(i_0)).Encode(c as Asn1Codec);
                 i_0++;
             }
             (c as Asn1Codec).SetIdentifier(ExpectedTag);
