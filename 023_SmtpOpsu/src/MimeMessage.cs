@@ -304,22 +304,22 @@ namespace SmtpOpsu
 
 		public string GetThreadCulture()
 		{
-			return (string)Monitor.W();
+			return (string)Monitor.GetBoundary();
 		}
 
 		public void SetBoundary(string str)
 		{
-			Monitor.Q(str);
+			Monitor.SetBoundary(str);
 		}
 
 		public void SetContentSubtype(string str)
 		{
 			// The subtype is not changed when it matches the current one.
-			if (NodeLocation.MatchesText<string, string>(str, Monitor.s(), 562, 'ȍ'))
+			if (NodeLocation.MatchesText<string, string>(str, Monitor.GetContentType(), 562, 'ȍ'))
 			{
 				return;
 			}
-			Monitor.B(str);
+			Monitor.SetContentType(str);
 		}
 
 		public byte[] ThrowPendingErrors()
@@ -331,14 +331,14 @@ namespace SmtpOpsu
 				try
 				{
 					WritePart(Monitor, false);
-					return Monitor.V;
+					return Monitor.m_saContent;
 				}
 				catch (SmtpException)
 				{
 					return CodecBase.EmptyBytes;
 				}
 			}
-			return Monitor.V;
+			return Monitor.m_saContent;
 		}
 
 		public string GetBodyText()
@@ -385,27 +385,27 @@ namespace SmtpOpsu
 
 		public void SetPartContentType(int i, string str)
 		{
-			GetPart(i).H(str);
+			GetPart(i).SetContentType(str);
 		}
 
 		public void SetPartContentId(int i, string str)
 		{
-			GetPart(i).B(str);
+			GetPart(i).SetContentType(str);
 		}
 
 		public void SetPartEncoding(int i, string str)
 		{
-			GetPart(i).G(str);
+			GetPart(i).SetEncoding(str);
 		}
 
 		public void SetPartDisposition(int i, string str)
 		{
-			GetPart(i).f(str);
+			GetPart(i).SetContentDisposition(str);
 		}
 
 		public void SetPartSize(int i, int j)
 		{
-			GetPart(i).M(j);
+			GetPart(i).SetEncodingType(j);
 		}
 
 		/// <summary>
@@ -438,7 +438,7 @@ namespace SmtpOpsu
 						}
 						catch (IOException)
 						{
-							throw new SmtpException(303, "Could not open file \"" + CertificateCodec.DecodeDefault(Monitor.V) + "\".");
+							throw new SmtpException(303, "Could not open file \"" + CertificateCodec.DecodeDefault(Monitor.m_saContent) + "\".");
 						}
 						break;
 					case 2:
@@ -458,7 +458,7 @@ namespace SmtpOpsu
 						break;
 				}
 
-				m_codec.InputStream = new LimitedStream(inStream as StreamWrapper2, part.isSecure, part.zf, closeInput);
+				m_codec.InputStream = new LimitedStream(inStream as StreamWrapper2, part.StartOffset, part.RawDataLength, closeInput);
 				FileEntry tempFile = null;
 				if (toFile)
 				{
@@ -479,7 +479,7 @@ namespace SmtpOpsu
 
 				try
 				{
-					switch (part.B())
+					switch (part.SetContentType())
 					{
 						case 1:
 							m_codec.DecodeQuotedPrintableCore(m_options.isStrictMode);
@@ -510,11 +510,11 @@ namespace SmtpOpsu
 
 				if (toFile)
 				{
-					part.JO(tempFile.GetDisplayName());
+					part.SetFileName(tempFile.GetDisplayName());
 				}
 				else
 				{
-					part.V = ((AsnWriter)m_codec.OutputStream).X();
+					part.m_saContent = ((AsnWriter)m_codec.OutputStream).X();
 				}
 			}
 			finally
@@ -561,22 +561,22 @@ namespace SmtpOpsu
 
 		public void SetPartFilename(int i, string str)
 		{
-			GetPart(i).JO(str);
+			GetPart(i).SetFileName(str);
 		}
 
 		public void SetPartBytes(int i, byte[] data)
 		{
-			GetPart(i).JT(data);
+			GetPart(i).SetBytes(data);
 		}
 
 		public void SetPartText(int i, string str)
 		{
-			GetPart(i).Jf(str);
+			GetPart(i).SetBody(str);
 		}
 
 		public int GetPartSize(int i)
 		{
-			return GetPart(i).mm();
+			return GetPart(i).GetLength();
 		}
 
 		internal void WriteMessage(StreamWrapper2 input, long length)
@@ -599,7 +599,7 @@ namespace SmtpOpsu
 			// the value must match "1.0". A missing header leaves the version empty and fails too.
 			if (m_options.isReady)
 			{
-				ExtendedArrayList headers = Monitor.L() as ExtendedArrayList;
+				ExtendedArrayList headers = Monitor.GetHeaders() as ExtendedArrayList;
 				string version = "";
 				for (int i = 0; i < headers.GetSize(); i++)
 				{
@@ -617,12 +617,12 @@ namespace SmtpOpsu
 				}
 			}
 
-			Monitor.isSecure = reader.GetLogicalPosition();
+			Monitor.StartOffset = reader.GetLogicalPosition();
 			if (GetThreadCulture().Length == 0)
 			{
 				// Without a boundary the whole body after the headers becomes the only part, and
 				// the root itself is listed.
-				Monitor.zf = length - Monitor.isSecure;
+				Monitor.RawDataLength = length - Monitor.StartOffset;
 				m_listPart.Add(Monitor);
 			}
 			else
@@ -633,7 +633,7 @@ namespace SmtpOpsu
 				// The root body ends where the first delimiter starts, so the "--" plus the
 				// boundary is subtracted from the reader position. For boundary "abc" that is 5
 				// bytes.
-				Monitor.zf = reader.GetLogicalPosition() - Monitor.isSecure - (GetThreadCulture().Length + 2);
+				Monitor.RawDataLength = reader.GetLogicalPosition() - Monitor.StartOffset - (GetThreadCulture().Length + 2);
 				string boundary = "--" + GetThreadCulture();
 				// Each later part ends before a CRLF and "--boundary", so 2 more bytes come off.
 				// For boundary "abc", boundaryLength is 7.
@@ -689,7 +689,7 @@ namespace SmtpOpsu
 						m_bytHeader = CodecBase.EmptyBytes;
 					}
 					_ParseHeaders(part);
-					part.isSecure = reader.GetLogicalPosition();
+					part.StartOffset = reader.GetLogicalPosition();
 					reader.SetRequireTerminator(true);
 					reader.SetData(CertificateCodec.EncodeAscii(boundary));
 					// If no further delimiter is found, AllowMissingBoundary keeps the rest of the
@@ -698,13 +698,13 @@ namespace SmtpOpsu
 					{
 						if (GetStringValue())
 						{
-							part.zf = reader.GetLogicalPosition() - part.isSecure;
+							part.RawDataLength = reader.GetLogicalPosition() - part.StartOffset;
 							AddPart(part);
 							break;
 						}
 						throw new SmtpException(282, "No MIME-boundary found.");
 					}
-					part.zf = reader.GetLogicalPosition() - part.isSecure - boundaryLength;
+					part.RawDataLength = reader.GetLogicalPosition() - part.StartOffset - boundaryLength;
 					AddPart(part);
 				}
 			}
@@ -712,7 +712,7 @@ namespace SmtpOpsu
 			try
 			{
 				// The input is moved back by everything the reader consumed, so parts are later
-				// read by their stored offsets (isSecure) and lengths (zf).
+				// read by their stored offsets (StartOffset) and lengths (RawDataLength).
 				input.Seek(-reader.GetTotalRead());
 			}
 			catch (IOException ex)
@@ -741,16 +741,16 @@ namespace SmtpOpsu
 			}
 
 			// A root with no content subtype set becomes multipart/mixed.
-			if (part == Monitor && NodeLocation.MatchesText<string, string>(part.s(), "", 729, '˦'))
+			if (part == Monitor && NodeLocation.MatchesText<string, string>(part.GetContentType(), "", 729, '˦'))
 			{
-				part.B("multipart/mixed");
+				part.SetContentType("multipart/mixed");
 			}
 
 			TextBuilder text = new TextBuilder();
-			ExtendedArrayList headers = part.L() as ExtendedArrayList;
+			ExtendedArrayList headers = part.GetHeaders() as ExtendedArrayList;
 			if (part == Monitor)
 			{
-				ExtendedArrayList rootHeaders = part.L() as ExtendedArrayList;
+				ExtendedArrayList rootHeaders = part.GetHeaders() as ExtendedArrayList;
 				if (!MailHeaders.ContainsHeader(rootHeaders, "MIME-Version"))
 				{
 					// MIME-Version 1.0 goes first in the root headers when it is missing. The
@@ -802,18 +802,18 @@ namespace SmtpOpsu
 				HostEndpoint header = (HostEndpoint)headers.GetAt(i);
 				NotifyPartWritten(index, header.GetName3(), CertificateCodec.EncodeDefault(header.GetValue()));
 			}
-			part.D(headers, true, part == Monitor);
+			part.SetHeaders(headers, true, part == Monitor);
 
 			// AlternateCharsetNames is a ";" list of "name:replacement" entries. When part.zb
 			// matches an entry's name followed by ":", zb becomes the text after that colon.
-			if (m_options.description.Length > 0 && part.zb.Length > 0 && NodeLocation.MatchesText<string, string>(AttachmentPart.V<string>(m_options.description, 229, 200), AttachmentPart.V<string>(part.zb, 868, 841) + ":", 59, 'z'))
+			if (m_options.description.Length > 0 && part.mstrCharset.Length > 0 && NodeLocation.MatchesText<string, string>(AttachmentPart.V<string>(m_options.description, 229, 200), AttachmentPart.V<string>(part.mstrCharset, 868, 841) + ":", 59, 'z'))
 			{
 				string[] names = CertificateCodec.SplitTextIgnoreEmpty(m_options.description, ";", true);
 				for (int i = 0; i < names.Length; i++)
 				{
-					if (NoMoreElementsException.MatchesPrefix<string, string>(AttachmentPart.V<string>(names[i], 58, 23), AttachmentPart.V<string>(part.zb, 569, 532) + ":", 1005, 952))
+					if (NoMoreElementsException.MatchesPrefix<string, string>(AttachmentPart.V<string>(names[i], 58, 23), AttachmentPart.V<string>(part.mstrCharset, 569, 532) + ":", 1005, 952))
 					{
-						part.zb = names[i].Substring(part.zb.Length + 1);
+						part.mstrCharset = names[i].Substring(part.mstrCharset.Length + 1);
 					}
 				}
 			}
@@ -829,27 +829,27 @@ namespace SmtpOpsu
 			object inStream;
 			try
 			{
-				if (part.mq() != null)
+				if (part.GetStreamPipe() != null)
 				{
-					inStream = part.mq();
+					inStream = part.GetStreamPipe();
 				}
-				else if (part.Z().Length > 0)
+				else if (part.mstrContentLocation.Length > 0)
 				{
 					try
 					{
-						inStream = new BufferedReadStream(new CharTableSecond(part.Z()));
+						inStream = new BufferedReadStream(new CharTableSecond(part.mstrContentLocation));
 					}
 					catch (IOException)
 					{
-						throw new SmtpException(4, "Could not open file \"" + part.Z() + "\" for read.");
+						throw new SmtpException(4, "Could not open file \"" + part.mstrContentLocation + "\" for read.");
 					}
 				}
 				else
 				{
-					inStream = new ByteArrayStream(part.V);
+					inStream = new ByteArrayStream(part.m_saContent);
 				}
 
-				int partSize = part.mm();
+				int partSize = part.GetLength();
 				// m_options.timestamp holds the total size of all parts, started at 1 so it is
 				// never zero. With parts of 50 and 150 bytes the total is 201, and a 50-byte part
 				// gets 50*100/201 = 24 percent.
@@ -862,7 +862,7 @@ namespace SmtpOpsu
 
 				try
 				{
-					switch (part.B())
+					switch (part.SetContentType())
 					{
 						case 1:
 							m_codec.EncodeQuotedPrintable();
@@ -992,7 +992,7 @@ namespace SmtpOpsu
 					switch (action)
 					{
 						case 1:
-							m_bytMessageData = Monitor.V;
+							m_bytMessageData = Monitor.m_saContent;
 							string fileName;
 							if (SyncLock.H().Length > 0)
 							{
@@ -1008,13 +1008,13 @@ namespace SmtpOpsu
 							// The part list is cleared before parsing, and a new root is created.
 							// Monitor.V is then set back so the new root keeps the source data.
 							GetUseCustomEventQueue();
-							Monitor.V = m_bytMessageData;
+							Monitor.m_saContent = m_bytMessageData;
 							// Here Monitor.V holds a file name, decoded with the SyncLock charset
 							// when one is set. Its length bounds the parse.
 							WriteMessage((StreamWrapper2)input, new FileEntry(fileName).Length());
 							break;
 						case 2:
-							m_bytMessageData = Monitor.V;
+							m_bytMessageData = Monitor.m_saContent;
 							if (SyncLock.H().Length > 0)
 							{
 								m_bytHeader = CertificateCodec.EncodeTextWithCharset(GetBodyText(), SyncLock.H());
@@ -1023,13 +1023,13 @@ namespace SmtpOpsu
 							{
 								m_bytHeader = CertificateCodec.EncodeDefault(GetBodyText());
 							}
-							input = new ByteArrayStream(Monitor.V);
+							input = new ByteArrayStream(Monitor.m_saContent);
 							GetUseCustomEventQueue();
-							Monitor.V = m_bytMessageData;
+							Monitor.m_saContent = m_bytMessageData;
 							WriteMessage((StreamWrapper2)input, (long)m_bytMessageData.Length);
 							break;
 						case 6:
-							m_bytMessageData = Monitor.V;
+							m_bytMessageData = Monitor.m_saContent;
 							if (SyncLock.H().Length > 0)
 							{
 								m_bytHeader = CertificateCodec.EncodeTextWithCharset(GetBodyText(), SyncLock.H());
@@ -1040,18 +1040,18 @@ namespace SmtpOpsu
 							}
 							input = m_options.handler;
 							GetUseCustomEventQueue();
-							Monitor.V = m_bytMessageData;
+							Monitor.m_saContent = m_bytMessageData;
 							WriteMessage(input as StreamWrapper2, (long)((StreamWrapper2)input).GetRemainingLength());
 							break;
 						case 3:
-							output = new BufferedWriteStream(new FileWriteStream(CertificateCodec.DecodeDefault(Monitor.V)));
+							output = new BufferedWriteStream(new FileWriteStream(CertificateCodec.DecodeDefault(Monitor.m_saContent)));
 							_WriteMessage(output as StreamWrapper2);
 							break;
 						case 4:
 							output = new AsnWriter();
 							_WriteMessage(output as StreamWrapper2);
 							// For action 4 the built message replaces Monitor.V.
-							Monitor.V = ((AsnWriter)output).X();
+							Monitor.m_saContent = ((AsnWriter)output).X();
 							break;
 						case 7:
 							output = m_customStream;
