@@ -3716,5 +3716,20 @@ namespace QuadeRix
         handler.OnDisconnected(text);
       }
     }
+
+      internal static byte ReadByteAt(System.IntPtr pointer, int offset, int key1, int key2)
+      {
+          return System.Runtime.InteropServices.Marshal.ReadByte(pointer, offset);
+      }
+
+      void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
+      {
+          ForwardJ(certificate, subject, issuer, status, accept);
+      }
+
+      void IClientSession.uN(string message)
+      {
+          ForwardUN(message);
+      }
   }
 }

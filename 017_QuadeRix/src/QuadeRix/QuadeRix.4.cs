@@ -248,6 +248,11 @@ namespace QuadeRix
 
             child.SkipEndOfContents();
         }
+
+        internal static void AppendAll<T0, T1>(T0 list, T1 items, int key1, int key2) where T0 : System.Collections.ArrayList where T1 : System.Collections.ICollection
+        {
+            list.AddRange(items);
+        }
     }
 
     internal sealed class RdnSequenceEncoder : Asn1Element
@@ -390,6 +395,11 @@ namespace QuadeRix
     {
         public FormatEncoder()
         {
+        }
+
+        internal static string FormatString<T0>(T0 format, object[] args, int key1, int key2) where T0 : class
+        {
+            return string.Format((string)(object)format, args);
         }
     }
 
@@ -749,6 +759,11 @@ namespace QuadeRix
             }
 
             child.SkipEndOfContents();
+        }
+
+        internal static long SeekStream<T0>(T0 stream, long offset, System.IO.SeekOrigin origin, int key1, int key2) where T0 : System.IO.Stream
+        {
+            return stream.Seek(offset, origin);
         }
     }
 

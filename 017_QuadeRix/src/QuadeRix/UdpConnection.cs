@@ -1526,11 +1526,16 @@ namespace QuadeRix
 
 		internal sealed class SocketHolder
 		{
-			internal Socket Socket;
+			internal Socket a;
 
 			internal SocketHolder()
 			{
 			}
+		}
+
+		internal static string[] GetFilesMatching(string path, string pattern, int key1, int key2)
+		{
+			return System.IO.Directory.GetFiles(path, pattern);
 		}
 	}
 }

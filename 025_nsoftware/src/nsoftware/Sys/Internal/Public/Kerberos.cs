@@ -10,6 +10,14 @@ namespace nsoftware.Sys.Internal.Public
     public class Kerberos
     {
         private zalvodor.SspiAuthContext kerberos = null;
+        /// <summary>
+        /// Appends the character; position (its place in the current item) is not used.
+        /// </summary>
+        internal static void t(System.Text.StringBuilder builder, int position, char value, int reserved1, char reserved2)
+        {
+            builder.Append(value);
+        }
+
         public Kerberos()
         {
             this.kerberos = new zalvodor.SspiAuthContext();

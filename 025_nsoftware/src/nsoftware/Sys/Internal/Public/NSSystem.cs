@@ -10,6 +10,10 @@ using System.Diagnostics;
 namespace nsoftware.Sys.Internal.Public {
     [EditorBrowsable(EditorBrowsableState.Never)]
     public class NSSystem {
+        internal static int I(Version version, int reserved1, int reserved2) {
+            return version.Major;
+        }
+
         public static IntPtr AllocHLocal(int size) {
             return NativeMethods.AllocateLocalMemory(size);
         }
@@ -110,7 +114,7 @@ namespace nsoftware.Sys.Internal.Public {
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public class RtlLib {
+    internal class RtlLib {
         public static string FormatLastError() {
             return Win32Platform.GetLastErrorMessage();
         }
@@ -141,7 +145,7 @@ namespace nsoftware.Sys.Internal.Public {
     }
 
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public class CAPIBlob {
+    internal class CAPIBlob {
         private CryptBlobHolder blob = null;
 
         /// <summary>
