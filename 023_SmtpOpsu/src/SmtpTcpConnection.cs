@@ -39,34 +39,34 @@ namespace SmtpOpsu
 			this.settings = new NativeHelpers.SocketState();
 			this.remoteResolveToken = null;
 			this.remoteAddress = null;
-			this.settings.LocalResolveToken = null;
-			this.settings.LocalAddress = null;
+			this.settings.Owner = null;
+			this.settings.Address = null;
 			this.remoteHost = "";
-			this.settings.RemotePort = 0;
+			this.settings.Port = 0;
 			this.useIPv6 = false;
-			this.settings.IPVersion = 0;
+			this.settings.Flags = 0;
 			this.localHost = "";
-			this.settings.LocalPort = 0;
+			this.settings.Index = 0;
 			// Older OS versions (major version below 6) get smaller default buffers: 64 KB each;
 			// newer ones get 1 MB for receive and 256 KB for send.
 			this.receiveBufferSize = ((MailConstants.GetOsMajorVersion() < 6) ? 65536 : 1048576);
 			this.sendBufferSize = ((MailConstants.GetOsMajorVersion() < 6) ? 65536 : 262144);
 			this.linger = true;
-			this.settings.LingerTime = 0;
+			this.settings.Timeout = 0;
 			this.debugMode = false;
 			this.keepAlive = false;
 			this.keepAliveTime = 0;
-			this.settings.KeepAliveInterval = 0;
-			this.settings.Pending = false;
+			this.settings.ErrorCode = 0;
+			this.settings.Completed = false;
 			this.connecting = false;
 			this.receiveCallback = null;
-			this.settings.RemoteResolveCallback = null;
+			this.settings.Callback = null;
 			this.localResolveCallback = null;
 			this.sendReadyCallback = null;
 			this.connectCallback = null;
 			this.receiveCallback = new AsyncCallback(this.OnReceiveCompleted);
 			this.localResolveCallback = new WaitCallback(this.ResolveLocalHost);
-			this.settings.RemoteResolveCallback = new WaitCallback(this.ResolveRemoteHost);
+			this.settings.Callback = new WaitCallback(this.ResolveRemoteHost);
 			this.sendReadyCallback = new WaitCallback(this.WaitForSendReady);
 			this.connectCallback = new WaitCallback(this.ConnectWorker);
 		}
@@ -108,12 +108,12 @@ namespace SmtpOpsu
 				{
 					// IPVersion 2 lets a literal remote address choose the family; a local address
 					// of the other family is discarded.
-					if (this.settings.IPVersion == 2)
+					if (this.settings.Flags == 2)
 					{
 						this.useIPv6 = (this.remoteAddress.AddressFamily == AddressFamily.InterNetworkV6);
-						if (this.settings.LocalAddress != null && this.settings.LocalAddress.AddressFamily != this.remoteAddress.AddressFamily)
+						if (this.settings.Address != null && this.settings.Address.AddressFamily != this.remoteAddress.AddressFamily)
 						{
-							this.settings.LocalAddress = null;
+							this.settings.Address = null;
 						}
 					}
 					return;
@@ -123,7 +123,7 @@ namespace SmtpOpsu
 				try
 				{
 					this.session.ResetSession();
-					ThreadPool.QueueUserWorkItem(this.settings.RemoteResolveCallback, this.remoteResolveToken);
+					ThreadPool.QueueUserWorkItem(this.settings.Callback, this.remoteResolveToken);
 					// Blocks until ResolveRemoteHost stores an address or records an error; the
 					// token is cleared in finally so a late resolver result for an abandoned
 					// request is ignored.
@@ -154,7 +154,7 @@ namespace SmtpOpsu
 						throw new SmtpException(ex);
 					}
 				}
-				return this.settings.RemotePort;
+				return this.settings.Port;
 			}
 		}
 
@@ -194,30 +194,30 @@ namespace SmtpOpsu
 					value = "";
 				}
 				this.localHost = value;
-				this.settings.LocalAddress = null;
+				this.settings.Address = null;
 				if (this.localHost.Length == 0)
 				{
 					return;
 				}
-				if (IPAddress.TryParse(this.localHost, out this.settings.LocalAddress))
+				if (IPAddress.TryParse(this.localHost, out this.settings.Address))
 				{
 					return;
 				}
-				this.settings.LocalResolveToken = new object();
+				this.settings.Owner = new object();
 				try
 				{
 					this.session.ResetSession();
-					ThreadPool.QueueUserWorkItem(this.localResolveCallback, this.settings.LocalResolveToken);
+					ThreadPool.QueueUserWorkItem(this.localResolveCallback, this.settings.Owner);
 					// Same wait pattern as the remote host: loops until the resolver sets
 					// LocalAddress or reports an error.
-					while (this.settings.LocalAddress == null && this.session.PendingError == null)
+					while (this.settings.Address == null && this.session.PendingError == null)
 					{
 						this.session.ComputeAndWait();
 					}
 				}
 				finally
 				{
-					this.settings.LocalResolveToken = null;
+					this.settings.Owner = null;
 				}
 			}
 		}
@@ -237,7 +237,7 @@ namespace SmtpOpsu
 						throw new SmtpException(ex);
 					}
 				}
-				return this.settings.LocalPort;
+				return this.settings.Index;
 			}
 		}
 
@@ -247,7 +247,7 @@ namespace SmtpOpsu
 			{
 				if (this.socket == null)
 				{
-					this.settings.RemotePort = value;
+					this.settings.Port = value;
 				}
 				else
 				{
@@ -264,14 +264,14 @@ namespace SmtpOpsu
 				{
 					throw new SmtpException(106, "Cannot change the LocalPort at this time. A connection is in progress.");
 				}
-				this.settings.LocalPort = value;
+				this.settings.Index = value;
 			}
 		}
 
 		public void SetUseIPv6(bool value)
 		{
 			this.useIPv6 = value;
-			this.settings.IPVersion = (value ? 1 : 0);
+			this.settings.Flags = (value ? 1 : 0);
 		}
 
 		public bool GetUseIPv6()
@@ -285,13 +285,13 @@ namespace SmtpOpsu
 			{
 				throw new Exception("Invalid IPVersion value.");
 			}
-			this.settings.IPVersion = value;
+			this.settings.Flags = value;
 			this.useIPv6 = (value == 1 || value == 2);
 		}
 
 		public int GetIPVersion()
 		{
-			return this.settings.IPVersion;
+			return this.settings.Flags;
 		}
 
 		public int GetReceiveBufferLength()
@@ -427,13 +427,13 @@ namespace SmtpOpsu
 							// Linger enabled with time 0 turns the socket option off, giving a
 							// graceful background close; linger disabled sets a zero timeout,
 							// which resets the connection on close.
-							if (this.settings.LingerTime == 0)
+							if (this.settings.Timeout == 0)
 							{
 								lingerOption = new LingerOption(false, 0);
 							}
 							else
 							{
-								lingerOption = new LingerOption(true, this.settings.LingerTime);
+								lingerOption = new LingerOption(true, this.settings.Timeout);
 							}
 						}
 						else
@@ -460,7 +460,7 @@ namespace SmtpOpsu
 
 		public void SetLingerTime(int value)
 		{
-			this.settings.LingerTime = value;
+			this.settings.Timeout = value;
 			this.SetLinger(this.linger);
 		}
 
@@ -468,7 +468,7 @@ namespace SmtpOpsu
 		{
 			lock (this.SyncObject)
 			{
-				return this.settings.LingerTime;
+				return this.settings.Timeout;
 			}
 		}
 
@@ -483,7 +483,7 @@ namespace SmtpOpsu
 						// The plain keep-alive flag is used when disabling, or when neither time
 						// nor interval is set; otherwise the 12-byte KeepAliveValues block sets
 						// on/off, idle time and interval, defaulting to 7200000 ms and 1000 ms.
-						if (!value || (this.keepAliveTime <= 0 && this.settings.KeepAliveInterval <= 0))
+						if (!value || (this.keepAliveTime <= 0 && this.settings.ErrorCode <= 0))
 						{
 							this.socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, value ? 1 : 0);
 						}
@@ -492,7 +492,7 @@ namespace SmtpOpsu
 							byte[] optionValue = new byte[12];
 							RoundingHolder.ToBytes((uint)(value ? 1 : 0), 886, 772).CopyTo(optionValue, 0);
 							RoundingHolder.ToBytes((uint)((this.keepAliveTime > 0) ? this.keepAliveTime : 7200000), 95, 45).CopyTo(optionValue, 4);
-							RoundingHolder.ToBytes((uint)((this.settings.KeepAliveInterval > 0) ? this.settings.KeepAliveInterval : 1000), 886, 772).CopyTo(optionValue, 8);
+							RoundingHolder.ToBytes((uint)((this.settings.ErrorCode > 0) ? this.settings.ErrorCode : 1000), 886, 772).CopyTo(optionValue, 8);
 							this.socket.IOControl(IOControlCode.KeepAliveValues, optionValue, null);
 						}
 					}
@@ -519,7 +519,7 @@ namespace SmtpOpsu
 				this.keepAliveTime = value;
 				// Setting a time or interval above zero also turns keep-alive on; setting both to
 				// zero leaves the current flag unchanged.
-				this.SetKeepAlive(value > 0 || this.settings.KeepAliveInterval > 0 || this.keepAlive);
+				this.SetKeepAlive(value > 0 || this.settings.ErrorCode > 0 || this.keepAlive);
 			}
 		}
 
@@ -535,7 +535,7 @@ namespace SmtpOpsu
 		{
 			lock (this.SyncObject)
 			{
-				this.settings.KeepAliveInterval = value;
+				this.settings.ErrorCode = value;
 				this.SetKeepAlive(this.keepAliveTime > 0 || value > 0 || this.keepAlive);
 			}
 		}
@@ -544,7 +544,7 @@ namespace SmtpOpsu
 		{
 			lock (this.SyncObject)
 			{
-				return this.settings.KeepAliveInterval;
+				return this.settings.ErrorCode;
 			}
 		}
 
@@ -812,10 +812,10 @@ namespace SmtpOpsu
 			{
 				throw new SmtpException(102, "The RemoteHost address is invalid.");
 			}
-			if (this.settings.LocalAddress == null)
+			if (this.settings.Address == null)
 			{
 				// Unbound connections bind to the wildcard address of the chosen family.
-				this.settings.LocalAddress = (this.useIPv6 ? IPAddress.IPv6Any : IPAddress.Any);
+				this.settings.Address = (this.useIPv6 ? IPAddress.IPv6Any : IPAddress.Any);
 			}
 			// A socket handed over earlier is reused instead of creating a new one.
 			if (this.pendingSocket != null)
@@ -858,7 +858,7 @@ namespace SmtpOpsu
 			{
 				if (!this.socket.Connected)
 				{
-					if (this.settings.LocalPort == 0 && this.GetUsePrivilegedPort())
+					if (this.settings.Index == 0 && this.GetUsePrivilegedPort())
 					{
 						bool bound = false;
 						// The starting port is spread over 512 to 811 by the clock, so concurrent
@@ -870,7 +870,7 @@ namespace SmtpOpsu
 						{
 							try
 							{
-								this.socket.Bind(new IPEndPoint(this.settings.LocalAddress, port));
+								this.socket.Bind(new IPEndPoint(this.settings.Address, port));
 								bound = true;
 							}
 							catch (SocketException)
@@ -890,16 +890,16 @@ namespace SmtpOpsu
 					{
 						try
 						{
-							this.socket.Bind(new IPEndPoint(this.settings.LocalAddress, this.settings.LocalPort));
+							this.socket.Bind(new IPEndPoint(this.settings.Address, this.settings.Index));
 						}
 						catch (Exception ex)
 						{
 							// On Mono, a failed bind to an ephemeral port (LocalPort 0) is ignored
 							// and the connect still proceeds; an explicit LocalPort failure is
 							// always reported.
-							if (!CodecBase.IsMonoRuntime() || this.settings.LocalPort != 0)
+							if (!CodecBase.IsMonoRuntime() || this.settings.Index != 0)
 							{
-								if (this.settings.LocalPort == 0)
+								if (this.settings.Index == 0)
 								{
 									this.pendingException = new SmtpException(ex, 5001, "Could not bind to LocalAddress.");
 								}
@@ -914,7 +914,7 @@ namespace SmtpOpsu
 					{
 						try
 						{
-							this.socket.Connect(new IPEndPoint(this.remoteAddress, this.settings.RemotePort));
+							this.socket.Connect(new IPEndPoint(this.remoteAddress, this.settings.Port));
 						}
 						catch (Exception ex2)
 						{
@@ -1003,13 +1003,13 @@ namespace SmtpOpsu
 			{
 				if (this.linger)
 				{
-					if (this.settings.LingerTime == 0)
+					if (this.settings.Timeout == 0)
 					{
 						lingerOption = new LingerOption(false, 0);
 					}
 					else
 					{
-						lingerOption = new LingerOption(true, this.settings.LingerTime);
+						lingerOption = new LingerOption(true, this.settings.Timeout);
 					}
 				}
 				else
@@ -1075,7 +1075,7 @@ namespace SmtpOpsu
 			lock (this.SyncObject)
 			{
 				// Ignores resolution work items whose request was superseded or already finished.
-				if (state != this.settings.LocalResolveToken)
+				if (state != this.settings.Owner)
 				{
 					return;
 				}
@@ -1084,12 +1084,12 @@ namespace SmtpOpsu
 					IPHostEntry entry = Dns.GetHostEntry(this.localHost);
 					// Falls back to the first address when none matches the preferred family. An
 					// empty AddressList throws here and is reported as a pending error.
-					this.settings.LocalAddress = entry.AddressList[0];
+					this.settings.Address = entry.AddressList[0];
 					for (int i = 0; i < entry.AddressList.Length; i++)
 					{
 						if (entry.AddressList[i].AddressFamily == (this.useIPv6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork))
 						{
-							this.settings.LocalAddress = entry.AddressList[i];
+							this.settings.Address = entry.AddressList[i];
 							break;
 						}
 					}
@@ -1098,7 +1098,7 @@ namespace SmtpOpsu
 				{
 					this.session.PendingError = new SmtpException(ex);
 				}
-				this.settings.LocalResolveToken = null;
+				this.settings.Owner = null;
 				NetHelper.Release(this.SyncObject);
 			}
 		}
@@ -1125,12 +1125,12 @@ namespace SmtpOpsu
 					}
 					// With IPVersion 2 the family follows the resolved remote address, and a local
 					// address of the other family is dropped so the bind cannot mismatch.
-					if (this.settings.IPVersion == 2)
+					if (this.settings.Flags == 2)
 					{
 						this.useIPv6 = (this.remoteAddress.AddressFamily == AddressFamily.InterNetworkV6);
-						if (this.settings.LocalAddress != null && this.settings.LocalAddress.AddressFamily != this.remoteAddress.AddressFamily)
+						if (this.settings.Address != null && this.settings.Address.AddressFamily != this.remoteAddress.AddressFamily)
 						{
-							this.settings.LocalAddress = null;
+							this.settings.Address = null;
 						}
 					}
 				}
