@@ -173,15 +173,15 @@ namespace SmtpOpsu
 
                         pMimeMessage.i(GetIntValue());
                         pMimeMessage.SetContentSubtype("multipart/alternative");
-                        pMimeMessage.SetPartBytes(0, SyncLock.X(logBuilder.ToString()));
+                        pMimeMessage.SetPartBytes(0, SyncLock.GetBytes(logBuilder.ToString()));
                         pMimeMessage.SetPartContentId(0, "text/plain");
                         pMimeMessage.SetPartSize(0, m_nMessageTextEncoding);
 
-                        pMimeMessage.SetPartBytes(1, SyncLock.X(dataBuilder.ToString()));
+                        pMimeMessage.SetPartBytes(1, SyncLock.GetBytes(dataBuilder.ToString()));
                         pMimeMessage.SetPartSize(1, m_nMessageTextEncoding);
                         pMimeMessage.SetPartContentId(1, "text/html");
 
-                        string strText = SyncLock.U();
+                        string strText = SyncLock.LoadToken();
                         if (LimitedStream.GetStringLength<string>(strText, 976, 985) > 0)
                         {
                             pMimeMessage.SetPartEncoding(0, "charset=\"" + strText + "\"");
@@ -211,17 +211,17 @@ namespace SmtpOpsu
                     {
                         if (nParts > 1)
                         {
-                            if (LimitedStream.GetStringLength<string>(SyncLock.U(), 778, 771) != 0)
+                            if (LimitedStream.GetStringLength<string>(SyncLock.LoadToken(), 778, 771) != 0)
                             {
                                 pMimeMessageParent.SetPartSize(0, 0);
-                                pMimeMessageParent.SetPartEncoding(0, "charset=\"" + SyncLock.U() + "\"");
+                                pMimeMessageParent.SetPartEncoding(0, "charset=\"" + SyncLock.LoadToken() + "\"");
                             }
                             else
                             {
                                 pMimeMessageParent.SetPartSize(0, 1);
                             }
                             pMimeMessageParent.SetPartContentId(0, "text/plain");
-                            pMimeMessageParent.SetPartBytes(0, (logBuilder == null) ? CodecBase.EmptyBytes : SyncLock.X(logBuilder.ToString()));
+                            pMimeMessageParent.SetPartBytes(0, (logBuilder == null) ? CodecBase.EmptyBytes : SyncLock.GetBytes(logBuilder.ToString()));
                         }
                         else
                         {
@@ -557,7 +557,7 @@ namespace SmtpOpsu
                     }
                     else
                     {
-                        textReader = NetHelper.CreateReader(dataStream2, SyncLock.U());
+                        textReader = NetHelper.CreateReader(dataStream2, SyncLock.LoadToken());
                     }
 
                     while ((nCharsRead = TokenMessage.ReadBlock<System.IO.TextReader>(textReader, arO, 0, arO.Length, 644, '\u028B')) > 0)
@@ -580,7 +580,7 @@ namespace SmtpOpsu
                     try
                     {
                         objReader = new BufferedReadStream(new CharTableSecond(queuePath));
-                        textReader = NetHelper.CreateReader(objReader, SyncLock.U());
+                        textReader = NetHelper.CreateReader(objReader, SyncLock.LoadToken());
                         while ((nCharsRead = TokenMessage.ReadBlock<System.IO.TextReader>(textReader, arO, 0, arO.Length, 269, '\u0102')) > 0)
                         {
                             if (m_state.Ready)

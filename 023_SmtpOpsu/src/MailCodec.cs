@@ -1763,7 +1763,7 @@ namespace SmtpOpsu
 			if (entity.U() > 0)
 				result.Append(entity.ToString());
 
-			OutputStream.Write(SyncLock.X(result.ToString()));
+			OutputStream.Write(SyncLock.GetBytes(result.ToString()));
 		}
 
 		private void EncodeHtmlEntities()
@@ -1778,7 +1778,7 @@ namespace SmtpOpsu
 				data.AppendRange(buffer, 0, count);
 			}
 
-			string text = SyncLock.L(data.ToArray());
+			string text = SyncLock.GetStringFromBytes(data.ToArray());
 
 			if (text == null)
 				return;
@@ -1981,7 +1981,7 @@ namespace SmtpOpsu
 					data.AppendRange(buffer, 0, count);
 				}
 
-				text = SyncLock.L(data.ToArray());
+				text = SyncLock.GetStringFromBytes(data.ToArray());
 				toStream = true;
 			}
 
@@ -2254,21 +2254,21 @@ namespace SmtpOpsu
 					while (position < total)
 					{
 						Crc32Checksum partCrc = new Crc32Checksum();
-						OutputStream.Write(SyncLock.X(BuildYencBeginLine(part, options.Length, total, fileName) + "\r\n"));
+						OutputStream.Write(SyncLock.GetBytes(BuildYencBeginLine(part, options.Length, total, fileName) + "\r\n"));
 						long size = position + options.Timestamp > total ? total - position : options.Timestamp;
-						OutputStream.Write(SyncLock.X(BuildYencPartLine(position, size) + "\r\n"));
+						OutputStream.Write(SyncLock.GetBytes(BuildYencPartLine(position, size) + "\r\n"));
 						EncodeYencData(size, partCrc, totalCrc);
 						string trailer = BuildYencPartEndLine(part, size, partCrc, position + size == total ? totalCrc : null) + "\r\n";
-						OutputStream.Write(SyncLock.X(trailer));
+						OutputStream.Write(SyncLock.GetBytes(trailer));
 						position += size;
 						part++;
 					}
 				}
 				else
 				{
-					OutputStream.Write(SyncLock.X(BuildYencBeginLine(0, options.Length, total, fileName) + "\r\n"));
+					OutputStream.Write(SyncLock.GetBytes(BuildYencBeginLine(0, options.Length, total, fileName) + "\r\n"));
 					EncodeYencData(total, null, totalCrc);
-					OutputStream.Write(SyncLock.X(BuildYencEndLine(total, totalCrc)));
+					OutputStream.Write(SyncLock.GetBytes(BuildYencEndLine(total, totalCrc)));
 				}
 			}
 			catch (Exception ex)

@@ -121,7 +121,7 @@ namespace SmtpOpsu
 
 		internal void SendEncodedText(string text, StreamWrapper2 target)
 		{
-			WriteBytes(SyncLock.Encode(text), 1, target);
+			WriteBytes(SyncLock.GetBytes(text), 1, target);
 		}
 
 		internal void WriteBytes(byte[] data, int mode, StreamWrapper2 target)

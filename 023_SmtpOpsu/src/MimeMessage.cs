@@ -385,7 +385,7 @@ namespace SmtpOpsu
 
 		public void SetPartContentType(int i, string str)
 		{
-			GetPart(i).SetContentType(str);
+			GetPart(i).SetContentId(str);
 		}
 
 		public void SetPartContentId(int i, string str)
@@ -395,7 +395,7 @@ namespace SmtpOpsu
 
 		public void SetPartEncoding(int i, string str)
 		{
-			GetPart(i).SetEncoding(str);
+			GetPart(i).SetParameters(str);
 		}
 
 		public void SetPartDisposition(int i, string str)
@@ -426,9 +426,9 @@ namespace SmtpOpsu
 						try
 						{
 							string text;
-							if (SyncLock.H().Length > 0)
+							if (SyncLock.LoadToken().Length > 0)
 							{
-								text = CertificateCodec.DecodeTextOrThrow(m_bytMessageData, SyncLock.H());
+								text = CertificateCodec.DecodeTextOrThrow(m_bytMessageData, SyncLock.LoadToken());
 							}
 							else
 							{
@@ -479,7 +479,7 @@ namespace SmtpOpsu
 
 				try
 				{
-					switch (part.SetContentType())
+					switch (part.GetEncodingType())
 					{
 						case 1:
 							m_codec.DecodeQuotedPrintableCore(m_options.isStrictMode);
@@ -766,7 +766,7 @@ namespace SmtpOpsu
 				// Headers are folded near 70 columns unless DontFoldHeaders is set.
 				if (!m_options.isLocked)
 				{
-					text.Append(SyncLock.D(name, header.GetValue(), 70));
+					text.Append(SyncLock.EncodeHeader(name, header.GetValue(), 70));
 				}
 				else
 				{
@@ -779,13 +779,13 @@ namespace SmtpOpsu
 
 		private void _ParseHeaders(MimePart part)
 		{
-			string headerText = SyncLock.L(m_bytHeader) as string;
+			string headerText = SyncLock.GetStringFromBytes(m_bytHeader) as string;
 			ExtendedArrayList headers = new ExtendedArrayList();
 			MailHeaders.ParseHeaders(headers, headerText);
 			for (int i = 0; i < headers.GetSize(); i++)
 			{
 				HostEndpoint header = (HostEndpoint)headers.GetAt(i);
-				header.SetValue(SyncLock.t(header.GetValue()));
+				header.SetValue(SyncLock.DecodeHeader(header.GetValue()));
 			}
 
 			// The root reports headers with index -1. Any other part reports with the count of
@@ -862,7 +862,7 @@ namespace SmtpOpsu
 
 				try
 				{
-					switch (part.SetContentType())
+					switch (part.GetEncodingType())
 					{
 						case 1:
 							m_codec.EncodeQuotedPrintable();
@@ -994,10 +994,10 @@ namespace SmtpOpsu
 						case 1:
 							m_bytMessageData = Monitor.m_saContent;
 							string fileName;
-							if (SyncLock.H().Length > 0)
+							if (SyncLock.LoadToken().Length > 0)
 							{
-								m_bytHeader = CertificateCodec.EncodeTextWithCharset(GetBodyText(), SyncLock.H());
-								fileName = CertificateCodec.DecodeTextOrThrow(m_bytMessageData, SyncLock.H());
+								m_bytHeader = CertificateCodec.EncodeTextWithCharset(GetBodyText(), SyncLock.LoadToken());
+								fileName = CertificateCodec.DecodeTextOrThrow(m_bytMessageData, SyncLock.LoadToken());
 							}
 							else
 							{
@@ -1015,9 +1015,9 @@ namespace SmtpOpsu
 							break;
 						case 2:
 							m_bytMessageData = Monitor.m_saContent;
-							if (SyncLock.H().Length > 0)
+							if (SyncLock.LoadToken().Length > 0)
 							{
-								m_bytHeader = CertificateCodec.EncodeTextWithCharset(GetBodyText(), SyncLock.H());
+								m_bytHeader = CertificateCodec.EncodeTextWithCharset(GetBodyText(), SyncLock.LoadToken());
 							}
 							else
 							{
@@ -1030,9 +1030,9 @@ namespace SmtpOpsu
 							break;
 						case 6:
 							m_bytMessageData = Monitor.m_saContent;
-							if (SyncLock.H().Length > 0)
+							if (SyncLock.LoadToken().Length > 0)
 							{
-								m_bytHeader = CertificateCodec.EncodeTextWithCharset(GetBodyText(), SyncLock.H());
+								m_bytHeader = CertificateCodec.EncodeTextWithCharset(GetBodyText(), SyncLock.LoadToken());
 							}
 							else
 							{
