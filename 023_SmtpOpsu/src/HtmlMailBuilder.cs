@@ -16,6 +16,9 @@ namespace SmtpOpsu
         private byte[] m_abyAttachmentData;
         private MarkupParser m_hyperlinkParser;
         private Rc5Core.Rc5Context m_state;
+        private string userName2;
+        private string password2;
+        private StreamWrapper2 dataStream2;
         #endregion
 
         #region Constructor/Destructor
