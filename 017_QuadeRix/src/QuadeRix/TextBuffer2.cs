@@ -416,10 +416,19 @@ namespace QuadeRix
 			return this;
 		}
 
-		/// <summary>Appends the bytes as base64.</summary>
+		/// <summary>Appends the bytes as base64, in lines of 64 characters (as armor wants them) separated by CRLF.</summary>
 		public TextBuffer2 ND(byte[] data, int length)
 		{
-			return o(Convert.ToBase64String(data, 0, length));
+			string text = Convert.ToBase64String(data, 0, length);
+			for (int i = 0; i < text.Length; i += 64)
+			{
+				if (i > 0)
+				{
+					o("\r\n");
+				}
+				o(text.Substring(i, Math.Min(64, text.Length - i)));
+			}
+			return this;
 		}
 
 		/// <summary>Appends the text percent-encoded, keeping letters, digits and "-_.~".</summary>
