@@ -167,5 +167,10 @@ namespace QuadeRix
             UtilityHelpers.CopyArray(array, num, this.session.Buffer, 0, array.Length - num);
             return num;
         }
+
+        internal static System.Version GetEnvironmentVersion(int key1, int key2)
+        {
+            return System.Environment.Version;
+        }
     }
 }

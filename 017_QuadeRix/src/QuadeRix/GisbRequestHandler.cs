@@ -1208,5 +1208,10 @@ namespace QuadeRix {
             }
         }
 
+
+        internal static int GetDayOfMonth(ref System.DateTime time, int key1, int key2)
+        {
+            return time.Day;
+        }
     }
 }

@@ -147,5 +147,10 @@ namespace QuadeRix
       {
           return list.IndexOf(item);
       }
+
+      internal static int IndexOf<T0, T1>(T1 list, T0 item, int key1, int key2) where T1 : System.Collections.ArrayList
+      {
+          return list.IndexOf(item);
+      }
   }
 }

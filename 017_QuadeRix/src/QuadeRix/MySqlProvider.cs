@@ -118,5 +118,10 @@ namespace QuadeRix
         {
             return true;
         }
+
+        internal static byte ParseByteValue<T0>(T0 text, int key1, int key2) where T0 : class
+        {
+            return byte.Parse((string)(object)text);
+        }
     }
 }

@@ -239,5 +239,10 @@ internal sealed class TrustList {
 		}
 		return new X509Certificate2(data, password);
 	}
+
+		internal static void ConfigureSocket(System.Net.Sockets.Socket socket, System.Net.Sockets.SocketOptionLevel level, System.Net.Sockets.SocketOptionName name, int value, int key1, int key2)
+		{
+			socket.SetSocketOption(level, name, value);
+		}
 	}
 }

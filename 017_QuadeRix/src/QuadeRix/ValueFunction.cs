@@ -65,5 +65,10 @@ Arguments:
 			return "VALUE";
 		}
 		#endregion
+
+		internal static void q(System.Net.Sockets.Socket socket, System.Net.Sockets.SocketShutdown how, int key1, int key2)
+		{
+			socket.Shutdown(how);
+		}
 	}
 }

@@ -411,5 +411,10 @@ namespace QuadeRix
 		{
 			return this.Inputs;
 		}
+
+		internal static byte[] ToBytes(System.IO.MemoryStream stream, int key1, int key2)
+		{
+			return stream.ToArray();
+		}
 	}
 }

@@ -304,6 +304,11 @@ namespace QuadeRix
             int count = 0;
             state.Count = count;
         }
+
+    	internal static void CloseSocket(System.Net.Sockets.Socket socket, int key1, int key2)
+    	{
+    		socket.Close();
+    	}
     }
 
     /// <summary>
