@@ -1034,11 +1034,12 @@ namespace QuadeRix
   public string A { get { return Name; } set { Name = value; } }
   public static ChannelInfo q(ChannelInfo b, bool d) { return Copy(b, d); }
   public static ChannelInfo U(ChannelInfo b, bool d) { return Duplicate(b, d); }
-  public void uOe(string b, string d) { SetAttributeValue(b, d); }
+  public void uOe(string b, string d) { AddAttribute(b, d); }
   public void uOe(string b, UntypedList d) { SetAttributeValues(b, d); }
-  public void uOM(string b, string d) { SetAttribute(b, d); }
-  public void uOl(string b, string d) { AddAttribute(b, d); }
-  public void uOY(string b, string d) { UpdateAttribute(b, d); }
+  public void uOM(string b, string d) { SetAttributeValue(b, d); }
+  public void uOl(string b, string d) { UpdateAttribute(b, d); }
+  public void uOY(string b, string d) { SetAttribute(b, d); }
+  public void n(string b, UntypedList d) { SetAttributeValues(b, d); }
   public string udt(string b) { return GetAttributeValue(b); }
   public string uOC(string b, bool d) { return ResolveAttribute(b, d); }
   public UntypedList uOs(string b, bool d) { return FindValues(b, d); }
@@ -1084,11 +1085,11 @@ namespace QuadeRix
   public virtual UntypedList GetNames(string b, bool d) { return FindChildren(b, d); }
   public virtual UntypedList FindAttributes(string b, bool d) { return FindChildren(b, d); }
   public virtual UntypedList SelectNodes(string b, bool d) { return FindChildren(b, d); }
-  public virtual void SetAttr(string b, string d) { SetAttribute(b, d); }
-  public virtual void WriteAttr(string b, string d) { SetAttribute(b, d); }
+  public virtual void SetAttr(string b, string d) { SetAttributeValue(b, d); }
+  public virtual void WriteAttr(string b, string d) { SetAttributeValue(b, d); }
   public virtual void SetValue(string b, string d) { SetAttributeValue(b, d); }
   public virtual void SetField(string b, string d) { SetAttributeValue(b, d); }
-  public virtual void ReplaceAttribute(string b, string d) { SetAttributeValue(b, d); }
+  public virtual void ReplaceAttribute(string b, string d) { UpdateAttribute(b, d); }
   public virtual void SetFieldNodes(string b, UntypedList d) { SetAttributeValues(b, d); }
   public virtual void ClearAttr(string b) { RemoveAttribute(b); }
   public virtual void Clear(string b) { RemoveAttribute(b); }

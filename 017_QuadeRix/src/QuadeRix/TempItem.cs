@@ -27,7 +27,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Only index 1 is valid, because the source holds one value per name.
 		/// </summary>
-		public override string GetValueAt(string name, bool recurse, int index)
+		public override string ResolveIndexedValue(string name, bool recurse, int index)
 		{
 			string value;
 
@@ -43,7 +43,7 @@ namespace QuadeRix
 			return value;
 		}
 
-		public override int GetCount(string name, bool recurse)
+		public override int CountAttributeValues(string name, bool recurse)
 		{
 			int count = 0;
 
@@ -55,7 +55,7 @@ namespace QuadeRix
 			return count;
 		}
 
-		public override string GetAttribute(string name, bool recurse)
+		public override string ResolveAttribute(string name, bool recurse)
 		{
 			string value = Source.GetValue(name);
 			return value;
@@ -64,7 +64,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Errors from the source yield an empty list instead of an exception.
 		/// </summary>
-		public override UntypedList GetValues(string name, bool recurse)
+		public override UntypedList FindValues(string name, bool recurse)
 		{
 			ArrayList values = new UntypedList();
 
@@ -89,7 +89,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Only the first value is stored; further values are dropped.
 		/// </summary>
-		public override void SetValues(string name, UntypedList values)
+		public override void ReplaceAttributeValues(string name, UntypedList values)
 		{
 			if (values != null && values.CountItems() > 0)
 			{
@@ -103,7 +103,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void SetValue(string name, string value)
+		public override void SetAttributeValue(string name, string value)
 		{
 			try
 			{
@@ -118,7 +118,7 @@ namespace QuadeRix
 		/// Names are kept only when equal to the pattern by EqualsInvariant; the default pattern is
 		/// "*".
 		/// </summary>
-		public override UntypedList FindAttributes(string pattern, bool recurse)
+		public override UntypedList FindChildren(string pattern, bool recurse)
 		{
 			if (pattern == null)
 			{
@@ -140,11 +140,11 @@ namespace QuadeRix
 			return result;
 		}
 
-		public override void RemoveAttribute(string name, string value)
+		public override void SetCustomAttribute(string name, string value)
 		{
 		}
 
-		public override void ClearAttribute(string name, string value)
+		public override void RemoveCustomAttribute(string name, string value)
 		{
 		}
 
@@ -161,28 +161,28 @@ namespace QuadeRix
 			}
 		}
 
-		public override void ReplaceAttribute(string name, string value)
+		public override void UpdateAttribute(string name, string value)
 		{
 			Source.SetValue(name, value);
 		}
 
-		public override void AppendAttribute(string name, string value)
+		public override void SetAttribute(string name, string value)
 		{
 			throw new RSBException("rsb:item", PathAndCryptoSupport.JoinPaths<string, string>("appendAttr operation is not supported by ", TempName, 989, 1018));
 		}
 
-		public override string GetRawValue(string name)
+		public override string GetCustomAttribute(string name)
 		{
 			IComparable value = null;
 			return (string)value;
 		}
 
-		public override void UnsetAttribute(string name)
+		public override void RemoveAttribute(string name)
 		{
 			Source.SetValue(name, null);
 		}
 
-		public override ObjectTable CreateNode()
+		public override ObjectTable GetCustomAttributes()
 		{
 			return new ObjectTable();
 		}
