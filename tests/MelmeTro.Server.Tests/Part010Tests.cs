@@ -63,6 +63,17 @@ namespace MelmeTro.Server.Tests
         }
 
         [Fact]
+        public void InsertFeedInsertsARowForEachItem()
+        {
+            OpContext ctx = new OpContext("database", database, "table", "people", "feed", "people.rsb", "rec:id", "pid", "rec:name", "who");
+            ctx.Feed.Add(new OpItem("pid", "3", "who", "Cy"));
+            ctx.Feed.Add(new OpItem("pid", "4", "who", "Di"));
+            new InsertFeed().Exec(ctx);
+            Assert.Equal("2", ctx.Items[0].GetAttr("rowsinserted"));
+            Assert.Equal(new[] { "Ann", "Bob", "Cy", "Di" }, Names("Native"));
+        }
+
+        [Fact]
         public void ListsTheSchema()
         {
             Exec(new NonQuery(), "query", "CREATE VIEW named AS SELECT name FROM people");
@@ -95,6 +106,7 @@ namespace MelmeTro.Server.Tests
         public readonly OpItem Input;
         private OpItem output = new OpItem();
         public readonly List<OpItem> Items = new List<OpItem>();
+        public readonly List<OpItem> Feed = new List<OpItem>();
 
         public OpContext(params string[] inputs) { Input = new OpItem(inputs); }
 
@@ -116,7 +128,7 @@ namespace MelmeTro.Server.Tests
         public void Call(string feed) { throw new NotSupportedException(); }
         public void Call(string feed, RSBItem inputItem) { throw new NotSupportedException(); }
         public void Call(string feed, RSBItem inputItem, RSBCallback cb) { throw new NotSupportedException(); }
-        public void Call(string feed, RSBItem inputItem, RSBCallback cb, RSBItem outputItem) { throw new NotSupportedException(); }
+        public void Call(string feed, RSBItem inputItem, RSBCallback cb, RSBItem outputItem) { foreach (OpItem item in Feed) cb.FireItem(item); }
         public void Call(string feed, RSBItem inputItem, RSBCallback cb, RSBItem outputItem, RSBItem metaItem) { throw new NotSupportedException(); }
         public void CallAsync(string feed) { throw new NotSupportedException(); }
         public void CallAsync(string feed, RSBItem inputItem) { throw new NotSupportedException(); }
