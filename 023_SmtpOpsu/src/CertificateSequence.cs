@@ -23,14 +23,14 @@ namespace SmtpOpsu
         public CertificateSequence()
             : base()
         {
-            ((AsnElement)this).h = 48;
+            ((AsnElement)this).ExpectedTag = 48;
             this.PublicKey = new PublicKeyInfo2();
         }
 
         public CertificateSequence(ContextArgs a)
             : base()
         {
-            ((AsnElement)this).h = 48;
+            ((AsnElement)this).ExpectedTag = 48;
             this.PublicKey = new PublicKeyInfo2(a);
         }
 
@@ -40,7 +40,7 @@ namespace SmtpOpsu
             Version.Encode((Asn1Codec)c);
             Attributes.Encode((Asn1Codec)c);
             this.PublicKey.Encode(c as Asn1Codec);
-            ((Asn1Codec)c).SetIdentifier(h);
+            ((Asn1Codec)c).SetIdentifier(ExpectedTag);
             a.WriteEncoded(((Asn1Codec)c).BuildEncoding());
         }
 

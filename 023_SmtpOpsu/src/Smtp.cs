@@ -56,11 +56,11 @@ namespace SmtpOpsu
       unsignedChecked = false;
       // 48 is the DER identifier for a constructed SEQUENCE. 160 and 161 are the context-specific
       // constructed tags [0] and [1].
-      Tag = 48;
+      ExpectedTag = 48;
       Attributes.SetPresent(false);
-      UnsignedAttributes.SetPresent(false);
+      UnsignedAttributes.SetAllowEmpty(false);
       Attributes.Tag = 160;
-      UnsignedAttributes.Tag = 161;
+      UnsignedAttributes.ExpectedTag = 161;
     }
 
     /// <summary>
@@ -83,12 +83,12 @@ namespace SmtpOpsu
       }
       Signature.Encode(inner);
       AuthHelper.Encode(inner);
-      if (UnsignedAttributes.IsPresent())
+      if (UnsignedAttributes.IsAllowEmpty())
       {
-        UnsignedAttributes.SetImplicitTag(161);
+        UnsignedAttributes.SetTag(161);
         UnsignedAttributes.Encode(inner);
       }
-      inner.SetIdentifier(Tag);
+      inner.SetIdentifier(ExpectedTag);
       writer.WriteEncoded(inner.BuildEncoding());
     }
 
@@ -130,7 +130,7 @@ namespace SmtpOpsu
       {
         if (!unsignedChecked)
           ReadUnsignedFlag(data, offset);
-        if (UnsignedAttributes.IsPresent())
+        if (UnsignedAttributes.IsAllowEmpty())
           offset = UnsignedAttributes.ReadFrom(data, offset);
       }
       return CompleteDecode(data, offset);
@@ -150,7 +150,7 @@ namespace SmtpOpsu
       // The unsigned attributes test masks with 160 rather than comparing for equality. For
       // example, 0xA1 & 0xA0 = 0xA0 counts as present, and so would any other octet with both of
       // those bits set.
-      UnsignedAttributes.SetPresent((PeekTag(data, offset) & 160) == 160);
+      UnsignedAttributes.SetAllowEmpty((PeekTag(data, offset) & 160) == 160);
       unsignedChecked = true;
     }
 
@@ -165,7 +165,7 @@ namespace SmtpOpsu
     public SignerInfos()
     {
       // 49 is the DER identifier for a constructed SET, which holds the signer entries.
-      Tag = 49;
+      ExpectedTag = 49;
     }
 
     /// <summary>
@@ -182,7 +182,7 @@ namespace SmtpOpsu
           throw new SmtpException(222, "Type validation error in SignerInfos.");
         info.Encode(inner);
       }
-      inner.SetIdentifier(Tag);
+      inner.SetIdentifier(ExpectedTag);
       writer.WriteEncoded(inner.BuildEncoding());
     }
 
@@ -230,9 +230,9 @@ namespace SmtpOpsu
       SignerInfos = new SignerInfos();
       OptionalRead = false;
       crlsChecked.IsSet = false;
-      Tag = 48;
+      ExpectedTag = 48;
       Certificates.Tag = 160;
-      Crls.SetPresent(false);
+      Crls.SetAllowEmpty(false);
     }
 
     /// <summary>
@@ -251,9 +251,9 @@ namespace SmtpOpsu
       OptionalRead = false;
       crlsChecked.IsSet = false;
       Content = new ContentInfoDecoder(args);
-      Tag = 48;
+      ExpectedTag = 48;
       Certificates.Tag = 160;
-      Crls.SetPresent(false);
+      Crls.SetAllowEmpty(false);
     }
 
     /// <summary>
@@ -274,13 +274,13 @@ namespace SmtpOpsu
         Certificates.SetImplicitTag(160);
         Certificates.Encode(inner);
       }
-      if (Crls.IsPresent())
+      if (Crls.IsAllowEmpty())
       {
-        Crls.SetImplicitTag(161);
+        Crls.SetTag(161);
         Crls.Encode(inner);
       }
       SignerInfos.Encode(inner);
-      inner.SetIdentifier(Tag);
+      inner.SetIdentifier(ExpectedTag);
       writer.WriteEncoded(inner.BuildEncoding());
     }
 
@@ -316,7 +316,7 @@ namespace SmtpOpsu
       }
       // The CRLs are read only when the peeked tag was exactly 161. Otherwise the offset is
       // unchanged for SignerInfos.
-      if (Crls.IsPresent())
+      if (Crls.IsAllowEmpty())
         offset = Crls.ReadFrom(data, offset);
       offset = SignerInfos.ReadFrom(data, offset);
       if (!SignerInfos.IsDecoded)
@@ -332,7 +332,7 @@ namespace SmtpOpsu
 
     private void ReadCrlsFlag(byte[] data, int offset)
     {
-      Crls.SetPresent(PeekTag(data, offset) == 161);
+      Crls.SetAllowEmpty(PeekTag(data, offset) == 161);
       crlsChecked.IsSet = true;
     }
 
@@ -370,7 +370,7 @@ namespace SmtpOpsu
 
     public CertificateChoice()
     {
-      Tag = 48;
+      ExpectedTag = 48;
     }
 
     public override void Encode(Asn1Codec writer)
@@ -378,7 +378,7 @@ namespace SmtpOpsu
       Asn1Codec inner = new Asn1Codec();
       CertificateBody.Encode(inner);
       Loader.Encode(inner);
-      inner.SetIdentifier(Tag);
+      inner.SetIdentifier(ExpectedTag);
       writer.WriteEncoded(inner.BuildEncoding());
     }
 
@@ -458,7 +458,7 @@ namespace SmtpOpsu
 
     public CertificateList()
     {
-      Tag = 48;
+      ExpectedTag = 48;
     }
 
     /// <summary>
@@ -467,7 +467,7 @@ namespace SmtpOpsu
     /// </summary>
     public CertificateList(ContextArgs args)
     {
-      Tag = 48;
+      ExpectedTag = 48;
       Content = new ContentInfoDecoder(args);
     }
 
@@ -477,7 +477,7 @@ namespace SmtpOpsu
       Version.Encode(inner);
       Writer.Encode(inner);
       Content.Encode(inner);
-      inner.SetIdentifier(Tag);
+      inner.SetIdentifier(ExpectedTag);
       writer.WriteEncoded(inner.BuildEncoding());
     }
 
@@ -507,7 +507,7 @@ namespace SmtpOpsu
 
     public ContentInfo()
     {
-      Tag = 48;
+      ExpectedTag = 48;
     }
 
     public override void Encode(Asn1Codec writer)
@@ -515,7 +515,7 @@ namespace SmtpOpsu
       Asn1Codec inner = new Asn1Codec();
       Version.Encode(inner);
       Payload.Encode(inner);
-      inner.SetIdentifier(Tag);
+      inner.SetIdentifier(ExpectedTag);
       writer.WriteEncoded(inner.BuildEncoding());
     }
 

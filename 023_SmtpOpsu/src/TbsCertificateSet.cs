@@ -17,7 +17,7 @@ namespace SmtpOpsu
         public TbsCertificateSet()
             : base()
         {
-            ((AsnElement)this).h = 49;
+            ((AsnElement)this).ExpectedTag = 49;
         }
 
         public override void Encode(Asn1Codec a)
@@ -34,7 +34,7 @@ namespace SmtpOpsu
                 ((TbsCertificate)Frames.E(i_0)).Encode(c as Asn1Codec);
                 i_0++;
             }
-            (c as Asn1Codec).SetIdentifier(h);
+            (c as Asn1Codec).SetIdentifier(ExpectedTag);
             a.WriteEncoded(((Asn1Codec)c).BuildEncoding());
         }
 
