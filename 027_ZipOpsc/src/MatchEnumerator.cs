@@ -1,0 +1,13 @@
+using System.Collections;
+
+namespace ZipOpsc
+{
+	/// <summary>The list helper the archive facades call with two extra key arguments they do not use.</summary>
+	internal sealed class MatchEnumerator
+	{
+		internal static object GetItem<T0>(T0 list, int index, int key1, int key2) where T0 : ArrayList
+		{
+			return list[index];
+		}
+	}
+}
