@@ -377,7 +377,7 @@ namespace ZipOpsc
 			readerState.Count = WriterClosed;
 			currentWriter = null;
 			if (c is IExtendedCallbacks) {
-				((ZipTaskBase)this).s = (IExtendedCallbacks) c;
+				((ZipTaskBase)this).ProgressHandler = (IExtendedCallbacks) c;
 			}
 		}
 
@@ -740,7 +740,7 @@ namespace ZipOpsc
 				}
 				if (ki != null)
 				{
-					EntryWriter = new ZipArchiveReader(ki, jz, ((ZipTaskBase)this).s, readerState.Eof);
+					EntryWriter = new ZipArchiveReader(ki, jz, ((ZipTaskBase)this).ProgressHandler, readerState.Eof);
 				}
 				else if (Buffer == null || Buffer.Length <= 0)
 				{
@@ -748,11 +748,11 @@ namespace ZipOpsc
 					{
 						b(119, "A valid archive filename must be specified.");
 					}
-					EntryWriter = new ZipArchiveReader(((ZipTaskBase)this).R, jz, ((ZipTaskBase)this).s, readerState.Eof);
+					EntryWriter = new ZipArchiveReader(((ZipTaskBase)this).R, jz, ((ZipTaskBase)this).ProgressHandler, readerState.Eof);
 				}
 				else
 				{
-					EntryWriter = new ZipArchiveReader(Buffer, jz, ((ZipTaskBase)this).s, readerState.Eof);
+					EntryWriter = new ZipArchiveReader(Buffer, jz, ((ZipTaskBase)this).ProgressHandler, readerState.Eof);
 				}
 
 				LoadEntries(EntryWriter);
@@ -867,9 +867,9 @@ namespace ZipOpsc
 
 		public void NotifyProgress(int c, string[] names)
 		{
-			if (((ZipTaskBase)this).s != null && ((ZipTaskBase)this).s is IExtendedCallbacks)
+			if (((ZipTaskBase)this).ProgressHandler != null && ((ZipTaskBase)this).ProgressHandler is IExtendedCallbacks)
 			{
-				((IExtendedCallbacks)((ZipTaskBase)this).s).ReportNames(c, names);
+				((IExtendedCallbacks)((ZipTaskBase)this).ProgressHandler).ReportNames(c, names);
 			}
 		}
 	}

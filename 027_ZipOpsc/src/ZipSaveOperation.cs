@@ -31,7 +31,7 @@ namespace ZipOpsc
 			buffer = ConfigurableBase.EmptyBytes;
 			if ((sink is IWriteSink))
 			{
-				base.s = ((IWriteSink) sink);
+				base.ProgressHandler = ((IWriteSink) sink);
 			}
 		}
 
