@@ -126,6 +126,13 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(Hex(expected), Hex(Run(encryptor, plain, 16)));
             Assert.Equal(plain, Run(ours.CreateDecryptor(key, iv), expected, 7));
 
+            // Zero padding fills only a short last block, and decrypting leaves the zeros on.
+            framework.Padding = ours.Padding = PaddingMode.Zeros;
+            byte[] zeroPadded = framework.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
+            Assert.Equal(Hex(zeroPadded), Hex(ours.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length)));
+            Assert.Equal(48, ours.CreateDecryptor(key, iv).TransformFinalBlock(zeroPadded, 0, zeroPadded.Length).Length);
+            framework.Padding = ours.Padding = PaddingMode.PKCS7;
+
             byte[] damaged = (byte[])expected.Clone();
             damaged[damaged.Length - 1] ^= 1;
             Assert.ThrowsAny<CryptographicException>(() => ours.CreateDecryptor(key, iv).TransformFinalBlock(damaged, 0, damaged.Length));

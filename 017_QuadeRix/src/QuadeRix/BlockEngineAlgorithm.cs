@@ -56,12 +56,12 @@ namespace QuadeRix
 
 		public override ICryptoTransform CreateEncryptor(byte[] rgbKey, byte[] rgbIV)
 		{
-			return new EngineTransform(CreateCipher(true, rgbKey, rgbIV));
+			return new EngineTransform(CreateCipher(true, rgbKey, rgbIV), PaddingValue == PaddingMode.Zeros);
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
 		{
-			return new EngineTransform(CreateCipher(false, rgbKey, rgbIV));
+			return new EngineTransform(CreateCipher(false, rgbKey, rgbIV), false);
 		}
 
 		private BufferedBlockCipher CreateCipher(bool encrypting, byte[] key, byte[] iv)
@@ -89,13 +89,13 @@ namespace QuadeRix
 			switch (PaddingValue)
 			{
 				case PaddingMode.None:
+				case PaddingMode.Zeros:
+					// Zeros fill a short last block when encrypting (EngineTransform) and stay on
+					// when decrypting.
 					buffered = new BufferedBlockCipher(cipher);
 					break;
 				case PaddingMode.PKCS7:
 					buffered = new PaddedBufferedBlockCipher(cipher, new Pkcs7Padding());
-					break;
-				case PaddingMode.Zeros:
-					buffered = new PaddedBufferedBlockCipher(cipher, new ZeroBytePadding());
 					break;
 				case PaddingMode.ANSIX923:
 					buffered = new PaddedBufferedBlockCipher(cipher, new X923Padding());
@@ -122,10 +122,12 @@ namespace QuadeRix
 		private sealed class EngineTransform : ICryptoTransform
 		{
 			private readonly BufferedBlockCipher cipher;
+			private readonly bool zeroFill;
 
-			internal EngineTransform(BufferedBlockCipher cipher)
+			internal EngineTransform(BufferedBlockCipher cipher, bool zeroFill)
 			{
 				this.cipher = cipher;
+				this.zeroFill = zeroFill;
 			}
 
 			public int InputBlockSize
@@ -155,6 +157,15 @@ namespace QuadeRix
 
 			public byte[] TransformFinalBlock(byte[] inputBuffer, int inputOffset, int inputCount)
 			{
+				int shortBy = cipher.GetOutputSize(inputCount) % cipher.GetBlockSize();
+				if (zeroFill && shortBy != 0)
+				{
+					byte[] filled = new byte[inputCount + cipher.GetBlockSize() - shortBy];
+					Array.Copy(inputBuffer, inputOffset, filled, 0, inputCount);
+					inputBuffer = filled;
+					inputOffset = 0;
+					inputCount = filled.Length;
+				}
 				byte[] output = new byte[cipher.GetOutputSize(inputCount)];
 				int length = cipher.ProcessBytes(inputBuffer, inputOffset, inputCount, output, 0);
 				try
