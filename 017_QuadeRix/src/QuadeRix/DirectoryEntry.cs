@@ -13,6 +13,12 @@ namespace QuadeRix
         public string Modified;
         public bool IsDirectory;
 
+        /// <summary>A key schedule held for its owner (AesDecryptor's round keys).</summary>
+        internal sealed class KeyState
+        {
+            internal uint[] Words;
+        }
+
         /// <summary>The keys select the direction: 72 (their exclusive or) for an encryptor, else a decryptor.</summary>
         internal static System.Security.Cryptography.ICryptoTransform CreateCryptoTransform<T0>(T0 algorithm, int key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
         {

@@ -1,0 +1,50 @@
+using System.Security.Cryptography;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// IDEA decryption (IdeaCipherBase's decryptor): the inverted key schedule, except in CFB and OFB,
+	/// which decrypt by encrypting the register and so keep the forward one.
+	/// </summary>
+	internal sealed class Ng : DecryptionModeTransform
+	{
+		private readonly ushort[] schedule = new ushort[52];
+
+		internal Ng(byte[] key, byte[] iv, CipherMode cipherMode, PaddingMode padding) : base(iv, 8, 8, cipherMode, padding)
+		{
+			if (this.mode == CipherMode.CFB || this.mode == CipherMode.OFB)
+			{
+				IdeaCipher.ExpandKey(key, schedule);
+			}
+			else
+			{
+				IdeaCipher.InvertKeySchedule(key, schedule);
+			}
+			reusable = true;
+			multiBlock = true;
+		}
+
+		protected override void DecryptBlock()
+		{
+			IdeaCipher.ProcessBlock(workBlock, schedule);
+		}
+	}
+
+	/// <summary>IDEA encryption (IdeaCipherBase's encryptor) over the forward key schedule.</summary>
+	internal sealed class XmppItemStore : EncryptionModeTransform
+	{
+		private readonly ushort[] schedule = new ushort[52];
+
+		internal XmppItemStore(byte[] key, byte[] iv, CipherMode cipherMode, PaddingMode padding) : base(iv, 8, 8, cipherMode, padding)
+		{
+			IdeaCipher.ExpandKey(key, schedule);
+			reusable = true;
+			multiBlock = true;
+		}
+
+		protected override void EncryptBlock()
+		{
+			IdeaCipher.ProcessBlock(workBlock, schedule);
+		}
+	}
+}
