@@ -29,10 +29,10 @@ namespace QuadeRix
 		/// </summary>
 		internal static void Initialize(HashState a)
 		{
-			a.i = new byte[16];
-			a.u = new byte[16];
-			a.Q = new byte[16];
-			a.O = new byte[16];
+			a.FirstBytes = new byte[16];
+			a.SecondBytes = new byte[16];
+			a.ThirdBytes = new byte[16];
+			a.FourthBytes = new byte[16];
 			a.BlockOffset = 0u;
 			a.RoundIndex = 0;
 			// Stays true only while at most 12 IV bytes have been fed, which selects the short-IV
@@ -121,25 +121,25 @@ namespace QuadeRix
 				{
 					for (int i = 0; i < 16; i++)
 					{
-						a.i[i] ^= b[num + i];
+						a.FirstBytes[i] ^= b[num + i];
 					}
-					GaloisCounterMode.MultiplyByHashKey(a, a.i);
+					GaloisCounterMode.MultiplyByHashKey(a, a.FirstBytes);
 					a.TotalLength += 128uL;
 				}
 				num2 += num;
 			}
 			while (num < b.Length)
 			{
-				a.O[(int)a.BlockOffset] = b[num2];
+				a.FourthBytes[(int)a.BlockOffset] = b[num2];
 				num2++;
 				a.BlockOffset += 1u;
 				if (a.BlockOffset == 16u)
 				{
 					for (int i = 0; i < 16; i++)
 					{
-						a.i[i] ^= a.O[i];
+						a.FirstBytes[i] ^= a.FourthBytes[i];
 					}
-					GaloisCounterMode.MultiplyByHashKey(a, a.i);
+					GaloisCounterMode.MultiplyByHashKey(a, a.FirstBytes);
 					a.BlockOffset = 0u;
 					a.TotalLength += 128uL;
 				}
@@ -158,42 +158,42 @@ namespace QuadeRix
 				// A 12-byte IV becomes IV||0x00000001 with no hashing.
 				if (a.IsFinal && a.BlockOffset == 12u)
 				{
-					Buffer.BlockCopy(a.O, 0, a.u, 0, 12);
-					a.u[12] = 0;
-					a.u[13] = 0;
-					a.u[14] = 0;
-					a.u[15] = 1;
+					Buffer.BlockCopy(a.FourthBytes, 0, a.SecondBytes, 0, 12);
+					a.SecondBytes[12] = 0;
+					a.SecondBytes[13] = 0;
+					a.SecondBytes[14] = 0;
+					a.SecondBytes[15] = 1;
 				}
 				else
 				{
 					for (int i = 0; i < a.BlockOffset; i++)
 					{
-						a.i[i] ^= a.O[i];
+						a.FirstBytes[i] ^= a.FourthBytes[i];
 					}
 					if (a.BlockOffset != 0u)
 					{
 						a.TotalLength += a.BlockOffset * 8u;
-						GaloisCounterMode.MultiplyByHashKey(a, a.i);
+						GaloisCounterMode.MultiplyByHashKey(a, a.FirstBytes);
 					}
 					for (int i = 0; i < 8; i++)
 					{
-						a.O[i] = 0;
+						a.FourthBytes[i] = 0;
 					}
 					// The length block holds the IV bit length as a 64-bit big-endian value in
 					// bytes 8 to 15.
-					GaloisCounterMode.WriteUInt32((uint)(a.TotalLength >> 32), a.O, 8);
-					GaloisCounterMode.WriteUInt32((uint)a.TotalLength, a.O, 12);
+					GaloisCounterMode.WriteUInt32((uint)(a.TotalLength >> 32), a.FourthBytes, 8);
+					GaloisCounterMode.WriteUInt32((uint)a.TotalLength, a.FourthBytes, 12);
 					for (int i = 0; i < 16; i++)
 					{
-						a.i[i] ^= a.O[i];
+						a.FirstBytes[i] ^= a.FourthBytes[i];
 					}
-					GaloisCounterMode.MultiplyByHashKey(a, a.i);
-					Buffer.BlockCopy(a.i, 0, a.u, 0, 16);
-					a.i = new byte[16];
+					GaloisCounterMode.MultiplyByHashKey(a, a.FirstBytes);
+					Buffer.BlockCopy(a.FirstBytes, 0, a.SecondBytes, 0, 16);
+					a.FirstBytes = new byte[16];
 				}
 				// Q keeps the first counter block, which is used later to mask the tag.
-				Buffer.BlockCopy(a.u, 0, a.Q, 0, 16);
-				a.O = new byte[16];
+				Buffer.BlockCopy(a.SecondBytes, 0, a.ThirdBytes, 0, 16);
+				a.FourthBytes = new byte[16];
 				a.BlockOffset = 0u;
 				a.TotalLength = 0uL;
 				a.RoundIndex = 1;
@@ -214,9 +214,9 @@ namespace QuadeRix
 				{
 					for (int i = 0; i < 16; i++)
 					{
-						a.i[i] ^= b[num + i];
+						a.FirstBytes[i] ^= b[num + i];
 					}
-					GaloisCounterMode.MultiplyByHashKey(a, a.i);
+					GaloisCounterMode.MultiplyByHashKey(a, a.FirstBytes);
 					a.TotalLength += 128uL;
 				}
 				num2 += num;
@@ -225,12 +225,12 @@ namespace QuadeRix
 			{
 				// Additional data is XORed straight into the hash state. A partial block is left
 				// for TransformBytes to finish.
-				a.i[(int)a.BlockOffset] ^= b[num2];
+				a.FirstBytes[(int)a.BlockOffset] ^= b[num2];
 				num2++;
 				a.BlockOffset += 1u;
 				if (a.BlockOffset == 16u)
 				{
-					GaloisCounterMode.MultiplyByHashKey(a, a.i);
+					GaloisCounterMode.MultiplyByHashKey(a, a.FirstBytes);
 					a.BlockOffset = 0u;
 					a.TotalLength += 128uL;
 				}
@@ -249,13 +249,13 @@ namespace QuadeRix
 				if (a.BlockOffset != 0u)
 				{
 					a.TotalLength += a.BlockOffset * 8u;
-					GaloisCounterMode.MultiplyByHashKey(a, a.i);
+					GaloisCounterMode.MultiplyByHashKey(a, a.FirstBytes);
 				}
 				// The counter is incremented before the first keystream block, so the payload
 				// starts at counter+1 and Q's block is saved for the tag.
-				GaloisCounterMode.IncrementCounter(a.u);
-				Buffer.BlockCopy(a.u, 0, a.O, 0, 16);
-				RijndaelCore.EncryptBlock(a.O, a.WordBuffer, a.BufferLength);
+				GaloisCounterMode.IncrementCounter(a.SecondBytes);
+				Buffer.BlockCopy(a.SecondBytes, 0, a.FourthBytes, 0, 16);
+				RijndaelCore.EncryptBlock(a.FourthBytes, a.WordBuffer, a.BufferLength);
 				a.BlockOffset = 0u;
 				a.RoundIndex = 2;
 			}
@@ -279,14 +279,14 @@ namespace QuadeRix
 							// The ciphertext gets hashed on both paths. When encrypting that is
 							// the output c, and when decrypting it is the input c, read before b
 							// is written.
-							c[num + i] = (byte)(b[num + i] ^ a.O[i]);
-							a.i[i] ^= c[num + i];
+							c[num + i] = (byte)(b[num + i] ^ a.FourthBytes[i]);
+							a.FirstBytes[i] ^= c[num + i];
 						}
 						a.BitCount += 128uL;
-						GaloisCounterMode.MultiplyByHashKey(a, a.i);
-						GaloisCounterMode.IncrementCounter(a.u);
-						Buffer.BlockCopy(a.u, 0, a.O, 0, 16);
-						RijndaelCore.EncryptBlock(a.O, a.WordBuffer, a.BufferLength);
+						GaloisCounterMode.MultiplyByHashKey(a, a.FirstBytes);
+						GaloisCounterMode.IncrementCounter(a.SecondBytes);
+						Buffer.BlockCopy(a.SecondBytes, 0, a.FourthBytes, 0, 16);
+						RijndaelCore.EncryptBlock(a.FourthBytes, a.WordBuffer, a.BufferLength);
 					}
 				}
 				else
@@ -295,14 +295,14 @@ namespace QuadeRix
 					{
 						for (int i = 0; i < 16; i++)
 						{
-							a.i[i] ^= c[num + i];
-							b[num + i] = (byte)(c[num + i] ^ a.O[i]);
+							a.FirstBytes[i] ^= c[num + i];
+							b[num + i] = (byte)(c[num + i] ^ a.FourthBytes[i]);
 						}
 						a.BitCount += 128uL;
-						GaloisCounterMode.MultiplyByHashKey(a, a.i);
-						GaloisCounterMode.IncrementCounter(a.u);
-						Buffer.BlockCopy(a.u, 0, a.O, 0, 16);
-						RijndaelCore.EncryptBlock(a.O, a.WordBuffer, a.BufferLength);
+						GaloisCounterMode.MultiplyByHashKey(a, a.FirstBytes);
+						GaloisCounterMode.IncrementCounter(a.SecondBytes);
+						Buffer.BlockCopy(a.SecondBytes, 0, a.FourthBytes, 0, 16);
+						RijndaelCore.EncryptBlock(a.FourthBytes, a.WordBuffer, a.BufferLength);
 					}
 				}
 			}
@@ -313,24 +313,24 @@ namespace QuadeRix
 				if (a.BlockOffset == 16u)
 				{
 					a.BitCount += 128uL;
-					GaloisCounterMode.MultiplyByHashKey(a, a.i);
-					GaloisCounterMode.IncrementCounter(a.u);
-					Buffer.BlockCopy(a.u, 0, a.O, 0, 16);
-					RijndaelCore.EncryptBlock(a.O, a.WordBuffer, a.BufferLength);
+					GaloisCounterMode.MultiplyByHashKey(a, a.FirstBytes);
+					GaloisCounterMode.IncrementCounter(a.SecondBytes);
+					Buffer.BlockCopy(a.SecondBytes, 0, a.FourthBytes, 0, 16);
+					RijndaelCore.EncryptBlock(a.FourthBytes, a.WordBuffer, a.BufferLength);
 					a.BlockOffset = 0u;
 				}
 				byte b2;
 				if (d)
 				{
-					c[num] = (byte)(b[num] ^ a.O[(int)a.BlockOffset]);
+					c[num] = (byte)(b[num] ^ a.FourthBytes[(int)a.BlockOffset]);
 					b2 = c[num];
 				}
 				else
 				{
 					b2 = c[num];
-					b[num] = (byte)(c[num] ^ a.O[(int)a.BlockOffset]);
+					b[num] = (byte)(c[num] ^ a.FourthBytes[(int)a.BlockOffset]);
 				}
-				a.i[(int)a.BlockOffset] ^= b2;
+				a.FirstBytes[(int)a.BlockOffset] ^= b2;
 				a.BlockOffset += 1u;
 				num++;
 			}
@@ -354,23 +354,23 @@ namespace QuadeRix
 			if (a.BlockOffset != 0u)
 			{
 				a.BitCount += a.BlockOffset * 8u;
-				GaloisCounterMode.MultiplyByHashKey(a, a.i);
+				GaloisCounterMode.MultiplyByHashKey(a, a.FirstBytes);
 			}
-			GaloisCounterMode.WriteUInt32((uint)(a.TotalLength >> 32), a.O, 0);
-			GaloisCounterMode.WriteUInt32((uint)a.TotalLength, a.O, 4);
-			GaloisCounterMode.WriteUInt32((uint)(a.BitCount >> 32), a.O, 8);
-			GaloisCounterMode.WriteUInt32((uint)a.BitCount, a.O, 12);
+			GaloisCounterMode.WriteUInt32((uint)(a.TotalLength >> 32), a.FourthBytes, 0);
+			GaloisCounterMode.WriteUInt32((uint)a.TotalLength, a.FourthBytes, 4);
+			GaloisCounterMode.WriteUInt32((uint)(a.BitCount >> 32), a.FourthBytes, 8);
+			GaloisCounterMode.WriteUInt32((uint)a.BitCount, a.FourthBytes, 12);
 			for (int i = 0; i < 16; i++)
 			{
-				a.i[i] ^= a.O[i];
+				a.FirstBytes[i] ^= a.FourthBytes[i];
 			}
-			GaloisCounterMode.MultiplyByHashKey(a, a.i);
-			Buffer.BlockCopy(a.Q, 0, a.O, 0, 16);
-			RijndaelCore.EncryptBlock(a.O, a.WordBuffer, a.BufferLength);
+			GaloisCounterMode.MultiplyByHashKey(a, a.FirstBytes);
+			Buffer.BlockCopy(a.ThirdBytes, 0, a.FourthBytes, 0, 16);
+			RijndaelCore.EncryptBlock(a.FourthBytes, a.WordBuffer, a.BufferLength);
 			int j = 0;
 			while (j < 16 && j < b.Length)
 			{
-				b[j] = (byte)(a.O[j] ^ a.i[j]);
+				b[j] = (byte)(a.FourthBytes[j] ^ a.FirstBytes[j]);
 				j++;
 			}
 		}
