@@ -1071,29 +1071,32 @@ namespace QuadeRix
   public string eK(string b, bool d, int f) { return ResolveIndexedValue(b, d, f); }
   // The item names the scripts' operations use (as ItemWrapper maps them).
   public virtual string GetAttr(string b) { return GetAttributeValue(b); }
-  public virtual string GetAttr(string b, bool d) { return GetFirstValue(b, d); }
+  public virtual string GetAttr(string b, bool d) { return ResolveAttribute(b, d); }
   public virtual string GetAttribute(string b) { return GetAttributeValue(b); }
-  public virtual string GetAttrNull(string b) { return GetAttributeValue(b); }
+  public virtual string GetAttrNull(string b) { return GetCustomAttribute(b); }
   public virtual string GetValue(string b) { return GetAttributeValue(b); }
   public virtual string GetValue(string b, bool d) { return ResolveAttribute(b, d); }
   public virtual string GetAttrValue(string b, int d) { return GetValueAt(b, d); }
   public virtual UntypedList GetAttrValues(string b, bool d) { return FindValues(b, d); }
   public virtual int GetAttrCount(string b) { return GetAttributeCount(b); }
   public virtual UntypedList GetAttrNames(string b) { return FindChildren(b, false); }
+  public virtual UntypedList ListAttrNames(string b, bool d) { return FindChildren(b, d); }
+  public virtual void AppendAttr(string b, string d) { SetAttribute(b, d); }
+  public virtual bool TrySetAttr(string b, string d) { return TrySetAttribute(b, d); }
   public virtual UntypedList ListAttrs(string b) { return FindChildren(b, false); }
   public virtual UntypedList ListAttrs(string b, bool d) { return FindChildren(b, d); }
   public virtual UntypedList GetNames(string b, bool d) { return FindChildren(b, d); }
   public virtual UntypedList FindAttributes(string b, bool d) { return FindChildren(b, d); }
   public virtual UntypedList SelectNodes(string b, bool d) { return FindChildren(b, d); }
   public virtual void SetAttr(string b, string d) { SetAttributeValue(b, d); }
-  public virtual void WriteAttr(string b, string d) { SetAttributeValue(b, d); }
+  public virtual void WriteAttr(string b, string d) { UpdateAttribute(b, d); }
   public virtual void SetValue(string b, string d) { SetAttributeValue(b, d); }
   public virtual void SetField(string b, string d) { SetAttributeValue(b, d); }
   public virtual void ReplaceAttribute(string b, string d) { UpdateAttribute(b, d); }
   public virtual void SetFieldNodes(string b, UntypedList d) { SetAttributeValues(b, d); }
   public virtual void ClearAttr(string b) { RemoveAttribute(b); }
   public virtual void Clear(string b) { RemoveAttribute(b); }
-  public virtual ObjectTable CreateAttributeTable() { return GetAttributeTable(); }
+  public virtual ObjectTable CreateAttributeTable() { return GetCustomAttributes(); }
   public virtual bool IgnoreCase() { return IsActive(); }
  }
 }

@@ -32,7 +32,7 @@ namespace QuadeRix {
 		/// Index 1 is the only valid position, so values here are treated as 1-based and
 		/// single-valued.
 		/// </summary>
-		public override string GetSingleAttr( string attr, bool bDiff, int index) {
+		public override string ResolveIndexedValue( string attr, bool bDiff, int index) {
 			if (index == 1) {
 				return GetAttr(attr, bDiff) as string;
 			} else {
@@ -44,7 +44,7 @@ namespace QuadeRix {
 		/// The count is derived from GetAttr, so a subclass that throws from GetAttr also throws
 		/// here.
 		/// </summary>
-		public override int CountAttr( string attr, bool bDiff) {
+		public override int CountAttributeValues( string attr, bool bDiff) {
 			if (GetAttr(attr, bDiff) == null) {
 				return 0;
 			} else {
@@ -52,7 +52,7 @@ namespace QuadeRix {
 			}
 		}
 
-		public override string GetAttr( string attr, bool bDiff) {
+		public override string ResolveAttribute( string attr, bool bDiff) {
 			throw new RSBException("rsb:item", "getAttr operation is not supported by " + ItemName);
 		}
 
@@ -60,7 +60,7 @@ namespace QuadeRix {
 		/// GetAttr failures, including the unsupported-operation exception, are swallowed here, so
 		/// an unsupported attribute and a missing one both return null rather than an empty list.
 		/// </summary>
-		public override UntypedList GetAttrValues( string attr, bool bDiff) {
+		public override UntypedList FindValues( string attr, bool bDiff) {
 			UntypedList ret = new UntypedList();
 			string attrv = null;
 			try {
@@ -79,7 +79,7 @@ namespace QuadeRix {
 		/// Only the first value of the list is written, and a null or empty list is ignored. Write
 		/// errors are swallowed, so callers cannot tell whether anything was stored.
 		/// </summary>
-		public override void SetAttrValues( string attr, UntypedList attrv) {
+		public override void ReplaceAttributeValues( string attr, UntypedList attrv) {
 			if (attrv == null || attrv.CountItems() <= 0) {
 				return ;
 			}
@@ -89,29 +89,29 @@ namespace QuadeRix {
 			}
 		}
 
-		public override void SetAttr( string attr, string attrv) {
+		public override void SetAttributeValue( string attr, string attrv) {
 			try {
 				WriteAttr(attr, attrv);
 			} catch ( Exception e) {
 			}
 		}
 
-		public override UntypedList ListAttrNames( string attr, bool bDiff) {
+		public override UntypedList FindChildren( string attr, bool bDiff) {
 			UntypedList ret = new UntypedList();
 			return ret;
 		}
 
-		public override void ApplyAttr( string key, string url) {
+		public override void SetCustomAttribute( string key, string url) {
 		}
 
-		public override void ResetAttr( string key, string url) {
+		public override void RemoveCustomAttribute( string key, string url) {
 		}
 
 		/// <summary>
 		/// This is the non-throwing form of WriteAttr: it returns false on any exception, including
 		/// the base class refusing writes.
 		/// </summary>
-		public override bool TrySetAttr( string attr, string attrv) {
+		public override bool TrySetAttribute( string attr, string attrv) {
 			try {
 				WriteAttr(attr, attrv);
 				return true;
@@ -120,24 +120,24 @@ namespace QuadeRix {
 			}
 		}
 
-		public override void WriteAttr( string attr, string attrv) {
+		public override void UpdateAttribute( string attr, string attrv) {
 			throw new RSBException("rsb:item", "setAttr operation is not supported by " + ItemName);
 		}
 
-		public override void AppendAttr( string attr, string attrv) {
+		public override void SetAttribute( string attr, string attrv) {
 			throw new RSBException("rsb:item", "AppendAttr operation is not supported by " + ItemName);
 		}
 
-		public override string GetAttrNull( string attr) {
+		public override string GetCustomAttribute( string attr) {
 			object ret = null;
 			return ret as string;
 		}
 
-		public override void ClearAttr( string attr) {
+		public override void RemoveAttribute( string attr) {
 			throw new RSBException("rsb:item", "ClearAttr operation is not supported by " + ItemName);
 		}
 
-		public override ObjectTable CreateAttributeTable() {
+		public override ObjectTable GetCustomAttributes() {
 			ObjectTable attrlist = new ObjectTable();
 			return attrlist;
 		}
@@ -161,7 +161,7 @@ namespace QuadeRix {
 		/// ListAttrNames then requires each header name to match both this pattern and the
 		/// requested one.
 		/// </summary>
-		public override ChannelInfo WithFilter( string attrf, bool bDiff) {
+		public override ChannelInfo CopyAttributes( string attrf, bool bDiff) {
 			HttpHeaderItem item = new HttpHeaderItem(context);
 			item.Pattern = attrf;
 			return item;
@@ -170,7 +170,7 @@ namespace QuadeRix {
 		/// <summary>
 		/// With no directory wrapper, every header reads as null, so CountAttr reports 0.
 		/// </summary>
-		public override string GetAttr( string attr, bool bDiff) {
+		public override string ResolveAttribute( string attr, bool bDiff) {
 			if (scope.Directory != null) {
 				return scope.Directory.CreateRequest().GetHeader(attr);
 			} else {
@@ -181,7 +181,7 @@ namespace QuadeRix {
 		/// <summary>
 		/// A null request pattern means all names, but the item's own Pattern still applies.
 		/// </summary>
-		public override UntypedList ListAttrNames( string attr, bool bDiff) {
+		public override UntypedList FindChildren( string attr, bool bDiff) {
 			if (attr == null) {
 				attr = "*";
 			}
@@ -198,7 +198,7 @@ namespace QuadeRix {
 			return ret;
 		}
 
-		public override void WriteAttr( string attr, string attrv) {
+		public override void UpdateAttribute( string attr, string attrv) {
 			// Only a header name that passes this check updates the context's content type; the
 			// header itself is always passed to the response whenever a directory wrapper exists.
 			if (TextHelper2.Matches(TransferEventsBase.EncodeValue(attr, 'ǧ', 508), "content-type", 919, 928)) {
@@ -229,13 +229,13 @@ namespace QuadeRix {
 			AboutProperties.Add("env");
 		}
 
-		public override ChannelInfo WithFilter( string attrf, bool bDiff) {
+		public override ChannelInfo CopyAttributes( string attrf, bool bDiff) {
 			AboutItem item = new AboutItem(settings.Context);
 			item.Pattern = attrf;
 			return item;
 		}
 
-		public override string GetAttr( string attr, bool bDiff) {
+		public override string ResolveAttribute( string attr, bool bDiff) {
 			if (TextCodec.EqualsIgnoreCase(attr, "nodeid")) {
 				// Every known attribute maps null to an empty string, so CountAttr reports 1 for
 				// it. Unknown names fall through to null.
@@ -265,7 +265,7 @@ namespace QuadeRix {
 		/// The returned list ignores both the attr argument and Pattern. It is the shared
 		/// AboutProperties instance, not a copy.
 		/// </summary>
-		public override UntypedList ListAttrNames( string attr, bool bDiff) {
+		public override UntypedList FindChildren( string attr, bool bDiff) {
 			if (attr == null) {
 				attr = "*";
 			}
@@ -276,7 +276,7 @@ namespace QuadeRix {
 		/// <summary>
 		/// Writes are silently ignored, so SetAttr and TrySetAttr succeed without effect.
 		/// </summary>
-		public override void WriteAttr( string attr, string attrv) {
+		public override void UpdateAttribute( string attr, string attrv) {
 		}
 	}
 }
