@@ -2798,6 +2798,11 @@ namespace QuadeRix
 				public ColumnInfo()
 				{
 				}
+
+				internal static System.Text.StringBuilder AppendChar<T0>(T0 builder, char value, int key1, int key2) where T0 : System.Text.StringBuilder
+				{
+					return builder.Append(value);
+				}
 			}
 		}
 

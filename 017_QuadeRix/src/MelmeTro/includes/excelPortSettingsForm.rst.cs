@@ -118,5 +118,12 @@ namespace MelmeTro.includes
             <option value=""[out1.filename]"" [port.templatefile | equals('[out1.filename]', 'selected', '')]>[out1.filename]</option>", false, false), ctxi);
             }
         }
+
+    	/// <summary>A list cursor's list and the index of the next item.</summary>
+    	internal sealed class FileListState
+    	{
+    		internal int Index;
+    		internal System.Collections.ArrayList Items;
+    	}
     }
 }
