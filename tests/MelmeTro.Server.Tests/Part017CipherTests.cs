@@ -30,9 +30,64 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // The block function DesEncryptor and DesDecryptor run: the FIPS 81 answer, then blocks under
+        // several keys against the framework's DES, both ways.
+        [Fact]
+        public void DesCipherBlockFunctionMatchesTheFramework()
+        {
+            uint[] schedule = new uint[32];
+            byte[] block = Bytes("4e6f772069732074");
+            DesCipher.CreateKeySchedule(Bytes("000123456789abcdef"), 1, schedule);
+            DesCipher.EncryptBlock(block, schedule);
+            Assert.Equal("3fa40e8a984d4815", Hex(block));
+
+            Random random = new Random(17);
+            for (int i = 0; i < 20; i++)
+            {
+                byte[] key = new byte[8], plain = new byte[8];
+                random.NextBytes(key);
+                random.NextBytes(plain);
+                if (DES.IsWeakKey(key) || DES.IsSemiWeakKey(key)) continue;
+                DESCryptoServiceProvider framework = new DESCryptoServiceProvider { Mode = CipherMode.ECB, Padding = PaddingMode.None };
+                byte[] expected = framework.CreateEncryptor(key, null).TransformFinalBlock(plain, 0, 8);
+                DesCipher.CreateKeySchedule(key, 0, schedule);
+                byte[] work = (byte[])plain.Clone();
+                DesCipher.EncryptBlock(work, schedule);
+                Assert.Equal(Hex(expected), Hex(work));
+                DesCipher.DecryptBlock(work, schedule);
+                Assert.Equal(Hex(plain), Hex(work));
+            }
+        }
+
+        // The AES block function the AES transforms run: FIPS 197 appendix C for 128 and 256-bit
+        // keys, both ways; and "aes" of DefaultCryptoProvider2 in CBC against the framework's AES.
+        [Fact]
+        public void KeyScheduleCipherGivesTheFips197Answers()
+        {
+            foreach (string[] vector in new[] {
+                new[] { "000102030405060708090a0b0c0d0e0f", "69c4e0d86a7b0430d8cdb78070b4c55a" },
+                new[] { "000102030405060708090a0b0c0d0e0f101112131415161718191a1b1c1d1e1f", "8ea2b7ca516745bfeafc49904b496089" } })
+            {
+                uint[] encrypt = new uint[64], decrypt = new uint[64];
+                int rounds = KeyScheduleCipher.b(Bytes(vector[0]), encrypt, decrypt);
+                byte[] block = Bytes("00112233445566778899aabbccddeeff");
+                KeyScheduleCipher.n(block, encrypt, rounds);
+                Assert.Equal(vector[1], Hex(block));
+                KeyScheduleCipher.v(block, decrypt, rounds);
+                Assert.Equal("00112233445566778899aabbccddeeff", Hex(block));
+            }
+
+            byte[] key = Bytes("2b7e151628aed2a6abf7158809cf4f3c2b7e151628aed2a6"), iv = Bytes("000102030405060708090a0b0c0d0e0f");
+            byte[] plain = Encoding.ASCII.GetBytes("The quick brown fox jumps over the lazy dog");
+            byte[] expected = new RijndaelManaged().CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
+            KeyScheduleCipher aes = new KeyScheduleCipher();
+            Assert.Equal(Hex(expected), Hex(aes.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length)));
+            Assert.Equal(plain, aes.CreateDecryptor(key, iv).TransformFinalBlock(expected, 0, expected.Length));
+        }
+
         // One block of each cipher DefaultCryptoProvider creates by name: FIPS 81 (DES), RFC 2268
         // (RC2, 64 effective bits), RFC 2144 B.1 (CAST5), Schneier's table (Blowfish), the Twofish
-        // paper's zero-key vector, and the zero-key TEA and XTEA vectors.
+        // paper's zero-key vector, and the zero-key TEA, XTEA and XXTEA vectors.
         [Fact]
         public void BlockCiphersGiveTheirKnownAnswers()
         {
@@ -44,6 +99,19 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("9f589f5cf6122c32b6bfec2f2ae8c35a", EncryptBlock(new TwofishAlgorithm(), "00000000000000000000000000000000", "00000000000000000000000000000000"));
             Assert.Equal("41ea3a0a94baa940", EncryptBlock(new TeaAlgorithm(), "00000000000000000000000000000000", "0000000000000000"));
             Assert.Equal("dee9d4d8f7131ed9", EncryptBlock(new XteaAlgorithm(), "00000000000000000000000000000000", "0000000000000000"));
+            Assert.Equal("053704ab575d8c80", EncryptBlock(new XxteaAlgorithm(), "00000000000000000000000000000000", "0000000000000000"));
+        }
+
+        // XXTEA takes a block of any number of words: a three-word block in CBC goes and comes back.
+        [Fact]
+        public void XxteaWiderBlockRoundTrips()
+        {
+            XxteaAlgorithm xxtea = new XxteaAlgorithm { BlockSize = 96, Padding = PaddingMode.PKCS7 };
+            byte[] key = Bytes("0123456789abcdef0123456789abcdef"), iv = Bytes("000102030405060708090a0b");
+            byte[] plain = Encoding.ASCII.GetBytes("twenty-five bytes of text");
+            byte[] cipher = xxtea.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
+            Assert.Equal(36, cipher.Length);
+            Assert.Equal(plain, xxtea.CreateDecryptor(key, iv).TransformFinalBlock(cipher, 0, cipher.Length));
         }
 
         // The RC2 key size is the effective key length (RFC 2268): one 16-byte key with 64 and with
@@ -146,6 +214,38 @@ namespace MelmeTro.Server.Tests
             sha256.q(1);
             sha256.b(Encoding.ASCII.GetBytes("salt"));
             Assert.Equal("55ac046e56e3089fec1691c22544b605f94185216dde0465e68b9d57c20dacbc49ca9cccf179b645991664b39d77ef317c71b845b1e30bd509112041d3a19783", Hex(sha256.v()));
+        }
+
+        // DSA as CryptoKeyCodec and CertificateCodec use it: a new 512-bit key signs data (f, r and
+        // s of 20 bytes each), the framework's DSA verifies it with the exported key, and the
+        // framework's signature verifies here after import (l); a changed byte fails, and the DER
+        // format (q(1)) verifies too.
+        [Fact]
+        public void DsaAlgorithmSignaturesInteroperateWithTheFramework()
+        {
+            DsaAlgorithm dsa = new DsaAlgorithm { KeySize = 512 };
+            byte[] data = Encoding.ASCII.GetBytes("certificate body");
+            byte[] signature = dsa.f(data);
+            Assert.Equal(40, signature.Length);
+            Assert.True(dsa.D(data, signature));
+
+            byte[] hash = SHA1.Create().ComputeHash(data);
+            DSACryptoServiceProvider framework = new DSACryptoServiceProvider();
+            framework.ImportParameters(dsa.N(false));
+            Assert.True(framework.VerifyHash(hash, "SHA1", signature));
+
+            DSACryptoServiceProvider signer = new DSACryptoServiceProvider(512);
+            DsaAlgorithm verifier = new DsaAlgorithm();
+            verifier.l(signer.ExportParameters(false));
+            byte[] frameworkSignature = signer.SignHash(hash, "SHA1");
+            Assert.True(verifier.U(hash, "SHA1", frameworkSignature));
+            frameworkSignature[5] ^= 1;
+            Assert.False(verifier.U(hash, "SHA1", frameworkSignature));
+
+            dsa.q(1);
+            byte[] der = dsa.q(hash, "SHA1");
+            Assert.Equal(0x30, der[0]);
+            Assert.True(dsa.U(hash, "SHA1", der));
         }
     }
 }
