@@ -1,0 +1,46 @@
+using System;
+
+namespace HttpOpsl
+{
+	/// <summary>
+	/// The error the HTTP component raises internally: a numeric code with its message.
+	/// SessionException and EncodingException wrap it for callers; -1 marks one without a code.
+	/// </summary>
+	internal class HttpOpsException : Exception
+	{
+		private int code = -1;
+
+		public HttpOpsException(string message) : base(message)
+		{
+		}
+
+		public HttpOpsException(int code, string message) : base(message)
+		{
+			this.code = code;
+		}
+
+		public HttpOpsException(Exception inner) : base(inner.Message, inner)
+		{
+		}
+
+		public HttpOpsException(Exception inner, int code, string message) : base(message, inner)
+		{
+			this.code = code;
+		}
+
+		public string ReadMessage()
+		{
+			return this.Message;
+		}
+
+		public int ReadErrorCode()
+		{
+			return this.code;
+		}
+
+		public static string GetMessage(Exception e)
+		{
+			return e.Message;
+		}
+	}
+}
