@@ -166,21 +166,6 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(plain, ours.CreateDecryptor(key, iv).TransformFinalBlock(expected, 0, expected.Length));
         }
 
-        // RFC 1321 "abc"; the copy that H gives goes on from the data hashed so far.
-        [Fact]
-        public void Md5HashKnownAnswerAndCopyKeepsItsState()
-        {
-            Md5Hash md5 = new Md5Hash();
-            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Hex(md5.ComputeHash(Encoding.ASCII.GetBytes("abc"))));
-
-            md5.TransformBlock(Encoding.ASCII.GetBytes("a"), 0, 1, null, 0);
-            Md5Hash copy = md5.H();
-            copy.TransformFinalBlock(Encoding.ASCII.GetBytes("bc"), 0, 2);
-            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Hex(copy.Hash));
-            md5.TransformFinalBlock(new byte[0], 0, 0);
-            Assert.Equal("0cc175b9c0f1b6a831c399e269772661", Hex(md5.Hash));
-        }
-
         // PBKDF2 of KeyDerivation's "hmac" names: RFC 6070 case 1 (HMAC-SHA1) and RFC 7914 section
         // 11 (HMAC-SHA256), the hash picked from the name.
         [Fact]

@@ -49,9 +49,9 @@ namespace QuadeRix
 
 		internal sealed class ChecksumState
 		{
-			internal uint[] Words;
+			internal uint[] H;
 
-			internal byte[] Data;
+			internal byte[] q;
 		}
 	}
 }

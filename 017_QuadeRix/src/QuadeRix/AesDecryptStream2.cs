@@ -34,7 +34,7 @@ namespace QuadeRix
 					throw new ProtocolException(105, "The password is missing or incorrect.");
 				}
 				this.Aes = new AesCtrKeystream(this.Key);
-				this.Hmac = new HmacContext(this.AuthKey);
+				this.Hmac = new HmacSha1(this.AuthKey);
 				SshClient2.InitializeHash<HashAlgorithm>(this.Hmac, 854, '\u032e');
 			}
 			catch (CryptographicException)
@@ -272,6 +272,6 @@ namespace QuadeRix
 
 		internal byte[] Footer = null;
 
-		internal HmacContext Hmac = null;
+		internal HmacSha1 Hmac = null;
 	}
 }

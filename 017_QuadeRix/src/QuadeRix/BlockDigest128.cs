@@ -64,6 +64,23 @@ namespace QuadeRix
 			}
 		}
 
+		/// <summary>A new digest holding the data hashed so far.</summary>
+		internal BlockDigest128 H()
+		{
+			BlockDigest128 copy = new BlockDigest128();
+			copy._count = (uint[])this._count.Clone();
+			copy._context.H = (uint[])this._context.H.Clone();
+			copy._context.q = (byte[])this._context.q.Clone();
+			return copy;
+		}
+
+		/// <summary>The keys select the value: 94 (their exclusive or) the largest size; else the smallest.</summary>
+		internal static int w<T0>(T0 sizes, int key1, char key2)
+		{
+			KeySizes range = (KeySizes)(object)sizes;
+			return (key1 ^ key2) == 94 ? range.MaxSize : range.MinSize;
+		}
+
 		/// <summary>
 		/// Returns the live array, not a copy, so later hashing changes what the caller holds.
 		/// </summary>

@@ -881,7 +881,7 @@ internal sealed class CertificateCodec
 		try
 		{
 			byte[] macKey = deriver.DeriveMacBytes(1, 20) as byte[];
-			HmacContext hmac = new HmacContext(macKey);
+			HmacSha1 hmac = new HmacSha1(macKey);
 			return (byte[])HashComputer.Compute<HashAlgorithm>(hmac, data, 919, 962);
 		}
 		catch (Exception)

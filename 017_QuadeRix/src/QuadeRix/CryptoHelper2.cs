@@ -518,13 +518,13 @@ namespace QuadeRix
 
         public static int GetMinKeySize(KeySizes sizes)
         {
-            int size = Md5Hash.w<KeySizes>(sizes, 0x331, '\u036c');
+            int size = BlockDigest128.w<KeySizes>(sizes, 0x331, '\u036c');
             return size;
         }
 
         public static int GetMaxKeySize(KeySizes sizes)
         {
-            int size = Md5Hash.w<KeySizes>(sizes, 0x277, '\u0229');
+            int size = BlockDigest128.w<KeySizes>(sizes, 0x277, '\u0229');
             return size;
         }
 

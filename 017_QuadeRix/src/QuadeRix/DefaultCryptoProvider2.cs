@@ -183,7 +183,7 @@ namespace QuadeRix
 			bool unmatched = !TextHelper2.Matches<string, string>((object)key as string, "hmacsha1", 302, 281);
 			if (!unmatched)
 			{
-				algorithm = new HmacContext();
+				algorithm = new HmacSha1();
 			}
 			else
 			{

@@ -559,7 +559,7 @@ namespace QuadeRix
             for (int i = 0; i < this.ValidTagSizes.Length; i++)
             {
                 KeySizes sizes = this.ValidTagSizes[i];
-                for (int size = Md5Hash.w(sizes, 486, 'ƻ'); size <= Md5Hash.w(sizes, 354, 'ļ'); size += MelmeTro.help.mft.pg_op_excelget_rst.H(sizes, 628, 541))
+                for (int size = BlockDigest128.w(sizes, 486, 'ƻ'); size <= BlockDigest128.w(sizes, 354, 'ļ'); size += MelmeTro.help.mft.pg_op_excelget_rst.H(sizes, 628, 541))
                 {
                     if (size == length)
                     {

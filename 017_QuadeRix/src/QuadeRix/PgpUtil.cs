@@ -518,10 +518,10 @@ namespace QuadeRix
 			HashAlgorithm result;
 			try
 			{
-				bool flag = hash is Md5Hash;
+				bool flag = hash is BlockDigest128;
 				if (flag)
 				{
-					result = (HashAlgorithm)(hash as Md5Hash).H();
+					result = (HashAlgorithm)(hash as BlockDigest128).H();
 				}
 				else
 				{

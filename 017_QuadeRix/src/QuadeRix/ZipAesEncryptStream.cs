@@ -25,7 +25,7 @@ namespace QuadeRix
                 // The order of the key fields passed here must match what the parameters object
                 // returns; swapping them breaks both encryption and the authentication code.
                 this.Cipher = new AesCtrKeystream(this.AuthKey);
-                Hmac = new HmacContext(EncryptionKey);
+                Hmac = new HmacSha1(EncryptionKey);
                 // The authentication code must be started before any ciphertext is written,
                 // because every encrypted block is fed into it.
                 Hmac.Initialize();
@@ -39,7 +39,7 @@ namespace QuadeRix
         internal byte[] Salt = null;
         internal byte[] PasswordVerifier = null;
         internal AesCtrKeystream Cipher = null;
-        internal HmacContext Hmac = null;
+        internal HmacSha1 Hmac = null;
         internal int BytesWritten = 0;
         internal bool Finished = false;
         internal byte[] Block = new byte[16];
