@@ -1,16 +1,17 @@
 using System;
 using System.Runtime.Serialization;
 using HttpOpsp;
+using HttpOpsl;
 
 namespace nsoftware.BribeNex {
   [Serializable()]
 	class BribeNexException : System.SystemException {
     /// <summary>
-    /// Takes the message from Ja() and keeps the native error as the inner exception, so Jb() can
+    /// Takes the message from ReadMessage() and keeps the native error as the inner exception, so ReadErrorCode() can
     /// supply the code.
     /// </summary>
-    internal BribeNexException(NativeError nativeEx)
-			: this(nativeEx.Ja(), (System.Exception)nativeEx) { }
+    internal BribeNexException(HttpOpsException nativeEx)
+			: this(nativeEx.ReadMessage(), (System.Exception)nativeEx) { }
 
 
 		[System.Security.Permissions.SecurityPermissionAttribute(
@@ -21,11 +22,11 @@ namespace nsoftware.BribeNex {
 		}
 
 		/// <summary>
-		/// Unwraps nested NativeError layers until a non-native exception or null remains, so the
+		/// Unwraps nested HttpOpsException layers until a non-native exception or null remains, so the
 		/// base sees that root.
 		/// </summary>
 		static System.Exception getRootException(System.Exception ex) {
-			while (ex != null && ex is NativeError)
+			while (ex != null && ex is HttpOpsException)
         ex = ExceptionMapper.D(ex, 855, 832);
 			return ex;
 		}
@@ -33,12 +34,12 @@ namespace nsoftware.BribeNex {
 		public BribeNexException() {}
 
 		/// <summary>
-		/// Code stays -1 unless the inner exception is a NativeError; the check uses the unwrapped
+		/// Code stays -1 unless the inner exception is an HttpOpsException; the check uses the unwrapped
 		/// argument, not the root.
 		/// </summary>
 		public BribeNexException(string message, System.Exception innerException) : base(message, getRootException(innerException)) {
-			if (innerException is NativeError)
-        code = ((NativeError)innerException).Jb();
+			if (innerException is HttpOpsException)
+        code = ((HttpOpsException)innerException).ReadErrorCode();
 		}
 
 		/// <summary>

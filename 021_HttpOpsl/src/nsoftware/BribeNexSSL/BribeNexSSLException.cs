@@ -1,12 +1,13 @@
 using System;
 using System.Runtime.Serialization;
 using HttpOpsp;
+using HttpOpsl;
 
 namespace nsoftware.BribeNexSSL {
   [Serializable()]
 	class BribeNexSSLException : System.SystemException {
-    internal BribeNexSSLException(NativeError nativeEx)
-			: this(nativeEx.Ja(), (System.Exception)nativeEx) { }
+    internal BribeNexSSLException(HttpOpsException nativeEx)
+			: this(nativeEx.ReadMessage(), (System.Exception)nativeEx) { }
 
 
         /// <summary>
@@ -22,8 +23,8 @@ namespace nsoftware.BribeNexSSL {
         }
         private static System.Exception getRootException(System.Exception ex)
         {
-            // Strips every NativeError wrapper; a null argument passes through as null.
-            while (ex != null && ex is NativeError)
+            // Strips every HttpOpsException wrapper; a null argument passes through as null.
+            while (ex != null && ex is HttpOpsException)
                 ex = ExceptionMapper.D(ex, 400, 391);
             return ex;
         }
@@ -31,13 +32,13 @@ namespace nsoftware.BribeNexSSL {
         public BribeNexSSLException() { }
 
         /// <summary>
-        /// Code is read before unwrapping, from the NativeError passed in.
+        /// Code is read before unwrapping, from the HttpOpsException passed in.
         /// </summary>
         public BribeNexSSLException(string p, System.Exception b)
             : base(p, getRootException(b))
         {
-            if (b is NativeError)
-                code = ((NativeError)b).Jb();
+            if (b is HttpOpsException)
+                code = ((HttpOpsException)b).ReadErrorCode();
         }
 
         private int code = -1;
