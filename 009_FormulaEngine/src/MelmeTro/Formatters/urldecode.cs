@@ -8,7 +8,7 @@ using MelmeTro;
  
 namespace MelmeTro.Formatters
 {
-	public class urldecode : SingleValueNotNullFormatter, RSBFormatter
+	public partial class urldecode : SingleValueNotNullFormatter, RSBFormatter
 	{
 		public string Info()
 		{

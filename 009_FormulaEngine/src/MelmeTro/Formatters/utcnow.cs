@@ -9,7 +9,7 @@ using MelmeTro;
  
 namespace MelmeTro.Formatters
 {
-	public class utcnow : SingleValueFormatter, RSBFormatter
+	public partial class utcnow : SingleValueFormatter, RSBFormatter
 	{
 		public string Info()
 		{
