@@ -4,6 +4,7 @@ using System.Collections;
 
 using System.Net.Mail;
 using MelmeTro;
+using nsoftware.Sys.Internal.Public;
 
 namespace SFTPConnector10U
 {
