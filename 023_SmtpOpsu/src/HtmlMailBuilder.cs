@@ -16,6 +16,9 @@ namespace SmtpOpsu
         private byte[] m_abyAttachmentData;
         private MarkupParser m_hyperlinkParser;
         private Rc5Core.Rc5Context m_state;
+        private string userName2;
+        private string password2;
+        private StreamWrapper2 dataStream2;
         #endregion
 
         #region Constructor/Destructor
@@ -49,8 +52,8 @@ namespace SmtpOpsu
             m_abyAttachmentData = CodecBase.EmptyBytes;
             password2 = "";
             dataStream2 = null;
-            logBuilder = new GenericValues();
-            dataBuilder = new GenericValues();
+            logBuilder = new TextBuilder();
+            dataBuilder = new TextBuilder();
             m_hyperlinkParser = new MarkupParser(this, SyncObject);
             m_hyperlinkParser.ApplyConfigString("HTMLComments=true");
         }
@@ -152,7 +155,7 @@ namespace SmtpOpsu
 
                 if (nParts == 1 && dataBuilder.U() == 0)
                 {
-                    SetBodyText(logBuilder.N());
+                    SetBodyText(logBuilder.ToString());
                     SetHeadersRaw(GetHeaders());
                 }
                 else
@@ -162,26 +165,26 @@ namespace SmtpOpsu
 
                     for (int n = 0; n < nParts; ++n)
                     {
-                        ListHelper.E<ArrayList, object>(pMimeMessageParent.GetPartList(), new MimePart(), '\u01FF', '\u0197');
+                        ListHelper.AddItem<ArrayList, object>(pMimeMessageParent.GetPartList(), new MimePart(), '\u01FF', '\u0197');
                     }
 
                     if (dataBuilder.U() > 0)
                     {
                         pMimeMessage = new MimeMessage(null, SyncObject);
-                        ListHelper.E<ArrayList, object>(pMimeMessage.GetPartList(), new MimePart(), '\u0107', '\u016F');
-                        ListHelper.E<ArrayList, object>(pMimeMessage.GetPartList(), new MimePart(), 'b', '\n');
+                        ListHelper.AddItem<ArrayList, object>(pMimeMessage.GetPartList(), new MimePart(), '\u0107', '\u016F');
+                        ListHelper.AddItem<ArrayList, object>(pMimeMessage.GetPartList(), new MimePart(), 'b', '\n');
 
                         pMimeMessage.i(GetIntValue());
                         pMimeMessage.SetContentSubtype("multipart/alternative");
-                        pMimeMessage.SetPartBytes(0, SyncLock.X(logBuilder.N()));
+                        pMimeMessage.SetPartBytes(0, SyncLock.GetBytes(logBuilder.ToString()));
                         pMimeMessage.SetPartContentId(0, "text/plain");
                         pMimeMessage.SetPartSize(0, m_nMessageTextEncoding);
 
-                        pMimeMessage.SetPartBytes(1, SyncLock.X(dataBuilder.N()));
+                        pMimeMessage.SetPartBytes(1, SyncLock.GetBytes(dataBuilder.ToString()));
                         pMimeMessage.SetPartSize(1, m_nMessageTextEncoding);
                         pMimeMessage.SetPartContentId(1, "text/html");
 
-                        string strText = SyncLock.U();
+                        string strText = SyncLock.LoadToken();
                         if (LimitedStream.GetStringLength<string>(strText, 976, 985) > 0)
                         {
                             pMimeMessage.SetPartEncoding(0, "charset=\"" + strText + "\"");
@@ -211,21 +214,21 @@ namespace SmtpOpsu
                     {
                         if (nParts > 1)
                         {
-                            if (LimitedStream.GetStringLength<string>(SyncLock.U(), 778, 771) != 0)
+                            if (LimitedStream.GetStringLength<string>(SyncLock.LoadToken(), 778, 771) != 0)
                             {
                                 pMimeMessageParent.SetPartSize(0, 0);
-                                pMimeMessageParent.SetPartEncoding(0, "charset=\"" + SyncLock.U() + "\"");
+                                pMimeMessageParent.SetPartEncoding(0, "charset=\"" + SyncLock.LoadToken() + "\"");
                             }
                             else
                             {
                                 pMimeMessageParent.SetPartSize(0, 1);
                             }
                             pMimeMessageParent.SetPartContentId(0, "text/plain");
-                            pMimeMessageParent.SetPartBytes(0, (logBuilder == null) ? CodecBase.EmptyBytes : SyncLock.X(logBuilder.N()));
+                            pMimeMessageParent.SetPartBytes(0, (logBuilder == null) ? CodecBase.EmptyBytes : SyncLock.GetBytes(logBuilder.ToString()));
                         }
                         else
                         {
-                            SetBodyText(logBuilder.N());
+                            SetBodyText(logBuilder.ToString());
                         }
                     }
 
@@ -536,8 +539,8 @@ namespace SmtpOpsu
         private void InitHtml()
         {
             StopHtml();
-            logBuilder.N(0);
-            dataBuilder.N(0);
+            logBuilder.ToString(0);
+            dataBuilder.ToString(0);
             isQueued = false;
             lastReply = "";
             m_hyperlinkParser.Restart();
@@ -557,7 +560,7 @@ namespace SmtpOpsu
                     }
                     else
                     {
-                        textReader = NetHelper.CreateReader(dataStream2, SyncLock.U());
+                        textReader = NetHelper.CreateReader(dataStream2, SyncLock.LoadToken());
                     }
 
                     while ((nCharsRead = TokenMessage.ReadBlock<System.IO.TextReader>(textReader, arO, 0, arO.Length, 644, '\u028B')) > 0)
@@ -568,7 +571,7 @@ namespace SmtpOpsu
                         }
                         else
                         {
-                            dataBuilder.p(arO, 0, nCharsRead);
+                            dataBuilder.Append(arO, 0, nCharsRead);
                         }
                     }
                 }
@@ -580,7 +583,7 @@ namespace SmtpOpsu
                     try
                     {
                         objReader = new BufferedReadStream(new CharTableSecond(queuePath));
-                        textReader = NetHelper.CreateReader(objReader, SyncLock.U());
+                        textReader = NetHelper.CreateReader(objReader, SyncLock.LoadToken());
                         while ((nCharsRead = TokenMessage.ReadBlock<System.IO.TextReader>(textReader, arO, 0, arO.Length, 269, '\u0102')) > 0)
                         {
                             if (m_state.Ready)
@@ -589,7 +592,7 @@ namespace SmtpOpsu
                             }
                             else
                             {
-                                dataBuilder.p(arO, 0, nCharsRead);
+                                dataBuilder.Append(arO, 0, nCharsRead);
                             }
                         }
                     }
@@ -668,7 +671,7 @@ namespace SmtpOpsu
 
         private string GetContentIDFromHTML(string strFilename)
         {
-            GenericValues objContentID = new GenericValues();
+            TextBuilder objContentID = new TextBuilder();
             char ch;
 
             for (int nChar = 0; nChar < LimitedStream.GetStringLength<string>(strFilename, 151, 158); nChar++)
@@ -676,14 +679,14 @@ namespace SmtpOpsu
                 ch = BufferFrame.ReadCharAt<string>(strFilename, nChar, 99, 69);
                 if (SmtpTcpConnection.IsWordBoundary(ch, 262, 296))
                 {
-                    objContentID.bg(ch);
+                    objContentID.Append(ch);
                 }
                 else
                 {
-                    objContentID.bg((object)(int)ch);
+                    objContentID.Append((object)(int)ch);
                 }
             }
-            return objContentID.N() as string;
+            return objContentID.ToString() as string;
         }
 
         private int FindFilenameInAttachments(string strFilename, ExtendedArrayList pAttachments)
@@ -711,15 +714,15 @@ namespace SmtpOpsu
 
                 if (CertificateCodec.EqualsIgnoreCase(strExtension, ".GIF"))
                 {
-                    ListHelper.E<ArrayList, object>(pAttachments, new BinaryValue(strImage, GetContentIDFromHTML(strImage), "image/gif"), '\u00CD', '\u00A5');
+                    ListHelper.AddItem<ArrayList, object>(pAttachments, new BinaryValue(strImage, GetContentIDFromHTML(strImage), "image/gif"), '\u00CD', '\u00A5');
                 }
                 else if (CertificateCodec.EqualsIgnoreCase(strExtension, ".JPG") || CertificateCodec.EqualsIgnoreCase(strExtension, ".JPEG"))
                 {
-                    ListHelper.E<ArrayList, object>(pAttachments, new BinaryValue(strImage, GetContentIDFromHTML(strImage), "image/jpeg"), '\u018C', '\u01E4');
+                    ListHelper.AddItem<ArrayList, object>(pAttachments, new BinaryValue(strImage, GetContentIDFromHTML(strImage), "image/jpeg"), '\u018C', '\u01E4');
                 }
                 else
                 {
-                    ListHelper.E<ArrayList, object>(pAttachments, new BinaryValue(strImage, GetContentIDFromHTML(strImage), "application/binary"), '\u010A', '\u0162');
+                    ListHelper.AddItem<ArrayList, object>(pAttachments, new BinaryValue(strImage, GetContentIDFromHTML(strImage), "application/binary"), '\u010A', '\u0162');
                 }
 
                 nIndex = pAttachments.GetSize() - 1;
@@ -760,10 +763,10 @@ namespace SmtpOpsu
 
         public void AppendText(string strText)
         {
-            logBuilder.N(0);
+            logBuilder.ToString(0);
             if (strText != null)
             {
-                logBuilder.bg(strText);
+                logBuilder.Append(strText);
             }
         }
 
@@ -874,10 +877,10 @@ namespace SmtpOpsu
 
                 if (chChar == '\r' || chChar == '\n' || chChar == '\t' || chChar == ' ')
                 {
-                    dataBuilder.bg(chChar);
+                    dataBuilder.Append(chChar);
                     if (isQueued)
                     {
-                        logBuilder.bg(chChar);
+                        logBuilder.Append(chChar);
                     }
                     else
                     {
@@ -885,7 +888,7 @@ namespace SmtpOpsu
                         {
                             continue;
                         }
-                        logBuilder.bg(' ');
+                        logBuilder.Append(' ');
                     }
                     bBlankOut = true;
                 }
@@ -893,43 +896,43 @@ namespace SmtpOpsu
                 {
                     if (chChar == '\u0001')
                     {
-                        logBuilder.bg('<');
+                        logBuilder.Append('<');
                         bBlankOut = false;
-                        dataBuilder.bg("&lt;");
+                        dataBuilder.Append("&lt;");
                         continue;
                     }
                     if (chChar == '\u0002')
                     {
-                        logBuilder.bg('>');
+                        logBuilder.Append('>');
                         bBlankOut = false;
-                        dataBuilder.bg("&gt;");
+                        dataBuilder.Append("&gt;");
                         continue;
                     }
                     if (chChar == '\u0003')
                     {
-                        logBuilder.bg('&');
+                        logBuilder.Append('&');
                         bBlankOut = false;
-                        dataBuilder.bg("&amp;");
+                        dataBuilder.Append("&amp;");
                         continue;
                     }
                     if (chChar == '\u0004')
                     {
-                        logBuilder.bg(' ');
+                        logBuilder.Append(' ');
                         bBlankOut = true;
-                        dataBuilder.bg("&nbsp;");
+                        dataBuilder.Append("&nbsp;");
                         continue;
                     }
                     if (chChar == '\u0005')
                     {
-                        logBuilder.bg('"');
+                        logBuilder.Append('"');
                         bBlankOut = false;
-                        dataBuilder.bg("&quot;");
+                        dataBuilder.Append("&quot;");
                         continue;
                     }
 
-                    logBuilder.bg(chChar);
+                    logBuilder.Append(chChar);
                     bBlankOut = false;
-                    dataBuilder.bg(chChar);
+                    dataBuilder.Append(chChar);
                 }
             }
         }
@@ -949,10 +952,10 @@ namespace SmtpOpsu
                 char chChar = CertificateCodec.CharAtBuilder(logBuilder, logBuilder.U() - 1);
                 if (!(chChar == ' ' || chChar == '\n'))
                 {
-                    logBuilder.bg(' ');
+                    logBuilder.Append(' ');
                 }
             }
-            dataBuilder.bg(text);
+            dataBuilder.Append(text);
         }
 
         public void DecodeEntity(string oChar, string[] result)
@@ -981,7 +984,7 @@ namespace SmtpOpsu
 
         public void AddStartTag(string lpszTagName, string lpszFullTag, string uTagNameLength, bool bHasEmbeddedSlash)
         {
-            dataBuilder.bg("<").bg(uTagNameLength);
+            dataBuilder.Append("<").Append(uTagNameLength);
 
             bool bIsImageOfSomeKind = CertificateCodec.EqualsIgnoreCase(uTagNameLength, "IMG");
             bool bIsCSSImage = CertificateCodec.EqualsIgnoreCase(uTagNameLength, "LINK");
@@ -1000,7 +1003,7 @@ namespace SmtpOpsu
                 {
                     strValue = CertificateCodec.SubstringFrom(strValue, 8);
                 }
-                dataBuilder.bg(" " + strName);
+                dataBuilder.Append(" " + strName);
                 if (LimitedStream.GetStringLength<string>(strValue, 470, 479) > 0)
                 {
                     bool bHasImage = XOAuth2Mechanism.IndexOfText<string, string>(strValue, "://", '\u0219', 548) >= 0;
@@ -1009,37 +1012,37 @@ namespace SmtpOpsu
                         bHasImage = XOAuth2Mechanism.IndexOfText<string, string>(lastReply, "://", '\u0238', 517) >= 0;
                     }
                     char chQuote = (XOAuth2Mechanism.IndexOfText<string, string>(strValue, "\"", '\u0273', 590) > 0) ? '\'' : '"';
-                    dataBuilder.bg("=" + chQuote);
+                    dataBuilder.Append("=" + chQuote);
                     if (bIsImageOfSomeKind && !bHasImage && CertificateCodec.EqualsIgnoreCase(strName, "SRC"))
                     {
                         if (NoMoreElementsException.MatchesPrefix<string, string>(strValue, "data:", 275, 326))
                         {
-                            dataBuilder.bg(strValue);
+                            dataBuilder.Append(strValue);
                         }
                         else
                         {
-                            dataBuilder.bg("cid:" + GetImageContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
+                            dataBuilder.Append("cid:" + GetImageContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
                         }
                     }
                     else if (bIsCSSImage && !bHasImage && CertificateCodec.EqualsIgnoreCase(strName, "HREF") && BufferFrame.ReadCharAt<string>(strValue, 0, 80, 118) != '/')
                     {
-                        dataBuilder.bg("cid:" + GetCSSContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
+                        dataBuilder.Append("cid:" + GetCSSContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
                     }
                     else if (bIsBody && !bHasImage && CertificateCodec.EqualsIgnoreCase(strName, "BACKGROUND"))
                     {
                         if (IsImageType(strValue))
                         {
-                            dataBuilder.bg("cid:" + GetImageContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
+                            dataBuilder.Append("cid:" + GetImageContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
                         }
                         else
                         {
-                            dataBuilder.bg("cid:" + GetCSSContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
+                            dataBuilder.Append("cid:" + GetCSSContentID(-1, ResolveRelativeUrl(lastReply, strValue)));
                         }
                     }
                     else if (bIsBase && CertificateCodec.EqualsIgnoreCase(strName, "HREF"))
                     {
                         lastReply = strValue;
-                        dataBuilder.bg(strValue);
+                        dataBuilder.Append(strValue);
                     }
                     else
                     {
@@ -1049,36 +1052,36 @@ namespace SmtpOpsu
                             switch (arrChars[nValueChar])
                             {
                                 case '\u0001':
-                                    dataBuilder.bg("&lt;");
+                                    dataBuilder.Append("&lt;");
                                     break;
                                 case '\u0002':
-                                    dataBuilder.bg("&gt;");
+                                    dataBuilder.Append("&gt;");
                                     break;
                                 case '\u0003':
-                                    dataBuilder.bg("&amp;");
+                                    dataBuilder.Append("&amp;");
                                     break;
                                 case '\u0004':
-                                    dataBuilder.bg("&nbsp;");
+                                    dataBuilder.Append("&nbsp;");
                                     break;
                                 case '\u0005':
-                                    dataBuilder.bg("&quot;");
+                                    dataBuilder.Append("&quot;");
                                     break;
                                 default:
-                                    dataBuilder.bg(arrChars[nValueChar]);
+                                    dataBuilder.Append(arrChars[nValueChar]);
                                     break;
                             }
                         }
                     }
 
-                    dataBuilder.bg(chQuote);
+                    dataBuilder.Append(chQuote);
                 }
             }
 
-            dataBuilder.bg(">");
+            dataBuilder.Append(">");
 
             if (CertificateCodec.EqualsIgnoreCase(uTagNameLength, "P"))
             {
-                logBuilder.bg("\r\n\r\n");
+                logBuilder.Append("\r\n\r\n");
             }
             else if (CertificateCodec.EqualsIgnoreCase(uTagNameLength, "BR")
                 || CertificateCodec.EqualsIgnoreCase(uTagNameLength, "LI")
@@ -1098,7 +1101,7 @@ namespace SmtpOpsu
                 || CertificateCodec.EqualsIgnoreCase(uTagNameLength, "OL")
                 || CertificateCodec.EqualsIgnoreCase(uTagNameLength, "TR"))
             {
-                logBuilder.bg("\r\n");
+                logBuilder.Append("\r\n");
             }
 
             if (CertificateCodec.EqualsIgnoreCase(uTagNameLength, "TD")
@@ -1107,7 +1110,7 @@ namespace SmtpOpsu
                 || CertificateCodec.EqualsIgnoreCase(uTagNameLength, "DT")
                 || CertificateCodec.EqualsIgnoreCase(uTagNameLength, "DD"))
             {
-                logBuilder.bg("  ");
+                logBuilder.Append("  ");
             }
         }
 
@@ -1120,35 +1123,35 @@ namespace SmtpOpsu
 
             if (!bHasEmbeddedSlash)
             {
-                dataBuilder.bg("</" + uTagNameLength + ">");
+                dataBuilder.Append("</" + uTagNameLength + ">");
             }
         }
 
         public void AddProcessingInstruction(string lpszPIText)
         {
-            dataBuilder.bg("<?" + lpszPIText + ">");
+            dataBuilder.Append("<?" + lpszPIText + ">");
         }
 
         public void AddComment(string strComment)
         {
-            dataBuilder.bg("<!--" + strComment + "-->");
+            dataBuilder.Append("<!--" + strComment + "-->");
         }
 
         public void AddConditionalComment(string strCondition, string text)
         {
             if (NoMoreElementsException.MatchesPrefix<string, string>(AttachmentPart.V<string>(strCondition, 918, 955), "if", 970, 927) || CertificateCodec.EqualsIgnoreCase(strCondition, "endif"))
             {
-                dataBuilder.bg("<![" + strCondition + "]>");
+                dataBuilder.Append("<![" + strCondition + "]>");
             }
             else
             {
-                dataBuilder.bg("<![ " + strCondition + " [" + text + "]]>");
+                dataBuilder.Append("<![ " + strCondition + " [" + text + "]]>");
             }
         }
 
         public void AddDeclaration(string text)
         {
-            dataBuilder.bg("<!" + text + ">");
+            dataBuilder.Append("<!" + text + ">");
         }
 
         private bool IsImageType(string strImageFilename)

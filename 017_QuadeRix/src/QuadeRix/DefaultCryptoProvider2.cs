@@ -108,7 +108,7 @@ namespace QuadeRix
 				unmatched = !TextHelper2.Matches<string, string>(key as string, "dsa", 721, 742);
 				if (!unmatched)
 				{
-					algorithm = new CustomDsaProvider();
+					algorithm = new DsaAlgorithm();
 				}
 				else
 				{
@@ -190,14 +190,14 @@ namespace QuadeRix
 				unmatched = !TextHelper2.Matches<string, string>((object)key as string, "hmacmd5", 183, 128);
 				if (!unmatched)
 				{
-					algorithm = new HmacMd5Algorithm();
+					algorithm = new HmacMd5();
 				}
 				else
 				{
 					unmatched = !TextHelper2.Matches<string, string>((object)key as string, "hmacsha256", 788, 803);
 					if (!unmatched)
 					{
-						algorithm = new HmacSha256Algorithm();
+						algorithm = new HmacSha256();
 					}
 					else
 					{
@@ -231,7 +231,7 @@ namespace QuadeRix
 			bool unmatched = !TextHelper2.Matches<string, string>((object)key as string, "aes", 393, 446);
 			if (!unmatched)
 			{
-				algorithm = new KeyScheduleCipher();
+				algorithm = new RijndaelCore();
 			}
 			else
 			{
@@ -254,7 +254,7 @@ namespace QuadeRix
 						unmatched = !TextHelper2.Matches<string, string>((object)key as string, "rc2", 296, 287);
 						if (!unmatched)
 						{
-							algorithm = new Rc2Cipher();
+							algorithm = new Rc2Algorithm();
 						}
 						else
 						{
