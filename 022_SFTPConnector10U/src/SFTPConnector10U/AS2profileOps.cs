@@ -27,9 +27,9 @@ namespace SFTPConnector10U {
 			}
 		}
 		void Save(string dataDir, RSBContext context) {
-			DataFileHandle m = new DataFileHandle(this);
-			m.C(dataDir);
-			m.l("self");
+			ProfileManager m = new ProfileManager(this, this);
+			m.GetConfigValue(dataDir);
+			m.SetPartnerName("self");
 			string organization_;
 			
 			organization_ = context.GetInput("orgname");
@@ -151,13 +151,13 @@ namespace SFTPConnector10U {
 			Da(m, "VerifyCerts", context.GetInput("verifycerts"));
 			Da(m, "CertTSLFile", context.GetInput("certtslfile"));
 			Da(m, "ReceviedFileNameFormat", context.GetInput("receviedfilenameformat"));
-			m.r("self");
+			m.SavePartner("self");
 		}
-		void Da(DataFileHandle config, string field, string value) {
+		void Da(ProfileManager config, string field, string value) {
 			if(value == null) {
 				return;
 			}
-			config.B(field, value);
+			config.SetSetting(field, value);
 		}
 		#region IDirectoryOps Members
 		public void SetIndexedInput(int index, string file) {

@@ -138,112 +138,112 @@ public class PartnerConfigOperation: PathHelper, RSBOperation
 				string orgname = ctx.GetInput("orgname");
 
 				
-				DataFileHandle settings = new DataFileHandle();
-				settings.SetDataDir(Path);
-                settings.SetOrgName(orgname);
+				ProfileManager settings = new ProfileManager(null, this);
+				settings.GetConfigValue(Path);
+                settings.SetPartnerName(orgname);
 							
 				
 				ctx.SetOutput("orgname", orgname);
-				ctx.SetOutput("friendlyname", ConfigHelpers.DefaultIfEmpty(settings.Get("FriendlyName"), orgname));
+				ctx.SetOutput("friendlyname", ConfigHelpers.DefaultIfEmpty(settings.GetSetting("FriendlyName"), orgname));
 
 				
-				ctx.SetOutput("as2identifier", settings.Get("AS2Identifier"));
-				ctx.SetOutput("type", ConfigHelpers.DefaultIfEmpty(settings.Get("PartnerType"), "AS2"));
-				ctx.SetOutput("url", settings.Get("Url"));
+				ctx.SetOutput("as2identifier", settings.GetSetting("AS2Identifier"));
+				ctx.SetOutput("type", ConfigHelpers.DefaultIfEmpty(settings.GetSetting("PartnerType"), "AS2"));
+				ctx.SetOutput("url", settings.GetSetting("Url"));
 
-				ctx.SetOutput("dirincoming", ConfigHelpers.DefaultIfEmpty(settings.Get("DirIncoming"), settings.ReceiveFolder()));
-				ctx.SetOutput("diroutgoing", ConfigHelpers.DefaultIfEmpty(settings.Get("DirOutgoing"), settings.OutgoingFolder()));
-				ctx.SetOutput("dirpending", settings.DirPending());
-				ctx.SetOutput("dirpendinginfo", settings.DirPendingInfo());
-				ctx.SetOutput("dirpendinginfosent", ConfigHelpers.FormatUrl(settings.DirPendingInfo(), "../PendingInfoSent"));
-				ctx.SetOutput("dirpendinginforeceived", ConfigHelpers.FormatUrl(settings.DirPendingInfo(), "../PendingInfoReceived"));
-				ctx.SetOutput("dirsent", ConfigHelpers.DefaultIfEmpty(settings.Get("DirSent"), settings.ArchiveFolder()));
-                ctx.SetOutput("dirdeleted", settings.DirDeleted());
-                ctx.SetOutput("dirlogs", settings.DirLogs());
-				ctx.SetOutput("dirlocks", ConfigHelpers.FormatUrl(settings.DirLogs(), "../Locks"));
-				ctx.SetOutput("dirrestart", ConfigHelpers.FormatUrl(settings.DirLogs(), "../Restart"));
-                ctx.SetOutput("dirdecodetemp", settings.Get("DirDecodeTemp"));
-                ctx.SetOutput("direncodetemp", settings.Get("DirEncodeTemp"));
-				ctx.SetOutput("signoutgoing", settings.Get("OptionSign"));
-				ctx.SetOutput("encryptoutgoing", settings.Get("OptionEncrypt"));
-				ctx.SetOutput("signincoming", settings.Get("RequireSign"));
-				ctx.SetOutput("encryptincoming", settings.Get("RequireEncrypt"));
-				ctx.SetOutput("compressoutgoing", settings.Get("OptionCompress"));				
-				ctx.SetOutput("connectiontimeout", settings.Get("ConnectionTimeout"));
-                ctx.SetOutput("forcefipscompliance", settings.Get("ForceFIPSCompliance"));								
-				ctx.SetOutput("supportrestart", settings.Get("SupportRestart"));
-				ctx.SetOutput("supportchunkedencoding", settings.Get("SupportChunkedEncoding"));
-				ctx.SetOutput("logchunkedrequest", settings.Get("LogChunkedRequest"));
-				ctx.SetOutput("safeinterval", settings.Get("SafeInterval"));
+				ctx.SetOutput("dirincoming", ConfigHelpers.DefaultIfEmpty(settings.GetSetting("DirIncoming"), settings.GetIncomingProfile()));
+				ctx.SetOutput("diroutgoing", ConfigHelpers.DefaultIfEmpty(settings.GetSetting("DirOutgoing"), settings.GetOutgoingProfile()));
+				ctx.SetOutput("dirpending", settings.GetPendingProfile());
+				ctx.SetOutput("dirpendinginfo", settings.GetPendingInfo());
+				ctx.SetOutput("dirpendinginfosent", ConfigHelpers.FormatUrl(settings.GetPendingInfo(), "../PendingInfoSent"));
+				ctx.SetOutput("dirpendinginforeceived", ConfigHelpers.FormatUrl(settings.GetPendingInfo(), "../PendingInfoReceived"));
+				ctx.SetOutput("dirsent", ConfigHelpers.DefaultIfEmpty(settings.GetSetting("DirSent"), settings.GetHostName()));
+                ctx.SetOutput("dirdeleted", settings.GetTimeout());
+                ctx.SetOutput("dirlogs", settings.GetLogsProfile());
+				ctx.SetOutput("dirlocks", ConfigHelpers.FormatUrl(settings.GetLogsProfile(), "../Locks"));
+				ctx.SetOutput("dirrestart", ConfigHelpers.FormatUrl(settings.GetLogsProfile(), "../Restart"));
+                ctx.SetOutput("dirdecodetemp", settings.GetSetting("DirDecodeTemp"));
+                ctx.SetOutput("direncodetemp", settings.GetSetting("DirEncodeTemp"));
+				ctx.SetOutput("signoutgoing", settings.GetSetting("OptionSign"));
+				ctx.SetOutput("encryptoutgoing", settings.GetSetting("OptionEncrypt"));
+				ctx.SetOutput("signincoming", settings.GetSetting("RequireSign"));
+				ctx.SetOutput("encryptincoming", settings.GetSetting("RequireEncrypt"));
+				ctx.SetOutput("compressoutgoing", settings.GetSetting("OptionCompress"));				
+				ctx.SetOutput("connectiontimeout", settings.GetSetting("ConnectionTimeout"));
+                ctx.SetOutput("forcefipscompliance", settings.GetSetting("ForceFIPSCompliance"));								
+				ctx.SetOutput("supportrestart", settings.GetSetting("SupportRestart"));
+				ctx.SetOutput("supportchunkedencoding", settings.GetSetting("SupportChunkedEncoding"));
+				ctx.SetOutput("logchunkedrequest", settings.GetSetting("LogChunkedRequest"));
+				ctx.SetOutput("safeinterval", settings.GetSetting("SafeInterval"));
 
-				ctx.SetOutput("httpsubject", settings.Get("HTTPSubject"));
+				ctx.SetOutput("httpsubject", settings.GetSetting("HTTPSubject"));
 
-				ctx.SetOutput("requestmdn", settings.Get("RequestMDN"));
-				ctx.SetOutput("reqmdnsigned", settings.Get("RequestMDNSigned"));
-				ctx.SetOutput("reqmdnsync", settings.Get("RequestMDNSynchronous"));
-				ctx.SetOutput("asyncmdntimeout", settings.Get("AsyncMDNTimeout"));
-				ctx.SetOutput("asyncmdnresponsetimeout", settings.Get("AsyncMDNResponseTimeout"));
-				ctx.SetOutput("reqsslmdn", settings.Get("RequestSSLMDN"));
+				ctx.SetOutput("requestmdn", settings.GetSetting("RequestMDN"));
+				ctx.SetOutput("reqmdnsigned", settings.GetSetting("RequestMDNSigned"));
+				ctx.SetOutput("reqmdnsync", settings.GetSetting("RequestMDNSynchronous"));
+				ctx.SetOutput("asyncmdntimeout", settings.GetSetting("AsyncMDNTimeout"));
+				ctx.SetOutput("asyncmdnresponsetimeout", settings.GetSetting("AsyncMDNResponseTimeout"));
+				ctx.SetOutput("reqsslmdn", settings.GetSetting("RequestSSLMDN"));
 
-				ctx.SetOutput("encryptcert", As2Helpers.ResolveCertificate(Path, settings.Get("EncryptionCert")));
-				ctx.SetOutput("encryptcertmatchpattern", settings.Get("EncryptionCertMatchPattern"));
-				ctx.SetOutput("signcert", As2Helpers.ResolveCertificate(Path, settings.Get("SigningCert")));
-				ctx.SetOutput("signcertmatchpattern", settings.Get("SignCertMatchPattern"));
-				ctx.SetOutput("sslacceptcert", As2Helpers.ResolveCertificate(Path, settings.Get("SSLCert")));
-				ctx.SetOutput("sslacceptcertmatchpattern", settings.Get("SSLCertMatchPattern"));
-				ctx.SetOutput("sslclientcertfile", As2Helpers.ResolveCertificate(Path, settings.Get("SSLClientCert")));
-				ctx.SetOutput("sslclientcertpwd", settings.Get("SSLClientCertPassword"));
-				ctx.SetOutput("sslclientcertsubject", settings.Get("SSLClientCertSubject"));
-				ctx.SetOutput("usehttpauth", settings.Get("HTTPAuth"));
-				ctx.SetOutput("httpauthtype", settings.Get("AuthScheme"));
-				ctx.SetOutput("httpauthuser", settings.Get("HTTPUser"));
-				ctx.SetOutput("httpauthpwd", settings.Get("HTTPPassword"));
+				ctx.SetOutput("encryptcert", As2Helpers.ResolveCertificate(Path, settings.GetSetting("EncryptionCert")));
+				ctx.SetOutput("encryptcertmatchpattern", settings.GetSetting("EncryptionCertMatchPattern"));
+				ctx.SetOutput("signcert", As2Helpers.ResolveCertificate(Path, settings.GetSetting("SigningCert")));
+				ctx.SetOutput("signcertmatchpattern", settings.GetSetting("SignCertMatchPattern"));
+				ctx.SetOutput("sslacceptcert", As2Helpers.ResolveCertificate(Path, settings.GetSetting("SSLCert")));
+				ctx.SetOutput("sslacceptcertmatchpattern", settings.GetSetting("SSLCertMatchPattern"));
+				ctx.SetOutput("sslclientcertfile", As2Helpers.ResolveCertificate(Path, settings.GetSetting("SSLClientCert")));
+				ctx.SetOutput("sslclientcertpwd", settings.GetSetting("SSLClientCertPassword"));
+				ctx.SetOutput("sslclientcertsubject", settings.GetSetting("SSLClientCertSubject"));
+				ctx.SetOutput("usehttpauth", settings.GetSetting("HTTPAuth"));
+				ctx.SetOutput("httpauthtype", settings.GetSetting("AuthScheme"));
+				ctx.SetOutput("httpauthuser", settings.GetSetting("HTTPUser"));
+				ctx.SetOutput("httpauthpwd", settings.GetSetting("HTTPPassword"));
 
-				ctx.SetOutput("automationenabled", settings.Get("AutomateSend"));
-				ctx.SetOutput("retryinterval", settings.Get("RetryInterval"));
-				ctx.SetOutput("maxattempts", settings.Get("MaxAttempts"));
-				ctx.SetOutput("sendmailonautomationerror", settings.Get("EmailOnFail"));
+				ctx.SetOutput("automationenabled", settings.GetSetting("AutomateSend"));
+				ctx.SetOutput("retryinterval", settings.GetSetting("RetryInterval"));
+				ctx.SetOutput("maxattempts", settings.GetSetting("MaxAttempts"));
+				ctx.SetOutput("sendmailonautomationerror", settings.GetSetting("EmailOnFail"));
 
-				ctx.SetOutput("localas2identifier", settings.Get("LocalAS2Identifier"));
-				ctx.SetOutput("alternatecert", As2Helpers.ResolveCertificate(Path, settings.Get("AlternateCert")));
-				ctx.SetOutput("alternatecertsubject", settings.Get("AlternateCertSubject"));
-				ctx.SetOutput("alternatecertpassword", settings.Get("AlternateCertPassword"));
+				ctx.SetOutput("localas2identifier", settings.GetSetting("LocalAS2Identifier"));
+				ctx.SetOutput("alternatecert", As2Helpers.ResolveCertificate(Path, settings.GetSetting("AlternateCert")));
+				ctx.SetOutput("alternatecertsubject", settings.GetSetting("AlternateCertSubject"));
+				ctx.SetOutput("alternatecertpassword", settings.GetSetting("AlternateCertPassword"));
 
 				//commands
-				ctx.SetOutput("cmdbeforesend", ConfigHelpers.FormatUrl(Path, settings.Get("BeforeSend")));
-				ctx.SetOutput("cmdbeforesendargs", settings.Get("BeforeSendArgs"));
-				ctx.SetOutput("cmdaftersend", ConfigHelpers.FormatUrl(Path, settings.Get("AfterSend")));
-				ctx.SetOutput("cmdaftersendargs", settings.Get("AfterSendArgs"));
-				ctx.SetOutput("cmdaftersendfailure", ConfigHelpers.FormatUrl(Path, settings.Get("AfterSendFailure")));
-				ctx.SetOutput("cmdaftersendfailureargs", settings.Get("AfterSendFailureArgs"));
-				ctx.SetOutput("cmdafterrecv", ConfigHelpers.FormatUrl(Path, settings.Get("AfterRecv")));
-				ctx.SetOutput("cmdafterrecvargs", settings.Get("AfterRecvArgs"));
-				ctx.SetOutput("cmdafterrecvfailure", ConfigHelpers.FormatUrl(Path, settings.Get("AfterRecvFailure")));
-				ctx.SetOutput("cmdafterrecvfailureargs", settings.Get("AfterRecvFailureArgs"));
-				ctx.SetOutput("cmdafterasyncmdn", ConfigHelpers.FormatUrl(Path, settings.Get("AfterAsyncMDN")));
-				ctx.SetOutput("cmdafterasyncmdnargs", settings.Get("AfterAsyncMDNArgs"));
-				ctx.SetOutput("cmdafterasyncmdnfailure", ConfigHelpers.FormatUrl(Path, settings.Get("AfterAsyncMDNFailure")));
-				ctx.SetOutput("cmdafterasyncmdnfailureargs", settings.Get("AfterAsyncMDNFailureArgs"));
+				ctx.SetOutput("cmdbeforesend", ConfigHelpers.FormatUrl(Path, settings.GetSetting("BeforeSend")));
+				ctx.SetOutput("cmdbeforesendargs", settings.GetSetting("BeforeSendArgs"));
+				ctx.SetOutput("cmdaftersend", ConfigHelpers.FormatUrl(Path, settings.GetSetting("AfterSend")));
+				ctx.SetOutput("cmdaftersendargs", settings.GetSetting("AfterSendArgs"));
+				ctx.SetOutput("cmdaftersendfailure", ConfigHelpers.FormatUrl(Path, settings.GetSetting("AfterSendFailure")));
+				ctx.SetOutput("cmdaftersendfailureargs", settings.GetSetting("AfterSendFailureArgs"));
+				ctx.SetOutput("cmdafterrecv", ConfigHelpers.FormatUrl(Path, settings.GetSetting("AfterRecv")));
+				ctx.SetOutput("cmdafterrecvargs", settings.GetSetting("AfterRecvArgs"));
+				ctx.SetOutput("cmdafterrecvfailure", ConfigHelpers.FormatUrl(Path, settings.GetSetting("AfterRecvFailure")));
+				ctx.SetOutput("cmdafterrecvfailureargs", settings.GetSetting("AfterRecvFailureArgs"));
+				ctx.SetOutput("cmdafterasyncmdn", ConfigHelpers.FormatUrl(Path, settings.GetSetting("AfterAsyncMDN")));
+				ctx.SetOutput("cmdafterasyncmdnargs", settings.GetSetting("AfterAsyncMDNArgs"));
+				ctx.SetOutput("cmdafterasyncmdnfailure", ConfigHelpers.FormatUrl(Path, settings.GetSetting("AfterAsyncMDNFailure")));
+				ctx.SetOutput("cmdafterasyncmdnfailureargs", settings.GetSetting("AfterAsyncMDNFailureArgs"));
 
-				ctx.SetOutput("encryptionalgorithm", settings.Get("EncryptionAlgorithm"));
-				ctx.SetOutput("signaturealgorithm", settings.Get("SignatureAlgorithm"));
-				ctx.SetOutput("sendfilenameincontenttype", settings.Get("SendFilenameInContentType"));
+				ctx.SetOutput("encryptionalgorithm", settings.GetSetting("EncryptionAlgorithm"));
+				ctx.SetOutput("signaturealgorithm", settings.GetSetting("SignatureAlgorithm"));
+				ctx.SetOutput("sendfilenameincontenttype", settings.GetSetting("SendFilenameInContentType"));
 
-				ctx.SetOutput("as2version", settings.Get("AS2Version"));
-				ctx.SetOutput("mdnoptions", settings.Get("MDNOptions"));
-				ctx.SetOutput("messageid", settings.Get("MessageID"));
-				ctx.SetOutput("decodequotedprintable", settings.Get("DecodeQuotedPrintable"));
-				ctx.SetOutput("asyncmdntimeout", settings.Get("AsyncMDNTimeout"));
-                ctx.SetOutput("recursesubdirectories", settings.Get("RecurseSubdirectories"));
+				ctx.SetOutput("as2version", settings.GetSetting("AS2Version"));
+				ctx.SetOutput("mdnoptions", settings.GetSetting("MDNOptions"));
+				ctx.SetOutput("messageid", settings.GetSetting("MessageID"));
+				ctx.SetOutput("decodequotedprintable", settings.GetSetting("DecodeQuotedPrintable"));
+				ctx.SetOutput("asyncmdntimeout", settings.GetSetting("AsyncMDNTimeout"));
+                ctx.SetOutput("recursesubdirectories", settings.GetSetting("RecurseSubdirectories"));
                                 
-				ctx.SetOutput("insitutestcase", settings.Get("InsituTestCase"));
+				ctx.SetOutput("insitutestcase", settings.GetSetting("InsituTestCase"));
 
-                ctx.SetOutput("parsefdaextensions", settings.Get("ParseFDAExtensions"));
-                ctx.SetOutput("sslenabledciphersuites", settings.Get("SSLEnabledCipherSuites"));
+                ctx.SetOutput("parsefdaextensions", settings.GetSetting("ParseFDAExtensions"));
+                ctx.SetOutput("sslenabledciphersuites", settings.GetSetting("SSLEnabledCipherSuites"));
 
-                if (!ConfigHelpers.IsNullOrEmpty(settings.Get("SSLEnabledProtocols")))
+                if (!ConfigHelpers.IsNullOrEmpty(settings.GetSetting("SSLEnabledProtocols")))
                 {
-                    Object[] protocols =  ConfigHelpers.split(settings.Get("SSLEnabledProtocols"), true, ",");
+                    Object[] protocols =  ConfigHelpers.split(settings.GetSetting("SSLEnabledProtocols"), true, ",");
 
                     for (int i = 0; i < ((string[])protocols).Length; i++)
 				    {
@@ -259,89 +259,89 @@ public class PartnerConfigOperation: PathHelper, RSBOperation
 
 
 				//FTP properties
-				ctx.SetOutput("ftpremotehost", settings.Get("RemoteHost"));
-				ctx.SetOutput("ftpport", settings.Get("RemotePort"));
-				ctx.SetOutput("ftpuser", settings.Get("FTPUser"));
-				ctx.SetOutput("ftppassword", settings.Get("FTPPassword"));
-				ctx.SetOutput("ftpuploadfiles", settings.Get("Upload"));
-				ctx.SetOutput("ftpuploaddir", settings.Get("RemotePathUpload"));
-				ctx.SetOutput("ftpoverwritelocal", settings.Get("OverwriteDownload"));
-				ctx.SetOutput("ftpdownloadfiles", settings.Get("Download"));
-				ctx.SetOutput("ftpdownloaddir", settings.Get("RemotePathDownload"));
-				ctx.SetOutput("ftpdownloadfilemask", settings.Get("DownloadFileMask"));
-				ctx.SetOutput("ftpdeldownloaded", settings.Get("Delete"));
-				ctx.SetOutput("ftppollinginterval", settings.Get("PollInterval"));
+				ctx.SetOutput("ftpremotehost", settings.GetSetting("RemoteHost"));
+				ctx.SetOutput("ftpport", settings.GetSetting("RemotePort"));
+				ctx.SetOutput("ftpuser", settings.GetSetting("FTPUser"));
+				ctx.SetOutput("ftppassword", settings.GetSetting("FTPPassword"));
+				ctx.SetOutput("ftpuploadfiles", settings.GetSetting("Upload"));
+				ctx.SetOutput("ftpuploaddir", settings.GetSetting("RemotePathUpload"));
+				ctx.SetOutput("ftpoverwritelocal", settings.GetSetting("OverwriteDownload"));
+				ctx.SetOutput("ftpdownloadfiles", settings.GetSetting("Download"));
+				ctx.SetOutput("ftpdownloaddir", settings.GetSetting("RemotePathDownload"));
+				ctx.SetOutput("ftpdownloadfilemask", settings.GetSetting("DownloadFileMask"));
+				ctx.SetOutput("ftpdeldownloaded", settings.GetSetting("Delete"));
+				ctx.SetOutput("ftppollinginterval", settings.GetSetting("PollInterval"));
                 
-				ctx.SetOutput("lastpoll", settings.Get("LastPoll"));
-                ctx.SetOutput("localfilescheme", settings.Get("LocalFileScheme"));
-                ctx.SetOutput("afterconnect", settings.Get("AfterConnect"));
-                ctx.SetOutput("beforeput", settings.Get("BeforePut"));
-                ctx.SetOutput("afterput", settings.Get("AfterPut"));
-                ctx.SetOutput("beforeget", settings.Get("BeforeGet"));
-                ctx.SetOutput("afterget", settings.Get("AfterGet"));
-                ctx.SetOutput("tempdownloadextension", settings.Get("TempDownloadExtension"));
-                ctx.SetOutput("tempdownloadpath", settings.Get("TempDownloadPath"));
-                ctx.SetOutput("tempextension", settings.Get("TempExtension"));
-                ctx.SetOutput("temppath", settings.Get("TempPath"));
-				ctx.SetOutput("syncdownloadmodel", settings.Get("SyncDownloadModel"));
-				ctx.SetOutput("syncuploadmodel", settings.Get("SyncUploadModel"));
-                ctx.SetOutput("ftpssltype", settings.Get("SSLMode"));
-                ctx.SetOutput("ftpsslservercert", As2Helpers.ResolveCertificate(Path, settings.Get("SSLServerCert")));
-                ctx.SetOutput("usesimpledirlist", settings.Get("UseSimpleDirList"));
-                ctx.SetOutput("useprotwhenimplicit", settings.Get("UseProtWhenImplicit"));
-                ctx.SetOutput("usecleardatachannel", settings.Get("UseClearDataChannel"));
-                ctx.SetOutput("useclearchannel", settings.Get("UseClearChannel"));
-                ctx.SetOutput("useoldauthssl", settings.Get(""));
-                ctx.SetOutput("useepsv", settings.Get("UseEPSV"));
-                ctx.SetOutput("useremotehostaddressforpassive", settings.Get("UseRemoteHostAddressForPassive"));
-                ctx.SetOutput("reusesslsessionindi", settings.Get("ReuseSSLSessionInDI"));
-                ctx.SetOutput("active", settings.Get("Active"));
-                ctx.SetOutput("portrange", settings.Get("PortRange"));
-                ctx.SetOutput("activemodeportaddress", settings.Get("ActiveModePORTAddress"));
-                ctx.SetOutput("usefswitch", settings.Get("UseFSwitch"));
-                ctx.SetOutput("uploadsingletransmission", settings.Get("UploadSingleTransmission"));
-                ctx.SetOutput("reusepisslsessionindi", settings.Get("ReusePISSLSessionInDI"));
-                ctx.SetOutput("authmode", settings.Get("AuthMode"));
+				ctx.SetOutput("lastpoll", settings.GetSetting("LastPoll"));
+                ctx.SetOutput("localfilescheme", settings.GetSetting("LocalFileScheme"));
+                ctx.SetOutput("afterconnect", settings.GetSetting("AfterConnect"));
+                ctx.SetOutput("beforeput", settings.GetSetting("BeforePut"));
+                ctx.SetOutput("afterput", settings.GetSetting("AfterPut"));
+                ctx.SetOutput("beforeget", settings.GetSetting("BeforeGet"));
+                ctx.SetOutput("afterget", settings.GetSetting("AfterGet"));
+                ctx.SetOutput("tempdownloadextension", settings.GetSetting("TempDownloadExtension"));
+                ctx.SetOutput("tempdownloadpath", settings.GetSetting("TempDownloadPath"));
+                ctx.SetOutput("tempextension", settings.GetSetting("TempExtension"));
+                ctx.SetOutput("temppath", settings.GetSetting("TempPath"));
+				ctx.SetOutput("syncdownloadmodel", settings.GetSetting("SyncDownloadModel"));
+				ctx.SetOutput("syncuploadmodel", settings.GetSetting("SyncUploadModel"));
+                ctx.SetOutput("ftpssltype", settings.GetSetting("SSLMode"));
+                ctx.SetOutput("ftpsslservercert", As2Helpers.ResolveCertificate(Path, settings.GetSetting("SSLServerCert")));
+                ctx.SetOutput("usesimpledirlist", settings.GetSetting("UseSimpleDirList"));
+                ctx.SetOutput("useprotwhenimplicit", settings.GetSetting("UseProtWhenImplicit"));
+                ctx.SetOutput("usecleardatachannel", settings.GetSetting("UseClearDataChannel"));
+                ctx.SetOutput("useclearchannel", settings.GetSetting("UseClearChannel"));
+                ctx.SetOutput("useoldauthssl", settings.GetSetting(""));
+                ctx.SetOutput("useepsv", settings.GetSetting("UseEPSV"));
+                ctx.SetOutput("useremotehostaddressforpassive", settings.GetSetting("UseRemoteHostAddressForPassive"));
+                ctx.SetOutput("reusesslsessionindi", settings.GetSetting("ReuseSSLSessionInDI"));
+                ctx.SetOutput("active", settings.GetSetting("Active"));
+                ctx.SetOutput("portrange", settings.GetSetting("PortRange"));
+                ctx.SetOutput("activemodeportaddress", settings.GetSetting("ActiveModePORTAddress"));
+                ctx.SetOutput("usefswitch", settings.GetSetting("UseFSwitch"));
+                ctx.SetOutput("uploadsingletransmission", settings.GetSetting("UploadSingleTransmission"));
+                ctx.SetOutput("reusepisslsessionindi", settings.GetSetting("ReusePISSLSessionInDI"));
+                ctx.SetOutput("authmode", settings.GetSetting("AuthMode"));
 
 				//sftp properties
-				ctx.SetOutput("sshclientcert", As2Helpers.ResolveCertificate(Path, settings.Get("SSHClientCert")));
-                ctx.SetOutput("sshclientcertpassword", settings.Get("SSHClientCertPassword"));
-                ctx.SetOutput("serverhostkey", As2Helpers.ResolveCertificate(Path, settings.Get("ServerHostKey")));
-                ctx.SetOutput("sshmacalgorithms", settings.Get("SSHMacAlgorithms"));
-                ctx.SetOutput("sshencryptionalgorithms", settings.Get("SSHEncryptionAlgorithms"));
-                ctx.SetOutput("deletelocaldirectories", settings.Get("DeleteLocalDirectories"));
-                ctx.SetOutput("logsshpackets", settings.Get("LogSSHPackets"));
+				ctx.SetOutput("sshclientcert", As2Helpers.ResolveCertificate(Path, settings.GetSetting("SSHClientCert")));
+                ctx.SetOutput("sshclientcertpassword", settings.GetSetting("SSHClientCertPassword"));
+                ctx.SetOutput("serverhostkey", As2Helpers.ResolveCertificate(Path, settings.GetSetting("ServerHostKey")));
+                ctx.SetOutput("sshmacalgorithms", settings.GetSetting("SSHMacAlgorithms"));
+                ctx.SetOutput("sshencryptionalgorithms", settings.GetSetting("SSHEncryptionAlgorithms"));
+                ctx.SetOutput("deletelocaldirectories", settings.GetSetting("DeleteLocalDirectories"));
+                ctx.SetOutput("logsshpackets", settings.GetSetting("LogSSHPackets"));
 
 				//oftp properties
-				ctx.SetOutput("alternatessidcode", settings.Get("AlternateSSIDCode"));
-				ctx.SetOutput("alternatesfidcode", settings.Get("AlternateSFIDCode"));
-				ctx.SetOutput("alternatepassword", settings.Get("AlternatePassword"));
+				ctx.SetOutput("alternatessidcode", settings.GetSetting("AlternateSSIDCode"));
+				ctx.SetOutput("alternatesfidcode", settings.GetSetting("AlternateSFIDCode"));
+				ctx.SetOutput("alternatepassword", settings.GetSetting("AlternatePassword"));
 				
-				ctx.SetOutput("serverssidcode", settings.Get("ServerSSIDCode"));
-				ctx.SetOutput("serversfidcode", settings.Get("ServerSFIDCode"));
-				ctx.SetOutput("serverpassword", settings.Get("ServerPassword"));
-				ctx.SetOutput("oftpversion", settings.Get("OFTPVersion"));
-				ctx.SetOutput("usessl", settings.Get("UseSSL"));
-				ctx.SetOutput("secureauthentication", settings.Get("SecureAuthentication"));
-				ctx.SetOutput("signedreceipt", settings.Get("SignedReceipt"));
-				ctx.SetOutput("virtualfileformat", settings.Get("VirtualFileFormat"));
-				ctx.SetOutput("serverdownloadfiles", settings.Get("ServerDownloadFiles"));
-				ctx.SetOutput("serveruploadfiles", settings.Get("ServerUploadFiles"));
-				ctx.SetOutput("authchallengecert", As2Helpers.ResolveCertificate(Path, settings.Get("AuthChallengeCert")));
-				ctx.SetOutput("authchallengecertmatchpattern", settings.Get("AuthChallengeCertMatchPattern"));
-				ctx.SetOutput("receiptsigncert", As2Helpers.ResolveCertificate(Path, settings.Get("ReceiptSignCert")));
-				ctx.SetOutput("receiptsigncertmatchpattern", settings.Get("ReceiptSignCertMatchPattern"));
-				ctx.SetOutput("rollovercert", As2Helpers.ResolveCertificate(Path, settings.Get("RolloverCert")));
-				ctx.SetOutput("rolloververifycert", As2Helpers.ResolveCertificate(Path, settings.Get("RolloverVerifyCert")));
+				ctx.SetOutput("serverssidcode", settings.GetSetting("ServerSSIDCode"));
+				ctx.SetOutput("serversfidcode", settings.GetSetting("ServerSFIDCode"));
+				ctx.SetOutput("serverpassword", settings.GetSetting("ServerPassword"));
+				ctx.SetOutput("oftpversion", settings.GetSetting("OFTPVersion"));
+				ctx.SetOutput("usessl", settings.GetSetting("UseSSL"));
+				ctx.SetOutput("secureauthentication", settings.GetSetting("SecureAuthentication"));
+				ctx.SetOutput("signedreceipt", settings.GetSetting("SignedReceipt"));
+				ctx.SetOutput("virtualfileformat", settings.GetSetting("VirtualFileFormat"));
+				ctx.SetOutput("serverdownloadfiles", settings.GetSetting("ServerDownloadFiles"));
+				ctx.SetOutput("serveruploadfiles", settings.GetSetting("ServerUploadFiles"));
+				ctx.SetOutput("authchallengecert", As2Helpers.ResolveCertificate(Path, settings.GetSetting("AuthChallengeCert")));
+				ctx.SetOutput("authchallengecertmatchpattern", settings.GetSetting("AuthChallengeCertMatchPattern"));
+				ctx.SetOutput("receiptsigncert", As2Helpers.ResolveCertificate(Path, settings.GetSetting("ReceiptSignCert")));
+				ctx.SetOutput("receiptsigncertmatchpattern", settings.GetSetting("ReceiptSignCertMatchPattern"));
+				ctx.SetOutput("rollovercert", As2Helpers.ResolveCertificate(Path, settings.GetSetting("RolloverCert")));
+				ctx.SetOutput("rolloververifycert", As2Helpers.ResolveCertificate(Path, settings.GetSetting("RolloverVerifyCert")));
 
-				ctx.SetOutput("routingpartner", settings.Get("RoutingPartner"));
-				ctx.SetOutput("maxrecordsize", settings.Get("MaxRecordSize"));
-                ctx.SetOutput("encryptionalgorithm", settings.Get("EncryptionAlgorithm"));
-				ctx.SetOutput("filedescriptionmap", settings.Get("FileDescriptionMap"));
-                ctx.SetOutput("virtualfilenamemap", settings.Get("VirtualFilenameMap")); 
+				ctx.SetOutput("routingpartner", settings.GetSetting("RoutingPartner"));
+				ctx.SetOutput("maxrecordsize", settings.GetSetting("MaxRecordSize"));
+                ctx.SetOutput("encryptionalgorithm", settings.GetSetting("EncryptionAlgorithm"));
+				ctx.SetOutput("filedescriptionmap", settings.GetSetting("FileDescriptionMap"));
+                ctx.SetOutput("virtualfilenamemap", settings.GetSetting("VirtualFilenameMap")); 
                 //OFTPConnector properties
-                ctx.SetOutput("enforceprotocolversion", settings.Get("EnforceProtocolVersion"));
-                ctx.SetOutput("connecttoreceive", settings.Get("ConnectToReceive"));
+                ctx.SetOutput("enforceprotocolversion", settings.GetSetting("EnforceProtocolVersion"));
+                ctx.SetOutput("connecttoreceive", settings.GetSetting("ConnectToReceive"));
 				
 
             }

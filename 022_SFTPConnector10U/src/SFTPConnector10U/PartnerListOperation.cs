@@ -42,9 +42,9 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
       string conn = ctx.GetInput("conn");
       string provider = ctx.GetInput("provider");
       if (updatecache || rebuildcache) {
-        DataFileHandle ftr = new DataFileHandle(this);
-        ftr.C(Path);
-        ftr.u();
+        ProfileManager ftr = new ProfileManager(this, this);
+        ftr.GetConfigValue(Path);
+        ftr.LoadAllPartners();
 
         // All cache writes share one transaction; commit is set only after the last partner is
         // written, so any exception ends the transaction without committing.
@@ -93,7 +93,7 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
           // row is created on first sight so its id can key the property rows.
           for (int i = 0; i < partnerNames.CountItems(); i++) {
             string key = (string)partnerNames.ValueAt(i);
-            ftr.l(key);
+            ftr.SetPartnerName(key);
             paramApp = ctx.CreateItem();
             paramApp.SetAttr("paramname", "group", 0);
             paramApp.SetAttr("paramvalue", StringJoiner2.K<string, string, string>(key, "'", "''", 680, 701), 0);
@@ -109,9 +109,9 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
             
             // A partner with no FriendlyName falls back to its own name, and one with no
             // PartnerType is reported as AS2.
-            string friendlyname = StringHelper.JL(ftr.i("FriendlyName"), (string)partnerNames.ValueAt(i));
-            string type = StringHelper.JL(ftr.i("PartnerType"), "AS2");
-            string automsend = ftr.i("AutomateSend");
+            string friendlyname = StringHelper.JL(ftr.GetSetting("FriendlyName"), (string)partnerNames.ValueAt(i));
+            string type = StringHelper.JL(ftr.GetSetting("PartnerType"), "AS2");
+            string automsend = ftr.GetSetting("AutomateSend");
 
             PropertyTable group = new PropertyTable();
             // The in-memory group is replaced rather than merged, so values from an earlier pass

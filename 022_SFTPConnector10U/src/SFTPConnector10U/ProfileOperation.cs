@@ -106,32 +106,32 @@ namespace SFTPConnector10U
     /// paths are resolved against it.
     /// </summary>
     private void WriteProfileOutputs(string dataDir, MelmeTro.RSBContext context) {
-      DataFileHandle l = new DataFileHandle((IDirectoryOps) this);
-      l.setDataDir(dataDir);
-      l.setProfile("self");
-      context.SetOutput("orgname", l.getConfigValue("Organization"));
-      context.SetOutput("email", l.getConfigValue("Email"));
+      ProfileManager l = new ProfileManager((IDirectoryOps) this, this);
+      l.GetConfigValue(dataDir);
+      l.SetPartnerName("self");
+      context.SetOutput("orgname", l.GetSetting("Organization"));
+      context.SetOutput("email", l.GetSetting("Email"));
       // The resolved data directory itself is echoed back, letting callers see which directory was
       // actually used.
       context.SetOutput("datadir", dataDir);
-      context.SetOutput("sendurl", l.getConfigValue("AutomatedSendUrl"));
-      context.SetOutput("certpfx", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("EncryptionCert")));
-      context.SetOutput("certpassword", l.getConfigValue("EncryptionCertPassword"));
-      context.SetOutput("encryptioncertsubject", l.getConfigValue("EncryptionCertSubject"));
-      context.SetOutput("publiccert", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("PublicCert")));
-      context.SetOutput("asyncmdnurl", l.getConfigValue("AsyncMDNUrl"));
-      context.SetOutput("asyncmdnsslurl", l.getConfigValue("AsyncMDNSSLUrl"));
-      context.SetOutput("recvurl", l.getConfigValue("ReceiveUrl"));
-      context.SetOutput("enablepublicprofile", l.getConfigValue("EnablePublicProfile"));
-      context.SetOutput("publicprofilebanner", l.getConfigValue("PublicProfileBanner"));
-      context.SetOutput("smtpserver", l.getConfigValue("SMTPServer"));
-      context.SetOutput("smtpuser", l.getConfigValue("SMTPUser"));
-      context.SetOutput("smtppassword", l.getConfigValue("SMTPPassword"));
-      context.SetOutput("isreliability", l.getConfigValue("IsReliability"));
+      context.SetOutput("sendurl", l.GetSetting("AutomatedSendUrl"));
+      context.SetOutput("certpfx", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("EncryptionCert")));
+      context.SetOutput("certpassword", l.GetSetting("EncryptionCertPassword"));
+      context.SetOutput("encryptioncertsubject", l.GetSetting("EncryptionCertSubject"));
+      context.SetOutput("publiccert", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("PublicCert")));
+      context.SetOutput("asyncmdnurl", l.GetSetting("AsyncMDNUrl"));
+      context.SetOutput("asyncmdnsslurl", l.GetSetting("AsyncMDNSSLUrl"));
+      context.SetOutput("recvurl", l.GetSetting("ReceiveUrl"));
+      context.SetOutput("enablepublicprofile", l.GetSetting("EnablePublicProfile"));
+      context.SetOutput("publicprofilebanner", l.GetSetting("PublicProfileBanner"));
+      context.SetOutput("smtpserver", l.GetSetting("SMTPServer"));
+      context.SetOutput("smtpuser", l.GetSetting("SMTPUser"));
+      context.SetOutput("smtppassword", l.GetSetting("SMTPPassword"));
+      context.SetOutput("isreliability", l.GetSetting("IsReliability"));
       headerValues = new PropertyTable();
       // Reading the profile fills headerValues as a side effect through the IDirectoryOps
       // callbacks on this instance, so the enumeration below only sees headers after this call.
-      l.loadConfig();
+      l.SyncSettings();
       int v = 0;
       // The header table must be created before loadConfig runs, because loadConfig reports
       // entries back through SetHeaderInput, which writes into this table; a null table there
@@ -148,56 +148,56 @@ namespace SFTPConnector10U
         v = v + 1;
       }
 
-      string m = l.getConfigValue("FirewallType");
+      string m = l.GetSetting("FirewallType");
       // The stored firewall type is a numeric code mapped to a name: 0 none, 1 tunnel, 2 socks4, 3
       // socks5, 4 http. Any other value, including empty, is passed through unchanged.
       if (CodeLengthEncoder.AreStringsEqual<string, string>("0", m, '\u01CD', 505)) m = "none"; else if (CodeLengthEncoder.AreStringsEqual<string, string>("1", m, '\u033C', 776)) m = "tunnel"; else if (CodeLengthEncoder.AreStringsEqual<string, string>("2", m, '\u0153', 359)) m = "socks4"; else if (CodeLengthEncoder.AreStringsEqual<string, string>("3", m, '\u035B', 879)) m = "socks5"; else if (CodeLengthEncoder.AreStringsEqual<string, string>("4", m, '\u02B0', 644)) m = "http";//None=0;Tunnel=1;Socks4=2;Socks5=3;Http=4;
       context.SetOutput("fwtype", m);
-      context.SetOutput("fwhost", l.getConfigValue("FirewallHost"));
-      context.SetOutput("fwport", l.getConfigValue("FirewallPort"));
-      context.SetOutput("fwuser", l.getConfigValue("FirewallUser"));
-      context.SetOutput("fwpassword", l.getConfigValue("FirewallPassword"));
-      string psType = l.getConfigValue("ProxyAuthScheme");//Basic=0;Digest=1;Proprietary=2;None=3;NTLM=4
+      context.SetOutput("fwhost", l.GetSetting("FirewallHost"));
+      context.SetOutput("fwport", l.GetSetting("FirewallPort"));
+      context.SetOutput("fwuser", l.GetSetting("FirewallUser"));
+      context.SetOutput("fwpassword", l.GetSetting("FirewallPassword"));
+      string psType = l.GetSetting("ProxyAuthScheme");//Basic=0;Digest=1;Proprietary=2;None=3;NTLM=4
       // The proxy auth scheme is mapped the same way: 0 basic, 1 digest, 2 proprietary, 3 none, 4
       // ntlm; unrecognised values are output as stored.
       if (CodeLengthEncoder.AreStringsEqual<string, string>("0", psType, '\u02FA', 718)) psType = "basic"; else if (CodeLengthEncoder.AreStringsEqual<string, string>("1", psType, '\u0379', 845)) psType = "digest"; else if (CodeLengthEncoder.AreStringsEqual<string, string>("2", psType, '\u00C3', 247)) psType = "proprietary"; else if (CodeLengthEncoder.AreStringsEqual<string, string>("3", psType, '\u030D', 825)) psType = "none"; else if (CodeLengthEncoder.AreStringsEqual<string, string>("4", psType, '\u027A', 590)) psType = "ntlm";
       context.SetOutput("pxauthscheme", psType);
-      context.SetOutput("allownonfipscompliantalgorithms", l.getConfigValue("AllowNonFIPSCompliantAlgorithms"));
-      context.SetOutput("useplatformsecurityapi", l.getConfigValue("UsePlatformSecurityAPI"));
-      context.SetOutput("insitudirectory", l.getConfigValue("InsituDirectory"));
-      context.SetOutput("extensionmap", l.getConfigValue("ExtensionMap"));
-      context.SetOutput("signnerpcreator", l.getConfigValue("SignNERPCreator"));
-      context.SetOutput("oftpserversecondport", l.getConfigValue("OFTPServerSecondPort"));
-      context.SetOutput("usemanagedsecurityapi", l.getConfigValue("UseManagedSecurityAPI"));
-      context.SetOutput("oftpserversslenabledciphersuites", l.getConfigValue("OFTPServerSSLEnabledCipherSuites"));
-      context.SetOutput("oftpdeleteonerror", l.getConfigValue("DeleteOnError"));
-      context.SetOutput("clientssidcode", l.getConfigValue("ClientSSIDCode"));
-      context.SetOutput("clientpassword", l.getConfigValue("ClientPassword"));
-      context.SetOutput("oftpserverport", l.getConfigValue("OFTPServerPort"));
-      context.SetOutput("usesslincoming", l.getConfigValue("UseSSLIncoming"));
-      context.SetOutput("oftpdecryptioncert", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("OFTPDecryptionCert")));
-      context.SetOutput("oftpdecryptioncertpassword", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("OFTPDecryptionCertPassword")));
-      context.SetOutput("oftpdecryptionpubliccert", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("OFTPDecryptionPublicCert")));
-      context.SetOutput("sslservercert", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("SSLServerCert")));
-      context.SetOutput("sslcertpassword", l.getConfigValue("SSLCertPassword"));
-      context.SetOutput("sslpubliccert", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("SSLPublicCert")));
-      context.SetOutput("authchallengepfx", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("AuthChallengePFX")));
-      context.SetOutput("authchallengepfxpassword", l.getConfigValue("AuthChallengePFXPassword"));
-      context.SetOutput("authchallengepubliccert", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("AuthChallengePublicCert")));
-      context.SetOutput("signpfx", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("SignPFX")));
-      context.SetOutput("signpfxpassword", l.getConfigValue("SignPFXPassword"));
-      context.SetOutput("signpubliccert", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("SignPublicCert")));
-      context.SetOutput("receiptsignpfx", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("ReceiptSignPFX")));
-      context.SetOutput("receiptsignpfxpassword", l.getConfigValue("ReceiptSignPFXPassword"));
-      context.SetOutput("receiptsignpubliccert", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("ReceiptSignPublicCert")));
-      context.SetOutput("rolloverdecryptionpfx", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("RolloverDecryptionPFX")));
-      context.SetOutput("rolloverdecryptionpfxpassword", l.getConfigValue("RolloverDecryptionPFXPassword"));
-      context.SetOutput("rolloverdecryptionpubliccert", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("RolloverDecryptionPublicCert")));
-      context.SetOutput("verifycerts", As2Helpers.ResolveCertificate(dataDir, l.getConfigValue("VerifyCerts")));
-      context.SetOutput("certtslfile", l.getConfigValue("CertTSLFile"));
-      context.SetOutput("systemlogpath", l.getConfigValue("SystemLogPath"));
-      context.SetOutput("enablelogging", l.getConfigValue("EnableLogging"));
-      context.SetOutput("receviedfilenameformat", l.getConfigValue("ReceviedFileNameFormat"));
+      context.SetOutput("allownonfipscompliantalgorithms", l.GetSetting("AllowNonFIPSCompliantAlgorithms"));
+      context.SetOutput("useplatformsecurityapi", l.GetSetting("UsePlatformSecurityAPI"));
+      context.SetOutput("insitudirectory", l.GetSetting("InsituDirectory"));
+      context.SetOutput("extensionmap", l.GetSetting("ExtensionMap"));
+      context.SetOutput("signnerpcreator", l.GetSetting("SignNERPCreator"));
+      context.SetOutput("oftpserversecondport", l.GetSetting("OFTPServerSecondPort"));
+      context.SetOutput("usemanagedsecurityapi", l.GetSetting("UseManagedSecurityAPI"));
+      context.SetOutput("oftpserversslenabledciphersuites", l.GetSetting("OFTPServerSSLEnabledCipherSuites"));
+      context.SetOutput("oftpdeleteonerror", l.GetSetting("DeleteOnError"));
+      context.SetOutput("clientssidcode", l.GetSetting("ClientSSIDCode"));
+      context.SetOutput("clientpassword", l.GetSetting("ClientPassword"));
+      context.SetOutput("oftpserverport", l.GetSetting("OFTPServerPort"));
+      context.SetOutput("usesslincoming", l.GetSetting("UseSSLIncoming"));
+      context.SetOutput("oftpdecryptioncert", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("OFTPDecryptionCert")));
+      context.SetOutput("oftpdecryptioncertpassword", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("OFTPDecryptionCertPassword")));
+      context.SetOutput("oftpdecryptionpubliccert", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("OFTPDecryptionPublicCert")));
+      context.SetOutput("sslservercert", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("SSLServerCert")));
+      context.SetOutput("sslcertpassword", l.GetSetting("SSLCertPassword"));
+      context.SetOutput("sslpubliccert", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("SSLPublicCert")));
+      context.SetOutput("authchallengepfx", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("AuthChallengePFX")));
+      context.SetOutput("authchallengepfxpassword", l.GetSetting("AuthChallengePFXPassword"));
+      context.SetOutput("authchallengepubliccert", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("AuthChallengePublicCert")));
+      context.SetOutput("signpfx", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("SignPFX")));
+      context.SetOutput("signpfxpassword", l.GetSetting("SignPFXPassword"));
+      context.SetOutput("signpubliccert", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("SignPublicCert")));
+      context.SetOutput("receiptsignpfx", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("ReceiptSignPFX")));
+      context.SetOutput("receiptsignpfxpassword", l.GetSetting("ReceiptSignPFXPassword"));
+      context.SetOutput("receiptsignpubliccert", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("ReceiptSignPublicCert")));
+      context.SetOutput("rolloverdecryptionpfx", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("RolloverDecryptionPFX")));
+      context.SetOutput("rolloverdecryptionpfxpassword", l.GetSetting("RolloverDecryptionPFXPassword"));
+      context.SetOutput("rolloverdecryptionpubliccert", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("RolloverDecryptionPublicCert")));
+      context.SetOutput("verifycerts", As2Helpers.ResolveCertificate(dataDir, l.GetSetting("VerifyCerts")));
+      context.SetOutput("certtslfile", l.GetSetting("CertTSLFile"));
+      context.SetOutput("systemlogpath", l.GetSetting("SystemLogPath"));
+      context.SetOutput("enablelogging", l.GetSetting("EnableLogging"));
+      context.SetOutput("receviedfilenameformat", l.GetSetting("ReceviedFileNameFormat"));
 
     }
     #endregion

@@ -13,9 +13,31 @@ namespace SFTPConnector10U
 
 		internal SftpException2(int code, string message) : this(null, code, message) {}
 
+		internal SftpException2(string message) : this(0, message) {}
+
+		/// <summary>
+		/// The code comes from the cause: its own for a coded error, the native one of a socket
+		/// error, else 700.
+		/// </summary>
+		internal SftpException2(Exception inner, string message) : this(inner, CodeOf(inner), message) {}
+
+		/// <summary>
+		/// A coded cause lends its message; any other is reported as "System error: " and its text.
+		/// </summary>
+		internal SftpException2(Exception inner) : this(inner, inner is SftpException2 ? inner.Message : "System error: " + inner.Message) {}
+
 		internal SftpException2(Exception inner, int code, string message) : base(message, inner)
 		{
 			this.code = code;
+		}
+
+		private static int CodeOf(Exception e)
+		{
+			if (e is SftpException2)
+				return ((SftpException2)e).code;
+			if (e is System.Net.Sockets.SocketException)
+				return ((System.Net.Sockets.SocketException)e).ErrorCode;
+			return 700;
 		}
 
 		internal int a() { return code; }
