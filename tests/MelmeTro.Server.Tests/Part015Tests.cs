@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Web;
+using MelmeTro.BeldeVio;
 using MelmeTro.Shared;
 using SyleNia;
 using Xunit;
@@ -86,6 +88,25 @@ namespace MelmeTro.Server.Tests
             finally
             {
                 Directory.Delete(dir, true);
+            }
+        }
+            [Fact]
+        public void AuthenticateUserSetsTheRequestUserAndRefusesABlankPassword()
+        {
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(TextWriter.Null));
+            try
+            {
+                new AuthenticateUser().Exec(new FakeContext(new FakeItem("username", "alice", "password", "secret")));
+                Assert.Equal("alice", HttpContext.Current.User.Identity.Name);
+                Assert.Equal("Basic", HttpContext.Current.User.Identity.AuthenticationType);
+
+                HttpContext.Current.User = null;
+                Assert.Throws<RSBException>(() => new AuthenticateUser().Exec(new FakeContext(new FakeItem("username", "alice", "password", ""))));
+                Assert.Null(HttpContext.Current.User);
+            }
+            finally
+            {
+                HttpContext.Current = null;
             }
         }
     }
