@@ -926,10 +926,10 @@ namespace SyleNia {
 		}
 
 
-		void IFileOperations.K(byte[] certEncoded, string subject, string issuer, string serialNumber, int trustStatus, int trustInfo) {
+		void IFileOperations.LogEntry(byte[] certEncoded, string subject, string issuer, string serialNumber, int trustStatus, int trustInfo) {
 		}
 
-		void IFileOperations.O(byte[] certEncoded, string subject, string issuer, string serialNumber, bool hasPrivateKey) {
+		void IFileOperations.LogEntryWithFlag(byte[] certEncoded, string subject, string issuer, string serialNumber, bool hasPrivateKey) {
 			// In private key mode, entries without a private key are dropped. In basic mode every
 			// entry is kept.
 			if (!privateKeyMode || hasPrivateKey) {
@@ -940,13 +940,13 @@ namespace SyleNia {
 			}
 		}
 
-		void IFileOperations.M(string keyContainer, int keyType, string algorithmId, int keyLength) {
+		void IFileOperations.LogMessage(string keyContainer, int keyType, string algorithmId, int keyLength) {
 		}
 
-		void IFileOperations.U(int errorCode, string description) {
+		void IFileOperations.OnStatus(int errorCode, string description) {
 		}
 
-		void IFileOperations.Ci(string storeName) {
+		void IFileOperations.OnText(string storeName) {
 			this.storeNames.Add(storeName);
 		}
 

@@ -688,7 +688,7 @@ namespace SyleNia {
 
         internal void LogEntry(byte[] encoded, string name, string thumbprint, string issuer, int errorStatus, int infoStatus) {
             if (Reader != null) {
-                Reader.K(encoded, name, thumbprint, issuer, errorStatus, infoStatus);
+                Reader.LogEntry(encoded, name, thumbprint, issuer, errorStatus, infoStatus);
             }
             StringWriter writer = record.Writer;
             string format = "{0}\t{1}\t{2}\t{3:x}\t{4:x}";
@@ -703,7 +703,7 @@ namespace SyleNia {
 
         internal void LogEntryWithFlag(byte[] encoded, string name, string thumbprint, string issuer, bool flag) {
             if (Reader != null) {
-                Reader.O(encoded, name, thumbprint, issuer, flag);
+                Reader.LogEntryWithFlag(encoded, name, thumbprint, issuer, flag);
             }
             StringWriter writer = record.Writer;
             string format = "{0}\t{1}\t{2}\t{3}";
@@ -717,7 +717,7 @@ namespace SyleNia {
 
         internal void LogMessage(string container, int keySpec, string algorithm, int keyLength) {
             if (Reader != null) {
-                Reader.M(container, keySpec, algorithm, keyLength);
+                Reader.LogMessage(container, keySpec, algorithm, keyLength);
             }
             StringWriter writer = record.Writer;
             string format = "{0}\t{1}\t{2}\t{3}";
@@ -731,13 +731,13 @@ namespace SyleNia {
 
         public override void OnStatus(int code, string message) {
             if (Reader != null) {
-                Reader.U(code, message);
+                Reader.OnStatus(code, message);
             }
         }
 
         internal void WriteLog(string text) {
             if (Reader != null) {
-                Reader.Ci(text);
+                Reader.OnText(text);
             }
             WrapperCodec.WriteLineTo<string, TextWriter>(record.Writer, text, 141, 144);
         }
