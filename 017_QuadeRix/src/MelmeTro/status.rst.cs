@@ -54,6 +54,13 @@ namespace MelmeTro {
       return r;
     }
 
+    /// <summary>
+    /// The local machine's host name; the two arguments are ignored.
+    /// </summary>
+    internal static string BuildHostToken(int seed, int check) {
+      return System.Net.Dns.GetHostName();
+    }
+
     public void ExecRSB(ScriptContext ctxi) {
       ApplyContext(this, ctxi);
     }

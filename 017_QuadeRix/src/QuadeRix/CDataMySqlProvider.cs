@@ -7,6 +7,12 @@ namespace QuadeRix
     {
         public const string CDataAssemblyName = "System.Data.CData.MySQL";
 
+        /// <summary>A text value held for its owner (a file pattern, a link, a hash name).</summary>
+        internal sealed class ProviderInfo
+        {
+            internal string Value;
+        }
+
         public CDataMySqlProvider()
         {
         }

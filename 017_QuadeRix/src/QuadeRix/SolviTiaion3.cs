@@ -3574,5 +3574,13 @@ namespace QuadeRix {
                 context.Target.OnChunk(code, position, length, data);
             }
         }
+        
+        /// <summary>
+        /// Sets table[key] to value, replacing an entry of the same key; the last two arguments
+        /// are ignored.
+        /// </summary>
+        internal static void PutEntry<T0, T1, T2>(T0 table, T1 key, T2 value, int seed, int check) where T0 : Hashtable {
+            table[key] = value;
+        }
     }
 }

@@ -348,7 +348,7 @@ namespace QuadeRix
 	{
 		sealed internal class TokenState
 		{
-			internal lRS savedIndex;
+			internal DynamicBlock savedIndex;
 		}
 		#region Fields
 		private int currentPosition;

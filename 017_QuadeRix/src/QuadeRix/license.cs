@@ -10,7 +10,6 @@ using MelmeTro;
 using MelmeTro.ExcelportOps;
 using MelmeTro.includes;
 using MelmeTro.BeldeVio;
-using MelmeTro.BeldeVio.Scpinference;
 using MelmeTro.ScpportOps;
 using MelmeTro.src;
 

@@ -87,7 +87,7 @@ namespace nsoftware.Sys.Internal.Public
 	/// holds, and the three values.
 	/// </summary>
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	internal sealed class RASCREDENTIALS : RasBase
+	internal class RASCREDENTIALS : RasBase
 	{
 		internal static int posMask = 4;
 		internal static int posUserName = 8;
