@@ -19,7 +19,7 @@ namespace App.Data.Sql
         {
             expression.Accept(this);
             CommandNode[] result;
-            result = new[] { CommandNode.Create(statement) };
+            result = new[] { CommandNode.FromStatement(statement) };
             return result;
         }
 
@@ -53,9 +53,9 @@ namespace App.Data.Sql
                         // A defining query is accepted only when it is a plain select with no
                         // where, group by or order by; then only its table is kept.
                         CommandNode parsed = CommandNode.Parse(definingQuery);
-                        if (parsed.GetSelectStatement() != null)
+                        if (parsed.GetSelect() != null)
                         {
-                            SelectStatement2 values = parsed.GetSelectStatement();
+                            SelectStatement2 values = parsed.GetSelect();
                             if (values.WhereCriteria == null && values.GroupByColumns.CountItems() == 0 && values.OrderByItems.CountItems() == 0)
                             {
                                 statement.Prefix = values.Prefix;
@@ -193,7 +193,7 @@ namespace App.Data.Sql
                     Assignment tuple = items.Current;
                     if (tuple.Name.ToLower() == name.ToLower())
                     {
-                        return tuple.Value;
+                        return tuple.Kind == ItemKind.Constant ? tuple.Value.Text : tuple.Name;
                     }
                 }
             }

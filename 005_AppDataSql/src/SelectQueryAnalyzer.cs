@@ -54,9 +54,9 @@ namespace App.Data.Sql
                             // A defining query is reduced to its table name only when it is a bare
                             // select with no criteria, joins or ordering. A query with a WHERE
                             // clause, for example, is rejected.
-                            if (select.Criteria == null && select.Joins.Count() == 0 && select.OrderBy.Count() == 0)
+                            if (select.WhereCriteria == null && select.GroupByColumns.CountItems() == 0 && select.OrderByItems.CountItems() == 0)
                             {
-                                this.tableName = select.TableName;
+                                this.tableName = select.Prefix;
                                 return;
                             }
                         }

@@ -71,7 +71,7 @@ namespace App.Data.Sql
                 {
                     throw new System.NotSupportedException("SQL Generation for " + tree + " statements not supported yet");
                 }
-                string sql = CommandNode.JoinSql(nodes);
+                string sql = CommandNode.JoinStatements(nodes);
                 Trace.WriteLine(sql);
                 result = sql;
             }
@@ -110,13 +110,13 @@ namespace App.Data.Sql
             catch (System.Exception)
             {
                 string memoryQueryComment = " /*EntityFramework Load MemoryQuery*/";
-                QueryShapeVisitor shape = new QueryShapeVisitor();
-                shape.Analyze(((System.Data.Common.CommandTrees.DbQueryCommandTree)tree).Query);
+                SelectQueryAnalyzer shape = new SelectQueryAnalyzer();
+                shape.TraverseExpression(((System.Data.Common.CommandTrees.DbQueryCommandTree)tree).Query);
                 string @text = GenerateFallbackSql(tree, out commandType);
                 // Replaces the boolean placeholder literals in the generic SQL with 1 and 0.
                 text = text.Replace("'__1_true__'", "1").Replace("'__0_false__'", "0");
                 StringBuilder @stringBuilder = new StringBuilder();
-                bool isAggregate = shape.IsAggregate;
+                bool isAggregate = shape.hasCountAggregate;
                 if (isAggregate)
                 {
                     // For an aggregate, only the select list before the first "FROM" is kept. If
@@ -143,16 +143,16 @@ namespace App.Data.Sql
                 // Non-aggregate queries, and aggregates without "[GroupBy1]", load the table rows,
                 // filtered by the shape's criteria when there are any.
                 LoadStatement loadStatement = new LoadStatement();
-                @stringBuilder.Append("SELECT * FROM [").Append(shape.TableName).Append("] ");
-                bool hasCriteria = shape.Criteria != null;
+                @stringBuilder.Append("SELECT * FROM [").Append(shape.tableName).Append("] ");
+                bool hasCriteria = shape.predicate != null;
                 if (hasCriteria)
                 {
                     @stringBuilder.Append("WHERE ");
-                    shape.Criteria.AppendSql(@stringBuilder, NameFormatter.Default);
+                    shape.predicate.WriteTo(@stringBuilder, NameFormatter.Default);
                 }
                 // The trailing comment marks this command text as an in-memory load.
                 loadStatement.CommandText = @stringBuilder.ToString() + memoryQueryComment;
-                MemoryQueryStatement memoryStatement = new MemoryQueryStatement(shape.TableName, @text);
+                MemoryQueryStatement memoryStatement = new MemoryQueryStatement(shape.tableName, @text);
                 nodes = new CommandNode[]
                 {
                     CommandNode.FromStatement(loadStatement),
