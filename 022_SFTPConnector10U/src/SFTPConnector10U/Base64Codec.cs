@@ -105,7 +105,7 @@ namespace SFTPConnector10U
             InitializeTables();
         }
 
-        protected internal override string ApplySetting(ConfigEntry setting)
+        protected internal override string ApplyConfig(ConfigEntry setting)
         {
             if (setting.u("MaxFileSize"))
             {
@@ -181,7 +181,7 @@ namespace SFTPConnector10U
             }
             else
             {
-                return base.ApplySetting(setting);
+                return base.ApplyConfig(setting);
             }
             return "";
         }

@@ -27,7 +27,7 @@ namespace SFTPConnector10U
             });
         }
 
-        bool IPathProvider.IsSupported()
+        bool IPathProvider.IsAvailable()
         {
             return true;
         }

@@ -198,7 +198,7 @@ namespace SFTPConnector10U
 		/// The connection is closed before the transport and any kept SSL credentials are disposed.
 		/// Close errors are ignored so disposal still runs.
 		/// </summary>
-		public override void OnCancel(bool z)
+		public override void DisposeResources(bool z)
 		{
 			if (z && !((SftpConnectionBase)this).IsDisposed)
 			{
@@ -218,14 +218,14 @@ namespace SFTPConnector10U
 			{
 				((IDisposable)sslCredentials).Dispose();
 			}
-			base.OnCancel(z);
+			base.DisposeResources(z);
 		}
 
 		/// <summary>
 		/// Handles one named setting. If V() is true, the current value is returned as text;
 		/// otherwise the value is applied and "" is returned. Unknown names go to the base class.
 		/// </summary>
-		protected internal override string ApplySetting(ConfigEntry z)
+		protected internal override string ApplyConfig(ConfigEntry z)
 		{
 			if (z.u("Domain"))
 			{
@@ -729,7 +729,7 @@ namespace SFTPConnector10U
 			}
 			else
 			{
-				return base.ApplySetting(z);
+				return base.ApplyConfig(z);
 			}
 			return "";
 		}
@@ -2424,7 +2424,7 @@ namespace SFTPConnector10U
 								if (num3 != 407)
 								{
 									Connect(false, false);
-									OnError(118, text);
+									WriteValue(118, text);
 									string text5 = "Firewall error: " + num3 + " " + text3;
 									throw new SftpException2(118, text5);
 								}
@@ -2490,7 +2490,7 @@ namespace SFTPConnector10U
 							if (SocketChannelBase.ReadCharAt(text2, 0, 'ϋ', 925) != '2')
 							{
 								Connect(false, false);
-								OnError(118, state.Owner.GetEncodedText());
+								WriteValue(118, state.Owner.GetEncodedText());
 								string text7 = "Firewall error: " + text2 + " " + text3;
 								throw new SftpException2(118, text7);
 							}
@@ -2538,7 +2538,7 @@ namespace SFTPConnector10U
 								if (num3 != 407)
 								{
 									Connect(false, false);
-									OnError(118, text);
+									WriteValue(118, text);
 									string text5 = "Firewall error: " + num3 + " " + text3;
 									throw new SftpException2(118, text5);
 								}
@@ -2636,7 +2636,7 @@ namespace SFTPConnector10U
 							if (SocketChannelBase.ReadCharAt(text2, 0, 'í', 187) != '2')
 							{
 								Connect(false, false);
-								OnError(118, state.Owner.GetEncodedText());
+								WriteValue(118, state.Owner.GetEncodedText());
 								string text7 = "Firewall error: " + text2 + " " + text3;
 								throw new SftpException2(118, text7);
 							}
@@ -3845,7 +3845,7 @@ namespace SFTPConnector10U
 			}
 		}
 
-		public override void OnError(int a, string b)
+		public override void WriteValue(int a, string b)
 		{
 			if (state.Network != null)
 			{

@@ -500,7 +500,7 @@ public abstract class ConnectorBase : RSBCallback {
     return (string) this.properties.GetValue(SetOfAttributeEntries.ReadEnvironmentVariable(name, 935, 979));
   }
 
-  public override void FireItem(RSBItem item)
+  public void FireItem(RSBItem item)
   {
     this.OnItem(item);
     // The flag is set only after properties exist, which is always the case after the constructor.

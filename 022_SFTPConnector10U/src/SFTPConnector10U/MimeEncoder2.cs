@@ -128,7 +128,7 @@ namespace SFTPConnector10U
         /// Reads or writes one named setting; getters return the value as text, setters return an
         /// empty string, and unknown names go to the base class.
         /// </summary>
-        protected internal override string ApplySetting(ConfigEntry d)
+        protected internal override string ApplyConfig(ConfigEntry d)
         {
             if (d.EQ("TempFilePath"))
             {
@@ -204,7 +204,7 @@ namespace SFTPConnector10U
                 }
                 SetSanitizeFilename(d.CastBoolean());
             } else {
-                return base.ApplySetting(d);
+                return base.ApplyConfig(d);
             }
             return "";
         }

@@ -821,11 +821,6 @@ namespace SFTPConnector10U
 		}
 	}
 
-	internal sealed class EncodedValue
-	{
-		internal byte[] Bytes;
-	}
-
 	internal class TextSearchHelper : AsnElement
 	{
 		public TextSearchHelper()

@@ -3,7 +3,7 @@ using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
-using nsoftware.Sys.Internal.Public.CDNSAPIDLL;
+using static nsoftware.Sys.Internal.Public.CDNSAPIDLL;
 
 namespace SFTPConnector10U {
 

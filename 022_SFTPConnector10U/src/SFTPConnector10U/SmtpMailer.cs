@@ -82,7 +82,7 @@ namespace SFTPConnector10U {
       base.OnStateChanged(index);
     }
 
-    protected internal override string ApplySetting(ConfigEntry e) {
+    protected internal override string ApplyConfig(ConfigEntry e) {
       if (e.Is("KeepQueue")) {
         if (e.IsGet())
           return RandomSource.JoinValues<object, object>("", (object) this.keepQueue, 'ˑ', 648);
@@ -133,7 +133,7 @@ namespace SFTPConnector10U {
         this.MessageIdAlgorithm = e.GetString();
       } else {
         if (!e.Is("SendRSET"))
-          return base.ApplySetting(e);
+          return base.ApplyConfig(e);
         if (e.IsGet())
           return this.SendReset.ToString();
         this.SendReset = e.GetBool();
@@ -668,7 +668,7 @@ namespace SFTPConnector10U {
       this.sink.Close(index);
     }
 
-    public override void OnError(int event_id, string pass) {
+    public override void WriteValue(int event_id, string pass) {
       if (this.sink == null)
         return;
       this.sink.Notify(event_id, pass);

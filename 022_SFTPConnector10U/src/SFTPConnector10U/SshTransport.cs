@@ -435,7 +435,7 @@ namespace SFTPConnector10U
             RemoteVersion = value;
         }
 
-        protected internal override string ApplySetting(ConfigEntry entry)
+        protected internal override string ApplyConfig(ConfigEntry entry)
         {
             if (entry.IsNamed("X"))
             {
@@ -615,7 +615,7 @@ namespace SFTPConnector10U
             }
             else
             {
-                return base.ApplySetting(entry);
+                return base.ApplyConfig(entry);
             }
             return "";
         }

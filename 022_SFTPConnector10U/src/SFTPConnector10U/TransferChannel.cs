@@ -687,7 +687,7 @@ namespace SFTPConnector10U
 			}
 		}
 
-		public override void OnError(int code, string message)
+		public override void WriteValue(int code, string message)
 		{
 		}
 
