@@ -108,5 +108,19 @@ namespace MelmeTro.Server.Tests
             Run(sql, new Dictionary<string, object> { { "name", "Cid" } });
             Assert.Equal("Cid", Run("SELECT name FROM people WHERE id = 3", null));
         }
+
+        [Fact]
+        public void UpdateAndDeleteTreesGiveStatementsWhosePredicateSqliteApplies()
+        {
+            DbExpressionBinding target = people.Scan().BindAs("target");
+            DbExpression isBob = target.Variable.Property("id").Equal(DbExpression.FromInt32(2));
+            var setClauses = new List<DbModificationClause> { Tree<DbSetClause>(target.Variable.Property("name"), DbExpression.FromString("Bea")) };
+            string update = Generate(Tree<DbUpdateCommandTree>(workspace, DataSpace.SSpace, target, isBob, setClauses.AsReadOnly(), null));
+            Run(update, null);
+            Assert.Equal("Bea", Run("SELECT name FROM people WHERE id = 2", null));
+            string delete = Generate(Tree<DbDeleteCommandTree>(workspace, DataSpace.SSpace, target, isBob));
+            Run(delete, null);
+            Assert.Equal(1L, Run("SELECT COUNT(*) FROM people", null));
+        }
     }
 }
