@@ -105,7 +105,7 @@ namespace App.Data.Sql
                 Assignment entry = null;
                 if (property != null)
                 {
-                    entry = new Assignment(memberInfo[i].Name, property.Property.Name);
+                    entry = new Assignment(property.Property.Name, memberInfo[i].Name);
                 }
                 else
                 {
@@ -115,7 +115,7 @@ namespace App.Data.Sql
                         // A constant becomes a column assignment that is then renamed to the
                         // projected property name.
                         entry = SqlGenerator.ToSqlColumn(constant);
-                        entry.Name = memberInfo[i].Name;
+                        entry.Alias = memberInfo[i].Name;
                     }
                     else
                     {
@@ -191,7 +191,7 @@ namespace App.Data.Sql
                 while (items.MoveNext())
                 {
                     Assignment tuple = items.Current;
-                    if (tuple.Name.ToLower() == name.ToLower())
+                    if (tuple.Alias.ToLower() == name.ToLower())
                     {
                         return tuple.Kind == ItemKind.Constant ? tuple.Value.Text : tuple.Name;
                     }

@@ -263,9 +263,9 @@ namespace App.Data.Sql
                 }
                 else
                 {
-                    // Each incoming item claims the first existing item whose Name or Alias
-                    // matches its Alias, or a constant whose Name matches its Name, ignoring case.
-                    // The claimed existing item takes the incoming Name, except in the constant
+                    // Each incoming item claims the first existing item whose Alias or Name
+                    // matches its Name, or a constant whose Alias matches its Alias, ignoring case.
+                    // The claimed existing item takes the incoming Alias, except in the constant
                     // case, and is added to the result. An incoming item with no match is added as
                     // it is.
                     List<Assignment> @list = new List<Assignment>();
@@ -277,10 +277,10 @@ namespace App.Data.Sql
                         for (int j = 0; j < existing.Count; j++)
                         {
                             Assignment existingItem = existing[j];
-                            bool nameMatchesAlias = invariantCultureIgnoreCase.Compare(existingItem.Name, incomingItem.Alias) == 0;
-                            if (nameMatchesAlias)
+                            bool aliasMatchesName = invariantCultureIgnoreCase.Compare(existingItem.Alias, incomingItem.Name) == 0;
+                            if (aliasMatchesName)
                             {
-                                existingItem.Name = incomingItem.Name;
+                                existingItem.Alias = incomingItem.Alias;
                                 @list.Add(existingItem);
                                 // Removing the matched item means a later incoming item cannot
                                 // claim it again. Existing items that nothing claims are dropped.
@@ -289,17 +289,17 @@ namespace App.Data.Sql
                                 flag = true;
                                 break;
                             }
-                            bool aliasMatchesAlias = invariantCultureIgnoreCase.Compare(existingItem.Alias, incomingItem.Alias) == 0;
-                            if (aliasMatchesAlias)
+                            bool nameMatchesName = invariantCultureIgnoreCase.Compare(existingItem.Name, incomingItem.Name) == 0;
+                            if (nameMatchesName)
                             {
-                                existingItem.Name = incomingItem.Name;
+                                existingItem.Alias = incomingItem.Alias;
                                 @list.Add(existingItem);
                                 existing.RemoveAt(j);
                                 flag = true;
                                 break;
                             }
-                            bool constantMatchesName = existingItem.Kind == ItemKind.Constant && invariantCultureIgnoreCase.Compare(existingItem.Name, incomingItem.Name) == 0;
-                            if (constantMatchesName)
+                            bool constantMatchesAlias = existingItem.Kind == ItemKind.Constant && invariantCultureIgnoreCase.Compare(existingItem.Alias, incomingItem.Alias) == 0;
+                            if (constantMatchesAlias)
                             {
                                 @list.Add(existingItem);
                                 existing.RemoveAt(j);

@@ -87,9 +87,21 @@ namespace MelmeTro.Server.Tests
             DbExpressionBinding binding = people.Scan().BindAs("p");
             DbExpression filter = binding.Filter(binding.Variable.Property("id").Equal(DbExpression.FromInt32(2)));
             DbExpressionBinding filtered = filter.BindAs("f");
-            DbExpression projection = filtered.Project(DbExpressionBuilder.NewRow(new[] { new KeyValuePair<string, DbExpression>("name", filtered.Variable.Property("name")) }));
+            DbExpression projection = filtered.Project(DbExpressionBuilder.NewRow(new[] { new KeyValuePair<string, DbExpression>("n", filtered.Variable.Property("name")) }));
             string sql = Generate(Tree<DbQueryCommandTree>(workspace, DataSpace.SSpace, projection, false));
-            Assert.Equal("SELECT [name] FROM [people] WHERE ([id] = 2)", sql);
+            Assert.Equal("SELECT [name] AS [n] FROM [people] WHERE ([id] = 2)", sql);
+            Assert.Equal("Bob", Run(sql, null));
+        }
+
+        [Fact]
+        public void NestedProjectionsKeepTheSourceColumnUnderTheOuterName()
+        {
+            DbExpressionBinding binding = people.Scan().BindAs("p");
+            DbExpressionBinding sorted = binding.Sort(new[] { binding.Variable.Property("name").ToSortClauseDescending() }).BindAs("s");
+            DbExpressionBinding inner = sorted.Project(DbExpressionBuilder.NewRow(new[] { new KeyValuePair<string, DbExpression>("n", sorted.Variable.Property("name")), new KeyValuePair<string, DbExpression>("C1", DbExpression.FromInt32(7)) })).BindAs("i");
+            DbExpression outer = inner.Project(DbExpressionBuilder.NewRow(new[] { new KeyValuePair<string, DbExpression>("m", inner.Variable.Property("n")), new KeyValuePair<string, DbExpression>("C1", inner.Variable.Property("C1")) }));
+            string sql = Generate(Tree<DbQueryCommandTree>(workspace, DataSpace.SSpace, outer.Limit(DbExpression.FromInt32(1)), false));
+            Assert.Equal("SELECT [name] AS [m], 7 AS [C1] FROM [people] ORDER BY [name] DESC LIMIT 1", sql);
             Assert.Equal("Bob", Run(sql, null));
         }
 
