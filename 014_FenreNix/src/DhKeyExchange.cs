@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using FenreNix;
 
 internal abstract class DhKeyExchange {
 	protected DhKeyExchange() {

@@ -97,6 +97,33 @@ namespace FenreNix
 			Close();
 		}
 
+		// The names the codecs and archives call these by.
+		public int M() { return ReadByte(); }
+
+		public int u(byte[] buffer) { return Read(buffer, 0, buffer.Length); }
+
+		public int k(byte[] buffer, int offset, int length) { return Read(buffer, offset, length); }
+
+		public int q() { return Available(); }
+
+		public void R(byte[] buffer) { WriteAll(buffer); }
+
+		public void a(byte[] buffer, int offset, int length) { Write(buffer, offset, length); }
+
+		public void Y() { Flush(); }
+
+		public void n() { Close(); }
+
+		public Stream BaseStream { get { return o; } }
+
+		public object Inner { get { return o; } }
+
+		public bool CanSeek() { return o != null && o.CanSeek; }
+
+		public long GetPosition() { return o.Position; }
+
+		public long GetLength() { return o.Length; }
+
 		internal static char D<T0>(T0 text, int index, int key1, char key2) where T0 : class {
 			return ((string) (object) text)[index];
 		}

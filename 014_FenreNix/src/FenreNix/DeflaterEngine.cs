@@ -98,7 +98,7 @@ namespace FenreNix
             this.OutputStream.Start();
         }
 
-        public virtual void Finish()
+        public virtual void WriteCentralDirectory()
         {
             this.Deflater.EndStream();
             while (!this.Deflater.IsAtStart())
