@@ -101,6 +101,8 @@ namespace FenreNix
 			return new BigIntegerWrapper(x1.Sign < 0 ? x1 + m : x1);
 		}
 
+		public BigIntegerWrapper m(BigIntegerWrapper modulus) { return ModInverse(modulus); }
+
 		/// <summary>
 		/// The number of bits of the magnitude.
 		/// </summary>
@@ -110,6 +112,10 @@ namespace FenreNix
 			while (!v.IsZero) { v >>= 1; bits++; }
 			return bits;
 		}
+
+		public int BitLength { get { return h(); } }
+
+		public int GetNonSignBitCount() { return h(); }
 
 		public bool x(int certainty, Random random) {
 			return IsProbablePrime(value, certainty, random);

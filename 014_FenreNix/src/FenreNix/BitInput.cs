@@ -78,5 +78,13 @@ namespace FenreNix
 			start = offset;
 			end = offset + length;
 		}
+
+		internal static int NextInt<T0>(T0 random, int minValue, int maxValue, int key1, char key2) where T0 : System.Random {
+			return random.Next(minValue, maxValue);
+		}
+
+		internal static System.Text.StringBuilder a<T0, T1>(T1 builder, T0 text, int key1, int key2) where T0 : class where T1 : class {
+			return ((System.Text.StringBuilder) (object) builder).Append((string) (object) text);
+		}
 	}
 }

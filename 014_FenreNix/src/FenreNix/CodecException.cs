@@ -41,5 +41,13 @@ namespace FenreNix
 		internal static int m(FileVersionInfo info, char key1, int key2) {
 			return info.FilePrivatePart;
 		}
+
+		public string d() {
+			return Message;
+		}
+
+		public string GetDescription() {
+			return Message;
+		}
 	}
 }

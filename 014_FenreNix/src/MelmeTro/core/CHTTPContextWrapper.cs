@@ -20,6 +20,14 @@ namespace MelmeTro.core
 		private long bytesRead;
 		private bool closed;
 
+		internal static System.Security.Cryptography.ICryptoTransform j<T0>(T0 algorithm, byte[] key, byte[] iv, int key1, char key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm {
+			return algorithm.CreateDecryptor(key, iv);
+		}
+
+		internal static System.Security.Cryptography.ICryptoTransform CreateDecryptor<T0>(T0 algorithm, byte[] key, byte[] iv, int key1, char key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm {
+			return j(algorithm, key, iv, key1, key2);
+		}
+
 		public CHTTPContextWrapper(HttpListenerContext context, int authSchemes, string appName, bool requestClientCert) {
 			this.context = context;
 			this.request = context.Request;
