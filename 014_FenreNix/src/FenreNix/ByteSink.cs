@@ -108,6 +108,8 @@ namespace FenreNix
 
 		public void R(byte[] buffer) { WriteAll(buffer); }
 
+		public void R(int value) { WriteByte(value); }
+
 		public void a(byte[] buffer, int offset, int length) { Write(buffer, offset, length); }
 
 		public void Y() { Flush(); }
