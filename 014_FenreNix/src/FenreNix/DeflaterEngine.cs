@@ -5,22 +5,22 @@ namespace FenreNix
 
     internal class DeflaterEngine
     {
-        protected internal ZipCryptoEngine Cipher;
-        protected internal CodecBase Deflater;
-        protected internal IBufferStream OutputStream;
+        protected internal ZipCryptoEngine ZipCrypto;
+        protected internal CodecBase Compressor;
+        protected internal IBufferStream Output;
         private byte[] workBuffer;
-        internal string Passphrase;
-        internal AesKeyDerivation Header;
-        internal TrackedArrayList Checksum;
-        internal ChecksumState Metadata;
+        internal string ArchiveComment;
+        internal AesKeyDerivation KeyDerivation;
+        internal TrackedArrayList WrittenEntries;
+        internal ChecksumState Crc;
 
         public DeflaterEngine(IBufferStream stm, CodecBase deflater)
         {
-            this.Cipher = null;
-            this.Deflater = null;
-            this.OutputStream = stm;
+            this.ZipCrypto = null;
+            this.Compressor = null;
+            this.Output = stm;
             this.workBuffer = new byte[4096];
-            this.Deflater = deflater;
+            this.Compressor = deflater;
         }
 
         public DeflaterEngine(IBufferStream stm) : this(stm, new PassThroughDeflater())
@@ -29,9 +29,9 @@ namespace FenreNix
 
         public void PassThroughByte(int codecType)
         {
-            if (this.Deflater is PassThroughDeflater)
+            if (this.Compressor is PassThroughDeflater)
             {
-                ((PassThroughDeflater) this.Deflater).t(codecType);
+                ((PassThroughDeflater) this.Compressor).t(codecType);
             }
         }
 
@@ -39,14 +39,14 @@ namespace FenreNix
         {
             // Each pass produces at most 4096 bytes, the size of the work buffer, and returns how
             // many it produced.
-            int num = this.Deflater.ProcessBytes(this.workBuffer, 0, this.workBuffer.Length);
+            int num = this.Compressor.ProcessBytes(this.workBuffer, 0, this.workBuffer.Length);
             EncryptAndWrite(this.workBuffer, num);
             return num;
         }
 
         public void EncryptAndWrite(byte[] buffer, int count)
         {
-            if (this.Cipher != null)
+            if (this.ZipCrypto != null)
             {
                 int index = 0;
                 while (index < count)
@@ -54,15 +54,15 @@ namespace FenreNix
                     // The keystream byte must be taken before UpdateKeys, and the keys advance on
                     // the plaintext byte, so these two calls cannot swap. The buffer is
                     // overwritten in place.
-                    byte num2 = (byte) (buffer[index] ^ this.Cipher.GetKeystreamByte());
-                    this.Cipher.UpdateKeys(buffer[index]);
+                    byte num2 = (byte) (buffer[index] ^ this.ZipCrypto.GetKeystreamByte());
+                    this.ZipCrypto.UpdateKeys(buffer[index]);
                     buffer[index] = num2;
                     index++;
                 }
             }
             if (count > 0)
             {
-                this.OutputStream.WriteSpan(buffer, 0, count);
+                this.Output.WriteSpan(buffer, 0, count);
             }
         }
 
@@ -73,12 +73,12 @@ namespace FenreNix
                 // Input goes to the deflater in slices of at most 1000 bytes, e.g. 2500 bytes go
                 // in as 1000, 1000 and 500.
                 int length = (count < 1000) ? count : 1000;
-                this.Deflater.SetInputRange(buffer, offset, length);
-                while (!this.Deflater.IsInputExhausted())
+                this.Compressor.SetInputRange(buffer, offset, length);
+                while (!this.Compressor.IsInputExhausted())
                 {
                     // A pass that produces no output while input is still pending would loop
                     // forever, so it raises an error instead.
-                    if (this.RawRead() <= 0 && !this.Deflater.IsInputExhausted())
+                    if (this.RawRead() <= 0 && !this.Compressor.IsInputExhausted())
                     {
                         throw new IOException("Failed to deflate input.");
                     }
@@ -90,57 +90,57 @@ namespace FenreNix
 
         public virtual void Flush()
         {
-            this.Deflater.BeginWriting();
-            while (!this.Deflater.IsFinishing())
+            this.Compressor.BeginWriting();
+            while (!this.Compressor.IsFinishing())
             {
                 this.RawRead();
             }
-            this.OutputStream.Start();
+            this.Output.Start();
         }
 
         public virtual void WriteCentralDirectory()
         {
-            this.Deflater.EndStream();
-            while (!this.Deflater.IsAtStart())
+            this.Compressor.EndStream();
+            while (!this.Compressor.IsAtStart())
             {
-                if (this.RawRead() <= 0 && !this.Deflater.IsAtStart())
+                if (this.RawRead() <= 0 && !this.Compressor.IsAtStart())
                 {
                     throw new CodecException(0xc7, "Unable to deflate all input.");
                 }
             }
             // Whatever the deflater still holds after draining is copied out and written without
             // going through the cipher.
-            int count = this.Deflater.FlushAndCopy(this.workBuffer, 0, this.workBuffer.Length);
+            int count = this.Compressor.FlushAndCopy(this.workBuffer, 0, this.workBuffer.Length);
             if (count > 0)
             {
-                this.OutputStream.WriteSpan(this.workBuffer, 0, count);
+                this.Output.WriteSpan(this.workBuffer, 0, count);
             }
-            this.OutputStream.Start();
+            this.Output.Start();
         }
 
         public virtual void Close()
         {
-            this.OutputStream.Stop();
+            this.Output.Stop();
         }
 
-        protected internal void WriteInt16(int v)
+        protected internal void WriteShort(int v)
         {
             // Low byte first, so 0x1234 goes out as 0x34 then 0x12.
-            this.OutputStream.SetTimeout((byte) v);
-            this.OutputStream.SetTimeout((byte) (v >> 8));
+            this.Output.SetTimeout((byte) v);
+            this.Output.SetTimeout((byte) (v >> 8));
         }
 
-        protected internal void WriteInt32(int i)
+        protected internal void WriteInt(int i)
         {
-            this.WriteInt16(i);
-            this.WriteInt16(i >> 0x10);
+            this.WriteShort(i);
+            this.WriteShort(i >> 0x10);
         }
 
-        protected internal void WriteInt64(long l)
+        protected internal void WriteLong(long l)
         {
             // Low 32 bits go before high 32 bits, keeping the whole value little-endian.
-            this.WriteInt32((int) l);
-            this.WriteInt32((int) (l >> 0x20));
+            this.WriteInt((int) l);
+            this.WriteInt((int) (l >> 0x20));
         }
 
         internal static string ObjectToString<T>(T o, char c2, int st)
