@@ -12,6 +12,15 @@ namespace FenreNix
 		protected internal string excludedFiles;
 		protected internal int excludedAttributes;
 		protected internal bool recurseSubdirectories;
+		// The names ZipArchive, the subclass, uses for the fields and checks below.
+		protected internal TrackedArrayList Entries { get { return entries; } set { entries = value; } }
+		protected internal bool[] Selected { get { return selected; } set { selected = value; } }
+		protected internal string ExcludedFiles { get { return excludedFiles; } set { excludedFiles = value; } }
+		protected internal bool IsDirectory(string path) { return isDirectory(path); }
+		protected internal bool IsSkipped(string filename, int index) { return verifyLocalFile(filename, index); }
+		protected internal bool IsFiltered(int index) { return filterEntry(index); }
+		protected internal bool MatchesPattern(string path, string filters, bool resolvePaths) { return matchesFilter(path, filters, resolvePaths); }
+		protected internal bool ExtractFile(string fileName, string entryName, ByteSink data, long modifiedTime, int index) { return extractFileEntry(fileName, entryName, data, modifiedTime, index); }
 		internal byte[] data;
 		internal bool hasData;
 		internal bool isValid;

@@ -23,6 +23,9 @@ namespace FenreNix
 		protected internal ZipArchiveFile archiveWriter;
 		protected internal string archiveComment;
 		internal bool markAsText;
+		internal string Password;
+		internal bool IgnoreVersion;
+		internal bool UseFileModifiedByte;
 		internal bool useTextEncoding;
 		internal bool streamingEncryption;
 		private int compressionMethod;
