@@ -185,4 +185,8 @@ internal abstract class DhKeyExchange {
 			SharedSecret = LocalValue.z(PublicValue, Prime);
 		}
 	}
+
+	internal static void q<T0>(T0 data, int index, int length, int key1, int key2) where T0 : class {
+		System.Array.Reverse((System.Array) (object) data, index, length);
+	}
 }

@@ -218,5 +218,13 @@ namespace FenreNix
                 throw new CodecException(202, "Error parsing long value \"" + this.prop.Name + "\": [" + this.value + "]");
             }
         }
+
+        internal static bool CheckExists<T0>(T0 info, char key1, char key2) where T0 : System.IO.FileSystemInfo {
+        	return info.Exists;
+        }
+
+        internal static System.Text.RegularExpressions.Match ReadMatch<T0>(T0 matches, int index, int key1, int key2) where T0 : System.Text.RegularExpressions.MatchCollection {
+        	return matches[index];
+        }
     }
 }

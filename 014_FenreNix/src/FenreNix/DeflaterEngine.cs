@@ -152,5 +152,13 @@ namespace FenreNix
         {
             return o.Address;
         }
+
+        internal static string E<T>(T o, char c2, int st) {
+        	return ObjectToString(o, c2, st);
+        }
+
+        internal static string ToText<T>(T o, char c2, int st) {
+        	return ObjectToString(o, c2, st);
+        }
     }
 }

@@ -277,6 +277,10 @@ namespace FenreNix {
             internal UsageHolder() {
             }
         }
+
+        internal static void U<T0, T1>(T0 source, T1 destination, int length, int key1, int key2) where T0 : class where T1 : class {
+        	System.Array.Copy((System.Array) (object) source, (System.Array) (object) destination, length);
+        }
     }
     internal sealed class SequenceBase : DigestPacket {
         public SequenceBase() {

@@ -398,6 +398,18 @@ namespace FenreNix {
             var data = ReadBytes((ReadInt32() + 7) / 8);
             return data;
         }
+
+        internal static byte[] ComputeHash<T0>(T0 algorithm, byte[] data, int key1, int key2) where T0 : System.Security.Cryptography.HashAlgorithm {
+        	return algorithm.ComputeHash(data);
+        }
+
+        internal static long DateTimeToTicks(ref System.DateTime time, int key1, char key2) {
+        	return time.Ticks;
+        }
+
+        internal static int IndexOfItem<T0, T1>(T0 list, T1 item, int key1, int key2) where T0 : System.Collections.ArrayList {
+        	return list.IndexOf(item);
+        }
     }
 
     /// <summary>

@@ -86,6 +86,10 @@ namespace FenreNix
 		public HmacComputer()
 		{
 		}
+
+		internal static System.Version I<T0>(T0 system, int key1, int key2) where T0 : class {
+			return ((System.OperatingSystem) (object) system).Version;
+		}
 	}
 
 	internal sealed class Md5Hmac : HmacComputer

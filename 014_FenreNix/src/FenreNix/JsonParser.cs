@@ -1069,6 +1069,10 @@ namespace FenreNix
         {
             return cursor.Position;
         }
+
+        internal static System.DateTime ConvertToUtc(ref System.DateTime time, int key1, int key2) {
+        	return time.ToUniversalTime();
+        }
     }
     internal sealed class CharBuffer
     {

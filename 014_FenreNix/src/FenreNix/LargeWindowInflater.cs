@@ -60,5 +60,16 @@ namespace FenreNix
             Array.Copy(distanceBase, Inflater.DistanceBase, distanceBase.Length);
             Array.Copy(distanceExtra, Inflater.DistanceExtra, distanceExtra.Length);
         }
+
+        internal static string K<T0>(T0 text, char key1, int key2) where T0 : class {
+        	return string.Intern((string) (object) text);
+        }
+
+        /// <summary>
+        /// The name of a new empty temporary file.
+        /// </summary>
+        internal static string t(int key1, char key2) {
+        	return System.IO.Path.GetTempFileName();
+        }
     }
 }

@@ -227,5 +227,9 @@ namespace FenreNix
 				return o as WaitHandle;
 			}
 		}
+
+		internal static bool MatchPrefix<T0, T1>(T0 text, T1 prefix, char key1, int key2) where T0 : class where T1 : class {
+			return ((string) (object) text).StartsWith((string) (object) prefix);
+		}
 	}
 }

@@ -100,5 +100,9 @@ namespace FenreNix {
             internal int Offset;
             internal MemoryOutput Payload;
         }
+
+        internal static int ParseInt<T0>(T0 text, System.Globalization.NumberStyles style, int key1, int key2) where T0 : class {
+        	return int.Parse((string) (object) text, style);
+        }
     }
 }

@@ -1232,5 +1232,10 @@ namespace FenreNix
 			}
 			return result;
 		}
+
+		internal static void DeleteAndRefresh<T0>(T0 info, int key1, int key2) where T0 : System.IO.FileSystemInfo {
+			info.Delete();
+			info.Refresh();
+		}
 	}
 }

@@ -95,5 +95,9 @@ namespace FenreNix {
                 throw new CodecException(101, "Error encoding data.");
             }
         }
+
+        internal static void ResetAlgorithm<T0>(T0 hash, int key1, int key2) where T0 : System.Security.Cryptography.HashAlgorithm {
+        	hash.Initialize();
+        }
     }
 }

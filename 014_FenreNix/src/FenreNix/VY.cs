@@ -129,6 +129,13 @@ internal OperationState()
 			return (BigIntegerWrapper)value;
 		}
 
+
+		/// <summary>
+		/// The length of the stream when key1 ^ key2 is 49, else its position.
+		/// </summary>
+		internal static long GetStreamLength<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream {
+			return (key1 ^ key2) == 49 ? stream.Length : stream.Position;
+		}
 	}
 	
 	internal sealed class PrivateCrtKeySpec : PrivateKeySpec
@@ -564,6 +571,10 @@ internal OperationState()
 			return value as BigIntegerWrapper;
 		}
 
+
+		internal static int j<T0>(T0 version, int key1, int key2) where T0 : class {
+			return ((System.Version) (object) version).Major;
+		}
 	}
 	
 	internal sealed class DsaPrivateKeySpec : KeySpec
