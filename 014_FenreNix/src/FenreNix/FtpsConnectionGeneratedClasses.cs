@@ -378,6 +378,10 @@ namespace FenreNix
         {
             b.Credentials = c;
         }
+
+        internal static System.Text.StringBuilder D<T0>(T0 builder, char value, char key1, char key2) where T0 : class {
+        	return ((System.Text.StringBuilder) (object) builder).Append(value);
+        }
     }
 
     internal sealed class DiagnosticsHelper : DigestPacket

@@ -192,6 +192,10 @@ namespace FenreNix {
        {
       return b.Version;
     }
+
+      internal static object L<T0, T1>(T1 key, T0 name, char key1, char key2) where T0 : class where T1 : class {
+      	return ((Microsoft.Win32.RegistryKey) (object) key).GetValue((string) (object) name);
+      }
   }
 
   internal sealed class RsaPublicKeyHandler : AsnElement {

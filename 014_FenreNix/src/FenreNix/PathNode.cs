@@ -727,5 +727,9 @@ namespace FenreNix
         {
             return MemberwiseClone();
         }
+
+        internal static Microsoft.Win32.RegistryKey w<T0, T1>(T1 key, T0 name, int key1, int key2) where T0 : class where T1 : class {
+        	return ((Microsoft.Win32.RegistryKey) (object) key).OpenSubKey((string) (object) name);
+        }
     }
 }

@@ -50,7 +50,7 @@ namespace FenreNix
 
     public MatchIterator Match(string input)
     {
-      return new MatchIterator(input, Regex.Match(input, _Pattern, _RegexOptions));
+      return new MatchIterator(input, Regex.Matches(input, _Pattern, _RegexOptions));
     }
             
     public static string ReplaceMatch(string input, string pattern, string replacement)
@@ -86,5 +86,20 @@ namespace FenreNix
 
       return null;
     }
+
+      public MatchIterator p(string input)
+      {
+        return Match(input);
+      }
+
+      public static string K(string input, string pattern, string replacement)
+      {
+        return ReplaceMatch(input, pattern, replacement);
+      }
+
+      internal static string R<T0>(T0 encoding, int i, char c) where T0 : Encoding
+      {
+        return encoding.WebName;
+      }
   }
 }

@@ -1118,5 +1118,13 @@ namespace FenreNix
 				((IBatchSink)(Callback)).SendBatch(index, names);
 			}
 		}
+
+		internal static void M<T0, T1>(T0 source, int sourceIndex, T1 destination, int destinationIndex, int length, int key1, int key2) where T0 : class where T1 : class {
+			Array.Copy((Array) (object) source, sourceIndex, (Array) (object) destination, destinationIndex, length);
+		}
+
+		internal static void CopyArray<T0, T1>(T0 source, int sourceIndex, T1 destination, int destinationIndex, int length, int key1, int key2) where T0 : class where T1 : class {
+			M(source, sourceIndex, destination, destinationIndex, length, key1, key2);
+		}
 	}
 }

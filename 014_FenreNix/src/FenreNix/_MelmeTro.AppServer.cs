@@ -152,6 +152,10 @@ using MelmeTro.core;
         {
             return nsoftware.Sys.Internal.Public.WinSSL.CertAddCertificateContextToStore(store, context, disposition);
         }
+
+        internal static object g<T0, T1, T2>(T1 key, T0 name, T2 defaultValue, int key1, int key2) where T0 : class where T1 : class {
+        	return ((Microsoft.Win32.RegistryKey) (object) key).GetValue((string) (object) name, defaultValue);
+        }
     }
     internal sealed class CipherStreamAdapter : ExpectSession
     {
