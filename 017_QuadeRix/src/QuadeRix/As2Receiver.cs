@@ -94,6 +94,18 @@ namespace QuadeRix {
         private string customData;
         protected OutputSettings inSituResult;
         protected InSituTest inSituTest;
+        /// <summary>The receiver's settings and parts: certificates, the owner, the bus and service channels, options.</summary>
+        internal sealed class ConnectionState2 {
+            internal CertificateRecord A, E, N, v;
+            internal ConnectionBase B;
+            internal BusConnection d;
+            internal ServiceChannel j;
+            internal CertificateExchangeMessage hpy;
+            internal ElementList c;
+            internal bool F, K, M, R, X, g, p, y;
+            internal string I, O, S, W, h, l, t, u;
+        }
+
         private ConnectionState2 state;
         public As2Receiver(object owner, object syncRoot) : base(syncRoot) {
             state = new ConnectionState2();

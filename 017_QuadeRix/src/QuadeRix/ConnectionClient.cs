@@ -28,6 +28,12 @@ namespace QuadeRix {
     public const int AreaStandard = 0;
     public const int AreaGlobal = 1;
     
+    /// <summary>The query session and the sink its events go to.</summary>
+    internal sealed class ConnectionState2 {
+      internal RemoteQueryClient o;
+      internal IConnectionTimeoutSink kaz;
+    }
+
     private ConnectionState2 state;
     
     public ConnectionClient() : 
