@@ -2,28 +2,11 @@ namespace QuadeRix
 {
 	/// <summary>
 	/// The CRC-32 of ZIP, gzip and yEnc (reflected polynomial 0xEDB88320, initial and final value
-	/// 0xFFFFFFFF), kept running over the bytes given.
+	/// 0xFFFFFFFF), kept running over the bytes given; its table step is Crc32Calculator.H.
 	/// </summary>
 	internal sealed class Crc32 : IByteSource
 	{
-		private static readonly uint[] Table = CreateTable();
-
 		private uint crc = 0xFFFFFFFF;
-
-		private static uint[] CreateTable()
-		{
-			uint[] table = new uint[256];
-			for (uint n = 0; n < 256; n++)
-			{
-				uint c = n;
-				for (int k = 0; k < 8; k++)
-				{
-					c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1;
-				}
-				table[n] = c;
-			}
-			return table;
-		}
 
 		public void Reset()
 		{
@@ -34,7 +17,7 @@ namespace QuadeRix
 		{
 			for (int i = offset; i < offset + count; i++)
 			{
-				crc = Table[(crc ^ buffer[i]) & 0xFF] ^ (crc >> 8);
+				crc = Crc32Calculator.H(crc, buffer[i]);
 			}
 		}
 
@@ -48,7 +31,7 @@ namespace QuadeRix
 		/// </summary>
 		public void I(int value)
 		{
-			crc = Table[(crc ^ (uint)value) & 0xFF] ^ (crc >> 8);
+			crc = Crc32Calculator.H(crc, (byte)value);
 		}
 
 		public long GetChecksumValue()
