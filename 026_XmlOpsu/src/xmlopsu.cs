@@ -464,7 +464,6 @@ namespace XmlOpsu {
 		internal static byte[] GetBytesForPlatform(string text){ byte[] a; if (SubstringRange.N(MixedSequence.GetOperatingSystem(323, 339), 265, 282) == System.PlatformID.WinCE) {a = GetBytesWithEncoding(text, AsciiName);} else {a = GetBytesWithEncoding(text, Latin1Name);} return a;  }
 	}
 
-	[System.Reflection.DefaultMember("Item")]
 	public class TypedList<T0> : IList<T0>, ICollection<T0>, IEnumerable<T0>, IList, ICollection, IEnumerable {
 		private List<T0> items = new List<T0>();
 		public void Add(T0 x) {
