@@ -311,7 +311,7 @@ namespace FormulaEngine
                     int bw = name.LastIndexOf('\\');
                     name = name.Substring(bw + 1);
 
-                    if (iff.j(this, name))
+                    if (iff.Accept(this, name))
                     {
                         vector.Add(name);
                     }

@@ -469,7 +469,7 @@ namespace FormulaEngine
 		//=======================================================================
 		public static string EscapeSingleQuote(string value) 
 		{ 		
-			return TextNormalizer.UrlEncode(value).Replace("'","%27"); 
+			return MelmeTro.core.j2cs.CHttpUtility.UrlEncode(value).Replace("'","%27"); 
 		}
 
 		//=======================================================================
@@ -477,7 +477,7 @@ namespace FormulaEngine
 		//=======================================================================
         public static string ToSafeText(string value)
         {
-            return TextNormalizer.UrlDecode(value);
+            return MelmeTro.core.j2cs.CHttpUtility.UrlDecode(value);
         }
 
 

@@ -17,10 +17,6 @@ namespace FormulaEngine
 	{
 		void ExportKey(ObjectList3 keys);
 	}
-	internal interface FileFilter2
-	{
-		bool ValidateKey(FileEntry2 entry, string key);
-	}
 	/// <summary>
 	/// The collector neither tracks nor moves what the pointer fields refer to, so that memory must
 	/// stay valid for as long as the structure is read.
