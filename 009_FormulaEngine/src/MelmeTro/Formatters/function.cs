@@ -11,7 +11,7 @@ namespace MelmeTro.Formatters
         public static String FSQLDATE = "<ns prefix=SqlDate         name=http://www.rssbus.com/formatters/string />";
         public static String FSQLMATH = "<ns prefix=SqlMath        name=http://www.rssbus.com/formatters/string />";
 
-        public abstract String Format(String[] param);
+        public abstract String Format(params String[] param);
 
         /// <summary>
         /// aval values come first, then param; a null or empty aval is skipped, but a null param
