@@ -13,9 +13,37 @@ namespace MelmeTro.Server.Tests
         }
 
         [Fact]
-        public void DayReturnsTheDayOfTheMonthAndRejectsAWrongArgumentCount()
+        public void SqlDateFunctionsBuildAndReadTheRightParts()
         {
             Assert.Equal("15", Run(new Day(), "2024-03-15 10:20:00"));
+            Assert.Equal("02/29/2024", Run(new datefromparts(), "2024", "2", "29"));
+            Assert.Equal("2024-02-29", Run(new eomonth(), "2024-01-31", "1"));
+            Assert.Equal("6", Run(new datepart(), "weekday", "2024-03-15"));
+            Assert.Equal("60", Run(new datediff2(), "day", "2024-01-01", "2024-03-01"));
+            Assert.Equal("0", Run(new isdate(), "2024-02-30"));
+        }
+
+        [Fact]
+        public void SqlRoundRoundsToThePrecisionOrTruncates()
+        {
+            Assert.Equal("2.350", Run(new round2(), "2.345", "2"));
+            Assert.Equal("1200.0", Run(new round2(), "1234.5", "-2"));
+            Assert.Equal("2.340", Run(new round2(), "2.345", "2", "1"));
+        }
+
+        [Fact]
+        public void SqlStringFunctionsRepeatQuoteAndTrim()
+        {
+            Assert.Equal("ababab", Run(new replicate(), "ab", "3"));
+            Assert.Equal("[a]]b]", Run(new quotename(), "a]b"));
+            Assert.Equal("a b", Run(new trim(), "  a b  "));
+        }
+
+        [Fact]
+        public void AWrongArgumentGivesTheFormattersError()
+        {
+            RSBException e = Assert.Throws<RSBException>(() => Run(new datefromparts(), "2024", "x", "1"));
+            Assert.Contains("Month is not a valid value.", e.Message);
             Assert.Throws<RSBException>(() => Run(new Day(), "2024-03-15", "2024-03-16"));
         }
     }
