@@ -46,5 +46,16 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("Month is not a valid value.", e.Message);
             Assert.Throws<RSBException>(() => Run(new Day(), "2024-03-15", "2024-03-16"));
         }
+    
+        [Fact]
+        public void TextAndMathFormattersCutPadStripAndCompute()
+        {
+            Assert.Equal("world", new substring().Format(new[] { "hello world" }, new[] { "6", "5" }));
+            Assert.Equal("***ab", new rjust().Format(new[] { "ab" }, new[] { "5", "*" }));
+            Assert.Equal("x y", new striphtml().Format(new[] { "<b>x</b> y" }, new string[0]));
+            Assert.Equal("27", new pow().Format(new[] { "3" }, new[] { "3" }));
+            Assert.Equal("7", new add().Format(new[] { "3" }, new[] { "4" }));
+            Assert.Equal("true", new or().Format(new[] { "true" }, new[] { "no" }));
+        }
     }
 }
