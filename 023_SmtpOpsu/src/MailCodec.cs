@@ -38,13 +38,13 @@ namespace SmtpOpsu
 		private string urlUnreservedChars;
 		internal bool[] urlSafeChars;
 		private bool upperCaseHex;
-		private CodecOptions options;
+		private ScaleFactor.CodecOptions options;
 
 		public MailCodec(object listener, object owner) : base(owner)
 		{
-			options = new CodecOptions();
-			options.o = true;
-			options.S = true;
+			options = new ScaleFactor.CodecOptions();
+			options.IsComplete = true;
+			options.IsReady = true;
 
 			urlSafeChars = new bool[96];
 			foreach (char c in "-.0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ_abcdefghijklmnopqrstuvwxyz~")
@@ -53,7 +53,7 @@ namespace SmtpOpsu
 			upperCaseHex = false;
 
 			if (listener is IProgressListener)
-				options.d = (IProgressListener)listener;
+				options.Parent = (IProgressListener)listener;
 
 			IsWindowsPlatform();
 		}
@@ -63,44 +63,44 @@ namespace SmtpOpsu
 		/// </summary>
 		public void IsWindowsPlatform()
 		{
-			options.Q = CodecBase.EmptyBytes;
-			options.P = "SHA1";
-			options.t = 0;
+			options.Buffer = CodecBase.EmptyBytes;
+			options.Name = "SHA1";
+			options.Offset = 0;
 
 			InputStream = null;
 			OutputStream = null;
 
 			progressStep = 1;
 			LineNumber = 1;
-			options.G = 0;
+			options.Count = 0;
 			handleProgress = true;
-			options.J = false;
+			options.IsClosed = false;
 
 			Action = 0;
 			fileName = "";
 			fileMode = "755";
 			encodedData = CodecBase.EmptyBytes;
 			decodedData = CodecBase.EmptyBytes;
-			options.a = "";
+			options.Label = "";
 			decodedFile = "";
 			userInputStream = null;
-			options.l = null;
+			options.Owner = null;
 			closeInput = false;
-			options.m = false;
+			options.IsValid = false;
 			outputToFile = false;
 			lineLength = 76;
-			options.F = false;
+			options.IsCancelled = false;
 			maxFileSize = 0L;
 
 			bufferIndex = 0;
 			readPosition = -1;
 			writePosition = -1;
 
-			options.c = 0L;
-			options.n = 128;
+			options.Timestamp = 0L;
+			options.Length = 128;
 			crcMode = 2;
-			options.Y = 0;
-			options.e = false;
+			options.Position = 0;
+			options.IsDirty = false;
 			useExtendedHex = false;
 			requireBase64Chars = true;
 
@@ -187,8 +187,8 @@ namespace SmtpOpsu
 			else if (config.NameEquals("EncodeHash"))
 			{
 				if (config.IsBare())
-					return "" + options.o;
-				options.o = config.AsBool();
+					return "" + options.IsComplete;
+				options.IsComplete = config.AsBool();
 			}
 			else
 			{
@@ -278,42 +278,42 @@ namespace SmtpOpsu
 
 		public string ThrowInterrupted()
 		{
-			return CertificateCodec.DecodeDefault(options.Q);
+			return CertificateCodec.DecodeDefault(options.Buffer);
 		}
 
 		public void ApplyConfigString(string value)
 		{
 			if (value == null || value.Length == 0)
 			{
-				options.Q = CodecBase.EmptyBytes;
+				options.Buffer = CodecBase.EmptyBytes;
 			}
 			else
 			{
-				options.Q = CertificateCodec.EncodeDefault(value);
+				options.Buffer = CertificateCodec.EncodeDefault(value);
 
-				if (options.Q.Length > 2 && options.Q[0] == 48 && (options.Q[1] == 120 || options.Q[1] == 88))
-					options.Q = DecodeHexBytes(options.Q, 2, options.Q.Length - 2);
+				if (options.Buffer.Length > 2 && options.Buffer[0] == 48 && (options.Buffer[1] == 120 || options.Buffer[1] == 88))
+					options.Buffer = DecodeHexBytes(options.Buffer, 2, options.Buffer.Length - 2);
 			}
 		}
 
 		public string GetHmacAlgorithm()
 		{
-			return options.P;
+			return options.Name;
 		}
 
 		public void SetHmacAlgorithm(string value)
 		{
-			options.P = value;
+			options.Name = value;
 		}
 
 		public bool GetUseModifiedUtf7()
 		{
-			return options.e;
+			return options.IsDirty;
 		}
 
 		public void SetUseModifiedUtf7(bool value)
 		{
-			options.e = value;
+			options.IsDirty = value;
 		}
 
 		public bool GetUseExtendedHexBase32()
@@ -338,7 +338,7 @@ namespace SmtpOpsu
 
 		public void SetEncodeHash(bool value)
 		{
-			options.o = value;
+			options.IsComplete = value;
 		}
 
 		private string ReadLineText(int start, int count)
@@ -355,7 +355,7 @@ namespace SmtpOpsu
 
 		internal string ParseEnvelope()
 		{
-			GenericValues builder = null;
+			TextBuilder builder = null;
 			int index;
 			int length;
 			int state = 1;
@@ -387,7 +387,7 @@ namespace SmtpOpsu
 							fileMode = CertificateCodec.SubstringRange(text, 0, index);
 							state = 3;
 							length = text.Length - (index + 1);
-							builder = new GenericValues();
+							builder = new TextBuilder();
 							text = ReadLineText(index + 1, length);
 						}
 						else
@@ -405,7 +405,7 @@ namespace SmtpOpsu
 							if (text.IndexOf("\r\n", StringComparison.Ordinal) + 1 == index)
 								index--;
 
-							text = builder.N() + CertificateCodec.SubstringRange(text, 0, index);
+							text = builder.ToString() + CertificateCodec.SubstringRange(text, 0, index);
 
 							string folder = NodeLocation.MatchesText(fileName, CodecBase.Backslash, 918, 'ϖ') ? fileName : "";
 							fileName = folder + text;
@@ -417,7 +417,7 @@ namespace SmtpOpsu
 						}
 
 						int textLength = text.Length;
-						builder.bg(CertificateCodec.SubstringRange(text, 0, textLength - 1));
+						builder.Append(CertificateCodec.SubstringRange(text, 0, textLength - 1));
 						text = ReadLineText(textLength - 1, 1);
 
 						if (text.Length == 1)
@@ -449,7 +449,7 @@ namespace SmtpOpsu
 		{
 			FileEntry file = new FileEntry(path);
 
-			if (!options.J && file.Exists())
+			if (!options.IsClosed && file.Exists())
 				throw new SmtpException(8, "File \"" + path + "\" exists and Overwrite is set to false.");
 
 			if (!file.Exists())
@@ -470,7 +470,7 @@ namespace SmtpOpsu
 
 		private void OpenEncodedOutputFile(string path)
 		{
-			OutputStream = new OverwriteFileWriter(path, maxFileSize, options.J);
+			OutputStream = new OverwriteFileWriter(path, maxFileSize, options.IsClosed);
 		}
 
 		private void CloseStreams()
@@ -486,7 +486,7 @@ namespace SmtpOpsu
 
 			try
 			{
-				if (options.m && OutputStream != null)
+				if (options.IsValid && OutputStream != null)
 					OutputStream.Flush();
 			}
 			catch (IOException)
@@ -506,10 +506,10 @@ namespace SmtpOpsu
 		{
 			lock (SyncObject)
 			{
-				if (options.t != 0)
+				if (options.Offset != 0)
 					throw new SmtpException(9, "Control is busy.");
 
-				options.t = mode;
+				options.Offset = mode;
 			}
 
 			if (progressStep != 0)
@@ -522,16 +522,16 @@ namespace SmtpOpsu
 				try
 				{
 					InputStream = userInputStream;
-					OutputStream = options.l;
-					closeInput = options.m = false;
+					OutputStream = options.Owner;
+					closeInput = options.IsValid = false;
 
 					switch (mode)
 					{
 						case 1:
 							if (InputStream == null)
 							{
-								if (options.a.Length > 0)
-									InputStream = new FileReadStream(options.a);
+								if (options.Label.Length > 0)
+									InputStream = new FileReadStream(options.Label);
 								else
 									InputStream = new ByteArrayStream(encodedData);
 
@@ -558,19 +558,19 @@ namespace SmtpOpsu
 									OutputStream = new AsnWriter();
 								}
 
-								options.m = true;
+								options.IsValid = true;
 							}
 
 							if (progressStep != 0)
 							{
 								try
 								{
-									options.G = InputStream.GetRemainingLength();
+									options.Count = InputStream.GetRemainingLength();
 								}
 								catch (Exception)
 								{
 									OnResult(20, "The specified stream does not support Available().");
-									options.G = 0;
+									options.Count = 0;
 								}
 							}
 
@@ -617,7 +617,7 @@ namespace SmtpOpsu
 							}
 
 							if (InputStream is FileReadStream)
-								options.Y = ((FileReadStream)InputStream).GetAttemptCount();
+								options.Position = ((FileReadStream)InputStream).GetAttemptCount();
 
 							if (OutputStream is AsnWriter)
 								decodedData = ((AsnWriter)OutputStream).X();
@@ -647,10 +647,10 @@ namespace SmtpOpsu
 
 							if (OutputStream == null)
 							{
-								if (options.a.Length > 0)
+								if (options.Label.Length > 0)
 								{
-									options.Y = 0;
-									OpenEncodedOutputFile(options.a);
+									options.Position = 0;
+									OpenEncodedOutputFile(options.Label);
 									outputToFile = true;
 								}
 								else
@@ -658,19 +658,19 @@ namespace SmtpOpsu
 									OutputStream = new AsnWriter();
 								}
 
-								options.m = true;
+								options.IsValid = true;
 							}
 
 							if (progressStep != 0)
 							{
 								try
 								{
-									options.G = InputStream.GetRemainingLength();
+									options.Count = InputStream.GetRemainingLength();
 								}
 								catch (Exception)
 								{
 									OnResult(20, "The specified stream does not support Available().");
-									options.G = 0;
+									options.Count = 0;
 								}
 							}
 
@@ -678,7 +678,7 @@ namespace SmtpOpsu
 							{
 								case 0:
 									if (outputToFile && fileName.Length == 0)
-										fileName = options.a;
+										fileName = options.Label;
 									else if (!outputToFile && fileName.Length == 0)
 										throw new SmtpException(7, "No FileName is provided.");
 
@@ -732,7 +732,7 @@ namespace SmtpOpsu
 							}
 
 							if (OutputStream is OverwriteFileWriter)
-								options.Y = ((OverwriteFileWriter)OutputStream).GetUniqueSuffix();
+								options.Position = ((OverwriteFileWriter)OutputStream).GetUniqueSuffix();
 
 							if (OutputStream is AsnWriter)
 								encodedData = ((AsnWriter)OutputStream).X();
@@ -747,19 +747,19 @@ namespace SmtpOpsu
 			finally
 			{
 				CloseStreams();
-				options.t = 0;
+				options.Offset = 0;
 				outputToFile = false;
 			}
 		}
 
 		private void UpdateProgress()
 		{
-			if (!handleProgress || progressStep == 0 || options.G == 0)
+			if (!handleProgress || progressStep == 0 || options.Count == 0)
 				return;
 
 			try
 			{
-				int percent = (options.G - InputStream.GetRemainingLength()) * 100 / options.G;
+				int percent = (options.Count - InputStream.GetRemainingLength()) * 100 / options.Count;
 
 				while (percent >= progressStep * LineNumber)
 				{
@@ -802,22 +802,22 @@ namespace SmtpOpsu
 
 		public bool GetBase64LineBreak()
 		{
-			return options.S;
+			return options.IsReady;
 		}
 
 		public void SetBase64LineBreak(bool value)
 		{
-			options.S = value;
+			options.IsReady = value;
 		}
 
 		internal void EncodeBase64Wrapped()
 		{
-			EncodeBase64Stream(InputStream, OutputStream, options.S, false, true);
+			EncodeBase64Stream(InputStream, OutputStream, options.IsReady, false, true);
 		}
 
 		internal void EncodeBase64()
 		{
-			EncodeBase64Stream(InputStream, OutputStream, options.S, true, false);
+			EncodeBase64Stream(InputStream, OutputStream, options.IsReady, true, false);
 		}
 
 		private static char GetBase64Char(int value, bool urlSafe)
@@ -1539,7 +1539,7 @@ namespace SmtpOpsu
 				HashAlgorithm hash = ArrayZeroer.i(algorithm);
 				byte[] result = hash.ComputeHash(InputStream.BaseStream);
 
-				if (options.o)
+				if (options.IsComplete)
 					OutputStream.Write(ToHexString(result, upperCaseHex));
 				else
 					OutputStream.Write(result);
@@ -1702,8 +1702,8 @@ namespace SmtpOpsu
 			}
 
 			string text = CertificateCodec.DecodeAsciiOrLatin(data.ToArray());
-			GenericValues result = new GenericValues();
-			GenericValues entity = new GenericValues();
+			TextBuilder result = new TextBuilder();
+			TextBuilder entity = new TextBuilder();
 			bool inEntity = false;
 
 			for (int i = 0; i < text.Length; i++)
@@ -1714,40 +1714,40 @@ namespace SmtpOpsu
 				{
 					if (c == ';')
 					{
-						string name = entity.N();
+						string name = entity.ToString();
 
 						if (name.StartsWith("#", StringComparison.Ordinal))
 						{
 							int codePoint = ParameterSequence.ParseInt(CertificateCodec.SubstringFrom(name, 1), 274, 282);
-							result.bg(FromCodePoint(codePoint));
+							result.Append(FromCodePoint(codePoint));
 						}
 						else if (CertificateCodec.EqualsIgnoreCase(name, "lt"))
 						{
-							result.bg('<');
+							result.Append('<');
 						}
 						else if (CertificateCodec.EqualsIgnoreCase(name, "gt"))
 						{
-							result.bg('>');
+							result.Append('>');
 						}
 						else if (CertificateCodec.EqualsIgnoreCase(name, "apos"))
 						{
-							result.bg('\'');
+							result.Append('\'');
 						}
 						else if (CertificateCodec.EqualsIgnoreCase(name, "quot"))
 						{
-							result.bg('"');
+							result.Append('"');
 						}
 						else if (CertificateCodec.EqualsIgnoreCase(name, "amp"))
 						{
-							result.bg('&');
+							result.Append('&');
 						}
 
 						inEntity = false;
-						entity.N(0);
+						entity.ToString(0);
 					}
 					else
 					{
-						entity.bg(c);
+						entity.Append(c);
 					}
 				}
 				else if (c == '&')
@@ -1756,14 +1756,14 @@ namespace SmtpOpsu
 				}
 				else
 				{
-					result.bg(c);
+					result.Append(c);
 				}
 			}
 
 			if (entity.U() > 0)
-				result.bg(entity.N());
+				result.Append(entity.ToString());
 
-			OutputStream.Write(SyncLock.X(result.N()));
+			OutputStream.Write(SyncLock.GetBytes(result.ToString()));
 		}
 
 		private void EncodeHtmlEntities()
@@ -1778,12 +1778,12 @@ namespace SmtpOpsu
 				data.AppendRange(buffer, 0, count);
 			}
 
-			string text = SyncLock.L(data.ToArray());
+			string text = SyncLock.GetStringFromBytes(data.ToArray());
 
 			if (text == null)
 				return;
 
-			GenericValues result = new GenericValues(text.Length);
+			TextBuilder result = new TextBuilder(text.Length);
 
 			for (int i = 0; i < text.Length; i++)
 			{
@@ -1793,7 +1793,7 @@ namespace SmtpOpsu
 				{
 					if (c < 256 || i >= text.Length - 1)
 					{
-						result.bg("&#" + (int)c + ";");
+						result.Append("&#" + (int)c + ";");
 					}
 					else
 					{
@@ -1801,12 +1801,12 @@ namespace SmtpOpsu
 
 						if (char.IsSurrogatePair(c, low))
 						{
-							result.bg("&#" + ToCodePoint(c, low) + ";");
+							result.Append("&#" + ToCodePoint(c, low) + ";");
 							i++;
 						}
 						else
 						{
-							result.bg("&#" + (int)c + ";");
+							result.Append("&#" + (int)c + ";");
 						}
 					}
 				}
@@ -1815,28 +1815,28 @@ namespace SmtpOpsu
 					switch (c)
 					{
 						case '<':
-							result.bg("&lt;");
+							result.Append("&lt;");
 							break;
 						case '>':
-							result.bg("&gt;");
+							result.Append("&gt;");
 							break;
 						case '\'':
-							result.bg("&apos;");
+							result.Append("&apos;");
 							break;
 						case '"':
-							result.bg("&quot;");
+							result.Append("&quot;");
 							break;
 						case '&':
-							result.bg("&amp;");
+							result.Append("&amp;");
 							break;
 						default:
-							result.bg(c);
+							result.Append(c);
 							break;
 					}
 				}
 			}
 
-			OutputStream.Write(CertificateCodec.EncodeDefault(result.N()));
+			OutputStream.Write(CertificateCodec.EncodeDefault(result.ToString()));
 		}
 
 		private static int ToCodePoint(char high, char low)
@@ -1879,10 +1879,10 @@ namespace SmtpOpsu
 		{
 			byte[] markers = new byte[] { 43, 45 };
 
-			if (options.e)
+			if (options.IsDirty)
 				markers[0] = 38;
 
-			GenericValues result = new GenericValues();
+			TextBuilder result = new TextBuilder();
 			ByteBuffer encoded = new ByteBuffer();
 			bool inBase64 = false;
 			AsnWriter decoder = new AsnWriter();
@@ -1903,7 +1903,7 @@ namespace SmtpOpsu
 				int value = source.ReadByte();
 
 				if (value < 0)
-					return result.N();
+					return result.ToString();
 
 				byte b = (byte)(value & 127);
 
@@ -1921,7 +1921,7 @@ namespace SmtpOpsu
 						if (toStream)
 							OutputStream.Write(markers[0]);
 						else
-							result.bg((char)(markers[0] & 255));
+							result.Append((char)(markers[0] & 255));
 					}
 					else
 					{
@@ -1932,15 +1932,15 @@ namespace SmtpOpsu
 						decoder.D();
 						DecodeBase64Stream(chunk, decoder, false);
 						byte[] chars = decoder.X();
-						GenericValues segment = new GenericValues();
+						TextBuilder segment = new TextBuilder();
 
 						for (int i = 0; i < chars.Length; i += 2)
-							segment.bg((char)((chars[i] & 255) << 8 | chars[i + 1] & 255));
+							segment.Append((char)((chars[i] & 255) << 8 | chars[i + 1] & 255));
 
 						if (toStream)
-							OutputStream.Write(CertificateCodec.EncodeDefault(segment.N()));
+							OutputStream.Write(CertificateCodec.EncodeDefault(segment.ToString()));
 						else
-							result.bg(segment.N());
+							result.Append(segment.ToString());
 					}
 				}
 				else if (!inBase64)
@@ -1948,11 +1948,11 @@ namespace SmtpOpsu
 					if (toStream)
 						OutputStream.Write(b);
 					else
-						result.bg((char)(b & 255));
+						result.Append((char)(b & 255));
 				}
 				else
 				{
-					if (options.e && b == 44)
+					if (options.IsDirty && b == 44)
 						b = 47;
 
 					encoded.AppendInt32(b);
@@ -1981,7 +1981,7 @@ namespace SmtpOpsu
 					data.AppendRange(buffer, 0, count);
 				}
 
-				text = SyncLock.L(data.ToArray());
+				text = SyncLock.GetStringFromBytes(data.ToArray());
 				toStream = true;
 			}
 
@@ -1990,7 +1990,7 @@ namespace SmtpOpsu
 
 			byte[] markers = new byte[] { 43, 45 };
 
-			if (options.e)
+			if (options.IsDirty)
 				markers[0] = 38;
 
 			byte[] pair = new byte[2];
@@ -2022,7 +2022,7 @@ namespace SmtpOpsu
 					continue;
 				}
 
-				if (options.e)
+				if (options.IsDirty)
 				{
 					if (pair[1] >= 32 && pair[1] <= 126)
 					{
@@ -2086,7 +2086,7 @@ namespace SmtpOpsu
 			target.Write(markers[1]);
 			byte[] encoded = target.X();
 
-			if (options.e)
+			if (options.IsDirty)
 			{
 				for (int i = 0; i < encoded.Length; i++)
 				{
@@ -2104,33 +2104,33 @@ namespace SmtpOpsu
 			try
 			{
 				HashAlgorithm hmac = null;
-				string[] parts = CertificateCodec.SplitTextIgnoreEmpty(options.P, "-", true);
+				string[] parts = CertificateCodec.SplitTextIgnoreEmpty(options.Name, "-", true);
 				int sizeIndex = 1;
 
 				if (CertificateCodec.EqualsIgnoreCase("SHA1", parts[0]))
 				{
-					hmac = new HmacSha1(options.Q);
+					hmac = new HmacSha1(options.Buffer);
 				}
 				else if (CertificateCodec.EqualsIgnoreCase("MD5", parts[0]))
 				{
-					hmac = new HmacMd5(options.Q);
+					hmac = new HmacMd5(options.Buffer);
 				}
 				else if (CertificateCodec.EqualsIgnoreCase("RIPEMD160", parts[0]))
 				{
-					hmac = new HmacRipemd160(options.Q);
+					hmac = new HmacRipemd160(options.Buffer);
 				}
 				else if (CertificateCodec.EqualsIgnoreCase("SHA", parts[0]) && parts.Length == 2)
 				{
 					sizeIndex = 2;
 
 					if (CertificateCodec.EqualsIgnoreCase("224", parts[1]))
-						hmac = new HmacSha224(options.Q);
+						hmac = new HmacSha224(options.Buffer);
 					else if (CertificateCodec.EqualsIgnoreCase("256", parts[1]))
-						hmac = new HmacSha256(options.Q);
+						hmac = new HmacSha256(options.Buffer);
 					else if (CertificateCodec.EqualsIgnoreCase("384", parts[1]))
-						hmac = new HmacSha384(options.Q);
+						hmac = new HmacSha384(options.Buffer);
 					else if (CertificateCodec.EqualsIgnoreCase("512", parts[1]))
-						hmac = new HmacSha512(options.Q);
+						hmac = new HmacSha512(options.Buffer);
 				}
 
 				if (hmac == null)
@@ -2152,18 +2152,18 @@ namespace SmtpOpsu
 
 		private string BuildYencBeginLine(int part, int line, long size, string name)
 		{
-			GenericValues builder = new GenericValues("=ybegin");
+			TextBuilder builder = new TextBuilder("=ybegin");
 
 			if (part > 0)
-				builder.bg(" part=" + part);
+				builder.Append(" part=" + part);
 
-			builder.bg(" line=" + line);
-			builder.bg(" size=" + size);
+			builder.Append(" line=" + line);
+			builder.Append(" size=" + size);
 
 			if (name.Length > 0)
-				builder.bg(" name=" + name);
+				builder.Append(" name=" + name);
 
-			return builder.N();
+			return builder.ToString();
 		}
 
 		private string BuildYencEndLine(long size, Crc32Checksum crc)
@@ -2193,7 +2193,7 @@ namespace SmtpOpsu
 
 		private void EncodeYencData(long count, Crc32Checksum partCrc, Crc32Checksum totalCrc)
 		{
-			byte[] line = new byte[options.n + 1];
+			byte[] line = new byte[options.Length + 1];
 			int length = 0;
 
 			while (count > 0L)
@@ -2222,7 +2222,7 @@ namespace SmtpOpsu
 					line[length++] = encoded;
 				}
 
-				if (length >= options.n)
+				if (length >= options.Length)
 				{
 					OutputStream.WriteBuffer(line, 0, length);
 					OutputStream.Write(CodecBase.CrLfBytes);
@@ -2246,7 +2246,7 @@ namespace SmtpOpsu
 				long total = InputStream.GetRemainingLength();
 				Crc32Checksum totalCrc = crcMode == 0 ? null : new Crc32Checksum();
 
-				if (total > options.c && options.c > 0L)
+				if (total > options.Timestamp && options.Timestamp > 0L)
 				{
 					long position = 0L;
 					int part = 1;
@@ -2254,21 +2254,21 @@ namespace SmtpOpsu
 					while (position < total)
 					{
 						Crc32Checksum partCrc = new Crc32Checksum();
-						OutputStream.Write(SyncLock.X(BuildYencBeginLine(part, options.n, total, fileName) + "\r\n"));
-						long size = position + options.c > total ? total - position : options.c;
-						OutputStream.Write(SyncLock.X(BuildYencPartLine(position, size) + "\r\n"));
+						OutputStream.Write(SyncLock.GetBytes(BuildYencBeginLine(part, options.Length, total, fileName) + "\r\n"));
+						long size = position + options.Timestamp > total ? total - position : options.Timestamp;
+						OutputStream.Write(SyncLock.GetBytes(BuildYencPartLine(position, size) + "\r\n"));
 						EncodeYencData(size, partCrc, totalCrc);
 						string trailer = BuildYencPartEndLine(part, size, partCrc, position + size == total ? totalCrc : null) + "\r\n";
-						OutputStream.Write(SyncLock.X(trailer));
+						OutputStream.Write(SyncLock.GetBytes(trailer));
 						position += size;
 						part++;
 					}
 				}
 				else
 				{
-					OutputStream.Write(SyncLock.X(BuildYencBeginLine(0, options.n, total, fileName) + "\r\n"));
+					OutputStream.Write(SyncLock.GetBytes(BuildYencBeginLine(0, options.Length, total, fileName) + "\r\n"));
 					EncodeYencData(total, null, totalCrc);
-					OutputStream.Write(SyncLock.X(BuildYencEndLine(total, totalCrc)));
+					OutputStream.Write(SyncLock.GetBytes(BuildYencEndLine(total, totalCrc)));
 				}
 			}
 			catch (Exception ex)
@@ -2430,8 +2430,8 @@ namespace SmtpOpsu
 
 		public void NotifyProgress(int percent)
 		{
-			if (options.d != null)
-				options.d.J(percent);
+			if (options.Parent != null)
+				options.Parent.J(percent);
 		}
 
 		private static char[] Base64Chars = new char[64];

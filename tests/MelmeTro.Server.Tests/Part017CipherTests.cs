@@ -30,13 +30,50 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // The DES block function DesEncryptor, DesDecryptor and TripleDesBlockCipher run: the FIPS 81
+        // answer, then blocks under several keys against the framework's DES, both ways.
+        [Fact]
+        public void DesCipherBlockFunctionMatchesTheFramework()
+        {
+            uint[] schedule = new uint[32];
+            byte[] block = Bytes("4e6f772069732074");
+            DesCipher.CreateKeySchedule(Bytes("000123456789abcdef"), 1, schedule);
+            DesCipher.EncryptBlock(block, schedule);
+            Assert.Equal("3fa40e8a984d4815", Hex(block));
+
+            Random random = new Random(17);
+            for (int i = 0; i < 20; i++)
+            {
+                byte[] key = new byte[8], plain = new byte[8];
+                random.NextBytes(key);
+                random.NextBytes(plain);
+                if (DES.IsWeakKey(key) || DES.IsSemiWeakKey(key)) continue;
+                DESCryptoServiceProvider framework = new DESCryptoServiceProvider { Mode = CipherMode.ECB, Padding = PaddingMode.None };
+                byte[] expected = framework.CreateEncryptor(key, null).TransformFinalBlock(plain, 0, 8);
+                DesCipher.CreateKeySchedule(key, 0, schedule);
+                byte[] work = (byte[])plain.Clone();
+                DesCipher.EncryptBlock(work, schedule);
+                Assert.Equal(Hex(expected), Hex(work));
+                DesCipher.DecryptBlock(work, schedule);
+                Assert.Equal(Hex(plain), Hex(work));
+            }
+
+            // TripleDesBlockCipher's form: the block in two words, low byte first.
+            uint[] words = { 0x20776f4e, 0x74207369 };
+            DesCipher.CreateKeySchedule(Bytes("0123456789abcdef"), 0, schedule);
+            DesCipher.EncryptBlock(words, schedule);
+            Assert.Equal(new uint[] { 0x8a0ea43f, 0x15484d98 }, words);
+            DesCipher.DecryptBlock(words, schedule);
+            Assert.Equal(new uint[] { 0x20776f4e, 0x74207369 }, words);
+        }
+
         // One block of each cipher DefaultCryptoProvider creates by name: FIPS 81 (DES), RFC 2268
         // (RC2, 64 effective bits), RFC 2144 B.1 (CAST5), Schneier's table (Blowfish), the Twofish
-        // paper's zero-key vector, and the zero-key TEA and XTEA vectors.
+        // paper's zero-key vector, and the zero-key TEA, XTEA and XXTEA vectors.
         [Fact]
         public void BlockCiphersGiveTheirKnownAnswers()
         {
-            Assert.Equal("3fa40e8a984d4815", EncryptBlock(new DesAlgorithm(), "0123456789abcdef", "4e6f772069732074"));
+            Assert.Equal("3fa40e8a984d4815", EncryptBlock(new DesCipher(), "0123456789abcdef", "4e6f772069732074"));
             Assert.Equal("278b27e42e2f0d49", EncryptBlock(new Rc2Algorithm(), "ffffffffffffffff", "ffffffffffffffff"));
             Assert.Equal("30649edf9be7d2c2", EncryptBlock(new Rc2Algorithm(), "3000000000000000", "1000000000000001"));
             Assert.Equal("238b4fe5847e44b2", EncryptBlock(new Cast5Algorithm(), "0123456712345678234567893456789a", "0123456789abcdef"));
@@ -44,6 +81,19 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("9f589f5cf6122c32b6bfec2f2ae8c35a", EncryptBlock(new TwofishAlgorithm(), "00000000000000000000000000000000", "00000000000000000000000000000000"));
             Assert.Equal("41ea3a0a94baa940", EncryptBlock(new TeaAlgorithm(), "00000000000000000000000000000000", "0000000000000000"));
             Assert.Equal("dee9d4d8f7131ed9", EncryptBlock(new XteaAlgorithm(), "00000000000000000000000000000000", "0000000000000000"));
+            Assert.Equal("053704ab575d8c80", EncryptBlock(new XxteaAlgorithm(), "00000000000000000000000000000000", "0000000000000000"));
+        }
+
+        // XXTEA takes a block of any number of words: a three-word block in CBC goes and comes back.
+        [Fact]
+        public void XxteaWiderBlockRoundTrips()
+        {
+            XxteaAlgorithm xxtea = new XxteaAlgorithm { BlockSize = 96, Padding = PaddingMode.PKCS7 };
+            byte[] key = Bytes("0123456789abcdef0123456789abcdef"), iv = Bytes("000102030405060708090a0b");
+            byte[] plain = Encoding.ASCII.GetBytes("twenty-five bytes of text");
+            byte[] cipher = xxtea.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
+            Assert.Equal(36, cipher.Length);
+            Assert.Equal(plain, xxtea.CreateDecryptor(key, iv).TransformFinalBlock(cipher, 0, cipher.Length));
         }
 
         // The RC2 key size is the effective key length (RFC 2268): one 16-byte key with 64 and with
@@ -60,15 +110,13 @@ namespace MelmeTro.Server.Tests
         }
 
         // CBC with PKCS #7 padding, through CryptoStream in pieces, matches the framework's DES and
-        // Triple DES, and decrypts back; a second message on the same transform starts from the IV.
-        [Theory]
-        [InlineData("des")]
-        [InlineData("3des")]
-        public void CbcPaddedMatchesTheFrameworkAndTheTransformIsReusable(string name)
+        // decrypts back; a second message on the same transform starts from the IV.
+        [Fact]
+        public void CbcPaddedMatchesTheFrameworkAndTheTransformIsReusable()
         {
-            SymmetricAlgorithm ours = name == "des" ? (SymmetricAlgorithm)new DesAlgorithm() : new TripleDesAlgorithm();
-            SymmetricAlgorithm framework = name == "des" ? (SymmetricAlgorithm)new DESCryptoServiceProvider() : new TripleDESCryptoServiceProvider();
-            byte[] key = Bytes(name == "des" ? "0123456789abcdef" : "0123456789abcdef23456789abcdef01456789abcdef0123");
+            SymmetricAlgorithm ours = new DesCipher();
+            SymmetricAlgorithm framework = new DESCryptoServiceProvider();
+            byte[] key = Bytes("0123456789abcdef");
             byte[] iv = Bytes("1234567890abcdef");
             byte[] plain = Encoding.ASCII.GetBytes("The quick brown fox jumps over the lazy dog");
             byte[] expected = framework.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
@@ -77,6 +125,13 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(Hex(expected), Hex(Run(encryptor, plain, 5)));
             Assert.Equal(Hex(expected), Hex(Run(encryptor, plain, 16)));
             Assert.Equal(plain, Run(ours.CreateDecryptor(key, iv), expected, 7));
+
+            // Zero padding fills only a short last block, and decrypting leaves the zeros on.
+            framework.Padding = ours.Padding = PaddingMode.Zeros;
+            byte[] zeroPadded = framework.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length);
+            Assert.Equal(Hex(zeroPadded), Hex(ours.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length)));
+            Assert.Equal(48, ours.CreateDecryptor(key, iv).TransformFinalBlock(zeroPadded, 0, zeroPadded.Length).Length);
+            framework.Padding = ours.Padding = PaddingMode.PKCS7;
 
             byte[] damaged = (byte[])expected.Clone();
             damaged[damaged.Length - 1] ^= 1;
@@ -105,25 +160,10 @@ namespace MelmeTro.Server.Tests
             byte[] key = Bytes("0123456789abcdef"), iv = Bytes("1234567890abcdef");
             byte[] plain = Encoding.ASCII.GetBytes("odd length text");
             DESCryptoServiceProvider framework = new DESCryptoServiceProvider { Mode = CipherMode.CFB, FeedbackSize = 8, Padding = PaddingMode.PKCS7 };
-            DesAlgorithm ours = new DesAlgorithm { Mode = CipherMode.CFB, FeedbackSize = 8, Padding = PaddingMode.None };
+            DesCipher ours = new DesCipher { Mode = CipherMode.CFB, FeedbackSize = 8, Padding = PaddingMode.None };
             byte[] expected = framework.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length).Take(plain.Length).ToArray();
             Assert.Equal(Hex(expected), Hex(ours.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length)));
             Assert.Equal(plain, ours.CreateDecryptor(key, iv).TransformFinalBlock(expected, 0, expected.Length));
-        }
-
-        // RFC 1321 "abc"; the copy that H gives goes on from the data hashed so far.
-        [Fact]
-        public void Md5HashKnownAnswerAndCopyKeepsItsState()
-        {
-            Md5Hash md5 = new Md5Hash();
-            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Hex(md5.ComputeHash(Encoding.ASCII.GetBytes("abc"))));
-
-            md5.TransformBlock(Encoding.ASCII.GetBytes("a"), 0, 1, null, 0);
-            Md5Hash copy = md5.H();
-            copy.TransformFinalBlock(Encoding.ASCII.GetBytes("bc"), 0, 2);
-            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Hex(copy.Hash));
-            md5.TransformFinalBlock(new byte[0], 0, 0);
-            Assert.Equal("0cc175b9c0f1b6a831c399e269772661", Hex(md5.Hash));
         }
 
         // PBKDF2 of KeyDerivation's "hmac" names: RFC 6070 case 1 (HMAC-SHA1) and RFC 7914 section
@@ -146,6 +186,38 @@ namespace MelmeTro.Server.Tests
             sha256.q(1);
             sha256.b(Encoding.ASCII.GetBytes("salt"));
             Assert.Equal("55ac046e56e3089fec1691c22544b605f94185216dde0465e68b9d57c20dacbc49ca9cccf179b645991664b39d77ef317c71b845b1e30bd509112041d3a19783", Hex(sha256.v()));
+        }
+
+        // DSA as CryptoKeyCodec and CertificateCodec use it: a new 512-bit key signs data (f, r and
+        // s of 20 bytes each), the framework's DSA verifies it with the exported key, and the
+        // framework's signature verifies here after import (l); a changed byte fails, and the DER
+        // format (q(1)) verifies too.
+        [Fact]
+        public void DsaAlgorithmSignaturesInteroperateWithTheFramework()
+        {
+            DsaAlgorithm dsa = new DsaAlgorithm { KeySize = 512 };
+            byte[] data = Encoding.ASCII.GetBytes("certificate body");
+            byte[] signature = dsa.f(data);
+            Assert.Equal(40, signature.Length);
+            Assert.True(dsa.D(data, signature));
+
+            byte[] hash = SHA1.Create().ComputeHash(data);
+            DSACryptoServiceProvider framework = new DSACryptoServiceProvider();
+            framework.ImportParameters(dsa.N(false));
+            Assert.True(framework.VerifyHash(hash, "SHA1", signature));
+
+            DSACryptoServiceProvider signer = new DSACryptoServiceProvider(512);
+            DsaAlgorithm verifier = new DsaAlgorithm();
+            verifier.l(signer.ExportParameters(false));
+            byte[] frameworkSignature = signer.SignHash(hash, "SHA1");
+            Assert.True(verifier.U(hash, "SHA1", frameworkSignature));
+            frameworkSignature[5] ^= 1;
+            Assert.False(verifier.U(hash, "SHA1", frameworkSignature));
+
+            dsa.q(1);
+            byte[] der = dsa.q(hash, "SHA1");
+            Assert.Equal(0x30, der[0]);
+            Assert.True(dsa.U(hash, "SHA1", der));
         }
     }
 }

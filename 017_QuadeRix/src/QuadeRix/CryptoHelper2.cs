@@ -329,9 +329,9 @@ namespace QuadeRix
                 }
                 else
                 {
-                    llF provider = (llF) (object) dsa;
-                    provider.uON((DSAParameters) keyParameters);
-                    signature = provider.y(data, hashAlgorithm);
+                    DsaAlgorithm provider = (DsaAlgorithm) (object) dsa;
+                    provider.l((DSAParameters) keyParameters);
+                    signature = provider.q(data, hashAlgorithm);
                 }
             }
             else
@@ -394,9 +394,9 @@ namespace QuadeRix
                     }
                     else
                     {
-                        llF provider = (llF) (object) dsa;
-                        provider.uON((DSAParameters) keyParameters);
-                        valid = provider.k(data, hashAlgorithm, signature);
+                        DsaAlgorithm provider = (DsaAlgorithm) (object) dsa;
+                        provider.l((DSAParameters) keyParameters);
+                        valid = provider.U(data, hashAlgorithm, signature);
                     }
                 }
             }
@@ -518,13 +518,13 @@ namespace QuadeRix
 
         public static int GetMinKeySize(KeySizes sizes)
         {
-            int size = Md5Hash.w<KeySizes>(sizes, 0x331, '\u036c');
+            int size = BlockDigest128.w<KeySizes>(sizes, 0x331, '\u036c');
             return size;
         }
 
         public static int GetMaxKeySize(KeySizes sizes)
         {
-            int size = Md5Hash.w<KeySizes>(sizes, 0x277, '\u0229');
+            int size = BlockDigest128.w<KeySizes>(sizes, 0x277, '\u0229');
             return size;
         }
 
