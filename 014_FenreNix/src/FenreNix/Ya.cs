@@ -1,0 +1,28 @@
+namespace FenreNix
+{
+	/// <summary>
+	/// Holders of state that the DSA key specifications and the PPMd encoder keep.
+	/// </summary>
+	internal sealed class Ya
+	{
+		/// <summary>
+		/// The three states (read, write, sync) of a DSA key specification.
+		/// </summary>
+		internal sealed class KeyHolder
+		{
+			internal IStateTriple w;
+		}
+
+		/// <summary>
+		/// The PPMd settings: K the model order, i the memory size in MB, g the model.
+		/// </summary>
+		internal sealed class w
+		{
+			internal int K;
+
+			internal int i;
+
+			internal ac g;
+		}
+	}
+}
