@@ -15,6 +15,9 @@ namespace FenreNix
 			return new BigIntegerWrapper(1, this.payload);
 		}
 		internal byte[] payload = null;
+		// The names its callers read the payload by.
+		internal byte[] Value { get { return payload; } set { payload = value; } }
+		internal byte[] K { get { return payload; } set { payload = value; } }
 		public ByteArrayPacket()
 		{
 			Tag = 2;
@@ -307,8 +310,8 @@ namespace FenreNix
 		}
 		internal sealed class Descriptor
 		{
-			internal tL primary;
-			internal tL secondary;
+			internal PathNode2 primary;
+			internal PathNode2 secondary;
 			internal string label;
 			internal Descriptor()
 			{

@@ -62,6 +62,9 @@ namespace FenreNix {
 
   internal sealed class ContentWrapper : AsnElement {
     internal AsnElement Inner = new AsnElement();
+    // The names its callers read the content by.
+    internal AsnElement Value { get { return Inner; } set { Inner = value; } }
+    internal AsnElement u { get { return Inner; } set { Inner = value; } }
     public ContentWrapper() {
       Tag = 0;
     }
