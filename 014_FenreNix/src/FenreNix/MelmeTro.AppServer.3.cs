@@ -16,6 +16,7 @@ internal sealed class CertificateSequence : AsnElement {
 	internal SignerInfoHandler Header = new SignerInfoHandler();
 	internal OptionalPartCodec Payload = new OptionalPartCodec();
 	internal BufferPacket Footer = new BufferPacket();
+	internal SignerInfoHandler E { get { return Header; } }
 
 	public CertificateSequence() {
 		this.Tag = 48;

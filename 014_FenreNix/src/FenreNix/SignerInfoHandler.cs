@@ -12,6 +12,22 @@ namespace FenreNix {
     internal UncheckedTagDecoder FirstFlag = new UncheckedTagDecoder();
     internal UncheckedTagDecoder SecondFlag = new UncheckedTagDecoder();
     internal UncheckedTagDecoder ThirdFlag = new UncheckedTagDecoder();
+    // The names its callers use for the parts of the certificate body.
+    internal ContentWrapper O { get { return ContentWrapper; } }
+    internal ContentWrapper VersionTag { get { return ContentWrapper; } }
+    internal NativeHelpers w { get { return Version; } }
+    internal NativeHelpers SerialNumber { get { return Version; } }
+    internal OptionalPartCodec SignatureAlgorithm { get { return Digest; } }
+    internal CipherParamsCodec a { get { return CertificateHandler; } }
+    internal CipherParamsCodec Issuer { get { return CertificateHandler; } }
+    internal StreamHandler K { get { return SignerHandler; } }
+    internal StreamHandler ValidityPeriod { get { return SignerHandler; } }
+    internal CipherParamsCodec k { get { return TimestampHandler; } }
+    internal CipherParamsCodec Subject { get { return TimestampHandler; } }
+    internal PublicKeyInfoHandler E { get { return PublicKeyHandler; } }
+    internal PublicKeyInfoHandler PublicKeyInfo { get { return PublicKeyHandler; } }
+    internal UncheckedTagDecoder v { get { return ThirdFlag; } }
+    internal UncheckedTagDecoder Extensions { get { return ThirdFlag; } }
     /// <summary>
     /// The trailing parts start absent and become present only when decoded or explicitly marked.
     /// </summary>
