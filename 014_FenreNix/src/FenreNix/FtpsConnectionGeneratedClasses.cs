@@ -549,6 +549,12 @@ namespace FenreNix
         internal StringPacket Body = new StringPacket();
 
         public AsnElement Optional = new AsnElement();
+        // The names its callers use for the algorithm and its parameters.
+        internal StringPacket Algorithm { get { return Body; } set { Body = value; } }
+        internal StringPacket Oid { get { return Body; } set { Body = value; } }
+        internal StringPacket o { get { return Body; } set { Body = value; } }
+        internal AsnElement H { get { return Optional; } set { Optional = value; } }
+        internal AsnElement Parameters { get { return Optional; } set { Optional = value; } }
 
         public OptionalPartCodec()
         {

@@ -50,6 +50,10 @@ namespace FenreNix
 	internal class StringPacket : AsnElement
 	{
 		internal string text;
+		// The names its callers read the object identifier by.
+		internal string Value { get { return text; } set { text = value; } }
+		internal string k { get { return text; } set { text = value; } }
+		internal string Id { get { return text; } set { text = value; } }
 		public StringPacket()
 		{
 			Tag = 6;
@@ -124,6 +128,7 @@ namespace FenreNix
 	internal sealed class TimeValuePacket : AsnElement
 	{
 		internal string timeText = "";
+		internal string l { get { return timeText; } set { timeText = value; } }
 		public TimeValuePacket()
 		{
 			Tag = 23;
@@ -195,6 +200,8 @@ namespace FenreNix
 	internal class DigestPacket : AsnElement
 	{
 		internal byte[] data = new byte[0];
+		internal byte[] Data { get { return data; } set { data = value; } }
+		internal byte[] j { get { return data; } set { data = value; } }
 		public DigestPacket()
 		{
 			Tag = 4;
@@ -290,6 +297,8 @@ namespace FenreNix
 	internal sealed class BufferPacket : AsnElement
 	{
 		internal byte[] data = new byte[0];
+		internal byte[] Bits { get { return data; } set { data = value; } }
+		internal byte[] x { get { return data; } set { data = value; } }
 		public BufferPacket()
 		{
 			Tag = 3;

@@ -6,6 +6,7 @@ namespace FenreNix
 	class IntegerElement : AsnElement
 	{
 		internal int Value = 0;
+		internal int K { get { return Value; } set { Value = value; } }
 
 		public IntegerElement() : base()
 		{

@@ -230,6 +230,11 @@ namespace FenreNix {
   internal sealed class StreamHandler : AsnElement {
     internal TimeValuePacket LengthHandler = new TimeValuePacket();
     internal TimeValuePacket OffsetHandler = new TimeValuePacket();
+    // The names its callers use for the two times of the validity.
+    internal TimeValuePacket y { get { return LengthHandler; } }
+    internal TimeValuePacket NotBefore { get { return LengthHandler; } }
+    internal TimeValuePacket L { get { return OffsetHandler; } }
+    internal TimeValuePacket NotAfter { get { return OffsetHandler; } }
     public StreamHandler() {
       Tag = 48;
     }
@@ -258,6 +263,12 @@ namespace FenreNix {
     internal OptionalPartCodec AlgorithmIdentifier = new OptionalPartCodec();
     internal BufferPacket PublicKey = new BufferPacket();
     internal AsnElement KeyParser = null;
+    // The names its callers use for its parts.
+    internal OptionalPartCodec Algorithm { get { return AlgorithmIdentifier; } set { AlgorithmIdentifier = value; } }
+    internal OptionalPartCodec a { get { return AlgorithmIdentifier; } set { AlgorithmIdentifier = value; } }
+    internal OptionalPartCodec o { get { return AlgorithmIdentifier; } set { AlgorithmIdentifier = value; } }
+    internal AsnElement K { get { return KeyParser; } }
+    internal byte[] P() { return Encode(); }
     public PublicKeyInfoHandler() {
       Tag = 48;
     }

@@ -9,6 +9,10 @@ namespace FenreNix
 		/// <summary>
 		/// Constructor
 		/// </summary>
+		// Whether the part is present, and its contents, by the names its callers use.
+		internal bool qk { get { return DefiniteLength; } }
+		internal byte[] k { get { return Contents; } }
+
 		public UncheckedTagDecoder()
 		{
 			// Tag validation is off; the decoded tag is instead taken over from the input, so any
