@@ -15,6 +15,9 @@ namespace FenreNix
 			return new BigIntegerWrapper(1, this.payload);
 		}
 		internal byte[] payload = null;
+		// The names its callers read the payload by.
+		internal byte[] Value { get { return payload; } set { payload = value; } }
+		internal byte[] K { get { return payload; } set { payload = value; } }
 		public ByteArrayPacket()
 		{
 			Tag = 2;
@@ -47,6 +50,10 @@ namespace FenreNix
 	internal class StringPacket : AsnElement
 	{
 		internal string text;
+		// The names its callers read the object identifier by.
+		internal string Value { get { return text; } set { text = value; } }
+		internal string k { get { return text; } set { text = value; } }
+		internal string Id { get { return text; } set { text = value; } }
 		public StringPacket()
 		{
 			Tag = 6;
@@ -121,6 +128,7 @@ namespace FenreNix
 	internal sealed class TimeValuePacket : AsnElement
 	{
 		internal string timeText = "";
+		internal string l { get { return timeText; } set { timeText = value; } }
 		public TimeValuePacket()
 		{
 			Tag = 23;
@@ -192,6 +200,8 @@ namespace FenreNix
 	internal class DigestPacket : AsnElement
 	{
 		internal byte[] data = new byte[0];
+		internal byte[] Data { get { return data; } set { data = value; } }
+		internal byte[] j { get { return data; } set { data = value; } }
 		public DigestPacket()
 		{
 			Tag = 4;
@@ -287,6 +297,8 @@ namespace FenreNix
 	internal sealed class BufferPacket : AsnElement
 	{
 		internal byte[] data = new byte[0];
+		internal byte[] Bits { get { return data; } set { data = value; } }
+		internal byte[] x { get { return data; } set { data = value; } }
 		public BufferPacket()
 		{
 			Tag = 3;
@@ -307,8 +319,8 @@ namespace FenreNix
 		}
 		internal sealed class Descriptor
 		{
-			internal tL primary;
-			internal tL secondary;
+			internal PathNode2 primary;
+			internal PathNode2 secondary;
 			internal string label;
 			internal Descriptor()
 			{
