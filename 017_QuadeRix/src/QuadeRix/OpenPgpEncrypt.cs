@@ -901,6 +901,13 @@ namespace QuadeRix
 		{
 		}
 
+		// The component's SSL client, accepted and received server certificates.
+		public CertificateRecord GetSslCert() { return GetSslCertificate(); }
+		public void SetSslCert(CertificateRecord certificate) { SetSslCertificate(certificate); }
+		public CertificateRecord GetSslAcceptServerCert() { return GetTrustedCertificate(); }
+		public void SetSslAcceptServerCert(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+		public CertificateRecord GetSslServerCert() { return GetServerCertificate(); }
+
 		internal static void SetStreamLength<T0>(T0 stream, long length, int key1, int key2) where T0 : System.IO.Stream
 		{
 			stream.SetLength(length);

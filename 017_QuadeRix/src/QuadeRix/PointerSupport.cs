@@ -5,6 +5,12 @@ namespace QuadeRix {
         public PointerSupport(object first, object second) : base(first, second) {
         }
 
+        // The component's SSL client certificate and accepted server certificate.
+        public CertificateRecord GetKeyInfoCertificate() { return GetSslCertificate(); }
+        public void SetKeyInfoCertificate(CertificateRecord certificate) { SetSslCertificate(certificate); }
+        public CertificateRecord GetAcceptCertificate() { return GetTrustedCertificate(); }
+        public void SetAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+
         /// <summary>
         /// Returns 15 instead of the pointer value unless key XOR salt equals 107.
         /// </summary>
