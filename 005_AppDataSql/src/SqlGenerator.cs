@@ -71,7 +71,7 @@ namespace App.Data.Sql
                 {
                     throw new System.NotSupportedException("SQL Generation for " + tree + " statements not supported yet");
                 }
-                string sql = CommandNode.JoinSql(nodes);
+                string sql = CommandNode.JoinStatements(nodes);
                 Trace.WriteLine(sql);
                 result = sql;
             }
@@ -110,13 +110,13 @@ namespace App.Data.Sql
             catch (System.Exception)
             {
                 string memoryQueryComment = " /*EntityFramework Load MemoryQuery*/";
-                QueryShapeVisitor shape = new QueryShapeVisitor();
-                shape.Analyze(((System.Data.Common.CommandTrees.DbQueryCommandTree)tree).Query);
+                SelectQueryAnalyzer shape = new SelectQueryAnalyzer();
+                shape.TraverseExpression(((System.Data.Common.CommandTrees.DbQueryCommandTree)tree).Query);
                 string @text = GenerateFallbackSql(tree, out commandType);
                 // Replaces the boolean placeholder literals in the generic SQL with 1 and 0.
                 text = text.Replace("'__1_true__'", "1").Replace("'__0_false__'", "0");
                 StringBuilder @stringBuilder = new StringBuilder();
-                bool isAggregate = shape.IsAggregate;
+                bool isAggregate = shape.hasCountAggregate;
                 if (isAggregate)
                 {
                     // For an aggregate, only the select list before the first "FROM" is kept. If
@@ -143,16 +143,16 @@ namespace App.Data.Sql
                 // Non-aggregate queries, and aggregates without "[GroupBy1]", load the table rows,
                 // filtered by the shape's criteria when there are any.
                 LoadStatement loadStatement = new LoadStatement();
-                @stringBuilder.Append("SELECT * FROM [").Append(shape.TableName).Append("] ");
-                bool hasCriteria = shape.Criteria != null;
+                @stringBuilder.Append("SELECT * FROM [").Append(shape.tableName).Append("] ");
+                bool hasCriteria = shape.predicate != null;
                 if (hasCriteria)
                 {
                     @stringBuilder.Append("WHERE ");
-                    shape.Criteria.AppendSql(@stringBuilder, NameFormatter.Default);
+                    shape.predicate.WriteTo(@stringBuilder, NameFormatter.Default);
                 }
                 // The trailing comment marks this command text as an in-memory load.
                 loadStatement.CommandText = @stringBuilder.ToString() + memoryQueryComment;
-                MemoryQueryStatement memoryStatement = new MemoryQueryStatement(shape.TableName, @text);
+                MemoryQueryStatement memoryStatement = new MemoryQueryStatement(shape.tableName, @text);
                 nodes = new CommandNode[]
                 {
                     CommandNode.FromStatement(loadStatement),
@@ -263,9 +263,9 @@ namespace App.Data.Sql
                 }
                 else
                 {
-                    // Each incoming item claims the first existing item whose Name or Alias
-                    // matches its Alias, or a constant whose Name matches its Name, ignoring case.
-                    // The claimed existing item takes the incoming Name, except in the constant
+                    // Each incoming item claims the first existing item whose Alias or Name
+                    // matches its Name, or a constant whose Alias matches its Alias, ignoring case.
+                    // The claimed existing item takes the incoming Alias, except in the constant
                     // case, and is added to the result. An incoming item with no match is added as
                     // it is.
                     List<Assignment> @list = new List<Assignment>();
@@ -277,10 +277,10 @@ namespace App.Data.Sql
                         for (int j = 0; j < existing.Count; j++)
                         {
                             Assignment existingItem = existing[j];
-                            bool nameMatchesAlias = invariantCultureIgnoreCase.Compare(existingItem.Name, incomingItem.Alias) == 0;
-                            if (nameMatchesAlias)
+                            bool aliasMatchesName = invariantCultureIgnoreCase.Compare(existingItem.Alias, incomingItem.Name) == 0;
+                            if (aliasMatchesName)
                             {
-                                existingItem.Name = incomingItem.Name;
+                                existingItem.Alias = incomingItem.Alias;
                                 @list.Add(existingItem);
                                 // Removing the matched item means a later incoming item cannot
                                 // claim it again. Existing items that nothing claims are dropped.
@@ -289,17 +289,17 @@ namespace App.Data.Sql
                                 flag = true;
                                 break;
                             }
-                            bool aliasMatchesAlias = invariantCultureIgnoreCase.Compare(existingItem.Alias, incomingItem.Alias) == 0;
-                            if (aliasMatchesAlias)
+                            bool nameMatchesName = invariantCultureIgnoreCase.Compare(existingItem.Name, incomingItem.Name) == 0;
+                            if (nameMatchesName)
                             {
-                                existingItem.Name = incomingItem.Name;
+                                existingItem.Alias = incomingItem.Alias;
                                 @list.Add(existingItem);
                                 existing.RemoveAt(j);
                                 flag = true;
                                 break;
                             }
-                            bool constantMatchesName = existingItem.Kind == ItemKind.Constant && invariantCultureIgnoreCase.Compare(existingItem.Name, incomingItem.Name) == 0;
-                            if (constantMatchesName)
+                            bool constantMatchesAlias = existingItem.Kind == ItemKind.Constant && invariantCultureIgnoreCase.Compare(existingItem.Alias, incomingItem.Alias) == 0;
+                            if (constantMatchesAlias)
                             {
                                 @list.Add(existingItem);
                                 existing.RemoveAt(j);

@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using FenreNix;
 
 internal abstract class DhKeyExchange {
 	protected DhKeyExchange() {
@@ -183,5 +184,9 @@ internal abstract class DhKeyExchange {
 		public override void ComputeSharedSecret() {
 			SharedSecret = LocalValue.z(PublicValue, Prime);
 		}
+	}
+
+	internal static void q<T0>(T0 data, int index, int length, int key1, int key2) where T0 : class {
+		System.Array.Reverse((System.Array) (object) data, index, length);
 	}
 }
