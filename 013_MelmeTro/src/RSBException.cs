@@ -41,6 +41,10 @@ public class RSBException : Exception {
        this.details = details;
    }
 
+   public void AddStackTrace(String trace) {
+       this.details = this.details + "\n" + trace;
+   }
+
    public String GetCode() {
        return code;
    }

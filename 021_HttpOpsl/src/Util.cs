@@ -36,7 +36,7 @@ using MelmeTro;
 			// With no provider or the default language, the key itself is the message text.
 			if (!(provider == null || string.Equals(CUR_LANG, DefaultCulture)))
 			{
-				message = provider.HD(CUR_LANG, message);
+				message = provider.Localize(CUR_LANG, message);
 			}
 
 			// Formatting runs only when arguments are given, so a key holding braces is returned

@@ -832,7 +832,7 @@ protected internal OAuthMessages()
 /// Returns the message unchanged unless the culture matches the Japanese culture and the exact
 /// English text has an entry in the table. An untranslated message therefore comes back in English.
 /// </summary>
-public string LocalizeMessage(string culture, string message)
+public string Localize(string culture, string message)
 {
     string result= message;
     if (CharsetComparer.y<string, string>(culture, ErrorFactory.JapaneseCulture, (char)259, 320))
