@@ -71,13 +71,13 @@ namespace HttpOpsl
 
 		public byte[] GetData()
 		{
-			if (part.Data == null && !CertUtil.p(filePath) && CertUtil.c(filePath))
+			if (part.Data == null && !OAuthValidator.p(filePath) && OAuthValidator.c(filePath))
 			{
 				try
 				{
 					ByteTables reader = new ByteTables(filePath);
 					CertificateInfo info = this;
-					info.part.Data = (CertUtil.G(reader) as byte[]);
+					info.part.Data = (OAuthValidator.G(reader) as byte[]);
 				}
 				catch (Exception)
 				{

@@ -52,12 +52,12 @@ namespace HttpOpsl
 		{
 			try
 			{
-				if (!CertUtil.p(logFile))
+				if (!OAuthValidator.p(logFile))
 				{
 					SharedLogFile log = SharedLogFile.Find(logFile) as SharedLogFile;
 					if (log != null)
 					{
-						log.WriteFormat(4, "User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}", new string[3] { trustedCert, CertUtil.Ga(serverCert), CertUtil.S(accepted) });
+						log.WriteFormat(4, "User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}", new string[3] { trustedCert, OAuthValidator.Ga(serverCert), OAuthValidator.S(accepted) });
 					}
 				}
 			}
@@ -119,7 +119,7 @@ namespace HttpOpsl
 				else if (KeyFileReader.MatchesPrefix<string, string>(trusted, "-----BEGIN CERTIFICATE-----", '\u02A7', 691))
 				{
 					byte[] trustedBytes = IdeaCore.GetBytesFromText<string, Encoding>(new ASCIIEncoding(), TextReplacer.A<string, string, string>(TextReplacer.A<string, string, string>(trusted, " ", "", 925, 951), "\r\n", "", 110, 68), '\u020F', 628) as byte[];
-					byte[] serverBytes = IdeaCore.GetBytesFromText<string, Encoding>(new ASCIIEncoding(), TextReplacer.A<string, string, string>(TextReplacer.A<string, string, string>(CertUtil.Gd(serverCert), " ", "", 903, 941), "\r\n", "", 459, 481), '\u0254', 559) as byte[];
+					byte[] serverBytes = IdeaCore.GetBytesFromText<string, Encoding>(new ASCIIEncoding(), TextReplacer.A<string, string, string>(TextReplacer.A<string, string, string>(OAuthValidator.Gd(serverCert), " ", "", 903, 941), "\r\n", "", 459, 481), '\u0254', 559) as byte[];
 					result = true;
 					if (trustedBytes.Length != serverBytes.Length)
 					{
@@ -170,9 +170,9 @@ namespace HttpOpsl
 		public void Execute(RSBContext ctx)
 		{
 			IComparable logFile = ctx.GetInput("logfile");
-			int verbosity = CertUtil.y(ctx.GetInput("verbosity"), 1);
+			int verbosity = OAuthValidator.y(ctx.GetInput("verbosity"), 1);
 			SharedLogFile log = null;
-			if ((verbosity > 1 && !CertUtil.p((string)logFile)) ? true : false)
+			if ((verbosity > 1 && !OAuthValidator.p((string)logFile)) ? true : false)
 			{
 				log = SharedLogFile.Acquire((string)logFile as string, verbosity, null);
 			}

@@ -42,5 +42,16 @@ namespace HttpOpsl
 		{
 			return e.Message;
 		}
+
+		/// <summary>One part of a header or certificate entry: its tag, text value, bytes and position.</summary>
+		internal sealed class HeaderPart
+		{
+			internal string Tag;
+			internal string Value;
+			internal int Offset;
+			internal byte[] Data;
+			internal int Length;
+			internal string Prefix;
+		}
 	}
 }

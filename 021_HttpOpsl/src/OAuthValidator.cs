@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace HttpOpsl
 {
@@ -11,6 +12,23 @@ namespace HttpOpsl
 		public static bool p(string text)
 		{
 			return string.IsNullOrEmpty(text);
+		}
+
+		/// <summary>True when a file stands at the path.</summary>
+		public static bool c(string path)
+		{
+			return File.Exists(path);
+		}
+
+		/// <summary>Reads the stream to its end, closes it and returns its bytes.</summary>
+		public static byte[] G(Stream stream)
+		{
+			using (stream)
+			{
+				MemoryStream buffer = new MemoryStream();
+				stream.CopyTo(buffer);
+				return buffer.ToArray();
+			}
 		}
 
 		/// <summary>The exception's type, message and stack trace, inner exceptions included.</summary>
