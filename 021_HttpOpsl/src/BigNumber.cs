@@ -43,6 +43,84 @@ namespace HttpOpsl
 			return new BigNumber(new Numeric(value));
 		}
 
+		/// <summary>Add.</summary>
+		internal BigNumber G(BigNumber other)
+		{
+			return new BigNumber(this.value + other.value);
+		}
+
+		/// <summary>Subtract.</summary>
+		internal BigNumber N(BigNumber other)
+		{
+			return new BigNumber(this.value - other.value);
+		}
+
+		/// <summary>Multiply.</summary>
+		internal BigNumber R(BigNumber other)
+		{
+			return new BigNumber(this.value * other.value);
+		}
+
+		/// <summary>Divide, truncating toward zero.</summary>
+		internal BigNumber f(BigNumber other)
+		{
+			return new BigNumber(Numeric.Divide(this.value, other.value));
+		}
+
+		/// <summary>Mod: the least non-negative residue.</summary>
+		internal BigNumber i(BigNumber modulus)
+		{
+			return new BigNumber(BigIntegerMath.Mod(this.value, modulus.value));
+		}
+
+		/// <summary>ModPow.</summary>
+		internal BigNumber Q(BigNumber exponent, BigNumber modulus)
+		{
+			return new BigNumber(BigIntegerMath.ModPow(this.value, exponent.value, modulus.value));
+		}
+
+		/// <summary>ModInverse.</summary>
+		internal BigNumber h(BigNumber modulus)
+		{
+			return new BigNumber(BigIntegerMath.ModInverse(this.value, modulus.value));
+		}
+
+		/// <summary>Pow.</summary>
+		internal BigNumber t(int exponent)
+		{
+			return new BigNumber(Numeric.Pow(this.value, exponent));
+		}
+
+		/// <summary>CompareTo: -1, 0 or 1.</summary>
+		internal int jR(BigNumber other)
+		{
+			return this.value.CompareTo(other.value);
+		}
+
+		/// <summary>IntValue: the low 32 bits.</summary>
+		internal int X()
+		{
+			return unchecked((int)(uint)(this.value & uint.MaxValue));
+		}
+
+		/// <summary>BitLength, without the sign bit.</summary>
+		internal int m()
+		{
+			return BigIntegerMath.BitLength(this.value);
+		}
+
+		/// <summary>IsProbablePrime.</summary>
+		internal bool Y(int certainty, Random random)
+		{
+			return BigIntegerMath.IsProbablePrime(this.value, certainty, random);
+		}
+
+		/// <summary>ToByteArray: big-endian two's complement.</summary>
+		internal byte[] d()
+		{
+			return BigIntegerMath.ToTwosComplement(this.value);
+		}
+
 		public override bool Equals(object obj)
 		{
 			BigNumber other = obj as BigNumber;
