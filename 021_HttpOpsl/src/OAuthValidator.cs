@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Text;
 
 namespace HttpOpsl
 {
@@ -12,6 +15,86 @@ namespace HttpOpsl
 		public static bool p(string text)
 		{
 			return string.IsNullOrEmpty(text);
+		}
+
+		/// <summary>True when the text is null or empty.</summary>
+		public static bool IsNullOrEmpty(string text)
+		{
+			return string.IsNullOrEmpty(text);
+		}
+
+		/// <summary>The text, or the fallback when the text is null.</summary>
+		public static string Coalesce(string text, string fallback)
+		{
+			return text ?? fallback;
+		}
+
+		/// <summary>Compares two texts ignoring case; two nulls are equal.</summary>
+		public static bool EqualsNoCase(string first, string second)
+		{
+			return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
+		}
+
+		/// <summary>Splits the text at each occurrence of the separator, empty pieces kept.</summary>
+		public static string[] SplitString(string text, string separator)
+		{
+			return text.Split(new string[] { separator }, StringSplitOptions.None);
+		}
+
+		/// <summary>The integer the text holds; a text that holds none throws.</summary>
+		public static int ParseIntStrict(string text)
+		{
+			return int.Parse(text.Trim(), CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>The integer the text holds, or the fallback when it holds none.</summary>
+		public static int ParseInt(string text, int fallback)
+		{
+			int value;
+			return text != null && int.TryParse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : fallback;
+		}
+
+		/// <summary>The boolean the text holds ("true" or "false", any case), or the fallback.</summary>
+		public static bool ParseBool(string text, bool fallback)
+		{
+			bool value;
+			return text != null && bool.TryParse(text.Trim(), out value) ? value : fallback;
+		}
+
+		/// <summary>The text in the named character set; an unknown name throws.</summary>
+		public static byte[] GetBytes(string text, string charset)
+		{
+			return Encoding.GetEncoding(charset).GetBytes(text);
+		}
+
+		/// <summary>The bytes read in the named character set; an unknown name throws.</summary>
+		public static string GetString(byte[] data, string charset)
+		{
+			return Encoding.GetEncoding(charset).GetString(data);
+		}
+
+		/// <summary>The bytes read as UTF-8 text, for logs and text responses.</summary>
+		public static string DecodeText(byte[] data)
+		{
+			return Encoding.UTF8.GetString(data);
+		}
+
+		/// <summary>Base64 of the bytes.</summary>
+		public static string ToBase64(byte[] data)
+		{
+			return Convert.ToBase64String(data);
+		}
+
+		/// <summary>Form (application/x-www-form-urlencoded) encoding of a value: a space gives '+'.</summary>
+		public static string Encode(string text)
+		{
+			return WebUtility.UrlEncode(text);
+		}
+
+		/// <summary>Undoes form encoding: '+' gives a space and %XX its byte.</summary>
+		public static string UrlDecode(string text)
+		{
+			return WebUtility.UrlDecode(text);
 		}
 
 		/// <summary>True when a file stands at the path.</summary>
