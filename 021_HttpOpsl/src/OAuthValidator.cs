@@ -97,6 +97,18 @@ namespace HttpOpsl
 			return WebUtility.UrlDecode(text);
 		}
 
+		/// <summary>ParseInt under the short name the settings readers call.</summary>
+		public static int y(string text, int fallback)
+		{
+			return ParseInt(text, fallback);
+		}
+
+		/// <summary>ToBase64 under the short name the signature and certificate code calls.</summary>
+		public static string Ga(byte[] data)
+		{
+			return ToBase64(data);
+		}
+
 		/// <summary>True when a file stands at the path.</summary>
 		public static bool c(string path)
 		{
