@@ -24,6 +24,7 @@ public class RSBEngine : IDisposable {
   internal RSBContext context = null;
   private FeedHandler handler = null;
   private UntypedList lastResult = null;
+  private HttpClientSettings httpParams = null;
 
   /// <summary>
   /// In a web request the root is the application's folder and the bin folder below it;
@@ -91,7 +92,38 @@ public class RSBEngine : IDisposable {
   }
 
   public void SetInput(Hashtable args) {
+    if (httpParams != null) {
+      AddHttpParam(args, "timeout", "" + httpParams.timeout);
+      AddHttpParam(args, "@x-http-method", httpParams.method);
+      AddHttpParam(args, "user", httpParams.user);
+      AddHttpParam(args, "password", httpParams.password);
+      AddHttpParam(args, "authtoken", httpParams.authtoken);
+      AddHttpParam(args, "http_headers", httpParams.otherHeaders);
+      AddHttpParam(args, "proxy_server", httpParams.proxy_server);
+      AddHttpParam(args, "proxy_user", httpParams.proxy_user);
+      AddHttpParam(args, "proxy_password", httpParams.proxy_password);
+      AddHttpParam(args, "proxy_port", httpParams.proxy_port);
+      AddHttpParam(args, "proxy_type", httpParams.proxy_type);
+      AddHttpParam(args, "proxy_auto", httpParams.proxy_auto);
+      AddHttpParam(args, "proxy_authscheme", httpParams.proxy_authscheme);
+      AddHttpParam(args, "proxy_ssl", httpParams.proxy_ssl);
+    }
     appHost.ApplyInputParams(context, args);
+  }
+
+  /// <summary>
+  /// The HTTP settings (of the console: @http-timeout, @x-http-method) join the input that the
+  /// next SetInput(Hashtable) sets, under the input names the operations read, where that input
+  /// gives none of its own.
+  /// </summary>
+  public void SetHttpParams(HttpClientSettings settings) {
+    httpParams = settings;
+  }
+
+  private static void AddHttpParam(Hashtable args, string name, string value) {
+    if (value != null && !args.ContainsKey(name)) {
+      args[name] = value;
+    }
   }
 
   public void SetInput(RSBItem args) {

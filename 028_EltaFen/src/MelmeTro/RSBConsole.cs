@@ -24,7 +24,7 @@ namespace MelmeTro
 		internal static Thread	exec;
 		internal String operation = null;
 		internal String connectorbin = null;
-		internal ItemList plist = new ItemList();
+		internal QuadeRix.UntypedList plist = new QuadeRix.UntypedList();
 		internal String[] args = null;
 
 		internal sealed class ConsoleArgument {
@@ -117,12 +117,12 @@ namespace MelmeTro
 			}		
 
 			try {
-				ArgumentTable ps = ProceessConsoleArgs();
+				QuadeRix.ObjectTable ps = ProceessConsoleArgs();
 
 				// Only the first @libdir value is used; an empty value keeps the executable's
 				// folder.
 				if(ps.Contains("@libdir")) {
-					string usrinputlibpath=((List<string>)ps.X("@libdir"))[0];
+					string usrinputlibpath=((List<string>)ps.Get("@libdir"))[0];
 					if(usrinputlibpath!=null && usrinputlibpath.Length>0){ 
 						connectorbin=usrinputlibpath;
 					}
@@ -130,10 +130,10 @@ namespace MelmeTro
 
 
 				Stream cw = RandomAccessFile.CreateOutputStream('7', '\r');
-				ConnectionSettings2 settings = new ConnectionSettings2();
-				settings.Password = "";
+				HttpClientSettings settings = new HttpClientSettings();
+				settings.url = "";
 				
-				BufferSink wr=new BufferSink(ValueFilter.GetWorkingFolder(425, 'ƣ'),connectorbin);
+				RSBEngine wr=new RSBEngine(ValueFilter.GetWorkingFolder(425, 'ƣ'),connectorbin);
 
 				bool platformEncodingDetect=true;
 				String upEncoding=ConfigurationManager.AppSettings["UsePlatformEncoding"];
@@ -143,38 +143,38 @@ namespace MelmeTro
 				}
 
 				// Only when the setting parses to true is platform encoding detection turned off
-				// on the sink.
+				// on the engine.
 				if (!platformEncodingDetect)
 				{
-					wr.Q(true);
-					wr.E(true);
+					RSBEngine.usePlatformEncodedScripts=true;
+					RSBEngine.outputPlatformEncodedStrings=true;
 				}
-				wr.QF(cw);
-				wr.QS(cw);
+				wr.SetResponseStream(cw);
+				wr.SetTemplateStream(cw);
 
 				if(ps.Contains("@http-timeout")) {
-					string httpTimeout=((List<string>)ps.X("@http-timeout"))[0];
+					string httpTimeout=((List<string>)ps.Get("@http-timeout"))[0];
 					// int.Parse throws on a non-numeric timeout; the catch below reports it and
 					// exits with code 1.
-					settings.TimeoutSeconds=int.Parse(httpTimeout);
+					settings.timeout=int.Parse(httpTimeout);
 				}
 				if(ps.Contains("@x-http-method")) {
-					// The @x-http-method value is stored in the Username field of the settings.
-					settings.Username=((List<string>)ps.X("@x-http-method"))[0];
+					// The @x-http-method value is stored as the method of the settings.
+					settings.method=((List<string>)ps.Get("@x-http-method"))[0];
 				}	
-				wr.QC(settings);
+				wr.SetHttpParams(settings);
 
 				// Added after the user arguments, so it overrides any "-@console" given on the
 				// command line.
-				ps.p("@console","console");
-				wr.X(ps);
+				ps.Set("@console","console");
+				wr.SetInput(ps);
 
-				// "@compile" anywhere selects Ql; otherwise the operation runs through QU.
+				// "@compile" anywhere writes the compiled script; otherwise the operation runs through Call.
 				if(ps.Contains("@compile")) {
-					wr.Ql(operation);			
+					wr.Compile(operation, null);			
 				}
 				else {
-					wr.QU(operation);
+					wr.Call(operation);
 				}
 
 				// Dispose is skipped when an exception is thrown, since the process exits in the
@@ -208,29 +208,29 @@ namespace MelmeTro
 		 * Special params start with "@"
 		 * params with no value are mapped to "" string
 		 */
-		private ArgumentTable ProceessConsoleArgs() {
-			ArgumentTable ps = new ArgumentTable();
+		private QuadeRix.ObjectTable ProceessConsoleArgs() {
+			QuadeRix.ObjectTable ps = new QuadeRix.ObjectTable();
 
-			for(int i=0;i<plist.t();i++) {   
-				ConsoleArgument p = (ConsoleArgument) plist.L(i);
+			for(int i=0;i<plist.CountItems();i++) {   
+				ConsoleArgument p = (ConsoleArgument) plist.GetAt(i);
 
 				// Help aliases collapse into one "@infocon" entry with an empty value instead of a
 				// value list.
 				if(String.Equals(p.Name,"@info") || String.Equals(p.Name,"@help")
 					|| String.Equals(p.Name,"-help")) 
 				{
-					ps.p("@infocon","");
+					ps.Set("@infocon","");
 				}//if
 				else {
 					// Repeated names gather their values in order, so "-feed a -feed b" gives
 					// ["a","b"].
 					if (ps.ContainsKey(p.Name)) {
-						((List<string>)ps.X(p.Name)).Add(p.Value);
+						((List<string>)ps.Get(p.Name)).Add(p.Value);
 					}
 					else {
 						List<string> valsInPut=new List<string>();
 						valsInPut.Add(p.Value);
-						ps.p(p.Name,valsInPut);
+						ps.Set(p.Name,valsInPut);
 					}
 				}
 			}
@@ -276,7 +276,7 @@ namespace MelmeTro
 				else {
 					// The value always goes to the most recent name, which the state machine
 					// guarantees exists.
-					ConsoleArgument p = (ConsoleArgument) plist.L(plist.t()-1);
+					ConsoleArgument p = (ConsoleArgument) plist.GetAt(plist.CountItems()-1);
 					p.Value = arg;
 					COMMAND_STARE=STARE_IN_OPNAME_OR_MAY_BE_VAL;
 				}			
