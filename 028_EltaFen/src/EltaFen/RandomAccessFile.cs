@@ -195,6 +195,14 @@ namespace EltaFen
            return skipped;
     	}
 
+		/// <summary>
+		/// The console's output stream: standard output.
+		/// </summary>
+		internal static Stream CreateOutputStream(char tag1, char tag2)
+		{
+			return Console.OpenStandardOutput();
+		}
+
 		internal sealed class KeyBuffer
 		{
 			internal uint[] words;
