@@ -323,6 +323,10 @@ namespace QuadeRix {
 			}
 		}
 
+		// The proxy settings, under the names the component calls (ProxyClient's GetFirewall and SetFirewall).
+		public FirewallSettings GetFirewallSettings() { return GetFirewall(); }
+		public void SetFirewallSettings(FirewallSettings settings) { SetFirewall(settings); }
+
 		/**
 		 * <summary>Get the local certificate type.</summary>
 		 */

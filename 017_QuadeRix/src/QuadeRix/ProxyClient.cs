@@ -1228,6 +1228,14 @@ namespace QuadeRix
       sslCertificate = certificate;
     }
 
+    // The components call the three certificates under these names: HM and Uf the accepted
+    // (trusted) server certificate, ug and uC the SSL client certificate, Hw the server's.
+    public CertificateRecord HM() { return GetTrustedCertificate(); }
+    public void Uf(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+    public CertificateRecord ug() { return GetSslCertificate(); }
+    public void uC(CertificateRecord certificate) { SetSslCertificate(certificate); }
+    public CertificateRecord Hw() { return GetServerCertificate(); }
+
     public void SetSslProvider(string provider)
     {
       lock (((SessionBase)this).syncObject)
