@@ -54,7 +54,10 @@ internal sealed class CertificateRecord : EdiNodeBase, IListReader, IDisposable{
 
     private IFileSession store;
 
-    String[] IListReader.l() {
+
+    private WJM.StoreState edh;
+
+    String[] IListReader.GetNames() {
         {
             Object names = (new String[] {
                         "StoreType",
