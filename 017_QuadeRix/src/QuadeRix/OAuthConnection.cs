@@ -477,7 +477,7 @@ namespace QuadeRix {
 		}
 
 		void WaitSeconds(int seconds) {
-			DateTimeHelper pTimer = new DateTimeHelper().AddHours(seconds);
+			DateTimeHelper pTimer = new DateTimeHelper().AddSeconds(seconds);
 			while (!m_bCancelled && pTimer.CompareTo2(DateTimeHelper.Create()) > 0) {
 				WaitRemaining();
 			}

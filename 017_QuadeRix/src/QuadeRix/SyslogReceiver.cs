@@ -108,7 +108,7 @@ namespace QuadeRix
             DateTimeHelper now = new DateTimeHelper();
             string format = "";
 
-            if (now.GetWeekOfYear() < 10)
+            if (now.GetDay() < 10)
             {
                 format = "MMM  d HH:mm:ss";
             }
