@@ -8,7 +8,7 @@ namespace MelmeTro.Formatters
 {
 	public abstract class SingleValueNotNullFormatter
 	{
-		public abstract string Format(string aval, string[] param);
+		public abstract string Format(string aval, params string[] param);
 
 		/// <summary>
 		/// Accepts exactly one non-null value; both wrong cases and any failure inside Format are
