@@ -16,6 +16,8 @@ namespace FenreNix
         }
 
         internal RdnSequenceName Inner = new RdnSequenceName();
+        internal RdnSequenceName o { get { return Inner; } set { Inner = value; } }
+        internal RdnSequenceName Name { get { return Inner; } set { Inner = value; } }
 
         public CipherParamsCodec()
         {

@@ -12,6 +12,7 @@ namespace FenreNix
 		// Whether the part is present, and its contents, by the names its callers use.
 		internal bool qk { get { return DefiniteLength; } }
 		internal byte[] k { get { return Contents; } }
+		internal int I { get { return Tag; } }
 
 		public UncheckedTagDecoder()
 		{
