@@ -19,7 +19,7 @@ namespace App.Data.Sql
         {
             expression.Accept(this);
             CommandNode[] result;
-            result = new[] { CommandNode.Create(statement) };
+            result = new[] { CommandNode.FromStatement(statement) };
             return result;
         }
 
@@ -53,9 +53,9 @@ namespace App.Data.Sql
                         // A defining query is accepted only when it is a plain select with no
                         // where, group by or order by; then only its table is kept.
                         CommandNode parsed = CommandNode.Parse(definingQuery);
-                        if (parsed.GetSelectStatement() != null)
+                        if (parsed.GetSelect() != null)
                         {
-                            SelectStatement2 values = parsed.GetSelectStatement();
+                            SelectStatement2 values = parsed.GetSelect();
                             if (values.WhereCriteria == null && values.GroupByColumns.CountItems() == 0 && values.OrderByItems.CountItems() == 0)
                             {
                                 statement.Prefix = values.Prefix;
@@ -105,7 +105,7 @@ namespace App.Data.Sql
                 Assignment entry = null;
                 if (property != null)
                 {
-                    entry = new Assignment(memberInfo[i].Name, property.Property.Name);
+                    entry = new Assignment(property.Property.Name, memberInfo[i].Name);
                 }
                 else
                 {
@@ -115,7 +115,7 @@ namespace App.Data.Sql
                         // A constant becomes a column assignment that is then renamed to the
                         // projected property name.
                         entry = SqlGenerator.ToSqlColumn(constant);
-                        entry.Name = memberInfo[i].Name;
+                        entry.Alias = memberInfo[i].Name;
                     }
                     else
                     {
@@ -191,9 +191,9 @@ namespace App.Data.Sql
                 while (items.MoveNext())
                 {
                     Assignment tuple = items.Current;
-                    if (tuple.Name.ToLower() == name.ToLower())
+                    if (tuple.Alias.ToLower() == name.ToLower())
                     {
-                        return tuple.Value;
+                        return tuple.Kind == ItemKind.Constant ? tuple.Value.Text : tuple.Name;
                     }
                 }
             }
