@@ -30,7 +30,7 @@ namespace FenreNix {
             return ((State == 2) || (State == 3));
         }
 
-        protected internal long Offset = 0;
+        protected internal byte[] Offset = null;
 
         protected internal int State = StateIdle;
         protected internal string EncodingName = "";

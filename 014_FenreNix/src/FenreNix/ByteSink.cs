@@ -15,6 +15,13 @@ namespace FenreNix
 		/// <summary>
 		/// A byte sink that reads and writes the given stream.
 		/// </summary>
+		/// <summary>
+		/// The .NET stream the sink reads and writes.
+		/// </summary>
+		public static explicit operator Stream(ByteSink sink) {
+			return sink.o;
+		}
+
 		public static explicit operator ByteSink(Stream stream) {
 			ByteSink sink = new ByteSink();
 			sink.o = stream;
@@ -109,6 +116,8 @@ namespace FenreNix
 		public void R(byte[] buffer) { WriteAll(buffer); }
 
 		public void R(int value) { WriteByte(value); }
+
+		public void Write(int value) { WriteByte(value); }
 
 		public void a(byte[] buffer, int offset, int length) { Write(buffer, offset, length); }
 

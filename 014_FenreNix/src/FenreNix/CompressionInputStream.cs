@@ -33,7 +33,7 @@ namespace FenreNix {
 
         protected internal ByteSink Source;
 
-        internal static byte[] Scratch;
+        internal byte[] x;
 
         private KeyAlgorithm.OperationState digest;
 
