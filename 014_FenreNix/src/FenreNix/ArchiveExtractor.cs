@@ -21,6 +21,10 @@ namespace FenreNix
 		protected internal bool IsFiltered(int index) { return filterEntry(index); }
 		protected internal bool MatchesPattern(string path, string filters, bool resolvePaths) { return matchesFilter(path, filters, resolvePaths); }
 		protected internal bool ExtractFile(string fileName, string entryName, ByteSink data, long modifiedTime, int index) { return extractFileEntry(fileName, entryName, data, modifiedTime, index); }
+		protected internal string ExtractPath { get { return _filename; } set { _filename = value; } }
+		protected internal int ModelOrder { get { return dataLength; } set { dataLength = value; } }
+		protected internal int BlockSize { get { return dataIndex; } set { dataIndex = value; } }
+		internal void ApplySetting(bool recurse) { setRecurseSubdirectories(recurse); }
 		internal byte[] data;
 		internal bool hasData;
 		internal bool isValid;
