@@ -1,6 +1,9 @@
 using System;
 using System.Collections;
 using System.Security.Cryptography;
+using Md2Hash = QuadeRix.Md2Hash;
+using Md5Hash = System.Security.Cryptography.MD5CryptoServiceProvider;
+using Sha1Hmac = System.Security.Cryptography.HMACSHA1;
 
 namespace FenreNix
 {

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using Md2Hash = QuadeRix.Md2Hash;
+using Md5Hash = System.Security.Cryptography.MD5;
 
 
 namespace FenreNix
