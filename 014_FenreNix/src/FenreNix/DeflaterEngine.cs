@@ -66,6 +66,11 @@ namespace FenreNix
             }
         }
 
+        protected internal void WriteBlockData(byte[] buffer, int count)
+        {
+            this.EncryptAndWrite(buffer, count);
+        }
+
         public virtual void Write(byte[] buffer, int offset, int count)
         {
             while (count > 0)

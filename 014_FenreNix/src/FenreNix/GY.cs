@@ -330,6 +330,9 @@ namespace FenreNix
 
 	internal sealed partial class BufferedTransform : ByteSink
 	{
+		private BitInput lh;
+		private BZip2Stream li;
+
 		public BufferedTransform(BitInput input, BZip2Stream handler)
 		{
 			lh = null;
