@@ -19,6 +19,10 @@ namespace FenreNix {
 
 		internal AttributeSetOfValues Details = new AttributeSetOfValues();
 
+		// The names its callers use for the attribute's type and values.
+		internal CryptoTables Type { get { return Tags; } }
+		internal AttributeSetOfValues Values { get { return Details; } }
+
 		public PfxExporter() {
 			Tag = 48;
 		}
