@@ -1,0 +1,84 @@
+using System;
+
+namespace FenreNix
+{
+	/// <summary>
+	/// The output window of the inflaters: y writes a literal, g repeats a match from distance
+	/// bytes back, K(input, length) copies a stored block; K() is the free space, I() the bytes not
+	/// yet read out, and Q reads them out in order.
+	/// </summary>
+	internal sealed class SlidingWindow
+	{
+		private byte[] window;
+		private int mask;
+		private int end;
+		private int filled;
+
+		public SlidingWindow(int size) {
+			window = new byte[size];
+			mask = size - 1;
+		}
+
+		public void y(int value) {
+			if (filled++ == window.Length) throw new InvalidOperationException("Window full.");
+			window[end++] = (byte) value;
+			end &= mask;
+		}
+
+		public void g(int length, int distance) {
+			if ((filled += length) > window.Length) throw new InvalidOperationException("Window full.");
+			int from = (end - distance) & mask;
+			while (length-- > 0) {
+				window[end++] = window[from++];
+				end &= mask;
+				from &= mask;
+			}
+		}
+
+		public int K(BitInput input, int length) {
+			length = Math.Min(Math.Min(length, window.Length - filled), input.g());
+			int tail = window.Length - end;
+			int copied;
+			if (length > tail) {
+				copied = input.K(window, end, tail);
+				if (copied == tail) copied += input.K(window, 0, length - tail);
+			} else {
+				copied = input.K(window, end, length);
+			}
+			end = (end + copied) & mask;
+			filled += copied;
+			return copied;
+		}
+
+		public int K() {
+			return window.Length - filled;
+		}
+
+		public int I() {
+			return filled;
+		}
+
+		public int Q(byte[] output, int offset, int length) {
+			int copyEnd = end;
+			if (length > filled) {
+				length = filled;
+			} else {
+				copyEnd = (end - filled + length) & mask;
+			}
+			int copied = length;
+			int tail = length - copyEnd;
+			if (tail > 0) {
+				Array.Copy(window, window.Length - tail, output, offset, tail);
+				offset += tail;
+				length = copyEnd;
+			}
+			Array.Copy(window, copyEnd - length, output, offset, length);
+			filled -= copied;
+			return copied;
+		}
+
+		internal static System.Net.EndPoint GetRemoteEndPoint<T0>(T0 socket, int key1, char key2) where T0 : System.Net.Sockets.Socket {
+			return socket.RemoteEndPoint;
+		}
+	}
+}
