@@ -622,9 +622,9 @@ namespace SmtpOpsu
 				{
 					// Data already decoded is delivered synchronously without touching the socket;
 					// otherwise raw bytes are read into readBuffer for the decoder.
-					if (this.decoder.HasPending())
+					if (this.decoder.HasPendingData())
 					{
-						int read = this.decoder.Read(buffer, offset, count);
+						int read = this.decoder.ReadPlaintext(buffer, offset, count);
 						this.session.RecordExchange(1, buffer, offset, read);
 						this.receiveOffset = this.AdvanceOffset(this.receiveOffset, read);
 						this.receiveReady = true;
