@@ -74,9 +74,9 @@ namespace SmtpOpsu
 			sendRset = true;
 			encodingName = "";
 			messageIdAlgorithm = "SHA1";
-			if (owner is MailEventSink)
+			if (owner is nsoftware.BribeNexS.RSBEventListener)
 			{
-				progressTracker = (MailEventSink) owner;
+				progressTracker = (nsoftware.BribeNexS.RSBEventListener) owner;
 			}
 			Initialize();
 		}

@@ -29,7 +29,7 @@ namespace SmtpOpsu
 		internal string password;
 		internal string authMethod;
 		internal int retryCount;
-		internal ProgressTracker progressTracker;
+		internal nsoftware.BribeNexS.RSBEventListener progressTracker;
 		internal string sessionId;
 		internal string lastLine;
 		internal bool isAuthenticated;
