@@ -838,7 +838,7 @@ namespace SmtpOpsu
             m_abyAttachmentData = abyData;
             if (m_state.Buffer != null)
             {
-                m_state.Buffer.RaiseSizeEvent(nChannel, lPosition, channels[nChannel].y(lPosition));
+                m_state.Buffer.RaiseSizeEvent(nChannel, lPosition, channels[nChannel].Update(lPosition));
             }
         }
 
