@@ -124,7 +124,7 @@ namespace SmtpOpsu
 			sendRset = true;
 			encodingName = "";
 			messageIdAlgorithm = "SHA1";
-			SetHelloName(CodecBase.CrLfBytes);
+			lineTerminator = CodecBase.CrLfBytes;
 			try
 			{
 				SetBufferSize(4096);
