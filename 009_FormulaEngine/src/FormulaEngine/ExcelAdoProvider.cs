@@ -86,7 +86,7 @@ namespace FormulaEngine
         /// Feeds the text to the parser one tag at a time so that each callback can take the raw
         /// text of the tag just read from the reader.
         /// </summary>
-        public void Load(string text)
+        public void LoadXml(string text)
         {
             reader = new TagReader(text);
             for (; reader.HasMore(); parser.F(reader.ReadTag()))
@@ -256,7 +256,7 @@ namespace FormulaEngine
             this.entries.Add(entry);
         }
 
-        public void Load(string text)
+        public void LoadXml(string text)
         {
             reader = new TagReader(text);
             for (; reader.HasMore(); parser.F(reader.ReadTag()))
@@ -465,7 +465,7 @@ namespace FormulaEngine
         /// Parsed in one call, unlike the other parts, because no raw tag text is kept for writing
         /// back.
         /// </summary>
-        public void Load(string text)
+        public void LoadXml(string text)
         {
             parser.F(text);
         }
@@ -767,9 +767,9 @@ namespace FormulaEngine
     {
         private bool enabled = false;
         private bool cached = false;
-        public bool Verbose = false;
+        public bool Calculated = false;
         public bool Strict = false;
-        public bool Tracing = false;
+        public bool CellsMarked = false;
         private bool locked = false;
         public bool IsEnabled()
         {

@@ -761,7 +761,7 @@ namespace FormulaEngine
     {
         
         public RangeNode(FormulaNode left, FormulaNode right) : 
-                base(BinaryOperator.Range, left, right)
+                base(BinaryOperator.Colon, left, right)
         {
         }
         
@@ -1223,7 +1223,7 @@ namespace FormulaEngine
             if (check)
             {
                 engine = cell.GetSheet().GetWorkbook().GetCalcEngine();
-                engine.ChangedCells.Add(cell, range.GetFirstRow(), range.GetFirstColumn(), range.GetLastRow(), range.GetLastColumn());
+                engine.ChangedCells.Register(cell, range.GetFirstRow(), range.GetFirstColumn(), range.GetLastRow(), range.GetLastColumn());
             }
         }
         
@@ -1290,7 +1290,7 @@ namespace FormulaEngine
                 if (!check)
                 {
                     // Passing false means reading a value never creates a cell.
-                    cell = targetSheet.GetRowList().GetCell(range.GetFirstRow(), range.GetFirstColumn(), false);
+                    cell = targetSheet.GetRowList().GetOrCreateCellAt(range.GetFirstRow(), range.GetFirstColumn(), false);
                     check = !(cell == null);
                     if (!check)
                     {
@@ -1801,7 +1801,7 @@ namespace FormulaEngine
             {
                 // Passing true creates the referenced cell if it is absent, so even an empty
                 // target can hold the dependents set.
-                referenced = targetSheet.GetRowList().GetCell(rowIndex, columnIndex, true);
+                referenced = targetSheet.GetRowList().GetOrCreateCellAt(rowIndex, columnIndex, true);
                 // The dependents table is created lazily with an initial capacity of 8.
                 check = !(referenced.dependents == null);
                 if (!check)
@@ -1840,7 +1840,7 @@ namespace FormulaEngine
             {
                 // Passing false means no cell is created here; a missing cell has no dependents to
                 // remove, so nothing is done.
-                referenced = targetSheet.GetRowList().GetCell(rowIndex, columnIndex, false);
+                referenced = targetSheet.GetRowList().GetOrCreateCellAt(rowIndex, columnIndex, false);
                 check = referenced == null || referenced.dependents == null;
                 if (!check)
                 {

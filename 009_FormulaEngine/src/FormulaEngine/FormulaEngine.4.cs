@@ -529,7 +529,7 @@ internal sealed class Worksheet: nsoftware.BribeNex.IEXMLpEvents, IWritablePart,
   }
   // Summary:
   // Load the sheet markup and parse it.
-  public void BeginLoad(string xml){
+  public void LoadXml(string xml){
     reader=new TagReader(xml);
     this.ProcessStream();
   }
@@ -611,7 +611,7 @@ internal sealed class Worksheet: nsoftware.BribeNex.IEXMLpEvents, IWritablePart,
   // Pass the change to the listener, if any.
   internal void NotifyRowChanged(int first, int second){
     if (listener!=null){
-      listener.Mr(first,second);
+      listener.SetRange(first,second);
     }
   }
   internal int GetStyleIndex(){
@@ -747,11 +747,11 @@ internal sealed class Worksheet: nsoftware.BribeNex.IEXMLpEvents, IWritablePart,
         bool isNumber=kind==MelmeTro.ExcelOps.calc.CellKind.Number||kind==MelmeTro.ExcelOps.calc.CellKind.General;
         CellFormat format=null;
         if (style>-1){
-          format=workbook.GetDocumentProperties().fM(style);
+          format=workbook.GetDocumentProperties().GetCellFormat(style);
         }
         // A cell counts as a date if its type says so, or if its style applies a number format
         // that the format object reports as a date format.
-        isDate=isDate||format!=null&&format.ApplyNumberFormat&&format.NumberFormat!=null&&format.NumberFormat.fa();
+        isDate=isDate||format!=null&&format.ApplyNumberFormat&&format.NumberFormat!=null&&format.NumberFormat.IsDateFormat();
         bool parsed=false;
         if (isDate){
           System.DateTime[] dates=new System.DateTime[1];
@@ -759,10 +759,10 @@ internal sealed class Worksheet: nsoftware.BribeNex.IEXMLpEvents, IWritablePart,
           // before the date conversion.
           if (FormulaUtil.IsNumericText(text)){
             double[] numbers=new double[1];
-            FormulaUtil.TryConvertToDouble(text,numbers,workbook.GetCalcSettings().s(),false,true,false,false,false);
-            parsed=FormulaUtil.TryGetDateTime(numbers[0],dates,workbook.GetCalcSettings().s(),false);
+            FormulaUtil.TryConvertToDouble(text,numbers,workbook.GetCalcSettings().IsEnabled(),false,true,false,false,false);
+            parsed=FormulaUtil.TryGetDateTime(numbers[0],dates,workbook.GetCalcSettings().IsEnabled(),false);
           }else {
-            parsed=FormulaUtil.TryGetDateTime(text,dates,workbook.GetCalcSettings().s(),false);
+            parsed=FormulaUtil.TryGetDateTime(text,dates,workbook.GetCalcSettings().IsEnabled(),false);
           }
           if (parsed){
             currentCell.SetValueFromUser(dates[0],false);
@@ -771,7 +771,7 @@ internal sealed class Worksheet: nsoftware.BribeNex.IEXMLpEvents, IWritablePart,
           }
         }else if (isNumber||format!=null&&format.ApplyNumberFormat){
           double[] numbers=new double[1];
-          parsed=FormulaUtil.TryConvertToDouble(text,numbers,workbook.GetCalcSettings().s(),false,true,false,false,false);
+          parsed=FormulaUtil.TryConvertToDouble(text,numbers,workbook.GetCalcSettings().IsEnabled(),false,true,false,false,false);
           if (parsed){
             currentCell.SetValueFromUser(numbers[0],false);
             currentCell.SetValueText(text);
@@ -820,7 +820,7 @@ internal sealed class Worksheet: nsoftware.BribeNex.IEXMLpEvents, IWritablePart,
     }else if (localName.Equals("row")){
       reader.TakeOutput();
       if (emitRowEvents&&listener!=null){
-        listener.Ma(currentRow.RowNumber);
+        listener.SetOffset(currentRow.RowNumber);
       }
     }else if (localName.Equals("sheetData")){
       reader.TakeOutput();

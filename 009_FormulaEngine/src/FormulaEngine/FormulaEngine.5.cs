@@ -632,7 +632,7 @@ namespace FormulaEngine
             bool cached = this.GetCalcSettings().IsCached();
             this.GetCalcSettings().SetCached(false);
 
-            FormulaNode node = this.recalcEngine.GetGraph().g(0, 0, this, formula);
+            FormulaNode node = this.recalcEngine.GetGraph().Parse(0, 0, this, formula);
 
             // restore parsing warnings.
             this.GetCalcSettings().SetCached(cached);
@@ -678,7 +678,7 @@ namespace FormulaEngine
 
         public void RegisterFunction(MelmeTro.ICustomFunction function)
         {
-            this.recalcEngine.GetEvaluator().My(function);
+            this.recalcEngine.GetEvaluator().Register(function);
         }
         #endregion
 
@@ -689,7 +689,7 @@ namespace FormulaEngine
         /// </summary>
         internal bool IsCalcComplete()
         {
-            return this.flags.Strict && this.recalcEngine.CellQueue.fM() == 0;
+            return this.flags.Strict && this.recalcEngine.CellQueue.GetPendingCount() == 0;
         }
 
         internal StylesPart GetDocumentProperties()

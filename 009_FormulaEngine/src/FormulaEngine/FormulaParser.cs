@@ -47,7 +47,7 @@ namespace FormulaEngine
 			FunctionBase function = null;
 			ErrorValue errorValue = null;
 			FormulaNode node = null;
-			bool errorMode = !workbook.GetCalcSettings().W();
+			bool errorMode = !workbook.GetCalcSettings().IsLocked();
 			if (logger != null)
 			{
 				logger.Log("[" + row + ", " + column + "], Start : " + formula + "\r\n");
@@ -213,7 +213,7 @@ namespace FormulaEngine
 						{
 							return FormulaUtil.ReportParseError(errorMode, RecalcEngine.OpNumber, "Invalid token encountered in array constant. Offset: " + tokenizer.GetPosition(), formula, logger);
 						}
-						if (sign == ScalarFunction.U)
+						if (sign == ScalarFunction.UnaryMinus)
 						{
 							object item = operatorStack.Pop();
 							if (!(item is double))
@@ -345,7 +345,7 @@ namespace FormulaEngine
 					{
 						// A known function name only counts as a call when "(" follows. Otherwise
 						// the token is put back and tried as a reference.
-						if ((function = ownerWorkbook.GetCalcEngine().GetEvaluator().ML(token)) != null)
+						if ((function = ownerWorkbook.GetCalcEngine().GetEvaluator().Find(token)) != null)
 						{
 							if (IsStateSet(4))
 							{
@@ -742,7 +742,7 @@ namespace FormulaEngine
 			int colon = -1;
 			if ((colon = reference.IndexOf(':')) == -1)
 			{
-				return (!workbook.GetCalcSettings().K()) ? this.ParseA1Reference(reference, row, column, workbook, false) : this.ParseR1C1Reference(reference, workbook, false);
+				return (!workbook.GetCalcSettings().IsCached()) ? this.ParseA1Reference(reference, row, column, workbook, false) : this.ParseR1C1Reference(reference, workbook, false);
 			}
 			string left = TextHelper.Slice(reference, 0, colon).Trim();
 			string right = TextHelper.Tail(reference, colon + 1).Trim();
@@ -750,12 +750,12 @@ namespace FormulaEngine
 			{
 				return null;
 			}
-			FormulaNode start = (!workbook.GetCalcSettings().K()) ? this.ParseA1Reference(left, row, column, workbook, true) : this.ParseR1C1Reference(left, workbook, true);
+			FormulaNode start = (!workbook.GetCalcSettings().IsCached()) ? this.ParseA1Reference(left, row, column, workbook, true) : this.ParseR1C1Reference(left, workbook, true);
 			if (start == null && FormulaUtil.IsIdentifier(left))
 			{
 				start = workbook.FindNamedRange(left);
 			}
-			FormulaNode end = (!workbook.GetCalcSettings().K()) ? this.ParseA1Reference(right, row, column, workbook, true) : this.ParseR1C1Reference(right, workbook, true);
+			FormulaNode end = (!workbook.GetCalcSettings().IsCached()) ? this.ParseA1Reference(right, row, column, workbook, true) : this.ParseR1C1Reference(right, workbook, true);
 			if (end == null && FormulaUtil.IsIdentifier(right))
 			{
 				end = workbook.FindNamedRange(right);

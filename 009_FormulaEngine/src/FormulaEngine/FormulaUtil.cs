@@ -760,25 +760,25 @@ namespace FormulaEngine
             {
                 return BinaryOperator.Power.FunctionName();
             }
-            else if (value.StartsWith(BinaryOperator.Concatenate.FunctionName()))
+            else if (value.StartsWith(BinaryOperator.Concatenation.FunctionName()))
             {
-                return BinaryOperator.Concatenate.FunctionName();
+                return BinaryOperator.Concatenation.FunctionName();
             }
             else if (value.StartsWith(BinaryOperator.GreaterThan.FunctionName()))
             {
                 return BinaryOperator.GreaterThan.FunctionName();
             }
-            else if (value.StartsWith(BinaryOperator.Range.FunctionName()))
+            else if (value.StartsWith(BinaryOperator.Colon.FunctionName()))
             {
-                return BinaryOperator.Range.FunctionName();
+                return BinaryOperator.Colon.FunctionName();
             }
-            else if (value.StartsWith(BinaryOperator.Intersection.FunctionName()))
+            else if (value.StartsWith(BinaryOperator.Space.FunctionName()))
             {
-                return BinaryOperator.Intersection.FunctionName();
+                return BinaryOperator.Space.FunctionName();
             }
-            else if (value.StartsWith(BinaryOperator.Union.FunctionName()))
+            else if (value.StartsWith(BinaryOperator.Comma.FunctionName()))
             {
-                return BinaryOperator.Union.FunctionName();
+                return BinaryOperator.Comma.FunctionName();
             }
             else if (value.StartsWith(ScalarFunction.Percent.FunctionName()))
             {
@@ -833,9 +833,9 @@ namespace FormulaEngine
                 {
                     return BinaryOperator.Power;
                 }
-                else if (value.Equals(BinaryOperator.Concatenate.FunctionName()))
+                else if (value.Equals(BinaryOperator.Concatenation.FunctionName()))
                 {
-                    return BinaryOperator.Concatenate;
+                    return BinaryOperator.Concatenation;
                 }
                 else if (value.Equals(BinaryOperator.Equal.FunctionName()))
                 {
@@ -849,25 +849,25 @@ namespace FormulaEngine
                 {
                     return BinaryOperator.GreaterThan;
                 }
-                else if (value.Equals(BinaryOperator.Range.FunctionName()))
+                else if (value.Equals(BinaryOperator.Colon.FunctionName()))
                 {
-                    return BinaryOperator.Range;
+                    return BinaryOperator.Colon;
                 }
                 else if (value.Equals(BinaryOperator.LessOrEqual.FunctionName()))
                 {
                     return BinaryOperator.LessOrEqual;
                 }
-                else if (value.Equals(BinaryOperator.Union.FunctionName()))
+                else if (value.Equals(BinaryOperator.Comma.FunctionName()))
                 {
-                    return BinaryOperator.Union;
+                    return BinaryOperator.Comma;
                 }
                 else if (value.Equals(BinaryOperator.GreaterOrEqual.FunctionName()))
                 {
                     return BinaryOperator.GreaterOrEqual;
                 }
-                else if (value.Equals(BinaryOperator.Intersection.FunctionName()))
+                else if (value.Equals(BinaryOperator.Space.FunctionName()))
                 {
-                    return BinaryOperator.Intersection;
+                    return BinaryOperator.Space;
                 }
                 else if (value.Equals(BinaryOperator.NotEqual.FunctionName()))
                 {

@@ -318,7 +318,7 @@ namespace FormulaEngine
 	}
 	internal interface IWritablePart
 	{
-		void SetVersion(string version);
+		void LoadXml(string xml);
 	}
 	internal interface AssemblyTypes
 	{
@@ -368,7 +368,7 @@ namespace FormulaEngine
 	}
 	internal interface IPartBase
 	{
-		string GetText();
+		string ToXml();
 	}
 	internal interface Criteria
 	{

@@ -101,7 +101,7 @@ namespace FormulaEngine
 
                 // An evaluation error is rethrown only when a previous call has recorded one and
                 // IgnoreCalcError is off.
-                if (value == ErrorValue.Empty && this.error != null && !this.workbook.GetCalcSettings().IgnoreCalcError())
+                if (value == ErrorValue.Empty && this.error != null && !this.workbook.GetCalcSettings().IsLocked())
                 {
                     throw this.error;
                 }

@@ -1095,7 +1095,7 @@ internal sealed class Cell2 : IPartBase
 		}
 		this.pendingFormula = text;
 		this.sheet.GetWorkbook().GetCalcEngine().CellQueue.Enqueue(this);
-		this.sheet.GetWorkbook().GetCalcSettings().Verbose = false;
+		this.sheet.GetWorkbook().GetCalcSettings().Calculated = false;
 		this.sheet.GetWorkbook().GetCalcSettings().Strict = false;
 	}
 	internal void Recalculate()
