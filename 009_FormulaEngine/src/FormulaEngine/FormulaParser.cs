@@ -842,7 +842,7 @@ namespace FormulaEngine
 					BinaryOperator binary = (BinaryOperator)operatorStack.Pop();
 					FormulaNode right = (FormulaNode)operandStack.Pop();
 					FormulaNode left = (FormulaNode)operandStack.Pop();
-					BinaryNode binaryNode = new BinaryNode(binary, left, right);
+					BinaryNode binaryNode = binary == BinaryOperator.Colon ? new RangeNode(left, right) : new BinaryNode(binary, left, right);
 					operandStack.Push(binaryNode);
 				}
 			}

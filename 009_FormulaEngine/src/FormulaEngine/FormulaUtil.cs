@@ -748,6 +748,18 @@ namespace FormulaEngine
             {
                 return BinaryOperator.Divide.FunctionName();
             }
+            else if (value.StartsWith(BinaryOperator.Add.FunctionName()))
+            {
+                return BinaryOperator.Add.FunctionName();
+            }
+            else if (value.StartsWith(BinaryOperator.Subtract.FunctionName()))
+            {
+                return BinaryOperator.Subtract.FunctionName();
+            }
+            else if (value.StartsWith(BinaryOperator.Multiply.FunctionName()))
+            {
+                return BinaryOperator.Multiply.FunctionName();
+            }
             else if (value.StartsWith(BinaryOperator.Equal.FunctionName()))
             {
                 return BinaryOperator.Equal.FunctionName();
