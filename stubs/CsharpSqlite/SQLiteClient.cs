@@ -16,6 +16,9 @@ namespace Community.CsharpSqlite.SQLiteClient
         private SQLiteConnection inner = new SQLiteConnection();
         private string connectionString = "";
 
+        public SqliteConnection() { }
+        public SqliteConnection(string connectionString) { ConnectionString = connectionString; }
+
         public override string ConnectionString
         {
             get { return connectionString; }

@@ -116,7 +116,7 @@ namespace FormulaEngine
                         context.SetOutput(GeneralHelper.ToIdentifier(columnNames[column]), text);
                     }
                     if (rowIndex == rows.GetColumnCount() - 1) {
-                        if (table.GetOwner().HasMoreRows) {
+                        if (table.GetOwner().stopParsing) {
                             context.SetOutput(NextRowsAttribute, values[0] + "");
                         } else if (WorkbookCache.ContainsKey(connectionId)) {
                             WorkbookCache.Lookup(connectionId).TakeValue(sheetName.ToUpper());
@@ -467,7 +467,7 @@ namespace FormulaEngine
 
                 sheetNames = HeaderDeduplicator.DeduplicateHeaders(sheetNames);
                 sheet.SetSheetName(sheetNames[sheetNames.Length - 1]);
-                sheet.BeginLoad("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?><worksheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\"><dimension ref=\"A1\"/><sheetViews><sheetView tabSelected=\"1\" workbookViewId=\"0\"/></sheetViews><sheetFormatPr defaultRowHeight=\"15\"/><sheetData/><pageMargins left=\"0.7\" right=\"0.7\" top=\"0.75\" bottom=\"0.75\" header=\"0.3\" footer=\"0.3\"/></worksheet>");
+                sheet.LoadXml("<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?><worksheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\"><dimension ref=\"A1\"/><sheetViews><sheetView tabSelected=\"1\" workbookViewId=\"0\"/></sheetViews><sheetFormatPr defaultRowHeight=\"15\"/><sheetData/><pageMargins left=\"0.7\" right=\"0.7\" top=\"0.75\" bottom=\"0.75\" header=\"0.3\" footer=\"0.3\"/></worksheet>");
                 string feed = context.GetInput("feed");
                 string columnNames = context.GetInput("columnnames");
                 string[] columns = new string[0];
@@ -484,7 +484,7 @@ namespace FormulaEngine
 
                     Row header = sheet.GetRowList().GetOrCreateRow(0, true);
                     for (int i = 0; i < columns.Length; i++) {
-                        header.GetOrCreateCell(i, true).SetValue(columns[i], false);
+                        header.GetOrCreateCell(i, true).SetValueFromUser(columns[i], false);
                     }
                 }
 
@@ -534,14 +534,14 @@ namespace FormulaEngine
 
             Row row = sheet.GetRowList().GetOrCreateRow(0, true);
             for (int i = 0; i < columnNames.Length; i++) {
-                row.GetOrCreateCell(i, true).SetValue(CleanColumnName(columnNames[i]), false);
+                row.GetOrCreateCell(i, true).SetValueFromUser(CleanColumnName(columnNames[i]), false);
             }
 
             for (int itemIndex = 0; itemIndex < items.Length; itemIndex++) {
                 row = sheet.GetRowList().GetOrCreateRow(itemIndex + 1, true);
                 for (int i = 0; i < columnNames.Length; i++) {
                     string attribute = columns.Get(columnNames[i]);
-                    row.GetOrCreateCell(i, true).SetValue(items[itemIndex].GetAttr(attribute), false);
+                    row.GetOrCreateCell(i, true).SetValueFromUser(items[itemIndex].GetAttr(attribute), false);
                 }
             }
         }

@@ -611,7 +611,7 @@ internal sealed class Worksheet: nsoftware.BribeNex.IEXMLpEvents, IWritablePart,
   // Pass the change to the listener, if any.
   internal void NotifyRowChanged(int first, int second){
     if (listener!=null){
-      listener.SetRange(first,second);
+      listener.MarkChanged(first,second);
     }
   }
   internal int GetStyleIndex(){
@@ -820,7 +820,7 @@ internal sealed class Worksheet: nsoftware.BribeNex.IEXMLpEvents, IWritablePart,
     }else if (localName.Equals("row")){
       reader.TakeOutput();
       if (emitRowEvents&&listener!=null){
-        listener.SetOffset(currentRow.RowNumber);
+        listener.OnRowRead(currentRow.RowNumber);
       }
     }else if (localName.Equals("sheetData")){
       reader.TakeOutput();

@@ -496,9 +496,9 @@ namespace FormulaEngine
 	internal delegate void RowUpdatingHandler(object sender, RowUpdatingEventArgs args);
 	internal interface SheetListener
 	{
-		void SetRange(int start, int end);
+		void MarkChanged(int row, int column);
 
-		void SetOffset(int offset);
+		void OnRowRead(int rowNumber);
 	}
 	internal struct ColumnDefinition2
 	{

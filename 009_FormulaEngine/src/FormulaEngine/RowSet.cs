@@ -90,7 +90,7 @@ namespace FormulaEngine
         {
             CellKind kind = columnKinds[column];
             Worksheet sheet = table.GetOwner();
-            bool flag = sheet.GetWorkbook().fp().s();
+            bool flag = sheet.GetWorkbook().GetCalcSettings().IsEnabled();
             bool converted = false;
             double[] numbers;
             DateTime[] dates;

@@ -55,7 +55,7 @@ namespace FormulaEngine
             }
             if (BatchSize > 0 && readCount % BatchSize == 0)
             {
-                owner.dec = true;
+                owner.stopParsing = true;
             }
         }
 
@@ -74,7 +74,7 @@ namespace FormulaEngine
             bool emitEvents = false;
             if (mode == ReadMode.Row || mode == ReadMode.RowNoHeader)
             {
-                if (!hasHeaders || owner.GetWorkbook().fp().I)
+                if (!hasHeaders || owner.GetWorkbook().GetCalcSettings().I)
                 {
                     emitEvents = sourceName == null || sourceName.Length == 0;
                 }
@@ -115,7 +115,7 @@ namespace FormulaEngine
                 {
                     dataRow++;
                 }
-                Row row = owner.GetRowList().My(dataRow, false);
+                Row row = owner.GetRowList().GetOrCreateRow(dataRow, false);
                 if (row == null)
                 {
                     return;
@@ -140,7 +140,7 @@ namespace FormulaEngine
                 }
                 for (int r = startRow; r <= endRow; r++)
                 {
-                    Row row = owner.GetRowList().My(r, false);
+                    Row row = owner.GetRowList().GetOrCreateRow(r, false);
                     Cell2 cell = null;
                     if (row != null)
                     {
@@ -157,7 +157,7 @@ namespace FormulaEngine
             {
                 return CellKind.Str;
             }
-            bool flag = owner.GetWorkbook().fp().s();
+            bool flag = owner.GetWorkbook().GetCalcSettings().IsEnabled();
             if (cell.GetKind() != CellKind.General)
             {
                 return cell.GetKind();
@@ -219,7 +219,7 @@ namespace FormulaEngine
             }
             for (int r = startRow; r <= endRow; r++)
             {
-                Row row = owner.GetRowList().My(r, false);
+                Row row = owner.GetRowList().GetOrCreateRow(r, false);
                 if (row == null)
                 {
                     continue;
@@ -308,7 +308,7 @@ namespace FormulaEngine
                     if (mode == ReadMode.Row)
                     {
                         headers = new string[endCol - startCol + 1];
-                        Row headerData = owner.GetRowList().My(startRow, false);
+                        Row headerData = owner.GetRowList().GetOrCreateRow(startRow, false);
                         if (headerData != null)
                         {
                             for (int c = startCol; c <= endCol; c++)
@@ -355,7 +355,7 @@ namespace FormulaEngine
                                 headers[index] = customHeaders[index];
                                 continue;
                             }
-                            Row row = owner.GetRowList().My(r, false);
+                            Row row = owner.GetRowList().GetOrCreateRow(r, false);
                             string header = null;
                             if (row != null)
                             {

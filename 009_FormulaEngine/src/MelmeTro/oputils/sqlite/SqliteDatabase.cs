@@ -4,6 +4,7 @@ namespace MelmeTro.oputils.sqlite
     using System;
     using System.Data;
     using System.Data.Common;
+    using Community.CsharpSqlite.SQLiteClient;
 
     /// <summary>
     /// Wraps one SQLite connection with a single current command and reader; a new PrepareStatement
