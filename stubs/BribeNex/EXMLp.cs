@@ -60,8 +60,11 @@ namespace nsoftware.BribeNex
 
 		public string Y(string name)
 		{
+			// An attribute is found by its qualified name first, then by its local name (r:id as id).
 			foreach (string[] attribute in attributes)
 				if ((attribute[0].Length > 0 ? attribute[0] + ":" + attribute[1] : attribute[1]) == name) return attribute[2];
+			foreach (string[] attribute in attributes)
+				if (attribute[1] == name && attribute[0] != "xmlns") return attribute[2];
 			return "";
 		}
 

@@ -44,5 +44,42 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("#DIV/0!", ((ErrorValue)values[1]).GetText());
             Assert.Equal("#NUM!", ((ErrorValue)values[2]).GetText());
         }
+
+        // A workbook file is opened as the provider opens it: its zip entries, shared strings and
+        // sheet markup are read, and the formula stored in the sheet is evaluated.
+        [Fact]
+        public void FormulasOfAWorkbookFileEvaluate()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid() + ".xlsx");
+            try
+            {
+                // An empty zip archive (its end record only) that the package then writes into.
+                System.IO.File.WriteAllBytes(file, new byte[] { 0x50, 0x4B, 5, 6, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0 });
+                ZipPackage zip = new ZipPackage(file);
+                {
+                    Add(zip, "[Content_Types].xml", "<?xml version=\"1.0\"?><Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\"><Default Extension=\"xml\" ContentType=\"application/xml\"/></Types>");
+                    Add(zip, "xl/workbook.xml", "<?xml version=\"1.0\"?><workbook xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\"><sheets><sheet name=\"Data\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>");
+                    Add(zip, "xl/_rels/workbook.xml.rels", "<?xml version=\"1.0\"?><Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/worksheet\" Target=\"worksheets/sheet1.xml\"/><Relationship Id=\"rId2\" Type=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships/sharedStrings\" Target=\"sharedStrings.xml\"/></Relationships>");
+                    Add(zip, "xl/sharedStrings.xml", "<?xml version=\"1.0\"?><sst xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"><si><t>Total &amp; more</t></si></sst>");
+                    Add(zip, "xl/worksheets/sheet1.xml", "<?xml version=\"1.0\"?><worksheet xmlns=\"http://schemas.openxmlformats.org/spreadsheetml/2006/main\"><sheetData><row r=\"1\"><c r=\"A1\"><v>4</v></c><c r=\"B1\" t=\"s\"><v>0</v></c></row><row r=\"2\"><c r=\"A2\"><v>6</v></c><c r=\"B2\"><f>SUM(A1:A2)*2</f><v>0</v></c></row></sheetData></worksheet>");
+                }
+                ExcelWorkbook workbook = new ExcelWorkbook();
+                workbook.ParseOptions("LoadSheet=true");
+                workbook.OpenFile(file);
+                Worksheet sheet = workbook.GetSheetByName("Data");
+                workbook.GetCalcEngine().ProcessQueue(true);
+                Assert.Equal("Total & more", sheet.GetCellByRef("B1").GetValue());
+                Assert.Equal(20.0, sheet.GetCellByRef("B2").GetValue());
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
+        private static void Add(ZipPackage zip, string name, string text)
+        {
+            zip.WriteEntry(name, System.Text.Encoding.UTF8.GetBytes(text));
+        }
     }
 }
