@@ -318,7 +318,7 @@ namespace FormulaEngine
 	}
 	internal interface IWritablePart
 	{
-		void SetVersion(string version);
+		void LoadXml(string xml);
 	}
 	internal interface AssemblyTypes
 	{
@@ -368,7 +368,7 @@ namespace FormulaEngine
 	}
 	internal interface IPartBase
 	{
-		string GetText();
+		string ToXml();
 	}
 	internal interface Criteria
 	{
@@ -496,9 +496,9 @@ namespace FormulaEngine
 	internal delegate void RowUpdatingHandler(object sender, RowUpdatingEventArgs args);
 	internal interface SheetListener
 	{
-		void SetRange(int start, int end);
+		void MarkChanged(int row, int column);
 
-		void SetOffset(int offset);
+		void OnRowRead(int rowNumber);
 	}
 	internal struct ColumnDefinition2
 	{
