@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using MelmeTro;
 namespace QuadeRix {
-   internal sealed class As2Message: BusConnection{
+   internal sealed class As2Message: ISoapClientEngine{
       private const int HandlingStandard = 0;
       private const int HandlingAs2 = 1;
       private const int HandlingRnif = 2;

@@ -98,7 +98,7 @@ namespace QuadeRix {
         internal sealed class ConnectionState2 {
             internal CertificateRecord A, E, N, v;
             internal ConnectionBase B;
-            internal BusConnection d;
+            internal ISoapClientEngine d;
             internal ServiceChannel j;
             internal CertificateExchangeMessage hpy;
             internal ElementList c;
@@ -225,7 +225,7 @@ namespace QuadeRix {
             inSituTest = null;
             by = "";
             state.j = new ServiceChannel(syncRoot);
-            state.d = new BusConnection(this, syncRoot);
+            state.d = new ISoapClientEngine(this, syncRoot);
             state.d.SetBufferSize(262144);
             if (owner is ConnectionBase) {
                 state.B = (ConnectionBase)owner;
@@ -1299,7 +1299,7 @@ namespace QuadeRix {
             if (TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(url, 'ǣ', 504), "http", SessionBase.CodeRecordError, 279)) {
                 try {
                     if (state.d == null) {
-                        state.d = new BusConnection(this, syncObject);
+                        state.d = new ISoapClientEngine(this, syncObject);
                     }
                     state.d.GetConfigValue("RecordToFile=" + GetConfigValue("RecordToFile"));
                     ((ProxyClient)state.d).hasListener = true;
@@ -1622,7 +1622,7 @@ namespace QuadeRix {
             smimeReader = null;
             state.p = false;
             state.j = new ServiceChannel(syncObject);
-            state.d = new BusConnection(this, syncObject);
+            state.d = new ISoapClientEngine(this, syncObject);
             state.d.SetBufferSize(262144);
         }
         /// <summary>

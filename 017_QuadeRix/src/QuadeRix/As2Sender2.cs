@@ -6,7 +6,7 @@ using System.Text;
 
 namespace QuadeRix
 {
-	internal class As2Sender2 : BusConnection, IFileNameResolver, IExtendedRecorder, IFileErrorSink
+	internal class As2Sender2 : ISoapClientEngine, IFileNameResolver, IExtendedRecorder, IFileErrorSink
 	{
 		#region | Constants and Fields |
 

@@ -6,7 +6,7 @@ using MelmeTro;
 namespace QuadeRix
 {
 /// <summary>
-/// Wraps one MimeMessage2 and exposes its settings as named getters and setters. Setters and name
+/// Wraps one SmtpSession and exposes its settings as named getters and setters. Setters and name
 /// lookups rethrow ConnectionException as ErrorCodeException. Plain getters pass the inner value
 /// through unwrapped.
 /// </summary>
@@ -56,7 +56,7 @@ internal class ConnectSession : IRowCounter, IDisposable
 	public ConnectSession() : this(null) { 
 	}
 
-		private MimeMessage2 _dhi = null;
+		private SmtpSession _dhi = null;
 
 		/// <summary>The Delegate object.</summary>
 		IPageSink _delegate = null;
@@ -64,14 +64,14 @@ internal class ConnectSession : IRowCounter, IDisposable
 		/// <summary>Constructor.</summary>
 		public ConnectSession(IPageSink portes)
 		{
-		// The listener is stored before MimeMessage2 is built, because the session passes itself
+		// The listener is stored before the SmtpSession is built, because the session passes itself
 		// to it as a callback target.
 		_delegate = portes;
 		// Puts every field into a known default state: empty strings, zero codes and a timeout of
 		// 60. A ConnectionException raised here is swallowed. The object then keeps whatever
 		// defaults were applied before the failing call.
 		try {
-			_dhi = new MimeMessage2(this, this);
+			_dhi = new SmtpSession(this, this);
 
 			_dhi.SetPhase(0);
 			_dhi.SetBccAddress("");
@@ -657,7 +657,7 @@ internal class ConnectSession : IRowCounter, IDisposable
 		}
 
 		/// <summary>
-		/// The read and write paths use different members of MimeMessage2: GetConnectionState and
+		/// The read and write paths use different members of SmtpSession: GetConnectionState and
 		/// SetTimeout5.
 		/// </summary>
 		public int GetTimeout() {

@@ -3,7 +3,7 @@ using System;
 namespace QuadeRix
 {
 	/// <summary>
-	/// Wraps one SoapClientEngine held in _impl.Key and passes itself to it twice, so the engine's
+	/// Wraps one ISoapClientEngine held in _impl.Key and passes itself to it twice, so the engine's
 	/// callbacks come back through the Relay methods below. Each setter turns a ConnectionException
 	/// into an ErrorCodeException. Getters and the list accessors have no such wrapping, so their
 	/// exceptions reach the caller unchanged.
@@ -81,7 +81,7 @@ namespace QuadeRix
 			try {
 				// The engine is created with this instance in both positions. The Relay methods
 				// depend on that wiring.
-				_impl.Key = (SoapClientEngine)( new SoapClientEngine(this, this) );
+				_impl.Key = (ISoapClientEngine)( new ISoapClientEngine(this, this) );
 				_impl.Key.QR("");
 				_impl.Key.y("");
 				_impl.Key.QL("");

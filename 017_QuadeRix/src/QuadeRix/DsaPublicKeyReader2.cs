@@ -26,7 +26,7 @@ namespace QuadeRix
 
 		internal sealed class DsaKeyHolder
 		{
-			internal SoapClientEngine Key;
+			internal ISoapClientEngine Key;
 		}
 	}
 }

@@ -6,7 +6,7 @@ using System.Net;
 /// <summary>
 /// Processes and generates ebMS 3.0 messages: user messages, pull requests, receipts and errors.
 /// </summary>
-internal abstract class EbmsMessageHandler : BusConnection, IFileNameResolver, IQueryCallbacks {
+internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolver, IQueryCallbacks {
   //
   // constants
   //

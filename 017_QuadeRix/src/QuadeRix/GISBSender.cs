@@ -7,7 +7,7 @@ namespace QuadeRix
     /// <summary>
     /// 	<para>The GisbSender component is used to post EDI messages using the GISB protocol.</para>
     /// </summary>
-    internal sealed class GisbSender : BusConnection, IFileNameResolver
+    internal sealed class GisbSender : ISoapClientEngine, IFileNameResolver
     {
 
         #region Constants

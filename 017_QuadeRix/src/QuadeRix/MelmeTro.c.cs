@@ -30,7 +30,7 @@ namespace QuadeRix
             state.V = handler;
             try
             {
-                state.k = new BusConnection(this, this);
+                state.k = new ISoapClientEngine(this, this);
                 state.k.QR("");
                 state.k.Qn(false);
                 state.k.QL("");

@@ -1,6 +1,6 @@
 namespace QuadeRix
 {
-    internal class ODataClient : ClientBase2
+    internal class ODataClient : ISoapClientEngine
     {
         public const int IndexErrorCode = 432;
         public const int NoServiceRootErrorCode = 901;

@@ -8,7 +8,7 @@ using nsoftware.Sys.Internal.Public;
 
 namespace QuadeRix
 {
-	internal class PgpStreamProcessorBase : MimeMessageWriter
+	internal class PgpStreamProcessorBase : SmtpSession
 	{
 		internal PgpProcessor Host;
 		internal bool ClearSignature;
@@ -17,7 +17,7 @@ namespace QuadeRix
 		{
 		}
 	}
-	internal class PgpProcessorBase : MimeMessage2
+	internal class PgpProcessorBase : SmtpSession
 	{
 		internal PgpProcessor Host;
 		internal bool ClearSignature;

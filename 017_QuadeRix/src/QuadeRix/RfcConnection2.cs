@@ -941,7 +941,7 @@ namespace QuadeRix
                             ResultTable fieldRow = (ResultTable) tables.GetAt(idx);
                             if(fieldRow != null)
                             {
-                                fieldRow.v((SoapClientEngine) ((NetworkAdapterReader.AdapterEntry) state).Info
+                                fieldRow.v((ISoapClientEngine) ((NetworkAdapterReader.AdapterEntry) state).Info
                                     , param.GetKind() == 17, ColumnStrIncluded);
                             }
                         }
@@ -976,7 +976,7 @@ namespace QuadeRix
                 if (AddSignedElementId(fieldRow.y()) == 0)
                     continue;
 
-                fieldRow.U((SoapClientEngine) ((NetworkAdapterReader.AdapterEntry) state).Info, ColumnStrIncluded);
+                fieldRow.U((ISoapClientEngine) ((NetworkAdapterReader.AdapterEntry) state).Info, ColumnStrIncluded);
 
                 // Per-row trace events are raised only when fireRows is true. CallSoapFunction
                 // passes IsUnicodeSession here, which is the SOAPFireTableRow option.

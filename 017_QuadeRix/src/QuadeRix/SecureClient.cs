@@ -1,5 +1,5 @@
 namespace QuadeRix {
-    internal class SecureClient : ClientBase2, IStreamReceiver, IClientSession, System.IDisposable {
+    internal class SecureClient : ISoapClientEngine, IStreamReceiver, IClientSession, System.IDisposable {
         public const int ProxyNone = 0;
         public const int ProxyTunnel = 1;
         public const int ProxySocks4 = 2;
@@ -1353,7 +1353,7 @@ namespace QuadeRix {
             internal string SenderId;
             internal string ReceiverId;
             internal string Url;
-            internal BusConnection Connection;
+            internal ISoapClientEngine Connection;
             internal ServiceChannel Channel;
             internal bool IsProcessed;
             internal ConnectionBase BaseConnection;

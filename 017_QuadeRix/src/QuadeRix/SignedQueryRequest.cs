@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace QuadeRix
 {
-	internal class SignedQueryRequest : BusConnection
+	internal class SignedQueryRequest : ISoapClientEngine
 	{
 		public const int ErrorInvalidRequest = 601;
 		public const int ErrorAuthorization = 602;

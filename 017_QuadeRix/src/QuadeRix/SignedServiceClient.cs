@@ -707,7 +707,7 @@ namespace QuadeRix
 		private int SplitUrl(string aa, TextBuffer2 ac, TextBuffer2 ad, TextBuffer2 ae)
 		{
 			int af = 0;
-			BusConnection ag = new BusConnection(null, new object());
+			ISoapClientEngine ag = new ISoapClientEngine(null, new object());
 			ag.SetUrl(aa);
 			ac.Set(ag.GetHost());
 			ad.Set(ag.GetPath());

@@ -7,7 +7,7 @@ namespace QuadeRix
 	/// <summary>
 	/// Base for trace writers; holds the connection that receives the forwarded trace data.
 	/// </summary>
-	internal class TraceWriterBase : SoapClientEngine
+	internal class TraceWriterBase : ISoapClientEngine
 	{
 		internal RfcConnection2 Sink;
 

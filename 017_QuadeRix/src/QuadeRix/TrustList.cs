@@ -153,7 +153,7 @@ internal sealed class TrustList {
 		return text;
 	}
 	private static string DownloadText(string url, string charset, int timeout) {
-		BusConnection client = new BusConnection(null, new object());
+		ISoapClientEngine client = new ISoapClientEngine(null, new object());
 		client.hasListener = true;
 		client.QK(timeout);
 		client.up(url);
