@@ -10,8 +10,37 @@ namespace QuadeRix
 	/// </summary>
 	internal class ISoapClientEngine : TransferConnection
 	{
+		/// <summary>The HTTP proxy the requests go through: UX reads it, QH replaces it.</summary>
+		private ProxySettings2 proxy = new ProxySettings2();
+
+		/// <summary>The cookies sent with the requests (fX), a list of Cookie.</summary>
+		private System.Collections.ArrayList cookies = new System.Collections.ArrayList();
+
+		/// <summary>The other request headers (Vk), a list of name and value pairs.</summary>
+		private System.Collections.ArrayList headers = new System.Collections.ArrayList();
+
 		public ISoapClientEngine(object owner, object context) : base(owner, context)
 		{
+		}
+
+		public ProxySettings2 UX()
+		{
+			return proxy;
+		}
+
+		public void QH(ProxySettings2 value)
+		{
+			proxy = value;
+		}
+
+		public System.Collections.ArrayList fX()
+		{
+			return cookies;
+		}
+
+		public System.Collections.ArrayList Vk()
+		{
+			return headers;
 		}
 	}
 }

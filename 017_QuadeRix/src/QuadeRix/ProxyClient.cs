@@ -1235,6 +1235,8 @@ namespace QuadeRix
     public CertificateRecord ug() { return GetSslCertificate(); }
     public void uC(CertificateRecord certificate) { SetSslCertificate(certificate); }
     public CertificateRecord Hw() { return GetServerCertificate(); }
+    // HK: the firewall (proxy) settings, which the components' wrappers read and edit.
+    public FirewallSettings HK() { return GetFirewall(); }
 
     public void SetSslProvider(string provider)
     {
