@@ -19,6 +19,15 @@ namespace QuadeRix
 		/// <summary>The other request headers (Vk), a list of name and value pairs.</summary>
 		private System.Collections.ArrayList headers = new System.Collections.ArrayList();
 
+		/// <summary>The named values (TextAccumulator2) the wrappers list as parameters (fo).</summary>
+		private System.Collections.ArrayList parameters = new System.Collections.ArrayList();
+
+		/// <summary>The key and value pairs (PropertyEntry) the wrappers read back (Vu).</summary>
+		private System.Collections.ArrayList entries = new System.Collections.ArrayList();
+
+		/// <summary>The attachments sent with the request (VE).</summary>
+		private System.Collections.ArrayList attachments = new System.Collections.ArrayList();
+
 		public ISoapClientEngine(object owner, object context) : base(owner, context)
 		{
 		}
@@ -41,6 +50,21 @@ namespace QuadeRix
 		public System.Collections.ArrayList Vk()
 		{
 			return headers;
+		}
+
+		public System.Collections.ArrayList fo()
+		{
+			return parameters;
+		}
+
+		public System.Collections.ArrayList Vu()
+		{
+			return entries;
+		}
+
+		public System.Collections.ArrayList VE()
+		{
+			return attachments;
 		}
 	}
 }
