@@ -170,7 +170,7 @@ namespace HttpOpsl
             internal string Key;
             internal string Value;
             internal int Flags;
-            internal global::CertificateInfo Owner;
+            internal CertificateInfo Owner;
             internal EntryInfo()
             {
             }
