@@ -10,6 +10,31 @@ namespace QuadeRix
 	/// </summary>
 	internal class ISoapClientEngine : TransferConnection
 	{
+		// The state the components keep on their base (set and read through base.X).
+		protected internal EventSourceBase Logger;
+		protected internal bS Handler;
+		protected internal int Port;
+		protected internal long LastActivityTicks;
+		protected internal bool AutoReconnect;
+		protected internal string UserName = "";
+		protected internal string Password = "";
+		protected internal string EndpointUrl = "";
+		protected internal string Host = "";
+		protected internal FileWrapper Credentials;
+		protected internal CertificateRecord PendingQueue;
+		protected internal CertificateRecord Queue;
+		protected internal JsonParser2 Transport;
+		protected internal StringList Requests;
+		protected internal ElementList ServerInfo;
+		protected internal ElementList Config;
+		protected internal ElementList Metadata;
+		protected internal TextBuffer2 Formatter;
+		protected internal TextBuffer2 PrimaryChannel;
+		protected internal TextBuffer2 SecondaryChannel;
+		protected internal TextBuffer2 MessageChannel;
+		protected internal TextBuffer2 ReplyChannel;
+		protected internal TextBuffer2 CloseChannel;
+
 		/// <summary>The HTTP proxy the requests go through: UX reads it, QH replaces it.</summary>
 		private ProxySettings2 proxy = new ProxySettings2();
 
