@@ -3,6 +3,13 @@ using System.Collections;
 using MelmeTro;
 namespace QuadeRix {
    internal sealed class As2Message: ISoapClientEngine{
+      // The accepted, SSL client and server certificates and the cookies, as the wrapper calls them.
+      public CertificateRecord GetExtendedCertificate() { return HM(); }
+      public void SetExtendedCertificate(CertificateRecord certificate) { Uf(certificate); }
+      public CertificateRecord GetFallbackCertificate() { return ug(); }
+      public void SetFallbackCertificate(CertificateRecord certificate) { uC(certificate); }
+      public CertificateRecord GetBackupCertificate() { return Hw(); }
+      public System.Collections.ArrayList GetCookieList() { return fX(); }
       private const int HandlingStandard = 0;
       private const int HandlingAs2 = 1;
       private const int HandlingRnif = 2;

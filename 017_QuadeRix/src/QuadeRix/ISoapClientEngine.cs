@@ -57,6 +57,12 @@ namespace QuadeRix
 		{
 		}
 
+		// The SSL client certificate and the proxy, under the names the components' wrappers call.
+		public CertificateRecord GetClientCertificate() { return ug(); }
+		public void SetClientCertificate(CertificateRecord certificate) { uC(certificate); }
+		public ProxySettings2 GetProxy() { return UX(); }
+		public void SetProxy(ProxySettings2 value) { QH(value); }
+
 		public ProxySettings2 UX()
 		{
 			return proxy;

@@ -8,6 +8,16 @@ namespace QuadeRix
     /// </summary>
     internal class MelmeTroSessionState : MelmeTroSession
     {
+        // The accepted, SSL client and server certificates, the proxy, the parameters and the cookies, as the wrapper calls them.
+        public CertificateRecord GetPrimaryCertificate() { return HM(); }
+        public void SetPrimaryCertificate(CertificateRecord certificate) { Uf(certificate); }
+        public CertificateRecord GetSecondaryCertificate() { return ug(); }
+        public void SetSecondaryCertificate(CertificateRecord certificate) { uC(certificate); }
+        public CertificateRecord GetTertiaryCertificate() { return Hw(); }
+        public ProxySettings2 GetProxySettings() { return UX(); }
+        public System.Collections.ArrayList GetCookieList() { return fo(); }
+        public System.Collections.ArrayList GetListEntries() { return fX(); }
+
         internal IDocumentWriter connection;
         internal ElementList headers;
         internal RequestSigner config;

@@ -6,6 +6,10 @@ namespace QuadeRix
 {
 	internal sealed class S3Connection : SignedQueryRequest
 	{
+		// The accepted server certificate, as the wrapper calls it.
+		public CertificateRecord GetAcceptedCertificate() { return HM(); }
+		public void SetAcceptedCertificate(CertificateRecord certificate) { Uf(certificate); }
+
 		//300 and below are connection errors, 600 and above are other errors
 		private const int ErrInvalidBucketName = 603;
 		private const int ErrCouldNotOpenUploadFile = 604;

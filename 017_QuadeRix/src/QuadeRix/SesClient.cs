@@ -9,6 +9,10 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class SesClient : SignedQueryRequest
 	{
+		// The accepted server certificate, as the wrapper calls it.
+		public CertificateRecord GetCertificate() { return HM(); }
+		public void SetCertificate(CertificateRecord certificate) { Uf(certificate); }
+
 		/// <summary>
 		/// Error codes 605 to 608 are thrown by the validation checks below; 603 and 604 are not
 		/// used in this file.
