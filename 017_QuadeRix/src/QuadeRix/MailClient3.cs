@@ -14,7 +14,7 @@ using System.Management;
 namespace QuadeRix
 {
   /// <summary>
-  /// Wraps one SmtpSession and exposes its settings as plain get/set calls. It also relays
+  /// Wraps one MimeMessageWriter and exposes its settings as plain get/set calls. It also relays
   /// the writer's events to an optional ILockWriter sink. Numeric options use the int constants
   /// declared below, and each one has a matching *Name pair that works on fixed upper-case strings.
   /// </summary>
@@ -29,7 +29,7 @@ namespace QuadeRix
     {
     }
 
-    private SmtpSession messageWriter = null;
+    private MimeMessageWriter messageWriter = null;
     private ILockWriter eventSink = null;
 
 
@@ -44,7 +44,7 @@ namespace QuadeRix
       {
         // The setters after this give every option a defined starting value: empty strings, 0 for
         // the numeric enums, and a timeout of 60.
-        messageWriter = new SmtpSession(this, this);
+        messageWriter = new MimeMessageWriter(this, this);
         messageWriter.SetPhase( 0 );
         messageWriter.SetBccAddress( String.Empty );
         messageWriter.SetCcAddress( String.Empty );

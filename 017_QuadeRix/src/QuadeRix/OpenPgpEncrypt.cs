@@ -8,7 +8,7 @@ using nsoftware.Sys.Internal.Public;
 
 namespace QuadeRix
 {
-	internal class PgpStreamProcessorBase : SmtpSession
+	internal class PgpStreamProcessorBase : MimeMessageWriter
 	{
 		internal PgpProcessor Host;
 		internal bool ClearSignature;

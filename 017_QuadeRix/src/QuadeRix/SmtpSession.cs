@@ -56,6 +56,10 @@ namespace QuadeRix {
     internal string replyAddress;
     internal string logText;
 
+    // The proxy settings, under the names ConnectSession calls (ProxyClient's GetFirewall and SetFirewall).
+    public FirewallSettings GetFirewallSettings() { return GetFirewall(); }
+    public void SetFirewallSettings(FirewallSettings settings) { SetFirewall(settings); }
+
     public SmtpSession(object listener, object context):base(listener, context) {
       state = new MelmeTro.pub.api_metadata_rst.ApiMetadataState();
 
