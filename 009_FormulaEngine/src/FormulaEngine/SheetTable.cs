@@ -74,7 +74,7 @@ namespace FormulaEngine
             bool emitEvents = false;
             if (mode == ReadMode.Row || mode == ReadMode.RowNoHeader)
             {
-                if (!hasHeaders || owner.GetWorkbook().GetCalcSettings().I)
+                if (!hasHeaders || owner.GetWorkbook().GetCalcSettings().Strict)
                 {
                     emitEvents = sourceName == null || sourceName.Length == 0;
                 }

@@ -48,7 +48,7 @@ namespace FormulaEngine {
                 if (!File.Exists(tempFile)) {
                     throw new DateParseException("The specified Excel workbook [" + file + "] was not found.");
                 }
-                connection.ConnectionString = ExcelHelper.U(context.GetInput("version"), file, tempFile, "", "1");
+                connection.ConnectionString = ExcelHelper.ConnectionString(context.GetInput("version"), file, tempFile, "", "1");
                 string range = GetSheetRange(sheet);
                 string query = "SELECT * FROM [" + range + "]";
                 QueryRowSink sink = new QueryRowSink();
@@ -86,7 +86,7 @@ namespace FormulaEngine {
                         item.SetAttr(columns[i], values[i]);
                     }
                 }
-                connection.ConnectionString = ExcelHelper.U(context.GetInput("version"), file, tempFile, "", "0");
+                connection.ConnectionString = ExcelHelper.ConnectionString(context.GetInput("version"), file, tempFile, "", "0");
                 DbCrud crud = new DbCrud(context, connection, columns, new string[0], "?", "APPEND");
                 crud.InsertWithHeaders(range, item);
                 context.SetOutput("file", file);
@@ -172,7 +172,7 @@ namespace FormulaEngine {
                 if (!System.IO.File.Exists(tempFile)) {
                     throw new DateParseException("The specified Excel workbook can not be found.");
                 }
-                connection.ConnectionString = ExcelHelper.U(context.GetInput("version"), file, tempFile, "NO", "2");
+                connection.ConnectionString = ExcelHelper.ConnectionString(context.GetInput("version"), file, tempFile, "NO", "2");
                 connection.Open();
                 InformationSchema schema = new InformationSchema();
                 int index = 0;
@@ -249,7 +249,7 @@ namespace FormulaEngine {
                 {
                     throw new DateParseException("The specified Excel workbook [" + file + "] was not found.");
                 }
-                connection.ConnectionString = ExcelHelper.U(context.GetInput("version"), file, tempFile, "", "1");
+                connection.ConnectionString = ExcelHelper.ConnectionString(context.GetInput("version"), file, tempFile, "", "1");
                 string range = GetSheetRange(sheet);
                 string query = "SELECT * FROM [" + range + "]";
                 if (range.EndsWith("$"))
@@ -284,7 +284,7 @@ namespace FormulaEngine {
                 }
                 string template = "UPDATE [{0}] SET {1}";
                 connection = new OleDbConnection();
-                connection.ConnectionString = ExcelHelper.U(context.GetInput("version"), file, tempFile, "", "0");
+                connection.ConnectionString = ExcelHelper.ConnectionString(context.GetInput("version"), file, tempFile, "", "0");
                 connection.Open();
                 IDbCommand command = connection.CreateCommand();
                 string assignments = "";
@@ -386,9 +386,9 @@ namespace FormulaEngine {
                 orderBy = context.GetInput("orderby");
                 isQuery = (!string.IsNullOrEmpty(criteria) || !string.IsNullOrEmpty(orderBy));
                 if (headerLocation.Equals("top")) {
-                    connection.ConnectionString = ExcelHelper.U(context.GetInput("version"), file, tempFile, "YES", "1");
+                    connection.ConnectionString = ExcelHelper.ConnectionString(context.GetInput("version"), file, tempFile, "YES", "1");
                 } else {
-                    connection.ConnectionString = ExcelHelper.U(context.GetInput("version"), file, tempFile, "NO", "1");
+                    connection.ConnectionString = ExcelHelper.ConnectionString(context.GetInput("version"), file, tempFile, "NO", "1");
                     if (isQuery && !headerLocation.Equals("none")) {
                         throw new RSBException("get", "query is not supported with [" + headerLocation + "] header location");
                     }
@@ -459,7 +459,7 @@ namespace FormulaEngine {
             if (!GeneralHelper.IsFileValid(context.MapPath(file)))
             {
                 RSBFileService fileService = (RSBFileService)context.GetService("file.service");
-                ExcelHelper.D(fileService, context.GetInput("version"), file);
+                ExcelHelper.CreateWorkbookFile(fileService, context.GetInput("version"), file);
             }
 
             try
@@ -489,7 +489,7 @@ namespace FormulaEngine {
                         stream.Dispose();
                     }
                 }
-                connection.ConnectionString = ExcelHelper.U(context.GetInput("version"), file, tempFile, "YES", "2");
+                connection.ConnectionString = ExcelHelper.ConnectionString(context.GetInput("version"), file, tempFile, "YES", "2");
                 connection.Open();
                 InformationSchema schema = new InformationSchema();
                 ArrayList existingSheets = new ArrayList();

@@ -10,9 +10,9 @@ namespace MelmeTro.ExcelOps
 		{
 			return
 				"<rsb:info desc='Create a new Excel worksheet and, optionally, populate it using the specified RSS feed.'>"	+
-				ExcelHelper.cts																			+
-				ExcelHelper.M																			+
-				ExcelHelper.g																			+
+				ExcelHelper.FileInputInfo																			+
+				ExcelHelper.SheetInputInfo																			+
+				ExcelHelper.ConnectionInputInfo																			+
 				"<input name=overwrite   desc='Indicates whether to overwrite the file if it already exists.' "	+
 				"value='true,false' def='false'/>"														+
 				"<input name=sheet       desc='The name of the Excel worksheet to create inside the workbook.' "	+
@@ -31,7 +31,7 @@ namespace MelmeTro.ExcelOps
 
 		public void Exec(RSBContext rsbContext)
 		{
-			if (ExcelHelper.Mx(rsbContext))
+			if (ExcelHelper.UseWorkbookCache(rsbContext))
 			{
 				ExcelActions.CreateWorkbook(rsbContext);
 			}

@@ -180,7 +180,7 @@ namespace MelmeTro.ExcelOps
 			foreach (KeyValuePair<string, string> de in map)
 			{
 				
-				sb.Append(FormulaEngine.ExcelHelper.Mj(de.Key));
+				sb.Append(FormulaEngine.ExcelHelper.QuoteColumnName(de.Key));
 				sb.Append(" MEMO");
 				if (i < map.Count - 1)
 				{

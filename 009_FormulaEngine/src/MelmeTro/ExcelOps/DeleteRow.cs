@@ -10,10 +10,10 @@ namespace MelmeTro.ExcelOps
 		{
 			return
 			"<rsb:info desc='Delete the row by ID in an Excel worksheet.'>"	+
-				ExcelHelper.cts																	+
-				ExcelHelper.M																		+
-				ExcelHelper.g																		+
-				ExcelHelper.t																		+
+				ExcelHelper.FileInputInfo																	+
+				ExcelHelper.SheetInputInfo																		+
+				ExcelHelper.ConnectionInputInfo																		+
+				ExcelHelper.RowInputInfo																		+
 				"<input name=ID     desc='The start row index to de deleted from the document. "	+
 				"Starts from 1.' required='true'/>"													+
 				"<input name=count  desc='The count of rows to be deleted from the document.' "	+
@@ -34,13 +34,13 @@ namespace MelmeTro.ExcelOps
 
 		public void Exec(RSBContext rsbContext)
 		{
-            if (ExcelHelper.Mx(rsbContext))
+            if (ExcelHelper.UseWorkbookCache(rsbContext))
 			{
 				ExcelActions.DeleteRows(rsbContext);
 			}
 			else
 			{
-                throw new DateParseException(ExcelHelper.e);
+                throw new DateParseException(ExcelHelper.UnsupportedOperationMessage);
             }
 		}
 	}

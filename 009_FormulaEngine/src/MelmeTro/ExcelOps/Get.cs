@@ -10,10 +10,10 @@ namespace MelmeTro.ExcelOps {
         ///</summary>
         public string Info() {
             return @"<rsb:info desc='Describe the specified Excel worksheet.'>" +
-                      ExcelHelper.cts +
-                      ExcelHelper.M +
-                      ExcelHelper.g +
-                      ExcelHelper.t +
+                      ExcelHelper.FileInputInfo +
+                      ExcelHelper.SheetInputInfo +
+                      ExcelHelper.ConnectionInputInfo +
+                      ExcelHelper.RowInputInfo +
                       "<input name=headerlocation  desc='Location of the column headers, if any.' values = 'TOP,LEFT,BOTTOM,RIGHT,NONE,NONEVERTICAL' default='TOP'/>" +
                       "<input name=headernames     desc='Comma-delimited list of column or row headers that you want to use (i.e. firstName, lastName).'/>" +
                       "<input name=recalculate     desc='If true, recalculate the formulas and save the results before returning values.' default='true'/>" +
@@ -26,7 +26,7 @@ namespace MelmeTro.ExcelOps {
         }
 
         public void Exec(RSBContext rsbContext) {
-            if(ExcelHelper.Mx(rsbContext))
+            if(ExcelHelper.UseWorkbookCache(rsbContext))
                 ExcelActions.AddRow(rsbContext);
             else
                 WorkbookOperations.QueryRows(rsbContext);

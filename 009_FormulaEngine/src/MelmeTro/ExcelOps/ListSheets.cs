@@ -11,9 +11,9 @@ namespace MelmeTro.ExcelOps {
         ///</summary>
         public string Info() {
             return @"<rsb:info desc='Lists the worksheets in a specified Excel workbook.'>" +
-                      ExcelHelper.cts +
-                      ExcelHelper.M +
-                      ExcelHelper.g +
+                      ExcelHelper.FileInputInfo +
+                      ExcelHelper.SheetInputInfo +
+                      ExcelHelper.ConnectionInputInfo +
                       "<input name='includecustomnames' desc='determines whether to include the custom names in the result.' def='false'/>" +
                       "<output name=sheet  desc='The name of the Excel worksheet. Note that the name ends with $. This is not required when specifying worksheet names to other operations.' required=true/>" +
 
@@ -22,7 +22,7 @@ namespace MelmeTro.ExcelOps {
 
        
         public void Exec(RSBContext rsbContext) {
-            bool isCloud = ExcelHelper.Mx(rsbContext);
+            bool isCloud = ExcelHelper.UseWorkbookCache(rsbContext);
             if (isCloud)
                 ExcelActions.ListWorkbookInfo(rsbContext);
             else

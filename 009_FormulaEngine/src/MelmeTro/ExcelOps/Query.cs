@@ -11,8 +11,8 @@ namespace MelmeTro.ExcelOps
             // here is not documented to callers of the operation.
             return "<rsb:info "
                 + "desc='Queries the specified Excel worksheet.'>"
-                + ExcelHelper.FileInput
-                + ExcelHelper.SheetInput
+                + ExcelHelper.FileInputInfo
+                + ExcelHelper.SheetInputInfo
                 + ExcelHelper.WorksheetNameInput
                 + "<input name=query       desc='The SQL query.' required=true />"
                 + "<input name=param#      desc='Query parameters, if the query calls for any. Parameters are positional and designated in the query with &apos;?&apos;.' />"
@@ -30,7 +30,7 @@ namespace MelmeTro.ExcelOps
         /// </summary>
         public void Exec(RSBContext rsbContext)
         {
-            if (ExcelHelper.IsOleDb(rsbContext))
+            if (ExcelHelper.UseWorkbookCache(rsbContext))
             {
               ExcelActions.QueryRows(rsbContext);
             }

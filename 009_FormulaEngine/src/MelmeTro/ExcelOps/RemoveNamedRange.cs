@@ -8,8 +8,8 @@ namespace MelmeTro.ExcelOps
         {
             return "<rsb:info " +
                 "desc='Append a record to an excel sheet.'>" +
-                ExcelHelper.FileInput +
-                ExcelHelper.SheetInput +
+                ExcelHelper.FileInputInfo +
+                ExcelHelper.SheetInputInfo +
                 ExcelHelper.WorksheetNameInput +
                 ExcelHelper.ModelInput +
                 "<input name=name    desc='The name you want to set for the range.' default='' req='true'/>" +
@@ -23,7 +23,7 @@ namespace MelmeTro.ExcelOps
         {
           // newmodel is read here, but nothing below uses it.
           bool newModel = DortaRo.GetAsBool(rsbContext.GetInput("newmodel"));
-          if (ExcelHelper.IsOleDb(rsbContext))
+          if (ExcelHelper.UseWorkbookCache(rsbContext))
           {
             ExcelActions.RemoveCustomName(rsbContext);
           }

@@ -8,8 +8,8 @@ namespace MelmeTro.ExcelOps
         {
             return "<rsb:info "
                 + "desc='Update cells in an Excel worksheet.'>"
-                + ExcelHelper.FileInput
-                + ExcelHelper.SheetInput
+                + ExcelHelper.FileInputInfo
+                + ExcelHelper.SheetInputInfo
                 + ExcelHelper.WorksheetNameInput
                 + ExcelHelper.ModelInput
                 + "<input name=range           desc='The range that you want to set(i.e. A1:C1). The range cannot span rows.' required='false' />"
@@ -32,7 +32,7 @@ namespace MelmeTro.ExcelOps
         /// </summary>
         public void Exec(RSBContext rsbContext)
         {
-            if (ExcelHelper.IsOleDb(rsbContext))
+            if (ExcelHelper.UseWorkbookCache(rsbContext))
             {
               ExcelActions.UpdateRow(rsbContext);
             }
