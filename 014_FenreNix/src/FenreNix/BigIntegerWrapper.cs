@@ -23,6 +23,26 @@ namespace FenreNix
 		}
 
 		/// <summary>
+		/// The magnitude of a Stepper with a sign.
+		/// </summary>
+		internal BigIntegerWrapper(Stepper magnitude, int sign) {
+			value = sign < 0 ? -magnitude.Magnitude : magnitude.Magnitude;
+		}
+
+		/// <summary>
+		/// The words of the magnitude, most significant first.
+		/// </summary>
+		internal int[] k {
+			get {
+				Stepper words = new Stepper();
+				words.Magnitude = BigInteger.Abs(value);
+				int[] result = new int[words.u];
+				Array.Copy(words.aqy, result, words.u);
+				return result;
+			}
+		}
+
+		/// <summary>
 		/// A magnitude with a sign: -1, 0 or 1.
 		/// </summary>
 		public BigIntegerWrapper(int sign, byte[] magnitude) {

@@ -13,7 +13,7 @@ namespace FenreNix
             cv = true;
         }
 
-        protected override void k()
+        protected override void EncryptBlock()
         {
             Rc2Algorithm.Q(da, K);
         }

@@ -13,7 +13,7 @@ namespace FenreNix
             cv = true;
         }
 
-        protected override void a()
+        protected override void DecryptBlock()
         {
             // CFB and OFB run the block function forward even when decrypting, so only ECB and CBC
             // take the inverse call.

@@ -12,7 +12,7 @@ namespace FenreNix
             cv = true;
         }
 
-        protected override void a()
+        protected override void DecryptBlock()
         {
             // CFB and OFB need the same forward RC2 call the encrypting side uses; ECB and CBC
             // take the inverse.

@@ -18,7 +18,7 @@ namespace FenreNix
             cv = true;
         }
 
-        protected override void k()
+        protected override void EncryptBlock()
         {
             KeyWordConverter.I(da, E.a);
         }

@@ -27,7 +27,7 @@ namespace FenreNix
             cv = true;
         }
 
-        protected override void k()
+        protected override void EncryptBlock()
         {
             XteaCipher.EncryptBlock(da, de, this.a, v);
         }

@@ -27,7 +27,7 @@ namespace FenreNix
             cv = true;
         }
 
-        protected override void a()
+        protected override void DecryptBlock()
         {
             // CFB and OFB decrypt with EncryptBlock; only ECB and CBC use DecryptBlock.
             bool usesDecryption = dc != CipherMode.CFB && dc != CipherMode.OFB;
