@@ -60,7 +60,7 @@ namespace FenreNix {
 
         internal sealed class ProcessState
         {
-            internal ContentInfo2 Info;
+            internal ContentInfo Info;
             internal int Index;
             internal int Flags;
             internal ProcessState()

@@ -60,7 +60,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 	protected internal string boundLocalHost;
 	protected internal TcpConnection socketDriver;
 	protected internal string resolvedDomain;
-	private NtlmAuthenticator ntlmAuthenticator;
+	private shared30l.NtlmAuthenticator ntlmAuthenticator;
 	protected internal bool useSystemSspi;
 	private string kerberosSpn;
 	protected internal FirewallSettings firewallSettings;
@@ -1479,11 +1479,11 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 
 	internal string ComputeAuthResponse(string scheme, string user, string password, string host, string challenge) {
 		if (ntlmAuthenticator == null) {
-			ntlmAuthenticator = new NtlmAuthenticator(false, useSystemSspi);
+			ntlmAuthenticator = new shared30l.NtlmAuthenticator(false, useSystemSspi);
 		}
 		try {
 			byte[] challengeBytes = PemConverter.EncodeBase64(PemConverter.EncodePlatformDefault(challenge));
-			byte[] response = ntlmAuthenticator.K(scheme, user, resolvedDomain, password, host, challengeBytes) as byte[];
+			byte[] response = ntlmAuthenticator.Authenticate(scheme, user, resolvedDomain, password, host, challengeBytes) as byte[];
 			if (response == null) {
 				return "";
 			}
@@ -1501,7 +1501,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 		}
 		try {
 			byte[] input = PemConverter.EncodeBase64(PemConverter.EncodePlatformDefault(message));
-			byte[] output = ntlmAuthenticator.x(input, offset, done);
+			byte[] output = ntlmAuthenticator.Unseal(input, offset, done);
 			return PemConverter.DecodeAll(PemConverter.Base64Bytes(output));
 		} catch (Exception ex) {
 			throw new CodecException(0, CodecException.K(ex));
@@ -1513,7 +1513,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			return "";
 		}
 		try {
-			byte[] output = ntlmAuthenticator.K(data, offset, final);
+			byte[] output = ntlmAuthenticator.Seal(data, offset, final);
 			return PemConverter.DecodeAll(PemConverter.Base64Bytes(output)).Replace(ConnectionBase.NewlineText, "");
 		} catch (Exception ex) {
 			throw new CodecException(0, CodecException.K(ex));

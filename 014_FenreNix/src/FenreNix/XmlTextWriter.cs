@@ -70,7 +70,7 @@ namespace FenreNix
 		/// Whether something has been written out since the stream was opened.
 		/// </summary>
 		private bool lineOpen;
-		private IN.NodeContainer scopes;
+		private AspNetWorkerRequest.NodeContainer scopes;
 
 		//--- Constructors:
 		
@@ -83,7 +83,7 @@ namespace FenreNix
 		public XmlTextWriter(object listener, object owner)
             : base(owner)
 		{
-            scopes = new IN.NodeContainer();
+            scopes = new AspNetWorkerRequest.NodeContainer();
 			fileName = "";
 			indentText = "\t";
 			newLineText = Environment.NewLine;
@@ -93,7 +93,7 @@ namespace FenreNix
 			closeCurrent = true;
 			logWriter = new ByteBuffer();
             if (listener is ILogWriter) transport = (ILogWriter)listener;
-            scopes.t = new ObjectStack();
+            scopes.stack = new ObjectStack();
 			state = StateInit;
 			depth = 0;
 			terminatorChar = '"';
@@ -218,7 +218,7 @@ namespace FenreNix
 		/// </summary>
 		public int ThrowPending()
 		{
-			int result = scopes.t.Count();
+			int result = scopes.stack.Count();
 			return result;
 		}
 
@@ -267,7 +267,7 @@ namespace FenreNix
 
 			logWriter.Reset();
 
-			scopes.t.Clear();
+			scopes.stack.Clear();
 			state = StateInit;
 			depth = 0;
 			lineOpen = false;
@@ -282,7 +282,7 @@ namespace FenreNix
 
 			try
 			{
-				while (scopes.t.Count() > 0)
+				while (scopes.stack.Count() > 0)
 				{
 					WriteEndElement();
 				}
@@ -293,7 +293,7 @@ namespace FenreNix
 			}
 			this.CloseStream();
 
-			scopes.t.Clear();
+			scopes.stack.Clear();
 			state = StateInit;
 			depth = 0;
 
@@ -346,12 +346,12 @@ namespace FenreNix
 			ChangeState(StateStartElement);
 			CookieJar scope = new CookieJar(prefix[0], localName[0], namespaceUri);
 
-			if (scopes.t.IsEmpty())
+			if (scopes.stack.IsEmpty())
 			{
 				scope.Add("", "").SetFlag(true);
 			}
 
-			scopes.t.Push(scope);
+			scopes.stack.Push(scope);
 
 			if (FindNamespace(prefix[0], namespaceUri, true) == null)
 			{
@@ -364,7 +364,7 @@ namespace FenreNix
 		public void WriteEndElement()
 		{
 			ChangeState(StateEndElement);
-			scopes.t.Pop();
+			scopes.stack.Pop();
 		}
 
 		public void WriteElementString(string name, string namespaceUri, string value)
@@ -391,7 +391,7 @@ namespace FenreNix
 			{
 				if (FindNamespace(localName[0], value, true) == null)
 				{
-					((CookieJar)scopes.t.Peek()).Add(localName[0], value);
+					((CookieJar)scopes.stack.Peek()).Add(localName[0], value);
 				}
 			}
 			else
@@ -403,12 +403,12 @@ namespace FenreNix
 				{
 					if (IsEmpty(prefix[0]))
 					{
-						prefix[0] = ((CookieJar)scopes.t.Peek()).Prefix;
+						prefix[0] = ((CookieJar)scopes.stack.Peek()).Prefix;
 					}
 
 					if (FindNamespace(prefix[0], namespaceUri, false) == null)
 					{
-						((CookieJar)scopes.t.Peek()).Add(prefix[0], namespaceUri);
+						((CookieJar)scopes.stack.Peek()).Add(prefix[0], namespaceUri);
 					}
 				}
 			}
@@ -654,7 +654,7 @@ namespace FenreNix
 				}
 			}
 
-			CookieJar current = scopes.t.IsEmpty() ? null : (CookieJar)scopes.t.Peek();
+			CookieJar current = scopes.stack.IsEmpty() ? null : (CookieJar)scopes.stack.Peek();
 
 			switch (newState)
 			{
@@ -667,7 +667,7 @@ namespace FenreNix
 					depth++;
 					break;
 				case StateEndElement:
-					if (scopes.t.IsEmpty())
+					if (scopes.stack.IsEmpty())
 					{
 						throw new CodecException(401, "No elements are currently open.");
 					}
@@ -684,7 +684,7 @@ namespace FenreNix
 					}
 					break;
 				case StateContent:
-					if (scopes.t.IsEmpty())
+					if (scopes.stack.IsEmpty())
 					{
 						throw new CodecException(401, "Can't write content text here.");
 					}
@@ -737,7 +737,7 @@ namespace FenreNix
 
 		private void CloseStartTag(bool empty)
 		{
-			CookieJar scope = (CookieJar)scopes.t.Peek();
+			CookieJar scope = (CookieJar)scopes.stack.Peek();
 			for (int i = 0; i < scope.Items.g(); i++)
 			{
 				XmlAttribute declaration = (XmlAttribute)scope.Items.V(i);
@@ -759,9 +759,9 @@ namespace FenreNix
 
 		private XmlAttribute FindNamespace(string prefix, string namespaceUri, bool strict)
 		{
-			for (int i = 0, len = scopes.t.Count(); i < len; i++)
+			for (int i = 0, len = scopes.stack.Count(); i < len; i++)
 			{
-				CookieJar scope = (CookieJar)scopes.t.PeekAt(i);
+				CookieJar scope = (CookieJar)scopes.stack.PeekAt(i);
 				XmlAttribute found = scope.FindByName(prefix) as XmlAttribute;
 				if (found != null)
 				{
@@ -793,9 +793,9 @@ namespace FenreNix
 			{
 				return;
 			}
-			if (!scopes.t.IsEmpty())
+			if (!scopes.stack.IsEmpty())
 			{
-				CookieJar scope = (CookieJar)scopes.t.Peek();
+				CookieJar scope = (CookieJar)scopes.stack.Peek();
 				if (scope.IsRequired)
 				{
 					return;

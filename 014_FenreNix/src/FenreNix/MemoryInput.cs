@@ -1,0 +1,110 @@
+using System;
+
+namespace FenreNix
+{
+	/// <summary>
+	/// A byte sink that reads a range of a byte array: the input of TextCodec's encoders when the
+	/// data is held in memory.
+	/// </summary>
+	internal sealed class MemoryInput : ByteSink
+	{
+		private readonly byte[] data;
+
+		private int position;
+
+		private readonly int end;
+
+		internal MemoryInput(byte[] data) : this(data, 0, data.Length)
+		{
+		}
+
+		internal MemoryInput(byte[] data, int offset, int length)
+		{
+			this.data = data;
+			position = offset;
+			end = offset + length;
+		}
+
+		public override int ReadByte()
+		{
+			return position < end ? data[position++] : -1;
+		}
+
+		public override int Read(byte[] buffer, int offset, int length)
+		{
+			if (length == 0)
+			{
+				return 0;
+			}
+			int count = Math.Min(length, end - position);
+			if (count <= 0)
+			{
+				return -1;
+			}
+			Array.Copy(data, position, buffer, offset, count);
+			position += count;
+			return count;
+		}
+
+		public override long Skip(long count)
+		{
+			long skipped = Math.Max(0L, Math.Min(count, end - position));
+			position += (int)skipped;
+			return skipped;
+		}
+
+		public override int Available()
+		{
+			return end - position;
+		}
+
+		public override void Close()
+		{
+		}
+
+		internal static IConvertible K<T0>(T0 text, int key1, char key2) where T0 : class
+		{
+			return ((string)(object)text).ToString();
+		}
+
+		/// <summary>
+		/// The socket state of TcpConnection: the lookup tokens (O, a), the buffer sizes (K, p),
+		/// the receive ring v with its read and write positions (F, q), the side buffer I, the
+		/// counters and flags, and the callbacks of the pool threads.
+		/// </summary>
+		internal sealed class SocketState
+		{
+			internal object O;
+
+			internal object a;
+
+			internal int K;
+
+			internal int p;
+
+			internal bool M;
+
+			internal byte[] v;
+
+			internal int F;
+
+			internal int q;
+
+			internal int Y;
+
+			internal int g;
+
+			internal bool x;
+
+			internal byte[] I;
+
+			internal bool h;
+
+			internal System.Threading.WaitCallback aui;
+
+			internal System.Threading.WaitCallback N;
+
+			internal System.Threading.WaitCallback L;
+		}
+	}
+}
