@@ -283,7 +283,7 @@ namespace FenreNix {
                     if (OverwriteReadOnlyFiles) {
                         FileInfo ak;
                         ak = ((FileInfo)(aj));
-                        AttributeWriter.v(ak, EntryContext.d(ak, 'ƴ', 'Ɔ') & ~FileAttributes.ReadOnly, '̿', 880);
+                        AttributeWriter.v(ak.FullName, EntryContext.d(ak.FullName, 'ƴ', 'Ɔ') & ~FileAttributes.ReadOnly, '̿', 880);
                         ((FileHandle)(ah)).TryDelete();
                     } else {
                         // Without permission the file is skipped. This is an error only if the

@@ -119,6 +119,8 @@ namespace FenreNix
 
 		public void Write(int value) { WriteByte(value); }
 
+		public void Write(long value) { WriteByte((int) value); }
+
 		public void a(byte[] buffer, int offset, int length) { Write(buffer, offset, length); }
 
 		public void Y() { Flush(); }

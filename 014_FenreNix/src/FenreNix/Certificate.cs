@@ -730,9 +730,9 @@ namespace FenreNix
                             IDuplexChannel dsaKey = publicKey as IDuplexChannel;
                             if (dsaKey != null) {
                                 buffer.WriteString("");
-                                buffer.WritePrefixedBytes(dsaKey.GetStates().vx().l());
-                                buffer.WritePrefixedBytes(dsaKey.GetStates().vH().l());
-                                buffer.WritePrefixedBytes(dsaKey.GetStates().vf().l());
+                                buffer.WritePrefixedBytes(dsaKey.GetStates().GetReadState().l());
+                                buffer.WritePrefixedBytes(dsaKey.GetStates().GetWriteState().l());
+                                buffer.WritePrefixedBytes(dsaKey.GetStates().GetSyncState().l());
                                 buffer.WritePrefixedBytes(dsaKey.GetChannelState().l());
                             }
                         }

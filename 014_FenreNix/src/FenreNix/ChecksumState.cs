@@ -50,5 +50,9 @@ namespace FenreNix
 		public long u() {
 			return GetLength();
 		}
+
+		public void Reset() {
+			crc = 0xFFFFFFFFu;
+		}
 	}
 }

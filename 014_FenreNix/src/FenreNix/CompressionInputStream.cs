@@ -18,7 +18,7 @@ namespace FenreNix {
 
         protected internal long BytesConsumed;
 
-        protected internal IStreamBuffer Checksum;
+        protected internal ChecksumState Checksum;
 
         /// <summary>
         /// Zero means no expected value, so a stream whose true checksum is zero is never checked

@@ -58,7 +58,7 @@ namespace FenreNix {
         }
 
         internal void EncodeByte(int b) {
-            Encoder.W(b);
+            Encoder.Output.SetTimeout(b);
         }
 
         /// <summary>Lazy initialization.</summary>
@@ -99,7 +99,7 @@ namespace FenreNix {
                 OnBeginWrite();
                 HeaderWritten = true;
             }
-            Encoder.Y(b, d, h);
+            Encoder.Write(b, d, h);
         }
 
         /// <summary>
@@ -113,7 +113,7 @@ namespace FenreNix {
                 }
                 // The encoder is finished before OnEndWrite so trailer bytes follow all encoded
                 // data; the transport is then started and stopped to push out what it holds.
-                Encoder.af();
+                Encoder.WriteCentralDirectory();
                 OnEndWrite();
                 RangeCoder.Start();
                 RangeCoder.Stop();
@@ -127,20 +127,20 @@ namespace FenreNix {
             }
             // Drains the encoder first, then starts the transport so the buffered bytes move on to
             // the sink.
-            Encoder.e();
+            Encoder.Flush();
             RangeCoder.Start();
         }
 
         protected internal void EncodeBit(int b) {
-            Encoder.Q(b);
+            Encoder.WriteShort(b);
         }
 
         protected internal void EncodeMatch(int b) {
-            Encoder.C(b);
+            Encoder.WriteInt(b);
         }
 
         protected internal void EncodeRaw(int b) {
-            Encoder.P(b);
+            Encoder.WriteLong(b);
         }
     }
 }

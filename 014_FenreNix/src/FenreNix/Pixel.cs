@@ -454,7 +454,7 @@ namespace FenreNix
 			byte result;
 			if (this.file != null)
 			{
-				result = this.file.ReadRequiredByte();
+				result = (byte)this.file.ReadRequiredByte();
 			}
 			else
 			{

@@ -32,13 +32,13 @@ namespace FenreNix
 
 		protected internal override void OnBeginWrite()
 		{
-			RangeCoder.WriteBytes(zlibHeader, 0, 2);
+			RangeCoder.WriteSpan(zlibHeader, 0, 2);
 		}
 
 		protected internal override void OnEndWrite()
 		{
 			System.Array j = checksum.ReadAll();
-			RangeCoder.WriteBytes((byte[])(object)j, 0, ((byte[])(object)j).Length);
+			RangeCoder.WriteSpan((byte[])(object)j, 0, ((byte[])(object)j).Length);
 		}
 	}
 }
