@@ -269,15 +269,15 @@ namespace FenreNix
 		/// </returns>
 		public static object ExtractRsaParameters(Certificate certificate)
 		{
-			IStateOutput privateKey = (IStateOutput)certificate.GetPrivateKey();
-			IStateReader publicKey = (IStateReader)certificate.GetPublicKey();
+			IStateOutput privateKey = (IStateOutput)certificate.GetPrivateKeyObject();
+			IStateReader publicKey = (IStateReader)certificate.GetPublicKeyObject();
 			if (privateKey == null && publicKey == null)
 			{
 				return null;
 			}
 
 			RSAParameters parameters = default(RSAParameters);
-			if (ConfigurationRecord.GetHeaderIndex<string>(certificate.GetPublicKeyText(), 724, 734) > 0)
+			if (ConfigurationRecord.GetHeaderIndex<string>(certificate.GetPublicKey(), 724, 734) > 0)
 			{
 				parameters.Modulus = ToBytes(publicKey.GetState());
 				parameters.Exponent = ToBytes(publicKey.GetReaderState());
@@ -313,8 +313,8 @@ namespace FenreNix
 		/// </returns>
 		public static object ExtractDsaParameters(Certificate certificate)
 		{
-			IRecordChannel privateKey = (IRecordChannel)certificate.GetPrivateKey();
-			IDuplexChannel publicKey = (IDuplexChannel)certificate.GetPublicKey();
+			IRecordChannel privateKey = (IRecordChannel)certificate.GetPrivateKeyObject();
+			IDuplexChannel publicKey = (IDuplexChannel)certificate.GetPublicKeyObject();
 			if (privateKey == null && publicKey == null)
 			{
 				return null;
@@ -322,7 +322,7 @@ namespace FenreNix
 
 			DSAParameters parameters = default(DSAParameters);
 			IStateTriple domain = null;
-			if (ConfigurationRecord.GetHeaderIndex<string>(certificate.GetPublicKeyText(), 666, 656) > 0)
+			if (ConfigurationRecord.GetHeaderIndex<string>(certificate.GetPublicKey(), 666, 656) > 0)
 			{
 				parameters.Y = ToBytes(publicKey.GetChannelState());
 				domain = (IStateTriple)publicKey.GetStates();
@@ -593,7 +593,7 @@ namespace FenreNix
 		{
 			string keyOid = "1.2.840.113549.1.1.1";
 			string signatureOid = MapHashToOid(hashName);
-			if (issuer != null && StringMatcher.StringEquals<string, string>(issuer.GetKeyAlgorithm(), "X957_DSA", 'ˍ', '˙'))
+			if (issuer != null && StringMatcher.StringEquals<string, string>(issuer.GetPublicKeyAlgorithm(), "X957_DSA", 'ˍ', '˙'))
 			{
 				keyOid = "1.2.840.10040.4.1";
 				signatureOid = "1.2.840.10040.4.3";
@@ -734,7 +734,7 @@ namespace FenreNix
 
 			if (issuer != null)
 			{
-				if (issuer.GetKeyType() == 1)
+				if (issuer.GetPublicKeyAlgorithmType() == 1)
 				{
 					certificate.Payload.Oid.Value = signatureOid;
 					RSAParameters issuerRsaParameters = (RSAParameters)ExtractRsaParameters(issuer);
@@ -742,7 +742,7 @@ namespace FenreNix
 					RsaKeyHelper.ImportRsaParameters<RSA>(rsaSigner, issuerRsaParameters, 316, 372);
 					encoded = rsaSigner.SignData(certificate.Header.Encode(), CreateSignatureHash(signatureOid));
 				}
-				else if (issuer.GetKeyType() == 2)
+				else if (issuer.GetPublicKeyAlgorithmType() == 2)
 				{
 					certificate.Payload.Oid.Value = signatureOid;
 					DSAParameters issuerDsaParameters = (DSAParameters)ExtractDsaParameters(issuer);
