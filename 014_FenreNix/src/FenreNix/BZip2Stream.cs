@@ -14,5 +14,9 @@ namespace FenreNix {
         internal void g() {
             ReadSource();
         }
+
+        internal static bool l<T0>(T0 text, char key1, int key2) where T0 : class {
+            return string.IsNullOrEmpty((string) (object) text);
+        }
     }
 }

@@ -58,7 +58,7 @@ namespace FenreNix {
         }
 
         internal void EncodeByte(int b) {
-            Encoder.Output.SetTimeout(b);
+            Encoder.PassThroughByte(b);
         }
 
         /// <summary>Lazy initialization.</summary>

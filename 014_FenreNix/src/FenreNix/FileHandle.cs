@@ -294,7 +294,7 @@ namespace FenreNix
         {
             try
             {
-                SignerInfoHandler.CreateDirectoryInfo<string>(IntStack.ResolveFullPath<string>(PfxExporter.GetFullName<System.IO.FileSystemInfo>(fileHolder.fileInfo,'Ή','β'),678,'˭'),585,'ɵ');
+                SignerInfoHandler.CreateDirectoryInfo<string>(IntStack.ResolveFullPath(PfxExporter.GetFullName<System.IO.FileSystemInfo>(fileHolder.fileInfo,'Ή','β'),678,'˭'),585,'ɵ');
             }
             catch(Exception)
             {

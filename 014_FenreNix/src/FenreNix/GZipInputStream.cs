@@ -10,6 +10,14 @@ namespace FenreNix {
 
         private ArchiveStream.PositionHolder position;
 
+        /// <summary>
+        /// Reads gzip members from b through a FileInfoProbe, which takes back what the inflater
+        /// read past a member.
+        /// </summary>
+        public GZipInputStream(ByteSink b) : base(WrapStream(b, BufferSize), new Inflater(), BufferSize) {
+            position = new ArchiveStream.PositionHolder();
+        }
+
         /// <summary>Returns the comment field or null if no comment was defined.</summary>
         /// <remarks>Returns the comment field or null if no comment was defined.</remarks>
         internal string GetCommentText() {

@@ -29,6 +29,11 @@ namespace FenreNix
 			return decoder.ReadByte();
 		}
 
+		internal static OperatingSystem t(char key1, char key2)
+		{
+			return Environment.OSVersion;
+		}
+
 		/// <summary>
 		/// A byte sink read as a .NET stream; its end (-1) is the stream's end.
 		/// </summary>

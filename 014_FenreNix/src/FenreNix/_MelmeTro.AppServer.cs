@@ -203,7 +203,7 @@ using MelmeTro.core;
         }
         public Stream CreateWrappedStream(Stream stream)
         {
-            ByteSink source = new ByteSink(stream);
+            ByteSink source = (ByteSink)stream;
             try
             {
                 ByteSink input = null;
@@ -240,7 +240,7 @@ using MelmeTro.core;
         }
         public Stream CreateDecoratedStream(Stream stream)
         {
-            ByteSink target = new ByteSink(stream);
+            ByteSink target = (ByteSink)stream;
             object output = null;
             if (this.Mode == CipherStreamAdapter.ModeWriter)
             {
