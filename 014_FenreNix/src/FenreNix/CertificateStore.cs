@@ -452,7 +452,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	public virtual KeyPairHandle Open(string name, string password) {
-		IBytesSource keyHandle;
+		KeyPairHandle keyHandle;
 		if (key != null) {
 			keyHandle = key.GetHandle();
 		}
@@ -493,7 +493,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 		if (certificate == null) {
 			return null;
 		}
-		IBytesSource publicKey = null;
+		IPublicKey publicKey = null;
 		object keyElement = certificate.SequenceChoice.E.E.K;
 		try {
 			if (keyElement is RsaPublicKeyHandler) {
@@ -571,7 +571,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 			if (key == null) {
 				return null;
 			}
-			IBytesSource keyHandle = key.GetHandle();
+			KeyPairHandle keyHandle = key.GetHandle();
 			byte[] keyBytes = ConnectionBase.emptyBytes;
 			if (keyHandle as KeyPairHandle != null) {
 				keyBytes = ((KeyPairHandle)keyHandle).GetBytes();

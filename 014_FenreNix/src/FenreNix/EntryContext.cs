@@ -92,6 +92,10 @@ namespace FenreNix
 			SetLength(length);
 		}
 
+		public void Close() {
+			file.Close();
+		}
+
 		public void Flush() {
 			file.Flush();
 		}

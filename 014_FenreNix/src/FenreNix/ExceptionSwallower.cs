@@ -18,5 +18,12 @@ namespace FenreNix
 			System.Net.IPAddress parsed;
 			return System.Net.IPAddress.TryParse((string) (object) address, out parsed);
 		}
+
+		/// <summary>
+		/// Resolves a host name; ConnectionBase calls it with "" once, to load the resolver.
+		/// </summary>
+		internal static System.Net.IPAddress[] Invoke<T0>(T0 host, char key1, char key2) where T0 : class {
+			return System.Net.Dns.GetHostAddresses((string) (object) host);
+		}
 	}
 }

@@ -11,7 +11,7 @@ namespace FenreNix
 	/// <summary>
 	/// A private key made by a key factory from a KeySpec.
 	/// </summary>
-	internal interface IPrivateKey
+	internal interface IPrivateKey : KeyPairHandle
 	{
 	}
 

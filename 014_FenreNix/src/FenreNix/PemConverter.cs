@@ -206,8 +206,8 @@ namespace FenreNix
             // format number is applied before the output is read, and any CodecException produces
             // an empty array instead of propagating.
             TextCodec codec = new TextCodec(null, new object());
-            codec.SetDecodeOption(false);
-            codec.SetEncodedData(data, offset, length);
+            codec.SetProgressEnabled(false);
+            codec.SetOutputBytes(data, offset, length);
             codec.WaitForTick(format);
             byte[] result;
             try {
@@ -261,7 +261,7 @@ namespace FenreNix
             // format, then output. Codec errors yield an empty array.
             TextCodec codec = new TextCodec(null, new object());
             codec.SetUpperHex(upperCase);
-            codec.SetDecodedData(data, offset, length);
+            codec.SetInputBytes(data, offset, length);
             codec.WaitForTick(format);
             byte[] result;
             try {
@@ -479,7 +479,7 @@ namespace FenreNix
                 byte[] end = EncodePlatformDefault(dashes + spaces + "END " + label.ToUpper() + spaces + dashes + EnvironmentInfo.NewLineText);
                 if (IsAsciiOnly(data)) {
                     TextCodec codec = new TextCodec(null, new object());
-                    codec.SetDecodedData(data, 0, data.Length);
+                    codec.SetInputBytes(data, 0, data.Length);
                     codec.WaitForTick(1);
                     codec.SetLineLength(lineSize);
                     codec.StartDecode();

@@ -34,12 +34,12 @@ namespace FenreNix
 
 		public void WriteSpan(byte[] b, int d, int e)
 		{
-			holder.Context.Write(b, d, e);
+			holder.Context.WriteBytes(b, d, e);
 		}
 
 		public void SetTimeout(int b)
 		{
-			holder.Context.WriteByte(b);
+			holder.Context.Truncate(b);
 		}
 
 		public void Start()

@@ -357,7 +357,7 @@ internal OperationState()
 			}
 
 			public override bool Equals(object other) {
-				IPrivateKey candidate;
+				IStateOutput candidate;
 				bool result;
 				// Any IStateOutput matches when its modulus and public exponent equal this key's
 				// by value. A CRT private key also implements IStateOutput, so it can compare

@@ -9,6 +9,7 @@ namespace FenreNix {
         private SymmetricAlgorithm cipher=null;
         private ICryptoTransform decryptor=null;
         private long remaining=0;
+        private long i;
         private SequenceOptionalCodec.VersionBox position= new SequenceOptionalCodec.VersionBox();
         private int bufferLength=0;
         private byte[] buffer;
