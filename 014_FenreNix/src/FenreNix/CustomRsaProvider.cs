@@ -799,7 +799,7 @@ namespace FenreNix
             byte[] t;
             try
             {
-                t = Sign(ArrayCastHelper.ComputeStreamHash<Stream, HashAlgorithm>(alg, input, 'Φ', 945), GetMD(alg));
+                t = Sign(ArrayCastHelper.ComputeStreamHash<Stream, HashAlgorithm>(alg, (Stream)input, 'Φ', 945), GetMD(alg));
             }
             catch (IOException)
             {
