@@ -350,7 +350,7 @@ namespace FenreNix
             {
                 byte[] certificatebase64 = PemConverter.ExtractPemSection(context.store.Certificates[index].RawData, "CERTIFICATE");
                 Certificate certificate = new Certificate(certificatebase64);
-                target.LogCertificateFlags(certificatebase64, certificate.IH(), certificate.Ib(), certificate.Ia(), certificate.Iv());
+                target.LogCertificateFlags(certificatebase64, certificate.GetIssuer(), certificate.GetSubject(), certificate.GetSerialNumber(), certificate.HasPrivateKey());
             }
         }
 

@@ -14,7 +14,7 @@ internal sealed class Rc2Cipher
 		if (ConnectionBase.platformFlag) {
 			throw new CryptographicException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");
 		}
-		Rc2Algorithm algorithm = new Rc2Algorithm();
+		QuadeRix.Rc2Algorithm algorithm = new QuadeRix.Rc2Algorithm();
 		PointerNode.ApplyKeySize<SymmetricAlgorithm>(algorithm, keySize, '\u0380', 'Ϲ');
 		CryptoSettings.SetPadding<SymmetricAlgorithm>(algorithm, PaddingMode.PKCS7, 310, 369);
 		disposable = TransformSettings.CreateEncryptor<SymmetricAlgorithm>(algorithm, key, iv, 1002, 'σ');
@@ -27,7 +27,7 @@ internal sealed class Rc2Cipher
 		if (ConnectionBase.platformFlag) {
 			throw new CryptographicException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");
 		}
-		Rc2Algorithm algorithm = new Rc2Algorithm();
+		QuadeRix.Rc2Algorithm algorithm = new QuadeRix.Rc2Algorithm();
 		PointerNode.ApplyKeySize<SymmetricAlgorithm>(algorithm, keySize, 'ͥ', '̜');
 		CryptoSettings.SetPadding<SymmetricAlgorithm>(algorithm, PaddingMode.PKCS7, 1010, 949);
 		obj = MelmeTro.core.CHTTPContextWrapper.j<SymmetricAlgorithm>(algorithm, key, iv, 501, 'ƶ');
@@ -41,7 +41,7 @@ internal sealed class Rc2Cipher
 			throw new CryptographicException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");
 		}
 		disposable = null;
-		Rc2Algorithm algorithm = new Rc2Algorithm();
+		QuadeRix.Rc2Algorithm algorithm = new QuadeRix.Rc2Algorithm();
 		PointerNode.ApplyKeySize<SymmetricAlgorithm>(algorithm, keySize, 'û', '\u0082');
 		CryptoSettings.SetPadding<SymmetricAlgorithm>(algorithm, PaddingMode.PKCS7, 980, 915);
 		disposable = TransformSettings.CreateEncryptor<SymmetricAlgorithm>(algorithm, key, iv, 755, '˚');
@@ -94,7 +94,7 @@ internal sealed class Rc2Cipher
 			throw new CryptographicException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");
 		}
 		obj = null;
-		Rc2Algorithm algorithm = new Rc2Algorithm();
+		QuadeRix.Rc2Algorithm algorithm = new QuadeRix.Rc2Algorithm();
 		PointerNode.ApplyKeySize<SymmetricAlgorithm>(algorithm, keySize, 'Ǿ', 'Ƈ');
 		CryptoSettings.SetPadding<SymmetricAlgorithm>(algorithm, PaddingMode.PKCS7, 156, 219);
 		obj = MelmeTro.core.CHTTPContextWrapper.j<SymmetricAlgorithm>(algorithm, key, iv, 846, '̍');
@@ -122,7 +122,7 @@ internal sealed class Rc2Cipher
 			throw new CryptographicException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");
 		}
 		obj = null;
-		Rc2Algorithm algorithm = new Rc2Algorithm();
+		QuadeRix.Rc2Algorithm algorithm = new QuadeRix.Rc2Algorithm();
 		PointerNode.ApplyKeySize<SymmetricAlgorithm>(algorithm, keySize, '@', '9');
 		CryptoSettings.SetPadding<SymmetricAlgorithm>(algorithm, PaddingMode.PKCS7, 504, 447);
 		obj = TransformSettings.CreateEncryptor<SymmetricAlgorithm>(algorithm, key, iv, 578, 'ɫ');
