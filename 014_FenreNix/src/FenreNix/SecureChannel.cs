@@ -23,7 +23,7 @@ namespace FenreNix
 
 		public void SetCapacity(int b)
 		{
-			holder.Value.SetCapacity(b);
+			holder.Value.PassThroughByte(b);
 		}
 
 		/// <summary>
@@ -31,7 +31,7 @@ namespace FenreNix
 		/// </summary>
 		public void SetReadable(bool b)
 		{
-			holder.Value.Transport.SetBuffered(b);
+			holder.Value.Output.SetBuffered(b);
 		}
 
 		FenreNix.EqualitySettings.ItemHolder holder = new FenreNix.EqualitySettings.ItemHolder();

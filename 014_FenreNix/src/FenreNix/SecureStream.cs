@@ -35,12 +35,12 @@ namespace FenreNix
 
 		public void SetCapacity(int b)
 		{
-			session.SetCapacity(b);
+			session.PassThroughByte(b);
 		}
 
 		public void SetReadable(bool b)
 		{
-			session.Transport.SetBuffered(b);
+			session.Output.SetBuffered(b);
 		}
 
 		public void SetTarget(FenreNix.ZipEntryOptions2 b)
