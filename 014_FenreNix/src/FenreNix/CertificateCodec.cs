@@ -652,8 +652,8 @@ namespace FenreNix
 			ContentInfo keyBag = new ContentInfo();
 			keyBag.Type.Value = "1.2.840.113549.1.12.10.1.2";
 			keyBag.Content.Inner = encryptedKey;
-			keyBag.Attributes.Add(localKeyId);
-			keyBag.Attributes.Add(friendlyName);
+			keyBag.Attributes.AddAttribute(localKeyId);
+			keyBag.Attributes.AddAttribute(friendlyName);
 			SafeContents keyContents = new SafeContents();
 			CollectionHelper.Add<ArrayList, object>(keyContents.Items, keyBag, 89, 42);
 			DataContentHandler keyData = new DataContentHandler();
@@ -792,10 +792,10 @@ namespace FenreNix
 			pbeParameters.Body.data = salt;
 			EqualitySettings encryptedData = new EqualitySettings();
 			encryptedData.Header.Value = 0;
-			encryptedData.Payload.ContentType.Value = "1.2.840.113549.1.7.1";
-			encryptedData.Payload.Algorithm.Oid.Value = "1.2.840.113549.1.12.1.6";
-			encryptedData.Payload.Algorithm.Parameters = pbeParameters;
-			encryptedData.Payload.EncryptedContent.data = EncryptPkcs12Data(certificateContents.Encode(), "1.2.840.113549.1.12.1.6", pbeParameters.Body.data, pbeParameters.Trailer.Value, password);
+			encryptedData.Payload.Header.Value = "1.2.840.113549.1.7.1";
+			encryptedData.Payload.Secondary.Oid.Value = "1.2.840.113549.1.12.1.6";
+			encryptedData.Payload.Secondary.Parameters = pbeParameters;
+			encryptedData.Payload.ByteCodec.data = EncryptPkcs12Data(certificateContents.Encode(), "1.2.840.113549.1.12.1.6", pbeParameters.Body.data, pbeParameters.Trailer.Value, password);
 			ContentInfoHandler certificateSafe = new ContentInfoHandler();
 			certificateSafe.ContentType.Value = "1.2.840.113549.1.7.6";
 			certificateSafe.Wrapper.Inner = encryptedData;
@@ -970,7 +970,7 @@ namespace FenreNix
 			bag.Content.Inner = bagValue;
 			if (attribute != null)
 			{
-				bag.Attributes.Add(attribute);
+				bag.Attributes.AddAttribute(attribute);
 			}
 
 			CollectionHelper.Add<ArrayList, object>(contents.Items, bag, 532, 615);

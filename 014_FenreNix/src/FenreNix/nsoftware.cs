@@ -64,9 +64,9 @@ internal sealed class FileCertificateStore : CertificateStore {
 			}
 			else if (info.Wrapper.Value is EqualitySettings) {
 				EqualitySettings encrypted = (EqualitySettings)info.Wrapper.Value;
-				string algorithmOid = encrypted.Payload.EncryptionAlgorithm.Algorithm.Id;
-				AsnElement parameters = encrypted.Payload.EncryptionAlgorithm.Parameters;
-				byte[] decrypted = DecryptContent(encrypted.Payload.EncryptedContent.Data, algorithmOid, parameters);
+				string algorithmOid = encrypted.Payload.Secondary.Algorithm.Id;
+				AsnElement parameters = encrypted.Payload.Secondary.Parameters;
+				byte[] decrypted = DecryptContent(encrypted.Payload.ByteCodec.Data, algorithmOid, parameters);
 				ParseSafeContents(decrypted);
 			}
 		}
@@ -84,7 +84,7 @@ internal sealed class FileCertificateStore : CertificateStore {
 					ExtendedCertificateOrCertificate certificate = new ExtendedCertificateOrCertificate();
 					certificate.Decode(((CertificateReader)certBag.ContentHandler.Value).Data);
 					CertificateEntry2 entry = new CertificateEntry2();
-					entry.Label = GetAttribute(bag.Attributes.Entries, "1.2.840.113549.1.9.21");
+					entry.Label = GetAttribute(bag.Attributes.Attributes, "1.2.840.113549.1.9.21");
 					entry.Signer = certificate;
 					certificates.Add(entry);
 				}
@@ -95,8 +95,8 @@ internal sealed class FileCertificateStore : CertificateStore {
 					continue;
 				}
 				CertificateEntry keyEntry = new CertificateEntry();
-				keyEntry.alias = GetAttribute(bag.Attributes.Entries, "1.2.840.113549.1.9.21");
-				keyEntry.friendlyName = GetAttribute(bag.Attributes.Entries, "1.2.840.113549.1.9.20");
+				keyEntry.alias = GetAttribute(bag.Attributes.Attributes, "1.2.840.113549.1.9.21");
+				keyEntry.friendlyName = GetAttribute(bag.Attributes.Attributes, "1.2.840.113549.1.9.20");
 				keyEntry.keyInfo = (DefaultMessageCodec)bag.Content.Value;
 				keyEntries.Add(keyEntry);
 			}
