@@ -387,7 +387,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 	}
 
 	protected internal string GetSignatureAlgorithmName(ExtendedCertificateOrCertificate certificate) {
-		string oid = certificate.SequenceChoice.w.o.k;
+		string oid = certificate.SequenceChoice.Payload.Oid.Value;
 		string name;
 		if (StringMatcher.StringEquals<string, string>(oid, "1.3.14.3.2.29", 'Ȧ', 'Ȳ')) {
 			name = "sha1RSA";
@@ -504,7 +504,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 			}
 			else if (keyElement is ByteArrayPacket) {
 				FrameCodec parameters = new FrameCodec();
-				parameters.Decode(certificate.SequenceChoice.E.E.a.H.P());
+				parameters.Decode(certificate.SequenceChoice.E.E.a.H.Encode());
 				BigIntegerWrapper publicValue = new BigIntegerWrapper(1, ((ByteArrayPacket)keyElement).payload);
 				BigIntegerWrapper prime = new BigIntegerWrapper(1, parameters.Prefix.K);
 				BigIntegerWrapper subprime = new BigIntegerWrapper(1, parameters.Suffix.K);

@@ -27,7 +27,7 @@ internal sealed class FileCertificateStore : CertificateStore {
 				int num = 0;
 				try {
 					DeflateReader reader = new DeflateReader(file);
-					while ((num = reader.Read(array)) > 0) {
+					while ((num = reader.u(array)) > 0) {
 						buffer.AppendRange(array, 0, num);
 					}
 					reader.Close();
@@ -387,7 +387,7 @@ internal sealed class FileCertificateStore : CertificateStore {
 			// that file. Otherwise the exported bytes replace the in-memory data.
 			if (formatId == 2) {
 				ByteWriter writer = new ByteWriter(PemConverter.DecodeDefault(base.data));
-				writer.Write(obj as byte[]);
+				writer.WriteAll(obj as byte[]);
 				writer.Close();
 			}
 			else {
