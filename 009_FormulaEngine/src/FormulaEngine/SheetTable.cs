@@ -31,6 +31,7 @@ namespace FormulaEngine
         internal bool calcEnabled = true;
         private string[] customHeaders = new string[0];
         private string[] headers = null;
+        private ReadMode location;
         public int BatchSize = 100;
 
         public SheetTable()
@@ -409,14 +410,17 @@ namespace FormulaEngine
             return range;
         }
 
+        // The operations hand in and ask for the header location; the table reads by its layout.
         public void SetMode(ReadMode readMode)
         {
-            mode = readMode;
+            location = readMode;
+            mode = readMode == ReadMode.Top || readMode == ReadMode.Bottom ? ReadMode.Row : readMode == ReadMode.None ? ReadMode.RowNoHeader
+                : readMode == ReadMode.Left || readMode == ReadMode.Right ? ReadMode.Column : readMode == ReadMode.NoneVertical ? ReadMode.ColumnNoHeader : readMode;
         }
 
         public ReadMode GetMode()
         {
-            return mode;
+            return location;
         }
 
         public int GetRowLimit()

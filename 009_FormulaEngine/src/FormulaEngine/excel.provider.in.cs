@@ -1306,7 +1306,7 @@ internal sealed class Cell2 : IPartBase
 				if (flag)
 				{
 					this.writer.SetAttribute("t", "str");
-					text = "<v>" + this.value.ToString() + "</v>";
+					text = "<v>" + System.Security.SecurityElement.Escape(this.value.ToString()) + "</v>";
 				}
 				else
 				{
@@ -1337,7 +1337,7 @@ internal sealed class Cell2 : IPartBase
 		builder.WriteRaw(this.writer.ToXml());
 		if (text2 != null && text2.Length > 0)
 		{
-			builder.WriteRaw("<f>" + text2 + "</f>");
+			builder.WriteRaw("<f>" + System.Security.SecurityElement.Escape(text2) + "</f>");
 		}
 		builder.WriteRaw(text);
 		builder.EndElement();

@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using MelmeTro.ExcelOps;
+using Xunit;
+
+namespace MelmeTro.Server.Tests
+{
+    public class Part009ExcelOpsTests
+    {
+        private static FakeContext Exec(RSBOperation operation, params string[] inputs)
+        {
+            FakeContext ctx = new FakeContext(new FakeItem(inputs));
+            operation.Exec(ctx);
+            return ctx;
+        }
+
+        // A workbook is created with its header row, rows are appended by header name (one holds a
+        // formula whose text needs escaping in the sheet markup), and a query of the sheet reads
+        // them back below the header, the formula evaluated.
+        [Fact]
+        public void RowsAppendedToANewWorkbookAreReadBack()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                Exec(new Create(), "file", file, "sheet", "Stock", "columnnames", "item,qty");
+                FakeContext appended = Exec(new Append(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "recalculate", "true",
+                    "cell", "item", "value", "pen", "cell", "qty", "value", "3");
+                Exec(new Append(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "allowformula", "true", "recalculate", "true", "cell", "item", "value", "ink", "cell", "qty", "value", "=A2&\"!\"");
+                Assert.Equal("Stock", appended.Items[0].GetAttr("sheet"));
+
+                FakeContext read = Exec(new Query(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "recalculate", "true", "connectionid", file);
+                Assert.Equal(2, read.Items.Count);
+                Assert.Equal("pen", read.Items[0].GetAttr("item"));
+                Assert.Equal("3", read.Items[0].GetAttr("qty"));
+                Assert.Equal("ink", read.Items[1].GetAttr("item"));
+                Assert.Equal("pen!", read.Items[1].GetAttr("qty"));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
