@@ -3,7 +3,7 @@ namespace ZipOpsc
     /// <summary>
     /// Same forwarding behaviour as ArchiveSink, but routed to an IOffsetHandler.
     /// </summary>
-    internal sealed class BufferSink : SinkBase, IExtractCallbacks
+    internal sealed class BufferSink : IWriteSink, IExtractCallbacks
     {
         internal IOffsetHandler sink;
 		

@@ -28,7 +28,7 @@ namespace ZipOpsc
 
         internal sealed class StreamHolder
         {
-            internal FileStreamWrapper stream;
+            internal FileStreamOpener stream;
 
             internal StreamHolder()
             {

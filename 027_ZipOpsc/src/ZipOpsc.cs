@@ -241,7 +241,7 @@ internal class ArchiveException :
   }
 }
 internal class ArchiveWrapper :
-		SinkBase, IExtractCallbacks, System.IDisposable {
+		IWriteSink, IExtractCallbacks, System.IDisposable {
   private IArchiveEvents events;
   private A.Y context;
 
