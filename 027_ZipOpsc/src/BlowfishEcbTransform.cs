@@ -26,7 +26,7 @@ namespace ZipOpsc
 			this.ca = true;
 		}
 
-		protected override void TransformBlockCore()
+		protected override void ProcessBlock()
 		{
 			bO.F(this.cd, this.U, this.boxes.h, this.E, this.n, this.q);
 		}

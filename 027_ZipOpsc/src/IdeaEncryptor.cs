@@ -20,7 +20,7 @@ namespace ZipOpsc {
             ca = true;
         }
 
-        protected override void EncryptBlock() {
+        protected override void ProcessBlock() {
             IdeaCipher.CipherBlock(cd, keySchedule.b);
         }
 

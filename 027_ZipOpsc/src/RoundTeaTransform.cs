@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 
 namespace ZipOpsc
 {
-	internal sealed class RoundTeaTransform : BlockTransformBase
+	internal sealed class RoundTeaTransform : BlockCipherEncryptorBase
 	{
 		private uint[] keySchedule = new uint[4];
 
@@ -17,7 +17,7 @@ namespace ZipOpsc
 			ca = true;
 		}
 
-		protected override void TransformBlocks()
+		protected override void ProcessBlock()
 		{
 			TeaCore.EncryptBlock(cd, keySchedule, rounds);
 		}

@@ -68,5 +68,11 @@ namespace ZipOpsc
 		public void SetFlagEnabled(bool value) { flagEnabled = value; }
 		public void SetFlagged(bool value) { flagged = value; }
 		public void SetTypeFlag(int value) { typeFlag = value; }
+
+		/// <summary>The key schedule a TEA transform keeps.</summary>
+		internal sealed class ChecksumBuffer
+		{
+			internal uint[] WorkTable;
+		}
 	}
 }

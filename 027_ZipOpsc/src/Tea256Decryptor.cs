@@ -14,7 +14,7 @@ namespace ZipOpsc
 			ca = true;
 		}
 
-		protected override void TransformBlocks()
+		protected override void ProcessRounds()
 		{
 			if (cf == CipherMode.CFB || cf == CipherMode.OFB)
 			{

@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 
 namespace ZipOpsc
 {
-	internal sealed class Tea256Encryptor : BlockTransformBase
+	internal sealed class Tea256Encryptor : BlockCipherEncryptorBase
 	{
 		private Nl.KeyState keyState;
 
@@ -17,7 +17,7 @@ namespace ZipOpsc
 			ca = true;
 		}
 
-		protected override void TransformBlocks()
+		protected override void ProcessBlock()
 		{
 			TeaKernel.J(cd, keyState.l, k);
 		}

@@ -6,6 +6,8 @@ namespace ZipOpsc
 	{
 		private TarEntry.ChecksumBuffer keySchedule;
 
+		private int co;
+
 		internal TeaModeTransform(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding, int rounds)
 			: base(iv, 8, 8, mode, padding)
 		{
@@ -14,19 +16,19 @@ namespace ZipOpsc
 			co = 32;
 			TeaCore.LoadKey(key, keySchedule.WorkTable);
 			co = rounds;
-			N = true;
-			ca = true;
+			Reusable = true;
+			MultiBlock = true;
 		}
 
-		protected override void TransformBlocks()
+		protected override void ProcessRounds()
 		{
-			if (cf == CipherMode.CFB || cf == CipherMode.OFB)
+			if (ChainMode == CipherMode.CFB || ChainMode == CipherMode.OFB)
 			{
-				TeaCore.EncryptBlock(cd, keySchedule.WorkTable, co);
+				TeaCore.EncryptBlock(Block, keySchedule.WorkTable, co);
 			}
 			else
 			{
-				TeaCore.DecryptBlock(cd, keySchedule.WorkTable, co);
+				TeaCore.DecryptBlock(Block, keySchedule.WorkTable, co);
 			}
 		}
 	}

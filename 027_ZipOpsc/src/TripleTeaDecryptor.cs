@@ -31,7 +31,7 @@ namespace ZipOpsc
 			ca = true;
 		}
 
-		protected override void TransformBlocks()
+		protected override void ProcessRounds()
 		{
 			if (cf == CipherMode.CFB || cf == CipherMode.OFB)
 			{

@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 
 namespace ZipOpsc
 {
-	internal sealed class TripleTeaEncryptor : BlockTransformBase
+	internal sealed class TripleTeaEncryptor : BlockCipherEncryptorBase
 	{
 		private uint[] firstKey;
 
@@ -29,7 +29,7 @@ namespace ZipOpsc
 			ca = true;
 		}
 
-		protected override void TransformBlocks()
+		protected override void ProcessBlock()
 		{
 			TripleTeaCore.EncryptTriple(cd, firstKey, secondKey, cm);
 		}

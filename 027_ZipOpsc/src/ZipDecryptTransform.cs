@@ -26,7 +26,7 @@ namespace ZipOpsc {
             base.ca = true;
         }
 
-        protected override void ProcessBlock() {
+        protected override void ProcessRounds() {
             // CFB and OFB build their keystream with the forward cipher even when decrypting, so
             // only the other modes run the inverse.
             bool flag = base.cf != System.Security.Cryptography.CipherMode.CFB && base.cf != System.Security.Cryptography.CipherMode.OFB;

@@ -29,7 +29,7 @@ namespace ZipOpsc {
         /// Encryption always runs the forward cipher, whatever the mode, matching the CFB and OFB
         /// branch of the decrypting transform.
         /// </summary>
-        protected override void EncryptBlock() {
+        protected override void ProcessBlock() {
             BlockCipher2.EncryptBlock(base.cd, this.words, this.cipherState.M, this.cipherState.F);
         }
 

@@ -66,7 +66,7 @@ namespace ZipOpsc
             base.ca = true;
         }
 
-        protected override void T()
+        protected override void ProcessBlock()
         {
             TeaCore2.EncryptBlock(base.cd, this.l, rounds, variant.A);
         }
@@ -256,7 +256,7 @@ namespace ZipOpsc
             this.ca = true;
         }
 
-        protected override void T()
+        protected override void ProcessBlock()
         {
             BlockCipher.Encrypt(this.cd, keySchedule.s);
         }
