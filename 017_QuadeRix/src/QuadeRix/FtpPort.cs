@@ -480,7 +480,7 @@ namespace QuadeRix
         /// <returns>The time of the last download.</returns>
         public FlexibleDateTime LastDownloadTimestamp()
         {
-            return FileUtils.ParseDateTimeOrDefault(GetValue("lastdownloadtimestamp"), new FlexibleDateTime(0L)) as FlexibleDateTime;
+            return FileUtils.ParseFlexibleDateOrDefault(GetValue("lastdownloadtimestamp"), new FlexibleDateTime(0L));
         }
 
         /// <summary>

@@ -106,7 +106,7 @@ namespace QuadeRix {
 		public FlexibleDateTime GetLastQueryTimestamp() {
 			// With no stored value the timestamp is FlexibleDateTime(0L), so a first query has no
 			// lower bound set by a prior run.
-			object obj = FileUtils.ParseDateTimeOrDefault(GetValue("lastquerytimestamp"), new FlexibleDateTime(0L));
+			object obj = FileUtils.ParseFlexibleDateOrDefault(GetValue("lastquerytimestamp"), new FlexibleDateTime(0L));
 			return (FlexibleDateTime)obj;
 		}
 

@@ -160,7 +160,7 @@ namespace MelmeTro.PortOps
 					context.SetOutput("path", child);
 					context.SetOutput("file", FileUtils.GetFileName3(context, child));
 					context.SetOutput("type", log);
-					context.SetOutput("timecreated", As2Connector.WrapFileInfo(child).FormatCreationTime("s"));
+					context.SetOutput("timecreated", As2Connector.WrapFileInfo(child).FormatWith("s"));
 					// Content is read whole into memory and Base64 encoded, only when requested.
 					if(includeContent)
                         context.SetOutput("content", FileUtils.EncodeBase64(FileUtils.ReadAllBytes(context, child)));

@@ -268,7 +268,7 @@ namespace MelmeTro.PortOps
 			ht.Put("MessageId", tran.MessageId);
 			// Without a timestamp field in the process result, the message file's time is used in
 			// sortable "s" format.
-			ht.Put("Timestamp", result != null && result.Length > 2 ? result[2] : As2Connector.WrapFileInfo(messagePath).FormatTime("s"));
+			ht.Put("Timestamp", result != null && result.Length > 2 ? result[2] : As2Connector.WrapFileInfo(messagePath).FormatWith("s"));
 			ht.Put("ETag", "");
 
 			return ht;
