@@ -138,7 +138,7 @@ namespace ZipOpsc
 
         private static string GetDefaultFileName()
         {
-            return SymmetricAlgorithmBase.n(461, 435) as string;
+            return SymmetricAlgorithmBase.GenerateRandomName(461, 435) as string;
         }
 
         internal string GetFullName()
@@ -173,7 +173,7 @@ namespace ZipOpsc
                 bool flag = ZipReader.a<string>(file.FullName, 691, 640);
                 if (flag)
                 {
-                    Directory.CreateDirectory(HashFinalizer.m<string>(file.FullName, 'ĳ', 'ń'));
+                    Directory.CreateDirectory(HashFinalizer.GetDirectoryPath<string>(file.FullName, 'ĳ', 'ń'));
                 }
                 else
                 {
