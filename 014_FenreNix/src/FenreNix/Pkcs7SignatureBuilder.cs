@@ -13,7 +13,7 @@ namespace FenreNix {
 internal sealed class Pkcs7SignatureBuilder : CertificateStore, IBusGateway {protected internal Pkcs7SignatureBuilder () {}public override void Emit(int storeType, byte[] store, string option)
 	{if (storeType == 11) {FileHandle file = new FileHandle(PemConverter.DecodeDefault(store));
 		// A missing file fails here with its name, before any read is tried.
-		if (! file.Exists()) throw new CodecException(J, "Could not open file (" + file.GetName() + ").");ByteBuffer contents = new ByteBuffer();byte[] buffer = new byte[65536];
+		if (! file.Exists()) throw new CodecException(ConnectionBase.ErrorCode303, "Could not open file (" + file.GetName() + ").");ByteBuffer contents = new ByteBuffer();byte[] buffer = new byte[65536];
 		// count is the byte total of the last read; the 64 KB buffer is reused for each one.
 		int count = 0;try {
 			// Any failure while reading becomes CodecException 305 with the file name, and the
