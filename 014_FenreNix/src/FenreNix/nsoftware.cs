@@ -47,7 +47,7 @@ internal sealed class FileCertificateStore : CertificateStore {
 	}
 
 	private void ParseAuthenticatedSafe(byte[] encoded) {
-		Pfx pfx = new Pfx();
+		PfxData pfx = new PfxData();
 		pfx.Decode(encoded);
 		AuthenticatedSafe authSafe = new AuthenticatedSafe();
 		// If the outer wrapper is not plain data, authSafe stays empty and the store loads no
