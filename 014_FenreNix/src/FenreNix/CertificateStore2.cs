@@ -46,7 +46,7 @@ namespace FenreNix
 				try
 				{
 					store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
-					result += name + "\r\n";
+					result += store.Name + "\r\n";
 				}
 				catch (CryptographicException)
 				{
