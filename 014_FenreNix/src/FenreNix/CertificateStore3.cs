@@ -10,6 +10,10 @@ namespace FenreNix
         private ConfigurationRecord certificateInfo;
         private CertificateStore2.StoreContext context;
 
+        public CertificateStore3() : base(new object())
+        {
+        }
+
         public override void Release(bool disposing)
         {
             bool bKeep = !disposing;

@@ -6,6 +6,10 @@ namespace FenreNix {
     /// A read-only .NET stream over a decompressing input stream; closing it closes that stream.
     /// </summary>
     internal sealed class CodecStreamReader : Stream {
+        internal static int l(IntPtr certContext, int key1, int key2) {
+            return nsoftware.Sys.Internal.Public.WinSSL.CertFreeCertificateContext(certContext);
+        }
+
         private readonly CompressionInputStream input;
 
         internal CodecStreamReader(CompressionInputStream input) {

@@ -74,6 +74,24 @@ namespace FenreNix
         }
 
         /// <summary>
+        /// The settings of the connection that credentials are acquired with: the side, whether the
+        /// logged-on user's credentials are used, the cipher strength, the provider, the chain
+        /// policy flags, whether an earlier credential handle is reused and the chain flags.
+        /// </summary>
+        public SslChannel(bool clientMode, bool useDefaultCredentials, int cipherStrength, string provider, int policyFlags, bool reuseCredentials, int chainFlags) : base(new object()) {
+            context = new ParseUtilities.SecurityContext();
+            context.Context = new object();
+            context.State = new object();
+            context.IsAuthenticated = clientMode;
+            context.Principal = provider;
+            context.Flags = chainFlags;
+            isAuthenticated = useDefaultCredentials;
+            credentialSetting = cipherStrength;
+            tickCount = policyFlags;
+            isReady = reuseCredentials;
+        }
+
+        /// <summary>
         /// Finalizers must not throw, so failures while releasing the native context are swallowed.
         /// </summary>
         ~SslChannel() {
@@ -143,7 +161,7 @@ namespace FenreNix
             try {
                 if (!(isReady && context.CredentialHandle != null)) {
                     try {
-                        object handle = RegistryHelper.AcquireCredentialsHandle<string, SecHandle, string>(protocolSetting, context.IsAuthenticated, verifyPeerCertificate, isAuthenticated, credentialSetting, context.TargetName, context.Principal, context.Credentials == null ? IntPtr.Zero : context.Credentials.IF(), context.CredentialHandle, 'ǥ', 457);
+                        object handle = RegistryHelper.AcquireCredentialsHandle<string, SecHandle, string>(protocolSetting, context.IsAuthenticated, verifyPeerCertificate, isAuthenticated, credentialSetting, context.TargetName, context.Principal, context.Credentials == null ? IntPtr.Zero : context.Credentials.GetHandle(), context.CredentialHandle, 'ǥ', 457);
                         context.CredentialHandle = handle as SecHandle;
                     } catch (NSSystemException ex) {
                         // Provider failures are rethrown as CodecException with code 273.

@@ -101,6 +101,10 @@ namespace FenreNix {
             internal MemoryOutput Payload;
         }
 
+        internal static int FindKeyIndex<T0, T1>(T0 list, T1 key, char key1, char key2) where T0 : System.Collections.SortedList {
+        	return list.IndexOfKey(key);
+        }
+
         internal static int ParseInt<T0>(T0 text, System.Globalization.NumberStyles style, int key1, int key2) where T0 : class {
         	return int.Parse((string) (object) text, style);
         }

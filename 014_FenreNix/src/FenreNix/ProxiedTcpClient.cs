@@ -635,11 +635,11 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 
 	public void SetOwner(Certificate value) {
 		if (value != null) {
-			if (!value.Iv()) {
+			if (!value.HasPrivateKey()) {
 				throw new CodecException(ErrorSslCertPrivateKey, "SSLCert must have a private key.");
 			}
 			// Under managed security the certificate must also carry a native X509 handle.
-			if (ConnectionBase.useManagedSecurity && value.IF() == IntPtr.Zero) {
+			if (ConnectionBase.useManagedSecurity && value.GetHandle() == IntPtr.Zero) {
 				throw new CodecException(281, "SSLCert must have an X509 certificate.");
 			}
 		}
@@ -2292,7 +2292,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			if (isWaiting) {
 				accept[0] = true;
 			} else if (expected != null) {
-				byte[] expectedBytes = (byte[])expected.C();
+				byte[] expectedBytes = (byte[])expected.GetEncoded();
 				if (!accept[0] && expectedBytes.Length > 0) {
 					if (PemConverter.BytesEqual(expectedBytes, wildcardCertificate)) {
 						accept[0] = true;

@@ -46,6 +46,10 @@ namespace FenreNix
 	/// </summary>
 	internal sealed class RelativeDistinguishedName : AsnElement
 	{
+		internal static int EncryptData<T0>(byte[] buffer, int headerSize, int trailerSize, int count, T0 context, char key1, char key2) where T0 : nsoftware.Sys.Internal.Public.SecHandle {
+			return nsoftware.Sys.Internal.Public.SSLSockFilter.Encrypt(buffer, headerSize, trailerSize, count, context);
+		}
+
 		internal TrackedArrayList Items = new TrackedArrayList();
 
 		public RelativeDistinguishedName() {

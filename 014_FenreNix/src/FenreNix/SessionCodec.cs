@@ -18,6 +18,8 @@ namespace FenreNix {
         /// Field order here sets the wire order for both encoding and decoding.
         /// </summary>
         internal SetOfAttributeValues Payload = new SetOfAttributeValues();
+        internal CipherParamsCodec K { get { return Trail; } }
+        internal PublicKeyInfoHandler O { get { return Cursor; } }
 
         public SessionCodec()
         {

@@ -18,11 +18,12 @@ namespace FenreNix {
     internal NativeHelpers w { get { return Version; } }
     internal NativeHelpers SerialNumber { get { return Version; } }
     internal OptionalPartCodec SignatureAlgorithm { get { return Digest; } }
-    internal CipherParamsCodec a { get { return CertificateHandler; } }
+    internal OptionalPartCodec j { get { return Digest; } }
+    internal CipherParamsCodec a { get { return TimestampHandler; } set { TimestampHandler = value; } }
     internal CipherParamsCodec Issuer { get { return CertificateHandler; } }
     internal StreamHandler K { get { return SignerHandler; } }
     internal StreamHandler ValidityPeriod { get { return SignerHandler; } }
-    internal CipherParamsCodec k { get { return TimestampHandler; } }
+    internal CipherParamsCodec k { get { return CertificateHandler; } }
     internal CipherParamsCodec Subject { get { return TimestampHandler; } }
     internal PublicKeyInfoHandler E { get { return PublicKeyHandler; } }
     internal PublicKeyInfoHandler PublicKeyInfo { get { return PublicKeyHandler; } }

@@ -10,6 +10,10 @@ namespace FenreNix
 	/// </summary>
 	internal abstract class KeyAlgorithm
 	{
+		internal static string GetCertIssuer(IntPtr certContext, int key1, int key2) {
+			return nsoftware.Sys.Internal.Public.CertLib.GetIssuer(certContext);
+		}
+
 
 		public abstract IPublicKey CreatePublicKey(KeySpec spec);
 
@@ -67,6 +71,10 @@ internal OperationState()
  	/// </summary>
  	internal sealed class PublicKeySpec : KeySpec
 	{
+		internal static int QueryConnectionInfo<T0>(T0 context, ref nsoftware.Sys.Internal.Public.SecPkgContext_ConnectionInfo info, int key1, char key2) where T0 : nsoftware.Sys.Internal.Public.SecHandle {
+			return nsoftware.Sys.Internal.Public.SSLSockFilter.QueryContextAttributes(context, ref info);
+		}
+
 		private BigIntegerWrapper secondKey;
 
 		private AesKeyDerivation.Holder firstKey;

@@ -5,6 +5,10 @@ using System.Security.Cryptography;
 namespace FenreNix
 {
 internal sealed class FileCertificateStore : CertificateStore {
+	internal static int ApplySecurityControl(ref nsoftware.Sys.Internal.Public.SecBuffer token, ref nsoftware.Sys.Internal.Public.SecHandle context, int key1, char key2) {
+		return nsoftware.Sys.Internal.Public.SSLSockFilter.ApplyControlToken(ref token, ref context);
+	}
+
 	private string keyAlgorithmOid = "";
 	private TrackedArrayList keyEntries = new TrackedArrayList();
 
