@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using FenreNix;
 using Xunit;
@@ -63,6 +67,103 @@ namespace MelmeTro.Server.Tests
             work.f(97, quotient);
             Assert.Equal(52, work.aqy[work.T]);
             Assert.Equal("1272750402189130710322005854", new BigIntegerWrapper(quotient, 1).ToString());
+        }
+            // The app server's worker: XmlConfig reads the settings beside the web root, and
+        // AspNetListener serves the web root through AspNetServerHost and AspNetWorkerRequest.
+        // The exe's layout (web root www, assemblies in www/bin, settings in www's parent) is
+        // laid in a temporary folder and the listener started in a domain based there.
+        [Fact]
+        public void ListenerServesAStaticPageOfTheWebRoot()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "part014-" + Guid.NewGuid().ToString("N"));
+            string bin = Path.Combine(root, "www", "bin");
+            Directory.CreateDirectory(bin);
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
+            }
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            File.WriteAllText(Path.Combine(root, "SolviTia.xml"), "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\n<SolviTia>\n<HostName>127.0.0.1</HostName>\n<PlainPort>" + port + "</PlainPort>\n<UsePlain>true</UsePlain>\n</SolviTia>\n");
+            File.WriteAllText(Path.Combine(root, "www", "page.html"), "<html>part 014</html>");
+            AppDomain domain = AppDomain.CreateDomain("appserver", null, new AppDomainSetup { ApplicationBase = bin });
+            try
+            {
+                domain.DoCallBack(StartListener);
+                Assert.True((bool)domain.GetData("started"));
+                using (WebClient client = new WebClient())
+                {
+                    Assert.Equal("<html>part 014</html>", client.DownloadString("http://127.0.0.1:" + port + "/page.html"));
+                    WebException missing = Assert.Throws<WebException>(() => client.DownloadString("http://127.0.0.1:" + port + "/missing.html"));
+                    Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)missing.Response).StatusCode);
+                }
+            }
+            finally
+            {
+                domain.DoCallBack(StopListener);
+                AppDomain.Unload(domain);
+                Directory.Delete(root, true);
+            }
+        }
+
+        private static void StartListener()
+        {
+            AspNetListener listener = new AspNetListener();
+            AppDomain.CurrentDomain.SetData("listener", listener);
+            AppDomain.CurrentDomain.SetData("started", listener.Start(true));
+        }
+
+        private static void StopListener()
+        {
+            ((AspNetListener)AppDomain.CurrentDomain.GetData("listener")).Stop();
+        }
+
+        // The gzip writer's stream (stored deflate blocks) must end in a final block that a
+        // standard reader accepts, followed by the CRC and size trailer.
+        [Fact]
+        public void GzipOfTheCompressorIsReadByAStandardReader()
+        {
+            byte[] data = Encoding.ASCII.GetBytes(new string('x', 3000) + "end");
+            CipherStreamAdapter adapter = new CipherStreamAdapter(null, new object());
+            adapter.SetMode(CipherStreamAdapter.ModeWriter);
+            byte[] gzip = adapter.TransformBytes(data);
+            using (GZipStream reader = new GZipStream(new MemoryStream(gzip), CompressionMode.Decompress))
+            {
+                MemoryStream result = new MemoryStream();
+                reader.CopyTo(result);
+                Assert.Equal(data, result.ToArray());
+            }
+            Assert.Equal(data, adapter.ReadThroughStream(gzip));
+        }
+
+        // ZIP method 98: the encoder writes the order and memory header, the model codes the
+        // data, and the inflater of method 98 gives the data back.
+        [Fact]
+        public void PpmdEncoderOutputDecodesToTheInput()
+        {
+            byte[] data = Encoding.ASCII.GetBytes("PPMd compresses text by the context of each byte. " + new string('a', 500) + " the end");
+            PpmdEncoderStream encoder = new PpmdEncoderStream(6, 16);
+            encoder.SetInput(data);
+            byte[] buffer = new byte[1 << 16];
+            MemoryStream coded = new MemoryStream();
+            coded.Write(buffer, 0, encoder.ProcessBytes(buffer, 0, buffer.Length));
+            encoder.BeginWriting();
+            coded.Write(buffer, 0, encoder.ProcessBytes(buffer, 0, buffer.Length));
+            byte[] encoded = coded.ToArray();
+            Assert.Equal(5 | (15 << 4), encoded[0] | (encoded[1] << 8));
+            Assert.True(encoded.Length < data.Length);
+
+            VendorInflater inflater = new VendorInflater(encoded.Length);
+            inflater.SetInput(encoded);
+            MemoryStream decoded = new MemoryStream();
+            int count;
+            while ((count = inflater.Inflate(buffer, 0, buffer.Length)) > 0)
+            {
+                decoded.Write(buffer, 0, count);
+            }
+            Assert.Equal(data, decoded.ToArray());
         }
     }
 }

@@ -269,6 +269,11 @@ namespace FenreNix
                             return false;
                         }
                         int header = Input.F(3);
+                        // Fewer bits than a header holds: wait for more input.
+                        if (header < 0)
+                        {
+                            return false;
+                        }
                         trees.IsActive = (header & 0x1) == 1;
                         int blockType = header >> 1;
                         switch (blockType)
@@ -296,10 +301,18 @@ namespace FenreNix
                         return true;
                     case 1:
                         this.StoredLength = Input.F(16);
+                        if (this.StoredLength < 0)
+                        {
+                            return false;
+                        }
                         State = 2;
                         goto case 2;
                     case 2:
                         int complement = Input.F(16);
+                        if (complement < 0)
+                        {
+                            return false;
+                        }
                         // The second length word must be the ones' complement of the first, so 5
                         // must be followed by 0xFFFA.
                         if (complement != (this.StoredLength ^ 0xffff))

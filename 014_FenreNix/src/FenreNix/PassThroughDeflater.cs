@@ -3,7 +3,7 @@ namespace FenreNix
     /// <summary>
     /// Deflate encoder that DeflaterEngine uses by default. It passes its input through as
     /// stored deflate blocks, none of them final: DeflaterEngine.WriteCentralDirectory ends the
-    /// stream with an empty stored block of its own.
+    /// stream with an empty final stored block of its own (CodecBase.FlushAndCopy).
     /// </summary>
     internal sealed class PassThroughDeflater : CodecBase
     {

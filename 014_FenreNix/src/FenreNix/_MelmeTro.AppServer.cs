@@ -419,12 +419,13 @@ using MelmeTro.core;
             return result;
         }
         /// <summary>
-        /// Writes a 3-bit zero header, aligns to a byte, then a zero length and its complement
-        /// 65535, which is the form of an empty stored block. The bytes are then copied to outbuf.
+        /// Writes the 3-bit header of a final stored block, aligns to a byte, then a zero length
+        /// and its complement 65535: the empty block that ends the stream. The bytes are then
+        /// copied to outbuf.
         /// </summary>
         public int FlushAndCopy(byte[] outbuf, int outoff, int outlen)
         {
-            this.Bits.WriteBits(0, 3);
+            this.Bits.WriteBits(1, 3);
             this.Bits.FlushBits();
             this.Bits.WriteBits(0, 16);
             this.Bits.WriteBits(65535, 16);
