@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading;
 using FenreNix;
 using Xunit;
 
@@ -164,6 +167,92 @@ namespace MelmeTro.Server.Tests
                 decoded.Write(buffer, 0, count);
             }
             Assert.Equal(data, decoded.ToArray());
+        }
+            // A connection's TLS under Mono runs through the managed channel: the handshake with a
+        // server, then a line each way.
+        [Fact]
+        public void ConnectionTalksToATlsServer()
+        {
+            X509Certificate2 certificate = SelfSignedCertificate();
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string received = null;
+            Thread server = new Thread(() =>
+            {
+                using (TcpClient accepted = listener.AcceptTcpClient())
+                using (SslStream tls = new SslStream(accepted.GetStream()))
+                {
+                    tls.AuthenticateAsServer(certificate);
+                    byte[] hello = Encoding.ASCII.GetBytes("hello\r\n");
+                    tls.Write(hello, 0, hello.Length);
+                    byte[] buffer = new byte[100];
+                    received = Encoding.ASCII.GetString(buffer, 0, tls.Read(buffer, 0, buffer.Length));
+                    byte[] echo = Encoding.ASCII.GetBytes("echo " + received);
+                    tls.Write(echo, 0, echo.Length);
+                }
+            });
+            server.Start();
+            TlsClient client = new TlsClient();
+            client.SetConnectRetries(1);
+            client.SetPollCount(20);
+            client.SetAcceptAnyServerCert(true);
+            client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            Assert.True(client.IsConnected());
+            client.SendString("ping");
+            Assert.True(server.Join(20000));
+            listener.Stop();
+            Assert.Equal("ping\r\n", received);
+            for (int wait = 0; wait < 100 && !client.Data.ToString().Contains("echo"); wait++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal("hello\r\necho ping\r\n", client.Data.ToString());
+            Assert.Contains("SSL handshake complete.", client.Log.ToString());
+        }
+
+        private sealed class TlsClient : ProxiedTcpClient
+        {
+            internal StringBuilder Data = new StringBuilder();
+            internal StringBuilder Log = new StringBuilder();
+
+            public TlsClient() : base(new object(), new object())
+            {
+            }
+
+            public override void OnDataReceived(byte[] data, bool lineComplete)
+            {
+                lock (Data)
+                {
+                    Data.Append(Encoding.ASCII.GetString(data));
+                }
+            }
+
+            public override void OnLogMessage(string message, int statusCode, string description, string detail)
+            {
+                Log.AppendLine(message);
+            }
+        }
+
+        private static X509Certificate2 SelfSignedCertificate()
+        {
+            Org.BouncyCastle.Security.SecureRandom random = new Org.BouncyCastle.Security.SecureRandom();
+            Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator keys = new Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator();
+            keys.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(random, 2048));
+            Org.BouncyCastle.Crypto.AsymmetricCipherKeyPair pair = keys.GenerateKeyPair();
+            Org.BouncyCastle.X509.X509V3CertificateGenerator generator = new Org.BouncyCastle.X509.X509V3CertificateGenerator();
+            Org.BouncyCastle.Asn1.X509.X509Name name = new Org.BouncyCastle.Asn1.X509.X509Name("CN=127.0.0.1");
+            generator.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.One);
+            generator.SetIssuerDN(name);
+            generator.SetSubjectDN(name);
+            generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            generator.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            generator.SetPublicKey(pair.Public);
+            Org.BouncyCastle.X509.X509Certificate certificate = generator.Generate(new Org.BouncyCastle.Crypto.Operators.Asn1SignatureFactory("SHA256WithRSA", pair.Private));
+            Org.BouncyCastle.Pkcs.Pkcs12Store store = new Org.BouncyCastle.Pkcs.Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("key", new Org.BouncyCastle.Pkcs.AsymmetricKeyEntry(pair.Private), new[] { new Org.BouncyCastle.Pkcs.X509CertificateEntry(certificate) });
+            MemoryStream pfx = new MemoryStream();
+            store.Save(pfx, "key".ToCharArray(), random);
+            return new X509Certificate2(pfx.ToArray(), "key", X509KeyStorageFlags.Exportable);
         }
     }
 }

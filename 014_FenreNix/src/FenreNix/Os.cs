@@ -28,6 +28,7 @@ namespace FenreNix
 		private SslStream stream;
 		private bool ready;
 		private Queue<byte[]> received = new Queue<byte[]>();
+		private Queue<byte[]> outgoing;
 		private byte[] pending = new byte[0];
 
 		public Os(bool clientMode) {
@@ -70,7 +71,23 @@ namespace FenreNix
 				// retry later.
 				throw new SocketException(10035);
 			}
-			stream.Write(buffer, offset, count);
+			// The records are written to the sink on this thread, which may hold the connection's
+			// lock that the sink takes: the SslStream writes them from a thread of its own.
+			lock (received) {
+				outgoing = new Queue<byte[]>();
+			}
+			try {
+				stream.Write(buffer, offset, count);
+			} finally {
+				Queue<byte[]> records;
+				lock (received) {
+					records = outgoing;
+					outgoing = null;
+				}
+				foreach (byte[] record in records) {
+					sink.WriteRegion(record, 0, record.Length, 1, record.Length);
+				}
+			}
 			if (mode == 2) {
 				byte[] plain = new byte[count];
 				Array.Copy(buffer, offset, plain, 0, count);
@@ -134,16 +151,45 @@ namespace FenreNix
 		}
 
 		/// <summary>
-		/// The protocol flags of the security provider: 0x30 SSL 3, 0xC0 TLS 1.0, 0x300 TLS 1.1,
-		/// 0xC00 TLS 1.2; none set allows the TLS versions.
+		/// The protocol flags of the security provider: 0xC0 TLS 1.0, 0x300 TLS 1.1, 0xC00 TLS 1.2.
+		/// The TLS 1.0 flag without the later ones stands for TLS as a whole, as it did before
+		/// those versions had flags; SSL 2 and 3 are not offered.
 		/// </summary>
 		private SslProtocols GetProtocols() {
 			SslProtocols result = SslProtocols.None;
-			if ((protocols & 0x30) != 0) result |= SslProtocols.Ssl3;
-			if ((protocols & 0xC0) != 0) result |= SslProtocols.Tls;
-			if ((protocols & 0x300) != 0) result |= SslProtocols.Tls11;
-			if ((protocols & 0xC00) != 0) result |= SslProtocols.Tls12;
+			if ((protocols & 0xC0) != 0) {
+				result |= (protocols & 0xF00) == 0 ? SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12 : SslProtocols.Tls;
+			}
+			if ((protocols & 0x300) != 0) {
+				result |= SslProtocols.Tls11;
+			}
+			if ((protocols & 0xC00) != 0) {
+				result |= SslProtocols.Tls12;
+			}
 			return result == SslProtocols.None ? SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12 : result;
+		}
+
+		/// <summary>
+		/// The server's certificate with its key: from the user's (0) or the machine's (1) store
+		/// of that name by subject, from a PFX file (2) or PFX bytes (3).
+		/// </summary>
+		private X509Certificate2 GetServerCertificate() {
+			byte[] store = certificate.GetStoreName();
+			switch (certificate.GetStoreType()) {
+				case 0:
+				case 1:
+					X509Store system = new X509Store(PemConverter.DecodeDefault(store), certificate.GetStoreType() == 0 ? StoreLocation.CurrentUser : StoreLocation.LocalMachine);
+					system.Open(OpenFlags.ReadOnly);
+					try {
+						return system.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, certificate.GetSubject(), false)[0];
+					} finally {
+						system.Close();
+					}
+				case 2:
+					return new X509Certificate2(PemConverter.DecodeDefault(store), certificate.GetStorePassword(), X509KeyStorageFlags.Exportable);
+				default:
+					return new X509Certificate2(store, certificate.GetStorePassword(), X509KeyStorageFlags.Exportable);
+			}
 		}
 
 		private void Run() {
@@ -152,7 +198,7 @@ namespace FenreNix
 				if (clientMode) {
 					stream.AuthenticateAsClient(hostName, null, GetProtocols(), false);
 				} else {
-					stream.AuthenticateAsServer(new X509Certificate2(certificate.GetRawData(), certificate.GetStorePassword(), X509KeyStorageFlags.Exportable), verifyPeer, GetProtocols(), false);
+					stream.AuthenticateAsServer(GetServerCertificate(), verifyPeer, GetProtocols(), false);
 				}
 				ready = true;
 				NotifyHandshakeResult(null);
@@ -233,6 +279,14 @@ namespace FenreNix
 			}
 
 			public override void Write(byte[] buffer, int offset, int count) {
+				lock (owner.received) {
+					if (owner.outgoing != null) {
+						byte[] record = new byte[count];
+						Array.Copy(buffer, offset, record, 0, count);
+						owner.outgoing.Enqueue(record);
+						return;
+					}
+				}
 				owner.sink.WriteRegion(buffer, offset, count, 1, count);
 			}
 
