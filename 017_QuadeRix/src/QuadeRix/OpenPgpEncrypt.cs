@@ -16,6 +16,17 @@ namespace QuadeRix
 		public PgpStreamProcessorBase(System.Object owner, System.Object context) : base(owner, context)
 		{
 		}
+
+		// The component's SSL client, accepted and received server certificates, under the names
+		// HtmlMailer (GetClientCert ...) and ConnectionProxy (GetSslAcceptCertificate ...) call.
+		public CertificateRecord GetClientCert() { return GetSslCertificate(); }
+		public void SetClientCert(CertificateRecord certificate) { SetSslCertificate(certificate); }
+		public CertificateRecord GetAcceptServerCert() { return GetTrustedCertificate(); }
+		public void SetAcceptServerCert(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+		public CertificateRecord GetServerCert() { return GetServerCertificate(); }
+		public CertificateRecord GetSslAcceptCertificate() { return GetTrustedCertificate(); }
+		public void SetSslAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+		public CertificateRecord GetSslServerCertificate() { return GetServerCertificate(); }
 	}
 	internal class PgpProcessorBase : SmtpSession
 	{
@@ -554,6 +565,14 @@ namespace QuadeRix
 		public PgpVerifyProcessorBase(System.Object owner, System.Object context) : base(owner, context)
 		{
 		}
+
+		// The component's SSL accepted, client and received server certificates, under the names
+		// MailClientWrapper calls.
+		public CertificateRecord GetKeyStore() { return GetTrustedCertificate(); }
+		public void SetKeyStore(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+		public CertificateRecord GetPrivateKeyStore() { return GetSslCertificate(); }
+		public void SetPrivateKeyStore(CertificateRecord certificate) { SetSslCertificate(certificate); }
+		public CertificateRecord GetSigningKeyStore() { return GetServerCertificate(); }
 		internal sealed class ProcessorContext
 		{
 			internal Ec2Client Context;
@@ -738,6 +757,14 @@ namespace QuadeRix
 		public PgpHashProcessorBase(System.Object owner, System.Object context) : base(owner, context)
 		{
 		}
+
+		// The component's SSL accepted, client and received server certificates, under the names
+		// ConnectionSettings5 calls.
+		public CertificateRecord GetKeyCertificate() { return GetTrustedCertificate(); }
+		public void SetKeyCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+		public CertificateRecord GetStoreCertificate() { return GetSslCertificate(); }
+		public void SetStoreCertificate(CertificateRecord certificate) { SetSslCertificate(certificate); }
+		public CertificateRecord GetStoreFileCertificate() { return GetServerCertificate(); }
 	}
 	internal sealed class PgpDecryptProcessor : PgpHashProcessorBase, ProcessEventSink
 	{
