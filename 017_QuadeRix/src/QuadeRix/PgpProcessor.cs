@@ -295,6 +295,24 @@ namespace QuadeRix
             }
         }
 
+        // The setters under the names the mail processors, PgpMessageTools, PgpClient and ZipArchive call.
+        public void j(bool value) { SetAsciiArmor(value); }
+        public void w(bool value) { SetClearSignature(value); }
+        public void v(string value) { SetCompressionMethod(value); }
+        public void D(bool value) { SetDetachedSignature(value); }
+        public void E(string value) { StringToString(value); }
+        public void y(bool value) { SetOverwrite(value); }
+        public void F(byte[] value) { SetInputMessage(value); }
+        public void L(byte[] value) { SetOutputMessage(value); }
+        public void I(string value) { SetInputFile(value); }
+        public void c(string value) { SetHashAlgorithm(value); }
+        public void wj(string value) { SetDetachedSignatureData(value); }
+        public void wu(StreamWrapper stream) { SetInputStream(stream); }
+        public void wK(StreamWrapper stream) { SetOutputStream(stream); }
+        public void ww(int value) { SetLogLevel(value); }
+        public string b(string value) { return GetConfigValue(value); }
+        public string wg(OptionSet option) { return Config(option); }
+
         public int GetLogLevel()
         {
             return logLevel;
