@@ -380,6 +380,15 @@ namespace QuadeRix
 		/// <summary>
 		/// Signs the parameters for a POST request and appends them to the request.
 		/// </summary>
+		// The request builders under the names Ec2Client, AmazonEcsClient, SesClient and the
+		// SimpleDB client call.
+		public int V(string name, string value) { return AddPair(name, value); }
+		public int E(string name, int value) { return AddIntPair(name, value); }
+		public int w(ElementList pairs) { return AddNameValuePairs(pairs); }
+		public int f(string prefix, ElementList fields, bool nameOnly) { return AddValueFields(prefix, fields, nameOnly); }
+		public int j(string url, TextBuffer2 request) { return BuildGetRequest(url, request); }
+		public int y(TextBuffer2 key, TextBuffer2 data, string hashName, TextBuffer2 output) { return ComputeHmac(key, data, hashName, output); }
+
 		public int BuildPostSignature(string url, TextBuffer2 request)
 		{
 			int result = SignRequest(url, request, "POST");

@@ -31,6 +31,10 @@ namespace QuadeRix
         private TextBuffer2 hmacKey;
         private bool closeInput;
         private BlockWriter.BlockHeader status;
+        /// <summary>The run state (StateHashReady ... StateHashFinished).</summary>
+        private int lB;
+        /// <summary>The SHA3 version handed to SHA3 hashes before each run.</summary>
+        private int lp;
 
         public SecureHashProcessor(object sink, object owner) : base(owner)
         {
