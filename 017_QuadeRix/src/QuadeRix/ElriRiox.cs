@@ -51,6 +51,13 @@ namespace QuadeRix {
         /// </summary>
         private int secretOffset;
         private MelmeTro.DatabaseOps.GetTemplate.TemplateBinding secretFields;
+        /// <summary>The secret fields as stored: encrypted (IV, then ciphertext) or in the clear with their sum.</summary>
+        private TextBuffer2 encryptedData;
+        /// <summary>The RSA secret exponent d.</summary>
+        private new TextBuffer2 Limit2;
+        /// <summary>The DSA or ElGamal secret exponent x.</summary>
+        private TextBuffer2 xData;
+        private int symmetricAlgorithm;
 
         #region Constructors
 
