@@ -42,6 +42,22 @@ namespace QuadeRix
 		internal byte[] sendBuffer;
 		internal string pattern;
 		internal string response;
+		internal byte[] d;
+		internal bool n;
+		internal bool g;
+		internal bool a;
+		internal bool p;
+		internal bool e;
+		internal bool O;
+		internal bool w;
+		internal bool i;
+		internal bool v;
+		internal bool E;
+		internal byte[] K;
+		internal MimeMessage x;
+		internal RnifMessage U;
+		internal TextBuffer2 q;
+		internal TextBuffer2 D;
 
 		static ExpectSession()
 		{

@@ -156,6 +156,10 @@ namespace QuadeRix
     internal bool isClosing;
     internal long totalBytesRead;
     internal bool hasSessionStarted;
+    internal int cN;
+    internal int cV;
+    internal int cR;
+    internal bool M;
 
     public ProxyClient(object settings, object owner)
       : this(settings, null, owner)

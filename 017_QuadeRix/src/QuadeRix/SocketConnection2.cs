@@ -684,7 +684,7 @@ namespace QuadeRix
 				if (currentHandler.CR())
 				{
 					int handled = currentHandler.BK(data as byte[], offset, pending);
-					protocol.G(1, data as byte[], offset, handled);
+					protocol.RecordData(1, data as byte[], offset, handled);
 					writeIndex = WrapIndex(writeIndex, handled);
 					hasConnected = true;
 					this.ProcessAll();

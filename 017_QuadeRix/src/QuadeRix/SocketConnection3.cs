@@ -42,6 +42,27 @@ internal class SocketConnection3 : CipherRunner, IBufferStream {
     private ProtocolException       pendingError;
     internal bool                   isClosing;
     private ExcelTemplate.AsyncOperationState settings;
+    private Socket                  acceptedSocket;
+    private object                  localDnsToken;
+    private int                     receiveBufferSize;
+    private byte[]                  eolBytes;
+    private int                     lastEolChar;
+    private bool                    blocking;
+    private bool                    debug;
+    private bool                    socketBlocking;
+    private byte[]                  inputBuffer;
+    private int                     readPosition;
+    private int                     scanPosition;
+    private bool                    readyToSend;
+    private int                     lastWriteCount;
+    private bool                    processing;
+    private int                     connectionState;
+    private int                     connectMode;
+    private IStreamSession          streamHandler;
+    private bool                    persistent;
+    private bool                    suspended;
+    private WaitCallback            resolveRemoteCallback;
+    private WaitCallback            resolveLocalCallback;
 
     // Constructor.
     internal SocketConnection3(CodecBase2 owner, Socket socket, object createdFor) : base(createdFor) {

@@ -439,7 +439,7 @@ namespace QuadeRix
         {
             int copied = Math.Min(count, GetFreeSpace());
             Array.Copy(data, offset, buffer, writeIndex, copied);
-            protocol.G(1, data, offset, copied);
+            protocol.RecordData(1, data, offset, copied);
             writeIndex = WrapIndex(writeIndex, copied);
             ProcessPending();
             int result = copied;
@@ -574,7 +574,7 @@ namespace QuadeRix
             {
                 Monitor.Exit(lockObject);
             }
-            protocol.G(0, data, offset, count);
+            protocol.RecordData(0, data, offset, count);
             check = currentHandler != null;
             if (!check)
             {
@@ -893,7 +893,7 @@ namespace QuadeRix
                     check = !(currentHandler == null);
                     if (!check)
                     {
-                        protocol.G(1, buffer, writeIndex, count);
+                        protocol.RecordData(1, buffer, writeIndex, count);
                     }
                     writeIndex = WrapIndex(writeIndex, count);
                     hasConnected = true;
@@ -1127,7 +1127,7 @@ namespace QuadeRix
         {
             int copied = Math.Min(count, GetFreeSpace());
             Array.Copy(data, offset, buffer, writeIndex, copied);
-            protocol.G(1, data, offset, copied);
+            protocol.RecordData(1, data, offset, copied);
             writeIndex = WrapIndex(writeIndex, copied);
             this.ProcessAll();
             int result = copied;

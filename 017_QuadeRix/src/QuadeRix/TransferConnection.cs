@@ -28,6 +28,10 @@ internal class TransferConnection : ProxyClient
 
 	protected internal TransferBase[] Chunks = new TransferBase[2];
 
+	protected internal LocalFileTransfer l;
+
+	protected internal bool m;
+
 	internal int ExpectedReply = StateIdle3;
 	internal String Banner;
 	internal String LastError;
