@@ -73,7 +73,7 @@ namespace QuadeRix
             this.ReceiptSecuritySelection = GisbSender.SignedReceiptOptions;
             this.CertificateName = "";
             this.SignatureContentType = "";
-            this.ReceiptBytes = SessionBase.Empty2;
+            this.ReceiptBytes = SessionBase.emptyBytes;
             this.SignatureEnabled = false;
             this.EncryptionEnabled = false;
             this.TransactionId = "";

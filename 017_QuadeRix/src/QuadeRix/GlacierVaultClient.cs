@@ -2216,7 +2216,7 @@ namespace QuadeRix
       }
       catch (ConnectionException)
       {
-        dest.SetData(SessionBase.Empty2);
+        dest.SetData(SessionBase.emptyBytes);
       }
 
       dest.SetData(resampler.GetEncodedData());

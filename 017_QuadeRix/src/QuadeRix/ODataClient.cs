@@ -706,7 +706,7 @@ namespace QuadeRix
         {
             if (IsNullOrEmpty(body))
             {
-                this.SendRequest(verb, url, SessionBase.Empty2);
+                this.SendRequest(verb, url, SessionBase.emptyBytes);
             }
             else
             {

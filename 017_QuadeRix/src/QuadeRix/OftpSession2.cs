@@ -162,7 +162,7 @@ namespace QuadeRix {
 		: base(handler, context)
 		{
 			transferState = new MelmeTro.help.mft.pg_op_excelclose_rst.ExcelCloseState();
-			transferState.Buffer = SessionBase.Empty2;
+			transferState.Buffer = SessionBase.emptyBytes;
 			transferState.Payload = new byte[4];
 			transferState.Offset = 0;
 			readOffset = 0;
@@ -980,7 +980,7 @@ namespace QuadeRix {
 			SetLocalHost("*");
 			SetRemotePort(DefaultPort);
 			SetUseSsl(false);
-			transferState.Buffer = SessionBase.Empty2;
+			transferState.Buffer = SessionBase.emptyBytes;
 			transferState.Payload = new byte[4];
 			transferState.Offset = 0;
 			readOffset = 0;
@@ -2145,7 +2145,7 @@ namespace QuadeRix {
 									ResponseWrapper.ReleaseLock<object>(lockObject, '\u02AE', 681);
 								}
 								int remaining = read - position;
-								FireTransfer(0, LastStatus, fileTime, outgoingHeader.GetDestination(), outgoingHeader.GetOriginator(), transferState.StartTicks - remaining, SessionBase.Empty2);
+								FireTransfer(0, LastStatus, fileTime, outgoingHeader.GetDestination(), outgoingHeader.GetOriginator(), transferState.StartTicks - remaining, SessionBase.emptyBytes);
 								if (credits == GetCreditCount())
 								{
 									ProcessPackets();
@@ -2164,7 +2164,7 @@ namespace QuadeRix {
 					{
 						packet.WriteHeader();
 						SendPacketBytes(packet.buffer);
-						FireTransfer(0, LastStatus, fileTime, outgoingHeader.GetDestination(), outgoingHeader.GetOriginator(), transferState.StartTicks, SessionBase.Empty2);
+						FireTransfer(0, LastStatus, fileTime, outgoingHeader.GetDestination(), outgoingHeader.GetOriginator(), transferState.StartTicks, SessionBase.emptyBytes);
 						if (credits == GetCreditCount())
 						{
 							ProcessPackets();

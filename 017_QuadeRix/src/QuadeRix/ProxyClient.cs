@@ -1241,6 +1241,8 @@ namespace QuadeRix
     public CertificateRecord Hw() { return GetServerCertificate(); }
     // HK: the firewall (proxy) settings, which the components' wrappers read and edit.
     public FirewallSettings HK() { return GetFirewall(); }
+    // TH: whether the session is connected, as the components call it.
+    public bool TH() { return IsConnected(); }
 
     public void SetSslProvider(string provider)
     {

@@ -112,6 +112,10 @@ namespace QuadeRix
 
 		protected internal object syncObject;
 
+		internal TextBuffer3 l;
+
+		internal int c;
+
 		/// <summary>Returns whether the code runs on the Mono runtime.</summary>
 		public static bool GetSignatureAlgorithm()
 		{

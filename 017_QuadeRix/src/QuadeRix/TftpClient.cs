@@ -53,6 +53,26 @@ namespace QuadeRix
 
 		private IBlobWriter eventSink;
 
+		private bool closeStreamAfterTransfer;
+
+		private int packetLength;
+
+		private int receivedLength;
+
+		private int pendingBlockSize;
+
+		private string remoteFile;
+
+		private int remotePort;
+
+		private int lastOpcode;
+
+		private int blockNumber;
+
+		private int rolloverNumber;
+
+		private bool sendRolloverOption;
+
 		public TftpClient(object aa, object ac) : base(aa, ac)
 		{
 			this.transferState = new BreakException.LoopState();

@@ -32,6 +32,11 @@ namespace QuadeRix
 		internal int OldVia5AuthStage;
 		internal int OldVia5DestAtyp;
 		internal bool OldVia5Ident;
+		internal int blockSize;
+		internal StreamWrapper uploadStream;
+		internal StreamWrapper downloadStream;
+		internal string localFile;
+		internal bool responseReceived;
 		internal RssSession(object ConnectionRef, object ModDescr):base(ModDescr)
 		{
 			if(ConnectionRef is IStreamWriter)
