@@ -50,24 +50,24 @@ namespace QuadeRix
 				// into this object. That is how the virtual methods at the end of the class
 				// receive events.
 				holder.Handle = new AS4Client(this, this);
-				holder.Handle.yL("");
-				holder.Handle.q("");
-				holder.Handle.U(0);
-				holder.Handle.yh("");
-				holder.Handle.P("3DES");
-				holder.Handle.yZ("");
-				holder.Handle.yk("");
-				holder.Handle.L("");
-				holder.Handle.yy(0);
-				holder.Handle.I(0);
-				holder.Handle.yb("http://docs.oasis-open.org/ebxml-msg/as4/200902/service");
-				holder.Handle.yJ("http://docs.oasis-open.org/ebxml-msg/as4/200902/action");
-				holder.Handle.yq("");
-				holder.Handle.yg("sha256");
-				holder.Handle.uu(60);
-				holder.Handle.CL("");
-				holder.Handle.Cg(0);
-				holder.Handle.CO("");
+				holder.Handle.SetAgreementRef("");
+				holder.Handle.SetAgreementType("");
+				holder.Handle.SetCompressionFormat(0);
+				holder.Handle.SetConversationId("");
+				holder.Handle.SetEncryptionAlgorithm("3DES");
+				holder.Handle.SetOriginalMessageId("");
+				holder.Handle.SetLogDirectory("");
+				holder.Handle.SetMpc("");
+				holder.Handle.SetProfile(0);
+				holder.Handle.SetProcessingMode(0);
+				holder.Handle.SetService("http://docs.oasis-open.org/ebxml-msg/as4/200902/service");
+				holder.Handle.SetAction("http://docs.oasis-open.org/ebxml-msg/as4/200902/action");
+				holder.Handle.SetServiceType("");
+				holder.Handle.SetSigningAlgorithm("sha256");
+				holder.Handle.SetTimeout(60);
+				holder.Handle.SetTokenPassword("");
+				holder.Handle.SetTokenPasswordType(0);
+				holder.Handle.SetTokenUser("");
 				((ISoapClientEngine)holder.Handle).yf("");
 			}
 			catch (ConnectionException)
@@ -100,7 +100,7 @@ namespace QuadeRix
 		/// </summary>
 		public string GetAgreementRef()
 		{
-			return holder.Handle.iK() as string;
+			return holder.Handle.GetAgreementRef() as string;
 		}
 		/// <summary>
 		/// The setters all follow one pattern: ConnectionException is wrapped in
@@ -111,7 +111,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.yL(value);
+				holder.Handle.SetAgreementRef(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -126,7 +126,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.r(new PartyInfo());
+				holder.Handle.SetFromParty(new PartyInfo());
 			}
 			catch (ConnectionException e)
 			{
@@ -137,7 +137,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.r(new PartyInfo(partyId, partyType));
+				holder.Handle.SetFromParty(new PartyInfo(partyId, partyType));
 			}
 			catch (ConnectionException e)
 			{
@@ -148,7 +148,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.r(new PartyInfo(partyId, partyType, role));
+				holder.Handle.SetFromParty(new PartyInfo(partyId, partyType, role));
 			}
 			catch (ConnectionException e)
 			{
@@ -161,13 +161,13 @@ namespace QuadeRix
 		/// </summary>
 		public string GetFromPartyId()
 		{
-			return holder.Handle.iA().GetLookupText() as string;
+			return holder.Handle.GetFromParty().GetLookupText() as string;
 		}
 		public void SetFromPartyId(string value)
 		{
 			try
 			{
-				holder.Handle.iA().SetPartyId(value);
+				holder.Handle.GetFromParty().SetPartyId(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -176,13 +176,13 @@ namespace QuadeRix
 		}
 		public string GetFromPartyType()
 		{
-			return holder.Handle.iA().GetDotNetLabelText() as string;
+			return holder.Handle.GetFromParty().GetDotNetLabelText() as string;
 		}
 		public void SetFromPartyType(string value)
 		{
 			try
 			{
-				holder.Handle.iA().SetPartyType(value);
+				holder.Handle.GetFromParty().SetPartyType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -191,13 +191,13 @@ namespace QuadeRix
 		}
 		public string GetFromRole()
 		{
-			return holder.Handle.iA().GetFrameworkLabel() as string;
+			return holder.Handle.GetFromParty().GetFrameworkLabel() as string;
 		}
 		public void SetFromRole(string value)
 		{
 			try
 			{
-				holder.Handle.iA().SetRole(value);
+				holder.Handle.GetFromParty().SetRole(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -212,7 +212,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.v(new PartyInfo());
+				holder.Handle.SetToParty(new PartyInfo());
 			}
 			catch (ConnectionException e)
 			{
@@ -223,7 +223,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.v(new PartyInfo(partyId, partyType));
+				holder.Handle.SetToParty(new PartyInfo(partyId, partyType));
 			}
 			catch (ConnectionException e)
 			{
@@ -234,7 +234,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.v(new PartyInfo(partyId, partyType, role));
+				holder.Handle.SetToParty(new PartyInfo(partyId, partyType, role));
 			}
 			catch (ConnectionException e)
 			{
@@ -243,13 +243,13 @@ namespace QuadeRix
 		}
 		public string GetToPartyId()
 		{
-			return holder.Handle.iL().GetLookupText() as string;
+			return holder.Handle.GetToParty().GetLookupText() as string;
 		}
 		public void SetToPartyId(string value)
 		{
 			try
 			{
-				holder.Handle.iL().SetPartyId(value);
+				holder.Handle.GetToParty().SetPartyId(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -258,13 +258,13 @@ namespace QuadeRix
 		}
 		public string GetToPartyType()
 		{
-			return holder.Handle.iL().GetDotNetLabelText() as string;
+			return holder.Handle.GetToParty().GetDotNetLabelText() as string;
 		}
 		public void SetToPartyType(string value)
 		{
 			try
 			{
-				holder.Handle.iL().SetPartyType(value);
+				holder.Handle.GetToParty().SetPartyType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -273,13 +273,13 @@ namespace QuadeRix
 		}
 		public string GetToRole()
 		{
-			return holder.Handle.iL().GetFrameworkLabel() as string;
+			return holder.Handle.GetToParty().GetFrameworkLabel() as string;
 		}
 		public void SetToRole(string value)
 		{
 			try
 			{
-				holder.Handle.iL().SetRole(value);
+				holder.Handle.GetToParty().SetRole(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -288,13 +288,13 @@ namespace QuadeRix
 		}
 		public string GetAgreementType()
 		{
-			return holder.Handle.A() as string;
+			return holder.Handle.GetAgreementType() as string;
 		}
 		public void SetAgreementType(string value)
 		{
 			try
 			{
-				holder.Handle.q(value);
+				holder.Handle.SetAgreementType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -310,7 +310,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.k(new CertificateRecord());
+				holder.Handle.SetDecryptionCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException e)
 			{
@@ -321,7 +321,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.k(new CertificateRecord(subject));
+				holder.Handle.SetDecryptionCertificate(new CertificateRecord(subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -334,7 +334,7 @@ namespace QuadeRix
 			{
 				// A null array is passed on as null without calling CloneObject. Every byte[]
 				// overload in this class uses the same guard.
-				holder.Handle.k(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 704, 'ˍ') : null));
+				holder.Handle.SetDecryptionCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 704, 'ˍ') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -345,7 +345,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.k(new CertificateRecord(storeType, store, password, subject));
+				holder.Handle.SetDecryptionCertificate(new CertificateRecord(storeType, store, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -356,7 +356,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.k(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 99, 'n') : null));
+				holder.Handle.SetDecryptionCertificate(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 99, 'n') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -367,7 +367,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.k(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 985, 'ϔ') : null, password, subject));
+				holder.Handle.SetDecryptionCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 985, 'ϔ') : null, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -378,7 +378,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.k(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 465, 'ǜ') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 847, '͂') : null));
+				holder.Handle.SetDecryptionCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 465, 'ǜ') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 847, '͂') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -387,11 +387,11 @@ namespace QuadeRix
 		}
 		public string GetCertificateValidFrom()
 		{
-			return holder.Handle.it().GetValidFromText() as string;
+			return holder.Handle.GetDecryptionCertificate().GetValidFromText() as string;
 		}
 		public byte[] GetCertificateData()
 		{
-			return holder.Handle.it().GetExportData() as byte[];
+			return holder.Handle.GetDecryptionCertificate().GetExportData() as byte[];
 		}
 		/// <summary>
 		/// This edits the certificate record the engine already holds, through it(), instead of
@@ -401,7 +401,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.it().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 512, 'ȍ') : null);
+				holder.Handle.GetDecryptionCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 512, 'ȍ') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -416,7 +416,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.it().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Handle.GetDecryptionCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -431,7 +431,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.it().LoadFromData(EncodingHelper.EncodeDefault(value));
+				holder.Handle.GetDecryptionCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -440,17 +440,17 @@ namespace QuadeRix
 		}
 		public string GetCertificateValidTo()
 		{
-			return holder.Handle.it().GetValidToText() as string;
+			return holder.Handle.GetDecryptionCertificate().GetValidToText() as string;
 		}
 		public string GetCertificateEnhancedKeyUsage()
 		{
-			return holder.Handle.it().GetEnhancedKeyUsage() as string;
+			return holder.Handle.GetDecryptionCertificate().GetEnhancedKeyUsage() as string;
 		}
 		public void SetCertificateEnhancedKeyUsage(string value)
 		{
 			try
 			{
-				holder.Handle.it().SetEnhancedKeyUsage(value);
+				holder.Handle.GetDecryptionCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -459,37 +459,37 @@ namespace QuadeRix
 		}
 		public string GetCertificateSshPublicKey()
 		{
-			return holder.Handle.it().GetSshPublicKey() as string;
+			return holder.Handle.GetDecryptionCertificate().GetSshPublicKey() as string;
 		}
 		public string GetCertificateSerialNumber()
 		{
-			return holder.Handle.it().GetSerialNumber() as string;
+			return holder.Handle.GetDecryptionCertificate().GetSerialNumber() as string;
 		}
 		public string GetCertificateTextData()
 		{
-			return holder.Handle.it().GetTextData() as string;
+			return holder.Handle.GetDecryptionCertificate().GetTextData() as string;
 		}
 		public bool CertificateHasPrivateKey()
 		{
-			return holder.Handle.it().HasPrivateKey();
+			return holder.Handle.GetDecryptionCertificate().HasPrivateKey();
 		}
 		public string GetCertificateKeyContainer()
 		{
-			return holder.Handle.it().GetKeyContainer() as string;
+			return holder.Handle.GetDecryptionCertificate().GetKeyContainer() as string;
 		}
 		public string GetCertificateCharData()
 		{
-			return holder.Handle.it().GetCharData() as string;
+			return holder.Handle.GetDecryptionCertificate().GetCharData() as string;
 		}
 		public string GetCertificateKeyAlgorithm()
 		{
-			return holder.Handle.it().GetKeyAlgorithmName() as string;
+			return holder.Handle.GetDecryptionCertificate().GetKeyAlgorithmName() as string;
 		}
 		public void SetCertificateKeyAlgorithm(string value)
 		{
 			try
 			{
-				holder.Handle.it().SetKeyAlgorithm(value);
+				holder.Handle.GetDecryptionCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -498,25 +498,25 @@ namespace QuadeRix
 		}
 		public int GetCertificateVersion()
 		{
-			return holder.Handle.it().GetVersion();
+			return holder.Handle.GetDecryptionCertificate().GetVersion();
 		}
 		public string GetCertificateFriendlyName()
 		{
-			return holder.Handle.it().GetFriendlyName() as string;
+			return holder.Handle.GetDecryptionCertificate().GetFriendlyName() as string;
 		}
 		public string GetCertificateSubjectSummary()
 		{
-			return holder.Handle.it().GetSubjectSummary() as string;
+			return holder.Handle.GetDecryptionCertificate().GetSubjectSummary() as string;
 		}
 		public byte[] GetCertificateStore()
 		{
-			return holder.Handle.it().GetStoreBytes() as byte[];
+			return holder.Handle.GetDecryptionCertificate().GetStoreBytes() as byte[];
 		}
 		public void SetCertificateStore(byte[] value)
 		{
 			try
 			{
-				holder.Handle.it().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 413, 'Ɛ') : null);
+				holder.Handle.GetDecryptionCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 413, 'Ɛ') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -527,7 +527,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.it().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Handle.GetDecryptionCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -538,7 +538,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.it().SetStoreData(EncodingHelper.EncodeDefault(value));
+				holder.Handle.GetDecryptionCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -547,13 +547,13 @@ namespace QuadeRix
 		}
 		public string GetCertificateStorePath()
 		{
-			return holder.Handle.it().GetDotNetLabelText() as string;
+			return holder.Handle.GetDecryptionCertificate().GetDotNetLabelText() as string;
 		}
 		public void SetCertificateStorePath(string value)
 		{
 			try
 			{
-				holder.Handle.it().SetStorePath(value);
+				holder.Handle.GetDecryptionCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -562,7 +562,7 @@ namespace QuadeRix
 		}
 		public int GetCertificateStoreType()
 		{
-			return holder.Handle.it().GetStoreType();
+			return holder.Handle.GetDecryptionCertificate().GetStoreType();
 		}
 		/// <summary>
 		/// Maps the store type number to its name. Any value outside 0 to 17 throws, and the
@@ -608,7 +608,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.it().SetStoreType(value);
+				holder.Handle.GetDecryptionCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -675,13 +675,13 @@ namespace QuadeRix
 		}
 		public string GetCertificateSubject()
 		{
-			return holder.Handle.it().GetSubjectName() as string;
+			return holder.Handle.GetDecryptionCertificate().GetSubjectName() as string;
 		}
 		public void SetCertificateSubject(string value)
 		{
 			try
 			{
-				holder.Handle.it().LoadBySubject(value);
+				holder.Handle.GetDecryptionCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -690,25 +690,25 @@ namespace QuadeRix
 		}
 		public string GetCertificateSubjectAltNames()
 		{
-			return holder.Handle.it().GetSubjectAltNameText() as string;
+			return holder.Handle.GetDecryptionCertificate().GetSubjectAltNameText() as string;
 		}
 		public string GetCertificateThumbprint()
 		{
-			return holder.Handle.it().GetThumbprintText() as string;
+			return holder.Handle.GetDecryptionCertificate().GetThumbprintText() as string;
 		}
 		public string GetCertificateIssuer()
 		{
-			return holder.Handle.it().GetIssuerText() as string;
+			return holder.Handle.GetDecryptionCertificate().GetIssuerText() as string;
 		}
 		public string GetCertificateUsage()
 		{
-			return holder.Handle.it().GetKeyUsageText() as string;
+			return holder.Handle.GetDecryptionCertificate().GetKeyUsageText() as string;
 		}
 		public void SetCertificateUsage(string value)
 		{
 			try
 			{
-				holder.Handle.it().SetKeyUsageText(value);
+				holder.Handle.GetDecryptionCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -717,13 +717,13 @@ namespace QuadeRix
 		}
 		public int GetCertificateUsageFlags()
 		{
-			return holder.Handle.it().GetKeyUsageFlags();
+			return holder.Handle.GetDecryptionCertificate().GetKeyUsageFlags();
 		}
 		public void SetCertificateUsageFlags(int value)
 		{
 			try
 			{
-				holder.Handle.it().SetKeyUsageFlags(value);
+				holder.Handle.GetDecryptionCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -732,14 +732,14 @@ namespace QuadeRix
 		}
 		public string GetCertificatePrivateKeyName()
 		{
-			return holder.Handle.it().GetPrivateKeyName() as string;
+			return holder.Handle.GetDecryptionCertificate().GetPrivateKeyName() as string;
 		}
 		/// <summary>
 		/// The compression format is the value the constructor sets to 0 (CompressionNone).
 		/// </summary>
 		public int GetCompressionFormat()
 		{
-			return holder.Handle.j();
+			return holder.Handle.GetCompressionFormat();
 		}
 		public string GetCompressionFormatName()
 		{
@@ -762,7 +762,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.U(value);
+				holder.Handle.SetCompressionFormat(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -804,13 +804,13 @@ namespace QuadeRix
 		}
 		public string GetConversationId()
 		{
-			return holder.Handle.ih() as string;
+			return holder.Handle.GetConversationId() as string;
 		}
 		public void SetConversationId(string value)
 		{
 			try
 			{
-				holder.Handle.yh(value);
+				holder.Handle.SetConversationId(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -897,15 +897,15 @@ namespace QuadeRix
 		/// </summary>
 		public void RemoveEdiDataAt(int index)
 		{
-			BusException.RemoveItemAt<ArrayList>(holder.Handle.iR(), index, 'Ǘ', 'Ƒ');
+			BusException.RemoveItemAt<ArrayList>(holder.Handle.GetPayloads(), index, 'Ǘ', 'Ƒ');
 		}
 		public void ClearEdiData()
 		{
-			ListClearer.ClearList<ArrayList>(holder.Handle.iR(), '.', '}');
+			ListClearer.ClearList<ArrayList>(holder.Handle.GetPayloads(), '.', '}');
 		}
 		public void AddEdiData()
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.iR(), new EdiAttachment(), 753, 660);
+			Nbx.AddToList<ArrayList, object>(holder.Handle.GetPayloads(), new EdiAttachment(), 753, 660);
 		}
 		/// <summary>
 		/// Unlike the other Add overloads, this one calls ArrayList.Add directly instead of going
@@ -913,19 +913,19 @@ namespace QuadeRix
 		/// </summary>
 		public void AddEdiData(byte[] content, string contentType)
 		{
-			holder.Handle.iR().Add((object)new EdiAttachment(content != null ? (byte[])SinkBase.CloneObject<Array>(content, 916, 'Ι') : null, contentType));
+			holder.Handle.GetPayloads().Add((object)new EdiAttachment(content != null ? (byte[])SinkBase.CloneObject<Array>(content, 916, 'Ι') : null, contentType));
 		}
 		public void AddEdiData(string content, string contentType)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.iR(), new EdiAttachment(content, contentType), 533, 624);
+			Nbx.AddToList<ArrayList, object>(holder.Handle.GetPayloads(), new EdiAttachment(content, contentType), 533, 624);
 		}
 		public int GetEdiDataCount()
 		{
-			return Pop3Connection.CountItems<ArrayList>(holder.Handle.iR(), 91, '\u0017');
+			return Pop3Connection.CountItems<ArrayList>(holder.Handle.GetPayloads(), 91, '\u0017');
 		}
 		public byte[] GetEdiContent(int index)
 		{
-			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'ȕ', 548)).GetContent() as byte[];
+			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'ȕ', 548)).GetContent() as byte[];
 		}
 		/// <summary>
 		/// Decodes the attachment bytes with CodecHelper.GetString. The second argument is the
@@ -935,7 +935,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				return CodecHelper.GetString(((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'ɪ', 603)).GetContent(), ((SessionBase)holder.Handle).GetSigningCertificate()) as string;
+				return CodecHelper.GetString(((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'ɪ', 603)).GetContent(), ((SessionBase)holder.Handle).GetSigningCertificate()) as string;
 			}
 			catch (ConnectionException e)
 			{
@@ -946,7 +946,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'Ƚ', 524)).SetContent(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 414, 'Ɠ') : null);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'Ƚ', 524)).SetContent(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 414, 'Ɠ') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -957,7 +957,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'Ø', 233)).SetContent(EncodingHelper.SliceBytes(value, offset, length));
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'Ø', 233)).SetContent(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -968,7 +968,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, '²', 131)).SetContent(EncodingHelper.EncodeDefault(value));
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, '²', 131)).SetContent(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -977,13 +977,13 @@ namespace QuadeRix
 		}
 		public string GetEdiContentType(int index)
 		{
-			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'Ũ', 345)).GetDotNetLabelText() as string;
+			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'Ũ', 345)).GetDotNetLabelText() as string;
 		}
 		public void SetEdiContentType(int index, string value)
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'ǎ', 511)).SetContentType(value);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'ǎ', 511)).SetContentType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -992,13 +992,13 @@ namespace QuadeRix
 		}
 		public string GetEdiRawValue(int index)
 		{
-			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'č', 316)).GetRawValue() as string;
+			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'č', 316)).GetRawValue() as string;
 		}
 		public void SetEdiRawValue(int index, string value)
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'Ơ', 401)).ParseHeaderValue(value);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'Ơ', 401)).ParseHeaderValue(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1007,7 +1007,7 @@ namespace QuadeRix
 		}
 		public Stream GetEdiHeaderStream(int index)
 		{
-			return (Stream)((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, '˱', 704)).GetHeader();
+			return (Stream)((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, '˱', 704)).GetHeader();
 		}
 		/// <summary>
 		/// The stream is cast to StreamWrapper, so any other Stream type throws
@@ -1017,7 +1017,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, '[', 106)).SetHeader((StreamWrapper)value);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, '[', 106)).SetHeader((StreamWrapper)value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1026,13 +1026,13 @@ namespace QuadeRix
 		}
 		public string GetEdiFileName(int index)
 		{
-			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'ʹ', 648)).GetFileName() as string;
+			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'ʹ', 648)).GetFileName() as string;
 		}
 		public void SetEdiFileName(int index, string value)
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'r', 67)).SetFileName(value);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'r', 67)).SetFileName(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1041,13 +1041,13 @@ namespace QuadeRix
 		}
 		public Stream GetEdiSecurityStream(int index)
 		{
-			return (Stream)((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'Ϲ', 968)).GetSecurity();
+			return (Stream)((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'Ϲ', 968)).GetSecurity();
 		}
 		public void SetEdiSecurityStream(int index, Stream value)
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'ó', 194)).SetSecurity((StreamWrapper)value);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'ó', 194)).SetSecurity((StreamWrapper)value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1056,7 +1056,7 @@ namespace QuadeRix
 		}
 		public int GetEdiPropertyCount(int index)
 		{
-			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'ƀ', 433)).GetPropertyCount();
+			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'ƀ', 433)).GetPropertyCount();
 		}
 		/// <summary>
 		/// Resizes the attachment's property list. GetEdiPropertyIndex and SetEdiPropertyIndex then
@@ -1066,7 +1066,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, '\u001D', 44)).ResizeProperties(value);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, '\u001D', 44)).ResizeProperties(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1075,13 +1075,13 @@ namespace QuadeRix
 		}
 		public int GetEdiPropertyIndex(int index)
 		{
-			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'Ŷ', 327)).GetPropertyIndex();
+			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'Ŷ', 327)).GetPropertyIndex();
 		}
 		public void SetEdiPropertyIndex(int index, int value)
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'ɹ', 584)).SetPropertyIndex(value);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'ɹ', 584)).SetPropertyIndex(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1090,13 +1090,13 @@ namespace QuadeRix
 		}
 		public string GetEdiPropertyName(int index)
 		{
-			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, '\u0084', 181)).GetPropertyName() as string;
+			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, '\u0084', 181)).GetPropertyName() as string;
 		}
 		public void SetEdiPropertyName(int index, string value)
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, '̹', 776)).SetPropertyName(value);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, '̹', 776)).SetPropertyName(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1105,13 +1105,13 @@ namespace QuadeRix
 		}
 		public string GetEdiPropertyValue(int index)
 		{
-			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'ɔ', 613)).GetPropertyValue() as string;
+			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'ɔ', 613)).GetPropertyValue() as string;
 		}
 		public void SetEdiPropertyValue(int index, string value)
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'ϛ', 1002)).SetPropertyValue(value);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'ϛ', 1002)).SetPropertyValue(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1120,13 +1120,13 @@ namespace QuadeRix
 		}
 		public string GetEdiDescription(int index)
 		{
-			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'Ź', 328)).GetDescription() as string;
+			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'Ź', 328)).GetDescription() as string;
 		}
 		public void SetEdiDescription(int index, string value)
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'ƀ', 433)).SetDescription(value);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'ƀ', 433)).SetDescription(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1135,13 +1135,13 @@ namespace QuadeRix
 		}
 		public string GetEdiContentLocation(int index)
 		{
-			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'H', 121)).GetContentLocation() as string;
+			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'H', 121)).GetContentLocation() as string;
 		}
 		public void SetEdiContentLocation(int index, string value)
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'ɖ', 615)).SetContentLocation(value);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'ɖ', 615)).SetContentLocation(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1150,13 +1150,13 @@ namespace QuadeRix
 		}
 		public string GetEdiSubject(int index)
 		{
-			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, 'Γ', 930)).GetSubject() as string;
+			return ((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, 'Γ', 930)).GetSubject() as string;
 		}
 		public void SetEdiSubject(int index, string value)
 		{
 			try
 			{
-				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.iR(), index, '\r', 60)).SetSubject(value);
+				((EdiAttachment)ListItemGetter.x<ArrayList>(holder.Handle.GetPayloads(), index, '\r', 60)).SetSubject(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1175,7 +1175,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.P(value);
+				holder.Handle.SetEncryptionAlgorithm(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1187,37 +1187,37 @@ namespace QuadeRix
 		/// </summary>
 		public void RemoveErrorAt(int index)
 		{
-			BusException.RemoveItemAt<ArrayList>(holder.Handle.iC(), index, '3', 'u');
+			BusException.RemoveItemAt<ArrayList>(holder.Handle.GetErrors(), index, '3', 'u');
 		}
 		public void ClearErrors()
 		{
-			ListClearer.ClearList<ArrayList>(holder.Handle.iC(), 'ʾ', '˭');
+			ListClearer.ClearList<ArrayList>(holder.Handle.GetErrors(), 'ʾ', '˭');
 		}
 		public void AddError()
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.iC(), new ErrorDetail(), 932, 961);
+			Nbx.AddToList<ArrayList, object>(holder.Handle.GetErrors(), new ErrorDetail(), 932, 961);
 		}
 		public void AddError(string errorCode, int severity)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.iC(), new ErrorDetail(errorCode, severity), 201, 172);
+			Nbx.AddToList<ArrayList, object>(holder.Handle.GetErrors(), new ErrorDetail(errorCode, severity), 201, 172);
 		}
 		public void AddError(string errorCode, int severity, string category, string description)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.iC(), new ErrorDetail(errorCode, severity, category, description), 935, 962);
+			Nbx.AddToList<ArrayList, object>(holder.Handle.GetErrors(), new ErrorDetail(errorCode, severity, category, description), 935, 962);
 		}
 		public int GetErrorCount()
 		{
-			return Pop3Connection.CountItems<ArrayList>(holder.Handle.iC(), 733, 'ʑ');
+			return Pop3Connection.CountItems<ArrayList>(holder.Handle.GetErrors(), 733, 'ʑ');
 		}
 		public string GetErrorCategory(int index)
 		{
-			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, 'Ǹ', 457)).GetCategory() as string;
+			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, 'Ǹ', 457)).GetCategory() as string;
 		}
 		public void SetErrorCategory(int index, string value)
 		{
 			try
 			{
-				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, '\u008B', 186)).SetCategory(value);
+				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, '\u008B', 186)).SetCategory(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1230,13 +1230,13 @@ namespace QuadeRix
 		/// </summary>
 		public string GetErrorCode(int index)
 		{
-			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, 'ϖ', 999)).GetOsMajorVersion() as string;
+			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, 'ϖ', 999)).GetOsMajorVersion() as string;
 		}
 		public void SetErrorCode(int index, string value)
 		{
 			try
 			{
-				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, '»', 138)).SetErrorCode(value);
+				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, '»', 138)).SetErrorCode(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1245,13 +1245,13 @@ namespace QuadeRix
 		}
 		public string GetErrorDescription(int index)
 		{
-			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, 'ˁ', 752)).GetDescription() as string;
+			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, 'ˁ', 752)).GetDescription() as string;
 		}
 		public void SetErrorDescription(int index, string value)
 		{
 			try
 			{
-				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, '7', 6)).SetDescription(value);
+				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, '7', 6)).SetDescription(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1260,13 +1260,13 @@ namespace QuadeRix
 		}
 		public string GetErrorOrigin(int index)
 		{
-			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, 'ɸ', 585)).GetOrigin() as string;
+			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, 'ɸ', 585)).GetOrigin() as string;
 		}
 		public void SetErrorOrigin(int index, string value)
 		{
 			try
 			{
-				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, 'n', 95)).SetOrigin(value);
+				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, 'n', 95)).SetOrigin(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1275,13 +1275,13 @@ namespace QuadeRix
 		}
 		public string GetErrorProtocol(int index)
 		{
-			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, 'Č', 317)).GetProtocol() as string;
+			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, 'Č', 317)).GetProtocol() as string;
 		}
 		public void SetErrorProtocol(int index, string value)
 		{
 			try
 			{
-				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, 'ϼ', 973)).SetProtocol(value);
+				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, 'ϼ', 973)).SetProtocol(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1290,13 +1290,13 @@ namespace QuadeRix
 		}
 		public string GetErrorReference(int index)
 		{
-			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, '̕', 804)).GetReference() as string;
+			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, '̕', 804)).GetReference() as string;
 		}
 		public void SetErrorReference(int index, string value)
 		{
 			try
 			{
-				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, 'ņ', 375)).SetReference(value);
+				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, 'ņ', 375)).SetReference(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1305,13 +1305,13 @@ namespace QuadeRix
 		}
 		public int GetErrorSeverity(int index)
 		{
-			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, '͍', 892)).GetSeverity();
+			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, '͍', 892)).GetSeverity();
 		}
 		public void SetErrorSeverity(int index, int value)
 		{
 			try
 			{
-				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, '\u009E', 175)).SetSeverity(value);
+				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, '\u009E', 175)).SetSeverity(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1320,13 +1320,13 @@ namespace QuadeRix
 		}
 		public string GetErrorShortDescription(int index)
 		{
-			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, '˼', 717)).GetShortDescription() as string;
+			return ((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, '˼', 717)).GetShortDescription() as string;
 		}
 		public void SetErrorShortDescription(int index, string value)
 		{
 			try
 			{
-				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.iC(), index, '˔', 741)).SetShortDescription(value);
+				((ErrorDetail)ListItemGetter.x<ArrayList>(holder.Handle.GetErrors(), index, '˔', 741)).SetShortDescription(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1341,7 +1341,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Us(new FirewallSettings());
+				holder.Handle.SetFirewall(new FirewallSettings());
 			}
 			catch (ConnectionException e)
 			{
@@ -1504,13 +1504,13 @@ namespace QuadeRix
 		}
 		public string GetIncomingMessageId()
 		{
-			return holder.Handle.AR() as string;
+			return holder.Handle.GetOriginalMessageId() as string;
 		}
 		public void SetIncomingMessageId(string value)
 		{
 			try
 			{
-				holder.Handle.yZ(value);
+				holder.Handle.SetOriginalMessageId(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1519,7 +1519,7 @@ namespace QuadeRix
 		}
 		public string GetLocalHost()
 		{
-			return holder.Handle.uK() as string;
+			return holder.Handle.GetLocalHost() as string;
 		}
 		/// <summary>
 		/// Writes through uM, the same name as one of the event forwarders below. The two differ
@@ -1529,7 +1529,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.uM(value);
+				holder.Handle.SetLocalHost(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1544,7 +1544,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.yk(value);
+				holder.Handle.SetLogDirectory(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1556,17 +1556,17 @@ namespace QuadeRix
 		/// </summary>
 		public string GetLogFile()
 		{
-			return holder.Handle.Au() as string;
+			return holder.Handle.GetLogFilename() as string;
 		}
 		public string GetMessageId()
 		{
-			return holder.Handle.ij() as string;
+			return holder.Handle.GetMessageId() as string;
 		}
 		public void SetMessageId(string value)
 		{
 			try
 			{
-				holder.Handle.yC(value);
+				holder.Handle.SetMessageId(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1578,37 +1578,37 @@ namespace QuadeRix
 		/// </summary>
 		public void RemoveMessagePropertyAt(int index)
 		{
-			BusException.RemoveItemAt<ArrayList>(holder.Handle.iN(), index, 'c', '%');
+			BusException.RemoveItemAt<ArrayList>(holder.Handle.GetMessageProperties(), index, 'c', '%');
 		}
 		public void ClearMessageProperties()
 		{
-			ListClearer.ClearList<ArrayList>(holder.Handle.iN(), '̋', '͘');
+			ListClearer.ClearList<ArrayList>(holder.Handle.GetMessageProperties(), '̋', '͘');
 		}
 		public void AddMessageProperty()
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.iN(), new MessageProperty(), 106, 15);
+			Nbx.AddToList<ArrayList, object>(holder.Handle.GetMessageProperties(), new MessageProperty(), 106, 15);
 		}
 		public void AddMessageProperty(string name, string value)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.iN(), new MessageProperty(name, value), 785, 884);
+			Nbx.AddToList<ArrayList, object>(holder.Handle.GetMessageProperties(), new MessageProperty(name, value), 785, 884);
 		}
 		public void AddMessageProperty(string name, string value, string propertyNamespace)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.iN(), new MessageProperty(name, value, propertyNamespace), 570, 607);
+			Nbx.AddToList<ArrayList, object>(holder.Handle.GetMessageProperties(), new MessageProperty(name, value, propertyNamespace), 570, 607);
 		}
 		public int GetMessagePropertyCount()
 		{
-			return Pop3Connection.CountItems<ArrayList>(holder.Handle.iN(), 256, 'Ō');
+			return Pop3Connection.CountItems<ArrayList>(holder.Handle.GetMessageProperties(), 256, 'Ō');
 		}
 		public string GetMessagePropertyName(int index)
 		{
-			return ((MessageProperty)ListItemGetter.x<ArrayList>(holder.Handle.iN(), index, 'Ī', 283)).GetName() as string;
+			return ((MessageProperty)ListItemGetter.x<ArrayList>(holder.Handle.GetMessageProperties(), index, 'Ī', 283)).GetName() as string;
 		}
 		public void SetMessagePropertyName(int index, string value)
 		{
 			try
 			{
-				((MessageProperty)ListItemGetter.x<ArrayList>(holder.Handle.iN(), index, '\u0003', 50)).SetName(value);
+				((MessageProperty)ListItemGetter.x<ArrayList>(holder.Handle.GetMessageProperties(), index, '\u0003', 50)).SetName(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1617,13 +1617,13 @@ namespace QuadeRix
 		}
 		public string GetMessagePropertyNamespace(int index)
 		{
-			return ((MessageProperty)ListItemGetter.x<ArrayList>(holder.Handle.iN(), index, '·', 134)).GetNamespace() as string;
+			return ((MessageProperty)ListItemGetter.x<ArrayList>(holder.Handle.GetMessageProperties(), index, '·', 134)).GetNamespace() as string;
 		}
 		public void SetMessagePropertyNamespace(int index, string value)
 		{
 			try
 			{
-				((MessageProperty)ListItemGetter.x<ArrayList>(holder.Handle.iN(), index, 'ǰ', 449)).SetNamespace(value);
+				((MessageProperty)ListItemGetter.x<ArrayList>(holder.Handle.GetMessageProperties(), index, 'ǰ', 449)).SetNamespace(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1632,13 +1632,13 @@ namespace QuadeRix
 		}
 		public string GetMessagePropertyValue(int index)
 		{
-			return ((MessageProperty)ListItemGetter.x<ArrayList>(holder.Handle.iN(), index, 'Ê', 251)).GetLookupText() as string;
+			return ((MessageProperty)ListItemGetter.x<ArrayList>(holder.Handle.GetMessageProperties(), index, 'Ê', 251)).GetLookupText() as string;
 		}
 		public void SetMessagePropertyValue(int index, string value)
 		{
 			try
 			{
-				((MessageProperty)ListItemGetter.x<ArrayList>(holder.Handle.iN(), index, 'Ĝ', 301)).SetValue(value);
+				((MessageProperty)ListItemGetter.x<ArrayList>(holder.Handle.GetMessageProperties(), index, 'Ĝ', 301)).SetValue(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1653,7 +1653,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.L(value);
+				holder.Handle.SetMpc(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1662,7 +1662,7 @@ namespace QuadeRix
 		}
 		public string GetPayload()
 		{
-			return holder.Handle.z() as string;
+			return holder.Handle.GetOriginalMessage() as string;
 		}
 		public void SetPayload(string value)
 		{
@@ -1677,13 +1677,13 @@ namespace QuadeRix
 		}
 		public string GetPModeId()
 		{
-			return holder.Handle.iy() as string;
+			return holder.Handle.GetPModeId() as string;
 		}
 		public void SetPModeId(string value)
 		{
 			try
 			{
-				holder.Handle.A(value);
+				holder.Handle.SetPModeId(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1695,7 +1695,7 @@ namespace QuadeRix
 		/// </summary>
 		public int GetProfile()
 		{
-			return holder.Handle.iu();
+			return holder.Handle.GetProfile();
 		}
 		public string GetProfileName()
 		{
@@ -1718,7 +1718,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.yy(value);
+				holder.Handle.SetProfile(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2025,7 +2025,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.yx(new ServiceAction());
+				holder.Handle.SetReceipt(new ServiceAction());
 			}
 			catch (ConnectionException e)
 			{
@@ -2036,7 +2036,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.yx(new ServiceAction(service, action));
+				holder.Handle.SetReceipt(new ServiceAction(service, action));
 			}
 			catch (ConnectionException e)
 			{
@@ -2045,15 +2045,15 @@ namespace QuadeRix
 		}
 		public string GetReceiptAction()
 		{
-			return holder.Handle.iO().GetAction() as string;
+			return holder.Handle.GetReceipt().GetAction() as string;
 		}
 		public string GetReceiptService()
 		{
-			return holder.Handle.iO().GetOsMajorVersion() as string;
+			return holder.Handle.GetReceipt().GetOsMajorVersion() as string;
 		}
 		public int GetReceiptReplyMode()
 		{
-			return holder.Handle.ii();
+			return holder.Handle.GetProcessingMode();
 		}
 		/// <summary>
 		/// Receipt modes are 0 SYNC, 1 ASYNC and 2 NONE, matching the Receipt* constants. The
@@ -2081,7 +2081,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.I(value);
+				holder.Handle.SetProcessingMode(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2128,19 +2128,19 @@ namespace QuadeRix
 		/// </summary>
 		public void RemoveRecipientCertAt(int index)
 		{
-			BusException.RemoveItemAt<ArrayList>(holder.Handle.X(), index, '\u008A', 'Ì');
+			BusException.RemoveItemAt<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '\u008A', 'Ì');
 		}
 		public void ClearRecipientCerts()
 		{
-			ListClearer.ClearList<ArrayList>(holder.Handle.X(), 'ʔ', 'ˇ');
+			ListClearer.ClearList<ArrayList>(holder.Handle.GetEncryptionCertificates(), 'ʔ', 'ˇ');
 		}
 		public void AddRecipientCert()
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.X(), new CertificateRecord(), 918, 1011);
+			Nbx.AddToList<ArrayList, object>(holder.Handle.GetEncryptionCertificates(), new CertificateRecord(), 918, 1011);
 		}
 		public void AddRecipientCert(string subject)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.X(), new CertificateRecord(subject), 102, 3);
+			Nbx.AddToList<ArrayList, object>(holder.Handle.GetEncryptionCertificates(), new CertificateRecord(subject), 102, 3);
 		}
 		/// <summary>
 		/// The byte[] overloads here call ArrayList.Add directly, while the subject and
@@ -2148,41 +2148,41 @@ namespace QuadeRix
 		/// </summary>
 		public void AddRecipientCert(byte[] data)
 		{
-			holder.Handle.X().Add((object)new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 126, 's') : null));
+			holder.Handle.GetEncryptionCertificates().Add((object)new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 126, 's') : null));
 		}
 		public void AddRecipientCert(int storeType, string store, string password, string subject)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.X(), new CertificateRecord(storeType, store, password, subject), 81, 52);
+			Nbx.AddToList<ArrayList, object>(holder.Handle.GetEncryptionCertificates(), new CertificateRecord(storeType, store, password, subject), 81, 52);
 		}
 		public void AddRecipientCert(int storeType, string store, string password, byte[] data)
 		{
-			holder.Handle.X().Add((object)new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 944, 'ν') : null));
+			holder.Handle.GetEncryptionCertificates().Add((object)new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 944, 'ν') : null));
 		}
 		public void AddRecipientCert(int storeType, byte[] store, string password, string subject)
 		{
-			holder.Handle.X().Add((object)new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 509, 'ǰ') : null, password, subject));
+			holder.Handle.GetEncryptionCertificates().Add((object)new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 509, 'ǰ') : null, password, subject));
 		}
 		public void AddRecipientCert(int storeType, byte[] store, string password, byte[] data)
 		{
-			holder.Handle.X().Add((object)new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 375, 'ź') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 835, '͎') : null));
+			holder.Handle.GetEncryptionCertificates().Add((object)new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 375, 'ź') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 835, '͎') : null));
 		}
 		public int GetRecipientCertCount()
 		{
-			return Pop3Connection.CountItems<ArrayList>(holder.Handle.X(), 265, 'Ņ');
+			return Pop3Connection.CountItems<ArrayList>(holder.Handle.GetEncryptionCertificates(), 265, 'Ņ');
 		}
 		public string GetRecipientCertValidFrom(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, '\u0344', 885)).GetValidFromText() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '\u0344', 885)).GetValidFromText() as string;
 		}
 		public byte[] GetRecipientCertData(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ĥ', 276)).GetExportData() as byte[];
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ĥ', 276)).GetExportData() as byte[];
 		}
 		public string GetRecipientCertDataText(int index)
 		{
 			try
 			{
-				return CodecHelper.GetString(((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, '{', 74)).GetExportData(), ((SessionBase)holder.Handle).GetSigningCertificate()) as string;
+				return CodecHelper.GetString(((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '{', 74)).GetExportData(), ((SessionBase)holder.Handle).GetSigningCertificate()) as string;
 			}
 			catch (ConnectionException e)
 			{
@@ -2193,7 +2193,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'Ȱ', 513)).LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 418, 'Ư') : null);
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'Ȱ', 513)).LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 418, 'Ư') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -2204,7 +2204,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ȇ', 566)).LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ȇ', 566)).LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -2215,7 +2215,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ʎ', 703)).LoadFromData(EncodingHelper.EncodeDefault(value));
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ʎ', 703)).LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -2224,17 +2224,17 @@ namespace QuadeRix
 		}
 		public string GetRecipientCertValidTo(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'š', 336)).GetValidToText() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'š', 336)).GetValidToText() as string;
 		}
 		public string GetRecipientCertEnhancedKeyUsage(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'Ϥ', 981)).GetEnhancedKeyUsage() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'Ϥ', 981)).GetEnhancedKeyUsage() as string;
 		}
 		public void SetRecipientCertEnhancedKeyUsage(int index, string value)
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, '\u038B', 954)).SetEnhancedKeyUsage(value);
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '\u038B', 954)).SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2243,37 +2243,37 @@ namespace QuadeRix
 		}
 		public string GetRecipientCertSshPublicKey(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'Ț', 555)).GetSshPublicKey() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'Ț', 555)).GetSshPublicKey() as string;
 		}
 		public string GetRecipientCertSerialNumber(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ȯ', 542)).GetSerialNumber() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ȯ', 542)).GetSerialNumber() as string;
 		}
 		public string GetRecipientCertTextData(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'Β', 931)).GetTextData() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'Β', 931)).GetTextData() as string;
 		}
 		public bool RecipientCertHasPrivateKey(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ʨ', 665)).HasPrivateKey();
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ʨ', 665)).HasPrivateKey();
 		}
 		public string GetRecipientCertKeyContainer(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'í', 220)).GetKeyContainer() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'í', 220)).GetKeyContainer() as string;
 		}
 		public string GetRecipientCertCharData(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'Ũ', 345)).GetCharData() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'Ũ', 345)).GetCharData() as string;
 		}
 		public string GetRecipientCertKeyAlgorithm(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, '\u0008', 57)).GetKeyAlgorithmName() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '\u0008', 57)).GetKeyAlgorithmName() as string;
 		}
 		public void SetRecipientCertKeyAlgorithm(int index, string value)
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, '\u0344', 885)).SetKeyAlgorithm(value);
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '\u0344', 885)).SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2282,19 +2282,19 @@ namespace QuadeRix
 		}
 		public int GetRecipientCertVersion(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ϯ', 990)).GetVersion();
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ϯ', 990)).GetVersion();
 		}
 		public string GetRecipientCertFriendlyName(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'Ή', 952)).GetFriendlyName() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'Ή', 952)).GetFriendlyName() as string;
 		}
 		public string GetRecipientCertSubjectSummary(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, '̲', 771)).GetSubjectSummary() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '̲', 771)).GetSubjectSummary() as string;
 		}
 		public byte[] GetRecipientCertStore(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, '¯', 158)).GetStoreBytes() as byte[];
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '¯', 158)).GetStoreBytes() as byte[];
 		}
 		/// <summary>
 		/// Decodes the store bytes to text, using the same GetSigningCertificate argument as
@@ -2304,7 +2304,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				return CodecHelper.GetString(((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'þ', 207)).GetStoreBytes(), ((SessionBase)holder.Handle).GetSigningCertificate()) as string;
+				return CodecHelper.GetString(((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'þ', 207)).GetStoreBytes(), ((SessionBase)holder.Handle).GetSigningCertificate()) as string;
 			}
 			catch (ConnectionException e)
 			{
@@ -2315,7 +2315,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'Ͼ', 975)).SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 597, 'ɘ') : null);
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'Ͼ', 975)).SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 597, 'ɘ') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -2326,7 +2326,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ͤ', 853)).SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ͤ', 853)).SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -2337,7 +2337,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, '\u008E', 191)).SetStoreData(EncodingHelper.EncodeDefault(value));
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '\u008E', 191)).SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -2346,13 +2346,13 @@ namespace QuadeRix
 		}
 		public string GetRecipientCertStorePath(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ψ', 1017)).GetDotNetLabelText() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ψ', 1017)).GetDotNetLabelText() as string;
 		}
 		public void SetRecipientCertStorePath(int index, string value)
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'j', 91)).SetStorePath(value);
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'j', 91)).SetStorePath(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2361,13 +2361,13 @@ namespace QuadeRix
 		}
 		public int GetRecipientCertStoreType(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, '\u0007', 54)).GetStoreType();
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '\u0007', 54)).GetStoreType();
 		}
 		public void SetRecipientCertStoreType(int index, int value)
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'Ɏ', 639)).SetStoreType(value);
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'Ɏ', 639)).SetStoreType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2376,13 +2376,13 @@ namespace QuadeRix
 		}
 		public string GetRecipientCertSubject(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, '͉', 888)).GetSubjectName() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '͉', 888)).GetSubjectName() as string;
 		}
 		public void SetRecipientCertSubject(int index, string value)
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ʢ', 659)).LoadBySubject(value);
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ʢ', 659)).LoadBySubject(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2391,25 +2391,25 @@ namespace QuadeRix
 		}
 		public string GetRecipientCertSubjectAltNames(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ǅ', 500)).GetSubjectAltNameText() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ǅ', 500)).GetSubjectAltNameText() as string;
 		}
 		public string GetRecipientCertThumbprint(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ȸ', 521)).GetThumbprintText() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ȸ', 521)).GetThumbprintText() as string;
 		}
 		public string GetRecipientCertIssuer(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ń', 373)).GetIssuerText() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ń', 373)).GetIssuerText() as string;
 		}
 		public string GetRecipientCertUsage(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'ʅ', 692)).GetKeyUsageText() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'ʅ', 692)).GetKeyUsageText() as string;
 		}
 		public void SetRecipientCertUsage(int index, string value)
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'Ø', 233)).SetKeyUsageText(value);
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'Ø', 233)).SetKeyUsageText(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2418,13 +2418,13 @@ namespace QuadeRix
 		}
 		public int GetRecipientCertUsageFlags(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, 'œ', 354)).GetKeyUsageFlags();
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, 'œ', 354)).GetKeyUsageFlags();
 		}
 		public void SetRecipientCertUsageFlags(int index, int value)
 		{
 			try
 			{
-				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, '̉', 824)).SetKeyUsageFlags(value);
+				((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '̉', 824)).SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2433,20 +2433,20 @@ namespace QuadeRix
 		}
 		public string GetRecipientCertPrivateKeyName(int index)
 		{
-			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.X(), index, '̓', 802)).GetPrivateKeyName() as string;
+			return ((CertificateRecord)ListItemGetter.x<ArrayList>(holder.Handle.GetEncryptionCertificates(), index, '̓', 802)).GetPrivateKeyName() as string;
 		}
 		/// <summary>
 		/// Service and action start as the two AS4 URIs set in the constructor.
 		/// </summary>
 		public string GetService()
 		{
-			return holder.Handle.@if() as string;
+			return holder.Handle.GetService() as string;
 		}
 		public void SetService(string value)
 		{
 			try
 			{
-				holder.Handle.yb(value);
+				holder.Handle.SetService(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2455,13 +2455,13 @@ namespace QuadeRix
 		}
 		public string GetServiceAction()
 		{
-			return holder.Handle.iV() as string;
+			return holder.Handle.GetAction() as string;
 		}
 		public void SetServiceAction(string value)
 		{
 			try
 			{
-				holder.Handle.yJ(value);
+				holder.Handle.SetAction(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2470,13 +2470,13 @@ namespace QuadeRix
 		}
 		public string GetServiceType()
 		{
-			return holder.Handle.ib() as string;
+			return holder.Handle.GetServiceType() as string;
 		}
 		public void SetServiceType(string value)
 		{
 			try
 			{
-				holder.Handle.yq(value);
+				holder.Handle.SetServiceType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2485,13 +2485,13 @@ namespace QuadeRix
 		}
 		public string GetSignatureAlgorithm()
 		{
-			return holder.Handle.ig() as string;
+			return holder.Handle.GetSigningAlgorithm() as string;
 		}
 		public void SetSignatureAlgorithm(string value)
 		{
 			try
 			{
-				holder.Handle.yg(value);
+				holder.Handle.SetSigningAlgorithm(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2502,7 +2502,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.yO(new CertificateRecord());
+				holder.Handle.SetSignerCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException e)
 			{
@@ -2513,7 +2513,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.yO(new CertificateRecord(subject));
+				holder.Handle.SetSignerCertificate(new CertificateRecord(subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -2524,7 +2524,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.yO(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 878, 'ͣ') : null));
+				holder.Handle.SetSignerCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 878, 'ͣ') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -2535,7 +2535,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.yO(new CertificateRecord(storeType, store, password, subject));
+				holder.Handle.SetSignerCertificate(new CertificateRecord(storeType, store, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -2546,7 +2546,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.yO(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 35, '.') : null));
+				holder.Handle.SetSignerCertificate(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 35, '.') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -2557,7 +2557,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.yO(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 358, 'ū') : null, password, subject));
+				holder.Handle.SetSignerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 358, 'ū') : null, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -2568,7 +2568,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.yO(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 690, 'ʿ') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 151, '\u009A') : null));
+				holder.Handle.SetSignerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 690, 'ʿ') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 151, '\u009A') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -2577,17 +2577,17 @@ namespace QuadeRix
 		}
 		public string GetSignerCertValidFrom()
 		{
-			return holder.Handle.iM().GetValidFromText() as string;
+			return holder.Handle.GetSignerCertificate().GetValidFromText() as string;
 		}
 		public byte[] GetSignerCertData()
 		{
-			return holder.Handle.iM().GetExportData() as byte[];
+			return holder.Handle.GetSignerCertificate().GetExportData() as byte[];
 		}
 		public void SetSignerCertData(byte[] value)
 		{
 			try
 			{
-				holder.Handle.iM().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 4, '\t') : null);
+				holder.Handle.GetSignerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 4, '\t') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -2598,7 +2598,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.iM().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Handle.GetSignerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -2609,7 +2609,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.iM().LoadFromData(EncodingHelper.EncodeDefault(value));
+				holder.Handle.GetSignerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -2618,17 +2618,17 @@ namespace QuadeRix
 		}
 		public string GetSignerCertValidTo()
 		{
-			return holder.Handle.iM().GetValidToText() as string;
+			return holder.Handle.GetSignerCertificate().GetValidToText() as string;
 		}
 		public string GetSignerCertEnhancedKeyUsage()
 		{
-			return holder.Handle.iM().GetEnhancedKeyUsage() as string;
+			return holder.Handle.GetSignerCertificate().GetEnhancedKeyUsage() as string;
 		}
 		public void SetSignerCertEnhancedKeyUsage(string value)
 		{
 			try
 			{
-				holder.Handle.iM().SetEnhancedKeyUsage(value);
+				holder.Handle.GetSignerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2637,37 +2637,37 @@ namespace QuadeRix
 		}
 		public string GetSignerCertSshPublicKey()
 		{
-			return holder.Handle.iM().GetSshPublicKey() as string;
+			return holder.Handle.GetSignerCertificate().GetSshPublicKey() as string;
 		}
 		public string GetSignerCertSerialNumber()
 		{
-			return holder.Handle.iM().GetSerialNumber() as string;
+			return holder.Handle.GetSignerCertificate().GetSerialNumber() as string;
 		}
 		public string GetSignerCertTextData()
 		{
-			return holder.Handle.iM().GetTextData() as string;
+			return holder.Handle.GetSignerCertificate().GetTextData() as string;
 		}
 		public bool SignerCertHasPrivateKey()
 		{
-			return holder.Handle.iM().HasPrivateKey();
+			return holder.Handle.GetSignerCertificate().HasPrivateKey();
 		}
 		public string GetSignerCertKeyContainer()
 		{
-			return holder.Handle.iM().GetKeyContainer() as string;
+			return holder.Handle.GetSignerCertificate().GetKeyContainer() as string;
 		}
 		public string GetSignerCertCharData()
 		{
-			return holder.Handle.iM().GetCharData() as string;
+			return holder.Handle.GetSignerCertificate().GetCharData() as string;
 		}
 		public string GetSignerCertKeyAlgorithm()
 		{
-			return holder.Handle.iM().GetKeyAlgorithmName() as string;
+			return holder.Handle.GetSignerCertificate().GetKeyAlgorithmName() as string;
 		}
 		public void SetSignerCertKeyAlgorithm(string value)
 		{
 			try
 			{
-				holder.Handle.iM().SetKeyAlgorithm(value);
+				holder.Handle.GetSignerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2676,25 +2676,25 @@ namespace QuadeRix
 		}
 		public int GetSignerCertVersion()
 		{
-			return holder.Handle.iM().GetVersion();
+			return holder.Handle.GetSignerCertificate().GetVersion();
 		}
 		public string GetSignerCertFriendlyName()
 		{
-			return holder.Handle.iM().GetFriendlyName() as string;
+			return holder.Handle.GetSignerCertificate().GetFriendlyName() as string;
 		}
 		public string GetSignerCertSubjectSummary()
 		{
-			return holder.Handle.iM().GetSubjectSummary() as string;
+			return holder.Handle.GetSignerCertificate().GetSubjectSummary() as string;
 		}
 		public byte[] GetSignerCertStore()
 		{
-			return holder.Handle.iM().GetStoreBytes() as byte[];
+			return holder.Handle.GetSignerCertificate().GetStoreBytes() as byte[];
 		}
 		public void SetSignerCertStore(byte[] value)
 		{
 			try
 			{
-				holder.Handle.iM().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 445, 'ư') : null);
+				holder.Handle.GetSignerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 445, 'ư') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -2705,7 +2705,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.iM().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Handle.GetSignerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -2716,7 +2716,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.iM().SetStoreData(EncodingHelper.EncodeDefault(value));
+				holder.Handle.GetSignerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -2725,13 +2725,13 @@ namespace QuadeRix
 		}
 		public string GetSignerCertStorePath()
 		{
-			return holder.Handle.iM().GetDotNetLabelText() as string;
+			return holder.Handle.GetSignerCertificate().GetDotNetLabelText() as string;
 		}
 		public void SetSignerCertStorePath(string value)
 		{
 			try
 			{
-				holder.Handle.iM().SetStorePath(value);
+				holder.Handle.GetSignerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2740,7 +2740,7 @@ namespace QuadeRix
 		}
 		public int GetSignerCertStoreType()
 		{
-			return holder.Handle.iM().GetStoreType();
+			return holder.Handle.GetSignerCertificate().GetStoreType();
 		}
 		/// <summary>
 		/// This switch and LookupTable080 must match the other store-type lists.
@@ -2782,7 +2782,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.iM().SetStoreType(value);
+				holder.Handle.GetSignerCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2839,13 +2839,13 @@ namespace QuadeRix
 		}
 		public string GetSignerCertSubject()
 		{
-			return holder.Handle.iM().GetSubjectName() as string;
+			return holder.Handle.GetSignerCertificate().GetSubjectName() as string;
 		}
 		public void SetSignerCertSubject(string value)
 		{
 			try
 			{
-				holder.Handle.iM().LoadBySubject(value);
+				holder.Handle.GetSignerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2854,25 +2854,25 @@ namespace QuadeRix
 		}
 		public string GetSignerCertSubjectAltNames()
 		{
-			return holder.Handle.iM().GetSubjectAltNameText() as string;
+			return holder.Handle.GetSignerCertificate().GetSubjectAltNameText() as string;
 		}
 		public string GetSignerCertThumbprint()
 		{
-			return holder.Handle.iM().GetThumbprintText() as string;
+			return holder.Handle.GetSignerCertificate().GetThumbprintText() as string;
 		}
 		public string GetSignerCertIssuer()
 		{
-			return holder.Handle.iM().GetIssuerText() as string;
+			return holder.Handle.GetSignerCertificate().GetIssuerText() as string;
 		}
 		public string GetSignerCertUsage()
 		{
-			return holder.Handle.iM().GetKeyUsageText() as string;
+			return holder.Handle.GetSignerCertificate().GetKeyUsageText() as string;
 		}
 		public void SetSignerCertUsage(string value)
 		{
 			try
 			{
-				holder.Handle.iM().SetKeyUsageText(value);
+				holder.Handle.GetSignerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2881,13 +2881,13 @@ namespace QuadeRix
 		}
 		public int GetSignerCertUsageFlags()
 		{
-			return holder.Handle.iM().GetKeyUsageFlags();
+			return holder.Handle.GetSignerCertificate().GetKeyUsageFlags();
 		}
 		public void SetSignerCertUsageFlags(int value)
 		{
 			try
 			{
-				holder.Handle.iM().SetKeyUsageFlags(value);
+				holder.Handle.GetSignerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -2896,13 +2896,13 @@ namespace QuadeRix
 		}
 		public string GetSignerCertPrivateKeyName()
 		{
-			return holder.Handle.iM().GetPrivateKeyName() as string;
+			return holder.Handle.GetSignerCertificate().GetPrivateKeyName() as string;
 		}
 		public void ResetAcceptedServerCert()
 		{
 			try
 			{
-				holder.Handle.w(new CertificateRecord());
+				holder.Handle.SetRecipientCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException e)
 			{
@@ -2913,7 +2913,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.w(new CertificateRecord(subject));
+				holder.Handle.SetRecipientCertificate(new CertificateRecord(subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -2924,7 +2924,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.w(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 696, 'ʵ') : null));
+				holder.Handle.SetRecipientCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 696, 'ʵ') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -2935,7 +2935,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.w(new CertificateRecord(storeType, store, password, subject));
+				holder.Handle.SetRecipientCertificate(new CertificateRecord(storeType, store, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -2946,7 +2946,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.w(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 391, 'Ɗ') : null));
+				holder.Handle.SetRecipientCertificate(new CertificateRecord(storeType, store, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 391, 'Ɗ') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -2957,7 +2957,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.w(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 953, 'δ') : null, password, subject));
+				holder.Handle.SetRecipientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 953, 'δ') : null, password, subject));
 			}
 			catch (ConnectionException e)
 			{
@@ -2968,7 +2968,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.w(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 470, 'Ǜ') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 661, 'ʘ') : null));
+				holder.Handle.SetRecipientCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 470, 'Ǜ') : null, password, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 661, 'ʘ') : null));
 			}
 			catch (ConnectionException e)
 			{
@@ -2977,17 +2977,17 @@ namespace QuadeRix
 		}
 		public string GetAcceptedServerCertValidFrom()
 		{
-			return holder.Handle.D().GetValidFromText() as string;
+			return holder.Handle.GetRecipientCertificate().GetValidFromText() as string;
 		}
 		public byte[] GetAcceptedServerCertData()
 		{
-			return holder.Handle.D().GetExportData() as byte[];
+			return holder.Handle.GetRecipientCertificate().GetExportData() as byte[];
 		}
 		public void SetAcceptedServerCertData(byte[] value)
 		{
 			try
 			{
-				holder.Handle.D().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 39, '*') : null);
+				holder.Handle.GetRecipientCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 39, '*') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -2998,7 +2998,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.D().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Handle.GetRecipientCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -3009,7 +3009,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.D().LoadFromData(EncodingHelper.EncodeDefault(value));
+				holder.Handle.GetRecipientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -3018,17 +3018,17 @@ namespace QuadeRix
 		}
 		public string GetAcceptedServerCertValidTo()
 		{
-			return holder.Handle.D().GetValidToText() as string;
+			return holder.Handle.GetRecipientCertificate().GetValidToText() as string;
 		}
 		public string GetAcceptedServerCertEnhancedKeyUsage()
 		{
-			return holder.Handle.D().GetEnhancedKeyUsage() as string;
+			return holder.Handle.GetRecipientCertificate().GetEnhancedKeyUsage() as string;
 		}
 		public void SetAcceptedServerCertEnhancedKeyUsage(string value)
 		{
 			try
 			{
-				holder.Handle.D().SetEnhancedKeyUsage(value);
+				holder.Handle.GetRecipientCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3037,37 +3037,37 @@ namespace QuadeRix
 		}
 		public string GetAcceptedServerCertSshPublicKey()
 		{
-			return holder.Handle.D().GetSshPublicKey() as string;
+			return holder.Handle.GetRecipientCertificate().GetSshPublicKey() as string;
 		}
 		public string GetAcceptedServerCertSerialNumber()
 		{
-			return holder.Handle.D().GetSerialNumber() as string;
+			return holder.Handle.GetRecipientCertificate().GetSerialNumber() as string;
 		}
 		public string GetAcceptedServerCertTextData()
 		{
-			return holder.Handle.D().GetTextData() as string;
+			return holder.Handle.GetRecipientCertificate().GetTextData() as string;
 		}
 		public bool AcceptedServerCertHasPrivateKey()
 		{
-			return holder.Handle.D().HasPrivateKey();
+			return holder.Handle.GetRecipientCertificate().HasPrivateKey();
 		}
 		public string GetAcceptedServerCertKeyContainer()
 		{
-			return holder.Handle.D().GetKeyContainer() as string;
+			return holder.Handle.GetRecipientCertificate().GetKeyContainer() as string;
 		}
 		public string GetAcceptedServerCertCharData()
 		{
-			return holder.Handle.D().GetCharData() as string;
+			return holder.Handle.GetRecipientCertificate().GetCharData() as string;
 		}
 		public string GetAcceptedServerCertKeyAlgorithm()
 		{
-			return holder.Handle.D().GetKeyAlgorithmName() as string;
+			return holder.Handle.GetRecipientCertificate().GetKeyAlgorithmName() as string;
 		}
 		public void SetAcceptedServerCertKeyAlgorithm(string value)
 		{
 			try
 			{
-				holder.Handle.D().SetKeyAlgorithm(value);
+				holder.Handle.GetRecipientCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3076,25 +3076,25 @@ namespace QuadeRix
 		}
 		public int GetAcceptedServerCertVersion()
 		{
-			return holder.Handle.D().GetVersion();
+			return holder.Handle.GetRecipientCertificate().GetVersion();
 		}
 		public string GetAcceptedServerCertFriendlyName()
 		{
-			return holder.Handle.D().GetFriendlyName() as string;
+			return holder.Handle.GetRecipientCertificate().GetFriendlyName() as string;
 		}
 		public string GetAcceptedServerCertSubjectSummary()
 		{
-			return holder.Handle.D().GetSubjectSummary() as string;
+			return holder.Handle.GetRecipientCertificate().GetSubjectSummary() as string;
 		}
 		public byte[] GetAcceptedServerCertStore()
 		{
-			return holder.Handle.D().GetStoreBytes() as byte[];
+			return holder.Handle.GetRecipientCertificate().GetStoreBytes() as byte[];
 		}
 		public void SetAcceptedServerCertStore(byte[] value)
 		{
 			try
 			{
-				holder.Handle.D().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 125, 'p') : null);
+				holder.Handle.GetRecipientCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 125, 'p') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -3105,7 +3105,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.D().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Handle.GetRecipientCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -3116,7 +3116,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.D().SetStoreData(EncodingHelper.EncodeDefault(value));
+				holder.Handle.GetRecipientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -3125,13 +3125,13 @@ namespace QuadeRix
 		}
 		public string GetAcceptedServerCertStorePath()
 		{
-			return holder.Handle.D().GetDotNetLabelText() as string;
+			return holder.Handle.GetRecipientCertificate().GetDotNetLabelText() as string;
 		}
 		public void SetAcceptedServerCertStorePath(string value)
 		{
 			try
 			{
-				holder.Handle.D().SetStorePath(value);
+				holder.Handle.GetRecipientCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3140,7 +3140,7 @@ namespace QuadeRix
 		}
 		public int GetAcceptedServerCertStoreType()
 		{
-			return holder.Handle.D().GetStoreType();
+			return holder.Handle.GetRecipientCertificate().GetStoreType();
 		}
 		/// <summary>
 		/// This switch and LookupTable081 must match the other store-type lists.
@@ -3182,7 +3182,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.D().SetStoreType(value);
+				holder.Handle.GetRecipientCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3239,13 +3239,13 @@ namespace QuadeRix
 		}
 		public string GetAcceptedServerCertSubject()
 		{
-			return holder.Handle.D().GetSubjectName() as string;
+			return holder.Handle.GetRecipientCertificate().GetSubjectName() as string;
 		}
 		public void SetAcceptedServerCertSubject(string value)
 		{
 			try
 			{
-				holder.Handle.D().LoadBySubject(value);
+				holder.Handle.GetRecipientCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3254,25 +3254,25 @@ namespace QuadeRix
 		}
 		public string GetAcceptedServerCertSubjectAltNames()
 		{
-			return holder.Handle.D().GetSubjectAltNameText() as string;
+			return holder.Handle.GetRecipientCertificate().GetSubjectAltNameText() as string;
 		}
 		public string GetAcceptedServerCertThumbprint()
 		{
-			return holder.Handle.D().GetThumbprintText() as string;
+			return holder.Handle.GetRecipientCertificate().GetThumbprintText() as string;
 		}
 		public string GetAcceptedServerCertIssuer()
 		{
-			return holder.Handle.D().GetIssuerText() as string;
+			return holder.Handle.GetRecipientCertificate().GetIssuerText() as string;
 		}
 		public string GetAcceptedServerCertUsage()
 		{
-			return holder.Handle.D().GetKeyUsageText() as string;
+			return holder.Handle.GetRecipientCertificate().GetKeyUsageText() as string;
 		}
 		public void SetAcceptedServerCertUsage(string value)
 		{
 			try
 			{
-				holder.Handle.D().SetKeyUsageText(value);
+				holder.Handle.GetRecipientCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3281,13 +3281,13 @@ namespace QuadeRix
 		}
 		public int GetAcceptedServerCertUsageFlags()
 		{
-			return holder.Handle.D().GetKeyUsageFlags();
+			return holder.Handle.GetRecipientCertificate().GetKeyUsageFlags();
 		}
 		public void SetAcceptedServerCertUsageFlags(int value)
 		{
 			try
 			{
-				holder.Handle.D().SetKeyUsageFlags(value);
+				holder.Handle.GetRecipientCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -3296,7 +3296,7 @@ namespace QuadeRix
 		}
 		public string GetAcceptedServerCertPrivateKeyName()
 		{
-			return holder.Handle.D().GetPrivateKeyName() as string;
+			return holder.Handle.GetRecipientCertificate().GetPrivateKeyName() as string;
 		}
 		public void ResetSslCert()
 		{
@@ -4430,13 +4430,13 @@ namespace QuadeRix
 		/// </summary>
 		public int GetTimeout()
 		{
-			return holder.Handle.Is();
+			return holder.Handle.GetTimeoutSeconds();
 		}
 		public void SetTimeout(int value)
 		{
 			try
 			{
-				holder.Handle.uu(value);
+				holder.Handle.SetTimeout(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4445,13 +4445,13 @@ namespace QuadeRix
 		}
 		public string GetTokenPassword()
 		{
-			return holder.Handle.AK() as string;
+			return holder.Handle.GetTokenPassword() as string;
 		}
 		public void SetTokenPassword(string value)
 		{
 			try
 			{
-				holder.Handle.CL(value);
+				holder.Handle.SetTokenPassword(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4460,7 +4460,7 @@ namespace QuadeRix
 		}
 		public int GetTokenPasswordType()
 		{
-			return holder.Handle.Ag();
+			return holder.Handle.GetTokenPasswordType();
 		}
 		/// <summary>
 		/// Token password types are 0 DIGEST and 1 TEXT, matching TokenPasswordDigest and
@@ -4487,7 +4487,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Cg(value);
+				holder.Handle.SetTokenPasswordType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4525,13 +4525,13 @@ namespace QuadeRix
 		}
 		public string GetTokenUser()
 		{
-			return holder.Handle.AM() as string;
+			return holder.Handle.GetTokenUser() as string;
 		}
 		public void SetTokenUser(string value)
 		{
 			try
 			{
-				holder.Handle.CO(value);
+				holder.Handle.SetTokenUser(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -4583,7 +4583,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.uB();
+				holder.Handle.Abort();
 			}
 			catch (ConnectionException e)
 			{
@@ -4605,7 +4605,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.iW();
+				holder.Handle.Reset();
 			}
 			catch (ConnectionException e)
 			{

@@ -443,6 +443,22 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
   public void SetAgreementRef(string agreementRef) {
     this.AgreementRef = agreementRef;
   }
+
+  public string GetAgreementType() {
+    return this.AgreementRefType;
+  }
+
+  public void SetAgreementType(string agreementType) {
+    this.AgreementRefType = agreementType;
+  }
+
+  public string GetPModeId() {
+    return this.AgreementRefPmode;
+  }
+
+  public void SetPModeId(string pmodeId) {
+    this.AgreementRefPmode = pmodeId;
+  }
   
   /// <summary>
   /// The algorithm used to sign the request.
