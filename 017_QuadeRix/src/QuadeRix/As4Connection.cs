@@ -40,25 +40,25 @@ namespace QuadeRix
                 // The connection is passed twice, which makes it both of the two collaborators the
                 // server constructor takes.
                 server = new AS4Server(this, this);
-                server.SetSessionName("");
-                server.SetCertificateSubject("");
-                server.SetProtocolSource("");
+                server.SetAgreementRef("");
+                server.SetAgreementType("");
+                server.SetConversationId("");
                 // This is the only non-empty default apart from the two URIs and the digest name
                 // below. GetDefaultValue reads it back through a different call.
-                server.SetDefaultValue("3DES");
-                server.SetTargetName("");
-                server.SetTargetKey("");
-                server.SetHeaderName("");
-                server.SetHeaderMode(0);
-                server.SetRecordMode(0);
+                server.SetEncryptionAlgorithm("3DES");
+                server.SetOriginalMessageId("");
+                server.SetLogDirectory("");
+                server.SetMpc("");
+                server.SetProfile(0);
+                server.SetProcessingMode(0);
                 server.SetPayload("");
                 // These standard ebMS AS4 service and action URIs are the starting values for
                 // PayloadLabel and PayloadSource. Any setter can replace them.
-                server.SetPayloadLabel("http://docs.oasis-open.org/ebxml-msg/as4/200902/service");
-                server.SetPayloadSource("http://docs.oasis-open.org/ebxml-msg/as4/200902/action");
-                server.SetPayloadTarget("");
+                server.SetService("http://docs.oasis-open.org/ebxml-msg/as4/200902/service");
+                server.SetAction("http://docs.oasis-open.org/ebxml-msg/as4/200902/action");
+                server.SetServiceType("");
                 // Starting value for PayloadMode.
-                server.SetPayloadMode("sha256");
+                server.SetSigningAlgorithm("sha256");
             }
             catch(ConnectionException)
             {
@@ -92,14 +92,14 @@ namespace QuadeRix
         /// </summary>
         public string GetSessionName()
         {
-            string value = server.GetSessionName();
+            string value = server.GetAgreementRef();
             return value;
         }
         public void SetSessionName(string value)
         {
             try
             {
-                server.SetSessionName(value);
+                server.SetAgreementRef(value);
             }
             catch(ConnectionException ex)
             {
@@ -114,7 +114,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetConnectionParty(new PartyInfo());
+                server.SetFromParty(new PartyInfo());
             }
             catch(ConnectionException ex)
             {
@@ -129,7 +129,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetConnectionParty(new PartyInfo(id, type));
+                server.SetFromParty(new PartyInfo(id, type));
             }
             catch(ConnectionException ex)
             {
@@ -140,7 +140,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetConnectionParty(new PartyInfo(id, type, role));
+                server.SetFromParty(new PartyInfo(id, type, role));
             }
             catch(ConnectionException ex)
             {
@@ -153,14 +153,14 @@ namespace QuadeRix
         /// </summary>
         public string GetAlias()
         {
-            string value = server.GetConnectionParty().GetLookupText();
+            string value = server.GetFromParty().GetLookupText();
             return value;
         }
         public void SetAlias(string value)
         {
             try
             {
-                server.GetConnectionParty().SetPartyId(value);
+                server.GetFromParty().SetPartyId(value);
             }
             catch(ConnectionException ex)
             {
@@ -169,14 +169,14 @@ namespace QuadeRix
         }
         public string GetPassword()
         {
-            string value = server.GetConnectionParty().GetDotNetLabelText();
+            string value = server.GetFromParty().GetDotNetLabelText();
             return value;
         }
         public void SetPassword(string value)
         {
             try
             {
-                server.GetConnectionParty().SetPartyType(value);
+                server.GetFromParty().SetPartyType(value);
             }
             catch(ConnectionException ex)
             {
@@ -185,14 +185,14 @@ namespace QuadeRix
         }
         public string GetKeyAlgorithm()
         {
-            string value = server.GetConnectionParty().GetFrameworkLabel();
+            string value = server.GetFromParty().GetFrameworkLabel();
             return value;
         }
         public void SetKeyAlgorithm(string value)
         {
             try
             {
-                server.GetConnectionParty().SetRole(value);
+                server.GetFromParty().SetRole(value);
             }
             catch(ConnectionException ex)
             {
@@ -206,7 +206,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetCertificateParty(new PartyInfo());
+                server.SetToParty(new PartyInfo());
             }
             catch(ConnectionException ex)
             {
@@ -217,7 +217,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetCertificateParty(new PartyInfo(id, type));
+                server.SetToParty(new PartyInfo(id, type));
             }
             catch(ConnectionException ex)
             {
@@ -228,7 +228,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetCertificateParty(new PartyInfo(id, type, role));
+                server.SetToParty(new PartyInfo(id, type, role));
             }
             catch(ConnectionException ex)
             {
@@ -242,14 +242,14 @@ namespace QuadeRix
         /// </summary>
         public string GetCertificatePath()
         {
-            string value = server.GetCertificateParty().GetLookupText();
+            string value = server.GetToParty().GetLookupText();
             return value;
         }
         public void SetCertificatePath(string value)
         {
             try
             {
-                server.GetCertificateParty().SetPartyId(value);
+                server.GetToParty().SetPartyId(value);
             }
             catch(ConnectionException ex)
             {
@@ -258,14 +258,14 @@ namespace QuadeRix
         }
         public string GetCertificateData()
         {
-            string value = server.GetCertificateParty().GetDotNetLabelText();
+            string value = server.GetToParty().GetDotNetLabelText();
             return value;
         }
         public void SetCertificateData(string value)
         {
             try
             {
-                server.GetCertificateParty().SetPartyType(value);
+                server.GetToParty().SetPartyType(value);
             }
             catch(ConnectionException ex)
             {
@@ -274,14 +274,14 @@ namespace QuadeRix
         }
         public string GetCertificateThumbprint()
         {
-            string value = server.GetCertificateParty().GetFrameworkLabel();
+            string value = server.GetToParty().GetFrameworkLabel();
             return value;
         }
         public void SetCertificateThumbprint(string value)
         {
             try
             {
-                server.GetCertificateParty().SetRole(value);
+                server.GetToParty().SetRole(value);
             }
             catch(ConnectionException ex)
             {
@@ -290,14 +290,14 @@ namespace QuadeRix
         }
         public string GetCertificateSubject()
         {
-            string value = server.GetCertificateSubject();
+            string value = server.GetAgreementType();
             return value;
         }
         public void SetCertificateSubject(string value)
         {
             try
             {
-                server.SetCertificateSubject(value);
+                server.SetAgreementType(value);
             }
             catch(ConnectionException ex)
             {
@@ -312,7 +312,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetSigningCertificate(new CertificateRecord());
+                server.SetSignerCertificate(new CertificateRecord());
             }
             catch(ConnectionException ex)
             {
@@ -323,7 +323,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetSigningCertificate(new CertificateRecord(subject));
+                server.SetSignerCertificate(new CertificateRecord(subject));
             }
             catch(ConnectionException ex)
             {
@@ -339,7 +339,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetSigningCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 874, 'ͧ') : null));
+                server.SetSignerCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 874, 'ͧ') : null));
             }
             catch(ConnectionException ex)
             {
@@ -354,7 +354,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetSigningCertificate(new CertificateRecord(storeType, store, password, subject));
+                server.SetSignerCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch(ConnectionException ex)
             {
@@ -365,7 +365,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetSigningCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 826, '̷') : null));
+                server.SetSignerCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 826, '̷') : null));
             }
             catch(ConnectionException ex)
             {
@@ -376,7 +376,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetSigningCertificate(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 626, 'ɿ') : null, password, subject));
+                server.SetSignerCertificate(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 626, 'ɿ') : null, password, subject));
             }
             catch(ConnectionException ex)
             {
@@ -387,7 +387,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetSigningCertificate(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 149, '\u0098') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 296, 'ĥ') : null));
+                server.SetSignerCertificate(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 149, '\u0098') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 296, 'ĥ') : null));
             }
             catch(ConnectionException ex)
             {
@@ -857,14 +857,14 @@ namespace QuadeRix
         }
         public string GetProtocolSource()
         {
-            string value = server.GetProtocolSource();
+            string value = server.GetConversationId();
             return value;
         }
         public void SetProtocolSource(string value)
         {
             try
             {
-                server.SetProtocolSource(value);
+                server.SetConversationId(value);
             }
             catch(ConnectionException ex)
             {
@@ -872,22 +872,22 @@ namespace QuadeRix
             }
         }
         /// <summary>
-        /// Segments are the payload attachments in server.GetSegments(). Each indexed accessor
+        /// Segments are the payload attachments in server.GetPayloads(). Each indexed accessor
         /// below fetches the item by position and casts it to EdiAttachment. A wrong index is
         /// handled by ListItemGetter.GetItem, and a foreign item type fails the cast with an
         /// InvalidCastException, which is not wrapped.
         /// </summary>
         public void RemoveSegmentAt(int index)
         {
-            BusException.RemoveItemAt<System.Collections.ArrayList>(server.GetSegments(), index, 'Ê', '\u008C');
+            BusException.RemoveItemAt<System.Collections.ArrayList>(server.GetPayloads(), index, 'Ê', '\u008C');
         }
         public void ClearSegments()
         {
-            ListClearer.ClearList<System.Collections.ArrayList>(server.GetSegments(), 'ˊ', 'ʙ');
+            ListClearer.ClearList<System.Collections.ArrayList>(server.GetPayloads(), 'ˊ', 'ʙ');
         }
         public void AddSegment()
         {
-            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetSegments(), new EdiAttachment(), 666, 767);
+            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetPayloads(), new EdiAttachment(), 666, 767);
         }
         /// <summary>
         /// Adds the attachment to the list directly instead of going through
@@ -895,20 +895,20 @@ namespace QuadeRix
         /// </summary>
         public void AddSegmentData(byte[] content, string name)
         {
-            server.GetSegments().Add(new EdiAttachment(content != null ? (byte[])SinkBase.CloneObject<System.Array>(content, 280, 'ĕ') : null, name));
+            server.GetPayloads().Add(new EdiAttachment(content != null ? (byte[])SinkBase.CloneObject<System.Array>(content, 280, 'ĕ') : null, name));
         }
         public void AddSegmentPair(string source, string name)
         {
-            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetSegments(), new EdiAttachment(source, name), 517, 608);
+            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetPayloads(), new EdiAttachment(source, name), 517, 608);
         }
         public int GetSegmentCount()
         {
-            int count = Pop3Connection.CountItems<System.Collections.ArrayList>(server.GetSegments(), 166, 'ê');
+            int count = Pop3Connection.CountItems<System.Collections.ArrayList>(server.GetPayloads(), 166, 'ê');
             return count;
         }
         public byte[] GetSegmentData(int index)
         {
-            byte[] value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, '\u0014', 37)).GetContent();
+            byte[] value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, '\u0014', 37)).GetContent();
             return value;
         }
         /// <summary>
@@ -919,7 +919,7 @@ namespace QuadeRix
         {
             try
             {
-                string value = CodecHelper.GetString(((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'ċ', 314)).GetContent(), ((SessionBase)server).GetSigningCertificate());
+                string value = CodecHelper.GetString(((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'ċ', 314)).GetContent(), ((SessionBase)server).GetSigningCertificate());
                 return value;
             }
             catch(ConnectionException ex)
@@ -931,7 +931,7 @@ namespace QuadeRix
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, '˲', 707)).SetContent(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 403, 'ƞ') : null);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, '˲', 707)).SetContent(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 403, 'ƞ') : null);
             }
             catch(ConnectionException ex)
             {
@@ -942,7 +942,7 @@ namespace QuadeRix
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'Ă', 307)).SetContent(EncodingHelper.SliceBytes(data, offset, length));
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'Ă', 307)).SetContent(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch(ConnectionException ex)
             {
@@ -953,7 +953,7 @@ namespace QuadeRix
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, '̂', 819)).SetContent(EncodingHelper.EncodeDefault(value));
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, '̂', 819)).SetContent(EncodingHelper.EncodeDefault(value));
             }
             catch(ConnectionException ex)
             {
@@ -962,14 +962,14 @@ namespace QuadeRix
         }
         public string GetSegmentName(int index)
         {
-            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'ʹ', 837)).GetDotNetLabelText();
+            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'ʹ', 837)).GetDotNetLabelText();
             return value;
         }
         public void SetSegmentName(int index, string value)
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'ͩ', 856)).SetContentType(value);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'ͩ', 856)).SetContentType(value);
             }
             catch(ConnectionException ex)
             {
@@ -978,14 +978,14 @@ namespace QuadeRix
         }
         public string GetSegmentValue(int index)
         {
-            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'σ', 1010)).GetRawValue();
+            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'σ', 1010)).GetRawValue();
             return value;
         }
         public void SetSegmentValue(int index, string value)
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'Έ', 953)).ParseHeaderValue(value);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'Έ', 953)).ParseHeaderValue(value);
             }
             catch(ConnectionException ex)
             {
@@ -997,7 +997,7 @@ namespace QuadeRix
         /// </summary>
         public System.IO.Stream GetSegmentStream(int index)
         {
-            System.IO.Stream value = (System.IO.Stream)((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, '̫', 794)).GetHeader();
+            System.IO.Stream value = (System.IO.Stream)((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, '̫', 794)).GetHeader();
             return value;
         }
         /// <summary>
@@ -1008,7 +1008,7 @@ namespace QuadeRix
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, '±', 128)).SetHeader((StreamWrapper)stream);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, '±', 128)).SetHeader((StreamWrapper)stream);
             }
             catch(ConnectionException ex)
             {
@@ -1017,14 +1017,14 @@ namespace QuadeRix
         }
         public string GetSegmentLabel(int index)
         {
-            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'Ī', 283)).GetFileName();
+            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'Ī', 283)).GetFileName();
             return value;
         }
         public void SetSegmentLabel(int index, string value)
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'ƛ', 426)).SetFileName(value);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'ƛ', 426)).SetFileName(value);
             }
             catch(ConnectionException ex)
             {
@@ -1033,7 +1033,7 @@ namespace QuadeRix
         }
         public System.IO.Stream GetSegmentReference(int index)
         {
-            System.IO.Stream value = (System.IO.Stream)((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, '\u001B', 42)).GetSecurity();
+            System.IO.Stream value = (System.IO.Stream)((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, '\u001B', 42)).GetSecurity();
             return value;
         }
         /// <summary>
@@ -1043,7 +1043,7 @@ namespace QuadeRix
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'ŭ', 348)).SetSecurity((StreamWrapper)stream);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'ŭ', 348)).SetSecurity((StreamWrapper)stream);
             }
             catch(ConnectionException ex)
             {
@@ -1056,14 +1056,14 @@ namespace QuadeRix
         /// </summary>
         public int GetSegmentLength(int index)
         {
-            int value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, '΅', 948)).GetPropertyCount();
+            int value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, '΅', 948)).GetPropertyCount();
             return value;
         }
         public void SetSegmentLength(int index, int value)
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'Õ', 228)).ResizeProperties(value);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'Õ', 228)).ResizeProperties(value);
             }
             catch(ConnectionException ex)
             {
@@ -1072,14 +1072,14 @@ namespace QuadeRix
         }
         public int GetSegmentOffset(int index)
         {
-            int value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'Ŏ', 383)).GetPropertyIndex();
+            int value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'Ŏ', 383)).GetPropertyIndex();
             return value;
         }
         public void SetSegmentOffset(int index, int value)
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'ƛ', 426)).SetPropertyIndex(value);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'ƛ', 426)).SetPropertyIndex(value);
             }
             catch(ConnectionException ex)
             {
@@ -1088,14 +1088,14 @@ namespace QuadeRix
         }
         public string GetSegmentBody(int index)
         {
-            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, '˼', 717)).GetPropertyName();
+            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, '˼', 717)).GetPropertyName();
             return value;
         }
         public void SetSegmentBody(int index, string value)
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, '̒', 803)).SetPropertyName(value);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, '̒', 803)).SetPropertyName(value);
             }
             catch(ConnectionException ex)
             {
@@ -1104,14 +1104,14 @@ namespace QuadeRix
         }
         public string GetSegmentTag(int index)
         {
-            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'Ƈ', 438)).GetPropertyValue();
+            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'Ƈ', 438)).GetPropertyValue();
             return value;
         }
         public void SetSegmentTag(int index, string value)
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'ʌ', 701)).SetPropertyValue(value);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'ʌ', 701)).SetPropertyValue(value);
             }
             catch(ConnectionException ex)
             {
@@ -1120,14 +1120,14 @@ namespace QuadeRix
         }
         public string GetSegmentKind(int index)
         {
-            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, '\u0005', 52)).GetDescription();
+            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, '\u0005', 52)).GetDescription();
             return value;
         }
         public void SetSegmentKind(int index, string value)
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'ɉ', 632)).SetDescription(value);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'ɉ', 632)).SetDescription(value);
             }
             catch(ConnectionException ex)
             {
@@ -1136,14 +1136,14 @@ namespace QuadeRix
         }
         public string GetSegmentTitle(int index)
         {
-            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, '̀', 817)).GetContentLocation();
+            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, '̀', 817)).GetContentLocation();
             return value;
         }
         public void SetSegmentTitle(int index, string value)
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'Ȗ', 551)).SetContentLocation(value);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'Ȗ', 551)).SetContentLocation(value);
             }
             catch(ConnectionException ex)
             {
@@ -1152,14 +1152,14 @@ namespace QuadeRix
         }
         public string GetSegmentNote(int index)
         {
-            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'Ɯ', 429)).GetSubject();
+            string value = ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'Ɯ', 429)).GetSubject();
             return value;
         }
         public void SetSegmentNote(int index, string value)
         {
             try
             {
-                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetSegments(), index, 'ǭ', 476)).SetSubject(value);
+                ((EdiAttachment)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetPayloads(), index, 'ǭ', 476)).SetSubject(value);
             }
             catch(ConnectionException ex)
             {
@@ -1179,7 +1179,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetDefaultValue(value);
+                server.SetEncryptionAlgorithm(value);
             }
             catch(ConnectionException ex)
             {
@@ -1187,47 +1187,47 @@ namespace QuadeRix
             }
         }
         /// <summary>
-        /// Items are the error details in server.GetItems(), and the indexed accessors cast them to
+        /// Items are the error details in server.GetErrors(), and the indexed accessors cast them to
         /// ErrorDetail. The same index and cast rules as for segments apply.
         /// </summary>
         public void RemoveItemAt(int index)
         {
-            BusException.RemoveItemAt<System.Collections.ArrayList>(server.GetItems(), index, 'ƿ', 'ǹ');
+            BusException.RemoveItemAt<System.Collections.ArrayList>(server.GetErrors(), index, 'ƿ', 'ǹ');
         }
         public void ClearItems()
         {
-            ListClearer.ClearList<System.Collections.ArrayList>(server.GetItems(), 'Ϫ', 'ι');
+            ListClearer.ClearList<System.Collections.ArrayList>(server.GetErrors(), 'Ϫ', 'ι');
         }
         public void AddItem()
         {
-            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetItems(), new ErrorDetail(), 467, 438);
+            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetErrors(), new ErrorDetail(), 467, 438);
         }
         /// <summary>
         /// severity is stored as given; nothing here checks its range.
         /// </summary>
         public void AddItemPair(string errorCode, int severity)
         {
-            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetItems(), new ErrorDetail(errorCode, severity), 947, 982);
+            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetErrors(), new ErrorDetail(errorCode, severity), 947, 982);
         }
         public void AddItemDetailed(string errorCode, int severity, string shortDescription, string description)
         {
-            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetItems(), new ErrorDetail(errorCode, severity, shortDescription, description), 179, 214);
+            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetErrors(), new ErrorDetail(errorCode, severity, shortDescription, description), 179, 214);
         }
         public int GetItemCount()
         {
-            int count = Pop3Connection.CountItems<System.Collections.ArrayList>(server.GetItems(), 614, 'Ȫ');
+            int count = Pop3Connection.CountItems<System.Collections.ArrayList>(server.GetErrors(), 614, 'Ȫ');
             return count;
         }
         public string GetItemName(int index)
         {
-            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'λ', 906)).GetCategory();
+            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'λ', 906)).GetCategory();
             return value;
         }
         public void SetItemName(int index, string value)
         {
             try
             {
-                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'Ļ', 266)).SetCategory(value);
+                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'Ļ', 266)).SetCategory(value);
             }
             catch(ConnectionException ex)
             {
@@ -1240,14 +1240,14 @@ namespace QuadeRix
         /// </summary>
         public string GetItemBody(int index)
         {
-            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'ˉ', 760)).GetOsMajorVersion();
+            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'ˉ', 760)).GetOsMajorVersion();
             return value;
         }
         public void SetItemBody(int index, string value)
         {
             try
             {
-                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'g', 86)).SetErrorCode(value);
+                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'g', 86)).SetErrorCode(value);
             }
             catch(ConnectionException ex)
             {
@@ -1256,14 +1256,14 @@ namespace QuadeRix
         }
         public string GetItemValue(int index)
         {
-            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'υ', 1012)).GetDescription();
+            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'υ', 1012)).GetDescription();
             return value;
         }
         public void SetItemValue(int index, string value)
         {
             try
             {
-                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, '̉', 824)).SetDescription(value);
+                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, '̉', 824)).SetDescription(value);
             }
             catch(ConnectionException ex)
             {
@@ -1272,14 +1272,14 @@ namespace QuadeRix
         }
         public string GetItemTag(int index)
         {
-            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'Ò', 227)).GetOrigin();
+            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'Ò', 227)).GetOrigin();
             return value;
         }
         public void SetItemTag(int index, string value)
         {
             try
             {
-                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'Ɵ', 430)).SetOrigin(value);
+                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'Ɵ', 430)).SetOrigin(value);
             }
             catch(ConnectionException ex)
             {
@@ -1288,14 +1288,14 @@ namespace QuadeRix
         }
         public string GetItemKind(int index)
         {
-            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'ʜ', 685)).GetProtocol();
+            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'ʜ', 685)).GetProtocol();
             return value;
         }
         public void SetItemKind(int index, string value)
         {
             try
             {
-                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'î', 223)).SetProtocol(value);
+                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'î', 223)).SetProtocol(value);
             }
             catch(ConnectionException ex)
             {
@@ -1304,14 +1304,14 @@ namespace QuadeRix
         }
         public string GetItemTitle(int index)
         {
-            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'ŧ', 342)).GetReference();
+            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'ŧ', 342)).GetReference();
             return value;
         }
         public void SetItemTitle(int index, string value)
         {
             try
             {
-                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'x', 73)).SetReference(value);
+                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'x', 73)).SetReference(value);
             }
             catch(ConnectionException ex)
             {
@@ -1320,14 +1320,14 @@ namespace QuadeRix
         }
         public int GetItemOrder(int index)
         {
-            int value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'ɸ', 585)).GetSeverity();
+            int value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'ɸ', 585)).GetSeverity();
             return value;
         }
         public void SetItemOrder(int index, int value)
         {
             try
             {
-                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, '̞', 815)).SetSeverity(value);
+                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, '̞', 815)).SetSeverity(value);
             }
             catch(ConnectionException ex)
             {
@@ -1336,14 +1336,14 @@ namespace QuadeRix
         }
         public string GetItemNote(int index)
         {
-            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, '̔', 805)).GetShortDescription();
+            string value = ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, '̔', 805)).GetShortDescription();
             return value;
         }
         public void SetItemNote(int index, string value)
         {
             try
             {
-                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetItems(), index, 'ǅ', 500)).SetShortDescription(value);
+                ((ErrorDetail)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetErrors(), index, 'ǅ', 500)).SetShortDescription(value);
             }
             catch(ConnectionException ex)
             {
@@ -1352,14 +1352,14 @@ namespace QuadeRix
         }
         public string GetTargetName()
         {
-            string value = server.GetTargetName();
+            string value = server.GetOriginalMessageId();
             return value;
         }
         public void SetTargetName(string value)
         {
             try
             {
-                server.SetTargetName(value);
+                server.SetOriginalMessageId(value);
             }
             catch(ConnectionException ex)
             {
@@ -1389,7 +1389,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetTargetKey(value);
+                server.SetLogDirectory(value);
             }
             catch(ConnectionException ex)
             {
@@ -1398,19 +1398,19 @@ namespace QuadeRix
         }
         public string GetTargetKey()
         {
-            string value = server.GetTargetKey();
+            string value = server.GetLogFilename();
             return value;
         }
         public string GetTargetMode()
         {
-            string value = server.GetTargetMode();
+            string value = server.GetMessageId();
             return value;
         }
         public void SetTargetMode(string value)
         {
             try
             {
-                server.SetTargetMode(value);
+                server.SetMessageId(value);
             }
             catch(ConnectionException ex)
             {
@@ -1418,44 +1418,44 @@ namespace QuadeRix
             }
         }
         /// <summary>
-        /// Tags are the message properties in server.GetTags(). The indexed accessors cast them to
+        /// Tags are the message properties in server.GetMessageProperties(). The indexed accessors cast them to
         /// MessageProperty.
         /// </summary>
         public void RemoveTagAt(int index)
         {
-            BusException.RemoveItemAt<System.Collections.ArrayList>(server.GetTags(), index, 'Ώ', 'ω');
+            BusException.RemoveItemAt<System.Collections.ArrayList>(server.GetMessageProperties(), index, 'Ώ', 'ω');
         }
         public void ClearTags()
         {
-            ListClearer.ClearList<System.Collections.ArrayList>(server.GetTags(), ':', 'i');
+            ListClearer.ClearList<System.Collections.ArrayList>(server.GetMessageProperties(), ':', 'i');
         }
         public void AddTag()
         {
-            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetTags(), new MessageProperty(), 425, 460);
+            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetMessageProperties(), new MessageProperty(), 425, 460);
         }
         public void AddTagPair(string name, string value)
         {
-            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetTags(), new MessageProperty(name, value), 257, 356);
+            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetMessageProperties(), new MessageProperty(name, value), 257, 356);
         }
         public void AddTagDetailed(string name, string value, string propertyNamespace)
         {
-            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetTags(), new MessageProperty(name, value, propertyNamespace), 900, 993);
+            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetMessageProperties(), new MessageProperty(name, value, propertyNamespace), 900, 993);
         }
         public int GetTagCount()
         {
-            int count = Pop3Connection.CountItems<System.Collections.ArrayList>(server.GetTags(), 101, ')');
+            int count = Pop3Connection.CountItems<System.Collections.ArrayList>(server.GetMessageProperties(), 101, ')');
             return count;
         }
         public string GetTagName(int index)
         {
-            string value = ((MessageProperty)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetTags(), index, 'ƍ', 444)).GetName();
+            string value = ((MessageProperty)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetMessageProperties(), index, 'ƍ', 444)).GetName();
             return value;
         }
         public void SetTagName(int index, string value)
         {
             try
             {
-                ((MessageProperty)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetTags(), index, 'ʸ', 649)).SetName(value);
+                ((MessageProperty)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetMessageProperties(), index, 'ʸ', 649)).SetName(value);
             }
             catch(ConnectionException ex)
             {
@@ -1464,14 +1464,14 @@ namespace QuadeRix
         }
         public string GetTagBody(int index)
         {
-            string value = ((MessageProperty)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetTags(), index, '\u0002', 51)).GetNamespace();
+            string value = ((MessageProperty)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetMessageProperties(), index, '\u0002', 51)).GetNamespace();
             return value;
         }
         public void SetTagBody(int index, string value)
         {
             try
             {
-                ((MessageProperty)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetTags(), index, 'Ş', 367)).SetNamespace(value);
+                ((MessageProperty)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetMessageProperties(), index, 'Ş', 367)).SetNamespace(value);
             }
             catch(ConnectionException ex)
             {
@@ -1480,14 +1480,14 @@ namespace QuadeRix
         }
         public string GetTagValue(int index)
         {
-            string value = ((MessageProperty)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetTags(), index, 'ǌ', 509)).GetLookupText();
+            string value = ((MessageProperty)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetMessageProperties(), index, 'ǌ', 509)).GetLookupText();
             return value;
         }
         public void SetTagValue(int index, string value)
         {
             try
             {
-                ((MessageProperty)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetTags(), index, 'ǖ', 487)).SetValue(value);
+                ((MessageProperty)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetMessageProperties(), index, 'ǖ', 487)).SetValue(value);
             }
             catch(ConnectionException ex)
             {
@@ -1507,7 +1507,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetHeaderName(value);
+                server.SetMpc(value);
             }
             catch(ConnectionException ex)
             {
@@ -1516,7 +1516,7 @@ namespace QuadeRix
         }
         public string GetHeaderValue()
         {
-            string value = server.GetHeaderValue();
+            string value = server.GetOriginalMessage();
             return value;
         }
         /// <summary>
@@ -1536,14 +1536,14 @@ namespace QuadeRix
         }
         public string GetHeaderText()
         {
-            string value = server.GetHeaderText();
+            string value = server.GetPModeId();
             return value;
         }
         public void SetHeaderText(string value)
         {
             try
             {
-                server.SetHeaderText(value);
+                server.SetPModeId(value);
             }
             catch(ConnectionException ex)
             {
@@ -1552,7 +1552,7 @@ namespace QuadeRix
         }
         public int GetHeaderMode()
         {
-            int value = server.GetHeaderMode();
+            int value = server.GetProfile();
             return value;
         }
         /// <summary>
@@ -1582,7 +1582,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetHeaderMode(value);
+                server.SetProfile(value);
             }
             catch(ConnectionException ex)
             {
@@ -1631,7 +1631,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetRecord(new ServiceAction());
+                server.SetReceipt(new ServiceAction());
             }
             catch(ConnectionException ex)
             {
@@ -1642,7 +1642,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetRecord(new ServiceAction(service, action));
+                server.SetReceipt(new ServiceAction(service, action));
             }
             catch(ConnectionException ex)
             {
@@ -1651,17 +1651,17 @@ namespace QuadeRix
         }
         public string GetRecordName()
         {
-            string value = server.GetRecord().GetAction();
+            string value = server.GetReceipt().GetAction();
             return value;
         }
         public string GetRecordValue()
         {
-            string value = server.GetRecord().GetOsMajorVersion();
+            string value = server.GetReceipt().GetOsMajorVersion();
             return value;
         }
         public int GetRecordMode()
         {
-            int value = server.GetRecordMode();
+            int value = server.GetProcessingMode();
             return value;
         }
         /// <summary>
@@ -1693,7 +1693,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetRecordMode(value);
+                server.SetProcessingMode(value);
             }
             catch(ConnectionException ex)
             {
@@ -1736,58 +1736,58 @@ namespace QuadeRix
             }
         }
         /// <summary>
-        /// Entries are the CertificateRecord list in server.GetEntries(). Its accessor names mirror
+        /// Entries are the CertificateRecord list in server.GetEncryptionCertificates(). Its accessor names mirror
         /// the single-certificate ones, but each takes an index.
         /// </summary>
         public void RemoveEntryAt(int index)
         {
-            BusException.RemoveItemAt<System.Collections.ArrayList>(server.GetEntries(), index, 'Ɛ', 'ǖ');
+            BusException.RemoveItemAt<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'Ɛ', 'ǖ');
         }
         public void ClearEntries()
         {
-            ListClearer.ClearList<System.Collections.ArrayList>(server.GetEntries(), 'Π', 'ϳ');
+            ListClearer.ClearList<System.Collections.ArrayList>(server.GetEncryptionCertificates(), 'Π', 'ϳ');
         }
         public void AddEntry()
         {
-            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetEntries(), new CertificateRecord(), 576, 549);
+            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetEncryptionCertificates(), new CertificateRecord(), 576, 549);
         }
         public void AddEntryNamed(string subject)
         {
-            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetEntries(), new CertificateRecord(subject), 999, 898);
+            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetEncryptionCertificates(), new CertificateRecord(subject), 999, 898);
         }
         public void AddEntryData(byte[] data)
         {
-            server.GetEntries().Add(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 1008, 'Ͻ') : null));
+            server.GetEncryptionCertificates().Add(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 1008, 'Ͻ') : null));
         }
         public void AddEntryDetailed(int storeType, string store, string password, string subject)
         {
-            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetEntries(), new CertificateRecord(storeType, store, password, subject), 791, 882);
+            SessionHandler.CollectState<System.Collections.ArrayList, object>(server.GetEncryptionCertificates(), new CertificateRecord(storeType, store, password, subject), 791, 882);
         }
         public void AddEntryBytes(int storeType, string store, string password, byte[] encoded)
         {
-            server.GetEntries().Add(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 226, 'ï') : null));
+            server.GetEncryptionCertificates().Add(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 226, 'ï') : null));
         }
         public void AddEntryDataNamed(int storeType, byte[] storeData, string password, string subject)
         {
-            server.GetEntries().Add(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 647, 'ʊ') : null, password, subject));
+            server.GetEncryptionCertificates().Add(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 647, 'ʊ') : null, password, subject));
         }
         public void AddEntryDataBytes(int storeType, byte[] storeData, string password, byte[] encoded)
         {
-            server.GetEntries().Add(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 926, 'Γ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 638, 'ɳ') : null));
+            server.GetEncryptionCertificates().Add(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 926, 'Γ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 638, 'ɳ') : null));
         }
         public int GetEntryCount()
         {
-            int count = Pop3Connection.CountItems<System.Collections.ArrayList>(server.GetEntries(), 728, 'ʔ');
+            int count = Pop3Connection.CountItems<System.Collections.ArrayList>(server.GetEncryptionCertificates(), 728, 'ʔ');
             return count;
         }
         public string GetEntryName(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, '4', 5)).GetValidFromText();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, '4', 5)).GetValidFromText();
             return value;
         }
         public byte[] GetEntryData(int index)
         {
-            byte[] value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ϯ', 990)).GetExportData();
+            byte[] value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ϯ', 990)).GetExportData();
             return value;
         }
         /// <summary>
@@ -1797,7 +1797,7 @@ namespace QuadeRix
         {
             try
             {
-                string value = CodecHelper.GetString(((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ũ', 344)).GetExportData(), ((SessionBase)server).GetSigningCertificate());
+                string value = CodecHelper.GetString(((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ũ', 344)).GetExportData(), ((SessionBase)server).GetSigningCertificate());
                 return value;
             }
             catch(ConnectionException ex)
@@ -1809,7 +1809,7 @@ namespace QuadeRix
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'Ȋ', 571)).LoadFromData(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 945, 'μ') : null);
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'Ȋ', 571)).LoadFromData(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 945, 'μ') : null);
             }
             catch(ConnectionException ex)
             {
@@ -1820,7 +1820,7 @@ namespace QuadeRix
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ˡ', 720)).LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ˡ', 720)).LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch(ConnectionException ex)
             {
@@ -1831,7 +1831,7 @@ namespace QuadeRix
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, '͕', 868)).LoadFromData(EncodingHelper.EncodeDefault(value));
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, '͕', 868)).LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch(ConnectionException ex)
             {
@@ -1840,19 +1840,19 @@ namespace QuadeRix
         }
         public string GetEntryLabel(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'έ', 924)).GetValidToText();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'έ', 924)).GetValidToText();
             return value;
         }
         public string GetEntryValue(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, '\u0010', 33)).GetEnhancedKeyUsage();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, '\u0010', 33)).GetEnhancedKeyUsage();
             return value;
         }
         public void SetEntryValue(int index, string value)
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'e', 84)).SetEnhancedKeyUsage(value);
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'e', 84)).SetEnhancedKeyUsage(value);
             }
             catch(ConnectionException ex)
             {
@@ -1861,44 +1861,44 @@ namespace QuadeRix
         }
         public string GetEntryTitle(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ɧ', 598)).GetSshPublicKey();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ɧ', 598)).GetSshPublicKey();
             return value;
         }
         public string GetEntryKey(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ļ', 269)).GetSerialNumber();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ļ', 269)).GetSerialNumber();
             return value;
         }
         public string GetEntryIdentifier(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, '˻', 714)).GetTextData();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, '˻', 714)).GetTextData();
             return value;
         }
         public bool IsEntryEnabled(int index)
         {
-            bool value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, '\u0011', 32)).HasPrivateKey();
+            bool value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, '\u0011', 32)).HasPrivateKey();
             return value;
         }
         public string GetEntryLocation(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, '̪', 795)).GetKeyContainer();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, '̪', 795)).GetKeyContainer();
             return value;
         }
         public string GetEntryReference(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'Ȑ', 545)).GetCharData();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'Ȑ', 545)).GetCharData();
             return value;
         }
         public string GetEntryPath(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ϯ', 990)).GetKeyAlgorithmName();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ϯ', 990)).GetKeyAlgorithmName();
             return value;
         }
         public void SetEntryPath(int index, string value)
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'Α', 928)).SetKeyAlgorithm(value);
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'Α', 928)).SetKeyAlgorithm(value);
             }
             catch(ConnectionException ex)
             {
@@ -1907,29 +1907,29 @@ namespace QuadeRix
         }
         public int GetEntryOrder(int index)
         {
-            int value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'Ã', 242)).GetVersion();
+            int value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'Ã', 242)).GetVersion();
             return value;
         }
         public string GetEntryNote(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ū', 346)).GetFriendlyName();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ū', 346)).GetFriendlyName();
             return value;
         }
         public string GetEntryDescription(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'É', 248)).GetSubjectSummary();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'É', 248)).GetSubjectSummary();
             return value;
         }
         public byte[] GetEntryBytes(int index)
         {
-            byte[] value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ι', 904)).GetStoreBytes();
+            byte[] value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ι', 904)).GetStoreBytes();
             return value;
         }
         public string GetEntryDigest(int index)
         {
             try
             {
-                string value = CodecHelper.GetString(((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ˣ', 722)).GetStoreBytes(), ((SessionBase)server).GetSigningCertificate());
+                string value = CodecHelper.GetString(((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ˣ', 722)).GetStoreBytes(), ((SessionBase)server).GetSigningCertificate());
                 return value;
             }
             catch(ConnectionException ex)
@@ -1941,7 +1941,7 @@ namespace QuadeRix
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ʓ', 674)).SetStoreData(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 437, 'Ƹ') : null);
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ʓ', 674)).SetStoreData(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 437, 'Ƹ') : null);
             }
             catch(ConnectionException ex)
             {
@@ -1952,7 +1952,7 @@ namespace QuadeRix
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ˀ', 753)).SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ˀ', 753)).SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch(ConnectionException ex)
             {
@@ -1963,7 +1963,7 @@ namespace QuadeRix
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'Ν', 940)).SetStoreData(EncodingHelper.EncodeDefault(value));
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'Ν', 940)).SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch(ConnectionException ex)
             {
@@ -1972,14 +1972,14 @@ namespace QuadeRix
         }
         public string GetEntryMarker(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'u', 68)).GetDotNetLabelText();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'u', 68)).GetDotNetLabelText();
             return value;
         }
         public void SetEntryMarker(int index, string value)
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ɶ', 583)).SetStorePath(value);
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ɶ', 583)).SetStorePath(value);
             }
             catch(ConnectionException ex)
             {
@@ -1988,14 +1988,14 @@ namespace QuadeRix
         }
         public int GetEntryLevel(int index)
         {
-            int value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ǖ', 487)).GetStoreType();
+            int value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ǖ', 487)).GetStoreType();
             return value;
         }
         public void SetEntryLevel(int index, int value)
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'Ż', 330)).SetStoreType(value);
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'Ż', 330)).SetStoreType(value);
             }
             catch(ConnectionException ex)
             {
@@ -2004,14 +2004,14 @@ namespace QuadeRix
         }
         public string GetEntryComment(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ǀ', 497)).GetSubjectName();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ǀ', 497)).GetSubjectName();
             return value;
         }
         public void SetEntryComment(int index, string value)
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, '͎', 895)).LoadBySubject(value);
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, '͎', 895)).LoadBySubject(value);
             }
             catch(ConnectionException ex)
             {
@@ -2020,29 +2020,29 @@ namespace QuadeRix
         }
         public string GetEntryCaption(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, '˽', 716)).GetSubjectAltNameText();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, '˽', 716)).GetSubjectAltNameText();
             return value;
         }
         public string GetEntryHeading(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ř', 360)).GetThumbprintText();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ř', 360)).GetThumbprintText();
             return value;
         }
         public string GetEntryCategory(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, '\u0382', 947)).GetIssuerText();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, '\u0382', 947)).GetIssuerText();
             return value;
         }
         public string GetEntryGroup(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ų', 322)).GetKeyUsageText();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ų', 322)).GetKeyUsageText();
             return value;
         }
         public void SetEntryGroup(int index, string value)
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ͭ', 860)).SetKeyUsageText(value);
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ͭ', 860)).SetKeyUsageText(value);
             }
             catch(ConnectionException ex)
             {
@@ -2055,14 +2055,14 @@ namespace QuadeRix
         /// </summary>
         public int GetEntryCount(int index)
         {
-            int value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ĵ', 260)).GetKeyUsageFlags();
+            int value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ĵ', 260)).GetKeyUsageFlags();
             return value;
         }
         public void SetEntryCount(int index, int value)
         {
             try
             {
-                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, '˒', 739)).SetKeyUsageFlags(value);
+                ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, '˒', 739)).SetKeyUsageFlags(value);
             }
             catch(ConnectionException ex)
             {
@@ -2071,7 +2071,7 @@ namespace QuadeRix
         }
         public string GetEntryDetail(int index)
         {
-            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEntries(), index, 'ɝ', 620)).GetPrivateKeyName();
+            string value = ((CertificateRecord)ListItemGetter.GetItem<System.Collections.ArrayList>(server.GetEncryptionCertificates(), index, 'ɝ', 620)).GetPrivateKeyName();
             return value;
         }
         /// <summary>
@@ -2080,7 +2080,7 @@ namespace QuadeRix
         /// </summary>
         public byte[] GetPayloadBytes()
         {
-            byte[] value = server.GetPayloadBytes();
+            byte[] value = server.GetInputData();
             return value;
         }
         /// <summary>
@@ -2091,7 +2091,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetPayloadBytes(data);
+                server.SetInputData(data);
             }
             catch(ConnectionException ex)
             {
@@ -2102,7 +2102,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetPayloadBytes(EncodingHelper.SliceBytes(data, offset, length));
+                server.SetInputData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch(ConnectionException ex)
             {
@@ -2113,7 +2113,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetPayloadBytes(EncodingHelper.EncodeDefault(value));
+                server.SetInputData(EncodingHelper.EncodeDefault(value));
             }
             catch(ConnectionException ex)
             {
@@ -2195,14 +2195,14 @@ namespace QuadeRix
         }
         public string GetPayloadLabel()
         {
-            string value = server.GetPayloadLabel();
+            string value = server.GetService();
             return value;
         }
         public void SetPayloadLabel(string value)
         {
             try
             {
-                server.SetPayloadLabel(value);
+                server.SetService(value);
             }
             catch(ConnectionException ex)
             {
@@ -2211,14 +2211,14 @@ namespace QuadeRix
         }
         public string GetPayloadStream()
         {
-            string value = server.GetPayloadSource();
+            string value = server.GetAction();
             return value;
         }
         public void SetPayloadSource(string value)
         {
             try
             {
-                server.SetPayloadSource(value);
+                server.SetAction(value);
             }
             catch(ConnectionException ex)
             {
@@ -2227,14 +2227,14 @@ namespace QuadeRix
         }
         public string GetPayloadTarget()
         {
-            string value = server.GetPayloadTarget();
+            string value = server.GetServiceType();
             return value;
         }
         public void SetPayloadTarget(string value)
         {
             try
             {
-                server.SetPayloadTarget(value);
+                server.SetServiceType(value);
             }
             catch(ConnectionException ex)
             {
@@ -2243,14 +2243,14 @@ namespace QuadeRix
         }
         public string GetPayloadMode()
         {
-            string value = server.GetPayloadMode();
+            string value = server.GetSigningAlgorithm();
             return value;
         }
         public void SetPayloadMode(string value)
         {
             try
             {
-                server.SetPayloadMode(value);
+                server.SetSigningAlgorithm(value);
             }
             catch(ConnectionException ex)
             {
@@ -2265,7 +2265,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetPayloadCertificate(new CertificateRecord());
+                server.SetDecryptionCertificate(new CertificateRecord());
             }
             catch(ConnectionException ex)
             {
@@ -2276,7 +2276,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetPayloadCertificate(new CertificateRecord(subject));
+                server.SetDecryptionCertificate(new CertificateRecord(subject));
             }
             catch(ConnectionException ex)
             {
@@ -2287,7 +2287,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetPayloadCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 243, 'þ') : null));
+                server.SetDecryptionCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 243, 'þ') : null));
             }
             catch(ConnectionException ex)
             {
@@ -2298,7 +2298,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetPayloadCertificate(new CertificateRecord(storeType, store, password, subject));
+                server.SetDecryptionCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch(ConnectionException ex)
             {
@@ -2309,7 +2309,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetPayloadCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 757, '˸') : null));
+                server.SetDecryptionCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 757, '˸') : null));
             }
             catch(ConnectionException ex)
             {
@@ -2320,7 +2320,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetPayloadCertificate(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 730, '˗') : null, password, subject));
+                server.SetDecryptionCertificate(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 730, '˗') : null, password, subject));
             }
             catch(ConnectionException ex)
             {
@@ -2331,7 +2331,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetPayloadCertificate(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 274, 'ğ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 527, 'Ȃ') : null));
+                server.SetDecryptionCertificate(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 274, 'ğ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 527, 'Ȃ') : null));
             }
             catch(ConnectionException ex)
             {
@@ -2340,19 +2340,19 @@ namespace QuadeRix
         }
         public string GetCertificateSerial()
         {
-            string value = server.GetPayloadCertificate().GetValidFromText();
+            string value = server.GetDecryptionCertificate().GetValidFromText();
             return value;
         }
         public byte[] GetCertificateBytes()
         {
-            byte[] value = server.GetPayloadCertificate().GetExportData();
+            byte[] value = server.GetDecryptionCertificate().GetExportData();
             return value;
         }
         public void SetCertificateBytes(byte[] data)
         {
             try
             {
-                server.GetPayloadCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 123, 'v') : null);
+                server.GetDecryptionCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 123, 'v') : null);
             }
             catch(ConnectionException ex)
             {
@@ -2363,7 +2363,7 @@ namespace QuadeRix
         {
             try
             {
-                server.GetPayloadCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+                server.GetDecryptionCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch(ConnectionException ex)
             {
@@ -2374,7 +2374,7 @@ namespace QuadeRix
         {
             try
             {
-                server.GetPayloadCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+                server.GetDecryptionCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch(ConnectionException ex)
             {
@@ -2383,19 +2383,19 @@ namespace QuadeRix
         }
         public string GetCertificateIssuer()
         {
-            string value = server.GetPayloadCertificate().GetValidToText();
+            string value = server.GetDecryptionCertificate().GetValidToText();
             return value;
         }
         public string GetCertificateName()
         {
-            string value = server.GetPayloadCertificate().GetEnhancedKeyUsage();
+            string value = server.GetDecryptionCertificate().GetEnhancedKeyUsage();
             return value;
         }
         public void SetCertificateName(string value)
         {
             try
             {
-                server.GetPayloadCertificate().SetEnhancedKeyUsage(value);
+                server.GetDecryptionCertificate().SetEnhancedKeyUsage(value);
             }
             catch(ConnectionException ex)
             {
@@ -2404,44 +2404,44 @@ namespace QuadeRix
         }
         public string GetCertificateAlias()
         {
-            string value = server.GetPayloadCertificate().GetSshPublicKey();
+            string value = server.GetDecryptionCertificate().GetSshPublicKey();
             return value;
         }
         public string GetCertificateKey()
         {
-            string value = server.GetPayloadCertificate().GetSerialNumber();
+            string value = server.GetDecryptionCertificate().GetSerialNumber();
             return value;
         }
         public string GetCertificatePassword()
         {
-            string value = server.GetPayloadCertificate().GetTextData();
+            string value = server.GetDecryptionCertificate().GetTextData();
             return value;
         }
         public bool IsCertificateEnabled()
         {
-            bool value = server.GetPayloadCertificate().HasPrivateKey();
+            bool value = server.GetDecryptionCertificate().HasPrivateKey();
             return value;
         }
         public string GetCertificateStore()
         {
-            string value = server.GetPayloadCertificate().GetKeyContainer();
+            string value = server.GetDecryptionCertificate().GetKeyContainer();
             return value;
         }
         public string GetCertificateSource()
         {
-            string value = server.GetPayloadCertificate().GetCharData();
+            string value = server.GetDecryptionCertificate().GetCharData();
             return value;
         }
         public string GetCertificateLocation()
         {
-            string value = server.GetPayloadCertificate().GetKeyAlgorithmName();
+            string value = server.GetDecryptionCertificate().GetKeyAlgorithmName();
             return value;
         }
         public void SetCertificateLocation(string value)
         {
             try
             {
-                server.GetPayloadCertificate().SetKeyAlgorithm(value);
+                server.GetDecryptionCertificate().SetKeyAlgorithm(value);
             }
             catch(ConnectionException ex)
             {
@@ -2450,29 +2450,29 @@ namespace QuadeRix
         }
         public int GetCertificateFlags()
         {
-            int value = server.GetPayloadCertificate().GetVersion();
+            int value = server.GetDecryptionCertificate().GetVersion();
             return value;
         }
         public string GetCertificateAlgorithm()
         {
-            string value = server.GetPayloadCertificate().GetFriendlyName();
+            string value = server.GetDecryptionCertificate().GetFriendlyName();
             return value;
         }
         public string GetCertificateUsage()
         {
-            string value = server.GetPayloadCertificate().GetSubjectSummary();
+            string value = server.GetDecryptionCertificate().GetSubjectSummary();
             return value;
         }
         public byte[] GetCertificateHash()
         {
-            byte[] value = server.GetPayloadCertificate().GetStoreBytes();
+            byte[] value = server.GetDecryptionCertificate().GetStoreBytes();
             return value;
         }
         public void SetCertificateHash(byte[] data)
         {
             try
             {
-                server.GetPayloadCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 268, 'ā') : null);
+                server.GetDecryptionCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 268, 'ā') : null);
             }
             catch(ConnectionException ex)
             {
@@ -2483,7 +2483,7 @@ namespace QuadeRix
         {
             try
             {
-                server.GetPayloadCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+                server.GetDecryptionCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch(ConnectionException ex)
             {
@@ -2494,7 +2494,7 @@ namespace QuadeRix
         {
             try
             {
-                server.GetPayloadCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+                server.GetDecryptionCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch(ConnectionException ex)
             {
@@ -2503,14 +2503,14 @@ namespace QuadeRix
         }
         public string GetCertificateSubjectName()
         {
-            string value = server.GetPayloadCertificate().GetDotNetLabelText();
+            string value = server.GetDecryptionCertificate().GetDotNetLabelText();
             return value;
         }
         public void SetCertificateSubjectName(string value)
         {
             try
             {
-                server.GetPayloadCertificate().SetStorePath(value);
+                server.GetDecryptionCertificate().SetStorePath(value);
             }
             catch(ConnectionException ex)
             {
@@ -2519,7 +2519,7 @@ namespace QuadeRix
         }
         public int GetCertificateKeyUsage()
         {
-            int value = server.GetPayloadCertificate().GetStoreType();
+            int value = server.GetDecryptionCertificate().GetStoreType();
             return value;
         }
         /// <summary>
@@ -2582,7 +2582,7 @@ namespace QuadeRix
         {
             try
             {
-                server.GetPayloadCertificate().SetStoreType(value);
+                server.GetDecryptionCertificate().SetStoreType(value);
             }
             catch(ConnectionException ex)
             {
@@ -2698,14 +2698,14 @@ namespace QuadeRix
         }
         public string GetCertificateThumb()
         {
-            string value = server.GetPayloadCertificate().GetSubjectName();
+            string value = server.GetDecryptionCertificate().GetSubjectName();
             return value;
         }
         public void SetCertificateThumb(string value)
         {
             try
             {
-                server.GetPayloadCertificate().LoadBySubject(value);
+                server.GetDecryptionCertificate().LoadBySubject(value);
             }
             catch(ConnectionException ex)
             {
@@ -2714,29 +2714,29 @@ namespace QuadeRix
         }
         public string GetCertificateDisplay()
         {
-            string value = server.GetPayloadCertificate().GetSubjectAltNameText();
+            string value = server.GetDecryptionCertificate().GetSubjectAltNameText();
             return value;
         }
         public string GetCertificateSerialNumber()
         {
-            string value = server.GetPayloadCertificate().GetThumbprintText();
+            string value = server.GetDecryptionCertificate().GetThumbprintText();
             return value;
         }
         public string GetCertificateNotes()
         {
-            string value = server.GetPayloadCertificate().GetIssuerText();
+            string value = server.GetDecryptionCertificate().GetIssuerText();
             return value;
         }
         public string GetCertificateRevocation()
         {
-            string value = server.GetPayloadCertificate().GetKeyUsageText();
+            string value = server.GetDecryptionCertificate().GetKeyUsageText();
             return value;
         }
         public void SetCertificateRevocation(string value)
         {
             try
             {
-                server.GetPayloadCertificate().SetKeyUsageText(value);
+                server.GetDecryptionCertificate().SetKeyUsageText(value);
             }
             catch(ConnectionException ex)
             {
@@ -2745,14 +2745,14 @@ namespace QuadeRix
         }
         public int GetCertificateValidity()
         {
-            int value = server.GetPayloadCertificate().GetKeyUsageFlags();
+            int value = server.GetDecryptionCertificate().GetKeyUsageFlags();
             return value;
         }
         public void SetCertificateValidity(int value)
         {
             try
             {
-                server.GetPayloadCertificate().SetKeyUsageFlags(value);
+                server.GetDecryptionCertificate().SetKeyUsageFlags(value);
             }
             catch(ConnectionException ex)
             {
@@ -2761,7 +2761,7 @@ namespace QuadeRix
         }
         public string GetCertificateExtension()
         {
-            string value = server.GetPayloadCertificate().GetPrivateKeyName();
+            string value = server.GetDecryptionCertificate().GetPrivateKeyName();
             return value;
         }
         /// <summary>
@@ -2771,7 +2771,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetCertificateEntry(new CertificateRecord());
+                server.SetRecipientCertificate(new CertificateRecord());
             }
             catch(ConnectionException ex)
             {
@@ -2782,7 +2782,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetCertificateEntry(new CertificateRecord(subject));
+                server.SetRecipientCertificate(new CertificateRecord(subject));
             }
             catch(ConnectionException ex)
             {
@@ -2793,7 +2793,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetCertificateEntry(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 836, '͉') : null));
+                server.SetRecipientCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 836, '͉') : null));
             }
             catch(ConnectionException ex)
             {
@@ -2804,7 +2804,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetCertificateEntry(new CertificateRecord(storeType, store, password, subject));
+                server.SetRecipientCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch(ConnectionException ex)
             {
@@ -2815,7 +2815,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetCertificateEntry(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 735, '˒') : null));
+                server.SetRecipientCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 735, '˒') : null));
             }
             catch(ConnectionException ex)
             {
@@ -2826,7 +2826,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetCertificateEntry(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 310, 'Ļ') : null, password, subject));
+                server.SetRecipientCertificate(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 310, 'Ļ') : null, password, subject));
             }
             catch(ConnectionException ex)
             {
@@ -2837,7 +2837,7 @@ namespace QuadeRix
         {
             try
             {
-                server.SetCertificateEntry(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 570, 'ȷ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 745, 'ˤ') : null));
+                server.SetRecipientCertificate(new CertificateRecord(storeType, storeData != null ? (byte[])SinkBase.CloneObject<System.Array>(storeData, 570, 'ȷ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 745, 'ˤ') : null));
             }
             catch(ConnectionException ex)
             {
@@ -2846,19 +2846,19 @@ namespace QuadeRix
         }
         public string GetCertificateEntryName()
         {
-            string value = server.GetCertificateEntry().GetValidFromText();
+            string value = server.GetRecipientCertificate().GetValidFromText();
             return value;
         }
         public byte[] GetCertificateEntryBytes()
         {
-            byte[] value = server.GetCertificateEntry().GetExportData();
+            byte[] value = server.GetRecipientCertificate().GetExportData();
             return value;
         }
         public void SetCertificateEntryBytes(byte[] data)
         {
             try
             {
-                server.GetCertificateEntry().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 166, '«') : null);
+                server.GetRecipientCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 166, '«') : null);
             }
             catch(ConnectionException ex)
             {
@@ -2869,7 +2869,7 @@ namespace QuadeRix
         {
             try
             {
-                server.GetCertificateEntry().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+                server.GetRecipientCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch(ConnectionException ex)
             {
@@ -2880,7 +2880,7 @@ namespace QuadeRix
         {
             try
             {
-                server.GetCertificateEntry().LoadFromData(EncodingHelper.EncodeDefault(value));
+                server.GetRecipientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch(ConnectionException ex)
             {
@@ -2889,19 +2889,19 @@ namespace QuadeRix
         }
         public string GetCertificateEntryLabel()
         {
-            string value = server.GetCertificateEntry().GetValidToText();
+            string value = server.GetRecipientCertificate().GetValidToText();
             return value;
         }
         public string GetCertificateEntryValue()
         {
-            string value = server.GetCertificateEntry().GetEnhancedKeyUsage();
+            string value = server.GetRecipientCertificate().GetEnhancedKeyUsage();
             return value;
         }
         public void SetCertificateEntryValue(string value)
         {
             try
             {
-                server.GetCertificateEntry().SetEnhancedKeyUsage(value);
+                server.GetRecipientCertificate().SetEnhancedKeyUsage(value);
             }
             catch(ConnectionException ex)
             {
@@ -2910,44 +2910,44 @@ namespace QuadeRix
         }
         public string GetCertificateEntryKey()
         {
-            string value = server.GetCertificateEntry().GetSshPublicKey();
+            string value = server.GetRecipientCertificate().GetSshPublicKey();
             return value;
         }
         public string GetCertificateEntryPassword()
         {
-            string value = server.GetCertificateEntry().GetSerialNumber();
+            string value = server.GetRecipientCertificate().GetSerialNumber();
             return value;
         }
         public string GetCertificateEntryStore()
         {
-            string value = server.GetCertificateEntry().GetTextData();
+            string value = server.GetRecipientCertificate().GetTextData();
             return value;
         }
         public bool IsCertificateEntryEnabled()
         {
-            bool value = server.GetCertificateEntry().HasPrivateKey();
+            bool value = server.GetRecipientCertificate().HasPrivateKey();
             return value;
         }
         public string GetCertificateEntryFormat()
         {
-            string value = server.GetCertificateEntry().GetKeyContainer();
+            string value = server.GetRecipientCertificate().GetKeyContainer();
             return value;
         }
         public string GetCertificateEntryText()
         {
-            string value = server.GetCertificateEntry().GetCharData();
+            string value = server.GetRecipientCertificate().GetCharData();
             return value;
         }
         public string GetCertificateEntryMode()
         {
-            string value = server.GetCertificateEntry().GetKeyAlgorithmName();
+            string value = server.GetRecipientCertificate().GetKeyAlgorithmName();
             return value;
         }
         public void SetCertificateEntryMode(string value)
         {
             try
             {
-                server.GetCertificateEntry().SetKeyAlgorithm(value);
+                server.GetRecipientCertificate().SetKeyAlgorithm(value);
             }
             catch(ConnectionException ex)
             {
@@ -2956,29 +2956,29 @@ namespace QuadeRix
         }
         public int GetCertificateEntryFlags()
         {
-            int value = server.GetCertificateEntry().GetVersion();
+            int value = server.GetRecipientCertificate().GetVersion();
             return value;
         }
         public string GetCertificateEntryAlgorithm()
         {
-            string value = server.GetCertificateEntry().GetFriendlyName();
+            string value = server.GetRecipientCertificate().GetFriendlyName();
             return value;
         }
         public string GetCertificateEntryUsage()
         {
-            string value = server.GetCertificateEntry().GetSubjectSummary();
+            string value = server.GetRecipientCertificate().GetSubjectSummary();
             return value;
         }
         public byte[] GetCertificateEntryHash()
         {
-            byte[] value = server.GetCertificateEntry().GetStoreBytes();
+            byte[] value = server.GetRecipientCertificate().GetStoreBytes();
             return value;
         }
         public void SetCertificateEntryHash(byte[] data)
         {
             try
             {
-                server.GetCertificateEntry().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 493, 'Ǡ') : null);
+                server.GetRecipientCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<System.Array>(data, 493, 'Ǡ') : null);
             }
             catch(ConnectionException ex)
             {
@@ -2989,7 +2989,7 @@ namespace QuadeRix
         {
             try
             {
-                server.GetCertificateEntry().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+                server.GetRecipientCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch(ConnectionException ex)
             {
@@ -3000,7 +3000,7 @@ namespace QuadeRix
         {
             try
             {
-                server.GetCertificateEntry().SetStoreData(EncodingHelper.EncodeDefault(value));
+                server.GetRecipientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch(ConnectionException ex)
             {
@@ -3009,14 +3009,14 @@ namespace QuadeRix
         }
         public string GetCertificateEntryDigest()
         {
-            string value = server.GetCertificateEntry().GetDotNetLabelText();
+            string value = server.GetRecipientCertificate().GetDotNetLabelText();
             return value;
         }
         public void SetCertificateEntryDigest(string value)
         {
             try
             {
-                server.GetCertificateEntry().SetStorePath(value);
+                server.GetRecipientCertificate().SetStorePath(value);
             }
             catch(ConnectionException ex)
             {
@@ -3025,7 +3025,7 @@ namespace QuadeRix
         }
         public int GetCertificateEntryKeyUsage()
         {
-            int value = server.GetCertificateEntry().GetStoreType();
+            int value = server.GetRecipientCertificate().GetStoreType();
             return value;
         }
         public string GetCertificateEntryKeyUsageName()
@@ -3084,7 +3084,7 @@ namespace QuadeRix
         {
             try
             {
-                server.GetCertificateEntry().SetStoreType(value);
+                server.GetRecipientCertificate().SetStoreType(value);
             }
             catch(ConnectionException ex)
             {
@@ -3201,14 +3201,14 @@ namespace QuadeRix
         }
         public string GetCertificateEntryThumb()
         {
-            string value = server.GetCertificateEntry().GetSubjectName();
+            string value = server.GetRecipientCertificate().GetSubjectName();
             return value;
         }
         public void SetCertificateEntryThumb(string value)
         {
             try
             {
-                server.GetCertificateEntry().LoadBySubject(value);
+                server.GetRecipientCertificate().LoadBySubject(value);
             }
             catch(ConnectionException ex)
             {
@@ -3217,29 +3217,29 @@ namespace QuadeRix
         }
         public string GetCertificateEntryDisplay()
         {
-            string value = server.GetCertificateEntry().GetSubjectAltNameText();
+            string value = server.GetRecipientCertificate().GetSubjectAltNameText();
             return value;
         }
         public string GetCertificateEntryNotes()
         {
-            string value = server.GetCertificateEntry().GetThumbprintText();
+            string value = server.GetRecipientCertificate().GetThumbprintText();
             return value;
         }
         public string GetCertificateEntrySerial()
         {
-            string value = server.GetCertificateEntry().GetIssuerText();
+            string value = server.GetRecipientCertificate().GetIssuerText();
             return value;
         }
         public string GetCertificateEntryRevocation()
         {
-            string value = server.GetCertificateEntry().GetKeyUsageText();
+            string value = server.GetRecipientCertificate().GetKeyUsageText();
             return value;
         }
         public void SetCertificateEntryRevocation(string value)
         {
             try
             {
-                server.GetCertificateEntry().SetKeyUsageText(value);
+                server.GetRecipientCertificate().SetKeyUsageText(value);
             }
             catch(ConnectionException ex)
             {
@@ -3248,14 +3248,14 @@ namespace QuadeRix
         }
         public int GetCertificateEntryValidity()
         {
-            int value = server.GetCertificateEntry().GetKeyUsageFlags();
+            int value = server.GetRecipientCertificate().GetKeyUsageFlags();
             return value;
         }
         public void SetCertificateEntryValidity(int value)
         {
             try
             {
-                server.GetCertificateEntry().SetKeyUsageFlags(value);
+                server.GetRecipientCertificate().SetKeyUsageFlags(value);
             }
             catch(ConnectionException ex)
             {
@@ -3264,7 +3264,7 @@ namespace QuadeRix
         }
         public string GetCertificateEntryExtension()
         {
-            string value = server.GetCertificateEntry().GetPrivateKeyName();
+            string value = server.GetRecipientCertificate().GetPrivateKeyName();
             return value;
         }
         /// <summary>
@@ -3336,7 +3336,7 @@ namespace QuadeRix
         {
             try
             {
-                server.CommitSession();
+                server.Reset();
             }
             catch(ConnectionException ex)
             {

@@ -4572,7 +4572,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Handle.Ih();
+				holder.Handle.WaitShort();
 			}
 			catch (ConnectionException e)
 			{
