@@ -117,6 +117,21 @@ namespace QuadeRix
 			{
 				throw new MelmeTroErrorException(e);
 			}
+		/// <summary>
+		/// The folder where the engine keeps what it needs to match an asynchronous receipt to the
+		/// message it answers.
+		/// </summary>
+		public void SetAsyncReceiptInfoDir(string value)
+		{
+			try
+			{
+				holder.Handle.SetAsyncReceiptInfoDir(value);
+			}
+			catch (ConnectionException e)
+			{
+				throw new MelmeTroErrorException(e);
+			}
+		}
 		}
 		/// <summary>
 		/// Replaces the sending party with an empty PartyInfo rather than clearing fields one by

@@ -57,13 +57,13 @@ namespace QuadeRix
         // raises come back through the Forward methods below.
         holder.Target = new As2Receiver(this, this);
         // Sets the value that SetLocalName writes to an empty string.
-        holder.Target.xK("");
+        holder.Target.SetIncomingDirectory("");
         // Sets the value that SetResponseFileName writes to an empty string.
         holder.Target.StringToString("");
         // Sets the value that SetSettingA writes to an empty string.
-        holder.Target.xS("");
+        holder.Target.SetRequestHeadersText("");
         // Sets the value that SetSettingB writes to an empty string.
-        holder.Target.xc("");
+        holder.Target.SetRestartDirectory("");
       }
       catch (ConnectionException)
       {
@@ -94,7 +94,7 @@ namespace QuadeRix
 
     public string GetSessionId()
     {
-      return holder.Target.U();
+      return holder.Target.GetAs2From();
     }
 
     public string GetUserName()
@@ -108,7 +108,7 @@ namespace QuadeRix
     /// </summary>
     public int GetItemCount()
     {
-      return Pop3Connection.CountItems<ArrayList>(holder.Target.UT(), 491, 'Ƨ');
+      return Pop3Connection.CountItems<ArrayList>(holder.Target.GetAttachmentParts(), 491, 'Ƨ');
     }
 
     /// <summary>
@@ -117,7 +117,7 @@ namespace QuadeRix
     /// </summary>
     public string GetStringItem(int index)
     {
-      return ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, 'ϑ', 992)).GetContentType();
+      return ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, 'ϑ', 992)).GetContentType();
     }
 
     /// <summary>
@@ -128,7 +128,7 @@ namespace QuadeRix
     {
       try
       {
-        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, 'ʝ', 684)).SetContentType(value);
+        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, 'ʝ', 684)).SetContentType(value);
       }
       catch (ConnectionException ex)
       {
@@ -138,7 +138,7 @@ namespace QuadeRix
 
     public byte[] GetBinaryItem(int index)
     {
-      return (byte[])((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, 'ľ', 271)).GetBytes();
+      return (byte[])((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, 'ľ', 271)).GetBytes();
     }
 
     /// <summary>
@@ -149,7 +149,7 @@ namespace QuadeRix
     {
       try
       {
-        return CodecHelper.GetString(((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, '\u0002', 51)).GetBytes(), ((SessionBase)holder.Target).GetSigningCertificate());
+        return CodecHelper.GetString(((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, '\u0002', 51)).GetBytes(), ((SessionBase)holder.Target).GetSigningCertificate());
       }
       catch (ConnectionException ex)
       {
@@ -165,7 +165,7 @@ namespace QuadeRix
     {
       try
       {
-        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, 'ɡ', 592)).SetBytes(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 688, 'ʽ') : null);
+        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, 'ɡ', 592)).SetBytes(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 688, 'ʽ') : null);
       }
       catch (ConnectionException ex)
       {
@@ -182,7 +182,7 @@ namespace QuadeRix
     {
       try
       {
-        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, '̃', 818)).SetBytes(EncodingHelper.SliceBytes(value, offset, length));
+        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, '̃', 818)).SetBytes(EncodingHelper.SliceBytes(value, offset, length));
       }
       catch (ConnectionException ex)
       {
@@ -198,7 +198,7 @@ namespace QuadeRix
     {
       try
       {
-        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, 'B', 115)).SetBytes(EncodingHelper.EncodeDefault(value));
+        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, 'B', 115)).SetBytes(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException ex)
       {
@@ -208,14 +208,14 @@ namespace QuadeRix
 
     public string GetNameItem(int index)
     {
-      return ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, 'Ȏ', 575)).GetFileName();
+      return ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, 'Ȏ', 575)).GetFileName();
     }
 
     public void SetNameItem(int index, string value)
     {
       try
       {
-        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, 'ʰ', 641)).SetFileName(value);
+        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, 'ʰ', 641)).SetFileName(value);
       }
       catch (ConnectionException ex)
       {
@@ -225,14 +225,14 @@ namespace QuadeRix
 
     public string GetCharSequence(int index)
     {
-      return ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, 'Ã', 242)).GetHeadersText();
+      return ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, 'Ã', 242)).GetHeadersText();
     }
 
     public void SetCharSequence(int index, string value)
     {
       try
       {
-        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, 'Ĥ', 277)).SetHeadersFromText(value);
+        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, 'Ĥ', 277)).SetHeadersFromText(value);
       }
       catch (ConnectionException ex)
       {
@@ -246,7 +246,7 @@ namespace QuadeRix
     /// </summary>
     public Stream GetStreamItem(int index)
     {
-      return (Stream)((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, '\u038B', 954)).GetContentId();
+      return (Stream)((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, '\u038B', 954)).GetContentId();
     }
 
     /// <summary>
@@ -257,7 +257,7 @@ namespace QuadeRix
     {
       try
       {
-        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, 'ŭ', 348)).SetFile((StreamWrapper)value);
+        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, 'ŭ', 348)).SetFile((StreamWrapper)value);
       }
       catch (ConnectionException ex)
       {
@@ -267,14 +267,14 @@ namespace QuadeRix
 
     public string GetCharItem(int index)
     {
-      return ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, 'ǧ', 470)).GetFrameworkLabel();
+      return ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, 'ǧ', 470)).GetFrameworkLabel();
     }
 
     public void SetCharItem(int index, string value)
     {
       try
       {
-        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, '¶', 135)).SetName(value);
+        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, '¶', 135)).SetName(value);
       }
       catch (ConnectionException ex)
       {
@@ -284,7 +284,7 @@ namespace QuadeRix
 
     public Stream GetStreamValue(int index)
     {
-      return (Stream)((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, 'ϐ', 993)).TryGetFile();
+      return (Stream)((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, 'ϐ', 993)).TryGetFile();
     }
 
     /// <summary>
@@ -294,7 +294,7 @@ namespace QuadeRix
     {
       try
       {
-        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.UT(), index, '\u0006', 55)).AddFile((StreamWrapper)value);
+        ((EdiDocument)ListItemGetter.x<ArrayList>(holder.Target.GetAttachmentParts(), index, '\u0006', 55)).AddFile((StreamWrapper)value);
       }
       catch (ConnectionException ex)
       {
@@ -308,7 +308,7 @@ namespace QuadeRix
     /// </summary>
     public void DeleteItemAt(int index)
     {
-      BusException.RemoveItemAt<ArrayList>(holder.Target.UB(), index, ':', '|');
+      BusException.RemoveItemAt<ArrayList>(holder.Target.GetCemCertificates(), index, ':', '|');
     }
 
     /// <summary>
@@ -316,7 +316,7 @@ namespace QuadeRix
     /// </summary>
     public void ClearItems()
     {
-      ListClearer.ClearList<ArrayList>(holder.Target.UB(), 'Ă', 'ő');
+      ListClearer.ClearList<ArrayList>(holder.Target.GetCemCertificates(), 'Ă', 'ő');
     }
 
     /// <summary>
@@ -325,7 +325,7 @@ namespace QuadeRix
     /// </summary>
     public void AddNewItem()
     {
-      SessionHandler.CollectState<ArrayList, object>(holder.Target.UB(), new CertificateRequest(), 498, 407);
+      SessionHandler.CollectState<ArrayList, object>(holder.Target.GetCemCertificates(), new CertificateRequest(), 498, 407);
     }
 
     /// <summary>
@@ -334,19 +334,19 @@ namespace QuadeRix
     /// </summary>
     public int GetBlockCount()
     {
-      return Pop3Connection.CountItems<ArrayList>(holder.Target.UB(), 288, 'Ŭ');
+      return Pop3Connection.CountItems<ArrayList>(holder.Target.GetCemCertificates(), 288, 'Ŭ');
     }
 
     public bool GetFlagItem(int index)
     {
-      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, '¢', 147)).IsAccepted();
+      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, '¢', 147)).IsAccepted();
     }
 
     public void SetFlagItem(int index, bool value)
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, '®', 159)).SetAccepted(value);
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, '®', 159)).SetAccepted(value);
       }
       catch (ConnectionException ex)
       {
@@ -356,14 +356,14 @@ namespace QuadeRix
 
     public string GetTagItem(int index)
     {
-      return (string)((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'ʓ', 674)).ContentId();
+      return (string)((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'ʓ', 674)).ContentId();
     }
 
     public void SetTagItem(int index, string value)
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, '\u0095', 164)).SetContentId(value);
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, '\u0095', 164)).SetContentId(value);
       }
       catch (ConnectionException ex)
       {
@@ -373,14 +373,14 @@ namespace QuadeRix
 
     public string GetCertRequestIssuerName(int index)
     {
-      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, '.', 31)).IssuerName() as string;
+      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, '.', 31)).IssuerName() as string;
     }
 
     public void SetCertRequestIssuerName(int index, string value)
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, '̫', 794)).SetIssuerName(value);
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, '̫', 794)).SetIssuerName(value);
       }
       catch (ConnectionException ex)
       {
@@ -390,14 +390,14 @@ namespace QuadeRix
 
     public string GetCertRequestSerialNumber(int index)
     {
-      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, '΄', 949)).GetOsMajorVersion() as string;
+      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, '΄', 949)).GetOsMajorVersion() as string;
     }
 
     public void SetCertRequestSerialNumber(int index, string value)
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'O', 126)).SetSerialNumber(value);
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'O', 126)).SetSerialNumber(value);
       }
       catch (ConnectionException ex)
       {
@@ -410,7 +410,7 @@ namespace QuadeRix
     /// </summary>
     public byte[] GetCertRequestStoreData(int index)
     {
-      return (byte[])((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, '\u0379', 840)).StoreData();
+      return (byte[])((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, '\u0379', 840)).StoreData();
     }
 
     /// <summary>
@@ -420,7 +420,7 @@ namespace QuadeRix
     {
       try
       {
-        return CodecHelper.GetString(((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'Ƅ', 437)).StoreData(), ((SessionBase)holder.Target).GetSigningCertificate());
+        return CodecHelper.GetString(((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'Ƅ', 437)).StoreData(), ((SessionBase)holder.Target).GetSigningCertificate());
       }
       catch (ConnectionException ex)
       {
@@ -435,7 +435,7 @@ namespace QuadeRix
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'Ř', 361)).SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 683, 'ʦ') : null);
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'Ř', 361)).SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 683, 'ʦ') : null);
       }
       catch (ConnectionException ex)
       {
@@ -451,7 +451,7 @@ namespace QuadeRix
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'ǵ', 452)).SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'ǵ', 452)).SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
       }
       catch (ConnectionException ex)
       {
@@ -466,7 +466,7 @@ namespace QuadeRix
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'ͤ', 853)).SetStoreData(EncodingHelper.EncodeDefault(value));
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'ͤ', 853)).SetStoreData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException ex)
       {
@@ -476,14 +476,14 @@ namespace QuadeRix
 
     public string GetCertRequestIssuerLabel(int index)
     {
-      return (string)((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, '\u001D', 44)).IssuerLabel();
+      return (string)((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, '\u001D', 44)).IssuerLabel();
     }
 
     public void SetCertRequestIssuerLabel(int index, string value)
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, '\u0090', 161)).SetIssuerLabel(value);
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, '\u0090', 161)).SetIssuerLabel(value);
       }
       catch (ConnectionException ex)
       {
@@ -493,14 +493,14 @@ namespace QuadeRix
 
     public int GetCertRequestStoreType(int index)
     {
-      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, '˷', 710)).StoreType();
+      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, '˷', 710)).StoreType();
     }
 
     public void SetCertRequestStoreType(int index, int value)
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'Α', 928)).SetStoreType(value);
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'Α', 928)).SetStoreType(value);
       }
       catch (ConnectionException ex)
       {
@@ -510,14 +510,14 @@ namespace QuadeRix
 
     public string GetCertRequestThumbprintFilter(int index)
     {
-      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, '̫', 794)).ThumbprintFilter() as string;
+      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, '̫', 794)).ThumbprintFilter() as string;
     }
 
     public void SetCertRequestThumbprintFilter(int index, string value)
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'Ŕ', 357)).SetThumbprintFilter(value);
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'Ŕ', 357)).SetThumbprintFilter(value);
       }
       catch (ConnectionException ex)
       {
@@ -527,14 +527,14 @@ namespace QuadeRix
 
     public int GetCertRequestUsage(int index)
     {
-      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'Q', 96)).Usage();
+      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'Q', 96)).Usage();
     }
 
     public void SetCertRequestUsage(int index, int value)
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'Ƒ', 416)).SetUsage(value);
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'Ƒ', 416)).SetUsage(value);
       }
       catch (ConnectionException ex)
       {
@@ -544,14 +544,14 @@ namespace QuadeRix
 
     public string GetCertRequestRejectionReason(int index)
     {
-      return (string)((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'd', 85)).ReasonForRejection();
+      return (string)((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'd', 85)).ReasonForRejection();
     }
 
     public void SetCertRequestRejectionReason(int index, string value)
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'Ʒ', 390)).SetReasonForRejection(value);
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'Ʒ', 390)).SetReasonForRejection(value);
       }
       catch (ConnectionException ex)
       {
@@ -561,14 +561,14 @@ namespace QuadeRix
 
     public string GetCertRequestRespondByDate(int index)
     {
-      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'ɨ', 601)).RespondByDate() as string;
+      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'ɨ', 601)).RespondByDate() as string;
     }
 
     public void SetCertRequestRespondByDate(int index, string value)
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'Ÿ', 329)).SetRespondByDate(value);
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'Ÿ', 329)).SetRespondByDate(value);
       }
       catch (ConnectionException ex)
       {
@@ -578,14 +578,14 @@ namespace QuadeRix
 
     public string GetCertRequestResponseUrl(int index)
     {
-      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, '\u009D', 172)).ResponseUrl();
+      return ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, '\u009D', 172)).ResponseUrl();
     }
 
     public void SetCertRequestResponseUrl(int index, string value)
     {
       try
       {
-        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.UB(), index, 'ͥ', 852)).SetResponseUrl(value);
+        ((CertificateRequest)ListItemGetter.x<ArrayList>(holder.Target.GetCemCertificates(), index, 'ͥ', 852)).SetResponseUrl(value);
       }
       catch (ConnectionException ex)
       {
@@ -600,7 +600,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.S(new CertificateRecord());
+        holder.Target.SetCertificate(new CertificateRecord());
       }
       catch (ConnectionException ex)
       {
@@ -616,7 +616,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.S(new CertificateRecord(encoded));
+        holder.Target.SetCertificate(new CertificateRecord(encoded));
       }
       catch (ConnectionException ex)
       {
@@ -632,7 +632,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.S(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 98, 'o') : null));
+        holder.Target.SetCertificate(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 98, 'o') : null));
       }
       catch (ConnectionException ex)
       {
@@ -650,7 +650,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.S(new CertificateRecord(storeType, store, password, subject));
+        holder.Target.SetCertificate(new CertificateRecord(storeType, store, password, subject));
       }
       catch (ConnectionException ex)
       {
@@ -662,7 +662,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.S(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 918, 'Λ') : null));
+        holder.Target.SetCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 918, 'Λ') : null));
       }
       catch (ConnectionException ex)
       {
@@ -674,7 +674,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.S(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 57, '4') : null, password, subject));
+        holder.Target.SetCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 57, '4') : null, password, subject));
       }
       catch (ConnectionException ex)
       {
@@ -686,7 +686,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.S(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 115, '~') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 1017, 'ϴ') : null));
+        holder.Target.SetCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 115, '~') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 1017, 'ϴ') : null));
       }
       catch (ConnectionException ex)
       {
@@ -1248,7 +1248,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xv(new FirewallSettings());
+        holder.Target.SetFirewall(new FirewallSettings());
       }
       catch (ConnectionException ex)
       {
@@ -1258,14 +1258,14 @@ namespace QuadeRix
 
     public bool GetFirewallAutoDetect()
     {
-      return holder.Target.Uz().GetFrameworkLabel();
+      return holder.Target.GetFirewall().GetFrameworkLabel();
     }
 
     public void SetFirewallAutoDetect(bool value)
     {
       try
       {
-        holder.Target.Uz().SetAutoDetect(value);
+        holder.Target.GetFirewall().SetAutoDetect(value);
       }
       catch (ConnectionException ex)
       {
@@ -1275,7 +1275,7 @@ namespace QuadeRix
 
     public int GetFirewallType()
     {
-      return holder.Target.Uz().GetFirewallType();
+      return holder.Target.GetFirewall().GetFirewallType();
     }
 
     /// <summary>
@@ -1306,7 +1306,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.Uz().SetFirewallType(value);
+        holder.Target.GetFirewall().SetFirewallType(value);
       }
       catch (ConnectionException ex)
       {
@@ -1363,14 +1363,14 @@ namespace QuadeRix
 
     public string GetFirewallHost()
     {
-      return holder.Target.Uz().GetHost();
+      return holder.Target.GetFirewall().GetHost();
     }
 
     public void SetFirewallHost(string value)
     {
       try
       {
-        holder.Target.Uz().SetHost(value);
+        holder.Target.GetFirewall().SetHost(value);
       }
       catch (ConnectionException ex)
       {
@@ -1380,14 +1380,14 @@ namespace QuadeRix
 
     public string GetFirewallPassword()
     {
-      return holder.Target.Uz().GetPassword();
+      return holder.Target.GetFirewall().GetPassword();
     }
 
     public void SetFirewallPassword(string value)
     {
       try
       {
-        holder.Target.Uz().SetPassword(value);
+        holder.Target.GetFirewall().SetPassword(value);
       }
       catch (ConnectionException ex)
       {
@@ -1397,14 +1397,14 @@ namespace QuadeRix
 
     public int GetFirewallPort()
     {
-      return holder.Target.Uz().GetPort();
+      return holder.Target.GetFirewall().GetPort();
     }
 
     public void SetFirewallPort(int value)
     {
       try
       {
-        holder.Target.Uz().SetPort(value);
+        holder.Target.GetFirewall().SetPort(value);
       }
       catch (ConnectionException ex)
       {
@@ -1414,14 +1414,14 @@ namespace QuadeRix
 
     public string GetFirewallUser()
     {
-      return holder.Target.Uz().GetUser();
+      return holder.Target.GetFirewall().GetUser();
     }
 
     public void SetFirewallUser(string value)
     {
       try
       {
-        holder.Target.Uz().SetUser(value);
+        holder.Target.GetFirewall().SetUser(value);
       }
       catch (ConnectionException ex)
       {
@@ -1431,7 +1431,7 @@ namespace QuadeRix
 
     public string GetLocalName()
     {
-      return (string)holder.Target.UU();
+      return (string)holder.Target.GetIncomingDirectory();
     }
 
     /// <summary>
@@ -1441,7 +1441,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xK(value);
+        holder.Target.SetIncomingDirectory(value);
       }
       catch (ConnectionException ex)
       {
@@ -1500,7 +1500,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xY(new MdnReport());
+        holder.Target.SetReceipt(new MdnReport());
       }
       catch (ConnectionException ex)
       {
@@ -1516,7 +1516,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xY(new MdnReport(headers, content != null ? (byte[])SinkBase.CloneObject<Array>(content, 887, 'ͺ') : null));
+        holder.Target.SetReceipt(new MdnReport(headers, content != null ? (byte[])SinkBase.CloneObject<Array>(content, 887, 'ͺ') : null));
       }
       catch (ConnectionException ex)
       {
@@ -1526,52 +1526,52 @@ namespace QuadeRix
 
     public byte[] GetMdnReportBytes()
     {
-      return (byte[])holder.Target.Un().GetBytes();
+      return (byte[])holder.Target.GetReceipt().GetBytes();
     }
 
     public string GetMdnReportContent()
     {
-      return (string)holder.Target.Un().GetContent();
+      return (string)holder.Target.GetReceipt().GetContent();
     }
 
     public string GetMdnReportNotification()
     {
-      return holder.Target.Un().GetNotification() as string;
+      return holder.Target.GetReceipt().GetNotification() as string;
     }
 
     public string GetMdnReportTextBody()
     {
-      return holder.Target.Un().GetTextBody();
+      return holder.Target.GetReceipt().GetTextBody();
     }
 
     public string GetMdnReportReceivedMic()
     {
-      return holder.Target.Un().GetReceivedMic() as string;
+      return holder.Target.GetReceipt().GetReceivedMic() as string;
     }
 
     public string GetMdnReportProtocol()
     {
-      return holder.Target.Un().GetProtocol() as string;
+      return holder.Target.GetReceipt().GetProtocol() as string;
     }
 
     public string GetResultText1()
     {
-      return holder.Target.Ua() as string;
+      return holder.Target.GetMessageId() as string;
     }
 
     public string GetResultText2()
     {
-      return holder.Target.Us();
+      return holder.Target.GetReceiptDeliveryOption();
     }
 
     public string GetResultText3()
     {
-      return (string)holder.Target.Uo();
+      return (string)holder.Target.GetReceivedMic();
     }
 
     public byte[] GetRawData()
     {
-      return (byte[])holder.Target.UH();
+      return (byte[])holder.Target.GetRequestData();
     }
 
     /// <summary>
@@ -1582,7 +1582,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xl(value);
+        holder.Target.SetRequestData(value);
       }
       catch (ConnectionException ex)
       {
@@ -1597,7 +1597,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xl(EncodingHelper.SliceBytes(value, offset, length));
+        holder.Target.SetRequestData(EncodingHelper.SliceBytes(value, offset, length));
       }
       catch (ConnectionException ex)
       {
@@ -1612,7 +1612,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xl(EncodingHelper.EncodeDefault(value));
+        holder.Target.SetRequestData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException ex)
       {
@@ -1626,12 +1626,12 @@ namespace QuadeRix
     /// </summary>
     public void RemoveFieldAt(int index)
     {
-      BusException.RemoveItemAt<ArrayList>(holder.Target.Uk(), index, '˄', 'ʂ');
+      BusException.RemoveItemAt<ArrayList>(holder.Target.GetRequestHeaders(), index, '˄', 'ʂ');
     }
 
     public void ClearFields()
     {
-      ListClearer.ClearList<ArrayList>(holder.Target.Uk(), 'Ë', '\u0098');
+      ListClearer.ClearList<ArrayList>(holder.Target.GetRequestHeaders(), 'Ë', '\u0098');
     }
 
     /// <summary>
@@ -1639,31 +1639,31 @@ namespace QuadeRix
     /// </summary>
     public void AddField()
     {
-      SessionHandler.CollectState<ArrayList, object>(holder.Target.Uk(), new TextAccumulator2(), 831, 858);
+      SessionHandler.CollectState<ArrayList, object>(holder.Target.GetRequestHeaders(), new TextAccumulator2(), 831, 858);
     }
 
     public void AddField(string name, string value)
     {
-      SessionHandler.CollectState<ArrayList, object>(holder.Target.Uk(), new TextAccumulator2(name, value), 270, 363);
+      SessionHandler.CollectState<ArrayList, object>(holder.Target.GetRequestHeaders(), new TextAccumulator2(name, value), 270, 363);
     }
 
     public int GetFieldCount()
     {
-      return Pop3Connection.CountItems<ArrayList>(holder.Target.Uk(), 234, '¦');
+      return Pop3Connection.CountItems<ArrayList>(holder.Target.GetRequestHeaders(), 234, '¦');
     }
 
     public string GetFieldName(int index)
     {
       // The name is read through GetFrameworkLabel and written through SetText; the value lives in
       // the buffer.
-      return ((TextAccumulator2)ListItemGetter.x<ArrayList>(holder.Target.Uk(), index, 'Ȧ', 535)).GetFrameworkLabel();
+      return ((TextAccumulator2)ListItemGetter.x<ArrayList>(holder.Target.GetRequestHeaders(), index, 'Ȧ', 535)).GetFrameworkLabel();
     }
 
     public void SetFieldName(int index, string value)
     {
       try
       {
-        ((TextAccumulator2)ListItemGetter.x<ArrayList>(holder.Target.Uk(), index, '\u009D', 172)).SetText(value);
+        ((TextAccumulator2)ListItemGetter.x<ArrayList>(holder.Target.GetRequestHeaders(), index, '\u009D', 172)).SetText(value);
       }
       catch (ConnectionException ex)
       {
@@ -1673,14 +1673,14 @@ namespace QuadeRix
 
     public string GetFieldValue(int index)
     {
-      return ((TextAccumulator2)ListItemGetter.x<ArrayList>(holder.Target.Uk(), index, 'Î', 255)).GetBuffer() as string;
+      return ((TextAccumulator2)ListItemGetter.x<ArrayList>(holder.Target.GetRequestHeaders(), index, 'Î', 255)).GetBuffer() as string;
     }
 
     public void SetFieldValue(int index, string value)
     {
       try
       {
-        ((TextAccumulator2)ListItemGetter.x<ArrayList>(holder.Target.Uk(), index, '̑', 800)).SetBuffer(value);
+        ((TextAccumulator2)ListItemGetter.x<ArrayList>(holder.Target.GetRequestHeaders(), index, '̑', 800)).SetBuffer(value);
       }
       catch (ConnectionException ex)
       {
@@ -1690,7 +1690,7 @@ namespace QuadeRix
 
     public string GetSettingA()
     {
-      return holder.Target.UI();
+      return holder.Target.GetRequestHeadersText();
     }
 
     /// <summary>
@@ -1700,7 +1700,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xS(value);
+        holder.Target.SetRequestHeadersText(value);
       }
       catch (ConnectionException ex)
       {
@@ -1710,7 +1710,7 @@ namespace QuadeRix
 
     public string GetSettingB()
     {
-      return holder.Target.fV();
+      return holder.Target.GetRestartDirectory();
     }
 
     /// <summary>
@@ -1720,7 +1720,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xc(value);
+        holder.Target.SetRestartDirectory(value);
       }
       catch (ConnectionException ex)
       {
@@ -1737,7 +1737,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.v(new CertificateRecord());
+        holder.Target.SetRolloverCertificate(new CertificateRecord());
       }
       catch (ConnectionException ex)
       {
@@ -1749,7 +1749,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.v(new CertificateRecord(encoded));
+        holder.Target.SetRolloverCertificate(new CertificateRecord(encoded));
       }
       catch (ConnectionException ex)
       {
@@ -1761,7 +1761,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.v(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 73, 'D') : null));
+        holder.Target.SetRolloverCertificate(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 73, 'D') : null));
       }
       catch (ConnectionException ex)
       {
@@ -1773,7 +1773,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.v(new CertificateRecord(storeType, store, password, subject));
+        holder.Target.SetRolloverCertificate(new CertificateRecord(storeType, store, password, subject));
       }
       catch (ConnectionException ex)
       {
@@ -1785,7 +1785,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.v(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 219, 'Ö') : null));
+        holder.Target.SetRolloverCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 219, 'Ö') : null));
       }
       catch (ConnectionException ex)
       {
@@ -1797,7 +1797,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.v(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 556, 'ȡ') : null, password, subject));
+        holder.Target.SetRolloverCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 556, 'ȡ') : null, password, subject));
       }
       catch (ConnectionException ex)
       {
@@ -1809,7 +1809,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.v(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 693, 'ʸ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 654, 'ʃ') : null));
+        holder.Target.SetRolloverCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 693, 'ʸ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 654, 'ʃ') : null));
       }
       catch (ConnectionException ex)
       {
@@ -2173,14 +2173,14 @@ namespace QuadeRix
 
     public int GetStatusCode()
     {
-      return holder.Target.Ur();
+      return holder.Target.GetProcessingFlags();
     }
 
     public void ResetCert3()
     {
       try
       {
-        holder.Target.xB(new CertificateRecord());
+        holder.Target.SetSignerCert(new CertificateRecord());
       }
       catch (ConnectionException ex)
       {
@@ -2192,7 +2192,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xB(new CertificateRecord(encoded));
+        holder.Target.SetSignerCert(new CertificateRecord(encoded));
       }
       catch (ConnectionException ex)
       {
@@ -2204,7 +2204,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xB(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 690, 'ʿ') : null));
+        holder.Target.SetSignerCert(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 690, 'ʿ') : null));
       }
       catch (ConnectionException ex)
       {
@@ -2216,7 +2216,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xB(new CertificateRecord(storeType, store, password, subject));
+        holder.Target.SetSignerCert(new CertificateRecord(storeType, store, password, subject));
       }
       catch (ConnectionException ex)
       {
@@ -2228,7 +2228,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xB(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 837, '͈') : null));
+        holder.Target.SetSignerCert(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 837, '͈') : null));
       }
       catch (ConnectionException ex)
       {
@@ -2240,7 +2240,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xB(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 361, 'Ť') : null, password, subject));
+        holder.Target.SetSignerCert(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 361, 'Ť') : null, password, subject));
       }
       catch (ConnectionException ex)
       {
@@ -2252,7 +2252,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xB(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 910, '\u0383') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 801, '̬') : null));
+        holder.Target.SetSignerCert(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 910, '\u0383') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 801, '̬') : null));
       }
       catch (ConnectionException ex)
       {
@@ -2262,19 +2262,19 @@ namespace QuadeRix
 
     public string GetCert3ValidFrom()
     {
-      return holder.Target.Uc().GetValidFromText();
+      return holder.Target.GetSignerCert().GetValidFromText();
     }
 
     public byte[] GetCert3Encoded()
     {
-      return (byte[])holder.Target.Uc().GetExportData();
+      return (byte[])holder.Target.GetSignerCert().GetExportData();
     }
 
     public void SetCert3Encoded(byte[] value)
     {
       try
       {
-        holder.Target.Uc().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 299, 'Ħ') : null);
+        holder.Target.GetSignerCert().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 299, 'Ħ') : null);
       }
       catch (ConnectionException ex)
       {
@@ -2286,7 +2286,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.Uc().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+        holder.Target.GetSignerCert().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
       }
       catch (ConnectionException ex)
       {
@@ -2298,7 +2298,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.Uc().LoadFromData(EncodingHelper.EncodeDefault(value));
+        holder.Target.GetSignerCert().LoadFromData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException ex)
       {
@@ -2308,19 +2308,19 @@ namespace QuadeRix
 
     public string GetCert3ValidTo()
     {
-      return holder.Target.Uc().GetValidToText();
+      return holder.Target.GetSignerCert().GetValidToText();
     }
 
     public string GetCert3EnhancedKeyUsage()
     {
-      return holder.Target.Uc().GetEnhancedKeyUsage();
+      return holder.Target.GetSignerCert().GetEnhancedKeyUsage();
     }
 
     public void SetCert3EnhancedKeyUsage(string value)
     {
       try
       {
-        holder.Target.Uc().SetEnhancedKeyUsage(value);
+        holder.Target.GetSignerCert().SetEnhancedKeyUsage(value);
       }
       catch (ConnectionException ex)
       {
@@ -2330,44 +2330,44 @@ namespace QuadeRix
 
     public string GetCert3SshPublicKey()
     {
-      return holder.Target.Uc().GetSshPublicKey();
+      return holder.Target.GetSignerCert().GetSshPublicKey();
     }
 
     public string GetCert3SerialNumber()
     {
-      return holder.Target.Uc().GetSerialNumber();
+      return holder.Target.GetSignerCert().GetSerialNumber();
     }
 
     public string GetCert3TextData()
     {
-      return holder.Target.Uc().GetTextData();
+      return holder.Target.GetSignerCert().GetTextData();
     }
 
     public bool Cert3HasPrivateKey()
     {
-      return holder.Target.Uc().HasPrivateKey();
+      return holder.Target.GetSignerCert().HasPrivateKey();
     }
 
     public string GetCert3KeyContainer()
     {
-      return holder.Target.Uc().GetKeyContainer();
+      return holder.Target.GetSignerCert().GetKeyContainer();
     }
 
     public string GetCert3CharData()
     {
-      return holder.Target.Uc().GetCharData();
+      return holder.Target.GetSignerCert().GetCharData();
     }
 
     public string GetCert3KeyAlgorithm()
     {
-      return holder.Target.Uc().GetKeyAlgorithmName();
+      return holder.Target.GetSignerCert().GetKeyAlgorithmName();
     }
 
     public void SetCert3KeyAlgorithm(string value)
     {
       try
       {
-        holder.Target.Uc().SetKeyAlgorithm(value);
+        holder.Target.GetSignerCert().SetKeyAlgorithm(value);
       }
       catch (ConnectionException ex)
       {
@@ -2377,29 +2377,29 @@ namespace QuadeRix
 
     public int GetCert3Version()
     {
-      return holder.Target.Uc().GetVersion();
+      return holder.Target.GetSignerCert().GetVersion();
     }
 
     public string GetCert3FriendlyName()
     {
-      return holder.Target.Uc().GetFriendlyName();
+      return holder.Target.GetSignerCert().GetFriendlyName();
     }
 
     public string GetCert3SubjectSummary()
     {
-      return holder.Target.Uc().GetSubjectSummary();
+      return holder.Target.GetSignerCert().GetSubjectSummary();
     }
 
     public byte[] GetCert3StoreBytes()
     {
-      return (byte[])holder.Target.Uc().GetStoreBytes();
+      return (byte[])holder.Target.GetSignerCert().GetStoreBytes();
     }
 
     public void SetCert3StoreBytes(byte[] value)
     {
       try
       {
-        holder.Target.Uc().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 270, 'ă') : null);
+        holder.Target.GetSignerCert().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 270, 'ă') : null);
       }
       catch (ConnectionException ex)
       {
@@ -2411,7 +2411,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.Uc().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+        holder.Target.GetSignerCert().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
       }
       catch (ConnectionException ex)
       {
@@ -2423,7 +2423,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.Uc().SetStoreData(EncodingHelper.EncodeDefault(value));
+        holder.Target.GetSignerCert().SetStoreData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException ex)
       {
@@ -2433,14 +2433,14 @@ namespace QuadeRix
 
     public string GetCert3StorePath()
     {
-      return holder.Target.Uc().GetDotNetLabelText();
+      return holder.Target.GetSignerCert().GetDotNetLabelText();
     }
 
     public void SetCert3StorePath(string value)
     {
       try
       {
-        holder.Target.Uc().SetStorePath(value);
+        holder.Target.GetSignerCert().SetStorePath(value);
       }
       catch (ConnectionException ex)
       {
@@ -2450,7 +2450,7 @@ namespace QuadeRix
 
     public int GetCert3StoreType()
     {
-      return holder.Target.Uc().GetStoreType();
+      return holder.Target.GetSignerCert().GetStoreType();
     }
 
     /// <summary>
@@ -2494,7 +2494,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.Uc().SetStoreType(value);
+        holder.Target.GetSignerCert().SetStoreType(value);
       }
       catch (ConnectionException ex)
       {
@@ -2544,14 +2544,14 @@ namespace QuadeRix
 
     public string GetCert3Subject()
     {
-      return holder.Target.Uc().GetSubjectName();
+      return holder.Target.GetSignerCert().GetSubjectName();
     }
 
     public void SetCert3Subject(string value)
     {
       try
       {
-        holder.Target.Uc().LoadBySubject(value);
+        holder.Target.GetSignerCert().LoadBySubject(value);
       }
       catch (ConnectionException ex)
       {
@@ -2561,29 +2561,29 @@ namespace QuadeRix
 
     public string GetCert3SubjectAltNames()
     {
-      return holder.Target.Uc().GetSubjectAltNameText();
+      return holder.Target.GetSignerCert().GetSubjectAltNameText();
     }
 
     public string GetCert3Thumbprint()
     {
-      return holder.Target.Uc().GetThumbprintText();
+      return holder.Target.GetSignerCert().GetThumbprintText();
     }
 
     public string GetCert3Issuer()
     {
-      return holder.Target.Uc().GetIssuerText();
+      return holder.Target.GetSignerCert().GetIssuerText();
     }
 
     public string GetCert3Usage()
     {
-      return holder.Target.Uc().GetKeyUsageText();
+      return holder.Target.GetSignerCert().GetKeyUsageText();
     }
 
     public void SetCert3Usage(string value)
     {
       try
       {
-        holder.Target.Uc().SetKeyUsageText(value);
+        holder.Target.GetSignerCert().SetKeyUsageText(value);
       }
       catch (ConnectionException ex)
       {
@@ -2593,14 +2593,14 @@ namespace QuadeRix
 
     public int GetCert3UsageFlags()
     {
-      return holder.Target.Uc().GetKeyUsageFlags();
+      return holder.Target.GetSignerCert().GetKeyUsageFlags();
     }
 
     public void SetCert3UsageFlags(int value)
     {
       try
       {
-        holder.Target.Uc().SetKeyUsageFlags(value);
+        holder.Target.GetSignerCert().SetKeyUsageFlags(value);
       }
       catch (ConnectionException ex)
       {
@@ -2610,14 +2610,14 @@ namespace QuadeRix
 
     public string GetCert3PrivateKeyName()
     {
-      return holder.Target.Uc().GetPrivateKeyName();
+      return holder.Target.GetSignerCert().GetPrivateKeyName();
     }
 
     public void ResetCert4()
     {
       try
       {
-        holder.Target.xR(new CertificateRecord());
+        holder.Target.SetSslAcceptServerCert(new CertificateRecord());
       }
       catch (ConnectionException ex)
       {
@@ -2629,7 +2629,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xR(new CertificateRecord(encoded));
+        holder.Target.SetSslAcceptServerCert(new CertificateRecord(encoded));
       }
       catch (ConnectionException ex)
       {
@@ -2641,7 +2641,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xR(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 601, 'ɔ') : null));
+        holder.Target.SetSslAcceptServerCert(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 601, 'ɔ') : null));
       }
       catch (ConnectionException ex)
       {
@@ -2653,7 +2653,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xR(new CertificateRecord(storeType, store, password, subject));
+        holder.Target.SetSslAcceptServerCert(new CertificateRecord(storeType, store, password, subject));
       }
       catch (ConnectionException ex)
       {
@@ -2665,7 +2665,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xR(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 293, 'Ĩ') : null));
+        holder.Target.SetSslAcceptServerCert(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 293, 'Ĩ') : null));
       }
       catch (ConnectionException ex)
       {
@@ -2677,7 +2677,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xR(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 491, 'Ǧ') : null, password, subject));
+        holder.Target.SetSslAcceptServerCert(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 491, 'Ǧ') : null, password, subject));
       }
       catch (ConnectionException ex)
       {
@@ -2689,7 +2689,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xR(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 392, 'ƅ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 512, 'ȍ') : null));
+        holder.Target.SetSslAcceptServerCert(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 392, 'ƅ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 512, 'ȍ') : null));
       }
       catch (ConnectionException ex)
       {
@@ -2699,19 +2699,19 @@ namespace QuadeRix
 
     public string GetCert4ValidFrom()
     {
-      return holder.Target.fn().GetValidFromText();
+      return holder.Target.GetSslAcceptServerCert().GetValidFromText();
     }
 
     public byte[] GetCert4Encoded()
     {
-      return (byte[])holder.Target.fn().GetExportData();
+      return (byte[])holder.Target.GetSslAcceptServerCert().GetExportData();
     }
 
     public void SetCert4Encoded(byte[] value)
     {
       try
       {
-        holder.Target.fn().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 538, 'ȗ') : null);
+        holder.Target.GetSslAcceptServerCert().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 538, 'ȗ') : null);
       }
       catch (ConnectionException ex)
       {
@@ -2723,7 +2723,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.fn().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+        holder.Target.GetSslAcceptServerCert().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
       }
       catch (ConnectionException ex)
       {
@@ -2735,7 +2735,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.fn().LoadFromData(EncodingHelper.EncodeDefault(value));
+        holder.Target.GetSslAcceptServerCert().LoadFromData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException ex)
       {
@@ -2745,19 +2745,19 @@ namespace QuadeRix
 
     public string GetCert4ValidTo()
     {
-      return holder.Target.fn().GetValidToText();
+      return holder.Target.GetSslAcceptServerCert().GetValidToText();
     }
 
     public string GetCert4EnhancedKeyUsage()
     {
-      return holder.Target.fn().GetEnhancedKeyUsage();
+      return holder.Target.GetSslAcceptServerCert().GetEnhancedKeyUsage();
     }
 
     public void SetCert4EnhancedKeyUsage(string value)
     {
       try
       {
-        holder.Target.fn().SetEnhancedKeyUsage(value);
+        holder.Target.GetSslAcceptServerCert().SetEnhancedKeyUsage(value);
       }
       catch (ConnectionException ex)
       {
@@ -2767,44 +2767,44 @@ namespace QuadeRix
 
     public string GetCert4SshPublicKey()
     {
-      return holder.Target.fn().GetSshPublicKey();
+      return holder.Target.GetSslAcceptServerCert().GetSshPublicKey();
     }
 
     public string GetCert4SerialNumber()
     {
-      return holder.Target.fn().GetSerialNumber();
+      return holder.Target.GetSslAcceptServerCert().GetSerialNumber();
     }
 
     public string GetCert4TextData()
     {
-      return holder.Target.fn().GetTextData();
+      return holder.Target.GetSslAcceptServerCert().GetTextData();
     }
 
     public bool Cert4HasPrivateKey()
     {
-      return holder.Target.fn().HasPrivateKey();
+      return holder.Target.GetSslAcceptServerCert().HasPrivateKey();
     }
 
     public string GetCert4KeyContainer()
     {
-      return holder.Target.fn().GetKeyContainer();
+      return holder.Target.GetSslAcceptServerCert().GetKeyContainer();
     }
 
     public string GetCert4CharData()
     {
-      return holder.Target.fn().GetCharData();
+      return holder.Target.GetSslAcceptServerCert().GetCharData();
     }
 
     public string GetCert4KeyAlgorithm()
     {
-      return holder.Target.fn().GetKeyAlgorithmName();
+      return holder.Target.GetSslAcceptServerCert().GetKeyAlgorithmName();
     }
 
     public void SetCert4KeyAlgorithm(string value)
     {
       try
       {
-        holder.Target.fn().SetKeyAlgorithm(value);
+        holder.Target.GetSslAcceptServerCert().SetKeyAlgorithm(value);
       }
       catch (ConnectionException ex)
       {
@@ -2814,29 +2814,29 @@ namespace QuadeRix
 
     public int GetCert4Version()
     {
-      return holder.Target.fn().GetVersion();
+      return holder.Target.GetSslAcceptServerCert().GetVersion();
     }
 
     public string GetCert4FriendlyName()
     {
-      return holder.Target.fn().GetFriendlyName();
+      return holder.Target.GetSslAcceptServerCert().GetFriendlyName();
     }
 
     public string GetCert4SubjectSummary()
     {
-      return holder.Target.fn().GetSubjectSummary();
+      return holder.Target.GetSslAcceptServerCert().GetSubjectSummary();
     }
 
     public byte[] GetCert4StoreBytes()
     {
-      return (byte[])holder.Target.fn().GetStoreBytes();
+      return (byte[])holder.Target.GetSslAcceptServerCert().GetStoreBytes();
     }
 
     public void SetCert4StoreBytes(byte[] value)
     {
       try
       {
-        holder.Target.fn().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 717, 'ˀ') : null);
+        holder.Target.GetSslAcceptServerCert().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 717, 'ˀ') : null);
       }
       catch (ConnectionException ex)
       {
@@ -2848,7 +2848,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.fn().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+        holder.Target.GetSslAcceptServerCert().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
       }
       catch (ConnectionException ex)
       {
@@ -2860,7 +2860,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.fn().SetStoreData(EncodingHelper.EncodeDefault(value));
+        holder.Target.GetSslAcceptServerCert().SetStoreData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException ex)
       {
@@ -2870,14 +2870,14 @@ namespace QuadeRix
 
     public string GetCert4StorePath()
     {
-      return holder.Target.fn().GetDotNetLabelText();
+      return holder.Target.GetSslAcceptServerCert().GetDotNetLabelText();
     }
 
     public void SetCert4StorePath(string value)
     {
       try
       {
-        holder.Target.fn().SetStorePath(value);
+        holder.Target.GetSslAcceptServerCert().SetStorePath(value);
       }
       catch (ConnectionException ex)
       {
@@ -2887,7 +2887,7 @@ namespace QuadeRix
 
     public int GetCert4StoreType()
     {
-      return holder.Target.fn().GetStoreType();
+      return holder.Target.GetSslAcceptServerCert().GetStoreType();
     }
 
     /// <summary>
@@ -2931,7 +2931,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.fn().SetStoreType(value);
+        holder.Target.GetSslAcceptServerCert().SetStoreType(value);
       }
       catch (ConnectionException ex)
       {
@@ -2981,14 +2981,14 @@ namespace QuadeRix
 
     public string GetCert4Subject()
     {
-      return holder.Target.fn().GetSubjectName();
+      return holder.Target.GetSslAcceptServerCert().GetSubjectName();
     }
 
     public void SetCert4Subject(string value)
     {
       try
       {
-        holder.Target.fn().LoadBySubject(value);
+        holder.Target.GetSslAcceptServerCert().LoadBySubject(value);
       }
       catch (ConnectionException ex)
       {
@@ -2998,29 +2998,29 @@ namespace QuadeRix
 
     public string GetCert4SubjectAltNames()
     {
-      return holder.Target.fn().GetSubjectAltNameText();
+      return holder.Target.GetSslAcceptServerCert().GetSubjectAltNameText();
     }
 
     public string GetCert4Thumbprint()
     {
-      return holder.Target.fn().GetThumbprintText();
+      return holder.Target.GetSslAcceptServerCert().GetThumbprintText();
     }
 
     public string GetCert4Issuer()
     {
-      return holder.Target.fn().GetIssuerText();
+      return holder.Target.GetSslAcceptServerCert().GetIssuerText();
     }
 
     public string GetCert4Usage()
     {
-      return holder.Target.fn().GetKeyUsageText();
+      return holder.Target.GetSslAcceptServerCert().GetKeyUsageText();
     }
 
     public void SetCert4Usage(string value)
     {
       try
       {
-        holder.Target.fn().SetKeyUsageText(value);
+        holder.Target.GetSslAcceptServerCert().SetKeyUsageText(value);
       }
       catch (ConnectionException ex)
       {
@@ -3030,14 +3030,14 @@ namespace QuadeRix
 
     public int GetCert4UsageFlags()
     {
-      return holder.Target.fn().GetKeyUsageFlags();
+      return holder.Target.GetSslAcceptServerCert().GetKeyUsageFlags();
     }
 
     public void SetCert4UsageFlags(int value)
     {
       try
       {
-        holder.Target.fn().SetKeyUsageFlags(value);
+        holder.Target.GetSslAcceptServerCert().SetKeyUsageFlags(value);
       }
       catch (ConnectionException ex)
       {
@@ -3047,14 +3047,14 @@ namespace QuadeRix
 
     public string GetCert4PrivateKeyName()
     {
-      return holder.Target.fn().GetPrivateKeyName();
+      return holder.Target.GetSslAcceptServerCert().GetPrivateKeyName();
     }
 
     public void ResetCert5()
     {
       try
       {
-        holder.Target.m(new CertificateRecord());
+        holder.Target.SetSslCert(new CertificateRecord());
       }
       catch (ConnectionException ex)
       {
@@ -3066,7 +3066,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.m(new CertificateRecord(encoded));
+        holder.Target.SetSslCert(new CertificateRecord(encoded));
       }
       catch (ConnectionException ex)
       {
@@ -3078,7 +3078,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.m(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 588, 'Ɂ') : null));
+        holder.Target.SetSslCert(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 588, 'Ɂ') : null));
       }
       catch (ConnectionException ex)
       {
@@ -3090,7 +3090,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.m(new CertificateRecord(storeType, store, password, subject));
+        holder.Target.SetSslCert(new CertificateRecord(storeType, store, password, subject));
       }
       catch (ConnectionException ex)
       {
@@ -3102,7 +3102,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.m(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 859, '͖') : null));
+        holder.Target.SetSslCert(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 859, '͖') : null));
       }
       catch (ConnectionException ex)
       {
@@ -3114,7 +3114,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.m(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 481, 'Ǭ') : null, password, subject));
+        holder.Target.SetSslCert(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 481, 'Ǭ') : null, password, subject));
       }
       catch (ConnectionException ex)
       {
@@ -3126,7 +3126,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.m(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 745, 'ˤ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 69, 'H') : null));
+        holder.Target.SetSslCert(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 745, 'ˤ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 69, 'H') : null));
       }
       catch (ConnectionException ex)
       {
@@ -3136,19 +3136,19 @@ namespace QuadeRix
 
     public string GetCert5ValidFrom()
     {
-      return holder.Target.H().GetValidFromText();
+      return holder.Target.GetSslCert().GetValidFromText();
     }
 
     public byte[] GetCert5Encoded()
     {
-      return (byte[])holder.Target.H().GetExportData();
+      return (byte[])holder.Target.GetSslCert().GetExportData();
     }
 
     public void SetCert5Encoded(byte[] value)
     {
       try
       {
-        holder.Target.H().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 146, '\u009F') : null);
+        holder.Target.GetSslCert().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 146, '\u009F') : null);
       }
       catch (ConnectionException ex)
       {
@@ -3160,7 +3160,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.H().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+        holder.Target.GetSslCert().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
       }
       catch (ConnectionException ex)
       {
@@ -3172,7 +3172,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.H().LoadFromData(EncodingHelper.EncodeDefault(value));
+        holder.Target.GetSslCert().LoadFromData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException ex)
       {
@@ -3182,19 +3182,19 @@ namespace QuadeRix
 
     public string GetCert5ValidTo()
     {
-      return holder.Target.H().GetValidToText();
+      return holder.Target.GetSslCert().GetValidToText();
     }
 
     public string GetCert5EnhancedKeyUsage()
     {
-      return holder.Target.H().GetEnhancedKeyUsage();
+      return holder.Target.GetSslCert().GetEnhancedKeyUsage();
     }
 
     public void SetCert5EnhancedKeyUsage(string value)
     {
       try
       {
-        holder.Target.H().SetEnhancedKeyUsage(value);
+        holder.Target.GetSslCert().SetEnhancedKeyUsage(value);
       }
       catch (ConnectionException ex)
       {
@@ -3204,44 +3204,44 @@ namespace QuadeRix
 
     public string GetCert5SshPublicKey()
     {
-      return holder.Target.H().GetSshPublicKey();
+      return holder.Target.GetSslCert().GetSshPublicKey();
     }
 
     public string GetCert5SerialNumber()
     {
-      return holder.Target.H().GetSerialNumber();
+      return holder.Target.GetSslCert().GetSerialNumber();
     }
 
     public string GetCert5TextData()
     {
-      return holder.Target.H().GetTextData();
+      return holder.Target.GetSslCert().GetTextData();
     }
 
     public bool Cert5HasPrivateKey()
     {
-      return holder.Target.H().HasPrivateKey();
+      return holder.Target.GetSslCert().HasPrivateKey();
     }
 
     public string GetCert5KeyContainer()
     {
-      return holder.Target.H().GetKeyContainer();
+      return holder.Target.GetSslCert().GetKeyContainer();
     }
 
     public string GetCert5CharData()
     {
-      return holder.Target.H().GetCharData();
+      return holder.Target.GetSslCert().GetCharData();
     }
 
     public string GetCert5KeyAlgorithm()
     {
-      return holder.Target.H().GetKeyAlgorithmName();
+      return holder.Target.GetSslCert().GetKeyAlgorithmName();
     }
 
     public void SetCert5KeyAlgorithm(string value)
     {
       try
       {
-        holder.Target.H().SetKeyAlgorithm(value);
+        holder.Target.GetSslCert().SetKeyAlgorithm(value);
       }
       catch (ConnectionException ex)
       {
@@ -3251,29 +3251,29 @@ namespace QuadeRix
 
     public int GetCert5Version()
     {
-      return holder.Target.H().GetVersion();
+      return holder.Target.GetSslCert().GetVersion();
     }
 
     public string GetCert5FriendlyName()
     {
-      return holder.Target.H().GetFriendlyName();
+      return holder.Target.GetSslCert().GetFriendlyName();
     }
 
     public string GetCert5SubjectSummary()
     {
-      return holder.Target.H().GetSubjectSummary();
+      return holder.Target.GetSslCert().GetSubjectSummary();
     }
 
     public byte[] GetCert5StoreBytes()
     {
-      return (byte[])holder.Target.H().GetStoreBytes();
+      return (byte[])holder.Target.GetSslCert().GetStoreBytes();
     }
 
     public void SetCert5StoreBytes(byte[] value)
     {
       try
       {
-        holder.Target.H().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 928, 'έ') : null);
+        holder.Target.GetSslCert().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 928, 'έ') : null);
       }
       catch (ConnectionException ex)
       {
@@ -3285,7 +3285,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.H().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+        holder.Target.GetSslCert().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
       }
       catch (ConnectionException ex)
       {
@@ -3297,7 +3297,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.H().SetStoreData(EncodingHelper.EncodeDefault(value));
+        holder.Target.GetSslCert().SetStoreData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException ex)
       {
@@ -3307,14 +3307,14 @@ namespace QuadeRix
 
     public string GetCert5StorePath()
     {
-      return holder.Target.H().GetDotNetLabelText();
+      return holder.Target.GetSslCert().GetDotNetLabelText();
     }
 
     public void SetCert5StorePath(string value)
     {
       try
       {
-        holder.Target.H().SetStorePath(value);
+        holder.Target.GetSslCert().SetStorePath(value);
       }
       catch (ConnectionException ex)
       {
@@ -3324,7 +3324,7 @@ namespace QuadeRix
 
     public int GetCert5StoreType()
     {
-      return holder.Target.H().GetStoreType();
+      return holder.Target.GetSslCert().GetStoreType();
     }
 
     /// <summary>
@@ -3368,7 +3368,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.H().SetStoreType(value);
+        holder.Target.GetSslCert().SetStoreType(value);
       }
       catch (ConnectionException ex)
       {
@@ -3418,14 +3418,14 @@ namespace QuadeRix
 
     public string GetCert5Subject()
     {
-      return holder.Target.H().GetSubjectName();
+      return holder.Target.GetSslCert().GetSubjectName();
     }
 
     public void SetCert5Subject(string value)
     {
       try
       {
-        holder.Target.H().LoadBySubject(value);
+        holder.Target.GetSslCert().LoadBySubject(value);
       }
       catch (ConnectionException ex)
       {
@@ -3435,29 +3435,29 @@ namespace QuadeRix
 
     public string GetCert5SubjectAltNames()
     {
-      return holder.Target.H().GetSubjectAltNameText();
+      return holder.Target.GetSslCert().GetSubjectAltNameText();
     }
 
     public string GetCert5Thumbprint()
     {
-      return holder.Target.H().GetThumbprintText();
+      return holder.Target.GetSslCert().GetThumbprintText();
     }
 
     public string GetCert5Issuer()
     {
-      return holder.Target.H().GetIssuerText();
+      return holder.Target.GetSslCert().GetIssuerText();
     }
 
     public string GetCert5Usage()
     {
-      return holder.Target.H().GetKeyUsageText();
+      return holder.Target.GetSslCert().GetKeyUsageText();
     }
 
     public void SetCert5Usage(string value)
     {
       try
       {
-        holder.Target.H().SetKeyUsageText(value);
+        holder.Target.GetSslCert().SetKeyUsageText(value);
       }
       catch (ConnectionException ex)
       {
@@ -3467,14 +3467,14 @@ namespace QuadeRix
 
     public int GetCert5UsageFlags()
     {
-      return holder.Target.H().GetKeyUsageFlags();
+      return holder.Target.GetSslCert().GetKeyUsageFlags();
     }
 
     public void SetCert5UsageFlags(int value)
     {
       try
       {
-        holder.Target.H().SetKeyUsageFlags(value);
+        holder.Target.GetSslCert().SetKeyUsageFlags(value);
       }
       catch (ConnectionException ex)
       {
@@ -3484,7 +3484,7 @@ namespace QuadeRix
 
     public string GetCert5PrivateKeyName()
     {
-      return holder.Target.H().GetPrivateKeyName();
+      return holder.Target.GetSslCert().GetPrivateKeyName();
     }
 
     public void SendMdnHttp()
@@ -3518,7 +3518,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.P(first, second, third);
+        holder.Target.CreateReceipt(first, second, third);
       }
       catch (ConnectionException ex)
       {
@@ -3593,7 +3593,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.b(first, data, second);
+        holder.Target.SendAsyncMdn(first, data, second);
       }
       catch (ConnectionException ex)
       {
@@ -3621,7 +3621,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xd((StreamWrapper)input);
+        holder.Target.SetRequestStream((StreamWrapper)input);
       }
       catch (ConnectionException ex)
       {
@@ -3633,7 +3633,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.xE(input);
+        holder.Target.ImportProfile(input);
       }
       catch (ConnectionException ex)
       {

@@ -80,37 +80,37 @@ namespace MelmeTro.As4portOps
         asyncSender = BuildSender(message);
         try
         {
-          asyncSender.vu(mpcAlias);
-          asyncSender.Ku();
-          asyncSender.Fi();
-          if (asyncSender.uy() > 0)
+          asyncSender.SetOriginalMessage(mpcAlias);
+          asyncSender.ClearErrors();
+          asyncSender.SendPullRequest();
+          if (asyncSender.GetEdiDataCount() > 0)
           {
-            if (FileUtils.EqualsIgnoreCase(asyncSender.fi(0), "rfc1767.edi"))
+            if (FileUtils.EqualsIgnoreCase(asyncSender.GetEdiFileName(0), "rfc1767.edi"))
             {
               message.SetFileName(message.GetMessageId() + ".xml");
             }
             else
             {
-              message.SetFileName(LocalFileName(asyncSender.fi(0), message.GetMessageId()));
+              message.SetFileName(LocalFileName(asyncSender.GetEdiFileName(0), message.GetMessageId()));
             }
-            message.SetContentType(asyncSender.As(0));
-            message.SetBodyBytes(asyncSender.An(0));
+            message.SetContentType(asyncSender.GetEdiContentType(0));
+            message.SetBodyBytes(asyncSender.GetEdiContent(0));
 
             WriteLog("Receive " + message.GetFileName() + " success.");
-            if (asyncSender.uy() > 1)
+            if (asyncSender.GetEdiDataCount() > 1)
             {
-              attachments = new string[asyncSender.uy() - 1];
-              for (int j = 1; j < asyncSender.uy(); j++)
+              attachments = new string[asyncSender.GetEdiDataCount() - 1];
+              for (int j = 1; j < asyncSender.GetEdiDataCount(); j++)
               {
                 try
                 {
-                  string fileName = LocalFileName(asyncSender.fi(j), message.GetMessageId() + "-" + j);
+                  string fileName = LocalFileName(asyncSender.GetEdiFileName(j), message.GetMessageId() + "-" + j);
                   if (FileUtils.EqualsIgnoreCase(fileName, "rfc1767.edi"))
                   {
                     fileName = message.GetMessageId() + "-" + j + ".xml";
                   }
                   string finalName = FileUtils.ResolveFirstExisting(fileName, asyncRcvrProf.GetReceiveFolder());
-                  FileUtils.WriteAllBytes(context, asyncSender.An(j), finalName);
+                  FileUtils.WriteAllBytes(context, asyncSender.GetEdiContent(j), finalName);
                   attachments[j - 1] = finalName;
                   WriteLog("Receive Attachment " + fileName + " success.");
                 }
@@ -126,12 +126,12 @@ namespace MelmeTro.As4portOps
         catch (Exception ex)
         {
           if (ex is MelmeTroErrorException && ((MelmeTroErrorException)ex).GetErrorCode() == EmptyPullErrorCode &&
-            asyncSender.uv() == 1 &&
-            FileUtils.EqualsIgnoreCase(asyncSender.fg(0), "EBMS:0006"))
+            asyncSender.GetErrorCount() == 1 &&
+            FileUtils.EqualsIgnoreCase(asyncSender.GetErrorCode(0), "EBMS:0006"))
           {
             if (!asyncRcvrProf.LogRequests())
             {
-              FileUtils.CreateFolderRecursive(asyncSender.wL());
+              FileUtils.CreateFolderRecursive(asyncSender.GetLogDirectory());
             }
             continue;
           }
@@ -144,15 +144,15 @@ namespace MelmeTro.As4portOps
         }
         finally
         {
-          RemoveLog(asyncSender.wL(), asyncSender.wo());
-          if (asyncSender.uy() > 0)
+          RemoveLog(asyncSender.GetLogDirectory(), asyncSender.GetMessageId());
+          if (asyncSender.GetEdiDataCount() > 0)
           {
-            asyncSender.uo();
-            asyncSender.uv("RequireSignature=False");
-            asyncSender.uv("RequireEncryption=False");
+            asyncSender.ClearEdiData();
+            asyncSender.Config("RequireSignature=False");
+            asyncSender.Config("RequireEncryption=False");
             try
             {
-              asyncSender.Fe();
+              asyncSender.SendReceipt();
               WriteLog("Sent Receipt.");
             }
             catch (System.Exception e)
@@ -165,14 +165,14 @@ namespace MelmeTro.As4portOps
             {
               try
               {
-                FileUtils.AppendText(asyncSender.Kw(), FileUtils.CombineRelativePath(asyncSender.wL(), asyncSender.wo() + ".rct"));
+                FileUtils.AppendText(asyncSender.GetPayload(), FileUtils.CombineRelativePath(asyncSender.GetLogDirectory(), asyncSender.GetMessageId() + ".rct"));
               }
               catch (System.Exception e)
               {
                 WriteError("Save Receipt Error", e);
               }
 
-              RemoveLog(asyncSender.wL(), asyncSender.wo());
+              RemoveLog(asyncSender.GetLogDirectory(), asyncSender.GetMessageId());
             }
 
             //Log transaction.
@@ -258,59 +258,59 @@ namespace MelmeTro.As4portOps
       ConnectionClient2 asyncSender = new ConnectionClient2(this);
       if (!FileUtils.IsNullOrEmpty(asyncRcvrProf.PullUrl()))
       {
-        asyncSender.uA(asyncRcvrProf.PullUrl());
+        asyncSender.SetUrl(asyncRcvrProf.PullUrl());
       }
       else
       {
-        asyncSender.uA(asyncRcvrProf.Url());
+        asyncSender.SetUrl(asyncRcvrProf.Url());
       }
 
       if (!FileUtils.IsNullOrEmpty(asyncRcvrProf.TokenUser()))
       {
-        asyncSender.tZ(asyncRcvrProf.TokenUser());
-        asyncSender.tD(asyncRcvrProf.TokenPassword());
-        asyncSender.tc(asyncRcvrProf.TokenPasswordType());
+        asyncSender.SetTokenUser(asyncRcvrProf.TokenUser());
+        asyncSender.SetTokenPassword(asyncRcvrProf.TokenPassword());
+        asyncSender.SetTokenPasswordTypeName(asyncRcvrProf.TokenPasswordType());
       }
 
       if (asyncRcvrProf.RequireSignature())
       {
         if (!FileUtils.IsNullOrEmpty(asyncRcvrProf.VerificationCertificate()))
         {
-          asyncSender.ih(CertificateHelper.GetCertificateType(asyncRcvrProf.VerificationCertificate()), asyncRcvrProf.VerificationCertificate(), null, "*");
+          asyncSender.SetAcceptedServerCert(CertificateHelper.GetCertificateType(asyncRcvrProf.VerificationCertificate()), asyncRcvrProf.VerificationCertificate(), null, "*");
         }
         else if (!FileUtils.IsNullOrEmpty(asyncRcvrProf.EncryptionCertificate()))
         {
-          asyncSender.ih(CertificateHelper.GetCertificateType(asyncRcvrProf.EncryptionCertificate()), asyncRcvrProf.EncryptionCertificate(), null, "*");
+          asyncSender.SetAcceptedServerCert(CertificateHelper.GetCertificateType(asyncRcvrProf.EncryptionCertificate()), asyncRcvrProf.EncryptionCertificate(), null, "*");
         }
         else
         {
           throw new RSBException("BuildSender", "No partner certificate specified, and verification is required for this partner.");
         }
-        asyncSender.uv(@"RequireSignature=True");
+        asyncSender.Config(@"RequireSignature=True");
       }
 
       if (asyncRcvrProf.RequireEncryption())
       {
         if (!FileUtils.IsNullOrEmpty(asyncSndrProf.GetPrivateCertificate()))
         {
-          asyncSender.y(CertificateHelper.GetCertificateType(asyncSndrProf.GetPrivateCertificate()), asyncSndrProf.GetPrivateCertificate(), asyncSndrProf.GetPrivateCertificatePassword(), asyncSndrProf.GetPrivateCertificateSubject());
+          asyncSender.SetCertificate(CertificateHelper.GetCertificateType(asyncSndrProf.GetPrivateCertificate()), asyncSndrProf.GetPrivateCertificate(), asyncSndrProf.GetPrivateCertificatePassword(), asyncSndrProf.GetPrivateCertificateSubject());
         }
         else
         {
           throw new RSBException("BuildSender", "No private certificate specified, and decryption is required for this partner.");
         }
-        asyncSender.uv(@"RequireEncryption=True");
+        asyncSender.Config(@"RequireEncryption=True");
       }
 
       if (asyncRcvrProf.UseSigning())
       {
         if (!FileUtils.IsNullOrEmpty(asyncSndrProf.GetSigningCertificate()))
         {
-          asyncSender.ij(CertificateHelper.GetCertificateType(asyncSndrProf.GetSigningCertificate()), asyncSndrProf.GetSigningCertificate(), asyncSndrProf.GetSigningCertificatePassword(), asyncSndrProf.GetSigningCertificateSubject());
+          asyncSender.SetSignerCert(CertificateHelper.GetCertificateType(asyncSndrProf.GetSigningCertificate()), asyncSndrProf.GetSigningCertificate(), asyncSndrProf.GetSigningCertificatePassword(), asyncSndrProf.GetSigningCertificateSubject());
         }
         else if (!FileUtils.IsNullOrEmpty(asyncSndrProf.GetPrivateCertificate()))
         {
-          asyncSender.ij(CertificateHelper.GetCertificateType(asyncSndrProf.GetPrivateCertificate()), asyncSndrProf.GetPrivateCertificate(), asyncSndrProf.GetPrivateCertificatePassword(), asyncSndrProf.GetPrivateCertificateSubject());
+          asyncSender.SetSignerCert(CertificateHelper.GetCertificateType(asyncSndrProf.GetPrivateCertificate()), asyncSndrProf.GetPrivateCertificate(), asyncSndrProf.GetPrivateCertificatePassword(), asyncSndrProf.GetPrivateCertificateSubject());
         }
         else
         {
@@ -319,7 +319,7 @@ namespace MelmeTro.As4portOps
       }
 
       asyncSender.tn(asyncRcvrProf.GetSettingsCursor());
-      asyncSender.vs("ASYNC");
+      asyncSender.SetReceiptReplyModeName("ASYNC");
 
       //which certificate are trust to connect
       string strSSLCertSubject = asyncRcvrProf.SslServerCertificate();
@@ -331,35 +331,35 @@ namespace MelmeTro.As4portOps
         }
         else
         {
-          asyncSender.ib(CertificateHelper.GetCertificateType(asyncRcvrProf.SslServerCertificate()), asyncRcvrProf.SslServerCertificate(), null, "*");
+          asyncSender.SetSslCert(CertificateHelper.GetCertificateType(asyncRcvrProf.SslServerCertificate()), asyncRcvrProf.SslServerCertificate(), null, "*");
         }
       }
 
-      asyncSender.vf(FileUtils.CombineRelativePath(asyncRcvrProf.GetReceivedSubfolder(), message.GetMessageId()));
-      asyncSender.E(asyncRcvrProf.GetPendingInfoFolder());
-      asyncSender.vv(AddressUtil.BuildAddress(MimeMessage3.GenerateMessageId(asyncRcvrProf.GetPortId()), asyncRcvrProf.Identifier()));
+      asyncSender.SetLogDirectory(FileUtils.CombineRelativePath(asyncRcvrProf.GetReceivedSubfolder(), message.GetMessageId()));
+      asyncSender.SetAsyncReceiptInfoDir(asyncRcvrProf.GetPendingInfoFolder());
+      asyncSender.SetMessageId(AddressUtil.BuildAddress(MimeMessage3.GenerateMessageId(asyncRcvrProf.GetPortId()), asyncRcvrProf.Identifier()));
 
       if (asyncRcvrProf.IsLogDebug())
       {
-        asyncSender.uv(@"LogLevel=2");
-        asyncSender.uv(@"LogOptions=Incoming, Outgoing, IncomingMessage, OutgoingMessage");
+        asyncSender.Config(@"LogLevel=2");
+        asyncSender.Config(@"LogOptions=Incoming, Outgoing, IncomingMessage, OutgoingMessage");
       }
       else
       {
-        asyncSender.uv(@"LogLevel=1");
+        asyncSender.Config(@"LogLevel=1");
         if (asyncRcvrProf.LogRequests())
         {
-          asyncSender.uv(@"LogOptions=Incoming, Outgoing");
+          asyncSender.Config(@"LogOptions=Incoming, Outgoing");
         }
         else
         {
-          asyncSender.uv(@"LogOptions=");
+          asyncSender.Config(@"LogOptions=");
         }
       }
       //ENTSOG
       if (FileUtils.EqualsIgnoreCase(asyncRcvrProf.BusinessProfile(), "ENTSOG"))
       {
-        asyncSender.vg("ENTSOG");
+        asyncSender.SetProfileName("ENTSOG");
       }
 
       return asyncSender;
