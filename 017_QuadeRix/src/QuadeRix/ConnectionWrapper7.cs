@@ -50,8 +50,8 @@ namespace QuadeRix
 				_connection.SetHostName("");
 				_connection.SetPassword("");
 				_connection.WriteString("");
-				_connection.xl(new byte[0]);
-				_connection.xS("");
+				_connection.SetRequestData(new byte[0]);
+				_connection.SetRequestHeadersText("");
 				// Chain mode starts at 3, which GetChainModeName reports as "NONE". A new wrapper
 				// therefore signs without a chain until SetChainMode or SetChainModeFromName
 				// changes it.
@@ -119,7 +119,7 @@ namespace QuadeRix
 		{
 			// This counts the parts in the list returned by UT(). The index-based item members
 			// below read the same list, so a valid index runs from 0 to this count minus 1.
-			return Pop3Connection.CountItems<ArrayList>(_connection.UT(), 430, '\u01E2');
+			return Pop3Connection.CountItems<ArrayList>(_connection.GetAttachmentParts(), 430, '\u01E2');
 		}
 
 		public string GetItemText(int index)
@@ -127,18 +127,18 @@ namespace QuadeRix
 			// The list element is cast to EdiDocument. An element of another type throws
 			// InvalidCastException, which is not wrapped, because only ConnectionException is
 			// caught.
-			return (string)((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u014A', 379)).GetContentType();
+			return (string)((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u014A', 379)).GetContentType();
 		}
 
 		public void SetItemText(int index, string value)
 		{
-			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u01FF', 462)).SetContentType(value); }
+			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u01FF', 462)).SetContentType(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public byte[] GetItemBytes(int index)
 		{
-			return ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u00BC', 141)).GetBytes() as byte[];
+			return ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u00BC', 141)).GetBytes() as byte[];
 		}
 
 		public string GetItemHashedText(int index)
@@ -148,7 +148,7 @@ namespace QuadeRix
 				// The part's bytes are turned into text together with the session's signing
 				// certificate, so the result depends on which certificate is loaded at the time of
 				// the call.
-				return (string)CodecHelper.GetString(((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '[', 106)).GetBytes(), ((SessionBase)_connection).GetSigningCertificate());
+				return (string)CodecHelper.GetString(((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '[', 106)).GetBytes(), ((SessionBase)_connection).GetSigningCertificate());
 			}
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
@@ -158,7 +158,7 @@ namespace QuadeRix
 			// A null value is passed through as null. Any other array is cloned first, so a caller
 			// who reuses or changes its buffer after this call does not change the stored part.
 			// Every byte[] setter in this class that calls CloneObject follows the same rule.
-			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u03CD', 1020)).SetBytes(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 873, '\u0364') : null); }
+			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u03CD', 1020)).SetBytes(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 873, '\u0364') : null); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
@@ -167,7 +167,7 @@ namespace QuadeRix
 			// Only the bytes from offset to offset + length are stored. For example, offset 4 and
 			// length 10 on a 20-byte array store bytes 4 to 13. Range checks are left to
 			// SliceBytes.
-			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u0345', 884)).SetBytes(EncodingHelper.SliceBytes(data, offset, length)); }
+			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u0345', 884)).SetBytes(EncodingHelper.SliceBytes(data, offset, length)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
@@ -175,35 +175,35 @@ namespace QuadeRix
 		{
 			// The string is turned into bytes by EncodeDefault before it is stored, so reading it
 			// back with GetItemBytes gives the encoded bytes, not the text.
-			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u03DE', 1007)).SetBytes(EncodingHelper.EncodeDefault(value)); }
+			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u03DE', 1007)).SetBytes(EncodingHelper.EncodeDefault(value)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetItemConvertible(int index)
 		{
-			return (string)((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u02F8', 713)).GetFileName();
+			return (string)((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u02F8', 713)).GetFileName();
 		}
 
 		public void SetItemFormatted(int index, string value)
 		{
-			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u0199', 424)).SetFileName(value); }
+			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u0199', 424)).SetFileName(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetItemObjectText(int index)
 		{
-			return ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u00AA', 155)).GetHeadersText() as string;
+			return ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u00AA', 155)).GetHeadersText() as string;
 		}
 
 		public void SetItemValue(int index, string value)
 		{
-			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u01DE', 495)).SetHeadersFromText(value); }
+			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u01DE', 495)).SetHeadersFromText(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public Stream GetItemStream(int index)
 		{
-			return (Stream)((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u0230', 513)).GetContentId();
+			return (Stream)((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u0230', 513)).GetContentId();
 		}
 
 		public void SetItemStream(int index, Stream stream)
@@ -211,30 +211,30 @@ namespace QuadeRix
 			// The stream must be a StreamWrapper. Any other Stream fails the cast with
 			// InvalidCastException, which the catch below does not turn into
 			// MelmeTroErrorException. A null stream passes the cast as null.
-			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u016F', 350)).SetFile((StreamWrapper)stream); }
+			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u016F', 350)).SetFile((StreamWrapper)stream); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetItemObject(int index)
 		{
-			return (string)((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u0164', 341)).GetFrameworkLabel();
+			return (string)((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u0164', 341)).GetFrameworkLabel();
 		}
 
 		public void SetItemName(int index, string value)
 		{
-			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u017D', 332)).SetName(value); }
+			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u017D', 332)).SetName(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public Stream GetItemRawStream(int index)
 		{
-			return (Stream)((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u028C', 701)).TryGetFile();
+			return (Stream)((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u028C', 701)).TryGetFile();
 		}
 
 		public void SetItemRawStream(int index, Stream stream)
 		{
 			// The same cast rule applies here: only a StreamWrapper, or null, gets past the cast.
-			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.UT(), index, '\u026A', 603)).AddFile((StreamWrapper)stream); }
+			try { ((EdiDocument)ListItemGetter.x<ArrayList>(_connection.GetAttachmentParts(), index, '\u026A', 603)).AddFile((StreamWrapper)stream); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
@@ -246,19 +246,19 @@ namespace QuadeRix
 		{
 			// This stores a new empty CertificateRecord, which replaces the default certificate
 			// that was set before.
-			try { _connection.S(new CertificateRecord()); }
+			try { _connection.SetCertificate(new CertificateRecord()); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetDefaultOptions(string value)
 		{
-			try { _connection.S(new CertificateRecord(value)); }
+			try { _connection.SetCertificate(new CertificateRecord(value)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetDefaultBytes(byte[] data)
 		{
-			try { _connection.S(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 180, '\u00B9') : null)); }
+			try { _connection.SetCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 180, '\u00B9') : null)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
@@ -269,19 +269,19 @@ namespace QuadeRix
 		/// </summary>
 		public void SetDefaultCertificate(int storeType, string store, string password, string subject)
 		{
-			try { _connection.S(new CertificateRecord(storeType, store, password, subject)); }
+			try { _connection.SetCertificate(new CertificateRecord(storeType, store, password, subject)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetDefaultCertificate(int storeType, string store, string password, byte[] encoded)
 		{
-			try { _connection.S(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 583, '\u024A') : null)); }
+			try { _connection.SetCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 583, '\u024A') : null)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetDefaultCertificate(int storeType, byte[] store, string password, string subject)
 		{
-			try { _connection.S(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 866, '\u036F') : null, password, subject)); }
+			try { _connection.SetCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 866, '\u036F') : null, password, subject)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
@@ -289,7 +289,7 @@ namespace QuadeRix
 		{
 			// Both arrays are cloned separately, and either one may be null without affecting the
 			// other.
-			try { _connection.S(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 943, '\u03A2') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 295, '\u012A') : null)); }
+			try { _connection.SetCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 943, '\u03A2') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 295, '\u012A') : null)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
@@ -899,50 +899,50 @@ namespace QuadeRix
 		public void ResetStreamOptions()
 		{
 			// This stores a new empty MdnReport, which replaces any receipt set before.
-			try { _connection.xY(new MdnReport()); }
+			try { _connection.SetReceipt(new MdnReport()); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetStreamOptions(string name, byte[] data)
 		{
 			// The name is passed unchanged, and the data is cloned when it is not null.
-			try { _connection.xY(new MdnReport(name, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 772, '\u0309') : null)); }
+			try { _connection.SetReceipt(new MdnReport(name, data != null ? (byte[])SinkBase.CloneObject<Array>(data, 772, '\u0309') : null)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public byte[] GetStreamBytes()
 		{
-			return (byte[])_connection.Un().GetBytes();
+			return (byte[])_connection.GetReceipt().GetBytes();
 		}
 
 		public string GetStreamText()
 		{
-			return (string)_connection.Un().GetContent();
+			return (string)_connection.GetReceipt().GetContent();
 		}
 
 		public string GetStreamTextAlt()
 		{
-			return _connection.Un().GetNotification() as string;
+			return _connection.GetReceipt().GetNotification() as string;
 		}
 
 		public string GetStreamTitle()
 		{
-			return (string)_connection.Un().GetTextBody();
+			return (string)_connection.GetReceipt().GetTextBody();
 		}
 
 		public string GetStreamLabel()
 		{
-			return (string)_connection.Un().GetReceivedMic();
+			return (string)_connection.GetReceipt().GetReceivedMic();
 		}
 
 		public string GetStreamSubtitle()
 		{
-			return _connection.Un().GetProtocol() as string;
+			return _connection.GetReceipt().GetProtocol() as string;
 		}
 
 		public string GetStreamMime()
 		{
-			return (string)_connection.Ua();
+			return (string)_connection.GetMessageId();
 		}
 
 		public void SetStreamMime(string value)
@@ -953,7 +953,7 @@ namespace QuadeRix
 
 		public string GetStreamCharset()
 		{
-			return _connection.Us() as string;
+			return _connection.GetReceiptDeliveryOption() as string;
 		}
 
 		public bool GetStreamEnabled()
@@ -1013,7 +1013,7 @@ namespace QuadeRix
 
 		public byte[] GetStreamPayload()
 		{
-			return (byte[])_connection.UH();
+			return (byte[])_connection.GetRequestData();
 		}
 
 		public void SetStreamPayload(byte[] data)
@@ -1021,19 +1021,19 @@ namespace QuadeRix
 			// Unlike the other byte[] setters, this one passes the caller's array without cloning
 			// it. Changes the caller makes to the array afterwards may therefore reach the stored
 			// payload.
-			try { _connection.xl(data); }
+			try { _connection.SetRequestData(data); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetStreamPayloadRange(byte[] data, int offset, int length)
 		{
-			try { _connection.xl(EncodingHelper.SliceBytes(data, offset, length)); }
+			try { _connection.SetRequestData(EncodingHelper.SliceBytes(data, offset, length)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetStreamPayloadText(string value)
 		{
-			try { _connection.xl(EncodingHelper.EncodeDefault(value)); }
+			try { _connection.SetRequestData(EncodingHelper.EncodeDefault(value)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
@@ -1042,70 +1042,70 @@ namespace QuadeRix
 			// RemoveStreamAt, ClearStreams, AddDefaultStream, AddStream and the indexed stream
 			// members all work on the same list returned by Uk(), so indexes shift after a
 			// removal.
-			BusException.RemoveItemAt<ArrayList>(_connection.Uk(), index, '\u0195', '\u01D3');
+			BusException.RemoveItemAt<ArrayList>(_connection.GetRequestHeaders(), index, '\u0195', '\u01D3');
 		}
 
 		public void ClearStreams()
 		{
-			ListClearer.ClearList<ArrayList>(_connection.Uk(), '\u03D7', '\u0384');
+			ListClearer.ClearList<ArrayList>(_connection.GetRequestHeaders(), '\u03D7', '\u0384');
 		}
 
 		public void AddDefaultStream()
 		{
 			// The new entry is added with no name and no value. It can be filled in later with
 			// SetStreamNameAt and SetStreamValueAt.
-			SessionHandler.CollectState<ArrayList, object>(_connection.Uk(), new TextAccumulator2(), 990, 955);
+			SessionHandler.CollectState<ArrayList, object>(_connection.GetRequestHeaders(), new TextAccumulator2(), 990, 955);
 		}
 
 		public void AddStream(string name, string value)
 		{
-			SessionHandler.CollectState<ArrayList, object>(_connection.Uk(), new TextAccumulator2(name, value), 890, 799);
+			SessionHandler.CollectState<ArrayList, object>(_connection.GetRequestHeaders(), new TextAccumulator2(name, value), 890, 799);
 		}
 
 		public int GetStreamTotal()
 		{
 			// Valid indexes for the indexed stream members run from 0 to this count minus 1.
-			return Pop3Connection.CountItems<ArrayList>(_connection.Uk(), 330, '\u0106');
+			return Pop3Connection.CountItems<ArrayList>(_connection.GetRequestHeaders(), 330, '\u0106');
 		}
 
 		public string GetStreamNameAt(int index)
 		{
 			// The list element is cast to TextAccumulator2. An element of another type throws
 			// InvalidCastException, which is not wrapped.
-			return (string)((TextAccumulator2)ListItemGetter.x<ArrayList>(_connection.Uk(), index, '?', 14)).GetFrameworkLabel();
+			return (string)((TextAccumulator2)ListItemGetter.x<ArrayList>(_connection.GetRequestHeaders(), index, '?', 14)).GetFrameworkLabel();
 		}
 
 		public void SetStreamNameAt(int index, string value)
 		{
-			try { ((TextAccumulator2)ListItemGetter.x<ArrayList>(_connection.Uk(), index, '\u00FE', 207)).SetText(value); }
+			try { ((TextAccumulator2)ListItemGetter.x<ArrayList>(_connection.GetRequestHeaders(), index, '\u00FE', 207)).SetText(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetStreamValueAt(int index)
 		{
-			return (string)((TextAccumulator2)ListItemGetter.x<ArrayList>(_connection.Uk(), index, '\u01E8', 473)).GetBuffer();
+			return (string)((TextAccumulator2)ListItemGetter.x<ArrayList>(_connection.GetRequestHeaders(), index, '\u01E8', 473)).GetBuffer();
 		}
 
 		public void SetStreamValueAt(int index, string value)
 		{
-			try { ((TextAccumulator2)ListItemGetter.x<ArrayList>(_connection.Uk(), index, '\u0225', 532)).SetBuffer(value); }
+			try { ((TextAccumulator2)ListItemGetter.x<ArrayList>(_connection.GetRequestHeaders(), index, '\u0225', 532)).SetBuffer(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetStreamDefault()
 		{
-			return (string)_connection.UI();
+			return (string)_connection.GetRequestHeadersText();
 		}
 
 		public void SetStreamDefault(string value)
 		{
-			try { _connection.xS(value); }
+			try { _connection.SetRequestHeadersText(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public int GetStreamFlags()
 		{
-			return _connection.Ur();
+			return _connection.GetProcessingFlags();
 		}
 
 		#endregion
@@ -1115,183 +1115,183 @@ namespace QuadeRix
 		public void ResetStreamEntry()
 		{
 			// This replaces the certificate read back through Uc() with an empty record.
-			try { _connection.xB(new CertificateRecord()); }
+			try { _connection.SetSignerCert(new CertificateRecord()); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void AddStreamEntry(string value)
 		{
-			try { _connection.xB(new CertificateRecord(value)); }
+			try { _connection.SetSignerCert(new CertificateRecord(value)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void AddStreamBytes(byte[] data)
 		{
-			try { _connection.xB(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 992, '\u03ED') : null)); }
+			try { _connection.SetSignerCert(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 992, '\u03ED') : null)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void AddStreamEntry(int storeType, string store, string password, string subject)
 		{
-			try { _connection.xB(new CertificateRecord(storeType, store, password, subject)); }
+			try { _connection.SetSignerCert(new CertificateRecord(storeType, store, password, subject)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void AddStreamEntry(int storeType, string store, string password, byte[] encoded)
 		{
-			try { _connection.xB(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 179, '\u00BE') : null)); }
+			try { _connection.SetSignerCert(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 179, '\u00BE') : null)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void AddStreamEntry(int storeType, byte[] store, string password, string subject)
 		{
-			try { _connection.xB(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 806, '\u032B') : null, password, subject)); }
+			try { _connection.SetSignerCert(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 806, '\u032B') : null, password, subject)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void AddStreamEntry(int storeType, byte[] store, string password, byte[] encoded)
 		{
-			try { _connection.xB(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 250, '\u00F7') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 627, '\u027E') : null)); }
+			try { _connection.SetSignerCert(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<Array>(store, 250, '\u00F7') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<Array>(encoded, 627, '\u027E') : null)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetEntryValidFrom()
 		{
-			return (string)_connection.Uc().GetValidFromText();
+			return (string)_connection.GetSignerCert().GetValidFromText();
 		}
 
 		public byte[] GetEntryExportData()
 		{
-			return (byte[])_connection.Uc().GetExportData();
+			return (byte[])_connection.GetSignerCert().GetExportData();
 		}
 
 		public void SetEntryData(byte[] data)
 		{
-			try { _connection.Uc().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 11, '\u0006') : null); }
+			try { _connection.GetSignerCert().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 11, '\u0006') : null); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetEntryDataRange(byte[] data, int offset, int length)
 		{
-			try { _connection.Uc().LoadFromData(EncodingHelper.SliceBytes(data, offset, length)); }
+			try { _connection.GetSignerCert().LoadFromData(EncodingHelper.SliceBytes(data, offset, length)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetEntryDataText(string value)
 		{
-			try { _connection.Uc().LoadFromData(EncodingHelper.EncodeDefault(value)); }
+			try { _connection.GetSignerCert().LoadFromData(EncodingHelper.EncodeDefault(value)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetEntryValidTo()
 		{
-			return (string)_connection.Uc().GetValidToText();
+			return (string)_connection.GetSignerCert().GetValidToText();
 		}
 
 		public string GetEntryEnhancedKeyUsage()
 		{
-			return (string)_connection.Uc().GetEnhancedKeyUsage();
+			return (string)_connection.GetSignerCert().GetEnhancedKeyUsage();
 		}
 
 		public void SetEntryEnhancedKeyUsage(string value)
 		{
-			try { _connection.Uc().SetEnhancedKeyUsage(value); }
+			try { _connection.GetSignerCert().SetEnhancedKeyUsage(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetEntrySshPublicKey()
 		{
-			return _connection.Uc().GetSshPublicKey() as string;
+			return _connection.GetSignerCert().GetSshPublicKey() as string;
 		}
 
 		public string GetEntrySerialNumber()
 		{
-			return _connection.Uc().GetSerialNumber() as string;
+			return _connection.GetSignerCert().GetSerialNumber() as string;
 		}
 
 		public string GetEntryTextData()
 		{
-			return _connection.Uc().GetTextData() as string;
+			return _connection.GetSignerCert().GetTextData() as string;
 		}
 
 		public bool GetEntryHasPrivateKey()
 		{
-			return _connection.Uc().HasPrivateKey();
+			return _connection.GetSignerCert().HasPrivateKey();
 		}
 
 		public string GetEntryKeyContainer()
 		{
-			return (string)_connection.Uc().GetKeyContainer();
+			return (string)_connection.GetSignerCert().GetKeyContainer();
 		}
 
 		public string GetEntryCharData()
 		{
-			return (string)_connection.Uc().GetCharData();
+			return (string)_connection.GetSignerCert().GetCharData();
 		}
 
 		public string GetEntryKeyAlgorithm()
 		{
-			return (string)_connection.Uc().GetKeyAlgorithmName();
+			return (string)_connection.GetSignerCert().GetKeyAlgorithmName();
 		}
 
 		public void SetEntryKeyAlgorithm(string value)
 		{
-			try { _connection.Uc().SetKeyAlgorithm(value); }
+			try { _connection.GetSignerCert().SetKeyAlgorithm(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public int GetEntryVersion()
 		{
-			return _connection.Uc().GetVersion();
+			return _connection.GetSignerCert().GetVersion();
 		}
 
 		public string GetEntryFriendlyName()
 		{
-			return _connection.Uc().GetFriendlyName() as string;
+			return _connection.GetSignerCert().GetFriendlyName() as string;
 		}
 
 		public string GetEntrySubjectSummary()
 		{
-			return _connection.Uc().GetSubjectSummary() as string;
+			return _connection.GetSignerCert().GetSubjectSummary() as string;
 		}
 
 		public byte[] GetEntryStoreBytes()
 		{
-			return _connection.Uc().GetStoreBytes() as byte[];
+			return _connection.GetSignerCert().GetStoreBytes() as byte[];
 		}
 
 		public void SetEntryStoreData(byte[] data)
 		{
-			try { _connection.Uc().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 658, '\u029F') : null); }
+			try { _connection.GetSignerCert().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 658, '\u029F') : null); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetEntryStoreDataRange(byte[] data, int offset, int length)
 		{
-			try { _connection.Uc().SetStoreData(EncodingHelper.SliceBytes(data, offset, length)); }
+			try { _connection.GetSignerCert().SetStoreData(EncodingHelper.SliceBytes(data, offset, length)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetEntryStoreDataText(string value)
 		{
-			try { _connection.Uc().SetStoreData(EncodingHelper.EncodeDefault(value)); }
+			try { _connection.GetSignerCert().SetStoreData(EncodingHelper.EncodeDefault(value)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetEntryStorePath()
 		{
-			return _connection.Uc().GetDotNetLabelText() as string;
+			return _connection.GetSignerCert().GetDotNetLabelText() as string;
 		}
 
 		public void SetEntryStorePath(string value)
 		{
-			try { _connection.Uc().SetStorePath(value); }
+			try { _connection.GetSignerCert().SetStorePath(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public int GetEntryStoreType()
 		{
-			return _connection.Uc().GetStoreType();
+			return _connection.GetSignerCert().GetStoreType();
 		}
 
 		public string GetEntryStoreTypeName()
@@ -1329,7 +1329,7 @@ namespace QuadeRix
 
 		public void SetEntryStoreType(int value)
 		{
-			try { _connection.Uc().SetStoreType(value); }
+			try { _connection.GetSignerCert().SetStoreType(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
@@ -1383,55 +1383,55 @@ namespace QuadeRix
 
 		public string GetEntrySubject()
 		{
-			return (string)_connection.Uc().GetSubjectName();
+			return (string)_connection.GetSignerCert().GetSubjectName();
 		}
 
 		public void SetEntrySubject(string value)
 		{
-			try { _connection.Uc().LoadBySubject(value); }
+			try { _connection.GetSignerCert().LoadBySubject(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetEntrySubjectAltName()
 		{
-			return (string)_connection.Uc().GetSubjectAltNameText();
+			return (string)_connection.GetSignerCert().GetSubjectAltNameText();
 		}
 
 		public string GetEntryThumbprint()
 		{
-			return (string)_connection.Uc().GetThumbprintText();
+			return (string)_connection.GetSignerCert().GetThumbprintText();
 		}
 
 		public string GetEntryIssuer()
 		{
-			return (string)_connection.Uc().GetIssuerText();
+			return (string)_connection.GetSignerCert().GetIssuerText();
 		}
 
 		public string GetEntryKeyUsage()
 		{
-			return (string)_connection.Uc().GetKeyUsageText();
+			return (string)_connection.GetSignerCert().GetKeyUsageText();
 		}
 
 		public void SetEntryKeyUsage(string value)
 		{
-			try { _connection.Uc().SetKeyUsageText(value); }
+			try { _connection.GetSignerCert().SetKeyUsageText(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public int GetEntryKeyUsageFlags()
 		{
-			return _connection.Uc().GetKeyUsageFlags();
+			return _connection.GetSignerCert().GetKeyUsageFlags();
 		}
 
 		public void SetEntryKeyUsageFlags(int value)
 		{
-			try { _connection.Uc().SetKeyUsageFlags(value); }
+			try { _connection.GetSignerCert().SetKeyUsageFlags(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetEntryPrivateKeyName()
 		{
-			return _connection.Uc().GetPrivateKeyName() as string;
+			return _connection.GetSignerCert().GetPrivateKeyName() as string;
 		}
 
 		#endregion
@@ -1809,141 +1809,141 @@ namespace QuadeRix
 
 		public string GetTargetValidFrom()
 		{
-			return _connection.H().GetValidFromText() as string;
+			return _connection.GetSslCert().GetValidFromText() as string;
 		}
 
 		public byte[] GetTargetExportData()
 		{
-			return _connection.H().GetExportData() as byte[];
+			return _connection.GetSslCert().GetExportData() as byte[];
 		}
 
 		public void SetTargetData(byte[] data)
 		{
-			try { _connection.H().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 185, '\u00B4') : null); }
+			try { _connection.GetSslCert().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 185, '\u00B4') : null); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetTargetDataRange(byte[] data, int offset, int length)
 		{
-			try { _connection.H().LoadFromData(EncodingHelper.SliceBytes(data, offset, length)); }
+			try { _connection.GetSslCert().LoadFromData(EncodingHelper.SliceBytes(data, offset, length)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetTargetDataText(string value)
 		{
-			try { _connection.H().LoadFromData(EncodingHelper.EncodeDefault(value)); }
+			try { _connection.GetSslCert().LoadFromData(EncodingHelper.EncodeDefault(value)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetTargetValidTo()
 		{
-			return (string)_connection.H().GetValidToText();
+			return (string)_connection.GetSslCert().GetValidToText();
 		}
 
 		public string GetTargetEnhancedKeyUsage()
 		{
-			return _connection.H().GetEnhancedKeyUsage() as string;
+			return _connection.GetSslCert().GetEnhancedKeyUsage() as string;
 		}
 
 		public void SetTargetEnhancedKeyUsage(string value)
 		{
-			try { _connection.H().SetEnhancedKeyUsage(value); }
+			try { _connection.GetSslCert().SetEnhancedKeyUsage(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetTargetSshPublicKey()
 		{
-			return (string)_connection.H().GetSshPublicKey();
+			return (string)_connection.GetSslCert().GetSshPublicKey();
 		}
 
 		public string GetTargetSerialNumber()
 		{
-			return _connection.H().GetSerialNumber() as string;
+			return _connection.GetSslCert().GetSerialNumber() as string;
 		}
 
 		public string GetTargetTextData()
 		{
-			return (string)_connection.H().GetTextData();
+			return (string)_connection.GetSslCert().GetTextData();
 		}
 
 		public bool GetTargetHasPrivateKey()
 		{
-			return _connection.H().HasPrivateKey();
+			return _connection.GetSslCert().HasPrivateKey();
 		}
 
 		public string GetTargetKeyContainer()
 		{
-			return _connection.H().GetKeyContainer() as string;
+			return _connection.GetSslCert().GetKeyContainer() as string;
 		}
 
 		public string GetTargetCharData()
 		{
-			return (string)_connection.H().GetCharData();
+			return (string)_connection.GetSslCert().GetCharData();
 		}
 
 		public string GetTargetKeyAlgorithm()
 		{
-			return (string)_connection.H().GetKeyAlgorithmName();
+			return (string)_connection.GetSslCert().GetKeyAlgorithmName();
 		}
 
 		public void SetTargetKeyAlgorithm(string value)
 		{
-			try { _connection.H().SetKeyAlgorithm(value); }
+			try { _connection.GetSslCert().SetKeyAlgorithm(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public int GetTargetVersion()
 		{
-			return _connection.H().GetVersion();
+			return _connection.GetSslCert().GetVersion();
 		}
 
 		public string GetTargetFriendlyName()
 		{
-			return (string)_connection.H().GetFriendlyName();
+			return (string)_connection.GetSslCert().GetFriendlyName();
 		}
 
 		public string GetTargetSubjectSummary()
 		{
-			return _connection.H().GetSubjectSummary() as string;
+			return _connection.GetSslCert().GetSubjectSummary() as string;
 		}
 
 		public byte[] GetTargetStoreBytes()
 		{
-			return (byte[])_connection.H().GetStoreBytes();
+			return (byte[])_connection.GetSslCert().GetStoreBytes();
 		}
 
 		public void SetTargetStoreData(byte[] data)
 		{
-			try { _connection.H().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 742, '\u02EB') : null); }
+			try { _connection.GetSslCert().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 742, '\u02EB') : null); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetTargetStoreDataRange(byte[] data, int offset, int length)
 		{
-			try { _connection.H().SetStoreData(EncodingHelper.SliceBytes(data, offset, length)); }
+			try { _connection.GetSslCert().SetStoreData(EncodingHelper.SliceBytes(data, offset, length)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetTargetStoreDataText(string value)
 		{
-			try { _connection.H().SetStoreData(EncodingHelper.EncodeDefault(value)); }
+			try { _connection.GetSslCert().SetStoreData(EncodingHelper.EncodeDefault(value)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetTargetStorePath()
 		{
-			return (string)_connection.H().GetDotNetLabelText();
+			return (string)_connection.GetSslCert().GetDotNetLabelText();
 		}
 
 		public void SetTargetStorePath(string value)
 		{
-			try { _connection.H().SetStorePath(value); }
+			try { _connection.GetSslCert().SetStorePath(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public int GetTargetStoreType()
 		{
-			return _connection.H().GetStoreType();
+			return _connection.GetSslCert().GetStoreType();
 		}
 
 		public string GetTargetStoreTypeName()
@@ -1980,7 +1980,7 @@ namespace QuadeRix
 
 		public void SetTargetStoreType(int value)
 		{
-			try { _connection.H().SetStoreType(value); }
+			try { _connection.GetSslCert().SetStoreType(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
@@ -2034,55 +2034,55 @@ namespace QuadeRix
 
 		public string GetTargetSubject()
 		{
-			return (string)_connection.H().GetSubjectName();
+			return (string)_connection.GetSslCert().GetSubjectName();
 		}
 
 		public void SetTargetSubject(string value)
 		{
-			try { _connection.H().LoadBySubject(value); }
+			try { _connection.GetSslCert().LoadBySubject(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetTargetSubjectAltName()
 		{
-			return (string)_connection.H().GetSubjectAltNameText();
+			return (string)_connection.GetSslCert().GetSubjectAltNameText();
 		}
 
 		public string GetTargetThumbprint()
 		{
-			return _connection.H().GetThumbprintText() as string;
+			return _connection.GetSslCert().GetThumbprintText() as string;
 		}
 
 		public string GetTargetIssuer()
 		{
-			return _connection.H().GetIssuerText() as string;
+			return _connection.GetSslCert().GetIssuerText() as string;
 		}
 
 		public string GetTargetKeyUsage()
 		{
-			return _connection.H().GetKeyUsageText() as string;
+			return _connection.GetSslCert().GetKeyUsageText() as string;
 		}
 
 		public void SetTargetKeyUsage(string value)
 		{
-			try { _connection.H().SetKeyUsageText(value); }
+			try { _connection.GetSslCert().SetKeyUsageText(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public int GetTargetKeyUsageFlags()
 		{
-			return _connection.H().GetKeyUsageFlags();
+			return _connection.GetSslCert().GetKeyUsageFlags();
 		}
 
 		public void SetTargetKeyUsageFlags(int value)
 		{
-			try { _connection.H().SetKeyUsageFlags(value); }
+			try { _connection.GetSslCert().SetKeyUsageFlags(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetTargetPrivateKeyName()
 		{
-			return _connection.H().GetPrivateKeyName() as string;
+			return _connection.GetSslCert().GetPrivateKeyName() as string;
 		}
 
 		#endregion
@@ -2479,7 +2479,7 @@ namespace QuadeRix
 
 		public void Configure(string first, string second, string third)
 		{
-			try { _connection.P(first, second, third); }
+			try { _connection.CreateReceipt(first, second, third); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 

@@ -33,8 +33,8 @@ namespace QuadeRix
                 this.holder.Origin.StringToString("");
                 this.holder.Origin.AddSignedElementId("");
                 this.holder.Origin.WriteString("");
-                this.holder.Origin.SetPayload(new byte[0]);
-                this.holder.Origin.SetProfileName("");
+                this.holder.Origin.SetRequestData(new byte[0]);
+                this.holder.Origin.SetRequestHeadersText("");
                 this.holder.Origin.SetSender("");
                 this.holder.Origin.SetRetryLimit(3);
                 this.holder.Origin.SetHeader("");
@@ -62,19 +62,19 @@ namespace QuadeRix
 
         public int GetAttachmentCount()
         {
-            return Pop3Connection.CountItems<ArrayList>(holder.Origin.GetAttachmentList(), 720, 'ʜ');
+            return Pop3Connection.CountItems<ArrayList>(holder.Origin.GetAttachmentParts(), 720, 'ʜ');
         }
 
         public string GetAttachmentContentType(int index)
         {
-            return (string)((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, 'Ƣ', 403)).GetContentType();
+            return (string)((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, 'Ƣ', 403)).GetContentType();
         }
 
         public void SetAttachmentContentType(int index, string value)
         {
             try
             {
-                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, '˨', 729)).SetContentType(value);
+                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, '˨', 729)).SetContentType(value);
             }
             catch (ConnectionException ex)
             {
@@ -84,7 +84,7 @@ namespace QuadeRix
 
         public byte[] GetAttachmentData(int index)
         {
-            return ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, 'd', 85)).GetBytes() as byte[];
+            return ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, 'd', 85)).GetBytes() as byte[];
         }
 
         public string GetAttachmentDataString(int index)
@@ -92,7 +92,7 @@ namespace QuadeRix
             object result;
             try
             {
-                result = CodecHelper.GetString(((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, 'ƿ', 398)).GetBytes(), ((SessionBase)holder.Origin).GetSigningCertificate());
+                result = CodecHelper.GetString(((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, 'ƿ', 398)).GetBytes(), ((SessionBase)holder.Origin).GetSigningCertificate());
             }
             catch (ConnectionException ex)
             {
@@ -105,7 +105,7 @@ namespace QuadeRix
         {
             try
             {
-                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, 'ϫ', 986)).SetBytes(value != null ? (byte[])SinkBase.CloneObject<System.Array>(value, 671, 'ʒ') : null);
+                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, 'ϫ', 986)).SetBytes(value != null ? (byte[])SinkBase.CloneObject<System.Array>(value, 671, 'ʒ') : null);
             }
             catch (ConnectionException ex)
             {
@@ -117,7 +117,7 @@ namespace QuadeRix
         {
             try
             {
-                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, '̿', 782)).SetBytes(EncodingHelper.SliceBytes(source, offset, length));
+                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, '̿', 782)).SetBytes(EncodingHelper.SliceBytes(source, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -129,7 +129,7 @@ namespace QuadeRix
         {
             try
             {
-                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, 'ϳ', 962)).SetBytes(EncodingHelper.EncodeDefault(value));
+                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, 'ϳ', 962)).SetBytes(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -139,14 +139,14 @@ namespace QuadeRix
 
         public string GetAttachmentFileName(int index)
         {
-            return (string)((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, '˦', 727)).GetFileName();
+            return (string)((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, '˦', 727)).GetFileName();
         }
 
         public void SetAttachmentFileName(int index, string value)
         {
             try
             {
-                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, 'ʹ', 648)).SetFileName(value);
+                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, 'ʹ', 648)).SetFileName(value);
             }
             catch (ConnectionException ex)
             {
@@ -156,14 +156,14 @@ namespace QuadeRix
 
         public string GetAttachmentHeaders(int index)
         {
-            return ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, 'ȑ', 544)).GetHeadersText() as string;
+            return ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, 'ȑ', 544)).GetHeadersText() as string;
         }
 
         public void SetAttachmentHeaders(int index, string value)
         {
             try
             {
-                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, '[', 106)).SetHeadersFromText(value);
+                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, '[', 106)).SetHeadersFromText(value);
             }
             catch (ConnectionException ex)
             {
@@ -173,14 +173,14 @@ namespace QuadeRix
 
         public Stream GetAttachmentInputStream(int index)
         {
-            return (Stream)((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, 'ɋ', 634)).GetContentId();
+            return (Stream)((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, 'ɋ', 634)).GetContentId();
         }
 
         public void SetAttachmentInputStream(int index, Stream value)
         {
             try
             {
-                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, ':', 11)).SetFile((StreamWrapper)value);
+                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, ':', 11)).SetFile((StreamWrapper)value);
             }
             catch (ConnectionException ex)
             {
@@ -190,14 +190,14 @@ namespace QuadeRix
 
         public string GetAttachmentName(int index)
         {
-            return ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, '/', 30)).GetFrameworkLabel() as string;
+            return ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, '/', 30)).GetFrameworkLabel() as string;
         }
 
         public void SetAttachmentName(int index, string value)
         {
             try
             {
-                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, 'ŵ', 324)).SetName(value);
+                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, 'ŵ', 324)).SetName(value);
             }
             catch (ConnectionException ex)
             {
@@ -207,14 +207,14 @@ namespace QuadeRix
 
         public Stream GetAttachmentOutputStream(int index)
         {
-            return ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, '\u0088', 185)).TryGetFile() as Stream;
+            return ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, '\u0088', 185)).TryGetFile() as Stream;
         }
 
         public void SetAttachmentOutputStream(int index, Stream value)
         {
             try
             {
-                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentList(), index, 'ϳ', 962)).AddFile((StreamWrapper)value);
+                ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, 'ϳ', 962)).AddFile((StreamWrapper)value);
             }
             catch (ConnectionException ex)
             {
@@ -228,7 +228,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetLocalCertificate(new CertificateRecord());
+                holder.Origin.SetCertificate(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -240,7 +240,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetLocalCertificate(new CertificateRecord(encoded));
+                holder.Origin.SetCertificate(new CertificateRecord(encoded));
             }
             catch (ConnectionException ex)
             {
@@ -252,7 +252,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetLocalCertificate(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 536, 'ȕ') : null));
+                holder.Origin.SetCertificate(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 536, 'ȕ') : null));
             }
             catch (ConnectionException ex)
             {
@@ -264,7 +264,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetLocalCertificate(new CertificateRecord(storeType, store, password, subject));
+                holder.Origin.SetCertificate(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -276,7 +276,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetLocalCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 974, 'σ') : null));
+                holder.Origin.SetCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 974, 'σ') : null));
             }
             catch (ConnectionException ex)
             {
@@ -288,7 +288,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetLocalCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<System.Array>(store, 241, 'ü') : null, password, subject));
+                holder.Origin.SetCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<System.Array>(store, 241, 'ü') : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -300,7 +300,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetLocalCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<System.Array>(store, 395, 'Ɔ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 714, 'ˇ') : null));
+                holder.Origin.SetCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<System.Array>(store, 395, 'Ɔ') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 714, 'ˇ') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1158,7 +1158,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetMdnReport(new MdnReport());
+                holder.Origin.SetReceipt(new MdnReport());
             }
             catch (ConnectionException ex)
             {
@@ -1170,7 +1170,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetMdnReport(new MdnReport(headers, content != null ? (byte[])SinkBase.CloneObject<System.Array>(content, 5, '\u0008') : null));
+                holder.Origin.SetReceipt(new MdnReport(headers, content != null ? (byte[])SinkBase.CloneObject<System.Array>(content, 5, '\u0008') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1180,32 +1180,32 @@ namespace QuadeRix
 
         public byte[] GetMdnBytes()
         {
-            return (byte[])holder.Origin.GetMdnReport().GetBytes();
+            return (byte[])holder.Origin.GetReceipt().GetBytes();
         }
 
         public string GetMdnContent()
         {
-            return holder.Origin.GetMdnReport().GetContent() as string;
+            return holder.Origin.GetReceipt().GetContent() as string;
         }
 
         public string GetMdnNotification()
         {
-            return (string)holder.Origin.GetMdnReport().GetNotification();
+            return (string)holder.Origin.GetReceipt().GetNotification();
         }
 
         public string GetMdnText()
         {
-            return holder.Origin.GetMdnReport().GetTextBody() as string;
+            return holder.Origin.GetReceipt().GetTextBody() as string;
         }
 
         public string GetMdnReceivedMic()
         {
-            return holder.Origin.GetMdnReport().GetReceivedMic() as string;
+            return holder.Origin.GetReceipt().GetReceivedMic() as string;
         }
 
         public string GetMdnProtocol()
         {
-            return (string)holder.Origin.GetMdnReport().GetProtocol();
+            return (string)holder.Origin.GetReceipt().GetProtocol();
         }
 
         public string GetMessageId()
@@ -1215,7 +1215,7 @@ namespace QuadeRix
 
         public string GetReceiptDelivery()
         {
-            return (string)holder.Origin.GetReceiptDelivery();
+            return (string)holder.Origin.GetReceiptDeliveryOption();
         }
 
         public string GetDefaultName()
@@ -1237,14 +1237,14 @@ namespace QuadeRix
 
         public byte[] GetPayload()
         {
-            return holder.Origin.GetPayload() as byte[];
+            return holder.Origin.GetRequestData() as byte[];
         }
 
         public void SetPayload(byte[] value)
         {
             try
             {
-                holder.Origin.SetPayload(value);
+                holder.Origin.SetRequestData(value);
             }
             catch (ConnectionException ex)
             {
@@ -1256,7 +1256,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetPayload(EncodingHelper.SliceBytes(source, offset, length));
+                holder.Origin.SetRequestData(EncodingHelper.SliceBytes(source, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1268,7 +1268,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetPayload(EncodingHelper.EncodeDefault(value));
+                holder.Origin.SetRequestData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1280,39 +1280,39 @@ namespace QuadeRix
 
         public void RemoveHeader(int index)
         {
-            BusException.RemoveItemAt<ArrayList>(holder.Origin.GetHeaderList(), index, '¦', 'à');
+            BusException.RemoveItemAt<ArrayList>(holder.Origin.GetRequestHeaders(), index, '¦', 'à');
         }
 
         public void ClearHeaders()
         {
-            ListClearer.ClearList<ArrayList>(holder.Origin.GetHeaderList(), 'ė', 'ń');
+            ListClearer.ClearList<ArrayList>(holder.Origin.GetRequestHeaders(), 'ė', 'ń');
         }
 
         public void AddHeader()
         {
-            SessionHandler.AddToList<ArrayList, object>(holder.Origin.GetHeaderList(), new TextAccumulator2(), 452, 417);
+            SessionHandler.AddToList<ArrayList, object>(holder.Origin.GetRequestHeaders(), new TextAccumulator2(), 452, 417);
         }
 
         public void AddHeader(string field, string value)
         {
-            SessionHandler.AddToList<ArrayList, object>(holder.Origin.GetHeaderList(), new TextAccumulator2(field, value), 553, 588);
+            SessionHandler.AddToList<ArrayList, object>(holder.Origin.GetRequestHeaders(), new TextAccumulator2(field, value), 553, 588);
         }
 
         public int GetHeaderCount()
         {
-            return Pop3Connection.CountItems<ArrayList>(holder.Origin.GetHeaderList(), 22, 'Z');
+            return Pop3Connection.CountItems<ArrayList>(holder.Origin.GetRequestHeaders(), 22, 'Z');
         }
 
         public string GetHeaderField(int index)
         {
-            return ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetHeaderList(), index, 'w', 70)).GetFrameworkLabel() as string;
+            return ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetRequestHeaders(), index, 'w', 70)).GetFrameworkLabel() as string;
         }
 
         public void SetHeaderField(int index, string value)
         {
             try
             {
-                ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetHeaderList(), index, 'Ƞ', 529)).SetText(value);
+                ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetRequestHeaders(), index, 'Ƞ', 529)).SetText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1322,14 +1322,14 @@ namespace QuadeRix
 
         public string GetHeaderValue(int index)
         {
-            return ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetHeaderList(), index, '¨', 153)).GetBuffer() as string;
+            return ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetRequestHeaders(), index, '¨', 153)).GetBuffer() as string;
         }
 
         public void SetHeaderValue(int index, string value)
         {
             try
             {
-                ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetHeaderList(), index, 'î', 223)).SetBuffer(value);
+                ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetRequestHeaders(), index, 'î', 223)).SetBuffer(value);
             }
             catch (ConnectionException ex)
             {
@@ -1339,14 +1339,14 @@ namespace QuadeRix
 
         public string GetProfileName()
         {
-            return holder.Origin.GetProfileName() as string;
+            return holder.Origin.GetRequestHeadersText() as string;
         }
 
         public void SetProfileName(string value)
         {
             try
             {
-                holder.Origin.SetProfileName(value);
+                holder.Origin.SetRequestHeadersText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1356,7 +1356,7 @@ namespace QuadeRix
 
         public int GetResultCode()
         {
-            return holder.Origin.GetResultCode();
+            return holder.Origin.GetProcessingFlags();
         }
 
         public string GetSender()
@@ -1382,7 +1382,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetReceiptSignerCertificate(new CertificateRecord());
+                holder.Origin.SetSignerCert(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -1394,7 +1394,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetReceiptSignerCertificate(new CertificateRecord(encoded));
+                holder.Origin.SetSignerCert(new CertificateRecord(encoded));
             }
             catch (ConnectionException ex)
             {
@@ -1406,7 +1406,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetReceiptSignerCertificate(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 827, '̶') : null));
+                holder.Origin.SetSignerCert(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 827, '̶') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1418,7 +1418,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetReceiptSignerCertificate(new CertificateRecord(storeType, store, password, subject));
+                holder.Origin.SetSignerCert(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1430,7 +1430,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetReceiptSignerCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 465, 'ǜ') : null));
+                holder.Origin.SetSignerCert(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 465, 'ǜ') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1442,7 +1442,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetReceiptSignerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<System.Array>(store, 732, 'ˑ') : null, password, subject));
+                holder.Origin.SetSignerCert(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<System.Array>(store, 732, 'ˑ') : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1454,7 +1454,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetReceiptSignerCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<System.Array>(store, 533, 'Ș') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 956, 'α') : null));
+                holder.Origin.SetSignerCert(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<System.Array>(store, 533, 'Ș') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 956, 'α') : null));
             }
             catch (ConnectionException ex)
             {
@@ -1464,19 +1464,19 @@ namespace QuadeRix
 
         public string GetReceiptSignerCertEffectiveDate()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetValidFromText() as string;
+            return holder.Origin.GetSignerCert().GetValidFromText() as string;
         }
 
         public byte[] GetReceiptSignerCertEncoded()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetExportData() as byte[];
+            return holder.Origin.GetSignerCert().GetExportData() as byte[];
         }
 
         public void SetReceiptSignerCertEncoded(byte[] value)
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<System.Array>(value, 954, 'η') : null);
+                holder.Origin.GetSignerCert().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<System.Array>(value, 954, 'η') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1488,7 +1488,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().LoadFromData(EncodingHelper.SliceBytes(source, offset, length));
+                holder.Origin.GetSignerCert().LoadFromData(EncodingHelper.SliceBytes(source, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1500,7 +1500,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+                holder.Origin.GetSignerCert().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1510,19 +1510,19 @@ namespace QuadeRix
 
         public string GetReceiptSignerCertExpirationDate()
         {
-            return (string)holder.Origin.GetReceiptSignerCertificate().GetValidToText();
+            return (string)holder.Origin.GetSignerCert().GetValidToText();
         }
 
         public string GetReceiptSignerCertExtendedKeyUsage()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetEnhancedKeyUsage() as string;
+            return holder.Origin.GetSignerCert().GetEnhancedKeyUsage() as string;
         }
 
         public void SetReceiptSignerCertExtendedKeyUsage(string value)
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().SetEnhancedKeyUsage(value);
+                holder.Origin.GetSignerCert().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -1532,44 +1532,44 @@ namespace QuadeRix
 
         public string GetReceiptSignerCertFingerprint()
         {
-            return (string)holder.Origin.GetReceiptSignerCertificate().GetSshPublicKey();
+            return (string)holder.Origin.GetSignerCert().GetSshPublicKey();
         }
 
         public string GetReceiptSignerCertFingerprintSHA1()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetSerialNumber() as string;
+            return holder.Origin.GetSignerCert().GetSerialNumber() as string;
         }
 
         public string GetReceiptSignerCertFingerprintSHA256()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetTextData() as string;
+            return holder.Origin.GetSignerCert().GetTextData() as string;
         }
 
         public bool HasReceiptSignerCertPrivateKey()
         {
-            return holder.Origin.GetReceiptSignerCertificate().HasPrivateKey();
+            return holder.Origin.GetSignerCert().HasPrivateKey();
         }
 
         public string GetReceiptSignerCertPrivateKeyContainer()
         {
-            return (string)holder.Origin.GetReceiptSignerCertificate().GetKeyContainer();
+            return (string)holder.Origin.GetSignerCert().GetKeyContainer();
         }
 
         public string GetReceiptSignerCertPublicKey()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetCharData() as string;
+            return holder.Origin.GetSignerCert().GetCharData() as string;
         }
 
         public string GetReceiptSignerCertPublicKeyAlgorithm()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetKeyAlgorithmName() as string;
+            return holder.Origin.GetSignerCert().GetKeyAlgorithmName() as string;
         }
 
         public void SetReceiptSignerCertPublicKeyAlgorithm(string value)
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().SetKeyAlgorithm(value);
+                holder.Origin.GetSignerCert().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -1579,29 +1579,29 @@ namespace QuadeRix
 
         public int GetReceiptSignerCertPublicKeyLength()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetVersion();
+            return holder.Origin.GetSignerCert().GetVersion();
         }
 
         public string GetReceiptSignerCertSerialNumber()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetFriendlyName() as string;
+            return holder.Origin.GetSignerCert().GetFriendlyName() as string;
         }
 
         public string GetReceiptSignerCertSignatureAlgorithm()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetSubjectSummary() as string;
+            return holder.Origin.GetSignerCert().GetSubjectSummary() as string;
         }
 
         public byte[] GetReceiptSignerCertStore()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetStoreBytes() as byte[];
+            return holder.Origin.GetSignerCert().GetStoreBytes() as byte[];
         }
 
         public void SetReceiptSignerCertStore(byte[] value)
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<System.Array>(value, 839, '͊') : null);
+                holder.Origin.GetSignerCert().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<System.Array>(value, 839, '͊') : null);
             }
             catch (ConnectionException ex)
             {
@@ -1613,7 +1613,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().SetStoreData(EncodingHelper.SliceBytes(source, offset, length));
+                holder.Origin.GetSignerCert().SetStoreData(EncodingHelper.SliceBytes(source, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1625,7 +1625,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+                holder.Origin.GetSignerCert().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1635,14 +1635,14 @@ namespace QuadeRix
 
         public string GetReceiptSignerCertStorePassword()
         {
-            return (string)holder.Origin.GetReceiptSignerCertificate().GetDotNetLabelText();
+            return (string)holder.Origin.GetSignerCert().GetDotNetLabelText();
         }
 
         public void SetReceiptSignerCertStorePassword(string value)
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().SetStorePath(value);
+                holder.Origin.GetSignerCert().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -1652,7 +1652,7 @@ namespace QuadeRix
 
         public int GetReceiptSignerCertStoreTypeCode()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetStoreType();
+            return holder.Origin.GetSignerCert().GetStoreType();
         }
 
         public string GetReceiptSignerCertStoreTypeName()
@@ -1694,7 +1694,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().SetStoreType(value);
+                holder.Origin.GetSignerCert().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -1742,14 +1742,14 @@ namespace QuadeRix
 
         public string GetReceiptSignerCertSubject()
         {
-            return (string)holder.Origin.GetReceiptSignerCertificate().GetSubjectName();
+            return (string)holder.Origin.GetSignerCert().GetSubjectName();
         }
 
         public void SetReceiptSignerCertSubject(string value)
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().LoadBySubject(value);
+                holder.Origin.GetSignerCert().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -1759,29 +1759,29 @@ namespace QuadeRix
 
         public string GetReceiptSignerCertSubjectAltNames()
         {
-            return (string)holder.Origin.GetReceiptSignerCertificate().GetSubjectAltNameText();
+            return (string)holder.Origin.GetSignerCert().GetSubjectAltNameText();
         }
 
         public string GetReceiptSignerCertThumbprintMD5()
         {
-            return (string)holder.Origin.GetReceiptSignerCertificate().GetThumbprintText();
+            return (string)holder.Origin.GetSignerCert().GetThumbprintText();
         }
 
         public string GetReceiptSignerCertThumbprintSHA1()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetIssuerText() as string;
+            return holder.Origin.GetSignerCert().GetIssuerText() as string;
         }
 
         public string GetReceiptSignerCertUsage()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetKeyUsageText() as string;
+            return holder.Origin.GetSignerCert().GetKeyUsageText() as string;
         }
 
         public void SetReceiptSignerCertUsage(string value)
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().SetKeyUsageText(value);
+                holder.Origin.GetSignerCert().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1791,14 +1791,14 @@ namespace QuadeRix
 
         public int GetReceiptSignerCertUsageFlags()
         {
-            return holder.Origin.GetReceiptSignerCertificate().GetKeyUsageFlags();
+            return holder.Origin.GetSignerCert().GetKeyUsageFlags();
         }
 
         public void SetReceiptSignerCertUsageFlags(int value)
         {
             try
             {
-                holder.Origin.GetReceiptSignerCertificate().SetKeyUsageFlags(value);
+                holder.Origin.GetSignerCert().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -1808,7 +1808,7 @@ namespace QuadeRix
 
         public string GetReceiptSignerCertVersion()
         {
-            return (string)holder.Origin.GetReceiptSignerCertificate().GetPrivateKeyName();
+            return (string)holder.Origin.GetSignerCert().GetPrivateKeyName();
         }
 
         // Signer certificate
@@ -2252,7 +2252,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetSslCertificate(new CertificateRecord());
+                holder.Origin.SetSslCert(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -2264,7 +2264,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetSslCertificate(new CertificateRecord(encoded));
+                holder.Origin.SetSslCert(new CertificateRecord(encoded));
             }
             catch (ConnectionException ex)
             {
@@ -2276,7 +2276,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetSslCertificate(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 596, 'ə') : null));
+                holder.Origin.SetSslCert(new CertificateRecord(encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 596, 'ə') : null));
             }
             catch (ConnectionException ex)
             {
@@ -2288,7 +2288,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetSslCertificate(new CertificateRecord(storeType, store, password, subject));
+                holder.Origin.SetSslCert(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -2300,7 +2300,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetSslCertificate(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 161, '¬') : null));
+                holder.Origin.SetSslCert(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 161, '¬') : null));
             }
             catch (ConnectionException ex)
             {
@@ -2312,7 +2312,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetSslCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<System.Array>(store, 185, '´') : null, password, subject));
+                holder.Origin.SetSslCert(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<System.Array>(store, 185, '´') : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -2324,7 +2324,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetSslCertificate(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<System.Array>(store, 214, 'Û') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 367, 'Ţ') : null));
+                holder.Origin.SetSslCert(new CertificateRecord(storeType, store != null ? (byte[])SinkBase.CloneObject<System.Array>(store, 214, 'Û') : null, password, encoded != null ? (byte[])SinkBase.CloneObject<System.Array>(encoded, 367, 'Ţ') : null));
             }
             catch (ConnectionException ex)
             {
@@ -2334,19 +2334,19 @@ namespace QuadeRix
 
         public string GetSslCertEffectiveDate()
         {
-            return (string)holder.Origin.GetSslCertificate().GetValidFromText();
+            return (string)holder.Origin.GetSslCert().GetValidFromText();
         }
 
         public byte[] GetSslCertEncoded()
         {
-            return holder.Origin.GetSslCertificate().GetExportData() as byte[];
+            return holder.Origin.GetSslCert().GetExportData() as byte[];
         }
 
         public void SetSslCertEncoded(byte[] value)
         {
             try
             {
-                holder.Origin.GetSslCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<System.Array>(value, 936, 'Υ') : null);
+                holder.Origin.GetSslCert().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<System.Array>(value, 936, 'Υ') : null);
             }
             catch (ConnectionException ex)
             {
@@ -2358,7 +2358,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.GetSslCertificate().LoadFromData(EncodingHelper.SliceBytes(source, offset, length));
+                holder.Origin.GetSslCert().LoadFromData(EncodingHelper.SliceBytes(source, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -2370,7 +2370,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.GetSslCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+                holder.Origin.GetSslCert().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -2380,19 +2380,19 @@ namespace QuadeRix
 
         public string GetSslCertExpirationDate()
         {
-            return holder.Origin.GetSslCertificate().GetValidToText() as string;
+            return holder.Origin.GetSslCert().GetValidToText() as string;
         }
 
         public string GetSslCertExtendedKeyUsage()
         {
-            return holder.Origin.GetSslCertificate().GetEnhancedKeyUsage() as string;
+            return holder.Origin.GetSslCert().GetEnhancedKeyUsage() as string;
         }
 
         public void SetSslCertExtendedKeyUsage(string value)
         {
             try
             {
-                holder.Origin.GetSslCertificate().SetEnhancedKeyUsage(value);
+                holder.Origin.GetSslCert().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -2402,44 +2402,44 @@ namespace QuadeRix
 
         public string GetSslCertFingerprint()
         {
-            return holder.Origin.GetSslCertificate().GetSshPublicKey() as string;
+            return holder.Origin.GetSslCert().GetSshPublicKey() as string;
         }
 
         public string GetSslCertFingerprintSHA1()
         {
-            return (string)holder.Origin.GetSslCertificate().GetSerialNumber();
+            return (string)holder.Origin.GetSslCert().GetSerialNumber();
         }
 
         public string GetSslCertFingerprintSHA256()
         {
-            return holder.Origin.GetSslCertificate().GetTextData() as string;
+            return holder.Origin.GetSslCert().GetTextData() as string;
         }
 
         public bool HasSslCertPrivateKey()
         {
-            return holder.Origin.GetSslCertificate().HasPrivateKey();
+            return holder.Origin.GetSslCert().HasPrivateKey();
         }
 
         public string GetSslCertPrivateKeyContainer()
         {
-            return holder.Origin.GetSslCertificate().GetKeyContainer() as string;
+            return holder.Origin.GetSslCert().GetKeyContainer() as string;
         }
 
         public string GetSslCertPublicKey()
         {
-            return (string)holder.Origin.GetSslCertificate().GetCharData();
+            return (string)holder.Origin.GetSslCert().GetCharData();
         }
 
         public string GetSslCertPublicKeyAlgorithm()
         {
-            return holder.Origin.GetSslCertificate().GetKeyAlgorithmName() as string;
+            return holder.Origin.GetSslCert().GetKeyAlgorithmName() as string;
         }
 
         public void SetSslCertPublicKeyAlgorithm(string value)
         {
             try
             {
-                holder.Origin.GetSslCertificate().SetKeyAlgorithm(value);
+                holder.Origin.GetSslCert().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -2449,29 +2449,29 @@ namespace QuadeRix
 
         public int GetSslCertPublicKeyLength()
         {
-            return holder.Origin.GetSslCertificate().GetVersion();
+            return holder.Origin.GetSslCert().GetVersion();
         }
 
         public string GetSslCertSerialNumber()
         {
-            return (string)holder.Origin.GetSslCertificate().GetFriendlyName();
+            return (string)holder.Origin.GetSslCert().GetFriendlyName();
         }
 
         public string GetSslCertSignatureAlgorithm()
         {
-            return holder.Origin.GetSslCertificate().GetSubjectSummary() as string;
+            return holder.Origin.GetSslCert().GetSubjectSummary() as string;
         }
 
         public byte[] GetSslCertStore()
         {
-            return holder.Origin.GetSslCertificate().GetStoreBytes() as byte[];
+            return holder.Origin.GetSslCert().GetStoreBytes() as byte[];
         }
 
         public void SetSslCertStore(byte[] value)
         {
             try
             {
-                holder.Origin.GetSslCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<System.Array>(value, 687, 'ʢ') : null);
+                holder.Origin.GetSslCert().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<System.Array>(value, 687, 'ʢ') : null);
             }
             catch (ConnectionException ex)
             {
@@ -2483,7 +2483,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.GetSslCertificate().SetStoreData(EncodingHelper.SliceBytes(source, offset, length));
+                holder.Origin.GetSslCert().SetStoreData(EncodingHelper.SliceBytes(source, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -2495,7 +2495,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.GetSslCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+                holder.Origin.GetSslCert().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -2505,14 +2505,14 @@ namespace QuadeRix
 
         public string GetSslCertStorePassword()
         {
-            return holder.Origin.GetSslCertificate().GetDotNetLabelText() as string;
+            return holder.Origin.GetSslCert().GetDotNetLabelText() as string;
         }
 
         public void SetSslCertStorePassword(string value)
         {
             try
             {
-                holder.Origin.GetSslCertificate().SetStorePath(value);
+                holder.Origin.GetSslCert().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -2522,7 +2522,7 @@ namespace QuadeRix
 
         public int GetSslCertStoreTypeCode()
         {
-            return holder.Origin.GetSslCertificate().GetStoreType();
+            return holder.Origin.GetSslCert().GetStoreType();
         }
 
         public string GetSslCertStoreTypeName()
@@ -2564,7 +2564,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.GetSslCertificate().SetStoreType(value);
+                holder.Origin.GetSslCert().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -2612,14 +2612,14 @@ namespace QuadeRix
 
         public string GetSslCertSubject()
         {
-            return holder.Origin.GetSslCertificate().GetSubjectName() as string;
+            return holder.Origin.GetSslCert().GetSubjectName() as string;
         }
 
         public void SetSslCertSubject(string value)
         {
             try
             {
-                holder.Origin.GetSslCertificate().LoadBySubject(value);
+                holder.Origin.GetSslCert().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -2629,29 +2629,29 @@ namespace QuadeRix
 
         public string GetSslCertSubjectAltNames()
         {
-            return (string)holder.Origin.GetSslCertificate().GetSubjectAltNameText();
+            return (string)holder.Origin.GetSslCert().GetSubjectAltNameText();
         }
 
         public string GetSslCertThumbprintMD5()
         {
-            return holder.Origin.GetSslCertificate().GetThumbprintText() as string;
+            return holder.Origin.GetSslCert().GetThumbprintText() as string;
         }
 
         public string GetSslCertThumbprintSHA1()
         {
-            return (string)holder.Origin.GetSslCertificate().GetIssuerText();
+            return (string)holder.Origin.GetSslCert().GetIssuerText();
         }
 
         public string GetSslCertUsage()
         {
-            return (string)holder.Origin.GetSslCertificate().GetKeyUsageText();
+            return (string)holder.Origin.GetSslCert().GetKeyUsageText();
         }
 
         public void SetSslCertUsage(string value)
         {
             try
             {
-                holder.Origin.GetSslCertificate().SetKeyUsageText(value);
+                holder.Origin.GetSslCert().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -2661,14 +2661,14 @@ namespace QuadeRix
 
         public int GetSslCertUsageFlags()
         {
-            return holder.Origin.GetSslCertificate().GetKeyUsageFlags();
+            return holder.Origin.GetSslCert().GetKeyUsageFlags();
         }
 
         public void SetSslCertUsageFlags(int value)
         {
             try
             {
-                holder.Origin.GetSslCertificate().SetKeyUsageFlags(value);
+                holder.Origin.GetSslCert().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -2678,7 +2678,7 @@ namespace QuadeRix
 
         public string GetSslCertVersion()
         {
-            return holder.Origin.GetSslCertificate().GetPrivateKeyName() as string;
+            return holder.Origin.GetSslCert().GetPrivateKeyName() as string;
         }
 
         // SSL server certificate
@@ -3161,7 +3161,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.Origin.SetRequestParameters(first, second, third);
+                holder.Origin.CreateReceipt(first, second, third);
             }
             catch (ConnectionException ex)
             {
