@@ -202,6 +202,12 @@ namespace QuadeRix
         private CA listener;
         private PdfDocument.PdfFlags readyFlags;
 
+        public FileRequestSender(object owner, object syncRoot) : base(owner, syncRoot)
+        {
+            InitializeProtocol();
+            SetOwner(owner);
+        }
+
         public override void SetOwner(object owner)
         {
             if (owner is CA)

@@ -9,6 +9,12 @@ namespace QuadeRix
 	{
 		private PgpHashProcessorBase TransportSocket;
 
+		public DispositionNotifier(object owner, object syncRoot) : base(owner, syncRoot)
+		{
+			InitializeProtocol();
+			SetOwner(owner);
+		}
+
 		public string userName;
 		public string recipientAddress;
 		public string senderAddress;
