@@ -46,20 +46,20 @@ namespace QuadeRix {
         this.session = new OftpSession2(this, this);
         this.session.ParseInt("");
         this.session.StringToString("");
-        this.session.SetGroupText("");
+        this.session.SetSsidCode("");
         // The default directory is the current one, written with a backslash.
-        this.session.SetDirectoryText(".\\");
+        this.session.SetInputPath(".\\");
         this.session.IntToString(0);
-        this.session.SetSecureEnabled(false);
-        this.session.SetHeaderText("");
-        this.session.SetSessionHost("");
-        this.session.SetSessionDirectory("");
-        this.session.SetSessionPath("");
+        this.session.SetOverwrite(false);
+        this.session.SetRemotePassword("");
+        this.session.SetDestination("");
+        this.session.SetRemoteSsid("");
+        this.session.SetTempPath("");
         // The default timeout is 60.
         this.session.SetTimeout(60);
         // Version code 0 reads back as "VER_12" through GetVersionName.
-        this.session.SetVersionCode(0);
-        this.session.SetVersionText("");
+        this.session.SetProtocolVersion(0);
+        this.session.SetUserData("");
       } catch (ConnectionException) {
       }
     }
@@ -483,7 +483,7 @@ namespace QuadeRix {
 
     public void SetGroupText(string value) {
       try {
-        this.session.SetGroupText(value);
+        this.session.SetSsidCode(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -495,19 +495,19 @@ namespace QuadeRix {
 
     public void SetFlagState(bool value) {
       try {
-        this.session.SetFlagState(value);
+        this.session.SetCompression(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public bool IsOptionEnabled() {
-      return this.session.IsOptionEnabled();
+      return this.session.GetActive();
     }
 
     public void SetOptionEnabled(bool value) {
       try {
-        this.session.SetOptionEnabled(value);
+        this.session.SetActive(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -519,7 +519,7 @@ namespace QuadeRix {
 
     public void SetDirectoryText(string value) {
       try {
-        this.session.SetDirectoryText(value);
+        this.session.SetInputPath(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -752,7 +752,7 @@ namespace QuadeRix {
 
     public void SetSecureEnabled(bool value) {
       try {
-        this.session.SetSecureEnabled(value);
+        this.session.SetOverwrite(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -760,7 +760,7 @@ namespace QuadeRix {
 
     public void ExecuteAltDefault() {
       try {
-        this.session.ExecuteAlt(new CertificateRecord());
+        this.session.SetRecipientCert(new CertificateRecord());
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -768,7 +768,7 @@ namespace QuadeRix {
 
     public void ExecuteAltText(string text) {
       try {
-        this.session.ExecuteAlt(new CertificateRecord(text));
+        this.session.SetRecipientCert(new CertificateRecord(text));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -776,7 +776,7 @@ namespace QuadeRix {
 
     public void ExecuteAltBytes(byte[] data) {
       try {
-        this.session.ExecuteAlt(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 1012, 'Ϲ') : null));
+        this.session.SetRecipientCert(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 1012, 'Ϲ') : null));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -784,7 +784,7 @@ namespace QuadeRix {
 
     public void ExecuteAltRecord(int type, string first, string second, string third) {
       try {
-        this.session.ExecuteAlt(new CertificateRecord(type, first, second, third));
+        this.session.SetRecipientCert(new CertificateRecord(type, first, second, third));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -792,7 +792,7 @@ namespace QuadeRix {
 
     public void ExecuteAltRecordBytes(int type, string first, string second, byte[] third) {
       try {
-        this.session.ExecuteAlt(new CertificateRecord(type, first, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 78, 'C') : null));
+        this.session.SetRecipientCert(new CertificateRecord(type, first, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 78, 'C') : null));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -800,7 +800,7 @@ namespace QuadeRix {
 
     public void ExecuteAltRecordLeadBytes(int type, byte[] first, string second, string third) {
       try {
-        this.session.ExecuteAlt(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 983, 'Ϛ') : null, second, third));
+        this.session.SetRecipientCert(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 983, 'Ϛ') : null, second, third));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -808,7 +808,7 @@ namespace QuadeRix {
 
     public void ExecuteAltRecordBothBytes(int type, byte[] first, string second, byte[] third) {
       try {
-        this.session.ExecuteAlt(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 275, 'Ğ') : null, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 896, '\u038D') : null));
+        this.session.SetRecipientCert(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 275, 'Ğ') : null, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 896, '\u038D') : null));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1087,84 +1087,84 @@ namespace QuadeRix {
     }
 
     public string GetSessionObject() {
-      return this.session.GetSessionObject();
+      return this.session.GetRemotePassword();
     }
 
     public void SetSessionText(string value) {
       try {
-        this.session.SetHeaderText(value);
+        this.session.SetRemotePassword(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public int GetSessionCount() {
-      return this.session.GetSessionCount();
+      return this.session.GetCreditCount();
     }
 
     public void SetSessionCount(int value) {
       try {
-        this.session.SetSessionCount(value);
+        this.session.SetCreditCount(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public bool IsSessionEnabled() {
-      return this.session.IsSessionEnabled();
+      return this.session.GetSecureAuthentication();
     }
 
     public void SetSessionEnabled(bool value) {
       try {
-        this.session.SetSessionEnabled(value);
+        this.session.SetSecureAuthentication(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetSessionCharSequence() {
-      return this.session.GetSessionHost();
+      return this.session.GetDestination();
     }
 
     public void SetSessionHost(string value) {
       try {
-        this.session.SetSessionHost(value);
+        this.session.SetDestination(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetSessionObjectValue() {
-      return this.session.GetSessionDirectory();
+      return this.session.GetRemoteSsid();
     }
 
     public void SetSessionDirectory(string value) {
       try {
-        this.session.SetSessionDirectory(value);
+        this.session.SetRemoteSsid(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetSessionObjectName() {
-      return this.session.GetSessionPath();
+      return this.session.GetTempPath();
     }
 
     public void SetSessionPath(string value) {
       try {
-        this.session.SetSessionPath(value);
+        this.session.SetTempPath(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public bool IsSessionOptionEnabled() {
-      return this.session.IsSessionOptionEnabled();
+      return this.session.GetSignedReceipt();
     }
 
     public void SetSessionOptionEnabled(bool value) {
       try {
-        this.session.SetSessionOptionEnabled(value);
+        this.session.SetSignedReceipt(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1172,7 +1172,7 @@ namespace QuadeRix {
 
     public void ExecuteSessionDefault() {
       try {
-        this.session.ExecuteSession(new CertificateRecord());
+        this.session.SetTrustedCertificate(new CertificateRecord());
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1180,7 +1180,7 @@ namespace QuadeRix {
 
     public void ExecuteSessionText(string text) {
       try {
-        this.session.ExecuteSession(new CertificateRecord(text));
+        this.session.SetTrustedCertificate(new CertificateRecord(text));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1188,7 +1188,7 @@ namespace QuadeRix {
 
     public void ExecuteSessionBytes(byte[] data) {
       try {
-        this.session.ExecuteSession(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 272, 'ĝ') : null));
+        this.session.SetTrustedCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 272, 'ĝ') : null));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1196,7 +1196,7 @@ namespace QuadeRix {
 
     public void ExecuteSessionRecord(int type, string first, string second, string third) {
       try {
-        this.session.ExecuteSession(new CertificateRecord(type, first, second, third));
+        this.session.SetTrustedCertificate(new CertificateRecord(type, first, second, third));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1204,7 +1204,7 @@ namespace QuadeRix {
 
     public void ExecuteSessionRecordBytes(int type, string first, string second, byte[] third) {
       try {
-        this.session.ExecuteSession(new CertificateRecord(type, first, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 755, '˾') : null));
+        this.session.SetTrustedCertificate(new CertificateRecord(type, first, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 755, '˾') : null));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1212,7 +1212,7 @@ namespace QuadeRix {
 
     public void ExecuteSessionRecordLeadBytes(int type, byte[] first, string second, string third) {
       try {
-        this.session.ExecuteSession(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 994, 'ϯ') : null, second, third));
+        this.session.SetTrustedCertificate(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 994, 'ϯ') : null, second, third));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1220,23 +1220,23 @@ namespace QuadeRix {
 
     public void ExecuteSessionRecordBothBytes(int type, byte[] first, string second, byte[] third) {
       try {
-        this.session.ExecuteSession(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 921, 'Δ') : null, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 978, 'ϟ') : null));
+        this.session.SetTrustedCertificate(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 921, 'Δ') : null, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 978, 'ϟ') : null));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetTertiaryText() {
-      return this.session.GetTertiaryCertificate().GetValidFromText();
+      return this.session.GetTrustedCertificate().GetValidFromText();
     }
 
     public byte[] GetTertiaryBytes() {
-      return this.session.GetTertiaryCertificate().GetExportData();
+      return this.session.GetTrustedCertificate().GetExportData();
     }
 
     public void SetTertiaryBytes(byte[] value) {
       try {
-        this.session.GetTertiaryCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 772, '̉') : null);
+        this.session.GetTrustedCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 772, '̉') : null);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1244,7 +1244,7 @@ namespace QuadeRix {
 
     public void SetTertiaryByteRange(byte[] value, int offset, int count) {
       try {
-        this.session.GetTertiaryCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
+        this.session.GetTrustedCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1252,83 +1252,83 @@ namespace QuadeRix {
 
     public void SetTertiaryText(string value) {
       try {
-        this.session.GetTertiaryCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+        this.session.GetTrustedCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetTertiaryName() {
-      return this.session.GetTertiaryCertificate().GetValidToText();
+      return this.session.GetTrustedCertificate().GetValidToText();
     }
 
     public string GetTertiaryValue() {
-      return this.session.GetTertiaryCertificate().GetEnhancedKeyUsage();
+      return this.session.GetTrustedCertificate().GetEnhancedKeyUsage();
     }
 
     public void SetTertiaryValueText(string value) {
       try {
-        this.session.GetTertiaryCertificate().SetEnhancedKeyUsage(value);
+        this.session.GetTrustedCertificate().SetEnhancedKeyUsage(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetTertiaryEnumText() {
-      return this.session.GetTertiaryCertificate().GetSshPublicKey();
+      return this.session.GetTrustedCertificate().GetSshPublicKey();
     }
 
     public string GetTertiaryEquatableText() {
-      return this.session.GetTertiaryCertificate().GetSerialNumber();
+      return this.session.GetTrustedCertificate().GetSerialNumber();
     }
 
     public string GetTertiaryCloneable() {
-      return this.session.GetTertiaryCertificate().GetTextData();
+      return this.session.GetTrustedCertificate().GetTextData();
     }
 
     public bool IsTertiaryEnabled() {
-      return this.session.GetTertiaryCertificate().HasPrivateKey();
+      return this.session.GetTrustedCertificate().HasPrivateKey();
     }
 
     public string GetTertiaryComparable() {
-      return this.session.GetTertiaryCertificate().GetKeyContainer();
+      return this.session.GetTrustedCertificate().GetKeyContainer();
     }
 
     public string GetTertiaryConvertible() {
-      return this.session.GetTertiaryCertificate().GetCharData();
+      return this.session.GetTrustedCertificate().GetCharData();
     }
 
     public string GetTertiaryComparableObject() {
-      return this.session.GetTertiaryCertificate().GetKeyAlgorithmName();
+      return this.session.GetTrustedCertificate().GetKeyAlgorithmName();
     }
 
     public void SetTertiaryLabel(string value) {
       try {
-        this.session.GetTertiaryCertificate().SetKeyAlgorithm(value);
+        this.session.GetTrustedCertificate().SetKeyAlgorithm(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public int GetTertiaryNumber() {
-      return this.session.GetTertiaryCertificate().GetVersion();
+      return this.session.GetTrustedCertificate().GetVersion();
     }
 
     public string GetTertiaryCloneableText() {
-      return this.session.GetTertiaryCertificate().GetFriendlyName();
+      return this.session.GetTrustedCertificate().GetFriendlyName();
     }
 
     public string GetTertiaryEnumerable() {
-      return this.session.GetTertiaryCertificate().GetSubjectSummary();
+      return this.session.GetTrustedCertificate().GetSubjectSummary();
     }
 
     public byte[] GetTertiaryRawBytes() {
-      return this.session.GetTertiaryCertificate().GetStoreBytes();
+      return this.session.GetTrustedCertificate().GetStoreBytes();
     }
 
     public void SetTertiaryRawBytes(byte[] value) {
       try {
-        this.session.GetTertiaryCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 751, 'ˢ') : null);
+        this.session.GetTrustedCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 751, 'ˢ') : null);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1336,7 +1336,7 @@ namespace QuadeRix {
 
     public void SetTertiaryRawRange(byte[] value, int offset, int count) {
       try {
-        this.session.GetTertiaryCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
+        this.session.GetTrustedCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1344,26 +1344,26 @@ namespace QuadeRix {
 
     public void SetTertiaryRawText(string value) {
       try {
-        this.session.GetTertiaryCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+        this.session.GetTrustedCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetTertiaryEnumValue() {
-      return this.session.GetTertiaryCertificate().GetDotNetLabelText();
+      return this.session.GetTrustedCertificate().GetDotNetLabelText();
     }
 
     public void SetTertiaryPlainText(string value) {
       try {
-        this.session.GetTertiaryCertificate().SetStorePath(value);
+        this.session.GetTrustedCertificate().SetStorePath(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public int GetTertiaryCode() {
-      return this.session.GetTertiaryCertificate().GetStoreType();
+      return this.session.GetTrustedCertificate().GetStoreType();
     }
 
     public string GetTertiaryCodeName() {
@@ -1417,7 +1417,7 @@ namespace QuadeRix {
 
     public void SetTertiaryCode(int value) {
       try {
-        this.session.GetTertiaryCertificate().SetStoreType(value);
+        this.session.GetTrustedCertificate().SetStoreType(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1447,60 +1447,60 @@ namespace QuadeRix {
     }
 
     public string GetTertiaryValueObject() {
-      return this.session.GetTertiaryCertificate().GetSubjectName();
+      return this.session.GetTrustedCertificate().GetSubjectName();
     }
 
     public void SetTertiaryValueObject(string value) {
       try {
-        this.session.GetTertiaryCertificate().LoadBySubject(value);
+        this.session.GetTrustedCertificate().LoadBySubject(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetTertiaryEquatableValue() {
-      return this.session.GetTertiaryCertificate().GetSubjectAltNameText();
+      return this.session.GetTrustedCertificate().GetSubjectAltNameText();
     }
 
     public string GetTertiaryComparableText() {
-      return this.session.GetTertiaryCertificate().GetThumbprintText();
+      return this.session.GetTrustedCertificate().GetThumbprintText();
     }
 
     public string GetTertiaryComparableValue() {
-      return this.session.GetTertiaryCertificate().GetIssuerText();
+      return this.session.GetTrustedCertificate().GetIssuerText();
     }
 
     public string GetTertiaryComparableResult() {
-      return this.session.GetTertiaryCertificate().GetKeyUsageText();
+      return this.session.GetTrustedCertificate().GetKeyUsageText();
     }
 
     public void SetTertiaryEnumText(string value) {
       try {
-        this.session.GetTertiaryCertificate().SetKeyUsageText(value);
+        this.session.GetTrustedCertificate().SetKeyUsageText(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public int GetTertiaryRecordCount() {
-      return this.session.GetTertiaryCertificate().GetKeyUsageFlags();
+      return this.session.GetTrustedCertificate().GetKeyUsageFlags();
     }
 
     public void SetTertiaryRecordCount(int value) {
       try {
-        this.session.GetTertiaryCertificate().SetKeyUsageFlags(value);
+        this.session.GetTrustedCertificate().SetKeyUsageFlags(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetTertiaryEquatableObject() {
-      return this.session.GetTertiaryCertificate().GetPrivateKeyName();
+      return this.session.GetTrustedCertificate().GetPrivateKeyName();
     }
 
     public void ExecuteQuaternaryDefault() {
       try {
-        this.session.ExecuteQuaternary(new CertificateRecord());
+        this.session.SetSslCertificate(new CertificateRecord());
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1508,7 +1508,7 @@ namespace QuadeRix {
 
     public void ExecuteQuaternaryText(string text) {
       try {
-        this.session.ExecuteQuaternary(new CertificateRecord(text));
+        this.session.SetSslCertificate(new CertificateRecord(text));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1516,7 +1516,7 @@ namespace QuadeRix {
 
     public void ExecuteQuaternaryBytes(byte[] data) {
       try {
-        this.session.ExecuteQuaternary(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 835, '͎') : null));
+        this.session.SetSslCertificate(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 835, '͎') : null));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1524,7 +1524,7 @@ namespace QuadeRix {
 
     public void ExecuteQuaternaryRecord(int type, string first, string second, string third) {
       try {
-        this.session.ExecuteQuaternary(new CertificateRecord(type, first, second, third));
+        this.session.SetSslCertificate(new CertificateRecord(type, first, second, third));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1532,7 +1532,7 @@ namespace QuadeRix {
 
     public void ExecuteQuaternaryRecordBytes(int type, string first, string second, byte[] third) {
       try {
-        this.session.ExecuteQuaternary(new CertificateRecord(type, first, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 465, 'ǜ') : null));
+        this.session.SetSslCertificate(new CertificateRecord(type, first, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 465, 'ǜ') : null));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1540,7 +1540,7 @@ namespace QuadeRix {
 
     public void ExecuteQuaternaryRecordLeadBytes(int type, byte[] first, string second, string third) {
       try {
-        this.session.ExecuteQuaternary(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 282, 'ė') : null, second, third));
+        this.session.SetSslCertificate(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 282, 'ė') : null, second, third));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1548,23 +1548,23 @@ namespace QuadeRix {
 
     public void ExecuteQuaternaryRecordBothBytes(int type, byte[] first, string second, byte[] third) {
       try {
-        this.session.ExecuteQuaternary(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 196, 'É') : null, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 600, 'ɕ') : null));
+        this.session.SetSslCertificate(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 196, 'É') : null, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 600, 'ɕ') : null));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetQuaternaryText() {
-      return this.session.GetQuaternaryCertificate().GetValidFromText();
+      return this.session.GetSslCertificate().GetValidFromText();
     }
 
     public byte[] GetQuaternaryBytes() {
-      return this.session.GetQuaternaryCertificate().GetExportData();
+      return this.session.GetSslCertificate().GetExportData();
     }
 
     public void SetQuaternaryBytes(byte[] value) {
       try {
-        this.session.GetQuaternaryCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 736, '˭') : null);
+        this.session.GetSslCertificate().LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 736, '˭') : null);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1572,7 +1572,7 @@ namespace QuadeRix {
 
     public void SetQuaternaryByteRange(byte[] value, int offset, int count) {
       try {
-        this.session.GetQuaternaryCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
+        this.session.GetSslCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1580,83 +1580,83 @@ namespace QuadeRix {
 
     public void SetQuaternaryText(string value) {
       try {
-        this.session.GetQuaternaryCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+        this.session.GetSslCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetQuaternaryName() {
-      return this.session.GetQuaternaryCertificate().GetValidToText();
+      return this.session.GetSslCertificate().GetValidToText();
     }
 
     public string GetQuaternaryValue() {
-      return this.session.GetQuaternaryCertificate().GetEnhancedKeyUsage();
+      return this.session.GetSslCertificate().GetEnhancedKeyUsage();
     }
 
     public void SetQuaternaryValueText(string value) {
       try {
-        this.session.GetQuaternaryCertificate().SetEnhancedKeyUsage(value);
+        this.session.GetSslCertificate().SetEnhancedKeyUsage(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetQuaternaryEnumerable() {
-      return this.session.GetQuaternaryCertificate().GetSshPublicKey();
+      return this.session.GetSslCertificate().GetSshPublicKey();
     }
 
     public string GetQuaternaryObject() {
-      return this.session.GetQuaternaryCertificate().GetSerialNumber();
+      return this.session.GetSslCertificate().GetSerialNumber();
     }
 
     public string GetQuaternaryConvertible() {
-      return this.session.GetQuaternaryCertificate().GetTextData();
+      return this.session.GetSslCertificate().GetTextData();
     }
 
     public bool IsQuaternaryEnabled() {
-      return this.session.GetQuaternaryCertificate().HasPrivateKey();
+      return this.session.GetSslCertificate().HasPrivateKey();
     }
 
     public string GetQuaternaryComparable() {
-      return this.session.GetQuaternaryCertificate().GetKeyContainer();
+      return this.session.GetSslCertificate().GetKeyContainer();
     }
 
     public string GetQuaternaryCloneable() {
-      return this.session.GetQuaternaryCertificate().GetCharData();
+      return this.session.GetSslCertificate().GetCharData();
     }
 
     public string GetQuaternaryEquatable() {
-      return this.session.GetQuaternaryCertificate().GetKeyAlgorithmName();
+      return this.session.GetSslCertificate().GetKeyAlgorithmName();
     }
 
     public void SetQuaternaryLabel(string value) {
       try {
-        this.session.GetQuaternaryCertificate().SetKeyAlgorithm(value);
+        this.session.GetSslCertificate().SetKeyAlgorithm(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public int GetQuaternaryNumber() {
-      return this.session.GetQuaternaryCertificate().GetVersion();
+      return this.session.GetSslCertificate().GetVersion();
     }
 
     public string GetQuaternaryObjectText() {
-      return this.session.GetQuaternaryCertificate().GetFriendlyName();
+      return this.session.GetSslCertificate().GetFriendlyName();
     }
 
     public string GetQuaternaryCloneableText() {
-      return this.session.GetQuaternaryCertificate().GetSubjectSummary();
+      return this.session.GetSslCertificate().GetSubjectSummary();
     }
 
     public byte[] GetQuaternaryRawBytes() {
-      return this.session.GetQuaternaryCertificate().GetStoreBytes();
+      return this.session.GetSslCertificate().GetStoreBytes();
     }
 
     public void SetQuaternaryRawBytes(byte[] value) {
       try {
-        this.session.GetQuaternaryCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 751, 'ˢ') : null);
+        this.session.GetSslCertificate().SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 751, 'ˢ') : null);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1664,7 +1664,7 @@ namespace QuadeRix {
 
     public void SetQuaternaryRawRange(byte[] value, int offset, int count) {
       try {
-        this.session.GetQuaternaryCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
+        this.session.GetSslCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1672,26 +1672,26 @@ namespace QuadeRix {
 
     public void SetQuaternaryRawText(string value) {
       try {
-        this.session.GetQuaternaryCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+        this.session.GetSslCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetQuaternaryEnumerableText() {
-      return this.session.GetQuaternaryCertificate().GetDotNetLabelText();
+      return this.session.GetSslCertificate().GetDotNetLabelText();
     }
 
     public void SetQuaternaryPlainText(string value) {
       try {
-        this.session.GetQuaternaryCertificate().SetStorePath(value);
+        this.session.GetSslCertificate().SetStorePath(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public int GetQuaternaryCode() {
-      return this.session.GetQuaternaryCertificate().GetStoreType();
+      return this.session.GetSslCertificate().GetStoreType();
     }
 
     public string GetQuaternaryCodeName() {
@@ -1745,7 +1745,7 @@ namespace QuadeRix {
 
     public void SetQuaternaryCode(int value) {
       try {
-        this.session.GetQuaternaryCertificate().SetStoreType(value);
+        this.session.GetSslCertificate().SetStoreType(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1775,59 +1775,59 @@ namespace QuadeRix {
     }
 
     public string GetQuaternaryValueObject() {
-      return this.session.GetQuaternaryCertificate().GetSubjectName();
+      return this.session.GetSslCertificate().GetSubjectName();
     }
 
     public void SetQuaternaryValueObject(string value) {
       try {
-        this.session.GetQuaternaryCertificate().LoadBySubject(value);
+        this.session.GetSslCertificate().LoadBySubject(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetQuaternaryEquatableText() {
-      return this.session.GetQuaternaryCertificate().GetSubjectAltNameText();
+      return this.session.GetSslCertificate().GetSubjectAltNameText();
     }
 
     public string GetQuaternaryComparableResult() {
-      return this.session.GetQuaternaryCertificate().GetThumbprintText();
+      return this.session.GetSslCertificate().GetThumbprintText();
     }
 
     public string GetQuaternaryEnumValue() {
-      return this.session.GetQuaternaryCertificate().GetIssuerText();
+      return this.session.GetSslCertificate().GetIssuerText();
     }
 
     public string GetQuaternaryObjectValue() {
-      return this.session.GetQuaternaryCertificate().GetKeyUsageText();
+      return this.session.GetSslCertificate().GetKeyUsageText();
     }
 
     public void SetQuaternaryEnumText(string value) {
       try {
-        this.session.GetQuaternaryCertificate().SetKeyUsageText(value);
+        this.session.GetSslCertificate().SetKeyUsageText(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public int GetQuaternaryRecordCount() {
-      return this.session.GetQuaternaryCertificate().GetKeyUsageFlags();
+      return this.session.GetSslCertificate().GetKeyUsageFlags();
     }
 
     public void SetQuaternaryRecordCount(int value) {
       try {
-        this.session.GetQuaternaryCertificate().SetKeyUsageFlags(value);
+        this.session.GetSslCertificate().SetKeyUsageFlags(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetQuaternaryEquatableObject() {
-      return this.session.GetQuaternaryCertificate().GetPrivateKeyName();
+      return this.session.GetSslCertificate().GetPrivateKeyName();
     }
 
     public int GetSessionIndex() {
-      return this.session.GetSessionIndex();
+      return this.session.GetTimeoutSeconds();
     }
 
     public void SetSessionIndex(int value) {
@@ -1843,11 +1843,11 @@ namespace QuadeRix {
     /// MelmeTroErrorException.
     /// </summary>
     public void RemoveEntryAt(int index) {
-      BusException.RemoveItemAt<ArrayList>(this.session.GetEntries(), index, 'Ǘ', 'Ƒ');
+      BusException.RemoveItemAt<ArrayList>(this.session.GetTrustedCertificates(), index, 'Ǘ', 'Ƒ');
     }
 
     public void ClearEntries() {
-      ListClearer.ClearList<ArrayList>(this.session.GetEntries(), 'ů', 'ļ');
+      ListClearer.ClearList<ArrayList>(this.session.GetTrustedCertificates(), 'ů', 'ļ');
     }
 
     /// <summary>
@@ -1856,53 +1856,53 @@ namespace QuadeRix {
     /// InvalidCastException.
     /// </summary>
     public void AddDefaultEntry() {
-      SessionHandler.AddToList<ArrayList, object>(this.session.GetEntries(), new CertificateRecord(), 501, 400);
+      SessionHandler.AddToList<ArrayList, object>(this.session.GetTrustedCertificates(), new CertificateRecord(), 501, 400);
     }
 
     public void AddTextEntry(string text) {
-      SessionHandler.AddToList<ArrayList, object>(this.session.GetEntries(), new CertificateRecord(text), 812, 841);
+      SessionHandler.AddToList<ArrayList, object>(this.session.GetTrustedCertificates(), new CertificateRecord(text), 812, 841);
     }
 
     public void AddBytesEntry(byte[] data) {
       // Unlike the text and record adders, this one appends to the list directly, without the list
       // helper.
-      this.session.GetEntries().Add(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 532, 'ș') : null));
+      this.session.GetTrustedCertificates().Add(new CertificateRecord(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 532, 'ș') : null));
     }
 
     public void AddRecordEntry(int type, string first, string second, string third) {
-      SessionHandler.AddToList<ArrayList, object>(this.session.GetEntries(), new CertificateRecord(type, first, second, third), 754, 663);
+      SessionHandler.AddToList<ArrayList, object>(this.session.GetTrustedCertificates(), new CertificateRecord(type, first, second, third), 754, 663);
     }
 
     public void AddRecordBytesEntry(int type, string first, string second, byte[] third) {
-      this.session.GetEntries().Add(new CertificateRecord(type, first, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 523, 'Ȇ') : null));
+      this.session.GetTrustedCertificates().Add(new CertificateRecord(type, first, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 523, 'Ȇ') : null));
     }
 
     public void AddRecordLeadBytesEntry(int type, byte[] first, string second, string third) {
-      this.session.GetEntries().Add(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 521, 'Ȅ') : null, second, third));
+      this.session.GetTrustedCertificates().Add(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 521, 'Ȅ') : null, second, third));
     }
 
     public void AddRecordBothBytesEntry(int type, byte[] first, string second, byte[] third) {
-      this.session.GetEntries().Add(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 811, '̦') : null, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 286, 'ē') : null));
+      this.session.GetTrustedCertificates().Add(new CertificateRecord(type, first != null ? (byte[])SinkBase.CloneObject<Array>(first, 811, '̦') : null, second, third != null ? (byte[])SinkBase.CloneObject<Array>(third, 286, 'ē') : null));
     }
 
     public int GetEntryCount() {
-      return Pop3Connection.CountItems<ArrayList>(this.session.GetEntries(), 439, 'ǻ');
+      return Pop3Connection.CountItems<ArrayList>(this.session.GetTrustedCertificates(), 439, 'ǻ');
     }
 
     public string GetEntryText(int index) {
       // The entry getters do no range check of their own and no exception wrapping.
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ǔ', 485)).GetValidFromText();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ǔ', 485)).GetValidFromText();
     }
 
     public byte[] GetEntryBytes(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, '˖', 743)).GetExportData();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, '˖', 743)).GetExportData();
     }
 
     public string GetEntryPathText(int index) {
       try {
         // Decodes the exported bytes using the session's GetSigningCertificate value as the second
         // argument; decoding failures surface as MelmeTroErrorException.
-        return CodecHelper.GetString(((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'h', 89)).GetExportData(), this.session.GetSigningCertificate());
+        return CodecHelper.GetString(((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'h', 89)).GetExportData(), this.session.GetSigningCertificate());
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1910,7 +1910,7 @@ namespace QuadeRix {
 
     public void SetEntryBytes(int index, byte[] value) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ø', 201)).LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 182, '»') : null);
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ø', 201)).LoadFromData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 182, '»') : null);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1918,7 +1918,7 @@ namespace QuadeRix {
 
     public void SetEntryByteRange(int index, byte[] value, int offset, int count) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ȶ', 519)).LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ȶ', 519)).LoadFromData(EncodingHelper.SliceBytes(value, offset, count));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -1926,84 +1926,84 @@ namespace QuadeRix {
 
     public void SetEntryText(int index, string value) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ˡ', 720)).LoadFromData(EncodingHelper.EncodeDefault(value));
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ˡ', 720)).LoadFromData(EncodingHelper.EncodeDefault(value));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetEntryName(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ù', 200)).GetValidToText();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ù', 200)).GetValidToText();
     }
 
     public string GetEntryValue(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ʊ', 699)).GetEnhancedKeyUsage();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ʊ', 699)).GetEnhancedKeyUsage();
     }
 
     public void SetEntryValueText(int index, string value) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ü', 205)).SetEnhancedKeyUsage(value);
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ü', 205)).SetEnhancedKeyUsage(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetEntryCloneable(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ο', 910)).GetSshPublicKey();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ο', 910)).GetSshPublicKey();
     }
 
     public string GetEntryComparable(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ɬ', 605)).GetSerialNumber();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ɬ', 605)).GetSerialNumber();
     }
 
     public string GetEntryCloneableText(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ɀ', 625)).GetTextData();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ɀ', 625)).GetTextData();
     }
 
     public bool IsEntryEnabled(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ȼ', 525)).HasPrivateKey();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ȼ', 525)).HasPrivateKey();
     }
 
     public string GetEntryEnumerable(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'Ȣ', 531)).GetKeyContainer();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'Ȣ', 531)).GetKeyContainer();
     }
 
     public string GetEntryObject(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, '̳', 770)).GetCharData();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, '̳', 770)).GetCharData();
     }
 
     public string GetEntryEnumText(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, '̓', 802)).GetKeyAlgorithmName();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, '̓', 802)).GetKeyAlgorithmName();
     }
 
     public void SetEntryLabel(int index, string value) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ʺ', 651)).SetKeyAlgorithm(value);
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ʺ', 651)).SetKeyAlgorithm(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public int GetEntryNumber(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, '\u009F', 174)).GetVersion();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, '\u009F', 174)).GetVersion();
     }
 
     public string GetEntryObjectValue(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'Ɛ', 417)).GetFriendlyName();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'Ɛ', 417)).GetFriendlyName();
     }
 
     public string GetEntryObjectName(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, '\u0003', 50)).GetSubjectSummary();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, '\u0003', 50)).GetSubjectSummary();
     }
 
     public byte[] GetEntryRawBytes(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ʷ', 646)).GetStoreBytes();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ʷ', 646)).GetStoreBytes();
     }
 
     public string GetEntryPathValue(int index) {
       try {
         // Same decoding as GetEntryPathText, but applied to the store bytes.
-        return CodecHelper.GetString(((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'Ξ', 943)).GetStoreBytes(), this.session.GetSigningCertificate());
+        return CodecHelper.GetString(((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'Ξ', 943)).GetStoreBytes(), this.session.GetSigningCertificate());
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -2011,7 +2011,7 @@ namespace QuadeRix {
 
     public void SetEntryRawBytes(int index, byte[] value) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ɷ', 582)).SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 980, 'ϙ') : null);
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ɷ', 582)).SetStoreData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 980, 'ϙ') : null);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -2019,7 +2019,7 @@ namespace QuadeRix {
 
     public void SetEntryRawRange(int index, byte[] value, int offset, int count) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ý', 204)).SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ý', 204)).SetStoreData(EncodingHelper.SliceBytes(value, offset, count));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -2027,102 +2027,102 @@ namespace QuadeRix {
 
     public void SetEntryRawText(int index, string value) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, '¶', 135)).SetStoreData(EncodingHelper.EncodeDefault(value));
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, '¶', 135)).SetStoreData(EncodingHelper.EncodeDefault(value));
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetEntryComparableValue(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'Ƅ', 437)).GetDotNetLabelText();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'Ƅ', 437)).GetDotNetLabelText();
     }
 
     public void SetEntryPlainText(int index, string value) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ß', 238)).SetStorePath(value);
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ß', 238)).SetStorePath(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public int GetEntryCode(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ø', 201)).GetStoreType();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ø', 201)).GetStoreType();
     }
 
     public void SetEntryCode(int index, int value) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'å', 212)).SetStoreType(value);
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'å', 212)).SetStoreType(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetEntryEquatableValue(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ɐ', 609)).GetSubjectName();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ɐ', 609)).GetSubjectName();
     }
 
     public void SetEntryCodeName(int index, string value) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'Ą', 309)).LoadBySubject(value);
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'Ą', 309)).LoadBySubject(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetEntryEquatableText(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'q', 64)).GetSubjectAltNameText();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'q', 64)).GetSubjectAltNameText();
     }
 
     public string GetEntryComparableText(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'Ů', 351)).GetThumbprintText();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'Ů', 351)).GetThumbprintText();
     }
 
     public string GetEntryTextValue(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, '˻', 714)).GetIssuerText();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, '˻', 714)).GetIssuerText();
     }
 
     public string GetEntryCloneableValue(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, '²', 131)).GetKeyUsageText();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, '²', 131)).GetKeyUsageText();
     }
 
     public void SetEntryValueObject(int index, string value) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ϋ', 1018)).SetKeyUsageText(value);
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ϋ', 1018)).SetKeyUsageText(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public int GetEntryRecordCount(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'Ƣ', 403)).GetKeyUsageFlags();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'Ƣ', 403)).GetKeyUsageFlags();
     }
 
     public void SetEntryRecordCount(int index, int value) {
       try {
-        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, 'ª', 155)).SetKeyUsageFlags(value);
+        ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, 'ª', 155)).SetKeyUsageFlags(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public string GetEntryCharSequence(int index) {
-      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetEntries(), index, '\u000E', 63)).GetPrivateKeyName();
+      return ((CertificateRecord)ListItemGetter.GetItem<ArrayList>(this.session.GetTrustedCertificates(), index, '\u000E', 63)).GetPrivateKeyName();
     }
 
     public bool IsSecureBuffered() {
-      return this.session.IsSecureBuffered();
+      return this.session.GetUseSsl();
     }
 
     public void SetSecureBuffered(bool value) {
       try {
-        this.session.SetSecureBuffered(value);
+        this.session.SetUseSsl(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public int GetVersionCode() {
-      return this.session.GetVersionCode();
+      return this.session.GetProtocolVersion();
     }
 
     /// <summary>
@@ -2151,7 +2151,7 @@ namespace QuadeRix {
 
     public void SetVersionCode(int value) {
       try {
-        this.session.SetVersionCode(value);
+        this.session.SetProtocolVersion(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -2190,19 +2190,19 @@ namespace QuadeRix {
     }
 
     public string GetVersionComparable() {
-      return this.session.GetVersionText();
+      return this.session.GetUserData();
     }
 
     public void SetVersionText(string value) {
       try {
-        this.session.SetVersionText(value);
+        this.session.SetUserData(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
     }
 
     public int GetFormatCode() {
-      return this.session.GetFormatCode();
+      return this.session.GetRecordFormat();
     }
 
     /// <summary>
@@ -2231,7 +2231,7 @@ namespace QuadeRix {
 
     public void SetFormatCode(int value) {
       try {
-        this.session.SetFormatCode(value);
+        this.session.SetRecordFormat(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -2270,7 +2270,7 @@ namespace QuadeRix {
     }
 
     public int GetEncodingCode() {
-      return this.session.GetEncodingCode();
+      return this.session.GetSecurityLevel();
     }
 
     /// <summary>
@@ -2299,7 +2299,7 @@ namespace QuadeRix {
 
     public void SetEncodingCode(int value) {
       try {
-        this.session.SetEncodingCode(value);
+        this.session.SetSecurityLevel(value);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -2355,7 +2355,7 @@ namespace QuadeRix {
 
     public void SetNamedIndex(string name, int index) {
       try {
-        this.session.SetNamedIndex(name, index);
+        this.session.SendCertificateExchange(name, index);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -2363,7 +2363,7 @@ namespace QuadeRix {
 
     public void CommitSession() {
       try {
-        this.session.CommitSession();
+        this.session.LoadTrustedCertificates();
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -2411,7 +2411,7 @@ namespace QuadeRix {
 
     public void ConfigureFullSession(string first, string second, string third, string fourth, string fifth, int number, string sixth, string seventh, string eighth) {
       try {
-        this.session.ConfigureFullSession(first, second, third, fourth, fifth, number, sixth, seventh, eighth);
+        this.session.SendEndResponse(first, second, third, fourth, fifth, number, sixth, seventh, eighth);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -2419,7 +2419,7 @@ namespace QuadeRix {
 
     public void ConfigureSession(string first, string second) {
       try {
-        this.session.ConfigureSession(first, second);
+        this.session.SendFile(first, second);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
@@ -2429,7 +2429,7 @@ namespace QuadeRix {
       try {
         // The stream must be a StreamWrapper. Any other Stream makes the cast throw
         // InvalidCastException, which is not wrapped because only ConnectionException is caught.
-        this.session.SetStream((StreamWrapper)stream);
+        this.session.SetUploadStream((StreamWrapper)stream);
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }
