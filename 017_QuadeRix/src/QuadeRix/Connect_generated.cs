@@ -735,6 +735,10 @@ namespace QuadeRix
         private bool logonAfterProcessing;
         private ByteBuffer.l transfer;
 
+        public FileSender(object owner, object context) : base(owner, context)
+        {
+        }
+
         protected internal override string ApplySetting(OptionSet setting)
         {
             if (setting.H("LogFilename"))

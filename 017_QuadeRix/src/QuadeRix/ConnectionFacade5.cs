@@ -46,8 +46,8 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 			// This instance is passed twice, presumably as the owner and as the event sink for the
 			// sender's callbacks.
 			sender = new FileSender(this, this);
-            sender.SetHost("");
-            sender.SetUserName("");
+            sender.SetFrom("");
+            sender.SetTo("");
             sender.SetAs2From("1.0");
             // 0 is CompressionNone.
             sender.SetCompressionFormat(0);
@@ -62,7 +62,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
             sender.SetPayload("");
             sender.SetMicAlgorithm("sha1");
             // 3 is NoneMode, the value that GetSslModeName reports as "NONE".
-            sender.SetSslMode(3);
+            sender.GetRecipient(3);
             sender.SetSubject("");
             sender.ShouldLog("");
 		} catch (ConnectionException) {
@@ -92,11 +92,11 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	/// throwing.
 	/// </summary>
 	public string GetSessionData() {
-		return sender.GetSessionData() as string;
+		return sender.GetAs2From() as string;
 	}
 	public void SetHost(string val) {
 		try {
-			sender.SetHost(val);
+			sender.SetFrom(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -106,13 +106,13 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	}
 	public void SetUserName(string val) {
 		try {
-			sender.SetUserName(val);
+			sender.SetTo(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetPassword() {
-		return sender.GetPassword() as string;
+		return sender.GetVersion() as string;
 	}
 	public void SetProtocolVersion(string val) {
 		try {
@@ -560,7 +560,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	}
 	public void SetServerName(string val) {
 		try {
-			sender.SetServerName(val);
+			((As2Sender2)sender).SetAsyncInfoDir(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -1732,7 +1732,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	/// </summary>
 	public void ClearTransferItems() {
 		try {
-			sender.SetTransferCertificate(new CertificateRecord());
+			sender.SetTrustedCertificate(new CertificateRecord());
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -1742,159 +1742,159 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	/// </summary>
 	public void AddTransferItem(string cert) {
 		try {
-			sender.SetTransferCertificate(new CertificateRecord(cert));
+			sender.SetTrustedCertificate(new CertificateRecord(cert));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void AddTransferItemBytes(byte[] cert) {
 		try {
-			sender.SetTransferCertificate(new CertificateRecord(cert == null ? null : (byte[])cert.Clone()));
+			sender.SetTrustedCertificate(new CertificateRecord(cert == null ? null : (byte[])cert.Clone()));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void AddTransferItemFull(int storeType, string store, string password, string subject) {
 		try {
-			sender.SetTransferCertificate(new CertificateRecord(storeType, store, password, subject));
+			sender.SetTrustedCertificate(new CertificateRecord(storeType, store, password, subject));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void AddTransferItemFullBytes(int storeType, string store, string password, byte[] encoded) {
 		try {
-			sender.SetTransferCertificate(new CertificateRecord(storeType, store, password, encoded == null ? null : (byte[])encoded.Clone()));
+			sender.SetTrustedCertificate(new CertificateRecord(storeType, store, password, encoded == null ? null : (byte[])encoded.Clone()));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void AddTransferItemFirstBytes(int storeType, byte[] store, string password, string subject) {
 		try {
-			sender.SetTransferCertificate(new CertificateRecord(storeType, store == null ? null : (byte[])store.Clone(), password, subject));
+			sender.SetTrustedCertificate(new CertificateRecord(storeType, store == null ? null : (byte[])store.Clone(), password, subject));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void AddTransferItemBothBytes(int storeType, byte[] store, string password, byte[] encoded) {
 		try {
-			sender.SetTransferCertificate(new CertificateRecord(storeType, store == null ? null : (byte[])store.Clone(), password, encoded == null ? null : (byte[])encoded.Clone()));
+			sender.SetTrustedCertificate(new CertificateRecord(storeType, store == null ? null : (byte[])store.Clone(), password, encoded == null ? null : (byte[])encoded.Clone()));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetTransferName() {
-		return sender.GetTransferCertificate().GetValidFromText() as string;
+		return sender.GetTrustedCertificate().GetValidFromText() as string;
 	}
 	public byte[] GetTransferBytes() {
-		return sender.GetTransferCertificate().GetExportData() as byte[];
+		return sender.GetTrustedCertificate().GetExportData() as byte[];
 	}
 	public void SetTransferBytes(byte[] val) {
 		try {
-			sender.GetTransferCertificate().LoadFromData(val == null ? null : (byte[])val.Clone());
+			sender.GetTrustedCertificate().LoadFromData(val == null ? null : (byte[])val.Clone());
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void SetTransferSegment(byte[] value, int off, int len) {
 		try {
-			sender.GetTransferCertificate().LoadFromData(EncodingHelper.SliceBytes(value, off, len));
+			sender.GetTrustedCertificate().LoadFromData(EncodingHelper.SliceBytes(value, off, len));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void SetTransferText(string value) {
 		try {
-			sender.GetTransferCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+			sender.GetTrustedCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetTransferTag() {
-		return sender.GetTransferCertificate().GetValidToText() as string;
+		return sender.GetTrustedCertificate().GetValidToText() as string;
 	}
 	public string GetTransferLabel() {
-		return sender.GetTransferCertificate().GetEnhancedKeyUsage() as string;
+		return sender.GetTrustedCertificate().GetEnhancedKeyUsage() as string;
 	}
 	public void SetTransferLabel(string val) {
 		try {
-			sender.GetTransferCertificate().SetEnhancedKeyUsage(val);
+			sender.GetTrustedCertificate().SetEnhancedKeyUsage(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetTransferMeta() {
-		return sender.GetTransferCertificate().GetSshPublicKey() as string;
+		return sender.GetTrustedCertificate().GetSshPublicKey() as string;
 	}
 	public string GetTransferKey() {
-		return sender.GetTransferCertificate().GetSerialNumber() as string;
+		return sender.GetTrustedCertificate().GetSerialNumber() as string;
 	}
 	public string GetTransferValue() {
-		return sender.GetTransferCertificate().GetTextData() as string;
+		return sender.GetTrustedCertificate().GetTextData() as string;
 	}
 	public bool IsTransferFlag() {
-		return sender.GetTransferCertificate().HasPrivateKey();
+		return sender.GetTrustedCertificate().HasPrivateKey();
 	}
 	public string GetTransferKind() {
-		return sender.GetTransferCertificate().GetKeyContainer() as string;
+		return sender.GetTrustedCertificate().GetKeyContainer() as string;
 	}
 	public string GetTransferOwner() {
-		return sender.GetTransferCertificate().GetCharData() as string;
+		return sender.GetTrustedCertificate().GetCharData() as string;
 	}
 	public string GetTransferOrigin() {
-		return sender.GetTransferCertificate().GetKeyAlgorithmName() as string;
+		return sender.GetTrustedCertificate().GetKeyAlgorithmName() as string;
 	}
 	public void SetTransferOrigin(string val) {
 		try {
-			sender.GetTransferCertificate().SetKeyAlgorithm(val);
+			sender.GetTrustedCertificate().SetKeyAlgorithm(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public int GetTransferTotal() {
-		return sender.GetTransferCertificate().GetVersion();
+		return sender.GetTrustedCertificate().GetVersion();
 	}
 	public string GetTransferChecksum() {
-		return sender.GetTransferCertificate().GetFriendlyName() as string;
+		return sender.GetTrustedCertificate().GetFriendlyName() as string;
 	}
 	public string GetTransferDigest() {
-		return sender.GetTransferCertificate().GetSubjectSummary() as string;
+		return sender.GetTrustedCertificate().GetSubjectSummary() as string;
 	}
 	public byte[] GetTransferHash() {
-		return sender.GetTransferCertificate().GetStoreBytes() as byte[];
+		return sender.GetTrustedCertificate().GetStoreBytes() as byte[];
 	}
 	public void SetTransferHash(byte[] val) {
 		try {
-			sender.GetTransferCertificate().SetStoreData(val == null ? null : (byte[])val.Clone());
+			sender.GetTrustedCertificate().SetStoreData(val == null ? null : (byte[])val.Clone());
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void SetTransferHashSegment(byte[] value, int off, int len) {
 		try {
-			sender.GetTransferCertificate().SetStoreData(EncodingHelper.SliceBytes(value, off, len));
+			sender.GetTrustedCertificate().SetStoreData(EncodingHelper.SliceBytes(value, off, len));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void SetTransferHashText(string value) {
 		try {
-			sender.GetTransferCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+			sender.GetTrustedCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetTransferHashName() {
-		return sender.GetTransferCertificate().GetDotNetLabelText() as string;
+		return sender.GetTrustedCertificate().GetDotNetLabelText() as string;
 	}
 	public void SetTransferHashName(string val) {
 		try {
-			sender.GetTransferCertificate().SetStorePath(val);
+			sender.GetTrustedCertificate().SetStorePath(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public int GetTransferFlags() {
-		return sender.GetTransferCertificate().GetStoreType();
+		return sender.GetTrustedCertificate().GetStoreType();
 	}
 	public string GetTransferFlagsName() {
 		string enumValue;
@@ -1965,7 +1965,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	}
 	public void SetTransferFlags(int val) {
 		try {
-			sender.GetTransferCertificate().SetStoreType(val);
+			sender.GetTrustedCertificate().SetStoreType(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -2062,53 +2062,53 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 		}
 	}
 	public string GetTransferTitle() {
-		return sender.GetTransferCertificate().GetSubjectName() as string;
+		return sender.GetTrustedCertificate().GetSubjectName() as string;
 	}
 	public void SetTransferTitle(string val) {
 		try {
-			sender.GetTransferCertificate().LoadBySubject(val);
+			sender.GetTrustedCertificate().LoadBySubject(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetTransferSubtitle() {
-		return sender.GetTransferCertificate().GetSubjectAltNameText() as string;
+		return sender.GetTrustedCertificate().GetSubjectAltNameText() as string;
 	}
 	public string GetTransferNote() {
-		return sender.GetTransferCertificate().GetThumbprintText() as string;
+		return sender.GetTrustedCertificate().GetThumbprintText() as string;
 	}
 	public string GetTransferRef() {
-		return sender.GetTransferCertificate().GetIssuerText() as string;
+		return sender.GetTrustedCertificate().GetIssuerText() as string;
 	}
 	public string GetTransferTarget() {
-		return sender.GetTransferCertificate().GetKeyUsageText() as string;
+		return sender.GetTrustedCertificate().GetKeyUsageText() as string;
 	}
 	public void SetTransferTarget(string val) {
 		try {
-			sender.GetTransferCertificate().SetKeyUsageText(val);
+			sender.GetTrustedCertificate().SetKeyUsageText(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public int GetTransferIndex() {
-		return sender.GetTransferCertificate().GetKeyUsageFlags();
+		return sender.GetTrustedCertificate().GetKeyUsageFlags();
 	}
 	public void SetTransferIndex(int val) {
 		try {
-			sender.GetTransferCertificate().SetKeyUsageFlags(val);
+			sender.GetTrustedCertificate().SetKeyUsageFlags(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetTransferRank() {
-		return sender.GetTransferCertificate().GetPrivateKeyName() as string;
+		return sender.GetTrustedCertificate().GetPrivateKeyName() as string;
 	}
 	/// <summary>
 	/// Replaces the pending certificate with an empty record.
 	/// </summary>
 	public void ClearPendingItems() {
 		try {
-			sender.SetPendingCertificate(new CertificateRecord());
+			sender.SetSslCertificate(new CertificateRecord());
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -2118,159 +2118,159 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	/// </summary>
 	public void AddPendingItem(string cert) {
 		try {
-			sender.SetPendingCertificate(new CertificateRecord(cert));
+			sender.SetSslCertificate(new CertificateRecord(cert));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void AddPendingItemBytes(byte[] cert) {
 		try {
-			sender.SetPendingCertificate(new CertificateRecord(cert == null ? null : (byte[])cert.Clone()));
+			sender.SetSslCertificate(new CertificateRecord(cert == null ? null : (byte[])cert.Clone()));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void AddPendingItemFull(int storeType, string store, string password, string subject) {
 		try {
-			sender.SetPendingCertificate(new CertificateRecord(storeType, store, password, subject));
+			sender.SetSslCertificate(new CertificateRecord(storeType, store, password, subject));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void AddPendingItemFullBytes(int storeType, string store, string password, byte[] encoded) {
 		try {
-			sender.SetPendingCertificate(new CertificateRecord(storeType, store, password, encoded == null ? null : (byte[])encoded.Clone()));
+			sender.SetSslCertificate(new CertificateRecord(storeType, store, password, encoded == null ? null : (byte[])encoded.Clone()));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void AddPendingItemFirstBytes(int storeType, byte[] store, string password, string subject) {
 		try {
-			sender.SetPendingCertificate(new CertificateRecord(storeType, store == null ? null : (byte[])store.Clone(), password, subject));
+			sender.SetSslCertificate(new CertificateRecord(storeType, store == null ? null : (byte[])store.Clone(), password, subject));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void AddPendingItemBothBytes(int storeType, byte[] store, string password, byte[] encoded) {
 		try {
-			sender.SetPendingCertificate(new CertificateRecord(storeType, store == null ? null : (byte[])store.Clone(), password, encoded == null ? null : (byte[])encoded.Clone()));
+			sender.SetSslCertificate(new CertificateRecord(storeType, store == null ? null : (byte[])store.Clone(), password, encoded == null ? null : (byte[])encoded.Clone()));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetPendingName() {
-		return sender.GetPendingCertificate().GetValidFromText() as string;
+		return sender.GetSslCertificate().GetValidFromText() as string;
 	}
 	public byte[] GetPendingBytes() {
-		return sender.GetPendingCertificate().GetExportData() as byte[];
+		return sender.GetSslCertificate().GetExportData() as byte[];
 	}
 	public void SetPendingBytes(byte[] val) {
 		try {
-			sender.GetPendingCertificate().LoadFromData(val == null ? null : (byte[])val.Clone());
+			sender.GetSslCertificate().LoadFromData(val == null ? null : (byte[])val.Clone());
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void SetPendingSegment(byte[] value, int off, int len) {
 		try {
-			sender.GetPendingCertificate().LoadFromData(EncodingHelper.SliceBytes(value, off, len));
+			sender.GetSslCertificate().LoadFromData(EncodingHelper.SliceBytes(value, off, len));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void SetPendingText(string value) {
 		try {
-			sender.GetPendingCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+			sender.GetSslCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetPendingTag() {
-		return sender.GetPendingCertificate().GetValidToText() as string;
+		return sender.GetSslCertificate().GetValidToText() as string;
 	}
 	public string GetPendingLabel() {
-		return sender.GetPendingCertificate().GetEnhancedKeyUsage() as string;
+		return sender.GetSslCertificate().GetEnhancedKeyUsage() as string;
 	}
 	public void SetPendingLabel(string val) {
 		try {
-			sender.GetPendingCertificate().SetEnhancedKeyUsage(val);
+			sender.GetSslCertificate().SetEnhancedKeyUsage(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetPendingMeta() {
-		return sender.GetPendingCertificate().GetSshPublicKey() as string;
+		return sender.GetSslCertificate().GetSshPublicKey() as string;
 	}
 	public string GetPendingKey() {
-		return sender.GetPendingCertificate().GetSerialNumber() as string;
+		return sender.GetSslCertificate().GetSerialNumber() as string;
 	}
 	public string GetPendingValue() {
-		return sender.GetPendingCertificate().GetTextData() as string;
+		return sender.GetSslCertificate().GetTextData() as string;
 	}
 	public bool IsPendingFlag() {
-		return sender.GetPendingCertificate().HasPrivateKey();
+		return sender.GetSslCertificate().HasPrivateKey();
 	}
 	public string GetPendingKind() {
-		return sender.GetPendingCertificate().GetKeyContainer() as string;
+		return sender.GetSslCertificate().GetKeyContainer() as string;
 	}
 	public string GetPendingOwner() {
-		return sender.GetPendingCertificate().GetCharData() as string;
+		return sender.GetSslCertificate().GetCharData() as string;
 	}
 	public string GetPendingOrigin() {
-		return sender.GetPendingCertificate().GetKeyAlgorithmName() as string;
+		return sender.GetSslCertificate().GetKeyAlgorithmName() as string;
 	}
 	public void SetPendingOrigin(string val) {
 		try {
-			sender.GetPendingCertificate().SetKeyAlgorithm(val);
+			sender.GetSslCertificate().SetKeyAlgorithm(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public int GetPendingTotal() {
-		return sender.GetPendingCertificate().GetVersion();
+		return sender.GetSslCertificate().GetVersion();
 	}
 	public string GetPendingChecksum() {
-		return sender.GetPendingCertificate().GetFriendlyName() as string;
+		return sender.GetSslCertificate().GetFriendlyName() as string;
 	}
 	public string GetPendingDigest() {
-		return sender.GetPendingCertificate().GetSubjectSummary() as string;
+		return sender.GetSslCertificate().GetSubjectSummary() as string;
 	}
 	public byte[] GetPendingHash() {
-		return sender.GetPendingCertificate().GetStoreBytes() as byte[];
+		return sender.GetSslCertificate().GetStoreBytes() as byte[];
 	}
 	public void SetPendingHash(byte[] val) {
 		try {
-			sender.GetPendingCertificate().SetStoreData(val == null ? null : (byte[])val.Clone());
+			sender.GetSslCertificate().SetStoreData(val == null ? null : (byte[])val.Clone());
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void SetPendingHashSegment(byte[] value, int off, int len) {
 		try {
-			sender.GetPendingCertificate().SetStoreData(EncodingHelper.SliceBytes(value, off, len));
+			sender.GetSslCertificate().SetStoreData(EncodingHelper.SliceBytes(value, off, len));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void SetPendingHashText(string value) {
 		try {
-			sender.GetPendingCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+			sender.GetSslCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetPendingHashName() {
-		return sender.GetPendingCertificate().GetDotNetLabelText() as string;
+		return sender.GetSslCertificate().GetDotNetLabelText() as string;
 	}
 	public void SetPendingHashName(string val) {
 		try {
-			sender.GetPendingCertificate().SetStorePath(val);
+			sender.GetSslCertificate().SetStorePath(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public int GetPendingFlags() {
-		return sender.GetPendingCertificate().GetStoreType();
+		return sender.GetSslCertificate().GetStoreType();
 	}
 	public string GetPendingFlagsName() {
 		string enumValue;
@@ -2341,7 +2341,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	}
 	public void SetPendingFlags(int val) {
 		try {
-			sender.GetPendingCertificate().SetStoreType(val);
+			sender.GetSslCertificate().SetStoreType(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -2438,163 +2438,163 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 		}
 	}
 	public string GetPendingTitle() {
-		return sender.GetPendingCertificate().GetSubjectName() as string;
+		return sender.GetSslCertificate().GetSubjectName() as string;
 	}
 	public void SetPendingTitle(string val) {
 		try {
-			sender.GetPendingCertificate().LoadBySubject(val);
+			sender.GetSslCertificate().LoadBySubject(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetPendingSubtitle() {
-		return sender.GetPendingCertificate().GetSubjectAltNameText() as string;
+		return sender.GetSslCertificate().GetSubjectAltNameText() as string;
 	}
 	public string GetPendingNote() {
-		return sender.GetPendingCertificate().GetThumbprintText() as string;
+		return sender.GetSslCertificate().GetThumbprintText() as string;
 	}
 	public string GetPendingRef() {
-		return sender.GetPendingCertificate().GetIssuerText() as string;
+		return sender.GetSslCertificate().GetIssuerText() as string;
 	}
 	public string GetPendingTarget() {
-		return sender.GetPendingCertificate().GetKeyUsageText() as string;
+		return sender.GetSslCertificate().GetKeyUsageText() as string;
 	}
 	public void SetPendingTarget(string val) {
 		try {
-			sender.GetPendingCertificate().SetKeyUsageText(val);
+			sender.GetSslCertificate().SetKeyUsageText(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public int GetPendingIndex() {
-		return sender.GetPendingCertificate().GetKeyUsageFlags();
+		return sender.GetSslCertificate().GetKeyUsageFlags();
 	}
 	public void SetPendingIndex(int val) {
 		try {
-			sender.GetPendingCertificate().SetKeyUsageFlags(val);
+			sender.GetSslCertificate().SetKeyUsageFlags(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetPendingRank() {
-		return sender.GetPendingCertificate().GetPrivateKeyName() as string;
+		return sender.GetSslCertificate().GetPrivateKeyName() as string;
 	}
 	/// <summary>
 	/// The outbound certificate has no replace methods here. It is only read, or edited in place.
 	/// </summary>
 	public string GetOutboundName() {
-		return sender.GetOutboundCertificate().GetValidFromText() as string;
+		return sender.GetServerCertificate().GetValidFromText() as string;
 	}
 	public byte[] GetOutboundBytes() {
-		return sender.GetOutboundCertificate().GetExportData() as byte[];
+		return sender.GetServerCertificate().GetExportData() as byte[];
 	}
 	public void SetOutboundBytes(byte[] val) {
 		try {
-			sender.GetOutboundCertificate().LoadFromData(val == null ? null : (byte[])val.Clone());
+			sender.GetServerCertificate().LoadFromData(val == null ? null : (byte[])val.Clone());
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void SetOutboundSegment(byte[] value, int off, int len) {
 		try {
-			sender.GetOutboundCertificate().LoadFromData(EncodingHelper.SliceBytes(value, off, len));
+			sender.GetServerCertificate().LoadFromData(EncodingHelper.SliceBytes(value, off, len));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void SetOutboundText(string value) {
 		try {
-			sender.GetOutboundCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+			sender.GetServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetOutboundTag() {
-		return sender.GetOutboundCertificate().GetValidToText() as string;
+		return sender.GetServerCertificate().GetValidToText() as string;
 	}
 	public string GetOutboundLabel() {
-		return sender.GetOutboundCertificate().GetEnhancedKeyUsage() as string;
+		return sender.GetServerCertificate().GetEnhancedKeyUsage() as string;
 	}
 	public void SetOutboundLabel(string val) {
 		try {
-			sender.GetOutboundCertificate().SetEnhancedKeyUsage(val);
+			sender.GetServerCertificate().SetEnhancedKeyUsage(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetOutboundMeta() {
-		return sender.GetOutboundCertificate().GetSshPublicKey() as string;
+		return sender.GetServerCertificate().GetSshPublicKey() as string;
 	}
 	public string GetOutboundKey() {
-		return sender.GetOutboundCertificate().GetSerialNumber() as string;
+		return sender.GetServerCertificate().GetSerialNumber() as string;
 	}
 	public string GetOutboundValue() {
-		return sender.GetOutboundCertificate().GetTextData() as string;
+		return sender.GetServerCertificate().GetTextData() as string;
 	}
 	public bool IsOutboundFlag() {
-		return sender.GetOutboundCertificate().HasPrivateKey();
+		return sender.GetServerCertificate().HasPrivateKey();
 	}
 	public string GetOutboundKind() {
-		return sender.GetOutboundCertificate().GetKeyContainer() as string;
+		return sender.GetServerCertificate().GetKeyContainer() as string;
 	}
 	public string GetOutboundOwner() {
-		return sender.GetOutboundCertificate().GetCharData() as string;
+		return sender.GetServerCertificate().GetCharData() as string;
 	}
 	public string GetOutboundOrigin() {
-		return sender.GetOutboundCertificate().GetKeyAlgorithmName() as string;
+		return sender.GetServerCertificate().GetKeyAlgorithmName() as string;
 	}
 	public void SetOutboundOrigin(string val) {
 		try {
-			sender.GetOutboundCertificate().SetKeyAlgorithm(val);
+			sender.GetServerCertificate().SetKeyAlgorithm(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public int GetOutboundTotal() {
-		return sender.GetOutboundCertificate().GetVersion();
+		return sender.GetServerCertificate().GetVersion();
 	}
 	public string GetOutboundChecksum() {
-		return sender.GetOutboundCertificate().GetFriendlyName() as string;
+		return sender.GetServerCertificate().GetFriendlyName() as string;
 	}
 	public string GetOutboundDigest() {
-		return sender.GetOutboundCertificate().GetSubjectSummary() as string;
+		return sender.GetServerCertificate().GetSubjectSummary() as string;
 	}
 	public byte[] GetOutboundHash() {
-		return sender.GetOutboundCertificate().GetStoreBytes() as byte[];
+		return sender.GetServerCertificate().GetStoreBytes() as byte[];
 	}
 	public void SetOutboundHash(byte[] val) {
 		try {
-			sender.GetOutboundCertificate().SetStoreData(val == null ? null : (byte[])val.Clone());
+			sender.GetServerCertificate().SetStoreData(val == null ? null : (byte[])val.Clone());
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void SetOutboundHashSegment(byte[] value, int off, int len) {
 		try {
-			sender.GetOutboundCertificate().SetStoreData(EncodingHelper.SliceBytes(value, off, len));
+			sender.GetServerCertificate().SetStoreData(EncodingHelper.SliceBytes(value, off, len));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public void SetOutboundHashText(string value) {
 		try {
-			sender.GetOutboundCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+			sender.GetServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetOutboundHashName() {
-		return sender.GetOutboundCertificate().GetDotNetLabelText() as string;
+		return sender.GetServerCertificate().GetDotNetLabelText() as string;
 	}
 	public void SetOutboundHashName(string val) {
 		try {
-			sender.GetOutboundCertificate().SetStorePath(val);
+			sender.GetServerCertificate().SetStorePath(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public int GetOutboundFlags() {
-		return sender.GetOutboundCertificate().GetStoreType();
+		return sender.GetServerCertificate().GetStoreType();
 	}
 	public string GetOutboundFlagsName() {
 		string enumValue;
@@ -2665,7 +2665,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	}
 	public void SetOutboundFlags(int val) {
 		try {
-			sender.GetOutboundCertificate().SetStoreType(val);
+			sender.GetServerCertificate().SetStoreType(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -2762,49 +2762,49 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 		}
 	}
 	public string GetOutboundTitle() {
-		return sender.GetOutboundCertificate().GetSubjectName() as string;
+		return sender.GetServerCertificate().GetSubjectName() as string;
 	}
 	public void SetOutboundTitle(string val) {
 		try {
-			sender.GetOutboundCertificate().LoadBySubject(val);
+			sender.GetServerCertificate().LoadBySubject(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetOutboundSubtitle() {
-		return sender.GetOutboundCertificate().GetSubjectAltNameText() as string;
+		return sender.GetServerCertificate().GetSubjectAltNameText() as string;
 	}
 	public string GetOutboundNote() {
-		return sender.GetOutboundCertificate().GetThumbprintText() as string;
+		return sender.GetServerCertificate().GetThumbprintText() as string;
 	}
 	public string GetOutboundRef() {
-		return sender.GetOutboundCertificate().GetIssuerText() as string;
+		return sender.GetServerCertificate().GetIssuerText() as string;
 	}
 	public string GetOutboundTarget() {
-		return sender.GetOutboundCertificate().GetKeyUsageText() as string;
+		return sender.GetServerCertificate().GetKeyUsageText() as string;
 	}
 	public void SetOutboundTarget(string val) {
 		try {
-			sender.GetOutboundCertificate().SetKeyUsageText(val);
+			sender.GetServerCertificate().SetKeyUsageText(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public int GetOutboundIndex() {
-		return sender.GetOutboundCertificate().GetKeyUsageFlags();
+		return sender.GetServerCertificate().GetKeyUsageFlags();
 	}
 	public void SetOutboundIndex(int val) {
 		try {
-			sender.GetOutboundCertificate().SetKeyUsageFlags(val);
+			sender.GetServerCertificate().SetKeyUsageFlags(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetOutboundRank() {
-		return sender.GetOutboundCertificate().GetPrivateKeyName() as string;
+		return sender.GetServerCertificate().GetPrivateKeyName() as string;
 	}
 	public int GetSslMode() {
-		return sender.GetSslMode();
+		return sender.GetSslStartMode();
 	}
 	/// <summary>
 	/// The names cover 0 to 3, matching AutomaticMode through NoneMode.
@@ -2836,7 +2836,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	}
 	public void SetSslMode(int val) {
 		try {
-			sender.SetSslMode(val);
+			sender.GetRecipient(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
