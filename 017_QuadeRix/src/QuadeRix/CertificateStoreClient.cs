@@ -1237,7 +1237,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.SetRecipientCertificate(new CertificateRecord());
+				this.state.Sink.SetSslCertificate(new CertificateRecord());
 			}
 			catch (ConnectionException ex)
 			{
@@ -1249,7 +1249,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.SetRecipientCertificate(new CertificateRecord(subject));
+				this.state.Sink.SetSslCertificate(new CertificateRecord(subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1261,7 +1261,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.SetRecipientCertificate(new CertificateRecord((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 559, '\u0222')) : null));
+				this.state.Sink.SetSslCertificate(new CertificateRecord((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 559, '\u0222')) : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1273,7 +1273,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.SetRecipientCertificate(new CertificateRecord(storeType, store, password, subject));
+				this.state.Sink.SetSslCertificate(new CertificateRecord(storeType, store, password, subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1285,7 +1285,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.SetRecipientCertificate(new CertificateRecord(storeType, store, password, (encoded != null) ? ((byte[])SinkBase.CloneObject<Array>(encoded, 914, '\u039F')) : null));
+				this.state.Sink.SetSslCertificate(new CertificateRecord(storeType, store, password, (encoded != null) ? ((byte[])SinkBase.CloneObject<Array>(encoded, 914, '\u039F')) : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1297,7 +1297,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.SetRecipientCertificate(new CertificateRecord(storeType, (storeData != null) ? ((byte[])SinkBase.CloneObject<Array>(storeData, 680, '\u02A5')) : null, password, subject));
+				this.state.Sink.SetSslCertificate(new CertificateRecord(storeType, (storeData != null) ? ((byte[])SinkBase.CloneObject<Array>(storeData, 680, '\u02A5')) : null, password, subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1309,7 +1309,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.SetRecipientCertificate(new CertificateRecord(storeType, (storeData != null) ? ((byte[])SinkBase.CloneObject<Array>(storeData, 237, '\u00E0')) : null, password, (encoded != null) ? ((byte[])SinkBase.CloneObject<Array>(encoded, 360, '\u0165')) : null));
+				this.state.Sink.SetSslCertificate(new CertificateRecord(storeType, (storeData != null) ? ((byte[])SinkBase.CloneObject<Array>(storeData, 237, '\u00E0')) : null, password, (encoded != null) ? ((byte[])SinkBase.CloneObject<Array>(encoded, 360, '\u0165')) : null));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1319,19 +1319,19 @@ namespace QuadeRix
 
 		public string ReadEntryText()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetValidFromText();
+			return this.state.Sink.GetSslCertificate().GetValidFromText();
 		}
 
 		public byte[] ReadEntryBytes()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetExportData();
+			return this.state.Sink.GetSslCertificate().GetExportData();
 		}
 
 		public void WriteEntryBytes(byte[] data)
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().LoadFromData((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 8, '\u0005')) : null);
+				this.state.Sink.GetSslCertificate().LoadFromData((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 8, '\u0005')) : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1343,7 +1343,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+				this.state.Sink.GetSslCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1355,7 +1355,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+				this.state.Sink.GetSslCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1365,19 +1365,19 @@ namespace QuadeRix
 
 		public string ReadEntryValue()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetValidToText();
+			return this.state.Sink.GetSslCertificate().GetValidToText();
 		}
 
 		public string ReadEntryAlias()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetEnhancedKeyUsage();
+			return this.state.Sink.GetSslCertificate().GetEnhancedKeyUsage();
 		}
 
 		public void WriteEntryName(string value)
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().SetEnhancedKeyUsage(value);
+				this.state.Sink.GetSslCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1387,44 +1387,44 @@ namespace QuadeRix
 
 		public string ReadEntryChars()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetSshPublicKey();
+			return this.state.Sink.GetSslCertificate().GetSshPublicKey();
 		}
 
 		public string ReadEntryDelimited()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetSerialNumber();
+			return this.state.Sink.GetSslCertificate().GetSerialNumber();
 		}
 
 		public string ReadEntrySequence()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetTextData();
+			return this.state.Sink.GetSslCertificate().GetTextData();
 		}
 
 		public bool EntryFlag()
 		{
-			return this.state.Sink.GetRecipientCertificate().HasPrivateKey();
+			return this.state.Sink.GetSslCertificate().HasPrivateKey();
 		}
 
 		public string ReadEntryKey()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetKeyContainer();
+			return this.state.Sink.GetSslCertificate().GetKeyContainer();
 		}
 
 		public string ReadEntrySeries()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetCharData();
+			return this.state.Sink.GetSslCertificate().GetCharData();
 		}
 
 		public string ReadEntryIdentifier()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetKeyAlgorithmName();
+			return this.state.Sink.GetSslCertificate().GetKeyAlgorithmName();
 		}
 
 		public void WriteEntryKey(string value)
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().SetKeyAlgorithm(value);
+				this.state.Sink.GetSslCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1434,29 +1434,29 @@ namespace QuadeRix
 
 		public int ReadEntryNumber()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetVersion();
+			return this.state.Sink.GetSslCertificate().GetVersion();
 		}
 
 		public string ReadEntryToken()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetFriendlyName();
+			return this.state.Sink.GetSslCertificate().GetFriendlyName();
 		}
 
 		public string ReadEntryCode()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetSubjectSummary();
+			return this.state.Sink.GetSslCertificate().GetSubjectSummary();
 		}
 
 		public byte[] ReadEntryArray()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetStoreBytes();
+			return this.state.Sink.GetSslCertificate().GetStoreBytes();
 		}
 
 		public void WriteEntryArray(byte[] data)
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().SetStoreData((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 836, '\u0349')) : null);
+				this.state.Sink.GetSslCertificate().SetStoreData((data != null) ? ((byte[])SinkBase.CloneObject<Array>(data, 836, '\u0349')) : null);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1468,7 +1468,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+				this.state.Sink.GetSslCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1480,7 +1480,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+				this.state.Sink.GetSslCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -1490,14 +1490,14 @@ namespace QuadeRix
 
 		public string ReadEntryHandle()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetDotNetLabelText();
+			return this.state.Sink.GetSslCertificate().GetDotNetLabelText();
 		}
 
 		public void WriteEntryHandle(string value)
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().SetStorePath(value);
+				this.state.Sink.GetSslCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1507,7 +1507,7 @@ namespace QuadeRix
 
 		public int ReadEntryType()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetStoreType();
+			return this.state.Sink.GetSslCertificate().GetStoreType();
 		}
 
 		/// <summary>
@@ -1589,7 +1589,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().SetStoreType(value);
+				this.state.Sink.GetSslCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1725,14 +1725,14 @@ namespace QuadeRix
 
 		public string ReadEntryPath()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetSubjectName();
+			return this.state.Sink.GetSslCertificate().GetSubjectName();
 		}
 
 		public void WriteEntryPath(string value)
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().LoadBySubject(value);
+				this.state.Sink.GetSslCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1742,29 +1742,29 @@ namespace QuadeRix
 
 		public string ReadEntryTag()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetSubjectAltNameText();
+			return this.state.Sink.GetSslCertificate().GetSubjectAltNameText();
 		}
 
 		public string ReadEntryMarker()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetThumbprintText();
+			return this.state.Sink.GetSslCertificate().GetThumbprintText();
 		}
 
 		public string ReadEntryStatus()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetIssuerText();
+			return this.state.Sink.GetSslCertificate().GetIssuerText();
 		}
 
 		public string ReadEntryLabel()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetKeyUsageText();
+			return this.state.Sink.GetSslCertificate().GetKeyUsageText();
 		}
 
 		public void WriteEntryLabel(string value)
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().SetKeyUsageText(value);
+				this.state.Sink.GetSslCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1774,14 +1774,14 @@ namespace QuadeRix
 
 		public int ReadEntryCount()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetKeyUsageFlags();
+			return this.state.Sink.GetSslCertificate().GetKeyUsageFlags();
 		}
 
 		public void WriteEntryCount(int value)
 		{
 			try
 			{
-				this.state.Sink.GetRecipientCertificate().SetKeyUsageFlags(value);
+				this.state.Sink.GetSslCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -1791,7 +1791,7 @@ namespace QuadeRix
 
 		public string ReadEntryMode()
 		{
-			return this.state.Sink.GetRecipientCertificate().GetPrivateKeyName();
+			return this.state.Sink.GetSslCertificate().GetPrivateKeyName();
 		}
 
 		/// <summary>
@@ -2227,7 +2227,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.state.Sink.Interrupt();
+				this.state.Sink.Abort();
 			}
 			catch (ConnectionException ex)
 			{
