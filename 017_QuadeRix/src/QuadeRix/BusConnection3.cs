@@ -115,55 +115,55 @@ namespace QuadeRix
 		/// </summary>
 		public string GetHost()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().PR();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetDestination();
 			return value as string;
 		}
 
 		public string GetLabel()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().E();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetOwnHost();
 			return (string)value;
 		}
 
 		public string GetOwner()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().A();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetPartnerHost();
 			return (string)value;
 		}
 
 		public string GetTitle()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().PA();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetSystemNumber();
 			return (string)value;
 		}
 
 		public string GetValue()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().c();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetSystemId();
 			return (string)value;
 		}
 
 		public string GetRemark()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().Pl();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetClient();
 			return (string)value;
 		}
 
 		public string GetDetail()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().PP();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetUser();
 			return value as string;
 		}
 
 		public string GetTag()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().X();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetLanguage();
 			return (string)value;
 		}
 
 		public int GetModeCode()
 		{
-			int num = ((RfcConnection)this.client).GetSystemAttributes().y();
+			int num = ((RfcConnection)this.client).GetSystemAttributes().GetPartnerType();
 			return num;
 		}
 
@@ -212,31 +212,31 @@ namespace QuadeRix
 
 		public string GetNote()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().Pg();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetIsoLanguage();
 			return value as string;
 		}
 
 		public int GetLevel()
 		{
-			int num = ((RfcConnection)this.client).GetSystemAttributes().m();
+			int num = ((RfcConnection)this.client).GetSystemAttributes().GetCodepage();
 			return num;
 		}
 
 		public string GetSource()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().PQ();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetPartnerCodepage();
 			return (string)value;
 		}
 
 		public string GetAlias()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().o();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetRelease();
 			return (string)value;
 		}
 
 		public int GetKind()
 		{
-			int num = ((RfcConnection)this.client).GetSystemAttributes().j();
+			int num = ((RfcConnection)this.client).GetSystemAttributes().GetRfcType();
 			return num;
 		}
 
@@ -285,13 +285,13 @@ namespace QuadeRix
 
 		public string GetCaption()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().PE();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetPartnerRelease();
 			return (string)value;
 		}
 
 		public int GetState()
 		{
-			int num = ((RfcConnection)this.client).GetSystemAttributes().D();
+			int num = ((RfcConnection)this.client).GetSystemAttributes().GetPasswordState();
 			return num;
 		}
 
@@ -333,13 +333,13 @@ namespace QuadeRix
 
 		public string GetFlag()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().PT();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetKernelRelease();
 			return value as string;
 		}
 
 		public int GetRole()
 		{
-			int num = ((RfcConnection)this.client).GetSystemAttributes().v();
+			int num = ((RfcConnection)this.client).GetSystemAttributes().GetRfcRole();
 			return num;
 		}
 
@@ -378,25 +378,25 @@ namespace QuadeRix
 
 		public string GetIdentifier()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().U();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetConversationId();
 			return (string)value;
 		}
 
 		public int GetPriority()
 		{
-			int num = ((RfcConnection)this.client).GetSystemAttributes().T();
+			int num = ((RfcConnection)this.client).GetSystemAttributes().GetTraceLevel();
 			return num;
 		}
 
 		public bool IsEnabled()
 		{
-			bool flag = ((RfcConnection)this.client).GetSystemAttributes().H();
+			bool flag = ((RfcConnection)this.client).GetSystemAttributes().GetTrace();
 			return flag;
 		}
 
 		public string GetDescriptor()
 		{
-			object value = ((RfcConnection)this.client).GetSystemAttributes().w();
+			object value = ((RfcConnection)this.client).GetSystemAttributes().GetProgramName();
 			return (string)value;
 		}
 

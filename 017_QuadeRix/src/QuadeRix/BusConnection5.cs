@@ -1020,47 +1020,47 @@ namespace QuadeRix
 
         public string GetSystemAttribute1()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().PR();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetDestination();
         }
 
         public string GetSystemAttribute2()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().E();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetOwnHost();
         }
 
         public string GetSystemAttribute3()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().A();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetPartnerHost();
         }
 
         public string GetSystemAttribute4()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().PA();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetSystemNumber();
         }
 
         public string GetSystemAttribute5()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().c();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetSystemId();
         }
 
         public string GetSystemAttribute6()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().Pl();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetClient();
         }
 
         public string GetSystemAttribute7()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().PP();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetUser();
         }
 
         public string GetSystemAttribute8()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().X();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetLanguage();
         }
 
         public int GetPartnerTypeCode()
         {
-            return ((RfcConnection) holder.S).GetSystemAttributes().y();
+            return ((RfcConnection) holder.S).GetSystemAttributes().GetPartnerType();
         }
 
         /// <summary>
@@ -1102,27 +1102,27 @@ namespace QuadeRix
 
         public string GetSystemAttribute9()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().Pg();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetIsoLanguage();
         }
 
         public int GetSystemAttributeNumber1()
         {
-            return ((RfcConnection) holder.S).GetSystemAttributes().m();
+            return ((RfcConnection) holder.S).GetSystemAttributes().GetCodepage();
         }
 
         public string GetSystemAttribute10()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().PQ();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetPartnerCodepage();
         }
 
         public string GetSystemAttribute11()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().o();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetRelease();
         }
 
         public int GetConnectionKindCode()
         {
-            return ((RfcConnection) holder.S).GetSystemAttributes().j();
+            return ((RfcConnection) holder.S).GetSystemAttributes().GetRfcType();
         }
 
         /// <summary>
@@ -1163,12 +1163,12 @@ namespace QuadeRix
 
         public string GetSystemAttribute12()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().PE();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetPartnerRelease();
         }
 
         public int GetPasswordStateCode()
         {
-            return ((RfcConnection) holder.S).GetSystemAttributes().D();
+            return ((RfcConnection) holder.S).GetSystemAttributes().GetPasswordState();
         }
 
         /// <summary>
@@ -1203,12 +1203,12 @@ namespace QuadeRix
 
         public string GetSystemAttribute13()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().PT();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetKernelRelease();
         }
 
         public int GetRoleCode()
         {
-            return ((RfcConnection) holder.S).GetSystemAttributes().v();
+            return ((RfcConnection) holder.S).GetSystemAttributes().GetRfcRole();
         }
 
         /// <summary>
@@ -1240,22 +1240,22 @@ namespace QuadeRix
 
         public string GetSystemAttribute14()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().U();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetConversationId();
         }
 
         public int GetSystemAttributeNumber2()
         {
-            return ((RfcConnection) holder.S).GetSystemAttributes().T();
+            return ((RfcConnection) holder.S).GetSystemAttributes().GetTraceLevel();
         }
 
         public bool GetSystemAttributeFlag()
         {
-            return ((RfcConnection) holder.S).GetSystemAttributes().H();
+            return ((RfcConnection) holder.S).GetSystemAttributes().GetTrace();
         }
 
         public string GetSystemAttribute15()
         {
-            return (string) ((RfcConnection) holder.S).GetSystemAttributes().w();
+            return (string) ((RfcConnection) holder.S).GetSystemAttributes().GetProgramName();
         }
 
         /// <summary>

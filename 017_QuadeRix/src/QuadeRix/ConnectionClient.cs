@@ -330,47 +330,47 @@ namespace QuadeRix {
     }
     
     public string GetAttributeText1() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().PR();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetDestination();
       return ((string)(value));
     }
     
     public string GetAttributeText2() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().E();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetOwnHost();
       return ((string)(value));
     }
     
     public string GetAttributeText3() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().A();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetPartnerHost();
       return ((string)(value));
     }
     
     public string GetAttributeText4() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().PA();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetSystemNumber();
       return ((string)(value));
     }
     
     public string GetAttributeText5() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().c();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetSystemId();
       return ((string)(value));
     }
     
     public string GetAttributeText6() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().Pl();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetClient();
       return ((string)(value));
     }
     
     public string GetAttributeText7() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().PP();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetUser();
       return ((string)(value));
     }
     
     public string GetAttributeText8() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().X();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetLanguage();
       return ((string)(value));
     }
     
     public int GetHostTypeCode() {
-      int code = ((RfcConnection)(this.state.o)).GetSystemAttributes().y();
+      int code = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetPartnerType();
       return code;
     }
     
@@ -400,27 +400,27 @@ namespace QuadeRix {
     }
     
     public string GetAttributeText9() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().Pg();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetIsoLanguage();
       return ((string)(value));
     }
     
     public int GetAttributeNumber1() {
-      int number = ((RfcConnection)(this.state.o)).GetSystemAttributes().m();
+      int number = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetCodepage();
       return number;
     }
     
     public string GetAttributeText10() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().PQ();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetPartnerCodepage();
       return ((string)(value));
     }
     
     public string GetAttributeText11() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().o();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetRelease();
       return ((string)(value));
     }
     
     public int GetPartnerTypeCode() {
-      int code = ((RfcConnection)(this.state.o)).GetSystemAttributes().j();
+      int code = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetRfcType();
       return code;
     }
     
@@ -450,12 +450,12 @@ namespace QuadeRix {
     }
     
     public string GetAttributeText12() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().PE();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetPartnerRelease();
       return ((string)(value));
     }
     
     public int GetPasswordStateCode() {
-      int code = ((RfcConnection)(this.state.o)).GetSystemAttributes().D();
+      int code = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetPasswordState();
       return code;
     }
     
@@ -481,12 +481,12 @@ namespace QuadeRix {
     }
     
     public string GetAttributeText13() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().PT();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetKernelRelease();
       return ((string)(value));
     }
     
     public int GetRoleCode() {
-      int code = ((RfcConnection)(this.state.o)).GetSystemAttributes().v();
+      int code = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetRfcRole();
       return code;
     }
     
@@ -510,22 +510,22 @@ namespace QuadeRix {
     }
     
     public string GetAttributeText14() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().U();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetConversationId();
       return value as string;
     }
     
     public int GetAttributeNumber2() {
-      int number = ((RfcConnection)(this.state.o)).GetSystemAttributes().T();
+      int number = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetTraceLevel();
       return number;
     }
     
     public bool GetAttributeFlag() {
-      bool flag = ((RfcConnection)(this.state.o)).GetSystemAttributes().H();
+      bool flag = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetTrace();
       return flag;
     }
     
     public string GetAttributeText15() {
-      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().w();
+      object value = ((RfcConnection)(this.state.o)).GetSystemAttributes().GetProgramName();
       return value as string;
     }
     

@@ -597,47 +597,47 @@ namespace QuadeRix {
 		}
 		
 		public string GetSessionLabel() {
-			object d=server.GetSystemAttributes().GetLabel();
+			object d=server.GetSystemAttributes().GetDestination();
 			return (string)d;
 		}
 		
 		public string GetSessionName() {
-			object d=server.GetSystemAttributes().GetName();
+			object d=server.GetSystemAttributes().GetOwnHost();
 			return (string)d;
 		}
 		
 		public string GetSessionTitle() {
-			object d=server.GetSystemAttributes().GetTitle();
+			object d=server.GetSystemAttributes().GetPartnerHost();
 			return (string)d;
 		}
 		
 		public string GetSessionId() {
-			object d=server.GetSystemAttributes().GetId();
+			object d=server.GetSystemAttributes().GetSystemNumber();
 			return (string)d;
 		}
 		
 		public string GetSessionCaption() {
-			object d=server.GetSystemAttributes().GetCaption();
+			object d=server.GetSystemAttributes().GetSystemId();
 			return (string)d;
 		}
 		
 		public string GetSessionDetail() {
-			object d=server.GetSystemAttributes().GetDetail();
+			object d=server.GetSystemAttributes().GetClient();
 			return (string)d;
 		}
 		
 		public string GetSessionNote() {
-			object d=server.GetSystemAttributes().GetNote();
+			object d=server.GetSystemAttributes().GetUser();
 			return (string)d;
 		}
 		
 		public string GetSessionTag() {
-			object d=server.GetSystemAttributes().GetTag();
+			object d=server.GetSystemAttributes().GetLanguage();
 			return (string)d;
 		}
 		
 		public int GetSessionKind() {
-			int d=server.GetSystemAttributes().GetKind();
+			int d=server.GetSystemAttributes().GetPartnerType();
 			return d;
 		}
 		
@@ -683,27 +683,27 @@ namespace QuadeRix {
 		}
 		
 		public string GetSessionOwner() {
-			object d=server.GetSystemAttributes().GetOwner();
+			object d=server.GetSystemAttributes().GetIsoLanguage();
 			return (string)d;
 		}
 		
 		public int GetSessionLevel() {
-			int d=server.GetSystemAttributes().GetLevel();
+			int d=server.GetSystemAttributes().GetCodepage();
 			return d;
 		}
 		
 		public string GetSessionRegion() {
-			object d=server.GetSystemAttributes().GetRegion();
+			object d=server.GetSystemAttributes().GetPartnerCodepage();
 			return (string)d;
 		}
 		
 		public string GetSessionHost() {
-			object d=server.GetSystemAttributes().GetHost();
+			object d=server.GetSystemAttributes().GetRelease();
 			return (string)d;
 		}
 		
 		public int GetSessionType() {
-			int d=server.GetSystemAttributes().GetPartnerKind();
+			int d=server.GetSystemAttributes().GetRfcType();
 			return d;
 		}
 		
@@ -748,12 +748,12 @@ namespace QuadeRix {
 		}
 		
 		public string GetSessionPath() {
-			object d=server.GetSystemAttributes().GetPath();
+			object d=server.GetSystemAttributes().GetPartnerRelease();
 			return (string)d;
 		}
 		
 		public int GetSessionStatus() {
-			int d=server.GetSystemAttributes().GetStatus();
+			int d=server.GetSystemAttributes().GetPasswordState();
 			return d;
 		}
 		
@@ -791,12 +791,12 @@ namespace QuadeRix {
 		}
 		
 		public string GetSessionUser() {
-			object d=server.GetSystemAttributes().GetUser();
+			object d=server.GetSystemAttributes().GetKernelRelease();
 			return (string)d;
 		}
 		
 		public int GetSessionRole() {
-			int d=server.GetSystemAttributes().GetRole();
+			int d=server.GetSystemAttributes().GetRfcRole();
 			return d;
 		}
 		
@@ -828,22 +828,22 @@ namespace QuadeRix {
 		}
 		
 		public string GetSessionSource() {
-			object d=server.GetSystemAttributes().GetSource();
+			object d=server.GetSystemAttributes().GetConversationId();
 			return (string)d;
 		}
 		
 		public int GetSessionPriority() {
-			int d=server.GetSystemAttributes().GetPriority();
+			int d=server.GetSystemAttributes().GetTraceLevel();
 			return d;
 		}
 		
 		public bool IsSessionActive() {
-			bool d=server.GetSystemAttributes().IsActive();
+			bool d=server.GetSystemAttributes().GetTrace();
 			return d;
 		}
 		
 		public string GetSessionAlias() {
-			object d=server.GetSystemAttributes().GetAlias();
+			object d=server.GetSystemAttributes().GetProgramName();
 			return (string)d;
 		}
 		

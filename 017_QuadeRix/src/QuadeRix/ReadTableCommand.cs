@@ -227,7 +227,7 @@ namespace QuadeRix {
             }
             // Text conversion is used unless the setting's value is 1; the same flag later decides
             // how each DATA row is turned into bytes and padded.
-            bool convertText = !(this.Settings.I() == 1);
+            bool convertText = !(this.Settings.GetConnectionType() == 1);
             flag = convertText;
             if (flag) SetColumnStrIncluded(true);
             // The call runs here; everything below reads tables the server filled in.

@@ -517,7 +517,7 @@ namespace QuadeRix
 			}
 			// Wide-char mode depends on a global setting, and the same flag drives both the call
 			// and the parsing of the data rows afterwards, so it is read only once.
-			bool wideChars = Settings.I() != 1;
+			bool wideChars = Settings.GetConnectionType() != 1;
 			if (wideChars)
 			{
 				// Wide-char column handling is switched on only for this call and switched off

@@ -672,55 +672,55 @@ namespace QuadeRix
 		{
 			// This and the following GetConfig members require holder.q to be an RfcConnection, or
 			// the cast throws InvalidCastException.
-			object value = ((RfcConnection)this.holder.q).GetSystemAttributes().PR();
+			object value = ((RfcConnection)this.holder.q).GetSystemAttributes().GetDestination();
 			return value as string;
 		}
 
 		public string GetConfigValue()
 		{
-			IComparable comparable = ((RfcConnection)this.holder.q).GetSystemAttributes().E();
+			IComparable comparable = ((RfcConnection)this.holder.q).GetSystemAttributes().GetOwnHost();
 			return (string)comparable;
 		}
 
 		public string GetConfigKey()
 		{
-			IComparable<string> comparable = ((RfcConnection)this.holder.q).GetSystemAttributes().A();
+			IComparable<string> comparable = ((RfcConnection)this.holder.q).GetSystemAttributes().GetPartnerHost();
 			return (string)comparable;
 		}
 
 		public string GetConfigSource()
 		{
-			System.Collections.Generic.IEnumerable<char> enumerable = ((RfcConnection)this.holder.q).GetSystemAttributes().PA();
+			System.Collections.Generic.IEnumerable<char> enumerable = ((RfcConnection)this.holder.q).GetSystemAttributes().GetSystemNumber();
 			return enumerable as string;
 		}
 
 		public string GetConfigHost()
 		{
-			IComparable comparable = ((RfcConnection)this.holder.q).GetSystemAttributes().c();
+			IComparable comparable = ((RfcConnection)this.holder.q).GetSystemAttributes().GetSystemId();
 			return (string)comparable;
 		}
 
 		public string GetConfigPath()
 		{
-			IComparable comparable = ((RfcConnection)this.holder.q).GetSystemAttributes().Pl();
+			IComparable comparable = ((RfcConnection)this.holder.q).GetSystemAttributes().GetClient();
 			return (string)comparable;
 		}
 
 		public string GetConfigUser()
 		{
-			IComparable comparable = ((RfcConnection)this.holder.q).GetSystemAttributes().PP();
+			IComparable comparable = ((RfcConnection)this.holder.q).GetSystemAttributes().GetUser();
 			return (string)comparable;
 		}
 
 		public string GetConfigPassword()
 		{
-			IEquatable<string> equatable = ((RfcConnection)this.holder.q).GetSystemAttributes().X();
+			IEquatable<string> equatable = ((RfcConnection)this.holder.q).GetSystemAttributes().GetLanguage();
 			return equatable as string;
 		}
 
 		public int GetConfigTypeCode()
 		{
-			int num = ((RfcConnection)this.holder.q).GetSystemAttributes().y();
+			int num = ((RfcConnection)this.holder.q).GetSystemAttributes().GetPartnerType();
 			return num;
 		}
 
@@ -767,31 +767,31 @@ namespace QuadeRix
 
 		public string GetConfigOwner()
 		{
-			object value = ((RfcConnection)this.holder.q).GetSystemAttributes().Pg();
+			object value = ((RfcConnection)this.holder.q).GetSystemAttributes().GetIsoLanguage();
 			return value as string;
 		}
 
 		public int GetConfigTimeout()
 		{
-			int num = ((RfcConnection)this.holder.q).GetSystemAttributes().m();
+			int num = ((RfcConnection)this.holder.q).GetSystemAttributes().GetCodepage();
 			return num;
 		}
 
 		public string GetConfigDetail()
 		{
-			System.Collections.IEnumerable enumerable = ((RfcConnection)this.holder.q).GetSystemAttributes().PQ();
+			System.Collections.IEnumerable enumerable = ((RfcConnection)this.holder.q).GetSystemAttributes().GetPartnerCodepage();
 			return enumerable as string;
 		}
 
 		public string GetConfigCaption()
 		{
-			IEquatable<string> equatable = ((RfcConnection)this.holder.q).GetSystemAttributes().o();
+			IEquatable<string> equatable = ((RfcConnection)this.holder.q).GetSystemAttributes().GetRelease();
 			return (string)equatable;
 		}
 
 		public int GetConfigLevel()
 		{
-			int num = ((RfcConnection)this.holder.q).GetSystemAttributes().j();
+			int num = ((RfcConnection)this.holder.q).GetSystemAttributes().GetRfcType();
 			return num;
 		}
 
@@ -838,13 +838,13 @@ namespace QuadeRix
 
 		public string GetConfigAlias()
 		{
-			IEquatable<string> equatable = ((RfcConnection)this.holder.q).GetSystemAttributes().PE();
+			IEquatable<string> equatable = ((RfcConnection)this.holder.q).GetSystemAttributes().GetPartnerRelease();
 			return (string)equatable;
 		}
 
 		public int GetConfigStateCode()
 		{
-			int num = ((RfcConnection)this.holder.q).GetSystemAttributes().D();
+			int num = ((RfcConnection)this.holder.q).GetSystemAttributes().GetPasswordState();
 			return num;
 		}
 
@@ -884,13 +884,13 @@ namespace QuadeRix
 
 		public string GetConfigComment()
 		{
-			System.Collections.IEnumerable enumerable = ((RfcConnection)this.holder.q).GetSystemAttributes().PT();
+			System.Collections.IEnumerable enumerable = ((RfcConnection)this.holder.q).GetSystemAttributes().GetKernelRelease();
 			return enumerable as string;
 		}
 
 		public int GetConfigKindCode()
 		{
-			int num = ((RfcConnection)this.holder.q).GetSystemAttributes().v();
+			int num = ((RfcConnection)this.holder.q).GetSystemAttributes().GetRfcRole();
 			return num;
 		}
 
@@ -927,25 +927,25 @@ namespace QuadeRix
 
 		public string GetConfigTarget()
 		{
-			object value = ((RfcConnection)this.holder.q).GetSystemAttributes().U();
+			object value = ((RfcConnection)this.holder.q).GetSystemAttributes().GetConversationId();
 			return value as string;
 		}
 
 		public int GetConfigRank()
 		{
-			int num = ((RfcConnection)this.holder.q).GetSystemAttributes().T();
+			int num = ((RfcConnection)this.holder.q).GetSystemAttributes().GetTraceLevel();
 			return num;
 		}
 
 		public bool IsConfigEnabled()
 		{
-			bool result = ((RfcConnection)this.holder.q).GetSystemAttributes().H();
+			bool result = ((RfcConnection)this.holder.q).GetSystemAttributes().GetTrace();
 			return result;
 		}
 
 		public string GetConfigTitle()
 		{
-			IEquatable<string> equatable = ((RfcConnection)this.holder.q).GetSystemAttributes().w();
+			IEquatable<string> equatable = ((RfcConnection)this.holder.q).GetSystemAttributes().GetProgramName();
 			return (string)equatable;
 		}
 

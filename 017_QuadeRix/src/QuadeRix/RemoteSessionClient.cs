@@ -767,39 +767,39 @@ namespace QuadeRix
 		}
 		public string GetAttribute1()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo1();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetDestination();
 		}
 		public string GetAttribute2()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo2();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetOwnHost();
 		}
 		public string GetAttribute3()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo3();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetPartnerHost();
 		}
 		public string GetAttribute4()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo4();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetSystemNumber();
 		}
 		public string GetAttribute5()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo5();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetSystemId();
 		}
 		public string GetAttribute6()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo6();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetClient();
 		}
 		public string GetAttribute7()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo7();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetUser();
 		}
 		public string GetAttribute8()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo8();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetLanguage();
 		}
 		public int GetServerKind()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetServerKind();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetPartnerType();
 		}
 		public string GetServerTypeName()
 		{
@@ -831,23 +831,23 @@ namespace QuadeRix
 		}
 		public string GetAttribute9()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo9();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetIsoLanguage();
 		}
 		public int GetAttributeNumber1()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetNumber1();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetCodepage();
 		}
 		public string GetAttribute10()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo10();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetPartnerCodepage();
 		}
 		public string GetAttribute11()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo11();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetRelease();
 		}
 		public int GetPartnerServerKind()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetPartnerServerKind();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetRfcType();
 		}
 		public string GetServerKindName()
 		{
@@ -879,11 +879,11 @@ namespace QuadeRix
 		}
 		public string GetAttribute12()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo12();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetPartnerRelease();
 		}
 		public int GetStateCode()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetState();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetPasswordState();
 		}
 		public string GetStateName()
 		{
@@ -911,11 +911,11 @@ namespace QuadeRix
 		}
 		public string GetAttribute13()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo13();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetKernelRelease();
 		}
 		public int GetClientType()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetClientType();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetRfcRole();
 		}
 		public string GetClientTypeName()
 		{
@@ -941,19 +941,19 @@ namespace QuadeRix
 		}
 		public string GetAttribute14()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo14();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetConversationId();
 		}
 		public int GetAttributeNumber2()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetNumber2();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetTraceLevel();
 		}
 		public bool GetAttributeFlag()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetFlag();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetTrace();
 		}
 		public string GetFeatureFlags()
 		{
-			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetInfo15();
+			return ((RfcConnection)this.state.Component).GetSystemAttributes().GetProgramName();
 		}
 		public void Open()
 		{

@@ -143,7 +143,7 @@ namespace QuadeRix
 			if(IsRfcMode())
 				rv = ((NetworkAdapterReader.AdapterEntry) state).Info.Is();
 			else
-				rv = this.GetTimeout();
+				rv = this.GetTimeoutSeconds();
 			return rv;
 		}
 
@@ -246,7 +246,7 @@ namespace QuadeRix
 			((NetworkAdapterReader.AdapterEntry) state).Info.ux();
 			((NetworkAdapterReader.AdapterEntry) state).Info.b("PreserveWhitespace=True");
 			base.Reset();
-			((NetworkAdapterReader.AdapterEntry) state).Info.uu(this.GetTimeout());
+			((NetworkAdapterReader.AdapterEntry) state).Info.uu(this.GetTimeoutSeconds());
 			return rv;
 		}
 
@@ -405,7 +405,7 @@ namespace QuadeRix
 		{
 			// A setting value of 3 selects the SOAP path. Every other value uses the base
 			// implementation.
-			bool rv = Settings.I() == 3;
+			bool rv = Settings.GetConnectionType() == 3;
 			return rv;
 		}
 
@@ -414,9 +414,9 @@ namespace QuadeRix
 			int rv = 0;
 			// The SOAP path fills system attributes from configuration first, then overwrites them
 			// with the reply. Fields the reply lacks keep the configured values.
-			SystemAttributes.yU("Example SAP Integrator");
-			SystemAttributes.y(Settings.G());
-			SystemAttributes.w(Settings.X());
+			SystemAttributes.SetProgramName("Example SAP Integrator");
+			SystemAttributes.SetClient(Settings.GetClient());
+			SystemAttributes.SetUser(Settings.GetUser());
 
 			PrepareSoapRequest("RFC_GET_SYSTEM_INFO");
 			SendSoapRequest();
@@ -441,17 +441,17 @@ namespace QuadeRix
 					((TextBuffer2) path).z(']');
 					((NetworkAdapterReader.AdapterEntry) state).Info.Wq((path as TextBuffer2).y());
 					if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.Vf(), "RFCCHARTYP") == 0)
-                        SystemAttributes.yx(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
+                        SystemAttributes.SetPartnerCodepage(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
                     else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.Vf(), "RFCDEST") == 0)
-                        SystemAttributes.b(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
+                        SystemAttributes.SetDestination(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
                     else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.Vf(), "RFCKERNRL") == 0)
-                        SystemAttributes.yJ(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
+                        SystemAttributes.SetKernelRelease(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
                     else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.Vf(), "RFCIPADDR") == 0)
-                        SystemAttributes.L(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
+                        SystemAttributes.SetPartnerHost(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
                     else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.Vf(), "RFCSYSID") == 0)
-                        SystemAttributes.U(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
+                        SystemAttributes.SetSystemId(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
                     else if(CompareStrings(((NetworkAdapterReader.AdapterEntry) state).Info.Vf(), "RFCSAPRL") == 0)
-                        SystemAttributes.yq(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
+                        SystemAttributes.SetPartnerRelease(((NetworkAdapterReader.AdapterEntry) state).Info.Vc());
                 }
 			}
 			return rv;
@@ -997,7 +997,7 @@ namespace QuadeRix
 			int rv;
 
 			// The SOAP URL is required. Without it, no request state is touched.
-			if (AddSignedElementId(Settings.S()) == 0)
+			if (AddSignedElementId(Settings.GetAuxiliaryText()) == 0)
 			{
                 throw new ConnectionException(-1, "SoapURL not specified.");
             }
@@ -1013,27 +1013,27 @@ namespace QuadeRix
 			((NetworkAdapterReader.AdapterEntry) state).Info.E("urn:sap-com:document:sap:rfc:functions");
 			((NetworkAdapterReader.AdapterEntry) state).Info.q(name);
 
-			(url as TextBuffer2).L(Settings.S());
+			(url as TextBuffer2).L(Settings.GetAuxiliaryText());
 			(url as TextBuffer2).z();
 
 			// sap-client is appended only when a client is configured and the URL does not already
 			// contain it. The separator is '&' when a '?' appears past the first character,
 			// otherwise '?'. Example: ".../rfc" with client 100 becomes ".../rfc?sap-client=100",
 			// and ".../rfc?a=1" becomes ".../rfc?a=1&sap-client=100".
-			if(AddSignedElementId(Settings.G()) > 0 && ((TextBuffer2) url).dq("sap-client") < 0)
+			if(AddSignedElementId(Settings.GetClient()) > 0 && ((TextBuffer2) url).dq("sap-client") < 0)
 			{
 				(url as TextBuffer2).z((url as TextBuffer2).dj('?') > 0 ? '&' : '?');
 				(url as TextBuffer2).o("sap-client=");
-				(url as TextBuffer2).o(Settings.G());
+				(url as TextBuffer2).o(Settings.GetClient());
 			}
 
 			((NetworkAdapterReader.AdapterEntry) state).Info.yf((url as TextBuffer2).y());
             // Credentials are applied when either the user or the password setting is non-empty.
-            if (AddSignedElementId(Settings.X()) > 0 || AddSignedElementId(Settings.y()) > 0)
+            if (AddSignedElementId(Settings.GetUser()) > 0 || AddSignedElementId(Settings.GetPassword()) > 0)
             {
                 ((NetworkAdapterReader.AdapterEntry) state).Info.ua(0);
-                ((NetworkAdapterReader.AdapterEntry) state).Info.Qa(Settings.X());
-                ((NetworkAdapterReader.AdapterEntry) state).Info.Qp(Settings.y());
+                ((NetworkAdapterReader.AdapterEntry) state).Info.Qa(Settings.GetUser());
+                ((NetworkAdapterReader.AdapterEntry) state).Info.Qp(Settings.GetPassword());
             }
 
             return rv;

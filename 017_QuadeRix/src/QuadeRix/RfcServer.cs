@@ -45,16 +45,16 @@ namespace QuadeRix
             // registered.
             if (SapRfcNative.FunctionHandler == null)
             {
-                SapRfcNative.FunctionHandler = new SapRfcNative.uF(OnClassicFunction);
-                SapRfcNative.TransactionControlHandler = new SapRfcNative.up(OnCheckTransaction);
-                SapRfcNative.TransactionCommitHandler = new SapRfcNative.ux(OnCommitTransaction);
-                SapRfcNative.TransactionRollbackHandler = new SapRfcNative.ut(OnRollbackTransaction);
-                SapRfcNative.TransactionCleanupHandler = new SapRfcNative.uN(OnConfirmTransaction);
-                SapRfcNative.daq = new SapRfcNative.InstallServerFunctionDelegate(OnNetWeaverFunction);
-                SapRfcNative.dam = new SapRfcNative.TransactionCallbackDelegate(OnNetWeaverCheck);
-                SapRfcNative.dan = new SapRfcNative.Ka(OnNetWeaverCommit);
-                SapRfcNative.dao = new SapRfcNative.Ks(OnNetWeaverRollback);
-                SapRfcNative.dap = new SapRfcNative.Ko(OnNetWeaverConfirm);
+                SapRfcNative.FunctionHandler = new SapRfcNative.ServerFunctionCallback(OnClassicFunction);
+                SapRfcNative.TransactionControlHandler = new SapRfcNative.TransactionControlCallback(OnCheckTransaction);
+                SapRfcNative.TransactionCommitHandler = new SapRfcNative.TransactionCommitCallback(OnCommitTransaction);
+                SapRfcNative.TransactionRollbackHandler = new SapRfcNative.TransactionRollbackCallback(OnRollbackTransaction);
+                SapRfcNative.TransactionCleanupHandler = new SapRfcNative.TransactionCleanupCallback(OnConfirmTransaction);
+                SapRfcNative.ServerFunctionHandler = new SapRfcNative.InstallServerFunctionDelegate(OnNetWeaverFunction);
+                SapRfcNative.CheckTransactionHandler = new SapRfcNative.TransactionCallbackDelegate(OnNetWeaverCheck);
+                SapRfcNative.CommitTransactionHandler = new SapRfcNative.TransactionCommitDelegate(OnNetWeaverCommit);
+                SapRfcNative.RollbackTransactionHandler = new SapRfcNative.TransactionRollbackDelegate(OnNetWeaverRollback);
+                SapRfcNative.ConfirmTransactionHandler = new SapRfcNative.TransactionConfirmDelegate(OnNetWeaverConfirm);
             }
         }
 
@@ -308,18 +308,18 @@ namespace QuadeRix
                         throw new ConnectionException(RfcConnection.ErrorUnknown, "Disconnected prematurely.");
                     }
 
-                    waitResult = fn(serverHandle, ref errorInfo);
+                    waitResult = IsValidHandle(serverHandle, ref errorInfo);
                     
                     if (waitResult != SapRfcNative.RfcResultCode.Success) 
                     {
                         throw CreateClassicError(RfcConnection.ErrorUnknown, "Unexpected disconnect from SAP system: ", ref errorInfo);
                     }
 
-                    dispatchResult = Nm(serverHandle);
+                    dispatchResult = Listen(serverHandle);
 
                     if (dispatchResult == SapRfcNative.RfcResultCode.Success) 
                     {
-                        dispatchResult = NH(serverHandle);
+                        dispatchResult = Dispatch(serverHandle);
 
                         if (dispatchResult != SapRfcNative.RfcResultCode.Success) 
                         {
@@ -328,9 +328,9 @@ namespace QuadeRix
                             throw NewError(RfcConnection.ErrorOperationFailed, "Unexpected error during dispatch.");
                         }
                     } 
-                    else if (dispatchResult == SapRfcNative.RfcResultCode.I) 
+                    else if (dispatchResult == SapRfcNative.RfcResultCode.Retry) 
                     {
-                        uO(100);
+                        WaitForMilliseconds(100);
                     } 
                     else 
                     {
@@ -340,7 +340,7 @@ namespace QuadeRix
 
                     // There is a 100 ms pause after every pass, in addition to the pause on the
                     // "no data" branch. An idle loop therefore waits 200 ms per pass.
-                    uO(100);
+                    WaitForMilliseconds(100);
                 }
             }
         }
@@ -389,13 +389,13 @@ namespace QuadeRix
                     }
 
                     // A timeout of 0 makes ListenAndDispatch return immediately when nothing is
-                    // waiting. Ok and c are both treated as normal, and only other codes stop
+                    // waiting. Ok and Retry are both treated as normal, and only other codes stop
                     // listening.
                     result = ListenAndDispatch(serverHandle, 0, ref error);
 
-                    if ((result == SapRfcNative.RfcReturnCode.Ok) || (result == SapRfcNative.RfcReturnCode.c))
+                    if ((result == SapRfcNative.RfcReturnCode.Ok) || (result == SapRfcNative.RfcReturnCode.Retry))
                     {
-                        uO(100);
+                        WaitForMilliseconds(100);
                     }
                     else
                     {
@@ -403,7 +403,7 @@ namespace QuadeRix
                         throw CreateNetWeaverError(RfcConnection.ErrorOperationFailed, "Unexpected error", ref error);
                     }
 
-                    uO(100);
+                    WaitForMilliseconds(100);
                 }
             }
         }
@@ -488,7 +488,7 @@ namespace QuadeRix
                     }
                     else
                     {
-                        fV(serverHandle, exceptionName);
+                        Abort(serverHandle, exceptionName);
                         serverHandle = IntPtr.Zero;
                     }
                 }
@@ -514,10 +514,10 @@ namespace QuadeRix
             DetectConnectionType();
 
             // Settings 3 and 4 are rejected before any native library is loaded.
-            if ((Settings.I() == 4) || (Settings.I() == 3))
+            if ((Settings.GetConnectionType() == 4) || (Settings.GetConnectionType() == 3))
                 throw new ConnectionException(-1, "SapServer .NET edition does not support ctJavaConnector and ctSOAP.");
 
-            LoadLibraryPath();
+            ((SapRfcNative)this).LoadLibraryPath();
             base.GetAttachments();
 
             if (!useSapNwRfc)
@@ -555,7 +555,7 @@ namespace QuadeRix
 
             connectString = MelmeTro.ScpportOps.DownloadFile.JoinStrings((string[])(object)parts, 1017, 966);
 
-            serverHandle = NX((string)connectString);
+            serverHandle = Accept((string)connectString);
 
             if (WhoisClient2.IsSameHandle(serverHandle, IntPtr.Zero, 222, 195))
             {
@@ -647,13 +647,13 @@ namespace QuadeRix
 
             if (WhoisClient2.IsSameHandle(serverHandle, RfcConnection.ZeroHandle, 680, 693))
             {
-                NV(RfcConnection.ZeroHandle);
+                Close(RfcConnection.ZeroHandle);
             }
 
             oldHandle = serverHandle;
             if (LookupEntry.IsDifferent(serverHandle, RfcConnection.ZeroHandle, 'ͬ', 893))
             {
-                NV(serverHandle);
+                Close(serverHandle);
             }
 
             serverHandle = RfcConnection.ZeroHandle;
@@ -663,7 +663,7 @@ namespace QuadeRix
                 instances.Remove(oldHandle);
             }
 
-            NV(RfcConnection.ZeroHandle);
+            Close(RfcConnection.ZeroHandle);
         }
 
         /// <summary>
@@ -741,7 +741,7 @@ namespace QuadeRix
 
         private void InstallClassicFunction(TextBuffer function)
         {
-            SapRfcNative.RfcResultCode result = NI(function.GetBuffer(), SapRfcNative.FunctionHandler, function.ReadText());
+            SapRfcNative.RfcResultCode result = InstallFunction(function.GetBuffer(), SapRfcNative.FunctionHandler, function.ReadText());
 
             if (result != SapRfcNative.RfcResultCode.Success) 
             {
@@ -774,7 +774,7 @@ namespace QuadeRix
                 throw new ConnectionException(RfcConnection.ErrorOperationFailed, "Can't get the meta data of the function " + function.ToText() + ".");
             }
 
-            result = InstallServerFunction(description, SapRfcNative.daq, ref error);
+            result = InstallServerFunction(description, SapRfcNative.ServerFunctionHandler, ref error);
 
             if ((result != SapRfcNative.RfcReturnCode.Ok) || (error.j != SapRfcNative.RfcReturnCode.Ok))
             {
@@ -807,11 +807,11 @@ namespace QuadeRix
                 throw new ConnectionException(ErrorNotInFunctionCall, "This method cannot be used outside of the FunctionCall event.");
             }
 
-            result = fg(currentFunctionHandle, exceptionName);
+            result = Raise(currentFunctionHandle, exceptionName);
 
             if (result != SapRfcNative.RfcResultCode.Success)
             {
-                if (result == SapRfcNative.RfcResultCode.M)
+                if (result == SapRfcNative.RfcResultCode.InvalidHandle)
                 {
                     throw new ConnectionException(ErrorFunctionCall, "Invalid handle.");
                 }
@@ -823,7 +823,7 @@ namespace QuadeRix
         /// <summary>
         /// This sends the reply by hand. It is only needed for classic RFC without a client
         /// connection, because in every other mode HandleClassicCall or the NetWeaver path replies
-        /// automatically. Tables are written before NH sends them.
+        /// automatically. Tables are written before SendData sends them.
         /// </summary>
         public void GetEncryptionType()
         {
@@ -851,17 +851,17 @@ namespace QuadeRix
                 throw new ConnectionException(ErrorNotInFunctionCall, "This method cannot be used outside of the FunctionCall event.");
             }
 
-            // The reply parameters and table buffers must be marshalled before NH reads
+            // The reply parameters and table buffers must be marshalled before SendData reads
             // ImportParamDescs and TableDescs.
             BuildImportParams();
             WriteReplyTables();
             TraceSendReply(currentFunctionName, 0);
-            result = NH(currentFunctionHandle, ref ImportParamDescs, ref TableDescs);
+            result = SendData(currentFunctionHandle, ref ImportParamDescs, ref TableDescs);
             TraceSendReply(currentFunctionName, 1);
 
             if (result != SapRfcNative.RfcResultCode.Success)
             {
-                if (result == SapRfcNative.RfcResultCode.M)
+                if (result == SapRfcNative.RfcResultCode.InvalidHandle)
                 {
                     throw new ConnectionException(ErrorFunctionCall, "Invalid handle to function call.");
                 }
@@ -873,7 +873,7 @@ namespace QuadeRix
         /// <summary>
         /// This pulls the received parameters by hand, for classic RFC without a client connection.
         /// The host first declares the expected parameters with AddReceiveParam. The descriptors
-        /// must be built before Nm fills them, and they are read back only after it succeeds.
+        /// must be built before GetData fills them, and they are read back only after it succeeds.
         /// </summary>
         public void GenerateKeyParameters()
         {
@@ -905,7 +905,7 @@ namespace QuadeRix
             PrepareReceiveTables();
 
             TraceReceive("UpdateReceiveParams", currentFunctionName, 0);
-            result = Nm(currentFunctionHandle, ref ExportParamDescs, ref TableDescs);
+            result = GetData(currentFunctionHandle, ref ExportParamDescs, ref TableDescs);
             TraceReceive("UpdateReceiveParams", currentFunctionName, 1);
 
             if (result != SapRfcNative.RfcResultCode.Success)
@@ -1038,7 +1038,7 @@ namespace QuadeRix
                     break;
                 }
 
-                if (fn(serverHandle, ref errorInfo) != SapRfcNative.RfcResultCode.Success)
+                if (IsValidHandle(serverHandle, ref errorInfo) != SapRfcNative.RfcResultCode.Success)
                 {
                     lock (syncObject) {
                     SetError(CreateClassicError(RfcConnection.ErrorUnknown, "Unexpected disconnect from SAP system: ", ref errorInfo));
@@ -1047,11 +1047,11 @@ namespace QuadeRix
                     break;
                 }
 
-                result = Nm(serverHandle);
+                result = Listen(serverHandle);
 
                 if (result == SapRfcNative.RfcResultCode.Success)
                 {
-                    result = NH(serverHandle);
+                    result = Dispatch(serverHandle);
 
                     if (result != SapRfcNative.RfcResultCode.Success)
                     {
@@ -1064,7 +1064,7 @@ namespace QuadeRix
                         break;
                     }
                 }
-                else if (result == SapRfcNative.RfcResultCode.I)
+                else if (result == SapRfcNative.RfcResultCode.Retry)
                 {
                     lock (syncObject) {
                     NetworkHelper.ReleaseObjectTimed(syncObject, 100);
@@ -1129,7 +1129,7 @@ namespace QuadeRix
 
                 result = ListenAndDispatch(serverHandle, 0, ref error);
 
-                if ((result == SapRfcNative.RfcReturnCode.Ok) || (result == SapRfcNative.RfcReturnCode.c))
+                if ((result == SapRfcNative.RfcReturnCode.Ok) || (result == SapRfcNative.RfcReturnCode.Retry))
                 {
                     lock (syncObject) {
                     NetworkHelper.ReleaseObjectTimed(syncObject, 100);
@@ -1163,13 +1163,13 @@ namespace QuadeRix
 
 			if (!useSapNwRfc)
 			{
-				qO(SapRfcNative.TransactionControlHandler, SapRfcNative.TransactionCommitHandler, SapRfcNative.TransactionRollbackHandler, SapRfcNative.TransactionCleanupHandler);
+				InstallTransactionControl(SapRfcNative.TransactionControlHandler, SapRfcNative.TransactionCommitHandler, SapRfcNative.TransactionRollbackHandler, SapRfcNative.TransactionCleanupHandler);
 			}
 			else
 			{
 				error = new NativeApi.ErrorInfo();
 
-				result = InstallTransactionHandlers(SapRfcNative.dam, SapRfcNative.dan, SapRfcNative.dao, SapRfcNative.dap, ref error);
+				result = InstallTransactionHandlers(SapRfcNative.CheckTransactionHandler, SapRfcNative.CommitTransactionHandler, SapRfcNative.RollbackTransactionHandler, SapRfcNative.ConfirmTransactionHandler, ref error);
 
 				if ((result != SapRfcNative.RfcReturnCode.Ok) || (error.j != SapRfcNative.RfcReturnCode.Ok))
 				{
@@ -1291,7 +1291,7 @@ namespace QuadeRix
 
                 // The row width comes from the native table rather than from metadata. It is
                 // written back into Q so that the reply path uses the same width.
-                rowLength = NI(TableDescs[index].q);
+                rowLength = GetLengthRow(TableDescs[index].q);
                 TableDescs[index].Q = (uint)rowLength;
 
                 table.F(rowLength);
@@ -1300,7 +1300,7 @@ namespace QuadeRix
                 // Native row indexes start at 1. A zero row pointer marks the end of the table.
                 for (row = 1; true; ++row)
                 {
-                    rowPointer = (IntPtr)fH(TableDescs[index].q, row);
+                    rowPointer = (IntPtr)GetLine(TableDescs[index].q, row);
 
                     if (WhoisClient2.IsSameHandle(rowPointer, RfcConnection.ZeroHandle, 461, 464))
                     {
@@ -1399,7 +1399,7 @@ namespace QuadeRix
                 tableHandle = TableDescs[index].q;
                 rowLength = TableDescs[index].Q;
 
-                rowCount = Ng(tableHandle);
+                rowCount = GetTableLength(tableHandle);
                 status = 0;
                 rowBuffer = IntPtr.Zero;
 
@@ -1427,7 +1427,7 @@ namespace QuadeRix
 
                     // The native row index is one-based, hence row+1. The unmanaged copy is freed
                     // right after the call, whether or not the call succeeds.
-                    status = qs(tableHandle, row + 1, rowBuffer, rowLength);
+                    status = UpdateRow(tableHandle, row + 1, rowBuffer, rowLength);
                     KeyValueEntry.FreeNative(rowBuffer, 423, 416);
                     rowBuffer = IntPtr.Zero;
 
@@ -1444,7 +1444,7 @@ namespace QuadeRix
                 {
                     while (row < rowCount)
                     {
-                        status = fc(tableHandle, row + 1);
+                        status = DeleteRow(tableHandle, row + 1);
 
                         if (status < 0)
                         {
@@ -1482,7 +1482,7 @@ namespace QuadeRix
                     rowBuffer = Marshal.AllocHGlobal(rowBytes.Length);
                     Marshal.Copy((byte[])rowBytes, 0, rowBuffer, rowBytes.Length);
 
-                    status = NX(tableHandle, rowBuffer, rowLength);
+                    status = AppendTableRow(tableHandle, rowBuffer, rowLength);
                     KeyValueEntry.FreeNative(rowBuffer, 587, 588);
 
                     rowBuffer = IntPtr.Zero;
@@ -1535,95 +1535,95 @@ namespace QuadeRix
             {
                 return "O.K.";
             }
-            if (code == SapRfcNative.RfcResultCode.V)
+            if (code == SapRfcNative.RfcResultCode.Failure)
             {
                 return "Error occurred.";
             }
-            if (code == SapRfcNative.RfcResultCode.E)
+            if (code == SapRfcNative.RfcResultCode.Exception)
             {
                 return "Exception raised.";
             }
-            if (code == SapRfcNative.RfcResultCode.p)
+            if (code == SapRfcNative.RfcResultCode.SystemException)
             {
                 return "System exception raised, connection closed.";
             }
-            if (code == SapRfcNative.RfcResultCode.j)
+            if (code == SapRfcNative.RfcResultCode.Call)
             {
                 return "Call received.";
             }
-            if (code == SapRfcNative.RfcResultCode.q)
+            if (code == SapRfcNative.RfcResultCode.InternalCommunication)
             {
                 return "Internal communication, repeat.";
             }
-            if (code == SapRfcNative.RfcResultCode.W)
+            if (code == SapRfcNative.RfcResultCode.Closed)
             {
                 return "Connection closed by the other side.";
             }
-            if (code == SapRfcNative.RfcResultCode.I)
+            if (code == SapRfcNative.RfcResultCode.Retry)
             {
                 return "No data yet (Still Listening).";
             }
-            if (code == SapRfcNative.RfcResultCode.N)
+            if (code == SapRfcNative.RfcResultCode.NoTid)
             {
                 return "No Transaction ID available.";
             }
-            if (code == SapRfcNative.RfcResultCode.b)
+            if (code == SapRfcNative.RfcResultCode.Executed)
             {
                 return "Function already executed.";
             }
-            if (code == SapRfcNative.RfcResultCode.u)
+            if (code == SapRfcNative.RfcResultCode.Synchronize)
             {
                 return "Synchronous call in progress.";
             }
-            if (code == SapRfcNative.RfcResultCode.o)
+            if (code == SapRfcNative.RfcResultCode.MemoryInsufficient)
             {
                 return "Memory insufficient.";
             }
-            if (code == SapRfcNative.RfcResultCode.f)
+            if (code == SapRfcNative.RfcResultCode.VersionMismatch)
             {
                 return "Version mismatch.";
             }
-            if (code == SapRfcNative.RfcResultCode.g)
+            if (code == SapRfcNative.RfcResultCode.NotFound)
             {
                 return "Function not found.";
             }
-            if (code == SapRfcNative.RfcResultCode.H)
+            if (code == SapRfcNative.RfcResultCode.CallNotSupported)
             {
                 return "This call is not supported.";
             }
-            if (code == SapRfcNative.RfcResultCode.L)
+            if (code == SapRfcNative.RfcResultCode.NotOwner)
             {
                 return "Caller does not own the specified handle.";
             }
-            if (code == SapRfcNative.RfcResultCode.D)
+            if (code == SapRfcNative.RfcResultCode.NotInitialized)
             {
                 return "RFC not yet initialized.";
             }
-            if (code == SapRfcNative.RfcResultCode.c)
+            if (code == SapRfcNative.RfcResultCode.SystemCalled)
             {
                 return "A system call such as case RFC_RC_CLASSIC.RFC_PING for connection.";
             }
-            if (code == SapRfcNative.RfcResultCode.M)
+            if (code == SapRfcNative.RfcResultCode.InvalidHandle)
             {
                 return "An invalid handle was passed to an API call.";
             }
-            if (code == SapRfcNative.RfcResultCode.X)
+            if (code == SapRfcNative.RfcResultCode.InvalidParameter)
             {
                 return "An invalid parameter was passed to an API call or parameter length mismatch (expected and received) has been detected.";
             }
-            if (code == SapRfcNative.RfcResultCode.S)
+            if (code == SapRfcNative.RfcResultCode.Canceled)
             {
                 return "An rfc call has been canceled by user.";
             }
-            if (code == SapRfcNative.RfcResultCode.R)
+            if (code == SapRfcNative.RfcResultCode.Conversion)
             {
                 return "An error during conversion has been detected.";
             }
-            if (code == SapRfcNative.RfcResultCode.Y)
+            if (code == SapRfcNative.RfcResultCode.InvalidProtocol)
             {
                 return "The received data has an unsupported format.";
             }
-            if (code == SapRfcNative.RfcResultCode.t)
+            if (code == SapRfcNative.RfcResultCode.Timeout)
             {
                 return "Timeout.";
             }
@@ -1649,11 +1649,11 @@ namespace QuadeRix
             ImportParamList = new ElementList();
 
             callInfo = new NativeApi.vg();
-            // The kind field is pre-set before fj fills the structure. callKind is later derived
-            // from whatever value fj leaves in it.
+            // The kind field is pre-set before GetCallInfo fills the structure. callKind is later derived
+            // from whatever value GetCallInfo leaves in it.
             callInfo.h = 'T';
 
-            result = fj(functionHandle, ref callInfo);
+            result = GetCallInfo(functionHandle, ref callInfo);
             if (result != SapRfcNative.RfcResultCode.Success)
             {
                 OnResult(-1, "Unable to retrieve function call information.");
@@ -1681,7 +1681,7 @@ namespace QuadeRix
                     BuildTableParams();
 
                     TraceReceive("FireFunctionCall", functionName, 0);
-                    result = Nm(currentFunctionHandle, ref ExportParamDescs, ref TableDescs);
+                    result = GetData(currentFunctionHandle, ref ExportParamDescs, ref TableDescs);
 
                     TraceReceive("FireFunctionCall", functionName, 1);
 
@@ -1714,7 +1714,7 @@ namespace QuadeRix
                         BuildTableParams();
 
                         TraceReceive("FireFunctionCall", functionName, 0);
-                        result = Nm(currentFunctionHandle, ref ExportParamDescs, ref TableDescs);
+                        result = GetData(currentFunctionHandle, ref ExportParamDescs, ref TableDescs);
 
                         TraceReceive("FireFunctionCall", functionName, 1);
 
@@ -1756,13 +1756,13 @@ namespace QuadeRix
 
                     TraceSendReply(functionName, 0);
 
-                    result = NH(currentFunctionHandle, ref ImportParamDescs, ref TableDescs);
+                    result = SendData(currentFunctionHandle, ref ImportParamDescs, ref TableDescs);
 
                     TraceSendReply(functionName, 1);
 
                     if (result != SapRfcNative.RfcResultCode.Success)
                     {
-                        if (result == SapRfcNative.RfcResultCode.M)
+                        if (result == SapRfcNative.RfcResultCode.InvalidHandle)
                         {
                             throw new ConnectionException(ErrorFunctionCall, "Invalid handle to function call.");
                         }
@@ -2091,7 +2091,7 @@ namespace QuadeRix
 
         /// <summary>
         /// This is the NetWeaver form of CheckTransaction. It also rejects by default and reports a
-        /// rejection as RfcReturnCode.j rather than as 1. The transaction id is always read as
+        /// rejection as RfcReturnCode.Executed rather than as 1. The transaction id is always read as
         /// Unicode here, whatever isUnicodeMode is set to.
         /// </summary>
         public SapRfcNative.RfcReturnCode CheckNetWeaverTransaction(IntPtr handle, IntPtr transactionId)
@@ -2113,7 +2113,7 @@ namespace QuadeRix
             }
             else
             {
-                return SapRfcNative.RfcReturnCode.j;
+                return SapRfcNative.RfcReturnCode.Executed;
             }
         }
 

@@ -826,7 +826,7 @@ namespace QuadeRix {
         /// containing directory is used. An empty setting skips this step, and the library is then
         /// found by the default search.
         /// </summary>
-        protected void LoadLibraryPath() {
+        protected internal void LoadLibraryPath() {
             if (EncodeStream.GetStringLength<string>(librfcPath.Value, 225, 214) > 0){
                 string directory = "";
                 if ((ConfigKeys4.GetFileAttributes<string>(librfcPath.Value, 'ɽ', 597) & FileAttributes.Directory) == FileAttributes.Directory){

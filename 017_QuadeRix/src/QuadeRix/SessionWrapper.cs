@@ -473,49 +473,49 @@ namespace QuadeRix {
 		/// </summary>
 		public string GetHostName() {
 			object ret;
-			ret = ((RfcConnection)state.Connection).GetSystemAttributes().PR();
+			ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetDestination();
 			return (string)ret;
 		}
 
 		public string GetUserName() {
-			object ret = ((RfcConnection)state.Connection).GetSystemAttributes().E();
+			object ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetOwnHost();
 			return ret as string;
 		}
 
 		public string GetPassword() {
-			IConvertible ret = ((RfcConnection)state.Connection).GetSystemAttributes().A();
+			IConvertible ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetPartnerHost();
 			return (string)(object)ret;
 		}
 
 		public string GetDomain() {
-			IEquatable<string> ret = ((RfcConnection)state.Connection).GetSystemAttributes().PA();
+			IEquatable<string> ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetSystemNumber();
 			return (string)ret;
 		}
 
 		public string GetRemotePath() {
-			IComparable<string> ret = ((RfcConnection)state.Connection).GetSystemAttributes().c();
+			IComparable<string> ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetSystemId();
 			return ret as string;
 		}
 
 		public string GetLocalPath() {
-			IComparable ret = ((RfcConnection)state.Connection).GetSystemAttributes().Pl();
+			IComparable ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetClient();
 			return (string)ret;
 		}
 
 		public string GetTargetName() {
 			System.Collections.IEnumerable ret;
-			ret = ((RfcConnection)state.Connection).GetSystemAttributes().PP();
+			ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetUser();
 			return (string)(object)ret;
 		}
 
 		public string GetLabel() {
-			IConvertible ret = ((RfcConnection)state.Connection).GetSystemAttributes().X();
+			IConvertible ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetLanguage();
 			return ret as string;
 		}
 
 		public int GetServerKind() {
 			int ret;
-			ret = ((RfcConnection)state.Connection).GetSystemAttributes().y();
+			ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetPartnerType();
 			return ret;
 		}
 
@@ -549,29 +549,29 @@ namespace QuadeRix {
 		}
 
 		public string GetVersionText() {
-			ICloneable ret = ((RfcConnection)state.Connection).GetSystemAttributes().Pg();
+			ICloneable ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetIsoLanguage();
 			return ret as string;
 		}
 
 		public int GetPort() {
 			int ret;
-			ret = ((RfcConnection)state.Connection).GetSystemAttributes().m();
+			ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetCodepage();
 			return ret;
 		}
 
 		public string GetAuthority() {
-			System.Collections.IEnumerable ret = ((RfcConnection)state.Connection).GetSystemAttributes().PQ();
+			System.Collections.IEnumerable ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetPartnerCodepage();
 			return ret as string;
 		}
 
 		public string GetSignature() {
-			IComparable ret = ((RfcConnection)state.Connection).GetSystemAttributes().o();
+			IComparable ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetRelease();
 			return (string)ret;
 		}
 
 		public int GetProtocolKind() {
 			int ret;
-			ret = ((RfcConnection)state.Connection).GetSystemAttributes().j();
+			ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetRfcType();
 			return ret;
 		}
 
@@ -605,13 +605,13 @@ namespace QuadeRix {
 		}
 
 		public string GetSecret() {
-			IConvertible ret = ((RfcConnection)state.Connection).GetSystemAttributes().PE();
+			IConvertible ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetPartnerRelease();
 			return (string)(object)ret;
 		}
 
 		public int GetStateCode() {
 			int ret;
-			ret = ((RfcConnection)state.Connection).GetSystemAttributes().D();
+			ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetPasswordState();
 			return ret;
 		}
 
@@ -641,13 +641,13 @@ namespace QuadeRix {
 		}
 
 		public string GetTokenText() {
-			IEquatable<string> ret = ((RfcConnection)state.Connection).GetSystemAttributes().PT();
+			IEquatable<string> ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetKernelRelease();
 			return (string)ret;
 		}
 
 		public int GetKindCode() {
 			int ret;
-			ret = ((RfcConnection)state.Connection).GetSystemAttributes().v();
+			ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetRfcRole();
 			return ret;
 		}
 
@@ -671,25 +671,25 @@ namespace QuadeRix {
 		}
 
 		public string GetPathLabel() {
-			IComparable ret = ((RfcConnection)state.Connection).GetSystemAttributes().U();
+			IComparable ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetConversationId();
 			return (string)ret;
 		}
 
 		public int GetLimit() {
 			int ret;
-			ret = ((RfcConnection)state.Connection).GetSystemAttributes().T();
+			ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetTraceLevel();
 			return ret;
 		}
 
 		public bool IsEnabled() {
 			bool ret;
-			ret = ((RfcConnection)state.Connection).GetSystemAttributes().H();
+			ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetTrace();
 			return ret;
 		}
 
 		public string GetDescription() {
 			object ret;
-			ret = ((RfcConnection)state.Connection).GetSystemAttributes().w();
+			ret = ((RfcConnection)state.Connection).GetSystemAttributes().GetProgramName();
 			return ret as string;
 		}
 

@@ -265,47 +265,47 @@ namespace QuadeRix {
   /// InvalidCastException, and this is not wrapped.
   /// </summary>
   public string GetHostName() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetHostName();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetDestination();
     return retval;
   }
 
   public string GetHostAddress() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetHostAddress();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetOwnHost();
     return retval;
   }
 
   public string GetHostLabel() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetHostLabel();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetPartnerHost();
     return retval;
   }
 
   public string GetHostAlias() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetHostAlias();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetSystemNumber();
     return retval;
   }
 
   public string GetHostDomain() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetHostDomain();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetSystemId();
     return retval;
   }
 
   public string GetHostPath() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetHostPath();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetClient();
     return retval;
   }
 
   public string GetHostRealm() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetHostRealm();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetUser();
     return retval;
   }
 
   public string GetHostTag() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetHostTag();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetLanguage();
     return retval;
   }
 
   public int GetServerTypeCode() {
-    int retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetServerTypeCode();
+    int retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetPartnerType();
     return retval;
   }
 
@@ -346,27 +346,27 @@ namespace QuadeRix {
   }
 
   public string GetServerHost() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetServerHost();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetIsoLanguage();
     return retval;
   }
 
   public int GetServerPort() {
-    int retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetServerPort();
+    int retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetCodepage();
     return retval;
   }
 
   public string GetServerRoot() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetServerRoot();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetPartnerCodepage();
     return retval;
   }
 
   public string GetServerAlias() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetServerAlias();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetRelease();
     return retval;
   }
 
   public int GetStateCode() {
-    int retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetStateCode();
+    int retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetRfcType();
     return retval;
   }
 
@@ -407,12 +407,12 @@ namespace QuadeRix {
   }
 
   public string GetSessionName() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetSessionName();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetPartnerRelease();
     return retval;
   }
 
   public int GetSessionCode() {
-    int retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetSessionCode();
+    int retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetPasswordState();
     return retval;
   }
 
@@ -445,12 +445,12 @@ namespace QuadeRix {
   }
 
   public string GetSessionKey() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetSessionKey();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetKernelRelease();
     return retval;
   }
 
   public int GetClientCode() {
-    int retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetClientCode();
+    int retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetRfcRole();
     return retval;
   }
 
@@ -480,22 +480,22 @@ namespace QuadeRix {
   }
 
   public string GetClientName() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetClientName();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetConversationId();
     return retval;
   }
 
   public int GetClientLevel() {
-    int retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetClientLevel();
+    int retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetTraceLevel();
     return retval;
   }
 
   public bool IsClientActive() {
-    bool retval = ((RfcConnection)holder.Handler).GetSystemAttributes().IsClientActive();
+    bool retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetTrace();
     return retval;
   }
 
   public string GetClientLabel() {
-    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetClientLabel();
+    string retval = ((RfcConnection)holder.Handler).GetSystemAttributes().GetProgramName();
     return retval;
   }
 

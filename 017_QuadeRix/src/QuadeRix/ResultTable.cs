@@ -1,0 +1,208 @@
+using System;
+using System.Text;
+using MelmeTro;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// An internal table of an SAP function: its name, the structure it is built from, the fixed
+	/// row width, the columns (name, offset, width, type) and the rows, each kept as a TableRow
+	/// of column values.
+	/// </summary>
+	internal sealed class ResultTable
+	{
+		private string name = "";
+		private string structureName = "";
+		private int rowLength;
+		private bool isUnicode;
+		private int intType;
+		private bool fireRows;
+		private ElementList columns = new ElementList();
+		private ElementList rows = new ElementList();
+
+		/// <summary>The column type code of an ABAP type letter, as DbColumn and BusMessage use them.</summary>
+		public static int y(char type)
+		{
+			switch (type)
+			{
+				case 'C': return 0;
+				case 'D': return 1;
+				case 'P': return 2;
+				case 'T': return 3;
+				case 'X': return 4;
+				case 'N': return 6;
+				case 'F': return 7;
+				case 'I': return 8;
+				case 's': return 9;
+				case 'b': return 10;
+				case 'g': return 29;
+				case 'y': return 30;
+				default: return 0;
+			}
+		}
+
+		public void E(bool fire)
+		{
+			fireRows = fire;
+		}
+
+		public void Kh(bool unicode)
+		{
+			isUnicode = unicode;
+		}
+
+		public void Ky(int integerOrder)
+		{
+			intType = integerOrder;
+		}
+
+		public void T(string tableName)
+		{
+			name = tableName;
+		}
+
+		public string y()
+		{
+			return name;
+		}
+
+		public void o(string structure)
+		{
+			structureName = structure;
+		}
+
+		public int o()
+		{
+			return rows.GetCount();
+		}
+
+		public void F(int length)
+		{
+			rowLength = length;
+		}
+
+		public int GetRowLength()
+		{
+			return rowLength;
+		}
+
+		/// <summary>Adds a column; the type letter gives its conversion.</summary>
+		public void A(string columnName, int offset, int length, char type)
+		{
+			A(columnName, offset, length, 0, type, "");
+		}
+
+		public void A(string columnName, int offset, int length, int decimals, char type, string text)
+		{
+			DbColumn column = new DbColumn(columnName, length, y(type), type == 'P' ? decimals : intType, offset, length, isUnicode);
+			column.SetIndex(columns.GetCount());
+			columns.AddItem(column);
+		}
+
+		/// <summary>Clears the rows.</summary>
+		public void j()
+		{
+			rows = new ElementList();
+		}
+
+		/// <summary>Adds a blank row.</summary>
+		public void q()
+		{
+			rows.AddItem(new TableRow(NewColumns()));
+		}
+
+		/// <summary>Sets the row count: surplus rows are dropped, missing ones added blank.</summary>
+		public void KK(int count)
+		{
+			while (rows.GetCount() > count)
+			{
+				rows.RemoveAt(rows.GetCount() - 1);
+			}
+			while (rows.GetCount() < count)
+			{
+				q();
+			}
+		}
+
+		public TableRow KF(int row)
+		{
+			return (TableRow)rows[row];
+		}
+
+		/// <summary>Adds a row from its raw bytes, cut into the columns by offset and width.</summary>
+		public void G(byte[] data, SapRfcNative connection)
+		{
+			ElementList values = new ElementList();
+			for (int i = 0; i < columns.GetCount(); i++)
+			{
+				DbColumn column = (DbColumn)columns[i];
+				int offset = Math.Min(column.GetOffset(), data.Length);
+				int length = Math.Min(column.GetSize(), data.Length - offset);
+				byte[] part = new byte[length];
+				Array.Copy(data, offset, part, 0, length);
+				values.AddItem(new DbColumn(column.GetName(), column.GetMaxLength(), column.GetColumnType(), column.Format, column.GetOffset(), column.GetSize(), isUnicode, part, connection, true));
+			}
+			rows.AddItem(new TableRow(values, data));
+		}
+
+		/// <summary>The raw bytes of a row: the bytes it came with, or its columns laid out by offset.</summary>
+		public byte[] c(int row, SapRfcNative connection)
+		{
+			TableRow tableRow = KF(row);
+			if (tableRow.Raw != null)
+			{
+				return tableRow.Raw;
+			}
+			byte[] data = new byte[rowLength];
+			byte[] blank = EndianConverter.GetStringBytes(" ", isUnicode);
+			for (int i = 0; i + blank.Length <= data.Length; i += blank.Length)
+			{
+				Array.Copy(blank, 0, data, i, blank.Length);
+			}
+			for (int i = 0; i < columns.GetCount() && i < tableRow.y().GetCount(); i++)
+			{
+				DbColumn column = (DbColumn)columns[i];
+				byte[] value = tableRow.dd(i);
+				if (column.GetColumnType() == 0 || column.GetColumnType() == 6 || column.GetColumnType() == 1 || column.GetColumnType() == 3)
+				{
+					value = EndianConverter.GetStringBytes(Encoding.Default.GetString(value), isUnicode);
+				}
+				int length = Math.Min(value.Length, Math.Min(column.GetSize(), data.Length - column.GetOffset()));
+				if (length > 0)
+				{
+					Array.Copy(value, 0, data, column.GetOffset(), length);
+				}
+			}
+			return data;
+		}
+
+		public void SetRow(int row, byte[] data)
+		{
+			TableRow tableRow = KF(row);
+			tableRow.Raw = data;
+		}
+
+		/// <summary>The column definitions, without values.</summary>
+		public ElementList GetColumns()
+		{
+			return columns;
+		}
+
+		/// <summary>The columns holding the values of one row.</summary>
+		public ElementList GetColumns(int row, SapRfcNative connection)
+		{
+			return KF(row).y();
+		}
+
+		private ElementList NewColumns()
+		{
+			ElementList values = new ElementList();
+			for (int i = 0; i < columns.GetCount(); i++)
+			{
+				DbColumn column = (DbColumn)columns[i];
+				values.AddItem(new DbColumn(column.GetName(), column.GetMaxLength(), column.GetColumnType(), column.Format, column.GetOffset(), column.GetSize(), isUnicode));
+			}
+			return values;
+		}
+	}
+}

@@ -1,0 +1,73 @@
+using MelmeTro;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// One row of a ResultTable: its column values (DbColumn) and, for a row read from the
+	/// library or set whole, its raw bytes.
+	/// </summary>
+	internal sealed class TableRow
+	{
+		private ElementList values;
+		internal byte[] Raw;
+
+		public TableRow(ElementList values)
+		{
+			this.values = values;
+		}
+
+		public TableRow(ElementList values, byte[] raw)
+		{
+			this.values = values;
+			Raw = raw;
+		}
+
+		public ElementList y()
+		{
+			return values;
+		}
+
+		private DbColumn Find(string name)
+		{
+			for (int i = 0; i < values.GetCount(); i++)
+			{
+				DbColumn column = (DbColumn)values[i];
+				if (column.GetName() == name)
+				{
+					return column;
+				}
+			}
+			throw new ConnectionException(RfcConnection.ErrorTableIndexRange, "Field '" + name + "' not found.");
+		}
+
+		/// <summary>The text of the named column.</summary>
+		public string dN(string name)
+		{
+			return Find(name).GetDataString();
+		}
+
+		/// <summary>The bytes of the named column.</summary>
+		public byte[] dJ(string name)
+		{
+			return Find(name).GetData();
+		}
+
+		public byte[] dd(int index)
+		{
+			return ((DbColumn)values[index]).GetData();
+		}
+
+		/// <summary>The width of a column in bytes.</summary>
+		public int dO(int index)
+		{
+			return ((DbColumn)values[index]).GetSize();
+		}
+
+		/// <summary>Sets a column's bytes; the row's raw bytes are rebuilt from the columns.</summary>
+		public void k(int index, byte[] data)
+		{
+			((DbColumn)values[index]).SetRawBytes(data);
+			Raw = null;
+		}
+	}
+}
