@@ -3,11 +3,17 @@ using System.Net;
 namespace QuadeRix
 {
 	/// <summary>
-	/// Holds the host-entry helper that address resolution calls (AddressResolver, TraceClient,
+	/// The OLAP (BW cube) session of RemoteSession, on an SAP connection. It also holds the
+	/// host-entry helper that address resolution calls (AddressResolver, TraceClient,
 	/// SocketServer).
 	/// </summary>
-	internal class OlapCubeCommand
+	internal class OlapCubeCommand : RfcConnection2
 	{
+		public OlapCubeCommand(object owner, object context)
+			: base(owner, context)
+		{
+		}
+
 		/// <summary>
 		/// The addresses of a resolved host entry; the two marks are ignored.
 		/// </summary>
