@@ -629,7 +629,7 @@ namespace QuadeRix
         /// option.D() is true, the current value is returned as text; otherwise the option's value
         /// is applied and an empty string is returned.
         /// </summary>
-        protected internal override string ApplyProperty(OptionSet option)
+        protected internal override string ApplyConfigProperty(OptionSet option)
         {
             if (option.H("CacheContent"))
             {
@@ -665,7 +665,7 @@ namespace QuadeRix
             }
             else
             {
-                return base.ApplyProperty(option);
+                return base.ApplyConfigProperty(option);
             }
             return "";
         }

@@ -2357,7 +2357,7 @@ namespace QuadeRix
 			}
 		}
 
-		protected internal override string ApplySetting(OptionSet aa)
+		protected internal override string ApplyConfigProperty(OptionSet aa)
 		{
 			if (aa.H("AS2Version"))
 			{

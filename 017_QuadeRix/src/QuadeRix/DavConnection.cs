@@ -445,7 +445,7 @@ namespace QuadeRix
 		/// "MaxResources" caps how many entries AddResource keeps. -1 means no limit, and a
 		/// positive n keeps the first n entries.
 		/// </summary>
-		protected internal override string ResolveHeaderValue(OptionSet option)
+		protected internal override string ApplyConfigProperty(OptionSet option)
 		{
 			if(option.H("MaxResources"))
 			{
@@ -461,7 +461,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				return base.ResolveHeaderValue(option);
+				return base.ApplyConfigProperty(option);
 			}
 		}
 		public int FindPropertyIndex(string name)

@@ -1629,7 +1629,7 @@ namespace QuadeRix
         /// Setting names not handled here fall through to the base class. After a value is stored,
         /// an empty string is returned.
         /// </summary>
-        protected internal override string ApplyProperty(OptionSet option)
+        protected internal override string ApplyConfigProperty(OptionSet option)
         {
             int index;
             object portRange;
@@ -1811,7 +1811,7 @@ namespace QuadeRix
             }
             else
             {
-                return base.ApplyProperty(option);
+                return base.ApplyConfigProperty(option);
             }
             return "";
         }

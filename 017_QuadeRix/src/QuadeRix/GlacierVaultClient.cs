@@ -2639,7 +2639,7 @@ namespace QuadeRix
     /// request. For the encryption key, IV and temp path, a read returns directly, while a write
     /// also passes on to the base handler. Unknown names go to the base handler.
     /// </summary>
-    protected internal override string ApplyProperty(OptionSet option)
+    protected internal override string ApplyConfigProperty(OptionSet option)
     {
       object result;
 
@@ -2814,7 +2814,7 @@ namespace QuadeRix
           this.SetTempPath(option.GetString());
         }
 
-        result = base.ApplyProperty(option);
+        result = base.ApplyConfigProperty(option);
       }
 
       return (String)result;

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Net;
 
 namespace QuadeRix
 {
@@ -97,5 +99,437 @@ namespace QuadeRix
 		{
 			return attachments;
 		}
+
+		// The request properties, each read and set under the names the components call.
+		private string accept = "";
+		private string authorization = "";
+		private int authScheme = 0;
+		private string contentType = "";
+		private int followRedirects = 0;
+		private string from = "";
+		private string httpMethod = "";
+		private string otherHeaders = "";
+		private string password = "";
+		private string user = "";
+		private byte[] postData = SessionBase.emptyBytes;
+		private string pragma = "";
+		private string referer = "";
+		private string url = "";
+		private long startByte = 0L;
+		private string userAgent = "";
+		private string httpVersion = "1.1";
+		private string ifModifiedSince = "";
+		private string range = "";
+		private int transferredDataLimit = 65536;
+		private bool transferredRequest = false;
+		private StreamWrapper uploadStream;
+
+		// What the last request sent and received.
+		private string statusLine = "";
+		private string transferredHeaders = "";
+		private byte[] transferredData = SessionBase.emptyBytes;
+		private string returnedContentType = "";
+		private HttpWebRequest activeRequest;
+
+		/// <summary>The request header bytes the last request sent (the SentHeaders setting).</summary>
+		protected internal byte[] bfy = SessionBase.emptyBytes;
+
+		/// <summary>The actions of yj: 1 GET, 2 POST, 3 HEAD, 4 reset, 5 PUT, 6 DELETE.</summary>
+		protected internal const int ActionGet = 1;
+		protected internal const int ActionPost = 2;
+		protected internal const int ActionHead = 3;
+		protected internal const int ActionReset = 4;
+		protected internal const int ActionPut = 5;
+		protected internal const int ActionDelete = 6;
+
+		/// <summary>The error a request raises when the server answers with an error status.</summary>
+		protected internal const int ProtocolErrorCode = 151;
+
+		public string UT() { return accept; }
+		public void QR(string value) { accept = EncodingHelper.NullToEmptyString(value); }
+		public string Uk() { return authorization; }
+		public void QL(string value) { authorization = EncodingHelper.NullToEmptyString(value); }
+		public int Ul() { return authScheme; }
+		public void Qc(int value) { authScheme = value; }
+		public string Uo() { return contentType; }
+		public void Qd(string value) { contentType = EncodingHelper.NullToEmptyString(value); }
+		public int fw() { return followRedirects; }
+		public void QK(int value) { followRedirects = value; }
+		public string UB() { return from; }
+		public void Qt(string value) { from = EncodingHelper.NullToEmptyString(value); }
+		public string fc() { return httpMethod; }
+		public void dd(string value) { httpMethod = EncodingHelper.NullToEmptyString(value); }
+		public string fD() { return otherHeaders; }
+		public void Qj(string value) { otherHeaders = EncodingHelper.NullToEmptyString(value); }
+		public string Ur() { return password; }
+		public void Qp(string value) { password = EncodingHelper.NullToEmptyString(value); }
+		public string Ue() { return user; }
+		public void Qa(string value) { user = EncodingHelper.NullToEmptyString(value); }
+		public byte[] Us() { return postData; }
+		public void Qy(byte[] value) { postData = value ?? SessionBase.emptyBytes; }
+		public string ff() { return pragma; }
+		public void QV(string value) { pragma = EncodingHelper.NullToEmptyString(value); }
+		public string fU() { return referer; }
+		public void Qw(string value) { referer = EncodingHelper.NullToEmptyString(value); }
+		public string Up() { return url; }
+		public void yf(string value) { url = EncodingHelper.NullToEmptyString(value); }
+		public long fa() { return startByte; }
+		public void Qs(long value) { startByte = value; }
+		public int Is() { return GetTimeoutSeconds(); }
+		public void uu(int value) { SetTimeout(value); }
+		public string Uz() { return userAgent; }
+		public void QM(string value) { userAgent = EncodingHelper.NullToEmptyString(value); }
+		public void Qf(string value) { httpVersion = EncodingHelper.NullToEmptyString(value); }
+		public string fq() { return ifModifiedSince; }
+		public void Qe(string value) { ifModifiedSince = EncodingHelper.NullToEmptyString(value); }
+		public string uK() { return range; }
+		public void uM(string value) { range = EncodingHelper.NullToEmptyString(value); }
+		public void uh(int value) { transferredDataLimit = value; }
+		public bool Uc() { return transferredRequest; }
+		public void Us(FirewallSettings value) { SetFirewall(value); }
+
+		/// <summary>The status line, the response headers and the body of the last response.</summary>
+		public string fp() { return statusLine; }
+		public string fg() { return transferredHeaders; }
+		public byte[] fj() { return transferredData; }
+		public string Uy() { return returnedContentType; }
+
+		/// <summary>The status code of a status line ("HTTP/1.1 207 Multi-Status" gives "207").</summary>
+		public string yt(string line)
+		{
+			string[] parts = EncodingHelper.NullToEmptyString(line).Split(new char[] { ' ' }, 3);
+			return parts.Length > 1 ? parts[1] : "";
+		}
+
+		// The streams a request sends from (yQ, G) and receives into (yy).
+		public void yQ(StreamWrapper stream) { uploadStream = stream; }
+		public void G(StreamWrapper stream) { uploadStream = stream; }
+		public void yy(StreamWrapper stream) { SetOutputStream(stream); }
+
+		// The requests, by verb.
+		public void up(string value) { yf(value); yj(ActionGet); }
+		public void ut(string value) { yf(value); yj(ActionPost); }
+		public void ux(string value) { yf(value); yj(ActionPut); }
+		public void j(string value) { yf(value); yj(ActionDelete); }
+		public void z(string value) { yf(value); yj(ActionHead); }
+
+		/// <summary>Resets every request property and clears the last response.</summary>
+		public void ux()
+		{
+			yj(ActionReset);
+			user = "";
+			password = "";
+			authorization = "";
+			authScheme = 0;
+			followRedirects = 0;
+			startByte = 0L;
+		}
+
+		/// <summary>Clears the request headers and the body, and the last response.</summary>
+		public void o()
+		{
+			accept = "";
+			contentType = "";
+			from = "";
+			httpMethod = "";
+			otherHeaders = "";
+			pragma = "";
+			referer = "";
+			ifModifiedSince = "";
+			range = "";
+			postData = SessionBase.emptyBytes;
+			uploadStream = null;
+			statusLine = "";
+			transferredHeaders = "";
+			transferredData = SessionBase.emptyBytes;
+			returnedContentType = "";
+		}
+
+		/// <summary>Interrupts the request in progress, if any.</summary>
+		public void uB()
+		{
+			HttpWebRequest request = activeRequest;
+			if (request != null)
+			{
+				request.Abort();
+			}
+		}
+
+		/// <summary>Called as a transfer starts (direction 0 the request, 1 the response).</summary>
+		public virtual void uK(int direction)
+		{
+		}
+
+		/// <summary>
+		/// Runs one action: a request with the verb of the action (or the HTTPMethod set by dd),
+		/// the headers and body set on this component. The response's status line, headers and
+		/// body are kept (fp, fg, fj); the body goes to the output stream or the target file when
+		/// one is set. An error status raises ProtocolErrorCode once the response is kept.
+		/// </summary>
+		public void yj(int action)
+		{
+			if (action == 0)
+			{
+				uB();
+				return;
+			}
+			if (action == ActionReset)
+			{
+				o();
+				return;
+			}
+			string verb = httpMethod.Length > 0 ? httpMethod
+				: action == ActionPost ? "POST" : action == ActionHead ? "HEAD" : action == ActionPut ? "PUT" : action == ActionDelete ? "DELETE" : "GET";
+			if (url.Length == 0)
+			{
+				throw new ConnectionException(152, "No server specified in URL.");
+			}
+			HttpWebRequest request;
+			try
+			{
+				request = (HttpWebRequest)WebRequest.Create(url);
+			}
+			catch (Exception ex)
+			{
+				throw new ConnectionException(152, "Invalid URL: " + ex.Message);
+			}
+			request.Method = verb;
+			request.AllowAutoRedirect = followRedirects != 0;
+			request.KeepAlive = false;
+			request.ProtocolVersion = httpVersion == "1.0" ? HttpVersion.Version10 : HttpVersion.Version11;
+			if (GetTimeoutSeconds() > 0)
+			{
+				request.Timeout = GetTimeoutSeconds() * 1000;
+				request.ReadWriteTimeout = request.Timeout;
+			}
+			ProxySettings2 proxySettings = UX();
+			if (proxySettings != null && EncodingHelper.NullToEmptyString(proxySettings.GetServerUrl()).Length > 0)
+			{
+				WebProxy webProxy = new WebProxy(proxySettings.GetServerUrl(), proxySettings.GetPort());
+				if (EncodingHelper.NullToEmptyString(proxySettings.GetUserName()).Length > 0)
+				{
+					webProxy.Credentials = new NetworkCredential(proxySettings.GetUserName(), proxySettings.GetPassword());
+				}
+				request.Proxy = webProxy;
+			}
+			else
+			{
+				request.Proxy = null;
+			}
+			ApplyRequestHeaders(request);
+			byte[] body = ReadRequestBody(action);
+			statusLine = "";
+			transferredHeaders = "";
+			transferredData = SessionBase.emptyBytes;
+			returnedContentType = "";
+			HttpWebResponse response = null;
+			activeRequest = request;
+			try
+			{
+				uK(0);
+				if (body != null && (body.Length > 0 || action == ActionPost || action == ActionPut))
+				{
+					request.ContentLength = body.Length;
+					using (Stream requestStream = request.GetRequestStream())
+					{
+						requestStream.Write(body, 0, body.Length);
+					}
+				}
+				bfy = EncodingHelper.EncodeDefault(verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\n" + request.Headers.ToString());
+				try
+				{
+					response = (HttpWebResponse)request.GetResponse();
+				}
+				catch (WebException ex)
+				{
+					response = ex.Response as HttpWebResponse;
+					if (response == null)
+					{
+						throw new ConnectionException(ProtocolErrorCode, ex.Message);
+					}
+				}
+				uK(1);
+				ReadResponse(response, verb);
+			}
+			finally
+			{
+				activeRequest = null;
+				if (response != null)
+				{
+					response.Close();
+				}
+			}
+			int status = (int)response.StatusCode;
+			if (status >= 400 || (status >= 300 && followRedirects == 0 && status != 304))
+			{
+				throw new ConnectionException(ProtocolErrorCode, statusLine);
+			}
+		}
+
+		private void ApplyRequestHeaders(HttpWebRequest request)
+		{
+			if (accept.Length > 0) request.Accept = accept;
+			if (contentType.Length > 0) request.ContentType = contentType;
+			if (referer.Length > 0) request.Referer = referer;
+			if (userAgent.Length > 0) request.UserAgent = userAgent;
+			if (from.Length > 0) request.Headers["From"] = from;
+			if (pragma.Length > 0) request.Headers["Pragma"] = pragma;
+			if (ifModifiedSince.Length > 0) request.IfModifiedSince = DateTime.Parse(ifModifiedSince, System.Globalization.CultureInfo.InvariantCulture);
+			if (range.Length > 0) request.Headers["Range"] = range;
+			else if (startByte > 0) request.AddRange(startByte);
+			if (authorization.Length > 0)
+			{
+				request.Headers["Authorization"] = authorization;
+			}
+			else if (user.Length > 0)
+			{
+				// 0 basic; the other schemes the framework answers from the credentials.
+				if (authScheme == 0)
+				{
+					request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(user + ":" + password));
+				}
+				else if (authScheme != 3)
+				{
+					request.Credentials = new NetworkCredential(user, password);
+				}
+			}
+			if (cookies.Count > 0)
+			{
+				System.Text.StringBuilder cookieHeader = new System.Text.StringBuilder();
+				foreach (object item in cookies)
+				{
+					Cookie cookie = item as Cookie;
+					if (cookie == null) continue;
+					if (cookieHeader.Length > 0) cookieHeader.Append("; ");
+					cookieHeader.Append(cookie.GetName()).Append('=').Append(cookie.GetValue());
+				}
+				request.Headers["Cookie"] = cookieHeader.ToString();
+			}
+			foreach (string line in otherHeaders.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				int colon = line.IndexOf(':');
+				if (colon <= 0) continue;
+				string name = line.Substring(0, colon).Trim();
+				string value = line.Substring(colon + 1).Trim();
+				if (string.Equals(name, "Content-Type", StringComparison.OrdinalIgnoreCase)) request.ContentType = value;
+				else if (string.Equals(name, "Content-Length", StringComparison.OrdinalIgnoreCase)) continue;
+				else if (string.Equals(name, "Accept", StringComparison.OrdinalIgnoreCase)) request.Accept = value;
+				else if (string.Equals(name, "User-Agent", StringComparison.OrdinalIgnoreCase)) request.UserAgent = value;
+				else if (string.Equals(name, "Referer", StringComparison.OrdinalIgnoreCase)) request.Referer = value;
+				else if (string.Equals(name, "Host", StringComparison.OrdinalIgnoreCase)) request.Host = value;
+				else if (string.Equals(name, "Connection", StringComparison.OrdinalIgnoreCase) || string.Equals(name, "Expect", StringComparison.OrdinalIgnoreCase)) continue;
+				else if (string.Equals(name, "Date", StringComparison.OrdinalIgnoreCase)) request.Date = DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+				else request.Headers[name] = value;
+			}
+		}
+
+		/// <summary>The body: the post data, else the upload stream, else the local file.</summary>
+		private byte[] ReadRequestBody(int action)
+		{
+			if (action != ActionPost && action != ActionPut && httpMethod.Length == 0)
+			{
+				return null;
+			}
+			if (postData.Length > 0)
+			{
+				return postData;
+			}
+			if (uploadStream != null)
+			{
+				MemoryStream buffer = new MemoryStream();
+				((Stream)uploadStream).CopyTo(buffer);
+				return buffer.ToArray();
+			}
+			if (LocalStream != null)
+			{
+				MemoryStream buffer = new MemoryStream();
+				((Stream)LocalStream).CopyTo(buffer);
+				return buffer.ToArray();
+			}
+			if (LocalFilePath.Length > 0)
+			{
+				return File.ReadAllBytes(LocalFilePath);
+			}
+			return postData;
+		}
+
+		private void ReadResponse(HttpWebResponse response, string verb)
+		{
+			statusLine = "HTTP/" + response.ProtocolVersion + " " + (int)response.StatusCode + " " + response.StatusDescription;
+			System.Text.StringBuilder headerText = new System.Text.StringBuilder();
+			foreach (string name in response.Headers.AllKeys)
+			{
+				headerText.Append(name).Append(": ").Append(response.Headers[name]).Append("\r\n");
+			}
+			transferredHeaders = headerText.ToString();
+			returnedContentType = EncodingHelper.NullToEmptyString(response.ContentType);
+			if (verb == "HEAD")
+			{
+				return;
+			}
+			Stream output = null;
+			bool closeOutput = false;
+			int status = (int)response.StatusCode;
+			if (status < 300)
+			{
+				if (OutputStream != null)
+				{
+					output = OutputStream;
+				}
+				else if (TargetFilePath.Length > 0)
+				{
+					output = new FileStream(TargetFilePath, startByte > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write);
+					closeOutput = true;
+				}
+			}
+			MemoryStream kept = new MemoryStream();
+			try
+			{
+				using (Stream responseStream = response.GetResponseStream())
+				{
+					byte[] block = new byte[8192];
+					int count;
+					while ((count = responseStream.Read(block, 0, block.Length)) > 0)
+					{
+						if (output != null)
+						{
+							output.Write(block, 0, count);
+						}
+						if (output == null || transferredDataLimit < 0 || kept.Length < transferredDataLimit)
+						{
+							kept.Write(block, 0, count);
+						}
+						BytesReceived += count;
+					}
+				}
+			}
+			finally
+			{
+				if (closeOutput)
+				{
+					output.Close();
+				}
+			}
+			transferredData = kept.ToArray();
+		}
+
+		// The names some components call these members by.
+		public void SetPostData(byte[] value) { Qy(value); }
+		public byte[] GetPostData() { return Us(); }
+		public void SetContentType(string value) { Qd(value); }
+		public string GetContentType() { return Uo(); }
+		public void SetOtherHeaders(string value) { Qj(value); }
+		public void SetAuthorization(string value) { QL(value); }
+		public void SetStartByte(long value) { Qs(value); }
+		public void SetUrl(string value) { yf(value); }
+		public void Post(string value) { ut(value); }
+		public void PostUrl(string value) { ut(value); }
+		public void GetUrl(string value) { up(value); }
+		public byte[] GetReceivedData() { return fj(); }
+		public string GetResponseContentType() { return Uy(); }
+		public string GetResponseStatus() { return fp(); }
+		public string GetResponseHeaders() { return fg(); }
+		public void Reset() { ux(); }
+		public void Cancel() { uB(); }
 	}
 }

@@ -37,7 +37,7 @@ namespace QuadeRix
         /// Each option either reads the current value, when D() is true, or sets it. "ParseJSON" is
         /// action-only and returns an empty string on a read. Unknown options go to the base class.
         /// </summary>
-        protected internal override string ProcessCommand(OptionSet options) {
+        protected internal override string ApplyConfigProperty(OptionSet options) {
             if(options.H("From")) {
                 if(options.D()) return UB();
                 Qt(options.X());
@@ -49,7 +49,7 @@ namespace QuadeRix
             } else if(options.H("AttachedFile")) {
                 if(options.D()) return GetLocalFilePath();
                 SetLocalFilePath(options.w());
-            } else return base.ProcessCommand(options);
+            } else return base.ApplyConfigProperty(options);
             return "";
         }
         /// <summary>

@@ -278,7 +278,7 @@ namespace QuadeRix {
             return toAddress;
         }
 
-        protected internal override string ApplySetting(OptionSet settings) {
+        protected internal override string ApplyConfigProperty(OptionSet settings) {
             object result;
             bool skip = !(settings.H("AcceptAnyServerCert")) && !(settings.H("AcceptAnySSLServerCert"));
             if (!skip) {
@@ -437,7 +437,7 @@ namespace QuadeRix {
                                                                                 return RunInSituTest();
                                                                             }
 
-                                                                            return base.ApplySetting(settings);
+                                                                            return base.ApplyConfigProperty(settings);
                                                                         }
                                                                     }
                                                                 }

@@ -1246,7 +1246,7 @@ namespace QuadeRix {
 			return m_sSSLCertSubject;
 		}
 
-		protected internal override string ApplySetting(OptionSet settingName) {
+		protected internal override string ApplyConfigProperty(OptionSet settingName) {
 			int tempCount;
 
 			if (settingName.H("AuthorizationURL")) {
@@ -1469,7 +1469,7 @@ namespace QuadeRix {
 					return m_sOffice365ServiceEndpoint;
 				}
 			} else {
-				return base.ApplySetting(settingName);
+				return base.ApplyConfigProperty(settingName);
 			}
 
 			return "";

@@ -907,7 +907,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		return 0;
 	}
 
-	protected internal override string ApplyProperty (OptionSet options) {
+	protected internal override string ApplyConfigProperty (OptionSet options) {
 		if (options.H("Url"))
 		{
 			if (options.D())
@@ -999,7 +999,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 			}
 		}
 		// Any property not handled above is passed to the base class.
-		return base.ApplyProperty(options);
+		return base.ApplyConfigProperty(options);
 	}
 
 	/// <summary>

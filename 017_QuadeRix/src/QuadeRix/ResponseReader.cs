@@ -56,7 +56,7 @@ namespace QuadeRix
             requireJsonContentType = value;
         }
 
-        protected internal override string ResolveValue(OptionSet option)
+        protected internal override string ApplyConfigProperty(OptionSet option)
         {
             // For each option, D() chooses between reading and writing. A read returns the current
             // value as text; a write changes the value and returns an empty string.
@@ -145,7 +145,7 @@ namespace QuadeRix
             }
             else
             {
-                return base.ResolveValue(option);
+                return base.ApplyConfigProperty(option);
             }
 
             return "";

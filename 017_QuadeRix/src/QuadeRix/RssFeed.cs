@@ -213,7 +213,7 @@ namespace QuadeRix
 			return ValueFormat;
 		}
 
-		protected internal override string ApplyOption(OptionSet Proper) {
+		protected internal override string ApplyConfigProperty(OptionSet Proper) {
 			if (Proper.CompareProperty("ValueFormat"))
 			{
 				if (Proper.IsGetter())
@@ -251,7 +251,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				return base.ApplyOption(Proper);
+				return base.ApplyConfigProperty(Proper);
 			}
 			return "";
 		}

@@ -4090,7 +4090,7 @@ namespace QuadeRix
 			}
 		}
 
-		protected internal override string ApplyProperty(OptionSet settings)
+		protected internal override string ApplyConfigProperty(OptionSet settings)
 		{
 			/*
 			Handle the configuration properties.
@@ -4119,7 +4119,7 @@ namespace QuadeRix
 				{
 					return (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", state.IsValid, 70, 75);
 				}
-				return base.ApplyProperty(settings);
+				return base.ApplyConfigProperty(settings);
 			}
 			if (settings.H("LocationConstraint") || settings.H("Region"))
 			{
@@ -4163,7 +4163,7 @@ namespace QuadeRix
 				{
 					return NextToken2.y();
 				}
-				return base.ApplyProperty(settings);
+				return base.ApplyConfigProperty(settings);
 			}
 			if (settings.H("ETag"))
 			{
@@ -4171,7 +4171,7 @@ namespace QuadeRix
 				{
 					return base.Prefix.y();
 				}
-				return base.ApplyProperty(settings);
+				return base.ApplyConfigProperty(settings);
 			}
 			if (settings.H("UserToken"))
 			{
@@ -4228,7 +4228,7 @@ namespace QuadeRix
 				{
 					return ((ServerProfile)this.GetObjects().GetAt(settings.q())).GetCounterText();
 				}
-				return base.ApplyProperty(settings);
+				return base.ApplyConfigProperty(settings);
 			}
 			if (settings.H("ResponseContentType"))
 			{
@@ -4434,7 +4434,7 @@ namespace QuadeRix
 				}
 				downloadTempFile.L(settings.w());
 			}
-			return base.ApplyProperty(settings);
+			return base.ApplyConfigProperty(settings);
 		}
 
 		private string GetResponseXml()

@@ -5,7 +5,7 @@ namespace QuadeRix {
     /// <summary>
     /// SimpleDB request client.
 	/// </summary>
-    internal sealed class SdbRequest : Jb {
+    internal sealed class SdbRequest : SignedQueryRequest {
         private const string HttpUrl = "http://sdb.amazonaws.com/";
         private const string HttpsUrl = "https://sdb.amazonaws.com/";
 
@@ -742,7 +742,7 @@ namespace QuadeRix {
         }
 		
         // property handler
-        protected internal override string ApplyProperty(OptionSet option) {
+        protected internal override string ApplyConfigProperty(OptionSet option) {
             // When D() is true, the option value is read back; otherwise it is written.
             if (option.H("MaxNumberOfDomains") == true)            {
                 if (option.D() == true)                {
@@ -795,7 +795,7 @@ namespace QuadeRix {
             else
             {
                 // Names not handled here are passed to the base class.
-                return base.ApplyProperty(option); 
+                return base.ApplyConfigProperty(option); 
             }
             
             return "";

@@ -604,7 +604,7 @@ namespace QuadeRix
 
 		/// <summary>
 		/// Adds each listed identity and raises it to the sink. A non-empty NextToken in the reply
-		/// sets isClosed, which ApplyProperty reports as "IsPaged", and is also kept for the next
+		/// sets isClosed, which ApplyConfigProperty reports as "IsPaged", and is also kept for the next
 		/// call to continue from.
 		/// </summary>
 		private void ParseIdentityList()
@@ -858,7 +858,7 @@ namespace QuadeRix
 		/// Handles settings by name. Read-only names (RequestId, MessageId, IsPaged) answer only
 		/// reads; anything not matched goes to the base class.
 		/// </summary>
-		protected internal override string ApplyProperty(OptionSet attributes)
+		protected internal override string ApplyConfigProperty(OptionSet attributes)
 		{
 			if (attributes.H("RequestId") && attributes.D())
 			{
@@ -924,7 +924,7 @@ namespace QuadeRix
 					return "";
 				}
 			}
-			return base.ApplyProperty(attributes);
+			return base.ApplyConfigProperty(attributes);
 		}
 	}
 }

@@ -728,7 +728,7 @@ namespace QuadeRix
 			return false;
 		}
 
-		protected internal override string ApplyProperty(OptionSet option)
+		protected internal override string ApplyConfigProperty(OptionSet option)
 		{
 			if (option.H("TransferredData"))
 			{
@@ -837,7 +837,7 @@ namespace QuadeRix
 				this.SetRegion(option.w());
 				return "";
 			}
-			return base.ApplyProperty(option);
+			return base.ApplyConfigProperty(option);
 		}
 
 		public bool IsConnected2()

@@ -962,7 +962,7 @@ namespace QuadeRix
 			return ad;
 		}
 
-		protected internal override string ProcessCommand(OptionSet aa)
+		protected internal override string ApplyConfigProperty(OptionSet aa)
 		{
 			object ac;
 			bool ad = !aa.IsName("APIVersion");
@@ -1169,7 +1169,7 @@ namespace QuadeRix
 													}
 													else 
 													{
-														ac = base.ProcessCommand(aa);
+														ac = base.ApplyConfigProperty(aa);
 													}
 													
 												}
