@@ -2820,6 +2820,7 @@ namespace QuadeRix
       return (String)result;
     }
 
+    private WN.RequestState requestState;
     private ElementList jobs;
     private ElementList uploads;
     private CountedValue notification;

@@ -521,6 +521,8 @@ namespace QuadeRix
 		public void SetOtherHeaders(string value) { Qj(value); }
 		public void SetAuthorization(string value) { QL(value); }
 		public void SetStartByte(long value) { Qs(value); }
+		public void SetFollowRedirects(int value) { QK(value); }
+		public int GetFollowRedirects() { return fw(); }
 		public void SetUrl(string value) { yf(value); }
 		public void Post(string value) { ut(value); }
 		public void PostUrl(string value) { ut(value); }

@@ -1237,6 +1237,10 @@ namespace QuadeRix
     public CertificateRecord Hw() { return GetServerCertificate(); }
     // HK: the firewall (proxy) settings, which the components' wrappers read and edit.
     public FirewallSettings HK() { return GetFirewall(); }
+    // The SSL settings' names in the components' wrappers.
+    public CertificateRecord GetSslAcceptCertificate() { return GetTrustedCertificate(); }
+    public void SetSslAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+    public CertificateRecord GetSslServerCertificate() { return GetServerCertificate(); }
 
     public void SetSslProvider(string provider)
     {

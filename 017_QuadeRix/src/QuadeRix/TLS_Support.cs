@@ -29,6 +29,22 @@ namespace QuadeRix
         public static uint SecFailure = 2148204809;
 
 
+        // The names TlsConnection reads these by: the labels, the certificate statuses (0, expired,
+        // untrusted root) and the helpers.
+        public static byte[] gmw { get { return MasterSecretLabel; } }
+        public static byte[] O { get { return KeyExpansionLabel; } }
+        public static byte[] Y { get { return ClientWriteKeyLabel; } }
+        public static byte[] gmz { get { return ServerWriteKeyLabel; } }
+        public static byte[] d { get { return IvBlockLabel; } }
+        public static uint gnb { get { return SecOk; } }
+        public static uint gnc { get { return SecInvalidHandle; } }
+        public static uint gnd { get { return SecFailure; } }
+        internal static byte[] S(byte[] b, byte[] k) { return Concat(b, k); }
+        internal static byte[] q(byte[] b, byte[] k, byte[] r) { return Concat(b, k, r); }
+        internal static string q(int description) { return GetAlertDescription(description); }
+        internal static bool U(byte b) { return IsValidContentType(b); }
+        internal static bool w(String b, String k) { return HasCommonName(b, k); }
+
 		public TlsUtilities()
 		{
 		}
@@ -446,6 +462,41 @@ namespace QuadeRix
 		private static object syncRoot = new object();
 
 		private static bool stRSAKeyCreated = false;
+
+		// The names TlsConnection reads and sets these by.
+		public bool j { get { return isClient; } set { isClient = value; } }
+		public bool gne { get { return isPrepared; } set { isPrepared = value; } }
+		public short u { get { return maxSupportedVersion; } set { maxSupportedVersion = value; } }
+		public short i { get { return version; } set { version = value; } }
+		public byte[] gnf { get { return sessionId; } set { sessionId = value; } }
+		public byte[] V { get { return masterSecret; } set { masterSecret = value; } }
+		public byte[] gng { get { return clientRandom; } set { clientRandom = value; } }
+		public byte[] p { get { return serverRandom; } set { serverRandom = value; } }
+		public CertificateRecord gnh { get { return peerCert; } set { peerCert = value; } }
+		public CertificateRecord q { get { return localCert; } set { localCert = value; } }
+		public KeyExchange gnj { get { return dhKeyExchange; } set { dhKeyExchange = value; } }
+		public SessionState2 l { get { return recvParams; } set { recvParams = value; } }
+		public SessionState2 gnk { get { return sendParams; } set { sendParams = value; } }
+		public bool n() { return isSSL3(); }
+		public bool H() { return isTLS1(); }
+		public bool D() { return isTLS1_2(); }
+		public bool z() { return RequiresTemporaryKey(); }
+		public void v() { UpdateHashAlgorithm(); }
+		public static byte[] v(byte[] b) { return StripLeadingZero(b); }
+		public static System.Security.Cryptography.RSAParameters Yn() { return GetTemporaryRsaKey(); }
+		public void k(System.Security.Cryptography.RSAParameters b) { SetTemporaryRsaKey(b); }
+		public void k(byte[] key, byte[] iv) { SetClientWriteKeys(key, iv); }
+		public void S(byte[] key, byte[] iv) { SetServerWriteKeys(key, iv); }
+		public void P(byte[] clientMacKey, byte[] serverMacKey) { SetMacKeys(clientMacKey, serverMacKey); }
+		public byte[] n(byte[] input) { return ComputeHash(input); }
+		public bool n(byte[] hash, byte[] signature, string algorithm) { return VerifySignature(hash, signature, algorithm); }
+		public void n(byte[] preMasterSecret, PacketBuffer2 message) { EncryptPreMasterSecret(preMasterSecret, message); }
+		public byte[] y(byte[] encrypted) { return DecryptPreMasterSecret(encrypted); }
+		public byte[] E(byte[] hash) { return Sign(hash); }
+		public byte[] F(byte[] secret, byte[] seed, int length) { return ComputePrf(secret, seed, length); }
+		public byte[] c(byte[] secret, byte[] label, byte[] seed, int length) { return Prf(secret, label, seed, length); }
+		public CacheEntry A() { return CreateCacheEntry(); }
+		public byte[] U(bool b) { return GetFinishedLabel(b); }
 
 		public TlsSecurityContext()
 		{
