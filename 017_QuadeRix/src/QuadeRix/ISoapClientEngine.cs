@@ -513,6 +513,70 @@ namespace QuadeRix
 			transferredData = kept.ToArray();
 		}
 
+		// The other settings the components' wrappers read and set; the engine keeps them for them.
+		private bool connected;
+		private bool idle = true;
+		private bool useSsl;
+		private int bufferSize = 16384;
+		private string localAddress = "";
+		private string remoteAddress = "";
+		private string sslCipher = "";
+		private string statusHint = "";
+		private string fieldD = "";
+		private string fieldQ = "";
+		private string encoding = "";
+		private string charset = "";
+		private string origin = "";
+		private string userAgentName = "";
+		private int valueFormat;
+		private string sessionState = "";
+		private System.Collections.Hashtable namedValues = new System.Collections.Hashtable();
+		private System.Collections.Hashtable flags = new System.Collections.Hashtable();
+
+		/// <summary>The certificate store a component signs its tokens with (OAuth's JWTCertStore).</summary>
+		protected internal string v = "";
+
+		public bool TH() { return connected; }
+		public void Uj(bool value) { connected = value; }
+		public bool Ug() { return useSsl; }
+		public void Qn(bool value) { useSsl = value; }
+		public bool UD() { return idle; }
+		public void UD(bool value) { idle = value; }
+		public int Uw() { return bufferSize; }
+		public void yu(int value) { bufferSize = value; }
+		public string Un() { return localAddress; }
+		public void yK(string value) { localAddress = EncodingHelper.NullToEmptyString(value); }
+		public string UV() { return remoteAddress; }
+		public void ys(string value) { remoteAddress = EncodingHelper.NullToEmptyString(value); }
+		public string Ua() { return statusHint; }
+		public void yz(string value) { statusHint = EncodingHelper.NullToEmptyString(value); }
+		public string L() { return sslCipher; }
+		public string U() { return sslCipher; }
+		public void y(string value) { sslCipher = EncodingHelper.NullToEmptyString(value); }
+		public string D() { return fieldD; }
+		public void n(string value) { fieldD = EncodingHelper.NullToEmptyString(value); }
+		public bool D(string name) { return namedValues.ContainsKey(name); }
+		public void q(string value) { fieldQ = EncodingHelper.NullToEmptyString(value); }
+		public string Vq() { return encoding; }
+		public void I(string value) { encoding = EncodingHelper.NullToEmptyString(value); }
+		public string c() { return charset; }
+		public void E(string value) { charset = EncodingHelper.NullToEmptyString(value); }
+		public string VW() { return origin; }
+		public void WG(string value) { origin = EncodingHelper.NullToEmptyString(value); }
+		public string VI() { return userAgentName; }
+		public void WW(string value) { userAgentName = EncodingHelper.NullToEmptyString(value); }
+		public int VN() { return valueFormat; }
+		public void WJ(int value) { valueFormat = value; }
+		public string VL() { return sessionState; }
+		public void Wq(string value) { sessionState = EncodingHelper.NullToEmptyString(value); }
+
+		/// <summary>The named values (b, h) and flags (F) the wrappers set and read back by name.</summary>
+		public object b(string name) { return namedValues[name]; }
+		public void b(string name, string value) { namedValues[name] = value; }
+		public void h(string name, string value) { namedValues[name] = value; }
+		public object F(string name) { return flags[name]; }
+		public void F(string name, string value) { flags[name] = value; }
+
 		// The names some components call these members by.
 		public void SetPostData(byte[] value) { Qy(value); }
 		public byte[] GetPostData() { return Us(); }
