@@ -31,6 +31,10 @@ namespace QuadeRix {
         private string languageXml;
         private ChartSeries currentSeries;
         private SheetEngine.RowStore.PendingChanges chartData;
+        private int lastCount;
+        private ElementList pending;
+        private string lastText;
+        private SheetEngine errorInfo;
 
         #endregion Fields 
 

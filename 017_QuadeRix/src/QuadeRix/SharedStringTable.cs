@@ -14,6 +14,9 @@ namespace QuadeRix
 
         private ElementList strings = null;
         private string _buffer;
+        private int depth;
+        private int position;
+        private SafeDictionary<String, int> indexMap;
 
         public SharedStringTable()
         {

@@ -623,13 +623,13 @@ namespace QuadeRix
             result.rgbKey = rgbKey;
             result.tintKey = tintKey;
             result.themeKey = themeKey;
-            result.themeIndex = themeIndex;
-            result.fourthKey = fourthKey;
-            result.fourthIndex = fourthIndex;
-            result.fifthKey = fifthKey;
-            result.fifthIndex = fifthIndex;
-            result.sixthKey = sixthKey;
-            result.sixthIndex = sixthIndex;
+            result.dmd = dmd;
+            result.y = y;
+            result.d = d;
+            result.dme = dme;
+            result.F = F;
+            result.b = b;
+            result.L = L;
 
             return result;
         }
@@ -639,7 +639,7 @@ namespace QuadeRix
         /// </summary>
         public bool SameAs(CellStyle a)
         {
-            return indexedKey == a.indexedKey && string.Equals(autoKey, a.autoKey) && tintKey == a.tintKey && string.Equals(rgbKey, a.rgbKey) && themeIndex == a.themeIndex && string.Equals(themeKey, a.themeKey) && fourthIndex == a.fourthIndex && string.Equals(fourthKey, a.fourthKey) && string.Equals(fifthKey, a.fifthKey) && fifthIndex == a.fifthIndex && sixthKey.Equals(a.sixthKey) && sixthIndex == a.sixthIndex;
+            return indexedKey == a.indexedKey && string.Equals(autoKey, a.autoKey) && tintKey == a.tintKey && string.Equals(rgbKey, a.rgbKey) && dmd == a.dmd && string.Equals(themeKey, a.themeKey) && d == a.d && string.Equals(y, a.y) && string.Equals(dme, a.dme) && F == a.F && b.Equals(a.b) && L == a.L;
         }
 
         public string autoKey = "auto=;indexed=;rgb=;tint=;theme=";
@@ -652,21 +652,21 @@ namespace QuadeRix
 
         public string themeKey = "auto=;indexed=;rgb=;tint=;theme=";
 
-        public int themeIndex = 0;
+        public int dmd = 0;
 
-        public string fourthKey = "auto=;indexed=;rgb=;tint=;theme=";
+        public string y = "auto=;indexed=;rgb=;tint=;theme=";
 
-        public int fourthIndex = 0;
+        public int d = 0;
 
-        public string fifthKey = "auto=;indexed=;rgb=;tint=;theme=";
+        public string dme = "auto=;indexed=;rgb=;tint=;theme=";
 
-        public int fifthIndex = 0;
+        public int F = 0;
 
-        public string sixthKey = "auto=;indexed=;rgb=;tint=;theme=";
+        public string b = "auto=;indexed=;rgb=;tint=;theme=";
 
-        public int sixthIndex = 0;
+        public int L = 0;
 
-        public int reference = 0;
+        public int R = 0;
 
         public static CellStyle Default = new CellStyle();
 

@@ -50,6 +50,11 @@ internal sealed class StyleSheetSerializer : SessionBase4
 
 	// common
 	private BorderList bordersMgr;
+	private CellFormat logger;
+	private FontList tracer;
+	private int elementCount;
+	private ConnectionConfig configRef;
+	private ConnectionConfig configCopy;
 	private NumberFormatList formatNumGroups;
 	private CellFormatList cellFormatsRepo;
 	

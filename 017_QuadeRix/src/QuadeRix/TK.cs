@@ -29,6 +29,8 @@ namespace QuadeRix {
         /// </summary>
         private Worksheet worksheet;
 
+        private string lastName;
+
         /// <summary>
         /// Holds the author names, the 'extLst' element and the text run being parsed
         /// </summary>
@@ -740,6 +742,9 @@ namespace QuadeRix {
 
         private ElementList anchorNames;
         private CertificateBody.BorderHolder anchorStore;
+        private Worksheet byteBuffer;
+        private ElementList bufferA;
+        private SheetRelationships fieldSet;
         #endregion
         #region Public methods
 

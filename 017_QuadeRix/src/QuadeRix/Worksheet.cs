@@ -2833,6 +2833,13 @@ namespace QuadeRix
 			private string paperSize;
 			private string useFirstPageNumber;
 			private string verticalDpi;
+			private string entryName;
+			private string entryValue;
+			private string entryPath;
+			private string entryTag;
+			private string entryLabel;
+			private Worksheet sourceBuffer;
+			private StyleSheetSerializer optionSet;
 
 			public SheetXml(Worksheet worksheet)
 			{
