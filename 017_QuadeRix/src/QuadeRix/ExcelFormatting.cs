@@ -1913,8 +1913,8 @@ namespace QuadeRix
 		public static string c(int type) { return GetCellTypeName(type); }
 		public static int w(string name) { return GetCellType(name); }
 		public static string j(string tag, string spec) { return BuildColorElement(tag, spec); }
-		public static int z(string name) { return GetBorderStyle(name); }
-		public static string j(int style) { return GetBorderStyleName(style); }
+		public static int j(string name) { return GetBorderStyle(name); }
+		public static string z(int style) { return GetBorderStyleName(style); }
 		public static int q(string bold, string italic) { return GetFontStyle(bold, italic); }
 		public static int yH(string name) { return GetUnderlineStyle(name); }
 		public static int I(string strike, string verticalAlign) { return GetFontEffect(strike, verticalAlign); }

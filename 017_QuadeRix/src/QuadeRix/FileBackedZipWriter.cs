@@ -111,13 +111,13 @@ namespace QuadeRix
 		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
 		internal struct HeaderData
 		{
-			internal int Index;
-			internal CellRange FirstRange;
-			internal CellRange SecondRange;
-			internal string Name;
-			internal string Value;
-			internal string Path;
-			internal string Comment;
+			internal int o;
+			internal CellRange d;
+			internal CellRange b;
+			internal string R;
+			internal string n;
+			internal string v;
+			internal string y;
 		}
 	}
 }

@@ -384,7 +384,7 @@ namespace QuadeRix
 
     [StructLayout(LayoutKind.Auto)]
     internal struct BorderHolder {
-      internal ElementList Value;
+      internal ElementList h;
     }
   }
 

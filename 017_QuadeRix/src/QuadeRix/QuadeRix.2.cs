@@ -50,7 +50,10 @@ return (object)xml.ToText() as string;}
 }internal sealed class Border{public BorderSide Left=null;public BorderSide Right=null;public BorderSide Top=null;public BorderSide Bottom=null;public string Diagonal="";public bool DiagonalUp=false;public bool Outline=false;public bool DiagonalDown=false;public Border(){Left=new BorderSide();Right=new BorderSide();Top=new BorderSide();Bottom=new BorderSide();}
 public bool Matches(Border other){if(other==null){return false;}
 return Left.Matches(other.Left)&&Right.Matches(other.Right)&&Top.Matches(other.Top)&&Bottom.Matches(other.Bottom)&&TextHelper2.Matches<string,string>(Diagonal,other.Diagonal,584,639)&&DiagonalUp==other.DiagonalUp&&DiagonalDown==other.DiagonalDown&&Outline==other.Outline;}
-}internal sealed class BorderSide{public string Style="none";public string Color="auto=;indexed=;rgb=;tint=;theme=";public bool Matches(BorderSide other){if(other==null){return false;}
+}internal sealed class BorderSide{public string Style="none";public string Color="auto=;indexed=;rgb=;tint=;theme=";
+// The style and the color, as the style sheet reader calls them.
+internal string i{get{return Style;}set{Style=value;}}internal string u{get{return Color;}set{Color=value;}}
+public bool Matches(BorderSide other){if(other==null){return false;}
 return TextHelper2.Matches<string,string>(Style,other.Style,799,808)&&TextHelper2.Matches<string,string>(Color,other.Color,140,187);}
 }internal sealed class CellFormatList{public ElementList items;public CellFormatList(){items=new ElementList();}
 public void Add(CellFormat format){SessionHandler.CollectState<ArrayList,object>(items,format,510,411);}

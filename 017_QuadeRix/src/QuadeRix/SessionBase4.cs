@@ -17,6 +17,9 @@ namespace QuadeRix
 	{
 		protected internal bool suppressPending;
 
+		// The ids of a relationships part, kept here as SheetRelationships reads them (base.bufferB).
+		protected internal ElementList bufferB;
+
 		private StringBuilder received = new StringBuilder();
 		private Stack attributeStack = new Stack();
 		private Stack textStack = new Stack();

@@ -316,7 +316,8 @@ namespace QuadeRix {
     private MelmeTro.api.ports_rsd.RouteState N;
 
     internal sealed class StreamHolderType {
-      internal StreamWrapper stream;
+      internal StreamWrapper Target;
+      internal System.IO.Stream H;
 
       internal StreamHolderType() {
       }
