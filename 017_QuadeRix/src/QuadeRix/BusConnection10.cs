@@ -136,7 +136,7 @@ namespace QuadeRix
 			Output.FinishOutput();
 		}
 
-		public virtual void Finish()
+		public virtual void FinishArchive()
 		{
 			//通知部件数据输入完毕                        
 			Deflater.Finish();
@@ -201,13 +201,22 @@ namespace QuadeRix
 
         #region Member Variables
 
-		internal string Name;
-		internal ZipEntry Header;                
-		internal UntypedList Trailer;
+		internal string t;
+		internal ZipEntry x;
+		internal UntypedList P;
         protected internal ZipCrypto Cipher = null;
 		private byte[] f_arrgnOutputBufData = null;
         protected internal CompressorBase Deflater = null;
         protected internal IReadBuffer Output  = null;
+
+		// The entry writer calls the members above by these names.
+		protected internal ZipCrypto q { get { return Cipher; } set { Cipher = value; } }
+		protected internal CompressorBase I { get { return Deflater; } }
+		protected internal IReadBuffer jyh { get { return Output; } set { Output = value; } }
+		protected internal void T(int value) { WriteInt16(value); }
+		protected internal void H(int value) { WriteInt32(value); }
+		protected internal void w(long value) { WriteInt64(value); }
+		protected internal void A(byte[] data, int count) { EncryptAndWrite(data, count); }
         #endregion
         
 		internal sealed class Options
