@@ -4,7 +4,7 @@ using System.IO;
 
 namespace QuadeRix {
 	
-		internal abstract class ArchiveOperationBase : CodecBase2
+		internal abstract class ArchiveOperation : CodecBase2
 		{
 			protected internal const int StateIdle = 0;
 			protected internal const int StateRunning = 1;
@@ -14,29 +14,29 @@ namespace QuadeRix {
 			protected internal const char PathSeparator = '/';
 			protected internal abstract void FinishWork();
 			protected internal bool GetCompressionLevel() {
-				// True when State is StatePaused or StateDone; setters use this to refuse changes
+				// True when OperationState is StatePaused or StateDone; setters use this to refuse changes
 				// with error 125.
-				bool result = State == 2 || State == 3;
+				bool result = OperationState == 2 || OperationState == 3;
 				return result;
 			}
-			protected internal long ProcessedBytes = 0;
+			protected internal long BytesDone = 0;
 			/// <summary>Current action.</summary>
-			protected internal int State = 0;
+			protected internal int OperationState = 0;
 			/// <summary>Format encoding.</summary>
 			protected internal string EncodingName = "";
 			/// <summary>Indicates whether the operation was aborted.</summary>
-			protected internal bool IsAborted = false;
+			protected internal bool HasFailed = false;
 			/// <summary>Specifies whether to delete the partially written file in the event of an abort.</summary>
 			protected internal bool DeleteOnAbort = true;
 			protected internal bool CloseStreamAfterCompress = true;
 			/// <summary>Specifies whether to write to file.</summary>
 			protected internal bool WriteToFile = true;
-			protected internal InputStream ArchiveWriter = null;
-			protected internal InputStream ArchiveReader = null;
+			protected internal StreamWrapper OutputSink = null;
+			protected internal StreamWrapper InputSource = null;
 			protected internal bool UseStreamInput = false;
-			internal IArrayWriter Callback = null;
+			internal IListSink Listener = null;
 			/// <summary>Whether to overwrite if output file exists.</summary>
-			protected internal bool OverwriteExisting = true;
+			protected internal bool ShouldOverwrite = true;
 			protected internal bool IsQuiet = false;
 			/// <summary>Flag indicating whether to overwrite readonly files.</summary>
 			protected internal bool OverwriteReadonlyFiles = false;
@@ -49,7 +49,7 @@ namespace QuadeRix {
 			/// <summary>Path to archive.</summary>
 			protected internal string ArchivePath = "";
 			/// <summary>Constructor</summary>
-			public ArchiveOperationBase(object owner) : base(owner) {
+			public ArchiveOperation(object owner) : base(owner) {
 				OnStateChanged(0);
 			}
 			protected internal int GetAttributesChecked(FileInfoWrapper f, bool withsubdirs) {
@@ -118,7 +118,7 @@ namespace QuadeRix {
 				throw new ProtocolException(0, "Unspecified error.");
 			}
 			
-			protected internal void ThrowException(Exception e) {
+			protected internal void ThrowWrappedError(Exception e) {
 				this.PrepareThrow();
 				if (e is ProtocolException) {
 					throw (ProtocolException)e;
@@ -142,9 +142,9 @@ namespace QuadeRix {
 			}
 			
 			protected internal void GetResultChildren() {
-				// FinishWork runs only when not idle; IOException is swallowed so State is always
+				// FinishWork runs only when not idle; IOException is swallowed so OperationState is always
 				// reset to idle.
-				if (State != 0) {
+				if (OperationState != 0) {
 					try {
 						FinishWork();
 					}
@@ -152,7 +152,7 @@ namespace QuadeRix {
 					}
 				}
 				
-				State = 0;
+				OperationState = 0;
 			}
 			
 			public override void Dispose4(bool fullUnload) {
@@ -195,7 +195,7 @@ namespace QuadeRix {
 				IsQuiet = quiet;
 			}
 			
-			public void SetSilent(bool streaming) {
+			public void SetStreamingEnabled(bool streaming) {
 				if (GetCompressionLevel()) {
 					ThrowError(125, "Component is busy.");
 				}
@@ -209,7 +209,7 @@ namespace QuadeRix {
 			}
 			
 			/// <summary>Format encoding.</summary>
-			protected internal void SetEncodingName(string encodingName) {
+			protected internal void SetEncoding(string encodingName) {
 				this.EncodingName = encodingName;
 			}
 			/// <summary>Path to archive file.</summary>
@@ -229,8 +229,8 @@ namespace QuadeRix {
 				return result as string;
 			}
 			
-			public virtual void MarkAborted() {
-				IsAborted = true;
+			public virtual void MarkFailed() {
+				HasFailed = true;
 			}
 			
 			internal bool CheckOutputFile(string[] nameRef, int action) {
@@ -242,11 +242,11 @@ namespace QuadeRix {
 				}
 				else {
 					object newNameRefed = new bool[1];
-					((bool[])newNameRefed)[0] = OverwriteExisting;
+					((bool[])newNameRefed)[0] = ShouldOverwrite;
 					this.QueryOverwrite(nameRef, newNameRefed as bool[]);
 					// Succeeds when the callback renamed the target or left the overwrite flag
 					// true; with no callback the name stays the same, so the result is just
-					// OverwriteExisting.
+					// ShouldOverwrite.
 					success = (!string.Equals(fileToCheck as string, nameRef[0]) || ((bool[])newNameRefed)[0]);
 				}
 				
@@ -290,12 +290,12 @@ namespace QuadeRix {
 				}
 				
 				this.ArchiveOffset = 0;
-				IsAborted = false;
+				HasFailed = false;
 				
 				// Use either output stream or file
 				if (string.Equals(ArchivePath, "")) {
 					// Make sure there is an output stream or streaming is enabled.
-					if (ArchiveWriter == null && !StreamingEnabled) {
+					if (OutputSink == null && !StreamingEnabled) {
 						// With no archive path, output needs a writer or streaming; nothing is
 						// created on disk and true is returned.
 						ThrowError(119, "No output would be produced. Specify an archive or enable streaming.");
@@ -319,7 +319,7 @@ namespace QuadeRix {
 						return pathCreated;
 					}
 					catch (IOException e) {
-						ThrowException(e);
+						ThrowWrappedError(e);
 						return false;
 					}
 				}
@@ -402,7 +402,7 @@ namespace QuadeRix {
 					while ((len = inputStream.Mf(bytes as byte[], 0, ((byte[])bytes).Length)) > 0) {
 						// After an abort the loop keeps reading the input to its end but drops the
 						// data, so no progress, file output or offset update happens.
-						if (!IsAborted) {
+						if (!HasFailed) {
 							// Update bytes written.
 							if (inputStream is ILengthReader) {
 								// Streams implementing ILengthReader supply the offset; others add
@@ -415,12 +415,12 @@ namespace QuadeRix {
 							
 							// Pass the data on only when streaming is enabled.
 							if (StreamingEnabled) {
-								WriteBuffer(bytes as byte[], len, fileName, ArchiveOffset);
+								ReportProgress(bytes as byte[], len, fileName, ArchiveOffset);
 							}
 							else {
 								// Without streaming the callback still gets progress, but with no
 								// data.
-								WriteBuffer((byte[])null, 0, fileName, ArchiveOffset);
+								ReportProgress((byte[])null, 0, fileName, ArchiveOffset);
 							}
 							
 							totalBytes = totalBytes + len;
@@ -439,7 +439,7 @@ namespace QuadeRix {
 					
 					// Only checked with stream input, comparing the bytes copied with the count
 					// taken before reading.
-					if (this.UseStreamInput && totalBytes != numBytesConsumed && !IsAborted) {
+					if (this.UseStreamInput && totalBytes != numBytesConsumed && !HasFailed) {
 						object tester = new bool[1];
 						object t1 = (bool[])tester;
 						object t2 = "Unexpected EOF in archive.";
@@ -460,9 +460,9 @@ namespace QuadeRix {
 					catch (Exception) {
 					}
 					
-					// ThrowException always throws, so the code after this catch runs only on
+					// ThrowWrappedError always throws, so the code after this catch runs only on
 					// success.
-					ThrowException(e1 as Exception);
+					ThrowWrappedError(e1 as Exception);
 				} // exception is always thrown here.
 				
 				try	{
@@ -482,7 +482,7 @@ namespace QuadeRix {
 					// Code 127 becomes a CRC failure report, and none is made after an abort;
 					// other codes are rethrown.
 					if (e3.GetErrorCode() == 127) {
-						if (!this.IsAborted) {
+						if (!this.HasFailed) {
 							ReportFailure("The CRC checksum is incorrect.", 127, action, archiveFile);
 						}
 					}
@@ -499,7 +499,7 @@ namespace QuadeRix {
 					// A partially written file is deleted only when both aborted and DeleteOnAbort
 					// are set; otherwise the entry date is applied and failure is reported with
 					// code 128.
-					if (this.IsAborted && this.DeleteOnAbort) {
+					if (this.HasFailed && this.DeleteOnAbort) {
 						try	{
 							new FileInfoWrapper(archiveFile).Rg(); // Delete the file.
 						}
@@ -530,7 +530,7 @@ namespace QuadeRix {
 						return EncodingName;
 					}
 					else {
-						SetEncodingName(reader.T());
+						SetEncoding(reader.T());
 						return "";
 					}
 				}
@@ -574,7 +574,7 @@ namespace QuadeRix {
 				return base.ParseConfigProperty(reader);
 			}
 
-			public void WriteBuffer(byte[] bytes, int numBytes, string fileName, long bytesStored) {
+			public void ReportProgress(byte[] bytes, int numBytes, string fileName, long bytesStored) {
 				long percentDone = 0;
 				if (this.TotalSize != 0) {
 					// For example, 2048 of 8192 bytes stored gives 25.
@@ -594,32 +594,32 @@ namespace QuadeRix {
 			}
 
 			protected internal virtual void OnProgress(byte[] bytes, string fileName, long bytesStored, int percentDone) {
-				if (Callback != null) {
-					Callback.o(bytes, fileName, bytesStored, percentDone);
+				if (Listener != null) {
+					Listener.ReportProgress(bytes, fileName, bytesStored, percentDone);
 				}
 			}
 			
 			public void QueryOverwrite(string[] nameRef, bool[] newNameRef) {
-				if (Callback != null) {
-					Callback.o(nameRef, newNameRef);
+				if (Listener != null) {
+					Listener.OnEntries(nameRef, newNameRef);
 				}
 			}
 			
 			public void QueryPrompt(string message, int code, int action, string archiveFile, bool[] fireException) {
-				if (Callback != null) {
-					Callback.k(message, code, action, archiveFile, fireException);
+				if (Listener != null) {
+					Listener.OnFileStart(message, code, action, archiveFile, fireException);
 				}
 			}
 			
-			public void QueryAction(int status, bool[] retryRef) {
-				if (Callback != null) {
-					Callback.d(status, retryRef);
+			public void QueryFlag(int status, bool[] retryRef) {
+				if (Listener != null) {
+					Listener.OnBlockStart(status, retryRef);
 				}
 			}
 			
-			public void NotifyState(int progress) {
-				if (Callback != null) {
-					Callback.o(progress);
+			public void NotifyStatus(int progress) {
+				if (Listener != null) {
+					Listener.OnEnd(progress);
 				}
 			}
 			
@@ -697,6 +697,6 @@ namespace QuadeRix {
 			/// <summary>
 			/// Computed once when the type is initialized from SeparatorChar.
 			/// </summary>
-			protected internal static bool SeparatorIsSlash = '/' == SeparatorChar;
+			protected internal static bool IsSlashSeparator = '/' == SeparatorChar;
 		}
 }
