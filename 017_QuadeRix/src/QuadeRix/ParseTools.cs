@@ -12,6 +12,21 @@ namespace QuadeRix {
     private int columnCount;
     private MacData.MacState rows;
 
+    // The worksheet calls the members below by these names.
+    public void H(CellRange range) { Add(range); }
+    public void q(CellRange range) { Remove(range); }
+    public void H() { Refresh(); }
+    public int y() { return GetCount(); }
+    public ElementList D(CellRange range) { return FindContained(range); }
+    public void b(CellRange range, CellRange p) { Expand(range, p); }
+    public void S(CellRange range) { Extend(range); }
+    public CellRange v(int index) { return GetAt(index); }
+    public static bool c(CellRange outer, CellRange inner) { return Contains(outer, inner); }
+    public bool r(CellRange range) { return HasPartialOverlap(range); }
+    public ElementList y(CellRange range) { return SplitRows(range); }
+    public ElementList X(CellRange range) { return SplitColumns(range); }
+    public ElementList w(CellRange range) { return GetUncoveredParts(range); }
+
     public ParseTools(Worksheet worksheet) {
       rows = new MacData.MacState();
       ranges = new ElementList();
