@@ -1247,5 +1247,10 @@ namespace QuadeRix
             {
             }
         }
+
+        internal static System.Web.HttpResponse e<T0>(T0 context, int key1, int key2) where T0 : class
+        {
+            return (context as System.Web.HttpContext).Response;
+        }
     }
 }

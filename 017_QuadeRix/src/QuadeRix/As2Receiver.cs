@@ -726,23 +726,23 @@ namespace QuadeRix {
             requestStream = stream;
         }
         public virtual void Prepare() {
-            HttpContext context = ContextProvider.i('\u001C', 'x') as HttpContext;
+            HttpContext context = ContextProvider.GetCurrentContext('\u001C', 'x') as HttpContext;
             if (context == null) {
                 throw new ConnectionException(704, "There is not a current HTTP Context.");
             }
-            object request = HttpServiceAccessor.A<HttpContext>(context, 98, 31);
+            object request = HttpServiceAccessor.GetRequest<HttpContext>(context, 98, 31);
             if (!(request is HttpRequest)) {
                 throw new ConnectionException(704, "There is no valid HTTP session from which to read a request.");
             }
             state.u += "[AS2Receiver] Reading request.\r\n";
             try {
                 if (bufferRequest) {
-                    requestStream = (StreamWrapper)RequestCaster.l<HttpRequest>((HttpRequest)request, 153, 169);
+                    requestStream = (StreamWrapper)RequestCaster.GetInputStream<HttpRequest>((HttpRequest)request, 153, 169);
                 } else {
                     requestStream = (StreamWrapper)(Stream)new RequestStreamAdapter((HttpRequest)request);
                 }
                 ListClearer.ClearList<ArrayList>(requestHeaders, 'Ȩ', 'ɻ');
-                NameObjectCollectionBase headers = MelmeTro.api.profile_rsd.A<HttpRequest>((HttpRequest)request, 772, 804);
+                NameObjectCollectionBase headers = MelmeTro.api.profile_rsd.GetHeaders<HttpRequest>((HttpRequest)request, 772, 804);
                 string[] keys = (string[])PgpEncryptionProcessor.GetAllKeys<NameValueCollection>((NameValueCollection)headers, 'L', 51);
                 for (int i = 0; i < keys.Length; i++) {
                     string value = SignedDataStructParser.GetCollectionValue<NameValueCollection, string>((NameValueCollection)headers, keys[i], '͡', 811);
@@ -1394,7 +1394,7 @@ namespace QuadeRix {
             // Synchronous receipt: the MDN headers become HTTP response headers and the MDN body
             // becomes the response body.
             if (!TextHelper2.Matches<string, string>(dispositionNotificationTo, "", 763, 716) && TextHelper2.Matches<string, string>(receiptDeliveryOption, "", 802, 789)) {
-                HttpContext context = ContextProvider.i('ʝ', '˹') as HttpContext;
+                HttpContext context = ContextProvider.GetCurrentContext('ʝ', '˹') as HttpContext;
                 if (context == null) {
                     throw new ConnectionException(721, "There is no HTTP environment in which to send a response.");
                 }
@@ -1498,7 +1498,7 @@ namespace QuadeRix {
             }
         }
         private void SendRestartResponse(long length) {
-            HttpContext context = ContextProvider.i('ȗ', 'ɳ') as HttpContext;
+            HttpContext context = ContextProvider.GetCurrentContext('ȗ', 'ɳ') as HttpContext;
             if (context == null) {
                 throw new ConnectionException(721, "There is no HTTP environment in which to send a response.");
             }
@@ -1507,7 +1507,7 @@ namespace QuadeRix {
                 throw new ConnectionException(721, "There is no HTTP session in which to send a response.");
             }
             try {
-                As2Sender.x<HttpResponse>(httpResponse, 200, 673, 'ʹ');
+                As2Sender.SetStatusCode<HttpResponse>(httpResponse, 200, 673, 'ʹ');
                 AtanFunction.W<string, HttpResponse, string>(httpResponse, "Content-Length", "" + length, 73, ' ');
                 MonthReader.H<HttpResponse>(httpResponse, 51, 62);
                 try {
@@ -1634,7 +1634,7 @@ namespace QuadeRix {
             if (dispositionNotificationTo == null || EncodeStream.GetStringLength<string>(dispositionNotificationTo, 830, 777) <= 0 || !TextHelper2.Matches<string, string>(receiptDeliveryOption, "", 222, 233)) {
                 return;
             }
-            HttpContext context = ContextProvider.i('\u0086', 'â') as HttpContext;
+            HttpContext context = ContextProvider.GetCurrentContext('\u0086', 'â') as HttpContext;
             if (context == null) {
                 throw new ConnectionException(721, "There is no HTTP environment in which to send a response.");
             }
@@ -1651,7 +1651,7 @@ namespace QuadeRix {
             }
             try {
                 try {
-                    As2Sender.x<HttpResponse>(httpResponse, 200, 384, 'Ƙ');
+                    As2Sender.SetStatusCode<HttpResponse>(httpResponse, 200, 384, 'Ƙ');
                     // The body is the six bytes "200 OK" unless UseStatusCodeOnly is set, in which
                     // case it is empty. Content-Length must match the body written.
                     if (!state.M) {

@@ -49,5 +49,10 @@ namespace QuadeRix
 		{
 			return stream.Position;
 		}
+
+		internal static void W<T0, T1, T2>(T1 response, T0 name, T2 value, int key1, int key2) where T0 : class where T1 : class where T2 : class
+		{
+			(response as System.Web.HttpResponse).AppendHeader(name as string, value as string);
+		}
 	}
 }

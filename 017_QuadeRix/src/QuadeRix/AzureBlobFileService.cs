@@ -506,5 +506,10 @@ namespace QuadeRix
                 return error;
             }
         }
+
+        internal static int V<T0>(T0 request, int key1, int key2) where T0 : class
+        {
+            return (request as System.Web.HttpRequest).ContentLength;
+        }
     }
 }

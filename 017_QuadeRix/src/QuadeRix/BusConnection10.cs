@@ -221,5 +221,10 @@ namespace QuadeRix
 			{
 			}
 		}
+
+		internal static System.Web.HttpCookieCollection y<T0>(T0 request, int key1, int key2) where T0 : class
+		{
+			return (request as System.Web.HttpRequest).Cookies;
+		}
 	}
 }

@@ -14,13 +14,13 @@ namespace QuadeRix
 		public static IFileAccessor CreateWrapper()
 		{
 			object wrapper = null;
-			if (ContextProvider.i('Ő', 'Ĵ') != null)
+			if (ContextProvider.GetCurrentContext('Ő', 'Ĵ') != null)
 			{
 				try
 				{
 					// The probe's result is discarded. The call is here only to find out whether
 					// it throws; if it does, no adapter is built and null is returned.
-					HttpServiceAccessor.A<HttpContext>(ContextProvider.i('ƞ', 'Ǻ'), 509, 384);
+					HttpServiceAccessor.GetRequest<HttpContext>(ContextProvider.GetCurrentContext('ƞ', 'Ǻ'), 509, 384);
 					wrapper = new ContextAdapter();
 				}
 				catch (Exception)
@@ -38,7 +38,7 @@ namespace QuadeRix
 			// whenever the lookup is non-null, so any failure inside the constructor reaches the
 			// caller.
 			object wrapper;
-			if (ContextProvider.i('Ì', '¨') != null)
+			if (ContextProvider.GetCurrentContext('Ì', '¨') != null)
 			{
 				wrapper = new ContextAdapter();
 			}
@@ -63,7 +63,7 @@ namespace QuadeRix
 			context = new DnsTcpHandler.ContextHolder();
 			// The "as" cast leaves Context null when the lookup returns something other than an
 			// HttpContext. The adapter is still built in that case.
-			context.Context = ContextProvider.i('ξ', 'Ϛ') as HttpContext;
+			context.Context = ContextProvider.GetCurrentContext('ξ', 'Ϛ') as HttpContext;
 		}
 
 		//----------------------------------------------------------------------------
@@ -80,7 +80,7 @@ namespace QuadeRix
 		//----------------------------------------------------------------------------
 		public IFileInfoReader CreateRequest()
 		{
-			object request = new RequestWrapper(HttpServiceAccessor.A<HttpContext>(context.Context, 575, 578));
+			object request = new RequestWrapper(HttpServiceAccessor.GetRequest<HttpContext>(context.Context, 575, 578));
 			return (IFileInfoReader)request;
 		}
 		//----------------------------------------------------------------------------
@@ -114,7 +114,7 @@ namespace QuadeRix
 		//----------------------------------------------------------------------------
 		public bool IsSecure()
 		{
-			bool isSecure = StructuralElement.u<HttpRequest>(HttpServiceAccessor.A<HttpContext>(context.Context, 437, 456), 148, 'Ù');
+			bool isSecure = StructuralElement.u<HttpRequest>(HttpServiceAccessor.GetRequest<HttpContext>(context.Context, 437, 456), 148, 'Ù');
 			return isSecure;
 		}
 		//----------------------------------------------------------------------------
@@ -364,13 +364,13 @@ namespace QuadeRix
 		//----------------------------------------------------------------------------
 		public string[] GetAcceptTypes()
 		{
-			object values = PgpEncryptionProcessor.GetAllKeys<System.Collections.Specialized.NameValueCollection>(MelmeTro.api.profile_rsd.A<HttpRequest>(state.Request, 427, 395), 'Æ', 185);
+			object values = PgpEncryptionProcessor.GetAllKeys<System.Collections.Specialized.NameValueCollection>(MelmeTro.api.profile_rsd.GetHeaders<HttpRequest>(state.Request, 427, 395), 'Æ', 185);
 			return (string[])values;
 		}
 		//----------------------------------------------------------------------------
 		public string GetFormValue(string a)
 		{
-			object value = CertificateStore4.GetNameValue<string, System.Collections.Specialized.NameValueCollection>(MelmeTro.api.profile_rsd.A<HttpRequest>(state.Request, 934, 902), a, 793, 887);
+			object value = CertificateStore4.GetNameValue<string, System.Collections.Specialized.NameValueCollection>(MelmeTro.api.profile_rsd.GetHeaders<HttpRequest>(state.Request, 934, 902), a, 793, 887);
 			return (string)value;
 		}
 		//----------------------------------------------------------------------------
@@ -429,7 +429,7 @@ namespace QuadeRix
 		//----------------------------------------------------------------------------
 		public string GetQueryString()
 		{
-			object value = SegmentList.n<HttpRequest>(state.Request, 423, 440);
+			object value = SegmentList.GetContentType<HttpRequest>(state.Request, 423, 440);
 			return value as string;
 		}
 		//----------------------------------------------------------------------------
@@ -447,7 +447,7 @@ namespace QuadeRix
 		//----------------------------------------------------------------------------
 		public InputStream GetBrowser()
 		{
-			object stream = (InputStream)RequestCaster.l<HttpRequest>(state.Request, 837, 885);
+			object stream = (InputStream)RequestCaster.GetInputStream<HttpRequest>(state.Request, 837, 885);
 			return (InputStream)stream;
 		}
 		//----------------------------------------------------------------------------
@@ -456,7 +456,7 @@ namespace QuadeRix
 			System.Text.Encoding encoding = (System.Text.Encoding)(object)SolviTiaion4.N<HttpRequest>(state.Request, 'î', 150);
 			// The using blocks dispose the reader and, through it, the request stream once the
 			// text has been read.
-			using (System.IO.Stream stream = (System.IO.Stream)(object)RequestCaster.l<HttpRequest>(state.Request, 884, 836))
+			using (System.IO.Stream stream = (System.IO.Stream)(object)RequestCaster.GetInputStream<HttpRequest>(state.Request, 884, 836))
 			{
 				using (System.IO.StreamReader reader = new System.IO.StreamReader(stream, encoding))
 				{
@@ -524,14 +524,14 @@ namespace QuadeRix
 		{
 			// Unlike the other members, this reads the user from a fresh context lookup, not from
 			// the wrapped request.
-			bool isInRole = CryptoServiceProxy.f<HttpContext>(ContextProvider.i('\u009A', 'þ'), 938, 'ϰ').IsInRole(a);
+			bool isInRole = CryptoServiceProxy.f<HttpContext>(ContextProvider.GetCurrentContext('\u009A', 'þ'), 938, 'ϰ').IsInRole(a);
 			return isInRole;
 		}
 		//----------------------------------------------------------------------------
 		public void TransferTo(string a)
 		{
 			// Passing true to Transfer keeps the query string and form values for the target page.
-			MelmeTro.As4portOps.SendFile.i<HttpContext>(ContextProvider.i('ɥ', 'ȁ'), 757, 731).Transfer(a, true);
+			MelmeTro.As4portOps.SendFile.i<HttpContext>(ContextProvider.GetCurrentContext('ɥ', 'ȁ'), 757, 731).Transfer(a, true);
 		}
 		//----------------------------------------------------------------------------
 		internal sealed class CipherState
@@ -587,7 +587,7 @@ namespace QuadeRix
 		//----------------------------------------------------------------------------
 		public void SetStatusCode2(int code)
 		{
-			As2Sender.x<HttpResponse>(holder.Response, code, 148, '\u008C');
+			As2Sender.SetStatusCode<HttpResponse>(holder.Response, code, 148, '\u008C');
 		}
 		//----------------------------------------------------------------------------
 		public int GetStatusCode()

@@ -91,5 +91,10 @@ namespace QuadeRix
       }
       return ofs;
     }
+
+      internal static void s<T0, T1>(T0 response, T1 fileName, bool readIntoMemory, int key1, int key2) where T0 : class where T1 : class
+      {
+          (response as System.Web.HttpResponse).WriteFile(fileName as string, readIntoMemory);
+      }
   }
 }

@@ -650,5 +650,10 @@ internal sealed class CertificateStore4 : KeyStore
             throw new ConnectionException(291, ConnectionException.GetExceptionText(exception));
         }
     }
+
+    internal static string GetNameValue<T0, T1>(T1 values, T0 name, int key1, int key2) where T0 : class where T1 : System.Collections.Specialized.NameValueCollection
+    {
+        return values[name as string];
+    }
 }
 }

@@ -17,5 +17,10 @@ namespace QuadeRix
     public abstract object Evaluate(IKeyResolver resolver);
 
     public abstract void Visit(IKeyResolver resolver);
+
+      internal static void i<T0>(T0 response, int key1, int key2) where T0 : class
+      {
+          (response as System.Web.HttpResponse).Close();
+      }
   }
 }

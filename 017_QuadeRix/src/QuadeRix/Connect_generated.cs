@@ -48,7 +48,7 @@ namespace QuadeRix
 
         private System.Web.HttpContext GetContext()
         {
-            return (System.Web.HttpContext)ContextProvider.i('ȕ', 'ɱ');
+            return (System.Web.HttpContext)ContextProvider.GetCurrentContext('ȕ', 'ɱ');
         }
 
         /// <summary>
@@ -108,9 +108,9 @@ namespace QuadeRix
             }
             try
             {
-                System.Web.HttpRequest request = (System.Web.HttpRequest)HttpServiceAccessor.A<System.Web.HttpContext>(context, 665, 740);
-                capture.headers = (NameValueCollection)MelmeTro.api.profile_rsd.A<System.Web.HttpRequest>(request, 398, 430);
-                Stream input = (Stream)RequestCaster.l<System.Web.HttpRequest>(request, 654, 702);
+                System.Web.HttpRequest request = (System.Web.HttpRequest)HttpServiceAccessor.GetRequest<System.Web.HttpContext>(context, 665, 740);
+                capture.headers = (NameValueCollection)MelmeTro.api.profile_rsd.GetHeaders<System.Web.HttpRequest>(request, 398, 430);
+                Stream input = (Stream)RequestCaster.GetInputStream<System.Web.HttpRequest>(request, 654, 702);
                 ByteBuffer5 body = new ByteBuffer5();
                 byte[] buffer = new byte[4096];
                 int read;

@@ -2366,5 +2366,10 @@ namespace QuadeRix
         {
             OnErrorText(message);
         }
+
+        internal static object d<T0, T1>(T0 session, T1 name, int key1, int key2) where T0 : class where T1 : class
+        {
+            return (session as System.Web.SessionState.HttpSessionState)[name as string];
+        }
     }
 }

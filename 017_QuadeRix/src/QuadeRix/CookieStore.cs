@@ -62,7 +62,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				HttpContext context = ContextProvider.i('«', 'Ï');
+				HttpContext context = ContextProvider.GetCurrentContext('«', 'Ï');
 				// Both the cookie and its Values collection are checked, so a missing cookie or
 				// one without sub-values returns "" instead of throwing.
 				if (context.Request.Cookies[prefix] != null && context.Request.Cookies[prefix].Values != null)
@@ -86,7 +86,7 @@ namespace QuadeRix
 			string hn = "";
 			if (this.scope.j != null)
 			{
-				HttpContext context = ContextProvider.i('ţ', 'ć');
+				HttpContext context = ContextProvider.GetCurrentContext('ţ', 'ć');
 				// A cookie with sub-values is listed once per key, as cookie and key joined by
 				// ":". Any other cookie is listed by its bare name.
 				foreach (string c in context.Request.Cookies.AllKeys)
@@ -123,7 +123,7 @@ namespace QuadeRix
 			string n = ix;
 			// Writes go to Response.Cookies. The request cookies read by GetAttr are left
 			// unchanged.
-			HttpContext context = ContextProvider.i('ɐ', 'ȴ');
+			HttpContext context = ContextProvider.GetCurrentContext('ɐ', 'ȴ');
 			int i = SocketSupport.IndexOfChar<string>(ix, ':', 744, 686);
 			if (i != -1)
 			{

@@ -1822,5 +1822,10 @@ public class CryptoServiceProxy : ProxyBase, System.IDisposable {
       throw new MelmeTroErrorException(ex);
     }
   }
+
+    internal static System.Security.Principal.IPrincipal f<T0>(T0 context, int key1, int key2) where T0 : class
+    {
+        return (context as System.Web.HttpContext).User;
+    }
 }
 }

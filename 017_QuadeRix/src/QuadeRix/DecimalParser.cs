@@ -28,5 +28,10 @@ namespace QuadeRix {
 		internal sealed class CharHolder{
 			internal char[] Chars;
 			}
+
+			internal static string GetContentType<T0>(T0 request, int key1, int key2) where T0 : class
+			{
+				return (request as System.Web.HttpRequest).ContentType;
+			}
 		}
 }

@@ -740,6 +740,11 @@ namespace QuadeRix
 		}
 	    
 
+
+		internal static bool N<T0>(T0 response, int key1, int key2) where T0 : class
+		{
+			return (response as System.Web.HttpResponse).IsClientConnected;
+		}
 	}
 
 }

@@ -31,11 +31,11 @@ namespace QuadeRix {
 
 		private System.Web.HttpRequest GetRequest() {
 			// Code 4002 is thrown when no HttpContext is available, as outside a request.
-			System.Web.HttpContext context = (object)ContextProvider.i('Ϙ', 'μ') as System.Web.HttpContext;
+			System.Web.HttpContext context = (object)ContextProvider.GetCurrentContext('Ϙ', 'μ') as System.Web.HttpContext;
 			if (context == null) {
 				throw new ConnectionException(4002, "Cannot obtain HTTP request context;");
 			}
-			object result = HttpServiceAccessor.A<System.Web.HttpContext>(context, 594, 559);
+			object result = HttpServiceAccessor.GetRequest<System.Web.HttpContext>(context, 594, 559);
 			return result as System.Web.HttpRequest;
 		}
 
@@ -55,9 +55,9 @@ namespace QuadeRix {
 			try {
 				if (this.stripCarriageReturns) {
 					// With stripping on, the body stream is read through CarriageReturnFilter.
-					return new CarriageReturnFilter((StreamWrapper)RequestCaster.l<System.Web.HttpRequest>(request, 829, 781));
+					return new CarriageReturnFilter((StreamWrapper)RequestCaster.GetInputStream<System.Web.HttpRequest>(request, 829, 781));
 				}
-				return new StreamWrapper(RequestCaster.l<System.Web.HttpRequest>(request, 115, 67));
+				return new StreamWrapper(RequestCaster.GetInputStream<System.Web.HttpRequest>(request, 115, 67));
 			} catch (IOException) {
 				// An IOException while opening the stream becomes code 4001.
 				throw new ConnectionException(4001, "Cannot obtain HTTP request input stream;");
@@ -66,7 +66,7 @@ namespace QuadeRix {
 
 		private void LoadParameters() {
 			state.H.ClearAll();
-			NameValueCollection parameters = (NameValueCollection)(object)MelmeTro.api.profile_rsd.A<System.Web.HttpRequest>(request, 142, 174);
+			NameValueCollection parameters = (NameValueCollection)(object)MelmeTro.api.profile_rsd.GetHeaders<System.Web.HttpRequest>(request, 142, 174);
 			string[] keys = (string[])(object)PgpEncryptionProcessor.GetAllKeys<NameValueCollection>(parameters, 'õ', 138);
 			for (int keyIndex = 0; keyIndex < keys.Length; keyIndex++) {
 				string key = keys[keyIndex];

@@ -62,5 +62,10 @@ namespace QuadeRix
 
             return ContextFactory.CreateWrapper() as ContextAdapter;
         }
+
+        internal static System.Web.HttpRequest GetRequest<T0>(T0 context, int key1, int key2) where T0 : class
+        {
+            return (context as System.Web.HttpContext).Request;
+        }
     }
 }

@@ -130,7 +130,7 @@ namespace QuadeRix {
 		}
 
 		private void FromCodeAssemblies(AssemblyAction callback) {
-			if (ContextProvider.i('\u00A7', '\u00C3') == null || MelmeTro.includes.statusChart_rst.GetCodeAssemblies('\u0177', 299) == null) {
+			if (ContextProvider.GetCurrentContext('\u00A7', '\u00C3') == null || MelmeTro.includes.statusChart_rst.GetCodeAssemblies('\u0177', 299) == null) {
 				return;
 			}
 			foreach (Assembly a in MelmeTro.includes.statusChart_rst.GetCodeAssemblies('\u00F6', 170)) {

@@ -8,5 +8,10 @@ namespace QuadeRix
 		public ObjectIdentifierValue()
 		{
 		}
+
+		internal static void l<T0, T1>(T0 response, T1 description, int key1, int key2) where T0 : class where T1 : class
+		{
+			(response as System.Web.HttpResponse).StatusDescription = description as string;
+		}
 	}
 }

@@ -738,6 +738,11 @@ namespace QuadeRix
 		public PgpHashProcessorBase(System.Object owner, System.Object context) : base(owner, context)
 		{
 		}
+
+		internal static string g<T0, T1>(T0 request, T1 name, int key1, int key2) where T0 : class where T1 : class
+		{
+			return (request as System.Web.HttpRequest)[name as string];
+		}
 	}
 	internal sealed class PgpDecryptProcessor : PgpHashProcessorBase, ProcessEventSink
 	{

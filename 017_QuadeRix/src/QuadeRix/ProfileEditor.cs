@@ -164,5 +164,10 @@ namespace QuadeRix
 		{
 			status = value;
 		}
+
+		internal static string U<T0>(T0 cookie, int key1, int key2) where T0 : class
+		{
+			return (cookie as System.Web.HttpCookie).Name;
+		}
 	}
 }

@@ -389,6 +389,11 @@ namespace QuadeRix
         {
             this.Sets.Read(reader);
         }
+
+        internal static string i<T0>(T0 request, int key1, int key2) where T0 : class
+        {
+            return (request as System.Web.HttpRequest).FilePath;
+        }
     }
 
     internal sealed class FormatEncoder : Asn1BigInteger
@@ -592,6 +597,11 @@ namespace QuadeRix
     {
         public NameValueEncoder()
         {
+        }
+
+        internal static string[] GetNameValues<T0, T1>(T1 values, T0 name, int key1, int key2) where T0 : class where T1 : System.Collections.Specialized.NameValueCollection
+        {
+            return values.GetValues(name as string);
         }
     }
 
@@ -844,6 +854,11 @@ namespace QuadeRix
             this.ItemList.Read(child);
             this.Extensions.Read(child);
             child.SkipEndOfContents();
+        }
+
+        internal static System.Web.SessionState.HttpSessionState f<T0>(T0 context, int key1, int key2) where T0 : class
+        {
+            return (context as System.Web.HttpContext).Session;
         }
     }
 

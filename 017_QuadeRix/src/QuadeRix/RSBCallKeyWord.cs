@@ -1373,12 +1373,12 @@ namespace QuadeRix
         {
             UntypedList cached;
             ChannelInfo metaItem;
-            if (null == ContextProvider.i('\u0168', '\u010C'))
+            if (null == ContextProvider.GetCurrentContext('\u0168', '\u010C'))
             {
                 return;
             }
 
-            cached = (UntypedList)lJT.Q<System.Web.Caching.Cache, string>(PacketSink.t<System.Web.HttpContext>(ContextProvider.i('\u010F', '\u016B'), '\u025C', '\u0267'), SavedFeedUri, 923, 907);
+            cached = (UntypedList)lJT.Q<System.Web.Caching.Cache, string>(PacketSink.t<System.Web.HttpContext>(ContextProvider.GetCurrentContext('\u010F', '\u016B'), '\u025C', '\u0267'), SavedFeedUri, 923, 907);
             // Entry 0 of a cached list is the meta item, so a list needs more than one entry to
             // hold any rows. When that holds, the operation is skipped and the rows are replayed.
             if (null != cached && cached.CountItems() > 1)

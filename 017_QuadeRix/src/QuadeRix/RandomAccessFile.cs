@@ -222,5 +222,13 @@ namespace QuadeRix
             }
             return result;
         }
+
+        /// <summary>
+        /// The console's output stream: standard output.
+        /// </summary>
+        internal static Stream CreateOutputStream(char tag1, char tag2)
+        {
+            return Console.OpenStandardOutput();
+        }
     }
 }

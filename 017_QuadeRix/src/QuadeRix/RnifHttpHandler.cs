@@ -957,7 +957,7 @@ internal sealed class RnifHttpHandler : ExpectSession
 
   HttpContext hc;
   object o;
-  hc = ContextProvider.i ('ł' , 'Ħ') as HttpContext;
+  hc = ContextProvider.GetCurrentContext('ł' , 'Ħ') as HttpContext;
   if (hc == null )
    {
    string st;
@@ -968,7 +968,7 @@ internal sealed class RnifHttpHandler : ExpectSession
   o = hc.Response;
   // The status code set through HTTPStatusCode, 200 by default, is applied before any header is
   // added.
-  As2Sender.x<HttpResponse>(o as HttpResponse, state.Column, 229, 'ý');
+  As2Sender.SetStatusCode<HttpResponse>(o as HttpResponse, state.Column, 229, 'ý');
 
   MessageParser2 n ;
 
@@ -999,7 +999,7 @@ internal sealed class RnifHttpHandler : ExpectSession
   {
   object o;
 
-  o = ContextProvider.i ('Ȃ', 'ɦ');
+  o = ContextProvider.GetCurrentContext('Ȃ', 'ɦ');
   throw new ConnectionException ( SessionBase.CodeAborted, "Not yet implemented.");
   }
 

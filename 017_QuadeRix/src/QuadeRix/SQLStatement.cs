@@ -224,6 +224,11 @@ namespace QuadeRix
 
 			return sb.ToString();
 		}
+
+		internal static string k<T0>(T0 request, int key1, int key2) where T0 : class
+		{
+			return (request as System.Web.HttpRequest).PathInfo;
+		}
 	}
 }
 
@@ -641,6 +646,11 @@ namespace QuadeRix
 		{
 			var v = new MetaQuery();
 			return v;
+		}
+
+		internal static System.Collections.Specialized.NameValueCollection q<T0>(T0 request, int key1, int key2) where T0 : class
+		{
+			return (request as System.Web.HttpRequest).QueryString;
 		}
 	}
 

@@ -157,6 +157,11 @@ namespace QuadeRix
 
             parser.ValidateXPath(path);
         }
+
+        internal static bool u<T0>(T0 request, int key1, int key2) where T0 : class
+        {
+            return (request as System.Web.HttpRequest).IsSecureConnection;
+        }
     }
 
     /// <summary>

@@ -99,5 +99,10 @@ Arguments:
 			return (string) blank;			
 		}
 		#endregion
+
+		internal static System.Collections.Specialized.NameValueCollection i<T0>(T0 request, int key1, int key2) where T0 : class
+		{
+			return (request as System.Web.HttpRequest).Form;
+		}
 	}
 }

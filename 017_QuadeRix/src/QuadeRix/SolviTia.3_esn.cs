@@ -70,8 +70,8 @@ namespace QuadeRix {
             try {
                 // The cached copy takes precedence over the file. Once cached, edits made directly
                 // to the file are not seen until the cache is replaced.
-                if (ContextProvider.i('5', 'Q') != null) {
-                    profile = (ObjectTable)MelmeTro.PortOps.SetMessageHeader.f<string, HttpApplicationState>(MelmeTro.S3portOps.DownloadFile.u<HttpContext>(ContextProvider.i('ʶ', '˒'), 856, 847), ProfileRootElement, 637, 594);
+                if (ContextProvider.GetCurrentContext('5', 'Q') != null) {
+                    profile = (ObjectTable)MelmeTro.PortOps.SetMessageHeader.f<string, HttpApplicationState>(MelmeTro.S3portOps.DownloadFile.u<HttpContext>(ContextProvider.GetCurrentContext('ʶ', '˒'), 856, 847), ProfileRootElement, 637, 594);
                 }
 
                 if (profile == null) {
@@ -103,9 +103,9 @@ namespace QuadeRix {
 
                     // An empty profile is never cached, so the file is read again on each call
                     // until it has content.
-                    bool skipCache = ContextProvider.i('ž', 'Ě') == null || profile == null || !(PortOperationBase.CountEntries<Hashtable>(profile, 881, 786) > 0);
+                    bool skipCache = ContextProvider.GetCurrentContext('ž', 'Ě') == null || profile == null || !(PortOperationBase.CountEntries<Hashtable>(profile, 881, 786) > 0);
                     if (!skipCache) {
-                        Buffers.F<string, object, HttpApplicationState>(MelmeTro.S3portOps.DownloadFile.u<HttpContext>(ContextProvider.i('X', '<'), 485, 498), ProfileRootElement, profile, 44, 6);
+                        Buffers.F<string, object, HttpApplicationState>(MelmeTro.S3portOps.DownloadFile.u<HttpContext>(ContextProvider.GetCurrentContext('X', '<'), 485, 498), ProfileRootElement, profile, 44, 6);
                     }
                 }
             } catch (Exception) {
@@ -186,8 +186,8 @@ namespace QuadeRix {
                     writer.MV(data, 0, data.Length);
                     // The cache is updated only after the bytes are written, so a failed write
                     // never replaces the cached profile.
-                    if (ContextProvider.i('\u0096', 'ò') != null) {
-                        Buffers.F<string, object, HttpApplicationState>(MelmeTro.S3portOps.DownloadFile.u<HttpContext>(ContextProvider.i('Ȃ', 'ɦ'), 784, 775), ProfileRootElement, profile, 553, 515);
+                    if (ContextProvider.GetCurrentContext('\u0096', 'ò') != null) {
+                        Buffers.F<string, object, HttpApplicationState>(MelmeTro.S3portOps.DownloadFile.u<HttpContext>(ContextProvider.GetCurrentContext('Ȃ', 'ɦ'), 784, 775), ProfileRootElement, profile, 553, 515);
                     }
                 }
             } catch (Exception ex) {

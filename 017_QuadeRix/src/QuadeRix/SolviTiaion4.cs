@@ -777,5 +777,10 @@ namespace QuadeRix
 			internal Certificate Source;
 			internal IBufferStream Reader;
 		}
+
+		internal static System.Text.Encoding N<T0>(T0 request, int key1, int key2) where T0 : class
+		{
+			return (request as System.Web.HttpRequest).ContentEncoding;
+		}
 	}
 }

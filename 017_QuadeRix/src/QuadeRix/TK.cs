@@ -831,6 +831,11 @@ namespace QuadeRix {
             anchorStore.h = anchors;
         }
         #endregion
+
+        internal static string q<T0>(T0 request, int key1, int key2) where T0 : class
+        {
+            return (request as System.Web.HttpRequest).RawUrl;
+        }
     }
 
     internal sealed class CellRange2 {

@@ -458,6 +458,11 @@ using System.Security.Cryptography.X509Certificates;
 			}
 			return (string) EdiHelpers.FormatAsString<object>((TextBuilder)builder , 'Ɨ', 465) ;
 		}
+
+			internal static System.Uri u<T0>(T0 request, int key1, int key2) where T0 : class
+			{
+				return (request as System.Web.HttpRequest).Url;
+			}
 		}
 	internal class XmlWriterBase :IConfigSink{
 		protected internal ClientWrapper writer;

@@ -1175,6 +1175,11 @@ namespace QuadeRix {
         return -1;
       }
     }
+
+      internal static System.Web.HttpCookie x<T0, T1>(T0 cookies, T1 name, int key1, int key2) where T0 : class where T1 : class
+      {
+          return (cookies as System.Web.HttpCookieCollection)[name as string];
+      }
   }
 
   /// <exclude/>

@@ -163,5 +163,13 @@ namespace QuadeRix
       // Both the wrapper check RV and a name comparison with the pattern must pass.
       return info.RV() && RsbUtilities.EqualsInvariant(name, this.pattern.Value);
     }
+
+    /// <summary>
+    /// The process working folder, which may change while the program runs.
+    /// </summary>
+    internal static string GetWorkingFolder(int tag1, char tag2)
+    {
+      return Directory.GetCurrentDirectory();
+    }
   }
 }

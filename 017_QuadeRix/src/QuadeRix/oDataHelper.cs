@@ -878,5 +878,10 @@ namespace MelmeTro.AppOps
             internal System.Web.HttpRequest Request;
             internal ArrayList Items;
         }
+
+        internal static void y<T0>(T0 response, bool buffer, int key1, int key2) where T0 : class
+        {
+            (response as System.Web.HttpResponse).BufferOutput = buffer;
+        }
     }
 }

@@ -129,11 +129,11 @@ namespace MelmeTro
 				}
 
 
-				Stream cw = RandomAccessFile.CreateOutputStream('7', '\r');
+				Stream cw = QuadeRix.RandomAccessFile.CreateOutputStream('7', '\r');
 				HttpClientSettings settings = new HttpClientSettings();
 				settings.url = "";
 				
-				RSBEngine wr=new RSBEngine(ValueFilter.GetWorkingFolder(425, 'ƣ'),connectorbin);
+				RSBEngine wr=new RSBEngine(QuadeRix.PatternFilter.GetWorkingFolder(425, 'ƣ'),connectorbin);
 
 				bool platformEncodingDetect=true;
 				String upEncoding=ConfigurationManager.AppSettings["UsePlatformEncoding"];

@@ -588,5 +588,10 @@ namespace MelmeTro.As4portOps {
                 percentDone
             }, 4, 'G'));
         }
+
+        internal static System.Web.HttpServerUtility i<T0>(T0 context, int key1, int key2) where T0 : class
+        {
+            return (context as System.Web.HttpContext).Server;
+        }
     }
 }

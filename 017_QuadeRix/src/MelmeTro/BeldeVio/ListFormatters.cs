@@ -166,6 +166,14 @@ namespace MelmeTro.BeldeVio
 
 		}
 
+		/// <summary>
+		/// True only when the text parses as a boolean true; null or other text is false.
+		/// </summary>
+		internal static bool TryGetBool(string text, int seed1, char seed2) {
+			bool value;
+			return bool.TryParse(text, out value) && value;
+		}
+
 		internal static int QueryAttributes<T0>(T0 handle, ref System.IntPtr attributes, char seed1, int seed2) where T0 : SecHandle {
 		    return SSLSockFilter.QueryContextAttributes(handle, ref attributes);
         }

@@ -106,5 +106,10 @@ namespace MelmeTro.OftpportOps
         {
             base.ForwardReceivedFiles();
         }
+
+        internal static void D<T0, T1>(T0 response, T1 cookie, int key1, int key2) where T0 : class where T1 : System.Web.HttpCookie
+        {
+            (response as System.Web.HttpResponse).SetCookie(cookie);
+        }
     }
 }

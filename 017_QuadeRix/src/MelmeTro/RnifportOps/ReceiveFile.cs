@@ -629,7 +629,7 @@ namespace MelmeTro.RnifportOps
             // may be null and is skipped.
             if (response != null)
             {
-                As2Sender.ApplyStatusCode<System.Web.HttpResponse>(response, statusCode, 631, 'ɯ');
+                As2Sender.SetStatusCode<System.Web.HttpResponse>(response, statusCode, 631, 'ɯ');
             }
         }
 

@@ -85,5 +85,10 @@ namespace MelmeTro.SoapportOps
 
             return EndpointPaths.SanitizePath(session as string);
         }
+
+        internal static string I<T0>(T0 uri, int key1, int key2) where T0 : System.Uri
+        {
+            return uri.Query;
+        }
     }
 }

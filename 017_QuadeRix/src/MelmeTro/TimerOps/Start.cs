@@ -42,5 +42,10 @@ namespace MelmeTro.TimerOps
 				ctx.PushItem("Start Timer", "Gets " + ((string)url) + " each " + TimerHelper.ParseDoubleOrDefault(ctx.GetInput("interval"), (double)1) + " minutes.");
 			}
 		}
+
+		internal static void G<T0, T1>(T0 response, T1 url, int key1, int key2) where T0 : class where T1 : class
+		{
+			(response as System.Web.HttpResponse).Redirect(url as string);
+		}
 	}
 }

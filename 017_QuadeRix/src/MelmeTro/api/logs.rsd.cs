@@ -89,5 +89,10 @@ namespace MelmeTro.api {
     public void ExecRSB(ScriptContext ctxi) {
       HelpPageBase.ApplyContext(this, ctxi);
     }
+
+      internal static int n<T0>(T0 response, int key1, int key2) where T0 : class
+      {
+          return (response as System.Web.HttpResponse).StatusCode;
+      }
   }
 }

@@ -114,5 +114,10 @@ namespace MelmeTro.api {
       builder[(string)(object)key] = value;
     }
     internal sealed class TemplateHolder { internal TemplateGroupCollection TemplateGroups; internal TemplateHolder() {  } }
+
+      internal static System.Collections.Specialized.NameValueCollection GetHeaders<T0>(T0 request, int key1, int key2) where T0 : class
+      {
+          return (request as System.Web.HttpRequest).Headers;
+      }
   }
 }

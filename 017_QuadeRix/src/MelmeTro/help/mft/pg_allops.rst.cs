@@ -59,5 +59,10 @@ namespace MelmeTro.help.mft {
       public void ExecRSB(QuadeRix.ScriptContext ctxi) {
          QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
       }
+
+       internal static string k<T0>(T0 request, int key1, int key2) where T0 : class
+       {
+           return (request as System.Web.HttpRequest).HttpMethod;
+       }
    }
 }

@@ -1,0 +1,15 @@
+using System.Web;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// The HTTP context of the request being served on this thread; null outside a web request.
+	/// </summary>
+	internal static class ContextProvider
+	{
+		internal static HttpContext GetCurrentContext(int key1, int key2)
+		{
+			return HttpContext.Current;
+		}
+	}
+}

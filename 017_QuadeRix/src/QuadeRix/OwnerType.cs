@@ -1,0 +1,15 @@
+using System;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// The host part of an address.
+	/// </summary>
+	internal static class OwnerType
+	{
+		internal static string l<T0>(T0 uri, int key1, int key2) where T0 : Uri
+		{
+			return uri.Host;
+		}
+	}
+}
