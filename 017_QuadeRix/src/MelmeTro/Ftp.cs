@@ -92,7 +92,7 @@ namespace MelmeTro
 					{
 						ByteCount = GetTimeDifference(SslConfig.q());
 					}
-					Object[] fl = QuadeRix.FileUtils.Cy(localPath, true);
+					Object[] fl = QuadeRix.FileUtils.SplitByComma(localPath, true);
 					if((fl as string[]) == null)
 					{
 						throw QuadeRix.FtpHelper.CreateException(CommandName, "Invalid local paths.");

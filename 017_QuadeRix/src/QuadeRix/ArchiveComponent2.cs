@@ -596,7 +596,7 @@ namespace QuadeRix
                 ((TarEntry)Entries.GetAt(index)).SetAttempts(attributes);
             }
             int attempts = ((TarEntry)Entries.GetAt(index)).GetAttempts();
-            ZipEntry created = CreateEntry(((TarEntry)Entries.GetAt(index)).GetHeaderName(), ((TarEntry)Entries.GetAt(index)).GetPath(), attempts, ((TarEntry)Entries.GetAt(index)).GetName(), ((TarEntry)Entries.GetAt(index)).GetSource(), DosTime.ToTicks(((TarEntry)Entries.GetAt(index)).GetSize()), writer, ((TarEntry)Entries.GetAt(index)).GetState(), ((TarEntry)Entries.GetAt(index)).GetHeaderGroup(), ((TarEntry)Entries.PeekAt(index)).GetActive(), ((TarEntry)Entries.PeekAt(index)).GetHeaderMode(), ((TarEntry)Entries.PeekAt(index)).GetHeaderExtra());
+            ZipEntry created = CreateEntry(((TarEntry)Entries.GetAt(index)).GetHeaderName(), ((TarEntry)Entries.GetAt(index)).GetPath(), attempts, ((TarEntry)Entries.GetAt(index)).GetName(), ((TarEntry)Entries.GetAt(index)).GetSource(), UnixTime.ToUnixMillis(((TarEntry)Entries.GetAt(index)).GetSize()), writer, ((TarEntry)Entries.GetAt(index)).GetState(), ((TarEntry)Entries.GetAt(index)).GetHeaderGroup(), ((TarEntry)Entries.PeekAt(index)).GetActive(), ((TarEntry)Entries.PeekAt(index)).GetHeaderMode(), ((TarEntry)Entries.PeekAt(index)).GetHeaderExtra());
             // Cancelling makes CreateEntry return null, so the result is read only when not
             // cancelled.
             if (!Cancelled)
@@ -735,7 +735,7 @@ namespace QuadeRix
                             }
                             TarEntry entry = (TarEntry)Entries.GetAt(index);
                             int attempts = entry.GetAttempts();
-                            CreateEntry(entry.GetHeaderName(), entry.GetPath(), attempts, "", entry.GetSource(), DosTime.ToTicks(entry.GetSize()), writer, entry.GetState(), entry.GetHeaderGroup(), entry.GetActive(), entry.GetHeaderMode(), entry.GetHeaderExtra());
+                            CreateEntry(entry.GetHeaderName(), entry.GetPath(), attempts, "", entry.GetSource(), UnixTime.ToUnixMillis(entry.GetSize()), writer, entry.GetState(), entry.GetHeaderGroup(), entry.GetActive(), entry.GetHeaderMode(), entry.GetHeaderExtra());
                             if (!Cancelled)
                             {
                                 OnEntryDone(index);
@@ -1041,7 +1041,7 @@ namespace QuadeRix
             {
                 ZipEntry zipEntry = archive.GetEntry(index) as ZipEntry;
                 AddEntry();
-                ((TarEntry)Entries.GetAt(index)).SetSize(DosTime.FromTicks(zipEntry.GetLastModified()));
+                ((TarEntry)Entries.GetAt(index)).SetSize(UnixTime.FromUnixMillis(zipEntry.GetLastModified()));
                 ((TarEntry)Entries.GetAt(index)).SetHeaderName(ToEntryName(zipEntry.GetName()).Replace("\\", "/"));
                 ((TarEntry)Entries.GetAt(index)).SetPath(ToLocalPath(zipEntry.GetName()).Replace("\\", "/"));
                 ((TarEntry)Entries.GetAt(index)).SetHeaderPosition(zipEntry.GetLocalOffset());

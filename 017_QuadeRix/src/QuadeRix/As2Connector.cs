@@ -236,7 +236,7 @@ namespace QuadeRix
 				// The file counts as timed out once its last-modified time plus the given seconds
 				// is at or before the current UTC time. A missing path, or a folder, is never
 				// timed out.
-				DateTime expires = FileUtils.AddSeconds(new DateTime(DosTime.ToTicks(file.GetLastModified())), seconds);
+				DateTime expires = FileUtils.AddSeconds(new DateTime(UnixTime.ToUnixMillis(file.GetLastModified())), seconds);
 				if (expires.CompareTo(FileUtils.GetUtcNow()) <= 0)
 				{
 					return true;
@@ -267,7 +267,7 @@ namespace QuadeRix
 						// The last result is a ";"-separated record. The third field holds the
 						// time of the last attempt, and records with fewer fields are never
 						// retried.
-						string[] parts = FileUtils.SplitValues(message.GetLastProcessResultOfType(resultType) as string, false, ";");
+						string[] parts = FileUtils.SplitByString(message.GetLastProcessResultOfType(resultType) as string, false, ";");
 						if (parts.Length > 2)
 						{
 							FlexibleDateTime nextAttempt = FlexibleDateTime.TryParse(parts[2]);
@@ -325,7 +325,7 @@ namespace QuadeRix
 			// after a second "=" is ignored.
 			if (!FileUtils.IsNullOrEmpty(mappings))
 			{
-				string[] entries = FileUtils.SplitValues(mappings, false, ",");
+				string[] entries = FileUtils.SplitByString(mappings, false, ",");
 				for (int index = 0; index < entries.Length; index++)
 				{
 					string[] pair = TextCodec.SplitSimple(entries[index], "=");
@@ -982,7 +982,7 @@ namespace QuadeRix
 				holder.l = new UntypedList();
 				if (!FileUtils.IsNullOrEmpty(excludedExtensions))
 				{
-					string[] extensions = FileUtils.SplitValues(TransferEventsBase.EncodeValue<string>(excludedExtensions, 'ǳ', 488), true, ",");
+					string[] extensions = FileUtils.SplitByString(TransferEventsBase.EncodeValue<string>(excludedExtensions, 'ǳ', 488), true, ",");
 					foreach (string extension in extensions)
 					{
 						// Empty entries in the exclusion list are dropped.

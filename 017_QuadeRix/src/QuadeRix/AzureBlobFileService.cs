@@ -89,7 +89,7 @@ namespace QuadeRix
             AzureBlobFileService.BlobRequest request = new AzureBlobFileService.BlobRequest(location);
             HttpWebResponse response = request.GetProperties();
             // Last-Modified is converted to local time before DosTime.H receives its ticks.
-            return DosTime.H(response.LastModified.ToLocalTime().Ticks);
+            return UnixTime.ToUnixMillis(response.LastModified.ToLocalTime().Ticks);
         }
         /// <summary>
         /// All errors are ignored here, including a container that already exists; a real failure

@@ -612,7 +612,7 @@ namespace QuadeRix
             if (HttpContext.Current != null)
             {
                 string etag = RsbUtilities.ComputeEtag(a, b, "" + c) as string;
-                DateTime modified = new DateTime(DosTime.q(c));
+                DateTime modified = new DateTime(UnixTime.FromUnixMillis(c));
                 DateTime lastModified = modified.ToUniversalTime();
                 // Without If-Modified-Since this stays at tick zero, so the date test cannot yield
                 // 304 and only the Etag can.

@@ -23,7 +23,7 @@ namespace QuadeRix
 
 			if (value != null && EncodeStream.GetStringLength<string>(value, 310, 257) > 0)
 			{
-				string[] lines = FileUtils.ND(value, true, "\r\n");
+				string[] lines = FileUtils.SplitByString(value, true, "\r\n");
 
 				for (int n = 0; n < lines.Length; n++)
 				{

@@ -266,7 +266,7 @@ namespace QuadeRix
       if (!FileUtils.IsNullOrEmpty(cols))
       {
         this.p.lastItem = new UntypedList();
-        string[] names = (string[])FileUtils.NL(cols, true, ',');
+        string[] names = (string[])FileUtils.SplitByChar(cols, true, ',');
         for (int i = 0; i < names.Length; i++)
         {
           this.p.lastItem.Add(names[i].ToLower());

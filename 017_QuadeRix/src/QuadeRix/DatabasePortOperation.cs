@@ -471,7 +471,7 @@ namespace QuadeRix
 			object strSql = new TextBuilder("");
 			var row = new TypedTable<string, string>();
 		
-			object columnEnum = FileUtils.fr<string, string>(oldRow);
+			object columnEnum = FileUtils.CopyMap<string, string>(oldRow);
 			
 			// loop thru columns
 			while ((columnEnum as ListCursor).HasNext())

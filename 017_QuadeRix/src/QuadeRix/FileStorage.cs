@@ -180,7 +180,7 @@ namespace QuadeRix
 							object obj8 = this.settings.GetValue(prop as string, obj6 as string);
 							// Values are split on '|'; the last flag differs for the Connections
 							// section only.
-							object obj9 = FileUtils.w(obj8 as string, false, '|', !TextHelper2.Matches<string, string>(prop as string, "Connections", 532, 547));
+							object obj9 = FileUtils.SplitByChar(obj8 as string, false, '|', !TextHelper2.Matches<string, string>(prop as string, "Connections", 532, 547));
 							for (int i = 1; i < ((string[])obj2).Length; i++)
 							{
 								object obj10 = null;
@@ -389,7 +389,7 @@ namespace QuadeRix
 					}
 					// Two or more earlier parameters are joined with '|', e.g. "A" and "B" become
 					// "A|B"; a single one is used as it is.
-					obj5 = (array as string[]).Length > 1 ? FileUtils.Fb("|", array as string[], true) : (array as string[])[0];
+					obj5 = (array as string[]).Length > 1 ? FileUtils.JoinWithSeparator("|", array as string[], true) : (array as string[])[0];
 				}
 				object enumerable = obj4 as string;
 				if (enumerable == null || obj5 as string == null)

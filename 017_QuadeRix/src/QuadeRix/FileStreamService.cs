@@ -370,7 +370,7 @@ namespace QuadeRix
       HttpWebResponse response = conn.GetHeadResponse();
       DateTime modified = response.LastModified;
       modified = modified.ToLocalTime();
-      long timestamp = DosTime.H(modified.Ticks);
+      long timestamp = UnixTime.ToUnixMillis(modified.Ticks);
       return timestamp;
     }
 

@@ -200,7 +200,7 @@ namespace QuadeRix
 					logger = SinkEventSession.Find(logFile);
 					if ((SinkEventSession)logger != null)
 					{
-						((SinkEventSession)logger).WriteEntryWithFields(4,"User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}",new string[] { expected, FileUtils.Dl(certificate), FileUtils.BoolToString(accepted) });
+						((SinkEventSession)logger).WriteEntryWithFields(4,"User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}",new string[] { expected, FileUtils.Base64EncodeToString(certificate), FileUtils.BoolToString(accepted) });
 					}
 				}
 			}

@@ -70,7 +70,7 @@ namespace QuadeRix
 			}
 
 			builder.Append((encoded)
-							   ? FileUtils.ToJsonString(Data)
+							   ? FileUtils.JsonQuote(Data)
 							   : Data);
 			hasValue.enabled = true;
 
@@ -94,7 +94,7 @@ namespace QuadeRix
 			// The value that follows a name must not get a comma, so the flag is cleared after the
 			// separator is decided.
 			hasValue.enabled = false;
-			builder.Append(FileUtils.ToJsonString(name));
+			builder.Append(FileUtils.JsonQuote(name));
 			builder.Append(':');
 
 			return this;
@@ -109,7 +109,7 @@ namespace QuadeRix
 			else
 			{
 				builder.Append((encoded)
-								   ? (FileUtils.ToJsonString(Data))
+								   ? (FileUtils.JsonQuote(Data))
 								   : (Data));
 			}
 

@@ -1135,7 +1135,7 @@ namespace QuadeRix
             {
                 throw new MelmeTro.RSBException("GetProcessResultPortId", "Result can't be null or empty");
             }
-            string[] parts = FileUtils.ND(FileUtils.ND(result, true, ";")[0], true, " ");
+            string[] parts = FileUtils.SplitByString(FileUtils.SplitByString(result, true, ";")[0], true, " ");
             if (parts.Length > 1)
             {
                 return EnumParser.TrimText<string>(parts[1], 973, 967);

@@ -87,7 +87,7 @@ namespace QuadeRix {
                     path = FileUtils.FirstNonEmpty(path, "/Row[", "[");
                     path = FileUtils.FirstNonEmpty(path, "/Row", "[0]");
                 }
-                string[] parts = (string[])FileUtils.SplitPath(path, false, '/');
+                string[] parts = (string[])FileUtils.SplitByChar(path, false, '/');
 
                 for (int m = 0; m < parts.Length; m++) {
                     string part = parts[m];
@@ -430,7 +430,7 @@ namespace QuadeRix {
 
             if (SocketSupport.IndexOfChar(part, ']', 986, 924) > 0)
             {
-                segments = (string[])FileUtils.SplitPath(part, true, ']');
+                segments = (string[])FileUtils.SplitByChar(part, true, ']');
                 result = new int[segments.Length];
                 for (i = 0; i < segments.Length; i++) {
 

@@ -41,7 +41,7 @@ namespace QuadeRix
          int index = 1;
          if (!FileUtils.IsNullOrEmpty(name))
          {
-            string[] parts = FileUtils.Split(name, true, '#');
+            string[] parts = FileUtils.SplitByString(name, true, '#');
             name = parts[0];
             if (parts.Length > 1)
             {

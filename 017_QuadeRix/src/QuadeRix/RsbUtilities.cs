@@ -360,7 +360,7 @@ namespace QuadeRix
 
 		internal static string FormatTicksTimestamp(long value)
 		{
-			long ticks = DosTime.q(value);
+			long ticks = UnixTime.FromUnixMillis(value);
 			System.DateTime date = new System.DateTime(ticks);
 
 			return MelmeTro.help.mft.pg_op_excelget_rst.FormatDateValue<string>(ref date, "yyyy-MM-dd'T'HH:mm:sszzz", 507, 402);
@@ -1786,7 +1786,7 @@ namespace QuadeRix
 
 					if (arguments.IndexOf(',') > -1)
 					{
-						parts = FileUtils.NL(arguments, true, ',') as string[];
+						parts = FileUtils.SplitByChar(arguments, true, ',') as string[];
 					}
 					else
 					{

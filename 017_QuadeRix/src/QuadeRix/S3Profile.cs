@@ -154,7 +154,7 @@ public class S3Profile : Port2
 	}
 	public FlexibleDateTime LastDownloadTimestamp()
 	{
-		return (FlexibleDateTime)FileUtils.yP(GetValue("lastdownloadtimestamp"), new FlexibleDateTime(0L));
+		return (FlexibleDateTime)FileUtils.ParseFlexibleDateOrDefault(GetValue("lastdownloadtimestamp"), new FlexibleDateTime(0L));
 	}
 	public string AccessKey()
 	{
@@ -469,7 +469,7 @@ public class CreateTestFiles : RSBOperation
 			{
 				IComparable destination = FileUtils.CombineRelativePath(port.GetSendFolder(), FileUtils.GetFileName3(context, ((string[])files)[index]));
 				object content = BuildFileName((files as string[])[index], port);
-				FileUtils.b(context, content as string, (string)destination, false);
+				FileUtils.WriteText(context, content as string, (string)destination, false);
 				object sourceInfo = new FileInfoWrapper(((string[])files)[index]);
 				object destinationInfo = new FileInfoWrapper((string)destination);
 				(destinationInfo as FileInfoWrapper).y((sourceInfo as FileInfoWrapper).Ra());

@@ -518,7 +518,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				string[] fields = (string[])FileUtils.NL(expression, true, ' ');
+				string[] fields = (string[])FileUtils.SplitByChar(expression, true, ' ');
 				
 				flag = fields.Length >= 5;
 				if (!flag)

@@ -129,7 +129,7 @@ namespace QuadeRix
 
         public FlexibleDateTime LastDownloadTimestamp()
         {
-            return (FlexibleDateTime)FileUtils.yP(this.GetValue("lastdownloadtimestamp"), new FlexibleDateTime(0L));
+            return (FlexibleDateTime)FileUtils.ParseFlexibleDateOrDefault(this.GetValue("lastdownloadtimestamp"), new FlexibleDateTime(0L));
         }
 
         public void SetLastDownloadTimestamp(FlexibleDateTime arg_lastDownloadTime)

@@ -217,7 +217,7 @@ namespace QuadeRix
 
 		private void ParseSettings(string value)
 		{
-			string[] pairs = (string[])FileUtils.ND(value, true, ",");
+			string[] pairs = (string[])FileUtils.SplitByString(value, true, ",");
 			for (int index = 0; index < pairs.Length; index++)
 			{
 				int separator = pairs[index].LastIndexOf(":");

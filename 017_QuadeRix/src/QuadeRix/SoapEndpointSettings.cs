@@ -21,7 +21,7 @@ namespace QuadeRix
             Defaults = new TypedTable<string, string>();
             Defaults.Put(EndpointNames.PublicDomainKey, "localhost");
 
-            var list = FileUtils.fr(Aliases);
+            var list = FileUtils.CopyMap(Aliases);
             while (list.HasNext())
             {
                 var id = (string)list.Next();

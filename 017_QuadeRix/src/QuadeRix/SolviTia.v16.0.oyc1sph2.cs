@@ -143,7 +143,7 @@ namespace QuadeRix
 			condition = RsbUtilities.IsNullOrEmpty(select);
 			if (!condition)
 			{
-				string[] properties = FileUtils.Cy(select, true);
+				string[] properties = FileUtils.SplitByComma(select, true);
 				index = 0;
 				while (index < properties.Length)
 				{

@@ -894,7 +894,7 @@ namespace QuadeRix
 			if (ModifiedSeconds == 0)
 			{
 				DateTime now = OpmlReader.GetTimestamp(649, 655);
-				SetModifiedTime(DosTime.H(MimeEnvelope.GetTicks(ref now, 166, 191)));
+				SetModifiedTime(UnixTime.ToUnixMillis(MimeEnvelope.GetTicks(ref now, 166, 191)));
 			}
 			// Only the low 32 bits of the timestamp are passed on.
 			SetMemoryLevel((int)(ModifiedSeconds & 0xffffffffL));

@@ -489,7 +489,7 @@ namespace QuadeRix
                     }
                     else
                     {
-                        FileUtils.H(value, 0d, SheetReaderBase.GetCurrentCulture(850, 795));
+                        FileUtils.ParseDouble(value, 0d, SheetReaderBase.GetCurrentCulture(850, 795));
                     }
                     token = new Token(value, ConnectionState2.State3);
                 }

@@ -78,7 +78,7 @@ namespace QuadeRix {
         /// </summary>
         public void AddPathCore(string path, string value, int kind, bool nestValue) {
             try {
-                string[] parts = (string[])FileUtils.SplitPath(path, false, '/');
+                string[] parts = (string[])FileUtils.SplitByChar(path, false, '/');
 
                 // Empty values are left as they are. Non-empty values are encoded only for the
                 // default kind, and only trimmed for the object kind.

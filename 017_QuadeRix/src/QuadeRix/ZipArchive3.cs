@@ -936,7 +936,7 @@ namespace QuadeRix
 					{
 						file.SetTrackCrc(true);
 					}
-					ZipEntry newEntry = (ZipEntry)component.CreateEntry(((TarEntry)items.PeekAt(index)).GetHeaderName(), ((TarEntry)items.PeekAt(index)).GetPath(), ((TarEntry)items.PeekAt(index)).GetAttempts(), ((TarEntry)items.PeekAt(index)).GetName(), ((TarEntry)items.PeekAt(index)).GetSource(), DosTime.H(((TarEntry)items.PeekAt(index)).GetSize()), file, ((TarEntry)items.PeekAt(index)).GetState(), ((TarEntry)items.PeekAt(index)).GetHeaderGroup(), ((TarEntry)items.PeekAt(index)).GetActive(), ((TarEntry)items.PeekAt(index)).GetHeaderMode(), ((TarEntry)items.PeekAt(index)).GetHeaderExtra());
+					ZipEntry newEntry = (ZipEntry)component.CreateEntry(((TarEntry)items.PeekAt(index)).GetHeaderName(), ((TarEntry)items.PeekAt(index)).GetPath(), ((TarEntry)items.PeekAt(index)).GetAttempts(), ((TarEntry)items.PeekAt(index)).GetName(), ((TarEntry)items.PeekAt(index)).GetSource(), UnixTime.ToUnixMillis(((TarEntry)items.PeekAt(index)).GetSize()), file, ((TarEntry)items.PeekAt(index)).GetState(), ((TarEntry)items.PeekAt(index)).GetHeaderGroup(), ((TarEntry)items.PeekAt(index)).GetActive(), ((TarEntry)items.PeekAt(index)).GetHeaderMode(), ((TarEntry)items.PeekAt(index)).GetHeaderExtra());
 					((TarEntry)component.Entries.PeekAt(index)).SetOffset(newEntry.GetSize());
 					readLength = !component.i;
 					if (readLength)

@@ -543,7 +543,7 @@ namespace QuadeRix
 				return settings.Limit;
 			}
 
-			System.DateTime time = new System.DateTime(DosTime.q(ticks));
+			System.DateTime time = new System.DateTime(UnixTime.FromUnixMillis(ticks));
 			if (MailClient.DateFromParts(ref time, 'Ə', 480) < 1980)
 			{
 				return 0;
@@ -563,7 +563,7 @@ namespace QuadeRix
 		{
 			settings.Limit = 0;
 			System.DateTime now = OpmlReader.GetTimestamp(35, 37);
-			ticks = DosTime.H(MimeEnvelope.GetTicks(ref now, 955, 930));
+			ticks = UnixTime.ToUnixMillis(MimeEnvelope.GetTicks(ref now, 955, 930));
 		}
 
 		public void SetDosTimeFromTicks(long value)
@@ -610,7 +610,7 @@ namespace QuadeRix
 				// Out-of-range fields, such as month 0 or day 0, make the constructor throw, and
 				// the stored ticks are returned instead.
 				System.DateTime result = new System.DateTime(year, month, day, hours, minutes, seconds);
-				return DosTime.H(MimeEnvelope.GetTicks(ref result, 486, 511));
+				return UnixTime.ToUnixMillis(MimeEnvelope.GetTicks(ref result, 486, 511));
 			}
 			catch
 			{

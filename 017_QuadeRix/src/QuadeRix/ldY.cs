@@ -389,7 +389,7 @@ namespace QuadeRix {
 			FileInfoWrapper info = new FileInfoWrapper(path);
 			if (info.Re() && info.RZ())
 			{
-				DateTime ready = FileUtils.AddSeconds(new DateTime(DosTime.q(info.Ra())), seconds);
+				DateTime ready = FileUtils.AddSeconds(new DateTime(UnixTime.FromUnixMillis(info.Ra())), seconds);
 				if (ready.CompareTo(FileUtils.GetUtcNow()) <= 0)
 				{
 					return true;
@@ -420,13 +420,13 @@ namespace QuadeRix {
 				FileInfoWrapper info = new FileInfoWrapper(path);
 				if (info.Re() && info.RZ())
 				{
-					DateTime nextAttempt = FileUtils.AddSeconds(new DateTime(DosTime.q(info.Ra())), intervalSeconds);
+					DateTime nextAttempt = FileUtils.AddSeconds(new DateTime(UnixTime.FromUnixMillis(info.Ra())), intervalSeconds);
 					if (nextAttempt.CompareTo(FileUtils.GetUtcNow()) <= 0)
 					{
 						DateTime now = FileUtils.GetUtcNow();
 						// Resets the modified time to now, so the next retry waits a full interval
 						// from this attempt.
-						info.y(DosTime.H(now.Ticks));
+						info.y(UnixTime.ToUnixMillis(now.Ticks));
 						return true;
 					}
 				}

@@ -51,7 +51,7 @@ namespace MelmeTro.AppOps
 							// The method list is comma separated and compared case-insensitively.
 							// With "GET,POST", a "post" request is allowed. Empty entries, such as
 							// the one between two commas, are skipped.
-							string[] a = (string[]) FileUtils.Split(methods, true, ",");
+							string[] a = (string[]) FileUtils.SplitByString(methods, true, ",");
 							for (int i = 0; i < a.Length; i++)
 							{
 								if (!FileUtils.IsNullOrEmpty(a[i]))
@@ -96,7 +96,7 @@ namespace MelmeTro.AppOps
 									{
 										// Each comma-separated entry is treated as a wildcard
 										// pattern for the caller's address.
-										string[] ips = (string[]) FileUtils.Split(value, true, ",");
+										string[] ips = (string[]) FileUtils.SplitByString(value, true, ",");
 										for (int i = 0; i < ips.Length; i++)
 										{
 											if (WildcardMatcher2.MatchPattern(ip, ips[i]))
@@ -401,7 +401,7 @@ return web;		}
                         };
                         // For example, provider "System.Data.SqlClient" with string "Server=x" is
                         // stored as "System.Data.SqlClient+Server=x".
-                        parameters.Add(new ScriptParameter("value", FileUtils.Join("+", cs, false)));
+                        parameters.Add(new ScriptParameter("value", FileUtils.JoinWithSeparator("+", cs, false)));
                         parameters.Add(new ScriptParameter("name", ctx.GetInput("name")));
 
                         store.ScheduleTask(sql, parameters);

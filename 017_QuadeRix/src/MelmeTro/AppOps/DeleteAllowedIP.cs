@@ -93,7 +93,7 @@ namespace MelmeTro.AppOps
         private string RemoveIp(string ips, string new_ip)
         {
             StringBuilder sb = new StringBuilder();
-            object array = FileUtils.SplitValues(ips, true, ",");
+            object array = FileUtils.SplitByString(ips, true, ",");
             int count = 0;
 
             // If the split yields no array or an empty array, the result is an empty string.

@@ -38,7 +38,7 @@ namespace MelmeTro.AppOps
                         {
                             if (val != null)
                             {
-                                object ips = FileUtils.SplitValues(
+                                object ips = FileUtils.SplitByString(
                                     EdiHelpers.FormatAsString<object>(val, 'Ȅ', 578),
                                     true, ",");
 

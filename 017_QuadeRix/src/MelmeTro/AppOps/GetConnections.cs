@@ -28,7 +28,7 @@ namespace MelmeTro.AppOps
 						object obj2 = EdiHelpers.FormatAsString<object>(((DataResult)obj).GetValue(0), 'Î', 136);
 						// The stored value is split on '+'; element 0 is the provider name and
 						// element 1 the connection string.
-						object option = FileUtils.w(EdiHelpers.FormatAsString<object>(((DataResult)obj).GetValue(1), 'ʞ', 728), false, '+', false);
+						object option = FileUtils.SplitByChar(EdiHelpers.FormatAsString<object>(((DataResult)obj).GetValue(1), 'ʞ', 728), false, '+', false);
 						// An empty or missing name input returns every connection; otherwise
 						// non-matching rows are skipped.
 						if (!FileUtils.IsNullOrEmpty(a3 as string) && !FileUtils.EqualsIgnoreCase(a3 as string, (string)obj2))

@@ -103,7 +103,7 @@ namespace MelmeTro.AppOps
 		{
 			object obj1 = new TextBuilder();
 
-			Array arr = FileUtils.Split(((string)value), true, ",");
+			Array arr = FileUtils.SplitByString(((string)value), true, ",");
 			if (arr != null && ((string[])arr).Length > 0)
 			{
 				// The separator starts empty so the first entry has no leading comma.

@@ -28,7 +28,7 @@ namespace MelmeTro.AppOps
 					ctx.GetInput("providerName"),
 					ctx.GetInput("ConnectionString")
 				};
-				((ListWrapper<ScriptParameter>)obj2).Add(new ScriptParameter("value", FileUtils.Join("+", (string[])values, false)));
+				((ListWrapper<ScriptParameter>)obj2).Add(new ScriptParameter("value", FileUtils.JoinWithSeparator("+", (string[])values, false)));
 				((ListWrapper<ScriptParameter>)obj2).Add(new ScriptParameter("name", ctx.GetInput("name")));
 
 				((IJobScheduler)obj1).ScheduleTask( ((string)sql), ((ListWrapper<ScriptParameter>)obj2));

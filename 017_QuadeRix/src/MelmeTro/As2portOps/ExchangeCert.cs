@@ -69,7 +69,7 @@ public class ExchangeCert : RSBOperation
                   cemRequest.SetCertIssuer(certType, FileUtils.IsNullOrEmpty(context.GetInput("issuer", i)) ? "*" : context.GetInput("issuer", i));
 
                   int certUsage = 0;
-                  foreach (string s in FileUtils.Split(FileUtils.DefaultIfEmpty(context.GetInput("certificateusage", i), "Encryption|Verification|ServerTLS|ClientTLS"), true, "|"))
+                  foreach (string s in FileUtils.SplitByString(FileUtils.DefaultIfEmpty(context.GetInput("certificateusage", i), "Encryption|Verification|ServerTLS|ClientTLS"), true, "|"))
                   {
                      if (TextCodec.EqualsIgnoreCase(s, "Encryption"))
                         certUsage |= UsageEncryption;

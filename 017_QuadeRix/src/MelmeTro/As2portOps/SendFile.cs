@@ -161,7 +161,7 @@ namespace MelmeTro.As2portOps
 						object info = ((TypedList<MimeMessage3>)fileList).PeekAt(i);
 						object timeStamp = (info as MimeMessage3).GetLastProcessResult();
 						if(MimeMessage3.ParseProcessResultType((string) timeStamp) == 2) {
-							string[] strlist = FileUtils.SplitText(timeStamp as string, false, ";");
+							string[] strlist = FileUtils.SplitByString(timeStamp as string, false, ";");
 							
 							if(strlist.Length > 2) {
 								FlexibleDateTime rDateTime = FlexibleDateTime.TryParse(strlist[2]);
@@ -258,7 +258,7 @@ namespace MelmeTro.As2portOps
 				object tt = (processed as TypedList<string>).Pop();
 				if(MimeMessage3.ParseProcessResultType(tt as string)==1)
 				{
-					string[] parts = FileUtils.SplitText(tt as string, false, ";");
+					string[] parts = FileUtils.SplitByString(tt as string, false, ";");
 					if (parts.Length > 2)
 					{
 						FlexibleDateTime rDateTime = FlexibleDateTime.TryParse(parts[2]);

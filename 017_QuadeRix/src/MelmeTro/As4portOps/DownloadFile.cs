@@ -44,7 +44,7 @@ namespace MelmeTro.As4portOps
       string mpcSetting = asyncRcvrProf.Mpc();
       if (!FileUtils.IsNullOrEmpty(mpcSetting))
       {
-        string[] aliasArr = FileUtils.NL(mpcSetting, true, ',');
+        string[] aliasArr = FileUtils.SplitByChar(mpcSetting, true, ',');
         if (aliasArr != null)
         {
           foreach (string alias in aliasArr)

@@ -534,7 +534,7 @@ namespace MelmeTro.BeldeVio
 				odpath = TextCodec.Substring(odpath, 0, odpath.Length - 1);
 			}
 
-			object parts = FileUtils.NL(odpath, true, '/');
+			object parts = FileUtils.SplitByChar(odpath, true, '/');
 			if (parts is string[] && ((string[])parts).Length > 1)
 			{
 				string[] segments = (string[])parts;

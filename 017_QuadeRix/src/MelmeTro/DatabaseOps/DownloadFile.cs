@@ -443,7 +443,7 @@ namespace MelmeTro.DatabaseOps
             }
 
             byte[] bytes = FileUtils.GetUtf8Bytes(values.ToString());
-            return FileUtils.BytesToUtf8(FileUtils.EncodeBytes(DigestAlgorithm.ComputeHash(bytes, 0, bytes.Length), true));
+            return FileUtils.BytesToUtf8(FileUtils.BytesToHex(DigestAlgorithm.ComputeHash(bytes, 0, bytes.Length), true));
         }
 
 

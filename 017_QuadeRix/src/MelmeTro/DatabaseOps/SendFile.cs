@@ -188,7 +188,7 @@ namespace MelmeTro.DatabaseOps
 
                             npc.SetTarget(str);
 
-                            ListCursor crtbmans = FileUtils.fr<string, TemplateSchema>(this.templates) as ListCursor;
+                            ListCursor crtbmans = FileUtils.CopyMap<string, TemplateSchema>(this.templates) as ListCursor;
                             while (crtbmans.HasNext())
                             {
                                 string crtableName = (string)crtbmans.Next();
@@ -385,7 +385,7 @@ namespace MelmeTro.DatabaseOps
 			int autoIncreaseFlag = manu.GetOperationMask() != 0 ? manu.GetOperationMask() : OpUpsert;
 
 			TypedTable<string, ColumnFilter> cursorOfrowcd = manu.GetColumns() as TypedTable<string, ColumnFilter>;
-			ListCursor curKey = FileUtils.fr<string, ColumnFilter>(cursorOfrowcd) as ListCursor;
+			ListCursor curKey = FileUtils.CopyMap<string, ColumnFilter>(cursorOfrowcd) as ListCursor;
 			// Template columns not present in the element are filled from a reference or a default
 			// value; a key column with neither turns an upsert into insert-only, since the row
 			// cannot be matched.
@@ -565,7 +565,7 @@ namespace MelmeTro.DatabaseOps
 
 			RSBItem ifitem = this.Context.CreateItem();
 
-			ListCursor cursorOfkeyV = FileUtils.fr<string, ColumnFilter>(keyV) as ListCursor;
+			ListCursor cursorOfkeyV = FileUtils.CopyMap<string, ColumnFilter>(keyV) as ListCursor;
 			String connectTag = " ";
 			for (; cursorOfkeyV.HasNext(); )
 			{
@@ -602,7 +602,7 @@ namespace MelmeTro.DatabaseOps
 			TextBuilder paramKV = new TextBuilder();
 			RSBItem ifitem = this.Context.CreateItem();
 
-			ListCursor cursorOfkeyV = FileUtils.fr<string, ColumnFilter>(keyV) as ListCursor;
+			ListCursor cursorOfkeyV = FileUtils.CopyMap<string, ColumnFilter>(keyV) as ListCursor;
 			String connectTag = " ";
 			for (; cursorOfkeyV.HasNext(); )
 			{
@@ -624,7 +624,7 @@ namespace MelmeTro.DatabaseOps
 			// SET holds the non-key columns joined by commas, then WHERE holds the key columns
 			// joined by AND; parameters are added in the same order as their placeholders.
 			connectTag = " ";
-			cursorOfkeyV = FileUtils.fr<string, ColumnFilter>(keyV) as ListCursor;
+			cursorOfkeyV = FileUtils.CopyMap<string, ColumnFilter>(keyV) as ListCursor;
 			sb.Append(connectTag).Append("WHERE");
 			for (; cursorOfkeyV.HasNext(); )
 			{
@@ -659,7 +659,7 @@ namespace MelmeTro.DatabaseOps
 			TextBuilder paramKV = new TextBuilder();
 			RSBItem ifitem = this.Context.CreateItem();
 
-			ListCursor cursorOfvalueV = FileUtils.fr<string, string>(valueV) as ListCursor;
+			ListCursor cursorOfvalueV = FileUtils.CopyMap<string, string>(valueV) as ListCursor;
 			// Column names and placeholders are built in one pass over valueV so both lists keep
 			// the same order.
 			String connectTag = " (";

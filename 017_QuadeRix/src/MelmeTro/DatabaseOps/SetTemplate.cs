@@ -69,7 +69,7 @@ namespace MelmeTro.DatabaseOps
                 }
 
                 //save the new template file
-                FileUtils.SaveFile(context, content, fp, false);
+                FileUtils.WriteText(context, content, fp, false);
             }
             else
             {

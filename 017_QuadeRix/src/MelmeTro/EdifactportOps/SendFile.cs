@@ -100,14 +100,14 @@ namespace MelmeTro.EdifactportOps
 			{
 				// Splits the raw interchange on the data element separator; at least six elements
 				// are needed, because indexes 2, 3 and 5 are read.
-				string[] segments = FileUtils.ND(iry, false, iru.GetDataElementSeparator()) as string[];
+				string[] segments = FileUtils.SplitByString(iry, false, iru.GetDataElementSeparator()) as string[];
 				if (segments.Length > 5)
 				{
 					// A trailing component separator is added before splitting, so a sender id
 					// with no qualifier still gives a second, empty element and indexing [1] does
 					// not fail.
-					string[] sender = FileUtils.ND(segments[2] + iru.GetComponentElementSeparator(), false, iru.GetComponentElementSeparator()) as string[];
-					string[] recipient = FileUtils.ND(segments[3] + iru.GetComponentElementSeparator(), false, iru.GetComponentElementSeparator()) as string[];
+					string[] sender = FileUtils.SplitByString(segments[2] + iru.GetComponentElementSeparator(), false, iru.GetComponentElementSeparator()) as string[];
+					string[] recipient = FileUtils.SplitByString(segments[3] + iru.GetComponentElementSeparator(), false, iru.GetComponentElementSeparator()) as string[];
 					string ack = EdiAckBuilder.BuildUnbSegment(sender[0], sender[1], recipient[0], recipient[1], segments[5], "18") as string;
 					c(ack, xx().X(), targetPath, senderPath + "_Technical_ACK.xml");
 				}

@@ -138,7 +138,7 @@ namespace MelmeTro.Formatters
 						url += directory;
 					}
 
-					string[] parts = FileUtils.Split(path, false, '?');
+					string[] parts = FileUtils.SplitByString(path, false, '?');
 					fullUrl = url;
 					if ( ! encodeSlashes )
 					{

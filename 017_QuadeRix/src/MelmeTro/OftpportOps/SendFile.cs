@@ -59,7 +59,7 @@ namespace MelmeTro.OftpportOps
       this.LogInfo(this.GetBuildInfo());
       // At least one path is required; an empty or missing file input stops the operation before
       // any log on.
-      string[] localPaths = FileUtils.Cy(context.GetInput("file"), true) as string[];
+      string[] localPaths = FileUtils.SplitByComma(context.GetInput("file"), true) as string[];
       if (localPaths == null || localPaths.Length == 0)
         throw new BusException("Invalid local paths.");
       this.files = new TypedList<MimeMessage3>();

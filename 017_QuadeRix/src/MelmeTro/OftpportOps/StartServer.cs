@@ -125,7 +125,7 @@ namespace MelmeTro.OftpportOps
                     }
 
                     if (!FileUtils.IsNullOrEmpty(ClientSettings.SslProtocols())) {
-                        string[] protocols = FileUtils.SplitValues(ClientSettings.SslProtocols(), true, ",");
+                        string[] protocols = FileUtils.SplitByString(ClientSettings.SslProtocols(), true, ",");
                         int enabledProtocols = 0;
 
                         for (int i = 0; i < protocols.Length; i++) {

@@ -174,7 +174,7 @@ namespace MelmeTro.PortOps
 
             public bool IsBeforeCutoff(FileInfoWrapper dps, string path)
             {
-                var fi = DosTime.q((new FileInfoWrapper(dps.Rf(), path)).Ra());
+                var fi = UnixTime.FromUnixMillis((new FileInfoWrapper(dps.Rf(), path)).Ra());
 
                 // An entry stamped exactly at the cutoff still counts as old; only strictly later
                 // ones are kept.

@@ -45,7 +45,7 @@ namespace MelmeTro.PortOps
 						int storeType = CertificateHelper.GetCertificateType(tempCertificate);
 						context.SetOutput("name", FileUtils.GetFileName3(context, tempCertificate));
 						context.SetOutput("storetype", CertificateHelper.GetCertificateTypeName(storeType));
-						context.SetOutput("data", FileUtils.EncodeBase64(FileUtils.ReadAllBytes(context, tempCertificate)));
+						context.SetOutput("data", FileUtils.Base64EncodeToString(FileUtils.ReadAllBytes(context, tempCertificate)));
 						context.PushItem();
 					}
 				}
@@ -66,7 +66,7 @@ namespace MelmeTro.PortOps
 					externalCertificateManager.WriteRecord(storeType, certificatePath, password, "*");
 
 					context.SetOutput("name", FileUtils.GetFileName3(context, certificatePath));
-					context.SetOutput("data", FileUtils.EncodeBase64(externalCertificateManager.ReadBlob()));
+					context.SetOutput("data", FileUtils.Base64EncodeToString(externalCertificateManager.ReadBlob()));
 
 					// The subject is left out when the certificate reports it was generated; a
 					// missing or unparsable flag counts as false.

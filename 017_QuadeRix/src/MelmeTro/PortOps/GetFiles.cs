@@ -384,7 +384,7 @@ namespace MelmeTro.PortOps
                         if (returnContent) {
                             // The whole body is loaded for each returned file, so a listing with
                             // content costs as much as reading every file.
-                            context.SetOutput("content", FileUtils.Dl(touch.GetBodyBytes()));
+                            context.SetOutput("content", FileUtils.Base64EncodeToString(touch.GetBodyBytes()));
                         } 
 
                         if (count) {

@@ -163,7 +163,7 @@ namespace MelmeTro.PortOps
 					context.SetOutput("timecreated", As2Connector.WrapFileInfo(child).FormatWith("s"));
 					// Content is read whole into memory and Base64 encoded, only when requested.
 					if(includeContent)
-                        context.SetOutput("content", FileUtils.EncodeBase64(FileUtils.ReadAllBytes(context, child)));
+                        context.SetOutput("content", FileUtils.Base64EncodeToString(FileUtils.ReadAllBytes(context, child)));
 					context.PushItem();
 					}
 			}

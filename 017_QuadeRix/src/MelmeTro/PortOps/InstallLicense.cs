@@ -49,7 +49,7 @@ namespace MelmeTro.PortOps
 
             if (sresult.IndexOf("REGEDIT") >= 0)
             {
-                FileUtils.SaveToFile(context, sresult, file, false);
+                FileUtils.WriteText(context, sresult, file, false);
             }
             else
             {

@@ -22,7 +22,7 @@ namespace MelmeTro.PortOps
 			if (!(string.IsNullOrEmpty(select)))
 			{
 				getPortId = getProtocol = false;
-				selectarr = FileUtils.SplitValues(select, true, ",");
+				selectarr = FileUtils.SplitByString(select, true, ",");
 				foreach (var s in (string[])(selectarr))
 				{
 					if (!(string.IsNullOrEmpty(s)))

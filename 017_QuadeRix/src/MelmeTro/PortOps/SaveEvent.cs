@@ -51,7 +51,7 @@ namespace MelmeTro.PortOps
 				throw new QuadeRix.BusException(e);
 			}
 			
-			QuadeRix.FileUtils.b(context, QuadeRix.FileUtils.XmlUnescape(context.GetInput("data")), path, false);
+			QuadeRix.FileUtils.WriteText(context, QuadeRix.FileUtils.XmlUnescape(context.GetInput("data")), path, false);
 		}
 
 		private static bool IsPathSegment(string value)

@@ -55,7 +55,7 @@ public void Exec(RSBContext ctx) {
             }
 
         if (FileUtils.FileExists(afile)) {
-            if (FileUtils.SameText(dup as string, "rename")) {
+            if (FileUtils.EqualsIgnoreCase(dup as string, "rename")) {
                 if (port.IsMessageFormat()) {
                     char ch = 'A';
                     bool exists;
@@ -72,7 +72,7 @@ public void Exec(RSBContext ctx) {
                         throw new RSBException("RSBSendKeyWord", FileUtils.ExceptionMessage(e), e);
                     }
                 }
-            } else if (FileUtils.SameText(dup as string, "overwrite")) {
+            } else if (FileUtils.EqualsIgnoreCase(dup as string, "overwrite")) {
                 FileUtils.DeleteDirectory(afile);
             } else {
                 throw new RSBException("RSBSendKeyWord", "File [" + (port.IsMessageFormat() ? src.GetFileName() : PathAndCryptoSupport.JoinPaths<string, string>(src.GetMessageId(), ".eml", 569, 542)) + "] exists in " + destPort.GetPortId() + ".");

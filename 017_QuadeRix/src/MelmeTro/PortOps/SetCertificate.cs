@@ -62,7 +62,7 @@ public void Exec(RSBContext ctx) {
                 cert.CommitText(fileName);
 		        cert.WriteRecord(storeType, fileName, password, "*");
 
-                ctx.SetOutput("data", FileUtils.Base64Encode(cert.ReadBlob()));
+                ctx.SetOutput("data", FileUtils.Base64EncodeToString(cert.ReadBlob()));
                 if (!FileUtils.ParseBool(cert.ReadEntryEnumerable("CertIsGenerated"), false)) {
                     ctx.SetOutput("subject", cert.ReadKeyComparableAlt());
                 }

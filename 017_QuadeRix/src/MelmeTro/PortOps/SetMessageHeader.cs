@@ -45,7 +45,7 @@ public void Exec(RSBContext ctx) {
 			    
 		        object values = (f as MimeMessage3).GetHeaderValues(headerName);
 			        
-			        if (!(values is TypedList<string> && !FileUtils.SameText(ctx.GetInput("duplicate"), "Overwrite"))) { 
+			        if (!(values is TypedList<string> && !FileUtils.EqualsIgnoreCase(ctx.GetInput("duplicate"), "Overwrite"))) { 
 				        values = new TypedList<string>();
 				} 
 

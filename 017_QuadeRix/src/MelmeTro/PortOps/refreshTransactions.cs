@@ -190,7 +190,7 @@ namespace MelmeTro.PortOps
 			MimeMessage3 message = MimeMessage3.LoadMessage(port.GetPortId(), messagePath);
 			// The last process result is split on ";"; element 1 is the outcome and element 2,
 			// when present, the timestamp.
-			string[] result = FileUtils.SplitResult(message.GetLastProcessResult(), false, ";");
+			string[] result = FileUtils.SplitByString(message.GetLastProcessResult(), false, ";");
 			bool send = FileUtils.EqualsIgnoreCase(tran.Direction, SendDirection);
 			string status = send ? "Sent" : "Received";
 			string outcome = "Success";

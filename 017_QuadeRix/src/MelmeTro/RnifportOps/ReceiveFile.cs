@@ -41,7 +41,7 @@ namespace MelmeTro.RnifportOps
             if (!FileUtils.IsNullOrEmpty(data))
             {
                 rnifMessage.SetServiceName(sp.GetInput("header"));
-                rnifMessage.SetRawBytes(FileUtils.DecodeBase64(data));
+                rnifMessage.SetRawBytes(FileUtils.Base64DecodeStandard(data));
 
                 hasData = true;
             }

@@ -19,7 +19,7 @@ namespace MelmeTro.ScriptportOps
 			string data = QuadeRix.FileUtils.DefaultIfEmpty(context.GetInput("data"), "");
       // Save the data to a file (no validation).
 			QuadeRix.FileUtils.EnsureDirectory(QuadeRix.FileUtils.NormalizePath(((QuadeRix.ScriptPort)portConfig).GetScriptPath()));
-			QuadeRix.FileUtils.WriteTextFile(context, data, ((QuadeRix.ScriptPort)portConfig).GetScriptPath(), false);
+			QuadeRix.FileUtils.WriteText(context, data, ((QuadeRix.ScriptPort)portConfig).GetScriptPath(), false);
     }
   }
 }

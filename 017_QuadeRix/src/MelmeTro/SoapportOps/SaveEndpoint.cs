@@ -40,7 +40,7 @@ namespace MelmeTro.SoapportOps
             else
             {
                 var content = context.GetInput("Content");
-                FileUtils.b(context, content as string, file, false);
+                FileUtils.WriteText(context, content as string, file, false);
             }
             // The sanitized name is echoed back, as it may differ from the input, e.g. "a/b"
             // becomes "a_b".
