@@ -43,14 +43,23 @@ namespace MelmeTro.PortOps
 		}
 
 		/// <summary>
-		/// Starts the log file of one message, named by its message id, in the port's log folder.
+		/// The log file of one message, less its extension: its message id in the log folder.
+		/// </summary>
+		protected virtual string ResolveLogFileName(MimeMessage3 message)
+		{
+			return FileUtils.CombineRelativePath(logPath, message.GetMessageId());
+		}
+
+		/// <summary>
+		/// Starts the log file of one message, at ResolveLogFileName with the extension ".log".
 		/// </summary>
 		protected virtual void OpenLog(MimeMessage3 message)
 		{
 			CloseLog();
-			logFileName = message.GetMessageId() + ".log";
-			FileUtils.CreateFolderRecursive(logPath);
-			logWriter = new FileLogger(GetType().Name, FileUtils.CombineRelativePath(logPath, logFileName));
+			string path = ResolveLogFileName(message) + ".log";
+			logFileName = System.IO.Path.GetFileName(path);
+			FileUtils.CreateFolderRecursive(System.IO.Path.GetDirectoryName(path));
+			logWriter = new FileLogger(GetType().Name, path);
 		}
 
 		protected virtual void CloseLog()

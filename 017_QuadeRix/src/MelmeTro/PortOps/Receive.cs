@@ -47,8 +47,8 @@ namespace MelmeTro.PortOps {
 			context.SetOutput("filepath", file.GetStoragePath());
 			context.SetOutput("isfree", QuadeRix.FileUtils.BoolToString(licensed));
 			context.SetOutput("logDebug", QuadeRix.FileUtils.BoolToString(verboseLogging));
-			context.SetOutput("logfilename", QuadeRix.FileUtils.qO(logFileName));
-			context.SetOutput("logfolder", QuadeRix.FileUtils.qO(logPath));
+			context.SetOutput("logfilename", QuadeRix.FileUtils.ToStringOrEmpty(logFileName));
+			context.SetOutput("logfolder", QuadeRix.FileUtils.ToStringOrEmpty(logPath));
 
 			context.PushItem();
 			

@@ -60,8 +60,8 @@ namespace MelmeTro.PortOps
 			context.SetOutput("data", QuadeRix.FileUtils.ReadAllText(filePath));
 			context.SetOutput("isfree", QuadeRix.FileUtils.BoolToString(licensed));
 			context.SetOutput("logDebug", QuadeRix.FileUtils.BoolToString(verboseLogging));
-			context.SetOutput("logfilename", QuadeRix.FileUtils.qO(logFileName));
-			context.SetOutput("logfolder", QuadeRix.FileUtils.qO(logPath));
+			context.SetOutput("logfilename", QuadeRix.FileUtils.ToStringOrEmpty(logFileName));
+			context.SetOutput("logfolder", QuadeRix.FileUtils.ToStringOrEmpty(logPath));
 
 			try
 			{

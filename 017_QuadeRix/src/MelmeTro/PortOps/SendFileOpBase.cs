@@ -45,10 +45,10 @@ namespace MelmeTro.PortOps
 			{
 				OnStart();
 			}
-			// An empty name or "*" means the whole port folder from portInfo.X().
+			// An empty name or "*" means the whole port folder from portInfo.GetSendFolder().
 			if (FileUtils.IsNullOrEmpty(fileName as string) || TextHelper2.Matches<string, string>((string)fileName, "*", 626, 581))
 			{
-				fileName = portInfo.X();
+				fileName = portInfo.GetSendFolder();
 			}
 			else
 				if (!new FileInfoWrapper((string)fileName).fi())
@@ -56,8 +56,8 @@ namespace MelmeTro.PortOps
 					object inputName = fileName;
 					// A relative name is joined to the port folder and must stay inside it, so a
 					// name like "..\x" is refused.
-					fileName = FileUtils.CombineRelativePath(portInfo.X(), fileName as string);
-					if (!IsWithinFolder(portInfo.X(), (string)fileName))
+					fileName = FileUtils.CombineRelativePath(portInfo.GetSendFolder(), fileName as string);
+					if (!IsWithinFolder(portInfo.GetSendFolder(), (string)fileName))
 					{
 						throw new RSBException("SendFile", NoW_ReplaceText("Invalid file [", inputName as string, "].", '\u03e1', '\u03ea'));
 					}
@@ -66,7 +66,7 @@ namespace MelmeTro.PortOps
 				{
 					throw new RSBException("SendFile", NoW_ReplaceText("Invalid file [", fileName as string, "].", '\u03e1', '\u03ea'));
 				}
-			ArrayList files = As2Connector.GetFilesReadyToSend(portInfo.o(), (string)fileName, portInfo.oJ(), licensed);
+			ArrayList files = As2Connector.GetFilesReadyToSend(portInfo.GetPortId(), (string)fileName, portInfo.GetExcludedExtensions(), licensed);
 			attachmentPaths = GetAttachmentPaths();
 			item = 0;
 			try
@@ -86,7 +86,7 @@ namespace MelmeTro.PortOps
 						object uniqueIdLockFile = null, messageIDLockFile = null;
 						try
 						{
-							uniqueIdLockFile = FileLockHelper.ReadLockedFile(context, portInfo.oh(), ((MimeMessage3)fileDB).GetSourcePath());
+							uniqueIdLockFile = FileLockHelper.ReadLockedFile(context, portInfo.GetLockFolder(), ((MimeMessage3)fileDB).GetSourcePath());
 							// A lock already held on the source path means another send owns this
 							// file. It is reported with status 5 and left untouched.
 							if (!FileUtils.IsNullOrEmpty(uniqueIdLockFile as string))
@@ -98,7 +98,7 @@ namespace MelmeTro.PortOps
 								}
 								continue;
 							}
-							messageIDLockFile = FileLockHelper.ReadLockedFile(context, portInfo.oh(), (fileDB as MimeMessage3).GetMessageId());
+							messageIDLockFile = FileLockHelper.ReadLockedFile(context, portInfo.GetLockFolder(), (fileDB as MimeMessage3).GetMessageId());
 							if (CanSend(fileDB as MimeMessage3))
 							{
 								int cm = 0;
@@ -245,11 +245,11 @@ namespace MelmeTro.PortOps
 		{
 			// Both checks apply only to automations; manual sends always pass. The retry interval
 			// is given in minutes and converted, so 5 becomes 300.
-			if (isAutomation && !As2Connector.IsTimedOut(message.GetSourcePath(), portInfo.oS()))
+			if (isAutomation && !As2Connector.IsTimedOut(message.GetSourcePath(), portInfo.GetSafeInterval()))
 			{
 				return false;
 			}
-			if (isAutomation && !As2Connector.ShouldRetryDelivery(message, portInfo.on(), portInfo.oB() * 60, 1))
+			if (isAutomation && !As2Connector.ShouldRetryDelivery(message, portInfo.GetAutomationMaxAttempts(), portInfo.GetAutomationRetryInterval() * 60, 1))
 			{
 				return false;
 			}
@@ -281,8 +281,8 @@ namespace MelmeTro.PortOps
 					object attachment = context.GetInput(AttachmentName, v);
 					if (!FileUtils.IsNullOrEmpty(attachment as string))
 					{
-						object fullPath = FileUtils.CombineRelativePath(portInfo.X(), attachment as string);
-						if (!IsWithinFolder(portInfo.X(), fullPath as string))
+						object fullPath = FileUtils.CombineRelativePath(portInfo.GetSendFolder(), attachment as string);
+						if (!IsWithinFolder(portInfo.GetSendFolder(), fullPath as string))
 						{
 							throw new RSBException("GetAttachmentPaths", "Invalid attachment [" + (attachment as string) + "].");
 						}
@@ -295,7 +295,7 @@ namespace MelmeTro.PortOps
 							}
 							else
 							{
-								SessionHandler.CollectState<ArrayList, object>(paths, FileUtils.CombineRelativePath(portInfo.X(), (string)fullPath), 776, 877);
+								SessionHandler.CollectState<ArrayList, object>(paths, FileUtils.CombineRelativePath(portInfo.GetSendFolder(), (string)fullPath), 776, 877);
 							}
 						}
 					}
@@ -347,8 +347,8 @@ namespace MelmeTro.PortOps
 			{
 				throw new RSBException("getLogFolder", "PortInfo can't be null.");
 			}
-			// The log file is named by message id inside the folder from portInfo.z().
-			i = FileUtils.CombineRelativePath(portInfo.z(), message.GetMessageId());
+			// The log file is named by message id inside the folder from portInfo.GetLogFolder().
+			i = FileUtils.CombineRelativePath(portInfo.GetLogFolder(), message.GetMessageId());
 			return i as string;
 		}
 
