@@ -765,6 +765,10 @@ namespace QuadeRix
 		public CertificateRecord GetStoreCertificate() { return GetSslCertificate(); }
 		public void SetStoreCertificate(CertificateRecord certificate) { SetSslCertificate(certificate); }
 		public CertificateRecord GetStoreFileCertificate() { return GetServerCertificate(); }
+		internal static string g<T0, T1>(T0 request, T1 name, int key1, int key2) where T0 : class where T1 : class
+		{
+			return (request as System.Web.HttpRequest)[name as string];
+		}
 	}
 	internal sealed class PgpDecryptProcessor : PgpHashProcessorBase, ProcessEventSink
 	{
