@@ -156,6 +156,10 @@ namespace QuadeRix
     internal bool isClosing;
     internal long totalBytesRead;
     internal bool hasSessionStarted;
+    internal int cN;
+    internal int cV;
+    internal int cR;
+    internal bool M;
 
     public ProxyClient(object settings, object owner)
       : this(settings, null, owner)
@@ -1237,6 +1241,12 @@ namespace QuadeRix
     public CertificateRecord Hw() { return GetServerCertificate(); }
     // HK: the firewall (proxy) settings, which the components' wrappers read and edit.
     public FirewallSettings HK() { return GetFirewall(); }
+    // TH: whether the session is connected, as the components call it.
+    public bool TH() { return IsConnected(); }
+    // The SSL settings' names in the components' wrappers.
+    public CertificateRecord GetSslAcceptCertificate() { return GetTrustedCertificate(); }
+    public void SetSslAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+    public CertificateRecord GetSslServerCertificate() { return GetServerCertificate(); }
 
     public void SetSslProvider(string provider)
     {
