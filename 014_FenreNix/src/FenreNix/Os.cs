@@ -10,11 +10,14 @@ using System.Threading;
 namespace FenreNix
 {
 	/// <summary>
-	/// The secure channel of a connection under managed security, run by the framework's SslStream:
-	/// bytes from the network come in through WriteChunk, records go out to the sink through
-	/// WriteRegion, plaintext is handed to the sink through ReadBlock (what it does not take waits
-	/// for ReadChunk). The presented certificate goes to the connection's WriteHeader, which decides
-	/// whether it is accepted; the end of the handshake goes to its HandleSslResult.
+	/// The secure channel of a connection under managed security, run by the framework's SslStream
+	/// on a thread of its own. Bytes from the network come in through WriteChunk, which returns once
+	/// that thread has used all it can of them; the records it wrote meanwhile, the end of the
+	/// handshake and the plaintext it recovered are then handed on, on the caller's thread, as the
+	/// provider's channel does: records to the sink through WriteRegion, the handshake result to the
+	/// connection's HandleSslResult, plaintext through the sink's ReadBlock (what it does not take
+	/// waits for ReadChunk). The presented certificate goes to the connection's WriteHeader, which
+	/// decides whether it is accepted.
 	/// </summary>
 	internal sealed class Os : IStreamWriter
 	{
@@ -27,8 +30,14 @@ namespace FenreNix
 		private IByteSink sink;
 		private SslStream stream;
 		private bool ready;
+		private bool handshakeDone;
+		private bool handshakeReported;
+		private CodecException handshakeError;
+		private bool finished;
+		private bool waiting;
 		private Queue<byte[]> received = new Queue<byte[]>();
 		private Queue<byte[]> outgoing;
+		private int deferring;
 		private byte[] pending = new byte[0];
 
 		public Os(bool clientMode) {
@@ -36,11 +45,13 @@ namespace FenreNix
 		}
 
 		public bool IsReady() {
-			return pending.Length > 0;
+			lock (received) {
+				return pending.Length > 0;
+			}
 		}
 
 		public int ReadChunk(byte[] buffer, int offset, int count) {
-			lock (this) {
+			lock (received) {
 				count = Math.Min(count, pending.Length);
 				Array.Copy(pending, 0, buffer, offset, count);
 				byte[] rest = new byte[pending.Length - count];
@@ -50,16 +61,19 @@ namespace FenreNix
 			}
 		}
 
-		/// <summary>
-		/// A zero count means the remote end closed the socket.
-		/// </summary>
 		public void WriteChunk(byte[] buffer, int offset, int count) {
 			byte[] data = new byte[count];
 			Array.Copy(buffer, offset, data, 0, count);
 			lock (received) {
+				Defer();
 				received.Enqueue(data);
+				waiting = false;
 				Monitor.PulseAll(received);
+				while (!finished && !(waiting && received.Count == 0)) {
+					Monitor.Wait(received);
+				}
 			}
+			HandOn();
 		}
 
 		/// <summary>
@@ -71,22 +85,13 @@ namespace FenreNix
 				// retry later.
 				throw new SocketException(10035);
 			}
-			// The records are written to the sink on this thread, which may hold the connection's
-			// lock that the sink takes: the SslStream writes them from a thread of its own.
 			lock (received) {
-				outgoing = new Queue<byte[]>();
+				Defer();
 			}
 			try {
 				stream.Write(buffer, offset, count);
 			} finally {
-				Queue<byte[]> records;
-				lock (received) {
-					records = outgoing;
-					outgoing = null;
-				}
-				foreach (byte[] record in records) {
-					sink.WriteRegion(record, 0, record.Length, 1, record.Length);
-				}
+				HandOn();
 			}
 			if (mode == 2) {
 				byte[] plain = new byte[count];
@@ -97,13 +102,55 @@ namespace FenreNix
 			}
 		}
 
+		/// <summary>
+		/// From here until HandOn the stream's records wait for the calling thread, which may hold
+		/// the connection's lock that the sink takes.
+		/// </summary>
+		private void Defer() {
+			if (deferring++ == 0) {
+				outgoing = new Queue<byte[]>();
+			}
+		}
+
+		/// <summary>
+		/// Hands on, on the calling thread, what the stream's thread left: the records to send,
+		/// the end of the handshake once, and the plaintext the sink takes.
+		/// </summary>
+		private void HandOn() {
+			Queue<byte[]> records;
+			bool report;
+			lock (received) {
+				records = outgoing;
+				outgoing = --deferring > 0 ? new Queue<byte[]>() : null;
+				report = handshakeDone && !handshakeReported;
+				handshakeReported |= report;
+			}
+			foreach (byte[] record in records) {
+				sink.WriteRegion(record, 0, record.Length, 1, record.Length);
+			}
+			if (report) {
+				NotifyHandshakeResult(handshakeError);
+			}
+			lock (received) {
+				if (pending.Length > 0) {
+					int consumed = sink.ReadBlock(pending, 0, pending.Length);
+					byte[] rest = new byte[pending.Length - consumed];
+					Array.Copy(pending, consumed, rest, 0, rest.Length);
+					pending = rest;
+				}
+			}
+			if (finished && ready && pending.Length == 0) {
+				sink.SetPaused(true);
+			}
+		}
+
 		public object GetState() {
 			return null;
 		}
 
 		/// <summary>
-		/// Attaching a sink starts the handshake on a thread of its own, which then reads the
-		/// plaintext until the peer closes.
+		/// Attaching a sink starts the handshake on the stream's thread; the client's first
+		/// message goes out at once.
 		/// </summary>
 		public void SetSink(IByteSink value) {
 			sink = value;
@@ -192,6 +239,9 @@ namespace FenreNix
 			}
 		}
 
+		/// <summary>
+		/// The stream's thread: the handshake, then the plaintext until the peer ends the session.
+		/// </summary>
 		private void Run() {
 			try {
 				eventTarget.AddHeader("Starting secure channel handshake.");
@@ -201,29 +251,29 @@ namespace FenreNix
 					stream.AuthenticateAsServer(GetServerCertificate(), verifyPeer, GetProtocols(), false);
 				}
 				ready = true;
-				NotifyHandshakeResult(null);
 			} catch (Exception ex) {
-				NotifyHandshakeResult(ex is CodecException ? (CodecException)ex : new CodecException(ex, 276, ex.Message));
-				return;
+				handshakeError = ex is CodecException ? (CodecException)ex : new CodecException(ex, 276, ex.Message);
+			}
+			lock (received) {
+				handshakeDone = true;
 			}
 			try {
 				byte[] buffer = new byte[16384];
 				int count;
-				while ((count = stream.Read(buffer, 0, buffer.Length)) > 0) {
-					lock (this) {
+				while (ready && (count = stream.Read(buffer, 0, buffer.Length)) > 0) {
+					lock (received) {
 						byte[] all = new byte[pending.Length + count];
 						Array.Copy(pending, all, pending.Length);
 						Array.Copy(buffer, 0, all, pending.Length, count);
-						int consumed = sink.ReadBlock(all, 0, all.Length);
-						pending = new byte[all.Length - consumed];
-						Array.Copy(all, consumed, pending, 0, pending.Length);
+						pending = all;
 					}
 				}
-				eventTarget.AddHeader("Remote end signaled end of session.");
-			} catch (Exception ex) {
-				sink.Attach(new CodecException(ex));
+			} catch (Exception) {
 			}
-			sink.SetPaused(true);
+			lock (received) {
+				finished = true;
+				Monitor.PulseAll(received);
+			}
 		}
 
 		private void NotifyHandshakeResult(CodecException error) {
@@ -249,8 +299,9 @@ namespace FenreNix
 		}
 
 		/// <summary>
-		/// The network side of the SslStream: reads wait for bytes from WriteChunk, writes go to
-		/// the sink.
+		/// The network side of the SslStream: a read waits for bytes from WriteChunk (and tells
+		/// WriteChunk that all it gave is used), a write goes to the sink, or waits for the caller
+		/// of WriteChunk or WriteFrame to send it.
 		/// </summary>
 		private sealed class Transport : Stream
 		{
@@ -266,6 +317,8 @@ namespace FenreNix
 				if (index == current.Length) {
 					lock (owner.received) {
 						while (owner.received.Count == 0) {
+							owner.waiting = true;
+							Monitor.PulseAll(owner.received);
 							Monitor.Wait(owner.received);
 						}
 						current = owner.received.Dequeue();
