@@ -158,8 +158,12 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(5 | (15 << 4), encoded[0] | (encoded[1] << 8));
             Assert.True(encoded.Length < data.Length);
 
+            // The input comes in two pieces, as a stream hands it on.
             VendorInflater inflater = new VendorInflater(encoded.Length);
-            inflater.SetInput(encoded);
+            inflater.AppendInput(encoded, 0, 10);
+            Assert.Equal(0, inflater.Inflate(buffer, 0, buffer.Length));
+            Assert.True(inflater.NeedsInput());
+            inflater.AppendInput(encoded, 10, encoded.Length - 10);
             MemoryStream decoded = new MemoryStream();
             int count;
             while ((count = inflater.Inflate(buffer, 0, buffer.Length)) > 0)

@@ -4,14 +4,15 @@ using SharpCompress.Compressors.PPMd;
 namespace FenreNix
 {
 	/// <summary>
-	/// Decodes a ZIP entry of method 98, PPMd variant I: once the entry's compressed bytes are all
-	/// in, its two-byte header (order - 1 in bits 0-3, memory in MB - 1 in bits 4-11) gives the
+	/// Decodes a ZIP entry of method 98, PPMd variant I: the input is taken as it comes; once the
+	/// entry's compressed bytes are all in, their two-byte header (order - 1 in bits 0-3, memory in MB - 1 in bits 4-11) gives the
 	/// model, SharpCompress's PPMd coder decodes the rest, and the result is handed out through the
 	/// window as the other inflaters do.
 	/// </summary>
 	internal sealed class VendorInflater : Inflater
 	{
 		private long compressedSize;
+		private MemoryStream collected = new MemoryStream();
 		private byte[] decoded;
 		private int decodedIndex;
 
@@ -24,10 +25,12 @@ namespace FenreNix
 				return false;
 			}
 			if (decoded == null) {
-				if (GetAvailableInput() < compressedSize) {
+				byte[] input = GetRemainingBytes();
+				collected.Write(input, 0, input.Length);
+				if (collected.Length < compressedSize) {
 					return false;
 				}
-				byte[] input = GetRemainingBytes();
+				input = collected.ToArray();
 				int parameter = input[0] | (input[1] << 8);
 				PpmdProperties properties = new PpmdProperties(((parameter >> 4 & 255) + 1) << 20, (parameter & 15) + 1);
 				MemoryStream result = new MemoryStream();
