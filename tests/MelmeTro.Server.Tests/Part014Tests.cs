@@ -258,5 +258,50 @@ namespace MelmeTro.Server.Tests
             store.Save(pfx, "key".ToCharArray(), random);
             return new X509Certificate2(pfx.ToArray(), "key", X509KeyStorageFlags.Exportable);
         }
+            // The FIPS 180 answers: one block, two blocks, and a message fed in pieces across blocks.
+        [Fact]
+        public void ManagedHashersGiveTheKnownDigests()
+        {
+            byte[] abc = Encoding.ASCII.GetBytes("abc");
+            byte[] twoBlocks = Encoding.ASCII.GetBytes("abcdbcdecdefdefgefghfghighijhijkijkljklmklmnlmnomnopnopq");
+            Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", Hex(new Sha1Hasher().ComputeHash(abc)));
+            Assert.Equal("84983E441C3BD26EBAAE4AA1F95129E5E54670F1", Hex(new Sha1Hasher().ComputeHash(twoBlocks)));
+            Assert.Equal("BA7816BF8F01CFEA414140DE5DAE2223B00361A396177A9CB410FF61F20015AD", Hex(new Sha256Hasher().ComputeHash(abc)));
+            Assert.Equal("248D6A61D20638B8E5C026930C3E6039A33CE45964FF2167F6ECEDD419DB06C1", Hex(new Sha256Hasher().ComputeHash(twoBlocks)));
+            Sha1Hasher pieces = new Sha1Hasher();
+            pieces.TransformBlock(twoBlocks, 0, 20, null, 0);
+            pieces.TransformFinalBlock(twoBlocks, 20, twoBlocks.Length - 20);
+            Assert.Equal("84983E441C3BD26EBAAE4AA1F95129E5E54670F1", Hex(pieces.Hash));
+        }
+
+        // The client and the server side of a Diffie-Hellman exchange over the 2048-bit group
+        // reach the same secret, g^(xy) mod p.
+        [Fact]
+        public void KeyExchangeSidesReachTheSameSecret()
+        {
+            DhKeyExchange client = DhKeyExchange.CreateClient();
+            DhKeyExchange server = DhKeyExchange.CreateServer();
+            client.Configure(false);
+            server.Configure(false);
+            client.SetReceivedBytes(server.GetValueBytes());
+            server.SetReceivedBytes(client.GetValueBytes());
+            byte[] secret = client.GetSharedSecret();
+            Assert.Equal(Hex(secret), Hex(server.GetSharedSecret()));
+
+            System.Numerics.BigInteger prime = System.Numerics.BigInteger.Parse("0" + DhKeyExchange.Prime2048Hex, System.Globalization.NumberStyles.HexNumber);
+            System.Numerics.BigInteger x = Unsigned(client.PublicValue.l());
+            System.Numerics.BigInteger y = Unsigned(server.PublicValue.l());
+            Assert.Equal(System.Numerics.BigInteger.ModPow(2, x * y, prime), Unsigned(secret));
+        }
+
+        private static System.Numerics.BigInteger Unsigned(byte[] bigEndian)
+        {
+            byte[] little = new byte[bigEndian.Length + 1];
+            for (int index = 0; index < bigEndian.Length; index++)
+            {
+                little[index] = bigEndian[bigEndian.Length - 1 - index];
+            }
+            return new System.Numerics.BigInteger(little);
+        }
     }
 }
