@@ -123,10 +123,11 @@ namespace MelmeTro.Server.Tests
             ((AspNetListener)AppDomain.CurrentDomain.GetData("listener")).Stop();
         }
 
-        // The gzip writer's stream (stored deflate blocks) must end in a final block that a
-        // standard reader accepts, followed by the CRC and size trailer.
+        // The compressor's gzip and zlib streams (stored deflate blocks) end in a final block that
+        // a standard reader accepts, followed by their trailers, and the project's readers give the
+        // data back.
         [Fact]
-        public void GzipOfTheCompressorIsReadByAStandardReader()
+        public void CompressedStreamsAreReadByStandardAndOwnReaders()
         {
             byte[] data = Encoding.ASCII.GetBytes(new string('x', 3000) + "end");
             CipherStreamAdapter adapter = new CipherStreamAdapter(null, new object());
@@ -139,6 +140,19 @@ namespace MelmeTro.Server.Tests
                 Assert.Equal(data, result.ToArray());
             }
             Assert.Equal(data, adapter.ReadThroughStream(gzip));
+
+            adapter.SetMode(CipherStreamAdapter.ModeReader);
+            byte[] zlib = adapter.TransformBytes(data);
+            Assert.Equal(0, ((zlib[0] << 8) | zlib[1]) % 31);
+            using (DeflateStream reader = new DeflateStream(new MemoryStream(zlib, 2, zlib.Length - 6), CompressionMode.Decompress))
+            {
+                MemoryStream result = new MemoryStream();
+                reader.CopyTo(result);
+                Assert.Equal(data, result.ToArray());
+            }
+            Assert.Equal(data, adapter.ReadThroughStream(zlib));
+            zlib[zlib.Length - 1] ^= 1;
+            Assert.Throws<CodecException>(() => adapter.ReadThroughStream(zlib));
         }
 
         // ZIP method 98: the encoder writes the order and memory header, the model codes the

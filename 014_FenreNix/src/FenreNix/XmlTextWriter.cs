@@ -738,9 +738,9 @@ namespace FenreNix
 		private void CloseStartTag(bool empty)
 		{
 			CookieJar scope = (CookieJar)scopes.stack.Peek();
-			for (int i = 0; i < scope.Items.g(); i++)
+			for (int i = 0; i < scope.Items.CountItems(); i++)
 			{
-				XmlAttribute declaration = (XmlAttribute)scope.Items.V(i);
+				XmlAttribute declaration = (XmlAttribute)scope.Items.ItemAt(i);
 				if (!declaration.IsFlagged())
 				{
 					declaration.SetFlag(true);

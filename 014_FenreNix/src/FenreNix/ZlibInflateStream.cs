@@ -11,6 +11,16 @@ namespace FenreNix
 		{
 		}
 
+		/// <summary>
+		/// Without a header, the deflate data starts at once; the Adler-32 trailer is still read.
+		/// </summary>
+		public ZlibInflateStream(ByteSink baseStream, bool header) : base(baseStream)
+		{
+			holder = new FileBackedStream.StateHolder();
+			holder.State = new Adler32Checksum();
+			holder.IsDirty = !header;
+		}
+
 		private void m()
 		{
 			int num = Source.ReadByte();
@@ -54,14 +64,14 @@ namespace FenreNix
 			}
 			int num = base.Read(p_0, p_1, p_2);
 			// Only the bytes actually returned feed the checksum.
-			holder.State.v(p_0, p_1, num);
+			holder.State.Write(p_0, p_1, num);
 			return num;
 		}
 
 		protected internal override void VerifyFooter()
 		{
 			byte[] expected = ReadBytes(ChecksumLength);
-			byte[] actual = (byte[])holder.State.c();
+			byte[] actual = holder.State.ReadAll();
 			for (int i = 0; i < expected.Length; i++)
 			{
 				if (expected[i] != actual[i])

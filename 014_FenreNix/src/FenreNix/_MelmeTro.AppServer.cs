@@ -219,7 +219,7 @@ using MelmeTro.core;
                 }
                 else if (this.Mode == CipherStreamAdapter.ModeReader)
                 {
-                    input = new DecoderStream(source);
+                    input = new ZlibInflateStream(source);
                 }
                 else if (this.Mode == CipherStreamAdapter.ModeNone)
                 {
