@@ -302,19 +302,29 @@ namespace MelmeTro.Server.Tests
             byte[] secret = client.GetSharedSecret();
             Assert.Equal(Hex(secret), Hex(server.GetSharedSecret()));
 
+            // The private values are two's complement and may be negative: a negative power is
+            // the power of the inverse, b^(p-2) mod p.
             System.Numerics.BigInteger prime = System.Numerics.BigInteger.Parse("0" + DhKeyExchange.Prime2048Hex, System.Globalization.NumberStyles.HexNumber);
-            System.Numerics.BigInteger x = Unsigned(client.PublicValue.l());
-            System.Numerics.BigInteger y = Unsigned(server.PublicValue.l());
-            Assert.Equal(System.Numerics.BigInteger.ModPow(2, x * y, prime), Unsigned(secret));
+            System.Numerics.BigInteger x = Signed(client.PublicValue.l());
+            System.Numerics.BigInteger y = Signed(server.PublicValue.l());
+            System.Numerics.BigInteger clientValue = Power(2, x, prime);
+            Assert.Equal(clientValue, Signed(client.GetValueBytes()) % prime);
+            Assert.Equal(Power(clientValue, y, prime), Signed(secret) % prime);
         }
 
-        private static System.Numerics.BigInteger Unsigned(byte[] bigEndian)
+        private static System.Numerics.BigInteger Power(System.Numerics.BigInteger value, System.Numerics.BigInteger exponent, System.Numerics.BigInteger prime)
         {
-            byte[] little = new byte[bigEndian.Length + 1];
-            for (int index = 0; index < bigEndian.Length; index++)
+            if (exponent.Sign < 0)
             {
-                little[index] = bigEndian[bigEndian.Length - 1 - index];
+                return System.Numerics.BigInteger.ModPow(System.Numerics.BigInteger.ModPow(value, prime - 2, prime), -exponent, prime);
             }
+            return System.Numerics.BigInteger.ModPow(value, exponent, prime);
+        }
+
+        private static System.Numerics.BigInteger Signed(byte[] bigEndian)
+        {
+            byte[] little = (byte[])bigEndian.Clone();
+            Array.Reverse(little);
             return new System.Numerics.BigInteger(little);
         }
     }

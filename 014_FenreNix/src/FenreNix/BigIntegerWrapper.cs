@@ -102,7 +102,14 @@ namespace FenreNix
 
 		public BigIntegerWrapper I(BigIntegerWrapper modulus) { return Mod(modulus); }
 
+		/// <summary>
+		/// A negative exponent raises the inverse, as a random private value of a key exchange
+		/// (two's complement bytes) may be.
+		/// </summary>
 		public BigIntegerWrapper ModPow(BigIntegerWrapper exponent, BigIntegerWrapper modulus) {
+			if (exponent.value.Sign < 0) {
+				return new BigIntegerWrapper(BigInteger.ModPow(ModInverse(modulus).value, -exponent.value, modulus.value));
+			}
 			return new BigIntegerWrapper(BigInteger.ModPow(Mod(modulus).value, exponent.value, modulus.value));
 		}
 
