@@ -5,6 +5,8 @@ namespace FenreNix
 {
     internal partial class BlockCipherStream : Stream
     {
+        private ByteSink E;
+
         /// <summary>
         /// Read-only, forward-only view over the source; closing or disposing this stream calls the
         /// source's n and drops it.

@@ -10,6 +10,10 @@ namespace FenreNix
 	/// </summary>
 	internal abstract class KeyAlgorithm
 	{
+		internal static bool SignalHandle<T0>(T0 handle, char key1, char key2) where T0 : System.Threading.EventWaitHandle {
+			return handle.Set();
+		}
+
 		internal static string GetCertIssuer(IntPtr certContext, int key1, int key2) {
 			return nsoftware.Sys.Internal.Public.CertLib.GetIssuer(certContext);
 		}

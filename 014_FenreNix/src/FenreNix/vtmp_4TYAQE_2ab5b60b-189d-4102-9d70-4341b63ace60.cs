@@ -104,7 +104,7 @@ namespace FenreNix
 			object h = null;
 			if (((e ^ f) - 83) == 0)
 			{
-				h = System.Runtime.InteropServices.Marshal.PtrToStructure(b, c);
+				h = System.Runtime.InteropServices.Marshal.PtrToStructure(b, (System.Type) c);
 			}
 			return h;
 		}
