@@ -1243,6 +1243,10 @@ namespace QuadeRix
     public FirewallSettings HK() { return GetFirewall(); }
     // TH: whether the session is connected, as the components call it.
     public bool TH() { return IsConnected(); }
+    // The SSL settings' names in the components' wrappers.
+    public CertificateRecord GetSslAcceptCertificate() { return GetTrustedCertificate(); }
+    public void SetSslAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+    public CertificateRecord GetSslServerCertificate() { return GetServerCertificate(); }
 
     public void SetSslProvider(string provider)
     {
