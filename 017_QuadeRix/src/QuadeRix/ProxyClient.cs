@@ -1243,6 +1243,9 @@ namespace QuadeRix
     public FirewallSettings HK() { return GetFirewall(); }
     // TH: whether the session is connected, as the components call it.
     public bool TH() { return IsConnected(); }
+    // SetConnectedState and SetLineTerminator: SetConnectionActive and SetEol, as the sessions built on this class call them.
+    public void SetConnectedState(bool connect) { SetConnectionActive(connect); }
+    public void SetLineTerminator(byte[] eol) { SetEol(eol); }
     // The SSL settings' names in the components' wrappers.
     public CertificateRecord GetSslAcceptCertificate() { return GetTrustedCertificate(); }
     public void SetSslAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }

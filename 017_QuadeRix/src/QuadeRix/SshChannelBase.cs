@@ -13,7 +13,7 @@ namespace QuadeRix
 	{
 		protected internal string LineEnd = "\n";
 		protected internal string Command = "";
-		protected internal ISshChannel Channel = null;
+		protected internal SshChannel Channel = null;
 		/// <summary>
 		/// Holds only the 0 terminator written at the end of the encoded mode list, which is the
 		/// empty mode list.
@@ -231,7 +231,7 @@ namespace QuadeRix
 		/// Each option is read when D() is true and set otherwise. A set returns an empty string,
 		/// and unknown names go to the base class.
 		/// </summary>
-		protected internal override string ApplyConfigProperty(SettingsReader option)
+		protected internal override string ApplyConfigProperty(OptionSet option)
 		{
 			if (option.H("CommandEOL"))
 			{
@@ -323,7 +323,7 @@ namespace QuadeRix
 		/// Only a close of the current channel counts as the exit. Marking it exited and releasing
 		/// syncObject wakes WaitForExit.
 		/// </summary>
-		protected internal override void OnChannelClosed(ISshChannel channel)
+		protected internal override void OnChannelClosed(SshChannel channel)
 		{
 			if (channel == Channel)
 			{
@@ -332,7 +332,7 @@ namespace QuadeRix
 			}
 		}
 
-		protected internal override void OnChannelData(ISshChannel channel, PacketBuffer2 packet)
+		protected internal override void OnChannelData(SshChannel channel, PacketBuffer2 packet)
 		{
 			if (channel == Channel)
 			{
@@ -361,7 +361,7 @@ namespace QuadeRix
 			}
 		}
 
-		protected internal override void OnChannelExtended(ISshChannel channel, PacketBuffer2 packet)
+		protected internal override void OnChannelExtended(SshChannel channel, PacketBuffer2 packet)
 		{
 			if (channel == Channel)
 			{
@@ -396,7 +396,7 @@ namespace QuadeRix
 			}
 		}
 
-		protected internal override void OnChannelRequest(ISshChannel channel, string name, PacketBuffer2 packet, bool[] result)
+		protected internal override void OnChannelRequest(SshChannel channel, string name, PacketBuffer2 packet, bool[] result)
 		{
 			if (channel == Channel)
 			{

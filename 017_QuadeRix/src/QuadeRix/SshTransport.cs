@@ -224,17 +224,19 @@ namespace QuadeRix
 
         protected internal abstract void OnChannelClosed(SshChannel channel);
 
-        protected internal abstract void OnChannelRequest(SshChannel channel, PacketBuffer2 packet);
+        protected internal abstract void OnChannelData(SshChannel channel, PacketBuffer2 packet);
 
         protected internal abstract void OnChannelOpenRequest(string channelId, string channelType, byte[] extraData, bool[] accepted);
 
         protected internal abstract void OnChannelOpened(SshChannel channel);
 
-        protected internal abstract void HandleChannelRequest(SshChannel channel, string requestName, PacketBuffer2 packet, bool[] handled);
+        protected internal abstract void OnChannelRequest(SshChannel channel, string requestName, PacketBuffer2 packet, bool[] handled);
 
-        protected internal abstract void HandleChannelExit(SshChannel channel, string requestName, PacketBuffer2 packet);
+        protected internal abstract void OnChannelRequestReply(SshChannel channel, string requestName, PacketBuffer2 packet);
 
         protected internal abstract void LogMessage(string message);
+
+        public abstract string ReadVersionLine();
 
         /// <summary>
         /// Tests to see if the given version string is valid.
@@ -360,7 +362,7 @@ namespace QuadeRix
         /// <summary>
         /// Gets a string that names the supported encryption algorithms.
         /// </summary>
-        public string GetSynchronizeEvents()
+        public string GetClientEncryption()
         {
             return string.Join(",", encryptionList);
         }
@@ -551,7 +553,7 @@ namespace QuadeRix
             {
                 if (entry.IsQuery())
                 {
-                    return GetSynchronizeEvents();
+                    return GetClientEncryption();
                 }
                 SetCulture(entry.GetValue());
             }
@@ -696,6 +698,21 @@ namespace QuadeRix
             return data;
         }
 
+        public void SendData(string channelId, byte[] data)
+        {
+            SendChannelData(GetChannel(channelId), data, 0, data.Length);
+        }
+
+        public bool GetOpenSshCompatible()
+        {
+            return openSshCompatible;
+        }
+
+        protected internal new string[] GenerateKeyParameters()
+        {
+            return hostKeyList;
+        }
+
         public CertificateRecord GetHostKey()
         {
             return hostKey;
@@ -828,7 +845,7 @@ namespace QuadeRix
             {
                 try
                 {
-                    Send(buffer, 0, total + OutMacLength, 1);
+                    Send(buffer, 0, total + OutMacLength);
                 }
                 catch (Exception ex)
                 {
@@ -997,7 +1014,7 @@ namespace QuadeRix
                 while (channel.GetBytesRemaining() == 0L)
                 {
                     WaitRemaining();
-                    if (!(IsConnected() && !channel.IsEnded()))
+                    if (!(IsConnected() && !channel.dv()))
                     {
                         throw new ConnectionException(1001, "Cannot send channel data: remote end disconnected before adjusting window.");
                     }
@@ -1007,7 +1024,7 @@ namespace QuadeRix
                     chunk = Math.Min(count - sent, channel.GetChannelFlags() - 48);
                     chunk = (int)Math.Min((long)chunk, channel.GetBytesRemaining());
                     PacketBuffer2 message = CreatePacket(94);
-                    message.WriteInt32(channel.GetStatusCode());
+                    message.WriteInt32(channel.GetRemoteId());
                     message.WriteLengthPrefixed(data, offset + sent, chunk);
                     SendPacket(message);
                     channel.ConsumeBytes(chunk);
@@ -1197,7 +1214,7 @@ namespace QuadeRix
 
         public string GetClientPublicValueHex()
         {
-            return DhLocalPublic != null ? DhLocalPublic.ToRadixString(16) : "";
+            return DhLocalPublic != null ? ToHex(DhLocalPublic.ToByteArray()) : "";
         }
 
         public void InitDhGroup()
@@ -1205,16 +1222,16 @@ namespace QuadeRix
             int bits = 0;
             try
             {
-                if (string.Equals(KexAlgorithm, SshAlgorithmNames.DhGroup1Sha1))
+                if (string.Equals(KexAlgorithm, SshAlgorithmNames.DiffieHellmanGroup1Sha1Kex))
                 {
-                    DhPrime = new BigNumber("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE65381FFFFFFFFFFFFFFFF", 16);
+                    DhPrime = new BigNumber(SshAlgorithmNames.DhGroup1Prime, 16);
                     DhGenerator = new BigNumber("2", 10);
                     bits = 1024;
                     exchangeHasher = CryptoHelper.CreateHashAlgorithm("SHA1");
                 }
-                else if (string.Equals(KexAlgorithm, SshAlgorithmNames.DhGroup14Sha1))
+                else if (string.Equals(KexAlgorithm, SshAlgorithmNames.DiffieHellmanGroup14Sha1Kex))
                 {
-                    DhPrime = new BigNumber("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AACAA68FFFFFFFFFFFFFFFF", 16);
+                    DhPrime = new BigNumber(SshAlgorithmNames.DhGroup14Prime, 16);
                     DhGenerator = new BigNumber("2", 10);
                     bits = 2048;
                     exchangeHasher = CryptoHelper.CreateHashAlgorithm("SHA1");
@@ -1672,7 +1689,7 @@ namespace QuadeRix
             string channelType = channel.GetProductTag();
             PacketBuffer2 message = CreatePacket(90);
             message.WriteString(channelType);
-            message.WriteInt32(channel.GetWindowStart());
+            message.WriteInt32(channel.GetLocalId());
             message.WriteInt32(channel.GetWindowSize());
             message.WriteInt32(channel.GetWindowCount());
             if (EncodingHelper.EqualsIgnoreCaseText(channelType, "direct-tcpip") || EncodingHelper.EqualsIgnoreCaseText(channelType, "forwarded-tcpip"))
@@ -1697,7 +1714,7 @@ namespace QuadeRix
                         "Successfully opened \"",
                         channel.GetProductTag(),
                         "\" channel [",
-                        channel.GetHandle(),
+                        channel.GetIdString(),
                         "]."
                     }));
                     OnChannelOpened(channel);
@@ -1708,7 +1725,7 @@ namespace QuadeRix
                     {
                         break;
                     }
-                    channels.Remove(channel.GetHandle());
+                    channels.Remove(channel.GetIdString());
                     throw new ConnectionException(1020, "Could not open channel.");
             }
         }
@@ -1766,8 +1783,8 @@ namespace QuadeRix
                 channel.ConfigureBuffer(senderId, windowSize, maxPacket);
                 channels["" + id] = channel;
                 packet = CreatePacket(91);
-                packet.WriteInt32(channel.GetStatusCode());
-                packet.WriteInt32(channel.GetWindowStart());
+                packet.WriteInt32(channel.GetRemoteId());
+                packet.WriteInt32(channel.GetLocalId());
                 packet.WriteInt32(channel.GetWindowSize());
                 packet.WriteInt32(channel.GetWindowCount());
                 OnChannelOpened(channel);
@@ -1800,7 +1817,7 @@ namespace QuadeRix
             {
                 int length = packet.GetLength();
                 channel.ConsumeWindow(length);
-                if (channel.GetWindowSize() <= 0 && IsKexComplete())
+                if (channel.GetWindowSize() <= 0 && IsKexComplete() && channel.db())
                 {
                     SendWindowAdjust(channel);
                 }
@@ -1812,7 +1829,7 @@ namespace QuadeRix
         {
             int increment = MaxWindowSize - channel.GetWindowSize();
             PacketBuffer2 message = CreatePacket(93);
-            message.WriteInt32(channel.GetStatusCode());
+            message.WriteInt32(channel.GetRemoteId());
             message.WriteInt32(increment);
             SendPacket(message);
             channel.ExtendWindow(increment);
@@ -1822,9 +1839,9 @@ namespace QuadeRix
         {
             if (sendEofBeforeClose)
             {
-                channel.SendEof();
+                channel.dw();
             }
-            channel.SendClose();
+            channel.dy();
         }
 
         protected internal void RequestService(string service)
@@ -1926,7 +1943,7 @@ namespace QuadeRix
                     bytesSinceKex = 0L;
                     foreach (SshChannel openChannel in channels.Values)
                     {
-                        if (openChannel.GetWindowSize() <= 0)
+                        if (openChannel.GetWindowSize() <= 0 && openChannel.db())
                         {
                             SendWindowAdjust(openChannel);
                         }
@@ -1955,14 +1972,14 @@ namespace QuadeRix
                     channel = GetChannelForMessage(packet, true);
                     if (channel != null)
                     {
-                        OnChannelRequest(channel, packet);
+                        OnChannelData(channel, packet);
                     }
                     return true;
                 case 95:
                     channel = GetChannelForMessage(packet, true);
                     if (channel != null)
                     {
-                        OnChannelData(channel, packet);
+                        OnChannelExtended(channel, packet);
                     }
                     return true;
                 case 96:
@@ -1971,7 +1988,7 @@ namespace QuadeRix
                     {
                         return true;
                     }
-                    LogMessage("Reached end of data channel [" + channel.GetHandle() + "].");
+                    LogMessage("Reached end of data channel [" + channel.GetIdString() + "].");
                     OnChannelEof(channel);
                     return true;
                 case 97:
@@ -1981,8 +1998,8 @@ namespace QuadeRix
                         return true;
                     }
                     CloseChannelData(channel);
-                    channels.Remove("" + channel.GetWindowStart());
-                    LogMessage("SSH channel [" + channel.GetHandle() + "] closed.");
+                    channels.Remove("" + channel.GetLocalId());
+                    LogMessage("SSH channel [" + channel.GetIdString() + "] closed.");
                     OnChannelClosed(channel);
                     return true;
                 case 98:
@@ -2000,7 +2017,7 @@ namespace QuadeRix
                     }
                     else
                     {
-                        HandleChannelRequest(channel, requestName, packet, handled);
+                        OnChannelRequest(channel, requestName, packet, handled);
                     }
                     if (wantReply)
                     {
@@ -2013,12 +2030,12 @@ namespace QuadeRix
                         {
                             reply = CreatePacket(100);
                         }
-                        reply.WriteInt32(channel.GetStatusCode());
+                        reply.WriteInt32(channel.GetRemoteId());
                         channel.Send(reply);
                     }
                     if (handled[0])
                     {
-                        HandleChannelExit(channel, requestName, packet);
+                        OnChannelRequestReply(channel, requestName, packet);
                     }
                     return true;
                 default:
@@ -2407,7 +2424,7 @@ namespace QuadeRix
         {
         }
 
-        protected internal virtual void OnChannelData(SshChannel channel, PacketBuffer2 packet)
+        protected internal virtual void OnChannelExtended(SshChannel channel, PacketBuffer2 packet)
         {
         }
     }
