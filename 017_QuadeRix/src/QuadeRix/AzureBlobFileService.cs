@@ -89,7 +89,7 @@ namespace QuadeRix
             AzureBlobFileService.BlobRequest request = new AzureBlobFileService.BlobRequest(location);
             HttpWebResponse response = request.GetProperties();
             // Last-Modified is converted to local time before DosTime.H receives its ticks.
-            return DosTime.H(response.LastModified.ToLocalTime().Ticks);
+            return UnixTime.ToUnixMillis(response.LastModified.ToLocalTime().Ticks);
         }
         /// <summary>
         /// All errors are ignored here, including a container that already exists; a real failure
@@ -505,6 +505,11 @@ namespace QuadeRix
                 Exception error = new RSBException("rd:FileService", String.Format("({0}) {1}", code, message));
                 return error;
             }
+        }
+
+        internal static int V<T0>(T0 request, int key1, int key2) where T0 : class
+        {
+            return (request as System.Web.HttpRequest).ContentLength;
         }
     }
 }
