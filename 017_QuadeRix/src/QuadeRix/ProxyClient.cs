@@ -1246,6 +1246,15 @@ namespace QuadeRix
     // SetConnectedState and SetLineTerminator: SetConnectionActive and SetEol, as the sessions built on this class call them.
     public void SetConnectedState(bool connect) { SetConnectionActive(connect); }
     public void SetLineTerminator(byte[] eol) { SetEol(eol); }
+    // The components also reach the connection under these names: UT sends data, Uj connects or
+    // disconnects, UI sets the end of line, Uc and Hi the remote port, Hx the remote host, Us the firewall.
+    public void UT(byte[] data) { Send(data); }
+    public void Uj(bool connect) { SetConnectionActive(connect); }
+    public void UI(byte[] eol) { SetEol(eol); }
+    public void Uc(int port) { SetRemotePort(port); }
+    public int Hi() { return GetRemotePort(); }
+    public string Hx() { return GetRemoteHost(); }
+    public void Us(FirewallSettings settings) { SetFirewall(settings); }
     // The SSL settings' names in the components' wrappers.
     public CertificateRecord GetSslAcceptCertificate() { return GetTrustedCertificate(); }
     public void SetSslAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }

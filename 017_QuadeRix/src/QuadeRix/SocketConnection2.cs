@@ -23,6 +23,9 @@ namespace QuadeRix
 		private AsyncCallback sendCallback;
 		private WaitCallback remoteResolveCallback;
 		private WaitCallback localResolveCallback;
+
+		// G: the lock that the protocol session waits on (the sync object both share).
+		private object G { get { return syncObject; } }
 		private CollectionFactory.ConnectionOptions options;
 
 		///<summary>Initializes a new connection for the given session.</summary>
