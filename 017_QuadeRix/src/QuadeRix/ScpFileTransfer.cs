@@ -37,6 +37,13 @@ namespace QuadeRix
         private int serverResponseWindow;
         private bool preserveFileTime;
         private dUK.afx scpState;
+        private int t;
+        private StreamWrapper f;
+        private StreamWrapper gew;
+        private string R;
+        private bool gez;
+        private long gex;
+        private string gey;
 
         public ScpFileTransfer(object aa, object ac) : base (aa, ac)
         {

@@ -132,6 +132,10 @@ namespace QuadeRix
 
 		internal int optionValue6;
 
+		internal SshChannel I;
+
+		internal int P;
+
 		public SshClientSession(object aa, object ac) : base(aa, (Socket)null, ac)
 		{
 			this.settings = new MelmeTro.src.databaseTemplate_rsd.TemplateEntry();

@@ -703,6 +703,16 @@ namespace QuadeRix
             SendChannelData(GetChannel(channelId), data, 0, data.Length);
         }
 
+        protected internal void c(SshChannel channel, byte[] data)
+        {
+            SendChannelData(channel, data, 0, data.Length);
+        }
+
+        protected internal void q(SshChannel channel, byte[] data, int offset, int count)
+        {
+            SendChannelData(channel, data, offset, count);
+        }
+
         public bool GetOpenSshCompatible()
         {
             return openSshCompatible;
@@ -1835,7 +1845,7 @@ namespace QuadeRix
             channel.ExtendWindow(increment);
         }
 
-        public void CloseChannelData(SshChannel channel)
+        public void CloseChannel(SshChannel channel)
         {
             if (sendEofBeforeClose)
             {
@@ -1997,7 +2007,7 @@ namespace QuadeRix
                     {
                         return true;
                     }
-                    CloseChannelData(channel);
+                    CloseChannel(channel);
                     channels.Remove("" + channel.GetLocalId());
                     LogMessage("SSH channel [" + channel.GetIdString() + "] closed.");
                     OnChannelClosed(channel);
