@@ -1255,6 +1255,10 @@ namespace QuadeRix
     public int Hi() { return GetRemotePort(); }
     public string Hx() { return GetRemoteHost(); }
     public void Us(FirewallSettings settings) { SetFirewall(settings); }
+    // Tu and Uk read and set whether data is accepted, TO the bytes the last send wrote.
+    public bool Tu() { return GetAcceptData(); }
+    public void Uk(bool value) { SetAcceptData(value); }
+    public int TO() { return GetBytesSent(); }
     // The SSL settings' names in the components' wrappers.
     public CertificateRecord GetSslAcceptCertificate() { return GetTrustedCertificate(); }
     public void SetSslAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }

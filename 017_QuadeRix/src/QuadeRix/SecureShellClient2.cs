@@ -35,6 +35,11 @@ namespace QuadeRix
         private StreamWrapper downloadStream;
         private long modifiedTimeMillis;
         private ListAccessor.SessionSettings settings;
+        private string charsetName;
+        private string encryptionPassword;
+        private long resumeOffset;
+        private StreamWrapper sourceStream;
+        private long creationTimeMillis;
 
         public SecureShellClient2(object owner, object container) : base(owner, container)
         {

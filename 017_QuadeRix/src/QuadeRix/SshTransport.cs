@@ -416,7 +416,7 @@ namespace QuadeRix
             SetRemotePort(value);
         }
 
-        public void SetCompressionAlgorithms(string value)
+        public void SetCompressionList(string value)
         {
             SetCompressionList(EncodingHelper.SplitTextSimple(value, ",", true));
         }
@@ -571,7 +571,7 @@ namespace QuadeRix
                 {
                     return GetCompressionAlgorithms();
                 }
-                SetCompressionAlgorithms(entry.GetValue());
+                SetCompressionList(entry.GetValue());
             }
             else if (entry.IsNamed("SSHKeyExchangeAlgorithms"))
             {
@@ -706,6 +706,11 @@ namespace QuadeRix
         protected internal void c(SshChannel channel, byte[] data)
         {
             SendChannelData(channel, data, 0, data.Length);
+        }
+
+        protected internal void CloseChannelById(string channelId)
+        {
+            CloseChannel(GetChannel(channelId));
         }
 
         protected internal void q(SshChannel channel, byte[] data, int offset, int count)
