@@ -1259,6 +1259,8 @@ namespace QuadeRix
     public bool Tu() { return GetAcceptData(); }
     public void Uk(bool value) { SetAcceptData(value); }
     public int TO() { return GetBytesSent(); }
+    // c: connect (true) or disconnect (false), blocking or not: ChangeConnection, as the components call it.
+    internal void c(bool connect, bool blocking) { ChangeConnection(connect, blocking); }
     // The SSL settings' names in the components' wrappers.
     public CertificateRecord GetSslAcceptCertificate() { return GetTrustedCertificate(); }
     public void SetSslAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }

@@ -19,12 +19,6 @@ namespace QuadeRix
 			this.connectionId = connectionId;
 		}
 
-		/// <summary>Runs the accepted connection (ChangeConnection) on the connection's thread.</summary>
-		internal void c(bool connect, bool blocking)
-		{
-			ChangeConnection(connect, blocking);
-		}
-
 		/// <summary>Shares the host's SSL session cache.</summary>
 		internal void Un(CacheManager cache)
 		{
