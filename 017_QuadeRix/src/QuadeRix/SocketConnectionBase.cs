@@ -117,6 +117,10 @@ namespace QuadeRix
 
         internal bool debugEnabled;
 
+        internal int Pl;
+
+        internal int PP;
+
         public SocketConnectionBase(ExpectSession session, Socket newSocket, object state) : base(state)
         {
             flags = new IdocSegment.SocketFlags2();
