@@ -70,7 +70,7 @@ namespace QuadeRix
 			return Channel != null && !Channel.dv();
 		}
 
-		protected internal override string ApplyConfigProperty(SettingsReader option)
+		protected internal override string ApplyConfigProperty(OptionSet option)
 		{
 			if (option.H("CommandHasExited"))
 			{
