@@ -1000,6 +1000,13 @@ namespace QuadeRix
       this.PerformAction(16);
     }
 
+    // ig and WO: the remote path and the working directory, iM and Wh: the remote file, as the
+    // wrappers call them.
+    public void ig(string aa) { this.SetRemotePath(aa); }
+    public string WO() { return this.ParseWorkingDirectory(); }
+    public void iM(string aa) { this.SetRemoteFile(aa); }
+    public string Wh() { return this.GetRemoteFile(); }
+
     /// <summary>The remote working directory as reported by PWD.</summary>
     public string ParseWorkingDirectory()
     {

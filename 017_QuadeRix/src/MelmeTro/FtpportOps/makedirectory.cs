@@ -26,7 +26,7 @@ namespace MelmeTro.FtpportOps
             ConnectToServer();
 
             RemoteFile = FileUtils.TrimOrEmpty(Context.GetInput("directory"));
-            Client.MakeDir(RemoteFile);
+            Client.Rename(RemoteFile);
         }
     }
 }

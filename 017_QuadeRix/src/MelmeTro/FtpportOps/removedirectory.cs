@@ -29,7 +29,7 @@ namespace MelmeTro.FtpportOps
             ConnectToServer();
 
             RemoteFile = FileUtils.TrimOrEmpty(Context.GetInput("directory"));
-            Client.RemoveDir(RemoteFile);
+            Client.RemoveFile(RemoteFile);
         }
     }
 }
