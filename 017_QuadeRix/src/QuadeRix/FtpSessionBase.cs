@@ -64,7 +64,6 @@ namespace QuadeRix {
 				this.RunOperation();
 			}
 			catch (Exception ex) {
-				logState.IsEnabled = true;
 				RSBLogService logService = (RSBLogService)context.GetService("log.service");
 				if (logService != null) {
 					logService.LogError(ex);
