@@ -1006,6 +1006,13 @@ namespace QuadeRix
     public string WO() { return this.ParseWorkingDirectory(); }
     public void iM(string aa) { this.SetRemoteFile(aa); }
     public string Wh() { return this.GetRemoteFile(); }
+    // ib/Wa the user, iV/Wc the password, iD/WR passive mode, as the wrappers call them.
+    public void ib(string aa) { this.SetUserName(aa); }
+    public string Wa() { return this.GetUserName(); }
+    public void iV(string aa) { this.SetPassword(aa); }
+    public string Wc() { return this.GetPassword(); }
+    public void iD(bool aa) { this.SetPassive(aa); }
+    public bool WR() { return this.GetPassive(); }
 
     /// <summary>The remote working directory as reported by PWD.</summary>
     public string ParseWorkingDirectory()

@@ -1261,6 +1261,8 @@ namespace QuadeRix
     public int TO() { return GetBytesSent(); }
     // c: connect (true) or disconnect (false), blocking or not: ChangeConnection, as the components call it.
     internal void c(bool connect, bool blocking) { ChangeConnection(connect, blocking); }
+    // HN: the SSL start mode (0 automatic, 1 implicit, 2 explicit, 3 none).
+    public int HN() { return GetSslStartMode(); }
     // The SSL settings' names in the components' wrappers.
     public CertificateRecord GetSslAcceptCertificate() { return GetTrustedCertificate(); }
     public void SetSslAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }

@@ -71,9 +71,9 @@ namespace MelmeTro.FtpportOps
         /// </summary>
         protected internal override void WriteCustomOutput()
         {
-            for (int i = 0; i < FileList.Count(); i++)
+            for (int i = 0; i < FileList.CountItems(); i++)
             {
-				DirectoryEntry oP = (DirectoryEntry) FileList.Get(i);
+				DirectoryEntry oP = (DirectoryEntry) FileList.PeekAt(i);
 				Context.SetOutput("rss:guid", oP.Guid);
 				Context.SetOutput("name", oP.Name);
 				Context.SetOutput("isdir", oP.IsDirectory.ToString());
