@@ -1243,6 +1243,26 @@ namespace QuadeRix
     public FirewallSettings HK() { return GetFirewall(); }
     // TH: whether the session is connected, as the components call it.
     public bool TH() { return IsConnected(); }
+    // SetConnectedState and SetLineTerminator: SetConnectionActive and SetEol, as the sessions built on this class call them.
+    public void SetConnectedState(bool connect) { SetConnectionActive(connect); }
+    public void SetLineTerminator(byte[] eol) { SetEol(eol); }
+    // The components also reach the connection under these names: UT sends data, Uj connects or
+    // disconnects, UI sets the end of line, Uc and Hi the remote port, Hx the remote host, Us the firewall.
+    public void UT(byte[] data) { Send(data); }
+    public void Uj(bool connect) { SetConnectionActive(connect); }
+    public void UI(byte[] eol) { SetEol(eol); }
+    public void Uc(int port) { SetRemotePort(port); }
+    public int Hi() { return GetRemotePort(); }
+    public string Hx() { return GetRemoteHost(); }
+    public void Us(FirewallSettings settings) { SetFirewall(settings); }
+    // Tu and Uk read and set whether data is accepted, TO the bytes the last send wrote.
+    public bool Tu() { return GetAcceptData(); }
+    public void Uk(bool value) { SetAcceptData(value); }
+    public int TO() { return GetBytesSent(); }
+    // c: connect (true) or disconnect (false), blocking or not: ChangeConnection, as the components call it.
+    internal void c(bool connect, bool blocking) { ChangeConnection(connect, blocking); }
+    // HN: the SSL start mode (0 automatic, 1 implicit, 2 explicit, 3 none).
+    public int HN() { return GetSslStartMode(); }
     // The SSL settings' names in the components' wrappers.
     public CertificateRecord GetSslAcceptCertificate() { return GetTrustedCertificate(); }
     public void SetSslAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
