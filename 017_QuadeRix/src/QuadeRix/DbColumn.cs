@@ -189,7 +189,7 @@ namespace QuadeRix
 										// Packed values are expanded by the native layer into a
 										// fixed 128-byte buffer before decoding.
 										buffer = new byte[128];
-										native.gg(data, data.Length, offset, buffer, 128);
+										native.ConvertBcdToChar(data, data.Length, offset, buffer, 128);
 										text = EndianConverter.DecodeString(buffer, 0, 128, isUnicode);
 										EnumParser.TrimText(text, 444, 438);
 										Data3 = EncodingHelper.EncodeDefault(text);

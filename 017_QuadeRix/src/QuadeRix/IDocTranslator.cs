@@ -132,8 +132,8 @@ public class IDocTranslator : IAuditSink {
 		translator = new BusConnection5(this);
 		
 		if (connection.IsLogDebug()) {
-			translator.SetConfig("LogPerformanceData=True");
-			translator.SetConfig("LogRawData=True");
+			translator.QueryValue("LogPerformanceData=True");
+			translator.QueryValue("LogRawData=True");
 		}
 		
 		/* Setup IDoc Translator connection. */
@@ -146,7 +146,7 @@ public class IDocTranslator : IAuditSink {
 		
 		// The SOAP URL is set only for the SOAP connection type, compared without regard to case.
 		if(FileUtils.EqualsIgnoreCase(connection.GetConnectionType(), "SOAP")) {						
-			translator.SetSoapUrl(connection.DataDirectory());
+			translator.SetAuxiliaryText(connection.DataDirectory());
 			debug("\tSoapURL: " + connection.DataDirectory());
 		}
 		translator.SetUser(connection.GetUser());
@@ -157,7 +157,7 @@ public class IDocTranslator : IAuditSink {
 		debug("\tGatewayHost: " + connection.GetGatewayHost());
 		translator.SetGatewayService(connection.GetGatewayService());
 		debug("\tGatewayService: " + connection.GetGatewayService());
-		translator.SetHost(connection.GetSentFolder());
+		translator.SetAppServerHost(connection.GetSentFolder());
 		debug("\tHost: " + connection.GetSentFolder());
 		translator.SetLanguage(connection.GetLanguage());
 		debug("\tLanguage: " + connection.GetLanguage());
@@ -170,32 +170,32 @@ public class IDocTranslator : IAuditSink {
 		if(!FileUtils.IsNullOrEmpty(connection.GetMessageServer()))
 		{
 			debug("\tLoad balaning:");
-			translator.SetConfig("MessageServer=" + connection.GetMessageServer());
+			translator.QueryValue("MessageServer=" + connection.GetMessageServer());
 			debug("\t\tMessageServer: " + connection.GetMessageServer());
-			translator.SetConfig("Group=" + connection.GetGroup());
+			translator.QueryValue("Group=" + connection.GetGroup());
 			debug("\t\tGroup: " + connection.GetGroup());
-			translator.SetConfig("SystemID=" + connection.GetSystemId());
+			translator.QueryValue("SystemID=" + connection.GetSystemId());
 			debug("\t\tSystemID: " + connection.GetSystemId());
 		}
 		
 		/* SNC */
 		if (connection.IsSncMode()) {
 			debug("\tSNC:");
-			translator.SetConfig("SncMode=" + connection.IsSncMode());
+			translator.QueryValue("SncMode=" + connection.IsSncMode());
 			debug("\t\tSncMode: " + connection.IsSncMode());
-			translator.SetConfig("SncName=" + connection.GetSncName());
+			translator.QueryValue("SncName=" + connection.GetSncName());
 			debug("\t\tSncName: " + connection.GetSncName());
-			translator.SetConfig("SncPartnerName=" + connection.GetSncPartnerName());
+			translator.QueryValue("SncPartnerName=" + connection.GetSncPartnerName());
 			debug("\t\tSncPartnerName: " + connection.GetSncPartnerName());
-			translator.SetConfig("SncQop=" + connection.GetSncQop());
+			translator.QueryValue("SncQop=" + connection.GetSncQop());
 			debug("\t\tSncQop: " + connection.GetSncQop());
-			translator.SetConfig("SncLibPath=" + connection.GetSncLibPath());
+			translator.QueryValue("SncLibPath=" + connection.GetSncLibPath());
 			debug("\t\tSncLibPath: " + connection.GetSncLibPath());
 		}
 		
 		translator.SetAutoCommit(true);
 		// The output is UTF-8, matching the UTF-8 bytes SapServer stores in the body.
-		translator.SetConfig("Encoding=utf-8");
+		translator.QueryValue("Encoding=utf-8");
 	}
 	
 	/*
@@ -275,42 +275,42 @@ public class IDocTranslator : IAuditSink {
 
 	private void logControlRecord()  {
 		debug("The Control Record Info:");
-		debug("\tARCKEY: " + translator.GetArcKey());
-		debug("\tCIMTYP: " + translator.GetCimType());
-		debug("\tCREDAT: " + translator.GetCreDat());
-		debug("\tCRETIM: " + translator.GetCreTim());
-		debug("\tDIRECT: " + translator.GetDirect());
-		debug("\tDOCNUM: " + translator.GetDocNum());
-		debug("\tDOCREL: " + translator.GetDocRel());
-		debug("\tEXPRSS: " + translator.GetExprss());
-		debug("\tIDOCTYP: " + translator.GetIdocType());
-		debug("\tMANDT: " + translator.GetMandt());
-		debug("\tMESCOD: " + translator.GetMesCod());
-		debug("\tMESFCT: " + translator.GetMesFct());
-		debug("\tMESTYP: " + translator.GetMesTyp());
-		debug("\tOUTMOD: " + translator.GetOutMod());
-		debug("\tRCVLAD: " + translator.GetRcvLad());
-		debug("\tRCVPFC: " + translator.GetRcvPfc());
-		debug("\tRCVPOR: " + translator.GetRcvPor());
-		debug("\tRCVPRN: " + translator.GetRcvPrn());
-		debug("\tRCVPRT: " + translator.GetRcvPrt());
-		debug("\tRCVSAD: " + translator.GetRcvSad());
-		debug("\tREFGRP: " + translator.GetRefGrp());
-		debug("\tREFINT: " + translator.GetRefInt());
-		debug("\tREFMES: " + translator.GetRefMes());
-		debug("\tSERIAL: " + translator.GetSerial());
-		debug("\tSNDLAD: " + translator.GetSndLad());
-		debug("\tSNDPFC: " + translator.GetSndPfc());
-		debug("\tSNDPOR: " + translator.GetSndPor());
-		debug("\tSNDPRN: " + translator.GetSndPrn());
-		debug("\tSNDPRT: " + translator.GetSndPrt());
-		debug("\tSNDSAD: " + translator.GetSndSad());
-		debug("\tSTATUS: " + translator.GetStatus());
-		debug("\tSTD: " + translator.GetStd());
-		debug("\tSTDMES: " + translator.GetStdMes());
-		debug("\tSTDVRS: " + translator.GetStdVrs());
-		debug("\tTABNAM: " + translator.GetTabNam());
-		debug("\tTEST: " + translator.GetTest());
+		debug("\tARCKEY: " + translator.GetControlSpan());
+		debug("\tCIMTYP: " + translator.GetControlUrl());
+		debug("\tCREDAT: " + translator.GetControlMark());
+		debug("\tCRETIM: " + translator.GetControlFlag());
+		debug("\tDIRECT: " + translator.GetControlVersion());
+		debug("\tDOCNUM: " + translator.GetControlBody());
+		debug("\tDOCREL: " + translator.GetControlRegion());
+		debug("\tEXPRSS: " + translator.GetControlPath());
+		debug("\tIDOCTYP: " + translator.GetControlKind());
+		debug("\tMANDT: " + translator.GetControlHost());
+		debug("\tMESCOD: " + translator.GetControlLabel());
+		debug("\tMESFCT: " + translator.GetControlUser());
+		debug("\tMESTYP: " + translator.GetControlData());
+		debug("\tOUTMOD: " + translator.GetControlName());
+		debug("\tRCVLAD: " + translator.GetControlScope());
+		debug("\tRCVPFC: " + translator.GetControlValue());
+		debug("\tRCVPOR: " + translator.GetControlUnit());
+		debug("\tRCVPRN: " + translator.GetControlExtra());
+		debug("\tRCVPRT: " + translator.GetControlFormat());
+		debug("\tRCVSAD: " + translator.GetControlAlias());
+		debug("\tREFGRP: " + translator.GetControlLimit());
+		debug("\tREFINT: " + translator.GetControlRange());
+		debug("\tREFMES: " + translator.GetControlLink());
+		debug("\tSERIAL: " + translator.GetControlCursor());
+		debug("\tSNDLAD: " + translator.GetControlNote());
+		debug("\tSNDPFC: " + translator.GetControlMode());
+		debug("\tSNDPOR: " + translator.GetControlOwner());
+		debug("\tSNDPRN: " + translator.GetControlWire());
+		debug("\tSNDPRT: " + translator.GetControlFile());
+		debug("\tSNDSAD: " + translator.GetControlKey());
+		debug("\tSTATUS: " + translator.GetControlTag());
+		debug("\tSTD: " + translator.GetControlGroup());
+		debug("\tSTDMES: " + translator.GetControlToken());
+		debug("\tSTDVRS: " + translator.GetControlPort());
+		debug("\tTABNAM: " + translator.GetControlTitle());
+		debug("\tTEST: " + translator.GetControlSource());
 	}
 	
 	/*
@@ -325,7 +325,7 @@ public class IDocTranslator : IAuditSink {
 		}
 		
 		try {
-			String idocName = translator.GetIdocType();
+			String idocName = translator.GetControlKind();
 			// When the control record has no IDoc type, the input file's base name is used to look
 			// up the schema.
 			if (FileUtils.IsNullOrEmpty(idocName)) {
@@ -346,7 +346,7 @@ public class IDocTranslator : IAuditSink {
 					Open();
 					
 					/* Import Schema from SAP */
-					translator.ImportSchema(idocName, translator.GetCimType());
+					translator.ImportSchema(idocName, translator.GetControlUrl());
 					debug("Import schema from SAP successfully.  Export schema to file.");
 					
 					/* Export Schema to file */

@@ -96,6 +96,12 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class Association : SchemaElement
 	{
+		/// <summary>The text without the given trailing characters; the last two arguments are not used.</summary>
+		internal static string BuildSignature<T0>(T0 text, char[] trim, char check1, int check2) where T0 : class
+		{
+			return ((string)(object)text).TrimEnd(trim);
+		}
+
 		/// <summary>The block size (CryptoHelper2.GetBlockSize); the last two arguments are not used.</summary>
 		internal static int ComputeChecksum<T0>(T0 algorithm, int check1, int check2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
 		{

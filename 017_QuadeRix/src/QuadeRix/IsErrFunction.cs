@@ -8,6 +8,12 @@ namespace QuadeRix
 	*/
 	sealed class IsErrFunction : ScalarFunction
 	{
+		/// <summary>Frees a native block; the last two arguments are not used.</summary>
+		internal static void U(System.IntPtr block, int check1, char check2)
+		{
+			System.Runtime.InteropServices.Marshal.FreeHGlobal(block);
+		}
+
 		#region ScalarFunction
 		public override string GetName() 
 		{

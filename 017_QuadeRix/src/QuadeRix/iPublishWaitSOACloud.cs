@@ -1031,6 +1031,12 @@ namespace QuadeRix
 	}
 	internal sealed class KeyValueEntry : EdiNodeBase
 	{
+		/// <summary>Frees a native block; the last two arguments are not used.</summary>
+		internal static void FreeNative(System.IntPtr block, int check1, int check2)
+		{
+			System.Runtime.InteropServices.Marshal.FreeHGlobal(block);
+		}
+
 		internal sealed class ByteBox
 		{
 			internal byte[] bytes;

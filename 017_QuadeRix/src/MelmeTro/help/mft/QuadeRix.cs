@@ -290,6 +290,11 @@ Return a placeholder title if the file does not have a name:
   /// </summary>
   sealed class pg_RSBenum_rst: QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver {
 
+    /// <summary>Reads a UTF-16 string of the given length from native memory; the last two arguments are not used.</summary>
+    internal static string ReadUnicodeString(System.IntPtr pointer, int length, int check1, char check2) {
+      return System.Runtime.InteropServices.Marshal.PtrToStringUni(pointer, length);
+    }
+
     /// <summary>
     /// The base arguments are the same fixed values used by the other pages.
     /// </summary>
