@@ -1591,14 +1591,14 @@ namespace QuadeRix
         /// </summary>
         public string GetFieldName(int index)
         {
-            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u02E4', 725)).H();
+            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u02E4', 725)).GetTypeName();
         }
 
         public void SetFieldName(int index, string value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, 'H', 121)).BV(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, 'H', 121)).SetTypeName(value);
             }
             catch (ConnectionException ex)
             {
@@ -1608,14 +1608,14 @@ namespace QuadeRix
 
         public string GetFieldValue(int index)
         {
-            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u0344', 885)).q();
+            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u0344', 885)).GetDescription();
         }
 
         public void SetFieldValue(int index, string value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u02FD', 716)).BZ(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u02FD', 716)).SetDescription(value);
             }
             catch (ConnectionException ex)
             {
@@ -1625,14 +1625,14 @@ namespace QuadeRix
 
         public int GetFieldLength(int index)
         {
-            return ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u01F9', 456)).D();
+            return ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u01F9', 456)).GetLength();
         }
 
         public void SetFieldLength(int index, int value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u027D', 588)).di(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u027D', 588)).SetLength(value);
             }
             catch (ConnectionException ex)
             {
@@ -1642,14 +1642,14 @@ namespace QuadeRix
 
         public string GetFieldDescription(int index)
         {
-            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u03DB', 1002)).S();
+            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u03DB', 1002)).GetName();
         }
 
         public void SetFieldDescription(int index, string value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u024B', 634)).du(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u024B', 634)).SetName(value);
             }
             catch (ConnectionException ex)
             {
@@ -1659,14 +1659,14 @@ namespace QuadeRix
 
         public int GetFieldOffset(int index)
         {
-            return ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u01E3', 466)).r();
+            return ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u01E3', 466)).GetOffset();
         }
 
         public void SetFieldOffset(int index, int value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u01FA', 459)).dO(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u01FA', 459)).SetOffset(value);
             }
             catch (ConnectionException ex)
             {
@@ -1676,14 +1676,14 @@ namespace QuadeRix
 
         public string GetFieldDataType(int index)
         {
-            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u0015', 36)).v();
+            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u0015', 36)).GetValue();
         }
 
         public void SetFieldDataType(int index, string value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u00BE', 143)).dQ(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(((IdocConnector) holder.S).GetTimeoutValue(), index, '\u00BE', 143)).SetValue(value);
             }
             catch (ConnectionException ex)
             {
@@ -3668,14 +3668,14 @@ namespace QuadeRix
         /// </summary>
         public string GetParamName(int index)
         {
-            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u0268', 601)).H();
+            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u0268', 601)).GetTypeName();
         }
 
         public void SetParamName(int index, string value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '5', 4)).BV(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '5', 4)).SetTypeName(value);
             }
             catch (ConnectionException ex)
             {
@@ -3685,14 +3685,14 @@ namespace QuadeRix
 
         public string GetParamValue(int index)
         {
-            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u013A', 267)).q();
+            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u013A', 267)).GetDescription();
         }
 
         public void SetParamValue(int index, string value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u00D2', 227)).BZ(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u00D2', 227)).SetDescription(value);
             }
             catch (ConnectionException ex)
             {
@@ -3702,14 +3702,14 @@ namespace QuadeRix
 
         public int GetParamLength(int index)
         {
-            return ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u03B5', 900)).D();
+            return ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u03B5', 900)).GetLength();
         }
 
         public void SetParamLength(int index, int value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u02FE', 719)).di(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u02FE', 719)).SetLength(value);
             }
             catch (ConnectionException ex)
             {
@@ -3719,14 +3719,14 @@ namespace QuadeRix
 
         public string GetParamDescription(int index)
         {
-            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u03A2', 915)).S();
+            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u03A2', 915)).GetName();
         }
 
         public void SetParamDescription(int index, string value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u0187', 438)).du(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u0187', 438)).SetName(value);
             }
             catch (ConnectionException ex)
             {
@@ -3736,14 +3736,14 @@ namespace QuadeRix
 
         public int GetParamOffset(int index)
         {
-            return ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u01A8', 409)).r();
+            return ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u01A8', 409)).GetOffset();
         }
 
         public void SetParamOffset(int index, int value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u02EB', 730)).dO(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u02EB', 730)).SetOffset(value);
             }
             catch (ConnectionException ex)
             {
@@ -3753,14 +3753,14 @@ namespace QuadeRix
 
         public string GetParamDataType(int index)
         {
-            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u02A0', 657)).v();
+            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u02A0', 657)).GetValue();
         }
 
         public void SetParamDataType(int index, string value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '0', 1)).dQ(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '0', 1)).SetValue(value);
             }
             catch (ConnectionException ex)
             {

@@ -522,17 +522,17 @@ namespace QuadeRix
             foreach (IFieldAccessor ah in ae)
             {
                 aa.o("<xsd:element name=\"");
-                aa.o(ah.S());
+                aa.o(ah.GetName());
                 aa.o("\" minOccurs=\"0\">\n");
                 aa.o("<xsd:annotation>\n");
                 aa.o("<xsd:documentation>");
-                aa.o(ah.q());
+                aa.o(ah.GetDescription());
                 aa.o("</xsd:documentation>\n");
                 aa.o("</xsd:annotation>\n");
                 aa.o("<xsd:simpleType>\n");
                 aa.o("<xsd:restriction base=\"xsd:string\">\n");
                 aa.o("<xsd:maxLength value=\"");
-                aa.v(ah.D());
+                aa.v(ah.GetLength());
                 aa.o("\" />\n");
                 aa.o("</xsd:restriction>\n");
                 aa.o("</xsd:simpleType>\n");
@@ -1451,9 +1451,9 @@ namespace QuadeRix
             foreach (IFieldAccessor ad in ac)
             {
                 // Fields with empty values are not reported.
-                if (base.AddSignedElementId(ad.v()) > 0)
+                if (base.AddSignedElementId(ad.GetValue()) > 0)
                 {
-                    AddElement(ad.S(), ad.v());
+                    AddElement(ad.GetName(), ad.GetValue());
                 }
             }
 

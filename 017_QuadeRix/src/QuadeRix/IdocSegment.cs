@@ -1,0 +1,245 @@
+using System;
+using MelmeTro;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// A segment of an IDoc: its schema (type, definition, description, level, occurrences,
+	/// length, parent type and fields) and, for a document, its number, field values and child
+	/// segments. The data of a segment is its field values laid out at their offsets.
+	/// </summary>
+	internal sealed class IdocSegment
+	{
+		/// <summary>The flags of a socket connection (secure, retained, status).</summary>
+		internal sealed class SocketFlags2
+		{
+			internal bool I;
+			internal bool n;
+			internal bool q;
+		}
+
+		private sealed class Field : IFieldAccessor
+		{
+			private string name = "";
+			private string value = "";
+			private int length;
+			private string typeName = "";
+			private int offset;
+			private string description = "";
+
+			public string GetName() { return name; }
+			public void SetName(string text) { name = text; }
+			public string GetValue() { return value; }
+			public void SetValue(string text) { value = text ?? ""; }
+			public int GetLength() { return length; }
+			public void SetLength(int count) { length = count; }
+			public string GetTypeName() { return typeName; }
+			public void SetTypeName(string text) { typeName = text; }
+			public int GetOffset() { return offset; }
+			public void SetOffset(int position) { offset = position; }
+			public string GetDescription() { return description; }
+			public void SetDescription(string text) { description = text; }
+		}
+
+		private int number;
+		private string numberText = "";
+		private string segmentType = "";
+		private string definition = "";
+		private string description = "";
+		private int level;
+		private int maxOccurs;
+		private int minOccurs;
+		private int length;
+		private string parentName = "";
+		private string line = "";
+		private ElementList fields = new ElementList();
+		private ElementList children = new ElementList();
+
+		/// <summary>Appends value as a number of the given width, padded with leading zeros.</summary>
+		public static void A(int value, int width, TextBuffer2 output)
+		{
+			output.L(value.ToString().PadLeft(width, '0'));
+		}
+
+		public void c(int value) { number = value; }
+		public int E() { return number; }
+		public void m(string value) { numberText = value; }
+		/// <summary>The segment number as it stands in the document ("000001").</summary>
+		public string c() { return numberText; }
+		public void w(string value) { segmentType = value; }
+		public string S() { return segmentType; }
+		public void S(string value) { definition = value; }
+		public string v() { return definition; }
+		public void E(string value) { description = value; }
+		public string xA() { return description; }
+		public void xA(string value) { line = value; }
+		public void H(int value) { level = value; }
+		public int H() { return level; }
+		public void A(int value) { maxOccurs = value; }
+		public int T() { return maxOccurs; }
+		public void T(int value) { minOccurs = value; }
+		public int w() { return minOccurs; }
+		public void xx(int value) { length = value; }
+		public int xK() { return length; }
+		public void v(string value) { parentName = value; }
+		public string F() { return parentName; }
+
+		public ElementList xp() { return fields; }
+
+		/// <summary>Adds a field to the segment's schema.</summary>
+		public void A(string name, string fieldDescription, string dataType, int fieldLength, int offset)
+		{
+			Field field = new Field();
+			field.SetName(name);
+			field.SetDescription(fieldDescription);
+			field.SetTypeName(dataType);
+			field.SetLength(fieldLength);
+			field.SetOffset(offset);
+			fields.AddItem(field);
+		}
+
+		/// <summary>Sets the value of the named field; an unknown name is ignored.</summary>
+		public void A(string name, string value)
+		{
+			for (int i = 0; i < fields.GetCount(); i++)
+			{
+				IFieldAccessor field = (IFieldAccessor)fields[i];
+				if (field.GetName() == name)
+				{
+					field.SetValue(value);
+					return;
+				}
+			}
+		}
+
+		/// <summary>The data of the segment: each field value at its offset, padded to its length.</summary>
+		public void xK(TextBuffer2 data)
+		{
+			char[] text = new char[0];
+			for (int i = 0; i < fields.GetCount(); i++)
+			{
+				IFieldAccessor field = (IFieldAccessor)fields[i];
+				int end = field.GetOffset() + field.GetLength();
+				if (end > text.Length)
+				{
+					char[] grown = new char[end];
+					for (int j = 0; j < grown.Length; j++)
+					{
+						grown[j] = j < text.Length ? text[j] : ' ';
+					}
+					text = grown;
+				}
+				string value = field.GetValue();
+				for (int j = 0; j < field.GetLength() && j < value.Length; j++)
+				{
+					text[field.GetOffset() + j] = value[j];
+				}
+			}
+			data.L(new string(text));
+		}
+
+		/// <summary>The data text of the segment.</summary>
+		public string xx()
+		{
+			TextBuffer2 data = new TextBuffer2();
+			xK(data);
+			return data.y();
+		}
+
+		/// <summary>Reads the field values from segment data laid out by offset and length.</summary>
+		public void xp(TextBuffer2 data)
+		{
+			string text = data.y();
+			for (int i = 0; i < fields.GetCount(); i++)
+			{
+				IFieldAccessor field = (IFieldAccessor)fields[i];
+				if (field.GetOffset() >= text.Length)
+				{
+					field.SetValue("");
+					continue;
+				}
+				int count = Math.Min(field.GetLength(), text.Length - field.GetOffset());
+				field.SetValue(text.Substring(field.GetOffset(), count).TrimEnd());
+			}
+		}
+
+		/// <summary>Gives target this segment's schema, with empty field values.</summary>
+		public void xH(IdocSegment target)
+		{
+			target.segmentType = segmentType;
+			target.definition = definition;
+			target.description = description;
+			target.level = level;
+			target.maxOccurs = maxOccurs;
+			target.minOccurs = minOccurs;
+			target.length = length;
+			target.parentName = parentName;
+			target.fields = new ElementList();
+			for (int i = 0; i < fields.GetCount(); i++)
+			{
+				IFieldAccessor field = (IFieldAccessor)fields[i];
+				target.A(field.GetName(), field.GetDescription(), field.GetTypeName(), field.GetLength(), field.GetOffset());
+			}
+		}
+
+		/// <summary>
+		/// One step of a segment path: the next name is this segment itself (for an absolute path,
+		/// whose first name is "root") or one of its children; null when none matches.
+		/// </summary>
+		public IdocSegment T(QueryTokenizer path, bool absolute)
+		{
+			string name = path.r();
+			if (absolute && name == segmentType)
+			{
+				return this;
+			}
+			for (int i = 0; i < children.GetCount(); i++)
+			{
+				IdocSegment child = (IdocSegment)children[i];
+				if (child.segmentType == name)
+				{
+					return child;
+				}
+			}
+			return null;
+		}
+
+		public int xT() { return children.GetCount(); }
+
+		public object xi(int index) { return children[index]; }
+
+		public void xY(IdocSegment child) { children.AddItem(child); }
+
+		public void xY() { children = new ElementList(); }
+
+		/// <summary>Writes the segment as IDoc XML: an element with SEGMENT="1", its non-empty fields and its children.</summary>
+		public void xT(TextBuffer2 xml)
+		{
+			xml.o("<");
+			xml.o(segmentType);
+			xml.o(" SEGMENT=\"1\">");
+			for (int i = 0; i < fields.GetCount(); i++)
+			{
+				IFieldAccessor field = (IFieldAccessor)fields[i];
+				if (field.GetValue().Length == 0)
+				{
+					continue;
+				}
+				xml.o("<");
+				xml.o(field.GetName());
+				xml.o(">");
+				xml.o(System.Security.SecurityElement.Escape(field.GetValue()));
+				xml.o("</");
+				xml.o(field.GetName());
+				xml.o(">");
+			}
+			for (int i = 0; i < children.GetCount(); i++)
+			{
+				((IdocSegment)children[i]).xT(xml);
+			}
+			xml.o("</");
+			xml.o(segmentType);
+			xml.o(">");
+		}
+	}
+}
