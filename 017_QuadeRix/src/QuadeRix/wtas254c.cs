@@ -48,14 +48,14 @@ namespace QuadeRix
 			string text2 = "SELECT * FROM app_logs WHERE 0=1";
 			try
 			{
-				this.Database.ExecuteQuery(text2).Close();
+				this.Database.Query(text2).Close();
 			}
 			catch (Exception)
 			{
 				// The CREATE runs with autocommit off, and autocommit is restored afterwards. If
 				// the CREATE throws, autocommit stays off and the exception propagates.
 				this.Database.SetAutoCommit(false);
-				this.Database.ExecuteNonQuery(text);
+				this.Database.ExecuteNonQueryOnly(text);
 				this.Database.SetAutoCommit(true);
 			}
 			// The "user" and "url" columns are VARCHAR with limits of 50 and 1500. Longer values
@@ -64,12 +64,12 @@ namespace QuadeRix
 			text2 = "SELECT * FROM app_requests WHERE 0=1";
 			try
 			{
-				this.Database.ExecuteQuery(text2).Close();
+				this.Database.Query(text2).Close();
 			}
 			catch (Exception)
 			{
 				this.Database.SetAutoCommit(false);
-				this.Database.ExecuteNonQuery(text);
+				this.Database.ExecuteNonQueryOnly(text);
 				this.Database.SetAutoCommit(true);
 			}
 			// The "table" and "error" columns allow nulls. Every other column is NOT NULL.
@@ -77,12 +77,12 @@ namespace QuadeRix
 			text2 = "SELECT * FROM app_api_requests WHERE 0=1";
 			try
 			{
-				this.Database.ExecuteQuery(text2).Close();
+				this.Database.Query(text2).Close();
 			}
 			catch (Exception)
 			{
 				this.Database.SetAutoCommit(false);
-				this.Database.ExecuteNonQuery(text);
+				this.Database.ExecuteNonQueryOnly(text);
 				this.Database.SetAutoCommit(true);
 			}
 		}

@@ -43,13 +43,13 @@ namespace MelmeTro.PortOps
 
                 // The database cleanup in finally runs even if the delete fails, and the port loop
                 // still runs after it.
-                Database.FN();
-                Database.ex("timestamp", aa.GetCutoff(), DbType.Date);
-                Database.qr("DELETE FROM app_transactions WHERE timestamp<@timestamp");
+                Database.ResetCommand();
+                Database.AddTypedParameter("timestamp", aa.GetCutoff(), (int)DbType.Date);
+                Database.ExecuteNonQueryOnly("DELETE FROM app_transactions WHERE timestamp<@timestamp");
             }
             finally
             {
-                Database.b();
+                Database.GetAutoCommit();
             }
 
             TypedList<Port2> ports = Port2.ListAllPorts(DbHelper.ReadDataPath(context));

@@ -63,11 +63,11 @@ namespace MelmeTro.PortOps
 					foreach (Port2 p in port)
 					{
             
-						Database.BeginTx();
+						Database.ResetCommand();
             
-						Database.SetParam("portid", p.GetPortId());
-						Database.SetParam("direction", (string)direction);
-						Database.PrepareStatement((string)sql);
+						Database.AddInputParameter("portid", p.GetPortId());
+						Database.AddInputParameter("direction", (string)direction);
+						Database.ExecuteNonQueryOnly((string)sql);
 
 						if (bsndrcv)
 						{
@@ -109,13 +109,13 @@ namespace MelmeTro.PortOps
 
 						foreach (Port2 p in port)
 						{
-							Database.BeginTx();
+							Database.ResetCommand();
               
-							Database.SetParam("portid", p.GetPortId());
-							Database.SetParam("timestamp", timestamp.GetDateTime(), 5);
-							Database.SetParam("direction", (string)direction);
+							Database.AddInputParameter("portid", p.GetPortId());
+							Database.AddTypedParameter("timestamp", timestamp.GetDateTime(), 5);
+							Database.AddInputParameter("direction", (string)direction);
 
-							var ds = Database.ExecDS((string)sql_list);
+							var ds = Database.Query((string)sql_list);
 							var count = 0;
 							try
 							{
@@ -154,11 +154,11 @@ namespace MelmeTro.PortOps
 
 							if (count > 0)
 							{
-								Database.BeginTx();
-								Database.SetParam("portid", p.GetPortId());
-								Database.SetParam("timestamp", timestamp.GetDateTime(), 5);
-								Database.SetParam("direction", (string)direction);
-								Database.PrepareStatement((string)sql);
+								Database.ResetCommand();
+								Database.AddInputParameter("portid", p.GetPortId());
+								Database.AddTypedParameter("timestamp", timestamp.GetDateTime(), 5);
+								Database.AddInputParameter("direction", (string)direction);
+								Database.ExecuteNonQueryOnly((string)sql);
 							}
 						}
 					}
@@ -172,8 +172,8 @@ namespace MelmeTro.PortOps
 			}
 			finally
 			{
-				Database.EndTx(ok);
-				Database.End();
+				Database.EndTransaction(ok);
+				Database.GetAutoCommit();
 			}
 			
 			pContext.SetOutput("result", "Success");

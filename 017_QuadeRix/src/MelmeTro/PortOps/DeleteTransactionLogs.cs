@@ -43,7 +43,7 @@ namespace MelmeTro.PortOps
                         {
                             // The paths are read before the row is deleted because they come from
                             // that row; reading them afterwards would find nothing.
-                            Database.BeginTransaction(null);
+                            Database.StartTransaction(null);
 
                             // Get the file paths and delete the transaction log.
                             String[] filepaths = new String[2];
@@ -71,7 +71,7 @@ namespace MelmeTro.PortOps
             {
                 // The outer finally closes the database after the error has been wrapped, on
                 // success and on failure alike.
-                Database.Close();
+                Database.GetAutoCommit();
             }
         }
 
@@ -79,12 +79,12 @@ namespace MelmeTro.PortOps
         private void DeleteTransactionLog(String messageId, Object directionValue, String portId)
         {
             Object sql = null;
-            Database.InitStoredProcedure();
+            Database.ResetCommand();
             // An empty message id removes every row for this port and direction.
             if (FileUtils.IsNullOrEmpty(messageId) == false)
             {
                 sql = "DELETE FROM app_transactions WHERE messageid=@messageid and direction=@direction and portid=@portid";
-                Database.AddStoredProcInputParameter("messageid", messageId);
+                Database.AddInputParameter("messageid", messageId);
             }
             else
             {
@@ -92,21 +92,21 @@ namespace MelmeTro.PortOps
             }
 
             // An unknown direction throws here, before any SQL runs.
-            Database.AddStoredProcInputParameter("direction", GetDB2ActionType((String)directionValue));
-            Database.AddStoredProcInputParameter("portid", portId);
-            Database.Update((String)sql);
+            Database.AddInputParameter("direction", GetDB2ActionType((String)directionValue));
+            Database.AddInputParameter("portid", portId);
+            Database.ExecuteNonQueryOnly((String)sql);
         }
 
         // Gets the file path and the status of the transaction log.
         private void GetTransactionsLogsAndFilePaths(String messageId, Object directionValue, String portId, String[] parameters)
         {
-            Database.InitStoredProcedure();
+            Database.ResetCommand();
             Object sql = "SELECT filepath,status FROM app_transactions WHERE messageid=@messageid and direction=@direction and portid=@portid";
-            Database.AddStoredProcInputParameter("messageid", messageId);
-            Database.AddStoredProcInputParameter("direction", GetDB2ActionType((String)directionValue));
-            Database.AddStoredProcInputParameter("portid", portId);
+            Database.AddInputParameter("messageid", messageId);
+            Database.AddInputParameter("direction", GetDB2ActionType((String)directionValue));
+            Database.AddInputParameter("portid", portId);
 
-            Object resultSet = Database.ExecuteRecordSet((String)sql);
+            Object resultSet = Database.Query((String)sql);
             try
             {
                 // Only the first row is used; if no row matches, both slots stay null and no file

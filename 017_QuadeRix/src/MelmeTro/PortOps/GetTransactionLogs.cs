@@ -81,7 +81,7 @@ namespace MelmeTro.PortOps
 
 						DbHelper.WriteRows(Database, subscale.Columns, subscale.FilterValues, columnTypes);
 
-						DbHelper.OutputRowsWithCount(context, Database.ExecuteQuery(sql), fc);
+						DbHelper.OutputRowsWithCount(context, Database.Query(sql), fc);
 					}
 					else
 					{
@@ -101,7 +101,7 @@ namespace MelmeTro.PortOps
 			finally
 			{
 				// Runs even when a query throws, so the connection is closed on every path.
-				Database.Close();
+				Database.GetAutoCommit();
 			}
 		}
 

@@ -38,33 +38,33 @@ namespace MelmeTro.PortOps
                 mysqlPortSettingsForm_rst.SyncAcquire<object>(localObject, '˨', 705);
 				try {
 					if (checkPending((status as string), sending)) {
-						Database.ClearParams();
-						Database.AddParam("messageid", (messageid as string));
-						Database.AddParam("direction", (direction as string));
-						Database.AddParam("portid", c.GetInput("portid"));
+						Database.ResetCommand();
+						Database.AddInputParameter("messageid", (messageid as string));
+						Database.AddInputParameter("direction", (direction as string));
+						Database.AddInputParameter("portid", c.GetInput("portid"));
 						if ((!FileUtils.IsNullOrEmpty(GetLastRecordStatus()) && TextHelper2.Matches(lastRecordStatus, (sending ? "Sent" : "Received"), 317, 266))) {
 							return;
 						}
 					}
-					Database.ClearParams();
-					Database.AddParam("status", (status as string));
-					Database.AddParam("filename", c.GetInput("filename"));
-					Database.AddParam("filepath", c.GetInput("filepath"));
-					Database.AddParam("filesize", c.GetInput("filesize"));
-					Database.AddParam("timestamp", FlexibleDateTime.TryParse(c.GetInput("timestamp")).GetDateTime(), 5);
-					Database.AddParam("etag", c.GetInput("etag"));
-					Database.AddParam("messageid", (messageid as string));
-					Database.AddParam("direction", (direction as string));
-					Database.AddParam("portid", c.GetInput("portid"));
-					if (0 == Database.Exec("UPDATE app_transactions SET status=@status,filename=@filename,filepath=@filepath,filesize=@filesize,timestamp=@timestamp,etag=@etag WHERE messageid=@messageid AND direction=@direction AND portid=@portid")) {
-						Database.Exec("INSERT INTO app_transactions(status, filename, filepath, filesize, timestamp, etag, messageid, direction, portid) VALUES(@status, @filename, @filepath, @filesize, @timestamp, @etag, @messageid, @direction, @portid)");
+					Database.ResetCommand();
+					Database.AddInputParameter("status", (status as string));
+					Database.AddInputParameter("filename", c.GetInput("filename"));
+					Database.AddInputParameter("filepath", c.GetInput("filepath"));
+					Database.AddInputParameter("filesize", c.GetInput("filesize"));
+					Database.AddTypedParameter("timestamp", FlexibleDateTime.TryParse(c.GetInput("timestamp")).GetDateTime(), 5);
+					Database.AddInputParameter("etag", c.GetInput("etag"));
+					Database.AddInputParameter("messageid", (messageid as string));
+					Database.AddInputParameter("direction", (direction as string));
+					Database.AddInputParameter("portid", c.GetInput("portid"));
+					if (0 == Database.ExecuteNonQueryOnly("UPDATE app_transactions SET status=@status,filename=@filename,filepath=@filepath,filesize=@filesize,timestamp=@timestamp,etag=@etag WHERE messageid=@messageid AND direction=@direction AND portid=@portid")) {
+						Database.ExecuteNonQueryOnly("INSERT INTO app_transactions(status, filename, filepath, filesize, timestamp, etag, messageid, direction, portid) VALUES(@status, @filename, @filepath, @filesize, @timestamp, @etag, @messageid, @direction, @portid)");
 					}
                 } finally {
                     ResponseWrapper.ReleaseLock<object>(localObject, 'ɰ', 631);
                 }
 
             } finally {
-                Database.Close();
+                Database.GetAutoCommit();
             }
 		}
 
@@ -73,7 +73,7 @@ namespace MelmeTro.PortOps
 		///  GetLastRecordStatus
 		/// </summary>
 		private string GetLastRecordStatus() {
-			DataResult rec = Database.Select("SELECT id, status FROM app_transactions WHERE messageid=@messageid AND direction=@direction AND portid=@portid ORDER BY id DESC LIMIT 0,1");
+			DataResult rec = Database.Query("SELECT id, status FROM app_transactions WHERE messageid=@messageid AND direction=@direction AND portid=@portid ORDER BY id DESC LIMIT 0,1");
 			if (rec != null) {
 				try {
 					if (rec.Read()) {

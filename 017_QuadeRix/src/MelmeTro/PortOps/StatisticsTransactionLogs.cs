@@ -47,7 +47,7 @@ namespace MelmeTro.PortOps
                 object localobj = ODataQueryBuilder.Parse(FileUtils.FirstNonEmpty((navi as string), ("transactions"), ("app_transactions")), ("app_transactions"), (select as string), (filter as string), (top as string), (skip as string), (orderbystr as string), (colnames as TypedList<string>));
                 object query = (localobj as ODataQueryBuilder).Query.GetSql();
                 DbHelper.WriteRows(Database, (localobj as ODataQueryBuilder).Columns, (localobj as ODataQueryBuilder).FilterValues, (orderby as TypedTable<string, string>));
-                GetResult(c, Database.Select((query as string)));
+                GetResult(c, Database.Query((query as string)));
             } catch(Exception e) {
 
                 RSBLogService logService = (c.GetService(("log.service")) as RSBLogService);
@@ -59,7 +59,7 @@ namespace MelmeTro.PortOps
                 c.PushItem();
 
             } finally {
-                Database.Close();
+                Database.GetAutoCommit();
             }
         }
         private int GetResult(RSBContext c, DataResult rec)

@@ -67,13 +67,13 @@ namespace MelmeTro.PortOps
                 Initialize(ec);
                 // The delete and every insert share one transaction scope, so a failure part way
                 // through leaves the old rows in place rather than a half-built table.
-                Database.BeginTransactionScope(null);
+                Database.StartTransaction(null);
 
                 //delete prior transactions
                 string sql = "DELETE FROM app_transactions WHERE portid=@portid";
-                Database.ClearParameters();
-                Database.SetParameter("portid", port.GetPortId());
-                Database.ExecNoQuery(sql);
+                Database.ResetCommand();
+                Database.AddInputParameter("portid", port.GetPortId());
+                Database.ExecuteNonQueryOnly(sql);
 
 				// Each key is one direction and message id pair, so a message sent and received
 				// under the same id yields two rows.
@@ -108,8 +108,8 @@ namespace MelmeTro.PortOps
             }
 			finally
 			{
-				Database.EndTransactionScope(successful);
-				Database.Dispose();
+				Database.EndTransaction(successful);
+				Database.GetAutoCommit();
 			}
         
 			// The result is set only after the scope is ended, so an exception propagates without
@@ -155,19 +155,19 @@ namespace MelmeTro.PortOps
 
             try
             {
-                Database.ClearParameters();
-                Database.SetParameter("status", status);
-                Database.SetParameter("filename", filename);
-                Database.SetParameter("filePath", filepath);
-                Database.SetParameter("filesize", filesize);
+                Database.ResetCommand();
+                Database.AddInputParameter("status", status);
+                Database.AddInputParameter("filename", filename);
+                Database.AddInputParameter("filePath", filepath);
+                Database.AddInputParameter("filesize", filesize);
                 // The timestamp is parsed from text before binding; the other columns are bound as
                 // the raw strings.
-                Database.SetSqlParameter("timestamp", FileUtils.ParseDateValue(timestamp), 5);
-                Database.SetParameter("etag", etag);
-				Database.SetParameter("messageid", messageid);
-				Database.SetParameter("direction", direction);
-				Database.SetParameter("portid", portid);
-                Database.ExecNoQuery(sql);
+                Database.AddTypedParameter("timestamp", FileUtils.ParseDateValue(timestamp), 5);
+                Database.AddInputParameter("etag", etag);
+				Database.AddInputParameter("messageid", messageid);
+				Database.AddInputParameter("direction", direction);
+				Database.AddInputParameter("portid", portid);
+                Database.ExecuteNonQueryOnly(sql);
             }
             catch (Exception ex)
             {
