@@ -165,6 +165,12 @@ namespace MelmeTro.FeedOps
 {
 	public class Sql : QuadeRix.FeedRequestHelpers,MelmeTro.RSBOperation
 	{
+		/// <summary>The encoding of the given name; the last two arguments are not used.</summary>
+		internal static System.Text.Encoding GetTextEncoding<T0>(T0 name, char check1, int check2) where T0 : class
+		{
+			return System.Text.Encoding.GetEncoding((string)(object)name);
+		}
+
 		public string Info()
 		{
 			object info="<rsb:info desc='Gets one or more feeds and allows querying their data using SQL.'><ns prefix='feed' name='http://feeds.example/ns/v2/'/><input name='sql' desc='The SQL query. Use double-quotes, square brackets, or grave accents to quote identifiers that contain special characters. e.g. \"rsb:name\", [rsb:name] or `rsb:name`.' required='true'/><input name='feed#' desc='The urls of the feeds o which the SQL query should be executed.'/><input name='feedalias#' desc='The table name to be given to a feed. If none is provided, the operation name or the domain name will be used.'/><input name='database' desc='The name of the database in which the feeds should be stored. This parameter can be used to keep the feed results around for more than one call.'/><input name='separator' desc='The separator to be used separate the values of multi-valued attributes.' default=','/><input name=user# desc='The user requesting authentication.'/><input name=password# desc='The password to use for authentication.'/><input name=auth# desc='The authentication scheme to use.' values='BASIC,DIGEST,NTLM'/><input name=http_headers# desc='Other headers to be used with an HTTP request. Separate multiple headers with CRLF.'/><input name=proxy_user desc='The proxy user requesting authentication.'/><input name=proxy_password desc='The proxy password to use for authentication.'/><input name=proxy_server desc='The proxy server to use.'/><input name=proxy_port desc='The proxy port to use.'/><input name=proxy_auto desc='If the proxy settings should automatically be detected from the system.' values='TRUE,FALSE'/><input name=proxy_authscheme desc='The authscheme to be used to authenticate with the proxy.' values='BASIC,DIGEST,NTLM'/><input name=proxy_ssl desc='If SSL should be used while connecting to the proxy.' values='AUTO,ALWAYS,NEVER,TUNNEL'/><input name=proxy_type desc='The type of firewall or proxy.' values='HTTP,TUNNEL,SOCKS4,SOCKS5' defaul='HTTP'/><input name='nolocal' desc='Prevent access to local feeds, operations, and files.' def='false' values='true, false'/><input name=parallel desc='If true, fetch feeds in parallel using multiple threads' values='true,false' default='false' req='false'/><output name='*:*' desc='Attributes from the feeds specified.'/></rsb:info>";
@@ -183,18 +189,18 @@ namespace MelmeTro.FeedOps
 				{
 					return;
 				}
-				database.Prepare(sql);
+				database.PrepareCommand(sql);
 				database.ExecuteQuery();
-				while (database.Read())
+				while (database.HasRows())
 				{
-					int columnCount=database.GetColumnCount();
+					int columnCount=database.FieldCount();
 					int i=0;
 					while (i < columnCount)
 					{
-						object value=database.GetValue(i);
+						object value=database.GetObject(i);
 						if ((value as string) != null)
 						{
-							context.SetOutput(ToColumnName(database.GetColumnName(i)), value as string);
+							context.SetOutput(ToColumnName(database.GetString(i)), value as string);
 						}
 						i++;
 					}
@@ -287,12 +293,12 @@ namespace MelmeTro.FeedOps
 					UntypedList columns=(UntypedList)CacheSerializer.CollectRows(ToElement((RSBItem)request.Items.GetItem(0)), false);
 					DatabaseHelper.CreateTable(database, columns, alias);
 					string insert=DatabaseHelper.GetInsertSql(alias, columns);
-					database.Prepare(insert);
+					database.PrepareCommand(insert);
 					int j=0;
 					while (j < request.Items.GetCount())
 					{
 						CacheSerializer.WriteJoinedRows(database, ToElement((RSBItem)request.Items.GetItem(j)), columns, separator);
-						database.ExecuteStatement();
+						database.ExecuteNonQuery();
 						j++;
 					}
 				}

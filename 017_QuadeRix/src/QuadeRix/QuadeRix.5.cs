@@ -700,24 +700,24 @@ namespace QuadeRix
          try
          {
             string query = DatabaseHelper.BuildSelect(NamespaceTable, "type= '" + type + "'");
-            db.Prepare(query);
+            db.PrepareCommand(query);
             db.ExecuteQuery();
-            while (db.Read())
+            while (db.HasRows())
             {
-               int count = db.GetFieldCount();
+               int count = db.FieldCount();
                string prefix = null;
                string ns = null;
                for (int i = 0; i < count; i++)
                {
-                  if (TextHelper2.Matches(db.GetFieldName(i), PrefixColumn, 743, 720))
+                  if (TextHelper2.Matches(db.GetString(i), PrefixColumn, 743, 720))
                   {
-                     prefix = db.GetFieldValue(i);
+                     prefix = db.GetText(i);
                   }
                   else
                   {
-                     if (TextHelper2.Matches(db.GetFieldName(i), NamespaceColumn, 982, 993))
+                     if (TextHelper2.Matches(db.GetString(i), NamespaceColumn, 982, 993))
                      {
-                        ns = db.GetFieldValue(i);
+                        ns = db.GetText(i);
                      }
                   }
                }
@@ -741,9 +741,9 @@ namespace QuadeRix
          {
             string query = DatabaseHelper.BuildSelect(table != null && table.Length > 0 ? table : DataTable, null);
             bool namespacesRead = false;
-            db.Prepare(query);
+            db.PrepareCommand(query);
             db.ExecuteQuery();
-            while (db.Read())
+            while (db.HasRows())
             {
                ChannelInfo item = context.PeekExtraItem();
                if (!namespacesRead)
@@ -754,13 +754,13 @@ namespace QuadeRix
                   }
                   namespacesRead = true;
                }
-               int count = db.GetFieldCount();
+               int count = db.FieldCount();
                for (int i = 0; i < count; i++)
                {
-                  string value = db.GetFieldValue(i);
+                  string value = db.GetText(i);
                   if (value != null)
                   {
-                     item.WriteAttr(db.GetFieldName(i), value);
+                     item.WriteAttr(db.GetString(i), value);
                   }
                }
                context.NotifyService(item);
@@ -792,15 +792,15 @@ namespace QuadeRix
                ReadNamespaces(db, meta, MetaType);
             }
             string query = DatabaseHelper.BuildSelect(MetaTable, null);
-            db.Prepare(query);
+            db.PrepareCommand(query);
             db.ExecuteQuery();
-            int count = db.GetFieldCount();
+            int count = db.FieldCount();
             for (int i = 0; i < count; i++)
             {
-               string value = db.GetFieldValue(i);
+               string value = db.GetText(i);
                if (value != null)
                {
-                  meta.WriteAttr(db.GetFieldName(i), value);
+                  meta.WriteAttr(db.GetString(i), value);
                }
             }
          }
@@ -822,7 +822,7 @@ namespace QuadeRix
                   DatabaseHelper.CreateTable(db, columns, NamespaceTable);
                }
                string insert = DatabaseHelper.BuildInsert(NamespaceTable, columns);
-               db.Prepare(insert);
+               db.PrepareCommand(insert);
                // Each prefix of the item is stored as a row of (type, prefix, namespace).
                ObjectTable prefixes = item.CreateAttributeTable() as ObjectTable;
                ListCursor cursor = (ListCursor)RsbUtilities.GetCurrentRecord(prefixes);
@@ -833,7 +833,7 @@ namespace QuadeRix
                   db.AddParameter(type);
                   db.AddParameter(prefix);
                   db.AddParameter(ns);
-                  db.ExecuteUpdate();
+                  db.ExecuteNonQuery();
                }
             }
             catch (Exception ex)
@@ -865,11 +865,11 @@ namespace QuadeRix
                      WriteNamespaces(db, first, ItemType);
                   }
                   string insert = DatabaseHelper.BuildInsert(table, columns);
-                  db.Prepare(insert);
+                  db.PrepareCommand(insert);
                   for (int i = 1; i < items.CountItems(); i++)
                   {
                      WriteRows(db, (ChannelInfo)items.GetAt(i), columns);
-                     db.ExecuteUpdate();
+                     db.ExecuteNonQuery();
                   }
                }
                catch (Exception ex)
@@ -897,9 +897,9 @@ namespace QuadeRix
                DatabaseHelper.CreateTable(db, columns, MetaTable);
                WriteNamespaces(db, meta, MetaType);
                string insert = DatabaseHelper.BuildInsert(MetaTable, columns);
-               db.Prepare(insert);
+               db.PrepareCommand(insert);
                WriteRows(db, meta, columns);
-               db.ExecuteUpdate();
+               db.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
