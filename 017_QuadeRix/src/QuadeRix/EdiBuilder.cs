@@ -10,13 +10,13 @@ namespace QuadeRix
 		/// loops and segments; the returned document carries the spec name, lookup text and element
 		/// name.
 		/// </summary>
-		public ComplexTypeDefinition BuildInterchange(string messageType)
+		public EdiWriter2 BuildInterchange(string messageType)
 		{
 			SegmentBuilder builder = new SegmentBuilder();
 			MessageParser parser = new MessageParser(builder);
 			parser.GetAttributeValueByName(messageType);
 
-			ComplexTypeDefinition document = new ComplexTypeDefinition();
+			EdiWriter2 document = new EdiWriter2();
 			// Index 1 marks EDIFACT and 0 marks X12; any other value leaves the spec name unset.
 			switch (builder.SegmentIndex())
 			{
@@ -37,7 +37,7 @@ namespace QuadeRix
 		/// Recurses: a node with children becomes a loop holding its own nested nodes, and any
 		/// other node becomes a segment.
 		/// </summary>
-		private void AddNodes(SchemaNode parent, SegmentBuilder builder, ElementList nodes)
+		private void AddNodes(ValidationSegment parent, SegmentBuilder builder, ElementList nodes)
 		{
 			for (int i = 0; i < nodes.GetCount(); i++)
 			{
@@ -55,7 +55,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					LeafElementDefinition segment = new LeafElementDefinition();
+					SegmentRef segment = new SegmentRef();
 					segment.j(node.GetMinOccurs());
 					segment.q(node.GetMaxOccurs());
 					segment.P(node.GetDisplayKey());
@@ -76,7 +76,7 @@ namespace QuadeRix
 		/// The element counter runs over the whole segment, so positional names keep counting
 		/// across every entry and its repeats.
 		/// </summary>
-		private void AddSegmentElements(LeafElementDefinition segment, SegmentBuilder builder, ElementList nodes)
+		private void AddSegmentElements(SegmentRef segment, SegmentBuilder builder, ElementList nodes)
 		{
 			int counter = 0;
 			for (int i = 0; i < nodes.GetCount(); i++)

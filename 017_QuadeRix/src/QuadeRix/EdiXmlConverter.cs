@@ -196,7 +196,7 @@ namespace QuadeRix
             base.SetBufferText(text);
         }
 
-        public override LeafElementDefinition FindSegment(string name)
+        public override SegmentRef FindSegment(string name)
         {
             if (parent != null) {
                 return parent.FindSegment(name);
@@ -248,7 +248,7 @@ namespace QuadeRix
             segment.SetTextBuffer(base.GetDotNetLabelText());
         }
 
-        public override void ApplyRule(ComplexTypeDefinition rule, string name, Segment segment)
+        public override void ApplyRule(EdiWriter2 rule, string name, Segment segment)
         {
             if (parent != null) {
                 parent.ApplyRule(rule, name, segment);
@@ -270,7 +270,7 @@ namespace QuadeRix
             target.SetTextBuffer(base.GetFifthItem());
         }
 
-        public override void ResolveRule(ComplexTypeDefinition rule, Segment segment, Segment target)
+        public override void ResolveRule(EdiWriter2 rule, Segment segment, Segment target)
         {
             target.SetTextBuffer(base.GetOsMajorVersion());
         }
@@ -548,7 +548,7 @@ namespace QuadeRix
                     buffer.o(">");
                     buffer.o(newLine);
                     loopBuffer.L();
-                    AppendSchemaName((SchemaNode) segment.GetSource(), loopBuffer);
+                    AppendSchemaName((ValidationSegment) segment.GetSource(), loopBuffer);
                     if (loopBuffer.j() > 0) {
                         buffer.o("<");
                         buffer.o(loopBuffer.y());
@@ -565,7 +565,7 @@ namespace QuadeRix
                     buffer.o(newLine);
                     inMeta = true;
                 } else {
-                    LeafElementDefinition source = (LeafElementDefinition) segment.GetSource();
+                    SegmentRef source = (SegmentRef) segment.GetSource();
                     if (source != null && isFinished) {
                         WriteComment(source.q(), newLine, buffer);
                     }
@@ -841,11 +841,11 @@ namespace QuadeRix
             }
         }
 
-        private void AppendSchemaName(SchemaNode node, TextBuffer2 output)
+        private void AppendSchemaName(ValidationSegment node, TextBuffer2 output)
         {
             while (node != null) {
                 if (node.o() == 0) {
-                    AppendTransactionName((ComplexTypeDefinition) node, output);
+                    AppendTransactionName((EdiWriter2) node, output);
                     return;
                 } else {
                     node = node.j();
@@ -982,7 +982,7 @@ namespace QuadeRix
             }
         }
 
-        public static void AppendTransactionName(ComplexTypeDefinition schema, TextBuffer2 output)
+        public static void AppendTransactionName(EdiWriter2 schema, TextBuffer2 output)
         {
             TextBuffer2 name = new TextBuffer2();
             schema.q(name);

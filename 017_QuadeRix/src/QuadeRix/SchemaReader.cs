@@ -6,14 +6,14 @@ namespace QuadeRix
 		/// <summary>
 		/// Parses the whole XML text into a tree first, then walks that tree from its root.
 		/// </summary>
-		public ComplexTypeDefinition ReadFromString(string text)
+		public EdiWriter2 ReadFromString(string text)
 		{
 			XmlParser parser = new XmlParser(null, new object());
 			parser.ParseXmlString(text);
 			return ReadDocument(parser.rootNode);
 		}
 
-		public ComplexTypeDefinition ReadFromSource(StreamWrapper source)
+		public EdiWriter2 ReadFromSource(StreamWrapper source)
 		{
 			XmlParser parser = new XmlParser(null, new object());
 			parser.ParseXmlStream(source);
@@ -24,9 +24,9 @@ namespace QuadeRix
 		/// The root attributes fill name, docType, specName and version; an absent attribute gives
 		/// null.
 		/// </summary>
-		private ComplexTypeDefinition ReadDocument(XmlNode node)
+		private EdiWriter2 ReadDocument(XmlNode node)
 		{
-			ComplexTypeDefinition document = new ComplexTypeDefinition();
+			EdiWriter2 document = new EdiWriter2();
 			document.m(GetAttribute(node, "name"));
 			document.n(GetAttribute(node, "docType"));
 			document.G(GetAttribute(node, "specName"));
@@ -41,11 +41,11 @@ namespace QuadeRix
 			return document;
 		}
 
-		private SchemaNode ReadNode(XmlNode node)
+		private ValidationSegment ReadNode(XmlNode node)
 		{
 			TextBuffer2 buffer = new TextBuffer2();
 			buffer.L(node.GetPrefix());
-			SchemaNode result;
+			ValidationSegment result;
 			// Tags are matched on the node prefix, so only prefixes beginning with seg or loop are
 			// recognised.
 			if (buffer.dn("seg"))
@@ -57,9 +57,9 @@ namespace QuadeRix
 			return result;
 		}
 
-		private SchemaNode ReadSegment(XmlNode node)
+		private ValidationSegment ReadSegment(XmlNode node)
 		{
-			LeafElementDefinition segment = new LeafElementDefinition();
+			SegmentRef segment = new SegmentRef();
 			segment.m(GetAttribute(node, "name"));
 			segment.P(GetAttribute(node, "tag"));
 			segment.j(GetIntAttribute(node, "minOccurs"));
@@ -151,7 +151,7 @@ namespace QuadeRix
 			return composite;
 		}
 
-		private SchemaNode ReadLoop(XmlNode node)
+		private ValidationSegment ReadLoop(XmlNode node)
 		{
 			ChildElementDefinition loop = new ChildElementDefinition();
 			loop.m(GetAttribute(node, "name"));

@@ -77,9 +77,9 @@ namespace QuadeRix
         /// Parses the file with a DOM build enabled, because the later XPath lookups and node walks
         /// need the whole tree.
         /// </summary>
-        public ComplexTypeDefinition BuildComplexTypeByName(string fileName)
+        public EdiWriter2 BuildComplexTypeByName(string fileName)
         {
-            ComplexTypeDefinition complexType = new ComplexTypeDefinition();
+            EdiWriter2 complexType = new EdiWriter2();
             state.Info2 = new XmlParser(null, new object());
             state.Info2.SetBuildDom(true);
             state.Info2.ReadFile(fileName);
@@ -89,19 +89,19 @@ namespace QuadeRix
             return complexType;
         }
 
-        public ComplexTypeDefinition BuildComplexTypeFromNode(StreamWrapper stream)
+        public EdiWriter2 BuildComplexTypeFromNode(StreamWrapper stream)
         {
             state.Info2 = new XmlParser(null, new object());
             state.Info2.SetBuildDom(true);
             state.Info2.ReadStream(stream);
-            ComplexTypeDefinition complexType = new ComplexTypeDefinition();
+            EdiWriter2 complexType = new EdiWriter2();
             XmlNode root = FindRootElement(complexType);
             complexType.m(GetAttribute(root, NameAttribute));
             AddChildElements(complexType, root);
             return complexType;
         }
 
-        private void AddChildElements(SchemaNode parent, XmlNode node)
+        private void AddChildElements(ValidationSegment parent, XmlNode node)
         {
             // An element declaration is stepped down to its complexType/sequence; any other node
             // is used as given. A null result means no sequence, for example xs:all or xs:choice,
@@ -135,7 +135,7 @@ namespace QuadeRix
             }
         }
 
-        private void AddReferencedElement(SchemaNode parent, XmlNode node)
+        private void AddReferencedElement(ValidationSegment parent, XmlNode node)
         {
             string reference = GetAttribute(node, RefAttribute);
             TextBuffer2 xpath = new TextBuffer2();
@@ -145,7 +145,7 @@ namespace QuadeRix
             xpath.o("']");
             state.Info2.ValidateXPath(xpath.y());
             XmlNode target = state.Info2.currentNode;
-            SchemaNode element = AddElement(parent, target);
+            ValidationSegment element = AddElement(parent, target);
             element.j(GetMinOccurs(node));
             element.q(GetMaxOccurs(node));
             notes.L(GetNotes(node));
@@ -157,7 +157,7 @@ namespace QuadeRix
             }
         }
 
-        private SchemaNode AddElement(SchemaNode parent, XmlNode node)
+        private ValidationSegment AddElement(ValidationSegment parent, XmlNode node)
         {
             string name = GetAttribute(node, NameAttribute);
             // Any name containing the current loop marker (initially "Loop") is built as a loop;
@@ -166,14 +166,14 @@ namespace QuadeRix
             {
                 return AddLoop(parent, node);
             }
-            LeafElementDefinition segment = AddSegment(parent, node);
+            SegmentRef segment = AddSegment(parent, node);
             // The segment tag is the name up to its first underscore, for example "N1_Loop" gives
             // "N1"; a name without an underscore, or starting with one, is kept whole.
             segment.P(GetSegmentTag(segment.b()));
             return segment;
         }
 
-        private SchemaNode AddLoop(SchemaNode parent, XmlNode node)
+        private ValidationSegment AddLoop(ValidationSegment parent, XmlNode node)
         {
             ChildElementDefinition loop = new ChildElementDefinition();
             TextBuffer2 notes = new TextBuffer2();
@@ -187,9 +187,9 @@ namespace QuadeRix
             return loop;
         }
 
-        private LeafElementDefinition AddSegment(SchemaNode parent, XmlNode node)
+        private SegmentRef AddSegment(ValidationSegment parent, XmlNode node)
         {
-            LeafElementDefinition segment = new LeafElementDefinition();
+            SegmentRef segment = new SegmentRef();
             segment.m(GetAttribute(node, NameAttribute));
             segment.j(GetMinOccurs(node));
             segment.q(GetMaxOccurs(node));
@@ -211,7 +211,7 @@ namespace QuadeRix
             return segment;
         }
 
-        private void AddSegmentRules(LeafElementDefinition segment, XmlNode node)
+        private void AddSegmentRules(SegmentRef segment, XmlNode node)
         {
             XmlNode recordInfo = GetRecordInfo(node);
             if (recordInfo == null)
@@ -580,7 +580,7 @@ namespace QuadeRix
             return text.iy();
         }
 
-        private XmlNode FindRootElement(ComplexTypeDefinition complexType)
+        private XmlNode FindRootElement(EdiWriter2 complexType)
         {
             string xpath = "";
             // An explicitly configured root element name takes priority; the schemaInfo annotation

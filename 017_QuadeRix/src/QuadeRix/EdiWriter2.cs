@@ -1,0 +1,63 @@
+using System.Threading;
+using MelmeTro;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// The schema of an EDI document (a transaction set or message): its document type, standard
+	/// and version, and the segments and loops it holds. It also holds the current-thread helper.
+	/// </summary>
+	internal sealed class EdiWriter2 : ChildElementDefinition
+	{
+		private string documentType = "";
+		private string standard = "";
+		private string version = "";
+
+		/// <summary>The current thread; the keys are not used.</summary>
+		internal static object a(int key1, int key2)
+		{
+			return Thread.CurrentThread;
+		}
+
+		public override int o() { return 0; }
+
+		public void n(string value) { documentType = value ?? ""; }
+		public string S() { return documentType; }
+		public void G(string value) { standard = value ?? ""; }
+		public void F(string value) { version = value ?? ""; }
+		public new string n() { return version; }
+
+		/// <summary>The key the document is found by: its document type.</summary>
+		public void q(TextBuffer2 key)
+		{
+			key.L(documentType);
+		}
+
+		/// <summary>The segment with the given tag anywhere in the document, or null.</summary>
+		public SegmentRef y(string tag)
+		{
+			return Find(this, tag);
+		}
+
+		private static SegmentRef Find(ValidationSegment node, string tag)
+		{
+			for (int i = 0; i < node.L(); i++)
+			{
+				ValidationSegment child = node.z(i) as ValidationSegment;
+				if (child is SegmentRef && child.YO() == tag)
+				{
+					return (SegmentRef)child;
+				}
+				if (child is ChildElementDefinition)
+				{
+					SegmentRef found = Find(child, tag);
+					if (found != null)
+					{
+						return found;
+					}
+				}
+			}
+			return null;
+		}
+	}
+}

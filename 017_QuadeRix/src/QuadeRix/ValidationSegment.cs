@@ -1,0 +1,95 @@
+using MelmeTro;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// A node of an EDI document schema: the document itself (kind 0), a segment (kind 1) or a
+	/// loop (kind 2), with its name, tag, notes, the times it may occur and its children. The
+	/// validation walks these nodes (NodeCursor) and reports through an IDetailSink.
+	/// </summary>
+	internal abstract class ValidationSegment : EdiNodeBase
+	{
+		private string name = "";
+		private string tag = "";
+		private string notes = "";
+		private int minOccurs;
+		private int maxOccurs;
+		private int position = -1;
+		private ValidationSegment parent;
+		private ElementList children = new ElementList();
+
+		/// <summary>0 for a document, 1 for a segment, 2 for a loop.</summary>
+		public abstract int o();
+
+		public void m(string value) { name = value ?? ""; }
+		public string b() { return name; }
+		/// <summary>Sets the tag; a loop is known by its name.</summary>
+		public void P(string value) { tag = value ?? ""; }
+		public string YO() { return tag.Length > 0 ? tag : name; }
+		public void c(string value) { notes = value ?? ""; }
+		public string q() { return notes; }
+		public void j(int value) { minOccurs = value; }
+		public int n() { return minOccurs; }
+		public void q(int value) { maxOccurs = value; }
+		public int v() { return maxOccurs; }
+		/// <summary>A node that may occur neither at least nor at most once is not used.</summary>
+		public bool E() { return minOccurs <= 0 && maxOccurs == 0; }
+		public bool y() { return minOccurs <= 0; }
+		/// <summary>The node's place among its siblings, or -1 outside a parent.</summary>
+		public int w() { return position; }
+		public ValidationSegment j() { return parent; }
+
+		/// <summary>Adds a child; a null child (an unknown schema tag) keeps its place.</summary>
+		public void D(ValidationSegment child)
+		{
+			if (child != null)
+			{
+				child.parent = this;
+				child.position = children.GetCount();
+			}
+			children.AddItem(child);
+		}
+
+		public int L() { return children.GetCount(); }
+		public EdiNodeBase z(int index) { return (EdiNodeBase)children[index]; }
+		public ChildElementDefinition um(int index) { return children[index] as ChildElementDefinition; }
+		/// <summary>Whether the child at index is a loop.</summary>
+		public bool uj(int index) { return children[index] is ChildElementDefinition; }
+
+		/// <summary>The segment at index, or the first segment of the loop there.</summary>
+		public SegmentRef uI(int index)
+		{
+			object child = children[index];
+			ValidationSegment loop = child as ChildElementDefinition;
+			if (loop != null)
+			{
+				return loop.L() > 0 ? loop.uI(0) : null;
+			}
+			return child as SegmentRef;
+		}
+
+		/// <summary>Reports a required node that is missing.</summary>
+		public void y(IDetailSink sink, int code, string text)
+		{
+			if (sink != null)
+			{
+				sink.ReportError(code, "Segment " + YO() + " is required, but it's missing.", 0, text ?? "", "", "", "", n());
+			}
+		}
+
+		/// <summary>Reports a node that occurs more often than allowed.</summary>
+		public void P(IDetailSink sink, int count, int code, string text)
+		{
+			if (sink != null)
+			{
+				sink.ReportError(code, "Segment " + YO() + " exceeds the maximum use of " + v() + ".", count, text ?? "", "", "", "", v());
+			}
+		}
+	}
+
+	/// <summary>A loop of an EDI schema: a group of segments and loops that repeats as a whole.</summary>
+	internal class ChildElementDefinition : ValidationSegment
+	{
+		public override int o() { return 2; }
+	}
+}
