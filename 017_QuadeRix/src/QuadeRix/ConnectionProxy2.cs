@@ -384,41 +384,41 @@ namespace QuadeRix {
 		}
 		
 		public void RemoveEntryAt(int a) {
-			BusException.RemoveItemAt<ArrayList>(server.GetTableParams(), a, 'a', '\'');
+			BusException.RemoveItemAt<ArrayList>(server.GetReplyParameters(), a, 'a', '\'');
 		}
 		
 		public void ClearEntries() {
-			ListClearer.ClearList<ArrayList>(server.GetTableParams(), '\u0391', '\u03C2');
+			ListClearer.ClearList<ArrayList>(server.GetReplyParameters(), '\u0391', '\u03C2');
 		}
 		
 		public void AddEntryDefault() {
-			SessionHandler.AddToList<ArrayList, object>(server.GetTableParams(), new BusMessage(), 226, 135);
+			SessionHandler.AddToList<ArrayList, object>(server.GetReplyParameters(), new BusMessage(), 226, 135);
 		}
 		
 		/// <summary>
 		/// This direct Add mirrors AddFile, but on the table-parameter list.
 		/// </summary>
 		public void AddEntry(string a, byte[] d, int f, int h) {
-			server.GetTableParams().Add(new BusMessage(a, d!=null ? (byte[])SinkBase.CloneObject<Array>(d, 692, '\u02B9') : null, f, h));
+			server.GetReplyParameters().Add(new BusMessage(a, d!=null ? (byte[])SinkBase.CloneObject<Array>(d, 692, '\u02B9') : null, f, h));
 		}
 		
 		public void AddEntryRecord(string a, string d, int f) {
-			SessionHandler.AddToList<ArrayList, object>(server.GetTableParams(), new BusMessage(a, d, f), 259, 358);
+			SessionHandler.AddToList<ArrayList, object>(server.GetReplyParameters(), new BusMessage(a, d, f), 259, 358);
 		}
 		
 		public int EntryCount() {
-			int d=Pop3Connection.CountItems<ArrayList>(server.GetTableParams(), 396, '\u01C0');
+			int d=Pop3Connection.CountItems<ArrayList>(server.GetReplyParameters(), 396, '\u01C0');
 			return d;
 		}
 		
 		public int GetEntryKind(int a) {
-			int d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u02CD', 764)).GetOffset();
+			int d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u02CD', 764)).GetOffset();
 			return d;
 		}
 		
 		public void SetEntryMode(int a, int d) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u0202', 563)).SetOffset(d);
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u0202', 563)).SetOffset(d);
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -427,13 +427,13 @@ namespace QuadeRix {
 		}
 		
 		public string GetEntryLabel(int a) {
-			object d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u00FA', 203)).GetLabel();
+			object d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u00FA', 203)).GetLabel();
 			return (string)d;
 		}
 		
 		public void SetEntryLabel(int a, string d) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u016B', 346)).SetLabel(d);
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u016B', 346)).SetLabel(d);
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -442,13 +442,13 @@ namespace QuadeRix {
 		}
 		
 		public int GetEntryFlags(int a) {
-			int d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u01C9', 504)).GetKind();
+			int d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u01C9', 504)).GetKind();
 			return d;
 		}
 		
 		public void SetEntryFlags(int a, int d) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, 't', 69)).SetKind(d);
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, 't', 69)).SetKind(d);
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -457,13 +457,13 @@ namespace QuadeRix {
 		}
 		
 		public int GetEntryCode(int a) {
-			int d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u00A8', 153)).GetFrameworkLabel();
+			int d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u00A8', 153)).GetFrameworkLabel();
 			return d;
 		}
 		
 		public void SetEntryCode(int a, int d) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u02CC', 765)).SetFlags(d);
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u02CC', 765)).SetFlags(d);
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -472,19 +472,19 @@ namespace QuadeRix {
 		}
 		
 		public string GetEntryText(int a) {
-			object d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u01CC', 509)).GetDotNetLabelText();
+			object d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u01CC', 509)).GetDotNetLabelText();
 			return (string)d;
 		}
 		
 		public byte[] GetEntryBytes(int a) {
-			Array d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u025F', 622)).GetBytes();
+			Array d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u025F', 622)).GetBytes();
 			return (byte[])d;
 		}
 		
 		public string GetEntryDecoded(int a) {
 			object d;
 			try {
-				d=CodecHelper.GetString(((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u00AB', 154)).GetBytes(), ((SessionBase)server).GetSigningCertificate());
+				d=CodecHelper.GetString(((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u00AB', 154)).GetBytes(), ((SessionBase)server).GetSigningCertificate());
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -495,7 +495,7 @@ namespace QuadeRix {
 		
 		public void SetEntryBytes(int a, byte[] d) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u0208', 569)).SetBytes(d!=null ? (byte[])SinkBase.CloneObject<Array>(d, 832, '\u034D') : null);
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u0208', 569)).SetBytes(d!=null ? (byte[])SinkBase.CloneObject<Array>(d, 832, '\u034D') : null);
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -505,7 +505,7 @@ namespace QuadeRix {
 		
 		public void SetEntrySlice(int a, byte[] d, int f, int h) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u01E3', 466)).SetBytes(EncodingHelper.SliceBytes(d, f, h));
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u01E3', 466)).SetBytes(EncodingHelper.SliceBytes(d, f, h));
 			}
 			catch (ConnectionException i) {
 				Exception k=i;
@@ -515,7 +515,7 @@ namespace QuadeRix {
 		
 		public void SetEntryString(int a, string d) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u031D', 812)).SetBytes(EncodingHelper.EncodeDefault(d));
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u031D', 812)).SetBytes(EncodingHelper.EncodeDefault(d));
 			}
 			catch (ConnectionException f) {
 				Exception h=f;

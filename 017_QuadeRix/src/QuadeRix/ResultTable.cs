@@ -124,6 +124,54 @@ namespace QuadeRix
 			}
 		}
 
+		/// <summary>Checks that the row exists.</summary>
+		public void KE(int row)
+		{
+			if (row < 0 || row >= rows.GetCount())
+			{
+				throw new ConnectionException(RfcConnection.ErrorTableIndexRange, "Row index out of range.");
+			}
+		}
+
+		/// <summary>Adds a row from its raw bytes; convert decodes the column values.</summary>
+		public void T(byte[] data, SapRfcNative connection, bool fire, bool convert)
+		{
+			if (convert)
+			{
+				G(data, connection);
+				return;
+			}
+			ElementList values = new ElementList();
+			for (int i = 0; i < columns.GetCount(); i++)
+			{
+				DbColumn column = (DbColumn)columns[i];
+				int offset = Math.Min(column.GetOffset(), data.Length);
+				int length = Math.Min(column.GetSize(), data.Length - offset);
+				byte[] part = new byte[length];
+				Array.Copy(data, offset, part, 0, length);
+				values.AddItem(new DbColumn(column.GetName(), column.GetMaxLength(), column.GetColumnType(), column.Format, column.GetOffset(), column.GetSize(), isUnicode, part, connection, false));
+			}
+			rows.AddItem(new TableRow(values, data));
+		}
+
+		/// <summary>Escapes a value for the XML of a SOAP call.</summary>
+		public static void KN(TextBuffer2 value)
+		{
+			value.L(System.Security.SecurityElement.Escape(value.y()));
+		}
+
+		/// <summary>A SOAP date (2024-01-31) in the RFC form (20240131).</summary>
+		public static void KD(TextBuffer2 value)
+		{
+			value.L(value.y().Replace("-", ""));
+		}
+
+		/// <summary>A SOAP time (13:45:00) in the RFC form (134500).</summary>
+		public static void KU(TextBuffer2 value)
+		{
+			value.L(value.y().Replace(":", ""));
+		}
+
 		public TableRow KF(int row)
 		{
 			return (TableRow)rows[row];

@@ -176,7 +176,7 @@ namespace QuadeRix
 			return CurrentRowIndex;
 		}
 
-		private ResultTable GetCurrentTable()
+		public new ResultTable GetCurrentTable()
 		{
 			if (CurrentTableIndex < 0 || CurrentTableIndex >= TableList.GetCount())
 			{
@@ -278,6 +278,12 @@ namespace QuadeRix
 			table.F(fieldLength);
 			TableList.AddItem(table);
 			return 0;
+		}
+
+		/// <summary>The column type code of an ABAP type letter.</summary>
+		public int GetTypeIndex(char type)
+		{
+			return ResultTable.y(type);
 		}
 
 		public int ParseInt(string text)

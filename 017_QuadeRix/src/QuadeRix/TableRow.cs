@@ -11,6 +11,11 @@ namespace QuadeRix
 		private ElementList values;
 		internal byte[] Raw;
 
+		public TableRow()
+		{
+			values = new ElementList();
+		}
+
 		public TableRow(ElementList values)
 		{
 			this.values = values;
@@ -61,6 +66,27 @@ namespace QuadeRix
 		public int dO(int index)
 		{
 			return ((DbColumn)values[index]).GetSize();
+		}
+
+		/// <summary>Removes the columns.</summary>
+		public void b()
+		{
+			values = new ElementList();
+			Raw = null;
+		}
+
+		/// <summary>Adds a column description: name, width, type code, decimals and offset.</summary>
+		public void P(string name, int length, int type, int decimals, int offset)
+		{
+			DbColumn column = new DbColumn(name, length, type, decimals, offset, length, false);
+			column.SetIndex(values.GetCount());
+			values.AddItem(column);
+		}
+
+		/// <summary>The decimals of a column description.</summary>
+		public int ds(int index)
+		{
+			return ((DbColumn)values[index]).Format;
 		}
 
 		/// <summary>Sets a column's bytes; the row's raw bytes are rebuilt from the columns.</summary>
