@@ -93,6 +93,12 @@ namespace QuadeRix
 
     sealed class ExactFunction : ScalarFunction
     {
+        /// <summary>A new connection of the provider; the last two arguments are not used.</summary>
+        internal static System.Data.Common.DbConnection OpenConnection<T0>(T0 factory, char check1, char check2) where T0 : System.Data.Common.DbProviderFactory
+        {
+            return factory.CreateConnection();
+        }
+
         public override object Evaluate(object[] args, bool timeVary)
         {
             // The first argument's error takes precedence when both are errors.

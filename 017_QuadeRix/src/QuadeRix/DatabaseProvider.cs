@@ -208,11 +208,11 @@ namespace QuadeRix
             if (c.IndexOf(',') > -1)
                 return this.LoadFromAssembly(c);
             IDisposable connection = null;
-            // The comparison ignores case. This provider name gets FallbackConnection rather than
+            // The comparison ignores case. This provider name gets the managed SQLite port's connection rather than
             // a factory lookup.
             if (string.Compare(c, "Community.CsharpSqlite.SQLiteClient.SqliteConnection", true) == 0)
             {
-                connection = new FallbackConnection();
+                connection = new Community.CsharpSqlite.SQLiteClient.SqliteConnection();
                 this.state.Q = c;
             }
             bool flag;

@@ -257,6 +257,12 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class EntityTypeReference : SchemaElement
 	{
+		/// <summary>Loads an assembly by name; the last two arguments are not used.</summary>
+		internal static object LoadAssembly<T0>(T0 name, int check1, int check2) where T0 : class
+		{
+			return System.Reflection.Assembly.Load((string)(object)name);
+		}
+
 		private CDataMySqlProvider.ProviderInfo info;
 
 		public EntityTypeReference()

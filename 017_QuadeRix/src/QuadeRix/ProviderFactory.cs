@@ -69,7 +69,7 @@ namespace QuadeRix
 
         public override DbConnection CreateConnection()
         {
-            object connection = new FallbackConnection();
+            object connection = new Community.CsharpSqlite.SQLiteClient.SqliteConnection();
             return connection as DbConnection;
         }
 
@@ -87,7 +87,7 @@ namespace QuadeRix
 
         public override DbParameter CreateParameter()
         {
-            MarshalByRefObject parameter = new PlaceholderParameter();
+            MarshalByRefObject parameter = new Community.CsharpSqlite.SQLiteClient.SqliteParameter();
             return parameter as DbParameter;
         }
 

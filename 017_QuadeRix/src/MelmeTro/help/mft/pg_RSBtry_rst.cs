@@ -6,6 +6,11 @@ using QuadeRix;
 /// siblings only in that body text.
 /// </summary>
 internal sealed class pg_RSBtry_rst : HelpPageBase, IKeywordResolver {
+
+	/// <summary>Names a command parameter; the last two arguments are not used.</summary>
+	internal static void BindParameter<T0, T1>(T1 parameter, T0 name, int check1, char check2) where T0 : class where T1 : System.Data.Common.DbParameter {
+		parameter.ParameterName = (string)(object)name;
+	}
 	
 	/// <summary>
 	/// The base constructor gets three nulls and "*". The unset and validate pages pass the same
