@@ -31,7 +31,7 @@ namespace QuadeRix {
         public override void OnResult(int code, string text) {
             bool noHandler = this.handler == null;
             if (noHandler) return;
-            this.handler.Yx(code, text);
+            this.handler.OnMessage(code, text);
         }
         public override void SetName(string name) {
             bool noHandler = this.handler == null;
@@ -46,7 +46,7 @@ namespace QuadeRix {
         public override void WriteLog(string message) {
             bool noHandler = this.handler == null;
             if (noHandler) return;
-            this.handler.dQ(message);
+            this.handler.OnError(message);
         }
         public void SetTableName(string value) {
             link.Next.L(value);

@@ -54,19 +54,19 @@ namespace QuadeRix
 		public override void OnTraceData(string name, byte[] data)
 		{
 			if(handler != null)
-                handler.YW(name, data);
+                handler.OnNamedBytes(name, data);
         }
 
 		public override void WriteLog(string message)
 		{
 			if(handler != null)
-				handler.BZ(message);
+				handler.OnTarget(message);
 		}
 
 		public override void OnResult(int code, string description)
 		{
 			if(handler != null)
-				handler.YK(code, description);
+				handler.OnSubmitText(code, description);
 		}
 
 		public virtual void SetName(string text)
