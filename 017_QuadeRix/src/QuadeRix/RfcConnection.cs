@@ -99,6 +99,11 @@ namespace QuadeRix
 			return ConnectionHandle != ZeroHandle;
 		}
 
+		public new int GetTransactionMode()
+		{
+			return TransactionMode;
+		}
+
 		public int SetTransactionMode(int mode)
 		{
 			TransactionMode = mode;
