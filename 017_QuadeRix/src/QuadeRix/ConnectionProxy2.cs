@@ -1258,7 +1258,7 @@ namespace QuadeRix {
 		
 		public void AddSessionRecord(string a, string d, string f) {
 			try {
-				server.AddRecord(a, d, f);
+				server.RegisterServer(a, d, f);
 			}
 			catch (ConnectionException i) {
 				Exception h=i;
@@ -1268,7 +1268,7 @@ namespace QuadeRix {
 		
 		public void SetSessionEntry(string a, int d) {
 			try {
-				server.SetEntry(a, d);
+				server.AddReceiveParam(a, d);
 			}
 			catch (ConnectionException h) {
 				Exception f=h;
@@ -1334,7 +1334,7 @@ namespace QuadeRix {
 		
 		public void SetSessionAttribute(string a, string d) {
 			try {
-				server.SetAttribute(a, d);
+				server.InstallFunction(a, d);
 			}
 			catch (ConnectionException h) {
 				Exception f=h;

@@ -263,12 +263,6 @@ namespace QuadeRix
 			return CurrentRowIndex < 0 ? table.GetColumns() : table.GetColumns(CurrentRowIndex, this);
 		}
 
-		/// <summary>Adds a table by name with the structure and row length it is built from.</summary>
-		public void AddRecord(string tableName, string structureName, string rowLength)
-		{
-			AddTableField(tableName, structureName, ParseInt(rowLength));
-		}
-
 		protected internal virtual int AddTableField(string tableName, string structureName, int fieldLength)
 		{
 			if (TableList.GetCount() >= MaxParameterCount)
