@@ -47,5 +47,12 @@ namespace MelmeTro.DatabaseOps
       {
           return ((string)(object)text).EndsWith((string)(object)suffix);
       }
+
+    /// <summary>A secret-key packet's string-to-key specifier and its RSA coefficient u.</summary>
+    internal struct TemplateBinding
+    {
+      internal QuadeRix.ConnectionSettings15 Settings;
+      internal QuadeRix.TextBuffer2 Feed;
+    }
   }
 }
