@@ -262,7 +262,7 @@ namespace QuadeRix {
             return GetLength();
         }
 
-        private void WritePublicBody(TextBuffer2 output) {
+        internal void WritePublicBody(TextBuffer2 output) {
             PgpPacket.WriteLength(output, version, 1);
             PgpPacket.WriteTimestamp(output, creationTime);
             if (version < 4) {
