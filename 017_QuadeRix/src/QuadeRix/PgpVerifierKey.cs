@@ -215,6 +215,12 @@ namespace QuadeRix {
 
         #region Signing and verifying
 
+        /// <summary>True until the signature has been made or read.</summary>
+        internal bool IsEmpty() {
+            Parse();
+            return firstMpi.GetLength() == 0;
+        }
+
         /// <summary>Signs target (a user id, a subkey or the key itself) as certified by the signing key.</summary>
         public void q(SecretKeyPacket key, string passphrase, PgpPacket target) {
             q(key, key, passphrase, target);
