@@ -641,6 +641,35 @@ namespace QuadeRix
         /// buffer are copied too. The clone therefore does not share signature packets with this
         /// user ID.
         /// </summary>
+        // The members under the names PgpKey3 and PgpKey call.
+        public void j(KeyMaterial packet) { SetUserIdPacket(packet); }
+        public void b(PgpVerifierKey signature, int status) { SetSignature(signature, status); }
+        public void F(PgpVerifierKey signature, int status) { AddCertification(signature, status); }
+        public void E(ElementList list) { CollectSignatures(list); }
+        public bool o(PgpKey2 other) { return IsNewerThan(other); }
+        public void wu(KeyPacketBase key) { VerifySignature(key); }
+        public void b(SecretKeyPacket secretKey, string passphrase, int flags) { SignUserId(secretKey, passphrase, flags); }
+        public int D() { return GetKeyExpirationTime(); }
+        public int S() { return GetKeyFlags(); }
+        public bool r() { return HasSignature(); }
+        public bool y() { return HasSignature(); }
+        public int v() { return GetOsMajorVersion(); }
+        public int b() { return GetHashAlgorithm(); }
+        public long X() { return GetCreationTime(); }
+        public void w(TextBuffer2 buffer) { GetPreferredSymmetricAlgorithms(buffer); }
+        public void v(TextBuffer2 buffer) { GetPreferredHashAlgorithms(buffer); }
+        public void D(TextBuffer2 buffer) { GetPreferredCompressionAlgorithms(buffer); }
+        public object y(int index) { return GetCertification(index); }
+        public int c(int index) { return GetCertificationType(index); }
+        public int F(int index) { return GetCertificationTrust(index); }
+        public void c(int index, int value) { SetCertificationTrust(index, value); }
+        public string L(int index) { return GetCertificationKeyId(index); }
+        public string I(int index) { return GetCertificationText(index); }
+        public void k(int index, string value) { SetCertificationText(index, value); }
+        public long q(int index) { return GetCertificationTime(index); }
+        public int wj(int index) { return GetCertificationPublicKeyAlgorithm(index); }
+        public int ww(int index) { return GetCertificationHashAlgorithm(index); }
+
         public override object Clone()
         {
             EdiNodeBase clone = new PgpKey2();
@@ -879,6 +908,22 @@ namespace QuadeRix
             }
         }
 
+        // The members under the names PgpKey3 and PgpKey call.
+        public void H(KeyPacketBase packet) { SetKeyPacket(packet); }
+        public void H(SecretKeyPacket secretKey, string passphrase, int flags) { Sign(secretKey, passphrase, flags); }
+        public void y(PgpVerifierKey signature) { SetBindingSignature(signature); }
+        public void n(PgpVerifierKey signature) { AddSignature(signature); }
+        public void L(ElementList list) { CollectSignatures(list); }
+        public void w(PgpSubkey target) { CopySignaturesTo(target); }
+        public void q(PgpSubkey target, bool withSignatures) { CopyTo(target, withSignatures); }
+        public void c(KeyPacketBase key) { VerifyBinding(key); }
+        public bool v() { return IsRevoked(); }
+        public int y() { return GetKeyAlgorithm(); }
+        public int L() { return GetLookupText(); }
+        public int q() { return GetKeyVersion(); }
+        public string o() { return GetKeyId(); }
+        public string F() { return GetFingerprint(); }
+
         public override object Clone()
         {
             EdiNodeBase clone = new PgpSubkey();
@@ -973,6 +1018,11 @@ namespace QuadeRix
         /// The signature packets are copied, so the clone and the original do not share signature
         /// packets.
         /// </summary>
+        // The members under the names PgpKey3 calls.
+        public void A(AttributeData packet) { SetUserIdPacket(packet); }
+        public void v(PgpVerifierKey signature) { AddSignature(signature); }
+        public void m(ElementList list) { CollectSignatures(list); }
+
         public override object Clone()
         {
             object clone = new PgpUserId();
@@ -1155,6 +1205,20 @@ namespace QuadeRix
         /// <summary>
         /// The status is copied after Initialize, because Initialize resets it to 1.
         /// </summary>
+        // The members under the names PgpKey3 and PgpKey call.
+        public void q(KeyPacketBase key, PgpVerifierKey source) { Initialize(key, source); }
+        public PgpVerifierKey G() { return GetSignature(); }
+        public void S(KeyPacketBase key) { Verify(key); }
+        public void o(int value) { SetRevocationState(value); }
+        public bool X() { return IsKeyRevocation(); }
+        public bool n(long time) { return IsCreatedAfter(time); }
+        public string b() { return GetIssuerKeyId(); }
+        public long E() { return GetCreationTime(); }
+        public int F() { return GetHashAlgorithm(); }
+        public int I() { return GetPublicKeyAlgorithm(); }
+        public int L() { return GetSignatureType(); }
+        public void L(TextBuffer2 buffer) { GetRevocationReason(buffer); }
+
         public override object Clone()
         {
             EdiNodeBase clone = new PgpRevocation();
