@@ -89,7 +89,7 @@ namespace QuadeRix
 				default:
 					// Public subkeys (14), user attributes (17) and the packets kept only as they
 					// are (markers, trust) carry their own tag.
-					PgpPacket packet = tag == 14 ? new KeyPacketBase() : (tag == 17 ? (PgpPacket)new AttributeData() : new PgpPacket());
+					PgpPacket packet = tag == 14 ? new PgpSignatureV4() : (tag == 17 ? (PgpPacket)new AttributeData() : new PgpPacket());
 					packet.BeginTag(tag);
 					return packet;
 			}

@@ -13,6 +13,12 @@ namespace QuadeRix {
 	/// Class for parsing the attribute set of a SafeBag
 	/// </summary>
 	internal sealed class Pkcs12AttributeSet : ConstructedValue {
+		/// <summary>A revocation's designated revoker key and its fingerprint text.</summary>
+		internal sealed class AttributeState {
+			internal KeyPacketBase Attribute;
+			internal TextBuffer2 Values;
+		}
+
 		/// <summary>
 		/// SET container of Pkcs12Attribute children. SafeBag sets its tag to 49 again before
 		/// writing it.
