@@ -263,6 +263,14 @@ namespace QuadeRix
 				ProcessMessage(mode);
 			}
 		}
+		// The processor's events, under the names PgpProcessor raises them by.
+		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }
+		void ProcessEventSink.ui(string userId, string keyId, string[] passphrase) { OnProgress(userId, keyId, passphrase); }
+		void ProcessEventSink.K(long total, int percent, int direction, bool[] cancel) { OnBytesProcessed(total, percent, direction, cancel); }
+		void ProcessEventSink.QN(string keyId, string algorithm) { OnFileStart(keyId, algorithm); }
+		void ProcessEventSink.uu(string keyId, string hashAlgorithm, string publicKeyAlgorithm) { OnFileEnd(keyId, hashAlgorithm, publicKeyAlgorithm); }
+		void ProcessEventSink.Yg(string message) { OnMessage5(message); }
+		void ProcessEventSink.Ql(string keyId, int status) { OnError(keyId, status); }
 		public void OnProgress(System.String name, System.String value, System.String[] values)
 		{
 			if (callbackHolder.Value != null)
@@ -519,6 +527,14 @@ namespace QuadeRix
 				ProcessMessage(mode);
 			}
 		}
+		// The processor's events, under the names PgpProcessor raises them by.
+		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }
+		void ProcessEventSink.ui(string userId, string keyId, string[] passphrase) { OnProgress(userId, keyId, passphrase); }
+		void ProcessEventSink.K(long total, int percent, int direction, bool[] cancel) { OnBytesProcessed(total, percent, direction, cancel); }
+		void ProcessEventSink.QN(string keyId, string algorithm) { OnFileStart(keyId, algorithm); }
+		void ProcessEventSink.uu(string keyId, string hashAlgorithm, string publicKeyAlgorithm) { OnFileEnd(keyId, hashAlgorithm, publicKeyAlgorithm); }
+		void ProcessEventSink.Yg(string message) { OnMessage6(message); }
+		void ProcessEventSink.Ql(string keyId, int status) { OnError(keyId, status); }
 		public void OnProgress(System.String name, System.String value, System.String[] values)
 		{
 			if (Callbacks != null)
@@ -701,6 +717,14 @@ namespace QuadeRix
 				throw new ConnectionException(136, "The required message of OpenPGP could not be found.");
 			}
 		}
+		// The processor's events, under the names PgpProcessor raises them by.
+		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }
+		void ProcessEventSink.ui(string userId, string keyId, string[] passphrase) { OnProgress(userId, keyId, passphrase); }
+		void ProcessEventSink.K(long total, int percent, int direction, bool[] cancel) { OnBytesProcessed(total, percent, direction, cancel); }
+		void ProcessEventSink.QN(string keyId, string algorithm) { OnFileStart(keyId, algorithm); }
+		void ProcessEventSink.uu(string keyId, string hashAlgorithm, string publicKeyAlgorithm) { OnFileEnd(keyId, hashAlgorithm, publicKeyAlgorithm); }
+		void ProcessEventSink.Yg(string message) { OnMessage2(message); }
+		void ProcessEventSink.Ql(string keyId, int status) { OnError(keyId, status); }
 		public void OnProgress(System.String name, System.String value, System.String[] values)
 		{
 			if (Callbacks != null)
@@ -877,6 +901,14 @@ namespace QuadeRix
 				throw new ConnectionException(136, "The required message of OpenPGP could not be found.");
 			}
 		}
+		// The processor's events, under the names PgpProcessor raises them by.
+		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }
+		void ProcessEventSink.ui(string userId, string keyId, string[] passphrase) { OnProgress(userId, keyId, passphrase); }
+		void ProcessEventSink.K(long total, int percent, int direction, bool[] cancel) { OnBytesProcessed(total, percent, direction, cancel); }
+		void ProcessEventSink.QN(string keyId, string algorithm) { OnFileStart(keyId, algorithm); }
+		void ProcessEventSink.uu(string keyId, string hashAlgorithm, string publicKeyAlgorithm) { OnFileEnd(keyId, hashAlgorithm, publicKeyAlgorithm); }
+		void ProcessEventSink.Yg(string message) { OnMessage4(message); }
+		void ProcessEventSink.Ql(string keyId, int status) { OnError(keyId, status); }
 		public void OnProgress(System.String name, System.String value, System.String[] values)
 		{
 			if (callbackHolder.context != null)
@@ -1063,6 +1095,14 @@ namespace QuadeRix
 			PgpMessageTools.ApplyOutputMode(signer.I, mode, signer.q, (obj as TextBuffer2));
 			SetBodyBytes((obj as TextBuffer2).A());
 		}
+		// The processor's events, under the names PgpProcessor raises them by.
+		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }
+		void ProcessEventSink.ui(string userId, string keyId, string[] passphrase) { OnProgress(userId, keyId, passphrase); }
+		void ProcessEventSink.K(long total, int percent, int direction, bool[] cancel) { OnBytesProcessed(total, percent, direction, cancel); }
+		void ProcessEventSink.QN(string keyId, string algorithm) { OnFileStart(keyId, algorithm); }
+		void ProcessEventSink.uu(string keyId, string hashAlgorithm, string publicKeyAlgorithm) { OnFileEnd(keyId, hashAlgorithm, publicKeyAlgorithm); }
+		void ProcessEventSink.Yg(string message) { OnMessage3(message); }
+		void ProcessEventSink.Ql(string keyId, int status) { OnError(keyId, status); }
 		public void OnProgress(System.String name, System.String value, System.String[] values)
 		{
 			if (Callbacks != null)

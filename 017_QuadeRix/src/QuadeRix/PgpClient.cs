@@ -746,10 +746,19 @@ namespace QuadeRix {
 			}
 		}
 
+		// The engine's events, under the names PgpProcessor raises them by.
+		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }
+		void ProcessEventSink.ui(string userId, string keyId, string[] passphrase) { Configure(userId, keyId, passphrase); }
+		void ProcessEventSink.K(long total, int percent, int direction, bool[] cancel) { ProcessBuffer(total, percent, direction, cancel); }
+		void ProcessEventSink.QN(string keyId, string algorithm) { AddUserId(keyId, algorithm); }
+		void ProcessEventSink.uu(string keyId, string hashAlgorithm, string publicKeyAlgorithm) { AddRecipient(keyId, hashAlgorithm, publicKeyAlgorithm); }
+		void ProcessEventSink.Yg(string message) { SetCommand(message); }
+		void ProcessEventSink.Ql(string keyId, int status) { SetOption(keyId, status); }
+
 		// the following methods forward notifications to the event sink
 		public void Configure(string name, string messageType, string[] parts) {
 			if (eventSink != null)
-				eventSink.Configure(name, messageType, parts);
+				eventSink.ui(name, messageType, parts);
 		}
 
 		public void AddUserId(string userId, string type) {
@@ -759,7 +768,7 @@ namespace QuadeRix {
 			    state.Owner.GetSignatureAlgorithm().Count > 0)
 				((PgpKey)state.Owner.GetSignatureAlgorithm()[0]).ImportUserId(userId);
 			if (eventSink != null)
-				eventSink.AddUserId(userId, type);
+				eventSink.QN(userId, type);
 		}
 
 		public void AddRecipient(string userId, string messageType, string keyId) {
@@ -769,22 +778,22 @@ namespace QuadeRix {
 			    state.Owner.GetKeyList().Count > 0)
 				((PgpKey)state.Owner.GetKeyList()[0]).ImportUserId(userId);
 			if (eventSink != null)
-				eventSink.AddRecipient(userId, messageType, keyId);
+				eventSink.uu(userId, messageType, keyId);
 		}
 
 		public void SetOption(string name, int value) {
 			if (eventSink != null)
-				eventSink.SetOption(name, value);
+				eventSink.Ql(name, value);
 		}
 
 		public void SetCommand(string command) {
 			if (eventSink != null)
-				eventSink.SetCommand(command);
+				eventSink.Yg(command);
 		}
 
 		public void ProcessBuffer(long position, int offset, int length, bool[] flags) {
 			if (eventSink != null)
-				eventSink.ProcessBuffer(position, offset, length, flags);
+				eventSink.K(position, offset, length, flags);
 		}
 
 		internal sealed class PgpState {
