@@ -55,6 +55,16 @@ namespace QuadeRix {
             return GetVersion();
         }
 
+        public int P() {
+            return GetVersion();
+        }
+
+        /// <summary>The key size in bytes: of the modulus n for RSA, of the prime p for DSA and ElGamal.</summary>
+        public int y() {
+            Parse();
+            return nData.GetLength() > 0 ? nData.GetLength() : pData.GetLength();
+        }
+
         public void y(int value) {
             version = value;
             BeginEncode();
@@ -67,6 +77,11 @@ namespace QuadeRix {
         }
 
         /// <summary>The validity period of a version 3 key, in days (0 is no expiration).</summary>
+        public int A() {
+            Parse();
+            return validDays;
+        }
+
         public void G(int days) {
             validDays = days;
             BeginEncode();
