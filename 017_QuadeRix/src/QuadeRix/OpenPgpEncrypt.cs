@@ -589,6 +589,32 @@ namespace QuadeRix
 		public CertificateRecord GetPrivateKeyStore() { return GetSslCertificate(); }
 		public void SetPrivateKeyStore(CertificateRecord certificate) { SetSslCertificate(certificate); }
 		public CertificateRecord GetSigningKeyStore() { return GetServerCertificate(); }
+
+		// The message lists and fields under the names MailClientWrapper and MailClient call: the
+		// parts (DataRecord), recipients (DisplayText), message infos (RecordEntry), headers and
+		// mailboxes (KeyedValue).
+		public ElementList GetParts() { return GetMessagePartList(); }
+		public ElementList Dc() { return GetMessagePartList(); }
+		public ElementList GetBodies() { return GetRecipients(); }
+		public ElementList sL() { return GetRecipients(); }
+		public ElementList GetHeaders() { return GetMessageInfoList(); }
+		public ElementList sV() { return GetMessageInfoList(); }
+		public ElementList GetAddresses() { return GetMessageHeaders(); }
+		public ElementList Du() { return GetMessageHeaders(); }
+		public ElementList DD() { return GetMailboxList(); }
+		public string Dt() { return GetMessageSubject(); }
+		public string De() { return GetMessageDate(); }
+		public string Df() { return GetMessageFrom(); }
+		public string DX() { return GetMessageId(); }
+		public string DI() { return GetMessageInReplyTo(); }
+		public string Dk() { return GetMessageReplyTo(); }
+		public string Dm() { return GetMessageContentType(); }
+		public string DJ() { return GetMessageContentEncoding(); }
+		public string Dr() { return GetMessageHeadersString(); }
+		public string DB() { return GetMessageFlags(); }
+		public string DL() { return GetToAddresses(); }
+		public void Pl(string value) { SetMailbox(value); }
+		public void Pm(string value) { SetUser(value); }
 		internal sealed class ProcessorContext
 		{
 			internal Ec2Client Context;
