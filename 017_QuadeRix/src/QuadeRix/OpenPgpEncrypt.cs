@@ -263,6 +263,14 @@ namespace QuadeRix
 				ProcessMessage(mode);
 			}
 		}
+		// The processor's events, under the names PgpProcessor raises them by.
+		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }
+		void ProcessEventSink.ui(string userId, string keyId, string[] passphrase) { OnProgress(userId, keyId, passphrase); }
+		void ProcessEventSink.K(long total, int percent, int direction, bool[] cancel) { OnBytesProcessed(total, percent, direction, cancel); }
+		void ProcessEventSink.QN(string keyId, string algorithm) { OnFileStart(keyId, algorithm); }
+		void ProcessEventSink.uu(string keyId, string hashAlgorithm, string publicKeyAlgorithm) { OnFileEnd(keyId, hashAlgorithm, publicKeyAlgorithm); }
+		void ProcessEventSink.Yg(string message) { OnMessage5(message); }
+		void ProcessEventSink.Ql(string keyId, int status) { OnError(keyId, status); }
 		public void OnProgress(System.String name, System.String value, System.String[] values)
 		{
 			if (callbackHolder.Value != null)
@@ -519,6 +527,14 @@ namespace QuadeRix
 				ProcessMessage(mode);
 			}
 		}
+		// The processor's events, under the names PgpProcessor raises them by.
+		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }
+		void ProcessEventSink.ui(string userId, string keyId, string[] passphrase) { OnProgress(userId, keyId, passphrase); }
+		void ProcessEventSink.K(long total, int percent, int direction, bool[] cancel) { OnBytesProcessed(total, percent, direction, cancel); }
+		void ProcessEventSink.QN(string keyId, string algorithm) { OnFileStart(keyId, algorithm); }
+		void ProcessEventSink.uu(string keyId, string hashAlgorithm, string publicKeyAlgorithm) { OnFileEnd(keyId, hashAlgorithm, publicKeyAlgorithm); }
+		void ProcessEventSink.Yg(string message) { OnMessage6(message); }
+		void ProcessEventSink.Ql(string keyId, int status) { OnError(keyId, status); }
 		public void OnProgress(System.String name, System.String value, System.String[] values)
 		{
 			if (Callbacks != null)
@@ -573,6 +589,32 @@ namespace QuadeRix
 		public CertificateRecord GetPrivateKeyStore() { return GetSslCertificate(); }
 		public void SetPrivateKeyStore(CertificateRecord certificate) { SetSslCertificate(certificate); }
 		public CertificateRecord GetSigningKeyStore() { return GetServerCertificate(); }
+
+		// The message lists and fields under the names MailClientWrapper and MailClient call: the
+		// parts (DataRecord), recipients (DisplayText), message infos (RecordEntry), headers and
+		// mailboxes (KeyedValue).
+		public ElementList GetParts() { return GetMessagePartList(); }
+		public ElementList Dc() { return GetMessagePartList(); }
+		public ElementList GetBodies() { return GetRecipients(); }
+		public ElementList sL() { return GetRecipients(); }
+		public ElementList GetHeaders() { return GetMessageInfoList(); }
+		public ElementList sV() { return GetMessageInfoList(); }
+		public ElementList GetAddresses() { return GetMessageHeaders(); }
+		public ElementList Du() { return GetMessageHeaders(); }
+		public ElementList DD() { return GetMailboxList(); }
+		public string Dt() { return GetMessageSubject(); }
+		public string De() { return GetMessageDate(); }
+		public string Df() { return GetMessageFrom(); }
+		public string DX() { return GetMessageId(); }
+		public string DI() { return GetMessageInReplyTo(); }
+		public string Dk() { return GetMessageReplyTo(); }
+		public string Dm() { return GetMessageContentType(); }
+		public string DJ() { return GetMessageContentEncoding(); }
+		public string Dr() { return GetMessageHeadersString(); }
+		public string DB() { return GetMessageFlags(); }
+		public string DL() { return GetToAddresses(); }
+		public void Pl(string value) { SetMailbox(value); }
+		public void Pm(string value) { SetUser(value); }
 		internal sealed class ProcessorContext
 		{
 			internal Ec2Client Context;
@@ -701,6 +743,14 @@ namespace QuadeRix
 				throw new ConnectionException(136, "The required message of OpenPGP could not be found.");
 			}
 		}
+		// The processor's events, under the names PgpProcessor raises them by.
+		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }
+		void ProcessEventSink.ui(string userId, string keyId, string[] passphrase) { OnProgress(userId, keyId, passphrase); }
+		void ProcessEventSink.K(long total, int percent, int direction, bool[] cancel) { OnBytesProcessed(total, percent, direction, cancel); }
+		void ProcessEventSink.QN(string keyId, string algorithm) { OnFileStart(keyId, algorithm); }
+		void ProcessEventSink.uu(string keyId, string hashAlgorithm, string publicKeyAlgorithm) { OnFileEnd(keyId, hashAlgorithm, publicKeyAlgorithm); }
+		void ProcessEventSink.Yg(string message) { OnMessage2(message); }
+		void ProcessEventSink.Ql(string keyId, int status) { OnError(keyId, status); }
 		public void OnProgress(System.String name, System.String value, System.String[] values)
 		{
 			if (Callbacks != null)
@@ -881,6 +931,14 @@ namespace QuadeRix
 				throw new ConnectionException(136, "The required message of OpenPGP could not be found.");
 			}
 		}
+		// The processor's events, under the names PgpProcessor raises them by.
+		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }
+		void ProcessEventSink.ui(string userId, string keyId, string[] passphrase) { OnProgress(userId, keyId, passphrase); }
+		void ProcessEventSink.K(long total, int percent, int direction, bool[] cancel) { OnBytesProcessed(total, percent, direction, cancel); }
+		void ProcessEventSink.QN(string keyId, string algorithm) { OnFileStart(keyId, algorithm); }
+		void ProcessEventSink.uu(string keyId, string hashAlgorithm, string publicKeyAlgorithm) { OnFileEnd(keyId, hashAlgorithm, publicKeyAlgorithm); }
+		void ProcessEventSink.Yg(string message) { OnMessage4(message); }
+		void ProcessEventSink.Ql(string keyId, int status) { OnError(keyId, status); }
 		public void OnProgress(System.String name, System.String value, System.String[] values)
 		{
 			if (callbackHolder.context != null)
@@ -1067,6 +1125,14 @@ namespace QuadeRix
 			PgpMessageTools.ApplyOutputMode(signer.I, mode, signer.q, (obj as TextBuffer2));
 			SetBodyBytes((obj as TextBuffer2).A());
 		}
+		// The processor's events, under the names PgpProcessor raises them by.
+		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }
+		void ProcessEventSink.ui(string userId, string keyId, string[] passphrase) { OnProgress(userId, keyId, passphrase); }
+		void ProcessEventSink.K(long total, int percent, int direction, bool[] cancel) { OnBytesProcessed(total, percent, direction, cancel); }
+		void ProcessEventSink.QN(string keyId, string algorithm) { OnFileStart(keyId, algorithm); }
+		void ProcessEventSink.uu(string keyId, string hashAlgorithm, string publicKeyAlgorithm) { OnFileEnd(keyId, hashAlgorithm, publicKeyAlgorithm); }
+		void ProcessEventSink.Yg(string message) { OnMessage3(message); }
+		void ProcessEventSink.Ql(string keyId, int status) { OnError(keyId, status); }
 		public void OnProgress(System.String name, System.String value, System.String[] values)
 		{
 			if (Callbacks != null)
