@@ -186,7 +186,7 @@ namespace QuadeRix
         /// Handles the AuthScheme, User and Password options and passes any other option to the
         /// base class. A set returns an empty string, and a query returns the current value.
         /// </summary>
-        protected internal override string ResolveValue(OptionSet option)
+        protected internal override string ApplyConfigProperty(OptionSet option)
         {
             if (option.IsNamed("AuthScheme"))
             {
@@ -208,7 +208,7 @@ namespace QuadeRix
             }
             else
             {
-                return base.ResolveValue(option) as string;
+                return base.ApplyConfigProperty(option) as string;
             }
             return "";
         }

@@ -169,9 +169,9 @@ namespace QuadeRix
             headerList = list;
         }
 
-        protected internal override string ResolveValue(OptionSet option)
+        protected internal override string ApplyConfigProperty(OptionSet option)
         {
-            return base.ResolveValue(option) as string;
+            return base.ApplyConfigProperty(option) as string;
         }
 
         /// <summary>

@@ -131,6 +131,21 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
   private string tokenPassword;
   protected internal int ParseState;
   protected internal SoapSecurityEncoder messageProcessor;
+
+  /// <summary>The compression format (0 none, 1 gzip).</summary>
+  protected internal int ReconnectDelay;
+
+  /// <summary>The certificates the payloads are encrypted for.</summary>
+  protected internal ElementList Options;
+
+  /// <summary>The WS-Security token password type.</summary>
+  protected internal int MaxBatchSize;
+
+  /// <summary>The message property that names the file of each payload.</summary>
+  protected internal string Path;
+
+  /// <summary>The kinds of message found in the last one parsed (MessageType* bits).</summary>
+  protected internal int BufferSize;
   private FtpClientWrapper.ConnectionOptions connectionOptions;
   #region Methods and constructors
 

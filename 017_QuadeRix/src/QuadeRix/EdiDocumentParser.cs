@@ -12,26 +12,26 @@ namespace QuadeRix
 		public EdiDocumentParser(IPacketVisitor handler)
 		{
 			this.context = new EbmsMessageHandler.ParserContext();
-			this.context.j = new TextBuffer2();
+			this.context.Text = new TextBuffer2();
 			this.segmentText = new TextBuffer2();
-			this.context.u = new int[3];
+			this.context.Indexes = new int[3];
 			this.interchangeControl = new TextBuffer2();
 			this.groupControl = new TextBuffer2();
-			this.context.K = new TextBuffer2();
+			this.context.Buffer = new TextBuffer2();
 			this.treeBuilder = new TreeBuilder();
 			this.handler = null;
-			this.context.D = new CursorFactory();
+			this.context.Factory = new CursorFactory();
 			this.handler = handler;
 			this.treeBuilder.k(this);
 			this.format = null;
 			this.errorHandler = null;
-			this.context.h = null;
+			this.context.Definition = null;
 			this.parseState = 0;
 			this.segmentCount = 0;
-			this.context.w = false;
+			this.context.Enabled = false;
 			this.strict = false;
-			this.context.g = false;
-			this.context.v = null;
+			this.context.Flag = false;
+			this.context.Cursor = null;
 			this.ResetCounter(0);
 			this.ResetCounter(1);
 			this.ResetCounter(2);
@@ -51,12 +51,12 @@ namespace QuadeRix
 
 		public bool IsUnaSeen()
 		{
-			return this.context.w;
+			return this.context.Enabled;
 		}
 
 		public void SetUnaSeen(bool value)
 		{
-			this.context.w = value;
+			this.context.Enabled = value;
 		}
 
 		public void SetState(EdiParserBase format)
@@ -66,12 +66,12 @@ namespace QuadeRix
 
 		public EdiWriter2 GetCurrentSchema()
 		{
-			return this.context.h;
+			return this.context.Definition;
 		}
 
 		public void SetCurrentSchema(EdiWriter2 schema)
 		{
-			this.context.h = (schema as EdiWriter2);
+			this.context.Definition = (schema as EdiWriter2);
 		}
 
 		public void SetErrorHandler(IDetailSink errorHandler)
@@ -91,12 +91,12 @@ namespace QuadeRix
 
 		public bool IsNewlineAllowed()
 		{
-			return this.context.g;
+			return this.context.Flag;
 		}
 
 		public void SetNewlineAllowed(bool value)
 		{
-			this.context.g = value;
+			this.context.Flag = value;
 		}
 
 		public string GetSegmentText()
@@ -118,14 +118,14 @@ namespace QuadeRix
 
 		public void ResetState()
 		{
-			this.context.h = null;
+			this.context.Definition = null;
 			this.parseState = 0;
 			this.segmentCount = 0;
-			this.context.w = false;
+			this.context.Enabled = false;
 			this.strict = false;
-			this.context.g = false;
-			this.context.v = null;
-			this.context.j.L();
+			this.context.Flag = false;
+			this.context.Cursor = null;
+			this.context.Text.L();
 			this.treeBuilder.j();
 			this.segmentText.L();
 			this.ResetCounter(0);
@@ -133,7 +133,7 @@ namespace QuadeRix
 			this.ResetCounter(2);
 			this.interchangeControl.L();
 			this.groupControl.L();
-			this.context.K.L();
+			this.context.Buffer.L();
 		}
 
 		public void Finish()
@@ -197,61 +197,61 @@ namespace QuadeRix
 			{
 				// Leading delimiter chars and a byte-order mark are skipped only while the header
 				// buffer is empty; once it has content every char is kept.
-				if (this.context.j.j() != 0 || (!SignerInfoParser.IsDelimiter(c, 'p', '\u001d') && c != '\ufeff'))
+				if (this.context.Text.j() != 0 || (!SignerInfoParser.IsDelimiter(c, 'p', '\u001d') && c != '\ufeff'))
 				{
-					this.context.j.z(c);
+					this.context.Text.z(c);
 					if (this.format.GetTypeId() == 0)
 					{
 						// Type 0 headers have a fixed length: the header ends at the 106th char,
 						// or at a newline when allowed, which is removed first.
-						if (this.context.j.j() >= 106)
+						if (this.context.Text.j() >= 106)
 						{
 							this.EmitPendingSegment();
-							this.context.j.L();
+							this.context.Text.L();
 							return true;
 						}
 						if (this.IsNewlineAllowed() && (c == '\r' || c == '\n'))
 						{
-							this.context.j.bt(this.context.j.j() - 1);
+							this.context.Text.bt(this.context.Text.j() - 1);
 							this.EmitPendingSegment();
-							this.context.j.L();
+							this.context.Text.L();
 							return true;
 						}
 					}
 					else if (this.format.GetTypeId() == 1)
 					{
-						if (this.context.w)
+						if (this.context.Enabled)
 						{
 							EdiDelimiters delimiters = new EdiDelimiters();
 							this.format.CopyDelimitersTo(delimiters);
 							if (delimiters.IsRecordEnd(c))
 							{
 								buffer = new TextBuffer2();
-								buffer.bo(this.context.j);
+								buffer.bo(this.context.Text);
 								object node = this.format.CreateNode(buffer);
 								this.ProcessSegment(node as Segment);
 								this.format.CopyDelimitersTo(delimiters);
 								this.treeBuilder.E(delimiters);
-								this.context.j.L();
+								this.context.Text.L();
 								return true;
 							}
 						}
-						else if (this.context.j.j() == 9)
+						else if (this.context.Text.j() == 9)
 						{
 							buffer = new TextBuffer2();
-							buffer.bo(this.context.j);
+							buffer.bo(this.context.Text);
 							if (buffer.dE("UNA"))
 							{
 								this.format.CreateNode(buffer);
-								this.context.j.L();
+								this.context.Text.L();
 							}
-							this.context.w = true;
+							this.context.Enabled = true;
 							return false;
 						}
 					}
 					else if (this.format.GetTypeId() == 3)
 					{
-						char previous = (this.context.j.j() == 0) ? '\0' : this.context.j.bu(this.context.j.j() - 1);
+						char previous = (this.context.Text.j() == 0) ? '\0' : this.context.Text.bu(this.context.Text.j() - 1);
 						EdiDelimiters delimiters = new EdiDelimiters();
 						this.format.CopyDelimitersTo(delimiters);
 						// A record end right after a repetition char, or as the first char, does
@@ -259,12 +259,12 @@ namespace QuadeRix
 						if (delimiters.IsRecordEnd(c) && previous != '\0' && !delimiters.IsRepetition(previous))
 						{
 							buffer = new TextBuffer2();
-							buffer.bo(this.context.j);
+							buffer.bo(this.context.Text);
 							object node = this.format.CreateNode(buffer);
 							this.ProcessSegment(node as Segment);
 							this.format.CopyDelimitersTo(delimiters);
 							this.treeBuilder.E(delimiters);
-							this.context.j.L();
+							this.context.Text.L();
 							return true;
 						}
 						return false;
@@ -272,14 +272,14 @@ namespace QuadeRix
 					else if (c == '>')
 					{
 						buffer = new TextBuffer2();
-						buffer.bo(this.context.j);
+						buffer.bo(this.context.Text);
 						object node = this.format.CreateNode(buffer);
 						if (node as Segment != null)
 						{
 							EdiXmlConverter converter = (EdiXmlConverter)this.format;
 							this.SetUnaSeen(converter.GetSixthItem());
 							this.ProcessSegment(node as Segment);
-							this.context.j.L();
+							this.context.Text.L();
 							return true;
 						}
 					}
@@ -292,7 +292,7 @@ namespace QuadeRix
 		{
 			TextBuffer2 buffer = new TextBuffer2();
 			EdiDelimiters delimiters = new EdiDelimiters();
-			buffer.bo(this.context.j);
+			buffer.bo(this.context.Text);
 			object node = this.format.CreateNode(buffer);
 			this.ProcessSegment(node as Segment);
 			this.format.CopyDelimitersTo(delimiters);
@@ -301,15 +301,15 @@ namespace QuadeRix
 
 		private void BeginTransaction(Segment segment)
 		{
-			this.context.h = null;
+			this.context.Definition = null;
 			TextBuffer2 buffer = new TextBuffer2();
 			this.format.ProcessHeader(segment, buffer);
 			this.NotifySchemaValue(this.format, buffer.y());
-			this.context.v = null;
-			if (this.context.h != null)
+			this.context.Cursor = null;
+			if (this.context.Definition != null)
 			{
-				object cursor = this.context.D.CreateCursor(null, this.context.h, 0);
-				this.context.v = cursor as NodeCursor;
+				object cursor = this.context.Factory.CreateCursor(null, this.context.Definition, 0);
+				this.context.Cursor = cursor as NodeCursor;
 			}
 		}
 
@@ -319,43 +319,43 @@ namespace QuadeRix
 		/// </summary>
 		private void AdvanceCursor(Segment segment)
 		{
-			if (this.context.v == null)
+			if (this.context.Cursor == null)
 			{
 				return;
 			}
-			while (!this.context.v.FindMatch(segment))
+			while (!this.context.Cursor.FindMatch(segment))
 			{
 				checked
 				{
-					this.context.v.ApplyOrSkip(this.errorHandler, this.segmentCount + 1, segment);
+					this.context.Cursor.ApplyOrSkip(this.errorHandler, this.segmentCount + 1, segment);
 				}
-				if (!this.context.v.MoveToNextSibling())
+				if (!this.context.Cursor.MoveToNextSibling())
 				{
-					if (this.context.v.IsSequenceType())
+					if (this.context.Cursor.IsSequenceType())
 					{
 						this.NotifyEndOfDocument();
 					}
-					object parent = this.context.v.GetParent();
-					this.context.v = parent as NodeCursor;
-					if (this.context.v == null)
+					object parent = this.context.Cursor.GetParent();
+					this.context.Cursor = parent as NodeCursor;
+					if (this.context.Cursor == null)
 					{
 						return;
 					}
 				}
 			}
-			if (this.context.v.CurrentFlag())
+			if (this.context.Cursor.CurrentFlag())
 			{
-				this.NotifyTransactionId(this.context.v.CurrentName());
-				this.context.v.IncrementCount();
+				this.NotifyTransactionId(this.context.Cursor.CurrentName());
+				this.context.Cursor.IncrementCount();
 				checked
 				{
-					this.context.v.ApplyValue(this.errorHandler, this.segmentCount + 1, this.context.v.CurrentText());
+					this.context.Cursor.ApplyValue(this.errorHandler, this.segmentCount + 1, this.context.Cursor.CurrentText());
 				}
-				object child = this.context.v.Descend();
-				this.context.v = (NodeCursor)child;
+				object child = this.context.Cursor.Descend();
+				this.context.Cursor = (NodeCursor)child;
 			}
-			segment.SetSource(this.context.v.CurrentElement());
-			this.context.v.IncrementCount();
+			segment.SetSource(this.context.Cursor.CurrentElement());
+			this.context.Cursor.IncrementCount();
 		}
 
 		/// <summary>
@@ -428,7 +428,7 @@ namespace QuadeRix
 				this.CheckControlNumber(4, segment, this.interchangeControl.y());
 				this.interchangeControl.L();
 				this.groupControl.L();
-				this.context.K.L();
+				this.context.Buffer.L();
 				// The interchange trailer returns to state 0, so the next chars are read as a new
 				// header.
 				this.parseState = 0;
@@ -464,17 +464,17 @@ namespace QuadeRix
 			else if (this.format.MatchThirdField((string)tag))
 			{
 				this.BeginTransaction(segment);
-				if (this.context.v != null)
+				if (this.context.Cursor != null)
 				{
-					segment.SetSource(this.context.v.CurrentElement());
-					this.context.v.GetFrameworkLabel();
+					segment.SetSource(this.context.Cursor.CurrentElement());
+					this.context.Cursor.GetFrameworkLabel();
 				}
 				this.NotifyElementStart(segment);
 				this.ResetCounter(0);
 				this.IncrementCounter(1);
 				this.IncrementCounter(0);
-				this.context.K.L();
-				this.format.ProcessSubComponent(segment, this.context.K);
+				this.context.Buffer.L();
+				this.format.ProcessSubComponent(segment, this.context.Buffer);
 				// A transaction seen with no group header counts as one group so the trailer count
 				// still matches.
 				if (this.GetCounter(2) == 0)
@@ -489,15 +489,15 @@ namespace QuadeRix
 				// trailer.
 				this.IncrementCounter(0);
 				this.CheckCount(1, segment, 0);
-				this.CheckControlNumber(6, segment, this.context.K.y());
+				this.CheckControlNumber(6, segment, this.context.Buffer.y());
 			}
 			else
 			{
 				this.IncrementCounter(0);
 				this.NotifyElement(segment);
-				if (this.context.v != null)
+				if (this.context.Cursor != null)
 				{
-					this.context.v.ApplyValue(this.errorHandler, segment.GetPosition(), segment.GetTextBuffer());
+					this.context.Cursor.ApplyValue(this.errorHandler, segment.GetPosition(), segment.GetTextBuffer());
 				}
 			}
 			segment.ValidateFields(this.errorHandler);
@@ -510,17 +510,17 @@ namespace QuadeRix
 
 		private void IncrementCounter(int index)
 		{
-			this.context.u[index] = checked(this.context.u[index] + 1);
+			this.context.Indexes[index] = checked(this.context.Indexes[index] + 1);
 		}
 
 		private void ResetCounter(int index)
 		{
-			this.context.u[index] = 0;
+			this.context.Indexes[index] = 0;
 		}
 
 		private int GetCounter(int index)
 		{
-			return this.context.u[index];
+			return this.context.Indexes[index];
 		}
 
 		/// <summary>
