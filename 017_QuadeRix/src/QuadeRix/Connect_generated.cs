@@ -877,9 +877,9 @@ namespace QuadeRix
                             // otherwise it falls back to what the input stream reports as
                             // available. Any IOException leaves the total at -1, which turns off
                             // the percentage but not the progress calls.
-                            if (OutgoingFile.G() == null && OutgoingFile.T() != null && EncodeStream.GetStringLength<string>(OutgoingFile.T(), 77, 122) > 0)
+                            if (OutgoingFile.GetDocument() == null && OutgoingFile.GetDotNetLabelText() != null && EncodeStream.GetStringLength<string>(OutgoingFile.GetDotNetLabelText(), 77, 122) > 0)
                             {
-                                totalBytes = new FileWrapper(OutgoingFile.T()).Length;
+                                totalBytes = new FileWrapper(OutgoingFile.GetDotNetLabelText()).Length;
                             }
                             else
                             {

@@ -1103,7 +1103,7 @@ namespace QuadeRix
 
     public byte[] GetRequestData()
     {
-      return (byte[])holder.Target.GetSignatureAlgorithm().P();
+      return (byte[])holder.Target.GetSignatureAlgorithm().GetData();
     }
 
     /// <summary>
@@ -1113,7 +1113,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.GetSignatureAlgorithm().F(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 984, 'ϕ') : null);
+        holder.Target.GetSignatureAlgorithm().SetData(value != null ? (byte[])SinkBase.CloneObject<Array>(value, 984, 'ϕ') : null);
       }
       catch (ConnectionException ex)
       {
@@ -1128,7 +1128,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.GetSignatureAlgorithm().F(EncodingHelper.SliceBytes(value, offset, length));
+        holder.Target.GetSignatureAlgorithm().SetData(EncodingHelper.SliceBytes(value, offset, length));
       }
       catch (ConnectionException ex)
       {
@@ -1140,7 +1140,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.GetSignatureAlgorithm().F(EncodingHelper.EncodeDefault(value));
+        holder.Target.GetSignatureAlgorithm().SetData(EncodingHelper.EncodeDefault(value));
       }
       catch (ConnectionException ex)
       {
@@ -1150,14 +1150,14 @@ namespace QuadeRix
 
     public string GetRequestHeaders()
     {
-      return holder.Target.GetSignatureAlgorithm().H();
+      return holder.Target.GetSignatureAlgorithm().GetFrameworkLabel();
     }
 
     public void SetRequestHeaders(string value)
     {
       try
       {
-        holder.Target.GetSignatureAlgorithm().S(value);
+        holder.Target.GetSignatureAlgorithm().ParseMimeType(value);
       }
       catch (ConnectionException ex)
       {
@@ -1167,14 +1167,14 @@ namespace QuadeRix
 
     public string GetRequestField()
     {
-      return (string)holder.Target.GetSignatureAlgorithm().T();
+      return (string)holder.Target.GetSignatureAlgorithm().GetDotNetLabelText();
     }
 
     public void SetRequestField(string value)
     {
       try
       {
-        holder.Target.GetSignatureAlgorithm().c(value);
+        holder.Target.GetSignatureAlgorithm().SetName(value);
       }
       catch (ConnectionException ex)
       {
@@ -1184,7 +1184,7 @@ namespace QuadeRix
 
     public Stream GetRequestInputStream()
     {
-      return (Stream)holder.Target.GetSignatureAlgorithm().G();
+      return (Stream)holder.Target.GetSignatureAlgorithm().GetDocument();
     }
 
     /// <summary>
@@ -1195,7 +1195,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.GetSignatureAlgorithm().A((StreamWrapper)value);
+        holder.Target.GetSignatureAlgorithm().SetDocument((StreamWrapper)value);
       }
       catch (ConnectionException ex)
       {
@@ -1205,14 +1205,14 @@ namespace QuadeRix
 
     public string GetRequestPath()
     {
-      return (string)holder.Target.GetSignatureAlgorithm().A();
+      return (string)holder.Target.GetSignatureAlgorithm().GetLookupText();
     }
 
     public void SetRequestPath(string value)
     {
       try
       {
-        holder.Target.GetSignatureAlgorithm().I(value);
+        holder.Target.GetSignatureAlgorithm().SetFileName(value);
       }
       catch (ConnectionException ex)
       {
@@ -1222,7 +1222,7 @@ namespace QuadeRix
 
     public Stream GetRequestOutputStream()
     {
-      return (Stream)holder.Target.GetSignatureAlgorithm().w();
+      return (Stream)holder.Target.GetSignatureAlgorithm().GetOsMajorVersion();
     }
 
     /// <summary>
@@ -1232,7 +1232,7 @@ namespace QuadeRix
     {
       try
       {
-        holder.Target.GetSignatureAlgorithm().y((StreamWrapper)value);
+        holder.Target.GetSignatureAlgorithm().SetAttachment((StreamWrapper)value);
       }
       catch (ConnectionException ex)
       {

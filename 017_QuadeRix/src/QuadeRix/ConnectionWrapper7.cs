@@ -639,80 +639,80 @@ namespace QuadeRix
 			// The sender is cast to As2Receiver for every member in this region. If the runtime
 			// type is not an As2Receiver, the cast throws InvalidCastException, which is not
 			// wrapped.
-			return (byte[])((As2Receiver)_connection).GetSignatureAlgorithm().P();
+			return (byte[])((As2Receiver)_connection).GetSignatureAlgorithm().GetData();
 		}
 
 		public void SetPartData(byte[] data)
 		{
-			try { ((As2Receiver)_connection).GetSignatureAlgorithm().F(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 137, '\u0084') : null); }
+			try { ((As2Receiver)_connection).GetSignatureAlgorithm().SetData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 137, '\u0084') : null); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetPartDataRange(byte[] data, int offset, int length)
 		{
-			try { ((As2Receiver)_connection).GetSignatureAlgorithm().F(EncodingHelper.SliceBytes(data, offset, length)); }
+			try { ((As2Receiver)_connection).GetSignatureAlgorithm().SetData(EncodingHelper.SliceBytes(data, offset, length)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public void SetPartDataText(string value)
 		{
-			try { ((As2Receiver)_connection).GetSignatureAlgorithm().F(EncodingHelper.EncodeDefault(value)); }
+			try { ((As2Receiver)_connection).GetSignatureAlgorithm().SetData(EncodingHelper.EncodeDefault(value)); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetPartValue()
 		{
-			return (string)((As2Receiver)_connection).GetSignatureAlgorithm().H();
+			return (string)((As2Receiver)_connection).GetSignatureAlgorithm().GetFrameworkLabel();
 		}
 
 		public void SetPartValue(string value)
 		{
-			try { ((As2Receiver)_connection).GetSignatureAlgorithm().S(value); }
+			try { ((As2Receiver)_connection).GetSignatureAlgorithm().ParseMimeType(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetPartType()
 		{
-			return (string)((As2Receiver)_connection).GetSignatureAlgorithm().T();
+			return (string)((As2Receiver)_connection).GetSignatureAlgorithm().GetDotNetLabelText();
 		}
 
 		public void SetPartType(string value)
 		{
-			try { ((As2Receiver)_connection).GetSignatureAlgorithm().c(value); }
+			try { ((As2Receiver)_connection).GetSignatureAlgorithm().SetName(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public Stream GetPartStream()
 		{
-			return (Stream)((As2Receiver)_connection).GetSignatureAlgorithm().G();
+			return (Stream)((As2Receiver)_connection).GetSignatureAlgorithm().GetDocument();
 		}
 
 		public void SetPartStream(Stream stream)
 		{
 			// Only a StreamWrapper, or null, gets past this cast.
-			try { ((As2Receiver)_connection).GetSignatureAlgorithm().A((StreamWrapper)stream); }
+			try { ((As2Receiver)_connection).GetSignatureAlgorithm().SetDocument((StreamWrapper)stream); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public string GetPartName()
 		{
-			return ((As2Receiver)_connection).GetSignatureAlgorithm().A() as string;
+			return ((As2Receiver)_connection).GetSignatureAlgorithm().GetLookupText() as string;
 		}
 
 		public void SetPartName(string value)
 		{
-			try { ((As2Receiver)_connection).GetSignatureAlgorithm().I(value); }
+			try { ((As2Receiver)_connection).GetSignatureAlgorithm().SetFileName(value); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 
 		public Stream GetPartOutputStream()
 		{
-			return (Stream)((As2Receiver)_connection).GetSignatureAlgorithm().w();
+			return (Stream)((As2Receiver)_connection).GetSignatureAlgorithm().GetOsMajorVersion();
 		}
 
 		public void SetPartOutputStream(Stream stream)
 		{
-			try { ((As2Receiver)_connection).GetSignatureAlgorithm().y((StreamWrapper)stream); }
+			try { ((As2Receiver)_connection).GetSignatureAlgorithm().SetAttachment((StreamWrapper)stream); }
 			catch (ConnectionException aex) { throw new MelmeTroErrorException(aex); }
 		}
 

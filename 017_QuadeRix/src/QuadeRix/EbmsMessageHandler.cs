@@ -2188,6 +2188,9 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
   public virtual void BindParameters(string name, string[] values, string type, bool[] flags) {
   }
 
+  public virtual void SetOption(int code, string value) {
+  }
+
   public void SetLogDirectory(string directory) {
     this.connectionOptions.Label = directory;
   }

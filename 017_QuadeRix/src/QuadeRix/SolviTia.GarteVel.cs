@@ -745,14 +745,14 @@ namespace QuadeRix
 
         public string GetEdiType()
         {
-            return ((As2Receiver)holder.Origin).GetSignatureAlgorithm().GetEdiType() as string;
+            return ((As2Receiver)holder.Origin).GetSignatureAlgorithm().GetFrameworkLabel() as string;
         }
 
         public void SetEdiType(string value)
         {
             try
             {
-                ((As2Receiver)holder.Origin).GetSignatureAlgorithm().SetEdiType(value);
+                ((As2Receiver)holder.Origin).GetSignatureAlgorithm().ParseMimeType(value);
             }
             catch (ConnectionException ex)
             {
@@ -762,44 +762,10 @@ namespace QuadeRix
 
         public string GetEdiFileName()
         {
-            return (string)((As2Receiver)holder.Origin).GetSignatureAlgorithm().GetFileName();
+            return (string)((As2Receiver)holder.Origin).GetSignatureAlgorithm().GetDotNetLabelText();
         }
 
         public void SetEdiFileName(string value)
-        {
-            try
-            {
-                ((As2Receiver)holder.Origin).GetSignatureAlgorithm().SetFileName(value);
-            }
-            catch (ConnectionException ex)
-            {
-                throw new MelmeTroErrorException(ex);
-            }
-        }
-
-        public Stream GetEdiInputStream()
-        {
-            return (Stream)((As2Receiver)holder.Origin).GetSignatureAlgorithm().GetInputStream();
-        }
-
-        public void SetEdiInputStream(Stream value)
-        {
-            try
-            {
-                ((As2Receiver)holder.Origin).GetSignatureAlgorithm().SetInputStream((StreamWrapper)value);
-            }
-            catch (ConnectionException ex)
-            {
-                throw new MelmeTroErrorException(ex);
-            }
-        }
-
-        public string GetEdiName()
-        {
-            return ((As2Receiver)holder.Origin).GetSignatureAlgorithm().GetName() as string;
-        }
-
-        public void SetEdiName(string value)
         {
             try
             {
@@ -811,16 +777,50 @@ namespace QuadeRix
             }
         }
 
+        public Stream GetEdiInputStream()
+        {
+            return (Stream)((As2Receiver)holder.Origin).GetSignatureAlgorithm().GetDocument();
+        }
+
+        public void SetEdiInputStream(Stream value)
+        {
+            try
+            {
+                ((As2Receiver)holder.Origin).GetSignatureAlgorithm().SetDocument((StreamWrapper)value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroErrorException(ex);
+            }
+        }
+
+        public string GetEdiName()
+        {
+            return ((As2Receiver)holder.Origin).GetSignatureAlgorithm().GetLookupText() as string;
+        }
+
+        public void SetEdiName(string value)
+        {
+            try
+            {
+                ((As2Receiver)holder.Origin).GetSignatureAlgorithm().SetFileName(value);
+            }
+            catch (ConnectionException ex)
+            {
+                throw new MelmeTroErrorException(ex);
+            }
+        }
+
         public Stream GetEdiOutputStream()
         {
-            return ((As2Receiver)holder.Origin).GetSignatureAlgorithm().GetOutputStream() as Stream;
+            return ((As2Receiver)holder.Origin).GetSignatureAlgorithm().GetOsMajorVersion() as Stream;
         }
 
         public void SetEdiOutputStream(Stream value)
         {
             try
             {
-                ((As2Receiver)holder.Origin).GetSignatureAlgorithm().SetOutputStream((StreamWrapper)value);
+                ((As2Receiver)holder.Origin).GetSignatureAlgorithm().SetAttachment((StreamWrapper)value);
             }
             catch (ConnectionException ex)
             {
