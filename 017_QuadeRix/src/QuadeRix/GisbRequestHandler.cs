@@ -38,6 +38,10 @@ namespace QuadeRix {
         private string timeCQualifier;
         private string logFilename;
         private MelmeTro.XmlOps.DOMGet.DomGetState domState;
+        // The PGP client that verifies and decrypts the request payload, and the
+        // ContentTypeInPayload setting.
+        private PgpClient A;
+        private bool ayw;
 
         public GisbRequestHandler(Object component, Object context)
             : base(context)
@@ -378,7 +382,7 @@ namespace QuadeRix {
             }
 
             this.RequestLog.WriteText(".log", "\r\n---BEGIN EDI DATA---\r\n");
-            byte[] data = this.session.P();
+            byte[] data = this.session.GetData();
 
             if (data.Length > 1000000)
             {
@@ -684,7 +688,7 @@ namespace QuadeRix {
                 throw new ConnectionException(651, "To field not specified in message.");
             }
 
-            if (TextHelper2.Matches<string, string>(this.session.H(), "", 709, 754) == true)
+            if (TextHelper2.Matches<string, string>(this.session.GetFrameworkLabel(), "", 709, 754) == true)
             {
 
                 Status = "EEDM102: Missing input format";
@@ -734,7 +738,7 @@ namespace QuadeRix {
 
                 if (TextHelper2.Matches<string, string>(name, "input-format", 693, 642) == true)
                 {
-                    session.S(EncodingHelper.DecodeBytesToText((byte[])content));
+                    session.ParseMimeType(EncodingHelper.DecodeBytesToText((byte[])content));
                 }
 
                 if (TextHelper2.Matches<string, string>(name, "input-data", 810, 797) == true)
@@ -742,7 +746,7 @@ namespace QuadeRix {
                     this.domState.Buffer = (byte[])content;
                     this.domState.Path = ((MimeMessage)mime).GetPart(index).GetContentType();
                     this.domState.Prefix = ((MimeMessage)mime).GetPart(index).GetHeadersText();
-                    session.I(((MimeMessage)mime).GetPart(index).GetFileName());
+                    session.SetFileName(((MimeMessage)mime).GetPart(index).GetFileName());
                 }
 
                 if (TextHelper2.Matches<string, string>(name, "version", 326, 369) == true)
@@ -846,14 +850,14 @@ namespace QuadeRix {
             domState.Buffer = (byte[])A.GetSigningCertificate();
 
 
-            if (TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(session.H(), '\u02D5', 718), "error", 834, 885) == true)
+            if (TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(session.GetFrameworkLabel(), '\u02D5', 718), "error", 834, 885) == true)
             {
                 ResultData = EncodingHelper.DecodeBytesToText(domState.Buffer);
             }
             else
             {
 
-                session.F(domState.Buffer);
+                session.SetData(domState.Buffer);
             }
 
             if (error == null)
@@ -884,17 +888,17 @@ namespace QuadeRix {
                 LogRequest();
                 ProcessPgp();
                 LogEdiData();
-                if (session.w() != null || EncodeStream.GetStringLength<string>(session.T(), 628, 579) > 0)
+                if (session.GetOsMajorVersion() != null || EncodeStream.GetStringLength<string>(session.GetDotNetLabelText(), 628, 579) > 0)
                 {
-                    StreamWrapper output = session.w();
+                    StreamWrapper output = session.GetOsMajorVersion();
                     try
                     {
                         if (output == null)
                         {
-                            output = new FileWriteStream(session.T());
+                            output = new FileWriteStream(session.GetDotNetLabelText());
                         }
 
-                        output.Write(session.P());
+                        output.Write(session.GetData());
                     }
                     catch (System.IO.IOException ex)
                     {
@@ -912,7 +916,7 @@ namespace QuadeRix {
                             {
                             }
                         }
-                        session.F(null);
+                        session.SetData(null);
                     }
                 }
             }

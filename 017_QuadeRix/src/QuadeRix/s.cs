@@ -394,6 +394,15 @@ namespace QuadeRix
 
 	internal sealed partial class MultipartStream : Stream
 	{
+		// The encoder whose parts are written, the part being written (the SOAP part first), its
+		// index in the part list, the state of NextByte, the boundary line and the offset in it.
+		private SoapSecurityEncoder cpl;
+		private MimeAttachment cpj;
+		private int K;
+		private int cpk;
+		private string j;
+		private MacData.MacState l;
+
 		public MultipartStream(SoapSecurityEncoder encoder)
 		{
 			this.l = new MacData.MacState();
