@@ -122,7 +122,7 @@ namespace QuadeRix //,Version=16.0.0.0, Culture=neutral
 				DigestAuthenticator.codec.SetMode(mode);
 				DigestAuthenticator.codec.SetOutputBytes(data);
 				DigestAuthenticator.codec.GetSyncObject();
-				result = DigestAuthenticator.codec.c();
+				result = DigestAuthenticator.codec.GetInputBytes();
 			}	return (byte[])result;
 		}
 		
@@ -146,7 +146,7 @@ namespace QuadeRix //,Version=16.0.0.0, Culture=neutral
 				DigestAuthenticator.codec.SetMode(mode);
 				DigestAuthenticator.codec.SetInputBytes(data);
 				DigestAuthenticator.codec.GetTimeoutValue();
-				result = DigestAuthenticator.codec.H();
+				result = DigestAuthenticator.codec.GetOutputBytes();
 			}	return (byte[])result;
 		}
 		

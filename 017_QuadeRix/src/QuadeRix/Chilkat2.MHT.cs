@@ -493,8 +493,8 @@ namespace QuadeRix {
             StreamWrapper output = sourceStream.CreateReader();
             sourceStream.Flush();
             MultiFormatCodec codec = new MultiFormatCodec(null, new object());
-            codec.H(input);
-            codec.T(output);
+            codec.SetInputStream(input);
+            codec.SetOutputStream(output);
             if (contentMode == 2) {
                 codec.SetMode(1);
                 codec.GetTimeoutValue();
@@ -516,8 +516,8 @@ namespace QuadeRix {
             StreamWrapper output = state.owner.CreateReader();
             state.owner.Flush();
             MultiFormatCodec codec = new MultiFormatCodec(null, new object());
-            codec.H(input);
-            codec.T(output);
+            codec.SetInputStream(input);
+            codec.SetOutputStream(output);
             if (contentMode == 2) {
                 codec.SetMode(1);
                 codec.GetSyncObject();

@@ -232,7 +232,7 @@ internal class EncodingHelper : EdiConstants2
 		MultiFormatCodec codec = new MultiFormatCodec(null, new object());
 		codec.SetBase64LineBreak(lineBreaks);
 		codec.SetUpperCaseHex(false);
-		codec.SetInputRange(data, offset, count);
+		codec.SetInputBytes(data, offset, count);
 		codec.SetMode(1);
 		codec.SetLineLength(lineLength);
 		try
@@ -272,7 +272,7 @@ internal class EncodingHelper : EdiConstants2
 	{
 		MultiFormatCodec codec = new MultiFormatCodec(null, new object());
 		codec.SetHandleProgress(false);
-		codec.SetEncodedRange(data, offset, count);
+		codec.SetOutputBytes(data, offset, count);
 		codec.SetMode(mode);
 		try
 		{
@@ -283,7 +283,7 @@ internal class EncodingHelper : EdiConstants2
 			return EmptyBytes;
 		}
 
-		return codec.GetDecodedBytes();
+		return codec.GetInputBytes();
 	}
 
 	internal static string EncodeNumberText(int mode, string text)
@@ -345,7 +345,7 @@ internal class EncodingHelper : EdiConstants2
 	{
 		MultiFormatCodec codec = new MultiFormatCodec(null, new object());
 		codec.SetUpperCaseHex(upperCase);
-		codec.SetInputRange(data, offset, count);
+		codec.SetInputBytes(data, offset, count);
 		codec.SetMode(mode);
 		try
 		{
@@ -616,7 +616,7 @@ internal class EncodingHelper : EdiConstants2
 		if (IsAsciiOnly(data))
 		{
 			MultiFormatCodec codec = new MultiFormatCodec(null, new object());
-			codec.SetInputRange(data, 0, data.Length);
+			codec.SetInputBytes(data, 0, data.Length);
 			codec.SetMode(1);
 			codec.SetLineLength(lineLength);
 			codec.GetTimeoutValue();

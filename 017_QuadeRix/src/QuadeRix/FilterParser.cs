@@ -275,7 +275,7 @@ namespace QuadeRix
 							// literally.
 							if (next >= 48 && next <= 57 || next >= 65 && next <= 70 || next >= 97 && next <= 102)
 							{
-								current = MultiFormatCodec.DecodeHexPair(this.carrier.Payload, this.position);
+								current = MultiFormatCodec.DecodeHexByte(this.carrier.Payload, this.position);
 								this.position += 2;
 							}
 							else

@@ -2219,7 +2219,7 @@ namespace QuadeRix
         dest.SetData(SessionBase.Empty2);
       }
 
-      dest.SetData(resampler.GetEncodedData());
+      dest.SetData(resampler.GetInputBytes());
 
       int nstr = rValue;
 

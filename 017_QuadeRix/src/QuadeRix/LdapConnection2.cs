@@ -1335,7 +1335,7 @@ namespace QuadeRix
 				{
 					af.SetOutputBytes(EncodingHelper.EncodePlatformText(ae.NextToken()));
 					af.RunOperation(1);
-					value = af.c();
+					value = af.GetInputBytes();
 				}
 				ac.AddItem(EncodingHelper.EncodePlatformText(controlType));
 				ad.AddItem(value);
@@ -1356,7 +1356,7 @@ namespace QuadeRix
 				string str = EncodingHelper.DecodePlatformText((byte[])aa.GetAt(af));
 				ad.AppendString(str);
 				ad.AppendChar(' ');
-				byte[] arr = ae.H();
+				byte[] arr = ae.GetOutputBytes();
 				// An empty value is written as "-".
 				string encodedValue = (arr.Length > 0) ? EncodingHelper.DecodePlatformText(arr) : "-";
 				ad.AppendString(encodedValue);

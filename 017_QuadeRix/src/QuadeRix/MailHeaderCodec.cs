@@ -292,7 +292,7 @@ namespace QuadeRix {
 						codec.SetInputBytes(EncodingHelper.EncodeWithCharset(EncodingHelper.Substring(text, pos, end), charset));
 						codec.GetTimeoutValue();
 
-						byte[] encoded = codec.H();
+						byte[] encoded = codec.GetOutputBytes();
 
 						// Add RFC2047 unit of format
 						// "=?<charset>?B?" + BASE64String + "?="
@@ -467,7 +467,7 @@ namespace QuadeRix {
 					codec.SetMode(mode);
 					codec.RunOperation(1);
 
-					result = PathAndCryptoSupport.JoinPaths<string, string>(result, EncodingHelper.DecodeWithCharset(codec.c(), charset), 1013, 978);
+					result = PathAndCryptoSupport.JoinPaths<string, string>(result, EncodingHelper.DecodeWithCharset(codec.GetInputBytes(), charset), 1013, 978);
 				} catch (System.Exception) {
 				}
 

@@ -96,6 +96,11 @@ namespace QuadeRix {
         internal bool[] escapeMap;
         private bool upperCaseHex;
         private ByteBuffer6.BufferOptions settings;
+        private int progressStep;
+        private int progressCounter;
+        private int lineBreakSize;
+        private int blockSize;
+        private int decodedCount;
 
         public MultiFormatCodec(object progressSink, object session)
             : base(session) {

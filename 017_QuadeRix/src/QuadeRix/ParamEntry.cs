@@ -53,7 +53,7 @@ namespace QuadeRix
 				byte current = bytes[i++];
 				if (current == 37)
 				{
-					current = MultiFormatCodec.E(bytes, i);
+					current = MultiFormatCodec.DecodeHexByte(bytes, i);
 					i += 2;
 				}
 				buffer.AppendInt32(current);

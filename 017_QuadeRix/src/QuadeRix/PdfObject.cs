@@ -767,7 +767,7 @@ namespace QuadeRix
 							for (int i = 0; i < bytes.Length; i++)
 							{
 								text.AppendString("\\u00");
-								text.AppendString(EncodingHelper.DecodeBytesToText(MultiFormatCodec.P(bytes, i, 1, true)));
+								text.AppendString(EncodingHelper.DecodeBytesToText(MultiFormatCodec.EncodeBytesToHexWithCase(bytes, i, 1, true)));
 							}
 						}
 					}

@@ -1621,7 +1621,7 @@ namespace QuadeRix
 			{
 				result.P(SessionBase.emptyBytes);
 			}
-			result.P(codec.c());
+			result.P(codec.GetInputBytes());
 			return 0;
 		}
 

@@ -158,7 +158,7 @@ namespace QuadeRix
 
         public static string ToKeyString(byte[] data)
         {
-            return EncodingHelper.DecodePlatformText(MultiFormatCodec.EncodeBytes(data, true));
+            return EncodingHelper.DecodePlatformText(MultiFormatCodec.EncodeBytesToHex(data, true));
         }
 
         /// <summary>

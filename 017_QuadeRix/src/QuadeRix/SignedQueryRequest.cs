@@ -1348,7 +1348,7 @@ namespace QuadeRix
 		protected internal void EncodeHex(TextBuffer2 input, TextBuffer2 output)
 		{
 			byte[] data = EncodingHelper.EncodePlatformText(input.y());
-			byte[] encoded = MultiFormatCodec.r(data, false);
+			byte[] encoded = MultiFormatCodec.EncodeBytesToHex(data, false);
 			output.o(EncodingHelper.DecodeWithCharset(encoded, "US-ASCII"));
 		}
 

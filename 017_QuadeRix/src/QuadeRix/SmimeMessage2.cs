@@ -513,17 +513,17 @@ namespace QuadeRix
 			codec.SetOutputBytes(data);
 			codec.SetMode(1);
 			codec.RunOperation(1);
-			byte[] array = codec.c();
+			byte[] array = codec.GetInputBytes();
 			return array;
 		}
 
 		internal static byte[] DecodeBase64(byte[] data, int offset, int count)
 		{
 			MultiFormatCodec codec = new MultiFormatCodec(null, new object());
-			codec.y(data, offset, count);
+			codec.SetInputBytes(data, offset, count);
 			codec.SetMode(1);
 			codec.RunOperation(2);
-			object result = codec.H();
+			object result = codec.GetOutputBytes();
 			return result as byte[];
 		}
 

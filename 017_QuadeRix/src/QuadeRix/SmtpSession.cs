@@ -789,10 +789,10 @@ namespace QuadeRix {
             SendCommand("AUTH LOGIN");
             codec.SetInputBytes(EncodingHelper.EncodeDefault(authUser));
             codec.RunOperation(2);
-            SendCredential(EncodingHelper.DecodePlatformText(codec.H()));
+            SendCredential(EncodingHelper.DecodePlatformText(codec.GetOutputBytes()));
             codec.SetInputBytes(EncodingHelper.EncodeDefault(state.Description));
             codec.RunOperation(2);
-            SendCredential(EncodingHelper.DecodePlatformText(codec.H()));
+            SendCredential(EncodingHelper.DecodePlatformText(codec.GetOutputBytes()));
           }
           break;
         case 1:

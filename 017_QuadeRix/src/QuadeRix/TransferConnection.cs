@@ -491,7 +491,7 @@ internal class TransferConnection : ProxyClient
 		db.SetBase64LineBreak(false);
 		db.SetOutputBytes(aa);
 		db.GetSyncObject();
-		byte[] gx = (new HmacMd5Hasher(EncodingHelper.EncodeDefault(ad))).ComputeHash(db.c());
+		byte[] gx = (new HmacMd5Hasher(EncodingHelper.EncodeDefault(ad))).ComputeHash(db.GetInputBytes());
 		String mb = "";
 		// Each hash byte becomes two hex digits; single-digit values are left-padded with "0", so
 		// 0x0A gives "0a" and the digest string is always twice the hash length.
@@ -509,7 +509,7 @@ internal class TransferConnection : ProxyClient
 		// and the key ad.
 		db.SetInputBytes(EncodingHelper.EncodeDefault(ac + " " + mb));
 		db.GetTimeoutValue();
-		return db.H();
+		return db.GetOutputBytes();
 	}
 
 	protected internal bool HasPendingWrite()

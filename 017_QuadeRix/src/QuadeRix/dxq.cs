@@ -369,7 +369,7 @@ namespace QuadeRix {
             }
             catch (ConnectionException) {
             }
-            string s = PathAndCryptoSupport.JoinPaths<string, string>("boundary", EncodingHelper.DecodePlatformText(codec.H()), 600, 639);
+            string s = PathAndCryptoSupport.JoinPaths<string, string>("boundary", EncodingHelper.DecodePlatformText(codec.GetOutputBytes()), 600, 639);
             return s;
         }
         internal sealed class WorkerState {
