@@ -774,7 +774,7 @@ internal class ImapClient : QuadeRix.TransferConnection {
     }
 
     public string GetMailServer() {
-        return (string) this.Hx();
+        return (string) this.GetRemoteHost();
     }
 
     public void SetMailServer(string value) {
@@ -964,7 +964,7 @@ internal class ImapClient : QuadeRix.TransferConnection {
                     if (this.currentAction != ActionFetchInfo) {
                         this.OnProgress(1);
                     }
-                    this.UI(SessionBase.emptyBytes);
+                    this.SetEol(SessionBase.emptyBytes);
 
                     lock (((SessionBase) this).syncObject) {
                         int bytesRead = 0;
@@ -972,7 +972,7 @@ internal class ImapClient : QuadeRix.TransferConnection {
                         while (bytesRead < fileSize) {
                             int remainingSize = fileSize - bytesRead;
                             this.socketWrapper.JK(remainingSize);
-                            this.Uk(true);
+                            this.SetAcceptData(true);
                             this.WaitRemaining();
 
                             if (this.ReceiveBuffer.Length() > 0) {
@@ -986,14 +986,14 @@ internal class ImapClient : QuadeRix.TransferConnection {
                                 response.AppendString(text);
                             }
                         }
-                        this.Uk(false);
+                        this.SetAcceptData(false);
                     }
 
                     if (this.currentAction != ActionFetchInfo) {
                         this.OnFinished(1);
                     }
                     this.socketWrapper.JK(0);
-                    this.UI(SessionBase.crLfBytes);
+                    this.SetEol(SessionBase.crLfBytes);
                 }
             }
 
@@ -1906,7 +1906,7 @@ internal class ImapClient : QuadeRix.TransferConnection {
 	    	    return;
 	        }
             base.MarkComplete();
-            if (!this.TH() && action != ActionConnect && action != ActionLogout) {
+            if (!this.IsConnected() && action != ActionConnect && action != ActionLogout) {
                 this.ExecuteAction(ActionConnect);
             }
             this.currentAction = action;
@@ -1934,13 +1934,13 @@ internal class ImapClient : QuadeRix.TransferConnection {
             }
 
             case ActionConnect: {
-                if (!this.TH()) {
+                if (!this.IsConnected()) {
 		            this.OnMessage(2, "Connecting to IMAP server.");
 
                     settings.z = false;
                     base.GenerateKeyParameters();
 		            bool greeted = false;
-		            int sslMode = this.HN();
+		            int sslMode = this.GetSslStartMode();
 		            if (sslMode == SslAutomatic && Hi() == ImapClient.DefaultPort) {
 		                sslMode = SslExplicit;
 		            }
@@ -1982,8 +1982,8 @@ internal class ImapClient : QuadeRix.TransferConnection {
 
                 case AuthNtlm: {
                     SendCommand("AUTHENTICATE NTLM");
-                    SendContinuation(this.g("NTLM", user, password, this.Hx(), ""), false);
-                    SendContinuation(this.g("NTLM", user, password, this.Hx(), EncodingHelper.SubstringFrom(ResponseText, ResponseText.IndexOf(" "))), true);
+                    SendContinuation(this.BuildAuthHeader("NTLM", user, password, this.GetRemoteHost(), ""), false);
+                    SendContinuation(this.BuildAuthHeader("NTLM", user, password, this.GetRemoteHost(), EncodingHelper.SubstringFrom(ResponseText, ResponseText.IndexOf(" "))), true);
                     break;
                 }
 
@@ -2024,13 +2024,13 @@ internal class ImapClient : QuadeRix.TransferConnection {
                 case AuthKerberos: {
                     SendCommand("AUTHENTICATE GSSAPI");
 
-                    string servicePrincipal = this.HH();
+                    string servicePrincipal = this.GetKerberosSpn();
                     if (string.IsNullOrEmpty(servicePrincipal)) {
-                        servicePrincipal = "IMAP4/" + this.Hx();
+                        servicePrincipal = "IMAP4/" + this.GetRemoteHost();
                     }
 
-                    SendContinuation(this.g("Kerberos", user, password, servicePrincipal, ""), false);
-                    SendContinuation(this.S(EncodingHelper.SubstringFrom(ResponseText, ResponseText.IndexOf(" ") + 1), user), true);
+                    SendContinuation(this.BuildAuthHeader("Kerberos", user, password, servicePrincipal, ""), false);
+                    SendContinuation(this.BuildSealedAuth(EncodingHelper.SubstringFrom(ResponseText, ResponseText.IndexOf(" ") + 1), user), true);
                     break;
                 }
                 }
@@ -2038,7 +2038,7 @@ internal class ImapClient : QuadeRix.TransferConnection {
             }
 
             case ActionLogout: {
-                if (this.TH()) {
+                if (this.IsConnected()) {
                     SendCommand("LOGOUT");
                     OnMessage(2, "Forcing disconnection from IMAP server.");
                     Uj(false);
@@ -2357,7 +2357,7 @@ internal class ImapClient : QuadeRix.TransferConnection {
                 if (((SessionBase) this).lastError != null) {
                     if (((SessionBase) this).lastError.ReadErrorCode() == 201) {
                         try {
-                            this.c(false, false);
+                            this.ChangeConnection(false, false);
                         } catch (ConnectionException) {
                             /* ignore errors */
                         }

@@ -181,7 +181,7 @@ namespace QuadeRix
 		/// </summary>
 		private void ProcessListingData(byte[] data, int kind)
 		{
-			string text = base.Options.timeoutWaiter.I(data);
+			string text = base.Options.timeoutWaiter.DecodeBytes(data);
 			if (base.Status != null)
 			{
 				string[] lines = EncodingHelper.SplitTextDefault(text, SessionBase.NewLine);

@@ -121,13 +121,13 @@ namespace QuadeRix {
 
       try {
         this.SetBufferSize(5000);
-        this.Uc(this.hasListener? SslPort : DefaultPort);
+        this.SetRemotePort(this.hasListener? SslPort : DefaultPort);
       }
       catch (ConnectionException ) {}
 
       // The reply code expected from the server after connecting.
       this.ExpectedReply = DefaultPort;
-      this.UI(SessionBase.crLfBytes);
+      this.SetEol(SessionBase.crLfBytes);
 
       this.ClearArticle();
     }
@@ -270,15 +270,15 @@ namespace QuadeRix {
       this.Attempts = 0;
       // Clears any partial line left in the line buffer by an earlier listing.
       this.values.g.ResetCapacity();
-      this.Uk(true);
+      this.SetAcceptData(true);
       while (this.Failures != 0) {
         // If the connection drops before the terminating line, the wait fails instead of blocking
         // forever.
-        if (!this.TH()) {throw new ConnectionException(ProxyClient.ErrConnectionClosed, "Connection closed."); } else {
+        if (!this.IsConnected()) {throw new ConnectionException(ProxyClient.ErrConnectionClosed, "Connection closed."); } else {
           this.WaitRemaining();
         }
       }
-      this.Uk(false);
+      this.SetAcceptData(false);
     }
 
     private void ClearArticle () {
@@ -303,7 +303,7 @@ namespace QuadeRix {
     }
 
     private void ConnectToServer () {
-      if (!this.TH()) {
+      if (!this.IsConnected()) {
         this.OnMessage(2, "Connecting to news server.");
         this.GenerateKeyParameters();
         try {
@@ -327,7 +327,7 @@ namespace QuadeRix {
     }
 
     private void DisconnectFromServer () {
-      if (this.TH()) {
+      if (this.IsConnected()) {
         try {
           this.OnMessage(2, "Forcing disconnection from NNTP server.");
           this.SendCommand("QUIT");
@@ -335,7 +335,7 @@ namespace QuadeRix {
         finally {
           // The connection is marked closed even if QUIT fails, so a broken link cannot leave the
           // client in the connected state.
-          this.Uj(false);
+          this.SetConnected(false);
         }
       }
     }
@@ -356,27 +356,27 @@ namespace QuadeRix {
       Object aa = EncodeStream.GetStringLength<string>(this.newsgroups,695,640) > 0? (Object) this.newsgroups : (Object) this.values.K;
       this.SendCommand("POST");
       TextBuffer3 ac = new TextBuffer3();
-      ac.AppendString(this.timeoutWaiter.F("From: ", this.values.v, this.Timeouts) + SessionBase.NewLine);
-      ac.AppendString(this.timeoutWaiter.F("Subject: ", this.subject, this.Timeouts) + SessionBase.NewLine);
-      ac.AppendString(this.timeoutWaiter.I("Newsgroups: " + (string)aa, this.Timeouts) + SessionBase.NewLine);
-      if (EncodeStream.GetStringLength<string>(this.timeoutWaiter.c(),903,944) > 0) {
+      ac.AppendString(this.timeoutWaiter.DecodeWithCharset("From: ", this.values.v, this.Timeouts) + SessionBase.NewLine);
+      ac.AppendString(this.timeoutWaiter.DecodeWithCharset("Subject: ", this.subject, this.Timeouts) + SessionBase.NewLine);
+      ac.AppendString(this.timeoutWaiter.DecodeWord("Newsgroups: " + (string)aa, this.Timeouts) + SessionBase.NewLine);
+      if (EncodeStream.GetStringLength<string>(this.timeoutWaiter.GetCharset(),903,944) > 0) {
         int ad = ConnectionHandlerBase2.FindTextIndex<string,string>(TransferEventsBase.EncodeValue<string>(this.values.C,'ȉ',530),"content-type:",565,605);
         // A default Content-Type line is added only when the caller's extra header text has none
         // at the start of a line; the match must sit at index 0 or directly after a CRLF. For
         // example, "X-A: 1\r\nContent-Type: ..." has the match at index 8, and LastIndexOf CRLF
         // before it is 6, and 6 + 2 = 8, so no default line is added.
         if (ad == -1 || (ad > 0 && HashKeySetter.FindLastIndex<string,string>(this.values.C,SessionBase.NewLine,ad,672,714) + 2 != ad)) {
-          ac.AppendString(this.timeoutWaiter.I("Content-Type: text/plain; charset=" + this.timeoutWaiter.c(), this.Timeouts) + SessionBase.NewLine);
+          ac.AppendString(this.timeoutWaiter.DecodeWord("Content-Type: text/plain; charset=" + this.timeoutWaiter.GetCharset(), this.Timeouts) + SessionBase.NewLine);
         }
       }
       if (EncodeStream.GetStringLength<string>(this.replyTo,428,411) > 0) {
-        ac.AppendString(this.timeoutWaiter.F("Reply-To: ", this.replyTo, this.Timeouts) + SessionBase.NewLine);
+        ac.AppendString(this.timeoutWaiter.DecodeWithCharset("Reply-To: ", this.replyTo, this.Timeouts) + SessionBase.NewLine);
       }
       if (EncodeStream.GetStringLength<string>(this.values.i,656,679) > 0) {
-        ac.AppendString(this.timeoutWaiter.I("References: " + this.values.i, this.Timeouts) + SessionBase.NewLine);
+        ac.AppendString(this.timeoutWaiter.DecodeWord("References: " + this.values.i, this.Timeouts) + SessionBase.NewLine);
       }
       if (EncodeStream.GetStringLength<string>(this.values.r,707,756) > 0) {
-        ac.AppendString(this.timeoutWaiter.F("Organization: ", this.values.r, this.Timeouts) + SessionBase.NewLine);
+        ac.AppendString(this.timeoutWaiter.DecodeWithCharset("Organization: ", this.values.r, this.Timeouts) + SessionBase.NewLine);
       }
       if (EncodeStream.GetStringLength<string>(this.values.C,989,1002) > 0) {
         ac.AppendString(this.values.C);
@@ -396,7 +396,7 @@ namespace QuadeRix {
         this.OnProgress(0);
         // The body is dot-stuffed, so that a body line beginning with '.' cannot be mistaken for
         // the end-of-article marker.
-        if (this.articleText != null) { this.W(MailHeaderCodec.DotStuff(this.articleText).ToArray(),2); }
+        if (this.articleText != null) { this.SendRawAll(MailHeaderCodec.DotStuff(this.articleText).ToArray(),2); }
         if (ae != 0) { this.WriteFileRange(this.LocalFilePath,2,1,false); }
         this.OnFinished(0);
       }
@@ -478,7 +478,7 @@ namespace QuadeRix {
     private void ParseOverviewLine (string aa) {
       StringTokenizer3 ac = new StringTokenizer3(aa, "\x0009"); // tab
       int ad = 0, ae = 0, af = 0;
-      string ag = ac.NextToken(); string ah = this.timeoutWaiter.X(ac.NextToken()); string ai = this.timeoutWaiter.X(ac.NextToken()); string aj = ac.NextToken(); string al = ac.NextToken(); string an = ac.NextToken(); string ao = ac.NextToken(); string ap = ac.NextToken();
+      string ag = ac.NextToken(); string ah = this.timeoutWaiter.DecodeHeader(ac.NextToken()); string ai = this.timeoutWaiter.DecodeHeader(ac.NextToken()); string aj = ac.NextToken(); string al = ac.NextToken(); string an = ac.NextToken(); string ao = ac.NextToken(); string ap = ac.NextToken();
       try {
         this.values.S = MelmeTro.help.mft.pg_RSBcheck_rst.ParseLong<string>(ag,'Ǆ',431);this.overviewArticleSize = MelmeTro.help.mft.pg_RSBcheck_rst.ParseLong<string>(ao,'ζ',989);this.overviewArticleLines = MelmeTro.help.mft.pg_RSBcheck_rst.ParseLong<string>(ap,'˿',660);
       } catch (System.FormatException ) { }
@@ -514,7 +514,7 @@ namespace QuadeRix {
 
     internal void Cleanup () {
       this.MarkComplete();
-      this.timeoutWaiter.y();
+      this.timeoutWaiter.Reset();
     }
 
     public bool IsIdle () {
@@ -534,7 +534,7 @@ namespace QuadeRix {
         this.Cleanup();
         // Every action except Connect and Disconnect connects automatically first, so callers can
         // issue commands without connecting explicitly.
-        if(!this.TH() && aa != 1 && aa != 2) { this.ConnectToServer(); }
+        if(!this.IsConnected() && aa != 1 && aa != 2) { this.ConnectToServer(); }
         this.Retries = aa;
         try {
           switch (aa) {
@@ -546,8 +546,8 @@ namespace QuadeRix {
                    this.ReadResponseLines(4); break;
             // When the charset setting reports 1, it is switched to ISO-2022-JP before the reply
             // is decoded.
-            case 5: if (this.timeoutWaiter.H() == 1) {
-              this.timeoutWaiter.c("ISO-2022-JP");
+            case 5: if (this.timeoutWaiter.GetFrameworkLabel() == 1) {
+              this.timeoutWaiter.SetCharset("ISO-2022-JP");
             } // GetNewsgroupHeaders
             this.SendCommand("XOVER " + this.values.X);
             this.ReadResponseLines(5); break;
@@ -558,8 +558,8 @@ namespace QuadeRix {
                    this.SendCommand("HEAD " + this.articleId);
                    this.ReadResponseLines(1); break;
             case 8: this.PrepareArticleBuffers();
-              if (this.timeoutWaiter.H() == 1) {
-              this.timeoutWaiter.c("ISO-2022-JP");
+              if (this.timeoutWaiter.GetFrameworkLabel() == 1) {
+              this.timeoutWaiter.SetCharset("ISO-2022-JP");
             } // GetArticleBody
             this.SendCommand("BODY " + this.articleId);
             this.ReadResponseLines(2); break;
@@ -576,7 +576,7 @@ namespace QuadeRix {
           try {
             if(this.lastError != null) {
               // Error code 201 also marks the connection closed before the error is rethrown.
-              if (this.lastError.ReadErrorCode() == 201) { this.Uj(false); }
+              if (this.lastError.ReadErrorCode() == 201) { this.SetConnected(false); }
               this.ThrowPendingErrors();
             }
           } finally {
@@ -594,7 +594,7 @@ namespace QuadeRix {
     }
 
     public string GetLastResponse () {
-      object aa = this.Hx();
+      object aa = this.GetRemoteHost();
       return aa as string;
     }
 
@@ -607,13 +607,13 @@ namespace QuadeRix {
     }
 
     public int GetPort () {
-      int aa = this.Hi();
+      int aa = this.GetRemotePort();
       return aa;
     }
 
     public void SetPort (int aa) {
       try {
-        this.Uc(aa);
+        this.SetRemotePort(aa);
       } catch (ConnectionException dmp) {
         throw dmp;
       }
@@ -730,8 +730,8 @@ namespace QuadeRix {
 
     public void SetArticleText (string aa) {
       if (aa == null) { this.articleText = null; } else {
-        this.articleText = new ByteBuffer5().Append(this.timeoutWaiter.H(aa));
-        this.articleText.SetEncoding(this.timeoutWaiter.c());
+        this.articleText = new ByteBuffer5().Append(this.timeoutWaiter.EncodeString(aa));
+        this.articleText.SetEncoding(this.timeoutWaiter.GetCharset());
       }
     }
 
@@ -944,7 +944,7 @@ namespace QuadeRix {
       if (aa == 0) {
         this.OnMessage(2, "Connected.");
       } else {
-        this.k(new ConnectionException(182, "Error communicating with server."));
+        this.SetPendingError(new ConnectionException(182, "Error communicating with server."));
       }
     }
 
@@ -952,7 +952,7 @@ namespace QuadeRix {
       if (aa == 0) {
         this.OnMessage(2, "Disconnected.");
       } else {
-        this.k(new ConnectionException(182, "Error communicating with server."));
+        this.SetPendingError(new ConnectionException(182, "Error communicating with server."));
       }
     }
 
@@ -969,7 +969,7 @@ namespace QuadeRix {
               if (EncodeStream.GetStringLength<string>(this.TargetFilePath,251,204) != 0) {
                 try {this.OpenTargetFile(0L);} catch (ConnectionException dmp) {
                   this.SetError(dmp);
-                  this.k(dmp);
+                  this.SetPendingError(dmp);
                 }
               }
               this.values.t = true;
@@ -990,10 +990,10 @@ namespace QuadeRix {
               }
               if (EncodingHelper.EqualsIgnoreCaseText(this.values.y,"Content-Type")) {
                 // The Content-Type header sets the charset that is used to decode the body text.
-                this.timeoutWaiter.D(af);
-                if (this.articleText != null) { this.articleText.SetEncoding(this.timeoutWaiter.L()); }
+                this.timeoutWaiter.ParseCharset(af);
+                if (this.articleText != null) { this.articleText.SetEncoding(this.timeoutWaiter.GetValue()); }
               } else if (EncodingHelper.EqualsIgnoreCaseText(this.values.y,"Subject") || EncodingHelper.EqualsIgnoreCaseText(this.values.y,"From") || EncodingHelper.EqualsIgnoreCaseText(this.values.y,"Reply-To")) {
-                af = this.timeoutWaiter.X(af);
+                af = this.timeoutWaiter.DecodeHeader(af);
               }
               // Folded lines are joined onto the value already collected for that header, so a
               // multi-line header comes through in one piece.
@@ -1046,7 +1046,7 @@ namespace QuadeRix {
               }
             } catch (ConnectionException dmp) {
               // A parse error is reported, but the listing goes on with the next line.
-              this.k(dmp);
+              this.SetPendingError(dmp);
             }
             this.values.g.ResetCapacity();
           }
@@ -1073,7 +1073,7 @@ namespace QuadeRix {
       try {
         this.WriteBlock(aa, ac ? SessionBase.crLfBytes : SessionBase.emptyBytes);
       } catch (ConnectionException dmp) {
-        this.SetError(dmp); this.k(dmp);
+        this.SetError(dmp); this.SetPendingError(dmp);
       }
       if (ac) { this.values.q++; }
       // The in-memory copy keeps at most Successes lines, while 0 means no limit; the file output

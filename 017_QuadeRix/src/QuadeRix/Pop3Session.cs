@@ -122,7 +122,7 @@ namespace QuadeRix
                 this.listener = (IBulkWriter)aa;
             }
             // POP3 lines end with CRLF, and every reply is split on that terminator.
-            this.SetLineTerminator(QuadeRix.SessionBase.crLfBytes);
+            this.SetEol(QuadeRix.SessionBase.crLfBytes);
             try
             {
                 this.SetBufferSize(262144);
@@ -469,7 +469,7 @@ namespace QuadeRix
                 aa = ((SessionBase)(this)).syncObject, 'ʔ', 701);
             try
             {
-                this.SetWaiting(true);
+                this.SetAcceptData(true);
                 // Blocks until the receive path sets Checksum back to 0, which happens on the
                 // terminator or on a parse error.
                 while (this.Checksum != 0)
@@ -481,7 +481,7 @@ namespace QuadeRix
             {
                 ResponseWrapper.ReleaseLock<object>(aa, '\u000B', 12);
             }
-            this.SetWaiting(false);
+            this.SetAcceptData(false);
         }
         private void RefreshStatus()
         {
@@ -501,7 +501,7 @@ namespace QuadeRix
         {
             base.MarkComplete();
             this.timeoutWaiter.Reset();
-            this.timeoutWaiter.SetEncoding(this.charset);
+            this.timeoutWaiter.TryParseInt(this.charset);
         }
         public bool ThrowPendingErrors()
         {
@@ -583,12 +583,12 @@ namespace QuadeRix
                                 break;
                             case 2:
                                 this.SendCommand("AUTH NTLM");
-                                this.SendCommand(this.BuildAuthToken("NTLM", this.userName,
+                                this.SendCommand(this.BuildAuthHeader("NTLM", this.userName,
                                                         this.password, this.GetRemoteHost(),
                                                         ""));
                                 // The second NTLM message is built from the server's challenge,
                                 // which is in the reply to the first token.
-                                this.SendCommand(this.BuildAuthToken("NTLM", this.userName,
+                                this.SendCommand(this.BuildAuthHeader("NTLM", this.userName,
                                                         this.password, this.GetRemoteHost(),
                                                         EncodingHelper.SubstringFrom(this.ResponseText,
                                                             ConnectionHandlerBase2.FindTextIndex<string, string>(this.ResponseText, " ", 792, 880) + 1)));
@@ -621,7 +621,7 @@ namespace QuadeRix
                                     (ag as string), QuadeRix.SessionBase.NewLine, "", 'æ', 'ê'));
                                 break;
                             case 6:
-                                ah = this.GetServicePrincipalName();
+                                ah = this.GetKerberosSpn();
                                 // When no SPN is configured, a name of the form "POP3/" plus the
                                 // host is used.
                                 an =
@@ -631,10 +631,10 @@ namespace QuadeRix
                                     ah = PathAndCryptoSupport.JoinPaths<string, string>("POP3/", this.GetRemoteHost(), 428, 395);
                                 }
                                 this.SendCommand("AUTH GSSAPI");
-                                this.SendCommand(this.BuildAuthToken("Kerberos", this.userName,
+                                this.SendCommand(this.BuildAuthHeader("Kerberos", this.userName,
                                                         this.password,
                                                         (ah as string), ""));
-                                this.SendCommand(this.BuildGssResponse(EncodingHelper.SubstringFrom(this.ResponseText,
+                                this.SendCommand(this.BuildSealedAuth(EncodingHelper.SubstringFrom(this.ResponseText,
                                     ConnectionHandlerBase2.FindTextIndex<string, string>(this.ResponseText, " ", 686, 710) + 1), this.userName));
                                 break;
                         }
@@ -731,7 +731,7 @@ namespace QuadeRix
                                     {
                                         aj = bc;
                                         this.SetError(aj as ConnectionException);
-                                        this.RaisePendingError(aj as ConnectionException);
+                                        this.SetPendingError(aj as ConnectionException);
                                     }
                                 }
                                 this.OnProgress(1);
@@ -845,16 +845,16 @@ namespace QuadeRix
                     ad = ac == 0 && this.GetRemotePort() != PopPort;
                     if (ad)
                     {
-                        this.StartSslNegotiation();
+                        this.StartSsl();
                         break;
                     }
                     this.ReadGreeting();
                     aa = true;
                     this.SendCommand("STLS");
-                    this.StartSslNegotiation();
+                    this.StartSsl();
                     break;
                 case 1:
-                    this.StartSslNegotiation();
+                    this.StartSsl();
                     break;
             }
             // The greeting is read after the TLS handshake only when it was not already read
@@ -1006,7 +1006,7 @@ namespace QuadeRix
                     catch (System.Exception ag)
                     {
                         aa = ag;
-                        this.RaisePendingError(new ConnectionException((System.Exception)aa));
+                        this.SetPendingError(new ConnectionException((System.Exception)aa));
                         return "";
                     }
                 }
@@ -1029,7 +1029,7 @@ namespace QuadeRix
             catch (System.Exception ad)
             {
                 aa = ad;
-                this.RaisePendingError(new ConnectionException((System.Exception)aa));
+                this.SetPendingError(new ConnectionException((System.Exception)aa));
             }
             long ac = this.messageState.TotalBytes;
             return ac;
@@ -1086,7 +1086,7 @@ namespace QuadeRix
                     catch (System.Exception ae)
                     {
                         aa = ae;
-                        this.RaisePendingError(new ConnectionException((System.Exception)aa));
+                        this.SetPendingError(new ConnectionException((System.Exception)aa));
                     }
                 }
                 ac = this.messageSize;
@@ -1270,7 +1270,7 @@ namespace QuadeRix
             }
             else
             {
-                this.RaisePendingError(new ConnectionException(ErrorConnection,
+                this.SetPendingError(new ConnectionException(ErrorConnection,
                                "Error communicating with server."));
             }
         }
@@ -1283,7 +1283,7 @@ namespace QuadeRix
             }
             else
             {
-                this.RaisePendingError(new ConnectionException(ErrorConnection,
+                this.SetPendingError(new ConnectionException(ErrorConnection,
                                "Error communicating with server."));
             }
         }
@@ -1308,7 +1308,7 @@ namespace QuadeRix
                     {
                         aa = af;
                         this.SetError(aa as ConnectionException);
-                        this.RaisePendingError(aa as ConnectionException);
+                        this.SetPendingError(aa as ConnectionException);
                     }
                 }
             }
@@ -1362,7 +1362,7 @@ namespace QuadeRix
                         {
                             ad = bi;
                             this.SetError(ad as ConnectionException);
-                            this.RaisePendingError(ad as ConnectionException);
+                            this.SetPendingError(ad as ConnectionException);
                         }
                         au = this.messageState.Entry == null || !this.messageState.Completed;
                         if (!au)
@@ -1380,10 +1380,10 @@ namespace QuadeRix
                         au = !(aa.Length == 0);
                         if (!au)
                         {
-                            au = this.Chunks[1].ExpectedBytes < this.GetLineTerminator().Length;
+                            au = this.Chunks[1].ExpectedBytes < this.GetEol().Length;
                             if (!au)
                             {
-                                this.Chunks[1].ExpectedBytes -= this.GetLineTerminator().Length;
+                                this.Chunks[1].ExpectedBytes -= this.GetEol().Length;
                             }
                             this.BeginMessageBody();
                         }
@@ -1391,10 +1391,10 @@ namespace QuadeRix
                         {
                             // Each header line uses its own length plus the terminator from the
                             // expected size budget, e.g. a 20-byte line with CRLF subtracts 22.
-                            au = this.Chunks[1].ExpectedBytes < aa.Length + this.GetLineTerminator().Length;
+                            au = this.Chunks[1].ExpectedBytes < aa.Length + this.GetEol().Length;
                             if (!au)
                             {
-                                this.Chunks[1].ExpectedBytes -= aa.Length + this.GetLineTerminator().Length;
+                                this.Chunks[1].ExpectedBytes -= aa.Length + this.GetEol().Length;
                             }
                             ae = EncodingHelper.DecodePlatformText(aa);
                             af = MessageParser2.ExtractName(ae as string);
@@ -1403,7 +1403,7 @@ namespace QuadeRix
                             au = !this.autoDecodeHeaders;
                             if (!au)
                             {
-                                ag = this.timeoutWaiter.DecodeHeaderText(ag as string);
+                                ag = this.timeoutWaiter.DecodeHeader(ag as string);
                             }
                             this.OnHeader(af as string, ag as string,
                                     (string)(ah));
@@ -1467,7 +1467,7 @@ namespace QuadeRix
                                     {
                                         ad = bs;
                                         this.SetError(ad as ConnectionException);
-                                        this.RaisePendingError(ad as ConnectionException);
+                                        this.SetPendingError(ad as ConnectionException);
                                     }
                                 }
                             }
@@ -1484,7 +1484,7 @@ namespace QuadeRix
                             au = !EncodingHelper.EqualsIgnoreCaseText(this.messageState.DestinationPath, "Content-Type");
                             if (!au)
                             {
-                                this.timeoutWaiter.SetContentType(ag as string);
+                                this.timeoutWaiter.ParseCharset(ag as string);
                                 au = this.messageState.Entry == null;
                                 if (!au)
                                 {
@@ -1553,7 +1553,7 @@ namespace QuadeRix
                         {
                             ad = ci;
                             this.SetError(ad as ConnectionException);
-                            this.RaisePendingError(ad as ConnectionException);
+                            this.SetPendingError(ad as ConnectionException);
                         }
                         au = this.messageState.Entry == null || !this.messageState.Completed;
                         if (!au)

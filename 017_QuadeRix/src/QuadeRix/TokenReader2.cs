@@ -82,7 +82,7 @@ namespace QuadeRix
 					if (c == OpenBrace)
 					{
 						int close = this.cursor.oid.IndexOf(CloseBrace, this.cursor.length);
-						int size = ImapClient.Pj(EncodingHelper.Substring(this.cursor.oid, start + 1, close));
+						int size = EncodingHelper.ParseIntOrThrow(EncodingHelper.Substring(this.cursor.oid, start + 1, close));
 						// For "{5}\r\nhello", close is 2 and the content runs from 2+1+2 = 5 to
 						// 5+5 = 10, giving "hello".
 						this.cursor.length = close + 1 + NewLine.Length + size;
@@ -124,7 +124,7 @@ namespace QuadeRix
 							case OpenBrace:
 							{
 								int close = this.cursor.oid.IndexOf(CloseBrace, this.cursor.length);
-								int size = ImapClient.Pj(EncodingHelper.Substring(this.cursor.oid, this.cursor.length, close));
+								int size = EncodingHelper.ParseIntOrThrow(EncodingHelper.Substring(this.cursor.oid, this.cursor.length, close));
 								this.cursor.length = close + 1 + NewLine.Length + size;
 								break;
 							}

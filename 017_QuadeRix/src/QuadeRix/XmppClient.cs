@@ -300,8 +300,8 @@ namespace QuadeRix {
 			if (owner is IBatchSink) {
 				sink = (IBatchSink)owner;
 			}
-			timeoutWaiter.c("utf-8");
-			timeoutWaiter.k("utf-8");
+			timeoutWaiter.SetCharset("utf-8");
+			timeoutWaiter.TrimTrailingNewlines("utf-8");
 			state.SourceReader = new StreamParser(null, settings);
 			state.SourceReader.BoolToString(false);
 			state.TargetWriter = new StreamParser(this, settings);
@@ -1593,9 +1593,9 @@ namespace QuadeRix {
 					OnMessage(0, xml);
 					ResponseText = "";
 					if (state.Formatter != null) {
-						UT(state.Formatter.Compress(timeoutWaiter.TextToBytes(xml)));
+						UT(state.Formatter.Compress(timeoutWaiter.EncodeString(xml)));
 					} else {
-						UT(timeoutWaiter.TextToBytes(xml));
+						UT(timeoutWaiter.EncodeString(xml));
 					}
 				}
 			} finally {
