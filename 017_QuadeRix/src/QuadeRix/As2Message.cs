@@ -387,16 +387,16 @@ public As2Message(object owner, object options) : base (owner, options) {
       this.signerCertificate = value;
    }
    public void SetFileName(string value) {
-      this.message.xp(value);
+      this.message.SetPreambleText(value);
    }
    public void SetContentType(string value) {
-      this.message.xT(value);
+      this.message.SetPreambleElementId(value);
    }
    public void SetCharset(string value) {
-      this.message.xY(value);
+      this.message.SetPreambleVersionIdentifier(value);
    }
    public void SetDispositionType(string value) {
-      this.message.xH(value);
+      this.message.SetDeliveryHeaderXml(value);
    }
    public string GetMessageBody() {
       object result;
@@ -407,31 +407,31 @@ public As2Message(object owner, object options) : base (owner, options) {
       this.message.SetContentBytes(EncodingHelper.EncodeDefault(value));
    }
    public void SetMimeVersion(string value) {
-      this.message.xQ(value);
+      this.message.SetDateTimeStamp(value);
    }
    public void SetReceiptUrl(string value) {
-      this.message.xB(value);
+      this.message.SetDeliveryHeaderValue(value);
    }
    public void SetAuthenticationScheme(string value) {
-      this.message.xw(value);
+      this.message.SetToPartnerId(value);
    }
    public void SetSubjectLine(string value) {
-      this.message.xS(value);
+      this.message.SetDeliverySenderValue(value);
    }
    public void SetUserName(string value) {
-      this.message.xv(value);
+      this.message.SetFromPartnerId(value);
    }
    public void SetPassword(string value) {
-      this.message.xJ(value);
+      this.message.SetTrackingIdentifier(value);
    }
    public void SetTransportHost(string value) {
-      this.message.xF(value);
+      this.message.SetTemplatePath(value);
    }
    public void SetTransportPath(string value) {
-      this.message.xd(value);
+      this.message.SetDirectory(value);
    }
    public void SetCompressionEnabled(bool value) {
-      this.message.xm(value);
+      this.message.SetAffirmation(value);
    }
    public void SetProcessCode(string value) {
       this.message.SetPreambleDate(value);
@@ -612,25 +612,25 @@ public As2Message(object owner, object options) : base (owner, options) {
             result = this.message.GetDeliveryContent();
             return (string)(result);
          }
-         this.message.xO(option.w());
+         this.message.SetFromPartnerClassification(option.w());
       } else if (option.H("ToPartnerClassificationCode")) {
          if (option.D()) {
             result = this.message.GetAttachmentName();
             return (string)(result);
          }
-         this.message.xu(option.w());
+         this.message.SetToPartnerClassification(option.w());
       } else if (option.H("TransactionCode")) {
          if (option.D()) {
             result = this.message.GetAttachmentType();
             return (string)(result);
          }
-         this.message.xl(option.w());
+         this.message.SetGlobalTransactionCode(option.w());
       } else if (option.H("TransactionId")) {
          if (option.D()) {
             result = this.message.GetAttachmentId();
             return (string)(result);
          }
-         this.message.xg(option.w());
+         this.message.SetTransactionInstanceId(option.w());
       } else if (option.H("AllowDifferentContentType")) {
          if (option.D()) {
             result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this.state.Source.GetSkipSignatureCheck(), 908, 897);
