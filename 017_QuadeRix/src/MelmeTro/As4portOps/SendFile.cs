@@ -15,17 +15,18 @@ namespace MelmeTro.As4portOps {
         protected override int RunOperation(MimeMessage3 message, string[] attachments)
         {
             Sender = BuildSender(message);
-            Sender.SetEventSink((QuadeRix.IMessageSink)this);
+            Sender.SetSink((QuadeRix.IMessageSink)this);
 
             LogConfiguration();
 
             Object body = message.GetBodyStream();
             try
             {
-                Sender.ClearAttachments();
-                Sender.SetAttachmentName(0, message.GetFileName());
-                Sender.SetAttachmentContentType(0, message.GetContentType());
-                Sender.SetAttachmentInputStream(0, body as Stream);
+                Sender.ClearEdiData();
+                Sender.AddEdiData();
+                Sender.SetEdiFileName(0, message.GetFileName());
+                Sender.SetEdiContentType(0, message.GetContentType());
+                Sender.SetEdiHeaderStream(0, body as Stream);
                 if((attachmentsHandled || attachments == null) || (!(attachments.Length>0)))
                     {
                 }
@@ -38,12 +39,12 @@ namespace MelmeTro.As4portOps {
                         }
                         else
                         {
-                            Sender.AddAttachment((object)attachment as string, As2Connector.GetMimeType(attachment, null));
+                            Sender.AddEdiData((object)attachment as string, As2Connector.GetMimeType(attachment, null));
                         }
                     }
                 }
 
-                Sender.SendFiles();
+                Sender.SendUserMessage();
             }
             finally
             {
@@ -316,13 +317,13 @@ namespace MelmeTro.As4portOps {
                 "Configuration: ",
                 FileUtils.ValueSeparator,
                 "From ID: ",
-                Sender.GetFromId(),
+                Sender.GetFromPartyId(),
                 FileUtils.ValueSeparator,
                 "From Role: ",
                 Sender.GetFromRole(),
                 FileUtils.ValueSeparator,
                 "To ID: ",
-                Sender.GetToId(),
+                Sender.GetToPartyId(),
                 FileUtils.ValueSeparator,
                 "To Role: ",
                 Sender.GetToRole(),
@@ -331,7 +332,7 @@ namespace MelmeTro.As4portOps {
                 Sender.GetUrl(),
                 FileUtils.ValueSeparator,
                 "MPC: ",
-                Sender.GetMpc(),
+                Sender.GetOriginalMessage(),
                 FileUtils.ValueSeparator,
                 "Signature: ",
                 PartnerSettings.UseSigning(),
@@ -364,8 +365,8 @@ namespace MelmeTro.As4portOps {
         private ConnectionClient2 BuildSender(MimeMessage3 message)
         {
             ConnectionClient2 sender=new ConnectionClient2();
-            sender.SetFrom(PortSettings.GetIdentifier(), PartnerSettings.InitiatorRole());
-            sender.SetTo(PartnerSettings.Identifier(), PartnerSettings.ResponderRole());
+            sender.SetFromParty(PortSettings.GetIdentifier(), "", PartnerSettings.InitiatorRole());
+            sender.SetToParty(PartnerSettings.Identifier(), "", PartnerSettings.ResponderRole());
             sender.SetUrl(PartnerSettings.Url());
             if(!FileUtils.IsNullOrEmpty(PartnerSettings.TokenUser()))
                 {
@@ -378,12 +379,12 @@ namespace MelmeTro.As4portOps {
                 {
                 if(!FileUtils.IsNullOrEmpty(PortSettings.GetSigningCertificate()))
                     {
-                    sender.SetSigningCert(CertificateHelper.GetCertificateType(PortSettings.GetSigningCertificate()), PortSettings.GetSigningCertificate(), PortSettings.GetSigningCertificatePassword(), PortSettings.GetSigningCertificateSubject());
+                    sender.SetSignerCert(CertificateHelper.GetCertificateType(PortSettings.GetSigningCertificate()), PortSettings.GetSigningCertificate(), PortSettings.GetSigningCertificatePassword(), PortSettings.GetSigningCertificateSubject());
                 } else
                     {
                     if(!FileUtils.IsNullOrEmpty(PortSettings.GetPrivateCertificate()))
                         {
-                        sender.SetSigningCert(CertificateHelper.GetCertificateType(PortSettings.GetPrivateCertificate()), PortSettings.GetPrivateCertificate(), PortSettings.GetPrivateCertificatePassword(), PortSettings.GetPrivateCertificateSubject());
+                        sender.SetSignerCert(CertificateHelper.GetCertificateType(PortSettings.GetPrivateCertificate()), PortSettings.GetPrivateCertificate(), PortSettings.GetPrivateCertificatePassword(), PortSettings.GetPrivateCertificateSubject());
                     } else
                         throw new RSBException("BuildSender", "No private certificate specified, and signing is required for this partner. Specify a private certificate in your profile settings.");
                 }
@@ -393,25 +394,25 @@ namespace MelmeTro.As4portOps {
                 {
                 if(!FileUtils.IsNullOrEmpty(PartnerSettings.EncryptionCertificate()))
                     {
-                    sender.SetRecipientCert(CertificateHelper.GetCertificateType(PartnerSettings.EncryptionCertificate()), PartnerSettings.EncryptionCertificate(), null, "*");
+                    sender.AddRecipientCert(CertificateHelper.GetCertificateType(PartnerSettings.EncryptionCertificate()), PartnerSettings.EncryptionCertificate(), null, "*");
                 } else
                     throw new RSBException("BuildSender", "No encryption certificate specified, and encryption is required for this partner.");
             }
 
             if(!FileUtils.IsNullOrEmpty(PartnerSettings.VerificationCertificate()))
                 {
-                sender.SetSignerVerificationCert(CertificateHelper.GetCertificateType(PartnerSettings.VerificationCertificate()), PartnerSettings.VerificationCertificate(), null, "*");
+                sender.SetAcceptedServerCert(CertificateHelper.GetCertificateType(PartnerSettings.VerificationCertificate()), PartnerSettings.VerificationCertificate(), null, "*");
             } else
                 {
                 if(!FileUtils.IsNullOrEmpty(PartnerSettings.EncryptionCertificate()))
                     {
-                    sender.SetSignerVerificationCert(CertificateHelper.GetCertificateType(PartnerSettings.EncryptionCertificate()), PartnerSettings.EncryptionCertificate(), null, "*");
+                    sender.SetAcceptedServerCert(CertificateHelper.GetCertificateType(PartnerSettings.EncryptionCertificate()), PartnerSettings.EncryptionCertificate(), null, "*");
                 }
             }
 
             if(PartnerSettings.GetReceiveFolder())
                 {
-                sender.SetCompressionFormat("GZIP");
+                sender.SetCompressionFormatName("GZIP");
             }
 
             sender.ApplySettings(PartnerSettings.GetSettingsCursor());
@@ -419,14 +420,14 @@ namespace MelmeTro.As4portOps {
                 {
                 if(FileUtils.EqualsIgnoreCase(PartnerSettings.ReceiptDeliveryMode(), "synchronous"))
                     {
-                    sender.SetReceiptReplyMode("SYNC");
+                    sender.SetReceiptReplyModeName("SYNC");
                 } else
                     {
-                    sender.SetReceiptReplyMode("ASYNC");
+                    sender.SetReceiptReplyModeName("ASYNC");
                 }
             } else
                 {
-                sender.SetReceiptReplyMode("NONE");
+                sender.SetReceiptReplyModeName("NONE");
             }
 
             sender.SetAgreementRef(message.GetHeaderValue("Agreement"));
@@ -442,12 +443,12 @@ namespace MelmeTro.As4portOps {
                     acceptAnyServerCert[0]=true;
                 } else
                     {
-                    sender.SetSslServerCert(CertificateHelper.GetCertificateType(PartnerSettings.SslServerCertificate()), PartnerSettings.SslServerCertificate(), null, "*");
+                    sender.SetSslCert(CertificateHelper.GetCertificateType(PartnerSettings.SslServerCertificate()), PartnerSettings.SslServerCertificate(), null, "*");
                 }
             }
 
-            sender.SetLogFile(FileUtils.CombineRelativePath(PartnerSettings.GetSentSubfolder(), message.GetMessageId()));
-            sender.SetIncomingDirectory(PartnerSettings.GetPendingInfoFolder());
+            sender.SetLogDirectory(FileUtils.CombineRelativePath(PartnerSettings.GetSentSubfolder(), message.GetMessageId()));
+            sender.SetAsyncReceiptInfoDir(PartnerSettings.GetPendingInfoFolder());
             sender.SetMessageId(AddressUtil.BuildAddress(message.GetMessageId(), PartnerSettings.Identifier()));
 
             if(PartnerSettings.IsLogDebug())
