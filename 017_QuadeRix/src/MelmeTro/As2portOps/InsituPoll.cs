@@ -24,7 +24,7 @@ namespace MelmeTro.As2portOps
         public void Exec(RSBContext context)
         {
             this.Context = context;
-            ConnectionProfile profile = new As2Profile(DbHelper.GetPartners(context));
+            ConnectionProfile profile = new As2Profile(DbHelper.ReadDataPath(context));
             this.inputId = context.GetInput("id");
             bool condition = FileUtils.IsNullOrEmpty(this.inputId);
             // Without an "id" input the default identifier is used.
@@ -199,7 +199,7 @@ namespace MelmeTro.As2portOps
                 // The partner is the receiver when the local side originates, otherwise the
                 // sender; the second lookup key is the opposite identifier.
                 string partnerId = request.IsOriginatorLocal() ? request.GetAs2To() : request.GetHeaderSource();
-                AS2Port port = AS2Port.FindAs2Port(DbHelper.GetPartners(this.Context), partnerId, request.IsOriginatorLocal() ? request.GetHeaderSource() : request.GetAs2To());
+                AS2Port port = AS2Port.FindAs2Port(DbHelper.ReadDataPath(this.Context), partnerId, request.IsOriginatorLocal() ? request.GetHeaderSource() : request.GetAs2To());
                 bool condition = port == null;
                 if (condition)
                 {
@@ -333,7 +333,7 @@ namespace MelmeTro.As2portOps
                     {
                         InSituTestRequestParser request = new InSituTestRequestParser(this.Context, this.inputId, this.insituDir, pendingTestFile);
                         string partnerId = request.IsOriginatorLocal() ? request.GetAs2To() : request.GetHeaderSource();
-                        AS2Port port = AS2Port.FindAs2Port(DbHelper.GetPartners(this.Context), partnerId, request.IsOriginatorLocal() ? request.GetHeaderSource() : request.GetAs2To());
+                        AS2Port port = AS2Port.FindAs2Port(DbHelper.ReadDataPath(this.Context), partnerId, request.IsOriginatorLocal() ? request.GetHeaderSource() : request.GetAs2To());
                         condition = port == null;
                         if (condition)
                         {

@@ -269,7 +269,7 @@ namespace MelmeTro.As4portOps
       {
         asyncSender.SetTokenUser(asyncRcvrProf.TokenUser());
         asyncSender.SetTokenPassword(asyncRcvrProf.TokenPassword());
-        asyncSender.SetTokenPasswordTypeName(asyncRcvrProf.TokenPasswordType());
+        asyncSender.SetTokenPasswordType(asyncRcvrProf.TokenPasswordType());
       }
 
       if (asyncRcvrProf.RequireSignature())

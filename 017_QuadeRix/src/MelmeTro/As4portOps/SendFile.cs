@@ -338,10 +338,10 @@ namespace MelmeTro.As4portOps {
                 PartnerSettings.UseSigning(),
                 FileUtils.ValueSeparator,
                 "Encryption: ",
-                PartnerSettings.Save(),
+                PartnerSettings.UseEncryption(),
                 FileUtils.ValueSeparator,
                 "Compression: ",
-                PartnerSettings.GetReceiveFolder(),
+                PartnerSettings.UseCompression(),
                 FileUtils.ValueSeparator,
                 "Receipt Delivery Type: ",
                 PartnerSettings.ReceiptDeliveryMode()
@@ -390,7 +390,7 @@ namespace MelmeTro.As4portOps {
                 }
             }
 
-            if(PartnerSettings.Save())
+            if(PartnerSettings.UseEncryption())
                 {
                 if(!FileUtils.IsNullOrEmpty(PartnerSettings.EncryptionCertificate()))
                     {
@@ -410,7 +410,7 @@ namespace MelmeTro.As4portOps {
                 }
             }
 
-            if(PartnerSettings.GetReceiveFolder())
+            if(PartnerSettings.UseCompression())
                 {
                 sender.SetCompressionFormatName("GZIP");
             }
