@@ -335,7 +335,7 @@ namespace QuadeRix {
         finally {
           // The connection is marked closed even if QUIT fails, so a broken link cannot leave the
           // client in the connected state.
-          this.SetConnected(false);
+          this.SetConnectionActive(false);
         }
       }
     }
@@ -576,7 +576,7 @@ namespace QuadeRix {
           try {
             if(this.lastError != null) {
               // Error code 201 also marks the connection closed before the error is rethrown.
-              if (this.lastError.ReadErrorCode() == 201) { this.SetConnected(false); }
+              if (this.lastError.ReadErrorCode() == 201) { this.SetConnectionActive(false); }
               this.ThrowPendingErrors();
             }
           } finally {

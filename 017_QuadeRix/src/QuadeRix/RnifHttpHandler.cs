@@ -376,67 +376,67 @@ internal sealed class RnifHttpHandler : ExpectSession
 
  public void GetConfigValue (string s)
   {
-  base.U.xp(s);
+  base.U.SetPreambleText(s);
   }
 
  public void SetProcessCode (string s)
   {
-  base.U.xT(s);
+  base.U.SetPreambleElementId(s);
   }
 
  public void SetSignature (string s)
   {
-  base.U.xY(s);
+  base.U.SetPreambleVersionIdentifier(s);
   }
 
  public void SetTimestamp (string s)
   {
-  base.U.xH(s);
+  base.U.SetDeliveryHeaderXml(s);
   }
 
  public void SetFromRole (string s)
   {
-  base.U.xQ(s);
+  base.U.SetDateTimeStamp(s);
   }
 
  public void SetToRole (string s)
   {
-  base.U.xB(s);
+  base.U.SetDeliveryHeaderValue(s);
   }
 
  public void SetActionCode (string s)
   {
-  base.U.xw(s);
+  base.U.SetToPartnerId(s);
    }
 
  public void SetTransactionId (string s)
   {
-   base.U.xS(s);
+   base.U.SetDeliverySenderValue(s);
   }
 
  public void SetDigestValue (string s)
   {
-   base.U.xv(s);
+   base.U.SetFromPartnerId(s);
   }
 
  public void SetNonce (string s)
   {
-   base.U.xJ(s);
+   base.U.SetTrackingIdentifier(s);
   }
 
  public void SetLocale (string s)
   {
-   base.U.xF(s);
+   base.U.SetTemplatePath(s);
   }
 
  public void SetReference (string s)
   {
-   base.U.xd(s);
+   base.U.SetDirectory(s);
   }
 
  public void SetCompressed (bool b)
   {
-   base.U.xm(b);
+   base.U.SetAffirmation(b);
   }
 
  public void SetAuthor (string s)
@@ -712,7 +712,7 @@ internal sealed class RnifHttpHandler : ExpectSession
      {
      return base.U.GetDeliveryContent();
      }
-    base.U.xO(cc.w());
+    base.U.SetFromPartnerClassification(cc.w());
     }
    else if (cc.H("ToPartnerClassificationCode") == true)
     {
@@ -720,7 +720,7 @@ internal sealed class RnifHttpHandler : ExpectSession
      {
      return base.U.GetAttachmentName();
      }
-    base.U.xu(cc.w());
+    base.U.SetToPartnerClassification(cc.w());
     }
    else if (cc.H("TransactionCode") == true)
     {
@@ -728,7 +728,7 @@ internal sealed class RnifHttpHandler : ExpectSession
      {
      return base.U.GetAttachmentType();
      }
-    base.U.xl(cc.w());
+    base.U.SetGlobalTransactionCode(cc.w());
     }
    else if (cc.H("TransactionId") == true)
     {
@@ -736,7 +736,7 @@ internal sealed class RnifHttpHandler : ExpectSession
      {
      return base.U.GetAttachmentId();
      }
-    base.U.xg(cc.w());
+    base.U.SetTransactionInstanceId(cc.w());
     }
    else if (cc.H("ExpectedVersion") == true)
     {
