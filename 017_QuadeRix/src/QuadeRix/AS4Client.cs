@@ -107,7 +107,7 @@ namespace QuadeRix
             SetMessageHeaders(GetResponseHeaders());
             ReadMessage();
             ParseMessage();
-            RaiseReceiveErrors(this.GetRequestMessageId());
+            RaiseReceiveErrors(this.GetPullMessageId());
         }
 
         /// <summary>

@@ -2189,7 +2189,7 @@ namespace QuadeRix
 
 		internal OutputSettings LoadInSituTest(string aa, string ac)
 		{
-			object ad = As2Receiver.k(aa, ac, false, InSituInfo, ref this.DebugInfo);
+			object ad = As2Receiver.FindInSituFile(aa, ac, false, InSituInfo, ref this.DebugInfo);
 			return (OutputSettings)ad;
 		}
 

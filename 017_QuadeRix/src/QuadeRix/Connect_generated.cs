@@ -234,7 +234,7 @@ namespace QuadeRix
 
         public void EnsureParentDirectory(string value)
         {
-            base.C = value;
+            base.dispositionNotificationTo = value;
         }
 
         /// <summary>
@@ -467,9 +467,9 @@ namespace QuadeRix
             catch (ConnectionException)
             {
             }
-            df = "AS3-From";
-            this.dz = "AS3-To";
-            this.bo = "AS3-Version";
+            as2FromHeaderName = "AS3-From";
+            this.as2ToHeaderName = "AS3-To";
+            this.as2VersionHeaderName = "AS3-Version";
         }
 
         public void GetTimeoutValue()

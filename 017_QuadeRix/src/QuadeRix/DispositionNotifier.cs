@@ -119,7 +119,7 @@ namespace QuadeRix
 				logger = new LogFile();
 				logger.OpenLogFile(this);
 			}
-			if (base.C == "")
+			if (base.dispositionNotificationTo == "")
 			{
 				logger.WriteText(".log", "No response was requested. Finished!");
 				return false;

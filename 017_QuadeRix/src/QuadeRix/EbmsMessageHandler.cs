@@ -772,7 +772,7 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
       try {
         try {
           if ((StreamWrapper)output == null && !EncodingHelper.IsNullOrEmpty(this.GetDataDirectory())) {
-            string fileName = As2Receiver.V(connectionOptions.Password, payload.GetFileName(), "edi.data") as string;
+            string fileName = As2Receiver.GetUniqueFileName(connectionOptions.Password, payload.GetFileName(), "edi.data") as string;
             payload.SetRawValue(fileName);
             FileWrapper file = new FileWrapper(fileName);
             file.TryCreateDirectory();

@@ -1077,7 +1077,7 @@ namespace QuadeRix
             }
             lastResponse = null;
             handleState.Input.Reset();
-            handleState.Input.SetEncoding(settings.G());
+            handleState.Input.SetEncoding(settings.GetHead());
             SetBlockingWrite(true);
             while (lastResponse == null)
             {
@@ -1097,7 +1097,7 @@ namespace QuadeRix
 
         public void SendText(string text)
         {
-            SendBytesInternal(settings.G(PathAndCryptoSupport.JoinPaths<string, string>(text, "\r\n", 1020, 987)));
+            SendBytesInternal(settings.GetBytes(PathAndCryptoSupport.JoinPaths<string, string>(text, "\r\n", 1020, 987)));
         }
 
         public virtual FirewallSettings2 GetFirewallSettings()

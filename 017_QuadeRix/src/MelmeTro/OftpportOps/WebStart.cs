@@ -16,7 +16,7 @@ namespace MelmeTro.OftpportOps
 
 			if (!FileUtils.IsNullOrEmpty(settings.GetSsid()))
 			{
-				c.Call(new OftpStartServer());
+				c.Call(new StartServer());
 			}
 		}
 	}
