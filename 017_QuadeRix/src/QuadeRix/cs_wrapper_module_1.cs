@@ -144,7 +144,7 @@ namespace QuadeRix
 
         public CalDavConnection GetTarget()
         {
-            DavConnection connection = this.target;
+            CalDavConnection connection = this.target;
             return (CalDavConnection)connection;
         }
 
