@@ -9,9 +9,10 @@ namespace QuadeRix
 	/// one calendar item (event, to-do, journal or free/busy), its alarms, recurrence, time zone and
 	/// custom properties, written to and read from iCalendar text, and the CalDAV requests (get,
 	/// put, delete, copy, move, lock, unlock, options, calendar and free/busy reports, make
-	/// calendar) that it sends through the HTTP engine (ISoapClientEngine).
+	/// calendar) on top of the WebDAV requests of DavConnection. Several of its members hide
+	/// DavConnection's under the same names (the wrappers reach DavConnection's through a cast).
 	/// </summary>
-	internal class CalDavConnection : ISoapClientEngine
+	internal class CalDavConnection : DavConnection
 	{
 		private static readonly string[] ComponentNames = { "VEVENT", "VTODO", "VJOURNAL", "VFREEBUSY" };
 		private static readonly string[] AlarmActions = { "AUDIO", "DISPLAY", "EMAIL" };
@@ -42,8 +43,6 @@ namespace QuadeRix
 		// The request settings.
 		private int bufferSize;
 		private int timeout;
-		private int depth;
-		private string principalUrl = "";
 
 		// The parts of the item and of the reports.
 		private ArrayList alarms = new ArrayList();
@@ -53,13 +52,6 @@ namespace QuadeRix
 		private ConnectionInfo3 recurrence = new ConnectionInfo3();
 		private EventRecord reportFilter = new EventRecord();
 		private TimeZoneComponent timeZone = new TimeZoneComponent();
-
-		// The lock the LOCK request asks for and the token the server grants.
-		private string lockOwner = "";
-		private string lockScope = "exclusive";
-		private string lockToken = "";
-		private string lockType = "write";
-		private int lockTimeout;
 
 		public CalDavConnection(object owner, object context) : base(owner, context)
 		{
@@ -81,7 +73,7 @@ namespace QuadeRix
 		public string GetCategories() { return categories; }
 		public void sc(string value) { categories = EncodingHelper.NullToEmptyString(value); }
 		public string GetClass() { return classification; }
-		public void PutResource(string value) { classification = EncodingHelper.NullToEmptyString(value); }
+		public new void PutResource(string value) { classification = EncodingHelper.NullToEmptyString(value); }
 		public string GetCompleted() { return completed; }
 		public void sD(string value) { completed = EncodingHelper.NullToEmptyString(value); }
 		public string GetCreated() { return created; }
@@ -93,7 +85,7 @@ namespace QuadeRix
 		public string GetDuration() { return dueDate; }
 		public void sn(string value) { dueDate = EncodingHelper.NullToEmptyString(value); }
 		public string GetDtEnd() { return duration; }
-		public void MakeCollection(string value) { duration = EncodingHelper.NullToEmptyString(value); }
+		public new void MakeCollection(string value) { duration = EncodingHelper.NullToEmptyString(value); }
 		public string GetTimeRangeStart() { return endDate; }
 		public void sk(string value) { endDate = EncodingHelper.NullToEmptyString(value); }
 		public string GetLastModified() { return lastModified; }
@@ -109,58 +101,40 @@ namespace QuadeRix
 		public string GetSummary() { return summary; }
 		public void su(string value) { summary = EncodingHelper.NullToEmptyString(value); }
 		public string GetDtStamp() { return timestamp; }
-		public void PatchProperties(string value) { timestamp = EncodingHelper.NullToEmptyString(value); }
+		public new void PatchProperties(string value) { timestamp = EncodingHelper.NullToEmptyString(value); }
 		public string GetTransparency() { return transparency; }
-		public void Lock(string value) { transparency = EncodingHelper.NullToEmptyString(value); }
+		public new void Lock(string value) { transparency = EncodingHelper.NullToEmptyString(value); }
 		public string GetUid() { return uid; }
 		public void sf(string value) { uid = EncodingHelper.NullToEmptyString(value); }
 		public string GetUrlValue() { return itemUrl; }
 		public int r() { return eventType; }
 		public void r(int value) { eventType = value; }
 
-		// The request settings: the user and password are the HTTP engine's.
-		public void SetSourcePath(string value) { Qa(value); }
-		public string GetOwnerText() { return Ur(); }
-		public void SetOwnerText(string value) { Qp(value); }
+		// The request settings (the user, password, depth, principal URL and lock are DavConnection's).
 		public int k() { return bufferSize; }
 		public void k(int value) { bufferSize = value; }
-		public int GetSourcePath() { return timeout; }
+		public new int GetSourcePath() { return timeout; }
 		public void I(int value) { timeout = value; }
-		public void SetDepth(int value) { depth = value; }
-		public string GetBaseUrl() { return principalUrl; }
-		public void SetBaseUrl(string value) { principalUrl = EncodingHelper.NullToEmptyString(value); }
 
 		// The parts of the item and of the reports.
 		public ArrayList P() { return alarms; }
-		public ArrayList GetDepth() { return customProperties; }
+		public new ArrayList GetDepth() { return customProperties; }
 		public ArrayList n() { return freeBusy; }
 		public ServerSettings b() { return lockSettings; }
 		public void c(ServerSettings value) { lockSettings = value; value.Apply(this); }
-		public ConnectionInfo3 GetLockOwner() { return recurrence; }
+		public new ConnectionInfo3 GetLockOwner() { return recurrence; }
 		public void q(ConnectionInfo3 value) { recurrence = value; }
-		public EventRecord GetNamespaceList() { return reportFilter; }
+		public new EventRecord GetNamespaceList() { return reportFilter; }
 		public void D(EventRecord value) { reportFilter = value; }
 		public new TimeZoneComponent U() { return timeZone; }
 		public void n(TimeZoneComponent value) { timeZone = value; }
 		public void L(string name, string value) { customProperties.Add(new CalendarField(name, value)); }
 
-		// The lock the lock settings (ServerSettings) write through.
-		public void SetLockOwner(string value) { lockOwner = EncodingHelper.NullToEmptyString(value); }
-		public void SetLockScope(string value) { lockScope = EncodingHelper.NullToEmptyString(value); }
-		public void SetLockToken(string value) { lockToken = EncodingHelper.NullToEmptyString(value); }
-		public string GetLockToken() { return lockToken; }
-		public void SetLockType(string value) { lockType = EncodingHelper.NullToEmptyString(value); }
-		public string GetLockType() { return lockType; }
-		public void SetTimeoutSeconds(int value) { lockTimeout = value; }
-
 		/// <summary>Clears the item, its parts and the request settings.</summary>
 		public new void Reset()
 		{
-			ux();
+			ResetToDefaults();
 			SetCalendarText("");
-			principalUrl = "";
-			depth = 0;
-			lockToken = "";
 		}
 
 		/// <summary>The item as iCalendar text (a VCALENDAR holding the time zone and the item).</summary>
@@ -409,41 +383,65 @@ namespace QuadeRix
 		/// <summary>Gets the item at the URL and reads it.</summary>
 		public void sY(string url)
 		{
-			SendCalendarRequest("GET", url, null, "");
+			PushState();
+			Qj(CreateRequestWriter().ToText());
+			up(url);
 			SetCalendarText(EncodingHelper.DecodeBytesToText(fj()));
 			itemUrl = url;
 		}
 
 		/// <summary>Puts the item (ExportCalendar) at the URL.</summary>
-		public void GetPropertyValue(string url)
+		public new void GetPropertyValue(string url)
 		{
-			SendCalendarRequest("PUT", url, ExportCalendar(), "text/calendar; charset=utf-8");
+			PushState();
+			TextBuffer3 headers = CreateRequestWriter();
+			if (GetLockToken().Length > 0)
+			{
+				headers.AppendString("If: (<").AppendString(GetLockToken()).AppendString(">)\r\n");
+			}
+			Qj(headers.ToText());
+			Qd("text/calendar; charset=utf-8");
+			Qy(Encoding.UTF8.GetBytes(ExportCalendar()));
+			try
+			{
+				ux(url);
+			}
+			finally
+			{
+				Qy(SessionBase.emptyBytes);
+			}
 		}
 
 		/// <summary>Deletes the item at the URL.</summary>
 		public void PutCalendarBody(string url)
 		{
-			SendCalendarRequest("DELETE", url, null, "");
+			DeleteResource(url);
 		}
 
 		/// <summary>Makes a calendar collection at the URL, named by the display name.</summary>
 		public void CreateCalendar(string url)
 		{
-			string body = "";
-			if (displayName.Length > 0 || description.Length > 0)
-			{
-				body = "<?xml version=\"1.0\" encoding=\"utf-8\"?><C:mkcalendar xmlns:D=\"DAV:\" xmlns:C=\"urn:ietf:params:xml:ns:caldav\"><D:set><D:prop>"
-					+ (displayName.Length > 0 ? "<D:displayname>" + System.Security.SecurityElement.Escape(displayName) + "</D:displayname>" : "")
-					+ (description.Length > 0 ? "<C:calendar-description>" + System.Security.SecurityElement.Escape(description) + "</C:calendar-description>" : "")
-					+ "</D:prop></D:set></C:mkcalendar>";
-			}
-			SendCalendarRequest("MKCALENDAR", url, body.Length > 0 ? body : null, "application/xml; charset=utf-8");
+			string body = "<?xml version=\"1.0\" encoding=\"utf-8\"?><C:mkcalendar xmlns:D=\"DAV:\" xmlns:C=\"urn:ietf:params:xml:ns:caldav\"><D:set><D:prop>"
+				+ (displayName.Length > 0 ? "<D:displayname>" + System.Security.SecurityElement.Escape(displayName) + "</D:displayname>" : "")
+				+ (description.Length > 0 ? "<C:calendar-description>" + System.Security.SecurityElement.Escape(description) + "</C:calendar-description>" : "")
+				+ "</D:prop></D:set></C:mkcalendar>";
+			SendDavRequest(url, "MKCALENDAR", body);
 		}
 
 		/// <summary>Asks the server which methods and features the URL supports.</summary>
 		public void RequestOptions(string url)
 		{
-			SendCalendarRequest("OPTIONS", url, null, "");
+			PushState();
+			Qj(CreateRequestWriter().ToText());
+			dd("OPTIONS");
+			try
+			{
+				up(url);
+			}
+			finally
+			{
+				dd("");
+			}
 		}
 
 		/// <summary>
@@ -465,7 +463,7 @@ namespace QuadeRix
 				+ (reportFilter.IsEnabled() ? "<C:calendar-data/>" : "")
 				+ "</D:prop><C:filter><C:comp-filter name=\"VCALENDAR\"><C:comp-filter name=\"" + component + "\">" + range + uidFilter
 				+ "</C:comp-filter></C:comp-filter></C:filter></C:calendar-query>";
-			SendCalendarRequest("REPORT", url, body, "application/xml; charset=utf-8");
+			SendDavRequest(url, "REPORT", body);
 			ReadFirstCalendarData();
 		}
 
@@ -474,76 +472,32 @@ namespace QuadeRix
 		{
 			string body = "<?xml version=\"1.0\" encoding=\"utf-8\"?><C:free-busy-query xmlns:C=\"urn:ietf:params:xml:ns:caldav\"><C:time-range start=\""
 				+ reportFilter.GetNote() + "\" end=\"" + reportFilter.GetFirstLine() + "\"/></C:free-busy-query>";
-			SendCalendarRequest("REPORT", url, body, "application/xml; charset=utf-8");
+			SendDavRequest(url, "REPORT", body);
 			SetCalendarText(EncodingHelper.DecodeBytesToText(fj()));
 		}
 
-		/// <summary>Locks the URL with the lock settings; the server's lock token is kept.</summary>
+		/// <summary>Locks the URL with the lock settings (DavConnection's LOCK).</summary>
 		public void ImportCalendarBody(string url)
 		{
-			string body = "<?xml version=\"1.0\" encoding=\"utf-8\"?><D:lockinfo xmlns:D=\"DAV:\"><D:lockscope><D:" + lockScope + "/></D:lockscope><D:locktype><D:"
-				+ lockType + "/></D:locktype>" + (lockOwner.Length > 0 ? "<D:owner>" + System.Security.SecurityElement.Escape(lockOwner) + "</D:owner>" : "") + "</D:lockinfo>";
-			string headers = "Timeout: " + (lockTimeout > 0 ? "Second-" + lockTimeout : "Infinite") + "\r\n";
-			SendCalendarRequest("LOCK", url, body, "application/xml; charset=utf-8", headers);
-			foreach (string line in fg().Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
-			{
-				if (line.StartsWith("Lock-Token:", StringComparison.OrdinalIgnoreCase))
-				{
-					lockToken = line.Substring(11).Trim().Trim('<', '>');
-				}
-			}
+			base.Lock(url);
 		}
 
 		/// <summary>Releases the lock token's lock on the URL.</summary>
 		public void ImportCalendarXml(string url)
 		{
-			SendCalendarRequest("UNLOCK", url, null, "", "Lock-Token: <" + lockToken + ">\r\n");
-			lockToken = "";
+			Unlock(url);
 		}
 
 		/// <summary>Copies the item at the source URL to the destination URL.</summary>
 		public void y(string source, string destination)
 		{
-			SendCalendarRequest("COPY", source, null, "", "Destination: " + destination + "\r\n");
+			CopyResource(source, destination);
 		}
 
 		/// <summary>Moves the item at the source URL to the destination URL.</summary>
 		public void n(string source, string destination)
 		{
-			SendCalendarRequest("MOVE", source, null, "", "Destination: " + destination + "\r\n");
-		}
-
-		private void SendCalendarRequest(string verb, string url, string body, string contentType)
-		{
-			SendCalendarRequest(verb, url, body, contentType, "");
-		}
-
-		private void SendCalendarRequest(string verb, string url, string body, string contentType, string headers)
-		{
-			if (depth != 0 || verb == "REPORT")
-			{
-				headers += "Depth: " + (depth < 0 ? "infinity" : depth.ToString()) + "\r\n";
-			}
-			if (lockToken.Length > 0 && (verb == "PUT" || verb == "DELETE" || verb == "MOVE"))
-			{
-				headers += "If: (<" + lockToken + ">)\r\n";
-			}
-			string savedHeaders = fD();
-			Qj(headers + savedHeaders);
-			Qd(contentType);
-			Qy(body != null ? Encoding.UTF8.GetBytes(body) : SessionBase.emptyBytes);
-			dd(verb);
-			try
-			{
-				yf(url);
-				yj(body != null ? ActionPost : ActionGet);
-			}
-			finally
-			{
-				dd("");
-				Qj(savedHeaders);
-				Qy(SessionBase.emptyBytes);
-			}
+			MoveResource(source, destination);
 		}
 
 		/// <summary>Reads the first calendar-data of a multistatus response.</summary>

@@ -1033,7 +1033,7 @@ namespace QuadeRix
 		}
 		/// <summary>
 		/// The properties and namespace declarations are emptied and the reader is reset before
-		/// sending, so that the multistatus reply fills them again. State 1 lets OnResponseData
+		/// sending, so that the multistatus reply fills them again. State 1 lets OnDataBlock
 		/// feed the reader, and finally always resets that state to 0.
 		/// </summary>
 		protected internal void SendDavRequest(string url, string method, string body)
@@ -1088,7 +1088,7 @@ namespace QuadeRix
 		#endregion
 
 		#region WebDAVNetDataEvents
-		public override void OnResponseData(int index, long offset, byte[] data)
+		public override void OnDataBlock(int index, long offset, byte[] data)
 		{
 			if(this.mEvents != null) 
 			{

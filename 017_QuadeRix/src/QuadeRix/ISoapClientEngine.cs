@@ -500,6 +500,9 @@ namespace QuadeRix
 							kept.Write(block, 0, count);
 						}
 						BytesReceived += count;
+						byte[] received = new byte[count];
+						Array.Copy(block, received, count);
+						OnDataBlock(1, BytesReceived, received);
 					}
 				}
 			}
