@@ -124,7 +124,7 @@ namespace QuadeRix
 		#endregion
 
 		#region Public methods
-		public override void Dispose(bool disposing)
+		public override void DisposeManaged(bool disposing)
 		{
 			// The reader is released before base disposal, while the base state it was built on is
 			// still in place.
@@ -132,7 +132,7 @@ namespace QuadeRix
 				mMultiStatusReader.Dispose();
 			}
 
-			base.Dispose(disposing);
+			base.DisposeManaged(disposing);
 		}
 		#region public Accessor Methods
 		public void SetBaseUrl(string url)

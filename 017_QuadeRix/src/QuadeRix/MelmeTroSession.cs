@@ -28,10 +28,10 @@ namespace QuadeRix
                 Initialize();
             } catch(ConnectionException) {}
         }
-        public override void ReleaseResources(bool disposing) {
+        public override void DisposeManaged(bool disposing) {
             if(memoryStore != null) memoryStore.Dispose();
             if(jsonParser != null) jsonParser.Dispose();
-            base.ReleaseResources(disposing);
+            base.DisposeManaged(disposing);
         }
         /// <summary>
         /// Each option either reads the current value, when D() is true, or sets it. "ParseJSON" is

@@ -33,14 +33,14 @@ namespace QuadeRix
             }
         }
 
-        public override void OnClose(bool disposing)
+        public override void DisposeManaged(bool disposing)
         {
             if (parser != null)
             {
                 parser.Dispose();
             }
 
-            base.OnClose(disposing);
+            base.DisposeManaged(disposing);
         }
 
         /// <summary>
