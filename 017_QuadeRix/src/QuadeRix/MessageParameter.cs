@@ -43,6 +43,15 @@ namespace QuadeRix
         {
             this.timeout = timeout;
         }
+        // The SMPP wrappers read and set the recipient's address and type under these names.
+        public string GetAddress() { return GetName(); }
+        public void SetAddress(string address) { SetName(address); }
+        public int GetAddressType() { return GetTimeout(); }
+        public void SetAddressType(int type) { SetTimeout(type); }
+        public string A() { return GetName(); }
+        public void sR(string address) { SetName(address); }
+        public int T() { return GetTimeout(); }
+        public void sf(int type) { SetTimeout(type); }
         public override object Clone()
         {
             return this.MemberwiseClone();

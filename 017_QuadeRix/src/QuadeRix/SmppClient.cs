@@ -36,6 +36,7 @@ namespace QuadeRix
 		private string password = "";
 		private string systemType = "";
 		private string addressRange = "";
+		private string systemTypeChecked = "";
 		private string sourceAddress = "";
 		private int serviceType;
 		private int smppVersion = 1;
@@ -62,9 +63,10 @@ namespace QuadeRix
 		public string GetPassword() { return password; }
 		public void SetSystemType(string value) { systemType = EncodingHelper.NullToEmptyString(value); }
 		public string GetSystemTypeText() { return systemType; }
-		public void SetSystemTypeChecked(string value) { addressRange = EncodingHelper.NullToEmptyString(value); }
-		public string GetSystemType() { return addressRange; }
-		public void SetAddressRange(string value) { SetSystemTypeChecked(value); }
+		public void SetSystemTypeChecked(string value) { systemTypeChecked = EncodingHelper.NullToEmptyString(value); }
+		public string GetSystemType() { return systemTypeChecked; }
+		public void SetAddressRange(string value) { addressRange = EncodingHelper.NullToEmptyString(value); }
+		public new string GetSignatureAlgorithm() { return addressRange; }
 		public void SetSourceAddress(string value) { sourceAddress = EncodingHelper.NullToEmptyString(value); }
 		public new string ThrowPendingErrors() { return sourceAddress; }
 		public void SetServiceType(int value) { serviceType = value; }
@@ -72,6 +74,9 @@ namespace QuadeRix
 		public void SetSmppVersion(int value) { smppVersion = value; }
 		public int GetSmppVersion() { return smppVersion; }
 		public void SetMessagePriority(int value) { messagePriority = value; }
+		public new int GetResponseText() { return messagePriority; }
+		public new int GetDefaultHost() { return GetRemotePort(); }
+		public new bool GetSigningCertificate() { return stream == null || !stream.DataAvailable; }
 		public void SetUnknownFeatureFlags(int value) { protocolId = value; }
 		public int GetUnknownFeatureFlags() { return protocolId; }
 		public ArrayList GetRecipients() { return recipients; }
@@ -87,7 +92,10 @@ namespace QuadeRix
 		public byte[] n(int command, byte[] payload) { return SendCommand(command, payload); }
 
 		/// <summary>The message id of the last message the message center accepted.</summary>
-		public string EncodeMessage(string value) { return lastMessageId; }
+		public new string GetHashAlgorithm() { return lastMessageId; }
+
+		/// <summary>Applies or reads a configuration setting (SessionBase's).</summary>
+		public string EncodeMessage(string value) { return ((SessionBase)this).GetConfigValue(value); }
 
 		/// <summary>Connects to the message center and binds as a transmitter with the user and password.</summary>
 		public void BindWithCredentials(string user, string userPassword)
