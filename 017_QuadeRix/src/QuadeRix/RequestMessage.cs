@@ -30,6 +30,17 @@ namespace QuadeRix
             internal bool Active;
             internal long Start;
             internal long Total;
+
+            // The names SslConnection reads and sets these by, in the same order.
+            internal bool F { get { return Enabled; } set { Enabled = value; } }
+            internal object k { get { return State; } set { State = value; } }
+            internal bool O { get { return Completed; } set { Completed = value; } }
+            internal string J { get { return Name; } set { Name = value; } }
+            internal string h { get { return Text; } set { Text = value; } }
+            internal byte[] x { get { return Data; } set { Data = value; } }
+            internal bool A { get { return Active; } set { Active = value; } }
+            internal long Q { get { return Start; } set { Start = value; } }
+            internal long R { get { return Total; } set { Total = value; } }
         }
     }
 }
