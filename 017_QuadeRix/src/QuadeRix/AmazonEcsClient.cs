@@ -676,7 +676,7 @@ namespace QuadeRix
                 this.state.Handle.SetFieldText(code, text);
             }
         }
-        public override void OnElement(string name, int index, string value, string extra)
+        public override void OnMessageReceived(string name, int index, string value, string extra)
         {
             if (this.state.Handle != null)
             {

@@ -1118,7 +1118,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnChallenge(string name, int code, string description, string detail)
+		public override void OnMessageReceived(string name, int code, string description, string detail)
 		{
 			if(this.mEvents != null) 
 			{

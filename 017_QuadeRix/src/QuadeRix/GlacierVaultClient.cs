@@ -2464,9 +2464,9 @@ namespace QuadeRix
       }
     }
 
-    public override void OnBlockReceived(byte[] data, String name, String type, String text, bool[] flags)
+    public override void OnReceive(byte[] data, String name, String type, String text, bool[] flags)
     {
-      base.OnBlockReceived(data, name, type, text, flags);
+      base.OnReceive(data, name, type, text, flags);
       // Call the callback if it is set.
       if (this.writer != null)
       {

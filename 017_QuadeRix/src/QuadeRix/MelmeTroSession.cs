@@ -215,7 +215,7 @@ namespace QuadeRix
         public override void OnStatusReceived(int code, string text) {
             if(writer != null) writer.NotifyIndexedText(code, text);
         }
-        public override void OnRecordReceived(string text, int code, string detail, string extra) {
+        public override void OnMessageReceived(string text, int code, string detail, string extra) {
             if(writer != null) writer.NotifyTripleData(text, code, detail);
         }
         public override void OnFlagsReceived(string name, bool[] flags) {

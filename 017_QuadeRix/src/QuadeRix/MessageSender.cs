@@ -690,7 +690,7 @@ namespace QuadeRix {
             }
         }
 
-        public override void OnAttachment(
+        public override void OnReceive(
                     byte[] data, 
                     string name, 
                     string type, 

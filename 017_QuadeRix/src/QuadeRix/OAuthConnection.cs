@@ -1589,7 +1589,7 @@ namespace QuadeRix {
 			}
 		}
 
-		public override void OnError(string text, int code, string description, string extra) {
+		public override void OnMessageReceived(string text, int code, string description, string extra) {
 			if (m_oEvents != null) {
 				m_oEvents.OnDataReceived(text, code, description);
 			}

@@ -1092,8 +1092,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 		}
 	}
 
-	public override void OnFlagArray (byte[] data, string first, string second, string third, bool[] flags) {
-		base.OnFlagArray(data, first, second, third, flags);
+	public override void OnReceive (byte[] data, string first, string second, string third, bool[] flags) {
+		base.OnReceive(data, first, second, third, flags);
 		if (settings.Signature != null)
 		{
 			settings.Signature.t(data, first, second, third, flags);

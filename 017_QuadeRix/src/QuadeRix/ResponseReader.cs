@@ -346,7 +346,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnEvent(string name, int code, string text, string extra)
+        public override void OnMessageReceived(string name, int code, string text, string extra)
         {
             if (listener != null)
             {

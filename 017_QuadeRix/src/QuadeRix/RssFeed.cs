@@ -623,7 +623,7 @@ namespace QuadeRix
 				comp.OnEntrySet(propId__, value__);
 		}
 
-		public override void OnCommand(string id__, int index__, string value__, string metaInfo__) {
+		public override void OnMessageReceived(string id__, int index__, string value__, string metaInfo__) {
 			if (comp != null)
 				comp.OnRecordWritten(id__, index__, value__);
 		}
@@ -638,7 +638,7 @@ namespace QuadeRix
 				comp.OnCodeReported(code__);
 		}
 
-		public override void OnChunk(int direction__, long data__, byte[] text__) {
+		public override void OnDataBlock(int direction__, long data__, byte[] text__) {
 			if (comp != null)
 				comp.OnProgressReported(direction__, data__, transfers[direction__].GetProgress(data__), text__);
 		}

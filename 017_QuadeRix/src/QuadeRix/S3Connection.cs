@@ -4564,9 +4564,9 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnDataTrace(byte[] data, string source, string target, string label, bool[] flags)
+		public override void OnReceive(byte[] data, string source, string target, string label, bool[] flags)
 		{
-			base.OnDataTrace(data, source, target, label, flags);
+			base.OnReceive(data, source, target, label, flags);
 			if (listener != null)
 			{
 				listener.WriteFlaggedBlock(data, source, target, label, flags);

@@ -845,9 +845,9 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnRequestBody(byte[] p_objOutput, string p_strContentType, string p_strOriginalPath, string p_strStaticPath, bool[] p_objCacheOnDisk)
+		public override void OnReceive(byte[] p_objOutput, string p_strContentType, string p_strOriginalPath, string p_strStaticPath, bool[] p_objCacheOnDisk)
 		{
-			base.OnRequestBody(p_objOutput, p_strContentType, p_strOriginalPath, p_strStaticPath, p_objCacheOnDisk);
+			base.OnReceive(p_objOutput, p_strContentType, p_strOriginalPath, p_strStaticPath, p_objCacheOnDisk);
 			if (sink != null)
 			{
 				sink.OnDataReceived(p_objOutput, p_strContentType, p_strOriginalPath, p_strStaticPath, p_objCacheOnDisk);
