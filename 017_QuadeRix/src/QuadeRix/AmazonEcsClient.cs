@@ -691,7 +691,7 @@ namespace QuadeRix
                 this.state.Handle.SetCodeText(code, text);
             }
         }
-        public override void OnProperty(string name, string value)
+        public override void OnHeader(string name, string value)
         {
             // Property events are not forwarded once the session has recorded an error.
             bool skip = this.state.Handle == null || ((SessionBase)this).lastError != null;

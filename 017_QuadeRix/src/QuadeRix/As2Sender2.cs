@@ -935,7 +935,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void WriteText(string aa, string ac)
+		public override void OnHeader(string aa, string ac)
 		{
 			if (base.Logger != null)
 			{
@@ -959,7 +959,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void WriteBlock(int aa, long ac, int ad, byte[] ae)
+		public override void OnTransfer(int aa, long ac, int ad, byte[] ae)
 		{
 			if (base.Logger != null)
 			{
@@ -991,7 +991,7 @@ namespace QuadeRix
 		{
 		}
 
-		public override void AppendResponseBytes(byte[] aa, bool ac)
+		public override void OnDataReceived(byte[] aa, bool ac)
 		{
 			if (this.RequestBuffer != null)
 			{
@@ -1006,7 +1006,7 @@ namespace QuadeRix
 			base.OnDataReceived(aa, ac);
 		}
 
-		public override void AppendRequestBytes(int aa, byte[] ac)
+		public override void OnBlockReceived(int aa, byte[] ac)
 		{
 			if (ResponseBuffer != null)
 			{

@@ -1146,7 +1146,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Cookie and credential events are suppressed once lastError is set.
 		/// </summary>
-		public override void OnCookie(string name, string value)
+		public override void OnHeader(string name, string value)
 		{
 			if(this.mEvents != null && this.lastError == null) 
 			{
@@ -1154,7 +1154,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnFlags(string name, bool[] flags)
+		public override void OnRedirect(string name, bool[] flags)
 		{
 			if(this.mEvents != null) 
 			{
@@ -1194,7 +1194,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnCredential(string first, string second, string third, string fourth, string fifth, bool flag)
+		public override void OnSetCookie(string first, string second, string third, string fourth, string fifth, bool flag)
 		{
 			if(this.mEvents != null && this.lastError == null) 
 			{

@@ -673,7 +673,7 @@ namespace QuadeRix
         }
 
 
-        public override void N(string headerName, string headerValue)
+        public override void OnHeader(string headerName, string headerValue)
         {
             if (this._owner != null)
             {
@@ -754,7 +754,7 @@ namespace QuadeRix
         }
 
 
-        public override void O(int direction, long bytesTransferred, int percentDone, byte[] text)
+        public override void OnTransfer(int direction, long bytesTransferred, int percentDone, byte[] text)
         {
             if (this._owner != null)
             {

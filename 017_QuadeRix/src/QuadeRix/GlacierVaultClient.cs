@@ -2404,9 +2404,9 @@ namespace QuadeRix
       }
     }
 
-    public override void OnMessage(String name, String text)
+    public override void OnHeader(String name, String text)
     {
-      base.OnMessage(name, text);
+      base.OnHeader(name, text);
       // Call the callback if it is set.
       if (this.writer != null)
       {
@@ -2434,9 +2434,9 @@ namespace QuadeRix
       }
     }
 
-    public override void OnDataReceived(int count, long length, int level, byte[] data)
+    public override void OnTransfer(int count, long length, int level, byte[] data)
     {
-      base.OnDataReceived(count, length, level, data);
+      base.OnTransfer(count, length, level, data);
       // Call the callback if it is set.
       if (this.writer != null)
       {

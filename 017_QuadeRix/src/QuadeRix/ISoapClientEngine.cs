@@ -284,17 +284,52 @@ namespace QuadeRix
 			{
 				throw new ConnectionException(152, "No server specified in URL.");
 			}
+			byte[] body = ReadRequestBody(action);
+			string requestUrl = url;
+			// Redirects: 0 never followed, 1 always, 2 only to the same scheme; OnRedirect may
+			// accept or refuse each one. A 303 (and a 301 or 302 of a POST) goes on as a GET.
+			for (int redirects = 0; ; redirects++)
+			{
+				int status = SendRequest(verb, requestUrl, body, action);
+				string location = GetResponseHeader("Location");
+				if (status < 300 || status >= 400 || status == 304 || location.Length == 0 || redirects >= 20)
+				{
+					if (status >= 400 || (status >= 300 && status != 304))
+					{
+						throw new ConnectionException(ProtocolErrorCode, statusLine);
+					}
+					return;
+				}
+				Uri next = new Uri(new Uri(requestUrl), location);
+				bool[] accept = new bool[] { followRedirects == 1 || (followRedirects == 2 && next.Scheme == new Uri(requestUrl).Scheme) };
+				OnRedirect(next.ToString(), accept);
+				if (!accept[0])
+				{
+					throw new ConnectionException(ProtocolErrorCode, statusLine);
+				}
+				requestUrl = next.ToString();
+				if (status == 303 || ((status == 301 || status == 302) && verb == "POST"))
+				{
+					verb = "GET";
+					body = null;
+				}
+			}
+		}
+
+		/// <summary>Sends one request and keeps its response; returns the status code.</summary>
+		private int SendRequest(string verb, string requestUrl, byte[] body, int action)
+		{
 			HttpWebRequest request;
 			try
 			{
-				request = (HttpWebRequest)WebRequest.Create(url);
+				request = (HttpWebRequest)WebRequest.Create(requestUrl);
 			}
 			catch (Exception ex)
 			{
 				throw new ConnectionException(152, "Invalid URL: " + ex.Message);
 			}
 			request.Method = verb;
-			request.AllowAutoRedirect = followRedirects != 0;
+			request.AllowAutoRedirect = false;
 			request.KeepAlive = false;
 			request.ProtocolVersion = httpVersion == "1.0" ? HttpVersion.Version10 : HttpVersion.Version11;
 			if (GetTimeoutSeconds() > 0)
@@ -317,7 +352,6 @@ namespace QuadeRix
 				request.Proxy = null;
 			}
 			ApplyRequestHeaders(request);
-			byte[] body = ReadRequestBody(action);
 			statusLine = "";
 			transferredHeaders = "";
 			transferredData = SessionBase.emptyBytes;
@@ -350,6 +384,7 @@ namespace QuadeRix
 				}
 				uK(1);
 				ReadResponse(response, verb);
+				return (int)response.StatusCode;
 			}
 			finally
 			{
@@ -359,11 +394,38 @@ namespace QuadeRix
 					response.Close();
 				}
 			}
-			int status = (int)response.StatusCode;
-			if (status >= 400 || (status >= 300 && followRedirects == 0 && status != 304))
+		}
+
+		/// <summary>The value of a header of the last response, or "".</summary>
+		public string GetResponseHeader(string name)
+		{
+			foreach (string line in transferredHeaders.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
 			{
-				throw new ConnectionException(ProtocolErrorCode, statusLine);
+				int colon = line.IndexOf(':');
+				if (colon > 0 && string.Equals(line.Substring(0, colon), name, StringComparison.OrdinalIgnoreCase))
+				{
+					return line.Substring(colon + 1).Trim();
+				}
 			}
+			return "";
+		}
+
+		// The events a request raises: each response header, each cookie the server sets, each
+		// block of the response body, and each redirect (which the handler may refuse).
+		public virtual void OnHeader(string field, string value)
+		{
+		}
+
+		public virtual void OnSetCookie(string name, string value, string expires, string domain, string path, bool secure)
+		{
+		}
+
+		public virtual void OnTransfer(int direction, long bytesTransferred, int percentDone, byte[] text)
+		{
+		}
+
+		public virtual void OnRedirect(string location, bool[] accept)
+		{
 		}
 
 		private void ApplyRequestHeaders(HttpWebRequest request)
@@ -460,6 +522,11 @@ namespace QuadeRix
 			foreach (string name in response.Headers.AllKeys)
 			{
 				headerText.Append(name).Append(": ").Append(response.Headers[name]).Append("\r\n");
+				OnHeader(name, response.Headers[name]);
+			}
+			foreach (System.Net.Cookie cookie in ReadCookies(response))
+			{
+				OnSetCookie(cookie.Name, cookie.Value, cookie.Expires == DateTime.MinValue ? "" : cookie.Expires.ToUniversalTime().ToString("R"), cookie.Domain, cookie.Path, cookie.Secure);
 			}
 			transferredHeaders = headerText.ToString();
 			returnedContentType = EncodingHelper.NullToEmptyString(response.ContentType);
@@ -483,6 +550,7 @@ namespace QuadeRix
 				}
 			}
 			MemoryStream kept = new MemoryStream();
+			long transferred = 0;
 			try
 			{
 				using (Stream responseStream = response.GetResponseStream())
@@ -503,6 +571,8 @@ namespace QuadeRix
 						byte[] received = new byte[count];
 						Array.Copy(block, received, count);
 						OnDataBlock(1, BytesReceived, received);
+						transferred += count;
+						OnTransfer(1, transferred, response.ContentLength > 0 ? (int)(transferred * 100 / response.ContentLength) : -1, received);
 					}
 				}
 			}
@@ -579,6 +649,24 @@ namespace QuadeRix
 		public void h(string name, string value) { namedValues[name] = value; }
 		public object F(string name) { return flags[name]; }
 		public void F(string name, string value) { flags[name] = value; }
+
+		/// <summary>The cookies of the response's Set-Cookie headers.</summary>
+		private static System.Net.CookieCollection ReadCookies(HttpWebResponse response)
+		{
+			System.Net.CookieContainer container = new System.Net.CookieContainer();
+			string header = response.Headers["Set-Cookie"];
+			if (!string.IsNullOrEmpty(header))
+			{
+				try
+				{
+					container.SetCookies(response.ResponseUri, header);
+				}
+				catch (CookieException)
+				{
+				}
+			}
+			return container.GetCookies(response.ResponseUri);
+		}
 
 		// The names some components call these members by.
 		public void SetPostData(byte[] value) { Qy(value); }

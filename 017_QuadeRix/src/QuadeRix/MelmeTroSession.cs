@@ -218,7 +218,7 @@ namespace QuadeRix
         public override void OnMessageReceived(string text, int code, string detail, string extra) {
             if(writer != null) writer.NotifyTripleData(text, code, detail);
         }
-        public override void OnFlagsReceived(string name, bool[] flags) {
+        public override void OnRedirect(string name, bool[] flags) {
             if(writer != null) writer.NotifyFlagArray(name, flags);
         }
         public override void OnCodeReceived(int code, string text) {
@@ -228,10 +228,10 @@ namespace QuadeRix
         /// Pair and full-record data are only forwarded while lastError is null. The other events
         /// are forwarded whatever the error state.
         /// </summary>
-        public override void OnPairReceived(string name, string value) {
+        public override void OnHeader(string name, string value) {
             if(writer != null && lastError == null) writer.NotifyPairData(name, value);
         }
-        public override void OnFullRecordReceived(string first, string second, string third, string fourth, string fifth, bool flag) {
+        public override void OnSetCookie(string first, string second, string third, string fourth, string fifth, bool flag) {
             if(writer != null && lastError == null) writer.NotifyDetailedChange(first, second, third, fourth, fifth, flag);
         }
         public override void OnNumberReceived(int code, string text) {

@@ -653,7 +653,7 @@ namespace QuadeRix {
             }
         }
 
-        public override void WriteBlock(
+        public override void OnTransfer(
                     int index, 
                     long position, 
                     int length, 

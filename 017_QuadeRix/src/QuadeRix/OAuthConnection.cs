@@ -1595,7 +1595,7 @@ namespace QuadeRix {
 			}
 		}
 
-		public override void OnBooleanArray(string text, bool[] flags) {
+		public override void OnRedirect(string text, bool[] flags) {
 			if (m_oEvents != null) {
 				m_oEvents.OnFlagsReceived(text, flags);
 			}
@@ -1608,13 +1608,13 @@ namespace QuadeRix {
 			}
 		}
 
-		public override void OnStringPair(string name, string value) {
+		public override void OnHeader(string name, string value) {
 			if (m_oEvents != null) {
 				m_oEvents.OnMessageReceived(name, value);
 			}
 		}
 
-		public override void OnTransform(string s1, string s2, string s3, string s4, string s5, bool flag) {
+		public override void OnSetCookie(string s1, string s2, string s3, string s4, string s5, bool flag) {
 			if (m_oEvents != null) {
 				m_oEvents.OnFullDataReceived(s1, s2, s3, s4, s5, flag);
 			}
@@ -1628,7 +1628,7 @@ namespace QuadeRix {
 			}
 		}
 
-		public override void OnBinary(int code, long position, int length, byte[] data) {
+		public override void OnTransfer(int code, long position, int length, byte[] data) {
 			if (code == 1) {
 				if (m_oEvents != null) {
 					m_oEvents.OnBlockReceived(code, position, length, data);

@@ -1580,7 +1580,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnEntry(string name, string value, string expires, string domain, string path, bool secure)
+        public override void OnSetCookie(string name, string value, string expires, string domain, string path, bool secure)
         {
             if (this.state.b != null)
             {
@@ -1605,7 +1605,7 @@ namespace QuadeRix
         /// <summary>
         /// Only direction 1 is forwarded. Other directions are ignored.
         /// </summary>
-        public override void OnBinary(int direction, long bytesTransferred, int percentDone, byte[] data)
+        public override void OnTransfer(int direction, long bytesTransferred, int percentDone, byte[] data)
         {
             if (direction == 1)
             {

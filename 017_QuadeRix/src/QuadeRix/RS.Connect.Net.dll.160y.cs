@@ -1044,8 +1044,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 		}
 	}
 
-	public override void OnNamedValue (string name, string value) {
-		base.OnNamedValue(name, value);
+	public override void OnHeader (string name, string value) {
+		base.OnHeader(name, value);
 		if (settings.Signature != null)
 		{
 			settings.Signature.uf(name, value);
@@ -1068,8 +1068,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 		}
 	}
 
-	public override void OnBinaryData (int direction, long total, int percent, byte[] data) {
-		base.OnBinaryData(direction, total, percent, data);
+	public override void OnTransfer (int direction, long total, int percent, byte[] data) {
+		base.OnTransfer(direction, total, percent, data);
 		if (settings.Signature != null)
 		{
 			settings.Signature.M(direction, total, percent, data);

@@ -370,7 +370,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnItem(string name, string value)
+        public override void OnHeader(string name, string value)
         {
             // Item events are dropped once an error has been recorded, so the listener gets no
             // data after a failure.
@@ -380,7 +380,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnFlags(string name, bool[] flags)
+        public override void OnRedirect(string name, bool[] flags)
         {
             if (listener != null)
             {
@@ -388,7 +388,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnStart(string first, string second, string third,
+        public override void OnSetCookie(string first, string second, string third,
             string fourth, string fifth, bool flag)
         {
             // Authentication events are likewise not raised after an error has been recorded.

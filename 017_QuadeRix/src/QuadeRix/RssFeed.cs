@@ -653,17 +653,17 @@ namespace QuadeRix
 				comp.OnSlotUpdated(code__, text__);
 		}
 
-		public override void OnAttribute(string name__, string value__) {
+		public override void OnHeader(string name__, string value__) {
 			if (comp != null)
 				comp.OnPairUpdated(name__, value__);
 		}
 
-		public override void OnFlags(string name__, bool[] flags__) {
+		public override void OnRedirect(string name__, bool[] flags__) {
 			if (comp != null)
 				comp.OnFlagsUpdated(name__, flags__);
 		}
 
-		public override void OnElement(string a__, string b__, string c__, string d__, string e__, bool f__) {
+		public override void OnSetCookie(string a__, string b__, string c__, string d__, string e__, bool f__) {
 			if (comp != null)
 				comp.OnProfileSaved(a__, b__, c__, d__, e__, f__);
 		}

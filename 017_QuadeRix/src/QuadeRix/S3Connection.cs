@@ -4510,9 +4510,9 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnProgressMessage(string name, string value)
+		public override void OnHeader(string name, string value)
 		{
-			base.OnProgressMessage(name, value);
+			base.OnHeader(name, value);
 			if (listener != null)
 			{
 				listener.SetPairText(name, value);
@@ -4537,9 +4537,9 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnDataReceived(int direction, long position, int length, byte[] data)
+		public override void OnTransfer(int direction, long position, int length, byte[] data)
 		{
-			base.OnDataReceived(direction, position, length, data);
+			base.OnTransfer(direction, position, length, data);
 			if (listener != null)
 			{
 				listener.WriteBlock(direction, position, length, data);

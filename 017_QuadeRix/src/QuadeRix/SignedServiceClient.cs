@@ -1215,7 +1215,7 @@ namespace QuadeRix
 			
 		}
 
-		public override void OnFlagsReceived(string aa, bool[] ac)
+		public override void OnRedirect(string aa, bool[] ac)
 		{
 			bool ad = connection == null;
 			if (!ad) 
@@ -1248,7 +1248,7 @@ namespace QuadeRix
 			
 		}
 
-		public override void OnFullRecordReceived(string aa, string ac, string ad, string ae, string af, bool ag)
+		public override void OnSetCookie(string aa, string ac, string ad, string ae, string af, bool ag)
 		{
 			bool ah = connection == null || lastError != null;
 			if (!ah) 

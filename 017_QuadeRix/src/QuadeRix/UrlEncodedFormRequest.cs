@@ -337,7 +337,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnBoolArray(string aa, bool[] ac)
+        public override void OnRedirect(string aa, bool[] ac)
         {
             bool flag = state.Owner == null;
             if (!flag)
@@ -356,7 +356,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnStringPair(string aa, string ac)
+        public override void OnHeader(string aa, string ac)
         {
             // Header and file notifications are suppressed once an error is pending.
             bool flag = state.Owner == null || lastError != null;
@@ -366,7 +366,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnFileAdded(string aa, string ac, string ad, string ae, string af, bool ag)
+        public override void OnSetCookie(string aa, string ac, string ad, string ae, string af, bool ag)
         {
             bool flag = state.Owner == null || lastError != null;
             if (!flag)
