@@ -29,6 +29,8 @@ namespace QuadeRix {
         /// </summary>
         private Worksheet worksheet;
 
+        private string lastName;
+
         /// <summary>
         /// Holds the author names, the 'extLst' element and the text run being parsed
         /// </summary>
@@ -740,6 +742,9 @@ namespace QuadeRix {
 
         private ElementList anchorNames;
         private CertificateBody.BorderHolder anchorStore;
+        private Worksheet byteBuffer;
+        private ElementList bufferA;
+        private SheetRelationships fieldSet;
         #endregion
         #region Public methods
 
@@ -831,6 +836,11 @@ namespace QuadeRix {
             anchorStore.h = anchors;
         }
         #endregion
+
+        internal static string q<T0>(T0 request, int key1, int key2) where T0 : class
+        {
+            return (request as System.Web.HttpRequest).RawUrl;
+        }
     }
 
     internal sealed class CellRange2 {
