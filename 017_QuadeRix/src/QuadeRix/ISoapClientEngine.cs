@@ -131,6 +131,9 @@ namespace QuadeRix
 		private string returnedContentType = "";
 		private HttpWebRequest activeRequest;
 
+		/// <summary>The headers of the last response, one TextAccumulator2 (name, value) each.</summary>
+		protected internal ElementList bgc = new ElementList();
+
 		/// <summary>The request header bytes the last request sent (the SentHeaders setting).</summary>
 		protected internal byte[] bfy = SessionBase.emptyBytes;
 
@@ -193,6 +196,29 @@ namespace QuadeRix
 		public string fg() { return transferredHeaders; }
 		public byte[] fj() { return transferredData; }
 		public string Uy() { return returnedContentType; }
+
+		/// <summary>
+		/// URL-encodes a value as UTF-8: letters, digits and "-_.~" stay, so does "/" in a path
+		/// (query false) and "=" in a query (query true); every other byte becomes %XX.
+		/// </summary>
+		protected internal string V(string value, bool query)
+		{
+			System.Text.StringBuilder encoded = new System.Text.StringBuilder();
+			foreach (byte b in System.Text.Encoding.UTF8.GetBytes(EncodingHelper.NullToEmptyString(value)))
+			{
+				char c = (char)b;
+				if ((c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c >= '0' && c <= '9') || c == '-' || c == '_' || c == '.' || c == '~'
+					|| (c == '/' && !query) || (c == '=' && query))
+				{
+					encoded.Append(c);
+				}
+				else
+				{
+					encoded.Append('%').Append(((int)b).ToString("X2"));
+				}
+			}
+			return encoded.ToString();
+		}
 
 		/// <summary>The status code of a status line ("HTTP/1.1 207 Multi-Status" gives "207").</summary>
 		public string yt(string line)
@@ -519,9 +545,11 @@ namespace QuadeRix
 		{
 			statusLine = "HTTP/" + response.ProtocolVersion + " " + (int)response.StatusCode + " " + response.StatusDescription;
 			System.Text.StringBuilder headerText = new System.Text.StringBuilder();
+			bgc.Clear();
 			foreach (string name in response.Headers.AllKeys)
 			{
 				headerText.Append(name).Append(": ").Append(response.Headers[name]).Append("\r\n");
+				bgc.Add(new TextAccumulator2(name, response.Headers[name]));
 				OnHeader(name, response.Headers[name]);
 			}
 			foreach (System.Net.Cookie cookie in ReadCookies(response))
@@ -687,6 +715,6 @@ namespace QuadeRix
 		public string GetResponseStatus() { return fp(); }
 		public string GetResponseHeaders() { return fg(); }
 		public void Reset() { ux(); }
-		public void Cancel() { uB(); }
+		public virtual void Cancel() { uB(); }
 	}
 }

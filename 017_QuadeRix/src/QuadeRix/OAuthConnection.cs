@@ -84,6 +84,14 @@ namespace QuadeRix {
 		string m_sClientSecret;
 		string m_sTokenURL;
 		string m_sAuthorizationURL;
+		// The form entries, the refresh token, the web server's SSL store type and password, and
+		// the browser response timeout with the time it ends, under the names the code uses.
+		ElementList bgi;
+		string bgj;
+		int PQ;
+		string bgk;
+		int PP;
+		long S;
 
 		public OAuthConnection(object aa, object ac) : base(aa, ac) {
 			m_bBuildAuthUrl = true;

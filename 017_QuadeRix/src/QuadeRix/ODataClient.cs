@@ -26,6 +26,8 @@ namespace QuadeRix
         private int totalCount;
         private string otherHeaders;
         private Fill.FillBuilder state;
+        // The $filter of the query, under the name the code uses.
+        private string bgl;
 
         /// <summary>
         /// Sets every field before InitializeState runs, because that method reads the lists and
@@ -70,13 +72,13 @@ namespace QuadeRix
             this.InitializeState();
         }
 
-        public override void Dispose(bool disposing)
+        public override void DisposeManaged(bool disposing)
         {
             if (this.parser != null)
             {
                 this.parser.Dispose();
             }
-            base.Dispose(disposing);
+            base.DisposeManaged(disposing);
         }
 
         public void SetQuery(string value)
@@ -1440,7 +1442,7 @@ namespace QuadeRix
         /// <summary>
         /// Handles the options specific to this client. Every other option goes to the base class.
         /// </summary>
-        protected internal override string ResolveHeader(SettingsReader option)
+        protected internal override string ApplyConfigProperty(OptionSet option)
         {
             if (option.H("TransferredHeaders"))
             {
@@ -1518,7 +1520,7 @@ namespace QuadeRix
             }
             else
             {
-                return base.ResolveHeader(option);
+                return base.ApplyConfigProperty(option);
             }
             return "";
         }

@@ -108,14 +108,14 @@ namespace QuadeRix
 			}
 		}
 
-		public override void Dispose(bool disposing__)
+		public override void DisposeManaged(bool disposing__)
 		{
 			if (jiReceiveStream != null)
 				jiReceiveStream.Dispose();
 			if (jcAttacher != null)
 				jcAttacher.Dispose();
 
-			base.Dispose(disposing__);
+			base.DisposeManaged(disposing__);
 		}
 
 		public void SetContent(string newContent) {
