@@ -239,7 +239,7 @@ namespace QuadeRix
 		public void j(string value) { yf(value); yj(ActionDelete); }
 		public void z(string value) { yf(value); yj(ActionHead); }
 
-		/// <summary>Resets every request property and clears the last response.</summary>
+		/// <summary>Resets every request property (the proxy, cookies and lists too) and clears the last response.</summary>
 		public void ux()
 		{
 			yj(ActionReset);
@@ -249,6 +249,13 @@ namespace QuadeRix
 			authScheme = 0;
 			followRedirects = 0;
 			startByte = 0L;
+			fieldD = "";
+			proxy = new ProxySettings2();
+			cookies.Clear();
+			headers.Clear();
+			parameters.Clear();
+			entries.Clear();
+			attachments.Clear();
 		}
 
 		/// <summary>Clears the request headers and the body, and the last response.</summary>
@@ -386,16 +393,20 @@ namespace QuadeRix
 			activeRequest = request;
 			try
 			{
-				uK(0);
-				if (body != null && (body.Length > 0 || action == ActionPost || action == ActionPut))
+				bool sendsBody = body != null && (body.Length > 0 || action == ActionPost || action == ActionPut);
+				if (sendsBody)
 				{
 					request.ContentLength = body.Length;
+				}
+				bfy = EncodingHelper.EncodeDefault(verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\n" + request.Headers.ToString());
+				uK(0);
+				if (sendsBody)
+				{
 					using (Stream requestStream = request.GetRequestStream())
 					{
 						requestStream.Write(body, 0, body.Length);
 					}
 				}
-				bfy = EncodingHelper.EncodeDefault(verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\n" + request.Headers.ToString());
 				try
 				{
 					response = (HttpWebResponse)request.GetResponse();

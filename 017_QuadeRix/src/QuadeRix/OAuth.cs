@@ -799,6 +799,16 @@ namespace QuadeRix
       internal bool IsClosed;
       internal ParserOptions() {
       }
+      // The names JsonParser2 reads and sets these by, in the same order.
+      internal int c { get { return Position; } set { Position = value; } }
+      internal ScopeStack s { get { return Payload; } set { Payload = value; } }
+      internal CharBuilder D { get { return Source; } set { Source = value; } }
+      internal bool p { get { return IsBuffered; } set { IsBuffered = value; } }
+      internal bool q { get { return IsComplete; } set { IsComplete = value; } }
+      internal string n { get { return Label; } set { Label = value; } }
+      internal char m { get { return Marker; } set { Marker = value; } }
+      internal bool J { get { return IsRecording; } set { IsRecording = value; } }
+      internal bool G { get { return IsClosed; } set { IsClosed = value; } }
     }
   }
 }

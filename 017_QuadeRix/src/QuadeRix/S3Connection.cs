@@ -227,7 +227,7 @@ namespace QuadeRix
 
 		public int IndexOfEndpoint(string bucket)
 		{
-			if (bucket == null || AddSignedElementId(bucket) == 0)
+			if (bucket == null || ((SessionBase)this).AddSignedElementId(bucket) == 0)
 			{
 				return state.StartDate.L("");
 			}
@@ -310,11 +310,11 @@ namespace QuadeRix
 
 		private bool IsNumeric(string text)
 		{
-			if (AddSignedElementId(text) == 0)
+			if (((SessionBase)this).AddSignedElementId(text) == 0)
 			{
 				return false;
 			}
-			for (int index = 0; index < AddSignedElementId(text); index++)
+			for (int index = 0; index < ((SessionBase)this).AddSignedElementId(text); index++)
 			{
 				//Only ASCII digits are accepted, independent of the current culture.
 				char current = DotStuffedReader.CharAt<string>(text, index, 'é', 249);
@@ -339,7 +339,7 @@ namespace QuadeRix
 					return false;
 				}
 				string token = tokenizer.r();
-				if (!IsNumeric(token) || AddSignedElementId(token) > 3)
+				if (!IsNumeric(token) || ((SessionBase)this).AddSignedElementId(token) > 3)
 				{
 					return false;
 				}
@@ -686,7 +686,7 @@ namespace QuadeRix
 			stringToSign.o("\n");
 			stringToSign.o(contentMd5);
 			stringToSign.o("\n");
-			if (AddSignedElementId(this.Uo()) > 0)
+			if (((SessionBase)this).AddSignedElementId(this.Uo()) > 0)
 			{
 				stringToSign.o(GetRequestPath());
 			}
@@ -694,7 +694,7 @@ namespace QuadeRix
 			stringToSign.o(expires);
 			stringToSign.o("\n");
 			//When passing the signature as query parameter, the AMZ headers are omitted.
-			if (AddSignedElementId(expires) == 0)
+			if (((SessionBase)this).AddSignedElementId(expires) == 0)
 			{
 				stringToSign.o(canonicalHeaders.y());
 				stringToSign.o("\n");
@@ -718,7 +718,7 @@ namespace QuadeRix
 			{
 				throw new ConnectionException(602, "Cryptographic packages not available, unable to compute HMAC");
 			}
-			if (AddSignedElementId(expires) > 0)
+			if (((SessionBase)this).AddSignedElementId(expires) > 0)
 			{
 				//Add the access key, expiry and signature to the URL rather than the header
 				headers.o("AWSAccessKeyId=");
@@ -926,7 +926,7 @@ namespace QuadeRix
 						break;
 				}
 			}
-			if (AddSignedElementId(copySource) > 0)
+			if (((SessionBase)this).AddSignedElementId(copySource) > 0)
 			{
 				amzHeaderNames.q("x-amz-copy-source");
 				amzHeaderValues.q(copySource);
@@ -956,7 +956,7 @@ namespace QuadeRix
 				amzHeaderValues.q(token.y());
 			}
 			//If copying the object and replacing the metadata, add the directive header.
-			if (state.Buffer.S() > 0 && AddSignedElementId(copySource) > 0)
+			if (state.Buffer.S() > 0 && ((SessionBase)this).AddSignedElementId(copySource) > 0)
 			{
 				amzHeaderNames.q("x-amz-metadata-directive");
 				amzHeaderValues.q("REPLACE");
@@ -992,7 +992,7 @@ namespace QuadeRix
 					headers.L();
 					expiry.j(expires);
 				}
-				if (AddSignedElementId(this.GetGsAuthorization()) == 0)
+				if (((SessionBase)this).AddSignedElementId(this.GetGsAuthorization()) == 0)
 				{
 					SignV2(headers, verb, contentMd5, expiry.y(), resource);
 				}
@@ -1198,7 +1198,7 @@ namespace QuadeRix
 			else
 			{
 				cipher.InputFileName(path);
-				if (AddSignedElementId(this.GetUrl()) > 0)
+				if (((SessionBase)this).AddSignedElementId(this.GetUrl()) > 0)
 				{
 					cipher.Overwrite(this.GetOverwrite());
 					cipher.AddSignedElementId(this.GetUrl());
@@ -2439,7 +2439,7 @@ namespace QuadeRix
 		{
 			state.Position = ActionSetMetadata;
 			//Names without the x-amz-meta- prefix get it added
-			if (AddSignedElementId(name) >= 11 && 0 == CompareWithLength(name, "x-amz-meta-", 11))
+			if (((SessionBase)this).AddSignedElementId(name) >= 11 && 0 == CompareWithLength(name, "x-amz-meta-", 11))
 			{
 				state.Buffer.q(name);
 			}
@@ -3834,7 +3834,7 @@ namespace QuadeRix
 			{
 				this.SetRegion("cn-north-1");
 			}
-			else if (AddSignedElementId(GetRegion()) == 0)
+			else if (((SessionBase)this).AddSignedElementId(GetRegion()) == 0)
 			{
 				this.SetRegion("us-east-1");
 			}
@@ -3912,7 +3912,7 @@ namespace QuadeRix
 			{
 				ParseResponseText(headers);
 			}
-			if (body == null || AddSignedElementId(body) == 0)
+			if (body == null || ((SessionBase)this).AddSignedElementId(body) == 0)
 			{
 				if (!GetOnly)
 				{
