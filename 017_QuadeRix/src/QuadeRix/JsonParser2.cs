@@ -76,6 +76,12 @@ namespace QuadeRix {
 		private bool emitting;
 		private string pendingValue;
 		private ParserState.ParserOptions options;
+		// The event sink, whether content after the end of the document is tolerated (ayy) and
+		// whether values are handed over through GetSelectedTypeName (ayz), under the names the
+		// code uses.
+		private IOutputSink aza;
+		private bool ayy;
+		private bool ayz;
 
 		/// <summary>
 		/// Constructor
@@ -160,7 +166,7 @@ namespace QuadeRix {
 		/// </summary>
 		/// <param name="settings">The setting to apply.</param>
 		/// <returns>The value of the setting.</returns>
-		protected internal override string ApplyConfigProperty(SettingsReader settings) {
+		protected internal override string ApplyConfigProperty(OptionSet settings) {
 			string result;
 			if (settings.H("CacheContent")) {
 				if (settings.D()) {

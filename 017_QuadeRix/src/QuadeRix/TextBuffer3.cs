@@ -96,6 +96,10 @@ namespace QuadeRix {
             return EncodingHelper.EncodeDefault(this.ToText());
         }
 
+        // The names JsonParser2 and Misc call AppendString and ToText by.
+        public TextBuffer3 lJ(string value) { return AppendString(value); }
+        public string A() { return ToText(); }
+
         public string ToText() {
             return text.buffer + "";
         }
