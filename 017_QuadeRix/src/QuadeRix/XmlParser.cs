@@ -2598,6 +2598,11 @@ namespace QuadeRix
 		public int getAnsXMLNodesCount() { return GetNodeIndex(); }
 		public int Od() { return GetNodeIndex(); }
 		public ElementList Ql() { return GetChildNodes(); }
+		public string OQ() { return GetNodeName(); }
+		public void SelectPath(string xpath) { ValidateXPath(xpath); }
+		public bool HasPath(string xpath) { return ExistsNode(xpath); }
+		public bool wt(string xpath) { return ExistsNode(xpath); }
+		public string GetValue() { return GetNodeTextCache(); }
 		public string H(string name) { return GetAttributeValueByName(name); }
 	}
 }
