@@ -726,6 +726,32 @@ namespace QuadeRix
 		public string GetResponseStatus() { return fp(); }
 		public string GetResponseHeaders() { return fg(); }
 		public void Reset() { ux(); }
+		public byte[] GetResponseBody() { return fj(); }
+		public bool IsTransferredRequest() { return Uc(); }
+		public void DoRequest(int action) { yj(action); }
+		protected internal byte[] sentHeaderBytes { get { return bfy; } }
+
+		/// <summary>The host of the URL (yf), or "" when it is not a valid absolute URL.</summary>
+		public string GetHost()
+		{
+			Uri parsed;
+			return Uri.TryCreate(url, UriKind.Absolute, out parsed) ? parsed.Host : "";
+		}
+
+		/// <summary>The path and query of the URL (yf), or "" when it is not a valid absolute URL.</summary>
+		public string GetPath()
+		{
+			Uri parsed;
+			return Uri.TryCreate(url, UriKind.Absolute, out parsed) ? parsed.PathAndQuery : "";
+		}
+
+		/// <summary>
+		/// Processes the events that wait (DoEvents): a request raises its events as it runs, so
+		/// none are left waiting when it returns.
+		/// </summary>
+		public void Ih()
+		{
+		}
 		public virtual void Cancel() { uB(); }
 	}
 }

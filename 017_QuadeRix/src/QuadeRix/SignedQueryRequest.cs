@@ -75,6 +75,9 @@ namespace QuadeRix
 		internal int ByteOffset;
 		internal int ByteLength;
 		internal int TotalBytes;
+		// The error text of the last request and the batch entries, under the names the code uses.
+		protected internal TextBuffer2 ErrorChannel;
+		protected internal StringList Batches;
 		internal string[] AllowedHosts;
 		internal TextBuffer2 QueryPrefix;
 		internal bool HasBody;
