@@ -626,7 +626,6 @@ namespace QuadeRix
 		}
 
 		// The other settings the components' wrappers read and set; the engine keeps them for them.
-		private bool connected;
 		private bool idle = true;
 		private bool useSsl;
 		private int bufferSize = 16384;
@@ -648,8 +647,18 @@ namespace QuadeRix
 		/// <summary>The certificate store a component signs its tokens with (OAuth's JWTCertStore).</summary>
 		protected internal string v = "";
 
-		public bool TH() { return connected; }
-		public void Uj(bool value) { connected = value; }
+		/// <summary>
+		/// Connected: each request opens and closes its own connection (TH, the socket's state, is
+		/// ProxyClient's), so setting it false interrupts the request in progress and true does
+		/// nothing until the next request.
+		/// </summary>
+		public void Uj(bool value)
+		{
+			if (!value)
+			{
+				uB();
+			}
+		}
 		public bool Ug() { return useSsl; }
 		public void Qn(bool value) { useSsl = value; }
 		public bool UD() { return idle; }
