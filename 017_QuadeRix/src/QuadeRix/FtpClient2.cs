@@ -1000,6 +1000,20 @@ namespace QuadeRix
       this.PerformAction(16);
     }
 
+    // ig and WO: the remote path and the working directory, iM and Wh: the remote file, as the
+    // wrappers call them.
+    public void ig(string aa) { this.SetRemotePath(aa); }
+    public string WO() { return this.ParseWorkingDirectory(); }
+    public void iM(string aa) { this.SetRemoteFile(aa); }
+    public string Wh() { return this.GetRemoteFile(); }
+    // ib/Wa the user, iV/Wc the password, iD/WR passive mode, as the wrappers call them.
+    public void ib(string aa) { this.SetUserName(aa); }
+    public string Wa() { return this.GetUserName(); }
+    public void iV(string aa) { this.SetPassword(aa); }
+    public string Wc() { return this.GetPassword(); }
+    public void iD(bool aa) { this.SetPassive(aa); }
+    public bool WR() { return this.GetPassive(); }
+
     /// <summary>The remote working directory as reported by PWD.</summary>
     public string ParseWorkingDirectory()
     {

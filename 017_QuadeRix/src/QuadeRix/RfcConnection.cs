@@ -99,6 +99,11 @@ namespace QuadeRix
 			return ConnectionHandle != ZeroHandle;
 		}
 
+		public new int GetTransactionMode()
+		{
+			return TransactionMode;
+		}
+
 		public int SetTransactionMode(int mode)
 		{
 			TransactionMode = mode;
@@ -176,7 +181,7 @@ namespace QuadeRix
 			return CurrentRowIndex;
 		}
 
-		private ResultTable GetCurrentTable()
+		public new ResultTable GetCurrentTable()
 		{
 			if (CurrentTableIndex < 0 || CurrentTableIndex >= TableList.GetCount())
 			{
@@ -258,12 +263,6 @@ namespace QuadeRix
 			return CurrentRowIndex < 0 ? table.GetColumns() : table.GetColumns(CurrentRowIndex, this);
 		}
 
-		/// <summary>Adds a table by name with the structure and row length it is built from.</summary>
-		public void AddRecord(string tableName, string structureName, string rowLength)
-		{
-			AddTableField(tableName, structureName, ParseInt(rowLength));
-		}
-
 		protected internal virtual int AddTableField(string tableName, string structureName, int fieldLength)
 		{
 			if (TableList.GetCount() >= MaxParameterCount)
@@ -278,6 +277,12 @@ namespace QuadeRix
 			table.F(fieldLength);
 			TableList.AddItem(table);
 			return 0;
+		}
+
+		/// <summary>The column type code of an ABAP type letter.</summary>
+		public int GetTypeIndex(char type)
+		{
+			return ResultTable.y(type);
 		}
 
 		public int ParseInt(string text)
