@@ -124,7 +124,7 @@ namespace QuadeRix
 		#endregion
 
 		#region Public methods
-		public override void Dispose(bool disposing)
+		public override void DisposeManaged(bool disposing)
 		{
 			// The reader is released before base disposal, while the base state it was built on is
 			// still in place.
@@ -132,7 +132,7 @@ namespace QuadeRix
 				mMultiStatusReader.Dispose();
 			}
 
-			base.Dispose(disposing);
+			base.DisposeManaged(disposing);
 		}
 		#region public Accessor Methods
 		public void SetBaseUrl(string url)
@@ -1033,7 +1033,7 @@ namespace QuadeRix
 		}
 		/// <summary>
 		/// The properties and namespace declarations are emptied and the reader is reset before
-		/// sending, so that the multistatus reply fills them again. State 1 lets OnResponseData
+		/// sending, so that the multistatus reply fills them again. State 1 lets OnDataBlock
 		/// feed the reader, and finally always resets that state to 0.
 		/// </summary>
 		protected internal void SendDavRequest(string url, string method, string body)
@@ -1088,7 +1088,7 @@ namespace QuadeRix
 		#endregion
 
 		#region WebDAVNetDataEvents
-		public override void OnResponseData(int index, long offset, byte[] data)
+		public override void OnDataBlock(int index, long offset, byte[] data)
 		{
 			if(this.mEvents != null) 
 			{
@@ -1118,7 +1118,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnChallenge(string name, int code, string description, string detail)
+		public override void OnMessageReceived(string name, int code, string description, string detail)
 		{
 			if(this.mEvents != null) 
 			{
@@ -1146,7 +1146,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Cookie and credential events are suppressed once lastError is set.
 		/// </summary>
-		public override void OnCookie(string name, string value)
+		public override void OnHeader(string name, string value)
 		{
 			if(this.mEvents != null && this.lastError == null) 
 			{
@@ -1154,7 +1154,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnFlags(string name, bool[] flags)
+		public override void OnRedirect(string name, bool[] flags)
 		{
 			if(this.mEvents != null) 
 			{
@@ -1194,7 +1194,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnCredential(string first, string second, string third, string fourth, string fifth, bool flag)
+		public override void OnSetCookie(string first, string second, string third, string fourth, string fifth, bool flag)
 		{
 			if(this.mEvents != null && this.lastError == null) 
 			{

@@ -131,6 +131,9 @@ namespace QuadeRix
 		private string returnedContentType = "";
 		private HttpWebRequest activeRequest;
 
+		/// <summary>The headers of the last response, one TextAccumulator2 (name, value) each.</summary>
+		protected internal ElementList bgc = new ElementList();
+
 		/// <summary>The request header bytes the last request sent (the SentHeaders setting).</summary>
 		protected internal byte[] bfy = SessionBase.emptyBytes;
 
@@ -194,6 +197,29 @@ namespace QuadeRix
 		public byte[] fj() { return transferredData; }
 		public string Uy() { return returnedContentType; }
 
+		/// <summary>
+		/// URL-encodes a value as UTF-8: letters, digits and "-_.~" stay, so does "/" in a path
+		/// (query false) and "=" in a query (query true); every other byte becomes %XX.
+		/// </summary>
+		protected internal string V(string value, bool query)
+		{
+			System.Text.StringBuilder encoded = new System.Text.StringBuilder();
+			foreach (byte b in System.Text.Encoding.UTF8.GetBytes(EncodingHelper.NullToEmptyString(value)))
+			{
+				char c = (char)b;
+				if ((c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || (c >= '0' && c <= '9') || c == '-' || c == '_' || c == '.' || c == '~'
+					|| (c == '/' && !query) || (c == '=' && query))
+				{
+					encoded.Append(c);
+				}
+				else
+				{
+					encoded.Append('%').Append(((int)b).ToString("X2"));
+				}
+			}
+			return encoded.ToString();
+		}
+
 		/// <summary>The status code of a status line ("HTTP/1.1 207 Multi-Status" gives "207").</summary>
 		public string yt(string line)
 		{
@@ -213,7 +239,7 @@ namespace QuadeRix
 		public void j(string value) { yf(value); yj(ActionDelete); }
 		public void z(string value) { yf(value); yj(ActionHead); }
 
-		/// <summary>Resets every request property and clears the last response.</summary>
+		/// <summary>Resets every request property (the proxy, cookies and lists too) and clears the last response.</summary>
 		public void ux()
 		{
 			yj(ActionReset);
@@ -223,6 +249,13 @@ namespace QuadeRix
 			authScheme = 0;
 			followRedirects = 0;
 			startByte = 0L;
+			fieldD = "";
+			proxy = new ProxySettings2();
+			cookies.Clear();
+			headers.Clear();
+			parameters.Clear();
+			entries.Clear();
+			attachments.Clear();
 		}
 
 		/// <summary>Clears the request headers and the body, and the last response.</summary>
@@ -284,17 +317,52 @@ namespace QuadeRix
 			{
 				throw new ConnectionException(152, "No server specified in URL.");
 			}
+			byte[] body = ReadRequestBody(action);
+			string requestUrl = url;
+			// Redirects: 0 never followed, 1 always, 2 only to the same scheme; OnRedirect may
+			// accept or refuse each one. A 303 (and a 301 or 302 of a POST) goes on as a GET.
+			for (int redirects = 0; ; redirects++)
+			{
+				int status = SendRequest(verb, requestUrl, body, action);
+				string location = GetResponseHeader("Location");
+				if (status < 300 || status >= 400 || status == 304 || location.Length == 0 || redirects >= 20)
+				{
+					if (status >= 400 || (status >= 300 && status != 304))
+					{
+						throw new ConnectionException(ProtocolErrorCode, statusLine);
+					}
+					return;
+				}
+				Uri next = new Uri(new Uri(requestUrl), location);
+				bool[] accept = new bool[] { followRedirects == 1 || (followRedirects == 2 && next.Scheme == new Uri(requestUrl).Scheme) };
+				OnRedirect(next.ToString(), accept);
+				if (!accept[0])
+				{
+					throw new ConnectionException(ProtocolErrorCode, statusLine);
+				}
+				requestUrl = next.ToString();
+				if (status == 303 || ((status == 301 || status == 302) && verb == "POST"))
+				{
+					verb = "GET";
+					body = null;
+				}
+			}
+		}
+
+		/// <summary>Sends one request and keeps its response; returns the status code.</summary>
+		private int SendRequest(string verb, string requestUrl, byte[] body, int action)
+		{
 			HttpWebRequest request;
 			try
 			{
-				request = (HttpWebRequest)WebRequest.Create(url);
+				request = (HttpWebRequest)WebRequest.Create(requestUrl);
 			}
 			catch (Exception ex)
 			{
 				throw new ConnectionException(152, "Invalid URL: " + ex.Message);
 			}
 			request.Method = verb;
-			request.AllowAutoRedirect = followRedirects != 0;
+			request.AllowAutoRedirect = false;
 			request.KeepAlive = false;
 			request.ProtocolVersion = httpVersion == "1.0" ? HttpVersion.Version10 : HttpVersion.Version11;
 			if (GetTimeoutSeconds() > 0)
@@ -317,7 +385,6 @@ namespace QuadeRix
 				request.Proxy = null;
 			}
 			ApplyRequestHeaders(request);
-			byte[] body = ReadRequestBody(action);
 			statusLine = "";
 			transferredHeaders = "";
 			transferredData = SessionBase.emptyBytes;
@@ -326,16 +393,20 @@ namespace QuadeRix
 			activeRequest = request;
 			try
 			{
-				uK(0);
-				if (body != null && (body.Length > 0 || action == ActionPost || action == ActionPut))
+				bool sendsBody = body != null && (body.Length > 0 || action == ActionPost || action == ActionPut);
+				if (sendsBody)
 				{
 					request.ContentLength = body.Length;
+				}
+				bfy = EncodingHelper.EncodeDefault(verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\n" + request.Headers.ToString());
+				uK(0);
+				if (sendsBody)
+				{
 					using (Stream requestStream = request.GetRequestStream())
 					{
 						requestStream.Write(body, 0, body.Length);
 					}
 				}
-				bfy = EncodingHelper.EncodeDefault(verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\n" + request.Headers.ToString());
 				try
 				{
 					response = (HttpWebResponse)request.GetResponse();
@@ -350,6 +421,7 @@ namespace QuadeRix
 				}
 				uK(1);
 				ReadResponse(response, verb);
+				return (int)response.StatusCode;
 			}
 			finally
 			{
@@ -359,11 +431,38 @@ namespace QuadeRix
 					response.Close();
 				}
 			}
-			int status = (int)response.StatusCode;
-			if (status >= 400 || (status >= 300 && followRedirects == 0 && status != 304))
+		}
+
+		/// <summary>The value of a header of the last response, or "".</summary>
+		public string GetResponseHeader(string name)
+		{
+			foreach (string line in transferredHeaders.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
 			{
-				throw new ConnectionException(ProtocolErrorCode, statusLine);
+				int colon = line.IndexOf(':');
+				if (colon > 0 && string.Equals(line.Substring(0, colon), name, StringComparison.OrdinalIgnoreCase))
+				{
+					return line.Substring(colon + 1).Trim();
+				}
 			}
+			return "";
+		}
+
+		// The events a request raises: each response header, each cookie the server sets, each
+		// block of the response body, and each redirect (which the handler may refuse).
+		public virtual void OnHeader(string field, string value)
+		{
+		}
+
+		public virtual void OnSetCookie(string name, string value, string expires, string domain, string path, bool secure)
+		{
+		}
+
+		public virtual void OnTransfer(int direction, long bytesTransferred, int percentDone, byte[] text)
+		{
+		}
+
+		public virtual void OnRedirect(string location, bool[] accept)
+		{
 		}
 
 		private void ApplyRequestHeaders(HttpWebRequest request)
@@ -457,9 +556,16 @@ namespace QuadeRix
 		{
 			statusLine = "HTTP/" + response.ProtocolVersion + " " + (int)response.StatusCode + " " + response.StatusDescription;
 			System.Text.StringBuilder headerText = new System.Text.StringBuilder();
+			bgc.Clear();
 			foreach (string name in response.Headers.AllKeys)
 			{
 				headerText.Append(name).Append(": ").Append(response.Headers[name]).Append("\r\n");
+				bgc.Add(new TextAccumulator2(name, response.Headers[name]));
+				OnHeader(name, response.Headers[name]);
+			}
+			foreach (System.Net.Cookie cookie in ReadCookies(response))
+			{
+				OnSetCookie(cookie.Name, cookie.Value, cookie.Expires == DateTime.MinValue ? "" : cookie.Expires.ToUniversalTime().ToString("R"), cookie.Domain, cookie.Path, cookie.Secure);
 			}
 			transferredHeaders = headerText.ToString();
 			returnedContentType = EncodingHelper.NullToEmptyString(response.ContentType);
@@ -483,6 +589,7 @@ namespace QuadeRix
 				}
 			}
 			MemoryStream kept = new MemoryStream();
+			long transferred = 0;
 			try
 			{
 				using (Stream responseStream = response.GetResponseStream())
@@ -500,6 +607,11 @@ namespace QuadeRix
 							kept.Write(block, 0, count);
 						}
 						BytesReceived += count;
+						byte[] received = new byte[count];
+						Array.Copy(block, received, count);
+						OnDataBlock(1, BytesReceived, received);
+						transferred += count;
+						OnTransfer(1, transferred, response.ContentLength > 0 ? (int)(transferred * 100 / response.ContentLength) : -1, received);
 					}
 				}
 			}
@@ -514,7 +626,6 @@ namespace QuadeRix
 		}
 
 		// The other settings the components' wrappers read and set; the engine keeps them for them.
-		private bool connected;
 		private bool idle = true;
 		private bool useSsl;
 		private int bufferSize = 16384;
@@ -536,8 +647,18 @@ namespace QuadeRix
 		/// <summary>The certificate store a component signs its tokens with (OAuth's JWTCertStore).</summary>
 		protected internal string v = "";
 
-		public bool TH() { return connected; }
-		public void Uj(bool value) { connected = value; }
+		/// <summary>
+		/// Connected: each request opens and closes its own connection (TH, the socket's state, is
+		/// ProxyClient's), so setting it false interrupts the request in progress and true does
+		/// nothing until the next request.
+		/// </summary>
+		public void Uj(bool value)
+		{
+			if (!value)
+			{
+				uB();
+			}
+		}
 		public bool Ug() { return useSsl; }
 		public void Qn(bool value) { useSsl = value; }
 		public bool UD() { return idle; }
@@ -577,6 +698,24 @@ namespace QuadeRix
 		public object F(string name) { return flags[name]; }
 		public void F(string name, string value) { flags[name] = value; }
 
+		/// <summary>The cookies of the response's Set-Cookie headers.</summary>
+		private static System.Net.CookieCollection ReadCookies(HttpWebResponse response)
+		{
+			System.Net.CookieContainer container = new System.Net.CookieContainer();
+			string header = response.Headers["Set-Cookie"];
+			if (!string.IsNullOrEmpty(header))
+			{
+				try
+				{
+					container.SetCookies(response.ResponseUri, header);
+				}
+				catch (CookieException)
+				{
+				}
+			}
+			return container.GetCookies(response.ResponseUri);
+		}
+
 		// The names some components call these members by.
 		public void SetPostData(byte[] value) { Qy(value); }
 		public byte[] GetPostData() { return Us(); }
@@ -596,6 +735,32 @@ namespace QuadeRix
 		public string GetResponseStatus() { return fp(); }
 		public string GetResponseHeaders() { return fg(); }
 		public void Reset() { ux(); }
-		public void Cancel() { uB(); }
+		public byte[] GetResponseBody() { return fj(); }
+		public bool IsTransferredRequest() { return Uc(); }
+		public void DoRequest(int action) { yj(action); }
+		protected internal byte[] sentHeaderBytes { get { return bfy; } }
+
+		/// <summary>The host of the URL (yf), or "" when it is not a valid absolute URL.</summary>
+		public string GetHost()
+		{
+			Uri parsed;
+			return Uri.TryCreate(url, UriKind.Absolute, out parsed) ? parsed.Host : "";
+		}
+
+		/// <summary>The path and query of the URL (yf), or "" when it is not a valid absolute URL.</summary>
+		public string GetPath()
+		{
+			Uri parsed;
+			return Uri.TryCreate(url, UriKind.Absolute, out parsed) ? parsed.PathAndQuery : "";
+		}
+
+		/// <summary>
+		/// Processes the events that wait (DoEvents): a request raises its events as it runs, so
+		/// none are left waiting when it returns.
+		/// </summary>
+		public void Ih()
+		{
+		}
+		public virtual void Cancel() { uB(); }
 	}
 }
