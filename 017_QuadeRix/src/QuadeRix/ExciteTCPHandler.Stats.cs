@@ -45,27 +45,27 @@ namespace QuadeRix
 		/// These code fields are public and not readonly, so any caller can reassign them; the
 		/// numbers are not consecutive.
 		/// </summary>
-		public static int PendingCode = 101;
+		public static int ArrayConstantError = 101;
 
-		public static int ReadyCode = 102;
+		public static int TooManyArguments = 102;
 
-		public static int ActiveCode = 103;
+		public static int MissingArguments = 103;
 
 		public static int CancelledCode = 104;
 
-		public static int FailedCode = 106;
+		public static int UnexpectedOperand = 106;
 
-		public static int TimeoutCode = 107;
+		public static int UnexpectedOperator = 107;
 
-		public static int RetryCode = 109;
+		public static int UnrecognizedFormula = 109;
 
-		public static int SkippedCode = 111;
+		public static int UnexpectedClosingParen = 111;
 
-		public static int ClosedCode = 112;
+		public static int MissingFunctionName = 112;
 
-		public static int OpenCode = 113;
+		public static int UnexpectedComma = 113;
 
-		public static int PausedCode = 117;
+		public static int InconsistentArrayRows = 117;
 
 		public static int StoppedCode = 118;
 	}
