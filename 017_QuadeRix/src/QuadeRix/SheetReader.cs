@@ -404,17 +404,17 @@ namespace QuadeRix
 
         internal sealed class ReaderState
         {
-            internal string Name;
+            internal string baseObj;
 
-            internal string Namespace;
+            internal string Title;
 
-            internal string Text;
+            internal string tempScript;
 
-            internal XmlStreamParser Parser;
+            internal XmlStreamParser rsbScript;
 
-            internal TypedList<HelpPageBase> Entities;
+            internal TypedList<HelpPageBase> keywords;
 
-            internal int Depth;
+            internal int _FirstRow;
         }
     }
 

@@ -38,6 +38,13 @@ namespace QuadeRix {
 		internal TextBuilder textBuffer = new TextBuilder( 16 );
 		internal object pendingValue = null;
 		internal XmlStreamParser scope = null;
+		// The tree links: parent (P), first child (u), next and previous sibling (T, H) and the
+		// count of children (Y).
+		internal XPathNode P;
+		internal XPathNode u;
+		internal XPathNode T;
+		internal XPathNode H;
+		internal int Y;
 
 		/// <summary>
 		/// Initializes a new instance of the XPathNode class.</summary>

@@ -23,5 +23,12 @@ namespace MelmeTro.OftpportOps
 
 			ListClearer.Clear(StartServer.serverList, '\u0313', '\u0310');
 		}
+
+		// The last child and the name data of an XPathNode.
+		internal struct ServerHandles
+		{
+			internal QuadeRix.XPathNode Primary;
+			internal QuadeRix.NodeData Secondary;
+		}
 	}
 }
