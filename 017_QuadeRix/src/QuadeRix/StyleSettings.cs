@@ -292,6 +292,34 @@ namespace QuadeRix {
     }
 
 
+    // The style properties under the names CellStyleWrapper calls.
+    public string GetFontFamily() { return GetText(); }
+    public void SetFontFamily(string value) { SetText(value); }
+    public int GetFontSize() { return GetRatio(); }
+    public void SetFontSize(int value) { SetRatio(value); }
+    public int GetFontStyle() { return GetCount(); }
+    public void SetFontStyle(int value) { SetCount(value); }
+    public int GetFontEscapement() { return GetIndex(); }
+    public void SetFontEscapement(int value) { SetIndex(value); }
+    public int GetUnderline() { return GetVersion(); }
+    public void SetUnderline(int value) { SetLevel(value); }
+    public int GetHorizontalAlignment() { return GetSize(); }
+    public void SetHorizontalAlignment(int value) { SetPort(value); }
+    public int GetVerticalAlignment() { return GetOpenState(); }
+    public void SetVerticalAlignment(int value) { SetSize(value); }
+    public int GetRotationAngle() { return GetIndexValue(); }
+    public void SetRotationAngle(int value) { SetIndexValue(value); }
+    public bool GetWrapText() { return GetEnabled(); }
+    public void SetWrapText(bool value) { SetEnabled(value); }
+    public int GetLeftBorderStyle() { return GetRetries(); }
+    public void SetLeftBorderStyle(int value) { SetRetries(value); }
+    public int GetRightBorderStyle() { return GetMode(); }
+    public void SetRightBorderStyle(int value) { SetMode(value); }
+    public int GetTopBorderStyle() { return GetDelay(); }
+    public void SetTopBorderStyle(int value) { SetDelay(value); }
+    public int GetBottomBorderStyle() { return GetTimeout(); }
+    public void SetBottomBorderStyle(int value) { SetTimeout(value); }
+
     /// <summary>
     /// The copy has no sheet or range, so its setters never write to a sheet. It shares the same
     /// config object rather than a copy.

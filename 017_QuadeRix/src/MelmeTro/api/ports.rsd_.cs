@@ -132,5 +132,12 @@ internal sealed class ports_rsd : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolv
     public void ExecRSB(QuadeRix.ScriptContext ctxi) {
         QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
     } // End ExecRSB
+
+    // The state of a QuadeRix.StyleSettings: its sheet, range and style.
+    internal sealed class RouteState {
+        internal QuadeRix.Worksheet Filter;
+        internal QuadeRix.CellRange Route;
+        internal QuadeRix.ConnectionConfig Profile;
+    }
 }
 }
