@@ -352,11 +352,11 @@ namespace QuadeRix {
     }
 
     internal sealed class SectionStore {
-      internal int index;
-      internal TextBuffer2 buffer;
-      internal Hashtable primary;
-      internal Hashtable secondary;
-      internal Hashtable tertiary;
+      internal int o;
+      internal TextBuffer2 d;
+      internal Hashtable b;
+      internal Hashtable R;
+      internal Hashtable n;
 
       internal SectionStore() {
       }
