@@ -2599,5 +2599,12 @@ namespace QuadeRix
 		public int Od() { return GetNodeIndex(); }
 		public ElementList Ql() { return GetChildNodes(); }
 		public string H(string name) { return GetAttributeValueByName(name); }
+		public bool HasPath(string xpath) { return ExistsNode(xpath); }
+		public bool wt(string xpath) { return ExistsNode(xpath); }
+		public void SelectPath(string xpath) { ValidateXPath(xpath); }
+		public string GetValue() { return GetNodeTextCache(); }
+		public ElementList GetNodeList() { return GetChildNodes(); }
+		public void Reset() { ResetParser(); }
+		public string b(string setting) { return GetConfigValue(setting); }
 	}
 }
