@@ -13,7 +13,7 @@ namespace QuadeRix {
 			/// <summary>The directory delimiter.</summary>
 			protected internal const char PathSeparator = '/';
 			protected internal abstract void FinishWork();
-			protected internal bool GetCompressionLevel() {
+			protected internal bool IsDeliveryMode() {
 				// True when OperationState is StatePaused or StateDone; setters use this to refuse changes
 				// with error 125.
 				bool result = OperationState == 2 || OperationState == 3;
@@ -141,7 +141,7 @@ namespace QuadeRix {
 			private void PrepareThrow() {
 			}
 			
-			protected internal void GetResultChildren() {
+			protected internal void FinishOperation() {
 				// FinishWork runs only when not idle; IOException is swallowed so OperationState is always
 				// reset to idle.
 				if (OperationState != 0) {
@@ -196,7 +196,7 @@ namespace QuadeRix {
 			}
 			
 			public void SetStreamingEnabled(bool streaming) {
-				if (GetCompressionLevel()) {
+				if (IsDeliveryMode()) {
 					ThrowError(125, "Component is busy.");
 				}
 				
@@ -215,7 +215,7 @@ namespace QuadeRix {
 			/// <summary>Path to archive file.</summary>
 			public virtual void SetArchivePath(string propVal) {
 				// check if the component is busy.
-				if (GetCompressionLevel()) {
+				if (IsDeliveryMode()) {
 					ThrowError(125, "Component is busy.");
 				}
 				ArchivePath = propVal;
@@ -224,7 +224,7 @@ namespace QuadeRix {
 			/// <summary>
 			/// Path to archive file.
 			/// </summary>
-			public string IsMono() {
+			public string GetArchivePath() {
 				IConvertible result = ArchivePath;
 				return result as string;
 			}
@@ -284,8 +284,8 @@ namespace QuadeRix {
 				return success;
 			}
 			
-			protected internal virtual bool ExecuteArchive() {
-				if (GetCompressionLevel()) {
+			protected internal virtual bool RunOperation() {
+				if (IsDeliveryMode()) {
 					ThrowError(125, "Component is busy.");
 				}
 				
@@ -314,7 +314,7 @@ namespace QuadeRix {
 						if (pathCreated) {
 							// The parent directory is only created when the output file check
 							// passed.
-							EnsureOutputDirectory(ArchivePath);
+							EnsureParentDirectory(ArchivePath);
 						}
 						return pathCreated;
 					}
@@ -325,7 +325,7 @@ namespace QuadeRix {
 				}
 			}
 			
-			protected internal void EnsureOutputDirectory(string archiveFile) {
+			protected internal void EnsureParentDirectory(string archiveFile) {
 				// Creates the parent directory of the given path when it is missing.
 				IConvertible parentPath = this.GetDrivePart(archiveFile);
 				// A bare file name such as "a.zip" has no parent part, so there is nothing to
