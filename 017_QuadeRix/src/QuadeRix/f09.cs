@@ -327,15 +327,15 @@ namespace QuadeRix {
 
     internal sealed class ListViewState
     {
-      internal XPathNode Node;
+      internal XPathNode x;
 
-      internal FormatParser FirstFormat;
+      internal FormatParser u;
 
-      internal FormatParser SecondFormat;
+      internal FormatParser W;
 
-      internal UntypedList FirstList;
+      internal UntypedList t;
 
-      internal UntypedList SecondList;
+      internal UntypedList I;
     }
     #endregion
   }
