@@ -157,6 +157,39 @@ namespace QuadeRix
 
         internal string defaultPrefix = "";
 
+        // Where the script text starts (line and position), set before it is fed, so that
+        // script positions are reported from there.
+        internal int KT = 0;
+
+        internal int KY = 0;
+
+        // The members below under the names their callers use: the source name and folder,
+        // the line offset, feeding text, the tree and validation switches, parsing a text, the
+        // current element's name and value and a captured range.
+        internal string jjo { get { return fallbackText; } }
+
+        internal string SourcePath { get { return fallbackText; } }
+
+        internal string jjp { get { return defaultPrefix; } }
+
+        internal int LineOffset { get { return KT; } }
+
+        public void EW(string text) { FeedText(text); }
+
+        public void Ej(bool enabled) { SetTreeEnabled(enabled); }
+
+        public void Eq(bool enabled) { SetValidating(enabled); }
+
+        public void SetValidate(bool enabled) { SetValidating(enabled); }
+
+        public void ParseText(string text) { ParseFragment(text, true); }
+
+        public string VL() { return GetCurrentName(); }
+
+        public string VR() { return GetCurrentValue(); }
+
+        public string q(int start, int end) { return GetCapturedRange(start, end); }
+
         private MelmeTro.help.mft.pg_RSBfirst_rst.ScanState scan;
 
         public XmlStreamParser(object areader, object rootObject) : base(rootObject)
