@@ -5,7 +5,7 @@ using System.Threading;
 /// <summary>
 /// IMAP client connection.
 /// </summary>
-internal class ImapClient : QuadeRix.TransferConnection {
+internal partial class ImapClient : QuadeRix.TransferConnection {
 
     public const int ErrProtocol = 311;
     public const int ErrBusy = 312;
