@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using MelmeTro.includes.footer_rst;
 
 namespace QuadeRix
 {
@@ -86,14 +85,14 @@ namespace QuadeRix
 
 		private bool isHex;
 
-		private RequestState state;
+		private MelmeTro.includes.footer_rst.RequestState state;
 
 		/// <summary>
 		/// Internal constructor. Do not allow external call.
 		/// </summary>
 		private PdfObject()
 		{
-			state = new RequestState();
+			state = new MelmeTro.includes.footer_rst.RequestState();
 			state.Index = DefaultType;
 			objectNumber = 0;
 			generation = 0;
@@ -119,7 +118,7 @@ namespace QuadeRix
 		/// <param name="type">The type of this object.</param>
 		public PdfObject(int type)
 		{
-			state = new RequestState();
+			state = new MelmeTro.includes.footer_rst.RequestState();
 			state.Index = DefaultType;
 			objectNumber = 0;
 			generation = 0;
