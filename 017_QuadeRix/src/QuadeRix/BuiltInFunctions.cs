@@ -45,6 +45,11 @@ namespace QuadeRix
         {
             return "CLEAN";
         }
+
+        internal static void StartThread<T0>(T0 thread, int key1, int key2) where T0 : class
+        {
+            (thread as System.Threading.Thread).Start();
+        }
     }
     sealed class ConcatenateFunction : ScalarFunction
     {

@@ -40,10 +40,10 @@ namespace QuadeRix {
         RsbScriptException e = (RsbScriptException) error;
 						
         // Script errors carry line information, which is appended after their type and message.
-        text += e.m_errorType + ": " + e.m_errorMessage + " \n" + e.getLineInfo();
+        text += e.GetCode() + ": " + e.GetMessage() + " \n" + e.GetDetails();
       } else if (error is MelmeTro.RSBException) {
         MelmeTro.RSBException e = (MelmeTro.RSBException) error;
-        text = text + e.m_errorType + ": " + e.m_errorMessage;
+        text = text + e.GetCode() + ": " + e.GetMessage();
       } else {
         text = text + ProtocolException.GetMessage(error);
       }

@@ -918,6 +918,12 @@ namespace QuadeRix {
             object copy = new XmlElementRecord(this.elementValue.y(), this.xPath.y(), this.depth, this.dataHolder.d.y());
             return copy;
         }
+
+        internal sealed class ElementHolder
+        {
+            internal UntypedList Queue;
+            internal EventRunner key;
+        }
     }
     
     internal  sealed class SignatureValueCalculator: 

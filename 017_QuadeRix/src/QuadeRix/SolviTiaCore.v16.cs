@@ -934,7 +934,7 @@ namespace QuadeRix {
         public ContinueStatement(XPathNode A_1) {
             this.node = A_1;
             // Any attribute at all on the element is rejected when the statement is built.
-            if ((A_1.Namespaces != null) && (A_1.Namespaces.CountEntries() != 0))
+            if ((A_1.Namespaces != null) && (A_1.Namespaces.CountItems() != 0))
             {
                 throw new RsbScriptException("rsb:continue", "rsb:continue should not have any attributes.", this.node);
             }

@@ -48,5 +48,10 @@ namespace MelmeTro.help.mft {
         public void ExecRSB(ScriptContext ctxi) {
             HelpPageBase.ApplyContext(this, ctxi);
         }
+
+        internal static string I<T0, T1>(T1 server, T0 path, int key1, int key2) where T0 : class where T1 : class
+        {
+            return (server as System.Web.HttpServerUtility).MapPath(path as string);
+        }
     }
 }
