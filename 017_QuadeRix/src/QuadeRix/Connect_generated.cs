@@ -202,6 +202,12 @@ namespace QuadeRix
         private CA listener;
         private PdfDocument.PdfFlags readyFlags;
 
+        public FileRequestSender(object owner, object syncRoot) : base(owner, syncRoot)
+        {
+            InitializeProtocol();
+            SetOwner(owner);
+        }
+
         public override void SetOwner(object owner)
         {
             if (owner is CA)
@@ -728,6 +734,10 @@ namespace QuadeRix
     {
         private bool logonAfterProcessing;
         private ByteBuffer.l transfer;
+
+        public FileSender(object owner, object context) : base(owner, context)
+        {
+        }
 
         protected internal override string ApplySetting(OptionSet setting)
         {
