@@ -152,7 +152,7 @@ namespace QuadeRix
 		{
 			ScriptContext server=((OperationContext)context).GetServerContext();
 			ScriptContext clone=server.Clone((IItemReporter)new CallbackItemHandler(callback), null, null);
-			Element2 input=server.GetOrCreateItem("_input");
+			ChannelInfo input=server.GetOrCreateItem("_input");
 			input.MergeFrom(server.PeekPrimaryItem(), true);
 			return new OperationContext(clone);
 		}
@@ -300,7 +300,7 @@ namespace MelmeTro.FeedOps
 			}
 			return database;
 		}
-		private static Element2 ToElement(RSBItem item)
+		private static ChannelInfo ToElement(RSBItem item)
 		{
 			return (item == null) ? null : ((ItemWrapper)(object)item).GetRecord();
 		}
@@ -474,7 +474,7 @@ namespace QuadeRix
 		public string User;
 		public string Password;
 		public string AuthScheme;
-		public Element2 Session=null;
+		public ChannelInfo Session=null;
 		public override void Run()
 		{
 			if (this.User != null && this.Password != null && this.AuthScheme != null)

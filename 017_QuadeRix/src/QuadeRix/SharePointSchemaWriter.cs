@@ -6,7 +6,7 @@ namespace QuadeRix
 	{
 		private const string AccessPrincipal = "STS|SecurityTokenService|http://sharepoint.microsoft.com/claims/2009/08/isauthenticated|true|http://www.w3.org/2001/XMLSchema#string";
 
-		private Element2 element = null;
+		private ChannelInfo element = null;
 		private TextBuilder output = new TextBuilder();
 		private TypedTable<string, string> settings = new TypedTable<string, string>();
 		private OperationInfo operation = null;
@@ -35,7 +35,7 @@ namespace QuadeRix
 			Flush(context);
 		}
 
-		public void AddItem(ScriptContext context, Element2 item)
+		public void AddItem(ScriptContext context, ChannelInfo item)
 		{
 		}
 

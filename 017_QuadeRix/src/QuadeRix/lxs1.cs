@@ -16,7 +16,7 @@ namespace QuadeRix
 					throw new MelmeTro.RSBException("rsb:cache", "A file name should be specified to use feed caching.");
 				}
 
-				Element2 header = (Element2) (items.GetAt(0));
+				ChannelInfo header = (ChannelInfo) (items.GetAt(0));
 				// The header gets the current local time in RFC1123 ("r") form, for example "Tue,
 				// 05 Mar 2024 14:03:00 GMT". The value is local time even though it is labelled
 				// GMT.
@@ -37,7 +37,7 @@ namespace QuadeRix
 					writer.Output = stream;
 					for (int index = 1; index < items.CountItems(); index++)
 					{
-						writer.AddItem(null, (Element2) (items.GetAt(index)));
+						writer.AddItem(null, (ChannelInfo) (items.GetAt(index)));
 					}
 				}
 				catch (System.IO.IOException ex)
@@ -77,7 +77,7 @@ namespace QuadeRix
 		public int CachePolicy = PolicyNever;
 		public bool UseLinkMatch = false;
 		public int CacheMode = ModeNew;
-		public Element2 Template = null;
+		public ChannelInfo Template = null;
 		private ITransferHandler transferHandler = null;
 		public int Revision = 0;
 		private string location = "";
@@ -109,7 +109,7 @@ namespace QuadeRix
 			transferHandler = new OperationRunner(operation);
 		}
 
-		private bool IsSameItem(Element2 first, Element2 second, bool matchLinks)
+		private bool IsSameItem(ChannelInfo first, ChannelInfo second, bool matchLinks)
 		{
 			string firstGuid = first.uOC("rss:guid", false);
 			string secondGuid = second.uOC("rss:guid", false);
@@ -137,11 +137,11 @@ namespace QuadeRix
 			}
 		}
 
-		public void AddItem(ScriptContext context, Element2 item)
+		public void AddItem(ScriptContext context, ChannelInfo item)
 		{
 			// A copy is stored, so later changes to the caller's element do not reach the list.
-			object copy = Element2.q(item, false);
-			feedItems.primary.Push((Element2) copy);
+			object copy = ChannelInfo.q(item, false);
+			feedItems.primary.Push((ChannelInfo) copy);
 		}
 
 		public UntypedList GetItems()
@@ -151,24 +151,24 @@ namespace QuadeRix
 
 		public void Process(ScriptContext context)
 		{
-			Update(context, new Element2());
+			Update(context, new ChannelInfo());
 		}
 
-		public void Update(ScriptContext context, Element2 feed)
+		public void Update(ScriptContext context, ChannelInfo feed)
 		{
 			// For ModeNone and ModeNew the feed is fetched through the handler, which reports
 			// items back through AddItem because this writer is pushed as the service; ModeAppend
 			// reads only the cache.
 			if (CacheMode == ModeNone || CacheMode == ModeNew)
 			{
-				Element2 extra = new Element2();
+				ChannelInfo extra = new ChannelInfo();
 
 				context.PushExtraItem(extra);
 				context.PushItem(feed);
 				try
 				{
 					if (!IsReadOnly) {
-					context.PushPrimaryItem(new Element2());
+					context.PushPrimaryItem(new ChannelInfo());
 					}
 					context.PushService(this);
 					transferHandler.ReadFile(context, false);
@@ -209,7 +209,7 @@ namespace QuadeRix
 				// Only the header is carried over here; items are added below only when the cache
 				// does not already hold them.
 				feedItems.primary.InsertValue(feedItems.secondary.GetAt(0), 0);
-				Element2 marker = new Element2();
+				ChannelInfo marker = new ChannelInfo();
 				marker.uOM("rss:treatas", "");
 
 				if (cached.CountItems() > 0)
@@ -226,12 +226,12 @@ namespace QuadeRix
 				// their position match on the first comparison.
 				for (int itemIndex = 1; itemIndex < feedItems.secondary.CountItems(); itemIndex++)
 				{
-					Element2 item = (Element2) feedItems.secondary.GetAt(itemIndex);
+					ChannelInfo item = (ChannelInfo) feedItems.secondary.GetAt(itemIndex);
 					bool found = false;
 
 					for (int cachedIndex = itemIndex; cachedIndex < cached.CountItems(); cachedIndex++)
 					{
-						if (IsSameItem(item, (Element2) cached.GetAt(cachedIndex), UseLinkMatch))
+						if (IsSameItem(item, (ChannelInfo) cached.GetAt(cachedIndex), UseLinkMatch))
 						{
 							found = true;
 							break;
@@ -244,7 +244,7 @@ namespace QuadeRix
 						// compared as an item.
 						for (int cachedIndex = itemIndex - 1; cachedIndex >= 1 && cachedIndex < cached.CountItems(); cachedIndex--)
 						{
-							if (IsSameItem(item, (Element2) cached.GetAt(cachedIndex), UseLinkMatch))
+							if (IsSameItem(item, (ChannelInfo) cached.GetAt(cachedIndex), UseLinkMatch))
 							{
 								found = true;
 								break;
@@ -258,7 +258,7 @@ namespace QuadeRix
 					if (!found)
 					{
 						SessionHandler.CollectState<System.Collections.ArrayList, object>(feedItems.primary, item, 767, 666);
-						Element2 key = new Element2();
+						ChannelInfo key = new ChannelInfo();
 						bool hasKey = false;
 
 						if (item.udt("rss:guid") != null)
@@ -301,7 +301,7 @@ namespace QuadeRix
 			}
 		}
 
-		private string AppendQueryString(string url, Element2 item)
+		private string AppendQueryString(string url, ChannelInfo item)
 		{
 			string result = url;
 			string query = RsbUtilities.BuildQueryString(item);
@@ -314,14 +314,14 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// An out-of-range index, or an entry that is not an Element2, returns null instead of
+		/// An out-of-range index, or an entry that is not an ChannelInfo, returns null instead of
 		/// throwing.
 		/// </summary>
-		public Element2 GetItemAt(int index)
+		public ChannelInfo GetItemAt(int index)
 		{
 			try
 			{
-				return (Element2) feedItems.primary.GetAt(index);
+				return (ChannelInfo) feedItems.primary.GetAt(index);
 			}
 			catch (System.Exception)
 			{
@@ -365,8 +365,8 @@ namespace QuadeRix
 
 					try
 					{
-						Element2 blank = (Element2) context.CreateBlankItem();
-						Element2 cachedFeed = new Element2();
+						ChannelInfo blank = (ChannelInfo) context.CreateBlankItem();
+						ChannelInfo cachedFeed = new ChannelInfo();
 
 						context.PushItem(cachedFeed);
 						context.PushExtraItem(blank);
