@@ -168,7 +168,7 @@ namespace QuadeRix
         // A new parser is created for every file, so state from an earlier parse is not carried
         // over.
         context.Sink = new XmlStreamParser(this, this);
-        context.Sink.Ej(true);
+        context.Sink.SetTreeEnabled(true);
 
         FileInfo d = new FileInfo(a);
 
@@ -535,7 +535,7 @@ namespace QuadeRix
         context.Sink = new XmlStreamParser(this, this);
         // Unlike ParseFile, the text is parsed with capture enabled.
         context.Sink.SetCapture(true);
-        context.Sink.Ej(true);
+        context.Sink.SetTreeEnabled(true);
         context.Sink.WriteRaw(a);
         c = true;
       }

@@ -143,8 +143,8 @@ namespace QuadeRix
       try
       {
         object obj = new XmlStreamParser(null, new object());
-        (obj as XmlStreamParser).Ej(true);
-        ((XmlStreamParser)obj).EW(text);
+        (obj as XmlStreamParser).SetTreeEnabled(true);
+        ((XmlStreamParser)obj).FeedText(text);
         object node = (obj as XmlStreamParser).SelectElement("/");
         // A root named entry switches this parser to Atom naming. The prefix then becomes "atom:",
         // and the empty SourceUrl stops later elements from matching as channel-level data.

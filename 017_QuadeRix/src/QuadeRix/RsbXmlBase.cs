@@ -181,7 +181,7 @@ namespace QuadeRix {
 			PreserveOrder = caseSensitive;
 			Writer = new XmlStreamParser(this, this);
 
-			Writer.Ej(false);
+			Writer.SetTreeEnabled(false);
 			Writer.Eq(false);
 			Writer.SetCaptureEnabled(false);
 

@@ -80,7 +80,7 @@ namespace QuadeRix {
                     bool unavailable = FileUtils.IsNullOrEmpty(settings.Value) || !new FileInfoWrapper(settings.Value).Re();
                     if (!unavailable) {
                         XmlStreamParser parser = new XmlStreamParser(this, this);
-                        parser.Ej(true);
+                        parser.SetTreeEnabled(true);
                         reader = new FileReader(settings.Value);
                         ByteBuffer6 content = new ByteBuffer6();
                         byte[] buffer = new byte[4096];
@@ -89,7 +89,7 @@ namespace QuadeRix {
                             content.AppendRange(buffer, 0, count);
                         }
 
-                        parser.EW(DataCodec.DecodeNullTerminated(content.ToArray()));
+                        parser.FeedText(DataCodec.DecodeNullTerminated(content.ToArray()));
                         parser.ValidateXPath("/MelmeTroGlobalProfile/");
                         // Child elements are walked by 1-based position, each time returning to
                         // the root before selecting the next child.

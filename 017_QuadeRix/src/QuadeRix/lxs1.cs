@@ -833,7 +833,7 @@ namespace QuadeRix
 				parser = new XmlStreamParser(this, this);
 				parser.SetCapture(verbose);
 
-				parser.Ej(true);
+				parser.SetTreeEnabled(true);
 
 				if (fileName == null)
 				{
@@ -849,29 +849,29 @@ namespace QuadeRix
 				// keyword files parse as one document.
 				if (WrapInRoot)
 				{
-					parser.EW("<rsb:script xmlns:rsb=\"http://www.melmetro.com/ns?BeldeVio/v2/\" xmlns:RSB=\"http://www.melmetro.com/ns?BeldeVio/v2/\">");
+					parser.FeedText("<rsb:script xmlns:rsb=\"http://www.melmetro.com/ns?BeldeVio/v2/\" xmlns:RSB=\"http://www.melmetro.com/ns?BeldeVio/v2/\">");
 				}
 
 				if (prefix != null)
 				{
-					parser.EW(prefix);
+					parser.FeedText(prefix);
 				}
 
 				// The line and offset are recorded before the script text is fed, so positions can
 				// be reported relative to the script and not to the wrapper or prefix.
-				parser.KT = parser.lineNumber - 1;
-				parser.KY = parser.position;
+				parser.spareCountA = parser.lineNumber - 1;
+				parser.spareCountB = parser.position;
 
-				parser.EW(text);
+				parser.FeedText(text);
 
 				if (suffix != null)
 				{
-					parser.EW(suffix);
+					parser.FeedText(suffix);
 				}
 
 				if (WrapInRoot)
 				{
-					parser.EW("</rsb:script>");
+					parser.FeedText("</rsb:script>");
 				}
 
 				if (!(state.Key == ""))
