@@ -282,7 +282,7 @@ namespace MelmeTro
 							ConnectToServer();
 						}
 						this.Macros.b("SOURCEFILENAME", lsf);
-						this.Macros.b("SOURCEFILENAMENOEXT", QuadeRix.FileUtils.yy(Context, lsf));
+						this.Macros.b("SOURCEFILENAMENOEXT", QuadeRix.FileUtils.GetFileNameWithoutExtension(Context, lsf));
 						object lfile = new System.IO.FileInfo(portFile.GetSourcePath());
 						QuadeRix.FlexibleDateTime lf = new QuadeRix.FlexibleDateTime(QuadeRix.Atan2Function.FileTimestamp<System.IO.FileSystemInfo>((System.IO.FileInfo)lfile, 'ͻ', '̌'));
 						AddDateMacros(this.Macros, lf.FormatWith("s"));

@@ -487,7 +487,7 @@ namespace QuadeRix
             {
               // Drops the last two characters of the system error text when it ends with the
               // matched suffix, so it reads cleanly inside the parentheses.
-              reason = (string)MonthNameProvider.Substring<string>(reason, 0, EncodeStream.GetStringLength<string>(reason, 336, 359) - 2, 703, 745);
+              reason = (string)MonthNameProvider.SubstringOf<string>(reason, 0, EncodeStream.GetStringLength<string>(reason, 336, 359) - 2, 703, 745);
             }
             throw new CryptoApiException(MelmeTro.FeedOps.Range.ResolveErrorCode(898, 1017), TransferPump.ReplaceText<string, string, string>("Failed to export private key: The private key must be marked as exportable (", reason, ").", 'Ȍ', 'ȇ'));
           }

@@ -855,7 +855,7 @@ namespace QuadeRix
 
 		public static string SubstringRange(string s, int idx, int end)
 		{
-			return (string)MonthNameProvider.u<string>(s, idx, end - idx, 764, 682);
+			return (string)MonthNameProvider.SubstringOf<string>(s, idx, end - idx, 764, 682);
 		}
 
 		public static bool EqualsIgnoreCase(string s, string compareTo)

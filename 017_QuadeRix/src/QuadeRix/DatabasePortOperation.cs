@@ -165,7 +165,7 @@ namespace QuadeRix
 						object template = TemplateSchema.LoadFromFile(file);
 						(template as TemplateSchema).CanHandle(this.logger);
 						
-						this.templates.Put(FileUtils.yy(Context, file), template as TemplateSchema);
+						this.templates.Put(FileUtils.GetFileNameWithoutExtension(Context, file), template as TemplateSchema);
 					}
 				}
 			}

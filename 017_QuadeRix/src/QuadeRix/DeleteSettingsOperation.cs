@@ -48,7 +48,7 @@ namespace QuadeRix
 						{
 							//File name exists.
 							section = FileUtils.GetFileName3 ( context, filename as string );
-							section = FileUtils.GetNameWithoutExtension ( section as string );
+							section = FileUtils.GetFileNameWithoutExtension ( section as string );
 						}
 					}
 

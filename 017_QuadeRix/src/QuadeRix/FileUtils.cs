@@ -105,7 +105,7 @@ namespace QuadeRix
 					char c = DotStuffedReader.CharAt<string>(filepath, index, 'Λ', 907);
 					if (c == '\\' || c == '/' || c == ':')
 					{
-						name = MonthNameProvider.Substring<string>(filepath, index + 1, length - index - 1, 840, 798);
+						name = MonthNameProvider.SubstringOf<string>(filepath, index + 1, length - index - 1, 840, 798);
 						break;
 					}
 				}
@@ -3273,7 +3273,7 @@ namespace QuadeRix
 			int hours = 0;
 			if (ConnectionHandlerBase2.FindTextIndex<string, string>(parts[0], ".", 922, 1010) >= 0)
 			{
-				days = ParseIntOrDefault(MonthNameProvider.Substring<string>(parts[0], 0, ConnectionHandlerBase2.FindTextIndex<string, string>(parts[0], ".", 554, 578), 760, 686), 0);
+				days = ParseIntOrDefault(MonthNameProvider.SubstringOf<string>(parts[0], 0, ConnectionHandlerBase2.FindTextIndex<string, string>(parts[0], ".", 554, 578), 760, 686), 0);
 				hours = ParseIntOrDefault(OpmlReader.SliceFrom<string>(parts[0], ConnectionHandlerBase2.FindTextIndex<string, string>(parts[0], ".", 200, 160) + 1, 515, 525), 0);
 			}
 			else
@@ -3287,7 +3287,7 @@ namespace QuadeRix
 			int milliseconds = 0;
 			if (ConnectionHandlerBase2.FindTextIndex<string, string>(parts[2], ".", 371, 283) >= 0)
 			{
-				seconds = ParseIntOrDefault(MonthNameProvider.Substring<string>(parts[2], 0, ConnectionHandlerBase2.FindTextIndex<string, string>(parts[2], ".", 11, 99), 409, 463), 0);
+				seconds = ParseIntOrDefault(MonthNameProvider.SubstringOf<string>(parts[2], 0, ConnectionHandlerBase2.FindTextIndex<string, string>(parts[2], ".", 11, 99), 409, 463), 0);
 				// The fraction is read as seven digits of 100 ns ticks and divided by 10000 to get
 				// milliseconds. ".5000000" gives 500 ms. A shorter fraction such as ".5" gives 0.
 				milliseconds = ParseIntOrDefault(OpmlReader.SliceFrom<string>(parts[2], ConnectionHandlerBase2.FindTextIndex<string, string>(parts[2], ".", 779, 867) + 1, 482, 492), 0) / 10000;
@@ -3808,6 +3808,15 @@ namespace QuadeRix
 				SessionHandler.CollectState<ArrayList, object>(list, new OrderByClause(part), 215, 178);
 			}
 			return list;
+		}
+
+		public static string GetFileNameWithoutExtension(RSBContext ctx, string fileName)
+		{
+			return GetFileNameWithoutExtension(fileName);
+		}
+		public static string GetFileNameWithoutExtension(string fileName)
+		{
+			return Path.GetFileNameWithoutExtension(fileName);
 		}
 	}
 }

@@ -1046,7 +1046,7 @@ namespace QuadeRix
         }
         aa = EncodingHelper.Substring(aa, 0, num2);
       }
-      DateTime time = new DateTime(NumberParser.ParseIntValue<string>(MonthNameProvider.u<string>(aa, 0, 4, 294, 368), 451, 402), NumberParser.ParseIntValue<string>(MonthNameProvider.u<string>(aa, 4, 2, SessionBase.CodeAborted, 744), 163, 242), NumberParser.ParseIntValue<string>(MonthNameProvider.u<string>(aa, 6, 2, 574, 616), 457, 408), int.Parse(MonthNameProvider.u<string>(aa, 8, 2, 762, 684)), int.Parse(aa.Substring(10, 2)), int.Parse(aa.Substring(12)), num1);
+      DateTime time = new DateTime(NumberParser.ParseIntValue<string>(MonthNameProvider.SubstringOf<string>(aa, 0, 4, 294, 368), 451, 402), NumberParser.ParseIntValue<string>(MonthNameProvider.SubstringOf<string>(aa, 4, 2, SessionBase.CodeAborted, 744), 163, 242), NumberParser.ParseIntValue<string>(MonthNameProvider.SubstringOf<string>(aa, 6, 2, 574, 616), 457, 408), int.Parse(MonthNameProvider.SubstringOf<string>(aa, 8, 2, 762, 684)), int.Parse(aa.Substring(10, 2)), int.Parse(aa.Substring(12)), num1);
       return (string) DateTimeHelper.FormatNumericOffset(time.ToLocalTime(), this.BoundaryText);
     }
 

@@ -120,7 +120,7 @@ namespace QuadeRix
                             settings[k] = OpmlReader.SliceFrom<string>(settings[k], 13, 763, 757);
                             if (ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 720, 696) > 0 && ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 82, 58) < EncodeStream.GetStringLength<string>(settings[k], 439, 384))
                             {
-                                requestStart = FileUtils.ParseIntOrThrow(MonthNameProvider.Slice<string>(settings[k], 0, ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 271, 359), 960, 918));
+                                requestStart = FileUtils.ParseIntOrThrow(MonthNameProvider.SubstringOf<string>(settings[k], 0, ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 271, 359), 960, 918));
                                 requestEnd = FileUtils.ParseIntOrThrow(OpmlReader.SliceFrom<string>(settings[k], ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 653, 741) + 1, 409, 407));
                             }
                         }
@@ -129,7 +129,7 @@ namespace QuadeRix
                             settings[k] = OpmlReader.SliceFrom<string>(settings[k], 14, 577, 591);
                             if (ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 308, 348) > 0 && ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 639, 535) < EncodeStream.GetStringLength<string>(settings[k], 37, 18))
                             {
-                                responseStart = FileUtils.ParseIntOrThrow(MonthNameProvider.Slice<string>(settings[k], 0, ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 955, 979), 486, 432));
+                                responseStart = FileUtils.ParseIntOrThrow(MonthNameProvider.SubstringOf<string>(settings[k], 0, ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 955, 979), 486, 432));
                                 responseEnd = FileUtils.ParseIntOrThrow(OpmlReader.SliceFrom<string>(settings[k], ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 138, 226) + 1, 619, 613));
                             }
                         }
@@ -138,7 +138,7 @@ namespace QuadeRix
                             settings[k] = OpmlReader.SliceFrom<string>(settings[k], 16, 557, 547);
                             if (ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 158, 246) > 0 && ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 902, 1006) < EncodeStream.GetStringLength<string>(settings[k], 1013, 962))
                             {
-                                headersStart = FileUtils.ParseIntOrThrow(MonthNameProvider.Slice<string>(settings[k], 0, ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 489, 385), 637, 555));
+                                headersStart = FileUtils.ParseIntOrThrow(MonthNameProvider.SubstringOf<string>(settings[k], 0, ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 489, 385), 637, 555));
                                 headersEnd = FileUtils.ParseIntOrThrow(OpmlReader.SliceFrom<string>(settings[k], ConnectionHandlerBase2.FindTextIndex<string, string>(settings[k], ",", 684, 708) + 1, 551, 553));
                             }
                         }
@@ -466,7 +466,7 @@ namespace QuadeRix
                         headerText.Append(value);
                     headerText.Append("\r\n");
                 }
-                http.SetHeader(MonthNameProvider.Slice<string>(EdiHelpers.FormatAsString<object>(headerText, 'W', 17), 0, headerText.Length - 2, 210, 132));
+                http.SetHeader(MonthNameProvider.SubstringOf<string>(EdiHelpers.FormatAsString<object>(headerText, 'W', 17), 0, headerText.Length - 2, 210, 132));
             }
 
             if (!FileUtils.IsNullOrEmpty(IfModifiedSince))

@@ -1411,7 +1411,7 @@ namespace QuadeRix {
 
                 if (c == '%') {
                     try {
-                        j = MelmeTro.PdfportOps.SendFile.ParseNumber<string>(MonthNameProvider.u<string>(str, i + 1, 2, 258, 340), System.Globalization.NumberStyles.HexNumber, 52, 65);
+                        j = MelmeTro.PdfportOps.SendFile.ParseNumber<string>(MonthNameProvider.SubstringOf<string>(str, i + 1, 2, 258, 340), System.Globalization.NumberStyles.HexNumber, 52, 65);
 
                         i += 2;
                     } catch (Exception) {}

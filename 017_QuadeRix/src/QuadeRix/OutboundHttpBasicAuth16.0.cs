@@ -270,7 +270,7 @@ namespace QuadeRix {
                     break;
                   }
                   int star = ConnectionHandlerBase2.FindTextIndex<string, string>(pattern, "*", 72, 32);
-                  string literal = star < 0 ? pattern : MonthNameProvider.SubstringRange<string>(pattern, 0, star, 910, 984);
+                  string literal = star < 0 ? pattern : MonthNameProvider.SubstringOf<string>(pattern, 0, star, 910, 984);
                   int found = ConnectionHandlerBase2.FindTextIndex<string, string>(remaining, literal, 224, 136);
                   // If the literal never occurs in the rest of the host, this entry cannot match,
                   // so matching moves on to the next entry.

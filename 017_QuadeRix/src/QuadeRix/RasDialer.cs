@@ -375,7 +375,7 @@ namespace QuadeRix {
 		/// (buffer too small).
 		/// </summary>
 		internal void LoadEntry(string value) {
-			entryName = (value != null) ? MonthNameProvider.u<string>(value, 0, MathHelper.ComputeMinimum(255, EncodeStream.GetStringLength<string>(value, 812, 795), 414, 408), 477, 395) : "";
+			entryName = (value != null) ? MonthNameProvider.SubstringOf<string>(value, 0, MathHelper.ComputeMinimum(255, EncodeStream.GetStringLength<string>(value, 812, 795), 414, 408), 477, 395) : "";
 			int result;
 			int entrySize;
 			WriteDebug("SetPhonebookEntry:{0}", entryName);

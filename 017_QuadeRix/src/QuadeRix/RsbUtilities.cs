@@ -1799,7 +1799,7 @@ namespace QuadeRix
 						int separator = SocketSupport.IndexOfChar<string>(parts[i], '=', 946, 1012);
 						if (separator != -1)
 						{
-							item.uOe(TransferEventsBase.EncodeValue<string>(MonthNameProvider.u<string>(parts[i], 0, separator, 931, 1013), 'ɝ', 582), OpmlReader.SliceFrom<string>(parts[i], separator + 1, 286, 272));
+							item.uOe(TransferEventsBase.EncodeValue<string>(MonthNameProvider.SubstringOf<string>(parts[i], 0, separator, 931, 1013), 'ɝ', 582), OpmlReader.SliceFrom<string>(parts[i], separator + 1, 286, 272));
 						}
 						else
 						{

@@ -1390,19 +1390,19 @@ namespace QuadeRix {
                             // The comma must come after at least one character. Otherwise the
                             // option is ignored, and the range keeps its -1 default.
                             if (ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 729, 689) > 0 && ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 595, 571) < EncodeStream.GetStringLength<string>(options[index], 300, 283)) {
-                                requestStart = FileUtils.ParseIntOrThrow(MonthNameProvider.u<string>(options[index], 0, ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 48, 88), 988, 906));
+                                requestStart = FileUtils.ParseIntOrThrow(MonthNameProvider.SubstringOf<string>(options[index], 0, ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 48, 88), 988, 906));
                                 requestEnd = FileUtils.ParseIntOrThrow(OpmlReader.SliceFrom<string>(options[index], ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 558, 582) + 1, 717, 707));
                             }
                         } else if (TextHelper2.Matches<string,string>(TransferEventsBase.EncodeValue<string>(options[index], '¨', 179), "responselines=", 308, 268)) {
                             options[index] = OpmlReader.SliceFrom<string>(options[index], 14, 804, 810);
                             if (ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 604, 564) > 0 && ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 390, 494) < EncodeStream.GetStringLength<string>(options[index], 876, 859)) {
-                                responseStart = FileUtils.ParseIntOrThrow(MonthNameProvider.u<string>(options[index], 0, ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 498, 410), 971, 925));
+                                responseStart = FileUtils.ParseIntOrThrow(MonthNameProvider.SubstringOf<string>(options[index], 0, ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 498, 410), 971, 925));
                                 responseEnd = FileUtils.ParseIntOrThrow(OpmlReader.SliceFrom<string>(options[index], ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 455, 431) + 1, 754, 764));
                             }
                         } else if (TextHelper2.Matches<string,string>(TransferEventsBase.EncodeValue<string>(options[index], 'Ȣ', 569), "responseheaders=", 299, 275)) {
                             options[index] = OpmlReader.SliceFrom<string>(options[index], 16, 874, 868);
                             if (ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 2, 106) > 0 && ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 261, 365) < EncodeStream.GetStringLength<string>(options[index], 301, 282)) {
-                                headersStart = FileUtils.ParseIntOrThrow(MonthNameProvider.u<string>(options[index], 0, ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 425, 449), 971, 925));
+                                headersStart = FileUtils.ParseIntOrThrow(MonthNameProvider.SubstringOf<string>(options[index], 0, ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 425, 449), 971, 925));
                                 headersEnd = FileUtils.ParseIntOrThrow(OpmlReader.SliceFrom<string>(options[index], ConnectionHandlerBase2.FindTextIndex<string,string>(options[index], ",", 795, 883) + 1, 856, 854));
                             }
                         } else if (TextHelper2.Matches<string,string>(TransferEventsBase.EncodeValue<string>(options[index], '\u02a5', 702), "validaterequest=", 979, 1003)) {

@@ -1837,7 +1837,7 @@ namespace QuadeRix {
             if (isRawDataLogged && result == RfcReturnCode.Ok && error.j == RfcReturnCode.Ok){
                 // Only the first resultLength characters, the part the native side filled, are
                 // logged.
-                this.LogRawData(source, "RfcGetString", container, name, MonthNameProvider.u<string>(value, 0, (int)resultLength, 937, 1023));
+                this.LogRawData(source, "RfcGetString", container, name, MonthNameProvider.SubstringOf<string>(value, 0, (int)resultLength, 937, 1023));
             }
             return result;
         }

@@ -98,5 +98,10 @@ namespace QuadeRix
             object retval = this.MemberwiseClone();
             return retval;
         }
+
+        internal static bool IsSurrogatePairPresent(char high, char low, int key1, int key2)
+        {
+            return char.IsSurrogatePair(high, low);
+        }
     }
 }

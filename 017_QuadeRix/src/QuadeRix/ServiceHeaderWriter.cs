@@ -1212,5 +1212,10 @@ namespace QuadeRix
 		{
 			this.WriteString(this.digestStore, value);
 		}
+
+		internal static bool CheckPathState<T0>(T0 value, int key1, int key2) where T0 : class
+		{
+			return value != null;
+		}
 	}
 }

@@ -393,5 +393,10 @@ namespace QuadeRix {
             }
             return hash;
         }
+
+        internal static object CreateMd5(int key1, int key2)
+        {
+            return System.Security.Cryptography.MD5.Create();
+        }
     }
 }

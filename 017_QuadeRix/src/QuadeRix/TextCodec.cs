@@ -642,7 +642,7 @@ namespace QuadeRix
         public static string Substring(string str, int start, int end)
         {
             // Takes an end index, not a length; TextBuilder.Substring takes a length.
-            return MonthNameProvider.Substring<string>(str, start, end - start, 927, 969);
+            return MonthNameProvider.SubstringOf<string>(str, start, end - start, 927, 969);
         }
 
         public static bool EqualsIgnoreCase(string first, string second)

@@ -225,7 +225,7 @@ namespace QuadeRix{
 				return_v = text;
 			}
 			else{
-				text = FileUtils.ReplaceFirst(text, "%name%", QuoteIfNeeded(FileUtils.yy(context, fileName)));
+				text = FileUtils.ReplaceFirst(text, "%name%", QuoteIfNeeded(FileUtils.GetFileNameWithoutExtension(context, fileName)));
 				text = FileUtils.ReplaceFirst(text, "%ext%", QuoteIfNeeded(FileUtils.ToStringOrEmpty(fileName)));
 				return_v = ExpandDateFormat(text);
 			}

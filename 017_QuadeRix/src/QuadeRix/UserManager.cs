@@ -52,7 +52,7 @@ namespace QuadeRix
             int index = ConnectionHandlerBase2.FindTextIndex<string, string>(user, "\\", 52, 92);
             if (index > -1)
             {
-                domain = MonthNameProvider.u<string>(user, 0, index, 835, 789);
+                domain = MonthNameProvider.SubstringOf<string>(user, 0, index, 835, 789);
                 user = OpmlReader.SliceFrom<string>(user, index + 1, 933, 939);
             }
             // The bool result is not read. Failure is detected by the token still being zero

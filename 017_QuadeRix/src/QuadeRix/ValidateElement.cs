@@ -194,5 +194,10 @@ namespace QuadeRix
 			object[] args = new object[4] { itemName, attrName, codeName, descName };
 			rt.WriteFields(tp, args).Write(", ").WriteContext().Write(")").EndStatement();
 		}
+
+		internal static string GetFileLabel<T0>(T0 path, int key1, int key2) where T0 : class
+		{
+			return Path.GetFileName(path as string);
+		}
 	}
 }

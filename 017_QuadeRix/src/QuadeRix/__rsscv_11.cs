@@ -147,7 +147,7 @@ namespace QuadeRix
 			int num = SocketSupport.IndexOfChar<string>(a, '=', 567, 625);
 			
 			// Without '=', the scheme defaults to "http".
-			Scheme = (num == -1 ? "http" : TransferEventsBase.EncodeValue<string>(MonthNameProvider.u<string>(a, 0, num, 194, 148), 'ʞ', 645));
+			Scheme = (num == -1 ? "http" : TransferEventsBase.EncodeValue<string>(MonthNameProvider.SubstringOf<string>(a, 0, num, 194, 148), 'ʞ', 645));
 			
 			// num += 1 moves past the '='. When there is no '=', it turns -1 into 0, so the host
 			// starts at the beginning of the string.
@@ -162,7 +162,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				Host = MonthNameProvider.u<string>(a, num, num2 - num, 609, 567);
+				Host = MonthNameProvider.SubstringOf<string>(a, num, num2 - num, 609, 567);
 				
 				try
 				{

@@ -466,7 +466,7 @@ namespace QuadeRix {
 				}
 				count = FileUtils.ParseIntOrDefault(FileUtils.ToStringOrEmpty(path).Substring(1), 1);
 				count++;
-				FileUtils.CopyFileIfNewer(path, FileUtils.CombineRelativePath(FileUtils.NormalizePath(path), string.Concat(FileUtils.yy(context, name), ".", count)));
+				FileUtils.CopyFileIfNewer(path, FileUtils.CombineRelativePath(FileUtils.NormalizePath(path), string.Concat(FileUtils.GetFileNameWithoutExtension(context, name), ".", count)));
 				return count;
 			}
 			catch (Exception ex)

@@ -386,7 +386,7 @@ namespace MelmeTro.OftpportOps
         // Entries without '=' are skipped, and an empty pattern before '=' is still tried.
         if (separator == -1)
           continue;
-        string pattern = MonthNameProvider.u<string>(entries[index], 0, separator, 782, 856) as string;
+        string pattern = MonthNameProvider.SubstringOf<string>(entries[index], 0, separator, 782, 856) as string;
         string value = OpmlReader.SliceFrom<string>(entries[index], separator + 1, 416, 430) as string;
         if (WildcardMatcher2.IsMatch(path, pattern)) {
           description = value;
@@ -410,7 +410,7 @@ namespace MelmeTro.OftpportOps
         int separator = SocketSupport.IndexOfChar<string>(entries[index], '=', 724, 658);
         if (separator == -1)
           continue;
-        string pattern = MonthNameProvider.u<string>(entries[index], 0, separator, 296, 382) as string;
+        string pattern = MonthNameProvider.SubstringOf<string>(entries[index], 0, separator, 296, 382) as string;
         string value = OpmlReader.SliceFrom<string>(entries[index], separator + 1, 674, 684) as string;
         if (WildcardMatcher2.IsMatch(fileName, pattern)) {
           virtualFileName = value;

@@ -110,7 +110,7 @@ public class SendFile :RSBOperation, IQueueReader {
             if (settings.GetReceiveFolder() == 1) inFile = inFile + xt; 
             else {      //decrypt Mode 
                string ext = FileUtils.ToStringOrEmpty(inFile).ToLower();
-               if (ext.EndsWith(".asc") || ext.EndsWith(".pgp")) inFile =FileUtils.StripExtension(context, inFile);          
+               if (ext.EndsWith(".asc") || ext.EndsWith(".pgp")) inFile =FileUtils.GetFileNameWithoutExtension(context, inFile);          
             }
             if (!usingConnectIt) {
                if (!FileUtils.IsNullOrEmpty(settings.LocalFileScheme())){ 

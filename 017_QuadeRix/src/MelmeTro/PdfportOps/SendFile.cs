@@ -44,7 +44,7 @@ namespace MelmeTro.PdfportOps
                     partner.GetPortId()), data);
                 rawData = As2Connector.CloneWithoutFileHeaders(textlog);
                 rawData.SetFileName(
-                    FileUtils.GetBaseName(context, textlog.GetFileName()) + FileUtils.ToStringOrEmpty(data));
+                    FileUtils.GetFileNameWithoutExtension(context, textlog.GetFileName()) + FileUtils.ToStringOrEmpty(data));
                 WriteLog("Start to render");
                 WriteLog("Data File: " + textlog.GetSourcePath());
                 WriteLog("Message ID: " + messageId);

@@ -226,8 +226,8 @@ namespace MelmeTro.RnifportOps
 			// receive.
 			try
 			{
-				FileUtils.AppendText(rnifMessage.GetServiceName(), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".req"));
-				FileUtils.AppendText(FileUtils.BytesToUtf8(rnifMessage.GetRawBytes()), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".req"));
+				FileUtils.AppendText(rnifMessage.GetServiceName(), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".req"));
+				FileUtils.AppendText(FileUtils.BytesToUtf8(rnifMessage.GetRawBytes()), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".req"));
 			}
 			catch (System.Exception e1)
 			{
@@ -277,8 +277,8 @@ namespace MelmeTro.RnifportOps
 
 			try
 			{
-				FileUtils.AppendText(ack.ResolveConnectionInfo("RequestHeaders"), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".ack"));
-				FileUtils.AppendText(ack.ResolveConnectionInfo("RequestBody"), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".ack"));
+				FileUtils.AppendText(ack.ResolveConnectionInfo("RequestHeaders"), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".ack"));
+				FileUtils.AppendText(ack.ResolveConnectionInfo("RequestBody"), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".ack"));
 			}
 			catch (System.Exception e1)
 			{
@@ -337,10 +337,10 @@ namespace MelmeTro.RnifportOps
 
             try
             {
-                FileUtils.AppendText(rnifMessage.GetSessionNickname(), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".ack"));
-                FileUtils.AppendText(rnifMessage.GetSessionLabel(), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".ack"));
-                FileUtils.AppendText(rnifMessage.GetServiceTitle(), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".ack"));
-                FileUtils.AppendText(rnifMessage.GetServiceLabel(), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".ack"));
+                FileUtils.AppendText(rnifMessage.GetSessionNickname(), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".ack"));
+                FileUtils.AppendText(rnifMessage.GetSessionLabel(), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".ack"));
+                FileUtils.AppendText(rnifMessage.GetServiceTitle(), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".ack"));
+                FileUtils.AppendText(rnifMessage.GetServiceLabel(), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".ack"));
             }
             catch (System.Exception e1)
             {

@@ -246,7 +246,7 @@ namespace MelmeTro.SftpportOps {
         // files" warning from showing.
         this.downloadCount++;
         this.MacroValues.b("SOURCEFILENAME", (object)remoteFilePath as string);
-        this.MacroValues.b("SOURCEFILENAMENOEXT", FileUtils.yy(Context, (string)remoteFilePath));
+        this.MacroValues.b("SOURCEFILENAMENOEXT", FileUtils.GetFileNameWithoutExtension(Context, (string)remoteFilePath));
         this.SetDateMacros(MacroValues, ((CacheRecord)t2).Label);
         var localFile = As2Connector.SanitizeFileName((string)remoteFilePath);
 
