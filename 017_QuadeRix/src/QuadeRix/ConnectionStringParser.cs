@@ -235,7 +235,7 @@ namespace QuadeRix
             while (0 < end && Char.IsWhiteSpace(builder[end - 1])) {
                 end--;
             }
-            return FileUtils.ToKeyName(TextCodec.SubstringOf(builder, 0, end));
+            return FileUtils.ToLowerCase(TextCodec.SubstringOf(builder, 0, end));
         }
 
         private static string GetKeyValue(TextBuilder builder, bool trim) {

@@ -176,7 +176,7 @@ namespace QuadeRix
 								continue;
 							}
 							object obj7 = new TypedTable<string, object>();
-							((TypedTable<string, object>)obj7).Put(FileUtils.qw(((string[])obj2)[0]), obj6 as string);
+							((TypedTable<string, object>)obj7).Put(FileUtils.ToLowerCase(((string[])obj2)[0]), obj6 as string);
 							object obj8 = this.settings.GetValue(prop as string, obj6 as string);
 							// Values are split on '|'; the last flag differs for the Connections
 							// section only.
@@ -190,7 +190,7 @@ namespace QuadeRix
 								{
 									obj10 = ((string[])obj9)[i - 1];
 								}
-								((TypedTable<string, object>)obj7).Put(FileUtils.qw(((string[])obj2)[i]), obj10);
+								((TypedTable<string, object>)obj7).Put(FileUtils.ToLowerCase(((string[])obj2)[i]), obj10);
 							}
 							SessionHandler.CollectState<ArrayList, object>(obj3 as InsertionSortList, obj7 as TypedTable<string, object>, 385, 484);
 						}

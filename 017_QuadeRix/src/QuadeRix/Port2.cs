@@ -494,7 +494,7 @@ namespace QuadeRix
                 throw new MelmeTro.RSBException("ListPortId", "Data Directory can't be null or empty.");
 
             // Each port type gets its own cache entry; "*" holds the unfiltered list.
-            String cKey = FileUtils.IsNullOrEmpty(pPtype) ? "*" : FileUtils.NormalizeKey(pPtype);
+            String cKey = FileUtils.IsNullOrEmpty(pPtype) ? "*" : FileUtils.ToLowerCase(pPtype);
             Int64 cStamp = -1;
 
             try

@@ -310,7 +310,7 @@ namespace QuadeRix
                         {
                             // Keys from the file are normalized on the way in, so their case in
                             // the file does not affect lookup.
-                            _props.Put(FileUtils.NormalizeKey(cProp), cInitFile.GetValue((String)null, cProp));
+                            _props.Put(FileUtils.ToLowerCase(cProp), cInitFile.GetValue((String)null, cProp));
                         }
                     }
                 }
@@ -327,7 +327,7 @@ namespace QuadeRix
                         {
                             if (cInitFile.HasKey(cSect, cProp))
                             {
-                                _props.Put(FileUtils.NormalizeKey(cProp), cInitFile.GetValue(cSect, cProp));
+                                _props.Put(FileUtils.ToLowerCase(cProp), cInitFile.GetValue(cSect, cProp));
                             }
                         }
                     }
@@ -349,7 +349,7 @@ namespace QuadeRix
                                     // E.g. key "url" in section "as2" becomes property "as2:url"
                                     // after normalization.
                                     _props.Put(
-                                        FileUtils.NormalizeKey(TransferPump.ReplaceText<String, String, String>(cSect2, ":", cProp2, 'Ǚ', 'ǒ')),
+                                        FileUtils.ToLowerCase(TransferPump.ReplaceText<String, String, String>(cSect2, ":", cProp2, 'Ǚ', 'ǒ')),
                                         cInitFile.GetValue(cSect2, cProp2)
                                     );
                                 }

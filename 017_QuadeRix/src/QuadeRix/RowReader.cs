@@ -109,7 +109,7 @@ namespace QuadeRix
 			object result;
 			if (flag)
 			{
-				object convert = FileUtils.NormalizeKey(obj as string);
+				object convert = FileUtils.ToLowerCase(obj as string);
 				flag = SumXMinusY2Function.HashtableContainsKey<Hashtable, object>(row, convert, 600, 'ȃ');
 				if (flag)
 				{

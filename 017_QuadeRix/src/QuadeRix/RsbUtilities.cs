@@ -86,12 +86,12 @@ namespace QuadeRix
 
 		public static string NormalizeText(string text)
 		{
-			return FileUtils.qw(text);
+			return FileUtils.ToLowerCase(text);
 		}
 
 		public static string CleanText(string text)
 		{
-			return FileUtils.qJ(text) as string;
+			return FileUtils.ToUpperCase(text) as string;
 		}
 
 		/// <summary>

@@ -213,7 +213,7 @@ namespace QuadeRix{
 				text = FileUtils.ReplaceFirst(text, "%filename%", QuoteIfNeeded(args.q(context.GetInput("op:filename"))));
 				text = FileUtils.ReplaceFirst(text, "%connection%", QuoteIfNeeded(args.q(TransferHelper.OrgnameKey)));
 				text = FileUtils.ReplaceFirst(text, "%shortdate%", QuoteIfNeeded(FileUtils.DateToIsoString(FileUtils.GetUtcNow())));
-				text = FileUtils.ReplaceFirst(text, "%longdate%", QuoteIfNeeded(FileUtils.Sl(FileUtils.GetUtcNow())));
+				text = FileUtils.ReplaceFirst(text, "%longdate%", QuoteIfNeeded(FileUtils.DateToLongString(FileUtils.GetUtcNow())));
 				return_v = ExpandDateFormat(text);
 			}
 			return return_v;

@@ -559,7 +559,7 @@ namespace QuadeRix {
             if (value == null)
                 return value;
             if (encodeValues)
-                return FileUtils.EncodeValue(value);
+                return FileUtils.XmlEscape(value);
             return value;
         }
 

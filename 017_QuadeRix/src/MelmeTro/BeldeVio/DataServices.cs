@@ -26,8 +26,8 @@ namespace MelmeTro.BeldeVio
 
 					// determine HTTP method
 					string httpmethod = odPitem.uOC("data:httpmethod", true);
-					httpmethod = FileUtils.qw(httpmethod);
-					trace.uOe("method", FileUtils.qJ(httpmethod));
+					httpmethod = FileUtils.ToLowerCase(httpmethod);
+					trace.uOe("method", FileUtils.ToUpperCase(httpmethod));
 
 					object rcon = ContextFactory.CreateWrapper() == null ? null : ContextFactory.CreateWrapper().WR();
 					IFileInfoReader request = rcon as IFileInfoReader;
@@ -44,7 +44,7 @@ namespace MelmeTro.BeldeVio
 					// define default format according to client Accept headers (if any)
 					if (request != null)
 					{
-						string acceptHeader = FileUtils.qw(request.GetFormValue("accept"));
+						string acceptHeader = FileUtils.ToLowerCase(request.GetFormValue("accept"));
 						if (!FileUtils.IsNullOrEmpty(acceptHeader))
 						{
 							if (Extensions.MatchesValue(acceptHeader, "application/atom+xml", 690, 677))
@@ -223,9 +223,9 @@ namespace MelmeTro.BeldeVio
 									}
 									break;
 								}
-								if (tableformat.U.ContainsKey(FileUtils.qw(prop)))
+								if (tableformat.U.ContainsKey(FileUtils.ToLowerCase(prop)))
 								{
-									odPitem.uOM("odata:key#", ((FieldInfo2)tableformat.U.k(FileUtils.qw(prop))).y);
+									odPitem.uOM("odata:key#", ((FieldInfo2)tableformat.U.k(FileUtils.ToLowerCase(prop))).y);
 								}
 							}
 						}
@@ -576,9 +576,9 @@ namespace MelmeTro.BeldeVio
 							string type = "string";
 							string name = result.l;
 							string value = result.f;
-							if (tableformat.U.ContainsKey(FileUtils.qw(name)))
+							if (tableformat.U.ContainsKey(FileUtils.ToLowerCase(name)))
 							{
-								type = ((FieldInfo2)tableformat.U.k(FileUtils.qw(name))).L;
+								type = ((FieldInfo2)tableformat.U.k(FileUtils.ToLowerCase(name))).L;
 							}
 							type = DS_MapType(type);
 
