@@ -9,7 +9,7 @@ namespace QuadeRix {
 
 		public ForwardingItem(ScriptContext context){
 			this.context = null;
-			Separator = "_";
+			Name = "_";
 			this.context = context;
 		}
 
@@ -21,88 +21,88 @@ namespace QuadeRix {
 			Current().SetAttribute(name, value);
 		}
 
-		public override void AddChild(ChannelInfo child){
-			Current().AddChild(child);
+		public override void RemoveChild(ChannelInfo child){
+			Current().RemoveChild(child);
 		}
 
-		public override void SetElementValue(string name, string value){
-			Current().SetElementValue(name, value);
+		public override void AddAttribute(string name, string value){
+			Current().AddAttribute(name, value);
 		}
 
 		public override void RemoveAttribute(string name){
 			Current().RemoveAttribute(name);
 		}
 
-		public override void Reset(){
-			Current().Reset();
+		public override void SortChildren(){
+			Current().SortChildren();
 		}
 
-		public override ChannelInfo GetChild(string name, bool flag){
-			return Current().GetChild(name, flag);
+		public override ChannelInfo CopyAttributes(string name, bool flag){
+			return Current().CopyAttributes(name, flag);
 		}
 
-		public override void RemoveChild(ChannelInfo child, bool flag){
-			Current().RemoveChild(child, flag);
+		public override void CopyFrom(ChannelInfo child, bool flag){
+			Current().CopyFrom(child, flag);
 		}
 
-		public override string GetText(string name, bool flag){
-			return Current().GetText(name, flag);
+		public override string GetFirstValue(string name, bool flag){
+			return Current().GetFirstValue(name, flag);
 		}
 
-		public override string GetIndexedText(string name, bool flag, int index){
-			return Current().GetIndexedText(name, flag, index);
+		public override string ResolveIndexedValue(string name, bool flag, int index){
+			return Current().ResolveIndexedValue(name, flag, index);
 		}
 
-		public override int CountChildren(string name, bool flag){
-			return Current().CountChildren(name, flag);
+		public override int CountAttributeValues(string name, bool flag){
+			return Current().CountAttributeValues(name, flag);
 		}
 
-		public override UntypedList GetChildren(string name, bool flag){
-			return Current().GetChildren(name, flag);
+		public override UntypedList FindValues(string name, bool flag){
+			return Current().FindValues(name, flag);
 		}
 
-		public override string GetAttributeValue(string name, bool flag){
-			return Current().GetAttributeValue(name, flag);
+		public override string ResolveAttribute(string name, bool flag){
+			return Current().ResolveAttribute(name, flag);
 		}
 
-		public override UntypedList GetAllChildren(){
-			return Current().GetAllChildren();
+		public override UntypedList GetChildren(){
+			return Current().GetChildren();
 		}
 
-		public override string GetStringValue(string name){
-			return Current().GetStringValue(name);
+		public override string GetCustomAttribute(string name){
+			return Current().GetCustomAttribute(name);
 		}
 
-		public override ObjectTable GetOwner(){
-			return Current().GetOwner();
+		public override ObjectTable GetCustomAttributes(){
+			return Current().GetCustomAttributes();
 		}
 
-		public override UntypedList SelectNodes(string name, bool flag){
-			return Current().SelectNodes(name, flag);
+		public override UntypedList FindChildren(string name, bool flag){
+			return Current().FindChildren(name, flag);
 		}
 
-		public override void SetAttributeText(string name, string value){
-			Current().SetAttributeText(name, value);
+		public override void UpdateAttribute(string name, string value){
+			Current().UpdateAttribute(name, value);
 		}
 
-		public override bool IsAttributeEqual(string name, string value){
-			return Current().IsAttributeEqual(name, value);
+		public override bool TrySetAttribute(string name, string value){
+			return Current().TrySetAttribute(name, value);
 		}
 
-		public override void SetProperty(string name, string value){
-			Current().SetProperty(name, value);
+		public override void SetCustomAttribute(string name, string value){
+			Current().SetCustomAttribute(name, value);
 		}
 
-		public override void SetField(string name, string value){
-			Current().SetField(name, value);
+		public override void SetAttributeValue(string name, string value){
+			Current().SetAttributeValue(name, value);
 		}
 
-		public override void SetFieldNodes(string name, UntypedList values){
-			Current().SetFieldNodes(name, values);
+		public override void ReplaceAttributeValues(string name, UntypedList values){
+			Current().ReplaceAttributeValues(name, values);
 		}
 
-		public override void AddNodes(UntypedList nodes){
-			Current().AddNodes(nodes);
+		public override void ReplaceChildren(UntypedList nodes){
+			Current().ReplaceChildren(nodes);
 		}
 	}
 }
@@ -375,11 +375,11 @@ namespace QuadeRix {
 			}
 			
 			if(description != null){
-				remember_orig_desc = _this.currentItem.GetChildren("rss:description", false);
+				remember_orig_desc = _this.currentItem.FindValues("rss:description", false);
 				_this.currentItem.SetField("rss:description", description);
 			}
 			if(fullText != null){
-				remember_orig_title = _this.currentItem.GetChildren("rss:title", false);
+				remember_orig_title = _this.currentItem.FindValues("rss:title", false);
 				_this.currentItem.SetField("rss:title", fullText as string);
 			}
 
