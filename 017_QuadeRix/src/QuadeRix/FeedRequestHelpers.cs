@@ -153,7 +153,7 @@ namespace QuadeRix
 			ScriptContext server=((OperationContext)context).GetServerContext();
 			ScriptContext clone=server.Clone((IItemReporter)new CallbackItemHandler(callback), null, null);
 			ChannelInfo input=server.GetOrCreateItem("_input");
-			input.MergeFrom(server.PeekPrimaryItem(), true);
+			input.CopyFrom(server.PeekPrimaryItem(), true);
 			return new OperationContext(clone);
 		}
 		public FeedRequestHelpers()

@@ -60,7 +60,7 @@ namespace QuadeRix
                 else if (key == "@odata.context")
                     key = "odata:context";
 
-                node.Update(key, value);
+                node.UpdateAttribute(key, value);
             }
         }
 

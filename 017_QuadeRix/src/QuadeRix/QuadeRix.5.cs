@@ -573,7 +573,7 @@ namespace QuadeRix
          }
          else
          {
-            string operationName = RootItem.FindAttr("_opname", false);
+            string operationName = RootItem.ResolveAttribute("_opname", false);
             if (operationName != null)
             {
                this.state.Handler = (OperationInfo)context.Format.Operations.Get(operationName);
@@ -973,7 +973,7 @@ namespace QuadeRix
             object value = "";
             if (count <= 1)
             {
-               value = item.GetAttrString(name);
+               value = item.GetAttributeValue(name);
             }
             else
             {

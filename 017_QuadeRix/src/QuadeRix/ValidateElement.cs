@@ -117,7 +117,7 @@ namespace QuadeRix
 			// have a non-empty value.
 			if (valid && !RsbUtilities.IsNullOrEmpty(attribute))
 			{
-				if (valid && v.CountAttribute(attribute) <= 0)
+				if (valid && v.GetAttributeCount(attribute) <= 0)
 				{
 					valid = false;
 				}

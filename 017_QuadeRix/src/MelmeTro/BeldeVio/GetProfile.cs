@@ -78,7 +78,7 @@ namespace MelmeTro.BeldeVio
 			// Rebuilt on every Exec so FireItem updates only the entries of the current profile.
 			h_items = new SortedList();
 			
-			object config_items = profile.GetMatchingKeys("*");
+			object config_items = profile.GetAttrNames("*");
 			for(int i=0; i < ((UntypedList)config_items).CountItems(); i++)
 			{
 				GetProfile.ProfileEntry item = new GetProfile.ProfileEntry();
