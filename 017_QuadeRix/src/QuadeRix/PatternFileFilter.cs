@@ -1,10 +1,10 @@
 using MelmeTro;
 namespace QuadeRix {
     internal sealed class PatternFileFilter : ICutoffChecker {
-        private EvdeFenMySqlProvider.ProviderInfo filter;
+        private CDataMySqlProvider.ProviderInfo filter;
 
         public PatternFileFilter() {
-            this.filter = new EvdeFenMySqlProvider.ProviderInfo();
+            this.filter = new CDataMySqlProvider.ProviderInfo();
             this.filter.Value = "*";
         }
 
@@ -12,7 +12,7 @@ namespace QuadeRix {
         /// A null pattern replaces the "*" default.
         /// </summary>
         public PatternFileFilter(string pattern) {
-            this.filter = new EvdeFenMySqlProvider.ProviderInfo();
+            this.filter = new CDataMySqlProvider.ProviderInfo();
             this.filter.Value = "*";
             string value = pattern;
             this.filter.Value = value;
@@ -24,7 +24,7 @@ namespace QuadeRix {
         /// </summary>
         public bool IsBeforeCutoff(FileInfoWrapper file, string name) {
             FileInfoWrapper entry = new FileInfoWrapper(file.Rf(), name);
-            bool matches = entry.RV() && MirorelUtilities.EqualsInvariant(name, this.filter.Value);
+            bool matches = entry.RV() && RsbUtilities.EqualsInvariant(name, this.filter.Value);
             return matches;
         }
     }

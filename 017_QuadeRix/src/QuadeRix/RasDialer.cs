@@ -277,7 +277,7 @@ namespace QuadeRix {
 		}
 
 		internal string GetServerIp() {
-			return (entry == null) ? "" : IpToString(MirorelItemRepeater.ArgConverter.ReadIpAddress<RasApi.RASENTRY>(entry, 285, 317));
+			return (entry == null) ? "" : IpToString(RsbItemRepeater.ArgConverter.ReadIpAddress<RasApi.RASENTRY>(entry, 285, 317));
 		}
 
 		internal void SetServerIp(string value) {

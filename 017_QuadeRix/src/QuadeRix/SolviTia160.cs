@@ -605,7 +605,7 @@ namespace QuadeRix
 
 	internal sealed class GzipInputStream : DeflateStream
 	{
-		private EvdeFenMySqlProvider.ProviderInfo fileComment;
+		private CDataMySqlProvider.ProviderInfo fileComment;
 		/// <summary>
 		/// The GZIP trailer is the CRC-32 followed by the uncompressed size, 4 bytes each; only the
 		/// CRC is checked here.
@@ -824,7 +824,7 @@ namespace QuadeRix
 			Magic = header;
 		}
 
-		private EvdeFenMySqlProvider.ProviderInfo commentInfo;
+		private CDataMySqlProvider.ProviderInfo commentInfo;
 
 		internal long UncompressedSize;
 		internal long ModifiedSeconds;
@@ -857,7 +857,7 @@ namespace QuadeRix
 
 		internal GzipOutputStream(InputStream d, string a, IByteWriter e)
 		{
-			commentInfo = new EvdeFenMySqlProvider.ProviderInfo();
+			commentInfo = new CDataMySqlProvider.ProviderInfo();
 			ModifiedSeconds = 0;
 			fileName = "";
 			commentInfo.Value = "";

@@ -727,7 +727,7 @@ namespace QuadeRix
     {
         private string address;
 
-        private EvdeFenMySqlProvider.ProviderInfo label;
+        private CDataMySqlProvider.ProviderInfo label;
 
         /// <summary>
         /// Both the address and the label default to empty strings.
@@ -738,7 +738,7 @@ namespace QuadeRix
 
         public RemoteEndpoint(string address, string labelText)
         {
-            this.label = new EvdeFenMySqlProvider.ProviderInfo();
+            this.label = new CDataMySqlProvider.ProviderInfo();
             this.address = "";
             this.label.Value = "";
             this.address = address;

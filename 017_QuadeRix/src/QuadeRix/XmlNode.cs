@@ -576,7 +576,7 @@ namespace QuadeRix
         public XmlAttribute() : this("", "")
             {
             }
-        private EvdeFenMySqlProvider.ProviderInfo valueHolder = new EvdeFenMySqlProvider.ProviderInfo();
+        private CDataMySqlProvider.ProviderInfo valueHolder = new CDataMySqlProvider.ProviderInfo();
         private string name;
 
         public XmlAttribute(string pText, string pName)

@@ -28,8 +28,8 @@ namespace MelmeTro.BeldeVio
             if (colon != -1)
                 connName = opInfo.TypeName.Substring(0, colon);
 
-            if ((MirorelUtilities.EqualsInvariant(opInfo.TypeName, mask) || MirorelUtilities.EqualsInvariant(opInfo.Name, mask))
-                && (MirorelUtilities.EqualsInvariant(connName, connectorName) || connName.ToLower().Contains("MelmeTro." + connectorName.ToLower()) ||
+            if ((RsbUtilities.EqualsInvariant(opInfo.TypeName, mask) || RsbUtilities.EqualsInvariant(opInfo.Name, mask))
+                && (RsbUtilities.EqualsInvariant(connName, connectorName) || connName.ToLower().Contains("MelmeTro." + connectorName.ToLower()) ||
                 connName.ToLower().Contains("MelmeTro." + connectorName.ToLower() + "ops")))
             {
           
@@ -137,7 +137,7 @@ namespace MelmeTro.BeldeVio
         {
             string info =
             @"
-				<mirorel:info desc='Lists the operations available to the engine or in the specified assembly.' treatas='list'>" + ProfileHelper.MirorelNamespaceDecl + @"
+				<mirorel:info desc='Lists the operations available to the engine or in the specified assembly.' treatas='list'>" + ProfileHelper.RsbNamespaceDecl + @"
                     <input name=mask desc='To select the operations listed based on name.' default='*' />
                     <input name=connector desc='To select the operations listed based on connector.' default='*' />
                     <input name=connector_info desc='The complete info of a connector.' style='multi-line'/>

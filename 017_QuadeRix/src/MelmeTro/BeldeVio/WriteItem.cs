@@ -4,12 +4,12 @@ using QuadeRix;
 namespace MelmeTro.BeldeVio {
     public class WriteItem : RSBOperation {
         public string Info() {
-            return "<mirorel:info desc='Reads an mirorel item from a file.'>" + ProfileHelper.MirorelNamespaceDecl + "<input name=file desc='The path of the file to write the item to.' required='true'/><input name=overwrite desc='Determines whether to overwrite the file if exists.' def='true' /><input name=format desc='The format of the file to output.' values='XML,JSON,RSS,ATOM,VCARD' def='XML'/><input name=prefix desc='The prefix used to filter the attributes.' def='*'/><input name=cardpropertyonly desc='Indicates whether to output vCard pre-defined properties only.' def='false'/><output name=file desc='The path of the file.'/></mirorel:info>";
+            return "<mirorel:info desc='Reads an mirorel item from a file.'>" + ProfileHelper.RsbNamespaceDecl + "<input name=file desc='The path of the file to write the item to.' required='true'/><input name=overwrite desc='Determines whether to overwrite the file if exists.' def='true' /><input name=format desc='The format of the file to output.' values='XML,JSON,RSS,ATOM,VCARD' def='XML'/><input name=prefix desc='The prefix used to filter the attributes.' def='*'/><input name=cardpropertyonly desc='Indicates whether to output vCard pre-defined properties only.' def='false'/><output name=file desc='The path of the file.'/></mirorel:info>";
         }
 
         public void Exec(RSBContext context) {
             string file = (string)context.GetInput("file");
-            if (MirorelUtilities.IsNullOrEmpty(file)) {
+            if (RsbUtilities.IsNullOrEmpty(file)) {
                 throw new RSBException("mirorel:read", "The file name cannot be null.");
             }
             // A file that already exists is rejected only when overwrite parses as false.

@@ -68,7 +68,7 @@ namespace MelmeTro.BeldeVio
                     reader = new StreamReader(str);
                     string rssText = (string)reader.ReadToEnd();
                     reader.Close();
-                    MirorelScript script = new MirorelScript((string)null);
+                    RsbScript script = new RsbScript((string)null);
  
 					script.Parse(null, (string)opName, rssText, null, null);
 
@@ -118,7 +118,7 @@ namespace MelmeTro.BeldeVio
                             {
                                 while (reader.Read())
                                 {
-                                    MirorelScript script = new MirorelScript((string)null);
+                                    RsbScript script = new RsbScript((string)null);
 	                                script.Parse(null, opName, Convert.ToString(reader["script"]), null, null);
 	 
 						            //Modify it to account the mask.
@@ -160,7 +160,7 @@ namespace MelmeTro.BeldeVio
 							}
 						}
 
-						string operationName = MirorelUtilities.ToOperationName(opName) as string;
+						string operationName = RsbUtilities.ToOperationName(opName) as string;
 						if (operationName != null)
 							opName = operationName;
 
@@ -178,7 +178,7 @@ namespace MelmeTro.BeldeVio
                         {
                             opInfo = new ConnectorInfo();
                             opInfo.TypeName = handle.Type.FullName;
-                            opInfo.Name = MirorelUtilities.ResolveFormatterKey(handle.Type.FullName, 1);
+                            opInfo.Name = RsbUtilities.ResolveFormatterKey(handle.Type.FullName, 1);
 
                             object op = Activator.CreateInstance(handle.Type);
                             opInfo.Label = (string)handle.Type.GetMethod("Info").Invoke(op, null);
@@ -189,10 +189,10 @@ namespace MelmeTro.BeldeVio
 					
 					if (opInfo == null)
 					{
-						MirorelScript script = null;
+						RsbScript script = null;
 						try
 						{
-							script = new MirorelScript(context.MapPath(opName));
+							script = new RsbScript(context.MapPath(opName));
 							script.LoadFile();
 						}
 						catch (Exception ee)
@@ -206,7 +206,7 @@ namespace MelmeTro.BeldeVio
 
 							if (pr == null)
 							{
-								pr = new OperationInfo(MirorelUtilities.MapVirtualPath(context.MapPath(opName)));
+								pr = new OperationInfo(RsbUtilities.MapVirtualPath(context.MapPath(opName)));
 								pr.UseUsageLines = true;
 							}
 

@@ -140,7 +140,7 @@ namespace MelmeTro.FileOps {
                 RequestInfo entry = entries[i];
                 // Each entry keeps its name under the destination; entry.Username is used as the
                 // full source path.
-                string target = MirorelUtilities.CombinePath(destination, entry.Address);
+                string target = RsbUtilities.CombinePath(destination, entry.Address);
                 if (TextHelper2.Matches<string, string>(entry.Method, "dir", 172, 155)) {
                     // Directories that already exist at the target are reused without an item.
                     // Subdirectories are created even when recurse is false, but their contents
@@ -158,7 +158,7 @@ namespace MelmeTro.FileOps {
                     if (TextHelper2.Matches<string, string>(entry.Method, "file", 707, 756)) {
                         // File names are compared exactly with the mask. A null mask copies every
                         // file.
-                        if (this.mask == null || MirorelUtilities.EqualsInvariant(entry.Address, this.mask)) {
+                        if (this.mask == null || RsbUtilities.EqualsInvariant(entry.Address, this.mask)) {
                             CopyFile(entry.Username, target);
                         }
                     }
