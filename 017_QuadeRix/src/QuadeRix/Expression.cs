@@ -578,9 +578,9 @@ namespace QuadeRix
             {
                 // A function counts as constant only if no argument, at any depth of nesting, is a
                 // BusConnection9.
-                for (int i = 0; i < function.Arguments.GetCount(); i++)
+                for (int i = 0; i < function.Arguments.CountItems(); i++)
                 {
-                    object obj = function.Arguments.GetItem( i );
+                    object obj = function.Arguments.GetAt( i );
                     if (obj is SqlFunction)
                     {
                         if (!IsConstantFunction((SqlFunction)obj)) return false;

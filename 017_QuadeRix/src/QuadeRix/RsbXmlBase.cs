@@ -623,7 +623,7 @@ namespace QuadeRix {
 				localName = TextCodec.TailOfString(localName, index + 1);
 			}
 			try {
-				ContextCount = Writer.GetCurrentAttributes().CountEntries();
+				ContextCount = Writer.GetCurrentAttributes().CountItems();
 
 				string repeatKey = PathAndCryptoSupport.JoinPaths<string, string>(EdiHelpers.FormatAsString<object>(PathBuffer, 'ʮ', 744), "/*", 260, 291);
 

@@ -1339,14 +1339,14 @@ namespace QuadeRix
                 {
                     // A comma is rejected before the first argument and when two commas appear in
                     // a row.
-                    if (function.Arguments.q() == 0 || expectingArgument)
+                    if (function.Arguments.CountItems() == 0 || expectingArgument)
                     {
                         throw parser.j(ExceptionFactory.o("Unexpected delimiter '{0}'.", new object[] { token.Text }));
                     }
 
                     expectingArgument = true;
                 }
-                else if (function.Arguments.q() > 0 && !expectingArgument)
+                else if (function.Arguments.CountItems() > 0 && !expectingArgument)
                 {
                     throw parser.j(ExceptionFactory.o("Expected ',', found '{0}'", new object[] { token.Text }));
                 }
@@ -1363,7 +1363,7 @@ namespace QuadeRix
 
             if (qualifier != null)
             {
-                function.Arguments.F(0, qualifier);
+                function.Arguments.InsertValueAt(0, qualifier);
             }
 
             return function;

@@ -172,9 +172,9 @@ namespace QuadeRix
 			WriteAccessControlList("          ");
 			try
 			{
-				for (int index = 0; index < operation.Attributes.q(); index++)
+				for (int index = 0; index < operation.Attributes.CountItems(); index++)
 				{
-					ConnectionOptions column = (ConnectionOptions)operation.Attributes.v(index);
+					ConnectionOptions column = (ConnectionOptions)operation.Attributes.GetAt(index);
 					if (column.useDefaultCredentials)
 					{
 						keyColumns.Set(column.domain, column);
@@ -508,9 +508,9 @@ namespace QuadeRix
 
 		private void WriteParameters(string fieldAttribute)
 		{
-			for (int index = 0; index < operation.Attributes.q(); index++)
+			for (int index = 0; index < operation.Attributes.CountItems(); index++)
 			{
-				ConnectionOptions column = (ConnectionOptions)operation.Attributes.y(index);
+				ConnectionOptions column = (ConnectionOptions)operation.Attributes.GetAt(index);
 				string typeName = GetTypeName(column);
 				output.Append("                <Parameter Name=\"@").Append(column.domain).Append("\" Direction=\"In\">\r\n");
 				output.Append("                  <TypeDescriptor Name=\"").Append(column.domain).Append("\" DefaultDisplayName=\"").Append(column.domain).Append("\" TypeName=\"").Append(typeName).Append("\" ").Append(column.useDefaultCredentials ? "IdentifierName=\"" + column.domain + "\" " : "").Append(fieldAttribute).Append("=\"true\">\r\n");
@@ -527,9 +527,9 @@ namespace QuadeRix
 
 		private void WriteTypeDescriptors()
 		{
-			for (int index = 0; index < operation.Attributes.q(); index++)
+			for (int index = 0; index < operation.Attributes.CountItems(); index++)
 			{
-				ConnectionOptions column = (ConnectionOptions)operation.Attributes.y(index);
+				ConnectionOptions column = (ConnectionOptions)operation.Attributes.GetAt(index);
 				string typeName = GetTypeName(column);
 				if (TextHelper2.Matches<string, string>(column.certificateSubject, "datetime", 193, 246) || TextHelper2.Matches<string, string>(column.certificateSubject, "data", 623, 600))
 				{

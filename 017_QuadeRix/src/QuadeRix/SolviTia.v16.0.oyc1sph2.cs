@@ -154,7 +154,7 @@ namespace QuadeRix
 			condition = this.entityType == null;
 			if (!condition)
 			{
-				condition = this.entityType.Outputs == null || this.entityType.Outputs.q() != 1 || !TextHelper2.Matches<string, string>(((ConnectionOptions)this.entityType.Outputs.y(0)).domain, "*", 224, 215);
+				condition = this.entityType.Outputs == null || this.entityType.Outputs.CountItems() != 1 || !TextHelper2.Matches<string, string>(((ConnectionOptions)this.entityType.Outputs.GetAt(0)).domain, "*", 224, 215);
 				if (!condition)
 				{
 					this.UseMappedColumns = true;
@@ -162,9 +162,9 @@ namespace QuadeRix
 				else
 				{
 					index = 0;
-					while (index < this.entityType.Attributes.q())
+					while (index < this.entityType.Attributes.CountItems())
 					{
-						ConnectionOptions attribute = (ConnectionOptions)this.entityType.Attributes.y(index);
+						ConnectionOptions attribute = (ConnectionOptions)this.entityType.Attributes.GetAt(index);
 						string name = attribute.authRealm as string;
 						if (FileUtils.IsNullOrEmpty(name))
 						{
@@ -1102,9 +1102,9 @@ namespace QuadeRix
 				TripleDesHelper.ClearTable<Hashtable>(this.ColumnMap, 542, 'ȿ');
 				int index;
 				index = 0;
-				while (index < this.entityType.Outputs.q())
+				while (index < this.entityType.Outputs.CountItems())
 				{
-					ConnectionOptions output = (ConnectionOptions)this.entityType.Outputs.y(index);
+					ConnectionOptions output = (ConnectionOptions)this.entityType.Outputs.GetAt(index);
 					string name = output.domain;
 					string type = output.certificateSubject as string;
 
@@ -1116,7 +1116,7 @@ namespace QuadeRix
 
 		public override void WriteEnd(ScriptContext p)
 		{
-			bool condition = this.entityType == null || this.entityType.Outputs != null && this.entityType.Outputs.q() != 0 || this.TotalCount > 0;
+			bool condition = this.entityType == null || this.entityType.Outputs != null && this.entityType.Outputs.CountItems() != 0 || this.TotalCount > 0;
 
 			if (!condition)
 			{

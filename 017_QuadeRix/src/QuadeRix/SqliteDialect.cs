@@ -173,12 +173,12 @@ namespace QuadeRix
 		}
 		private void ConvertDatePart(SqlFunction function)
 		{
-			if (function.Arguments.GetCount() != 2)
+			if (function.Arguments.CountItems() != 2)
 			{
 				return;
 			}
-			string part = TransferEventsBase.EncodeValue<string>(EdiHelpers.FormatAsString<object>(function.Arguments.GetItem(0), 'Α', 983), 'ʓ', 648) as string;
-			object dateArgument = function.Arguments.GetItem(1);
+			string part = TransferEventsBase.EncodeValue<string>(EdiHelpers.FormatAsString<object>(function.Arguments.GetAt(0), 'Α', 983), 'ʓ', 648) as string;
+			object dateArgument = function.Arguments.GetAt(1);
 			IEquatable<string> format = "";
 			if (TextHelper2.Matches<string, string>(part, "year", 113, 70) || (TextHelper2.Matches<string, string>(part, "yy", 339, 356) || TextHelper2.Matches<string, string>(part, "yyyy", 160, 151)))
 			{

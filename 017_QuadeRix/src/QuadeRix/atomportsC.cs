@@ -360,7 +360,7 @@ Location=d;
 
 			// A break takes no attributes. Any attribute is rejected when the node is built, not
 			// when it runs.
-			if ((a.Namespaces!=null)&&(a.Namespaces.CountEntries()!=0))
+			if ((a.Namespaces!=null)&&(a.Namespaces.CountItems()!=0))
 {
 	throw new RsbScriptException("rsb:break","rsb:break should not have any attributes.",node); 
 }

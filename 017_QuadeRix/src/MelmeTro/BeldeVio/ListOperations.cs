@@ -52,9 +52,9 @@ namespace MelmeTro.BeldeVio
                 {
                     string src = "";
 
-                    for (int i = 0; i < op.Inputs.GetCount(); i++)
+                    for (int i = 0; i < op.Inputs.CountItems(); i++)
                     {
-                        string s = ((ConnectionOptions)op.Inputs.GetItem(i)).certificateStore;
+                        string s = ((ConnectionOptions)op.Inputs.GetAt(i)).certificateStore;
                         if (s != "")
                         {
                             src = src + " " + s;
