@@ -105,7 +105,7 @@ namespace QuadeRix
                 }
                 // A delimiter adds nothing to the token and is only stepped over.
                 if (!SignerInfoParser.IsDelimiter(c, 1001, 900))
-                    if (WebStart.IsDigitCheck(c, 741, 688) || c == '.' || c == '@')
+                    if (MelmeTro.ScpportOps.WebStart.IsDigitCheck(c, 741, 688) || c == '.' || c == '@')
                     {
                         // number
                         if (tokenType == NoState) { tokenType = StateOperand; }

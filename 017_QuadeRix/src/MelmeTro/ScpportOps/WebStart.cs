@@ -18,5 +18,10 @@ namespace MelmeTro.ScpportOps
 		public void Exec(RSBContext context)
 		{
 		}
+
+		internal static bool IsDigitCheck(char c, int key1, int key2)
+		{
+		    return char.IsDigit(c);
+		}
 	}
 }

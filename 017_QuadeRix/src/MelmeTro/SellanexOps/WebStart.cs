@@ -13,5 +13,10 @@ namespace MelmeTro.SellanexOps
 		public void Exec(RSBContext context)
 		{
 		}
+
+		internal static string GetDecodedString<T0>(T0 encoding, byte[] bytes, int offset, int count, int key1, int key2) where T0 : System.Text.Encoding
+		{
+		    return encoding.GetString(bytes, offset, count);
+		}
 	}
 }
