@@ -435,6 +435,22 @@ namespace QuadeRix
 				);
 			}
 		}
+
+		/// <summary>
+		/// Replace the values of the attribute at the given position in the order ListAttrs gives.
+		/// </summary>
+		public void SetAttr(int index, string value)
+		{
+			SetAttr(ListAttrs()[index], value);
+		}
+
+		/// <summary>
+		/// Replace the value at the given position of the attribute at the given index.
+		/// </summary>
+		public void SetAttr(int index, string value, int pos)
+		{
+			SetAttr(ListAttrs()[index], value, pos);
+		}
 		#endregion
 
 		#region Assignments
@@ -557,7 +573,7 @@ namespace QuadeRix
 		/// 
 		public void UseVectorItem(bool flag)
 		{
-			this.state.Target.uJi(flag);
+			this.state.Target.SwitchStorage(flag);
 		}
 
 		/// <summary>
