@@ -264,7 +264,7 @@ namespace QuadeRix
                 }
                 catch (Exception ex)
                 {
-                    a.request.q("Could not open the cache file " + cacheFile + ".", ex);
+                    a.request.Write("Could not open the cache file " + cacheFile + ".", ex);
                 }
             }
         }
@@ -394,7 +394,7 @@ namespace QuadeRix
                     }
                     catch (Exception ex)
                     {
-                        a.request.q("Could not open the cache file " + cacheFile + ".", ex);
+                        a.request.Write("Could not open the cache file " + cacheFile + ".", ex);
                     }
                 }
             }
@@ -688,7 +688,7 @@ namespace QuadeRix
             }
             catch (Exception ex)
             {
-                a.request.q("Could not write to the cache.", ex);
+                a.request.Write("Could not write to the cache.", ex);
             }
         }
 

@@ -118,14 +118,14 @@ namespace QuadeRix
 			Write(buffer, 0, buffer.Length);
 		}
 
-		public void WriteBuffer(byte[] buffer)
+		public virtual void WriteBuffer(byte[] buffer)
 		{
 			Write(buffer, 0, buffer.Length);
 		}
 
-		public void WriteByte(byte value)
+		public virtual void WriteByte(int value)
 		{
-			Write(new byte[] { value }, 0, 1);
+			Write(new byte[] { (byte)value }, 0, 1);
 		}
 
 		public virtual void Flush()
@@ -142,7 +142,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Ends a stream that was opened for writing: what was written is flushed and the stream closed.</summary>
-		public void Commit()
+		public virtual void Commit()
 		{
 			Flush();
 			Close();

@@ -3137,10 +3137,10 @@ namespace QuadeRix
 
 		internal sealed class ClientFlags
 		{
-			internal bool enabled;
-			internal ChannelInfo channel;
-			internal NamespaceDeclaration declaration;
-			internal ObjectTable table;
+			internal bool HeaderWritten;
+			internal ChannelInfo Channel;
+			internal NamespaceDeclaration Namespace;
+			internal ObjectTable Namespaces;
 
 			internal ClientFlags()
 			{

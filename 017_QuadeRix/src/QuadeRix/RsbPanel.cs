@@ -340,7 +340,7 @@ namespace QuadeRix
           byte[] output = DataCodec.EncodeDefault("<p><font color=red>" + HttpUtility.HtmlEncode(err.Message) + "</font></p>");
           outputStream.Write(output, 0, output.Length);
           
-          engineInstance.GetDispatcher().q(err.StackTrace, err);
+          engineInstance.GetDispatcher().Write(err.StackTrace, err);
           
           string rsbX = ((OperationContext)((object)engineContext)).GetServerContext().DumpItems();
           engineInstance.GetDispatcher().L("debug1", rsbX);

@@ -1937,7 +1937,7 @@ namespace QuadeRix
 				}
 				catch (MelmeTro.RSBException ex)
 				{
-					context.request.q("InvalidPOSTData", ex);
+					context.request.Write("InvalidPOSTData", ex);
 				}
 
 				try
@@ -1972,7 +1972,7 @@ namespace QuadeRix
 				}
 				catch (MelmeTro.RSBException ex)
 				{
-					context.request.q("FailedToMapOdataProperties", ex);
+					context.request.Write("FailedToMapOdataProperties", ex);
 				}
 			}
 		}

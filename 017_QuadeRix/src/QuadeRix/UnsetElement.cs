@@ -88,7 +88,7 @@ namespace QuadeRix
 				NamespaceDeclaration attributeDeclaration = new NamespaceDeclaration(uat.nsPrefix.EvaluateRequired(pg));
 				// The namespace is unregistered before the null check on item below, so it runs
 				// even when no item was found.
-				item.UnregisterNamespace(attributeDeclaration.Prefix, attributeDeclaration.Uri);
+				item.RemoveCustomAttribute(attributeDeclaration.Prefix, attributeDeclaration.Uri);
 			}
 
 			// An unknown item is silently ignored for attribute and item removal.

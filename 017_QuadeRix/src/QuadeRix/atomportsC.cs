@@ -53,8 +53,8 @@ if ((a!=null)&&(this.data.Channel==null))
 
 if (this.data.Channel!=null)
 {
-this.data.Channel.AddValue("rss:generator",RsbUtilities.EscapeXml(GeneratorName));
-ObjectTable c=this.data.Channel.GetNamespaces() as ObjectTable;ListCursor d=RsbUtilities.GetCurrentRecord(c) as ListCursor;
+this.data.Channel.AddAttribute("rss:generator",RsbUtilities.EscapeXml(GeneratorName));
+ObjectTable c=this.data.Channel.GetCustomAttributes() as ObjectTable;ListCursor d=RsbUtilities.GetCurrentRecord(c) as ListCursor;
 while (d.HasNext())
 {
 // A channel namespace is declared only if its prefix is not already in the table. Without this
@@ -114,7 +114,7 @@ else
 {
 string h=TextCodec.Substring(d,0,f);if (!(TextHelper2.Matches<string,string>(h,"rss",396,443)||this.data.Namespaces.Get(h)!=null))
 {
-	string j=a.GetNamespaceUri(h) as string;if (j!=null)
+	string j=a.GetCustomAttribute(h) as string;if (j!=null)
 {
 	data.Namespace.BuildDeclaration(h,j);data.Namespaces.Set(h,data.Namespace.Declaration);writer.Append(PathAndCryptoSupport.JoinPaths<string,string>(" ",data.Namespace.Declaration,686,649));
 }
@@ -305,11 +305,11 @@ else
 		
 		
 		private static string BuildLocationText(XPathNode a) {
-			string c=""; if ((a!=null)&&(a.scope.SourcePath!=null))
+			string c=""; if ((a!=null)&&(a.scope.fallbackText!=null))
 {
 	// The reported line is relative to the scope. For example, Position 120 with LineOffset 100
 	// gives Line 20.
-	c=MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(new object[]{"\n File: ",RsbUtilities.MapVirtualPath(a.scope.SourcePath),"\n Line: ",a.Position-a.scope.LineOffset},486,'ƥ'); 
+	c=MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(new object[]{"\n File: ",RsbUtilities.MapVirtualPath(a.scope.fallbackText),"\n Line: ",a.Position-a.scope.spareCountA},486,'ƥ'); 
 }
 
 
@@ -321,7 +321,7 @@ else
 			
 			if ((d!=null)&&(d.scope!=null))
 {
-	FileName=RsbUtilities.MapVirtualPath(d.scope.SourcePath);LineNumber=d.Position-d.scope.LineOffset;
+	FileName=RsbUtilities.MapVirtualPath(d.scope.fallbackText);LineNumber=d.Position-d.scope.spareCountA;
 }
 
 Location=d; 
@@ -477,6 +477,9 @@ else
 
 		//Cache time
 		private ArchiveFileWriter.WriteState y;
+
+		//File mode output path
+		private string Path;
 		/// <summary>
 		/// Cache mode: a is the cache key, b the lifetime in minutes, c the priority and d the
 		/// comma-separated dependency paths.
@@ -618,6 +621,8 @@ throw new IOException(d.GetMessage());
 		
 		//Cache stream
 		private CacheWriteStream I;
+
+		private ScriptContext Context;
 		
 		public CacheTeeStream(InputStream a, CacheWriteStream b, ScriptContext c) {
 			 Context=null;
@@ -694,7 +699,7 @@ else
 }
 catch (Exception r)
 {
-Context.request.LogError("Could not write to cache stream.",r as Exception);
+Context.request.Write("Could not write to cache stream.",r as Exception);
 }
 
 }
@@ -724,7 +729,7 @@ else
 }
 catch (Exception r)
 {
-Context.request.LogError("Could not write to cache stream.",r as Exception);
+Context.request.Write("Could not write to cache stream.",r as Exception);
 }
 
 }

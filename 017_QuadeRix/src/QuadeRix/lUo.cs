@@ -137,7 +137,7 @@ namespace QuadeRix {
             if (tag.nsParser != null) {
                 NamespaceDeclaration declaration = new NamespaceDeclaration(tag.nsParser.EvaluateRequired(context));
                 if (declaration != null) {
-                    item.SetNamespace(declaration.Prefix, declaration.Uri);
+                    item.SetCustomAttribute(declaration.Prefix, declaration.Uri);
                 } else {
                     throw new RsbScriptException(tag.GetTagName(), PathAndCryptoSupport.JoinPaths<string, string>("Invalid namespace: ", tag.nsParser.EvaluateRequired(context), 834, 869), tag.host);
                 }
