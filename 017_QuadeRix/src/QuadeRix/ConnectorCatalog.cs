@@ -314,7 +314,7 @@ namespace QuadeRix
         ConnectionSettings16 d = null;
         try
         {
-          d = (ConnectionSettings16) t.ti();
+          d = t.GetAssemblyInfo();
           // Connectors from assemblies are keyed by the lower-cased library name. Connectors read
           // from XML keep the library name as written.
           Connectors[d.Copyright.ToLower()] = d;
@@ -329,7 +329,7 @@ namespace QuadeRix
         }
         
         // Load the meta data for operation nodes
-        foreach (FormatterEntry r in t.P(1))
+        foreach (FormatterEntry r in t.GetFormatters(1))
         {
           try
           {
@@ -361,7 +361,7 @@ namespace QuadeRix
         }
         
         // Load the meta data for attribute nodes
-        foreach (FormatterEntry r in t.P(2))
+        foreach (FormatterEntry r in t.GetFormatters(2))
         {
           try
           {
@@ -384,7 +384,7 @@ namespace QuadeRix
         }
         
         // Load the meta data for item nodes
-        foreach (FormatterEntry r in t.P(3))
+        foreach (FormatterEntry r in t.GetFormatters(3))
         {
           try
           {
@@ -406,7 +406,7 @@ namespace QuadeRix
         }
         
         // Load the meta data for feed nodes
-        foreach (FormatterEntry r in t.P(4))
+        foreach (FormatterEntry r in t.GetFormatters(4))
         {
           try
           {

@@ -68,5 +68,10 @@ namespace QuadeRix
 		  protected EventListenerBase2()
 		  {
 		  }
+
+      internal static object LoadAssembly(string path, int key1, int key2)
+      {
+          return System.Reflection.Assembly.LoadFrom(path);
+      }
   }
 }

@@ -44,7 +44,7 @@ namespace QuadeRix {
 			try {
 				result = holder.context.b(name);
 				if ((result as IFolderNavigator) == null) {
-					Assembly assembly = (Assembly)MelmeTro.DbOps.ListTables.j(new AssemblyName(name), 828, '\u0338');
+					Assembly assembly = NAV.LoadAssembly(new AssemblyName(name), 828, '\u0338');
 					result = GenericAssembly(assembly);
 				}
 			}
@@ -70,7 +70,7 @@ namespace QuadeRix {
 				if ((type as Type) != null) {
 					result = new TypeHandle();
 					result.Type = (Type)type;
-					GenericAssembly(VmlDrawingBuilder.VmlShape.GetTypeAssembly(result.Type, '\u03D0', '\u03F0'));
+					GenericAssembly(NAV.GetTypeAssembly(result.Type, '\u03D0', '\u03F0'));
 				}
 			}
 			return(result);
@@ -108,7 +108,7 @@ namespace QuadeRix {
 		
 		private void FromAppDomain(AssemblyAction callback) {
 			string baseDir = MelmeTro.help.mft.pg_x12acksrecipient_rst.M(AlgorithmSequence.GetAppDomain(740, '\u02E1'), 809, 881) as string;
-			string privatePath = RfcConnection2.K(AlgorithmSequence.GetAppDomain(617, '\u026C'), 417, '\u0192') as string;
+			string privatePath = NAV.GetRelativeSearchPath(AlgorithmSequence.GetAppDomain(617, '\u026C'), 417, '\u0192') as string;
 			if(privatePath != null) {
 				string[] bdirs = (string[])MelmeTro.RnifportOps.ReceiveFile.SplitString(privatePath, new char[] { ';' }, '\u01D5', 502);
 				foreach(string v in bdirs) {
@@ -141,7 +141,7 @@ namespace QuadeRix {
 		private void FromEntryAssem(AssemblyAction callback) {
 			try {
 				string[] assems = new string[1];
-				assems[0] = MatchElement.GetAssemblyLocation(VmlDrawingBuilder.VmlShape.GetTypeAssembly(typeof(AssemblyCatalog), '\u0300', '\u0320'), ']', 65);
+				assems[0] = MatchElement.GetAssemblyLocation(NAV.GetTypeAssembly(typeof(AssemblyCatalog), '\u0300', '\u0320'), ']', 65);
 				FromBinFormWithStream(assems, callback);
 			}
 			catch(Exception loadEx) {
@@ -166,7 +166,7 @@ namespace QuadeRix {
 		public IEnumerable<ConnectorAssembly> EnumerateAssemblies() {
 			foreach (ConnectorAssembly asm in holder.context.q()) {
                 if (lis != null) {
-                    lis.WriteMessage("verbose", "Reporting assembly " + GetAssemblyFullName(asm.h, 797, 822));
+                    lis.WriteMessage("verbose", "Reporting assembly " + GetAssemblyFullName(asm.Assembly, 797, 822));
                 }
 			}
 			return (holder.context.q());

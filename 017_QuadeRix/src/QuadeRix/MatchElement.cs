@@ -183,5 +183,10 @@ namespace QuadeRix {
 
 	    cg.Outdent().Write("}").NewLine();
     }
+
+      internal static string GetAssemblyLocation(System.Reflection.Assembly assembly, int key1, int key2)
+      {
+          return assembly.Location;
+      }
   }
 }

@@ -159,7 +159,7 @@ namespace QuadeRix
 					char[] prefix = parts[parts.Length - 2].Substring(0, opsIndex).ToCharArray();
 					if (prefix.Length > 1 && prefix[0] >= 'A' && prefix[0] <= 'Z') {
 						prefix[0] = (char)(prefix[0] + 32);
-						result = new string(prefix) + parts[parts.Length - 1].Substring(1);
+						result = new string(prefix) + parts[parts.Length - 1];
 					}
 				}
 			}

@@ -60,5 +60,10 @@ namespace QuadeRix
 			// The label is compared ignoring case.
 			return EncodingHelper.EqualsIgnoreCaseText(value, text);
 		}
+
+		internal static bool IsRootedPath(string path, int key1, int key2)
+		{
+			return System.IO.Path.IsPathRooted(path);
+		}
 	}
 }

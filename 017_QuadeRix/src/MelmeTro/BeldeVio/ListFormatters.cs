@@ -100,7 +100,7 @@ namespace MelmeTro.BeldeVio
         {
             string usage = entry.GetUsage();
 
-            string library = TransferEventsBase.EncodeValue(ValidateElement.GetFileLabel(MatchElement.GetAssemblyLocation(VmlDrawingBuilder.VmlShape.GetTypeAssembly(XmlDecryptionHandler.ResolveType(entry.TypeName, 864, 796), '\u033A', '\u031A'), '\u00AE', 178), 359, 337), '\u01D3', 456);
+            string library = TransferEventsBase.EncodeValue(ValidateElement.GetFileLabel(MatchElement.GetAssemblyLocation(NAV.GetTypeAssembly(XmlDecryptionHandler.ResolveType(entry.TypeName, 864, 796), '\u033A', '\u031A'), '\u00AE', 178), 359, 337), '\u01D3', 456);
 
             ConnectorInfo def = new ConnectorInfo();
             def.TypeName = entry.Name;
@@ -144,19 +144,19 @@ namespace MelmeTro.BeldeVio
 				ConnectorAssembly info = catalog.LoadAssembly((string)assem);
 
 				if (MelmeTro.PortOps.SendFileOpBase.AreEqual(TypeFilter, "all", '\u0343', '\u032E') || MelmeTro.PortOps.SendFileOpBase.AreEqual(TypeFilter, "attribute", '\u0370', '\u034D')) {
-					foreach (FormatterEntry entry in info.P(2)) {
+					foreach (FormatterEntry entry in info.GetFormatters(2)) {
 					    Discover(ctx, entry);
 					}
 				}
 			
 				if (MelmeTro.PortOps.SendFileOpBase.AreEqual(TypeFilter, "all", '\u027A', '\u0247') || MelmeTro.PortOps.SendFileOpBase.AreEqual(TypeFilter, "item", '6', '\u000B')) {
-					foreach (FormatterEntry entry in info.P(3)) {
+					foreach (FormatterEntry entry in info.GetFormatters(3)) {
 					    Discover(ctx, entry);
 					}
 				}
 			
 				if (MelmeTro.PortOps.SendFileOpBase.AreEqual(TypeFilter, "all", '\u03BF', '\u0382') || MelmeTro.PortOps.SendFileOpBase.AreEqual(TypeFilter, "feed", '\u0283', '\u02BE')) {
-					foreach (FormatterEntry entry in info.P(4)) {
+					foreach (FormatterEntry entry in info.GetFormatters(4)) {
 					    Discover(ctx, entry);
 					}
 				}

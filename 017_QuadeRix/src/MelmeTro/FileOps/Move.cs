@@ -145,5 +145,10 @@ namespace MelmeTro.FileOps
 
 			fileService.DeleteFile(src, "");
 		}
+
+		internal static object LoadAssembly(string name, int key1, int key2)
+		{
+			return System.Reflection.Assembly.LoadWithPartialName(name);
+		}
 	}
 }

@@ -167,5 +167,10 @@ internal sealed class ArrayListHolder {
 internal ArrayList Entries;
 internal ArrayListHolder() {}
 }
+
+    internal static System.Collections.IList GetCodeAssemblies(int key1, int key2)
+    {
+        return System.Web.Compilation.BuildManager.CodeAssemblies;
+    }
 }
 }

@@ -66,4 +66,9 @@ PrintElement.WriteOutput(new PrintElement("<! -- END CONTENT -->",false,false),c
 /// The page serves as its own root keyword. ExecRSB hands this instance to ApplyContext before any
 /// Exec output.
 /// </summary>
-public HelpPageBase GetRootKeyWord(){HelpPageBase root=this;return root;}public void ExecRSB(ScriptContext ctxi){HelpPageBase.ApplyContext(this,ctxi);} }} 
+public HelpPageBase GetRootKeyWord(){HelpPageBase root=this;return root;}public void ExecRSB(ScriptContext ctxi){HelpPageBase.ApplyContext(this,ctxi);} 
+    internal static object M(System.AppDomain domain, int key1, int key2)
+    {
+        return domain.BaseDirectory;
+    }
+}} 
