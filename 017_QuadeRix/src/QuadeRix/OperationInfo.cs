@@ -1501,7 +1501,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 					{
 						if (Extensions.MatchesValue<string, string>(rsbActualItem, "<script", 335, 344))
 						{
-							throw ErrorFactory2.P("rsb:info_check", "Invalid input for attribute {0} to operation {1}.", new object[] { syncInfoDataItem.domain, safeTitle() });
+							throw ErrorFactory2.Create("rsb:info_check", "Invalid input for attribute {0} to operation {1}.", new object[] { syncInfoDataItem.domain, safeTitle() });
 						}
 					}
 				}
@@ -1535,7 +1535,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 						{
 							if (tempValue != null && Extensions.MatchesValue<string, string>(tempValue, "<script", 770, 789))
 							{
-								throw ErrorFactory2.P("rsb:info_check", "Invalid input for attribute {0} to operation {1}.", new object[] { syncInfoDataItem.domain, safeTitle() });
+								throw ErrorFactory2.Create("rsb:info_check", "Invalid input for attribute {0} to operation {1}.", new object[] { syncInfoDataItem.domain, safeTitle() });
 							}
 						}
 					}
@@ -1597,7 +1597,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				string x2 = "The inputs could not be processed. An invalid attribute name '{0}' was used.";
 				object[] x3 = new object[1];
 				x3[0] = inputItem.domain;
-				throw ErrorFactory2.P(x, x2, x3);
+				throw ErrorFactory2.Create(x, x2, x3);
 			}
 			if (!inputRsbAttribute.IsAttribute && !inputRsbAttribute.IsEmpty)
 			{
@@ -1624,20 +1624,20 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 						}
 						if (r == inputItem.keyOptions.CountItems())
 						{
-							throw ErrorFactory2.P("rsb:info_check", "The operation {0} expects one of the following as a value for the attribute {1}'. The eligible values are: {2}.", new object[] { safeTitle(), inputItem.domain, strValues });
+							throw ErrorFactory2.Create("rsb:info_check", "The operation {0} expects one of the following as a value for the attribute {1}'. The eligible values are: {2}.", new object[] { safeTitle(), inputItem.domain, strValues });
 						}
 					}
 					if (validateInput(Validate) || validateInput(inputItem.timeoutSeconds))
 					{
 						if (strTmp != null && Extensions.MatchesValue<string, string>(strTmp, "<script", 454, 465))
 						{
-							throw ErrorFactory2.P("rsb:info_check", "Invalid input for attribute {0} to operation {1}.", new object[] { inputItem.domain, safeTitle() });
+							throw ErrorFactory2.Create("rsb:info_check", "Invalid input for attribute {0} to operation {1}.", new object[] { inputItem.domain, safeTitle() });
 						}
 					}
 				}
 				else if (paramsValue > 1)
 				{
-					throw ErrorFactory2.P("rsb:info_check", "The operation {0} expects a single value for the attribute {1}. More than one value was provided.", new object[] { safeTitle(), inputItem.domain });
+					throw ErrorFactory2.Create("rsb:info_check", "The operation {0} expects a single value for the attribute {1}. More than one value was provided.", new object[] { safeTitle(), inputItem.domain });
 				}
 
 				if (!isValidateLocal && !RsbUtilities.IsNullOrEmpty(inputItem.certificateStore))
@@ -1665,7 +1665,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 					string tempStr1 = "rsb:info_check";
 					string tempStr2 = "The attribute {0} is required by {1}.";
 					object[] tempObject = new object[2] { inputItem.domain, safeTitle() };
-					throw ErrorFactory2.P(tempStr1, tempStr2, tempObject);
+					throw ErrorFactory2.Create(tempStr1, tempStr2, tempObject);
 				}
 
 				if (isValidateLocal)
@@ -1682,7 +1682,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 					string tempStr1 = "rsb:info_check";
 					string tempStr2 = "The attribute {0} is required by {1}.";
 					object[] tempObject = new object[2] { inputItem.domain, safeTitle() };
-					throw ErrorFactory2.P(tempStr1, tempStr2, tempObject);
+					throw ErrorFactory2.Create(tempStr1, tempStr2, tempObject);
 				}
 
 				if (rsbLocalItemList != null)
@@ -1704,7 +1704,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 
 							if (k == inputItem.keyOptions.CountItems())
 							{
-								throw ErrorFactory2.P("rsb:info_check", "The operation {0} expects one of the following as a value for the attribute {1}. The eligible values are: {2}.", new object[] { safeTitle(), inputItem.domain, strValues });
+								throw ErrorFactory2.Create("rsb:info_check", "The operation {0} expects one of the following as a value for the attribute {1}. The eligible values are: {2}.", new object[] { safeTitle(), inputItem.domain, strValues });
 							}
 						}
 
@@ -1712,7 +1712,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 						{
 							if (tempValue != null && Extensions.MatchesValue<string, string>(tempValue, "<script", 467, 452))
 							{
-								throw ErrorFactory2.P("rsb:info_check", "Invalid input for attribute {0} to operation {1}.", new object[] { inputItem.domain, safeTitle() });
+								throw ErrorFactory2.Create("rsb:info_check", "Invalid input for attribute {0} to operation {1}.", new object[] { inputItem.domain, safeTitle() });
 							}
 						}
 					}
@@ -1728,7 +1728,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 					string tempStr1 = "rsb:info_check";
 					string tempStr2 = "At least one attribute matching {0} is required to call the operation {1}.";
 					object[] tempObject = new object[2] { inputItem.domain, safeTitle() };
-					throw ErrorFactory2.P(tempStr1, tempStr2, tempObject);
+					throw ErrorFactory2.Create(tempStr1, tempStr2, tempObject);
 				}
 
 				for (int j = 0; j < rsbLocalItemList.CountItems(); j++)
@@ -1753,7 +1753,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 
 								if (r == inputItem.keyOptions.CountItems())
 								{
-									throw ErrorFactory2.P("rsb:info_check", "The operation {0} expects one of the following as a value for the attribute {1}. The eligible values are: {2}.", new object[] { safeTitle(), inputItem.domain, strValues });
+									throw ErrorFactory2.Create("rsb:info_check", "The operation {0} expects one of the following as a value for the attribute {1}. The eligible values are: {2}.", new object[] { safeTitle(), inputItem.domain, strValues });
 								}
 							}
 
@@ -1761,7 +1761,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 							{
 								if (tempValue != null && Extensions.MatchesValue<string, string>(tempValue, "<script", 405, 386))
 								{
-									throw ErrorFactory2.P("rsb:info_check", "Invalid input for attribute {0} to operation {1}.", new object[] { tempKey, safeTitle() });
+									throw ErrorFactory2.Create("rsb:info_check", "Invalid input for attribute {0} to operation {1}.", new object[] { tempKey, safeTitle() });
 								}
 							}
 						}
