@@ -2345,5 +2345,11 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
     }
   }
 
+
+    internal sealed class aac
+    {
+        internal XmlStreamParser d;
+        internal TypedTable<string, string> o;
+    }
 }
 }

@@ -585,7 +585,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		try
 		{
 			rsbRuntime.d = new XmlStreamParser(this, this);
-			rsbRuntime.d.Ej(true);
+			rsbRuntime.d.SetTreeEnabled(true);
 			rsbRuntime.d.WriteRaw(xmlFileName);
 		}
 		catch (Exception)
@@ -605,7 +605,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		try
 		{
 			rsbRuntime.d = new XmlStreamParser(this, this);
-			rsbRuntime.d.Ej(true);
+			rsbRuntime.d.SetTreeEnabled(true);
 			try
 			{
 				FileInfoWrapper xs = new FileInfoWrapper(infoStr);
@@ -1817,7 +1817,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			formatItem.uOg(tempStr1, tempStr2);
 			if (i == 0)
 			{
-				formatItem.udK(tempStr1);
+				formatItem.Prefix = tempStr1;
 				Label = tempStr1;
 			}
 		}
