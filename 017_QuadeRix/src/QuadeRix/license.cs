@@ -111,6 +111,7 @@ namespace QuadeRix
     public bool F;
     public bool K;
     public bool khi;
+    public bool R;
     public UntypedList A = new UntypedList();
     public ObjectTable Operations = new ObjectTable();
   }
