@@ -525,14 +525,14 @@ internal sealed class CertificateCodec
 		if (TextHelper2.Matches(keyAlgorithm, "1.2.840.113549.1.1.1", 38, 17))
 		{
 			provider = new CustomRsaProvider();
-			MelmeTro.src.databaseListMetadata_mirorel.ApplyKeySize<AsymmetricAlgorithm>(provider, keySize, 79, 116);
+			MelmeTro.src.databaseListMetadata_rsb.ApplyKeySize<AsymmetricAlgorithm>(provider, keySize, 79, 116);
 			RSAParameters rsaParameters = RsaKeyExporter.ExportRsaParameters<RSA>((CustomRsaProvider)provider, true, '́', 891);
 			privateKey = EncodeRsaPrivateKey(rsaParameters);
 		}
 		else if (TextHelper2.Matches(keyAlgorithm, "1.2.840.10040.4.1", 925, 938))
 		{
 			provider = new DsaAlgorithm();
-			MelmeTro.src.databaseListMetadata_mirorel.ApplyKeySize<AsymmetricAlgorithm>(provider, keySize, 85, 110);
+			MelmeTro.src.databaseListMetadata_rsb.ApplyKeySize<AsymmetricAlgorithm>(provider, keySize, 85, 110);
 			DSAParameters dsaParameters = ((DsaAlgorithm)provider).N(true);
 			privateKey = EncodeDsaPrivateKey(dsaParameters);
 		}
@@ -646,7 +646,7 @@ internal sealed class CertificateCodec
 				certificate.AlgorithmField.ObjectId.Oid = signatureOid;
 				RSAParameters issuerParameters = (RSAParameters)ToRsaParameters(issuer);
 				CustomRsaProvider signer = new CustomRsaProvider();
-				MelmeTro.pub.Receive_mirorel.ImportKeyParameters<RSA>(signer, issuerParameters, 'ͻ', '̣');
+				MelmeTro.pub.Receive_rsb.ImportKeyParameters<RSA>(signer, issuerParameters, 'ͻ', '̣');
 				encoded = signer.ComputeSignature(certificate.CertificateField.Encode2(), GetHashAlgorithm(signatureOid));
 			}
 			else if (issuer.GetKeyUsage() == 2)

@@ -382,9 +382,9 @@ namespace QuadeRix {
 			if (EncodeStream.GetStringLength<string>(value, 401, 422) == 0) {
 				WriteDebug("value.Length = 0");
 				entry = new RasApi.RASENTRY();
-				entrySize = MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(entry, '̓', 803);
+				entrySize = MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(entry, '̓', 803);
 				RasApi.RASAUTODIALENTRY autodial = new RasApi.RASAUTODIALENTRY();
-				int autodialSize = MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(autodial, 'ɗ', 567);
+				int autodialSize = MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(autodial, 'ɗ', 567);
 				int autodialCount = 0;
 				result = RasApi.Ras.RasGetAutodialAddress.Invoke(null, 0, CompressedArchive.ToNativeHandle<RasApi.StructBase>(autodial, 919, 1007), ref autodialSize, out autodialCount);
 				entryName = SessionBase4.GetEntryString<RasApi.RASAUTODIALENTRY>(autodial, 705, 'ʖ');
@@ -394,7 +394,7 @@ namespace QuadeRix {
 				}
 			} else {
 				RasApi.RASENTRY probe = new RasApi.RASENTRY();
-				entrySize = MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(probe, 'ɜ', 572);
+				entrySize = MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(probe, 'ɜ', 572);
 				result = RasApi.Ras.RasGetEntryProperties.Invoke(GetPhonebookPath(), entryName, CompressedArchive.ToNativeHandle<RasApi.StructBase>(probe, 164, 220), ref entrySize, 0, 0);
 				WriteDebug("GetEP={0} size:{1}", result, entrySize);
 				// The first read uses a probe only to size the struct. 0 or 603 means the entry
@@ -636,7 +636,7 @@ namespace QuadeRix {
 							// write its properties, then store its dial parameters.
 							case ActionSaveEntry : {
 								RasApi.RASENTRY existing = new RasApi.RASENTRY();
-								int existingSize = MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(existing, 'ơ', 449);
+								int existingSize = MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(existing, 'ơ', 449);
 								result = RasApi.Ras.RasGetEntryProperties.Invoke(GetPhonebookPath(), entryName, CompressedArchive.ToNativeHandle<RasApi.StructBase>(existing, 340, 300), ref existingSize, 0, 0);
 								// 0 means the entry exists. It is overwritten only when
 								// AllowEntryOverride is set. 623 (entry not found) and 603 (buffer
@@ -667,7 +667,7 @@ namespace QuadeRix {
 									runtime.n = HopRecord.AllocateNativeBlock(deviceInfoSize, 480, 386);
 									LocalFileService.CopyBuffer(runtime.V, 0, runtime.n, deviceInfoSize, 508, 'ǔ');
 								}
-								result = RasApi.Ras.RasSetEntryProperties.Invoke(GetPhonebookPath(), entryName, CompressedArchive.ToNativeHandle<RasApi.StructBase>(entry, 591, 567), MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(entry, 'Ŕ', 308), runtime.n, deviceInfoSize);
+								result = RasApi.Ras.RasSetEntryProperties.Invoke(GetPhonebookPath(), entryName, CompressedArchive.ToNativeHandle<RasApi.StructBase>(entry, 591, 567), MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(entry, 'Ŕ', 308), runtime.n, deviceInfoSize);
 								// When the properties fail to save, the dial parameters are
 								// skipped. The finally block turns result into the error.
 								if (result != 0) {
@@ -719,11 +719,11 @@ namespace QuadeRix {
 							}
 							case ActionListEntries : {
 								RasApi.RASENTRYNAME entryNameInfo = new RasApi.RASENTRYNAME();
-								bufferSize = MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(entryNameInfo, 'ȝ', 637);
-								IntPtr entryBuffer = HopRecord.AllocateNativeBlock(MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(entryNameInfo, 'ˌ', 684), 553, 586);
+								bufferSize = MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(entryNameInfo, 'ȝ', 637);
+								IntPtr entryBuffer = HopRecord.AllocateNativeBlock(MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(entryNameInfo, 'ˌ', 684), 553, 586);
 								// RAS enumerations require dwSize in the first element before the
 								// call. It is written again after every reallocation.
-								PgpClient.WriteIntAtPointer(entryBuffer, 0, MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(entryNameInfo, '̻', 859), 352, 318);
+								PgpClient.WriteIntAtPointer(entryBuffer, 0, MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(entryNameInfo, '̻', 859), 352, 318);
 								count = 0;
 								result = RasApi.Ras.RasEnumEntries.Invoke(null, GetPhonebookPath(), entryBuffer, ref bufferSize, out count);
 								// 603 means the first single-element buffer was too small.
@@ -732,7 +732,7 @@ namespace QuadeRix {
 								if (result == 603) {
 									SessionWrapper.ReleaseHandle(ref entryBuffer, 999, 927);
 									entryBuffer = HopRecord.AllocateNativeBlock(bufferSize, 958, 989);
-									PgpClient.WriteIntAtPointer(entryBuffer, 0, MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(entryNameInfo, '\u0098', 248), 169, 247);
+									PgpClient.WriteIntAtPointer(entryBuffer, 0, MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(entryNameInfo, '\u0098', 248), 169, 247);
 									result = RasApi.Ras.RasEnumEntries.Invoke(null, GetPhonebookPath(), entryBuffer, ref bufferSize, out count);
 								}
 								if (result == 0) {
@@ -740,7 +740,7 @@ namespace QuadeRix {
 										// Each entry is read in place at base + size × index. For
 										// example, with a 500-byte struct, entry 2 starts at byte
 										// 1000.
-										MelmeTro.help.mft.pg_as4startprofile_rst.SetEntryPointer<RasApi.RASENTRYNAME>(entryNameInfo, new IntPtr(PgpProcessor.ComputeChecksum(entryBuffer, 771, 816) + MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(entryNameInfo, 'ư', 464) * index), 'Ʈ', 455);
+										MelmeTro.help.mft.pg_as4startprofile_rst.SetEntryPointer<RasApi.RASENTRYNAME>(entryNameInfo, new IntPtr(PgpProcessor.ComputeChecksum(entryBuffer, 771, 816) + MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(entryNameInfo, 'ư', 464) * index), 'Ʈ', 455);
 										NotifyInfo(MelmeTro.help.mft.pg_op_excelgetheader_rst.GetEntryName<RasApi.RASENTRYNAME>(entryNameInfo, 51, '#'));
 									}
 								} else {
@@ -756,9 +756,9 @@ namespace QuadeRix {
 							}
 							case ActionListConnections : {
 								RasApi.RASCONN connection = new RasApi.RASCONN();
-								bufferSize = MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(connection, '̴', 852);
-								IntPtr connectionBuffer = HopRecord.AllocateNativeBlock(MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(connection, 'Ό', 1004), 768, 867);
-								PgpClient.WriteIntAtPointer(connectionBuffer, 0, MelmeTro.src.installLicense_mirorel.ReadStructSize<RasApi.StructBase>(connection, 'ɔ', 564), 605, 515);
+								bufferSize = MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(connection, '̴', 852);
+								IntPtr connectionBuffer = HopRecord.AllocateNativeBlock(MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(connection, 'Ό', 1004), 768, 867);
+								PgpClient.WriteIntAtPointer(connectionBuffer, 0, MelmeTro.src.installLicense_rsb.ReadStructSize<RasApi.StructBase>(connection, 'ɔ', 564), 605, 515);
 								count = 0;
 								result = RasApi.Ras.RasEnumConnections.Invoke(connectionBuffer, ref bufferSize, out count);
 								if (result == 603) {

@@ -13,11 +13,11 @@ internal sealed class ReceiveOptions  :  ICloneable {
   TextBuffer2 body;
   TextBuffer2 attachment;
   int retryCount;
-  MelmeTro.pub.ReceiveMDN_mirorel.ReceiveMdnState state;
+  MelmeTro.pub.ReceiveMDN_rsb.ReceiveMdnState state;
 
   // Constructors
   public ReceiveOptions() {
-    state = new MelmeTro.pub.ReceiveMDN_mirorel.ReceiveMdnState();
+    state = new MelmeTro.pub.ReceiveMDN_rsb.ReceiveMdnState();
     state.FirstItem = new TextBuffer2();
     state.SecondItem = new TextBuffer2();
     state.ThirdItem = new TextBuffer2();
@@ -26,7 +26,7 @@ internal sealed class ReceiveOptions  :  ICloneable {
   }
 
   public ReceiveOptions(int retries, string sender, string recipient, int priority, string subject, string attachmentText, string bodyText) {
-    state = new MelmeTro.pub.ReceiveMDN_mirorel.ReceiveMdnState();
+    state = new MelmeTro.pub.ReceiveMDN_rsb.ReceiveMdnState();
     state.FirstItem = new TextBuffer2();
     state.SecondItem = new TextBuffer2();
     state.ThirdItem = new TextBuffer2();
