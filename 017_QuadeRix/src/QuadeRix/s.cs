@@ -793,7 +793,7 @@ namespace QuadeRix
 		{
 			get
 			{
-				bool result = MelmeTro.src.importPGPKey_rsb.CheckStreamAccess<Stream>(this.l.InnerStream, 408, 405);
+				bool result = MelmeTro.src.importPGPKey_rsb.CheckStreamWriteAccess<Stream>(this.l.InnerStream, 408, 405);
 				return result;
 			}
 		}
@@ -891,7 +891,7 @@ namespace QuadeRix
 		{
 			get
 			{
-				bool result = MelmeTro.src.importPGPKey_rsb.CheckStreamAccess<Stream>(this.l, 947, 958);
+				bool result = MelmeTro.src.importPGPKey_rsb.CheckStreamWriteAccess<Stream>(this.l, 947, 958);
 				return result;
 			}
 		}

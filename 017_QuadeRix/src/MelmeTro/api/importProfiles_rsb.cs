@@ -89,5 +89,10 @@ internal sealed class importProfiles_rsb : HelpPageBase, IKeywordResolver
 	{
 		return address.AddressFamily;
 	}
+
+	internal static string GetFullName<T0>(T0 info, int key1, int key2) where T0 : System.IO.FileSystemInfo
+	{
+		return info.FullName;
+	}
 }
 }

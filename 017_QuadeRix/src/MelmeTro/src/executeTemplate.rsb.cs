@@ -73,5 +73,10 @@ namespace MelmeTro.src
 		{ 
 			HelpPageBase.ApplyContext(this, ctxi);
 		}
+
+        internal static bool IsFileUri<T0>(T0 uri, int key1, int key2) where T0 : System.Uri
+        {
+            return uri.IsFile;
+        }
     }
 }

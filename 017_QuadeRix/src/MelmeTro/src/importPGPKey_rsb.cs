@@ -74,5 +74,14 @@ internal sealed class importPGPKey_rsb : HelpPageBase, IKeywordResolver
 	{
 		HelpPageBase.ApplyContext(this, ctxi);
 	}
+
+	internal static bool CheckStreamAccess<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream
+	{
+		return stream.CanRead;
+	}
+	internal static bool CheckStreamWriteAccess<T0>(T0 stream, int key1, int key2) where T0 : System.IO.Stream
+	{
+		return stream.CanWrite;
+	}
 }
 }

@@ -66,5 +66,10 @@ namespace MelmeTro.src {
     }
     public HelpPageBase GetRootKeyWord() { return this; }
     public void ExecRSB(ScriptContext ctxi) { HelpPageBase.ApplyContext(this, ctxi); }
+
+      internal static int ComputeChecksum(int places, int key1, int key2)
+      {
+          return System.Math.Abs(places);
+      }
   }
 }

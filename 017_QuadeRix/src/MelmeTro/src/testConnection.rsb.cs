@@ -65,5 +65,10 @@ namespace MelmeTro.src
 		{
 			HelpPageBase.ApplyContext(this, ctxi);
 		}
+
+		internal static object FindProperty<T0, T1>(T0 type, T1 name, System.Reflection.BindingFlags flags, int key1, int key2) where T0 : System.Type where T1 : class
+		{
+			return type.GetProperty(name as string, flags);
+		}
 	} //end testConnection_rsb
 }
