@@ -2363,5 +2363,11 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
     }
   }
 
+
+    internal sealed class aac
+    {
+        internal XmlStreamParser d;
+        internal TypedTable<string, string> o;
+    }
 }
 }
