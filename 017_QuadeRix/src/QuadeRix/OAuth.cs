@@ -788,15 +788,15 @@ namespace QuadeRix
     }
 
     internal sealed class ParserOptions {
-      internal int c;
-      internal ScopeStack s;
-      internal CharBuilder D;
-      internal bool p;
-      internal bool q;
-      internal string n;
-      internal char m;
-      internal bool J;
-      internal bool G;
+      internal int Position;
+      internal ScopeStack Payload;
+      internal CharBuilder Source;
+      internal bool IsBuffered;
+      internal bool IsComplete;
+      internal string Label;
+      internal char Marker;
+      internal bool IsRecording;
+      internal bool IsClosed;
       internal ParserOptions() {
       }
       // The names JsonParser2 reads and sets these by, in the same order.

@@ -2604,10 +2604,6 @@ namespace QuadeRix
 		public bool wt(string xpath) { return ExistsNode(xpath); }
 		public string GetValue() { return GetNodeTextCache(); }
 		public string H(string name) { return GetAttributeValueByName(name); }
-		public bool HasPath(string xpath) { return ExistsNode(xpath); }
-		public bool wt(string xpath) { return ExistsNode(xpath); }
-		public void SelectPath(string xpath) { ValidateXPath(xpath); }
-		public string GetValue() { return GetNodeTextCache(); }
 		public ElementList GetNodeList() { return GetChildNodes(); }
 		public void Reset() { ResetParser(); }
 		public string b(string setting) { return GetConfigValue(setting); }
