@@ -108,6 +108,9 @@ namespace QuadeRix
 		private byte[] uploadData;
 		private string certificatePassword;
 		private InterchangeGroup.ElementInfo transferState;
+		private byte[] ReceiveBuffer;
+		private VirtualFileHeader ReadStream;
+		private VirtualFileHeader WriteStream;
 
 		#region Constructors
 		internal OftpClientSession(OftpSession server, System.Net.Sockets.Socket socket, object owner, string name) : base(server, socket, owner, name)

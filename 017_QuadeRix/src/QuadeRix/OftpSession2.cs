@@ -113,6 +113,11 @@ namespace QuadeRix {
 		public const int ExchangeNone = 10;
 		public const int ExchangeMax = 11;
 
+		private int readOffset;
+		private int readState;
+		private int busyCount;
+		private int direction;
+		private int protocolVersion;
 		private int recipientCertType;
 		private int securityLevel; // virtual file security level
 		private bool useCompression;

@@ -254,11 +254,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetUser()
+		public string GetOutputMode()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetUser();
 		}
-		public void SetUser(string value)
+		public void SetOutputMode(string value)
 		{
 			try
 			{
@@ -269,11 +269,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetGroup()
+		public string GetReceiverLogicalAddress()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetGroup();
 		}
-		public void SetGroup(string value)
+		public void SetReceiverLogicalAddress(string value)
 		{
 			try
 			{
@@ -284,11 +284,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetPort()
+		public string GetReceiverPartnerFunction()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetPort();
 		}
-		public void SetPort(string value)
+		public void SetReceiverPartnerFunction(string value)
 		{
 			try
 			{
@@ -299,11 +299,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetToken()
+		public string GetReceiverPort()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetToken();
 		}
-		public void SetToken(string value)
+		public void SetReceiverPort(string value)
 		{
 			try
 			{
@@ -314,11 +314,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetOwner()
+		public string GetReceiverPartnerNumber()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetOwner();
 		}
-		public void SetOwner(string value)
+		public void SetReceiverPartnerNumber(string value)
 		{
 			try
 			{
@@ -329,11 +329,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetFile()
+		public string GetReceiverPartnerType()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetFile();
 		}
-		public void SetFile(string value)
+		public void SetReceiverPartnerType(string value)
 		{
 			try
 			{
@@ -344,11 +344,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetMode()
+		public string GetReceiverAddress()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetMode();
 		}
-		public void SetMode(string value)
+		public void SetReceiverAddress(string value)
 		{
 			try
 			{
@@ -404,11 +404,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetUnit()
+		public string GetSerial()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetUnit();
 		}
-		public void SetUnit(string value)
+		public void SetSerial(string value)
 		{
 			try
 			{
@@ -419,11 +419,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetFormat()
+		public string GetSenderLogicalAddress()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetFormat();
 		}
-		public void SetFormat(string value)
+		public void SetSenderLogicalAddress(string value)
 		{
 			try
 			{
@@ -434,11 +434,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetValue()
+		public string GetSenderPartnerFunction()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetValue();
 		}
-		public void SetValue(string value)
+		public void SetSenderPartnerFunction(string value)
 		{
 			try
 			{
@@ -449,11 +449,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetExtra()
+		public string GetSenderPort()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetExtra();
 		}
-		public void SetExtra(string value)
+		public void SetSenderPort(string value)
 		{
 			try
 			{
@@ -464,11 +464,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetAlias()
+		public string GetSenderPartnerNumber()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetAlias();
 		}
-		public void SetAlias(string value)
+		public void SetSenderPartnerNumber(string value)
 		{
 			try
 			{
@@ -479,11 +479,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetScope()
+		public string GetSenderPartnerType()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetScope();
 		}
-		public void SetScope(string value)
+		public void SetSenderPartnerType(string value)
 		{
 			try
 			{
@@ -494,11 +494,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetMark()
+		public string GetSenderAddress()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetMark();
 		}
-		public void SetMark(string value)
+		public void SetSenderAddress(string value)
 		{
 			try
 			{
@@ -584,11 +584,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetCursor()
+		public string GetTest()
 		{
 			return ((IdocConnector)this.state.Component).GetAttachments().GetCursor();
 		}
-		public void SetCursor(string value)
+		public void SetTest(string value)
 		{
 			try
 			{
@@ -731,7 +731,7 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public void SetCertificateText(string value)
+		public void SetInputText(string value)
 		{
 			try
 			{
@@ -1122,11 +1122,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetAppServerHost()
+		public string GetHost()
 		{
 			return ((RfcConnection)this.state.Component).LoadLibraryPath().GetLookupText();
 		}
-		public void SetAppServerHost(string value)
+		public void SetHost(string value)
 		{
 			try
 			{
@@ -1152,11 +1152,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetLogonPassword()
+		public string GetSapPassword()
 		{
 			return ((RfcConnection)this.state.Component).LoadLibraryPath().GetPassword();
 		}
-		public void SetLogonPassword(string value)
+		public void SetSapPassword(string value)
 		{
 			try
 			{
@@ -1167,11 +1167,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetAuxiliaryText()
+		public string GetSoapUrl()
 		{
 			return ((RfcConnection)this.state.Component).LoadLibraryPath().GetAuxiliaryText();
 		}
-		public void SetAuxiliaryText(string value)
+		public void SetSoapUrl(string value)
 		{
 			try
 			{
@@ -1197,11 +1197,11 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetLogonUser()
+		public string GetUser()
 		{
 			return ((RfcConnection)this.state.Component).LoadLibraryPath().GetUser();
 		}
-		public void SetLogonUser(string value)
+		public void SetUser(string value)
 		{
 			try
 			{
@@ -2822,7 +2822,7 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public string GetConfigValue(string name)
+		public string Config(string name)
 		{
 			try
 			{
@@ -2932,7 +2932,7 @@ namespace QuadeRix
 				throw new ErrorCodeException2(ex);
 			}
 		}
-		public void OpenConnection()
+		public void Logon()
 		{
 			try
 			{

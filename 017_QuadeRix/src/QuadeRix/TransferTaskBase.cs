@@ -186,42 +186,42 @@ namespace QuadeRix {
 
         protected internal void LogControlRecord(RemoteSessionClient a) {
             this.WriteLogFile("The Control Record Info:");
-            this.WriteLogFile("\tTABNAM: " + a.wM());
+            this.WriteLogFile("\tTABNAM: " + a.GetSpan());
             this.WriteLogFile("\tMANDT: " + a.GetProxyPassword());
             this.WriteLogFile("\tDOCNUM: " + a.GetDomain());
             this.WriteLogFile("\tDOCREL: " + a.GetCertificateName());
-            this.WriteLogFile("\tSTATUS: " + a.wq());
+            this.WriteLogFile("\tSTATUS: " + a.GetFlag());
             this.WriteLogFile("\tDIRECT: " + a.GetDatabaseName());
-            this.WriteLogFile("\tOUTMOD: " + a.wK());
+            this.WriteLogFile("\tOUTMOD: " + a.GetOutputMode());
             this.WriteLogFile("\tEXPRSS: " + a.GetProxyHost());
-            this.WriteLogFile("\tTEST: " + a.wZ());
+            this.WriteLogFile("\tTEST: " + a.GetTest());
             this.WriteLogFile("\tIDOCTYP: " + a.GetProxyUser());
             this.WriteLogFile("\tCIMTYP: " + a.GetUserName());
-            this.WriteLogFile("\tMESTYP: " + a.wu());
-            this.WriteLogFile("\tMESCOD: " + a.wj());
-            this.WriteLogFile("\tMESFCT: " + a.ww());
-            this.WriteLogFile("\tSTD: " + a.wc());
-            this.WriteLogFile("\tSTDVRS: " + a.wB());
-            this.WriteLogFile("\tSTDMES: " + a.wR());
-            this.WriteLogFile("\tSNDPOR: " + a.wN());
-            this.WriteLogFile("\tSNDPRT: " + a.wL());
-            this.WriteLogFile("\tSNDPFC: " + a.wt());
-            this.WriteLogFile("\tSNDPRN: " + a.wF());
-            this.WriteLogFile("\tSNDSAD: " + a.wI());
-            this.WriteLogFile("\tSNDLAD: " + a.wx());
-            this.WriteLogFile("\tRCVPOR: " + a.wv());
-            this.WriteLogFile("\tRCVPRT: " + a.wa());
-            this.WriteLogFile("\tRCVPFC: " + a.wh());
-            this.WriteLogFile("\tRCVPRN: " + a.wD());
-            this.WriteLogFile("\tRCVSAD: " + a.ws());
-            this.WriteLogFile("\tRCVLAD: " + a.wg());
+            this.WriteLogFile("\tMESTYP: " + a.GetLabel());
+            this.WriteLogFile("\tMESCOD: " + a.GetUrl());
+            this.WriteLogFile("\tMESFCT: " + a.GetData());
+            this.WriteLogFile("\tSTD: " + a.GetRange());
+            this.WriteLogFile("\tSTDVRS: " + a.GetLink());
+            this.WriteLogFile("\tSTDMES: " + a.GetLimit());
+            this.WriteLogFile("\tSNDPOR: " + a.GetSenderPort());
+            this.WriteLogFile("\tSNDPRT: " + a.GetSenderPartnerType());
+            this.WriteLogFile("\tSNDPFC: " + a.GetSenderPartnerFunction());
+            this.WriteLogFile("\tSNDPRN: " + a.GetSenderPartnerNumber());
+            this.WriteLogFile("\tSNDSAD: " + a.GetSenderAddress());
+            this.WriteLogFile("\tSNDLAD: " + a.GetSenderLogicalAddress());
+            this.WriteLogFile("\tRCVPOR: " + a.GetReceiverPort());
+            this.WriteLogFile("\tRCVPRT: " + a.GetReceiverPartnerType());
+            this.WriteLogFile("\tRCVPFC: " + a.GetReceiverPartnerFunction());
+            this.WriteLogFile("\tRCVPRN: " + a.GetReceiverPartnerNumber());
+            this.WriteLogFile("\tRCVSAD: " + a.GetReceiverAddress());
+            this.WriteLogFile("\tRCVLAD: " + a.GetReceiverLogicalAddress());
             this.WriteLogFile("\tCREDAT: " + a.GetPassword());
             this.WriteLogFile("\tCRETIM: " + a.GetServerHost());
-            this.WriteLogFile("\tREFINT: " + a.wE());
-            this.WriteLogFile("\tREFGRP: " + a.wo());
-            this.WriteLogFile("\tREFMES: " + a.wy());
+            this.WriteLogFile("\tREFINT: " + a.GetKey());
+            this.WriteLogFile("\tREFGRP: " + a.GetWire());
+            this.WriteLogFile("\tREFMES: " + a.GetNote());
             this.WriteLogFile("\tARCKEY: " + a.GetSessionName());
-            this.WriteLogFile("\tSERIAL: " + a.wp());
+            this.WriteLogFile("\tSERIAL: " + a.GetSerial());
         }
 
         protected internal void LogFileTransfer(string a, MimeMessage3 d, string f, int n) {

@@ -1515,9 +1515,9 @@ namespace QuadeRix
 
 		internal sealed class ReceiveSlot
 		{
-			internal TextBuffer2 Name;
+			internal TextBuffer2 c;
 
-			internal TextBuffer2 Value;
+			internal TextBuffer2 s;
 
 			internal ReceiveSlot()
 			{

@@ -971,6 +971,12 @@ namespace QuadeRix
 
 	internal sealed partial class BufferedReadStream4 : Stream
 	{
+		private int fyd;
+
+		private int fye;
+
+		private ChartPart.FormulaReference.ReferenceState fyf;
+
 		/// <summary>
 		/// fyd is the next read index into Buffer and fye the number of valid bytes. The
 		/// 131072-byte size matches the flush threshold of BufferedWriteStream.
@@ -1147,6 +1153,8 @@ namespace QuadeRix
 
 	internal sealed partial class BufferedWriteStream : Stream
 	{
+		private ZipWriterAdapter2.DirectoryRecord d;
+
 		internal BufferedWriteStream(IKeyedWriter writer)
 		{
 			object buffer = new TextBuffer2();
