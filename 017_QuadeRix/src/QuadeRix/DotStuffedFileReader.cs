@@ -74,15 +74,15 @@ namespace QuadeRix
 
         internal sealed class ConnectionInfo
         {
-            internal string Name;
+            internal string H;
 
-            internal string Value;
+            internal string D;
 
-            internal string Kind;
+            internal string q;
 
-            internal string Source;
+            internal string f;
 
-            internal string Target;
+            internal string S;
         }
 
         internal sealed class ReaderHolder
@@ -93,11 +93,11 @@ namespace QuadeRix
         [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
         internal struct PendingRead
         {
-            internal string Name;
+            internal string y;
 
-            internal int Index;
+            internal int o;
 
-            internal UntypedList Items;
+            internal UntypedList L;
         }
     }
 }

@@ -1261,6 +1261,8 @@ namespace QuadeRix
     public int TO() { return GetBytesSent(); }
     // c: connect (true) or disconnect (false), blocking or not: ChangeConnection, as the components call it.
     internal void c(bool connect, bool blocking) { ChangeConnection(connect, blocking); }
+    // Hr: starts an operation (the timeout counts from now, the last error is cleared): CloseSession, as the components call it.
+    internal void Hr() { CloseSession(); }
     // HN: the SSL start mode (0 automatic, 1 implicit, 2 explicit, 3 none).
     public int HN() { return GetSslStartMode(); }
     // The SSL settings' names in the components' wrappers.

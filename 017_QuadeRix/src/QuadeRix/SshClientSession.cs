@@ -383,27 +383,27 @@ namespace QuadeRix
 			{
 				if (aa.IsGet())
 				{
-					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", KerberosContext.GetCacheCredentials(), 435, 446);
+					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", nsoftware.Sys.Internal.Public.Kerberos.GetCacheCredentials(), 435, 446);
 				}
 				else
 				{
-					KerberosContext.SetCacheCredentials(aa.GetBoolValue());
+					nsoftware.Sys.Internal.Public.Kerberos.SetCacheCredentials(aa.GetBoolValue());
 				}
 			}
 			else if (aa.NameIs("KerberosCacheExpiration"))
 			{
 				if (aa.IsGet())
 				{
-					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", KerberosContext.GetCacheExpiration(), 998, 1003);
+					result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", nsoftware.Sys.Internal.Public.Kerberos.GetCredentialExpiration(), 998, 1003);
 				}
 				else
 				{
-					KerberosContext.SetCacheExpiration(aa.GetIntValue());
+					nsoftware.Sys.Internal.Public.Kerberos.SetCredentialExpiration(aa.GetIntValue());
 				}
 			}
 			else if (aa.NameIs("KerberosReleaseCachedCredentials"))
 			{
-				KerberosContext.ReleaseCachedCredentials();
+				nsoftware.Sys.Internal.Public.Kerberos.ReleaseCachedCredentials();
 			}
 			else if (aa.NameIs("PreferredDHGroupBits"))
 			{
@@ -502,13 +502,24 @@ namespace QuadeRix
 			}
 		}
 
+		/// <summary>
+		/// Clears what the previous connection left behind: its counters, exit status and active channel.
+		/// </summary>
+		protected internal void ClearSessionState()
+		{
+			this.bytesSent = 0L;
+			this.bytesReceived = 0L;
+			this.exitStatus = 0;
+			this.activeChannel = null;
+		}
+
 		protected internal override void ResetSession()
 		{
 			this.ClearSessionState();
 			this.serverHostKey = null;
 			this.SetLineTerminator(SessionBase.crLfBytes);
 			((ProxyClient)this).SetOverwriteFlag(true);
-			this.SetExchangeFlags(true, true);
+			this.ChangeConnection(true, true);
 			base.ResetSession();
 			this.StringToString("ssh-connection");
 			((ProxyClient)this).ThrowPendingErrors();
@@ -561,12 +572,12 @@ namespace QuadeRix
 			base.SetIntSetting(22);
 			this.SetHostKey(null);
 			base.SetCulture("aes256-cbc,3des-cbc,aes256-ctr");
-			this.SetProxySettings(null);
+			this.SetFirewall(null);
 		}
 
 		protected internal override void OnInitialized()
 		{
-			this.SetDefaultPort(22);
+			this.SetRemotePort(22);
 		}
 
 		protected internal override string NegotiateAlgorithm(string[] aa, string[] ac)
@@ -909,7 +920,7 @@ namespace QuadeRix
 						text = "GSS-API with MIC";
 						this.LogMessage("Attempting GSS-API with MIC authentication.");
 						packet.WriteEncodedString("gssapi-with-mic", "US-ASCII");
-						KerberosContext kerberos = new KerberosContext();
+						nsoftware.Sys.Internal.Public.Kerberos kerberos = new nsoftware.Sys.Internal.Public.Kerberos();
 						try
 						{
 							string[] array6 = SshAlgorithmNames.GetGssApiMechanisms(this.GetDefaultHost());
@@ -927,14 +938,14 @@ namespace QuadeRix
 							});
 							if (SshTransport.ReadMessageType(response) == 60)
 							{
-								kerberos.SetMechanism(SshAlgorithmNames.GetGssMechanismName(response.ReadFrame()));
+								kerberos.SetProtocol(SshAlgorithmNames.GetGssMechanismName(response.ReadFrame()));
 								bool flag = kerberos.IsKerberos();
 								string realm = this.settings.Value;
 								bool flag2 = this.GetRemoteVersion() != null && EncodeStream.GetStringLength<string>(this.GetRemoteVersion(), SessionBase.CodeRecordError, 280) > 0;
 								if (flag && (realm == null || EncodeStream.GetStringLength<string>(realm, 229, 210) == 0) && (this.GetKerberosSpn() == null || EncodeStream.GetStringLength<string>(this.GetKerberosSpn(), 110, 89) == 0 || flag2))
 								{
 									this.LogMessage("Looking up default Kerberos Realm.");
-									realm = (string)kerberos.LookupDefaultRealm(null);
+									realm = (string)kerberos.GetDefaultRealm(null);
 								}
 								if (realm != null && EncodeStream.GetStringLength<string>(realm, 184, 143) != 0)
 								{
@@ -942,7 +953,7 @@ namespace QuadeRix
 								}
 								if (flag2)
 								{
-									kerberos.AcquireCredentialsWithPassword(this.GenerateKeyParameters() + (flag ? ("@" + realm) : ""), null, this.GetRemoteVersion());
+									kerberos.SetCredentials(this.GenerateKeyParameters() + (flag ? ("@" + realm) : ""), null, this.GetRemoteVersion());
 								}
 								object servicePrincipal = this.GetKerberosSpn();
 								if (flag && (!(servicePrincipal is string) || EncodeStream.GetStringLength<string>((string)servicePrincipal, 9, 62) == 0))
@@ -960,7 +971,7 @@ namespace QuadeRix
 								while (flag3)
 								{
 									this.LogMessage("Calling InitializeSecurityContext." + ((array7 != null) ? (" Server Token has " + array7.Length + " bytes.") : ""));
-									flag3 = kerberos.InitializeSecurityContext((string)servicePrincipal, this.kerberosDelegation, false, array7, out array8);
+									flag3 = kerberos.Authenticate((string)servicePrincipal, this.kerberosDelegation, false, array7, out array8);
 									if (!flag3)
 									{
 										break;
@@ -993,7 +1004,7 @@ namespace QuadeRix
 								micData.WriteEncodedString(aa, "US-ASCII");
 								micData.WriteString("gssapi-with-mic");
 								this.LogMessage("Signing GSSAPI MIC packet.");
-								byte[] mic = kerberos.GetMic(micData.ToArray());
+								byte[] mic = kerberos.Sign(micData.ToArray());
 								packet = SshTransport.CreatePacket(66);
 								packet.WriteFrame(mic);
 								response = (PacketBuffer2)this.SendAndWaitFor(packet, new byte[]
@@ -1006,7 +1017,7 @@ namespace QuadeRix
 						}
 						finally
 						{
-							kerberos.ReleaseContext();
+							kerberos.Dispose();
 						}
 						if (this.doNotRepeatAuthMethods)
 						{

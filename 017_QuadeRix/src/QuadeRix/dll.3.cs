@@ -4,6 +4,12 @@ namespace QuadeRix {
     /// <summary>The state and the steps that dll.cs and dll.2.cs use and do not declare.</summary>
     internal abstract partial class BlockCipherTransform
     {
+        /// <summary>TokenReader's holder of the character under test (G).</summary>
+        internal sealed class Sentinel
+        {
+            internal char G;
+        }
+
         protected bool reusable;
         protected bool multiBlock;
         protected int blockLength;
