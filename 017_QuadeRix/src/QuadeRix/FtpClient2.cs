@@ -1013,6 +1013,11 @@ namespace QuadeRix
     public string Wc() { return this.GetPassword(); }
     public void iD(bool aa) { this.SetPassive(aa); }
     public bool WR() { return this.GetPassive(); }
+    // iK/WM the account, iC/WN whether existing files are overwritten, as the wrappers call them.
+    public void iK(string aa) { this.SetAccount(aa); }
+    public string WM() { return this.GetAccount(); }
+    public void iC(bool aa) { this.SetOverwrite(aa); }
+    public bool WN() { return this.GetOverwrite(); }
 
     /// <summary>The remote working directory as reported by PWD.</summary>
     public string ParseWorkingDirectory()

@@ -31,6 +31,7 @@ namespace QuadeRix {
 		protected internal TypedList<string> LogFiles;
 		private ItemEventArgs.Snapshot logState;
 		private string timeProbeFileName;
+		private SslCertificateCommand sslOutputs = new SslCertificateCommand();
 
 		protected internal abstract void RunOperation();
 
@@ -348,10 +349,18 @@ namespace QuadeRix {
 				flags[0] = true;
 			}
 			WriteLog("SSL server certificate: " + name + "; accepted: " + flags[0]);
+			sslOutputs.CertificateData = data;
 		}
 
 		public void LogSslMessage(string text) {
 			WriteLog("SSL Status: " + text);
+			sslOutputs.AddSslStatus(text);
+		}
+
+		/// <summary>The server certificate's details (ssl:*) and the SSL status lines, as the other operations return them.</summary>
+		protected internal void SetSslOutputs() {
+			sslOutputs.Context = Context;
+			sslOutputs.SetSslOutputs();
 		}
 
 		public void OnAlert(int code) {

@@ -61,9 +61,9 @@ namespace MelmeTro.FtpportOps
             }
 
             string strFilter = FileUtils.TrimOrEmpty(Context.GetInput("filter"));
-            Client.setFilter(strFilter);
+            Client.SetAccountPassword(strFilter);
 
-            Client.Open();
+            ListFiles();
         }
 
         /// <summary>
