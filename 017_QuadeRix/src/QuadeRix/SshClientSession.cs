@@ -513,6 +513,71 @@ namespace QuadeRix
 			this.activeChannel = null;
 		}
 
+		/// <summary>
+		/// Reads one field of an SSH payload. field lists the types of the payload's fields up to the
+		/// one wanted, comma separated: b a byte, f a boolean, i a uint32, l a uint64, s a string, m an mpint.
+		/// </summary>
+		private static object ReadPayloadField(byte[] payload, string field)
+		{
+			PacketBuffer2 packet = new PacketBuffer2(payload);
+			object value = null;
+			foreach (string type in field.Split(','))
+			{
+				switch (type.Trim())
+				{
+					case "b": value = (int)packet.ReadByte(); break;
+					case "f": value = packet.ReadBool(); break;
+					case "i": value = (long)(uint)packet.ReadInt32(); break;
+					case "l": value = packet.ReadInt64(); break;
+					case "s":
+					case "m": value = packet.ReadFrame(); break;
+					default: throw new ConnectionException(1036, "Unknown SSH field type: " + type + ".");
+				}
+			}
+			return value;
+		}
+
+		/// <summary>The payload's field (see ReadPayloadField) as text: strings decoded as UTF-8, numbers in decimal.</summary>
+		public string EncodeString(byte[] payload, string field)
+		{
+			object value = ReadPayloadField(payload, field);
+			return value is byte[] ? EncodingHelper.DecodeBytesToText((byte[])value) : value.ToString().ToLowerInvariant();
+		}
+
+		/// <summary>The payload's field (see ReadPayloadField) as bytes: a string or mpint as it stands, a number big-endian.</summary>
+		public byte[] DecodeBytes(byte[] payload, string field)
+		{
+			object value = ReadPayloadField(payload, field);
+			if (value is byte[])
+			{
+				return (byte[])value;
+			}
+			PacketBuffer2 packet = new PacketBuffer2();
+			if (value is bool) packet.WriteBool((bool)value);
+			else if (value is int) packet.WriteByte((int)value);
+			else if (field.EndsWith("l")) packet.WriteInt64((long)value);
+			else packet.WriteUInt32((long)value);
+			return packet.ToArray();
+		}
+
+		/// <summary>Appends a field of the given type (see ReadPayloadField) holding value to the payload.</summary>
+		public new byte[] E(byte[] payload, string type, string value)
+		{
+			PacketBuffer2 packet = new PacketBuffer2();
+			packet.AppendBytes(payload);
+			switch (type)
+			{
+				case "b": packet.WriteByte(int.Parse(value)); break;
+				case "f": packet.WriteBool(bool.Parse(value)); break;
+				case "i": packet.WriteUInt32(long.Parse(value)); break;
+				case "l": packet.WriteInt64(long.Parse(value)); break;
+				case "s": packet.WriteString(value); break;
+				case "m": packet.WriteFrame(new BigNumber(value).ToByteArray()); break;
+				default: throw new ConnectionException(1036, "Unknown SSH field type: " + type + ".");
+			}
+			return packet.ToArray();
+		}
+
 		protected internal override void ResetSession()
 		{
 			this.ClearSessionState();

@@ -22,7 +22,7 @@ namespace QuadeRix
     /// <summary>
 	/// Launch processes on a server, and be informed of output and process events.
 	/// </summary>
-	internal sealed class SshCommandChannel : SshChannelBase
+	internal class SshCommandChannel : SshChannelBase
     {
         /// <summary>
         /// Gets listener callbacks. It stays null when the sink or settings object does not
