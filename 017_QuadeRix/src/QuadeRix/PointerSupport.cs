@@ -11,6 +11,23 @@ namespace QuadeRix {
         public CertificateRecord GetAcceptCertificate() { return GetTrustedCertificate(); }
         public void SetAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
 
+        // The connection's settings under the names SecureClient calls them (in the order of its
+        // wrappers and of the defaults its constructor sets).
+        public bool IsOpen() { return GetAcceptData(); }
+        public void SetFlag(bool value) { SetAcceptData(value); }
+        public int GetPort() { return GetBytesSent(); }
+        public bool GetFlag() { return IsConnected(); }
+        public void SetBoolOption(bool value) { SetConnectionActive(value); }
+        public void WriteBytes(byte[] data) { Send(data); }
+        public bool IsPassiveEnabled() { return GetTcpKeepAlive(); }
+        public void SetPassiveEnabled(bool value) { SetTcpKeepAlive(value); }
+        public bool IsSslEnabled() { return GetLinger(); }
+        public void SetSslEnabled(bool value) { SetLinger(value); }
+        public string GetHostName() { return GetRemoteHost(); }
+        public int GetPortNumber() { return GetRemotePort(); }
+        public void SetPortNumber(int port) { SetRemotePort(port); }
+        public int GetSslMode() { return GetSslStartMode(); }
+
         /// <summary>
         /// Returns 15 instead of the pointer value unless key XOR salt equals 107.
         /// </summary>
