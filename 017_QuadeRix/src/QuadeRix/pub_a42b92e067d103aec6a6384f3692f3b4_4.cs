@@ -38,6 +38,19 @@ namespace QuadeRix {
     /// </summary>
     internal sealed class ChunkReader : ResponseReader2 {
         private SegmentList.CharHolder delimiters;
+
+        // The shared text codec the mail, feed and HTTP components call through ChunkReader: the
+        // charset text is decoded with (SetEncoding), the charset text is encoded with (c, L), and
+        // the MIME encoded words of header lines.
+        private static MimeEncodedWordCodec codec = new MimeEncodedWordCodec();
+        internal static void SetEncoding(string charset) { codec.SetHead(charset); }
+        internal static void c(string charset) { codec.SetTail(charset); }
+        internal static string L() { return codec.GetTail(); }
+        internal static string BytesToText(byte[] data) { return codec.GetStringFromBytesAll(data); }
+        internal static string S(byte[] data, int offset, int count) { return codec.GetStringFromBytes(data, offset, count); }
+        internal static byte[] TextToBytes(string text) { return codec.GetBytes(text); }
+        internal static string SetEncoding(string prefix, string text, int lineWidth) { return codec.DecodeWithTail(prefix, text, lineWidth); }
+        internal static string X(string text) { return codec.DecodeEncodedWords(text); }
         internal ChunkReader(Stream a) : base(a) {
             delimiters = new SegmentList.CharHolder();
             delimiters.Chars = ConfigKeys5.ConvertToChars<string>("|", 363, 262);
