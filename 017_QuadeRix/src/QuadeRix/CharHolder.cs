@@ -25,14 +25,10 @@ namespace QuadeRix
         public void SetCharValue(string value) { QL(value); }
         public int GetAuthType() { return Ul(); }
         public void SetAuthType(int value) { Qc(value); }
-        public bool GetFlag() { return TH(); }
-        public void SetFlag(bool value) { Uj(value); }
         public string GetOptionalText() { return Uo(); }
         public void SetOptionalText(string value) { Qd(value); }
         public int GetBodyEncoding() { return GetEncoding(); }
         public void SetBodyEncoding(int value) { SetEncoding(value); }
-        public int GetRedirectMode() { return fw(); }
-        public void SetRedirectMode(int value) { QK(value); }
         public string GetAuthUserName() { return UB(); }
         public void SetAuthUserName(string value) { Qt(value); }
         public bool IsAuthenticationEnabled() { return UD(); }

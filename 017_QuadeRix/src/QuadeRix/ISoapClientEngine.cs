@@ -384,6 +384,10 @@ namespace QuadeRix
 			{
 				request.Proxy = null;
 			}
+			if (acceptAnyServerCertificate)
+			{
+				request.ServerCertificateValidationCallback = delegate { return true; };
+			}
 			ApplyRequestHeaders(request);
 			statusLine = "";
 			transferredHeaders = "";
@@ -626,7 +630,7 @@ namespace QuadeRix
 		}
 
 		// The other settings the components' wrappers read and set; the engine keeps them for them.
-		private bool idle = true;
+		private bool acceptAnyServerCertificate;
 		private bool useSsl;
 		private int bufferSize = 16384;
 		private string localAddress = "";
@@ -661,8 +665,11 @@ namespace QuadeRix
 		}
 		public bool Ug() { return useSsl; }
 		public void Qn(bool value) { useSsl = value; }
-		public bool UD() { return idle; }
-		public void UD(bool value) { idle = value; }
+		/// <summary>Idle: no request is in progress.</summary>
+		public bool UD() { return activeRequest == null; }
+
+		/// <summary>Accepts any server certificate on an SSL request (else the platform's checks apply).</summary>
+		public void UD(bool value) { acceptAnyServerCertificate = value; }
 		public int Uw() { return bufferSize; }
 		public void yu(int value) { bufferSize = value; }
 		public string Un() { return localAddress; }
@@ -735,6 +742,18 @@ namespace QuadeRix
 		public string GetResponseStatus() { return fp(); }
 		public string GetResponseHeaders() { return fg(); }
 		public void Reset() { ux(); }
+		public int GetRedirectMode() { return fw(); }
+		public void SetRedirectMode(int value) { QK(value); }
+		public bool GetFlag() { return TH(); }
+		public void SetFlag(bool value) { Uj(value); }
+		public bool IsIdle() { return UD(); }
+		public string GetStatusText() { return fp(); }
+		public int GetTimeout() { return Is(); }
+		public void DoEvents() { Ih(); }
+		public void ResetHeaders() { o(); }
+		public string GetRange() { return uK(); }
+		public void SetRange(string value) { uM(value); }
+		public System.Collections.ArrayList GetEntries() { return fo(); }
 		public byte[] GetResponseBody() { return fj(); }
 		public bool IsTransferredRequest() { return Uc(); }
 		public void DoRequest(int action) { yj(action); }
