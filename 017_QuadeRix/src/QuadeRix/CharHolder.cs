@@ -43,6 +43,7 @@ namespace QuadeRix
         public void SetBodyText(string value) { Qw(value); }
         public void SetBodyContent(CertificateRecord value) { Uf(value); }
         public void SetClientCertificateBody(CertificateRecord value) { uC(value); }
+        public new CertificateRecord GetSigningCertificate() { return Hw(); }
         public string GetTimeoutSetting() { return fp(); }
         public int GetRetryCount() { return GetTimeoutSeconds(); }
         public byte[] GetResponseData() { return fj(); }
