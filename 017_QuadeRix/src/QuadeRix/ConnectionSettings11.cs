@@ -2419,85 +2419,85 @@ namespace QuadeRix {
 		
 		public virtual void OnProgress(int code, string text) {
 			if (listener != null) {
-				listener.xR(code, text);
+				listener.OnMessage(code, text);
 			}
 		}
 		
 		public virtual void OnMessage(string name, int code, string text) {
 			if (listener != null) {
-				listener.Nh(name, code, text);
+				listener.OnRecord(name, code, text);
 			}
 		}
 		
 		public virtual void OnWarning(int code, string text) {
 			if (listener != null) {
-				listener.xf(code, text);
+				listener.OnStatus(code, text);
 			}
 		}
 		
 		public virtual void OnClosed(int code) {
 			if (listener != null) {
-				listener.fg(code);
+				listener.OnCode(code);
 			}
 		}
 		
 		public virtual void OnSessionOpened(int code, string text) {
 			if (listener != null) {
-				listener.xV(code, text);
+				listener.OnError(code, text);
 			}
 		}
 		
 		public virtual void OnNotice(string name, string text) {
 			if (listener != null) {
-				listener.xZ(name, text);
+				listener.OnPair(name, text);
 			}
 		}
 		
 		public virtual void OnFlagsReceived(string text, bool[] flags) {
 			if (listener != null) {
-				listener.Ri(text, flags);
+				listener.OnFlags(text, flags);
 			}
 		}
 		
 		public virtual void OnComplete(string first, string second, string third, string fourth, string fifth, bool flag) {
 			if (listener != null) {
-				listener.QB(first, second, third, fourth, fifth, flag);
+				listener.OnDetails(first, second, third, fourth, fifth, flag);
 			}
 		}
 		
 		public virtual void OnPayloadPrepared(byte[] data, string first, string second, string third, bool[] flags) {
 			if (listener != null) {
-				listener.Bi(data, first, second, third, flags);
+				listener.OnPayload(data, first, second, third, flags);
 			}
 		}
 		
 		public virtual void OnNameChanged(string text) {
 			if (listener != null) {
-				listener.fh(text);
+				listener.OnText(text);
 			}
 		}
 		
 		public virtual void OnAbort(int code) {
 			if (listener != null) {
-				listener.fa(code);
+				listener.OnCount(code);
 			}
 		}
 		
 		public virtual void OnFileReceived(string name, int code, string text) {
 			if (listener != null) {
-				listener.Na(name, code, text);
+				listener.OnEntry(name, code, text);
 			}
 		}
 		
 		public virtual void OnDataBlock(int code, long position, int length, byte[] data) {
 			if (listener != null) {
-				listener.Bp(code, position, length, data);
+				listener.OnChunk(code, position, length, data);
 			}
 		}
 		
 		public virtual void OnError(int code) {
 			if (listener != null) {
-				listener.fK(code);
+				listener.OnEnd(code);
 			}
 		}
 

@@ -2841,7 +2841,7 @@ namespace QuadeRix
       // event.
       if (session.Connection != null)
       {
-        session.Connection.gK(data);
+        session.Connection.OnData(data);
       }
     }
 
@@ -2849,7 +2849,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.gW(text);
+        session.Connection.OnText(text);
       }
     }
 
@@ -2857,7 +2857,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.lh(index, text);
+        session.Connection.OnStatus(index, text);
       }
     }
 
@@ -2865,7 +2865,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.BR(name, index, text);
+        session.Connection.OnMessage(name, index, text);
       }
     }
 
@@ -2873,7 +2873,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.la(index, text);
+        session.Connection.OnWarning(index, text);
       }
     }
 
@@ -2881,7 +2881,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.Ou(name, value, extra, flag);
+        session.Connection.OnTransferStart(name, value, extra, flag);
       }
     }
 
@@ -2889,7 +2889,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.gp(text);
+        session.Connection.OnNotice(text);
       }
     }
 
@@ -2897,7 +2897,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.lK(index, text);
+        session.Connection.OnError(index, text);
       }
     }
 
@@ -2905,7 +2905,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.lW(name, values);
+        session.Connection.OnLines(name, values);
       }
     }
 
@@ -2913,7 +2913,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.lp(name, value);
+        session.Connection.OnHeader(name, value);
       }
     }
 
@@ -2921,7 +2921,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.gt(text);
+        session.Connection.OnInfo(text);
       }
     }
 
@@ -2929,7 +2929,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.gx(text);
+        session.Connection.OnDebug(text);
       }
     }
 
@@ -2937,7 +2937,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.gR(text);
+        session.Connection.OnLabel(text);
       }
     }
 
@@ -2945,7 +2945,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.lt(name, flags);
+        session.Connection.OnFlags(name, flags);
       }
     }
 
@@ -2953,7 +2953,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.uQ(first, second, third, fourth, fifth, flag);
+        session.Connection.OnRecord(first, second, third, fourth, fifth, flag);
       }
     }
 
@@ -2961,7 +2961,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.lx(name, value);
+        session.Connection.OnPair(name, value);
       }
     }
 
@@ -2969,7 +2969,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.uK(data, first, second, third, flags);
+        session.Connection.OnPayload(data, first, second, third, flags);
       }
     }
 
@@ -2977,7 +2977,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.gf(text);
+        session.Connection.OnClose(text);
       }
     }
 
@@ -2985,7 +2985,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.OQ(first, second, third, flag);
+        session.Connection.OnTransferEnd(first, second, third, flag);
       }
     }
 
@@ -2993,7 +2993,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.lR(start, end);
+        session.Connection.OnNamedValue(start, end);
       }
     }
 
@@ -3001,7 +3001,7 @@ namespace QuadeRix
     {
       if (session.Connection != null)
       {
-        session.Connection.Bf(name, index, text);
+        session.Connection.OnEntry(name, index, text);
       }
     }
   }

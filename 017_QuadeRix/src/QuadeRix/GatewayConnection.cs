@@ -1160,7 +1160,7 @@ namespace QuadeRix
         {
             if (eventSink != null)
             {
-                eventSink.OnConnect(code, description);
+                eventSink.OnStatus(code, description);
             }
         }
 
@@ -1171,7 +1171,7 @@ namespace QuadeRix
         {
             if (eventSink != null)
             {
-                eventSink.OnSubmit(address, schedule, validity, message, esmClass, priority, dataCoding, serviceType, flags);
+                eventSink.OnEntry(address, schedule, validity, message, esmClass, priority, dataCoding, serviceType, flags);
             }
         }
 
@@ -1179,7 +1179,7 @@ namespace QuadeRix
         {
             if (eventSink != null)
             {
-                eventSink.OnDelivery(messageId, state, errorCode, finalDate);
+                eventSink.OnItem(messageId, state, errorCode, finalDate);
             }
         }
 
@@ -1195,7 +1195,7 @@ namespace QuadeRix
         {
             if (eventSink != null)
             {
-                eventSink.OnClosed();
+                eventSink.OnEnd();
             }
         }
 

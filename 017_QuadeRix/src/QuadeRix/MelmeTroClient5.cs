@@ -4768,70 +4768,70 @@ namespace QuadeRix{
       public virtual void NotifyItemChanged(int code, string text)
           {
          if((eventSink != null)){
-            eventSink.WJ(code, text);
+            eventSink.OnMessage(code, text);
          }
           }
       
       public virtual void NotifyRecordChanged(string name, int code, string text)
           {
          if((eventSink != null)){
-            eventSink.sf(name, code, text);
+            eventSink.OnRecord(name, code, text);
          }
           }
       
       public virtual void NotifyValueChanged(int code, string text)
           {
          if((eventSink != null)){
-            eventSink.Ws(code, text);
+            eventSink.OnError(code, text);
          }
           }
       
       public virtual void NotifyStatusChanged(int code)
           {
          if((eventSink != null)){
-            eventSink.tp(code);
+            eventSink.OnCount(code);
          }
           }
       
       public virtual void NotifyNameChanged(int code, string text)
           {
          if((eventSink != null)){
-            eventSink.WC(code, text);
+            eventSink.OnWarning(code, text);
          }
           }
       
       public virtual void NotifyFullChange(string first, string second, string third, string fourth)
           {
          if((eventSink != null)){
-            eventSink.Bi(first, second, third, fourth);
+            eventSink.OnDetail(first, second, third, fourth);
          }
           }
       
       public virtual void NotifyTextChanged(string name, string text)
           {
          if((eventSink != null)){
-            eventSink.WN(name, text);
+            eventSink.OnAttribute(name, text);
          }
           }
       
       public virtual void NotifyPairChanged(string name, string value)
           {
          if((eventSink != null)){
-            eventSink.Wl(name, value);
+            eventSink.OnPair(name, value);
          }
           }
       
       public virtual void NotifyFlagsChanged(string text, bool[] flags)
           {
          if((eventSink != null)){
-            eventSink.WM(text, flags);
+            eventSink.OnFlags(text, flags);
          }
           }
       
       public virtual void NotifyEventCreated(string first, string second, string third, string fourth, string fifth, bool flag)
           {
          if((eventSink != null)){
-            eventSink.ua(first, second, third, fourth, fifth, flag);
+            eventSink.OnColumnDefinition(first, second, third, fourth, fifth, flag);
          }
           }
       
@@ -4842,28 +4842,28 @@ namespace QuadeRix{
       public virtual void OnBlobReceived(byte[] data, string first, string second, string third, bool[] flags)
           {
          if((eventSink != null)){
-            eventSink.OZ(data, first, second, third, flags);
+            eventSink.OnBlob(data, first, second, third, flags);
          }
           }
       
       public virtual void OnNoticeReceived(string text)
           {
          if((eventSink != null)){
-            eventSink.tt(text);
+            eventSink.OnTableName(text);
          }
           }
       
       public virtual void NotifyCountChanged(int count)
           {
          if((eventSink != null)){
-            eventSink.tx(count);
+            eventSink.OnResultCount(count);
          }
           }
       
       public virtual void NotifyLinkChanged(string name, int code, string text)
           {
          if((eventSink != null)){
-            eventSink.sV(name, code, text);
+            eventSink.OnField(name, code, text);
          }
           }
       
@@ -4874,7 +4874,7 @@ namespace QuadeRix{
       public virtual void NotifyDataChanged(int code, long position, int length, byte[] data)
           {
          if((eventSink != null)){
-            eventSink.Bu(code, position, length, data);
+            eventSink.OnChunk(code, position, length, data);
          }
           }
 
