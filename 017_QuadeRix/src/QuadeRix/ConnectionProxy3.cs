@@ -2280,77 +2280,77 @@ namespace QuadeRix
         }
         public virtual void OnStatusChanged(int statusCode, string description) {
             if (!(this.listener == null)) {
-                this.listener.xl(statusCode, description);
+                this.listener.OnStatus(statusCode, description);
             }
         }
         public virtual void OnErrorRaised(string source, int code, string message) {
             if (!(this.listener == null)) {
-                this.listener.Nl(source, code, message);
+                this.listener.OnNotification(source, code, message);
             }
         }
         public virtual void OnTransferProgress(string first, string second, string third, string fourth, string fifth, string sixth) {
             if (!(this.listener == null)) {
-                this.listener.QQ(first, second, third, fourth, fifth, sixth);
+                this.listener.OnHeaders(first, second, third, fourth, fifth, sixth);
             }
         }
         public virtual void OnDataReceived(int code, string text) {
             if (!(this.listener == null)) {
-                this.listener.xM(code, text);
+                this.listener.OnError(code, text);
             }
         }
         public virtual void OnTimeout(int seconds) {
             if (!(this.listener == null)) {
-                this.listener.fs(seconds);
+                this.listener.OnCode(seconds);
             }
         }
         public virtual void OnHeaderReceived(int code, string text) {
             if (!(this.listener == null)) {
-                this.listener.xe(code, text);
+                this.listener.OnWarning(code, text);
             }
         }
         public virtual void OnCookieReceived(string name, string value) {
             if (!(this.listener == null)) {
-                this.listener.xg(name, value);
+                this.listener.OnPair(name, value);
             }
         }
         public virtual void OnFlagsChanged(string name, bool[] flags) {
             if (!(this.listener == null)) {
-                this.listener.xh(name, flags);
+                this.listener.OnFlags(name, flags);
             }
         }
         public virtual void OnMessage(string name, string value) {
             if (!(this.listener == null)) {
-                this.listener.xa(name, value);
+                this.listener.OnNamedValue(name, value);
             }
         }
         public virtual void OnAuthenticationRequired(string first, string second, string third, string fourth, string fifth, bool flag) {
             if (!(this.listener == null)) {
-                this.listener.QO(first, second, third, fourth, fifth, flag);
+                this.listener.OnRecord(first, second, third, fourth, fifth, flag);
             }
         }
         public virtual void OnBodySent(byte[] data, string first, string second, string third, bool[] flags) {
             if (!(this.listener == null)) {
-                this.listener.YV(data, first, second, third, flags);
+                this.listener.OnBinaryData(data, first, second, third, flags);
             }
         }
         public virtual void OnErrorText(string text) {
             if (!(this.listener == null)) {
-                this.listener.fC(text);
+                this.listener.OnMessage(text);
             }
         }
         public virtual void OnRetry(int count) {
             if (!(this.listener == null)) {
-                this.listener.fN(count);
+                this.listener.OnCount(count);
             }
         }
         public virtual void OnConnectionLost(string source, int code, string message) {
             if (!(this.listener == null)) {
-                this.listener.NM(source, code, message);
+                this.listener.OnEntry(source, code, message);
             }
         }
         public virtual void OnChunkReceived(int direction, long bytesTransferred, int percentDone, byte[] data) {
             if (!(this.listener == null)) {
-                this.listener.BK(direction, bytesTransferred, percentDone, data);
+                this.listener.OnChunk(direction, bytesTransferred, percentDone, data);
             }
         }
         internal static System.Globalization.UnicodeCategory GetCharCategory(char value, int key, short salt) {
