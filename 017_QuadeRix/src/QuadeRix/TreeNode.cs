@@ -41,6 +41,23 @@ namespace QuadeRix
 		public int CountChildren() { return children.Count; }
 		public string GetContent() { return Content.ToText(); }
 
+		/// <summary>The first child, or null.</summary>
+		public TreeNode GetFirstChild()
+		{
+			return children.Count > 0 ? (TreeNode)children[0] : null;
+		}
+
+		/// <summary>The next sibling (the name OAuthConnection walks the children by), or null.</summary>
+		public TreeNode GetOsMajorVersion()
+		{
+			if (parent == null)
+			{
+				return null;
+			}
+			int index = parent.children.IndexOf(this);
+			return index >= 0 && index + 1 < parent.children.Count ? (TreeNode)parent.children[index + 1] : null;
+		}
+
 		/// <summary>A copy of the list of children.</summary>
 		public ElementList CopyChildren()
 		{
