@@ -43,7 +43,7 @@ namespace QuadeRix
 		/// <summary>The cookies sent with the requests (fX), a list of Cookie.</summary>
 		private System.Collections.ArrayList cookies = new System.Collections.ArrayList();
 
-		/// <summary>The other request headers (Vk), a list of name and value pairs.</summary>
+		/// <summary>The other request headers (Vk), a list of XmlAttribute name and value pairs.</summary>
 		private System.Collections.ArrayList headers = new System.Collections.ArrayList();
 
 		/// <summary>The named values (TextAccumulator2) the wrappers list as parameters (fo).</summary>
@@ -508,7 +508,16 @@ namespace QuadeRix
 				}
 				request.Headers["Cookie"] = cookieHeader.ToString();
 			}
-			foreach (string line in otherHeaders.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+			System.Text.StringBuilder extraHeaders = new System.Text.StringBuilder(otherHeaders);
+			foreach (object item in headers)
+			{
+				XmlAttribute header = item as XmlAttribute;
+				if (header != null && EncodingHelper.NullToEmptyString(header.GetName()).Length > 0)
+				{
+					extraHeaders.Append("\r\n").Append(header.GetName()).Append(": ").Append(header.GetValue());
+				}
+			}
+			foreach (string line in extraHeaders.ToString().Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				int colon = line.IndexOf(':');
 				if (colon <= 0) continue;
