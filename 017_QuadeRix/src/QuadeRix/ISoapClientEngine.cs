@@ -397,22 +397,22 @@ namespace QuadeRix
 			activeRequest = request;
 			try
 			{
-				bool sendsBody = body != null && (body.Length > 0 || action == ActionPost || action == ActionPut);
+				bool sendsBody = body != null && (body.Length > 0 || action == ActionPost || action == ActionPut) && verb != "GET" && verb != "HEAD";
 				if (sendsBody)
 				{
 					request.ContentLength = body.Length;
 				}
 				bfy = EncodingHelper.EncodeDefault(verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\n" + request.Headers.ToString());
 				uK(0);
-				if (sendsBody)
-				{
-					using (Stream requestStream = request.GetRequestStream())
-					{
-						requestStream.Write(body, 0, body.Length);
-					}
-				}
 				try
 				{
+					if (sendsBody)
+					{
+						using (Stream requestStream = request.GetRequestStream())
+						{
+							requestStream.Write(body, 0, body.Length);
+						}
+					}
 					response = (HttpWebResponse)request.GetResponse();
 				}
 				catch (WebException ex)
@@ -422,6 +422,10 @@ namespace QuadeRix
 					{
 						throw new ConnectionException(ProtocolErrorCode, ex.Message);
 					}
+				}
+				catch (Exception ex) when (!(ex is ConnectionException))
+				{
+					throw new ConnectionException(ProtocolErrorCode, ex.Message);
 				}
 				uK(1);
 				ReadResponse(response, verb);
