@@ -750,6 +750,7 @@ namespace QuadeRix
 		public void Post(string value) { ut(value); }
 		public void PostUrl(string value) { ut(value); }
 		public void GetUrl(string value) { up(value); }
+		public string GetUrl() { return Up(); }
 		public byte[] GetReceivedData() { return fj(); }
 		public string GetResponseContentType() { return Uy(); }
 		public string GetResponseStatus() { return fp(); }
