@@ -117,7 +117,7 @@ namespace QuadeRix
 			// have a non-empty value.
 			if (valid && !RsbUtilities.IsNullOrEmpty(attribute))
 			{
-				if (valid && v.CountAttribute(attribute) <= 0)
+				if (valid && v.GetAttributeCount(attribute) <= 0)
 				{
 					valid = false;
 				}
@@ -193,6 +193,11 @@ namespace QuadeRix
 
 			object[] args = new object[4] { itemName, attrName, codeName, descName };
 			rt.WriteFields(tp, args).Write(", ").WriteContext().Write(")").EndStatement();
+		}
+
+		internal static string GetFileLabel<T0>(T0 path, int key1, int key2) where T0 : class
+		{
+			return Path.GetFileName(path as string);
 		}
 	}
 }

@@ -2604,5 +2604,8 @@ namespace QuadeRix
 		public bool wt(string xpath) { return ExistsNode(xpath); }
 		public string GetValue() { return GetNodeTextCache(); }
 		public string H(string name) { return GetAttributeValueByName(name); }
+		public ElementList GetNodeList() { return GetChildNodes(); }
+		public void Reset() { ResetParser(); }
+		public string b(string setting) { return GetConfigValue(setting); }
 	}
 }
