@@ -842,6 +842,17 @@ public ZipArchive(IQueueReader eventTarget) {
    throw new ResultCodeException(error);
   }
  }
+ // The operations under the names OpenpgpportOps.SendFile calls: the keys go to the processor's
+ // key (sign and decrypt), recipient (encrypt) and signer (verify) lists; a signing key is put in
+ // the key and signer lists, since SendFile adds the verification key with the same call.
+ public void AddRecipientKey(string directory, string userId) { AddRecipient(directory, userId); }
+ public void AddDecryptionKey(string directory, string userId) { AddKey(directory, userId); }
+ public void AddSigningKey(string directory, string userId) { AddKey(directory, userId); AddSigner(directory, userId); }
+ public void SetKeyPassphrase(int index, string passphrase) { SetKeyIdentity(index, passphrase); }
+ public void SetSignatureAlgorithm(string value) { SetHashAlgorithm(value); }
+ public void SetCompressionMethod(string value) { SetArchiveFormat(value); }
+ public void Encrypt() { Sign(); }
+ public void DecryptAndVerify() { Encode(); }
  public void Verify() {
   try {
    processor.SetModeVerify();
