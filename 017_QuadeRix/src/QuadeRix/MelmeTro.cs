@@ -951,12 +951,12 @@ namespace QuadeRix
 {
 	internal interface IRemoteCommands
 	{
-		void OnStatus(int value, string value2);
-		void ConfigureAuthorization(string BaseUrl, string ClientId, string ClientSecret, string RedirectUri, string ResponseType, string OAuthResource, int Verbosity, int AuthMode);
-		void ConfigureToken(string token, string Username, string Password, bool AsApp, string jwtCertectPath, int jwtExpires);
-		void OnList(string value, string cType, string[] cParams);
-		void ConfigureKeys(string authToken, string authSecret, string apiKey, int option, int mode, string clientId, string clientSecret, string batchsize, bool verbose);
-		void OnPath(string value);
+		void NY(int value, string value2);
+		void C(string BaseUrl, string ClientId, string ClientSecret, string RedirectUri, string ResponseType, string OAuthResource, int Verbosity, int AuthMode);
+		void uu(string token, string Username, string Password, bool AsApp, string jwtCertectPath, int jwtExpires);
+		void Yp(string value, string cType, string[] cParams);
+		void s(string authToken, string authSecret, string apiKey, int option, int mode, string clientId, string clientSecret, string batchsize, bool verbose);
+		void Md(string value);
 	}
 }
 namespace QuadeRix
