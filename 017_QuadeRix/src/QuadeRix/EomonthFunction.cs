@@ -9,6 +9,26 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class EomonthFunction : ScalarFunction
 	{
+		/// <summary>
+		/// The ASCII armor codec's state: its header names (Origin), the armor text being built
+		/// (Delta), the undecoded input (Anchor), its read and decode buffers (Bytes, Data) with
+		/// their positions (Index, Total), the running CRC-24 (Gap) and the first and last line
+		/// flags.
+		/// </summary>
+		internal sealed class PeriodState
+		{
+			internal StringList Origin;
+			internal TextBuffer2 Delta;
+			internal TextBuffer2 Anchor;
+			internal byte[] Bytes;
+			internal byte[] Data;
+			internal int Index;
+			internal int Total;
+			internal int Gap;
+			internal bool IsFirst;
+			internal bool IsLast;
+		}
+
   public EomonthFunction()
         {
         }

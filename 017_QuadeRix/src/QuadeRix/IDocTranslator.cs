@@ -9,6 +9,13 @@ using MelmeTro;
 /// connection's events through IAuditSink.
 /// </summary>
 public class IDocTranslator : IAuditSink {
+	/// <summary>A streamed OpenPGP data packet's source, the bytes left in its chunk and whether more chunks follow.</summary>
+	internal sealed class CapturedCounters {
+		internal int count;
+		internal bool done;
+		internal IByteCounter source;
+	}
+
 	public const int ModeXml = 1;
 	public const int ModeIdoc = 2;
 	
