@@ -19,6 +19,10 @@ namespace QuadeRix {
 		// used to delegate events
 		private ProcessEventSink eventSink;
 		private int logLevel;
+		/// <summary>Whether the client is enabled (i), signs the message headers (ayc), and the signing key's passphrase (ayd).</summary>
+		private bool i;
+		private bool ayc;
+		private string ayd;
 		private EncryptorTransform.ParameterHolder state;
 
 		public PgpClient(object o, object iPWPInstance) : base(iPWPInstance) {
@@ -658,7 +662,7 @@ namespace QuadeRix {
 		private byte[] BuiltInEncrypt(byte[] data, bool sign) {
 
 			try {
-				PgpProcessor gpg = new PgpProcessor(this, G);
+				PgpProcessor gpg = new PgpProcessor(this, syncObject);
 				ConfigureProcessor(gpg);
 				gpg.F(data);
 
@@ -684,7 +688,7 @@ namespace QuadeRix {
 		private byte[] BuiltInSign(byte[] data) {
 
 			try {
-				PgpProcessor gpg = new PgpProcessor(this, G);
+				PgpProcessor gpg = new PgpProcessor(this, syncObject);
 				ConfigureProcessor(gpg);
 				gpg.F(data);
 				gpg.D(true);
