@@ -213,6 +213,14 @@ namespace QuadeRix {
             this.Execute(OpAddRevoker, new object[] { userId });
         }
 
+        // The operations under the names DictionaryLookup calls.
+        public void S(PgpKey key) { SetCurrentKey(key); }
+        public bool A(string passphrase) { return VerifyPassphrase(passphrase); }
+        public void q(byte[] data, string userId) { ImportKeyData(data, userId); }
+        public void q(int days) { SetExpirationDate(days); }
+        public string v(string reason) { return RevokeKey(reason); }
+        public void w() { Reset(); }
+
         public void Reset()
         {
             this.Execute(OpReset, null);
