@@ -1,5 +1,12 @@
 using System;
+using System.IO;
+using System.IO.Compression;
+using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading;
 using FenreNix;
 using Xunit;
 
@@ -63,6 +70,262 @@ namespace MelmeTro.Server.Tests
             work.f(97, quotient);
             Assert.Equal(52, work.aqy[work.T]);
             Assert.Equal("1272750402189130710322005854", new BigIntegerWrapper(quotient, 1).ToString());
+        }
+            // The app server's worker: XmlConfig reads the settings beside the web root, and
+        // AspNetListener serves the web root through AspNetServerHost and AspNetWorkerRequest.
+        // The exe's layout (web root www, assemblies in www/bin, settings in www's parent) is
+        // laid in a temporary folder and the listener started in a domain based there.
+        [Fact]
+        public void ListenerServesAStaticPageOfTheWebRoot()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "part014-" + Guid.NewGuid().ToString("N"));
+            string bin = Path.Combine(root, "www", "bin");
+            Directory.CreateDirectory(bin);
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
+            }
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            File.WriteAllText(Path.Combine(root, "SolviTia.xml"), "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\n<SolviTia>\n<HostName>127.0.0.1</HostName>\n<PlainPort>" + port + "</PlainPort>\n<UsePlain>true</UsePlain>\n</SolviTia>\n");
+            File.WriteAllText(Path.Combine(root, "www", "page.html"), "<html>part 014</html>");
+            AppDomain domain = AppDomain.CreateDomain("appserver", null, new AppDomainSetup { ApplicationBase = bin });
+            try
+            {
+                domain.DoCallBack(StartListener);
+                Assert.True((bool)domain.GetData("started"));
+                using (WebClient client = new WebClient())
+                {
+                    Assert.Equal("<html>part 014</html>", client.DownloadString("http://127.0.0.1:" + port + "/page.html"));
+                    WebException missing = Assert.Throws<WebException>(() => client.DownloadString("http://127.0.0.1:" + port + "/missing.html"));
+                    Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)missing.Response).StatusCode);
+                }
+            }
+            finally
+            {
+                domain.DoCallBack(StopListener);
+                AppDomain.Unload(domain);
+                Directory.Delete(root, true);
+            }
+        }
+
+        private static void StartListener()
+        {
+            AspNetListener listener = new AspNetListener();
+            AppDomain.CurrentDomain.SetData("listener", listener);
+            AppDomain.CurrentDomain.SetData("started", listener.Start(true));
+        }
+
+        private static void StopListener()
+        {
+            ((AspNetListener)AppDomain.CurrentDomain.GetData("listener")).Stop();
+        }
+
+        // The compressor's gzip and zlib streams (stored deflate blocks) end in a final block that
+        // a standard reader accepts, followed by their trailers, and the project's readers give the
+        // data back.
+        [Fact]
+        public void CompressedStreamsAreReadByStandardAndOwnReaders()
+        {
+            byte[] data = Encoding.ASCII.GetBytes(new string('x', 3000) + "end");
+            CipherStreamAdapter adapter = new CipherStreamAdapter(null, new object());
+            adapter.SetMode(CipherStreamAdapter.ModeWriter);
+            byte[] gzip = adapter.TransformBytes(data);
+            using (GZipStream reader = new GZipStream(new MemoryStream(gzip), CompressionMode.Decompress))
+            {
+                MemoryStream result = new MemoryStream();
+                reader.CopyTo(result);
+                Assert.Equal(data, result.ToArray());
+            }
+            Assert.Equal(data, adapter.ReadThroughStream(gzip));
+
+            adapter.SetMode(CipherStreamAdapter.ModeReader);
+            byte[] zlib = adapter.TransformBytes(data);
+            Assert.Equal(0, ((zlib[0] << 8) | zlib[1]) % 31);
+            using (DeflateStream reader = new DeflateStream(new MemoryStream(zlib, 2, zlib.Length - 6), CompressionMode.Decompress))
+            {
+                MemoryStream result = new MemoryStream();
+                reader.CopyTo(result);
+                Assert.Equal(data, result.ToArray());
+            }
+            Assert.Equal(data, adapter.ReadThroughStream(zlib));
+            zlib[zlib.Length - 1] ^= 1;
+            Assert.Throws<CodecException>(() => adapter.ReadThroughStream(zlib));
+        }
+
+        // ZIP method 98: the encoder writes the order and memory header, the model codes the
+        // data, and the inflater of method 98 gives the data back.
+        [Fact]
+        public void PpmdEncoderOutputDecodesToTheInput()
+        {
+            byte[] data = Encoding.ASCII.GetBytes("PPMd compresses text by the context of each byte. " + new string('a', 500) + " the end");
+            PpmdEncoderStream encoder = new PpmdEncoderStream(6, 16);
+            encoder.SetInput(data);
+            byte[] buffer = new byte[1 << 16];
+            MemoryStream coded = new MemoryStream();
+            coded.Write(buffer, 0, encoder.ProcessBytes(buffer, 0, buffer.Length));
+            encoder.BeginWriting();
+            coded.Write(buffer, 0, encoder.ProcessBytes(buffer, 0, buffer.Length));
+            byte[] encoded = coded.ToArray();
+            Assert.Equal(5 | (15 << 4), encoded[0] | (encoded[1] << 8));
+            Assert.True(encoded.Length < data.Length);
+
+            // The input comes in two pieces, as a stream hands it on.
+            VendorInflater inflater = new VendorInflater(encoded.Length);
+            inflater.AppendInput(encoded, 0, 10);
+            Assert.Equal(0, inflater.Inflate(buffer, 0, buffer.Length));
+            Assert.True(inflater.NeedsInput());
+            inflater.AppendInput(encoded, 10, encoded.Length - 10);
+            MemoryStream decoded = new MemoryStream();
+            int count;
+            while ((count = inflater.Inflate(buffer, 0, buffer.Length)) > 0)
+            {
+                decoded.Write(buffer, 0, count);
+            }
+            Assert.Equal(data, decoded.ToArray());
+        }
+            // A connection's TLS under Mono runs through the managed channel: the handshake with a
+        // server, then a line each way.
+        [Fact]
+        public void ConnectionTalksToATlsServer()
+        {
+            X509Certificate2 certificate = SelfSignedCertificate();
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string received = null;
+            Thread server = new Thread(() =>
+            {
+                using (TcpClient accepted = listener.AcceptTcpClient())
+                using (SslStream tls = new SslStream(accepted.GetStream()))
+                {
+                    tls.AuthenticateAsServer(certificate);
+                    byte[] hello = Encoding.ASCII.GetBytes("hello\r\n");
+                    tls.Write(hello, 0, hello.Length);
+                    byte[] buffer = new byte[100];
+                    received = Encoding.ASCII.GetString(buffer, 0, tls.Read(buffer, 0, buffer.Length));
+                    byte[] echo = Encoding.ASCII.GetBytes("echo " + received);
+                    tls.Write(echo, 0, echo.Length);
+                }
+            });
+            server.Start();
+            TlsClient client = new TlsClient();
+            client.SetConnectRetries(1);
+            client.SetPollCount(20);
+            client.SetAcceptAnyServerCert(true);
+            client.Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+            Assert.True(client.IsConnected());
+            client.SendString("ping");
+            Assert.True(server.Join(20000));
+            listener.Stop();
+            Assert.Equal("ping\r\n", received);
+            for (int wait = 0; wait < 100 && !client.Data.ToString().Contains("echo"); wait++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.Equal("hello\r\necho ping\r\n", client.Data.ToString());
+            Assert.Contains("SSL handshake complete.", client.Log.ToString());
+        }
+
+        private sealed class TlsClient : ProxiedTcpClient
+        {
+            internal StringBuilder Data = new StringBuilder();
+            internal StringBuilder Log = new StringBuilder();
+
+            public TlsClient() : base(new object(), new object())
+            {
+            }
+
+            public override void OnDataReceived(byte[] data, bool lineComplete)
+            {
+                lock (Data)
+                {
+                    Data.Append(Encoding.ASCII.GetString(data));
+                }
+            }
+
+            public override void OnLogMessage(string message, int statusCode, string description, string detail)
+            {
+                Log.AppendLine(message);
+            }
+        }
+
+        private static X509Certificate2 SelfSignedCertificate()
+        {
+            Org.BouncyCastle.Security.SecureRandom random = new Org.BouncyCastle.Security.SecureRandom();
+            Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator keys = new Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator();
+            keys.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(random, 2048));
+            Org.BouncyCastle.Crypto.AsymmetricCipherKeyPair pair = keys.GenerateKeyPair();
+            Org.BouncyCastle.X509.X509V3CertificateGenerator generator = new Org.BouncyCastle.X509.X509V3CertificateGenerator();
+            Org.BouncyCastle.Asn1.X509.X509Name name = new Org.BouncyCastle.Asn1.X509.X509Name("CN=127.0.0.1");
+            generator.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.One);
+            generator.SetIssuerDN(name);
+            generator.SetSubjectDN(name);
+            generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            generator.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            generator.SetPublicKey(pair.Public);
+            Org.BouncyCastle.X509.X509Certificate certificate = generator.Generate(new Org.BouncyCastle.Crypto.Operators.Asn1SignatureFactory("SHA256WithRSA", pair.Private));
+            Org.BouncyCastle.Pkcs.Pkcs12Store store = new Org.BouncyCastle.Pkcs.Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("key", new Org.BouncyCastle.Pkcs.AsymmetricKeyEntry(pair.Private), new[] { new Org.BouncyCastle.Pkcs.X509CertificateEntry(certificate) });
+            MemoryStream pfx = new MemoryStream();
+            store.Save(pfx, "key".ToCharArray(), random);
+            return new X509Certificate2(pfx.ToArray(), "key", X509KeyStorageFlags.Exportable);
+        }
+            // The FIPS 180 answers: one block, two blocks, and a message fed in pieces across blocks.
+        [Fact]
+        public void ManagedHashersGiveTheKnownDigests()
+        {
+            byte[] abc = Encoding.ASCII.GetBytes("abc");
+            byte[] twoBlocks = Encoding.ASCII.GetBytes("abcdbcdecdefdefgefghfghighijhijkijkljklmklmnlmnomnopnopq");
+            Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D", Hex(new Sha1Hasher().ComputeHash(abc)));
+            Assert.Equal("84983E441C3BD26EBAAE4AA1F95129E5E54670F1", Hex(new Sha1Hasher().ComputeHash(twoBlocks)));
+            Assert.Equal("BA7816BF8F01CFEA414140DE5DAE2223B00361A396177A9CB410FF61F20015AD", Hex(new Sha256Hasher().ComputeHash(abc)));
+            Assert.Equal("248D6A61D20638B8E5C026930C3E6039A33CE45964FF2167F6ECEDD419DB06C1", Hex(new Sha256Hasher().ComputeHash(twoBlocks)));
+            Sha1Hasher pieces = new Sha1Hasher();
+            pieces.TransformBlock(twoBlocks, 0, 20, null, 0);
+            pieces.TransformFinalBlock(twoBlocks, 20, twoBlocks.Length - 20);
+            Assert.Equal("84983E441C3BD26EBAAE4AA1F95129E5E54670F1", Hex(pieces.Hash));
+        }
+
+        // The client and the server side of a Diffie-Hellman exchange over the 2048-bit group
+        // reach the same secret, g^(xy) mod p.
+        [Fact]
+        public void KeyExchangeSidesReachTheSameSecret()
+        {
+            DhKeyExchange client = DhKeyExchange.CreateClient();
+            DhKeyExchange server = DhKeyExchange.CreateServer();
+            client.Configure(false);
+            server.Configure(false);
+            client.SetReceivedBytes(server.GetValueBytes());
+            server.SetReceivedBytes(client.GetValueBytes());
+            byte[] secret = client.GetSharedSecret();
+            Assert.Equal(Hex(secret), Hex(server.GetSharedSecret()));
+
+            // The private values are two's complement and may be negative: a negative power is
+            // the power of the inverse, b^(p-2) mod p.
+            System.Numerics.BigInteger prime = System.Numerics.BigInteger.Parse("0" + DhKeyExchange.Prime2048Hex, System.Globalization.NumberStyles.HexNumber);
+            System.Numerics.BigInteger x = Signed(client.PublicValue.l());
+            System.Numerics.BigInteger y = Signed(server.PublicValue.l());
+            System.Numerics.BigInteger clientValue = Power(2, x, prime);
+            Assert.Equal(clientValue, Signed(client.GetValueBytes()) % prime);
+            Assert.Equal(Power(clientValue, y, prime), Signed(secret) % prime);
+        }
+
+        private static System.Numerics.BigInteger Power(System.Numerics.BigInteger value, System.Numerics.BigInteger exponent, System.Numerics.BigInteger prime)
+        {
+            if (exponent.Sign < 0)
+            {
+                return System.Numerics.BigInteger.ModPow(System.Numerics.BigInteger.ModPow(value, prime - 2, prime), -exponent, prime);
+            }
+            return System.Numerics.BigInteger.ModPow(value, exponent, prime);
+        }
+
+        private static System.Numerics.BigInteger Signed(byte[] bigEndian)
+        {
+            byte[] little = (byte[])bigEndian.Clone();
+            Array.Reverse(little);
+            return new System.Numerics.BigInteger(little);
         }
     }
 }

@@ -10,11 +10,14 @@ using System.Threading;
 namespace FenreNix
 {
 	/// <summary>
-	/// The secure channel of a connection under managed security, run by the framework's SslStream:
-	/// bytes from the network come in through WriteChunk, records go out to the sink through
-	/// WriteRegion, plaintext is handed to the sink through ReadBlock (what it does not take waits
-	/// for ReadChunk). The presented certificate goes to the connection's WriteHeader, which decides
-	/// whether it is accepted; the end of the handshake goes to its HandleSslResult.
+	/// The secure channel of a connection under managed security, run by the framework's SslStream
+	/// on a thread of its own. Bytes from the network come in through WriteChunk, which returns once
+	/// that thread has used all it can of them; the records it wrote meanwhile, the end of the
+	/// handshake and the plaintext it recovered are then handed on, on the caller's thread, as the
+	/// provider's channel does: records to the sink through WriteRegion, the handshake result to the
+	/// connection's HandleSslResult, plaintext through the sink's ReadBlock (what it does not take
+	/// waits for ReadChunk). The presented certificate goes to the connection's WriteHeader, which
+	/// decides whether it is accepted.
 	/// </summary>
 	internal sealed class Os : IStreamWriter
 	{
@@ -27,7 +30,14 @@ namespace FenreNix
 		private IByteSink sink;
 		private SslStream stream;
 		private bool ready;
+		private bool handshakeDone;
+		private bool handshakeReported;
+		private CodecException handshakeError;
+		private bool finished;
+		private bool waiting;
 		private Queue<byte[]> received = new Queue<byte[]>();
+		private Queue<byte[]> outgoing;
+		private int deferring;
 		private byte[] pending = new byte[0];
 
 		public Os(bool clientMode) {
@@ -35,11 +45,13 @@ namespace FenreNix
 		}
 
 		public bool IsReady() {
-			return pending.Length > 0;
+			lock (received) {
+				return pending.Length > 0;
+			}
 		}
 
 		public int ReadChunk(byte[] buffer, int offset, int count) {
-			lock (this) {
+			lock (received) {
 				count = Math.Min(count, pending.Length);
 				Array.Copy(pending, 0, buffer, offset, count);
 				byte[] rest = new byte[pending.Length - count];
@@ -49,16 +61,19 @@ namespace FenreNix
 			}
 		}
 
-		/// <summary>
-		/// A zero count means the remote end closed the socket.
-		/// </summary>
 		public void WriteChunk(byte[] buffer, int offset, int count) {
 			byte[] data = new byte[count];
 			Array.Copy(buffer, offset, data, 0, count);
 			lock (received) {
+				Defer();
 				received.Enqueue(data);
+				waiting = false;
 				Monitor.PulseAll(received);
+				while (!finished && !(waiting && received.Count == 0)) {
+					Monitor.Wait(received);
+				}
 			}
+			HandOn();
 		}
 
 		/// <summary>
@@ -70,7 +85,14 @@ namespace FenreNix
 				// retry later.
 				throw new SocketException(10035);
 			}
-			stream.Write(buffer, offset, count);
+			lock (received) {
+				Defer();
+			}
+			try {
+				stream.Write(buffer, offset, count);
+			} finally {
+				HandOn();
+			}
 			if (mode == 2) {
 				byte[] plain = new byte[count];
 				Array.Copy(buffer, offset, plain, 0, count);
@@ -80,13 +102,55 @@ namespace FenreNix
 			}
 		}
 
+		/// <summary>
+		/// From here until HandOn the stream's records wait for the calling thread, which may hold
+		/// the connection's lock that the sink takes.
+		/// </summary>
+		private void Defer() {
+			if (deferring++ == 0) {
+				outgoing = new Queue<byte[]>();
+			}
+		}
+
+		/// <summary>
+		/// Hands on, on the calling thread, what the stream's thread left: the records to send,
+		/// the end of the handshake once, and the plaintext the sink takes.
+		/// </summary>
+		private void HandOn() {
+			Queue<byte[]> records;
+			bool report;
+			lock (received) {
+				records = outgoing;
+				outgoing = --deferring > 0 ? new Queue<byte[]>() : null;
+				report = handshakeDone && !handshakeReported;
+				handshakeReported |= report;
+			}
+			foreach (byte[] record in records) {
+				sink.WriteRegion(record, 0, record.Length, 1, record.Length);
+			}
+			if (report) {
+				NotifyHandshakeResult(handshakeError);
+			}
+			lock (received) {
+				if (pending.Length > 0) {
+					int consumed = sink.ReadBlock(pending, 0, pending.Length);
+					byte[] rest = new byte[pending.Length - consumed];
+					Array.Copy(pending, consumed, rest, 0, rest.Length);
+					pending = rest;
+				}
+			}
+			if (finished && ready && pending.Length == 0) {
+				sink.SetPaused(true);
+			}
+		}
+
 		public object GetState() {
 			return null;
 		}
 
 		/// <summary>
-		/// Attaching a sink starts the handshake on a thread of its own, which then reads the
-		/// plaintext until the peer closes.
+		/// Attaching a sink starts the handshake on the stream's thread; the client's first
+		/// message goes out at once.
 		/// </summary>
 		public void SetSink(IByteSink value) {
 			sink = value;
@@ -134,50 +198,82 @@ namespace FenreNix
 		}
 
 		/// <summary>
-		/// The protocol flags of the security provider: 0x30 SSL 3, 0xC0 TLS 1.0, 0x300 TLS 1.1,
-		/// 0xC00 TLS 1.2; none set allows the TLS versions.
+		/// The protocol flags of the security provider: 0xC0 TLS 1.0, 0x300 TLS 1.1, 0xC00 TLS 1.2.
+		/// The TLS 1.0 flag without the later ones stands for TLS as a whole, as it did before
+		/// those versions had flags; SSL 2 and 3 are not offered.
 		/// </summary>
 		private SslProtocols GetProtocols() {
 			SslProtocols result = SslProtocols.None;
-			if ((protocols & 0x30) != 0) result |= SslProtocols.Ssl3;
-			if ((protocols & 0xC0) != 0) result |= SslProtocols.Tls;
-			if ((protocols & 0x300) != 0) result |= SslProtocols.Tls11;
-			if ((protocols & 0xC00) != 0) result |= SslProtocols.Tls12;
+			if ((protocols & 0xC0) != 0) {
+				result |= (protocols & 0xF00) == 0 ? SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12 : SslProtocols.Tls;
+			}
+			if ((protocols & 0x300) != 0) {
+				result |= SslProtocols.Tls11;
+			}
+			if ((protocols & 0xC00) != 0) {
+				result |= SslProtocols.Tls12;
+			}
 			return result == SslProtocols.None ? SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12 : result;
 		}
 
+		/// <summary>
+		/// The server's certificate with its key: from the user's (0) or the machine's (1) store
+		/// of that name by subject, from a PFX file (2) or PFX bytes (3).
+		/// </summary>
+		private X509Certificate2 GetServerCertificate() {
+			byte[] store = certificate.GetStoreName();
+			switch (certificate.GetStoreType()) {
+				case 0:
+				case 1:
+					X509Store system = new X509Store(PemConverter.DecodeDefault(store), certificate.GetStoreType() == 0 ? StoreLocation.CurrentUser : StoreLocation.LocalMachine);
+					system.Open(OpenFlags.ReadOnly);
+					try {
+						return system.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, certificate.GetSubject(), false)[0];
+					} finally {
+						system.Close();
+					}
+				case 2:
+					return new X509Certificate2(PemConverter.DecodeDefault(store), certificate.GetStorePassword(), X509KeyStorageFlags.Exportable);
+				default:
+					return new X509Certificate2(store, certificate.GetStorePassword(), X509KeyStorageFlags.Exportable);
+			}
+		}
+
+		/// <summary>
+		/// The stream's thread: the handshake, then the plaintext until the peer ends the session.
+		/// </summary>
 		private void Run() {
 			try {
 				eventTarget.AddHeader("Starting secure channel handshake.");
 				if (clientMode) {
 					stream.AuthenticateAsClient(hostName, null, GetProtocols(), false);
 				} else {
-					stream.AuthenticateAsServer(new X509Certificate2(certificate.GetRawData(), certificate.GetStorePassword(), X509KeyStorageFlags.Exportable), verifyPeer, GetProtocols(), false);
+					stream.AuthenticateAsServer(GetServerCertificate(), verifyPeer, GetProtocols(), false);
 				}
 				ready = true;
-				NotifyHandshakeResult(null);
 			} catch (Exception ex) {
-				NotifyHandshakeResult(ex is CodecException ? (CodecException)ex : new CodecException(ex, 276, ex.Message));
-				return;
+				handshakeError = ex is CodecException ? (CodecException)ex : new CodecException(ex, 276, ex.Message);
+			}
+			lock (received) {
+				handshakeDone = true;
 			}
 			try {
 				byte[] buffer = new byte[16384];
 				int count;
-				while ((count = stream.Read(buffer, 0, buffer.Length)) > 0) {
-					lock (this) {
+				while (ready && (count = stream.Read(buffer, 0, buffer.Length)) > 0) {
+					lock (received) {
 						byte[] all = new byte[pending.Length + count];
 						Array.Copy(pending, all, pending.Length);
 						Array.Copy(buffer, 0, all, pending.Length, count);
-						int consumed = sink.ReadBlock(all, 0, all.Length);
-						pending = new byte[all.Length - consumed];
-						Array.Copy(all, consumed, pending, 0, pending.Length);
+						pending = all;
 					}
 				}
-				eventTarget.AddHeader("Remote end signaled end of session.");
-			} catch (Exception ex) {
-				sink.Attach(new CodecException(ex));
+			} catch (Exception) {
 			}
-			sink.SetPaused(true);
+			lock (received) {
+				finished = true;
+				Monitor.PulseAll(received);
+			}
 		}
 
 		private void NotifyHandshakeResult(CodecException error) {
@@ -203,8 +299,9 @@ namespace FenreNix
 		}
 
 		/// <summary>
-		/// The network side of the SslStream: reads wait for bytes from WriteChunk, writes go to
-		/// the sink.
+		/// The network side of the SslStream: a read waits for bytes from WriteChunk (and tells
+		/// WriteChunk that all it gave is used), a write goes to the sink, or waits for the caller
+		/// of WriteChunk or WriteFrame to send it.
 		/// </summary>
 		private sealed class Transport : Stream
 		{
@@ -220,6 +317,8 @@ namespace FenreNix
 				if (index == current.Length) {
 					lock (owner.received) {
 						while (owner.received.Count == 0) {
+							owner.waiting = true;
+							Monitor.PulseAll(owner.received);
 							Monitor.Wait(owner.received);
 						}
 						current = owner.received.Dequeue();
@@ -233,6 +332,14 @@ namespace FenreNix
 			}
 
 			public override void Write(byte[] buffer, int offset, int count) {
+				lock (owner.received) {
+					if (owner.outgoing != null) {
+						byte[] record = new byte[count];
+						Array.Copy(buffer, offset, record, 0, count);
+						owner.outgoing.Enqueue(record);
+						return;
+					}
+				}
 				owner.sink.WriteRegion(buffer, offset, count, 1, count);
 			}
 

@@ -45,6 +45,11 @@ namespace QuadeRix
         {
             return "CLEAN";
         }
+
+        internal static void StartThread<T0>(T0 thread, int key1, int key2) where T0 : class
+        {
+            (thread as System.Threading.Thread).Start();
+        }
     }
     sealed class ConcatenateFunction : ScalarFunction
     {
@@ -93,6 +98,12 @@ namespace QuadeRix
 
     sealed class ExactFunction : ScalarFunction
     {
+        /// <summary>A new connection of the provider; the last two arguments are not used.</summary>
+        internal static System.Data.Common.DbConnection OpenConnection<T0>(T0 factory, char check1, char check2) where T0 : System.Data.Common.DbProviderFactory
+        {
+            return factory.CreateConnection();
+        }
+
         public override object Evaluate(object[] args, bool timeVary)
         {
             // The first argument's error takes precedence when both are errors.

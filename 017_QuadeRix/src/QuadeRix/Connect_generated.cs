@@ -234,7 +234,7 @@ namespace QuadeRix
 
         public void EnsureParentDirectory(string value)
         {
-            base.C = value;
+            base.dispositionNotificationTo = value;
         }
 
         /// <summary>
@@ -467,9 +467,9 @@ namespace QuadeRix
             catch (ConnectionException)
             {
             }
-            df = "AS3-From";
-            this.dz = "AS3-To";
-            this.bo = "AS3-Version";
+            as2FromHeaderName = "AS3-From";
+            this.as2ToHeaderName = "AS3-To";
+            this.as2VersionHeaderName = "AS3-Version";
         }
 
         public void GetTimeoutValue()
@@ -877,9 +877,9 @@ namespace QuadeRix
                             // otherwise it falls back to what the input stream reports as
                             // available. Any IOException leaves the total at -1, which turns off
                             // the percentage but not the progress calls.
-                            if (OutgoingFile.G() == null && OutgoingFile.T() != null && EncodeStream.GetStringLength<string>(OutgoingFile.T(), 77, 122) > 0)
+                            if (OutgoingFile.GetDocument() == null && OutgoingFile.GetDotNetLabelText() != null && EncodeStream.GetStringLength<string>(OutgoingFile.GetDotNetLabelText(), 77, 122) > 0)
                             {
-                                totalBytes = new FileWrapper(OutgoingFile.T()).Length;
+                                totalBytes = new FileWrapper(OutgoingFile.GetDotNetLabelText()).Length;
                             }
                             else
                             {

@@ -401,7 +401,7 @@ namespace QuadeRix
     /// </summary>
     void FinishDownload()
     {
-      if (this.Chunks[1].Position == 0L && this.ResponseReader.Length() > 0)
+      if (this.Chunks[1].A == 0L && this.ResponseReader.Length() > 0)
       {
         ((TransferConnection)this).OpenTargetFile(0L);
         base.CloseStreams();
@@ -2219,7 +2219,7 @@ namespace QuadeRix
         dest.SetData(SessionBase.emptyBytes);
       }
 
-      dest.SetData(resampler.GetEncodedData());
+      dest.SetData(resampler.GetInputBytes());
 
       int nstr = rValue;
 
@@ -2404,9 +2404,9 @@ namespace QuadeRix
       }
     }
 
-    public override void OnMessage(String name, String text)
+    public override void OnHeader(String name, String text)
     {
-      base.OnMessage(name, text);
+      base.OnHeader(name, text);
       // Call the callback if it is set.
       if (this.writer != null)
       {
@@ -2434,9 +2434,9 @@ namespace QuadeRix
       }
     }
 
-    public override void OnDataReceived(int count, long length, int level, byte[] data)
+    public override void OnTransfer(int count, long length, int level, byte[] data)
     {
-      base.OnDataReceived(count, length, level, data);
+      base.OnTransfer(count, length, level, data);
       // Call the callback if it is set.
       if (this.writer != null)
       {
@@ -2464,9 +2464,9 @@ namespace QuadeRix
       }
     }
 
-    public override void OnBlockReceived(byte[] data, String name, String type, String text, bool[] flags)
+    public override void OnReceive(byte[] data, String name, String type, String text, bool[] flags)
     {
-      base.OnBlockReceived(data, name, type, text, flags);
+      base.OnReceive(data, name, type, text, flags);
       // Call the callback if it is set.
       if (this.writer != null)
       {

@@ -86,12 +86,12 @@ namespace QuadeRix
 
 		public static string NormalizeText(string text)
 		{
-			return FileUtils.qw(text);
+			return FileUtils.ToLowerCase(text);
 		}
 
 		public static string CleanText(string text)
 		{
-			return FileUtils.qJ(text) as string;
+			return FileUtils.ToUpperCase(text) as string;
 		}
 
 		/// <summary>
@@ -159,7 +159,7 @@ namespace QuadeRix
 					char[] prefix = parts[parts.Length - 2].Substring(0, opsIndex).ToCharArray();
 					if (prefix.Length > 1 && prefix[0] >= 'A' && prefix[0] <= 'Z') {
 						prefix[0] = (char)(prefix[0] + 32);
-						result = new string(prefix) + parts[parts.Length - 1].Substring(1);
+						result = new string(prefix) + parts[parts.Length - 1];
 					}
 				}
 			}
@@ -1799,7 +1799,7 @@ namespace QuadeRix
 						int separator = SocketSupport.IndexOfChar<string>(parts[i], '=', 946, 1012);
 						if (separator != -1)
 						{
-							item.uOe(TransferEventsBase.EncodeValue<string>(MonthNameProvider.u<string>(parts[i], 0, separator, 931, 1013), 'ɝ', 582), OpmlReader.SliceFrom<string>(parts[i], separator + 1, 286, 272));
+							item.uOe(TransferEventsBase.EncodeValue<string>(MonthNameProvider.SubstringOf<string>(parts[i], 0, separator, 931, 1013), 'ɝ', 582), OpmlReader.SliceFrom<string>(parts[i], separator + 1, 286, 272));
 						}
 						else
 						{
@@ -1937,7 +1937,7 @@ namespace QuadeRix
 				}
 				catch (MelmeTro.RSBException ex)
 				{
-					context.request.q("InvalidPOSTData", ex);
+					context.request.Write("InvalidPOSTData", ex);
 				}
 
 				try
@@ -1972,7 +1972,7 @@ namespace QuadeRix
 				}
 				catch (MelmeTro.RSBException ex)
 				{
-					context.request.q("FailedToMapOdataProperties", ex);
+					context.request.Write("FailedToMapOdataProperties", ex);
 				}
 			}
 		}

@@ -75,6 +75,9 @@ namespace QuadeRix
 		internal int ByteOffset;
 		internal int ByteLength;
 		internal int TotalBytes;
+		// The error text of the last request and the batch entries, under the names the code uses.
+		protected internal TextBuffer2 ErrorChannel;
+		protected internal StringList Batches;
 		internal string[] AllowedHosts;
 		internal TextBuffer2 QueryPrefix;
 		internal bool HasBody;
@@ -1348,7 +1351,7 @@ namespace QuadeRix
 		protected internal void EncodeHex(TextBuffer2 input, TextBuffer2 output)
 		{
 			byte[] data = EncodingHelper.EncodePlatformText(input.y());
-			byte[] encoded = MultiFormatCodec.r(data, false);
+			byte[] encoded = MultiFormatCodec.EncodeBytesToHex(data, false);
 			output.o(EncodingHelper.DecodeWithCharset(encoded, "US-ASCII"));
 		}
 
