@@ -148,7 +148,9 @@ namespace QuadeRix {
             TextBuffer2 text = new TextBuffer2();
             text.Assign(data, length);
             if (text.GetText().Contains("-----BEGIN PGP")) {
-                while (text.GetText().Contains("-----BEGIN PGP")) {
+                int left = -1;
+                while (text.GetLength() != left && text.GetText().Contains("-----BEGIN PGP")) {
+                    left = text.GetLength();
                     PgpArmorCodec armor = new PgpArmorCodec();
                     armor.DecodeFrom(text, true);
                     PgpKey3.ParseKeyRing(armor.GetOsMajorVersion(), armor.GetBinaryLength(), parsed, ignoreErrors, errors);
