@@ -291,8 +291,14 @@ namespace QuadeRix {
         private void HashCertified(HashAlgorithm hash, PgpPacket primary, PgpPacket target) {
             TextBuffer2 data = new TextBuffer2();
             AppendHashed(data, primary);
+            TextBuffer2 targetData = new TextBuffer2();
             if (target != null && target != primary) {
-                AppendHashed(data, target);
+                AppendHashed(targetData, target);
+            }
+            // A key packet read separately from the primary (a revocation's copy) is the same key
+            // when its public body is.
+            if (targetData.GetLength() > 0 && !(target is KeyPacketBase && targetData.GetLength() == data.GetLength() && targetData.ContentEquals(data.ToArray(), data.GetLength()))) {
+                data.Append(targetData.ToArray(), targetData.GetLength());
             }
             PgpUtil.HashBlock(hash, data.ToArray(), data.GetLength());
         }
