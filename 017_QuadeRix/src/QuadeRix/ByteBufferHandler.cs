@@ -1,4 +1,4 @@
-using MelmeTro.includes.rnifPortAdvancedForm_rst;
+using static MelmeTro.includes.rnifPortAdvancedForm_rst;
 namespace QuadeRix
 {
 	internal sealed class ByteBufferHandler : TransferHandlerBase

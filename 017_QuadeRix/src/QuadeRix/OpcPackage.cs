@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using MelmeTro.Formatters.isuserinrole;
 
 namespace QuadeRix
 {

@@ -55,5 +55,10 @@ namespace MelmeTro.includes
 		HelpPageBase.ApplyContext(this, ctxi);
     }
 
-  }
+  
+    // The bytes a ByteBufferHandler gathers from an archive entry.
+    internal struct FormState {
+      internal ByteBuffer5 Field;
+    }
+}
 }
