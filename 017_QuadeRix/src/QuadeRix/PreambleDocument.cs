@@ -174,15 +174,15 @@ namespace QuadeRix
 		#region multipleC#
 		internal sealed class BufferState
 		{
-			internal int index;
-			internal int width;
-			internal string name;
-			internal long totalLength;
-			internal long start;
-			internal long end;
-			internal StreamWrapper stream;
-			internal byte[] data;
-			internal bool isComplete;
+			internal int j;
+			internal int w;
+			internal string u;
+			internal long K;
+			internal long g;
+			internal long h;
+			internal StreamWrapper v;
+			internal byte[] D;
+			internal bool a;
 
 			internal BufferState()
 			{
