@@ -12,7 +12,7 @@ namespace QuadeRix {
 			protected internal const int StateDone = 3;
 			/// <summary>The directory delimiter.</summary>
 			protected internal const char PathSeparator = '/';
-			protected internal abstract void FinishWork();
+			protected internal abstract void FlushOutput();
 			protected internal bool IsDeliveryMode() {
 				// True when OperationState is StatePaused or StateDone; setters use this to refuse changes
 				// with error 125.
@@ -142,11 +142,11 @@ namespace QuadeRix {
 			}
 			
 			protected internal void FinishOperation() {
-				// FinishWork runs only when not idle; IOException is swallowed so OperationState is always
+				// FlushOutput runs only when not idle; IOException is swallowed so OperationState is always
 				// reset to idle.
 				if (OperationState != 0) {
 					try {
-						FinishWork();
+						FlushOutput();
 					}
 					catch (IOException) {
 					}
@@ -159,7 +159,7 @@ namespace QuadeRix {
 				if (fullUnload && !isDirty) {
 					try {
 						// Exceptions are swallowed so the base disposal always runs.
-						FinishWork();
+						FlushOutput();
 					}
 					catch (Exception) {
 					}

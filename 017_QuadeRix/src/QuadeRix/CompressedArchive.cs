@@ -25,6 +25,10 @@ namespace QuadeRix
     private StreamWrapper inputStream;
     private byte[] archiveData;
     private byte[] payload;
+    // The mode (DecompressMode or CompressMode), the file comment and whether the header is written.
+    private int LastErrorCode;
+    private string ErrorMessage;
+    private bool IsCompleted;
     
     /// <summary>
     /// Holds per-entry state: b is the zero-based entry index, N the open gzip reader, F the
