@@ -12,6 +12,7 @@ namespace QuadeRix {
     protected internal string destination;
     protected internal int flags;
     protected internal bool overwrite;
+    protected internal bool HasPendingData;
     internal byte[] readBuffer;
     internal bool isSetupDone;
     internal bool initialized;

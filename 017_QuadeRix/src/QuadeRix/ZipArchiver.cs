@@ -201,7 +201,7 @@ namespace QuadeRix
         /// </summary>
         public void SetInMemoryArchive(byte[] aa)
         {
-            if (IsDeliveryMode())
+            if (((ArchiveOperation)this).IsDeliveryMode())
             {
                 ThrowError(125, "Component is busy.");
             }
@@ -555,7 +555,7 @@ namespace QuadeRix
         }
         public void Append()
         {
-            if (IsDeliveryMode())
+            if (((ArchiveOperation)this).IsDeliveryMode())
             {
                 ThrowError(125, "Component is busy.");
             }
@@ -593,7 +593,7 @@ namespace QuadeRix
                     existing.SetInheritPermissions(this.GetSigningCertificate());
                     existing.SetOverwrite(base.GetCompressionLevel());
                     existing.SetArchivePath(((ArchiveOperation)this).GetArchivePath());
-                    if (IsDeliveryMode())
+                    if (((ArchiveOperation)this).IsDeliveryMode())
                     {
                         ThrowError(125, "Component is busy.");
                     }
@@ -767,7 +767,7 @@ namespace QuadeRix
 
         public void DeleteEntries(string aa)
         {
-            if (IsDeliveryMode())
+            if (((ArchiveOperation)this).IsDeliveryMode())
             {
                 ThrowError(125, "Component is busy.");
             }
@@ -800,7 +800,7 @@ namespace QuadeRix
         }
         public void DeleteEntriesBackup(string aa)
         {
-            if (IsDeliveryMode())
+            if (((ArchiveOperation)this).IsDeliveryMode())
             {
                 ThrowError(125, "Component is busy.");
             }
@@ -1033,7 +1033,7 @@ namespace QuadeRix
 
         public override void Reset2()
         {
-            if (IsDeliveryMode())
+            if (((ArchiveOperation)this).IsDeliveryMode())
             {
                 ThrowError(125, "Component is busy.");
             }
