@@ -629,7 +629,7 @@ namespace QuadeRix
         /// option.D() is true, the current value is returned as text; otherwise the option's value
         /// is applied and an empty string is returned.
         /// </summary>
-        protected internal override string ApplyProperty(OptionSet option)
+        protected internal override string ApplyConfigProperty(OptionSet option)
         {
             if (option.H("CacheContent"))
             {
@@ -665,7 +665,7 @@ namespace QuadeRix
             }
             else
             {
-                return base.ApplyProperty(option);
+                return base.ApplyConfigProperty(option);
             }
             return "";
         }
@@ -676,7 +676,7 @@ namespace QuadeRix
                 this.state.Handle.SetFieldText(code, text);
             }
         }
-        public override void OnElement(string name, int index, string value, string extra)
+        public override void OnMessageReceived(string name, int index, string value, string extra)
         {
             if (this.state.Handle != null)
             {
@@ -691,7 +691,7 @@ namespace QuadeRix
                 this.state.Handle.SetCodeText(code, text);
             }
         }
-        public override void OnProperty(string name, string value)
+        public override void OnHeader(string name, string value)
         {
             // Property events are not forwarded once the session has recorded an error.
             bool skip = this.state.Handle == null || ((SessionBase)this).lastError != null;

@@ -264,7 +264,7 @@ namespace QuadeRix
                 }
                 catch (Exception ex)
                 {
-                    a.request.q("Could not open the cache file " + cacheFile + ".", ex);
+                    a.request.Write("Could not open the cache file " + cacheFile + ".", ex);
                 }
             }
         }
@@ -394,7 +394,7 @@ namespace QuadeRix
                     }
                     catch (Exception ex)
                     {
-                        a.request.q("Could not open the cache file " + cacheFile + ".", ex);
+                        a.request.Write("Could not open the cache file " + cacheFile + ".", ex);
                     }
                 }
             }
@@ -612,7 +612,7 @@ namespace QuadeRix
             if (HttpContext.Current != null)
             {
                 string etag = RsbUtilities.ComputeEtag(a, b, "" + c) as string;
-                DateTime modified = new DateTime(DosTime.q(c));
+                DateTime modified = new DateTime(UnixTime.FromUnixMillis(c));
                 DateTime lastModified = modified.ToUniversalTime();
                 // Without If-Modified-Since this stays at tick zero, so the date test cannot yield
                 // 304 and only the Etag can.
@@ -688,7 +688,7 @@ namespace QuadeRix
             }
             catch (Exception ex)
             {
-                a.request.q("Could not write to the cache.", ex);
+                a.request.Write("Could not write to the cache.", ex);
             }
         }
 

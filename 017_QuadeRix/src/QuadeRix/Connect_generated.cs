@@ -48,7 +48,7 @@ namespace QuadeRix
 
         private System.Web.HttpContext GetContext()
         {
-            return (System.Web.HttpContext)ContextProvider.i('ȕ', 'ɱ');
+            return (System.Web.HttpContext)ContextProvider.GetCurrentContext('ȕ', 'ɱ');
         }
 
         /// <summary>
@@ -108,9 +108,9 @@ namespace QuadeRix
             }
             try
             {
-                System.Web.HttpRequest request = (System.Web.HttpRequest)HttpServiceAccessor.A<System.Web.HttpContext>(context, 665, 740);
-                capture.headers = (NameValueCollection)MelmeTro.api.profile_rsd.A<System.Web.HttpRequest>(request, 398, 430);
-                Stream input = (Stream)RequestCaster.l<System.Web.HttpRequest>(request, 654, 702);
+                System.Web.HttpRequest request = (System.Web.HttpRequest)HttpServiceAccessor.GetRequest<System.Web.HttpContext>(context, 665, 740);
+                capture.headers = (NameValueCollection)MelmeTro.api.profile_rsd.GetHeaders<System.Web.HttpRequest>(request, 398, 430);
+                Stream input = (Stream)RequestCaster.GetInputStream<System.Web.HttpRequest>(request, 654, 702);
                 ByteBuffer5 body = new ByteBuffer5();
                 byte[] buffer = new byte[4096];
                 int read;
@@ -202,6 +202,12 @@ namespace QuadeRix
         private CA listener;
         private PdfDocument.PdfFlags readyFlags;
 
+        public FileRequestSender(object owner, object syncRoot) : base(owner, syncRoot)
+        {
+            InitializeProtocol();
+            SetOwner(owner);
+        }
+
         public override void SetOwner(object owner)
         {
             if (owner is CA)
@@ -228,7 +234,7 @@ namespace QuadeRix
 
         public void EnsureParentDirectory(string value)
         {
-            base.C = value;
+            base.dispositionNotificationTo = value;
         }
 
         /// <summary>
@@ -461,9 +467,9 @@ namespace QuadeRix
             catch (ConnectionException)
             {
             }
-            df = "AS3-From";
-            this.dz = "AS3-To";
-            this.bo = "AS3-Version";
+            as2FromHeaderName = "AS3-From";
+            this.as2ToHeaderName = "AS3-To";
+            this.as2VersionHeaderName = "AS3-Version";
         }
 
         public void GetTimeoutValue()
@@ -729,6 +735,10 @@ namespace QuadeRix
         private bool logonAfterProcessing;
         private ByteBuffer.l transfer;
 
+        public FileSender(object owner, object context) : base(owner, context)
+        {
+        }
+
         protected internal override string ApplySetting(OptionSet setting)
         {
             if (setting.H("LogFilename"))
@@ -867,9 +877,9 @@ namespace QuadeRix
                             // otherwise it falls back to what the input stream reports as
                             // available. Any IOException leaves the total at -1, which turns off
                             // the percentage but not the progress calls.
-                            if (OutgoingFile.G() == null && OutgoingFile.T() != null && EncodeStream.GetStringLength<string>(OutgoingFile.T(), 77, 122) > 0)
+                            if (OutgoingFile.GetDocument() == null && OutgoingFile.GetDotNetLabelText() != null && EncodeStream.GetStringLength<string>(OutgoingFile.GetDotNetLabelText(), 77, 122) > 0)
                             {
-                                totalBytes = new FileWrapper(OutgoingFile.T()).Length;
+                                totalBytes = new FileWrapper(OutgoingFile.GetDotNetLabelText()).Length;
                             }
                             else
                             {

@@ -384,41 +384,41 @@ namespace QuadeRix {
 		}
 		
 		public void RemoveEntryAt(int a) {
-			BusException.RemoveItemAt<ArrayList>(server.GetTableParams(), a, 'a', '\'');
+			BusException.RemoveItemAt<ArrayList>(server.GetReplyParameters(), a, 'a', '\'');
 		}
 		
 		public void ClearEntries() {
-			ListClearer.ClearList<ArrayList>(server.GetTableParams(), '\u0391', '\u03C2');
+			ListClearer.ClearList<ArrayList>(server.GetReplyParameters(), '\u0391', '\u03C2');
 		}
 		
 		public void AddEntryDefault() {
-			SessionHandler.AddToList<ArrayList, object>(server.GetTableParams(), new BusMessage(), 226, 135);
+			SessionHandler.AddToList<ArrayList, object>(server.GetReplyParameters(), new BusMessage(), 226, 135);
 		}
 		
 		/// <summary>
 		/// This direct Add mirrors AddFile, but on the table-parameter list.
 		/// </summary>
 		public void AddEntry(string a, byte[] d, int f, int h) {
-			server.GetTableParams().Add(new BusMessage(a, d!=null ? (byte[])SinkBase.CloneObject<Array>(d, 692, '\u02B9') : null, f, h));
+			server.GetReplyParameters().Add(new BusMessage(a, d!=null ? (byte[])SinkBase.CloneObject<Array>(d, 692, '\u02B9') : null, f, h));
 		}
 		
 		public void AddEntryRecord(string a, string d, int f) {
-			SessionHandler.AddToList<ArrayList, object>(server.GetTableParams(), new BusMessage(a, d, f), 259, 358);
+			SessionHandler.AddToList<ArrayList, object>(server.GetReplyParameters(), new BusMessage(a, d, f), 259, 358);
 		}
 		
 		public int EntryCount() {
-			int d=Pop3Connection.CountItems<ArrayList>(server.GetTableParams(), 396, '\u01C0');
+			int d=Pop3Connection.CountItems<ArrayList>(server.GetReplyParameters(), 396, '\u01C0');
 			return d;
 		}
 		
 		public int GetEntryKind(int a) {
-			int d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u02CD', 764)).GetOffset();
+			int d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u02CD', 764)).GetOffset();
 			return d;
 		}
 		
 		public void SetEntryMode(int a, int d) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u0202', 563)).SetOffset(d);
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u0202', 563)).SetOffset(d);
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -427,13 +427,13 @@ namespace QuadeRix {
 		}
 		
 		public string GetEntryLabel(int a) {
-			object d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u00FA', 203)).GetLabel();
+			object d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u00FA', 203)).GetLabel();
 			return (string)d;
 		}
 		
 		public void SetEntryLabel(int a, string d) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u016B', 346)).SetLabel(d);
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u016B', 346)).SetLabel(d);
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -442,13 +442,13 @@ namespace QuadeRix {
 		}
 		
 		public int GetEntryFlags(int a) {
-			int d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u01C9', 504)).GetKind();
+			int d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u01C9', 504)).GetKind();
 			return d;
 		}
 		
 		public void SetEntryFlags(int a, int d) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, 't', 69)).SetKind(d);
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, 't', 69)).SetKind(d);
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -457,13 +457,13 @@ namespace QuadeRix {
 		}
 		
 		public int GetEntryCode(int a) {
-			int d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u00A8', 153)).GetFrameworkLabel();
+			int d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u00A8', 153)).GetFrameworkLabel();
 			return d;
 		}
 		
 		public void SetEntryCode(int a, int d) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u02CC', 765)).SetFlags(d);
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u02CC', 765)).SetFlags(d);
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -472,19 +472,19 @@ namespace QuadeRix {
 		}
 		
 		public string GetEntryText(int a) {
-			object d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u01CC', 509)).GetDotNetLabelText();
+			object d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u01CC', 509)).GetDotNetLabelText();
 			return (string)d;
 		}
 		
 		public byte[] GetEntryBytes(int a) {
-			Array d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u025F', 622)).GetBytes();
+			Array d=((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u025F', 622)).GetBytes();
 			return (byte[])d;
 		}
 		
 		public string GetEntryDecoded(int a) {
 			object d;
 			try {
-				d=CodecHelper.GetString(((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u00AB', 154)).GetBytes(), ((SessionBase)server).GetSigningCertificate());
+				d=CodecHelper.GetString(((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u00AB', 154)).GetBytes(), ((SessionBase)server).GetSigningCertificate());
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -495,7 +495,7 @@ namespace QuadeRix {
 		
 		public void SetEntryBytes(int a, byte[] d) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u0208', 569)).SetBytes(d!=null ? (byte[])SinkBase.CloneObject<Array>(d, 832, '\u034D') : null);
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u0208', 569)).SetBytes(d!=null ? (byte[])SinkBase.CloneObject<Array>(d, 832, '\u034D') : null);
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -505,7 +505,7 @@ namespace QuadeRix {
 		
 		public void SetEntrySlice(int a, byte[] d, int f, int h) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u01E3', 466)).SetBytes(EncodingHelper.SliceBytes(d, f, h));
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u01E3', 466)).SetBytes(EncodingHelper.SliceBytes(d, f, h));
 			}
 			catch (ConnectionException i) {
 				Exception k=i;
@@ -515,7 +515,7 @@ namespace QuadeRix {
 		
 		public void SetEntryString(int a, string d) {
 			try {
-				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetTableParams(), a, '\u031D', 812)).SetBytes(EncodingHelper.EncodeDefault(d));
+				((BusMessage)ListItemGetter.GetItem<ArrayList>(server.GetReplyParameters(), a, '\u031D', 812)).SetBytes(EncodingHelper.EncodeDefault(d));
 			}
 			catch (ConnectionException f) {
 				Exception h=f;
@@ -597,47 +597,47 @@ namespace QuadeRix {
 		}
 		
 		public string GetSessionLabel() {
-			object d=server.GetSystemAttributes().GetLabel();
+			object d=server.GetSystemAttributes().GetDestination();
 			return (string)d;
 		}
 		
 		public string GetSessionName() {
-			object d=server.GetSystemAttributes().GetName();
+			object d=server.GetSystemAttributes().GetOwnHost();
 			return (string)d;
 		}
 		
 		public string GetSessionTitle() {
-			object d=server.GetSystemAttributes().GetTitle();
+			object d=server.GetSystemAttributes().GetPartnerHost();
 			return (string)d;
 		}
 		
 		public string GetSessionId() {
-			object d=server.GetSystemAttributes().GetId();
+			object d=server.GetSystemAttributes().GetSystemNumber();
 			return (string)d;
 		}
 		
 		public string GetSessionCaption() {
-			object d=server.GetSystemAttributes().GetCaption();
+			object d=server.GetSystemAttributes().GetSystemId();
 			return (string)d;
 		}
 		
 		public string GetSessionDetail() {
-			object d=server.GetSystemAttributes().GetDetail();
+			object d=server.GetSystemAttributes().GetClient();
 			return (string)d;
 		}
 		
 		public string GetSessionNote() {
-			object d=server.GetSystemAttributes().GetNote();
+			object d=server.GetSystemAttributes().GetUser();
 			return (string)d;
 		}
 		
 		public string GetSessionTag() {
-			object d=server.GetSystemAttributes().GetTag();
+			object d=server.GetSystemAttributes().GetLanguage();
 			return (string)d;
 		}
 		
 		public int GetSessionKind() {
-			int d=server.GetSystemAttributes().GetKind();
+			int d=server.GetSystemAttributes().GetPartnerType();
 			return d;
 		}
 		
@@ -683,27 +683,27 @@ namespace QuadeRix {
 		}
 		
 		public string GetSessionOwner() {
-			object d=server.GetSystemAttributes().GetOwner();
+			object d=server.GetSystemAttributes().GetIsoLanguage();
 			return (string)d;
 		}
 		
 		public int GetSessionLevel() {
-			int d=server.GetSystemAttributes().GetLevel();
+			int d=server.GetSystemAttributes().GetCodepage();
 			return d;
 		}
 		
 		public string GetSessionRegion() {
-			object d=server.GetSystemAttributes().GetRegion();
+			object d=server.GetSystemAttributes().GetPartnerCodepage();
 			return (string)d;
 		}
 		
 		public string GetSessionHost() {
-			object d=server.GetSystemAttributes().GetHost();
+			object d=server.GetSystemAttributes().GetRelease();
 			return (string)d;
 		}
 		
 		public int GetSessionType() {
-			int d=server.GetSystemAttributes().GetPartnerKind();
+			int d=server.GetSystemAttributes().GetRfcType();
 			return d;
 		}
 		
@@ -748,12 +748,12 @@ namespace QuadeRix {
 		}
 		
 		public string GetSessionPath() {
-			object d=server.GetSystemAttributes().GetPath();
+			object d=server.GetSystemAttributes().GetPartnerRelease();
 			return (string)d;
 		}
 		
 		public int GetSessionStatus() {
-			int d=server.GetSystemAttributes().GetStatus();
+			int d=server.GetSystemAttributes().GetPasswordState();
 			return d;
 		}
 		
@@ -791,12 +791,12 @@ namespace QuadeRix {
 		}
 		
 		public string GetSessionUser() {
-			object d=server.GetSystemAttributes().GetUser();
+			object d=server.GetSystemAttributes().GetKernelRelease();
 			return (string)d;
 		}
 		
 		public int GetSessionRole() {
-			int d=server.GetSystemAttributes().GetRole();
+			int d=server.GetSystemAttributes().GetRfcRole();
 			return d;
 		}
 		
@@ -828,22 +828,22 @@ namespace QuadeRix {
 		}
 		
 		public string GetSessionSource() {
-			object d=server.GetSystemAttributes().GetSource();
+			object d=server.GetSystemAttributes().GetConversationId();
 			return (string)d;
 		}
 		
 		public int GetSessionPriority() {
-			int d=server.GetSystemAttributes().GetPriority();
+			int d=server.GetSystemAttributes().GetTraceLevel();
 			return d;
 		}
 		
 		public bool IsSessionActive() {
-			bool d=server.GetSystemAttributes().IsActive();
+			bool d=server.GetSystemAttributes().GetTrace();
 			return d;
 		}
 		
 		public string GetSessionAlias() {
-			object d=server.GetSystemAttributes().GetAlias();
+			object d=server.GetSystemAttributes().GetProgramName();
 			return (string)d;
 		}
 		
@@ -1258,7 +1258,7 @@ namespace QuadeRix {
 		
 		public void AddSessionRecord(string a, string d, string f) {
 			try {
-				server.AddRecord(a, d, f);
+				server.RegisterServer(a, d, f);
 			}
 			catch (ConnectionException i) {
 				Exception h=i;
@@ -1268,7 +1268,7 @@ namespace QuadeRix {
 		
 		public void SetSessionEntry(string a, int d) {
 			try {
-				server.SetEntry(a, d);
+				server.AddReceiveParam(a, d);
 			}
 			catch (ConnectionException h) {
 				Exception f=h;
@@ -1334,7 +1334,7 @@ namespace QuadeRix {
 		
 		public void SetSessionAttribute(string a, string d) {
 			try {
-				server.SetAttribute(a, d);
+				server.InstallFunction(a, d);
 			}
 			catch (ConnectionException h) {
 				Exception f=h;

@@ -165,7 +165,7 @@ namespace QuadeRix
 						object template = TemplateSchema.LoadFromFile(file);
 						(template as TemplateSchema).CanHandle(this.logger);
 						
-						this.templates.Put(FileUtils.yy(Context, file), template as TemplateSchema);
+						this.templates.Put(FileUtils.GetFileNameWithoutExtension(Context, file), template as TemplateSchema);
 					}
 				}
 			}
@@ -471,7 +471,7 @@ namespace QuadeRix
 			object strSql = new TextBuilder("");
 			var row = new TypedTable<string, string>();
 		
-			object columnEnum = FileUtils.fr<string, string>(oldRow);
+			object columnEnum = FileUtils.CopyMap<string, string>(oldRow);
 			
 			// loop thru columns
 			while ((columnEnum as ListCursor).HasNext())

@@ -9,6 +9,12 @@ namespace QuadeRix
 	{
 		private PgpHashProcessorBase TransportSocket;
 
+		public DispositionNotifier(object owner, object syncRoot) : base(owner, syncRoot)
+		{
+			InitializeProtocol();
+			SetOwner(owner);
+		}
+
 		public string userName;
 		public string recipientAddress;
 		public string senderAddress;
@@ -113,7 +119,7 @@ namespace QuadeRix
 				logger = new LogFile();
 				logger.OpenLogFile(this);
 			}
-			if (base.C == "")
+			if (base.dispositionNotificationTo == "")
 			{
 				logger.WriteText(".log", "No response was requested. Finished!");
 				return false;

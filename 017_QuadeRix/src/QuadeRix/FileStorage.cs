@@ -176,11 +176,11 @@ namespace QuadeRix
 								continue;
 							}
 							object obj7 = new TypedTable<string, object>();
-							((TypedTable<string, object>)obj7).Put(FileUtils.qw(((string[])obj2)[0]), obj6 as string);
+							((TypedTable<string, object>)obj7).Put(FileUtils.ToLowerCase(((string[])obj2)[0]), obj6 as string);
 							object obj8 = this.settings.GetValue(prop as string, obj6 as string);
 							// Values are split on '|'; the last flag differs for the Connections
 							// section only.
-							object obj9 = FileUtils.w(obj8 as string, false, '|', !TextHelper2.Matches<string, string>(prop as string, "Connections", 532, 547));
+							object obj9 = FileUtils.SplitByChar(obj8 as string, false, '|', !TextHelper2.Matches<string, string>(prop as string, "Connections", 532, 547));
 							for (int i = 1; i < ((string[])obj2).Length; i++)
 							{
 								object obj10 = null;
@@ -190,7 +190,7 @@ namespace QuadeRix
 								{
 									obj10 = ((string[])obj9)[i - 1];
 								}
-								((TypedTable<string, object>)obj7).Put(FileUtils.qw(((string[])obj2)[i]), obj10);
+								((TypedTable<string, object>)obj7).Put(FileUtils.ToLowerCase(((string[])obj2)[i]), obj10);
 							}
 							SessionHandler.CollectState<ArrayList, object>(obj3 as InsertionSortList, obj7 as TypedTable<string, object>, 385, 484);
 						}
@@ -389,7 +389,7 @@ namespace QuadeRix
 					}
 					// Two or more earlier parameters are joined with '|', e.g. "A" and "B" become
 					// "A|B"; a single one is used as it is.
-					obj5 = (array as string[]).Length > 1 ? FileUtils.Fb("|", array as string[], true) : (array as string[])[0];
+					obj5 = (array as string[]).Length > 1 ? FileUtils.JoinWithSeparator("|", array as string[], true) : (array as string[])[0];
 				}
 				object enumerable = obj4 as string;
 				if (enumerable == null || obj5 as string == null)

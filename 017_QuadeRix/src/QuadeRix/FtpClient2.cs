@@ -1000,6 +1000,20 @@ namespace QuadeRix
       this.PerformAction(16);
     }
 
+    // ig and WO: the remote path and the working directory, iM and Wh: the remote file, as the
+    // wrappers call them.
+    public void ig(string aa) { this.SetRemotePath(aa); }
+    public string WO() { return this.ParseWorkingDirectory(); }
+    public void iM(string aa) { this.SetRemoteFile(aa); }
+    public string Wh() { return this.GetRemoteFile(); }
+    // ib/Wa the user, iV/Wc the password, iD/WR passive mode, as the wrappers call them.
+    public void ib(string aa) { this.SetUserName(aa); }
+    public string Wa() { return this.GetUserName(); }
+    public void iV(string aa) { this.SetPassword(aa); }
+    public string Wc() { return this.GetPassword(); }
+    public void iD(bool aa) { this.SetPassive(aa); }
+    public bool WR() { return this.GetPassive(); }
+
     /// <summary>The remote working directory as reported by PWD.</summary>
     public string ParseWorkingDirectory()
     {
@@ -1046,7 +1060,7 @@ namespace QuadeRix
         }
         aa = EncodingHelper.Substring(aa, 0, num2);
       }
-      DateTime time = new DateTime(NumberParser.ParseIntValue<string>(MonthNameProvider.u<string>(aa, 0, 4, 294, 368), 451, 402), NumberParser.ParseIntValue<string>(MonthNameProvider.u<string>(aa, 4, 2, SessionBase.CodeAborted, 744), 163, 242), NumberParser.ParseIntValue<string>(MonthNameProvider.u<string>(aa, 6, 2, 574, 616), 457, 408), int.Parse(MonthNameProvider.u<string>(aa, 8, 2, 762, 684)), int.Parse(aa.Substring(10, 2)), int.Parse(aa.Substring(12)), num1);
+      DateTime time = new DateTime(NumberParser.ParseIntValue<string>(MonthNameProvider.SubstringOf<string>(aa, 0, 4, 294, 368), 451, 402), NumberParser.ParseIntValue<string>(MonthNameProvider.SubstringOf<string>(aa, 4, 2, SessionBase.CodeAborted, 744), 163, 242), NumberParser.ParseIntValue<string>(MonthNameProvider.SubstringOf<string>(aa, 6, 2, 574, 616), 457, 408), int.Parse(MonthNameProvider.SubstringOf<string>(aa, 8, 2, 762, 684)), int.Parse(aa.Substring(10, 2)), int.Parse(aa.Substring(12)), num1);
       return (string) DateTimeHelper.FormatNumericOffset(time.ToLocalTime(), this.BoundaryText);
     }
 

@@ -96,6 +96,11 @@ namespace QuadeRix {
         internal bool[] escapeMap;
         private bool upperCaseHex;
         private ByteBuffer6.BufferOptions settings;
+        private int progressStep;
+        private int progressCounter;
+        private int lineBreakSize;
+        private int blockSize;
+        private int decodedCount;
 
         public MultiFormatCodec(object progressSink, object session)
             : base(session) {
@@ -1411,7 +1416,7 @@ namespace QuadeRix {
 
                 if (c == '%') {
                     try {
-                        j = MelmeTro.PdfportOps.SendFile.ParseNumber<string>(MonthNameProvider.u<string>(str, i + 1, 2, 258, 340), System.Globalization.NumberStyles.HexNumber, 52, 65);
+                        j = MelmeTro.PdfportOps.SendFile.ParseNumber<string>(MonthNameProvider.SubstringOf<string>(str, i + 1, 2, 258, 340), System.Globalization.NumberStyles.HexNumber, 52, 65);
 
                         i += 2;
                     } catch (Exception) {}

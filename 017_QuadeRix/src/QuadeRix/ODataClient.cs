@@ -26,6 +26,8 @@ namespace QuadeRix
         private int totalCount;
         private string otherHeaders;
         private Fill.FillBuilder state;
+        // The $filter of the query, under the name the code uses.
+        private string bgl;
 
         /// <summary>
         /// Sets every field before InitializeState runs, because that method reads the lists and
@@ -70,13 +72,13 @@ namespace QuadeRix
             this.InitializeState();
         }
 
-        public override void Dispose(bool disposing)
+        public override void DisposeManaged(bool disposing)
         {
             if (this.parser != null)
             {
                 this.parser.Dispose();
             }
-            base.Dispose(disposing);
+            base.DisposeManaged(disposing);
         }
 
         public void SetQuery(string value)
@@ -706,7 +708,7 @@ namespace QuadeRix
         {
             if (IsNullOrEmpty(body))
             {
-                this.SendRequest(verb, url, SessionBase.Empty2);
+                this.SendRequest(verb, url, SessionBase.emptyBytes);
             }
             else
             {
@@ -1440,7 +1442,7 @@ namespace QuadeRix
         /// <summary>
         /// Handles the options specific to this client. Every other option goes to the base class.
         /// </summary>
-        protected internal override string ResolveHeader(SettingsReader option)
+        protected internal override string ApplyConfigProperty(OptionSet option)
         {
             if (option.H("TransferredHeaders"))
             {
@@ -1518,7 +1520,7 @@ namespace QuadeRix
             }
             else
             {
-                return base.ResolveHeader(option);
+                return base.ApplyConfigProperty(option);
             }
             return "";
         }
@@ -1580,7 +1582,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnEntry(string name, string value, string expires, string domain, string path, bool secure)
+        public override void OnSetCookie(string name, string value, string expires, string domain, string path, bool secure)
         {
             if (this.state.b != null)
             {
@@ -1605,7 +1607,7 @@ namespace QuadeRix
         /// <summary>
         /// Only direction 1 is forwarded. Other directions are ignored.
         /// </summary>
-        public override void OnBinary(int direction, long bytesTransferred, int percentDone, byte[] data)
+        public override void OnTransfer(int direction, long bytesTransferred, int percentDone, byte[] data)
         {
             if (direction == 1)
             {

@@ -907,7 +907,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		return 0;
 	}
 
-	protected internal override string ApplyProperty (OptionSet options) {
+	protected internal override string ApplyConfigProperty (OptionSet options) {
 		if (options.H("Url"))
 		{
 			if (options.D())
@@ -999,7 +999,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 			}
 		}
 		// Any property not handled above is passed to the base class.
-		return base.ApplyProperty(options);
+		return base.ApplyConfigProperty(options);
 	}
 
 	/// <summary>
@@ -1044,8 +1044,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 		}
 	}
 
-	public override void OnNamedValue (string name, string value) {
-		base.OnNamedValue(name, value);
+	public override void OnHeader (string name, string value) {
+		base.OnHeader(name, value);
 		if (settings.Signature != null)
 		{
 			settings.Signature.uf(name, value);
@@ -1068,8 +1068,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 		}
 	}
 
-	public override void OnBinaryData (int direction, long total, int percent, byte[] data) {
-		base.OnBinaryData(direction, total, percent, data);
+	public override void OnTransfer (int direction, long total, int percent, byte[] data) {
+		base.OnTransfer(direction, total, percent, data);
 		if (settings.Signature != null)
 		{
 			settings.Signature.M(direction, total, percent, data);
@@ -1092,8 +1092,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 		}
 	}
 
-	public override void OnFlagArray (byte[] data, string first, string second, string third, bool[] flags) {
-		base.OnFlagArray(data, first, second, third, flags);
+	public override void OnReceive (byte[] data, string first, string second, string third, bool[] flags) {
+		base.OnReceive(data, first, second, third, flags);
 		if (settings.Signature != null)
 		{
 			settings.Signature.t(data, first, second, third, flags);

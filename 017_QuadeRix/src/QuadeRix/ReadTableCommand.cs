@@ -31,7 +31,7 @@ namespace QuadeRix {
         public override void OnResult(int code, string text) {
             bool noHandler = this.handler == null;
             if (noHandler) return;
-            this.handler.Yx(code, text);
+            this.handler.OnMessage(code, text);
         }
         public override void SetName(string name) {
             bool noHandler = this.handler == null;
@@ -46,7 +46,7 @@ namespace QuadeRix {
         public override void WriteLog(string message) {
             bool noHandler = this.handler == null;
             if (noHandler) return;
-            this.handler.dQ(message);
+            this.handler.OnError(message);
         }
         public void SetTableName(string value) {
             link.Next.L(value);
@@ -227,7 +227,7 @@ namespace QuadeRix {
             }
             // Text conversion is used unless the setting's value is 1; the same flag later decides
             // how each DATA row is turned into bytes and padded.
-            bool convertText = !(this.Settings.I() == 1);
+            bool convertText = !(this.Settings.GetConnectionType() == 1);
             flag = convertText;
             if (flag) SetColumnStrIncluded(true);
             // The call runs here; everything below reads tables the server filled in.

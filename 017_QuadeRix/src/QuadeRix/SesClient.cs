@@ -604,7 +604,7 @@ namespace QuadeRix
 
 		/// <summary>
 		/// Adds each listed identity and raises it to the sink. A non-empty NextToken in the reply
-		/// sets isClosed, which ApplyProperty reports as "IsPaged", and is also kept for the next
+		/// sets isClosed, which ApplyConfigProperty reports as "IsPaged", and is also kept for the next
 		/// call to continue from.
 		/// </summary>
 		private void ParseIdentityList()
@@ -845,9 +845,9 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnRequestBody(byte[] p_objOutput, string p_strContentType, string p_strOriginalPath, string p_strStaticPath, bool[] p_objCacheOnDisk)
+		public override void OnReceive(byte[] p_objOutput, string p_strContentType, string p_strOriginalPath, string p_strStaticPath, bool[] p_objCacheOnDisk)
 		{
-			base.OnRequestBody(p_objOutput, p_strContentType, p_strOriginalPath, p_strStaticPath, p_objCacheOnDisk);
+			base.OnReceive(p_objOutput, p_strContentType, p_strOriginalPath, p_strStaticPath, p_objCacheOnDisk);
 			if (sink != null)
 			{
 				sink.OnDataReceived(p_objOutput, p_strContentType, p_strOriginalPath, p_strStaticPath, p_objCacheOnDisk);
@@ -858,7 +858,7 @@ namespace QuadeRix
 		/// Handles settings by name. Read-only names (RequestId, MessageId, IsPaged) answer only
 		/// reads; anything not matched goes to the base class.
 		/// </summary>
-		protected internal override string ApplyProperty(OptionSet attributes)
+		protected internal override string ApplyConfigProperty(OptionSet attributes)
 		{
 			if (attributes.H("RequestId") && attributes.D())
 			{
@@ -924,7 +924,7 @@ namespace QuadeRix
 					return "";
 				}
 			}
-			return base.ApplyProperty(attributes);
+			return base.ApplyConfigProperty(attributes);
 		}
 	}
 }

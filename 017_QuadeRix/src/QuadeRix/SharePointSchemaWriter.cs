@@ -6,7 +6,7 @@ namespace QuadeRix
 	{
 		private const string AccessPrincipal = "STS|SecurityTokenService|http://sharepoint.microsoft.com/claims/2009/08/isauthenticated|true|http://www.w3.org/2001/XMLSchema#string";
 
-		private Element2 element = null;
+		private ChannelInfo element = null;
 		private TextBuilder output = new TextBuilder();
 		private TypedTable<string, string> settings = new TypedTable<string, string>();
 		private OperationInfo operation = null;
@@ -35,7 +35,7 @@ namespace QuadeRix
 			Flush(context);
 		}
 
-		public void AddItem(ScriptContext context, Element2 item)
+		public void AddItem(ScriptContext context, ChannelInfo item)
 		{
 		}
 
@@ -172,9 +172,9 @@ namespace QuadeRix
 			WriteAccessControlList("          ");
 			try
 			{
-				for (int index = 0; index < operation.Attributes.q(); index++)
+				for (int index = 0; index < operation.Attributes.CountItems(); index++)
 				{
-					ConnectionOptions column = (ConnectionOptions)operation.Attributes.v(index);
+					ConnectionOptions column = (ConnectionOptions)operation.Attributes.GetAt(index);
 					if (column.useDefaultCredentials)
 					{
 						keyColumns.Set(column.domain, column);
@@ -217,7 +217,7 @@ namespace QuadeRix
 
 		private void ParseSettings(string value)
 		{
-			string[] pairs = (string[])FileUtils.ND(value, true, ",");
+			string[] pairs = (string[])FileUtils.SplitByString(value, true, ",");
 			for (int index = 0; index < pairs.Length; index++)
 			{
 				int separator = pairs[index].LastIndexOf(":");
@@ -508,9 +508,9 @@ namespace QuadeRix
 
 		private void WriteParameters(string fieldAttribute)
 		{
-			for (int index = 0; index < operation.Attributes.q(); index++)
+			for (int index = 0; index < operation.Attributes.CountItems(); index++)
 			{
-				ConnectionOptions column = (ConnectionOptions)operation.Attributes.y(index);
+				ConnectionOptions column = (ConnectionOptions)operation.Attributes.GetAt(index);
 				string typeName = GetTypeName(column);
 				output.Append("                <Parameter Name=\"@").Append(column.domain).Append("\" Direction=\"In\">\r\n");
 				output.Append("                  <TypeDescriptor Name=\"").Append(column.domain).Append("\" DefaultDisplayName=\"").Append(column.domain).Append("\" TypeName=\"").Append(typeName).Append("\" ").Append(column.useDefaultCredentials ? "IdentifierName=\"" + column.domain + "\" " : "").Append(fieldAttribute).Append("=\"true\">\r\n");
@@ -527,9 +527,9 @@ namespace QuadeRix
 
 		private void WriteTypeDescriptors()
 		{
-			for (int index = 0; index < operation.Attributes.q(); index++)
+			for (int index = 0; index < operation.Attributes.CountItems(); index++)
 			{
-				ConnectionOptions column = (ConnectionOptions)operation.Attributes.y(index);
+				ConnectionOptions column = (ConnectionOptions)operation.Attributes.GetAt(index);
 				string typeName = GetTypeName(column);
 				if (TextHelper2.Matches<string, string>(column.certificateSubject, "datetime", 193, 246) || TextHelper2.Matches<string, string>(column.certificateSubject, "data", 623, 600))
 				{

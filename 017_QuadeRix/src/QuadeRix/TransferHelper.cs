@@ -213,7 +213,7 @@ namespace QuadeRix{
 				text = FileUtils.ReplaceFirst(text, "%filename%", QuoteIfNeeded(args.q(context.GetInput("op:filename"))));
 				text = FileUtils.ReplaceFirst(text, "%connection%", QuoteIfNeeded(args.q(TransferHelper.OrgnameKey)));
 				text = FileUtils.ReplaceFirst(text, "%shortdate%", QuoteIfNeeded(FileUtils.DateToIsoString(FileUtils.GetUtcNow())));
-				text = FileUtils.ReplaceFirst(text, "%longdate%", QuoteIfNeeded(FileUtils.Sl(FileUtils.GetUtcNow())));
+				text = FileUtils.ReplaceFirst(text, "%longdate%", QuoteIfNeeded(FileUtils.DateToLongString(FileUtils.GetUtcNow())));
 				return_v = ExpandDateFormat(text);
 			}
 			return return_v;
@@ -225,7 +225,7 @@ namespace QuadeRix{
 				return_v = text;
 			}
 			else{
-				text = FileUtils.ReplaceFirst(text, "%name%", QuoteIfNeeded(FileUtils.yy(context, fileName)));
+				text = FileUtils.ReplaceFirst(text, "%name%", QuoteIfNeeded(FileUtils.GetFileNameWithoutExtension(context, fileName)));
 				text = FileUtils.ReplaceFirst(text, "%ext%", QuoteIfNeeded(FileUtils.ToStringOrEmpty(fileName)));
 				return_v = ExpandDateFormat(text);
 			}

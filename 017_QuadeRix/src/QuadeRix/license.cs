@@ -111,6 +111,7 @@ namespace QuadeRix
     public bool F;
     public bool K;
     public bool khi;
+    public bool R;
     public UntypedList A = new UntypedList();
     public ObjectTable Operations = new ObjectTable();
   }
@@ -162,6 +163,14 @@ namespace QuadeRix
       FileInfoWrapper info = new FileInfoWrapper(file.Rf(), name);
       // Both the wrapper check RV and a name comparison with the pattern must pass.
       return info.RV() && RsbUtilities.EqualsInvariant(name, this.pattern.Value);
+    }
+
+    /// <summary>
+    /// The process working folder, which may change while the program runs.
+    /// </summary>
+    internal static string GetWorkingFolder(int tag1, char tag2)
+    {
+      return Directory.GetCurrentDirectory();
     }
   }
 }

@@ -59,7 +59,7 @@ namespace MelmeTro.OftpportOps
       this.LogInfo(this.GetBuildInfo());
       // At least one path is required; an empty or missing file input stops the operation before
       // any log on.
-      string[] localPaths = FileUtils.Cy(context.GetInput("file"), true) as string[];
+      string[] localPaths = FileUtils.SplitByComma(context.GetInput("file"), true) as string[];
       if (localPaths == null || localPaths.Length == 0)
         throw new BusException("Invalid local paths.");
       this.files = new TypedList<MimeMessage3>();
@@ -386,7 +386,7 @@ namespace MelmeTro.OftpportOps
         // Entries without '=' are skipped, and an empty pattern before '=' is still tried.
         if (separator == -1)
           continue;
-        string pattern = MonthNameProvider.u<string>(entries[index], 0, separator, 782, 856) as string;
+        string pattern = MonthNameProvider.SubstringOf<string>(entries[index], 0, separator, 782, 856) as string;
         string value = OpmlReader.SliceFrom<string>(entries[index], separator + 1, 416, 430) as string;
         if (WildcardMatcher2.IsMatch(path, pattern)) {
           description = value;
@@ -410,7 +410,7 @@ namespace MelmeTro.OftpportOps
         int separator = SocketSupport.IndexOfChar<string>(entries[index], '=', 724, 658);
         if (separator == -1)
           continue;
-        string pattern = MonthNameProvider.u<string>(entries[index], 0, separator, 296, 382) as string;
+        string pattern = MonthNameProvider.SubstringOf<string>(entries[index], 0, separator, 296, 382) as string;
         string value = OpmlReader.SliceFrom<string>(entries[index], separator + 1, 674, 684) as string;
         if (WildcardMatcher2.IsMatch(fileName, pattern)) {
           virtualFileName = value;

@@ -43,13 +43,13 @@ namespace MelmeTro.PortOps
 
                 // The database cleanup in finally runs even if the delete fails, and the port loop
                 // still runs after it.
-                Database.FN();
-                Database.ex("timestamp", aa.GetCutoff(), DbType.Date);
-                Database.qr("DELETE FROM app_transactions WHERE timestamp<@timestamp");
+                Database.ResetCommand();
+                Database.AddTypedParameter("timestamp", aa.GetCutoff(), (int)DbType.Date);
+                Database.ExecuteNonQueryOnly("DELETE FROM app_transactions WHERE timestamp<@timestamp");
             }
             finally
             {
-                Database.b();
+                Database.GetAutoCommit();
             }
 
             TypedList<Port2> ports = Port2.ListAllPorts(DbHelper.ReadDataPath(context));
@@ -174,7 +174,7 @@ namespace MelmeTro.PortOps
 
             public bool IsBeforeCutoff(FileInfoWrapper dps, string path)
             {
-                var fi = DosTime.q((new FileInfoWrapper(dps.Rf(), path)).Ra());
+                var fi = UnixTime.FromUnixMillis((new FileInfoWrapper(dps.Rf(), path)).Ra());
 
                 // An entry stamped exactly at the cutoff still counts as old; only strictly later
                 // ones are kept.

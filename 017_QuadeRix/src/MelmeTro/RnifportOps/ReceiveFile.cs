@@ -41,7 +41,7 @@ namespace MelmeTro.RnifportOps
             if (!FileUtils.IsNullOrEmpty(data))
             {
                 rnifMessage.SetServiceName(sp.GetInput("header"));
-                rnifMessage.SetRawBytes(FileUtils.DecodeBase64(data));
+                rnifMessage.SetRawBytes(FileUtils.Base64DecodeStandard(data));
 
                 hasData = true;
             }
@@ -226,8 +226,8 @@ namespace MelmeTro.RnifportOps
 			// receive.
 			try
 			{
-				FileUtils.AppendText(rnifMessage.GetServiceName(), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".req"));
-				FileUtils.AppendText(FileUtils.BytesToUtf8(rnifMessage.GetRawBytes()), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".req"));
+				FileUtils.AppendText(rnifMessage.GetServiceName(), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".req"));
+				FileUtils.AppendText(FileUtils.BytesToUtf8(rnifMessage.GetRawBytes()), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".req"));
 			}
 			catch (System.Exception e1)
 			{
@@ -277,8 +277,8 @@ namespace MelmeTro.RnifportOps
 
 			try
 			{
-				FileUtils.AppendText(ack.ResolveConnectionInfo("RequestHeaders"), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".ack"));
-				FileUtils.AppendText(ack.ResolveConnectionInfo("RequestBody"), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".ack"));
+				FileUtils.AppendText(ack.ResolveConnectionInfo("RequestHeaders"), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".ack"));
+				FileUtils.AppendText(ack.ResolveConnectionInfo("RequestBody"), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".ack"));
 			}
 			catch (System.Exception e1)
 			{
@@ -337,10 +337,10 @@ namespace MelmeTro.RnifportOps
 
             try
             {
-                FileUtils.AppendText(rnifMessage.GetSessionNickname(), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".ack"));
-                FileUtils.AppendText(rnifMessage.GetSessionLabel(), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".ack"));
-                FileUtils.AppendText(rnifMessage.GetServiceTitle(), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".ack"));
-                FileUtils.AppendText(rnifMessage.GetServiceLabel(), FileUtils.CombineRelativePath(logPath, FileUtils.StripExtension(logFileName) + ".ack"));
+                FileUtils.AppendText(rnifMessage.GetSessionNickname(), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".ack"));
+                FileUtils.AppendText(rnifMessage.GetSessionLabel(), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".ack"));
+                FileUtils.AppendText(rnifMessage.GetServiceTitle(), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".ack"));
+                FileUtils.AppendText(rnifMessage.GetServiceLabel(), FileUtils.CombineRelativePath(logPath, FileUtils.GetFileNameWithoutExtension(logFileName) + ".ack"));
             }
             catch (System.Exception e1)
             {
@@ -629,7 +629,7 @@ namespace MelmeTro.RnifportOps
             // may be null and is skipped.
             if (response != null)
             {
-                As2Sender.ApplyStatusCode<System.Web.HttpResponse>(response, statusCode, 631, 'ɯ');
+                As2Sender.SetStatusCode<System.Web.HttpResponse>(response, statusCode, 631, 'ɯ');
             }
         }
 
