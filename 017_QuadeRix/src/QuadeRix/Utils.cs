@@ -94,6 +94,18 @@ namespace QuadeRix
             return ListItemGetter.x<ArrayList>(this, index, 'Τ', 917);
         }
 
+        // The members above under the names their callers use: count (F), item (k, b), add (y)
+        // and insert (BN).
+        internal int F() { return GetCount(); }
+
+        internal object k(int index) { return GetItem(index); }
+
+        internal object b(int index) { return GetItem(index); }
+
+        internal void y(object item) { AddItem(item); }
+
+        internal void BN(int index, object item) { InsertAt(index, item); }
+
         internal virtual bool RemoveItem(object item)
         {
             int index = ListIndexer.Y<object, ArrayList>(this, item, 528, 'Ɏ');
