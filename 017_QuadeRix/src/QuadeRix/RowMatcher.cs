@@ -21,6 +21,13 @@ namespace QuadeRix
 			return -1;
 		}
 
+		// The sheet and the cell value of a sheet index, as the formula engine calls them.
+		public Worksheet j(int key) { return FindRowByKey(key); }
+
+		public object I(int key, int row, int column) { return GetValueAt(key, row, column); }
+
+		public int S(string name) { return IndexOfName(name); }
+
 		public Worksheet FindRowByKey(int key)
 		{
 			for (int i = 0; i < this.workbook.S(); i++)
