@@ -99,6 +99,9 @@ namespace QuadeRix {
         // The names JsonParser2 and Misc call AppendString and ToText by.
         public TextBuffer3 lJ(string value) { return AppendString(value); }
         public string A() { return ToText(); }
+        // The length and setting it, as the sheet readers call them.
+        internal int i { get { return Capacity; } }
+        public void A(int length) { Capacity = length; }
 
         public string ToText() {
             return text.buffer + "";
