@@ -4,7 +4,7 @@ namespace QuadeRix
     /// Deflate encoder with a 64K sliding buffer, hash chains over 3-byte prefixes and a 32K match
     /// distance limit.
     /// </summary>
-    internal sealed class DeflateEncoder : CompressorBase
+    internal sealed class DeflateEncoder : CompressionStreamBase
     {
         public static int WindowSize = 16384;
         internal BlockWriter blockWriter;

@@ -16,7 +16,7 @@ namespace QuadeRix
 			output = null;
 			blockSize = a;
 			State = 0;
-			BitReader = new BitBuffer();
+			BitReader = new OutputBuffer();
 			Reset();
 		}
 
@@ -246,7 +246,7 @@ namespace QuadeRix
 			Level = 64;
 			order = a;
 			Level = b;
-			BitReader = new BitBuffer();
+			BitReader = new OutputBuffer();
 			State = 0;
 			TotalBytes = 0L;
 			Window = new byte[MaxUInt16];

@@ -860,13 +860,13 @@ namespace QuadeRix
             switch (compressionMethod)
             {
                 case 0:
-                    return new Deflater() as CompressionStreamBase;
+                    return new DeflateEncoder() as CompressionStreamBase;
                 case 1:
                     return (new PpmdEncodeStream(GetRecursive(), GetAttachments()) as CompressionStreamBase);
                 case 2:
                     return (new EncodeStream(blockSize) as CompressionStreamBase);
                 default:
-                    return new Deflater() as CompressionStreamBase;
+                    return new DeflateEncoder() as CompressionStreamBase;
             }
         }
 

@@ -28,14 +28,14 @@ internal sealed class ZlibDeflater
 			state.HeaderWritten = false;
 			state.Checksum = new Adler32Checksum();
 			state.Buffer = new byte[4096];
-			deflater = new Deflater();
+			deflater = new DeflateEncoder();
 		}
 		public void SetLevel(int level)
 		{
-			bool notDeflater = !(deflater is Deflater);
+			bool notDeflater = !(deflater is DeflateEncoder);
 			if (!notDeflater)
 			{
-				((Deflater)deflater).SetLevel(level);
+				((DeflateEncoder)deflater).SetLevel(level);
 			}
 		}
 		private int DrainOutput(ByteBuffer5 output)
