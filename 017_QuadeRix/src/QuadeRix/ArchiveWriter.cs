@@ -96,7 +96,7 @@ namespace QuadeRix
 		public void AddEntry(string name, byte[] data)
 		{
 			this.archiver.AddItem();
-			EntryRecord entry = (EntryRecord)this.archiver.ThrowUnspecifiedError().GetItem(this.archiver.ThrowUnspecifiedError().GetCount() - 1);
+			TarHeader entry = (TarHeader)this.archiver.ThrowUnspecifiedError().GetItem(this.archiver.ThrowUnspecifiedError().GetCount() - 1);
 			entry.SetFileName(name);
 			entry.SetDataBytes(data);
 		}
@@ -118,7 +118,7 @@ namespace QuadeRix
 			this.archiver.DeleteEntries(name);
 			ListClearer.ClearList<ArrayList>(this.archiver.items, 'Ĥ', 'ŷ');
 			this.archiver.AddItem();
-			EntryRecord entry = (EntryRecord)this.archiver.ThrowUnspecifiedError().GetItem(0);
+			TarHeader entry = (TarHeader)this.archiver.ThrowUnspecifiedError().GetItem(0);
 			entry.SetFileName(name);
 			entry.SetDataBytes(data);
 			this.archiver.Append();

@@ -143,7 +143,7 @@ namespace QuadeRix
 
         protected internal override void AddItem()
         {
-            items.Add(new EntryRecord());
+            items.Add(new TarHeader());
         }
         byte[] EncodePassword(string aa)
         {
@@ -283,19 +283,19 @@ namespace QuadeRix
             {
                 if (aa.D() && aa.q() < items.GetCount())
                 {
-                    return string.Concat("", ((EntryRecord)items.GetItem(aa.q())).GetOsMajorVersion());
+                    return string.Concat("", ((TarHeader)items.GetItem(aa.q())).GetOsMajorVersion());
                 }
-                ((EntryRecord)items.GetItem(aa.q())).SetOwnerId(aa.y());
+                ((TarHeader)items.GetItem(aa.q())).SetOwnerId(aa.y());
             }
             else if (aa.H("Files.Salt"))
             {
                 if (aa.D() && aa.q() < items.GetCount())
                 {
-                    return EncodingHelper.DecodePlatformText(EncodingHelper.ProcessWithMode(8, (byte[])((EntryRecord)items.GetItem(aa.q())).GetRawHeader()));
+                    return EncodingHelper.DecodePlatformText(EncodingHelper.ProcessWithMode(8, (byte[])((TarHeader)items.GetItem(aa.q())).GetRawHeader()));
                 }
                 else
                 {
-                    ((EntryRecord)items.GetItem(aa.q())).SetRawHeader(EncodingHelper.TransformWithKey(8, EncodingHelper.EncodePlatformText(aa.X())) as byte[]);
+                    ((TarHeader)items.GetItem(aa.q())).SetRawHeader(EncodingHelper.TransformWithKey(8, EncodingHelper.EncodePlatformText(aa.X())) as byte[]);
                 }
             }
             else if (aa.H("UseFileModifiedByte"))
