@@ -25,14 +25,10 @@ namespace QuadeRix
         public void SetCharValue(string value) { QL(value); }
         public int GetAuthType() { return Ul(); }
         public void SetAuthType(int value) { Qc(value); }
-        public bool GetFlag() { return TH(); }
-        public void SetFlag(bool value) { Uj(value); }
         public string GetOptionalText() { return Uo(); }
         public void SetOptionalText(string value) { Qd(value); }
         public int GetBodyEncoding() { return GetEncoding(); }
         public void SetBodyEncoding(int value) { SetEncoding(value); }
-        public int GetRedirectMode() { return fw(); }
-        public void SetRedirectMode(int value) { QK(value); }
         public string GetAuthUserName() { return UB(); }
         public void SetAuthUserName(string value) { Qt(value); }
         public bool IsAuthenticationEnabled() { return UD(); }
@@ -47,6 +43,7 @@ namespace QuadeRix
         public void SetBodyText(string value) { Qw(value); }
         public void SetBodyContent(CertificateRecord value) { Uf(value); }
         public void SetClientCertificateBody(CertificateRecord value) { uC(value); }
+        public new CertificateRecord GetSigningCertificate() { return Hw(); }
         public string GetTimeoutSetting() { return fp(); }
         public int GetRetryCount() { return GetTimeoutSeconds(); }
         public byte[] GetResponseData() { return fj(); }
