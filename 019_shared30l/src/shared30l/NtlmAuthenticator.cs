@@ -3,6 +3,15 @@ using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
 using nsoftware.Sys.Internal.Public;
+using FenreNix;
+using AlternatePacket = FenreNix.LittleEndianPacketBuffer;
+using DesCipher = System.Security.Cryptography.DES;
+using DesEngine = QuadeRix.DesCipher;
+using Md5Hash = System.Security.Cryptography.MD5CryptoServiceProvider;
+using Packet = FenreNix.PacketBuffer;
+using RuntimeInfo = FenreNix.EnvironmentInfo;
+using ServiceException = FenreNix.CodecException;
+using StringList = FenreNix.TrackedArrayList;
 
 namespace shared30l
 {
@@ -49,24 +58,24 @@ namespace shared30l
 		private const int FlagOem = 0x00000002;
 		private const int FlagUnicode = 0x00000001;
 		
-		private static string signature;
-		private static uint defaultFlags;
-		private static byte versionMajor;
-		private static byte versionMinor;
-		private static int versionBuild;
-		private static int ntlmRevision;
-		private static string oemCharset;
-		private static string unicodeCharset;
-		private static byte[] lmMagic;
+		private static string signature = "NTLMSSP";
+		private static uint defaultFlags = 0x80000000;
+		private static byte versionMajor = 0;
+		private static byte versionMinor = 0;
+		private static int versionBuild = 0;
+		private static int ntlmRevision = 0x0f;
+		private static string oemCharset = "ASCII";
+		private static string unicodeCharset = "utf-16";
+		private static byte[] lmMagic = Encoding.ASCII.GetBytes("KGS!@#$%");
 		
 		private int negotiatedFlags = 0;
 		private bool useNegotiate = false;
 		private string charset = oemCharset;
-		private string currentUser = RuntimeInfo.HeaderNameText;
-		private string currentDomain = RuntimeInfo.HeaderNameText;
-		private string currentPassword = RuntimeInfo.HeaderNameText;
-		private string currentWorkstation = RuntimeInfo.HeaderNameText;
-		private string currentTarget = RuntimeInfo.HeaderNameText;
+		private string currentUser = RuntimeInfo.EmptyString;
+		private string currentDomain = RuntimeInfo.EmptyString;
+		private string currentPassword = RuntimeInfo.EmptyString;
+		private string currentWorkstation = RuntimeInfo.EmptyString;
+		private string currentTarget = RuntimeInfo.EmptyString;
 		private bool useSspi = false;
 		private SecHandle credentialHandle = null;
 		private SecHandle contextHandle = null;
@@ -93,7 +102,7 @@ namespace shared30l
 		
 		public void GetOsName()
 		{
-			HandleReleaser.Yc(ref credentialHandle, ref contextHandle, 656, 755);
+			SystemNTLM.FreeHandles(ref credentialHandle, ref contextHandle);
 			GC.SuppressFinalize(this);
 		}
 
@@ -144,10 +153,10 @@ namespace shared30l
 				{
 					// An empty token on the provider path drops the old handles so a fresh context
 					// is started.
-					HandleReleaser.Yc(ref credentialHandle, ref contextHandle, 628, 535);
+					SystemNTLM.FreeHandles(ref credentialHandle, ref contextHandle);
 				}
 				  
-				result = AssemblyOperationInfo.n(package, target, user, domain, password, token, useNegotiate, ref credentialHandle, ref contextHandle, 675, 690);
+				result = SystemNTLM.GetAuthenticationToken(package, target, user, domain, password, token, useNegotiate, ref credentialHandle, ref contextHandle);
 			}
 			else
 			{
@@ -167,8 +176,8 @@ namespace shared30l
 				else
 				{
 					// With useNegotiate and explicit credentials, the built-in path returns
-					// HeaderBytes rather than a message.
-					result = RuntimeInfo.HeaderBytes;
+					// an empty array rather than a message.
+					result = RuntimeInfo.EmptyBytes;
 				}
 			}
 
@@ -185,7 +194,7 @@ namespace shared30l
 			bool skip = !useSspi;
 			if (!skip) 
 			{
-				result = SecureChannel2.EncryptMessage(contextHandle, flag, data, length, 298, 274);
+				result = SystemNTLM.EncryptMessage(contextHandle, flag, data, length);
 			}
 			else
 			{
@@ -203,7 +212,7 @@ namespace shared30l
 			if (!skip)
 			{
 				flag = false;
-				decrypted = MelmeTro.RSBData.DecryptNtlmMessage(contextHandle, data, length, ref flag, 958, 952);
+				decrypted = SystemNTLM.DecryptMessage(contextHandle, data, length, ref flag);
 				// The caller's one-element array receives the flag reported by decryption.
 				state[0] = flag;
 				result = decrypted;
@@ -221,11 +230,11 @@ namespace shared30l
 		/// </summary>
 		private static void WriteVersion(Packet packet)
 		{
-			packet.WriteByte(versionMajor);
-			packet.WriteByte(versionMinor);
-			packet.WriteInt16(versionBuild);
-			packet.WriteBytes(new byte[3]);
-			packet.WriteByteFromInt(ntlmRevision);
+			packet.AppendByte(versionMajor);
+			packet.AppendByte(versionMinor);
+			packet.WriteUInt16(versionBuild);
+			packet.AppendBytes(new byte[3]);
+			packet.WriteByteValue(ntlmRevision);
 		}
 
 		private static void WriteOptionalString(Packet packet, string text, string textCharset, int offset, int[] flags, int flag)
@@ -263,8 +272,8 @@ namespace shared30l
 			{
 				packet.PutInt16At(offset, data.Length);
 				packet.PutInt16At(offset + 2, data.Length);
-				packet.PutInt32At(offset + 4, packet.GetDataLength());
-				packet.WriteBytes(data);
+				packet.PutInt32At(offset + 4, packet.GetLength());
+				packet.AppendBytes(data);
 			}
 		}
 		
@@ -285,7 +294,7 @@ namespace shared30l
 			string hostName = "";
 			try
 			{
-				hostName = NetworkHelper.ListConnectorNames();
+				hostName = NetUtil.GetHostName();
 			}
 			catch (Exception)
 			{
@@ -366,7 +375,7 @@ namespace shared30l
 			targetNameLength = challenge.ReadInt16();
 			challenge.ReadInt16();
 			targetNameOffset = challenge.ReadInt32();
-			targetName = RuntimeInfo.HeaderNameText;
+			targetName = RuntimeInfo.EmptyString;
 			serverFlags = challenge.ReadInt32();
 			condition = (serverFlags & FlagUnicode) == FlagUnicode;
 			if (condition)
@@ -396,7 +405,7 @@ namespace shared30l
 				// Offsets and lengths come from the server, so they are checked against the token
 				// before slicing.
 				CheckTokenField(token, targetNameOffset, targetNameLength);
-				targetNameBytes = challenge.GetBytesAt(targetNameOffset, targetNameLength);
+				targetNameBytes = challenge.ReadBytesAt(targetNameOffset, targetNameLength);
 				targetName = GetString(targetNameBytes, charset);
 				this.negotiatedFlags |= FlagTargetInfo;
 			}
@@ -411,13 +420,13 @@ namespace shared30l
 			if (condition)
 			{
 				CheckTokenField(token, targetInfoOffset, targetInfoLength);
-				targetInfo = new AlternatePacket(challenge.GetBytesAt(targetInfoOffset, targetInfoLength));
+				targetInfo = new AlternatePacket(challenge.ReadBytesAt(targetInfoOffset, targetInfoLength));
 				item = new TargetInfoBlock(targetInfo);
 				// Items are read until one with type 0, which ends the list; the end item is not
 				// stored.
 				while (item.ItemType != 0)
 				{
-					targetInfoItems.r((object)item);
+					targetInfoItems.AppendItem(item);
 					item = new TargetInfoBlock(targetInfo);
 				}
 			}
@@ -444,19 +453,19 @@ namespace shared30l
 			ntHash = this.GetNtHash();
 			ntResponse = null;
 			lmResponse = null;
-			sessionKey = RuntimeInfo.HeaderBytes;
+			sessionKey = RuntimeInfo.EmptyBytes;
 			// With NTLM2 the NT response signs MD5(serverChallenge + 8 random client bytes) and
 			// the LM response is the client challenge padded with zeros to 24 bytes.
 			condition = !((this.negotiatedFlags & FlagNtlm2) == FlagNtlm2);
 			if (!condition)
 			{
-				clientChallenge = BufferFiller.j(8);
+				clientChallenge = CryptoHelper.GetRandomBytes(8);
 				combined = new AlternatePacket();
-				combined.WriteBytes(serverChallenge);
-				combined.WriteBytes(clientChallenge);
+				combined.AppendBytes(serverChallenge);
+				combined.AppendBytes(clientChallenge);
 				ntResponse = ComputeResponse(ntHash, Md5(combined.ToArray()));
 				lmResponse = new byte[24];
-				BufferCopier.c(clientChallenge, 0, lmResponse, 0, 8);
+				ByteHelper.CopyArray(clientChallenge, 0, lmResponse, 0, 8);
 				for (int index = 8; index < 24; index++)
 				{
 					lmResponse[index] = 0;
@@ -593,9 +602,9 @@ namespace shared30l
 				try
 				{
 					SymmetricAlgorithm des = new DesEngine();
-					BufferFiller.K(des, PaddingMode.None);
-					BufferFiller.h(des, CipherMode.ECB);
-					BufferFiller.y(des, key);
+					CryptoHelper.SetPadding(des, PaddingMode.None);
+					CryptoHelper.SetMode(des, CipherMode.ECB);
+					des.Key = key;
 					ICryptoTransform encryptor = des.CreateEncryptor();
 					encryptor.TransformBlock(data, 0, 8, output, offset);
 				}
@@ -613,8 +622,8 @@ namespace shared30l
 		private static byte[] ComputeResponse(byte[] key, byte[] challenge)
 		{
 			byte[] result = new byte[24];
-			byte[] first = ArraySlicer.m(key, 0, 7);
-			byte[] second = ArraySlicer.m(key, 7, 7);
+			byte[] first = PemConverter.SafeSubArray(key, 0, 7);
+			byte[] second = PemConverter.SafeSubArray(key, 7, 7);
 			byte[] third = new byte[7];
 			third[0] = key[14];
 			third[1] = key[15];

@@ -1,3 +1,6 @@
+using Packet = FenreNix.PacketBuffer;
+using RuntimeInfo = FenreNix.EnvironmentInfo;
+
 namespace shared30l
 {
 	/// <summary>
@@ -17,7 +20,7 @@ namespace shared30l
 		public const int AvSingleHost = 8;
 
 		public int ItemType = 0;
-		public byte[] ItemData = RuntimeInfo.HeaderBytes;
+		public byte[] ItemData = RuntimeInfo.EmptyBytes;
 		
 		internal TargetInfoBlock(Packet packet)
         {

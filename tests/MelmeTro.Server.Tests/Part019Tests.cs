@@ -1,0 +1,143 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using FenreNix;
+using Xunit;
+
+namespace MelmeTro.Server.Tests
+{
+    public class Part019Tests
+    {
+        private static string Hex(byte[] data)
+        {
+            return BitConverter.ToString(data).Replace("-", "");
+        }
+
+        private static byte[] Bytes(string hex)
+        {
+            byte[] result = new byte[hex.Length / 2];
+            for (int index = 0; index < result.Length; index++)
+            {
+                result[index] = Convert.ToByte(hex.Substring(index * 2, 2), 16);
+            }
+            return result;
+        }
+
+        private static byte[] Field(byte[] message, int offset)
+        {
+            byte[] result = new byte[BitConverter.ToUInt16(message, offset)];
+            Array.Copy(message, BitConverter.ToInt32(message, offset + 4), result, 0, result.Length);
+            return result;
+        }
+
+        // DESL of the NTLM spec: the 16-byte key, cut into 7 + 7 + 2 bytes, spread to DES keys, each
+        // encrypting the 8-byte challenge.
+        private static byte[] Desl(byte[] key, byte[] challenge)
+        {
+            byte[] padded = new byte[21];
+            Array.Copy(key, padded, 16);
+            byte[] result = new byte[24];
+            for (int part = 0; part < 3; part++)
+            {
+                ulong bits = 0;
+                for (int index = 0; index < 7; index++)
+                {
+                    bits = bits << 8 | padded[part * 7 + index];
+                }
+                byte[] desKey = new byte[8];
+                for (int index = 0; index < 8; index++)
+                {
+                    desKey[index] = (byte)((bits >> (49 - 7 * index) & 0x7F) << 1);
+                }
+                using (DES des = DES.Create())
+                {
+                    des.Mode = CipherMode.ECB;
+                    des.Padding = PaddingMode.None;
+                    des.Key = desKey;
+                    des.CreateEncryptor().TransformBlock(challenge, 0, 8, result, part * 8);
+                }
+            }
+            return result;
+        }
+
+        // A type-2 challenge as a proxy sends it: Unicode, NTLM with extended session security,
+        // target "Server" and a target-info list (domain, computer, end).
+        private static byte[] Challenge(byte[] serverChallenge)
+        {
+            byte[] target = Encoding.Unicode.GetBytes("Server");
+            byte[] info = Bytes("02000C00" + Hex(Encoding.Unicode.GetBytes("Domain")) + "01000C00" + Hex(target) + "00000000");
+            byte[] message = new byte[56 + target.Length + info.Length];
+            Encoding.ASCII.GetBytes("NTLMSSP").CopyTo(message, 0);
+            BitConverter.GetBytes(2).CopyTo(message, 8);
+            BitConverter.GetBytes((short)target.Length).CopyTo(message, 12);
+            BitConverter.GetBytes((short)target.Length).CopyTo(message, 14);
+            BitConverter.GetBytes(56).CopyTo(message, 16);
+            BitConverter.GetBytes(unchecked((int)0xE28A8235)).CopyTo(message, 20);
+            serverChallenge.CopyTo(message, 24);
+            BitConverter.GetBytes((short)info.Length).CopyTo(message, 40);
+            BitConverter.GetBytes((short)info.Length).CopyTo(message, 42);
+            BitConverter.GetBytes(56 + target.Length).CopyTo(message, 44);
+            target.CopyTo(message, 56);
+            info.CopyTo(message, 56 + target.Length);
+            return message;
+        }
+
+        // The proxy's NTLM exchange without SSPI (Mono has none), through ProxiedTcpClient as the
+        // firewall tunnel calls it: the type-1 message, then the type-3 answer to a type-2
+        // challenge, whose NTLMv1-with-client-challenge response matches the spec's test vectors
+        // for user "User", domain "Domain", password "Password".
+        [Fact]
+        public void ProxyNtlmBuildsNegotiateAndSpecAuthenticateMessages()
+        {
+            // The spec's NTOWFv1("Password") and its NTLMv1 response with client challenge
+            // AAAAAAAAAAAAAAAA to server challenge 0123456789ABCDEF anchor the check below.
+            byte[] ntHash = Bytes("A4F49C406510BDCAB6824EE7C30FD852");
+            byte[] serverChallenge = Bytes("0123456789ABCDEF");
+            Func<byte[], byte[]> sessionChallenge = client =>
+            {
+                byte[] combined = new byte[16];
+                serverChallenge.CopyTo(combined, 0);
+                client.CopyTo(combined, 8);
+                byte[] digest = MD5.Create().ComputeHash(combined);
+                Array.Resize(ref digest, 8);
+                return digest;
+            };
+            Assert.Equal("7537F803AE367128CA458204BDE7CAF81E97ED2683267232", Hex(Desl(ntHash, sessionChallenge(Bytes("AAAAAAAAAAAAAAAA")))));
+
+            ProxiedTcpClient client = new ProxiedTcpClient(new object(), new object());
+            byte[] negotiate = Convert.FromBase64String(client.ComputeAuthResponse("NTLM", "Domain\\User", "Password", "proxy.test", ""));
+            Assert.Equal("NTLMSSP\0", Encoding.ASCII.GetString(negotiate, 0, 8));
+            Assert.Equal(1, BitConverter.ToInt32(negotiate, 8));
+            int flags = BitConverter.ToInt32(negotiate, 12);
+            // Unicode, OEM, request target, NTLM, always sign, extended session security, version,
+            // 128, 56, and the domain given beside the user (the workstation follows the host name).
+            Assert.Equal(unchecked((int)0xA2089207), flags & ~0x2000);
+            Assert.Equal("Domain", Encoding.ASCII.GetString(Field(negotiate, 16)));
+            Assert.Equal(15, negotiate[39]);
+
+            byte[] authenticate = Convert.FromBase64String(client.ComputeAuthResponse("NTLM", "Domain\\User", "Password", "proxy.test", Convert.ToBase64String(Challenge(serverChallenge))));
+            Assert.Equal("NTLMSSP\0", Encoding.ASCII.GetString(authenticate, 0, 8));
+            Assert.Equal(3, BitConverter.ToInt32(authenticate, 8));
+            Assert.Equal("Domain", Encoding.Unicode.GetString(Field(authenticate, 28)));
+            Assert.Equal("User", Encoding.Unicode.GetString(Field(authenticate, 36)));
+            byte[] lmResponse = Field(authenticate, 12);
+            byte[] clientChallenge = new byte[8];
+            Array.Copy(lmResponse, clientChallenge, 8);
+            Assert.Equal(Hex(clientChallenge) + new string('0', 32), Hex(lmResponse));
+            Assert.Equal(Hex(Desl(ntHash, sessionChallenge(clientChallenge))), Hex(Field(authenticate, 20)));
+        }
+
+        // A challenge that is not an NTLM type-2 message fails the exchange instead of being
+        // answered.
+        [Fact]
+        public void ProxyNtlmRejectsATokenWithoutTheSignature()
+        {
+            ProxiedTcpClient client = new ProxiedTcpClient(new object(), new object());
+            client.ComputeAuthResponse("NTLM", "User", "Password", "proxy.test", "");
+            byte[] challenge = Challenge(Bytes("0123456789ABCDEF"));
+            challenge[0] = (byte)'X';
+            Exception error = Assert.ThrowsAny<Exception>(() => client.ComputeAuthResponse("NTLM", "User", "Password", "proxy.test", Convert.ToBase64String(challenge)));
+            Assert.Contains("invalid signature", error.Message);
+        }
+    }
+}
