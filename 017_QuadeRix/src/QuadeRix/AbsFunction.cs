@@ -28,7 +28,7 @@ namespace QuadeRix
             }
 
             // The result is converted back to a cell value before being returned.
-            return CellValueConverter.ToCellValue(SegmentList.ApplyMathFunction(values[0], 525, 'Ȍ'));
+            return CellValueConverter.ToCellValue(System.Math.Abs(values[0]));
         }
 
         #region API methods

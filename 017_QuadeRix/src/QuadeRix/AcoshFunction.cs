@@ -33,7 +33,7 @@ namespace QuadeRix
 
             // Example: for x = 1, x*x - 1 is 0, so the inner sum depends only on x and the term
             // for 0.
-            return CellValueConverter.ToCellValue(SegmentList.ApplyMathFunction(values[0] + MelmeTro.Formatters.toabsolutepath.ComputeScale((double)values[0] * (double)values[0] - 1, 338, 301), 25, '\u001B'));
+            return CellValueConverter.ToCellValue(System.Math.Log(values[0] + MelmeTro.Formatters.toabsolutepath.ComputeScale((double)values[0] * (double)values[0] - 1, 338, 301)));
         }
 
         #region API methods

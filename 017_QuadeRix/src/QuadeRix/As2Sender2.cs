@@ -3066,11 +3066,11 @@ namespace QuadeRix
 
 			if (InSituTest != null)
 			{
-				if (InSituTest.LeftOptions.o != null)
+				if (InSituTest.LeftOptions.Segments != null)
 				{
-					for (int ac = 0; ac < InSituTest.LeftOptions.o.Count; ac++)
+					for (int ac = 0; ac < InSituTest.LeftOptions.Segments.Count; ac++)
 					{
-						DecimalParser ad = (DecimalParser)InSituTest.LeftOptions.o[ac];
+						DecimalParser ad = (DecimalParser)InSituTest.LeftOptions.Segments[ac];
 						SavePayloadFile("", (SegmentBase)ad, false);
 					}
 				}
@@ -3866,11 +3866,11 @@ namespace QuadeRix
 				if (InSituTest != null)
 				{
 					ac = true;
-					SavePayloadFile("", InSituTest.LeftOptions.b, false);
+					SavePayloadFile("", InSituTest.LeftOptions.CurrentSegment, false);
 
-					if (InSituTest.LeftOptions.k != null)
+					if (InSituTest.LeftOptions.Parser != null)
 					{
-						SavePayloadFile("", (SegmentBase)InSituTest.LeftOptions.k, false);
+						SavePayloadFile("", (SegmentBase)InSituTest.LeftOptions.Parser, false);
 					}
 				}
 
@@ -3939,18 +3939,18 @@ namespace QuadeRix
 
 					if (InSituTest != null && !ac)
 					{
-						if (InSituTest.LeftOptions.o != null)
+						if (InSituTest.LeftOptions.Segments != null)
 						{
-							for (int ai = 0; ai < InSituTest.LeftOptions.o.Count; ai++)
+							for (int ai = 0; ai < InSituTest.LeftOptions.Segments.Count; ai++)
 							{
-								DecimalParser aj = (DecimalParser)InSituTest.LeftOptions.o[ai];
+								DecimalParser aj = (DecimalParser)InSituTest.LeftOptions.Segments[ai];
 								SavePayloadFile(ah, (SegmentBase)aj, false);
 							}
 						}
 
-						if (InSituTest.LeftOptions.k != null)
+						if (InSituTest.LeftOptions.Parser != null)
 						{
-							SavePayloadFile(ah, (SegmentBase)InSituTest.LeftOptions.k, false);
+							SavePayloadFile(ah, (SegmentBase)InSituTest.LeftOptions.Parser, false);
 						}
 
 						SavePayloadFile(ah, InSituTest.ctx, false);

@@ -27,7 +27,7 @@ namespace QuadeRix
                 return ExcelError.Value;
             }
 
-            return CellValueConverter.ToCellValue(SegmentList.ApplyMathFunction(values[0] + MelmeTro.Formatters.toabsolutepath.ComputeScale(values[0] * values[0] + 1, 640, 767), 308, 'Ķ'));
+            return CellValueConverter.ToCellValue(System.Math.Log(values[0] + MelmeTro.Formatters.toabsolutepath.ComputeScale(values[0] * values[0] + 1, 640, 767)));
 
         }
 

@@ -19,7 +19,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = CellValueConverter.ToCellValue(SegmentList.ApplyMathFunction(value[0], 722, 'ˑ'));
+				result = CellValueConverter.ToCellValue(Math.Atan(value[0]));
 			}
 			return result;
 		}

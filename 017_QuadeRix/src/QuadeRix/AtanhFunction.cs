@@ -24,7 +24,7 @@ namespace QuadeRix
 			{
 				// For example, 0.5 gives (1.5 / 0.5) = 3.
 				double ratio = (1.0 + value[0]) / (1.0 - value[0]);
-				result = CellValueConverter.ToCellValue(SegmentList.ApplyMathFunction(ratio, 385, 'ƃ') / 2.0);
+				result = CellValueConverter.ToCellValue(Math.Log(ratio) / 2.0);
 			}
 			return result;
 		}

@@ -15,6 +15,15 @@ namespace QuadeRix
     public bool IsArray = false;
     public bool IsOptional = false;
     public string Comment = "";
+    // The column as Expression parses it from a CREATE TABLE statement and SqliteDialect writes it.
+    public string Name = "";
+    public string DataType = "";
+    public string Size = "";
+    public string AutoIncrement = "";
+    public string Identity = "";
+    public bool AllowsNull = true;
+    public bool IsPrimaryKey = false;
+    public bool IsUnique = false;
 
     /// <summary>
     /// The shared map is filled on first use while a lock is held on the map, then reused by later

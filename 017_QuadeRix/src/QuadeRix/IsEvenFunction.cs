@@ -35,7 +35,7 @@ Arguments:
 			{
 				return ExcelError.Value;
 			}
-			IComparableScan3 = Statistics.Ceiling(SegmentList.ApplyMathFunction(((double[])val)[0], 553, '\u0228'));
+			IComparableScan3 = Statistics.Ceiling(Math.Abs(((double[])val)[0]));
 			evalResult = IComparableScan3 % 2d == 0d;
 			return evalResult;
 		}

@@ -35,7 +35,7 @@ namespace QuadeRix
 			{
 				return ExcelError.Value;
 			}
-			IComparableScan3 = Statistics.Ceiling(SegmentList.ApplyMathFunction(((double[])val)[0], 589, '\u024C'));
+			IComparableScan3 = Statistics.Ceiling(Math.Abs(((double[])val)[0]));
 			evalResult = IComparableScan3 % 2d != 0d;
 			return evalResult ;
 			

@@ -20,7 +20,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = CellValueConverter.ToCellValue(SegmentList.ApplyMathFunction(value[0], 391, 'ƅ'));
+				result = CellValueConverter.ToCellValue(Math.Log(value[0]));
 			}
 			return result;
 		}

@@ -117,10 +117,10 @@ namespace QuadeRix {
             finally {
                 flag = InSituTest == null;
                 if (!flag) {
-                    SavePayloadFile("", InSituTest.LeftOptions.b, false);
-                    flag = InSituTest.LeftOptions.k == null;
+                    SavePayloadFile("", InSituTest.LeftOptions.CurrentSegment, false);
+                    flag = InSituTest.LeftOptions.Parser == null;
                     if (!flag) {
-                        SavePayloadFile("", (SegmentBase) InSituTest.LeftOptions.k, false);
+                        SavePayloadFile("", (SegmentBase) InSituTest.LeftOptions.Parser, false);
                     }
                 }
 

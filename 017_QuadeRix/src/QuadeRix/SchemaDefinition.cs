@@ -61,10 +61,10 @@ namespace QuadeRix
       loop = new TextBuffer2();
       base.q = new TextBuffer2();
       base.D = new TextBuffer2();
-      state.y = new TextBuffer2();
+      state.buffer = new TextBuffer2();
       sXmlFile = new TextBuffer2();
-      state.x = new SchemaRuleSet();
-      state.b = new X12Processor();
+      state.rules = new SchemaRuleSet();
+      state.parser = new X12Processor();
 
       // Init runs after every buffer is created because it writes into them; reordering would
       // dereference nulls.
@@ -75,29 +75,29 @@ namespace QuadeRix
 
     private void Init()
     {
-      state.b = new X12Processor();
-      state.h = 0;
+      state.parser = new X12Processor();
+      state.code = 0;
       loopType = 0;
       // The loop identifier defaults to "Loop"; the other text settings start empty.
       loop.L("Loop");
       base.q.L();
       base.D.L();
-      state.y.L();
+      state.buffer.L();
       sXmlFile.L();
       generateSegParUniqueNames = true;
-      state.C = false;
+      state.flag = false;
       printErrorFields = true;
     }
 
     public string GetCurrentValue()
     {
-      object ret = state.b.GetBufferText();
+      object ret = state.parser.GetBufferText();
       return ret as string;
     }
 
     public int GetKind()
     {
-      int rc = state.h;
+      int rc = state.code;
       return (rc);
     }
 
@@ -107,22 +107,22 @@ namespace QuadeRix
     /// </summary>
     public virtual void SetMode(int mode)
     {
-      state.h = mode;
-      switch (state.h)
+      state.code = mode;
+      switch (state.code)
       {
         case 0:
           // The current print flag is passed in so a new X12 or XML parser starts with the same
           // setting.
-          state.b = new X12Processor(generateSegParUniqueNames);
+          state.parser = new X12Processor(generateSegParUniqueNames);
           break;
         case 1:
-          state.b = new EdifactInterchangeHandler();
+          state.parser = new EdifactInterchangeHandler();
           break;
         case 2:
-          state.b = new EdiXmlConverter(generateSegParUniqueNames);
+          state.parser = new EdiXmlConverter(generateSegParUniqueNames);
           break;
         case 3:
-          state.b = new StxHandler();
+          state.parser = new StxHandler();
           break;
       }
     }
@@ -145,16 +145,16 @@ namespace QuadeRix
     public void SetPrintEnabled(bool value)
     {
       generateSegParUniqueNames = value;
-      // Only modes 0 and 2 have parsers that take the flag; the casts rely on state.h matching the
+      // Only modes 0 and 2 have parsers that take the flag; the casts rely on state.code matching the
       // parser installed by SetMode.
-      switch (state.h)
+      switch (state.code)
       {
         case 0:
-          X12Processor processor = (X12Processor)state.b;
+          X12Processor processor = (X12Processor)state.parser;
           processor.SetStrictMode(value);
           break;
         case 2:
-          EdiXmlConverter converter = (EdiXmlConverter)state.b;
+          EdiXmlConverter converter = (EdiXmlConverter)state.parser;
           converter.SetEnabled(value);
           break;
       }
@@ -162,12 +162,12 @@ namespace QuadeRix
 
     public bool GetFlag()
     {
-      return (state.C);
+      return (state.flag);
     }
 
     public void SetFlag(bool value)
     {
-      state.C = value;
+      state.flag = value;
     }
 
     public bool IsInitialized()
@@ -182,27 +182,27 @@ namespace QuadeRix
 
     public SchemaRuleSet GetAttachments()
     {
-      return (SchemaRuleSet)(EdiNodeBase)state.x;
+      return (SchemaRuleSet)(EdiNodeBase)state.rules;
     }
 
     public void SetOptions(SchemaRuleSet aggregation)
     {
-      state.x.CopyFrom(aggregation);
+      state.rules.CopyFrom(aggregation);
     }
 
     protected internal void AddSegment(EdiDelimiters errorHandler)
     {
-      state.b.CopyDelimitersTo(errorHandler);
+      state.parser.CopyDelimitersTo(errorHandler);
     }
 
     protected internal void InsertSegment(EdiDelimiters errorHandler)
     {
-      state.b.CopyDelimitersFrom(errorHandler);
+      state.parser.CopyDelimitersFrom(errorHandler);
     }
 
     protected internal EdiParserBase GetHandler()
     {
-      return (EdiParserBase)(EdiNodeBase)state.b;
+      return (EdiParserBase)(EdiNodeBase)state.parser;
     }
 
     /// <summary>
@@ -211,13 +211,13 @@ namespace QuadeRix
     /// </summary>
     public virtual void SaveSchema(string file)
     {
-      state.x.AppendText(loop.y());
-      state.x.AppendPrefix(base.q.y());
-      state.x.AppendSuffix(base.D.y());
-      state.x.AppendSeparator(state.y.y());
-      state.x.AppendFooter(sXmlFile.y());
+      state.rules.AppendText(loop.y());
+      state.rules.AppendPrefix(base.q.y());
+      state.rules.AppendSuffix(base.D.y());
+      state.rules.AppendSeparator(state.buffer.y());
+      state.rules.AppendFooter(sXmlFile.y());
       // loopType (GetCount/SetCount) and the JsonUseId flag steer the load.
-      state.x.Load(file, loopType, IsInitialized());
+      state.rules.Load(file, loopType, IsInitialized());
     }
 
     public void SetAttribute(string typeName, string file)
@@ -232,11 +232,11 @@ namespace QuadeRix
 
     public virtual void SaveDocument(StreamWrapper segment)
     {
-      state.x.AppendText(loop.y());
-      state.x.AppendPrefix(base.q.y());
+      state.rules.AppendText(loop.y());
+      state.rules.AppendPrefix(base.q.y());
       // Only the loop identifier and root element are applied for stream loads; version, type and
       // dictionary are not.
-      state.x.LoadStream(segment, loopType);
+      state.rules.LoadStream(segment, loopType);
     }
 
     /// <summary>
@@ -279,8 +279,8 @@ namespace QuadeRix
       else if (value.H("SchemaType"))
       {
         if (value.D())
-          return (state.y.y());
-        state.y.L(value.w());
+          return (state.buffer.y());
+        state.buffer.L(value.w());
       }
       else if (value.H("SchemaDictionaryFile"))
       {
@@ -313,7 +313,7 @@ namespace QuadeRix
       ArrayList theAggregation;
       int i;
       int j;
-      theAggregation = state.x.GetResults();
+      theAggregation = state.rules.GetResults();
 
       for (i = 0; i < ((ElementList)theAggregation).GetCount(); i++)
       {
@@ -385,7 +385,7 @@ namespace QuadeRix
     internal EdiWriter2 FindLoop(string theLoop)
     {
       ValidationSegment idAndStatus;
-      idAndStatus = state.x.FindResult(GetHandler(), theLoop);
+      idAndStatus = state.rules.FindResult(GetHandler(), theLoop);
 
       return ((EdiWriter2)(idAndStatus as EdiWriter2));
     }

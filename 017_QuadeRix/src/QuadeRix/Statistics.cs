@@ -30,7 +30,7 @@ namespace QuadeRix
 		{
 			// Values count as equal when their difference is below |a| / 2^48, a relative
 			// tolerance.
-			return a == b || SegmentList.ApplyMathFunction(a - b, 245, 'ô') < SegmentList.ApplyMathFunction(a, 78, 'O') / 281474976710656.0;
+			return a == b || System.Math.Abs(a - b) < System.Math.Abs(a) / 281474976710656.0;
 		}
 
 		public static double Floor(double a)

@@ -336,7 +336,7 @@ namespace MelmeTro.PortOps
 						CopyFiles(eventsDir, FileUtils.CombineRelativePath(dstPortDir, "Events"));
 
 					if (TextCodec.EqualsIgnoreCase(portType, "X12"))
-						CopyFiles(((X12Settings)port).DataDirectory(), ((X12Settings)newPort).DataDirectory());
+						CopyFiles(((ConnectionSettingsBase)port).DataDirectory(), ((ConnectionSettingsBase)newPort).DataDirectory());
 
 					if (!m_includeDirectories) {
 						newPort.SetValue("sendfolder", null);

@@ -109,7 +109,7 @@ namespace MelmeTro.X12portOps {
 		  string LocalAck = X12Interchange.BuildTa1Segment(controlNumber, segmentInfo.Get("ISA09"), segmentInfo.Get("ISA10"), stt, InterchangeSchema);
 		  ta1MessageId = SendMessage(LocalAck, GetRoutePort().GetSendFolder(), path_ACK_FILE, path_X12_FILE + "_TA1_ACK.xml");
 
-		  Log("Route generated TA1 ACKs to Port: [" + settings.GetRouteAcksToPort() + "] & MessageId=" + ta1MessageId);
+		  Log("Route generated TA1 ACKs to Port: [" + inbody.GetRouteAcksToPort() + "] & MessageId=" + ta1MessageId);
 
 		}
 
@@ -165,7 +165,7 @@ namespace MelmeTro.X12portOps {
 			// before it.
 			ackType = TextCodec.Substring(ackType, 0, ackType.LastIndexOf('_'));
 			funcAckMessageId = SendMessage(standardAck.ToString(), GetRoutePort().GetSendFolder(), path_ACK_FILE, path_X12_FILE + "_" + ackType + "_ACK.xml");
-		  Log("Route generated 997/999 ACKs to Port: [" + settings.GetRouteAcksToPort() + "] & MessageId=" + funcAckMessageId);
+		  Log("Route generated 997/999 ACKs to Port: [" + inbody.GetRouteAcksToPort() + "] & MessageId=" + funcAckMessageId);
 
 		}
 
