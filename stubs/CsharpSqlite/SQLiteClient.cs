@@ -1,7 +1,7 @@
 // Stand-in for the ADO.NET client of the managed C# SQLite port (Community.CsharpSqlite.SQLiteClient),
 // which neither NuGet nor Debian serves. Only the members the SqliteOps layer calls; the work is handed
 // on to System.Data.SQLite (NuGet), which runs the same SQLite engine. Connection strings of the port's
-// form ("Version=3,uri=file:PATH") open the file PATH.
+// forms ("Version=3,uri=file:PATH", "data source=file:PATH") open the file PATH.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,7 +25,7 @@ namespace Community.CsharpSqlite.SQLiteClient
             set
             {
                 connectionString = value;
-                inner.ConnectionString = value.Replace("Version=3,uri=file:", "Data Source=");
+                inner.ConnectionString = value.Replace("Version=3,uri=file:", "Data Source=").Replace("data source=file:", "Data Source=");
             }
         }
 
@@ -47,6 +47,8 @@ namespace Community.CsharpSqlite.SQLiteClient
     {
         private SqliteConnection connection;
         private SqliteParameterCollection parameters = new SqliteParameterCollection();
+
+        public SqliteCommand() : this(null) { }
 
         public SqliteCommand(SqliteConnection connection)
         {

@@ -3027,7 +3027,7 @@ namespace QuadeRix
 
 			if (!IsNullOrEmpty(formatStr))
 			{
-				if (SqliteCommand.TryParseDateTime<string, IFormatProvider>(dateString, SplitByString(formatStr, true, ";"), provider, DateTimeStyles.None, ref dateObj, 672, 756))
+				if (DateTime.TryParseExact(dateString, SplitByString(formatStr, true, ";"), provider, DateTimeStyles.None, out dateObj))
 				{
 					return dateObj;
 				}

@@ -54,7 +54,7 @@ namespace QuadeRix
 
         public override DbCommand CreateCommand()
         {
-            IDbCommand import = new SqliteCommand();
+            IDbCommand import = new Community.CsharpSqlite.SQLiteClient.SqliteCommand();
             // A direct cast throws InvalidCastException if the command is not a DbCommand.
             return (DbCommand) import;
         }

@@ -11,13 +11,14 @@ namespace QuadeRix
 	{
 		private UntypedList parameters;
 		private IsTextFunction.TextReadState state;
+		private Community.CsharpSqlite.SQLiteClient.SqliteConnection kxp;
 
 		public SqlDatabase(string path)
 		{
 			state = new IsTextFunction.TextReadState();
 			parameters = new UntypedList();
 			state.Text = "data source=file:" + path;
-			kxp = new FallbackConnection(state.Text);
+			kxp = new Community.CsharpSqlite.SQLiteClient.SqliteConnection(state.Text);
 		}
 
 		public bool IsClosed()
