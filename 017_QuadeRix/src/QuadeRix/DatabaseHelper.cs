@@ -19,7 +19,7 @@ namespace QuadeRix
 		/// If path is non-null and RV() holds, FileInfoWrapper.d is added when missing, then
 		/// cache.db; otherwise path is used unchanged.
 		/// </summary>
-		public static SqlDatabase OpenCacheSession(string path)
+		public static SqlDatabase Open(string path)
 		{
 			if (path != null && new FileInfoWrapper(path).RV())
 			{
@@ -34,7 +34,7 @@ namespace QuadeRix
 
 		public static bool TableExists(SqlDatabase database, string tableName)
 		{
-			string sql = DatabaseHelper.BuildSelectQuery(DatabaseHelper.MasterTable, "[name]=@p1");
+			string sql = DatabaseHelper.BuildSelect(DatabaseHelper.MasterTable, "[name]=@p1");
 			database.PrepareCommand(sql);
 			database.AddParameter(tableName);
 			database.ExecuteQuery();
@@ -45,7 +45,7 @@ namespace QuadeRix
 		/// Both arguments are inserted verbatim; a null or empty condition omits WHERE, so ("t",
 		/// "") gives SELECT * FROM t;
 		/// </summary>
-		public static string BuildSelectQuery(string table, string condition)
+		public static string BuildSelect(string table, string condition)
 		{
 			string text = "SELECT * FROM " + table;
 			if (condition != null && !condition.Equals(""))
@@ -81,7 +81,7 @@ namespace QuadeRix
 			database.ExecuteNonQuery();
 		}
 
-		public static void SafeClose(SqlDatabase database)
+		public static void Close(SqlDatabase database)
 		{
 			try
 			{
@@ -95,7 +95,7 @@ namespace QuadeRix
 			}
 		}
 
-		public static void ConfigurePragmas(SqlDatabase database)
+		public static void Initialize(SqlDatabase database)
 		{
 			if (database == null)
 			{
@@ -132,7 +132,7 @@ namespace QuadeRix
 			DatabaseHelper.ExecuteStatement(database, stringBuilder.ToString());
 		}
 
-		public static string BuildInsertStatement(string tableName, UntypedList columns)
+		public static string BuildInsert(string tableName, UntypedList columns)
 		{
 			if (columns == null || columns.CountItems() <= 0)
 			{

@@ -292,7 +292,7 @@ namespace MelmeTro.FeedOps
 				{
 					UntypedList columns=(UntypedList)CacheSerializer.CollectRows(ToElement((RSBItem)request.Items.GetItem(0)), false);
 					DatabaseHelper.CreateTable(database, columns, alias);
-					string insert=DatabaseHelper.GetInsertSql(alias, columns);
+					string insert=DatabaseHelper.BuildInsert(alias, columns);
 					database.PrepareCommand(insert);
 					int j=0;
 					while (j < request.Items.GetCount())

@@ -49,6 +49,15 @@ namespace QuadeRix {
       return new MatchEnumerator(input, CallbackSinkBase.MatchRegex<string, string>(input, patternOptions.Pattern, patternOptions.Options, 193, '\u0084'));
     }
 
+    // The other names its callers use for Match and ReplaceWith.
+    public MatchEnumerator b(string input) {
+      return Match(input);
+    }
+
+    public static string b(string input, string pattern, string replacement) {
+      return ReplaceWith(input, pattern, replacement);
+    }
+
     public static string ReplaceWith(string input, string pattern, string replacement) {
       // This builds a parser with no options, so matching here is case-sensitive.
       ListingPatternParser parser = new ListingPatternParser(pattern, NoOptions);

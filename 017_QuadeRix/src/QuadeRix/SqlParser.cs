@@ -812,5 +812,14 @@ namespace QuadeRix
         public Exception Error(string message) { return CreateError(message); }
         public string GetStatement() { return SqlText(); }
         public bool IsAtEnd() { return AtEnd(); }
+        public void E(string expected) { ExpectToken(expected); }
+        public void ExpectNext(string expected) { ExpectToken(expected); }
+        public Token Previous() { return CurrentToken(); }
+        public Token ReadOperand() { return ReadNextToken(); }
+        public int Position() { return GetPosition(); }
+        public void MoveBack() { StepBack(); }
+        // The count of open parentheses of the nested sources the query is parsing.
+        internal int Depth;
+        internal int F { get { return Depth; } }
     }
 }
