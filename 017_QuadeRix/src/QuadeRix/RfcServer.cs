@@ -67,7 +67,7 @@ namespace QuadeRix
         {
             if (state.Reader != null)
             {
-                state.Reader.YR(code, message);
+                state.Reader.NotifyItemChanged(code, message);
             }
         }
 
@@ -75,7 +75,7 @@ namespace QuadeRix
         {
             if (state.Reader != null)
             {
-                state.Reader.Yf(transactionId, accept);
+                state.Reader.NotifyFlagsChanged(transactionId, accept);
             }
         }
 
@@ -83,7 +83,7 @@ namespace QuadeRix
         {
             if (state.Reader != null)
             {
-                state.Reader.dO(transactionId);
+                state.Reader.NotifyNameRemoved(transactionId);
             }
         }
 
@@ -91,7 +91,7 @@ namespace QuadeRix
         {
             if (state.Reader != null)
             {
-                state.Reader.dY(transactionId);
+                state.Reader.NotifyNameAdded(transactionId);
             }
         }
 
@@ -99,7 +99,7 @@ namespace QuadeRix
         {
             if (state.Reader != null)
             {
-                state.Reader.QQ(functionName, transactionId, callKind);
+                state.Reader.NotifyItemMoved(functionName, transactionId, callKind);
             }
         }
 
@@ -107,7 +107,7 @@ namespace QuadeRix
         {
             if (state.Reader != null)
             {
-                state.Reader.dB(transactionId);
+                state.Reader.NotifyRefresh(transactionId);
             }
         }
 
@@ -115,7 +115,7 @@ namespace QuadeRix
         {
             if (state.Reader != null)
             {
-                state.Reader.dd(message);
+                state.Reader.NotifyUpdate(message);
             }
         }
 
@@ -123,7 +123,7 @@ namespace QuadeRix
         {
             if (state.Reader != null)
             {
-                state.Reader.dJ(record);
+                state.Reader.NotifyItemRemoved(record);
             }
         }
 
@@ -131,7 +131,7 @@ namespace QuadeRix
         {
             if (state.Reader != null)
             {
-                state.Reader.ds(record);
+                state.Reader.NotifyItemCleared(record);
             }
         }
 
@@ -139,7 +139,7 @@ namespace QuadeRix
         {
             if (state.Reader != null)
             {
-                state.Reader.YN();
+                state.Reader.NotifyShutdown();
             }
         }
 
@@ -147,7 +147,7 @@ namespace QuadeRix
         {
             if (state.Reader != null)
             {
-                state.Reader.Yl();
+                state.Reader.NotifyReset();
             }
         }
 

@@ -2349,7 +2349,7 @@ namespace QuadeRix {
 		public virtual void OnSubmitText(int code, string text) {
 			IConnectionPayloadSink listener = state.Progress;
 			if (listener != null) {
-				listener.hp(code, text);
+				listener.HandleStatus(code, text);
 			}
 		}
 
@@ -2360,21 +2360,21 @@ namespace QuadeRix {
 		public virtual void OnPayload(byte[] data, string first, string second, string third, bool[] flags) {
 			IConnectionPayloadSink listener = state.Progress;
 			if (listener != null) {
-				listener.OQ(data, first, second, third, flags);
+				listener.SendPayload(data, first, second, third, flags);
 			}
 		}
 
 		public virtual void OnDirectory(string text) {
 			IConnectionPayloadSink listener = state.Progress;
 			if (listener != null) {
-				listener.WQ(text);
+				listener.OnMessage(text);
 			}
 		}
 
 		public virtual void OnTarget(string text) {
 			IConnectionPayloadSink listener = state.Progress;
 			if (listener != null) {
-				listener.WO(text);
+				listener.OnWarning(text);
 			}
 		}
 
@@ -2385,7 +2385,7 @@ namespace QuadeRix {
 		public virtual void OnNamedBytes(string name, byte[] data) {
 			IConnectionPayloadSink listener = state.Progress;
 			if (listener != null) {
-				listener.ht(name, data);
+				listener.OnPayload(name, data);
 			}
 		}
 
