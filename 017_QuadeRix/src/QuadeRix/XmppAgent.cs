@@ -108,20 +108,20 @@ namespace QuadeRix
 		// This method determines the number of entries in the component's collection.
 		public int GetPortCount()
 		{
-			int returncode = Pop3Connection.CountItems<ArrayList>(mObject.GetRosterEntries(), 789, '\u0359');
+			int returncode = Pop3Connection.CountItems<ArrayList>(mObject.GetBuddies(), 789, '\u0359');
 			return returncode;
 		}
 
 		public string GetPortName(int Index)
 		{
-			object returncodeObj = ((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetRosterEntries(), Index, '\u01AD', 412)).GetName();
+			object returncodeObj = ((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetBuddies(), Index, '\u01AD', 412)).GetName();
 			return (string) returncodeObj;
 		}
 		public void SetPortName(int Index, string value)
 		{
 			try
 			{
-				((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetRosterEntries(), Index, '\u00F9', 200)).SetName(value);
+				((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetBuddies(), Index, '\u00F9', 200)).SetName(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -131,20 +131,20 @@ namespace QuadeRix
 
 		public string GetPortHost(int Index)
 		{
-			object returncodeObj = ((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetRosterEntries(), Index, '|', 77)).GetFullJid();
+			object returncodeObj = ((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetBuddies(), Index, '|', 77)).GetFullJid();
 			return (string) returncodeObj;
 		}
 
 		public string GetPortValue(int Index)
 		{
-			object returncodeObj = ((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetRosterEntries(), Index, '\u00F5', 196)).GetLookupText();
+			object returncodeObj = ((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetBuddies(), Index, '\u00F5', 196)).GetLookupText();
 			return (string) returncodeObj;
 		}
 		public void SetPortValue(int Index, string value)
 		{
 			try
 			{
-				((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetRosterEntries(), Index, '\u0250', 609)).SetGroup(value);
+				((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetBuddies(), Index, '\u0250', 609)).SetGroup(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -154,13 +154,13 @@ namespace QuadeRix
 
 		public string GetPortLabel(int Index)
 		{
-			object returncodeObj = ((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetRosterEntries(), Index, '\u02B7', 646)).GetSubscription();
+			object returncodeObj = ((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetBuddies(), Index, '\u02B7', 646)).GetSubscription();
 			return (string) returncodeObj;
 		}
 
 		public int GetPortFlags(int Index)
 		{
-			int returncode = ((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetRosterEntries(), Index, '\u03D5', 996)).GetFrameworkLabel();
+			int returncode = ((Presence) ListItemGetter.GetItem<ArrayList>(mObject.GetBuddies(), Index, '\u03D5', 996)).GetFrameworkLabel();
 			return returncode;
 		}
 
@@ -1088,7 +1088,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SendStreamWithName((StreamWrapper) StreamIDLabel, iqIDLabel);
+				mObject.SetSendStream((StreamWrapper) StreamIDLabel, iqIDLabel);
 			}
 			catch (ConnectionException exception)
 			{

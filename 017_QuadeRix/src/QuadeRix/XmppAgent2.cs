@@ -93,16 +93,16 @@ namespace QuadeRix
         }
 
         public int GetPort() {
-          return ((System.Collections.ArrayList)m_impl.Nl()).Count;
+          return ((System.Collections.ArrayList)m_impl.GetBuddies()).Count;
         }
 
         public string GetOptionString(int i) {
-          return ((System.Object)(((System.Collections.ArrayList)m_impl.Nl())[i] as Presence).GetName()) as string;
+          return ((System.Object)(((System.Collections.ArrayList)m_impl.GetBuddies())[i] as Presence).GetName()) as string;
         }
 
         public void SetOptionString(int i, string e) {
           try {
-            (((System.Collections.ArrayList)m_impl.Nl())[i] as Presence).SetName(e);
+            (((System.Collections.ArrayList)m_impl.GetBuddies())[i] as Presence).SetName(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -110,16 +110,16 @@ namespace QuadeRix
         }
 
         public string GetOptionBytes(int i) {
-          return (string)((((System.Collections.ArrayList)m_impl.Nl())[i] as Presence).GetFullJid());
+          return (string)((((System.Collections.ArrayList)m_impl.GetBuddies())[i] as Presence).GetFullJid());
         }
 
         public string GetOptionName(int i) {
-          return (string)((((System.Collections.ArrayList)m_impl.Nl())[i] as Presence).GetLookupText());
+          return (string)((((System.Collections.ArrayList)m_impl.GetBuddies())[i] as Presence).GetLookupText());
         }
 
         public void SetRosterGroup(int i, string e) {
           try {
-            (((System.Collections.ArrayList)m_impl.Nl())[i] as Presence).SetGroup(e);
+            (((System.Collections.ArrayList)m_impl.GetBuddies())[i] as Presence).SetGroup(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -127,11 +127,11 @@ namespace QuadeRix
         }
 
         public string GetOptionChars(int i) {
-          return (string)((((System.Collections.ArrayList)m_impl.Nl())[i] as Presence).GetSubscription());
+          return (string)((((System.Collections.ArrayList)m_impl.GetBuddies())[i] as Presence).GetSubscription());
         }
 
         public int GetOptionInt(int i) {
-          return (((System.Collections.ArrayList)m_impl.Nl())[i] as Presence).GetFrameworkLabel();
+          return (((System.Collections.ArrayList)m_impl.GetBuddies())[i] as Presence).GetFrameworkLabel();
         }
 
         public bool IsConnected() {
@@ -2134,7 +2134,7 @@ namespace QuadeRix
 
         public void SendStreamTo(System.IO.Stream rawRequest, string userName) {
           try {
-            m_impl.w((StreamWrapper)rawRequest, userName);
+            m_impl.SetSendStream((StreamWrapper)rawRequest, userName);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
