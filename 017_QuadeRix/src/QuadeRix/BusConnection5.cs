@@ -124,6 +124,15 @@ namespace QuadeRix
             }
         }
 
+        // IConnectionBase2 reaches the events above in its own order (OnResult and WriteLog by
+        // their names).
+        void IConnectionBase2.WriteHeader(string text) { OnStatement(text); }
+        void IConnectionBase2.EndElement(string name) { OnCatalog(name); }
+        void IConnectionBase2.AddElement(string name, string value) { OnNameValue(name, value); }
+        void IConnectionBase2.SendBuffer(byte[] data, string first, string second, string third, bool[] flags) { OnBinaryData(data, first, second, third, flags); }
+        void IConnectionBase2.SetName(string text) { OnNotice(text); }
+        void IConnectionBase2.BeginElement(string name, string value) { OnAttributeSet(name, value); }
+
         /// <summary>
         /// Safe to call more than once, because S is cleared after disposal. Any later member call
         /// dereferences a null S and throws NullReferenceException.

@@ -3044,6 +3044,16 @@ namespace QuadeRix
 			}
 		}
 
+		// IConnectionBase2 reaches the events above in its own order: header, segment end,
+		// error, field, certificate, TLS status, segment start, log.
+		void IConnectionBase2.WriteHeader(string text) { OnReceivedText(text); }
+		void IConnectionBase2.EndElement(string name) { OnReceivedMessage(name); }
+		void IConnectionBase2.OnResult(int code, string description) { OnReceivedIndexed(code, description); }
+		void IConnectionBase2.AddElement(string name, string value) { OnReceivedPair(name, value); }
+		void IConnectionBase2.SendBuffer(byte[] data, string first, string second, string third, bool[] flags) { OnReceivedBatch(data, first, second, third, flags); }
+		void IConnectionBase2.SetName(string text) { OnReceivedNotice(text); }
+		void IConnectionBase2.BeginElement(string name, string value) { OnReceivedEvent(name, value); }
+		void IConnectionBase2.WriteLog(string text) { OnReceivedStatus(text); }
 		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
 		{
 			OnReceivedBatch(certificate, subject, issuer, status, accept);
