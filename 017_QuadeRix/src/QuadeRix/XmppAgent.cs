@@ -37,18 +37,18 @@ namespace QuadeRix
 			try
 			{
 				mObject = new XmppClient(this, this);
-				mObject.SetUser("");
-				mObject.SetHost("*");
+				mObject.SetAuthDomain("");
+				mObject.SetAuthMethods("*");
 				mObject.SetPort(5222);
 				mObject.SetResource("");
 				mObject.SetStatusText("");
 				mObject.SetPresenceText("");
 				mObject.SetSubject("");
-				mObject.SetFrom("");
-				mObject.SetTo("IP*Works! XMPP Agent");
-				mObject.SetId("");
+				mObject.SetPassword("");
+				mObject.SetResource("IP*Works! XMPP Agent");
+				mObject.SetServerDomain("");
 				mObject.SetTimeout(60);
-				mObject.SetMessage("");
+				mObject.SetUser("");
 				mObject.EnsureParentDirectory("");
 			}
 			catch (ConnectionException)
@@ -80,7 +80,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SetUser(value);
+				mObject.SetAuthDomain(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -90,14 +90,14 @@ namespace QuadeRix
 
 		public string GetPassword()
 		{
-			object returncodeObj = mObject.GetPassword();
+			object returncodeObj = mObject.GetAuthMethods();
 			return (string) returncodeObj;
 		}
 		public void SetHost(string value)
 		{
 			try
 			{
-				mObject.SetHost(value);
+				mObject.SetAuthMethods(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -525,7 +525,7 @@ namespace QuadeRix
 
 		public int GetMessageKind()
 		{
-			int returncode = mObject.GetMessageKind();
+			int returncode = mObject.GetMessageType();
 			return returncode;
 		}
 
@@ -555,7 +555,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SetMessageKind(value);
+				mObject.SetMessageType(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -612,7 +612,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SetFrom(value);
+				mObject.SetPassword(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -652,7 +652,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SetShowKind(value);
+				mObject.SetPresenceStatus(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -709,7 +709,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SetTo(value);
+				mObject.SetResource(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -726,7 +726,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SetId(value);
+				mObject.SetServerDomain(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -777,7 +777,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SetMessage(value);
+				mObject.SetUser(value);
 			}
 			catch (ConnectionException exception)
 			{

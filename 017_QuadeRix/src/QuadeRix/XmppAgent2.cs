@@ -34,19 +34,19 @@ namespace QuadeRix
             ctlDesignContainer.Data = container;
             try {
                 m_impl = new MessageVerifier(this, this);
-                m_impl.v("");
-                m_impl.oY("*");
-                m_impl.oB(5222);
+                m_impl.SetAuthDomain("");
+                m_impl.SetAuthMethods("*");
+                m_impl.SetPort(5222);
                 m_impl.oW("");
-                m_impl.ov("");
+                m_impl.SetStatusText("");
                 m_impl.oX("");
-                m_impl.on("");
-                m_impl.c("");
-                m_impl.F("IP*Works! XMPP Agent");
-                m_impl.X("");
+                m_impl.SetSubject("");
+                m_impl.SetPassword("");
+                m_impl.SetResource("IP*Works! XMPP Agent");
+                m_impl.SetServerDomain("");
                 m_impl.GetRecipient(0);
                 m_impl.SetTimeout(60);
-                m_impl.n("");
+                m_impl.SetUser("");
                 m_impl.EnsureParentDirectory("");
             }
             catch( ConnectionException ) {
@@ -72,7 +72,7 @@ namespace QuadeRix
 
         public void SetHost(string a) {
           try {
-            m_impl.v(a);
+            m_impl.SetAuthDomain(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -80,12 +80,12 @@ namespace QuadeRix
         }
 
         public string GetHost() {
-          return ((System.Object)m_impl.dH()) as string;
+          return ((System.Object)m_impl.GetAuthMethods()) as string;
         }
 
         public void SetUser(string a) {
           try {
-            m_impl.oY(a);
+            m_impl.SetAuthMethods(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -292,12 +292,12 @@ namespace QuadeRix
         }
 
         public int GetLocalPort() {
-          return m_impl.dF();
+          return m_impl.GetPort();
         }
 
         public void SetLocalPort(int e) {
           try {
-            m_impl.oB(e);
+            m_impl.SetPort(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -318,12 +318,12 @@ namespace QuadeRix
         }
 
         public string GetSslCertStore() {
-          return (string )((System.Object)m_impl.NN());
+          return (string )((System.Object)m_impl.GetStatusText());
         }
 
         public void SetSslCertStore(string a) {
           try {
-            m_impl.ov(a);
+            m_impl.SetStatusText(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -370,12 +370,12 @@ namespace QuadeRix
         }
 
         public string GetSslCertThumbprint() {
-          return (string )((System.Object)m_impl.dA());
+          return (string )((System.Object)m_impl.GetSubject());
         }
 
         public void SetSslCertThumbprint(string a) {
           try {
-            m_impl.on(a);
+            m_impl.SetSubject(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -409,12 +409,12 @@ namespace QuadeRix
         }
 
         public string GetSslServerHost() {
-          return ((System.Object)m_impl.dI()) as string;
+          return ((System.Object)m_impl.GetThread()) as string;
         }
 
         public void SetSslServerHost(string a) {
           try {
-            m_impl.ot(a);
+            m_impl.SetThread(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -422,7 +422,7 @@ namespace QuadeRix
         }
 
         public int GetPresenceType() {
-          return m_impl.dT();
+          return m_impl.GetMessageType();
         }
 
         public string GetPresenceTypeName() {
@@ -451,7 +451,7 @@ namespace QuadeRix
 
         public void SetPresenceType(int e) {
           try {
-            m_impl.oS(e);
+            m_impl.SetMessageType(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -503,7 +503,7 @@ namespace QuadeRix
 
         public void SetStatusMessage(string a) {
           try {
-            m_impl.c(a);
+            m_impl.SetPassword(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -540,7 +540,7 @@ namespace QuadeRix
 
         public void SetStatus(int e) {
           try {
-            m_impl.oa(e);
+            m_impl.SetPresenceStatus(e);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -592,7 +592,7 @@ namespace QuadeRix
 
         public void SetResource(string a) {
           try {
-            m_impl.F(a);
+            m_impl.SetResource(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -605,7 +605,7 @@ namespace QuadeRix
 
         public void SetServerName(string a) {
           try {
-            m_impl.X(a);
+            m_impl.SetServerDomain(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1888,7 +1888,7 @@ namespace QuadeRix
 
         public void SetIdentity(string a) {
           try {
-            m_impl.n(a);
+            m_impl.SetUser(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -2125,7 +2125,7 @@ namespace QuadeRix
 
         public void SendStream(System.IO.Stream source) {
           try {
-            m_impl.ht((StreamWrapper)source);
+            m_impl.SendStream((StreamWrapper)source);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
