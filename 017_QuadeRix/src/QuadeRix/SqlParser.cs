@@ -818,6 +818,8 @@ namespace QuadeRix
         public Token ReadOperand() { return ReadNextToken(); }
         public int Position() { return GetPosition(); }
         public void MoveBack() { StepBack(); }
+        // True when nothing but blanks or a ';' is left, so the statement ends here.
+        public bool PU() { return PeekToken().IsEmpty(); }
         // The count of open parentheses of the nested sources the query is parsing.
         internal int Depth;
         internal int F { get { return Depth; } }
