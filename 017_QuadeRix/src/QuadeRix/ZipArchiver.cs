@@ -143,7 +143,7 @@ namespace QuadeRix
 
         protected internal override void AddItem()
         {
-            items.Add(new EntryRecord());
+            items.Add(new TarHeader());
         }
         byte[] EncodePassword(string aa)
         {
@@ -201,7 +201,7 @@ namespace QuadeRix
         /// </summary>
         public void SetInMemoryArchive(byte[] aa)
         {
-            if (IsDeliveryMode())
+            if (((ArchiveOperation)this).IsDeliveryMode())
             {
                 ThrowError(125, "Component is busy.");
             }
@@ -283,19 +283,19 @@ namespace QuadeRix
             {
                 if (aa.D() && aa.q() < items.GetCount())
                 {
-                    return string.Concat("", ((EntryRecord)items.GetItem(aa.q())).GetOsMajorVersion());
+                    return string.Concat("", ((TarHeader)items.GetItem(aa.q())).GetOsMajorVersion());
                 }
-                ((EntryRecord)items.GetItem(aa.q())).SetOwnerId(aa.y());
+                ((TarHeader)items.GetItem(aa.q())).SetOwnerId(aa.y());
             }
             else if (aa.H("Files.Salt"))
             {
                 if (aa.D() && aa.q() < items.GetCount())
                 {
-                    return EncodingHelper.DecodePlatformText(EncodingHelper.ProcessWithMode(8, (byte[])((EntryRecord)items.GetItem(aa.q())).GetRawHeader()));
+                    return EncodingHelper.DecodePlatformText(EncodingHelper.ProcessWithMode(8, (byte[])((TarHeader)items.GetItem(aa.q())).GetRawHeader()));
                 }
                 else
                 {
-                    ((EntryRecord)items.GetItem(aa.q())).SetRawHeader(EncodingHelper.TransformWithKey(8, EncodingHelper.EncodePlatformText(aa.X())) as byte[]);
+                    ((TarHeader)items.GetItem(aa.q())).SetRawHeader(EncodingHelper.TransformWithKey(8, EncodingHelper.EncodePlatformText(aa.X())) as byte[]);
                 }
             }
             else if (aa.H("UseFileModifiedByte"))
@@ -555,7 +555,7 @@ namespace QuadeRix
         }
         public void Append()
         {
-            if (IsDeliveryMode())
+            if (((ArchiveOperation)this).IsDeliveryMode())
             {
                 ThrowError(125, "Component is busy.");
             }
@@ -593,7 +593,7 @@ namespace QuadeRix
                     existing.SetInheritPermissions(this.GetSigningCertificate());
                     existing.SetOverwrite(base.GetCompressionLevel());
                     existing.SetArchivePath(((ArchiveOperation)this).GetArchivePath());
-                    if (IsDeliveryMode())
+                    if (((ArchiveOperation)this).IsDeliveryMode())
                     {
                         ThrowError(125, "Component is busy.");
                     }
@@ -767,7 +767,7 @@ namespace QuadeRix
 
         public void DeleteEntries(string aa)
         {
-            if (IsDeliveryMode())
+            if (((ArchiveOperation)this).IsDeliveryMode())
             {
                 ThrowError(125, "Component is busy.");
             }
@@ -800,7 +800,7 @@ namespace QuadeRix
         }
         public void DeleteEntriesBackup(string aa)
         {
-            if (IsDeliveryMode())
+            if (((ArchiveOperation)this).IsDeliveryMode())
             {
                 ThrowError(125, "Component is busy.");
             }
@@ -860,13 +860,13 @@ namespace QuadeRix
             switch (compressionMethod)
             {
                 case 0:
-                    return new Deflater() as CompressionStreamBase;
+                    return new DeflateEncoder() as CompressionStreamBase;
                 case 1:
                     return (new PpmdEncodeStream(GetRecursive(), GetAttachments()) as CompressionStreamBase);
                 case 2:
                     return (new EncodeStream(blockSize) as CompressionStreamBase);
                 default:
-                    return new Deflater() as CompressionStreamBase;
+                    return new DeflateEncoder() as CompressionStreamBase;
             }
         }
 
@@ -1033,7 +1033,7 @@ namespace QuadeRix
 
         public override void Reset2()
         {
-            if (IsDeliveryMode())
+            if (((ArchiveOperation)this).IsDeliveryMode())
             {
                 ThrowError(125, "Component is busy.");
             }

@@ -3,11 +3,6 @@ using MelmeTro.help.mft.pg_zip_writer_rst;
 using MelmeTro;
 using MelmeTro.help.mft;
 using MelmeTro.DatabaseOps;
-using MelmeTro.SchemaProcessing;
-using MelmeTro.DataStore;
-using MelmeTroFeature1;
-using MelmeTro.DataServer;
-using MelmeTro.SystemCatalog;
 using System;
 using System.Data.Common;
 using System.Data.SqlClient;
@@ -28,14 +23,14 @@ internal sealed class ZlibDeflater
 			state.HeaderWritten = false;
 			state.Checksum = new Adler32Checksum();
 			state.Buffer = new byte[4096];
-			deflater = new Deflater();
+			deflater = new DeflateEncoder();
 		}
 		public void SetLevel(int level)
 		{
-			bool notDeflater = !(deflater is Deflater);
+			bool notDeflater = !(deflater is DeflateEncoder);
 			if (!notDeflater)
 			{
-				((Deflater)deflater).SetLevel(level);
+				((DeflateEncoder)deflater).SetLevel(level);
 			}
 		}
 		private int DrainOutput(ByteBuffer5 output)
