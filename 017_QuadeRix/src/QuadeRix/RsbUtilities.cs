@@ -2039,7 +2039,7 @@ namespace QuadeRix
 				{
 					mobileRegex = new Regex(MobilePattern, RegexOptions.Multiline | RegexOptions.Compiled);
 				}
-				if (LicenseData.q<string, Regex>(mobileRegex, userAgent, 446, 'ǵ') == true)
+				if (LicenseData.IsMatch<string, Regex>(mobileRegex, userAgent, 446, 'ǵ') == true)
 				{
 					result = true;
 				}
@@ -2050,7 +2050,7 @@ namespace QuadeRix
 						mobilePrefixRegex = new Regex(MobilePrefixPattern, RegexOptions.Multiline | RegexOptions.Compiled);
 					}
 					userAgent = userAgent.Substring(0, 6);
-					if (LicenseData.q<string, Regex>(mobilePrefixRegex, userAgent, 688, '˻') == true)
+					if (LicenseData.IsMatch<string, Regex>(mobilePrefixRegex, userAgent, 688, '˻') == true)
 					{
 						result = true;
 					}
