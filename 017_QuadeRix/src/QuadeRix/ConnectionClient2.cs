@@ -681,7 +681,7 @@ namespace QuadeRix
 				}
 				// An unknown name reaches here and is reported using the caller's original,
 				// untrimmed string.
-				throw new ConnectionException(NoW.FormatMessage<string, string, string>("The Enum string value '", value, "' is invalid.", 'ͧ', 'ͬ'));
+				throw new ConnectionException(QuadeRix.TransferPump.ReplaceText<string, string, string>("The Enum string value '", value, "' is invalid.", 'ͧ', 'ͬ'));
 			}
 			catch (ConnectionException e)
 			{
@@ -810,7 +810,7 @@ namespace QuadeRix
 						return;
 					}
 				}
-				throw new ConnectionException(NoW.FormatMessage<string, string, string>("The Enum string value '", value, "' is invalid.", 'Ň', 'Ō'));
+				throw new ConnectionException(QuadeRix.TransferPump.ReplaceText<string, string, string>("The Enum string value '", value, "' is invalid.", 'Ň', 'Ō'));
 			}
 			catch (ConnectionException e)
 			{
@@ -1762,7 +1762,7 @@ namespace QuadeRix
 						return;
 					}
 				}
-				throw new ConnectionException(NoW.FormatMessage<string, string, string>("The Enum string value '", value, "' is invalid.", 'η', 'μ'));
+				throw new ConnectionException(QuadeRix.TransferPump.ReplaceText<string, string, string>("The Enum string value '", value, "' is invalid.", 'η', 'μ'));
 			}
 			catch (ConnectionException e)
 			{
@@ -1875,7 +1875,7 @@ namespace QuadeRix
 						return;
 					}
 				}
-				throw new ConnectionException(NoW.FormatMessage<string, string, string>("The Enum string value '", value, "' is invalid.", 'Ǧ', 'ǭ'));
+				throw new ConnectionException(QuadeRix.TransferPump.ReplaceText<string, string, string>("The Enum string value '", value, "' is invalid.", 'Ǧ', 'ǭ'));
 			}
 			catch (ConnectionException e)
 			{
@@ -2845,7 +2845,7 @@ namespace QuadeRix
 						return;
 					}
 				}
-				throw new ConnectionException(NoW.FormatMessage<string, string, string>("The Enum string value '", value, "' is invalid.", 'Χ', 'ά'));
+				throw new ConnectionException(QuadeRix.TransferPump.ReplaceText<string, string, string>("The Enum string value '", value, "' is invalid.", 'Χ', 'ά'));
 			}
 			catch (ConnectionException e)
 			{
@@ -3245,7 +3245,7 @@ namespace QuadeRix
 						return;
 					}
 				}
-				throw new ConnectionException(NoW.FormatMessage<string, string, string>("The Enum string value '", value, "' is invalid.", 'Ÿ', 'ų'));
+				throw new ConnectionException(QuadeRix.TransferPump.ReplaceText<string, string, string>("The Enum string value '", value, "' is invalid.", 'Ÿ', 'ų'));
 			}
 			catch (ConnectionException e)
 			{
@@ -3645,7 +3645,7 @@ namespace QuadeRix
 						return;
 					}
 				}
-				throw new ConnectionException(NoW.FormatMessage<string, string, string>("The Enum string value '", value, "' is invalid.", 'ˢ', '˩'));
+				throw new ConnectionException(QuadeRix.TransferPump.ReplaceText<string, string, string>("The Enum string value '", value, "' is invalid.", 'ˢ', '˩'));
 			}
 			catch (ConnectionException e)
 			{
@@ -4045,7 +4045,7 @@ namespace QuadeRix
 						return;
 					}
 				}
-				throw new ConnectionException(NoW.FormatMessage<string, string, string>("The Enum string value '", value, "' is invalid.", '͠', 'ͫ'));
+				throw new ConnectionException(QuadeRix.TransferPump.ReplaceText<string, string, string>("The Enum string value '", value, "' is invalid.", '͠', 'ͫ'));
 			}
 			catch (ConnectionException e)
 			{
@@ -4372,7 +4372,7 @@ namespace QuadeRix
 						return;
 					}
 				}
-				throw new ConnectionException(NoW.FormatMessage<string, string, string>("The Enum string value '", value, "' is invalid.", 'Ζ', 'Ν'));
+				throw new ConnectionException(QuadeRix.TransferPump.ReplaceText<string, string, string>("The Enum string value '", value, "' is invalid.", 'Ζ', 'Ν'));
 			}
 			catch (ConnectionException e)
 			{
@@ -4531,7 +4531,7 @@ namespace QuadeRix
 						return;
 					}
 				}
-				throw new ConnectionException(NoW.FormatMessage<string, string, string>("The Enum string value '", value, "' is invalid.", 'ĝ', 'Ė'));
+				throw new ConnectionException(QuadeRix.TransferPump.ReplaceText<string, string, string>("The Enum string value '", value, "' is invalid.", 'ĝ', 'Ė'));
 			}
 			catch (ConnectionException e)
 			{

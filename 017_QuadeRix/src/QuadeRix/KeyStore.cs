@@ -341,7 +341,7 @@ namespace QuadeRix
 				// other value is rejected as an invalid header. The second int is read only to
 				// advance past it.
 				if (buffer.ReadInt32 () != 1064303083) {
-					throw new ConnectionException (271, NoW.ReplaceText<string, string, string> ("Cannot open certificate store: invalid header in \"", label, "\" data.", '\u0201', '\u020A'));
+					throw new ConnectionException (271, QuadeRix.TransferPump.ReplaceText<string, string, string> ("Cannot open certificate store: invalid header in \"", label, "\" data.", '\u0201', '\u020A'));
 				}
 				buffer.ReadInt32 ();
 				string keyType = buffer.ReadStringValue ();
@@ -641,7 +641,7 @@ namespace QuadeRix
 					// Values that contain a comma are quoted so that the ", " separator between
 					// name parts stays unambiguous.
 					if (ConnectionHandlerBase2.FindTextIndex<string, string> (value, ",", 771, 875) >= 0) {
-						value = NoW.ReplaceText<string, string, string> ("\"", value, "\"", '\u03F5', '\u03FE');
+						value = QuadeRix.TransferPump.ReplaceText<string, string, string> ("\"", value, "\"", '\u03F5', '\u03FE');
 					}
 					if (CryptoKeyCodec.LookupOidName (type) != null) {
 						type = CryptoKeyCodec.LookupOidName (type);
@@ -747,7 +747,7 @@ namespace QuadeRix
 						value = EncodingHelper.DecodeBytesToText (part.ContentCodec.i);
 					}
 					if (ConnectionHandlerBase2.FindTextIndex<string, string> (value, ",", 495, 391) >= 0) {
-						value = NoW.ReplaceText<string, string, string> ("\"", value, "\"", '\u0208', '\u0203');
+						value = QuadeRix.TransferPump.ReplaceText<string, string, string> ("\"", value, "\"", '\u0208', '\u0203');
 					}
 					if (CryptoKeyCodec.LookupOidName (type) != null) {
 						type = CryptoKeyCodec.LookupOidName (type);

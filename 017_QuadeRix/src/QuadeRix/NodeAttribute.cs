@@ -63,7 +63,7 @@ namespace QuadeRix {
 			if( other is string) {
 				string text = (string)other;
 				if( SocketSupport.IndexOfChar<string>( text, ':', 354, 292) > 0) {
-					return TextHelper2.Matches<string, string>( NoW.ReplaceText<string, string, string>( this.g, ":", text, 'ä', 'ï'), NoW.ReplaceText<string, string, string>( this.g, ":", this.l, 'ϔ', 'ϟ'), 1012, 963);
+					return TextHelper2.Matches<string, string>( QuadeRix.TransferPump.ReplaceText<string, string, string>( this.g, ":", text, 'ä', 'ï'), QuadeRix.TransferPump.ReplaceText<string, string, string>( this.g, ":", this.l, 'ϔ', 'ϟ'), 1012, 963);
 				} else {
 					return ((string)text).Equals( this.l);
 				}
@@ -87,7 +87,7 @@ namespace QuadeRix {
 			if( TextHelper2.Matches<string, string>( this.g, "xmlns", 571, 524) == false) {
 				( builder as TextBuilder).Append( PathAndCryptoSupport.JoinPaths<string, string>(":", this.g, 601, 638));
 			}
-			( builder as TextBuilder).Append( NoW.ReplaceText<string, string, string>( "=\"", this.l, "\"", 'ʯ', 'ʤ'));
+			( builder as TextBuilder).Append( QuadeRix.TransferPump.ReplaceText<string, string, string>( "=\"", this.l, "\"", 'ʯ', 'ʤ'));
 			markup = ((TextBuilder)builder).ToString();
 			return markup;
 		}

@@ -145,7 +145,7 @@ namespace QuadeRix {
 				parentPath = "";
 			}
 
-			return NoW.ReplaceText<string, string, string>(parentPath, "/", GetName(), 'ʧ', 'ʬ');
+			return QuadeRix.TransferPump.ReplaceText<string, string, string>(parentPath, "/", GetName(), 'ʧ', 'ʬ');
 		}
 		/// <summary>
 		/// Gets the number of child nodes.</summary>

@@ -147,7 +147,7 @@ namespace MelmeTro.As4portOps {
                                 {
                                 if(result == 1)
                                     {
-                                    string pendingPath= FileUtils.CombineRelativePath(PartnerSettings.GetPendingFolder(), NoW.ReplaceText<string, string, string>(message.GetMessageId(), ".", FileUtils.GetPathName(attachment as string), 'ǵ', 'Ǿ'));
+                                    string pendingPath= FileUtils.CombineRelativePath(PartnerSettings.GetPendingFolder(), QuadeRix.TransferPump.ReplaceText<string, string, string>(message.GetMessageId(), ".", FileUtils.GetPathName(attachment as string), 'ǵ', 'Ǿ'));
 
                                     FileUtils.CopyFileIfNewer(attachment as string, pendingPath as string);
                                 }
@@ -233,7 +233,7 @@ namespace MelmeTro.As4portOps {
                             anyResent=true;
                             pendingMessage.AddProcessResult(PartnerSettings.GetPortId(), 3);
                             pendingMessage.SaveRaw(((Port2)PartnerSettings).GetSendFolder());
-                            ((RSBLogService)context.GetService("log.service")).LogError(NoW.ReplaceText<string, string, string>("The file ", pendingMessage.GetFileName(), " has exceeded its resend interval while waiting for an asynchronous receipt and is being moved back to the outgoing directory to be resent.", 'ʳ', 'ʸ'));
+                            ((RSBLogService)context.GetService("log.service")).LogError(QuadeRix.TransferPump.ReplaceText<string, string, string>("The file ", pendingMessage.GetFileName(), " has exceeded its resend interval while waiting for an asynchronous receipt and is being moved back to the outgoing directory to be resent.", 'ʳ', 'ʸ'));
                             ApplyStatus(pendingMessage, 3);
                         }
                     }
