@@ -1449,7 +1449,7 @@ namespace QuadeRix
 					}
 				}
 				// This parser builds its error text with string.Concat, where others use
-				// NoW.FormatMessage. The message text is the same.
+				// TransferPump.ReplaceText. The message text is the same.
 				throw new ConnectionException(string.Concat("The Enum string value '", value, "' is invalid."));
 			}
 			catch (ConnectionException e)
