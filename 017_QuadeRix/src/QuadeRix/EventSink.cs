@@ -5,52 +5,52 @@ namespace QuadeRix {
 		/// IMarkerWriter.
 		/// </summary>
 		internal abstract class EventSink : IMarkerWriter {
-				public virtual void OnCodeText(int code , string text) {
+				public virtual void OnMessage(int code , string text) {
 				}
 
-				public virtual void OnTextAndCode(string text, int code, string detail) {
+				public virtual void OnRecord(string text, int code, string detail) {
 				}
 
-				public virtual void OnIndexedText(int index , string text) {
+				public virtual void OnError(int index , string text) {
 				}
 
-				public virtual void OnCodeRemoved(int code) {
+				public virtual void OnCount(int code) {
 				}
 
-				public virtual void OnSlotText(int slot , string text) {
+				public virtual void OnWarning(int slot , string text) {
 				}
 
-				public virtual void OnFourTexts(string first, string second, string third, string fourth) {
+				public virtual void OnDetail(string first, string second, string third, string fourth) {
 				}
 
-				public virtual void OnPairText(string first , string second) {
+				public virtual void OnAttribute(string first , string second) {
 				}
 
-				public virtual void OnNamedText(string name , string text) {
+				public virtual void OnPair(string name , string text) {
 				}
 
-				public virtual void OnFlagsUpdated(string name, bool[] flags) {
+				public virtual void OnFlags(string name, bool[] flags) {
 				}
 
-				public virtual void OnRecordUpdated(string first, string second, string third, string fourth, string fifth, bool flag) {
+				public virtual void OnColumnDefinition(string first, string second, string third, string fourth, string fifth, bool flag) {
 				}
 
-				public virtual void OnPayloadReceived(byte[] payload, string first, string second, string third, bool[] flags) {
+				public virtual void OnBlob(byte[] payload, string first, string second, string third, bool[] flags) {
 				}
 
-				public virtual void OnNameReceived(string name) {
+				public virtual void OnTableName(string name) {
 				}
 
-				public virtual void OnCodeReceived(int code) {
+				public virtual void OnResultCount(int code) {
 				}
 
-				public virtual void OnLabelledNumber(string label , int number, string text) {
+				public virtual void OnField(string label , int number, string text) {
 				}
 
 				/// <summary>
 				/// No check links offset and length to the size of data.
 				/// </summary>
-				public virtual void OnBlobReceived(int id , long offset, int length, byte[] data) {
+				public virtual void OnChunk(int id , long offset, int length, byte[] data) {
 				}
 
 				/// <summary>
