@@ -4,42 +4,42 @@ namespace QuadeRix {
 	/// about and the rest are ignored.
 	/// </summary>
 	internal abstract class BusEventSink2 : ISessionPayloadSink {
-		public virtual void OnCodeMessage(int code, string message) {
+		public virtual void OnStatus(int code, string message) {
 		}
-		public virtual void OnTaggedValue(string tag, int index, string value) {
+		public virtual void OnNotification(string tag, int index, string value) {
 		}
-		public virtual void OnRecordUpdated(string value1, string value2, string value3, string value4, string value5, string value6) {
+		public virtual void OnHeaders(string value1, string value2, string value3, string value4, string value5, string value6) {
 		}
-		public virtual void OnErrorMessage(int code, string message) {
+		public virtual void OnError(int code, string message) {
 		}
-		public virtual void OnIdentifierReceived(int id) {
+		public virtual void OnCode(int id) {
 		}
-		public virtual void OnWarningMessage(int code, string message) {
+		public virtual void OnWarning(int code, string message) {
 		}
-		public virtual void OnPairReceived(string name, string value) {
+		public virtual void OnPair(string name, string value) {
 		}
-		public virtual void OnFlagsReceived(string name, bool[] flags) {
+		public virtual void OnFlags(string name, bool[] flags) {
 		}
-		public virtual void OnTextReceived(string name, string text) {
+		public virtual void OnNamedValue(string name, string text) {
 		}
-		public virtual void OnRecordFlagged(string value1, string value2, string value3, string value4, string value5, bool flag) {
+		public virtual void OnRecord(string value1, string value2, string value3, string value4, string value5, bool flag) {
 		}
 		/// <summary>
 		/// The data array and the flags array are handed over as received, so an override that
 		/// keeps them past the call should copy them first.
 		/// </summary>
-		public virtual void OnBinaryPayload(byte[] data, string value1, string value2, string value3, bool[] flags) {
+		public virtual void OnBinaryData(byte[] data, string value1, string value2, string value3, bool[] flags) {
 		}
-		public virtual void OnNameReceived(string name) {
+		public virtual void OnMessage(string name) {
 		}
-		public virtual void OnCodeReceived(int code) {
+		public virtual void OnCount(int code) {
 		}
-		public virtual void OnIndexedValue(string name, int index, string value) {
+		public virtual void OnEntry(string name, int index, string value) {
 		}
 		/// <summary>
 		/// Offset is a long but length an int.
 		/// </summary>
-		public virtual void OnBlockReceived(int id, long offset, int length, byte[] data) {
+		public virtual void OnChunk(int id, long offset, int length, byte[] data) {
 		}
 	}
 	

@@ -4,58 +4,58 @@ namespace QuadeRix {
 /// needs and every other notice is silently ignored.
 /// </summary>
 abstract class BusListenerBase : ISessionErrorSink {
-virtual public void OnStatusChanged(int code, string message) {
+virtual public void OnStatus(int code, string message) {
 
 }
 
-virtual public void OnErrorReported(string source, int code, string message) {
+virtual public void OnNotification(string source, int code, string message) {
 
 }
 
-virtual public void OnWarningReported(int code, string message) {
+virtual public void OnError(int code, string message) {
 
 }
 
-virtual public void OnTimeout(int seconds) {
+virtual public void OnCode(int seconds) {
 
 }
 
-virtual public void OnInfoReceived(int level, string message) {
+virtual public void OnWarning(int level, string message) {
 
 }
 
-virtual public void OnPropertySet(string name, string value) {
+virtual public void OnPair(string name, string value) {
 
 }
 
 /// <summary>
 /// The flags array arrives as given; nothing here checks it for null or length.
 /// </summary>
-virtual public void OnFlagsUpdated(string name, bool[] flags) {
+virtual public void OnFlags(string name, bool[] flags) {
 
 }
 
-virtual public void OnRecordWritten(string key, string field, string type, string text, string value, bool flag) {
+virtual public void OnRecord(string key, string field, string type, string text, string value, bool flag) {
 
 }
 
-virtual public void OnBinaryReceived(byte[] data, string name, string type, string info, bool[] flags) {
+virtual public void OnBinaryData(byte[] data, string name, string type, string info, bool[] flags) {
 
 }
 
-virtual public void OnNameResolved(string name) {
+virtual public void OnMessage(string name) {
 
 }
 
-virtual public void OnCodeReceived(int code) {
+virtual public void OnCount(int code) {
 
 }
 
-virtual public void OnRequestFailed(string request, int code, string message) {
+virtual public void OnEntry(string request, int code, string message) {
 
 }
 
-virtual public void OnProgressUpdated(int percent, long bytes, int total) {
+virtual public void OnProgress(int percent, long bytes, int total) {
 
 }
 

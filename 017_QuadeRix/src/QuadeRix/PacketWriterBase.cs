@@ -25,35 +25,35 @@ namespace QuadeRix
 		{
 		}
 
-		public virtual void OnConnected(string host, int port, string description)
+		public virtual void OnMessage(string host, int port, string description)
 		{
 		}
 
-		public virtual void OnTransferStarted(string name, string path, bool isUpload, long size, string info)
+		public virtual void OnFileEntry(string name, string path, bool isUpload, long size, string info)
 		{
 		}
 
-		public virtual void OnStatusChanged(int status)
+		public virtual void OnProgress(int status)
 		{
 		}
 
-		public virtual void OnError(int code, string description)
+		public virtual void OnStatus(int code, string description)
 		{
 		}
 
-		public virtual void OnDisconnected(int code, string description)
+		public virtual void OnProtocolLine(int code, string description)
 		{
 		}
 
-		public virtual void OnPacketIn(byte[] packet, string source, string destination, string protocol, bool[] flags)
+		public virtual void OnCertificate(byte[] packet, string source, string destination, string protocol, bool[] flags)
 		{
 		}
 
-		public virtual void OnLog(string message)
+		public virtual void OnSslMessage(string message)
 		{
 		}
 
-		public virtual void OnProgress(int percent)
+		public virtual void OnAlert(int percent)
 		{
 		}
 

@@ -8,15 +8,15 @@ namespace QuadeRix
 		/// <summary>
 		/// Empty bodies let a subclass override only the notifications it needs.
 		/// </summary>
-		public virtual void ad(int index, string text)
+		public virtual void ReportCount(int index, string text)
 		{
 		}
 
-		public virtual void Jh(int index, string text, byte[] data)
+		public virtual void ReportData(int index, string text, byte[] data)
 		{
 		}
 
-		public virtual void Wp(int index)
+		public virtual void ReportTotal(int index)
 		{
 		}
 

@@ -38,19 +38,19 @@ namespace QuadeRix
 		/// Empty by default, so a writer that does not override this call silently ignores the
 		/// text, number and value passed to it; nothing is stored or validated here.
 		/// </summary>
-		public virtual void CQ(string text, int number, string value)
+		public virtual void OnMessage(string text, int number, string value)
 		{
 		}
 
-		public virtual void xO(int number)
+		public virtual void OnCount(int number)
 		{
 		}
 
-		public virtual void WW(int number, string text)
+		public virtual void OnValue(int number, string text)
 		{
 		}
 
-		public virtual void Wp(int number, string text)
+		public virtual void OnLabel(int number, string text)
 		{
 		}
 
@@ -58,15 +58,15 @@ namespace QuadeRix
 		/// The base never reads data or flags, so null arrays pass through without error unless a
 		/// subclass overrides this and touches them.
 		/// </summary>
-		public virtual void YY(byte[] data, string first, string second, string third, bool[] flags)
+		public virtual void OnFlags(byte[] data, string first, string second, string third, bool[] flags)
 		{
 		}
 
-		public virtual void xY(string text)
+		public virtual void OnText(string text)
 		{
 		}
 
-		public virtual void xB(int number)
+		public virtual void OnIndex(int number)
 		{
 		}
 
@@ -74,7 +74,7 @@ namespace QuadeRix
 		/// Position is a long while number and count are int; the base applies no range check to
 		/// any of them.
 		/// </summary>
-		public virtual void CO(int number, long position, int count)
+		public virtual void OnRange(int number, long position, int count)
 		{
 		}
 	}
