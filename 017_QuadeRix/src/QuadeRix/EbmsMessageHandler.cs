@@ -131,6 +131,21 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
   private string tokenPassword;
   protected internal int ParseState;
   protected internal SoapSecurityEncoder messageProcessor;
+
+  /// <summary>The compression format (0 none, 1 gzip).</summary>
+  protected internal int ReconnectDelay;
+
+  /// <summary>The certificates the payloads are encrypted for.</summary>
+  protected internal ElementList Options;
+
+  /// <summary>The WS-Security token password type.</summary>
+  protected internal int MaxBatchSize;
+
+  /// <summary>The message property that names the file of each payload.</summary>
+  protected internal string Path;
+
+  /// <summary>The kinds of message found in the last one parsed (MessageType* bits).</summary>
+  protected internal int BufferSize;
   private FtpClientWrapper.ConnectionOptions connectionOptions;
   #region Methods and constructors
 
@@ -757,7 +772,7 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
       try {
         try {
           if ((StreamWrapper)output == null && !EncodingHelper.IsNullOrEmpty(this.GetDataDirectory())) {
-            string fileName = As2Receiver.V(connectionOptions.Password, payload.GetFileName(), "edi.data") as string;
+            string fileName = As2Receiver.GetUniqueFileName(connectionOptions.Password, payload.GetFileName(), "edi.data") as string;
             payload.SetRawValue(fileName);
             FileWrapper file = new FileWrapper(fileName);
             file.TryCreateDirectory();
@@ -2171,6 +2186,9 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
   }
 
   public virtual void BindParameters(string name, string[] values, string type, bool[] flags) {
+  }
+
+  public virtual void SetOption(int code, string value) {
   }
 
   public void SetLogDirectory(string directory) {

@@ -653,7 +653,7 @@ namespace QuadeRix {
             }
         }
 
-        public override void WriteBlock(
+        public override void OnTransfer(
                     int index, 
                     long position, 
                     int length, 
@@ -690,7 +690,7 @@ namespace QuadeRix {
             }
         }
 
-        public override void OnAttachment(
+        public override void OnReceive(
                     byte[] data, 
                     string name, 
                     string type, 

@@ -19,6 +19,10 @@ namespace QuadeRix {
 		// used to delegate events
 		private ProcessEventSink eventSink;
 		private int logLevel;
+		/// <summary>Whether the client is enabled (i), signs the message headers (ayc), and the signing key's passphrase (ayd).</summary>
+		private bool i;
+		private bool ayc;
+		private string ayd;
 		private EncryptorTransform.ParameterHolder state;
 
 		public PgpClient(object o, object iPWPInstance) : base(iPWPInstance) {
@@ -658,7 +662,7 @@ namespace QuadeRix {
 		private byte[] BuiltInEncrypt(byte[] data, bool sign) {
 
 			try {
-				PgpProcessor gpg = new PgpProcessor(this, G);
+				PgpProcessor gpg = new PgpProcessor(this, syncObject);
 				ConfigureProcessor(gpg);
 				gpg.F(data);
 
@@ -684,7 +688,7 @@ namespace QuadeRix {
 		private byte[] BuiltInSign(byte[] data) {
 
 			try {
-				PgpProcessor gpg = new PgpProcessor(this, G);
+				PgpProcessor gpg = new PgpProcessor(this, syncObject);
 				ConfigureProcessor(gpg);
 				gpg.F(data);
 				gpg.D(true);
@@ -746,10 +750,19 @@ namespace QuadeRix {
 			}
 		}
 
+		// The engine's events, under the names PgpProcessor raises them by.
+		void ProcessEventSink.O(int code, string message) { OnResult(code, message); }
+		void ProcessEventSink.ui(string userId, string keyId, string[] passphrase) { Configure(userId, keyId, passphrase); }
+		void ProcessEventSink.K(long total, int percent, int direction, bool[] cancel) { ProcessBuffer(total, percent, direction, cancel); }
+		void ProcessEventSink.QN(string keyId, string algorithm) { AddUserId(keyId, algorithm); }
+		void ProcessEventSink.uu(string keyId, string hashAlgorithm, string publicKeyAlgorithm) { AddRecipient(keyId, hashAlgorithm, publicKeyAlgorithm); }
+		void ProcessEventSink.Yg(string message) { SetCommand(message); }
+		void ProcessEventSink.Ql(string keyId, int status) { SetOption(keyId, status); }
+
 		// the following methods forward notifications to the event sink
 		public void Configure(string name, string messageType, string[] parts) {
 			if (eventSink != null)
-				eventSink.Configure(name, messageType, parts);
+				eventSink.ui(name, messageType, parts);
 		}
 
 		public void AddUserId(string userId, string type) {
@@ -759,7 +772,7 @@ namespace QuadeRix {
 			    state.Owner.GetSignatureAlgorithm().Count > 0)
 				((PgpKey)state.Owner.GetSignatureAlgorithm()[0]).ImportUserId(userId);
 			if (eventSink != null)
-				eventSink.AddUserId(userId, type);
+				eventSink.QN(userId, type);
 		}
 
 		public void AddRecipient(string userId, string messageType, string keyId) {
@@ -769,22 +782,22 @@ namespace QuadeRix {
 			    state.Owner.GetKeyList().Count > 0)
 				((PgpKey)state.Owner.GetKeyList()[0]).ImportUserId(userId);
 			if (eventSink != null)
-				eventSink.AddRecipient(userId, messageType, keyId);
+				eventSink.uu(userId, messageType, keyId);
 		}
 
 		public void SetOption(string name, int value) {
 			if (eventSink != null)
-				eventSink.SetOption(name, value);
+				eventSink.Ql(name, value);
 		}
 
 		public void SetCommand(string command) {
 			if (eventSink != null)
-				eventSink.SetCommand(command);
+				eventSink.Yg(command);
 		}
 
 		public void ProcessBuffer(long position, int offset, int length, bool[] flags) {
 			if (eventSink != null)
-				eventSink.ProcessBuffer(position, offset, length, flags);
+				eventSink.K(position, offset, length, flags);
 		}
 
 		internal sealed class PgpState {

@@ -108,14 +108,14 @@ namespace QuadeRix
 			}
 		}
 
-		public override void Dispose(bool disposing__)
+		public override void DisposeManaged(bool disposing__)
 		{
 			if (jiReceiveStream != null)
 				jiReceiveStream.Dispose();
 			if (jcAttacher != null)
 				jcAttacher.Dispose();
 
-			base.Dispose(disposing__);
+			base.DisposeManaged(disposing__);
 		}
 
 		public void SetContent(string newContent) {
@@ -623,7 +623,7 @@ namespace QuadeRix
 				comp.OnEntrySet(propId__, value__);
 		}
 
-		public override void OnCommand(string id__, int index__, string value__, string metaInfo__) {
+		public override void OnMessageReceived(string id__, int index__, string value__, string metaInfo__) {
 			if (comp != null)
 				comp.OnRecordWritten(id__, index__, value__);
 		}
@@ -638,7 +638,7 @@ namespace QuadeRix
 				comp.OnCodeReported(code__);
 		}
 
-		public override void OnChunk(int direction__, long data__, byte[] text__) {
+		public override void OnDataBlock(int direction__, long data__, byte[] text__) {
 			if (comp != null)
 				comp.OnProgressReported(direction__, data__, transfers[direction__].GetProgress(data__), text__);
 		}
@@ -653,17 +653,17 @@ namespace QuadeRix
 				comp.OnSlotUpdated(code__, text__);
 		}
 
-		public override void OnAttribute(string name__, string value__) {
+		public override void OnHeader(string name__, string value__) {
 			if (comp != null)
 				comp.OnPairUpdated(name__, value__);
 		}
 
-		public override void OnFlags(string name__, bool[] flags__) {
+		public override void OnRedirect(string name__, bool[] flags__) {
 			if (comp != null)
 				comp.OnFlagsUpdated(name__, flags__);
 		}
 
-		public override void OnElement(string a__, string b__, string c__, string d__, string e__, bool f__) {
+		public override void OnSetCookie(string a__, string b__, string c__, string d__, string e__, bool f__) {
 			if (comp != null)
 				comp.OnProfileSaved(a__, b__, c__, d__, e__, f__);
 		}
