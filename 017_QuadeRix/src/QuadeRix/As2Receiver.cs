@@ -3056,7 +3056,7 @@ namespace QuadeRix {
                     log = log + "[AS2Receiver, InSitu] Looking for " + from + "; this file from " + expectedFrom + " to " + expectedTo + ".\r\n";
                     if (ConnectionHandlerBase2.FindTextIndex<string, string>(from, expectedFrom, 695, 735) > -1 && ConnectionHandlerBase2.FindTextIndex<string, string>(to, expectedTo, 391, 495) > -1) {
                         DateTime timestamp = Atan2Function.FileTimestamp<FileSystemInfo>(file, 'Ï', '¸');
-                        log = log + "[AS2Receiver, InSitu] Timestamp is " + timestamp.ToString("r", (IFormatProvider)CultureUtil.d(328, 275)) + ".\r\n";
+                        log = log + "[AS2Receiver, InSitu] Timestamp is " + timestamp.ToString("r", (IFormatProvider)CultureUtil.GetInvariantCulture(328, 275)) + ".\r\n";
                         timestamp = Atan2Function.FileTimestamp<FileSystemInfo>(file, 'δ', 'σ');
                         long ticks = MimeEnvelope.GetTicks(ref timestamp, 267, 274);
                         if (ticks > newest) {

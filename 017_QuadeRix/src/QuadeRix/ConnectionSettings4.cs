@@ -3927,5 +3927,10 @@ internal class ConnectionSettings4 : IRemoteTransfer, ConnectionBase8, IRowWrite
     {
         ForwardStatusText(message);
     }
+
+    internal static bool WaitOnLock<T0>(T0 target, int timeout, int key1, int key2) where T0 : class
+    {
+        return System.Threading.Monitor.Wait(target, timeout);
+    }
 }
 }

@@ -272,8 +272,8 @@ namespace QuadeRix
 		}
 		public static string FormatAsn1Time(DateTime time)
 		{
-			string text = PathAndCryptoSupport.JoinPaths(time.ToString("yyMMddHHmmss", CultureUtil.d(695, 748)), "Z", 981, 1010);
-			string value = PathAndCryptoSupport.JoinPaths(time.ToString("yyyyMMddHHmmss", CultureUtil.d(440, 483)), "Z", 214, 241);
+			string text = PathAndCryptoSupport.JoinPaths(time.ToString("yyMMddHHmmss", CultureUtil.GetInvariantCulture(695, 748)), "Z", 981, 1010);
+			string value = PathAndCryptoSupport.JoinPaths(time.ToString("yyyyMMddHHmmss", CultureUtil.GetInvariantCulture(440, 483)), "Z", 214, 241);
 			object result;
 			if (MailClient.DateFromParts(ref time, 'ʁ', 750) < 2050)
 			{

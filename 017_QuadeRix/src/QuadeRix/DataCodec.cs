@@ -819,7 +819,7 @@ namespace QuadeRix
 		{
 			// Base 16 parses with HexNumber. Every other base is parsed as a plain decimal
 			// integer.
-			return CultureUtil.h<string>(s, (fromBase == 16) ? NumberStyles.HexNumber : NumberStyles.Integer, 816, 888);
+			return CultureUtil.ParseLong<string>(s, (fromBase == 16) ? NumberStyles.HexNumber : NumberStyles.Integer, 816, 888);
 		}
 
 		internal static string FormatLongBytes(long n, int numBytes)
@@ -999,7 +999,7 @@ namespace QuadeRix
 
 		internal static long ParseHexLongSimple(string s)
 		{
-			return CultureUtil.h<string>(s, NumberStyles.HexNumber, 743, 687);
+			return CultureUtil.ParseLong<string>(s, NumberStyles.HexNumber, 743, 687);
 		}
 
 		internal static char[] ToCharArray(string s)

@@ -378,5 +378,10 @@ namespace QuadeRix
 		{
 			return value.ToString();
 		}
+
+		internal static void WriteLineTo<T0, T1>(T0 writer, T1 text, int key1, int key2) where T0 : System.IO.TextWriter where T1 : class
+		{
+			writer.WriteLine(text as string);
+		}
 	}
 }

@@ -622,7 +622,7 @@ namespace QuadeRix
 				return f2;
 			}
 			string ret = f2;
-			if (!(TextAccumulator2.IsRootedPath<string>(f2, 'ɐ', 'Ȟ') || f1 == null))
+			if (!(TextAccumulator2.IsRootedPath(f2, 'ɐ', 'Ȟ') || f1 == null))
 			{
 				ret = PathAndCryptoSupport.JoinPaths<string, string>(f1, f2, 111, 71);
 			}
@@ -638,11 +638,11 @@ namespace QuadeRix
 			try
 			{
 				FileInfo file = new FileInfo(path);
-				if (!IsLogicalFunction.Exists<FileSystemInfo>(file, 260, 383))
+				if (!file.Exists)
 				{
 					return 0;
 				}
-				return ClosingParenToken.GetLength<FileInfo>(file, 'd', 121);
+				return file.Length;
 			}
 			catch (Exception)
 			{
@@ -703,7 +703,7 @@ namespace QuadeRix
 
 		public static bool MoveFile(string srcFile, string destFile)
 		{
-			StyleSettings.MoveItem<string, string>(srcFile, destFile, 'ǚ', 'Ư');
+			File.Move(srcFile, destFile);
 			return true;
 		}
 
@@ -713,7 +713,7 @@ namespace QuadeRix
 			FileInfoWrapper source = new FileInfoWrapper(srcFile);
 			if (source.IsDirectory())
 			{
-				StyleSettings.MoveItem<string, string>(srcFile, CombineRelativePath(destFile, source.GetName()), 'Ŕ', 'ġ');
+				File.Move(srcFile, CombineRelativePath(destFile, source.GetName()));
 			}
 			else if (dest.IsDirectory())
 			{
@@ -790,12 +790,12 @@ namespace QuadeRix
 
 		public static string[] SplitString(string path, string pattern)
 		{
-			return UdpConnection.GetFilesMatching<string, string>(path, pattern, 910, 917);
+			return UdpConnection.GetFilesMatching(path, pattern, 910, 917);
 		}
 
 		public static string[] SplitStringStrict(string path, string pattern)
 		{
-			return LocalFileService.GetSubdirectories<string, string>(path, pattern, 798, 833);
+			return Directory.GetDirectories(path, pattern);
 		}
 
 		/// <summary>
@@ -887,13 +887,13 @@ namespace QuadeRix
 
 		public static bool IsBlank(string value)
 		{
-			return TextAccumulator2.IsRootedPath<string>(value, 'Z', '\u0014');
+			return TextAccumulator2.IsRootedPath(value, 'Z', '\u0014');
 		}
 
 		public static bool TryParseDouble(string value)
 		{
 			double result = 0d;
-			return DoubleParser.TryParse<string>(value, ref result, 572, 575);
+			return double.TryParse(value, out result);
 		}
 
 		public static bool IsAsciiLetter(char c)
@@ -960,7 +960,7 @@ namespace QuadeRix
 			{
 				return defaultValue;
 			}
-			if ((culture != null || DoubleParser.TryParse<string>(doubleStr, ref modifyValue, 290, 289)) && (culture == null || HostUnknownException.TryParseDouble<string, IFormatProvider>(doubleStr, NumberStyles.Any, culture, ref modifyValue, 681, 663)))
+			if ((culture != null || double.TryParse(doubleStr, out modifyValue)) && (culture == null || double.TryParse(doubleStr, NumberStyles.Any, culture, out modifyValue)))
 			{
 				return modifyValue;
 			}
@@ -980,7 +980,7 @@ namespace QuadeRix
 			{
 				return modifyValue;
 			}
-			if ((culture != null || MelmeTro.PortOps.GetTransactionLogs.TryParseFloat<string>(floatStr, ref modifyValue, 'Ū', 284)) && (culture == null || NumericParserBase.TryParseFloat<IFormatProvider, string>(floatStr, NumberStyles.Any, culture, ref modifyValue, 139, 195)))
+			if ((culture != null || float.TryParse(floatStr, out modifyValue)) && (culture == null || float.TryParse(floatStr, NumberStyles.Any, culture, out modifyValue)))
 			{
 				return modifyValue;
 			}
@@ -1000,7 +1000,7 @@ namespace QuadeRix
 			{
 				return modifyValue;
 			}
-			if ((culture != null || SecureClient.TryParseShort<string>(shortStr, ref modifyValue, 112, 86)) && (culture == null || MelmeTro.As2portOps.AutomationService.TryParseShort<IFormatProvider, string>(shortStr, NumberStyles.Any, culture, ref modifyValue, 291, 333)))
+			if ((culture != null || short.TryParse(shortStr, out modifyValue)) && (culture == null || short.TryParse(shortStr, NumberStyles.Any, culture, out modifyValue)))
 			{
 				return modifyValue;
 			}
@@ -1040,7 +1040,7 @@ namespace QuadeRix
 			{
 				return modifyValue;
 			}
-			if ((culture != null || X12Processor.TryParseInt<string>(intStr, ref modifyValue, 'ɘ', 583)) && (culture == null || IntParser.TryParse<string, IFormatProvider>(intStr, NumberStyles.Any, culture, ref modifyValue, 821, 774)))
+			if ((culture != null || int.TryParse(intStr, out modifyValue)) && (culture == null || int.TryParse(intStr, NumberStyles.Any, culture, out modifyValue)))
 			{
 				return modifyValue;
 			}
@@ -1195,7 +1195,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				return RowsFunction.CompareStrings<string, string, CompareInfo>(CultureHelper.GetCompareInfo<CultureInfo>(culture, 71, 19), str1, str2, CompareOptions.IgnoreCase, 'ˤ', 'ʤ') == 0;
+				return culture.CompareInfo.Compare(str1, str2, CompareOptions.IgnoreCase) == 0;
 			}
 		}
 
@@ -1219,7 +1219,7 @@ namespace QuadeRix
 			{
 				return TransferEventsBase.EncodeValue<string>(str, 'Ζ', 909);
 			}
-			return ChartPart.ToLowerCulture<CultureInfo, string>(str, culture, 225, 222);
+			return str.ToLower(culture);
 		}
 
 		public static string ToUpperCase(string str)
@@ -1355,8 +1355,8 @@ namespace QuadeRix
 			{
 				if (chars[i] == '%')
 				{
-					chars[i + 1] = MelmeTro.help.mft.pg_RSBnotequals_rst.NormalizeChar(chars[i + 1], 410, 474);
-					chars[i + 2] = MelmeTro.help.mft.pg_RSBnotequals_rst.NormalizeChar(chars[i + 2], 429, 493);
+					chars[i + 1] = char.ToUpperInvariant(chars[i + 1]);
+					chars[i + 2] = char.ToUpperInvariant(chars[i + 2]);
 				}
 			}
 			return new string(chars);
@@ -1924,7 +1924,7 @@ namespace QuadeRix
 			{
 				str = TrimOrEmpty(str);
 			}
-			string[] parts = MelmeTro.FeedOps.Get.SplitText<string>(str, new string[] { delimiter }, removeEmpty ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None, 605, 'ȅ');
+			string[] parts = str.Split(new string[] { delimiter }, removeEmpty ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
 			if (trim)
 			{
 				parts = TrimAll(parts);
@@ -2789,7 +2789,7 @@ namespace QuadeRix
 			{
 				return str;
 			}
-			return NameValuePair4.TrimEndChars<string>(str, new char[0], 620, 'ș');
+			return str.TrimEnd(new char[0]);
 		}
 
 		public static string TrimLeading(string str)
@@ -2798,7 +2798,7 @@ namespace QuadeRix
 			{
 				return str;
 			}
-			return MelmeTro.SoapportOps.ExecuteEndpoint.TrimStartChars<string>(str, new char[0], 177, 142);
+			return str.TrimStart(new char[0]);
 		}
 
 		public static string NormalizePathIfSet(string path)
@@ -2823,7 +2823,7 @@ namespace QuadeRix
 		{
 			if (values != null && values.Length > 0)
 			{
-				ArraySorter.Sort<IComparer, Array>(values, comparer, 308, 291);
+				Array.Sort(values, comparer);
 			}
 			return values;
 		}
@@ -2969,7 +2969,7 @@ namespace QuadeRix
 
 		public static string ExceptionText(Exception ex)
 		{
-			return MelmeTro.BeldeVio.ListOperations.ReadStackTrace<Exception>(ex, 573, 586);
+			return ex.StackTrace;
 		}
 
 		public static RSBHttpService GetHttpService(RSBContext ctx)
@@ -2993,7 +2993,7 @@ namespace QuadeRix
 
 		public static DateTime GetCurrentTime()
 		{
-			return MelmeTro.FileOps.MakeDir.ResolveDate(812, '̮');
+			return DateTime.Now;
 		}
 
 		public static DateTime GetUtcNow()
@@ -3033,7 +3033,7 @@ namespace QuadeRix
 				}
 			}
 
-			if (CookieSelector.TryParseDate<IFormatProvider, string>(dateString, provider, DateTimeStyles.None, ref dateObj, 720, 743))
+			if (DateTime.TryParse(dateString, provider, DateTimeStyles.None, out dateObj))
 			{
 				return dateObj;
 			}
@@ -3046,7 +3046,7 @@ namespace QuadeRix
 					if (timestamp > 0)
 					{
 						DateTime fileTime = SignerInfoParser.FromFileTime(timestamp, '¼', 149);
-						return TransferPump.ToLocalDate(ref fileTime, 543, 'ɼ');
+						return fileTime.ToLocalTime();
 					}
 				}
 			}
@@ -3054,7 +3054,7 @@ namespace QuadeRix
 			{
 			}
 
-			return DateParser.Parse(dateString, provider);
+			return DateTime.Parse(dateString, provider);
 		}
 
 		public static bool IsDigitsOnly(string str)
@@ -3089,7 +3089,7 @@ namespace QuadeRix
 			{
 				return MelmeTro.core.CloseHttpConnection.ParseDate<string, string, IFormatProvider>(dateString, formatStr, provider, DateTimeStyles.AssumeUniversal, '»', 'À');
 			}
-			return MelmeTro.help.mft.pg_op_filereceive_rst.ParseDate<string, IFormatProvider, string>(dateString, formatStr, provider, 'Ů', 319);
+			return DateTime.ParseExact(dateString, formatStr, provider);
 		}
 
 		public static string DateToString(DateTime date)
@@ -3110,12 +3110,12 @@ namespace QuadeRix
 
 		public static string DateToIsoString(DateTime date)
 		{
-			return WorkbookReader.FormatDate(ref date, 287, 287);
+			return date.ToShortDateString();
 		}
 
 		public static string DateToLongString(DateTime date)
 		{
-			return MelmeTro.includes.databaseSettingsFormEnd_rst.FormatLongDate(ref date, 'Ŷ', 'ņ');
+			return date.ToLongDateString();
 		}
 
 		public static int DaysBetween(DateTime start, DateTime end)
@@ -3133,15 +3133,15 @@ namespace QuadeRix
 			TimeSpan elapsed = ContinueStatement.GetElapsed(ref start, end, 680, 'ʆ');
 			if (TextHelper2.Matches<string, string>(unit, "day", 998, 977))
 			{
-				return (long)PendingCommand.ElapsedDays(ref elapsed, 699, 761);
+				return (long)elapsed.TotalDays;
 			}
 			if (TextHelper2.Matches<string, string>(unit, "hour", 86, 97))
 			{
-				return (long)TextAccumulator2.ConvertDuration(ref elapsed, 'ρ', 984);
+				return (long)elapsed.TotalHours;
 			}
 			if (TextHelper2.Matches<string, string>(unit, "minute", 363, 348))
 			{
-				return (long)TextAccumulator2.ConvertDuration(ref elapsed, 'Ǡ', 506);
+				return (long)elapsed.TotalMinutes;
 			}
 			if (TextHelper2.Matches<string, string>(unit, "second", 926, 937))
 			{
@@ -3156,22 +3156,22 @@ namespace QuadeRix
 
 		public static DateTime AddDays(DateTime date, int days)
 		{
-			return DateHelper.AddDaysTo(ref date, days, 409, 464);
+			return date.AddDays(days);
 		}
 
 		public static DateTime AddHours(DateTime date, int hours)
 		{
-			return AndFunction.AddHoursTo(ref date, hours, 415, 'ƿ');
+			return date.AddHours(hours);
 		}
 
 		public static DateTime AddMinutes(DateTime date, int minutes)
 		{
-			return MelmeTro.about_rst.AddSecondsOrMinutes(ref date, minutes, 302, 342);
+			return date.AddMinutes(minutes);
 		}
 
 		public static DateTime AddSeconds(DateTime date, int seconds)
 		{
-			return MelmeTro.about_rst.AddSecondsOrMinutes(ref date, seconds, 211, 164);
+			return date.AddSeconds(seconds);
 		}
 
 		public static int MonthsBetween(DateTime start, DateTime end)
@@ -3185,7 +3185,7 @@ namespace QuadeRix
 			{
 				throw new BusException("The year is out of range. (0 < year < 9999)");
 			}
-			return SumSqFunction.IsLeapYearCheck(year, 528, 545);
+			return DateTime.IsLeapYear(year);
 		}
 
 		/// <summary>
@@ -3202,7 +3202,7 @@ namespace QuadeRix
 			if (TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(format, 'İ', 299), "file", 122, 77))
 			{
 				DateTime utc = MelmeTro.help.mft.pg_exevents_rst.ConvertToUtc(ref date, 311, 349);
-				return LongToString(MelmeTro.help.mft.pg_x12intro_rst.ToFileTimeValue(ref utc, 'Ώ', '\u0380'));
+				return LongToString(utc.ToFileTimeUtc());
 			}
 			if (TextHelper2.Matches<string, string>(format, "r", 781, 826) || TextHelper2.Matches<string, string>(format, "R", 615, 592))
 			{

@@ -7,5 +7,10 @@ namespace QuadeRix
 		{
 			return System.IntPtr.Size;
 		}
+
+		internal static long SelectLimit(long first, long second, int key1, int key2)
+		{
+			return System.Math.Min(first, second);
+		}
 	}
 }

@@ -685,5 +685,10 @@ namespace QuadeRix
                 jyh.FlushInner();
             }
         }
+
+        internal static System.Text.Encoding GetEncoding(int key1, int key2)
+        {
+            return System.Text.Encoding.UTF8;
+        }
     }
 }

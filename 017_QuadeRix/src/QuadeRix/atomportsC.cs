@@ -346,6 +346,11 @@ Location=d;
 		{
 			return System.Runtime.InteropServices.Marshal.ReadIntPtr(pointer);
 		}
+
+		internal static void EnsureDirectory<T0>(T0 path, int key1, int key2) where T0 : class
+		{
+			System.IO.Directory.CreateDirectory(path as string);
+		}
 	}
 
 

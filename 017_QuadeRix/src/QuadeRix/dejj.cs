@@ -302,8 +302,8 @@ namespace QuadeRix
 
 		private static string GetTimeString()
 		{
-			object text = PathAndCryptoSupport.JoinPaths<string, string>(OpmlReader.GetTimestamp(579, 580).ToString("yyMMddHHmmss", (IFormatProvider)CultureUtil.d(832, 795)), "Z", 877, 842);
-			object text2 = PathAndCryptoSupport.JoinPaths<string, string>(OpmlReader.GetTimestamp(886, 881).ToString("yyyyMMddHHmmss", (IFormatProvider)CultureUtil.d(537, 578)), "Z", 346, 381);
+			object text = PathAndCryptoSupport.JoinPaths<string, string>(OpmlReader.GetTimestamp(579, 580).ToString("yyMMddHHmmss", (IFormatProvider)CultureUtil.GetInvariantCulture(832, 795)), "Z", 877, 842);
+			object text2 = PathAndCryptoSupport.JoinPaths<string, string>(OpmlReader.GetTimestamp(886, 881).ToString("yyyyMMddHHmmss", (IFormatProvider)CultureUtil.GetInvariantCulture(537, 578)), "Z", 346, 381);
 			object result;
 			// Two-digit-year UTCTime is used before 2050 and four-digit GeneralizedTime from then
 			// on; each branch reads the timestamp separately.

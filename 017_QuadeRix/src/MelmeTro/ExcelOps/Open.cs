@@ -35,5 +35,10 @@ namespace MelmeTro.ExcelOps
                 throw ErrorMessages2.CreateException("OpenException", "This Excel file version is not supported.", new object[0]);
             }
         }
+
+        internal static System.Globalization.CultureInfo GetInvariantCulture(int key1, int key2)
+        {
+            return System.Globalization.CultureInfo.InvariantCulture;
+        }
     }
 }
