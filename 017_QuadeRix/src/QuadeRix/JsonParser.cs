@@ -560,7 +560,7 @@ namespace QuadeRix
 			System.Collections.Generic.IEnumerable<System.Char> result;
 			if (state.o == StringType && !FileUtils.IsNullOrEmpty(state.y))
 			{
-				result = FileUtils.Dy(state.y);
+				result = FileUtils.JsonUnescape(state.y);
 			}
 			else
 			if ((state.o == StringType || state.o == NullType) && TextHelper2.Matches<string, string>("", state.y, 970, 1021))
@@ -889,7 +889,7 @@ namespace QuadeRix
 			else
 			if ((this.state.Retries == ValueTypeString && !FileUtils.IsNullOrEmpty(this.state.Path)))
 			{
-				result = FileUtils.Dy(this.state.Path);
+				result = FileUtils.JsonUnescape(this.state.Path);
 			}
 			else
 			if ((this.state.Retries == ValueTypeString || this.state.Count == NodeTypeValue) && TextHelper2.Matches<string, string>("", this.state.Path, 906, 957))

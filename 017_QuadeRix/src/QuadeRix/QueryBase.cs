@@ -413,7 +413,7 @@ namespace QuadeRix
 							}
 							else
 							{
-								text2 = FileUtils.ToAttributeName(sp_Run.GetStringValue(j));
+								text2 = FileUtils.ToSafeIdentifier(sp_Run.GetStringValue(j));
 							}
 							string name = text2;
 							string value = FormatValue(sp_Run.GetValue(j));
@@ -1270,7 +1270,7 @@ namespace QuadeRix
 						{
 							names[i] = MelmeTro.BeldeVio.Profile.ToStringOf("column", fieldCount, 273, 284);
 						}
-						names[i] = FileUtils.ToAttributeName(names[i]);
+						names[i] = FileUtils.ToSafeIdentifier(names[i]);
 					}
 					bool first = true;
 					int rowCount = 0;
