@@ -721,7 +721,7 @@ namespace QuadeRix
                      }
                   }
                }
-               item.ApplyAttr(prefix, ns);
+               item.SetCustomAttribute(prefix, ns);
             }
          }
          catch (Exception ex)

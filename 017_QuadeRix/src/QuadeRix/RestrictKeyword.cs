@@ -126,12 +126,12 @@ namespace QuadeRix
       if (requestContext as IFileAccessor != null)
       {
         userName = ((IFileAccessor)requestContext).GetUserName();
-        authToken = ((IFileAccessor)requestContext).CreateRequest().udp(ConnectionFieldNames.EvdeFenAuthTokenField);
-        if (authToken == null) authToken = (requestContext as IFileAccessor).CreateRequest().udp(ConnectionFieldNames.MelmeTroAuthTokenField);
+        authToken = ((IFileAccessor)requestContext).CreateRequest().GetFormValue(ConnectionFieldNames.EvdeFenAuthTokenField);
+        if (authToken == null) authToken = (requestContext as IFileAccessor).CreateRequest().GetFormValue(ConnectionFieldNames.MelmeTroAuthTokenField);
         if (authToken == null)
         {
-          authToken = (requestContext as IFileAccessor).CreateRequest().udx("@" + ConnectionFieldNames.AuthTokenField);
-          tokenFromUrl = ConnectionHandlerBase2.FindTextIndex<string, string>((requestContext as IFileAccessor).CreateRequest().pl(), "@" + ConnectionFieldNames.AuthTokenField, 1005, 901) > 0;
+          authToken = (requestContext as IFileAccessor).CreateRequest().GetItem("@" + ConnectionFieldNames.AuthTokenField);
+          tokenFromUrl = ConnectionHandlerBase2.FindTextIndex<string, string>((requestContext as IFileAccessor).CreateRequest().GetRawUrl(), "@" + ConnectionFieldNames.AuthTokenField, 1005, 901) > 0;
         }
         if (authToken == null)
         {
@@ -198,7 +198,7 @@ namespace QuadeRix
         (item as MelmeTro.RSBItem).SetAttr(ConnectionFieldNames.RolesField, "");
         if ((IFileAccessor)requestContext != null)
         {
-          (item as MelmeTro.RSBItem).SetAttr(ConnectionFieldNames.MethodField, ((IFileAccessor)requestContext).CreateRequest().pd()); item.SetAttr(ConnectionFieldNames.IpAddressField, ((IFileAccessor)requestContext).CreateRequest().pM());
+          (item as MelmeTro.RSBItem).SetAttr(ConnectionFieldNames.MethodField, ((IFileAccessor)requestContext).CreateRequest().GetHttpMethod()); item.SetAttr(ConnectionFieldNames.IpAddressField, ((IFileAccessor)requestContext).CreateRequest().GetUserHostAddress());
         }
         else
         {
@@ -273,7 +273,7 @@ namespace QuadeRix
             (retryItem as MelmeTro.RSBItem).SetAttr(ConnectionFieldNames.RolesField, "");
             if (requestContext as IFileAccessor != null)
             {
-              (retryItem as MelmeTro.RSBItem).SetAttr(ConnectionFieldNames.MethodField, ((IFileAccessor)requestContext).CreateRequest().pd()); retryItem.SetAttr(ConnectionFieldNames.IpAddressField, ((IFileAccessor)requestContext).CreateRequest().pM());
+              (retryItem as MelmeTro.RSBItem).SetAttr(ConnectionFieldNames.MethodField, ((IFileAccessor)requestContext).CreateRequest().GetHttpMethod()); retryItem.SetAttr(ConnectionFieldNames.IpAddressField, ((IFileAccessor)requestContext).CreateRequest().GetUserHostAddress());
             }
             else
             {
@@ -307,7 +307,7 @@ namespace QuadeRix
         var response = context.LookupItem("_response");
         ((ChannelInfo)response).WriteAttr("statuscode", "401");
         ((ChannelInfo)response).WriteAttr("statusdescription", "Unauthorized.");
-        ((IFileAccessor)requestContext).CreateResponse().uOW(401, "Unauthorized.");
+        ((IFileAccessor)requestContext).CreateResponse().SetStatus(401, "Unauthorized.");
       }
       return authorized;
     }
@@ -334,8 +334,8 @@ namespace QuadeRix
       string token = null;
       if (accessor != null)
       {
-        var requestPath = (string)accessor.CreateRequest().pJ();
-        var basePath = (string)accessor.CreateRequest().ps();
+        var requestPath = (string)accessor.CreateRequest().GetRawUrl();
+        var basePath = (string)accessor.CreateRequest().GetApplicationPath();
         var relativePath = TextCodec.TailOfString(requestPath, EncodeStream.GetStringLength<string>(basePath, 504, 463));
         if (EncodeStream.GetStringLength<string>(relativePath, 56, 15) > 1)
         {

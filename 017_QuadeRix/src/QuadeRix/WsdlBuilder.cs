@@ -20,7 +20,7 @@ namespace QuadeRix
         {
             if (ContextFactory.CreateWrapper() != null)
             {
-                object current = ContextFactory.CreateWrapper().WR();
+                object current = ContextFactory.CreateWrapper().CreateRequest();
                 try
                 {
                     UriWrapper uri = new UriWrapper((current as IFileInfoReader).GetHostName());
@@ -67,7 +67,7 @@ namespace QuadeRix
 
         private bool HasMultipleInputs(ChannelInfo input)
         {
-            return input.GetFormField("*").CountItems() > 1;
+            return input.GetAttrNames("*").CountItems() > 1;
         }
 
         private void WriteBinding(TextBuilder sb, string operationName)
@@ -134,7 +134,7 @@ namespace QuadeRix
             int count = 0;
             try
             {
-                count = input.GetParameterValues(name);
+                count = input.GetAttributeCount(name);
             }
             catch (Exception)
             {

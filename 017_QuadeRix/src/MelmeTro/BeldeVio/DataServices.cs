@@ -29,7 +29,7 @@ namespace MelmeTro.BeldeVio
 					httpmethod = FileUtils.ToLowerCase(httpmethod);
 					trace.uOe("method", FileUtils.ToUpperCase(httpmethod));
 
-					object rcon = ContextFactory.CreateWrapper() == null ? null : ContextFactory.CreateWrapper().WR();
+					object rcon = ContextFactory.CreateWrapper() == null ? null : ContextFactory.CreateWrapper().CreateRequest();
 					IFileInfoReader request = rcon as IFileInfoReader;
 					if (request != null)
 					{
@@ -599,7 +599,7 @@ namespace MelmeTro.BeldeVio
 					}
 					else if (result.f == null)
 					{
-						ContextFactory.CreateWrapper().Wf().uJi(404);
+						ContextFactory.CreateWrapper().CreateResponse().SetStatusCode2(404);
 					}
 				}
 				catch (Exception ex)
