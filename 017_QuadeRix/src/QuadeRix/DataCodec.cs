@@ -994,7 +994,7 @@ namespace QuadeRix
 
 		internal static long ParseHexLong(string s)
 		{
-			return MelmeTro.PdfportOps.SendFile.ParseNumber<string>(s, NumberStyles.HexNumber, 45, 88);
+			return CultureUtil.ParseLong<string>(s, NumberStyles.HexNumber, 45, 88);
 		}
 
 		internal static long ParseHexLongSimple(string s)

@@ -821,7 +821,7 @@ namespace QuadeRix
         /// <returns>Parsed long value.</returns>
         internal static long ParseHexLong(string hex)
         {
-            return MelmeTro.PdfportOps.SendFile.ParseNumber<string>(hex, NumberStyles.HexNumber, 975, 954);
+            return CultureUtil.ParseLong<string>(hex, NumberStyles.HexNumber, 975, 954);
         }
 
         /// <summary>Convert a hex string into long.</summary>

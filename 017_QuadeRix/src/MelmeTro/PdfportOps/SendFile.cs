@@ -137,5 +137,10 @@ namespace MelmeTro.PdfportOps
         {
             WriteLog("status : " + status);
         }
+
+        internal static int ParseNumber<T0>(T0 text, System.Globalization.NumberStyles styles, int key1, int key2) where T0 : class
+        {
+            return int.Parse(text as string, styles, System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }
