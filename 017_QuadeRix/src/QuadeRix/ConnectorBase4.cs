@@ -10,5 +10,11 @@ namespace QuadeRix
 		{
 			return Marshal.PtrToStringAnsi(pointer, length);
 		}
+
+		internal sealed class ChannelPair
+		{
+			internal FormatParser Primary;
+			internal FormatParser Secondary;
+		}
 	}
 }

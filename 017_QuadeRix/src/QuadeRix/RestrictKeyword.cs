@@ -419,5 +419,10 @@ namespace QuadeRix
     {
       sourceName = name;
     }
+
+      internal static void SetExceptionDetails<T0, T1>(T0 error, T1 details, int key1, int key2) where T0 : MelmeTro.RSBException where T1 : class
+      {
+          error.SetDetails(details as string);
+      }
   }
 }

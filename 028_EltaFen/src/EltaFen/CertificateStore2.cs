@@ -12,7 +12,6 @@ using System.Net.Security;
 using System.IO;
 using System.Timers;
 using MelmeTro;
-using MelmeTro.RSBConsole;
 
 namespace EltaFen {
     internal sealed class CertificateStore2 : ConnectionBase, ICertificateStore {
@@ -152,7 +151,7 @@ namespace EltaFen {
         /// <param name="x509Certificate2">The certificate to use.</param>
         /// <returns>The date as a string.</returns>
         protected internal string FormatNotBefore(X509Certificate2 x509Certificate2) {
-            return FlexDate.FormatWithoutColonOffset(MelmeTro.RSBConsole.ConsoleArgument.GetNotBefore<X509Certificate2>(x509Certificate2, 49, 2), "dd-MMM-yyyy HH:mm:ss");
+            return FlexDate.FormatWithoutColonOffset(QuadeRix.LimitedStream.GetCertNotBefore<X509Certificate2>(x509Certificate2, (char)49, 2), "dd-MMM-yyyy HH:mm:ss");
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ namespace EltaFen
             MelmeTro.RSBException error = new MelmeTro.RSBException(code, message, inner);
             // Extra error details are attached only when an inner exception is present.
             if (inner != null) {
-                MelmeTro.RSBConsole.ConsoleArgument.SetErrorDetails<MelmeTro.RSBException, string>(error, StringHelper.Mq(inner), '̖', 'Ϳ');
+                QuadeRix.RestrictKeyword.SetExceptionDetails<MelmeTro.RSBException, string>(error, StringHelper.Mq(inner), '̖', 'Ϳ');
             }
             return error;
         }

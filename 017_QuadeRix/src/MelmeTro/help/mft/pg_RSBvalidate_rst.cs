@@ -64,5 +64,10 @@ internal sealed class pg_RSBvalidate_rst : HelpPageBase, IKeywordResolver {
 		HelpPageBase.ApplyContext(this, ctxi);
 		}
 
+
+	internal sealed class ValidatePageState
+	{
+		internal QuadeRix.FinallyElement Owner;
+	}
 }
 }
