@@ -456,5 +456,10 @@ namespace QuadeRix {
                 this.info.Source.WriteDataFile(this.info.Title, array, offset, count);
             }
         }
+
+        internal static double ComputeRatio<T0>(T0 text, int key1, int key2) where T0 : class
+        {
+            return double.Parse(text as string, System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }
