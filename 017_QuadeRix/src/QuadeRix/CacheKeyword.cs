@@ -66,7 +66,7 @@ namespace QuadeRix
                 {
                     try
                     {
-                        DurationMinutes = NumberParser.ParseIntValue(attrValue);
+                        DurationMinutes = NumberParser.ParseIntValue<string>(attrValue, 0, 0);
                     }
                     catch (Exception)
                     {
@@ -501,7 +501,7 @@ namespace QuadeRix
                 byte[] buffer = new byte[2048];
                 int read;
 
-                stream = b.Open(cacheFile, "r", false) as InputStream;
+                stream = (InputStream)b.Open(cacheFile, "r", false);
 
                 while ((read = stream.uOK(buffer)) != -1)
                 {
@@ -538,7 +538,7 @@ namespace QuadeRix
                 byte[] buffer = new byte[2048];
                 int read;
 
-                stream = b.Open(cacheFile, "r", false) as InputStream;
+                stream = (InputStream)b.Open(cacheFile, "r", false);
 
                 while ((read = stream.uOK(buffer)) != -1)
                 {

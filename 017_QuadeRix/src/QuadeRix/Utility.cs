@@ -475,6 +475,11 @@ namespace QuadeRix
 			internal UntypedList Right;
 		}
 
+
+		internal static bool IsMatchSuccess<T0>(T0 group, int key1, int key2) where T0 : System.Text.RegularExpressions.Group
+		{
+			return group.Success;
+		}
 	}
 
 } // QuadeRix

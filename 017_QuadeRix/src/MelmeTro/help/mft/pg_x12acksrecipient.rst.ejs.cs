@@ -71,4 +71,9 @@ public HelpPageBase GetRootKeyWord(){HelpPageBase root=this;return root;}public 
     {
         return domain.BaseDirectory;
     }
+
+    internal static object MatchRegex<T0, T1>(T0 regex, T1 input, int key1, int key2) where T0 : System.Text.RegularExpressions.Regex where T1 : class
+    {
+        return regex.Match(input as string);
+    }
 }} 
