@@ -35,5 +35,10 @@ namespace QuadeRix
         Target.b(data);
       }
     }
+
+      internal static System.Web.Caching.Cache t<T0>(T0 context, int key1, int key2) where T0 : class
+      {
+          return (context as System.Web.HttpContext).Cache;
+      }
   }
 }
