@@ -61,5 +61,10 @@ namespace MelmeTro.XmlOps {
                 }
             }
         }
+
+        internal static int ReadBlock<T0>(T0 stream, byte[] buffer, int offset, int count, int key1, int key2) where T0 : System.IO.Stream
+        {
+            return stream.Read(buffer, offset, count);
+        }
     }
 }
