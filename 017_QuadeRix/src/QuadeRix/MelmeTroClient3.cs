@@ -2337,6 +2337,42 @@ namespace QuadeRix {
       }
     }
 
+    public string GetRemoteHost() {
+      return this.session.GetRemoteHost();
+    }
+
+    public void SetRemoteHost(string value) {
+      try {
+        this.session.SetHeaderText(value);
+      } catch (ConnectionException ex) {
+        throw new MelmeTroErrorException(ex);
+      }
+    }
+
+    public void SetRemotePort(int value) {
+      try {
+        this.session.SetRemotePort(value);
+      } catch (ConnectionException ex) {
+        throw new MelmeTroErrorException(ex);
+      }
+    }
+
+    public int GetMaxRecordSize() {
+      return this.session.GetMaxRecordSize();
+    }
+
+    public string GetSendFileTime() {
+      return this.session.GetSendFileTime();
+    }
+
+    public void SetSendFileTime(string value) {
+      try {
+        this.session.SetSendFileTime(value);
+      } catch (ConnectionException ex) {
+        throw new MelmeTroErrorException(ex);
+      }
+    }
+
     public string ResolveText(string name) {
       try {
         return this.session.GetConfigValue(name);
@@ -2347,7 +2383,7 @@ namespace QuadeRix {
 
     public void ResetConnection() {
       try {
-        this.session.ResetConnection();
+        this.session.WaitShort();
       } catch (ConnectionException ex) {
         throw new MelmeTroErrorException(ex);
       }

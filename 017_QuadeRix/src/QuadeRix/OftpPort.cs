@@ -134,6 +134,82 @@ namespace QuadeRix
 			return FileUtils.DefaultIfEmpty(GetValue("authchallengecertmatchpattern"), "");
 		}
 
+		/// <summary>The partner's OFTP server host and port.</summary>
+		public string RemoteHost()
+		{
+			return FileUtils.DefaultIfEmpty(GetValue("remotehost"), "");
+		}
+
+		public int RemotePort()
+		{
+			return FileUtils.ParseIntOrDefault(GetValue("port"), 3305);
+		}
+
+		public bool UseSsl()
+		{
+			return FileUtils.ParseBool(GetValue("usessl"), false);
+		}
+
+		public bool SecureAuthentication()
+		{
+			return FileUtils.ParseBool(GetValue("secureauthentication"), false);
+		}
+
+		public bool RequestSignedReceipt()
+		{
+			return FileUtils.ParseBool(GetValue("requestsignedreceipt"), false);
+		}
+
+		/// <summary>The record format of sent files: 0 unstructured, 1 text, 2 fixed, 3 variable.</summary>
+		public int VirtualFileFormat()
+		{
+			string format = FileUtils.DefaultIfEmpty(GetValue("virtualfileformat"), "0");
+			if (format.Equals("Text", System.StringComparison.OrdinalIgnoreCase)) return 1;
+			if (format.Equals("Fixed", System.StringComparison.OrdinalIgnoreCase)) return 2;
+			if (format.Equals("Variable", System.StringComparison.OrdinalIgnoreCase)) return 3;
+			if (format.Equals("Unstructured", System.StringComparison.OrdinalIgnoreCase)) return 0;
+			return FileUtils.ParseIntOrDefault(format, 0);
+		}
+
+		public bool UseEncrypt()
+		{
+			return FileUtils.ParseBool(GetValue("useencrypt"), false);
+		}
+
+		public bool UseSign()
+		{
+			return FileUtils.ParseBool(GetValue("usesign"), false);
+		}
+
+		public bool UseCompression()
+		{
+			return FileUtils.ParseBool(GetValue("usecompression"), false);
+		}
+
+		/// <summary>0 when unset.</summary>
+		public int MaxRecordSize()
+		{
+			return FileUtils.ParseIntOrDefault(GetValue("maxrecordsize"), 0);
+		}
+
+		/// <summary>How many files one automated run sends; below 1 means all.</summary>
+		public int MaxFilesToUpload()
+		{
+			return FileUtils.ParseIntOrDefault(GetValue("maxfilestoupload"), 0);
+		}
+
+		/// <summary>"pattern=description;..." mappings for the file description.</summary>
+		public string FileDescriptionMap()
+		{
+			return FileUtils.DefaultIfEmpty(GetValue("filedescriptionmap"), "");
+		}
+
+		/// <summary>"pattern=name;..." mappings for the virtual file name.</summary>
+		public string VirtualFileNameMap()
+		{
+			return FileUtils.DefaultIfEmpty(GetValue("virtualfilenamemap"), "");
+		}
+
 		private string ResolveCertificate(string key)
 		{
 			string certificate = FileUtils.DefaultIfEmpty(GetValue(key), "");

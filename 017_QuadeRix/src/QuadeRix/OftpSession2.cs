@@ -3284,7 +3284,7 @@ namespace QuadeRix {
 		public void FireEndResponse(string virtualFileName, string fileDateTime, string fileId, string destinationCode, string originatorCode, string creator, int reasonCode, string reasonText, string[] hashes, string signature, int direction) {
 			if (lastError == null && callback != null)
 			{
-				callback.OnEndResponse(virtualFileName, fileDateTime, fileId, destinationCode, originatorCode, creator, reasonCode, reasonText, hashes, signature, direction);
+				callback.NotifyProgress(virtualFileName, fileDateTime, fileId, destinationCode, originatorCode, creator, reasonCode, reasonText, hashes, signature, direction);
 			}
 		}
 
@@ -3297,7 +3297,7 @@ namespace QuadeRix {
 		{
 			if (lastError == null && callback != null)
 			{
-				callback.OnError(code, message);
+				callback.NotifyItem(code, message);
 			}
 		}
 
@@ -3308,7 +3308,7 @@ namespace QuadeRix {
 		{
 			if (lastError == null && callback != null)
 			{
-				callback.OnEndTransfer(direction, virtualFileName, fileDateTime, destinationCode, originatorCode, bytes, recordText, flags);
+				callback.NotifyTransfer(direction, virtualFileName, fileDateTime, destinationCode, originatorCode, bytes, recordText, flags);
 			}
 		}
 
@@ -3319,7 +3319,7 @@ namespace QuadeRix {
 		{
 			if (lastError == null && callback != null)
 			{
-				callback.OnStartTransfer(direction, localFiles, virtualFileName, fileDateTime, destinationCode, originatorCode);
+				callback.NotifyListing(direction, localFiles, virtualFileName, fileDateTime, destinationCode, originatorCode);
 			}
 		}
 
@@ -3329,7 +3329,7 @@ namespace QuadeRix {
 		public void FireTransfer(int direction, string virtualFileName, string fileDateTime, string destinationCode, string originatorCode, long bytes, byte[] data) {
 			if (lastError == null && callback != null)
 			{
-				callback.OnTransfer(direction, virtualFileName, fileDateTime, destinationCode, originatorCode, bytes, data);
+				callback.NotifyTransferCompleted(direction, virtualFileName, fileDateTime, destinationCode, originatorCode, bytes, data);
 			}
 		}
 
@@ -3341,7 +3341,7 @@ namespace QuadeRix {
 		public void SendStringWithCode(string fileName, int marker) {
 			if (callback != null)
 			{
-				callback.OnMarkedFile(fileName, marker);
+				callback.NotifyMessage(fileName, marker);
 			}
 		}
 
@@ -3356,7 +3356,7 @@ namespace QuadeRix {
 		{
 			if (callback != null)
 			{
-				callback.OnPITrail(source, packet, command, description);
+				callback.NotifyDataChunk(source, packet, command, description);
 			}
 		}
 

@@ -74,7 +74,7 @@ public class OftpSettings : ConnectionProfile
 		return FileUtils.DefaultIfEmpty(GetValue("password"), "");
 	}
 
-	public int Save()
+	public int LocalPort()
 	{
 		return FileUtils.ParseIntOrDefault(GetValue("port"), 6619);
 	}
@@ -84,19 +84,19 @@ public class OftpSettings : ConnectionProfile
 		return FileUtils.ParseBool(GetValue("usessl"), true);
 	}
 
-	public string GetEmptyKeyPath()
+	public string SslCertificate()
 	{
-		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("")), "");
+		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("sslprivatekeypath")), "");
 	}
 
-	public string GetEmptyKeyValue()
+	public string SslCertificatePassword()
 	{
-		return FileUtils.DefaultIfEmpty(GetValue(""), "");
+		return FileUtils.DefaultIfEmpty(GetValue("sslprivatekeypassword"), "");
 	}
 
-	public string Load()
+	public string SslCertificateSubject()
 	{
-		return FileUtils.DefaultIfEmpty(GetValue(""), "*");
+		return FileUtils.DefaultIfEmpty(GetValue("sslprivatekeysubject"), "*");
 	}
 
 	public string DataDirectory()
@@ -104,107 +104,107 @@ public class OftpSettings : ConnectionProfile
 		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("sslpublickeypath")), "");
 	}
 
-	public string GetSslEnabledProtocols()
+	public string SslProtocols()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("sslenabledprotocols"), "TLSv1.0");
 	}
 
-	public string GetPrivateKeyPath()
+	public string PrivateCertificate()
 	{
 		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("privatekeypath")), "");
 	}
 
-	public string GetPrivateKeyPassword()
+	public string PrivateCertificatePassword()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("privatekeypassword"), "");
 	}
 
-	public string GetPrivateKeySubject()
+	public string PrivateCertificateSubject()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("privatekeysubject"), "*");
 	}
 
-	public string GetPublicKeyPath()
+	public string PublicCertificate()
 	{
 		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("publickeypath")), "");
 	}
 
-	public string GetAuthChallengePrivateKeyPath()
+	public string AsymmetricCertificate()
 	{
 		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("authchallengeprivatekeypath")), "");
 	}
 
-	public string GetAuthChallengePrivateKeyPassword()
+	public string AsymmetricCertificatePassword()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("authchallengeprivatekeypassword"), "");
 	}
 
-	public string GetAuthChallengePrivateKeySubject()
+	public string AsymmetricCertificateSubject()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("authchallengeprivatekeysubject"), "*");
 	}
 
-	public string GetAuthChallengePublicKeyPath()
+	public string PublicAsymmetricCertificate()
 	{
 		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("authchallengepublickeypath")), "");
 	}
 
-	public string GetSignPrivateKeyPath()
+	public string SigningCertificate()
 	{
 		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("signprivatekeypath")), "");
 	}
 
-	public string GetSignPrivateKeyPassword()
+	public string SigningCertificatePassword()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("signprivatekeypassword"), "");
 	}
 
-	public string GetSignPrivateKeySubject()
+	public string SigningCertificateSubject()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("signprivatekeysubject"), "*");
 	}
 
-	public string GetSignPublicKeyPath()
+	public string PublicSigningCertificate()
 	{
 		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("signpublickeypath")), "");
 	}
 
-	public string GetReceiptSignPrivateKeyPath()
+	public string ReceiptCertificate()
 	{
 		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("receiptsignprivatekeypath")), "");
 	}
 
-	public string GetReceiptSignPrivateKeyPassword()
+	public string ReceiptCertificatePassword()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("receiptsignprivatekeypassword"), "");
 	}
 
-	public string GetReceiptSignPrivateKeySubject()
+	public string ReceiptCertificateSubject()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("receiptsignprivatekeysubject"), "*");
 	}
 
-	public string GetReceiptSignPublicKeyPath()
+	public string PublicReceiptCertificate()
 	{
 		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("receiptsignpublickeypath")), "");
 	}
 
-	public string GetRolloverPrivateKeyPath()
+	public string RolloverCertificate()
 	{
 		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("rolloverprivatekeypath")), "");
 	}
 
-	public string GetRolloverPrivateKeyPassword()
+	public string RolloverCertificatePassword()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("rolloverprivatekeypassword"), "");
 	}
 
-	public string GetRolloverPrivateKeySubject()
+	public string RolloverCertificateSubject()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("rolloverprivatekeysubject"), "*");
 	}
 
-	public string GetRolloverPublicKeyPath()
+	public string PublicRolloverCertificate()
 	{
 		return FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), GetValue("rolloverpublickeypath")), "");
 	}
@@ -224,12 +224,12 @@ public class OftpSettings : ConnectionProfile
 		return FileUtils.ParseBool(GetValue("logdebug"), false);
 	}
 
-	public bool UseSignerPcCreator()
+	public bool SignNerpCreator()
 	{
 		return FileUtils.ParseBool(GetValue("signnerpcreator"), true);
 	}
 
-	public string GetSslEnabledCipherSuites()
+	public string SslCipherSuites()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("sslenabledciphersuites"), "");
 	}
@@ -239,37 +239,37 @@ public class OftpSettings : ConnectionProfile
 		return FileUtils.ParseBool(GetValue("useserversecondport"), false);
 	}
 
-	public int GetServerSecondPort()
+	public int AutoReplyPort()
 	{
 		return FileUtils.ParseIntOrDefault(GetValue("serversecondport"), 6618);
 	}
 
-	public string GetReceivedFilenameFormat()
+	public string ReceivedFileNameFormat()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("receivedfilenameformat"), "");
 	}
 
-	public bool IsVerifyCerts()
+	public bool UseTrustedCertificates()
 	{
 		return FileUtils.ParseBool(GetValue("verifycerts"), false);
 	}
 
-	public string GetTrustedCerts()
+	public string TrustedCertificatesData()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("trustedcerts"), "");
 	}
 
-	public bool IsDeleteOnError()
+	public bool DeleteOnError()
 	{
 		return FileUtils.ParseBool(GetValue("deleteonerror"), true);
 	}
 
-	public bool AllowWeakDhKeys()
+	public bool AllowWeakDHKeys()
 	{
 		return FileUtils.ParseBool(GetValue("allowweakdhkeys"), false);
 	}
 
-	public string GetServerLogFolder()
+	public string ServerLogFolder()
 	{
 		return FileUtils.DefaultIfEmpty(GetValue("serverlogfolder"), "");
 	}

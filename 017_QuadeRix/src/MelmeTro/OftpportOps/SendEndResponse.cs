@@ -94,7 +94,7 @@ namespace MelmeTro.OftpportOps
 
             try
             {
-                Client.SendEndResponse(mVirtualfilename, mVirtualfiledate, mDestination, mOriginator, mCreator, mReasoncode, mReasontext, mFilehash, mSignature);
+                Client.ConfigureFullSession(mVirtualfilename, mVirtualfiledate, mDestination, mOriginator, mCreator, mReasoncode, mReasontext, mFilehash, mSignature);
             }
             catch (Exception e)
             {
@@ -107,9 +107,9 @@ namespace MelmeTro.OftpportOps
             base.ForwardReceivedFiles();
         }
 
-        internal static void D<T0, T1>(T0 response, T1 cookie, int key1, int key2) where T0 : class where T1 : System.Web.HttpCookie
+        internal static void D<T0, T1>(T0 response, T1 cookie, int key1, int key2) where T0 : class where T1 : class
         {
-            (response as System.Web.HttpResponse).SetCookie(cookie);
+            (response as System.Web.HttpResponse).SetCookie(cookie as System.Web.HttpCookie);
         }
     }
 }

@@ -50,7 +50,7 @@ namespace MelmeTro.OftpportOps
       catch (Exception) {
       }
       try { 
-        this.LogDebug = this.PartnerConfig.be(); 
+        this.LogDebug = this.PartnerConfig.IsLogDebug(); 
       }
       catch (Exception) {
         this.LogWarning("Failed to get 'logDebug' value, treat it as 'false'"); 
@@ -108,32 +108,32 @@ namespace MelmeTro.OftpportOps
           return;
         }
         if (!FileUtils.IsNullOrEmpty(this.oftpFilePath)) {
-          OftpOpBase.OftpFile recorded = (OftpOpBase.OftpFile) this.FileStore.b(this.oftpFilePath);
+          OftpOpBase.OftpFile recorded = this.FileStore.Load(this.oftpFilePath);
           this.ConfigureClient(recorded.GetOriginator(), recorded.GetDestination());
-          this.Client.KJ(recorded.IsSignedReceipt());
-          this.Client.YT(recorded.GetVirtualFileDate());
-          this.Client.YH(recorded.GetFileFormat());
-          this.Client.YS(recorded.GetSecurityLevel());
-          this.Client.xN(recorded.IsCompressed());
-          this.Client.xw(recorded.GetEncryptionAlgorithm());
-          this.Client.xm(recorded.GetMaxRecordSize());
-          this.Client.YF(PathAndCryptoSupport.JoinPaths<string, string>("FileDescription=", recorded.GetFileDescription(), 871, 832));
+          this.Client.SetSessionOptionEnabled(recorded.IsSignedReceipt());
+          this.Client.SetSendFileTime(recorded.GetVirtualFileDate());
+          this.Client.SetFormatCode(recorded.GetFileFormat());
+          this.Client.SetEncodingCode(recorded.GetSecurityLevel());
+          this.Client.SetFlagState(recorded.IsCompressed());
+          this.Client.SetEncryptionCode(recorded.GetEncryptionAlgorithm());
+          this.Client.SetTimeoutSeconds(recorded.GetMaxRecordSize());
+          this.Client.ResolveText(PathAndCryptoSupport.JoinPaths<string, string>("FileDescription=", recorded.GetFileDescription(), 871, 832));
           recordedFileName = recorded.GetVirtualFileName();
           this.LogInfo(TransferPump.ReplaceText<string, string, string>("Begin forwarding the file, the recorded file is '", recorded.GetOftpPath(), "'.", '̔', '̟'));
         }
         else {
-          this.ConfigureClient(this.ClientSettings.o() as string, this.PartnerConfig.Ssid());
-          this.Client.KJ(this.PartnerConfig.IV());
-          this.Client.YH(this.PartnerConfig.VirtualFileFormat());
-          this.Client.YS(OftpOpBase.GetEncodingCode(this.PartnerConfig.UseEncrypt(), this.PartnerConfig.UseSign()));
-          this.Client.xN(this.PartnerConfig.UseCompression());
-          this.Client.xu(this.PartnerConfig.It());
+          this.ConfigureClient(this.ClientSettings.GetSsid(), this.PartnerConfig.Ssid());
+          this.Client.SetSessionOptionEnabled(this.PartnerConfig.RequestSignedReceipt());
+          this.Client.SetFormatCode(this.PartnerConfig.VirtualFileFormat());
+          this.Client.SetEncodingCode(OftpOpBase.GetEncodingCode(this.PartnerConfig.UseEncrypt(), this.PartnerConfig.UseSign()));
+          this.Client.SetFlagState(this.PartnerConfig.UseCompression());
+          this.Client.SetVersionCode(this.PartnerConfig.Version());
           // A max record size of 0 means unset, and 128 is used in its place.
           if (this.PartnerConfig.MaxRecordSize() == 0) {
-            this.Client.xm(128);
+            this.Client.SetTimeoutSeconds(128);
           }
           else
-            this.Client.xm(this.PartnerConfig.MaxRecordSize());
+            this.Client.SetTimeoutSeconds(this.PartnerConfig.MaxRecordSize());
         }
       }
       catch (Exception ex) {
@@ -150,7 +150,7 @@ namespace MelmeTro.OftpportOps
       // In automation the port caps how many files one run sends; a cap below 1 or above the
       // number gathered means send them all. For example, a cap of 3 with 10 files sends the first
       // 3, and a cap of 0 sends all 10.
-      int count = this.isAutomation ? this.PartnerConfig.bs() : this.files.CountItems();
+      int count = this.isAutomation ? this.PartnerConfig.MaxFilesToUpload() : this.files.CountItems();
       if (count < 1 || count > this.files.CountItems()) 
         count = this.files.CountItems();
       string errors = "";
@@ -166,15 +166,15 @@ namespace MelmeTro.OftpportOps
           // A forwarded stored file keeps its recorded description and date; only fresh sends take
           // them from the port mappings and the current time.
           if (FileUtils.IsNullOrEmpty(this.oftpFilePath)) {
-            this.SetFileDescription(message.GetSourcePath(), this.PartnerConfig.IW());
-            this.Client.YT(FlexibleDateTime.Create().FormatWith(OftpConstants.ReceivedDateFormat));
+            this.SetFileDescription(message.GetSourcePath(), this.PartnerConfig.FileDescriptionMap());
+            this.Client.SetSendFileTime(FlexibleDateTime.Create().FormatWith(OftpConstants.ReceivedDateFormat));
           }
           try {
             string virtualFileName = "";
             // A recorded virtual file name overrides the name mappings for every file in the run.
             if (EncodeStream.GetStringLength<string>(recordedFileName, 162, 149) == 0)
             {
-              virtualFileName = this.GetVirtualFileName(message.GetFileName(), this.PartnerConfig.Id());
+              virtualFileName = this.GetVirtualFileName(message.GetFileName(), this.PartnerConfig.VirtualFileNameMap());
             }
             else
               virtualFileName = recordedFileName;
@@ -184,7 +184,7 @@ namespace MelmeTro.OftpportOps
                 (object) "Sending ",
                 (object) message,
                 (object) " to ",
-                (object) this.Client.bC(),
+                (object) this.Client.GetRemoteHost(),
                 (object) "..."
               }, 14, 'M'));
               // A failing before-send event is rethrown by RunEvent, so the file lands in the
@@ -193,27 +193,27 @@ namespace MelmeTro.OftpportOps
               this.LogInfo(MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(new object[22]
               {
                 (object) "Use 'send' operation to send file:\r\n        Originator           : ",
-                (object) this.Client.Kl(),
+                (object) this.Client.GetOwnerObject(),
                 (object) "\r\n        Destination          : ",
-                (object) this.Client.bj(),
+                (object) this.Client.GetSessionCharSequence(),
                 (object) "\r\n        VirtualFileName      : ",
                 (object) virtualFileName,
                 (object) "\r\n        VirtualFileDate      : ",
-                (object) this.Client.nH(),
+                (object) this.Client.GetSendFileTime(),
                 (object) "\r\n        VirtualFileFormat    : ",
-                (object) this.Client.nu(),
+                (object) this.Client.GetFormatCode(),
                 (object) "\r\n        SignedReceipt        : ",
-                (object) this.Client.bX(),
+                (object) this.Client.IsSessionOptionEnabled(),
                 (object) "\r\n        SecurityLevel        : ",
-                (object) this.Client.ng(),
+                (object) this.Client.GetEncodingCode(),
                 (object) "\r\n        Compress             : ",
-                (object) this.Client.Ke(),
+                (object) this.Client.GetFlagState(),
                 (object) "\r\n        EncryptionAlgorithm  : ",
-                (object) this.Client.Kw(),
+                (object) this.Client.GetEncryptionCode(),
                 (object) "\r\n        MaxRecordSize        : ",
-                (object) this.Client.yp(),
+                (object) this.Client.GetMaxRecordSize(),
                 (object) "\r\n        FileDescription      : ",
-                (object) this.Client.YF("FileDescription")
+                (object) this.Client.ResolveText("FileDescription")
               }, 611, 'Ƞ'));
               this.messageId = message.GetMessageId();
               Stream stream = message.GetBodyStream() as Stream;
@@ -221,9 +221,9 @@ namespace MelmeTro.OftpportOps
                 // LocalFileMap must hold the file before the upload so the response for sourcePath
                 // can be found in ReceivedFileMap afterwards; the finally block removes the entry
                 // again.
-                this.Client.Ym(stream);
-                this.LocalFileMap.q(sourcePath, message);
-                this.Client.S(message.GetSourcePath(), virtualFileName);
+                this.Client.SetStream(stream);
+                this.LocalFileMap.Set(sourcePath, message);
+                this.Client.ConfigureSession(message.GetSourcePath(), virtualFileName);
               }
               finally {
                 IoHelper.CloseStream<Stream>(stream, '̦', 813);
@@ -241,7 +241,7 @@ namespace MelmeTro.OftpportOps
             }
             catch (Exception ex) {
               result = 3;
-              OftpOpBase.OftpFile stored = this.FileStore.b(this.Client.Kl(), this.Client.bj(), virtualFileName, this.Client.nH(), 0) as OftpOpBase.OftpFile;
+              OftpOpBase.OftpFile stored = this.FileStore.FindTransfer(this.Client.GetOwnerObject(), this.Client.GetSessionCharSequence(), virtualFileName, this.Client.GetSendFileTime(), 0);
               // The file goes back to the send folder, flagged as processed once for this port,
               // unless its received entry has status 3. Automation re-gathers it later, subject to
               // the retry limits.
@@ -289,7 +289,7 @@ namespace MelmeTro.OftpportOps
             if (!FileUtils.IsNullOrEmpty(lockFile))
               FileLockHelper.ReleaseLock(context, lockFile);
             if (SumXMinusY2Function.HashtableContainsKey<Hashtable, object>(this.LocalFileMap, sourcePath, 691, '\u02E8'))
-              this.LocalFileMap.y(sourcePath);
+              this.LocalFileMap.RemoveKey(sourcePath);
             context.SetOutput("result", FileUtils.IntToString(result));
             context.SetOutput("messageid", this.messageId);
             context.PushItem();
@@ -343,9 +343,9 @@ namespace MelmeTro.OftpportOps
       this.ArchiveLogFiles(1);
       // Log files are removed after archiving when nothing was gathered or some outgoing file
       // names were recorded.
-      if (this.files.CountItems() == 0 || this.OutgoingFileNames.o() > 0)
+      if (this.files.CountItems() == 0 || this.OutgoingFileNames.CountItems() > 0)
         this.DeleteLogFiles();
-      this.FileStore.j();
+      this.FileStore.Flush();
     }
 
     /// <summary>
@@ -393,7 +393,7 @@ namespace MelmeTro.OftpportOps
           break;
         }
       }
-      this.Client.YF("FileDescription=" + description);
+      this.Client.ResolveText("FileDescription=" + description);
     }
 
     /// <summary>

@@ -148,13 +148,13 @@ namespace MelmeTro.OftpportOps
                     oftpServer.WriteStoreLength(ClientSettings.LocalPort());
                     oftpServer.WriteStoreTag(ClientSettings.LocalHost());
                     oftpServer.WriteStoreDescription(ClientSettings.LocalHost());
-                    oftpServer.WriteStoreTitle(ClientSettings.LocalIdentifier());
+                    oftpServer.WriteStoreTitle(ClientSettings.GetSsid());
 
                     if (isAutoReply) {
                         oftpServer.WriteStoreLength(ClientSettings.AutoReplyPort());
                     }
 
-                    if (!(isAutoReply || !ClientSettings.UseSsl() || FileUtils.IsNullOrEmpty(ClientSettings.SslCertificate()) && FileUtils.IsNullOrEmpty(ClientSettings.PrivateCertificate()))) {
+                    if (!(isAutoReply || !ClientSettings.GetUseSsl() || FileUtils.IsNullOrEmpty(ClientSettings.SslCertificate()) && FileUtils.IsNullOrEmpty(ClientSettings.PrivateCertificate()))) {
                         if (HasFullLicense) {
                             throw new RSBException("StartServer", "You are using SSL, which is not available in the free version.");
                         }
@@ -676,7 +676,7 @@ namespace MelmeTro.OftpportOps
 
         private void RunAfterReceive(string session, OftpFile file, OftpPort port, string errorMessage) {
             try {
-                LogSessionInfo(session, As2Connector.RunAfterReceiveWithValues(BusContext, port, file.GetMessageFile().GetFilePath(), file.GetFilePath(), file.GetLogFolder(), errorMessage, null));
+                LogSessionInfo(session, As2Connector.RunAfterReceiveWithValues(BusContext, port, file.GetMessageFile().GetSourcePath(), file.GetFilePath(), file.GetLogFolder(), errorMessage, null));
             } catch (Exception ex) {
                 LogSessionError(session, FileUtils.ExceptionMessage(ex));
             }
@@ -972,18 +972,18 @@ namespace MelmeTro.OftpportOps
                 WriteTransactionLog(2, port.GetPortId(), file, reasonCode == 0 ? 2 : 1, true);
 
                 if (reasonCode == 0) {
-                    file.GetMessageFile().MarkProcessed(port.GetPortId(), 0);
+                    file.GetMessageFile().AddProcessResult(port.GetPortId(), 0);
 
                     if (port.IsMessageFormat()) {
-                        file.GetMessageFile().SaveTo(port.GetReceiveFolder(),
+                        file.GetMessageFile().SaveRawWithCompanion(port.GetReceiveFolder(),
                                                      port.IsLogMessages() ? FileUtils.CombineRelativePath(port.GetReceivedSubfolder(), file.GetLogFolder()) : null);
                     } else if (port.IsLogMessages()) {
-                        string originalPath = file.GetMessageFile().GetOriginalPath();
-                        file.GetMessageFile().ExtractTo(FileUtils.CombineRelativePath(port.GetReceivedSubfolder(), file.GetLogFolder()), true, false);
-                        file.GetMessageFile().SetFilePath(originalPath);
+                        string originalPath = file.GetMessageFile().GetStoragePath();
+                        file.GetMessageFile().SaveWithOptions(FileUtils.CombineRelativePath(port.GetReceivedSubfolder(), file.GetLogFolder()), true, false);
+                        file.GetMessageFile().SetSourcePath(originalPath);
                     }
                 } else {
-                    file.GetMessageFile().Discard();
+                    file.GetMessageFile().Reset();
                 }
 
                 if (string.Equals(file.GetDestination(), oftpServer.ResolveStoreName("ServerSSIDCode[" + session + "]"))) {
@@ -1018,13 +1018,13 @@ namespace MelmeTro.OftpportOps
                 LogBaseName = GetSession(session).logStamp;
 
                 OftpPort port = OftpPort.ListPorts(((PortBase2)ClientSettings).DataDirectory(), oftpServer.GetItemComparable(session)) as OftpPort;
-                GetOutputLogFile(2, port.GetReceivedSubfolder(), (OftpFile)GetSession(session).fileRecords.Get(file.GetMessageFile().GetOriginalPath()), false);
+                GetOutputLogFile(2, port.GetReceivedSubfolder(), (OftpFile)GetSession(session).fileRecords.Get(file.GetMessageFile().GetStoragePath()), false);
                 WriteTransactionLog(2, port.GetPortId(), file, 4, false);
 
                 if (!string.Equals(destination, oftpServer.ResolveStoreName("ServerSSIDCode[" + session + "]"))) {
                     OftpPort destinationPort = (OftpPort)OftpPort.ListPorts(((PortBase2)ClientSettings).DataDirectory(), destination);
 
-                    file.GetMessageFile().MoveToFolder(destinationPort.GetSendFolder());
+                    file.GetMessageFile().SaveRaw(destinationPort.GetSendFolder());
                     file.SetFilePath(destinationPort.GetPendingInfoFolder());
                     file.SetDirection(0);
                     file.SetStatus(0);
@@ -1116,8 +1116,8 @@ namespace MelmeTro.OftpportOps
                 OftpFile file = FileStore.FindTransfer(originator, destination, virtualFileName, virtualFileDate, 1) as OftpFile;
                 if (file == null) {
                     file = FileStore.CreateFile(originator, destination, 1, OftpPort.ListPorts(((PortBase2)ClientSettings).DataDirectory(), originator).GetPendingInfoFolder()) as OftpFile;
-                    file.GetMessageFile().SetOriginalPath(fileName[0]);
-                    file.GetMessageFile().SetFilePath(fileName[0]);
+                    file.GetMessageFile().SetStoragePath(fileName[0]);
+                    file.GetMessageFile().SetSourcePath(fileName[0]);
                     file.SetVirtualFileName(virtualFileName);
                     file.SetVirtualFileDate(virtualFileDate);
                     file.SetFileFormat(oftpServer.GetItemCount(session));
