@@ -108,6 +108,40 @@ namespace QuadeRix
 		private byte[] uploadData;
 		private string certificatePassword;
 		private InterchangeGroup.ElementInfo transferState;
+		// The session's own state, read and set by the members below.
+		private byte[] ReceiveBuffer; // packet being read
+		private byte[] SendBuffer; // challenge sent to the partner
+		private int Timeout; // bytes of the packet read so far
+		private int TimeoutMs; // session state
+		private int RetryCount; // restart position
+		private int Port; // protocol version
+		private bool IsSecure; // auto retry
+		private bool IsEncrypted;
+		private bool IsCompressed;
+		private bool IsAuthenticated;
+		private string Host;
+		private string Password; // temp path
+		private string Token; // local directory
+		private ByteBuffer5 Serializer;
+		private string Location; // file description
+		private string Label; // local file being sent
+		private FileWriteStream Options; // local file being received
+		private CertificateRecord InputQueue;
+		private CertificateRecord OutputQueue;
+		private CertificateRecord Sender;
+		private CertificateRecord Receiver;
+		private CertificateRecord Pipe;
+		private DateTimeHelper CipherState; // virtual file date being sent
+		private VirtualFileHeader ReadStream;
+		private VirtualFileHeader WriteStream;
+		private SessionHeader Mode;
+		private string Realm;
+		private string Domain;
+		private new bool IsConnected;
+		private int ErrorCount; // transfer direction
+		private StreamWrapper CurrentPacket; // upload stream
+		private string Destination;
+		private int StateCode;
 
 		#region Constructors
 		internal OftpClientSession(OftpSession server, System.Net.Sockets.Socket socket, object owner, string name) : base(server, socket, owner, name)
@@ -578,7 +612,7 @@ namespace QuadeRix
 		public void SetOftpSecurityMode(bool value)
 		{
 			Uc(value ? SecurePort : DefaultPort);
-			r(value ? 1 : 3);
+			GetRecipient(value ? 1 : 3);
 		}
 
 		public int GetProtocolVersion()
@@ -1384,7 +1418,7 @@ namespace QuadeRix
 		private void SendPacket(PacketBuffer packet)
 		{
 			packet.WriteHeader();
-			W(packet.buffer, 1);
+			SendRawAll(packet.buffer, 1);
 			LogPacket(1, packet.buffer);
 		}
 
@@ -1777,7 +1811,7 @@ namespace QuadeRix
 			{
 				HV();
 			}
-			HC();
+			Disconnect();
 		}
 
 		private void HandleStartSession()
@@ -2420,7 +2454,7 @@ namespace QuadeRix
 						{
 							new FileWrapper(targetPath).TryRemove();
 						}
-						if (!OftpSession2.y(sourcePath, targetPath))
+						if (!OftpSession2.MoveFile(sourcePath, targetPath))
 						{
 							OnResult(ErrorFileProcessing, MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[] { "Error processing file: Failed to move the result file from '", sourcePath, "' to '", targetPath, "'." }, 605, 610));
 							throw new ConnectionException(ErrorFileProcessing, string.Concat(new string[] { "Error processing file: Failed to move the result file from '", sourcePath, "' to '", targetPath, "'." }));

@@ -151,6 +151,11 @@ namespace QuadeRix {
 		private string exchangeCertSubject;
 		private string answerReasonText;
 		private SessionCallback callback;
+		private int readOffset;
+		private int readState;
+		private int busyCount;
+		private int direction;
+		private int protocolVersion;
 		private MelmeTro.help.mft.pg_op_excelclose_rst.ExcelCloseState transferState;
 
 		/**
@@ -1531,7 +1536,7 @@ namespace QuadeRix {
 						{
 							try
 							{
-								ShutdownConnection(false, true);
+								ChangeConnection(false, true);
 							}
 							catch (ConnectionException)
 							{
@@ -2329,7 +2334,7 @@ namespace QuadeRix {
 						break;
 				}
 				packet.WriteHeader();
-				WritePacket(packet.buffer);
+				SendRawAll(packet.buffer, 1);
 				LogPacket(0, packet.buffer);
 			}
 			catch (Exception ex)

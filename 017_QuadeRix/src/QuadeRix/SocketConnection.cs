@@ -12,6 +12,7 @@ namespace QuadeRix
 		private ConnectionHost host;
 
 		private string connectionId;
+		protected internal string ConnectionId { get { return connectionId; } }
 
 		internal SocketConnection(ConnectionHost host, Socket socket, object owner, string connectionId) : base(null, socket, owner)
 		{
