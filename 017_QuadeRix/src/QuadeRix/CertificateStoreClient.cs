@@ -745,14 +745,14 @@ namespace QuadeRix
 
 		public bool GetItemToggle(object connectionId)
 		{
-			return ((OftpClientSession)MelmeTro.help.mft.pg_advintro_rst.LookupHashtableItem<object, Hashtable>(((ConnectionHost)this.state.Sink).GetAttachments(), connectionId, '\u009E', 245)).GetToggle();
+			return ((OftpClientSession)MelmeTro.help.mft.pg_advintro_rst.LookupHashtableItem<object, Hashtable>(((ConnectionHost)this.state.Sink).GetAttachments(), connectionId, '\u009E', 245)).GetState();
 		}
 
 		public void SetItemToggle(object connectionId, bool value)
 		{
 			try
 			{
-				((OftpClientSession)MelmeTro.help.mft.pg_advintro_rst.LookupHashtableItem<object, Hashtable>(((ConnectionHost)this.state.Sink).GetAttachments(), connectionId, '-', 70)).SetToggle(value);
+				((OftpClientSession)MelmeTro.help.mft.pg_advintro_rst.LookupHashtableItem<object, Hashtable>(((ConnectionHost)this.state.Sink).GetAttachments(), connectionId, '-', 70)).SetOverwriteFlag(value);
 			}
 			catch (ConnectionException ex)
 			{

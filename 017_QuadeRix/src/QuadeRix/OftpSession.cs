@@ -317,7 +317,7 @@ namespace QuadeRix
 
         public void SetChannelState(string connectionId, string value1, string value2, string value3, string value4, string value5, int code, string value6, string value7, string value8)
         {
-            ((OftpClientSession)this.GetConnection(connectionId)).H(value1, value2, value3, value4, value5, code, value6, value7, value8);
+            ((OftpClientSession)this.GetConnection(connectionId)).SendEndToEndResponse(value1, value2, value3, value4, value5, code, value6, value7, value8);
         }
 
         public void PersistState()
@@ -472,7 +472,7 @@ namespace QuadeRix
             {
                 // An unknown connection id yields "" instead of throwing.
                 connection = (OftpClientSession)this.GetConnection(option.U());
-                return (connection == null) ? "" : connection.IsDeliveryMode().H();
+                return (connection == null) ? "" : connection.IsDeliveryMode().GetFileDescription();
             }
             else if (option.H("ReceivedFileEncryptionAlg") && option.D())
             {
@@ -481,7 +481,7 @@ namespace QuadeRix
                 {
                     return "0";
                 }
-                return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.IsDeliveryMode().NY(), 757, 760) as string;
+                return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.IsDeliveryMode().GetCipherSelection(), 757, 760) as string;
             }
             else if (option.H("SignNERPCreator"))
             {
@@ -514,9 +514,9 @@ namespace QuadeRix
                 {
                     if (option.D())
                     {
-                        return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.HasPendingWrite().j(), 382, 371) as string;
+                        return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.HasPendingWrite().GetDataBufferSize(), 382, 371) as string;
                     }
-                    connection.HasPendingWrite().q(option.y());
+                    connection.HasPendingWrite().SetDataBufferSize(option.y());
                 }
             }
             else if (option.H("CreditCount"))
@@ -538,9 +538,9 @@ namespace QuadeRix
                 {
                     if (option.D())
                     {
-                        return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.HasPendingWrite().c(), 849, 860) as string;
+                        return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.HasPendingWrite().GetCapabilityCode(), 849, 860) as string;
                     }
-                    connection.HasPendingWrite().w(option.y());
+                    connection.HasPendingWrite().SetCapabilityCode(option.y());
                 }
             }
             else if (option.H("ReceivedConnectionType"))
@@ -550,9 +550,9 @@ namespace QuadeRix
                 {
                     if (option.D())
                     {
-                        return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.ListenLoop().c(), 159, 146) as string;
+                        return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", connection.ListenLoop().GetCapabilityCode(), 159, 146) as string;
                     }
-                    connection.ListenLoop().w(option.y());
+                    connection.ListenLoop().SetCapabilityCode(option.y());
                 }
             }
             else if (option.H("FileDescription"))
@@ -610,9 +610,9 @@ namespace QuadeRix
                 {
                     if (option.D())
                     {
-                        return connection.b("SendingFileDateTime");
+                        return connection.GetConfigValue("SendingFileDateTime");
                     }
-                    connection.b(PathAndCryptoSupport.Concat2<string, string>("SendingFileDateTime=", option.w(), 515, 548));
+                    connection.GetConfigValue(PathAndCryptoSupport.Concat2<string, string>("SendingFileDateTime=", option.w(), 515, 548));
                 }
             }
             else if (option.H("ReceivedFileDateTime") && option.D())
@@ -620,7 +620,7 @@ namespace QuadeRix
                 connection = (OftpClientSession)this.GetConnection(option.U());
                 if (connection != null)
                 {
-                    return connection.b("ReceivedFileDateTime");
+                    return connection.GetConfigValue("ReceivedFileDateTime");
                 }
             }
             else if (option.H("CheckCertTrusted") && !option.D())
@@ -777,7 +777,7 @@ namespace QuadeRix
             // host propagates back into the session.
             if (base.Authenticator != null)
             {
-                base.Authenticator.B(connectionId, fileName, fileDate, code, codes, flags, values, texts);
+                ((CertificateStoreClient)base.Authenticator).NotifyKeyCreated(connectionId, fileName, fileDate, code, codes, flags, values, texts);
             }
         }
 
@@ -785,7 +785,7 @@ namespace QuadeRix
         {
             if (base.Authenticator != null)
             {
-                base.Authenticator.u(connectionId, fileName, fileDate, destination, originator, flags, texts, options, values, results);
+                ((CertificateStoreClient)base.Authenticator).NotifyKeyImported(connectionId, fileName, fileDate, destination, originator, flags, texts, options, values, results);
             }
         }
 
@@ -793,7 +793,7 @@ namespace QuadeRix
         {
             if (base.Authenticator != null)
             {
-                base.Authenticator.ux(connectionId, code, flags);
+                ((CertificateStoreClient)base.Authenticator).NotifyFlagsChanged(connectionId, code, flags);
             }
         }
 
@@ -801,7 +801,7 @@ namespace QuadeRix
         {
             if (base.Authenticator != null)
             {
-                base.Authenticator.ut(connectionId, code, description);
+                ((CertificateStoreClient)base.Authenticator).NotifyEntryUpdated(connectionId, code, description);
             }
         }
 
@@ -809,7 +809,7 @@ namespace QuadeRix
         {
             if (base.Authenticator != null)
             {
-                base.Authenticator.uR(connectionId, code, description);
+                ((CertificateStoreClient)base.Authenticator).NotifyLabelChanged(connectionId, code, description);
             }
         }
 
@@ -817,7 +817,7 @@ namespace QuadeRix
         {
             if (base.Authenticator != null)
             {
-                base.Authenticator.uf(connectionId, level, message);
+                ((CertificateStoreClient)base.Authenticator).NotifyEntryRemoved(connectionId, level, message);
             }
         }
 
@@ -825,7 +825,7 @@ namespace QuadeRix
         {
             if (base.Authenticator != null)
             {
-                base.Authenticator.i(connectionId, direction, fileName, fileDate, destination, originator, size, localFile, flags);
+                ((CertificateStoreClient)base.Authenticator).NotifyRecordCopied(connectionId, direction, fileName, fileDate, destination, originator, size, localFile, flags);
             }
         }
 
@@ -833,7 +833,7 @@ namespace QuadeRix
         {
             if (base.Authenticator != null)
             {
-                base.Authenticator.Z(connectionId, direction, data, length, description);
+                ((CertificateStoreClient)base.Authenticator).NotifyBlobStored(connectionId, direction, data, length, description);
             }
         }
 
@@ -841,7 +841,7 @@ namespace QuadeRix
         {
             if (base.Authenticator != null)
             {
-                base.Authenticator.Ba(message);
+                ((CertificateStoreClient)base.Authenticator).NotifyEntryPurged(message);
             }
         }
 
@@ -849,7 +849,7 @@ namespace QuadeRix
         {
             if (base.Authenticator != null)
             {
-                base.Authenticator.Y(connectionId, code, files, value1, value2, value3, value4);
+                ((CertificateStoreClient)base.Authenticator).NotifyTagsAssigned(connectionId, code, files, value1, value2, value3, value4);
             }
         }
 
@@ -857,7 +857,7 @@ namespace QuadeRix
         {
             if (base.Authenticator != null)
             {
-                base.Authenticator.d(connectionId, direction, fileName, fileDate, destination, originator, position, data);
+                ((CertificateStoreClient)base.Authenticator).NotifyRecordArchived(connectionId, direction, fileName, fileDate, destination, originator, position, data);
             }
         }
 
@@ -865,7 +865,7 @@ namespace QuadeRix
         {
             if (base.Authenticator != null)
             {
-                base.Authenticator.uV(connectionId, value, code);
+                ((CertificateStoreClient)base.Authenticator).NotifyKeyRenamed(connectionId, value, code);
             }
         }
 
@@ -875,7 +875,7 @@ namespace QuadeRix
             // events, which forward unconditionally.
             if (((SessionBase)this).lastError == null && base.Authenticator != null)
             {
-                base.Authenticator.i(connectionId, value1, value2, value3, value4, value5, value6, code, value7, values, value8, result);
+                ((CertificateStoreClient)base.Authenticator).NotifyRecordWritten(connectionId, value1, value2, value3, value4, value5, value6, code, value7, values, value8, result);
             }
         }
     }
