@@ -10,6 +10,9 @@ namespace MelmeTro
 	/// </summary>
 	internal sealed class unauth_rst : HelpPageBase, IKeywordResolver
 	{
+		internal sealed class Context {
+			internal QuadeRix.DnsClient Target;
+		}
 		public unauth_rst()
 			: base(null, null, null, "*")
 		{

@@ -4,6 +4,9 @@ using QuadeRix;
 namespace MelmeTro
 {
 	internal sealed class ports_rst : HelpPageBase, IKeywordResolver {
+		internal sealed class ContextHolder {
+			internal QuadeRix.ITagWriter Target;
+		}
 		public ports_rst() : base(null, null, null, "*")
 		{ }
 

@@ -3,6 +3,9 @@ using System.Collections;
 using MelmeTro;
 namespace QuadeRix {
    internal sealed class As2Message: ISoapClientEngine{
+       internal sealed class StateHolder {
+           internal ISessionCloseSink Session;
+       }
       // The accepted, SSL client and server certificates and the cookies, as the wrapper calls them.
       public CertificateRecord GetExtendedCertificate() { return HM(); }
       public void SetExtendedCertificate(CertificateRecord certificate) { Uf(certificate); }

@@ -8,6 +8,11 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class AsinFunction : ScalarFunction
 	{
+		internal sealed class AngleState {
+			internal ElementList c;
+			internal StringList Divisor, Fraction, Numerator;
+			internal int Index;
+		}
         public AsinFunction()
         {
         }

@@ -53,6 +53,9 @@ namespace QuadeRix
     }
     sealed class ConcatenateFunction : ScalarFunction
     {
+        internal sealed class ValueHolder {
+            internal System.IntPtr Handle;
+        }
             public override object Evaluate(object[] args, bool timeVary)
             {
                 // Grid arguments are flattened into their cell values, and the first error met, in
@@ -137,6 +140,10 @@ namespace QuadeRix
 
     sealed class FindFunction : ScalarFunction
     {
+        internal sealed class SearchState {
+            internal int Index;
+            internal IRecordReader2 Owner;
+        }
         public override bool IsArgumentRef(int index)
         {
             return index == 2;
@@ -499,6 +506,11 @@ namespace QuadeRix
 
     sealed class SubstituteFunction : ScalarFunction
     {
+        internal sealed class SubstituteState {
+            internal CertificateRecord Builder;
+            internal bool Matched;
+            internal string NewText, OldText, Text;
+        }
             public override bool IsArgumentRef(int index)
             {
                 return index == 3;
@@ -570,6 +582,11 @@ namespace QuadeRix
 
     sealed class TextOrEmptyFunction : ScalarFunction
     {
+        internal sealed class FunctionArgs {
+            internal ElementList Primary;
+            internal ILogger Secondary;
+            internal SheetEngine Tertiary;
+        }
         public override object Evaluate(object[] args, bool timeVary)
         {
             // Any value that is not already a string, numbers and errors included, gives an empty
@@ -654,6 +671,10 @@ namespace QuadeRix
 
     sealed class UpperFunction : ScalarFunction
     {
+        internal sealed class PackedInfo {
+            internal int Flags;
+            internal long Position;
+        }
         public override object Evaluate(object[] args, bool timeVary)
         {
             if (args[0] is ExcelError)

@@ -7,6 +7,14 @@ namespace QuadeRix {
 	/// A growable character buffer.
 	/// </summary>
 	internal sealed class CharBuilder {
+		internal sealed class ParseSlot {
+			internal CodedException extra;
+			internal ILogger node;
+		}
+		internal sealed class Storage {
+			internal char[] chars;
+			internal TextBuffer2 owner;
+		}
 		private AsyncResultBase.ReadState c;
 
 		/// <summary>

@@ -11,6 +11,9 @@ namespace QuadeRix
 	/// </summary>
 	internal class ConnectionWrapper7 : CA, IClientSession, IDisposable
 	{
+		internal sealed class ConnectionHolder {
+			internal CalDavConnection target;
+		}
 		public const int ModeNone = 0;
 		public const int ModeDefault = 1;
 		public const int ZeroValue = 0;

@@ -1,6 +1,6 @@
 namespace QuadeRix
 {
-    internal sealed class ConnectorInfo
+    internal sealed partial class ConnectorInfo
     {
         public string Label = "";
         public string Key = "";

@@ -9,6 +9,10 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class DayFunction : ScalarFunction
 	{
+		internal sealed class DateState {
+			internal StringList Buffer;
+			internal ElementList Count;
+		}
         public DayFunction()
         {
         }

@@ -11,6 +11,14 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class Days360Function : ScalarFunction
 	{
+		internal sealed class Days360State {
+			internal StringList Buffer, Holder;
+			internal TextBuffer2 EndDate, EndDay, EndMonth, EndYear, Flags, Method, Options, Result, StartDate, StartDay, StartMonth, StartYear, Tally;
+			internal ElementList Header;
+			internal bool IsComplete, IsEmpty, IsEnd, IsLeap, IsNegative, IsRounded, IsSet, IsStart, IsValid;
+			internal int Length, Position;
+			internal long Offset, Ticks;
+		}
         public Days360Function()
         {
         }

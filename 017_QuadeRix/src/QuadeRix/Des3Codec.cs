@@ -14,6 +14,9 @@ namespace QuadeRix {
 	/// setting. The algorithm object comes from CryptoHelper.CreateSymmetricAlgorithm("3des").
 	/// </summary>
 	internal sealed class Des3Codec {
+		internal sealed class Des3Holder {
+			internal ISessionRetrySink Cipher;
+		}
 		/// <summary>
 		/// Execute Triple DES Algorithm
 		/// </summary>

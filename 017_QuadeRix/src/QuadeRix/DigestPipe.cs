@@ -11,11 +11,11 @@ namespace QuadeRix
 
         private TextBuffer2 selectedMethod;
         private SecureHashProcessor digestProcessor;
-        private FileStreamService.StreamSession.DigestState engineData;
+        private FileStreamService.S3Request.DigestState engineData;
 
         public DigestPipe()
         {
-            engineData = new FileStreamService.StreamSession.DigestState();
+            engineData = new FileStreamService.S3Request.DigestState();
             this.selectedMethod = new TextBuffer2();
             object l_sbld = new TextBuffer2();
             engineData.HashedData = l_sbld as TextBuffer2;

@@ -7,6 +7,9 @@ namespace QuadeRix
 {
 	internal sealed class DispositionNotifier : As2Receiver, IBulkWriter, IRowWriter2, IClientSession
 	{
+		internal sealed class ResultHolder {
+			internal ClientOptions Payload;
+		}
 		private PgpHashProcessorBase TransportSocket;
 
 		public DispositionNotifier(object owner, object syncRoot) : base(owner, syncRoot)

@@ -5,6 +5,9 @@ namespace QuadeRix
 {
     internal sealed class ArchiveCompressor : ArchiveOperation, IChunkWriter2
     {
+        internal sealed class StateHolder {
+            internal PpmdModel State;
+        }
         private int entryCount = 0;
         private bool archiveOpen = false;
         private bool mergeExtractedData = false;

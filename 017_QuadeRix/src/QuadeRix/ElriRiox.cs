@@ -39,6 +39,10 @@ namespace QuadeRix {
     /// symmetric encryption algorithm used.
     /// </summary>
     internal class SecretKeyPacket : KeyPacketBase {
+        internal sealed class SecretKeyState {
+            internal ProfileManager Source;
+            internal IRouteTableSink Target;
+        }
         private const int RsaGeneral = 1;
         private const int RsaEncrypt = 2;
         private const int RsaSign = 3;
@@ -764,6 +768,13 @@ namespace QuadeRix {
     /// packet and has exactly the same format.
     /// </summary>
     internal sealed class SecretSubkeyPacket : SecretKeyPacket {
+        internal sealed class SubkeyFields {
+            internal ErrorCallback Buffer;
+            internal ItemCallback Cursor, Frame, Window;
+            internal ServiceSettings Header;
+            internal string Label, Tag;
+            internal FormatParser Mask, Pivot, Primary, Secondary;
+        }
         #region Constructors
 
         public SecretSubkeyPacket() : base() {

@@ -7,6 +7,9 @@ namespace QuadeRix
 	/// </summary>
 	public class CreateTableStatement : SelectQuery2
 	{
+		internal sealed class ColumnLayout {
+			internal BigIntegerValue First, Fourth, Second, Third;
+		}
 		/// <summary>
 		/// The table columns
 		/// </summary>

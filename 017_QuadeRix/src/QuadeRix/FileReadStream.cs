@@ -3,6 +3,10 @@ namespace QuadeRix {
 	/// Reads a file from its start; the file may be read by others while this stream holds it.
 	/// </summary>
 	internal sealed class FileReadStream : StreamWrapper {
+		internal sealed class NameRegistry {
+			internal int e;
+			internal TextBuffer2 q;
+		}
 		internal FileReadStream(FileWrapper file) : this(file.GetPath()) {
 		}
 		internal FileReadStream(string path) {

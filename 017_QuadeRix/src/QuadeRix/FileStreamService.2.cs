@@ -6,23 +6,23 @@ namespace QuadeRix
 	sealed internal partial class FileStreamService : MelmeTro.RSBFileService
 	{
 		/// <summary>
-		/// Wraps a file channel stream obtained from sq and forwards every Stream member to it.
+		/// Wraps a file channel stream obtained from S3Request and forwards every Stream member to it.
 		/// </summary>
 		sealed class FileStreamAdapter : global::System.IO.Stream
 		{
 			private ValueAsyncResult.StreamHolder m_holder;
-			private FileStreamService.sq m_request;
+			private S3Request m_request;
 
 			/// <summary>
-			/// The stream from D is cast directly, so a result that is not a Stream throws
+			/// The stream from GetWriteStream is cast directly, so a result that is not a Stream throws
 			/// InvalidCastException here, during construction.
 			/// </summary>
-			public FileStreamAdapter(FileStreamService.sI info) { m_holder = new ValueAsyncResult.StreamHolder(); m_request = new FileStreamService.sq(info); System.MarshalByRefObject stream = m_request.D(); m_holder.InnerStream = (global::System.IO.Stream)(object)stream; }
+			public FileStreamAdapter(S3Connection info) { m_holder = new ValueAsyncResult.StreamHolder(); m_request = new S3Request(info); System.MarshalByRefObject stream = m_request.GetWriteStream(); m_holder.InnerStream = (global::System.IO.Stream)(object)stream; }
 			/// <summary>
-			/// Closes the channel stream before calling y on the request, and nulls it so a second
+			/// Closes the channel stream before calling Execute on the request, and nulls it so a second
 			/// Dispose does nothing. Members used after disposal hit a null InnerStream.
 			/// </summary>
-			protected override void Dispose(bool disposing) { if (disposing && !(m_holder.InnerStream == null)) { m_holder.InnerStream.Close(); m_request.y(); m_holder.InnerStream = null; } }
+			protected override void Dispose(bool disposing) { if (disposing && !(m_holder.InnerStream == null)) { m_holder.InnerStream.Close(); m_request.Execute(); m_holder.InnerStream = null; } }
 			public override int EndRead(IAsyncResult asyncResult) { return m_holder.InnerStream.EndRead(asyncResult); }
 			public override void EndWrite(IAsyncResult asyncResult) { m_holder.InnerStream.EndWrite(asyncResult); }
 			public override void Flush() { m_holder.InnerStream.Flush(); }

@@ -29,6 +29,10 @@ namespace QuadeRix
     public const string ProtocolName = "s3";
     internal sealed class S3Connection
     {
+      internal sealed class DigestState {
+        internal TextBuffer2 F;
+        internal long k;
+      }
       private const string S3_ENDPOINT = ".s3.amazonaws.com";
       private int port;
       private string _bucketName;
@@ -152,8 +156,12 @@ namespace QuadeRix
         }
       }
     }
-    private sealed class S3Request
+    internal sealed class S3Request
     {
+      internal sealed class DigestState {
+        internal TextBuffer2 HashedData;
+        internal long ByteCount;
+      }
       public const string AuthorizationHeader = "Authorization";
       public const string AwsScheme = "AWS";
       public const string AmzHeaderPrefix = "x-amz-";

@@ -11,6 +11,11 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class FormDataPart : MimeEntity
 	{
+		internal sealed class SavedState {
+			internal ElementList attachments;
+			internal bool isEmpty, isHtml, isPlain;
+			internal string label;
+		}
 		private string fileName = "";
 		private StreamWrapper file;
 

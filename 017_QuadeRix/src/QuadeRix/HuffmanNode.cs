@@ -6,6 +6,10 @@ namespace QuadeRix
     /// </summary>
     internal sealed class HuffmanNode
     {
+        internal sealed class NodeInfo {
+            internal string Alias, Comment, Name;
+            internal int Length, Order;
+        }
         public int Weight;
         public int Symbol;
         public HuffmanNode Left;

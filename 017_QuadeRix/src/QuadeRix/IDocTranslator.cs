@@ -9,6 +9,10 @@ using MelmeTro;
 /// connection's events through IAuditSink.
 /// </summary>
 public class IDocTranslator : IAuditSink {
+	internal sealed class CapturedValues {
+		internal bool isReady;
+		internal TextBuffer2 primary, secondary;
+	}
 	public const int ModeXml = 1;
 	public const int ModeIdoc = 2;
 	

@@ -5,6 +5,9 @@ using MelmeTro;
 
 namespace QuadeRix {
   internal sealed class JsonServiceDocumentWriter : ServiceDocumentWriter {
+      internal sealed class EndpointHolder {
+          internal System.Net.IPEndPoint EndPoint;
+      }
     public override void AddItem(ScriptContext a, ChannelInfo d) {
       if (!isBatch) {
         Initialize(a);

@@ -6,6 +6,18 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class JsonWriter
 	{
+		internal sealed class WriterState {
+			internal object A;
+			internal int B;
+			internal long g, l;
+			internal string H, N, u;
+			internal PacketBuffer2 i;
+			internal TlsSecurityContext K;
+			internal byte[] koa, Q;
+			internal bool p, T, w;
+			internal IClientSession S;
+			internal CacheManager Y;
+		}
 		private TextBuilder builder;
 		private PdfDocument.PdfFlags hasValue;
 

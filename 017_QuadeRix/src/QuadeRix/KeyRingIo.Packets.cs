@@ -11,6 +11,10 @@ namespace QuadeRix
 	/// </summary>
 	internal partial class KeyRingIo
 	{
+		internal sealed class ProxyState {
+			internal IdocSchemaGenerator Component;
+			internal IPublicMetricsEvents Events;
+		}
 		/// <summary>True when the signature is missing or has not been made or read yet.</summary>
 		internal static bool H(PgpVerifierKey signature)
 		{

@@ -5,6 +5,10 @@ namespace QuadeRix
     /// </summary>
     internal class MySqlProvider : DatabaseProvider
     {
+        internal sealed class TableEntry {
+            internal IConnection PrimaryKey;
+            internal IMetricsSink SecondaryKey;
+        }
         public const string MySqlAssemblyName = "MySql.Data.MySqlClient";
 
         public MySqlProvider()

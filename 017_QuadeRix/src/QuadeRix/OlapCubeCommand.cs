@@ -9,6 +9,11 @@ namespace QuadeRix
 	/// </summary>
 	internal class OlapCubeCommand : RfcConnection2
 	{
+		internal sealed class OlapCommandState {
+			internal string CubeName, DataSetId, Dimensions, Measures, Variables;
+			internal UntypedList Options;
+			internal int Position;
+		}
 		public OlapCubeCommand(object owner, object context)
 			: base(owner, context)
 		{

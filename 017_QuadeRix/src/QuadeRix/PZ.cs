@@ -313,6 +313,10 @@ namespace QuadeRix {
   }
 
   internal sealed class BitBuffer2 {
+      internal sealed class Slot {
+          internal string Label;
+          internal TextBuilder Source;
+      }
     internal byte[] Bytes = new byte[65536];
     internal int BitPosition = 0;
     internal int ByteCount = 0;

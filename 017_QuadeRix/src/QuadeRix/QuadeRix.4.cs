@@ -86,6 +86,9 @@ namespace QuadeRix
 
     internal sealed class SubjectNameEncoder : Asn1Element
     {
+        internal sealed class NameState {
+            internal CriteriaOperator Value;
+        }
         internal SequenceEncoder Header = new SequenceEncoder();
         internal Asn1Element Footer = new Asn1Element();
         /// <summary>
@@ -398,6 +401,9 @@ namespace QuadeRix
 
     internal sealed class FormatEncoder : Asn1BigInteger
     {
+        internal sealed class FormatState {
+            internal IEventDispatchSink Result;
+        }
         public FormatEncoder()
         {
         }

@@ -11,6 +11,10 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class ScheduledTask  
 	{
+		internal sealed class TaskFlags {
+			internal bool q;
+			internal ChannelInfo U;
+		}
 		#region Fields
 
 		private string specialOrUrl = null;

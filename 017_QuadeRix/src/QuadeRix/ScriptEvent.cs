@@ -8,6 +8,14 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class ScriptEvent
 	{
+		internal sealed class EventOptions {
+			internal IParamWriter F;
+		}
+		internal sealed class EventTarget {
+			internal IdentifierQuoter l;
+			internal string[] P;
+			internal string Q;
+		}
 		public ChannelInfo variables;
 		public ChannelInfo parameters;
 		public ChannelInfo options;

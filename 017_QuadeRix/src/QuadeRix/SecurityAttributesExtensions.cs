@@ -5,6 +5,9 @@ namespace QuadeRix
   /// </summary>
   internal sealed class Extensions : ConstructedValue
   {
+      internal sealed class TimeValue {
+          internal System.DateTime Timestamp;
+      }
     public Extensions()
     {
       this.tag = 48;

@@ -6,6 +6,9 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class ServerEntry
 	{
+		internal sealed class Offsets {
+			internal int[] Values;
+		}
 		internal string Key;
 
 		internal string Address;

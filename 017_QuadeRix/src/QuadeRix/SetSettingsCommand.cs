@@ -8,6 +8,9 @@ namespace QuadeRix
 {
 	class SetSettingsCommand : TransferHelper
 	{
+		internal sealed class StateHolder {
+			internal PgpStreamProcessorBase Value;
+		}
 		private TextBuilder propertiesQuery = new TextBuilder();
 		private RSBItem propertiesParams = null;
 		private int propertiesParamCount = 0;

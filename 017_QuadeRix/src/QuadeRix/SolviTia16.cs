@@ -474,6 +474,10 @@ namespace QuadeRix {
         CryptoSettings, 
         IExtendedWriter, 
         IBaseWriter2 {
+        internal sealed class EncryptionState {
+            internal int index;
+            internal XmlNode primary, secondary, tertiary;
+        }
         
         private StringList encryptedKeys;
         

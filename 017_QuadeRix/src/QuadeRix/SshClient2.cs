@@ -7,7 +7,7 @@ namespace QuadeRix
 	/// Calls that the hash classes and the match readers make: hash initialization and the count of
 	/// a match collection. The last two arguments are not used.
 	/// </summary>
-	internal sealed class SshClient2
+	internal sealed partial class SshClient2
 	{
 		internal static void InitializeHash<T0>(T0 algorithm, int check1, char check2)
 		{

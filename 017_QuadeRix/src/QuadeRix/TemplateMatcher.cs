@@ -4,6 +4,9 @@ namespace QuadeRix
 {
 	internal sealed class TemplateMatcher : FileFilterBase
 	{
+		internal sealed class TransactionOptions {
+			internal FlexibleDateTime expiry;
+		}
 		public bool MatchesTemplate(FileInfoWrapper file)
 		{
 			return MatchesPattern(TransferEventsBase.EncodeValue<string>(file.GetName(), 'ϑ', 970));

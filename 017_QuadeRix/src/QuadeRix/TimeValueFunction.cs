@@ -9,6 +9,9 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class TimeValueFunction : ScalarFunction
 	{
+		internal sealed class TimeState {
+			internal GisbSender Clock;
+		}
         public TimeValueFunction()
         {
         }

@@ -11,7 +11,7 @@ namespace QuadeRix
 {
     /// <summary>
     /// A record keyed by text with a stamp and an extra count. The alias and the extra count are
-    /// stored in a FileStreamService.sI.DigestState.
+    /// stored in a FileStreamService.S3Connection.DigestState.
     /// </summary>
     internal sealed class TimedRecord : System.ICloneable
     {
@@ -22,7 +22,7 @@ namespace QuadeRix
         private TextBuffer2 note;
         private TextBuffer2 hint;
         private long stamp;
-        private FileStreamService.sI.DigestState digest;
+        private FileStreamService.S3Connection.DigestState digest;
         #endregion
 
         #region Constructors
@@ -30,7 +30,7 @@ namespace QuadeRix
         {
             // The digest state is created before its F buffer is assigned, or the alias setters
             // would dereference null.
-            this.digest = new FileStreamService.sI.DigestState();
+            this.digest = new FileStreamService.S3Connection.DigestState();
             this.key = new TextBuffer2();
             this.digest.F = new TextBuffer2();
             this.label = new TextBuffer2();
@@ -47,7 +47,7 @@ namespace QuadeRix
         }
         public TimedRecord()
         {
-            this.digest = new FileStreamService.sI.DigestState();
+            this.digest = new FileStreamService.S3Connection.DigestState();
             this.key = new TextBuffer2();
             this.digest.F = new TextBuffer2();
             this.label = new TextBuffer2();

@@ -12,6 +12,9 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class TryElement : ISyntaxVisitor, INodeVisitor
 	{
+		internal sealed class TryState {
+			internal bool TryFlagA, TryFlagB;
+		}
 		private UntypedList catchBlocks;
 		private XPathNode rootTag;
 		private MelmeTro.help.mft.pg_RSBvalidate_rst.ValidatePageState finallyState;

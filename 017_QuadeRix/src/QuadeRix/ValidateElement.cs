@@ -10,6 +10,10 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class ValidateElement : ISyntaxVisitor
 	{
+		internal sealed class ValidateState {
+			internal byte[] data;
+			internal System.Collections.Specialized.NameValueCollection headers;
+		}
 		protected internal XPathNode element;
 		protected internal FormatParser itemName = null;
 		protected internal FormatParser attrName = null;

@@ -9,6 +9,14 @@ namespace QuadeRix
 	/// </summary>
 	internal abstract class ValidationSegment : EdiNodeBase
 	{
+		internal sealed class SessionState2 {
+			internal string C, i, K, M, r, v, X, y;
+			internal long D, f, H, S;
+			internal ElementList e, w;
+			internal ByteBuffer5 g;
+			internal int q;
+			internal bool t;
+		}
 		private string name = "";
 		private string tag = "";
 		private string notes = "";

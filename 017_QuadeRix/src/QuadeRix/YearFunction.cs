@@ -9,6 +9,11 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class YearFunction : ScalarFunction
 	{
+		internal sealed class CallState {
+			internal CertificateRecord Settings;
+			internal RnifMessage Source;
+			internal ElementList Target;
+		}
 		/// <summary>Signs a hash with the named hash algorithm; the last two arguments are not used.</summary>
 		internal static byte[] h<T0, T1>(T0 dsa, byte[] hash, T1 hashName, char check1, int check2)
 		{

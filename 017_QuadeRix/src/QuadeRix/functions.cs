@@ -221,6 +221,10 @@ false;
 	/// </summary>
     internal sealed class SumSqFunction : ScalarFunction
     {
+        internal sealed class SumSqScratch {
+            internal ImapClient Values;
+            internal IQueryWriter Weights;
+        }
         public override bool IsArgumentRef(
             int num_of_args)
         {
@@ -514,6 +518,11 @@ false;
 	/// </summary>
     internal sealed class SubtotalFunction : ScalarFunction
     {
+        internal sealed class SubtotalState {
+            internal ElementList Context;
+            internal bool IsReady;
+            internal TextBuffer2 Left, Right;
+        }
         /// <summary>
         /// Codes 1 to 11 and their 101 to 111 counterparts map to the same functions. This class
         /// makes no visible or hidden row distinction between the two sets.

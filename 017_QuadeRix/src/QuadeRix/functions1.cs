@@ -112,6 +112,10 @@ return CellValueConverter.ToCellValue(d_value);
 	/// </summary>
     internal sealed class AndFunction : ScalarFunction
     {
+        internal sealed class PatternOptions {
+            internal System.Text.RegularExpressions.RegexOptions Options;
+            internal string Pattern;
+        }
         /// <summary>
         /// Every argument and every range cell must convert to a boolean. The loop does not stop at
         /// the first false, so a later error or non-boolean is still reported.

@@ -263,6 +263,12 @@ return web;		}
         /// </summary>
         public class CreateAllowedIP : RSBOperation
         {
+            internal sealed class AllowedIpState {
+                internal QuadeRix.ElementList Connection;
+                internal int Length, StartIndex;
+                internal QuadeRix.StringList RequestInfo;
+                internal QuadeRix.ElementBase Settings;
+            }
             public void Exec(RSBContext ctx)
             {
                 IJobScheduler store = (IJobScheduler) DbHelper.CreateStore(ctx);

@@ -12,6 +12,10 @@ namespace MelmeTro.AppOps
     /// </summary>
     public class DeleteAllowedIP : RSBOperation
     {
+        internal sealed class AllowedIpState {
+            internal QuadeRix.StreamWrapper Client;
+            internal long Ticks;
+        }
         public void Exec( RSBContext cx )
         {
             // The store is paused for the read-modify-write and resumed in the finally block, even

@@ -6,6 +6,10 @@ namespace MelmeTro.AppOps
 {
 	public class Notify : RSBOperation
 	{	
+		internal sealed class Workspace {
+			internal int[] Indexes;
+			internal int Position;
+		}
 		public string Info() {
             return "<rsb:info desc='Sends notifications.'>" +
                 "  <input name='Subject' description='The subject to send.'/>" +

@@ -7,6 +7,9 @@ namespace MelmeTro.AppOps
 {
 	public class SendEmail : RSBOperation
 	{	
+		internal sealed class ClientHolder {
+			internal QuadeRix.CryptoSettings Client;
+		}
 		public string Info()
 		{
 			return "<rsb:info desc='Sends notifications.'>" +

@@ -11,6 +11,11 @@ namespace MelmeTro.As2portOps
 {
 	public class ReceiveMDN : Neg, RSBOperation
 	{
+		internal sealed class ParseBuffer {
+			internal QuadeRix.TextBuffer2 E, k, V;
+			internal int j, p;
+			internal bool q;
+		}
 		public string Info()
 		{
 			return ("<rsb:info desc='Receive MDN from a partner'>" +

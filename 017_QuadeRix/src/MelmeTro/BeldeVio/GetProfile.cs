@@ -15,6 +15,10 @@ namespace MelmeTro.BeldeVio
 	/// </summary>
 	public class GetProfile: RSBOperation, RSBCallback
 	{
+		internal sealed class LoopState {
+			internal QuadeRix.PathParser Cursor;
+			internal int Position;
+		}
 		/// <summary>
 		/// Keyed by setting name so the output comes out ordered by name.
 		/// </summary>

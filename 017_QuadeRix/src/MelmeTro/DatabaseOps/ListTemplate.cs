@@ -10,6 +10,13 @@ namespace MelmeTro.DatabaseOps
 {
  public class ListTemplate: RSBOperation 
   {
+     internal sealed class DirectoryScope {
+         internal QuadeRix.IFileAccessor Directory;
+     }
+     internal sealed class ListingState {
+         internal int Index, Total;
+         internal QuadeRix.TextBuffer2 Row;
+     }
     public string Info()
     {
       return "<rsb:info desc='List template file(s).'>" +

@@ -9,6 +9,11 @@ namespace MelmeTro.DatabaseOps
 {
  public class ResetHistory: DatabasePortOperation, RSBOperation 
   {
+     internal sealed class HistoryState {
+         internal QuadeRix.TextBuffer2 Owner, Parent;
+         internal QuadeRix.XmlStackWriter State;
+         internal int Version;
+     }
 
     #region RSBOperation Members
 

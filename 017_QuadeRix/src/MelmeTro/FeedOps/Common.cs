@@ -10,6 +10,9 @@ namespace MelmeTro.FeedOps
     /// </summary>
     public class Common : FeedRequestHelpers, RSBOperation, RSBCallback
     {
+        internal sealed class ConnectionHolder {
+            internal QuadeRix.SyncLock Connection;
+        }
         /// <summary>
         /// Set by Exec before the union call and read by FireItem, so an instance must not run two
         /// Exec calls at once.

@@ -4,6 +4,14 @@ using QuadeRix;
 
 namespace MelmeTro.FeedOps {
     public class Diff : FeedRequestHelpers, RSBOperation {
+        internal sealed class DiffRunState {
+            internal int Count;
+            internal string Filter, KeyName, SourceUrl;
+            internal ObjectTable Groups;
+            internal XmlStreamParser Options;
+            internal NamespaceDeclaration Progress;
+            internal long StartTicks;
+        }
         /// <summary>
         /// Keyed by filter values; after both passes it holds only main-feed items with no
         /// base-feed match.
@@ -155,6 +163,10 @@ namespace MelmeTro.FeedOps {
         }
 
         internal sealed class ItemGroup {
+            internal sealed class RangeBounds {
+                internal int End, Start;
+                internal TextBuffer2 First, Second, Third;
+            }
             public RSBItem Item;
             public InsertionSortList Members = new InsertionSortList();
         }

@@ -180,6 +180,9 @@ namespace MelmeTro.Formatters
 
 	public class urlresolve : SingleValueNotNullFormatter, RSBFormatter
 	{
+		internal sealed class ResolverCache {
+			internal System.Collections.Hashtable Table;
+		}
 		public string Info()
 		{
 			string info = "<rsb:info title='[rss:attr | urlresolve()]' desc='Makes a relative path relative to the application root.'>" +

@@ -6,6 +6,10 @@ namespace MelmeTro.FtpportOps
 {
     public class MakeDirectory : FtpSessionBase, RSBOperation
     {
+        internal sealed class OperationState {
+            internal QuadeRix.RfcConnection2 Connection;
+            internal QuadeRix.IConnectionPayloadSink Progress;
+        }
         public string Info()
         {
 			string strInfo = "<rsb:info desc='Deletes a file from the remote SFTP server.'>" +

@@ -7,6 +7,10 @@ using MelmeTro.PortOps;
 namespace MelmeTro.OpenpgpportOps {
 //===================================================================================
 public class WebStart: RSBOperation {
+	internal sealed class WebStartState {
+		internal QuadeRix.PgpHashProcessorBase handler;
+		internal QuadeRix.IMessageRetrySink target;
+	}
    public string Info() {
       return "<rsb:info desc='Called when the Web application is started.'></rsb:info>";
    }

@@ -10,6 +10,12 @@ namespace MelmeTro.PortOps
     /// </summary>
     public class DeleteTransactionLogs : TransactionTable, RSBOperation
     {
+        internal sealed class ExecState {
+            internal QuadeRix.ElementList localEndpoint, peerEndpoint, tracker;
+            internal QuadeRix.PdfObject q;
+            internal QuadeRix.ByteBuffer5 remote;
+            internal int retryCount;
+        }
         public string Info()
         {
 

@@ -8,6 +8,9 @@ namespace MelmeTro.SftpportOps {
     /// done before the call.
     /// </summary>
     public class RemoveDirectory : SftpOperationBase, RSBOperation {
+        internal sealed class PathCountHolder {
+            internal QuadeRix.TypedTable<string, int> PathCounts;
+        }
         public string Info()
         {
             String info = "";

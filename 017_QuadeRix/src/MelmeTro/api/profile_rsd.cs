@@ -12,6 +12,9 @@ namespace MelmeTro.api {
   /// PATCH save it through portSetProfile.
   /// </summary>
   sealed class profile_rsd : HelpPageBase, IKeywordResolver {
+      internal sealed class K {
+          internal System.Web.UI.Design.TemplateGroupCollection TemplateGroups;
+      }
     public profile_rsd () : base(null, null, null, @"*") {
       OperationInfo t_rsd = new OperationInfo(@"profile.rsd");
       t_rsd.SetDefaultValidate(true);

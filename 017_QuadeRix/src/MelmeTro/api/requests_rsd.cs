@@ -12,6 +12,13 @@ namespace MelmeTro.api
   /// </summary>
   internal sealed class requests_rsd : HelpPageBase, IKeywordResolver
   {
+      internal sealed class ConfigHolder {
+          internal bool IsEnabled;
+          internal QuadeRix.TextBuffer2 Options;
+      }
+      internal sealed class ValueHolder {
+          internal QuadeRix.WhoisClient2 Value;
+      }
     
     
     public  requests_rsd() : 

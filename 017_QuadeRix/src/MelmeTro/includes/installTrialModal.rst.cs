@@ -7,6 +7,10 @@ namespace MelmeTro.includes
 	/// </summary>
 	internal sealed class installTrialModal_rst : HelpPageBase, IKeywordResolver
 	{
+		internal sealed class EccParameterSet {
+			internal byte[] A;
+			internal int x;
+		}
 		public installTrialModal_rst() : base(null, null, null, "*")
 		{
 		}

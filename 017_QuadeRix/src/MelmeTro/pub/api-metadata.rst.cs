@@ -12,6 +12,15 @@ namespace MelmeTro.pub
      */
     internal sealed class api_metadata_rst : HelpPageBase,IKeywordResolver
     {
+        internal sealed class ApiMetadataState {
+            internal string Content, Description, Label, Name, Path, Title, Token;
+            internal QuadeRix.IRowWriter2 Context;
+            internal QuadeRix.StreamWrapper Format;
+            internal int Index, ItemCount, Offset;
+            internal bool IsEnabled, IsSecure;
+            internal byte[] Payload;
+            internal QuadeRix.ElementList Reader, Writer;
+        }
         /**
          * <summary>
          * Constructor for type <c>api_metadata_rst</c>.

@@ -8,6 +8,11 @@ namespace MelmeTro.src {
 /// columns otherwise.
 /// </summary>
 internal sealed class databaseListMetadata_rsb: HelpPageBase,IKeywordResolver{
+	internal sealed class KeyExchangeState {
+		internal int Count, Retries;
+		internal QuadeRix.UntypedList Handler;
+		internal string Name, Path;
+	}
 		/// <summary>Sets the key size; the last two arguments are not used.</summary>
 		internal static void ApplyKeySize<T0>(T0 algorithm, int size, int check1, int check2) where T0 : System.Security.Cryptography.AsymmetricAlgorithm
 		{

@@ -8,6 +8,10 @@ namespace MelmeTro.src
 {
     internal sealed class executeTemplate_rsb : HelpPageBase, IKeywordResolver
     {
+        internal sealed class TemplateState {
+            internal bool IsActive;
+            internal int RetryCount;
+        }
    		public executeTemplate_rsb():base(null, null, null, "*")
 		{
 			OperationInfo ctxi = new OperationInfo("executeTemplate.rsb");

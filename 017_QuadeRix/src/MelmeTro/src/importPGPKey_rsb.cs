@@ -15,6 +15,10 @@ namespace MelmeTro.src
   /// </summary>
 internal sealed class importPGPKey_rsb : HelpPageBase, IKeywordResolver
 {
+	internal sealed class PgpKeyState {
+		internal bool IsActive;
+		internal string Text;
+	}
 	public importPGPKey_rsb() :base(null, null, null, "*")
 	{
 		OperationInfo  __r;

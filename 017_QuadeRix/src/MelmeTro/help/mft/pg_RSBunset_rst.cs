@@ -6,6 +6,10 @@ using QuadeRix;
 /// the try and validate pages.
 /// </summary>
 internal sealed class pg_RSBunset_rst : HelpPageBase, IKeywordResolver {
+	internal sealed class UnsetPageState {
+		internal QuadeRix.ByteBuffer Item;
+		internal QuadeRix.StringList Output;
+	}
 	
 	/// <summary>
 	/// The same base arguments as the sibling pages: three nulls and "*".

@@ -6,6 +6,9 @@ namespace MelmeTro.help.mft
     /// <summary>The content of pg_ftpsendreceive.rst.</summary>
     internal sealed class pg_ftpsendreceive_rst : HelpPageBase, IKeywordResolver
     {
+        internal sealed class StateHolder {
+            internal QuadeRix.IPublicRouteSink Value;
+        }
         /// <summary>Initializes a new instance of the pg_ftpsendreceive_rst class.</summary>
         public pg_ftpsendreceive_rst()
             : base(null, null, null, "*")

@@ -6,6 +6,11 @@ namespace MelmeTro.help.mft
 	// MelmeTro.help.mft.pg_multiprofile_rst
 	internal sealed class pg_multiprofile_rst : HelpPageBase, IKeywordResolver
 	{
+		internal sealed class PageInfo {
+			internal QuadeRix.IReader Source;
+			internal QuadeRix.StreamWrapper Target;
+			internal string Title;
+		}
 	
 		/// <summary>
 		/// Help page for using several local profiles. It takes the same base arguments as the

@@ -6,6 +6,9 @@ namespace MelmeTro.help.mft
 	// MelmeTro.help.mft.pg_oftpintro_rst
 	internal sealed class pg_oftpintro_rst : HelpPageBase, IKeywordResolver
 	{
+		internal sealed class PartnerRef {
+			internal QuadeRix.ProxyClient Partner;
+		}
 	
 		/// <summary>
 		/// Help page introducing OFTP. It takes the same base arguments as the other help pages.

@@ -8,6 +8,12 @@ namespace MelmeTro.help.mft {
     /// </summary>
     sealed class pg_op_dbbegintransaction_rst : HelpPageBase, IKeywordResolver
     {
+        internal sealed class RequestState {
+            internal int Id;
+            internal ListOps Partner;
+            internal byte[] Payload;
+            internal QuadeRix.StreamWrapper Session;
+        }
       
           public pg_op_dbbegintransaction_rst() : base(null,null,null,"*") {
           }

@@ -15,6 +15,11 @@ namespace MelmeTro.help.mft {
     /// </summary>
     sealed internal class pg_startoftppartner_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver
     {
+        internal sealed class TransformState {
+            internal int Length, Offset, Position;
+            internal string Text;
+            internal System.Security.Cryptography.ICryptoTransform Transform;
+        }
         /// <summary>
         /// Every help page passes the same base arguments. Keep them matching the sibling pages so
         /// that all help pages are registered and resolved the same way.

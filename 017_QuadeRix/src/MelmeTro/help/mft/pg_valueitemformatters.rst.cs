@@ -8,6 +8,10 @@ namespace MelmeTro.help.mft
   /// </summary>
   internal sealed  class pg_valueitemformatters_rst : QuadeRix.HelpPageBase,  QuadeRix.IKeywordResolver
   {
+      internal sealed class FormatterState {
+          internal QuadeRix.IEventLogWriter Arguments;
+          internal QuadeRix.NumberParser Formatter;
+      }
     /// <summary>
     /// These base arguments must stay the same as on the sibling pages.
     /// </summary>
