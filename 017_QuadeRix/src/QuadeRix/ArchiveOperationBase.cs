@@ -407,7 +407,7 @@ namespace QuadeRix {
 							if (inputStream is ILengthReader) {
 								// Streams implementing ILengthReader supply the offset; others add
 								// up the chunk lengths.
-								ArchiveOffset = ((ILengthReader)inputStream).aJ();
+								ArchiveOffset = ((ILengthReader)inputStream).GetPosition();
 							}
 							else {
 								ArchiveOffset = ArchiveOffset + len;

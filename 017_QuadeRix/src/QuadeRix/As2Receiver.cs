@@ -3317,5 +3317,6 @@ namespace QuadeRix {
         {
             NotifyAttachments(certificate, subject, issuer, status, accept);
         }
+        void IClientSession.uN(string message) { NotifyMessage(message); }
     }
 }

@@ -2827,5 +2827,16 @@ using System.Collections.Generic;
             state.EventSink.WriteBlock(direction, bytesTransferred, percentDone, text);
         }
     }
+    void IColumnWriter.OnColumnStatus(int lConnectionID, string lPropertyName) { OnConnected(lConnectionID, lPropertyName); }
+    void IColumnWriter.OnLogConfigured(string lDataSource, int intVerbosity, string lLogFile) { OnConnectionStatus(lDataSource, intVerbosity, lLogFile); }
+    void IColumnWriter.OnColumnValue(int intConnectionId, string strPropertyName) { OnDisconnected(intConnectionId, strPropertyName); }
+    void IColumnWriter.OnColumnCount(int intConnectionId) { OnEndTransfer(intConnectionId); }
+    void IColumnWriter.OnColumnQuery(int intConnectionId, string strPropertyName) { OnError(intConnectionId, strPropertyName); }
+    void IColumnWriter.OnColumnPair(string strDataSource, string strUri) { OnHeader(strDataSource, strUri); }
+    void IColumnWriter.OnColumnFlags(string strDataSource, bool[] blnOutputArray) { OnRedirect(strDataSource, blnOutputArray); }
+    void IColumnWriter.OnColumnSource(string strDataSource, string strService, string strServiceURL, string strFolder, string strResourceName, bool blnOriginal) { OnSetCookie(strDataSource, strService, strServiceURL, strFolder, strResourceName, blnOriginal); }
+    void IColumnWriter.OnColumnClosed(int intConnectionId) { OnStartTransfer(intConnectionId); }
+    void IColumnWriter.OnColumnLog(string lDataSource, int lLogLevel, string lLogMessage) { OnStatus(lDataSource, lLogLevel, lLogMessage); }
+    void IColumnWriter.OnColumnData(int intConnectionId, long lngOffset, int intBytesToRead, byte[] bBytes) { OnTransfer(intConnectionId, lngOffset, intBytesToRead, bBytes); }
 }
 }

@@ -33,5 +33,18 @@ namespace QuadeRix {
         /// is used.
         /// </summary>
         public virtual void OnDataChunk(int index, Int64 offset, int length, byte[] data) { }
+        void ISessionLogSink.OnStatus(int code, string message) { OnProgress(code, message); }
+        void ISessionLogSink.OnNotification(string name, int code, string message) { OnNotice(name, code, message); }
+        void ISessionLogSink.OnError(int code, string message) { OnWarning(code, message); }
+        void ISessionLogSink.OnPair(string name, string value) { OnAlias(name, value); }
+        void ISessionLogSink.OnNamedValue(string name, string value) { OnTitle(name, value); }
+        void ISessionLogSink.OnDetails(int code, string name, string type, string value, string description, string source, string target, string user, string date, string text) { OnRecordReceived(code, name, type, value, description, source, target, user, date, text); }
+        void ISessionLogSink.OnFlags(string name, bool[] flags) { OnFlagsUpdated(name, flags); }
+        void ISessionLogSink.OnRecord(string name, string type, string value, string source, string target, bool flag) { OnSubscribe(name, type, value, source, target, flag); }
+        void ISessionLogSink.OnBinaryData(byte[] data, string name, string type, string description, bool[] flags) { OnPayloadReceived(data, name, type, description, flags); }
+        void ISessionLogSink.OnMessage(string text) { OnClose(text); }
+        void ISessionLogSink.OnCount(int value) { OnRetry(value); }
+        void ISessionLogSink.OnEntry(string name, int code, string message) { OnTimeout(name, code, message); }
+        void ISessionLogSink.OnChunk(int index, long offset, int length, byte[] data) { OnDataChunk(index, offset, length, data); }
     }
 }

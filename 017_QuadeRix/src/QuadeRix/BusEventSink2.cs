@@ -41,6 +41,21 @@ namespace QuadeRix {
 		/// </summary>
 		public virtual void OnBlockReceived(int id, long offset, int length, byte[] data) {
 		}
+		void ISessionPayloadSink.OnStatus(int code, string message) { OnCodeMessage(code, message); }
+		void ISessionPayloadSink.OnNotification(string name, int code, string message) { OnTaggedValue(name, code, message); }
+		void ISessionPayloadSink.OnHeaders(string name, string type, string value, string description, string source, string target) { OnRecordUpdated(name, type, value, description, source, target); }
+		void ISessionPayloadSink.OnError(int code, string message) { OnErrorMessage(code, message); }
+		void ISessionPayloadSink.OnCode(int value) { OnIdentifierReceived(value); }
+		void ISessionPayloadSink.OnWarning(int code, string message) { OnWarningMessage(code, message); }
+		void ISessionPayloadSink.OnPair(string name, string value) { OnPairReceived(name, value); }
+		void ISessionPayloadSink.OnFlags(string name, bool[] flags) { OnFlagsReceived(name, flags); }
+		void ISessionPayloadSink.OnNamedValue(string name, string value) { OnTextReceived(name, value); }
+		void ISessionPayloadSink.OnRecord(string name, string type, string value, string source, string target, bool flag) { OnRecordFlagged(name, type, value, source, target, flag); }
+		void ISessionPayloadSink.OnBinaryData(byte[] data, string name, string type, string description, bool[] flags) { OnBinaryPayload(data, name, type, description, flags); }
+		void ISessionPayloadSink.OnMessage(string text) { OnNameReceived(text); }
+		void ISessionPayloadSink.OnCount(int value) { OnCodeReceived(value); }
+		void ISessionPayloadSink.OnEntry(string name, int code, string message) { OnIndexedValue(name, code, message); }
+		void ISessionPayloadSink.OnChunk(int index, long offset, int length, byte[] data) { OnBlockReceived(index, offset, length, data); }
 	}
 	
 }

@@ -59,6 +59,19 @@ virtual public void OnProgressUpdated(int percent, long bytes, int total) {
 
 }
 
+    void ISessionErrorSink.OnStatus(int code, string message) { OnStatusChanged(code, message); }
+    void ISessionErrorSink.OnNotification(string name, int code, string message) { OnErrorReported(name, code, message); }
+    void ISessionErrorSink.OnError(int code, string message) { OnWarningReported(code, message); }
+    void ISessionErrorSink.OnCode(int value) { OnTimeout(value); }
+    void ISessionErrorSink.OnWarning(int code, string message) { OnInfoReceived(code, message); }
+    void ISessionErrorSink.OnPair(string name, string value) { OnPropertySet(name, value); }
+    void ISessionErrorSink.OnFlags(string name, bool[] flags) { OnFlagsUpdated(name, flags); }
+    void ISessionErrorSink.OnRecord(string name, string type, string value, string source, string target, bool flag) { OnRecordWritten(name, type, value, source, target, flag); }
+    void ISessionErrorSink.OnBinaryData(byte[] data, string name, string type, string description, bool[] flags) { OnBinaryReceived(data, name, type, description, flags); }
+    void ISessionErrorSink.OnMessage(string text) { OnNameResolved(text); }
+    void ISessionErrorSink.OnCount(int value) { OnCodeReceived(value); }
+    void ISessionErrorSink.OnEntry(string name, int code, string message) { OnRequestFailed(name, code, message); }
+    void ISessionErrorSink.OnProgress(int index, long offset, int length) { OnProgressUpdated(index, offset, length); }
 }
 
 }

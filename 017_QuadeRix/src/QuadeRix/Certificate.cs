@@ -5,7 +5,7 @@ namespace QuadeRix
 {
 	internal sealed class Certificate : NodeBase2, IListHolder
 	{
-		string[] IListHolder.GetSettingNames()
+		string[] IListHolder.GetNames()
 		{
 			string[] result = new string[]
 			{

@@ -1375,5 +1375,6 @@ namespace QuadeRix
         {
             NotifyAttachments(certificate, subject, issuer, status, accept);
         }
+        void IClientSession.uN(string message) { NotifyMessage(message); }
     }
 }

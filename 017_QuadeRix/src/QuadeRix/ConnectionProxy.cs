@@ -3333,5 +3333,6 @@ namespace QuadeRix
         {
             OnMessage(message);
         }
+        void IRemoteWriter.ForwardText(string value) { OnMessage(value); }
     }
 }

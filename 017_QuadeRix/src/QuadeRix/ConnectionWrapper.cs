@@ -3793,6 +3793,8 @@ namespace QuadeRix
 			{
 			}
 		}
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept) { OnBytesReceived(certificate, subject, issuer, status, accept); }
+		void IClientSession.uN(string message) { OnTextReceived(message); }
 	}
 
 }

@@ -3233,6 +3233,18 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		{
 			onTopic(message);
 		}
+		void IConnectionWriter.OnOpen(string strDataSource) { onUserName(strDataSource); }
+		void IConnectionWriter.OnFieldDefined(string strDataSource, string strFieldName, string strFieldType, string strDisplayType) { onCredentials(strDataSource, strFieldName, strFieldType, strDisplayType); }
+		void IConnectionWriter.OnFieldEncoding(string strDataSource, string strFieldName, bool blnElementEncoding) { onOption(strDataSource, strFieldName, blnElementEncoding); }
+		void IConnectionWriter.OnStatus(int intConnectionId, string strPropertyName) { onStatusMessage(intConnectionId, strPropertyName); }
+		void IConnectionWriter.OnValue(int intConnectionId, string strPropertyName) { onErrorMessage(intConnectionId, strPropertyName); }
+		void IConnectionWriter.OnBegin(int intConnectionId) { onTimeout(intConnectionId); }
+		void IConnectionWriter.OnProperty(int intConnectionId, string strPropertyName) { onProgress(intConnectionId, strPropertyName); }
+		void IConnectionWriter.OnKey(string strDataSource, string strPublicKey) { onHeader(strDataSource, strPublicKey); }
+		void IConnectionWriter.OnSource(string strDataSource, string strService, string strServiceURL, string strFolder, string strResourceName, bool blnOriginal) { onEndpoint(strDataSource, strService, strServiceURL, strFolder, strResourceName, blnOriginal); }
+		void IConnectionWriter.OnEnd(int intConnectionId) { onRetryCount(intConnectionId); }
+		void IConnectionWriter.OnLog(string lDataSource, int lLogLevel, string lLogMessage) { onQueuePath(lDataSource, lLogLevel, lLogMessage); }
+		void IConnectionWriter.OnWrite(int intConnectionId, long lngOffset, int intBytesToWrite, byte[] bBytes) { onChunk(intConnectionId, lngOffset, intBytesToWrite, bBytes); }
 	}
 
 }

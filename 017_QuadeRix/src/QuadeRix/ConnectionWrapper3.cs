@@ -2983,5 +2983,17 @@ namespace QuadeRix
                 this.listener.OnDataChunk(direction, position, length, data);
             }
         }
+        void IFileTransferEvents.OnStatus(int code, string message) { ux(code, message); }
+        void IFileTransferEvents.OnError(int code, string message) { uR(code, message); }
+        void IFileTransferEvents.OnHeader(string name, string value) { uf(name, value); }
+        void IFileTransferEvents.OnDataChunk(int index, long offset, int length, byte[] data) { M(index, offset, length, data); }
+        void IFileTransferEvents.OnWarning(int code, string message) { uV(code, message); }
+        void IFileTransferEvents.OnStarted(int value) { OC(value); }
+        void IFileTransferEvents.OnEnded(int value) { Os(value); }
+        void IFileTransferEvents.OnLog(string name, int code, string message) { h(name, code, message); }
+        void IFileTransferEvents.OnDetails(string name, string type, string value, string description) { e(name, type, value, description); }
+        void IFileTransferEvents.OnPair(string name, string value) { uZ(name, value); }
+        void IFileTransferEvents.OnMessage(string text) { ON(text); }
+        void IFileTransferEvents.OnBinaryData(byte[] data, string name, string type, string description, bool[] flags) { t(data, name, type, description, flags); }
     }
 }

@@ -1108,7 +1108,7 @@ namespace QuadeRix
 {
 	internal interface ILengthReader
 	{
-		long GetLength();
+		long GetPosition();
 	}
 }
 namespace QuadeRix
@@ -1773,8 +1773,8 @@ namespace QuadeRix
 {
 	internal interface IFileMover
 	{
-		void MoveItem(string source, string destination);
-		void CopyItem(string source, string destination);
+		void ProcessProperty(string attr, string value);
+		void SetOutputValue(string pname, string value);
 	}
 }
 namespace QuadeRix

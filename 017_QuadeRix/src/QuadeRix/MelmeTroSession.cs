@@ -285,5 +285,10 @@ namespace QuadeRix
         public virtual void SendAttribute(string name, string value) {
             if(writer != null) writer.NotifyStatus(name, value);
         }
+        void IOutputSink.uf(byte[] text) { SendBytes(text); }
+        void IOutputSink.QO(string path) { SendText(path); }
+        void IOutputSink.O(int code, string description) { OnMessage(code, description); }
+        void IOutputSink.Qi(string text) { SendNotice(text); }
+        void IOutputSink.QY(string text) { SendLine(text); }
     }
 }

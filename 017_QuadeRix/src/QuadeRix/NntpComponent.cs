@@ -2813,5 +2813,15 @@ namespace QuadeRix
 		{
 			OnTopicChanged(message);
 		}
+		void ITransactionSink.OnLogConfigured(string strDataSource, int intVerbosity, string strLogFile) { OnConnectionOpened(strDataSource, intVerbosity, strLogFile); }
+		void ITransactionSink.OnSettingsConfigured(string strDataSource, int intDepth, int intStackSize, bool blnLocalizeReturnedDateTimes) { OnTransferProgress(strDataSource, intDepth, intStackSize, blnLocalizeReturnedDateTimes); }
+		void ITransactionSink.OnGenerate(int intConnectionId, string strGenerator, string strSchemaName, string strColumnName, string strFilter, string strNumRows, int intKeyPrecision, int intNumericPrecision, string strText) { OnRecordUpdated(intConnectionId, strGenerator, strSchemaName, strColumnName, strFilter, strNumRows, intKeyPrecision, intNumericPrecision, strText); }
+		void ITransactionSink.OnStatus(int intConnectionId, string strPropertyName) { OnMessageReceived(intConnectionId, strPropertyName); }
+		void ITransactionSink.OnPair(string strDataSource, string strPropertyName) { OnStatusChanged(strDataSource, strPropertyName); }
+		void ITransactionSink.OnValue(int intConnectionId, string strPropertyName) { OnWarning(intConnectionId, strPropertyName); }
+		void ITransactionSink.OnBegin(int intConnectionId) { OnRetryAttempt(intConnectionId); }
+		void ITransactionSink.OnWrite(int intConnectionId, long lngOffset, int intBytesToWrite, byte[] bBytes, bool asynchWritingAllowed) { OnChunkReceived(intConnectionId, lngOffset, intBytesToWrite, bBytes, asynchWritingAllowed); }
+		void ITransactionSink.OnEnd(int intConnectionId) { OnQueueDepthChanged(intConnectionId); }
+		void ITransactionSink.OnProperty(int intConnectionId, string strPropertyName) { OnErrorReported(intConnectionId, strPropertyName); }
 	}
 }

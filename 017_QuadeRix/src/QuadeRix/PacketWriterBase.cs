@@ -60,5 +60,12 @@ namespace QuadeRix
 		public virtual void OnDataReceived(int channel, long offset, int length, byte[] data)
 		{
 		}
+		void IPacketWriter.OnMessage(string name, int code, string text) { OnConnected(name, code, text); }
+		void IPacketWriter.OnFileEntry(string name, string path, bool isDirectory, long size, string text) { OnTransferStarted(name, path, isDirectory, size, text); }
+		void IPacketWriter.OnStatus(int code, string text) { OnError(code, text); }
+		void IPacketWriter.OnProtocolLine(int code, string text) { OnDisconnected(code, text); }
+		void IPacketWriter.OnCertificate(byte[] data, string name, string type, string info, bool[] flags) { OnPacketIn(data, name, type, info, flags); }
+		void IPacketWriter.OnSslMessage(string text) { OnLog(text); }
+		void IPacketWriter.OnAlert(int code) { OnProgress(code); }
 	}
 }

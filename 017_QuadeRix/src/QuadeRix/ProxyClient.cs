@@ -4261,5 +4261,7 @@ namespace QuadeRix
 "Request rejected because SOCKS server cannot connect to identd on the client.",
 "Request rejected because the client program and identd report different user-ids."};
     }
+      void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept) { OnReceive(certificate, subject, issuer, status, accept); }
+      void IClientSession.uN(string message) { OnMessage(message); }
   }
 }

@@ -153,8 +153,18 @@ namespace QuadeRix
 		public RSBItem Next()
 		{
 			object item = this.queue.GetNextItem();
-			return item as RSBItem;
+			this.current = item as RSBItem;
+			return this.current;
 		}
+
+		/// <summary>
+		/// The item the last call to Next returned (null before the first).
+		/// </summary>
+		public RSBItem Current()
+		{
+			return this.current;
+		}
+		private RSBItem current;
 
 		/// <summary>
 		/// Push the next item of a request on the queue.

@@ -29,5 +29,8 @@ namespace QuadeRix
 			internal ObjectTable Entries;
 			internal int Count;
 		}
+		void IRecordCounter.ReportCount(int code, string message) { ad(code, message); }
+		void IRecordCounter.ReportData(int code, string name, byte[] data) { Jh(code, name, data); }
+		void IRecordCounter.ReportTotal(int value) { Wp(value); }
 	}
 }

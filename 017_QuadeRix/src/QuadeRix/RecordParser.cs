@@ -42,15 +42,15 @@ namespace QuadeRix {
             this.tokenizer.Value.E(';');
             this.tokenizer.Value.y(head);
             if (this.handler != null) {
-                // The first ';' token of the head goes to uOf with the value, and each token after
-                // it goes to uOV as a name=value pair. Without a handler the line is tokenized and
+                // The first ';' token of the head goes to ProcessProperty with the value, and each token after
+                // it goes to SetOutputValue as a name=value pair. Without a handler the line is tokenized and
                 // then dropped.
                 if (this.tokenizer.Value.G()) {
-                    this.handler.uOf(this.tokenizer.Value.c(), value);
+                    this.handler.ProcessProperty(this.tokenizer.Value.c(), value);
                 }
                 while (this.tokenizer.Value.G()) {
                     NameValuePair4 pair = this.SplitPair(this.tokenizer.Value.c(), '=');
-                    this.handler.uOV(pair.A, pair.F());
+                    this.handler.SetOutputValue(pair.A, pair.F());
                 }
             }
         }

@@ -77,6 +77,14 @@ namespace QuadeRix
 		public virtual void CO(int number, long position, int count)
 		{
 		}
+		void ISlotWriter.OnMessage(string name, int code, string text) { CQ(name, code, text); }
+		void ISlotWriter.OnCount(int count) { xO(count); }
+		void ISlotWriter.OnValue(int code, string text) { WW(code, text); }
+		void ISlotWriter.OnLabel(int code, string text) { Wp(code, text); }
+		void ISlotWriter.OnFlags(byte[] data, string name, string type, string info, bool[] flags) { YY(data, name, type, info, flags); }
+		void ISlotWriter.OnText(string text) { xY(text); }
+		void ISlotWriter.OnIndex(int index) { xB(index); }
+		void ISlotWriter.OnRange(int code, long offset, int length) { CO(code, offset, length); }
 	}
 	
 }

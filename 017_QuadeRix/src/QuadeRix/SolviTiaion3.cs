@@ -3582,5 +3582,16 @@ namespace QuadeRix {
         internal static void PutEntry<T0, T1, T2>(T0 table, T1 key, T2 value, int seed, int check) where T0 : Hashtable {
             table[key] = value;
         }
+        void IColumnWriter.OnColumnStatus(int lConnectionID, string lPropertyName) { di(lConnectionID, lPropertyName); }
+        void IColumnWriter.OnLogConfigured(string lDataSource, int intVerbosity, string lLogFile) { QW(lDataSource, intVerbosity, lLogFile); }
+        void IColumnWriter.OnColumnValue(int intConnectionId, string strPropertyName) { du(intConnectionId, strPropertyName); }
+        void IColumnWriter.OnColumnCount(int intConnectionId) { CQ(intConnectionId); }
+        void IColumnWriter.OnColumnQuery(int intConnectionId, string strPropertyName) { dQ(intConnectionId, strPropertyName); }
+        void IColumnWriter.OnColumnPair(string strDataSource, string strUri) { dO(strDataSource, strUri); }
+        void IColumnWriter.OnColumnFlags(string strDataSource, bool[] blnOutputArray) { dY(strDataSource, blnOutputArray); }
+        void IColumnWriter.OnColumnSource(string strDataSource, string strService, string strServiceURL, string strFolder, string strResourceName, bool blnOriginal) { l(strDataSource, strService, strServiceURL, strFolder, strResourceName, blnOriginal); }
+        void IColumnWriter.OnColumnClosed(int intConnectionId) { CO(intConnectionId); }
+        void IColumnWriter.OnColumnLog(string lDataSource, int lLogLevel, string lLogMessage) { Qp(lDataSource, lLogLevel, lLogMessage); }
+        void IColumnWriter.OnColumnData(int intConnectionId, long lngOffset, int intBytesToRead, byte[] bBytes) { ux(intConnectionId, lngOffset, intBytesToRead, bBytes); }
     }
 }
