@@ -58,7 +58,7 @@ internal sealed class AddressResolver3 : XmlStackWriter
 					SetDefaultNamespace("XPath found, appending signature element.");
 					SignAndBuild();
 					SetDefaultNamespace(FormatWithOneArg("Signature element: {0}", namespaceScope.SignatureXml.y()));
-					EmitText(0, namespaceScope.SignatureXml.y());
+					WriteNodeText(0, namespaceScope.SignatureXml.y());
 				}
 			}
 			else if (nodeType == 2)
@@ -72,13 +72,13 @@ internal sealed class AddressResolver3 : XmlStackWriter
 					SetDefaultNamespace(FormatWithOneArg("Signature element: {0}", namespaceScope.SignatureXml.y()));
 					if (placement.RetryCount == 0)
 					{
-						EmitText(0, namespaceScope.SignatureXml.y());
+						WriteNodeText(0, namespaceScope.SignatureXml.y());
 						base.HandleNode(nodeType, text, localName, qualifiedName, namespaceUri);
 					}
 					else if (placement.RetryCount == 1)
 					{
 						base.HandleNode(nodeType, text, localName, qualifiedName, namespaceUri);
-						EmitText(0, namespaceScope.SignatureXml.y());
+						WriteNodeText(0, namespaceScope.SignatureXml.y());
 					}
 					return;
 				}
@@ -140,13 +140,13 @@ internal sealed class AddressResolver3 : XmlStackWriter
 		}
 	}
 
-	protected internal override void Finish()
+	protected internal override void FinishDocument()
 	{
-		base.Finish();
+		base.FinishDocument();
 		parentWriter.FinishDocument();
 	}
 
-	protected internal override void EmitText(int kind, string text)
+	protected internal override void WriteNodeText(int kind, string text)
 	{
 		parentWriter.WriteNodeText(kind, text);
 	}

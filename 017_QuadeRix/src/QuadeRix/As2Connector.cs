@@ -413,7 +413,7 @@ namespace QuadeRix
 		{
 			// Evaluable conditions are leaves and are added in left-to-right order. A condition
 			// that is neither evaluable nor binary is skipped without error.
-			if (condition.IsEvaluable())
+			if (condition.IsEmpty())
 			{
 				SessionHandler.CollectState<ArrayList, object>(leaves, (BinaryCondition2)condition, 1002, 911);
 			}

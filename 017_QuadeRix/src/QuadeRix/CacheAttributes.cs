@@ -29,7 +29,7 @@ namespace QuadeRix
 		/// Returns a new instance that shares this context and keeps pName as its pattern;
 		/// pReturnType is not used.
 		/// </summary>
-		public override ChannelInfo CreateWithPattern(string pName, bool pReturnType)
+		public override ChannelInfo CopyAttributes(string pName, bool pReturnType)
 		{   
 			CacheAttributes item = new CacheAttributes(BackupConnection);
 			item.Pattern = pName;

@@ -29,7 +29,7 @@ namespace QuadeRix
 			this.scope.w = context;
 		}
 
-		public override ChannelInfo Clone(string name, bool eval)
+		public override ChannelInfo CopyAttributes(string name, bool eval)
 		{
 			// The clone shares this script context but takes the given name as its key filter, so
 			// listings from it are limited to that pattern.

@@ -108,7 +108,7 @@ internal sealed class DigestVerifier : XmlStackWriter
 	/// Each active reference receives a final entry flagged true before the base class finishes, so
 	/// its digest is complete before the values are read back.
 	/// </summary>
-	protected internal override void Finish()
+	protected internal override void FinishDocument()
 	{
 		for (int i = 0; i < signature.References.GetCount(); i++)
 		{
@@ -118,6 +118,6 @@ internal sealed class DigestVerifier : XmlStackWriter
 				reference.AddEntry("", true);
 			}
 		}
-		base.Finish();
+		base.FinishDocument();
 	}
 }

@@ -437,7 +437,7 @@ namespace QuadeRix
         /// <summary>
         /// Returns true to indicate this condition can be evaluated
         /// </summary>
-        public override bool IsEvaluable()
+        public override bool IsEmpty()
 		{
 			bool Expression = true;
 			return Expression;
@@ -461,7 +461,7 @@ namespace QuadeRix
         /// </summary>
         /// <param name="builder">The SQL string builder</param>
         /// <param name="context">SQL Context</param>
-        public override void AppendSql(TextBuilder builder, IdentifierQuoter context)
+        public override void AppendTo(TextBuilder builder, IdentifierQuoter context)
         {
             builder.Append("(");
             AppendLeft(builder, context);
@@ -515,7 +515,7 @@ namespace QuadeRix
             builder.Append(SqlParser.FormatToken(token,context));
         }
 
-        public override void TryBindParameter(IKeyResolver resolver)
+        public override void Visit(IKeyResolver resolver)
         {
             // Binds only when a resolver is given, the right token is empty, and the right
             // function exists and is at Level2.

@@ -129,7 +129,7 @@ namespace QuadeRix
 							}
 							else
 							{
-								 vals = pParent.CreateWithPattern(executionString, times);
+								 vals = pParent.CopyAttributes(executionString, times);
 							}
                
 							ret = (formt as MelmeTro.RSBItemFormatter).FormatItem(new ItemWrapper(vals as ChannelInfo), mCall.Arguments);

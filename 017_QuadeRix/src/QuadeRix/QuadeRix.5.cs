@@ -27,7 +27,7 @@ namespace QuadeRix
       /// <summary>
       /// The name and flag are not used. The copy shares the same static cache.
       /// </summary>
-      public override ChannelInfo Clone(string name, bool flag)
+      public override ChannelInfo CopyAttributes(string name, bool flag)
       {
          return new SettingsItem(this.settings.Context);
       }
@@ -54,10 +54,10 @@ namespace QuadeRix
                }
             }
          }
-         return this.GetSingleAttr(name, flag, index);
+         return this.ResolveIndexedValue(name, flag, index);
       }
       
-      public override string GetSingleAttr(string name, bool flag, int index)
+      public override string ResolveIndexedValue(string name, bool flag, int index)
       {
          // Every lookup goes through LoadSettings, so each read may call the settings operation to
          // refresh the cache.
@@ -171,7 +171,7 @@ namespace QuadeRix
          }
       }
       
-      public override int CountAttr(string name, bool flag)
+      public override int CountAttributeValues(string name, bool flag)
       {
          return LoadSettings(this.settings.Context, this).GetAttrCount("settings:" + name);
       }

@@ -486,7 +486,7 @@ namespace QuadeRix
         /// </summary>
         protected internal void WriteWhere(TextBuilder builder, IdentifierQuoter quoter)
         {
-            this.where.AppendSql(builder, quoter);
+            this.where.AppendTo(builder, quoter);
         }
 
         protected internal void RecordColumnNames(SqlParser parser)

@@ -13,7 +13,7 @@ namespace QuadeRix
 			hasListener = true;
 		}
 
-		public override void WriteTrace(int direction, long length, byte[] data)
+		public override void OnDataBlock(int direction, long length, byte[] data)
 		{
 			// Trace output is written only when the sink's GetTimeout returns true; otherwise the
 			// data is dropped.
@@ -34,12 +34,12 @@ namespace QuadeRix
 			}
 		}
 
-		public override void WriteMessage(string message)
+		public override void OnMessage(string message)
 		{
 			Sink.SetName(message);
 		}
 
-		public override void WriteRecord(byte[] data, string name, string contentType, string value, bool[] flags)
+		public override void OnReceive(byte[] data, string name, string contentType, string value, bool[] flags)
 		{
 			Sink.SendBuffer(data, name, contentType, value, flags);
 		}

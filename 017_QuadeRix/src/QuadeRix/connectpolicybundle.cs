@@ -22,7 +22,7 @@ namespace QuadeRix
             this.ItemName = RequestStore.RequestKey;
         }
 
-        public override ChannelInfo Clone(string name, bool eval)
+        public override ChannelInfo CopyAttributes(string name, bool eval)
         {
             // The name is ignored, so every clone is an unfiltered request item.
             System.Object a = new RequestStore();
@@ -201,7 +201,7 @@ namespace QuadeRix
             this.ItemName = ResponseStore.ResponseKey;
         }
 
-        public override ChannelInfo Clone(string name, bool eval)
+        public override ChannelInfo CopyAttributes(string name, bool eval)
         {
             ResponseStore a = new ResponseStore(this.Connection);
 
@@ -372,7 +372,7 @@ namespace QuadeRix
         /// <summary>Clones the item.</summary>
         /// <param name="s">The new item name.</param>
         /// <returns>A new item with the new name.</returns>
-        public override ChannelInfo Clone(string s, bool eval)
+        public override ChannelInfo CopyAttributes(string s, bool eval)
         {
             SessionStore clone = new SessionStore();
 	        clone.KeyFilter = s;
@@ -472,7 +472,7 @@ namespace QuadeRix
         /// <summary>Clones the item.</summary>
         /// <param name="s">The new item name.</param>
         /// <returns>A new item with the new name.</returns>
-        public override ChannelInfo Clone(string s, bool eval)
+        public override ChannelInfo CopyAttributes(string s, bool eval)
         {
             ProfileStore p = new ProfileStore(this.settings.R);
 	        p.KeyFilter = s;
@@ -615,7 +615,7 @@ namespace QuadeRix
             Context = d;
         }
 
-        public override ChannelInfo Clone(string d, bool f)
+        public override ChannelInfo CopyAttributes(string d, bool f)
         {
             // Returns itself, so all names share the same last messages.
             return this;
@@ -705,7 +705,7 @@ namespace QuadeRix
             this.ItemName = ContextStore.ContextKey;
         }
 
-        public override ChannelInfo Clone(string b, bool d)
+        public override ChannelInfo CopyAttributes(string b, bool d)
         {
             var x = new ContextStore(context);
             x.KeyFilter = b;

@@ -21,7 +21,7 @@ namespace QuadeRix
 			this.ary = true;
 		}
 
-		protected override void ProcessBlock()
+		protected override void DecryptBlock()
 		{
 			// CFB and OFB run the block function in the same direction whether encrypting or
 			// decrypting, so they take K. Every other mode uses p.
