@@ -2357,6 +2357,13 @@ namespace QuadeRix
             return char.GetUnicodeCategory(value);
         }
 
+        internal override void Ys(int code, string description) { OnStatusChanged(code, description); }
+        internal override void YC(int code, string description) { OnDataReceived(code, description); }
+        internal override void YN(int code, string description) { OnHeaderReceived(code, description); }
+        internal override void YM(string location, bool[] accept) { OnFlagsChanged(location, accept); }
+        internal override void N(string name, string value, string expires, string domain, string path, bool secure) { OnAuthenticationRequired(name, value, expires, domain, path, secure); }
+        internal override void uC(int direction, long bytesTransferred, int percentDone, byte[] text) { OnChunkReceived(direction, bytesTransferred, percentDone, text); }
+
         void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
         {
             OnBodySent(certificate, subject, issuer, status, accept);

@@ -3313,6 +3313,12 @@ namespace QuadeRix
 			}
 		}
 
+    	internal override void Of(int code, string description) { OnTraceEvent(code, description); }
+    	internal override void OV(int code, string description) { OnHeaderEvent(code, description); }
+    	internal override void OZ(int code, string description) { OnDataEvent(code, description); }
+    	internal override void Yi(string name, string value) { OnStatusEvent(name, value); }
+    	internal override void uJ(int direction, long bytesTransferred, int percentDone, byte[] text) { OnChunkEvent(direction, bytesTransferred, percentDone, text); }
+
     	void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
     	{
     		OnBodyEvent(certificate, subject, issuer, status, accept);

@@ -361,7 +361,7 @@ namespace QuadeRix
                 return;
             }
 
-            SolviTiaion4 http = new SolviTiaion4((IMessageWriter)this);
+            HttpClientComponent http = new HttpClientComponent((IMessageWriter)this);
             http.LookupHeader("OutBufferSize=0x10100");
             http.LookupHeader("InBufferSize=0x10100");
             http.LookupHeader("SynchronizeEvents=false");

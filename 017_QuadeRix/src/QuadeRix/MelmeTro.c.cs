@@ -5,7 +5,8 @@ using System.IO;
 
 namespace QuadeRix
 {
-    internal class SolviTiaion4 : IConnectionOptions, IFileWriteSink, IClientSession, IDisposable
+    /// <summary>The HTTP client component (authentication schemes, redirects) that RssHttpClient and HttpConnector drive; it stood under the name SolviTiaion4, which the XML document in SolviTiaion4.cs also bears.</summary>
+    internal class HttpClientComponent : IConnectionOptions, IFileWriteSink, IClientSession, IDisposable
     {
         public const int AuthBasic = 0;
         public const int AuthDigest = 1;
@@ -19,12 +20,12 @@ namespace QuadeRix
         public const int RedirectSameScheme = 2;
         private SshClient2.ClientState state;
 
-        public SolviTiaion4()
+        public HttpClientComponent()
             : this(null)
         {
         }
 
-        public SolviTiaion4(IMessageWriter handler)
+        public HttpClientComponent(IMessageWriter handler)
         {
             state.k = null;
             state.V = handler;

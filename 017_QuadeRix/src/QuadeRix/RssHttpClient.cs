@@ -189,9 +189,9 @@ namespace QuadeRix {
         /// </summary>
         internal sealed class CachedConnection {
             private DateTime lastUsed;
-            public SolviTiaion4 connection;
+            public HttpClientComponent connection;
             private OperationArgs.CounterState expiry = new OperationArgs.CounterState();
-            public CachedConnection(SolviTiaion4 client) {
+            public CachedConnection(HttpClientComponent client) {
                 long timeoutSeconds = 20;
                 expiry.i = timeoutSeconds;
                 connection = client;
@@ -227,7 +227,7 @@ namespace QuadeRix {
 
         private static int testSequence = 0;
         private RssHttpClient.HttpEventForwarder forwarder;
-        private SolviTiaion4 connection;
+        private HttpClientComponent connection;
         private IMessageWriter listener;
         private string cacheKey;
         private RssHttpClient.CachedConnection cachedConnection;
@@ -308,7 +308,7 @@ namespace QuadeRix {
             if (!noCache) {
                 this.state.w = false;
                 this.cacheKey = null;
-                this.connection = new SolviTiaion4(this.forwarder);
+                this.connection = new HttpClientComponent(this.forwarder);
                 if (item != null) {
                     this.Configure(item);
                 }
@@ -332,7 +332,7 @@ namespace QuadeRix {
                             this.Reconfigure(item);
                         }
                     } else {
-                        this.connection = new SolviTiaion4(this.forwarder);
+                        this.connection = new HttpClientComponent(this.forwarder);
                         // A pooled connection is kept alive between requests, or reusing it would
                         // gain nothing.
                         this.connection.LookupHeader("KeepAlive=True");

@@ -5575,6 +5575,13 @@ namespace QuadeRix
 				eventSink.OnPacketReceived(code, position, length, data);
 		}
 
+		internal override void Ys(int code, string description) { ForwardEntryText(code, description); }
+		internal override void YC(int code, string description) { ForwardEntryName(code, description); }
+		internal override void YN(int code, string description) { ForwardEntryValue(code, description); }
+		internal override void YM(string location, bool[] accept) { ForwardKeyFlags(location, accept); }
+		internal override void N(string name, string value, string expires, string domain, string path, bool secure) { ForwardFullEvent(name, value, expires, domain, path, secure); }
+		internal override void uC(int direction, long bytesTransferred, int percentDone, byte[] text) { ForwardLargeEvent(direction, bytesTransferred, percentDone, text); }
+
 		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
 		{
 			ForwardBytesEvent(certificate, subject, issuer, status, accept);

@@ -11,20 +11,21 @@ using MelmeTro;
 using MelmeTro.ExcelportOps;
 
 namespace QuadeRix {
-	internal class SolviTiaion2 : IDataWriter2, System.IDisposable {
+	/// <summary>The Glacier vault component over GlacierVaultClient; it stood under the name SolviTiaion2, which the RFC_READ_TABLE command in SolviTiaion2.2.cs also bears.</summary>
+	internal class GlacierVaultComponent : IDataWriter2, System.IDisposable {
 		private GlacierVaultClient client = null;
 		private IJobWriter listener = null;
 
 		/// <summary>
 		/// With no listener, every event from the client is dropped until SetListener supplies one.
 		/// </summary>
-		public SolviTiaion2() : this( null ) {}
+		public GlacierVaultComponent() : this( null ) {}
 
 		/// <summary>
 		/// The listener may be null. Every callback checks for null before forwarding, so a null
 		/// listener silences events without failing.
 		/// </summary>
-		public SolviTiaion2(IJobWriter listener) {
+		public GlacierVaultComponent(IJobWriter listener) {
 			this.listener = listener;
 			// A ConnectionException from any setup step is caught and ignored, so the object is
 			// still built. Any steps after the failing one are not run.
