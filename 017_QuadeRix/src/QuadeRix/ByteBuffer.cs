@@ -6,7 +6,7 @@ namespace QuadeRix
 	/// The byte buffer that the cipher stages, decoders and RFC tables fill and read. Text set
 	/// or appended is held one byte a character (Latin-1), as TextBuffer2 holds it.
 	/// </summary>
-	internal class ByteBuffer
+	internal partial class ByteBuffer
 	{
 		private readonly TextBuffer2 bytes = new TextBuffer2();
 

@@ -1014,6 +1014,12 @@ namespace QuadeRix {
         }
 
         internal sealed class FormulaReference {
+            /// <summary>The buffer, its text and the writer BufferedReadStream4 reads through.</summary>
+            internal sealed class ReferenceState {
+                internal TextBuffer2 Data;
+                internal byte[] Buffer;
+                internal IKeyedWriter Options;
+            }
             private AddressResolver2.AddressRecord record;
             public string GetFormula()
             { 

@@ -733,10 +733,11 @@ namespace QuadeRix
     internal sealed class FileSender : As2Sender2, IRecordEvents, IClientSession
     {
         private bool logonAfterProcessing;
-        private ByteBuffer.l transfer;
+        private ByteBuffer.l transfer = new ByteBuffer.l();
 
         public FileSender(object owner, object context) : base(owner, context)
         {
+            transfer.H = owner as ClientBase;
         }
 
         protected internal override string ApplySetting(OptionSet setting)

@@ -3046,6 +3046,14 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 		return ((object)first).Equals(second);
 	}
 
+	internal override void ul(string name, int code, string text) { NotifyStatus(name, code, text); }
+	internal override void ON(int code, string text) { NotifyError(code, text); }
+	internal override void V(string name, string text, bool flag, long size, string details) { NotifyTransfer(name, text, flag, size, details); }
+	internal override void Bs(int code) { NotifyCode(code); }
+	internal override void Ol(int code, string text) { NotifyWarning(code, text); }
+	internal override void BC(int code) { NotifyCount(code); }
+	internal override void t(int code, long total, int percent, byte[] data) { NotifyBlock(code, total, percent, data); }
+
 	void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
 	{
 		NotifyData(certificate, subject, issuer, status, accept);

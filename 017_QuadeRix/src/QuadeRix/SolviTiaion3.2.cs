@@ -4,7 +4,7 @@ namespace QuadeRix
 	/// Every handler is an empty virtual body, so a subclass overrides only the events it needs and
 	/// the rest are silently ignored.
 	/// </summary>
-	internal abstract class SolviTiaion3 : IMessageQueueEvents
+	internal abstract class MessageQueueEventsBase : IMessageQueueEvents
 	{
 		public virtual void SetStatusMessage(int code, string message)
 		{
@@ -68,7 +68,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Protected because the class is abstract; only subclasses construct it.
 		/// </summary>
-		protected SolviTiaion3()
+		protected MessageQueueEventsBase()
 		{
 		}
 	}

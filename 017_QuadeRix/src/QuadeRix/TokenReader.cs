@@ -219,6 +219,8 @@ namespace QuadeRix
 			return result;
 		}
 
+		private BlockCipherTransform.Sentinel i;
+
 		private string text;
 
 		private int position;

@@ -4,6 +4,10 @@ namespace QuadeRix {
     /// <summary>The state and the steps that dll.cs and dll.2.cs use and do not declare.</summary>
     internal abstract partial class BlockCipherTransform
     {
+        /// <summary>The character TokenReader reads ahead (G).</summary>
+        internal sealed class Sentinel {
+            internal char G;
+        }
         protected bool reusable;
         protected bool multiBlock;
         protected int blockLength;
