@@ -134,7 +134,7 @@ namespace QuadeRix
             {
                 this.state.Handle = (IFieldWriter2)owner;
             }
-            this.state.Provider = new SolviTiaion(this);
+            this.state.Provider = new ErrorResponseParser(this);
             try
             {
                 // A ConnectionException during the first reset is swallowed, so construction

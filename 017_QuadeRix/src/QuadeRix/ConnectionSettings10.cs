@@ -14,7 +14,7 @@ namespace QuadeRix
         public const int SecondMode = 1;
         public const int ThirdMode = 2;
 
-        private SolviTiaion.ConnectionContext state;
+        private ErrorResponseParser.ConnectionContext state;
 
         /// <summary>
         /// Builds an instance with no listener, so every Notify method does nothing until
@@ -29,7 +29,7 @@ namespace QuadeRix
         /// </summary>
         public ConnectionSettings10(IBlobCollector listener)
         {
-            state = new SolviTiaion.ConnectionContext();
+            state = new ErrorResponseParser.ConnectionContext();
             state.Options = listener;
             // The initial values are applied in this order: access key, domain name, redirect mode
             // 0, the value read back by GetServerName, secret key, then a 60 second timeout. A

@@ -526,7 +526,7 @@ internal sealed class ProviderInfo : Asn1OctetString
         }
 internal sealed class ProviderFields
         {
-            internal SolviTiaion Provider;
+            internal ErrorResponseParser Provider;
             internal ElementList Container;
             internal TextBuffer2 Flags;
             internal int Type;

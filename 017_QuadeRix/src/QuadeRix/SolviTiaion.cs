@@ -7,7 +7,7 @@ namespace QuadeRix
 	/// Parses a service error reply, keeping the text of the Code and Message elements found inside
 	/// an Error element.
 	/// </summary>
-	internal sealed class SolviTiaion : XmlParser
+	internal sealed class ErrorResponseParser : XmlParser
 	{
 		#region Private fields
 		TextBuffer2 messageText;
@@ -15,7 +15,7 @@ namespace QuadeRix
 		#endregion
 
 		#region Internal methods
-		public SolviTiaion(object context)
+		public ErrorResponseParser(object context)
 			: base(null, context)
 		{
 			state = new TryElement.TryState();
