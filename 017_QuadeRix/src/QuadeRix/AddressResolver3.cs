@@ -1,4 +1,4 @@
-using MelmeTro.src.executeTemplate_rsb;
+using static MelmeTro.src.executeTemplate_rsb;
 
 namespace QuadeRix;
 
@@ -8,9 +8,13 @@ namespace QuadeRix;
 /// </summary>
 internal sealed class AddressResolver3 : XmlStackWriter
 {
-	private TextBuffer2 targetPath;
+	private TextBuffer2 targetPath = new TextBuffer2();
 
-	private TemplateState placement;
+	private TemplateState placement = new TemplateState();
+
+	public AddressResolver3() : base(null, new object())
+	{
+	}
 
 	/// <summary>
 	/// When the node matches, a position of 0 emits the signature before that node's text and a

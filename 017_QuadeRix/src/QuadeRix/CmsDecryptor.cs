@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Security.Cryptography;
-using MelmeTro.help.mft.pg_upgradeimport_rst;
+using static MelmeTro.help.mft.pg_upgradeimport_rst;
 
 namespace QuadeRix
 {

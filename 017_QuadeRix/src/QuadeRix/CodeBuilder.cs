@@ -1,4 +1,4 @@
-using MelmeTro.PortOps.SetMessageHeader;
+using static MelmeTro.PortOps.SetMessageHeader;
 namespace QuadeRix
 {
     /// <summary>

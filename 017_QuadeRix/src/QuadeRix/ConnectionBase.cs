@@ -3,7 +3,7 @@ using System.Web;
 using System.Collections;
 using System.IO;
 using MelmeTro;
-using MelmeTro.AppOps.Notify;
+using static MelmeTro.AppOps.Notify;
 using MelmeTro.AppOps.HTTP;
 
 

@@ -7,7 +7,7 @@ namespace QuadeRix
 	using System.Text;
 
 	using MelmeTro;
-	using MelmeTro.help.mft.pg_edifactacks_rst;
+	using static MelmeTro.help.mft.pg_edifactacks_rst;
 
 	internal class CryptoStoreClient : IQueryCallbacks, System.IDisposable
 	{

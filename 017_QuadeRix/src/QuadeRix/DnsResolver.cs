@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MelmeTro.unauth_rst;
+using static MelmeTro.unauth_rst;
 
 namespace QuadeRix;
 

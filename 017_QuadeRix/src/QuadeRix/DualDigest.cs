@@ -3,7 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 
 using MelmeTro.OpenpgpportOps;
-using MelmeTro.help.mft.pg_excelgenexcel_rst;
+using static MelmeTro.help.mft.pg_excelgenexcel_rst;
 
 namespace QuadeRix{
 	/// <summary>

@@ -8,6 +8,10 @@ namespace QuadeRix
 	{
 		private NameValuePair2.PairNodes current;
 
+		public ElementHandler() : base(null, new object())
+		{
+		}
+
 		public void AddSignedElementId(string path)
 		{
 			// Clears any partial field left from a previous file so a stale list is not registered

@@ -8,11 +8,15 @@ namespace QuadeRix
     /// </summary>
     internal sealed class EncryptedElementFinder : XmlStackWriter
     {
-        private StringList encryptedKeys;
-        private TextBuffer2 currentData;
+        private StringList encryptedKeys = new StringList();
+        private TextBuffer2 currentData = new TextBuffer2();
         private bool insideData;
         private bool finished;
-        private MelmeTro.SchedulerOps.Update.ScratchState scratch;
+        private MelmeTro.SchedulerOps.Update.ScratchState scratch = new MelmeTro.SchedulerOps.Update.ScratchState();
+
+        public EncryptedElementFinder() : base(null, new object())
+        {
+        }
 
         public void FindEncryptedElements(StringList pDataItems, StringList pKeyItems)
         {

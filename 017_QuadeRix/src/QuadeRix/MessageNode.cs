@@ -1,4 +1,4 @@
-using MelmeTro.FeedOps.Diff;
+using static MelmeTro.FeedOps.Diff;
 
 namespace QuadeRix
 {

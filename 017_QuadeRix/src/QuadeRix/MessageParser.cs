@@ -40,6 +40,23 @@ namespace QuadeRix
 		private FileEventBase.Context context;
 
 		/// <summary>
+		/// The schema's segments and code lists are read into the given builder.
+		/// </summary>
+		public MessageParser(SegmentBuilder builder) : base(null, new object())
+		{
+			this.builder = builder;
+			text = new TextBuffer2();
+			codeLists = new ElementHandler();
+			context = new FileEventBase.Context();
+			context.First = new TextBuffer2();
+			context.Second = new TextBuffer2();
+			context.Third = new TextBuffer2();
+			context.Fourth = new TextBuffer2();
+			context.Reporter = new ElementList();
+			context.Handler = new SchemaHandler(builder);
+		}
+
+		/// <summary>
 		/// Resets per-file state before reading; Index -1 means no message group has been entered
 		/// yet.
 		/// </summary>

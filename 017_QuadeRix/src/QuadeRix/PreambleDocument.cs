@@ -4,7 +4,7 @@ namespace QuadeRix
 	using MelmeTro;
 	using System.Linq;
 	using System.Xml.Schema;
-	using MelmeTro.src.executeTemplate_rsb;
+	using static MelmeTro.src.executeTemplate_rsb;
 	
 	/// <summary>
 	/// Preamble part of a message.

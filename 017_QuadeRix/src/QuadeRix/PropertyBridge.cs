@@ -1,6 +1,6 @@
 using MelmeTro;
 
-using MelmeTro.help.mft.pg_RSBmatch_rst;
+using static MelmeTro.help.mft.pg_RSBmatch_rst;
 
 namespace QuadeRix {
     /// <summary>

@@ -1,4 +1,4 @@
-using MelmeTro.FtpportOps.WebStart;
+using static MelmeTro.FtpportOps.WebStart;
 using MelmeTro.PortOps;
 using System;
 using System.IO;

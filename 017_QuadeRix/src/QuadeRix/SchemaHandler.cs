@@ -20,6 +20,11 @@ namespace QuadeRix
 		private MessageNode parent;
 		private ConnectionError.ParameterStore state;
 
+		public SchemaHandler(SegmentBuilder builder) : base(null, new object())
+		{
+			this.builder = builder;
+		}
+
 		/// <summary>
 		/// Resets the node pointers and the stack, then seeds Level_None so that only top-level
 		/// segment tags are accepted. The file is parsed as events without building a DOM.

@@ -1,5 +1,5 @@
 using System;
-using MelmeTro.api.requests_rsd;
+using static MelmeTro.api.requests_rsd;
 
 namespace QuadeRix
 {

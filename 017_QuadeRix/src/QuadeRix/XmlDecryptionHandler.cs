@@ -3,8 +3,12 @@ namespace QuadeRix
     internal sealed class XmlDecryptionHandler : XmlStackWriter
     {
         private bool inEncryptedData;
-        private Decryptor decryptor;
-        private NumberFunction.NumberConvertState decryptState;
+        private Decryptor decryptor = new Decryptor();
+        private NumberFunction.NumberConvertState decryptState = new NumberFunction.NumberConvertState { Context = new TextBuffer2() };
+
+        public XmlDecryptionHandler() : base(null, new object())
+        {
+        }
 
         public void Begin(CryptoSettings settings, ElementList encryptedData, ElementList encryptedKeys, ByteBuffer key, CertificateRecord certificate)
         {

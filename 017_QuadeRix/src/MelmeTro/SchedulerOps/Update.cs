@@ -143,8 +143,8 @@ namespace MelmeTro.SchedulerOps
 
 		internal sealed class ScratchState
 		{
-			internal StringList items;
-			internal bool done;
+			internal StringList Items = new StringList();
+			internal bool InEncryptedKey;
 
 			internal ScratchState()
 			{
