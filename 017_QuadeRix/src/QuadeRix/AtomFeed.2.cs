@@ -13,11 +13,11 @@ namespace QuadeRix
             data = bytes;
             if (ByteBuffer5.StartsWith(bytes, ByteOrderMark))
             {
-                ParseText(TextHelper.S(bytes, ByteOrderMark.Length, bytes.Length - ByteOrderMark.Length));
+                ParseText(timeoutWaiter.SliceBytes(bytes, ByteOrderMark.Length, bytes.Length - ByteOrderMark.Length));
             }
             else
             {
-                ParseText(TextHelper.I(bytes));
+                ParseText(timeoutWaiter.DecodeBytes(bytes));
             }
         }
 

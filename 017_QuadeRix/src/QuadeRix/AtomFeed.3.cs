@@ -170,7 +170,7 @@ namespace QuadeRix
                 Qy(body.ToArray());
                 ut(url);
 
-                writer.AppendXPath(TextHelper.I(fj()));
+                writer.AppendXPath(timeoutWaiter.DecodeBytes(fj()));
                 context.Operands = new AtomEntry2(writer.rootNode, writer.rootNode.GetParent(), -1, writer.GetNodeInner());
                 ListClearer.j<ArrayList>(entries, 'Í', '\u009E');
                 entries.Add(new AtomEntry2(writer.rootNode, writer.rootNode.GetParent(), -1, writer.GetNodeInner()));
@@ -206,7 +206,7 @@ namespace QuadeRix
                 Qy(body.ToArray());
                 ux(url);
 
-                writer.AppendXPath(TextHelper.I(fj()));
+                writer.AppendXPath(timeoutWaiter.DecodeBytes(fj()));
                 context.Operands = new AtomEntry2(writer.rootNode, writer.rootNode.GetParent(), -1, writer.GetNodeInner());
                 ListClearer.j<ArrayList>(entries, '\u0088', 'Û');
                 entries.Add(new AtomEntry2(writer.rootNode, writer.rootNode.GetParent(), -1, writer.GetNodeInner()));

@@ -63,7 +63,7 @@ namespace QuadeRix
             reader = new XmlParser(this, config);
             writer = new XmlParser(this, config);
 
-            TextHelper.F("UTF-8");
+            timeoutWaiter.TryParseInt("UTF-8");
             try
             {
                 Load();
@@ -131,7 +131,7 @@ namespace QuadeRix
                 }
                 catch (ConnectionException ex)
                 {
-                    data = TextHelper.H(ex.Describe());
+                    data = timeoutWaiter.EncodeString(ex.Describe());
                 }
             }
 

@@ -617,7 +617,7 @@ namespace QuadeRix
 			if(TextHelper2.Matches<string, string>(this.yt(this.fp()), "200", 355, 340))
 			{
 				parser = new XmlParser(null, this.syncObject);
-				parser.Parse(ChunkReader.BytesToText(this.fj()), true);
+				parser.Parse(timeoutWaiter.DecodeBytes(this.fj()), true);
 				if(parser.ExistsNode("/prop/lockdiscovery/activelock/locktype/[1]"))  
 				{
 					parser.ValidateXPath("/prop/lockdiscovery/activelock/locktype/[1]");

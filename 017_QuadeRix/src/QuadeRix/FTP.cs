@@ -99,7 +99,7 @@ namespace QuadeRix
 		public void SendText(object conid, string aa)
 		{
 			// The text is sent with SessionBase.NewLine appended.
-			GetConnection(conid).UT(TextHelper.TextToBytes(PathAndCryptoSupport.JoinPaths<string, string>(aa, SessionBase.NewLine, 801, 774)));
+			GetConnection(conid).UT(timeoutWaiter.EncodeString(PathAndCryptoSupport.JoinPaths<string, string>(aa, SessionBase.NewLine, 801, 774)));
 		}
 
 		public void CloseConnection(object conid)

@@ -866,7 +866,7 @@ namespace QuadeRix
 
     protected internal override string DecodeBytes(byte[] aa, int ac, int ad)
     {
-      return (string) TextHelper.S(aa, ac, ad);
+      return (string) timeoutWaiter.SliceBytes(aa, ac, ad);
     }
 
     private void ReadFtpReply(bool aa)

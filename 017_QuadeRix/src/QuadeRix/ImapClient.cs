@@ -211,9 +211,9 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 	public override void SetTimeoutValue(int value) {
 		base.SetTimeoutValue(value);
 		if (value == 0) {
-			ChunkReader.c((string) null);
+			timeoutWaiter.SetCharset((string) null);
 		} else if (value == 1) {
-			ChunkReader.c("ISO-2022-JP");
+			timeoutWaiter.SetCharset("ISO-2022-JP");
 		}
 	}
 
@@ -836,11 +836,11 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     public string GetMessageSubject() { return this.Footer; }
 
     public string GetMessageText() {
-        return (!string.IsNullOrEmpty(settings.q) ? EncodingHelper.DecodeWithCharset(settings.I.ToArray(), settings.q) : ChunkReader.BytesToText(settings.I.ToArray()));
+        return (!string.IsNullOrEmpty(settings.q) ? EncodingHelper.DecodeWithCharset(settings.I.ToArray(), settings.q) : timeoutWaiter.DecodeBytes(settings.I.ToArray()));
     }
 
     public void SetMessageText(string value) {
-        settings.I.SetBytes(ChunkReader.TextToBytes(value == null ? "" : value));
+        settings.I.SetBytes(timeoutWaiter.EncodeString(value == null ? "" : value));
         settings.q = string.Empty;
     }
 
@@ -924,7 +924,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     }
 
     protected internal override string DecodeBytes(byte[] data, int offset, int length) {
-        return ChunkReader.S(data, offset, length);
+        return timeoutWaiter.SliceBytes(data, offset, length);
     }
 
     protected internal override int GetDefaultEncoding() {
@@ -1333,12 +1333,12 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         if (EncodingHelper.IsNullOrEmpty(value)) {
             return value;
         }
-        byte[] bytes = EncodingHelper.EncodeWithCharset(value, ChunkReader.L());
+        byte[] bytes = EncodingHelper.EncodeWithCharset(value, timeoutWaiter.GetValue());
         ByteBuffer5 buffer = new ByteBuffer5();
         for (int i = 0; i < bytes.Length; i++) {
             byte current = bytes[i];
             if (current == '%' && i + 2 < bytes.Length) {
-                buffer.AppendByte((byte)(EncodingHelper.ParseHexLongStyles(ChunkReader.S(bytes, i + 1, 2)) & 255L));
+                buffer.AppendByte((byte)(EncodingHelper.ParseHexLongStyles(timeoutWaiter.SliceBytes(bytes, i + 1, 2)) & 255L));
                 i += 2;
             } else {
                 buffer.AppendByte(current);
@@ -1504,7 +1504,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         for (int n = 0; n < lines.Length; n++) {
             if (includeHeaders && HasPendingWrite()) {
                 try {
-                    this.WriteBlock(EncodingHelper.EncodeWithCharset(lines[n], ChunkReader.L()), SessionBase.crLfBytes);
+                    this.WriteBlock(EncodingHelper.EncodeWithCharset(lines[n], timeoutWaiter.GetValue()), SessionBase.crLfBytes);
                 } catch (ConnectionException ex) {
                     SetError(ex);
                     k(ex);
@@ -1546,7 +1546,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         }
 
         this.settings.dP.SetHandleProgress(false);
-        this.settings.dP.SetOutputBytes(ChunkReader.TextToBytes(text));
+        this.settings.dP.SetOutputBytes(timeoutWaiter.EncodeString(text));
         this.settings.dP.SetMode(mode);
         try {
             this.settings.dP.GetSyncObject();
@@ -1586,7 +1586,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         }
 
         if (data == null) {
-            data = ChunkReader.TextToBytes(line);
+            data = timeoutWaiter.EncodeString(line);
         }
         if (appendNewLine) {
             byte[] withNewLine = new byte[data.Length + 2];
@@ -1738,7 +1738,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             line.AppendString(" ").AppendString(((argument2.Length > 0) ? argument2 : "\"\""));
         }
         if (literal != null) {
-            int length = ChunkReader.TextToBytes(literal).Length;
+            int length = timeoutWaiter.EncodeString(literal).Length;
             line.AppendString(" {").AppendObject(length).AppendString("}");
         }
 
@@ -2439,7 +2439,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         for (int i = 0; i < settings.V.GetCount(); i++) {
             TextAccumulator2 header = (TextAccumulator2) settings.V.GetAt(i);
             if (fold) {
-                result = result + ChunkReader.SetEncoding(header.GetFrameworkLabel() + ": ", header.GetBuffer(), 72) + SessionBase.NewLine;
+                result = result + timeoutWaiter.DecodeWithCharset(header.GetFrameworkLabel() + ": ", header.GetBuffer(), 72) + SessionBase.NewLine;
             }
 
             else {
@@ -2457,7 +2457,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         }
 
         if (autoDecodeHeaders) {
-            return MessageParser2.NormalizeLines(ChunkReader.X(value));
+            return MessageParser2.NormalizeLines(timeoutWaiter.DecodeHeader(value));
         }
 
         return value;

@@ -1402,10 +1402,10 @@ namespace QuadeRix
 				}
 
 				BerCodec bhg = new BerCodec();
-				bhg.WriteOctetString(TextHelper.TextToBytes(bhd));
+				bhg.WriteOctetString(timeoutWaiter.EncodeString(bhd));
 
 				if (bhc != null)
-					bhg.WriteBytesTagged(TextHelper.TextToBytes(bhc), ContextTag0);
+					bhg.WriteBytesTagged(timeoutWaiter.EncodeString(bhc), ContextTag0);
 
 				bhg.WriteBooleanTagged(bhe, ContextTag1);
 
@@ -1802,7 +1802,7 @@ namespace QuadeRix
 							}
 							else
 							{
-								NotifyBindComplete(ae, matchedDn, FrameIndex, errorMessage, TextHelper.BytesToText(extendedName), extendedValue);
+								NotifyBindComplete(ae, matchedDn, FrameIndex, errorMessage, timeoutWaiter.DecodeBytes(extendedName), extendedValue);
 							}
 							if (timeoutTimer != null)
 								timeoutTimer.IsSet = true;

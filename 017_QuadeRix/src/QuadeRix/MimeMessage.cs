@@ -759,7 +759,7 @@ internal class MimeMessage : ExpectSession {
 
       // Headers are folded at 70 columns unless DontFoldHeaders is set.
       if (!dontFoldHeaders)
-        text.AppendString(TextHelper.SetEncoding(name, header.GetBuffer(), 70));
+        text.AppendString(timeoutWaiter.DecodeWithCharset(name, header.GetBuffer(), 70));
       else
         text.AppendString(PathAndCryptoSupport.Concat2<string, string>(name, header.GetBuffer(), 916, 947));
       text.AppendString(SessionBase.NewLine);
@@ -769,13 +769,13 @@ internal class MimeMessage : ExpectSession {
   }
 
   private void ParsePartHeaders(MimeEntity part) {
-    string headerText = TextHelper.BytesToText(headerBytes);
+    string headerText = timeoutWaiter.DecodeBytes(headerBytes);
 
     ElementList headers = new ElementList();
     MessageParser2.ParseLines(headers, headerText);
     for (int i = 0; i < headers.GetCount(); i++) {
       TextAccumulator2 header = (TextAccumulator2)headers.GetAt(i);
-      header.SetBuffer(TextHelper.X(header.GetBuffer()));
+      header.SetBuffer(timeoutWaiter.DecodeHeader(header.GetBuffer()));
     }
 
     // Header notifications report the root part as index -1.
@@ -953,8 +953,8 @@ internal class MimeMessage : ExpectSession {
           state.Data = state.Reader.Body;
           // Header bytes seeded from the root header text are parsed as the root headers before
           // any input is read from the stream.
-          if (EncodeStream.GetLength<string>(TextHelper.n(), 896, 951) > 0)
-            headerBytes = EncodingHelper.EncodeWithCharset(GetBoundaryText(), TextHelper.n());
+          if (EncodeStream.GetLength<string>(timeoutWaiter.GetDefaultText(), 896, 951) > 0)
+            headerBytes = EncodingHelper.EncodeWithCharset(GetBoundaryText(), timeoutWaiter.GetDefaultText());
           else
             headerBytes = EncodingHelper.EncodeDefault(GetBoundaryText());
           string path = EncodingHelper.DecodeBytesToText(state.Data);
@@ -966,8 +966,8 @@ internal class MimeMessage : ExpectSession {
         }
         case 2:
           state.Data = state.Reader.Body;
-          if (EncodeStream.GetLength<string>(TextHelper.n(), 742, 721) > 0)
-            headerBytes = EncodingHelper.EncodeWithCharset(GetBoundaryText(), TextHelper.n());
+          if (EncodeStream.GetLength<string>(timeoutWaiter.GetDefaultText(), 742, 721) > 0)
+            headerBytes = EncodingHelper.EncodeWithCharset(GetBoundaryText(), timeoutWaiter.GetDefaultText());
           else
             headerBytes = EncodingHelper.EncodeDefault(GetBoundaryText());
           input = new ByteArrayStream(state.Reader.Body);
@@ -978,8 +978,8 @@ internal class MimeMessage : ExpectSession {
 
         case 6:
           state.Data = state.Reader.Body;
-          if (EncodeStream.GetLength<string>(TextHelper.n(), 403, 420) > 0)
-            headerBytes = EncodingHelper.EncodeWithCharset(GetBoundaryText(), TextHelper.n());
+          if (EncodeStream.GetLength<string>(timeoutWaiter.GetDefaultText(), 403, 420) > 0)
+            headerBytes = EncodingHelper.EncodeWithCharset(GetBoundaryText(), timeoutWaiter.GetDefaultText());
           else
             headerBytes = EncodingHelper.EncodeDefault(GetBoundaryText());
           input = state.FirstReader;

@@ -2023,7 +2023,7 @@ namespace QuadeRix {
                 result2.AppendString(entity.ToText());
             }
 
-            outputStream.Write(TextHelper.TextToBytes(result2.ToText()));
+            outputStream.Write(timeoutWaiter.EncodeString(result2.ToText()));
         }
 
         /// <summary>
@@ -2041,7 +2041,7 @@ namespace QuadeRix {
                 result.AppendRange(b, 0, len);
             }
 
-            string str = TextHelper.BytesToText(result.ToArray());
+            string str = timeoutWaiter.DecodeBytes(result.ToArray());
             if (str == null) {
                 return;
             }
@@ -2259,7 +2259,7 @@ namespace QuadeRix {
                     encode.AppendRange(data, 0, len);
                 }
 
-                str = TextHelper.BytesToText(encode.ToArray());
+                str = timeoutWaiter.DecodeBytes(encode.ToArray());
                 rc = true;
             }
 
@@ -2539,28 +2539,28 @@ namespace QuadeRix {
                         Crc32 pcrc32 =
                             new Crc32();
 
-                        outputStream.Write(TextHelper.TextToBytes(PathAndCryptoSupport.JoinPaths<string, string>(BuildYencHeader(part, lineBreakSize, len, fileName), SessionBase.NewLine, 45, 10)));
+                        outputStream.Write(timeoutWaiter.EncodeString(PathAndCryptoSupport.JoinPaths<string, string>(BuildYencHeader(part, lineBreakSize, len, fileName), SessionBase.NewLine, 45, 10)));
 
                         long pLen = startAt + settings.EndOffset > len ? len - startAt : settings.EndOffset;
-                        outputStream.Write(TextHelper.TextToBytes(PathAndCryptoSupport.JoinPaths<string, string>(BuildYencPartLine(startAt, pLen), SessionBase.NewLine, 39, 0)));
+                        outputStream.Write(timeoutWaiter.EncodeString(PathAndCryptoSupport.JoinPaths<string, string>(BuildYencPartLine(startAt, pLen), SessionBase.NewLine, 39, 0)));
 
                         WriteYencData(pLen, pcrc32, crc32);
 
                         string ende = PathAndCryptoSupport.JoinPaths<string, string>(
                             BuildYencPartTrailer(part, pLen, pcrc32, ((startAt + pLen) == len) ? crc32 : null),
                             SessionBase.NewLine, 603, 636);
-                        outputStream.Write(TextHelper.TextToBytes(ende));
+                        outputStream.Write(timeoutWaiter.EncodeString(ende));
 
                         startAt += pLen;
                         part++;
                     }
                 } else {
-                    outputStream.Write(TextHelper.TextToBytes(PathAndCryptoSupport.JoinPaths<string, string>(BuildYencHeader(0, lineBreakSize, len, fileName), SessionBase.NewLine, 852, 883)));
+                    outputStream.Write(timeoutWaiter.EncodeString(PathAndCryptoSupport.JoinPaths<string, string>(BuildYencHeader(0, lineBreakSize, len, fileName), SessionBase.NewLine, 852, 883)));
 
                     WriteYencData(len, null, crc32);
 
                     string ende = BuildYencTrailer(len, crc32);
-                    outputStream.Write(TextHelper.TextToBytes(ende));
+                    outputStream.Write(timeoutWaiter.EncodeString(ende));
                 }
             } catch (Exception e) {
                 throw new ConnectionException(e);

@@ -649,7 +649,7 @@ namespace QuadeRix {
 				QL(accessToken);
 			}
 
-			string deviceResources = TextHelper.BytesToText(fj());
+			string deviceResources = timeoutWaiter.DecodeBytes(fj());
 
 			if (pException != null && IsEmpty(deviceResources)) {
 				throw pException;
@@ -727,7 +727,7 @@ namespace QuadeRix {
 				pHttpEx = ex;
 			}
 
-			String respData = TextHelper.BytesToText(fj());
+			String respData = timeoutWaiter.DecodeBytes(fj());
 
 			if (pHttpEx != null && IsEmpty(respData)) {
 				throw pHttpEx;
@@ -1196,7 +1196,7 @@ namespace QuadeRix {
 				pHttpEx = ex;
 			}
 
-			string respData = TextHelper.BytesToText(fj());
+			string respData = timeoutWaiter.DecodeBytes(fj());
 			if (pHttpEx != null && IsEmpty(respData)) {
 				throw pHttpEx;
 			}

@@ -712,7 +712,7 @@ namespace QuadeRix
             }
             else
             {
-                this.SendRequest(verb, url, ChunkReader.TextToBytes(body));
+                this.SendRequest(verb, url, timeoutWaiter.EncodeString(body));
             }
         }
 
@@ -749,11 +749,11 @@ namespace QuadeRix
             // starts at the root element.
             if (ByteBuffer5.StartsWith(response, Utf8Bom))
             {
-                text = ChunkReader.S(response, Utf8Bom.Length, response.Length - Utf8Bom.Length);
+                text = timeoutWaiter.SliceBytes(response, Utf8Bom.Length, response.Length - Utf8Bom.Length);
             }
             else
             {
-                text = ChunkReader.BytesToText(response);
+                text = timeoutWaiter.DecodeBytes(response);
             }
             // When the body is empty, or the error code is 151 and the checked value contains a
             // "4", the original transport error is rethrown. Otherwise the body text becomes the

@@ -162,7 +162,7 @@ namespace QuadeRix
 		private void ProcessMessage(int mode)
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.P(TextHelper.H(GetRecipients()));
+			buffer.P(timeoutWaiter.EncodeString(GetRecipients()));
 			Host.wu((StreamWrapper)null);
 			Host.I((System.String)null);
 			Host.F(buffer.A());
@@ -430,7 +430,7 @@ namespace QuadeRix
 		private void ProcessMessage(int mode)
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.P(TextHelper.H(GetRecipientList()));
+			buffer.P(timeoutWaiter.EncodeString(GetRecipientList()));
 			Host.wu((StreamWrapper)null);
 			Host.I((System.String)null);
 			Host.F(buffer.A());
@@ -735,7 +735,7 @@ namespace QuadeRix
 			Verifier.GetHashAlgorithm();
 			if (PgpMessageTools.ContainsSignature(Verifier))
 			{
-				PgpMessageTools.WriteEncodedMessage(Verifier, Host, ClearSignature, TextHelper.L(), Message, (obj as TextBuffer2));
+				PgpMessageTools.WriteEncodedMessage(Verifier, Host, ClearSignature, timeoutWaiter.GetValue(), Message, (obj as TextBuffer2));
 				L((obj as TextBuffer2).A(), false);
 			}
 			else
@@ -923,7 +923,7 @@ namespace QuadeRix
 			mimeMessage.GetHashAlgorithm();
 			if (PgpMessageTools.ContainsSignature(mimeMessage))
 			{
-				PgpMessageTools.WriteEncodedMessage(mimeMessage, processor, ClearSignature, TextHelper.L(), Message, (obj as TextBuffer2));
+				PgpMessageTools.WriteEncodedMessage(mimeMessage, processor, ClearSignature, timeoutWaiter.GetValue(), Message, (obj as TextBuffer2));
 				AppendBody((obj as TextBuffer2).A());
 			}
 			else

@@ -1570,7 +1570,7 @@ namespace QuadeRix
                             // With a declared charset, the body is decoded with that charset and
                             // re-encoded with the default encoding before being passed to the
                             // listener.
-                            aa = EncodingHelper.EncodeDefault(this.timeoutWaiter.BytesToText(aa));
+                            aa = EncodingHelper.EncodeDefault(this.timeoutWaiter.DecodeBytes(aa));
                         }
                         this.ReportTransfer(1, this.messageState.BytesCopied, aa, ac);
                         break;
@@ -1578,7 +1578,7 @@ namespace QuadeRix
                 case 3:
                     // Each listing line is "number value"; a line that does not parse, including
                     // the final ".", ends the listing by setting Checksum to 0.
-                    an = this.timeoutWaiter.BytesToText(aa);
+                    an = this.timeoutWaiter.DecodeBytes(aa);
                     ao = SocketSupport.IndexOfChar<string>(an as string, ' ', 648, 718);
                     try
                     {
@@ -1597,7 +1597,7 @@ namespace QuadeRix
                     }
                     break;
                 case 4:
-                    an = this.timeoutWaiter.BytesToText(aa);
+                    an = this.timeoutWaiter.DecodeBytes(aa);
                     ao = SocketSupport.IndexOfChar<string>(an as string, ' ', 233, 175);
                     try
                     {

@@ -1429,7 +1429,7 @@ namespace QuadeRix
       pendingResponse = null;
       
       state.Source.ResetCapacity();
-      state.Source.SetEncoding(TextHelper.L());
+      state.Source.SetEncoding(timeoutWaiter.GetValue());
       SetAcceptData(true);
       while (pendingResponse == null)
       {
@@ -1455,7 +1455,7 @@ namespace QuadeRix
     
     public void SetDate(string line)
     {
-      Send(TextHelper.H(PathAndCryptoSupport.JoinPaths<string, string>(line, SessionBase.NewLine, 703, 664)));
+      Send(timeoutWaiter.EncodeString(PathAndCryptoSupport.JoinPaths<string, string>(line, SessionBase.NewLine, 703, 664)));
     }
     
     public virtual FirewallSettings GetFirewall()

@@ -260,7 +260,7 @@ namespace QuadeRix
                 }
             }
 
-            Parse(ChunkReader.BytesToText(fj()), true);
+            Parse(timeoutWaiter.DecodeBytes(fj()), true);
         }
 
         private void Parse(string text, bool reset)

@@ -845,7 +845,7 @@ namespace QuadeRix {
       // must hold contentLength + 8 bytes.
       if (base.K.Length < contentLength + 8)
         throw new ConnectionException(3010, "Invalid content length: Bad RosettaNet Object format.");
-      string content = ChunkReader.S(base.K, 8, contentLength) as string;
+      string content = timeoutWaiter.SliceBytes(base.K, 8, contentLength) as string;
       // The MIME header text and the body are separated by the first blank line. The body starts 4
       // characters after the match, past the CRLF CRLF.
       int headerEnd = ConnectionHandlerBase2.FindTextIndex<string, string>(content, "\r\n\r\n", 164, 204);
@@ -853,11 +853,11 @@ namespace QuadeRix {
         throw new ConnectionException(3005, "Cannot find mime header: Invalid MIME.");
       MimeMessage message = new MimeMessage(null, syncObject);
       message.SetBoundaryText(EncodingHelper.Substring(content, 0, headerEnd));
-      message.SetBody(EncodingHelper.EncodeWithCharset(EncodingHelper.SubstringFrom(content, headerEnd + 4), ChunkReader.L()));
+      message.SetBody(EncodingHelper.EncodeWithCharset(EncodingHelper.SubstringFrom(content, headerEnd + 4), timeoutWaiter.GetValue()));
       message.GetHashAlgorithm();
-      preamble.GetAttributeValueNs(ChunkReader.BytesToText(message.GetPart(0).GetBody()), false);
-      serviceHeader.GetAttributeValueNs(ChunkReader.BytesToText(message.GetPart(1).GetBody()), false);
-      SetBusinessAction(ChunkReader.BytesToText(message.GetPart(2).GetBody()));
+      preamble.GetAttributeValueNs(timeoutWaiter.DecodeBytes(message.GetPart(0).GetBody()), false);
+      serviceHeader.GetAttributeValueNs(timeoutWaiter.DecodeBytes(message.GetPart(1).GetBody()), false);
+      SetBusinessAction(timeoutWaiter.DecodeBytes(message.GetPart(2).GetBody()));
       // The signature length field follows the content directly, at offset contentLength + 8. Even
       // an unsigned object must carry it, because BuildRnif11Message always writes it, as zero
       // when unsigned.

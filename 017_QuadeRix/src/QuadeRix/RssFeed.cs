@@ -99,7 +99,7 @@ namespace QuadeRix
 
 			InitializeState(0L);
 			jiReceiveStream = new XmlParser(this, config__);
-			ChunkReader.SetEncoding("UTF-8");
+			timeoutWaiter.TryParseInt("UTF-8");
 			jcAttacher = new OpmlReader(this, config__);
 
 			try {
@@ -135,7 +135,7 @@ namespace QuadeRix
 					fields.Data = EncodingHelper.EncodeDefault(__execEx.Describe());
 				}
 			}
-			return ChunkReader.BytesToText(fields.Data);
+			return timeoutWaiter.DecodeBytes(fields.Data);
 		}
 
 		private bool isDirty() {
@@ -338,7 +338,7 @@ namespace QuadeRix
 		}
 
 		public void ParseFromUrl(string url) {
-			SetPostData(ChunkReader.TextToBytes(GetContent()));
+			SetPostData(timeoutWaiter.EncodeString(GetContent()));
 			base.PostUrl(url);
 			fields.Data = EncodingHelper.CopyBytes(GetReceivedData());
 		}
@@ -453,7 +453,7 @@ namespace QuadeRix
 			try {
 				try {
 					fout = new BufferedStream(new FileWriteStream(pathToFile));
-					fout.Write(ChunkReader.TextToBytes(GetContent()));
+					fout.Write(timeoutWaiter.EncodeString(GetContent()));
 				} catch (System.IO.IOException) {
 					throw new ConnectionException(304, TransferPump.ReplaceText<string, string, string>("Can't write to file \"", pathToFile, "\".", 'ˬ', '˧'));
 				}
@@ -545,7 +545,7 @@ namespace QuadeRix
 
 		private void ParseContents()
 		{
-			string text = ChunkReader.BytesToText(fields.Data);
+			string text = timeoutWaiter.DecodeBytes(fields.Data);
 			int declStart = ConnectionHandlerBase2.FindTextIndex<string, string>(text, "<?xml", 531, 635);
 			int contentOffset = ConnectionHandlerBase2.FindTextIndex<string, string>(text, "encoding=\"", 863, 823);
 			contentOffset = contentOffset > 0 ? contentOffset + 10 : contentOffset;
@@ -553,8 +553,8 @@ namespace QuadeRix
 			if (declStart >= 0 && contentOffset > 0 && contentOffset < EventSinkBase6.FindIndexOf<string, string>(text, ">", declStart, 394, 'ǲ'))
 			{
 				string encoding = EncodingHelper.Substring(text, contentOffset, EventSinkBase6.FindIndexOf<string, string>(text, "\"", contentOffset, 584, 'Ȱ'));
-				ChunkReader.SetEncoding(encoding);
-				text = ChunkReader.BytesToText(fields.Data);
+				timeoutWaiter.TryParseInt(encoding);
+				text = timeoutWaiter.DecodeBytes(fields.Data);
 			}
 
 			byte[] content = EncodingHelper.CopyBytes(fields.Data);

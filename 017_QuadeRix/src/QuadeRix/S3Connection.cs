@@ -4440,14 +4440,14 @@ namespace QuadeRix
 		private string GetResponseXml()
 		{
 			byte[] response = fj();
-			if (TextHelper.L() != null && EncodeStream.GetStringLength<string>(TextHelper.L(), 91, 108) != 0)
+			if (timeoutWaiter.GetValue() != null && EncodeStream.GetStringLength<string>(timeoutWaiter.GetValue(), 91, 108) != 0)
 			{
 				//Skip a UTF-8 byte order mark
 				if (ByteBuffer5.StartsWith(response, Utf8Bom))
 				{
-					return TextHelper.S(response, Utf8Bom.Length, response.Length - Utf8Bom.Length);
+					return timeoutWaiter.SliceBytes(response, Utf8Bom.Length, response.Length - Utf8Bom.Length);
 				}
-				return TextHelper.I(response);
+				return timeoutWaiter.DecodeBytes(response);
 			}
 			return EncodingHelper.DecodePlatformText(response);
 		}

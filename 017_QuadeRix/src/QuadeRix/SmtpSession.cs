@@ -470,9 +470,9 @@ namespace QuadeRix {
     private string FormatHeader(string name, string value, bool encode) {
       int maxLength = foldHeaders ? state.Index : int.MaxValue;
       if(encode){
-        return TextHelper.SetEncoding(name, value, maxLength);
+        return timeoutWaiter.DecodeWithCharset(name, value, maxLength);
       }
-      return TextHelper.BytesToText(PathAndCryptoSupport.JoinPaths<string, string>(name, value, 857, 894), maxLength);
+      return timeoutWaiter.DecodeWord(PathAndCryptoSupport.JoinPaths<string, string>(name, value, 857, 894), maxLength);
     }
 
     public void SetOverwriteFlag(bool refresh) {
@@ -493,11 +493,11 @@ namespace QuadeRix {
         builder.AppendString(PathAndCryptoSupport.JoinPaths<string, string>(FormatHeader("From: ", state.Title, true), SessionBase.NewLine, 404, 435));
       }
 
-      if(EncodeStream.GetStringLength<string>(TextHelper.c(), 265, 318) > 0){
+      if(EncodeStream.GetStringLength<string>(timeoutWaiter.GetCharset(), 265, 318) > 0){
         int contentType = ConnectionHandlerBase2.FindTextIndex<string, string>(TransferEventsBase.EncodeValue<string>(GetMessageText(), '\u0080', 155), "content-type:", 622, 518);
         bool present = contentType != -1 && (contentType <= 0 || HashKeySetter.FindLastIndex<string, string>(GetMessageText(), SessionBase.NewLine, contentType, 10, 96) + 2 == contentType);
         if(!present){
-          builder.AppendString(PathAndCryptoSupport.JoinPaths<string, string>(FormatHeader("Content-Type: ", PathAndCryptoSupport.JoinPaths<string, string>("text/plain; charset=", TextHelper.c(), 157, 186), false), SessionBase.NewLine, 89, 126));
+          builder.AppendString(PathAndCryptoSupport.JoinPaths<string, string>(FormatHeader("Content-Type: ", PathAndCryptoSupport.JoinPaths<string, string>("text/plain; charset=", timeoutWaiter.GetCharset(), 157, 186), false), SessionBase.NewLine, 89, 126));
         }
       }
 
@@ -688,11 +688,11 @@ namespace QuadeRix {
     }
 
     private void SendExpand() {
-      SendCommand(TextHelper.SetEncoding("EXPN ", GetToAddress(), state.Index));
+      SendCommand(timeoutWaiter.DecodeWithCharset("EXPN ", GetToAddress(), state.Index));
     }
 
     private void SendVerify() {
-      SendCommand(TextHelper.SetEncoding("VRFY ", GetToAddress(), state.Index));
+      SendCommand(timeoutWaiter.DecodeWithCharset("VRFY ", GetToAddress(), state.Index));
       ListClearer.ClearList<System.Collections.ArrayList>(state.Writer, '\u02FF', '\u02AC');
       state.Writer.Add(new DisplayText("", ResponseText, "", 0));
     }
@@ -1090,7 +1090,7 @@ namespace QuadeRix {
     public byte[] GetBodyBytes() {
       if(state.Payload == null){
         try {
-          state.Payload = TextHelper.TextToBytes(Scheme);
+          state.Payload = timeoutWaiter.EncodeString(Scheme);
         } catch(ConnectionException) {
           state.Payload = SessionBase.emptyBytes;
         }
@@ -1106,7 +1106,7 @@ namespace QuadeRix {
     public string GetBodyText() {
       if(state.Payload != null){
         try {
-          return EncodingHelper.DecodeWithCharset(state.Payload, TextHelper.c());
+          return EncodingHelper.DecodeWithCharset(state.Payload, timeoutWaiter.GetCharset());
         } catch(ConnectionException) {
           return EncodingHelper.DecodePlatformText(state.Payload);
         }

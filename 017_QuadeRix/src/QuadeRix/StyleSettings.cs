@@ -319,6 +319,26 @@ namespace QuadeRix {
     public void SetTopBorderStyle(int value) { SetDelay(value); }
     public int GetBottomBorderStyle() { return GetTimeout(); }
     public void SetBottomBorderStyle(int value) { SetTimeout(value); }
+    public string GetDescription() { return GetHost(); }
+    public void SetDescription(string value) { SetHost(value); }
+    public string GetCategory() { return GetLabel(); }
+    public void SetCategory(string value) { SetLabel(value); }
+    public int GetBorderStyle() { return GetProtocol(); }
+    public void SetBorderStyle(int value) { SetProtocol(value); }
+    public string GetComment() { return GetMessage(); }
+    public void SetComment(string value) { SetMessage(value); }
+    public string GetFormulaText() { return GetAlias(); }
+    public void SetFormulaText(string value) { SetAlias(value); }
+    public string GetPattern() { return GetDomain(); }
+    public void SetPattern(string value) { SetDomain(value); }
+    public string GetPrefix() { return GetSecret(); }
+    public void SetPrefix(string value) { SetSecret(value); }
+    public string GetWatermark() { return GetTags(); }
+    public void SetWatermark(string value) { SetTags(value); }
+    public string GetTooltip() { return GetAccount(); }
+    public void SetTooltip(string value) { SetAccount(value); }
+    public int GetDiagonalBorderStyle() { return GetLimit(); }
+    public void SetDiagonalBorderStyle(int value) { SetLimit(value); }
 
     /// <summary>
     /// The copy has no sheet or range, so its setters never write to a sheet. It shares the same
@@ -339,6 +359,15 @@ namespace QuadeRix {
       } else {
         return N.Profile.SameAs(other.GetConfig());
       }
+    }
+
+    /// <summary>Moves a file or a directory with its contents; the keys are not used.</summary>
+    internal static void MoveItem<T0, T1>(T0 source, T1 destination, char key1, char key2) where T0 : class where T1 : class {
+      System.IO.Directory.Move((string)(object)source, (string)(object)destination);
+    }
+
+    internal static void MoveDirectory<T0, T1>(T0 source, T1 destination, char key1, char key2) where T0 : class where T1 : class {
+      System.IO.Directory.Move((string)(object)source, (string)(object)destination);
     }
 
     private MelmeTro.api.ports_rsd.RouteState N;

@@ -154,14 +154,14 @@ namespace QuadeRix
                 {
                     this.BoolToString(true);
                 }
-                SendPayload(EncodingHelper.EncodeWithCharset(packet, TextHelper.c()));
+                SendPayload(EncodingHelper.EncodeWithCharset(packet, timeoutWaiter.GetCharset()));
             }
         }
 
 
         public override void OnDataReceived(byte[] data, string remIP, int remPort)
         {
-            MatchEnumerator message = facilityParser.b(EncodingHelper.DecodeWithCharset(data, TextHelper.L()));
+            MatchEnumerator message = facilityParser.b(EncodingHelper.DecodeWithCharset(data, timeoutWaiter.GetValue()));
             if (message.IsFinished())
             {
                 int Priority = int.Parse(message.GetGroupValue(1));

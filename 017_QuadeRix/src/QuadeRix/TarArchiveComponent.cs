@@ -314,16 +314,16 @@ namespace QuadeRix {
 			setFilePermissions = value;
 		}
 		private void WriteItem(int index, QuadeRix.StreamWrapper output) {
-			QuadeRix.DateParser item = (QuadeRix.DateParser)items.GetAt(index);
-			string sourcePath = (string)item.v();
+			QuadeRix.TarHeader item = (QuadeRix.TarHeader)items.GetAt(index);
+			string sourcePath = (string)item.GetPath();
 			QuadeRix.TarEntryHeader header = new QuadeRix.TarEntryHeader();
-			header.FileName = NormalizeEntryPath(item.U());
-			bool noLinks = QuadeRix.TextHelper2.Matches<string, string>(item.PE(), "", 701, 650) && QuadeRix.TextHelper2.Matches<string, string>(item.y(), "", 494, 473);
+			header.FileName = NormalizeEntryPath(item.GetFileName());
+			bool noLinks = QuadeRix.TextHelper2.Matches<string, string>(item.GetUserName(), "", 701, 650) && QuadeRix.TextHelper2.Matches<string, string>(item.GetGroupName(), "", 494, 473);
 			if(!noLinks) {
 				header.LastModified = 0;
 				header.UserId = QuadeRix.UtilityHelpers.CurrentUnixMillis();
-				header.UserName = item.PE();
-				header.GroupName = item.y();
+				header.UserName = item.GetUserName();
+				header.GroupName = item.GetGroupName();
 				byte[] linkBlock = BuildHeader(header);
 				if(output != null) {
 					output.Write(linkBlock);
@@ -340,8 +340,8 @@ namespace QuadeRix {
 				return;
 			}
 			QuadeRix.FileWrapper file = new QuadeRix.FileWrapper(sourcePath);
-			QuadeRix.StreamWrapper input = item.PX() as QuadeRix.StreamWrapper;
-			byte[] mode = item.PQ();
+			QuadeRix.StreamWrapper input = item.GetContentStream() as QuadeRix.StreamWrapper;
+			byte[] mode = item.GetPermissionBytes();
 			if(mode != null) {
 				header.ModeBytes = mode;
 			}
@@ -352,7 +352,7 @@ namespace QuadeRix {
 				header.UserId = file.LastModifiedMillis();
 			} else if(input != null) {
 				header.LastModified = input.GetAvailable();
-				header.UserId = QuadeRix.UnixTime.ToUnixMillis(item.o());
+				header.UserId = QuadeRix.UnixTime.ToUnixMillis(item.GetDotNetLabelText());
 			} else {
 				header.LastModified = file.Length;
 				header.UserId = file.LastModifiedMillis();
@@ -360,8 +360,8 @@ namespace QuadeRix {
 			if(header.UserId < 0) {
 				header.UserId = 0;
 			}
-			item.n(header.LastModified);
-			item.v(header.LastModified);
+			item.SetSize(header.LastModified);
+			item.SetStoredLength(header.LastModified);
 			if(input == null && !file.Exists()) {
 				throw new QuadeRix.ConnectionException(111, QuadeRix.PathAndCryptoSupport.JoinPaths<string, string>("File not found: ", sourcePath, 954, 925));
 			}
@@ -449,7 +449,7 @@ namespace QuadeRix {
 					} else {
 						length = ((QuadeRix.TarEntryHeader)Entries.GetItem(i + 1)).Size - ((QuadeRix.TarEntryHeader)Entries.GetItem(i)).Size;
 					}
-					string name = ((QuadeRix.DateParser)items.GetAt(i)).U();
+					string name = ((QuadeRix.TarHeader)items.GetAt(i)).GetFileName();
 					bool matches = NeedsUpdate(name, pattern, false) && !NeedsUpdate(name, base.destination, false);
 					if(matches) {
 						TarStream.SkipBytes((int)length);
@@ -695,7 +695,7 @@ namespace QuadeRix {
 			return file;
 		}
 		protected internal override void AddItem() {
-			QuadeRix.SessionHandler.CollectState<ArrayList, object>(items, new QuadeRix.DateParser(), 50, 87);
+			QuadeRix.SessionHandler.CollectState<ArrayList, object>(items, new QuadeRix.TarHeader(), 50, 87);
 		}
 		private void DecompressToTempFile() {
 			QuadeRix.FileWrapper tempFile = CreateTempFile("tmp", ".tmp");
@@ -802,16 +802,16 @@ namespace QuadeRix {
 			QuadeRix.ListClearer.ClearList<ArrayList>(items, '\u0330', '\u0363');
 			for(int i = 0; i < Entries.GetCount(); i++) {
 				QuadeRix.TarEntryHeader header = (QuadeRix.TarEntryHeader)Entries.GetAt(i);
-				QuadeRix.SessionHandler.CollectState<ArrayList, object>(items, new QuadeRix.DateParser(), 570, 607);
-				((QuadeRix.DateParser)items.GetAt(i)).P(QuadeRix.UnixTime.FromUnixMillis(header.UserId * 1000));
-				((QuadeRix.DateParser)items.GetAt(i)).w(NormalizeEntryPath(header.FileName));
-				((QuadeRix.DateParser)items.GetAt(i)).r(base.StringToString(header.FileName));
-				((QuadeRix.DateParser)items.GetAt(i)).n(header.LastModified);
-				((QuadeRix.DateParser)items.GetAt(i)).v(((QuadeRix.DateParser)items.GetAt(i)).T());
-				((QuadeRix.DateParser)items.GetAt(i)).L(0);
-				((QuadeRix.DateParser)items.GetAt(i)).yb(header.ModeBytes);
-				((QuadeRix.DateParser)items.GetAt(i)).yL(header.UserName);
-				((QuadeRix.DateParser)items.GetAt(i)).yh(header.GroupName);
+				QuadeRix.SessionHandler.CollectState<ArrayList, object>(items, new QuadeRix.TarHeader(), 570, 607);
+				((QuadeRix.TarHeader)items.GetAt(i)).SetMtime(QuadeRix.UnixTime.FromUnixMillis(header.UserId * 1000));
+				((QuadeRix.TarHeader)items.GetAt(i)).SetFileName(NormalizeEntryPath(header.FileName));
+				((QuadeRix.TarHeader)items.GetAt(i)).SetPath(base.StringToString(header.FileName));
+				((QuadeRix.TarHeader)items.GetAt(i)).SetSize(header.LastModified);
+				((QuadeRix.TarHeader)items.GetAt(i)).SetStoredLength(((QuadeRix.TarHeader)items.GetAt(i)).GetSize());
+				((QuadeRix.TarHeader)items.GetAt(i)).SetFlags(0);
+				((QuadeRix.TarHeader)items.GetAt(i)).SetPermissionBytes(header.ModeBytes);
+				((QuadeRix.TarHeader)items.GetAt(i)).SetUserName(header.UserName);
+				((QuadeRix.TarHeader)items.GetAt(i)).SetGroupName(header.GroupName);
 			}
 		}
 		private bool IsBinaryNumber(long position) {
@@ -959,7 +959,7 @@ namespace QuadeRix {
 		protected internal override void ProcessItem(int index) {
 			QuadeRix.TarEntryHeader header = (QuadeRix.TarEntryHeader)Entries.GetItem(index);
 			if(header.IsDirectory) {
-				string path = QuadeRix.PathAndCryptoSupport.JoinPaths<string, string>(this.BasePath, ((QuadeRix.DateParser)items.GetAt(index)).v(), 1018, 989);
+				string path = QuadeRix.PathAndCryptoSupport.JoinPaths<string, string>(this.BasePath, ((QuadeRix.TarHeader)items.GetAt(index)).GetPath(), 1018, 989);
 				QuadeRix.FileWrapper directory = new QuadeRix.FileWrapper(path);
 				directory.TryCreateDirectory();
 				if(!directory.IsDirectory()) {
@@ -971,7 +971,7 @@ namespace QuadeRix {
 				ReportFailure("The current file is a hardlink, and extracting hardlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 135, index, header.FileName);
 			} else {
 				QuadeRix.SegmentStream segment = new QuadeRix.SegmentStream(TarStream, header.Size, header.LastModified);
-				ExtractFile(((QuadeRix.DateParser)items.GetAt(index)).v(), ((QuadeRix.DateParser)items.GetAt(index)).U(), (QuadeRix.StreamWrapper)segment, header.UserId * 1000, index);
+				ExtractFile(((QuadeRix.TarHeader)items.GetAt(index)).GetPath(), ((QuadeRix.TarHeader)items.GetAt(index)).GetFileName(), (QuadeRix.StreamWrapper)segment, header.UserId * 1000, index);
 			}
 			if(setFilePermissions) {
 				this.ApplyPermissions(index);

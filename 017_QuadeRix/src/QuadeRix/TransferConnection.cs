@@ -385,7 +385,7 @@ internal class TransferConnection : ProxyClient
 
 	internal void SendStringWithCode(String aa, int ac)
 	{
-		QueueBytes(TextHelper.TextToBytes(aa), ac);
+		QueueBytes(timeoutWaiter.EncodeString(aa), ac);
 	}
 
 	internal void StringToString(String aa)
@@ -395,7 +395,7 @@ internal class TransferConnection : ProxyClient
 
 	internal void SendStringFrom(String aa, StreamWrapper ac)
 	{
-		WriteFromStream(TextHelper.TextToBytes(aa), 1, ac);
+		WriteFromStream(timeoutWaiter.EncodeString(aa), 1, ac);
 	}
 
 	internal void SendRaw(byte[] aa)

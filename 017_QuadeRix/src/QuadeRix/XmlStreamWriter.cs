@@ -344,7 +344,7 @@ namespace QuadeRix
             if (writeEncoding)
             {
                 WriteLiteral(" encoding=");
-                WriteQuoted(TextHelper.c());
+                WriteQuoted(timeoutWaiter.GetCharset());
             }
 
             if (standalone)
@@ -728,7 +728,7 @@ namespace QuadeRix
             if (!(text == null || EncodeStream.GetStringLength(text, 208, 231) <= 0))
             {
                 string content = escape ? EscapeText(text) : text;
-                WriteBytes(TextHelper.H(content));
+                WriteBytes(timeoutWaiter.EncodeString(content));
             }
         }
 

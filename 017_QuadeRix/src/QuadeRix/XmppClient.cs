@@ -2288,7 +2288,7 @@ namespace QuadeRix {
 				if (state.Formatter != null) {
 					data = state.Formatter.Decompress(data, 0, data.Length);
 				}
-				state.TargetWriter.AppendString(timeoutWaiter.BytesToText(data));
+				state.TargetWriter.AppendString(timeoutWaiter.DecodeBytes(data));
 			} catch (ConnectionException ex) {
 				SetError(ex);
 			}
