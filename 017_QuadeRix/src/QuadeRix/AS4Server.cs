@@ -351,7 +351,7 @@ namespace QuadeRix
             {
                 throw new ConnectionException(721, "There is no HTTP environment in which to send a response.");
             }
-            object response = ArchiveComponent2.GetResponse(context as HttpContext, 797, 790);
+            object response = ArchiveComponent2.e<HttpContext>(context as HttpContext, 797, 790);
             if (response as HttpResponse == null)
             {
                 throw new ConnectionException(721, "There is no HTTP session in which to send a response.");
@@ -405,7 +405,7 @@ namespace QuadeRix
             {
                 throw new ConnectionException(721, "There is no HTTP environment in which to send a response.");
             }
-            object response = ArchiveComponent2.GetResponse(context as HttpContext, 912, 923);
+            object response = ArchiveComponent2.e<HttpContext>(context as HttpContext, 912, 923);
             if (response as HttpResponse == null)
             {
                 throw new ConnectionException(721, "There is no HTTP session in which to send a response.");

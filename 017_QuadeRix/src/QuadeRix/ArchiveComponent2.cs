@@ -3,7 +3,7 @@ using System.IO;
 
 namespace QuadeRix
 {
-    internal class ArchiveComponent2 : ArchiveExtractBase, IByteWriter
+    internal partial class ArchiveComponent2 : ArchiveExtractBase, IByteWriter
     {
         public const int CompressionStored = 0;
 
@@ -1231,26 +1231,6 @@ namespace QuadeRix
             {
                 ((IIntArrayHandler)Listener).HandleEntryProblem(index, values);
             }
-        }
-
-        internal sealed class ArchiveFieldGroup
-        {
-            internal SegmentRef Primary;
-
-            internal SegmentRef Secondary;
-
-            internal SegmentRef Tertiary;
-
-            internal SegmentRef Quaternary;
-
-            internal ArchiveFieldGroup()
-            {
-            }
-        }
-
-        internal static System.Web.HttpResponse e<T0>(T0 context, int key1, int key2) where T0 : class
-        {
-            return (context as System.Web.HttpContext).Response;
         }
     }
 }
