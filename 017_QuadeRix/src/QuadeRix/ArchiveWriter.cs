@@ -44,17 +44,17 @@ namespace QuadeRix
 		{
 			if (value)
 			{
-				((SessionBase)this.archiver).GetConfigValue("CloseStreamAfterCompress=true");
+				((ProviderBase)this.archiver).GetConfigValue("CloseStreamAfterCompress=true");
 			}
 			else
 			{
-				((SessionBase)this.archiver).GetConfigValue("CloseStreamAfterCompress=false");
+				((ProviderBase)this.archiver).GetConfigValue("CloseStreamAfterCompress=false");
 			}
 		}
 
 		public string GetCloseStreamAfterCompress()
 		{
-			return ((SessionBase)this.archiver).GetConfigValue("CloseStreamAfterCompress");
+			return ((ProviderBase)this.archiver).GetConfigValue("CloseStreamAfterCompress");
 		}
 
 		public void Finish()
@@ -70,7 +70,7 @@ namespace QuadeRix
 
 		public void WriteToFile(string path)
 		{
-			((SessionBase)this.archiver).GetConfigValue("WriteToFile=true");
+			((ProviderBase)this.archiver).GetConfigValue("WriteToFile=true");
 			this.archiver.SetArchivePath(path);
 		}
 
@@ -87,7 +87,7 @@ namespace QuadeRix
 
 		public TransferHandlerBase CreateProgressWriter(string target)
 		{
-			((SessionBase)this.archiver).GetConfigValue("WriteToProgressEvent=true");
+			((ProviderBase)this.archiver).GetConfigValue("WriteToProgressEvent=true");
 			SkipOperation operation = new SkipOperation(this.archiver);
 			operation.BindTarget(target);
 			return operation;
@@ -103,7 +103,7 @@ namespace QuadeRix
 
 		public void DisableProgressEvents()
 		{
-			((SessionBase)this.archiver).GetConfigValue("WriteToProgressEvent=false");
+			((ProviderBase)this.archiver).GetConfigValue("WriteToProgressEvent=false");
 			this.archiver.Prepare();
 		}
 
@@ -114,7 +114,7 @@ namespace QuadeRix
 
 		public void WriteNamedEntry(string name, byte[] data)
 		{
-			((SessionBase)this.archiver).GetConfigValue("WriteToFile=true");
+			((ProviderBase)this.archiver).GetConfigValue("WriteToFile=true");
 			this.archiver.DeleteEntries(name);
 			ListClearer.ClearList<ArrayList>(this.archiver.items, 'Ĥ', 'ŷ');
 			this.archiver.AddItem();

@@ -237,6 +237,13 @@ namespace QuadeRix
 
 		public static string DayText = EncodingHelper.DecodeAsciiText(new byte[] { 230, 151, 165 });
 
+		/// <summary>The East Asian date formats: year, month and day; month and day; year and month.</summary>
+		public static string YearMonthDayFormat = "yyyy\"" + YearText + "\"m\"" + MonthText + "\"d\"" + DayText + "\"";
+
+		public static string MonthDayFormat = "m\"" + MonthText + "\"d\"" + DayText + "\"";
+
+		public static string YearMonthFormat = "yyyy\"" + YearText + "\"m\"" + MonthText + "\"";
+
 		private static int[] DefaultCharWidths = new int[] { 0, 1, 1, 1, 1, 3, 3, 4, 4, 5, 7, 7, 8, 8, 9, 9, 11, 11, 12, 13, 13, 15, 15, 16, 16, 17, 17, 19, 20, 20, 21, 21, 23, 23, 24, 24, 25, 25, 27, 28, 28, 29, 29, 31, 31, 32, 32, 33, 35, 35, 36, 36, 37, 37, 39, 39, 40, 41, 41, 43, 43, 44, 44, 45, 45, 47, 48, 48, 49, 49, 51, 51, 52, 52, 53, 55, 55, 56, 56, 57, 57, 59, 59, 60, 61, 61, 63, 63, 64, 64, 65, 65, 67, 68, 68, 69, 69, 71, 71, 72, 72 };
 
 		private static int[] SimSunCharWidths = new int[] { 0, 1, 1, 1, 1, 3, 3, 4, 4, 5, 5, 7, 7, 8, 8, 9, 9, 11, 11, 12, 12, 13, 13, 15, 15, 16, 16, 17, 17, 19, 19, 20, 20, 21, 21, 23, 23, 24, 24, 25, 25, 27, 27, 28, 28, 29, 29, 31, 31, 32, 32, 33, 33, 35, 35, 36, 36, 37, 37, 39, 39, 40, 40, 41, 41, 43, 43, 44, 44, 45, 45, 47, 47, 48, 48, 49, 49, 51, 51, 52, 52, 53, 53, 55, 55, 56, 56, 57, 57, 59, 59, 60, 60, 61, 61, 63, 63, 64, 64, 65, 65 };

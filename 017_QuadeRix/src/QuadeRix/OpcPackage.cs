@@ -673,7 +673,7 @@ namespace QuadeRix
 			{
 				return null;
 			}
-			((SessionBase)state.Context).GetConfigValue("WriteToProgressEvent=true");
+			((ProviderBase)state.Context).GetConfigValue("WriteToProgressEvent=true");
 			((ArchiveOperation)state.Context).SetWriteToFile(false);
 			partBuffer = new MemoryBufferStream();
 			byte[] data;

@@ -275,9 +275,9 @@ internal sealed class StyleSheetSerializer : SessionBase4
         }
         else
         {
-            if (formatCode.Equals(ExcelFormatting.h) 
-                || formatCode.Equals(ExcelFormatting.dpn)
-                || formatCode.Equals(ExcelFormatting.r))
+            if (formatCode.Equals(ExcelFormatting.YearMonthDayFormat) 
+                || formatCode.Equals(ExcelFormatting.MonthDayFormat)
+                || formatCode.Equals(ExcelFormatting.YearMonthFormat))
             {
                 return CategoryDateTime;
             }

@@ -15,8 +15,8 @@ namespace QuadeRix
 		protected internal TransferHandlerBase(ZipArchiver a)
 		{
 			this.Session = a;
-			((SessionBase)this.Session).GetConfigValue("WriteToProgressEvent=true");
-			((SessionBase)this.Session).GetConfigValue("WriteToFile=false");
+			((ProviderBase)this.Session).GetConfigValue("WriteToProgressEvent=true");
+			((ProviderBase)this.Session).GetConfigValue("WriteToFile=false");
 		}
 		public virtual void BindTarget(string prop)
 		{
