@@ -113,6 +113,11 @@ namespace QuadeRix {
 		public const int ExchangeNone = 10;
 		public const int ExchangeMax = 11;
 
+		private int readOffset;
+		private int readState;
+		private int busyCount;
+		private int direction;
+		private int protocolVersion;
 		private int recipientCertType;
 		private int securityLevel; // virtual file security level
 		private bool useCompression;
@@ -151,6 +156,11 @@ namespace QuadeRix {
 		private string exchangeCertSubject;
 		private string answerReasonText;
 		private SessionCallback callback;
+		private int readOffset;
+		private int readState;
+		private int busyCount;
+		private int direction;
+		private int protocolVersion;
 		private MelmeTro.help.mft.pg_op_excelclose_rst.ExcelCloseState transferState;
 
 		/**
@@ -1531,7 +1541,7 @@ namespace QuadeRix {
 						{
 							try
 							{
-								ShutdownConnection(false, true);
+								ChangeConnection(false, true);
 							}
 							catch (ConnectionException)
 							{
@@ -2329,7 +2339,7 @@ namespace QuadeRix {
 						break;
 				}
 				packet.WriteHeader();
-				WritePacket(packet.buffer);
+				SendRawAll(packet.buffer, 1);
 				LogPacket(0, packet.buffer);
 			}
 			catch (Exception ex)
@@ -3284,7 +3294,7 @@ namespace QuadeRix {
 		public void FireEndResponse(string virtualFileName, string fileDateTime, string fileId, string destinationCode, string originatorCode, string creator, int reasonCode, string reasonText, string[] hashes, string signature, int direction) {
 			if (lastError == null && callback != null)
 			{
-				callback.OnEndResponse(virtualFileName, fileDateTime, fileId, destinationCode, originatorCode, creator, reasonCode, reasonText, hashes, signature, direction);
+				callback.NotifyProgress(virtualFileName, fileDateTime, fileId, destinationCode, originatorCode, creator, reasonCode, reasonText, hashes, signature, direction);
 			}
 		}
 
@@ -3297,7 +3307,7 @@ namespace QuadeRix {
 		{
 			if (lastError == null && callback != null)
 			{
-				callback.OnError(code, message);
+				callback.NotifyItem(code, message);
 			}
 		}
 
@@ -3308,7 +3318,7 @@ namespace QuadeRix {
 		{
 			if (lastError == null && callback != null)
 			{
-				callback.OnEndTransfer(direction, virtualFileName, fileDateTime, destinationCode, originatorCode, bytes, recordText, flags);
+				callback.NotifyTransfer(direction, virtualFileName, fileDateTime, destinationCode, originatorCode, bytes, recordText, flags);
 			}
 		}
 
@@ -3319,7 +3329,7 @@ namespace QuadeRix {
 		{
 			if (lastError == null && callback != null)
 			{
-				callback.OnStartTransfer(direction, localFiles, virtualFileName, fileDateTime, destinationCode, originatorCode);
+				callback.NotifyListing(direction, localFiles, virtualFileName, fileDateTime, destinationCode, originatorCode);
 			}
 		}
 
@@ -3329,7 +3339,7 @@ namespace QuadeRix {
 		public void FireTransfer(int direction, string virtualFileName, string fileDateTime, string destinationCode, string originatorCode, long bytes, byte[] data) {
 			if (lastError == null && callback != null)
 			{
-				callback.OnTransfer(direction, virtualFileName, fileDateTime, destinationCode, originatorCode, bytes, data);
+				callback.NotifyTransferCompleted(direction, virtualFileName, fileDateTime, destinationCode, originatorCode, bytes, data);
 			}
 		}
 
@@ -3341,7 +3351,7 @@ namespace QuadeRix {
 		public void SendStringWithCode(string fileName, int marker) {
 			if (callback != null)
 			{
-				callback.OnMarkedFile(fileName, marker);
+				callback.NotifyMessage(fileName, marker);
 			}
 		}
 
@@ -3356,7 +3366,7 @@ namespace QuadeRix {
 		{
 			if (callback != null)
 			{
-				callback.OnPITrail(source, packet, command, description);
+				callback.NotifyDataChunk(source, packet, command, description);
 			}
 		}
 
