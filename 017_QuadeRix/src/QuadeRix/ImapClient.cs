@@ -16,7 +16,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 	public const int ErrFileExists = 318;
 
     private const int ActionNone = 0;
-    private const int ActionNoop = 1;
+    internal const int ActionNoop = 1;
 	private const int ActionConnect = 2;
 	private const int ActionLogout = 3;
 	private const int ActionSelect = 4;
@@ -52,7 +52,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 	private const int ActionReserved = 34;
 	private const int ActionFetchMimeHeaders = 50;
 	private const int ActionFetchPartHeaders = 51;
-	private const int ActionIdle = 52;
+	internal const int ActionIdle = 52;
 
     public const int AuthLogin = 0;
     public const int AuthCramMd5 = 1;

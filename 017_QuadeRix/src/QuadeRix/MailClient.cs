@@ -259,7 +259,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.m(counter);
+				processor.SetEndByte(counter);
 			}
 			catch (ConnectionException e)
 			{
@@ -3221,7 +3221,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.D(limit);
+				processor.SetStartByte(limit);
 			}
 			catch (ConnectionException e)
 			{
@@ -3299,7 +3299,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.U(configText);
+				processor.AddMessageFlags(configText);
 			}
 			catch (ConnectionException e)
 			{
@@ -3331,7 +3331,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.D();
+				processor.Check();
 			}
 			catch (ConnectionException e)
 			{
@@ -3559,7 +3559,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				processor.w(text);
+				processor.FetchPartHeaders(text);
 			}
 			catch (ConnectionException e)
 			{

@@ -127,7 +127,7 @@ namespace QuadeRix {
     }
 
     public bool IsEnabled() {
-      bool spcReturnValue = client.IsEnabled();
+      bool spcReturnValue = client.GetAutoDecodeParts();
       return spcReturnValue;
     }
 
@@ -306,7 +306,7 @@ namespace QuadeRix {
     }
 
     public bool IsAborted() {
-      bool spcReturnValue = client.IsAborted();
+      bool spcReturnValue = client.IsIdle();
       return spcReturnValue;
     }
 
@@ -360,22 +360,22 @@ namespace QuadeRix {
     }
 
     public int GetRecipientCount() {
-      int spcReturnValue = client.GetRecipients().Count;
+      int spcReturnValue = client.GetMailboxList().Count;
       return spcReturnValue;
     }
 
     public string GetRecipientName(int attIndex) {
-      string spcReturnValue = (string)(object)((KeyedValue)client.GetRecipients()[attIndex]).GetThirdValue();
+      string spcReturnValue = (string)(object)((KeyedValue)client.GetMailboxList()[attIndex]).GetThirdValue();
       return spcReturnValue;
     }
 
     public string GetRecipientAddress(int attIndex) {
-      string spcReturnValue = (string)(object)((KeyedValue)client.GetRecipients()[attIndex]).GetFirstValue();
+      string spcReturnValue = (string)(object)((KeyedValue)client.GetMailboxList()[attIndex]).GetFirstValue();
       return spcReturnValue;
     }
 
     public string GetRecipientTag(int attIndex) {
-      string spcReturnValue = (string)(object)((KeyedValue)client.GetRecipients()[attIndex]).GetSecondValue();
+      string spcReturnValue = (string)(object)((KeyedValue)client.GetMailboxList()[attIndex]).GetSecondValue();
       return spcReturnValue;
     }
 
