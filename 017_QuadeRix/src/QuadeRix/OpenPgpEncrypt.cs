@@ -937,6 +937,39 @@ namespace QuadeRix
 		public CertificateRecord GetStoreCertificate() { return GetSslCertificate(); }
 		public void SetStoreCertificate(CertificateRecord certificate) { SetSslCertificate(certificate); }
 		public CertificateRecord GetStoreFileCertificate() { return GetServerCertificate(); }
+
+		// The POP3 settings and actions under the names ConnectionSettings5 (first), ConnectionFacade3
+		// and DispositionNotifier (second) call them; the wrappers take them in one order.
+		public void SetHostName(string command) { SendCustomCommand(command); }
+		public void dv(string command) { SendCustomCommand(command); }
+		public bool IsSecure() { return TH(); }
+		public void SetSecure(bool value) { Uj(value); }
+		public void SetKeepAlive(bool value) { SetAllowBody(value); }
+		public void dn(bool value) { SetAllowBody(value); }
+		public string GetConnectionText() { return GetTargetFilePath(); }
+		public string X() { return GetTargetFilePath(); }
+		public void SetConnectionText(string value) { SetTargetFilePath(value); }
+		public void SetServerStatus(int value) { SetServerPort(value); }
+		public void P(int value) { SetServerPort(value); }
+		public void SetLocalState(int value) { SetTopLines(value); }
+		public void db(int value) { SetTopLines(value); }
+		public void SetPrimaryState(int value) { SetMessageNumber(value); }
+		public void @do(int value) { SetMessageNumber(value); }
+		public void SetSecondaryText(string value) { SetPassword(value); }
+		public void z(string value) { SetPassword(value); }
+		public bool Hd() { return GetAcceptAnyServerCert(); }
+		public void UD(bool value) { SetAcceptAnyServerCert(value); }
+		public void SetSslStartMode(int value) { GetRecipient(value); }
+		public int GetTimeout() { return GetTimeoutSeconds(); }
+		public void Start() { WaitShort(); }
+		public void LoadStream(StreamWrapper value) { SetMessageStream(value); }
+		public void b(StreamWrapper value) { SetMessageStream(value); }
+
+		/// <summary>The text of <paramref name="length"/> characters at <paramref name="offset"/>; the last two arguments are not used.</summary>
+		internal static string ExtractText<T0>(T0 builder, int offset, int length, int check1, char check2) where T0 : class
+		{
+			return (builder as System.Text.StringBuilder).ToString(offset, length);
+		}
 		internal static string g<T0, T1>(T0 request, T1 name, int key1, int key2) where T0 : class where T1 : class
 		{
 			return (request as System.Web.HttpRequest)[name as string];
