@@ -10,6 +10,11 @@ namespace QuadeRix
 	{
 		internal TimeValue FirstElement;
 		internal TimeValue SecondElement;
+		// The validity's start and end under the names its callers give them.
+		internal TimeValue NotBefore { get { return FirstElement; } set { FirstElement = value; } }
+		internal TimeValue H { get { return FirstElement; } set { FirstElement = value; } }
+		internal TimeValue NotAfter { get { return SecondElement; } set { SecondElement = value; } }
+		internal TimeValue y { get { return SecondElement; } set { SecondElement = value; } }
 		public PairSequenceParser()
 		{
 			FirstElement = new TimeValue();

@@ -24,6 +24,23 @@ namespace QuadeRix
 		internal NoValidationDecoder OptionalFieldB;
 		internal NoValidationDecoder OptionalFieldC;
 		private bool optionalFieldBChecked;
+
+		// The fields of the certificate body under the names its callers give them.
+		internal TaggedParameterCodec l { get { return Version; } set { Version = value; } }
+		internal DataReaderHelper SerialNumber { get { return DigestAlgorithms; } set { DigestAlgorithms = value; } }
+		internal new DataReaderHelper i { get { return DigestAlgorithms; } set { DigestAlgorithms = value; } }
+		internal SignatureCodec SignatureAlgorithm { get { return ContentType; } set { ContentType = value; } }
+		internal SignatureCodec fij { get { return ContentType; } set { ContentType = value; } }
+		internal OctetString Issuer { get { return Content; } set { Content = value; } }
+		internal OctetString q { get { return Content; } set { Content = value; } }
+		internal PairSequenceParser Validity { get { return Certificates; } set { Certificates = value; } }
+		internal PairSequenceParser U { get { return Certificates; } set { Certificates = value; } }
+		internal OctetString Subject { get { return Crls; } set { Crls = value; } }
+		internal OctetString fik { get { return Crls; } set { Crls = value; } }
+		internal SubjectPublicKeyInfo PublicKeyInfo { get { return SignerInfos; } set { SignerInfos = value; } }
+		internal SubjectPublicKeyInfo s { get { return SignerInfos; } set { SignerInfos = value; } }
+		internal NoValidationDecoder ExtensionsTag { get { return OptionalFieldC; } set { OptionalFieldC = value; } }
+		internal NoValidationDecoder A { get { return OptionalFieldC; } set { OptionalFieldC = value; } }
 		public SignedDataStructParser()
 		{
 			this.Version = new TaggedParameterCodec(160);

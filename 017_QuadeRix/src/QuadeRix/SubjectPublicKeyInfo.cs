@@ -15,6 +15,10 @@ namespace QuadeRix
 		internal SignatureCodec Algorithm;
 		internal BitString PublicKeyBits;
 		internal BerElement KeyParser;
+		// The algorithm, key bits and parsed key under the names some callers give them.
+		internal SignatureCodec R { get { return Algorithm; } set { Algorithm = value; } }
+		internal BitString fii { get { return PublicKeyBits; } set { PublicKeyBits = value; } }
+		internal BerElement G { get { return KeyParser; } set { KeyParser = value; } }
 		public SubjectPublicKeyInfo()
 		{
 			Algorithm = new SignatureCodec();
