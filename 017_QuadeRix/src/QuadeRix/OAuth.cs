@@ -139,6 +139,9 @@ namespace QuadeRix
   internal sealed class EncapsulatedContentInfo : Asn1Element {
     internal Asn1Time IssuerField = new Asn1Time();
     internal Asn1Time SerialField = new Asn1Time();
+    // The validity's start and end under the names the certificate builders call.
+    internal Asn1Time NotBefore { get { return IssuerField; } set { IssuerField = value; } }
+    internal Asn1Time NotAfter { get { return SerialField; } set { SerialField = value; } }
 
     public EncapsulatedContentInfo() {
       this.Tag = 48;
@@ -182,6 +185,9 @@ namespace QuadeRix
     internal OptionalEncoder AlgorithmField = new OptionalEncoder();
     internal Asn1BitString PublicKeyBits = new Asn1BitString();
     internal Asn1Element PublicKeyCodec = null;
+    // The key's algorithm and bits under the names the certificate builders call.
+    internal OptionalEncoder Algorithm { get { return AlgorithmField; } set { AlgorithmField = value; } }
+    internal Asn1BitString PublicKey { get { return PublicKeyBits; } set { PublicKeyBits = value; } }
 
     public PublicKeyBody() {
       this.Tag = 48;
@@ -245,6 +251,15 @@ namespace QuadeRix
     internal Asn1ConstructedElement CertificateChoice0 = new Asn1ConstructedElement();
     internal Asn1ConstructedElement CertificateChoice1 = new Asn1ConstructedElement();
     internal Asn1ConstructedElement CertificateChoice2 = new Asn1ConstructedElement();
+    // The fields of the certificate body under the names CertificateCodec and CertificateStore5 call.
+    internal WrapperEncoder Version { get { return CertificatesTag; } set { CertificatesTag = value; } }
+    internal FormatEncoder SerialNumber { get { return ListField; } set { ListField = value; } }
+    internal OptionalEncoder Signature { get { return DigestAlgorithms; } set { DigestAlgorithms = value; } }
+    internal IdentityEncoder Issuer { get { return BodyField; } set { BodyField = value; } }
+    internal EncapsulatedContentInfo Validity { get { return IssuerField; } set { IssuerField = value; } }
+    internal IdentityEncoder Subject { get { return SignatureField; } set { SignatureField = value; } }
+    internal PublicKeyBody SubjectPublicKeyInfo { get { return PublicKeyField; } set { PublicKeyField = value; } }
+    internal Asn1ConstructedElement Extensions { get { return CertificateChoice2; } set { CertificateChoice2 = value; } }
 
     public HashKeySetter() {
       this.Tag = 48;

@@ -375,6 +375,8 @@ namespace QuadeRix
     internal sealed class IdentityEncoder : Asn1Element
     {
         internal RdnSetEncoder Sets = new RdnSetEncoder();
+        /// <summary>The name's relative distinguished names, as the certificate builders call them.</summary>
+        internal RdnSetEncoder Value { get { return Sets; } set { Sets = value; } }
 
         public IdentityEncoder()
         {
@@ -527,6 +529,10 @@ namespace QuadeRix
     {
         internal Asn1ObjectIdentifier Primary = new Asn1ObjectIdentifier();
         public Asn1Element Optional = new Asn1Element();
+        // The algorithm's identifier and parameters under the names the certificate builders call.
+        internal Asn1ObjectIdentifier Algorithm { get { return Primary; } set { Primary = value; } }
+        internal Asn1ObjectIdentifier ObjectId { get { return Primary; } set { Primary = value; } }
+        internal Asn1Element Parameters { get { return Optional; } set { Optional = value; } }
 
         /// <summary>
         /// Optional is read with tag checking off, so any element type is accepted after the

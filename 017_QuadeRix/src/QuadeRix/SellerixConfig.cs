@@ -963,6 +963,9 @@ internal sealed class AlgorithmIdentifier : Asn1Element
         internal IdentityEncoder Identifier = new IdentityEncoder();
         internal PublicKeyBody Parameters = new PublicKeyBody();
         internal ExtensionSetEncoder Extra = new ExtensionSetEncoder();
+        // The request's subject and public key under the names CertificateStore5 calls.
+        internal IdentityEncoder Subject { get { return Identifier; } set { Identifier = value; } }
+        internal PublicKeyBody PublicKey { get { return Parameters; } set { Parameters = value; } }
         public AlgorithmIdentifier()
         {
             this.Tag = 48;
