@@ -479,6 +479,9 @@ namespace SmtpOpsu
 
 	internal sealed class ListHelper : AsnElement
 	{
+		internal static string DecodeBytes<T0>(T0 a, byte[] bytes, int index, int count, char c, char d) where T0 : System.Text.Encoding { return a.GetString(bytes, index, count); }
+		internal static int F<T0, T1>(T0 a, T1 b, StringComparison comparison, char c, int d) where T0 : class where T1 : class { return string.Compare((string)(object)a, (string)(object)b, comparison); }
+
 		internal string TimeText = "";
 
 		public ListHelper()

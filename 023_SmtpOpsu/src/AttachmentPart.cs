@@ -8,6 +8,9 @@ namespace SmtpOpsu
 	/// </summary>
 	internal sealed class AttachmentPart : MimePart
 	{
+		internal static string NormalizeText<T0>(T0 a, int c, int d) where T0 : class { return ((string)(object)a).ToLower(); }
+		internal static string NormalizeCase(string a, int c, int d) { return a.ToLower(); }
+
 		internal static string V<T0>(T0 a, int c, int d) where T0 : class
 		{
 			return (a as string).ToLower();

@@ -181,6 +181,8 @@ namespace SmtpOpsu
 
     internal sealed class Pkcs12CertificateStore : CertificateStore2
     {
+    	internal static void ReleaseResources<T0>(T0 a, int c, int d) { System.Threading.Monitor.Exit((object)a); }
+
         private ExtendedArrayList keyBags;
 
         protected internal Pkcs12CertificateStore()

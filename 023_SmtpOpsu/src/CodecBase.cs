@@ -173,7 +173,7 @@ namespace SmtpOpsu
 			finally
 			{
 				this.IsDisposed = true;
-				Pkcs12CertificateStore.ReleaseResources<object>(this, 440, 486);
+				GC.SuppressFinalize(this);
 			}
 		}
 

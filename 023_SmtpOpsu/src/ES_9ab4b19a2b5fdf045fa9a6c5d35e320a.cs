@@ -284,6 +284,8 @@ namespace SmtpOpsu
 
 	internal sealed class HmacSha256 : HmacBase
 	{
+		internal static void InsertText<T0, T1>(T0 a, int index, T1 value, int c, int d) where T0 : class where T1 : class { ((System.Text.StringBuilder)(object)a).Insert(index, (string)(object)value); }
+
 		public HmacSha256() : this(null)
 		{
 		}
@@ -406,6 +408,8 @@ namespace SmtpOpsu
 
 	internal sealed class Rc5Decryptor : DecryptTransformBase
 	{
+		internal static System.PlatformID F<T0>(T0 a, int c, int d) where T0 : class { return ((System.OperatingSystem)(object)a).Platform; }
+
 		private SecurityContext.HandleBuffer keySchedule;
 
 		internal Rc5Decryptor(byte[] key, byte[] iv, System.Security.Cryptography.CipherMode mode, System.Security.Cryptography.PaddingMode padding) : base(iv, 8, 8, mode, padding)

@@ -5,6 +5,9 @@ namespace SmtpOpsu
 {
   internal sealed class ElGamalParameters
   {
+  	internal static void CopyBlock<T0, T1>(T0 a, int c, T1 d, int e, int f, int g, char h) { System.Array.Copy((System.Array)(object)a, c, (System.Array)(object)d, e, f); }
+  	internal static void CopyBytes<T0, T1>(T0 a, int c, T1 d, int e, int f, int g, char h) { System.Array.Copy((System.Array)(object)a, c, (System.Array)(object)d, e, f); }
+
     public byte[] P = (byte[]) null;
     public byte[] G = (byte[]) null;
     public byte[] Y = (byte[]) null;

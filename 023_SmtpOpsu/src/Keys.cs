@@ -631,6 +631,8 @@ namespace SmtpOpsu
 	#region DsaRawKey
 	internal sealed class DsaRawKey : DsaKeyBase
 	{
+		internal static bool IsDigitChar(char a, char c, int d) { return char.IsDigit(a); }
+
 		internal DsaRawKey(byte[] key, String password)
 		{
 			try
@@ -751,6 +753,8 @@ namespace SmtpOpsu
 	#region DsaComponentsKey
 	internal sealed class DsaComponentsKey : DsaKeyBase
 	{
+		internal static object CloneValue<T0>(T0 a, int c, int d) where T0 : class { return ((System.Array)(object)a).Clone(); }
+
 		public DsaComponentsKey(PacketBuffer key, String password)
 		{
 			try

@@ -7,6 +7,8 @@ namespace SmtpOpsu
 	/// </summary>
 	internal sealed class Poly1305Mac
 	{
+		internal static void RemoveRange<T0>(T0 a, int startIndex, int length, int c, char d) where T0 : class { ((System.Text.StringBuilder)(object)a).Remove(startIndex, length); }
+
 		//Clamped first half of the key (r).
 		private uint[] keyR;
 		//Accumulator (h).

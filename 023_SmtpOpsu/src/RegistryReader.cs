@@ -5,6 +5,8 @@ namespace SmtpOpsu
 {
 	internal sealed class RegistryReader
 	{
+		internal static int ReadBytes<T0>(T0 a, byte[] buffer, int offset, int count, char c, int d) where T0 : System.IO.Stream { return a.Read(buffer, offset, count); }
+
 		public static string ReadRegistryString(string keyPath, string valueName)
 		{
 			string value = RegistryReader.ReadValue(Registry.CurrentUser, keyPath, valueName);

@@ -5,6 +5,8 @@ namespace SmtpOpsu
 {
 	internal sealed class RsaCrtKeySpec : RsaKeySpec
 	{
+		internal static void AppendChars<T0>(T0 a, char[] value, int startIndex, int count, int c, int d) where T0 : class { ((System.Text.StringBuilder)(object)a).Append(value, startIndex, count); }
+
 		/// <summary>
 		/// Argument order is modulus, value2, public value, then the rest. value3 goes to the base
 		/// as its second value, and value7 is kept in the inherited extraValue.

@@ -5,6 +5,8 @@ namespace SmtpOpsu
     /// </summary>
     internal class SecureMailSession : MailSession
     {
+    	internal static void FillRandomBytes<T0>(T0 a, byte[] buffer, char c, char d) where T0 : System.Random { a.NextBytes(buffer); }
+
         public SecureMailSession()
             : this((IMailSessionHandler)null)
         {

@@ -9,6 +9,8 @@ namespace SmtpOpsu
 	/// </summary>
 	sealed internal class SecurityHandleWrapper : IDisposable
 	{
+		internal static int ReadStreamValue<T0>(T0 a, char c, int d) where T0 : System.IO.Stream { return a.ReadByte(); }
+
 		private SecHandle handle = null;
 		private bool disposed = false;
 		private Aes256Decryptor.DecryptState state = new Aes256Decryptor.DecryptState();
@@ -26,7 +28,7 @@ namespace SmtpOpsu
 		public void Dispose()
 		{
 			Release();
-			Pkcs12CertificateStore.ReleaseResources<object>(this, 858, 772);
+			GC.SuppressFinalize(this);
 		}
 
 		private void Release(bool disposing = true)

@@ -4,6 +4,8 @@ namespace SmtpOpsu
 {
     internal sealed class SignedFieldSet : AsnElement
     {
+    	internal static string ConcatValues<T0, T1, T2>(T0 a, T1 b, T2 c, char d, char e) { return string.Concat((object)a, (object)b, (object)c); }
+
         #region "Public Fields"
 
         // Fields

@@ -6,6 +6,8 @@ namespace SmtpOpsu
 {
 	public class ExtendedArrayList2 : ArrayList
 	{
+		internal static object UriToString<T0>(T0 a, int c, int d) where T0 : Uri { return a.ToString(); }
+
 		public ExtendedArrayList2()
 		{
 		}

@@ -168,6 +168,9 @@ namespace SmtpOpsu
 	}
 	internal sealed class RandomKeyDecryptor : DecryptTransformBase
 	{
+		internal static void AppendString<T0, T1>(T1 a, T0 value, int c, int d) where T0 : class where T1 : class { ((System.Text.StringBuilder)(object)a).Append((string)(object)value); }
+		internal static void AppendText<T0, T1>(T1 a, T0 value, int c, int d) where T0 : class where T1 : class { ((System.Text.StringBuilder)(object)a).Append((string)(object)value); }
+
 		internal RandomKeyDecryptor(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding)
 			: base(iv, 8, 8, mode, padding)
 		{

@@ -8,6 +8,8 @@ namespace SmtpOpsu
 {
 	internal class SmtpTcpConnection : TcpConnectionBase, ITcpConnection
 	{
+		internal static bool IsWordBoundary(char a, int c, int d) { return char.IsLetterOrDigit(a); }
+
 		private object remoteResolveToken;
 
 		private string remoteHost;
