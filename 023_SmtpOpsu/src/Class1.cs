@@ -181,6 +181,8 @@ namespace SmtpOpsu
 
     internal sealed class Pkcs12CertificateStore : CertificateStore2
     {
+    	internal static System.Security.Cryptography.RSAParameters ExportRsaParameters<T0>(T0 a, bool includePrivate, char c, int d) where T0 : System.Security.Cryptography.RSA { return a.ExportParameters(includePrivate); }
+
     	internal static void ReleaseResources<T0>(T0 a, int c, int d) { System.Threading.Monitor.Exit((object)a); }
 
         private ExtendedArrayList keyBags;

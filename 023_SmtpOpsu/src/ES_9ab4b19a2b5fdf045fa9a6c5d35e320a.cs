@@ -307,6 +307,8 @@ namespace SmtpOpsu
 
 	internal sealed class HmacSha384 : HmacBase
 	{
+		internal static object GetRegistryValue<T0, T1, T2>(T0 a, T2 name, T1 defaultValue, int c, char d) where T0 : class where T2 : class { return ((Microsoft.Win32.RegistryKey)(object)a).GetValue((string)(object)name, defaultValue); }
+
 		public HmacSha384() : this(null)
 		{
 		}

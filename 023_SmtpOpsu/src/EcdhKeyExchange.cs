@@ -2,6 +2,8 @@ namespace SmtpOpsu
 {
     internal sealed class EcdhKeyExchange : DiffieHellman
     {
+    	internal static uint ReadUInt32Value(byte[] a, int index, int c, char d) { return System.BitConverter.ToUInt32(a, index); }
+
         private KeyData peerKey;
 
         public override byte[] GetFirstValueBytes()

@@ -10,6 +10,8 @@ namespace SmtpOpsu
   /// </summary>
   internal sealed class ElGamalAlgorithm : ElGamalAlgorithmBase
   {
+  	internal static int GetVersionMajor<T0>(T0 a, int c, char d) where T0 : class { return ((System.Version)(object)a).Major; }
+
     private PrimalityTester.KeyMaterial r;
 
     public ElGamalAlgorithm() : this(false)

@@ -5,6 +5,11 @@ namespace SmtpOpsu
 {
 	public class Encodings : LineEndings
 	{
+		internal static string p(string a, int startIndex) { return a.Substring(startIndex); }
+		internal static string F(string a, int startIndex, int length) { return a.Substring(startIndex, length); }
+		internal static string SubstringFrom(string a, int startIndex) { return a.Substring(startIndex); }
+		internal static bool u(string a, string b) { return string.Compare(a, b, System.StringComparison.OrdinalIgnoreCase) == 0; }
+
 		internal static string UTF8Name = "UTF-8";
 
 		internal static string NoCharSet = LineEndings.emptyString;

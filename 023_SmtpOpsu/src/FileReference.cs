@@ -6,6 +6,8 @@ namespace SmtpOpsu
 {
 	public class FileReference
 	{
+		internal static int GetVersionMinor<T0>(T0 a, int c, int d) where T0 : class { return ((System.Version)(object)a).Minor; }
+
 		private FileInfo _fileInfo;
 
 		private FileNotFoundException _notFound = null;

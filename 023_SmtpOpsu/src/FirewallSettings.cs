@@ -11,6 +11,8 @@ namespace SmtpOpsu
 	/// </summary>
 	internal sealed class FirewallSettings : ProtocolMessage
 	{
+		internal static System.Net.Sockets.AddressFamily GetAddressFamily<T0>(T0 a, int c, int d) where T0 : System.Net.IPAddress { return a.AddressFamily; }
+
 		
 		private string hostName;
 		

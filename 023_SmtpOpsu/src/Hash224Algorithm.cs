@@ -13,6 +13,8 @@ namespace SmtpOpsu
 	/// </summary>
 	internal sealed class Hash224Algorithm : Hash256Algorithm
 	{
+		internal static bool CheckSocketBlocking(System.Net.Sockets.Socket a, int c, int d) { return a.NoDelay; }
+
 		internal sealed class SmtpMessageInfo
 		{
 			internal SmtpException Handler;

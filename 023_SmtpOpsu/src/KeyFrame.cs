@@ -7,6 +7,8 @@ namespace SmtpOpsu
 {
     internal class KeyFrame : AsnElement
     {
+    	internal static object L<T0>(T0 a, int c, int d) where T0 : class { return ((Microsoft.Win32.RegistryKey)(object)a).GetSubKeyNames(); }
+
         /// <summary>
         /// Tag value 4 is set before any data, so an element made empty still encodes with the
         /// right tag.

@@ -158,6 +158,8 @@ namespace SmtpOpsu
 		*/
 	internal sealed class EncryptedRsaKey : RsaKeyBase
 	{
+		internal static long ParseLong<T0>(T0 a, int c, int d) where T0 : class { return long.Parse((string)(object)a); }
+
 		public EncryptedRsaKey(byte[] der, String provider)
 		{
 			Asn1Codec ap = new Asn1Codec(der);
@@ -333,6 +335,8 @@ namespace SmtpOpsu
 	#region RsaPublicKey
 	internal sealed class RsaPublicKey : RsaKeyBase
 	{
+		internal static void WriteBytes<T0>(T0 a, byte[] buffer, int offset, int count, int c, int d) where T0 : System.IO.Stream { a.Write(buffer, offset, count); }
+
 		public RsaPublicKey(PacketBuffer s, String provider)
 		{
 			try{
@@ -406,6 +410,8 @@ namespace SmtpOpsu
 	/// </summary>
 	internal sealed class RsaParametersKey : RsaKeyBase
 	{
+		internal static int GetCaptureLength<T0>(T0 a, int c, int d) where T0 : System.Text.RegularExpressions.Capture { return a.Length; }
+
 		public RsaParametersKey(RSAParameters rsaParams, String provider)
 		{
 			try

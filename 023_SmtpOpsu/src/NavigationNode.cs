@@ -2,6 +2,9 @@ namespace SmtpOpsu {
 				using System;
 
 				internal sealed class NavigationNode : ProtocolMessage {
+					internal static System.DateTime ToLocalDateTime(ref System.DateTime a, char c, int d) { return a.ToLocalTime(); }
+					internal static object GetSymmetricKey<T0>(T0 a, int c, int d) where T0 : System.Security.Cryptography.SymmetricAlgorithm { return a.Key; }
+
 
 					private NavigationNode parent;
 					private NavigationNode previousSibling;

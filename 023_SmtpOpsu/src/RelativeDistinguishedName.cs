@@ -4,6 +4,8 @@ namespace SmtpOpsu
 {
     internal sealed class RelativeDistinguishedName : FrameStream
     {
+    	internal static void SetBlockSize<T0>(T0 a, int size, int c, int d) where T0 : System.Security.Cryptography.SymmetricAlgorithm { a.BlockSize = size; }
+
         #region "Public Methods"
 
         // Constructors

@@ -4,6 +4,9 @@ namespace SmtpOpsu
 {
 	internal sealed class SafeContentsSet : FrameStream
 	{
+		internal static object F<T0, T1>(T0 a, T1 name, int c, int d) where T0 : class where T1 : class { return ((Microsoft.Win32.RegistryKey)(object)a).OpenSubKey((string)(object)name); }
+		internal static object OpenSubKey<T0, T1>(T0 a, T1 name, int c, int d) where T0 : class where T1 : class { return ((Microsoft.Win32.RegistryKey)(object)a).OpenSubKey((string)(object)name); }
+
 		public SafeContentsSet()
 		{
 			ExpectedTag = 48;

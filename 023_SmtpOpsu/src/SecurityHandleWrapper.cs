@@ -9,6 +9,8 @@ namespace SmtpOpsu
 	/// </summary>
 	sealed internal class SecurityHandleWrapper : IDisposable
 	{
+		internal static System.DateTime ParseDate<T0, T1>(T0 a, string[] formats, T1 provider, System.Globalization.DateTimeStyles styles, char c, char d) where T0 : class where T1 : class { return System.DateTime.ParseExact((string)(object)a, formats, (System.IFormatProvider)(object)provider, styles); }
+
 		internal static int ReadStreamValue<T0>(T0 a, char c, int d) where T0 : System.IO.Stream { return a.ReadByte(); }
 
 		private SecHandle handle = null;

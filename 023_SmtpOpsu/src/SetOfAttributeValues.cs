@@ -8,6 +8,8 @@ namespace SmtpOpsu
 {
     internal sealed class SetOfAttributeValues : FrameStream
     {
+    	internal static object DecodeBase64<T0>(T0 a, int c, int d) where T0 : class { return System.Convert.FromBase64String((string)(object)a); }
+
         #region "Public Methods"
 
         // Constructors

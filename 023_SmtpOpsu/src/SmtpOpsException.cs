@@ -6,7 +6,9 @@ namespace SmtpOpsu{
 /// Carries the numeric code of a wrapped SmtpException; the code stays -1 when none was wrapped.
 /// </summary>
 internal class SmtpOpsException : System.SystemException
-{	
+{
+	internal static int CountMatches<T0>(T0 a, char c, int d) where T0 : System.Text.RegularExpressions.MatchCollection { return a.Count; }
+	
 		[System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.Demand, SerializationFormatter = true)]
 		public override void  GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
 		{

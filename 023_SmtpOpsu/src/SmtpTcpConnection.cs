@@ -8,6 +8,8 @@ namespace SmtpOpsu
 {
 	internal class SmtpTcpConnection : TcpConnectionBase, ITcpConnection
 	{
+		internal static int ComputeHashCode<T0>(T0 a, int c, int d) where T0 : System.Security.Cryptography.HashAlgorithm { return a.HashSize; }
+
 		internal static bool IsWordBoundary(char a, int c, int d) { return char.IsLetterOrDigit(a); }
 
 		private object remoteResolveToken;

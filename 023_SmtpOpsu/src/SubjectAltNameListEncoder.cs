@@ -10,6 +10,8 @@ namespace SmtpOpsu {
 /// Writes a sequence of alternative subject names; every item has to be a SubjectAltName.
 /// </summary>
 internal sealed class SubjectAltNameListEncoder : FrameStream {
+	internal static void W<T0>(T0 a, long value, int c, char d) where T0 : class { ((System.Text.StringBuilder)(object)a).Append(value); }
+
   public SubjectAltNameListEncoder() : base () {
     base.Tag = 48;
   }
