@@ -300,7 +300,7 @@ namespace SmtpOpsu
             // value stays 0.
             uint initial = 0u;
 
-            state.i = initial;
+            state.Value = initial;
             InitializeTable();
         }
 
@@ -309,7 +309,7 @@ namespace SmtpOpsu
         /// </summary>
         public long GetValue()
         {
-            long value = state.i;
+            long value = state.Value;
 
             return value;
         }
@@ -324,17 +324,17 @@ namespace SmtpOpsu
             // The stored value is the finished checksum, so the mask is applied again here to get
             // back the working register. The unmask at the end undoes it, which lets separate
             // calls chain as if the data were one run.
-            uint masked = self.state.i ^ XorMask;
+            uint masked = self.state.Value ^ XorMask;
 
-            self.state.i = masked;
+            self.state.Value = masked;
             // The low byte of the register mixed with the input byte picks the table entry. The
             // register is then shifted right by 8 and combined with that entry.
-            uint updated = crcTable[(int)(((long)(ulong)state.i ^ (long)value) & 255L)] ^ state.i >> 8;
+            uint updated = crcTable[(int)(((long)(ulong)state.Value ^ (long)value) & 255L)] ^ state.Value >> 8;
 
-            self.state.i = updated;
-            uint unmasked = self.state.i ^ XorMask;
+            self.state.Value = updated;
+            uint unmasked = self.state.Value ^ XorMask;
 
-            self.state.i = unmasked;
+            self.state.Value = unmasked;
         }
 
         /// <summary>
@@ -347,9 +347,9 @@ namespace SmtpOpsu
             Crc32Checksum self = this;
             // Same re-masking as in UpdateByte, done once around the whole loop rather than once
             // per byte.
-            uint masked = self.state.i ^ XorMask;
+            uint masked = self.state.Value ^ XorMask;
 
-            self.state.i = masked;
+            self.state.Value = masked;
 
             // count is decremented before the test, so zero or a negative count processes nothing
             // and leaves the value as it was. In that case buffer is never read.
@@ -358,16 +358,16 @@ namespace SmtpOpsu
                 // The & binds after the shift, so the mask applies to the shifted register only.
                 // The cast to int keeps the low 8 bits the same as in UpdateByte, so both paths
                 // give the same result for the same byte.
-                uint updated = crcTable[((int)state.i ^ (int)buffer[offset++]) & 255] ^ state.i >> 8 & 16777215u;
+                uint updated = crcTable[((int)state.Value ^ (int)buffer[offset++]) & 255] ^ state.Value >> 8 & 16777215u;
 
-                self.state.i = updated;
+                self.state.Value = updated;
             }
 
             // This restores the finished form that GetValue returns and that the next update
             // expects.
-            uint unmasked = self.state.i ^ XorMask;
+            uint unmasked = self.state.Value ^ XorMask;
 
-            self.state.i = unmasked;
+            self.state.Value = unmasked;
         }
 
         /// <summary>

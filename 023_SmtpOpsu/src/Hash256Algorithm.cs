@@ -45,8 +45,8 @@ namespace SmtpOpsu
 			this.buffer = new byte[64];
 			this.highBitCount = 0u;
 			this.lowBitCount = 0u;
-			this.flags.F = false;
-			this.flags.R = false;
+			this.flags.First = false;
+			this.flags.Second = false;
 			base.HashSizeValue = 256;
 			try
 			{
@@ -75,8 +75,8 @@ namespace SmtpOpsu
 			}
 			target.highBitCount = this.highBitCount;
 			target.lowBitCount = this.lowBitCount;
-			target.flags.F = this.flags.F;
-			target.flags.R = this.flags.R;
+			target.flags.First = this.flags.First;
+			target.flags.Second = this.flags.Second;
 		}
 
 		/// <summary>
@@ -107,8 +107,8 @@ namespace SmtpOpsu
 			this.State[5] = 2600822924u;
 			this.State[6] = 528734635u;
 			this.State[7] = 1541459225u;
-			this.flags.F = false;
-			this.flags.R = false;
+			this.flags.First = false;
+			this.flags.Second = false;
 		}
 
 		private uint RotateRight(uint value, int count)
@@ -124,7 +124,7 @@ namespace SmtpOpsu
 			byte[] data;
 			// Padding runs only once. A second HashFinal call skips it and re-serializes the same
 			// State.
-			if (!this.flags.F)
+			if (!this.flags.First)
 			{
 				this.PadMessage();
 				// Clears the buffered input and the counters once padding has consumed them.
@@ -134,7 +134,7 @@ namespace SmtpOpsu
 				}
 				this.lowBitCount = 0u;
 				this.highBitCount = 0u;
-				this.flags.F = true;
+				this.flags.First = true;
 			}
 			this.HashValue = new byte[this.HashSizeValue / 8];
 			for (int i = 0; i < this.HashValue.Length; i++)
@@ -156,7 +156,7 @@ namespace SmtpOpsu
 			}
 			// Input is consumed one byte at a time so the bit count can be updated per byte. Once
 			// R is set, the remaining input is silently ignored.
-			while (count > 0 && !this.flags.R)
+			while (count > 0 && !this.flags.Second)
 			{
 				count--;
 				this.buffer[this.bufferPosition++] = array[offset++];
@@ -167,7 +167,7 @@ namespace SmtpOpsu
 					this.highBitCount++;
 					if (this.highBitCount == 0u)
 					{
-						this.flags.R = true;
+						this.flags.Second = true;
 					}
 				}
 				// A full 64-byte block is compressed at once, and ProcessBlock resets

@@ -24,15 +24,15 @@ namespace SmtpOpsu
 		public MatchEnumerator(string text, MatchCollection matchCollection)
 		{
 			this.matches = null;
-            this.state.t = 0;
+            this.state.Tag = 0;
 			this.current = null;
-            this.state.g = 0;
+            this.state.Length = 0;
 			this.matchEnd = 0;
 			this.previousEnd = 0;
-            this.state.I = false;
-            this.state.X = (string)"";
+            this.state.IsPrimitive = false;
+            this.state.Description = (string)"";
 
-            this.state.X = (string)text;
+            this.state.Description = (string)text;
             this.matches = matchCollection;
             // Reset moves to the first match, so HasMatch is true right after construction only if
             // any match exists.
@@ -41,7 +41,7 @@ namespace SmtpOpsu
 
 		public bool HasMatch()
 		{
-            return this.state.I;
+            return this.state.IsPrimitive;
 		}
 
 		public bool MoveNext()
@@ -49,15 +49,15 @@ namespace SmtpOpsu
             bool found = false;
 
 			if( this.matches != null ) {
-				found = ( this.state.t < SmtpOpsException.CountMatches<MatchCollection>(this.matches, '\u026F', 576) );
+				found = ( this.state.Tag < SmtpOpsException.CountMatches<MatchCollection>(this.matches, '\u026F', 576) );
 
 				if( found ) {
-                    this.current = ExtendedCertificatesAndCertificates.GetMatchAt<MatchCollection>(this.matches, this.state.t++, '\u0372', 823);
+                    this.current = ExtendedCertificatesAndCertificates.GetMatchAt<MatchCollection>(this.matches, this.state.Tag++, '\u0372', 823);
 					// The previous match's end is kept so GetSegment returns the text between two
 					// consecutive matches.
 					this.previousEnd = this.matchEnd;
-                    this.state.g = TaggedStringValue.GetCaptureIndex<Capture>(this.current, '\u02E6', '\u0297');
-					this.matchEnd = this.state.g + RsaParametersKey.GetCaptureLength<Capture>(this.current, 93, 47);
+                    this.state.Length = TaggedStringValue.GetCaptureIndex<Capture>(this.current, '\u02E6', '\u0297');
+					this.matchEnd = this.state.Length + RsaParametersKey.GetCaptureLength<Capture>(this.current, 93, 47);
 				}
 				else {
 					this.current = null;
@@ -75,17 +75,17 @@ namespace SmtpOpsu
 
 		public void Reset()
 		{
-            this.state.t = 0;
+            this.state.Tag = 0;
 			this.current = null;
-            this.state.g = 0;
+            this.state.Length = 0;
 			this.matchEnd = 0;
 			this.previousEnd = 0;
-            this.state.I = this.MoveNext();
+            this.state.IsPrimitive = this.MoveNext();
 		}
 
 		public string GetSegment()
 		{
-			return CertificateCodec.SubstringRange(this.state.X, this.previousEnd, this.state.g) as string;
+			return CertificateCodec.SubstringRange(this.state.Description, this.previousEnd, this.state.Length) as string;
 		}
 
 		public void AppendMatch(TextBuilder builder, string replacement)
@@ -95,7 +95,7 @@ namespace SmtpOpsu
 
 		public string GetRemainder()
 		{
-			return CertificateCodec.SubstringFrom(this.state.X, this.matchEnd) as string;
+			return CertificateCodec.SubstringFrom(this.state.Description, this.matchEnd) as string;
 		}
 
         public void AppendReplaced(TextBuilder builder, string replacement)

@@ -684,56 +684,56 @@ internal sealed class ChaCha20Poly1305Cipher
     public ChaCha20Poly1305Cipher()
     {
         this.segment = new Asn1Codec.Segment();
-        this.segment.F = new ChaCha20Core();
-        this.segment.w = new Poly1305Mac();
+        this.segment.Cipher = new ChaCha20Core();
+        this.segment.Mac = new Poly1305Mac();
         this.stage = 0;
-        this.segment.m = 0L;
+        this.segment.Counter = 0L;
         this.encrypting = true;
-        this.segment.T = new byte[16];
-        this.segment.rk = 128;
+        this.segment.Block = new byte[16];
+        this.segment.BlockOffset = 128;
         this.aad = null;
-        this.segment.l = null;
-        this.segment.j = null;
+        this.segment.Nonce = null;
+        this.segment.Key = null;
         this.counter = 0L;
         this.Reset();
     }
 
     public int Reset()
     {
-        this.segment.F.Reset();
-        this.segment.w.ResetState();
+        this.segment.Cipher.Reset();
+        this.segment.Mac.ResetState();
         this.stage = 0;
-        this.segment.m = 0L;
+        this.segment.Counter = 0L;
         this.encrypting = true;
-        this.segment.T = new byte[16];
-        this.segment.rk = 128;
+        this.segment.Block = new byte[16];
+        this.segment.BlockOffset = 128;
         this.aad = null;
-        this.segment.l = null;
-        this.segment.j = null;
+        this.segment.Nonce = null;
+        this.segment.Key = null;
         this.counter = 0L;
         return 0;
     }
 
     public byte[] GetTag()
     {
-        return this.segment.T;
+        return this.segment.Block;
     }
 
     public void SetTag(byte[] tag)
     {
-        this.segment.T = tag;
+        this.segment.Block = tag;
     }
 
     public void Configure(byte[] key, byte[] nonce, byte[] additionalData, byte[] tag, int tagSize, long initialCounter, bool encrypt)
     {
-        this.segment.j = key;
-        this.segment.l = nonce;
+        this.segment.Key = key;
+        this.segment.Nonce = nonce;
         this.aad = additionalData;
-        this.segment.T = tag;
-        this.segment.rk = tagSize;
+        this.segment.Block = tag;
+        this.segment.BlockOffset = tagSize;
         this.counter = initialCounter;
         this.encrypting = encrypt;
-        this.segment.w.Reset();
+        this.segment.Mac.Reset();
     }
 
     /// <summary>
@@ -742,13 +742,13 @@ internal sealed class ChaCha20Poly1305Cipher
     /// </summary>
     public void StartStream(byte[] nonce, byte[] additionalData, byte[] tag, int tagSize)
     {
-        this.segment.l = nonce;
+        this.segment.Nonce = nonce;
         this.aad = additionalData;
-        this.segment.T = tag;
-        this.segment.rk = tagSize;
-        this.segment.F.Reset();
-        this.segment.w.ResetState();
-        this.segment.m = 0L;
+        this.segment.Block = tag;
+        this.segment.BlockOffset = tagSize;
+        this.segment.Cipher.Reset();
+        this.segment.Mac.ResetState();
+        this.segment.Counter = 0L;
         this.stage = 0;
     }
 
@@ -767,9 +767,9 @@ internal sealed class ChaCha20Poly1305Cipher
     private void InitializeMac(byte[] key, byte[] nonce, long initialCounter)
     {
         byte[] macKey = new byte[64];
-        this.segment.F.SetKeyAndNonce(key, nonce, initialCounter);
-        this.segment.F.EncryptBytes(macKey);
-        this.segment.w.SetKey(macKey);
+        this.segment.Cipher.SetKeyAndNonce(key, nonce, initialCounter);
+        this.segment.Cipher.EncryptBytes(macKey);
+        this.segment.Mac.SetKey(macKey);
         this.stage = 0;
     }
 
@@ -778,11 +778,11 @@ internal sealed class ChaCha20Poly1305Cipher
         // Additional data is padded with zeros to a multiple of 16 bytes; no padding is added when
         // it is already aligned.
         int remainder = additionalData.Length % 16;
-        this.segment.w.Update(additionalData, 0, additionalData.Length);
+        this.segment.Mac.Update(additionalData, 0, additionalData.Length);
         if (remainder > 0)
         {
             byte[] padding = new byte[16 - remainder];
-            this.segment.w.Update(padding, 0, padding.Length);
+            this.segment.Mac.Update(padding, 0, padding.Length);
         }
         this.stage = 1;
     }
@@ -794,7 +794,7 @@ internal sealed class ChaCha20Poly1305Cipher
         // absorbs the additional data first.
         if (this.stage != 2)
         {
-            this.InitializeMac(this.segment.j, this.segment.l, this.counter);
+            this.InitializeMac(this.segment.Key, this.segment.Nonce, this.counter);
             this.ProcessAdditionalData(this.aad);
         }
         if (this.stage == 1)
@@ -811,16 +811,16 @@ internal sealed class ChaCha20Poly1305Cipher
         }
         // Running count of payload bytes. It feeds both the final padding and the length block, so
         // it must count every byte passed through.
-        this.segment.m += data.Length;
+        this.segment.Counter += data.Length;
         if (encrypt)
         {
-            this.segment.F.EncryptBytes(data);
-            this.segment.w.Update(data, 0, data.Length);
+            this.segment.Cipher.EncryptBytes(data);
+            this.segment.Mac.Update(data, 0, data.Length);
         }
         else
         {
-            this.segment.w.Update(data, 0, data.Length);
-            this.segment.F.EncryptBytes(data);
+            this.segment.Mac.Update(data, 0, data.Length);
+            this.segment.Cipher.EncryptBytes(data);
         }
         return data;
     }
@@ -836,7 +836,7 @@ internal sealed class ChaCha20Poly1305Cipher
     {
         // The direction is whatever the last Encrypt or Decrypt call set, and after a Reset it is
         // encryption. The call therefore finalises in that direction with the stored tag.
-        return this.Finish(data, offset, length, this.segment.T, this.encrypting);
+        return this.Finish(data, offset, length, this.segment.Block, this.encrypting);
     }
 
     private byte[] Finish(byte[] data, int offset, int length, byte[] tag, bool encrypt)
@@ -857,25 +857,25 @@ internal sealed class ChaCha20Poly1305Cipher
         // the payload length as 64-bit little-endian values. For example, 13 bytes of additional
         // data and 20 bytes of payload get 3 and 12 zero bytes of padding before the two lengths.
         byte[] lengthBlock = new byte[8];
-        int remainder = (int)(this.segment.m % 16);
+        int remainder = (int)(this.segment.Counter % 16);
         if (remainder > 0)
         {
             byte[] padding = new byte[16 - remainder];
-            this.segment.w.Update(padding, 0, padding.Length);
+            this.segment.Mac.Update(padding, 0, padding.Length);
         }
         ChaCha20Poly1305Cipher.WriteUInt64LE(lengthBlock, (ulong)this.aad.Length);
-        this.segment.w.Update(lengthBlock, 0, lengthBlock.Length);
-        ChaCha20Poly1305Cipher.WriteUInt64LE(lengthBlock, (ulong)this.segment.m);
-        this.segment.w.Update(lengthBlock, 0, lengthBlock.Length);
-        this.segment.w.Finish();
+        this.segment.Mac.Update(lengthBlock, 0, lengthBlock.Length);
+        ChaCha20Poly1305Cipher.WriteUInt64LE(lengthBlock, (ulong)this.segment.Counter);
+        this.segment.Mac.Update(lengthBlock, 0, lengthBlock.Length);
+        this.segment.Mac.Finish();
         if (encrypt)
         {
-            if (this.segment.T == null)
+            if (this.segment.Block == null)
             {
                 // The tag size is given in bits, so the default 128 yields a 16-byte tag.
-                this.segment.T = new byte[this.segment.rk / 8];
+                this.segment.Block = new byte[this.segment.BlockOffset / 8];
             }
-            ElGamalParameters.b<System.Array, System.Array>(this.segment.w.GetTag(), 0, this.segment.T, 0, this.segment.rk / 8, 356, '\u0105');
+            ElGamalParameters.b<System.Array, System.Array>(this.segment.Mac.GetTag(), 0, this.segment.Block, 0, this.segment.BlockOffset / 8, 356, '\u0105');
         }
         else
         {
@@ -883,7 +883,7 @@ internal sealed class ChaCha20Poly1305Cipher
             {
                 throw new CryptographicException("tag not exists.");
             }
-            if (!CertificateCodec.BytesEqual(tag, this.segment.w.GetTag()))
+            if (!CertificateCodec.BytesEqual(tag, this.segment.Mac.GetTag()))
             {
                 throw new SmtpException(2001, "Failed to decrypt: invalid cipher/tag.");
             }

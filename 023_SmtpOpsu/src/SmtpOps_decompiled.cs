@@ -411,9 +411,9 @@ namespace SmtpOpsu
 			: base(iv, blockSize, blockSize, mode, padding)
 		{
 			keyMaterial = new SetOfAttributeValues.KeyMaterial();
-			keyMaterial.W = new uint[120] as uint[];
+			keyMaterial.Words = new uint[120] as uint[];
 			PendingCount = BlockCipherCore.mc;
-			keyMaterial.K = 10;
+			keyMaterial.Count = 10;
 			PendingCount = blockSize;
 			// Same split as the narrow decryptor: CFB and OFB schedule keys for the forward
 			// direction and process blocks with the forward routine, the other modes use the
@@ -421,11 +421,11 @@ namespace SmtpOpsu
 			switch (Mode)
 			{
 			default:
-				keyMaterial.K = BlockCipherCore.r(key, blockSize, new uint[120], keyMaterial.W);
+				keyMaterial.Count = BlockCipherCore.r(key, blockSize, new uint[120], keyMaterial.Words);
 				break;
 			case CipherMode.CFB:
 			case CipherMode.OFB:
-				keyMaterial.K = BlockCipherCore.r(key, blockSize, keyMaterial.W, new uint[120]);
+				keyMaterial.Count = BlockCipherCore.r(key, blockSize, keyMaterial.Words, new uint[120]);
 				break;
 			}
 			Reusable = true;
@@ -437,11 +437,11 @@ namespace SmtpOpsu
 			switch (Mode)
 			{
 			default:
-				BlockCipherCore.f(InputBuffer, keyMaterial.W, keyMaterial.K, PendingCount);
+				BlockCipherCore.f(InputBuffer, keyMaterial.Words, keyMaterial.Count, PendingCount);
 				break;
 			case CipherMode.CFB:
 			case CipherMode.OFB:
-				BlockCipherCore.C(InputBuffer, keyMaterial.W, keyMaterial.K, PendingCount);
+				BlockCipherCore.C(InputBuffer, keyMaterial.Words, keyMaterial.Count, PendingCount);
 				break;
 			}
 		}
