@@ -58,7 +58,7 @@ namespace SmtpOpsu {
       this.importCertAction = 3;
       this.keyType = 0;
       this.publicExponent = 0;
-      base.c = 0;
+      base.mode = 0;
       this.validityDays = 365;
       this.validityOffset = 0;
       this.comment = ""; this.u = "";
@@ -71,14 +71,14 @@ namespace SmtpOpsu {
       this.exportFormats = new string[] { "PFX" };
       this.caFilePaths = "/etc/ssl/ca-bundle.pem;/etc/pki/tls/certs/ca-bundle.crt;/etc/ssl/certs/ca-certificates.crt;/etc/pki/tls/cacert.pem";
       this.outputWriter = null;
-      base.H = null;
+      base.logSink = null;
       this.requestSubjectAltNames = "";
       this.forceManaged = false;
       // The first argument is kept as the event sink only if it implements ILogSink; otherwise
       // every event forward is skipped.
       empty = !(httpClient is ILogSink);
       if (!empty) {
-        base.H = (ILogSink)httpClient;
+        base.logSink = (ILogSink)httpClient;
       }
 
       // When overload is true, managed code is forced and no enumeration callback is created. The
@@ -109,7 +109,7 @@ namespace SmtpOpsu {
     }
 
     internal void SetStoreType(int storeType) {
-      base.c = storeType;
+      base.mode = storeType;
     }
 
     internal void SetCertificateBytes(byte[] pfx) {
@@ -395,7 +395,7 @@ namespace SmtpOpsu {
 
       this.keyType = 1;
       this.SetCertificate(null);
-      base.c = 0;
+      base.mode = 0;
       this.storeName = CertificateCodec.EncodeDefault("MY");
 
       this.storePassword = "";
@@ -474,22 +474,22 @@ namespace SmtpOpsu {
       // Store types 11 and 12 always use the P7B handler, even when native support is on.
       // Otherwise native mode uses FileStore for every other type. Only the managed path splits by
       // range: 0-1 registry, 2-3 PKCS#12, 6 and above a file store. Types 4 and 5 are rejected.
-      if (base.c == 11 || base.c == 12) {
+      if (base.mode == 11 || base.mode == 12) {
         tempStore = new P7bCertificateStore();
       } else if (this.IsNativeSupported()) {
         tempStore = new FileStore();
-      } else if (base.c == 0 || base.c == 1) {
+      } else if (base.mode == 0 || base.mode == 1) {
         tempStore = new RegistryStoreHandler();
-      } else if (base.c >= 6) {
+      } else if (base.mode >= 6) {
         tempStore = new CertificateStore2();
-      } else if (base.c == 3 || base.c == 2) {
+      } else if (base.mode == 3 || base.mode == 2) {
         tempStore = new Pkcs12CertificateStore();
       } else {
         throw new SmtpException(271, "Store type not supported.");
       }
       // Every handler is loaded with the current type, name bytes and password before it is
       // returned, so callers get a ready store.
-      tempStore.Load(base.c, this.storeName, this.storePassword);
+      tempStore.Load(base.mode, this.storeName, this.storePassword);
 
       return tempStore;
     }
@@ -699,8 +699,8 @@ namespace SmtpOpsu {
     internal void WriteChainEntry(byte[] data, string subject, string issuer, string serialNumber, int errorStatus, int infoStatus) {
       // Each Write method forwards to the sink first and then always writes to outputWriter, so
       // callers must create outputWriter before any of them runs.
-      if (base.H != null) {
-        base.H.ForwardDataTransfer(data, subject, issuer, serialNumber, errorStatus, infoStatus);
+      if (base.logSink != null) {
+        base.logSink.ForwardDataTransfer(data, subject, issuer, serialNumber, errorStatus, infoStatus);
       }
       // Both status values are printed in hexadecimal; for example 32 appears as 20.
       ProtocolMessage.WriteFormatted<System.IO.TextWriter, string>(this.outputWriter, "{0}\t{1}\t{2}\t{3:x}\t{4:x}", new object[] {
@@ -708,15 +708,15 @@ namespace SmtpOpsu {
     }
 
     internal void WriteCertificateEntry(byte[] data, string subject, string issuer, string serialNumber, bool tbsRequest) {
-      if (base.H != null) {
-        base.H.ForwardSecureData(data, subject, issuer, serialNumber, tbsRequest);
+      if (base.logSink != null) {
+        base.logSink.ForwardSecureData(data, subject, issuer, serialNumber, tbsRequest);
       }
       ProtocolMessage.WriteFormatted<System.IO.TextWriter, string>(this.outputWriter, "{0}\t{1}\t{2}\t{3}", new object[] { subject, issuer, serialNumber, tbsRequest}, 969, '\u03EF');
     }
 
     internal void WriteStoreEntry(string path, int storeType, string password, int action) {
-      if (base.H != null) {
-        base.H.ForwardEvent(path, storeType, password, action);
+      if (base.logSink != null) {
+        base.logSink.ForwardEvent(path, storeType, password, action);
       }
       ProtocolMessage.WriteFormatted<System.IO.TextWriter, string>(this.outputWriter, "{0}\t{1}\t{2}\t{3}", new object[] { path, storeType, password, action}, 79, 'i');
     }
@@ -725,14 +725,14 @@ namespace SmtpOpsu {
     #region Events
 
     public override void OnResult(int result, string output) {
-      if (base.H != null) {
-        base.H.ForwardStatusCode(result, output);
+      if (base.logSink != null) {
+        base.logSink.ForwardStatusCode(result, output);
       }
     }
 
     internal void WriteLine(string str) {
-      if (base.H != null) {
-        base.H.ForwardLine(str);
+      if (base.logSink != null) {
+        base.logSink.ForwardLine(str);
       }
       Asn1Codec.WriteMessageLine<System.IO.TextWriter, string>(this.outputWriter, str, '\u0325', 788);
     }

@@ -42,6 +42,10 @@ namespace SmtpOpsu
 		internal int retries;
 		internal string user;
 		internal ILogSink logSink;
+		internal int I;
+		internal int j;
+		internal bool B;
+		internal string n;
 
 		public bool IsDisposedFlag = false;
 		protected internal HeaderEncoder SyncLock = new HeaderEncoder(false);

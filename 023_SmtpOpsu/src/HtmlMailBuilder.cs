@@ -174,7 +174,7 @@ namespace SmtpOpsu
                         ListHelper.AddItem<ArrayList, object>(pMimeMessage.GetPartList(), new MimePart(), '\u0107', '\u016F');
                         ListHelper.AddItem<ArrayList, object>(pMimeMessage.GetPartList(), new MimePart(), 'b', '\n');
 
-                        pMimeMessage.i(GetIntValue());
+                        pMimeMessage.SetIntValue(GetIntValue());
                         pMimeMessage.SetContentSubtype("multipart/alternative");
                         pMimeMessage.SetPartBytes(0, SyncLock.GetBytes(logBuilder.ToString()));
                         pMimeMessage.SetPartContentId(0, "text/plain");
@@ -277,7 +277,7 @@ namespace SmtpOpsu
                             AttachmentPart pAttachment = (AttachmentPart)bccList.ItemAt(nComponent);
                             if (m_state.Reversed)
                             {
-                                pAttachment.Ji(pAttachment.A());
+                                pAttachment.SetFileName(pAttachment.GetContentName());
                             }
                             pParts.PlaceAt(pAttachment, nCurrentPart);
                             nCurrentPart++;
@@ -453,9 +453,9 @@ namespace SmtpOpsu
                 nIndex = changingproperty.ReadCount();
                 if (changingproperty.IsBare())
                 {
-                    return ((AttachmentPart)bccList.ItemAt(nIndex)).s();
+                    return ((AttachmentPart)bccList.ItemAt(nIndex)).GetContentType();
                 }
-                ((AttachmentPart)bccList.ItemAt(nIndex)).B(changingproperty.GetValueText());
+                ((AttachmentPart)bccList.ItemAt(nIndex)).SetContentType(changingproperty.GetValueText());
             }
             else if (changingproperty.NameEquals("MessageTextEncoding"))
             {
@@ -490,9 +490,9 @@ namespace SmtpOpsu
                 nIndex = changingproperty.ReadCount();
                 if (changingproperty.IsBare())
                 {
-                    return "" + ((AttachmentPart)bccList.ItemAt(nIndex)).B();
+                    return "" + ((AttachmentPart)bccList.ItemAt(nIndex)).GetEncodingType();
                 }
-                ((AttachmentPart)bccList.ItemAt(nIndex)).M(changingproperty.AsInt());
+                ((AttachmentPart)bccList.ItemAt(nIndex)).SetEncodingType(changingproperty.AsInt());
             }
             else
             {
@@ -544,7 +544,7 @@ namespace SmtpOpsu
             isQueued = false;
             lastReply = "";
             m_hyperlinkParser.Restart();
-            m_hyperlinkParser.t(GetStringValue());
+            m_hyperlinkParser.SetStringValue(GetStringValue());
 
             char[] arO = new char[4096];
             int nCharsRead;

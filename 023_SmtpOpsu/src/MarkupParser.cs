@@ -9,7 +9,7 @@ namespace SmtpOpsu
         /// <summary>
         /// RE to read the name/value pairs of an xml declaration.
         /// </summary>
-        private static PatternMatcher regexNameValidate;
+        private static RegexPattern regexNameValidate;
 
         /// <summary>
         /// A look up table that stores bit flags for each character: 1 whitespace, 2 name start, 4 name char.
@@ -44,13 +44,21 @@ namespace SmtpOpsu
         private int entityMode;
         private Stack<NodeLocation> locationStack;
         private TbsCertificate.CertificateFields state;
+        private byte[] R;
+        private IMailBuilder si;
+        private string sc;
+        private string sf;
+        private string G;
+        private int l;
+        private int w;
+        private bool sj;
 
         /// <summary>
         /// Initializes the static look up table covering all char values.
         /// </summary>
         static MarkupParser()
         {
-            regexNameValidate = new PatternMatcher("(\\w*)=(\"|\')?((?:(?<=\')[^\']*)|(?:(?<=\")[^\"]*)|[\\w]*)\\2?");
+            regexNameValidate = new RegexPattern("(\\w*)=(\"|\')?((?:(?<=\')[^\']*)|(?:(?<=\")[^\"]*)|[\\w]*)\\2?");
 
             CharFlags = new byte[65536];
             CharFlags[' '] |= (byte)1;
@@ -132,7 +140,7 @@ namespace SmtpOpsu
             base.B = false;
             errorOnEmptyAttr = false;
             position = 0;
-            state.Buffer = new global::TextBuilder();
+            state.Buffer = new TextBuilder();
             state.HasValue = false;
             si = null;
             sj = true;
@@ -707,27 +715,27 @@ namespace SmtpOpsu
         /// <summary>
         /// Resolves a predefined entity or a character reference.
         /// </summary>
-        private void DecodeEntity(StringBuilder source, int start, int end, global::TextBuilder value)
+        private void DecodeEntity(StringBuilder source, int start, int end, TextBuilder value)
         {
             int length = end - start;
             if (length == 2 && source[start] == 'l' && source[start + 1] == 't')
-                value.bg('<');
+                value.Append('<');
             else if (length == 2 && source[start] == 'g' && source[start + 1] == 't')
-                value.bg('>');
+                value.Append('>');
             else if (length == 3 && source[start] == 'a' && source[start + 1] == 'm' && source[start + 2] == 'p')
-                value.bg('&');
+                value.Append('&');
             else if (length == 4 && source[start] == 'a' && source[start + 1] == 'p' && source[start + 2] == 'o' && source[start + 3] == 's')
-                value.bg('\'');
+                value.Append('\'');
             else if (length == 4 && source[start] == 'q' && source[start + 1] == 'u' && source[start + 2] == 'o' && source[start + 3] == 't')
-                value.bg('"');
+                value.Append('"');
             else if (length > 0 && source[start] == '#')
             {
                 try
                 {
                     if (source[start + 1] == 'x')
-                        value.bg((char)CertificateCodec.ParseHexLong(source.ToString(start + 2, end - (start + 2))));
+                        value.Append((char)CertificateCodec.ParseHexLong(source.ToString(start + 2, end - (start + 2))));
                     else
-                        value.bg((char)int.Parse(source.ToString(start + 1, end - (start + 1))));
+                        value.Append((char)int.Parse(source.ToString(start + 1, end - (start + 1))));
                 }
                 catch (Exception)
                 {
@@ -742,7 +750,7 @@ namespace SmtpOpsu
         /// </summary>
         private string ResolveEntity(char ch)
         {
-            global::TextBuilder buf = new global::TextBuilder(16);
+            TextBuilder buf = new TextBuilder(16);
 
             if (buildDom || entityMode == 1)
             {
@@ -751,11 +759,11 @@ namespace SmtpOpsu
             if (buf.U() == 0)
             {
                 string refName = GetSubstring(entityStart, state.Offset);
-                buf.bg('&');
-                buf.bg(refName);
+                buf.Append('&');
+                buf.Append(refName);
                 if (ch == ';')
                 {
-                    buf.bg(ch);
+                    buf.Append(ch);
                 }
             }
             if (!suppressEntityEvents)
@@ -933,7 +941,7 @@ namespace SmtpOpsu
             if (index > -1)
             {
                 string pairs = declaration.Substring(index + 1);
-                MatchEnumerator match = regexNameValidate.P(pairs) as MatchEnumerator;
+                MatchEnumerator match = regexNameValidate.Match(pairs);
                 if (match.HasMatch())
                 {
                     do
@@ -1708,7 +1716,7 @@ namespace SmtpOpsu
                 si.AppendRawText(text);
         }
 
-        public void ReportEntityReference(string name, global::TextBuilder text)
+        public void ReportEntityReference(string name, TextBuilder text)
         {
             if (si != null)
             {
@@ -1716,7 +1724,7 @@ namespace SmtpOpsu
                 value[0] = text.N();
                 si.DecodeEntity(name, value);
                 text.N(0);
-                text.bg(value[0]);
+                text.Append(value[0]);
             }
         }
 

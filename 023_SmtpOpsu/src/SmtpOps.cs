@@ -18,6 +18,11 @@ namespace SmtpOpsu
 			this.builder = new StringBuilder();
 		}
 
+		public TextBuilder(int capacity)
+		{
+			this.builder = new StringBuilder(capacity);
+		}
+
 		public virtual TextBuilder Append(byte value)
 		{
 			SystemUtil.AppendByte<StringBuilder>(this.builder, value, 193, 177);
@@ -108,6 +113,14 @@ namespace SmtpOpsu
 		public virtual byte[] ToByteArray()
 		{
 			return Encodings.GetUtf8Bytes(BagEntry.FormatValue<object>(this, 592, 597));
+		}
+
+		/// <summary>
+		/// Sets the length of the text (0 empties it); the callers call it before refilling a buffer.
+		/// </summary>
+		public virtual void ToString(int length)
+		{
+			this.builder.Length = length;
 		}
 
 		public override string ToString()

@@ -49,13 +49,13 @@ namespace SmtpOpsu {
 			log.Append("Getting authentication token (System SSPI).").Append("\r\n");
 			try {
 				log.Append("Parameters:").Append("\r\n");
-				log.Append("\tauth=\"").Append(auth).bg("\", remote host=\"").bg(remoteHost).bg("\"");
-				log.Append(", user=\"").Append(user).bg("\", domain=\"").bg(domain).bg("\"");
+				log.Append("\tauth=\"").Append(auth).Append("\", remote host=\"").Append(remoteHost).Append("\"");
+				log.Append(", user=\"").Append(user).Append("\", domain=\"").Append(domain).Append("\"");
 				// Logs only the password length, never its text.
-				log.Append(", password(len)=\"").Append((password == null) ? "null" : TextBuilder.Concat<object, object>("", (object)LimitedStream.GetStringLength(password, 626, 635), 318, 'Ġ')).bg("\"");
-				log.Append(", server side=\"").Append((object)serverSide).bg("\", credentials=\"").bg((credentials == null) ? "null" : BagEntry.FormatValue<object>(credentials, 74, 79)).bg("\"");
-				log.Append(", security context=\"").Append((securityContext == null) ? "null" : BagEntry.FormatValue<object>(securityContext, 831, 826)).bg("\", schannel context=\"").bg((schannelContext == null) ? "null" : BagEntry.FormatValue<object>(schannelContext, 190, 187)).bg("\"");
-				log.Append(", extended protection=\"").Append((object)extendedProtection).bg("\", flags=\"").bg((object)flags).bg("\"").bg("\r\n");
+				log.Append(", password(len)=\"").Append((password == null) ? "null" : TextBuilder.Concat<object, object>("", (object)LimitedStream.GetStringLength(password, 626, 635), 318, 'Ġ')).Append("\"");
+				log.Append(", server side=\"").Append((object)serverSide).Append("\", credentials=\"").Append((credentials == null) ? "null" : BagEntry.FormatValue<object>(credentials, 74, 79)).Append("\"");
+				log.Append(", security context=\"").Append((securityContext == null) ? "null" : BagEntry.FormatValue<object>(securityContext, 831, 826)).Append("\", schannel context=\"").Append((schannelContext == null) ? "null" : BagEntry.FormatValue<object>(schannelContext, 190, 187)).Append("\"");
+				log.Append(", extended protection=\"").Append((object)extendedProtection).Append("\", flags=\"").Append((object)flags).Append("\"").Append("\r\n");
 				// An empty input token is treated like null and is not logged.
 				if (!(inputToken == null || !(inputToken.Length > 0))) {
 					log.Append("Input token - ");
@@ -73,7 +73,7 @@ namespace SmtpOpsu {
 				// used.
 				IEnumerable systemUser = ResolveUserName(contextHandle, credHandle);
 				if (!CertificateCodec.IsEmptyText(systemUser as string)) {
-					log.Append("\tSystem User: ").Append(systemUser as string).bg("\r\n");
+					log.Append("\tSystem User: ").Append(systemUser as string).Append("\r\n");
 				}
 				credentials = credHandle;
 				securityContext = contextHandle;
