@@ -156,11 +156,6 @@ namespace QuadeRix {
 		private string exchangeCertSubject;
 		private string answerReasonText;
 		private SessionCallback callback;
-		private int readOffset;
-		private int readState;
-		private int busyCount;
-		private int direction;
-		private int protocolVersion;
 		private MelmeTro.help.mft.pg_op_excelclose_rst.ExcelCloseState transferState;
 
 		/**

@@ -66,11 +66,5 @@ internal sealed class pg_RSBvalidate_rst : HelpPageBase, IKeywordResolver {
 	public void ExecRSB(ScriptContext ctxi){
 		HelpPageBase.ApplyContext(this, ctxi);
 		}
-
-
-	internal sealed class ValidatePageState
-	{
-		internal QuadeRix.FinallyElement Owner;
-	}
 }
 }
