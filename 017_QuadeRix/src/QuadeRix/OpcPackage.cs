@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.IO;
-using MelmeTro.Formatters.isuserinrole;
 
 namespace QuadeRix
 {
@@ -674,7 +673,7 @@ namespace QuadeRix
 			{
 				return null;
 			}
-			((SessionBase)state.Context).GetConfigValue("WriteToProgressEvent=true");
+			((ProviderBase)state.Context).GetConfigValue("WriteToProgressEvent=true");
 			((ArchiveOperation)state.Context).SetWriteToFile(false);
 			partBuffer = new MemoryBufferStream();
 			byte[] data;

@@ -1431,7 +1431,7 @@ namespace QuadeRix
       pendingResponse = null;
       
       state.Source.ResetCapacity();
-      state.Source.SetEncoding(TextHelper.L());
+      state.Source.SetEncoding(timeoutWaiter.GetValue());
       SetAcceptData(true);
       while (pendingResponse == null)
       {
@@ -1457,7 +1457,7 @@ namespace QuadeRix
     
     public void SetDate(string line)
     {
-      Send(TextHelper.H(PathAndCryptoSupport.JoinPaths<string, string>(line, SessionBase.NewLine, 703, 664)));
+      Send(timeoutWaiter.EncodeString(PathAndCryptoSupport.JoinPaths<string, string>(line, SessionBase.NewLine, 703, 664)));
     }
     
     public virtual FirewallSettings GetFirewall()
@@ -4263,5 +4263,7 @@ namespace QuadeRix
 "Request rejected because SOCKS server cannot connect to identd on the client.",
 "Request rejected because the client program and identd report different user-ids."};
     }
+      void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept) { OnReceive(certificate, subject, issuer, status, accept); }
+      void IClientSession.uN(string message) { OnMessage(message); }
   }
 }

@@ -242,6 +242,8 @@ namespace QuadeRix
 		}
 
 		internal string Oid;
+		/// <summary>The identifier, as some callers name it.</summary>
+		internal string Value { get { return Oid; } set { Oid = value; } }
 	}
 
 	internal sealed class Asn1PrintableString : Asn1Element
@@ -302,8 +304,8 @@ namespace QuadeRix
 
 		private static string GetTimeString()
 		{
-			object text = PathAndCryptoSupport.JoinPaths<string, string>(OpmlReader.GetTimestamp(579, 580).ToString("yyMMddHHmmss", (IFormatProvider)CultureUtil.d(832, 795)), "Z", 877, 842);
-			object text2 = PathAndCryptoSupport.JoinPaths<string, string>(OpmlReader.GetTimestamp(886, 881).ToString("yyyyMMddHHmmss", (IFormatProvider)CultureUtil.d(537, 578)), "Z", 346, 381);
+			object text = PathAndCryptoSupport.JoinPaths<string, string>(OpmlReader.GetTimestamp(579, 580).ToString("yyMMddHHmmss", (IFormatProvider)CultureUtil.GetInvariantCulture(832, 795)), "Z", 877, 842);
+			object text2 = PathAndCryptoSupport.JoinPaths<string, string>(OpmlReader.GetTimestamp(886, 881).ToString("yyyyMMddHHmmss", (IFormatProvider)CultureUtil.GetInvariantCulture(537, 578)), "Z", 346, 381);
 			object result;
 			// Two-digit-year UTCTime is used before 2050 and four-digit GeneralizedTime from then
 			// on; each branch reads the timestamp separately.
@@ -461,6 +463,8 @@ namespace QuadeRix
 		}
 
 		internal byte[] Bits = new byte[0];
+		/// <summary>The bits, as some callers name them.</summary>
+		internal byte[] Data { get { return Bits; } set { Bits = value; } }
 
 		internal static string JoinValues<T0, T1, T2>(T0 first, T1 second, T2 third, int key1, int key2)
 		{
