@@ -18,29 +18,29 @@ namespace QuadeRix
 
         public override void OnErrorSet(ConnectionException error)
         {
-            partnerRef.Partner.fs(error);
+            partnerRef.Partner.OnSocketConnected(error);
         }
 
         public override void OnDisconnected(ConnectionException error)
         {
-            partnerRef.Partner.fo(error);
+            partnerRef.Partner.OnSocketClosed(error);
         }
 
         public override void OnDataReceived(byte[] data, bool last)
         {
             // The last flag is passed through unchanged so the proxy client can tell the final
             // chunk of a received block from a partial one.
-            partnerRef.Partner.I(data, last);
+            partnerRef.Partner.OnSocketData(data, last);
         }
 
         public override void OnError(ConnectionException error)
         {
-            partnerRef.Partner.fy(error);
+            partnerRef.Partner.OnSocketError(error);
         }
 
         public override void OnClose()
         {
-            partnerRef.Partner.uf();
+            partnerRef.Partner.OnReadyToSend();
         }
 
         public override void OnPacket(int type, byte[] data)

@@ -99,25 +99,25 @@ namespace QuadeRix
                 switch (action)
                 {
                     case ActionName:
-                        pending.Connection.fj(pending.Path);
+                        pending.Connection.OnMessage(pending.Path);
                         break;
                     case ActionData:
-                        pending.Connection.y(data, pending.Host, pending.Name, pending.Path, pending.Flags);
+                        pending.Connection.OnReceive(data, pending.Host, pending.Name, pending.Path, pending.Flags);
                         break;
                     case ActionCall:
-                        pending.Connection.F(pending.Owner, pending.Tag, callArgument);
+                        pending.Connection.OnSslStatus(pending.Owner, pending.Tag, callArgument);
                         break;
                     case ActionFinish:
-                        pending.Connection.fg(pending.Owner);
+                        pending.Connection.OnSslHandshake(pending.Owner);
                         break;
                     case ActionError:
-                        pending.Connection.fH(pending.Owner);
+                        pending.Connection.RaiseConnected(pending.Owner);
                         break;
                     case ActionEnd:
-                        pending.Connection.p(endText, pending.Owner);
+                        pending.Connection.RaiseStatus(endText, pending.Owner);
                         break;
                     case ActionAbort:
-                        pending.Connection.fk(pending.Owner);
+                        pending.Connection.RaiseDisconnected(pending.Owner);
                         break;
                 }
 

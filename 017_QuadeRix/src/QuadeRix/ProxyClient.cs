@@ -1263,6 +1263,29 @@ namespace QuadeRix
     internal void c(bool connect, bool blocking) { ChangeConnection(connect, blocking); }
     // Hr: starts an operation (the timeout counts from now, the last error is cleared): CloseSession, as the components call it.
     internal void Hr() { CloseSession(); }
+    // The socket and SSL settings as the FTP host and clients copy and configure them (their
+    // configuration names: SSLProvider, SSLCipherStrength, SSLEnabledProtocols, SSLSecurityFlags,
+    // SSLClientMode, KeepAlive, Linger, LingerTime, MaxLineLength, MaxTransferRate).
+    public string uJ() { return GetSslProvider(); }
+    public void uY(string provider) { SetSslProvider(provider); }
+    public int us() { return GetSslCipherStrength(); }
+    public void uB(int value) { SetSslCipherStrength(value); }
+    public int uC() { return GetSslEnabledProtocols(); }
+    public void ud(int value) { SetSslEnabledProtocols(value); }
+    public int uN() { return GetSslSecurityFlags(); }
+    public void uJ(int value) { SetSslSecurityFlags(value); }
+    public bool uM() { return GetSslClientMode(); }
+    public void T(bool value) { SetSslClientMode(value); }
+    public bool TJ() { return GetTcpKeepAlive(); }
+    public void fp(bool value) { SetTcpKeepAlive(value); }
+    public bool TG() { return GetLinger(); }
+    public void fq(bool value) { SetLinger(value); }
+    public int TM() { return GetLingerTime(); }
+    public void fU(int value) { SetLingerTime(value); }
+    public int Ts() { return GetMaxLineLength(); }
+    internal long TY() { return GetMaxTransferRate(); }
+    internal void fw(long rate) { SetMaxTransferRate(rate); }
+    public int TK() { return GetOutBufferSize(); }
     // HN: the SSL start mode (0 automatic, 1 implicit, 2 explicit, 3 none).
     public int HN() { return GetSslStartMode(); }
     // The SSL settings' names in the components' wrappers.

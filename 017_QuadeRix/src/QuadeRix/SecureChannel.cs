@@ -1102,7 +1102,7 @@ namespace QuadeRix
                 flag = (client != null);
                 if (flag)
                 {
-                    client.HC();
+                    client.CancelNegotiation();
                 }
             }
         }
@@ -1307,7 +1307,7 @@ namespace QuadeRix
                 flag = (client != null);
                 if (flag)
                 {
-                    client.fg(error as ConnectionException);
+                    client.OnSslHandshake(error as ConnectionException);
                 }
             }
             flag = (session.Options != null);

@@ -509,7 +509,7 @@ namespace QuadeRix
 				if (client != null)
 				{
 					this.fatalException = error;
-					client.fg(error);
+					client.OnSslHandshake(error);
 				}
 			}
 			if (this.processor != null)
