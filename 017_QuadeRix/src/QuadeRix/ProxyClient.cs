@@ -1286,6 +1286,21 @@ namespace QuadeRix
     internal long TY() { return GetMaxTransferRate(); }
     internal void fw(long rate) { SetMaxTransferRate(rate); }
     public int TK() { return GetOutBufferSize(); }
+    // And the FTP clients' wrappers: b a configuration setting, Uy the remote host, r the SSL start
+    // mode, uK/uM the local host, Is the timeout in seconds, Ih a round of pending events.
+    public string b(string setting) { return GetConfigValue(setting); }
+    public void Uy(string host) { SetHeaderText(host); }
+    public void r(int mode) { GetRecipient(mode); }
+    public string uK() { return GetLocalHost(); }
+    public void uM(string host) { SetLocalHost(host); }
+    public int Is() { return GetTimeoutSeconds(); }
+    public void Ih() { WaitShort(); }
+    // HG starts SSL on the connection, Ul sends urgent (out-of-band) data, TP and Hz tell whether
+    // a connect is in progress and whether the connection is down, as the FTP client calls them.
+    public void HG() { StartSsl(); }
+    public void Ul(byte[] data) { SendUrgent(data); }
+    public bool TP() { return IsConnecting(); }
+    public bool Hz() { return IsDisconnected(); }
     // HN: the SSL start mode (0 automatic, 1 implicit, 2 explicit, 3 none).
     public int HN() { return GetSslStartMode(); }
     // The SSL settings' names in the components' wrappers.
