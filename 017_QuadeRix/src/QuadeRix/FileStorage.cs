@@ -149,14 +149,14 @@ namespace QuadeRix
 			object obj = (object)(a_0 as SelectQuery).where as BinaryCondition2;
 			// The WHERE clause must be a single comparison with a value on the right, which is the
 			// section name; anything else gives null, not an empty result.
-			if (obj == null || FileUtils.IsNullOrEmpty((obj as BinaryCondition2).rightToken.h))
+			if (obj == null || FileUtils.IsNullOrEmpty((obj as BinaryCondition2).rightToken.Text))
 			{
 				object noResult = null;
 				return (DataResult)noResult;
 			}
 			object obj2 = FileStorage.GetColumnNames(a_0);
 			object obj3 = new InsertionSortList();
-			object prop = (obj as BinaryCondition2).rightToken.h;
+			object prop = (obj as BinaryCondition2).rightToken.Text;
 			object obj4 = this.settings.GetValues(prop as string);
 			// A section with no keys still returns a reader with the column names and no rows.
 			if (obj4 is TypedList<string> && ((TypedList<string>)obj4).CountItems() > 0)
@@ -288,8 +288,8 @@ namespace QuadeRix
 			// visited.
 			object obj2 = EdiHelpers.FormatAsString<object>(a_1.GetAt(0).Value, 'Ϸ', 945);
 			object obj3 = (object)a_0 as BinaryCondition2;
-			object obj4 = (obj3 as BinaryCondition2).rightToken.h;
-			object obj5 = (obj3 as BinaryCondition2).leftToken.h;
+			object obj4 = (obj3 as BinaryCondition2).rightToken.Text;
+			object obj5 = (obj3 as BinaryCondition2).leftToken.Text;
 			// Only comparisons on the "section" column act; the right-hand token names the
 			// section.
 			if (!FileUtils.IsNullOrEmpty(obj5 as string) && TextHelper2.Matches<string, string>(obj5 as string, "section", 879, 856))

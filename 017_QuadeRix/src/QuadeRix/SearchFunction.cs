@@ -104,5 +104,10 @@ Arguments:
 		{
 			return (request as System.Web.HttpRequest).Form;
 		}
+
+		internal static System.Collections.Specialized.NameValueCollection GetServerVariables<T0>(T0 request, int key1, int key2) where T0 : class
+		{
+			return (request as System.Web.HttpRequest).ServerVariables;
+		}
 	}
 }

@@ -109,7 +109,7 @@ namespace MelmeTro.AppOps
 			{
 				for (int i = 0; i < a.Columns.CountItems(); i++)
 				{
-					object obj2 = new ScriptParameter(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)(i + 1), "", 634, 631), a.FilterValues.PeekAt(i).h);
+					object obj2 = new ScriptParameter(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>((object)(i + 1), "", 634, 631), a.FilterValues.PeekAt(i).Text);
 					(obj2 as ScriptParameter).TypeName = "string";
 					(obj as ListWrapper<ScriptParameter>).Add(obj2 as ScriptParameter);
 				}

@@ -217,7 +217,7 @@ namespace MelmeTro.As4portOps {
                         string lastResult=(string)(object)pendingMessage.GetLastProcessResult();
                         if(MimeMessage3.ParseProcessResultType(lastResult)==2)
                             {
-                            string[] parts=(string[])(object)FileUtils.SplitString(lastResult, false, ";");
+                            string[] parts=(string[])(object)FileUtils.SplitByString(lastResult, false, ";");
                             if((parts.Length>2))
                                 {
                                 FlexibleDateTime deadline=FlexibleDateTime.TryParse(parts[2]);
@@ -288,7 +288,7 @@ namespace MelmeTro.As4portOps {
                 Object last=(processed as TypedList<string>).Pop();
                 if(MimeMessage3.ParseProcessResultType(last as string)==1)
                     {
-                    string[] parts=(string[])(object)FileUtils.SplitString(last as string, false, ";");
+                    string[] parts=(string[])(object)FileUtils.SplitByString(last as string, false, ";");
                     if((parts.Length>2))
                         {
                         FlexibleDateTime retryAt=FlexibleDateTime.TryParse(parts[2]);

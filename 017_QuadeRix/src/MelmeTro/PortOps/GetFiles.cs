@@ -94,48 +94,48 @@ namespace MelmeTro.PortOps
                     
                     for (System.Int32 z = 0; (z < filterCols.CountItems()); z++) {
                         BinaryCondition2 col = (BinaryCondition2)filterCols.PeekAt(z);
-                        if (FileUtils.EqualsIgnoreCase(col.leftToken.h, "PortId")) {
+                        if (FileUtils.EqualsIgnoreCase(col.leftToken.Text, "PortId")) {
                             if (!TextHelper2.Matches(col.operatorText, "=", 982, 993) && !TextHelper2.Matches(col.operatorText, "<>", 845, 890)) {
                                 throw new RSBException("GetFiles", PathAndCryptoSupport.JoinPaths("PortId can only be filtered with the \'eq\' and \'ne\' operators: ", filter, 285, 314));
                             } else {
                                 
                                 // FilterValues is read at the same index as the leaf conditions,
                                 // so both lists must come out of the parse in the same order.
-                                portIdVal = query.FilterValues.PeekAt(z).h;
+                                portIdVal = query.FilterValues.PeekAt(z).Text;
                                 portIdOp = col.operatorText;
                             }
-                        } else if (FileUtils.EqualsIgnoreCase(col.leftToken.h, "Folder")) {
+                        } else if (FileUtils.EqualsIgnoreCase(col.leftToken.Text, "Folder")) {
                             if (!TextHelper2.Matches(col.operatorText, "=", 293, 274)) {
                                 throw new RSBException("GetFiles", PathAndCryptoSupport.JoinPaths("Folder can only be filtered with the \'eq\' operator: ", filter, 500, 467));
                             } else {
                                 
-                                folderVal = query.FilterValues.PeekAt(z).h;
+                                folderVal = query.FilterValues.PeekAt(z).Text;
                             }
-                        } else if (FileUtils.EqualsIgnoreCase(col.leftToken.h, "TimeCreated")) {
+                        } else if (FileUtils.EqualsIgnoreCase(col.leftToken.Text, "TimeCreated")) {
                             if (!TextHelper2.Matches(col.operatorText, ">", 838, 881)) {
                                 throw new RSBException("GetFiles", PathAndCryptoSupport.JoinPaths("TimeCreated can only be filtered with the \'gt\' operator: ", filter, 309, 274));
                             } else {
                                 
-                                timeCreatedAfterVal = query.FilterValues.PeekAt(z).h;
+                                timeCreatedAfterVal = query.FilterValues.PeekAt(z).Text;
                             }
-                        } else if (FileUtils.EqualsIgnoreCase(col.leftToken.h, "Filename")) {
+                        } else if (FileUtils.EqualsIgnoreCase(col.leftToken.Text, "Filename")) {
                             if (!TextHelper2.Matches(col.operatorText, "=", 581, 626) && !TextHelper2.Matches(col.operatorText, "<>", 102, 81) && !FileUtils.EqualsIgnoreCase(col.operatorText, "LIKE") && !FileUtils.EqualsIgnoreCase(col.operatorText, "NOT LIKE")) {
                                 throw new RSBException("GetFiles", PathAndCryptoSupport.JoinPaths("Filename can only be filtered with the \'eq\', \'ne\', \'startswith\', \'endswith\', \'substringof\' and \'contains\' operator: ", filter, 121, 94));
                             } else {
                                 
-                                filenameVal = query.FilterValues.PeekAt(z).h;
+                                filenameVal = query.FilterValues.PeekAt(z).Text;
                                 filenameOp = col.operatorText;
                             }
-                        } else if (FileUtils.EqualsIgnoreCase(col.leftToken.h, "Filesize")) {
+                        } else if (FileUtils.EqualsIgnoreCase(col.leftToken.Text, "Filesize")) {
                             if (!TextHelper2.Matches(col.operatorText, "=", 134, 177) && !TextHelper2.Matches(col.operatorText, "<>", 656, 679) && !TextHelper2.Matches(col.operatorText, ">", 705, 758) && !TextHelper2.Matches(col.operatorText, ">=", 732, 747) && !TextHelper2.Matches(col.operatorText, "<", 246, 193) && !TextHelper2.Matches(col.operatorText, "<=", 466, 485)) {
                                 throw new RSBException("GetFiles", PathAndCryptoSupport.JoinPaths("Filesize can only be filtered with the \'eq\', \'ne\', \'gt\', \'ge\', \'lt\' and \'le\' operator: ", filter, 868, 835));
                             } else {
                                 
-                                filesizeVal = query.FilterValues.PeekAt(z).h;
+                                filesizeVal = query.FilterValues.PeekAt(z).Text;
                                 filesizeOp = col.operatorText;
                             }
                         } else {
-                            throw new RSBException("GetFiles", PathAndCryptoSupport.JoinPaths("Unsupported OData filter for: ", col.leftToken.h, 235, 204));
+                            throw new RSBException("GetFiles", PathAndCryptoSupport.JoinPaths("Unsupported OData filter for: ", col.leftToken.Text, 235, 204));
                         }
                     }
                     

@@ -52,7 +52,7 @@ namespace MelmeTro.PortOps
                 }
             }
             TypedTable<string, TypedList<string>> headers = mime.GetHeaders() as TypedTable<string, TypedList<string>>;
-            string[] parseOption = FileUtils.SplitString(c.GetInput("headers"), true, ",");
+            string[] parseOption = FileUtils.SplitByString(c.GetInput("headers"), true, ",");
             if ((parseOption != null) && (parseOption.Length > 0))
             {
                 for (int i = 0; i < parseOption.Length; i = (i + 1))

@@ -37,7 +37,7 @@ namespace MelmeTro.PortOps
             TypedList<string> odatakeys = null;
             if (FileUtils.IsNullOrEmpty(select) == false)
             {
-                selectProprty = FileUtils.SplitString(select, true, ",");
+                selectProprty = FileUtils.SplitByString(select, true, ",");
             }
             if (selectProprty != null)
             {
@@ -158,11 +158,11 @@ namespace MelmeTro.PortOps
                 }
                 else if (this.state.Count == SortByPortType)
                 {
-                    result = WebEnd.LastIndexOfValue<string, string>(((Port2)x).GetPortType(), ((Port2)y).GetPortType(), 876, '̐');
+                    result = MelmeTro.OpenpgpportOps.WebEnd.LastIndexOfValue<string, string>(((Port2)x).GetPortType(), ((Port2)y).GetPortType(), 876, '̐');
                 }
                 else
                 {
-                    result = WebEnd.LastIndexOfValue<string, string>(((Port2)x).GetPortId(), ((Port2)y).GetPortId(), 809, '͕');
+                    result = MelmeTro.OpenpgpportOps.WebEnd.LastIndexOfValue<string, string>(((Port2)x).GetPortId(), ((Port2)y).GetPortId(), 809, '͕');
                 }
                 return result;
             }

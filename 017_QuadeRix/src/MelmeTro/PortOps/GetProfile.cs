@@ -23,7 +23,7 @@ namespace MelmeTro.PortOps
             string[] selectProprty = null;
             if (FileUtils.IsNullOrEmpty(odataselect) == false)
             {
-                selectProprty = FileUtils.SplitString(odataselect, true, ",");
+                selectProprty = FileUtils.SplitByString(odataselect, true, ",");
             }
             TypedList<string> toGetAttr = null;
             if (selectProprty != null)

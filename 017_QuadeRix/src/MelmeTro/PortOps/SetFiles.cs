@@ -47,7 +47,7 @@ public void Exec(RSBContext ctx) {
             
 			FileUtils.EnsureDirectory((string)folder);                    
 			if (FileUtils.IsNullOrEmpty((string)messageId)) {
-				FileUtils.WriteAllBytes(ctx, FileUtils.Base64Decode((string)content), (string)targetFile);                        
+				FileUtils.WriteAllBytes(ctx, FileUtils.Base64DecodeStandard((string)content), (string)targetFile);                        
 			} else {
 				MimeMessage3 msg = new MimeMessage3(messageId as string);                            	
 				msg.SetFileName((string)fileName);
@@ -55,7 +55,7 @@ public void Exec(RSBContext ctx) {
 				Stream os = msg.GetContentStream() as Stream;
         if (os != null) {
           try {
-            byte[] output = FileUtils.Base64Decode(content as string);					
+            byte[] output = FileUtils.Base64DecodeStandard(content as string);					
             RsaPublicKeyDecoder.WriteToStream<Stream>(os, output, 0, output.Length, 588, 633);
           } finally {
             IoHelper.CloseStream<Stream>(os, '\u01BC', 439);
