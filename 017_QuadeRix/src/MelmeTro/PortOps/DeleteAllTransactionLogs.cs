@@ -36,7 +36,7 @@ namespace MelmeTro.PortOps
 
 			var direction = pContext.GetInput("direction");
 			var today = FlexibleDateTime.Create();
-			var timestamp = FileUtils.ParseDateTimeOrDefault(pContext.GetInput("TimeStamp"), today);
+			var timestamp = FileUtils.ParseFlexibleDateOrDefault(pContext.GetInput("TimeStamp"), today);
 			if (timestamp.CompareValue(today) >= 0)
 			{
 				timestamp = null;
