@@ -13,11 +13,5 @@ namespace QuadeRix
 		{
 			return Marshal.PtrToStringAnsi(pointer, length);
 		}
-
-		internal sealed class ChannelPair
-		{
-			internal FormatParser Primary;
-			internal FormatParser Secondary;
-		}
 	}
 }

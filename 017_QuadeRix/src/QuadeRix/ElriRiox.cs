@@ -783,20 +783,5 @@ namespace QuadeRix {
         }
 
         #endregion
-
-        internal sealed class SubkeyFields
-        {
-            internal ServiceSettings Header;
-            internal FormatParser Primary;
-            internal FormatParser Secondary;
-            internal FormatParser Pivot;
-            internal FormatParser Mask;
-            internal string Label;
-            internal string Tag;
-            internal ItemCallback Cursor;
-            internal ItemCallback Window;
-            internal ItemCallback Frame;
-            internal ErrorCallback Buffer;
-        }
     }
 }

@@ -67,10 +67,5 @@ internal sealed class pg_RSBvalidate_rst : HelpPageBase, IKeywordResolver {
 		HelpPageBase.ApplyContext(this, ctxi);
 		}
 
-
-	internal sealed class ValidatePageState
-	{
-		internal QuadeRix.FinallyElement Owner;
-	}
 }
 }
