@@ -827,5 +827,10 @@ namespace QuadeRix
             object copy = this.MemberwiseClone();
             return copy;
         }
+
+        internal static object ReadField<T0, T1>(T1 reader, T0 name, int key1, int key2) where T0 : class where T1 : System.Data.Common.DbDataReader
+        {
+            return reader[name as string];
+        }
     }
 }

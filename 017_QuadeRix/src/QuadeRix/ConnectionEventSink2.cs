@@ -67,5 +67,10 @@ namespace QuadeRix {
 		{
 			return (key1 ^ key2) == 15 ? exception.GetDetails() : exception.GetCode();
 		}
+
+		internal static void OpenConnection<T0>(T0 connection, int key1, int key2) where T0 : System.Data.Common.DbConnection
+		{
+			connection.Open();
+		}
 	}
 }

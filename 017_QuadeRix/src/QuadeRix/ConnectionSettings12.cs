@@ -80,5 +80,10 @@ internal sealed class ConnectionSettings12  :  ICloneable {
   public object Clone() {
     return MemberwiseClone();
   }
+
+    internal static object CreateParameter<T0>(T0 command, int key1, int key2) where T0 : System.Data.Common.DbCommand
+    {
+        return command.CreateParameter();
+    }
 }
 }

@@ -527,6 +527,11 @@ namespace QuadeRix
         }
 
         #endregion
+
+        internal static object CreateCommandFrom<T0>(T0 connection, int key1, int key2) where T0 : System.Data.Common.DbConnection
+        {
+            return connection.CreateCommand();
+        }
     }
     #endregion
 }

@@ -196,5 +196,10 @@ namespace QuadeRix {
       }
 		  cg.Write("RSBMapKeyWord.Exec(").q("RSBMapKeyWord", new object[] { source, parsers.Primary, parsers.Secondary }).Write(", ").S().Write(")").EndStatement();
     }
+
+      internal static object ExecuteReader<T0>(T0 command, int key1, int key2) where T0 : System.Data.Common.DbCommand
+      {
+          return command.ExecuteReader();
+      }
   }
 }

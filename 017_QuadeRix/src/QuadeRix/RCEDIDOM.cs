@@ -71,6 +71,11 @@ namespace QuadeRix
 		{
 			return element as Segment;
 		}
+
+		internal static void SetCommandText<T0, T1>(T0 command, T1 text, int key1, int key2) where T0 : System.Data.Common.DbCommand where T1 : class
+		{
+			command.CommandText = text as string;
+		}
 	}
 	internal sealed class ProxyNode : LinkedPathNode
 	{

@@ -156,5 +156,10 @@ namespace QuadeRix {
         {
             return string.Compare((string)(object)first, (string)(object)second, comparison);
         }
+
+        internal static void SetParameterValue<T0, T1>(T0 parameter, T1 value, int key1, int key2) where T0 : System.Data.Common.DbParameter where T1 : class
+        {
+            parameter.Value = value;
+        }
     }
 }

@@ -65,5 +65,10 @@ namespace QuadeRix
 		{
 			if (this.operand != null) this.operand.Reset();
 		}
+
+		internal static System.Text.Encoding GetEncoding(int key1, int key2)
+		{
+			return System.Text.Encoding.UTF8;
+		}
 	}
 }

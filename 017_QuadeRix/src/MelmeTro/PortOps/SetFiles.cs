@@ -84,5 +84,10 @@ public void Exec(RSBContext ctx) {
     throw new RSBException("SetFiles", FileUtils.ExceptionMessage(ex));
 	}
 }
+
+	internal static object b<T0, T1>(T0 settings, T1 name, int key1, int key2) where T0 : System.Configuration.ConnectionStringSettingsCollection where T1 : class
+	{
+		return settings[name as string];
+	}
 }
 }

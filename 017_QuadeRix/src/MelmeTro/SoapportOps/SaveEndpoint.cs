@@ -47,5 +47,10 @@ namespace MelmeTro.SoapportOps
             context.SetOutput("Name", name as string);
             context.PushItem();
         }
+
+        internal static System.Configuration.ConnectionStringSettingsCollection S(int key1, int key2)
+        {
+            return System.Configuration.ConfigurationManager.ConnectionStrings;
+        }
     }
 }
