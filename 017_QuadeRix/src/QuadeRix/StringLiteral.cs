@@ -70,5 +70,10 @@ namespace QuadeRix
 		{
 			return System.Text.Encoding.UTF8;
 		}
+
+		internal static int ReadErrorCode(int key1, int key2)
+		{
+			return System.Runtime.InteropServices.Marshal.GetLastWin32Error();
+		}
 	}
 }
