@@ -1,0 +1,17 @@
+using QuadeRix;
+
+namespace MelmeTro.ExcelportOps
+{
+    public class WebStart : RSBOperation
+    {
+        public string Info()
+        {
+            return "<rsb:info desc='Called when the Web application is started.'>" +
+                "</rsb:info>";
+        }
+
+        public void Exec(RSBContext context)
+        {
+        }
+    }
+}

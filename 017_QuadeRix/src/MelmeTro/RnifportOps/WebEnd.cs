@@ -1,0 +1,17 @@
+using QuadeRix;
+
+namespace MelmeTro.RnifportOps
+{
+    public class WebEnd : RSBOperation
+    {
+        public string Info()
+        {
+            return "<rsb:info desc='Called when the Web application is ended.'>" +
+                "</rsb:info>";
+        }
+
+        public void Exec(RSBContext context)
+        {
+        }
+    }
+}
