@@ -3785,7 +3785,7 @@ namespace QuadeRix
 			internal System.Int32 Timeout;
 			internal System.String FileName;
 			internal System.Int64 Length;
-			internal Inflater Inflater;
+			internal FenreNix.Inflater Inflater;
 			internal System.Boolean IsStarted;
 			internal System.Boolean IsFinished;
 			internal System.String Text;

@@ -345,11 +345,11 @@ namespace QuadeRix
                     this.BytesDone = this.BytesDone + read;
                     if (!StreamingEnabled)
                         this.ReportProgress(null, 0, this.ArchivePath, this.BytesDone);
-                    compressor.k(buffer, 0, read);
+                    compressor.Write(buffer, 0, read);
                     this.WaitForMilliseconds(0);
                 }
                 source.Flush();
-                compressor.k();
+                compressor.Finish();
                 // A caller-supplied output stream is left open unless CloseStreamAfterCompress is
                 // set. A file target opened here is always closed.
                 if (OutputSink == null || CloseStreamAfterCompress)
@@ -376,7 +376,7 @@ namespace QuadeRix
                     if (target != null)
                         target.Flush();
                     if (compressor != null)
-                        compressor.k();
+                        compressor.Finish();
                 }
                 catch (Exception)
                 {

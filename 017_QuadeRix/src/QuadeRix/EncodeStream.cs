@@ -41,7 +41,7 @@ namespace QuadeRix
 						// State 1 ends the stream: a missing block state is made first so that the
 						// closing call always has a target, then the stream moves to state 2,
 						// after which every read returns 0.
-						HuffmanTable.k();
+						HuffmanTable.Finish();
 						State = 2;
 						return 0;
 					default:
@@ -55,7 +55,7 @@ namespace QuadeRix
 					// back through WriteChunk, not through the caller's array.
 					while ((value = ReadByte()) != -1)
 					{
-						HuffmanTable.y(value);
+						HuffmanTable.WriteByte(value);
 					}
 				}
 				return 0;
@@ -269,7 +269,7 @@ namespace QuadeRix
 						BitReader.WriteBits(header & 255, 8);
 						BitReader.WriteBits(header >> 8 & 255, 8);
 						model.Payload = new NHb(order, Level);
-						if (!model.Payload.j(0L))
+						if (!model.Payload.Allocate(0L))
 						{
 							throw new ConnectionException(153, "Memory allocation for PPMd failed!");
 						}
@@ -290,12 +290,12 @@ namespace QuadeRix
 						if (model.Payload == null)
 						{
 							model.Payload = new NHb(order, Level);
-							if (!model.Payload.j(0L))
+							if (!model.Payload.Allocate(0L))
 							{
 								throw new ConnectionException(153, "Memory allocation for PPMd failed!");
 							}
 						}
-						model.Payload.o(new NHb.Do(), BitReader);
+						model.Payload.Encode(new NHb.Do(), BitReader);
 						int count = ReadCounted(a, b, k);
 						State = 2;
 						// Clearing the flag means a later stream written from state 1 writes its
@@ -308,7 +308,7 @@ namespace QuadeRix
 				}
 
 				model.IsTrusted = true;
-				int status = model.Payload.o(new NHb.Do(this), BitReader);
+				int status = model.Payload.Encode(new NHb.Do(this), BitReader);
 				int result = ReadCounted(a, b, k);
 				// The model returns 1 when its input is used up, and the stream moves to the
 				// finished state 2.
@@ -334,7 +334,7 @@ namespace QuadeRix
 	{
 		protected internal bool isClosed;
 
-		protected internal Inflater window;
+		protected internal FenreNix.Inflater window;
 
 		protected internal byte[] readBuffer;
 
@@ -366,13 +366,13 @@ namespace QuadeRix
 			this.leaveOpen = false;
 			scratch.IsValid = false;
 			innerStream = m;
-			window = new Inflater();
+			window = new FenreNix.Inflater();
 			readCount2 = 0;
 			readBuffer = new byte[4096];
 			this.isClosed = false;
 		}
 
-		public InflateStream(StreamWrapper m, Inflater r, int v)
+		public InflateStream(StreamWrapper m, FenreNix.Inflater r, int v)
 		{
 			totalRead = 0L;
 			crc = null;
@@ -388,7 +388,7 @@ namespace QuadeRix
 			this.isClosed = false;
 		}
 
-		public InflateStream(StreamWrapper m, Inflater r, int v, int z, bool aa)
+		public InflateStream(StreamWrapper m, FenreNix.Inflater r, int v, int z, bool aa)
 		{
 			totalRead = 0L;
 			crc = null;
@@ -417,7 +417,7 @@ namespace QuadeRix
 			{
 				throw new IOException("Input stream was already closed.");
 			}
-			flag = window.k();
+			flag = window.IsFinished();
 			if (flag)
 			{
 				result = 0;
@@ -447,7 +447,7 @@ namespace QuadeRix
 						}
 					}
 				}
-				flag = window.k();
+				flag = window.IsFinished();
 				if (flag)
 				{
 					VerifyFooter();
@@ -471,7 +471,7 @@ namespace QuadeRix
 			bool flag = readCount2 < 0;
 			if (flag)
 			{
-				window.NC();
+				window.ThrowEndedEarly();
 				result = readCount2;
 			}
 			else
@@ -479,7 +479,7 @@ namespace QuadeRix
 				flag = readCount2 > -1;
 				if (flag)
 				{
-					window.k(readBuffer, 0, readCount2);
+					window.AppendInput(readBuffer, 0, readCount2);
 				}
 				result = readCount2;
 			}
@@ -517,7 +517,7 @@ namespace QuadeRix
 				// Loops until the inflater yields data, reports its end (-1), or the inner stream
 				// has nothing more. The checksum is updated before the early return so that it
 				// covers every byte handed out.
-				int num = window.E(m, r, v);
+				int num = window.Inflate(m, r, v);
 				if (crc != null)
 				{
 					crc.Update(m, r, num);
@@ -526,11 +526,11 @@ namespace QuadeRix
 				{
 					return num;
 				}
-				if (window.k())
+				if (window.IsFinished())
 				{
 					return -1;
 				}
-				if (!window.j())
+				if (!window.NeedsInput())
 				{
 					throw new ConnectionException(199, "Internal error.");
 				}
@@ -642,7 +642,7 @@ namespace QuadeRix
 			byte[] array = new byte[m];
 			// The footer may already sit partly in the inflater's unused input; only the rest is
 			// read from the inner stream.
-			byte[] array2 = window.F(m);
+			byte[] array2 = window.GetOutput(m);
 			UtilityHelpers.CopyArray(array2, 0, array, 0, array2.Length);
 			bool flag = array2.Length < m;
 			if (flag)
@@ -846,14 +846,14 @@ namespace QuadeRix
 
 		public void RewindBuffer()
 		{
-			byte[] remaining = window.b();
+			byte[] remaining = window.GetRemainingBytes();
 			// This cast assumes the inner stream is a BufferedReadStream. The inflater's unused
 			// bytes are pushed back into it and totalRead is reduced to match, so a following
 			// member can be read from the right place.
 			BufferedReadStream buffered = (BufferedReadStream)innerStream;
 			buffered.WriteBlock2(remaining, 0, remaining.Length);
 			totalRead -= remaining.Length;
-			window = new Inflater();
+			window = new FenreNix.Inflater();
 		}
 
 		protected internal override void VerifyFooter()

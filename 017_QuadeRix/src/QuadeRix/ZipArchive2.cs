@@ -1137,7 +1137,7 @@ namespace QuadeRix {
 				}
 			case 8:
 				{
-					zis = new InflateStream(zis, new Inflater(), 4096, (int)(entry.GetCrc() & 0xFFFFFFFFL), verifyCrc);
+					zis = new InflateStream(zis, new FenreNix.Inflater(), 4096, (int)(entry.GetCrc() & 0xFFFFFFFFL), verifyCrc);
 					break;
 				}
 			case 9:
