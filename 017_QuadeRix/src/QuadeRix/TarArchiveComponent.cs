@@ -352,7 +352,7 @@ namespace QuadeRix {
 				header.UserId = file.LastModifiedMillis();
 			} else if(input != null) {
 				header.LastModified = input.GetAvailable();
-				header.UserId = QuadeRix.UnixTime.ToUnixMillis(item.GetDotNetLabelText());
+				header.UserId = QuadeRix.UnixTime.ToUnixMillis(item.GetSize());
 			} else {
 				header.LastModified = file.Length;
 				header.UserId = file.LastModifiedMillis();
@@ -360,7 +360,7 @@ namespace QuadeRix {
 			if(header.UserId < 0) {
 				header.UserId = 0;
 			}
-			item.SetSize(header.LastModified);
+			item.SetMtime(header.LastModified);
 			item.SetStoredLength(header.LastModified);
 			if(input == null && !file.Exists()) {
 				throw new QuadeRix.ConnectionException(111, QuadeRix.PathAndCryptoSupport.JoinPaths<string, string>("File not found: ", sourcePath, 954, 925));
@@ -803,11 +803,11 @@ namespace QuadeRix {
 			for(int i = 0; i < Entries.GetCount(); i++) {
 				QuadeRix.TarEntryHeader header = (QuadeRix.TarEntryHeader)Entries.GetAt(i);
 				QuadeRix.SessionHandler.CollectState<ArrayList, object>(items, new QuadeRix.TarHeader(), 570, 607);
-				((QuadeRix.TarHeader)items.GetAt(i)).SetMtime(QuadeRix.UnixTime.FromUnixMillis(header.UserId * 1000));
+				((QuadeRix.TarHeader)items.GetAt(i)).SetSize(QuadeRix.UnixTime.FromUnixMillis(header.UserId * 1000));
 				((QuadeRix.TarHeader)items.GetAt(i)).SetFileName(NormalizeEntryPath(header.FileName));
 				((QuadeRix.TarHeader)items.GetAt(i)).SetPath(base.StringToString(header.FileName));
-				((QuadeRix.TarHeader)items.GetAt(i)).SetSize(header.LastModified);
-				((QuadeRix.TarHeader)items.GetAt(i)).SetStoredLength(((QuadeRix.TarHeader)items.GetAt(i)).GetSize());
+				((QuadeRix.TarHeader)items.GetAt(i)).SetMtime(header.LastModified);
+				((QuadeRix.TarHeader)items.GetAt(i)).SetStoredLength(((QuadeRix.TarHeader)items.GetAt(i)).GetDotNetLabelText());
 				((QuadeRix.TarHeader)items.GetAt(i)).SetFlags(0);
 				((QuadeRix.TarHeader)items.GetAt(i)).SetPermissionBytes(header.ModeBytes);
 				((QuadeRix.TarHeader)items.GetAt(i)).SetUserName(header.UserName);
