@@ -1,4 +1,4 @@
-using MelmeTro.src.executeTemplate_rsb;
+using static MelmeTro.src.executeTemplate_rsb;
 
 namespace QuadeRix;
 
@@ -8,9 +8,13 @@ namespace QuadeRix;
 /// </summary>
 internal sealed class AddressResolver3 : XmlStackWriter
 {
-	private TextBuffer2 targetPath;
+	private TextBuffer2 targetPath = new TextBuffer2();
 
-	private TemplateState placement;
+	private TemplateState placement = new TemplateState();
+
+	public AddressResolver3() : base(null, new object())
+	{
+	}
 
 	/// <summary>
 	/// When the node matches, a position of 0 emits the signature before that node's text and a
@@ -58,7 +62,7 @@ internal sealed class AddressResolver3 : XmlStackWriter
 					SetDefaultNamespace("XPath found, appending signature element.");
 					SignAndBuild();
 					SetDefaultNamespace(FormatWithOneArg("Signature element: {0}", namespaceScope.SignatureXml.y()));
-					EmitText(0, namespaceScope.SignatureXml.y());
+					WriteNodeText(0, namespaceScope.SignatureXml.y());
 				}
 			}
 			else if (nodeType == 2)
@@ -72,13 +76,13 @@ internal sealed class AddressResolver3 : XmlStackWriter
 					SetDefaultNamespace(FormatWithOneArg("Signature element: {0}", namespaceScope.SignatureXml.y()));
 					if (placement.RetryCount == 0)
 					{
-						EmitText(0, namespaceScope.SignatureXml.y());
+						WriteNodeText(0, namespaceScope.SignatureXml.y());
 						base.HandleNode(nodeType, text, localName, qualifiedName, namespaceUri);
 					}
 					else if (placement.RetryCount == 1)
 					{
 						base.HandleNode(nodeType, text, localName, qualifiedName, namespaceUri);
-						EmitText(0, namespaceScope.SignatureXml.y());
+						WriteNodeText(0, namespaceScope.SignatureXml.y());
 					}
 					return;
 				}
@@ -140,13 +144,13 @@ internal sealed class AddressResolver3 : XmlStackWriter
 		}
 	}
 
-	protected internal override void Finish()
+	protected internal override void FinishDocument()
 	{
-		base.Finish();
+		base.FinishDocument();
 		parentWriter.FinishDocument();
 	}
 
-	protected internal override void EmitText(int kind, string text)
+	protected internal override void WriteNodeText(int kind, string text)
 	{
 		parentWriter.WriteNodeText(kind, text);
 	}
