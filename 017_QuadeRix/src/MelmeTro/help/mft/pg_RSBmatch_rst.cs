@@ -157,5 +157,17 @@ namespace MelmeTro.help.mft
       QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
     }
 
+    /// <summary>
+    /// Holds the working workbook of a PropertyBridge.
+    /// </summary>
+    internal sealed class HelpState
+    {
+      internal QuadeRix.WorkbookDocument Source;
+
+      internal HelpState()
+      {
+      }
+    }
+
   }
 }
