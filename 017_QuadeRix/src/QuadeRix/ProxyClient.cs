@@ -1301,6 +1301,11 @@ namespace QuadeRix
     public void Ul(byte[] data) { SendUrgent(data); }
     public bool TP() { return IsConnecting(); }
     public bool Hz() { return IsDisconnected(); }
+    // UV takes over an accepted socket, UU starts SSL with the given timeout, HA the remote address
+    // (the host's IP), as the FTP data connections call them.
+    public void UV(Socket socket) { AttachSocket(socket); }
+    internal void UU(int timeout) { StartSslWithTimeout(timeout); }
+    public string HA() { return GetRemoteAddress(); }
     // HN: the SSL start mode (0 automatic, 1 implicit, 2 explicit, 3 none).
     public int HN() { return GetSslStartMode(); }
     // The SSL settings' names in the components' wrappers.
