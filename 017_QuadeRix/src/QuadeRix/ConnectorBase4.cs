@@ -13,5 +13,11 @@ namespace QuadeRix
 		{
 			return Marshal.PtrToStringAnsi(pointer, length);
 		}
+
+		internal sealed class ChannelPair
+		{
+			internal FormatParser Primary;
+			internal FormatParser Secondary;
+		}
 	}
 }
