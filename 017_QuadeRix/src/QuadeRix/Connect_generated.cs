@@ -740,7 +740,7 @@ namespace QuadeRix
             transfer.H = owner as ClientBase;
         }
 
-        protected internal override string ApplySetting(OptionSet setting)
+        protected internal override string ApplyConfigProperty(OptionSet setting)
         {
             if (setting.H("LogFilename"))
             {

@@ -591,8 +591,8 @@ namespace QuadeRix {
             this.localHost = value;
         }
 
-        public override void SetDebugMode(bool enabled) {
-            base.SetDebugMode(enabled);
+        public override void SetMasterThread(bool enabled) {
+            base.SetMasterThread(enabled);
             bool missing = this.execState.Provider == null;
             if (!missing) {
                 this.execState.Provider.SetMasterThread(enabled);

@@ -26,7 +26,7 @@ namespace QuadeRix
       SetTarget(null);
     }
 
-    protected internal override void RaiseProgress(byte[] data, string name, long position, int length)
+    protected internal override void OnProgress(byte[] data, string name, long position, int length)
     {
       if (Target != null)
       {

@@ -22,7 +22,7 @@ namespace QuadeRix
             this.memoryLimit = limit;
         }
 
-        protected internal override bool DecodeBlock()
+        protected internal override bool Decode()
         {
             try
             {
