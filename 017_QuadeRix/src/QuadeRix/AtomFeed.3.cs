@@ -257,7 +257,7 @@ namespace QuadeRix
             }
         }
 
-        public override void RemoveColumn(int index)
+        public override void uK(int index)
         {
             if (listener != null)
             {
@@ -265,7 +265,7 @@ namespace QuadeRix
             }
         }
 
-        public override void Y(int index, long position, byte[] block)
+        public override void OnDataBlock(int index, long position, byte[] block)
         {
             if (listener != null)
             {
@@ -273,7 +273,7 @@ namespace QuadeRix
             }
         }
 
-        public override void ClearRow(int index)
+        public override void OnFinished(int index)
         {
             if (listener != null)
             {
@@ -289,7 +289,7 @@ namespace QuadeRix
             }
         }
 
-        public override void WriteText(string name, string value)
+        public override void OnHeader(string name, string value)
         {
             if (listener != null)
             {
@@ -305,7 +305,7 @@ namespace QuadeRix
             }
         }
 
-        public override void u(string first, string second, string third, string fourth, string fifth, bool flag)
+        public override void OnSetCookie(string first, string second, string third, string fourth, string fifth, bool flag)
         {
             if (listener != null)
             {

@@ -1205,7 +1205,7 @@ namespace QuadeRix
 			
 		}
 
-		public override void OnRecordReceived(string aa, int ac, string ad, string ae)
+		public override void OnMessageReceived(string aa, int ac, string ad, string ae)
 		{
 			bool af = connection == null;
 			if (!af) 
@@ -1238,7 +1238,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Attributes and elements are not passed on once an error has been recorded.
 		/// </summary>
-		public override void OnPairReceived(string aa, string ac)
+		public override void OnHeader(string aa, string ac)
 		{
 			bool ad = connection == null || lastError != null;
 			if (!ad) 
