@@ -1126,7 +1126,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnRedirect(int code, string description)
+		public override void OnError(int code, string description)
 		{
 			if(this.mEvents != null) 
 			{
@@ -1134,9 +1134,9 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnHeaderReceived(int code, string text)
+		public override void OnClosed(int code, string text)
 		{
-			base.OnHeaderReceived(code, text);
+			base.OnClosed(code, text);
 			if(this.mEvents != null) 
 			{
 				this.mEvents.OnDataReceived(code, text);
@@ -1170,7 +1170,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnResultCode(int value)
+		public override void uK(int value)
 		{
 			if(this.mEvents != null) 
 			{
@@ -1178,7 +1178,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnStatusFlag(int value)
+		public override void OnFinished(int value)
 		{
 			if(this.mEvents != null) 
 			{
@@ -1186,7 +1186,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnWarning(int code, string text)
+		public override void OnResult(int code, string text)
 		{
 			if(this.mEvents != null) 
 			{

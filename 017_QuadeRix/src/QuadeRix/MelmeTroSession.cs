@@ -212,7 +212,7 @@ namespace QuadeRix
         public void SetStateValue(string value) {
             errorPathInfo.Value = value;
         }
-        public override void OnStatusReceived(int code, string text) {
+        public override void OnError(int code, string text) {
             if(writer != null) writer.NotifyIndexedText(code, text);
         }
         public override void OnMessageReceived(string text, int code, string detail, string extra) {
@@ -221,7 +221,7 @@ namespace QuadeRix
         public override void OnRedirect(string name, bool[] flags) {
             if(writer != null) writer.NotifyFlagArray(name, flags);
         }
-        public override void OnCodeReceived(int code, string text) {
+        public override void OnClosed(int code, string text) {
             if(writer != null) writer.NotifyIndexedPair(code, text);
         }
         /// <summary>
@@ -234,7 +234,7 @@ namespace QuadeRix
         public override void OnSetCookie(string first, string second, string third, string fourth, string fifth, bool flag) {
             if(writer != null && lastError == null) writer.NotifyDetailedChange(first, second, third, fourth, fifth, flag);
         }
-        public override void OnNumberReceived(int code, string text) {
+        public override void OnResult(int code, string text) {
             if(writer != null) writer.NotifyIndexedValue(code, text);
         }
         public override void OnTripleReceived(string text, int code, string detail) {

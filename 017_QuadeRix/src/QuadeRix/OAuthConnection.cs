@@ -1609,8 +1609,8 @@ namespace QuadeRix {
 			}
 		}
 
-		public override void OnIndexedString(int code, string text) {
-			base.OnIndexedString(code, text);
+		public override void OnClosed(int code, string text) {
+			base.OnClosed(code, text);
 			if (m_oEvents != null) {
 				m_oEvents.OnErrorReceived(code, text);
 			}
@@ -1628,7 +1628,7 @@ namespace QuadeRix {
 			}
 		}
 
-		public override void OnIntNotify(int value) {
+		public override void uK(int value) {
 			if (value == 1) {
 				if (m_oEvents != null) {
 					m_oEvents.OnCountReceived(value);
@@ -1644,7 +1644,7 @@ namespace QuadeRix {
 			}
 		}
 
-		public override void OnCount(int value) {
+		public override void OnFinished(int value) {
 			if (value == 1) {
 				if (m_oEvents != null) {
 					m_oEvents.OnCodeReceived(value);
@@ -1652,7 +1652,7 @@ namespace QuadeRix {
 			}
 		}
 
-		public override void OnNamedValue(int code, string text) {
+		public override void OnResult(int code, string text) {
 			if (m_oEvents != null) {
 				m_oEvents.OnHeaderReceived(code, text);
 			}

@@ -338,7 +338,7 @@ namespace QuadeRix
             pendingText = text;
         }
 
-        public override void OnMarker(int code, string text)
+        public override void OnError(int code, string text)
         {
             if (listener != null)
             {
@@ -354,7 +354,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnValue(int code, string text)
+        public override void OnClosed(int code, string text)
         {
             if (listener != null)
             {
@@ -362,7 +362,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnAnnotate(int code, string text)
+        public override void OnResult(int code, string text)
         {
             if (listener != null)
             {

@@ -618,7 +618,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnStatus(int propId__, string value__) {
+		public override void OnError(int propId__, string value__) {
 			if (comp != null)
 				comp.OnEntrySet(propId__, value__);
 		}
@@ -628,12 +628,12 @@ namespace QuadeRix
 				comp.OnRecordWritten(id__, index__, value__);
 		}
 
-		public override void OnSignal(int code__, string text__) {
+		public override void OnClosed(int code__, string text__) {
 			if (comp != null)
 				comp.OnEntryChanged(code__, text__);
 		}
 
-		public override void OnFlush(int code__) {
+		public override void uK(int code__) {
 			if (comp != null)
 				comp.OnCodeReported(code__);
 		}
@@ -643,12 +643,12 @@ namespace QuadeRix
 				comp.OnProgressReported(direction__, data__, transfers[direction__].GetProgress(data__), text__);
 		}
 
-		public override void OnEnd(int index__) {
+		public override void OnFinished(int index__) {
 			if (comp != null)
 				comp.OnIndexSelected(index__);
 		}
 
-		public override void OnText(int code__, string text__) {
+		public override void OnResult(int code__, string text__) {
 			if (comp != null)
 				comp.OnSlotUpdated(code__, text__);
 		}
