@@ -911,7 +911,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void ForwardLogInfo(int aa, string ac)
+		public override void OnError(int aa, string ac)
 		{
 			if (base.Logger != null)
 			{
@@ -919,7 +919,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void ForwardLogWarning(int aa, string ac)
+		public override void OnClosed(int aa, string ac)
 		{
 			if (base.Logger != null)
 			{
@@ -967,7 +967,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void HandleSslParameters(string aa)
+		public override void OnMessage(string aa)
 		{
 			base.OnMessage(aa);
 
