@@ -19,7 +19,11 @@ namespace QuadeRix {
 		private byte[] lookupKeyData;
 
 		// Store password
-		private CDataMySqlProvider.ProviderInfo storePassword;
+		private CDataMySqlProvider.ProviderInfo storePassword = new CDataMySqlProvider.ProviderInfo();
+
+		public CertificateStore2() : base(new object())
+		{
+		}
 
 		public override void DisposeManaged(bool disposing) {
 			if (disposing) {

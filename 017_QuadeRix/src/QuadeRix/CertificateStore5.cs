@@ -12,6 +12,10 @@ namespace QuadeRix
 {
     internal sealed class CertificateStore5 : CipherRunner, IFileSessionWriter
     {
+        public CertificateStore5() : base(new object())
+        {
+        }
+
         public override void Dispose4(bool disposing)
         {
             if (disposing)

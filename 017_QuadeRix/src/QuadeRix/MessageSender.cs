@@ -26,7 +26,10 @@ namespace QuadeRix {
 
         public int smtpPort;
 
-        private MelmeTro.AppOps.SetAppLogs.AppLogExecState execState;
+        private MelmeTro.AppOps.SetAppLogs.AppLogExecState execState = new MelmeTro.AppOps.SetAppLogs.AppLogExecState();
+
+        public MessageSender(object owner, object context) : base(owner, context) {
+        }
 
         protected internal override void BuildHeaderNames() {
             FromHeaderName = "";

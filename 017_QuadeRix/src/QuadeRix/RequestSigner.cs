@@ -29,9 +29,13 @@ namespace QuadeRix
 		private const int CryptoUnavailableCode = 602;
 
 		/* The encapsulated parameter names and values */
-		private StringList names;
-		private TextBuffer2 secretKey;
+		private StringList names = new StringList();
+		private TextBuffer2 secretKey = new TextBuffer2();
 		private ConnectionError.ParameterStore values;
+
+		public RequestSigner() : base(new object())
+		{
+		}
 
 		/* Accessors */ 
 		

@@ -5,9 +5,12 @@ namespace QuadeRix {
         
         private CertificateRecord recipientCert;
         
-        private Encryptor encryptor;
+        private Encryptor encryptor = new Encryptor();
         
-        private MelmeTro.help.mft.pg_RSBunset_rst.UnsetPageState state;
+        private MelmeTro.help.mft.pg_RSBunset_rst.UnsetPageState state = new MelmeTro.help.mft.pg_RSBunset_rst.UnsetPageState { Output = new StringList() };
+
+        public EncryptedDataWriter2() : base(null, new object()) {
+        }
 
         /// <summary>
         /// Encrypts each listed element of the XML held by settings and queues the wrapped keys for
@@ -392,9 +395,12 @@ namespace QuadeRix {
         
         private StringList encryptedKeys;
         
-        private TextBuffer2 output;
+        private TextBuffer2 output = new TextBuffer2();
         
-        private MelmeTro.AppOps.SendEmail.ClientHolder holder;
+        private MelmeTro.AppOps.SendEmail.ClientHolder holder = new MelmeTro.AppOps.SendEmail.ClientHolder();
+
+        public EncryptedKeyInserter() : base(null, new object()) {
+        }
 
         public void Generate(CryptoSettings settings, StringList keys, StringList xPaths) {
             this.holder.Client = settings;
