@@ -35,6 +35,9 @@ namespace QuadeRix {
    }
 
    internal sealed class DsaSigner : SessionBase {
+      public DsaSigner() : this(null, new object()) {
+      }
+
       public DsaSigner(object sink, object owner) : base(owner) {
          this.keyData = new DsaKeyData();
          this.state.d = new DsaKeyData();
