@@ -1014,7 +1014,7 @@ namespace QuadeRix {
         }
 
         internal sealed class FormulaReference {
-            /// <summary>The buffer, its text and the writer BufferedReadStream4 reads through.</summary>
+            /// <summary>The read buffer of BufferedReadStream4: the bytes taken from the writer and its block.</summary>
             internal sealed class ReferenceState {
                 internal TextBuffer2 Data;
                 internal byte[] Buffer;
