@@ -768,6 +768,13 @@ namespace QuadeRix {
     /// packet and has exactly the same format.
     /// </summary>
     internal sealed class SecretSubkeyPacket : SecretKeyPacket {
+        internal sealed class SubkeyFields {
+            internal ErrorCallback Buffer;
+            internal ItemCallback Cursor, Frame, Window;
+            internal ServiceSettings Header;
+            internal string Label, Tag;
+            internal FormatParser Mask, Pivot, Primary, Secondary;
+        }
         #region Constructors
 
         public SecretSubkeyPacket() : base() {

@@ -6,6 +6,9 @@ using QuadeRix;
 /// with different body text.
 /// </summary>
 internal sealed class pg_RSBvalidate_rst : HelpPageBase, IKeywordResolver {
+	internal sealed class ValidatePageState {
+		internal QuadeRix.FinallyElement Owner;
+	}
 	
 	/// <summary>
 	/// The base arguments match the sibling pages.
