@@ -9,6 +9,13 @@ namespace QuadeRix {
 	/// type from those paths.
 	/// </summary>
 	internal class SolviTiaion2 : ResultHandler, IClientSession, IDisposable {
+		internal sealed class ConnectionState2 {
+			internal TextBuffer2 buffer;
+			internal int code;
+			internal bool flag;
+			internal EdiParserBase parser;
+			internal SchemaRuleSet rules;
+		}
   private IConnectionErrorSink eventSink;
   private CallbackBase.HandlerHolder holder = new CallbackBase.HandlerHolder();
 
