@@ -250,7 +250,7 @@ namespace QuadeRix
             base.BeginQuery(id, statement, options);
         }
 
-        public override void ForwardStatusText(int code, string text)
+        public override void OnError(int code, string text)
         {
             if (target.Buffer != null)
             {
@@ -258,7 +258,7 @@ namespace QuadeRix
             }
         }
 
-        public override void ForwardCodeText(int code, string text)
+        public override void OnClosed(int code, string text)
         {
             if (target.Buffer != null)
             {
@@ -266,7 +266,7 @@ namespace QuadeRix
             }
         }
 
-        public override void ForwardCode(int code)
+        public override void OnFinished(int code)
         {
             if (target.Buffer != null)
             {
@@ -282,7 +282,7 @@ namespace QuadeRix
             }
         }
 
-        public override void ForwardPair(string name, string value)
+        public override void OnHeader(string name, string value)
         {
             if (target.Buffer != null)
             {
@@ -290,7 +290,7 @@ namespace QuadeRix
             }
         }
 
-        public override void ForwardMessageDetails(string first, string second, string third, string fourth, string fifth, bool flag)
+        public override void OnSetCookie(string first, string second, string third, string fourth, string fifth, bool flag)
         {
             if (target.Buffer != null)
             {
@@ -298,7 +298,7 @@ namespace QuadeRix
             }
         }
 
-        public override void ForwardFlag(int flag)
+        public override void uK(int flag)
         {
             if (target.Buffer != null)
             {
@@ -306,7 +306,7 @@ namespace QuadeRix
             }
         }
 
-        public override void ForwardPayload(int index, long offset, int length, byte[] data)
+        public override void OnTransfer(int index, long offset, int length, byte[] data)
         {
             if (target.Buffer != null)
             {

@@ -683,7 +683,7 @@ namespace QuadeRix
                 this.state.Handle.WriteIndexedValue(name, index, value);
             }
         }
-        public override void OnStatus(int code, string text)
+        public override void OnClosed(int code, string text)
         {
             base.OnStatus(code, text);
             if (this.state.Handle != null)
@@ -700,7 +700,7 @@ namespace QuadeRix
                 this.state.Handle.SetLabelText(name, value);
             }
         }
-        public override void OnNamedMessage(string name, int index, string value)
+        public override void OnStatus(string name, int index, string value)
         {
             if (this.state.Handle != null)
             {

@@ -313,7 +313,7 @@ namespace QuadeRix
             }
         }
 
-        public override void B(string name, int code, string text)
+        public override void OnStatus(string name, int code, string text)
         {
             if (listener != null)
             {

@@ -1162,7 +1162,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnRetry(string name, int code, string description)
+		public override void OnStatus(string name, int code, string description)
 		{
 			if(this.mEvents != null) 
 			{

@@ -2384,9 +2384,9 @@ namespace QuadeRix
     /// <summary>
     /// The base handler runs first, then the writer is told.
     /// </summary>
-    public override void OnWarning(int code, String message)
+    public override void OnError(int code, String message)
     {
-      base.OnWarning(code, message);
+      base.OnError(code, message);
       // Call the callback if it is set.
       if (this.writer != null)
       {
@@ -2394,9 +2394,9 @@ namespace QuadeRix
       }
     }
 
-    public override void OnNotice(int intIndex, String strValue)
+    public override void OnClosed(int intIndex, String strValue)
     {
-      base.OnNotice(intIndex, strValue);
+      base.OnClosed(intIndex, strValue);
       // Call the callback if it is set.
       if (this.writer != null)
       {
@@ -2414,9 +2414,9 @@ namespace QuadeRix
       }
     }
 
-    public override void OnCodeRaised(int value)
+    public override void OnFinished(int value)
     {
-      base.OnCodeRaised(value);
+      base.OnFinished(value);
       // Call the callback if it is set.
       if (this.writer != null)
       {
@@ -2424,9 +2424,9 @@ namespace QuadeRix
       }
     }
 
-    public override void OnStatusRaised(int value)
+    public override void uK(int value)
     {
-      base.OnStatusRaised(value);
+      base.uK(value);
       // Call the callback if it is set.
       if (this.writer != null)
       {
@@ -2444,9 +2444,9 @@ namespace QuadeRix
       }
     }
 
-    public override void OnNamedMessage(String name, int code, String text)
+    public override void OnStatus(String name, int code, String text)
     {
-      base.OnNamedMessage(name, code, text);
+      base.OnStatus(name, code, text);
       // Call the callback if it is set.
       if (this.writer != null)
       {
@@ -2454,9 +2454,9 @@ namespace QuadeRix
       }
     }
 
-    public override void OnTextRaised(String text)
+    public override void OnMessage(String text)
     {
-      base.OnTextRaised(text);
+      base.OnMessage(text);
       // Call the callback if it is set.
       if (this.writer != null)
       {

@@ -427,8 +427,11 @@ namespace QuadeRix
 				{
 					throw new ConnectionException(ProtocolErrorCode, ex.Message);
 				}
+				OnFinished(0);
 				uK(1);
+				OnStatus("HTTP/" + response.ProtocolVersion, (int)response.StatusCode, response.StatusDescription);
 				ReadResponse(response, verb);
+				OnFinished(1);
 				return (int)response.StatusCode;
 			}
 			finally
@@ -456,7 +459,7 @@ namespace QuadeRix
 		}
 
 		// The events a request raises: each response header, each cookie the server sets, each
-		// block of the response body, and each redirect (which the handler may refuse).
+		// block of the response body, each redirect (which the handler may refuse) and each status line.
 		public virtual void OnHeader(string field, string value)
 		{
 		}
@@ -470,6 +473,11 @@ namespace QuadeRix
 		}
 
 		public virtual void OnRedirect(string location, bool[] accept)
+		{
+		}
+
+		/// <summary>Raised as the status line of a response comes in.</summary>
+		public virtual void OnStatus(string httpVersion, int statusCode, string description)
 		{
 		}
 

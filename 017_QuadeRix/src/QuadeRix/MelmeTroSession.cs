@@ -237,7 +237,7 @@ namespace QuadeRix
         public override void OnResult(int code, string text) {
             if(writer != null) writer.NotifyIndexedValue(code, text);
         }
-        public override void OnTripleReceived(string text, int code, string detail) {
+        public override void OnStatus(string text, int code, string detail) {
             if(writer != null) writer.NotifyProgress(text, code, detail);
         }
         public virtual void SendBytes(byte[] data) {

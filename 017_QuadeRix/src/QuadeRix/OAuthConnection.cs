@@ -1658,7 +1658,7 @@ namespace QuadeRix {
 			}
 		}
 
-		public override void OnRecord(string name, int code, string text) {
+		public override void OnStatus(string name, int code, string text) {
 			if (m_oEvents != null) {
 				m_oEvents.OnRecordReceived(name, code, text);
 			}

@@ -1554,7 +1554,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnStatus(int code, string description)
+        public override void OnError(int code, string description)
         {
             if (this.state.b != null)
             {
@@ -1593,7 +1593,7 @@ namespace QuadeRix
         /// <summary>
         /// Only direction 1 is forwarded. Other directions are ignored.
         /// </summary>
-        public override void OnStatusChange(int direction)
+        public override void uK(int direction)
         {
             if (direction == 1)
             {
@@ -1621,7 +1621,7 @@ namespace QuadeRix
         /// <summary>
         /// Only direction 1 is forwarded. Other directions are ignored.
         /// </summary>
-        public override void OnClose(int direction)
+        public override void OnFinished(int direction)
         {
             if (direction == 1)
             {
@@ -1632,7 +1632,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnText(int code, string text)
+        public override void OnResult(int code, string text)
         {
             if (this.state.b != null)
             {
@@ -1640,7 +1640,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnWarning(string message, int level, string messageType)
+        public override void OnStatus(string message, int level, string messageType)
         {
             if (this.state.b != null)
             {

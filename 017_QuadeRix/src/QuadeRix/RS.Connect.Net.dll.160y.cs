@@ -1006,8 +1006,8 @@ internal sealed class SqsClient : SignedQueryRequest {
 	/// The base handler runs first. The listener is notified only if it implemented
 	/// IFileTransferEvents at construction.
 	/// </summary>
-	public override void OnStatusMessage (int code, string text) {
-		base.OnStatusMessage(code, text);
+	public override void OnError (int code, string text) {
+		base.OnError(code, text);
 		if (settings.Signature != null)
 		{
 			settings.Signature.uV(code, text);
@@ -1028,16 +1028,16 @@ internal sealed class SqsClient : SignedQueryRequest {
 		}
 	}
 
-	public override void OnWarningMessage (int code, string text) {
-		base.OnWarningMessage(code, text);
+	public override void OnClosed (int code, string text) {
+		base.OnClosed(code, text);
 		if (settings.Signature != null)
 		{
 			settings.Signature.ux(code, text);
 		}
 	}
 
-	public override void OnInfoMessage (int code, string text) {
-		base.OnInfoMessage(code, text);
+	public override void OnResult (int code, string text) {
+		base.OnResult(code, text);
 		if (settings.Signature != null)
 		{
 			settings.Signature.uR(code, text);
@@ -1052,16 +1052,16 @@ internal sealed class SqsClient : SignedQueryRequest {
 		}
 	}
 
-	public override void OnIntValue (int value) {
-		base.OnIntValue(value);
+	public override void OnFinished (int value) {
+		base.OnFinished(value);
 		if (settings.Signature != null)
 		{
 			settings.Signature.Os(value);
 		}
 	}
 
-	public override void OnCounter (int value) {
-		base.OnCounter(value);
+	public override void uK (int value) {
+		base.uK(value);
 		if (settings.Signature != null)
 		{
 			settings.Signature.OC(value);
@@ -1076,16 +1076,16 @@ internal sealed class SqsClient : SignedQueryRequest {
 		}
 	}
 
-	public override void OnTaggedValue (string tag, int code, string text) {
-		base.OnTaggedValue(tag, code, text);
+	public override void OnStatus (string tag, int code, string text) {
+		base.OnStatus(tag, code, text);
 		if (settings.Signature != null)
 		{
 			settings.Signature.h(tag, code, text);
 		}
 	}
 
-	public override void OnTextValue (string text) {
-		base.OnTextValue(text);
+	public override void OnMessage (string text) {
+		base.OnMessage(text);
 		if (settings.Signature != null)
 		{
 			settings.Signature.ON(text);

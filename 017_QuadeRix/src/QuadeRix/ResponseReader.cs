@@ -398,7 +398,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnLabel(string name, int code, string text)
+        public override void OnStatus(string name, int code, string text)
         {
             if (listener != null)
             {

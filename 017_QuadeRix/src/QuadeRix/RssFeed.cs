@@ -668,7 +668,7 @@ namespace QuadeRix
 				comp.OnProfileSaved(a__, b__, c__, d__, e__, f__);
 		}
 
-		public override void OnNamedValue(string name__, int index__, string value__) {
+		public override void OnStatus(string name__, int index__, string value__) {
 			if (comp != null)
 				comp.OnStatusPosted(name__, index__, value__);
 		}

@@ -4492,18 +4492,18 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnErrorMessage(int code, string message)
+		public override void OnError(int code, string message)
 		{
-			base.OnErrorMessage(code, message);
+			base.OnError(code, message);
 			if (listener != null)
 			{
 				listener.SetMarkerText(code, message);
 			}
 		}
 
-		public override void OnInfoMessage(int code, string message)
+		public override void OnClosed(int code, string message)
 		{
-			base.OnInfoMessage(code, message);
+			base.OnClosed(code, message);
 			if (listener != null)
 			{
 				listener.SetEntryText(code, message);
@@ -4519,18 +4519,18 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnStatusChanged(int status)
+		public override void OnFinished(int status)
 		{
-			base.OnStatusChanged(status);
+			base.OnFinished(status);
 			if (listener != null)
 			{
 				listener.BeginEntry(status);
 			}
 		}
 
-		public override void OnBytesTransferred(int count)
+		public override void uK(int count)
 		{
-			base.OnBytesTransferred(count);
+			base.uK(count);
 			if (listener != null)
 			{
 				listener.EndEntry(count);
@@ -4546,18 +4546,18 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnTrace(string source, int level, string message)
+		public override void OnStatus(string source, int level, string message)
 		{
-			base.OnTrace(source, level, message);
+			base.OnStatus(source, level, message);
 			if (listener != null)
 			{
 				listener.WriteIndexedEntry(source, level, message);
 			}
 		}
 
-		public override void OnDebugMessage(string message)
+		public override void OnMessage(string message)
 		{
-			base.OnDebugMessage(message);
+			base.OnMessage(message);
 			if (listener != null)
 			{
 				listener.WriteHint(message);

@@ -836,9 +836,9 @@ namespace QuadeRix
 			}
 		}
 
-		public override void OnRequestLine(string p_strOutput)
+		public override void OnMessage(string p_strOutput)
 		{
-			base.OnRequestLine(p_strOutput);
+			base.OnMessage(p_strOutput);
 			if (sink != null)
 			{
 				sink.OnMessageReceived(p_strOutput);

@@ -1195,7 +1195,7 @@ namespace QuadeRix
 			return (string) ac;
 		}
 
-		public override void OnStatusReceived(int aa, string ac)
+		public override void OnError(int aa, string ac)
 		{
 			bool ad = connection == null;
 			if (!ad) 
@@ -1225,7 +1225,7 @@ namespace QuadeRix
 			
 		}
 
-		public override void OnCodeReceived(int aa, string ac)
+		public override void OnClosed(int aa, string ac)
 		{
 			bool ad = connection == null;
 			if (!ad) 
@@ -1258,7 +1258,7 @@ namespace QuadeRix
 			
 		}
 
-		public override void OnNumberReceived(int aa, string ac)
+		public override void OnResult(int aa, string ac)
 		{
 			bool ad = connection == null;
 			if (!ad) 
@@ -1268,7 +1268,7 @@ namespace QuadeRix
 			
 		}
 
-		public override void OnTripleReceived(string aa, int ac, string ad)
+		public override void OnStatus(string aa, int ac, string ad)
 		{
 			bool ae = connection == null;
 			if (!ae) 
