@@ -8,7 +8,7 @@ namespace QuadeRix
     /// wrapped as MelmeTroCodeException, while reader callbacks are forwarded to the optional event
     /// sink held in events.Record.
     /// </summary>
-    public class BusConnection4 : ConnectionBase2, IConnectionEvents, IDisposable
+    public class BusConnection4 : ConnectionBase2, IEventDispatchSink, IDisposable
     {
         /// <summary>
         /// Format codes; GetFormat maps 0 to "EDIFACT" and 1 to "XML", and any other stored value
@@ -38,7 +38,7 @@ namespace QuadeRix
         private MelmeTro.help.mft.pg_upgradeimport_rst.NodeHolder events;
 
         /// <summary>
-        /// Builds the component with no sink, so every Notify method does nothing until SetOptions
+        /// Builds the component with no sink, so every event method does nothing until SetOptions
         /// supplies one.
         /// </summary>
         public BusConnection4() : this((IPublicEventSink)null)
@@ -84,7 +84,7 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Replaces the event sink; passing null silences all Notify methods.
+        /// Replaces the event sink; passing null silences all event methods.
         /// </summary>
         public void SetOptions(IPublicEventSink sink)
         {
@@ -646,10 +646,10 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Notify methods are virtual, so subclasses can intercept them; each forwards to the sink
+        /// The event methods are virtual, so subclasses can intercept them; each forwards to the sink
         /// only when one is set and otherwise drops the event.
         /// </summary>
-        public virtual void NotifyEnvelope(string a, string c, int d, string h)
+        public virtual void OnInterchangeStart(string a, string c, int d, string h)
         {
             if (this.events.Record != null)
             {
@@ -657,7 +657,7 @@ namespace QuadeRix
             }
         }
 
-        public virtual void NotifyDocument(string a, string c, string d)
+        public virtual void OnInterchangeEnd(string a, string c, string d)
         {
             if (this.events.Record != null)
             {
@@ -665,7 +665,7 @@ namespace QuadeRix
             }
         }
 
-        public virtual void NotifyComplete()
+        public virtual void OnBatchComplete()
         {
             if (this.events.Record != null)
             {
@@ -673,7 +673,7 @@ namespace QuadeRix
             }
         }
 
-        public virtual void NotifyBatch(string a, string c, int d, string h)
+        public virtual void OnGroupStart(string a, string c, int d, string h)
         {
             if (this.events.Record != null)
             {
@@ -681,7 +681,7 @@ namespace QuadeRix
             }
         }
 
-        public virtual void NotifyError(int code, string message)
+        public virtual void OnSegmentError(int code, string message)
         {
             if (this.events.Record != null)
             {
@@ -689,7 +689,7 @@ namespace QuadeRix
             }
         }
 
-        public virtual void NotifyWarning(string a, string c)
+        public virtual void OnTransactionStart(string a, string c)
         {
             if (this.events.Record != null)
             {
@@ -697,7 +697,7 @@ namespace QuadeRix
             }
         }
 
-        public virtual void NotifyInfo(string a, string c, string d, string h)
+        public virtual void OnGroupEnd(string a, string c, string d, string h)
         {
             if (this.events.Record != null)
             {
@@ -705,7 +705,7 @@ namespace QuadeRix
             }
         }
 
-        public virtual void NotifyProgress(string a, string c, string d)
+        public virtual void OnTransactionEnd(string a, string c, string d)
         {
             if (this.events.Record != null)
             {
@@ -713,7 +713,7 @@ namespace QuadeRix
             }
         }
 
-        public virtual void NotifyStatus(string a, string c, string d)
+        public virtual void OnSegmentStart(string a, string c, string d)
         {
             if (this.events.Record != null)
             {
@@ -721,7 +721,7 @@ namespace QuadeRix
             }
         }
 
-        public virtual void NotifyMessage(string a)
+        public virtual void OnLoopStart(string a)
         {
             if (this.events.Record != null)
             {
@@ -729,7 +729,7 @@ namespace QuadeRix
             }
         }
 
-        public virtual void NotifyFile(string a, string c, string d, string h)
+        public virtual void OnSegmentEnd(string a, string c, string d, string h)
         {
             if (this.events.Record != null)
             {
@@ -737,7 +737,7 @@ namespace QuadeRix
             }
         }
 
-        public virtual void NotifyTransfer(int a, string c, int d, string h, string m, string p, string s, int t)
+        public virtual void OnElementRead(int a, string c, int d, string h, string m, string p, string s, int t)
         {
             if (this.events.Record != null)
             {

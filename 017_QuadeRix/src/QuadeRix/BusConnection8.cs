@@ -1,9 +1,9 @@
 using QuadeRix;
 
 namespace QuadeRix {
-	internal class BusConnection8:ConnectionBase6 {
+	internal class BusConnection8:SqliteException {
 		/// <summary>
-		/// Every constructor only forwards its arguments to ConnectionBase6.
+		/// Every constructor only forwards its arguments to SqliteException.
 		/// </summary>
 		public BusConnection8(int code):base(code) {
 		}

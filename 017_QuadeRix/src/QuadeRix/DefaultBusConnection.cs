@@ -1,7 +1,7 @@
 using QuadeRix;
 
 namespace QuadeRix {
-	internal class DefaultBusConnection:ConnectionBase6 {
+	internal class DefaultBusConnection:SqliteException {
 		/// <summary>
 		/// Passes 0 as the code, so the no-argument form matches DefaultBusConnection(0).
 		/// </summary>

@@ -520,7 +520,9 @@ namespace QuadeRix
 				}
 				request.Headers["Cookie"] = cookieHeader.ToString();
 			}
-			System.Text.StringBuilder extraHeaders = new System.Text.StringBuilder(otherHeaders);
+			TextBuffer3 authHeaders = new TextBuffer3();
+			WriteAuthHeaders(authHeaders);
+			System.Text.StringBuilder extraHeaders = new System.Text.StringBuilder(otherHeaders).Append("\r\n").Append(authHeaders.ToText());
 			foreach (object item in headers)
 			{
 				XmlAttribute header = item as XmlAttribute;
@@ -545,6 +547,11 @@ namespace QuadeRix
 				else if (string.Equals(name, "Date", StringComparison.OrdinalIgnoreCase)) request.Date = DateTime.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 				else request.Headers[name] = value;
 			}
+		}
+
+		/// <summary>Writes the signed or computed header lines ("Name: value" and a line break each) that a component adds to each request.</summary>
+		protected internal virtual void WriteAuthHeaders(TextBuffer3 output)
+		{
 		}
 
 		/// <summary>The body: the post data, else the upload stream, else the local file.</summary>

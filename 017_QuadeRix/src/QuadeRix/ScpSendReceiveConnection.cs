@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace QuadeRix
 {
-    internal class ScpSendReceiveConnection : IRemoteSession, IResultWriter, IClientSession, System.IDisposable
+    internal class ScpSendReceiveConnection : IResultWriter, IClientSession, System.IDisposable
     {
         private RequestAdapter adapter = null;
         private MelmeTro.help.mft.pg_scpsendreceive_rst.RecordHolder listenerHolder = new MelmeTro.help.mft.pg_scpsendreceive_rst.RecordHolder();
