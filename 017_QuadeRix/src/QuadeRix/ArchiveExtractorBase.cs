@@ -738,9 +738,9 @@ namespace QuadeRix {
       HasFailed = false;
     }
 
-    public override void DisposeManaged(bool disposing) {
+    public override void Dispose4(bool disposing) {
       Reset();
-      base.DisposeManaged(disposing);
+      base.Dispose4(disposing);
     }
 
     /// <summary>

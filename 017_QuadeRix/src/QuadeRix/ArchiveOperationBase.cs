@@ -13,6 +13,14 @@ namespace QuadeRix {
 			/// <summary>The directory delimiter.</summary>
 			protected internal const char PathSeparator = '/';
 			protected internal abstract void FlushOutput();
+			/// <summary>Reads or writes a configuration property; the archivers handle their own names first and an unknown name throws.</summary>
+			protected internal virtual string ApplyConfigProperty(OptionSet option) {
+				throw new ConnectionException(SessionBase.CodeNullSync, "Unknown config property name \"" + option.n() + "\".");
+			}
+			/// <summary>Whether the archive's input can be read out of order; the extractors say so.</summary>
+			protected internal virtual bool SupportsSeeking() {
+				return false;
+			}
 			protected internal bool IsDeliveryMode() {
 				// True when OperationState is StatePaused or StateDone; setters use this to refuse changes
 				// with error 125.

@@ -372,6 +372,11 @@ namespace QuadeRix
 			this.isClosed = false;
 		}
 
+		public InflateStream(StreamWrapper m, bool leaveOpen) : this(m)
+		{
+			this.leaveOpen = leaveOpen;
+		}
+
 		public InflateStream(StreamWrapper m, FenreNix.Inflater r, int v)
 		{
 			totalRead = 0L;
@@ -686,6 +691,13 @@ namespace QuadeRix
 		private long startOffset;
 
 		private MelmeTro.AppOps.DeleteAllowedIP.AllowedIpState trailerState;
+
+		/// <summary>Reads the GZIP data of the stream; the trailer is read from its end (ReadUInt32).</summary>
+		public GzipReaderStream(StreamWrapper m) : base(AsBufferedStream(m, DefaultBufferSize), new FenreNix.Inflater(), DefaultBufferSize)
+		{
+			trailerState = new MelmeTro.AppOps.DeleteAllowedIP.AllowedIpState();
+			trailerState.Client = m;
+		}
 
 		internal string GetFileName()
 		{

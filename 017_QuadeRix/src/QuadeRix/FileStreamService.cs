@@ -194,6 +194,9 @@ namespace QuadeRix
         if (!string.IsNullOrEmpty(s3Item.ContentType)) {
           webRequest.ContentType = s3Item.ContentType;
         }
+        // The headers are signed before the body is opened: a request takes no header after that.
+        this.webRequest.Headers.Add("x-amz-date", DateTime.UtcNow.ToString("R"));
+        this.BuildHeaders();
         Stream requestStream = this.webRequest.GetRequestStream();
         return requestStream;
       }
@@ -213,8 +216,10 @@ namespace QuadeRix
         DateTime now = DateTime.UtcNow;
         // x-amz-date is added before signing so that it is part of the signed headers. The Date
         // line of the signed string is left empty.
-        this.webRequest.Headers.Add("x-amz-date", now.ToString("R"));
-        this.BuildHeaders();
+        if (this.webRequest.Headers["x-amz-date"] == null) {
+          this.webRequest.Headers.Add("x-amz-date", now.ToString("R"));
+          this.BuildHeaders();
+        }
         try {
           this.webResponse = this.webRequest.GetResponse() as HttpWebResponse;
         } catch (WebException ex) {
