@@ -45,9 +45,9 @@ namespace QuadeRix
 			bytes.L();
 		}
 
-		public void j(byte[] data)
+		public int j(byte[] data)
 		{
-			bytes.P(data);
+			return bytes.P(data);
 		}
 
 		public void SetBytes(byte[] data)
@@ -55,9 +55,9 @@ namespace QuadeRix
 			bytes.P(data);
 		}
 
-		public void n(byte[] data, int length)
+		public int n(byte[] data, int length)
 		{
-			bytes.S(data, length);
+			return bytes.S(data, length);
 		}
 
 		public void Set(byte[] data, int length)

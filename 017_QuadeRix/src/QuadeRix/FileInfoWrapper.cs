@@ -188,9 +188,15 @@ namespace QuadeRix
 			return Ra();
 		}
 
-		public void y(long ticks)
+		/// <summary>Sets the file's modification time; false when there is no such file.</summary>
+		public bool y(long ticks)
 		{
+			if (!File.Exists(path) && !Directory.Exists(path))
+			{
+				return false;
+			}
 			File.SetLastWriteTime(path, new DateTime(ticks));
+			return true;
 		}
 
 		// Listing

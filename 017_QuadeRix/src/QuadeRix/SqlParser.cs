@@ -798,6 +798,9 @@ namespace QuadeRix
 
         // The other names its callers use for the members above.
 
+        public void T() { Commit(); }
+        public Token H() { return ReadNextToken(); }
+        public string o() { return ReadStatement(); }
         public Token D() { return PeekToken(); }
         public Token Peek() { return PeekToken(); }
         public Token v() { return ReadNextToken(); }

@@ -155,11 +155,11 @@ namespace QuadeRix {
 		/// object.
 		/// </summary>
 		public static SqlStatement Parse(SelectQuery2 query) {
-			return ParseStatement(new TokenReader(query.GetSql()));
+			return ParseStatement(new SqlParser(query.GetSql()));
 		}
 
 		public static SqlStatement ParseWithOptions(SelectQuery2 query, IdentifierQuoter quoter) {
-			return ParseStatement(new TokenReader(query.BuildSql(quoter)));
+			return ParseStatement(new SqlParser(query.BuildSql(quoter)));
 		}
 
 		public static SqlStatement FindOrParse(string text, bool skipQualification) {
@@ -171,7 +171,7 @@ namespace QuadeRix {
 			// one parse and reset to false afterwards. Text taken as plain returns before the flag
 			// is touched.
 			skipQualify = skipQualification;
-			statement = ParseStatement(new TokenReader(text));
+			statement = ParseStatement(new SqlParser(text));
 			skipQualify = false;
 			return statement;
 		}
@@ -180,12 +180,12 @@ namespace QuadeRix {
 			return FindOrParse(text, false);
 		}
 
-		private static SqlStatement ParseNext(TokenReader reader, bool skipQualification) {
+		private static SqlStatement ParseNext(SqlParser reader, bool skipQualification) {
 			skipQualify = skipQualification;
 			return ParseStatement(reader);
 		}
 
-		private static SqlStatement ParseStatement(TokenReader reader) {
+		private static SqlStatement ParseStatement(SqlParser reader) {
 			StatementKind statementKind = StatementKind.Unknown;
 			SelectQuery2 statement = null;
 			try {
@@ -574,7 +574,7 @@ namespace QuadeRix {
 			if (statement != null) {
 				statements.Add(statement);
 			} else {
-				TokenReader reader = new TokenReader(text);
+				SqlParser reader = new SqlParser(text);
 				// Parsing stops at the first statement that carries an error, and that statement
 				// is kept as the last element. An empty token after a statement is consumed, so
 				// separators between statements do not yield empty statements.

@@ -173,9 +173,9 @@ namespace QuadeRix
 			L(text);
 		}
 
-		public void Set(string text)
+		public int Set(string text)
 		{
-			L(text);
+			return L(text);
 		}
 
 		public int SetText(string text)
@@ -215,15 +215,16 @@ namespace QuadeRix
 			bo(other);
 		}
 
-		public void P(byte[] data)
+		public int P(byte[] data)
 		{
-			S(data, data == null ? 0 : data.Length);
+			return S(data, data == null ? 0 : data.Length);
 		}
 
-		public void S(byte[] data, int length)
+		public int S(byte[] data, int length)
 		{
 			count = 0;
 			F(data, length);
+			return count;
 		}
 
 		public void SetBytes(byte[] data)
