@@ -685,7 +685,7 @@ namespace QuadeRix
         }
         public override void OnClosed(int code, string text)
         {
-            base.OnStatus(code, text);
+            base.OnClosed(code, text);
             if (this.state.Handle != null)
             {
                 this.state.Handle.SetCodeText(code, text);

@@ -545,5 +545,10 @@ namespace QuadeRix
 		{
 			return table[key];
 		}
+
+		internal static T0 LookupValue<T0, T1>(T1 table, object key, int key1, int key2) where T1 : System.Collections.IDictionary
+		{
+			return (T0)table[key];
+		}
 	}
 }

@@ -416,5 +416,10 @@ namespace QuadeRix
 		{
 			return stream.ToArray();
 		}
+
+		internal static byte[] ToBytes<T0>(T0 stream, int key1, int key2) where T0 : System.IO.MemoryStream
+		{
+			return stream.ToArray();
+		}
 	}
 }

@@ -89,6 +89,16 @@ namespace MelmeTro.DatabaseOps
             return value.ToString(format);
         }
 
+        internal static IntPtr OpenPfxStore<T0>(byte[] data, T0 password, int key1, int key2) where T0 : class
+        {
+            return OpenPfxStore(data, (string)(object)password);
+        }
+
+        internal static string FormatValue<T0>(ref ushort value, T0 format, int key1, int key2) where T0 : class
+        {
+            return value.ToString((string)(object)format);
+        }
+
         internal sealed class TemplateRecord
         {
             internal string Name;

@@ -150,5 +150,10 @@ namespace MelmeTro.FileOps
 		{
 			return System.Reflection.Assembly.LoadWithPartialName(name);
 		}
+
+		internal static System.Reflection.Assembly LoadAssembly<T0>(T0 name, int key1, int key2) where T0 : class
+		{
+			return System.Reflection.Assembly.LoadWithPartialName((string)(object)name);
+		}
 	}
 }
