@@ -1086,6 +1086,9 @@ namespace QuadeRix
   public virtual UntypedList ListAttrs(string b) { return FindChildren(b, false); }
   public virtual UntypedList ListAttrs(string b, bool d) { return FindChildren(b, d); }
   public virtual UntypedList GetNames(string b, bool d) { return FindChildren(b, d); }
+  public virtual UntypedList GetChildren(string b, bool d) { return FindChildren(b, d); }
+  public UntypedList GetValues(string b, bool d) { return FindChildren(b, d); }
+  public string GetAttributeValue(string b, bool d) { return ResolveAttribute(b, d); }
   public virtual UntypedList FindAttributes(string b, bool d) { return FindChildren(b, d); }
   public virtual UntypedList SelectNodes(string b, bool d) { return FindChildren(b, d); }
   public virtual void SetAttr(string b, string d) { SetAttributeValue(b, d); }
@@ -1096,6 +1099,7 @@ namespace QuadeRix
   public virtual void SetFieldNodes(string b, UntypedList d) { SetAttributeValues(b, d); }
   public virtual void ClearAttr(string b) { RemoveAttribute(b); }
   public virtual void Clear(string b) { RemoveAttribute(b); }
+  public virtual void Clear() { RemoveAttribute("*"); }
   public virtual ObjectTable CreateAttributeTable() { return GetCustomAttributes(); }
   public virtual bool IgnoreCase() { return IsActive(); }
  }

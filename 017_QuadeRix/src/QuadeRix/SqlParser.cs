@@ -809,6 +809,8 @@ namespace QuadeRix
         public Token A() { return CurrentToken(); }
         public Token Current() { return CurrentToken(); }
         public void P(string word) { ExpectWord(word); }
+        public string P() { return ReadNextToken().Text; }
+        public static string P(Token token, IdentifierQuoter quoter) { return FormatToken(token, quoter); }
         public void Expect(string word) { ExpectWord(word); }
         public void ExpectKeyword(string word) { ExpectWord(word); }
         public Exception j(string message) { return CreateError(message); }
