@@ -418,7 +418,7 @@ namespace QuadeRix {
     public void AddCertificate(CertificateRecord d) {
       // The recipient list is emptied first, so it holds at most one certificate. Passing null
       // just clears it.
-      global::ListClearer.ClearList<System.Collections.ArrayList>(smime.GetRecipients(), '\u0003', 'P');
+      ListClearer.ClearList<System.Collections.ArrayList>(smime.GetRecipients(), '\u0003', 'P');
       bool hasCertificate = d != null;
       if (hasCertificate)
         smime.GetRecipients().AddItem(d);
@@ -989,7 +989,7 @@ namespace QuadeRix {
       preamble.FinalizeParser();
       deliveryHeader.FinalizeParser();
       serviceHeader.FinalizeParser();
-      global::ListClearer.ClearList<System.Collections.ArrayList>(serviceHeader.GetAttachments(), 'ò', '¡');
+      ListClearer.ClearList<System.Collections.ArrayList>(serviceHeader.GetAttachments(), 'ò', '¡');
     }
     #endregion Private Methods
     #region Attributes
