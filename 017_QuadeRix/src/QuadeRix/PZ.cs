@@ -420,7 +420,7 @@ namespace QuadeRix {
     }
 
     protected internal override void AddItem() {
-      SessionHandler.CollectState<ArrayList, object>(items, new ArchiveEntry(), 599, 562);
+      SessionHandler.CollectState<ArrayList, object>(items, new global::ArchiveEntry(), 599, 562);
     }
 
     public override void Prepare() {
@@ -432,7 +432,7 @@ namespace QuadeRix {
       int manifestIndex = -1;
       // The search stops as soon as both the directory entry and the manifest entry are found.
       for (int index = 0; index < items.F() && (directoryIndex == -1 || manifestIndex == -1); index++) {
-        string entryName = ((ArchiveEntry)items.b(index)).U();
+        string entryName = ((global::ArchiveEntry)items.b(index)).U();
         if (TextHelper2.Matches(EnumParser.TrimText(entryName, 835, 842), "META-INF/", 93, 106)) {
           directoryIndex = index;
         } else if (TextHelper2.Matches(EnumParser.TrimText(entryName, 967, 974), "/META-INF/", 657, 678)) {
@@ -445,33 +445,33 @@ namespace QuadeRix {
       // The manifest is inserted at index 0 first. If the directory entry is added later, it goes
       // in front of the manifest, so the directory always comes first.
       if (manifestIndex == -1) {
-        items.BN(0, new ArchiveEntry());
-        ((ArchiveEntry)items.b(0)).w("META-INF/MANIFEST.MF");
-        ((ArchiveEntry)items.b(0)).r(manifest.Value);
-        ((ArchiveEntry)items.b(0)).L(0x020);
-        ((ArchiveEntry)items.b(0)).U("");
+        items.BN(0, new global::ArchiveEntry());
+        ((global::ArchiveEntry)items.b(0)).w("META-INF/MANIFEST.MF");
+        ((global::ArchiveEntry)items.b(0)).r(manifest.Value);
+        ((global::ArchiveEntry)items.b(0)).L(0x020);
+        ((global::ArchiveEntry)items.b(0)).U("");
         manifestIndex = 0;
       }
 
       if (directoryIndex == -1) {
-        items.BN(0, new ArchiveEntry());
-        ((ArchiveEntry)items.b(0)).w("META-INF/");
-        ((ArchiveEntry)items.b(0)).r("");
-        ((ArchiveEntry)items.b(0)).L(0x010);
-        ((ArchiveEntry)items.b(0)).U("");
+        items.BN(0, new global::ArchiveEntry());
+        ((global::ArchiveEntry)items.b(0)).w("META-INF/");
+        ((global::ArchiveEntry)items.b(0)).r("");
+        ((global::ArchiveEntry)items.b(0)).L(0x010);
+        ((global::ArchiveEntry)items.b(0)).U("");
         // Inserting the directory at 0 moves the manifest down by one.
         manifestIndex++;
       }
 
       // A caller-supplied manifest value replaces whatever the manifest entry held.
       if (!TextHelper2.Matches(manifest.Value, "", 430, 409)) {
-        ((ArchiveEntry)items.b(manifestIndex)).r(manifest.Value);
+        ((global::ArchiveEntry)items.b(manifestIndex)).r(manifest.Value);
       }
 
       Dirty = true;
 
       // An empty manifest entry means UpdateEntry must write the default manifest.
-      manifestPending = ((ArchiveEntry)items.b(manifestIndex)).v().Equals("");
+      manifestPending = ((global::ArchiveEntry)items.b(manifestIndex)).v().Equals("");
 
       base.Prepare();
     }
@@ -483,16 +483,16 @@ namespace QuadeRix {
       // it stays empty.
       manifest.Value = "";
       for (int index = 0; index < items.F(); index++) {
-        string entryName = EnumParser.TrimText(((ArchiveEntry)items.b(index)).U(), 849, 856);
+        string entryName = EnumParser.TrimText(((global::ArchiveEntry)items.b(index)).U(), 849, 856);
         if (TextHelper2.Matches(entryName, "META-INF/MANIFEST.MF", 618, 605) || TextHelper2.Matches(entryName, "/META-INF/MANIFEST.MF", 133, 178)) {
-          manifest.Value = ((ArchiveEntry)items.b(index)).v();
+          manifest.Value = ((global::ArchiveEntry)items.b(index)).v();
           break;
         }
       }
     }
 
     protected internal override void UpdateEntry(int index, IAuthCredentialSink sink) {
-      string entryName = EnumParser.TrimText(((ArchiveEntry)items.b(index)).U(), 337, 344);
+      string entryName = EnumParser.TrimText(((global::ArchiveEntry)items.b(index)).U(), 337, 344);
       // Dirty is set by Prepare and cleared here. This means only the first META-INF/ entry is
       // replaced by the generated directory entry.
       if (Dirty) {
@@ -533,7 +533,7 @@ namespace QuadeRix {
     }
 
     protected internal override void ProcessItem(int index) {
-      string entryName = EnumParser.TrimText(((ArchiveEntry)items.b(index)).U(), 800, 809);
+      string entryName = EnumParser.TrimText(((global::ArchiveEntry)items.b(index)).U(), 800, 809);
       // When a manifest value is set and nothing has failed, the manifest entry is extracted using
       // that value as the path.
       if ((TextHelper2.Matches(entryName, "META-INF/MANIFEST.MF", 151, 160) || TextHelper2.Matches(entryName, "/META-INF/MANIFEST.MF", 51, 4)) && (!TextHelper2.Matches(manifest.Value, "", 316, 267) && (!HasFailed))) {
