@@ -282,7 +282,7 @@ namespace QuadeRix
             }
         }
 
-        public override void ForwardPair(string name, string value)
+        public override void OnHeader(string name, string value)
         {
             if (target.Buffer != null)
             {
@@ -290,7 +290,7 @@ namespace QuadeRix
             }
         }
 
-        public override void ForwardMessageDetails(string first, string second, string third, string fourth, string fifth, bool flag)
+        public override void OnSetCookie(string first, string second, string third, string fourth, string fifth, bool flag)
         {
             if (target.Buffer != null)
             {
@@ -298,7 +298,7 @@ namespace QuadeRix
             }
         }
 
-        public override void ForwardFlag(int flag)
+        public override void uK(int flag)
         {
             if (target.Buffer != null)
             {
@@ -306,7 +306,7 @@ namespace QuadeRix
             }
         }
 
-        public override void ForwardPayload(int index, long offset, int length, byte[] data)
+        public override void OnTransfer(int index, long offset, int length, byte[] data)
         {
             if (target.Buffer != null)
             {

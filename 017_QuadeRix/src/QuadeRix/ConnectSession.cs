@@ -1140,7 +1140,7 @@ internal class ConnectSession : IRowCounter, IDisposable
 
 		public void FinishSession() {
 		try {
-			_dhi.Abort2();
+			_dhi.Abort();
 		}
 		catch ( ConnectionException miex ) {
 			throw new ErrorCodeException( miex );

@@ -274,14 +274,14 @@ namespace QuadeRix
 
         public bool IsSecureConnection()
         {
-            return (bool)smtp.GetSecureMode();
+            return (bool)smtp.GetUseSsl();
         }
 
         public void SetSecureConnection(bool secure)
         {
             try
             {
-                smtp.SetSecureMode(secure);
+                smtp.SetUseSsl(secure);
             }
             catch (ConnectionException ex)
             {

@@ -204,6 +204,16 @@ namespace QuadeRix {
       RunAction(ActionDisconnect);
     }
 
+    /// <summary>Whether the connection uses SSL (any SSL start mode but 3, none).</summary>
+    public bool GetUseSsl() {
+      return GetSslStartMode() != 3;
+    }
+
+    /// <summary>SSL on: start mode 0 (automatic, implicit or STARTTLS as the server offers); off: 3.</summary>
+    public void SetUseSsl(bool useSsl) {
+      GetRecipient(useSsl ? 0 : 3);
+    }
+
     public void AddSignedElementId(string address) {
       ListClearer.ClearList<System.Collections.ArrayList>(state.Writer, '\u015A', '\u0109');
       SessionHandler.CollectState<System.Collections.ArrayList, object>(state.Writer, new DisplayText("", address, "", 0), 1016, 925);
