@@ -43,7 +43,7 @@ namespace QuadeRix
 		/// <summary>The cookies sent with the requests (fX), a list of Cookie.</summary>
 		private System.Collections.ArrayList cookies = new System.Collections.ArrayList();
 
-		/// <summary>The other request headers (Vk), a list of name and value pairs.</summary>
+		/// <summary>The other request headers (Vk), a list of XmlAttribute name and value pairs.</summary>
 		private System.Collections.ArrayList headers = new System.Collections.ArrayList();
 
 		/// <summary>The named values (TextAccumulator2) the wrappers list as parameters (fo).</summary>
@@ -384,6 +384,10 @@ namespace QuadeRix
 			{
 				request.Proxy = null;
 			}
+			if (acceptAnyServerCertificate)
+			{
+				request.ServerCertificateValidationCallback = delegate { return true; };
+			}
 			ApplyRequestHeaders(request);
 			statusLine = "";
 			transferredHeaders = "";
@@ -393,22 +397,22 @@ namespace QuadeRix
 			activeRequest = request;
 			try
 			{
-				bool sendsBody = body != null && (body.Length > 0 || action == ActionPost || action == ActionPut);
+				bool sendsBody = body != null && (body.Length > 0 || action == ActionPost || action == ActionPut) && verb != "GET" && verb != "HEAD";
 				if (sendsBody)
 				{
 					request.ContentLength = body.Length;
 				}
 				bfy = EncodingHelper.EncodeDefault(verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\n" + request.Headers.ToString());
 				uK(0);
-				if (sendsBody)
-				{
-					using (Stream requestStream = request.GetRequestStream())
-					{
-						requestStream.Write(body, 0, body.Length);
-					}
-				}
 				try
 				{
+					if (sendsBody)
+					{
+						using (Stream requestStream = request.GetRequestStream())
+						{
+							requestStream.Write(body, 0, body.Length);
+						}
+					}
 					response = (HttpWebResponse)request.GetResponse();
 				}
 				catch (WebException ex)
@@ -418,6 +422,10 @@ namespace QuadeRix
 					{
 						throw new ConnectionException(ProtocolErrorCode, ex.Message);
 					}
+				}
+				catch (Exception ex) when (!(ex is ConnectionException))
+				{
+					throw new ConnectionException(ProtocolErrorCode, ex.Message);
 				}
 				uK(1);
 				ReadResponse(response, verb);
@@ -504,7 +512,16 @@ namespace QuadeRix
 				}
 				request.Headers["Cookie"] = cookieHeader.ToString();
 			}
-			foreach (string line in otherHeaders.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+			System.Text.StringBuilder extraHeaders = new System.Text.StringBuilder(otherHeaders);
+			foreach (object item in headers)
+			{
+				XmlAttribute header = item as XmlAttribute;
+				if (header != null && EncodingHelper.NullToEmptyString(header.GetName()).Length > 0)
+				{
+					extraHeaders.Append("\r\n").Append(header.GetName()).Append(": ").Append(header.GetValue());
+				}
+			}
+			foreach (string line in extraHeaders.ToString().Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				int colon = line.IndexOf(':');
 				if (colon <= 0) continue;
@@ -626,7 +643,7 @@ namespace QuadeRix
 		}
 
 		// The other settings the components' wrappers read and set; the engine keeps them for them.
-		private bool idle = true;
+		private bool acceptAnyServerCertificate;
 		private bool useSsl;
 		private int bufferSize = 16384;
 		private string localAddress = "";
@@ -661,8 +678,11 @@ namespace QuadeRix
 		}
 		public bool Ug() { return useSsl; }
 		public void Qn(bool value) { useSsl = value; }
-		public bool UD() { return idle; }
-		public void UD(bool value) { idle = value; }
+		/// <summary>Idle: no request is in progress.</summary>
+		public bool UD() { return activeRequest == null; }
+
+		/// <summary>Accepts any server certificate on an SSL request (else the platform's checks apply).</summary>
+		public void UD(bool value) { acceptAnyServerCertificate = value; }
 		public int Uw() { return bufferSize; }
 		public void yu(int value) { bufferSize = value; }
 		public string Un() { return localAddress; }
@@ -730,11 +750,24 @@ namespace QuadeRix
 		public void Post(string value) { ut(value); }
 		public void PostUrl(string value) { ut(value); }
 		public void GetUrl(string value) { up(value); }
+		public string GetUrl() { return Up(); }
 		public byte[] GetReceivedData() { return fj(); }
 		public string GetResponseContentType() { return Uy(); }
 		public string GetResponseStatus() { return fp(); }
 		public string GetResponseHeaders() { return fg(); }
 		public void Reset() { ux(); }
+		public int GetRedirectMode() { return fw(); }
+		public void SetRedirectMode(int value) { QK(value); }
+		public bool GetFlag() { return TH(); }
+		public void SetFlag(bool value) { Uj(value); }
+		public bool IsIdle() { return UD(); }
+		public string GetStatusText() { return fp(); }
+		public int GetTimeout() { return Is(); }
+		public void DoEvents() { Ih(); }
+		public void ResetHeaders() { o(); }
+		public string GetRange() { return uK(); }
+		public void SetRange(string value) { uM(value); }
+		public System.Collections.ArrayList GetEntries() { return fo(); }
 		public byte[] GetResponseBody() { return fj(); }
 		public bool IsTransferredRequest() { return Uc(); }
 		public void DoRequest(int action) { yj(action); }
