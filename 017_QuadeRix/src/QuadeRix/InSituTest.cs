@@ -754,7 +754,7 @@ namespace QuadeRix
             }
             catch (Exception e)
             {
-                return "[InSitu.cs] ERROR in InSitu: " + sender.GetConfig("debuginfo") + " - " + e.Message;
+                return "[InSitu.cs] ERROR in InSitu: " + sender.GetConfigValue("debuginfo") + " - " + e.Message;
             }
         }
 

@@ -52,11 +52,24 @@ namespace QuadeRix
 			AsyncWorker = new AsyncCaller(this);
 		}
 
+		/// <summary>A run whose variables fail to initialize ends there, with its log closed.</summary>
 		public void Run(RSBContext context)
 		{
 			try
 			{
 				InitializeVariables(context);
+			}
+			catch (Exception)
+			{
+				if (logger != null)
+				{
+					logger.Close();
+					logger = null;
+				}
+				throw;
+			}
+			try
+			{
 				ExecuteOperation();
 			}
 			finally
