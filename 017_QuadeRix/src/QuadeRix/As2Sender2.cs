@@ -73,6 +73,11 @@ namespace QuadeRix
 		private MelmeTro.includes.oraclePortAdvancedForm_rst.PortRequestState requestState = new MelmeTro.includes.oraclePortAdvancedForm_rst.PortRequestState();
 
 		internal string MimeContentTypeHeader;
+		// The restart name (etag) of the message, read back as its message headers; the AcceptAnySignerCert
+		// switch; the EncodeToTempDir folder.
+		private string DomainName;
+		private bool UseSsl;
+		private string SessionId;
 		internal string AuxiliaryText;
 
 		#endregion
