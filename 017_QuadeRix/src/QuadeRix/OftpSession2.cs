@@ -2194,7 +2194,7 @@ namespace QuadeRix {
 					try
 					{
 						input.Flush();
-						if (AddSignedElementId(processedFilePath) > 0)
+						if (((SessionBase)this).AddSignedElementId(processedFilePath) > 0)
 						{
 							new FileWrapper(processedFilePath).TryRemove();
 						}
