@@ -1647,8 +1647,8 @@ namespace QuadeRix {
 					CryptoHelper.FillRandomBytes(challenge);
 					SmimeMessage smime = new SmimeMessage(null, syncObject);
 					smime.SetApplyBase64(false);
-					smime.Config("IncludeHeaders=false");
-					smime.Config("IncludeInternalHeaders=false");
+					smime.GetConfigValue("IncludeHeaders=false");
+					smime.GetConfigValue("IncludeInternalHeaders=false");
 					smime.SetContent(challenge);
 					SessionHandler.AddToList<ArrayList, object>(smime.GetRecipients(), transferState.Last, 804, 833);
 					switch (transferState.Length)
@@ -1982,8 +1982,8 @@ namespace QuadeRix {
 				FileWriteStream output = new FileWriteStream(PathAndCryptoSupport.Concat2<string, string>(basePath, ".signed", 888, 863));
 				SmimeMessage smime = new SmimeMessage(null, new object());
 				smime.SetApplyBase64(false);
-				smime.Config("IncludeHeaders=false");
-				smime.Config("IncludeInternalHeaders=false");
+				smime.GetConfigValue("IncludeHeaders=false");
+				smime.GetConfigValue("IncludeInternalHeaders=false");
 				smime.SetIncludeCertChain(false);
 				smime.SetSigningId(transferState.Middle);
 				smime.SetInputStream(input);
@@ -2026,8 +2026,8 @@ namespace QuadeRix {
 				FileWriteStream output = new FileWriteStream(PathAndCryptoSupport.Concat2<string, string>(basePath, ".encrypted", 1002, 973));
 				SmimeMessage smime = new SmimeMessage(null, new object());
 				smime.SetApplyBase64(false);
-				smime.Config("IncludeHeaders=false");
-				smime.Config("IncludeInternalHeaders=false");
+				smime.GetConfigValue("IncludeHeaders=false");
+				smime.GetConfigValue("IncludeInternalHeaders=false");
 				smime.SetInputStream(input);
 				smime.SetOutputStream(output);
 				if (encryptionCert != null)
@@ -2410,7 +2410,7 @@ namespace QuadeRix {
 				smime.SetContent(challenge);
 				smime.SetSigningId(localCertificate);
 				smime.SetRecipient(authenticationCert);
-				smime.Config("parseInternalHeaders=false");
+				smime.GetConfigValue("parseInternalHeaders=false");
 				smime.GetSigningCertificate();
 			}
 			catch (Exception ex)
@@ -2590,7 +2590,7 @@ namespace QuadeRix {
 				smime.SetApplyBase64(false);
 				smime.SetContent(signature);
 				smime.SetVerifiedSigner(receiptVerificationCert);
-				smime.Config("parseInternalHeaders=false");
+				smime.GetConfigValue("parseInternalHeaders=false");
 				smime.GetSignatureAlgorithm();
 			}
 		}
@@ -2617,7 +2617,7 @@ namespace QuadeRix {
 				smime.SetApplyBase64(false);
 				smime.SetContent(signature);
 				smime.SetVerifiedSigner(receiptVerificationCert);
-				smime.Config("parseInternalHeaders=false");
+				smime.GetConfigValue("parseInternalHeaders=false");
 				smime.GetSignatureAlgorithm();
 			}
 			if (!IsRouted())
@@ -2861,7 +2861,7 @@ namespace QuadeRix {
 							SmimeMessage smime = new SmimeMessage(null, new object());
 							smime.SetSigningId(transferState.Head);
 							smime.SetRecipient(authenticationCert);
-							smime.Config("parseInternalHeaders=false");
+							smime.GetConfigValue("parseInternalHeaders=false");
 							smime.EncryptToFile(sourceFile, decryptedFile);
 							new FileWrapper(sourceFile).TryRemove();
 							sourceFile = decryptedFile;
@@ -2974,7 +2974,7 @@ namespace QuadeRix {
 							}
 							smime.SetInputStream(input);
 							smime.SetOutputStream(output);
-							smime.Config("parseInternalHeaders=false");
+							smime.GetConfigValue("parseInternalHeaders=false");
 							smime.GetSignatureAlgorithm();
 							input.Flush();
 							input = null;
