@@ -1465,7 +1465,7 @@ namespace QuadeRix
 			if (IsCompressionActive())
 			{
 				FileWriteStream compressedOutput = new FileWriteStream(PathAndCryptoSupport.JoinPaths<string, string>(basePath, ".compressed", 760, 735));
-				stream = new dxV(stream, "");
+				stream = new CompressingStream(stream, "");
 				int read = 0;
 				byte[] chunk = new byte[SessionBase.MaxBufferSize];
 				while ((read = stream.ReadBlock(chunk, 0, chunk.Length)) > 0)
