@@ -586,13 +586,13 @@ namespace QuadeRix
 		public virtual void NotifyCallback(object aa, string ac)
 		{
 			if (Notifier!=null)
-				Notifier.YO((string)aa, ac);
+				Notifier.NotifyAliasSet((string)aa, ac);
 		}
 
 		public virtual void NotifyHandshake(object aa, byte[] ac, string ad, string bl, string bash, bool[] bb)
 		{
 			if (Notifier!=null)
-				Notifier.C((string)aa, ac, ad, bl, bash, bb);
+				Notifier.NotifyPermissionsSet((string)aa, ac, ad, bl, bash, bb);
 		}
 
 		internal sealed class ConnectionSettings

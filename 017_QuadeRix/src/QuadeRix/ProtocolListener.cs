@@ -4,7 +4,7 @@ namespace QuadeRix
 	/// Every IQueueMessageSink callback is an empty virtual, so a subclass overrides only the
 	/// notifications it handles and the rest are silently dropped.
 	/// </summary>
-	internal abstract class ProtocolListener: IQueueMessageSink
+	public abstract class ProtocolListener: IQueueMessageSink
 	{
 		public virtual void OnTaggedMessage(string tag,int code,string message)
 		{
