@@ -64,7 +64,7 @@ namespace QuadeRix
         {
             // Initialize runs after the defaults are set, so the timeout of 60 and the local port
             // of 3305 it applies replace anything set earlier in the constructor.
-            this.uY("*");
+            this.SetSslProvider("*");
             this.SetTimeout2(60);
             this.SetLocalPort(3305);
         }
