@@ -1654,7 +1654,7 @@ namespace QuadeRix
 			}
 			finally
 			{
-				if (source != null && server.ban)
+				if (source != null && server.closeStreamAfterTransfer)
 				{
 					try
 					{
