@@ -1,0 +1,22 @@
+using System.IO;
+
+namespace SmtpOpsu
+{
+	/// <summary>
+	/// Reads another stream through a buffer.
+	/// </summary>
+	internal sealed class BufferedReadStream : StreamWrapper2
+	{
+		internal BufferedReadStream(Stream inner) : base(new BufferedStream(inner))
+		{
+		}
+
+		/// <summary>
+		/// The larger of two positions (the last space or tab a header line can break at).
+		/// </summary>
+		internal static int F(int first, int second, int guard1, int guard2)
+		{
+			return System.Math.Max(first, second);
+		}
+	}
+}
