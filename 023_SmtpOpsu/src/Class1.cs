@@ -279,36 +279,36 @@ namespace SmtpOpsu
                 object bag = (Pkcs12Bag)(object)((SafeContentsSet)(object)safeContents).FrameAt(i);
 
                 // Certificate Bag
-                if (((object)(bag as Pkcs12Bag).Payload.Inner is ContentTypeEncoder))
+                if (((object)(bag as Pkcs12Bag).Payload.Wrapped is ContentTypeEncoder))
                 {
-                    object certBag = (ContentTypeEncoder)(object)(bag as Pkcs12Bag).Payload.Inner;
+                    object certBag = (ContentTypeEncoder)(object)(bag as Pkcs12Bag).Payload.Wrapped;
 
                     // Only bags of this certificate type are loaded. Any other certificate bag
                     // type is skipped silently.
-                    if (((ContentTypeEncoder)(object)certBag).Content.Text == "1.2.840.113549.1.9.22.1")
+                    if (((ContentTypeEncoder)(object)certBag).ObjectId.Oid == "1.2.840.113549.1.9.22.1")
                     {
                         ExtendedCertificateOrCertificate certificate = new ExtendedCertificateOrCertificate();
 
-                        ((ExtendedCertificateOrCertificate)(object)certificate).Decode(((ContentWriter)(object)((ContentTypeEncoder)(object)certBag).Extension.Inner).RawBytes);
+                        ((ExtendedCertificateOrCertificate)(object)certificate).DecodeExact(((KeyFrame)(object)((ContentTypeEncoder)(object)certBag).Extension.Wrapped).Content);
 
                         object entry = new CertificateEntry2();
 
-                        (entry as CertificateEntry2).LocalKeyId = GetAttributeValue((bag as Pkcs12Bag).Attributes.Items, "1.2.840.113549.1.9.21");
-                        (entry as CertificateEntry2).FriendlyName = GetAttributeValue((bag as Pkcs12Bag).Attributes.Items, "1.2.840.113549.1.9.20");
+                        (entry as CertificateEntry2).LocalKeyId = GetAttributeValue((bag as Pkcs12Bag).Attributes.Frames, "1.2.840.113549.1.9.21");
+                        (entry as CertificateEntry2).FriendlyName = GetAttributeValue((bag as Pkcs12Bag).Attributes.Frames, "1.2.840.113549.1.9.20");
                         (entry as CertificateEntry2).Certificate = (object)certificate as ExtendedCertificateOrCertificate;
 
                         // add certificate to list
                         entries.Add(entry as CertificateEntry2);
                     }
                 }
-                else if (((object)((Pkcs12Bag)bag).Payload.Inner is HandleComparer)) // Private key Bag
+                else if (((object)((Pkcs12Bag)bag).Payload.Wrapped is HandleComparer)) // Private key Bag
                 {
                     object keyEntry = new KeyBagEntry();
 
-                    ((KeyBagEntry)keyEntry).LocalKeyId = GetAttributeValue(((Pkcs12Bag)bag).Attributes.Items, "1.2.840.113549.1.9.21");
-                    ((KeyBagEntry)keyEntry).FriendlyName = GetAttributeValue(((Pkcs12Bag)bag).Attributes.Items, "1.2.840.113549.1.9.20");
+                    ((KeyBagEntry)keyEntry).LocalKeyId = GetAttributeValue(((Pkcs12Bag)bag).Attributes.Frames, "1.2.840.113549.1.9.21");
+                    ((KeyBagEntry)keyEntry).FriendlyName = GetAttributeValue(((Pkcs12Bag)bag).Attributes.Frames, "1.2.840.113549.1.9.20");
 
-                    ((KeyBagEntry)keyEntry).KeyBag = (HandleComparer)(object)(bag as Pkcs12Bag).Payload.Inner;
+                    ((KeyBagEntry)keyEntry).KeyBag = (HandleComparer)(object)(bag as Pkcs12Bag).Payload.Wrapped;
 
                     // add private key to list
                     keyBags.Add(keyEntry as KeyBagEntry);
@@ -323,9 +323,9 @@ namespace SmtpOpsu
             {
                 object attribute = (Pkcs12SafeBag)attributes.ItemAt(i);
 
-                if ((attribute as Pkcs12SafeBag).AttributeType.Text == oid)
+                if ((attribute as Pkcs12SafeBag).Header.Text == oid)
                 {
-                    object value = (attribute as Pkcs12SafeBag).AttributeValues.FrameAt(0);
+                    object value = (attribute as Pkcs12SafeBag).Value.FrameAt(0);
 
                     Array raw = (value as AsnElement).Content;
 

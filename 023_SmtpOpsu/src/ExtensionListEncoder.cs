@@ -10,7 +10,7 @@ namespace SmtpOpsu {
 /// </summary>
 internal sealed class ExtensionListEncoder : FrameStream {
   public ExtensionListEncoder() : base () {
-    base.Tag = 48;
+    base.ExpectedTag = 48;
   }
 
 #pragma warning disable

@@ -63,7 +63,7 @@ internal sealed class ExtensionSequence : AsnElement {
       return count;
     }
 
-    count = this.Check(data, count);
+    count = this.SkipEndOfContent(data, count);
 
     return count;
   }

@@ -95,7 +95,7 @@ namespace SmtpOpsu
 
 		internal bool Exists()
 		{
-			return (_fileInfo != null) ? ContentTypeEncoder.PathExists<string>(RsaCrtKeySpec.GetFullName<FileSystemInfo>(_fileInfo, 388, 408), 513, 623) : false;
+			return (_fileInfo != null) ? File.Exists(RsaCrtKeySpec.GetFullName<FileSystemInfo>(_fileInfo, 388, 408)) : false;
 		}
 
 		internal static TimeSpan GetDuration(DateTime timeValue, DateTime time, char cUnused1, char cUnused2)

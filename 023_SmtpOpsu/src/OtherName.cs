@@ -52,7 +52,7 @@ internal sealed class OtherName : AsnElement {
       // Content left unread.
       valueElement = new SmtpException(224, "Unrecognized Content-Type object identifier " + ObjectId.Oid);
     }
-    count = this.Check(data, count);
+    count = this.SkipEndOfContent(data, count);
     return count;
   }
 

@@ -91,7 +91,7 @@ internal sealed class SubjectAltName : AsnElement {
     }
     // A user principal name is kept as text up to the first zero byte, or the whole value if it
     // has none.
-    if (this.Tag == 128 && NodeLocation.MatchesText<string, string>(((OtherName)tempObj).ObjectId.Oid, "1.3.6.1.4.1.311.20.2.3", 457, '\u01F6')) {
+    if (this.ActualTag == 128 && NodeLocation.MatchesText<string, string>(((OtherName)tempObj).ObjectId.Oid, "1.3.6.1.4.1.311.20.2.3", 457, '\u01F6')) {
       byte[] OID = ((OtherName)tempObj).Content.Wrapped.Content;
       int index = 0;
       for (index = 0; index < OID.Length && OID[index] != 0 ; index++) {
@@ -114,7 +114,7 @@ internal sealed class SubjectAltName : AsnElement {
     IsConstructed = tempObj.IsConstructed;
     IsTagged = tempObj.IsTagged;
 
-    count = this.Check(data, count);
+    count = this.SkipEndOfContent(data, count);
     return count;
   }
 

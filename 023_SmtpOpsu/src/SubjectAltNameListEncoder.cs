@@ -13,7 +13,7 @@ internal sealed class SubjectAltNameListEncoder : FrameStream {
 	internal static void W<T0>(T0 a, long value, int c, char d) where T0 : class { ((System.Text.StringBuilder)(object)a).Append(value); }
 
   public SubjectAltNameListEncoder() : base () {
-    base.Tag = 48;
+    base.ExpectedTag = 48;
   }
 
   public override void Encode(Asn1Codec data) {
