@@ -10,6 +10,45 @@ namespace SmtpOpsu
 	/// </summary>
 	internal sealed class ArrayZeroer
 	{
+		internal static void SetCipherIV(SymmetricAlgorithm algorithm, byte[] iv)
+		{
+			algorithm.IV = iv;
+		}
+
+		internal static void SetCipherKey(SymmetricAlgorithm algorithm, byte[] key)
+		{
+			algorithm.Key = key;
+		}
+
+		internal static byte[] GenerateKey(SymmetricAlgorithm algorithm)
+		{
+			algorithm.GenerateKey();
+			return algorithm.Key;
+		}
+
+		internal static void SetHmacKey(KeyedHashAlgorithm hmac, byte[] key)
+		{
+			hmac.Key = key;
+		}
+
+		/// <summary>
+		/// The HMAC over the named hash, such as "SHA1" or "SHA256".
+		/// </summary>
+		internal static KeyedHashAlgorithm CreateKeyedHash(string hashName)
+		{
+			return KeyedHashAlgorithm.Create("HMAC" + hashName);
+		}
+
+		internal static AsymmetricAlgorithm W(string name)
+		{
+			return AsymmetricAlgorithm.Create(name);
+		}
+
+		internal static void w(RSA rsa, int keySize)
+		{
+			rsa.KeySize = keySize;
+		}
+
 		private static readonly RandomNumberGenerator Random = RandomNumberGenerator.Create();
 
 		internal static byte[] q(int count)

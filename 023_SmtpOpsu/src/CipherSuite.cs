@@ -729,14 +729,14 @@ namespace SmtpOpsu
 		{
 			CipherSuite currentCipherSuite = this;
 
-			currentCipherSuite.state.Algorithm = CryptoUtil.getCipherSymmetricAlgorithm(cipherName) as SymmetricAlgorithm;
+			currentCipherSuite.state.Algorithm = ArrayZeroer.CreateAlgorithm(cipherName) as SymmetricAlgorithm;
 			if (currentCipherSuite.state.Algorithm == null)
 				throw new CryptographicException("Cipher Algorithm '" + cipherName + "' not supported");
 
 			if (!IsGcmMode())
 				{
-				CryptoUtil.SetCipherMode(currentCipherSuite.state.Algorithm, CipherMode.CBC);
-				CryptoUtil.SetCipherPadding(currentCipherSuite.state.Algorithm, PaddingMode.None);
+				ArrayZeroer.SetMode(currentCipherSuite.state.Algorithm, CipherMode.CBC);
+				ArrayZeroer.SetPadding(currentCipherSuite.state.Algorithm, PaddingMode.None);
 				}
 
 			KeyedHashAlgorithm hmac = this.GetKeyedHash();
@@ -750,7 +750,7 @@ namespace SmtpOpsu
 
 		public int GetHashLength()
 		{
-			return(CryptoUtil.getHashSize(state.Header)/8);
+			return(ArrayZeroer.X(state.Header)/8);
 		}
 
 		public int GetBlockSize()
@@ -830,18 +830,18 @@ namespace SmtpOpsu
 		public void SetKeyAndIv(byte [] key, byte [] iv)
 		{
 			if ((iv != null) && iv.Length > 0)
-				CryptoUtil.SetCipherIV(state.Algorithm, iv);
-			CryptoUtil.SetCipherKey(state.Algorithm, key);
+				ArrayZeroer.SetCipherIV(state.Algorithm, iv);
+			ArrayZeroer.SetCipherKey(state.Algorithm, key);
 		}
 
 		public byte [] GenerateKey()
 		{
-			return CryptoUtil.GenerateKey(state.Algorithm);
+			return ArrayZeroer.GenerateKey(state.Algorithm);
 		}
 
 		public void SetHashKey(byte [] key)
 		{
-			CryptoUtil.SetHmacKey(state.Header, key);
+			ArrayZeroer.SetHmacKey(state.Header, key);
 			state.Iv = key;
 		}
 
@@ -1280,9 +1280,9 @@ namespace SmtpOpsu
 				{
 				HmacBase hmac = CreateHmac(hashId);
 				int rounds = length;
-				if (CryptoUtil.getHashSize(hmac) / 8 > rounds)
+				if (ArrayZeroer.X(hmac) / 8 > rounds)
 					{
-					rounds = CryptoUtil.getHashSize(hmac) / 8;
+					rounds = ArrayZeroer.X(hmac) / 8;
 					}
 				if (length <= 0)
 					{
@@ -1359,7 +1359,7 @@ namespace SmtpOpsu
 				secret,
 				label,
 				context,
-				CryptoUtil.getHashSize(CreateHmac(hashId)) / 8,
+				ArrayZeroer.X(CreateHmac(hashId)) / 8,
 				prefix);
 		}
 

@@ -31,7 +31,7 @@ namespace SmtpOpsu
 		public override void GenerateKey()
 		{ 
 			// The random key length follows the current key size, which is 8 bytes by default.
-			SetKey(CryptoUtil.GetRandomBytes(KeySizeValue / 8));
+			SetKey(ArrayZeroer.GetRandomBytes(KeySizeValue / 8));
 		} 
  
 		/// <summary> 
@@ -41,7 +41,7 @@ namespace SmtpOpsu
 		{
 			// The IV length comes from the feedback size of 64 bits, which is 8 bytes and matches
 			// the block size.
-			SetIV(CryptoUtil.GetRandomBytes(FeedbackSizeValue / 8));
+			SetIV(ArrayZeroer.GetRandomBytes(FeedbackSizeValue / 8));
 		} 
  
 		/// <summary>

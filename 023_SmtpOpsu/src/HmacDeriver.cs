@@ -73,7 +73,7 @@ namespace SmtpOpsu
             }
             else
             {
-                HashAlgorithm hash = CryptoUtil.CreateHash(hashName);
+                HashAlgorithm hash = ArrayZeroer.i(hashName);
 
                 byte[] passwordBytes = EmptyBytes;
                 if (password != null && LimitedStream.GetStringLength<string>(password, 308, 317) > 0)
@@ -105,7 +105,7 @@ namespace SmtpOpsu
                         DsaEncodedKey.TransformHashBlock<HashAlgorithm>(hash, digest, 0, digest.Length, digest, 0, 'ǋ', 433);
                     }
                     BlockEncryptor2.TransformFinal<HashAlgorithm>(hash, salt, 0, salt.Length, 547, 602);
-                    digest = CryptoUtil.GetHashValue(hash);
+                    digest = (byte[])ArrayZeroer.Y(hash);
 
                     // Further rounds hash only the previous digest; with one iteration or fewer
                     // the first digest is used as is.

@@ -68,7 +68,7 @@ namespace SmtpOpsu
 
         public byte[] DeriveKeyBytes()
         {
-            return DeriveKey(CryptoUtil.CreateKeyedHash(GetHashName()), GetPassword(), GetSalt(), GetIterationCount(), GetDerivedKeyLength());
+            return DeriveKey(ArrayZeroer.CreateKeyedHash(GetHashName()), GetPassword(), GetSalt(), GetIterationCount(), GetDerivedKeyLength());
         }
 
         /// <summary>Derives a key of the given length in bits.</summary>
@@ -77,7 +77,7 @@ namespace SmtpOpsu
             // The length argument is in bits and becomes bytes here; a bit count that is not a
             // multiple of 8 is truncated, so 100 bits yields 12 bytes.
             keyLength /= 8;
-            int hashLength = CryptoUtil.GetHashSize((HashAlgorithm)hmac) / 8;
+            int hashLength = ArrayZeroer.X((HashAlgorithm)hmac) / 8;
             settings.Result = new byte[keyLength];
 
             // PBKDF2 caps the output at (2^32 - 1) hash blocks; the comparison is done in double
@@ -124,7 +124,7 @@ namespace SmtpOpsu
             data[saltBytes.Length + 2] = (byte)((index & 65280) >> 8);
             data[saltBytes.Length + 3] = (byte)(index & 255);
 
-            byte[] block = new byte[CryptoUtil.GetHashSize((HashAlgorithm)hmac) / 8];
+            byte[] block = new byte[ArrayZeroer.X((HashAlgorithm)hmac) / 8];
             // U1 is HMAC(salt || counter) and each later U is HMAC of the previous U; the block is
             // the XOR of all of them. With zero iterations the block stays all zeros.
             for (int round = 0; round < iterations; round++)
@@ -132,9 +132,9 @@ namespace SmtpOpsu
                 // The HMAC is re-initialised and re-keyed on every round so no state carries over
                 // between U values.
                 SetOfEncoder.InitializeHash<HashAlgorithm>(hmac, 547, 518);
-                CryptoUtil.SetHmacKey(hmac, password);
+                ArrayZeroer.SetHmacKey(hmac, password);
                 BlockEncryptor2.TransformFinal<HashAlgorithm>(hmac, data, 0, data.Length, 878, 791);
-                data = CryptoUtil.GetHashValue((HashAlgorithm)hmac);
+                data = (byte[])ArrayZeroer.Y((HashAlgorithm)hmac);
                 XorInto(block, data);
             }
 

@@ -241,10 +241,10 @@ namespace SmtpOpsu
                     hash = (Array)MacDataEncoder.ComputeMac<HashAlgorithm>(CryptoUtil.g("MD5SHA1"), data, 0x248, 0x264);
                     break;
                 case 1:
-                    hash = (Array)MacDataEncoder.ComputeMac<HashAlgorithm>(CryptoUtil.i("SHA256"), data, 0x8f, 0xa3);
+                    hash = (Array)MacDataEncoder.ComputeMac<HashAlgorithm>(ArrayZeroer.i("SHA256"), data, 0x8f, 0xa3);
                     break;
                 case 2:
-                    hash = (Array)MacDataEncoder.ComputeMac<HashAlgorithm>(CryptoUtil.i("SHA384"), data, 0xb0, 0x9c);
+                    hash = (Array)MacDataEncoder.ComputeMac<HashAlgorithm>(ArrayZeroer.i("SHA384"), data, 0xb0, 0x9c);
                     break;
                 default:
                     throw new SmtpException(0x114, "Unsupported TLS version.");
@@ -288,7 +288,7 @@ namespace SmtpOpsu
             buffer.Append(handshakeHash);
             // Incoming signatures are hashed with the algorithm named by SignatureId and outgoing
             // ones with HashId, so both fields must be set before either direction is checked.
-            byte[] result = (byte[])MacDataEncoder.ComputeMac<HashAlgorithm>(CryptoUtil.i(TlsHelpers.GetHashAlgorithmName((!outgoing) ? this.SignatureId : this.HashId)), buffer.ToArray(), 0x3b7, 0x39b);
+            byte[] result = (byte[])MacDataEncoder.ComputeMac<HashAlgorithm>(ArrayZeroer.i(TlsHelpers.GetHashAlgorithmName((!outgoing) ? this.SignatureId : this.HashId)), buffer.ToArray(), 0x3b7, 0x39b);
             return result;
         }
 
@@ -392,10 +392,10 @@ namespace SmtpOpsu
                 {
                     if (!TlsSession.rsaGenerated)
                     {
-                        System.Security.Cryptography.AsymmetricAlgorithm algorithm = CryptoUtil.W("RSA");
+                        System.Security.Cryptography.AsymmetricAlgorithm algorithm = ArrayZeroer.W("RSA");
                         // The temporary key is 0x200 (512) bits, which matches the size
                         // GetRsaKeySize reports for export connections.
-                        CryptoUtil.w((System.Security.Cryptography.RSA)algorithm, 0x200);
+                        ArrayZeroer.w((System.Security.Cryptography.RSA)algorithm, 0x200);
                         TlsSession.exportRsaParameters = Pkcs12CertificateStore.ExportRsaParameters<System.Security.Cryptography.RSA>((System.Security.Cryptography.RSA)algorithm, true, '\u01FA', 0x19c);
                         // The flag is set only after the parameters are stored, so a thread that
                         // sees it true never reads unset parameters.
