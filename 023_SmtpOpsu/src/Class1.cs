@@ -664,14 +664,14 @@ namespace SmtpOpsu
 
 					// The RSA fields are read as unsigned big-endian values, which is what sign 1
 					// means here.
-					object modulus = new BigNum(1, ((SessionMessage)(object)rsaKey).Flags.RawBytes);
-					object publicExponent = new BigNum(1, ((SessionMessage)(object)rsaKey).Sender.RawBytes);
-					object privateExponent = new BigNum(1, ((SessionMessage)(object)rsaKey).Recipient.RawBytes);
-					object prime1 = new BigNum(1, ((SessionMessage)(object)rsaKey).Subject.RawBytes);
-					object prime2 = new BigNum(1, ((SessionMessage)(object)rsaKey).Body.RawBytes);
-					object exponent1 = new BigNum(1, ((SessionMessage)(object)rsaKey).Timestamp.RawBytes);
-					object exponent2 = new BigNum(1, ((SessionMessage)(object)rsaKey).Priority.RawBytes);
-					object coefficient = new BigNum(1, ((SessionMessage)(object)rsaKey).Extension.RawBytes);
+					object modulus = new BigNum(1, ((SessionMessage)(object)rsaKey).Flags.Content);
+					object publicExponent = new BigNum(1, ((SessionMessage)(object)rsaKey).Sender.Content);
+					object privateExponent = new BigNum(1, ((SessionMessage)(object)rsaKey).Recipient.Content);
+					object prime1 = new BigNum(1, ((SessionMessage)(object)rsaKey).Subject.Content);
+					object prime2 = new BigNum(1, ((SessionMessage)(object)rsaKey).Body.Content);
+					object exponent1 = new BigNum(1, ((SessionMessage)(object)rsaKey).Timestamp.Content);
+					object exponent2 = new BigNum(1, ((SessionMessage)(object)rsaKey).Priority.Content);
+					object coefficient = new BigNum(1, ((SessionMessage)(object)rsaKey).Extension.Content);
 
 					object keySpec = new RsaCrtKeySpec(modulus as BigNum, publicExponent as BigNum, privateExponent as BigNum, (BigNum)prime1, (BigNum)prime2, (BigNum)exponent1, (BigNum)exponent2, coefficient as BigNum);
 
@@ -690,9 +690,9 @@ namespace SmtpOpsu
 					((ContextHelper)(object)dsaKey).Decode((keyInfo as SettingsEncoder).Payload.RawBytes);
 
 					object privateValue = new BigNum(1, ((ContextHelper)(object)dsaKey).RawBytes);
-					object p = new BigNum(1, ((TripleMessage)(object)dsaParameters).FirstItem.RawBytes);
-					object q = new BigNum(1, (dsaParameters as TripleMessage).SecondItem.RawBytes);
-					object g = new BigNum(1, ((TripleMessage)(object)dsaParameters).ThirdItem.RawBytes);
+					object p = new BigNum(1, ((TripleMessage)(object)dsaParameters).FirstItem.Content);
+					object q = new BigNum(1, (dsaParameters as TripleMessage).SecondItem.Content);
+					object g = new BigNum(1, ((TripleMessage)(object)dsaParameters).ThirdItem.Content);
 			
 					object keySpec = new EcKeySpec(privateValue as BigNum, (BigNum)p, q as BigNum, (BigNum)g);
 

@@ -6,9 +6,9 @@ namespace SmtpOpsu
     /// </summary>
     internal class ExtendedMailClient : MailClient
     {
-    	internal static int ComputeMinimum(int a, int c, int d, int e) { return Math.Min(a, c); }
-    	internal static long ComputeMinimum(long a, long c, int d, int e) { return Math.Min(a, c); }
-    	internal static DateTime AddTime(ref DateTime a, int hours, int d, int e) { return a.AddHours(hours); }
+    	internal static int ComputeMinimum(int a, int c, int d, int e) { return System.Math.Min(a, c); }
+    	internal static long ComputeMinimum(long a, long c, int d, int e) { return System.Math.Min(a, c); }
+    	internal static System.DateTime AddTime(ref System.DateTime a, int hours, int d, int e) { return a.AddHours(hours); }
 
         public ExtendedMailClient()
             : this((ISmtpHost)null)

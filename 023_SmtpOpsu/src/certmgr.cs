@@ -352,14 +352,14 @@ namespace SmtpOpsu {
                 key.Version.t = 0;
                 // Sign 1 makes each big-endian byte array read as a positive number, so a high top
                 // bit is not taken as negative.
-                key.Flags.qc = new BigNum(1, rsp.Modulus).E();
-                key.Sender.qc = new BigNum(1, rsp.Exponent).E();
-                key.Recipient.qc = new BigNum(1, rsp.D).E();
-                key.Subject.qc = new BigNum(1, rsp.P).E();
-                key.Body.qc = new BigNum(1, rsp.Q).E();
-                key.Timestamp.qc = new BigNum(1, rsp.DP).E();
-                key.Priority.qc = new BigNum(1, rsp.DQ).E();
-                key.Extension.qc = new BigNum(1, rsp.InverseQ).E();
+                key.Flags.Content = new BigNum(1, rsp.Modulus).E();
+                key.Sender.Content = new BigNum(1, rsp.Exponent).E();
+                key.Recipient.Content = new BigNum(1, rsp.D).E();
+                key.Subject.Content = new BigNum(1, rsp.P).E();
+                key.Body.Content = new BigNum(1, rsp.Q).E();
+                key.Timestamp.Content = new BigNum(1, rsp.DP).E();
+                key.Priority.Content = new BigNum(1, rsp.DQ).E();
+                key.Extension.Content = new BigNum(1, rsp.InverseQ).E();
                 key.Options.u = false;
 
                 // The key is wrapped in a private-key info structure holding the rsaEncryption
@@ -383,9 +383,9 @@ namespace SmtpOpsu {
                 // DSA domain parameters p, q and g go into the algorithm parameters; only the
                 // private value x is kept as the key.
                 TripleMessage domain = new TripleMessage();
-                domain.FirstItem.qc = new BigNum(1, dp.P).E();
-                domain.SecondItem.qc = new BigNum(1, dp.Q).E();
-                domain.ThirdItem.qc = new BigNum(1, dp.G).E();
+                domain.FirstItem.Content = new BigNum(1, dp.P).E();
+                domain.SecondItem.Content = new BigNum(1, dp.Q).E();
+                domain.ThirdItem.Content = new BigNum(1, dp.G).E();
 
                 ContextHelper value = new ContextHelper();
                 value.qc = new BigNum(1, dp.X).E();
