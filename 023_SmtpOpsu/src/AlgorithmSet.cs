@@ -17,8 +17,8 @@ namespace SmtpOpsu
             DigestAlgorithm.Identifier.Oid = "1.3.14.3.2.26"; // SHA-1.
             DigestAlgorithm.Parameters.SetAllowEmpty(false);
             // Default for the certificate digest field when none is decoded.
-            CertificateDigest.t = 20;
-            SignatureDigest.t = 1;
+            CertificateDigest.Value = 20;
+            SignatureDigest.Value = 1;
             ExpectedTag = 48;
         }
         protected internal override int Decode(byte[] data, int offset)

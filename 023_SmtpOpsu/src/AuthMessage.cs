@@ -13,7 +13,7 @@ namespace SmtpOpsu
 		public AuthMessage()
 		{
 			ExpectedTag = 48;
-			Token.h = 160;
+			Token.ExpectedTag = 160;
 		}
 		public override void Encode(Asn1Codec codec)
 		{

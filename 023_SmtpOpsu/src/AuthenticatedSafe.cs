@@ -27,7 +27,7 @@ namespace SmtpOpsu
 			Version.Encode((Asn1Codec)codec);
 			Data.Encode((Asn1Codec)codec);
 			// MAC data is written only when present; otherwise only version and contents go out.
-			bool flag = !Mac.t();
+			bool flag = !Mac.IsAllowEmpty();
 			if (!flag)
 			{
 				Mac.Encode(codec as Asn1Codec);
@@ -69,7 +69,7 @@ namespace SmtpOpsu
 						}
 						CheckMac(data, offset);
 					}
-					flag = !Mac.t();
+					flag = !Mac.IsAllowEmpty();
 					if (!flag)
 					{
 						offset = Mac.ReadFrom(data, offset);

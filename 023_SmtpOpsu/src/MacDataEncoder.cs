@@ -26,7 +26,7 @@ namespace SmtpOpsu
 			Integer.Encode(codec as Asn1Codec);
 			Salt.Encode(codec as Asn1Codec);
 			// The iteration count is written only when marked present.
-			bool flag = !Iterations.t();
+			bool flag = !Iterations.IsAllowEmpty();
 			if (!flag)
 			{
 				Iterations.Encode(codec as Asn1Codec);
@@ -66,7 +66,7 @@ namespace SmtpOpsu
 						}
 						CheckIterations(data, offset);
 					}
-					flag = !Iterations.t();
+					flag = !Iterations.IsAllowEmpty();
 					if (!flag)
 					{
 						offset = Iterations.ReadFrom(data, offset);

@@ -770,7 +770,7 @@ namespace SmtpOpsu
             {
                 ReportEntityReference(GetSubstring(entityStart, state.Offset), buf);
             }
-            return buf.N();
+            return buf.ToString();
         }
 
         private void BeginElementName()
@@ -1721,9 +1721,9 @@ namespace SmtpOpsu
             if (si != null)
             {
                 string[] value = new string[1];
-                value[0] = text.N();
+                value[0] = text.ToString();
                 si.DecodeEntity(name, value);
-                text.N(0);
+                text.ToString(0);
                 text.Append(value[0]);
             }
         }

@@ -27,12 +27,12 @@ namespace SmtpOpsu
 			object codec = new Asn1Codec();
 			Identifier.Encode((Asn1Codec)codec);
 			Payload.Encode((Asn1Codec)codec);
-			bool flag = !Attributes.t();
+			bool flag = !Attributes.IsAllowEmpty();
 			if (!flag)
 			{
 				// Attributes are always re-tagged as a SET (49) before writing, whatever tag they
 				// held.
-				Attributes.r(49);
+				Attributes.SetTag(49);
 				Attributes.Encode((Asn1Codec)codec);
 			}
 			((Asn1Codec)codec).SetIdentifier(base.ExpectedTag);
@@ -86,7 +86,7 @@ namespace SmtpOpsu
 					{
 						CheckAttributes(data, offset);
 					}
-					flag = !Attributes.t();
+					flag = !Attributes.IsAllowEmpty();
 					if (!flag)
 					{
 						offset = Attributes.ReadFrom(data, offset);
@@ -104,11 +104,11 @@ namespace SmtpOpsu
 			bool flag = !(ReadByte(data, offset) == 49);
 			if (!flag)
 			{
-				Attributes.N(true);
+				Attributes.SetAllowEmpty(true);
 			}
 			else
 			{
-				Attributes.N(false);
+				Attributes.SetAllowEmpty(false);
 			}
 			IsNested = true;
 		}

@@ -41,7 +41,7 @@ namespace SmtpOpsu
 			Timestamp.Encode(inner);
 			Priority.Encode(inner);
 			Extension.Encode(inner);
-			bool skip = !Options.t();
+			bool skip = !Options.IsAllowEmpty();
 			if (!skip)
 			{
 				Options.r(160);
@@ -105,7 +105,7 @@ namespace SmtpOpsu
 				}
 				this.CheckOptions(data, offset);
 			}
-			if (Options.t())
+			if (Options.IsAllowEmpty())
 			{
 				offset = Options.ReadFrom(data, offset);
 			}

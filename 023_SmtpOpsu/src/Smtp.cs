@@ -57,9 +57,9 @@ namespace SmtpOpsu
       // 48 is the DER identifier for a constructed SEQUENCE. 160 and 161 are the context-specific
       // constructed tags [0] and [1].
       ExpectedTag = 48;
-      Attributes.SetPresent(false);
+      Attributes.SetAllowEmpty(false);
       UnsignedAttributes.SetAllowEmpty(false);
-      Attributes.Tag = 160;
+      Attributes.ExpectedTag = 160;
       UnsignedAttributes.ExpectedTag = 161;
     }
 
@@ -74,7 +74,7 @@ namespace SmtpOpsu
       Version.Encode(inner);
       Sid.Encode(inner);
       DigestAlgorithm.Encode(inner);
-      if (Attributes.IsPresent())
+      if (Attributes.IsAllowEmpty())
       {
         // The implicit tag is set just before encoding so the element is written as [0] rather
         // than as its own universal tag. Decode recognises it by 160.
@@ -116,7 +116,7 @@ namespace SmtpOpsu
           return offset;
         ReadAttributeFlag(data, offset);
       }
-      if (Attributes.IsPresent())
+      if (Attributes.IsAllowEmpty())
         offset = Attributes.ReadFrom(data, offset);
       offset = Signature.ReadFrom(data, offset);
       if (!Signature.IsComplete)
@@ -141,7 +141,7 @@ namespace SmtpOpsu
       // Signed attributes are present only when the next identifier octet is exactly 160 (0xA0,
       // context tag [0], constructed). Any other octet leaves them absent and the same bytes go to
       // Signature.
-      Attributes.SetPresent(ReadByte(data, offset) == 160);
+      Attributes.SetAllowEmpty(ReadByte(data, offset) == 160);
       HasMore = true;
     }
 
@@ -231,7 +231,7 @@ namespace SmtpOpsu
       IsNested = false;
       crlsChecked.IsSet = false;
       ExpectedTag = 48;
-      Certificates.Tag = 160;
+      Certificates.ExpectedTag = 160;
       Crls.SetAllowEmpty(false);
     }
 
@@ -252,7 +252,7 @@ namespace SmtpOpsu
       crlsChecked.IsSet = false;
       Content = new ContentInfoDecoder(args);
       ExpectedTag = 48;
-      Certificates.Tag = 160;
+      Certificates.ExpectedTag = 160;
       Crls.SetAllowEmpty(false);
     }
 
@@ -269,7 +269,7 @@ namespace SmtpOpsu
       Version.Encode(inner);
       DigestAlgorithms.Encode(inner);
       Content.Encode(inner);
-      if (Certificates.IsPresent())
+      if (Certificates.IsAllowEmpty())
       {
         Certificates.SetImplicitTag(160);
         Certificates.Encode(inner);
@@ -306,7 +306,7 @@ namespace SmtpOpsu
       }
       // When the certificates are absent, the offset is not advanced, so the same bytes are
       // offered next to the CRL check and then to SignerInfos.
-      if (Certificates.IsPresent())
+      if (Certificates.IsAllowEmpty())
         offset = Certificates.ReadFrom(data, offset);
       if (!crlsChecked.IsSet)
       {
@@ -326,7 +326,7 @@ namespace SmtpOpsu
 
     private void ReadCertificatesFlag(byte[] data, int offset)
     {
-      Certificates.SetPresent(ReadByte(data, offset) == 160);
+      Certificates.SetAllowEmpty(ReadByte(data, offset) == 160);
       IsNested = true;
     }
 

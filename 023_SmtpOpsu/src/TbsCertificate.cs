@@ -43,7 +43,7 @@ namespace SmtpOpsu
             {
                 return c;
             }
-            if (Version.t == 0)
+            if (Version.Value == 0)
             {
                 c = SerialNumber.ReadFrom(a, c);
                 flag = SerialNumber.IsComplete;
@@ -52,7 +52,7 @@ namespace SmtpOpsu
                     return c;
                 }
             }
-            else if (Version.t == 2)
+            else if (Version.Value == 2)
             {
                 c = Issuer.ReadFrom(a, c);
                 flag = Issuer.IsComplete;

@@ -349,7 +349,7 @@ namespace SmtpOpsu {
                 // Version 0 and the fields in this order follow the RSAPrivateKey layout: modulus,
                 // public exponent, private exponent, the two primes, the two CRT exponents and the
                 // coefficient.
-                key.Version.t = 0;
+                key.Version.Value = 0;
                 // Sign 1 makes each big-endian byte array read as a positive number, so a high top
                 // bit is not taken as negative.
                 key.Flags.Content = new BigNum(1, rsp.Modulus).E();
@@ -360,7 +360,7 @@ namespace SmtpOpsu {
                 key.Timestamp.Content = new BigNum(1, rsp.DP).E();
                 key.Priority.Content = new BigNum(1, rsp.DQ).E();
                 key.Extension.Content = new BigNum(1, rsp.InverseQ).E();
-                key.Options.u = false;
+                key.Options.AllowEmpty = false;
 
                 // The key is wrapped in a private-key info structure holding the rsaEncryption
                 // OID.
@@ -1076,7 +1076,7 @@ namespace SmtpOpsu {
 
         IntegerField version = new IntegerField();
         // Value 2 in the version field marks an X.509 v3 certificate.
-        version.t = 2;
+        version.Value = 2;
 
         CertificateSet cert_x = new CertificateSet();
         cert_x.certificate.F.X = version;
