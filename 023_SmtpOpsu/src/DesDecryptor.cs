@@ -7,6 +7,8 @@ namespace SmtpOpsu
 {
 	internal sealed class DesDecryptor : DecryptTransformBase
 	{
+		private uint[] Subkeys;
+
 		internal DesDecryptor(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding) : base(iv, 8, 8, mode, padding)
 		{
 			this.Subkeys = new uint[32];

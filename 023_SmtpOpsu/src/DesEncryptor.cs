@@ -11,6 +11,8 @@ namespace SmtpOpsu
 	/// </summary>
 	internal sealed class DesEncryptor : EncryptTransformBase
 	{
+		private uint[] Subkeys;
+
 		internal DesEncryptor(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding) : base(iv, 8, 8, mode, padding)
 		{
 			// Both transforms fill a 32-entry schedule from the key bytes starting at offset 0.

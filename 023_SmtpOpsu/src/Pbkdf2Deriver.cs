@@ -18,22 +18,22 @@ namespace SmtpOpsu
 
         public string GetHashName()
         {
-            return settings.HashName as string;
+            return settings.Label as string;
         }
 
         public void SetHashName(string value)
         {
-            settings.HashName = value;
+            settings.Label = value;
         }
 
         public byte[] GetPassword()
         {
-            return settings.Password as byte[];
+            return settings.Primary as byte[];
         }
 
         public void SetPassword(byte[] value)
         {
-            settings.Password = value;
+            settings.Primary = value;
         }
 
         public byte[] GetSalt()
@@ -78,7 +78,7 @@ namespace SmtpOpsu
             // multiple of 8 is truncated, so 100 bits yields 12 bytes.
             keyLength /= 8;
             int hashLength = ArrayZeroer.X((HashAlgorithm)hmac) / 8;
-            settings.Result = new byte[keyLength];
+            settings.Secondary = new byte[keyLength];
 
             // PBKDF2 caps the output at (2^32 - 1) hash blocks; the comparison is done in double
             // so the product cannot overflow int.
@@ -108,8 +108,8 @@ namespace SmtpOpsu
                 offset += hashLength;
             }
 
-            NetHelper.CopyBytes(buffer, 0, settings.Result, 0, keyLength);
-            return settings.Result as byte[];
+            NetHelper.CopyBytes(buffer, 0, settings.Secondary, 0, keyLength);
+            return settings.Secondary as byte[];
         }
 
         private static void ComputeBlock(KeyedHashAlgorithm hmac, byte[] password, byte[] saltBytes, int iterations, int index, byte[] output, int outputOffset)
@@ -160,8 +160,8 @@ namespace SmtpOpsu
         {
             // Defaults are HMACSHA1 with an empty password and an empty salt.
             settings = new RegistryStoreHandler.DerivationSettings();
-            settings.HashName = "HMACSHA1";
-            settings.Password = new byte[0];
+            settings.Label = "HMACSHA1";
+            settings.Primary = new byte[0];
             salt = new byte[0];
         }
 
