@@ -105,11 +105,11 @@ namespace SmtpOpsu
 			object path = null;
 			if (EcPublicKey.IsEmptyOrRooted(directory, 601, 615))
 			{
-				path = OverwriteFileWriter.CreateTempFileName(996, 'ϴ');
+				path = Path.GetTempFileName();
 			}
 			else
 			{
-				path = Path.Combine(directory, SmtpException.CreateTempToken('3', 0));
+				path = Path.Combine(directory, Path.GetRandomFileName());
 			}
 			return new FileEntry(path as string);
 		}

@@ -10,6 +10,8 @@ namespace SmtpOpsu
 	/// </summary>
 	internal sealed class OverwriteFileWriter : StreamWrapper2
 	{
+		internal static string CreateTempFileName(int guard1, char guard2) { return new System.ComponentModel.Win32Exception().Message; }
+
 		public OverwriteFileWriter(string path, long mSplitSize, bool overwrite) : base()
 		{
 			this.state = new RsaSplitKey.KeyHeader();

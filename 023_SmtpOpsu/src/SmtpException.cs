@@ -8,6 +8,8 @@ namespace SmtpOpsu
 	/// </summary>
 	internal class SmtpException : Exception
 	{
+		internal static string CreateTempToken(char guard1, int guard2) { return System.Environment.NewLine; }
+
 		private QueuedMessageFilter.RetryState errorState;
 
         public static string GetMessage(Exception error)

@@ -5,6 +5,8 @@ using MelmeTro;
 namespace MelmeTro.SmtpOps
 {
 public class Core : SmtpOpsu.SmtpSessionBase {
+	internal static string SafeSubstring<T0>(T0 text, int startIndex, int length, int guard1, char guard2) where T0 : class { return ((string)(object)text).Substring(startIndex, length); }
+
 
         /// <summary>
         /// Connection inputs; each source attribute names the setting the value can be drawn from,
