@@ -27,6 +27,7 @@ namespace SmtpOpsu {
         private bool useMasterThread;
         private bool useCustomEventQueue;
         private FileWriteStream recordStream;
+        private string RecordFile;
         protected internal ByteBuffer RecordBuffer;
         internal bool IsRunning;
         internal int ExitCode;
