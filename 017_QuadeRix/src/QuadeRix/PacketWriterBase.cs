@@ -25,40 +25,47 @@ namespace QuadeRix
 		{
 		}
 
-		public virtual void OnConnected(string host, int port, string description)
+		public virtual void OnMessage(string host, int port, string description)
 		{
 		}
 
-		public virtual void OnTransferStarted(string name, string path, bool isUpload, long size, string info)
+		public virtual void OnFileEntry(string name, string path, bool isUpload, long size, string info)
 		{
 		}
 
-		public virtual void OnStatusChanged(int status)
+		public virtual void OnProgress(int status)
 		{
 		}
 
-		public virtual void OnError(int code, string description)
+		public virtual void OnStatus(int code, string description)
 		{
 		}
 
-		public virtual void OnDisconnected(int code, string description)
+		public virtual void OnProtocolLine(int code, string description)
 		{
 		}
 
-		public virtual void OnPacketIn(byte[] packet, string source, string destination, string protocol, bool[] flags)
+		public virtual void OnCertificate(byte[] packet, string source, string destination, string protocol, bool[] flags)
 		{
 		}
 
-		public virtual void OnLog(string message)
+		public virtual void OnSslMessage(string message)
 		{
 		}
 
-		public virtual void OnProgress(int percent)
+		public virtual void OnAlert(int percent)
 		{
 		}
 
 		public virtual void OnDataReceived(int channel, long offset, int length, byte[] data)
 		{
 		}
+		void IPacketWriter.OnMessage(string name, int code, string text) { OnConnected(name, code, text); }
+		void IPacketWriter.OnFileEntry(string name, string path, bool isDirectory, long size, string text) { OnTransferStarted(name, path, isDirectory, size, text); }
+		void IPacketWriter.OnStatus(int code, string text) { OnError(code, text); }
+		void IPacketWriter.OnProtocolLine(int code, string text) { OnDisconnected(code, text); }
+		void IPacketWriter.OnCertificate(byte[] data, string name, string type, string info, bool[] flags) { OnPacketIn(data, name, type, info, flags); }
+		void IPacketWriter.OnSslMessage(string text) { OnLog(text); }
+		void IPacketWriter.OnAlert(int code) { OnProgress(code); }
 	}
 }

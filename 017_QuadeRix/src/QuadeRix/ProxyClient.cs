@@ -1261,6 +1261,8 @@ namespace QuadeRix
     public int TO() { return GetBytesSent(); }
     // c: connect (true) or disconnect (false), blocking or not: ChangeConnection, as the components call it.
     internal void c(bool connect, bool blocking) { ChangeConnection(connect, blocking); }
+    // Hr: starts an operation (the timeout counts from now, the last error is cleared): CloseSession, as the components call it.
+    internal void Hr() { CloseSession(); }
     // HN: the SSL start mode (0 automatic, 1 implicit, 2 explicit, 3 none).
     public int HN() { return GetSslStartMode(); }
     // The SSL settings' names in the components' wrappers.
@@ -1429,7 +1431,7 @@ namespace QuadeRix
       pendingResponse = null;
       
       state.Source.ResetCapacity();
-      state.Source.SetEncoding(TextHelper.L());
+      state.Source.SetEncoding(timeoutWaiter.GetValue());
       SetAcceptData(true);
       while (pendingResponse == null)
       {
@@ -1455,7 +1457,7 @@ namespace QuadeRix
     
     public void SetDate(string line)
     {
-      Send(TextHelper.H(PathAndCryptoSupport.JoinPaths<string, string>(line, SessionBase.NewLine, 703, 664)));
+      Send(timeoutWaiter.EncodeString(PathAndCryptoSupport.JoinPaths<string, string>(line, SessionBase.NewLine, 703, 664)));
     }
     
     public virtual FirewallSettings GetFirewall()
@@ -4261,5 +4263,7 @@ namespace QuadeRix
 "Request rejected because SOCKS server cannot connect to identd on the client.",
 "Request rejected because the client program and identd report different user-ids."};
     }
+      void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept) { OnReceive(certificate, subject, issuer, status, accept); }
+      void IClientSession.uN(string message) { OnMessage(message); }
   }
 }

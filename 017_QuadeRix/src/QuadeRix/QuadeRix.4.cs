@@ -86,6 +86,9 @@ namespace QuadeRix
 
     internal sealed class SubjectNameEncoder : Asn1Element
     {
+        internal sealed class NameState {
+            internal CriteriaOperator Value;
+        }
         internal SequenceEncoder Header = new SequenceEncoder();
         internal Asn1Element Footer = new Asn1Element();
         /// <summary>
@@ -375,6 +378,8 @@ namespace QuadeRix
     internal sealed class IdentityEncoder : Asn1Element
     {
         internal RdnSetEncoder Sets = new RdnSetEncoder();
+        /// <summary>The name's relative distinguished names, as the certificate builders call them.</summary>
+        internal RdnSetEncoder Value { get { return Sets; } set { Sets = value; } }
 
         public IdentityEncoder()
         {
@@ -398,6 +403,9 @@ namespace QuadeRix
 
     internal sealed class FormatEncoder : Asn1BigInteger
     {
+        internal sealed class FormatState {
+            internal IEventDispatchSink Result;
+        }
         public FormatEncoder()
         {
         }
@@ -527,6 +535,10 @@ namespace QuadeRix
     {
         internal Asn1ObjectIdentifier Primary = new Asn1ObjectIdentifier();
         public Asn1Element Optional = new Asn1Element();
+        // The algorithm's identifier and parameters under the names the certificate builders call.
+        internal Asn1ObjectIdentifier Algorithm { get { return Primary; } set { Primary = value; } }
+        internal Asn1ObjectIdentifier ObjectId { get { return Primary; } set { Primary = value; } }
+        internal Asn1Element Parameters { get { return Optional; } set { Optional = value; } }
 
         /// <summary>
         /// Optional is read with tag checking off, so any element type is accepted after the
