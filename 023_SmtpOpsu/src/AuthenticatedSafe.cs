@@ -48,7 +48,7 @@ namespace SmtpOpsu
 			else
 			{
 				offset = Data.ReadFrom(data, offset);
-				flag = Data.K;
+				flag = Data.IsComplete;
 				if (!flag)
 				{
 					result = offset;
@@ -88,7 +88,7 @@ namespace SmtpOpsu
 			bool flag = !(ReadByte(data, offset) == 48);
 			if (!flag)
 			{
-				Mac.N(true);
+				Mac.SetAllowEmpty(true);
 			}
 			base.HasTrailer = true;
 		}

@@ -96,14 +96,14 @@ namespace SmtpOpsu
         {
             object info = new ContentInfoDecoder();
 
-            ((ContentInfoDecoder)info).Decode(bytes);
+            ((ContentInfoDecoder)info).DecodeExact(bytes);
 
             // Only SignedData content is accepted. Any other content type in the ContentInfo is
             // rejected.
-            if (!((object)(info as ContentInfoDecoder).decoders.Inner is SignedData))
+            if (!((object)(info as ContentInfoDecoder).decoders.Wrapped is SignedData))
                 throw new SmtpException(271, "Blob is not a correct PKCS7 structure.");
 
-            AsnElement signedData = (SignedData)(object)((ContentInfoDecoder)info).decoders.Inner;
+            AsnElement signedData = (SignedData)(object)((ContentInfoDecoder)info).decoders.Wrapped;
         
             // enumerate supported certificates
             for (int i = 0; i < ((object)signedData as SignedData).Certificates.FrameCount(); i++)
@@ -235,14 +235,14 @@ namespace SmtpOpsu
         {
             object authSafe = new AuthenticatedSafe();
 
-            ((object)authSafe as AuthenticatedSafe).Decode(data);
+            ((object)authSafe as AuthenticatedSafe).DecodeExact(data);
 
             FrameStream contentSet = new ContentInfoSet();
 
             // Only unencrypted data content is read at the top level. Any other type leaves the
             // content set empty, which means no entries are loaded.
-            if ((object)((object)authSafe as AuthenticatedSafe).Data.decoders.Inner is DataContentInfo)
-                ((object)contentSet as ContentInfoSet).Decode(((DataContentInfo)(object)((AuthenticatedSafe)(object)authSafe).Data.decoders.Inner).RawBytes);
+            if ((object)((object)authSafe as AuthenticatedSafe).Data.decoders.Wrapped is DataContentInfo)
+                ((object)contentSet as ContentInfoSet).DecodeExact(((DataContentInfo)(object)((AuthenticatedSafe)(object)authSafe).Data.decoders.Wrapped).Content);
 
             // enumerate safe contents
             for (int i = 0; i < ((object)contentSet as ContentInfoSet).FrameCount(); i++)
@@ -250,18 +250,18 @@ namespace SmtpOpsu
                 object content = (ContentInfoDecoder)(object)((ContentInfoSet)(object)contentSet).FrameAt(i);
 
                 // if we have non-encrypted safe contents
-                if (((object)(content as ContentInfoDecoder).decoders.Inner is DataContentInfo))
-                    ParseSafeContents(((DataContentInfo)(object)(content as ContentInfoDecoder).decoders.Inner).RawBytes);
-                else if (((object)(content as ContentInfoDecoder).decoders.Inner is ContentInfo)) // if it is encrypted safe contents
+                if (((object)(content as ContentInfoDecoder).decoders.Wrapped is DataContentInfo))
+                    ParseSafeContents(((DataContentInfo)(object)(content as ContentInfoDecoder).decoders.Wrapped).Content);
+                else if (((object)(content as ContentInfoDecoder).decoders.Wrapped is ContentInfo)) // if it is encrypted safe contents
                 {
                     
-                    object encrypted = (ContentInfo)(object)((ContentInfoDecoder)content).decoders.Inner;
+                    object encrypted = (ContentInfo)(object)((ContentInfoDecoder)content).decoders.Wrapped;
 
-                    object algorithmId = (encrypted as ContentInfo).Payload.Algorithm.Identifier.Text;
+                    object algorithmId = (encrypted as ContentInfo).Payload.KeyParameters.Identifier.Oid;
 
-                    object parameters = (encrypted as ContentInfo).Payload.Algorithm.Parameters;
+                    object parameters = (encrypted as ContentInfo).Payload.KeyParameters.Parameters;
 
-                    Array decrypted = DecryptData((encrypted as ContentInfo).Payload.EncryptedContent.RawBytes, (String)algorithmId, parameters as AsnElement);
+                    Array decrypted = DecryptData((encrypted as ContentInfo).Payload.KeyBits.Content, (String)algorithmId, parameters as AsnElement);
 
                     ParseSafeContents((byte[])(object)decrypted);
                 }

@@ -19,7 +19,7 @@ namespace SmtpOpsu
         {
             ExpectedTag = 48;
             KeyBits = new DataContentInfo();
-            KeyBits.r(128);
+            KeyBits.SetTag(128);
         }
 
         public PublicKeyInfo2(ContextArgs a)
@@ -27,7 +27,7 @@ namespace SmtpOpsu
         {
             ExpectedTag = 48;
             KeyBits = new DataContentInfo(a);
-            KeyBits.r(160);
+            KeyBits.SetTag(160);
         }
 
         public override void Encode(Asn1Codec a)
@@ -55,7 +55,7 @@ namespace SmtpOpsu
                 return c;
             }
             c = KeyBits.ReadFrom(a, c);
-            flag = KeyBits.K;
+            flag = KeyBits.IsComplete;
             if (!flag)
             {
                 return c;

@@ -293,7 +293,7 @@ namespace SmtpOpsu
       if (!DigestAlgorithms.IsComplete)
         return offset;
       offset = Content.ReadFrom(data, offset);
-      if (!Content.IsDecoded)
+      if (!Content.IsComplete)
         return offset;
       // Certificates and CRLs are optional fields told apart only by their leading tag: 160 for
       // [0] and 161 for [1]. Each flag is peeked once. Running out of data before either check
@@ -494,7 +494,7 @@ namespace SmtpOpsu
       if (!Writer.IsComplete)
         return offset;
       offset = Content.ReadFrom(data, offset);
-      if (!Content.IsDecoded)
+      if (!Content.IsComplete)
         return offset;
       return SkipEndOfContent(data, offset);
     }
