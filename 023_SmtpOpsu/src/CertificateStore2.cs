@@ -1163,7 +1163,7 @@ namespace SmtpOpsu
 
         protected internal byte[] GetKeyBytes(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateCodec.CopyBytesOrEmpty(certificate.E()) as byte[];
+            return CertificateCodec.CopyBytesOrEmpty(certificate.GetContentBytes()) as byte[];
         }
 
         protected internal string GetNotBefore(ExtendedCertificateOrCertificate certificate)

@@ -272,7 +272,7 @@ namespace SmtpOpsu
         private void ParseSafeContents(byte[] data)
         {
             FrameStream safeContents = new SafeContentsSet();
-            ((SafeContentsSet)(object)safeContents).Decode(data);
+            ((SafeContentsSet)(object)safeContents).DecodeExact(data);
 
             for (int i = 0; i < ((SafeContentsSet)(object)safeContents).FrameCount(); i++)
             {
@@ -432,7 +432,7 @@ namespace SmtpOpsu
 			else if (algorithmId == "1.2.840.113549.1.12.1.6")
 				keyBits = 40;
 
-            object encodedParameters = parameters.Encode();
+            object encodedParameters = parameters.GetContentBytes();
             
             object pbeParameters = new PairEncoder();
 
@@ -562,27 +562,27 @@ namespace SmtpOpsu
 
             object keyInfo = new SettingsEncoder();
 
-            ((SettingsEncoder)(object)keyInfo).Decode(decrypted as byte[]);
+            ((SettingsEncoder)(object)keyInfo).DecodeExact(decrypted as byte[]);
 
             // Subject is shared state: every key decode overwrites it with that key's algorithm
             // identifier.
-            Subject = (keyInfo as SettingsEncoder).Parameters.Identifier.Text; 
+            Subject = (keyInfo as SettingsEncoder).Parameters.Identifier.Oid; 
 
             // parse RSA key
 			if (Subject == "1.2.840.113549.1.1.1")
 			{
                 // The RSA key is re-encoded with version 0 and a rebuilt algorithm identifier, so
                 // the PEM output carries a fresh wrapper around the same key bytes.
-                object keyData = CertificateCodec.CopyBytesOrEmpty(((SettingsEncoder)(object)keyInfo).Payload.RawBytes);
+                object keyData = CertificateCodec.CopyBytesOrEmpty(((SettingsEncoder)(object)keyInfo).Payload.Content);
 
                 keyInfo = new SettingsEncoder();
 
-                (keyInfo as SettingsEncoder).Identifier.IntValue = 0;
-		        (keyInfo as SettingsEncoder).Parameters.Identifier.Text = Subject;
+                (keyInfo as SettingsEncoder).Identifier.Value = 0;
+		        (keyInfo as SettingsEncoder).Parameters.Identifier.Oid = Subject;
 
-                ((SettingsEncoder)(object)keyInfo).Payload.RawBytes = (object)keyData as byte[];
+                ((SettingsEncoder)(object)keyInfo).Payload.Content = (object)keyData as byte[];
 
-                return CertificateCodec.CopyBytesOrEmpty(((SettingsEncoder)(object)keyInfo).Encode());
+                return CertificateCodec.CopyBytesOrEmpty(((SettingsEncoder)(object)keyInfo).GetContentBytes());
             }
         
             // parse DSA key
@@ -617,9 +617,9 @@ namespace SmtpOpsu
 
                 object keyInfo = new SettingsEncoder();
 
-                (keyInfo as SettingsEncoder).Decode(decrypted as byte[]);
+                (keyInfo as SettingsEncoder).DecodeExact(decrypted as byte[]);
 
-                Subject = (keyInfo as SettingsEncoder).Parameters.Identifier.Text; 
+                Subject = (keyInfo as SettingsEncoder).Parameters.Identifier.Oid; 
 
                 // RSA
 	            if (Subject == "1.2.840.113549.1.1.1")
@@ -652,15 +652,15 @@ namespace SmtpOpsu
 
                 object keyInfo = new SettingsEncoder();
 
-                ((object)keyInfo as SettingsEncoder).Decode((byte[])decrypted);
+                ((object)keyInfo as SettingsEncoder).DecodeExact((byte[])decrypted);
 
-                Subject = (keyInfo as SettingsEncoder).Parameters.Identifier.Text;
+                Subject = (keyInfo as SettingsEncoder).Parameters.Identifier.Oid;
 
 				if (Subject == "1.2.840.113549.1.1.1")
 				{
 					object rsaKey = new SessionMessage();
 				    
-                    ((SessionMessage)(object)rsaKey).Decode((keyInfo as SettingsEncoder).Payload.RawBytes);
+                    ((SessionMessage)(object)rsaKey).DecodeExact((keyInfo as SettingsEncoder).Payload.Content);
 
 					// The RSA fields are read as unsigned big-endian values, which is what sign 1
 					// means here.
@@ -683,13 +683,13 @@ namespace SmtpOpsu
 				{
 					object dsaParameters = new TripleMessage();
 
-					((TripleMessage)(object)dsaParameters).Decode((keyInfo as SettingsEncoder).Parameters.Parameters.Encode());
+					((TripleMessage)(object)dsaParameters).DecodeExact((keyInfo as SettingsEncoder).Parameters.Parameters.GetContentBytes());
 
 					object dsaKey = new ContextHelper();
 
-					((ContextHelper)(object)dsaKey).Decode((keyInfo as SettingsEncoder).Payload.RawBytes);
+					((ContextHelper)(object)dsaKey).DecodeExact((keyInfo as SettingsEncoder).Payload.Content);
 
-					object privateValue = new BigNum(1, ((ContextHelper)(object)dsaKey).RawBytes);
+					object privateValue = new BigNum(1, ((ContextHelper)(object)dsaKey).Content);
 					object p = new BigNum(1, ((TripleMessage)(object)dsaParameters).FirstItem.Content);
 					object q = new BigNum(1, (dsaParameters as TripleMessage).SecondItem.Content);
 					object g = new BigNum(1, ((TripleMessage)(object)dsaParameters).ThirdItem.Content);

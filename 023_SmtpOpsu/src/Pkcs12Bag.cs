@@ -52,7 +52,7 @@ namespace SmtpOpsu
 			{
 				// The bag type identifier picks the payload parser; the two listed identifiers get
 				// a specific decoder.
-				flag = !NodeLocation.MatchesText<string, string>(Identifier.D, "1.2.840.113549.1.12.10.1.2", 0, '?');
+				flag = !NodeLocation.MatchesText<string, string>(Identifier.Oid, "1.2.840.113549.1.12.10.1.2", 0, '?');
 				if (!flag)
 				{
 					offset = Payload.ParseWithField(data, offset, new HandleComparer());
@@ -66,7 +66,7 @@ namespace SmtpOpsu
 				{
 					// Any identifier other than these two leaves the payload unparsed here, and
 					// decoding moves straight on to attributes.
-					flag = !NodeLocation.MatchesText<string, string>(Identifier.D, "1.2.840.113549.1.12.10.1.3", 699, 'ʄ');
+					flag = !NodeLocation.MatchesText<string, string>(Identifier.Oid, "1.2.840.113549.1.12.10.1.3", 699, 'ʄ');
 					if (!flag)
 					{
 						offset = Payload.ParseWithField(data, offset, new ContentTypeEncoder());

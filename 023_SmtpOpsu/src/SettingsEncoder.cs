@@ -1,6 +1,6 @@
 namespace SmtpOpsu
 {
-	internal sealed class SettingsEncoder
+	internal sealed partial class SettingsEncoder
 	{
 		internal static bool TryParseNumber<T0>(T0 a, ref int c, int d, int e) where T0 : class
 		{

@@ -365,13 +365,13 @@ namespace SmtpOpsu {
                 // The key is wrapped in a private-key info structure holding the rsaEncryption
                 // OID.
                 SettingsEncoder info = new SettingsEncoder();
-                info.Identifier.t = 0;
-                info.Parameters.Identifier.D = "1.2.840.113549.1.1.1";
-                info.Payload.qc = key.E();
-                info.Padding.u = false;
+                info.Identifier.Value = 0;
+                info.Parameters.Identifier.Oid = "1.2.840.113549.1.1.1";
+                info.Payload.Content = key.GetContentBytes();
+                info.Padding.AllowEmpty = false;
 
                 return CertificateCodec.DecodeDefault(
-                    CertificateCodec.ExtractPemBlock(info.E(), "RSA PRIVATE KEY"));
+                    CertificateCodec.ExtractPemBlock(info.GetContentBytes(), "RSA PRIVATE KEY"));
             }
             else if (c.PrivateKey is DSA)
             {
@@ -388,20 +388,20 @@ namespace SmtpOpsu {
                 domain.ThirdItem.Content = new BigNum(1, dp.G).E();
 
                 ContextHelper value = new ContextHelper();
-                value.qc = new BigNum(1, dp.X).E();
+                value.Content = new BigNum(1, dp.X).E();
 
                 SettingsEncoder info = new SettingsEncoder();
-                info.Identifier.t = 0;
-                info.Parameters.Identifier.D = "1.2.840.10040.4.1";
+                info.Identifier.Value = 0;
+                info.Parameters.Identifier.Oid = "1.2.840.10040.4.1";
                 // The parameters field is marked present before the domain is put in, so it is
                 // written into the encoding.
-                info.Parameters.Parameters.N(true);
+                info.Parameters.Parameters.SetAllowEmpty(true);
                 info.Parameters.Parameters = domain;
-                info.Payload.qc = value.E();
-                info.Padding.u = false;
+                info.Payload.Content = value.GetContentBytes();
+                info.Padding.AllowEmpty = false;
 
                 return CertificateCodec.DecodeDefault(
-                    CertificateCodec.ExtractPemBlock(info.E(), "DSA PRIVATE KEY"));
+                    CertificateCodec.ExtractPemBlock(info.GetContentBytes(), "DSA PRIVATE KEY"));
             }
         }
 
@@ -1116,7 +1116,7 @@ namespace SmtpOpsu {
         {
             cert_x.certificate.ahk.u = true;
             FrameStream extensions = CertificateFormatter.mx((SetOfAttributeValues) attributes);
-            cert_x.certificate.ahk.qc = ((ExtensionListEncoder)(object) extensions).E();
+            cert_x.certificate.ahk.qc = ((ExtensionListEncoder)(object) extensions).GetContentBytes();
         }
 
         // The private key comes from the certificate described by the last lookup, found by its
