@@ -277,7 +277,7 @@ namespace SmtpOpsu
         private static ExtendedCertificateOrCertificate DecodeCertificate(byte[] data)
         {
             ExtendedCertificateOrCertificate result = new ExtendedCertificateOrCertificate();
-            result.v(data);
+            result.DecodeExact(data);
             return result;
         }
 
@@ -1186,7 +1186,7 @@ namespace SmtpOpsu
             if (certificate.Certificate.D.ahk.u)
             {
                 ExtensionListEncoder extensions = new ExtensionListEncoder();
-                extensions.v(certificate.Certificate.D.ahk.qc);
+                extensions.DecodeExact(certificate.Certificate.D.ahk.qc);
                 result = (ExtendedArrayList)(object)CertificateFormatter.mu(extensions);
             }
             else

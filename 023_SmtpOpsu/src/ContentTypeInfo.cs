@@ -40,7 +40,7 @@ namespace SmtpOpsu
 			else
 			{
 				offset = Value.ReadFrom(data, offset);
-				flag = Value.K;
+				flag = Value.IsComplete;
 				if (!flag)
 				{
 					result = offset;

@@ -81,7 +81,7 @@ namespace SmtpOpsu
 		private void CheckIterations(byte[] data, int offset)
 		{
 			// An INTEGER tag (2) next marks the iteration count as present.
-			Iterations.N(ReadByte(data, offset) == 2);
+			Iterations.SetAllowEmpty(ReadByte(data, offset) == 2);
 			iterationsChecked = true;
 		}
 

@@ -44,7 +44,7 @@ namespace SmtpOpsu
 			bool skip = !Options.IsAllowEmpty();
 			if (!skip)
 			{
-				Options.r(160);
+				Options.SetTag(160);
 				Options.Encode(inner);
 			}
 			inner.SetIdentifier(base.ExpectedTag);
@@ -115,7 +115,7 @@ namespace SmtpOpsu
 		{
 			if (ReadByte(data, offset) == 48)
 			{
-				Options.N(true);
+				Options.SetAllowEmpty(true);
 			}
 			optionsChecked = true;
 		}

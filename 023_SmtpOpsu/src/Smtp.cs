@@ -78,7 +78,7 @@ namespace SmtpOpsu
       {
         // The implicit tag is set just before encoding so the element is written as [0] rather
         // than as its own universal tag. Decode recognises it by 160.
-        Attributes.SetImplicitTag(160);
+        Attributes.SetTag(160);
         Attributes.Encode(inner);
       }
       Signature.Encode(inner);
@@ -271,7 +271,7 @@ namespace SmtpOpsu
       Content.Encode(inner);
       if (Certificates.IsAllowEmpty())
       {
-        Certificates.SetImplicitTag(160);
+        Certificates.SetTag(160);
         Certificates.Encode(inner);
       }
       if (Crls.IsAllowEmpty())

@@ -1072,7 +1072,7 @@ namespace SmtpOpsu {
              CertificateCodec.ExtractPemPayload(cert, "NEW CERTIFICATE REQUEST");
 
         EnvelopeMessage info = new EnvelopeMessage();
-        info.v(raw);
+        info.DecodeExact(raw);
 
         IntegerField version = new IntegerField();
         // Value 2 in the version field marks an X.509 v3 certificate.
@@ -1112,7 +1112,7 @@ namespace SmtpOpsu {
 
         // Extensions are copied only when the request holds at least one attribute.
         if (attributes is SetOfAttributeValues &&
-            ((SetOfAttributeValues) attributes).B() > 0)
+            ((SetOfAttributeValues) attributes).FrameCount() > 0)
         {
             cert_x.certificate.ahk.u = true;
             FrameStream extensions = CertificateFormatter.mx((SetOfAttributeValues) attributes);
