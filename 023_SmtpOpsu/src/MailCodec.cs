@@ -128,7 +128,7 @@ namespace SmtpOpsu
 			{
 				if (config.IsBare())
 					return "" + GetUseMasterThread();
-				SetDataSize(config.NameEquals());
+				SetDataSize(config.AsLong());
 			}
 			else if (config.NameEquals("HMACKey"))
 			{
@@ -2431,7 +2431,7 @@ namespace SmtpOpsu
 		public void NotifyProgress(int percent)
 		{
 			if (options.Parent != null)
-				options.Parent.J(percent);
+				options.Parent.Report(percent);
 		}
 
 		private static char[] Base64Chars = new char[64];

@@ -23,7 +23,7 @@ namespace SmtpOpsu
       this.headers = new RsaPublicKey.HeaderContainer();
       this.text = new string((char[])"".ToCharArray());
       object object2 = new ExtendedArrayList();
-      this.headers.h = object2 as ExtendedArrayList;
+      this.headers.Headers = object2 as ExtendedArrayList;
     }
 
     /// <summary>

@@ -607,7 +607,7 @@ namespace SmtpOpsu
 					if (header.MatchesName("MIME-Version"))
 					{
 						version = header.GetValue();
-						version = TextNormalizer.H<string>(PatternMatcher.r(version, "(\\([^\\)]*\\))", ""), 685, 753);
+						version = TextNormalizer.H<string>(RegexPattern.Replace(version, "(\\([^\\)]*\\))", ""), 685, 753);
 						break;
 					}
 				}
@@ -1106,7 +1106,7 @@ namespace SmtpOpsu
 		{
 			if (m_progressListener != null)
 			{
-				m_progressListener.J(index, name, value);
+				m_progressListener.OnData(index, name, value);
 			}
 		}
 
@@ -1114,7 +1114,7 @@ namespace SmtpOpsu
 		{
 			if (m_progressListener != null)
 			{
-				m_progressListener.K(stage);
+				m_progressListener.OnStart(stage);
 			}
 		}
 

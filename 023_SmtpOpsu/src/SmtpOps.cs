@@ -18,6 +18,11 @@ namespace SmtpOpsu
 			this.builder = new StringBuilder();
 		}
 
+		public TextBuilder(string value)
+		{
+			this.builder = new StringBuilder(value);
+		}
+
 		public TextBuilder(int capacity)
 		{
 			this.builder = new StringBuilder(capacity);
