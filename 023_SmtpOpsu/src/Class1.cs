@@ -323,7 +323,7 @@ namespace SmtpOpsu
             {
                 object attribute = (Pkcs12SafeBag)attributes.ItemAt(i);
 
-                if ((attribute as Pkcs12SafeBag).Header.Text == oid)
+                if ((attribute as Pkcs12SafeBag).Header.Oid == oid)
                 {
                     object value = (attribute as Pkcs12SafeBag).Value.FrameAt(0);
 

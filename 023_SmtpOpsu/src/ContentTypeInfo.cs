@@ -32,7 +32,7 @@ namespace SmtpOpsu
 		{
 			offset = Header.ReadFrom(data, offset);
 			int result;
-			bool flag = Header.K;
+			bool flag = Header.IsComplete;
 			if (!flag)
 			{
 				result = offset;
