@@ -558,7 +558,7 @@ namespace SmtpOpsu
             object decrypted = null;
 
             if (keyBag != null)
-                decrypted = DecryptData(keyBag.Body.RawBytes, (String)(keyBag as AlgorithmEncoder).Identity.Identifier.Text, (keyBag as AlgorithmEncoder).Identity.Parameters as AsnElement);
+                decrypted = DecryptData(keyBag.Body.Content, (String)(keyBag as AlgorithmEncoder).Identity.Identifier.Oid, (keyBag as AlgorithmEncoder).Identity.Parameters as AsnElement);
 
             object keyInfo = new SettingsEncoder();
 
@@ -613,7 +613,7 @@ namespace SmtpOpsu
 
                 object decrypted = null;
 
-                decrypted = DecryptData((keyBag as HandleComparer).Body.RawBytes, (String)(keyBag as AlgorithmEncoder).Identity.Identifier.Text, (keyBag as AlgorithmEncoder).Identity.Parameters as AsnElement);
+                decrypted = DecryptData((keyBag as HandleComparer).Body.Content, (String)(keyBag as AlgorithmEncoder).Identity.Identifier.Oid, (keyBag as AlgorithmEncoder).Identity.Parameters as AsnElement);
 
                 object keyInfo = new SettingsEncoder();
 
@@ -648,7 +648,7 @@ namespace SmtpOpsu
                 object decrypted = null;
 
                 if ((bag as KeyBagEntry).KeyBag != null)
-                    decrypted = DecryptData((bag as KeyBagEntry).KeyBag.Body.RawBytes, (String)((AlgorithmEncoder)(bag as KeyBagEntry).KeyBag).Identity.Identifier.Text, ((AlgorithmEncoder)(bag as KeyBagEntry).KeyBag).Identity.Parameters as AsnElement);
+                    decrypted = DecryptData((bag as KeyBagEntry).KeyBag.Body.Content, (String)((AlgorithmEncoder)(bag as KeyBagEntry).KeyBag).Identity.Identifier.Oid, ((AlgorithmEncoder)(bag as KeyBagEntry).KeyBag).Identity.Parameters as AsnElement);
 
                 object keyInfo = new SettingsEncoder();
 
