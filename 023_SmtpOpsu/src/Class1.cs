@@ -436,11 +436,11 @@ namespace SmtpOpsu
             
             object pbeParameters = new PairEncoder();
 
-            (pbeParameters as PairEncoder).Decode((byte[])encodedParameters);
+            (pbeParameters as PairEncoder).DecodeExact((byte[])encodedParameters);
 
             object deriver = new SecretDeriver();
 
-            (deriver as SecretDeriver).SetKeyBytes(((PairEncoder)pbeParameters).Prefix.RawBytes);
+            (deriver as SecretDeriver).SetKeyBytes(((PairEncoder)pbeParameters).Prefix.Content);
             (deriver as SecretDeriver).SetHashAlgorithm("SHA1");
             (deriver as SecretDeriver).SetPassword(passphrase);
 
@@ -451,9 +451,9 @@ namespace SmtpOpsu
 				// The key length in bytes is keyBits / 8, for example 192 / 8 = 24 bytes for
 				// three-key 3DES, and 40 / 8 = 5 bytes for 40-bit RC2. The salt and the iteration
 				// count come from the PBE parameters.
-				object key = ((SecretDeriver)deriver).DeriveEncryptionKey((pbeParameters as PairEncoder).Trailer.IntValue, keyBits / 8);
+				object key = ((SecretDeriver)deriver).DeriveEncryptionKey((pbeParameters as PairEncoder).Trailer.Value, keyBits / 8);
                 // The IV is always 8 bytes, the block size shared by 3DES and RC2.
-                object iv = ((SecretDeriver)deriver).DeriveIV(((PairEncoder)pbeParameters).Trailer.IntValue, 8);
+                object iv = ((SecretDeriver)deriver).DeriveIV(((PairEncoder)pbeParameters).Trailer.Value, 8);
 
                 // RC4	
 				if (algorithmId == "1.2.840.113549.1.12.1.1" || algorithmId == "1.2.840.113549.1.12.1.2")	
