@@ -27,7 +27,7 @@ namespace SmtpOpsu
 			Version.Encode((Asn1Codec)codec);
 			Data.Encode((Asn1Codec)codec);
 			// MAC data is written only when present; otherwise only version and contents go out.
-			bool flag = !Mac.t();
+			bool flag = !Mac.IsAllowEmpty();
 			if (!flag)
 			{
 				Mac.Encode(codec as Asn1Codec);
@@ -48,7 +48,7 @@ namespace SmtpOpsu
 			else
 			{
 				offset = Data.ReadFrom(data, offset);
-				flag = Data.K;
+				flag = Data.IsComplete;
 				if (!flag)
 				{
 					result = offset;
@@ -69,7 +69,7 @@ namespace SmtpOpsu
 						}
 						CheckMac(data, offset);
 					}
-					flag = !Mac.t();
+					flag = !Mac.IsAllowEmpty();
 					if (!flag)
 					{
 						offset = Mac.ReadFrom(data, offset);
@@ -88,7 +88,7 @@ namespace SmtpOpsu
 			bool flag = !(ReadByte(data, offset) == 48);
 			if (!flag)
 			{
-				Mac.N(true);
+				Mac.SetAllowEmpty(true);
 			}
 			base.HasTrailer = true;
 		}

@@ -96,14 +96,14 @@ namespace SmtpOpsu
         {
             object info = new ContentInfoDecoder();
 
-            ((ContentInfoDecoder)info).Decode(bytes);
+            ((ContentInfoDecoder)info).DecodeExact(bytes);
 
             // Only SignedData content is accepted. Any other content type in the ContentInfo is
             // rejected.
-            if (!((object)(info as ContentInfoDecoder).decoders.Inner is SignedData))
+            if (!((object)(info as ContentInfoDecoder).decoders.Wrapped is SignedData))
                 throw new SmtpException(271, "Blob is not a correct PKCS7 structure.");
 
-            AsnElement signedData = (SignedData)(object)((ContentInfoDecoder)info).decoders.Inner;
+            AsnElement signedData = (SignedData)(object)((ContentInfoDecoder)info).decoders.Wrapped;
         
             // enumerate supported certificates
             for (int i = 0; i < ((object)signedData as SignedData).Certificates.FrameCount(); i++)
@@ -235,14 +235,14 @@ namespace SmtpOpsu
         {
             object authSafe = new AuthenticatedSafe();
 
-            ((object)authSafe as AuthenticatedSafe).Decode(data);
+            ((object)authSafe as AuthenticatedSafe).DecodeExact(data);
 
             FrameStream contentSet = new ContentInfoSet();
 
             // Only unencrypted data content is read at the top level. Any other type leaves the
             // content set empty, which means no entries are loaded.
-            if ((object)((object)authSafe as AuthenticatedSafe).Data.decoders.Inner is DataContentInfo)
-                ((object)contentSet as ContentInfoSet).Decode(((DataContentInfo)(object)((AuthenticatedSafe)(object)authSafe).Data.decoders.Inner).RawBytes);
+            if ((object)((object)authSafe as AuthenticatedSafe).Data.decoders.Wrapped is DataContentInfo)
+                ((object)contentSet as ContentInfoSet).DecodeExact(((DataContentInfo)(object)((AuthenticatedSafe)(object)authSafe).Data.decoders.Wrapped).Content);
 
             // enumerate safe contents
             for (int i = 0; i < ((object)contentSet as ContentInfoSet).FrameCount(); i++)
@@ -250,18 +250,18 @@ namespace SmtpOpsu
                 object content = (ContentInfoDecoder)(object)((ContentInfoSet)(object)contentSet).FrameAt(i);
 
                 // if we have non-encrypted safe contents
-                if (((object)(content as ContentInfoDecoder).decoders.Inner is DataContentInfo))
-                    ParseSafeContents(((DataContentInfo)(object)(content as ContentInfoDecoder).decoders.Inner).RawBytes);
-                else if (((object)(content as ContentInfoDecoder).decoders.Inner is ContentInfo)) // if it is encrypted safe contents
+                if (((object)(content as ContentInfoDecoder).decoders.Wrapped is DataContentInfo))
+                    ParseSafeContents(((DataContentInfo)(object)(content as ContentInfoDecoder).decoders.Wrapped).Content);
+                else if (((object)(content as ContentInfoDecoder).decoders.Wrapped is ContentInfo)) // if it is encrypted safe contents
                 {
                     
-                    object encrypted = (ContentInfo)(object)((ContentInfoDecoder)content).decoders.Inner;
+                    object encrypted = (ContentInfo)(object)((ContentInfoDecoder)content).decoders.Wrapped;
 
-                    object algorithmId = (encrypted as ContentInfo).Payload.Algorithm.Identifier.Text;
+                    object algorithmId = (encrypted as ContentInfo).Payload.KeyParameters.Identifier.Oid;
 
-                    object parameters = (encrypted as ContentInfo).Payload.Algorithm.Parameters;
+                    object parameters = (encrypted as ContentInfo).Payload.KeyParameters.Parameters;
 
-                    Array decrypted = DecryptData((encrypted as ContentInfo).Payload.EncryptedContent.RawBytes, (String)algorithmId, parameters as AsnElement);
+                    Array decrypted = DecryptData((encrypted as ContentInfo).Payload.KeyBits.Content, (String)algorithmId, parameters as AsnElement);
 
                     ParseSafeContents((byte[])(object)decrypted);
                 }
@@ -272,43 +272,43 @@ namespace SmtpOpsu
         private void ParseSafeContents(byte[] data)
         {
             FrameStream safeContents = new SafeContentsSet();
-            ((SafeContentsSet)(object)safeContents).Decode(data);
+            ((SafeContentsSet)(object)safeContents).DecodeExact(data);
 
             for (int i = 0; i < ((SafeContentsSet)(object)safeContents).FrameCount(); i++)
             {
                 object bag = (Pkcs12Bag)(object)((SafeContentsSet)(object)safeContents).FrameAt(i);
 
                 // Certificate Bag
-                if (((object)(bag as Pkcs12Bag).Payload.Inner is ContentTypeEncoder))
+                if (((object)(bag as Pkcs12Bag).Payload.Wrapped is ContentTypeEncoder))
                 {
-                    object certBag = (ContentTypeEncoder)(object)(bag as Pkcs12Bag).Payload.Inner;
+                    object certBag = (ContentTypeEncoder)(object)(bag as Pkcs12Bag).Payload.Wrapped;
 
                     // Only bags of this certificate type are loaded. Any other certificate bag
                     // type is skipped silently.
-                    if (((ContentTypeEncoder)(object)certBag).Content.Text == "1.2.840.113549.1.9.22.1")
+                    if (((ContentTypeEncoder)(object)certBag).ObjectId.Oid == "1.2.840.113549.1.9.22.1")
                     {
                         ExtendedCertificateOrCertificate certificate = new ExtendedCertificateOrCertificate();
 
-                        ((ExtendedCertificateOrCertificate)(object)certificate).Decode(((ContentWriter)(object)((ContentTypeEncoder)(object)certBag).Extension.Inner).RawBytes);
+                        ((ExtendedCertificateOrCertificate)(object)certificate).DecodeExact(((KeyFrame)(object)((ContentTypeEncoder)(object)certBag).Extension.Wrapped).Content);
 
                         object entry = new CertificateEntry2();
 
-                        (entry as CertificateEntry2).LocalKeyId = GetAttributeValue((bag as Pkcs12Bag).Attributes.Items, "1.2.840.113549.1.9.21");
-                        (entry as CertificateEntry2).FriendlyName = GetAttributeValue((bag as Pkcs12Bag).Attributes.Items, "1.2.840.113549.1.9.20");
+                        (entry as CertificateEntry2).LocalKeyId = GetAttributeValue((bag as Pkcs12Bag).Attributes.Frames, "1.2.840.113549.1.9.21");
+                        (entry as CertificateEntry2).FriendlyName = GetAttributeValue((bag as Pkcs12Bag).Attributes.Frames, "1.2.840.113549.1.9.20");
                         (entry as CertificateEntry2).Certificate = (object)certificate as ExtendedCertificateOrCertificate;
 
                         // add certificate to list
                         entries.Add(entry as CertificateEntry2);
                     }
                 }
-                else if (((object)((Pkcs12Bag)bag).Payload.Inner is HandleComparer)) // Private key Bag
+                else if (((object)((Pkcs12Bag)bag).Payload.Wrapped is HandleComparer)) // Private key Bag
                 {
                     object keyEntry = new KeyBagEntry();
 
-                    ((KeyBagEntry)keyEntry).LocalKeyId = GetAttributeValue(((Pkcs12Bag)bag).Attributes.Items, "1.2.840.113549.1.9.21");
-                    ((KeyBagEntry)keyEntry).FriendlyName = GetAttributeValue(((Pkcs12Bag)bag).Attributes.Items, "1.2.840.113549.1.9.20");
+                    ((KeyBagEntry)keyEntry).LocalKeyId = GetAttributeValue(((Pkcs12Bag)bag).Attributes.Frames, "1.2.840.113549.1.9.21");
+                    ((KeyBagEntry)keyEntry).FriendlyName = GetAttributeValue(((Pkcs12Bag)bag).Attributes.Frames, "1.2.840.113549.1.9.20");
 
-                    ((KeyBagEntry)keyEntry).KeyBag = (HandleComparer)(object)(bag as Pkcs12Bag).Payload.Inner;
+                    ((KeyBagEntry)keyEntry).KeyBag = (HandleComparer)(object)(bag as Pkcs12Bag).Payload.Wrapped;
 
                     // add private key to list
                     keyBags.Add(keyEntry as KeyBagEntry);
@@ -323,9 +323,9 @@ namespace SmtpOpsu
             {
                 object attribute = (Pkcs12SafeBag)attributes.ItemAt(i);
 
-                if ((attribute as Pkcs12SafeBag).AttributeType.Text == oid)
+                if ((attribute as Pkcs12SafeBag).Header.Oid == oid)
                 {
-                    object value = (attribute as Pkcs12SafeBag).AttributeValues.FrameAt(0);
+                    object value = (attribute as Pkcs12SafeBag).Value.FrameAt(0);
 
                     Array raw = (value as AsnElement).Content;
 
@@ -432,15 +432,15 @@ namespace SmtpOpsu
 			else if (algorithmId == "1.2.840.113549.1.12.1.6")
 				keyBits = 40;
 
-            object encodedParameters = parameters.Encode();
+            object encodedParameters = parameters.GetContentBytes();
             
             object pbeParameters = new PairEncoder();
 
-            (pbeParameters as PairEncoder).Decode((byte[])encodedParameters);
+            (pbeParameters as PairEncoder).DecodeExact((byte[])encodedParameters);
 
             object deriver = new SecretDeriver();
 
-            (deriver as SecretDeriver).SetKeyBytes(((PairEncoder)pbeParameters).Prefix.RawBytes);
+            (deriver as SecretDeriver).SetKeyBytes(((PairEncoder)pbeParameters).Prefix.Content);
             (deriver as SecretDeriver).SetHashAlgorithm("SHA1");
             (deriver as SecretDeriver).SetPassword(passphrase);
 
@@ -451,9 +451,9 @@ namespace SmtpOpsu
 				// The key length in bytes is keyBits / 8, for example 192 / 8 = 24 bytes for
 				// three-key 3DES, and 40 / 8 = 5 bytes for 40-bit RC2. The salt and the iteration
 				// count come from the PBE parameters.
-				object key = ((SecretDeriver)deriver).DeriveEncryptionKey((pbeParameters as PairEncoder).Trailer.IntValue, keyBits / 8);
+				object key = ((SecretDeriver)deriver).DeriveEncryptionKey((pbeParameters as PairEncoder).Trailer.Value, keyBits / 8);
                 // The IV is always 8 bytes, the block size shared by 3DES and RC2.
-                object iv = ((SecretDeriver)deriver).DeriveIV(((PairEncoder)pbeParameters).Trailer.IntValue, 8);
+                object iv = ((SecretDeriver)deriver).DeriveIV(((PairEncoder)pbeParameters).Trailer.Value, 8);
 
                 // RC4	
 				if (algorithmId == "1.2.840.113549.1.12.1.1" || algorithmId == "1.2.840.113549.1.12.1.2")	
@@ -558,31 +558,31 @@ namespace SmtpOpsu
             object decrypted = null;
 
             if (keyBag != null)
-                decrypted = DecryptData(keyBag.Body.RawBytes, (String)(keyBag as AlgorithmEncoder).Identity.Identifier.Text, (keyBag as AlgorithmEncoder).Identity.Parameters as AsnElement);
+                decrypted = DecryptData(keyBag.Body.Content, (String)(keyBag as AlgorithmEncoder).Identity.Identifier.Oid, (keyBag as AlgorithmEncoder).Identity.Parameters as AsnElement);
 
             object keyInfo = new SettingsEncoder();
 
-            ((SettingsEncoder)(object)keyInfo).Decode(decrypted as byte[]);
+            ((SettingsEncoder)(object)keyInfo).DecodeExact(decrypted as byte[]);
 
             // Subject is shared state: every key decode overwrites it with that key's algorithm
             // identifier.
-            Subject = (keyInfo as SettingsEncoder).Parameters.Identifier.Text; 
+            Subject = (keyInfo as SettingsEncoder).Parameters.Identifier.Oid; 
 
             // parse RSA key
 			if (Subject == "1.2.840.113549.1.1.1")
 			{
                 // The RSA key is re-encoded with version 0 and a rebuilt algorithm identifier, so
                 // the PEM output carries a fresh wrapper around the same key bytes.
-                object keyData = CertificateCodec.CopyBytesOrEmpty(((SettingsEncoder)(object)keyInfo).Payload.RawBytes);
+                object keyData = CertificateCodec.CopyBytesOrEmpty(((SettingsEncoder)(object)keyInfo).Payload.Content);
 
                 keyInfo = new SettingsEncoder();
 
-                (keyInfo as SettingsEncoder).Identifier.IntValue = 0;
-		        (keyInfo as SettingsEncoder).Parameters.Identifier.Text = Subject;
+                (keyInfo as SettingsEncoder).Identifier.Value = 0;
+		        (keyInfo as SettingsEncoder).Parameters.Identifier.Oid = Subject;
 
-                ((SettingsEncoder)(object)keyInfo).Payload.RawBytes = (object)keyData as byte[];
+                ((SettingsEncoder)(object)keyInfo).Payload.Content = (object)keyData as byte[];
 
-                return CertificateCodec.CopyBytesOrEmpty(((SettingsEncoder)(object)keyInfo).Encode());
+                return CertificateCodec.CopyBytesOrEmpty(((SettingsEncoder)(object)keyInfo).GetContentBytes());
             }
         
             // parse DSA key
@@ -613,13 +613,13 @@ namespace SmtpOpsu
 
                 object decrypted = null;
 
-                decrypted = DecryptData((keyBag as HandleComparer).Body.RawBytes, (String)(keyBag as AlgorithmEncoder).Identity.Identifier.Text, (keyBag as AlgorithmEncoder).Identity.Parameters as AsnElement);
+                decrypted = DecryptData((keyBag as HandleComparer).Body.Content, (String)(keyBag as AlgorithmEncoder).Identity.Identifier.Oid, (keyBag as AlgorithmEncoder).Identity.Parameters as AsnElement);
 
                 object keyInfo = new SettingsEncoder();
 
-                (keyInfo as SettingsEncoder).Decode(decrypted as byte[]);
+                (keyInfo as SettingsEncoder).DecodeExact(decrypted as byte[]);
 
-                Subject = (keyInfo as SettingsEncoder).Parameters.Identifier.Text; 
+                Subject = (keyInfo as SettingsEncoder).Parameters.Identifier.Oid; 
 
                 // RSA
 	            if (Subject == "1.2.840.113549.1.1.1")
@@ -648,30 +648,30 @@ namespace SmtpOpsu
                 object decrypted = null;
 
                 if ((bag as KeyBagEntry).KeyBag != null)
-                    decrypted = DecryptData((bag as KeyBagEntry).KeyBag.Body.RawBytes, (String)((AlgorithmEncoder)(bag as KeyBagEntry).KeyBag).Identity.Identifier.Text, ((AlgorithmEncoder)(bag as KeyBagEntry).KeyBag).Identity.Parameters as AsnElement);
+                    decrypted = DecryptData((bag as KeyBagEntry).KeyBag.Body.Content, (String)((AlgorithmEncoder)(bag as KeyBagEntry).KeyBag).Identity.Identifier.Oid, ((AlgorithmEncoder)(bag as KeyBagEntry).KeyBag).Identity.Parameters as AsnElement);
 
                 object keyInfo = new SettingsEncoder();
 
-                ((object)keyInfo as SettingsEncoder).Decode((byte[])decrypted);
+                ((object)keyInfo as SettingsEncoder).DecodeExact((byte[])decrypted);
 
-                Subject = (keyInfo as SettingsEncoder).Parameters.Identifier.Text;
+                Subject = (keyInfo as SettingsEncoder).Parameters.Identifier.Oid;
 
 				if (Subject == "1.2.840.113549.1.1.1")
 				{
 					object rsaKey = new SessionMessage();
 				    
-                    ((SessionMessage)(object)rsaKey).Decode((keyInfo as SettingsEncoder).Payload.RawBytes);
+                    ((SessionMessage)(object)rsaKey).DecodeExact((keyInfo as SettingsEncoder).Payload.Content);
 
 					// The RSA fields are read as unsigned big-endian values, which is what sign 1
 					// means here.
-					object modulus = new BigNum(1, ((SessionMessage)(object)rsaKey).Flags.RawBytes);
-					object publicExponent = new BigNum(1, ((SessionMessage)(object)rsaKey).Sender.RawBytes);
-					object privateExponent = new BigNum(1, ((SessionMessage)(object)rsaKey).Recipient.RawBytes);
-					object prime1 = new BigNum(1, ((SessionMessage)(object)rsaKey).Subject.RawBytes);
-					object prime2 = new BigNum(1, ((SessionMessage)(object)rsaKey).Body.RawBytes);
-					object exponent1 = new BigNum(1, ((SessionMessage)(object)rsaKey).Timestamp.RawBytes);
-					object exponent2 = new BigNum(1, ((SessionMessage)(object)rsaKey).Priority.RawBytes);
-					object coefficient = new BigNum(1, ((SessionMessage)(object)rsaKey).Extension.RawBytes);
+					object modulus = new BigNum(1, ((SessionMessage)(object)rsaKey).Flags.Content);
+					object publicExponent = new BigNum(1, ((SessionMessage)(object)rsaKey).Sender.Content);
+					object privateExponent = new BigNum(1, ((SessionMessage)(object)rsaKey).Recipient.Content);
+					object prime1 = new BigNum(1, ((SessionMessage)(object)rsaKey).Subject.Content);
+					object prime2 = new BigNum(1, ((SessionMessage)(object)rsaKey).Body.Content);
+					object exponent1 = new BigNum(1, ((SessionMessage)(object)rsaKey).Timestamp.Content);
+					object exponent2 = new BigNum(1, ((SessionMessage)(object)rsaKey).Priority.Content);
+					object coefficient = new BigNum(1, ((SessionMessage)(object)rsaKey).Extension.Content);
 
 					object keySpec = new RsaCrtKeySpec(modulus as BigNum, publicExponent as BigNum, privateExponent as BigNum, (BigNum)prime1, (BigNum)prime2, (BigNum)exponent1, (BigNum)exponent2, coefficient as BigNum);
 
@@ -683,16 +683,16 @@ namespace SmtpOpsu
 				{
 					object dsaParameters = new TripleMessage();
 
-					((TripleMessage)(object)dsaParameters).Decode((keyInfo as SettingsEncoder).Parameters.Parameters.Encode());
+					((TripleMessage)(object)dsaParameters).DecodeExact((keyInfo as SettingsEncoder).Parameters.Parameters.GetContentBytes());
 
 					object dsaKey = new ContextHelper();
 
-					((ContextHelper)(object)dsaKey).Decode((keyInfo as SettingsEncoder).Payload.RawBytes);
+					((ContextHelper)(object)dsaKey).DecodeExact((keyInfo as SettingsEncoder).Payload.Content);
 
-					object privateValue = new BigNum(1, ((ContextHelper)(object)dsaKey).RawBytes);
-					object p = new BigNum(1, ((TripleMessage)(object)dsaParameters).FirstItem.RawBytes);
-					object q = new BigNum(1, (dsaParameters as TripleMessage).SecondItem.RawBytes);
-					object g = new BigNum(1, ((TripleMessage)(object)dsaParameters).ThirdItem.RawBytes);
+					object privateValue = new BigNum(1, ((ContextHelper)(object)dsaKey).Content);
+					object p = new BigNum(1, ((TripleMessage)(object)dsaParameters).FirstItem.Content);
+					object q = new BigNum(1, (dsaParameters as TripleMessage).SecondItem.Content);
+					object g = new BigNum(1, ((TripleMessage)(object)dsaParameters).ThirdItem.Content);
 			
 					object keySpec = new EcKeySpec(privateValue as BigNum, (BigNum)p, q as BigNum, (BigNum)g);
 

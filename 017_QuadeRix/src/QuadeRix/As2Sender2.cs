@@ -916,7 +916,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void ForwardLogInfo(int aa, string ac)
+		public override void OnError(int aa, string ac)
 		{
 			if (base.Logger != null)
 			{
@@ -924,7 +924,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void ForwardLogWarning(int aa, string ac)
+		public override void OnClosed(int aa, string ac)
 		{
 			if (base.Logger != null)
 			{
@@ -972,7 +972,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void HandleSslParameters(string aa)
+		public override void OnMessage(string aa)
 		{
 			base.OnMessage(aa);
 

@@ -26,7 +26,10 @@ namespace QuadeRix {
 
         public int smtpPort;
 
-        private MelmeTro.AppOps.SetAppLogs.AppLogExecState execState;
+        private MelmeTro.AppOps.SetAppLogs.AppLogExecState execState = new MelmeTro.AppOps.SetAppLogs.AppLogExecState();
+
+        public MessageSender(object owner, object context) : base(owner, context) {
+        }
 
         protected internal override void BuildHeaderNames() {
             FromHeaderName = "";
@@ -591,8 +594,8 @@ namespace QuadeRix {
             this.localHost = value;
         }
 
-        public override void SetDebugMode(bool enabled) {
-            base.SetDebugMode(enabled);
+        public override void SetMasterThread(bool enabled) {
+            base.SetMasterThread(enabled);
             bool missing = this.execState.Provider == null;
             if (!missing) {
                 this.execState.Provider.SetMasterThread(enabled);
