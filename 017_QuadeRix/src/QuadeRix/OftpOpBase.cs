@@ -155,10 +155,11 @@ namespace QuadeRix
 			Client.SetSessionHost(destination);
 			Client.SetSessionDirectory(PartnerConfig.Ssid());
 			Client.SetSessionText(PartnerConfig.Password());
+			// The SSL switch also selects the default port, so the partner's port is set after it.
+			Client.SetSecureBuffered(PartnerConfig.UseSsl());
 			Client.SetRemoteHost(PartnerConfig.RemoteHost());
 			Client.SetRemotePort(PartnerConfig.RemotePort());
 			Client.SetVersionCode(PartnerConfig.Version());
-			Client.SetSecureBuffered(PartnerConfig.UseSsl());
 			Client.SetSessionEnabled(PartnerConfig.SecureAuthentication());
 			Client.SetDirectoryText(PartnerConfig.GetReceiveFolder());
 			if (!FileUtils.IsNullOrEmpty(ClientSettings.PrivateCertificate()))
