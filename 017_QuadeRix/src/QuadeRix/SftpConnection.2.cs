@@ -93,6 +93,14 @@ namespace QuadeRix
 		internal string firewallHost;
 
 		internal string firewallUser;
+		// The settings CertificateManager keeps on its base: store type, validity days, key bits,
+		// comment of its public keys (CertComment), comment (SetComment) and X, cleared with them.
+		internal int q;
+		internal int J;
+		internal int L;
+		internal string P;
+		internal string E;
+		internal string X;
 
 		protected internal CipherRunner(object owner)
 			: base(owner)
