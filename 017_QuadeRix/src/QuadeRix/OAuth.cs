@@ -188,6 +188,8 @@ namespace QuadeRix
     // The key's algorithm and bits under the names the certificate builders call.
     internal OptionalEncoder Algorithm { get { return AlgorithmField; } set { AlgorithmField = value; } }
     internal Asn1BitString PublicKey { get { return PublicKeyBits; } set { PublicKeyBits = value; } }
+    internal OptionalEncoder d { get { return AlgorithmField; } set { AlgorithmField = value; } }
+    internal Asn1BitString o { get { return PublicKeyBits; } set { PublicKeyBits = value; } }
 
     public PublicKeyBody() {
       this.Tag = 48;

@@ -377,6 +377,7 @@ namespace QuadeRix
         internal RdnSetEncoder Sets = new RdnSetEncoder();
         /// <summary>The name's relative distinguished names, as the certificate builders call them.</summary>
         internal RdnSetEncoder Value { get { return Sets; } set { Sets = value; } }
+        internal RdnSetEncoder h { get { return Sets; } set { Sets = value; } }
 
         public IdentityEncoder()
         {
@@ -533,6 +534,7 @@ namespace QuadeRix
         internal Asn1ObjectIdentifier Algorithm { get { return Primary; } set { Primary = value; } }
         internal Asn1ObjectIdentifier ObjectId { get { return Primary; } set { Primary = value; } }
         internal Asn1Element Parameters { get { return Optional; } set { Optional = value; } }
+        internal Asn1ObjectIdentifier q { get { return Primary; } set { Primary = value; } }
 
         /// <summary>
         /// Optional is read with tag checking off, so any element type is accepted after the

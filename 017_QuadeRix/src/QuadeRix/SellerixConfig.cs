@@ -966,6 +966,8 @@ internal sealed class AlgorithmIdentifier : Asn1Element
         // The request's subject and public key under the names CertificateStore5 calls.
         internal IdentityEncoder Subject { get { return Identifier; } set { Identifier = value; } }
         internal PublicKeyBody PublicKey { get { return Parameters; } set { Parameters = value; } }
+        internal IdentityEncoder j { get { return Identifier; } set { Identifier = value; } }
+        internal PublicKeyBody l { get { return Parameters; } set { Parameters = value; } }
         public AlgorithmIdentifier()
         {
             this.Tag = 48;

@@ -244,6 +244,7 @@ namespace QuadeRix
 		internal string Oid;
 		/// <summary>The identifier, as some callers name it.</summary>
 		internal string Value { get { return Oid; } set { Oid = value; } }
+		internal string b { get { return Oid; } set { Oid = value; } }
 	}
 
 	internal sealed class Asn1PrintableString : Asn1Element
@@ -465,6 +466,7 @@ namespace QuadeRix
 		internal byte[] Bits = new byte[0];
 		/// <summary>The bits, as some callers name them.</summary>
 		internal byte[] Data { get { return Bits; } set { Bits = value; } }
+		internal byte[] b { get { return Bits; } set { Bits = value; } }
 
 		internal static string JoinValues<T0, T1, T2>(T0 first, T1 second, T2 third, int key1, int key2)
 		{
