@@ -5,6 +5,7 @@ using QuadeRix;
 
 namespace MelmeTro.As2portOps
 {
+	using CertificateHelper = QuadeRix.CertificateHelper; // not the global one of 015
 public class ExchangeCert : RSBOperation
 {
     private const int LogStatusUnknown = 0;

@@ -11,6 +11,7 @@ using MelmeTro.ScpportOps;
 
 namespace MelmeTro.As4portOps
 {
+  using CertificateHelper = QuadeRix.CertificateHelper; // not the global one of 015
   /// <summary>
   /// Download files from AS4 message box.
   /// </summary>

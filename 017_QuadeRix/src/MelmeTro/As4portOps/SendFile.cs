@@ -4,6 +4,7 @@ using QuadeRix;
 using MelmeTro;
 
 namespace MelmeTro.As4portOps {
+  using CertificateHelper = QuadeRix.CertificateHelper; // not the global one of 015
     public class SendFile : MelmeTro.PortOps.SendFileOpBase, QuadeRix.IMessageSink {
         protected PortInfo PartnerSettings = null;
         protected ConnectionSettings8 PortSettings = null;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using QuadeRix;
 namespace MelmeTro.PortOps
 {
+	using CertificateHelper = QuadeRix.CertificateHelper; // not the global one of 015
 	public class GetCertificates : RSBOperation
 	{
 		public string Info()

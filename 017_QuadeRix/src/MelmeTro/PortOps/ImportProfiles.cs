@@ -13,6 +13,7 @@ using QuadeRix;
 
 namespace MelmeTro.PortOps
 {
+	using CertificateHelper = QuadeRix.CertificateHelper; // not the global one of 015
 	public class ImportProfiles : RSBOperation, IRouteTableSink
 	{
 		private const int DuplicateOverwrite = 0;

@@ -6,6 +6,7 @@ using MelmeTro;
 using QuadeRix;
 
 namespace MelmeTro.PortOps {
+	using CertificateHelper = QuadeRix.CertificateHelper; // not the global one of 015
 public class SetCertificate : RSBOperation {
 public string Info() {
 	return "<rsb:info title='Certificates' description='List certificates.'>" +
