@@ -38,6 +38,12 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class RdnSetCodec : ConstructedValue
 	{
+		/// <summary>The relative distinguished names, as some callers name them.</summary>
+		internal ElementList k
+		{
+			get { return this.Children; }
+		}
+
 		public RdnSetCodec()
 		{
 			this.tag = 48;
