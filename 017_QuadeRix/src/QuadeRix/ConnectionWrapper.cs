@@ -3785,7 +3785,7 @@ namespace QuadeRix
 			internal System.Int32 Timeout;
 			internal System.String FileName;
 			internal System.Int64 Length;
-			internal Inflater Inflater;
+			internal FenreNix.Inflater Inflater;
 			internal System.Boolean IsStarted;
 			internal System.Boolean IsFinished;
 			internal System.String Text;
@@ -3793,6 +3793,8 @@ namespace QuadeRix
 			{
 			}
 		}
+		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept) { OnBytesReceived(certificate, subject, issuer, status, accept); }
+		void IClientSession.uN(string message) { OnTextReceived(message); }
 	}
 
 }

@@ -5,6 +5,9 @@ namespace QuadeRix
 {
     internal sealed class ArchiveCompressor : ArchiveOperation, IChunkWriter2
     {
+        internal sealed class StateHolder {
+            internal PpmdModel State;
+        }
         private int entryCount = 0;
         private bool archiveOpen = false;
         private bool mergeExtractedData = false;
@@ -345,11 +348,11 @@ namespace QuadeRix
                     this.BytesDone = this.BytesDone + read;
                     if (!StreamingEnabled)
                         this.ReportProgress(null, 0, this.ArchivePath, this.BytesDone);
-                    compressor.k(buffer, 0, read);
+                    compressor.Write(buffer, 0, read);
                     this.WaitForMilliseconds(0);
                 }
                 source.Flush();
-                compressor.k();
+                compressor.Finish();
                 // A caller-supplied output stream is left open unless CloseStreamAfterCompress is
                 // set. A file target opened here is always closed.
                 if (OutputSink == null || CloseStreamAfterCompress)
@@ -376,7 +379,7 @@ namespace QuadeRix
                     if (target != null)
                         target.Flush();
                     if (compressor != null)
-                        compressor.k();
+                        compressor.Finish();
                 }
                 catch (Exception)
                 {

@@ -149,7 +149,7 @@ namespace MelmeTro.As4portOps {
                                 {
                                 if(result == 1)
                                     {
-                                    string pendingPath= FileUtils.CombineRelativePath(PartnerSettings.GetPendingFolder(), NoW.ReplaceText<string, string, string>(message.GetMessageId(), ".", FileUtils.GetPathName(attachment as string), 'ǵ', 'Ǿ'));
+                                    string pendingPath= FileUtils.CombineRelativePath(PartnerSettings.GetPendingFolder(), QuadeRix.TransferPump.ReplaceText<string, string, string>(message.GetMessageId(), ".", FileUtils.GetPathName(attachment as string), 'ǵ', 'Ǿ'));
 
                                     FileUtils.CopyFileIfNewer(attachment as string, pendingPath as string);
                                 }
@@ -218,7 +218,7 @@ namespace MelmeTro.As4portOps {
                         string lastResult=(string)(object)pendingMessage.GetLastProcessResult();
                         if(MimeMessage3.ParseProcessResultType(lastResult)==2)
                             {
-                            string[] parts=(string[])(object)FileUtils.SplitString(lastResult, false, ";");
+                            string[] parts=(string[])(object)FileUtils.SplitByString(lastResult, false, ";");
                             if((parts.Length>2))
                                 {
                                 FlexibleDateTime deadline=FlexibleDateTime.TryParse(parts[2]);
@@ -235,7 +235,7 @@ namespace MelmeTro.As4portOps {
                             anyResent=true;
                             pendingMessage.AddProcessResult(PartnerSettings.GetPortId(), 3);
                             pendingMessage.SaveRaw(((Port2)PartnerSettings).GetSendFolder());
-                            ((RSBLogService)context.GetService("log.service")).LogError(NoW.ReplaceText<string, string, string>("The file ", pendingMessage.GetFileName(), " has exceeded its resend interval while waiting for an asynchronous receipt and is being moved back to the outgoing directory to be resent.", 'ʳ', 'ʸ'));
+                            ((RSBLogService)context.GetService("log.service")).LogError(QuadeRix.TransferPump.ReplaceText<string, string, string>("The file ", pendingMessage.GetFileName(), " has exceeded its resend interval while waiting for an asynchronous receipt and is being moved back to the outgoing directory to be resent.", 'ʳ', 'ʸ'));
                             ApplyStatus(pendingMessage, 3);
                         }
                     }
@@ -289,7 +289,7 @@ namespace MelmeTro.As4portOps {
                 Object last=(processed as TypedList<string>).Pop();
                 if(MimeMessage3.ParseProcessResultType(last as string)==1)
                     {
-                    string[] parts=(string[])(object)FileUtils.SplitString(last as string, false, ";");
+                    string[] parts=(string[])(object)FileUtils.SplitByString(last as string, false, ";");
                     if((parts.Length>2))
                         {
                         FlexibleDateTime retryAt=FlexibleDateTime.TryParse(parts[2]);

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using QuadeRix;
 namespace MelmeTro.PortOps
 {
-	using CertificateHelper = QuadeRix.CertificateHelper; // not the global one of 015
+	using CertificateHelper = QuadeRix.CertificateHelper;
 	public class GetCertificates : RSBOperation
 	{
 		public string Info()
