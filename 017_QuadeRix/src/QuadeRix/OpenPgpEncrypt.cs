@@ -964,6 +964,14 @@ namespace QuadeRix
 		public void Start() { WaitShort(); }
 		public void LoadStream(StreamWrapper value) { SetMessageStream(value); }
 		public void b(StreamWrapper value) { SetMessageStream(value); }
+		// The same under the names Pop3Connection calls (its certificate blocks: accepted, then client).
+		public void SetUser(string command) { SendCustomCommand(command); }
+		public bool IsAuthenticated() { return TH(); }
+		public void SetVerifySsl(bool value) { Uj(value); }
+		public CertificateRecord GetClientCertificate() { return GetTrustedCertificate(); }
+		public void SetClientCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+		public void SetServerCertificate(CertificateRecord certificate) { SetSslCertificate(certificate); }
+		public void Interrupt() { GetResponseText(); }
 
 		/// <summary>The text of <paramref name="length"/> characters at <paramref name="offset"/>; the last two arguments are not used.</summary>
 		internal static string ExtractText<T0>(T0 builder, int offset, int length, int check1, char check2) where T0 : class
