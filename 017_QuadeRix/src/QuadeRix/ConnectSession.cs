@@ -56,7 +56,7 @@ internal class ConnectSession : IRowCounter, IDisposable
 	public ConnectSession() : this(null) { 
 	}
 
-		private SmtpSession _dhi = null;
+		private PgpProcessorBase _dhi = null;
 
 		/// <summary>The Delegate object.</summary>
 		IPageSink _delegate = null;
@@ -71,7 +71,7 @@ internal class ConnectSession : IRowCounter, IDisposable
 		// 60. A ConnectionException raised here is swallowed. The object then keeps whatever
 		// defaults were applied before the failing call.
 		try {
-			_dhi = new SmtpSession(this, this);
+			_dhi = new PgpProcessorBase(this, this);
 
 			_dhi.SetPhase(0);
 			_dhi.SetBccAddress("");
@@ -560,11 +560,8 @@ internal class ConnectSession : IRowCounter, IDisposable
 		}
 		}
 
-		/// <summary>
-		/// This calls Connect on the message object instead of just reading a flag.
-		/// </summary>
 		public bool IsConnected() {
-		bool retval = _dhi.Connect();
+		bool retval = _dhi.dJ();
 		return retval;
 		}
 

@@ -168,7 +168,7 @@ namespace QuadeRix {
             SetBodyBytes(Encoding.ASCII.GetBytes(part[1]));
         }
 
-        private static string[] TextPart(string contentType, string text) {
+        internal static string[] TextPart(string contentType, string text) {
             return BinaryPart("Content-Type: " + contentType + "; charset=\"utf-8\"\r\n", Encoding.UTF8.GetBytes(text));
         }
 
@@ -179,7 +179,7 @@ namespace QuadeRix {
             return BinaryPart("Content-Type: " + type + "; name=\"" + name + "\"\r\nContent-ID: <" + id + ">\r\nContent-Disposition: inline; filename=\"" + name + "\"\r\n", File.ReadAllBytes(image.GetName()));
         }
 
-        private static string[] AttachmentPart(Attachment attachment) {
+        internal static string[] AttachmentPart(Attachment attachment) {
             byte[] data;
             string name = attachment.GetFrameworkLabel();
             StreamWrapper stream = attachment.GetAttachmentInfo();
@@ -206,7 +206,7 @@ namespace QuadeRix {
             return new string[] { headers + "Content-Transfer-Encoding: base64\r\n", encoded + "\r\n" };
         }
 
-        private static string[] Multipart(string subtype, string[][] parts) {
+        internal static string[] Multipart(string subtype, string[][] parts) {
             string boundary = "----=_Part_" + Guid.NewGuid().ToString("N");
             StringBuilder body = new StringBuilder();
             body.Append("This is a message encoded in MIME format.\r\n");

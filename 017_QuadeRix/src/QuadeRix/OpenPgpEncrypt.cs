@@ -33,8 +33,70 @@ namespace QuadeRix
 		internal PgpProcessor Host;
 		internal bool ClearSignature;
 		internal TextBuffer2 Message;
+		private string messageText = "";
+		private ArrayList attachments = new ArrayList();
+		/// <summary>The MIME headers of the message being sent, added to the other headers.</summary>
+		private string mimeHeaders = "";
 		public PgpProcessorBase(System.Object owner, System.Object context) : base(owner, context)
 		{
+		}
+
+		// The mailer's message text and attached files under the names MailSessionClient,
+		// ConnectSession and the PGP signer call them; when sent, the text and the files go out
+		// as one multipart/mixed message.
+		public new string GetRecipients() { return messageText; }
+		public new void SendCommand(string value) { messageText = value != null ? value : ""; }
+		public new ArrayList SendSaml() { return attachments; }
+		public new int SendSend() { return attachments.Count; }
+		public Attachment GetAttachment(int index) { return (Attachment)attachments[index]; }
+		protected internal virtual bool IsMultipartEnabled() { return true; }
+		public bool GetUseSsl() { return TH(); }
+		public void SetUseSsl(bool value) { Uj(value); }
+		public bool dJ() { return IsIdle(); }
+		public void Abort2() { Abort(); }
+
+		public override string GetMessageText()
+		{
+			string headers = base.GetMessageText();
+			if (mimeHeaders.Length == 0)
+			{
+				return headers;
+			}
+			if (headers.Length > 0 && !headers.EndsWith("\r\n"))
+			{
+				headers += "\r\n";
+			}
+			return headers + mimeHeaders;
+		}
+
+		/// <summary>Builds the message from its text and attachments, then sends it.</summary>
+		public override void Quit()
+		{
+			if (attachments.Count == 0)
+			{
+				mimeHeaders = "";
+				SetBodyText(messageText);
+			}
+			else
+			{
+				string[][] mixed = new string[attachments.Count + 1][];
+				mixed[0] = MimeMessageWriter.TextPart("text/plain", messageText);
+				for (int index = 0; index < attachments.Count; index++)
+				{
+					mixed[index + 1] = MimeMessageWriter.AttachmentPart(GetAttachment(index));
+				}
+				string[] part = MimeMessageWriter.Multipart("mixed", mixed);
+				mimeHeaders = "MIME-Version: 1.0\r\n" + part[0];
+				SetBodyBytes(System.Text.Encoding.ASCII.GetBytes(part[1]));
+			}
+			try
+			{
+				base.Quit();
+			}
+			finally
+			{
+				mimeHeaders = "";
+			}
 		}
 	}
 	internal sealed class PgpSigningProcessor : PgpProcessorBase, ProcessEventSink
