@@ -608,7 +608,7 @@ namespace QuadeRix
 		{
 			if (Callbacks != null)
 			{
-				Callbacks.Ms(message);
+				Callbacks.ForwardText(message);
 			}
 		}
 		public void OnBytesProcessed(System.Int64 bytesProcessed, System.Int32 percentDone, System.Int32 total, System.Boolean[] cancel)
@@ -792,6 +792,7 @@ namespace QuadeRix
 		public void sW() { Select(); }
 		public void UploadStream(StreamWrapper value) { SetMessageStream(value); }
 		public void T(StreamWrapper value) { SetMessageStream(value); }
+		public void L(byte[] data, bool resetCharset) { SetMessageBytes(data, resetCharset); }
 		// IDLE starts as an action of its own; any action sent while it runs ends it (DONE).
 		public void EnableExtension() { DoAction(ActionIdle); }
 		public void sX() { DoAction(ActionIdle); }
