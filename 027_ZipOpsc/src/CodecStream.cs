@@ -115,65 +115,65 @@ namespace ZipOpsc
 		#region Control
 		protected internal override string ApplyConfigProperty(ConfigPropertyReader c)
 		{
-			if (c.F("MaxFileSize"))
+			if (c.MatchesName("MaxFileSize"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 					return TripleTeaEncryptor.ConcatPair<object, object>("", GetDefaultEncodingFlag(), 112, 46) as string;
-				SetTotalSize(c.Z());
+				SetTotalSize(c.AsLong());
 			}
-			else if (c.F("HMACKey"))
+			else if (c.MatchesName("HMACKey"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 					return IsCustomAwtEventQueue();
-				SetHmacKey(c.b());
+				SetHmacKey(c.Value());
 			}
-			else if (c.F("HMACAlgorithm"))
+			else if (c.MatchesName("HMACAlgorithm"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 					return ComputeTimeoutTicks();
-				SetHmacAlgorithm(c.b());
+				SetHmacAlgorithm(c.Value());
 			}
-			else if (c.F("Base64LineLength"))
+			else if (c.MatchesName("Base64LineLength"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 					return TripleTeaEncryptor.ConcatPair<object, object>("", IsAbsoluteTimeout(), 337, 271) as string;
-				SetLineLength(c.c());
+				SetLineLength(c.AsInt());
 			}
-			else if (c.F("Base64LineBreak"))
+			else if (c.MatchesName("Base64LineBreak"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 					return TripleTeaEncryptor.ConcatPair<object, object>("", GetAppendNewLine(), 582, 536) as string;
-				SetAppendNewLine(c.D());
+				SetAppendNewLine(c.AsBool());
 			}
-			else if (c.F("UseModifiedUTF7"))
+			else if (c.MatchesName("UseModifiedUTF7"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 					return TripleTeaEncryptor.ConcatPair<object, object>("", Interrupt(), 710, 664) as string;
-				SetSynchronizeEvents(c.D());
+				SetSynchronizeEvents(c.AsBool());
 			}
-			else if (c.F("UseExtendedHexBase32"))
+			else if (c.MatchesName("UseExtendedHexBase32"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 					return TripleTeaEncryptor.ConcatPair<object, object>("", InterruptWork(), 431, 497) as string;
-				SetExtendedHexBase32(c.D());
+				SetExtendedHexBase32(c.AsBool());
 			}
-			else if (c.F("RequireBase64Chars"))
+			else if (c.MatchesName("RequireBase64Chars"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 					return TripleTeaEncryptor.ConcatPair<object, object>("", GetRequireBase64Chars(), 544, 638) as string;
-				SetRequireBase64Chars(c.D());
+				SetRequireBase64Chars(c.AsBool());
 			}
-			else if (c.F("HandleProgress"))
+			else if (c.MatchesName("HandleProgress"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 					return TripleTeaEncryptor.ConcatPair<object, object>("", base.IsRecording, 933, 1019) as string;
-				base.IsRecording = c.D();
+				base.IsRecording = c.AsBool();
 			}
-			else if (c.F("URLUnreservedChars"))
+			else if (c.MatchesName("URLUnreservedChars"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 					return GetUrlUnreservedChars();
-				SetUrlUnreservedChars(c.b());
+				SetUrlUnreservedChars(c.Value());
 			}
 			else
 				return base.ApplyConfigProperty(c);
@@ -454,7 +454,7 @@ namespace ZipOpsc
 								index--;
 							chunk = PathHelper.F<string, string>(name.ToText(), PemEncoding.SubstringRange(chunk, 0, index), 593, 566);
 							chunk = GetHeaderFileName(chunk);
-							if (EncodingGuard.A<string, string>(fileName, ConfigurableBase.BackslashText, 335, '\u0145'))
+							if (EncodingGuard.CompareStrings<string, string>(fileName, ConfigurableBase.BackslashText, 335, '\u0145'))
 								fileName = PathHelper.F<string, string>(fileName, chunk, 378, 285);
 							else
 								fileName = chunk;
@@ -494,7 +494,7 @@ namespace ZipOpsc
 			// With IsLocked false an existing file is an error. With IsLocked true the file is
 			// replaced.
 			if (!IsLocked && file.Exists())
-				throw new ZipException(8, EncodingGuard.C<string, string, string>("File \"", path, "\" exists and Overwrite is set to false.", 364, 319));
+				throw new ZipException(8, EncodingGuard.ConcatStrings<string, string, string>("File \"", path, "\" exists and Overwrite is set to false.", 364, 319));
 			if (!file.Exists())
 				file.TryCreateDirectory();
 			try
@@ -504,7 +504,7 @@ namespace ZipOpsc
 			catch (IOException)
 			{
 				if (file.Exists())
-					throw new ZipException(4, EncodingGuard.C<string, string, string>("Cannot open file \"", path, "\".", 941, 1022));
+					throw new ZipException(4, EncodingGuard.ConcatStrings<string, string, string>("Cannot open file \"", path, "\".", 941, 1022));
 				throw new ZipException(3, "Cannot create file \"" + path + "\".");
 			}
 		}
@@ -695,7 +695,7 @@ namespace ZipOpsc
 									}
 									catch (FileNotFoundException)
 									{
-										throw new ZipException(4, EncodingGuard.C<string, string, string>("Cannot open file \"", settings.v, "\".", 313, 362));
+										throw new ZipException(4, EncodingGuard.ConcatStrings<string, string, string>("Cannot open file \"", settings.v, "\".", 313, 362));
 									}
 								}
 								else
@@ -1694,7 +1694,7 @@ namespace ZipOpsc
 				// Also catches unknown names, because algorithm is still null for them.
 				if (!(algorithm is KeyedHashAlgorithm))
 				{
-					throw new ZipException(19, EncodingGuard.C<string, string, string>("HMAC algorithm \"", parts[0], "\" is not supported.", 50, 97));
+					throw new ZipException(19, EncodingGuard.ConcatStrings<string, string, string>("HMAC algorithm \"", parts[0], "\" is not supported.", 50, 97));
 				}
 				byte[] hash = (byte[])ZipArchiveWorker.ComputeChecksum<HashAlgorithm, Stream>((KeyedHashAlgorithm)algorithm, (Stream)inputStream, 700, 708);
 				int length = hash.Length;
@@ -1888,7 +1888,7 @@ namespace ZipOpsc
 					if (ch == ';')
 					{
 						string name = entity.ToText();
-						if (EncodingGuard.A<string, string>(name, "#", 687, '\u02A4'))
+						if (EncodingGuard.CompareStrings<string, string>(name, "#", 687, '\u02A4'))
 						{
 							int code = Bzip2Decoder.l<string>(PemEncoding.SkipChars(name, 1), 495, 443);
 							result.Append(CodePointToString(code));
@@ -2307,7 +2307,7 @@ namespace ZipOpsc
 		{
 			string line = TripleTeaEncryptor.ConcatPair<object, object>("=yend size=", c, 486, 440) as string;
 			if (z != null)
-				line = EncodingGuard.C<string, string, string>(line, " crc32=", PemEncoding.ReadPackedString(z.W(), 4, upperCaseHex), 210, 129);
+				line = EncodingGuard.ConcatStrings<string, string, string>(line, " crc32=", PemEncoding.ReadPackedString(z.W(), 4, upperCaseHex), 210, 129);
 			return line;
 		}
 
@@ -2320,7 +2320,7 @@ namespace ZipOpsc
 		{
 			string line = AssemblyLoader.U(new object[] { "=yend size=", size, " part=", part, " pcrc32=", PemEncoding.ReadPackedString(partCrc.W(), 4, upperCaseHex) }, 665, 647) as string;
 			if (totalCrc != null)
-				line = EncodingGuard.C<string, string, string>(line, " crc32=", PemEncoding.ReadPackedString(totalCrc.W(), 4, upperCaseHex), 619, 568);
+				line = EncodingGuard.ConcatStrings<string, string, string>(line, " crc32=", PemEncoding.ReadPackedString(totalCrc.W(), 4, upperCaseHex), 619, 568);
 			return line;
 		}
 
@@ -2417,8 +2417,8 @@ namespace ZipOpsc
 
 		private void RequireKeyword(string line, string keyword)
 		{
-			if (!EncodingGuard.A<string, string>(line, keyword, 66, 'I'))
-				throw new ZipException(1, EncodingGuard.C<string, string, string>("Protocol error. ", keyword, " not found.", 575, 620));
+			if (!EncodingGuard.CompareStrings<string, string>(line, keyword, 66, 'I'))
+				throw new ZipException(1, EncodingGuard.ConcatStrings<string, string, string>("Protocol error. ", keyword, " not found.", 575, 620));
 		}
 
 		private int ParseHexValue(string line, string key)
@@ -2526,7 +2526,7 @@ namespace ZipOpsc
 						state = 3;
 						break;
 					case 3:
-						if (EncodingGuard.A<string, string>(text, "=yend ", 539, '\u0210'))
+						if (EncodingGuard.CompareStrings<string, string>(text, "=yend ", 539, '\u0210'))
 						{
 							if (Utilities.CompareStrings<string, string>(text, " part=", 386, 385) != -1)
 								VerifyCrc(text, " pcrc32=", partCrc);

@@ -179,39 +179,39 @@ namespace ZipOpsc {
 		protected internal virtual string ApplyConfigProperty(ConfigPropertyReader config) {
 			// Each branch either reads (returns the current value as text) or writes the property;
 			// a write returns "". An unknown name throws error 202.
-			if (config.F("UsePlatformSecurityAPI")) {
-				if (config.W()) {
+			if (config.MatchesName("UsePlatformSecurityAPI")) {
+				if (config.IsFlag()) {
 					return "" + PlatformSecurityEnabled;
 				}
-				PlatformSecurityEnabled = config.D();
-			} else if (config.F("UseManagedSecurityAPI")) {
-				if (config.W()) {
+				PlatformSecurityEnabled = config.AsBool();
+			} else if (config.MatchesName("UseManagedSecurityAPI")) {
+				if (config.IsFlag()) {
 					return "" + !PlatformSecurityEnabled;
 				}
-				PlatformSecurityEnabled = !config.D();
-			} else if (config.F("UseFIPSCompliantAPI")) {
-				if (config.W()) {
+				PlatformSecurityEnabled = !config.AsBool();
+			} else if (config.MatchesName("UseFIPSCompliantAPI")) {
+				if (config.IsFlag()) {
 					return "" + FipsCompliantEnabled;
 				}
-				FipsCompliantEnabled = config.D();
+				FipsCompliantEnabled = config.AsBool();
 				CryptoConfigBase.E(FipsCompliantEnabled);
-			} else if (config.F("CryptoProvider")) {
-				if (config.W()) {
+			} else if (config.MatchesName("CryptoProvider")) {
+				if (config.IsFlag()) {
 					return CryptoConfigBase.s().a();
 				}
-				CryptoConfigBase.n(config.b());
-			} else if (config.F("charset") || config.F("encoding")) {
-				if (config.W()) {
+				CryptoConfigBase.n(config.Value());
+			} else if (config.MatchesName("charset") || config.MatchesName("encoding")) {
+				if (config.IsFlag()) {
 					return GetStringSetting();
 				}
-				SetStringSetting(config.y());
-			} else if (config.F("charsetmode")) {
-				if (config.W()) {
+				SetStringSetting(config.Value());
+			} else if (config.MatchesName("charsetmode")) {
+				if (config.IsFlag()) {
 					return "" + GetIntSetting();
 				}
-				SetIntSetting(config.c());
+				SetIntSetting(config.AsInt());
 			} else {
-				throw new ZipException(202, "Unknown config property name \"" + config.V() + "\".");
+				throw new ZipException(202, "Unknown config property name \"" + config.Key() + "\".");
 			}
 
 			return "";

@@ -91,51 +91,51 @@ namespace ZipOpsc {
 		}
 
 		protected internal override string ApplyConfigProperty(ConfigPropertyReader config) {
-			if (config.F("AbsoluteTimeout")) {
-				if (config.W()) {
+			if (config.MatchesName("AbsoluteTimeout")) {
+				if (config.IsFlag()) {
 					return "" + IsAbsoluteTimeout();
 				}
-				this.SetAbsoluteTimeout(config.D());
-			} else if (config.F("UseMasterThread")) {
-				if (config.W()) {
+				this.SetAbsoluteTimeout(config.AsBool());
+			} else if (config.MatchesName("UseMasterThread")) {
+				if (config.IsFlag()) {
 					return "" + GetUseMasterThread();
 				}
-				SetUseMasterThread(config.D());
-			} else if (config.F("SynchronizeEvents")) {
-				if (config.W()) {
+				SetUseMasterThread(config.AsBool());
+			} else if (config.MatchesName("SynchronizeEvents")) {
+				if (config.IsFlag()) {
 					return "" + IsSynchronizeEvents();
 				}
-				SetSynchronizeEvents(config.D());
-			} else if (config.F("TimeoutInMilliseconds")) {
-				if (config.W()) {
+				SetSynchronizeEvents(config.AsBool());
+			} else if (config.MatchesName("TimeoutInMilliseconds")) {
+				if (config.IsFlag()) {
 					return "" + (TimeoutMilliseconds==1);
 				}
-				TimeoutMilliseconds=config.D() ? 1 : 1000;
-			} else if (config.F("GuiAvailable")) {
-				if (config.W()) {
+				TimeoutMilliseconds=config.AsBool() ? 1 : 1000;
+			} else if (config.MatchesName("GuiAvailable")) {
+				if (config.IsFlag()) {
 					return "" + this.IsGuiAvailable();
 				}
-				this.SetGuiAvailable(config.D());
-			} else if(config.F("RecordToFile")) {
-				if(config.W()) {
+				this.SetGuiAvailable(config.AsBool());
+			} else if(config.MatchesName("RecordToFile")) {
+				if(config.IsFlag()) {
 					return GetDefaultEncodingFlag();
 				}
-				this.SetRecordFile(config.y());
-			} else if (config.F("UseCustomAWTEventQueue")) {
-				if (config.W()) {
+				this.SetRecordFile(config.Value());
+			} else if (config.MatchesName("UseCustomAWTEventQueue")) {
+				if (config.IsFlag()) {
 					return "" + IsCustomAwtEventQueue();
 				}
-				this.SetCustomAwtEventQueue(config.D());
-			} else if (config.F("ThreadCulture")) {
-				if (config.W()) {
+				this.SetCustomAwtEventQueue(config.AsBool());
+			} else if (config.MatchesName("ThreadCulture")) {
+				if (config.IsFlag()) {
 					return GetThreadCulture();
 				}
-				this.SetStringSetting(config.y());
-			} else if (config.F("ThreadUICulture")) {
-				if (config.W()) {
+				this.SetStringSetting(config.Value());
+			} else if (config.MatchesName("ThreadUICulture")) {
+				if (config.IsFlag()) {
 					return GetThreadUICulture();
 				}
-				this.SetThreadUICulture(config.y());
+				this.SetThreadUICulture(config.Value());
 			} else {
 				return base.ApplyConfigProperty(config);
 			}

@@ -254,7 +254,7 @@ namespace ZipOpsc
 			{
 				ZipUtilities.CopyBlock(FormatBinary(seconds), 0, header, 136, 12);
 			}
-			if (!EncodingGuard.Matches<string, string>(entry.SymLinkName, "", 733, '˔'))
+			if (!EncodingGuard.CompareStrings<string, string>(entry.SymLinkName, "", 733, '˔'))
 			{
 				header[156] = 50;
 				byte[] link = PemEncoding.EncodeDefault(entry.SymLinkName);
@@ -264,7 +264,7 @@ namespace ZipOpsc
 				}
 				ZipUtilities.CopyBlock(link, 0, header, 157, link.Length);
 			}
-			else if (!EncodingGuard.Matches<string, string>(entry.HardLinkName, "", 426, 'ƣ'))
+			else if (!EncodingGuard.CompareStrings<string, string>(entry.HardLinkName, "", 426, 'ƣ'))
 			{
 				header[156] = 49;
 				byte[] link = PemEncoding.EncodeDefault(entry.HardLinkName);
@@ -411,7 +411,7 @@ namespace ZipOpsc
 			string path = item.GetPath();
 			TarHeader header = new TarHeader();
 			header.Name = NormalizeName(item.GetName());
-			bool isPlain = EncodingGuard.Matches<string, string>(item.GetSymLink(), "", 805, '̬') && EncodingGuard.Matches<string, string>(item.GetHardLink(), "", 35, '*');
+			bool isPlain = EncodingGuard.CompareStrings<string, string>(item.GetSymLink(), "", 805, '̬') && EncodingGuard.CompareStrings<string, string>(item.GetHardLink(), "", 35, '*');
 			byte[] headerBytes;
 			if (!isPlain)
 			{
@@ -532,16 +532,16 @@ namespace ZipOpsc
 
 		private string GetTempTarName(string archiveName)
 		{
-			if (EncodingGuard.Matches<string, string>(archiveName, "", 526, 'ȇ'))
+			if (EncodingGuard.CompareStrings<string, string>(archiveName, "", 526, 'ȇ'))
 			{
 				return "temp.tar";
 			}
 			archiveName = GetFileNameOnly(archiveName);
-			if (EncodingGuard.Matches<string, string>(archiveName, ".tar.gz", 289, 'ī'))
+			if (EncodingGuard.CompareStrings<string, string>(archiveName, ".tar.gz", 289, 'ī'))
 			{
 				return PemEncoding.SubstringRange(archiveName, 0, Bzip2Decoder.GetTextLength<string>(archiveName, 423, 500) - 3);
 			}
-			if (EncodingGuard.Matches<string, string>(archiveName, ".tgz", 918, 'Μ'))
+			if (EncodingGuard.CompareStrings<string, string>(archiveName, ".tgz", 918, 'Μ'))
 			{
 				return PemEncoding.SubstringRange(archiveName, 0, Bzip2Decoder.GetTextLength<string>(archiveName, 426, 505) - 4) + ".tar";
 			}
@@ -569,7 +569,7 @@ namespace ZipOpsc
 					{
 						target = OutputStream;
 					}
-					else if (!EncodingGuard.Matches<string, string>(((ZipTaskBase)this).ArchiveFile, "", 44, '%'))
+					else if (!EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchiveFile, "", 44, '%'))
 					{
 						target = new ConstantTableC(((ZipTaskBase)this).ArchiveFile);
 					}
@@ -865,7 +865,7 @@ namespace ZipOpsc
 			TarHeader header = new TarHeader();
 			header.DataOffset = offset + 512L;
 			header.Name = ReadNullTerminatedString();
-			if (EncodingGuard.Matches<string, string>(header.Name, "", 1017, 'ϰ'))
+			if (EncodingGuard.CompareStrings<string, string>(header.Name, "", 1017, 'ϰ'))
 			{
 				return null;
 			}
@@ -936,7 +936,7 @@ namespace ZipOpsc
 			{
 				this.RaiseError(125, "Component is busy.");
 			}
-			if (InputStream == null && EncodingGuard.Matches<string, string>(((ZipTaskBase)this).ArchiveFile, "", 263, 'Ď'))
+			if (InputStream == null && EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchiveFile, "", 263, 'Ď'))
 			{
 				this.RaiseError(119, "A valid archive filename must be specified.");
 			}
@@ -966,75 +966,75 @@ namespace ZipOpsc
 		protected internal override string GetOption(ConfigPropertyReader option)
 		{
 			object result;
-			if (option.IsNamed("setfilepermissions"))
+			if (option.MatchesName("setfilepermissions"))
 			{
-				if (option.IsQuery())
+				if (option.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", ArePermissionsEnabled(), 354, 316);
 				}
 				else
 				{
-					this.SetPermissionsEnabled(option.GetBoolean());
+					this.SetPermissionsEnabled(option.AsBool());
 					result = "";
 				}
 			}
-			else if (option.IsNamed("writetoprogressevent"))
+			else if (option.MatchesName("writetoprogressevent"))
 			{
-				if (option.IsQuery())
+				if (option.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", ((ZipTaskBase)this).GetWriteToProgressEvent(), 944, 1006);
 				}
 				else
 				{
-					this.SetWriteToProgressEvent(option.GetBoolean());
+					this.SetWriteToProgressEvent(option.AsBool());
 					result = "";
 				}
 			}
-			else if (option.IsNamed("extranullbytes"))
+			else if (option.MatchesName("extranullbytes"))
 			{
-				if (option.IsQuery())
+				if (option.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", Mode, 197, 155);
 				}
 				else
 				{
-					Mode = option.GetInt32();
+					Mode = option.AsInt();
 					result = "";
 				}
 			}
-			else if (option.IsNamed("UseBzip2Compression"))
+			else if (option.MatchesName("UseBzip2Compression"))
 			{
-				if (option.IsQuery())
+				if (option.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", IsStreamMode(), 810, 884);
 				}
 				else
 				{
-					SetStreamMode(option.GetBoolean());
+					SetStreamMode(option.AsBool());
 					result = "";
 				}
 			}
-			else if (option.IsNamed("BlockSize"))
+			else if (option.MatchesName("BlockSize"))
 			{
-				if (option.IsQuery())
+				if (option.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", GetStateFlag(), 44, 114);
 				}
 				else
 				{
-					this.SetBlockSize(option.GetInt32());
+					this.SetBlockSize(option.AsInt());
 					result = "";
 				}
 			}
-			else if (option.IsNamed("TempPath"))
+			else if (option.MatchesName("TempPath"))
 			{
-				if (option.IsQuery())
+				if (option.IsFlag())
 				{
 					result = PathHelper.Concat<string, string>("", GetOptionsString(), 913, 1014);
 				}
 				else
 				{
-					SetTempPath(option.GetString());
+					SetTempPath(option.Value());
 					result = "";
 				}
 			}

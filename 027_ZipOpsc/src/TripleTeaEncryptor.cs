@@ -33,5 +33,15 @@ namespace ZipOpsc
 		{
 			TripleTeaCore.EncryptTriple(cd, firstKey, secondKey, cm);
 		}
+
+		internal static string ToUpperText<T0>(T0 text, int key1, int key2) where T0 : class
+		{
+			return ((string)(object)text).ToUpper();
+		}
+
+		internal static string ConcatPair<T0, T1>(T0 first, T1 second, int key1, int key2) where T0 : class where T1 : class
+		{
+			return string.Concat(first, second);
+		}
 	}
 }

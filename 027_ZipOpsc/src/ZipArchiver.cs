@@ -120,12 +120,12 @@ namespace ZipOpsc
 		private byte[] EncodePassword(string c)
 		{
 			byte[] s;
-			if (EncodingGuard.A<string, string>(c, "", 165, '\u00AC'))
+			if (EncodingGuard.CompareStrings<string, string>(c, "", 165, '\u00AC'))
 			{
 				s = new byte[0];
 				return s;
 			}
-			if (EncodingGuard.A<string, string>(jz, "", 354, '\u016B'))
+			if (EncodingGuard.CompareStrings<string, string>(jz, "", 354, '\u016B'))
 			{
 				s = PemEncoding.EncodeDefault(c);
 				return s;
@@ -180,172 +180,172 @@ namespace ZipOpsc
 		protected internal override string GetOption(ConfigPropertyReader c)
 		{
 			object result = "";
-			if (c.F("StartingOffset"))
+			if (c.MatchesName("StartingOffset"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetTimestamp(), 944, 1006);
 				}
 				else
 				{
-					SetTimestamp(c.Z());
+					SetTimestamp(c.AsLong());
 				}
 			}
-			else if (c.F("markastext"))
+			else if (c.MatchesName("markastext"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetStateFlag(), 197, 155);
 				}
 				else
 				{
-					SetForceOverwrite(c.D());
+					SetForceOverwrite(c.AsBool());
 				}
 			}
-			else if (c.F("writetoprogressevent"))
+			else if (c.MatchesName("writetoprogressevent"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)((ZipTaskBase)this).Q(), 810, 884);
 				}
 				else
 				{
-					v(c.D());
+					v(c.AsBool());
 				}
 			}
-			else if (c.F("enablestreamingencryption"))
+			else if (c.MatchesName("enablestreamingencryption"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)this.IsEncrypting(), 44, 114);
 				}
 				else
 				{
-					SetEncrypting(c.D());
+					SetEncrypting(c.AsBool());
 				}
 			}
-			else if (c.F("aesgenerateuniquekeys"))
+			else if (c.MatchesName("aesgenerateuniquekeys"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)IsGenerateUniqueKeys(), 1014, 936);
 				}
 				else
 				{
-					SetGenerateUniqueKeys(c.D());
+					SetGenerateUniqueKeys(c.AsBool());
 				}
 			}
-			else if (c.F("ignoreversion"))
+			else if (c.MatchesName("ignoreversion"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)readerState.Eof, 520, 598);
 				}
 				else
 				{
-					readerState.Eof = c.D();
+					readerState.Eof = c.AsBool();
 				}
 			}
-			else if (c.F("Files.CompressionLevel"))
+			else if (c.MatchesName("Files.CompressionLevel"))
 			{
-				if (c.W() && c.x() < Entries.GetCount())
+				if (c.IsFlag() && c.Index() < Entries.GetCount())
 				{
-					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)((ZipEntryData)Entries.GetValueAt(c.x())).GetPosition(), 593, 527);
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)((ZipEntryData)Entries.GetValueAt(c.Index())).GetPosition(), 593, 527);
 				}
 				else
 				{
-					((ZipEntryData)Entries.GetValueAt(c.x())).SetPosition(c.c());
+					((ZipEntryData)Entries.GetValueAt(c.Index())).SetPosition(c.AsInt());
 				}
 			}
-			else if (c.F("Files.Salt"))
+			else if (c.MatchesName("Files.Salt"))
 			{
 				byte[] salt;
-				if (c.W() && c.x() < Entries.GetCount())
+				if (c.IsFlag() && c.Index() < Entries.GetCount())
 				{
-					salt = ((ZipEntryData)Entries.GetValueAt(c.x())).GetBuffer();
+					salt = ((ZipEntryData)Entries.GetValueAt(c.Index())).GetBuffer();
 					result = PemEncoding.DecodeSafe(PemEncoding.Compress(8, salt));
 				}
 				else
 				{
-					salt = PemEncoding.Decompress(8, PemEncoding.EncodeSafe(c.y()));
-					((ZipEntryData)Entries.GetValueAt(c.x())).SetBuffer(salt);
+					salt = PemEncoding.Decompress(8, PemEncoding.EncodeSafe(c.Value()));
+					((ZipEntryData)Entries.GetValueAt(c.Index())).SetBuffer(salt);
 				}
 			}
-			else if (c.F("UseFileModifiedByte"))
+			else if (c.MatchesName("UseFileModifiedByte"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)useFileModifiedByte, 90, 4);
 				}
 				else
 				{
-					useFileModifiedByte = c.D();
+					useFileModifiedByte = c.AsBool();
 				}
 			}
-			else if (c.F("InheritPermissions"))
+			else if (c.MatchesName("InheritPermissions"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)readerState.Closed, 222, 128);
 				}
 				else
 				{
-					readerState.Closed = c.D();
+					readerState.Closed = c.AsBool();
 				}
 			}
-			else if (c.F("CompressionMethod"))
+			else if (c.MatchesName("CompressionMethod"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetCompressionMethod(), 278, 328);
 				}
 				else
 				{
-					SetCompressionMethod(c.c());
+					SetCompressionMethod(c.AsInt());
 				}
 			}
-			else if (c.F("SubAllocSize"))
+			else if (c.MatchesName("SubAllocSize"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetSubAllocSize(), 828, 866);
 				}
 				else
 				{
-					NeedsUpdate(c.c());
+					NeedsUpdate(c.AsInt());
 				}
 			}
-			else if (c.F("MaximumModelOrder"))
+			else if (c.MatchesName("MaximumModelOrder"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetMaximumModelOrder(), 371, 301);
 				}
 				else
 				{
-					SetMaximumModelOrder(c.c());
+					SetMaximumModelOrder(c.AsInt());
 				}
 			}
-			else if (c.F("BlockSize"))
+			else if (c.MatchesName("BlockSize"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)blockSize, 435, 493);
 				}
 				else
 				{
-					blockSize = c.c();
+					blockSize = c.AsInt();
 				}
 			}
-			else if (c.F("CloseArchiveAfterCompress"))
+			else if (c.MatchesName("CloseArchiveAfterCompress"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = "" + IsCloseAfterCompress();
 				}
 				else
 				{
-					SetCloseAfterCompress(c.D());
+					SetCloseAfterCompress(c.AsBool());
 				}
 			}
 			else
@@ -460,14 +460,14 @@ namespace ZipOpsc
 							break;
 					}
 				}
-				if (!EncodingGuard.A<string, string>(TempName, "", 68, 'M') || !EncodingGuard.A<string, string>(password, "", 755, '\u02FA'))
+				if (!EncodingGuard.CompareStrings<string, string>(TempName, "", 68, 'M') || !EncodingGuard.CompareStrings<string, string>(password, "", 755, '\u02FA'))
 				{
 					entry.SetPassword(jz);
-					entry.SetVerifier(EncodingGuard.A<string, string>(TempName, "", 1009, '\u03F8') ? password : TempName);
+					entry.SetVerifier(EncodingGuard.CompareStrings<string, string>(TempName, "", 1009, '\u03F8') ? password : TempName);
 					entry.SetLocalFlag(true);
-					entry.SetFolder(EncodingGuard.A<string, string>(TempName, "", 221, '\u00D4') ? folderFlag : GenerateUniqueKeys);
+					entry.SetFolder(EncodingGuard.CompareStrings<string, string>(TempName, "", 221, '\u00D4') ? folderFlag : GenerateUniqueKeys);
 					entry.SetExtraData(salt);
-					keyStrength = EncodingGuard.A<string, string>(TempName, "", 350, '\u0157') ? keyStrength : readerState.Offset;
+					keyStrength = EncodingGuard.CompareStrings<string, string>(TempName, "", 350, '\u0157') ? keyStrength : readerState.Offset;
 					if (keyStrength == 0)
 					{
 						if (!useFileModifiedByte)
@@ -588,7 +588,7 @@ namespace ZipOpsc
 						return;
 					}
 					jy = 2;
-					FileEntry file = ((!EncodingGuard.A<string, string>(((ZipTaskBase)this).R, "", 49, '8')) ? new FileEntry(((ZipTaskBase)this).R) : null);
+					FileEntry file = ((!EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).R, "", 49, '8')) ? new FileEntry(((ZipTaskBase)this).R) : null);
 					CoderBase stream = CreateEncryption();
 					if (kr && kh != null)
 					{
@@ -621,7 +621,7 @@ namespace ZipOpsc
 					{
 						currentWriter.SetFlag(true);
 					}
-					if (!EncodingGuard.A<string, string>(TempName, "", 709, '\u02CC') && (kr || kh != null))
+					if (!EncodingGuard.CompareStrings<string, string>(TempName, "", 709, '\u02CC') && (kr || kh != null))
 					{
 						if (!this.Encrypting)
 						{
@@ -709,8 +709,8 @@ namespace ZipOpsc
 				ZipEntry entry = c.GetEntry(num);
 				ClearEntries();
 				((TarEntry)Entries.GetAt(num)).SetLength(DateTimeConverter.FromUnixMilliseconds(entry.GetLastModified()));
-				((TarEntry)Entries.GetAt(num)).SetValue(EncodingGuard.N<string>(z(entry.GetEntryName()), '\u00A0', 'á', 'O', 95));
-				((TarEntry)Entries.GetAt(num)).SetSourcePath(EncodingGuard.N<string>(base.Y(entry.GetEntryName()), '\u00A0', 'á', 'Ǳ', 481));
+				((TarEntry)Entries.GetAt(num)).SetValue(EncodingGuard.ReplaceText<string>(z(entry.GetEntryName()), '\u00A0', 'á', 'O', 95));
+				((TarEntry)Entries.GetAt(num)).SetSourcePath(EncodingGuard.ReplaceText<string>(base.Y(entry.GetEntryName()), '\u00A0', 'á', 'Ǳ', 481));
 				((TarEntry)Entries.GetAt(num)).SetOffset(entry.GetHeaderOffset());
 				((TarEntry)Entries.GetAt(num)).SetMarker(entry.GetChecksum());
 				((TarEntry)Entries.GetAt(num)).SetStatus(entry.GetDiskStart());
@@ -744,7 +744,7 @@ namespace ZipOpsc
 				}
 				else if (Buffer == null || Buffer.Length <= 0)
 				{
-					if (EncodingGuard.A<string, string>(((ZipTaskBase)this).R, "", 974, '\u03C7'))
+					if (EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).R, "", 974, '\u03C7'))
 					{
 						b(119, "A valid archive filename must be specified.");
 					}
@@ -769,7 +769,7 @@ namespace ZipOpsc
 		protected internal override void BeforeEntry(int c)
 		{
 			string password = ((TarEntry)Entries.GetValueAt(c)).GetLabel();
-			if (!EncodingGuard.A<string, string>(password, "", 723, '\u02DA'))
+			if (!EncodingGuard.CompareStrings<string, string>(password, "", 723, '\u02DA'))
 			{
 				EntryWriter.SetPassword(EncodePassword(password));
 			}
@@ -815,7 +815,7 @@ namespace ZipOpsc
 				else
 				{
 					bool written = WriteEntry(((TarEntry)Entries.GetAt(c)).GetSourcePath(), ((TarEntry)Entries.GetAt(c)).GetValue(), EntryWriter.OpenEntryStream(c), EntryWriter.GetEntry(c).GetLastModified(), c);
-					if (written && !kb && kf && !EncodingGuard.A<string, string>(((TarEntry)Entries.GetAt(c)).GetSourcePath(), "", 119, '~'))
+					if (written && !kb && kf && !EncodingGuard.CompareStrings<string, string>(((TarEntry)Entries.GetAt(c)).GetSourcePath(), "", 119, '~'))
 					{
 						o(new FileEntry(PathHelper.F<string, string>(BaseDirectory, ((TarEntry)Entries.GetAt(c)).GetSourcePath(), 805, 834)), ((TarEntry)Entries.GetAt(c)).GetStatus());
 					}

@@ -202,41 +202,41 @@ namespace ZipOpsc
 		protected internal override System.String GetOption(ConfigPropertyReader property)
 		{
 			String result;
-			if (property.F("excludedattributes"))
+			if (property.MatchesName("excludedattributes"))
 			{
-				if (property.W())
+				if (property.IsFlag())
 				{
 					result = PathHelper.F("", GetOptionsString(), 46, 73);
 				}
 				else
 				{
-					ParseExcludedAttributes(property.y());
+					ParseExcludedAttributes(property.Value());
 					result = "";
 				}
 				return result;
 			}
-			if (property.F("GuiAvailable"))
+			if (property.MatchesName("GuiAvailable"))
 			{
-				if (property.W())
+				if (property.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair("", (System.Object) IsGuiAvailable(), 905, 983);
 				}
 				else
 				{
-					SetGuiAvailable(property.D());
+					SetGuiAvailable(property.AsBool());
 					result = "";
 				}
 				return result;
 			}
-			if (property.F("ExtractFilesOnly"))
+			if (property.MatchesName("ExtractFilesOnly"))
 			{
-				if (property.W())
+				if (property.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair("", (System.Object) GetStateFlag(), 465, 399);
 				}
 				else
 				{
-					SetStateFlag(property.D());
+					SetStateFlag(property.AsBool());
 					result = "";
 				}
 				return result;

@@ -155,7 +155,7 @@ internal sealed class ArchiveWriter :
     // The search runs from the newest entry back, so a name recorded twice rewinds to its most
     // recent offset.
     for (int index = this.entryNames.GetCount () - 1; index >= 0; --index) {
-      bool matches = EncodingGuard.A<string,string>((string)this.entryNames.GetValueAt (index),name,979,'Ϛ');
+      bool matches = EncodingGuard.CompareStrings<string, string>((string)this.entryNames.GetValueAt (index),name,979,'Ϛ');
       if (matches) {
 	  // The stream jumps back to the matching entry, and later writes overwrite from there.
 	  TarArchiver.SeekStream<System.IO.Stream>(this.state.Output.N,(long)this.entryOffsets.GetValueAt (index),System.IO.SeekOrigin.Begin,423,'ƹ');

@@ -37,22 +37,22 @@ namespace ZipOpsc
 
 		protected internal override String GetOption(ConfigPropertyReader property)
 		{
-			if (property.F("writetoprogressevent"))
+			if (property.MatchesName("writetoprogressevent"))
 			{
-				if (property.W())
+				if (property.IsFlag())
 				{
 					return TripleTeaEncryptor.ConcatPair("", (System.Object) base.Q(), 545, 639);
 				}
-				v(property.D());
+				v(property.AsBool());
 				return "";
 			}
-			if (property.F("BlockSize"))
+			if (property.MatchesName("BlockSize"))
 			{
-				if (property.W())
+				if (property.IsFlag())
 				{
 					return TripleTeaEncryptor.ConcatPair("", (System.Object) blockSize, 741, 699);
 				}
-				blockSize = property.c();
+				blockSize = property.AsInt();
 				return "";
 			}
 			return base.GetOption(property);

@@ -25,7 +25,7 @@ namespace MelmeTro.ZipOps
 		var archiveType = (TripleTeaEncryptor.ToUpperText<string>(suppliedType,498,428));
 		// The types are tried in the order GZIP, TAR, JAR, ZIP. A type matching none of them
 		// pushes no items, and the archive is still closed below.
-		var isMatch = (EncodingGuard.A<string,string>(archiveType,"GZIP",724,'\u02DD'));
+		var isMatch = (EncodingGuard.CompareStrings<string, string>(archiveType,"GZIP",724,'\u02DD'));
 		
 		// If the supplied archive type is gzip, unzip
 		if (isMatch)
@@ -49,7 +49,7 @@ namespace MelmeTro.ZipOps
 		}
 		else
 		{
-			isMatch = (EncodingGuard.A<string,string>(archiveType,"TAR",647,'\u028E'));
+			isMatch = (EncodingGuard.CompareStrings<string, string>(archiveType,"TAR",647,'\u028E'));
 			
 			// If the supplied archive type is tar, unpack
 			if (isMatch)
@@ -81,7 +81,7 @@ namespace MelmeTro.ZipOps
 			// If the supplied archive type is jar, unjar
 			else
 			{
-				isMatch = (EncodingGuard.A<string,string>(archiveType,"JAR",668,'\u0295'));
+				isMatch = (EncodingGuard.CompareStrings<string, string>(archiveType,"JAR",668,'\u0295'));
 				if (isMatch)
 				{
 					var jar = new ArchiveFacade((IArchiveNotifier)this);
@@ -107,7 +107,7 @@ namespace MelmeTro.ZipOps
 				// If the supplied archive type is zip, unzip
 				else
 				{
-					isMatch = (EncodingGuard.A<string,string>(archiveType,"ZIP",211,'\u00DA'));
+					isMatch = (EncodingGuard.CompareStrings<string, string>(archiveType,"ZIP",211,'\u00DA'));
 					if (isMatch)
 					{
 						var zip = new ZipReader((IZipEvents)this);
