@@ -27,14 +27,14 @@ namespace ZipOpsc
         public override void GenerateKey()
         {
             // 256 / 8 gives a 32-byte key.
-            WriteKey(AuthCodeBuilder.GenerateRandomBytes(KeySizeValue / 8));
+            WriteKey(FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue / 8));
         }
 
         public override void GenerateIV()
         {
             // The IV length comes from the feedback size, so it is 16 bytes only while the
             // feedback size stays at 128.
-            WriteIV(AuthCodeBuilder.GenerateRandomBytes(FeedbackSizeValue / 8));
+            WriteIV(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
         }
 
         /// <summary>

@@ -17,8 +17,8 @@ namespace ZipOpsc
 
         public AesCtrTransform(byte[] key)
         {
-            algorithm = AuthCodeBuilder.CreateAlgorithm("aes");
-            AuthCodeBuilder.SetMode(algorithm, CipherMode.ECB);
+            algorithm = FenreNix.CryptoHelper.CreateAlgorithm("aes");
+            FenreNix.CryptoHelper.SetMode(algorithm, CipherMode.ECB);
 
             encryptor = algorithm.CreateEncryptor(key, new byte[blockSize]);
 

@@ -201,7 +201,7 @@ namespace ZipOpsc
                 if (last)
                 {
                     HashFinalizer.H<HashAlgorithm>(Authenticator, ConfigurableBase.EmptyBytes, 0, 0, 461, 470);
-                    byte[] computed = (byte[])AuthCodeBuilder.o(Authenticator);
+                    byte[] computed = (byte[])FenreNix.CryptoHelper.GetHash(Authenticator);
                     // Only the 10 stored bytes are compared against the start of the computed
                     // code.
                     for (int i = 0; i < AuthCode.Length; i++)

@@ -97,7 +97,7 @@ namespace ZipOpsc
             }
             else
             {
-                saltValue = AuthCodeBuilder.GenerateRandomBytes(strength.SaltSize());
+                saltValue = FenreNix.CryptoHelper.GetRandomBytes(strength.SaltSize());
             }
             DeriveKeys(password, saltValue, strength);
         }

@@ -287,7 +287,7 @@ namespace ZipOpsc
                         }
 
                         // Only ISO10126 reads these bytes.
-                        byte[] iv_random = AuthCodeBuilder.GenerateRandomBytes(BlockLength);
+                        byte[] iv_random = FenreNix.CryptoHelper.GetRandomBytes(BlockLength);
 
                         for(int i = inputCount; 
                                 i < inputCount + padeLength; i++) {

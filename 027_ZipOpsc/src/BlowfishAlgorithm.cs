@@ -38,13 +38,13 @@ namespace ZipOpsc
 
 		public override void GenerateKey()
 		{
-			this.SetKey(AuthCodeBuilder.g(this.KeySizeValue / 8));
+			this.SetKey(FenreNix.CryptoHelper.GetRandomBytes(this.KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()
 		{
 			// The IV length comes from the feedback size: 64 / 8 gives 8 bytes, one block.
-			this.G(AuthCodeBuilder.g(this.FeedbackSizeValue / 8));
+			this.G(FenreNix.CryptoHelper.GetRandomBytes(this.FeedbackSizeValue / 8));
 		}
 
 		public override void SetKey(byte[] key)

@@ -850,8 +850,8 @@ namespace ZipOpsc
 				int ivLength = readVer();
 				byte[] IV = new byte[ivLength];
 				baseStream.Read(IV, 0, IV.Length);
-				sys = AuthCodeBuilder.b("aes");
-				AuthCodeBuilder.b(sys, CipherMode.CBC);
+				sys = FenreNix.CryptoHelper.CreateAlgorithm("aes");
+				FenreNix.CryptoHelper.SetMode(sys, CipherMode.CBC);
 				Sha1Digest digest = new Sha1Digest();
 				FileEntry.ResetHash<HashAlgorithm>(digest, 'ˣ', 748);
 				HashFinalizer.H<HashAlgorithm>(digest, password, 0, password.Length, 860, 839);

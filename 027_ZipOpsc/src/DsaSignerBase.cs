@@ -1,3 +1,4 @@
+using BigInteger = FenreNix.BigIntegerWrapper;
 using System.Security.Cryptography;
 
 namespace ZipOpsc

@@ -216,13 +216,13 @@ internal class DesAlgorithm
     {
         // 64 / 8 = 8 random bytes. The key goes through SetKey, so a random weak or semi-weak key
         // throws rather than being redrawn.
-        SetKey(AuthCodeBuilder.GenerateRandomBytes(KeySizeValue / 8));
+        SetKey(FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue / 8));
     }
 
     public override void GenerateIV()
     {
         // The IV is one feedback unit: 64 / 8 = 8 bytes.
-        SetIV(AuthCodeBuilder.GenerateRandomBytes(FeedbackSizeValue / 8));
+        SetIV(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
     }
 
     public override void SetKey(

@@ -44,14 +44,14 @@ namespace ZipOpsc
             if (m_key.node == null) GenerateNewElGamalKey(true);
 
             ElGamalParameters e = new ElGamalParameters();
-            e.Prime = AuthCodeBuilder.V(dj);
-            e.Generator = AuthCodeBuilder.V(m_key.node);
-            e.PublicValue = AuthCodeBuilder.V(dk);
+            e.Prime = FenreNix.CryptoHelper.ToUnsignedByteArray(dj);
+            e.Generator = FenreNix.CryptoHelper.ToUnsignedByteArray(m_key.node);
+            e.PublicValue = FenreNix.CryptoHelper.ToUnsignedByteArray(dk);
 
             // The private value is copied only on request, so a public export can be shared
             // without it.
             if (fIncludePrivateParameters) {
-                e.PrivateValue = AuthCodeBuilder.V(dl);
+                e.PrivateValue = FenreNix.CryptoHelper.ToUnsignedByteArray(dl);
             }
 
             return e;
@@ -69,8 +69,8 @@ namespace ZipOpsc
             }
             if (!valid)
                 throw new CryptographicException("Specified ElGamal parameters are invalid.");
-            if (m_fOAEP && !AuthCodeBuilder.I(LegalKeySizesValue, p.Y()))
-                AuthCodeBuilder.u(LegalKeySizesValue);
+            if (m_fOAEP && !FenreNix.CryptoHelper.IsLegalKeySize(LegalKeySizesValue, p.Y()))
+                FenreNix.CryptoHelper.ThrowInvalidKeySize(LegalKeySizesValue);
             // The key size follows the imported prime, not the earlier KeySizeValue, so later
             // padding limits match the imported key.
             KeySizeValue = p.Y();
@@ -178,7 +178,7 @@ namespace ZipOpsc
             ((byte[])text)[1] = 2;
             // Filler starts at index 2 and stops before the delimiter at index
             // cbModulus-rgb.Length-1, which is left zero.
-            AuthCodeBuilder.N((byte[])text,2,cbModulus-rgb.Length-3);
+            FenreNix.CryptoHelper.SetNonZeroBytes((byte[])text,2,cbModulus-rgb.Length-3);
             // Zero filler bytes become 1. The first zero after index 1 must be the delimiter, or
             // decryption would cut the message short.
             for (int i=2; i<cbModulus-rgb.Length-1; i++)
@@ -186,11 +186,11 @@ namespace ZipOpsc
                     ((byte[])text)[i] = 1;
             Array.Copy(rgb,0,(byte[])text,cbModulus-rgb.Length,rgb.Length);
             NO message = new NO(1,(byte[])text);
-            NO rin = new NO(1, AuthCodeBuilder.g(KeySizeValue-1));
+            NO rin = new NO(1, FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue-1));
             // rin is drawn again once when the first comparison is positive, and that second value
             // is used without rechecking.
             if (rin.lE(dj.Y(NO.E)) > 0)
-                rin = new NO(1, AuthCodeBuilder.g(KeySizeValue-1));
+                rin = new NO(1, FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue-1));
             // Element 0 depends only on the random value rin. Element 1 carries the message, so
             // both must be kept in this order.
             byte[][] encryptedValue = new byte[2][];
@@ -478,7 +478,7 @@ m_bHashing = false;
             // The partial block left over is completed into the inner digest.
             HashFinalizer.H<System.Security.Cryptography.HashAlgorithm>(m_hash1,m_HashData,0,m_state.Size,913,906);
             m_state.Size = 0;
-object HashValue1 = AuthCodeBuilder.o(m_hash1);
+object HashValue1 = FenreNix.CryptoHelper.GetHash(m_hash1);
             // The outer hash starts fresh with the outer pad, then takes the inner digest, giving
             // H(outer pad, H(inner pad, message)).
             FileEntry.ResetHash<System.Security.Cryptography.HashAlgorithm>(m_hash2, '\u02E2', 749);
@@ -486,7 +486,7 @@ object HashValue1 = AuthCodeBuilder.o(m_hash1);
             HashFinalizer.H<System.Security.Cryptography.HashAlgorithm>(m_hash2,(byte[])HashValue1,0,((byte[])HashValue1).Length,46,53);
             // Only HashSizeValue/8 bytes are copied, matching the HashValue length set in
             // InitializeHashes.
-            System.Array.Copy((System.Array)AuthCodeBuilder.o(m_hash2),0,HashValue,0,HashSizeValue/8);
+            System.Array.Copy((System.Array)FenreNix.CryptoHelper.GetHash(m_hash2),0,HashValue,0,HashSizeValue/8);
             Object text = (byte[])(HashValue);
             return (object)(text) as byte[];
         }

@@ -1,3 +1,4 @@
+using BigInteger = FenreNix.BigIntegerWrapper;
 namespace ZipOpsc
 {
     /// <summary>

@@ -35,12 +35,12 @@ namespace ZipOpsc {
 
         public override void GenerateKey() {
             // 128 bits over 8 gives a 16-byte key.
-            SetKey(AuthCodeBuilder.g(KeySizeValue / 8));
+            SetKey(FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue / 8));
         }
 
         public override void GenerateIV() {
             // The IV length follows the 64-bit feedback size, so it is 8 bytes.
-            G(AuthCodeBuilder.g(FeedbackSizeValue / 8));
+            G(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
         }
         public override void SetKey(byte[] key) {
             base.SetKey(key);

@@ -1,3 +1,4 @@
+using BigInteger = FenreNix.BigIntegerWrapper;
 namespace ZipOpsc
 {
     /// <summary>
@@ -62,7 +63,7 @@ namespace ZipOpsc
             size = keyPair.First.Y() / 8;
             while (true)
             {
-                randomBytes = (byte[])AuthCodeBuilder.g(size);
+                randomBytes = (byte[])FenreNix.CryptoHelper.GetRandomBytes(size);
                 randomBytes[0] = 0;
                 index = 0;
                 byte[] order = (byte[])keyPair.First.O();
@@ -87,8 +88,8 @@ namespace ZipOpsc
                 BigInteger kInverse = k.D(keyPair.First);
                 BigInteger sum = hash.B(SignatureBuffer.c(r));
                 BigInteger s = kInverse.c(sum).X(keyPair.First);
-                byte[] rBytes = AuthCodeBuilder.V(r);
-                byte[] sBytes = AuthCodeBuilder.V(s);
+                byte[] rBytes = FenreNix.CryptoHelper.ToUnsignedByteArray(r);
+                byte[] sBytes = FenreNix.CryptoHelper.ToUnsignedByteArray(s);
                 // A value whose encoding is shorter or longer than size is discarded and a fresh
                 // candidate is drawn.
                 if (rBytes.Length != size || sBytes.Length != size)
@@ -140,7 +141,7 @@ namespace ZipOpsc
                 {
                     TeaModeTransform.FillRandomBytes<System.Random>(random, seed, 652, 753);
                     HashBuffer = new BigInteger(1, seed);
-                    byte[] nextSeed = AuthCodeBuilder.V(HashBuffer.B(BigInteger.E).X(TwoPow160));
+                    byte[] nextSeed = FenreNix.CryptoHelper.ToUnsignedByteArray(HashBuffer.B(BigInteger.E).X(TwoPow160));
                     byte[] firstDigest = Deflate64Decoder.F<System.Security.Cryptography.HashAlgorithm>(HashAlgorithm, seed, 'Ε', 'Ε');
                     byte[] secondDigest = Deflate64Decoder.F<System.Security.Cryptography.HashAlgorithm>(HashAlgorithm, nextSeed, 'ƚ', 'ƚ');
                     byte[] orderBytes = new byte[20];
@@ -175,7 +176,7 @@ namespace ZipOpsc
                     int block = 0;
                     while (block <= blockCount)
                     {
-                        byte[] blockSeed = AuthCodeBuilder.V(HashBuffer.B(BigInteger.l((long)offset)).B(BigInteger.l((long)block)).X(TwoPow160));
+                        byte[] blockSeed = FenreNix.CryptoHelper.ToUnsignedByteArray(HashBuffer.B(BigInteger.l((long)offset)).B(BigInteger.l((long)block)).X(TwoPow160));
                         BigInteger digest = new BigInteger(1, Deflate64Decoder.F<System.Security.Cryptography.HashAlgorithm>(HashAlgorithm, blockSeed, 'Ʈ', 'Ʈ'));
                         if (block == 0)
                         {
@@ -239,16 +240,16 @@ namespace ZipOpsc
                 GenerateParameters();
             }
             parameters = new System.Security.Cryptography.DSAParameters();
-            parameters.P = AuthCodeBuilder.V(PublicKey);
-            parameters.Q = AuthCodeBuilder.V(keyPair.First);
-            parameters.G = AuthCodeBuilder.V(keyPair.Second);
+            parameters.P = FenreNix.CryptoHelper.ToUnsignedByteArray(PublicKey);
+            parameters.Q = FenreNix.CryptoHelper.ToUnsignedByteArray(keyPair.First);
+            parameters.G = FenreNix.CryptoHelper.ToUnsignedByteArray(keyPair.Second);
             if (PrivateKey != null)
             {
-                parameters.Y = AuthCodeBuilder.V(PrivateKey);
+                parameters.Y = FenreNix.CryptoHelper.ToUnsignedByteArray(PrivateKey);
             }
             if (includePrivateParameters)
             {
-                parameters.X = AuthCodeBuilder.V(SignatureBuffer);
+                parameters.X = FenreNix.CryptoHelper.ToUnsignedByteArray(SignatureBuffer);
             }
             result = parameters;
             return result;
@@ -279,9 +280,9 @@ namespace ZipOpsc
                 throw new System.Security.Cryptography.CryptographicException("Specified DSA parameters are invalid.");
             }
             // The size check runs only when the instance was built with checkKeySizes set to true.
-            if (checkKeySize && !AuthCodeBuilder.I(LegalKeySizesValue, prime.Y()))
+            if (checkKeySize && !FenreNix.CryptoHelper.IsLegalKeySize(LegalKeySizesValue, prime.Y()))
             {
-                AuthCodeBuilder.u(LegalKeySizesValue);
+                FenreNix.CryptoHelper.ThrowInvalidKeySize(LegalKeySizesValue);
             }
             KeySizeValue = prime.Y();
             PublicKey = prime;

@@ -431,13 +431,13 @@ namespace ZipOpsc
         public override void GenerateKey()
         {
             // Key length follows KeySizeValue: 128 bits gives 16 bytes.
-            WriteKey(AuthCodeBuilder.g(KeySizeValue / 8));
+            WriteKey(FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue / 8));
         }
 
         public override void GenerateIV()
         {
             // IV length comes from FeedbackSizeValue: 64 bits gives 8 bytes, the block size.
-            WriteIV(AuthCodeBuilder.g(FeedbackSizeValue / 8));
+            WriteIV(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
 
         }
 

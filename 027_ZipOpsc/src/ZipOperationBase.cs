@@ -193,7 +193,7 @@ namespace ZipOpsc
 			// A separator is appended only to a non-empty directory that lacks one, so joining it
 			// with an entry name gives one separator.
 			BaseDirectory = Y(directory);
-			if (!EncodingGuard.A(directory, "", 866, '\u036B') && !EndsWithSeparator(directory))
+			if (!EncodingGuard.CompareStrings(directory, "", 866, '\u036B') && !EndsWithSeparator(directory))
 			{
 				BaseDirectory = BaseDirectory + ZipTaskBase.km;
 			}
@@ -246,15 +246,15 @@ namespace ZipOpsc
 		
 		protected internal bool WriteEntry(String fileName, System.String entryName, ReadStream source, long modified, int flags)
 		{
-			if (!EncodingGuard.A(fileName, "", 412, '\u0195') && kf)
+			if (!EncodingGuard.CompareStrings(fileName, "", 412, '\u0195') && kf)
 			{
 				fileName = PathHelper.F(BaseDirectory, fileName, 101, 2);
 				base.F(fileName);
 				if (FileExists(fileName))
 				{
-					if (!EncodingGuard.A(entryName, "/", 385, '\u018B'))
+					if (!EncodingGuard.CompareStrings(entryName, "/", 385, '\u018B'))
 					{
-						throw new ZipException(112, EncodingGuard.C("Can't write file ", fileName, ": a directory of that name already exists.", 329, 282));
+						throw new ZipException(112, EncodingGuard.ConcatStrings("Can't write file ", fileName, ": a directory of that name already exists.", 329, 282));
 					}
 					if (kg)
 					{
@@ -280,7 +280,7 @@ namespace ZipOpsc
 		/// </summary>
 		protected internal bool NeedsUpdate(int index)
 		{
-			if (EncodingGuard.A(((TarEntry) Entries.GetAt(index)).GetSourcePath(), "", 576, '\u0249'))
+			if (EncodingGuard.CompareStrings(((TarEntry) Entries.GetAt(index)).GetSourcePath(), "", 576, '\u0249'))
 			{
 				return false;
 			}
@@ -288,10 +288,10 @@ namespace ZipOpsc
 			{
 				return true;
 			}
-			if (!EncodingGuard.A(base.R, "", 998, '\u03EF'))
+			if (!EncodingGuard.CompareStrings(base.R, "", 998, '\u03EF'))
 			{
 				String entryPath = new FileEntry(((TarEntry) Entries.GetAt(index)).GetSourcePath()).GetFullName();
-				if (EncodingGuard.A(entryPath, new FileEntry(base.R).GetFullName(), 248, '\u00F1'))
+				if (EncodingGuard.CompareStrings(entryPath, new FileEntry(base.R).GetFullName(), 248, '\u00F1'))
 				{
 					return true;
 				}
@@ -311,7 +311,7 @@ namespace ZipOpsc
 				}
 				return false;
 			}
-			if (EncodingGuard.A(path, "", 262, '\u010F'))
+			if (EncodingGuard.CompareStrings(path, "", 262, '\u010F'))
 			{
 				return true;
 			}
@@ -352,7 +352,7 @@ namespace ZipOpsc
 			for (int index = 0; index < Entries.GetCount(); index++)
 			{
 				// An entry without a name takes the file-name part of its source path.
-				if (EncodingGuard.A(((TarEntry) Entries.GetAt(index)).GetValue(), "", 935, '\u03AE'))
+				if (EncodingGuard.CompareStrings(((TarEntry) Entries.GetAt(index)).GetValue(), "", 935, '\u03AE'))
 				{
 					((TarEntry) Entries.GetAt(index)).SetValue(WW(((TarEntry) Entries.GetAt(index)).GetSourcePath()));
 				}
@@ -542,7 +542,7 @@ namespace ZipOpsc
 				// absolute; if one cannot be resolved, that pattern is skipped.
 				if (resolve)
 				{
-					if (!EncodingGuard.A(WX(pattern), "", 619, '\u0262'))
+					if (!EncodingGuard.CompareStrings(WX(pattern), "", 619, '\u0262'))
 					{
 						try
 						{
@@ -558,7 +558,7 @@ namespace ZipOpsc
 							continue;
 						}
 					}
-					if (!EncodingGuard.A(WX(path), "", 836, '\u034D'))
+					if (!EncodingGuard.CompareStrings(WX(path), "", 836, '\u034D'))
 					{
 						try
 						{
@@ -605,7 +605,7 @@ namespace ZipOpsc
 				// For a pattern with a directory, the wildcard applies only to the file name, and
 				// the directory must be equal or, with OverwriteExisting, a prefix of a wildcard
 				// pattern.
-				if (!EncodingGuard.A(patternName, pattern, 423, '\u01AE'))
+				if (!EncodingGuard.CompareStrings(patternName, pattern, 423, '\u01AE'))
 				{
 					if (PathEquals(WX(pattern), WX(path)) || (OverwriteExisting && PathStartsWith(WX(path), WX(pattern)) && IsValidFileName(pattern)))
 					{
@@ -634,8 +634,8 @@ namespace ZipOpsc
 		{
 			// Both separator styles are made the same before comparing; the case is ignored unless
 			// ZipTaskBase.L is set.
-			first = EncodingGuard.N(first, ZipTaskBase.km, '/', '\u01BA', 426);
-			second = EncodingGuard.N(second, ZipTaskBase.km, '/', '<', 44);
+			first = EncodingGuard.ReplaceText(first, ZipTaskBase.km, '/', '\u01BA', 426);
+			second = EncodingGuard.ReplaceText(second, ZipTaskBase.km, '/', '<', 44);
 			if (!ZipTaskBase.L)
 			{
 				first = TripleTeaEncryptor.ToUpperText(first, 696, 742);

@@ -28,12 +28,12 @@ namespace ZipOpsc
 
         public override void GenerateKey()
         {
-            this.a(AuthCodeBuilder.g(base.KeySizeValue / 8));
+            this.a(FenreNix.CryptoHelper.GetRandomBytes(base.KeySizeValue / 8));
         }
 
         public override void GenerateIV()
         {
-            this.G(AuthCodeBuilder.g(base.FeedbackSizeValue / 8));
+            this.G(FenreNix.CryptoHelper.GetRandomBytes(base.FeedbackSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
@@ -224,12 +224,12 @@ namespace ZipOpsc
         
         public override void GenerateKey()
         {
-            this.a(AuthCodeBuilder.g(this.KeySizeValue / 8));
+            this.a(FenreNix.CryptoHelper.GetRandomBytes(this.KeySizeValue / 8));
         }
         
         public override void GenerateIV()
         {
-            this.G(AuthCodeBuilder.g(this.FeedbackSizeValue / 8));
+            this.G(FenreNix.CryptoHelper.GetRandomBytes(this.FeedbackSizeValue / 8));
         }
         
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)

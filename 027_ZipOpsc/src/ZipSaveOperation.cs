@@ -142,7 +142,7 @@ namespace ZipOpsc
 				b(125, "Component is busy.");
 			}
 			// Either a source stream or an archive file name is needed.
-			if (ki == null && EncodingGuard.A(base.R, "", 329, '\u0140'))
+			if (ki == null && EncodingGuard.CompareStrings(base.R, "", 329, '\u0140'))
 			{
 				b(119, "A valid archive filename must be specified.");
 			}
@@ -182,7 +182,7 @@ namespace ZipOpsc
 
 		private void ExtractNext()
 		{
-			if (ki == null && EncodingGuard.A(base.R, "", 168, '\u00A1'))
+			if (ki == null && EncodingGuard.CompareStrings(base.R, "", 168, '\u00A1'))
 			{
 				b(119, "A valid archive stream or filename must be specified.");
 			}
@@ -328,7 +328,7 @@ namespace ZipOpsc
 				String fileName = WW(plainName ? outputName : base.R);
 				// A ".bz2" suffix is dropped, so "data.bz2" becomes "data"; entries after the
 				// first get an "N_" prefix, such as "1_data".
-				if (EncodingGuard.A(HmacSha256.ToLowerText(fileName, '\u020E', 634), ".bz2", 262, '\u010C'))
+				if (EncodingGuard.CompareStrings(HmacSha256.ToLowerText(fileName, '\u020E', 634), ".bz2", 262, '\u010C'))
 				{
 					fileName = PemEncoding.SubstringRange(fileName, 0, Bzip2Decoder.l(fileName, 935, 1012) - 4);
 				}
