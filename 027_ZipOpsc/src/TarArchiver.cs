@@ -79,7 +79,7 @@ namespace ZipOpsc
 
 		public void WriteBytes(byte[] data, int offset, int count)
 		{
-			FireProgress(data, count, ((ZipTaskBase)this).ArchiveFile, BytesProcessed);
+			FireProgress(data, count, ((ZipTaskBase)this).ArchivePath, BytesProcessed);
 		}
 
 		private string ReadNullTerminatedString()
@@ -298,7 +298,7 @@ namespace ZipOpsc
 			{
 				this.ArchiveStream.Flush();
 				IsSilent = true;
-				this.state.LastModified = new FileEntry(((ZipTaskBase)this).ArchiveFile).GetModifiedTime();
+				this.state.LastModified = new FileEntry(((ZipTaskBase)this).ArchivePath).GetModifiedTime();
 			}
 		}
 
@@ -328,7 +328,7 @@ namespace ZipOpsc
 				this.ArchiveStream.Seek(0L);
 				return;
 			}
-			FileEntry file = new FileEntry(IsCancelled || streamMode ? tempFile : ((ZipTaskBase)this).ArchiveFile);
+			FileEntry file = new FileEntry(IsCancelled || streamMode ? tempFile : ((ZipTaskBase)this).ArchivePath);
 			this.ArchiveStream = new ArchiveStream(file, "r");
 			if (OperationState != 1 && this.state.LastModified != file.GetModifiedTime())
 			{
@@ -426,7 +426,7 @@ namespace ZipOpsc
 				}
 				if (WriteToProgress)
 				{
-					FireProgress(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchiveFile, BytesProcessed);
+					FireProgress(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchivePath, BytesProcessed);
 				}
 				return;
 			}
@@ -478,7 +478,7 @@ namespace ZipOpsc
 			}
 			if (!IsCancelled && !streamMode && WriteToProgress)
 			{
-				FireProgress(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchiveFile, BytesProcessed);
+				FireProgress(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchivePath, BytesProcessed);
 			}
 			if (file.IsDirectory())
 			{
@@ -496,11 +496,11 @@ namespace ZipOpsc
 				BytesProcessed = BytesProcessed + read;
 				if (!WriteToProgress)
 				{
-					FireProgress(null, 0, ((ZipTaskBase)this).ArchiveFile, BytesProcessed);
+					FireProgress(null, 0, ((ZipTaskBase)this).ArchivePath, BytesProcessed);
 				}
 				else if (!IsCancelled && !streamMode)
 				{
-					FireProgress(buffer, read, ((ZipTaskBase)this).ArchiveFile, BytesProcessed);
+					FireProgress(buffer, read, ((ZipTaskBase)this).ArchivePath, BytesProcessed);
 				}
 				if (output != null)
 				{
@@ -525,7 +525,7 @@ namespace ZipOpsc
 			}
 			if (!IsCancelled && !streamMode && WriteToProgress)
 			{
-				FireProgress(zeros, padding, ((ZipTaskBase)this).ArchiveFile, BytesProcessed);
+				FireProgress(zeros, padding, ((ZipTaskBase)this).ArchivePath, BytesProcessed);
 			}
 			NotifyEndFile(index);
 		}
@@ -569,9 +569,9 @@ namespace ZipOpsc
 					{
 						target = OutputStream;
 					}
-					else if (!EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchiveFile, "", 44, '%'))
+					else if (!EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 44, '%'))
 					{
-						target = new ConstantTableC(((ZipTaskBase)this).ArchiveFile);
+						target = new ConstantTableC(((ZipTaskBase)this).ArchivePath);
 					}
 					else
 					{
@@ -580,7 +580,7 @@ namespace ZipOpsc
 					if (IsCancelled)
 					{
 						output = new GzipOutputStream((ReadStream)target, CompressedFileName, WriteToProgress ? this : null);
-						((GzipOutputStream)output).SetComment(GetTempTarName(((ZipTaskBase)this).ArchiveFile));
+						((GzipOutputStream)output).SetComment(GetTempTarName(((ZipTaskBase)this).ArchivePath));
 						((GzipOutputStream)output).SetCloseStream(OutputStream != null ? CloseStream : true);
 					}
 					else if (streamMode)
@@ -612,7 +612,7 @@ namespace ZipOpsc
 						}
 						if (!IsCancelled && !streamMode && WriteToProgress)
 						{
-							FireProgress(trailer, Mode, ((ZipTaskBase)this).GetArchiveFile(), BytesProcessed);
+							FireProgress(trailer, Mode, ((ZipTaskBase)this).GetArchivePath(), BytesProcessed);
 						}
 					}
 					if ((IsCancelled || streamMode || OutputStream == null || CloseStream) && (ReadStream)output != null)
@@ -643,7 +643,7 @@ namespace ZipOpsc
 			{
 				try
 				{
-					new FileEntry(((ZipTaskBase)this).ArchiveFile).TryRemove();
+					new FileEntry(((ZipTaskBase)this).ArchivePath).TryRemove();
 				}
 				catch (Exception)
 				{
@@ -713,7 +713,7 @@ namespace ZipOpsc
 			object source = InputStream;
 			if ((ReadStream)source == null)
 			{
-				source = new FileStreamOpener(((ZipTaskBase)this).ArchiveFile);
+				source = new FileStreamOpener(((ZipTaskBase)this).ArchivePath);
 			}
 			if (IsCancelled)
 			{
@@ -775,7 +775,7 @@ namespace ZipOpsc
 			}
 			else
 			{
-				this.ArchiveStream = new ArchiveStream(((ZipTaskBase)this).ArchiveFile, "r");
+				this.ArchiveStream = new ArchiveStream(((ZipTaskBase)this).ArchivePath, "r");
 			}
 			Headers = new ObjectList();
 			if (this.ArchiveStream.GetLength() == 0L)
@@ -936,11 +936,11 @@ namespace ZipOpsc
 			{
 				this.RaiseError(125, "Component is busy.");
 			}
-			if (InputStream == null && EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchiveFile, "", 263, 'Ď'))
+			if (InputStream == null && EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 263, 'Ď'))
 			{
 				this.RaiseError(119, "A valid archive filename must be specified.");
 			}
-			if (InputStream == null && !new FileEntry(((ZipTaskBase)this).ArchiveFile).Exists())
+			if (InputStream == null && !new FileEntry(((ZipTaskBase)this).ArchivePath).Exists())
 			{
 				this.RaiseError(119, "Archive does not exist. Please specify a valid archive filename.");
 			}

@@ -31,7 +31,7 @@ namespace ZipOpsc
 
 		public void WriteBytes(byte[] c, int offset, int count)
 		{
-			V(c, count, ((ZipTaskBase)this).R, ks);
+			ReportChunk(c, count, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 		}
 
 		public void SetTimestamp(long c)
@@ -383,12 +383,12 @@ namespace ZipOpsc
 
 		private long ComputeChecksum(string c, ReadStream s)
 		{
-			byte[] buffer = new byte[ZipTaskBase.kl];
+			byte[] buffer = new byte[ZipTaskBase.BufferSize];
 			int count;
 			ChecksumState hash = new ChecksumState();
 			if (s == null) {
 				FileStreamOpener fileStream = new FileStreamOpener(c);
-				while ((count = fileStream.a(buffer, 0, ZipTaskBase.kl)) != -1)
+				while ((count = fileStream.a(buffer, 0, ZipTaskBase.BufferSize)) != -1)
 				{
 					hash.J(buffer, 0, count);
 				}
@@ -396,7 +396,7 @@ namespace ZipOpsc
 				return hash.W();
 			}
 			long fileStartPos = 0;
-			while ((count = s.a(buffer, 0, ZipTaskBase.kl)) != -1)
+			while ((count = s.a(buffer, 0, ZipTaskBase.BufferSize)) != -1)
 			{
 				fileStartPos = fileStartPos + (long)count;
 				hash.J(buffer, 0, count);
@@ -497,16 +497,16 @@ namespace ZipOpsc
 				{
 					input = new FileStreamOpener(filePath);
 				}
-				byte[] array = new byte[ZipTaskBase.kl];
+				byte[] array = new byte[ZipTaskBase.BufferSize];
 				try
 				{
 					int num;
-					while ((num = input.a(array, 0, ZipTaskBase.kl)) != -1 && !kb)
+					while ((num = input.a(array, 0, ZipTaskBase.BufferSize)) != -1 && !kb)
 					{
-						ks += num;
+						BytesWritten += num;
 						if (useStreaming)
 						{
-							V((byte[])null, 0, ((ZipTaskBase)this).R, ks);
+							ReportChunk((byte[])null, 0, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 						}
 						writer.WriteBytes(array, 0, num);
 						Y(0);
@@ -588,7 +588,7 @@ namespace ZipOpsc
 						return;
 					}
 					jy = 2;
-					FileEntry file = ((!EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).R, "", 49, '8')) ? new FileEntry(((ZipTaskBase)this).R) : null);
+					FileEntry file = ((!EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 49, '8')) ? new FileEntry(((ZipTaskBase)this).ArchivePath) : null);
 					CoderBase stream = CreateEncryption();
 					if (kr && kh != null)
 					{
@@ -613,7 +613,7 @@ namespace ZipOpsc
 					currentWriter.WriteLong(GetTimestamp());
 					currentWriter.SetEnabled(true);
 					currentWriter.WriteString(TempFolder);
-					if (d > ZipLimits.MaxEntrySize)
+					if (TotalSize > ZipLimits.MaxEntrySize)
 					{
 						currentWriter.SetFlag(true);
 					}
@@ -625,7 +625,7 @@ namespace ZipOpsc
 					{
 						if (!this.Encrypting)
 						{
-							b(106, "Streaming not supported while encrypting zip files.");
+							Fail(106, "Streaming not supported while encrypting zip files.");
 						}
 					}
 
@@ -691,7 +691,7 @@ namespace ZipOpsc
 			{
 				try
 				{
-					new FileEntry(((ZipTaskBase)this).R).TryRemove();
+					new FileEntry(((ZipTaskBase)this).ArchivePath).TryRemove();
 				}
 				catch (Exception)
 				{
@@ -727,9 +727,9 @@ namespace ZipOpsc
 
 		public override void Finish()
 		{
-			if (((ZipTaskBase)this).N())
+			if (((ZipTaskBase)this).IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			jy = 1;
 			try
@@ -744,11 +744,11 @@ namespace ZipOpsc
 				}
 				else if (Buffer == null || Buffer.Length <= 0)
 				{
-					if (EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).R, "", 974, '\u03C7'))
+					if (EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 974, '\u03C7'))
 					{
-						b(119, "A valid archive filename must be specified.");
+						Fail(119, "A valid archive filename must be specified.");
 					}
-					EntryWriter = new ZipArchiveReader(((ZipTaskBase)this).R, jz, ((ZipTaskBase)this).ProgressHandler, readerState.Eof);
+					EntryWriter = new ZipArchiveReader(((ZipTaskBase)this).ArchivePath, jz, ((ZipTaskBase)this).ProgressHandler, readerState.Eof);
 				}
 				else
 				{
@@ -762,7 +762,7 @@ namespace ZipOpsc
 			{
 				AesEncryptStream.ClearList<ArrayList>(Entries, '\u00F7', 176);
 				((ZipTaskBase)this).H();
-				X(ex);
+				RethrowAsArchiveError(ex);
 			}
 		}
 
@@ -807,7 +807,7 @@ namespace ZipOpsc
 						{
 							if (!new FileEntry(extractPath).TryCreateDirectory())
 							{
-								b(113, "Failed to create necessary directories.");
+								Fail(113, "Failed to create necessary directories.");
 							}
 						}
 					}
@@ -823,7 +823,7 @@ namespace ZipOpsc
 			}
 			catch (IOException ex)
 			{
-				X(ex);
+				RethrowAsArchiveError(ex);
 			}
 			catch (ZipException ex)
 			{

@@ -57,9 +57,9 @@ namespace ZipOpsc
 		
 		public override void Execute(String archive)
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			try
 			{
@@ -71,7 +71,7 @@ namespace ZipOpsc
 			}
 			catch (System.IO.IOException ex)
 			{
-				X(ex);
+				RethrowAsArchiveError(ex);
 			}
 		}
 		
@@ -86,18 +86,18 @@ namespace ZipOpsc
 		
 		public void SetPassword(System.String value)
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			Password = value;
 		}
 		
 		private void SetOptionFlags(int value)
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			OptionFlags = value;
 		}
@@ -181,9 +181,9 @@ namespace ZipOpsc
 		
 		public void SetOverwrite(bool value)
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			OverwriteExisting = value;
 		}
@@ -195,7 +195,7 @@ namespace ZipOpsc
 			BaseDirectory = Y(directory);
 			if (!EncodingGuard.CompareStrings(directory, "", 866, '\u036B') && !EndsWithSeparator(directory))
 			{
-				BaseDirectory = BaseDirectory + ZipTaskBase.km;
+				BaseDirectory = BaseDirectory + ZipTaskBase.DirectorySeparator;
 			}
 		}
 		
@@ -269,7 +269,7 @@ namespace ZipOpsc
 			}
 			catch (System.IO.IOException ex)
 			{
-				X(ex);
+				RethrowAsArchiveError(ex);
 			}
 			return false;
 		}
@@ -288,10 +288,10 @@ namespace ZipOpsc
 			{
 				return true;
 			}
-			if (!EncodingGuard.CompareStrings(base.R, "", 998, '\u03EF'))
+			if (!EncodingGuard.CompareStrings(base.ArchivePath, "", 998, '\u03EF'))
 			{
 				String entryPath = new FileEntry(((TarEntry) Entries.GetAt(index)).GetSourcePath()).GetFullName();
-				if (EncodingGuard.CompareStrings(entryPath, new FileEntry(base.R).GetFullName(), 248, '\u00F1'))
+				if (EncodingGuard.CompareStrings(entryPath, new FileEntry(base.ArchivePath).GetFullName(), 248, '\u00F1'))
 				{
 					return true;
 				}
@@ -336,13 +336,13 @@ namespace ZipOpsc
 		
 		protected internal bool PrepareEntries()
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			base.H();
-			ks = 0;
-			d = 0;
+			BytesWritten = 0;
+			TotalSize = 0;
 			// The flags array is grown before the loop so that SelectedFlags[index] is valid for
 			// every entry.
 			if (SelectedFlags.Length < Entries.GetCount())
@@ -364,11 +364,11 @@ namespace ZipOpsc
 					// count their stored size.
 					if (((TarEntry) Entries.GetAt(index)).ResolveStream() != null)
 					{
-						d += AesEncryptStream.GetStreamLength<Stream>(((TarEntry) Entries.GetAt(index)).ResolveStream().N, 'N', 9);
+						TotalSize += AesEncryptStream.GetStreamLength<Stream>(((TarEntry) Entries.GetAt(index)).ResolveStream().N, 'N', 9);
 					}
 					else
 					{
-						d += ((TarEntry) Entries.GetAt(index)).GetSize();
+						TotalSize += ((TarEntry) Entries.GetAt(index)).GetSize();
 					}
 				}
 			}
@@ -377,9 +377,9 @@ namespace ZipOpsc
 		
 		protected internal override bool Initialize()
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			base.H();
 			if (!base.Initialize())
@@ -438,9 +438,9 @@ namespace ZipOpsc
 			try
 			{
 				kb = false;
-				if (base.N())
+				if (base.IsBusy())
 				{
-					b(125, "Component is busy.");
+					Fail(125, "Component is busy.");
 				}
 				// Any state other than 1 means an earlier run was left open, so it is finished
 				// before a new one begins.
@@ -449,8 +449,8 @@ namespace ZipOpsc
 					Finish();
 				}
 				Begin();
-				ks = 0;
-				d = 0;
+				BytesWritten = 0;
+				TotalSize = 0;
 				if (filtered)
 				{
 					if (SelectedFlags.Length < Entries.GetCount())
@@ -464,7 +464,7 @@ namespace ZipOpsc
 						SelectedFlags[index] = NeedsExtract(((TarEntry) Entries.GetAt(index)).GetValue(), filter, false) && !NeedsExtract(((TarEntry) Entries.GetAt(index)).GetValue(), Password, false);
 						if (SelectedFlags[index])
 						{
-							d = d + ((TarEntry) Entries.GetAt(index)).GetSize();
+							TotalSize = TotalSize + ((TarEntry) Entries.GetAt(index)).GetSize();
 						}
 					}
 				}
@@ -472,7 +472,7 @@ namespace ZipOpsc
 				{
 					for (index = 0; index < Entries.GetCount(); index++)
 					{
-						d = d + ((TarEntry) Entries.GetAt(index)).GetSize();
+						TotalSize = TotalSize + ((TarEntry) Entries.GetAt(index)).GetSize();
 					}
 				}
 				ProcessEntries(filtered);
@@ -484,7 +484,7 @@ namespace ZipOpsc
 				// raised, so no part of the list is left behind.
 				AesEncryptStream.ClearList<ArrayList>(Entries, '\u00F5', 178);
 				base.H();
-				X(ex);
+				RethrowAsArchiveError(ex);
 			}
 		}
 		
@@ -549,7 +549,7 @@ namespace ZipOpsc
 							String directory = new FileEntry(WX(pattern)).GetFullName();
 							if (!EndsWithSeparator(directory))
 							{
-								directory = TripleTeaEncryptor.ConcatPair(directory, (System.Object) ZipTaskBase.km, 495, 433);
+								directory = TripleTeaEncryptor.ConcatPair(directory, (System.Object) ZipTaskBase.DirectorySeparator, 495, 433);
 							}
 							pattern = PathHelper.F(directory, WW(pattern), 753, 662);
 						}
@@ -565,7 +565,7 @@ namespace ZipOpsc
 							String directory = new FileEntry(WX(path)).GetFullName();
 							if (!EndsWithSeparator(directory))
 							{
-								directory = TripleTeaEncryptor.ConcatPair(directory, (System.Object) ZipTaskBase.km, 733, 643);
+								directory = TripleTeaEncryptor.ConcatPair(directory, (System.Object) ZipTaskBase.DirectorySeparator, 733, 643);
 							}
 							path = PathHelper.F(directory, WW(path), 461, 426);
 						}
@@ -634,8 +634,8 @@ namespace ZipOpsc
 		{
 			// Both separator styles are made the same before comparing; the case is ignored unless
 			// ZipTaskBase.L is set.
-			first = EncodingGuard.ReplaceText(first, ZipTaskBase.km, '/', '\u01BA', 426);
-			second = EncodingGuard.ReplaceText(second, ZipTaskBase.km, '/', '<', 44);
+			first = EncodingGuard.ReplaceText(first, ZipTaskBase.DirectorySeparator, '/', '\u01BA', 426);
+			second = EncodingGuard.ReplaceText(second, ZipTaskBase.DirectorySeparator, '/', '<', 44);
 			if (!ZipTaskBase.L)
 			{
 				first = TripleTeaEncryptor.ToUpperText(first, 696, 742);

@@ -62,7 +62,7 @@ namespace ZipOpsc
 		{
 			if (jy == 2)
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			outputName = Y(name);
 		}
@@ -81,9 +81,9 @@ namespace ZipOpsc
 
 		public void OpenArchive()
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			kb = false;
 			EnsureOpen();
@@ -137,14 +137,14 @@ namespace ZipOpsc
 
 		public void EnsureOpen()
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			// Either a source stream or an archive file name is needed.
-			if (ki == null && EncodingGuard.CompareStrings(base.R, "", 329, '\u0140'))
+			if (ki == null && EncodingGuard.CompareStrings(base.ArchivePath, "", 329, '\u0140'))
 			{
-				b(119, "A valid archive filename must be specified.");
+				Fail(119, "A valid archive filename must be specified.");
 			}
 			if (t)
 			{
@@ -177,14 +177,14 @@ namespace ZipOpsc
 
 		public void WriteBytes(byte[] data, int offset, int count)
 		{
-			V(data, count, base.R, ks);
+			ReportChunk(data, count, base.ArchivePath, BytesWritten);
 		}
 
 		private void ExtractNext()
 		{
-			if (ki == null && EncodingGuard.CompareStrings(base.R, "", 168, '\u00A1'))
+			if (ki == null && EncodingGuard.CompareStrings(base.ArchivePath, "", 168, '\u00A1'))
 			{
-				b(119, "A valid archive stream or filename must be specified.");
+				Fail(119, "A valid archive stream or filename must be specified.");
 			}
 			// outputName is changed for the duration of the extraction and put back in the finally
 			// block.
@@ -193,9 +193,9 @@ namespace ZipOpsc
 			outputName = entryName;
 			try
 			{
-				ks = 0;
+				BytesWritten = 0;
 				OpenReader();
-				base.d = holder.stream.B();
+				base.TotalSize = holder.stream.B();
 				if (IsFinished())
 				{
 					holder.stream.X(false);
@@ -245,7 +245,7 @@ namespace ZipOpsc
 				catch (System.Exception)
 				{
 				}
-				X(ex);
+				RethrowAsArchiveError(ex);
 			}
 			finally
 			{
@@ -278,10 +278,10 @@ namespace ZipOpsc
 					}
 					else
 					{
-						if (Bzip2Decoder.l(base.R, 905, 986) > 0)
+						if (Bzip2Decoder.l(base.ArchivePath, 905, 986) > 0)
 						{
-							FileEntry file = new FileEntry(base.R);
-							holder.stream = new qT(new FileStreamOpener(base.R), file.GetSize());
+							FileEntry file = new FileEntry(base.ArchivePath);
+							holder.stream = new qT(new FileStreamOpener(base.ArchivePath), file.GetSize());
 						}
 					}
 				}
@@ -325,7 +325,7 @@ namespace ZipOpsc
 			else
 			{
 				bool plainName = Bzip2Decoder.l(directory, 998, 949) == 0 && Bzip2Decoder.l(outputName, 248, 171) > 0;
-				String fileName = WW(plainName ? outputName : base.R);
+				String fileName = WW(plainName ? outputName : base.ArchivePath);
 				// A ".bz2" suffix is dropped, so "data.bz2" becomes "data"; entries after the
 				// first get an "N_" prefix, such as "1_data".
 				if (EncodingGuard.CompareStrings(HmacSha256.ToLowerText(fileName, '\u020E', 634), ".bz2", 262, '\u010C'))
