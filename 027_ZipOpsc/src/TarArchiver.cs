@@ -52,7 +52,7 @@ namespace ZipOpsc
 		{
 			try
 			{
-				this.Execute("");
+				this.SetArchivePath("");
 			}
 			catch (Exception)
 			{
@@ -734,7 +734,7 @@ namespace ZipOpsc
 				secondaryWriter.EnsureOpen();
 				secondaryWriter.SetArchiveName(tempFile);
 				secondaryWriter.OpenArchive();
-				secondaryWriter.Execute("");
+				secondaryWriter.SetArchivePath("");
 				secondaryWriter = null;
 			}
 			if (pendingError != null)
@@ -963,7 +963,7 @@ namespace ZipOpsc
 			}
 		}
 
-		protected internal override string GetOption(ConfigPropertyReader option)
+		protected internal override string ApplyConfigProperty(ConfigPropertyReader option)
 		{
 			object result;
 			if (option.MatchesName("setfilepermissions"))
@@ -1040,7 +1040,7 @@ namespace ZipOpsc
 			}
 			else
 			{
-				result = base.GetOption(option);
+				result = base.ApplyConfigProperty(option);
 			}
 			return result as string;
 		}
@@ -1104,7 +1104,7 @@ namespace ZipOpsc
 			}
 		}
 
-		protected internal override void ReleaseHeaders()
+		protected internal override void Process()
 		{
 			if (this.ArchiveStream != null)
 			{

@@ -171,13 +171,13 @@ namespace ZipOpsc
 			return GenerateUniqueKeys;
 		}
 
-		public override void Execute(string c)
+		public override void SetArchivePath(string c)
 		{
-			base.Execute(c);
+			base.SetArchivePath(c);
 			Buffer = null;
 		}
 
-		protected internal override string GetOption(ConfigPropertyReader c)
+		protected internal override string ApplyConfigProperty(ConfigPropertyReader c)
 		{
 			object result = "";
 			if (c.MatchesName("StartingOffset"))
@@ -350,7 +350,7 @@ namespace ZipOpsc
 			}
 			else
 			{
-				result = base.GetOption(c);
+				result = base.ApplyConfigProperty(c);
 			}
 
 			return (string)result;
@@ -761,7 +761,7 @@ namespace ZipOpsc
 			catch (Exception ex)
 			{
 				AesEncryptStream.ClearList<ArrayList>(Entries, '\u00F7', 176);
-				((ZipTaskBase)this).H();
+				((ZipTaskBase)this).Finish();
 				RethrowAsArchiveError(ex);
 			}
 		}
@@ -847,7 +847,7 @@ namespace ZipOpsc
 			}
 		}
 
-		protected internal override void ReleaseWriter()
+		protected internal override void Process()
 		{
 			if (EntryWriter != null)
 			{

@@ -55,7 +55,7 @@ namespace ZipOpsc
 			OverwriteExisting = true;
 		}
 		
-		public override void Execute(String archive)
+		public override void SetArchivePath(string archive)
 		{
 			if (base.IsBusy())
 			{
@@ -66,8 +66,8 @@ namespace ZipOpsc
 				// Offsets and markers go back to -1 before the base run, so values from an earlier
 				// run are not reused.
 				ResetEntries();
-				base.H();
-				base.Execute(archive);
+				base.Finish();
+				base.SetArchivePath(archive);
 			}
 			catch (System.IO.IOException ex)
 			{
@@ -199,7 +199,7 @@ namespace ZipOpsc
 			}
 		}
 		
-		protected internal override System.String GetOption(ConfigPropertyReader property)
+		protected internal override string ApplyConfigProperty(ConfigPropertyReader property)
 		{
 			String result;
 			if (property.MatchesName("excludedattributes"))
@@ -241,7 +241,7 @@ namespace ZipOpsc
 				}
 				return result;
 			}
-			return base.GetOption(property);
+			return base.ApplyConfigProperty(property);
 		}
 		
 		protected internal bool WriteEntry(String fileName, System.String entryName, ReadStream source, long modified, int flags)
@@ -340,7 +340,7 @@ namespace ZipOpsc
 			{
 				Fail(125, "Component is busy.");
 			}
-			base.H();
+			base.Finish();
 			BytesWritten = 0;
 			TotalSize = 0;
 			// The flags array is grown before the loop so that SelectedFlags[index] is valid for
@@ -381,7 +381,7 @@ namespace ZipOpsc
 			{
 				Fail(125, "Component is busy.");
 			}
-			base.H();
+			base.Finish();
 			if (!base.Initialize())
 			{
 				return false;
@@ -483,7 +483,7 @@ namespace ZipOpsc
 				// On any failure the entry list is cleared and the state reset before the error is
 				// raised, so no part of the list is left behind.
 				AesEncryptStream.ClearList<ArrayList>(Entries, '\u00F5', 178);
-				base.H();
+				base.Finish();
 				RethrowAsArchiveError(ex);
 			}
 		}

@@ -245,6 +245,11 @@ namespace ZipOpsc
 
     internal sealed class XteaEncryptor : BlockCipherEncryptorBase
     {
+        internal static char GetCharAt<T0>(T0 text, int index, int key1, int key2) where T0 : class
+        {
+            return ((string)(object)text)[index];
+        }
+
         private KeyStore.KeySchedule keySchedule;
 
         internal XteaEncryptor(byte[] strKey, byte[] initVec, CipherMode mode, PaddingMode padding) : base(initVec, initVec.Length, initVec.Length, mode, padding)

@@ -35,7 +35,7 @@ namespace ZipOpsc
 			}
 		}
 
-		protected internal override String GetOption(ConfigPropertyReader property)
+		protected internal override string ApplyConfigProperty(ConfigPropertyReader property)
 		{
 			if (property.MatchesName("writetoprogressevent"))
 			{
@@ -55,7 +55,7 @@ namespace ZipOpsc
 				blockSize = property.AsInt();
 				return "";
 			}
-			return base.GetOption(property);
+			return base.ApplyConfigProperty(property);
 		}
 
 		public void SetArchiveName(String name)
@@ -67,16 +67,16 @@ namespace ZipOpsc
 			outputName = Y(name);
 		}
 
-		public override void Execute(String archive)
+		public override void SetArchivePath(string archive)
 		{
-			base.Execute(archive);
-			CloseWriter();
+			base.SetArchivePath(archive);
+			Process();
 		}
 
 		public void SetSource(ReadStream source)
 		{
 			ki = source;
-			CloseWriter();
+			Process();
 		}
 
 		public void OpenArchive()
@@ -104,7 +104,7 @@ namespace ZipOpsc
 			}
 		}
 
-		protected internal override void CloseWriter()
+		protected internal override void Process()
 		{
 			if (holder.stream != null)
 			{

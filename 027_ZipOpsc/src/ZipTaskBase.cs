@@ -290,7 +290,7 @@ namespace ZipOpsc
             ht = n;
             return ht;
         }
-        protected internal virtual bool Execute()
+        protected internal virtual bool Initialize()
         {
             Array c;
             bool f;
