@@ -66,11 +66,11 @@ namespace ZipOpsc
             // authKey[] = authentication key
             // passwordVerifier[] = 2-byte verification value for password
 
-            CryptoState state = new CryptoState(password, saltValue, 1000);
+            System.Security.Cryptography.Rfc2898DeriveBytes state = new System.Security.Cryptography.Rfc2898DeriveBytes(password, saltValue, 1000);
             int keySize = strength.KeySize();
             // Derives 1000 iterations' worth of output in one block, split in order: encryption
             // key, auth key, then a 2-byte verifier. For AES-256 that is 32 + 32 + 2 = 66 bytes.
-            byte[] keyData = (byte[])state.DeriveBytes(2 * keySize + 2);
+            byte[] keyData = state.GetBytes(2 * keySize + 2);
             encryptionKey = new byte[keySize];
             authKey = new byte[keySize];
             passwordVerifier = new byte[2];

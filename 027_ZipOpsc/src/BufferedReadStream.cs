@@ -10,6 +10,11 @@ namespace ZipOpsc
     /// </summary>
     sealed class BufferedReadStream : ReadStream
     {
+        internal static void CopyRange<T0, T1>(T0 source, int sourceIndex, T1 destination, int destinationIndex, int length, int key1, int key2) where T0 : System.Array where T1 : System.Array
+        {
+            System.Array.Copy(source, sourceIndex, destination, destinationIndex, length);
+        }
+
         int offset;
         int count;
         TripleTeaCore.CipherBuffer buffer = new TripleTeaCore.CipherBuffer();

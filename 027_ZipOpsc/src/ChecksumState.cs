@@ -8,6 +8,12 @@ namespace ZipOpsc
 	/// </summary>
 	internal sealed class ChecksumState : IBlockStream
 	{
+		/// <summary>One CRC-32 step without the final inversion, as the ZIP password keys use it.</summary>
+		internal static uint f(uint crc, byte value)
+		{
+			return Table[(crc ^ value) & 0xFF] ^ (crc >> 8);
+		}
+
 		private static readonly uint[] Table = CreateTable();
 
 		private uint crc = 0xFFFFFFFF;

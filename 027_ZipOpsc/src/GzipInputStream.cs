@@ -252,7 +252,7 @@ namespace ZipOpsc
 
             if ((d & 16) != 0)
             {
-                this.entry.entryName = (object) this.ReadHeaderString();
+                this.entry.entryName = this.ReadHeaderString();
             }
 
             // FHCRC: the two-byte header checksum is skipped and not checked.

@@ -9,6 +9,11 @@ namespace ZipOpsc
 {
 	internal sealed class HashFinalizer : CipherWriter, IBufferWriter
 	{
+		internal static byte[] H<T0>(T0 hash, byte[] data, int offset, int count, int key1, int key2) where T0 : HashAlgorithm
+		{
+			return hash.TransformFinalBlock(data, offset, count);
+		}
+
 		internal byte[] EncryptionHeader;
 
 		private ObjectList entries;

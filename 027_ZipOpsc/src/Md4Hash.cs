@@ -35,7 +35,7 @@ namespace ZipOpsc {
             while (count > 0) {
                 // Takes the smaller of the remaining input and the free space in the block.
                 int chunk = BlockMath.U(count, 64 - bufferCount, '˒', 'ʘ');
-                BufferedReadStream.K(array, offset, buffer, bufferCount, chunk, 345, 349);
+                BufferedReadStream.CopyRange(array, offset, buffer, bufferCount, chunk, 345, 349);
                 count -= chunk;
                 offset += chunk;
                 byteCount += chunk;

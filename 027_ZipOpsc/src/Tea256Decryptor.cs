@@ -4,6 +4,11 @@ namespace ZipOpsc
 {
 	internal sealed class Tea256Decryptor : ModeTransformBase
 	{
+		internal static string GetExceptionMessage(System.Exception error, int key1, int key2)
+		{
+			return error.Message;
+		}
+
 		internal Tea256Decryptor(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding)
 			: base(iv, 16, 16, mode, padding)
 		{

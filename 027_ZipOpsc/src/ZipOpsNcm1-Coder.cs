@@ -119,6 +119,11 @@ namespace ZipOpsc
 
     internal sealed class TeaCore2 : TeaAlgorithm2
     {
+        internal static DateTime GetTimestamp(int key1, int key2)
+        {
+            return DateTime.UtcNow;
+        }
+
         private static uint ReadUInt32(byte[] b, int offset)
         {
             return ((uint)b[offset] << 24 & uint.MaxValue) | ((uint)b[offset + 1] << 16 & 16711680u) | ((uint)b[offset + 2] << 8 & 65280u) | ((uint)b[offset + 3] & 255u);

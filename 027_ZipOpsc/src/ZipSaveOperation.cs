@@ -9,6 +9,11 @@ namespace ZipOpsc
 	/// </summary>
 	internal sealed class ZipSaveOperation : ZipTaskBase, IBufferWriter
 	{
+		internal static DirectoryInfo CreateDirectory<T0>(T0 path, int key1, int key2) where T0 : class
+		{
+			return Directory.CreateDirectory((string)(object)path);
+		}
+
 		private int entryIndex;
 		private int blockSize;
 		private String outputName;
