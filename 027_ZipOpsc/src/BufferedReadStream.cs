@@ -10,9 +10,9 @@ namespace ZipOpsc
     /// </summary>
     sealed class BufferedReadStream : ReadStream
     {
-        internal static void CopyRange<T0, T1>(T0 source, int sourceIndex, T1 destination, int destinationIndex, int length, int key1, int key2) where T0 : System.Array where T1 : System.Array
+        internal static void CopyRange<T0, T1>(T0 source, int sourceIndex, T1 destination, int destinationIndex, int length, int key1, int key2) where T0 : class where T1 : class
         {
-            System.Array.Copy(source, sourceIndex, destination, destinationIndex, length);
+            System.Array.Copy((System.Array)(object)source, sourceIndex, (System.Array)(object)destination, destinationIndex, length);
         }
 
         int offset;

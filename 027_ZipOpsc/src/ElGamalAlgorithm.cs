@@ -494,6 +494,11 @@ object HashValue1 = FenreNix.CryptoHelper.GetHash(m_hash1);
 
     internal sealed class HmacMd5 : KeyedHmacBase
     {
+        internal static void AppendString<T0, T1>(T1 builder, T0 text, int key1, int key2) where T0 : class where T1 : System.Text.StringBuilder
+        {
+            builder.Append((string)(object)text);
+        }
+
         /// <summary>
         /// The parameterless form passes null, which SetKey turns into an empty key.
         /// </summary>
@@ -503,12 +508,22 @@ object HashValue1 = FenreNix.CryptoHelper.GetHash(m_hash1);
 
     internal sealed class HmacRipemd160 : KeyedHmacBase
     {
+        internal static void AppendChar<T0>(T0 builder, char value, int key1, int key2) where T0 : System.Text.StringBuilder
+        {
+            builder.Append(value);
+        }
+
         public HmacRipemd160() : this(null) { }
         public HmacRipemd160(byte[] rgbKey) : base("RIPEMD160", rgbKey) { }
     }
 
     internal sealed class HmacSha1 : KeyedHmacBase
     {
+        internal static void AppendChars<T0>(T0 builder, char[] chars, int offset, int count, int key1, int key2) where T0 : System.Text.StringBuilder
+        {
+            builder.Append(chars, offset, count);
+        }
+
         public HmacSha1() : this(null) { }
         public HmacSha1(byte[] rgbKey) : base("SHA1", rgbKey) { }
 

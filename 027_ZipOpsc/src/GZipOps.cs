@@ -12,6 +12,11 @@ namespace ZipOpsc
  */
 	internal class CipherOutputStreamBase : ReadStream 
 	{
+		internal static void SetCapacity<T0>(T0 builder, int capacity, int key1, int key2) where T0 : System.Text.StringBuilder
+		{
+			builder.Capacity = capacity;
+		}
+
 		internal ChecksumState Sink;
 		protected internal IArchiveSink Flusher = null;
 		protected internal CipherWriter Writer = null;

@@ -4,6 +4,11 @@ namespace ZipOpsc
 {
 	internal sealed class Tea256Decryptor : ModeTransformBase
 	{
+		internal static int GetCapacity<T0>(T0 builder, int key1, int key2) where T0 : System.Text.StringBuilder
+		{
+			return builder.Capacity;
+		}
+
 		internal static string GetExceptionMessage(System.Exception error, int key1, int key2)
 		{
 			return error.Message;

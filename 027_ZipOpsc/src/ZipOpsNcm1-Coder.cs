@@ -49,6 +49,11 @@ namespace ZipOpsc
 
     internal sealed class TeaEncryptor : BlockCipherEncryptorBase
     {
+        internal static void AppendByte<T0>(T0 builder, byte value, int key1, int key2) where T0 : System.Text.StringBuilder
+        {
+            builder.Append(value);
+        }
+
         private int rounds;
 
         private iu.StateHolder variant;
