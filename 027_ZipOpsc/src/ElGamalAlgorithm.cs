@@ -304,9 +304,9 @@ namespace ZipOpsc
         {
         }
 
-        internal static void SetFeedbackSize<T0>(T0 algorithm, int feedbackSize, int check, short seed) where T0 : SymmetricAlgorithm
+        internal static void SetKeySize<T0>(T0 algorithm, int keySize, int check, short seed) where T0 : SymmetricAlgorithm
         {
-            algorithm.FeedbackSize = feedbackSize;
+            algorithm.KeySize = keySize;
         }
     }
 

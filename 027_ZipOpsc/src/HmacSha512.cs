@@ -1,5 +1,10 @@
 namespace ZipOpsc {
     internal sealed class HmacSha512 : KeyedHmacBase {
+        internal static object CloneValue<T0>(T0 value, int key1, int key2) where T0 : System.Array
+        {
+            return value.Clone();
+        }
+
         public HmacSha512() : this(null) { }
 
         /// <summary>

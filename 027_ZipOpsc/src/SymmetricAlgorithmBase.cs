@@ -37,7 +37,7 @@ namespace ZipOpsc
         }
 
         public virtual void WriteKeySize(int value) {
-            ElGamalParameters.SetFeedbackSize<SymmetricAlgorithm>(this, value, 16, 68);
+            ElGamalParameters.SetKeySize<SymmetricAlgorithm>(this, value, 16, 68);
         }
 
         public virtual byte[] ReadIV() {

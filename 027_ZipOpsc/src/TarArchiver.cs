@@ -6,6 +6,11 @@ namespace ZipOpsc
 {
 	internal sealed class TarArchiver : ZipOperationBase, IBufferWriter, IOffsetHandler, IPositionSeeker
 	{
+		internal static void ConfigureKeySize<T0>(T0 algorithm, int blockSize, int key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+		{
+			algorithm.BlockSize = blockSize;
+		}
+
 		internal static long SeekStream<T0>(T0 stream, long position, SeekOrigin origin, int key1, int key2) where T0 : Stream
 		{
 			return stream.Seek(position, origin);

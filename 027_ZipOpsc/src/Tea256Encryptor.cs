@@ -4,6 +4,11 @@ namespace ZipOpsc
 {
 	internal sealed class Tea256Encryptor : BlockCipherEncryptorBase
 	{
+		internal static byte[] GetHashBytes<T0>(T0 hash, int key1, int key2) where T0 : System.Security.Cryptography.HashAlgorithm
+		{
+			return hash.Hash;
+		}
+
 		private Nl.KeyState keyState;
 
 		internal Tea256Encryptor(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding)

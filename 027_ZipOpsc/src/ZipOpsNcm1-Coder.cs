@@ -49,6 +49,11 @@ namespace ZipOpsc
 
     internal sealed class TeaEncryptor : BlockCipherEncryptorBase
     {
+        internal static int ResolveBlockSize<T0>(T0 algorithm, int key1, int key2) where T0 : SymmetricAlgorithm
+        {
+            return algorithm.FeedbackSize;
+        }
+
         internal static void AppendByte<T0>(T0 builder, byte value, int key1, int key2) where T0 : System.Text.StringBuilder
         {
             builder.Append(value);
