@@ -170,7 +170,7 @@ namespace QuadeRix
                 Qy(body.ToArray());
                 ut(url);
 
-                writer.AppendXPath(TextHelper.I(fj()));
+                writer.AppendXPath(timeoutWaiter.DecodeBytes(fj()));
                 context.Operands = new AtomEntry2(writer.rootNode, writer.rootNode.GetParent(), -1, writer.GetNodeInner());
                 ListClearer.j<ArrayList>(entries, 'Í', '\u009E');
                 entries.Add(new AtomEntry2(writer.rootNode, writer.rootNode.GetParent(), -1, writer.GetNodeInner()));
@@ -206,7 +206,7 @@ namespace QuadeRix
                 Qy(body.ToArray());
                 ux(url);
 
-                writer.AppendXPath(TextHelper.I(fj()));
+                writer.AppendXPath(timeoutWaiter.DecodeBytes(fj()));
                 context.Operands = new AtomEntry2(writer.rootNode, writer.rootNode.GetParent(), -1, writer.GetNodeInner());
                 ListClearer.j<ArrayList>(entries, '\u0088', 'Û');
                 entries.Add(new AtomEntry2(writer.rootNode, writer.rootNode.GetParent(), -1, writer.GetNodeInner()));
@@ -257,7 +257,7 @@ namespace QuadeRix
             }
         }
 
-        public override void RemoveColumn(int index)
+        public override void uK(int index)
         {
             if (listener != null)
             {
@@ -265,7 +265,7 @@ namespace QuadeRix
             }
         }
 
-        public override void Y(int index, long position, byte[] block)
+        public override void OnDataBlock(int index, long position, byte[] block)
         {
             if (listener != null)
             {
@@ -273,7 +273,7 @@ namespace QuadeRix
             }
         }
 
-        public override void ClearRow(int index)
+        public override void OnFinished(int index)
         {
             if (listener != null)
             {
@@ -289,7 +289,7 @@ namespace QuadeRix
             }
         }
 
-        public override void WriteText(string name, string value)
+        public override void OnHeader(string name, string value)
         {
             if (listener != null)
             {
@@ -305,7 +305,7 @@ namespace QuadeRix
             }
         }
 
-        public override void u(string first, string second, string third, string fourth, string fifth, bool flag)
+        public override void OnSetCookie(string first, string second, string third, string fourth, string fifth, bool flag)
         {
             if (listener != null)
             {

@@ -9,6 +9,10 @@ using MelmeTro;
 /// connection's events through IAuditSink.
 /// </summary>
 public class IDocTranslator : IAuditSink {
+	internal sealed class CapturedValues {
+		internal bool isReady;
+		internal TextBuffer2 primary, secondary;
+	}
 	/// <summary>A streamed OpenPGP data packet's source, the bytes left in its chunk and whether more chunks follow.</summary>
 	internal sealed class CapturedCounters {
 		internal int count;

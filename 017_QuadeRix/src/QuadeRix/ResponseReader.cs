@@ -260,7 +260,7 @@ namespace QuadeRix
                 }
             }
 
-            Parse(ChunkReader.BytesToText(fj()), true);
+            Parse(timeoutWaiter.DecodeBytes(fj()), true);
         }
 
         private void Parse(string text, bool reset)
@@ -338,7 +338,7 @@ namespace QuadeRix
             pendingText = text;
         }
 
-        public override void OnMarker(int code, string text)
+        public override void OnError(int code, string text)
         {
             if (listener != null)
             {
@@ -354,7 +354,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnValue(int code, string text)
+        public override void OnClosed(int code, string text)
         {
             if (listener != null)
             {
@@ -362,7 +362,7 @@ namespace QuadeRix
             }
         }
 
-        public override void OnAnnotate(int code, string text)
+        public override void OnResult(int code, string text)
         {
             if (listener != null)
             {
@@ -439,5 +439,10 @@ namespace QuadeRix
         }
 
         private static byte[] Utf8Bom = new byte[] { 0xef, 0xbb, 0xbf };
+        void IOutputSink.uf(byte[] text) { ForwardBinary(text); }
+        void IOutputSink.QO(string path) { ForwardText(path); }
+        void IOutputSink.O(int code, string description) { OnMessage(code, description); }
+        void IOutputSink.Qi(string text) { ForwardComment(text); }
+        void IOutputSink.QY(string text) { ForwardCdata(text); }
     }
 }
