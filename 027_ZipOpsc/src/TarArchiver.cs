@@ -51,9 +51,9 @@ namespace ZipOpsc
 			pendingError = null;
 			tarWriter = null;
 			secondaryWriter = null;
-			if (events is IArchiveEvents)
+			if (events is IExtractCallbacks)
 			{
-				((ZipTaskBase)this).Events = (IArchiveEvents)events;
+				((ZipTaskBase)this).ProgressHandler = (IExtractCallbacks)events;
 			}
 			IsInitialized = true;
 		}
@@ -89,7 +89,7 @@ namespace ZipOpsc
 
 		public void WriteBytes(byte[] data, int offset, int count)
 		{
-			FireProgress(data, count, ((ZipTaskBase)this).ArchivePath, BytesProcessed);
+			ReportChunk(data, count, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 		}
 
 		private string ReadNullTerminatedString()
@@ -241,7 +241,7 @@ namespace ZipOpsc
 			byte[] name = PemEncoding.EncodeDefault(entry.Name);
 			if (name.Length > 99)
 			{
-				this.RaiseError(103, "Compressed name of file is too long for tar header.");
+				this.Fail(103, "Compressed name of file is too long for tar header.");
 			}
 			ZipUtilities.CopyBlock(name, 0, header, 0, name.Length);
 			ZipUtilities.CopyBlock(entry.Mode, 0, header, 100, 8);
@@ -270,7 +270,7 @@ namespace ZipOpsc
 				byte[] link = PemEncoding.EncodeDefault(entry.SymLinkName);
 				if (link.Length > 99)
 				{
-					this.RaiseError(103, "SymLink name of file is too long for tar header.");
+					this.Fail(103, "SymLink name of file is too long for tar header.");
 				}
 				ZipUtilities.CopyBlock(link, 0, header, 157, link.Length);
 			}
@@ -280,7 +280,7 @@ namespace ZipOpsc
 				byte[] link = PemEncoding.EncodeDefault(entry.HardLinkName);
 				if (link.Length > 99)
 				{
-					this.RaiseError(103, "HardLink name of file is too long for tar header.");
+					this.Fail(103, "HardLink name of file is too long for tar header.");
 				}
 				ZipUtilities.CopyBlock(link, 0, header, 157, link.Length);
 			}
@@ -368,7 +368,7 @@ namespace ZipOpsc
 		{
 			if (((ZipTaskBase)this).IsBusy())
 			{
-				this.RaiseError(125, "Component is busy.");
+				this.Fail(125, "Component is busy.");
 			}
 			IsCancelled = value;
 		}
@@ -382,7 +382,7 @@ namespace ZipOpsc
 		{
 			if (((ZipTaskBase)this).IsBusy())
 			{
-				this.RaiseError(125, "Component is busy.");
+				this.Fail(125, "Component is busy.");
 			}
 			streamMode = value;
 		}
@@ -396,7 +396,7 @@ namespace ZipOpsc
 		{
 			if (((ZipTaskBase)this).IsBusy())
 			{
-				this.RaiseError(125, "Component is busy.");
+				this.Fail(125, "Component is busy.");
 			}
 			ChunkSize = value;
 		}
@@ -434,9 +434,9 @@ namespace ZipOpsc
 				{
 					output.Write(headerBytes);
 				}
-				if (WriteToProgress)
+				if (Streaming)
 				{
-					FireProgress(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchivePath, BytesProcessed);
+					ReportChunk(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 				}
 				return;
 			}
@@ -486,9 +486,9 @@ namespace ZipOpsc
 			{
 				output.Write(headerBytes);
 			}
-			if (!IsCancelled && !streamMode && WriteToProgress)
+			if (!IsCancelled && !streamMode && Streaming)
 			{
-				FireProgress(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchivePath, BytesProcessed);
+				ReportChunk(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 			}
 			if (file.IsDirectory())
 			{
@@ -501,16 +501,16 @@ namespace ZipOpsc
 				source = new FileStreamOpener(path);
 			}
 			int padding = 0;
-			while ((read = ((ReadStream)source).Read(buffer, 0, ZipTaskBase.BufferSize)) != -1 && !IsAborted)
+			while ((read = ((ReadStream)source).Read(buffer, 0, ZipTaskBase.BufferSize)) != -1 && !IsCancelled2)
 			{
-				BytesProcessed = BytesProcessed + read;
-				if (!WriteToProgress)
+				BytesWritten = BytesWritten + read;
+				if (!Streaming)
 				{
-					FireProgress(null, 0, ((ZipTaskBase)this).ArchivePath, BytesProcessed);
+					ReportChunk(null, 0, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 				}
 				else if (!IsCancelled && !streamMode)
 				{
-					FireProgress(buffer, read, ((ZipTaskBase)this).ArchivePath, BytesProcessed);
+					ReportChunk(buffer, read, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 				}
 				if (output != null)
 				{
@@ -533,9 +533,9 @@ namespace ZipOpsc
 			{
 				output.Write(zeros);
 			}
-			if (!IsCancelled && !streamMode && WriteToProgress)
+			if (!IsCancelled && !streamMode && Streaming)
 			{
-				FireProgress(zeros, padding, ((ZipTaskBase)this).ArchivePath, BytesProcessed);
+				ReportChunk(zeros, padding, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 			}
 			NotifyEndFile(index);
 		}
@@ -562,7 +562,7 @@ namespace ZipOpsc
 		{
 			if (((ZipTaskBase)this).IsBusy())
 			{
-				this.RaiseError(125, "Component is busy.");
+				this.Fail(125, "Component is busy.");
 			}
 			object output = null;
 			try
@@ -589,13 +589,13 @@ namespace ZipOpsc
 					}
 					if (IsCancelled)
 					{
-						output = new GzipOutputStream((ReadStream)target, CompressedFileName, WriteToProgress ? this : null);
+						output = new GzipOutputStream((ReadStream)target, CompressedFileName, Streaming ? this : null);
 						((GzipOutputStream)output).SetComment(GetTempTarName(((ZipTaskBase)this).ArchivePath));
 						((GzipOutputStream)output).SetCloseStream(OutputStream != null ? CloseStream : true);
 					}
 					else if (streamMode)
 					{
-						output = new AesEncryptStream((ReadStream)target, ChunkSize, WriteToProgress ? this : null);
+						output = new AesEncryptStream((ReadStream)target, ChunkSize, Streaming ? this : null);
 						((AesEncryptStream)output).SetCloseStream(OutputStream != null ? CloseStream : true);
 					}
 					else
@@ -604,7 +604,7 @@ namespace ZipOpsc
 					}
 					for (int i = 0; i < this.Entries.GetCount(); i++)
 					{
-						if (this.SelectedFlags[i] && !IsAborted)
+						if (this.SelectedFlags[i] && !IsCancelled2)
 						{
 							WriteTarEntry(i, output as ReadStream);
 						}
@@ -620,9 +620,9 @@ namespace ZipOpsc
 						{
 							((ReadStream)output).Write(trailer, 0, Mode);
 						}
-						if (!IsCancelled && !streamMode && WriteToProgress)
+						if (!IsCancelled && !streamMode && Streaming)
 						{
-							FireProgress(trailer, Mode, ((ZipTaskBase)this).GetArchivePath(), BytesProcessed);
+							ReportChunk(trailer, Mode, ((ZipTaskBase)this).GetArchivePath(), BytesWritten);
 						}
 					}
 					if ((IsCancelled || streamMode || OutputStream == null || CloseStream) && (ReadStream)output != null)
@@ -649,7 +649,7 @@ namespace ZipOpsc
 			{
 				OperationState = 0;
 			}
-			if (IsAborted)
+			if (IsCancelled2)
 			{
 				try
 				{
@@ -664,9 +664,9 @@ namespace ZipOpsc
 
 		public void SeekPosition(long position, int percent)
 		{
-			if (((ZipTaskBase)this).Events != null)
+			if (((ZipTaskBase)this).ProgressHandler != null)
 			{
-				((ZipTaskBase)this).Events.ReportProgress(null, "", position, percent);
+				((ZipTaskBase)this).ProgressHandler.ReportProgress(null, "", position, percent);
 			}
 			try
 			{
@@ -680,9 +680,9 @@ namespace ZipOpsc
 
 		public void SeekTo(long position, int percent)
 		{
-			if (((ZipTaskBase)this).Events != null)
+			if (((ZipTaskBase)this).ProgressHandler != null)
 			{
-				((ZipTaskBase)this).Events.ReportProgress(null, "", position, percent);
+				((ZipTaskBase)this).ProgressHandler.ReportProgress(null, "", position, percent);
 			}
 			try
 			{
@@ -773,7 +773,7 @@ namespace ZipOpsc
 			if (IsCancelled || streamMode)
 			{
 				ExtractToTemp();
-				if (IsAborted)
+				if (IsCancelled2)
 				{
 					return;
 				}
@@ -801,7 +801,7 @@ namespace ZipOpsc
 				}
 				catch (ZipException ex)
 				{
-					FireError(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
+					RequestConfirmation(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
 				}
 				if (header == null && (offset = NextHeaderOffset(offset, 0L)) != -1L)
 				{
@@ -811,7 +811,7 @@ namespace ZipOpsc
 					}
 					catch (ZipException ex)
 					{
-						FireError(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
+						RequestConfirmation(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
 					}
 				}
 				if (header == null)
@@ -941,18 +941,18 @@ namespace ZipOpsc
 
 		public override void Finish()
 		{
-			IsAborted = false;
+			IsCancelled2 = false;
 			if (((ZipTaskBase)this).IsBusy())
 			{
-				this.RaiseError(125, "Component is busy.");
+				this.Fail(125, "Component is busy.");
 			}
 			if (InputStream == null && EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 263, 'Ď'))
 			{
-				this.RaiseError(119, "A valid archive filename must be specified.");
+				this.Fail(119, "A valid archive filename must be specified.");
 			}
 			if (InputStream == null && !new FileEntry(((ZipTaskBase)this).ArchivePath).Exists())
 			{
-				this.RaiseError(119, "Archive does not exist. Please specify a valid archive filename.");
+				this.Fail(119, "Archive does not exist. Please specify a valid archive filename.");
 			}
 			try
 			{
@@ -961,7 +961,7 @@ namespace ZipOpsc
 					FinishInput();
 				}
 				OperationState = 1;
-				IsAborted = false;
+				IsCancelled2 = false;
 				ReadHeaders();
 				FinishInput();
 			}
@@ -992,11 +992,11 @@ namespace ZipOpsc
 			{
 				if (option.IsFlag())
 				{
-					result = TripleTeaEncryptor.ConcatPair<object, object>("", ((ZipTaskBase)this).GetWriteToProgressEvent(), 944, 1006);
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", ((ZipTaskBase)this).IsStreaming(), 944, 1006);
 				}
 				else
 				{
-					this.SetWriteToProgressEvent(option.AsBool());
+					this.SetStreaming(option.AsBool());
 					result = "";
 				}
 			}
@@ -1081,7 +1081,7 @@ namespace ZipOpsc
 			TarHeader header = (TarHeader)Headers.GetValueAt(index);
 			if (LeavesBaseDirectory(((FileItem)this.Entries.GetAt(index)).GetPath()))
 			{
-				FireError("The path of the current entry points outside the extraction directory. This error may be ignored within the Error event to extract the other files in the archive.", 113, index, header.Name);
+				RequestConfirmation("The path of the current entry points outside the extraction directory. This error may be ignored within the Error event to extract the other files in the archive.", 113, index, header.Name);
 				return;
 			}
 			if (header.IsDirectory)
@@ -1091,16 +1091,16 @@ namespace ZipOpsc
 				directory.TryCreateDirectory();
 				if (!directory.IsDirectory())
 				{
-					this.RaiseError(113, "Failed to create necessary directories.");
+					this.Fail(113, "Failed to create necessary directories.");
 				}
 			}
 			else if (Bzip2Decoder.GetTextLength<string>(header.SymLinkName, 593, 514) > 0)
 			{
-				FireError("The current file is a symlink, and extracting symlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 134, index, header.Name);
+				RequestConfirmation("The current file is a symlink, and extracting symlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 134, index, header.Name);
 			}
 			else if (Bzip2Decoder.GetTextLength<string>(header.HardLinkName, 90, 9) > 0)
 			{
-				FireError("The current file is a hardlink, and extracting hardlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 135, index, header.Name);
+				RequestConfirmation("The current file is a hardlink, and extracting hardlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 135, index, header.Name);
 			}
 			else
 			{

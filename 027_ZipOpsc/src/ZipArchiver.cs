@@ -206,7 +206,7 @@ namespace ZipOpsc
 			{
 				if (c.IsFlag())
 				{
-					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)((ZipTaskBase)this).Q(), 810, 884);
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)((ZipTaskBase)this).IsStreaming(), 810, 884);
 				}
 				else
 				{
