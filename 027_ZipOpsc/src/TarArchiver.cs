@@ -340,7 +340,7 @@ namespace ZipOpsc
 			}
 			FileEntry file = new FileEntry(IsCancelled || streamMode ? tempFile : ((ZipTaskBase)this).ArchivePath);
 			this.ArchiveStream = new ArchiveStream(file, "r");
-			if (OperationState != 1 && this.state.LastModified != file.GetModifiedTime())
+			if (State != 1 && this.state.LastModified != file.GetModifiedTime())
 			{
 				try
 				{
@@ -442,7 +442,7 @@ namespace ZipOpsc
 			}
 			bool[] accept = new bool[1];
 			accept[0] = CanOpenEntry(path, index);
-			NotifyBeginFile(index, accept);
+			CheckProgress(index, accept);
 			if (!accept[0])
 			{
 				return;
@@ -537,7 +537,7 @@ namespace ZipOpsc
 			{
 				ReportChunk(zeros, padding, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 			}
-			NotifyEndFile(index);
+			SetProgressMode(index);
 		}
 
 		private string GetTempTarName(string archiveName)
@@ -546,7 +546,7 @@ namespace ZipOpsc
 			{
 				return "temp.tar";
 			}
-			archiveName = GetFileNameOnly(archiveName);
+			archiveName = GetFileNamePart(archiveName);
 			if (EncodingGuard.CompareStrings<string, string>(archiveName, ".tar.gz", 289, 'ī'))
 			{
 				return PemEncoding.SubstringRange(archiveName, 0, Bzip2Decoder.GetTextLength<string>(archiveName, 423, 500) - 3);
@@ -573,7 +573,7 @@ namespace ZipOpsc
 					{
 						return;
 					}
-					OperationState = 2;
+					State = 2;
 					object target;
 					if (OutputStream != null)
 					{
@@ -642,12 +642,12 @@ namespace ZipOpsc
 					catch (Exception)
 					{
 					}
-					HandleException(ex);
+					RethrowAsArchiveError(ex);
 				}
 			}
 			finally
 			{
-				OperationState = 0;
+				State = 0;
 			}
 			if (IsCancelled2)
 			{
@@ -960,7 +960,7 @@ namespace ZipOpsc
 				{
 					FinishInput();
 				}
-				OperationState = 1;
+				State = 1;
 				IsCancelled2 = false;
 				ReadHeaders();
 				FinishInput();
@@ -968,8 +968,8 @@ namespace ZipOpsc
 			catch (IOException ex)
 			{
 				AesEncryptStream.ClearList<ArrayList>(this.Entries, 'â', 165);
-				((ZipTaskBase)this).ResetStatus();
-				HandleException(ex);
+				((ZipTaskBase)this).Finish();
+				RethrowAsArchiveError(ex);
 			}
 		}
 
