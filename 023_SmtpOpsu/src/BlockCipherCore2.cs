@@ -618,9 +618,9 @@ namespace SmtpOpsu
                 this.additionalData = null;
                 int num = 96;
                 this.tagSize.attempts = num;
-                this.dd = true;
-                this.de = true;
-                this.dl = true;
+                this.Reusable = true;
+                this.MultipleBlocks = true;
+                this.Started = true;
                 this.BlockEngine.Hashes = new uint[64];
                 this.iv = e;
                 this.additionalData = q;
@@ -645,7 +645,7 @@ namespace SmtpOpsu
 
             protected override void ProcessBlock()
             {
-                this.dh = this.EncryptPayload(this.dh);
+                this.InputBuffer = this.EncryptPayload(this.InputBuffer);
             }
 
             /// <summary>
@@ -715,6 +715,8 @@ namespace SmtpOpsu
             private byte[] additionalData;
 
             private QueuedMessageFilter.RetryState tagSize;
+
+            private CertificateHelper BlockEngine;
         }
 
         /// <summary>
@@ -731,9 +733,9 @@ namespace SmtpOpsu
                 this.additionalData.Data = (byte[])array;
                 this.tag = null;
                 this.tagSize = 96;
-                this.dd = true;
-                this.de = true;
-                this.dl = true;
+                this.Reusable = true;
+                this.MultipleBlocks = true;
+                this.Started = true;
                 this.BlockEngine.Hashes = new uint[64];
                 this.PaddingKey = e;
                 Array array2 = m;
@@ -755,7 +757,7 @@ namespace SmtpOpsu
 
             protected override void ProcessBlock()
             {
-                this.dh = this.DecryptPayload(this.dh);
+                this.InputBuffer = this.DecryptPayload(this.InputBuffer);
             }
 
             protected byte[] DecryptPayload(byte[] a)
@@ -895,6 +897,10 @@ namespace SmtpOpsu
             private int tagSize;
 
             private EncryptedEcPrivateKey.KeyBlob additionalData;
+
+            private CertificateHelper BlockEngine;
+
+            private byte[] PaddingKey;
         }
     }
 }

@@ -874,7 +874,7 @@ namespace SmtpOpsu
 
 		public bool IsGcmMode()
 		{
-			return (state.Algorithm is GcmMode);
+			return (state.Algorithm is AeadAlgorithm);
 		}
 
 		public ICryptoTransform GetEncryptor()

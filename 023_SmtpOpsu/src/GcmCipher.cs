@@ -8,7 +8,7 @@ namespace SmtpOpsu
     /// Authenticated cipher over a 256-bit key and a 128-bit block; transforms come from
     /// BuildEncryptor and BuildDecryptor, which also carry a message tag.
     /// </summary>
-    internal sealed class GcmCipher : GcmMode
+    internal sealed class GcmCipher : AeadAlgorithm
     {
         public GcmCipher()
         {
@@ -25,20 +25,20 @@ namespace SmtpOpsu
             {
                 new KeySizes(256, 256, 0)
             };
-            // Allowed sizes for the ea field: exactly 128, since the 64-bit step cannot reach a
+            // Allowed tag sizes: exactly 128, since the 64-bit step cannot reach a
             // second value before the 128 maximum.
-            this.ea = new KeySizes[]
+            this.TagSizes = new KeySizes[]
             {
                 new KeySizes(128, 128, 64)
             };
             this.KeySizeValue = 256;
             this.BlockSizeValue = 128;
             this.FeedbackSizeValue = 128;
-            // A CryptographicException from B(128) is swallowed, so construction never fails on
+            // A CryptographicException from SetTagLength(128) is swallowed, so construction never fails on
             // it.
             try
             {
-                this.B(128);
+                this.SetTagLength(128);
             }
             catch (CryptographicException ex)
             {
@@ -64,14 +64,14 @@ namespace SmtpOpsu
             this.SetIV(ArrayZeroer.q(12));
         }
 
-        public override TagProvider BuildEncryptor(byte[] array, byte[] array2, byte[] array3)
+        public override TagProvider CreateEncryptorInternal(byte[] array, byte[] array2, byte[] array3)
         {
-            // The encryptor takes its tag length from Y(), while the decryptor is always
+            // The encryptor takes its tag length from GetTagLength(), while the decryptor is always
             // configured with 16.
-            return new GcmCipher.GcmEncryptor(array, array2, array3, this.Y(), symmetricAlgorithmParameters.Ticks) as TagProvider;
+            return new GcmCipher.GcmEncryptor(array, array2, array3, this.GetTagLength(), symmetricAlgorithmParameters.Ticks) as TagProvider;
         }
 
-        public override TagProvider BuildDecryptor(byte[] array, byte[] array2, byte[] array3, byte[] array4)
+        public override TagProvider CreateDecryptorInternal(byte[] array, byte[] array2, byte[] array3, byte[] array4)
         {
             return new GcmCipher.GcmDecryptor(array, array2, array3, array4, symmetricAlgorithmParameters.Ticks);
         }

@@ -16,6 +16,11 @@ namespace SmtpOpsu
   internal int Rounds;
   protected abstract void ProcessBlock();
 
+        /// <summary>
+        /// Replaces the IV, additional data and tag length of an authenticated mode; the other modes have none.
+        /// </summary>
+        public virtual void OnInitialize(byte[] a, byte[] e, int q) {}
+
         protected EncryptTransformBase(byte[] iv, int blockSize, int feedbackSize, CipherMode mode, PaddingMode padding) : base(iv, blockSize, feedbackSize, mode, padding) {}
 
         /// <summary>
@@ -500,6 +505,11 @@ namespace SmtpOpsu
 
   internal uint[] WorkingKeys;
   protected abstract void ProcessBlock();
+
+        /// <summary>
+        /// Replaces the IV, additional data, expected tag and tag length of an authenticated mode; the other modes have none.
+        /// </summary>
+        public virtual void OnInitialize(byte[] a, byte[] e, byte[] m, int q) {}
 
         protected DecryptTransformBase(byte[] iv, int blockSize, int feedbackSize, CipherMode mode, PaddingMode padding) : base(iv, blockSize, feedbackSize, mode, padding) {}
 
