@@ -5,7 +5,6 @@ using System.Security.Cryptography.X509Certificates;
 
 using System.Web;
 using MelmeTro;
-using MelmeTro.System_;
 
 
 namespace MelmeTro.SmtpOps
@@ -339,7 +338,7 @@ namespace MelmeTro.SmtpOps
 				}
 
 				ctx.SetOutput("messageid", "" + client.GetLocalAddress());
-				LogMessage("Email to " + ctx.GetInput("to") + " with subject '" + ctx.GetInput("subject") + "' sent successfully.", null);
+				((RSBLogService)ctx.GetService("log.service")).Log("info", "Email to " + ctx.GetInput("to") + " with subject '" + ctx.GetInput("subject") + "' sent successfully.");
 
 			}
 			finally
