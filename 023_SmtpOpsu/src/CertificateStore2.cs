@@ -61,7 +61,7 @@ namespace SmtpOpsu
             int countBefore = entries.GetSize();
             // Each match is one PEM-style block. The loop below handles every block in the text,
             // so a file may mix several certificates and keys.
-            MatchEnumerator match = (MatchEnumerator)CertificateFormatter.xw.P(text);
+            MatchEnumerator match = (MatchEnumerator)CertificateFormatter.xw.Match(text);
             if (match.HasMatch())
             {
                 do
@@ -148,7 +148,7 @@ namespace SmtpOpsu
             {
                 // For formats 13 and 10, if the text matches the G pattern, group 6 is used as the
                 // key data. Otherwise the bytes from above are used unchanged.
-                match = (MatchEnumerator)CertificateFormatter.G.P(text);
+                match = (MatchEnumerator)CertificateFormatter.G.Match(text);
                 if (match.HasMatch())
                 {
                     text = match.GetGroupValue(6);
@@ -162,7 +162,7 @@ namespace SmtpOpsu
             {
                 // Formats 14 and 15 require a PuTTY key layout. If the pattern does not match, the
                 // load fails instead of falling through.
-                match = (MatchEnumerator)CertificateFormatter.xx.P(text);
+                match = (MatchEnumerator)CertificateFormatter.xx.Match(text);
                 if (match.HasMatch())
                 {
                     primaryKey = ReadPuttyKey(match, passphrase, ownerName);
@@ -466,7 +466,7 @@ namespace SmtpOpsu
             // is used, giving the cipher name and the hex IV.
             if (headers != null && LimitedStream.GetStringLength<string>(headers, 516, 525) > 0)
             {
-                MatchEnumerator headerMatch = (MatchEnumerator)CertificateFormatter.R.P(headers);
+                MatchEnumerator headerMatch = (MatchEnumerator)CertificateFormatter.R.Match(headers);
                 if (headerMatch.HasMatch())
                 {
                     do
@@ -1104,7 +1104,7 @@ namespace SmtpOpsu
                 byte[] keyData = CodecBase.EmptyBytes;
                 // If the blob is still in PEM armour it is unwrapped with Z. Otherwise it is
                 // decoded with mV. The fingerprints are always taken over the bare key bytes.
-                MatchEnumerator match = (MatchEnumerator)CertificateFormatter.xw.P(CertificateCodec.DecodeAsciiOrLatin(publicKeyBlob));
+                MatchEnumerator match = (MatchEnumerator)CertificateFormatter.xw.Match(CertificateCodec.DecodeAsciiOrLatin(publicKeyBlob));
                 if (match.HasMatch())
                 {
                     keyData = (byte[])CertificateFormatter.Z(publicKeyBlob);
@@ -1114,9 +1114,9 @@ namespace SmtpOpsu
                     keyData = CertificateFormatter.mV(publicKeyBlob);
                 }
 
-                info.SetFromAddress(CertificateFormatter.U("MD5", keyData));
-                info.SetToAddress(CertificateFormatter.U("SHA1", keyData));
-                info.SetCopyAddress(CertificateFormatter.U("SHA256", keyData));
+                info.SetFromAddress(CertificateFormatter.ComputeDigest("MD5", keyData));
+                info.SetToAddress(CertificateFormatter.ComputeDigest("SHA1", keyData));
+                info.SetCopyAddress(CertificateFormatter.ComputeDigest("SHA256", keyData));
                 if (primaryKey != null)
                 {
                     info.SetState(primaryKey.KeySize());
@@ -1139,9 +1139,9 @@ namespace SmtpOpsu
                 info.SetOrganization(GetSerialHex(found.Certificate));
                 info.SetPassword(GetPublicKeyOid(found.Certificate));
                 info.SetName(fingerprint);
-                info.SetFromAddress(CertificateFormatter.U("MD5", certificateBytes));
-                info.SetToAddress(CertificateFormatter.U("SHA1", certificateBytes));
-                info.SetCopyAddress(CertificateFormatter.U("SHA256", certificateBytes));
+                info.SetFromAddress(CertificateFormatter.ComputeDigest("MD5", certificateBytes));
+                info.SetToAddress(CertificateFormatter.ComputeDigest("SHA1", certificateBytes));
+                info.SetCopyAddress(CertificateFormatter.ComputeDigest("SHA256", certificateBytes));
                 info.SetSubject(GetVersion(found.Certificate));
                 info.SetSubjectLine(found.FriendlyName);
                 info.SetIsEnabled(found.HasPrivateKey);

@@ -186,9 +186,9 @@ namespace SmtpOpsu {
         selection.D.SetName(ReverseName(c.Subject));
         // Fingerprints of the DER bytes in three digests; the algorithm name is passed as text to
         // CertificateFormatter.U.
-        selection.D.SetFromAddress(CertificateFormatter.U("MD5", c.RawData));
-        selection.D.SetToAddress(CertificateFormatter.U("SHA1", c.RawData));
-        selection.D.SetCopyAddress(CertificateFormatter.U("SHA256", c.RawData));
+        selection.D.SetFromAddress(CertificateFormatter.ComputeDigest("MD5", c.RawData));
+        selection.D.SetToAddress(CertificateFormatter.ComputeDigest("SHA1", c.RawData));
+        selection.D.SetCopyAddress(CertificateFormatter.ComputeDigest("SHA256", c.RawData));
         selection.D.SetSubject(GetVersionText(c));
         // The friendly name is stored twice, as organization and as subject line.
         selection.D.SetSubjectLine(c.FriendlyName);

@@ -1,0 +1,119 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace SmtpOpsu
+{
+    /// <summary>
+    /// Certificate and key text helpers of the SmtpOpsu engine: the PEM block and header patterns,
+    /// the key format setting, fingerprints, base64 bodies and ASN.1 times.
+    /// </summary>
+    internal static class CertificateFormatter
+    {
+        /// <summary>
+        /// A PEM block: group 3 is the block type (a key or CERTIFICATE), group 8 the headers,
+        /// group 9 the base64 body.
+        /// </summary>
+        internal static RegexPattern xw = new RegexPattern("((-{4,5})[ \\t]?BEGIN ((((.+) (PRIVATE|PUBLIC)) KEY)|CERTIFICATE)[ \\t]?\\2)(?:\\r\\n|\\r|\\n)*((?:.*:(?:[ \\t](?:[^\\\\\\r\\n]*(?:\\\\(?:\\r\\n|\\r|\\n)?)?)*)?(?:\\r\\n|\\r|\\n))*)(?:\\r\\n|\\r|\\n)*((?:[a-zA-Z0-9+/]+={0,2}(?:\\r\\n|\\r|\\n)+)+)(\\2[ \\t]?END \\3[ \\t]?\\2)(?:\\r\\n|\\r|\\n)*", 6);
+
+        /// <summary>
+        /// One PEM header line: group 1 the name, group 2 the value with its continuation lines.
+        /// </summary>
+        internal static RegexPattern R = new RegexPattern("([^: \\t\\r\\n]+)[ \\t]*:((?:[^\\\\\\r\\n]*(?:[ \\t]*\\\\(?:\\r\\n|\\r|\\n))*)+)(?:\\r\\n|\\r|\\n)", 6);
+
+        /// <summary>
+        /// The KeyFormat setting, shared by every store.
+        /// </summary>
+        internal static int xz;
+
+        /// <summary>
+        /// Hex fingerprint of data under the named hash, or "" for no data.
+        /// </summary>
+        internal static string ComputeDigest(string hashName, byte[] data)
+        {
+            byte[] hashValue = CodecBase.EmptyBytes;
+            if (data == null || data.Length == 0)
+            {
+                return "";
+            }
+            try
+            {
+                hashValue = ArrayZeroer.i(hashName).ComputeHash(data);
+            }
+            catch (Exception)
+            {
+            }
+            return CertificateCodec.DecodeDefault(CertificateCodec.TransformRange(8, hashValue, 0, hashValue.Length));
+        }
+
+        /// <summary>
+        /// Decodes a base64 body; bytes that are not all ASCII are already binary and stay as they are.
+        /// </summary>
+        internal static byte[] mV(byte[] data)
+        {
+            if (!CertificateCodec.IsAsciiOnly(data))
+            {
+                data = CertificateCodec.TransformBytesWithKey(1, data);
+            }
+            return data;
+        }
+
+        /// <summary>
+        /// The binary body of the first PEM block in data, or data itself when it holds none.
+        /// </summary>
+        internal static byte[] Z(byte[] data)
+        {
+            MatchEnumerator match = xw.Match(CertificateCodec.DecodeAsciiOrLatin(data));
+            if (!match.HasMatch())
+            {
+                return data;
+            }
+            return mV(CertificateCodec.EncodeAscii(match.GetGroupValue(9)));
+        }
+
+        internal static byte[] ReadFileData(string path)
+        {
+            FileStream reader;
+            try
+            {
+                reader = new FileStream(path, FileMode.Open, FileAccess.Read);
+            }
+            catch (IOException)
+            {
+                throw new SmtpException(303, "Could not open file (" + path + ").");
+            }
+            byte[] contents = new byte[(int)reader.Length];
+            int read;
+            int total = 0;
+            try
+            {
+                while (total < contents.Length && (read = reader.Read(contents, total, contents.Length - total)) > 0)
+                {
+                    total += read;
+                }
+            }
+            catch (IOException)
+            {
+                throw new SmtpException(305, "Could not read file contents (" + path + ").");
+            }
+            finally
+            {
+                reader.Close();
+            }
+            if (total < contents.Length)
+            {
+                throw new SmtpException(305, "Could not read file contents: reached unexpected EOF (" + path + ").");
+            }
+            return contents;
+        }
+
+        /// <summary>
+        /// ASN.1 time text: UTCTime (two-digit year) before 2050, GeneralizedTime from 2050 on.
+        /// </summary>
+        internal static string s(DateTime time)
+        {
+            string format = time.Year >= 2050 ? "yyyyMMddHHmmss" : "yyMMddHHmmss";
+            return time.ToString(format, System.Globalization.CultureInfo.InvariantCulture) + "Z";
+        }
+    }
+}
