@@ -481,17 +481,17 @@ namespace SmtpOpsu
     {
   internal EncryptTransform(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding) : base(iv, 16, 16, mode, padding)
   {
-   // Rounds is replaced by the value F returns, so the 10 set just before it is never used.
+   // Rounds is replaced by the value ExpandKey returns, so the 10 set just before it is never used.
    this.KeySchedule = new uint[64];
    this.Rounds = 10;
-   this.Rounds = BlockCipherCore2.F(key, this.KeySchedule, new uint[64]);
+   this.Rounds = BlockCipherCore2.ExpandKey(key, this.KeySchedule, new uint[64]);
    this.Reusable = true;
    this.MultipleBlocks = true;
   }
 
         protected override void ProcessBlock()
         {
-   BlockCipherCore2.R(this.InputBuffer, this.KeySchedule, this.Rounds);
+   BlockCipherCore2.EncryptBlock(this.InputBuffer, this.KeySchedule, this.Rounds);
         }
     }
 
@@ -974,11 +974,11 @@ namespace SmtpOpsu
    this.rounds = 10;
    if ((this.Mode == CipherMode.CFB) || (this.Mode == CipherMode.OFB))
    {
-    this.rounds = BlockCipherCore2.F(key, this.WorkingKeys, new uint[64]);
+    this.rounds = BlockCipherCore2.ExpandKey(key, this.WorkingKeys, new uint[64]);
    }
    else
    {
-    this.rounds = BlockCipherCore2.F(key, new uint[64], this.WorkingKeys);
+    this.rounds = BlockCipherCore2.ExpandKey(key, new uint[64], this.WorkingKeys);
    }
    this.Reusable = true;
    this.MultipleBlocks = true;
@@ -988,11 +988,11 @@ namespace SmtpOpsu
         {
    if ((this.Mode == CipherMode.CFB) || (this.Mode == CipherMode.OFB))
    {
-    BlockCipherCore2.R(this.InputBuffer, this.WorkingKeys, this.rounds);
+    BlockCipherCore2.EncryptBlock(this.InputBuffer, this.WorkingKeys, this.rounds);
    }
    else
    {
-    BlockCipherCore2.G(this.InputBuffer, this.WorkingKeys, this.rounds);
+    BlockCipherCore2.DecryptBlock(this.InputBuffer, this.WorkingKeys, this.rounds);
    }
         }
     }
