@@ -115,5 +115,65 @@ namespace SmtpOpsu
             string format = time.Year >= 2050 ? "yyyyMMddHHmmss" : "yyMMddHHmmss";
             return time.ToString(format, System.Globalization.CultureInfo.InvariantCulture) + "Z";
         }
+
+        /// <summary>
+        /// True when text holds the comma-separated names as written or in reverse order (a
+        /// subject selector against a certificate subject).
+        /// </summary>
+        internal static bool w(string names, string text)
+        {
+            if (text.IndexOf(names) >= 0)
+            {
+                return true;
+            }
+            string[] parts = CertificateCodec.SplitTextIgnoreEmpty(names, ", ", true);
+            names = "";
+            for (int i = 0; i < parts.Length; i++)
+            {
+                names = parts[i] + ((names.Length > 0) ? ", " : "") + names;
+            }
+            return text.IndexOf(names) >= 0;
+        }
+
+        /// <summary>
+        /// The RSA signature OID of a hash name (SHA1 when none is given); other text is returned as it is.
+        /// </summary>
+        internal static string mj(string algorithm)
+        {
+            if (algorithm == null || algorithm.Length == 0)
+            {
+                return "1.2.840.113549.1.1.5";
+            }
+            string text = algorithm.ToUpper();
+            if (text.IndexOf("MD2") >= 0)
+            {
+                return "1.2.840.113549.1.1.2";
+            }
+            if (text.IndexOf("MD5") >= 0)
+            {
+                return "1.2.840.113549.1.1.4";
+            }
+            if (text.IndexOf("SHA1") >= 0 || text.IndexOf("SHA-1") >= 0)
+            {
+                return "1.2.840.113549.1.1.5";
+            }
+            if (text.IndexOf("SHA256") >= 0 || text.IndexOf("SHA-256") >= 0)
+            {
+                return "1.2.840.113549.1.1.11";
+            }
+            if (text.IndexOf("SHA384") >= 0 || text.IndexOf("SHA-384") >= 0)
+            {
+                return "1.2.840.113549.1.1.12";
+            }
+            if (text.IndexOf("SHA512") >= 0 || text.IndexOf("SHA-512") >= 0)
+            {
+                return "1.2.840.113549.1.1.13";
+            }
+            if (text.IndexOf("SHA224") >= 0 || text.IndexOf("SHA-224") >= 0)
+            {
+                return "1.2.840.113549.1.1.14";
+            }
+            return algorithm;
+        }
     }
 }
