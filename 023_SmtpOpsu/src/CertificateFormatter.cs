@@ -175,5 +175,56 @@ namespace SmtpOpsu
             }
             return algorithm;
         }
+
+        /// <summary>
+        /// Decrypts a key body under its named cipher (DES-EDE3-CBC or 3des-cbc; "none" or no name
+        /// leaves it as it is), the key derived from the password and salt. zeroIv uses a zero IV
+        /// and hashes the digest after the password; otherwise the salt is the IV.
+        /// </summary>
+        internal static byte[] F(byte[] data, string password, string algorithm, byte[] salt, bool zeroIv)
+        {
+            SymmetricAlgorithm cipher = null;
+            byte[] key = null;
+            byte[] iv = null;
+            if (algorithm != null && !CertificateCodec.EqualsIgnoreCase(algorithm, "none"))
+            {
+                if (CertificateCodec.EqualsIgnoreCase(algorithm, "DES-EDE3-CBC") || CertificateCodec.EqualsIgnoreCase(algorithm, "3des-cbc"))
+                {
+                    key = new byte[24];
+                    if (zeroIv)
+                    {
+                        iv = new byte[8];
+                    }
+                    try
+                    {
+                        cipher = ArrayZeroer.CreateAlgorithm("3des");
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new SmtpException(ex, 271, ex.Message);
+                    }
+                    ArrayZeroer.SetMode(cipher, CipherMode.CBC);
+                }
+                else
+                {
+                    throw new SmtpException(271, "Cannot open certificate store: unknown algorithm identifer \"" + algorithm + "\".");
+                }
+                ArrayZeroer.S(cipher, PaddingMode.None);
+                try
+                {
+                    HmacDeriver deriver = new HmacDeriver();
+                    deriver.SetPassword(password);
+                    deriver.SetKeyBytes(salt);
+                    deriver.ComputeHmacParts(0, key, null, zeroIv);
+                    ICryptoTransform transform = cipher.CreateDecryptor(key, zeroIv ? iv : salt);
+                    data = transform.TransformFinalBlock(data, 0, data.Length);
+                }
+                catch (Exception ex)
+                {
+                    throw new SmtpException(ex, 271, "Cannot open certificate store: could not decrypt data (" + ex.Message + ").");
+                }
+            }
+            return data;
+        }
     }
 }
