@@ -120,7 +120,7 @@ namespace QuadeRix
       statement.state.Source.SetAttributeValue("_details", ConnectionEventSink2.ComposeErrorText<RSBException>(exception, 194, 205));
       // The error item is based on the current primary item, so lookups on it can fall back to the
       // surrounding data.
-      statement.state.Source.SetBaseItem(dataRow);
+      statement.state.Source.SetParentItem(dataRow);
       context.PushPrimaryItem(statement.state.Source);
       return true;
     }

@@ -225,6 +225,33 @@ namespace QuadeRix
    System.Collections.ArrayList children = childHolder.l;
    return (UntypedList) children ; 
   }
+  /// <summary>
+  /// Makes b the only item that lookups with recursion fall back to when a name is not found here;
+  /// null leaves none.
+  /// </summary>
+  public virtual void SetParentItem ( ChannelInfo b ) 
+  {
+   SortChildren ();
+   if ( b != null ) 
+   {
+    RemoveChild ( b );
+   }
+  }
+  /// <summary>
+  /// Drops every attribute value; the kind of storage, its case flag, the children and the custom
+  /// attributes stay.
+  /// </summary>
+  public virtual void ClearValues ( ) 
+  {
+   if ( vectorStorage ) 
+   {
+    vectorItem = new ItemAttributes2 ( vectorItem.IsCaseSensitive () );
+   }
+   else 
+   {
+    hashItem = new RssItem2 ( hashItem.IsCaseSensitive () );
+   }
+  }
   public virtual void SetChildren ( UntypedList b ) 
   {
    System.Collections.ArrayList f = b;

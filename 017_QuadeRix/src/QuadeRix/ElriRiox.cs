@@ -552,7 +552,7 @@ namespace QuadeRix {
                     signature = (byte[])MelmeTro.help.mft.MasterHelpPage.SignData<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, tempLogger.ToArray(), false, 'Π', 1009);
                     recovered = (byte[])DerivedPairSequenceCodec.RecoverData<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, signature, false, 'ǚ', 390);
                 } else {
-                    signature = (byte[])MonthNameProvider.SignData<RSA>(rsa, tempLogger.ToArray(), 409, 463);
+                    signature = (byte[])MonthNameProvider.Q<RSA>(rsa, tempLogger.ToArray(), 409, 463);
                     recovered = (byte[])MelmeTro.help.mft.pg_serverwebspheremft_rst.DecryptValueBytes<RSA>(rsa, signature, 198, 217);
                 }
                 return tempLogger.ContentEquals(recovered);

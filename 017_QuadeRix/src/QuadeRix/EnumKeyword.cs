@@ -376,8 +376,8 @@ namespace QuadeRix
 
 			// The loop item is cleared and parented to the source item before being pushed as both
 			// primary and extra item, so the body reads loop values first.
-			keyword.wiring.Logger.Clear();
-			keyword.wiring.Logger.SetParent(item as ChannelInfo);
+			keyword.wiring.Logger.ClearValues();
+			keyword.wiring.Logger.SetParentItem(item as ChannelInfo);
 
 			try
 			{
@@ -417,7 +417,7 @@ namespace QuadeRix
 
 						if (column != null)
 						{
-							UntypedList values = ((ChannelInfo)item).GetValues(column.Value, true);
+							UntypedList values = ((ChannelInfo)item).FindValues(column.Value, true);
 
 							if (values != null)
 							{
@@ -470,7 +470,7 @@ namespace QuadeRix
 
 								if (column != null)
 								{
-									UntypedList values = ((ChannelInfo)item).GetValues(column.Value, true);
+									UntypedList values = ((ChannelInfo)item).FindValues(column.Value, true);
 
 									if (values != null)
 									{
@@ -526,8 +526,8 @@ namespace QuadeRix
 			}
 			finally
 			{
-				keyword.wiring.Logger.UnsetAttribute(null);
-				keyword.wiring.Logger.Clear();
+				keyword.wiring.Logger.SetParentItem(null);
+				keyword.wiring.Logger.ClearValues();
 				context.PopExtraItem();
 				context.PopPrimaryItem();
 			}

@@ -793,6 +793,23 @@ namespace QuadeRix
 			return UdpConnection.GetFilesMatching(path, pattern, 910, 917);
 		}
 
+		/// <summary>
+		/// The files a path names: the path itself when it is a file, the files in it when it is a
+		/// folder (with its subfolders too unless filesOnly), null when it does not exist.
+		/// </summary>
+		public static string[] ListFiles(string path, bool filesOnly)
+		{
+			if (File.Exists(path))
+			{
+				return new string[] { path };
+			}
+			if (!Directory.Exists(path))
+			{
+				return null;
+			}
+			return filesOnly ? Directory.GetFiles(path) : Directory.GetFileSystemEntries(path);
+		}
+
 		public static string[] SplitStringStrict(string path, string pattern)
 		{
 			return Directory.GetDirectories(path, pattern);
@@ -865,7 +882,7 @@ namespace QuadeRix
 			return new FileInfoWrapper(path).IsDirectory();
 		}
 
-		public static string NormalizePathSafe(string path)
+		public static string GetFullPath(string path)
 		{
 			if (path != null && EncodeStream.GetStringLength<string>(path, 560, 519) > 0)
 			{

@@ -876,7 +876,7 @@ namespace QuadeRix
             {
                 byte[] buffer = new byte[3];
                 MelmeTro.FeedOps.Union.K<RandomNumberGenerator>(random, buffer, 0xd6, 170);
-                id = id + FileUtils.Dp(buffer);
+                id = id + FileUtils.BytesToUtf8String(FileUtils.BytesToHex(buffer, false));
             }
             catch (BusException)
             {

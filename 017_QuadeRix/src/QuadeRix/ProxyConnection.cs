@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 
 namespace QuadeRix {
     /// <summary>
-    /// Wraps one ProxyClient held in host.inw and the optional listener held in host.y. Setters
+    /// Wraps one ProxyClient held in host.Client and the optional listener held in host.Sink. Setters
     /// translate ConnectionException into ErrorCodeException; getters do not.
     /// </summary>
     internal class ProxyConnection : IHeaderParser, IDisposable {
@@ -42,53 +42,53 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// host.y may be null. Default-setting failures are swallowed, so construction never throws
+        /// host.Sink may be null. Default-setting failures are swallowed, so construction never throws
         /// a ConnectionException.
         /// </summary>
         public ProxyConnection(IStreamSink sink) {
-            host.inw = null;
-            host.y = null;
-            host.y = sink;
+            host.Client = null;
+            host.Sink = null;
+            host.Sink = sink;
             try {
                 // This instance is passed as both callback arguments, which routes the client's
                 // events into the Notify methods below.
-                host.inw = new ProxyClient(this, this);
-                host.inw.UI(new byte[0]);
-                host.inw.fp(false);
-                host.inw.fq(true);
-                host.inw.SetLocalPort(0);
-                host.inw.SetHeaderText("");
-                host.inw.Uc(0);
+                host.Client = new ProxyClient(this, this);
+                host.Client.UI(new byte[0]);
+                host.Client.fp(false);
+                host.Client.fq(true);
+                host.Client.SetLocalPort(0);
+                host.Client.SetHeaderText("");
+                host.Client.Uc(0);
                 // SetTimeout(60) sets the value that GetRetries later reads through
                 // GetTimeoutSeconds.
-                host.inw.SetTimeout(60);
+                host.Client.SetTimeout(60);
             }
             catch (ConnectionException) {
             }
         }
 
         /// <summary>
-        /// Nulling host.inw makes a repeated Dispose call harmless; any other call after Dispose
+        /// Nulling host.Client makes a repeated Dispose call harmless; any other call after Dispose
         /// throws NullReferenceException.
         /// </summary>
         public void Dispose() {
-            if (host.inw != null) {
-                host.inw.Dispose();
-                host.inw = null;
+            if (host.Client != null) {
+                host.Client.Dispose();
+                host.Client = null;
             }
         }
 
         public void SetListener(IStreamSink sink) {
-            host.y = sink;
+            host.Sink = sink;
         }
 
         public bool IsAvailable() {
-            return host.inw.Tu();
+            return host.Client.Tu();
         }
 
         public void SetAutoClose(bool value) {
             try {
-                host.inw.Uk(value);
+                host.Client.Uk(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -96,16 +96,16 @@ namespace QuadeRix {
         }
 
         public int GetLimit() {
-            return host.inw.TO();
+            return host.Client.TO();
         }
 
         public bool IsEnabled() {
-            return host.inw.TH();
+            return host.Client.TH();
         }
 
         public void SetVerbose(bool value) {
             try {
-                host.inw.Uj(value);
+                host.Client.Uj(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -114,7 +114,7 @@ namespace QuadeRix {
 
         public void WriteData(byte[] data) {
             try {
-                host.inw.UT(data);
+                host.Client.UT(data);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -123,7 +123,7 @@ namespace QuadeRix {
 
         public void WriteSegment(byte[] data, int offset, int length) {
             try {
-                host.inw.UT(EncodingHelper.SliceBytes(data, offset, length));
+                host.Client.UT(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -132,7 +132,7 @@ namespace QuadeRix {
 
         public void WriteText(string text) {
             try {
-                host.inw.UT(EncodingHelper.EncodeDefault(text));
+                host.Client.UT(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -140,12 +140,12 @@ namespace QuadeRix {
         }
 
         public byte[] ReadData() {
-            return (byte[])host.inw.TN();
+            return (byte[])host.Client.TN();
         }
 
         public void SendData(byte[] data) {
             try {
-                host.inw.UI(data);
+                host.Client.UI(data);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -154,7 +154,7 @@ namespace QuadeRix {
 
         public void SendSegment(byte[] data, int offset, int length) {
             try {
-                host.inw.UI(EncodingHelper.SliceBytes(data, offset, length));
+                host.Client.UI(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -163,7 +163,7 @@ namespace QuadeRix {
 
         public void SendText(string text) {
             try {
-                host.inw.UI(EncodingHelper.EncodeDefault(text));
+                host.Client.UI(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -176,7 +176,7 @@ namespace QuadeRix {
         /// </summary>
         public void SendDefault() {
             try {
-                host.inw.Us(new FirewallSettings());
+                host.Client.Us(new FirewallSettings());
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -188,12 +188,12 @@ namespace QuadeRix {
         /// same settings.
         /// </summary>
         public bool IsOptionSet() {
-            return host.inw.HK().GetFrameworkLabel();
+            return host.Client.HK().GetFrameworkLabel();
         }
 
         public void SetOptionFlag(bool value) {
             try {
-                host.inw.HK().SetAutoDetect(value);
+                host.Client.HK().SetAutoDetect(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -201,7 +201,7 @@ namespace QuadeRix {
         }
 
         public int GetOptionValue() {
-            return host.inw.HK().GetFirewallType();
+            return host.Client.HK().GetFirewallType();
         }
 
         /// <summary>
@@ -236,7 +236,7 @@ namespace QuadeRix {
         /// </summary>
         public void SetProxyMode(int mode) {
             try {
-                host.inw.HK().SetFirewallType(mode);
+                host.Client.HK().SetFirewallType(mode);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -286,12 +286,12 @@ namespace QuadeRix {
         /// user.
         /// </summary>
         public string GetProxyUser() {
-            return (string)host.inw.HK().GetHost();
+            return (string)host.Client.HK().GetHost();
         }
 
         public void SetProxyHost(string value) {
             try {
-                host.inw.HK().SetHost(value);
+                host.Client.HK().SetHost(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -299,12 +299,12 @@ namespace QuadeRix {
         }
 
         public string GetProxyPassword() {
-            return (string)host.inw.HK().GetPassword();
+            return (string)host.Client.HK().GetPassword();
         }
 
         public void SetProxyPassword(string value) {
             try {
-                host.inw.HK().SetPassword(value);
+                host.Client.HK().SetPassword(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -312,12 +312,12 @@ namespace QuadeRix {
         }
 
         public int GetProxyPort() {
-            return host.inw.HK().GetPort();
+            return host.Client.HK().GetPort();
         }
 
         public void SetProxyPort(int port) {
             try {
-                host.inw.HK().SetPort(port);
+                host.Client.HK().SetPort(port);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -329,12 +329,12 @@ namespace QuadeRix {
         /// address; SetProxyAddress likewise calls SetUser.
         /// </summary>
         public string GetProxyAddress() {
-            return (string)host.inw.HK().GetUser();
+            return (string)host.Client.HK().GetUser();
         }
 
         public void SetProxyAddress(string value) {
             try {
-                host.inw.HK().SetUser(value);
+                host.Client.HK().SetUser(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -342,12 +342,12 @@ namespace QuadeRix {
         }
 
         public bool IsAutoConnect() {
-            return host.inw.TJ();
+            return host.Client.TJ();
         }
 
         public void SetAutoConnect(bool value) {
             try {
-                host.inw.fp(value);
+                host.Client.fp(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -355,12 +355,12 @@ namespace QuadeRix {
         }
 
         public bool IsSslEnabled() {
-            return host.inw.TG();
+            return host.Client.TG();
         }
 
         public void SetSslEnabled(bool value) {
             try {
-                host.inw.fq(value);
+                host.Client.fq(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -368,12 +368,12 @@ namespace QuadeRix {
         }
 
         public string GetDefaultPath() {
-            return (string)host.inw.GetLocalHost();
+            return (string)host.Client.GetLocalHost();
         }
 
         public void SetDefaultPath(string path) {
             try {
-                host.inw.SetLocalHost(path);
+                host.Client.SetLocalHost(path);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -385,12 +385,12 @@ namespace QuadeRix {
         /// timeout instead.
         /// </summary>
         public int GetTimeout() {
-            return host.inw.GetLocalPort();
+            return host.Client.GetLocalPort();
         }
 
         public void SetTimeout(int value) {
             try {
-                host.inw.SetLocalPort(value);
+                host.Client.SetLocalPort(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -402,12 +402,12 @@ namespace QuadeRix {
         /// value as an empty string.
         /// </summary>
         public string GetLogFile() {
-            return (string)host.inw.Hx();
+            return (string)host.Client.Hx();
         }
 
         public void SetLogFile(string path) {
             try {
-                host.inw.SetHeaderText(path);
+                host.Client.SetHeaderText(path);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -415,12 +415,12 @@ namespace QuadeRix {
         }
 
         public int GetBufferLength() {
-            return host.inw.Hi();
+            return host.Client.Hi();
         }
 
         public void SetBufferLength(int length) {
             try {
-                host.inw.Uc(length);
+                host.Client.Uc(length);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -428,12 +428,12 @@ namespace QuadeRix {
         }
 
         public bool IsLoggingEnabled() {
-            return host.inw.GetHashAlgorithm();
+            return host.Client.GetHashAlgorithm();
         }
 
         public void SetLoggingEnabled(bool value) {
             try {
-                host.inw.SetOverwriteFlag(value);
+                host.Client.SetOverwriteFlag(value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -441,12 +441,12 @@ namespace QuadeRix {
         }
 
         public int GetRetries() {
-            return host.inw.GetTimeoutSeconds();
+            return host.Client.GetTimeoutSeconds();
         }
 
         public void SetRetries(int count) {
             try {
-                host.inw.SetTimeout(count);
+                host.Client.SetTimeout(count);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -455,7 +455,7 @@ namespace QuadeRix {
 
         public string GetRemoteFile(string name) {
             try {
-                return (string)host.inw.b(name);
+                return (string)host.Client.b(name);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -464,7 +464,7 @@ namespace QuadeRix {
 
         public void SetRemoteFileInfo(string name, int value) {
             try {
-                host.inw.b(name, value);
+                host.Client.b(name, value);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -473,7 +473,7 @@ namespace QuadeRix {
 
         public void Reconnect() {
             try {
-                host.inw.HC();
+                host.Client.HC();
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -482,7 +482,7 @@ namespace QuadeRix {
 
         public void Abort() {
             try {
-                host.inw.WaitShort();
+                host.Client.WaitShort();
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -491,7 +491,7 @@ namespace QuadeRix {
 
         public string GetServerBanner() {
             try {
-                return (string)host.inw.Hf();
+                return (string)host.Client.Hf();
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -500,7 +500,7 @@ namespace QuadeRix {
 
         public void ResetSession() {
             try {
-                host.inw.Abort();
+                host.Client.Abort();
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -509,7 +509,7 @@ namespace QuadeRix {
 
         public void WriteRawData(byte[] data) {
             try {
-                host.inw.Ua(data);
+                host.Client.Ua(data);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -518,7 +518,7 @@ namespace QuadeRix {
 
         public void WriteRawText(string text) {
             try {
-                host.inw.UM(text);
+                host.Client.UM(text);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -527,7 +527,7 @@ namespace QuadeRix {
 
         public void SendRawText(string text) {
             try {
-                host.inw.SetDate(text);
+                host.Client.SetDate(text);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -540,7 +540,7 @@ namespace QuadeRix {
         /// </summary>
         public void SendStream(Stream stream) {
             try {
-                host.inw.Ur((StreamWrapper)stream);
+                host.Client.Ur((StreamWrapper)stream);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -549,7 +549,7 @@ namespace QuadeRix {
 
         public void ReceiveStream(Stream stream) {
             try {
-                host.inw.Ue((StreamWrapper)stream);
+                host.Client.Ue((StreamWrapper)stream);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -557,38 +557,38 @@ namespace QuadeRix {
         }
 
         public virtual void NotifyStarted(int code, string text) {
-            if (host.y != null) {
-                host.y.OnStarted(code, text);
+            if (host.Sink != null) {
+                host.Sink.OnStarted(code, text);
             }
         }
 
         public virtual void NotifyRecordChanged(string name, int index, string value) {
-            if (host.y != null) {
-                host.y.OnRecordChanged(name, index, value);
+            if (host.Sink != null) {
+                host.Sink.OnRecordChanged(name, index, value);
             }
         }
 
         public virtual void NotifyDataReceived(byte[] data, bool last) {
-            if (host.y != null) {
-                host.y.OnDataReceived(data, last);
+            if (host.Sink != null) {
+                host.Sink.OnDataReceived(data, last);
             }
         }
 
         public virtual void NotifyMessage(int code, string text) {
-            if (host.y != null) {
-                host.y.OnMessage(code, text);
+            if (host.Sink != null) {
+                host.Sink.OnMessage(code, text);
             }
         }
 
         public virtual void NotifyWarning(int code, string text) {
-            if (host.y != null) {
-                host.y.OnWarning(code, text);
+            if (host.Sink != null) {
+                host.Sink.OnWarning(code, text);
             }
         }
 
         public virtual void NotifyFinished() {
-            if (host.y != null) {
-                host.y.OnFinished();
+            if (host.Sink != null) {
+                host.Sink.OnFinished();
             }
         }
 

@@ -26,15 +26,15 @@ public SnppPagerClient(object aa, object ac) : base(aa, ac) {
 		l = new MelmeTro.DatabaseOps.SetTemplate.TemplateRecord();
 		actionState = 0;
 		pendingCommand = "";
-this.l.itz = "";
+this.l.Name = "";
 loginId = "";
-    this.l.x = "";
-    this.l.K = "";
-this.l.p = false;
-this.l.T = null;
+    this.l.Path = "";
+    this.l.Value = "";
+this.l.Enabled = false;
+this.l.Writer = null;
 if (aa is INodeWriter)
 {
-this.l.T = (INodeWriter) aa;
+this.l.Writer = (INodeWriter) aa;
 }
 this.UI(SessionBase.crLfBytes);
 j(true);
@@ -47,7 +47,7 @@ ResetFields();
 public override void SetSettingsObject(object aa) {
 if (aa is INodeWriter)
 {
-this.l.T = (INodeWriter) aa;
+this.l.Writer = (INodeWriter) aa;
 }
 base.SetSettingsObject(aa);
 	}
@@ -58,9 +58,9 @@ if (aa.H("SingleLineMessage"))
 {
 if (aa.D())
 {
-return "" + this.l.p;
+return "" + this.l.Enabled;
 }
-this.l.p = aa.o();
+this.l.Enabled = aa.o();
 }
  else if (aa.H("LoginId"))
 {
@@ -141,27 +141,27 @@ AwaitResponse();
 /// with a line holding only ".".
 /// </summary>
 private void SendPage() {
-if (string.IsNullOrEmpty(this.l.K))
+if (string.IsNullOrEmpty(this.l.Value))
 {
 throw new ConnectionException(PagerIdMissingCode, "Please specify a pagerId.");
 }
-this.SendCommand("PAGE " + this.l.K);
-bool aa = !this.l.p;
+this.SendCommand("PAGE " + this.l.Value);
+bool aa = !this.l.Enabled;
 if (!aa)
 {
-this.SendCommand("MESS " + this.l.x);
+this.SendCommand("MESS " + this.l.Path);
 }
  else
 {
 this.SendCommand("DATA");
-this.SendCommand(this.l.x + "\r\n.");
+this.SendCommand(this.l.Path + "\r\n.");
 }
 this.SendCommand("SEND");
 	}
 private void ResetFields() {
-this.l.K = "";
-this.l.x = "";
-this.l.itz = "";
+this.l.Value = "";
+this.l.Path = "";
+this.l.Name = "";
 pendingCommand = "";
 	}
 /// <summary>
@@ -179,9 +179,9 @@ if (!string.IsNullOrEmpty(this.loginId))
 {
 this.SendCommand("LOGI " + this.loginId);
 }
-if (!string.IsNullOrEmpty(this.l.itz))
+if (!string.IsNullOrEmpty(this.l.Name))
 {
-this.SendCommand("CALL " + this.l.itz);
+this.SendCommand("CALL " + this.l.Name);
 }
 } catch (ConnectionException aa) {
 try {
@@ -314,25 +314,25 @@ public void ConnectWithTimeout(int aa) {
 Uc(aa);
 	}
 public string CloseStreams() {
-string aa = this.l.K;
+string aa = this.l.Value;
 		return aa;
 	}
 public void SetPagerId(string aa) {
-this.l.K = aa != null ? aa : "";
+this.l.Value = aa != null ? aa : "";
 	}
 public string GetHashAlgorithm() {
-string aa = this.l.x;
+string aa = this.l.Path;
 		return aa;
 	}
 public void SetMessageText(string aa) {
-this.l.x = aa != null ? aa : "";
+this.l.Path = aa != null ? aa : "";
 	}
 public string GetSenderAddress() {
-string aa = this.l.itz;
+string aa = this.l.Name;
 		return aa;
 	}
 public void SetResponseText(string aa) {
-this.l.itz = aa != null ? aa : "";
+this.l.Name = aa != null ? aa : "";
 	}
 /// <summary>
 /// The command is stored and run as action 5; an empty command sends nothing.
@@ -342,10 +342,10 @@ pendingCommand = aa != null ? aa : "";
 RunAction(5);
 	}
 public override void OnMessageReceived(string aa, int ac, string ad, string ae) {
-bool af = this.l.T == null;
+bool af = this.l.Writer == null;
 if (!af)
 {
-this.l.T.OnClientError(aa, ac, ad);
+this.l.Writer.OnClientError(aa, ac, ad);
 }
 	}
 /// <summary>
@@ -370,17 +370,17 @@ k(new ConnectionException(322, "Error communicating with server."));
 }
 	}
 public override void OnMessage(int aa, string ac) {
-bool ad = this.l.T == null;
+bool ad = this.l.Writer == null;
 if (!ad)
 {
-this.l.T.OnDataReceived(aa, ac);
+this.l.Writer.OnDataReceived(aa, ac);
 }
 	}
 public override void OnResult(int aa, string ac) {
-bool ad = this.l.T == null;
+bool ad = this.l.Writer == null;
 if (!ad)
 {
-this.l.T.OnStatusChanged(aa, ac);
+this.l.Writer.OnStatusChanged(aa, ac);
 }
 	}
 }

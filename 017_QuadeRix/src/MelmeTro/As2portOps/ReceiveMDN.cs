@@ -9,7 +9,7 @@ using MelmeTro.api;
 
 namespace MelmeTro.As2portOps
 {
-	public class ReceiveMDN : Neg, RSBOperation
+	public class ReceiveMDN : PortOperation, RSBOperation
 	{
 		internal sealed class ParseBuffer {
 			internal QuadeRix.TextBuffer2 E, k, V;

@@ -64,7 +64,7 @@ namespace MelmeTro.As2portOps
 
 				if(StringSupport.Equals("Name", t.Type))
 				{
-					filename = FileUtils.ResolveFileName(context, t.FileName);
+					filename = FileUtils.GetFileName3(context, t.FileName);
 				}
 				else if(StringSupport.Equals("Log", t.Type))
 				{
@@ -105,7 +105,7 @@ namespace MelmeTro.As2portOps
 					str = true;
 					if(StringSupport.Equals("Async Name", t.Type))
 					{
-						MDN = FileUtils.ResolveFileName(context, t.FileName);
+						MDN = FileUtils.GetFileName3(context, t.FileName);
 					}
 					else if(StringSupport.Equals("Async Error", t.Type))
 					{

@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml.XPath;
 
 using MelmeTro;
+using QuadeRix;
 using MelmeTro.DbOps;
 
 namespace MelmeTro.DatabaseOps

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Xml.XPath;
 
 using MelmeTro;
+using QuadeRix;
 using MelmeTro.DbOps;
 
 

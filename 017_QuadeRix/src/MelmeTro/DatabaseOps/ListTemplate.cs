@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml.XPath;
 
 using MelmeTro;
+using QuadeRix;
 using MelmeTro.DbOps;
 
 namespace MelmeTro.DatabaseOps
@@ -45,7 +46,7 @@ namespace MelmeTro.DatabaseOps
                 // Direction is set on every row so callers can tell send and receive templates
                 // apart when both are listed.
                 ctx.SetOutput ("Direction" , "Send");
-                ctx.SetOutput("TemplateName" , FileUtils.RemoveFileExtension (ctx , file)) ;              
+                ctx.SetOutput("TemplateName" , FileUtils.GetFileNameWithoutExtension (ctx , file)) ;              
                 ctx.PushItem();
               }
          }
@@ -55,7 +56,7 @@ namespace MelmeTro.DatabaseOps
            foreach (String file in FileUtils.SplitString (port.GetOutputTemplate (), "*.xml"))
               {
                 ctx.SetOutput ("Direction" , "Receive");
-                ctx.SetOutput("TemplateName" , FileUtils.RemoveFileExtension (ctx , file)) ;              
+                ctx.SetOutput("TemplateName" , FileUtils.GetFileNameWithoutExtension (ctx , file)) ;              
                 ctx.PushItem();
               }
           }

@@ -2,6 +2,7 @@ using System;
 using System.Xml.XPath;
 
 using MelmeTro;
+using QuadeRix;
 using MelmeTro.DbOps;
 
 

@@ -38,6 +38,12 @@ namespace MelmeTro.IdocportOps
 			return (string)info;
 		}
 
+		/// <summary>The matches of a pattern in a text from a start position; the last two arguments are not used.</summary>
+		internal static System.Text.RegularExpressions.MatchCollection MatchRegex<T0, T1>(T0 pattern, T1 text, int start, int key1, int key2) where T0 : System.Text.RegularExpressions.Regex where T1 : class
+		{
+			return pattern.Matches((string)(object)text, start);
+		}
+
 		public void Exec(RSBContext context)
 		{
 			try

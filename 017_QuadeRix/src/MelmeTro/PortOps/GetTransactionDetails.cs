@@ -151,7 +151,7 @@ namespace MelmeTro.PortOps
 					log = "Async " + log;
 					// The type filter is matched against the full label, including any "Async "
 					// and subfolder prefix, so a pattern must allow for them.
-					if(!FileUtils.IsNullOrEmpty(transactionType) && !FileUtils.MatchesPattern(log, transactionType))
+					if(!FileUtils.IsNullOrEmpty(transactionType) && !WildcardMatcher2.IsMatch(log, transactionType))
 					continue;
 					
 					context.SetOutput("portid", portId);
