@@ -178,9 +178,10 @@ namespace QuadeRix
 			return R;
 		}
 
+		/// <summary>The last write time in milliseconds since 1970-01-01 UTC, or 0 when the file does not exist.</summary>
 		public long Ra()
 		{
-			return Re() ? File.GetLastWriteTime(path).Ticks : 0L;
+			return Re() ? UnixTime.ToUnixMillis(File.GetLastWriteTime(path).Ticks) : 0L;
 		}
 
 		public long GetLastModified()
@@ -188,9 +189,10 @@ namespace QuadeRix
 			return Ra();
 		}
 
-		public void y(long ticks)
+		/// <summary>Sets the last write time from milliseconds since 1970-01-01 UTC.</summary>
+		public void y(long millis)
 		{
-			File.SetLastWriteTime(path, new DateTime(ticks));
+			File.SetLastWriteTime(path, new DateTime(UnixTime.FromUnixMillis(millis)));
 		}
 
 		// Listing

@@ -541,7 +541,7 @@ namespace QuadeRix
 			}
 		}
 
-		internal static object LookupValue(System.Collections.IDictionary table, object key, int key1, int key2)
+		internal static object LookupValue<T0, T1>(T1 table, T0 key, int key1, int key2) where T1 : System.Collections.IDictionary
 		{
 			return table[key];
 		}

@@ -361,7 +361,7 @@ namespace QuadeRix
 				{
 					// The cache date comes from the cache file's timestamp value, not from the
 					// rsb:cached_date stored in the file.
-					CachedDate = new System.DateTime(cacheFileInfo.Ra()).ToString("r");
+					CachedDate = new System.DateTime(UnixTime.FromUnixMillis(cacheFileInfo.Ra())).ToString("r");
 
 					try
 					{

@@ -138,7 +138,7 @@ namespace MelmeTro.Formatters
 						url += directory;
 					}
 
-					string[] parts = FileUtils.SplitByString(path, false, '?');
+					string[] parts = FileUtils.SplitByChar(path, false, '?');
 					fullUrl = url;
 					if ( ! encodeSlashes )
 					{

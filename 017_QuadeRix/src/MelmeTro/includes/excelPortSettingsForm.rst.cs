@@ -119,6 +119,12 @@ namespace MelmeTro.includes
             }
         }
 
+    	/// <summary>The keys of a table; the last two arguments are not used.</summary>
+    	internal static System.Collections.ICollection GetKeyCollection<T0>(T0 table, int key1, int key2) where T0 : System.Collections.IDictionary
+    	{
+    		return table.Keys;
+    	}
+
     	/// <summary>A list cursor's list and the index of the next item.</summary>
     	internal sealed class FileListState
     	{
