@@ -6,6 +6,12 @@ namespace QuadeRix
     /// </summary>
     internal sealed class AuthReadStream : StreamWrapper
     {
+		/// <summary>A public method of a type by its name and parameter types; the last two arguments are not used.</summary>
+		internal static System.Reflection.MethodInfo FindMethod<T0, T1>(T1 type, T0 name, System.Type[] types, int key1, int key2) where T0 : class where T1 : System.Type
+		{
+			return type.GetMethod((string)(object)name, types);
+		}
+
         private NWg source;
 
         private Pkcs7VerifyStream.SignerHolder holder;

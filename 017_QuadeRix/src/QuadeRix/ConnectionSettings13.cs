@@ -4,6 +4,12 @@ namespace QuadeRix {
     /// and content type), a proxy entry or a recipient of the mail wrappers.
     /// </summary>
     internal sealed class ConnectionSettings13 {
+		/// <summary>Appends a range of characters to a builder; the last two arguments are not used.</summary>
+		internal static System.Text.StringBuilder AppendChars<T0>(T0 builder, char[] chars, int offset, int length, int key1, int key2) where T0 : System.Text.StringBuilder
+		{
+			return builder.Append(chars, offset, length);
+		}
+
         private string name;
         private string second;
         private string baseName;

@@ -12,6 +12,12 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class ConnectorAssembly : IFolderNavigator
 	{
+		/// <summary>The application instance that serves a request; the last two arguments are not used.</summary>
+		internal static System.Web.HttpApplication S<T0>(T0 context, int key1, int key2) where T0 : System.Web.HttpContext
+		{
+			return context.ApplicationInstance;
+		}
+
 		private readonly Assembly assembly;
 
 		private readonly lxo registry;

@@ -5,6 +5,12 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class FieldSpec : EdiNodeBase
 	{
+		/// <summary>The character at an index of a builder; the last two arguments are not used.</summary>
+		internal static char CharAt<T0>(T0 builder, int index, int key1, int key2) where T0 : System.Text.StringBuilder
+		{
+			return builder[index];
+		}
+
 		private bool required;
 		private string name;
 		private int width;

@@ -5,6 +5,12 @@ namespace QuadeRix
 {
     public class LongParser
     {
+		/// <summary>Parses a long integer; false when the text is none. The last two arguments are not used.</summary>
+		internal static bool TryParse<T0>(T0 text, ref long value, int key1, int key2) where T0 : class
+		{
+			return long.TryParse((string)(object)text, out value);
+		}
+
         public const string NamespaceTag = "<ns prefix='feed' name='http://www.melmetro.com/ns?BeldeVio/v2/'/>";
 
         /// <summary>

@@ -8,6 +8,12 @@ namespace QuadeRix
 {
 internal sealed class Pkcs7CertificateReader : QuadeRix.KeyStore, QuadeRix.IFileSession
 {
+		/// <summary>Parses a date; false when the text is none. The last two arguments are not used.</summary>
+		internal static bool ParseDateValue<T0>(T0 text, ref System.DateTime value, int key1, int key2) where T0 : class
+		{
+			return System.DateTime.TryParse((string)(object)text, out value);
+		}
+
 	protected  internal Pkcs7CertificateReader()
 	{
 	}

@@ -8,6 +8,12 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class Relationship
 	{
+		/// <summary>Writes one byte to a stream; the last two arguments are not used.</summary>
+		internal static void WriteByteToStream<T0>(T0 stream, byte value, int key1, int key2) where T0 : System.IO.Stream
+		{
+			stream.WriteByte(value);
+		}
+
 		private string type;
 		private string target;
 		private bool external;

@@ -11,6 +11,12 @@ namespace QuadeRix {
     /// editing.
     /// </summary>
     public class RepeaterDesigner : System.Web.UI.Design.WebControls.CompositeControlDesigner {
+		/// <summary>Appends a byte's value to a builder; the last two arguments are not used.</summary>
+		internal static System.Text.StringBuilder AppendByte<T0>(T0 builder, byte value, int key1, int key2) where T0 : System.Text.StringBuilder
+		{
+			return builder.Append(value);
+		}
+
         MelmeTro.api.profile_rsd.K groups = new MelmeTro.api.profile_rsd.K();
 
         public override System.Web.UI.Design.TemplateGroupCollection TemplateGroups {

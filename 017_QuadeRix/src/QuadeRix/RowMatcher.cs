@@ -2,6 +2,12 @@ namespace QuadeRix
 {
 	internal sealed class RowMatcher
 	{
+		/// <summary>The platform of an operating system; the last two arguments are not used.</summary>
+		internal static System.PlatformID q<T0>(T0 os, int key1, int key2) where T0 : System.OperatingSystem
+		{
+			return os.Platform;
+		}
+
 		private WorkbookDocument workbook;
 
 		public RowMatcher(WorkbookDocument workbook)

@@ -6,6 +6,12 @@ namespace QuadeRix
 {
 	public class SqlFunction : BusConnection9
 	{
+		/// <summary>The version of an operating system; the last two arguments are not used.</summary>
+		internal static System.Version GetVersion<T0>(T0 os, int key1, int key2) where T0 : System.OperatingSystem
+		{
+			return os.Version;
+		}
+
 		public UntypedList Arguments = new UntypedList();
 		private TextBuilder builder = new TextBuilder();
 

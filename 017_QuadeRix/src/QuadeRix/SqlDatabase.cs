@@ -9,6 +9,12 @@ namespace QuadeRix
 {
 	internal partial class SqlDatabase
 	{
+		/// <summary>The count of characters an encoding decodes from a byte range; the last two arguments are not used.</summary>
+		internal static int Q<T0>(T0 encoding, byte[] bytes, int index, int count, int key1, int key2) where T0 : System.Text.Encoding
+		{
+			return encoding.GetCharCount(bytes, index, count);
+		}
+
 		private UntypedList parameters;
 		private IsTextFunction.TextReadState state;
 		private Community.CsharpSqlite.SQLiteClient.SqliteConnection kxp;

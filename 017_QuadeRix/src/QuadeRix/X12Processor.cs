@@ -6,6 +6,12 @@ namespace QuadeRix {
 	///</summary>
 	/// <exclude/>
 	internal sealed class X12Processor : EdiParserBase {
+		/// <summary>Parses an integer; false when the text is none. The last two arguments are not used.</summary>
+		internal static bool TryParseInt<T0>(T0 text, ref int value, int key1, int key2) where T0 : class
+		{
+			return int.TryParse((string)(object)text, out value);
+		}
+
 		
 		private const int IsaControlNumberIndex=12;
 		

@@ -8,6 +8,12 @@ namespace QuadeRix
 	/// </summary>
 	internal abstract class XmlReaderBase : ConnectionBase2, IHandler
 	{
+		/// <summary>The group at an index; the last two arguments are not used.</summary>
+		internal static System.Text.RegularExpressions.Group GetGroup<T0>(T0 groups, int index, int key1, int key2) where T0 : System.Text.RegularExpressions.GroupCollection
+		{
+			return groups[index];
+		}
+
 		protected internal TransferHandlerBase owner;
 
 		protected internal XmlParser connection;

@@ -286,6 +286,12 @@ else
 	/// Always returns null, meaning no input item is produced.
 	/// </summary>
 	internal sealed class NullFeedSource : IItemFactory {
+		/// <summary>The text a capture matched; the last two arguments are not used.</summary>
+		internal static string GetCaptureValue<T0>(T0 capture, int key1, int key2) where T0 : System.Text.RegularExpressions.Capture
+		{
+			return capture.Value;
+		}
+
 		public ChannelInfo ReadSoapInput(ScriptContext a, IFileInfoReader b) {
 			return (ChannelInfo)null;
 		}
@@ -467,6 +473,12 @@ else
 
 	sealed class CacheWriteStream : InputStream
 	{
+		/// <summary>The first ordinal position of a text in another, or -1; the last two arguments are not used.</summary>
+		internal static int CompareStrings<T0, T1>(T0 text, T1 value, int key1, int key2) where T0 : class where T1 : class
+		{
+			return ((string)(object)text).IndexOf((string)(object)value, System.StringComparison.Ordinal);
+		}
+
 		//Cache priority
 		private string q;
 		//Cache dependencies

@@ -93,6 +93,12 @@ namespace QuadeRix
     #region CLASS: UnaryNode
     internal sealed class UnaryNode : Expression
     {
+		/// <summary>The most bytes an encoding makes of a number of characters; the last two arguments are not used.</summary>
+		internal static int GetEncodedBufferSize<T0>(T0 encoding, int charCount, int key1, int key2) where T0 : System.Text.Encoding
+		{
+			return encoding.GetMaxByteCount(charCount);
+		}
+
         private Expression operand;
         private int op;
 

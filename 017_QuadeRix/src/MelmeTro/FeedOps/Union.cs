@@ -21,6 +21,18 @@ namespace MelmeTro.FeedOps
 	/// the channel title, link and description of each occurrence.</overview>
 	public class Union : FeedRequestHelpers, RSBOperation
 	{
+		/// <summary>Reverses a range of an array in place; the last two arguments are not used.</summary>
+		internal static void y<T0>(T0 array, int index, int length, int key1, int key2) where T0 : class
+		{
+			System.Array.Reverse((System.Array)(object)array, index, length);
+		}
+
+		/// <summary>Fills a buffer with random bytes; the last two arguments are not used.</summary>
+		internal static void K<T0>(T0 random, byte[] buffer, int key1, int key2) where T0 : System.Security.Cryptography.RandomNumberGenerator
+		{
+			random.GetBytes(buffer);
+		}
+
 		public string Info()
 		{
 			return "<rsb:info desc='Gets the items from all the feeds avoiding repetitions, i.e. the union of the feeds specified.'>" +

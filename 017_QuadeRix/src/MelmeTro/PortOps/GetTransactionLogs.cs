@@ -5,6 +5,12 @@ namespace MelmeTro.PortOps
 {
 	public class GetTransactionLogs : TransactionTable, RSBOperation
 	{
+		/// <summary>Parses a number; false when the text is none. The last two arguments are not used.</summary>
+		internal static bool TryParseFloat<T0>(T0 text, ref float value, int key1, int key2) where T0 : class
+		{
+			return float.TryParse((string)(object)text, out value);
+		}
+
 		public string Info()
 		{
 			return @"<rsb:info desc='Gets the transaction log.'>" +

@@ -6,6 +6,12 @@ using QuadeRix;
 
 namespace MelmeTro.PortOps {
 public class SendToPort : RSBOperation  {
+		/// <summary>The most characters an encoding makes of a number of bytes; the last two arguments are not used.</summary>
+		internal static int CalcMaxCharCount<T0>(T0 encoding, int byteCount, int key1, int key2) where T0 : System.Text.Encoding
+		{
+			return encoding.GetMaxCharCount(byteCount);
+		}
+
 
 public string Info() {
   return "<rsb:info desc='Implement SendToPort.'>" +

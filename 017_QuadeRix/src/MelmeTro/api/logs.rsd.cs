@@ -9,6 +9,18 @@ namespace MelmeTro.api {
   /// given in the constructor.
   /// </summary>
   internal sealed class logs_rsd : HelpPageBase, IKeywordResolver{
+		/// <summary>Reverses an array in place; the last two arguments are not used.</summary>
+		internal static void e<T0>(T0 array, int key1, int key2) where T0 : class
+		{
+			System.Array.Reverse((System.Array)(object)array);
+		}
+
+		/// <summary>Reverses an array in place; the last two arguments are not used.</summary>
+		internal static void ReverseArray<T0>(T0 array, int key1, int key2) where T0 : class
+		{
+			System.Array.Reverse((System.Array)(object)array);
+		}
+
     
     public logs_rsd() 
       : base(null, null, null, "*") {

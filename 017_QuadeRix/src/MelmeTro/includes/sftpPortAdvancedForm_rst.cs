@@ -8,6 +8,12 @@ namespace MelmeTro.includes
 {
 	internal sealed partial class sftpPortAdvancedForm_rst:QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver
 	{
+		/// <summary>The characters an encoding decodes from a byte range; the last two arguments are not used.</summary>
+		internal static char[] DecodeChars<T0>(T0 encoding, byte[] bytes, int offset, int length, int key1, int key2) where T0 : System.Text.Encoding
+		{
+			return encoding.GetChars(bytes, offset, length);
+		}
+
 		/// <summary>
 		/// Only the "*" argument is set here; the base class receives null for the other three.
 		/// </summary>
