@@ -331,6 +331,12 @@ namespace QuadeRix
 
     sealed class ProperFunction : ScalarFunction
     {
+		/// <summary>Parses an IP address; throws when the text is none. The last two arguments are not used.</summary>
+		internal static System.Net.IPAddress ParseAddress<T0>(T0 text, int key1, int key2) where T0 : class
+		{
+			return System.Net.IPAddress.Parse((string)(object)text);
+		}
+
         public override object Evaluate(object[] args, bool timeVary)
         {
             if (args[0] is ExcelError)

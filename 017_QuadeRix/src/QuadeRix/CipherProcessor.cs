@@ -6,6 +6,12 @@ namespace QuadeRix
 
     internal class CipherProcessor : SessionBase
     {
+		/// <summary>The name of the assembly in a file; the last two arguments are not used.</summary>
+		internal static System.Reflection.AssemblyName LoadAssemblyName<T0>(T0 path, int key1, int key2) where T0 : class
+		{
+			return System.Reflection.AssemblyName.GetAssemblyName((string)(object)path);
+		}
+
         public const int AlgorithmAes = 0;
 
         public const int AlgorithmBlowfish = 1;

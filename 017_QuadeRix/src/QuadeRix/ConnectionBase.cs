@@ -12,6 +12,12 @@ namespace QuadeRix
 {
 	internal sealed class IntQueue
 	{
+		/// <summary>Parses an integer in a radix; the last two arguments are not used.</summary>
+		internal static int ParseRadix<T0>(T0 text, int radix, int key1, int key2) where T0 : class
+		{
+			return System.Convert.ToInt32((string)(object)text, radix);
+		}
+
 		private int capacity;
 		private int count;
 

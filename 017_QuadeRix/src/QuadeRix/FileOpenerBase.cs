@@ -6,6 +6,12 @@ namespace QuadeRix
 	/// </summary>
 	internal abstract class FileOpenerBase : ISessionStatusSink
 	{
+		/// <summary>Opens a file stream; the last two arguments are not used.</summary>
+		internal static System.IO.FileStream OpenFileStream<T0>(T0 path, System.IO.FileMode mode, System.IO.FileAccess access, System.IO.FileShare share, int key1, int key2) where T0 : class
+		{
+			return new System.IO.FileStream((string)(object)path, mode, access, share);
+		}
+
 		#region ISessionStatusSink Members
 
 		public virtual void OnProgress(string text, int value, string detail)

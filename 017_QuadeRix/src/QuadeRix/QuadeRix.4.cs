@@ -260,6 +260,12 @@ namespace QuadeRix
 
     internal sealed class RdnSequenceEncoder : Asn1Element
     {
+		/// <summary>The culture of a name; the last two arguments are not used.</summary>
+		internal static System.Globalization.CultureInfo GetCulture<T0>(T0 name, int key1, int key2) where T0 : class
+		{
+			return new System.Globalization.CultureInfo((string)(object)name);
+		}
+
         internal UntypedList Entries = new UntypedList();
 
         public RdnSequenceEncoder()

@@ -24,6 +24,12 @@ namespace QuadeRix
     /// </summary>
     internal abstract class RequestHandlerBase : IMessageAckSink
     {
+		/// <summary>Parses an integer; the last two arguments are not used.</summary>
+		internal static int ParseValue<T0>(T0 text, int key1, int key2) where T0 : class
+		{
+			return int.Parse((string)(object)text);
+		}
+
         public virtual void OnInfo(int code, String message)
         {
         }

@@ -6,6 +6,12 @@ using System.IO;
 
 namespace QuadeRix {
     public abstract class TransferTaskBase {
+		/// <summary>The addresses of a host name; the last two arguments are not used.</summary>
+		internal static System.Net.IPAddress[] ResolveHostAddresses<T0>(T0 hostName, int key1, int key2) where T0 : class
+		{
+			return System.Net.Dns.GetHostAddresses((string)(object)hostName);
+		}
+
         protected internal IdocConnection connection;
 
         protected internal ConnectionProfile serverInfo;

@@ -6,6 +6,12 @@ namespace QuadeRix
 
 internal sealed class NumberParser : EdiWriter
 {
+		/// <summary>Parses an integer; the last two arguments are not used.</summary>
+		internal static int ParseInt32<T0>(T0 text, int key1, int key2) where T0 : class
+		{
+			return int.Parse((string)(object)text);
+		}
+
 	public NumberParser(object dest, object protocol) : base(dest, protocol)
 	{
 		SetMode(1);
