@@ -141,15 +141,15 @@ namespace QuadeRix
     sealed class FindFunction : ScalarFunction
     {
 		/// <summary>The minor number of a version; the last two arguments are not used.</summary>
-		internal static int b<T0>(T0 version, int key1, int key2) where T0 : System.Version
+		internal static int b<T0>(T0 version, int key1, int key2) where T0 : class
 		{
-			return version.Minor;
+			return ((System.Version)(object)version).Minor;
 		}
 
 		/// <summary>The minor number of a version; the last two arguments are not used.</summary>
-		internal static int GetMinor<T0>(T0 version, int key1, int key2) where T0 : System.Version
+		internal static int GetMinor<T0>(T0 version, int key1, int key2) where T0 : class
 		{
-			return version.Minor;
+			return ((System.Version)(object)version).Minor;
 		}
 
         internal sealed class SearchState {

@@ -5,9 +5,9 @@ namespace QuadeRix {
     /// </summary>
     internal sealed class ConnectionSettings13 {
 		/// <summary>Appends a range of characters to a builder; the last two arguments are not used.</summary>
-		internal static System.Text.StringBuilder AppendChars<T0>(T0 builder, char[] chars, int offset, int length, int key1, int key2) where T0 : System.Text.StringBuilder
+		internal static System.Text.StringBuilder AppendChars<T0>(T0 builder, char[] chars, int offset, int length, int key1, int key2) where T0 : class
 		{
-			return builder.Append(chars, offset, length);
+			return ((System.Text.StringBuilder)(object)builder).Append(chars, offset, length);
 		}
 
         private string name;

@@ -13,9 +13,9 @@ namespace QuadeRix
 	internal sealed class ConnectorAssembly : IFolderNavigator
 	{
 		/// <summary>The application instance that serves a request; the last two arguments are not used.</summary>
-		internal static System.Web.HttpApplication S<T0>(T0 context, int key1, int key2) where T0 : System.Web.HttpContext
+		internal static System.Web.HttpApplication S<T0>(T0 context, int key1, int key2) where T0 : class
 		{
-			return context.ApplicationInstance;
+			return ((System.Web.HttpContext)(object)context).ApplicationInstance;
 		}
 
 		private readonly Assembly assembly;

@@ -6,9 +6,9 @@ namespace QuadeRix
 	internal sealed class FieldSpec : EdiNodeBase
 	{
 		/// <summary>The character at an index of a builder; the last two arguments are not used.</summary>
-		internal static char CharAt<T0>(T0 builder, int index, int key1, int key2) where T0 : System.Text.StringBuilder
+		internal static char CharAt<T0>(T0 builder, int index, int key1, int key2) where T0 : class
 		{
-			return builder[index];
+			return ((System.Text.StringBuilder)(object)builder)[index];
 		}
 
 		private bool required;

@@ -15,9 +15,9 @@ using nsoftware.Sys.Internal.Public;
 namespace QuadeRix{
 	internal class IcmpConnection : UdpConnection{
 		/// <summary>Sets the value of a cookie; the last two arguments are not used.</summary>
-		internal static void N<T0, T1>(T1 cookie, T0 value, int key1, int key2) where T0 : class where T1 : System.Web.HttpCookie
+		internal static void N<T0, T1>(T1 cookie, T0 value, int key1, int key2) where T0 : class where T1 : class
 		{
-			cookie.Value = (string)(object)value;
+			((System.Web.HttpCookie)(object)cookie).Value = (string)(object)value;
 		}
 
 		public const int MessageTooLongCode = 118;

@@ -626,15 +626,15 @@ namespace QuadeRix
     internal sealed class FieldInfoEncoder : Asn1Integer
     {
 		/// <summary>The major number of a version; the last two arguments are not used.</summary>
-		internal static int N<T0>(T0 version, int key1, int key2) where T0 : System.Version
+		internal static int N<T0>(T0 version, int key1, int key2) where T0 : class
 		{
-			return version.Major;
+			return ((System.Version)(object)version).Major;
 		}
 
 		/// <summary>The major number of a version; the last two arguments are not used.</summary>
-		internal static int GetMajor<T0>(T0 version, int key1, int key2) where T0 : System.Version
+		internal static int GetMajor<T0>(T0 version, int key1, int key2) where T0 : class
 		{
-			return version.Major;
+			return ((System.Version)(object)version).Major;
 		}
 
         public FieldInfoEncoder()

@@ -12,9 +12,9 @@ namespace QuadeRix {
     /// </summary>
     public class RepeaterDesigner : System.Web.UI.Design.WebControls.CompositeControlDesigner {
 		/// <summary>Appends a byte's value to a builder; the last two arguments are not used.</summary>
-		internal static System.Text.StringBuilder AppendByte<T0>(T0 builder, byte value, int key1, int key2) where T0 : System.Text.StringBuilder
+		internal static System.Text.StringBuilder AppendByte<T0>(T0 builder, byte value, int key1, int key2) where T0 : class
 		{
-			return builder.Append(value);
+			return ((System.Text.StringBuilder)(object)builder).Append(value);
 		}
 
         MelmeTro.api.profile_rsd.K groups = new MelmeTro.api.profile_rsd.K();

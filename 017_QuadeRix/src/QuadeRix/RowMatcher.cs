@@ -3,9 +3,9 @@ namespace QuadeRix
 	internal sealed class RowMatcher
 	{
 		/// <summary>The platform of an operating system; the last two arguments are not used.</summary>
-		internal static System.PlatformID q<T0>(T0 os, int key1, int key2) where T0 : System.OperatingSystem
+		internal static System.PlatformID q<T0>(T0 os, int key1, int key2) where T0 : class
 		{
-			return os.Platform;
+			return ((System.OperatingSystem)(object)os).Platform;
 		}
 
 		private WorkbookDocument workbook;
@@ -119,9 +119,9 @@ namespace QuadeRix
 			internal bool isFinal;
 		}
 
-		internal static System.PlatformID GetPlatform<T0>(T0 system, int key1, int key2) where T0 : System.OperatingSystem
+		internal static System.PlatformID GetPlatform<T0>(T0 system, int key1, int key2) where T0 : class
 		{
-			return system.Platform;
+			return ((System.OperatingSystem)(object)system).Platform;
 		}
 	}
 }

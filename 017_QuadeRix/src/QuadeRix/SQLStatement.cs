@@ -7,9 +7,9 @@ namespace QuadeRix
 	public class SqlFunction : BusConnection9
 	{
 		/// <summary>The version of an operating system; the last two arguments are not used.</summary>
-		internal static System.Version GetVersion<T0>(T0 os, int key1, int key2) where T0 : System.OperatingSystem
+		internal static System.Version GetVersion<T0>(T0 os, int key1, int key2) where T0 : class
 		{
-			return os.Version;
+			return ((System.OperatingSystem)(object)os).Version;
 		}
 
 		public UntypedList Arguments = new UntypedList();
@@ -156,9 +156,9 @@ namespace QuadeRix
 			return sb.ToString();
 		}
 
-		internal static System.Version y<T0>(T0 system, int key1, int key2) where T0 : System.OperatingSystem
+		internal static System.Version y<T0>(T0 system, int key1, int key2) where T0 : class
 		{
-			return system.Version;
+			return ((System.OperatingSystem)(object)system).Version;
 		}
 	}
 }

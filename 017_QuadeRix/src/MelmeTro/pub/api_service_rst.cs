@@ -9,9 +9,9 @@ namespace MelmeTro.pub
   internal sealed class api_service_rst : HelpPageBase, IKeywordResolver
   {
 		/// <summary>Inserts a text into a builder at an offset; the last two arguments are not used.</summary>
-		internal static System.Text.StringBuilder InsertText<T0, T1>(T1 builder, int offset, T0 text, int key1, int key2) where T0 : class where T1 : System.Text.StringBuilder
+		internal static System.Text.StringBuilder InsertText<T0, T1>(T1 builder, int offset, T0 text, int key1, int key2) where T0 : class where T1 : class
 		{
-			return builder.Insert(offset, (string)(object)text);
+			return ((System.Text.StringBuilder)(object)builder).Insert(offset, (string)(object)text);
 		}
 
     public api_service_rst() : base(null, 
