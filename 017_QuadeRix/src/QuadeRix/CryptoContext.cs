@@ -5,6 +5,12 @@ namespace QuadeRix
 {
     internal sealed class CryptoContext
     {
+        /// <summary>A number raised to a power; the last two arguments are not used.</summary>
+        internal static double ComputePower(double value, double power, int key1, int key2)
+        {
+            return System.Math.Pow(value, power);
+        }
+
         public CipherSuite2 Cipher;
         int level;
         bool closed;

@@ -13,6 +13,18 @@ namespace QuadeRix
 /// </summary>
 internal class EncodingHelper : EdiConstants2
 {
+	/// <summary>The part of a text from a start index to its end.</summary>
+	internal static string SubstringFrom2(string text, int start)
+	{
+		return text.Substring(start);
+	}
+
+	/// <summary>The part of a text from a start index up to (not including) an end index.</summary>
+	internal static string Substring2(string text, int start, int end)
+	{
+		return text.Substring(start, end - start);
+	}
+
 	internal const string Utf8Charset = "UTF-8";
 	internal const string EmptyText = "utf-8";
 	internal const string AsciiCharset = "US-ASCII";

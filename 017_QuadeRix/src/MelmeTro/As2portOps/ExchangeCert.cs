@@ -64,7 +64,7 @@ public class ExchangeCert : RSBOperation
                   int certType = cemRequest.GetCertificateCount();
                   cemRequest.AddCertificate();
                   cemRequest.SetCertStore(certType, DbHelper.ResolvePath(connection.DataDirectory(), item as string));
-                  cemRequest.SetCertStoreType(certType, CertificateHelper.GetCertificateType(item as string));
+                  cemRequest.SetCertStoreType(certType, QuadeRix.CertificateHelper.GetCertificateType(item as string));
                   cemRequest.SetCertSubject(certType, FileUtils.IsNullOrEmpty(context.GetInput("subject", i)) ? "*" : context.GetInput("subject", i));
                   cemRequest.SetCertIssuer(certType, FileUtils.IsNullOrEmpty(context.GetInput("issuer", i)) ? "*" : context.GetInput("issuer", i));
 

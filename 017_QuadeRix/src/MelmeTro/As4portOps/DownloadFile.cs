@@ -276,11 +276,11 @@ namespace MelmeTro.As4portOps
       {
         if (!FileUtils.IsNullOrEmpty(asyncRcvrProf.VerificationCertificate()))
         {
-          asyncSender.SetAcceptedServerCert(CertificateHelper.GetCertificateType(asyncRcvrProf.VerificationCertificate()), asyncRcvrProf.VerificationCertificate(), null, "*");
+          asyncSender.SetAcceptedServerCert(QuadeRix.CertificateHelper.GetCertificateType(asyncRcvrProf.VerificationCertificate()), asyncRcvrProf.VerificationCertificate(), null, "*");
         }
         else if (!FileUtils.IsNullOrEmpty(asyncRcvrProf.EncryptionCertificate()))
         {
-          asyncSender.SetAcceptedServerCert(CertificateHelper.GetCertificateType(asyncRcvrProf.EncryptionCertificate()), asyncRcvrProf.EncryptionCertificate(), null, "*");
+          asyncSender.SetAcceptedServerCert(QuadeRix.CertificateHelper.GetCertificateType(asyncRcvrProf.EncryptionCertificate()), asyncRcvrProf.EncryptionCertificate(), null, "*");
         }
         else
         {
@@ -293,7 +293,7 @@ namespace MelmeTro.As4portOps
       {
         if (!FileUtils.IsNullOrEmpty(asyncSndrProf.GetPrivateCertificate()))
         {
-          asyncSender.SetCertificate(CertificateHelper.GetCertificateType(asyncSndrProf.GetPrivateCertificate()), asyncSndrProf.GetPrivateCertificate(), asyncSndrProf.GetPrivateCertificatePassword(), asyncSndrProf.GetPrivateCertificateSubject());
+          asyncSender.SetCertificate(QuadeRix.CertificateHelper.GetCertificateType(asyncSndrProf.GetPrivateCertificate()), asyncSndrProf.GetPrivateCertificate(), asyncSndrProf.GetPrivateCertificatePassword(), asyncSndrProf.GetPrivateCertificateSubject());
         }
         else
         {
@@ -306,11 +306,11 @@ namespace MelmeTro.As4portOps
       {
         if (!FileUtils.IsNullOrEmpty(asyncSndrProf.GetSigningCertificate()))
         {
-          asyncSender.SetSignerCert(CertificateHelper.GetCertificateType(asyncSndrProf.GetSigningCertificate()), asyncSndrProf.GetSigningCertificate(), asyncSndrProf.GetSigningCertificatePassword(), asyncSndrProf.GetSigningCertificateSubject());
+          asyncSender.SetSignerCert(QuadeRix.CertificateHelper.GetCertificateType(asyncSndrProf.GetSigningCertificate()), asyncSndrProf.GetSigningCertificate(), asyncSndrProf.GetSigningCertificatePassword(), asyncSndrProf.GetSigningCertificateSubject());
         }
         else if (!FileUtils.IsNullOrEmpty(asyncSndrProf.GetPrivateCertificate()))
         {
-          asyncSender.SetSignerCert(CertificateHelper.GetCertificateType(asyncSndrProf.GetPrivateCertificate()), asyncSndrProf.GetPrivateCertificate(), asyncSndrProf.GetPrivateCertificatePassword(), asyncSndrProf.GetPrivateCertificateSubject());
+          asyncSender.SetSignerCert(QuadeRix.CertificateHelper.GetCertificateType(asyncSndrProf.GetPrivateCertificate()), asyncSndrProf.GetPrivateCertificate(), asyncSndrProf.GetPrivateCertificatePassword(), asyncSndrProf.GetPrivateCertificateSubject());
         }
         else
         {
@@ -331,7 +331,7 @@ namespace MelmeTro.As4portOps
         }
         else
         {
-          asyncSender.SetSslCert(CertificateHelper.GetCertificateType(asyncRcvrProf.SslServerCertificate()), asyncRcvrProf.SslServerCertificate(), null, "*");
+          asyncSender.SetSslCert(QuadeRix.CertificateHelper.GetCertificateType(asyncRcvrProf.SslServerCertificate()), asyncRcvrProf.SslServerCertificate(), null, "*");
         }
       }
 

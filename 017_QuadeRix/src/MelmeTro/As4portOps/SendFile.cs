@@ -379,12 +379,12 @@ namespace MelmeTro.As4portOps {
                 {
                 if(!FileUtils.IsNullOrEmpty(PortSettings.GetSigningCertificate()))
                     {
-                    sender.SetSignerCert(CertificateHelper.GetCertificateType(PortSettings.GetSigningCertificate()), PortSettings.GetSigningCertificate(), PortSettings.GetSigningCertificatePassword(), PortSettings.GetSigningCertificateSubject());
+                    sender.SetSignerCert(QuadeRix.CertificateHelper.GetCertificateType(PortSettings.GetSigningCertificate()), PortSettings.GetSigningCertificate(), PortSettings.GetSigningCertificatePassword(), PortSettings.GetSigningCertificateSubject());
                 } else
                     {
                     if(!FileUtils.IsNullOrEmpty(PortSettings.GetPrivateCertificate()))
                         {
-                        sender.SetSignerCert(CertificateHelper.GetCertificateType(PortSettings.GetPrivateCertificate()), PortSettings.GetPrivateCertificate(), PortSettings.GetPrivateCertificatePassword(), PortSettings.GetPrivateCertificateSubject());
+                        sender.SetSignerCert(QuadeRix.CertificateHelper.GetCertificateType(PortSettings.GetPrivateCertificate()), PortSettings.GetPrivateCertificate(), PortSettings.GetPrivateCertificatePassword(), PortSettings.GetPrivateCertificateSubject());
                     } else
                         throw new RSBException("BuildSender", "No private certificate specified, and signing is required for this partner. Specify a private certificate in your profile settings.");
                 }
@@ -394,19 +394,19 @@ namespace MelmeTro.As4portOps {
                 {
                 if(!FileUtils.IsNullOrEmpty(PartnerSettings.EncryptionCertificate()))
                     {
-                    sender.AddRecipientCert(CertificateHelper.GetCertificateType(PartnerSettings.EncryptionCertificate()), PartnerSettings.EncryptionCertificate(), null, "*");
+                    sender.AddRecipientCert(QuadeRix.CertificateHelper.GetCertificateType(PartnerSettings.EncryptionCertificate()), PartnerSettings.EncryptionCertificate(), null, "*");
                 } else
                     throw new RSBException("BuildSender", "No encryption certificate specified, and encryption is required for this partner.");
             }
 
             if(!FileUtils.IsNullOrEmpty(PartnerSettings.VerificationCertificate()))
                 {
-                sender.SetAcceptedServerCert(CertificateHelper.GetCertificateType(PartnerSettings.VerificationCertificate()), PartnerSettings.VerificationCertificate(), null, "*");
+                sender.SetAcceptedServerCert(QuadeRix.CertificateHelper.GetCertificateType(PartnerSettings.VerificationCertificate()), PartnerSettings.VerificationCertificate(), null, "*");
             } else
                 {
                 if(!FileUtils.IsNullOrEmpty(PartnerSettings.EncryptionCertificate()))
                     {
-                    sender.SetAcceptedServerCert(CertificateHelper.GetCertificateType(PartnerSettings.EncryptionCertificate()), PartnerSettings.EncryptionCertificate(), null, "*");
+                    sender.SetAcceptedServerCert(QuadeRix.CertificateHelper.GetCertificateType(PartnerSettings.EncryptionCertificate()), PartnerSettings.EncryptionCertificate(), null, "*");
                 }
             }
 
@@ -443,7 +443,7 @@ namespace MelmeTro.As4portOps {
                     acceptAnyServerCert[0]=true;
                 } else
                     {
-                    sender.SetSslCert(CertificateHelper.GetCertificateType(PartnerSettings.SslServerCertificate()), PartnerSettings.SslServerCertificate(), null, "*");
+                    sender.SetSslCert(QuadeRix.CertificateHelper.GetCertificateType(PartnerSettings.SslServerCertificate()), PartnerSettings.SslServerCertificate(), null, "*");
                 }
             }
 

@@ -6,6 +6,12 @@ namespace MelmeTro.Formatters
 {
 	public class toabsolutepath : SingleValueNotNullFormatter, RSBFormatter
 	{
+		/// <summary>The square root of a number; the last two arguments are not used.</summary>
+		internal static double ComputeScale(double value, int key1, int key2)
+		{
+			return System.Math.Sqrt(value);
+		}
+
 		/// <summary>A type of an assembly by its full name, or null; the last two arguments are not used.</summary>
 		internal static System.Type FindType<T0, T1>(T0 assembly, T1 name, int key1, int key2) where T0 : System.Reflection.Assembly where T1 : class
 		{

@@ -54,7 +54,7 @@ public void Exec(RSBContext ctx) {
         try {
             string password = ctx.GetInput("password");
             string fileName = ResolveDataFile(DbHelper.ReadDataPath(ctx), (string)name);
-            int storeType = CertificateHelper.GetCertificateType(fileName);
+            int storeType = QuadeRix.CertificateHelper.GetCertificateType(fileName);
 	        
 		    if (storeType == 8 || !FileUtils.IsNullOrEmpty(password)) {
 		        KeyStoreClient cert = new KeyStoreClient();

@@ -5,6 +5,11 @@ namespace MelmeTro.src {
   using System.Linq.Expressions;
 
   internal sealed class switchPort_rst : HelpPageBase, IKeywordResolver {
+        /// <summary>
+        /// Shared static array, null until assigned.
+        /// </summary>
+        internal static byte[] ResourceBytes;
+
 
     public switchPort_rst()
     : base(null, null, null, "*") {
