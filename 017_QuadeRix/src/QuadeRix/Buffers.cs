@@ -5,6 +5,18 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class Buffers : ScalarFunction
 	{
+		/// <summary>The groups of a match; the last two arguments are not used.</summary>
+		internal static System.Text.RegularExpressions.GroupCollection R<T0>(T0 match, int key1, int key2) where T0 : class
+		{
+			return ((System.Text.RegularExpressions.Match)(object)match).Groups;
+		}
+
+		/// <summary>The groups of a match; the last two arguments are not used.</summary>
+		internal static System.Text.RegularExpressions.GroupCollection GetGroups<T0>(T0 match, int key1, int key2) where T0 : class
+		{
+			return ((System.Text.RegularExpressions.Match)(object)match).Groups;
+		}
+
 		public override object Evaluate(object[] args, bool coerce)
 		{
 			double[] number = new double[1];

@@ -24,7 +24,7 @@ namespace QuadeRix
 
 		public Certificate()
 		{
-			this.record.Data = CodecBase.jfq;
+			this.record.Data = SessionBase.emptyBytes;
 			this.record.Count = 0;
 			this.record.Hash = DataCodec.EncodeDefault("MY");
 			this.record.Options = null;
@@ -46,11 +46,11 @@ namespace QuadeRix
 			this.Open(Type, bStore, Password, Subject, pvk);
 		}
 
-		public Certificate(int Type, byte[] bStore, string Password, string Subject) : this(Type, bStore, Password, Subject, CodecBase.jfq)
+		public Certificate(int Type, byte[] bStore, string Password, string Subject) : this(Type, bStore, Password, Subject, SessionBase.emptyBytes)
 		{
 		}
 
-		public Certificate(int Type, string sStore, string Password, string Subject) : this(Type, DataCodec.EncodeDefault(sStore), Password, Subject, CodecBase.jfq)
+		public Certificate(int Type, string sStore, string Password, string Subject) : this(Type, DataCodec.EncodeDefault(sStore), Password, Subject, SessionBase.emptyBytes)
 		{
 		}
 
@@ -62,11 +62,11 @@ namespace QuadeRix
 		{
 		}
 
-		public Certificate(byte[] bStore) : this(9, bStore, "", "*", CodecBase.jfq)
+		public Certificate(byte[] bStore) : this(9, bStore, "", "*", SessionBase.emptyBytes)
 		{
 		}
 
-		public Certificate(string sStore) : this(8, DataCodec.EncodeDefault(sStore), "", "*", CodecBase.jfq)
+		public Certificate(string sStore) : this(8, DataCodec.EncodeDefault(sStore), "", "*", SessionBase.emptyBytes)
 		{
 		}
 
@@ -292,7 +292,7 @@ namespace QuadeRix
 			object result;
 			if (this.record.Options == null)
 			{
-				result = CodecBase.jfq;
+				result = SessionBase.emptyBytes;
 			}
 			else
 			{
@@ -327,7 +327,7 @@ namespace QuadeRix
 
 		public byte[] GetExtension(string RequestedOID)
 		{
-			object result = CodecBase.jfq;
+			object result = SessionBase.emptyBytes;
 			if (this.s == null)
 			{
 				this.LoadExtensions();

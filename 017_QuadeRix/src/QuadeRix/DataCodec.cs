@@ -55,7 +55,7 @@ namespace QuadeRix
 
 		public static byte[] NullToEmptyBytes(byte[] b)
 		{
-			return b == null ? CodecBase.jfq : b;
+			return b == null ? SessionBase.emptyBytes : b;
 		}
 
 		public static string AsStringOrNull(string s)
@@ -65,14 +65,14 @@ namespace QuadeRix
 
 		public static byte[] CopyBytes(byte[] b)
 		{
-			return b == null ? CodecBase.jfq : CopyRange(b, 0, b.Length);
+			return b == null ? SessionBase.emptyBytes : CopyRange(b, 0, b.Length);
 		}
 
 		public static byte[] SliceBytes(byte[] b, int start, int length)
 		{
 			if (b == null)
 			{
-				return CodecBase.jfq;
+				return SessionBase.emptyBytes;
 			}
 			// start is clamped to 0..b.Length and length to at least 0. The range is then cut at
 			// the end of b. For example, a 10-byte array with start 8 and length 5 copies 2 bytes.
@@ -104,7 +104,7 @@ namespace QuadeRix
 
 		internal static byte[] GetDefaultBytes(string s)
 		{
-			return s == null ? CodecBase.jfq : EncodeDefault(s);
+			return s == null ? SessionBase.emptyBytes : EncodeDefault(s);
 		}
 
 		internal static string GetLastLine(string text)
@@ -219,7 +219,7 @@ namespace QuadeRix
 			}
 			catch (ProtocolException)
 			{
-				return CodecBase.jfq;
+				return SessionBase.emptyBytes;
 			}
 			return codec.A();
 		}
@@ -285,7 +285,7 @@ namespace QuadeRix
 			}
 			catch (ProtocolException)
 			{
-				return CodecBase.jfq;
+				return SessionBase.emptyBytes;
 			}
 			return codec.I();
 		}
@@ -490,7 +490,7 @@ namespace QuadeRix
 			// Null or empty input produces an empty array, not an empty PEM block.
 			if (buf == null || buf.Length == 0)
 			{
-				return CodecBase.jfq;
+				return SessionBase.emptyBytes;
 			}
 			if (prestuff == null)
 			{
@@ -527,7 +527,7 @@ namespace QuadeRix
 			}
 			// CodecBase.t is appended only when buf does not already end with it, so it never
 			// appears twice before the END line.
-			byte[] tail = ByteBuffer6.EndsWith(buf, CodecBase.t) ? CodecBase.jfq : CodecBase.t;
+			byte[] tail = ByteBuffer6.EndsWith(buf, CodecBase.t) ? SessionBase.emptyBytes : CodecBase.t;
 			return new ByteBuffer6().Append(begin).AppendText(prestuff).Append(buf).Append(tail).Append(end).ToArray();
 		}
 
@@ -551,7 +551,7 @@ namespace QuadeRix
 			// Null or empty input returns an empty array before any marker or file lookup.
 			if (data == null || data.Length == 0)
 			{
-				return CodecBase.jfq;
+				return SessionBase.emptyBytes;
 			}
 			byte[] begin = EncodeAsciiOrLatin1((string)TransferPump.ReplaceText<string, string, string>("-----BEGIN ", EnumParser.I<string>(desc, 644, 653), "-----", 'ğ', 'Ĕ'));
 			byte[] end = EncodeAsciiOrLatin1((string)TransferPump.ReplaceText<string, string, string>("-----END ", EnumParser.I<string>(desc, 878, 871), "-----", 'ɩ', 'ɢ'));
@@ -583,7 +583,7 @@ namespace QuadeRix
 					}
 					catch (IOException)
 					{
-						return CodecBase.jfq;
+						return SessionBase.emptyBytes;
 					}
 				}
 				start = buffer.IndexOfAll(begin);

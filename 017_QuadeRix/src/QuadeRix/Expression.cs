@@ -7,6 +7,12 @@ namespace QuadeRix
 	/// </summary>
 	public class CreateTableStatement : SelectQuery2
 	{
+		/// <summary>Where a capture starts in the text; the last two arguments are not used.</summary>
+		internal static int GetCaptureIndex<T0>(T0 capture, int key1, int key2) where T0 : class
+		{
+			return ((System.Text.RegularExpressions.Capture)(object)capture).Index;
+		}
+
 		internal sealed class ColumnLayout {
 			internal BigIntegerValue First, Fourth, Second, Third;
 		}

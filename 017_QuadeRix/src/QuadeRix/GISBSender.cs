@@ -1171,7 +1171,7 @@ namespace QuadeRix
             {
                 // With no '*' after the attribute, the result is "". A value at the very end of
                 // the text is therefore not returned.
-                attribEnd = EventSinkBase6.FindText<string, string>(loweredText, "*", attribStart, 872, '̐');
+                attribEnd = EventSinkBase6.FindIndexOf<string, string>(loweredText, "*", attribStart, 872, '̐');
                 if ((-1) != attribEnd)
                 {
                     // The value starts just past "name=" and runs up to the next '*'. For

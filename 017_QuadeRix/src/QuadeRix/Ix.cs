@@ -10,6 +10,12 @@ namespace QuadeRix
 	/// </summary>
 	internal static class Ix
 	{
+		/// <summary>The length of a capture; the last two arguments are not used.</summary>
+		internal static int f<T0>(T0 capture, int key1, int key2) where T0 : class
+		{
+			return ((System.Text.RegularExpressions.Capture)(object)capture).Length;
+		}
+
 		private static byte[] ToBytes(object value)
 		{
 			int size = Marshal.SizeOf(value);

@@ -5,6 +5,12 @@ using MelmeTro;
 
 namespace QuadeRix {
   internal sealed class JsonServiceDocumentWriter : ServiceDocumentWriter {
+		/// <summary>Writes a text to a writer; the last two arguments are not used.</summary>
+		internal static void WriteText<T0, T1>(T1 writer, T0 text, int key1, int key2) where T0 : class where T1 : System.IO.TextWriter
+		{
+			writer.Write((string)(object)text);
+		}
+
       internal sealed class EndpointHolder {
           internal System.Net.IPEndPoint EndPoint;
       }

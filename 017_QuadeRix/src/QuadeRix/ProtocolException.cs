@@ -337,12 +337,12 @@ namespace QuadeRix {
       internal ConfigurableEncoding(System.Text.Encoding encoding) : this(encoding, false) {}
 
       public override byte[] GetPreamble() {
-         // When emitPreamble is false, CodecBase.jfq is returned instead of the inner encoding's
+         // When emitPreamble is false, SessionBase.emptyBytes is returned instead of the inner encoding's
          // preamble, so writers that ask for one get that array.
          if (flags.enabled) {
             return ChartPart.FormulaReference.GetEncodingPreamble<System.Text.Encoding>(innerEncoding, 'Ÿ', 313);
          }
-         return CodecBase.jfq;
+         return SessionBase.emptyBytes;
       }
 
       public override int GetByteCount(char[] chars, int index, int count) {

@@ -41,7 +41,7 @@ namespace QuadeRix
          int index = 1;
          if (!FileUtils.IsNullOrEmpty(name))
          {
-            string[] parts = FileUtils.SplitByString(name, true, '#');
+            string[] parts = FileUtils.SplitByChar(name, true, '#');
             name = parts[0];
             if (parts.Length > 1)
             {
@@ -224,6 +224,12 @@ namespace QuadeRix
    
    internal sealed class SoapInputHandler : IItemFactory
    {
+		/// <summary>A replacement pattern expanded with a match's groups; the last two arguments are not used.</summary>
+		internal static string ResolveResultText<T0, T1>(T0 match, T1 replacement, int key1, int key2) where T0 : class where T1 : class
+		{
+			return ((System.Text.RegularExpressions.Match)(object)match).Result((string)(object)replacement);
+		}
+
       private string FormatParseError(Exception error)
       {
          return "Failure parsing SOAP: " + error.ToString();

@@ -13,6 +13,12 @@ namespace MelmeTro.help.mft
     /// </summary>
     internal sealed class pg_RSBsetc_rst : HelpPageBase, IKeywordResolver
     {
+		/// <summary>The match at an index of a collection; the last two arguments are not used.</summary>
+		internal static System.Text.RegularExpressions.Match ReadMatchAt<T0>(T0 matches, int index, int key1, int key2) where T0 : class
+		{
+			return ((System.Text.RegularExpressions.MatchCollection)(object)matches)[index];
+		}
+
         public pg_RSBsetc_rst()
             : base(null, null, null, "*")
         {
