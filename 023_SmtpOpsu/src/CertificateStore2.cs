@@ -277,7 +277,7 @@ namespace SmtpOpsu
         private static ExtendedCertificateOrCertificate DecodeCertificate(byte[] data)
         {
             ExtendedCertificateOrCertificate result = new ExtendedCertificateOrCertificate();
-            result.v(data);
+            result.DecodeExact(data);
             return result;
         }
 
@@ -1163,7 +1163,7 @@ namespace SmtpOpsu
 
         protected internal byte[] GetKeyBytes(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateCodec.CopyBytesOrEmpty(certificate.E()) as byte[];
+            return CertificateCodec.CopyBytesOrEmpty(certificate.GetContentBytes()) as byte[];
         }
 
         protected internal string GetNotBefore(ExtendedCertificateOrCertificate certificate)
@@ -1186,7 +1186,7 @@ namespace SmtpOpsu
             if (certificate.Certificate.D.ahk.u)
             {
                 ExtensionListEncoder extensions = new ExtensionListEncoder();
-                extensions.v(certificate.Certificate.D.ahk.qc);
+                extensions.DecodeExact(certificate.Certificate.D.ahk.qc);
                 result = (ExtendedArrayList)(object)CertificateFormatter.mu(extensions);
             }
             else

@@ -32,7 +32,7 @@ namespace SmtpOpsu
 		{
 			offset = Header.ReadFrom(data, offset);
 			int result;
-			bool flag = Header.K;
+			bool flag = Header.IsComplete;
 			if (!flag)
 			{
 				result = offset;
@@ -40,7 +40,7 @@ namespace SmtpOpsu
 			else
 			{
 				offset = Value.ReadFrom(data, offset);
-				flag = Value.K;
+				flag = Value.IsComplete;
 				if (!flag)
 				{
 					result = offset;

@@ -18,22 +18,22 @@ namespace SmtpOpsu
 
         public string GetHashName()
         {
-            return settings.HashName as string;
+            return settings.Label as string;
         }
 
         public void SetHashName(string value)
         {
-            settings.HashName = value;
+            settings.Label = value;
         }
 
         public byte[] GetPassword()
         {
-            return settings.Password as byte[];
+            return settings.Primary as byte[];
         }
 
         public void SetPassword(byte[] value)
         {
-            settings.Password = value;
+            settings.Primary = value;
         }
 
         public byte[] GetSalt()
@@ -68,7 +68,7 @@ namespace SmtpOpsu
 
         public byte[] DeriveKeyBytes()
         {
-            return DeriveKey(CryptoUtil.CreateKeyedHash(GetHashName()), GetPassword(), GetSalt(), GetIterationCount(), GetDerivedKeyLength());
+            return DeriveKey(ArrayZeroer.CreateKeyedHash(GetHashName()), GetPassword(), GetSalt(), GetIterationCount(), GetDerivedKeyLength());
         }
 
         /// <summary>Derives a key of the given length in bits.</summary>
@@ -77,8 +77,8 @@ namespace SmtpOpsu
             // The length argument is in bits and becomes bytes here; a bit count that is not a
             // multiple of 8 is truncated, so 100 bits yields 12 bytes.
             keyLength /= 8;
-            int hashLength = CryptoUtil.GetHashSize((HashAlgorithm)hmac) / 8;
-            settings.Result = new byte[keyLength];
+            int hashLength = ArrayZeroer.X((HashAlgorithm)hmac) / 8;
+            settings.Secondary = new byte[keyLength];
 
             // PBKDF2 caps the output at (2^32 - 1) hash blocks; the comparison is done in double
             // so the product cannot overflow int.
@@ -108,8 +108,8 @@ namespace SmtpOpsu
                 offset += hashLength;
             }
 
-            NetHelper.CopyBytes(buffer, 0, settings.Result, 0, keyLength);
-            return settings.Result as byte[];
+            NetHelper.CopyBytes(buffer, 0, settings.Secondary, 0, keyLength);
+            return settings.Secondary as byte[];
         }
 
         private static void ComputeBlock(KeyedHashAlgorithm hmac, byte[] password, byte[] saltBytes, int iterations, int index, byte[] output, int outputOffset)
@@ -124,7 +124,7 @@ namespace SmtpOpsu
             data[saltBytes.Length + 2] = (byte)((index & 65280) >> 8);
             data[saltBytes.Length + 3] = (byte)(index & 255);
 
-            byte[] block = new byte[CryptoUtil.GetHashSize((HashAlgorithm)hmac) / 8];
+            byte[] block = new byte[ArrayZeroer.X((HashAlgorithm)hmac) / 8];
             // U1 is HMAC(salt || counter) and each later U is HMAC of the previous U; the block is
             // the XOR of all of them. With zero iterations the block stays all zeros.
             for (int round = 0; round < iterations; round++)
@@ -132,9 +132,9 @@ namespace SmtpOpsu
                 // The HMAC is re-initialised and re-keyed on every round so no state carries over
                 // between U values.
                 SetOfEncoder.InitializeHash<HashAlgorithm>(hmac, 547, 518);
-                CryptoUtil.SetHmacKey(hmac, password);
+                ArrayZeroer.SetHmacKey(hmac, password);
                 BlockEncryptor2.TransformFinal<HashAlgorithm>(hmac, data, 0, data.Length, 878, 791);
-                data = CryptoUtil.GetHashValue((HashAlgorithm)hmac);
+                data = (byte[])ArrayZeroer.Y((HashAlgorithm)hmac);
                 XorInto(block, data);
             }
 
@@ -160,8 +160,8 @@ namespace SmtpOpsu
         {
             // Defaults are HMACSHA1 with an empty password and an empty salt.
             settings = new RegistryStoreHandler.DerivationSettings();
-            settings.HashName = "HMACSHA1";
-            settings.Password = new byte[0];
+            settings.Label = "HMACSHA1";
+            settings.Primary = new byte[0];
             salt = new byte[0];
         }
 

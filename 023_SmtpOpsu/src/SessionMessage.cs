@@ -41,10 +41,10 @@ namespace SmtpOpsu
 			Timestamp.Encode(inner);
 			Priority.Encode(inner);
 			Extension.Encode(inner);
-			bool skip = !Options.t();
+			bool skip = !Options.IsAllowEmpty();
 			if (!skip)
 			{
-				Options.r(160);
+				Options.SetTag(160);
 				Options.Encode(inner);
 			}
 			inner.SetIdentifier(base.ExpectedTag);
@@ -105,7 +105,7 @@ namespace SmtpOpsu
 				}
 				this.CheckOptions(data, offset);
 			}
-			if (Options.t())
+			if (Options.IsAllowEmpty())
 			{
 				offset = Options.ReadFrom(data, offset);
 			}
@@ -115,7 +115,7 @@ namespace SmtpOpsu
 		{
 			if (ReadByte(data, offset) == 48)
 			{
-				Options.N(true);
+				Options.SetAllowEmpty(true);
 			}
 			optionsChecked = true;
 		}

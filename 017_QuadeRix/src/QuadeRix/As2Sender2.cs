@@ -73,6 +73,11 @@ namespace QuadeRix
 		private MelmeTro.includes.oraclePortAdvancedForm_rst.PortRequestState requestState = new MelmeTro.includes.oraclePortAdvancedForm_rst.PortRequestState();
 
 		internal string MimeContentTypeHeader;
+		// The restart name (etag) of the message, read back as its message headers; the AcceptAnySignerCert
+		// switch; the EncodeToTempDir folder.
+		private string DomainName;
+		private bool UseSsl;
+		private string SessionId;
 		internal string AuxiliaryText;
 
 		#endregion
@@ -911,7 +916,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void ForwardLogInfo(int aa, string ac)
+		public override void OnError(int aa, string ac)
 		{
 			if (base.Logger != null)
 			{
@@ -919,7 +924,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void ForwardLogWarning(int aa, string ac)
+		public override void OnClosed(int aa, string ac)
 		{
 			if (base.Logger != null)
 			{
@@ -967,7 +972,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void HandleSslParameters(string aa)
+		public override void OnMessage(string aa)
 		{
 			base.OnMessage(aa);
 

@@ -1647,8 +1647,8 @@ namespace QuadeRix {
 					CryptoHelper.FillRandomBytes(challenge);
 					SmimeMessage smime = new SmimeMessage(null, syncObject);
 					smime.SetApplyBase64(false);
-					smime.Config("IncludeHeaders=false");
-					smime.Config("IncludeInternalHeaders=false");
+					smime.GetConfigValue("IncludeHeaders=false");
+					smime.GetConfigValue("IncludeInternalHeaders=false");
 					smime.SetContent(challenge);
 					SessionHandler.AddToList<ArrayList, object>(smime.GetRecipients(), transferState.Last, 804, 833);
 					switch (transferState.Length)
@@ -1982,8 +1982,8 @@ namespace QuadeRix {
 				FileWriteStream output = new FileWriteStream(PathAndCryptoSupport.Concat2<string, string>(basePath, ".signed", 888, 863));
 				SmimeMessage smime = new SmimeMessage(null, new object());
 				smime.SetApplyBase64(false);
-				smime.Config("IncludeHeaders=false");
-				smime.Config("IncludeInternalHeaders=false");
+				smime.GetConfigValue("IncludeHeaders=false");
+				smime.GetConfigValue("IncludeInternalHeaders=false");
 				smime.SetIncludeCertChain(false);
 				smime.SetSigningId(transferState.Middle);
 				smime.SetInputStream(input);
@@ -2026,8 +2026,8 @@ namespace QuadeRix {
 				FileWriteStream output = new FileWriteStream(PathAndCryptoSupport.Concat2<string, string>(basePath, ".encrypted", 1002, 973));
 				SmimeMessage smime = new SmimeMessage(null, new object());
 				smime.SetApplyBase64(false);
-				smime.Config("IncludeHeaders=false");
-				smime.Config("IncludeInternalHeaders=false");
+				smime.GetConfigValue("IncludeHeaders=false");
+				smime.GetConfigValue("IncludeInternalHeaders=false");
 				smime.SetInputStream(input);
 				smime.SetOutputStream(output);
 				if (encryptionCert != null)
@@ -2194,7 +2194,7 @@ namespace QuadeRix {
 					try
 					{
 						input.Flush();
-						if (AddSignedElementId(processedFilePath) > 0)
+						if (((SessionBase)this).AddSignedElementId(processedFilePath) > 0)
 						{
 							new FileWrapper(processedFilePath).TryRemove();
 						}
@@ -2410,7 +2410,7 @@ namespace QuadeRix {
 				smime.SetContent(challenge);
 				smime.SetSigningId(localCertificate);
 				smime.SetRecipient(authenticationCert);
-				smime.Config("parseInternalHeaders=false");
+				smime.GetConfigValue("parseInternalHeaders=false");
 				smime.GetSigningCertificate();
 			}
 			catch (Exception ex)
@@ -2473,7 +2473,7 @@ namespace QuadeRix {
 					restartPosition = transferState.Options.GetRestartPosition();
 					securityLevel = transferState.Options.GetSecurityLevel();
 					useCompression = transferState.Options.GetCompression() == 1;
-					signedReceipt = EncodingHelper.EqualsText(transferState.Options.GetSignedFlag(), "Y");
+					signedReceipt = EncodingHelper.EqualsIgnoreCaseText(transferState.Options.GetSignedFlag(), "Y");
 					CurrentName = transferState.Options.GetFileDescription();
 				}
 				else
@@ -2536,7 +2536,7 @@ namespace QuadeRix {
 		private void HandleStartFileNegative() {
 			int reason = NumberParser.ParseIntValue<string>(EncodingHelper.DecodePlatformRange(transferState.Buffer, 1, 2), CmdSfna, 98);
 			string retry = EncodingHelper.DecodePlatformRange(transferState.Buffer, 3, 1);
-			if (EncodingHelper.EqualsText(retry, "y"))
+			if (EncodingHelper.EqualsIgnoreCaseText(retry, "y"))
 			{
 				transferState.FileFlag = true;
 			}
@@ -2590,7 +2590,7 @@ namespace QuadeRix {
 				smime.SetApplyBase64(false);
 				smime.SetContent(signature);
 				smime.SetVerifiedSigner(receiptVerificationCert);
-				smime.Config("parseInternalHeaders=false");
+				smime.GetConfigValue("parseInternalHeaders=false");
 				smime.GetSignatureAlgorithm();
 			}
 		}
@@ -2617,7 +2617,7 @@ namespace QuadeRix {
 				smime.SetApplyBase64(false);
 				smime.SetContent(signature);
 				smime.SetVerifiedSigner(receiptVerificationCert);
-				smime.Config("parseInternalHeaders=false");
+				smime.GetConfigValue("parseInternalHeaders=false");
 				smime.GetSignatureAlgorithm();
 			}
 			if (!IsRouted())
@@ -2861,7 +2861,7 @@ namespace QuadeRix {
 							SmimeMessage smime = new SmimeMessage(null, new object());
 							smime.SetSigningId(transferState.Head);
 							smime.SetRecipient(authenticationCert);
-							smime.Config("parseInternalHeaders=false");
+							smime.GetConfigValue("parseInternalHeaders=false");
 							smime.EncryptToFile(sourceFile, decryptedFile);
 							new FileWrapper(sourceFile).TryRemove();
 							sourceFile = decryptedFile;
@@ -2974,7 +2974,7 @@ namespace QuadeRix {
 							}
 							smime.SetInputStream(input);
 							smime.SetOutputStream(output);
-							smime.Config("parseInternalHeaders=false");
+							smime.GetConfigValue("parseInternalHeaders=false");
 							smime.GetSignatureAlgorithm();
 							input.Flush();
 							input = null;
@@ -3129,7 +3129,7 @@ namespace QuadeRix {
 						else
 						{
 							readState = 1;
-							int length = EncodingHelper.DefaultEncoding(transferState.Payload, 1, 3);
+							int length = EncodingHelper.ReadBigEndianInt(transferState.Payload, 1, 3);
 							transferState.Buffer = new byte[length - readOffset];
 							SetImportance(length - readOffset);
 							transferState.Offset = 0;
