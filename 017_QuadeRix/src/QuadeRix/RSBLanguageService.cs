@@ -68,7 +68,7 @@ namespace QuadeRix
         {
             ChannelInfo node = ((ItemWrapper)item).GetRecord();
             ChannelInfo m_node = m_connection.Context.CreateItem(id) as ChannelInfo;
-            m_node.RecursiveMerge(node);
+            m_node.CopyFrom(node, true);
         }
 
         public void RsbImport(string key, string file, string dss)
