@@ -27,12 +27,12 @@ namespace SmtpOpsu
 			object codec = new Asn1Codec();
 			Identifier.Encode((Asn1Codec)codec);
 			Payload.Encode((Asn1Codec)codec);
-			bool flag = !Attributes.t();
+			bool flag = !Attributes.IsAllowEmpty();
 			if (!flag)
 			{
 				// Attributes are always re-tagged as a SET (49) before writing, whatever tag they
 				// held.
-				Attributes.r(49);
+				Attributes.SetTag(49);
 				Attributes.Encode((Asn1Codec)codec);
 			}
 			((Asn1Codec)codec).SetIdentifier(base.ExpectedTag);
@@ -52,7 +52,7 @@ namespace SmtpOpsu
 			{
 				// The bag type identifier picks the payload parser; the two listed identifiers get
 				// a specific decoder.
-				flag = !NodeLocation.MatchesText<string, string>(Identifier.D, "1.2.840.113549.1.12.10.1.2", 0, '?');
+				flag = !NodeLocation.MatchesText<string, string>(Identifier.Oid, "1.2.840.113549.1.12.10.1.2", 0, '?');
 				if (!flag)
 				{
 					offset = Payload.ParseWithField(data, offset, new HandleComparer());
@@ -66,7 +66,7 @@ namespace SmtpOpsu
 				{
 					// Any identifier other than these two leaves the payload unparsed here, and
 					// decoding moves straight on to attributes.
-					flag = !NodeLocation.MatchesText<string, string>(Identifier.D, "1.2.840.113549.1.12.10.1.3", 699, 'ʄ');
+					flag = !NodeLocation.MatchesText<string, string>(Identifier.Oid, "1.2.840.113549.1.12.10.1.3", 699, 'ʄ');
 					if (!flag)
 					{
 						offset = Payload.ParseWithField(data, offset, new ContentTypeEncoder());
@@ -86,7 +86,7 @@ namespace SmtpOpsu
 					{
 						CheckAttributes(data, offset);
 					}
-					flag = !Attributes.t();
+					flag = !Attributes.IsAllowEmpty();
 					if (!flag)
 					{
 						offset = Attributes.ReadFrom(data, offset);
@@ -104,11 +104,11 @@ namespace SmtpOpsu
 			bool flag = !(ReadByte(data, offset) == 49);
 			if (!flag)
 			{
-				Attributes.N(true);
+				Attributes.SetAllowEmpty(true);
 			}
 			else
 			{
-				Attributes.N(false);
+				Attributes.SetAllowEmpty(false);
 			}
 			IsNested = true;
 		}

@@ -186,9 +186,9 @@ namespace SmtpOpsu {
         selection.D.SetName(ReverseName(c.Subject));
         // Fingerprints of the DER bytes in three digests; the algorithm name is passed as text to
         // CertificateFormatter.U.
-        selection.D.SetFromAddress(CertificateFormatter.U("MD5", c.RawData));
-        selection.D.SetToAddress(CertificateFormatter.U("SHA1", c.RawData));
-        selection.D.SetCopyAddress(CertificateFormatter.U("SHA256", c.RawData));
+        selection.D.SetFromAddress(CertificateFormatter.ComputeDigest("MD5", c.RawData));
+        selection.D.SetToAddress(CertificateFormatter.ComputeDigest("SHA1", c.RawData));
+        selection.D.SetCopyAddress(CertificateFormatter.ComputeDigest("SHA256", c.RawData));
         selection.D.SetSubject(GetVersionText(c));
         // The friendly name is stored twice, as organization and as subject line.
         selection.D.SetSubjectLine(c.FriendlyName);
@@ -349,29 +349,29 @@ namespace SmtpOpsu {
                 // Version 0 and the fields in this order follow the RSAPrivateKey layout: modulus,
                 // public exponent, private exponent, the two primes, the two CRT exponents and the
                 // coefficient.
-                key.Version.t = 0;
+                key.Version.Value = 0;
                 // Sign 1 makes each big-endian byte array read as a positive number, so a high top
                 // bit is not taken as negative.
-                key.Flags.qc = new BigNum(1, rsp.Modulus).E();
-                key.Sender.qc = new BigNum(1, rsp.Exponent).E();
-                key.Recipient.qc = new BigNum(1, rsp.D).E();
-                key.Subject.qc = new BigNum(1, rsp.P).E();
-                key.Body.qc = new BigNum(1, rsp.Q).E();
-                key.Timestamp.qc = new BigNum(1, rsp.DP).E();
-                key.Priority.qc = new BigNum(1, rsp.DQ).E();
-                key.Extension.qc = new BigNum(1, rsp.InverseQ).E();
-                key.Options.u = false;
+                key.Flags.Content = new BigNum(1, rsp.Modulus).E();
+                key.Sender.Content = new BigNum(1, rsp.Exponent).E();
+                key.Recipient.Content = new BigNum(1, rsp.D).E();
+                key.Subject.Content = new BigNum(1, rsp.P).E();
+                key.Body.Content = new BigNum(1, rsp.Q).E();
+                key.Timestamp.Content = new BigNum(1, rsp.DP).E();
+                key.Priority.Content = new BigNum(1, rsp.DQ).E();
+                key.Extension.Content = new BigNum(1, rsp.InverseQ).E();
+                key.Options.AllowEmpty = false;
 
                 // The key is wrapped in a private-key info structure holding the rsaEncryption
                 // OID.
                 SettingsEncoder info = new SettingsEncoder();
-                info.Identifier.t = 0;
-                info.Parameters.Identifier.D = "1.2.840.113549.1.1.1";
-                info.Payload.qc = key.E();
-                info.Padding.u = false;
+                info.Identifier.Value = 0;
+                info.Parameters.Identifier.Oid = "1.2.840.113549.1.1.1";
+                info.Payload.Content = key.GetContentBytes();
+                info.Padding.AllowEmpty = false;
 
                 return CertificateCodec.DecodeDefault(
-                    CertificateCodec.ExtractPemBlock(info.E(), "RSA PRIVATE KEY"));
+                    CertificateCodec.ExtractPemBlock(info.GetContentBytes(), "RSA PRIVATE KEY"));
             }
             else if (c.PrivateKey is DSA)
             {
@@ -383,25 +383,25 @@ namespace SmtpOpsu {
                 // DSA domain parameters p, q and g go into the algorithm parameters; only the
                 // private value x is kept as the key.
                 TripleMessage domain = new TripleMessage();
-                domain.FirstItem.qc = new BigNum(1, dp.P).E();
-                domain.SecondItem.qc = new BigNum(1, dp.Q).E();
-                domain.ThirdItem.qc = new BigNum(1, dp.G).E();
+                domain.FirstItem.Content = new BigNum(1, dp.P).E();
+                domain.SecondItem.Content = new BigNum(1, dp.Q).E();
+                domain.ThirdItem.Content = new BigNum(1, dp.G).E();
 
                 ContextHelper value = new ContextHelper();
-                value.qc = new BigNum(1, dp.X).E();
+                value.Content = new BigNum(1, dp.X).E();
 
                 SettingsEncoder info = new SettingsEncoder();
-                info.Identifier.t = 0;
-                info.Parameters.Identifier.D = "1.2.840.10040.4.1";
+                info.Identifier.Value = 0;
+                info.Parameters.Identifier.Oid = "1.2.840.10040.4.1";
                 // The parameters field is marked present before the domain is put in, so it is
                 // written into the encoding.
-                info.Parameters.Parameters.N(true);
+                info.Parameters.Parameters.SetAllowEmpty(true);
                 info.Parameters.Parameters = domain;
-                info.Payload.qc = value.E();
-                info.Padding.u = false;
+                info.Payload.Content = value.GetContentBytes();
+                info.Padding.AllowEmpty = false;
 
                 return CertificateCodec.DecodeDefault(
-                    CertificateCodec.ExtractPemBlock(info.E(), "DSA PRIVATE KEY"));
+                    CertificateCodec.ExtractPemBlock(info.GetContentBytes(), "DSA PRIVATE KEY"));
             }
         }
 
@@ -1072,11 +1072,11 @@ namespace SmtpOpsu {
              CertificateCodec.ExtractPemPayload(cert, "NEW CERTIFICATE REQUEST");
 
         EnvelopeMessage info = new EnvelopeMessage();
-        info.v(raw);
+        info.DecodeExact(raw);
 
         IntegerField version = new IntegerField();
         // Value 2 in the version field marks an X.509 v3 certificate.
-        version.t = 2;
+        version.Value = 2;
 
         CertificateSet cert_x = new CertificateSet();
         cert_x.certificate.F.X = version;
@@ -1112,11 +1112,11 @@ namespace SmtpOpsu {
 
         // Extensions are copied only when the request holds at least one attribute.
         if (attributes is SetOfAttributeValues &&
-            ((SetOfAttributeValues) attributes).B() > 0)
+            ((SetOfAttributeValues) attributes).FrameCount() > 0)
         {
             cert_x.certificate.ahk.u = true;
             FrameStream extensions = CertificateFormatter.mx((SetOfAttributeValues) attributes);
-            cert_x.certificate.ahk.qc = ((ExtensionListEncoder)(object) extensions).E();
+            cert_x.certificate.ahk.qc = ((ExtensionListEncoder)(object) extensions).GetContentBytes();
         }
 
         // The private key comes from the certificate described by the last lookup, found by its

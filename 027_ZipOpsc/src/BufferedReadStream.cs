@@ -10,6 +10,11 @@ namespace ZipOpsc
     /// </summary>
     sealed class BufferedReadStream : ReadStream
     {
+        internal static void CopyRange<T0, T1>(T0 source, int sourceIndex, T1 destination, int destinationIndex, int length, int key1, int key2) where T0 : class where T1 : class
+        {
+            System.Array.Copy((System.Array)(object)source, sourceIndex, (System.Array)(object)destination, destinationIndex, length);
+        }
+
         int offset;
         int count;
         TripleTeaCore.CipherBuffer buffer = new TripleTeaCore.CipherBuffer();

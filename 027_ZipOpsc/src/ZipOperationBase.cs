@@ -55,23 +55,23 @@ namespace ZipOpsc
 			OverwriteExisting = true;
 		}
 		
-		public override void Execute(String archive)
+		public override void SetArchivePath(string archive)
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			try
 			{
 				// Offsets and markers go back to -1 before the base run, so values from an earlier
 				// run are not reused.
 				ResetEntries();
-				base.H();
-				base.Execute(archive);
+				base.Finish();
+				base.SetArchivePath(archive);
 			}
 			catch (System.IO.IOException ex)
 			{
-				X(ex);
+				RethrowAsArchiveError(ex);
 			}
 		}
 		
@@ -86,18 +86,18 @@ namespace ZipOpsc
 		
 		public void SetPassword(System.String value)
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			Password = value;
 		}
 		
 		private void SetOptionFlags(int value)
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			OptionFlags = value;
 		}
@@ -181,9 +181,9 @@ namespace ZipOpsc
 		
 		public void SetOverwrite(bool value)
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			OverwriteExisting = value;
 		}
@@ -193,68 +193,68 @@ namespace ZipOpsc
 			// A separator is appended only to a non-empty directory that lacks one, so joining it
 			// with an entry name gives one separator.
 			BaseDirectory = Y(directory);
-			if (!EncodingGuard.A(directory, "", 866, '\u036B') && !EndsWithSeparator(directory))
+			if (!EncodingGuard.CompareStrings(directory, "", 866, '\u036B') && !EndsWithSeparator(directory))
 			{
-				BaseDirectory = BaseDirectory + ZipTaskBase.km;
+				BaseDirectory = BaseDirectory + ZipTaskBase.DirectorySeparator;
 			}
 		}
 		
-		protected internal override System.String GetOption(ConfigPropertyReader property)
+		protected internal override string ApplyConfigProperty(ConfigPropertyReader property)
 		{
 			String result;
-			if (property.F("excludedattributes"))
+			if (property.MatchesName("excludedattributes"))
 			{
-				if (property.W())
+				if (property.IsFlag())
 				{
 					result = PathHelper.F("", GetOptionsString(), 46, 73);
 				}
 				else
 				{
-					ParseExcludedAttributes(property.y());
+					ParseExcludedAttributes(property.Value());
 					result = "";
 				}
 				return result;
 			}
-			if (property.F("GuiAvailable"))
+			if (property.MatchesName("GuiAvailable"))
 			{
-				if (property.W())
+				if (property.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair("", (System.Object) IsGuiAvailable(), 905, 983);
 				}
 				else
 				{
-					SetGuiAvailable(property.D());
+					SetGuiAvailable(property.AsBool());
 					result = "";
 				}
 				return result;
 			}
-			if (property.F("ExtractFilesOnly"))
+			if (property.MatchesName("ExtractFilesOnly"))
 			{
-				if (property.W())
+				if (property.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair("", (System.Object) GetStateFlag(), 465, 399);
 				}
 				else
 				{
-					SetStateFlag(property.D());
+					SetStateFlag(property.AsBool());
 					result = "";
 				}
 				return result;
 			}
-			return base.GetOption(property);
+			return base.ApplyConfigProperty(property);
 		}
 		
 		protected internal bool WriteEntry(String fileName, System.String entryName, ReadStream source, long modified, int flags)
 		{
-			if (!EncodingGuard.A(fileName, "", 412, '\u0195') && kf)
+			if (!EncodingGuard.CompareStrings(fileName, "", 412, '\u0195') && kf)
 			{
 				fileName = PathHelper.F(BaseDirectory, fileName, 101, 2);
 				base.F(fileName);
 				if (FileExists(fileName))
 				{
-					if (!EncodingGuard.A(entryName, "/", 385, '\u018B'))
+					if (!EncodingGuard.CompareStrings(entryName, "/", 385, '\u018B'))
 					{
-						throw new ZipException(112, EncodingGuard.C("Can't write file ", fileName, ": a directory of that name already exists.", 329, 282));
+						throw new ZipException(112, EncodingGuard.ConcatStrings("Can't write file ", fileName, ": a directory of that name already exists.", 329, 282));
 					}
 					if (kg)
 					{
@@ -269,7 +269,7 @@ namespace ZipOpsc
 			}
 			catch (System.IO.IOException ex)
 			{
-				X(ex);
+				RethrowAsArchiveError(ex);
 			}
 			return false;
 		}
@@ -280,7 +280,7 @@ namespace ZipOpsc
 		/// </summary>
 		protected internal bool NeedsUpdate(int index)
 		{
-			if (EncodingGuard.A(((TarEntry) Entries.GetAt(index)).GetSourcePath(), "", 576, '\u0249'))
+			if (EncodingGuard.CompareStrings(((TarEntry) Entries.GetAt(index)).GetSourcePath(), "", 576, '\u0249'))
 			{
 				return false;
 			}
@@ -288,10 +288,10 @@ namespace ZipOpsc
 			{
 				return true;
 			}
-			if (!EncodingGuard.A(base.R, "", 998, '\u03EF'))
+			if (!EncodingGuard.CompareStrings(base.ArchivePath, "", 998, '\u03EF'))
 			{
 				String entryPath = new FileEntry(((TarEntry) Entries.GetAt(index)).GetSourcePath()).GetFullName();
-				if (EncodingGuard.A(entryPath, new FileEntry(base.R).GetFullName(), 248, '\u00F1'))
+				if (EncodingGuard.CompareStrings(entryPath, new FileEntry(base.ArchivePath).GetFullName(), 248, '\u00F1'))
 				{
 					return true;
 				}
@@ -311,7 +311,7 @@ namespace ZipOpsc
 				}
 				return false;
 			}
-			if (EncodingGuard.A(path, "", 262, '\u010F'))
+			if (EncodingGuard.CompareStrings(path, "", 262, '\u010F'))
 			{
 				return true;
 			}
@@ -336,13 +336,13 @@ namespace ZipOpsc
 		
 		protected internal bool PrepareEntries()
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
-			base.H();
-			ks = 0;
-			d = 0;
+			base.Finish();
+			BytesWritten = 0;
+			TotalSize = 0;
 			// The flags array is grown before the loop so that SelectedFlags[index] is valid for
 			// every entry.
 			if (SelectedFlags.Length < Entries.GetCount())
@@ -352,7 +352,7 @@ namespace ZipOpsc
 			for (int index = 0; index < Entries.GetCount(); index++)
 			{
 				// An entry without a name takes the file-name part of its source path.
-				if (EncodingGuard.A(((TarEntry) Entries.GetAt(index)).GetValue(), "", 935, '\u03AE'))
+				if (EncodingGuard.CompareStrings(((TarEntry) Entries.GetAt(index)).GetValue(), "", 935, '\u03AE'))
 				{
 					((TarEntry) Entries.GetAt(index)).SetValue(WW(((TarEntry) Entries.GetAt(index)).GetSourcePath()));
 				}
@@ -364,11 +364,11 @@ namespace ZipOpsc
 					// count their stored size.
 					if (((TarEntry) Entries.GetAt(index)).ResolveStream() != null)
 					{
-						d += AesEncryptStream.GetStreamLength<Stream>(((TarEntry) Entries.GetAt(index)).ResolveStream().N, 'N', 9);
+						TotalSize += AesEncryptStream.GetStreamLength<Stream>(((TarEntry) Entries.GetAt(index)).ResolveStream().N, 'N', 9);
 					}
 					else
 					{
-						d += ((TarEntry) Entries.GetAt(index)).GetSize();
+						TotalSize += ((TarEntry) Entries.GetAt(index)).GetSize();
 					}
 				}
 			}
@@ -377,11 +377,11 @@ namespace ZipOpsc
 		
 		protected internal override bool Initialize()
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
-			base.H();
+			base.Finish();
 			if (!base.Initialize())
 			{
 				return false;
@@ -438,9 +438,9 @@ namespace ZipOpsc
 			try
 			{
 				kb = false;
-				if (base.N())
+				if (base.IsBusy())
 				{
-					b(125, "Component is busy.");
+					Fail(125, "Component is busy.");
 				}
 				// Any state other than 1 means an earlier run was left open, so it is finished
 				// before a new one begins.
@@ -449,8 +449,8 @@ namespace ZipOpsc
 					Finish();
 				}
 				Begin();
-				ks = 0;
-				d = 0;
+				BytesWritten = 0;
+				TotalSize = 0;
 				if (filtered)
 				{
 					if (SelectedFlags.Length < Entries.GetCount())
@@ -464,7 +464,7 @@ namespace ZipOpsc
 						SelectedFlags[index] = NeedsExtract(((TarEntry) Entries.GetAt(index)).GetValue(), filter, false) && !NeedsExtract(((TarEntry) Entries.GetAt(index)).GetValue(), Password, false);
 						if (SelectedFlags[index])
 						{
-							d = d + ((TarEntry) Entries.GetAt(index)).GetSize();
+							TotalSize = TotalSize + ((TarEntry) Entries.GetAt(index)).GetSize();
 						}
 					}
 				}
@@ -472,7 +472,7 @@ namespace ZipOpsc
 				{
 					for (index = 0; index < Entries.GetCount(); index++)
 					{
-						d = d + ((TarEntry) Entries.GetAt(index)).GetSize();
+						TotalSize = TotalSize + ((TarEntry) Entries.GetAt(index)).GetSize();
 					}
 				}
 				ProcessEntries(filtered);
@@ -483,8 +483,8 @@ namespace ZipOpsc
 				// On any failure the entry list is cleared and the state reset before the error is
 				// raised, so no part of the list is left behind.
 				AesEncryptStream.ClearList<ArrayList>(Entries, '\u00F5', 178);
-				base.H();
-				X(ex);
+				base.Finish();
+				RethrowAsArchiveError(ex);
 			}
 		}
 		
@@ -542,14 +542,14 @@ namespace ZipOpsc
 				// absolute; if one cannot be resolved, that pattern is skipped.
 				if (resolve)
 				{
-					if (!EncodingGuard.A(WX(pattern), "", 619, '\u0262'))
+					if (!EncodingGuard.CompareStrings(WX(pattern), "", 619, '\u0262'))
 					{
 						try
 						{
 							String directory = new FileEntry(WX(pattern)).GetFullName();
 							if (!EndsWithSeparator(directory))
 							{
-								directory = TripleTeaEncryptor.ConcatPair(directory, (System.Object) ZipTaskBase.km, 495, 433);
+								directory = TripleTeaEncryptor.ConcatPair(directory, (System.Object) ZipTaskBase.DirectorySeparator, 495, 433);
 							}
 							pattern = PathHelper.F(directory, WW(pattern), 753, 662);
 						}
@@ -558,14 +558,14 @@ namespace ZipOpsc
 							continue;
 						}
 					}
-					if (!EncodingGuard.A(WX(path), "", 836, '\u034D'))
+					if (!EncodingGuard.CompareStrings(WX(path), "", 836, '\u034D'))
 					{
 						try
 						{
 							String directory = new FileEntry(WX(path)).GetFullName();
 							if (!EndsWithSeparator(directory))
 							{
-								directory = TripleTeaEncryptor.ConcatPair(directory, (System.Object) ZipTaskBase.km, 733, 643);
+								directory = TripleTeaEncryptor.ConcatPair(directory, (System.Object) ZipTaskBase.DirectorySeparator, 733, 643);
 							}
 							path = PathHelper.F(directory, WW(path), 461, 426);
 						}
@@ -605,7 +605,7 @@ namespace ZipOpsc
 				// For a pattern with a directory, the wildcard applies only to the file name, and
 				// the directory must be equal or, with OverwriteExisting, a prefix of a wildcard
 				// pattern.
-				if (!EncodingGuard.A(patternName, pattern, 423, '\u01AE'))
+				if (!EncodingGuard.CompareStrings(patternName, pattern, 423, '\u01AE'))
 				{
 					if (PathEquals(WX(pattern), WX(path)) || (OverwriteExisting && PathStartsWith(WX(path), WX(pattern)) && IsValidFileName(pattern)))
 					{
@@ -634,8 +634,8 @@ namespace ZipOpsc
 		{
 			// Both separator styles are made the same before comparing; the case is ignored unless
 			// ZipTaskBase.L is set.
-			first = EncodingGuard.N(first, ZipTaskBase.km, '/', '\u01BA', 426);
-			second = EncodingGuard.N(second, ZipTaskBase.km, '/', '<', 44);
+			first = EncodingGuard.ReplaceText(first, ZipTaskBase.DirectorySeparator, '/', '\u01BA', 426);
+			second = EncodingGuard.ReplaceText(second, ZipTaskBase.DirectorySeparator, '/', '<', 44);
 			if (!ZipTaskBase.L)
 			{
 				first = TripleTeaEncryptor.ToUpperText(first, 696, 742);

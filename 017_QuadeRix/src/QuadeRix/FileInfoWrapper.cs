@@ -178,9 +178,10 @@ namespace QuadeRix
 			return R;
 		}
 
+		/// <summary>The last write time in milliseconds since 1970-01-01 UTC, or 0 when the file does not exist.</summary>
 		public long Ra()
 		{
-			return Re() ? File.GetLastWriteTime(path).Ticks : 0L;
+			return Re() ? UnixTime.ToUnixMillis(File.GetLastWriteTime(path).Ticks) : 0L;
 		}
 
 		public long GetLastModified()
@@ -188,14 +189,14 @@ namespace QuadeRix
 			return Ra();
 		}
 
-		/// <summary>Sets the file's modification time; false when there is no such file.</summary>
-		public bool y(long ticks)
+		/// <summary>Sets the last write time from milliseconds since 1970-01-01 UTC; false when there is no such file.</summary>
+		public bool y(long millis)
 		{
 			if (!File.Exists(path) && !Directory.Exists(path))
 			{
 				return false;
 			}
-			File.SetLastWriteTime(path, new DateTime(ticks));
+			File.SetLastWriteTime(path, new DateTime(UnixTime.FromUnixMillis(millis)));
 			return true;
 		}
 
