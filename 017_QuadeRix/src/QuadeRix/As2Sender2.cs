@@ -948,7 +948,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void RemoveColumn(int aa)
+		public override void OnFinished(int aa)
 		{
 			if (base.Logger != null)
 			{
@@ -956,7 +956,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void ClearRow(int aa)
+		public override void uK(int aa)
 		{
 			if (base.Logger != null)
 			{

@@ -686,7 +686,7 @@ namespace QuadeRix {
             }
         }
 
-        public override void HandleSslParameters(string value) {
+        public override void OnMessage(string value) {
             bool missing = this.execState.Parameters == null;
             if (!missing) {
                 this.execState.Parameters.uN(value);

@@ -53,7 +53,7 @@ namespace QuadeRix {
 			}
 			HasKnownSize = true;
 		}
-		public override void DisposeManaged(bool disposing) {
+		public override void Dispose4(bool disposing) {
 			try {
 				SetArchivePath("");
 			} catch (Exception) {
