@@ -2520,7 +2520,7 @@ namespace QuadeRix {
 
 		public void SetConnectionTarget(string id) {
 			try {
-				_module.OnMarkupStart(id);
+				_module.up(id);
 			} catch (ConnectionException e) {
 				throw new MelmeTroException(e);
 			}
@@ -2544,7 +2544,7 @@ namespace QuadeRix {
 
 		public void SetStateName(string id) {
 			try {
-				_module.OnMarkupEnd(id);
+				_module.ut(id);
 			} catch (ConnectionException e) {
 				throw new MelmeTroException(e);
 			}
@@ -2552,7 +2552,7 @@ namespace QuadeRix {
 
 		public void SetStateValue(string id) {
 			try {
-				_module.OnMarkupText(id);
+				_module.ux(id);
 			} catch (ConnectionException e) {
 				ConnectionException cause = e;
 				MelmeTroException wrapped = new MelmeTroException(cause);

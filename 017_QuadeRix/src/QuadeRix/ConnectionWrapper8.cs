@@ -2772,7 +2772,7 @@ namespace QuadeRix
     {
       try
       {
-        session.Context.OnMarkupStart(url);
+        session.Context.up(url);
       }
       catch (ConnectionException e)
       {

@@ -233,9 +233,9 @@ namespace QuadeRix
 		public void yy(StreamWrapper stream) { SetOutputStream(stream); }
 
 		// The requests, by verb.
-		public void up(string value) { yf(value); yj(ActionGet); }
-		public void ut(string value) { yf(value); yj(ActionPost); }
-		public void ux(string value) { yf(value); yj(ActionPut); }
+		public virtual void up(string value) { yf(value); yj(ActionGet); }
+		public virtual void ut(string value) { yf(value); yj(ActionPost); }
+		public virtual void ux(string value) { yf(value); yj(ActionPut); }
 		public void j(string value) { yf(value); yj(ActionDelete); }
 		public void z(string value) { yf(value); yj(ActionHead); }
 

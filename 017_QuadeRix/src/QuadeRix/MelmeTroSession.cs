@@ -65,13 +65,13 @@ namespace QuadeRix
             memoryStore.ResetParser();
             jsonParser.Reset();
         }
-        public override void OnMarkupStart(string text) {
+        public override void up(string text) {
             ProcessResponse(text, 1);
         }
-        public override void OnMarkupEnd(string text) {
+        public override void ut(string text) {
             ProcessResponse(text, 2);
         }
-        public override void OnMarkupText(string text) {
+        public override void ux(string text) {
             ProcessResponse(text, 5);
         }
         /// <summary>

@@ -220,17 +220,17 @@ namespace QuadeRix
             }
         }
 
-        public override void OnBeginRecord(string text)
+        public override void up(string text)
         {
             HandleResponse(1, text);
         }
 
-        public override void OnSkipRecord(string text)
+        public override void ut(string text)
         {
             HandleResponse(2, text);
         }
 
-        public override void OnEndRecord(string text)
+        public override void ux(string text)
         {
             HandleResponse(5, text);
         }

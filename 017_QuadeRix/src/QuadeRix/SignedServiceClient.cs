@@ -345,7 +345,7 @@ namespace QuadeRix
 		/// handled, then thrown again. XML replies are checked for service errors, and any other
 		/// body goes to the writer.
 		/// </summary>
-		public override void OnMarkupStart(string aa)
+		public override void up(string aa)
 		{
 			object ac = new TextBuffer2();
 			object ad = new TextBuffer2();
