@@ -1272,6 +1272,8 @@ namespace QuadeRix
     public void uB(int value) { SetSslCipherStrength(value); }
     public int uC() { return GetSslEnabledProtocols(); }
     public void ud(int value) { SetSslEnabledProtocols(value); }
+    // ud(): interrupts what the component is doing (action 0 of the request components), as Abort.
+    public void ud() { Abort(); }
     public int uN() { return GetSslSecurityFlags(); }
     public void uJ(int value) { SetSslSecurityFlags(value); }
     public bool uM() { return GetSslClientMode(); }
