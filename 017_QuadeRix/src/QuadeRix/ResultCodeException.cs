@@ -33,5 +33,5 @@ Exception inner){while(inner!=null&&inner is ConnectionException){inner=Exceptio
 // A new instance starts with -1 as its code. The message-only constructors pass a null inner
 // exception, so they also keep -1; nothing in them assigns a code.
 return unwrapped;}public ResultCodeException(){state=new MacData.MacState();int initial=-1;state.Count=initial;}public ResultCodeException(string message):this
-(message,null){}internal ResultCodeException(ConnectionException inner):this(inner.Describe(),inner){}public int ErrorCode{get{int code=state.Count;return code
+(message,null){}public ResultCodeException(string message,Exception inner):base(message,inner){state=new MacData.MacState();int initial=-1;state.Count=initial;}internal ResultCodeException(ConnectionException inner):this(inner.Describe(),inner){}public int ErrorCode{get{int code=state.Count;return code
 ;}}public int GetErrorCode(){int code=state.Count;return code;}}}

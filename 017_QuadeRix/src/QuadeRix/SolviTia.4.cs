@@ -44,6 +44,12 @@ namespace QuadeRix
         public MelmeTroException(string message) : this(message, (System.Exception)null)
         {
         }
+        public MelmeTroException(string message, System.Exception inner) : base(message, inner)
+        {
+            state = new MacData.MacState();
+            int initialCode = -1;
+            state.Count = initialCode;
+        }
         /// <summary>
         /// The ConnectionException is kept as the inner exception, and its description becomes the
         /// message.
