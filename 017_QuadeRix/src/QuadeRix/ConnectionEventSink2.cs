@@ -68,6 +68,12 @@ namespace QuadeRix {
 			return (key1 ^ key2) == 15 ? exception.GetDetails() : exception.GetCode();
 		}
 
+		/// <summary>The error's code, as the automation services put it in brackets before the message.</summary>
+		internal static string ComposeErrorText(MelmeTro.RSBException exception)
+		{
+			return exception.GetCode();
+		}
+
 		internal static void OpenConnection<T0>(T0 connection, int key1, int key2) where T0 : System.Data.Common.DbConnection
 		{
 			connection.Open();
