@@ -964,6 +964,11 @@ namespace QuadeRix
 			}
 		}
 
+		// The same two events under the names of the writer interfaces (IRowWriter2, IBulkWriter) that MessageSender implements.
+		public void RemoveColumn(int aa) { OnFinished(aa); }
+
+		public void ClearRow(int aa) { uK(aa); }
+
 		public override void OnTransfer(int aa, long ac, int ad, byte[] ae)
 		{
 			if (base.Logger != null)
