@@ -841,7 +841,7 @@ namespace QuadeRix
 
         protected internal void StartSslCore()
         {
-            StartSsl(pendingDelay != 0L ? base.g : 20);
+            StartSsl(pendingDelay != 0L ? base.timeout : 20);
         }
 
         internal void StartSsl(int timeout)
@@ -1305,7 +1305,7 @@ namespace QuadeRix
             MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(lockObj = syncRoot, '·', 158);
             try
             {
-                bool timerStarted = base.g > 0 && pendingDelay == 0L;
+                bool timerStarted = base.timeout > 0 && pendingDelay == 0L;
                 if (connect)
                 {
                     if (readyState == 1)
@@ -1327,7 +1327,7 @@ namespace QuadeRix
                 }
                 try
                 {
-                    UpdateConnection(connect, base.g != 0);
+                    UpdateConnection(connect, base.timeout != 0);
                 }
                 finally
                 {
@@ -1559,7 +1559,7 @@ namespace QuadeRix
                     {
                         throw new ProtocolException(ProviderBase.ErrorProtocol, "This operation cannot be performed in a non-blocking manner.");
                     }
-                    bool timerStarted = base.g > 0 && pendingDelay == 0L;
+                    bool timerStarted = base.timeout > 0 && pendingDelay == 0L;
                     if (timerStarted)
                     {
                         ResetConnectionState();
@@ -1663,7 +1663,7 @@ namespace QuadeRix
                     {
                         throw new ProtocolException(1117, "Action impossible while not connected.");
                     }
-                    bool timerStarted = base.g > 0 && pendingDelay == 0L;
+                    bool timerStarted = base.timeout > 0 && pendingDelay == 0L;
                     if (timerStarted)
                     {
                         ResetConnectionState();
@@ -2813,7 +2813,7 @@ namespace QuadeRix
                     case 3:
                         break;
                     case 1:
-                        ready = SetupSsl(pendingDelay != 0L ? base.g : 20);
+                        ready = SetupSsl(pendingDelay != 0L ? base.timeout : 20);
                         break;
                     case 2:
                         switch (sslState)
@@ -2824,7 +2824,7 @@ namespace QuadeRix
                                 socketEngine.SetBlocking(true);
                                 return;
                             case 2:
-                                ready = SetupSsl(pendingDelay != 0L ? base.g : 20);
+                                ready = SetupSsl(pendingDelay != 0L ? base.timeout : 20);
                                 break;
                         }
                         break;

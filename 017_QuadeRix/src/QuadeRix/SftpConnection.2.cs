@@ -175,7 +175,7 @@ namespace QuadeRix
 
 		internal string lastLine;
 
-		internal bool lineMode;
+		internal bool R;
 
 		internal int readCount;
 
@@ -183,13 +183,13 @@ namespace QuadeRix
 
 		internal int maxLength;
 
-		internal bool autoFlush;
+		internal bool B;
 
 		internal string encodingName;
 
 		internal bool echo;
 
-		internal bool trace;
+		internal bool u;
 
 		internal int retries;
 
@@ -203,15 +203,15 @@ namespace QuadeRix
 
 		internal int readOffset;
 
-		internal int readLength;
+		internal int uy;
 
-		internal byte[] readBuffer;
+		internal byte[] M;
 
 		internal int writeOffset;
 
-		internal int writeLength;
+		internal int uq;
 
-		internal bool pendingRead;
+		internal bool i;
 
 		internal bool pendingWrite;
 
@@ -223,7 +223,7 @@ namespace QuadeRix
 
 		internal bool aborted;
 
-		internal ISegmentWriter segmentWriter;
+		internal ISegmentWriter y;
 
 		internal bool logging;
 
@@ -581,7 +581,7 @@ namespace QuadeRix
 			return value;
 		}
 
-		public virtual void OnDataTransferred(int count)
+		public virtual void NotifyTransfer(int count)
 		{
 			// With an absolute timeout, or when no deadline is running, traffic leaves the
 			// deadline alone. Otherwise each transfer restarts it, so the timeout counts idle time
@@ -599,7 +599,7 @@ namespace QuadeRix
 			OnSocketTimeout(50);
 		}
 
-		internal void WaitForTimeout()
+		internal void WaitForEvents()
 		{
 			// Remaining milliseconds before the timeout, where timeoutUnit turns timeout into
 			// milliseconds. Example: deadline 10000, timeout 5, unit 1000, now 14000 gives 1000. A
@@ -693,10 +693,10 @@ namespace QuadeRix
 
 		internal void RecordBytes(int direction, byte[] data)
 		{
-			RecordRange(direction, data, 0, data.Length);
+			TraceData(direction, data, 0, data.Length);
 		}
 
-		internal void RecordRange(int direction, byte[] data, int offset, int length)
+		internal void TraceData(int direction, byte[] data, int offset, int length)
 		{
 			RecordData(direction, data, offset, length, "");
 		}
@@ -833,7 +833,7 @@ namespace QuadeRix
 
 		public const string Backslash = "\\";
 
-		public static byte[] EmptyBytes;
+		public static byte[] jfq;
 
 		public static char[] EmptyChars;
 
@@ -841,11 +841,11 @@ namespace QuadeRix
 
 		public static byte[] LFBytes;
 
-		public static byte[] SpaceBytes;
+		public static byte[] c;
 
-		public static byte[] TabBytes;
+		public static byte[] J;
 
-		public static byte[] CRLFBytes;
+		public static byte[] t;
 
 		public static byte[] DoubleCRLFBytes;
 
@@ -889,7 +889,7 @@ namespace QuadeRix
 
 		static CodecBase()
 		{
-			EmptyBytes = new byte[0];
+			jfq = new byte[0];
 			EmptyChars = new char[0];
 			object bytes = new byte[1];
 			(bytes as byte[])[0] = 13;
@@ -899,14 +899,14 @@ namespace QuadeRix
 			LFBytes = (byte[])bytes;
 			bytes = new byte[1];
 			(bytes as byte[])[0] = 32;
-			SpaceBytes = (byte[])bytes;
+			c = (byte[])bytes;
 			bytes = new byte[1];
 			(bytes as byte[])[0] = 9;
-			TabBytes = (byte[])bytes;
+			J = (byte[])bytes;
 			bytes = new byte[2];
 			(bytes as byte[])[0] = 13;
 			(bytes as byte[])[1] = 10;
-			CRLFBytes = bytes as byte[];
+			t = bytes as byte[];
 			DoubleCRLFBytes = new byte[] { 13, 10, 13, 10 };
 			Platform = GetNamespaceUri();
 			PlatformBytes = DataCodec.EncodeDefault(Platform);

@@ -866,7 +866,7 @@ internal class SocketConnection3 : CipherRunner, IBufferStream {
 
             }// End of if
 
-            SetConnectionState(shouldConnect, settings.Owner.blockingMode != 0);
+            SetConnectionState(shouldConnect, settings.Owner.uq != 0);
 
         }// End of lock
 
@@ -1346,7 +1346,7 @@ internal class SocketConnection3 : CipherRunner, IBufferStream {
         if (checkState && connectionState == StateIdle)
             return;
 
-        if (processing || (settings.Owner.eventThread != null && Thread.CurrentThread != settings.Owner.eventThread)) {
+        if (processing || (settings.Owner.masterThread != null && Thread.CurrentThread != settings.Owner.masterThread)) {
 
             NetworkHelpers.Release(syncRoot);
             return;
