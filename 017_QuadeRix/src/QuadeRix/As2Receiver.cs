@@ -75,6 +75,10 @@ namespace QuadeRix {
         private MimeEnvelope payload;
         private string smtpServer;
         private string inSituMyId;
+        private int us;
+        private int uD;
+        private string by;
+        private string da;
         private string inSituRequestDir;
         protected internal ElementList requestHeaders;
         protected internal byte[] requestData;

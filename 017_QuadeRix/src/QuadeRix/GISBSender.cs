@@ -832,7 +832,7 @@ namespace QuadeRix
             int i = 0;
             for (; i < this._headerNames.GetCount(); i++)
             {
-                if (EncodingHelper.EqualsText(name, (string)this._headerNames.GetAt(i)))
+                if (EncodingHelper.EqualsIgnoreCaseText(name, (string)this._headerNames.GetAt(i)))
                 {
                     return i;
                 }
@@ -873,7 +873,7 @@ namespace QuadeRix
         {
             // Returns true only for the TransactionId field, so callers can try other sources for
             // any other name.
-            if (EncodingHelper.EqualsText(header, "TransactionId"))
+            if (EncodingHelper.EqualsIgnoreCaseText(header, "TransactionId"))
             {
                 buffer.AppendString(this.TransactionId);
             }
@@ -1178,7 +1178,7 @@ namespace QuadeRix
                     // "request-status=ok*trans-id=..." with attribStart 0, the start is 0 + 1 + 14
                     // = 15 and the value is "ok". The search runs on the lowered copy, but the
                     // value is cut from the original text.
-                    return EncodingHelper.Substring2(text, attribStart + 1 + attribName.ToLower().Length, attribEnd);
+                    return EncodingHelper.Substring(text, attribStart + 1 + attribName.ToLower().Length, attribEnd);
                 }
                 else
                 {

@@ -645,9 +645,9 @@ namespace QuadeRix {
 		[StructLayout(LayoutKind.Auto)]
 		internal struct RequestState {
 
-			internal System.Web.HttpWorkerRequest Request;
-			internal byte[] Data;
-			internal int Length;
+			internal System.Web.HttpWorkerRequest t;
+			internal byte[] o;
+			internal int K;
 		}
 
 	}

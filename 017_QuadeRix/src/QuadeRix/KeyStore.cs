@@ -594,13 +594,13 @@ namespace QuadeRix
 
 		protected internal string GetNotBefore (CertificateChoice choice)
 		{
-			DateTime notBefore = CryptoKeyCodec.ParseAsn1Time (((BerElement)choice.Certificate.q.U.H).tag, choice.Certificate.q.U.H.j);
+			DateTime notBefore = CryptoKeyCodec.ParseAsn1Time (((BerElement)choice.Certificate.SignedData.U.H).tag, choice.Certificate.SignedData.U.H.j);
 			return DateTimeHelper.FormatNumericOffset (notBefore, "dd-MMM-yyyy HH:mm:ss");
 		}
 
 		protected internal string GetNotAfter (CertificateChoice choice)
 		{
-			DateTime notAfter = CryptoKeyCodec.ParseAsn1Time (((BerElement)choice.Certificate.q.U.y).tag, choice.Certificate.q.U.y.j);
+			DateTime notAfter = CryptoKeyCodec.ParseAsn1Time (((BerElement)choice.Certificate.SignedData.U.y).tag, choice.Certificate.SignedData.U.y.j);
 			return DateTimeHelper.FormatNumericOffset (notAfter, "dd-MMM-yyyy HH:mm:ss");
 		}
 
@@ -609,9 +609,9 @@ namespace QuadeRix
 			ElementList attributes = new ElementList ();
 			// The extensions field is decoded only when it is present, so a certificate without it
 			// yields an empty list.
-			if (choice.Certificate.q.A.u) {
+			if (choice.Certificate.SignedData.A.u) {
 				Extensions extensions = new Extensions ();
-				extensions.DecodeExact (choice.Certificate.q.A.i);
+				extensions.DecodeExact (choice.Certificate.SignedData.A.i);
 				for (int i = 0; i < extensions.GetChildCount (); i++) {
 					Extension extension = (Extension)extensions.GetChild (i);
 					SessionHandler.CollectState<ArrayList, object> (attributes, new BinaryPayload (extension.Identifier.b, extension.Value.i, extension.Critical.o () && extension.Critical.i[0] != 0), 870, 771);
@@ -622,7 +622,7 @@ namespace QuadeRix
 
 		protected internal string GetSubjectName (CertificateChoice choice)
 		{
-			ElementList names = (ElementList)choice.Certificate.q.q.q.k;
+			ElementList names = (ElementList)choice.Certificate.SignedData.q.q.k;
 			string result = "";
 			for (int i = 0; i < names.GetCount (); i++) {
 				RdnSequenceCodec rdn = (RdnSequenceCodec)names.GetItem (i);
@@ -654,8 +654,8 @@ namespace QuadeRix
 
 		protected internal static string GetPublicKeyPem (CertificateChoice choice)
 		{
-			byte[] keyBytes = choice.Certificate.q.s.b ();
-			string algorithm = choice.Certificate.q.s.R.i.b;
+			byte[] keyBytes = choice.Certificate.SignedData.s.b ();
+			string algorithm = choice.Certificate.SignedData.s.R.i.b;
 			if (TextHelper2.Matches<string, string> (algorithm, "1.2.840.113549.1.1.1", 312, 271)) {
 				keyBytes = EncodingHelper.WrapWithLabel (keyBytes, "RSA PUBLIC KEY");
 			} else if (TextHelper2.Matches<string, string> (algorithm, "1.2.840.10040.4.1", 927, 936)) {
@@ -666,7 +666,7 @@ namespace QuadeRix
 
 		protected internal string GetSignatureAlgorithmName (CertificateChoice choice)
 		{
-			string algorithm = choice.Certificate.q.s.R.i.b;
+			string algorithm = choice.Certificate.SignedData.s.R.i.b;
 			if (TextHelper2.Matches<string, string> (algorithm, "1.2.840.113549.1.1.1", 130, 181)) {
 				return "RSA_RSA";
 			}
@@ -678,7 +678,7 @@ namespace QuadeRix
 
 		protected internal int GetKeySize (CertificateChoice choice)
 		{
-			object keyElement = choice.Certificate.q.s.G;
+			object keyElement = choice.Certificate.SignedData.s.G;
 			if (keyElement is RsaPublicKeyParser) {
 				return RoundKeySize (((RsaPublicKeyParser)keyElement).Modulus.i);
 			}
@@ -702,7 +702,7 @@ namespace QuadeRix
 
 		protected internal string GetSerialNumber (CertificateChoice choice)
 		{
-			byte[] serial = choice.Certificate.q.i.i;
+			byte[] serial = choice.Certificate.SignedData.i.i;
 			string hex = EnumParser.TrimText<string> (new BigNumber (1, serial).ds (16), 627, 634);
 			// Pads with leading zeros to two hex digits per serial byte. For example, serial bytes
 			// 00 0A give "A", which becomes "000A".
@@ -714,7 +714,7 @@ namespace QuadeRix
 
 		protected internal string GetHashAlgorithm (CertificateChoice choice)
 		{
-			string algorithm = choice.Certificate.d.i.b;
+			string algorithm = choice.Certificate.DigestAlgorithm.i.b;
 			if (TextHelper2.Matches<string, string> (algorithm, "1.3.14.3.2.29", 995, 980)) {
 				return "sha1RSA";
 			}
@@ -732,7 +732,7 @@ namespace QuadeRix
 
 		protected internal static string GetIssuerName (CertificateChoice choice)
 		{
-			ElementList names = (ElementList)choice.Certificate.q.fik.q.k;
+			ElementList names = (ElementList)choice.Certificate.SignedData.fik.q.k;
 			string result = "";
 			for (int i = 0; i < names.GetCount (); i++) {
 				RdnSequenceCodec rdn = (RdnSequenceCodec)names.GetItem (i);
@@ -762,7 +762,7 @@ namespace QuadeRix
 		{
 			// The X.509 version field is zero-based: 0 means V1, 1 means V2 and 2 means V3. Any
 			// other value yields an empty string.
-			switch (((IntegerDecoder)choice.Certificate.q.l.q).y) {
+			switch (((IntegerDecoder)choice.Certificate.SignedData.l.q).y) {
 			case 0:
 				return "V1";
 			case 1:
@@ -824,7 +824,7 @@ namespace QuadeRix
 				return null;
 			}
 			IPayloadSource key = null;
-			object keyElement = choice.Certificate.q.s.G;
+			object keyElement = choice.Certificate.SignedData.s.G;
 			if (keyElement is RsaPublicKeyParser) {
 				try {
 					KeyFactory factory = KeyFactory.GetInstance ("RSA");
@@ -837,7 +837,7 @@ namespace QuadeRix
 			} else if (keyElement is BitStringDecoder) {
 				try {
 					AlgorithmSequence parameters = new AlgorithmSequence ();
-					parameters.DecodeExact (choice.Certificate.q.s.R.k.b ());
+					parameters.DecodeExact (choice.Certificate.SignedData.s.R.k.b ());
 					BigNumber y = new BigNumber (1, ((BitStringDecoder)keyElement).content);
 					BigNumber p = new BigNumber (1, parameters.First.i);
 					BigNumber q = new BigNumber (1, parameters.Second.i);

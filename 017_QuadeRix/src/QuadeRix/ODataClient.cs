@@ -827,7 +827,7 @@ namespace QuadeRix
                                 if (index >= 0)
                                 {
                                     index += "$skiptoken=".Length;
-                                    this.state.W = EncodingHelper.Substring2(href, index, href.Length);
+                                    this.state.W = EncodingHelper.Substring(href, index, href.Length);
                                 }
                                 break;
                             }
@@ -1061,7 +1061,7 @@ namespace QuadeRix
                 int end = path.IndexOf("]/");
                 if (end != -1)
                 {
-                    string number = EncodingHelper.Substring2(path, start + 6, end);
+                    string number = EncodingHelper.Substring(path, start + 6, end);
                     int position = 0;
                     try
                     {
@@ -1115,7 +1115,7 @@ namespace QuadeRix
                 {
                     index = path.IndexOf("content/properties/");
                 }
-                return EncodingHelper.SubstringFrom2(path, index);
+                return EncodingHelper.SubstringFrom(path, index);
             }
             string linkPath = null;
             if (entry != null && entry.GetContributorEmail().GetCount() != 0)

@@ -2473,7 +2473,7 @@ namespace QuadeRix {
 					restartPosition = transferState.Options.GetRestartPosition();
 					securityLevel = transferState.Options.GetSecurityLevel();
 					useCompression = transferState.Options.GetCompression() == 1;
-					signedReceipt = EncodingHelper.EqualsText(transferState.Options.GetSignedFlag(), "Y");
+					signedReceipt = EncodingHelper.EqualsIgnoreCaseText(transferState.Options.GetSignedFlag(), "Y");
 					CurrentName = transferState.Options.GetFileDescription();
 				}
 				else
@@ -2536,7 +2536,7 @@ namespace QuadeRix {
 		private void HandleStartFileNegative() {
 			int reason = NumberParser.ParseIntValue<string>(EncodingHelper.DecodePlatformRange(transferState.Buffer, 1, 2), CmdSfna, 98);
 			string retry = EncodingHelper.DecodePlatformRange(transferState.Buffer, 3, 1);
-			if (EncodingHelper.EqualsText(retry, "y"))
+			if (EncodingHelper.EqualsIgnoreCaseText(retry, "y"))
 			{
 				transferState.FileFlag = true;
 			}
@@ -3129,7 +3129,7 @@ namespace QuadeRix {
 						else
 						{
 							readState = 1;
-							int length = EncodingHelper.DefaultEncoding(transferState.Payload, 1, 3);
+							int length = EncodingHelper.ReadBigEndianInt(transferState.Payload, 1, 3);
 							transferState.Buffer = new byte[length - readOffset];
 							SetImportance(length - readOffset);
 							transferState.Offset = 0;

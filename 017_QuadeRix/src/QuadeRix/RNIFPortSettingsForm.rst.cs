@@ -90,6 +90,7 @@ namespace QuadeRix
         private static string[] Socks4Errors;
 
         private int readyState;
+        private int uD;
 
         private byte[] terminator;
 

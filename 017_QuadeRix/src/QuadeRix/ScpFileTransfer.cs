@@ -731,7 +731,7 @@ namespace QuadeRix
 						// blank tokens are skipped and bad numbers leave the field at zero.
 						if (TextHelper2.Contains2(i, "T", 159, 167))
                         {
-                            StringTokenizer2 an = new StringTokenizer2(EncodingHelper.SubstringFrom2(i, 1), " ", false);
+                            StringTokenizer2 an = new StringTokenizer2(EncodingHelper.SubstringFrom(i, 1), " ", false);
                             base.P = 0;
                             scpState.u = 0;
                             while (an.HasMoreTokens())
@@ -773,12 +773,12 @@ namespace QuadeRix
                         // 12 and a.txt.
                         string ar = EnumParser.TrimText(i, 56, 50);
                         int at = SocketSupport.IndexOfChar(ar, ' ', 65, 7);
-                        string au = EncodingHelper.Substring2(ar, 1, at);
-                        ar = EncodingHelper.SubstringFrom2(ar, at + 1);
+                        string au = EncodingHelper.Substring(ar, 1, at);
+                        ar = EncodingHelper.SubstringFrom(ar, at + 1);
 
                         int av = SocketSupport.IndexOfChar(ar, ' ', 924, 986);
-                        long aw = EncodingHelper.ParseLongWithBase(EncodingHelper.Substring2(ar, 0, av), 10);
-                        string ax = EncodingHelper.SubstringFrom2(ar, av + 1);
+                        long aw = EncodingHelper.ParseLongWithBase(EncodingHelper.Substring(ar, 0, av), 10);
+                        string ax = EncodingHelper.SubstringFrom(ar, av + 1);
 
                         // Names with separators, "." or ".." are refused so a server cannot point
                         // a local path outside the target directory; a warning byte goes back and
@@ -811,7 +811,7 @@ namespace QuadeRix
                         // argument is false.
                         if (!TextHelper2.Contains2(i, "C", 199, 255))
                         {
-                            String bd = "SCP protocol error. "+EncodingHelper.SubstringFrom2(i, 1);
+                            String bd = "SCP protocol error. "+EncodingHelper.SubstringFrom(i, 1);
 							ReportOrThrow(new ConnectionException(ErrorProtocol, bd), "", "", "", false);
                             continue;
 						}
@@ -1270,13 +1270,13 @@ namespace QuadeRix
             int ac = LastSeparatorIndex(aa);
             // A path like "/x" keeps its root "/" as the directory.
             if (ac == 0)
-                return EncodingHelper.Substring2(aa,0,ac+1);
+                return EncodingHelper.Substring(aa,0,ac+1);
             if (ac == -1)
                 return "";
             // A drive root such as "C:\x" keeps the trailing separator, giving "C:\".
             if ((ac > 1) && (aa[ac-1] == ':'))
-                return EncodingHelper.Substring2(aa,0,ac+1);
-            return EncodingHelper.Substring2(aa,0,ac);
+                return EncodingHelper.Substring(aa,0,ac+1);
+            return EncodingHelper.Substring(aa,0,ac);
         }
 
         private static String FileNameOf(String aa)
@@ -1284,7 +1284,7 @@ namespace QuadeRix
             int ac = LastSeparatorIndex(aa);
             if (ac == -1)
                 return aa;
-            return EncodingHelper.SubstringFrom2(aa,ac+1);
+            return EncodingHelper.SubstringFrom(aa,ac+1);
         }
 
         protected internal override void OnChannelEof(SshChannel aa)

@@ -7,6 +7,7 @@ namespace QuadeRix
     internal sealed class SecureChannel : ExpectSession, IBinaryStream
     {
         private bool isClient;
+        private bool azc;
 
         private bool sessionResumable = false;
 

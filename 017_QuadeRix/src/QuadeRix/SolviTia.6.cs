@@ -36,6 +36,9 @@ namespace QuadeRix
         private int trailerSize;
         private int chainFlags;
         private byte[] receiveBuffer;
+        private int jfg;
+        private string jfh;
+        private SecHandle jfi;
         private object syncLock;
         private SecHandle contextHandle;
         private IBlobHandler logger;

@@ -508,6 +508,10 @@ namespace QuadeRix
     {
         private string host;
 
+        private string p;
+
+        private bool A;
+
         private string password;
 
         private int port;

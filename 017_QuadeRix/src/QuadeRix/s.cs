@@ -39,6 +39,8 @@ namespace QuadeRix
 
 	internal partial class RequestStreamAdapter : Stream
 	{
+		private HmacMd5.RequestState k;
+
 		/// <summary>
 		/// Reads the private "_wr" field of HttpRequest to get the HttpWorkerRequest. That object
 		/// serves both the bytes already loaded and the rest of the body. K is the read offset into
@@ -644,6 +646,10 @@ namespace QuadeRix
 
 	internal sealed partial class DualWriteStream : Stream
 	{
+		private MelmeTro.help.mft.pg_exevents_rst.HelpPageState l;
+
+		private string j;
+
 		/// <summary>
 		/// Every write goes to Target and is also copied to Source under the name j. The preamble
 		/// is logged before any body bytes.
@@ -773,6 +779,8 @@ namespace QuadeRix
 
 	internal sealed partial class BufferedReadStream2 : Stream
 	{
+		private ValueAsyncResult.StreamHolder l;
+
 		public BufferedReadStream2(Stream stream)
 		{
 			this.l = new ValueAsyncResult.StreamHolder();
@@ -873,6 +881,8 @@ namespace QuadeRix
 
 	internal sealed partial class BufferedStream : Stream
 	{
+		private Stream l;
+
 		public BufferedStream(Stream stream)
 		{
 			this.l = stream;
