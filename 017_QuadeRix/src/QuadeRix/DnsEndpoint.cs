@@ -46,12 +46,12 @@ namespace QuadeRix
             state.Index = 0;
             responseCode = 0;
             state.Text = "";
-            base.h = new ByteBuffer5();
+            base.responseBuffer = new ByteBuffer5();
             records = new ElementList[3];
             eft = false;
             state.IsEnabled = false;
             protocolLog = new TextBuffer3();
-            base.b = null;
+            base.m_CallingModule = null;
             tcpClient = null;
             tcpHandler = null;
             state.IsCached = false;
@@ -61,7 +61,7 @@ namespace QuadeRix
             tcpClient.SetSettingsObject(tcpHandler);
             if (aa is IRangeHandler)
             {
-                base.b = (IRangeHandler)aa;
+                base.m_CallingModule = (IRangeHandler)aa;
             }
             for (int index = 0; index < records.Length; index++)
             {
@@ -246,8 +246,8 @@ namespace QuadeRix
                     type = 12;
                 }
                 ByteBuffer5 packet = new ByteBuffer5();
-                packet.AppendByte((byte)((base.Q & 65280) >> 8));
-                packet.AppendByte((byte)(base.Q & 255));
+                packet.AppendByte((byte)((base.RequestId & 65280) >> 8));
+                packet.AppendByte((byte)(base.RequestId & 255));
                 packet.AppendByte((byte)(efs ? 1 : 0));
                 packet.AppendByte(0);
                 packet.AppendByte(0);
@@ -279,8 +279,8 @@ namespace QuadeRix
                 packet.AppendByte((byte)type);
                 packet.AppendByte(0);
                 packet.AppendByte(1);
-                base.Q++;
-                base.Q &= 32767;
+                base.RequestId++;
+                base.RequestId &= 32767;
                 UpdateTimestamp();
                 tcpClient.UpdateTimestamp();
                 SendPacket(packet.ToArray());
@@ -436,10 +436,10 @@ namespace QuadeRix
                 this.Log(", answers = ").Log(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", answers, 486, 491));
                 this.Log(", authority records = ").Log(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", authorities, 408, 405));
                 this.Log(", additional = ").Log(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", additional, 796, 785)).Log(SessionBase.NewLine).Log(SessionBase.NewLine);
-                base.h.AssignPrefix(aa, aa.Length);
+                base.responseBuffer.AssignPrefix(aa, aa.Length);
                 for (index = 0; index < questions; index++)
                 {
-                    pos = ReadName(base.h, pos, name);
+                    pos = ReadName(base.responseBuffer, pos, name);
                     type = (aa[pos++] & 255) * DnsClient.ByteBase + (aa[pos++] & 255);
                     recordClassCode = (aa[pos++] & 255) * DnsClient.ByteBase + (aa[pos++] & 255);
                     if (index == 0)
@@ -466,7 +466,7 @@ namespace QuadeRix
                         break;
                     }
                     owner = new ByteBuffer5();
-                    pos = ReadName(base.h, pos, owner);
+                    pos = ReadName(base.responseBuffer, pos, owner);
                     recordType = (aa[pos++] & 255) * DnsClient.ByteBase + (aa[pos++] & 255);
                     recordClass = (aa[pos++] & 255) * DnsClient.ByteBase + (aa[pos++] & 255);
                     ttl = (aa[pos++] & 255) * DnsClient.ByteBase * DnsClient.ByteBase * DnsClient.ByteBase + (aa[pos++] & 255) * DnsClient.ByteBase * DnsClient.ByteBase + (aa[pos++] & 255) * DnsClient.ByteBase + (aa[pos++] & 255);
@@ -611,17 +611,17 @@ namespace QuadeRix
 
         public void NotifyResult(int aa, string ac, int ad, string ae, bool af)
         {
-            if (base.b != null)
+            if (base.m_CallingModule != null)
             {
-                base.b.NotifyDetail(aa, ac, ad, ae, af);
+                base.m_CallingModule.NotifyDetail(aa, ac, ad, ae, af);
             }
         }
 
         public override void OnResult(int aa, string ac)
         {
-            if (base.b != null)
+            if (base.m_CallingModule != null)
             {
-                base.b.NotifyRecord(aa, ac);
+                base.m_CallingModule.NotifyRecord(aa, ac);
             }
         }
 

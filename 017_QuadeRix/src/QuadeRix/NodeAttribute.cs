@@ -7,6 +7,8 @@ namespace QuadeRix {
 		/// <summary>
 		/// Extra storage used for handling flags for xml namespaces.</summary>
 		private PdfDocument.PdfFlags flags = new PdfDocument.PdfFlags();
+		private string l;
+		private string g;
 		/// <summary>
 		/// Initializes a new instance of the NodeAttribute class.</summary>
 		public NodeAttribute():this( "", "") {

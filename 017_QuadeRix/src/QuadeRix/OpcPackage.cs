@@ -781,7 +781,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.w(code, flags);
+				sink.OnBlockStart(code, flags);
 			}
 		}
 
@@ -789,7 +789,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.b(code);
+				sink.OnEnd(code);
 			}
 		}
 
@@ -797,7 +797,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.u(code, TransferPump.ReplaceText<string, string, string>(message, " File: ", fileName, '\t', '\u0002'));
+				sink.OnStatus(code, TransferPump.ReplaceText<string, string, string>(message, " File: ", fileName, '\t', '\u0002'));
 			}
 		}
 
@@ -805,7 +805,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.j(names, flags);
+				sink.OnEntries(names, flags);
 			}
 		}
 
@@ -827,7 +827,7 @@ namespace QuadeRix
 			}
 			else if (sink != null)
 			{
-				sink.h(data, name, position, length);
+				sink.OnProgress(data, name, position, length);
 			}
 		}
 
@@ -835,7 +835,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.u(code, message);
+				sink.OnStatus(code, message);
 			}
 		}
 
@@ -843,7 +843,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.N(data);
+				sink.OnData(data);
 			}
 		}
 
@@ -851,7 +851,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.F(text);
+				sink.OnText(text);
 			}
 		}
 
@@ -859,7 +859,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.y(name, value, extra, flag);
+				sink.OnTransferStart(name, value, extra, flag);
 			}
 		}
 
@@ -867,7 +867,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.c(text);
+				sink.OnNotice(text);
 			}
 		}
 
@@ -875,7 +875,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.K(name, values);
+				sink.OnLines(name, values);
 			}
 		}
 
@@ -883,7 +883,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.J(text);
+				sink.OnWarning(text);
 			}
 		}
 
@@ -891,7 +891,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.t(text);
+				sink.OnInfo(text);
 			}
 		}
 
@@ -899,7 +899,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.W(text);
+				sink.OnDebug(text);
 			}
 		}
 
@@ -907,7 +907,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				ReportAttribute(name, value);
+				sink.OnHeader(name, value);
 			}
 		}
 
@@ -915,7 +915,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.C(name, value, extra, flag);
+				sink.OnTransferEnd(name, value, extra, flag);
 			}
 		}
 
@@ -923,7 +923,7 @@ namespace QuadeRix
 		{
 			if (sink != null)
 			{
-				sink.h(name, value);
+				sink.OnNamedValue(name, value);
 			}
 		}
 	}

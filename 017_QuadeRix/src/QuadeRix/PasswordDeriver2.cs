@@ -139,5 +139,10 @@ namespace QuadeRix {
                 return ProviderBase.EmptyBytes;
             }
         }
+
+        internal static void ApplyControlName<T0, T1>(T0 control, T1 name, int key1, int key2) where T0 : System.Windows.Forms.Control where T1 : class
+        {
+            control.Name = name as string;
+        }
     }
 }

@@ -35,21 +35,21 @@ namespace QuadeRix {
         private void ParseLine(string line) {
             // The shared tokenizer is reconfigured for every line, first with ':' to split head
             // from value, then with ';' to split the head into its name and parameters.
-            this.tokenizer.Value.E(':');
-            this.tokenizer.Value.y(line);
-            string head = this.tokenizer.Value.c();
-            string value = this.tokenizer.Value.b();
-            this.tokenizer.Value.E(';');
-            this.tokenizer.Value.y(head);
+            this.tokenizer.Value.SetSeparator(':');
+            this.tokenizer.Value.SetInput(line);
+            string head = this.tokenizer.Value.ReadField();
+            string value = this.tokenizer.Value.ReadRest();
+            this.tokenizer.Value.SetSeparator(';');
+            this.tokenizer.Value.SetInput(head);
             if (this.handler != null) {
                 // The first ';' token of the head goes to ProcessProperty with the value, and each token after
                 // it goes to SetOutputValue as a name=value pair. Without a handler the line is tokenized and
                 // then dropped.
-                if (this.tokenizer.Value.G()) {
-                    this.handler.ProcessProperty(this.tokenizer.Value.c(), value);
+                if (this.tokenizer.Value.HasMore()) {
+                    this.handler.ProcessProperty(this.tokenizer.Value.ReadField(), value);
                 }
-                while (this.tokenizer.Value.G()) {
-                    NameValuePair4 pair = this.SplitPair(this.tokenizer.Value.c(), '=');
+                while (this.tokenizer.Value.HasMore()) {
+                    NameValuePair4 pair = this.SplitPair(this.tokenizer.Value.ReadField(), '=');
                     this.handler.SetOutputValue(pair.A, pair.F());
                 }
             }
@@ -58,13 +58,13 @@ namespace QuadeRix {
         private NameValuePair4 SplitPair(string text, char separator) {
             ArrayCopier tokens = new ArrayCopier();
             NameValuePair4 pair = new NameValuePair4();
-            tokens.E(separator);
-            tokens.y(text);
+            tokens.SetSeparator(separator);
+            tokens.SetInput(text);
             // When the text has no token, A keeps its default and only x is set from b().
-            if (tokens.G()) {
-                pair.A = tokens.c();
+            if (tokens.HasMore()) {
+                pair.A = tokens.ReadField();
             }
-            pair.x = tokens.b();
+            pair.x = tokens.ReadRest();
             return pair;
         }
 

@@ -132,5 +132,10 @@ namespace QuadeRix
             byte[] bytes = EncodingHelper.GetBytesInt32(value);
             stream.WriteBlock(bytes, 0, bytes.Length);
         }
+
+        internal static void PlaceControl<T0>(T0 control, System.Drawing.Point location, int key1, char key2) where T0 : System.Windows.Forms.Control
+        {
+            control.Location = location;
+        }
     }
 }

@@ -61,5 +61,13 @@ namespace MelmeTro.OftpportOps
     }
    }
   }
+
+  internal static double PickLarger(double first, double second, char key1, int key2) {
+   return Math.Max(first, second);
+  }
+
+  internal static int ResolveIndex(IntPtr address, int key1, char key2) {
+   return address.ToInt32();
+  }
  }
 }

@@ -71,5 +71,10 @@ namespace MelmeTro.S3portOps
 				}
 			}
 		}
+
+		internal static unsafe IntPtr GetPvBuffer(nsoftware.Sys.Internal.Public.SecBuffer buffer, int key1, int key2)
+		{
+			return (IntPtr)buffer.pvBuffer;
+		}
 	}
 }
