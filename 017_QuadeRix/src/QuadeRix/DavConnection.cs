@@ -1108,7 +1108,7 @@ namespace QuadeRix
 						}
 						catch(ConnectionException exc) 
 						{
-							k(exc);
+							ReportResult(exc);
 						}
 					}
 				}

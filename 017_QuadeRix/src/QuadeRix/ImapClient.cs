@@ -483,7 +483,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                     }
                 } catch (ConnectionException ex) {
                     this.SetError(ex);
-                    k(ex);
+                    ReportResult(ex);
                 }
 
                 ExecuteAction(ActionFetchPartHeaders, partId);
@@ -512,7 +512,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                     }
                 } catch (ConnectionException ex) {
                     this.SetError(ex);
-                    k(ex);
+                    ReportResult(ex);
                 }
                 DoAction(ActionFetchHeaders);
             }
@@ -1507,7 +1507,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                     this.WriteBlock(EncodingHelper.EncodeWithCharset(lines[n], timeoutWaiter.GetValue()), SessionBase.crLfBytes);
                 } catch (ConnectionException ex) {
                     SetError(ex);
-                    k(ex);
+                    ReportResult(ex);
                 }
                 bytes = bytes + lines[n].Length + 2;
                 this.OnTransfer(1, bytes, lines[n] + SessionBase.NewLine);
@@ -1532,7 +1532,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 this.WriteBlock(SessionBase.emptyBytes, SessionBase.crLfBytes);
             } catch (ConnectionException ex) {
                 SetError(ex);
-                k(ex);
+                ReportResult(ex);
             }
             bytes = bytes + 2;
             OnTransfer(1, bytes, SessionBase.NewLine);
@@ -1580,7 +1580,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 }
             }
         } catch (ConnectionException ex) {
-            k(ex);
+            ReportResult(ex);
             SetError(ex);
             return;
         }
@@ -1601,7 +1601,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 WriteBlock(data, SessionBase.emptyBytes);
             } catch (ConnectionException ex) {
                 SetError(ex);
-                k(ex);
+                ReportResult(ex);
             }
         }
 
@@ -1666,7 +1666,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 }
             } catch (ConnectionException ex) {
                 SetError(ex);
-                k(ex);
+                ReportResult(ex);
             }
         }
 

@@ -1812,7 +1812,7 @@ namespace QuadeRix
 							FrameIndex = ProtocolErrorCode;
 							errorMessage = Asn1BitString.JoinValues<object, object, object>("unknown response type: ", af.GetDepth(), ".", 281, 377) as string;
 							SetError(new ConnectionException(ProtocolErrorCode, PathAndCryptoSupport.JoinPaths<string, string>("LDAP protocol error. ", errorMessage, 320, 359) as string));
-							k(((SessionBase)this).lastError);
+							ReportResult(((SessionBase)this).lastError);
 							break;
 					}
 
@@ -1894,7 +1894,7 @@ namespace QuadeRix
 			}
 			catch (ConnectionException ex)
 			{
-				this.k(ex);
+				this.ReportResult(ex);
 			}
 
 			// Bytes that have been consumed are dropped. A partly received message stays for the

@@ -428,7 +428,7 @@ namespace QuadeRix
                         }
                         catch (Exception)
                         {
-                            k(new ConnectionException(304, TransferPump.ReplaceText<string, string, string>("Could not delete temporary file \"", (obj as FileWrapper).GetName(), "\".", '\u00B8', '\u00B3')));
+                            ReportResult(new ConnectionException(304, TransferPump.ReplaceText<string, string, string>("Could not delete temporary file \"", (obj as FileWrapper).GetName(), "\".", '\u00B8', '\u00B3')));
                         }
                     }
                     MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(obj3 = syncObject, '\u01AB', 386);

@@ -165,7 +165,7 @@ namespace QuadeRix {
                         } else {
                             // Inside a sub-negotiation only 255 or 240 may follow 255; anything
                             // else aborts the rest of this chunk without flushing buffered bytes.
-                            k(new ConnectionException(4001, "Invalid server response."));
+                            ReportResult(new ConnectionException(4001, "Invalid server response."));
                             return;
                         }
                         break;

@@ -3672,7 +3672,7 @@ namespace QuadeRix
     {
       if (state.Flags == 2)
       {
-        k(error);
+        ReportResult(error);
       }
     }
 

@@ -636,7 +636,7 @@ namespace QuadeRix {
           int kind = recipient.GetCount();
           bool stop = (kind != 0 || state.IsEnabled) && (kind != 1 || stopOnCcErrors) && (kind != 2 || stopOnBccErrors);
           if(!stop){
-            k(ex);
+            ReportResult(ex);
           }else{
             throw;
           }
@@ -1266,7 +1266,7 @@ namespace QuadeRix {
       if(code == 0){
         OnMessage(2, "Connected.");
       }else{
-        k(new ConnectionException(ConnectionErrorCode, "Error communicating with server."));
+        ReportResult(new ConnectionException(ConnectionErrorCode, "Error communicating with server."));
       }
     }
 
@@ -1274,7 +1274,7 @@ namespace QuadeRix {
       if(code == 0){
         OnMessage(2, "Disconnected.");
       }else{
-        k(new ConnectionException(ConnectionErrorCode, "Error communicating with server."));
+        ReportResult(new ConnectionException(ConnectionErrorCode, "Error communicating with server."));
       }
     }
 

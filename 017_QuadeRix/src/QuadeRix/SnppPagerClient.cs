@@ -357,7 +357,7 @@ if (!ad)
 {
 OnMessage(2, "Connected.");
 } else {
-k(new ConnectionException(322, "Error communicating with server."));
+ReportResult(new ConnectionException(322, "Error communicating with server."));
 }
 	}
 public override void OnClosed(int aa, string ac) {
@@ -366,7 +366,7 @@ if (!ad)
 {
 OnMessage(2, "Disconnected.");
 } else {
-k(new ConnectionException(322, "Error communicating with server."));
+ReportResult(new ConnectionException(322, "Error communicating with server."));
 }
 	}
 public override void OnMessage(int aa, string ac) {

@@ -594,7 +594,7 @@ internal class TransferConnection : ProxyClient
 				case 0:
 					throw aj;
 				case 1:
-					k(aj);
+					ReportResult(aj);
 					break;
 			}
 		}

@@ -1646,7 +1646,7 @@ namespace QuadeRix
 				{
 					throw ex;
 				}
-				this.k(ex);
+				this.ReportResult(ex);
 				return "";
 			}
 			return ns.GetValue();
@@ -1670,7 +1670,7 @@ namespace QuadeRix
 				{
 					throw ex;
 				}
-				this.k(ex);
+				this.ReportResult(ex);
 				return "";
 			}
 			return ns.GetValue();

@@ -1628,7 +1628,7 @@ namespace QuadeRix {
 				ProgressHandlerRef.ValidateXPath("..");
 			}
 			SetError(new ConnectionException(code, message));
-			k(((SessionBase)this).lastError);
+			ReportResult(((SessionBase)this).lastError);
 			if (throwNow) {
 				((SessionBase)this).ThrowPendingErrors();
 			}
@@ -1668,7 +1668,7 @@ namespace QuadeRix {
 			if (throwError) {
 				throw error;
 			}
-			k(error);
+			ReportResult(error);
 		}
 		
 		private void ParseFeatures() {
@@ -2358,7 +2358,7 @@ namespace QuadeRix {
 				if (matched) {
 					SetError(ex);
 				} else {
-					k(ex);
+					ReportResult(ex);
 				}
 			}
 			if (state.IsEscaped && matched) {
