@@ -260,6 +260,12 @@ namespace QuadeRix
 
     internal sealed class RdnSequenceEncoder : Asn1Element
     {
+		/// <summary>The culture of a name; the last two arguments are not used.</summary>
+		internal static System.Globalization.CultureInfo GetCulture<T0>(T0 name, int key1, int key2) where T0 : class
+		{
+			return new System.Globalization.CultureInfo((string)(object)name);
+		}
+
         internal UntypedList Entries = new UntypedList();
 
         public RdnSequenceEncoder()
@@ -380,6 +386,7 @@ namespace QuadeRix
         internal RdnSetEncoder Sets = new RdnSetEncoder();
         /// <summary>The name's relative distinguished names, as the certificate builders call them.</summary>
         internal RdnSetEncoder Value { get { return Sets; } set { Sets = value; } }
+        internal RdnSetEncoder h { get { return Sets; } set { Sets = value; } }
 
         public IdentityEncoder()
         {
@@ -539,6 +546,7 @@ namespace QuadeRix
         internal Asn1ObjectIdentifier Algorithm { get { return Primary; } set { Primary = value; } }
         internal Asn1ObjectIdentifier ObjectId { get { return Primary; } set { Primary = value; } }
         internal Asn1Element Parameters { get { return Optional; } set { Optional = value; } }
+        internal Asn1ObjectIdentifier q { get { return Primary; } set { Primary = value; } }
 
         /// <summary>
         /// Optional is read with tag checking off, so any element type is accepted after the
@@ -619,6 +627,18 @@ namespace QuadeRix
 
     internal sealed class FieldInfoEncoder : Asn1Integer
     {
+		/// <summary>The major number of a version; the last two arguments are not used.</summary>
+		internal static int N<T0>(T0 version, int key1, int key2) where T0 : class
+		{
+			return ((System.Version)(object)version).Major;
+		}
+
+		/// <summary>The major number of a version; the last two arguments are not used.</summary>
+		internal static int GetMajor<T0>(T0 version, int key1, int key2) where T0 : class
+		{
+			return ((System.Version)(object)version).Major;
+		}
+
         public FieldInfoEncoder()
         {
         }

@@ -6,6 +6,7 @@ using MelmeTro;
 using QuadeRix;
 
 namespace MelmeTro.PortOps {
+	using CertificateHelper = QuadeRix.CertificateHelper; // not the global one of 015
 public class SetCertificate : RSBOperation {
 public string Info() {
 	return "<rsb:info title='Certificates' description='List certificates.'>" +
@@ -54,7 +55,7 @@ public void Exec(RSBContext ctx) {
         try {
             string password = ctx.GetInput("password");
             string fileName = ResolveDataFile(DbHelper.ReadDataPath(ctx), (string)name);
-            int storeType = CertificateHelper.GetCertificateType(fileName);
+            int storeType = QuadeRix.CertificateHelper.GetCertificateType(fileName);
 	        
 		    if (storeType == 8 || !FileUtils.IsNullOrEmpty(password)) {
 		        KeyStoreClient cert = new KeyStoreClient();
