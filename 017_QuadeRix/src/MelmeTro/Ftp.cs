@@ -671,8 +671,8 @@ namespace MelmeTro.FtpportOps
         [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
         internal struct ClientHost
         {
-			internal QuadeRix.ProxyClient inw;
-			internal QuadeRix.IStreamSink y;
+			internal QuadeRix.ProxyClient Client;
+			internal QuadeRix.IStreamSink Sink;
 		}
     }	
 }
