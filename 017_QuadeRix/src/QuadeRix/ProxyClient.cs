@@ -3674,7 +3674,7 @@ namespace QuadeRix
     {
       if (state.Flags == 2)
       {
-        k(error);
+        ReportResult(error);
       }
     }
 
