@@ -1885,7 +1885,7 @@ namespace QuadeRix {
 
     public void SetMailbox(string value) {
       try {
-        client.SetMailbox(value);
+        client.AddMessageFlags(value);
       } catch(ConnectionException pe) {
         throw new MelmeTroException(pe);
       }
@@ -1901,7 +1901,7 @@ namespace QuadeRix {
 
     public void Disconnect() {
       try {
-        client.Disconnect();
+        client.Check();
       } catch(ConnectionException pe) {
         throw new MelmeTroException(pe);
       }
@@ -1999,7 +1999,7 @@ namespace QuadeRix {
 
     public void Subscribe() {
       try {
-        client.Subscribe();
+        client.Expunge();
       } catch(ConnectionException pe) {
         throw new MelmeTroException(pe);
       }
@@ -2007,7 +2007,7 @@ namespace QuadeRix {
 
     public void Unsubscribe() {
       try {
-        client.Unsubscribe();
+        client.FetchMessageHeaders();
       } catch(ConnectionException pe) {
         throw new MelmeTroException(pe);
       }
@@ -2015,7 +2015,7 @@ namespace QuadeRix {
 
     public void Check() {
       try {
-        client.Check();
+        client.FetchMessageInfo();
       } catch(ConnectionException pe) {
         throw new MelmeTroException(pe);
       }

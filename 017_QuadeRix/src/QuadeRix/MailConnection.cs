@@ -47,18 +47,18 @@ internal class MailConnection: IMetadataWriter, IDisposable
             // target, so engine events come back through the On* methods.
             state.Values = new ImapClient(this, this);
             state.Values.SetPhase(0);
-            state.Values.SetSecure(false);
+            state.Values.SetAutoDecodeParts(false);
             ((TransferConnection)state.Values).SetTargetFilePath("");
-            state.Values.SetDefaultFolder("Inbox");
-            state.Values.SetSubject("");
-            state.Values.SetFileName("");
-            state.Values.SetFileReadOnly(false);
-            state.Values.SetFileOwner("");
-            state.Values.SetFileHash("");
+            state.Values.SetMailbox("Inbox");
+            state.Values.SetMailServer("");
+            state.Values.SetMessageSet("");
+            state.Values.SetOverwrite(false);
+            state.Values.SetPassword("");
+            state.Values.SetSortCriteria("");
             // The default timeout is 60, and GetFileFlags and SetFileFlags read and write this
             // same value.
             state.Values.SetTimeout(60);
-            state.Values.SetFileComment("");
+            state.Values.SetUser("");
         } catch (ConnectionException) {
         }
     }
@@ -222,13 +222,13 @@ internal class MailConnection: IMetadataWriter, IDisposable
     }
     
     public bool IsSecure() {
-        bool result = state.Values.IsSecure();
+        bool result = state.Values.GetAutoDecodeParts();
         return result;
     }
     
     public void SetSecure(bool value) {
         try {
-            state.Values.SetSecure(value);
+            state.Values.SetAutoDecodeParts(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -236,33 +236,33 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void SetHostName(string value) {
         try {
-            state.Values.SetHostName(value);
+            state.Values.SendCustomCommand(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public bool IsEnabled() {
-        bool result = state.Values.IsEnabled();
+        bool result = state.Values.IsConnected();
         return result;
     }
     
     public void SetEnabled(bool value) {
         try {
-            state.Values.SetEnabled(value);
+            state.Values.SetConnectionActive(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public long GetBufferSize() {
-        long result = state.Values.GetBufferSize();
+        long result = state.Values.GetEndByte();
         return result;
     }
     
     public void SetBufferSize(long value) {
         try {
-            state.Values.SetBufferSize(value);
+            state.Values.SetEndByte(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -272,27 +272,27 @@ internal class MailConnection: IMetadataWriter, IDisposable
         try {
             // A fresh FirewallSettings replaces the current one, so every earlier proxy setting is
             // dropped.
-            state.Values.SetFirewallSettings(new FirewallSettings());
+            state.Values.SetFirewall(new FirewallSettings());
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public bool IsProxyEnabled() {
-        bool result = state.Values.GetFirewallSettings().GetFrameworkLabel();
+        bool result = state.Values.GetFirewall().GetFrameworkLabel();
         return result;
     }
     
     public void SetProxyEnabled(bool value) {
         try {
-            state.Values.GetFirewallSettings().SetAutoDetect(value);
+            state.Values.GetFirewall().SetAutoDetect(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public int GetProxyTypeCode() {
-        int result = state.Values.GetFirewallSettings().GetFirewallType();
+        int result = state.Values.GetFirewall().GetFirewallType();
         return result;
     }
     
@@ -328,7 +328,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void SetProxyTypeCode(int value) {
         try {
-            state.Values.GetFirewallSettings().SetFirewallType(value);
+            state.Values.GetFirewall().SetFirewallType(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -372,59 +372,59 @@ internal class MailConnection: IMetadataWriter, IDisposable
     }
     
     public string GetProxyHost() {
-        object result = state.Values.GetFirewallSettings().GetHost();
+        object result = state.Values.GetFirewall().GetHost();
         return result as string;
     }
     
     public void SetProxyHost(string value) {
         try {
-            state.Values.GetFirewallSettings().SetHost(value);
+            state.Values.GetFirewall().SetHost(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetProxyUser() {
-        object result = state.Values.GetFirewallSettings().GetPassword();
+        object result = state.Values.GetFirewall().GetPassword();
         return result as string;
     }
     
     public void SetProxyUser(string value) {
         try {
-            state.Values.GetFirewallSettings().SetPassword(value);
+            state.Values.GetFirewall().SetPassword(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public int GetProxyPort() {
-        int result = state.Values.GetFirewallSettings().GetPort();
+        int result = state.Values.GetFirewall().GetPort();
         return result;
     }
     
     public void SetProxyPort(int value) {
         try {
-            state.Values.GetFirewallSettings().SetPort(value);
+            state.Values.GetFirewall().SetPort(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetProxyPassword() {
-        object result = state.Values.GetFirewallSettings().GetUser();
+        object result = state.Values.GetFirewall().GetUser();
         return (string)result;
     }
     
     public void SetProxyPassword(string value) {
         try {
-            state.Values.GetFirewallSettings().SetUser(value);
+            state.Values.GetFirewall().SetUser(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public bool IsOpen() {
-        bool result = state.Values.IsOpen();
+        bool result = state.Values.IsIdle();
         return result;
     }
     
@@ -447,94 +447,94 @@ internal class MailConnection: IMetadataWriter, IDisposable
     }
     
     public string GetTag() {
-        object result = state.Values.GetTag();
+        object result = state.Values.GetLocalHost();
         return result as string;
     }
     
     public void SetTag(string value) {
         try {
-            state.Values.SetTag(value);
+            state.Values.SetLocalHost(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetCharacterSet() {
-        object result = state.Values.GetCharacterSet();
+        object result = state.Values.GetMailbox();
         return result as string;
     }
     
     public void SetDefaultFolder(string value) {
         try {
-            state.Values.SetDefaultFolder(value);
+            state.Values.SetMailbox(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetTimeZone() {
-        object result = state.Values.GetTimeZone();
+        object result = state.Values.GetMailboxFlags();
         return (string)result;
     }
     
     public int GetItemCount() {
         // Counts the entries in the engine's item list. GetItemName, GetItemTitle and GetItemLabel
         // accept indexes from 0 up to this count minus 1.
-        int result = Pop3Connection.CountItems<ArrayList>(state.Values.GetItems(), 262, '\u014A');
+        int result = Pop3Connection.CountItems<ArrayList>(state.Values.GetMailboxList(), 262, '\u014A');
         return result;
     }
     
     public string GetItemName(int index) {
         // Each entry is cast to KeyedValue. An entry of any other type fails the cast with
         // InvalidCastException, which is not converted to ErrorCodeException.
-        object result = ((KeyedValue)ListItemGetter.GetItem<ArrayList>(state.Values.GetItems(), index, '\u0389', 952)).GetThirdValue();
+        object result = ((KeyedValue)ListItemGetter.GetItem<ArrayList>(state.Values.GetMailboxList(), index, '\u0389', 952)).GetThirdValue();
         return result as string;
     }
     
     public string GetItemTitle(int index) {
-        object result = ((KeyedValue)ListItemGetter.GetItem<ArrayList>(state.Values.GetItems(), index, '\u016F', 350)).GetFirstValue();
+        object result = ((KeyedValue)ListItemGetter.GetItem<ArrayList>(state.Values.GetMailboxList(), index, '\u016F', 350)).GetFirstValue();
         return result as string;
     }
     
     public string GetItemLabel(int index) {
-        object result = ((KeyedValue)ListItemGetter.GetItem<ArrayList>(state.Values.GetItems(), index, '\u026D', 604)).GetSecondValue();
+        object result = ((KeyedValue)ListItemGetter.GetItem<ArrayList>(state.Values.GetMailboxList(), index, '\u026D', 604)).GetSecondValue();
         return (string)result;
     }
     
     public int GetFlagCount() {
-        int result = state.Values.GetFlagCount();
+        int result = state.Values.GetMailPort();
         return result;
     }
     
     public void SetFlagValue(int value) {
         try {
-            state.Values.SetFlagValue(value);
+            state.Values.SetMailPort(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetSubject() {
-        object result = state.Values.GetSubject();
+        object result = state.Values.GetMailServer();
         return result as string;
     }
     
     public void SetSubject(string value) {
         try {
-            state.Values.SetSubject(value);
+            state.Values.SetMailServer(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public byte[] GetRawBytes() {
-        object result = state.Values.GetRawBytes();
+        object result = state.Values.GetMessageBytes();
         return result as byte[];
     }
     
     public void SetRawBytes(byte[] value) {
         try {
-            state.Values.SetRawBytes(value);
+            state.Values.SetMessageBytes(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -546,7 +546,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     /// </summary>
     public void SetBytesRange(byte[] value, int offset, int length) {
         try {
-            state.Values.SetRawBytes(EncodingHelper.SliceBytes(value, offset, length));
+            state.Values.SetMessageBytes(EncodingHelper.SliceBytes(value, offset, length));
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -556,52 +556,52 @@ internal class MailConnection: IMetadataWriter, IDisposable
         try {
             // The text is turned into bytes with EncodingHelper's default encoding and stored as
             // the raw bytes, replacing any previously set bytes.
-            state.Values.SetRawBytes(EncodingHelper.EncodeDefault(value));
+            state.Values.SetMessageBytes(EncodingHelper.EncodeDefault(value));
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetSender() {
-        object result = state.Values.GetSender();
+        object result = state.Values.GetMessageContentEncoding();
         return result as string;
     }
     
     public string GetBody() {
-        object result = state.Values.GetBody();
+        object result = state.Values.GetMessageContentType();
         return result as string;
     }
     
     public int GetSize() {
-        int result = state.Values.GetSize();
+        int result = state.Values.GetMessageCount();
         return result;
     }
     
     public string GetDate() {
-        object result = state.Values.GetDate();
+        object result = state.Values.GetMessageDate();
         return (string)result;
     }
     
     public string GetAddress() {
-        object result = state.Values.GetAddress();
+        object result = state.Values.GetMessageInternalDate();
         return (string)result;
     }
     
     public string GetUid() {
-        object result = state.Values.GetUid();
+        object result = state.Values.GetMessageFlags();
         return result as string;
     }
     
     public void SetRecipient(string value) {
         try {
-            state.Values.SetRecipient(value);
+            state.Values.SetMessageFlags(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetCc() {
-        object result = state.Values.GetCc();
+        object result = state.Values.GetMessageFrom();
         return (string)result;
     }
     
@@ -610,308 +610,308 @@ internal class MailConnection: IMetadataWriter, IDisposable
     /// one.
     /// </summary>
     public void DeleteItem(int index) {
-        BusException.RemoveItemAt<ArrayList>(state.Values.GetHeaderItems(), index, '\u03AC', '\u03EA');
+        BusException.RemoveItemAt<ArrayList>(state.Values.GetMessageHeaders(), index, '\u03AC', '\u03EA');
     }
     
     public void ClearItems() {
-        ListClearer.ClearList<ArrayList>(state.Values.GetHeaderItems(), '\u0311', '\u0342');
+        ListClearer.ClearList<ArrayList>(state.Values.GetMessageHeaders(), '\u0311', '\u0342');
     }
     
     public void AddItem() {
         // Appends an empty header entry. It can be filled in afterwards through SetItemKey and
         // SetItemValue at index GetIndexCount() - 1.
-        SessionHandler.CollectState<ArrayList, object>(state.Values.GetHeaderItems(), new TextAccumulator2(), 322, 295);
+        SessionHandler.CollectState<ArrayList, object>(state.Values.GetMessageHeaders(), new TextAccumulator2(), 322, 295);
     }
     
     public void AddNamedItem(string key, string value) {
         // Appends a header entry with the given key and value. Duplicate keys are not checked
         // here.
-        SessionHandler.CollectState<ArrayList, object>(state.Values.GetHeaderItems(), new TextAccumulator2(key, value), 222, 187);
+        SessionHandler.CollectState<ArrayList, object>(state.Values.GetMessageHeaders(), new TextAccumulator2(key, value), 222, 187);
     }
     
     public int GetIndexCount() {
-        int result = Pop3Connection.CountItems<ArrayList>(state.Values.GetHeaderItems(), 274, '\u015E');
+        int result = Pop3Connection.CountItems<ArrayList>(state.Values.GetMessageHeaders(), 274, '\u015E');
         return result;
     }
     
     public string GetItemValue(int index) {
         // Header entries are cast to TextAccumulator2. Casts or index errors escape unwrapped,
         // because this getter has no try block.
-        object result = ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(state.Values.GetHeaderItems(), index, '\u01F5', 452)).GetFrameworkLabel();
+        object result = ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessageHeaders(), index, '\u01F5', 452)).GetFrameworkLabel();
         return result as string;
     }
     
     public void SetItemValue(int index, string value) {
         try {
-            ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(state.Values.GetHeaderItems(), index, '\u03BD', 908)).SetText(value);
+            ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessageHeaders(), index, '\u03BD', 908)).SetText(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetItemKey(int index) {
-        object result = ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(state.Values.GetHeaderItems(), index, '\u0180', 433)).GetBuffer();
+        object result = ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessageHeaders(), index, '\u0180', 433)).GetBuffer();
         return (string)result;
     }
     
     public void SetItemKey(int index, string value) {
         try {
-            ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(state.Values.GetHeaderItems(), index, 'S', 98)).SetBuffer(value);
+            ((TextAccumulator2)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessageHeaders(), index, 'S', 98)).SetBuffer(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetHeader() {
-        object result = state.Values.GetHeader();
+        object result = state.Values.GetMessageHeadersString();
         return (string)result;
     }
     
     public void SetHeader(string value) {
         try {
-            state.Values.SetHeader(value);
+            state.Values.SetMessageHeadersString(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetStatus() {
-        object result = state.Values.GetStatus();
+        object result = state.Values.GetMessageId();
         return (string)result;
     }
     
     public int GetTotalRecords() {
         // Record accessors take indexes from 0 up to this count minus 1. Each entry is read as a
         // RecordEntry.
-        int result = Pop3Connection.CountItems<ArrayList>(state.Values.GetRecords(), 30, 'R');
+        int result = Pop3Connection.CountItems<ArrayList>(state.Values.GetMessageInfoList(), 30, 'R');
         return result;
     }
     
     public string GetRecordName(int index) {
-        object result = ((RecordEntry)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecords(), index, '\u0131', 256)).GetOwner();
+        object result = ((RecordEntry)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessageInfoList(), index, '\u0131', 256)).GetOwner();
         return (string)result;
     }
     
     public string GetRecordTitle(int index) {
-        object result = ((RecordEntry)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecords(), index, '\u0360', 849)).GetLabel();
+        object result = ((RecordEntry)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessageInfoList(), index, '\u0360', 849)).GetLabel();
         return result as string;
     }
     
     public string GetRecordKey(int index) {
-        object result = ((RecordEntry)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecords(), index, '%', 20)).GetKind();
+        object result = ((RecordEntry)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessageInfoList(), index, '%', 20)).GetKind();
         return result as string;
     }
     
     public string GetRecordBody(int index) {
-        object result = ((RecordEntry)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecords(), index, '\u0166', 343)).GetName();
+        object result = ((RecordEntry)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessageInfoList(), index, '\u0166', 343)).GetName();
         return (string)result;
     }
     
     public long GetRecordSize(int index) {
-        long result = ((RecordEntry)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecords(), index, '&', 23)).GetSize();
+        long result = ((RecordEntry)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessageInfoList(), index, '&', 23)).GetSize();
         return result;
     }
     
     public string GetRecordLabel(int index) {
-        object result = ((RecordEntry)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecords(), index, '\u0240', 625)).GetPath();
+        object result = ((RecordEntry)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessageInfoList(), index, '\u0240', 625)).GetPath();
         return (string)result;
     }
     
     public string GetName() {
-        object result = state.Values.GetName();
+        object result = state.Values.GetMessageInReplyTo();
         return (string)result;
     }
     
     public string GetDescription() {
-        object result = state.Values.GetDescription();
+        object result = state.Values.GetMessageUid();
         return result as string;
     }
     
     public int GetAttachmentCount() {
         // Attachment accessors take indexes from 0 up to this count minus 1. Each entry is read as
         // a DataRecord.
-        int result = Pop3Connection.CountItems<ArrayList>(state.Values.GetAttachmentItems(), 776, '\u0344');
+        int result = Pop3Connection.CountItems<ArrayList>(state.Values.GetMessagePartList(), 776, '\u0344');
         return result;
     }
     
     public string GetAttachmentName(int index) {
-        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetAttachmentItems(), index, '\u00CF', 254)).GetQuery();
+        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessagePartList(), index, '\u00CF', 254)).GetQuery();
         return (string)result;
     }
     
     public string GetAttachmentData(int index) {
-        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetAttachmentItems(), index, ',', 29)).GetHost();
+        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessagePartList(), index, ',', 29)).GetHost();
         return result as string;
     }
     
     public string GetAttachmentType(int index) {
-        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetAttachmentItems(), index, '\u0181', 432)).GetPath();
+        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessagePartList(), index, '\u0181', 432)).GetPath();
         return result as string;
     }
     
     public string GetAttachmentPath(int index) {
-        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetAttachmentItems(), index, '\u0215', 548)).GetUrl();
+        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessagePartList(), index, '\u0215', 548)).GetUrl();
         return result as string;
     }
     
     public string GetAttachmentId(int index) {
-        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetAttachmentItems(), index, '\u024F', 638)).GetFrameworkLabel();
+        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessagePartList(), index, '\u024F', 638)).GetFrameworkLabel();
         return result as string;
     }
     
     public string GetAttachmentMime(int index) {
-        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetAttachmentItems(), index, '\u022A', 539)).GetSubject();
+        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessagePartList(), index, '\u022A', 539)).GetSubject();
         return (string)result;
     }
     
     public string GetAttachmentUrl(int index) {
-        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetAttachmentItems(), index, '\u00E3', 210)).GetLookupText();
+        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessagePartList(), index, '\u00E3', 210)).GetLookupText();
         return result as string;
     }
     
     public string GetAttachmentSource(int index) {
-        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetAttachmentItems(), index, '\u0204', 565)).GetPassword();
+        object result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessagePartList(), index, '\u0204', 565)).GetPassword();
         return (string)result;
     }
     
     public long GetAttachmentLength(int index) {
-        long result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetAttachmentItems(), index, '\u0242', 627)).GetPort();
+        long result = ((DataRecord)ListItemGetter.GetItem<ArrayList>(state.Values.GetMessagePartList(), index, '\u0242', 627)).GetPort();
         return result;
     }
     
     public int GetPriorityCount() {
         // Priority accessors take indexes from 0 up to this count minus 1. Each entry is read as a
         // DisplayText, whose fields are edited in place.
-        int result = Pop3Connection.CountItems<ArrayList>(state.Values.GetPriorities(), 858, '\u0316');
+        int result = Pop3Connection.CountItems<ArrayList>(state.Values.GetRecipients(), 858, '\u0316');
         return result;
     }
     
     public string GetPriorityName(int index) {
-        object result = ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetPriorities(), index, '\u0294', 677)).GetFragment();
+        object result = ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecipients(), index, '\u0294', 677)).GetFragment();
         return result as string;
     }
     
     public void SetPriorityName(int index, string value) {
         try {
-            ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetPriorities(), index, '/', 30)).SetFragment(value);
+            ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecipients(), index, '/', 30)).SetFragment(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetPriorityValue(int index) {
-        object result = ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetPriorities(), index, '\u020E', 575)).GetValue();
+        object result = ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecipients(), index, '\u020E', 575)).GetValue();
         return (string)result;
     }
     
     public void SetPriorityValue(int index, string value) {
         try {
-            ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetPriorities(), index, '|', 77)).SetValue(value);
+            ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecipients(), index, '|', 77)).SetValue(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetPriorityLabel(int index) {
-        object result = ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetPriorities(), index, '\u029D', 684)).GetSeparator();
+        object result = ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecipients(), index, '\u029D', 684)).GetSeparator();
         return (string)result;
     }
     
     public void SetPriorityLabel(int index, string value) {
         try {
-            ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetPriorities(), index, '\u034E', 895)).SetSeparator(value);
+            ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecipients(), index, '\u034E', 895)).SetSeparator(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public int GetPriorityLevel(int index) {
-        int result = ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetPriorities(), index, '\u0083', 178)).GetCount();
+        int result = ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecipients(), index, '\u0083', 178)).GetCount();
         return result;
     }
     
     public void SetPriorityLevel(int index, int value) {
         try {
-            ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetPriorities(), index, '\u008F', 190)).SetCount(value);
+            ((DisplayText)ListItemGetter.GetItem<ArrayList>(state.Values.GetRecipients(), index, '\u008F', 190)).SetCount(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetFolderPath() {
-        object result = state.Values.GetFolderPath();
+        object result = state.Values.GetMessageReplyTo();
         return (string)result;
     }
     
     public string GetFileName() {
-        object result = state.Values.GetFileName();
+        object result = state.Values.GetMessageSender();
         return result as string;
     }
     
     public string GetFileList() {
-        object result = state.Values.GetFileList();
+        object result = state.Values.GetMessageSet();
         return result as string;
     }
     
     public void SetFileName(string value) {
         try {
-            state.Values.SetFileName(value);
+            state.Values.SetMessageSet(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public long GetFileSize() {
-        long result = state.Values.GetFileLength();
+        long result = state.Values.GetMessageSize();
         return result;
     }
     
     public string GetFileExtension() {
-        object result = state.Values.GetFileExtension();
+        object result = state.Values.GetMessageSubject();
         return (string)result;
     }
     
     public string GetFileType() {
-        object result = state.Values.GetFileType();
+        object result = state.Values.GetMessageText();
         return (string)result;
     }
     
     public void SetFileType(string value) {
         try {
-            state.Values.SetFileType(value);
+            state.Values.SetMessageText(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public bool IsFileReadOnly() {
-        bool result = state.Values.IsFileReadOnly();
+        bool result = state.Values.GetOverwrite();
         return result;
     }
     
     public void SetFileReadOnly(bool value) {
         try {
-            state.Values.SetFileReadOnly(value);
+            state.Values.SetOverwrite(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetFileOwner() {
-        object result = state.Values.GetFileOwner();
+        object result = state.Values.GetPassword();
         return (string)result;
     }
     
     public void SetFileOwner(string value) {
         try {
-            state.Values.SetFileOwner(value);
+            state.Values.SetPassword(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public bool IsFileLocked() {
-        bool result = state.Values.IsFileLocked();
+        bool result = state.Values.IsPeekMode();
         return result;
     }
     
@@ -924,31 +924,31 @@ internal class MailConnection: IMetadataWriter, IDisposable
     }
     
     public int GetFileMode() {
-        int result = state.Values.GetFileMode();
+        int result = state.Values.GetRecentMessageCount();
         return result;
     }
     
     public string GetFileHash() {
-        object result = state.Values.GetFileHash();
+        object result = state.Values.GetSortCriteria();
         return result as string;
     }
     
     public void SetFileHash(string value) {
         try {
-            state.Values.SetFileHash(value);
+            state.Values.SetSortCriteria(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public long GetFileTime() {
-        long result = state.Values.GetFileTime();
+        long result = state.Values.GetStartByte();
         return result;
     }
     
     public void SetFileTime(long value) {
         try {
-            state.Values.SetFileTime(value);
+            state.Values.SetStartByte(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -968,31 +968,31 @@ internal class MailConnection: IMetadataWriter, IDisposable
     }
     
     public bool IsFileHidden() {
-        bool result = state.Values.IsFileHidden();
+        bool result = state.Values.GetUidMode();
         return result;
     }
     
     public void SetFileHidden(bool value) {
         try {
-            state.Values.SetFileHidden(value);
+            state.Values.SetUidMode(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
     }
     
     public string GetFileComment() {
-        object result = state.Values.GetFileComment();
+        object result = state.Values.GetUidValidity();
         return result as string;
     }
     
     public string GetFileVersion() {
-        object result = state.Values.GetFileVersion();
+        object result = state.Values.GetUser();
         return result as string;
     }
     
     public void SetFileComment(string value) {
         try {
-            state.Values.SetFileComment(value);
+            state.Values.SetUser(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1000,7 +1000,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void SetFileAlias(string value) {
         try {
-            state.Values.SetFileAlias(value);
+            state.Values.AddMessageFlags(value);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1016,7 +1016,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void DiscardChanges() {
         try {
-            state.Values.DiscardChanges();
+            state.Values.Check();
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1114,7 +1114,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void Copy() {
         try {
-            state.Values.Copy();
+            state.Values.Expunge();
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1122,7 +1122,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void Move() {
         try {
-            state.Values.Move();
+            state.Values.FetchMessageHeaders();
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1130,7 +1130,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void Rename() {
         try {
-            state.Values.Rename();
+            state.Values.FetchMessageInfo();
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1146,7 +1146,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void Unselect(string name) {
         try {
-            state.Values.Unselect(name);
+            state.Values.FetchPartHeaders(name);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1154,7 +1154,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void Expunge() {
         try {
-            state.Values.Expunge();
+            state.Values.FetchMessageText();
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1178,7 +1178,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void Fetch() {
         try {
-            state.Values.Fetch();
+            state.Values.ListMailboxes();
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1186,7 +1186,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void Idle() {
         try {
-            state.Values.Idle();
+            state.Values.ListSubscribedMailboxes();
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1195,7 +1195,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     public string Examine(string name) {
         object result;
         try {
-            result = state.Values.Examine(name);
+            result = state.Values.FormatLocalDate(name);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1204,7 +1204,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void Subscribe() {
         try {
-            state.Values.Subscribe();
+            state.Values.MoveToMailbox();
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1212,7 +1212,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void Unsubscribe() {
         try {
-            state.Values.Unsubscribe();
+            state.Values.Noop();
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1220,7 +1220,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void CreateFolder(string name) {
         try {
-            state.Values.CreateFolder(name);
+            state.Values.RenameMailbox(name);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1228,7 +1228,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void ListFolders() {
         try {
-            state.Values.ListFolders();
+            state.Values.SetFlags();
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1236,7 +1236,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void ListSubscribed(string name) {
         try {
-            state.Values.ListSubscribed(name);
+            state.Values.Search(name);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1244,7 +1244,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void Noop() {
         try {
-            state.Values.Noop();
+            state.Values.Select();
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1262,7 +1262,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
         try {
             // The stream must actually be a StreamWrapper. Any other Stream fails the cast with
             // InvalidCastException, which is not converted to ErrorCodeException.
-            state.Values.AppendStream((StreamWrapper)stream);
+            state.Values.SetMessageStream((StreamWrapper)stream);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1270,7 +1270,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void StartTls() {
         try {
-            state.Values.StartTls();
+            state.Values.DoAction(ImapClient.ActionIdle);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1278,7 +1278,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void GetCapability() {
         try {
-            state.Values.GetCapability();
+            state.Values.DoAction(ImapClient.ActionNoop);
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
@@ -1286,7 +1286,7 @@ internal class MailConnection: IMetadataWriter, IDisposable
     
     public void Check() {
         try {
-            state.Values.Check();
+            state.Values.Subscribe();
         } catch (ConnectionException ex) {
             throw new ErrorCodeException(ex);
         }
