@@ -27,6 +27,18 @@ namespace QuadeRix
 		public CertificateRecord GetSslAcceptCertificate() { return GetTrustedCertificate(); }
 		public void SetSslAcceptCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
 		public CertificateRecord GetSslServerCertificate() { return GetServerCertificate(); }
+		// The same certificates under the names PortConnection calls (GetKeyRecord ...), in the same order.
+		public CertificateRecord GetKeyRecord() { return GetTrustedCertificate(); }
+		public void SetCertificate(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
+		public CertificateRecord GetCertStoreRecord() { return GetSslCertificate(); }
+		public void SetKeyStoreRecord(CertificateRecord certificate) { SetSslCertificate(certificate); }
+		public CertificateRecord GetPfxRecord() { return GetServerCertificate(); }
+		// The connected state and SSL start mode under the names HtmlMailer (first) and PortConnection call.
+		public bool IsConnectedState() { return IsConnected(); }
+		public bool IsSecureMode() { return IsConnected(); }
+		public void SetSecureMode(bool connect) { SetConnectedState(connect); }
+		public int GetStartMode() { return GetSslStartMode(); }
+		public int GetSslMode() { return GetSslStartMode(); }
 	}
 	internal class PgpProcessorBase : SmtpSession
 	{
