@@ -1155,8 +1155,8 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Despite the Client names, this method and the Import* methods below replace the
-		/// handler's server certificate.
+		/// This method and the Import* methods below replace the handler's SSL client certificate,
+		/// which the ServerCert getters read.
 		/// </summary>
 		public void ClearClientCert()
 		{
@@ -1244,19 +1244,19 @@ namespace QuadeRix
 
 		public string GetServerCertSubject()
 		{
-			return state.handler.GetServerCertificate().GetValidFromText();
+			return state.handler.GetSslCertificate().GetValidFromText();
 		}
 
 		public byte[] GetServerCertData()
 		{
-			return state.handler.GetServerCertificate().GetExportData();
+			return state.handler.GetSslCertificate().GetExportData();
 		}
 
 		public void SetServerCertData(byte[] data)
 		{
 			try
 			{
-				state.handler.GetServerCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 351, 'Œ') : null);
+				state.handler.GetSslCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 351, 'Œ') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -1268,7 +1268,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.handler.GetServerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+				state.handler.GetSslCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -1280,7 +1280,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.handler.GetServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+				state.handler.GetSslCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -1290,19 +1290,19 @@ namespace QuadeRix
 
 		public string GetServerCertThumbprint()
 		{
-			return state.handler.GetServerCertificate().GetValidToText();
+			return state.handler.GetSslCertificate().GetValidToText();
 		}
 
 		public string GetServerCertSerial()
 		{
-			return state.handler.GetServerCertificate().GetEnhancedKeyUsage();
+			return state.handler.GetSslCertificate().GetEnhancedKeyUsage();
 		}
 
 		public void SetServerCertPassword(string value)
 		{
 			try
 			{
-				state.handler.GetServerCertificate().SetEnhancedKeyUsage(value);
+				state.handler.GetSslCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1312,44 +1312,44 @@ namespace QuadeRix
 
 		public string GetServerCertPath()
 		{
-			return state.handler.GetServerCertificate().GetSshPublicKey();
+			return state.handler.GetSslCertificate().GetSshPublicKey();
 		}
 
 		public string GetServerCertStore()
 		{
-			return state.handler.GetServerCertificate().GetSerialNumber();
+			return state.handler.GetSslCertificate().GetSerialNumber();
 		}
 
 		public string GetServerCertIssuer()
 		{
-			return state.handler.GetServerCertificate().GetTextData();
+			return state.handler.GetSslCertificate().GetTextData();
 		}
 
 		public bool IsServerCertValid()
 		{
-			return state.handler.GetServerCertificate().HasPrivateKey();
+			return state.handler.GetSslCertificate().HasPrivateKey();
 		}
 
 		public string GetServerCertPrivateKey()
 		{
-			return state.handler.GetServerCertificate().GetKeyContainer();
+			return state.handler.GetSslCertificate().GetKeyContainer();
 		}
 
 		public string GetServerCertFriendlyName()
 		{
-			return state.handler.GetServerCertificate().GetCharData();
+			return state.handler.GetSslCertificate().GetCharData();
 		}
 
 		public string GetServerCertAlgorithm()
 		{
-			return state.handler.GetServerCertificate().GetKeyAlgorithmName();
+			return state.handler.GetSslCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetServerCertPath(string value)
 		{
 			try
 			{
-				state.handler.GetServerCertificate().SetKeyAlgorithm(value);
+				state.handler.GetSslCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1359,29 +1359,29 @@ namespace QuadeRix
 
 		public int GetServerCertFlags()
 		{
-			return state.handler.GetServerCertificate().GetVersion();
+			return state.handler.GetSslCertificate().GetVersion();
 		}
 
 		public string GetServerCertName()
 		{
-			return state.handler.GetServerCertificate().GetFriendlyName();
+			return state.handler.GetSslCertificate().GetFriendlyName();
 		}
 
 		public string GetServerCertUsage()
 		{
-			return state.handler.GetServerCertificate().GetSubjectSummary();
+			return state.handler.GetSslCertificate().GetSubjectSummary();
 		}
 
 		public byte[] GetServerCertRaw()
 		{
-			return state.handler.GetServerCertificate().GetStoreBytes();
+			return state.handler.GetSslCertificate().GetStoreBytes();
 		}
 
 		public void SetServerCertRaw(byte[] data)
 		{
 			try
 			{
-				state.handler.GetServerCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 345, 'Ŕ') : null);
+				state.handler.GetSslCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 345, 'Ŕ') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -1393,7 +1393,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.handler.GetServerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+				state.handler.GetSslCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -1405,7 +1405,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.handler.GetServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+				state.handler.GetSslCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -1415,14 +1415,14 @@ namespace QuadeRix
 
 		public string GetServerCertExtension()
 		{
-			return state.handler.GetServerCertificate().GetDotNetLabelText();
+			return state.handler.GetSslCertificate().GetDotNetLabelText();
 		}
 
 		public void SetServerCertStore(string value)
 		{
 			try
 			{
-				state.handler.GetServerCertificate().SetStorePath(value);
+				state.handler.GetSslCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1432,7 +1432,7 @@ namespace QuadeRix
 
 		public int GetServerCertStoreCode()
 		{
-			return state.handler.GetServerCertificate().GetStoreType();
+			return state.handler.GetSslCertificate().GetStoreType();
 		}
 
 		public string GetServerCertStoreType()
@@ -1457,7 +1457,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.handler.GetServerCertificate().SetStoreType(value);
+				state.handler.GetSslCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1497,14 +1497,14 @@ namespace QuadeRix
 
 		public string GetServerCertAlias()
 		{
-			return state.handler.GetServerCertificate().GetSubjectName();
+			return state.handler.GetSslCertificate().GetSubjectName();
 		}
 
 		public void SetServerCertAlias(string value)
 		{
 			try
 			{
-				state.handler.GetServerCertificate().LoadBySubject(value);
+				state.handler.GetSslCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1514,29 +1514,29 @@ namespace QuadeRix
 
 		public string GetServerCertSubjectKey()
 		{
-			return state.handler.GetServerCertificate().GetSubjectAltNameText();
+			return state.handler.GetSslCertificate().GetSubjectAltNameText();
 		}
 
 		public string GetServerCertHash()
 		{
-			return state.handler.GetServerCertificate().GetThumbprintText();
+			return state.handler.GetSslCertificate().GetThumbprintText();
 		}
 
 		public string GetServerCertSigner()
 		{
-			return state.handler.GetServerCertificate().GetIssuerText();
+			return state.handler.GetSslCertificate().GetIssuerText();
 		}
 
 		public string GetServerCertPolicy()
 		{
-			return state.handler.GetServerCertificate().GetKeyUsageText();
+			return state.handler.GetSslCertificate().GetKeyUsageText();
 		}
 
 		public void SetServerCertPolicy(string value)
 		{
 			try
 			{
-				state.handler.GetServerCertificate().SetKeyUsageText(value);
+				state.handler.GetSslCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1546,14 +1546,14 @@ namespace QuadeRix
 
 		public int GetServerCertLength()
 		{
-			return state.handler.GetServerCertificate().GetKeyUsageFlags();
+			return state.handler.GetSslCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetServerCertLength(int value)
 		{
 			try
 			{
-				state.handler.GetServerCertificate().SetKeyUsageFlags(value);
+				state.handler.GetSslCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1563,28 +1563,28 @@ namespace QuadeRix
 
 		public string GetServerCertComment()
 		{
-			return state.handler.GetServerCertificate().GetPrivateKeyName();
+			return state.handler.GetSslCertificate().GetPrivateKeyName();
 		}
 
 		/// <summary>
-		/// The SslCert accessors act on the handler's TLS certificate object, which is separate
-		/// from both the client and the server certificate records.
+		/// The SslCert accessors read the certificate the server presented, which is separate
+		/// from both the accepted and the SSL client certificate records.
 		/// </summary>
 		public string GetSslCertSubject()
 		{
-			return state.handler.GetSslCertificate().GetValidFromText();
+			return state.handler.GetServerCertificate().GetValidFromText();
 		}
 
 		public byte[] GetSslCertData()
 		{
-			return state.handler.GetSslCertificate().GetExportData();
+			return state.handler.GetServerCertificate().GetExportData();
 		}
 
 		public void SetSslCertData(byte[] data)
 		{
 			try
 			{
-				state.handler.GetSslCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 382, 'ų') : null);
+				state.handler.GetServerCertificate().LoadFromData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 382, 'ų') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -1596,7 +1596,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.handler.GetSslCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
+				state.handler.GetServerCertificate().LoadFromData(EncodingHelper.SliceBytes(data, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -1608,7 +1608,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.handler.GetSslCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+				state.handler.GetServerCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -1618,19 +1618,19 @@ namespace QuadeRix
 
 		public string GetSslCertThumbprint()
 		{
-			return state.handler.GetSslCertificate().GetValidToText();
+			return state.handler.GetServerCertificate().GetValidToText();
 		}
 
 		public string GetSslCertSerial()
 		{
-			return state.handler.GetSslCertificate().GetEnhancedKeyUsage();
+			return state.handler.GetServerCertificate().GetEnhancedKeyUsage();
 		}
 
 		public void SetSslCertPassword(string value)
 		{
 			try
 			{
-				state.handler.GetSslCertificate().SetEnhancedKeyUsage(value);
+				state.handler.GetServerCertificate().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1640,44 +1640,44 @@ namespace QuadeRix
 
 		public string GetSslCertPath()
 		{
-			return state.handler.GetSslCertificate().GetSshPublicKey();
+			return state.handler.GetServerCertificate().GetSshPublicKey();
 		}
 
 		public string GetSslCertStore()
 		{
-			return state.handler.GetSslCertificate().GetSerialNumber();
+			return state.handler.GetServerCertificate().GetSerialNumber();
 		}
 
 		public string GetSslCertIssuer()
 		{
-			return state.handler.GetSslCertificate().GetTextData();
+			return state.handler.GetServerCertificate().GetTextData();
 		}
 
 		public bool IsSslCertValid()
 		{
-			return state.handler.GetSslCertificate().HasPrivateKey();
+			return state.handler.GetServerCertificate().HasPrivateKey();
 		}
 
 		public string GetSslCertPrivateKey()
 		{
-			return state.handler.GetSslCertificate().GetKeyContainer();
+			return state.handler.GetServerCertificate().GetKeyContainer();
 		}
 
 		public string GetSslCertFriendlyName()
 		{
-			return state.handler.GetSslCertificate().GetCharData();
+			return state.handler.GetServerCertificate().GetCharData();
 		}
 
 		public string GetSslCertAlgorithm()
 		{
-			return state.handler.GetSslCertificate().GetKeyAlgorithmName();
+			return state.handler.GetServerCertificate().GetKeyAlgorithmName();
 		}
 
 		public void SetSslCertPath(string value)
 		{
 			try
 			{
-				state.handler.GetSslCertificate().SetKeyAlgorithm(value);
+				state.handler.GetServerCertificate().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1687,29 +1687,29 @@ namespace QuadeRix
 
 		public int GetSslCertFlags()
 		{
-			return state.handler.GetSslCertificate().GetVersion();
+			return state.handler.GetServerCertificate().GetVersion();
 		}
 
 		public string GetSslCertName()
 		{
-			return state.handler.GetSslCertificate().GetFriendlyName();
+			return state.handler.GetServerCertificate().GetFriendlyName();
 		}
 
 		public string GetSslCertUsage()
 		{
-			return state.handler.GetSslCertificate().GetSubjectSummary();
+			return state.handler.GetServerCertificate().GetSubjectSummary();
 		}
 
 		public byte[] GetSslCertRaw()
 		{
-			return state.handler.GetSslCertificate().GetStoreBytes();
+			return state.handler.GetServerCertificate().GetStoreBytes();
 		}
 
 		public void SetSslCertRaw(byte[] data)
 		{
 			try
 			{
-				state.handler.GetSslCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 609, 'ɬ') : null);
+				state.handler.GetServerCertificate().SetStoreData(data != null ? (byte[])SinkBase.CloneObject<Array>(data, 609, 'ɬ') : null);
 			}
 			catch (ConnectionException e)
 			{
@@ -1721,7 +1721,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.handler.GetSslCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
+				state.handler.GetServerCertificate().SetStoreData(EncodingHelper.SliceBytes(data, offset, length));
 			}
 			catch (ConnectionException e)
 			{
@@ -1733,7 +1733,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.handler.GetSslCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+				state.handler.GetServerCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException e)
 			{
@@ -1743,14 +1743,14 @@ namespace QuadeRix
 
 		public string GetSslCertExtension()
 		{
-			return state.handler.GetSslCertificate().GetDotNetLabelText();
+			return state.handler.GetServerCertificate().GetDotNetLabelText();
 		}
 
 		public void SetSslCertStore(string value)
 		{
 			try
 			{
-				state.handler.GetSslCertificate().SetStorePath(value);
+				state.handler.GetServerCertificate().SetStorePath(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1760,7 +1760,7 @@ namespace QuadeRix
 
 		public int GetSslCertStoreCode()
 		{
-			return state.handler.GetSslCertificate().GetStoreType();
+			return state.handler.GetServerCertificate().GetStoreType();
 		}
 
 		public string GetSslCertStoreType()
@@ -1785,7 +1785,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.handler.GetSslCertificate().SetStoreType(value);
+				state.handler.GetServerCertificate().SetStoreType(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1825,14 +1825,14 @@ namespace QuadeRix
 
 		public string GetSslCertAlias()
 		{
-			return state.handler.GetSslCertificate().GetSubjectName();
+			return state.handler.GetServerCertificate().GetSubjectName();
 		}
 
 		public void SetSslCertAlias(string value)
 		{
 			try
 			{
-				state.handler.GetSslCertificate().LoadBySubject(value);
+				state.handler.GetServerCertificate().LoadBySubject(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1842,29 +1842,29 @@ namespace QuadeRix
 
 		public string GetSslCertSubjectKey()
 		{
-			return state.handler.GetSslCertificate().GetSubjectAltNameText();
+			return state.handler.GetServerCertificate().GetSubjectAltNameText();
 		}
 
 		public string GetSslCertHash()
 		{
-			return state.handler.GetSslCertificate().GetThumbprintText();
+			return state.handler.GetServerCertificate().GetThumbprintText();
 		}
 
 		public string GetSslCertSigner()
 		{
-			return state.handler.GetSslCertificate().GetIssuerText();
+			return state.handler.GetServerCertificate().GetIssuerText();
 		}
 
 		public string GetSslCertPolicy()
 		{
-			return state.handler.GetSslCertificate().GetKeyUsageText();
+			return state.handler.GetServerCertificate().GetKeyUsageText();
 		}
 
 		public void SetSslCertPolicy(string value)
 		{
 			try
 			{
-				state.handler.GetSslCertificate().SetKeyUsageText(value);
+				state.handler.GetServerCertificate().SetKeyUsageText(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1874,14 +1874,14 @@ namespace QuadeRix
 
 		public int GetSslCertLength()
 		{
-			return state.handler.GetSslCertificate().GetKeyUsageFlags();
+			return state.handler.GetServerCertificate().GetKeyUsageFlags();
 		}
 
 		public void SetSslCertLength(int value)
 		{
 			try
 			{
-				state.handler.GetSslCertificate().SetKeyUsageFlags(value);
+				state.handler.GetServerCertificate().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1891,7 +1891,7 @@ namespace QuadeRix
 
 		public string GetSslCertComment()
 		{
-			return state.handler.GetSslCertificate().GetPrivateKeyName();
+			return state.handler.GetServerCertificate().GetPrivateKeyName();
 		}
 
 		public int GetSslStartModeCode()
