@@ -898,5 +898,7 @@ namespace QuadeRix
 		private bool isNew;
 
 		private KeyStore.KeyRecord record;
+
+		private UntypedList s;
 	}
 }

@@ -116,6 +116,13 @@ namespace QuadeRix
 
         private int digestPasswordIterations;
 
+        /// <summary>The cipher mode, padding mode and TEA rounds set through CipherMode, PaddingMode and the rounds setter.</summary>
+        private int UX;
+
+        private int Ua;
+
+        private int Uy;
+
         private ConnectionFacade6.TransformState state = new ConnectionFacade6.TransformState();
 
         public CipherProcessor(object eventSink, object owner, int algorithm)
@@ -1370,6 +1377,12 @@ namespace QuadeRix
             {
                 (this).state.Result.y(bytes, percent);
             }
+        }
+
+        /// <summary>The name of the assembly in the file at path; the last two arguments are not used.</summary>
+        internal static System.Reflection.AssemblyName LoadAssemblyName<T0>(T0 path, int key1, int key2) where T0 : class
+        {
+            return System.Reflection.AssemblyName.GetAssemblyName((string)(object)path);
         }
 
     }
