@@ -40,10 +40,10 @@ namespace QuadeRix
 				mObject.SetAuthDomain("");
 				mObject.SetAuthMethods("*");
 				mObject.SetPort(5222);
-				mObject.SetResource("");
-				mObject.SetStatusText("");
-				mObject.SetPresenceText("");
-				mObject.SetSubject("");
+				mObject.SetServer("");
+				mObject.SetLocalDirectory("");
+				mObject.SetLocalFile("");
+				mObject.SetMessageOtherData("");
 				mObject.SetPassword("");
 				mObject.SetResource("IP*Works! XMPP Agent");
 				mObject.SetServerDomain("");
@@ -372,14 +372,14 @@ namespace QuadeRix
 
 		public string GetResource()
 		{
-			object returncodeObj = mObject.GetResource();
+			object returncodeObj = mObject.GetServer();
 			return (string) returncodeObj;
 		}
 		public void SetResource(string value)
 		{
 			try
 			{
-				mObject.SetResource(value);
+				mObject.SetServer(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -389,14 +389,14 @@ namespace QuadeRix
 
 		public string GetStatusText()
 		{
-			object returncodeObj = mObject.GetStatusText();
+			object returncodeObj = mObject.GetLocalDirectory();
 			return (string) returncodeObj;
 		}
 		public void SetStatusText(string value)
 		{
 			try
 			{
-				mObject.SetStatusText(value);
+				mObject.SetLocalDirectory(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -406,14 +406,14 @@ namespace QuadeRix
 
 		public string GetPresenceText()
 		{
-			object returncodeObj = mObject.GetPresenceText();
+			object returncodeObj = mObject.GetLocalFile();
 			return (string) returncodeObj;
 		}
 		public void SetPresenceText(string value)
 		{
 			try
 			{
-				mObject.SetPresenceText(value);
+				mObject.SetLocalFile(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -440,14 +440,14 @@ namespace QuadeRix
 
 		public string GetRoster()
 		{
-			object returncodeObj = mObject.GetRoster();
+			object returncodeObj = mObject.GetMessageHtml();
 			return (string) returncodeObj;
 		}
 		public void SetRoster(string value)
 		{
 			try
 			{
-				mObject.SetRoster(value);
+				mObject.SetMessageHtml(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -457,10 +457,27 @@ namespace QuadeRix
 
 		public string GetSubject()
 		{
-			object returncodeObj = mObject.GetSubject();
+			object returncodeObj = mObject.GetMessageOtherData();
 			return (string) returncodeObj;
 		}
 		public void SetSubject(string value)
+		{
+			try
+			{
+				mObject.SetMessageOtherData(value);
+			}
+			catch (ConnectionException exception)
+			{
+				throw new ErrorCodeException(exception);
+			}
+		}
+
+		public string GetLanguage()
+		{
+			object returncodeObj = mObject.GetSubject();
+			return (string) returncodeObj;
+		}
+		public void SetLanguage(string value)
 		{
 			try
 			{
@@ -472,33 +489,16 @@ namespace QuadeRix
 			}
 		}
 
-		public string GetLanguage()
-		{
-			object returncodeObj = mObject.GetLanguage();
-			return (string) returncodeObj;
-		}
-		public void SetLanguage(string value)
-		{
-			try
-			{
-				mObject.SetLanguage(value);
-			}
-			catch (ConnectionException exception)
-			{
-				throw new ErrorCodeException(exception);
-			}
-		}
-
 		public string GetBody()
 		{
-			object returncodeObj = mObject.GetBody();
+			object returncodeObj = mObject.GetMessageText();
 			return (string) returncodeObj;
 		}
 		public void SetBody(string value)
 		{
 			try
 			{
-				mObject.SetBody(value);
+				mObject.SetMessageText(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -736,14 +736,14 @@ namespace QuadeRix
 
 		public new string GetType()
 		{
-			object returncodeObj = mObject.GetMessageType();
+			object returncodeObj = mObject.GetStatusText();
 			return (string) returncodeObj;
 		}
 		public void SetType(string value)
 		{
 			try
 			{
-				mObject.SetMessageType(value);
+				mObject.SetStatusText(value);
 			}
 			catch (ConnectionException exception)
 			{
@@ -868,7 +868,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SendMessageTo(iqIDLabel, iqIDLabel2, iqIDLabel3);
+				mObject.AddRosterItem(iqIDLabel, iqIDLabel2, iqIDLabel3);
 			}
 			catch (ConnectionException exception)
 			{
@@ -904,7 +904,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SendCommand(iqIDLabel, elementLabel);
+				mObject.SetPresence(iqIDLabel, elementLabel);
 			}
 			catch (ConnectionException exception)
 			{
@@ -917,7 +917,7 @@ namespace QuadeRix
 			object attibutesLabelObj;
 			try
 			{
-				attibutesLabelObj = mObject.ReadResponse(elementXMLLabel);
+				attibutesLabelObj = mObject.GetConfigValue(elementXMLLabel);
 			}
 			catch (ConnectionException exception)
 			{
@@ -930,7 +930,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SendQuery(iqIDLabel, iqIDLabel2);
+				mObject.ConnectAs(iqIDLabel, iqIDLabel2);
 			}
 			catch (ConnectionException exception)
 			{
@@ -978,7 +978,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SubscribeTo(iqIDLabel);
+				mObject.ProbePresence(iqIDLabel);
 			}
 			catch (ConnectionException exception)
 			{
@@ -1014,7 +1014,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.Authenticate(iqIDLabel, iqIDLabel2, iqIDLabel3);
+				mObject.RemoveRosterItem(iqIDLabel, iqIDLabel2, iqIDLabel3);
 			}
 			catch (ConnectionException exception)
 			{
@@ -1038,7 +1038,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.JoinRoom(iqIDLabel);
+				mObject.SendCommand(iqIDLabel);
 			}
 			catch (ConnectionException exception)
 			{
@@ -1100,7 +1100,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SendRaw(elementLabel, attibutesLabel);
+				mObject.SetUserInfoField(elementLabel, attibutesLabel);
 			}
 			catch (ConnectionException exception)
 			{
@@ -1112,7 +1112,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SendText(sendText);
+				mObject.Subscribe(sendText);
 			}
 			catch (ConnectionException exception)
 			{
@@ -1136,7 +1136,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SendHeader(headerText);
+				mObject.Unsubscribe(headerText);
 			}
 			catch (ConnectionException exception)
 			{

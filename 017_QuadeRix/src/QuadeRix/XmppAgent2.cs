@@ -37,10 +37,10 @@ namespace QuadeRix
                 m_impl.SetAuthDomain("");
                 m_impl.SetAuthMethods("*");
                 m_impl.SetPort(5222);
-                m_impl.oW("");
-                m_impl.SetStatusText("");
-                m_impl.oX("");
-                m_impl.SetSubject("");
+                m_impl.SetServer("");
+                m_impl.SetLocalDirectory("");
+                m_impl.SetLocalFile("");
+                m_impl.SetMessageOtherData("");
                 m_impl.SetPassword("");
                 m_impl.SetResource("IP*Works! XMPP Agent");
                 m_impl.SetServerDomain("");
@@ -305,12 +305,12 @@ namespace QuadeRix
         }
 
         public string GetLocalHost() {
-          return ((System.Object)m_impl.dP()) as string;
+          return ((System.Object)m_impl.GetServer()) as string;
         }
 
         public void SetLocalHost(string a) {
           try {
-            m_impl.oW(a);
+            m_impl.SetServer(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -318,12 +318,12 @@ namespace QuadeRix
         }
 
         public string GetSslCertStore() {
-          return (string )((System.Object)m_impl.GetStatusText());
+          return (string )((System.Object)m_impl.GetLocalDirectory());
         }
 
         public void SetSslCertStore(string a) {
           try {
-            m_impl.SetStatusText(a);
+            m_impl.SetLocalDirectory(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -331,12 +331,12 @@ namespace QuadeRix
         }
 
         public string GetSslCertSubject() {
-          return ((System.Object)m_impl.Nd()) as string;
+          return ((System.Object)m_impl.GetLocalFile()) as string;
         }
 
         public void SetSslCertSubject(string a) {
           try {
-            m_impl.oX(a);
+            m_impl.SetLocalFile(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -357,12 +357,12 @@ namespace QuadeRix
         }
 
         public string GetSslCertStoreType() {
-          return ((System.Object)m_impl.dU()) as string;
+          return ((System.Object)m_impl.GetMessageHtml()) as string;
         }
 
         public void SetSslCertStoreType(string a) {
           try {
-            m_impl.oK(a);
+            m_impl.SetMessageHtml(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -370,10 +370,23 @@ namespace QuadeRix
         }
 
         public string GetSslCertThumbprint() {
-          return (string )((System.Object)m_impl.GetSubject());
+          return (string )((System.Object)m_impl.GetMessageOtherData());
         }
 
         public void SetSslCertThumbprint(string a) {
+          try {
+            m_impl.SetMessageOtherData(a);
+          }
+          catch( ConnectionException ex ) {
+            throw new MelmeTroException(ex);
+          }
+        }
+
+        public string GetSslCertPath() {
+          return ((System.Object)m_impl.GetSubject()) as string;
+        }
+
+        public void SetSslCertPath(string a) {
           try {
             m_impl.SetSubject(a);
           }
@@ -382,26 +395,13 @@ namespace QuadeRix
           }
         }
 
-        public string GetSslCertPath() {
-          return ((System.Object)m_impl.dq()) as string;
-        }
-
-        public void SetSslCertPath(string a) {
-          try {
-            m_impl.oJ(a);
-          }
-          catch( ConnectionException ex ) {
-            throw new MelmeTroException(ex);
-          }
-        }
-
         public string GetSslCertIssuer() {
-          return (string )((System.Object)m_impl.dS());
+          return (string )((System.Object)m_impl.GetMessageText());
         }
 
         public void SetSslCertIssuer(string a) {
           try {
-            m_impl.ou(a);
+            m_impl.SetMessageText(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1857,12 +1857,12 @@ namespace QuadeRix
         }
 
         public string GetDataFormat() {
-          return (string)((System.Object)m_impl.@do());
+          return (string)((System.Object)m_impl.GetStatusText());
         }
 
         public void SetDataFormat(string a) {
           try {
-            m_impl.oh(a);
+            m_impl.SetStatusText(a);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1966,7 +1966,7 @@ namespace QuadeRix
         public void ConnectTo(string connectionString, string parameter,
           string value) {
           try {
-            m_impl.E(connectionString, parameter, value);
+            m_impl.AddRosterItem(connectionString, parameter, value);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -1993,7 +1993,7 @@ namespace QuadeRix
 
         public void SetServerPort(int param, string value) {
           try {
-            m_impl.P(param, value);
+            m_impl.SetPresence(param, value);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -2011,7 +2011,7 @@ namespace QuadeRix
 
         public void SetServerCredentials(string optionalHeader, string headerValue) {
           try {
-            m_impl.q(optionalHeader, headerValue);
+            m_impl.ConnectAs(optionalHeader, headerValue);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -2050,7 +2050,7 @@ namespace QuadeRix
 
         public void SendPresence(string userName) {
           try {
-            m_impl.hB(userName);
+            m_impl.ProbePresence(userName);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -2077,7 +2077,7 @@ namespace QuadeRix
 
         public void SendTo(string expires, string to, string from) {
           try {
-            m_impl.j(expires, to, from);
+            m_impl.RemoveRosterItem(expires, to, from);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -2095,7 +2095,7 @@ namespace QuadeRix
 
         public void Unsubscribe(string blockList) {
           try {
-            m_impl.oF(blockList);
+            m_impl.SendCommand(blockList);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -2143,7 +2143,7 @@ namespace QuadeRix
 
         public void SendTextTo(string server, string fingerprint) {
           try {
-            m_impl.L(server, fingerprint);
+            m_impl.SetUserInfoField(server, fingerprint);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -2152,7 +2152,7 @@ namespace QuadeRix
 
         public void RemoveContact(string fileName) {
           try {
-            m_impl.ho(fileName);
+            m_impl.Subscribe(fileName);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
@@ -2170,7 +2170,7 @@ namespace QuadeRix
 
         public void SetRosterItem(string help) {
           try {
-            m_impl.hh(help);
+            m_impl.Unsubscribe(help);
           }
           catch( ConnectionException ex ) {
             throw new MelmeTroException(ex);
