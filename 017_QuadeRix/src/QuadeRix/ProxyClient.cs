@@ -1255,6 +1255,8 @@ namespace QuadeRix
     public int Hi() { return GetRemotePort(); }
     public string Hx() { return GetRemoteHost(); }
     public void Us(FirewallSettings settings) { SetFirewall(settings); }
+    // k keeps an error for the next call to throw, as the sessions call SetPendingError after SetError.
+    public void k(ConnectionException error) { SetPendingError(error); }
     // Tu and Uk read and set whether data is accepted, TO the bytes the last send wrote.
     public bool Tu() { return GetAcceptData(); }
     public void Uk(bool value) { SetAcceptData(value); }
