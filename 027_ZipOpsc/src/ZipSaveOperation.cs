@@ -9,6 +9,11 @@ namespace ZipOpsc
 	/// </summary>
 	internal sealed class ZipSaveOperation : ZipTaskBase, IBufferWriter
 	{
+		internal static DirectoryInfo CreateDirectory<T0>(T0 path, int key1, int key2) where T0 : class
+		{
+			return Directory.CreateDirectory((string)(object)path);
+		}
+
 		private int entryIndex;
 		private int blockSize;
 		private String outputName;
@@ -35,55 +40,55 @@ namespace ZipOpsc
 			}
 		}
 
-		protected internal override String GetOption(ConfigPropertyReader property)
+		protected internal override string ApplyConfigProperty(ConfigPropertyReader property)
 		{
-			if (property.F("writetoprogressevent"))
+			if (property.MatchesName("writetoprogressevent"))
 			{
-				if (property.W())
+				if (property.IsFlag())
 				{
 					return TripleTeaEncryptor.ConcatPair("", (System.Object) base.Q(), 545, 639);
 				}
-				v(property.D());
+				v(property.AsBool());
 				return "";
 			}
-			if (property.F("BlockSize"))
+			if (property.MatchesName("BlockSize"))
 			{
-				if (property.W())
+				if (property.IsFlag())
 				{
 					return TripleTeaEncryptor.ConcatPair("", (System.Object) blockSize, 741, 699);
 				}
-				blockSize = property.c();
+				blockSize = property.AsInt();
 				return "";
 			}
-			return base.GetOption(property);
+			return base.ApplyConfigProperty(property);
 		}
 
 		public void SetArchiveName(String name)
 		{
 			if (jy == 2)
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			outputName = Y(name);
 		}
 
-		public override void Execute(String archive)
+		public override void SetArchivePath(string archive)
 		{
-			base.Execute(archive);
-			CloseWriter();
+			base.SetArchivePath(archive);
+			Process();
 		}
 
 		public void SetSource(ReadStream source)
 		{
 			ki = source;
-			CloseWriter();
+			Process();
 		}
 
 		public void OpenArchive()
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			kb = false;
 			EnsureOpen();
@@ -104,7 +109,7 @@ namespace ZipOpsc
 			}
 		}
 
-		protected internal override void CloseWriter()
+		protected internal override void Process()
 		{
 			if (holder.stream != null)
 			{
@@ -137,14 +142,14 @@ namespace ZipOpsc
 
 		public void EnsureOpen()
 		{
-			if (base.N())
+			if (base.IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			// Either a source stream or an archive file name is needed.
-			if (ki == null && EncodingGuard.A(base.R, "", 329, '\u0140'))
+			if (ki == null && EncodingGuard.CompareStrings(base.ArchivePath, "", 329, '\u0140'))
 			{
-				b(119, "A valid archive filename must be specified.");
+				Fail(119, "A valid archive filename must be specified.");
 			}
 			if (t)
 			{
@@ -177,14 +182,14 @@ namespace ZipOpsc
 
 		public void WriteBytes(byte[] data, int offset, int count)
 		{
-			V(data, count, base.R, ks);
+			ReportChunk(data, count, base.ArchivePath, BytesWritten);
 		}
 
 		private void ExtractNext()
 		{
-			if (ki == null && EncodingGuard.A(base.R, "", 168, '\u00A1'))
+			if (ki == null && EncodingGuard.CompareStrings(base.ArchivePath, "", 168, '\u00A1'))
 			{
-				b(119, "A valid archive stream or filename must be specified.");
+				Fail(119, "A valid archive stream or filename must be specified.");
 			}
 			// outputName is changed for the duration of the extraction and put back in the finally
 			// block.
@@ -193,9 +198,9 @@ namespace ZipOpsc
 			outputName = entryName;
 			try
 			{
-				ks = 0;
+				BytesWritten = 0;
 				OpenReader();
-				base.d = holder.stream.B();
+				base.TotalSize = holder.stream.B();
 				if (IsFinished())
 				{
 					holder.stream.X(false);
@@ -245,7 +250,7 @@ namespace ZipOpsc
 				catch (System.Exception)
 				{
 				}
-				X(ex);
+				RethrowAsArchiveError(ex);
 			}
 			finally
 			{
@@ -278,10 +283,10 @@ namespace ZipOpsc
 					}
 					else
 					{
-						if (Bzip2Decoder.l(base.R, 905, 986) > 0)
+						if (Bzip2Decoder.l(base.ArchivePath, 905, 986) > 0)
 						{
-							FileEntry file = new FileEntry(base.R);
-							holder.stream = new qT(new FileStreamOpener(base.R), file.GetSize());
+							FileEntry file = new FileEntry(base.ArchivePath);
+							holder.stream = new qT(new FileStreamOpener(base.ArchivePath), file.GetSize());
 						}
 					}
 				}
@@ -325,10 +330,10 @@ namespace ZipOpsc
 			else
 			{
 				bool plainName = Bzip2Decoder.l(directory, 998, 949) == 0 && Bzip2Decoder.l(outputName, 248, 171) > 0;
-				String fileName = WW(plainName ? outputName : base.R);
+				String fileName = WW(plainName ? outputName : base.ArchivePath);
 				// A ".bz2" suffix is dropped, so "data.bz2" becomes "data"; entries after the
 				// first get an "N_" prefix, such as "1_data".
-				if (EncodingGuard.A(HmacSha256.ToLowerText(fileName, '\u020E', 634), ".bz2", 262, '\u010C'))
+				if (EncodingGuard.CompareStrings(HmacSha256.ToLowerText(fileName, '\u020E', 634), ".bz2", 262, '\u010C'))
 				{
 					fileName = PemEncoding.SubstringRange(fileName, 0, Bzip2Decoder.l(fileName, 935, 1012) - 4);
 				}
