@@ -105,7 +105,7 @@ namespace QuadeRix {
       if(listener is IRowWriter2){
         state.Context = (IRowWriter2)listener;
       }
-      SetHostName(SessionBase.crLfBytes);
+      SetEol(SessionBase.crLfBytes);
       try {
         SetBufferSize(4096);
         SetReceiveBufferSize(262144);
@@ -285,7 +285,7 @@ namespace QuadeRix {
         int read;
         OnProgress(0);
         while((read = reader.ReadBytes(buffer, 0, buffer.Length)) > 0){
-          y(buffer, 0, read, 2);
+          SendRawRange(buffer, 0, read, 2);
         }
         OnFinished(0);
 
@@ -811,17 +811,17 @@ namespace QuadeRix {
           SendCredential(EncodingHelper.DecodePlatformText(ComputeSignature(EncodingHelper.EncodeDefault(challenge), authUser, state.Description)));
           break;
         case 2:
-          SendCommand(PathAndCryptoSupport.JoinPaths<string, string>("AUTH NTLM ", g("NTLM", authUser, state.Description, Hx(), ""), 911, 936));
-          SendCommand(g("NTLM", authUser, state.Description, Hx(), EncodingHelper.SubstringFrom(ResponseText, ConnectionHandlerBase2.FindTextIndex<string, string>(ResponseText, " ", 442, 466))));
+          SendCommand(PathAndCryptoSupport.JoinPaths<string, string>("AUTH NTLM ", BuildAuthHeader("NTLM", authUser, state.Description, Hx(), ""), 911, 936));
+          SendCommand(BuildAuthHeader("NTLM", authUser, state.Description, Hx(), EncodingHelper.SubstringFrom(ResponseText, ConnectionHandlerBase2.FindTextIndex<string, string>(ResponseText, " ", 442, 466))));
           break;
         case 6:
-          string servicePrincipal = HH();
+          string servicePrincipal = GetKerberosSpn();
           if(!(servicePrincipal != null && EncodeStream.GetStringLength<string>(servicePrincipal, 957, 906) != 0)){
             servicePrincipal = PathAndCryptoSupport.JoinPaths<string, string>("SMTP/", Hx(), 903, 928);
           }
 
-          SendCommand(PathAndCryptoSupport.JoinPaths<string, string>("AUTH GSSAPI ", g("Kerberos", authUser, state.Description, servicePrincipal, ""), 530, 565));
-          SendCommand(S(EncodingHelper.SubstringFrom(ResponseText, ConnectionHandlerBase2.FindTextIndex<string, string>(ResponseText, " ", 565, 605) + 1), authUser));
+          SendCommand(PathAndCryptoSupport.JoinPaths<string, string>("AUTH GSSAPI ", BuildAuthHeader("Kerberos", authUser, state.Description, servicePrincipal, ""), 530, 565));
+          SendCommand(BuildSealedAuth(EncodingHelper.SubstringFrom(ResponseText, ConnectionHandlerBase2.FindTextIndex<string, string>(ResponseText, " ", 565, 605) + 1), authUser));
           break;
         case 7:
           BearerAuthenticator bearer = new BearerAuthenticator();

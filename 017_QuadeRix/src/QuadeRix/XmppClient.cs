@@ -895,7 +895,7 @@ namespace QuadeRix {
 						SetAvailable(false);
 						CloseStream();
 					} finally {
-						HC();
+						Disconnect();
 						while (TH()) {
 							WaitRemaining();
 						}
@@ -1010,9 +1010,9 @@ namespace QuadeRix {
 				IEnumerator keys = (IEnumerator)NetworkHelper.GetDictionaryKeysEnumerator(userInfo);
 				while (keys.MoveNext()) {
 					Attribute field = (Attribute)NetworkHelper.GetDictionaryValue(userInfo, keys.Current);
-					if (EncodeStream.GetStringLength<string>(field.u, 770, 821) > 0) {
+					if (EncodeStream.GetStringLength<string>(field.value, 770, 821) > 0) {
 						fields.AppendString(MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[] {
-							"<", field.name, ">", field.u, "</", field.name, ">"
+							"<", field.name, ">", field.value, "</", field.name, ">"
 						}, 684, 659));
 					}
 				}
@@ -1113,20 +1113,20 @@ namespace QuadeRix {
 					if (TextHelper2.Matches<string, string>(challenge, "=", 136, 191)) {
 						challenge = "";
 					}
-					string response = g("NTLM", IsDeliveryMode(), GetSigningCertificate(), ListenLoop(), challenge);
+					string response = BuildAuthHeader("NTLM", IsDeliveryMode(), GetSigningCertificate(), ListenLoop(), challenge);
 					SendAndWaitAny(TransferPump.ReplaceText<string, string, string>("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>", response, "</response>", '˨', 'ˣ'), NtlmElements, NtlmNamespaces, false);
 				}
 			} else if (EncodingHelper.EqualsIgnoreCaseText(method, "SASL/GSSAPI")) {
-				object servicePrincipal = HH();
+				object servicePrincipal = GetKerberosSpn();
 				if (!(servicePrincipal is string && EncodeStream.GetStringLength<string>((string)servicePrincipal, 289, 278) != 0)) {
 					servicePrincipal = PathAndCryptoSupport.JoinPaths<string, string>("XMPP/", Hx(), 332, 363);
 				}
-				string token = g("Kerberos", IsDeliveryMode(), GetSigningCertificate(), (string)servicePrincipal, "");
+				string token = BuildAuthHeader("Kerberos", IsDeliveryMode(), GetSigningCertificate(), (string)servicePrincipal, "");
 				SendAndWait(TransferPump.ReplaceText<string, string, string>("<auth xmlns='urn:ietf:params:xml:ns:xmpp-sasl' mechanism='GSSAPI'>", token, "</auth>", 'Ž', 'Ŷ'), "challenge", "urn:ietf:params:xml:ns:xmpp-sasl", false);
 				if (IsElement("challenge", "urn:ietf:params:xml:ns:xmpp-sasl")) {
 					SendAndWaitAny("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>=</response>", GssapiElements, GssapiNamespaces, false);
 					if (IsElement("challenge", "urn:ietf:params:xml:ns:xmpp-sasl")) {
-						token = S(ProgressHandlerRef.GetNodeTextCache(), IsDeliveryMode());
+						token = BuildSealedAuth(ProgressHandlerRef.GetNodeTextCache(), IsDeliveryMode());
 						SendAndWaitAny(TransferPump.ReplaceText<string, string, string>("<response xmlns='urn:ietf:params:xml:ns:xmpp-sasl'>", token, "</response>", 'Ɩ', 'Ɲ'), GssapiElements, GssapiNamespaces, false);
 					}
 				}
@@ -1731,7 +1731,7 @@ namespace QuadeRix {
 		private void StartTls() {
 			SendAndWait("<starttls xmlns='urn:ietf:params:xml:ns:xmpp-tls'/>", "proceed", "urn:ietf:params:xml:ns:xmpp-tls", false);
 			OnMessage(2, "Starting TLS negotiation.");
-			Hs();
+			StartSsl();
 			OnMessage(2, "TLS negotiation succeeded. Reopening XML streams.");
 			ResetSession();
 			OpenStream();
