@@ -971,7 +971,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 
                         while (bytesRead < fileSize) {
                             int remainingSize = fileSize - bytesRead;
-                            this.socketWrapper.JK(remainingSize);
+                            this.socketWrapper.SetReceiveLimit(remainingSize);
                             this.SetAcceptData(true);
                             this.WaitRemaining();
 
@@ -992,7 +992,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                     if (this.currentAction != ActionFetchInfo) {
                         this.OnFinished(1);
                     }
-                    this.socketWrapper.JK(0);
+                    this.socketWrapper.SetReceiveLimit(0);
                     this.SetEol(SessionBase.crLfBytes);
                 }
             }
