@@ -2951,7 +2951,7 @@ namespace QuadeRix
         {
             if (context.owner != null)
             {
-                context.owner.FireSendStatus(text, code, detail);
+                context.owner.OnMessage(text, code, detail);
             }
         }
 
@@ -2959,7 +2959,7 @@ namespace QuadeRix
         {
             if (context.owner != null)
             {
-                context.owner.FireResponseCode(code);
+                context.owner.OnCount(code);
             }
         }
 
@@ -2967,7 +2967,7 @@ namespace QuadeRix
         {
             if (context.owner != null)
             {
-                context.owner.FireHeaderReceived(code, text);
+                context.owner.OnValue(code, text);
             }
         }
 
@@ -2975,7 +2975,7 @@ namespace QuadeRix
         {
             if (context.owner != null)
             {
-                context.owner.FireLineReceived(code, text);
+                context.owner.OnLabel(code, text);
             }
         }
 
@@ -2987,7 +2987,7 @@ namespace QuadeRix
         {
             if (context.owner != null)
             {
-                context.owner.FireReceive(data, first, second, third, accept);
+                context.owner.OnFlags(data, first, second, third, accept);
             }
         }
 
@@ -2995,7 +2995,7 @@ namespace QuadeRix
         {
             if (context.owner != null)
             {
-                context.owner.FireMessage(text);
+                context.owner.OnText(text);
             }
         }
 
@@ -3003,7 +3003,7 @@ namespace QuadeRix
         {
             if (context.owner != null)
             {
-                context.owner.FireProgress(value);
+                context.owner.OnIndex(value);
             }
         }
 
@@ -3015,7 +3015,7 @@ namespace QuadeRix
         {
             if (context.owner != null)
             {
-                context.owner.FireTransfer(direction, bytes, percent);
+                context.owner.OnRange(direction, bytes, percent);
             }
         }
 

@@ -47,6 +47,12 @@ internal class MimeMessage : ExpectSession {
   private bool autoJapanese;
   private bool allowMissingBoundary;
   private CryptoKeyBase.KeyParseState state;
+  // The action running now (0 when idle), the last action run, the most parts parsed (-1 for no
+  // limit) and where the next part's share of the progress starts.
+  private int Nt;
+  private int NW;
+  private int NY;
+  private int Nk;
 
   public MimeMessage(object listenerObject, object config): base(config)
   {
