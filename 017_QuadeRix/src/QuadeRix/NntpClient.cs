@@ -935,7 +935,7 @@ namespace QuadeRix {
 
     public override void OnMessageReceived (string aa, int ac, string ad, string ae) {
       if (this.sink != null) {
-        this.sink.Oe(aa, ac, ad);
+        this.sink.OnLogConfigured(aa, ac, ad);
         return;
       }
     }
@@ -1088,35 +1088,35 @@ namespace QuadeRix {
 
     public override void OnProgress (int aa) {
       if (this.sink != null) {
-        this.sink.Cp(aa);
+        this.sink.OnEnd(aa);
         return;
       }
     }
 
     public override void OnFinished (int aa) {
       if (this.sink != null) {
-        this.sink.Ct(aa);
+        this.sink.OnBegin(aa);
         return;
       }
     }
 
     public void NotifyProgress (int aa, int ac, byte[] ad, bool ae) {
       if (this.sink != null) {
-        this.sink.uB(aa, ac, this.Chunks[aa].w(ac),ad, ae);
+        this.sink.OnWrite(aa, ac, this.Chunks[aa].w(ac),ad, ae);
         return;
       }
     }
 
     public override void OnDataBlock (int aa, long ac, byte[] ad) {
       if (this.sink != null) {
-        this.sink.uB(aa, ac, this.Chunks[aa].w(ac), ad, false);
+        this.sink.OnWrite(aa, ac, this.Chunks[aa].w(ac), ad, false);
         return;
       }
     }
 
     public override void OnResult (int aa, string ac) {
       if (this.sink != null) {
-        this.sink.JN(aa, ac);
+        this.sink.OnValue(aa, ac);
         return;
       }
     }
@@ -1131,7 +1131,7 @@ namespace QuadeRix {
         this.headers.AddItem(new TextAccumulator2(aa,ac));
       }
       if (this.sink != null) {
-        this.sink.Js(aa, ac);
+        this.sink.OnPair(aa, ac);
         return;
       }
     }
@@ -1144,7 +1144,7 @@ namespace QuadeRix {
         this.values.w.AddItem((FieldSpec)af);
       }
       if (this.sink != null) {
-        this.sink.Qu(aa, ac, ad, ae);
+        this.sink.OnSettingsConfigured(aa, ac, ad, ae);
         return;
       }
     }
@@ -1155,20 +1155,20 @@ namespace QuadeRix {
         this.values.e.AddItem(new ConnectionInfo4(aa, ac, ad, ae, af, ag, ah, ai, aj));
       }
       if (this.sink != null) {
-        this.sink.Y(aa, ac, ad, ae, af, ag, ah, ai, aj);
+        this.sink.OnGenerate(aa, ac, ad, ae, af, ag, ah, ai, aj);
         return;
       }
     }
 
     public virtual void RaiseError (int aa, string ac) {
       if (this.sink != null) {
-        this.sink.JJ(aa, ac);
+        this.sink.OnStatus(aa, ac);
         return;
       }
     }
 
     public override void OnMessage (int aa, string ac) {
-      if (this.sink != null) { this.sink.JC(aa, ac); }
+      if (this.sink != null) { this.sink.OnProperty(aa, ac); }
     }
   }
 }
