@@ -1,3 +1,4 @@
+using FenreNix;
 using System;
 using System.IO;
 using System.Reflection;
@@ -289,7 +290,7 @@ namespace ZipOpsc
         }
     }
 
-    internal sealed class DeflateCompressor : CoderBase
+    internal sealed class DeflateCompressor : CodecBase
     {
         internal DeflateEncoder Coder;
         internal int MaxLength;
@@ -318,10 +319,10 @@ namespace ZipOpsc
             this.phase = 0;
             this.HashHead = new short[HashSize];
             for (int index = 0; index < HashSize; ++index)
-                this.HashHead[index] = CoderBase.NoValue;
+                this.HashHead[index] = CodecBase.NoValue;
             this.HashPrev = new short[65535];
             for (int index = 0; index < 65535; ++index)
-                this.HashPrev[index] = CoderBase.NoValue;
+                this.HashPrev[index] = CodecBase.NoValue;
             this.Reset();
         }
 
@@ -330,9 +331,9 @@ namespace ZipOpsc
             base.Reset();
             this.Coder.Reset();
             for (int index = 0; index < HashSize; ++index)
-                this.HashHead[index] = CoderBase.NoValue;
+                this.HashHead[index] = CodecBase.NoValue;
             for (int index = 0; index < 65535; ++index)
-                this.HashPrev[index] = CoderBase.NoValue;
+                this.HashPrev[index] = CodecBase.NoValue;
         }
 
         /// <summary>
@@ -372,7 +373,7 @@ namespace ZipOpsc
                 if (head != 65535)
                 {
                     if (head < minPos)
-                        this.HashHead[index] = CoderBase.NoValue;
+                        this.HashHead[index] = CodecBase.NoValue;
                     else
                         this.HashHead[index] -= (short)minPos;
                 }
@@ -384,7 +385,7 @@ namespace ZipOpsc
             {
                 int prev = this.HashPrev[index] & 65535;
                 if (prev == 65535 || prev < minPos)
-                    this.HashPrev[index - minPos] = CoderBase.NoValue;
+                    this.HashPrev[index - minPos] = CodecBase.NoValue;
                 else
                     this.HashPrev[index - minPos] = (short)(prev - minPos);
             }
@@ -419,7 +420,7 @@ namespace ZipOpsc
                 // through the same bucket stop here.
                 if (--chainLength == 0)
                 {
-                    this.HashPrev[matchPos] = CoderBase.NoValue;
+                    this.HashPrev[matchPos] = CodecBase.NoValue;
                     return;
                 }
                 matchPos = this.HashPrev[matchPos] & 65535;
@@ -437,7 +438,7 @@ namespace ZipOpsc
             {
                 int hash = this.GetHash(this.buffer[this.state], this.buffer[this.state + 1], this.buffer[this.state + 2]);
                 this.BestLength = 0;
-                if (this.HashHead[hash] != CoderBase.NoValue)
+                if (this.HashHead[hash] != CodecBase.NoValue)
                     this.FindLongestMatch(hash, 0);
                 if (this.BestLength > 2)
                 {
@@ -446,7 +447,7 @@ namespace ZipOpsc
                     // current byte goes out as a literal and the loop moves on, rather than
                     // committing to the shorter match.
                     hash = this.GetHash(this.buffer[this.state + 1], this.buffer[this.state + 2], this.buffer[this.state + 3]);
-                    if (this.HashHead[hash] != CoderBase.NoValue)
+                    if (this.HashHead[hash] != CodecBase.NoValue)
                     {
                         this.FindLongestMatch(hash, 1);
                         if (matchLen < this.BestLength)
@@ -506,7 +507,7 @@ namespace ZipOpsc
             {
                 int hash = this.GetHash(this.buffer[this.state], this.buffer[this.state + 1], this.buffer[this.state + 2]);
                 this.BestLength = 0;
-                if (this.HashHead[hash] != CoderBase.NoValue)
+                if (this.HashHead[hash] != CodecBase.NoValue)
                 {
                     // Near the end of the data the match length is capped at the bytes that
                     // remain, so the comparison never reads past phase.

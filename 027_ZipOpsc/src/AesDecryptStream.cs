@@ -1,3 +1,4 @@
+using FenreNix;
 using System;
 using System.IO;
 using System.Security.Cryptography;
@@ -200,7 +201,7 @@ namespace ZipOpsc
 
                 if (last)
                 {
-                    HashFinalizer.H<HashAlgorithm>(Authenticator, ConfigurableBase.EmptyBytes, 0, 0, 461, 470);
+                    ZipOutputStream.H<HashAlgorithm>(Authenticator, ConfigurableBase.EmptyBytes, 0, 0, 461, 470);
                     byte[] computed = (byte[])FenreNix.CryptoHelper.GetHash(Authenticator);
                     // Only the 10 stored bytes are compared against the start of the computed
                     // code.

@@ -1,3 +1,5 @@
+using FenreNix;
+
 namespace ZipOpsc
 {
     using System;
@@ -6,7 +8,7 @@ namespace ZipOpsc
     /// Match-based encoder driven by mode: 0 creates the match finder, 3 streams input into it, and
     /// 1 flushes and moves to 2, after which calls do nothing.
     /// </summary>
-    internal sealed class BlockEncoder : CoderBase, IChainedWriter, IBufferWriter
+    internal sealed class BlockEncoder : CodecBase, IChainedWriter, IBufferWriter
     {
         internal sealed class HuffmanTables
         {

@@ -1,3 +1,4 @@
+using FenreNix;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -854,14 +855,14 @@ namespace ZipOpsc
 				FenreNix.CryptoHelper.SetMode(sys, CipherMode.CBC);
 				Sha1Digest digest = new Sha1Digest();
 				FileEntry.ResetHash<HashAlgorithm>(digest, 'ˣ', 748);
-				HashFinalizer.H<HashAlgorithm>(digest, password, 0, password.Length, 860, 839);
+				ZipOutputStream.H<HashAlgorithm>(digest, password, 0, password.Length, 860, 839);
 				byte[] keygen1 = Tea256Encryptor.GetHashBytes<HashAlgorithm>(digest, 891, 836);
 				byte[] firstKey = PemEncoding.Slice(xorCode(keygen1), 0, keyLength / 8);
 				cTr = HmacSha256.CreateDecryptorFor<SymmetricAlgorithm>(sys, firstKey, salt, 535, 624);
 				byte[] verifier = cTr.TransformFinalBlock(key1, 0, key1.Length);
 				FileEntry.ResetHash<HashAlgorithm>(digest, 'ʀ', 655);
 				CryptoTransformHelper.s<HashAlgorithm>(digest, salt, 0, salt.Length, salt, 0, 732, 760);
-				HashFinalizer.H<HashAlgorithm>(digest, verifier, 0, verifier.Length - 16, 45, 54);
+				ZipOutputStream.H<HashAlgorithm>(digest, verifier, 0, verifier.Length - 16, 45, 54);
 				keygen1 = Tea256Encryptor.GetHashBytes<HashAlgorithm>(digest, 939, 916);
 				byte[] finalKeyReal = PemEncoding.Slice(xorCode(keygen1), 0, keyLength / 8);
 				cTr = sys.CreateDecryptor(finalKeyReal, salt);

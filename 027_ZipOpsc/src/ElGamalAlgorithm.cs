@@ -1,3 +1,4 @@
+using FenreNix;
 using System;
 using System.Text;
 using System.Security.Cryptography;
@@ -476,14 +477,14 @@ m_bHashing = false;
         protected override byte[] HashFinal()
         {
             // The partial block left over is completed into the inner digest.
-            HashFinalizer.H<System.Security.Cryptography.HashAlgorithm>(m_hash1,m_HashData,0,m_state.Size,913,906);
+            ZipOutputStream.H<System.Security.Cryptography.HashAlgorithm>(m_hash1,m_HashData,0,m_state.Size,913,906);
             m_state.Size = 0;
 object HashValue1 = FenreNix.CryptoHelper.GetHash(m_hash1);
             // The outer hash starts fresh with the outer pad, then takes the inner digest, giving
             // H(outer pad, H(inner pad, message)).
             FileEntry.ResetHash<System.Security.Cryptography.HashAlgorithm>(m_hash2, '\u02E2', 749);
             CryptoTransformHelper.s<System.Security.Cryptography.HashAlgorithm>(m_hash2,m_state.Data,0,m_blockSize,m_state.Data,0,838,866);
-            HashFinalizer.H<System.Security.Cryptography.HashAlgorithm>(m_hash2,(byte[])HashValue1,0,((byte[])HashValue1).Length,46,53);
+            ZipOutputStream.H<System.Security.Cryptography.HashAlgorithm>(m_hash2,(byte[])HashValue1,0,((byte[])HashValue1).Length,46,53);
             // Only HashSizeValue/8 bytes are copied, matching the HashValue length set in
             // InitializeHashes.
             System.Array.Copy((System.Array)FenreNix.CryptoHelper.GetHash(m_hash2),0,HashValue,0,HashSizeValue/8);

@@ -1,3 +1,4 @@
+using FenreNix;
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -173,7 +174,7 @@ namespace ZipOpsc
                 bool flag = ZipReader.a<string>(file.FullName, 691, 640);
                 if (flag)
                 {
-                    Directory.CreateDirectory(HashFinalizer.GetDirectoryPath<string>(file.FullName, 'ĳ', 'ń'));
+                    Directory.CreateDirectory(ZipOutputStream.GetDirectoryPath<string>(file.FullName, 'ĳ', 'ń'));
                 }
                 else
                 {

@@ -1,3 +1,4 @@
+using FenreNix;
 using System;
 using System.Collections;
 using System.IO;
@@ -19,7 +20,7 @@ namespace ZipOpsc
 
 		internal ChecksumState Sink;
 		protected internal IArchiveSink Flusher = null;
-		protected internal CipherWriter Writer = null;
+		protected internal DeflaterEngine Writer = null;
 		protected internal bool HeaderWritten = false;
 		internal bool IsOpen = true; // closed flag
 
@@ -162,7 +163,7 @@ namespace ZipOpsc
 			Flusher = new ArchiveWriter (output, target);
 			BlockEncoder encoder = new BlockEncoder (bufferSize);
 			encoder.ChainWriter(this);
-			this.Writer = new CipherWriter(Flusher, encoder as CoderBase);
+			this.Writer = new DeflaterEngine(Flusher, encoder as CodecBase);
 			// This stream writes no header, so it is marked as already written.
 			this.HeaderWritten = true;
 		}

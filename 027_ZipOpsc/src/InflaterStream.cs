@@ -1,3 +1,4 @@
+using FenreNix;
 using System;
 
 namespace ZipOpsc
@@ -15,7 +16,7 @@ namespace ZipOpsc
         protected internal bool IsClosed;
         
         /// <summary>
-        /// The decompressor that owns the bit-level state; GzipInputStream.Rewind replaces it with
+        /// The decompressor that owns the bit-level state; GZipInputStream.Rewind replaces it with
         /// a fresh instance.
         /// </summary>
         protected internal Inflater Engine;
@@ -356,7 +357,7 @@ namespace ZipOpsc
         }
 
         /// <summary>
-        /// The base stream has no trailer; GzipInputStream overrides this to check the GZIP footer.
+        /// The base stream has no trailer; GZipInputStream overrides this to check the GZIP footer.
         /// </summary>
         protected internal virtual void VerifyTrailer()
         {

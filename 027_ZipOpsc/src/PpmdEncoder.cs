@@ -1,3 +1,5 @@
+using FenreNix;
+
 namespace ZipOpsc
 {
     using System;
@@ -6,7 +8,7 @@ namespace ZipOpsc
     /// PPMd encoder that prefixes its output with a two-byte header built from model order and
     /// memory size, then streams model output through the bit writer.
     /// </summary>
-    internal sealed class PpmdEncoder : CoderBase
+    internal sealed class PpmdEncoder : CodecBase
     {
         internal sealed class PpmdState
         {
@@ -15,7 +17,7 @@ namespace ZipOpsc
         }
         internal sealed class CoderHolder
         {
-            internal ZipArchiver coder;
+            internal ZipArchive coder;
         }
         private bool headerWritten;
         private int modelOrder;

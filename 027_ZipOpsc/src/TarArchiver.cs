@@ -1,10 +1,11 @@
+using FenreNix;
 using System;
 using System.Collections;
 using System.IO;
 
 namespace ZipOpsc
 {
-	internal sealed class TarArchiver : ZipOperationBase, IBufferWriter, IOffsetHandler, IPositionSeeker
+	internal sealed class TarArchiver : ArchiveExtractor, IBufferWriter, IOffsetHandler, IPositionSeeker
 	{
 		internal static void ConfigureKeySize<T0>(T0 algorithm, int blockSize, int key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
 		{
@@ -53,7 +54,7 @@ namespace ZipOpsc
 			secondaryWriter = null;
 			if (events is IExtractCallbacks)
 			{
-				((ZipTaskBase)this).ProgressHandler = (IExtractCallbacks)events;
+				((ArchiveCompressor)this).ProgressHandler = (IExtractCallbacks)events;
 			}
 			IsInitialized = true;
 		}
@@ -89,7 +90,7 @@ namespace ZipOpsc
 
 		public void WriteBytes(byte[] data, int offset, int count)
 		{
-			ReportChunk(data, count, ((ZipTaskBase)this).ArchivePath, BytesWritten);
+			ReportChunk(data, count, ((ArchiveCompressor)this).ArchivePath, BytesWritten);
 		}
 
 		private string ReadNullTerminatedString()
@@ -308,7 +309,7 @@ namespace ZipOpsc
 			{
 				this.ArchiveStream.Flush();
 				IsSilent = true;
-				this.state.LastModified = new FileEntry(((ZipTaskBase)this).ArchivePath).GetModifiedTime();
+				this.state.LastModified = new FileEntry(((ArchiveCompressor)this).ArchivePath).GetModifiedTime();
 			}
 		}
 
@@ -338,7 +339,7 @@ namespace ZipOpsc
 				this.ArchiveStream.Seek(0L);
 				return;
 			}
-			FileEntry file = new FileEntry(IsCancelled || streamMode ? tempFile : ((ZipTaskBase)this).ArchivePath);
+			FileEntry file = new FileEntry(IsCancelled || streamMode ? tempFile : ((ArchiveCompressor)this).ArchivePath);
 			this.ArchiveStream = new ArchiveStream(file, "r");
 			if (State != 1 && this.state.LastModified != file.GetModifiedTime())
 			{
@@ -366,7 +367,7 @@ namespace ZipOpsc
 
 		public void SetPassthrough(bool value)
 		{
-			if (((ZipTaskBase)this).IsBusy())
+			if (((ArchiveCompressor)this).IsBusy())
 			{
 				this.Fail(125, "Component is busy.");
 			}
@@ -380,7 +381,7 @@ namespace ZipOpsc
 
 		public void SetStreamMode(bool value)
 		{
-			if (((ZipTaskBase)this).IsBusy())
+			if (((ArchiveCompressor)this).IsBusy())
 			{
 				this.Fail(125, "Component is busy.");
 			}
@@ -394,7 +395,7 @@ namespace ZipOpsc
 
 		public void SetBlockSize(int value)
 		{
-			if (((ZipTaskBase)this).IsBusy())
+			if (((ArchiveCompressor)this).IsBusy())
 			{
 				this.Fail(125, "Component is busy.");
 			}
@@ -436,7 +437,7 @@ namespace ZipOpsc
 				}
 				if (Streaming)
 				{
-					ReportChunk(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchivePath, BytesWritten);
+					ReportChunk(headerBytes, headerBytes.Length, ((ArchiveCompressor)this).ArchivePath, BytesWritten);
 				}
 				return;
 			}
@@ -488,36 +489,36 @@ namespace ZipOpsc
 			}
 			if (!IsCancelled && !streamMode && Streaming)
 			{
-				ReportChunk(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchivePath, BytesWritten);
+				ReportChunk(headerBytes, headerBytes.Length, ((ArchiveCompressor)this).ArchivePath, BytesWritten);
 			}
 			if (file.IsDirectory())
 			{
 				return;
 			}
-			byte[] buffer = new byte[ZipTaskBase.BufferSize];
+			byte[] buffer = new byte[ArchiveCompressor.BufferSize];
 			int read = 0;
 			if (source == null)
 			{
 				source = new FileStreamOpener(path);
 			}
 			int padding = 0;
-			while ((read = ((ReadStream)source).Read(buffer, 0, ZipTaskBase.BufferSize)) != -1 && !IsCancelled2)
+			while ((read = ((ReadStream)source).Read(buffer, 0, ArchiveCompressor.BufferSize)) != -1 && !IsCancelled2)
 			{
 				BytesWritten = BytesWritten + read;
 				if (!Streaming)
 				{
-					ReportChunk(null, 0, ((ZipTaskBase)this).ArchivePath, BytesWritten);
+					ReportChunk(null, 0, ((ArchiveCompressor)this).ArchivePath, BytesWritten);
 				}
 				else if (!IsCancelled && !streamMode)
 				{
-					ReportChunk(buffer, read, ((ZipTaskBase)this).ArchivePath, BytesWritten);
+					ReportChunk(buffer, read, ((ArchiveCompressor)this).ArchivePath, BytesWritten);
 				}
 				if (output != null)
 				{
 					output.Write(buffer, 0, read);
 				}
 				padding = 512 - (padding + read) % 512;
-				((SessionConfiguration)this).WaitWithTimeout(0);
+				((ExpectSession)this).WaitWithTimeout(0);
 			}
 			((ReadStream)source).Close();
 			if (padding == 512)
@@ -535,7 +536,7 @@ namespace ZipOpsc
 			}
 			if (!IsCancelled && !streamMode && Streaming)
 			{
-				ReportChunk(zeros, padding, ((ZipTaskBase)this).ArchivePath, BytesWritten);
+				ReportChunk(zeros, padding, ((ArchiveCompressor)this).ArchivePath, BytesWritten);
 			}
 			SetProgressMode(index);
 		}
@@ -560,7 +561,7 @@ namespace ZipOpsc
 
 		public override void Prepare()
 		{
-			if (((ZipTaskBase)this).IsBusy())
+			if (((ArchiveCompressor)this).IsBusy())
 			{
 				this.Fail(125, "Component is busy.");
 			}
@@ -579,9 +580,9 @@ namespace ZipOpsc
 					{
 						target = OutputStream;
 					}
-					else if (!EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 44, '%'))
+					else if (!EncodingGuard.CompareStrings<string, string>(((ArchiveCompressor)this).ArchivePath, "", 44, '%'))
 					{
-						target = new ConstantTableC(((ZipTaskBase)this).ArchivePath);
+						target = new ConstantTableC(((ArchiveCompressor)this).ArchivePath);
 					}
 					else
 					{
@@ -589,9 +590,9 @@ namespace ZipOpsc
 					}
 					if (IsCancelled)
 					{
-						output = new GzipOutputStream((ReadStream)target, CompressedFileName, Streaming ? this : null);
-						((GzipOutputStream)output).SetComment(GetTempTarName(((ZipTaskBase)this).ArchivePath));
-						((GzipOutputStream)output).SetCloseStream(OutputStream != null ? CloseStream : true);
+						output = new GzipWriter((ReadStream)target, CompressedFileName, Streaming ? this : null);
+						((GzipWriter)output).SetComment(GetTempTarName(((ArchiveCompressor)this).ArchivePath));
+						((GzipWriter)output).SetCloseStream(OutputStream != null ? CloseStream : true);
 					}
 					else if (streamMode)
 					{
@@ -622,7 +623,7 @@ namespace ZipOpsc
 						}
 						if (!IsCancelled && !streamMode && Streaming)
 						{
-							ReportChunk(trailer, Mode, ((ZipTaskBase)this).GetArchivePath(), BytesWritten);
+							ReportChunk(trailer, Mode, ((ArchiveCompressor)this).GetArchivePath(), BytesWritten);
 						}
 					}
 					if ((IsCancelled || streamMode || OutputStream == null || CloseStream) && (ReadStream)output != null)
@@ -653,7 +654,7 @@ namespace ZipOpsc
 			{
 				try
 				{
-					new FileEntry(((ZipTaskBase)this).ArchivePath).TryRemove();
+					new FileEntry(((ArchiveCompressor)this).ArchivePath).TryRemove();
 				}
 				catch (Exception)
 				{
@@ -664,13 +665,13 @@ namespace ZipOpsc
 
 		public void SeekPosition(long position, int percent)
 		{
-			if (((ZipTaskBase)this).ProgressHandler != null)
+			if (((ArchiveCompressor)this).ProgressHandler != null)
 			{
-				((ZipTaskBase)this).ProgressHandler.ReportProgress(null, "", position, percent);
+				((ArchiveCompressor)this).ProgressHandler.ReportProgress(null, "", position, percent);
 			}
 			try
 			{
-				((SessionConfiguration)this).WaitWithTimeout(0);
+				((ExpectSession)this).WaitWithTimeout(0);
 			}
 			catch (ZipException ex)
 			{
@@ -680,13 +681,13 @@ namespace ZipOpsc
 
 		public void SeekTo(long position, int percent)
 		{
-			if (((ZipTaskBase)this).ProgressHandler != null)
+			if (((ArchiveCompressor)this).ProgressHandler != null)
 			{
-				((ZipTaskBase)this).ProgressHandler.ReportProgress(null, "", position, percent);
+				((ArchiveCompressor)this).ProgressHandler.ReportProgress(null, "", position, percent);
 			}
 			try
 			{
-				((SessionConfiguration)this).WaitWithTimeout(0);
+				((ExpectSession)this).WaitWithTimeout(0);
 			}
 			catch (ZipException ex)
 			{
@@ -723,7 +724,7 @@ namespace ZipOpsc
 			object source = InputStream;
 			if ((ReadStream)source == null)
 			{
-				source = new FileStreamOpener(((ZipTaskBase)this).ArchivePath);
+				source = new FileStreamOpener(((ArchiveCompressor)this).ArchivePath);
 			}
 			if (IsCancelled)
 			{
@@ -785,7 +786,7 @@ namespace ZipOpsc
 			}
 			else
 			{
-				this.ArchiveStream = new ArchiveStream(((ZipTaskBase)this).ArchivePath, "r");
+				this.ArchiveStream = new ArchiveStream(((ArchiveCompressor)this).ArchivePath, "r");
 			}
 			Headers = new ObjectList();
 			if (this.ArchiveStream.GetLength() == 0L)
@@ -942,15 +943,15 @@ namespace ZipOpsc
 		public override void Finish()
 		{
 			IsCancelled2 = false;
-			if (((ZipTaskBase)this).IsBusy())
+			if (((ArchiveCompressor)this).IsBusy())
 			{
 				this.Fail(125, "Component is busy.");
 			}
-			if (InputStream == null && EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 263, 'Ď'))
+			if (InputStream == null && EncodingGuard.CompareStrings<string, string>(((ArchiveCompressor)this).ArchivePath, "", 263, 'Ď'))
 			{
 				this.Fail(119, "A valid archive filename must be specified.");
 			}
-			if (InputStream == null && !new FileEntry(((ZipTaskBase)this).ArchivePath).Exists())
+			if (InputStream == null && !new FileEntry(((ArchiveCompressor)this).ArchivePath).Exists())
 			{
 				this.Fail(119, "Archive does not exist. Please specify a valid archive filename.");
 			}
@@ -968,7 +969,7 @@ namespace ZipOpsc
 			catch (IOException ex)
 			{
 				AesEncryptStream.ClearList<ArrayList>(this.Entries, 'â', 165);
-				((ZipTaskBase)this).Finish();
+				((ArchiveCompressor)this).Finish();
 				RethrowAsArchiveError(ex);
 			}
 		}
@@ -992,7 +993,7 @@ namespace ZipOpsc
 			{
 				if (option.IsFlag())
 				{
-					result = TripleTeaEncryptor.ConcatPair<object, object>("", ((ZipTaskBase)this).IsStreaming(), 944, 1006);
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", ((ArchiveCompressor)this).IsStreaming(), 944, 1006);
 				}
 				else
 				{

@@ -1,3 +1,4 @@
+using FenreNix;
 using System;
 using System.IO;
 

@@ -1,3 +1,4 @@
+using FenreNix;
 using System;
 using System.Collections;
 using System.ComponentModel.Design;
@@ -458,7 +459,7 @@ internal class ArchiveFacade :
       self.context.A = worker;
 
       this.context.A.Z ("");
-      ((ZipTaskBase)this.context.A).j (4);
+      ((ArchiveCompressor)this.context.A).j (4);
       this.context.A.k ("");
       this.context.A.F ("");
       this.context.A.v ("");

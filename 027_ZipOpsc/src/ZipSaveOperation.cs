@@ -1,3 +1,4 @@
+using FenreNix;
 using System;
 using System.IO;
 
@@ -7,7 +8,7 @@ namespace ZipOpsc
 	/// Extracts single-file compressed data from a file or stream, one entry per call, and derives
 	/// the output name.
 	/// </summary>
-	internal sealed class ZipSaveOperation : ZipTaskBase, IBufferWriter
+	internal sealed class ZipSaveOperation : ArchiveCompressor, IBufferWriter
 	{
 		internal static DirectoryInfo CreateDirectory<T0>(T0 path, int key1, int key2) where T0 : class
 		{
