@@ -35,12 +35,18 @@ namespace ZipOpsc
 
 		private ArchiveState state = new ArchiveState();
 
+		// gzip wrapping, its progress text, the pending-close flag and the trailer length
+		internal bool IsCancelled;
+		internal string ProgressText;
+		internal bool IsSilent;
+		internal int Mode;
+
 		public TarArchiver(object events, object owner)
 			: base(owner)
 		{
 			IsCancelled = false;
 			streamMode = false;
-			ChunkSize = 9;
+			BlockSize = 9;
 			state.KeepOpen = false;
 			permissionsEnabled = false;
 			tempFile = "";
@@ -54,12 +60,12 @@ namespace ZipOpsc
 			secondaryWriter = null;
 			if (events is IExtractCallbacks)
 			{
-				((ArchiveCompressor)this).ProgressHandler = (IExtractCallbacks)events;
+				((ArchiveCompressor)this).Callback = (IExtractCallbacks)events;
 			}
 			IsInitialized = true;
 		}
 
-		public override void Restart(bool value)
+		public override void Release(bool value)
 		{
 			try
 			{
@@ -90,7 +96,7 @@ namespace ZipOpsc
 
 		public void WriteBytes(byte[] data, int offset, int count)
 		{
-			ReportChunk(data, count, ((ArchiveCompressor)this).ArchivePath, BytesWritten);
+			ReportProgress(data, count, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 		}
 
 		private string ReadNullTerminatedString()
@@ -242,7 +248,7 @@ namespace ZipOpsc
 			byte[] name = PemEncoding.EncodeDefault(entry.Name);
 			if (name.Length > 99)
 			{
-				this.Fail(103, "Compressed name of file is too long for tar header.");
+				this.ThrowError(103, "Compressed name of file is too long for tar header.");
 			}
 			ZipUtilities.CopyBlock(name, 0, header, 0, name.Length);
 			ZipUtilities.CopyBlock(entry.Mode, 0, header, 100, 8);
@@ -271,7 +277,7 @@ namespace ZipOpsc
 				byte[] link = PemEncoding.EncodeDefault(entry.SymLinkName);
 				if (link.Length > 99)
 				{
-					this.Fail(103, "SymLink name of file is too long for tar header.");
+					this.ThrowError(103, "SymLink name of file is too long for tar header.");
 				}
 				ZipUtilities.CopyBlock(link, 0, header, 157, link.Length);
 			}
@@ -281,7 +287,7 @@ namespace ZipOpsc
 				byte[] link = PemEncoding.EncodeDefault(entry.HardLinkName);
 				if (link.Length > 99)
 				{
-					this.Fail(103, "HardLink name of file is too long for tar header.");
+					this.ThrowError(103, "HardLink name of file is too long for tar header.");
 				}
 				ZipUtilities.CopyBlock(link, 0, header, 157, link.Length);
 			}
@@ -299,7 +305,7 @@ namespace ZipOpsc
 			return this.Entries as ObjectList;
 		}
 
-		protected internal override void Complete()
+		protected internal override void Commit()
 		{
 			if (IsCancelled || streamMode)
 			{
@@ -327,7 +333,7 @@ namespace ZipOpsc
 			this.state.LastModified = 0L;
 		}
 
-		protected internal override void Begin()
+		protected internal override void Flush()
 		{
 			IsSilent = false;
 			if (this.state.KeepOpen)
@@ -362,14 +368,14 @@ namespace ZipOpsc
 
 		public void SetOutputTarget(ReadStream stream)
 		{
-			OutputStream = stream;
+			Output = stream;
 		}
 
 		public void SetPassthrough(bool value)
 		{
-			if (((ArchiveCompressor)this).IsBusy())
+			if (((ArchiveCompressor)this).EnsureMasterThread())
 			{
-				this.Fail(125, "Component is busy.");
+				this.ThrowError(125, "Component is busy.");
 			}
 			IsCancelled = value;
 		}
@@ -381,25 +387,25 @@ namespace ZipOpsc
 
 		public void SetStreamMode(bool value)
 		{
-			if (((ArchiveCompressor)this).IsBusy())
+			if (((ArchiveCompressor)this).EnsureMasterThread())
 			{
-				this.Fail(125, "Component is busy.");
+				this.ThrowError(125, "Component is busy.");
 			}
 			streamMode = value;
 		}
 
 		public int GetStateFlag()
 		{
-			return ChunkSize;
+			return BlockSize;
 		}
 
 		public void SetBlockSize(int value)
 		{
-			if (((ArchiveCompressor)this).IsBusy())
+			if (((ArchiveCompressor)this).EnsureMasterThread())
 			{
-				this.Fail(125, "Component is busy.");
+				this.ThrowError(125, "Component is busy.");
 			}
-			ChunkSize = value;
+			BlockSize = value;
 		}
 
 		public bool ArePermissionsEnabled()
@@ -418,7 +424,7 @@ namespace ZipOpsc
 
 		private void WriteTarEntry(int index, ReadStream output)
 		{
-			FileItem item = (FileItem)this.Entries.GetAt(index);
+			FileItem item = (FileItem)this.Entries.ItemAt(index);
 			string path = item.GetPath();
 			TarHeader header = new TarHeader();
 			header.Name = NormalizeName(item.GetName());
@@ -437,13 +443,13 @@ namespace ZipOpsc
 				}
 				if (Streaming)
 				{
-					ReportChunk(headerBytes, headerBytes.Length, ((ArchiveCompressor)this).ArchivePath, BytesWritten);
+					ReportProgress(headerBytes, headerBytes.Length, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 				}
 				return;
 			}
 			bool[] accept = new bool[1];
-			accept[0] = CanOpenEntry(path, index);
-			CheckProgress(index, accept);
+			accept[0] = verifyLocalFile(path, index);
+			ReportFailure(index, accept);
 			if (!accept[0])
 			{
 				return;
@@ -489,7 +495,7 @@ namespace ZipOpsc
 			}
 			if (!IsCancelled && !streamMode && Streaming)
 			{
-				ReportChunk(headerBytes, headerBytes.Length, ((ArchiveCompressor)this).ArchivePath, BytesWritten);
+				ReportProgress(headerBytes, headerBytes.Length, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 			}
 			if (file.IsDirectory())
 			{
@@ -502,23 +508,23 @@ namespace ZipOpsc
 				source = new FileStreamOpener(path);
 			}
 			int padding = 0;
-			while ((read = ((ReadStream)source).Read(buffer, 0, ArchiveCompressor.BufferSize)) != -1 && !IsCancelled2)
+			while ((read = ((ReadStream)source).Read(buffer, 0, ArchiveCompressor.BufferSize)) != -1 && !Aborted)
 			{
-				BytesWritten = BytesWritten + read;
+				BytesProcessed = BytesProcessed + read;
 				if (!Streaming)
 				{
-					ReportChunk(null, 0, ((ArchiveCompressor)this).ArchivePath, BytesWritten);
+					ReportProgress(null, 0, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 				}
 				else if (!IsCancelled && !streamMode)
 				{
-					ReportChunk(buffer, read, ((ArchiveCompressor)this).ArchivePath, BytesWritten);
+					ReportProgress(buffer, read, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 				}
 				if (output != null)
 				{
 					output.Write(buffer, 0, read);
 				}
 				padding = 512 - (padding + read) % 512;
-				((ExpectSession)this).WaitWithTimeout(0);
+				((ExpectSession)this).WaitTimeout(0);
 			}
 			((ReadStream)source).Close();
 			if (padding == 512)
@@ -536,9 +542,9 @@ namespace ZipOpsc
 			}
 			if (!IsCancelled && !streamMode && Streaming)
 			{
-				ReportChunk(zeros, padding, ((ArchiveCompressor)this).ArchivePath, BytesWritten);
+				ReportProgress(zeros, padding, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 			}
-			SetProgressMode(index);
+			NotifyStage(index);
 		}
 
 		private string GetTempTarName(string archiveName)
@@ -547,7 +553,7 @@ namespace ZipOpsc
 			{
 				return "temp.tar";
 			}
-			archiveName = GetFileNamePart(archiveName);
+			archiveName = GetFileNameOnly(archiveName);
 			if (EncodingGuard.CompareStrings<string, string>(archiveName, ".tar.gz", 289, 'ī'))
 			{
 				return PemEncoding.SubstringRange(archiveName, 0, Bzip2Decoder.GetTextLength<string>(archiveName, 423, 500) - 3);
@@ -559,26 +565,26 @@ namespace ZipOpsc
 			return archiveName + ".temp.tar";
 		}
 
-		public override void Prepare()
+		public override void Save()
 		{
-			if (((ArchiveCompressor)this).IsBusy())
+			if (((ArchiveCompressor)this).EnsureMasterThread())
 			{
-				this.Fail(125, "Component is busy.");
+				this.ThrowError(125, "Component is busy.");
 			}
 			object output = null;
 			try
 			{
 				try
 				{
-					if (!Initialize())
+					if (!RunOperation())
 					{
 						return;
 					}
 					State = 2;
 					object target;
-					if (OutputStream != null)
+					if (Output != null)
 					{
-						target = OutputStream;
+						target = Output;
 					}
 					else if (!EncodingGuard.CompareStrings<string, string>(((ArchiveCompressor)this).ArchivePath, "", 44, '%'))
 					{
@@ -592,20 +598,20 @@ namespace ZipOpsc
 					{
 						output = new GzipWriter((ReadStream)target, CompressedFileName, Streaming ? this : null);
 						((GzipWriter)output).SetComment(GetTempTarName(((ArchiveCompressor)this).ArchivePath));
-						((GzipWriter)output).SetCloseStream(OutputStream != null ? CloseStream : true);
+						((GzipWriter)output).SetCloseStream(Output != null ? CloseStreamAfterCompress : true);
 					}
 					else if (streamMode)
 					{
-						output = new AesEncryptStream((ReadStream)target, ChunkSize, Streaming ? this : null);
-						((AesEncryptStream)output).SetCloseStream(OutputStream != null ? CloseStream : true);
+						output = new AesEncryptStream((ReadStream)target, BlockSize, Streaming ? this : null);
+						((AesEncryptStream)output).SetCloseStream(Output != null ? CloseStreamAfterCompress : true);
 					}
 					else
 					{
 						output = (ReadStream)target;
 					}
-					for (int i = 0; i < this.Entries.GetCount(); i++)
+					for (int i = 0; i < this.Entries.CountItems(); i++)
 					{
-						if (this.SelectedFlags[i] && !IsCancelled2)
+						if (this.Selected[i] && !Aborted)
 						{
 							WriteTarEntry(i, output as ReadStream);
 						}
@@ -623,10 +629,10 @@ namespace ZipOpsc
 						}
 						if (!IsCancelled && !streamMode && Streaming)
 						{
-							ReportChunk(trailer, Mode, ((ArchiveCompressor)this).GetArchivePath(), BytesWritten);
+							ReportProgress(trailer, Mode, ((ArchiveCompressor)this).GetArchivePath(), BytesProcessed);
 						}
 					}
-					if ((IsCancelled || streamMode || OutputStream == null || CloseStream) && (ReadStream)output != null)
+					if ((IsCancelled || streamMode || Output == null || CloseStreamAfterCompress) && (ReadStream)output != null)
 					{
 						((ReadStream)output).Close();
 					}
@@ -635,7 +641,7 @@ namespace ZipOpsc
 				{
 					try
 					{
-						if ((IsCancelled || streamMode || OutputStream == null || CloseStream) && output as ReadStream != null)
+						if ((IsCancelled || streamMode || Output == null || CloseStreamAfterCompress) && output as ReadStream != null)
 						{
 							((ReadStream)output).Close();
 						}
@@ -643,14 +649,14 @@ namespace ZipOpsc
 					catch (Exception)
 					{
 					}
-					RethrowAsArchiveError(ex);
+					RethrowError(ex);
 				}
 			}
 			finally
 			{
 				State = 0;
 			}
-			if (IsCancelled2)
+			if (Aborted)
 			{
 				try
 				{
@@ -659,19 +665,19 @@ namespace ZipOpsc
 				catch (Exception)
 				{
 				}
-				ResetState();
+				Reset();
 			}
 		}
 
 		public void SeekPosition(long position, int percent)
 		{
-			if (((ArchiveCompressor)this).ProgressHandler != null)
+			if (((ArchiveCompressor)this).Callback != null)
 			{
-				((ArchiveCompressor)this).ProgressHandler.ReportProgress(null, "", position, percent);
+				((ArchiveCompressor)this).Callback.ReportProgress(null, "", position, percent);
 			}
 			try
 			{
-				((ExpectSession)this).WaitWithTimeout(0);
+				((ExpectSession)this).WaitTimeout(0);
 			}
 			catch (ZipException ex)
 			{
@@ -681,13 +687,13 @@ namespace ZipOpsc
 
 		public void SeekTo(long position, int percent)
 		{
-			if (((ArchiveCompressor)this).ProgressHandler != null)
+			if (((ArchiveCompressor)this).Callback != null)
 			{
-				((ArchiveCompressor)this).ProgressHandler.ReportProgress(null, "", position, percent);
+				((ArchiveCompressor)this).Callback.ReportProgress(null, "", position, percent);
 			}
 			try
 			{
-				((ExpectSession)this).WaitWithTimeout(0);
+				((ExpectSession)this).WaitTimeout(0);
 			}
 			catch (ZipException ex)
 			{
@@ -711,7 +717,7 @@ namespace ZipOpsc
 			return file;
 		}
 
-		protected internal override void ClearEntries()
+		protected internal override void ResetEntries()
 		{
 			ArchiveWrapper.AddToList<object, ArrayList>(this.Entries, new FileItem(), 'Ϟ', 'ό');
 		}
@@ -774,7 +780,7 @@ namespace ZipOpsc
 			if (IsCancelled || streamMode)
 			{
 				ExtractToTemp();
-				if (IsCancelled2)
+				if (Aborted)
 				{
 					return;
 				}
@@ -802,7 +808,7 @@ namespace ZipOpsc
 				}
 				catch (ZipException ex)
 				{
-					RequestConfirmation(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
+					ConfirmOrThrow(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
 				}
 				if (header == null && (offset = NextHeaderOffset(offset, 0L)) != -1L)
 				{
@@ -812,7 +818,7 @@ namespace ZipOpsc
 					}
 					catch (ZipException ex)
 					{
-						RequestConfirmation(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
+						ConfirmOrThrow(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
 					}
 				}
 				if (header == null)
@@ -839,7 +845,7 @@ namespace ZipOpsc
 			{
 				TarHeader header = (TarHeader)Headers.GetAt(i);
 				ArchiveWrapper.AddToList<object, ArrayList>(this.Entries, new FileItem(), 'ɕ', 'ɇ');
-				FileItem item = (FileItem)this.Entries.GetAt(i);
+				FileItem item = (FileItem)this.Entries.ItemAt(i);
 				item.SetModifiedTime(DateTimeConverter.FromUnixMilliseconds(header.ModifiedTime * 1000L));
 				item.SetName(NormalizeName(header.Name));
 				item.SetDirectory(IsDirectoryName(header.Name));
@@ -940,20 +946,20 @@ namespace ZipOpsc
 			return header;
 		}
 
-		public override void Finish()
+		public override void Open()
 		{
-			IsCancelled2 = false;
-			if (((ArchiveCompressor)this).IsBusy())
+			Aborted = false;
+			if (((ArchiveCompressor)this).EnsureMasterThread())
 			{
-				this.Fail(125, "Component is busy.");
+				this.ThrowError(125, "Component is busy.");
 			}
 			if (InputStream == null && EncodingGuard.CompareStrings<string, string>(((ArchiveCompressor)this).ArchivePath, "", 263, 'Ď'))
 			{
-				this.Fail(119, "A valid archive filename must be specified.");
+				this.ThrowError(119, "A valid archive filename must be specified.");
 			}
 			if (InputStream == null && !new FileEntry(((ArchiveCompressor)this).ArchivePath).Exists())
 			{
-				this.Fail(119, "Archive does not exist. Please specify a valid archive filename.");
+				this.ThrowError(119, "Archive does not exist. Please specify a valid archive filename.");
 			}
 			try
 			{
@@ -962,19 +968,19 @@ namespace ZipOpsc
 					FinishInput();
 				}
 				State = 1;
-				IsCancelled2 = false;
+				Aborted = false;
 				ReadHeaders();
 				FinishInput();
 			}
 			catch (IOException ex)
 			{
 				AesEncryptStream.ClearList<ArrayList>(this.Entries, 'â', 165);
-				((ArchiveCompressor)this).Finish();
-				RethrowAsArchiveError(ex);
+				FinishOperation();
+				RethrowError(ex);
 			}
 		}
 
-		protected internal override string ApplyConfigProperty(ConfigPropertyReader option)
+		protected internal override string GetConfigValue(ConfigPropertyReader option)
 		{
 			object result;
 			if (option.MatchesName("setfilepermissions"))
@@ -997,7 +1003,7 @@ namespace ZipOpsc
 				}
 				else
 				{
-					this.SetStreaming(option.AsBool());
+					this.BoolToString(option.AsBool());
 					result = "";
 				}
 			}
@@ -1051,7 +1057,7 @@ namespace ZipOpsc
 			}
 			else
 			{
-				result = base.ApplyConfigProperty(option);
+				result = base.GetConfigValue(option);
 			}
 			return result as string;
 		}
@@ -1077,36 +1083,36 @@ namespace ZipOpsc
 			throw new ZipException(131, "Tar permissions are not supported in .NET.");
 		}
 
-		protected internal override void ProcessEntry(int index)
+		protected internal override void ExtractEntry(int index)
 		{
 			TarHeader header = (TarHeader)Headers.GetValueAt(index);
-			if (LeavesBaseDirectory(((FileItem)this.Entries.GetAt(index)).GetPath()))
+			if (LeavesBaseDirectory(((FileItem)this.Entries.ItemAt(index)).GetPath()))
 			{
-				RequestConfirmation("The path of the current entry points outside the extraction directory. This error may be ignored within the Error event to extract the other files in the archive.", 113, index, header.Name);
+				ConfirmOrThrow("The path of the current entry points outside the extraction directory. This error may be ignored within the Error event to extract the other files in the archive.", 113, index, header.Name);
 				return;
 			}
 			if (header.IsDirectory)
 			{
-				string path = PathHelper.Concat<string, string>(this.BaseDirectory, ((FileItem)this.Entries.GetAt(index)).GetPath(), 623, 520);
+				string path = PathHelper.Concat<string, string>(this.ExtractPath, ((FileItem)this.Entries.ItemAt(index)).GetPath(), 623, 520);
 				FileEntry directory = new FileEntry(path);
 				directory.TryCreateDirectory();
 				if (!directory.IsDirectory())
 				{
-					this.Fail(113, "Failed to create necessary directories.");
+					this.ThrowError(113, "Failed to create necessary directories.");
 				}
 			}
 			else if (Bzip2Decoder.GetTextLength<string>(header.SymLinkName, 593, 514) > 0)
 			{
-				RequestConfirmation("The current file is a symlink, and extracting symlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 134, index, header.Name);
+				ConfirmOrThrow("The current file is a symlink, and extracting symlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 134, index, header.Name);
 			}
 			else if (Bzip2Decoder.GetTextLength<string>(header.HardLinkName, 90, 9) > 0)
 			{
-				RequestConfirmation("The current file is a hardlink, and extracting hardlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 135, index, header.Name);
+				ConfirmOrThrow("The current file is a hardlink, and extracting hardlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 135, index, header.Name);
 			}
 			else
 			{
 				object data = new BoundedSubStream(this.ArchiveStream, header.DataOffset, header.Size);
-				FileItem item = (FileItem)this.Entries.GetAt(index);
+				FileItem item = (FileItem)this.Entries.ItemAt(index);
 				WriteEntry(item.GetPath(), item.GetName(), data as ReadStream, header.ModifiedTime * 1000L, index);
 			}
 			if (permissionsEnabled)

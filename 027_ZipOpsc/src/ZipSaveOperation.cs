@@ -37,19 +37,19 @@ namespace ZipOpsc
 			buffer = ConfigurableBase.EmptyBytes;
 			if ((sink is IWriteSink))
 			{
-				base.ProgressHandler = ((IWriteSink) sink);
+				base.Callback = ((IWriteSink) sink);
 			}
 		}
 
-		protected internal override string ApplyConfigProperty(ConfigPropertyReader property)
+		protected internal override string GetConfigValue(ConfigPropertyReader property)
 		{
 			if (property.MatchesName("writetoprogressevent"))
 			{
 				if (property.IsFlag())
 				{
-					return TripleTeaEncryptor.ConcatPair("", (System.Object) base.Q(), 545, 639);
+					return TripleTeaEncryptor.ConcatPair("", (System.Object) IsStreaming(), 545, 639);
 				}
-				v(property.AsBool());
+				BoolToString(property.AsBool());
 				return "";
 			}
 			if (property.MatchesName("BlockSize"))
@@ -61,16 +61,16 @@ namespace ZipOpsc
 				blockSize = property.AsInt();
 				return "";
 			}
-			return base.ApplyConfigProperty(property);
+			return base.GetConfigValue(property);
 		}
 
 		public void SetArchiveName(String name)
 		{
-			if (jy == 2)
+			if (State == 2)
 			{
-				Fail(125, "Component is busy.");
+				ThrowError(125, "Component is busy.");
 			}
-			outputName = Y(name);
+			outputName = NormalizePath(name);
 		}
 
 		public override void SetArchivePath(string archive)
@@ -81,28 +81,28 @@ namespace ZipOpsc
 
 		public void SetSource(ReadStream source)
 		{
-			ki = source;
+			InputStream = source;
 			Process();
 		}
 
 		public void OpenArchive()
 		{
-			if (base.IsBusy())
+			if (base.EnsureMasterThread())
 			{
-				Fail(125, "Component is busy.");
+				ThrowError(125, "Component is busy.");
 			}
-			kb = false;
+			Aborted = false;
 			EnsureOpen();
 			// Only one entry is extracted per call; the state becomes 0 when the input is used up,
 			// otherwise 1 with the reader closed.
 			ExtractNext();
 			if (IsFinished())
 			{
-				jy = 0;
+				State = 0;
 			}
 			else
 			{
-				jy = 1;
+				State = 1;
 				if (holder.stream != null)
 				{
 					holder.stream.r();
@@ -143,14 +143,14 @@ namespace ZipOpsc
 
 		public void EnsureOpen()
 		{
-			if (base.IsBusy())
+			if (base.EnsureMasterThread())
 			{
-				Fail(125, "Component is busy.");
+				ThrowError(125, "Component is busy.");
 			}
 			// Either a source stream or an archive file name is needed.
-			if (ki == null && EncodingGuard.CompareStrings(base.ArchivePath, "", 329, '\u0140'))
+			if (InputStream == null && EncodingGuard.CompareStrings(base.ArchivePath, "", 329, '\u0140'))
 			{
-				Fail(119, "A valid archive filename must be specified.");
+				ThrowError(119, "A valid archive filename must be specified.");
 			}
 			if (t)
 			{
@@ -171,7 +171,7 @@ namespace ZipOpsc
 				{
 					// A stream supplied by the caller is not closed here; only a reader opened on
 					// a file is closed.
-					if (ki == null)
+					if (InputStream == null)
 					{
 						holder.stream.r();
 					}
@@ -183,14 +183,14 @@ namespace ZipOpsc
 
 		public void WriteBytes(byte[] data, int offset, int count)
 		{
-			ReportChunk(data, count, base.ArchivePath, BytesWritten);
+			ReportProgress(data, count, base.ArchivePath, BytesProcessed);
 		}
 
 		private void ExtractNext()
 		{
-			if (ki == null && EncodingGuard.CompareStrings(base.ArchivePath, "", 168, '\u00A1'))
+			if (InputStream == null && EncodingGuard.CompareStrings(base.ArchivePath, "", 168, '\u00A1'))
 			{
-				Fail(119, "A valid archive stream or filename must be specified.");
+				ThrowError(119, "A valid archive stream or filename must be specified.");
 			}
 			// outputName is changed for the duration of the extraction and put back in the finally
 			// block.
@@ -199,17 +199,17 @@ namespace ZipOpsc
 			outputName = entryName;
 			try
 			{
-				BytesWritten = 0;
+				BytesProcessed = 0;
 				OpenReader();
-				base.TotalSize = holder.stream.B();
+				base.TotalBytes = holder.stream.B();
 				if (IsFinished())
 				{
 					holder.stream.X(false);
 				}
-				jy = 3;
+				State = 3;
 				bool[] skip = new bool[1];
 				String previousName = outputName;
-				g(entryIndex, skip);
+				ReportFailure(entryIndex, skip);
 				// If an event handler renamed the output, the name is built again.
 				if (!PemEncoding.IsEqualIgnoreCase(outputName, previousName))
 				{
@@ -226,15 +226,15 @@ namespace ZipOpsc
 				{
 					System.DateTime now = DateTimeFactory.l('\u0362', 792);
 					long modified = DateTimeConverter.ToUnixMilliseconds(CipherOutputStreamBase.GetTicks(ref now, '\0', 'I'));
-					if (!this.N(entryName, entryName, holder.stream, modified, 0))
+					if (!this.WriteEntry(entryName, entryName, holder.stream, modified, 0))
 					{
 						DrainStream();
 					}
 				}
-				if (!kb && !skipped)
+				if (!Aborted && !skipped)
 				{
 					this.N(entryIndex);
-					Y(0);
+					NotifyStage(0);
 				}
 				entryIndex++;
 			}
@@ -251,12 +251,12 @@ namespace ZipOpsc
 				catch (System.Exception)
 				{
 				}
-				RethrowAsArchiveError(ex);
+				RethrowError(ex);
 			}
 			finally
 			{
 				outputName = savedName;
-				jy = 1;
+				State = 1;
 				t = false;
 			}
 		}
@@ -277,9 +277,9 @@ namespace ZipOpsc
 			{
 				try
 				{
-					if (ki != null)
+					if (InputStream != null)
 					{
-						holder.stream = new qT(ki);
+						holder.stream = new qT(InputStream);
 						holder.stream.j(r);
 					}
 					else
@@ -320,10 +320,10 @@ namespace ZipOpsc
 			String result = "";
 			if (Bzip2Decoder.l(outputFolder, 2, 81) > 0)
 			{
-				F(outputFolder);
+				EnsureDirectory(outputFolder);
 				result = outputFolder;
 			}
-			String directory = WX(outputName);
+			String directory = GetDirectory(outputName);
 			if (Bzip2Decoder.l(outputFolder, 385, 466) == 0 && Bzip2Decoder.l(outputName, 282, 329) > 0)
 			{
 				result = PathHelper.F(result, outputName, 551, 576);
@@ -331,7 +331,7 @@ namespace ZipOpsc
 			else
 			{
 				bool plainName = Bzip2Decoder.l(directory, 998, 949) == 0 && Bzip2Decoder.l(outputName, 248, 171) > 0;
-				String fileName = WW(plainName ? outputName : base.ArchivePath);
+				String fileName = GetFileNameOnly(plainName ? outputName : base.ArchivePath);
 				// A ".bz2" suffix is dropped, so "data.bz2" becomes "data"; entries after the
 				// first get an "N_" prefix, such as "1_data".
 				if (EncodingGuard.CompareStrings(HmacSha256.ToLowerText(fileName, '\u020E', 634), ".bz2", 262, '\u010C'))
