@@ -58,9 +58,9 @@ namespace ZipOpsc
 			pendingError = null;
 			tarWriter = null;
 			secondaryWriter = null;
-			if (events is IExtractCallbacks)
+			if (events is IChunkWriter)
 			{
-				((ArchiveCompressor)this).Callback = (IExtractCallbacks)events;
+				((ArchiveCompressor)this).Callback = (IChunkWriter)events;
 			}
 			IsInitialized = true;
 		}
@@ -394,7 +394,7 @@ namespace ZipOpsc
 			streamMode = value;
 		}
 
-		public int GetStateFlag()
+		public int PopMasterThread()
 		{
 			return BlockSize;
 		}
@@ -673,7 +673,7 @@ namespace ZipOpsc
 		{
 			if (((ArchiveCompressor)this).Callback != null)
 			{
-				((ArchiveCompressor)this).Callback.ReportProgress(null, "", position, percent);
+				((ArchiveCompressor)this).Callback.WriteRecord(null, "", position, percent);
 			}
 			try
 			{
@@ -689,7 +689,7 @@ namespace ZipOpsc
 		{
 			if (((ArchiveCompressor)this).Callback != null)
 			{
-				((ArchiveCompressor)this).Callback.ReportProgress(null, "", position, percent);
+				((ArchiveCompressor)this).Callback.WriteRecord(null, "", position, percent);
 			}
 			try
 			{
@@ -704,13 +704,13 @@ namespace ZipOpsc
 		private FileEntry CreateTempFile(string prefix, string suffix)
 		{
 			FileEntry file = null;
-			if (PemEncoding.IsNullOrEmpty(GetOptionsString()))
+			if (PemEncoding.IsNullOrEmpty(GetMasterThread()))
 			{
 				file = FileEntry.CreateDefault(prefix, suffix);
 			}
 			else
 			{
-				FileEntry directory = new FileEntry(GetOptionsString());
+				FileEntry directory = new FileEntry(GetMasterThread());
 				file = FileEntry.CombineWith(prefix, suffix, directory);
 			}
 			ArchiveWrapper.AddToList<object, ArrayList>(this.state.TempFiles, file, '˦', '˴');
@@ -760,16 +760,16 @@ namespace ZipOpsc
 			}
 		}
 
-		public override void ResetState2()
+		public override void Abort()
 		{
-			base.ResetState2();
+			base.Abort();
 			if (tarWriter != null)
 			{
-				tarWriter.ResetState2();
+				tarWriter.Abort();
 			}
 			if (secondaryWriter != null)
 			{
-				secondaryWriter.ResetState2();
+				secondaryWriter.Abort();
 			}
 		}
 
@@ -980,78 +980,78 @@ namespace ZipOpsc
 			}
 		}
 
-		protected internal override string GetConfigValue(ConfigPropertyReader option)
+		protected internal override string GetConfigValue(ConfigEntry option)
 		{
 			object result;
-			if (option.MatchesName("setfilepermissions"))
+			if (option.Matches("setfilepermissions"))
 			{
-				if (option.IsFlag())
+				if (option.GetFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", ArePermissionsEnabled(), 354, 316);
 				}
 				else
 				{
-					this.SetPermissionsEnabled(option.AsBool());
+					this.SetPermissionsEnabled(option.ParseBool());
 					result = "";
 				}
 			}
-			else if (option.MatchesName("writetoprogressevent"))
+			else if (option.Matches("writetoprogressevent"))
 			{
-				if (option.IsFlag())
+				if (option.GetFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", ((ArchiveCompressor)this).IsStreaming(), 944, 1006);
 				}
 				else
 				{
-					this.BoolToString(option.AsBool());
+					this.BoolToString(option.ParseBool());
 					result = "";
 				}
 			}
-			else if (option.MatchesName("extranullbytes"))
+			else if (option.Matches("extranullbytes"))
 			{
-				if (option.IsFlag())
+				if (option.GetFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", Mode, 197, 155);
 				}
 				else
 				{
-					Mode = option.AsInt();
+					Mode = option.ParseInt();
 					result = "";
 				}
 			}
-			else if (option.MatchesName("UseBzip2Compression"))
+			else if (option.Matches("UseBzip2Compression"))
 			{
-				if (option.IsFlag())
+				if (option.GetFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", IsStreamMode(), 810, 884);
 				}
 				else
 				{
-					SetStreamMode(option.AsBool());
+					SetStreamMode(option.ParseBool());
 					result = "";
 				}
 			}
-			else if (option.MatchesName("BlockSize"))
+			else if (option.Matches("BlockSize"))
 			{
-				if (option.IsFlag())
+				if (option.GetFlag())
 				{
-					result = TripleTeaEncryptor.ConcatPair<object, object>("", GetStateFlag(), 44, 114);
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", PopMasterThread(), 44, 114);
 				}
 				else
 				{
-					this.SetBlockSize(option.AsInt());
+					this.SetBlockSize(option.ParseInt());
 					result = "";
 				}
 			}
-			else if (option.MatchesName("TempPath"))
+			else if (option.Matches("TempPath"))
 			{
-				if (option.IsFlag())
+				if (option.GetFlag())
 				{
-					result = PathHelper.Concat<string, string>("", GetOptionsString(), 913, 1014);
+					result = PathHelper.Concat<string, string>("", GetMasterThread(), 913, 1014);
 				}
 				else
 				{
-					SetTempPath(option.Value());
+					SetTempPath(option.GetValueText());
 					result = "";
 				}
 			}
@@ -1130,7 +1130,7 @@ namespace ZipOpsc
 			Headers = null;
 		}
 
-		public string GetOptionsString()
+		public string GetMasterThread()
 		{
 			return ProgressText;
 		}

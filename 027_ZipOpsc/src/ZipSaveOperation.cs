@@ -29,36 +29,36 @@ namespace ZipOpsc
 			entryIndex = 0;
 			// The default BlockSize is 9 and can be changed through the "BlockSize" option.
 			blockSize = 9;
-			t = false;
+			Pending = false;
 			outputName = "";
 			outputFolder = "";
 			inputStream = null;
 			holder.stream = null;
 			buffer = ConfigurableBase.EmptyBytes;
-			if ((sink is IWriteSink))
+			if ((sink is IChunkWriter))
 			{
-				base.Callback = ((IWriteSink) sink);
+				base.Callback = ((IChunkWriter) sink);
 			}
 		}
 
-		protected internal override string GetConfigValue(ConfigPropertyReader property)
+		protected internal override string GetConfigValue(ConfigEntry property)
 		{
-			if (property.MatchesName("writetoprogressevent"))
+			if (property.Matches("writetoprogressevent"))
 			{
-				if (property.IsFlag())
+				if (property.GetFlag())
 				{
 					return TripleTeaEncryptor.ConcatPair("", (System.Object) IsStreaming(), 545, 639);
 				}
-				BoolToString(property.AsBool());
+				BoolToString(property.ParseBool());
 				return "";
 			}
-			if (property.MatchesName("BlockSize"))
+			if (property.Matches("BlockSize"))
 			{
-				if (property.IsFlag())
+				if (property.GetFlag())
 				{
 					return TripleTeaEncryptor.ConcatPair("", (System.Object) blockSize, 741, 699);
 				}
-				blockSize = property.AsInt();
+				blockSize = property.ParseInt();
 				return "";
 			}
 			return base.GetConfigValue(property);
@@ -152,7 +152,7 @@ namespace ZipOpsc
 			{
 				ThrowError(119, "A valid archive filename must be specified.");
 			}
-			if (t)
+			if (Pending)
 			{
 				return ;
 			}
@@ -163,7 +163,7 @@ namespace ZipOpsc
 				{
 					holder.stream.j();
 				}
-				t = true;
+				Pending = true;
 			}
 			catch (ZipException ex)
 			{
@@ -257,7 +257,7 @@ namespace ZipOpsc
 			{
 				outputName = savedName;
 				State = 1;
-				t = false;
+				Pending = false;
 			}
 		}
 
@@ -307,7 +307,7 @@ namespace ZipOpsc
 				}
 				// A new reader starts counting entries from zero.
 				entryIndex = 0;
-				t = false;
+				Pending = false;
 			}
 		}
 
