@@ -13,13 +13,13 @@ namespace ZipOpsc
  */
 	internal class CipherOutputStreamBase : ReadStream 
 	{
-		internal static void SetCapacity<T0>(T0 builder, int capacity, int key1, int key2) where T0 : System.Text.StringBuilder
+		internal static void SetCapacity<T0>(T0 builder, int capacity, int key1, int key2) where T0 : class
 		{
-			builder.Capacity = capacity;
+			((System.Text.StringBuilder)(object)builder).Capacity = capacity;
 		}
 
 		internal ChecksumState Sink;
-		protected internal IArchiveSink Flusher = null;
+		protected internal IBufferStream Flusher = null;
 		protected internal DeflaterEngine Writer = null;
 		protected internal bool HeaderWritten = false;
 		internal bool IsOpen = true; // closed flag
@@ -36,14 +36,14 @@ namespace ZipOpsc
 		{
 			if (Flusher!=null)
 			{
-				Flusher.SetSkipAll(skipAll);
+				Flusher.SetBuffered(skipAll);
 			}
 		}
 
 
 		internal void WriteByteValue(int value)
 		{
-			Writer.d(value);
+			Writer.PassThroughByte(value);
 		}
 
 
@@ -84,7 +84,7 @@ namespace ZipOpsc
 				HeaderWritten = true;
 			}
 
-			Writer.U(data, offset, count);
+			Writer.Write(data, offset, count);
 		}
 
 		/// <summary>
@@ -99,12 +99,12 @@ namespace ZipOpsc
 			if ( !HeaderWritten )
 				WriteHeader();
 
-			Writer.pn();
+			Writer.WriteCentralDirectory();
 			WriteFooter();
 			// The flusher is finished and reset after the footer so that the footer is included in
 			// what it outputs.
-			Flusher.Finish();
-			Flusher.Reset();
+			Flusher.Start();
+			Flusher.Stop();
 
 			IsOpen = true;
 		}
@@ -114,13 +114,13 @@ namespace ZipOpsc
 			if ( IsOpen == true )
 				throw new IOException ( "Output stream was already closed." );
 
-			Writer.X();
-			Flusher.Finish();
+			Writer.Flush();
+			Flusher.Start();
 		}
 
 		protected internal void WriteLength(int length)
 		{
-			Writer.A(length);
+			Writer.WriteInt(length);
 		}
 
 
@@ -160,7 +160,7 @@ namespace ZipOpsc
 	{
 		public AesEncryptStream (ReadStream output, int bufferSize, IBufferWriter target)
 		{
-			Flusher = new ArchiveWriter (output, target);
+			Flusher = new BufferedTransport (output, target);
 			BlockEncoder encoder = new BlockEncoder (bufferSize);
 			encoder.ChainWriter(this);
 			this.Writer = new DeflaterEngine(Flusher, encoder as CodecBase);
@@ -178,7 +178,7 @@ namespace ZipOpsc
 		/// </summary>
 		public override void Write (byte[] data, int offset, int count)
 		{
-			this.Writer.U(data, offset, count);
+			this.Writer.Write(data, offset, count);
 		}
 
 
@@ -192,7 +192,7 @@ namespace ZipOpsc
 			try
 			{
 				// IOExceptions from the writer are swallowed here; the caller is not told of them.
-				this.Writer.s(data, count);
+				this.Writer.EncryptAndWrite(data, count);
 			}
 			catch (IOException)
 			{
