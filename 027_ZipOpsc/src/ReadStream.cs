@@ -9,7 +9,7 @@ namespace ZipOpsc
 	/// filter another stream override the virtual members. Reads return -1 at the end of the
 	/// stream. The short names are the forms the callers use.
 	/// </summary>
-	internal class ReadStream
+	internal class ReadStream : FenreNix.ByteSink
 	{
 		internal Stream N;
 
@@ -20,6 +20,7 @@ namespace ZipOpsc
 		public ReadStream(Stream stream)
 		{
 			N = stream;
+			o = stream;
 		}
 
 		public static implicit operator ReadStream(Stream stream)
@@ -38,12 +39,12 @@ namespace ZipOpsc
 			set { N = value; }
 		}
 
-		public virtual int ReadByte()
+		public override int ReadByte()
 		{
 			return N.ReadByte();
 		}
 
-		public virtual int Read(byte[] buffer, int offset, int count)
+		public override int Read(byte[] buffer, int offset, int count)
 		{
 			if (count == 0)
 			{
@@ -59,13 +60,13 @@ namespace ZipOpsc
 			return (int)(N.Length - N.Position);
 		}
 
-		public virtual int Available()
+		public override int Available()
 		{
 			return Length();
 		}
 
 		/// <summary>Moves the position by count bytes (back when negative) and returns how far it moved.</summary>
-		public virtual long Skip(long count)
+		public override long Skip(long count)
 		{
 			if (N.CanSeek)
 			{
@@ -80,7 +81,7 @@ namespace ZipOpsc
 			return skipped;
 		}
 
-		public long Seek(long count)
+		public override long Seek(long count)
 		{
 			return Skip(count);
 		}
@@ -91,7 +92,7 @@ namespace ZipOpsc
 			return N.Length;
 		}
 
-		public virtual void Write(byte[] buffer, int offset, int count)
+		public override void Write(byte[] buffer, int offset, int count)
 		{
 			N.Write(buffer, offset, count);
 		}
@@ -101,7 +102,7 @@ namespace ZipOpsc
 			WriteBytes(buffer, 0, buffer.Length);
 		}
 
-		public virtual void Write(int value)
+		public new virtual void Write(int value)
 		{
 			WriteBytes(new byte[] { (byte)value }, 0, 1);
 		}
@@ -116,7 +117,7 @@ namespace ZipOpsc
 			Write(value);
 		}
 
-		public virtual void Flush()
+		public override void Flush()
 		{
 			N.Flush();
 		}
@@ -130,7 +131,7 @@ namespace ZipOpsc
 			}
 		}
 
-		public virtual void Close()
+		public override void Close()
 		{
 			Finish();
 		}

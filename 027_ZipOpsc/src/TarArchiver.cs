@@ -300,9 +300,9 @@ namespace ZipOpsc
 			return header;
 		}
 
-		public ObjectList GetEntryList()
+		public TrackedArrayList GetEntryList()
 		{
-			return this.Entries as ObjectList;
+			return this.Entries;
 		}
 
 		protected internal override void Commit()
