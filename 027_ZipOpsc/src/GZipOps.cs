@@ -158,7 +158,7 @@ namespace ZipOpsc
 
 	internal sealed class AesEncryptStream : CipherOutputStreamBase, IBufferWriter
 	{
-		public AesEncryptStream (ReadStream output, int bufferSize, IBufferWriter target)
+		public AesEncryptStream (ReadStream output, int bufferSize, IBlockWriter target)
 		{
 			Flusher = new BufferedTransport (output, target);
 			BlockEncoder encoder = new BlockEncoder (bufferSize);

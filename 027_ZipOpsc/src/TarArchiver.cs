@@ -5,7 +5,7 @@ using System.IO;
 
 namespace ZipOpsc
 {
-	internal sealed class TarArchiver : ArchiveExtractor, IBufferWriter, IOffsetHandler, IPositionSeeker
+	internal sealed class TarArchiver : ArchiveExtractor, IBlockWriter, IOffsetHandler, IPositionSeeker
 	{
 		internal static void ConfigureKeySize<T0>(T0 algorithm, int blockSize, int key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
 		{
@@ -94,7 +94,7 @@ namespace ZipOpsc
 			this.state.TempFiles.Clear();
 		}
 
-		public void WriteBytes(byte[] data, int offset, int count)
+		public void WriteBlock(byte[] data, int offset, int count)
 		{
 			ReportProgress(data, count, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 		}
@@ -598,12 +598,12 @@ namespace ZipOpsc
 					{
 						output = new GzipWriter((ReadStream)target, CompressedFileName, Streaming ? this : null);
 						((GzipWriter)output).SetComment(GetTempTarName(((ArchiveCompressor)this).ArchivePath));
-						((GzipWriter)output).SetCloseStream(Output != null ? CloseStreamAfterCompress : true);
+						((GzipWriter)output).ApplyEndMark(Output != null ? CloseStreamAfterCompress : true);
 					}
 					else if (streamMode)
 					{
 						output = new AesEncryptStream((ReadStream)target, BlockSize, Streaming ? this : null);
-						((AesEncryptStream)output).SetCloseStream(Output != null ? CloseStreamAfterCompress : true);
+						((AesEncryptStream)output).FlushPending(Output != null ? CloseStreamAfterCompress : true);
 					}
 					else
 					{
@@ -848,7 +848,7 @@ namespace ZipOpsc
 				FileItem item = (FileItem)this.Entries.ItemAt(i);
 				item.SetModifiedTime(DateTimeConverter.FromUnixMilliseconds(header.ModifiedTime * 1000L));
 				item.SetName(NormalizeName(header.Name));
-				item.SetDirectory(IsDirectoryName(header.Name));
+				item.SetDirectory(endsWithSeparator(header.Name));
 				item.SetSize(header.Size);
 				item.SetCompressedSize(item.GetSize());
 				item.SetFlags(0);
