@@ -1,3 +1,4 @@
+using FenreNix;
 using System;
 using System.Collections;
 using System.IO;
@@ -12,14 +13,14 @@ namespace ZipOpsc
  */
 	internal class CipherOutputStreamBase : ReadStream 
 	{
-		internal static void SetCapacity<T0>(T0 builder, int capacity, int key1, int key2) where T0 : System.Text.StringBuilder
+		internal static void SetCapacity<T0>(T0 builder, int capacity, int key1, int key2) where T0 : class
 		{
-			builder.Capacity = capacity;
+			((System.Text.StringBuilder)(object)builder).Capacity = capacity;
 		}
 
 		internal ChecksumState Sink;
-		protected internal IArchiveSink Flusher = null;
-		protected internal CipherWriter Writer = null;
+		protected internal IBufferStream Flusher = null;
+		protected internal DeflaterEngine Writer = null;
 		protected internal bool HeaderWritten = false;
 		internal bool IsOpen = true; // closed flag
 
@@ -35,14 +36,14 @@ namespace ZipOpsc
 		{
 			if (Flusher!=null)
 			{
-				Flusher.SetSkipAll(skipAll);
+				Flusher.SetBuffered(skipAll);
 			}
 		}
 
 
 		internal void WriteByteValue(int value)
 		{
-			Writer.d(value);
+			Writer.PassThroughByte(value);
 		}
 
 
@@ -83,7 +84,7 @@ namespace ZipOpsc
 				HeaderWritten = true;
 			}
 
-			Writer.U(data, offset, count);
+			Writer.Write(data, offset, count);
 		}
 
 		/// <summary>
@@ -98,12 +99,12 @@ namespace ZipOpsc
 			if ( !HeaderWritten )
 				WriteHeader();
 
-			Writer.pn();
+			Writer.WriteCentralDirectory();
 			WriteFooter();
 			// The flusher is finished and reset after the footer so that the footer is included in
 			// what it outputs.
-			Flusher.Finish();
-			Flusher.Reset();
+			Flusher.Start();
+			Flusher.Stop();
 
 			IsOpen = true;
 		}
@@ -113,13 +114,13 @@ namespace ZipOpsc
 			if ( IsOpen == true )
 				throw new IOException ( "Output stream was already closed." );
 
-			Writer.X();
-			Flusher.Finish();
+			Writer.Flush();
+			Flusher.Start();
 		}
 
 		protected internal void WriteLength(int length)
 		{
-			Writer.A(length);
+			Writer.WriteInt(length);
 		}
 
 
@@ -157,12 +158,12 @@ namespace ZipOpsc
 
 	internal sealed class AesEncryptStream : CipherOutputStreamBase, IBufferWriter
 	{
-		public AesEncryptStream (ReadStream output, int bufferSize, IBufferWriter target)
+		public AesEncryptStream (ReadStream output, int bufferSize, IBlockWriter target)
 		{
-			Flusher = new ArchiveWriter (output, target);
+			Flusher = new BufferedTransport (output, target);
 			BlockEncoder encoder = new BlockEncoder (bufferSize);
 			encoder.ChainWriter(this);
-			this.Writer = new CipherWriter(Flusher, encoder as CoderBase);
+			this.Writer = new DeflaterEngine(Flusher, encoder as CodecBase);
 			// This stream writes no header, so it is marked as already written.
 			this.HeaderWritten = true;
 		}
@@ -177,7 +178,7 @@ namespace ZipOpsc
 		/// </summary>
 		public override void Write (byte[] data, int offset, int count)
 		{
-			this.Writer.U(data, offset, count);
+			this.Writer.Write(data, offset, count);
 		}
 
 
@@ -191,7 +192,7 @@ namespace ZipOpsc
 			try
 			{
 				// IOExceptions from the writer are swallowed here; the caller is not told of them.
-				this.Writer.s(data, count);
+				this.Writer.EncryptAndWrite(data, count);
 			}
 			catch (IOException)
 			{

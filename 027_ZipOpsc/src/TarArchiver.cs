@@ -1,10 +1,11 @@
+using FenreNix;
 using System;
 using System.Collections;
 using System.IO;
 
 namespace ZipOpsc
 {
-	internal sealed class TarArchiver : ZipOperationBase, IBufferWriter, IOffsetHandler, IPositionSeeker
+	internal sealed class TarArchiver : ArchiveExtractor, IBlockWriter, IOffsetHandler, IPositionSeeker
 	{
 		internal static void ConfigureKeySize<T0>(T0 algorithm, int blockSize, int key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
 		{
@@ -34,12 +35,18 @@ namespace ZipOpsc
 
 		private ArchiveState state = new ArchiveState();
 
+		// gzip wrapping, its progress text, the pending-close flag and the trailer length
+		internal bool IsCancelled;
+		internal string ProgressText;
+		internal bool IsSilent;
+		internal int Mode;
+
 		public TarArchiver(object events, object owner)
 			: base(owner)
 		{
 			IsCancelled = false;
 			streamMode = false;
-			ChunkSize = 9;
+			BlockSize = 9;
 			state.KeepOpen = false;
 			permissionsEnabled = false;
 			tempFile = "";
@@ -51,14 +58,14 @@ namespace ZipOpsc
 			pendingError = null;
 			tarWriter = null;
 			secondaryWriter = null;
-			if (events is IExtractCallbacks)
+			if (events is IChunkWriter)
 			{
-				((ZipTaskBase)this).ProgressHandler = (IExtractCallbacks)events;
+				((ArchiveCompressor)this).Callback = (IChunkWriter)events;
 			}
 			IsInitialized = true;
 		}
 
-		public override void Restart(bool value)
+		public override void Release(bool value)
 		{
 			try
 			{
@@ -87,9 +94,9 @@ namespace ZipOpsc
 			this.state.TempFiles.Clear();
 		}
 
-		public void WriteBytes(byte[] data, int offset, int count)
+		public void WriteBlock(byte[] data, int offset, int count)
 		{
-			ReportChunk(data, count, ((ZipTaskBase)this).ArchivePath, BytesWritten);
+			ReportProgress(data, count, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 		}
 
 		private string ReadNullTerminatedString()
@@ -241,7 +248,7 @@ namespace ZipOpsc
 			byte[] name = PemEncoding.EncodeDefault(entry.Name);
 			if (name.Length > 99)
 			{
-				this.Fail(103, "Compressed name of file is too long for tar header.");
+				this.ThrowError(103, "Compressed name of file is too long for tar header.");
 			}
 			ZipUtilities.CopyBlock(name, 0, header, 0, name.Length);
 			ZipUtilities.CopyBlock(entry.Mode, 0, header, 100, 8);
@@ -270,7 +277,7 @@ namespace ZipOpsc
 				byte[] link = PemEncoding.EncodeDefault(entry.SymLinkName);
 				if (link.Length > 99)
 				{
-					this.Fail(103, "SymLink name of file is too long for tar header.");
+					this.ThrowError(103, "SymLink name of file is too long for tar header.");
 				}
 				ZipUtilities.CopyBlock(link, 0, header, 157, link.Length);
 			}
@@ -280,7 +287,7 @@ namespace ZipOpsc
 				byte[] link = PemEncoding.EncodeDefault(entry.HardLinkName);
 				if (link.Length > 99)
 				{
-					this.Fail(103, "HardLink name of file is too long for tar header.");
+					this.ThrowError(103, "HardLink name of file is too long for tar header.");
 				}
 				ZipUtilities.CopyBlock(link, 0, header, 157, link.Length);
 			}
@@ -293,12 +300,12 @@ namespace ZipOpsc
 			return header;
 		}
 
-		public ObjectList GetEntryList()
+		public TrackedArrayList GetEntryList()
 		{
-			return this.Entries as ObjectList;
+			return this.Entries;
 		}
 
-		protected internal override void Complete()
+		protected internal override void Commit()
 		{
 			if (IsCancelled || streamMode)
 			{
@@ -308,7 +315,7 @@ namespace ZipOpsc
 			{
 				this.ArchiveStream.Flush();
 				IsSilent = true;
-				this.state.LastModified = new FileEntry(((ZipTaskBase)this).ArchivePath).GetModifiedTime();
+				this.state.LastModified = new FileEntry(((ArchiveCompressor)this).ArchivePath).GetModifiedTime();
 			}
 		}
 
@@ -326,7 +333,7 @@ namespace ZipOpsc
 			this.state.LastModified = 0L;
 		}
 
-		protected internal override void Begin()
+		protected internal override void Flush()
 		{
 			IsSilent = false;
 			if (this.state.KeepOpen)
@@ -338,7 +345,7 @@ namespace ZipOpsc
 				this.ArchiveStream.Seek(0L);
 				return;
 			}
-			FileEntry file = new FileEntry(IsCancelled || streamMode ? tempFile : ((ZipTaskBase)this).ArchivePath);
+			FileEntry file = new FileEntry(IsCancelled || streamMode ? tempFile : ((ArchiveCompressor)this).ArchivePath);
 			this.ArchiveStream = new ArchiveStream(file, "r");
 			if (State != 1 && this.state.LastModified != file.GetModifiedTime())
 			{
@@ -361,14 +368,14 @@ namespace ZipOpsc
 
 		public void SetOutputTarget(ReadStream stream)
 		{
-			OutputStream = stream;
+			Output = stream;
 		}
 
 		public void SetPassthrough(bool value)
 		{
-			if (((ZipTaskBase)this).IsBusy())
+			if (((ArchiveCompressor)this).EnsureMasterThread())
 			{
-				this.Fail(125, "Component is busy.");
+				this.ThrowError(125, "Component is busy.");
 			}
 			IsCancelled = value;
 		}
@@ -380,25 +387,25 @@ namespace ZipOpsc
 
 		public void SetStreamMode(bool value)
 		{
-			if (((ZipTaskBase)this).IsBusy())
+			if (((ArchiveCompressor)this).EnsureMasterThread())
 			{
-				this.Fail(125, "Component is busy.");
+				this.ThrowError(125, "Component is busy.");
 			}
 			streamMode = value;
 		}
 
-		public int GetStateFlag()
+		public int PopMasterThread()
 		{
-			return ChunkSize;
+			return BlockSize;
 		}
 
 		public void SetBlockSize(int value)
 		{
-			if (((ZipTaskBase)this).IsBusy())
+			if (((ArchiveCompressor)this).EnsureMasterThread())
 			{
-				this.Fail(125, "Component is busy.");
+				this.ThrowError(125, "Component is busy.");
 			}
-			ChunkSize = value;
+			BlockSize = value;
 		}
 
 		public bool ArePermissionsEnabled()
@@ -417,7 +424,7 @@ namespace ZipOpsc
 
 		private void WriteTarEntry(int index, ReadStream output)
 		{
-			FileItem item = (FileItem)this.Entries.GetAt(index);
+			FileItem item = (FileItem)this.Entries.ItemAt(index);
 			string path = item.GetPath();
 			TarHeader header = new TarHeader();
 			header.Name = NormalizeName(item.GetName());
@@ -436,13 +443,13 @@ namespace ZipOpsc
 				}
 				if (Streaming)
 				{
-					ReportChunk(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchivePath, BytesWritten);
+					ReportProgress(headerBytes, headerBytes.Length, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 				}
 				return;
 			}
 			bool[] accept = new bool[1];
-			accept[0] = CanOpenEntry(path, index);
-			CheckProgress(index, accept);
+			accept[0] = verifyLocalFile(path, index);
+			ReportFailure(index, accept);
 			if (!accept[0])
 			{
 				return;
@@ -488,36 +495,36 @@ namespace ZipOpsc
 			}
 			if (!IsCancelled && !streamMode && Streaming)
 			{
-				ReportChunk(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchivePath, BytesWritten);
+				ReportProgress(headerBytes, headerBytes.Length, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 			}
 			if (file.IsDirectory())
 			{
 				return;
 			}
-			byte[] buffer = new byte[ZipTaskBase.BufferSize];
+			byte[] buffer = new byte[ArchiveCompressor.BufferSize];
 			int read = 0;
 			if (source == null)
 			{
 				source = new FileStreamOpener(path);
 			}
 			int padding = 0;
-			while ((read = ((ReadStream)source).Read(buffer, 0, ZipTaskBase.BufferSize)) != -1 && !IsCancelled2)
+			while ((read = ((ReadStream)source).Read(buffer, 0, ArchiveCompressor.BufferSize)) != -1 && !Aborted)
 			{
-				BytesWritten = BytesWritten + read;
+				BytesProcessed = BytesProcessed + read;
 				if (!Streaming)
 				{
-					ReportChunk(null, 0, ((ZipTaskBase)this).ArchivePath, BytesWritten);
+					ReportProgress(null, 0, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 				}
 				else if (!IsCancelled && !streamMode)
 				{
-					ReportChunk(buffer, read, ((ZipTaskBase)this).ArchivePath, BytesWritten);
+					ReportProgress(buffer, read, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 				}
 				if (output != null)
 				{
 					output.Write(buffer, 0, read);
 				}
 				padding = 512 - (padding + read) % 512;
-				((SessionConfiguration)this).WaitWithTimeout(0);
+				((ExpectSession)this).WaitTimeout(0);
 			}
 			((ReadStream)source).Close();
 			if (padding == 512)
@@ -535,9 +542,9 @@ namespace ZipOpsc
 			}
 			if (!IsCancelled && !streamMode && Streaming)
 			{
-				ReportChunk(zeros, padding, ((ZipTaskBase)this).ArchivePath, BytesWritten);
+				ReportProgress(zeros, padding, ((ArchiveCompressor)this).ArchivePath, BytesProcessed);
 			}
-			SetProgressMode(index);
+			NotifyStage(index);
 		}
 
 		private string GetTempTarName(string archiveName)
@@ -546,7 +553,7 @@ namespace ZipOpsc
 			{
 				return "temp.tar";
 			}
-			archiveName = GetFileNamePart(archiveName);
+			archiveName = GetFileNameOnly(archiveName);
 			if (EncodingGuard.CompareStrings<string, string>(archiveName, ".tar.gz", 289, 'ī'))
 			{
 				return PemEncoding.SubstringRange(archiveName, 0, Bzip2Decoder.GetTextLength<string>(archiveName, 423, 500) - 3);
@@ -558,30 +565,30 @@ namespace ZipOpsc
 			return archiveName + ".temp.tar";
 		}
 
-		public override void Prepare()
+		public override void Save()
 		{
-			if (((ZipTaskBase)this).IsBusy())
+			if (((ArchiveCompressor)this).EnsureMasterThread())
 			{
-				this.Fail(125, "Component is busy.");
+				this.ThrowError(125, "Component is busy.");
 			}
 			object output = null;
 			try
 			{
 				try
 				{
-					if (!Initialize())
+					if (!RunOperation())
 					{
 						return;
 					}
 					State = 2;
 					object target;
-					if (OutputStream != null)
+					if (Output != null)
 					{
-						target = OutputStream;
+						target = Output;
 					}
-					else if (!EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 44, '%'))
+					else if (!EncodingGuard.CompareStrings<string, string>(((ArchiveCompressor)this).ArchivePath, "", 44, '%'))
 					{
-						target = new ConstantTableC(((ZipTaskBase)this).ArchivePath);
+						target = new ConstantTableC(((ArchiveCompressor)this).ArchivePath);
 					}
 					else
 					{
@@ -589,22 +596,22 @@ namespace ZipOpsc
 					}
 					if (IsCancelled)
 					{
-						output = new GzipOutputStream((ReadStream)target, CompressedFileName, Streaming ? this : null);
-						((GzipOutputStream)output).SetComment(GetTempTarName(((ZipTaskBase)this).ArchivePath));
-						((GzipOutputStream)output).SetCloseStream(OutputStream != null ? CloseStream : true);
+						output = new GzipWriter((ReadStream)target, CompressedFileName, Streaming ? this : null);
+						((GzipWriter)output).SetComment(GetTempTarName(((ArchiveCompressor)this).ArchivePath));
+						((GzipWriter)output).ApplyEndMark(Output != null ? CloseStreamAfterCompress : true);
 					}
 					else if (streamMode)
 					{
-						output = new AesEncryptStream((ReadStream)target, ChunkSize, Streaming ? this : null);
-						((AesEncryptStream)output).SetCloseStream(OutputStream != null ? CloseStream : true);
+						output = new AesEncryptStream((ReadStream)target, BlockSize, Streaming ? this : null);
+						((AesEncryptStream)output).FlushPending(Output != null ? CloseStreamAfterCompress : true);
 					}
 					else
 					{
 						output = (ReadStream)target;
 					}
-					for (int i = 0; i < this.Entries.GetCount(); i++)
+					for (int i = 0; i < this.Entries.CountItems(); i++)
 					{
-						if (this.SelectedFlags[i] && !IsCancelled2)
+						if (this.Selected[i] && !Aborted)
 						{
 							WriteTarEntry(i, output as ReadStream);
 						}
@@ -622,10 +629,10 @@ namespace ZipOpsc
 						}
 						if (!IsCancelled && !streamMode && Streaming)
 						{
-							ReportChunk(trailer, Mode, ((ZipTaskBase)this).GetArchivePath(), BytesWritten);
+							ReportProgress(trailer, Mode, ((ArchiveCompressor)this).GetArchivePath(), BytesProcessed);
 						}
 					}
-					if ((IsCancelled || streamMode || OutputStream == null || CloseStream) && (ReadStream)output != null)
+					if ((IsCancelled || streamMode || Output == null || CloseStreamAfterCompress) && (ReadStream)output != null)
 					{
 						((ReadStream)output).Close();
 					}
@@ -634,7 +641,7 @@ namespace ZipOpsc
 				{
 					try
 					{
-						if ((IsCancelled || streamMode || OutputStream == null || CloseStream) && output as ReadStream != null)
+						if ((IsCancelled || streamMode || Output == null || CloseStreamAfterCompress) && output as ReadStream != null)
 						{
 							((ReadStream)output).Close();
 						}
@@ -642,35 +649,35 @@ namespace ZipOpsc
 					catch (Exception)
 					{
 					}
-					RethrowAsArchiveError(ex);
+					RethrowError(ex);
 				}
 			}
 			finally
 			{
 				State = 0;
 			}
-			if (IsCancelled2)
+			if (Aborted)
 			{
 				try
 				{
-					new FileEntry(((ZipTaskBase)this).ArchivePath).TryRemove();
+					new FileEntry(((ArchiveCompressor)this).ArchivePath).TryRemove();
 				}
 				catch (Exception)
 				{
 				}
-				ResetState();
+				Reset();
 			}
 		}
 
 		public void SeekPosition(long position, int percent)
 		{
-			if (((ZipTaskBase)this).ProgressHandler != null)
+			if (((ArchiveCompressor)this).Callback != null)
 			{
-				((ZipTaskBase)this).ProgressHandler.ReportProgress(null, "", position, percent);
+				((ArchiveCompressor)this).Callback.WriteRecord(null, "", position, percent);
 			}
 			try
 			{
-				((SessionConfiguration)this).WaitWithTimeout(0);
+				((ExpectSession)this).WaitTimeout(0);
 			}
 			catch (ZipException ex)
 			{
@@ -680,13 +687,13 @@ namespace ZipOpsc
 
 		public void SeekTo(long position, int percent)
 		{
-			if (((ZipTaskBase)this).ProgressHandler != null)
+			if (((ArchiveCompressor)this).Callback != null)
 			{
-				((ZipTaskBase)this).ProgressHandler.ReportProgress(null, "", position, percent);
+				((ArchiveCompressor)this).Callback.WriteRecord(null, "", position, percent);
 			}
 			try
 			{
-				((SessionConfiguration)this).WaitWithTimeout(0);
+				((ExpectSession)this).WaitTimeout(0);
 			}
 			catch (ZipException ex)
 			{
@@ -697,20 +704,20 @@ namespace ZipOpsc
 		private FileEntry CreateTempFile(string prefix, string suffix)
 		{
 			FileEntry file = null;
-			if (PemEncoding.IsNullOrEmpty(GetOptionsString()))
+			if (PemEncoding.IsNullOrEmpty(GetMasterThread()))
 			{
 				file = FileEntry.CreateDefault(prefix, suffix);
 			}
 			else
 			{
-				FileEntry directory = new FileEntry(GetOptionsString());
+				FileEntry directory = new FileEntry(GetMasterThread());
 				file = FileEntry.CombineWith(prefix, suffix, directory);
 			}
 			ArchiveWrapper.AddToList<object, ArrayList>(this.state.TempFiles, file, '˦', '˴');
 			return file;
 		}
 
-		protected internal override void ClearEntries()
+		protected internal override void ResetEntries()
 		{
 			ArchiveWrapper.AddToList<object, ArrayList>(this.Entries, new FileItem(), 'Ϟ', 'ό');
 		}
@@ -723,7 +730,7 @@ namespace ZipOpsc
 			object source = InputStream;
 			if ((ReadStream)source == null)
 			{
-				source = new FileStreamOpener(((ZipTaskBase)this).ArchivePath);
+				source = new FileStreamOpener(((ArchiveCompressor)this).ArchivePath);
 			}
 			if (IsCancelled)
 			{
@@ -753,16 +760,16 @@ namespace ZipOpsc
 			}
 		}
 
-		public override void ResetState2()
+		public override void Abort()
 		{
-			base.ResetState2();
+			base.Abort();
 			if (tarWriter != null)
 			{
-				tarWriter.ResetState2();
+				tarWriter.Abort();
 			}
 			if (secondaryWriter != null)
 			{
-				secondaryWriter.ResetState2();
+				secondaryWriter.Abort();
 			}
 		}
 
@@ -773,7 +780,7 @@ namespace ZipOpsc
 			if (IsCancelled || streamMode)
 			{
 				ExtractToTemp();
-				if (IsCancelled2)
+				if (Aborted)
 				{
 					return;
 				}
@@ -785,7 +792,7 @@ namespace ZipOpsc
 			}
 			else
 			{
-				this.ArchiveStream = new ArchiveStream(((ZipTaskBase)this).ArchivePath, "r");
+				this.ArchiveStream = new ArchiveStream(((ArchiveCompressor)this).ArchivePath, "r");
 			}
 			Headers = new ObjectList();
 			if (this.ArchiveStream.GetLength() == 0L)
@@ -801,7 +808,7 @@ namespace ZipOpsc
 				}
 				catch (ZipException ex)
 				{
-					RequestConfirmation(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
+					ConfirmOrThrow(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
 				}
 				if (header == null && (offset = NextHeaderOffset(offset, 0L)) != -1L)
 				{
@@ -811,7 +818,7 @@ namespace ZipOpsc
 					}
 					catch (ZipException ex)
 					{
-						RequestConfirmation(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
+						ConfirmOrThrow(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
 					}
 				}
 				if (header == null)
@@ -838,10 +845,10 @@ namespace ZipOpsc
 			{
 				TarHeader header = (TarHeader)Headers.GetAt(i);
 				ArchiveWrapper.AddToList<object, ArrayList>(this.Entries, new FileItem(), 'ɕ', 'ɇ');
-				FileItem item = (FileItem)this.Entries.GetAt(i);
+				FileItem item = (FileItem)this.Entries.ItemAt(i);
 				item.SetModifiedTime(DateTimeConverter.FromUnixMilliseconds(header.ModifiedTime * 1000L));
 				item.SetName(NormalizeName(header.Name));
-				item.SetDirectory(IsDirectoryName(header.Name));
+				item.SetDirectory(endsWithSeparator(header.Name));
 				item.SetSize(header.Size);
 				item.SetCompressedSize(item.GetSize());
 				item.SetFlags(0);
@@ -939,20 +946,20 @@ namespace ZipOpsc
 			return header;
 		}
 
-		public override void Finish()
+		public override void Open()
 		{
-			IsCancelled2 = false;
-			if (((ZipTaskBase)this).IsBusy())
+			Aborted = false;
+			if (((ArchiveCompressor)this).EnsureMasterThread())
 			{
-				this.Fail(125, "Component is busy.");
+				this.ThrowError(125, "Component is busy.");
 			}
-			if (InputStream == null && EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 263, 'Ď'))
+			if (InputStream == null && EncodingGuard.CompareStrings<string, string>(((ArchiveCompressor)this).ArchivePath, "", 263, 'Ď'))
 			{
-				this.Fail(119, "A valid archive filename must be specified.");
+				this.ThrowError(119, "A valid archive filename must be specified.");
 			}
-			if (InputStream == null && !new FileEntry(((ZipTaskBase)this).ArchivePath).Exists())
+			if (InputStream == null && !new FileEntry(((ArchiveCompressor)this).ArchivePath).Exists())
 			{
-				this.Fail(119, "Archive does not exist. Please specify a valid archive filename.");
+				this.ThrowError(119, "Archive does not exist. Please specify a valid archive filename.");
 			}
 			try
 			{
@@ -961,96 +968,96 @@ namespace ZipOpsc
 					FinishInput();
 				}
 				State = 1;
-				IsCancelled2 = false;
+				Aborted = false;
 				ReadHeaders();
 				FinishInput();
 			}
 			catch (IOException ex)
 			{
 				AesEncryptStream.ClearList<ArrayList>(this.Entries, 'â', 165);
-				((ZipTaskBase)this).Finish();
-				RethrowAsArchiveError(ex);
+				FinishOperation();
+				RethrowError(ex);
 			}
 		}
 
-		protected internal override string ApplyConfigProperty(ConfigPropertyReader option)
+		protected internal override string GetConfigValue(ConfigEntry option)
 		{
 			object result;
-			if (option.MatchesName("setfilepermissions"))
+			if (option.Matches("setfilepermissions"))
 			{
-				if (option.IsFlag())
+				if (option.GetFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", ArePermissionsEnabled(), 354, 316);
 				}
 				else
 				{
-					this.SetPermissionsEnabled(option.AsBool());
+					this.SetPermissionsEnabled(option.ParseBool());
 					result = "";
 				}
 			}
-			else if (option.MatchesName("writetoprogressevent"))
+			else if (option.Matches("writetoprogressevent"))
 			{
-				if (option.IsFlag())
+				if (option.GetFlag())
 				{
-					result = TripleTeaEncryptor.ConcatPair<object, object>("", ((ZipTaskBase)this).IsStreaming(), 944, 1006);
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", ((ArchiveCompressor)this).IsStreaming(), 944, 1006);
 				}
 				else
 				{
-					this.SetStreaming(option.AsBool());
+					this.BoolToString(option.ParseBool());
 					result = "";
 				}
 			}
-			else if (option.MatchesName("extranullbytes"))
+			else if (option.Matches("extranullbytes"))
 			{
-				if (option.IsFlag())
+				if (option.GetFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", Mode, 197, 155);
 				}
 				else
 				{
-					Mode = option.AsInt();
+					Mode = option.ParseInt();
 					result = "";
 				}
 			}
-			else if (option.MatchesName("UseBzip2Compression"))
+			else if (option.Matches("UseBzip2Compression"))
 			{
-				if (option.IsFlag())
+				if (option.GetFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", IsStreamMode(), 810, 884);
 				}
 				else
 				{
-					SetStreamMode(option.AsBool());
+					SetStreamMode(option.ParseBool());
 					result = "";
 				}
 			}
-			else if (option.MatchesName("BlockSize"))
+			else if (option.Matches("BlockSize"))
 			{
-				if (option.IsFlag())
+				if (option.GetFlag())
 				{
-					result = TripleTeaEncryptor.ConcatPair<object, object>("", GetStateFlag(), 44, 114);
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", PopMasterThread(), 44, 114);
 				}
 				else
 				{
-					this.SetBlockSize(option.AsInt());
+					this.SetBlockSize(option.ParseInt());
 					result = "";
 				}
 			}
-			else if (option.MatchesName("TempPath"))
+			else if (option.Matches("TempPath"))
 			{
-				if (option.IsFlag())
+				if (option.GetFlag())
 				{
-					result = PathHelper.Concat<string, string>("", GetOptionsString(), 913, 1014);
+					result = PathHelper.Concat<string, string>("", GetMasterThread(), 913, 1014);
 				}
 				else
 				{
-					SetTempPath(option.Value());
+					SetTempPath(option.GetValueText());
 					result = "";
 				}
 			}
 			else
 			{
-				result = base.ApplyConfigProperty(option);
+				result = base.GetConfigValue(option);
 			}
 			return result as string;
 		}
@@ -1076,36 +1083,36 @@ namespace ZipOpsc
 			throw new ZipException(131, "Tar permissions are not supported in .NET.");
 		}
 
-		protected internal override void ProcessEntry(int index)
+		protected internal override void ExtractEntry(int index)
 		{
 			TarHeader header = (TarHeader)Headers.GetValueAt(index);
-			if (LeavesBaseDirectory(((FileItem)this.Entries.GetAt(index)).GetPath()))
+			if (LeavesBaseDirectory(((FileItem)this.Entries.ItemAt(index)).GetPath()))
 			{
-				RequestConfirmation("The path of the current entry points outside the extraction directory. This error may be ignored within the Error event to extract the other files in the archive.", 113, index, header.Name);
+				ConfirmOrThrow("The path of the current entry points outside the extraction directory. This error may be ignored within the Error event to extract the other files in the archive.", 113, index, header.Name);
 				return;
 			}
 			if (header.IsDirectory)
 			{
-				string path = PathHelper.Concat<string, string>(this.BaseDirectory, ((FileItem)this.Entries.GetAt(index)).GetPath(), 623, 520);
+				string path = PathHelper.Concat<string, string>(this.ExtractPath, ((FileItem)this.Entries.ItemAt(index)).GetPath(), 623, 520);
 				FileEntry directory = new FileEntry(path);
 				directory.TryCreateDirectory();
 				if (!directory.IsDirectory())
 				{
-					this.Fail(113, "Failed to create necessary directories.");
+					this.ThrowError(113, "Failed to create necessary directories.");
 				}
 			}
 			else if (Bzip2Decoder.GetTextLength<string>(header.SymLinkName, 593, 514) > 0)
 			{
-				RequestConfirmation("The current file is a symlink, and extracting symlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 134, index, header.Name);
+				ConfirmOrThrow("The current file is a symlink, and extracting symlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 134, index, header.Name);
 			}
 			else if (Bzip2Decoder.GetTextLength<string>(header.HardLinkName, 90, 9) > 0)
 			{
-				RequestConfirmation("The current file is a hardlink, and extracting hardlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 135, index, header.Name);
+				ConfirmOrThrow("The current file is a hardlink, and extracting hardlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 135, index, header.Name);
 			}
 			else
 			{
 				object data = new BoundedSubStream(this.ArchiveStream, header.DataOffset, header.Size);
-				FileItem item = (FileItem)this.Entries.GetAt(index);
+				FileItem item = (FileItem)this.Entries.ItemAt(index);
 				WriteEntry(item.GetPath(), item.GetName(), data as ReadStream, header.ModifiedTime * 1000L, index);
 			}
 			if (permissionsEnabled)
@@ -1123,7 +1130,7 @@ namespace ZipOpsc
 			Headers = null;
 		}
 
-		public string GetOptionsString()
+		public string GetMasterThread()
 		{
 			return ProgressText;
 		}
