@@ -230,5 +230,17 @@ namespace HttpOpsl
             }
             return i;
         }
+
+        // the names the configuration handlers call these by
+        public bool l(String val) { return NameMatches(val); }
+        public bool Matches(String val) { return NameMatches(val); }
+        public bool Is(String val) { return NameMatches(val); }
+        public bool R() { return HasNoValue(); }
+        public bool IsQuery() { return HasNoValue(); }
+        public String l() { return GetValue(); }
+        public String p() { return GetValue(); }
+        public String GetString() { return GetValue(); }
+        public bool k() { return GetBool(); }
+        public int X() { return GetInt(); }
     }
 }
