@@ -62,26 +62,26 @@ namespace HttpOpsl
 		/// <exclude/>
 		internal sealed class ExceptionDetails
 		{
-			internal IHttpEvents Events;
-			internal string Text;
-			internal byte[] Data;
-			internal bool Enabled;
-			internal byte[] Buffer;
-			internal string Name;
-			internal byte[] Payload;
-			internal PropertyTable Properties;
-			internal bool IsSet;
-			internal string Value;
-			internal string Type;
-			internal string Key;
-			internal bool IsOpen;
-			internal bool IsDone;
-			internal string Label;
-			internal string Description;
-			internal byte[] Extra;
-			internal TypedList<string> Items;
-			internal string Path;
-			internal string[] Parts;
+			internal IHttpEvents Listener;
+			internal string Url;
+			internal byte[] ResponseBytes;
+			internal bool MaskRequestBody;
+			internal byte[] FileParts;
+			internal string Boundary;
+			internal byte[] BoundaryBytes;
+			internal PropertyTable FormFields;
+			internal bool HideResponse;
+			internal string SslCert;
+			internal string GenerateTestFile;
+			internal string GenerateTestFileParams;
+			internal bool UsesPooledConnection;
+			internal bool InterruptOnError;
+			internal string StatusText;
+			internal string HttpVersion;
+			internal byte[] ServerCertificate;
+			internal TypedList<string> ErrorCodePaths;
+			internal string ErrorMessageEncoding;
+			internal string[] ErrorPatterns;
 
 			internal ExceptionDetails()
 			{
