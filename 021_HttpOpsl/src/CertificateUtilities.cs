@@ -7,6 +7,11 @@ namespace HttpOpsl
 		{
 		}
 
+		internal static void o<T0, T1>(T0 source, int sourceIndex, T1 destination, int destinationIndex, int length, int selector, char seed) where T0: System.Array where T1: System.Array
+		{
+			System.Array.Copy(source, sourceIndex, destination, destinationIndex, length);
+		}
+
 		internal static void MoveFile<T0, T1>(T0 source, T1 destination, int selector, char seed) where T0: class where T1: class
 		{
 			// Directory.Move moves a file or directory. It throws if the destination already
