@@ -131,5 +131,73 @@ namespace HttpOpsl
 		{
 			return e.ToString();
 		}
+
+		/// <summary>The format with {0}, {1} ... filled from the arguments.</summary>
+		public static string Format(string format, string[] arguments)
+		{
+			return string.Format(CultureInfo.InvariantCulture, format, arguments);
+		}
+
+		/// <summary>The text with every occurrence of a piece replaced.</summary>
+		public static string ReplaceText(string text, string oldValue, string newValue)
+		{
+			return text.Replace(oldValue, newValue);
+		}
+
+		/// <summary>Splits the text at the separator, dropping empty pieces when asked.</summary>
+		public static string[] SplitNonEmpty(string text, bool removeEmpty, string separator)
+		{
+			return text.Split(new string[] { separator }, removeEmpty ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
+		}
+
+		/// <summary>Splits the text into lines at the separator, dropping empty lines and trimming each when asked.</summary>
+		public static string[] SplitLines(string text, bool removeEmpty, string separator, bool trim)
+		{
+			string[] lines = SplitNonEmpty(text, removeEmpty, separator);
+			if (trim)
+			{
+				for (int i = 0; i < lines.Length; i++)
+				{
+					lines[i] = lines[i].Trim();
+				}
+			}
+			return lines;
+		}
+
+		/// <summary>The comma-separated items of a list, trimmed when asked.</summary>
+		public static string[] SplitList(string text, bool trim)
+		{
+			return SplitLines(text, false, ",", trim);
+		}
+
+		/// <summary>Base64 of the text's UTF-8 bytes.</summary>
+		public static string EncodeBase64Text(string text)
+		{
+			return ToBase64(Encoding.UTF8.GetBytes(text));
+		}
+
+		/// <summary>Form (application/x-www-form-urlencoded) encoding of a value.</summary>
+		public static string UrlEncode(string text)
+		{
+			return Encode(text);
+		}
+
+		/// <summary>The whole text of the file at the path.</summary>
+		public static string ReadAllText(string path)
+		{
+			return File.ReadAllText(path);
+		}
+
+		/// <summary>Writes the text to the file at the path, replacing what it held.</summary>
+		public static void WriteAllText(string text, string path)
+		{
+			File.WriteAllText(path, text);
+		}
+
+		/// <summary>Writes the bytes an operation received to the file at the path.</summary>
+		public static void WriteStreamToFile(MelmeTro.RSBContext context, byte[] data, string path)
+		{
+			File.WriteAllBytes(path, data);
+		}
 	}
 }
