@@ -145,11 +145,11 @@ namespace HttpOpsl
 
 		internal sealed class KeyBlock
 		{
-			internal int Length;
+			internal int J;
 
-			internal byte[] Data;
+			internal byte[] h;
 
-			internal Http2Stream Stream;
+			internal Http2Stream G;
 
 			internal KeyBlock()
 			{

@@ -51,21 +51,21 @@ namespace HttpOpsl
 
 		internal sealed class KeyDetails
 		{
-			internal string Name;
-			internal string Label;
-			internal int Number;
-			internal string Kind;
-			internal string Source;
-			internal int Size;
-			internal ExtensionListReader Extensions;
-			internal CertificateStoreReader Store;
-			internal int Flags;
-			internal string Format;
-			internal byte[] Data;
-			internal string Title;
-			internal string Value;
-			internal string Hint;
-			internal string Extra;
+			internal string N;
+			internal string a;
+			internal int b;
+			internal string d;
+			internal string Q;
+			internal int l;
+			internal ExtensionListReader C;
+			internal CertificateStoreReader f;
+			internal int s;
+			internal string h;
+			internal byte[] m;
+			internal string J;
+			internal string y;
+			internal string t;
+			internal string E;
 		}
 	}
 }

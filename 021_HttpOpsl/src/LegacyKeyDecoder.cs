@@ -38,26 +38,26 @@ namespace HttpOpsl {
 
 		internal sealed class KeyState
 		{
-			internal DsaParameterHolder Parameters;
+			internal DsaParameterHolder p;
 		}
 
 		internal sealed class CipherState
 		{
-			internal int Position;
+			internal int f;
 
-			internal int Mode;
+			internal int M;
 
-			internal int Offset;
+			internal int y;
 
-			internal int Count;
+			internal int c;
 
-			internal int Length;
+			internal int E;
 
-			internal ICryptoTransform Transform;
+			internal ICryptoTransform j;
 
-			internal ICryptoTransform AltTransform;
+			internal ICryptoTransform O;
 
-			internal byte[] Buffer;
+			internal byte[] b;
 		}
 	}
 }
