@@ -9,6 +9,12 @@ namespace HttpOpsl
 	/// </summary>
 	internal abstract class FeedbackTransformBase: TransformBase
 	{
+		/// <summary>The two texts joined.</summary>
+		internal static string JoinParts<T0, T1>(T0 first, T1 second, int key1, int key2) where T0 : class where T1 : class
+		{
+			return (string)(object)first + (string)(object)second;
+		}
+
 		internal byte[] IvBytes;
 
 		internal uint[] ShadowWords;

@@ -7,6 +7,10 @@ namespace HttpOpsl
     /// reported as a wrong password (error 280).
     /// </summary>
     internal class KeyFileReader : EcKeyBase {
+        /// <summary>Whether the text starts with the prefix (ordinal).</summary>
+        internal static bool MatchesPrefix<T0, T1>(T0 text, T1 prefix, int key1, int key2) where T0 : class where T1 : class {
+            return ((string)(object)text).StartsWith((string)(object)prefix, StringComparison.Ordinal);
+        }
         protected internal KeyFileReader() {}
         /// <summary>
         /// Constructs the object using existing encoded key data.

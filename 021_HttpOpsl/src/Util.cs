@@ -78,6 +78,12 @@ using MelmeTro;
 
 	public class FilterCriteria : RSBException
 	{
+		/// <summary>The text in upper case.</summary>
+		internal static string ToUpperString<T0>(T0 text, int key1, int key2) where T0 : class
+		{
+			return ((string)(object)text).ToUpper();
+		}
+
 		private string field;
 		private string value;
 		private string op;
