@@ -48,9 +48,9 @@ namespace HttpOpsl
 
     internal sealed class FirewallConfig
     {
-      internal string Host;
-      internal int Port;
-      internal int Kind;
+      internal string u;
+      internal int k;
+      internal int j;
     }
   }
 }
