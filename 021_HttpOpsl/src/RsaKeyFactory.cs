@@ -101,6 +101,11 @@ namespace HttpOpsl
 				return modulus;
 			}
 
+			public BigNumber GetPrivateExponent()
+			{
+				return GetExponent();
+			}
+
 			/// <summary>
 			/// A key built without CRT parts has no encoding and returns null; callers must handle
 			/// this.
