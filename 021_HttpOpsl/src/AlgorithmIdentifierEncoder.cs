@@ -9,7 +9,7 @@ internal sealed class AlgorithmIdentifierEncoder : AsnElement {
         th = 48;
         parametersEncoder.th = 160;
     }
-    public override void T(BerReader output) {
+    public override void Encode(BerReader output) {
         BerReader content = new BerReader();
         this.nameEncoder.T(content);
         this.timeEncoder.Encode(content);
@@ -18,7 +18,7 @@ internal sealed class AlgorithmIdentifierEncoder : AsnElement {
         content.SetLength(this.th);
         output.WriteEncodedChunk(content.EncodeChunk());
     }
-    protected internal override int b(byte[] data, int offset) {
+    protected internal override int Decode(byte[] data, int offset) {
         int result;
         
         offset = this.nameEncoder.x(data, offset);

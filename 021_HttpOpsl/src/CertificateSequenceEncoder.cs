@@ -20,7 +20,7 @@ internal sealed class CertificateSequenceEncoder : AsnElement {
         trailingHandled.Enabled = false;
         th = 48;
     }
-    public override void T(BerReader output) {
+    public override void Encode(BerReader output) {
         BerReader t = new BerReader();
         this.versionEncoder.T(t);
         this.serialEncoder.T(t);
@@ -38,7 +38,7 @@ internal sealed class CertificateSequenceEncoder : AsnElement {
         t.SetLength(this.th);
         output.WriteEncodedChunk(t.EncodeChunk());
     }
-    protected internal override int b(byte[] data, int offset) {
+    protected internal override int Decode(byte[] data, int offset) {
         int result;
         
         offset = this.versionEncoder.x(data, offset);

@@ -7,7 +7,7 @@ internal sealed class CompositeEncoder : AsnElement {
     public CompositeEncoder() {
         th = 48;
     }
-    public override void T(BerReader output) {
+    public override void Encode(BerReader output) {
         BerReader shed = new BerReader();
         this.algorithmEncoder.T(shed);
         this.contentEncoder.Encode(shed);
@@ -15,7 +15,7 @@ internal sealed class CompositeEncoder : AsnElement {
         shed.SetLength(this.th);
         output.WriteEncodedChunk(shed.EncodeChunk());
     }
-    protected internal override int b(byte[] data, int offset) {
+    protected internal override int Decode(byte[] data, int offset) {
         int result;
         
         offset = this.algorithmEncoder.x(data, offset);

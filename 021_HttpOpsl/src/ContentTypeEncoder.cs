@@ -5,14 +5,14 @@ internal sealed class ContentTypeEncoder : AsnElement {
     public ContentTypeEncoder() {
         th = 48;
     }
-    public override void T(BerReader output) {
+    public override void Encode(BerReader output) {
         BerReader content = new BerReader();
         this.contentTypeInfo.T(content);
         this.bodyEncoder.WriteTo(content);
         content.SetLength(this.th);
         output.WriteEncodedChunk(content.EncodeChunk());
     }
-    protected internal override int b(byte[] data, int offset) {
+    protected internal override int Decode(byte[] data, int offset) {
         int result;
         
         offset = this.contentTypeInfo.x(data, offset);

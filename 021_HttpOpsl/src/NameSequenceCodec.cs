@@ -14,7 +14,7 @@ namespace HttpOpsl
 			this.RdnSequence.Encode(writer);
 		}
 
-		public override int Decode(byte[] data, int offset)
+		protected internal override int Decode(byte[] data, int offset)
 		{
 			// Once decoded, the offset is returned unchanged, so a second call consumes no more
 			// input.

@@ -6,14 +6,14 @@ internal sealed class OptionalFieldsEncoder : AsnElement {
     public OptionalFieldsEncoder() {
         th = 48;
     }
-    public override void T(BerReader output) {
+    public override void Encode(BerReader output) {
         BerReader content = new BerReader();
         this.primaryEncoder.T(content);
         this.secondaryEncoder.T(content);
         content.SetLength(this.th);
         output.WriteEncodedChunk(content.EncodeChunk());
     }
-    protected internal override int b(byte[] data, int offset) {
+    protected internal override int Decode(byte[] data, int offset) {
         int result;
         
         offset = this.primaryEncoder.x(data, offset);

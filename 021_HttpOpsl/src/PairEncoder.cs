@@ -6,14 +6,14 @@ internal sealed class PairEncoder : AsnElement {
     public PairEncoder() {
         th = 48;
     }
-    public override void T(BerReader output) {
+    public override void Encode(BerReader output) {
         BerReader shed = new BerReader();
         this.leftEncoder.T(shed);
         this.rightEncoder.T(shed);
         shed.SetLength(this.th);
         output.WriteEncodedChunk(shed.EncodeChunk());
     }
-    protected internal override int b(byte[] data, int offset) {
+    protected internal override int Decode(byte[] data, int offset) {
         int result;
         
         offset = this.leftEncoder.x(data, offset);

@@ -52,7 +52,7 @@ namespace HttpOpsl {
     public ContextHandshake() {
       th = 48;
     }
-    public override void WriteTo(BerReader e) {
+    public override void Encode(BerReader e) {
       object i = new BerReader();
       CertUtils.T(i as BerReader);
       Codec.Encode(i as BerReader);
@@ -61,7 +61,7 @@ namespace HttpOpsl {
       ((BerReader)i).SetLength(th);
       e.WriteEncodedChunk(((BerReader)i).EncodeChunk());
     }
-    protected internal override int ProcessBlock(byte[] e, int i) {
+    protected internal override int Decode(byte[] e, int i) {
       i = CertUtils.x(e, i);
       int m;
       bool n = CertUtils.a;
@@ -196,7 +196,7 @@ namespace HttpOpsl {
       th = 48;
       this.Store = new AsnSetField(e);
     }
-    public override void WriteTo(BerReader e) {
+    public override void Encode(BerReader e) {
       object f = new BerReader();
       Helper.T(f as BerReader);
       Rdn.WriteTo(f as BerReader);
@@ -204,7 +204,7 @@ namespace HttpOpsl {
       (f as BerReader).SetLength(th);
       e.WriteEncodedChunk(((BerReader)f).EncodeChunk());
     }
-    protected internal override int ProcessBlock(byte[] e, int f) {
+    protected internal override int Decode(byte[] e, int f) {
       f = Helper.x(e, f);
       int i;
       bool l = Helper.a;
@@ -247,13 +247,13 @@ namespace HttpOpsl {
     public ChainedStage(int e) {
       th = e;
     }
-    public override void WriteTo(BerReader e) {
+    public override void Encode(BerReader e) {
       object f = new BerReader();
       Inner.T((BerReader)f);
       ((BerReader)f).SetLength(th);
       e.WriteEncodedChunk(((BerReader)f).EncodeChunk());
     }
-    public override int Process(byte[] e, int f) {
+    public override int x(byte[] e, int f) {
       int i;
       bool l = !a;
       if (!l) {
@@ -293,7 +293,7 @@ namespace HttpOpsl {
       }
       return l;
     }
-    protected internal override int ProcessBlock(byte[] e, int f) {
+    protected internal override int Decode(byte[] e, int f) {
       int i = f;
       return i;
     }

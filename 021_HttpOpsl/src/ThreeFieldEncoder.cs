@@ -7,7 +7,7 @@ internal sealed class ThreeFieldEncoder : AsnElement {
     public ThreeFieldEncoder() {
         th = 48;
     }
-    public override void T(BerReader output) {
+    public override void Encode(BerReader output) {
         BerReader content = new BerReader();
         this.firstFieldEncoder.T(content);
         this.secondFieldEncoder.T(content);
@@ -15,7 +15,7 @@ internal sealed class ThreeFieldEncoder : AsnElement {
         content.SetLength(this.th);
         output.WriteEncodedChunk(content.EncodeChunk());
     }
-    protected internal override int b(byte[] data, int offset) {
+    protected internal override int Decode(byte[] data, int offset) {
         int result;
         
         offset = this.firstFieldEncoder.x(data, offset);

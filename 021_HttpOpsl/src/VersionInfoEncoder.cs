@@ -9,7 +9,7 @@ internal sealed class VersionInfoEncoder : AsnElement {
     public VersionInfoEncoder() {
         th = 48;
     }
-    public override void T(BerReader output) {
+    public override void Encode(BerReader output) {
         BerReader content = new BerReader();
         this.firstEncoder.T(content);
         this.secondEncoder.T(content);
@@ -17,7 +17,7 @@ internal sealed class VersionInfoEncoder : AsnElement {
         content.SetLength(this.th);
         output.WriteEncodedChunk(content.EncodeChunk());
     }
-    protected internal override int b(byte[] data, int offset) {
+    protected internal override int Decode(byte[] data, int offset) {
         int result;
         
         offset = this.firstEncoder.x(data, offset);
