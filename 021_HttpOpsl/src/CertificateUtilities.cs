@@ -7,9 +7,9 @@ namespace HttpOpsl
 		{
 		}
 
-		internal static void o<T0, T1>(T0 source, int sourceIndex, T1 destination, int destinationIndex, int length, int selector, char seed) where T0: System.Array where T1: System.Array
+		internal static void o<T0, T1>(T0 source, int sourceIndex, T1 destination, int destinationIndex, int length, int selector, char seed) where T0: class where T1: class
 		{
-			System.Array.Copy(source, sourceIndex, destination, destinationIndex, length);
+			System.Array.Copy((System.Array)(object)source, sourceIndex, (System.Array)(object)destination, destinationIndex, length);
 		}
 
 		internal static void MoveFile<T0, T1>(T0 source, T1 destination, int selector, char seed) where T0: class where T1: class

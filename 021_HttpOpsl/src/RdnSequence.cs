@@ -312,7 +312,7 @@ namespace HttpOpsl {
       Sink = e;
       Consumed = 0;
     }
-    public override void WriteTo(BerReader e) {
+    public override void Encode(BerReader e) {
       object f;
       bool i = !(g.Length == 0);
       if (!i) {
@@ -322,10 +322,10 @@ namespace HttpOpsl {
         e.WriteEncodedChunk((f as BerReader).EncodeChunk());
       }
       else {
-        base.T(e);
+        base.Encode(e);
       }
     }
-    protected internal override int ProcessBlock(byte[] e, int f) {
+    protected internal override int Decode(byte[] e, int f) {
       int i;
       object m;
       int n, o;
