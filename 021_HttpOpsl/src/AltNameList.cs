@@ -29,7 +29,7 @@ namespace HttpOpsl
 			output.WriteEncodedChunk(inner.EncodeChunk());
 		}
 
-		protected internal override AsnElement CreateElement()
+		protected internal override AsnElement CreateChild()
 		{
 			return new SubjectAltName();
 		}

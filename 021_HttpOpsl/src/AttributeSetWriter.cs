@@ -29,7 +29,7 @@ namespace HttpOpsl
             obj.WriteEncodedChunk(asn1_out_.EncodeChunk());
         }
 
-        protected internal override AsnElement CreateEmptyValue()
+        protected internal override AsnElement CreateChild()
         {
             return new AsnElement();
         }

@@ -5,7 +5,7 @@ internal sealed class OtherPrimeInfosEncoder : Asn1Collection {
     public OtherPrimeInfosEncoder() {
         th = 48;
     }
-    public override void T(BerReader output) {
+    public override void Encode(BerReader output) {
         BerReader content = new BerReader();
         for (int i = 0; i < this.x.G(); i++) {
             if (!(this.x.N(i) is VersionInfoEncoder)) {
@@ -16,7 +16,7 @@ internal sealed class OtherPrimeInfosEncoder : Asn1Collection {
         content.SetLength(this.th);
         output.WriteEncodedChunk(content.EncodeChunk());
     }
-    protected internal override AsnElement HV() {
+    protected internal override AsnElement CreateChild() {
         return new VersionInfoEncoder();
     }
     internal static System.Version GetEnvironmentVersion(char key1, int key2) {

@@ -142,7 +142,7 @@ namespace HttpOpsl {
     public RdnSequence() {
       th = 49;
     }
-    public override void WriteTo(BerReader e) {
+    public override void Encode(BerReader e) {
       object i = new BerReader();
       for (int l = 0; l < this.x.G(); l++) {
         bool m = this.x.N(l) is ContextHandshake;
@@ -154,7 +154,7 @@ namespace HttpOpsl {
       (i as BerReader).SetLength(th);
       e.WriteEncodedChunk(((BerReader)i).EncodeChunk());
     }
-    protected internal override AsnElement CreateStage() {
+    protected internal override AsnElement CreateChild() {
       object e = new ContextHandshake();
       return e as AsnElement;
     }
