@@ -16,6 +16,13 @@ namespace HttpOpsl
 		/// <summary>Whether a decoded tag must match th.</summary>
 		internal bool CheckTagOnDecode = true;
 
+		/// <summary>The contents, under the name the key and certificate writers set them by.</summary>
+		internal byte[] Bytes
+		{
+			get { return this.g; }
+			set { this.g = value; }
+		}
+
 		/// <summary>Whether an optional value is present (written and read).</summary>
 		internal bool Present = true;
 
