@@ -10,7 +10,7 @@ namespace HttpOpsl
 	{
 		internal sealed class HashContext
 		{
-			internal HashAlgorithm Algorithm;
+			internal HashAlgorithm H;
 		}
 
 		[StructLayout(LayoutKind.Auto)]

@@ -67,6 +67,18 @@ namespace HttpOpsl
 	/// </summary>
 	internal abstract class HashInitializer : DSA
 	{
+		/// <summary>The domain parameters p, q and g, and the public value y.</summary>
+		internal BigNumber x, b, I, s;
+
+		/// <summary>The j of the domain parameters, when known.</summary>
+		internal BigNumber r;
+
+		/// <summary>Whether the FIPS 186 key generation is used.</summary>
+		internal bool n;
+
+		/// <summary>The generation counter.</summary>
+		internal int hp;
+
 		/// <summary>Resets the hash to its initial state.</summary>
 		internal static void C<T0>(T0 hash, int key1, int key2) where T0 : HashAlgorithm
 		{
