@@ -22,6 +22,16 @@ namespace HttpOpsl
 			this.value = value;
 		}
 
+		/// <summary>A decimal text.</summary>
+		public BigNumber(string text) : this(BigIntegerMath.Parse(text, 10))
+		{
+		}
+
+		/// <summary>A big-endian two's complement value.</summary>
+		public BigNumber(byte[] bytes) : this(BigIntegerMath.FromTwosComplement(bytes))
+		{
+		}
+
 		/// <summary>A sign (-1, 0, 1) and a big-endian magnitude.</summary>
 		public BigNumber(int signum, byte[] magnitude) : this(BigIntegerMath.FromMagnitude(signum, magnitude))
 		{
@@ -119,6 +129,12 @@ namespace HttpOpsl
 		internal byte[] d()
 		{
 			return BigIntegerMath.ToTwosComplement(this.value);
+		}
+
+		/// <summary>d under the name the key writers call.</summary>
+		internal byte[] GetBytes()
+		{
+			return d();
 		}
 
 		public override bool Equals(object obj)
