@@ -9,6 +9,24 @@ namespace HttpOpsl
 {
 	internal sealed class ExceptionHelper : TimedSession, ContextInfo
 	{
+		/// <summary>The exception's message.</summary>
+		internal static string L<T0>(T0 error, int key1, int key2) where T0 : Exception
+		{
+			return error.Message;
+		}
+
+		/// <summary>The exception's message.</summary>
+		internal static string GetMessage<T0>(T0 error, int key1, int key2) where T0 : Exception
+		{
+			return error.Message;
+		}
+
+		/// <summary>A copy of the list's items, taken while the caller holds its lock.</summary>
+		internal static object b<T0>(T0 list, int key1, int key2) where T0 : System.Collections.ArrayList
+		{
+			return new ObjectList(list);
+		}
+
 		private SequenceCodec.ItemRecord item;
 
 		private JsonTextReader reader;
