@@ -44,3 +44,23 @@ namespace HttpOpsl
 		}
 	}
 }
+
+namespace HttpOpsl
+{
+	/// <summary>
+	/// The packet buffer the TLS extensions and the SSPI token blobs are built in (same byte order
+	/// as PacketBuffer).
+	/// </summary>
+	internal sealed class FastPacketBuffer : PacketBuffer
+	{
+		internal FastPacketBuffer()
+		{
+		}
+
+		/// <summary>The key words of a block cipher.</summary>
+		internal sealed class WordTable
+		{
+			internal uint[] Words;
+		}
+	}
+}
