@@ -4,7 +4,7 @@ namespace HttpOpsl
 	{
 		internal sealed class LongBitArray
 		{
-			internal long[] Bits;
+			internal long[] w;
 		}
 
 		private string name = null;

@@ -14,6 +14,11 @@ namespace HttpOpsl
 /// user or password changes.
 /// </summary>
 internal sealed class FirewallSettings: EncodedValueBase {
+    /// <summary>The text from the index on.</summary>
+    internal static string ExtractSubstring<T0>(T0 text, int startIndex, int key1, int key2) where T0 : class {
+        return ((string)(object)text).Substring(startIndex);
+    }
+
         private bool connected;
         private string authorization;
         private string user;
