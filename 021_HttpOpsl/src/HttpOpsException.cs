@@ -38,6 +38,24 @@ namespace HttpOpsl
 			return this.code;
 		}
 
+		/// <summary>The error code of a socket error.</summary>
+		internal static int GetErrorCode(Exception e)
+		{
+			return ((System.Net.Sockets.SocketException)e).ErrorCode;
+		}
+
+		/// <summary>Writes one byte to the stream.</summary>
+		internal static void WriteEncodedBytes<T0>(T0 stream, byte value, int key1, int key2) where T0 : System.IO.Stream
+		{
+			stream.WriteByte(value);
+		}
+
+		/// <summary>Whether the table holds the key.</summary>
+		internal static bool HasKey<T0, T1>(T1 table, T0 key, int key1, int key2) where T1 : System.Collections.Hashtable
+		{
+			return table.ContainsKey(key);
+		}
+
 		public static string GetMessage(Exception e)
 		{
 			return e.Message;
