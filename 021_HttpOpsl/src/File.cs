@@ -350,6 +350,12 @@ namespace HttpOpsl
 
     public class ListCursor
     {
+        /// <summary>A position or count that a reader, cipher or frame keeps.</summary>
+        internal struct CursorState
+        {
+            internal int index;
+        }
+
         private int position;
         private System.Collections.ArrayList items;
 
