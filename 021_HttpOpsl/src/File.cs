@@ -157,6 +157,15 @@ namespace HttpOpsl
 
     public class ObjectList : System.Collections.ArrayList
     {
+        /// <summary>The settings a security context handle was created with.</summary>
+        internal sealed class ListState
+        {
+            internal int depth;
+            internal bool isDone;
+            internal int index;
+            internal string label;
+        }
+
         public ObjectList()
             : base()
         {

@@ -214,6 +214,11 @@ namespace HttpOpsl
 	}
 
 	sealed class CbcEncryptor : ModeTransformBase {
+		/// <summary>The key schedule of a block cipher.</summary>
+		internal sealed class WordBuffer {
+			internal uint[] Words;
+		}
+
 		readonly ChaCha20Cipher _cipher = new ChaCha20Cipher();
 		
 		internal CbcEncryptor(byte[] key,byte[] iv,CipherMode mode,PaddingMode name,long data) : base(iv,64,64,mode,name) {
