@@ -57,7 +57,7 @@ namespace HttpOpsl
 		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
 		internal struct WordBuffer
 		{
-			internal uint[] Words;
+			internal uint[] E;
 		}
 	}
 }
