@@ -261,7 +261,7 @@ namespace HttpOpsl
         {
             internal bool isEnabled;
             internal bool isSet;
-            internal string text;
+            internal string name;
         }
     }
 }
