@@ -157,6 +157,15 @@ namespace HttpOpsl
 
     public class ObjectList : System.Collections.ArrayList
     {
+        /// <summary>The settings a security context handle was created with.</summary>
+        internal sealed class ListState
+        {
+            internal int depth;
+            internal bool isDone;
+            internal int index;
+            internal string label;
+        }
+
         public ObjectList()
             : base()
         {
@@ -350,6 +359,12 @@ namespace HttpOpsl
 
     public class ListCursor
     {
+        /// <summary>A position or count that a reader, cipher or frame keeps.</summary>
+        internal struct CursorState
+        {
+            internal int index;
+        }
+
         private int position;
         private System.Collections.ArrayList items;
 
