@@ -1,0 +1,24 @@
+using System.Security.Cryptography;
+
+namespace SmtpOpsu
+{
+    /// <summary>
+    /// The DSA base ManagedDsa derives from: the state fields it reads and sets (the key size
+    /// flag, the prime modulus, the private key, the key context, the decrypt-only flag and the
+    /// signature format).
+    /// </summary>
+    internal abstract class CJ : DSA
+    {
+        internal int E;
+
+        internal BigNum t;
+
+        internal BigNum fd;
+
+        internal object keyContext;
+
+        internal bool y;
+
+        internal int fe;
+    }
+}
