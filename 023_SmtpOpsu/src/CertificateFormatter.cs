@@ -136,6 +136,22 @@ namespace SmtpOpsu
         }
 
         /// <summary>
+        /// A distinguished name in the one form subjects are compared in: each comma-separated
+        /// part trimmed, no spaces around its "=", parts joined by ", ".
+        /// </summary>
+        internal static string NormalizeName(string name)
+        {
+            string[] parts = name.Split(',');
+            for (int i = 0; i < parts.Length; i++)
+            {
+                string part = parts[i].Trim();
+                int equals = part.IndexOf('=');
+                parts[i] = (equals > 0) ? part.Substring(0, equals).Trim() + "=" + part.Substring(equals + 1).Trim() : part;
+            }
+            return string.Join(", ", parts);
+        }
+
+        /// <summary>
         /// The RSA signature OID of a hash name (SHA1 when none is given); other text is returned as it is.
         /// </summary>
         internal static string mj(string algorithm)

@@ -1056,7 +1056,7 @@ namespace SmtpOpsu
 
                     // An exact common-name match, direct or after mN, wins at once and ends the
                     // search.
-                    if (CertificateCodec.EqualsIgnoreCase(commonName, name) || CertificateCodec.EqualsIgnoreCase(CertificateFormatter.mN(commonName), CertificateFormatter.mN(name)))
+                    if (CertificateCodec.EqualsIgnoreCase(commonName, name) || CertificateCodec.EqualsIgnoreCase(CertificateFormatter.NormalizeName(commonName), CertificateFormatter.NormalizeName(name)))
                     {
                         found = entry;
                         break;
@@ -1064,7 +1064,7 @@ namespace SmtpOpsu
 
                     // A substring match is used only while nothing has been found yet, so the
                     // earliest partial match is kept unless a later exact match appears.
-                    if (found == null && (XOAuth2Mechanism.IndexOfText<string, string>(AttachmentPart.V<string>(commonName, 954, 919), AttachmentPart.V<string>(name, 591, 610), '͎', 883) > -1 || XOAuth2Mechanism.IndexOfText<string, string>(AttachmentPart.V<string>(CertificateFormatter.mN(commonName), 932, 905), CertificateFormatter.mN(AttachmentPart.V<string>(name, 885, 856)), 'ʔ', 681) > -1))
+                    if (found == null && (XOAuth2Mechanism.IndexOfText<string, string>(AttachmentPart.V<string>(commonName, 954, 919), AttachmentPart.V<string>(name, 591, 610), '͎', 883) > -1 || XOAuth2Mechanism.IndexOfText<string, string>(AttachmentPart.V<string>(CertificateFormatter.NormalizeName(commonName), 932, 905), CertificateFormatter.NormalizeName(AttachmentPart.V<string>(name, 885, 856)), 'ʔ', 681) > -1))
                     {
                         found = entry;
                     }
