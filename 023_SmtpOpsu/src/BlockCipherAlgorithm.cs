@@ -79,19 +79,19 @@ namespace SmtpOpsu
 
         internal BlockEncryptor2(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding) : base(iv, 8, 8, mode, padding)
         {
-            ReverseKeys = new uint[16];
+            KeySchedule = new uint[16];
             _key = new byte[16];
-            BlockPosition = 16;
+            Rounds = 16;
             // The value returned by the key schedule replaces the 16 set just above, and every
             // block operation then uses it.
-            BlockPosition = BlockCipher.SetupKeySchedule(key, ReverseKeys, _key);
+            Rounds = BlockCipher.SetupKeySchedule(key, KeySchedule, _key);
             Reusable = true;
             MultipleBlocks = true;
         }
         // Encrypt one block
         protected override void ProcessBlock() 
         {
-            BlockCipher.EncryptBlock(InputBuffer, ReverseKeys, _key, BlockPosition);
+            BlockCipher.EncryptBlock(InputBuffer, KeySchedule, _key, Rounds);
         }
 
         internal static byte[] TransformFinal<T0>(T0 h, byte[] c, int offset, int count, int key, short salt) where T0 : HashAlgorithm
@@ -133,12 +133,12 @@ namespace SmtpOpsu
         internal BlockDecryptor(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding) : base(iv, 8, 8, mode, padding)
         {
             _key=new DesEncryptor.KeyBuffer();
-            ForwardKeys = new uint[16];
+            WorkingKeys = new uint[16];
             _key.Key = new byte[16];
-            BlockPosition = 16;
+            Rounds = 16;
             // Builds the same schedule as the encryptor; the choice of direction happens per block
             // in ProcessBlock.
-            BlockPosition = BlockCipher.SetupKeySchedule(key,ForwardKeys,_key.Key);
+            Rounds = BlockCipher.SetupKeySchedule(key,WorkingKeys,_key.Key);
             Reusable = true;
             MultipleBlocks = true;
         }
@@ -149,11 +149,11 @@ namespace SmtpOpsu
             // the data, so decryption runs the forward cipher; other modes use the inverse.
             if ((Mode == CipherMode.CFB) || (Mode == CipherMode.OFB)) 
             {
-                BlockCipher.EncryptBlock(InputBuffer, ForwardKeys, _key.Key, BlockPosition);
+                BlockCipher.EncryptBlock(InputBuffer, WorkingKeys, _key.Key, Rounds);
             }
             else
             {
-                BlockCipher.DecryptBlock(InputBuffer, ForwardKeys, _key.Key, BlockPosition);
+                BlockCipher.DecryptBlock(InputBuffer, WorkingKeys, _key.Key, Rounds);
             }
         }
     }

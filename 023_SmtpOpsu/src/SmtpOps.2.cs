@@ -504,6 +504,7 @@ namespace SmtpOpsu
     	internal static string GetFileName<T0>(T0 a, char c, int d) where T0 : System.IO.FileSystemInfo { return a.Extension; }
 
   internal uint[] WorkingKeys;
+  internal int Rounds;
   protected abstract void ProcessBlock();
 
         /// <summary>

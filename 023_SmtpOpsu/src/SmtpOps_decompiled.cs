@@ -386,21 +386,21 @@ namespace SmtpOpsu
 			: base(iv, blockSize, blockSize, mode, padding)
 		{
 			roundKeys = new uint[120];
-			ByteCursor = BlockCipherCore.mc;
-			MessageLength = 10;
+			InputBlock = BlockCipherCore.mc;
+			Rounds = 10;
 			// The block size in bytes replaces the value assigned two lines earlier, so only this
 			// one reaches ProcessBlock.
-			ByteCursor = blockSize;
+			InputBlock = blockSize;
 			// The return value of the key schedule replaces the 10 stored just above and is passed
 			// to the block routine with each block.
-			MessageLength = BlockCipherCore.r(key, blockSize, roundKeys, new uint[120]);
+			Rounds = BlockCipherCore.r(key, blockSize, roundKeys, new uint[120]);
 			Reusable = true;
 			MultipleBlocks = true;
 		}
 
 		protected override void ProcessBlock()
 		{
-			BlockCipherCore.C(InputBuffer, roundKeys, MessageLength, ByteCursor);
+			BlockCipherCore.C(InputBuffer, roundKeys, Rounds, InputBlock);
 		}
 	}
 	internal sealed class FixedKeyDecryptor : DecryptTransformBase
@@ -412,9 +412,9 @@ namespace SmtpOpsu
 		{
 			keyMaterial = new SetOfAttributeValues.KeyMaterial();
 			keyMaterial.Words = new uint[120] as uint[];
-			PendingCount = BlockCipherCore.mc;
+			InputBlock = BlockCipherCore.mc;
 			keyMaterial.Count = 10;
-			PendingCount = blockSize;
+			InputBlock = blockSize;
 			// Same split as the narrow decryptor: CFB and OFB schedule keys for the forward
 			// direction and process blocks with the forward routine, the other modes use the
 			// inverse schedule.
@@ -437,11 +437,11 @@ namespace SmtpOpsu
 			switch (Mode)
 			{
 			default:
-				BlockCipherCore.f(InputBuffer, keyMaterial.Words, keyMaterial.Count, PendingCount);
+				BlockCipherCore.f(InputBuffer, keyMaterial.Words, keyMaterial.Count, InputBlock);
 				break;
 			case CipherMode.CFB:
 			case CipherMode.OFB:
-				BlockCipherCore.C(InputBuffer, keyMaterial.Words, keyMaterial.Count, PendingCount);
+				BlockCipherCore.C(InputBuffer, keyMaterial.Words, keyMaterial.Count, InputBlock);
 				break;
 			}
 		}
