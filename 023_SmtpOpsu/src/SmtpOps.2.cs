@@ -14,6 +14,7 @@ namespace SmtpOpsu
     {
   internal uint[] KeySchedule;
   internal int Rounds;
+  internal PseudoRandomStream ChainBlock;
   protected abstract void ProcessBlock();
 
         /// <summary>
@@ -505,6 +506,7 @@ namespace SmtpOpsu
 
   internal uint[] WorkingKeys;
   internal int Rounds;
+  internal PseudoRandomStream CipherBuffer;
   protected abstract void ProcessBlock();
 
         /// <summary>

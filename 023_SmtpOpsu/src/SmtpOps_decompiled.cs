@@ -84,7 +84,7 @@ namespace SmtpOpsu
 
 		public override void GenerateKey()
 		{
-			SetKey(CX.q(KeySizeValue / 8));
+			SetKey(ArrayZeroer.q(KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()
@@ -92,7 +92,7 @@ namespace SmtpOpsu
 			// The IV length follows the feedback size, so 64 bits give 8 bytes here and 128 bits
 			// give 16 bytes in the wide algorithm.
 			int size = base.FeedbackSizeValue / 8;
-			this.SetIV(CX.q(size));
+			this.SetIV(ArrayZeroer.q(size));
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
@@ -345,13 +345,13 @@ namespace SmtpOpsu
 
 		public override void GenerateKey()
 		{
-			SetKey(CX.q(KeySizeValue / 8));
+			SetKey(ArrayZeroer.q(KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()
 		{
 			int size = base.FeedbackSizeValue / 8;
-			SetIV(CX.q(size));
+			SetIV(ArrayZeroer.q(size));
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
