@@ -136,6 +136,39 @@ namespace SmtpOpsu
         }
 
         /// <summary>
+        /// The time an ASN.1 time element holds: tag 23 is UTCTime (two-digit year, before 2050
+        /// when under 50), any other tag GeneralizedTime; seconds may be left out.
+        /// </summary>
+        internal static DateTime c(int tag, string text)
+        {
+            string digits = text.TrimEnd('Z');
+            string format = (tag == 23) ? "yyMMddHHmm" : "yyyyMMddHHmm";
+            if (digits.Length > format.Length)
+            {
+                format += "ss";
+            }
+            return DateTime.ParseExact(digits, format, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal);
+        }
+
+        /// <summary>
+        /// True when the certificate's signature (DER or PEM) verifies under the public key of
+        /// the issuer certificate; the certificate parsing and signature check are BouncyCastle's.
+        /// </summary>
+        internal static bool A(byte[] certificate, byte[] issuer)
+        {
+            Org.BouncyCastle.X509.X509CertificateParser parser = new Org.BouncyCastle.X509.X509CertificateParser();
+            try
+            {
+                parser.ReadCertificate(certificate).Verify(parser.ReadCertificate(issuer).GetPublicKey());
+                return true;
+            }
+            catch (Org.BouncyCastle.Security.GeneralSecurityException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// A distinguished name in the one form subjects are compared in: each comma-separated
         /// part trimmed, no spaces around its "=", parts joined by ", ".
         /// </summary>
