@@ -27,6 +27,12 @@ namespace SmtpOpsu
         internal static int xz;
 
         /// <summary>
+        /// A PuTTY private key file: version, key type, encryption, comment, public line count,
+        /// public blob, private line count, private blob and MAC, as groups 1 to 9.
+        /// </summary>
+        internal static RegexPattern xx = new RegexPattern("PuTTY-User-Key-File-(\\d+):[ \\t]*(\\S+)(?:\\r\\n|\\r|\\n)Encryption:[ \\t]*(\\S+)(?:\\r\\n|\\r|\\n)Comment:[ \\t]*([^\\r\\n]*)(?:\\r\\n|\\r|\\n)Public-Lines:[ \\t]*(\\d+)(?:\\r\\n|\\r|\\n)((?:[a-zA-Z0-9+/=]+(?:\\r\\n|\\r|\\n))+)Private-Lines:[ \\t]*(\\d+)(?:\\r\\n|\\r|\\n)((?:[a-zA-Z0-9+/=]+(?:\\r\\n|\\r|\\n))+)Private-MAC:[ \\t]*([0-9a-fA-F]+)", 0);
+
+        /// <summary>
         /// Hex fingerprint of data under the named hash, or "" for no data.
         /// </summary>
         internal static string ComputeDigest(string hashName, byte[] data)
@@ -166,6 +172,56 @@ namespace SmtpOpsu
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// The private blob of a PuTTY key file under its encryption: "none" leaves it as it is,
+        /// aes256-cbc decrypts it with a zero IV under the key SHA1(0, password) followed by
+        /// SHA1(1, password), cut to 32 bytes.
+        /// </summary>
+        internal static byte[] o(byte[] data, string password, string encryption)
+        {
+            if (encryption == "none")
+            {
+                return data;
+            }
+            if (encryption != "aes256-cbc")
+            {
+                throw new SmtpException(271, "Unsupported PPK encryption: " + encryption + ".");
+            }
+            byte[] passwordBytes = CertificateCodec.EncodeDefault(password);
+            byte[] key = new byte[40];
+            for (int counter = 0; counter < 2; counter++)
+            {
+                byte[] input = new byte[4 + passwordBytes.Length];
+                input[3] = (byte)counter;
+                Array.Copy(passwordBytes, 0, input, 4, passwordBytes.Length);
+                using (SHA1 hash = SHA1.Create())
+                {
+                    Array.Copy(hash.ComputeHash(input), 0, key, counter * 20, 20);
+                }
+            }
+            using (Aes aes = Aes.Create())
+            {
+                aes.Mode = CipherMode.CBC;
+                aes.Padding = PaddingMode.None;
+                byte[] cipherKey = new byte[32];
+                Array.Copy(key, cipherKey, 32);
+                using (ICryptoTransform decryptor = aes.CreateDecryptor(cipherKey, new byte[16]))
+                {
+                    return decryptor.TransformFinalBlock(data, 0, data.Length);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The friendly name of an algorithm OID (sha1RSA for 1.2.840.113549.1.1.5), or the OID
+        /// itself when it has none.
+        /// </summary>
+        internal static string ms(string oid)
+        {
+            string name = new Oid(oid).FriendlyName;
+            return string.IsNullOrEmpty(name) ? oid : name;
         }
 
         /// <summary>
