@@ -8,7 +8,7 @@ namespace SmtpOpsu
 	/// checks, the unsigned bytes of a BigNum and the prime search of DSA key generation. Several
 	/// helpers are called under two names.
 	/// </summary>
-	internal sealed class ArrayZeroer
+	internal sealed partial class ArrayZeroer
 	{
 		internal static void SetCipherIV(SymmetricAlgorithm algorithm, byte[] iv)
 		{

@@ -238,7 +238,7 @@ namespace SmtpOpsu
             switch (this.HashVariant)
             {
                 case 0:
-                    hash = (Array)MacDataEncoder.ComputeMac<HashAlgorithm>(CryptoUtil.g("MD5SHA1"), data, 0x248, 0x264);
+                    hash = (Array)MacDataEncoder.ComputeMac<HashAlgorithm>(ArrayZeroer.g("MD5SHA1"), data, 0x248, 0x264);
                     break;
                 case 1:
                     hash = (Array)MacDataEncoder.ComputeMac<HashAlgorithm>(ArrayZeroer.i("SHA256"), data, 0x8f, 0xa3);
@@ -458,7 +458,7 @@ namespace SmtpOpsu
             {
                 throw new SmtpException(0x116, "Public Key Encryption only supported with RSA certificates");
             }
-            byte[] encrypted = (byte[])CryptoUtil.U(this.GetRsaPublicParameters(this.LocalCertificate), preMasterSecret, false);
+            byte[] encrypted = (byte[])ArrayZeroer.U(this.GetRsaPublicParameters(this.LocalCertificate), preMasterSecret, false);
             int length = encrypted.Length;
             // Only versions at or above 0x301 put a two-byte length before the encrypted secret.
             // Version 0x300 writes the bytes bare.
@@ -482,7 +482,7 @@ namespace SmtpOpsu
             System.Security.Cryptography.RSAParameters parameters = (!this.CanUseRemoteKey()) ? this.GetRsaPrivateParameters(this.RemoteCertificate) : GenerateRsaParameters();
             // One leading zero byte left by the RSA decryption is removed so the secret has its
             // plain length.
-            byte[] result = TlsSession.StripLeadingZero((byte[])CryptoUtil.r(parameters, encrypted, false));
+            byte[] result = TlsSession.StripLeadingZero((byte[])ArrayZeroer.r(parameters, encrypted, false));
             return result;
         }
 
@@ -501,7 +501,7 @@ namespace SmtpOpsu
             {
                 if (certificate.GetKeyAlgorithmId() != 3)
                 {
-                    result = CryptoUtil.Y(this.GetDsaPublicParameters(certificate), signature, data, hashName);
+                    result = ArrayZeroer.Y(this.GetDsaPublicParameters(certificate), signature, data, hashName);
                 }
                 else
                 {
@@ -510,7 +510,7 @@ namespace SmtpOpsu
             }
             else
             {
-                result = CryptoUtil.l(this.GetRsaPublicParameters(certificate), signature, data, hashName, this.UsesPssPadding(this.SignatureId), hashName, -1);
+                result = ArrayZeroer.l(this.GetRsaPublicParameters(certificate), signature, data, hashName, this.UsesPssPadding(this.SignatureId), hashName, -1);
             }
             return result;
         }
@@ -522,7 +522,7 @@ namespace SmtpOpsu
             {
                 if (this.RemoteCertificate.GetKeyAlgorithmId() != 3)
                 {
-                    byte[] raw = (byte[])CryptoUtil.S(this.GetDsaPrivateParameters(this.RemoteCertificate), data, "SHA1");
+                    byte[] raw = (byte[])ArrayZeroer.S(this.GetDsaPrivateParameters(this.RemoteCertificate), data, "SHA1");
                     // The raw DSA signature is r followed by s, with r taking the first 20 bytes.
                     // A 40-byte result gives 20 bytes for r and 20 for s.
                     byte[] r = new byte[20];
@@ -575,7 +575,7 @@ namespace SmtpOpsu
                 {
                     hashName = TlsHelpers.GetHashAlgorithmName(this.HashId);
                 }
-                signature = CryptoUtil.k(parameters, data, hashName, this.UsesPssPadding(this.HashId));
+                signature = ArrayZeroer.k(parameters, data, hashName, this.UsesPssPadding(this.HashId));
             }
             return (byte[])signature;
         }
