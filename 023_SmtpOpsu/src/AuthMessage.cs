@@ -45,7 +45,7 @@ namespace SmtpOpsu
 				else
 				{
 					offset = Scope.ReadFrom(data, offset);
-					ok = Scope.K;
+					ok = Scope.IsComplete;
 					if (!ok)
 					{
 						result = offset;

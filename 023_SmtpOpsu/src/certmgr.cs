@@ -519,10 +519,10 @@ namespace SmtpOpsu {
             Array.Copy(keyBytes, 0, r, 1, keyBytes.Length);
 
             PublicKeyInfo f = new PublicKeyInfo();
-            f.algorithmId.Identifier.D = "1.2.840.113549.1.1.1";
-            f.keyBits.qc = r;
+            f.algorithmId.Identifier.Oid = "1.2.840.113549.1.1.1";
+            f.keyBits.Content = r;
             return CertificateCodec.DecodeDefault(
-                CertificateCodec.ExtractPemBlock(f.E(), "RSA PUBLIC KEY"));
+                CertificateCodec.ExtractPemBlock(f.GetContentBytes(), "RSA PUBLIC KEY"));
         }
         // Match DSA
         else if (c.PublicKey.Oid.Value == "1.2.840.10040.4.1")
@@ -537,15 +537,15 @@ namespace SmtpOpsu {
             Array.Copy(keyBytes, 0, r, 1, keyBytes.Length);
 
             PublicKeyInfo f = new PublicKeyInfo();
-            f.algorithmId.Identifier.D = "1.2.840.10040.4.1";
+            f.algorithmId.Identifier.Oid = "1.2.840.10040.4.1";
             // Marked present with tag 48 so the DSA parameters are encoded; the RSA branch leaves
             // them out.
-            f.algorithmId.Parameters.u = true;
-            f.algorithmId.Parameters.h = 48;
+            f.algorithmId.Parameters.SetAllowEmpty(true);
+            f.algorithmId.Parameters.ExpectedTag = 48;
             f.algorithmId.Parameters = pm;
-            f.keyBits.qc = r;
+            f.keyBits.Content = r;
             return CertificateCodec.DecodeDefault(
-                CertificateCodec.ExtractPemBlock(f.E(), "DSA PUBLIC KEY"));
+                CertificateCodec.ExtractPemBlock(f.GetContentBytes(), "DSA PUBLIC KEY"));
         }
         else return "";
 
