@@ -14,6 +14,7 @@ namespace SmtpOpsu
     {
   internal uint[] KeySchedule;
   internal int Rounds;
+  internal PseudoRandomStream ChainBlock;
   protected abstract void ProcessBlock();
 
         /// <summary>
@@ -504,6 +505,8 @@ namespace SmtpOpsu
     	internal static string GetFileName<T0>(T0 a, char c, int d) where T0 : System.IO.FileSystemInfo { return a.Extension; }
 
   internal uint[] WorkingKeys;
+  internal int Rounds;
+  internal PseudoRandomStream CipherBuffer;
   protected abstract void ProcessBlock();
 
         /// <summary>
