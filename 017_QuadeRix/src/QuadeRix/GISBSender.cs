@@ -51,6 +51,10 @@ namespace QuadeRix
         private ElementList _headerList;
         private PgpClient _pgp;
         private bool _contentTypeInReceiptPayload;
+        private CertificateRecord _signingCert;
+        private CertificateRecord _encryptionCert;
+        private CertificateRecord _verifyCert;
+        private string _subject = "";
 
         #endregion
 
@@ -629,6 +633,67 @@ namespace QuadeRix
         public void SetHashAlgorithm(int value)
         {
             this._pgp.SetLogLevel(value);
+        }
+
+        // The certificates, subject, user agent and cookies under the names the EdiClient wrapper calls.
+        public CertificateRecord GetSigningCert()
+        {
+            return this._signingCert ?? (this._signingCert = new CertificateRecord());
+        }
+
+        public void SetSigningCert(CertificateRecord value)
+        {
+            this._signingCert = value;
+        }
+
+        public CertificateRecord GetEncryptionCert()
+        {
+            return this._encryptionCert ?? (this._encryptionCert = new CertificateRecord());
+        }
+
+        public void SetEncryptionCert(CertificateRecord value)
+        {
+            this._encryptionCert = value;
+        }
+
+        public CertificateRecord GetVerifyCert()
+        {
+            return this._verifyCert ?? (this._verifyCert = new CertificateRecord());
+        }
+
+        public string GetSubject()
+        {
+            return this._subject;
+        }
+
+        public void SetSubject(string value)
+        {
+            this._subject = EncodingHelper.NullToEmptyString(value);
+        }
+
+        public string GetAgentName()
+        {
+            return this.Uz();
+        }
+
+        public void SetAgentName(string value)
+        {
+            this.QM(value);
+        }
+
+        public ArrayList GetCookies()
+        {
+            return this.fX();
+        }
+
+        /// <summary>
+        /// Posts the document read from the given stream, keeping the document's standard and file name.
+        /// </summary>
+        public void PostStream(StreamWrapper stream)
+        {
+            this.Document.SetData(new byte[0]);
+            this.Document.SetDocument(stream);
+            this.ExecuteTransmission();
         }
 
 

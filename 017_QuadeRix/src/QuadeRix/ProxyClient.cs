@@ -1243,6 +1243,8 @@ namespace QuadeRix
     public FirewallSettings HK() { return GetFirewall(); }
     // TH: whether the session is connected, as the components call it.
     public bool TH() { return IsConnected(); }
+    // TN: the end of line (GetEol), as the sessions and components read it.
+    public byte[] TN() { return GetEol(); }
     // SetConnectedState and SetLineTerminator: SetConnectionActive and SetEol, as the sessions built on this class call them.
     public void SetConnectedState(bool connect) { SetConnectionActive(connect); }
     public void SetLineTerminator(byte[] eol) { SetEol(eol); }
