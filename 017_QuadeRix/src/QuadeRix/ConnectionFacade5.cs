@@ -56,9 +56,9 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
             sender.SetMdnOptions("signed-receipt-protocol=optional, pkcs7-signature; signed-receipt-micalg=optional, sha1, md5");
             sender.SetMdnTo("");
             sender.ParseMic("");
-            sender.SetSignatureEnabled(true);
-            sender.SetEncryptionName("");
-            sender.SetWorkingFolder("");
+            sender.SetDebugMode(true);
+            sender.SetRemoteHost("");
+            sender.SetRemotePassword("");
             sender.SetPayload("");
             sender.SetMicAlgorithm("sha1");
             // 3 is NoneMode, the value that GetSslModeName reports as "NONE".
@@ -102,7 +102,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 		}
 	}
 	public string GetHostName() {
-		return sender.GetHostName() as string;
+		return sender.GetTo() as string;
 	}
 	public void SetUserName(string val) {
 		try {
@@ -322,7 +322,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	}
 	public void SetSecure(bool val) {
 		try {
-			sender.SetSecure(val);
+			sender.SetConnection(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -667,21 +667,21 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 		}
 	}
 	public bool IsSignatureEnabled() {
-		return sender.IsSignatureEnabled();
+		return sender.IsDebugMode();
 	}
 	public void SetSignatureEnabled(bool val) {
 		try {
-			sender.SetSignatureEnabled(val);
+			sender.SetDebugMode(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
 	}
 	public string GetEncryptionName() {
-		return sender.GetEncryptionName() as string;
+		return sender.GetHashAlgorithmName() as string;
 	}
 	public void SetEncryptionName(string val) {
 		try {
-			sender.SetEncryptionName(val);
+			sender.SetRemoteHost(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -1306,11 +1306,11 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 		return GetAttachment(index).GetPrivateKeyName() as string;
 	}
 	public string GetWorkingFolder() {
-		return sender.GetWorkingFolder() as string;
+		return sender.GetRemoteHost() as string;
 	}
 	public void SetWorkingFolder(string val) {
 		try {
-			sender.SetWorkingFolder(val);
+			sender.SetRemotePassword(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -1326,11 +1326,11 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 		}
 	}
 	public int GetWatchCount() {
-		return sender.GetWatchCount();
+		return sender.GetRemotePort();
 	}
 	public void SetWatchCount(int val) {
 		try {
-			sender.SetWatchCount(val);
+			sender.SetRemotePort(val);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -2900,7 +2900,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	public string ResolvePath(string path) {
 		object val;
 		try {
-			val = sender.ResolvePath(path);
+			val = ((SessionBase)sender).GetConfigValue(path);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -2908,7 +2908,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	}
 	public void ChangeDirectory(string path) {
 		try {
-			sender.ChangeDirectory(path);
+			sender.SetLocalFile(path);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -2922,7 +2922,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	}
 	public void RemoveFile(string path) {
 		try {
-			sender.RemoveFile(path);
+			sender.GetRemoteFileTime(path);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -2936,7 +2936,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	}
 	public void DeleteDirectory(string path) {
 		try {
-			sender.DeleteDirectory(path);
+			sender.DeleteRemoteFile(path);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
@@ -2957,7 +2957,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	}
 	public void UploadFile(string path) {
 		try {
-			sender.UploadFile(path);
+			sender.ReceiveMdn(path);
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}
