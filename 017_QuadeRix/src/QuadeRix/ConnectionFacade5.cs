@@ -92,7 +92,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	/// throwing.
 	/// </summary>
 	public string GetSessionData() {
-		return sender.GetAs2From() as string;
+		return sender.GetFrom() as string;
 	}
 	public void SetHost(string val) {
 		try {
@@ -2889,7 +2889,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	/// </summary>
 	public void Connect() {
 		try {
-			sender.Connect();
+			sender.Logon();
 		} catch (ConnectionException ex) {
 			throw new MelmeTroErrorException(ex);
 		}

@@ -293,6 +293,11 @@ namespace QuadeRix
 		{
 		}
 
+		/// <summary>Called as a transfer ends (direction 0 the request, 1 the response).</summary>
+		public virtual void uW(int direction)
+		{
+		}
+
 		/// <summary>
 		/// Runs one action: a request with the verb of the action (or the HTTPMethod set by dd),
 		/// the headers and body set on this component. The response's status line, headers and
@@ -413,6 +418,7 @@ namespace QuadeRix
 							requestStream.Write(body, 0, body.Length);
 						}
 					}
+					uW(0);
 					response = (HttpWebResponse)request.GetResponse();
 				}
 				catch (WebException ex)
@@ -429,6 +435,7 @@ namespace QuadeRix
 				}
 				uK(1);
 				ReadResponse(response, verb);
+				uW(1);
 				return (int)response.StatusCode;
 			}
 			finally
