@@ -29,6 +29,7 @@ namespace QuadeRix {
       private int rnifVersion;
       private BaseConnection ownerConnection;
       private RnifMessage message;
+      private string sessionToken = "";
       private CertificateRecord signerCertificate;
       private bool useSignerCert;
       private YearFunction.CallState state;
@@ -513,6 +514,12 @@ public As2Message(object owner, object options) : base (owner, options) {
    }
    public void SetDigestAlgorithm(string value) {
       this.message.SetMessageVersion(value);
+   }
+   public string GetSessionToken() {
+      return this.sessionToken;
+   }
+   public void SetSessionToken(string value) {
+      this.sessionToken = EncodingHelper.NullToEmptyString(value);
    }
    public void SetMessageId(string value) {
       this.message.SetMessageTimestamp(value);

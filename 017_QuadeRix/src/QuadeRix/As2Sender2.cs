@@ -78,6 +78,8 @@ namespace QuadeRix
 		private string DomainName;
 		private bool UseSsl;
 		private string SessionId;
+		// The head of the last request written to a file, read back as MessageHeaders.
+		private string Token;
 		internal string AuxiliaryText;
 
 		#endregion

@@ -480,6 +480,29 @@ namespace QuadeRix
 		{
 		}
 
+		/// <summary>
+		/// The head of a request with the verb to the URL as it would be sent (request line, Host,
+		/// the Content-Length set among the other headers, then the headers), for a request written
+		/// to a file rather than sent: ya as text, yp as bytes.
+		/// </summary>
+		public string ya(string verb)
+		{
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+			request.Method = verb;
+			ApplyRequestHeaders(request);
+			string length = "";
+			foreach (string line in otherHeaders.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)) length = line.Trim() + "\r\n";
+			}
+			return verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\nHost: " + request.RequestUri.Authority + "\r\n" + length + request.Headers.ToString();
+		}
+
+		public byte[] yp(string verb)
+		{
+			return EncodingHelper.EncodeDefault(ya(verb));
+		}
+
 		private void ApplyRequestHeaders(HttpWebRequest request)
 		{
 			if (accept.Length > 0) request.Accept = accept;

@@ -686,7 +686,7 @@ namespace QuadeRix
                 sender.SetUrl(this.testCase.ControlNumber);
                 if (this.testCase.IsSigned)
                 {
-                    sender.SetUseSsl(true);
+                    sender.SetAcceptAnySignerCert(true);
                 }
                 if (this.testCase.IsEncrypted)
                 {
