@@ -950,7 +950,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void RemoveColumn(int aa)
+		public override void uK(int aa)
 		{
 			if (base.Logger != null)
 			{
@@ -958,7 +958,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void ClearRow(int aa)
+		public override void uW(int aa)
 		{
 			if (base.Logger != null)
 			{
