@@ -950,7 +950,12 @@ namespace QuadeRix
 			}
 		}
 
-		public override void uK(int aa)
+		// The engine's transfer start (uK) and end (uW) hooks, under the names the senders' interfaces give them.
+		public override void uK(int aa) { RemoveColumn(aa); }
+
+		public override void uW(int aa) { ClearRow(aa); }
+
+		public void RemoveColumn(int aa)
 		{
 			if (base.Logger != null)
 			{
@@ -958,7 +963,7 @@ namespace QuadeRix
 			}
 		}
 
-		public override void uW(int aa)
+		public void ClearRow(int aa)
 		{
 			if (base.Logger != null)
 			{
