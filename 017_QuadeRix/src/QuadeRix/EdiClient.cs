@@ -622,7 +622,7 @@ namespace QuadeRix
 		public Stream GetBodyStream()
 		{
 			Stream ret = null;
-			ret = (Stream)((m_Instance.Clock.GetDocument().GetDocument()) as Stream);
+			ret = (Stream)(m_Instance.Clock.GetDocument().GetDocument());
 			return ret;
 		}
 
@@ -660,7 +660,7 @@ namespace QuadeRix
 		public Stream GetBodyFileStream()
 		{
 			Stream ret = null;
-			ret = (Stream)((m_Instance.Clock.GetDocument().GetOsMajorVersion()) as Stream);
+			ret = (Stream)(m_Instance.Clock.GetDocument().GetOsMajorVersion());
 			return ret;
 		}
 

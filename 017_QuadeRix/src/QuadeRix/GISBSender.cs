@@ -307,11 +307,11 @@ namespace QuadeRix
             {
                 if (options.D())
                 {
-                    tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this._pgp.y(), 457, 452);
+                    tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this._pgp.GetSignHeaders(), 457, 452);
                 }
                 else
                 {
-                    this._pgp.E(options.o());
+                    this._pgp.SetSignHeaders(options.o());
                     tmpObj = "";
                 }
 
@@ -897,7 +897,7 @@ namespace QuadeRix
             int i = 0;
             for (; i < this._headerNames.GetCount(); i++)
             {
-                if (EncodingHelper.EqualsText(name, (string)this._headerNames.GetAt(i)))
+                if (EncodingHelper.EqualsIgnoreCaseText(name, (string)this._headerNames.GetAt(i)))
                 {
                     return i;
                 }
@@ -938,7 +938,7 @@ namespace QuadeRix
         {
             // Returns true only for the TransactionId field, so callers can try other sources for
             // any other name.
-            if (EncodingHelper.EqualsText(header, "TransactionId"))
+            if (EncodingHelper.EqualsIgnoreCaseText(header, "TransactionId"))
             {
                 buffer.AppendString(this.TransactionId);
             }
@@ -1236,7 +1236,7 @@ namespace QuadeRix
             {
                 // With no '*' after the attribute, the result is "". A value at the very end of
                 // the text is therefore not returned.
-                attribEnd = EventSinkBase6.FindText<string, string>(loweredText, "*", attribStart, 872, '̐');
+                attribEnd = EventSinkBase6.FindIndexOf<string, string>(loweredText, "*", attribStart, 872, '̐');
                 if ((-1) != attribEnd)
                 {
                     // The value starts just past "name=" and runs up to the next '*'. For
