@@ -2989,27 +2989,27 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	/// </summary>
 	public virtual void NotifyStatus(string message, int code, string detail) {
 		if (listener != null) {
-			listener.OnStatus(message, code, detail);
+			listener.OnMessage(message, code, detail);
 		}
 	}
 	public virtual void NotifyTransfer(string direction, string name, bool complete, long size, string detail) {
 		if (listener != null) {
-			listener.OnTransfer(direction, name, complete, size, detail);
+			listener.OnFileEntry(direction, name, complete, size, detail);
 		}
 	}
 	public virtual void NotifyCode(int code) {
 		if (listener != null) {
-			listener.OnCode(code);
+			listener.OnProgress(code);
 		}
 	}
 	public virtual void NotifyError(int code, string description) {
 		if (listener != null) {
-			listener.OnError(code, description);
+			listener.OnStatus(code, description);
 		}
 	}
 	public virtual void NotifyWarning(int code, string description) {
 		if (listener != null) {
-			listener.OnWarning(code, description);
+			listener.OnProtocolLine(code, description);
 		}
 	}
 	/// <summary>
@@ -3018,17 +3018,17 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	/// </summary>
 	public virtual void NotifyData(byte[] data, string name, string value, string extra, bool[] accept) {
 		if (listener != null) {
-			listener.OnData(data, name, value, extra, accept);
+			listener.OnCertificate(data, name, value, extra, accept);
 		}
 	}
 	public virtual void NotifyMessage(string message) {
 		if (listener != null) {
-			listener.OnMessage(message);
+			listener.OnSslMessage(message);
 		}
 	}
 	public virtual void NotifyCount(int count) {
 		if (listener != null) {
-			listener.OnCount(count);
+			listener.OnAlert(count);
 		}
 	}
 	/// <summary>
@@ -3037,7 +3037,7 @@ class ConnectionFacade5 : ClientBase, IClientSession, IDisposable {
 	/// </summary>
 	public virtual void NotifyBlock(int direction, long position, int percent, byte[] data) {
 		if (listener != null) {
-			listener.OnBlock(direction, position, percent, data);
+			listener.OnDataReceived(direction, position, percent, data);
 		}
 	}
 
