@@ -942,7 +942,7 @@ namespace QuadeRix
                         }
                         if (ExpectedMic == null)
                         {
-                            ExpectedMic = MessageBuilder.o();
+                            ExpectedMic = MessageBuilder.GetContentBytes();
                         }
                         input.Flush();
                         input = null;

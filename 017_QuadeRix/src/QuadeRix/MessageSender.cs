@@ -47,17 +47,17 @@ namespace QuadeRix {
         }
 
         private void WriteRequestLog() {
-            Logger2.H(".log", "---BEGIN REQUEST---\r\n");
-            Logger2.H(".log", ("From: " + (fromAddress + QuadeRix.SessionBase.NewLine)));
-            Logger2.H(".log", ("To: " + (toAddress + QuadeRix.SessionBase.NewLine)));
-            Logger2.H(".log", ("Subject: " + (this.GetSubject() + QuadeRix.SessionBase.NewLine)));
-            Logger2.H(".log", ("Message-Id: <" + (this.execState.Transaction.GetMessageId() + ">\r\n")));
+            Logger2.WriteText(".log", "---BEGIN REQUEST---\r\n");
+            Logger2.WriteText(".log", ("From: " + (fromAddress + QuadeRix.SessionBase.NewLine)));
+            Logger2.WriteText(".log", ("To: " + (toAddress + QuadeRix.SessionBase.NewLine)));
+            Logger2.WriteText(".log", ("Subject: " + (this.GetSubject() + QuadeRix.SessionBase.NewLine)));
+            Logger2.WriteText(".log", ("Message-Id: <" + (this.execState.Transaction.GetMessageId() + ">\r\n")));
 
-            Logger2.H(".log", "<Note: this is not the complete list of SMTP headers.>");
-            Logger2.H(".log", "\r\n\r\n");
+            Logger2.WriteText(".log", "<Note: this is not the complete list of SMTP headers.>");
+            Logger2.WriteText(".log", "\r\n\r\n");
 
-            Logger2.y(".log", this.execState.Buffer);
-            Logger2.H(".log", "\r\n---END REQUEST---\r\n");
+            Logger2.WriteBytes(".log", this.execState.Buffer);
+            Logger2.WriteText(".log", "\r\n---END REQUEST---\r\n");
         }
 
         protected internal override string GetFromName() {
@@ -200,7 +200,7 @@ namespace QuadeRix {
                 finally {
                     flag = !(ExpectedMic == null);
                     if (!flag) {
-                        ExpectedMic = MessageBuilder.o();
+                        ExpectedMic = MessageBuilder.GetContentBytes();
                     }
                     try {
                         ((StreamWrapper) (input)).Flush();
@@ -235,17 +235,17 @@ namespace QuadeRix {
                 this.execState.Transaction.SetOtherHeaders(headers);
                 this.execState.Transaction.SetBodyBytes(this.execState.Buffer);
 
-                flag = !Logger2.L();
+                flag = !Logger2.IsPathSet();
                 if (!flag) {
                     WriteRequestLog();
                 }
             }
             catch (ConnectionException failure) {
                 this.DebugInfo = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(this.DebugInfo, "[AS1Sender] ERROR: ", failure.Describe(), QuadeRix.SessionBase.NewLine, '͋', 879);
-                flag = !Logger2.L();
+                flag = !Logger2.IsPathSet();
                 if (!flag) {
-                    Logger2.H(".log", ("\r\n\r\nFAILURE: " + failure.Describe()));
-                    Logger2.H(".err", ("FAILURE: " + failure.Describe()));
+                    Logger2.WriteText(".log", ("\r\n\r\nFAILURE: " + failure.Describe()));
+                    Logger2.WriteText(".err", ("FAILURE: " + failure.Describe()));
                 }
                 throw failure;
             }
