@@ -702,8 +702,8 @@ namespace QuadeRix
                 {
                     // The recipient list is cleared first, so only the test's certificate is used
                     // for encryption.
-                    ListClearer.ClearList<ArrayList>(sender.MessageBuilder.GetRecipientCerts(), '͕', '̆');
-                    SessionHandler.CollectState<ArrayList, object>(sender.MessageBuilder.GetRecipientCerts(),
+                    ListClearer.ClearList<ArrayList>(sender.MessageBuilder.GetRecipients(), '͕', '̆');
+                    SessionHandler.CollectState<ArrayList, object>(sender.MessageBuilder.GetRecipients(),
                         new CertificateRecord(PathAndCryptoSupport.JoinPaths<string, string>(this.TestDirectory, this.testCase.Sequence, 743, 719)), 230, 131);
                 }
                 else

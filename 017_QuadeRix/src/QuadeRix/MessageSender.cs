@@ -686,7 +686,8 @@ namespace QuadeRix {
             }
         }
 
-        public override void HandleSslParameters(string value) {
+        public override void OnMessage(string value) {
+            base.OnMessage(value);
             bool missing = this.execState.Parameters == null;
             if (!missing) {
                 this.execState.Parameters.uN(value);
@@ -826,8 +827,8 @@ namespace QuadeRix {
                     base.SetPayload("");
                 }
                 else {
-                    ListClearer.ClearList<ArrayList>(MessageBuilder.n(), 'S', '\0');
-                    SessionHandler.CollectState<ArrayList, object>(MessageBuilder.n(), new CertificateRecord(PathAndCryptoSupport.JoinPaths<string, string>(InSituInfo.TestDirectory, testCase.Sequence, 692, 668)), 709, 672);
+                    ListClearer.ClearList<ArrayList>(MessageBuilder.GetRecipients(), 'S', '\0');
+                    SessionHandler.CollectState<ArrayList, object>(MessageBuilder.GetRecipients(), new CertificateRecord(PathAndCryptoSupport.JoinPaths<string, string>(InSituInfo.TestDirectory, testCase.Sequence, 692, 668)), 709, 672);
                 }
 
                 flag = !testCase.IsEnabled;
@@ -870,7 +871,7 @@ namespace QuadeRix {
 
         void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
         {
-            OnAttachment(certificate, subject, issuer, status, accept);
+            OnReceive(certificate, subject, issuer, status, accept);
         }
     }
 }
