@@ -224,6 +224,12 @@ namespace QuadeRix
    
    internal sealed class SoapInputHandler : IItemFactory
    {
+      /// <summary>The replacement pattern expanded for a regular expression match ($1, ${name} ...).</summary>
+      internal static string ResolveResultText<T0, T1>(T0 match, T1 replacement, int key1, int key2) where T0 : class where T1 : class
+      {
+         return (match as System.Text.RegularExpressions.Match).Result(replacement as string);
+      }
+
       private string FormatParseError(Exception error)
       {
          return "Failure parsing SOAP: " + error.ToString();
