@@ -6,6 +6,16 @@ namespace ZipOpsc
 {
 	internal sealed class TarArchiver : ZipOperationBase, IBufferWriter, IOffsetHandler, IPositionSeeker
 	{
+		internal static void ConfigureKeySize<T0>(T0 algorithm, int blockSize, int key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+		{
+			algorithm.BlockSize = blockSize;
+		}
+
+		internal static long SeekStream<T0>(T0 stream, long position, SeekOrigin origin, int key1, int key2) where T0 : Stream
+		{
+			return stream.Seek(position, origin);
+		}
+
 		internal ArchiveStream ArchiveStream;
 
 		internal ObjectList Headers;
@@ -41,9 +51,9 @@ namespace ZipOpsc
 			pendingError = null;
 			tarWriter = null;
 			secondaryWriter = null;
-			if (events is IArchiveEvents)
+			if (events is IExtractCallbacks)
 			{
-				((ZipTaskBase)this).Events = (IArchiveEvents)events;
+				((ZipTaskBase)this).ProgressHandler = (IExtractCallbacks)events;
 			}
 			IsInitialized = true;
 		}
@@ -52,7 +62,7 @@ namespace ZipOpsc
 		{
 			try
 			{
-				this.Execute("");
+				this.SetArchivePath("");
 			}
 			catch (Exception)
 			{
@@ -79,7 +89,7 @@ namespace ZipOpsc
 
 		public void WriteBytes(byte[] data, int offset, int count)
 		{
-			FireProgress(data, count, ((ZipTaskBase)this).ArchiveFile, BytesProcessed);
+			ReportChunk(data, count, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 		}
 
 		private string ReadNullTerminatedString()
@@ -231,7 +241,7 @@ namespace ZipOpsc
 			byte[] name = PemEncoding.EncodeDefault(entry.Name);
 			if (name.Length > 99)
 			{
-				this.RaiseError(103, "Compressed name of file is too long for tar header.");
+				this.Fail(103, "Compressed name of file is too long for tar header.");
 			}
 			ZipUtilities.CopyBlock(name, 0, header, 0, name.Length);
 			ZipUtilities.CopyBlock(entry.Mode, 0, header, 100, 8);
@@ -254,23 +264,23 @@ namespace ZipOpsc
 			{
 				ZipUtilities.CopyBlock(FormatBinary(seconds), 0, header, 136, 12);
 			}
-			if (!EncodingGuard.Matches<string, string>(entry.SymLinkName, "", 733, '˔'))
+			if (!EncodingGuard.CompareStrings<string, string>(entry.SymLinkName, "", 733, '˔'))
 			{
 				header[156] = 50;
 				byte[] link = PemEncoding.EncodeDefault(entry.SymLinkName);
 				if (link.Length > 99)
 				{
-					this.RaiseError(103, "SymLink name of file is too long for tar header.");
+					this.Fail(103, "SymLink name of file is too long for tar header.");
 				}
 				ZipUtilities.CopyBlock(link, 0, header, 157, link.Length);
 			}
-			else if (!EncodingGuard.Matches<string, string>(entry.HardLinkName, "", 426, 'ƣ'))
+			else if (!EncodingGuard.CompareStrings<string, string>(entry.HardLinkName, "", 426, 'ƣ'))
 			{
 				header[156] = 49;
 				byte[] link = PemEncoding.EncodeDefault(entry.HardLinkName);
 				if (link.Length > 99)
 				{
-					this.RaiseError(103, "HardLink name of file is too long for tar header.");
+					this.Fail(103, "HardLink name of file is too long for tar header.");
 				}
 				ZipUtilities.CopyBlock(link, 0, header, 157, link.Length);
 			}
@@ -298,7 +308,7 @@ namespace ZipOpsc
 			{
 				this.ArchiveStream.Flush();
 				IsSilent = true;
-				this.state.LastModified = new FileEntry(((ZipTaskBase)this).ArchiveFile).GetModifiedTime();
+				this.state.LastModified = new FileEntry(((ZipTaskBase)this).ArchivePath).GetModifiedTime();
 			}
 		}
 
@@ -328,9 +338,9 @@ namespace ZipOpsc
 				this.ArchiveStream.Seek(0L);
 				return;
 			}
-			FileEntry file = new FileEntry(IsCancelled || streamMode ? tempFile : ((ZipTaskBase)this).ArchiveFile);
+			FileEntry file = new FileEntry(IsCancelled || streamMode ? tempFile : ((ZipTaskBase)this).ArchivePath);
 			this.ArchiveStream = new ArchiveStream(file, "r");
-			if (OperationState != 1 && this.state.LastModified != file.GetModifiedTime())
+			if (State != 1 && this.state.LastModified != file.GetModifiedTime())
 			{
 				try
 				{
@@ -358,7 +368,7 @@ namespace ZipOpsc
 		{
 			if (((ZipTaskBase)this).IsBusy())
 			{
-				this.RaiseError(125, "Component is busy.");
+				this.Fail(125, "Component is busy.");
 			}
 			IsCancelled = value;
 		}
@@ -372,7 +382,7 @@ namespace ZipOpsc
 		{
 			if (((ZipTaskBase)this).IsBusy())
 			{
-				this.RaiseError(125, "Component is busy.");
+				this.Fail(125, "Component is busy.");
 			}
 			streamMode = value;
 		}
@@ -386,7 +396,7 @@ namespace ZipOpsc
 		{
 			if (((ZipTaskBase)this).IsBusy())
 			{
-				this.RaiseError(125, "Component is busy.");
+				this.Fail(125, "Component is busy.");
 			}
 			ChunkSize = value;
 		}
@@ -411,7 +421,7 @@ namespace ZipOpsc
 			string path = item.GetPath();
 			TarHeader header = new TarHeader();
 			header.Name = NormalizeName(item.GetName());
-			bool isPlain = EncodingGuard.Matches<string, string>(item.GetSymLink(), "", 805, '̬') && EncodingGuard.Matches<string, string>(item.GetHardLink(), "", 35, '*');
+			bool isPlain = EncodingGuard.CompareStrings<string, string>(item.GetSymLink(), "", 805, '̬') && EncodingGuard.CompareStrings<string, string>(item.GetHardLink(), "", 35, '*');
 			byte[] headerBytes;
 			if (!isPlain)
 			{
@@ -424,15 +434,15 @@ namespace ZipOpsc
 				{
 					output.Write(headerBytes);
 				}
-				if (WriteToProgress)
+				if (Streaming)
 				{
-					FireProgress(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchiveFile, BytesProcessed);
+					ReportChunk(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 				}
 				return;
 			}
 			bool[] accept = new bool[1];
 			accept[0] = CanOpenEntry(path, index);
-			NotifyBeginFile(index, accept);
+			CheckProgress(index, accept);
 			if (!accept[0])
 			{
 				return;
@@ -476,9 +486,9 @@ namespace ZipOpsc
 			{
 				output.Write(headerBytes);
 			}
-			if (!IsCancelled && !streamMode && WriteToProgress)
+			if (!IsCancelled && !streamMode && Streaming)
 			{
-				FireProgress(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchiveFile, BytesProcessed);
+				ReportChunk(headerBytes, headerBytes.Length, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 			}
 			if (file.IsDirectory())
 			{
@@ -491,16 +501,16 @@ namespace ZipOpsc
 				source = new FileStreamOpener(path);
 			}
 			int padding = 0;
-			while ((read = ((ReadStream)source).Read(buffer, 0, ZipTaskBase.BufferSize)) != -1 && !IsAborted)
+			while ((read = ((ReadStream)source).Read(buffer, 0, ZipTaskBase.BufferSize)) != -1 && !IsCancelled2)
 			{
-				BytesProcessed = BytesProcessed + read;
-				if (!WriteToProgress)
+				BytesWritten = BytesWritten + read;
+				if (!Streaming)
 				{
-					FireProgress(null, 0, ((ZipTaskBase)this).ArchiveFile, BytesProcessed);
+					ReportChunk(null, 0, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 				}
 				else if (!IsCancelled && !streamMode)
 				{
-					FireProgress(buffer, read, ((ZipTaskBase)this).ArchiveFile, BytesProcessed);
+					ReportChunk(buffer, read, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 				}
 				if (output != null)
 				{
@@ -523,25 +533,25 @@ namespace ZipOpsc
 			{
 				output.Write(zeros);
 			}
-			if (!IsCancelled && !streamMode && WriteToProgress)
+			if (!IsCancelled && !streamMode && Streaming)
 			{
-				FireProgress(zeros, padding, ((ZipTaskBase)this).ArchiveFile, BytesProcessed);
+				ReportChunk(zeros, padding, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 			}
-			NotifyEndFile(index);
+			SetProgressMode(index);
 		}
 
 		private string GetTempTarName(string archiveName)
 		{
-			if (EncodingGuard.Matches<string, string>(archiveName, "", 526, 'ȇ'))
+			if (EncodingGuard.CompareStrings<string, string>(archiveName, "", 526, 'ȇ'))
 			{
 				return "temp.tar";
 			}
-			archiveName = GetFileNameOnly(archiveName);
-			if (EncodingGuard.Matches<string, string>(archiveName, ".tar.gz", 289, 'ī'))
+			archiveName = GetFileNamePart(archiveName);
+			if (EncodingGuard.CompareStrings<string, string>(archiveName, ".tar.gz", 289, 'ī'))
 			{
 				return PemEncoding.SubstringRange(archiveName, 0, Bzip2Decoder.GetTextLength<string>(archiveName, 423, 500) - 3);
 			}
-			if (EncodingGuard.Matches<string, string>(archiveName, ".tgz", 918, 'Μ'))
+			if (EncodingGuard.CompareStrings<string, string>(archiveName, ".tgz", 918, 'Μ'))
 			{
 				return PemEncoding.SubstringRange(archiveName, 0, Bzip2Decoder.GetTextLength<string>(archiveName, 426, 505) - 4) + ".tar";
 			}
@@ -552,7 +562,7 @@ namespace ZipOpsc
 		{
 			if (((ZipTaskBase)this).IsBusy())
 			{
-				this.RaiseError(125, "Component is busy.");
+				this.Fail(125, "Component is busy.");
 			}
 			object output = null;
 			try
@@ -563,15 +573,15 @@ namespace ZipOpsc
 					{
 						return;
 					}
-					OperationState = 2;
+					State = 2;
 					object target;
 					if (OutputStream != null)
 					{
 						target = OutputStream;
 					}
-					else if (!EncodingGuard.Matches<string, string>(((ZipTaskBase)this).ArchiveFile, "", 44, '%'))
+					else if (!EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 44, '%'))
 					{
-						target = new ConstantTableC(((ZipTaskBase)this).ArchiveFile);
+						target = new ConstantTableC(((ZipTaskBase)this).ArchivePath);
 					}
 					else
 					{
@@ -579,13 +589,13 @@ namespace ZipOpsc
 					}
 					if (IsCancelled)
 					{
-						output = new GzipOutputStream((ReadStream)target, CompressedFileName, WriteToProgress ? this : null);
-						((GzipOutputStream)output).SetComment(GetTempTarName(((ZipTaskBase)this).ArchiveFile));
+						output = new GzipOutputStream((ReadStream)target, CompressedFileName, Streaming ? this : null);
+						((GzipOutputStream)output).SetComment(GetTempTarName(((ZipTaskBase)this).ArchivePath));
 						((GzipOutputStream)output).SetCloseStream(OutputStream != null ? CloseStream : true);
 					}
 					else if (streamMode)
 					{
-						output = new AesEncryptStream((ReadStream)target, ChunkSize, WriteToProgress ? this : null);
+						output = new AesEncryptStream((ReadStream)target, ChunkSize, Streaming ? this : null);
 						((AesEncryptStream)output).SetCloseStream(OutputStream != null ? CloseStream : true);
 					}
 					else
@@ -594,7 +604,7 @@ namespace ZipOpsc
 					}
 					for (int i = 0; i < this.Entries.GetCount(); i++)
 					{
-						if (this.SelectedFlags[i] && !IsAborted)
+						if (this.SelectedFlags[i] && !IsCancelled2)
 						{
 							WriteTarEntry(i, output as ReadStream);
 						}
@@ -610,9 +620,9 @@ namespace ZipOpsc
 						{
 							((ReadStream)output).Write(trailer, 0, Mode);
 						}
-						if (!IsCancelled && !streamMode && WriteToProgress)
+						if (!IsCancelled && !streamMode && Streaming)
 						{
-							FireProgress(trailer, Mode, ((ZipTaskBase)this).GetArchiveFile(), BytesProcessed);
+							ReportChunk(trailer, Mode, ((ZipTaskBase)this).GetArchivePath(), BytesWritten);
 						}
 					}
 					if ((IsCancelled || streamMode || OutputStream == null || CloseStream) && (ReadStream)output != null)
@@ -632,18 +642,18 @@ namespace ZipOpsc
 					catch (Exception)
 					{
 					}
-					HandleException(ex);
+					RethrowAsArchiveError(ex);
 				}
 			}
 			finally
 			{
-				OperationState = 0;
+				State = 0;
 			}
-			if (IsAborted)
+			if (IsCancelled2)
 			{
 				try
 				{
-					new FileEntry(((ZipTaskBase)this).ArchiveFile).TryRemove();
+					new FileEntry(((ZipTaskBase)this).ArchivePath).TryRemove();
 				}
 				catch (Exception)
 				{
@@ -654,9 +664,9 @@ namespace ZipOpsc
 
 		public void SeekPosition(long position, int percent)
 		{
-			if (((ZipTaskBase)this).Events != null)
+			if (((ZipTaskBase)this).ProgressHandler != null)
 			{
-				((ZipTaskBase)this).Events.ReportProgress(null, "", position, percent);
+				((ZipTaskBase)this).ProgressHandler.ReportProgress(null, "", position, percent);
 			}
 			try
 			{
@@ -670,9 +680,9 @@ namespace ZipOpsc
 
 		public void SeekTo(long position, int percent)
 		{
-			if (((ZipTaskBase)this).Events != null)
+			if (((ZipTaskBase)this).ProgressHandler != null)
 			{
-				((ZipTaskBase)this).Events.ReportProgress(null, "", position, percent);
+				((ZipTaskBase)this).ProgressHandler.ReportProgress(null, "", position, percent);
 			}
 			try
 			{
@@ -713,7 +723,7 @@ namespace ZipOpsc
 			object source = InputStream;
 			if ((ReadStream)source == null)
 			{
-				source = new FileStreamOpener(((ZipTaskBase)this).ArchiveFile);
+				source = new FileStreamOpener(((ZipTaskBase)this).ArchivePath);
 			}
 			if (IsCancelled)
 			{
@@ -734,7 +744,7 @@ namespace ZipOpsc
 				secondaryWriter.EnsureOpen();
 				secondaryWriter.SetArchiveName(tempFile);
 				secondaryWriter.OpenArchive();
-				secondaryWriter.Execute("");
+				secondaryWriter.SetArchivePath("");
 				secondaryWriter = null;
 			}
 			if (pendingError != null)
@@ -763,7 +773,7 @@ namespace ZipOpsc
 			if (IsCancelled || streamMode)
 			{
 				ExtractToTemp();
-				if (IsAborted)
+				if (IsCancelled2)
 				{
 					return;
 				}
@@ -775,7 +785,7 @@ namespace ZipOpsc
 			}
 			else
 			{
-				this.ArchiveStream = new ArchiveStream(((ZipTaskBase)this).ArchiveFile, "r");
+				this.ArchiveStream = new ArchiveStream(((ZipTaskBase)this).ArchivePath, "r");
 			}
 			Headers = new ObjectList();
 			if (this.ArchiveStream.GetLength() == 0L)
@@ -791,7 +801,7 @@ namespace ZipOpsc
 				}
 				catch (ZipException ex)
 				{
-					FireError(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
+					RequestConfirmation(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
 				}
 				if (header == null && (offset = NextHeaderOffset(offset, 0L)) != -1L)
 				{
@@ -801,7 +811,7 @@ namespace ZipOpsc
 					}
 					catch (ZipException ex)
 					{
-						FireError(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
+						RequestConfirmation(ex.FormattedMessage(), ex.ErrorCode(), Headers.GetCount(), "");
 					}
 				}
 				if (header == null)
@@ -865,7 +875,7 @@ namespace ZipOpsc
 			TarHeader header = new TarHeader();
 			header.DataOffset = offset + 512L;
 			header.Name = ReadNullTerminatedString();
-			if (EncodingGuard.Matches<string, string>(header.Name, "", 1017, 'ϰ'))
+			if (EncodingGuard.CompareStrings<string, string>(header.Name, "", 1017, 'ϰ'))
 			{
 				return null;
 			}
@@ -931,18 +941,18 @@ namespace ZipOpsc
 
 		public override void Finish()
 		{
-			IsAborted = false;
+			IsCancelled2 = false;
 			if (((ZipTaskBase)this).IsBusy())
 			{
-				this.RaiseError(125, "Component is busy.");
+				this.Fail(125, "Component is busy.");
 			}
-			if (InputStream == null && EncodingGuard.Matches<string, string>(((ZipTaskBase)this).ArchiveFile, "", 263, 'Ď'))
+			if (InputStream == null && EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 263, 'Ď'))
 			{
-				this.RaiseError(119, "A valid archive filename must be specified.");
+				this.Fail(119, "A valid archive filename must be specified.");
 			}
-			if (InputStream == null && !new FileEntry(((ZipTaskBase)this).ArchiveFile).Exists())
+			if (InputStream == null && !new FileEntry(((ZipTaskBase)this).ArchivePath).Exists())
 			{
-				this.RaiseError(119, "Archive does not exist. Please specify a valid archive filename.");
+				this.Fail(119, "Archive does not exist. Please specify a valid archive filename.");
 			}
 			try
 			{
@@ -950,97 +960,97 @@ namespace ZipOpsc
 				{
 					FinishInput();
 				}
-				OperationState = 1;
-				IsAborted = false;
+				State = 1;
+				IsCancelled2 = false;
 				ReadHeaders();
 				FinishInput();
 			}
 			catch (IOException ex)
 			{
 				AesEncryptStream.ClearList<ArrayList>(this.Entries, 'â', 165);
-				((ZipTaskBase)this).ResetStatus();
-				HandleException(ex);
+				((ZipTaskBase)this).Finish();
+				RethrowAsArchiveError(ex);
 			}
 		}
 
-		protected internal override string GetOption(ConfigPropertyReader option)
+		protected internal override string ApplyConfigProperty(ConfigPropertyReader option)
 		{
 			object result;
-			if (option.IsNamed("setfilepermissions"))
+			if (option.MatchesName("setfilepermissions"))
 			{
-				if (option.IsQuery())
+				if (option.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", ArePermissionsEnabled(), 354, 316);
 				}
 				else
 				{
-					this.SetPermissionsEnabled(option.GetBoolean());
+					this.SetPermissionsEnabled(option.AsBool());
 					result = "";
 				}
 			}
-			else if (option.IsNamed("writetoprogressevent"))
+			else if (option.MatchesName("writetoprogressevent"))
 			{
-				if (option.IsQuery())
+				if (option.IsFlag())
 				{
-					result = TripleTeaEncryptor.ConcatPair<object, object>("", ((ZipTaskBase)this).GetWriteToProgressEvent(), 944, 1006);
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", ((ZipTaskBase)this).IsStreaming(), 944, 1006);
 				}
 				else
 				{
-					this.SetWriteToProgressEvent(option.GetBoolean());
+					this.SetStreaming(option.AsBool());
 					result = "";
 				}
 			}
-			else if (option.IsNamed("extranullbytes"))
+			else if (option.MatchesName("extranullbytes"))
 			{
-				if (option.IsQuery())
+				if (option.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", Mode, 197, 155);
 				}
 				else
 				{
-					Mode = option.GetInt32();
+					Mode = option.AsInt();
 					result = "";
 				}
 			}
-			else if (option.IsNamed("UseBzip2Compression"))
+			else if (option.MatchesName("UseBzip2Compression"))
 			{
-				if (option.IsQuery())
+				if (option.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", IsStreamMode(), 810, 884);
 				}
 				else
 				{
-					SetStreamMode(option.GetBoolean());
+					SetStreamMode(option.AsBool());
 					result = "";
 				}
 			}
-			else if (option.IsNamed("BlockSize"))
+			else if (option.MatchesName("BlockSize"))
 			{
-				if (option.IsQuery())
+				if (option.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", GetStateFlag(), 44, 114);
 				}
 				else
 				{
-					this.SetBlockSize(option.GetInt32());
+					this.SetBlockSize(option.AsInt());
 					result = "";
 				}
 			}
-			else if (option.IsNamed("TempPath"))
+			else if (option.MatchesName("TempPath"))
 			{
-				if (option.IsQuery())
+				if (option.IsFlag())
 				{
 					result = PathHelper.Concat<string, string>("", GetOptionsString(), 913, 1014);
 				}
 				else
 				{
-					SetTempPath(option.GetString());
+					SetTempPath(option.Value());
 					result = "";
 				}
 			}
 			else
 			{
-				result = base.GetOption(option);
+				result = base.ApplyConfigProperty(option);
 			}
 			return result as string;
 		}
@@ -1071,7 +1081,7 @@ namespace ZipOpsc
 			TarHeader header = (TarHeader)Headers.GetValueAt(index);
 			if (LeavesBaseDirectory(((FileItem)this.Entries.GetAt(index)).GetPath()))
 			{
-				FireError("The path of the current entry points outside the extraction directory. This error may be ignored within the Error event to extract the other files in the archive.", 113, index, header.Name);
+				RequestConfirmation("The path of the current entry points outside the extraction directory. This error may be ignored within the Error event to extract the other files in the archive.", 113, index, header.Name);
 				return;
 			}
 			if (header.IsDirectory)
@@ -1081,16 +1091,16 @@ namespace ZipOpsc
 				directory.TryCreateDirectory();
 				if (!directory.IsDirectory())
 				{
-					this.RaiseError(113, "Failed to create necessary directories.");
+					this.Fail(113, "Failed to create necessary directories.");
 				}
 			}
 			else if (Bzip2Decoder.GetTextLength<string>(header.SymLinkName, 593, 514) > 0)
 			{
-				FireError("The current file is a symlink, and extracting symlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 134, index, header.Name);
+				RequestConfirmation("The current file is a symlink, and extracting symlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 134, index, header.Name);
 			}
 			else if (Bzip2Decoder.GetTextLength<string>(header.HardLinkName, 90, 9) > 0)
 			{
-				FireError("The current file is a hardlink, and extracting hardlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 135, index, header.Name);
+				RequestConfirmation("The current file is a hardlink, and extracting hardlinked files is not supported. This error may be ignored within the Error event to extract the other files in the archive.", 135, index, header.Name);
 			}
 			else
 			{
@@ -1104,7 +1114,7 @@ namespace ZipOpsc
 			}
 		}
 
-		protected internal override void ReleaseHeaders()
+		protected internal override void Process()
 		{
 			if (this.ArchiveStream != null)
 			{

@@ -31,7 +31,7 @@ namespace ZipOpsc
 
 		public void WriteBytes(byte[] c, int offset, int count)
 		{
-			V(c, count, ((ZipTaskBase)this).R, ks);
+			ReportChunk(c, count, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 		}
 
 		public void SetTimestamp(long c)
@@ -120,12 +120,12 @@ namespace ZipOpsc
 		private byte[] EncodePassword(string c)
 		{
 			byte[] s;
-			if (EncodingGuard.A<string, string>(c, "", 165, '\u00AC'))
+			if (EncodingGuard.CompareStrings<string, string>(c, "", 165, '\u00AC'))
 			{
 				s = new byte[0];
 				return s;
 			}
-			if (EncodingGuard.A<string, string>(jz, "", 354, '\u016B'))
+			if (EncodingGuard.CompareStrings<string, string>(jz, "", 354, '\u016B'))
 			{
 				s = PemEncoding.EncodeDefault(c);
 				return s;
@@ -171,186 +171,186 @@ namespace ZipOpsc
 			return GenerateUniqueKeys;
 		}
 
-		public override void Execute(string c)
+		public override void SetArchivePath(string c)
 		{
-			base.Execute(c);
+			base.SetArchivePath(c);
 			Buffer = null;
 		}
 
-		protected internal override string GetOption(ConfigPropertyReader c)
+		protected internal override string ApplyConfigProperty(ConfigPropertyReader c)
 		{
 			object result = "";
-			if (c.F("StartingOffset"))
+			if (c.MatchesName("StartingOffset"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetTimestamp(), 944, 1006);
 				}
 				else
 				{
-					SetTimestamp(c.Z());
+					SetTimestamp(c.AsLong());
 				}
 			}
-			else if (c.F("markastext"))
+			else if (c.MatchesName("markastext"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetStateFlag(), 197, 155);
 				}
 				else
 				{
-					SetForceOverwrite(c.D());
+					SetForceOverwrite(c.AsBool());
 				}
 			}
-			else if (c.F("writetoprogressevent"))
+			else if (c.MatchesName("writetoprogressevent"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
-					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)((ZipTaskBase)this).Q(), 810, 884);
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)((ZipTaskBase)this).IsStreaming(), 810, 884);
 				}
 				else
 				{
-					v(c.D());
+					v(c.AsBool());
 				}
 			}
-			else if (c.F("enablestreamingencryption"))
+			else if (c.MatchesName("enablestreamingencryption"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)this.IsEncrypting(), 44, 114);
 				}
 				else
 				{
-					SetEncrypting(c.D());
+					SetEncrypting(c.AsBool());
 				}
 			}
-			else if (c.F("aesgenerateuniquekeys"))
+			else if (c.MatchesName("aesgenerateuniquekeys"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)IsGenerateUniqueKeys(), 1014, 936);
 				}
 				else
 				{
-					SetGenerateUniqueKeys(c.D());
+					SetGenerateUniqueKeys(c.AsBool());
 				}
 			}
-			else if (c.F("ignoreversion"))
+			else if (c.MatchesName("ignoreversion"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)readerState.Eof, 520, 598);
 				}
 				else
 				{
-					readerState.Eof = c.D();
+					readerState.Eof = c.AsBool();
 				}
 			}
-			else if (c.F("Files.CompressionLevel"))
+			else if (c.MatchesName("Files.CompressionLevel"))
 			{
-				if (c.W() && c.x() < Entries.GetCount())
+				if (c.IsFlag() && c.Index() < Entries.GetCount())
 				{
-					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)((ZipEntryData)Entries.GetValueAt(c.x())).GetPosition(), 593, 527);
+					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)((ZipEntryData)Entries.GetValueAt(c.Index())).GetPosition(), 593, 527);
 				}
 				else
 				{
-					((ZipEntryData)Entries.GetValueAt(c.x())).SetPosition(c.c());
+					((ZipEntryData)Entries.GetValueAt(c.Index())).SetPosition(c.AsInt());
 				}
 			}
-			else if (c.F("Files.Salt"))
+			else if (c.MatchesName("Files.Salt"))
 			{
 				byte[] salt;
-				if (c.W() && c.x() < Entries.GetCount())
+				if (c.IsFlag() && c.Index() < Entries.GetCount())
 				{
-					salt = ((ZipEntryData)Entries.GetValueAt(c.x())).GetBuffer();
+					salt = ((ZipEntryData)Entries.GetValueAt(c.Index())).GetBuffer();
 					result = PemEncoding.DecodeSafe(PemEncoding.Compress(8, salt));
 				}
 				else
 				{
-					salt = PemEncoding.Decompress(8, PemEncoding.EncodeSafe(c.y()));
-					((ZipEntryData)Entries.GetValueAt(c.x())).SetBuffer(salt);
+					salt = PemEncoding.Decompress(8, PemEncoding.EncodeSafe(c.Value()));
+					((ZipEntryData)Entries.GetValueAt(c.Index())).SetBuffer(salt);
 				}
 			}
-			else if (c.F("UseFileModifiedByte"))
+			else if (c.MatchesName("UseFileModifiedByte"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)useFileModifiedByte, 90, 4);
 				}
 				else
 				{
-					useFileModifiedByte = c.D();
+					useFileModifiedByte = c.AsBool();
 				}
 			}
-			else if (c.F("InheritPermissions"))
+			else if (c.MatchesName("InheritPermissions"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)readerState.Closed, 222, 128);
 				}
 				else
 				{
-					readerState.Closed = c.D();
+					readerState.Closed = c.AsBool();
 				}
 			}
-			else if (c.F("CompressionMethod"))
+			else if (c.MatchesName("CompressionMethod"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetCompressionMethod(), 278, 328);
 				}
 				else
 				{
-					SetCompressionMethod(c.c());
+					SetCompressionMethod(c.AsInt());
 				}
 			}
-			else if (c.F("SubAllocSize"))
+			else if (c.MatchesName("SubAllocSize"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetSubAllocSize(), 828, 866);
 				}
 				else
 				{
-					NeedsUpdate(c.c());
+					NeedsUpdate(c.AsInt());
 				}
 			}
-			else if (c.F("MaximumModelOrder"))
+			else if (c.MatchesName("MaximumModelOrder"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)GetMaximumModelOrder(), 371, 301);
 				}
 				else
 				{
-					SetMaximumModelOrder(c.c());
+					SetMaximumModelOrder(c.AsInt());
 				}
 			}
-			else if (c.F("BlockSize"))
+			else if (c.MatchesName("BlockSize"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = TripleTeaEncryptor.ConcatPair<object, object>("", (object)blockSize, 435, 493);
 				}
 				else
 				{
-					blockSize = c.c();
+					blockSize = c.AsInt();
 				}
 			}
-			else if (c.F("CloseArchiveAfterCompress"))
+			else if (c.MatchesName("CloseArchiveAfterCompress"))
 			{
-				if (c.W())
+				if (c.IsFlag())
 				{
 					result = "" + IsCloseAfterCompress();
 				}
 				else
 				{
-					SetCloseAfterCompress(c.D());
+					SetCloseAfterCompress(c.AsBool());
 				}
 			}
 			else
 			{
-				result = base.GetOption(c);
+				result = base.ApplyConfigProperty(c);
 			}
 
 			return (string)result;
@@ -383,12 +383,12 @@ namespace ZipOpsc
 
 		private long ComputeChecksum(string c, ReadStream s)
 		{
-			byte[] buffer = new byte[ZipTaskBase.kl];
+			byte[] buffer = new byte[ZipTaskBase.BufferSize];
 			int count;
 			ChecksumState hash = new ChecksumState();
 			if (s == null) {
 				FileStreamOpener fileStream = new FileStreamOpener(c);
-				while ((count = fileStream.a(buffer, 0, ZipTaskBase.kl)) != -1)
+				while ((count = fileStream.a(buffer, 0, ZipTaskBase.BufferSize)) != -1)
 				{
 					hash.J(buffer, 0, count);
 				}
@@ -396,7 +396,7 @@ namespace ZipOpsc
 				return hash.W();
 			}
 			long fileStartPos = 0;
-			while ((count = s.a(buffer, 0, ZipTaskBase.kl)) != -1)
+			while ((count = s.a(buffer, 0, ZipTaskBase.BufferSize)) != -1)
 			{
 				fileStartPos = fileStartPos + (long)count;
 				hash.J(buffer, 0, count);
@@ -460,14 +460,14 @@ namespace ZipOpsc
 							break;
 					}
 				}
-				if (!EncodingGuard.A<string, string>(TempName, "", 68, 'M') || !EncodingGuard.A<string, string>(password, "", 755, '\u02FA'))
+				if (!EncodingGuard.CompareStrings<string, string>(TempName, "", 68, 'M') || !EncodingGuard.CompareStrings<string, string>(password, "", 755, '\u02FA'))
 				{
 					entry.SetPassword(jz);
-					entry.SetVerifier(EncodingGuard.A<string, string>(TempName, "", 1009, '\u03F8') ? password : TempName);
+					entry.SetVerifier(EncodingGuard.CompareStrings<string, string>(TempName, "", 1009, '\u03F8') ? password : TempName);
 					entry.SetLocalFlag(true);
-					entry.SetFolder(EncodingGuard.A<string, string>(TempName, "", 221, '\u00D4') ? folderFlag : GenerateUniqueKeys);
+					entry.SetFolder(EncodingGuard.CompareStrings<string, string>(TempName, "", 221, '\u00D4') ? folderFlag : GenerateUniqueKeys);
 					entry.SetExtraData(salt);
-					keyStrength = EncodingGuard.A<string, string>(TempName, "", 350, '\u0157') ? keyStrength : readerState.Offset;
+					keyStrength = EncodingGuard.CompareStrings<string, string>(TempName, "", 350, '\u0157') ? keyStrength : readerState.Offset;
 					if (keyStrength == 0)
 					{
 						if (!useFileModifiedByte)
@@ -497,16 +497,16 @@ namespace ZipOpsc
 				{
 					input = new FileStreamOpener(filePath);
 				}
-				byte[] array = new byte[ZipTaskBase.kl];
+				byte[] array = new byte[ZipTaskBase.BufferSize];
 				try
 				{
 					int num;
-					while ((num = input.a(array, 0, ZipTaskBase.kl)) != -1 && !kb)
+					while ((num = input.a(array, 0, ZipTaskBase.BufferSize)) != -1 && !kb)
 					{
-						ks += num;
+						BytesWritten += num;
 						if (useStreaming)
 						{
-							V((byte[])null, 0, ((ZipTaskBase)this).R, ks);
+							ReportChunk((byte[])null, 0, ((ZipTaskBase)this).ArchivePath, BytesWritten);
 						}
 						writer.WriteBytes(array, 0, num);
 						Y(0);
@@ -588,7 +588,7 @@ namespace ZipOpsc
 						return;
 					}
 					jy = 2;
-					FileEntry file = ((!EncodingGuard.A<string, string>(((ZipTaskBase)this).R, "", 49, '8')) ? new FileEntry(((ZipTaskBase)this).R) : null);
+					FileEntry file = ((!EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 49, '8')) ? new FileEntry(((ZipTaskBase)this).ArchivePath) : null);
 					CoderBase stream = CreateEncryption();
 					if (kr && kh != null)
 					{
@@ -613,7 +613,7 @@ namespace ZipOpsc
 					currentWriter.WriteLong(GetTimestamp());
 					currentWriter.SetEnabled(true);
 					currentWriter.WriteString(TempFolder);
-					if (d > ZipLimits.MaxEntrySize)
+					if (TotalSize > ZipLimits.MaxEntrySize)
 					{
 						currentWriter.SetFlag(true);
 					}
@@ -621,11 +621,11 @@ namespace ZipOpsc
 					{
 						currentWriter.SetFlag(true);
 					}
-					if (!EncodingGuard.A<string, string>(TempName, "", 709, '\u02CC') && (kr || kh != null))
+					if (!EncodingGuard.CompareStrings<string, string>(TempName, "", 709, '\u02CC') && (kr || kh != null))
 					{
 						if (!this.Encrypting)
 						{
-							b(106, "Streaming not supported while encrypting zip files.");
+							Fail(106, "Streaming not supported while encrypting zip files.");
 						}
 					}
 
@@ -691,7 +691,7 @@ namespace ZipOpsc
 			{
 				try
 				{
-					new FileEntry(((ZipTaskBase)this).R).TryRemove();
+					new FileEntry(((ZipTaskBase)this).ArchivePath).TryRemove();
 				}
 				catch (Exception)
 				{
@@ -709,8 +709,8 @@ namespace ZipOpsc
 				ZipEntry entry = c.GetEntry(num);
 				ClearEntries();
 				((TarEntry)Entries.GetAt(num)).SetLength(DateTimeConverter.FromUnixMilliseconds(entry.GetLastModified()));
-				((TarEntry)Entries.GetAt(num)).SetValue(EncodingGuard.N<string>(z(entry.GetEntryName()), '\u00A0', 'á', 'O', 95));
-				((TarEntry)Entries.GetAt(num)).SetSourcePath(EncodingGuard.N<string>(base.Y(entry.GetEntryName()), '\u00A0', 'á', 'Ǳ', 481));
+				((TarEntry)Entries.GetAt(num)).SetValue(EncodingGuard.ReplaceText<string>(z(entry.GetEntryName()), '\u00A0', 'á', 'O', 95));
+				((TarEntry)Entries.GetAt(num)).SetSourcePath(EncodingGuard.ReplaceText<string>(base.Y(entry.GetEntryName()), '\u00A0', 'á', 'Ǳ', 481));
 				((TarEntry)Entries.GetAt(num)).SetOffset(entry.GetHeaderOffset());
 				((TarEntry)Entries.GetAt(num)).SetMarker(entry.GetChecksum());
 				((TarEntry)Entries.GetAt(num)).SetStatus(entry.GetDiskStart());
@@ -727,9 +727,9 @@ namespace ZipOpsc
 
 		public override void Finish()
 		{
-			if (((ZipTaskBase)this).N())
+			if (((ZipTaskBase)this).IsBusy())
 			{
-				b(125, "Component is busy.");
+				Fail(125, "Component is busy.");
 			}
 			jy = 1;
 			try
@@ -744,11 +744,11 @@ namespace ZipOpsc
 				}
 				else if (Buffer == null || Buffer.Length <= 0)
 				{
-					if (EncodingGuard.A<string, string>(((ZipTaskBase)this).R, "", 974, '\u03C7'))
+					if (EncodingGuard.CompareStrings<string, string>(((ZipTaskBase)this).ArchivePath, "", 974, '\u03C7'))
 					{
-						b(119, "A valid archive filename must be specified.");
+						Fail(119, "A valid archive filename must be specified.");
 					}
-					EntryWriter = new ZipArchiveReader(((ZipTaskBase)this).R, jz, ((ZipTaskBase)this).ProgressHandler, readerState.Eof);
+					EntryWriter = new ZipArchiveReader(((ZipTaskBase)this).ArchivePath, jz, ((ZipTaskBase)this).ProgressHandler, readerState.Eof);
 				}
 				else
 				{
@@ -761,15 +761,15 @@ namespace ZipOpsc
 			catch (Exception ex)
 			{
 				AesEncryptStream.ClearList<ArrayList>(Entries, '\u00F7', 176);
-				((ZipTaskBase)this).H();
-				X(ex);
+				((ZipTaskBase)this).Finish();
+				RethrowAsArchiveError(ex);
 			}
 		}
 
 		protected internal override void BeforeEntry(int c)
 		{
 			string password = ((TarEntry)Entries.GetValueAt(c)).GetLabel();
-			if (!EncodingGuard.A<string, string>(password, "", 723, '\u02DA'))
+			if (!EncodingGuard.CompareStrings<string, string>(password, "", 723, '\u02DA'))
 			{
 				EntryWriter.SetPassword(EncodePassword(password));
 			}
@@ -807,7 +807,7 @@ namespace ZipOpsc
 						{
 							if (!new FileEntry(extractPath).TryCreateDirectory())
 							{
-								b(113, "Failed to create necessary directories.");
+								Fail(113, "Failed to create necessary directories.");
 							}
 						}
 					}
@@ -815,7 +815,7 @@ namespace ZipOpsc
 				else
 				{
 					bool written = WriteEntry(((TarEntry)Entries.GetAt(c)).GetSourcePath(), ((TarEntry)Entries.GetAt(c)).GetValue(), EntryWriter.OpenEntryStream(c), EntryWriter.GetEntry(c).GetLastModified(), c);
-					if (written && !kb && kf && !EncodingGuard.A<string, string>(((TarEntry)Entries.GetAt(c)).GetSourcePath(), "", 119, '~'))
+					if (written && !kb && kf && !EncodingGuard.CompareStrings<string, string>(((TarEntry)Entries.GetAt(c)).GetSourcePath(), "", 119, '~'))
 					{
 						o(new FileEntry(PathHelper.F<string, string>(BaseDirectory, ((TarEntry)Entries.GetAt(c)).GetSourcePath(), 805, 834)), ((TarEntry)Entries.GetAt(c)).GetStatus());
 					}
@@ -823,7 +823,7 @@ namespace ZipOpsc
 			}
 			catch (IOException ex)
 			{
-				X(ex);
+				RethrowAsArchiveError(ex);
 			}
 			catch (ZipException ex)
 			{
@@ -847,7 +847,7 @@ namespace ZipOpsc
 			}
 		}
 
-		protected internal override void ReleaseWriter()
+		protected internal override void Process()
 		{
 			if (EntryWriter != null)
 			{

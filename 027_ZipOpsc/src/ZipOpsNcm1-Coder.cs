@@ -28,12 +28,12 @@ namespace ZipOpsc
 
         public override void GenerateKey()
         {
-            this.a(AuthCodeBuilder.g(base.KeySizeValue / 8));
+            this.a(FenreNix.CryptoHelper.GetRandomBytes(base.KeySizeValue / 8));
         }
 
         public override void GenerateIV()
         {
-            this.G(AuthCodeBuilder.g(base.FeedbackSizeValue / 8));
+            this.G(FenreNix.CryptoHelper.GetRandomBytes(base.FeedbackSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
@@ -49,6 +49,16 @@ namespace ZipOpsc
 
     internal sealed class TeaEncryptor : BlockCipherEncryptorBase
     {
+        internal static int ResolveBlockSize<T0>(T0 algorithm, int key1, int key2) where T0 : SymmetricAlgorithm
+        {
+            return algorithm.FeedbackSize;
+        }
+
+        internal static void AppendByte<T0>(T0 builder, byte value, int key1, int key2) where T0 : System.Text.StringBuilder
+        {
+            builder.Append(value);
+        }
+
         private int rounds;
 
         private iu.StateHolder variant;
@@ -119,6 +129,11 @@ namespace ZipOpsc
 
     internal sealed class TeaCore2 : TeaAlgorithm2
     {
+        internal static DateTime GetTimestamp(int key1, int key2)
+        {
+            return DateTime.UtcNow;
+        }
+
         private static uint ReadUInt32(byte[] b, int offset)
         {
             return ((uint)b[offset] << 24 & uint.MaxValue) | ((uint)b[offset + 1] << 16 & 16711680u) | ((uint)b[offset + 2] << 8 & 65280u) | ((uint)b[offset + 3] & 255u);
@@ -224,12 +239,12 @@ namespace ZipOpsc
         
         public override void GenerateKey()
         {
-            this.a(AuthCodeBuilder.g(this.KeySizeValue / 8));
+            this.a(FenreNix.CryptoHelper.GetRandomBytes(this.KeySizeValue / 8));
         }
         
         public override void GenerateIV()
         {
-            this.G(AuthCodeBuilder.g(this.FeedbackSizeValue / 8));
+            this.G(FenreNix.CryptoHelper.GetRandomBytes(this.FeedbackSizeValue / 8));
         }
         
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
@@ -245,6 +260,11 @@ namespace ZipOpsc
 
     internal sealed class XteaEncryptor : BlockCipherEncryptorBase
     {
+        internal static char GetCharAt<T0>(T0 text, int index, int key1, int key2) where T0 : class
+        {
+            return ((string)(object)text)[index];
+        }
+
         private KeyStore.KeySchedule keySchedule;
 
         internal XteaEncryptor(byte[] strKey, byte[] initVec, CipherMode mode, PaddingMode padding) : base(initVec, initVec.Length, initVec.Length, mode, padding)
