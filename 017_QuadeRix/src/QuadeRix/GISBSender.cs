@@ -51,6 +51,10 @@ namespace QuadeRix
         private ElementList _headerList;
         private PgpClient _pgp;
         private bool _contentTypeInReceiptPayload;
+        private CertificateRecord _signingCert;
+        private CertificateRecord _encryptionCert;
+        private CertificateRecord _verifyCert;
+        private string _subject = "";
 
         #endregion
 
@@ -303,11 +307,11 @@ namespace QuadeRix
             {
                 if (options.D())
                 {
-                    tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this._pgp.y(), 457, 452);
+                    tmpObj = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)this._pgp.GetSignHeaders(), 457, 452);
                 }
                 else
                 {
-                    this._pgp.E(options.o());
+                    this._pgp.SetSignHeaders(options.o());
                     tmpObj = "";
                 }
 
@@ -631,6 +635,67 @@ namespace QuadeRix
             this._pgp.SetLogLevel(value);
         }
 
+        // The certificates, subject, user agent and cookies under the names the EdiClient wrapper calls.
+        public CertificateRecord GetSigningCert()
+        {
+            return this._signingCert ?? (this._signingCert = new CertificateRecord());
+        }
+
+        public void SetSigningCert(CertificateRecord value)
+        {
+            this._signingCert = value;
+        }
+
+        public CertificateRecord GetEncryptionCert()
+        {
+            return this._encryptionCert ?? (this._encryptionCert = new CertificateRecord());
+        }
+
+        public void SetEncryptionCert(CertificateRecord value)
+        {
+            this._encryptionCert = value;
+        }
+
+        public CertificateRecord GetVerifyCert()
+        {
+            return this._verifyCert ?? (this._verifyCert = new CertificateRecord());
+        }
+
+        public string GetSubject()
+        {
+            return this._subject;
+        }
+
+        public void SetSubject(string value)
+        {
+            this._subject = EncodingHelper.NullToEmptyString(value);
+        }
+
+        public string GetAgentName()
+        {
+            return this.Uz();
+        }
+
+        public void SetAgentName(string value)
+        {
+            this.QM(value);
+        }
+
+        public ArrayList GetCookies()
+        {
+            return this.fX();
+        }
+
+        /// <summary>
+        /// Posts the document read from the given stream, keeping the document's standard and file name.
+        /// </summary>
+        public void PostStream(StreamWrapper stream)
+        {
+            this.Document.SetData(new byte[0]);
+            this.Document.SetDocument(stream);
+            this.ExecuteTransmission();
+        }
+
 
         #endregion
 
@@ -728,7 +793,7 @@ namespace QuadeRix
         /// When ExtractResponse is on, the response is logged here in one piece (two header texts,
         /// then the body) instead of chunk by chunk.
         /// </summary>
-        public override void uW(int direction)
+        public override void OnFinished(int direction)
         {
             if (this.Log.IsPathSet())
             {
