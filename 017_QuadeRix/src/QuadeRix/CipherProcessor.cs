@@ -1385,12 +1385,6 @@ namespace QuadeRix
             }
         }
 
-        /// <summary>The name of the assembly in the file at path; the last two arguments are not used.</summary>
-        internal static System.Reflection.AssemblyName LoadAssemblyName<T0>(T0 path, int key1, int key2) where T0 : class
-        {
-            return System.Reflection.AssemblyName.GetAssemblyName((string)(object)path);
-        }
-
     }
 
 }
