@@ -27,6 +27,11 @@ namespace QuadeRix
 		{
 		}
 
+		/// <summary>A magnitude with a sign (-1, 0, 1).</summary>
+		internal BigIntegerValue(lKx magnitude, int signum) : this(signum < 0 ? -magnitude.Magnitude : magnitude.Magnitude)
+		{
+		}
+
 		/// <summary>A big-endian two's-complement value.</summary>
 		public BigIntegerValue(byte[] value) : this(BigIntegerMath.FromTwosComplement(value))
 		{

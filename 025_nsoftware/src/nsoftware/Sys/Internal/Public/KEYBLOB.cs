@@ -9,7 +9,7 @@ namespace nsoftware.Sys.Internal.Public
 	/// order the blob holds them.
 	/// </summary>
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	internal struct KEYBLOB
+	internal sealed class KEYBLOB
 	{
 		public BLOBHEADER blobheader;
 		public RSAPUBKEY rsapubkey;

@@ -1,0 +1,49 @@
+using Numeric = System.Numerics.BigInteger;
+
+namespace QuadeRix
+{
+	/// <summary>
+	/// Mutable non-negative magnitude of the big-integer arithmetic; Multiplier adds a sign to it.
+	/// </summary>
+	internal class lKx
+	{
+		internal Numeric Magnitude;
+
+		/// <summary>Zero when the magnitude is zero, else not zero.</summary>
+		internal int G
+		{
+			get { return Magnitude.IsZero ? 0 : 1; }
+		}
+
+		internal lKx()
+		{
+			Magnitude = Numeric.Zero;
+		}
+
+		internal lKx(int value)
+		{
+			Magnitude = Numeric.Abs(new Numeric(value));
+		}
+
+		internal lKx(lKx value)
+		{
+			Magnitude = value.Magnitude;
+		}
+
+		/// <summary>Adds the magnitude of f.</summary>
+		internal void P(lKx f)
+		{
+			Magnitude += f.Magnitude;
+		}
+
+		/// <summary>
+		/// Keeps the distance to f's magnitude and returns the sign of this less f (1, 0 or -1).
+		/// </summary>
+		internal int k(lKx f)
+		{
+			int sign = Magnitude.CompareTo(f.Magnitude);
+			Magnitude = Numeric.Abs(Magnitude - f.Magnitude);
+			return sign;
+		}
+	}
+}
