@@ -706,5 +706,7 @@ namespace QuadeRix {
 			/// Computed once when the type is initialized from SeparatorChar.
 			/// </summary>
 			protected internal static bool IsSlashSeparator = '/' == SeparatorChar;
+			protected internal string NormalizeEntryPath(string path) { return GetFileNamePart(path); }
+			protected internal string StringToString(string path) { return GetDirectoryPart(path); }
 		}
 }

@@ -69,7 +69,7 @@ namespace QuadeRix
 
         internal sealed class ScanState
         {
-            internal int Index;
+            internal int State;
             internal int Length;
             internal char[] Chars;
             internal ScanState()

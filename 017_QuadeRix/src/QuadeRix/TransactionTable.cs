@@ -16,23 +16,23 @@ namespace QuadeRix {
 		protected internal override void CreateTables() 
 		{
 			DatabaseProvider dx = DbHelper.GetDbFactory(Database);
-			string tmpSql = "CREATE TABLE " + dx.GetSettings().j("app_transactions") + " (" +
-				dx.GetSettings().j("id") + dx.IdentityColumnSql() + "," +
-				dx.GetSettings().j("messageid") + " " + dx.VarCharTypeName(250) + "," +
-				dx.GetSettings().j("direction") + " " + dx.VarCharTypeName(30) + "," +
-				dx.GetSettings().j("portid") + " " + dx.VarCharTypeName(250) + "," +
-				dx.GetSettings().j("status") + " " + dx.VarCharTypeName(30) + "," +
-				dx.GetSettings().j("filename") + " " + dx.VarCharTypeName(500) + "," +
-				dx.GetSettings().j("filepath") + " " + dx.VarCharTypeName(500) + "," +
-				dx.GetSettings().j("filesize") + " " + dx.IntTypeName() + "," +
-				dx.GetSettings().j("timestamp") + " " + dx.DateTimeTypeName() + "," +
-				dx.GetSettings().j("etag") + " " + dx.VarCharTypeName(250) + ")";
+			string tmpSql = "CREATE TABLE " + dx.GetSettings().QuoteIdentifier("app_transactions") + " (" +
+				dx.GetSettings().QuoteIdentifier("id") + dx.IdentityColumnSql() + "," +
+				dx.GetSettings().QuoteIdentifier("messageid") + " " + dx.VarCharTypeName(250) + "," +
+				dx.GetSettings().QuoteIdentifier("direction") + " " + dx.VarCharTypeName(30) + "," +
+				dx.GetSettings().QuoteIdentifier("portid") + " " + dx.VarCharTypeName(250) + "," +
+				dx.GetSettings().QuoteIdentifier("status") + " " + dx.VarCharTypeName(30) + "," +
+				dx.GetSettings().QuoteIdentifier("filename") + " " + dx.VarCharTypeName(500) + "," +
+				dx.GetSettings().QuoteIdentifier("filepath") + " " + dx.VarCharTypeName(500) + "," +
+				dx.GetSettings().QuoteIdentifier("filesize") + " " + dx.IntTypeName() + "," +
+				dx.GetSettings().QuoteIdentifier("timestamp") + " " + dx.DateTimeTypeName() + "," +
+				dx.GetSettings().QuoteIdentifier("etag") + " " + dx.VarCharTypeName(250) + ")";
 			// A probe query that returns no rows checks whether the table exists; any failure is
 			// taken to mean it is missing and the table is created.
 			try 
 			{
 				string sql = "SELECT * FROM app_transactions WHERE 0=1";
-				Database.Query(sql).xW();				
+				Database.Query(sql).Close();				
 			}
 			catch (Exception ignoredException) 
 			{
