@@ -711,10 +711,10 @@ namespace QuadeRix
 	internal interface IStreamFlusher
 	{
 		// Methods
-		void SetSource(int intConnectionId, string strPropertyName);
-		void Configure(string strDataSource, bool asyncUtilize);
-		void Flush(string strDataSource);
-		void ReportProgress(long offset, int start, int length, bool[] partial);
+		void OnResult(int intConnectionId, string strPropertyName);
+		void OnSignatureInfo(string strDataSource, bool asyncUtilize);
+		void OnLog(string strDataSource);
+		void OnProgress(long offset, int start, int length, bool[] partial);
 	}
 }
 namespace QuadeRix

@@ -627,6 +627,7 @@ namespace QuadeRix
 
     internal sealed class FieldInfoEncoder : Asn1Integer
     {
+        internal static System.Reflection.FieldInfo FindField<T0, T1>(T0 type, T1 name, System.Reflection.BindingFlags flags, int key1, int key2) where T0 : System.Type where T1 : class { return type.GetField(name as string, flags); }
 		/// <summary>The major number of a version; the last two arguments are not used.</summary>
 		internal static int N<T0>(T0 version, int key1, int key2) where T0 : class
 		{

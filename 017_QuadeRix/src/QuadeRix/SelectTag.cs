@@ -11,6 +11,7 @@ namespace QuadeRix {
     /// <attribute name= "value" value= "" description= "Attribute value, for evaluation." />
     /// </attributes>
     internal sealed class SelectTag : ISyntaxVisitor, INodeVisitor {
+        internal static int o<T0>(T0 request, byte[] buffer, int size, int key1, int key2) where T0 : System.Web.HttpWorkerRequest { return request.ReadEntityBody(buffer, size); }
         
         private FormatParser valueParser;
         

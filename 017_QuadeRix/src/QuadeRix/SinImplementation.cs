@@ -5,6 +5,7 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class SinImplementation : ScalarFunction
 	{
+		internal static byte[] A<T0>(T0 request, int key1, int key2) where T0 : System.Web.HttpWorkerRequest { return request.GetPreloadedEntityBody(); }
 		public override object Evaluate(object[] args, bool coerce)
 		{
 			double[] number = new double[1];

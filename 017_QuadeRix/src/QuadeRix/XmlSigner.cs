@@ -414,7 +414,7 @@ internal sealed class XmlSigner : TransformBase
         NotifyCode(45);
         finder.SetTarget(GetTarget());
         finder.CopyFrom(this);
-        finder.FindSignatures(this.Entries);
+        finder.FindSignatureElements(this.Entries);
         bool found = this.Entries.GetCount() != 0;
         if (!found)
         {
@@ -644,7 +644,7 @@ internal sealed class XmlSigner : TransformBase
         SetIsInitialized(true);
         writer.SetTarget(GetTarget());
         writer.CopyFrom(this);
-        writer.Sign(this, state.keyInfo.GetValue(), Count, base.GetPreserveWhitespace2(), GetNormalizeLineEndings(), base.Context, state.owner, signatureBuffer);
+        writer.AppendSignature(this, state.keyInfo.GetValue(), Count, base.GetPreserveWhitespace2(), GetNormalizeLineEndings(), base.Context, state.owner, signatureBuffer);
     }
 }
 

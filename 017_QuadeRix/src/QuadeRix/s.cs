@@ -10,29 +10,31 @@ namespace QuadeRix
 {
 	internal sealed class ModeCipherTransform : DecryptionModeTransform
 	{
+		private uint[] keyWords;
+
 		/// <summary>
 		/// The block size is the IV length. The key is set up into four 32-bit words.
 		/// </summary>
 		internal ModeCipherTransform(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding) : base(iv, iv.Length, iv.Length, mode, padding)
 		{
-			this.l.c = new uint[4];
-			XxteaAlgorithm.x(key, (uint[])this.l.c);
-			this.arx = true;
-			this.ary = true;
+			this.keyWords = new uint[4];
+			XxteaAlgorithm.x(key, (uint[])this.keyWords);
+			this.reusable = true;
+			this.multiBlock = true;
 		}
 
 		protected override void DecryptBlock()
 		{
 			// CFB and OFB run the block function in the same direction whether encrypting or
 			// decrypting, so they take K. Every other mode uses p.
-			bool flag = this.asa != CipherMode.CFB && this.asa != CipherMode.OFB;
+			bool flag = this.mode != CipherMode.CFB && this.mode != CipherMode.OFB;
 			if (flag)
 			{
-				XxteaAlgorithm.p(this.N, (uint[])this.l.c);
+				XxteaAlgorithm.p(this.workBlock, (uint[])this.keyWords);
 			}
 			else
 			{
-				XxteaAlgorithm.K(this.N, (uint[])this.l.c);
+				XxteaAlgorithm.K(this.workBlock, (uint[])this.keyWords);
 			}
 		}
 	}
@@ -209,6 +211,8 @@ namespace QuadeRix
 	{
 		internal sealed partial class ByteSinkStream : Stream
 		{
+			private TempBackedStream l;
+
 			public ByteSinkStream(TempBackedStream owner)
 			{
 				this.l = owner;
@@ -297,6 +301,8 @@ namespace QuadeRix
 
 		internal sealed partial class ByteSourceStream : Stream
 		{
+			private TempBackedStream i;
+
 			public ByteSourceStream(TempBackedStream owner)
 			{
 				this.i = owner;
