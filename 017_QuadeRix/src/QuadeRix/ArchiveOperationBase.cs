@@ -708,5 +708,6 @@ namespace QuadeRix {
 			protected internal static bool IsSlashSeparator = '/' == SeparatorChar;
 			protected internal string NormalizeEntryPath(string path) { return GetFileNamePart(path); }
 			protected internal string StringToString(string path) { return GetDirectoryPart(path); }
+			protected internal void ApplyAttributes(FileWrapper f, int attrs) { SetFileAttributes(new FileInfoWrapper(f.GetPath()), attrs); }
 		}
 }

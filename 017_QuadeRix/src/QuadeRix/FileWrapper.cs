@@ -44,6 +44,11 @@ namespace QuadeRix
 			return new FileWrapper(name);
 		}
 
+		public static FileWrapper CreateChild(string prefix, string suffix, FileWrapper directory)
+		{
+			return CreateChild(prefix, suffix, directory.GetPath());
+		}
+
 		public static FileWrapper CreateForPath(string path)
 		{
 			return new FileWrapper(path);

@@ -1409,8 +1409,9 @@ namespace QuadeRix
 			// Methods
 			string GetValue(string name);
 			string GetValueOrDefault(string name, string defaultValue);
-			string[] GetKeys();
-			string GetSource();
+			void SetValue(string name, string value);
+			string[] GetNames();
+			string GetName();
 		}
 }
 namespace QuadeRix

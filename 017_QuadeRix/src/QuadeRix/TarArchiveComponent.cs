@@ -48,8 +48,8 @@ namespace QuadeRix {
 			LastError = null;
 			DirectWriter = null;
 			this.CompressedWriter = null;
-			if(owner is ArchiveOwner) {
-				Listener = (ArchiveOwner)owner;
+			if(owner is IListSink) {
+				Listener = (IListSink)owner;
 			}
 			HasKnownSize = true;
 		}

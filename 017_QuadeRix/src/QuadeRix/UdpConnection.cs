@@ -44,6 +44,8 @@ namespace QuadeRix
 
 		private string remoteHost;
 
+		private string u;
+
 		private int localPort;
 
 		private bool active;

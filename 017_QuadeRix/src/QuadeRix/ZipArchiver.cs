@@ -638,7 +638,7 @@ namespace QuadeRix
                                     {
                                         ShouldOverwrite
                                     };
-                                    this.RequestFileDecision(names, decisions);
+                                    this.QueryOverwrite(names, decisions);
                                     bool renamed = text != names[0];
                                     bool overwrite = decisions[0];
                                     if (renamed)

@@ -375,7 +375,7 @@ namespace QuadeRix
 			{
 				get
 				{
-					return (long)this.i.position;
+					return (long)this.i.readPosition;
 				}
 				set
 				{
