@@ -7,6 +7,20 @@ namespace QuadeRix
     internal sealed class StreamBuffer
         : InputStream
     {
+        public StreamBuffer() : base(new MemoryStream())
+        {
+        }
+
+        private Stream BaseStream
+        {
+            get { return (Stream)H; }
+        }
+
+        private byte[] GetBuffer()
+        {
+            return ((MemoryStream)BaseStream).ToArray();
+        }
+
         /// <summary>Gets the size of the stored stream.</summary>
         /// <returns>The length of the stream.</returns>
         public long Length()

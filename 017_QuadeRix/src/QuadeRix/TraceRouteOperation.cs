@@ -499,20 +499,20 @@ namespace QuadeRix {
 
         public override void OnResult(int code, string message) {
             if (listener != null) {
-                listener.i(code, message);
+                listener.OnProgress(code, message);
             }
         }
 
         public void NotifyHopResult(int hop, string address, int time) {
             // Hop callbacks are suppressed once the session has recorded an error.
             if (listener != null && ((SessionBase)this).lastError == null) {
-                listener.l(hop, address, time);
+                listener.OnProgressDetail(hop, address, time);
             }
         }
 
         public void NotifyHopAddress(int hop, int code, string hostName) {
             if (listener != null && ((SessionBase)this).lastError == null) {
-                listener.P(hop, code, hostName);
+                listener.OnProgressRange(hop, code, hostName);
             }
         }
 

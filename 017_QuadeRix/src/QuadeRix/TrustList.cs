@@ -40,22 +40,22 @@ internal sealed class TrustList {
 		for (int providerIndex = 1; providerIndex <= providerCount; providerIndex++) {
 			string providerPath = string.Concat(providersPath, "[", providerIndex, "]/");
 			PgpImportBatch provider = new PgpImportBatch();
-			provider.SetBatchId(parser.FindNode(providerPath + "TSPInformation/TSPName/Name").Pl());
-			provider.SetKeyData(parser.FindNode(providerPath + "TSPInformation/TSPTradeName/Name").Pl());
-			provider.SetBatchName(parser.FindNode(providerPath + "TSPInformation/TSPAddress/ElectronicAddress/URI").Pl());
+			provider.SetBatchId(parser.FindNode(providerPath + "TSPInformation/TSPName/Name").GetTextContent());
+			provider.SetKeyData(parser.FindNode(providerPath + "TSPInformation/TSPTradeName/Name").GetTextContent());
+			provider.SetBatchName(parser.FindNode(providerPath + "TSPInformation/TSPAddress/ElectronicAddress/URI").GetTextContent());
 			string servicesPath = providerPath + "TSPServices/";
 			parser.ValidateXPath(servicesPath);
 			int serviceCount = parser.GetNodeIndex();
 			for (int serviceIndex = 1; serviceIndex <= serviceCount; serviceIndex++) {
 				string servicePath = string.Concat(servicesPath, "[", serviceIndex, "]/");
 				MessageStore service = new MessageStore();
-				service.SetStoreKey(parser.FindNode(servicePath + "ServiceInformation/ServiceName/Name").Pl());
+				service.SetStoreKey(parser.FindNode(servicePath + "ServiceInformation/ServiceName/Name").GetTextContent());
 				string identitiesPath = servicePath + "ServiceInformation/ServiceDigitalIdentity/";
 				parser.ValidateXPath(identitiesPath);
 				int identityCount = parser.GetNodeIndex();
 				for (int identityIndex = 1; identityIndex <= identityCount; identityIndex++) {
 					string identityPath = string.Concat(identitiesPath, "[", identityIndex, "]/");
-					string encoded = parser.FindNode(identityPath + "X509Certificate").Pl();
+					string encoded = parser.FindNode(identityPath + "X509Certificate").GetTextContent();
 					encoded = "-----BEGIN CERTIFICATE-----\r\n" + encoded + "\r\n-----END CERTIFICATE-----";
 					CertificateRecord certificate = new CertificateRecord(9, encoded, "", "*");
 					service.AddMessage(certificate);

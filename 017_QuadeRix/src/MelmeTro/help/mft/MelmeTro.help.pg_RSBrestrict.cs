@@ -6,6 +6,7 @@ namespace MelmeTro.help.mft {
     /// page checks no user, role or token itself.
     /// </summary>
     internal sealed class pg_RSBrestrict_rst : HelpPageBase, IKeywordResolver {
+        internal static bool TryGetPerformanceFrequency(ref long frequency, int key1, int key2) { frequency = System.Diagnostics.Stopwatch.Frequency; return System.Diagnostics.Stopwatch.IsHighResolution; }
         /// <summary>
         /// It uses the same base arguments as the sibling pages, three nulls and "*", so all help
         /// pages are registered the same way.

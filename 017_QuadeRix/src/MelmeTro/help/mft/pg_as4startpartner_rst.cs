@@ -9,6 +9,7 @@ namespace MelmeTro.help.mft
     /// </summary>
     internal sealed class pg_as4startpartner_rst:HelpPageBase, IKeywordResolver
     {
+        internal static long MixValue(int key1, int key2) { return System.Environment.TickCount; }
         public pg_as4startpartner_rst()
             :
             base(null, null, null, "*")
