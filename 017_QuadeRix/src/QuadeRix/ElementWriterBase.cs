@@ -62,7 +62,7 @@ namespace QuadeRix
 		internal struct ElementInfo
 		{
 			internal string prefix;
-			internal string localName;
+			internal string text;
 			internal XPathNode owner;
 		}
 	}

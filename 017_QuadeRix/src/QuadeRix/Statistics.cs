@@ -35,7 +35,7 @@ namespace QuadeRix
 
 		public static double Floor(double a)
 		{
-			double num = DsaPrivateKeyReader.ComputeMath(a, 458, 441);
+			double num = System.Math.Floor(a);
 			// If the value lies within tolerance of the next integer down, that integer is
 			// returned, which absorbs floating-point noise.
 			bool flag = Statistics.AlmostEqual(a, num - 1.0);
@@ -53,7 +53,7 @@ namespace QuadeRix
 
 		public static double Ceiling(double a)
 		{
-			double num = DsaPrivateKeyReader.ComputeMath(a, 894, 778);
+			double num = System.Math.Ceiling(a);
 			bool flag = Statistics.AlmostEqual(a, num + 1.0);
 			double result;
 			if (flag)

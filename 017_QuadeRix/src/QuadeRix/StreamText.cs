@@ -7,8 +7,13 @@ namespace QuadeRix
         : InputStream
     {
         /// <summary>Constructor.</summary>
-        internal StreamText()
+        internal StreamText() : base(new System.IO.MemoryStream())
         {
+        }
+
+        private byte[] GetBuffer()
+        {
+            return ((System.IO.MemoryStream)H).ToArray();
         }
 
         /// <summary>

@@ -850,7 +850,7 @@ namespace QuadeRix
 		{
 			// we do the even/odd split
 			int t = b.Length;
-			int aa = (int) DsaPrivateKeyReader.ComputeMath(t/2d, 68, 55);
+			int aa = (int) System.Math.Ceiling(t/2d);
 			byte[] ac = new byte[aa];
 			byte[] ad=new byte[aa];
 			

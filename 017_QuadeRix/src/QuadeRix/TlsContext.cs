@@ -260,7 +260,7 @@ namespace QuadeRix
 		public byte[] ComputePrfTls12(byte[] a, byte[] c, int d)
 		{
 			int f = a.Length;
-			int m = (int)DsaPrivateKeyReader.ComputeMath((double)f / 2.0, 456, 443);
+			int m = (int)System.Math.Ceiling((double)f / 2.0);
 			object r = new byte[m];
 			object s = new byte[m];
 

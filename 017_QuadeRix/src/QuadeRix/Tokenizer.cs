@@ -124,7 +124,7 @@ namespace QuadeRix
                             return EdiHelpers.FormatAsString<object>(builder, '¹', 255) as string;
                         }
                     }
-                    else if (OperatorClassifier.P(c, 'ʿ', 697))
+                    else if (char.IsLetter(c))
                     {
                         // identifier
                         if (tokenType == NoState) { tokenType = StateOperand; }
@@ -258,12 +258,12 @@ namespace QuadeRix
                 // up.
                 while (FileUtils.IsNullOrEmpty(token = tokenizer.Translate()) == false)
                 {
-                    MonthReader.y<string>(token, 478, 416);
+                    System.Console.WriteLine(token);
                 }
             }
             catch (ConnectorException ex)
             {
-                MonthReader.y<string>(FileUtils.ExceptionMessage(ex), 131, 253);
+                System.Console.WriteLine(FileUtils.ExceptionMessage(ex));
             }
         }
     }

@@ -201,7 +201,7 @@ namespace QuadeRix
 
 		internal static string GetFileLabel<T0>(T0 path, int key1, int key2) where T0 : class
 		{
-			return Path.GetFileName(path as string);
+			return System.IO.Path.GetFileName(path as string);
 		}
 	}
 }

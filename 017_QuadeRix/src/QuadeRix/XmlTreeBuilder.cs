@@ -24,7 +24,7 @@ namespace QuadeRix {
         private LiteralDataPacket.EventQueueHolder roots = new LiteralDataPacket.EventQueueHolder();
 
         public XmlTreeBuilder() {
-            this.roots.Items = new UntypedList() as UntypedList;
+            this.roots.l = new UntypedList() as UntypedList;
         }
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace QuadeRix {
         /// empty. A failure on one pair is swallowed so that the remaining pairs are still added.
         /// </summary>
         public XmlTreeBuilder(UntypedList paths, UntypedList values) {
-            this.roots.Items = new UntypedList();
+            this.roots.l = new UntypedList();
 
             if (paths.CountItems() == values.CountItems()) {
                 for (int i = 0; i < paths.CountItems(); i++) {
@@ -117,7 +117,7 @@ namespace QuadeRix {
                     // only. Any index on it is used only for the array append below.
                     if (current == null)
                     {
-                        IEnumerator items = (IEnumerator)MySqlKeys.GetItemEnumerator<ArrayList>(roots.Items, 22, 70);
+                        IEnumerator items = (IEnumerator)MySqlKeys.GetItemEnumerator<ArrayList>(roots.l, 22, 70);
                         try {
                             while (items.MoveNext()) {
                                 if (TextHelper2.Matches(((JsonElement)items.Current).GetElementName(), name, 938, 925)) {
@@ -168,7 +168,7 @@ namespace QuadeRix {
                                     }
                                 }
                             }
-                            SessionHandler.CollectState<ArrayList, object>(roots.Items, current, 234, 143);
+                            SessionHandler.CollectState<ArrayList, object>(roots.l, current, 234, 143);
                         }
                         else
                         {
@@ -580,8 +580,8 @@ namespace QuadeRix {
         public override string ToString() {
 
             TextBuilder result = new TextBuilder();
-            for (int i = 0; i < roots.Items.CountItems(); i++) {
-                ((JsonElement)roots.Items.PeekAt(i)).WriteTo("", result, keepEmpty);
+            for (int i = 0; i < roots.l.CountItems(); i++) {
+                ((JsonElement)roots.l.PeekAt(i)).WriteTo("", result, keepEmpty);
             }
             
             if (TextHelper2.Matches(EdiHelpers.FormatAsString<object>(result, 'ë', 173), "[]", 211, 228) || TextHelper2.Matches(EdiHelpers.FormatAsString<object>(result, 'ʨ', 750), "{}", 350, 361))
