@@ -462,10 +462,10 @@ namespace QuadeRix
                     // goes first, so a bad date hides a bad time.
                     try
                     {
-                        FileUtils.ParseDateExact(control.Get("ISA09"), FileUtils.GetUtcNow(), "yyMMdd");
+                        FileUtils.ParseDateExact(control.Get("ISA09"), "yyMMdd");
                         try
                         {
-                            FileUtils.ParseDateExact(control.Get("ISA10"), FileUtils.GetUtcNow(), "HHmm");
+                            FileUtils.ParseDateExact(control.Get("ISA10"), "HHmm");
                         }
                         catch (MelmeTro.RSBException)
                         {

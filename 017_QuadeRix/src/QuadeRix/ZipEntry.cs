@@ -552,9 +552,9 @@ namespace QuadeRix
 			// Layout: year-1980 in 7 bits, then month, day, hour, minute in 6 bits, and seconds
 			// halved, so 10:30:15 stores 15>>1 = 7.
 			return (MailClient.DateFromParts(ref time, 'Ɠ', 508) - 1980 & 0x7F) << 25
-				| HourReader.H(ref time, 591, 597) << 21
+				| time.Month << 21
 				| GisbRequestHandler.GetDayOfMonth(ref time, 'Œ', 308) << 16
-				| ValidateElement.GetDateTimePart(ref time, 639, 'ɾ') << 11
+				| time.Hour << 11
 				| time.Minute << 5
 				| time.Second >> 1;
 		}

@@ -79,7 +79,7 @@ namespace QuadeRix
             int result;
             if (flag)
             {
-                this.state.Connection.Qg(buffer, offset, num);
+                this.state.Connection.Update(buffer, offset, num);
             }
             result = num;
             return result;
@@ -88,7 +88,7 @@ namespace QuadeRix
         protected internal override void VerifyFooter()
         {
             byte[] array = this.ReadFooterBytes(ZlibInflateStream.ChecksumLength);
-            byte[] checksum = this.state.Connection.Jx();
+            byte[] checksum = this.state.Connection.GetChecksumBytes();
             // The footer is compared byte by byte. Any mismatch fails.
             for (int i = 0; i < array.Length; i++)
             {
