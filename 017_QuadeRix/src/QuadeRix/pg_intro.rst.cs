@@ -41,8 +41,8 @@ namespace QuadeRix {
 				((SshTransport)clientHolder.Value).SetCompressionList("zlib,none");
 				((SshTransport)clientHolder.Value).SetCulture("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com");
 				clientHolder.Value.GetConfigValue("");
-				((SshTransport)clientHolder.Value).StringToString("diffie-hellman-group14-sha1,diffie-hellman-group1-sha1,diffie-hellman-group-exchange-sha256,diffie-hellman-group-exchange-sha1");
-				clientHolder.Value.SetMacList("hmac-sha1,hmac-md5,hmac-sha2-256,hmac-sha2-512,hmac-ripemd160,hmac-sha1-96,hmac-md5-96,hmac-sha2-256-96,hmac-sha2-512-96,hmac-ripemd160-96");
+				((SshTransport)clientHolder.Value).SetKeyExchangeAlgorithms("diffie-hellman-group14-sha1,diffie-hellman-group1-sha1,diffie-hellman-group-exchange-sha256,diffie-hellman-group-exchange-sha1");
+				((SshTransport)clientHolder.Value).SetMacAlgorithms("hmac-sha1,hmac-md5,hmac-sha2-256,hmac-sha2-512,hmac-ripemd160,hmac-sha1-96,hmac-md5-96,hmac-sha2-256-96,hmac-sha2-512-96,hmac-ripemd160-96");
 				clientHolder.Value.SetResponseText("");
 				((SshTransport)clientHolder.Value).SetIntSetting(22);
 				((SshTransport)clientHolder.Value).AddSignedElementId("");
