@@ -227,7 +227,7 @@ namespace QuadeRix
 	        {
 		        if (this.scope.Directory != null)
 		        {
-			        value = this.scope.Directory.CreateResponse().pV();
+			        value = this.scope.Directory.CreateResponse().GetRedirectLocation();
 		        }
 	        }
 	        else if (TextHelper2.Matches<string, string>(name, "buffer", 910, 953))
@@ -285,7 +285,7 @@ namespace QuadeRix
 	        {
                 if (this.scope.Directory != null)
                 {
-                    this.scope.Directory.CreateResponse().uOa(n, s);
+                    this.scope.Directory.CreateResponse().SetHeader(n, s);
                 }
             }
 
@@ -295,14 +295,14 @@ namespace QuadeRix
                 {
                     // The status text is parsed as a long and cast to int, so values outside the
                     // int range wrap around.
-                    this.scope.Directory.CreateResponse().uJi((int)MelmeTro.help.mft.pg_x12intro_rst.ParseAsLong<string>(s, 'å', 205));
+                    this.scope.Directory.CreateResponse().SetStatusCode2((int)MelmeTro.help.mft.pg_x12intro_rst.ParseAsLong<string>(s, 'å', 205));
                 }
             }
             else if (TextHelper2.Matches<string, string>(n, "statusdescription", 467, 484))
             {
                 if (this.scope.Directory != null)
                 {
-                    this.scope.Directory.CreateResponse().uJu(s);
+                    this.scope.Directory.CreateResponse().SetStatusDescription(s);
                 }
             }
             else if (TextHelper2.Matches<string, string>(n, "redirect", 484, 467))
@@ -313,7 +313,7 @@ namespace QuadeRix
                     {
                         // IO failures during a redirect surface as script errors under
                         // "_response.redirect".
-                        this.scope.Directory.CreateResponse().uJQ(s);
+                        this.scope.Directory.CreateResponse().Redirect(s);
                     }
                     catch (System.IO.IOException xm)
                     {
@@ -342,7 +342,7 @@ namespace QuadeRix
             {
                 if (this.scope.Directory != null)
                 {
-                    this.scope.Directory.CreateResponse().uJY(MelmeTro.DortaRo.GetAsBool(s));
+                    this.scope.Directory.CreateResponse().SetBuffering(MelmeTro.DortaRo.GetAsBool(s));
                 }
             }
         }
@@ -390,7 +390,7 @@ namespace QuadeRix
 	        {
 		        // The name passes through EncodeValue before the lookup, and WriteAttr does the
 		        // same when storing. A stored non-string value reads as null.
-		        gP = this.scope.Directory.CreateSession().uJB(TransferEventsBase.EncodeValue<string>(ixpath, 'Ø', 195));
+		        gP = this.scope.Directory.CreateSession().GetValue(TransferEventsBase.EncodeValue<string>(ixpath, 'Ø', 195));
 	        }
 	        else
 	        {
@@ -414,7 +414,7 @@ namespace QuadeRix
 
 	        if (this.scope.Directory != null && this.scope.Directory.CreateSession() != null)
 	        {
-		        string[] gr = (string[])this.scope.Directory.CreateSession().pZ();
+		        string[] gr = (string[])this.scope.Directory.CreateSession().GetValues();
 
 		        for (int i = 0; i < gr.Length; i++)
 		        {
@@ -438,7 +438,7 @@ namespace QuadeRix
         {
             if (this.scope.Directory != null && this.scope.Directory.CreateSession() != null)
 	        {
-		        this.scope.Directory.CreateSession().uOp(TransferEventsBase.EncodeValue<string>(ixpath, 'Ȓ', 521), s);
+		        this.scope.Directory.CreateSession().SetValue(TransferEventsBase.EncodeValue<string>(ixpath, 'Ȓ', 521), s);
 	        }
 	        else
 	        {
