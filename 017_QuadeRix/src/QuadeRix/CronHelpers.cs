@@ -84,5 +84,6 @@ namespace QuadeRix
 			}
 			return result;
 		}
+		internal static DateTime ParseDate(string text, int key1, int key2) { return DateTime.Parse(text); }
 	}
 }

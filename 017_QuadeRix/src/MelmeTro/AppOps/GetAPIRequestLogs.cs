@@ -80,7 +80,7 @@ namespace MelmeTro.AppOps
                             ); // Need to suppress the "select" and "table" parameters otherwise it will mess up the SQL statement
 
                         // get the SQL statement in a string form and pass it to dbh for execution
-                        object cmdtxt = (sql as ODataQueryBuilder).Query.ToSql();
+                        object cmdtxt = (sql as ODataQueryBuilder).Query.GetSql();
 
                         getCount = 
                             DbHelper.CountRows(Database, cmdtxt as string, 
@@ -102,7 +102,7 @@ namespace MelmeTro.AppOps
                         );
 
 
-                    object cmdtxt = (sql as ODataQueryBuilder).Query.ToSql();
+                    object cmdtxt = (sql as ODataQueryBuilder).Query.GetSql();
 
                     // initialize metadata column datatype dictionary for fetchdata
                     DbHelper.WriteRows(

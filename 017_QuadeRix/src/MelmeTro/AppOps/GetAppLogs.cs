@@ -73,7 +73,7 @@ namespace MelmeTro.AppOps
 
 
                         // get the SQL statement in a string form and pass it to dbh for execution
-                        object cmdtxt = (sql as ODataQueryBuilder).Query.ToSql();
+                        object cmdtxt = (sql as ODataQueryBuilder).Query.GetSql();
 
                         getCount =
                              DbHelper.CountRows(Database, cmdtxt as string,
@@ -96,7 +96,7 @@ namespace MelmeTro.AppOps
 						meta_info as TypedList<string>
 						);
 
-                     object cmdtxt = (sql as ODataQueryBuilder).Query.ToSql();        
+                     object cmdtxt = (sql as ODataQueryBuilder).Query.GetSql();        
 
                     // initialize metadata column datatype dictionary for fetchdata
                     DbHelper.WriteRows(

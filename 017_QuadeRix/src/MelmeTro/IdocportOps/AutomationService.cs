@@ -25,7 +25,7 @@ namespace MelmeTro.IdocportOps {
                         ctx.Call(new SendFile(), item1);
                     } catch (Exception e) {
                         String msg = FileUtils.ExceptionMessage(e);
-                        if (e is RSBException) msg = "[" +((RSBException) e).GetExceptionCode() +"] "+msg;
+                        if (e is RSBException) msg = "[" +((RSBException) e).GetCode() +"] "+msg;
                         ((RSBLogService)ctx.GetService("log.service")).LogError("Unable to send files to [" + npkg.GetPortId() + "]: "+ msg);
                     }
                 }

@@ -63,7 +63,7 @@ namespace MelmeTro.PortOps
                     var files = new TypedList<string>();
                     
 
-                    CollectPaths(files, port.Save());
+                    CollectPaths(files, port.GetLogFolder());
                     // AS2 ports also have their pending-info folder included in the sweep.
                     if (FileUtils.EqualsIgnoreCase(port.GetPortType(), "AS2")) SessionHandler.CollectState<ArrayList, object>(files, port.GetPendingInfoFolder(), 203, 174);
 

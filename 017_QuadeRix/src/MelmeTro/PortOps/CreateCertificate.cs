@@ -88,7 +88,7 @@ namespace MelmeTro.PortOps
 					
 					var certFile = FileUtils.CombineRelativePath(rootfs, fileName);
 					
-					var extensionPosition = WebEnd.LastIndexOfValue<string, string>(certFile, ".pfx", 1018, '\u0381');
+					var extensionPosition = MelmeTro.OpenpgpportOps.WebEnd.LastIndexOfValue<string, string>(certFile, ".pfx", 1018, '\u0381');
 					var pubFile = ((extensionPosition >= 0) ? certFile.Substring(0, extensionPosition) : certFile) + ".cer";
 
 

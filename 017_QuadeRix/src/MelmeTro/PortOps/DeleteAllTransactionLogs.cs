@@ -84,7 +84,7 @@ namespace MelmeTro.PortOps
 							}
 							else
 							{
-								CleanupFiles(p.Save());
+								CleanupFiles(p.GetLogFolder());
 								CleanupFiles(p.GetSentFolder());
 								CleanupFiles(p.GetReceiveFolder());
 							}

@@ -86,7 +86,7 @@ namespace MelmeTro.PortOps
                 if (!FileUtils.IsNullOrEmpty(filter)) {
                     ODataQueryBuilder query = ODataQueryBuilder.Parse(null, null, filter, null, null, null, null, null);
                     TypedList<BinaryCondition2> filterCols = new TypedList<BinaryCondition2>();
-                    As2Connector.CollectLeafConditions(query.Query.N, filterCols);
+                    As2Connector.CollectLeafConditions(query.Query.where, filterCols);
 
                     System.String portIdVal = null;
                     System.String folderVal = null;

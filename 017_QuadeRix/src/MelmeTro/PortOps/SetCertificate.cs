@@ -47,7 +47,7 @@ public void Exec(RSBContext ctx) {
 		if (FileUtils.IsNullOrEmpty((string)name)) {
 			throw new RSBException("SetCertificate", "The Name must be set.");
 		}
-		byte[] contents = FileUtils.Base64Decode(ctx.GetInput("data"));
+		byte[] contents = FileUtils.Base64DecodeStandard(ctx.GetInput("data"));
 		FileUtils.WriteAllBytes(ctx, contents, ResolveDataFile(DbHelper.ReadDataPath(ctx), (string)name));
 	}
 	

@@ -85,9 +85,9 @@ public void Exec(RSBContext ctx) {
 	}
 }
 
-	internal static object b<T0, T1>(T0 settings, T1 name, int key1, int key2) where T0 : System.Configuration.ConnectionStringSettingsCollection where T1 : class
+	internal static object b<T0, T1>(T0 settings, T1 name, int key1, int key2) where T0 : class where T1 : class
 	{
-		return settings[name as string];
+		return (settings as System.Configuration.ConnectionStringSettingsCollection)[name as string];
 	}
 }
 }

@@ -352,7 +352,7 @@ namespace MelmeTro.ScriptportOps
                 if (linfo_orig != null)
                     linfo     = As2Connector.CloneWithoutFileHeaders(linfo_orig);
                 else
-                    linfo     = new MimeMessage3(MimeMessage3.GenerateMessageId(portObj_src != null ? portObj_src.GetPortId() : ""));
+                    linfo     = new MimeMessage3(MimeMessage3.GenerateMessageId(portObj_src != null ? ((Port2)portObj_src).GetPortId() : ""));
                 // The second and later outputs get suffixes _A, _B and so on: sc_count 1 gives
                 // 0x41 + 0 = 'A', sc_count 2 gives 'B'.
                 if (linfo_orig != null && sc_count > 0 )

@@ -47,9 +47,9 @@ namespace MelmeTro.includes
 			return System.IO.Path.GetDirectoryName((string)(object)path);
 		}
 
-		internal static System.Text.StringBuilder b<T0>(T0 builder, long value, int key1, int key2) where T0 : System.Text.StringBuilder
+		internal static System.Text.StringBuilder b<T0>(T0 builder, long value, int key1, int key2) where T0 : class
 		{
-			return builder.Append(value);
+			return (builder as System.Text.StringBuilder).Append(value);
 		}
 	} //end uploadCertModal_rst
 }
