@@ -192,7 +192,7 @@ namespace MelmeTro.As2portOps
 							if(null != ex.InnerException)
 								errMsg += "\r\nInner Exception: " + FileUtils.ExceptionMessage(ex.InnerException) + FileUtils.ExceptionText(ex.InnerException);
 						}
-						if(!FileUtils.IsNullOrEmpty(((Port2)port).Save()))
+						if(!FileUtils.IsNullOrEmpty(((Port2)port).GetLogFolder()))
 						{
 							((RSBLogService)cx.GetService("log.service")).LogError(errMsg);
 						}

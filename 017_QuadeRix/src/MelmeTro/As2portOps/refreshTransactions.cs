@@ -62,36 +62,36 @@ namespace MelmeTro.As2portOps
 					eventidFromMessageId = t.MessageId;
 				}
 
-				if(StringSupport.Equals("Name", t.Type))
+				if(string.Equals("Name", t.Type))
 				{
 					filename = FileUtils.GetFileName3(context, t.FileName);
 				}
-				else if(StringSupport.Equals("Log", t.Type))
+				else if(string.Equals("Log", t.Type))
 				{
 					asyncEvents ++;
 				}
-				else if(StringSupport.Equals("MDN", t.Type))
+				else if(string.Equals("MDN", t.Type))
 				{
 					mdn = true;
 				}
-				else if(StringSupport.Equals("Error", t.Type))
+				else if(string.Equals("Error", t.Type))
 				{
 					noErrors = false;
 					errorCount ++;
 				}
-				else if(StringSupport.Equals("Warning", t.Type))
+				else if(string.Equals("Warning", t.Type))
 				{
 					warnings = true;
 				}
-				else if(StringSupport.Equals("Etag", t.Type))
+				else if(string.Equals("Etag", t.Type))
 				{
 					sRes = FileUtils.ReadAllText(t.FilePath);
 				}
-				else if(StringSupport.Equals("Data", t.Type))
+				else if(string.Equals("Data", t.Type))
 				{
 					fileSize = FileUtils.GetFileSizeSafe(t.FilePath);
 				}
-				else if(StringSupport.Equals("CEM", t.Type))
+				else if(string.Equals("CEM", t.Type))
 				{
 					isCEM = true;
 					CEMName = FileUtils.ReadAllText(t.FilePath);
@@ -100,18 +100,18 @@ namespace MelmeTro.As2portOps
 				// This branch requires Type to equal exactly "Async", so the "Async Name", "Async
 				// Error" and "Async MDN" checks inside it cannot match as written, leaving errors
 				// and req false.
-				if(StringSupport.Equals(t.Type, "Async"))
+				if(string.Equals(t.Type, "Async"))
 				{
 					str = true;
-					if(StringSupport.Equals("Async Name", t.Type))
+					if(string.Equals("Async Name", t.Type))
 					{
 						MDN = FileUtils.GetFileName3(context, t.FileName);
 					}
-					else if(StringSupport.Equals("Async Error", t.Type))
+					else if(string.Equals("Async Error", t.Type))
 					{
 						errors = true;
 					}
-					else if(StringSupport.Equals("Async MDN", t.Type))
+					else if(string.Equals("Async MDN", t.Type))
 					{
 						req = true;
 					}

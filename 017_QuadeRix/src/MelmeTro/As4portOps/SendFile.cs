@@ -470,7 +470,7 @@ namespace MelmeTro.As4portOps {
 
             if(FileUtils.EqualsIgnoreCase(PartnerSettings.BusinessProfile(), "ENTSOG"))
                 {
-                sender.SetProfile("ENTSOG");
+                sender.SetProfileName("ENTSOG");
             }
 
             return sender;

@@ -69,7 +69,7 @@ namespace MelmeTro.DatabaseOps
                 lastError = FileUtils.ExceptionMessage(ex);
                 WriteLog(lastError);
 
-                if(isAuto && session.NotifyOnError())
+                if(isAuto && session.NotifyByEmail())
                     As2Connector.NotifyAdministrator(Context, session, "SQLServer Automation Failure: Query Failure.", "An attempt to query data from [" + portId + "] failed: \r\n" + lastError);
             }
             finally
@@ -117,7 +117,7 @@ namespace MelmeTro.DatabaseOps
         {
             int action = 0;
             MimeMessage3 rspOp = new MimeMessage3(MimeMessage3.GenerateMessageId(portId));
-            string baseName = template.GetName() + "_" + FlexibleDateTime.Create().FormatWith("");
+            string baseName = template.Name() + "_" + FlexibleDateTime.Create().FormatWith("");
             TypedList<MimeMessage3> messages = new TypedList<MimeMessage3>();
             string errorMessage = null;
 
@@ -188,7 +188,7 @@ namespace MelmeTro.DatabaseOps
                 Context.SetOutput("message", errorMessage);
                 Context.PushItem();
 
-                if(isAuto && session.NotifyOnError())
+                if(isAuto && session.NotifyByEmail())
                     As2Connector.NotifyAdministrator(Context, session, "SQLServer Automation Failure: Query Failure.", "An attempt to query data from [" + portId + "] failed: \r\n" + errorMessage);
             }
             finally
@@ -270,7 +270,7 @@ namespace MelmeTro.DatabaseOps
                     } //end if
                 } //end if
 
-                xmlList.Append(sTempStr).Append("<").Append(template.GetName()).Append(">").Append(FileUtils.ValueSeparator);
+                xmlList.Append(sTempStr).Append("<").Append(template.Name()).Append(">").Append(FileUtils.ValueSeparator);
                 GenerateRowXml(template, document, 
                     row, sTempStr + "\t", xmlList);
 
@@ -286,7 +286,7 @@ namespace MelmeTro.DatabaseOps
                     PopRef();
                 } //end if
 
-                xmlList.Append(sTempStr).Append("</").Append(template.GetName()).Append(">").Append(FileUtils.ValueSeparator);
+                xmlList.Append(sTempStr).Append("</").Append(template.Name()).Append(">").Append(FileUtils.ValueSeparator);
 
                 //发送一条输出消息
                 if(!connection.GetBatchResults())
@@ -328,7 +328,7 @@ namespace MelmeTro.DatabaseOps
             for(int pCount = 0; pCount < paramsList.CountItems(); pCount ++)
             {
                 TypedTable<string,string> row = paramsList.PeekAt(pCount);
-                xmlBuffer.Append(indent).Append("<").Append(template.GetName()).Append(">").Append(FileUtils.ValueSeparator);
+                xmlBuffer.Append(indent).Append("<").Append(template.Name()).Append(">").Append(FileUtils.ValueSeparator);
                 GenerateRowXml(template, document, row, indent + "\t", xmlBuffer);
 
                 if(template.GetTables().CountEntries() > 0)
@@ -342,7 +342,7 @@ namespace MelmeTro.DatabaseOps
                     PopRef();
                 } //end if
 
-                xmlBuffer.Append(indent).Append("</").Append(template.GetName()).Append(">").Append(FileUtils.ValueSeparator);
+                xmlBuffer.Append(indent).Append("</").Append(template.Name()).Append(">").Append(FileUtils.ValueSeparator);
             } //end FOR
         } //End GenerateTable
 
@@ -460,7 +460,7 @@ namespace MelmeTro.DatabaseOps
                 if(columns.ContainsKey(name))
                 {
                     ColumnFilter column = columns.Get(name);
-                    name = column.GetElementName();
+                    name = column.Name();
 
                     if(value == null && (column.ToText() ?? "").Length > 0)
                         value = column.ToText();
@@ -494,7 +494,7 @@ namespace MelmeTro.DatabaseOps
                     if(!row.ContainsKey(name))
                     {
                         ColumnFilter column = columns.Get(name);
-                        name = column.GetElementName();
+                        name = column.Name();
 
                         string value = FileUtils.DefaultIfEmpty(column.ToText(), null);
 

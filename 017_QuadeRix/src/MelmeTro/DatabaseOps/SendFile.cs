@@ -108,7 +108,7 @@ namespace MelmeTro.DatabaseOps
 
                 this.WriteLog(this.lastError);
 
-                if (this.isAuto && this.session.MN())
+                if (this.isAuto && this.session.NotifyByEmail())
                 {
                     As2Connector.NotifyAdministrator(this.Context, this.session, "SQLServer Automation Failure: Update Failure.", MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(
                         "An attempt to update files to [", this.portId, "] failed: \r\n", this.lastError, '̓', 871));
@@ -138,7 +138,7 @@ namespace MelmeTro.DatabaseOps
         {
             int flowType = FlowPreparing;
 
-            string srcfile = FileUtils.CombineRelativePath(this.connection.GetSentSubfolder(), fileInXml.GetMessageId());
+            string srcfile = FileUtils.CombineRelativePath(((Port2)this.connection).GetSentSubfolder(), fileInXml.GetMessageId());
             FileUtils.EnsureDirectory(srcfile);
 
             string cMsg = null;
@@ -194,7 +194,7 @@ namespace MelmeTro.DatabaseOps
                                 string crtableName = (string)crtbmans.Next();
                                 TemplateSchema crtbman = this.templates.Get(crtableName);
 
-                                if (FileUtils.EqualsIgnoreCase(crtbman.k(), npc.GetSource()))
+                                if (FileUtils.EqualsIgnoreCase(crtbman.Name(), npc.GetSource()))
                                 {
                                     SessionHandler.CollectState<ArrayList, object>(tableList, crtableName, 672, 709);
                                     break;
@@ -241,7 +241,7 @@ namespace MelmeTro.DatabaseOps
 
                 WriteLog(cMsg);
 
-                if (this.isAuto && this.session.MN())
+                if (this.isAuto && this.session.NotifyByEmail())
                 {
                     As2Connector.NotifyAdministrator(this.Context, this.session, "SQLServer Automation Failure: Update Failure.", MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(
                         "An attempt to update files to [", this.portId, "] failed: \r\n", cMsg, 'ũ', 333));
@@ -322,7 +322,7 @@ namespace MelmeTro.DatabaseOps
 						// A column whose reference name the connection accepts is treated as the
 						// single identity column; its value from the element is held aside instead
 						// of being written.
-						if (!FileUtils.IsNullOrEmpty(crrowcd.ReferenceName()) && this.connection.uus(crrowcd.ReferenceName()))
+						if (!FileUtils.IsNullOrEmpty(crrowcd.ReferenceName()) && this.connection.IsMarkedValue(crrowcd.ReferenceName()))
 						{
 							if (idColumn == null)
 							{
@@ -333,8 +333,8 @@ namespace MelmeTro.DatabaseOps
 							{
 									throw new BusException(MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[] {
 										"There are too many identity columns definition(",
-										idColumn.k(), ",", crrowcd.k(), ") under table ",
-										manu.k() }, 614, 601));
+										idColumn.Name(), ",", crrowcd.Name(), ") under table ",
+										manu.Name() }, 614, 601));
 
 							}
 						}
@@ -396,7 +396,7 @@ namespace MelmeTro.DatabaseOps
 				{
 					ColumnFilter crrowcd_2 = cursorOfrowcd.Get(columnName);
 
-					if (!FileUtils.IsNullOrEmpty(crrowcd_2.ReferenceName()) && this.connection.uus(crrowcd_2.ReferenceName()))
+					if (!FileUtils.IsNullOrEmpty(crrowcd_2.ReferenceName()) && this.connection.IsMarkedValue(crrowcd_2.ReferenceName()))
 					{
 						// A second distinct identity column in one table is rejected; the same
 						// column seen again from the element pass is accepted.
@@ -414,8 +414,8 @@ namespace MelmeTro.DatabaseOps
 						{
 							throw new BusException(MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[] {
 								"There are too many identity columns definitions (",
-								idColumn.k(), ",", crrowcd_2.k(), ") under table ",
-								manu.k() }, 514, 573));
+								idColumn.Name(), ",", crrowcd_2.Name(), ") under table ",
+								manu.Name() }, 514, 573));
 						}
 					}
 					else
@@ -445,7 +445,7 @@ namespace MelmeTro.DatabaseOps
 						{
 							if (crrowcd_2.IsKeyEnabled() && (autoIncreaseFlag == OpUpsert))
 							{
-								WriteLog(TransferPump.ReplaceText<string, string, string>("The key column ", crrowcd_2.k(), " is not specified from input, so will do INSERT only.", '˶', '˽'));
+								WriteLog(TransferPump.ReplaceText<string, string, string>("The key column ", crrowcd_2.Name(), " is not specified from input, so will do INSERT only.", '˶', '˽'));
 								canUpdate = false;
 							}
 						}
@@ -529,7 +529,7 @@ namespace MelmeTro.DatabaseOps
 					// The identity is read right after the statement and before any child row is
 					// written, because a later insert would change what the identity query
 					// returns.
-					valueV.Put(xpath_1, this.RunQuery(this.connection.uul(idColumn.ReferenceName(), TableName)).PeekAt(0).Get("id"));
+					valueV.Put(xpath_1, this.RunQuery(this.connection.ComposeQuery(idColumn.ReferenceName(), TableName)).PeekAt(0).Get("id"));
 					WriteLog(MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(
 						"The value of identity/autoincrease column ",
 						xpath_1,
@@ -581,7 +581,7 @@ namespace MelmeTro.DatabaseOps
                     ifitem.SetAttr("paramvalue#", valueV.Get(s));
 
 
-                    paramKV.Append("; ").Append(this.connection.ep()).Append(s).Append("=").Append(valueV.Get(s));
+                    paramKV.Append("; ").Append(this.connection.GetMarkerChar()).Append(s).Append("=").Append(valueV.Get(s));
                     connectTag = " AND ";
 				}
 			}
@@ -616,7 +616,7 @@ namespace MelmeTro.DatabaseOps
                     ifitem.SetAttr("paramvalue#", valueV.Get(s));
 
 
-					paramKV.Append("; ").Append(this.connection.ep()).Append(s).Append("=").Append(valueV.Get(s));
+					paramKV.Append("; ").Append(this.connection.GetMarkerChar()).Append(s).Append("=").Append(valueV.Get(s));
 					connectTag = ", ";
 				}
 			}
@@ -638,7 +638,7 @@ namespace MelmeTro.DatabaseOps
                     ifitem.SetAttr("paramvalue#", valueV.Get(s));
 
 
-					paramKV.Append("; ").Append(this.connection.ep()).Append(s).Append("=").Append(valueV.Get(s));
+					paramKV.Append("; ").Append(this.connection.GetMarkerChar()).Append(s).Append("=").Append(valueV.Get(s));
 					connectTag = " AND ";
 				}
 			}
@@ -673,7 +673,7 @@ namespace MelmeTro.DatabaseOps
                 ifitem.SetAttr("paramvalue#", valueV.Get(s));
 
 
-				paramKV.Append("; ").Append(this.connection.ep()).Append(s).Append("=").Append(valueV.Get(s));
+				paramKV.Append("; ").Append(this.connection.GetMarkerChar()).Append(s).Append("=").Append(valueV.Get(s));
                 connectTag = ", ";
             }
 			sb.Append(sb2).Append(")");
@@ -698,14 +698,14 @@ namespace MelmeTro.DatabaseOps
         	{
         		// Every placeholder in the template query must have a value in valueV, or the
         		// statement is refused before it runs.
-        		string ifName = this.connection.uuJ(valueList.PeekAt(i));
+        		string ifName = this.connection.EscapeValue(valueList.PeekAt(i));
         		if (!SumXMinusY2Function.HashtableContainsKey<Hashtable, object>(valueV, ifName, 607, 'Ȅ'))
         		{
         			throw new BusException(TransferPump.ReplaceText<string, string, string>("The value of parameter ", ifName, " is unknown.", '΅', 'Ύ'));
        			}
         		ifitem.SetAttr("paramname#", ifName);
         		ifitem.SetAttr("paramvalue#", valueV.Get(ifName));
-        		paramVL.Append("; ").Append(this.connection.ep()).Append(ifName).Append("=").Append(valueV.Get(ifName));
+        		paramVL.Append("; ").Append(this.connection.GetMarkerChar()).Append(ifName).Append("=").Append(valueV.Get(ifName));
         	}
         	sqlQuery = this.BuildPath(sqlQuery, valueList);
 			WriteLog(TransferPump.ReplaceText<string, string, string>("SQLCommand: ", sqlQuery, EdiHelpers.FormatAsString<object>(paramVL, 'Æ', 128), '˱', '˺'));

@@ -70,7 +70,7 @@ namespace MelmeTro.FeedOps
 			Context = ctx;
 			if( RsbUtilities.IsDisabled() )
 				RsbUtilities.ValidateGaeOptions( ctx, null );
-			bool parallel = ReadOnlyItemException.ParseBool( ctx.GetInput("parallel") );
+			bool parallel = FileUtils.ParseBool( ctx.GetInput("parallel"), false );
 			filter = RsbUtilities.SplitTokens( ctx.GetInput("filter"), " ," );
 			AuthenticatedFeedRequest[] ops = new AuthenticatedFeedRequest[ ctx.GetInputCount("feed" ) ];
 			string[] links = new string[ ctx.GetInputCount("feed" ) ];

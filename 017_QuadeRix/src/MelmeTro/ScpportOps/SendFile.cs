@@ -137,7 +137,7 @@ namespace MelmeTro.ScpportOps
 							}
 							finally
 							{
-								IoHelper.CloseStream(stream as Stream);
+								(stream as Stream).Close();
 							}
 							status = 2;
 							uploaded++;

@@ -157,7 +157,7 @@ namespace MelmeTro.SftpportOps {
       } catch (Exception e) {
         errorText = FileUtils.ExceptionMessage(e);
         this.LogMessage(errorText);
-        if (this.HasFinished && this.KeyOptions.MN()) {
+        if (this.HasFinished && this.KeyOptions.NotifyByEmail()) {
           As2Connector.NotifyAdministrator(Context, KeyOptions, "SFTP Automation Failure: Download Failure.", "An attempt to download files from [" + PortId + "] failed: \r\n" + errorText);
         }
         throw ProxyConfiguration.CreateError(OperationKey, "Error receiving from [" + PortId + "]: " + errorText);
@@ -166,7 +166,7 @@ namespace MelmeTro.SftpportOps {
       // Per-file failures are collected in errorText without stopping the loop, so every file is
       // attempted before the run is failed once.
       if (!FileUtils.IsNullOrEmpty(this.errorText)) {
-        if (this.HasFinished && this.KeyOptions.MN()) {
+        if (this.HasFinished && this.KeyOptions.NotifyByEmail()) {
           As2Connector.NotifyAdministrator(Context, KeyOptions, "SFTP Automation Failure: Download Failure.", "An attempt to download files from [" + PortId + "] failed: \r\n" + this.errorText);
         }
         throw ProxyConfiguration.CreateError(OperationKey, "One or more files could not be received from [" + PortId + "]!\r\n\t" + this.errorText);
