@@ -41,5 +41,9 @@ namespace QuadeRix
 		{
 			return Prepare((string)(object)text, key1, key2);
 		}
+
+		internal static string Clean<T0>(T0 text, int key1, int key2) where T0 : class { return Prepare((string)(object)text, key1, key2); }
+
+		internal static string ToText<T0>(T0 text, int key1, int key2) where T0 : class { return Prepare((string)(object)text, key1, key2); }
 	}
 }

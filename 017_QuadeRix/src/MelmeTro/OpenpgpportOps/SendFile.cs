@@ -248,7 +248,7 @@ public class SendFile :RSBOperation, IQueueReader {
    }
    private void OpenLogFile() {
       try{
-         logName =WWT.Create().FormatWith("") +"-sent";
+         logName =FlexibleDateTime.Create().FormatWith("") +"-sent";
          string pui = ((Port2) settings).GetSentSubfolder();
          FileUtils.CreateDirectory(context, pui);
          string wf = FileUtils.CombineRelativePath(pui, logName) + ".log";
@@ -303,7 +303,7 @@ public class SendFile :RSBOperation, IQueueReader {
             item.SetAttr("filename", file.GetFileName());
             item.SetAttr("filepath", file.GetSourcePath());  
             item.SetAttr("filesize", ""+file.GetDataLength()); 
-            item.SetAttr("timestamp","" + WWT.Create().FormatWith("yyyy-MM-dd'T'HH:mm:ss.fff"));
+            item.SetAttr("timestamp","" + FlexibleDateTime.Create().FormatWith("yyyy-MM-dd'T'HH:mm:ss.fff"));
             if (status == 2)item.SetAttr("status", "Sent"); 
             else if (status == 1)item.SetAttr("status", "Pending ACK"); 
             else if (status == 4)item.SetAttr("status", "Send Warning"); 
@@ -325,7 +325,7 @@ public class SendFile :RSBOperation, IQueueReader {
                item.SetAttr("filename", log.GetFileName()); 
                item.SetAttr("filepath", log.GetSourcePath());  
                item.SetAttr("filesize", ""+log.GetDataLength()); 
-               item.SetAttr("timestamp","" + WWT.Create().FormatWith("yyyy-MM-dd'T'HH:mm:ss.fff"));
+               item.SetAttr("timestamp","" + FlexibleDateTime.Create().FormatWith("yyyy-MM-dd'T'HH:mm:ss.fff"));
                item.SetAttr("status", "Received"); 
                context.GetFeed( new PortOps.SetTransactionLogs(), item);      
             } catch (Exception ex) {

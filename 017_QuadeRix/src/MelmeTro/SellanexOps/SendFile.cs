@@ -137,7 +137,7 @@ namespace MelmeTro.SellanexOps
 					Context.PushItem();
 					message.AddProcessResult(PortId, 1);
 					message.SaveRaw(Port.GetSendFolder());
-					if (IsAuto && MailTransport.IsEnabled())
+					if (IsAuto && MailTransport.NotifyByEmail())
 					{
 						QuadeRix.As2Connector.NotifyAdministrator(Context, MailTransport, "ARIS Automation Failure: Upload Failure.", MelmeTro.RnifportOps.ReceiveFile.ConcatStrings("An attempt to upload files to [", PortId, "] failed: \r\n", error, '2', 22));
 					}
