@@ -77,6 +77,17 @@ namespace QuadeRix {
         private string inSituMyId;
         private int us;
         private int uD;
+        private int ua;
+        private int uo;
+        private int uE;
+        private int uy;
+        private bool ayu;
+        private bool ayv;
+        private string dw;
+        private string dq;
+        private string dL;
+        private string dk;
+        private string dC;
         private string by;
         private string da;
         private string inSituRequestDir;
