@@ -236,7 +236,7 @@ namespace QuadeRix
         {
             if (listener != null)
             {
-                listener.di(code, description);
+                listener.OnColumnStatus(code, description);
             }
         }
 
@@ -244,7 +244,7 @@ namespace QuadeRix
         {
             if (listener != null)
             {
-                listener.QW(name, code, text);
+                listener.OnLogConfigured(name, code, text);
             }
         }
 
@@ -253,7 +253,7 @@ namespace QuadeRix
             base.OnClosed(code, description);
             if (listener != null)
             {
-                listener.du(code, description);
+                listener.OnColumnValue(code, description);
             }
         }
 
@@ -261,7 +261,7 @@ namespace QuadeRix
         {
             if (listener != null)
             {
-                listener.CO(index);
+                listener.OnColumnClosed(index);
             }
         }
 
@@ -269,7 +269,7 @@ namespace QuadeRix
         {
             if (listener != null)
             {
-                listener.ux(index, position, bbr[index].w(position), block);
+                listener.OnColumnData(index, position, bbr[index].w(position), block);
             }
         }
 
@@ -277,7 +277,7 @@ namespace QuadeRix
         {
             if (listener != null)
             {
-                listener.CQ(index);
+                listener.OnColumnCount(index);
             }
         }
 
@@ -285,7 +285,7 @@ namespace QuadeRix
         {
             if (listener != null)
             {
-                listener.dQ(code, text);
+                listener.OnColumnQuery(code, text);
             }
         }
 
@@ -293,7 +293,7 @@ namespace QuadeRix
         {
             if (listener != null)
             {
-                listener.dO(name, value);
+                listener.OnColumnPair(name, value);
             }
         }
 
@@ -301,7 +301,7 @@ namespace QuadeRix
         {
             if (listener != null)
             {
-                listener.dY(text, flags);
+                listener.OnColumnFlags(text, flags);
             }
         }
 
@@ -309,7 +309,7 @@ namespace QuadeRix
         {
             if (listener != null)
             {
-                listener.l(first, second, third, fourth, fifth, flag);
+                listener.OnColumnSource(first, second, third, fourth, fifth, flag);
             }
         }
 
@@ -317,7 +317,7 @@ namespace QuadeRix
         {
             if (listener != null)
             {
-                listener.Qp(name, code, text);
+                listener.OnColumnLog(name, code, text);
             }
         }
     }

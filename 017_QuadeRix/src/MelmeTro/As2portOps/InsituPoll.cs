@@ -141,10 +141,10 @@ namespace MelmeTro.As2portOps
                 return null;
             }
             text = FileUtils.TrimOrEmpty(text);
-            string[] parts = Get.SplitText<string>(text, new string[]
+            string[] parts = text.Split(new string[]
             {
                 separator
-            }, removeEmpty ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None, 326, 'Ğ');
+            }, removeEmpty ? StringSplitOptions.RemoveEmptyEntries : StringSplitOptions.None);
             for (int index = 0; index < parts.Length; index++)
             {
                 parts[index] = FileUtils.TrimOrEmpty(parts[index]);
@@ -169,7 +169,7 @@ namespace MelmeTro.As2portOps
             reader.aO();
             buffer.aO();
             byte[] data = buffer.ToArray();
-            return TypeHandle.DecodeText<Encoding>(StringLiteral.GetEncoding('̛', 847), data, 205, 202);
+            return StringLiteral.GetEncoding('̛', 847).GetString(data);
         }
         private void ProcessTestCase(string fileName)
         {
