@@ -79,7 +79,7 @@ namespace QuadeRix
             }
             // Headers supplied through SetHeaderList are kept; the request headers are copied only
             // when the list is empty.
-            if (headerList.GetCount() <= 0)
+            if (requestHeaders.GetCount() <= 0)
             {
                 try
                 {
@@ -93,7 +93,7 @@ namespace QuadeRix
                     foreach (string name in PgpEncryptionProcessor.GetAllKeys(headers, 'ʯ', 720) as string[])
                     {
                         object value = SignedDataStructParser.GetCollectionValue(headers, name, '7', 125) as string;
-                        SessionHandler.CollectState(headerList, new TextAccumulator2(name, value as string), 7, 98);
+                        SessionHandler.CollectState(requestHeaders, new TextAccumulator2(name, value as string), 7, 98);
                     }
                 }
                 catch (Exception ex)
@@ -137,7 +137,7 @@ namespace QuadeRix
                 // Set in the finally block so that a failed write still blocks a second ack. The
                 // logger is closed either way.
                 ParseState = 4;
-                logger.Close();
+                logger.ClearPath();
             }
         }
 
@@ -161,12 +161,12 @@ namespace QuadeRix
 
         public ElementList GetHeaderList()
         {
-            return (ElementList)headerList;
+            return (ElementList)requestHeaders;
         }
 
         public void SetHeaderList(ElementList list)
         {
-            headerList = list;
+            requestHeaders = list;
         }
 
         protected internal override string ApplyConfigProperty(OptionSet option)
@@ -335,7 +335,7 @@ namespace QuadeRix
             }
             finally
             {
-                logger.Close();
+                logger.ClearPath();
             }
         }
 
