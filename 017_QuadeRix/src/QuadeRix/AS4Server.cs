@@ -11,7 +11,7 @@ namespace QuadeRix
     {
         #region Fields (2) 
 
-        private ConnectionBase connection;
+        private As4Connection connection;
         private MelmeTro.PortOps.GetMessageInfo.StateHolder state;
 
         #endregion Fields 
@@ -24,9 +24,9 @@ namespace QuadeRix
             state = new MelmeTro.PortOps.GetMessageInfo.StateHolder();
             state.processState = new ServiceAction();
             connection = null;
-            if (owner is ConnectionBase)
+            if (owner is As4Connection)
             {
-                connection = (ConnectionBase)owner;
+                connection = (As4Connection)owner;
             }
         }
 
@@ -279,33 +279,33 @@ namespace QuadeRix
         {
             base.CancelQuery(id, reason);
             if (connection != null)
-                connection.OnCancelQuery(id, reason);
+                connection.OnRecordChanged(id, reason);
         }
 
         public override void ExecuteQuery(string id, string statement, string parameters, string options)
         {
             if (connection != null)
-                connection.OnExecuteQuery(id, statement, parameters, options);
+                connection.OnCertificateChanged(id, statement, parameters, options);
             base.ExecuteQuery(id, statement, parameters, options);
         }
 
         public override void BeginQuery(string id, string statement, string options)
         {
             if (connection != null)
-                connection.OnBeginQuery(id, statement, options);
+                connection.OnPayloadChanged(id, statement, options);
             base.BeginQuery(id, statement, options);
         }
 
         public override void SetOption(int option, string value)
         {
             if (connection != null)
-                connection.OnOption(option, value);
+                connection.OnEntryChanged(option, value);
         }
 
         public override void BindParameters(string name, string[] values, string type, bool[] flags)
         {
             if (connection != null)
-                connection.OnBindParameters(name, values, type, flags);
+                connection.OnSegmentsChanged(name, values, type, flags);
         }
 
         public ServiceAction GetMessageInfo()

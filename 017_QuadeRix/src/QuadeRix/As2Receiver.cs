@@ -112,7 +112,7 @@ namespace QuadeRix {
         /// <summary>The receiver's settings and parts: certificates, the owner, the bus and service channels, options.</summary>
         internal sealed class ConnectionState2 {
             internal CertificateRecord A, E, N, v;
-            internal ConnectionBase B;
+            internal ConnectionWrapper4 B;
             internal ISoapClientEngine d;
             internal ServiceChannel j;
             internal CertificateExchangeMessage hpy;
@@ -242,13 +242,13 @@ namespace QuadeRix {
             state.j = new ServiceChannel(syncRoot);
             state.d = new ISoapClientEngine(this, syncRoot);
             state.d.SetBufferSize(262144);
-            if (owner is ConnectionBase) {
-                state.B = (ConnectionBase)owner;
+            if (owner is ConnectionWrapper4) {
+                state.B = (ConnectionWrapper4)owner;
             }
         }
         public virtual void SetOwner(object owner) {
-            if (owner is ConnectionBase) {
-                state.B = (ConnectionBase)owner;
+            if (owner is ConnectionWrapper4) {
+                state.B = (ConnectionWrapper4)owner;
             }
         }
         public virtual void SetRemoteName(string name) {
@@ -1174,17 +1174,17 @@ namespace QuadeRix {
         }
         public override void OnResult(int code, string text) {
             if (state.B != null) {
-                state.B.QZ(code, text);
+                state.B.ForwardQZ(code, text);
             }
         }
         public void RaiseCemRequest(string requestId, string partner) {
             if (state.B != null) {
-                state.B.Ou(requestId, partner);
+                state.B.ForwardOu(requestId, partner);
             }
         }
         public void RaiseCemResponse(string requestId, string partner) {
             if (state.B != null) {
-                state.B.OQ(requestId, partner);
+                state.B.ForwardOQ(requestId, partner);
             }
         }
         /// <summary>
@@ -1238,17 +1238,17 @@ namespace QuadeRix {
         }
         public void RaiseFileNameCheck(string fileName, string originalName, bool[] isDuplicate) {
             if (state.B != null) {
-                state.B.us(fileName, originalName, isDuplicate);
+                state.B.ForwardUs(fileName, originalName, isDuplicate);
             }
         }
         public void ReportMessage(string category, string name, string text) {
             if (state.B != null) {
-                state.B.uC(category, name, text);
+                state.B.ForwardUC(category, name, text);
             }
         }
         public void ReportProgress(string name, string text) {
             if (state.B != null) {
-                state.B.Oi(name, text);
+                state.B.ForwardOi(name, text);
             }
         }
         public void WriteText(string name, string value) {
@@ -1265,7 +1265,7 @@ namespace QuadeRix {
         }
         public void NotifyMessage(string text) {
             if (state.B != null) {
-                state.B.uN(text);
+                state.B.ForwardUN(text);
             }
         }
         /// <summary>
@@ -1292,7 +1292,7 @@ namespace QuadeRix {
                 accept[0] = true;
             }
             if (state.B != null) {
-                state.B.J(certData, subject, issuer, serial, accept);
+                state.B.ForwardJ(certData, subject, issuer, serial, accept);
             }
         }
 
