@@ -666,7 +666,7 @@ namespace QuadeRix
 					// Packs fields as (year-1980)<<25, month<<21, day<<16, hour<<11, minute<<5 and
 					// second/2. For example, 10:30:15 gives 10<<11 | 30<<5 | 7, so odd seconds
 					// round down.
-					result = (MailClient.DateFromParts(ref time, 'ͤ', 779) - 1980 & 127) << 25 | HourReader.GetMonth(ref time, 199, 221) << 21 | GisbRequestHandler.GetDayOfMonth(ref time, '4', 82) << DosDateShift | ValidateElement.GetDateTimePart(ref time, 458, 'ǋ') << 11 | time.Minute << 5 | time.Second >> 1;
+					result = (MailClient.DateFromParts(ref time, 'ͤ', 779) - 1980 & 127) << 25 | time.Month << 21 | GisbRequestHandler.GetDayOfMonth(ref time, '4', 82) << DosDateShift | time.Hour << 11 | time.Minute << 5 | time.Second >> 1;
 				}
 			}
 			return result;

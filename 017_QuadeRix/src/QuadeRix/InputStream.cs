@@ -37,6 +37,7 @@ namespace QuadeRix
 		public object H
 		{
 			get { return inner; }
+			set { inner = (Stream)value; }
 		}
 
 		public virtual int ReadByte()
