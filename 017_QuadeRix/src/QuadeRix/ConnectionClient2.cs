@@ -117,6 +117,7 @@ namespace QuadeRix
 			{
 				throw new MelmeTroErrorException(e);
 			}
+		}
 		/// <summary>
 		/// The folder where the engine keeps what it needs to match an asynchronous receipt to the
 		/// message it answers.
@@ -131,7 +132,6 @@ namespace QuadeRix
 			{
 				throw new MelmeTroErrorException(e);
 			}
-		}
 		}
 		/// <summary>
 		/// Replaces the sending party with an empty PartyInfo rather than clearing fields one by
@@ -846,11 +846,11 @@ namespace QuadeRix
 		}
 		public void AddCookie()
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.fX(), new Cookie(), 175, 202);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.fX(), new Cookie(), 175, 202);
 		}
 		public void AddCookie(string name, string value)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.fX(), new Cookie(name, value), 365, 264);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.fX(), new Cookie(name, value), 365, 264);
 		}
 		public int GetCookieCount()
 		{
@@ -920,7 +920,7 @@ namespace QuadeRix
 		}
 		public void AddEdiData()
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.GetPayloads(), new EdiAttachment(), 753, 660);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetPayloads(), new EdiAttachment(), 753, 660);
 		}
 		/// <summary>
 		/// Unlike the other Add overloads, this one calls ArrayList.Add directly instead of going
@@ -932,7 +932,7 @@ namespace QuadeRix
 		}
 		public void AddEdiData(string content, string contentType)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.GetPayloads(), new EdiAttachment(content, contentType), 533, 624);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetPayloads(), new EdiAttachment(content, contentType), 533, 624);
 		}
 		public int GetEdiDataCount()
 		{
@@ -1210,15 +1210,15 @@ namespace QuadeRix
 		}
 		public void AddError()
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.GetErrors(), new ErrorDetail(), 932, 961);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetErrors(), new ErrorDetail(), 932, 961);
 		}
 		public void AddError(string errorCode, int severity)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.GetErrors(), new ErrorDetail(errorCode, severity), 201, 172);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetErrors(), new ErrorDetail(errorCode, severity), 201, 172);
 		}
 		public void AddError(string errorCode, int severity, string category, string description)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.GetErrors(), new ErrorDetail(errorCode, severity, category, description), 935, 962);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetErrors(), new ErrorDetail(errorCode, severity, category, description), 935, 962);
 		}
 		public int GetErrorCount()
 		{
@@ -1601,15 +1601,15 @@ namespace QuadeRix
 		}
 		public void AddMessageProperty()
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.GetMessageProperties(), new MessageProperty(), 106, 15);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetMessageProperties(), new MessageProperty(), 106, 15);
 		}
 		public void AddMessageProperty(string name, string value)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.GetMessageProperties(), new MessageProperty(name, value), 785, 884);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetMessageProperties(), new MessageProperty(name, value), 785, 884);
 		}
 		public void AddMessageProperty(string name, string value, string propertyNamespace)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.GetMessageProperties(), new MessageProperty(name, value, propertyNamespace), 570, 607);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetMessageProperties(), new MessageProperty(name, value, propertyNamespace), 570, 607);
 		}
 		public int GetMessagePropertyCount()
 		{
@@ -2151,11 +2151,11 @@ namespace QuadeRix
 		}
 		public void AddRecipientCert()
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.GetEncryptionCertificates(), new CertificateRecord(), 918, 1011);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetEncryptionCertificates(), new CertificateRecord(), 918, 1011);
 		}
 		public void AddRecipientCert(string subject)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.GetEncryptionCertificates(), new CertificateRecord(subject), 102, 3);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetEncryptionCertificates(), new CertificateRecord(subject), 102, 3);
 		}
 		/// <summary>
 		/// The byte[] overloads here call ArrayList.Add directly, while the subject and
@@ -2167,7 +2167,7 @@ namespace QuadeRix
 		}
 		public void AddRecipientCert(int storeType, string store, string password, string subject)
 		{
-			Nbx.AddToList<ArrayList, object>(holder.Handle.GetEncryptionCertificates(), new CertificateRecord(storeType, store, password, subject), 81, 52);
+			SessionHandler.AddToList<ArrayList, object>(holder.Handle.GetEncryptionCertificates(), new CertificateRecord(storeType, store, password, subject), 81, 52);
 		}
 		public void AddRecipientCert(int storeType, string store, string password, byte[] data)
 		{
