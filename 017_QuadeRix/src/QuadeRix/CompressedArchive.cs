@@ -183,7 +183,7 @@ namespace QuadeRix
           }
           else if(EncodeStream.GetStringLength<string>(ArchivePath, 493, 474) > 0)
           {
-            work.N = new GzipReaderStream(new FileInputStream(ArchivePath));
+            work.N = new GzipReaderStream(new FileReadStream(ArchivePath));
           }
           else if(archiveData != null && archiveData.Length > 0)
           {
@@ -422,13 +422,13 @@ namespace QuadeRix
           {
             // An empty ArchivePath with no OutputSink leaves output null, and the writer is then
             // built on null.
-            output = TextHelper2.Matches<string, string>(ArchivePath, "", 290, 277) ? null : new FileOutputStream(ArchivePath);
+            output = TextHelper2.Matches<string, string>(ArchivePath, "", 290, 277) ? null : new FileWriteStream(ArchivePath);
           }
           
           writer = new GzipWriterStream(output, EncodingName, StreamingEnabled ? this : null);
           if(input == null)
           {
-            input = new FileInputStream(work.c);
+            input = new FileReadStream(work.c);
           }
           
           if(TextHelper2.Matches<string, string>(work.F, "", 636, 587))
@@ -463,7 +463,7 @@ namespace QuadeRix
             }
             
             writer.WriteBlock(buffer, 0, read);
-            uO(0);
+            WaitForMilliseconds(0);
           }
           
           input.Flush();
@@ -486,7 +486,7 @@ namespace QuadeRix
           
           OperationState = 1;
           NotifyStatus(0);
-          uO(0);
+          WaitForMilliseconds(0);
         }
         catch(System.Exception ex)
         {
@@ -533,7 +533,7 @@ namespace QuadeRix
       {
         try
         {
-          output = new FileOutputStream(ArchivePath);
+          output = new FileWriteStream(ArchivePath);
         }
         catch(System.IO.IOException)
         {
@@ -545,7 +545,7 @@ namespace QuadeRix
       {
         try
         {
-          input = new FileInputStream(work.c);
+          input = new FileReadStream(work.c);
         }
         catch(System.IO.IOException)
         {
@@ -696,7 +696,7 @@ namespace QuadeRix
               int index = work.b;
               work.b = index + 1;
               NotifyStatus(index);
-              uO(0);
+              WaitForMilliseconds(0);
             }
             OperationState = 1;
             headerRead = false;
@@ -734,7 +734,7 @@ namespace QuadeRix
       while(stream.ReadBlock(buffer, 0, buffer.Length) > 0 && !HasFailed)
       {
         BytesDone = ((GzipReaderStream) stream).GetTotalRead();
-        uO(0);
+        WaitForMilliseconds(0);
       }
     }
     
@@ -912,7 +912,7 @@ namespace QuadeRix
       {
         if(!TextHelper2.Matches<string, string>(ArchivePath, "", 862, 873))
         {
-          input = new FileInputStream(ArchivePath);
+          input = new FileReadStream(ArchivePath);
         }
         else
         {
@@ -920,7 +920,7 @@ namespace QuadeRix
         }
         // The output is written to sourceName joined with the derived name and overwrites any
         // existing file.
-        output = new FileOutputStream(PathAndCryptoSupport.JoinPaths<string, string>(sourceName, work.c, 217, 254));
+        output = new FileWriteStream(PathAndCryptoSupport.JoinPaths<string, string>(sourceName, work.c, 217, 254));
       }
       catch(System.IO.IOException)
       {
@@ -1020,11 +1020,11 @@ namespace QuadeRix
           
           OperationState = 2;
           
-          output = TextHelper2.Matches<string, string>(ArchivePath, "", 779, 828) ? null : new FileOutputStream(ArchivePath, true);
+          output = TextHelper2.Matches<string, string>(ArchivePath, "", 779, 828) ? null : new FileWriteStream(ArchivePath, true);
           writer = new GzipWriterStream(output, EncodingName, StreamingEnabled ? this : null);
           if(input == null)
           {
-            input = new FileInputStream(work.c);
+            input = new FileReadStream(work.c);
           }
           
           if(TextHelper2.Matches<string, string>(work.F, "", 906, 957))
@@ -1050,7 +1050,7 @@ namespace QuadeRix
             }
             
             writer.WriteBlock(buffer, 0, read);
-            uO(0);
+            WaitForMilliseconds(0);
           }
           
           input.Flush();
