@@ -28,7 +28,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = CellValueConverter.ToCellValue(CDataMySqlProvider.EvaluateTrigFunction(number[0], 103, 31));
+				result = CellValueConverter.ToCellValue(System.Math.Tan(number[0]));
 			}
 			return result;
 		}

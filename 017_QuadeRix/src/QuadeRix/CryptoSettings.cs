@@ -76,5 +76,7 @@ namespace QuadeRix
             {
             }
         }
+        /// <summary>The smaller of the two numbers; the last two arguments are not used.</summary>
+        internal static double ComputeWeight(double a, double b, char key1, int key2) { return System.Math.Min(a, b); }
     }
 }

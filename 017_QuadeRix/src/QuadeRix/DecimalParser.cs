@@ -13,6 +13,8 @@ namespace QuadeRix {
 			internal FormFiller Source;
 			internal IConnectionNotifier Node;
 			}
+		/// <summary>The decimal cut to an int (the explicit conversion); the last two arguments are not used.</summary>
+		internal static int DecimalToInt(decimal value, char key1, int key2) { return (int)value; }
 		}
 	
 	internal sealed class SegmentList {
