@@ -597,9 +597,9 @@ namespace QuadeRix
 			try
 			{
 				ac=new FileWriteStream(z);
-				((FileWriteStream)ac).YK(aa);
-				((FileWriteStream)ac).OK();
-				((FileWriteStream)ac).Oa();
+				((FileWriteStream)ac).Write(aa);
+				((FileWriteStream)ac).Flush();
+				((FileWriteStream)ac).Close();
 				ac=null;
 				return true;
 			}
@@ -609,7 +609,7 @@ namespace QuadeRix
 				{
 					try
 					{
-						((FileWriteStream)ac).Oa();
+						((FileWriteStream)ac).Close();
 						ac=null;
 					}
 					catch(Exception)

@@ -2131,7 +2131,7 @@ namespace QuadeRix
         }
         public string GetLocalCertificateValue(string name) {
             try {
-                IConvertible result = holder.Scope.b(name);
+                object result = holder.Scope.b(name);
                 return result as string;
             } catch (ConnectionException ex) {
                 throw new MelmeTroException((ConnectionException) ex);
