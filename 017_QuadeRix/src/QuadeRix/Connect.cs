@@ -172,7 +172,7 @@ namespace QuadeRix {
 		/// </summary>
 		public override string ResolveAttribute( string attr, bool bDiff) {
 			if (scope.Directory != null) {
-				return scope.Directory.CreateRequest().GetHeader(attr);
+				return scope.Directory.CreateRequest().GetFormValue(attr);
 			} else {
 				return null;
 			}
@@ -187,7 +187,7 @@ namespace QuadeRix {
 			}
 			UntypedList ret = new UntypedList();
 			if (scope.Directory != null) {
-				string[] h = scope.Directory.CreateRequest().GetHeaderNames();
+				string[] h = scope.Directory.CreateRequest().GetAcceptTypes();
 				for (int i = 0; i < h.Length; i++) {
 					string key = h[i];
 					if (WildcardMatcher2.MatchPattern(key, attr) && WildcardMatcher2.MatchPattern(key, Pattern)) {
