@@ -252,5 +252,7 @@ namespace QuadeRix
             public string Text;
             public string TypeName;
         }
+        /// <summary>The result a button gives its dialog; the last two arguments are not used.</summary>
+        internal static void SetDialogResult<T0>(T0 button, System.Windows.Forms.DialogResult result, char key1, int key2) where T0 : System.Windows.Forms.Button { button.DialogResult = result; }
     }
 }

@@ -46,5 +46,7 @@ namespace QuadeRix
 		public void SetAttachment(string value) { attachment = EncodingHelper.NullToEmptyString(value); }
 		public string GetFormatType() { return formatType; }
 		public void SetFormatType(string value) { formatType = EncodingHelper.NullToEmptyString(value); }
+		/// <summary>A string of the given resources by its name; the last two arguments are not used.</summary>
+		internal static string GetResourceString<T0, T1>(T1 resources, T0 name, char key1, int key2) where T0 : class where T1 : System.Resources.ResourceManager { return resources.GetString((string)(object)name); }
 	}
 }

@@ -29,5 +29,7 @@ namespace QuadeRix
             byte[] array = HmacBase2.ComputeHmac(this.Hasher, this.HashKey, data);
             return array as byte[];
         }
+        /// <summary>Enables or disables a control; the last two arguments are not used.</summary>
+        internal static void SetControlEnabled<T0>(T0 control, bool enabled, int key1, int key2) where T0 : System.Windows.Forms.Control { control.Enabled = enabled; }
     }
 }

@@ -980,5 +980,7 @@ namespace QuadeRix
 				}
 			}
 		}
+		/// <summary>Whether a control is enabled; the last two arguments are not used.</summary>
+		internal static bool IsEnabled<T0>(T0 control, int key1, int key2) where T0 : System.Windows.Forms.Control { return control.Enabled; }
 	}
 }

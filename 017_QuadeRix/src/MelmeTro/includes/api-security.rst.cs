@@ -77,5 +77,7 @@ namespace MelmeTro.includes
 		{
 			ApplyContext(this, ctxi);
 		}
+		/// <summary>Sets whether a control sizes itself to its content; the last two arguments are not used.</summary>
+		internal static void h<T0>(T0 control, bool autoSize, char key1, char key2) where T0 : System.Windows.Forms.Control { control.AutoSize = autoSize; }
 	}
 }
