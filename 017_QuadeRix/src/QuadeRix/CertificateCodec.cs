@@ -92,11 +92,11 @@ internal sealed class CertificateCodec
 
 	public static string SshKeyPattern;
 
-	public static AttributeRegex PemBlockRegex;
+	public static PatternMatcher2 PemBlockRegex;
 
-	public static AttributeRegex PemHeaderRegex;
+	public static PatternMatcher2 PemHeaderRegex;
 
-	public static AttributeRegex SshKeyRegex;
+	public static PatternMatcher2 SshKeyRegex;
 
 	protected internal static ObjectTable OidNames;
 
@@ -107,9 +107,9 @@ internal sealed class CertificateCodec
 		PemBlockPattern = "((-{4,5})[ \\t]?BEGIN ((((.+) (PRIVATE|PUBLIC)) KEY)|CERTIFICATE)[ \\t]?\\" + 2 + ")(?:\\r\\n|\\r|\\n)*((?:.*:(?:[ \\t](?:[^\\\\\\r\\n]*(?:\\\\(?:\\r\\n|\\r|\\n)?)?)*)?(?:\\r\\n|\\r|\\n))*)(?:\\r\\n|\\r|\\n)*((?:[a-zA-Z0-9+/]+={0,2}(?:\\r\\n|\\r|\\n)+)+)(\\" + 2 + "[ \\t]?END \\" + 3 + "[ \\t]?\\" + 2 + ")(?:\\r\\n|\\r|\\n)*";
 		PemHeaderPattern = "([^: \\t\\r\\n]+)[ \\t]*:((?:[^\\\\\\r\\n]*(?:[ \\t]*\\\\(?:\\r\\n|\\r|\\n))*)+)(?:\\r\\n|\\r|\\n)";
 		SshKeyPattern = "ssh-(rsa|dsa) ([a-zA-Z0-9+/]+={0,2})(?: (.*))?";
-		PemBlockRegex = new AttributeRegex(PemBlockPattern, 6);
-		PemHeaderRegex = new AttributeRegex(PemHeaderPattern, 6);
-		SshKeyRegex = new AttributeRegex(SshKeyPattern, 6);
+		PemBlockRegex = new PatternMatcher2(PemBlockPattern, 6);
+		PemHeaderRegex = new PatternMatcher2(PemHeaderPattern, 6);
+		SshKeyRegex = new PatternMatcher2(SshKeyPattern, 6);
 		OidNames = new ObjectTable();
 		NetworkHelpers.SetValue(OidNames, "1.2.840.113549.1.9.1", "E");
 		NetworkHelpers.SetValue(OidNames, "2.5.4.3", "CN");
@@ -549,7 +549,7 @@ internal sealed class CertificateCodec
 		localKeyId.AttributeType.Oid = "1.2.840.113549.1.9.21";
 		Asn1OctetString keyId = new Asn1OctetString();
 		keyId.Bytes = DataCodec.ToBytesInt32(16777216);
-		localKeyId.Values.Add(keyId);
+		localKeyId.Values.AddAttribute(keyId);
 		FileHandleAttribute friendlyName = new FileHandleAttribute();
 		friendlyName.AttributeType.Oid = "1.2.840.113549.1.9.20";
 		string nameText = "";
@@ -561,7 +561,7 @@ internal sealed class CertificateCodec
 		Asn1Element nameValue = new Asn1Element();
 		nameValue.SetTag(30);
 		nameValue.Content = DataCodec.EncodeWithName(nameText, "UTF-16BE");
-		friendlyName.Values.Add(nameValue);
+		friendlyName.Values.AddAttribute(nameValue);
 		ContentTypeInfo keyBag = new ContentTypeInfo();
 		((Asn1ObjectIdentifier)keyBag.contentType).Oid = "1.2.840.113549.1.12.10.1.2";
 		keyBag.content.Inner = encryptedKey;

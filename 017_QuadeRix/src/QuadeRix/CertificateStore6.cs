@@ -66,7 +66,7 @@ namespace QuadeRix {
       }
       // Each PEM block is handled in turn; certificates are appended, while any other block
       // replaces PrivateKey and, for public blocks, PublicKeyBytes.
-      MatchReader match = (MatchReader)CertificateCodec.PemBlockRegex.w(text);
+      MatchReader match = (MatchReader)CertificateCodec.PemBlockRegex.Match(text);
       if(match.HasRows()) {
         do {
           string block = match.GetGroupValue(0);
@@ -115,7 +115,7 @@ namespace QuadeRix {
           throw new ProtocolException(ex, 271, "Invalid certificate.");
         }
       } else if(storeType == 10) {
-        match = (MatchReader)CertificateCodec.SshKeyRegex.w(text);
+        match = (MatchReader)CertificateCodec.SshKeyRegex.Match(text);
         if(match.HasRows()) {
           text = match.GetGroupValue(2);
           data = DataCodec.EncodeDefault(text);
@@ -151,7 +151,7 @@ namespace QuadeRix {
       // PEM headers are scanned only for DEK-Info, which gives "cipher,iv". The IV part is decoded
       // and both are kept for decrypting a PEM private key.
       if(headers != null && EncodeStream.GetStringLength(headers, 803, 788) > 0) {
-        MatchReader header = (MatchReader)CertificateCodec.PemHeaderRegex.w(headers);
+        MatchReader header = (MatchReader)CertificateCodec.PemHeaderRegex.Match(headers);
         if(header.HasRows()) {
           do {
             string name = header.GetGroupValue(1);
@@ -256,7 +256,7 @@ namespace QuadeRix {
         if(this.PrivateKey.GetKeyType() == 1) info.w("RSA_RSA");
         else if(this.PrivateKey.GetKeyType() == 2) info.w("X957_DSA");
         byte[] keyData = new byte[]{};
-        MatchReader match = (MatchReader)CertificateCodec.PemBlockRegex.w(DataCodec.DecodeAsciiOrLatin1(this.PublicKeyBytes));
+        MatchReader match = (MatchReader)CertificateCodec.PemBlockRegex.Match(DataCodec.DecodeAsciiOrLatin1(this.PublicKeyBytes));
         // Raw bytes are hashed as they are, while PEM text is first unwrapped to its key
         // structure, so the fingerprint covers the key and not the armour.
         if(!match.HasRows()) keyData = CertificateCodec.NormalizeIntegerBytes(this.PublicKeyBytes);

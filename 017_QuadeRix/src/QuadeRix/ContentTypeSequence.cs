@@ -8,5 +8,7 @@ namespace QuadeRix
 		public ContentTypeSequence()
 		{
 		}
+		internal EmptyExtension EncryptionAlgorithm { get { return header; } set { header = value; } }
+		internal Asn1OctetString EncryptedData { get { return body; } set { body = value; } }
 	}
 }

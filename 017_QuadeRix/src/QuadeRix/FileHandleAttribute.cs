@@ -17,5 +17,7 @@ namespace QuadeRix
 			}
 			return a.Handle;
 		}
+		internal SequenceEncoder AttributeType { get { return first; } set { first = value; } }
+		internal AttributeSetEncoder Values { get { return second; } set { second = value; } }
 	}
 }

@@ -848,6 +848,9 @@ namespace QuadeRix
             this.Bytes.Read(child);
             child.SkipEndOfContents();
         }
+        internal EmptyEncoder ContentType { get { return Empty; } set { Empty = value; } }
+        internal ImplicitOptionalEncoder Algorithm { get { return Implicit; } set { Implicit = value; } }
+        internal OptionalBytesEncoder EncryptedContent { get { return Bytes; } set { Bytes = value; } }
     }
 
     internal sealed class TbsEncoder : Asn1Element
