@@ -92,6 +92,7 @@ namespace QuadeRix
       }
       return reader.ReadElementContentAsString();
     }
+    internal WrapperEncoder I { get { return ExplicitContent; } set { ExplicitContent = value; } }
   }
 
   /// <summary>

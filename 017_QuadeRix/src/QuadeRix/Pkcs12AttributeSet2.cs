@@ -58,5 +58,6 @@ namespace QuadeRix
 				a.AllowAutoRedirect = b;
 			}
 		}
+		internal UntypedList l { get { return items; } set { items = value; } }
 	}
 }

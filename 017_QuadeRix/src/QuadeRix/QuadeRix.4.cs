@@ -193,6 +193,7 @@ namespace QuadeRix
 
             child.SkipEndOfContents();
         }
+        internal UntypedList b { get { return Attributes; } set { Attributes = value; } }
     }
 
     internal sealed class ExtensionSetEncoder : Asn1Element
@@ -547,6 +548,7 @@ namespace QuadeRix
         internal Asn1ObjectIdentifier ObjectId { get { return Primary; } set { Primary = value; } }
         internal Asn1Element Parameters { get { return Optional; } set { Optional = value; } }
         internal Asn1ObjectIdentifier q { get { return Primary; } set { Primary = value; } }
+        internal Asn1Element H { get { return Optional; } set { Optional = value; } }
 
         /// <summary>
         /// Optional is read with tag checking off, so any element type is accepted after the
@@ -851,6 +853,8 @@ namespace QuadeRix
         internal EmptyEncoder ContentType { get { return Empty; } set { Empty = value; } }
         internal ImplicitOptionalEncoder Algorithm { get { return Implicit; } set { Implicit = value; } }
         internal OptionalBytesEncoder EncryptedContent { get { return Bytes; } set { Bytes = value; } }
+        internal ImplicitOptionalEncoder I { get { return Implicit; } set { Implicit = value; } }
+        internal OptionalBytesEncoder i { get { return Bytes; } set { Bytes = value; } }
     }
 
     internal sealed class TbsEncoder : Asn1Element
@@ -946,6 +950,7 @@ namespace QuadeRix
             this.Inner.Read(child);
             child.SkipEndOfContents();
         }
+        internal Asn1Element s { get { return Inner; } set { Inner = value; } }
     }
 
     internal sealed class EmptyOptionalEncoder : Asn1OctetString

@@ -180,6 +180,7 @@ namespace QuadeRix
 		}
 
 		internal int Value;
+		internal int h { get { return Value; } set { Value = value; } }
 
 		internal sealed class ReadState
 		{
@@ -382,6 +383,7 @@ namespace QuadeRix
 		}
 
 		internal byte[] Bytes = new byte[0];
+		internal byte[] j { get { return Bytes; } set { Bytes = value; } }
 	}
 
 	internal sealed class Asn1Utf8String : Asn1Element
