@@ -463,7 +463,7 @@ namespace QuadeRix
             }
             
             writer.WriteBlock(buffer, 0, read);
-            WaitForMilliseconds(0);
+            OnSocketTimeout(0);
           }
           
           input.Flush();
@@ -486,7 +486,7 @@ namespace QuadeRix
           
           OperationState = 1;
           NotifyStatus(0);
-          WaitForMilliseconds(0);
+          OnSocketTimeout(0);
         }
         catch(System.Exception ex)
         {
@@ -696,7 +696,7 @@ namespace QuadeRix
               int index = work.b;
               work.b = index + 1;
               NotifyStatus(index);
-              WaitForMilliseconds(0);
+              OnSocketTimeout(0);
             }
             OperationState = 1;
             headerRead = false;
@@ -734,7 +734,7 @@ namespace QuadeRix
       while(stream.ReadBlock(buffer, 0, buffer.Length) > 0 && !HasFailed)
       {
         BytesDone = ((GzipReaderStream) stream).GetTotalRead();
-        WaitForMilliseconds(0);
+        OnSocketTimeout(0);
       }
     }
     
@@ -1050,7 +1050,7 @@ namespace QuadeRix
             }
             
             writer.WriteBlock(buffer, 0, read);
-            WaitForMilliseconds(0);
+            OnSocketTimeout(0);
           }
           
           input.Flush();
