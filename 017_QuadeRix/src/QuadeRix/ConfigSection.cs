@@ -9,6 +9,8 @@ namespace QuadeRix
     sealed class ConfigSection : EdiNodeBase
     {
 
+        private new NodeStorage.NodeState Delimiter;
+
         private TextBuffer2 valueText;
 
         private TextBuffer2 labelText;
