@@ -175,6 +175,8 @@ namespace QuadeRix
       internal int Length;
       internal bool IsValid;
     }
+    internal Asn1Time a { get { return IssuerField; } set { IssuerField = value; } }
+    internal Asn1Time o { get { return SerialField; } set { SerialField = value; } }
   }
 
   /// <summary>
@@ -236,6 +238,7 @@ namespace QuadeRix
       // marker skipped.
       content.SkipEndOfContents();
     }
+    internal Asn1Element H { get { return PublicKeyCodec; } set { PublicKeyCodec = value; } }
   }
 
   /// <summary>
@@ -367,6 +370,13 @@ namespace QuadeRix
       internal KeyStoreHolder() {
       }
     }
+    internal WrapperEncoder t { get { return CertificatesTag; } set { CertificatesTag = value; } }
+    internal FormatEncoder q { get { return ListField; } set { ListField = value; } }
+    internal IdentityEncoder f { get { return BodyField; } set { BodyField = value; } }
+    internal EncapsulatedContentInfo b { get { return IssuerField; } set { IssuerField = value; } }
+    internal IdentityEncoder S { get { return SignatureField; } set { SignatureField = value; } }
+    internal PublicKeyBody I { get { return PublicKeyField; } set { PublicKeyField = value; } }
+    internal Asn1ConstructedElement jzv { get { return CertificateChoice2; } set { CertificateChoice2 = value; } }
   }
 
   /// <summary>
@@ -404,6 +414,8 @@ namespace QuadeRix
     internal struct BorderHolder {
       internal ElementList h;
     }
+    internal HashKeySetter a { get { return CertificateField; } set { CertificateField = value; } }
+    internal OptionalEncoder q { get { return AlgorithmField; } set { AlgorithmField = value; } }
   }
 
   internal sealed class MathHelper : OptionalEncoder {
@@ -535,6 +547,7 @@ namespace QuadeRix
       }
       return form.ShowDialog(owner);
     }
+    internal CertificateBody G { get { return ExtendedCertificateField; } set { ExtendedCertificateField = value; } }
   }
 
   /// <summary>

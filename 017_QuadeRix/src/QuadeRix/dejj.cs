@@ -335,6 +335,7 @@ namespace QuadeRix
 		}
 
 		internal string Text = "";
+		internal string h { get { return Text; } set { Text = value; } }
 
 		internal sealed class ParseState
 		{
