@@ -377,6 +377,7 @@ namespace QuadeRix
 
             child.SkipEndOfContents();
         }
+        internal UntypedList b { get { return Entries; } set { Entries = value; } }
     }
 
     /// <summary>
