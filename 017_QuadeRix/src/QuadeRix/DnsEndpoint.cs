@@ -35,6 +35,9 @@ namespace QuadeRix
         private DnsTcpHandler tcpHandler;
 
         private MelmeTro.Formatters.Core.CoreState state;
+        private bool efs;
+        private bool eft;
+        private int B;
 
         public DnsClient(object aa, object ac) : base(aa, ac)
         {

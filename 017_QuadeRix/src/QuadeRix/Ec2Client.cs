@@ -1745,7 +1745,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf<object, object>(this.GetUrl(), "", 347, 342);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(this.GetUrl(), "", 347, 342);
                 }
                 // Region takes the numeric ids 0 to 7 defined above. Other values are ignored.
                 this.SetRegion(option.y());
@@ -1754,7 +1754,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf<object, object>(this.clientState.h, "", 720, 733);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(this.clientState.h, "", 720, 733);
                 }
                 this.clientState.h = option.o();
             }
@@ -1762,7 +1762,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf<object, object>(this.IsJsonResponse, "", 764, 753);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(this.IsJsonResponse, "", 764, 753);
                 }
                 this.IsJsonResponse = option.o();
             }
@@ -1770,7 +1770,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf<object, object>(this.clientState.e, "", 167, 170);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(this.clientState.e, "", 167, 170);
                 }
                 this.clientState.e = option.o();
             }
@@ -1779,7 +1779,7 @@ namespace QuadeRix
                 // TagCount can only be read. A write does nothing and returns "".
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf<object, object>("", this.tagKeys.S(), 265, 260);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.tagKeys.S(), 265, 260);
                 }
             }
             else if (option.H("TagKey"))

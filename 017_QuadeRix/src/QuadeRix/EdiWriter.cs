@@ -784,7 +784,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf("", GetElementDelimiter(), 881, 892);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf("", GetElementDelimiter(), 881, 892);
                 }
 
                 SetElementDelimiter(GetSeparator(option));
@@ -793,7 +793,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf("", GetSegmentDelimiter(), 582, 587);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf("", GetSegmentDelimiter(), 582, 587);
                 }
 
                 SetSegmentDelimiter(ParseSeparator(option, true));
@@ -802,7 +802,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf("", GetComponentDelimiter(), 307, 318);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf("", GetComponentDelimiter(), 307, 318);
                 }
 
                 SetComponentDelimiter(GetSeparator(option));
@@ -811,7 +811,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf("", GetReleaseChar(), 377, 372);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf("", GetReleaseChar(), 377, 372);
                 }
 
                 SetReleaseChar(GetSeparator(option));
@@ -820,7 +820,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf("", GetRepetitionChar(), 138, 135);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf("", GetRepetitionChar(), 138, 135);
                 }
 
                 SetRepetitionChar(GetSeparator(option));
@@ -829,7 +829,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf("", !this.GetUseUna(), 419, 430);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf("", !this.GetUseUna(), 419, 430);
                 }
 
                 // The option is negated, so DontUseUNA true clears the flag that makes the UNA
@@ -840,7 +840,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf("", GetSyntaxVersion(), 563, 574);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf("", GetSyntaxVersion(), 563, 574);
                 }
 
                 SetSyntaxVersion(option.y());
@@ -849,7 +849,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf("", GetCount(), 24, 21);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf("", GetCount(), 24, 21);
                 }
 
                 SetSegmentSuffix(option.y());
@@ -867,7 +867,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf("", GetCloseStreamAfterInterchange(), 410, 407);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf("", GetCloseStreamAfterInterchange(), 410, 407);
                 }
 
                 SetCloseStreamAfterInterchange(option.o());
@@ -876,7 +876,7 @@ namespace QuadeRix
             {
                 if (option.D())
                 {
-                    return BeldeVio.Profile.ToStringOf("", GetPrintEnabled(), 380, 369);
+                    return MelmeTro.BeldeVio.Profile.ToStringOf("", GetPrintEnabled(), 380, 369);
                 }
 
                 SetColumnStrIncluded(option.o());

@@ -26,5 +26,8 @@ namespace MelmeTro.Formatters
         public const string TRUE = "true";
         public const string FALSE = "false";
         public const string EMPTY = "";
+
+        /// <summary>The query state a DNS client keeps between a query and its reply.</summary>
+        internal sealed class CoreState { internal int Index; internal string Text; internal bool IsEnabled; internal bool IsCached; }
     }
 }
