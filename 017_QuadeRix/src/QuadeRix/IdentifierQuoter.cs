@@ -91,7 +91,7 @@ namespace QuadeRix
 				TextBuilder builder = new TextBuilder();
 				if (this.splitQualified == true)
 				{
-					builder.Append(DictionaryLookup.Format<object, string>(options.Title, name, 'ɶ', 605));
+					builder.Append(DictionaryLookup.i<object, string>(options.Title, name, 'ɶ', 605));
 				}
 				else
 				{

@@ -35,5 +35,7 @@ Arguments:
 			return singleArg1;	
 		}
 		#endregion
+		/// <summary>The value stored under the name (SerializationInfo.GetValue); the last two arguments are not used.</summary>
+		internal static object A<T0, T1, T2>(T2 info, T0 name, T1 type, int check1, int check2) { return ((System.Runtime.Serialization.SerializationInfo)(object)info).GetValue((string)(object)name, (System.Type)(object)type); }
 	}
 }

@@ -993,5 +993,7 @@ namespace QuadeRix
                 this.impl.Owner.HandleData(direction, bytesTransferred, percentDone, data);
             }
         }
+        /// <summary>Stores the value under the name (SerializationInfo.AddValue); the last two arguments are not used.</summary>
+        internal static void g<T0, T1>(T0 info, T1 name, int value, char check1, int check2) { ((System.Runtime.Serialization.SerializationInfo)(object)info).AddValue((string)(object)name, value); }
     }
 }
