@@ -1596,23 +1596,23 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	/// the index with setAssociationIndex first.
 	/// </summary>
 	public string getAssociationDescription() {
-		string returnValue = this._session.First.GetNavigationProperty().c();
+		string returnValue = this._session.First.GetNavigationProperty().GetLongDescription();
 		return returnValue;
 	}
 	public string getAssociationFromRole() {
-		string returnValue = this._session.First.GetNavigationProperty().H();
+		string returnValue = this._session.First.GetNavigationProperty().GetFrameworkLabel();
 		return returnValue;
 	}
 	public string getAssociationFromRoleDescription() {
-		string returnValue = this._session.First.GetNavigationProperty().q();
+		string returnValue = this._session.First.GetNavigationProperty().RoleName();
 		return returnValue;
 	}
 	public string getAssociationFromRoleEntity() {
-		string returnValue = this._session.First.GetNavigationProperty().D();
+		string returnValue = this._session.First.GetNavigationProperty().Alias2();
 		return returnValue;
 	}
 	public int getAssociationFromRoleMultiplicityCode() {
-		int returnValue = this._session.First.GetNavigationProperty().S();
+		int returnValue = this._session.First.GetNavigationProperty().Multiplicity();
 		return returnValue;
 	}
 	/// <summary>
@@ -1637,15 +1637,15 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		}
 	}
 	public string getAssociationFromRoleSummary() {
-		object returnValue = this._session.First.GetNavigationProperty().v();
+		object returnValue = this._session.First.GetNavigationProperty().Label6();
 		return (string) returnValue;
 	}
 	public string getAssociationName() {
-		string returnValue = this._session.First.GetNavigationProperty().F();
+		string returnValue = this._session.First.GetNavigationProperty().GetDisplayName();
 		return returnValue;
 	}
 	public int getAssociationOnDeleteCode() {
-		int returnValue = this._session.First.GetNavigationProperty().r();
+		int returnValue = this._session.First.GetNavigationProperty().Version3();
 		return returnValue;
 	}
 	/// <summary>
@@ -1668,27 +1668,27 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		}
 	}
 	public string getAssociationRelationship() {
-		string returnValue = this._session.First.GetNavigationProperty().y();
+		string returnValue = this._session.First.GetNavigationProperty().Origin();
 		return returnValue;
 	}
 	public string getAssociationSummary() {
-		string returnValue = this._session.First.GetNavigationProperty().k();
+		string returnValue = this._session.First.GetNavigationProperty().GetSummary();
 		return returnValue;
 	}
 	public string getAssociationToRole() {
-		string returnValue = this._session.First.GetNavigationProperty().X();
+		string returnValue = this._session.First.GetNavigationProperty().Target2();
 		return returnValue;
 	}
 	public string getAssociationToRoleDescription() {
-		string returnValue = this._session.First.GetNavigationProperty().w();
+		string returnValue = this._session.First.GetNavigationProperty().GetOsMajorVersion();
 		return returnValue;
 	}
 	public string getAssociationToRoleEntity() {
-		string returnValue = this._session.First.GetNavigationProperty().b();
+		string returnValue = this._session.First.GetNavigationProperty().GetName();
 		return returnValue;
 	}
 	public int getAssociationToRoleMultiplicityCode() {
-		int returnValue = this._session.First.GetNavigationProperty().A();
+		int returnValue = this._session.First.GetNavigationProperty().GetLookupText();
 		return returnValue;
 	}
 	public string getAssociationToRoleMultiplicity() {
@@ -1710,7 +1710,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		}
 	}
 	public string getAssociationToRoleSummary() {
-		object returnValue = this._session.First.GetNavigationProperty().U();
+		object returnValue = this._session.First.GetNavigationProperty().Direction();
 		return (string) returnValue;
 	}
 	public int getAssociationCount() {
@@ -1737,15 +1737,15 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 	/// within that set.
 	/// </summary>
 	public string getEntityDescription() {
-		string returnValue = this._session.First.GetEntitySet().c();
+		string returnValue = this._session.First.GetEntitySet().GetLongDescription();
 		return returnValue;
 	}
 	public string getEntityName() {
-		string returnValue = this._session.First.GetEntitySet().F();
+		string returnValue = this._session.First.GetEntitySet().GetDisplayName();
 		return returnValue;
 	}
 	public string getEntitySummary() {
-		string returnValue = this._session.First.GetEntitySet().k();
+		string returnValue = this._session.First.GetEntitySet().GetSummary();
 		return returnValue;
 	}
 	public int getEntityCount() {
@@ -1771,23 +1771,23 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		return (string[]) returnValue;
 	}
 	public string getPropertyAttributes() {
-		string returnValue = this._session.First.GetProperty().k();
+		string returnValue = this._session.First.GetProperty().GetSummary();
 		return returnValue;
 	}
 	public string getPropertyDescription() {
-		object returnValue = this._session.First.GetProperty().c();
+		object returnValue = this._session.First.GetProperty().GetLongDescription();
 		return returnValue as string;
 	}
 	public bool getPropertyIsComplexType() {
-		bool returnValue = this._session.First.GetProperty().w();
+		bool returnValue = this._session.First.GetProperty().GetOsMajorVersion();
 		return returnValue;
 	}
 	public string getPropertyName() {
-		string returnValue = this._session.First.GetProperty().F();
+		string returnValue = this._session.First.GetProperty().GetDisplayName();
 		return returnValue;
 	}
 	public bool getPropertyNullable() {
-		bool returnValue = this._session.First.GetProperty().n();
+		bool returnValue = this._session.First.GetProperty().IsNullable();
 		return returnValue;
 	}
 	public string getPropertySummary() {
@@ -1797,7 +1797,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		return returnValue;
 	}
 	public string getPropertyType() {
-		string returnValue = this._session.First.GetProperty().U();
+		string returnValue = this._session.First.GetProperty().TypeName();
 		return returnValue;
 	}
 	public int getPropertyCount() {
@@ -1817,23 +1817,23 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		}
 	}
 	public string getComplexPropertyAttributes() {
-		string returnValue = this._session.First.GetComplexTypeProperty().k();
+		string returnValue = this._session.First.GetComplexTypeProperty().GetSummary();
 		return returnValue;
 	}
 	public string getComplexPropertyDescription() {
-		string returnValue = this._session.First.GetComplexTypeProperty().c();
+		string returnValue = this._session.First.GetComplexTypeProperty().GetLongDescription();
 		return returnValue;
 	}
 	public bool getComplexPropertyIsComplexType() {
-		bool returnValue = this._session.First.GetComplexTypeProperty().w();
+		bool returnValue = this._session.First.GetComplexTypeProperty().GetOsMajorVersion();
 		return returnValue;
 	}
 	public string getComplexPropertyName() {
-		string returnValue = this._session.First.GetComplexTypeProperty().F();
+		string returnValue = this._session.First.GetComplexTypeProperty().GetDisplayName();
 		return returnValue;
 	}
 	public bool getComplexPropertyNullable() {
-		bool returnValue = this._session.First.GetComplexTypeProperty().n();
+		bool returnValue = this._session.First.GetComplexTypeProperty().IsNullable();
 		return returnValue;
 	}
 	public string getComplexPropertySummary() {
@@ -1841,7 +1841,7 @@ internal class ConnectionWrapper2 : ConnectionBase4, IConnectionWriter, IClientS
 		return returnValue;
 	}
 	public string getComplexPropertyType() {
-		object returnValue = this._session.First.GetComplexTypeProperty().U();
+		object returnValue = this._session.First.GetComplexTypeProperty().TypeName();
 		return (string) returnValue;
 	}
 	public int getComplexPropertyCount() {
