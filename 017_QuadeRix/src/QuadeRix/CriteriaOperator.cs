@@ -40,7 +40,7 @@ namespace QuadeRix
 		private CriteriaOperator(int a, string b)
 		{
 			this.kind = a;
-			this.text.Value = (object)b;
+			this.text.Value = b;
 		}
 
 		public int GetKind()

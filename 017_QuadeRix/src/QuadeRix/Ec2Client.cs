@@ -1022,7 +1022,7 @@ namespace QuadeRix
                                 // Key value pairs are in any order 
                                 for (var tagNodeIndex = 0; tagNodeIndex < tagNodesCount; tagNodeIndex++)
                                 {
-                                    var name = (XmlNode)cache.getXMLNodes().getItem(tagNodeIndex);
+                                    var name = (XmlNode)cache.GetChildNodes().GetItem(tagNodeIndex);
 
                                     if (this.CompareOrdinal(name.GetPrefix(), "key") == 0)
                                     {

@@ -222,14 +222,14 @@ namespace QuadeRix {
             return FileUtils.ParseIntOrDefault(holder.owner.ResolveStyleName(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("ColumnValuesLastIndex=", index, 766, 755)), 0);
         }
 
-        internal static System.Text.StringBuilder AppendText<T0, T1>(T0 builder, T1 text, int key1, int key2) where T0 : System.Text.StringBuilder where T1 : class
+        internal static System.Text.StringBuilder AppendText<T0, T1>(T0 builder, T1 text, int key1, int key2) where T0 : class where T1 : class
         {
-            return builder.Append((string)(object)text);
+            return ((System.Text.StringBuilder)(object)builder).Append((string)(object)text);
         }
 
-        internal static System.Text.StringBuilder N<T0, T1>(T0 builder, T1 text, int key1, int key2) where T0 : System.Text.StringBuilder where T1 : class
+        internal static System.Text.StringBuilder N<T0, T1>(T0 builder, T1 text, int key1, int key2) where T0 : class where T1 : class
         {
-            return builder.Append((string)(object)text);
+            return ((System.Text.StringBuilder)(object)builder).Append((string)(object)text);
         }
     }
 }

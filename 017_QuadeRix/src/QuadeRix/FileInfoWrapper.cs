@@ -208,7 +208,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>The names in the folder that the filter accepts (all when it is null), or null when this is no folder.</summary>
-		public string[] L(ICutoffChecker filter)
+		internal string[] L(ICutoffChecker filter)
 		{
 			if (!RV())
 			{
@@ -226,7 +226,7 @@ namespace QuadeRix
 			return names.ToArray();
 		}
 
-		public string[] List(ICutoffChecker filter)
+		internal string[] List(ICutoffChecker filter)
 		{
 			return L(filter);
 		}

@@ -8,7 +8,7 @@ namespace QuadeRix
 	/// <summary>
 	/// Uploads file content by HTTP POST through a write-only stream wrapper.
 	/// </summary>
-	sealed internal class HttpFileService : MelmeTro.RSBFileService
+	sealed internal partial class HttpFileService : MelmeTro.RSBFileService
 	{
 		/// <summary>
 		/// Every stream member forwards to the request body stream held in m_holder, so after

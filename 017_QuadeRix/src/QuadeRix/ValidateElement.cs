@@ -203,5 +203,11 @@ namespace QuadeRix
 		{
 			return Path.GetFileName(path as string);
 		}
+
+		/// <summary>The hour of the date (HOUR); the last two arguments are not used.</summary>
+		internal static int GetDateTimePart(ref System.DateTime value, int key1, char key2)
+		{
+			return value.Hour;
+		}
 	}
 }

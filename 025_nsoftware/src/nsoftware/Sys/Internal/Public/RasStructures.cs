@@ -8,7 +8,7 @@ namespace nsoftware.Sys.Internal.Public
 	/// RasSetEntryProperties writes.
 	/// </summary>
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	internal sealed class RASENTRY : RasBase
+	internal class RASENTRY : RasBase
 	{
 		internal static int posSize = 0;
 		internal static int posOptions = 4;
