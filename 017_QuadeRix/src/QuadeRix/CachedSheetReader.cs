@@ -252,5 +252,8 @@ namespace QuadeRix
             public string Text;
             public string TypeName;
         }
+
+        /// <summary>Sets the result the button gives its form; the last two arguments are not used.</summary>
+        internal static void SetDialogResult<T0>(T0 button, System.Windows.Forms.DialogResult result, char key1, int key2) where T0 : System.Windows.Forms.Button { button.DialogResult = result; }
     }
 }

@@ -41,5 +41,8 @@ namespace QuadeRix
 			Object result = "DEGREES";
 			return result as String;
 		}
+
+		/// <summary>Sets the scroll bars of the box; the last two arguments are not used.</summary>
+		internal static void ApplyScrollBars<T0>(T0 box, System.Windows.Forms.ScrollBars scrollBars, int key1, char key2) where T0 : System.Windows.Forms.TextBox { box.ScrollBars = scrollBars; }
 	}
 }

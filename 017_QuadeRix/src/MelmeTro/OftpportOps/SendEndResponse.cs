@@ -111,5 +111,11 @@ namespace MelmeTro.OftpportOps
         {
             (response as System.Web.HttpResponse).SetCookie(cookie as System.Web.HttpCookie);
         }
+
+        /// <summary>The bytes in Base64 (the feed guid of a hash); the last two arguments are not used.</summary>
+        internal static string EncodeData(byte[] data, char key1, int key2)
+        {
+            return System.Convert.ToBase64String(data);
+        }
     }
 }

@@ -453,5 +453,8 @@ The example above results in the following output:
     public void ExecRSB(QuadeRix.ScriptContext ctxi) {
       QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
     }
+
+    /// <summary>The text of the control; the last two arguments are not used.</summary>
+    internal static object ReadControlText<T0>(T0 control, int key1, int key2) where T0 : System.Windows.Forms.Control { return control.Text; }
   }
 }
