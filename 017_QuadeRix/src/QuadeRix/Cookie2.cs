@@ -11,6 +11,7 @@ namespace QuadeRix {
     internal sealed class Cookie2 : NodeBase2 {
 
         private bool persistent;
+        private string f;
 
         private MelmeTro.pub.api_action_rst.ApiDocEntry attributes =
                     new MelmeTro.pub.api_action_rst.ApiDocEntry();
@@ -76,7 +77,7 @@ namespace QuadeRix {
     cookie = this;
             this.
     f = value;
-            cookie.attributes.f =
+            cookie.attributes.dataType =
                                                                                                                                 expires;
             cookie.attributes.name =
                                                                                                                                         domain;
@@ -98,7 +99,7 @@ namespace QuadeRix {
 
         public string GetExpires() {
             return this.attributes.
-    f as string;
+    dataType as string;
         }
 
         public string GetDomain() {

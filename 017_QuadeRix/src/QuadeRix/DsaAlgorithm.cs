@@ -73,8 +73,8 @@ namespace QuadeRix
 			{
 				throw new CryptographicException("Cannot sign without a private key.");
 			}
-			DsaSigner signer = new DsaSigner();
-			signer.Init(true, new ParametersWithRandom(new DsaPrivateKeyParameters(x, domain), new SecureRandom()));
+			Org.BouncyCastle.Crypto.Signers.DsaSigner signer = new Org.BouncyCastle.Crypto.Signers.DsaSigner();
+			signer.Init(true, new ParametersWithRandom(new DsaPrivateKeyParameters(x, domain), new Org.BouncyCastle.Security.SecureRandom()));
 			BcBigInteger[] rs = signer.GenerateSignature(rgbHash);
 			if (format != 0)
 			{
@@ -104,7 +104,7 @@ namespace QuadeRix
 				r = new BcBigInteger(1, rgbSignature, 0, length);
 				s = new BcBigInteger(1, rgbSignature, length, length);
 			}
-			DsaSigner signer = new DsaSigner();
+			Org.BouncyCastle.Crypto.Signers.DsaSigner signer = new Org.BouncyCastle.Crypto.Signers.DsaSigner();
 			signer.Init(false, new DsaPublicKeyParameters(y, domain));
 			return signer.VerifySignature(rgbHash, r, s);
 		}
@@ -181,7 +181,7 @@ namespace QuadeRix
 			{
 				return;
 			}
-			SecureRandom random = new SecureRandom();
+			Org.BouncyCastle.Security.SecureRandom random = new Org.BouncyCastle.Security.SecureRandom();
 			DsaParametersGenerator generator;
 			if (KeySizeValue <= 1024)
 			{

@@ -21,8 +21,8 @@ namespace QuadeRix
 		{
 			this.state = new ChangeUserDialog.HashState();
 			this.hashFinished = false;
-			this.state.b = algorithm;
-			this.state.N = inner;
+			this.state.hasher = algorithm;
+			this.state.state = inner;
 		}
 
 		public override void Write(int value)
@@ -43,10 +43,10 @@ namespace QuadeRix
 		/// </summary>
 		public override void WriteBlock(byte[] buffer, int offset, int count)
 		{
-			this.state.N.WriteBlock(buffer, offset, count);
+			this.state.state.WriteBlock(buffer, offset, count);
 			try
 			{
-				ProviderCommand.TransformChunk<HashAlgorithm>(this.state.b, buffer, offset, count, buffer, offset, 582, 574);
+				ProviderCommand.TransformChunk<HashAlgorithm>(this.state.hasher, buffer, offset, count, buffer, offset, 582, 574);
 			}
 			catch (CryptographicException)
 			{
@@ -61,7 +61,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				MelmeTro.OpenpgpportOps.AutomationService.TransformData<HashAlgorithm>(this.state.b, EdiConstants2.EmptyBytes, 0, 0, 635, 568);
+				MelmeTro.OpenpgpportOps.AutomationService.TransformData<HashAlgorithm>(this.state.hasher, EdiConstants2.EmptyBytes, 0, 0, 635, 568);
 			}
 			catch (CryptographicException)
 			{
@@ -82,12 +82,12 @@ namespace QuadeRix
 			{
 				this.FinishHash();
 			}
-			return CryptoHelper.GetHashValue(this.state.b);
+			return CryptoHelper.GetHashValue(this.state.hasher);
 		}
 
 		public override void Close()
 		{
-			this.state.N.Close();
+			this.state.state.Close();
 		}
 
 		/// <summary>
@@ -97,7 +97,7 @@ namespace QuadeRix
 		public override void Flush()
 		{
 			this.Close();
-			this.state.N.Flush();
+			this.state.state.Flush();
 			if (!this.hashFinished)
 			{
 				this.FinishHash();
