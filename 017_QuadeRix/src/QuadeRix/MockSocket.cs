@@ -13,6 +13,14 @@ namespace QuadeRix {
         private Queue pendingReceives;
         private Timer flushTimer;
         private PathNode.ScanState replayState;
+        private string[] R;
+        private bool K;
+        private bool d;
+        private ArrayList flh;
+        private byte[] f;
+        private int g;
+        private ArrayList flg;
+        private bool flf;
         internal MockSocket(ChunkReader a, bool h) : base(null) {
             replayState = new PathNode.ScanState();
             // Line prefixes whose contents may differ between runs; two mismatching lines that

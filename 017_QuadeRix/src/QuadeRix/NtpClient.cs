@@ -116,6 +116,11 @@ namespace QuadeRix
 		/// This class stores the variable return data.
 		/// </summary>
 		private MacData.MacState actionState = new MacData.MacState();
+		private new string g;
+		private string Y;
+		private int C;
+		private string Q;
+		private new bool l;
 
 		/// <summary>
 		/// Base time for NTP: 1/1/1900 00:00:00 and 18000 adjust for GMT EST
@@ -323,7 +328,7 @@ namespace QuadeRix
 						// be cleared before each send.
 						while (EncodeStream.GetStringLength<string>(g, 36, 19) == 0)
 						{
-							this.Ie();
+							WaitRemaining();
 						}
 					}
 					finally

@@ -91,6 +91,11 @@ namespace QuadeRix
 
         private int readyState;
         private int uD;
+        private int ua;
+        private int up;
+        private int fileBytesRead;
+        private bool useSsl;
+        private bool keepConnected;
 
         private byte[] terminator;
 
@@ -669,7 +674,7 @@ namespace QuadeRix
         internal void GetCodePageFlag()
         {
             E();
-            if (syncTarget == null)
+            if (masterThread == null)
             {
                 pendingCommand.Run();
             }
@@ -683,7 +688,7 @@ namespace QuadeRix
             }
             finally
             {
-                if ((object)NetworkHelpers.GetCurrentThread() == (object)syncTarget)
+                if ((object)NetworkHelpers.GetCurrentThread() == (object)masterThread)
                 {
                     object lockObj;
                     MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(lockObj = syncRoot, '\u035C', 885);
@@ -842,7 +847,7 @@ namespace QuadeRix
 
         protected internal void StartSslCore()
         {
-            StartSsl(pendingDelay != 0L ? base.timeout : 20);
+            StartSsl(deadline != 0L ? base.timeout : 20);
         }
 
         internal void StartSsl(int timeout)
@@ -1306,7 +1311,7 @@ namespace QuadeRix
             MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(lockObj = syncRoot, '·', 158);
             try
             {
-                bool timerStarted = base.timeout > 0 && pendingDelay == 0L;
+                bool timerStarted = base.timeout > 0 && deadline == 0L;
                 if (connect)
                 {
                     if (readyState == 1)
@@ -1334,7 +1339,7 @@ namespace QuadeRix
                 {
                     if (timerStarted)
                     {
-                        pendingDelay = 0L;
+                        deadline = 0L;
                         if (base.u)
                         {
                             GetCodePageFlag();
@@ -1560,7 +1565,7 @@ namespace QuadeRix
                     {
                         throw new ProtocolException(ProviderBase.ErrorProtocol, "This operation cannot be performed in a non-blocking manner.");
                     }
-                    bool timerStarted = base.timeout > 0 && pendingDelay == 0L;
+                    bool timerStarted = base.timeout > 0 && deadline == 0L;
                     if (timerStarted)
                     {
                         ResetConnectionState();
@@ -1591,7 +1596,7 @@ namespace QuadeRix
                     {
                         if (timerStarted)
                         {
-                            pendingDelay = 0L;
+                            deadline = 0L;
                             if (base.u)
                             {
                                 GetCodePageFlag();
@@ -1664,7 +1669,7 @@ namespace QuadeRix
                     {
                         throw new ProtocolException(1117, "Action impossible while not connected.");
                     }
-                    bool timerStarted = base.timeout > 0 && pendingDelay == 0L;
+                    bool timerStarted = base.timeout > 0 && deadline == 0L;
                     if (timerStarted)
                     {
                         ResetConnectionState();
@@ -1677,7 +1682,7 @@ namespace QuadeRix
                     {
                         if (timerStarted)
                         {
-                            pendingDelay = 0L;
+                            deadline = 0L;
                             if (base.u)
                             {
                                 GetCodePageFlag();
@@ -2814,7 +2819,7 @@ namespace QuadeRix
                     case 3:
                         break;
                     case 1:
-                        ready = SetupSsl(pendingDelay != 0L ? base.timeout : 20);
+                        ready = SetupSsl(deadline != 0L ? base.timeout : 20);
                         break;
                     case 2:
                         switch (sslState)
@@ -2825,7 +2830,7 @@ namespace QuadeRix
                                 socketEngine.SetBlocking(true);
                                 return;
                             case 2:
-                                ready = SetupSsl(pendingDelay != 0L ? base.timeout : 20);
+                                ready = SetupSsl(deadline != 0L ? base.timeout : 20);
                                 break;
                         }
                         break;
@@ -2889,7 +2894,7 @@ namespace QuadeRix
 
         public virtual void AppendText(string text)
         {
-            if (syncTarget != null && (object)NetworkHelpers.GetCurrentThread() != (object)syncTarget)
+            if (masterThread != null && (object)NetworkHelpers.GetCurrentThread() != (object)masterThread)
             {
                 pendingCommand.ScheduleQuery(text);
                 ProcessPending();
@@ -2907,7 +2912,7 @@ namespace QuadeRix
 
         public virtual void ValidateCredentials(byte[] certificate, string aa, string ac, string ad, bool[] accept)
         {
-            bool onSyncThread = syncTarget == null || (object)NetworkHelpers.GetCurrentThread() == (object)syncTarget;
+            bool onSyncThread = masterThread == null || (object)NetworkHelpers.GetCurrentThread() == (object)masterThread;
             if (!onSyncThread)
             {
                 pendingCommand.ScheduleWrite(certificate, aa, ac, ad, accept);
@@ -2943,7 +2948,7 @@ namespace QuadeRix
 
         internal void OnSslComplete(ProtocolException error)
         {
-            if (syncTarget != null && (object)NetworkHelpers.GetCurrentThread() != (object)syncTarget)
+            if (masterThread != null && (object)NetworkHelpers.GetCurrentThread() != (object)masterThread)
             {
                 pendingCommand.ScheduleReset(error);
                 ProcessPending();
@@ -2980,7 +2985,7 @@ namespace QuadeRix
 
         internal void OnSslError(ProtocolException error, object aa, object ac)
         {
-            if (syncTarget != null && (object)NetworkHelpers.GetCurrentThread() != (object)syncTarget)
+            if (masterThread != null && (object)NetworkHelpers.GetCurrentThread() != (object)masterThread)
             {
                 pendingCommand.ScheduleInvoke(error, aa, ac);
                 ProcessPending();
@@ -3053,7 +3058,7 @@ namespace QuadeRix
 
         public void RaiseRemoteError(string message, ProtocolException error)
         {
-            if (base.R && syncTarget != null && (object)NetworkHelpers.GetCurrentThread() != (object)syncTarget)
+            if (base.R && masterThread != null && (object)NetworkHelpers.GetCurrentThread() != (object)masterThread)
             {
                 pendingCommand.ScheduleNamed(message, error);
                 ProcessPending();
@@ -3070,7 +3075,7 @@ namespace QuadeRix
 
         public void FinishWithError(ProtocolException error)
         {
-            if (syncTarget != null && (object)NetworkHelpers.GetCurrentThread() != (object)syncTarget)
+            if (masterThread != null && (object)NetworkHelpers.GetCurrentThread() != (object)masterThread)
             {
                 pendingCommand.ScheduleAction(error);
                 ProcessPending();
@@ -3097,7 +3102,7 @@ namespace QuadeRix
 
         public void OnDisconnected(ProtocolException error)
         {
-            if (syncTarget != null && (object)NetworkHelpers.GetCurrentThread() != (object)syncTarget)
+            if (masterThread != null && (object)NetworkHelpers.GetCurrentThread() != (object)masterThread)
             {
                 pendingCommand.ScheduleClose(error);
                 ProcessPending();
