@@ -30,6 +30,7 @@ namespace QuadeRix {
 
     // Private Members
     int nRequestCount;
+    int maxRequests;
 
     // Protected Members
     protected string HostName;

@@ -14,6 +14,7 @@ namespace QuadeRix
         private int port;
         private int retries;
         private NVb.MulticastOptions options;
+        private int jft;
 
         public ProxySettings3()
         {                             
