@@ -85,9 +85,9 @@ namespace QuadeRix
                     flag = !aa.D();
                     if (!flag)
                     {
-                        return GetFormVar(index).GetFieldName();
+                        return GetFormVar(index).GetContentType();
                     }
-                    GetFormVar(index).SetFieldName(aa.w());
+                    GetFormVar(index).SetContentType(aa.w());
                 }
                 else
                 {
@@ -98,9 +98,9 @@ namespace QuadeRix
                         flag = !aa.D();
                         if (!flag)
                         {
-                            return this.GetFileVar(index).GetFileName4();
+                            return this.GetFileVar(index).GetTransferEncoding();
                         }
-                        this.GetFileVar(index).SetFileName3(aa.w());
+                        this.GetFileVar(index).SetTransferEncoding(aa.w());
                     }
                     else
                     {

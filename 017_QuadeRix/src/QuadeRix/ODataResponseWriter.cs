@@ -119,7 +119,7 @@ namespace QuadeRix
             {
                 string opName = baseItem.GetAttr("_opname", false);
                 if (opName != null)
-                    entityType = (OperationInfo)context.Format.Operations.Lookup(opName);
+                    entityType = (OperationInfo)context.Format.Operations.Get(opName);
             }
         }
         
@@ -236,7 +236,7 @@ namespace QuadeRix
             {
                 if (UseJson())
                 {
-                    string code = e.Code;
+                    string code = e.GetCode();
                     string message = e.Message;
 
                     textWriter.Append("{\r\n");
@@ -270,7 +270,7 @@ namespace QuadeRix
 
                     textWriter.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n");
                     textWriter.Append("<error xmlns=\"" + MetadataNamespace() + "\">\r\n");
-                    textWriter.Append("<code>").Append(RsbUtilities.EscapeXml(e.Code)).Append("</code>\r\n");
+                    textWriter.Append("<code>").Append(RsbUtilities.EscapeXml(e.GetCode())).Append("</code>\r\n");
                     textWriter.Append("<message");
                     if (this.maxVersion <= VersionThree)
                         textWriter.Append(" xml:lang=\"en-US\"");

@@ -94,14 +94,14 @@ throw new ErrorCodeException(f);
 
 public bool IsEnabled()
 {
-return state.Payload.IsEnabled();
+return state.Payload.IsEnabled;
 }
 
 public void SetEnabled(bool a)
 {
 try
 {
-state.Payload.SetEnabled(a);
+state.Payload.IsEnabled = a;
 }
 catch (ConnectionException f)
 {

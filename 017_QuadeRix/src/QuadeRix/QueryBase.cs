@@ -1560,7 +1560,7 @@ namespace QuadeRix
 					{
 						return true;
 					}
-					if (comparison.rightToken.kind != ConnectionState2.State0)
+					if (comparison.rightToken.Kind != ConnectionState2.State0)
 					{
 						return false;
 					}
@@ -1569,7 +1569,7 @@ namespace QuadeRix
 			else if (condition is BinaryCondition)
 			{
 				BinaryCondition combined = (BinaryCondition)condition;
-				if (!(IsParameterizedCondition(combined.left) && IsParameterizedCondition(combined.right)))
+				if (!(IsParameterizedCondition(combined.Left) && IsParameterizedCondition(combined.Right)))
 				{
 					return false;
 				}
