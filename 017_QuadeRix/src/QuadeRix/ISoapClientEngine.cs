@@ -751,7 +751,7 @@ namespace QuadeRix
 		public void Wq(string value) { sessionState = EncodingHelper.NullToEmptyString(value); }
 
 		/// <summary>The named values (b, h) and flags (F) the wrappers set and read back by name.</summary>
-		public object b(string name) { return namedValues[name]; }
+		public string b(string name) { return (string)namedValues[name]; }
 		public void b(string name, string value) { namedValues[name] = value; }
 		public void h(string name, string value) { namedValues[name] = value; }
 		public object F(string name) { return flags[name]; }

@@ -378,7 +378,7 @@ namespace QuadeRix
 			return accepted;
 		}
 
-		private static object NYM_EncodeValue(string value)
+		private static string NYM_EncodeValue(string value)
 		{
 			return TransferEventsBase.EncodeValue<string>(value, '͜', 839);
 		}

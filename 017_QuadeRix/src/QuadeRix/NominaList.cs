@@ -47,6 +47,13 @@ namespace QuadeRix
         internal MelmeTroErrorException(ConnectionException exception) : this(exception.Describe(), exception)
         {
         }
+        public MelmeTroErrorException(string message, Exception ex) : base(message, UnwrapException(ex))
+        {
+            if (ex != null && (ex is ConnectionException))
+            {
+                this.code = ((ConnectionException)ex).ReadErrorCode();
+            }
+        }
         public int ErrorCode
         {
             get
