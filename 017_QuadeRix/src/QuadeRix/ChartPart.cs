@@ -1058,5 +1058,6 @@ namespace QuadeRix {
             { 
 			}
         }
+        internal static string ToLowerCulture<T0, T1>(T1 value, T0 culture, int key1, int key2) where T0 : System.Globalization.CultureInfo where T1 : class { return ((string)(object)value).ToLower(culture); }
     }
 }

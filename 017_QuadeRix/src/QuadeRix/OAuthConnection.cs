@@ -1483,9 +1483,9 @@ namespace QuadeRix {
 			return "";
 		}
 
-		internal override void ReleaseLock(int value) {
+		internal override void WaitForMilliseconds(int value) {
 			try {
-				base.ReleaseLock(value);
+				base.WaitForMilliseconds(value);
 			} finally {
 				if ((object) NetworkHelper.CreateWorkerThread() == (object) masterThread && !m_oResponseBuffer.IsIdle()) {
 					m_oResponseBuffer.Flush();
