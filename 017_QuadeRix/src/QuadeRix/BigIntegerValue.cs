@@ -36,6 +36,11 @@ namespace QuadeRix
 		{
 		}
 
+		/// <summary>The digits of value in the given radix (10 or 16).</summary>
+		public BigIntegerValue(string value, int radix) : this(BigIntegerMath.Parse(value, radix))
+		{
+		}
+
 		/// <summary>A probable prime of bitLength bits.</summary>
 		public BigIntegerValue(int bitLength, int certainty, Random random) : this(BigIntegerMath.ProbablePrime(bitLength, certainty, random))
 		{
