@@ -15,12 +15,12 @@ namespace QuadeRix
     internal sealed class MulticastSocket : UdpConnection
     {
         private IChunkWriter3 chunkWriter = null;
-        private NVb.MulticastOptions options;
+        private PacketWriterBase.MulticastOptions options;
         internal MulticastSocket(object listener, object owner) : base(owner)
         {
-            this.options.E = false;
-            this.options.k = "";
-            this.options.V = "";
+            this.options.Loopback = false;
+            this.options.GroupAddress = "";
+            this.options.LocalAddress = "";
             this.lastNote = "";
             this.chunkWriter = null;
             if (listener is IChunkWriter3)
@@ -42,13 +42,13 @@ namespace QuadeRix
                 {
                     try
                     {
-                        this.options.E = (bool)pg_startoftpprofile_rst.ReadSocketOption(this.socket, SocketOptionLevel.Socket, SocketOptionName.MulticastLoopback, '˃', 691);
+                        this.options.Loopback = (bool)pg_startoftpprofile_rst.ReadSocketOption(this.socket, SocketOptionLevel.Socket, SocketOptionName.MulticastLoopback, '˃', 691);
                     }
                     catch
                     {
                     }
                 }
-                loopback = this.options.E;
+                loopback = this.options.Loopback;
             }
             return loopback;
         }
@@ -58,7 +58,7 @@ namespace QuadeRix
             {
                 // The cache is updated before the socket call, so a failed set still leaves the
                 // new value cached.
-                this.options.E = enabled;
+                this.options.Loopback = enabled;
                 if (this.socket != null)
                 {
                     try
@@ -81,7 +81,7 @@ namespace QuadeRix
         {
             try
             {
-                this.SetSendInterface(this.options.V);
+                this.SetSendInterface(this.options.LocalAddress);
             }
             catch
             {
@@ -96,7 +96,7 @@ namespace QuadeRix
         {
             lock (((SessionBase)this).syncObject)
             {
-                this.options.k = address;
+                this.options.GroupAddress = address;
             }
         }
         internal string GetDontRoute()
@@ -104,7 +104,7 @@ namespace QuadeRix
             string address;
             lock (((SessionBase)this).syncObject)
             {
-                address = this.options.k;
+                address = this.options.GroupAddress;
             }
             return address;
         }
@@ -112,7 +112,7 @@ namespace QuadeRix
         {
             lock (((SessionBase)this).syncObject)
             {
-                this.options.V = address;
+                this.options.LocalAddress = address;
                 if (this.socket != null)
                 {
                     try
@@ -146,13 +146,13 @@ namespace QuadeRix
                 {
                     try
                     {
-                        this.options.V = (string)pg_startoftpprofile_rst.ReadSocketOption(this.socket, this.useIPv6 ? SocketOptionLevel.IPv6 : SocketOptionLevel.IP, SocketOptionName.MulticastInterface, '̙', 873);
+                        this.options.LocalAddress = (string)pg_startoftpprofile_rst.ReadSocketOption(this.socket, this.useIPv6 ? SocketOptionLevel.IPv6 : SocketOptionLevel.IP, SocketOptionName.MulticastInterface, '̙', 873);
                     }
                     catch
                     {
                     }
                 }
-                sendInterface = this.options.V;
+                sendInterface = this.options.LocalAddress;
             }
             return sendInterface;
         }
@@ -189,7 +189,7 @@ namespace QuadeRix
                 object multicastOption = null;
                 // The first resolved address whose family matches the socket picks the interface.
                 // If none matches, the system default interface is used.
-                IPAddress[] localAddresses = OlapCubeCommand.GetHostAddresses(ElseElement.ResolveHost(this.options.k, 83, 7), 'ŝ', 'Ī');
+                IPAddress[] localAddresses = OlapCubeCommand.GetHostAddresses(ElseElement.ResolveHost(this.options.GroupAddress, 83, 7), 'ŝ', 'Ī');
                 IPAddress groupAddress = ProperFunction.ParseAddress(OpmlReader.SliceFrom(membership, offset, 499, 509), 862, 851) as IPAddress;
                 SocketOptionLevel optionLevel;
                 if (this.useIPv6)
@@ -249,7 +249,7 @@ namespace QuadeRix
                         SocketSupport.ApplySocketOption<object, Socket>(this.socket, optionLevel, optionName, multicastOption, 986, 'υ');
                         if (optionName == SocketOptionName.AddMembership)
                         {
-                            this.options.k = "";
+                            this.options.GroupAddress = "";
                         }
                     }
                 }

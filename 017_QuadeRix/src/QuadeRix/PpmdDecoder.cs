@@ -2,7 +2,7 @@ using System;
 namespace QuadeRix
 {
     /// <summary>
-    /// Drives a PPMd model through a small state machine held in F: idle reads the header and
+    /// Drives a PPMd model through a small state machine held in State: idle reads the header and
     /// builds the model, ready decodes, 7 means finished, 14 means a reset is pending.
     /// </summary>
     internal sealed class PpmdDecoder : DecoderBase
@@ -26,14 +26,14 @@ namespace QuadeRix
         {
             try
             {
-                int state = this.F;
+                int state = this.State;
                 if (state == StateReset)
                 {
                     // A pending reset reinitialises the existing model and then decodes once
                     // before the state becomes finished.
                     this.holder.State.T(0);
-                    this.holder.State.T(this.o, this.s);
-                    this.F = 7;
+                    this.holder.State.T(this.BitInput, this.OutputWindow);
+                    this.State = 7;
                     return true;
                 }
 
@@ -51,7 +51,7 @@ namespace QuadeRix
                 {
                     // The 16-bit header packs the model order in the low 4 bits and the allocation
                     // size in the next 8, each stored minus one.
-                    int header = this.o.D(MaxOrderBits);
+                    int header = this.BitInput.D(MaxOrderBits);
                     // Example: a header of 0x0235 gives order 5+1 = 6 and allocation size 0x23+1 =
                     // 36.
                     int order = (header & 15) + 1;
@@ -74,13 +74,13 @@ namespace QuadeRix
                         throw new ProtocolException(153, "Memory allocation for PPMd failed!");
                     }
 
-                    this.F = StateReady;
+                    this.State = StateReady;
                 }
 
-                switch (this.holder.State.T(this.o, this.s))
+                switch (this.holder.State.T(this.BitInput, this.OutputWindow))
                 {
                     case 1:
-                        this.F = 7;
+                        this.State = 7;
                         return true;
                     default:
                         return false;
@@ -105,7 +105,7 @@ namespace QuadeRix
 
         public override void Reset()
         {
-            this.F = StateReset;
+            this.State = StateReset;
         }
     }
 }
