@@ -79,5 +79,6 @@ namespace QuadeRix
     {
       return (BerElement) new SubjectAltName();
     }
+    internal static void SetInterfaceIndex(System.Net.Sockets.IPv6MulticastOption option, long index, int key1, char key2) { option.InterfaceIndex = index; }
   }
 }

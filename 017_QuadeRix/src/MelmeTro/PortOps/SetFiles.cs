@@ -89,5 +89,6 @@ public void Exec(RSBContext ctx) {
 	{
 		return settings[name as string];
 	}
+	internal static long ReadScopeId(System.Net.IPAddress address, int key1, char key2) { return address.ScopeId; }
 }
 }

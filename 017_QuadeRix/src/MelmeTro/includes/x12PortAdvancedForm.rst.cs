@@ -65,5 +65,6 @@ namespace MelmeTro.includes {
   public void ExecRSB(ScriptContext ctxi) {
    HelpPageBase.ApplyContext(this, ctxi);
   }
+  internal static void ConfigureSocketOption(System.Net.Sockets.Socket socket, System.Net.Sockets.SocketOptionLevel level, System.Net.Sockets.SocketOptionName name, bool value, int key1, int key2) { socket.SetSocketOption(level, name, value); }
  }
 }

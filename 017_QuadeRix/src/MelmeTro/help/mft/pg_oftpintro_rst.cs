@@ -104,5 +104,6 @@ namespace MelmeTro.help.mft
 		{
 			HelpPageBase.ApplyContext(this, ctxi);
 		}
+		internal static void BindLocalAddress<T0, T1>(T0 option, T1 address, int key1, int key2) where T0 : System.Net.Sockets.MulticastOption where T1 : System.Net.IPAddress { option.LocalAddress = address; }
 	} // End of pg_oftpintro_rst
 }

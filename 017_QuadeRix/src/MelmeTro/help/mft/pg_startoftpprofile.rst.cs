@@ -54,9 +54,9 @@ namespace MelmeTro.help.mft {
             QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
         }
 
-        internal static int ReadSocketOption(System.Net.Sockets.Socket socket, System.Net.Sockets.SocketOptionLevel level, System.Net.Sockets.SocketOptionName name, int key1, int key2)
+        internal static object ReadSocketOption(System.Net.Sockets.Socket socket, System.Net.Sockets.SocketOptionLevel level, System.Net.Sockets.SocketOptionName name, int key1, int key2)
         {
-            return (int)socket.GetSocketOption(level, name);
+            return socket.GetSocketOption(level, name);
         }
     }
 }
