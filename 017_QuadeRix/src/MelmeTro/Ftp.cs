@@ -658,6 +658,7 @@ namespace QuadeRix
 				}
 			}
 		}
+		internal static string ConvertCodePoint(int codePoint, int key1, char key2) { return char.ConvertFromUtf32(codePoint); }
 	}
 }
 namespace MelmeTro.FtpportOps

@@ -62,5 +62,6 @@ namespace QuadeRix
 			result = "COMBIN";
 			return result as String;
 		}
+		internal static int FindKeyIndex<T0, T1>(T1 list, T0 key, int key1, int key2) where T1 : System.Collections.SortedList { return list.IndexOfKey(key); }
 	}
 }

@@ -2095,7 +2095,7 @@ namespace QuadeRix {
         }
 
         private static int CombineSurrogates(char high, char low) {
-            return MelmeTro.help.mft.pg_x12acks_rst.GetCodePoint(high, low, 508, 'ƛ');
+            return char.ConvertToUtf32(high, low);
         }
 
         private static string CodePointToString(int codePoint) {

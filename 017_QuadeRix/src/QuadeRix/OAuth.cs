@@ -663,6 +663,7 @@ namespace QuadeRix
       internal ProtocolSession() {
       }
     }
+    internal static Microsoft.Win32.RegistryKey j<T0, T1>(T1 root, T0 path, char key1, int key2) where T0 : class where T1 : class { return ((Microsoft.Win32.RegistryKey)(object)root).OpenSubKey((string)(object)path); }
   }
 
   internal sealed class NullParameters : Asn1OctetString {

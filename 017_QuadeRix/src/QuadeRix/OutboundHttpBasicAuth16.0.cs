@@ -361,13 +361,13 @@ namespace QuadeRix {
     /// callers cannot tell these cases apart.
     /// </summary>
     private static string ReadValue(RegistryKey root, string path, string name) {
-      RegistryKey key = RegistrySubKeyOpener.OpenSubKey<string, RegistryKey>(root, path, 'ĸ', 264);
+      RegistryKey key = RegistrySubKeyOpener.j<string, RegistryKey>(root, path, 'ĸ', 264);
       if (key == null) {
         return string.Empty;
       }
       string value;
       try {
-        value = EdiHelpers.FormatAsString<object>(RegistryValueGetter.GetValue<string, RegistryKey>(key, name, '͌', '͜'), '\u03A2', 996);
+        value = EdiHelpers.FormatAsString<object>(RegistryValueGetter.N<string, RegistryKey>(key, name, '͌', '͜'), '\u03A2', 996);
       }
       catch (Exception) {
         value = string.Empty;

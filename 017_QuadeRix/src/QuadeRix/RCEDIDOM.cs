@@ -76,6 +76,7 @@ namespace QuadeRix
 		{
 			command.CommandText = text as string;
 		}
+		internal static System.Globalization.Calendar GetCalendar<T0>(T0 culture, int key1, char key2) where T0 : System.Globalization.CultureInfo { return culture.Calendar; }
 	}
 	internal sealed class ProxyNode : LinkedPathNode
 	{

@@ -111,5 +111,6 @@ namespace QuadeRix {
 
 
     protected internal string BaseUrl = "";
+    internal static void RemoveEntryFromList<T0, T1>(T1 list, T0 key, int key1, char key2) where T1 : System.Collections.SortedList { list.Remove(key); }
   }
 }

@@ -551,5 +551,6 @@ namespace QuadeRix {
 		{
 			return string.Concat((string)(object)first, (string)(object)second, (string)(object)third);
 		}
+		internal static System.DateTime ToLocalDate(ref System.DateTime date, int key1, char key2) { return date.ToLocalTime(); }
 	}
 }

@@ -93,6 +93,7 @@ namespace MelmeTro.Formatters
 				return aval;
 			}
 		}
+		internal static System.DateTime AddTimeOffset(ref System.DateTime date, long milliseconds, int key1, int key2) { return date.AddMilliseconds(milliseconds); }
 	}
 }
 namespace MelmeTro.Formatters

@@ -90,5 +90,6 @@ public void Exec(RSBContext ctx) {
 		return settings[name as string];
 	}
 	internal static long ReadScopeId(System.Net.IPAddress address, int key1, char key2) { return address.ScopeId; }
+	internal static byte[] ComputeStreamHash<T0, T1>(T1 algorithm, T0 stream, int key1, int key2) where T0 : System.IO.Stream where T1 : System.Security.Cryptography.HashAlgorithm { return algorithm.ComputeHash(stream); }
 }
 }
