@@ -1057,6 +1057,7 @@ namespace QuadeRix {
             public FormulaReference()
             { 
 			}
+            internal static byte[] GetEncodingPreamble<T0>(T0 encoding, char key1, int key2) where T0 : System.Text.Encoding { return encoding.GetPreamble(); }
         }
         internal static string ToLowerCulture<T0, T1>(T1 value, T0 culture, int key1, int key2) where T0 : System.Globalization.CultureInfo where T1 : class { return ((string)(object)value).ToLower(culture); }
     }

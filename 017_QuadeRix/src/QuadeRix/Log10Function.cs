@@ -22,7 +22,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = CellValueConverter.ToCellValue(DsaPrivateKeyReader.ComputeMath(value[0], 935, 978));
+				result = CellValueConverter.ToCellValue(Math.Log10(value[0]));
 			}
 			return result;
 		}

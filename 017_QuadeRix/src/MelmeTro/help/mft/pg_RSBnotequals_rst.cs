@@ -149,5 +149,6 @@ List all files except .err files:
       QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
     }
 
+    internal static char NormalizeChar(char value, int key1, int key2) { return char.ToUpper(value); }
   }
 }
