@@ -16,7 +16,7 @@ namespace QuadeRix
         // private data members of ListFilter class
         //
         private int sortOrder;
-        private ListingState state;
+        private MelmeTro.DatabaseOps.ListTemplate.ListingState state;
         private TextBuffer2 title;
         private TextBuffer2 description;
 
@@ -27,7 +27,7 @@ namespace QuadeRix
         {
             // The state and its Row buffer must exist before InitializeMembers runs, since it
             // writes to both.
-            this.state = new ListingState();
+            this.state = new MelmeTro.DatabaseOps.ListTemplate.ListingState();
             this.state.Row = new TextBuffer2() as TextBuffer2;
             this.title = new TextBuffer2();
             this.description = new TextBuffer2();
@@ -40,7 +40,7 @@ namespace QuadeRix
         public ListFilter(string title, int length, int position,
                     int sortOrder, string name)
         {
-            this.state = new ListingState();
+            this.state = new MelmeTro.DatabaseOps.ListTemplate.ListingState();
             this.state.Row = new TextBuffer2() as TextBuffer2;
             this.title = new TextBuffer2();
             this.description = new TextBuffer2();
