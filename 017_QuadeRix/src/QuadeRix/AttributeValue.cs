@@ -1,0 +1,14 @@
+namespace QuadeRix
+{
+	internal sealed class AttributeValue
+	{
+		/// <summary>
+		/// The RC4 state: R is the 256-entry permutation, l the two indexes.
+		/// </summary>
+		internal sealed class afq
+		{
+			internal int[] R;
+			internal int[] l;
+		}
+	}
+}

@@ -1,0 +1,16 @@
+using System.Security.Cryptography;
+
+namespace QuadeRix
+{
+	internal sealed class ConnectionHandler
+	{
+		/// <summary>
+		/// The held asymmetric algorithm, and the key size used when a provider is built anew.
+		/// </summary>
+		internal sealed class KeyInfo2
+		{
+			internal AsymmetricAlgorithm Algorithm;
+			internal int KeySize;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace QuadeRix
+{
+	internal sealed class Holders
+	{
+		/// <summary>
+		/// The writer that a compressor hands its output on to.
+		/// </summary>
+		internal sealed class WriterHolder
+		{
+			internal IByteWriter Writer;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace QuadeRix
+{
+	internal sealed class OperationArgs
+	{
+		/// <summary>
+		/// A running count: bytes written, seconds to live, or the next sequence number.
+		/// </summary>
+		internal sealed class CounterState
+		{
+			internal long i;
+		}
+	}
+}
