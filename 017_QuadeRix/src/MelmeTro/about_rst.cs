@@ -124,5 +124,7 @@ namespace MelmeTro
 			}
 			return true;
 		}
+		/// <summary>Adds a number of seconds to the date (an offset from the Unix epoch).</summary>
+		internal static DateTime AddSecondsOrMinutes(ref DateTime date, long seconds, int key1, int key2) { return date.AddSeconds(seconds); }
 	}
 }

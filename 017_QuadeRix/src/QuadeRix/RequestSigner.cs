@@ -32,6 +32,7 @@ namespace QuadeRix
 		private StringList names = new StringList();
 		private TextBuffer2 secretKey = new TextBuffer2();
 		private ConnectionError.ParameterStore values;
+		private int aya;
 
 		public RequestSigner() : base(new object())
 		{

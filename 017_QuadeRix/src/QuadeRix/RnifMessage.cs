@@ -56,6 +56,7 @@ namespace QuadeRix {
     private int encryptionType;
     private string templatePath;
     private bool deliveryMode;
+    private bool ayx;
     private int rnifVersion;
 
     #region Constructors
@@ -911,7 +912,7 @@ namespace QuadeRix {
       base.K = buffer.ToArray();
     }
     /// <summary>Applies a configuration setting.</summary>
-    protected internal override string ApplyConfigProperty(SettingsReader d) {
+    protected internal override string ApplyConfigProperty(OptionSet d) {
       // Reading the setting returns the current flag as text; writing it stores the new value and
       // returns an empty string.
       if (d.H("PrependMessageWithCRLF")) {
