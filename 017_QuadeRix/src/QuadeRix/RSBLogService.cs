@@ -24,7 +24,7 @@ namespace QuadeRix
 
         public void Log(string level, string msg)
         {
-            m_conn.request.Log(m_conn.Format.Name == null ? "" : m_conn.Format.Name, level, msg);
+            m_conn.request.Send(m_conn.Format.Name == null ? "" : m_conn.Format.Name, level, msg);
         }
     }
 }

@@ -343,7 +343,7 @@ namespace QuadeRix
           engineInstance.GetDispatcher().Write(err.StackTrace, err);
           
           string rsbX = ((OperationContext)((object)engineContext)).GetServerContext().DumpItems();
-          engineInstance.GetDispatcher().L("debug1", rsbX);
+          engineInstance.GetDispatcher().WriteMessage("debug1", rsbX);
         }
         catch(System.Exception) 
         { 
