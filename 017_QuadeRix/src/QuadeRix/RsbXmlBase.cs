@@ -492,7 +492,7 @@ namespace QuadeRix {
 			// Indexing is skipped at the record root and on replaced paths, so these stay
 			// unindexed and keep matching their configured keys.
 			if (TextHelper2.Matches<string, string>(EdiHelpers.FormatAsString<object>(PathBuffer, 'ƽ', 507), CurrentPath, 254, 201)
-				|| BooleanValue.ContainsItem<object, Hashtable>(ReplacedValues, EdiHelpers.FormatAsString<object>(PathBuffer, 'ě', 349), 'ͫ', 817)) {
+				|| SumXMinusY2Function.HashtableContainsKey<Hashtable, object>(ReplacedValues, EdiHelpers.FormatAsString<object>(PathBuffer, 'ě', 349), 'ͫ', 817)) {
 				ElementIndex = 0;
 			}
 			else {
@@ -674,7 +674,7 @@ namespace QuadeRix {
 						PathBuffer.Append(keyPath);
 					}
 				}
-				if (BooleanValue.ContainsItem<object, Hashtable>(ReplacedValues, keyPath, '̝', 839)) {
+				if (SumXMinusY2Function.HashtableContainsKey<Hashtable, object>(ReplacedValues, keyPath, '̝', 839)) {
 					InArrayKey = true;
 					ArrayPath = keyPath;
 				}
