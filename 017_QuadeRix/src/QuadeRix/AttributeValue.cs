@@ -1,6 +1,6 @@
 namespace QuadeRix
 {
-	internal sealed class AttributeValue
+	internal partial class AttributeValue
 	{
 		/// <summary>
 		/// The RC4 state: R is the 256-entry permutation, l the two indexes.

@@ -1,6 +1,6 @@
 namespace QuadeRix
 {
-	internal sealed class ConnectionError
+	internal partial class ConnectionError
 	{
 		/// <summary>
 		/// A list of strings (parameter values, or a stack of levels). Its holders never create it,

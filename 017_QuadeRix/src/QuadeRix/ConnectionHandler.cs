@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 
 namespace QuadeRix
 {
-	internal sealed class ConnectionHandler
+	internal partial class ConnectionHandler
 	{
 		/// <summary>
 		/// The held asymmetric algorithm, and the key size used when a provider is built anew.

@@ -1,6 +1,6 @@
 namespace QuadeRix
 {
-	internal sealed class ConnectionHost2
+	internal partial class ConnectionHost2
 	{
 		/// <summary>
 		/// The script context that a service or settings item works in.
@@ -8,6 +8,12 @@ namespace QuadeRix
 		internal struct ItemSettings
 		{
 			internal ScriptContext Context;
+
+			internal ScriptContext R
+			{
+				get { return Context; }
+				set { Context = value; }
+			}
 		}
 	}
 }

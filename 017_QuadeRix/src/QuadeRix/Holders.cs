@@ -1,6 +1,6 @@
 namespace QuadeRix
 {
-	internal sealed class Holders
+	internal partial class Holders
 	{
 		/// <summary>
 		/// The writer that a compressor hands its output on to.

@@ -1,6 +1,6 @@
 namespace QuadeRix
 {
-	internal sealed class OperationArgs
+	internal partial class OperationArgs
 	{
 		/// <summary>
 		/// A running count: bytes written, seconds to live, or the next sequence number.
