@@ -101,7 +101,7 @@ namespace QuadeRix
             }
             else
             {
-                if (!(h is HandleFactory))
+                if (!(h is RIPEMD160))
                 {
                     throw new CryptographicException("Unsupported hash.");
                 }
