@@ -148,6 +148,8 @@ List all files except .err files:
     {
       QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
     }
+    /// <summary>Upper-cases the first letter of a method name, so getX binds to GetX.</summary>
+    internal static char NormalizeChar(char c, int key1, int key2) { return char.ToUpper(c); }
 
   }
 }
