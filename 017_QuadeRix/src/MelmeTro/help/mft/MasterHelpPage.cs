@@ -1,0 +1,13 @@
+using System.Security.Cryptography;
+
+namespace MelmeTro.help.mft
+{
+	internal sealed class MasterHelpPage
+	{
+		/// <summary>RSA encryption, with OAEP padding when asked; the last two arguments are not used.</summary>
+		internal static byte[] q<T0>(T0 rsa, byte[] data, bool useOaep, char check1, int check2) where T0 : RSACryptoServiceProvider
+		{
+			return rsa.Encrypt(data, useOaep);
+		}
+	}
+}
