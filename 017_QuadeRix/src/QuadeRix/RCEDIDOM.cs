@@ -246,6 +246,8 @@ namespace QuadeRix
 			{
 			}
 		}
+		/// <summary>A random sample in [0, 1), as RAND returns it.</summary>
+		internal static double GetRandomSample(System.Random random, int key1, int key2) { return random.NextDouble(); }
 	}
 	internal sealed class NodeFactory2 : EdiNodeBase
 	{

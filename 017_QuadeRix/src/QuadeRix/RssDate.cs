@@ -108,7 +108,7 @@ namespace QuadeRix
                 // culture is.
                 string text = date.ToString(format, RssDate.formatInfo);
                 // Drops the colon from the offset, so "+02:00" becomes "+0200".
-                result = AttributeRegex.P(text, "([+-]\\d\\d):(\\d\\d)", "$1$2");
+                result = PatternMatcher2.Replace(text, "([+-]\\d\\d):(\\d\\d)", "$1$2");
             }
             catch
             {

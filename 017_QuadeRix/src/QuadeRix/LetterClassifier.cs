@@ -1,0 +1,13 @@
+namespace QuadeRix
+{
+	internal static partial class LetterClassifier
+	{
+		/// <summary>
+		/// A random integer from low to high, both included.
+		/// </summary>
+		internal static int l(System.Random random, int low, int high, char key1, char key2)
+		{
+			return random.Next(low, high + 1);
+		}
+	}
+}
