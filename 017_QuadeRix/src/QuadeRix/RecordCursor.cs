@@ -87,7 +87,7 @@ namespace QuadeRix
 			{
 				value = "";
 			}
-			state.RequestInfo.Set(GetRepeatIndex(), value);
+			state.RequestInfo.SetAt(GetRepeatIndex(), value);
 		}
 
 		public char GetCurrentChar()

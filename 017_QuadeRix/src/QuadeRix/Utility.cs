@@ -480,6 +480,12 @@ namespace QuadeRix
 		{
 			return group.Success;
 		}
+
+		/// <summary>Creates the file for writing, or empties it when it exists.</summary>
+		internal static Stream OpenFileStream<T0>(T0 path, int key1, int key2) where T0 : class
+		{
+			return new FileStream(path as string, FileMode.Create, FileAccess.Write);
+		}
 	}
 
 } // QuadeRix

@@ -204,6 +204,8 @@ namespace MelmeTro.includes
                 <li class=""[_request.server:URL | tolower | contains('[app.tablinks#[_index] | tolower]','active', '')]"" style=""margin-bottom:0px;"">
                   <a id=""[app.tablinks#[_index] | replace('.rst','') | tolower]-link"" href=""[page.linkbase][app.tablinks#[_index]][app.tablinks#[_index] | endswith('/','default.rst','')]"">[_value | toupper]</a>
                 </li>", false,false), ctxi_1);}
+		/// <summary>Adds a template definition to the designer's template group.</summary>
+		internal static void AddTemplate<T0, T1>(T1 group, T0 definition, int key1, int key2) where T0 : System.Web.UI.Design.TemplateDefinition where T1 : System.Web.UI.Design.TemplateGroup { group.AddTemplateDefinition(definition); }
 	}
 	internal sealed class idocPortAdvancedForm_rst : HelpPageBase, IKeywordResolver
 	{
