@@ -222,7 +222,7 @@ namespace QuadeRix
 			}
 			else if (Proper.CompareProperty("GetPropertyCount"))
 			{
-				return GetPropertyCount(Proper.getPropAttribute());
+				return GetPropertyCount(Proper.GetBracketContent());
 			}
 			else if (Proper.CompareProperty("MaxItems"))
 			{
