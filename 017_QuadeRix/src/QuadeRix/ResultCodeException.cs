@@ -4,17 +4,8 @@ using System.Drawing.Design;
 using System;
 using System.Web.Caching;
 using MelmeTro;
-using MelmeTro.Dynamic;
-using MelmeTro.MetaData;
-using MelmeTro.Providers;
-using MelmeTro.RSD;
-using MelmeTro.Schema;
-using MelmeTro.Cache;
-using MelmeTro.Cache.Implementations;
 using System.Security.Principal;
 using System.Data.Common;
-using MelmeTro.OData;
-using MelmeTro.RSD.Generator;
 using Microsoft.Win32;
 
 namespace QuadeRix{using System.IO;using System.Runtime.Serialization;
