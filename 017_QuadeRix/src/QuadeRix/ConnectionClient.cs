@@ -2465,5 +2465,9 @@ namespace QuadeRix {
       {
           OnMessage(message);
       }
+
+      void IQueryListener.Yt(int code, string message) { OnNotice(code, message); }
+
+      void IQueryListener.du(string message) { OnErrorMessage(message); }
   }
 }
