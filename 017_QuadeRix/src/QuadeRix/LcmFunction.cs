@@ -93,8 +93,8 @@ namespace QuadeRix
 		}
 
 		/// <summary>Copies the first length elements of one array into another.</summary>
-		internal static void b<T0, T1>(T0 source, T1 target, int length, char key1, int key2) where T0 : Array where T1 : Array { Array.Copy(source, target, length); }
+		internal static void b<T0, T1>(T0 source, T1 target, int length, char key1, int key2) { Array.Copy((Array)(object)source, (Array)(object)target, length); }
 
-		internal static void Copy<T0, T1>(T0 source, T1 target, int length, char key1, int key2) where T0 : Array where T1 : Array { Array.Copy(source, target, length); }
+		internal static void Copy<T0, T1>(T0 source, T1 target, int length, char key1, int key2) { Array.Copy((Array)(object)source, (Array)(object)target, length); }
 	}
 }

@@ -5,9 +5,9 @@ namespace MelmeTro.help.mft
 	internal sealed class MasterHelpPage
 	{
 		/// <summary>RSA encryption, with OAEP padding when asked; the last two arguments are not used.</summary>
-		internal static byte[] q<T0>(T0 rsa, byte[] data, bool useOaep, char check1, int check2) where T0 : RSACryptoServiceProvider
+		internal static byte[] q<T0>(T0 rsa, byte[] data, bool useOaep, char check1, int check2)
 		{
-			return rsa.Encrypt(data, useOaep);
+			return ((RSACryptoServiceProvider)(object)rsa).Encrypt(data, useOaep);
 		}
 	}
 }
