@@ -126,5 +126,10 @@ namespace QuadeRix
 		{
 			return bytes.by(start);
 		}
+
+		public void U(byte[] data)
+		{
+			bytes.F(data);
+		}
 	}
 }

@@ -309,7 +309,7 @@ namespace QuadeRix
           }
         }
         
-        engineInstance.PrepareRequest(engineContext, ContextFactory.GetCurrentContext().WR());
+        engineInstance.PrepareRequest(engineContext, ContextFactory.CreateWrapper().CreateRequest());
         
         RsbScript nrsb = new RsbScript((string)null);
         
