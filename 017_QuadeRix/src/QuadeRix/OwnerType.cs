@@ -5,7 +5,7 @@ namespace QuadeRix
 	/// <summary>
 	/// The host part of an address.
 	/// </summary>
-	internal static class OwnerType
+	internal sealed class OwnerType
 	{
 		internal sealed class ClientState {
 			internal TextBuffer2 b, I, L, M, y;
