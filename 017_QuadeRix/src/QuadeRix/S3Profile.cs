@@ -310,14 +310,14 @@ public class SendFile : S3TransferBase, RSBOperation
 			string errorText = "";
 			try
 			{
-				ConnectionString.yd(message.GetContentType());
+				ConnectionString.SetContentType(message.GetContentType());
 				WriteLog(As2Connector.ExecuteBeforeSend(Context, (Port2)PortSettings, message));
 				WriteLog(TransferPump.ReplaceText<string, string, string>("Start to upload ", message.GetFileName(), " ...", 'Ǿ', 'ǵ'));
 				Stream body = message.GetBodyStream();
 				try
 				{
-					ConnectionString.aj(body);
-					ConnectionString.at(PathAndCryptoSupport.JoinPaths<string, string>(remoteDirectory as string, message.GetFileName(), 616, 591));
+					ConnectionString.SetContentStream(body);
+					ConnectionString.PutObject(PathAndCryptoSupport.JoinPaths<string, string>(remoteDirectory as string, message.GetFileName(), 616, 591));
 				}
 				finally
 				{
@@ -396,21 +396,21 @@ public class S3Helpers
 			if (TextHelper2.Matches<string, string>("tunnel", proxyType as string, 575, 520))
 			{
 				connection.SetProxyType(1);
-				connection.yc(profile.ProxyPort(80));
+				connection.SetProxyPort(profile.ProxyPort(80));
 			}
 			else if (TextHelper2.Matches<string, string>("socks4", (string)proxyType, 917, 930))
 			{
 				connection.SetProxyType(2);
-				connection.yc(profile.ProxyPort(1080));
+				connection.SetProxyPort(profile.ProxyPort(1080));
 			}
 			else if (TextHelper2.Matches<string, string>("socks5", proxyType as string, 860, 875))
 			{
 				connection.SetProxyType(3);
-				connection.yc(profile.ProxyPort(1080));
+				connection.SetProxyPort(profile.ProxyPort(1080));
 			}
-			connection.yp(proxyHost);
-			connection.yR((string)proxyUser);
-			connection.yL(proxyPassword as string);
+			connection.SetProxyServer(proxyHost);
+			connection.SetProxyUser((string)proxyUser);
+			connection.SetProxyPassword(proxyPassword as string);
 		}
 	}
 	public S3Helpers()
