@@ -56,15 +56,15 @@ namespace QuadeRix {
 		}
 
 		public Exception GetError() {
-			return info.D;
+			return info.Error;
 		}
 
 		public CreateTableStatement AsCreate() {
 			return info.Kind as CreateTableStatement;
 		}
 
-		public CommitStatement AsCommit() {
-			return info.Kind as CommitStatement;
+		public TokenValidator AsCommit() {
+			return info.Kind as TokenValidator;
 		}
 
 		public DropTableStatement AsDrop() {
@@ -107,16 +107,16 @@ namespace QuadeRix {
 			return info.Kind as DeletedRecordsQuery;
 		}
 
-		public ResetStatement AsReset() {
-			return info.Kind as ResetStatement;
+		public SetStatement AsReset() {
+			return info.Kind as SetStatement;
 		}
 
 		public ExecuteStatement AsExec() {
 			return info.Kind as ExecuteStatement;
 		}
 
-		public CallStatement AsCall() {
-			return info.Kind as CallStatement;
+		public ListIndexer AsCall() {
+			return info.Kind as ListIndexer;
 		}
 
 		public MetaQuery AsMetaQuery() {
@@ -137,7 +137,7 @@ namespace QuadeRix {
 
 		protected internal SqlStatement(string sql, SelectQuery2 statement, StatementKind statementKind) {
 			kind = StatementKind.Unknown;
-			info.D = null;
+			info.Error = null;
 			info.Kind = statement;
 			info.Message = sql;
 			Source = statement;
@@ -195,7 +195,7 @@ namespace QuadeRix {
 				// statement.".
 				if (token.IsEmpty()) {
 					SqlStatement empty = new SqlStatement(reader.o(), null, statementKind);
-					empty.info.D = reader.j(ErrorFactory.o("Empty statement.", new object[0])) as Exception;
+					empty.info.Error = reader.j(ExceptionFactory.o("Empty statement.", new object[0])) as Exception;
 					return empty;
 				}
 				if (ConnectionFacade5.ValuesEqual<object, object>(token, "SELECT", 391, 478)) {
@@ -236,13 +236,13 @@ namespace QuadeRix {
 					statement = new LoadMemoryQuery(reader);
 				} else if (ConnectionFacade5.ValuesEqual<object, object>(token, "RESET", 653, 724)) {
 					statementKind = StatementKind.Reset;
-					statement = new ResetStatement(reader);
+					statement = new SetStatement(reader);
 				} else if (ConnectionFacade5.ValuesEqual<object, object>(token, "EXEC", 920, 961) || ConnectionFacade5.ValuesEqual<object, object>(token, "EXECUTE", 359, 318)) {
 					statementKind = StatementKind.Exec;
 					statement = new ExecuteStatement(reader);
 				} else if (ConnectionFacade5.ValuesEqual<object, object>(token, "CALL", 1004, 949)) {
 					statementKind = StatementKind.Call;
-					statement = new CallStatement(reader);
+					statement = new ListIndexer(reader);
 				} else if (ConnectionFacade5.ValuesEqual<object, object>(token, "CREATE", 495, 438)) {
 					statementKind = StatementKind.Create;
 					statement = new CreateTableStatement(reader);
@@ -251,10 +251,10 @@ namespace QuadeRix {
 					statement = new DropTableStatement(reader);
 				} else if (ConnectionFacade5.ValuesEqual<object, object>(token, "COMMIT", 69, 28)) {
 					statementKind = StatementKind.Commit;
-					statement = new CommitStatement(reader);
+					statement = new TokenValidator(reader);
 				} else {
 					statementKind = StatementKind.Invalid;
-					throw reader.j(ErrorFactory.o("Unrecognized keyword: {0}", new object[] { token.Text }));
+					throw reader.j(ExceptionFactory.o("Unrecognized keyword: {0}", new object[] { token.Text }));
 				}
 				// Names are qualified only after the statement parsed without error. For CACHE
 				// this happens only when its inner query is a SelectQuery. Nothing is qualified
@@ -269,7 +269,7 @@ namespace QuadeRix {
 				// a statement with no parsed object and the exception as its error. The kind found
 				// so far is kept, so an unknown keyword reports Invalid.
 				SqlStatement failed = new SqlStatement(reader.o(), null, statementKind);
-				failed.info.D = ex;
+				failed.info.Error = ex;
 				return failed;
 			}
 			return new SqlStatement(reader.o(), statement, statementKind);
@@ -417,10 +417,10 @@ namespace QuadeRix {
 		}
 
 		public static void QualifyExpression(Condition condition, SelectQuery2 query, ListWrapper<string> tables) {
-			if (condition is LogicalCondition) {
-				LogicalCondition logical = (LogicalCondition)condition;
-				QualifyExpression(logical.kst, query, tables);
-				QualifyExpression(logical.x, query, tables);
+			if (condition is BinaryCondition) {
+				BinaryCondition logical = (BinaryCondition)condition;
+				QualifyExpression(logical.Left, query, tables);
+				QualifyExpression(logical.Right, query, tables);
 			} else {
 				BinaryCondition2 binary = (BinaryCondition2)condition;
 				binary.leftToken.Text = QualifyToken(binary.leftToken, query, tables);
@@ -473,7 +473,7 @@ namespace QuadeRix {
 					// An unknown qualifier throws "No such table", which aborts the whole parse.
 					// An empty qualifier, as in ".col", passes this check.
 					if (table != null && EncodeStream.GetStringLength<string>(table, 122, 77) > 0 && !tables.Contains(TransferEventsBase.EncodeValue<string>(table, 'ǘ', 451))) {
-						throw ErrorFactory.j("Parser", "No such table [{0}].", new object[] { table });
+						throw ExceptionFactory.j("Parser", "No such table [{0}].", new object[] { table });
 					}
 					// The qualifier is kept only when order items exist and it resolves. Otherwise
 					// "t.col" becomes just "col".
@@ -500,7 +500,7 @@ namespace QuadeRix {
 				if (parts.Length > 1) {
 					string table = parts[parts.Length - 2];
 					if (table != null && EncodeStream.GetStringLength<string>(table, 896, 951) > 0 && !tables.Contains(TransferEventsBase.EncodeValue<string>(table, 'Ή', 914))) {
-						throw ErrorFactory.j("Parser", "No such table [{0}].", new object[] { table });
+						throw ExceptionFactory.j("Parser", "No such table [{0}].", new object[] { table });
 					}
 					// Without order items the qualifier is dropped and Address is left as it was.
 					// With them, Address gets the resolved name, which can be null.
@@ -594,7 +594,7 @@ namespace QuadeRix {
 				// Input that holds only separators or whitespace throws instead of returning an
 				// empty array.
 				if (statements.GetItemCount() == 0) {
-					throw reader.j(ErrorFactory.o("Empty statement.", new object[0]));
+					throw reader.j(ExceptionFactory.o("Empty statement.", new object[0]));
 				}
 			}
 			return statements.ToArrayOfType(typeof(SqlStatement)) as SqlStatement[];
