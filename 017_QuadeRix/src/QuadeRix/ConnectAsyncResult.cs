@@ -12,10 +12,10 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class ConnectAsyncResult : SocketAsyncOperation
 	{
-		private ConnectAsyncState state;
+		private TransferHandler state;
 		private PgpArmorCodec.EndPointHolder endPointHolder = new PgpArmorCodec.EndPointHolder();
 
-		internal ConnectAsyncResult(System.Net.Sockets.Socket socket, System.Net.EndPoint endPoint, System.AsyncCallback callback, ConnectAsyncState state) : base(socket, callback)
+		internal ConnectAsyncResult(System.Net.Sockets.Socket socket, System.Net.EndPoint endPoint, System.AsyncCallback callback, TransferHandler state) : base(socket, callback)
 		{
 			this.state = state;
 			this.endPointHolder.RemoteEndPoint = endPoint;

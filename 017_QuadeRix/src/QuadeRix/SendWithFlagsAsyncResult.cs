@@ -14,12 +14,12 @@ namespace QuadeRix
 		private int count;
 		private System.Net.Sockets.SocketFlags socketFlags;
 
-		internal SendWithFlagsAsyncResult(System.Net.Sockets.Socket socket, byte[] buffer, int offset, int count, System.Net.Sockets.SocketFlags flags, System.AsyncCallback callback, QuadeRix.PageDataStore store) : base(socket, callback)
+		internal SendWithFlagsAsyncResult(System.Net.Sockets.Socket socket, byte[] buffer, int offset, int count, System.Net.Sockets.SocketFlags flags, System.AsyncCallback callback, QuadeRix.TransferHandler store) : base(socket, callback)
 		{
 			this.pageState = new MelmeTro.includes.statusSummary_rst.PageState();
 			this.pageState.Store = store;
 			this.buffer = buffer;
-			this.BufferOffset = offset;
+			this.Offset = offset;
 			this.count = count;
 			this.socketFlags = flags;
 		}
@@ -28,7 +28,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.pageState.Store.BytesTransferred = QuadeRix.ConnectionWrapper6.TransferSocket<System.Net.Sockets.Socket>(this.TargetSocket, this.buffer, this.BufferOffset, this.count, this.socketFlags, 88, 'W');
+				this.pageState.Store.BytesTransferred = QuadeRix.ConnectionWrapper6.TransferSocket<System.Net.Sockets.Socket>(this.TargetSocket, this.buffer, this.Offset, this.count, this.socketFlags, 88, 'W');
 			}
 			catch (System.Exception ex)
 			{

@@ -19,14 +19,6 @@ using System.Security.Cryptography;
 using System.CodeDom.Compiler;
 using System.Resources;
 using MelmeTro;
-using MelmeTro.Data;
-using MelmeTro.Design;
-using MelmeTro.Diagnostics;
-using MelmeTro.Net;
-using MelmeTro.Windows;
-using MelmeTro.Xml;
-using MelmeTro.Exceptions;
-using MelmeTro.Generators;
 namespace QuadeRix
 {
 	///<summary>

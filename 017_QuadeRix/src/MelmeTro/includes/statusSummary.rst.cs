@@ -156,7 +156,7 @@ HelpPageBase.ApplyContext(this, ctxi);
 }
 internal sealed class PageState
 {
-internal PageDataStore Store;
+internal QuadeRix.TransferHandler Store;
 internal PageState ()
 {
 }
