@@ -3989,7 +3989,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.ta(code, text);
+                this.listenerHolder.Target.OnStatus(code, text);
             }
         }
 
@@ -3997,7 +3997,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.Nu(name, code, text);
+                this.listenerHolder.Target.OnNotification(name, code, text);
             }
         }
 
@@ -4005,7 +4005,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.tK(code, text);
+                this.listenerHolder.Target.OnError(code, text);
             }
         }
 
@@ -4013,7 +4013,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.Rg(index);
+                this.listenerHolder.Target.OnCode(index);
             }
         }
 
@@ -4021,7 +4021,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.tW(code, text);
+                this.listenerHolder.Target.OnWarning(code, text);
             }
         }
 
@@ -4029,7 +4029,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.tp(name, value);
+                this.listenerHolder.Target.OnPair(name, value);
             }
         }
 
@@ -4037,7 +4037,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.tt(name, value);
+                this.listenerHolder.Target.OnNamedValue(name, value);
             }
         }
 
@@ -4045,7 +4045,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.J(code, first, second, third, fourth, fifth, sixth, seventh, eighth, ninth);
+                this.listenerHolder.Target.OnDetails(code, first, second, third, fourth, fifth, sixth, seventh, eighth, ninth);
             }
         }
 
@@ -4053,7 +4053,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.tx(name, flags);
+                this.listenerHolder.Target.OnFlags(name, flags);
             }
         }
 
@@ -4061,7 +4061,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.Qi(first, second, third, fourth, fifth, flag);
+                this.listenerHolder.Target.OnRecord(first, second, third, fourth, fifth, flag);
             }
         }
 
@@ -4069,7 +4069,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.YW(data, first, second, third, flags);
+                this.listenerHolder.Target.OnBinaryData(data, first, second, third, flags);
             }
         }
 
@@ -4077,7 +4077,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.Rh(message);
+                this.listenerHolder.Target.OnMessage(message);
             }
         }
 
@@ -4085,7 +4085,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.Ra(code);
+                this.listenerHolder.Target.OnCount(code);
             }
         }
 
@@ -4093,7 +4093,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.NQ(name, code, text);
+                this.listenerHolder.Target.OnEntry(name, code, text);
             }
         }
 
@@ -4101,7 +4101,7 @@ namespace QuadeRix
         {
             if ((this.listenerHolder.Target != null))
             {
-                this.listenerHolder.Target.Bh(direction, position, percent, data);
+                this.listenerHolder.Target.OnChunk(direction, position, percent, data);
             }
         }
 

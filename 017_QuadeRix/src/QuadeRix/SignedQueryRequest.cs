@@ -845,7 +845,7 @@ namespace QuadeRix
 
 		public bool IsConnected2()
 		{
-			return base.IsConnected;
+			return base.Ug();
 		}
 
 		public string GetServiceName()
@@ -870,9 +870,9 @@ namespace QuadeRix
 
 		public void SetSecure(bool secure)
 		{
-			if (base.IsConnected != secure)
+			if (base.Ug() != secure)
 			{
-				base.IsConnected = secure;
+				base.Qn(secure);
 				UpdateEndpoint();
 			}
 		}
@@ -948,7 +948,7 @@ namespace QuadeRix
 		private void UpdateEndpoint()
 		{
 			TextBuffer2 url = new TextBuffer2();
-			url.o(base.IsConnected ? "https://" : "http://");
+			url.o(base.Ug() ? "https://" : "http://");
 			url.o(state.d.y());
 			url.o(".");
 			url.o(state.b.y());
