@@ -180,5 +180,15 @@ namespace QuadeRix
 		{
 			return (offset < TimeSpan.Zero ? "-" : "+") + Math.Abs(offset.Hours).ToString("00") + Math.Abs(offset.Minutes).ToString("00");
 		}
+
+		/// <summary>The local time the given milliseconds after 1970-01-01 UTC.</summary>
+		public DateTimeHelper(long unixMilliseconds) : this(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(unixMilliseconds).ToLocalTime())
+		{
+		}
+
+		/// <summary>The local time of a yyyyMMddHHmmss text with its UTC offset, such as 19700101000000+00:00.</summary>
+		public DateTimeHelper(string text) : this(DateTime.ParseExact(text, "yyyyMMddHHmmsszzz", CultureInfo.InvariantCulture))
+		{
+		}
 	}
 }

@@ -195,8 +195,8 @@ namespace QuadeRix
             else
             {
                 BinaryCondition logical = (BinaryCondition)(object)condition;
-                this.CollectParameters(result, logical.kst);
-                this.CollectParameters(result, logical.x);
+                this.CollectParameters(result, logical.Left);
+                this.CollectParameters(result, logical.Right);
             }
         }
 
@@ -819,7 +819,7 @@ namespace QuadeRix
                             throw parser.j(ExceptionFactory.o("Found ')' with no matching '('.", new object[0]));
                         }
 
-                        parser.Pw();
+                        parser.StepBack();
                         break;
                     }
 
@@ -889,17 +889,17 @@ namespace QuadeRix
             if (condition is BinaryCondition)
             {
                 BinaryCondition logical = (BinaryCondition)(object)condition;
-                switch (logical.A)
+                switch (logical.Operator)
                 {
                     case AccessMode.Mode2:
-                        logical.A = AccessMode.Mode3;
-                        this.NegateCondition(logical.kst);
-                        this.NegateCondition(logical.x);
+                        logical.Operator = AccessMode.Mode3;
+                        this.NegateCondition(logical.Left);
+                        this.NegateCondition(logical.Right);
                         break;
                     case AccessMode.Mode3:
-                        logical.A = AccessMode.Mode2;
-                        this.NegateCondition(logical.kst);
-                        this.NegateCondition(logical.x);
+                        logical.Operator = AccessMode.Mode2;
+                        this.NegateCondition(logical.Left);
+                        this.NegateCondition(logical.Right);
                         break;
                 }
             }
