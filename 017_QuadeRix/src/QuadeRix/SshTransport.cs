@@ -190,7 +190,7 @@ namespace QuadeRix
 
         protected internal int IsRunning;
 
-        protected internal Deflater Listener;
+        protected internal DeflateEncoder Listener;
 
         protected internal string Name;
 
@@ -1262,7 +1262,7 @@ namespace QuadeRix
         public void SetDhKey(BigNumber value)
         {
             DhLocalPublic = value;
-            SendDhInit(DhGenerator.ModPow(DhLocalPublic, DhPrime));
+            SendDhInit(DhGenerator.Y(DhLocalPublic, DhPrime));
         }
 
         protected internal virtual void ReadAlgorithmList(PacketBuffer2 packet)
@@ -1502,7 +1502,7 @@ namespace QuadeRix
                 }
                 if (string.Equals(compression, "zlib"))
                 {
-                    Listener = new Deflater();
+                    Listener = new DeflateEncoder();
                     compressBuffer = new byte[65536];
                 }
                 else
@@ -2085,7 +2085,7 @@ namespace QuadeRix
             inflater = new DecoderBase();
             inflateBuffer = new byte[65536];
             inflaterHeaderRead = false;
-            Listener = new Deflater();
+            Listener = new DeflateEncoder();
             compressBuffer = new byte[65536];
             deflateHeaderSent = false;
         }

@@ -379,11 +379,11 @@ namespace QuadeRix
             if (logger != null)
             {
                 bool[] accept = new bool[1];
-                accept[0] = status == TlsConstants2.d;
+                accept[0] = status == TlsConstants2.CertStatusOk;
                 logger.ValidateCredentials(data, certificate.GetSubject(), certificate.GetIssuer(), message, accept);
                 return accept[0];
             }
-            return status == TlsConstants2.d;
+            return status == TlsConstants2.CertStatusOk;
         }
 
         private void NotifyHandshakeComplete(ProtocolException error)
@@ -1895,20 +1895,20 @@ namespace QuadeRix
 
         private bool VerifyPeerCertificate(Certificate certificate)
         {
-            uint status = TlsConstants2.d;
+            uint status = TlsConstants2.CertStatusOk;
             string message = "OK";
             int validity = certificate.GetValidityState();
             if (validity != 0)
             {
                 message = "A required certificate is not within its validity period.";
-                status = TlsConstants2.g;
+                status = TlsConstants2.CertStatusExpired;
             }
             try
             {
                 DistinguishedNameCodec codec = new DistinguishedNameCodec();
                 if (codec.BuildAndValidateChain(certificate) != 0)
                 {
-                    status = TlsConstants2.jvw;
+                    status = TlsConstants2.CertStatusUntrustedRoot;
                     message = "A certification chain processed correctly but terminated in a root certificate not trusted by the trust provider.";
                 }
             }
@@ -1925,7 +1925,7 @@ namespace QuadeRix
                 }
             }
             string peer = state.F ? "Server" : "Client";
-            if (status != TlsConstants2.d)
+            if (status != TlsConstants2.CertStatusOk)
             {
                 string[] parts = new string[6];
                 parts[0] = "Error verifying ";
