@@ -294,5 +294,7 @@ namespace QuadeRix
                 ResponseWrapper.ReleaseLock<object>(ExcelOperationBase.SyncLock, 'ƙ', 414);
             }
         }
+
+        internal static System.Globalization.CultureInfo GetCurrentCulture(int key1, int key2) { return System.Globalization.CultureInfo.CurrentCulture; }
     }
 }

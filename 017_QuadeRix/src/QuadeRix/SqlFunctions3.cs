@@ -615,7 +615,7 @@ namespace QuadeRix
 					if (this.columnIndex.IsFlagged())
 					{
 						int move_s = MathHelper.ComputeMinimum(c1tmp, rowIndex, 48, 54);
-						int move_e = BoundsHelper.A(c1tmp, rowIndex, 767, 730);
+						int move_e = Math.Max(c1tmp, rowIndex);
 						if (move_s < mc_col + mc_cnt && move_e > mc_col)
 						{
 							int dp = this.columnIndex.GetValue();
@@ -650,7 +650,7 @@ namespace QuadeRix
 					if (this.columnIndex.IsFlagged())
 					{
 						int move_s = MathHelper.ComputeMinimum(c1tmp, rowIndex, 352, 358);
-						int move_e = BoundsHelper.A(c1tmp, rowIndex, 389, 416);
+						int move_e = Math.Max(c1tmp, rowIndex);
 						// For an insert, the start must be strictly after the nearer cell and no
 						// later than the farther one to widen the offset.
 						if (mc_col > move_s && mc_col <= move_e)
@@ -689,7 +689,7 @@ namespace QuadeRix
 					if (this.Source.IsFlagged())
 					{
 						int move_s = MathHelper.ComputeMinimum(r1tmp, domainIndex, 545, 551);
-						int move_e = BoundsHelper.A(r1tmp, domainIndex, 914, 951);
+						int move_e = Math.Max(r1tmp, domainIndex);
 						if (move_s < mc_row + mc_cnt && move_e > mc_row)
 						{
 							int dp = this.Source.GetValue();
@@ -722,7 +722,7 @@ namespace QuadeRix
 					if (this.Source.IsFlagged())
 					{
 						int move_s = MathHelper.ComputeMinimum(r1tmp, domainIndex, 415, 409);
-						int move_e = BoundsHelper.A(r1tmp, domainIndex, 367, 330);
+						int move_e = Math.Max(r1tmp, domainIndex);
 						if (mc_row > move_s && mc_row <= move_e)
 						{
 							int dp = this.Source.GetValue();

@@ -694,7 +694,7 @@ namespace QuadeRix
         /// </summary>
         private bool IsLiteralTerminator(char c)
         {
-            if (RecordEventSink.MatchesToken(c, 970, 'Δ'))
+            if (char.IsLetterOrDigit(c))
             {
                 return false;
             }
@@ -707,7 +707,7 @@ namespace QuadeRix
 
         private bool IsIdentifierTerminator(char c)
         {
-            if (RecordEventSink.MatchesToken(c, 521, 'ɗ'))
+            if (char.IsLetterOrDigit(c))
             {
                 return false;
             }
@@ -716,7 +716,7 @@ namespace QuadeRix
 
         private bool IsIdentifierStart(char c)
         {
-            if (OperatorClassifier.P(c, 'I', 79))
+            if (char.IsLetter(c))
             {
                 return true;
             }
@@ -729,7 +729,7 @@ namespace QuadeRix
 
         private bool IsLiteralStart(char c)
         {
-            if (OperatorClassifier.P(c, 'ɶ', 624))
+            if (char.IsLetter(c))
             {
                 return true;
             }

@@ -87,7 +87,7 @@ namespace QuadeRix
 			SqlStatement parsed = SqlStatement.FindOrParse(statement.GetSql(), false);
 			if (convertFunctions && parsed.AsSelect() != null)
 			{
-				ListWrapperEnumerator<BusConnection9> e = parsed.AsSelect().columns.GetEnumerator() as ListWrapperEnumerator<BusConnection9>;
+				ListWrapperEnumerator<BusConnection9> e = parsed.AsSelect().columns.GetTypedEnumerator();
 				try
 				{
 					while (e.MoveNext())
@@ -111,7 +111,7 @@ namespace QuadeRix
 			{
 				ColumnDefinition autoIncrementColumn = null;
 				int primaryKeyCount = 0;
-				ListWrapperEnumerator<ColumnDefinition> e2 = parsed.AsCreate().Columns.GetEnumerator() as ListWrapperEnumerator<ColumnDefinition>;
+				ListWrapperEnumerator<ColumnDefinition> e2 = parsed.AsCreate().Columns.GetTypedEnumerator();
 				try
 				{
 					while (e2.MoveNext())
@@ -166,7 +166,7 @@ namespace QuadeRix
 		}
 		private void ConvertFunction(SqlFunction function)
 		{
-			if (function.Name.Equals("DATEPART"))
+			if (function.Alias.Equals("DATEPART"))
 			{
 				ConvertDatePart(function);
 			}
@@ -216,7 +216,7 @@ namespace QuadeRix
 			{
 				return;
 			}
-			function.Name = "strftime";
+			function.Alias = "strftime";
 			function.Arguments.Clear();
 			function.Arguments.Add(new Token(format as string, ConnectionState2.State1));
 			function.Arguments.Add(dateArgument);
