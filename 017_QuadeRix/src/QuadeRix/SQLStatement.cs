@@ -225,7 +225,7 @@ namespace QuadeRix
 			if (where != null)
 			{
 				sb.Append(" WHERE ");
-				where.uYQ(sb, o);
+				where.AppendTo(sb, o);
 			}
 
 			return sb.ToString();

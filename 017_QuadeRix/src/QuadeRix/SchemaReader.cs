@@ -93,9 +93,9 @@ namespace QuadeRix
 			// Subjects are comma-separated, and each token becomes one rule item after the
 			// qualifier.
 			StringTokenizer tokenizer = new StringTokenizer(parser.y(), ",");
-			while (tokenizer.v())
+			while (tokenizer.HasMoreTokens())
 			{
-				rule.AddItem(tokenizer.r());
+				rule.AddItem(tokenizer.NextToken());
 			}
 			return rule;
 		}

@@ -333,7 +333,7 @@ namespace QuadeRix
 				hint = delimiter.Text;
 				suffix = aliases.Count() > 0 ? aliases.Pop() : "";
 			}
-			if (parameters.Count() <= 0)
+			if (parameters.Count <= 0)
 			{
 				object[] args = new object[1];
 				args[0] = parser.Current();

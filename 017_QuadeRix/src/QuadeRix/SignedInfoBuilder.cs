@@ -104,11 +104,11 @@ internal sealed class SignedInfoBuilder : ICloneable
     public void Reset()
     {
         nodes.LeftNode.SetValue("/");
-        nodes.RightNode.SetValue();
+        nodes.RightNode.Clear();
         nodes.FirstNode.SetValue("SHA1");
-        nodes.SecondNode.SetValue();
+        nodes.SecondNode.Clear();
         nodes.ThirdNode.SetValue("C14N");
-        nodes.FourthNode.SetValue();
+        nodes.FourthNode.Clear();
         enabled = false;
     }
 

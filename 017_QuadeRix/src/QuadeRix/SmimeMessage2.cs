@@ -295,7 +295,7 @@ namespace QuadeRix
 				CRYPT_VERIFY_MESSAGE_PARA verifyPara = default(CRYPT_VERIFY_MESSAGE_PARA);
 				verifyPara.cbSize = lRJ.o<object>(verifyPara, 'ʉ', 740);
 				// 65537 is X509_ASN_ENCODING | PKCS_7_ASN_ENCODING.
-				verifyPara.dwMsgAndCertEncodingType = 65537u;
+				verifyPara.dwMsgAndCertEncodingType = 65537;
 				verifyPara.hCryptProv = EventSinkBase5.DerefHandle<SMIMECryptProv>(cryptProv, 222, 237);
 				// A preset signer certificate is handed to the callback; otherwise a fresh record
 				// receives the signer found in the message.

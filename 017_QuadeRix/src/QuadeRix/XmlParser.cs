@@ -2605,7 +2605,7 @@ namespace QuadeRix
 		public string GetValue() { return GetNodeTextCache(); }
 		public string H(string name) { return GetAttributeValueByName(name); }
 		public ElementList GetNodeList() { return GetChildNodes(); }
-		public void Reset() { ResetParser(); }
+		public virtual void Reset() { ResetParser(); }
 		public string b(string setting) { return GetConfigValue(setting); }
 	}
 }
