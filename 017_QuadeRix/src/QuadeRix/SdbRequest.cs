@@ -547,7 +547,7 @@ namespace QuadeRix {
 
             // Name and value are each sent only when AddSignedElementId gives a positive result,
             // so one attribute can send a name with no value.
-            if (AddSignedElementId((sv as SdbAttribute).GetName()) > 0)            {
+            if (((SessionBase)this).AddSignedElementId((sv as SdbAttribute).GetName()) > 0)            {
                 (skey as TextBuffer2).L("Attribute.");
                 (skey as TextBuffer2).v(i);
                 
@@ -555,7 +555,7 @@ namespace QuadeRix {
                 signer.V((skey as TextBuffer2).y(), (sv as SdbAttribute).GetName());
             }
             
-            if (AddSignedElementId((sv as SdbAttribute).GetValue()) > 0)
+            if (((SessionBase)this).AddSignedElementId((sv as SdbAttribute).GetValue()) > 0)
             {
                 (skey as TextBuffer2).L("Attribute.");
                 (skey as TextBuffer2).v(i);

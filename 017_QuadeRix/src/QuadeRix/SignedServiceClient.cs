@@ -549,7 +549,7 @@ namespace QuadeRix
 			bp = !(ap == - 1);
 			if (!bp) 
 			{
-				bp = !(AddSignedElementId(ApiVersion()) == 0);
+				bp = !(((SessionBase)this).AddSignedElementId(ApiVersion()) == 0);
 				if (!bp) 
 				{
 					throw new ConnectionException(601, "Please set APIVersion property.");
@@ -611,7 +611,7 @@ namespace QuadeRix
 			((StringList) ag).Add(((TextBuffer2) au).GetText());
 			// Content-Type is added to the signed headers only for POST, only when a content type
 			// is set, and only when the extra headers do not already list it.
-			bp = this.CompareOrdinal(aa, "POST") != 0 || AddSignedElementId(this.GetContentType()) <= 0 || !((af as StringList).IndexOf("Content-Type") == - 1);
+			bp = this.CompareOrdinal(aa, "POST") != 0 || ((SessionBase)this).AddSignedElementId(this.GetContentType()) <= 0 || !((af as StringList).IndexOf("Content-Type") == - 1);
 			if (!bp) 
 			{
 				((StringList) af).Add("Content-Type");
@@ -904,7 +904,7 @@ namespace QuadeRix
 			object aa = EncodingHelper.DecodeBytesToText(GetResponseBody());
 			object ac;
 			int ad;
-			bool ae = !(AddSignedElementId(aa as string) == 0);
+			bool ae = !(((SessionBase)this).AddSignedElementId(aa as string) == 0);
 			if (!ae) 
 			{
 				ad = 0;
@@ -912,7 +912,7 @@ namespace QuadeRix
 			else 
 			{
 				memoryStore.Reset();
-				memoryStore.Parse((string) aa);
+				memoryStore.Parse((string) aa, true);
 				ac = new TextBuffer2();
 				ae = secondaryBuffer.GetLength() <= 0 || !memoryStore.HasPath(secondaryBuffer.GetText());
 				if (!ae) 
