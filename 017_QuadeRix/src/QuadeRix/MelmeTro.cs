@@ -711,10 +711,10 @@ namespace QuadeRix
 	internal interface IStreamFlusher
 	{
 		// Methods
-		void SetSource(int intConnectionId, string strPropertyName);
-		void Configure(string strDataSource, bool asyncUtilize);
-		void Flush(string strDataSource);
-		void ReportProgress(long offset, int start, int length, bool[] partial);
+		void OnResult(int intConnectionId, string strPropertyName);
+		void OnSignatureInfo(string strDataSource, bool asyncUtilize);
+		void OnLog(string strDataSource);
+		void OnProgress(long offset, int start, int length, bool[] partial);
 	}
 }
 namespace QuadeRix
@@ -1409,8 +1409,9 @@ namespace QuadeRix
 			// Methods
 			string GetValue(string name);
 			string GetValueOrDefault(string name, string defaultValue);
-			string[] GetKeys();
-			string GetSource();
+			void SetValue(string name, string value);
+			string[] GetNames();
+			string GetName();
 		}
 }
 namespace QuadeRix
