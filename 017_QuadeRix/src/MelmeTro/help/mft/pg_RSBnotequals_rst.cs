@@ -150,7 +150,5 @@ List all files except .err files:
     }
     /// <summary>Upper-cases the first letter of a method name, so getX binds to GetX.</summary>
     internal static char NormalizeChar(char c, int key1, int key2) { return char.ToUpper(c); }
-
-    internal static char NormalizeChar(char value, int key1, int key2) { return char.ToUpper(value); }
   }
 }
