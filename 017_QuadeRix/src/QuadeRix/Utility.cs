@@ -480,6 +480,12 @@ namespace QuadeRix
 		{
 			return group.Success;
 		}
+
+		/// <summary>Creates the file for writing, or empties it when it exists.</summary>
+		internal static Stream OpenFileStream<T0>(T0 path, int key1, int key2) where T0 : class
+		{
+			return new FileStream(path as string, FileMode.Create, FileAccess.Write);
+		}
 	}
 
 } // QuadeRix
@@ -617,6 +623,7 @@ namespace QuadeRix
 			return copy;
 		}
 
+		internal static string FormatMessage<T0, T1, T2>(T0 format, T1 first, T2 second, int key1, int key2) { return string.Format(format as string, first, second); }
 	}
 
 } // QuadeRix
