@@ -32,6 +32,12 @@ namespace QuadeRix
 			return high;
 		}
 
+		/// <summary>Frees a certificate context the native store handed out.</summary>
+		internal static void FreeCertificate(IntPtr certContext, int key1, int key2)
+		{
+			nsoftware.Sys.Internal.Public.WinSSL.CertFreeCertificateContext(certContext);
+		}
+
 		/// <summary>Below keeps the part left of index, else the part right of it.</summary>
 		internal void Narrow(int index, bool below)
 		{
