@@ -10,6 +10,7 @@ namespace MelmeTro.help.mft {
     /// </summary>
     sealed internal class pg_startoftpsendreceive_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver
     {
+        internal static void ReleaseResource(object target, int key1, int key2) { System.GC.SuppressFinalize(target); }
         /// <summary>
         /// The base arguments are kept identical to the sibling pages so this page is treated the
         /// same way.
