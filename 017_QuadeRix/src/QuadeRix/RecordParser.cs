@@ -50,7 +50,7 @@ namespace QuadeRix {
                 }
                 while (this.tokenizer.Value.HasMore()) {
                     NameValuePair4 pair = this.SplitPair(this.tokenizer.Value.ReadField(), '=');
-                    this.handler.SetOutputValue(pair.A, pair.F());
+                    this.handler.SetOutputValue(pair.Name, pair.UnescapeValue());
                 }
             }
         }
@@ -60,11 +60,11 @@ namespace QuadeRix {
             NameValuePair4 pair = new NameValuePair4();
             tokens.SetSeparator(separator);
             tokens.SetInput(text);
-            // When the text has no token, A keeps its default and only x is set from b().
+            // When the text has no token, Name keeps its default and only Value is set from b().
             if (tokens.HasMore()) {
-                pair.A = tokens.ReadField();
+                pair.Name = tokens.ReadField();
             }
-            pair.x = tokens.ReadRest();
+            pair.Value = tokens.ReadRest();
             return pair;
         }
 
