@@ -143,7 +143,7 @@ namespace QuadeRix
         {
             if (this.connectionMonitor != null && ((SessionBase)this).lastError == null)
             {
-                this.connectionMonitor.o(address);
+                this.connectionMonitor.WriteText(address);
             }
         }
         private void ParsePacket()
@@ -206,7 +206,7 @@ namespace QuadeRix
                     // header 20 gives 40 bytes. Any bytes past totalLength are left out.
                     byte[] payload = new byte[totalLength - headerLength];
                     ArrayCopier.o(this.packet.t, headerLength, payload, 0, payload.Length, 652, '˩');
-                    this.connectionMonitor.k(sourceAddress, sourcePort, destinationAddress, destinationPort, version, typeOfService, identification, flags, fragmentOffset, ttl, checksum, protocol, payload);
+                    this.connectionMonitor.WriteRecord(sourceAddress, sourcePort, destinationAddress, destinationPort, version, typeOfService, identification, flags, fragmentOffset, ttl, checksum, protocol, payload);
                 }
             }
         }
@@ -214,7 +214,7 @@ namespace QuadeRix
         {
             if (this.connectionMonitor != null)
             {
-                this.connectionMonitor.i(code, description);
+                this.connectionMonitor.WriteField(code, description);
             }
         }
     }

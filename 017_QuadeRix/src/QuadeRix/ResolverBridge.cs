@@ -38,7 +38,7 @@ namespace QuadeRix {
       if (resolver != null) {
         // The class name is passed through FileUtils.qJ before lookup, while the library fallback
         // gets the name unchanged.
-        System.Type type = (System.Type) resolver.q(FileUtils.ToUpperCase(providingClass));
+        System.Type type = (System.Type) resolver.ResolveType(FileUtils.ToUpperCase(providingClass));
         if (type != null) {
           TypeHandle rc = new TypeHandle();
           rc.Type = type;

@@ -988,14 +988,14 @@ namespace QuadeRix
           if (this.state.Algorithm == null)
             return;
 
-          this.state.Algorithm.h(code, message);
+          this.state.Algorithm.SetSource(code, message);
         }
 
         public void ReportProgress(long bytesDone, int percentDone)
         {
           if (this.state.Algorithm == null)
             return;
-          this.state.Algorithm.y(bytesDone, percentDone);
+          this.state.Algorithm.WriteRange(bytesDone, percentDone);
         }
 
         /// <summary>
