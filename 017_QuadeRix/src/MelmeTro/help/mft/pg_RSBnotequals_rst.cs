@@ -150,6 +150,5 @@ List all files except .err files:
     }
     /// <summary>Upper-cases the first letter of a method name, so getX binds to GetX.</summary>
     internal static char NormalizeChar(char c, int key1, int key2) { return char.ToUpper(c); }
-
   }
 }
