@@ -1010,21 +1010,21 @@ internal sealed class SqsClient : SignedQueryRequest {
 		base.OnError(code, text);
 		if (settings.Signature != null)
 		{
-			settings.Signature.uV(code, text);
+			settings.Signature.OnWarning(code, text);
 		}
 	}
 
 	private void FireMessage (string messageId, string receiptHandle, string body, string md5) {
 		if (settings.Signature != null)
 		{
-			settings.Signature.e(messageId, receiptHandle, body, md5);
+			settings.Signature.OnDetails(messageId, receiptHandle, body, md5);
 		}
 	}
 
 	private void FireQueue (string name, string url) {
 		if (settings.Signature != null)
 		{
-			settings.Signature.uZ(name, url);
+			settings.Signature.OnPair(name, url);
 		}
 	}
 
@@ -1032,7 +1032,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		base.OnClosed(code, text);
 		if (settings.Signature != null)
 		{
-			settings.Signature.ux(code, text);
+			settings.Signature.OnStatus(code, text);
 		}
 	}
 
@@ -1040,7 +1040,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		base.OnResult(code, text);
 		if (settings.Signature != null)
 		{
-			settings.Signature.uR(code, text);
+			settings.Signature.OnError(code, text);
 		}
 	}
 
@@ -1048,7 +1048,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		base.OnHeader(name, value);
 		if (settings.Signature != null)
 		{
-			settings.Signature.uf(name, value);
+			settings.Signature.OnHeader(name, value);
 		}
 	}
 
@@ -1056,7 +1056,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		base.OnFinished(value);
 		if (settings.Signature != null)
 		{
-			settings.Signature.Os(value);
+			settings.Signature.OnEnded(value);
 		}
 	}
 
@@ -1064,7 +1064,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		base.uK(value);
 		if (settings.Signature != null)
 		{
-			settings.Signature.OC(value);
+			settings.Signature.OnStarted(value);
 		}
 	}
 
@@ -1072,7 +1072,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		base.OnTransfer(direction, total, percent, data);
 		if (settings.Signature != null)
 		{
-			settings.Signature.M(direction, total, percent, data);
+			settings.Signature.OnDataChunk(direction, total, percent, data);
 		}
 	}
 
@@ -1080,7 +1080,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		base.OnStatus(tag, code, text);
 		if (settings.Signature != null)
 		{
-			settings.Signature.h(tag, code, text);
+			settings.Signature.OnLog(tag, code, text);
 		}
 	}
 
@@ -1088,7 +1088,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		base.OnMessage(text);
 		if (settings.Signature != null)
 		{
-			settings.Signature.ON(text);
+			settings.Signature.OnMessage(text);
 		}
 	}
 
@@ -1096,7 +1096,7 @@ internal sealed class SqsClient : SignedQueryRequest {
 		base.OnReceive(data, first, second, third, flags);
 		if (settings.Signature != null)
 		{
-			settings.Signature.t(data, first, second, third, flags);
+			settings.Signature.OnBinaryData(data, first, second, third, flags);
 		}
 	}
 }
