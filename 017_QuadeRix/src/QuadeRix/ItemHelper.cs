@@ -86,5 +86,11 @@ namespace QuadeRix
 			}
 			return result;
 		}
+
+		// The short names RsbXmlBase calls the members above by.
+		public static TypedTable<string, TextBuilder> q(TypedTable<string, TextBuilder> source) { return CopyRowsToBuilders(source); }
+		public static TypedTable<string, TypedList<string>> n(TypedTable<string, TypedList<string>> source) { return CopyRowsToStrings(source); }
+		public static RSBItem q(RSBContext context, RSBItem item, bool keepKeyIndex) { return CreateItemWithKeyIndex(context, item, keepKeyIndex); }
+		public static bool A(RSBItem item, bool useValues) { return HasAnyAttributes(item, useValues); }
 	}
 }
