@@ -112,10 +112,10 @@ namespace MelmeTro.FeedOps
 				// Add reads this field to record the source, so it must be set before the feed's
 				// items are added.
 				channel = request.Url;
-				ChannelInfo info = ((OperationContext) ctx).GetServerContext().GetChannelInfo();
+				ChannelInfo info = ((OperationContext) ctx).GetServerContext().PeekTopItem();
 				// The channel must be loaded before its items are added, because Add reads the
 				// channel's title, description and link from the shared channel info.
-				info.LoadChannel( request.Session, false );
+				info.CopyFrom( request.Session, false );
 				for( int j=0; j<request.Items.GetCount(); j++ )
 				{
 					RSBItem current = (RSBItem) request.Items.GetItem(j);
@@ -194,7 +194,7 @@ namespace MelmeTro.FeedOps
 				ai.item = item;
 			}
 			ai.sources.Add( channel );
-			ChannelInfo info = ((OperationContext) Context).GetServerContext().GetChannelInfo();
+			ChannelInfo info = ((OperationContext) Context).GetServerContext().PeekTopItem();
  
 			// Missing channel values are stored as empty strings so that title, description and
 			// link stay aligned with the sources, one entry per occurrence.
