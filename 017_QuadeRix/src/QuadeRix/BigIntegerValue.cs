@@ -27,12 +27,22 @@ namespace QuadeRix
 		{
 		}
 
+		/// <summary>A magnitude with a sign (-1, 0, 1).</summary>
+		internal BigIntegerValue(lKx magnitude, int signum) : this(signum < 0 ? -magnitude.Magnitude : magnitude.Magnitude)
+		{
+		}
+
 		/// <summary>A big-endian two's-complement value.</summary>
 		public BigIntegerValue(byte[] value) : this(BigIntegerMath.FromTwosComplement(value))
 		{
 		}
 
 		public BigIntegerValue(string value) : this(BigIntegerMath.Parse(value, 10))
+		{
+		}
+
+		/// <summary>The digits of value in the given radix (10 or 16).</summary>
+		public BigIntegerValue(string value, int radix) : this(BigIntegerMath.Parse(value, radix))
 		{
 		}
 

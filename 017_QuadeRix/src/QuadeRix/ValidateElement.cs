@@ -201,7 +201,13 @@ namespace QuadeRix
 
 		internal static string GetFileLabel<T0>(T0 path, int key1, int key2) where T0 : class
 		{
-			return Path.GetFileName(path as string);
+			return System.IO.Path.GetFileName(path as string);
+		}
+
+		/// <summary>The hour of the date (HOUR); the last two arguments are not used.</summary>
+		internal static int GetDateTimePart(ref System.DateTime value, int key1, char key2)
+		{
+			return value.Hour;
 		}
 	}
 }
