@@ -417,10 +417,10 @@ namespace MelmeTro.RnifportOps
 						{
 							WriteLog("StackTrace: " + FileUtils.ExceptionText(ex1));
 
-							if (ExceptionHelper.GetInnerException<System.Exception>(ex1, 417, 471) != null)
+							if (ExceptionHelper.H<System.Exception>(ex1, 417, 471) != null)
 							{
-								WriteLog("Inner Exception: " + FileUtils.ExceptionMessage(ExceptionHelper.GetInnerException<System.Exception>(ex1, 77, 59)));
-								WriteLog("Inner Exception StackTrace: " + FileUtils.ExceptionText(ExceptionHelper.GetInnerException<System.Exception>(ex1, 1010, 900)));
+								WriteLog("Inner Exception: " + FileUtils.ExceptionMessage(ExceptionHelper.H<System.Exception>(ex1, 77, 59)));
+								WriteLog("Inner Exception StackTrace: " + FileUtils.ExceptionText(ExceptionHelper.H<System.Exception>(ex1, 1010, 900)));
 							}
 						}
 					}
