@@ -363,16 +363,16 @@ namespace QuadeRix
                 parser.Parse();
                 for (int i = 0; i < parser.Count(); ++i)
                 {
-                    AtanFunction.AddHeader(response as HttpResponse, parser.GetName(i), parser.GetValue(i), 704, 'ʩ');
+                    AtanFunction.W(response as HttpResponse, parser.GetName(i), parser.GetValue(i), 704, 'ʩ');
                 }
-                AtanFunction.AddHeader(response as HttpResponse, "Content-Length", "" + body.Length, 971, '\u03A2');
-                AlgorithmOids.WriteBinary(response as HttpResponse, body, 652, 646);
-                MonthReader.Flush(response as HttpResponse, 54, 59);
+                AtanFunction.W(response as HttpResponse, "Content-Length", "" + body.Length, 971, '\u03A2');
+                (response as HttpResponse).BinaryWrite(body);
+                (response as HttpResponse).Flush();
                 // An error while finishing the request is only logged; the response has already
                 // been flushed by then.
                 try
                 {
-                    ArchiveWriter3.FinishRequest(ConnectorAssembly.GetApplication(context as HttpContext, 538, 'ȿ') as HttpApplication, 589, 574);
+                    ArchiveWriter3.FinishRequest(ConnectorAssembly.S(context as HttpContext, 538, 'ȿ') as HttpApplication, 589, 574);
                 }
                 catch (Exception closeError)
                 {
@@ -417,17 +417,17 @@ namespace QuadeRix
                 // UseStatusCodeOnly the body is empty and the length is 0.
                 if (!UseStatusCodeOnly)
                 {
-                    AtanFunction.AddHeader(response as HttpResponse, "Content-Length", "6", 1020, 'Ε');
-                    RequestInfo.WriteText(response as HttpResponse, "200 OK", 424, 'Ʈ');
+                    AtanFunction.W(response as HttpResponse, "Content-Length", "6", 1020, 'Ε');
+                    (response as HttpResponse).Write("200 OK");
                 }
                 else
                 {
-                    AtanFunction.AddHeader(response as HttpResponse, "Content-Length", "0", 584, 'ȡ');
+                    AtanFunction.W(response as HttpResponse, "Content-Length", "0", 584, 'ȡ');
                 }
-                MonthReader.Flush(response as HttpResponse, 22, 27);
+                (response as HttpResponse).Flush();
                 try
                 {
-                    ArchiveWriter3.FinishRequest(ConnectorAssembly.GetApplication(context as HttpContext, 422, 'ƃ') as HttpApplication, 753, 642);
+                    ArchiveWriter3.FinishRequest(ConnectorAssembly.S(context as HttpContext, 422, 'ƃ') as HttpApplication, 753, 642);
                 }
                 catch (Exception closeError)
                 {
