@@ -1428,8 +1428,8 @@ namespace QuadeRix {
                         AtanFunction.W<string, HttpResponse, string>(httpResponse, parser.GetName(i), parser.GetValue(i), 530, 'ɻ');
                     }
                     AtanFunction.W<string, HttpResponse, string>(httpResponse, "Content-Length", "" + receipt.GetBytes().Length, 675, 'ˊ');
-                    AlgorithmOids.a<HttpResponse>(httpResponse, receipt.GetBytes(), 246, 252);
-                    MonthReader.H<HttpResponse>(httpResponse, 295, 298);
+                    httpResponse.BinaryWrite(receipt.GetBytes());
+                    httpResponse.Flush();
                     try {
                         ArchiveWriter3.FinishRequest<HttpApplication>(ConnectorAssembly.S<HttpContext>(context, 885, '͐'), 231, 148);
                     } catch (Exception ex) {
@@ -1524,7 +1524,7 @@ namespace QuadeRix {
             try {
                 As2Sender.SetStatusCode<HttpResponse>(httpResponse, 200, 673, 'ʹ');
                 AtanFunction.W<string, HttpResponse, string>(httpResponse, "Content-Length", "" + length, 73, ' ');
-                MonthReader.H<HttpResponse>(httpResponse, 51, 62);
+                httpResponse.Flush();
                 try {
                     ArchiveWriter3.FinishRequest<HttpApplication>(ConnectorAssembly.S<HttpContext>(context, 793, '̼'), 8, 123);
                 } catch (Exception ex) {
@@ -1671,11 +1671,11 @@ namespace QuadeRix {
                     // case it is empty. Content-Length must match the body written.
                     if (!state.M) {
                         AtanFunction.W<string, HttpResponse, string>(httpResponse, "Content-Length", "6", 832, '̩');
-                        RequestInfo.q<string, HttpResponse>(httpResponse, "200 OK", 90, '\\');
+                        httpResponse.Write("200 OK");
                     } else {
                         AtanFunction.W<string, HttpResponse, string>(httpResponse, "Content-Length", "0", 315, 'Œ');
                     }
-                    MonthReader.H<HttpResponse>(httpResponse, 3, 14);
+                    httpResponse.Flush();
                     try {
                         ConnectorAssembly.S<HttpContext>(context, 623, 'Ɋ').CompleteRequest();
                     } catch (Exception ex) {
