@@ -285,7 +285,7 @@ namespace QuadeRix
 					NetworkHelpers.Reserve(worker.Payload, 20);
 					if (ArrayUtil.CurrentMilliseconds() - start > 2000L)
 					{
-						SolviTiaion3.AbortThread<Thread>(worker.WorkerThread, 701, '˻');
+						worker.WorkerThread.Abort();
 						worker.WorkerThread = null;
 						SetState(3);
 						break;
@@ -358,7 +358,7 @@ namespace QuadeRix
 				{
 					throw new RSBException("rsb:iterator", "No available item.");
 				}
-				next = FileEventBase.DequeueItem<Queue>(queue, 342, 299);
+				next = queue.Dequeue();
 				UpdateLastReadTime();
 				NetworkHelpers.Release(worker.Payload);
 			}
@@ -391,7 +391,7 @@ namespace QuadeRix
 					// dropped.
 					if (!(IoHelper.CountQueue<Queue>(queue, 591, 561) >= queueSize && !(item is RSBException)))
 					{
-						ListOps.AddToQueue<Queue, object>(queue, item, 173, 247);
+						queue.Enqueue(item);
 						NetworkHelpers.Release(worker.Payload);
 					}
 					else
@@ -406,7 +406,7 @@ namespace QuadeRix
 								NetworkHelpers.Reserve(worker.Payload, 20);
 								CheckTimeout();
 							}
-							ListOps.AddToQueue<Queue, object>(queue, item, 676, 766);
+							queue.Enqueue(item);
 							NetworkHelpers.Release(worker.Payload);
 						}
 						else if (policy != 0)
@@ -443,7 +443,7 @@ namespace QuadeRix
 				if (worker.WorkerThread == null)
 				{
 					worker.WorkerThread = new Thread(new ThreadStart(Run));
-					KeyEntry.SetBackground<Thread>(worker.WorkerThread, true, '˧', 704);
+					worker.WorkerThread.IsBackground = true;
 					SetState(1);
 					UpdateLastReadTime();
 					CleanFunction.StartThread<Thread>(worker.WorkerThread, 489, 'Ǵ');

@@ -77,7 +77,7 @@ namespace QuadeRix
 					{
 						SshClient.SendHeaderMessage(CertificateHelper.GetCertificateType(sshServerFingerprint), sshServerFingerprint, null, "");
 					}
-					else if (RegexMatcher.IsMatch(CertificateHelper.MacAddressPattern, sshServerFingerprint, 559, '\u0264'))
+					else if (CertificateHelper.MacAddressPattern.IsMatch(sshServerFingerprint))
 					{
 						SshClient.ReadTerminalText("SSHAcceptServerHostKeyFingerprint=" + sshServerFingerprint);
 					}
