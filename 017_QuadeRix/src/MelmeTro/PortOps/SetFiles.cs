@@ -85,9 +85,11 @@ public void Exec(RSBContext ctx) {
 	}
 }
 
-	internal static object b<T0, T1>(T0 settings, T1 name, int key1, int key2) where T0 : System.Configuration.ConnectionStringSettingsCollection where T1 : class
+	internal static object b<T0, T1>(T0 settings, T1 name, int key1, int key2) where T0 : class where T1 : class
 	{
-		return settings[name as string];
+		return (settings as System.Configuration.ConnectionStringSettingsCollection)[name as string];
 	}
+	internal static long ReadScopeId(System.Net.IPAddress address, int key1, char key2) { return address.ScopeId; }
+	internal static byte[] ComputeStreamHash<T0, T1>(T1 algorithm, T0 stream, int key1, int key2) where T0 : System.IO.Stream where T1 : System.Security.Cryptography.HashAlgorithm { return algorithm.ComputeHash(stream); }
 }
 }
