@@ -765,8 +765,8 @@ namespace QuadeRix
 
 		private long GetUnixTime()
 		{
-			TimeSpan elapsed = SendQuota.GetTimeDifference(OpmlReader.GetTimestamp(182, 177), new DateTime(1970, 1, 1), 640, '˲');
-			return (long)LookupEntry.GetMilliseconds(ref elapsed, 107, '\u0011') / 1000L;
+			TimeSpan elapsed = OpmlReader.GetTimestamp(182, 177) - new DateTime(1970, 1, 1);
+			return (long)elapsed.TotalMilliseconds / 1000L;
 		}
 
 		private void GetErrorText(TextBuffer2 result)
