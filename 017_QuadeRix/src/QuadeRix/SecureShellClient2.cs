@@ -414,7 +414,7 @@ namespace QuadeRix
                 catch (Exception)
                 {
                 }
-                creationTimeMillis = new DateTimeHelper(StringTrimmer.GetFileCreationUtc<string>(settings.localFile, 723, 'ˎ')).GetUnixMilliseconds();
+                creationTimeMillis = new DateTimeHelper(System.IO.File.GetCreationTimeUtc(settings.localFile)).GetUnixMilliseconds();
                 settings.accessTimeMillis = new DateTimeHelper(MelmeTro.help.mft.pg_idoclogon_rst.GetFileLastAccessUtc<string>(settings.localFile, 166, 175)).GetUnixMilliseconds();
             }
 
