@@ -470,6 +470,7 @@ namespace QuadeRix
 		/// <summary>The bits, as some callers name them.</summary>
 		internal byte[] Data { get { return Bits; } set { Bits = value; } }
 		internal byte[] b { get { return Bits; } set { Bits = value; } }
+		internal byte[] Value { get { return Bits; } set { Bits = value; } }
 
 		internal static string JoinValues<T0, T1, T2>(T0 first, T1 second, T2 third, int key1, int key2)
 		{
