@@ -630,7 +630,7 @@ namespace QuadeRix
 
     internal void DeleteCertificate(nint context)
     {
-      if (!MelmeTro.DbOps.BeginTransaction.CloseHandle(context, 14, 17))
+      if (!WinSSL.CertDeleteCertificateFromStore(context))
       {
         throw new ConnectionException(287, "Can't delete certificate.");
       }
@@ -645,7 +645,7 @@ namespace QuadeRix
       }
       if (LookupEntry.IsDifferent(slot.handle, IntPtr.Zero, 'ϖ', 967))
       {
-        if (!MelmeTro.DbOps.BeginTransaction.CloseHandle(slot.handle, 433, 430))
+        if (!WinSSL.CertDeleteCertificateFromStore(slot.handle))
         {
           throw new ConnectionException(287, "Can't delete certificate.");
         }
@@ -771,7 +771,7 @@ namespace QuadeRix
       {
         if (LookupEntry.IsDifferent(context, IntPtr.Zero, '̆', 791))
         {
-          SearchRange.FreeCertificate(context, 'ŀ', 329);
+          WinSSL.CertFreeCertificateContext(context);
         }
         source.CloseStore();
       }
@@ -1139,7 +1139,7 @@ namespace QuadeRix
       }
       if (LookupEntry.IsDifferent(slot.handle, IntPtr.Zero, '\u0382', 915))
       {
-        SearchRange.FreeCertificate(slot.handle, 'ĺ', 307);
+        WinSSL.CertFreeCertificateContext(slot.handle);
       }
       if (LookupEntry.IsDifferent(handle, IntPtr.Zero, '¢', 179))
       {
@@ -1305,7 +1305,7 @@ namespace QuadeRix
     {
       if (LookupEntry.IsDifferent(slot.handle, IntPtr.Zero, 'ɷ', 614))
       {
-        SearchRange.FreeCertificate(slot.handle, 'Ϛ', 979);
+        WinSSL.CertFreeCertificateContext(slot.handle);
       }
       // Key deletion must happen before the store is closed, because it needs the open store
       // handle.
