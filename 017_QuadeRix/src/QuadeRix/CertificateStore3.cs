@@ -470,7 +470,7 @@ namespace QuadeRix
         int algorithm = GetKeyAlgorithm(slot.handle);
         try
         {
-          if (!MelmeTro.help.mft.pg_RSBsetc_rst.AcquirePrivateKey(slot.handle, 1, ref provider, ref keySpec, ref freeProvider, 255, 179))
+          if (!WinSSL.CryptAcquireCertificatePrivateKey(slot.handle, 1, ref provider, ref keySpec, ref freeProvider))
           {
             throw new CryptoApiException(MelmeTro.FeedOps.Range.ResolveErrorCode(248, 131), ConfigKeys4.GetTempFileNameOrDomain('4', 30));
           }
@@ -580,7 +580,7 @@ namespace QuadeRix
         return false;
       }
       int size = 0;
-      OutputSettings.GetCertificateProperty(slot.handle, 6, IntPtr.Zero, ref size, 977, 989);
+      WinSSL.CertGetCertificateContextProperty(slot.handle, 6, IntPtr.Zero, ref size);
       return size > 0;
     }
 
@@ -681,7 +681,7 @@ namespace QuadeRix
         int keySize = 0;
         // Property 6 is queried only for its size. A non-zero size is reported as the certificate
         // having a private key, as in HasPrivateKey.
-        OutputSettings.GetCertificateProperty(context, 6, IntPtr.Zero, ref keySize, 882, 894);
+        WinSSL.CertGetCertificateContextProperty(context, 6, IntPtr.Zero, ref keySize);
         byte[] pem = PointerSupport.GetDerEncoded(context, 824, '̾');
         pem = EncodingHelper.WrapWithLabel(pem, "CERTIFICATE");
         writer.WriteKeyLine(pem, algorithm, issuer, name, keySize > 0);
@@ -997,7 +997,7 @@ namespace QuadeRix
       nint provider = IntPtr.Zero;
       int keySpec = 0;
       bool freeProvider = false;
-      if (!MelmeTro.help.mft.pg_RSBsetc_rst.AcquirePrivateKey(issuer, 1, ref provider, ref keySpec, ref freeProvider, 315, 375))
+      if (!WinSSL.CryptAcquireCertificatePrivateKey(issuer, 1, ref provider, ref keySpec, ref freeProvider))
       {
         throw new ConnectionException(286, "Cannot acquire Issuer private key.");
       }
