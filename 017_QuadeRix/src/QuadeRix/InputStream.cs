@@ -190,6 +190,11 @@ namespace QuadeRix
 			WriteByte((byte)value);
 		}
 
+		public void uOW(long value)
+		{
+			WriteByte((byte)value);
+		}
+
 		public void aY()
 		{
 			Flush();

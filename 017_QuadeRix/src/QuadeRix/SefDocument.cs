@@ -193,6 +193,7 @@ internal sealed class SefDocument : EdiNodeBase
 		internal TextBuffer2 label;
 		internal TextBuffer2 body;
 		internal TextBuffer2 header;
+		internal TextBuffer2 y;
 		internal TextBuffer2 footer;
 		internal bool isOpen;
 		internal TextBuffer2 items;
