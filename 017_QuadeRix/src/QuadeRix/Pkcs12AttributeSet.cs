@@ -42,5 +42,6 @@ namespace QuadeRix {
 			output.WriteEncodedValue(berOut.BuildEncodedValue());
 		}
 		protected internal override BerElement CreateChild() { return new Pkcs12Attribute(); }
+		internal ElementList k { get { return Children; } set { Children = value; } }
 	}
 }
