@@ -41,7 +41,7 @@ namespace QuadeRix
     {
         public const int MaxEntries = 0xC8;
         private object sync;
-        CacheSettings settings;
+        RecordCounterBase.CacheSettings settings;
 
         public int GetCapacity() { return settings.H; }
         public void SetCapacity(int a) { this.settings.H = a; }
@@ -80,6 +80,6 @@ namespace QuadeRix
         /// <summary>
         /// Capacity starts at the same 200 as MaxEntries.
         /// </summary>
-        public EntryCache() { settings = new CacheSettings(); System.Collections.Hashtable a = new ObjectTable(); settings.P = (ObjectTable)a; sync = new System.Object(); int b = 0xC8; settings.H = b; }
+        public EntryCache() { settings = new RecordCounterBase.CacheSettings(); System.Collections.Hashtable a = new ObjectTable(); settings.P = (ObjectTable)a; sync = new System.Object(); int b = 0xC8; settings.H = b; }
     }
 }

@@ -28,6 +28,8 @@ namespace QuadeRix
 		{
 			internal ObjectTable Entries;
 			internal int Count;
+			internal ObjectTable P { get { return Entries; } set { Entries = value; } }
+			internal int H { get { return Count; } set { Count = value; } }
 		}
 	}
 }
