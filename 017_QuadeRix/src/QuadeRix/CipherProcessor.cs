@@ -1373,7 +1373,7 @@ namespace QuadeRix
         {
             if ((this).state.Result != null)
             {
-                (this).state.Result.h(code, message);
+                (this).state.Result.SetSource(code, message);
             }
         }
 
@@ -1381,7 +1381,7 @@ namespace QuadeRix
         {
             if ((this).state.Result != null)
             {
-                (this).state.Result.y(bytes, percent);
+                (this).state.Result.ReadRange(bytes, percent);
             }
         }
 
