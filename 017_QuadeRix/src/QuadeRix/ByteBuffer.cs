@@ -65,11 +65,6 @@ namespace QuadeRix
 			bytes.S(data, length);
 		}
 
-		public void U(byte[] data)
-		{
-			bytes.F(data);
-		}
-
 		public void U(byte[] data, int length)
 		{
 			bytes.F(data, length);
