@@ -488,6 +488,8 @@ namespace QuadeRix
 			SelectQuery2 cloneCommand = new PlainInsertStatement();
 			return cloneCommand;
 		}
+		/// <summary>Whether the key container exists and can be opened; the last two arguments are not used.</summary>
+		internal static bool y<T0>(T0 info, int key1, char key2) where T0 : System.Security.Cryptography.CspKeyContainerInfo { return info.Accessible; }
 	}
 
 	public class ParseState : Object

@@ -2019,5 +2019,7 @@ namespace QuadeRix
 				this.session.Value.OnStdout(data);
 			}
 		}
+		/// <summary>Sets whether the provider keeps its key in the container; the last two arguments are not used.</summary>
+		internal static void a<T0>(T0 provider, bool persist, int key1, int key2) where T0 : System.Security.Cryptography.RSACryptoServiceProvider { provider.PersistKeyInCsp = persist; }
 	}
 }
