@@ -759,6 +759,8 @@ namespace QuadeRix {
         }
         #endregion
         #endregion
+        /// <summary>The names of a registry key's subkeys; the last two arguments are not used.</summary>
+        internal static string[] c<T0>(T0 key, char key1, char key2) where T0 : Microsoft.Win32.RegistryKey { return key.GetSubKeyNames(); }
     }
 
     /// <summary>

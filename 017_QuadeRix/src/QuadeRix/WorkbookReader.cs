@@ -288,5 +288,7 @@ namespace QuadeRix {
             internal CertificateRecord Owner;
             internal IReader Context;
         }
+        /// <summary>The zero-terminated UTF-16 text at a native pointer; the last two arguments are not used.</summary>
+        internal static string ReadUnicodeString(System.IntPtr pointer, int key1, char key2) { return System.Runtime.InteropServices.Marshal.PtrToStringUni(pointer); }
     }
 }
