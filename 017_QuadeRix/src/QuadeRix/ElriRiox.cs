@@ -760,7 +760,7 @@ namespace QuadeRix {
         #endregion
         #endregion
         /// <summary>The names of a registry key's subkeys; the last two arguments are not used.</summary>
-        internal static string[] c<T0>(T0 key, char key1, char key2) where T0 : Microsoft.Win32.RegistryKey { return key.GetSubKeyNames(); }
+        internal static string[] c<T0>(T0 key, char key1, char key2) where T0 : class { return ((Microsoft.Win32.RegistryKey)(object)key).GetSubKeyNames(); }
     }
 
     /// <summary>

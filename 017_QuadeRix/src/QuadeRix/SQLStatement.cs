@@ -489,7 +489,7 @@ namespace QuadeRix
 			return cloneCommand;
 		}
 		/// <summary>Whether the key container exists and can be opened; the last two arguments are not used.</summary>
-		internal static bool y<T0>(T0 info, int key1, char key2) where T0 : System.Security.Cryptography.CspKeyContainerInfo { return info.Accessible; }
+		internal static bool y<T0>(T0 info, int key1, char key2) where T0 : class { return ((System.Security.Cryptography.CspKeyContainerInfo)(object)info).Accessible; }
 	}
 
 	public class ParseState : Object

@@ -2020,6 +2020,6 @@ namespace QuadeRix
 			}
 		}
 		/// <summary>Sets whether the provider keeps its key in the container; the last two arguments are not used.</summary>
-		internal static void a<T0>(T0 provider, bool persist, int key1, int key2) where T0 : System.Security.Cryptography.RSACryptoServiceProvider { provider.PersistKeyInCsp = persist; }
+		internal static void a<T0>(T0 provider, bool persist, int key1, int key2) where T0 : class { ((System.Security.Cryptography.RSACryptoServiceProvider)(object)provider).PersistKeyInCsp = persist; }
 	}
 }
