@@ -527,14 +527,14 @@ namespace QuadeRix
         }
         try
         {
-          RadiansImplementation.P<string, CAPIBlob>(subjectBlob, subj, 150, 'û');
+          subjectBlob.EncodeName(subj);
         }
         catch (NSSystemException nativeError)
         {
           throw new ProtocolException((Exception)nativeError, (int)283, ExceptionMessageReader.GetExceptionMessage<Exception>(nativeError, 646, 725));
         }
         CERT_REQUEST_INFO requestInfo = default(CERT_REQUEST_INFO);
-        requestInfo.Subject = RsbConnection.M<CAPIBlob>(subjectBlob, 307, 364);
+        requestInfo.Subject = subjectBlob.GetBlob();
         requestInfo.cAttribute = 0;
         requestInfo.dwVersion = 0;
         int infoLength = 1000;

@@ -651,15 +651,14 @@ internal sealed class CertificateStore: SessionBase
 				}
 				try
 				{
-					RadiansImplementation.P<string, nsoftware.Sys.Internal.Public.CAPIBlob>(subjectBlob, subjectName, 820, '͙');
+					subjectBlob.EncodeName(subjectName);
 				}
 				catch (nsoftware.Sys.Internal.Public.NSSystemException ex)
 				{
 					throw new ConnectionException((Exception)ex, 283, ExceptionMessageReader.GetExceptionMessage<Exception>(ex, 63, 108));
 				}
 				nsoftware.Sys.Internal.Public.CERT_REQUEST_INFO requestInfo = new nsoftware.Sys.Internal.Public.CERT_REQUEST_INFO();
-				requestInfo.Subject = RsbConnection.M<nsoftware.Sys.Internal.Public.CAPIBlob>(
-					subjectBlob, 400, 463);
+				requestInfo.Subject = subjectBlob.GetBlob();
 				requestInfo.cAttribute = 0;
 				requestInfo.dwVersion = 0;
 				int exportFlags = 1000;

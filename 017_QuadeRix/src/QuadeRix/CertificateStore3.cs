@@ -817,13 +817,13 @@ namespace QuadeRix
         provider.GenerateKey(keySpec, (uint)keyFlags);
         try
         {
-          RadiansImplementation.EncodeName<string, CAPIBlob>(subjectBlob, subjectName, 447, 'ǒ');
+          subjectBlob.EncodeName(subjectName);
         }
         catch (NSSystemException ex)
         {
           throw new ConnectionException(ex, 283, ExceptionMessageReader.GetExceptionMessage<Exception>(ex, 286, 333));
         }
-        certInfo = BuildCertInfo(RsbConnection.ToCryptBlob<CAPIBlob>(subjectBlob, 351, 256), serialNumber, validDays, CryptoKeyCodec.MapHashToSignatureOid(hashAlgorithm));
+        certInfo = BuildCertInfo(subjectBlob.GetBlob(), serialNumber, validDays, CryptoKeyCodec.MapHashToSignatureOid(hashAlgorithm));
         // The public key is exported into at most 3000 bytes, and the signed certificate buffer is
         // sized the same way.
         int length = 3000;
@@ -840,7 +840,7 @@ namespace QuadeRix
         {
           // A self-signed certificate uses its own subject as the issuer and is signed with the
           // newly generated key.
-          certInfo.Issuer = RsbConnection.ToCryptBlob<CAPIBlob>(subjectBlob, 584, 535);
+          certInfo.Issuer = subjectBlob.GetBlob();
           try
           {
             MelmeTro.help.mft.pg_x12port_rst.SignCertificate(provider.ProviderHandle(), keySpec, certInfo, certInfo.SignatureAlgorithm, encoded, ref length, 850, 841);
@@ -1237,12 +1237,12 @@ namespace QuadeRix
         provider.ImportKeyCore(keyBlob, 1u);
         KeyProviderHelper.SetKeyProviderInfo<string, string>(containerName, providerName, flags, keySpec, slot.handle, 'Ê', 142);
         memoryStore = GatewayConnection.OpenCertStore<string>(2, 0, IntPtr.Zero, 0, null, '1', 120);
-        MelmeTro.help.mft.pg_sftpintro_rst.AllocateBlob<CAPIBlob>(pfxBlob, 12000, 'Ʈ', 444);
+        pfxBlob.Allocate(12000);
         if (!CsvWriter.AddCertificate(memoryStore, slot.handle, 3, 630, 'ȗ'))
         {
           throw new CryptoApiException(StringLiteral.ReadErrorCode(99, 49), "Can't add certificate to store.");
         }
-        CRYPT_BLOB exported = RsbConnection.ToCryptBlob<CAPIBlob>(pfxBlob, 273, 334);
+        CRYPT_BLOB exported = pfxBlob.GetBlob();
         // The certificate is exported with its key through a PFX using the fixed password "-", and
         // is reopened with that same password on the next line.
         if (!MelmeTro.DatabaseOps.AutomationService.ExportPfxToStore<string>(memoryStore, exported, "-", 4u, '\u0088', 130))
