@@ -565,7 +565,7 @@ namespace QuadeRix
     private byte[] SliceReversed(byte[] data, int offset, int length)
     {
       byte[] slice = EncodingHelper.SliceBytes(data, offset, length);
-      MelmeTro.api.logs_rsd.ReverseBytes<System.Array>(slice, 184, 206);
+      System.Array.Reverse(slice);
       return slice;
     }
 
@@ -893,7 +893,7 @@ namespace QuadeRix
         // serial differs between calls.
         serialNumber = (int)MimeEnvelope.GetTicks(ref now, 377, 352);
       }
-      byte[] serial = XmlNode2.ConvertToBytes(serialNumber, '\u0013', 105);
+      byte[] serial = System.BitConverter.GetBytes(serialNumber);
       info.SerialNumber.pbData = HopRecord.AllocateNativeBlock(serial.Length, 403, 497);
       LocalFileService.CopyBuffer(serial, 0, info.SerialNumber.pbData, serial.Length, 363, 'Ń');
       info.SerialNumber.cbData = serial.Length;
@@ -1297,7 +1297,7 @@ namespace QuadeRix
 
     private static byte[] Reverse(byte[] data)
     {
-      MelmeTro.FeedOps.Union.ReverseRange<System.Array>(data, 0, data.Length, 100, 74);
+      System.Array.Reverse(data, 0, data.Length);
       return data;
     }
 

@@ -285,7 +285,7 @@ namespace QuadeRix
 
 		internal sealed class HandleSlot
 		{
-            internal CertificateRecord certificate;
+            internal CertificateRecord issuerCertificate;
 			internal HandleSlot()
 			{
 			}
