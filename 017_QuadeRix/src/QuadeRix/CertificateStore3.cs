@@ -1035,7 +1035,7 @@ namespace QuadeRix
             BorderSide.ExportPublicKey(length, provider.ProviderHandle(), keySpec, ref keyInfo, 130, 202);
             byte[] providerKey = CertificateOptions.ExtractPublicKey(keyInfo, 1009, 952);
             CertificateChoice decoded = new CertificateChoice();
-            decoded.Decode(der);
+            decoded.Decode(der, 0);
             byte[] certificateKey = null;
             if (decoded.Certificate != null)
             {
