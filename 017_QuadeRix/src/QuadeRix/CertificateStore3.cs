@@ -470,7 +470,7 @@ namespace QuadeRix
         int algorithm = GetKeyAlgorithm(slot.handle);
         try
         {
-          if (!MelmeTro.help.mft.pg_RSBsetc_rst.AcquirePrivateKey(slot.handle, 1, ref provider, ref keySpec, ref freeProvider, 255, 179))
+          if (!WinSSL.CryptAcquireCertificatePrivateKey(slot.handle, 1, ref provider, ref keySpec, ref freeProvider))
           {
             throw new CryptoApiException(MelmeTro.FeedOps.Range.ResolveErrorCode(248, 131), ConfigKeys4.GetTempFileNameOrDomain('4', 30));
           }
@@ -565,7 +565,7 @@ namespace QuadeRix
     private byte[] SliceReversed(byte[] data, int offset, int length)
     {
       byte[] slice = EncodingHelper.SliceBytes(data, offset, length);
-      MelmeTro.api.logs_rsd.ReverseBytes<System.Array>(slice, 184, 206);
+      System.Array.Reverse(slice);
       return slice;
     }
 
@@ -580,7 +580,7 @@ namespace QuadeRix
         return false;
       }
       int size = 0;
-      OutputSettings.GetCertificateProperty(slot.handle, 6, IntPtr.Zero, ref size, 977, 989);
+      WinSSL.CertGetCertificateContextProperty(slot.handle, 6, IntPtr.Zero, ref size);
       return size > 0;
     }
 
@@ -630,7 +630,7 @@ namespace QuadeRix
 
     internal void DeleteCertificate(nint context)
     {
-      if (!MelmeTro.DbOps.BeginTransaction.CloseHandle(context, 14, 17))
+      if (!WinSSL.CertDeleteCertificateFromStore(context))
       {
         throw new ConnectionException(287, "Can't delete certificate.");
       }
@@ -645,7 +645,7 @@ namespace QuadeRix
       }
       if (LookupEntry.IsDifferent(slot.handle, IntPtr.Zero, 'ϖ', 967))
       {
-        if (!MelmeTro.DbOps.BeginTransaction.CloseHandle(slot.handle, 433, 430))
+        if (!WinSSL.CertDeleteCertificateFromStore(slot.handle))
         {
           throw new ConnectionException(287, "Can't delete certificate.");
         }
@@ -681,7 +681,7 @@ namespace QuadeRix
         int keySize = 0;
         // Property 6 is queried only for its size. A non-zero size is reported as the certificate
         // having a private key, as in HasPrivateKey.
-        OutputSettings.GetCertificateProperty(context, 6, IntPtr.Zero, ref keySize, 882, 894);
+        WinSSL.CertGetCertificateContextProperty(context, 6, IntPtr.Zero, ref keySize);
         byte[] pem = PointerSupport.GetDerEncoded(context, 824, '̾');
         pem = EncodingHelper.WrapWithLabel(pem, "CERTIFICATE");
         writer.WriteKeyLine(pem, algorithm, issuer, name, keySize > 0);
@@ -771,7 +771,7 @@ namespace QuadeRix
       {
         if (LookupEntry.IsDifferent(context, IntPtr.Zero, '̆', 791))
         {
-          SearchRange.FreeCertificate(context, 'ŀ', 329);
+          WinSSL.CertFreeCertificateContext(context);
         }
         source.CloseStore();
       }
@@ -817,13 +817,13 @@ namespace QuadeRix
         provider.GenerateKey(keySpec, (uint)keyFlags);
         try
         {
-          RadiansImplementation.EncodeName<string, CAPIBlob>(subjectBlob, subjectName, 447, 'ǒ');
+          subjectBlob.EncodeName(subjectName);
         }
         catch (NSSystemException ex)
         {
           throw new ConnectionException(ex, 283, ExceptionMessageReader.GetExceptionMessage<Exception>(ex, 286, 333));
         }
-        certInfo = BuildCertInfo(RsbConnection.ToCryptBlob<CAPIBlob>(subjectBlob, 351, 256), serialNumber, validDays, CryptoKeyCodec.MapHashToSignatureOid(hashAlgorithm));
+        certInfo = BuildCertInfo(subjectBlob.GetBlob(), serialNumber, validDays, CryptoKeyCodec.MapHashToSignatureOid(hashAlgorithm));
         // The public key is exported into at most 3000 bytes, and the signed certificate buffer is
         // sized the same way.
         int length = 3000;
@@ -840,7 +840,7 @@ namespace QuadeRix
         {
           // A self-signed certificate uses its own subject as the issuer and is signed with the
           // newly generated key.
-          certInfo.Issuer = RsbConnection.ToCryptBlob<CAPIBlob>(subjectBlob, 584, 535);
+          certInfo.Issuer = subjectBlob.GetBlob();
           try
           {
             MelmeTro.help.mft.pg_x12port_rst.SignCertificate(provider.ProviderHandle(), keySpec, certInfo, certInfo.SignatureAlgorithm, encoded, ref length, 850, 841);
@@ -893,7 +893,7 @@ namespace QuadeRix
         // serial differs between calls.
         serialNumber = (int)MimeEnvelope.GetTicks(ref now, 377, 352);
       }
-      byte[] serial = XmlNode2.ConvertToBytes(serialNumber, '\u0013', 105);
+      byte[] serial = System.BitConverter.GetBytes(serialNumber);
       info.SerialNumber.pbData = HopRecord.AllocateNativeBlock(serial.Length, 403, 497);
       LocalFileService.CopyBuffer(serial, 0, info.SerialNumber.pbData, serial.Length, 363, 'Ń');
       info.SerialNumber.cbData = serial.Length;
@@ -997,7 +997,7 @@ namespace QuadeRix
       nint provider = IntPtr.Zero;
       int keySpec = 0;
       bool freeProvider = false;
-      if (!MelmeTro.help.mft.pg_RSBsetc_rst.AcquirePrivateKey(issuer, 1, ref provider, ref keySpec, ref freeProvider, 315, 375))
+      if (!WinSSL.CryptAcquireCertificatePrivateKey(issuer, 1, ref provider, ref keySpec, ref freeProvider))
       {
         throw new ConnectionException(286, "Cannot acquire Issuer private key.");
       }
@@ -1035,7 +1035,7 @@ namespace QuadeRix
             BorderSide.ExportPublicKey(length, provider.ProviderHandle(), keySpec, ref keyInfo, 130, 202);
             byte[] providerKey = CertificateOptions.ExtractPublicKey(keyInfo, 1009, 952);
             CertificateChoice decoded = new CertificateChoice();
-            decoded.Decode(der);
+            decoded.Decode(der, 0);
             byte[] certificateKey = null;
             if (decoded.Certificate != null)
             {
@@ -1139,7 +1139,7 @@ namespace QuadeRix
       }
       if (LookupEntry.IsDifferent(slot.handle, IntPtr.Zero, '\u0382', 915))
       {
-        SearchRange.FreeCertificate(slot.handle, 'ĺ', 307);
+        WinSSL.CertFreeCertificateContext(slot.handle);
       }
       if (LookupEntry.IsDifferent(handle, IntPtr.Zero, '¢', 179))
       {
@@ -1237,12 +1237,12 @@ namespace QuadeRix
         provider.ImportKeyCore(keyBlob, 1u);
         KeyProviderHelper.SetKeyProviderInfo<string, string>(containerName, providerName, flags, keySpec, slot.handle, 'Ê', 142);
         memoryStore = GatewayConnection.OpenCertStore<string>(2, 0, IntPtr.Zero, 0, null, '1', 120);
-        MelmeTro.help.mft.pg_sftpintro_rst.AllocateBlob<CAPIBlob>(pfxBlob, 12000, 'Ʈ', 444);
+        pfxBlob.Allocate(12000);
         if (!CsvWriter.AddCertificate(memoryStore, slot.handle, 3, 630, 'ȗ'))
         {
           throw new CryptoApiException(StringLiteral.ReadErrorCode(99, 49), "Can't add certificate to store.");
         }
-        CRYPT_BLOB exported = RsbConnection.ToCryptBlob<CAPIBlob>(pfxBlob, 273, 334);
+        CRYPT_BLOB exported = pfxBlob.GetBlob();
         // The certificate is exported with its key through a PFX using the fixed password "-", and
         // is reopened with that same password on the next line.
         if (!MelmeTro.DatabaseOps.AutomationService.ExportPfxToStore<string>(memoryStore, exported, "-", 4u, '\u0088', 130))
@@ -1297,7 +1297,7 @@ namespace QuadeRix
 
     private static byte[] Reverse(byte[] data)
     {
-      MelmeTro.FeedOps.Union.ReverseRange<System.Array>(data, 0, data.Length, 100, 74);
+      System.Array.Reverse(data, 0, data.Length);
       return data;
     }
 
@@ -1305,7 +1305,7 @@ namespace QuadeRix
     {
       if (LookupEntry.IsDifferent(slot.handle, IntPtr.Zero, 'ɷ', 614))
       {
-        SearchRange.FreeCertificate(slot.handle, 'Ϛ', 979);
+        WinSSL.CertFreeCertificateContext(slot.handle);
       }
       // Key deletion must happen before the store is closed, because it needs the open store
       // handle.
