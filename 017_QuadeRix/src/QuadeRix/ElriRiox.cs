@@ -555,7 +555,7 @@ namespace QuadeRix {
                     signature = (byte[])MonthNameProvider.Q<RSA>(rsa, tempLogger.ToArray(), 409, 463);
                     recovered = (byte[])MelmeTro.help.mft.pg_serverwebspheremft_rst.DecryptValueBytes<RSA>(rsa, signature, 198, 217);
                 }
-                return tempLogger.ContentEquals(recovered);
+                return tempLogger.ContentEquals(recovered, recovered.Length);
             } catch (CryptographicException) {
                 return false;
             }

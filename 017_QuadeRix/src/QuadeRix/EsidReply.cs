@@ -46,7 +46,7 @@ namespace QuadeRix
         /// </summary>
         public void WriteEsid(PacketBuffer packet, int level)
         {
-            string code = state.Count == 0 ? "00" : OdetteFtpHelper.GetBufferSize(state.Count);
+            string code = state.Count == 0 ? "00" : OdetteFtpHelper.FormatReasonCode(state.Count);
             if (level == 3)
             {
                 string reason = state.Count == 0 ? "" : OdetteFtpHelper.GetAbortReason(state.Count, esidKey);
