@@ -34,6 +34,7 @@ namespace QuadeRix {
         private byte[] message;
         private int dataOffset;
         private int recordLength;
+        private int dataSize;
         private CodecHelper.ProbeResult state;
         static DnsRecord() {
             recordTypes = new RecordType[TypeTableSize];

@@ -161,6 +161,12 @@ $(""#result"").html(data);
 		{
 			QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
 		}
+
+		/// <summary>The hyperbolic cosine (COSH); the last two arguments are not used.</summary>
+		internal static double ComputeHyperbolicValue(double value, int key1, char key2)
+		{
+			return System.Math.Cosh(value);
+		}
 	}
 }
 namespace MelmeTro.includes
