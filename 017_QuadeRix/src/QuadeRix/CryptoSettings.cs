@@ -69,12 +69,14 @@ namespace QuadeRix
 
         internal sealed class ScanState
         {
-            internal int Index;
+            internal int State;
             internal int Length;
             internal char[] Chars;
             internal ScanState()
             {
             }
         }
+        /// <summary>The smaller of the two numbers; the last two arguments are not used.</summary>
+        internal static double ComputeWeight(double a, double b, char key1, int key2) { return System.Math.Min(a, b); }
     }
 }

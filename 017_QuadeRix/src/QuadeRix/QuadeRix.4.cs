@@ -193,6 +193,7 @@ namespace QuadeRix
 
             child.SkipEndOfContents();
         }
+        internal UntypedList b { get { return Attributes; } set { Attributes = value; } }
     }
 
     internal sealed class ExtensionSetEncoder : Asn1Element
@@ -376,6 +377,7 @@ namespace QuadeRix
 
             child.SkipEndOfContents();
         }
+        internal UntypedList b { get { return Entries; } set { Entries = value; } }
     }
 
     /// <summary>
@@ -547,6 +549,7 @@ namespace QuadeRix
         internal Asn1ObjectIdentifier ObjectId { get { return Primary; } set { Primary = value; } }
         internal Asn1Element Parameters { get { return Optional; } set { Optional = value; } }
         internal Asn1ObjectIdentifier q { get { return Primary; } set { Primary = value; } }
+        internal Asn1Element H { get { return Optional; } set { Optional = value; } }
 
         /// <summary>
         /// Optional is read with tag checking off, so any element type is accepted after the
@@ -627,6 +630,7 @@ namespace QuadeRix
 
     internal sealed class FieldInfoEncoder : Asn1Integer
     {
+        internal static System.Reflection.FieldInfo FindField<T0, T1>(T0 type, T1 name, System.Reflection.BindingFlags flags, int key1, int key2) where T0 : System.Type where T1 : class { return type.GetField(name as string, flags); }
 		/// <summary>The major number of a version; the last two arguments are not used.</summary>
 		internal static int N<T0>(T0 version, int key1, int key2) where T0 : class
 		{
@@ -848,6 +852,11 @@ namespace QuadeRix
             this.Bytes.Read(child);
             child.SkipEndOfContents();
         }
+        internal EmptyEncoder ContentType { get { return Empty; } set { Empty = value; } }
+        internal ImplicitOptionalEncoder Algorithm { get { return Implicit; } set { Implicit = value; } }
+        internal OptionalBytesEncoder EncryptedContent { get { return Bytes; } set { Bytes = value; } }
+        internal ImplicitOptionalEncoder I { get { return Implicit; } set { Implicit = value; } }
+        internal OptionalBytesEncoder i { get { return Bytes; } set { Bytes = value; } }
     }
 
     internal sealed class TbsEncoder : Asn1Element
@@ -943,6 +952,7 @@ namespace QuadeRix
             this.Inner.Read(child);
             child.SkipEndOfContents();
         }
+        internal Asn1Element s { get { return Inner; } set { Inner = value; } }
     }
 
     internal sealed class EmptyOptionalEncoder : Asn1OctetString

@@ -76,6 +76,7 @@ namespace QuadeRix
 		{
 			command.CommandText = text as string;
 		}
+		internal static System.Globalization.Calendar GetCalendar<T0>(T0 culture, int key1, char key2) where T0 : System.Globalization.CultureInfo { return culture.Calendar; }
 	}
 	internal sealed class ProxyNode : LinkedPathNode
 	{
@@ -246,6 +247,8 @@ namespace QuadeRix
 			{
 			}
 		}
+		/// <summary>A random sample in [0, 1), as RAND returns it.</summary>
+		internal static double GetRandomSample(System.Random random, int key1, int key2) { return random.NextDouble(); }
 	}
 	internal sealed class NodeFactory2 : EdiNodeBase
 	{
