@@ -930,6 +930,12 @@ namespace QuadeRix
 		{
 			this.settings.b = value;
 		}
+
+		/// <summary>The parameter of the collection under the name; the last two arguments are not used.</summary>
+		internal static System.Data.IDataParameter GetParameter<T0, T1>(T0 parameters, T1 name, char key1, int key2) where T0 : System.Data.Common.DbParameterCollection where T1 : class
+		{
+			return parameters[(string)(object)name];
+		}
 	}
 
 } // QuadeRix
