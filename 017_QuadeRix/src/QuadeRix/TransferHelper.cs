@@ -172,7 +172,7 @@ namespace QuadeRix{
 		/// Tokens are expanded before the empty-command check, and the process is started without
 		/// waiting for it to exit.
 		/// </summary>
-		public static void RunProcess(RSBContext context, string command, string arguments, ldg args){
+		public static void RunProcess(RSBContext context, string command, string arguments, OperationArgs args){
 			arguments = ExpandTokens(arguments, args, context);
 			if(!FileUtils.IsNullOrEmpty(command))
 			{
@@ -200,7 +200,7 @@ namespace QuadeRix{
 				}
 			}
 		}
-		public static string ExpandTokens(string text, ldg args, RSBContext context){
+		public static string ExpandTokens(string text, OperationArgs args, RSBContext context){
 			string return_v;
 			if(FileUtils.IsNullOrEmpty(text))
 			{
@@ -310,7 +310,7 @@ namespace QuadeRix{
 			}
 			return false;
 		}
-		protected internal void UploadFile(ldg args, RSBContext context){
+		protected internal void UploadFile(OperationArgs args, RSBContext context){
 			// Marker upload: an empty ".melmetro" file is written to the data directory, uploaded,
 			// then removed locally, and any stale copy is cleared first so the upload starts from
 			// an empty file.
@@ -330,7 +330,7 @@ namespace QuadeRix{
 		/// Deletes only the first ".melmetro" marker found in items, removes it from the list and
 		/// returns its time minus offset; returns 0 when none is found.
 		/// </summary>
-		protected internal long DeleteSentFiles(ldg args, RSBContext context, UntypedList items, string pathAttr, string dateAttr, long offset){
+		protected internal long DeleteSentFiles(OperationArgs args, RSBContext context, UntypedList items, string pathAttr, string dateAttr, long offset){
 			for(int i = 0; i < items.CountItems(); i++)
 			{
 				string path;
