@@ -644,7 +644,7 @@ namespace QuadeRix
 		/// </summary>
 		public void UpdateHashAlgorithm()
 		{
-			hashAlgorithm=recvParams.Channel.GetPrfAlgorithm((int)version);
+			hashAlgorithm=recvParams.Channel.GetRecordFlags((int)version);
 		}
 
 		/// <summary>
@@ -736,7 +736,7 @@ namespace QuadeRix
 		public bool RequiresTemporaryKey()
 		{
 			bool k;
-			if (this.recvParams.Channel.IsExportable())
+			if (this.recvParams.Channel.IsBlockCipher())
 			{
 				if (localCert != null)
 				{

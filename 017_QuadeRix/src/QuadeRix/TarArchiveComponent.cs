@@ -392,7 +392,7 @@ namespace QuadeRix {
 					output.WriteBlock(buffer, 0, read);
 				}
 				padding = 512 - (padding + read) % 512;
-				uO(0);
+				OnSocketTimeout(0);
 			}
 			input.Flush();
 			if(padding == 512) {
@@ -460,7 +460,7 @@ namespace QuadeRix {
 							TarStream.ReadInto(buffer, 0, chunk);
 							output.WriteBlock(buffer, 0, chunk);
 							remaining -= chunk;
-							uO(0);
+							OnSocketTimeout(0);
 						}
 						if(HasFailed) {
 							output.Flush();
@@ -547,7 +547,7 @@ namespace QuadeRix {
 							ReportProgress((byte[])null, 0, base.ArchivePath, base.BytesDone);
 						}
 						TarStream.WriteRange(buffer, 0, read);
-						uO(0);
+						OnSocketTimeout(0);
 					}
 					input.Flush();
 					if(HasFailed) {
@@ -666,7 +666,7 @@ namespace QuadeRix {
 				Listener.ReportProgress(null, "", value, percent);
 			}
 			try {
-				uO(0);
+				OnSocketTimeout(0);
 			}
 			catch(QuadeRix.ConnectionException ex) {
 				LastError = ex;
@@ -677,7 +677,7 @@ namespace QuadeRix {
 				Listener.ReportProgress(null, "", value, percent);
 			}
 			try {
-				uO(0);
+				OnSocketTimeout(0);
 			}
 			catch(QuadeRix.ConnectionException ex) {
 				LastError = ex;

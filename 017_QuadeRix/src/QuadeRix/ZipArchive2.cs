@@ -556,7 +556,7 @@ namespace QuadeRix {
 					if (progress.IsStopped()) {
 						break;
 					}
-					progress.uO(0);
+					progress.OnSocketTimeout(0);
 				}
 
 				// Example: 4500 bytes go as 2000, 2000 and 500.

@@ -17,6 +17,8 @@ namespace QuadeRix {
         private CertificateRecord signingCertificate;
         private ListClearer output;
         private WorkbookReader.ReadState state;
+        internal bool W;
+        internal bool Y;
         /// <summary>
         /// Defaults: opaque signing with the signing form, certificates included, not detached, no
         /// compression and no encryption. The recipient list starts empty, and no certificate or
