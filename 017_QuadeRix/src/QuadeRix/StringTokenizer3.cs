@@ -8,11 +8,11 @@ namespace QuadeRix
         public const string EmptyString = "";
         private string text;
         private string delimiters;
-        private global::MelmeTro.ScriptportOps.GetTranslationScript.ScanContext scan;
+        private ScanContext scan;
 
         internal StringTokenizer3(string a, string b)
         {
-            this.scan = new global::MelmeTro.ScriptportOps.GetTranslationScript.ScanContext();
+            this.scan = new ScanContext();
             // Starting at -1 makes the first token begin at index 0.
             this.scan.ItemCount = -1;
             this.text = a != null ? a : "";

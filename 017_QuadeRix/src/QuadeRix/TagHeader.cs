@@ -55,7 +55,7 @@ namespace QuadeRix
 
 		private int tagClass;
 
-		private global::MelmeTro.ScriptportOps.GetTranslationScript.ScanContext scanContext = new global::MelmeTro.ScriptportOps.GetTranslationScript.ScanContext();
+		private ScanContext scanContext = new ScanContext();
 
 		internal sealed class ShortBuffer
 		{

@@ -202,10 +202,10 @@ namespace QuadeRix
 			// file name or the inline XML.
 			try
 			{
-				if (inputTarget != null && inputTarget.Available() > 0)
+				if (inputTarget != null && inputTarget.GetAvailable() > 0)
 				{
 					SetDefaultNamespace("Input source is a stream. There are "
-					                    + inputTarget.Available() + " available bytes.");
+					                    + inputTarget.GetAvailable() + " available bytes.");
 					return;
 				}
 			}

@@ -12,14 +12,14 @@ internal sealed class TranslationSettings : EdiNodeBase
 	private TextBuffer2 text;
 	private int mode;
 	private int position;
-	private MelmeTro.ScriptportOps.GetTranslationScript.ScanContext scan;
+	private ScanContext scan;
 	/// <summary>
 	/// Defaults: mode 1, count 0, and position and limit -1. A NUL delimiter and NUL quote mean no
 	/// character has been set yet.
 	/// </summary>
 	public TranslationSettings()
 	{
-		this.scan = new MelmeTro.ScriptportOps.GetTranslationScript.ScanContext();
+		this.scan = new ScanContext();
 		this.text = new TextBuffer2();
 		int z = 0;
 		this.scan.ItemIndex = z;
