@@ -1188,7 +1188,7 @@ namespace QuadeRix
 
         private static bool notSelfClosing = false;
 
-        private static AttributeRegex attributePattern = new AttributeRegex("(\\w*)=(\"|')?((?:(?<=')[^']*)|(?:(?<=\")[^\"]*)|[\\w]*)\\2?");
+        private static PatternMatcher2 attributePattern = new PatternMatcher2("(\\w*)=(\"|')?((?:(?<=')[^']*)|(?:(?<=\")[^\"]*)|[\\w]*)\\2?");
 
         protected internal bool IsWhitespace(char a) {
             // Characters added with AddExtraWhitespace count as whitespace everywhere, including
@@ -1724,7 +1724,7 @@ namespace QuadeRix
                 // Pseudo-attributes are read from the text after the first space, in the forms
                 // name="v", name='v' or name=word. For example, encoding="utf-8" calls
                 // SetStringSetting("utf-8").
-                object attrTokenizer = attributePattern.w(pi.Substring(spcInd + 1));
+                object attrTokenizer = attributePattern.Match(pi.Substring(spcInd + 1));
                 if (((MatchReader)attrTokenizer).HasRows())
                 {
                     do
