@@ -657,5 +657,6 @@ false;
         {
             return "SUBTOTAL";
         }
+        internal static System.Text.Encoding ResolveEncoding(int codePage, char key1, int key2) { return System.Text.Encoding.GetEncoding(codePage); }
     }
 }
