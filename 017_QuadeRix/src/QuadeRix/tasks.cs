@@ -61,7 +61,7 @@ namespace QuadeRix
 
 			string xml = FileUtils.BytesToUtf8(FileUtils.ReadAllBytes(context, fileName));
 			RssXmlNavigator nav = new RssXmlNavigator(context, xml);
-			string[] parts = (string[])FileUtils.SplitByChar(root, true, "/");
+			string[] parts = (string[])FileUtils.SplitByChar(root, true, '/');
 			string lastPart = parts[parts.Length - 1];
 			
 			for (int index = 0; index < parts.Length; index++)
