@@ -1,6 +1,6 @@
 namespace QuadeRix {
 	internal sealed partial class ZlibInputStream : DeflateStream {
-		private Deflater2 adler = null;
+		private Adler32Checksum adler = null;
 
 		public ZlibInputStream(InputStream b) : this(b, true) {
 		}
@@ -55,7 +55,7 @@ namespace QuadeRix {
 
 		protected internal override void VerifyChecksum() {
 			byte[] expected = this.ReadFooter(ZlibInputStream.ChecksumLength) as byte[];
-			byte[] actual = (byte[])this.adler.Digest();
+			byte[] actual = (byte[])this.adler.GetChecksumBytes();
 			for (int i = 0; i < expected.Length; i++) {
 				if (expected[i] != actual[i]) {
 					throw new ProtocolException(127, @"The Adler-32 checksum is incorrect.");
