@@ -623,6 +623,14 @@ namespace QuadeRix
 			object location = NumericValue.I<HttpResponse>(holder.Response, 424, 500);
 			return location as string;
 		}
+		public bool GetBuffering()
+		{
+			return holder.Response.BufferOutput;
+		}
+		public void WriteFile(string path)
+		{
+			holder.Response.WriteFile(path);
+		}
 
 		internal static void ReleaseLock<T0>(T0 lockObject, int key1, int key2)
 		{

@@ -1500,6 +1500,8 @@ namespace QuadeRix
 		void Redirect(string value);
 		void SetBuffering(bool value);
 		string GetRedirectLocation();
+		bool GetBuffering();
+		void WriteFile(string path);
 	}
 }
 namespace QuadeRix

@@ -235,7 +235,7 @@ namespace QuadeRix
 		        if (this.scope.Directory != null)
 		        {
 			        // Prefixing "" turns the buffer value into its string form.
-			        value = "" + this.scope.Directory.CreateResponse().pR();
+			        value = "" + this.scope.Directory.CreateResponse().GetBuffering();
 		        }
 	        }
 
@@ -330,7 +330,7 @@ namespace QuadeRix
                     var xg = RsbUtilities.ResolveFullPath(this.Connection, s);
                     try
                     {
-                        this.scope.Directory.CreateResponse().uJO(xg as string);
+                        this.scope.Directory.CreateResponse().WriteFile(xg as string);
                     }
                     catch (System.IO.IOException xm)
                     {
