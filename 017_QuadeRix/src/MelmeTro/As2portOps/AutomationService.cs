@@ -35,5 +35,6 @@ public class AutomationService : RSBOperation {
          }
       }
    }
+   internal static void UndoImpersonation<T0>(T0 context, char key1, int key2) where T0 : System.Security.Principal.WindowsImpersonationContext { context.Undo(); }
 }
 }
