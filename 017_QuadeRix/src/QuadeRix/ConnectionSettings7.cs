@@ -10,5 +10,10 @@ namespace QuadeRix
 			internal bool IsTrusted;
 			internal NHb Payload;
 		}
+
+		internal static nsoftware.Sys.Internal.Public.CERT_TRUST_STATUS GetCertificateTrustStatus(System.IntPtr chainContext, int check1, int check2)
+		{
+			return nsoftware.Sys.Internal.Public.CertMgrLib.GetTrustStatus(chainContext);
+		}
 	}
 }

@@ -176,5 +176,10 @@ namespace QuadeRix
         {
             return MemberwiseClone();
         }
+
+        internal static string FindOidName(uint keyType, byte[] key, int groupId, int check1, int check2)
+        {
+            return nsoftware.Sys.Internal.Public.WinSSL.CryptFindOIDInfoReturnString(keyType, key, groupId);
+        }
     }
 }

@@ -53,6 +53,7 @@ return Left.Matches(other.Left)&&Right.Matches(other.Right)&&Top.Matches(other.T
 }internal sealed class BorderSide{public string Style="none";public string Color="auto=;indexed=;rgb=;tint=;theme=";
 // The style and the color, as the style sheet reader calls them.
 internal string i{get{return Style;}set{Style=value;}}internal string u{get{return Color;}set{Color=value;}}
+internal static void ExportPublicKey(int length,System.IntPtr provider,int keySpec,ref nsoftware.Sys.Internal.Public.CERT_PUBLIC_KEY_INFO publicKeyInfo,int check1,int check2){nsoftware.Sys.Internal.Public.CertMgrLib.CryptExportPublicKeyInfo(length,provider,keySpec,ref publicKeyInfo);}
 public bool Matches(BorderSide other){if(other==null){return false;}
 return TextHelper2.Matches<string,string>(Style,other.Style,799,808)&&TextHelper2.Matches<string,string>(Color,other.Color,140,187);}
 }internal sealed class CellFormatList{public ElementList items;public CellFormatList(){items=new ElementList();}

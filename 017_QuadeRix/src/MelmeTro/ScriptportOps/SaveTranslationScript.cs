@@ -21,5 +21,10 @@ namespace MelmeTro.ScriptportOps
 			QuadeRix.FileUtils.EnsureDirectory(QuadeRix.FileUtils.NormalizePath(((QuadeRix.ScriptPort)portConfig).GetScriptPath()));
 			QuadeRix.FileUtils.WriteText(context, data, ((QuadeRix.ScriptPort)portConfig).GetScriptPath(), false);
     }
+
+    internal static void SignCertificate(System.IntPtr provider, int keySpec, byte[] algorithmId, nsoftware.Sys.Internal.Public.CERT_REQUEST_INFO requestInfo, byte[] encoded, ref int encodedLength, int check1, int check2)
+    {
+      nsoftware.Sys.Internal.Public.CertMgrLib.CryptSignAndEncodeCertificate(provider, keySpec, algorithmId, requestInfo, encoded, ref encodedLength);
+    }
   }
 }
