@@ -705,7 +705,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = this.store.GetPrivateKeyInfo(this.record.Options.E(), this.record.Label);
+				result = (IEntryBytes)this.store.GetPrivateKeyInfo(this.record.Options.E(), this.record.Label);
 			}
 			return (IPrivateKey)result;
 		}
@@ -802,9 +802,9 @@ namespace QuadeRix
 						if (dsaKey != null)
 						{
 							packet.WriteString("");
-							packet.WriteArray(dsaKey.GetParameters().WN().A());
-							packet.WriteArray(dsaKey.GetParameters().Wl().A());
-							packet.WriteArray(dsaKey.GetParameters().WM().A());
+							packet.WriteArray(dsaKey.GetParameters().GetPrimeP().A());
+							packet.WriteArray(dsaKey.GetParameters().GetSubprimeQ().A());
+							packet.WriteArray(dsaKey.GetParameters().GetGeneratorG().A());
 							packet.WriteArray(dsaKey.GetPublicValue().A());
 						}
 					}

@@ -300,9 +300,9 @@ namespace QuadeRix
         {
           keyBlob.WriteString("");
           IEntryUpdater dsaKey = (IEntryUpdater)this.certificate.GetKeyAlgorithmInfo();
-          keyBlob.WriteArray(dsaKey.GetParameters().WN().A());
-          keyBlob.WriteArray(dsaKey.GetParameters().Wl().A());
-          keyBlob.WriteArray(dsaKey.GetParameters().WM().A());
+          keyBlob.WriteArray(dsaKey.GetParameters().GetPrimeP().A());
+          keyBlob.WriteArray(dsaKey.GetParameters().GetSubprimeQ().A());
+          keyBlob.WriteArray(dsaKey.GetParameters().GetGeneratorG().A());
           keyBlob.WriteArray(dsaKey.GetPublicValue().A());
         }
         if (MelmeTro.PortOps.SendFileOpBase.AreEqual<string, string>(outputFormat, "SSH2PublicKey", 'Ĳ', 'ď'))

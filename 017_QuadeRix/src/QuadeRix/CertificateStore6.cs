@@ -509,7 +509,7 @@ namespace QuadeRix {
             AsymmetricKey2 factory = (AsymmetricKey2)AsymmetricKey2.Create("RSA");
             BigIntegerValue modulus = new BigIntegerValue(1, ((RsaPublicKeyInfo)keyData).ModulusField.Magnitude);
             BigIntegerValue exponent = new BigIntegerValue(1, ((RsaPublicKeyInfo)keyData).ExponentField.Magnitude);
-            key = factory.CreateSignature(new KeyPair(modulus, exponent));
+            key = (IEntryBytes)factory.CreateSignature(new KeyPair(modulus, exponent));
           } else if(keyData is Asn1BigInteger) {
             // Prime, subprime and generator come from the DSA domain parameters in the algorithm
             // identifier, in that order.
@@ -521,7 +521,7 @@ namespace QuadeRix {
             BigIntegerValue generator = new BigIntegerValue(1, parameters.PublicKey.Magnitude);
             DsaPublicKeySpec2 spec = new DsaPublicKeySpec2(publicValue, prime, subPrime, generator);
             AsymmetricKey2 factory = (AsymmetricKey2)AsymmetricKey2.Create("DSA");
-            key = factory.CreateSignature(spec);
+            key = (IEntryBytes)factory.CreateSignature(spec);
           }
         }
         catch(Exception) {
@@ -547,10 +547,10 @@ namespace QuadeRix {
       IEntryBytes publicKey = null;
       string algorithm = "";
       if(found != null && found.i != null) {
-        publicKey = this.CreateKeyObject(found.i);
+        publicKey = (IEntryBytes)this.CreateKeyObject(found.i);
         algorithm = this.GetSignatureAlgorithmName(found.i);
       } else if(this.PrivateKey != null) {
-        publicKey = this.PrivateKey.GetKeyHandle();
+        publicKey = (IEntryBytes)this.PrivateKey.GetKeyHandle();
         if(this.PrivateKey.GetKeyType() == 1) algorithm = "RSA_RSA";
         else if(this.PrivateKey.GetKeyType() == 2) algorithm = "X957_DSA";
       }
