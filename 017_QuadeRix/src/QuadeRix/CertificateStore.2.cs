@@ -34,7 +34,7 @@ namespace QuadeRix
 				int bytesread = 0;
 				try
 				{
-					FileReader fs = new FileReader (f);
+					FileReader fs = new FileReader (f.GetPath ());
 					// The file is read in MaxBufferSize chunks until the read returns 0, so the
 					// whole file ends up in memory.
 					while ((bytesread = fs.uOK (block)) > 0)
@@ -194,7 +194,7 @@ namespace QuadeRix
 				int bytesread = 0;
 				try
 				{
-					FileReader fs = new FileReader (f);
+					FileReader fs = new FileReader (f.GetPath ());
 					while ((bytesread = fs.uOK (block)) > 0)
 					{
 						ms.AppendRange (block, 0, bytesread);

@@ -39,6 +39,9 @@ namespace QuadeRix
 		public void SetSecureMode(bool connect) { SetConnectedState(connect); }
 		public int GetStartMode() { return GetSslStartMode(); }
 		public int GetSslMode() { return GetSslStartMode(); }
+		// The connected state under the names ConnectionWrapper5 calls.
+		public bool GetConnectedFlag() { return IsConnected(); }
+		public void SetConnectedFlag(bool value) { SetConnectedState(value); }
 	}
 	internal class PgpProcessorBase : SmtpSession
 	{
