@@ -39,9 +39,6 @@ namespace QuadeRix
 		public void SetSecureMode(bool connect) { SetConnectedState(connect); }
 		public int GetStartMode() { return GetSslStartMode(); }
 		public int GetSslMode() { return GetSslStartMode(); }
-		// The connected state under the names ConnectionWrapper5 calls.
-		public bool GetConnectedFlag() { return IsConnected(); }
-		public void SetConnectedFlag(bool value) { SetConnectedState(value); }
 	}
 	internal class PgpProcessorBase : SmtpSession
 	{
@@ -1237,6 +1234,9 @@ namespace QuadeRix
 		public CertificateRecord GetSslAcceptServerCert() { return GetTrustedCertificate(); }
 		public void SetSslAcceptServerCert(CertificateRecord certificate) { SetTrustedCertificate(certificate); }
 		public CertificateRecord GetSslServerCert() { return GetServerCertificate(); }
+		// The connected state under the names ConnectionWrapper5 calls.
+		public bool GetConnectedFlag() { return IsConnected(); }
+		public void SetConnectedFlag(bool value) { SetConnectedState(value); }
 
 		internal static void SetStreamLength<T0>(T0 stream, long length, int key1, int key2) where T0 : System.IO.Stream
 		{
