@@ -28,4 +28,10 @@ internal abstract class BufferHandlerBase : IEventSink
     public virtual void OnArraysUpdated(string name, string[] values, string label, bool[] flags)
     {
     }
+
+    /// <summary>The pointer to an address that ResolveIndex gave, moved on by the callers.</summary>
+    internal static System.IntPtr AllocateBuffer(int address, int key1, int key2)
+    {
+        return new System.IntPtr(address);
+    }
 }

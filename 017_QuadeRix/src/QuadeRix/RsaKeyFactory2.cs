@@ -347,5 +347,10 @@ namespace QuadeRix
 			}
 			return (result as IPrivateKey);
 		}
+
+		internal static object ReadStructure(System.IntPtr pointer, System.Type structureType, int key1, int key2)
+		{
+			return System.Runtime.InteropServices.Marshal.PtrToStructure(pointer, structureType);
+		}
 	}
 }
