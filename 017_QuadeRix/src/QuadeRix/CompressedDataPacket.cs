@@ -91,7 +91,7 @@ namespace QuadeRix
             input = new InflateStream(input);
             break;
           case 2:
-            input = new DecoderFilter(input);
+            input = new ZlibInflateStream(input);
             break;
           case 3:
             input = new NWK(input, new NWF(), 4096, 0, false);
@@ -172,7 +172,7 @@ namespace QuadeRix
               Reader2 = new InflateStream(input);
               break;
             case 2:
-              Reader2 = new DecoderFilter(input);
+              Reader2 = new ZlibInflateStream(input);
               break;
             case 3:
               Reader2 = new NWK(input, new NWF(), 4096, 0, false);
