@@ -104,8 +104,11 @@ internal sealed class CertificateExtensionSet : Asn1Element
     #region PolicyInformation
 internal sealed class PolicyInformation : Asn1Element
     {
-        internal PolicyQualifier Qualifier = new PolicyQualifier();
+        internal OptionalEncoder Qualifier = new OptionalEncoder();
         internal EmptyNode Notice = new EmptyNode();
+        // The digest algorithm and the digest, as the PKCS#12 MAC writer (CertificateCodec) names them.
+        internal OptionalEncoder DigestAlgorithm { get { return Qualifier; } set { Qualifier = value; } }
+        internal EmptyNode Digest { get { return Notice; } set { Notice = value; } }
         public PolicyInformation()
         {
             this.Tag = 48;
