@@ -27,7 +27,7 @@ namespace QuadeRix
             }
 
             // The result is converted back to a cell value before being returned.
-            return CellValueConverter.ToCellValue(PropertyRule.ComputeAngle(values[0], 635, 'Ț'));
+            return CellValueConverter.ToCellValue(System.Math.Acos(values[0]));
         }
 
         #region API methods

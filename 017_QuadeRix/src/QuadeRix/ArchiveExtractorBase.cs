@@ -217,10 +217,10 @@ namespace QuadeRix {
       }
       else if (option.HasName("GuiAvailable")) {
         if (option.IsQuery()) {
-          hd = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)IsMasterThread(), 318, 307);
+          hd = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)IsGuiAvailable(), 318, 307);
         }
         else {
-          SetMasterThread(option.GetBool());
+          SetExtendedFlag(option.GetBool());
           hd = "";
         }
       }
@@ -703,7 +703,7 @@ namespace QuadeRix {
         // Existing entry paths seed the duplicate check, so files already listed are not added
         // again.
         ElementList existing = CollectItemPaths();
-        ElementEnumerator tokens = new StringTokenizer2(files, "|");
+        StringTokenizer2 tokens = new StringTokenizer2(files, "|");
 
         // Tokens are split on "|" and trimmed, and an empty token gives the current folder. If a
         // token fails, the whole list is reset.
@@ -748,7 +748,7 @@ namespace QuadeRix {
     /// prefix ending in a separator, or by a wildcard on the file name. Empty patterns are ignored.
     /// </summary>
     protected internal bool NeedsUpdate(string path, string patterns, bool resolve) {
-      ElementEnumerator tokens = new StringTokenizer2(patterns, "|");
+      StringTokenizer2 tokens = new StringTokenizer2(patterns, "|");
 
       while ((tokens as StringTokenizer2).HasMoreTokens()) {
         string pattern = EnumParser.TrimText<string>((tokens as StringTokenizer2).NextToken(), 565, 575);

@@ -709,5 +709,6 @@ namespace QuadeRix {
 			protected internal string NormalizeEntryPath(string path) { return GetFileNamePart(path); }
 			protected internal string StringToString(string path) { return GetDirectoryPart(path); }
 			protected internal void ApplyAttributes(FileWrapper f, int attrs) { SetFileAttributes(new FileInfoWrapper(f.GetPath()), attrs); }
+			protected internal int ComputeAttributeFlags(FileWrapper f, bool withsubdirs) { return GetAttributesChecked(new FileInfoWrapper(f.GetPath()), withsubdirs); }
 		}
 }

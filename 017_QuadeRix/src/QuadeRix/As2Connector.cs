@@ -592,7 +592,7 @@ namespace QuadeRix
 
 		public static string SanitizeFileName(string fileName)
 		{
-			char[] invalidChars = ZipWriterAdapter.GetInvalidNameChars(693, 'ʈ');
+			char[] invalidChars = System.IO.Path.GetInvalidFileNameChars();
 			return ReplaceChars(fileName, invalidChars);
 		}
 
@@ -823,7 +823,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					manager = new ResourceManager(PathAndCryptoSupport.JoinPaths<string, string>("MelmeTro.As2connectOps.resx.", resourceSet, 44, 11), VmlDrawingBuilder.VmlShape.GetTypeAssembly<Type>(typeof(As2Connector), '̬', '̌'));
+					manager = new ResourceManager(PathAndCryptoSupport.JoinPaths<string, string>("MelmeTro.As2connectOps.resx.", resourceSet, 44, 11), NAV.GetTypeAssembly(typeof(As2Connector), '̬', '̌'));
 					resourceManagers.Set(resourceSet, manager);
 				}
 				// An empty culture falls back to the current culture of the thread.

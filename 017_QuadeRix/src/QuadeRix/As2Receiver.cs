@@ -1463,7 +1463,7 @@ namespace QuadeRix {
                     if (logger.IsPathSet()) {
                         string message = "FAILURE delivering asynchronous receipt: " + ConnectionException.GetExceptionText(ex);
                         logger.WriteText(".debug", state.u);
-                        logger.WriteText(".debug", MelmeTro.BeldeVio.ListOperations.ReadStackTrace<Exception>(ex, 937, 990));
+                        logger.WriteText(".debug", FileUtils.ExceptionText(ex));
                         if (IsInList(LogOptionStatus)) {
                             logger.WriteText(".log", message);
                         }

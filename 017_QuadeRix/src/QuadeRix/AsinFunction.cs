@@ -36,7 +36,7 @@ namespace QuadeRix
             }
 
             // The result is converted back to a cell value before being returned.
-            return CellValueConverter.ToCellValue(CDataMySqlProvider.EvaluateTrigFunction(values[0], 584, 574));
+            return CellValueConverter.ToCellValue(System.Math.Asin(values[0]));
         }
 
         #region API methods

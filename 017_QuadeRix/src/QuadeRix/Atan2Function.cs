@@ -29,7 +29,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = CellValueConverter.ToCellValue(FillList.GetAngle(first[0], second[0], 'ð', 207));
+				result = CellValueConverter.ToCellValue(Math.Atan2(second[0], first[0]));
 			}
 			return result;
 		}

@@ -19,7 +19,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = CellValueConverter.ToCellValue(CDataMySqlProvider.EvaluateTrigFunction(value[0], 638, 521));
+				result = CellValueConverter.ToCellValue(Math.Cos(value[0]));
 			}
 			return result;
 		}
