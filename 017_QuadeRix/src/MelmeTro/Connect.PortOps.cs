@@ -74,9 +74,9 @@ namespace MelmeTro
 					try
 					{
 						prov.Config("GuiAvailable=false");
-						if (!FileUtils.IsNullOrEmpty(endpoint.RemoveValue("%MessageID%")))
+						if (!FileUtils.IsNullOrEmpty(endpoint.GetValue("%MessageID%")))
 						{
-							prov.SetMessageId(endpoint.RemoveValue("%MessageID%"));
+							prov.SetMessageId(endpoint.GetValue("%MessageID%"));
 						}
 						if (!FileUtils.IsNullOrEmpty(endpoint.GetRestartPath()))
 						{
@@ -95,14 +95,14 @@ namespace MelmeTro
 								object dictCustomDatas = FileUtils.SplitString(prov.GetLogDirectory(), "*");
 								if (dictCustomDatas is string[] && loogKey.Length > 0)
 								{
-									object messageId2Do = endpoint.RemoveValue(messageId);
+									object messageId2Do = endpoint.GetValue(messageId);
 									foreach (string dic in dictCustomDatas as string[])
 									{
 										FileUtils.CopyFileIfNewer(dic, FileUtils.ResolveTemplatePath(context, FileUtils.GetPathName(dic), (string)messageId2Do));
 									}
 								}
 								FileUtils.CreateFolderRecursive(prov.GetLogDirectory());
-								prov.SetMessageId(endpoint.RemoveValue(messageId));
+								prov.SetMessageId(endpoint.GetValue(messageId));
 								sendFile.SetMessageId(messageId);
 							}
 						}

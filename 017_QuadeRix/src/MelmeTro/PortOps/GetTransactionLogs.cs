@@ -113,7 +113,7 @@ namespace MelmeTro.PortOps
 
 		internal sealed class LogHolder
 		{
-			internal RsbConnection Connection;
+			internal RsbConnection2 Connection;
 		}
 	}
 }

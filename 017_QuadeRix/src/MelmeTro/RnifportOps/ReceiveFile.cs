@@ -399,8 +399,8 @@ namespace MelmeTro.RnifportOps
 							// waiting on the outbound connection.
 							object p = As2Connector.GetHttpResponse(this.context);
 
-							MonthReader.ResetResponse<HttpResponse>(p as HttpResponse, 401, 412);
-							AlgorithmIdentifier.EndResponse<HttpResponse>(p as HttpResponse, '\u023b', 517);
+							(p as HttpResponse).Flush();
+							(p as HttpResponse).Close();
 
 							SendAckAsync();
 						}
