@@ -90,7 +90,7 @@ namespace MelmeTro
 				{
 					if (ExtraFlag)
 					{
-						ByteCount = GetTimeDifference(SslConfig.q());
+						ByteCount = GetTimeDifference(SslConfig.DataDirectory());
 					}
 					Object[] fl = QuadeRix.FileUtils.SplitByComma(localPath, true);
 					if((fl as string[]) == null)

@@ -2635,7 +2635,7 @@ namespace QuadeRix {
                 if (ConnectionHandlerBase2.FindTextIndex<string, string>(contentType, "application/pkcs7-mime", 76, 36) >= 0 && ConnectionHandlerBase2.FindTextIndex<string, string>(part.GetContentTypeParameters(), "certs-only", 577, 553) >= 0) {
                     string certFile = "";
                     if (EncodeStream.GetStringLength<string>(cemCertDir, 626, 581) > 0) {
-                        string name = SanitizeFileName(state.hpy.GetReceiverId() + "_" + part.GetContentId(), true) + ".cer";
+                        string name = SanitizeFileName(state.hpy.GetReceiverId() + "_" + ((MimeEntity)part).GetContentId(), true) + ".cer";
                         certFile = cemCertDir + name;
                         try {
                             FileWrapper file = new FileWrapper(certFile);
@@ -2660,7 +2660,7 @@ namespace QuadeRix {
                         }
                     }
                     try {
-                        state.hpy.AttachCertificateContent(part.GetContentId(), part.GetBody(), certFile);
+                        state.hpy.AttachCertificateContent(((MimeEntity)part).GetContentId(), part.GetBody(), certFile);
                     } catch (ConnectionException) {
                         // If attaching fails, the new file is removed so no empty certificate file
                         // is left behind.
@@ -2709,7 +2709,7 @@ namespace QuadeRix {
                 if (stopAtDot && current == '.') {
                     break;
                 }
-                if (current == '_' || current == '-' || RecordEventSink.MatchesToken(current, 224, '¾')) {
+                if (current == '_' || current == '-' || char.IsLetterOrDigit(current)) {
                     result = result + current;
                 }
             }
@@ -3057,7 +3057,7 @@ namespace QuadeRix {
         internal static OutputSettings FindInSituFile(string from, string to, bool matchSender, InSituTest test, ref string log) {
             log = log + "[AS2Receiver, InSitu] Looking for InSitu File from " + from + ".\r\n";
             DirectoryInfo directory = new DirectoryInfo(test.GetTestDirectory());
-            FileInfo[] files = (FileInfo[])ResultHandlerBase.i<DirectoryInfo, string>(directory, "*.xml", 480, 503);
+            FileInfo[] files = directory.GetFiles("*.xml");
             long newest = 0L;
             int newestIndex = -1;
             OutputSettings found = null;
@@ -3274,7 +3274,7 @@ namespace QuadeRix {
             }
             string directory = inSituTest.GetOutputDirectory();
             object options = inSituResult.RightOptions;
-            object status = inSituResult.ctx;
+            object status = inSituResult.Root;
             if (options is SegmentList) {
                 SegmentList list = (SegmentList)options;
                 if (list.CurrentSegment != null) {

@@ -1847,7 +1847,7 @@ namespace QuadeRix
 
 			if (InSituTest != null && (aa || ReceiptDeliveryOption == "" || MdnOptions.Equals("")))
 			{
-				SavePayloadFile(aq, InSituTest.ctx, false);
+				SavePayloadFile(aq, InSituTest.Root, false);
 				DebugInfo = DebugInfo + "[AS2Sender, InSitu] Results of moving file: " + InSituInfo.CollectFileErrors(InSituTest);
 			}
 
@@ -3965,7 +3965,7 @@ namespace QuadeRix
 							SavePayloadFile(ah, (SegmentBase)InSituTest.LeftOptions.Parser, false);
 						}
 
-						SavePayloadFile(ah, InSituTest.ctx, false);
+						SavePayloadFile(ah, InSituTest.Root, false);
 
 						this.DebugInfo = this.DebugInfo + "[AS2Sender, InSitu] Results of moving file: " + InSituInfo.CollectFileErrors(InSituTest);
 					}

@@ -132,7 +132,7 @@ namespace QuadeRix {
                     flag = InSituTest == null;
                     if (!flag) {
                         description = ((ConnectionException) error).Describe();
-                        SavePayloadFile(description, InSituTest.ctx, false);
+                        SavePayloadFile(description, InSituTest.Root, false);
                     }
                     throw error;
                 }

@@ -100,7 +100,7 @@ namespace MelmeTro.SftpportOps {
       // files compared against the remote listing.
       this.IsAborted = EncodeStream.GetStringLength<string>(this.SessionToken, 252, 203) != 0 && !TextCodec.EqualsIgnoreCase(this.SessionToken, "None");
       if (this.IsAborted) {
-        this.TimeDiffTicks = this.MeasureTimeDiff(this.KeyOptions.q());
+        this.TimeDiffTicks = this.MeasureTimeDiff(this.KeyOptions.DataDirectory());
       }
       // Reset so that leftover errors from an earlier run cannot make this run fail.
       errorText = "";
