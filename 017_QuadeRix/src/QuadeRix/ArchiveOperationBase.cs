@@ -710,5 +710,6 @@ namespace QuadeRix {
 			protected internal string StringToString(string path) { return GetDirectoryPart(path); }
 			protected internal void ApplyAttributes(FileWrapper f, int attrs) { SetFileAttributes(new FileInfoWrapper(f.GetPath()), attrs); }
 			protected internal int ComputeAttributeFlags(FileWrapper f, bool withsubdirs) { return GetAttributesChecked(new FileInfoWrapper(f.GetPath()), withsubdirs); }
+			protected internal void WaitForMilliseconds(int milliseconds) { OnSocketTimeout(milliseconds); }
 		}
 }
