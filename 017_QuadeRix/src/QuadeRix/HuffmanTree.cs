@@ -49,11 +49,11 @@ namespace QuadeRix {
         public void Build() {
             try {
                 var root = BuildTree(Counts);
-                (root as HuffmanNode).AssignLengths(Lengths, 0);
+                (root as HuffmanNode).WriteCodes(Lengths, 0);
                 var lengthCounts = LimitLengths(Lengths);
                 AssignCodes(Lengths, (short[]) lengthCounts);
-            } catch (ConnectionException error) {
-                if (error.ReadErrorCode() == 132) {
+            } catch (ProtocolException error) {
+                if (error.GetErrorCode() == 132) {
                     this.HandleSingleSymbol();
                 } else {
                     throw error;
@@ -79,14 +79,14 @@ namespace QuadeRix {
         }
 
         private HuffmanNode BuildTree(short[] counts) {
-            var heap = new NodeHeap(counts, counts.Length);
+            var heap = new HuffmanHeap(counts, counts.Length);
             while (heap.Count > 1) {
-                var first = heap.Pop();
-                var second = heap.Pop();
-                heap.Push(new HuffmanNode(first as HuffmanNode, second as HuffmanNode));
+                var first = heap.ExtractMin();
+                var second = heap.ExtractMin();
+                heap.Insert(new HuffmanNode(first as HuffmanNode, second as HuffmanNode));
             }
 
-            var root = heap.Pop();
+            var root = heap.ExtractMin();
             return (HuffmanNode) root;
         }
 
@@ -114,14 +114,14 @@ namespace QuadeRix {
             }
 
             try {
-                var heap = new NodeHeap(Counts, Counts.Length);
+                var heap = new HuffmanHeap(Counts, Counts.Length);
                 for (var length = (int) MaxBits; length >= 1; length--) {
                     for (var count = 0; count < lengthCounts[length]; count++) {
-                        lengths[heap.Pop().Symbol] = (byte) length;
+                        lengths[heap.ExtractMin().Symbol] = (byte) length;
                     }
                 }
-            } catch (ConnectionException error) {
-                if (error.ReadErrorCode() == 132) {
+            } catch (ProtocolException error) {
+                if (error.GetErrorCode() == 132) {
                     throw new ConnectionException(199, "Unexpected trivial heap.");
                 }
 
