@@ -43,5 +43,7 @@ namespace QuadeRix
             internal XmlStreamParser Sink;
             internal UTF8Encoding Encoding;
         }
+
+        internal static double ToDoubleValue<T>(T value, int key1, char key2) { return System.Convert.ToDouble(value); }
     }
 }

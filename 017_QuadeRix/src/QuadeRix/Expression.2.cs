@@ -161,16 +161,16 @@ namespace QuadeRix
             // Now, parse...
             try
             {
-                while (!FileUtils.IsNullOrEmpty(expr = tokenizer.o()))
+                while (!FileUtils.IsNullOrEmpty(expr = tokenizer.Translate()))
                 {
-                    switch (tokenizer.v())
+                    switch (tokenizer.State())
                     {
                         case 2:
-                            operands.Push(new ParameterNode(tokenizer.n(), expr, evalFlags));
+                            operands.Push(new ParameterNode(tokenizer.Position(), expr, evalFlags));
                             break;
 
                         case 3:
-                            operands.Push(new LiteralNode(tokenizer.n(), expr, evalFlags));
+                            operands.Push(new LiteralNode(tokenizer.Position(), expr, evalFlags));
                             break;
 
                         case 1:
@@ -226,10 +226,10 @@ namespace QuadeRix
                             }
                             break;
                          default:
-                            throw new ConnectorException(tokenizer.n(), "Unknown token: " + expr + 
+                            throw new ConnectorException(tokenizer.Position(), "Unknown token: " + expr + 
                                 ".");
                     }
-                    lastPos = tokenizer.v();
+                    lastPos = tokenizer.State();
                 }
 
                 // Process remaining operands
@@ -245,7 +245,7 @@ namespace QuadeRix
                 // failure.
                 if (ex.GetCode() == -1)
                 {
-                    ex.SetCode(tokenizer.n());
+                    ex.SetCode(tokenizer.Position());
                 }
                 throw ex;
             }
@@ -253,7 +253,7 @@ namespace QuadeRix
             {
                 // Any other failure is wrapped, for example a stack pop on an empty stack from
                 // unbalanced input.
-                throw new ConnectorException(tokenizer.n(), FileUtils.ExceptionMessage(ex));
+                throw new ConnectorException(tokenizer.Position(), FileUtils.ExceptionMessage(ex));
             }
 
             // something left from parsing?

@@ -220,6 +220,18 @@ namespace QuadeRix {
         public void q(int days) { SetExpirationDate(days); }
         public string v(string reason) { return RevokeKey(reason); }
         public void w() { Reset(); }
+        public void n(string userId) { AddRevoker(userId); }
+        public void D(string userId, string passphrase) { CreateKey(userId, passphrase); }
+        public void o(string userId) { DeleteKey(userId); }
+        public void r(string fileName, bool useArmor) { ExportPublicKey(fileName, useArmor); }
+        public void S(string fileName, bool useArmor) { ExportSecretKey(fileName, useArmor); }
+        public void H(string fileName, string userId) { ImportKey(fileName, userId); }
+        public string A() { return ListKeys(); }
+        public string L() { return ListSignatures(); }
+        public string y() { return ListSubkeys(); }
+        public void F(string path) { LoadKeyring(path); }
+        public void L(string path) { SaveKeyring(path); }
+        public void v(string userId, string issuerUserId) { SignUserId(userId, issuerUserId); }
 
         public void Reset()
         {
