@@ -11,9 +11,16 @@ namespace QuadeRix
 		private int bufferLength = 0;
 		internal static int[] CounterTable;
 		private ReaderBuffer state;
+		private int Q;
+		private long O;
+		private struct ReaderBuffer
+		{
+			internal byte[] d;
+			internal InputStream o;
+		}
 		public DecryptingStream2(InputStream a, byte[] b, long c)
 		{
-			base.Q = 0;
+			this.Q = 0;
 			this.O = 0;
 			this.state.d = null;
 			this.state.o = a;
@@ -185,15 +192,15 @@ namespace QuadeRix
 		{
 			// Q is the read position inside the decrypted buffer, and reaching bufferLength
 			// triggers the next chunk.
-			if (base.Q >= this.bufferLength)
+			if (this.Q >= this.bufferLength)
 			{
-				base.Q = 0;
+				this.Q = 0;
 				if (!this.FillBuffer())
 				{
 					return -1;
 				}
 			}
-			return this.state.d[base.Q++] & 255;
+			return this.state.d[this.Q++] & 255;
 		}
 
 		private bool FillBuffer()

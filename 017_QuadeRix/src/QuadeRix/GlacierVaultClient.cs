@@ -329,7 +329,7 @@ namespace QuadeRix
           DecryptionModeTransform p = this.CreateDecryptor();
           object obj1 = ((TransferConnection)this).GetOutputStream();
           EncryptingStream obj2 = new EncryptingStream((obj1 as StreamWrapper), p);
-          this.AttachOutput(obj2);
+          ((TransferConnection)this).SetOutputStream(obj2);
         }
         else
         {
@@ -483,7 +483,7 @@ namespace QuadeRix
 
     void StoreResponseData(TextBuffer2 dest)
     {
-      dest.SetData(this.GetResponseData());
+      dest.SetData(this.fj());
     }
 
     /// <summary>
@@ -2323,7 +2323,7 @@ namespace QuadeRix
 
     public void SetEncryptorAndWrite(StreamWrapper x)
     {
-      this.AttachOutput(x);
+      ((TransferConnection)this).SetOutputStream(x);
 
       // Reset the local file path property (if any).
       if (x != null)
