@@ -675,5 +675,8 @@ namespace QuadeRix
 				throw new ConnectionException(CodeWriteError, "Error writing recorded data to file.");
 			}
 		}
+
+		public int Is() { return GetTimeoutSeconds(); }
+		public void uu(int value) { SetTimeout(value); }
 	}
 }

@@ -57,8 +57,8 @@ namespace QuadeRix
 				// Starting values are format 0 (X12), operation 0 (CREATE), empty text and mode 0
 				// (AUTOMATIC).
 				writer.SetMode(0);
-				writer.G(0);
-				writer.I("");
+				writer.SetFileWriteMode(0);
+				writer.SetFileName("");
 				writer.SetCount(0);
 			}
 			catch (ConnectionException)
@@ -212,7 +212,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				writer.G(code);
+				writer.SetFileWriteMode(code);
 			}
 			catch (ConnectionException ex)
 			{
@@ -269,7 +269,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				writer.I(text);
+				writer.SetFileName(text);
 			}
 			catch (ConnectionException ex)
 			{
@@ -430,7 +430,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				writer.F(code);
+				writer.SetSegmentSuffix(code);
 			}
 			catch (ConnectionException ex)
 			{
@@ -638,7 +638,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				writer.Xs((StreamWrapper)stream);
+				writer.SetOutput((StreamWrapper)stream);
 			}
 			catch (ConnectionException ex)
 			{
@@ -686,7 +686,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				writer.E();
+				writer.StartGroup();
 			}
 			catch (ConnectionException ex)
 			{
@@ -710,7 +710,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				writer.o(name);
+				writer.StartLoop(name);
 			}
 			catch (ConnectionException ex)
 			{
@@ -722,7 +722,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				writer.H(directory);
+				writer.StartSegment(directory);
 			}
 			catch (ConnectionException ex)
 			{
@@ -734,7 +734,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				writer.XN(mask);
+				writer.StartTransaction(mask);
 			}
 			catch (ConnectionException ex)
 			{
@@ -758,7 +758,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				writer.XX(password);
+				writer.WriteTransactionText(password);
 			}
 			catch (ConnectionException ex)
 			{
