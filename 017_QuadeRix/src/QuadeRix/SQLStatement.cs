@@ -490,6 +490,7 @@ namespace QuadeRix
 		}
 		/// <summary>Whether the key container exists and can be opened; the last two arguments are not used.</summary>
 		internal static bool y<T0>(T0 info, int key1, char key2) where T0 : class { return ((System.Security.Cryptography.CspKeyContainerInfo)(object)info).Accessible; }
+		internal static double ComputeValue(double value, char key1, int key2) { return System.Math.Exp(value); }
 	}
 
 	public class ParseState : Object

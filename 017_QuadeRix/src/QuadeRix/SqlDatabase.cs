@@ -15,6 +15,8 @@ namespace QuadeRix
 			return encoding.GetCharCount(bytes, index, count);
 		}
 
+		internal static uint d<T0>(T0 text, int key1, int key2) where T0 : class { return uint.Parse((string)(object)text); }
+
 		private UntypedList parameters;
 		private IsTextFunction.TextReadState state;
 		private Community.CsharpSqlite.SQLiteClient.SqliteConnection kxp;

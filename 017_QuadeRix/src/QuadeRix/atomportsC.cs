@@ -14,6 +14,8 @@ namespace QuadeRix
     /// </summary>
     sealed class AtomFeedWriter : IProgressHandler, IItemReporter
     {
+        internal static float ParseSingle<T0>(T0 text, int key1, int key2) where T0 : class { return float.Parse(text as string, System.Globalization.CultureInfo.InvariantCulture); }
+
         //Atom MIME type
         public const string ContentType = "application/atom+xml";
         
