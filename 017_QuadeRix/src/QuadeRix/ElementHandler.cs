@@ -6,7 +6,7 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class ElementHandler : XmlParser
 	{
-		private NameValuePair2.PairNodes current;
+		private ParamEntry.PairNodes current = new ParamEntry.PairNodes();
 
 		public ElementHandler() : base(null, new object())
 		{

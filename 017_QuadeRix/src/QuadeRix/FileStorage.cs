@@ -280,8 +280,8 @@ namespace QuadeRix
 			if ((object)a_0 as BinaryCondition != null)
 			{
 				object obj = (object)a_0 as BinaryCondition;
-				this.DeleteMatching((obj as BinaryCondition).kst, a_1);
-				this.DeleteMatching((obj as BinaryCondition).x, a_1);
+				this.DeleteMatching((obj as BinaryCondition).Left, a_1);
+				this.DeleteMatching((obj as BinaryCondition).Right, a_1);
 				return;
 			}
 			// The key to delete is always the first parameter, whatever comparison is being

@@ -124,19 +124,19 @@ namespace QuadeRix
       }
       private void parseQuery(Uri url)
       {
-        foreach (NameValuePair2 data in NameValuePair2.ParseRow(url.Query, '&'))
+        foreach (ParamEntry data in ParamEntry.ParseParams(url.Query, '&'))
         {
           if (data.MatchesName("ContentType"))
           {
-            this._contentType = data.GetRawValue();
+            this._contentType = data.GetValue();
           }
           else if (data.MatchesName("SharedKey") || data.MatchesName("SecretKey"))
           {
-            _secretKey = data.GetRawValue();
+            _secretKey = data.GetValue();
           }
           else if (data.MatchesName("AccessKey"))
           {
-            _accessKey = data.GetRawValue();
+            _accessKey = data.GetValue();
           }
         }
         // Both keys are required; a missing one throws here, before any request is made.

@@ -262,6 +262,13 @@ namespace QuadeRix
 			return MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(name, "=\"", value, "\"", 'À', 228) as string;
 		}
 
+		/// <summary>The code list being collected and the field name it is registered under.</summary>
+		internal sealed class PairNodes
+		{
+			internal ElementList Name;
+			internal TextBuffer2 Value = new TextBuffer2();
+		}
+
 		private void DecodeEncodedValue()
 		{
 			if (!encoded) return;
