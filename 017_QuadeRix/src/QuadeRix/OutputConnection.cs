@@ -51,8 +51,8 @@ namespace QuadeRix
                 EdiWriter writer = new NumberParser(this, this);
                 this.state.Formatter = writer as NumberParser;
                 // Defaults: mode 0 (CREATE), empty text value and protocol 0 (AUTOMATIC).
-                this.state.Formatter.G(0);
-                this.state.Formatter.I("");
+                this.state.Formatter.SetFileWriteMode(0);
+                this.state.Formatter.SetFileName("");
                 this.state.Formatter.SetCount(0);
             }
             catch (ConnectionException)
@@ -110,7 +110,7 @@ namespace QuadeRix
         {
             try
             {
-                this.state.Formatter.G(value);
+                this.state.Formatter.SetFileWriteMode(value);
             }
             catch (ConnectionException e)
             {
@@ -170,7 +170,7 @@ namespace QuadeRix
         {
             try
             {
-                this.state.Formatter.I(value);
+                this.state.Formatter.SetFileName(value);
             }
             catch (ConnectionException e)
             {
@@ -302,7 +302,7 @@ namespace QuadeRix
         /// </summary>
         public int GetDepth()
         {
-            return this.state.Formatter.n();
+            return this.state.Formatter.GetCount();
         }
 
         public string GetDepthName()
@@ -335,7 +335,7 @@ namespace QuadeRix
         {
             try
             {
-                this.state.Formatter.F(value);
+                this.state.Formatter.SetSegmentSuffix(value);
             }
             catch (ConnectionException e)
             {
@@ -540,7 +540,7 @@ namespace QuadeRix
         {
             try
             {
-                this.state.Formatter.Xs((StreamWrapper)stream);
+                this.state.Formatter.SetOutput((StreamWrapper)stream);
             }
             catch (ConnectionException e)
             {
