@@ -782,5 +782,6 @@ namespace QuadeRix
         {
             scriptPath = a;
         }
+        internal static void ApplyOptions<T0>(T0 extensions, int options, int key, int seed) where T0 : nsoftware.Sys.Internal.Public.StructBase { ((nsoftware.Sys.Internal.Public.RASDIALEXTENSIONS)(object)extensions).dwfOptions = options; }
     }
 }

@@ -1120,5 +1120,6 @@ namespace QuadeRix
         }
       }
     }
+      internal static System.IntPtr ToNativeHandle<T0>(T0 structure, int key, int seed) where T0 : nsoftware.Sys.Internal.Public.StructBase { return structure; }
   }
 }

@@ -58,5 +58,6 @@ namespace QuadeRix
 				}
 			}
 		}
+		internal static int GetErrorCode<T0>(T0 status, int key, char seed) where T0 : nsoftware.Sys.Internal.Public.StructBase { return ((nsoftware.Sys.Internal.Public.RASCONNSTATUS)(object)status).dwError; }
 	}
 }

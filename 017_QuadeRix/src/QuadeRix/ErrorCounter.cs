@@ -20,5 +20,6 @@ namespace QuadeRix {
 		public int GetErrorCount() {
 			return this.errorCount;
 		}
+		internal static string GetEntryName<T0>(T0 parameters, int key, char seed) where T0 : nsoftware.Sys.Internal.Public.StructBase { return ((nsoftware.Sys.Internal.Public.RASDIALPARAMS)(object)parameters).szEntryName; }
 	}
 }

@@ -65,5 +65,6 @@ internal class ListItem : EdiNodeBase
 	{
 		EdiHelpers.AppendZeroPadded3(this.state.Index, z);
 	}
+	internal static string DeviceTypeOf<T0>(T0 entry, int key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY { return entry.szDeviceType; }
 }
 }

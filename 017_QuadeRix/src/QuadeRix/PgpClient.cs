@@ -808,6 +808,7 @@ namespace QuadeRix {
 			internal PgpState() {
 			}
 		}
+		internal static void WriteIntAtPointer(System.IntPtr buffer, int offset, int value, int key, int seed) { System.Runtime.InteropServices.Marshal.WriteInt32(buffer, offset, value); }
 	}
 
 	#endregion  // PgpClient class

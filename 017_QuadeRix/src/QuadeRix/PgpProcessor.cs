@@ -3102,5 +3102,6 @@ namespace QuadeRix
                 eventSink.K(total, percent, direction, flags);
             }
         }
+        internal static long ComputeChecksum(System.IntPtr buffer, int key, int seed) { return buffer.ToInt64(); }
     }
 }

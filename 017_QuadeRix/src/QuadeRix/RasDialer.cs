@@ -489,7 +489,7 @@ namespace QuadeRix {
 								// form the base and the fields set on this object only override
 								// them. Without a name, the fields set here are dialed directly.
 								if (EncodeStream.GetStringLength<string>(entryName, 346, 365) > 0) {
-									ListExpression.FillDialParams<string, RasApi.RASDIALPARAMS>(dialParams, entryName, 'ȹ', 593);
+									dialParams.szEntryName = entryName;
 									// On WinCE the user, password and domain from this object are
 									// used directly. On other platforms they come from
 									// RasGetCredentials first.
@@ -497,9 +497,9 @@ namespace QuadeRix {
 										WriteDebug(PathAndCryptoSupport.JoinPaths<string, string>("UserName: ", runtime.p, 117, 82));
 										WriteDebug("Password: ********");
 										WriteDebug(PathAndCryptoSupport.JoinPaths<string, string>("Domain: ", runtime.U, 422, 385));
-										Rc4Codec.SetDialParams<string, RasApi.RASDIALPARAMS>(dialParams, runtime.p, 348, 362);
-										ListExpression.FillDialParams<string, RasApi.RASDIALPARAMS>(dialParams, password, 'ş', 310);
-										ListExpression.FillDialParams<string, RasApi.RASDIALPARAMS>(dialParams, runtime.U, '̐', 890);
+										dialParams.szUserName = runtime.p;
+										dialParams.szPassword = password;
+										dialParams.szDomain = runtime.U;
 									} else {
 										RasApi.RASCREDENTIALS credentials = new RasApi.RASCREDENTIALS();
 										// The mask requests user name (1), password (2) and domain
@@ -511,13 +511,13 @@ namespace QuadeRix {
 										result = RasApi.Ras.RasGetCredentials.Invoke(GetPhonebookPath(), entryName, CompressedArchive.ToNativeHandle<RasApi.StructBase>(credentials, 55, 79));
 										if (result == 0) {
 											if ((SecretList.ReadMask<RasApi.RASCREDENTIALS>(credentials, '˻', 731) & 1) != 0) {
-												Rc4Codec.SetDialParams<string, RasApi.RASDIALPARAMS>(dialParams, ListCursor.GetUserName<RasApi.RASCREDENTIALS>(credentials, 641, '˦'), 999, 977);
+												dialParams.szUserName = ListCursor.GetUserName<RasApi.RASCREDENTIALS>(credentials, 641, '˦');
 											}
 											if ((SecretList.ReadMask<RasApi.RASCREDENTIALS>(credentials, 'Ǹ', 472) & 2) != 0) {
-												ListExpression.FillDialParams<string, RasApi.RASDIALPARAMS>(dialParams, ConnectionInfo3.ExtractPassword<RasApi.RASCREDENTIALS>(credentials, '\u0099', 217), 'ϳ', 922);
+												dialParams.szPassword = ConnectionInfo3.ExtractPassword<RasApi.RASCREDENTIALS>(credentials, '\u0099', 217);
 											}
 											if ((SecretList.ReadMask<RasApi.RASCREDENTIALS>(credentials, 'ŀ', 352) & 4) != 0) {
-												ListExpression.FillDialParams<string, RasApi.RASDIALPARAMS>(dialParams, MelmeTro.src.view_rst.ReadDomain<RasApi.RASCREDENTIALS>(credentials, 730, 660), 'ϫ', 897);
+												dialParams.szDomain = MelmeTro.src.view_rst.ReadDomain<RasApi.RASCREDENTIALS>(credentials, 730, 660);
 											}
 										}
 									}
@@ -529,37 +529,37 @@ namespace QuadeRix {
 									WriteDebug("RasGetEDParams bGetPass: {0}", hasPassword);
 									WriteDebug("szEntryName = {0}", ErrorCounter.GetEntryName<RasApi.RASDIALPARAMS>(dialParams, 804, '̬'));
 									WriteDebug("szPhoneNumber = {0}", MelmeTro.PdfportOps.WebStart.GetPhoneNumber<RasApi.RASDIALPARAMS>(dialParams, 76, '['));
-									WriteDebug("szCallbackNumber = {0}", RasDialException.ReadDialParam<RasApi.RASDIALPARAMS>(dialParams, 'ɷ', 564));
+									WriteDebug("szCallbackNumber = {0}", dialParams.szCallbackNumber);
 									WriteDebug("szUserName = {0}", ShortKeyCipher.ReadUserName<RasApi.RASDIALPARAMS>(dialParams, 'Ȅ', 'ȱ'));
 									WriteDebug("szPassword = {0}", "********");
-									WriteDebug("szDomain = {0}", RasDialException.ReadDialParam<RasApi.RASDIALPARAMS>(dialParams, 'û', 191));
+									WriteDebug("szDomain = {0}", dialParams.szDomain);
 									WriteDebug("overrideEntrySettings = {0}", runtime.s);
 									// OverrideEntrySetting lets non-empty local fields replace
 									// what the phonebook stored. Empty fields keep the stored
 									// values.
 									if (runtime.s) {
 										if (EncodeStream.GetStringLength<string>(runtime.D, 725, 738) > 0) {
-											OlapCubeCommand.SetPhoneNumber<RasApi.RASDIALPARAMS, string>(dialParams, runtime.D, 528, 603);
+											dialParams.szCallbackNumber = runtime.D;
 										}
 										if (EncodeStream.GetStringLength<string>(phoneNumber, 106, 93) > 0) {
-											Rc4Codec.SetDialParams<string, RasApi.RASDIALPARAMS>(dialParams, phoneNumber, 276, 291);
+											dialParams.szPhoneNumber = phoneNumber;
 										}
 										if (EncodeStream.GetStringLength<string>(runtime.p, 80, 103) > 0) {
-											Rc4Codec.SetDialParams<string, RasApi.RASDIALPARAMS>(dialParams, runtime.p, 145, 167);
+											dialParams.szUserName = runtime.p;
 										}
 										if (EncodeStream.GetStringLength<string>(password, 535, 544) > 0) {
-											ListExpression.FillDialParams<string, RasApi.RASDIALPARAMS>(dialParams, password, 'Ο', 1014);
+											dialParams.szPassword = password;
 										}
 										if (EncodeStream.GetStringLength<string>(runtime.U, 27, 44) > 0) {
-											ListExpression.FillDialParams<string, RasApi.RASDIALPARAMS>(dialParams, runtime.U, 'î', 132);
+											dialParams.szDomain = runtime.U;
 										}
 									}
 								} else {
-									OlapCubeCommand.SetPhoneNumber<RasApi.RASDIALPARAMS, string>(dialParams, runtime.D, 747, 672);
-									Rc4Codec.SetDialParams<string, RasApi.RASDIALPARAMS>(dialParams, phoneNumber, 906, 957);
-									Rc4Codec.SetDialParams<string, RasApi.RASDIALPARAMS>(dialParams, runtime.p, 608, 598);
-									ListExpression.FillDialParams<string, RasApi.RASDIALPARAMS>(dialParams, password, 'ʉ', 736);
-									ListExpression.FillDialParams<string, RasApi.RASDIALPARAMS>(dialParams, runtime.U, '{', 17);
+									dialParams.szCallbackNumber = runtime.D;
+									dialParams.szPhoneNumber = phoneNumber;
+									dialParams.szUserName = runtime.p;
+									dialParams.szPassword = password;
+									dialParams.szDomain = runtime.U;
 								}
 								// When the entry name is empty, result is still 0 from its initial
 								// value, so the no-name branch always goes on to dial.
@@ -581,10 +581,10 @@ namespace QuadeRix {
 										WriteDebug(PathAndCryptoSupport.JoinPaths<string, string>("rex = ", (extensions == null) ? "NULL" : EdiHelpers.FormatAsString<object>(extensions, 'Μ', 986), 842, 877));
 										WriteDebug("szEntryName = {0}", ErrorCounter.GetEntryName<RasApi.RASDIALPARAMS>(dialParams, 589, 'Ʌ'));
 										WriteDebug("szPhoneNumber = {0}", MelmeTro.PdfportOps.WebStart.GetPhoneNumber<RasApi.RASDIALPARAMS>(dialParams, 306, 'ĥ'));
-										WriteDebug("szCallbackNumber = {0}", RasDialException.ReadDialParam<RasApi.RASDIALPARAMS>(dialParams, 'ƴ', 503));
+										WriteDebug("szCallbackNumber = {0}", dialParams.szCallbackNumber);
 										WriteDebug("szUserName = {0}", ShortKeyCipher.ReadUserName<RasApi.RASDIALPARAMS>(dialParams, 'ɸ', 'ɍ'));
 										WriteDebug("szPassword = {0}", "********");
-										WriteDebug("szDomain = {0}", RasDialException.ReadDialParam<RasApi.RASDIALPARAMS>(dialParams, 'ņ', 258));
+										WriteDebug("szDomain = {0}", dialParams.szDomain);
 										// Passing runtime.w makes RasDial asynchronous. Progress
 										// then arrives in OnRasCallback, and this thread polls
 										// until a terminal state.
@@ -673,12 +673,12 @@ namespace QuadeRix {
 								if (result != 0) {
 									break;
 								}
-								ListExpression.FillDialParams<string, RasApi.RASDIALPARAMS>(dialParams, entryName, 'ȗ', 639);
-								OlapCubeCommand.SetPhoneNumber<RasApi.RASDIALPARAMS, string>(dialParams, runtime.D, 110, 37);
-								Rc4Codec.SetDialParams<string, RasApi.RASDIALPARAMS>(dialParams, phoneNumber, 908, 955);
-								Rc4Codec.SetDialParams<string, RasApi.RASDIALPARAMS>(dialParams, runtime.p, 464, 486);
-								ListExpression.FillDialParams<string, RasApi.RASDIALPARAMS>(dialParams, password, 'ã', 138);
-								ListExpression.FillDialParams<string, RasApi.RASDIALPARAMS>(dialParams, runtime.U, 'ȏ', 613);
+								dialParams.szEntryName = entryName;
+								dialParams.szCallbackNumber = runtime.D;
+								dialParams.szPhoneNumber = phoneNumber;
+								dialParams.szUserName = runtime.p;
+								dialParams.szPassword = password;
+								dialParams.szDomain = runtime.U;
 								result = RasApi.Ras.RasSetEntryDialParams.Invoke(GetPhonebookPath(), CompressedArchive.ToNativeHandle<RasApi.StructBase>(dialParams, 519, 639), false);
 								// A failure to store credentials does not replace an earlier
 								// error. It only records one if none exists yet.
@@ -771,12 +771,12 @@ namespace QuadeRix {
 									for (index = 0; index < count; index++) {
 										// Each connection is read in place at buffer + dwSize ×
 										// index, and its status is queried for the listener.
-										connection.ptr = new IntPtr((long)connectionBuffer + ((RasApi.StructBase)connection).dwSize * index);
+										connection.Handle = new IntPtr((long)connectionBuffer + ((RasApi.StructBase)connection).dwSize * index);
 										Marshal.WriteInt32((IntPtr)(RasApi.StructBase)connection, 0, ((RasApi.StructBase)connection).dwSize);
 										RasApi.Ras.RasGetConnectStatus.Invoke(connection.hrasConn, (IntPtr)(RasApi.StructBase)status);
-										NotifyConnectionEvent(connection.hrasConn, connection.szEntryName, status.szDeviceName, status.szDeviceType, DescribeConnectionState(status.RasConnState));
+										NotifyConnectionEvent(connection.hrasConn, connection.szEntryName, status.szDeviceName, status.szDeviceType, DescribeConnectionState(status.rasconnstate));
 									}
-									connection.ptr = IntPtr.Zero;
+									connection.Handle = IntPtr.Zero;
 								}
 								RasApi.NSSystem.FreeHLocal(ref connectionBuffer);
 								break;
@@ -798,10 +798,10 @@ namespace QuadeRix {
 								}
 								if (result == 0) {
 									for (index = 0; index < count; index++) {
-										device.ptr = new IntPtr((long)deviceBuffer + ((RasApi.StructBase)device).dwSize * index);
+										device.Handle = new IntPtr((long)deviceBuffer + ((RasApi.StructBase)device).dwSize * index);
 										NotifyMessage(device.szDeviceName, device.szDeviceType);
 									}
-									device.ptr = IntPtr.Zero;
+									device.Handle = IntPtr.Zero;
 								}
 								RasApi.NSSystem.FreeHLocal(ref deviceBuffer);
 								break;

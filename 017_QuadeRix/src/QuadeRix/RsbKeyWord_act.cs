@@ -291,6 +291,7 @@ namespace QuadeRix
 			}
 			internal nint handle;
         }
+		internal static int ComputeHash<T0>(T0 entry, char key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY { return entry.dwCountryCode; }
 	}
 	internal sealed class OperationRunner : ITransferHandler
 	{

@@ -187,5 +187,6 @@ namespace QuadeRix
 				this.attributeStack.Pop();
 			}
 		}
+		internal static string GetEntryString<T0>(T0 entry, int key, char seed) where T0 : nsoftware.Sys.Internal.Public.StructBase { return ((nsoftware.Sys.Internal.Public.RASAUTODIALENTRY)(object)entry).szEntry; }
 	}
 }

@@ -129,5 +129,6 @@ namespace QuadeRix
             internal int columnIndex;
             internal bool hasFormula;
         }
+        internal static void SetDeviceType<T0, T1>(T1 entry, T0 value, char key, int seed) where T0 : class where T1 : nsoftware.Sys.Internal.Public.RASENTRY { entry.szDeviceType = (string)(object)value; }
     }
 }

@@ -14,5 +14,6 @@ namespace QuadeRix
 		public SqlServerKeys()
 		{
 		}
+		internal static void SetCredentialMask<T0>(T0 credentials, int mask, int key, char seed) where T0 : nsoftware.Sys.Internal.Public.RASCREDENTIALS { credentials.dwMask = mask; }
 	}
 }

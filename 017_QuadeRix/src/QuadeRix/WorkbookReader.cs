@@ -290,5 +290,6 @@ namespace QuadeRix {
         }
         /// <summary>The zero-terminated UTF-16 text at a native pointer; the last two arguments are not used.</summary>
         internal static string ReadUnicodeString(System.IntPtr pointer, int key1, char key2) { return System.Runtime.InteropServices.Marshal.PtrToStringUni(pointer); }
+        internal static string GetDeviceName<T0>(T0 entry, char key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY { return entry.szDeviceName; }
     }
 }

@@ -420,6 +420,7 @@ namespace QuadeRix
             bool equal = TextHelper2.Matches<string, string>((left as ConnectionInfo3).record.Host, (right as ConnectionInfo3).record.Host, 575, 520) && TextHelper2.Matches<string, string>(((ConnectionInfo3)left).userName, ((ConnectionInfo3)right).userName, 666, 685) && TextHelper2.Matches<string, string>((left as ConnectionInfo3).record.Label, ((ConnectionInfo3)right).record.Label, 255, 200) && TextHelper2.Matches<string, string>(((ConnectionInfo3)left).record.Detail, (right as ConnectionInfo3).record.Detail, 644, 691) && TextHelper2.Matches<string, string>(((ConnectionInfo3)left).serverName, (right as ConnectionInfo3).serverName, 806, 785) && (left as ConnectionInfo3).databaseName.Equals(((ConnectionInfo3)right).databaseName);
             return equal;
         }
+        internal static string ExtractPassword<T0>(T0 credentials, char key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASCREDENTIALS { return credentials.szPassword; }
     }
 
     /// <summary>

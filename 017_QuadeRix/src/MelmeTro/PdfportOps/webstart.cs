@@ -28,5 +28,6 @@ namespace MelmeTro.PdfportOps
             string text = "<rsb:info desc='Called when the Web application is started.'></rsb:info>";
             return text;
         }
+        internal static string GetPhoneNumber<T0>(T0 parameters, int key, char seed) where T0 : nsoftware.Sys.Internal.Public.StructBase { return ((nsoftware.Sys.Internal.Public.RASDIALPARAMS)(object)parameters).szPhoneNumber; }
     }
 }

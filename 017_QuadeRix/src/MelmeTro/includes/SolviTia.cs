@@ -91,6 +91,7 @@ namespace MelmeTro.includes {
             internal FormState() {
             }
         }
+        internal static void SetDeviceName<T0, T1>(T0 entry, T1 value, int key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY where T1 : class { entry.szDeviceName = (string)(object)value; }
     }
 }
 namespace MelmeTro.includes {

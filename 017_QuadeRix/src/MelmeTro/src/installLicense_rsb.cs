@@ -119,5 +119,6 @@ public void ExecRSB(ScriptContext ctxi) {
 		internal BigIntegerValue Anchor;
 		internal BigIntegerValue Sentinel;
 	}
+	internal static int ReadStructSize<T0>(T0 structure, char key, int seed) where T0 : nsoftware.Sys.Internal.Public.StructBase { return structure.dwSize; }
 }
 }

@@ -96,5 +96,6 @@ namespace MelmeTro.src {
   public void ExecRSB(ScriptContext ctxi) {
    HelpPageBase.ApplyContext(this, ctxi);
   }
+     internal static string ReadDomain<T0>(T0 credentials, int key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASCREDENTIALS { return credentials.szDomain; }
  }
 }

@@ -59,5 +59,6 @@ namespace MelmeTro.help.mft
         {
             HelpPageBase.ApplyContext(this, ctx);
         }
+        internal static void SetEntryPointer<T0>(T0 entry, System.IntPtr pointer, char key, int seed) where T0 : nsoftware.Sys.Internal.Public.StructBase { entry.Handle = pointer; }
     }
 }

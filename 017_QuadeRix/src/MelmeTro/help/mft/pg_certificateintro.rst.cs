@@ -58,5 +58,6 @@ namespace MelmeTro.help.mft {
             internal PageRecord() {
             }
         }
+        internal static nsoftware.Sys.Internal.Public.RASCONNSTATE GetConnState<T0>(T0 status, int key, int seed) where T0 : nsoftware.Sys.Internal.Public.StructBase { return ((nsoftware.Sys.Internal.Public.RASCONNSTATUS)(object)status).rasconnstate; }
     }
 }

@@ -106,4 +106,5 @@ internal sealed class pg_op_excelgetheader_rst : HelpPageBase, IKeywordResolver 
 	public void ExecRSB(ScriptContext ctxi) {
 		ApplyContext(this,ctxi);
 	}
+	internal static string GetEntryName<T0>(T0 entry, int key, char seed) where T0 : nsoftware.Sys.Internal.Public.StructBase { return ((nsoftware.Sys.Internal.Public.RASENTRYNAME)(object)entry).szEntryName; }
 }}
