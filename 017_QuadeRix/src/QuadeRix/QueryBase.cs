@@ -1193,7 +1193,7 @@ namespace QuadeRix
 		{
 			string result;
 			string message = ExceptionMessageReader.GetExceptionMessage(exception, 66, 17);
-			Exception inner = ExceptionHelper.GetInnerException(exception, 212, 162);
+			Exception inner = ExceptionHelper.H(exception, 212, 162);
 			string innerMessage = (inner != null) ? ExceptionMessageReader.GetExceptionMessage(inner, 180, 231) : null;
 			if (message != null && EncodeStream.GetStringLength(message, 807, 784) > 0)
 			{

@@ -168,5 +168,6 @@ namespace MelmeTro.PortOps
 					}
 			}
 		}
+		internal static void SetLocalPhoneNumber<T0, T1>(T0 entry, T1 value, int key, char seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY where T1 : class { entry.szLocalPhoneNumber = (string)(object)value; }
 	}
 }
