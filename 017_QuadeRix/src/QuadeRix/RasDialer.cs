@@ -1633,32 +1633,32 @@ namespace QuadeRix {
 		/// </summary>
 		public void NotifyConnectionEvent(object connection, string entryTitle, string deviceName, string deviceType, string state) {
 			if (runtime.y != null && ((SessionBase)this).lastError == null) {
-				runtime.y.l(connection, entryTitle, deviceName, deviceType, state);
+				runtime.y.ReportError(connection, entryTitle, deviceName, deviceType, state);
 			}
 		}
 
 		public void NotifyMessage(string deviceName, string deviceType) {
 			if (runtime.y != null && ((SessionBase)this).lastError == null) {
-				runtime.y.H(deviceName, deviceType);
+				runtime.y.ReportWarning(deviceName, deviceType);
 			}
 		}
 
 		public override void OnResult(int code, string description) {
 			if (runtime.y != null && ((SessionBase)this).lastError == null) {
-				runtime.y.q(code, description);
+				runtime.y.ReportCode(code, description);
 			}
 		}
 
 		public void NotifyInfo(string entryTitle) {
 			if (runtime.y != null && ((SessionBase)this).lastError == null) {
-				runtime.y.h(entryTitle);
+				runtime.y.ReportMessage(entryTitle);
 			}
 		}
 
         public void NotifyState(int state, int error, string stateText, string errorText) {
             if (runtime.y != null && ((SessionBase)this).lastError == null)
             {
-                runtime.y.i(state, error, stateText, errorText);
+                runtime.y.ReportDetail(state, error, stateText, errorText);
             }
         }
 

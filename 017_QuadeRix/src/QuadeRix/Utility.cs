@@ -623,7 +623,7 @@ namespace QuadeRix
 			return copy;
 		}
 
-		internal static string FormatMessage<T0, T1, T2>(T0 format, T1 first, T2 second, int key1, int key2) { return string.Format(format as string, first, second); }
+		internal static string FormatMessage<T0, T1, T2>(T0 format, T2 first, T1 second, int key1, int key2) { return string.Format(format as string, first, second); }
 	}
 
 } // QuadeRix
