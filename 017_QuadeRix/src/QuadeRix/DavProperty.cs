@@ -47,5 +47,6 @@ namespace QuadeRix
 		public void SetDetail(string text) { value = EncodingHelper.NullToEmptyString(text); }
 		public string GetDetail() { return attributes; }
 		public void SetValue(string text) { attributes = EncodingHelper.NullToEmptyString(text); }
+		internal static void FillEntry<T0, T1>(T1 entry, T0 value, int key, int seed) where T0 : class where T1 : nsoftware.Sys.Internal.Public.RASENTRY { entry.szAreaCode = (string)(object)value; }
 	}
 }

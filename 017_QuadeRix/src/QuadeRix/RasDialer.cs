@@ -145,12 +145,12 @@ namespace QuadeRix {
 					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", false, 766, 755);
 				}
 				if (option.D()) {
-					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (MelmeTro.includes.as4PortSettingsForm_rst.ReadRasEntryField<RasApi.RASENTRY>(entry, 50, 37) & 1) != 0, 64, 77);
+					return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (entry.dwfOptions & 1) != 0, 64, 77);
 				}
 				if (option.o()) {
-					ConnectionWrapper6.SetEntryOptions<RasApi.RASENTRY>(entry, MelmeTro.includes.as4PortSettingsForm_rst.ReadRasEntryField<RasApi.RASENTRY>(entry, 82, 69) | 1, 'ϰ', 'Ͼ');
+					ConnectionWrapper6.SetEntryOptions<RasApi.RASENTRY>(entry, entry.dwfOptions | 1, 'ϰ', 'Ͼ');
 				} else {
-					ConnectionWrapper6.SetEntryOptions<RasApi.RASENTRY>(entry, MelmeTro.includes.as4PortSettingsForm_rst.ReadRasEntryField<RasApi.RASENTRY>(entry, 291, 308) & -2, 'ǔ', 'ǚ');
+					ConnectionWrapper6.SetEntryOptions<RasApi.RASENTRY>(entry, entry.dwfOptions & -2, 'ǔ', 'ǚ');
 				}
 			} else if (option.H("CountryCode")) {
 				if (entry == null) { return ""; }
@@ -652,7 +652,7 @@ namespace QuadeRix {
 								ConnectionWrapper6.SetEntryOptions<RasApi.RASENTRY>(entry, ComputeEntryOptions(), 'ɛ', 'ɕ');
 								// The VPN strategy code is written only for entries whose type
 								// reads as 2, the VPN type that SetDeviceType assigns.
-								if (SolviTiaion.ReadEntryValue<RasApi.RASENTRY>(entry, 722, 733) == 2) {
+								if (entry.dwType == 2) {
 									RasEntryBuilder.SetRasEntryFields<RasApi.RASENTRY>(entry, GetVpnTypeCode(), 'ɍ', 582);
 								}
 								SheetRelationships.SetNetProtocols<RasApi.RASENTRY>(entry, 4, 782, '͋');
@@ -1086,7 +1086,7 @@ namespace QuadeRix {
 			if (EncodeStream.GetStringLength<string>(GetServerIp(), 205, 250) > 0) {
 				options = options | 2;
 			}
-			if (SolviTiaion.ReadEntryValue<RasApi.RASENTRY>(entry, 82, 93) == 2) {
+			if (entry.dwType == 2) {
 				options = options | 4096;
 			}
 			return options;

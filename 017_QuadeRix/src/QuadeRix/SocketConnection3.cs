@@ -2296,6 +2296,7 @@ internal class SocketConnection3 : CipherRunner, IBufferStream {
         }// End of constructor
 
     }// End of SendState
+	internal static string ReadEntryField<T0>(T0 entry, int key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY { return entry.szAreaCode; }
 }// End of SocketConnection3
 
 }// End of QuadeRix

@@ -29,6 +29,7 @@ namespace nsoftware.Sys.Internal.Public
 
 		internal int dwfOptions { get { return ReadInt32(posOptions); } set { WriteInt32(posOptions, value); } }
 		internal int dwCountryCode { get { return ReadInt32(posCountryCode); } set { WriteInt32(posCountryCode, value); } }
+		internal string szAreaCode { get { return ReadCString(16, RAS_MaxAreaCode); } set { WriteCString(16, value, RAS_MaxAreaCode); } }
 		internal string szLocalPhoneNumber { get { return ReadCString(posLocalPhoneNumber, RAS_MaxPhoneNumber); } set { WriteCString(posLocalPhoneNumber, value, RAS_MaxPhoneNumber); } }
 		internal RASIPADDR ipaddr { get { return ReadAddress(posIpAddress); } set { WriteAddress(posIpAddress, value); } }
 		internal RASIPADDR ipaddrDns { get { return ReadAddress(posDnsAddress); } set { WriteAddress(posDnsAddress, value); } }
