@@ -673,7 +673,7 @@ namespace QuadeRix
 
         internal void GetCodePageFlag()
         {
-            E();
+            GetCompressionLevel();
             if (masterThread == null)
             {
                 pendingCommand.Run();
@@ -1091,7 +1091,7 @@ namespace QuadeRix
                 {
                     throw lastError4 == null ? new ProtocolException(ErrorConnectionClosed, "Connection closed.") : lastError4;
                 }
-                oF();
+                WaitForEvents();
             }
             return lastResponse;
         }
@@ -1404,7 +1404,7 @@ namespace QuadeRix
                 {
                     try
                     {
-                        oF();
+                        WaitForEvents();
                     }
                     catch (ProtocolException ex)
                     {
@@ -2872,7 +2872,7 @@ namespace QuadeRix
             MelmeTro.includes.mysqlPortSettingsForm_rst.SyncAcquire<object>(lockObj = syncRoot, 'ě', 306);
             try
             {
-                ot();
+                Interrupt();
                 try
                 {
                     UpdateConnection(false, false);
