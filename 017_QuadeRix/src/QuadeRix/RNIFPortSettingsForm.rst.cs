@@ -3141,7 +3141,7 @@ namespace QuadeRix
         {
             if (base.y != null)
             {
-                base.y.q(message, code, description);
+                base.y.OnLog(message, code, description);
             }
         }
 
@@ -3149,7 +3149,7 @@ namespace QuadeRix
         {
             if (base.y != null)
             {
-                base.y.y(data, lineComplete);
+                base.y.OnData(data, lineComplete);
             }
         }
 
@@ -3169,7 +3169,7 @@ namespace QuadeRix
         {
             if (base.y != null)
             {
-                base.y.k();
+                base.y.OnFinished();
             }
         }
 
