@@ -48,6 +48,7 @@ namespace QuadeRix
 			internal FormulaParser Source;
 			internal ElementList Options;
 			internal SafeDictionary<string, Expression2> Lookup;
+			internal TagHeader Target;
 		}
 	}
 }

@@ -441,7 +441,7 @@ namespace QuadeRix
                         int length = 0;
                         try
                         {
-                            length = MelmeTro.help.mft.pg_publicprofile_rst.EncryptBlock<nsoftware.Sys.Internal.Public.SecHandle>(encryptBuffer, headerSize, trailerSize, chunk, session.Handle, 286, 'ğ');
+                            length = zalvodor.SecurityBufferHelpers.EncryptBuffer(encryptBuffer, headerSize, trailerSize, chunk, session.Handle);
                         }
                         catch (nsoftware.Sys.Internal.Public.NSSystemException ex)
                         {
@@ -509,11 +509,11 @@ namespace QuadeRix
             flag = (alpn == null);
             if (flag)
             {
-                status = SecurityContextInitializer.d<string, nsoftware.Sys.Internal.Public.SecHandle>(session.Certificate.GetHandle(), serverName, requestFlags, ref contextAttributes, ref expiry, ref session.Handle, null, 0u, ref outBuffer, 'ȗ', 618);
+                status = zalvodor.SecurityBufferHelpers.InitializeContext(session.Certificate.GetHandle(), serverName, requestFlags, ref contextAttributes, ref expiry, ref session.Handle, null, 0u, ref outBuffer);
             }
             else
             {
-                status = SecurityContextInitializer.d<string, nsoftware.Sys.Internal.Public.SecHandle>(session.Certificate.GetHandle(), serverName, requestFlags, ref contextAttributes, ref expiry, ref session.Handle, alpn, 18u, ref outBuffer, 'Ͱ', 781);
+                status = zalvodor.SecurityBufferHelpers.InitializeContext(session.Certificate.GetHandle(), serverName, requestFlags, ref contextAttributes, ref expiry, ref session.Handle, alpn, 18u, ref outBuffer);
             }
             // A token is sent only for the continue status with a non-empty, non-null output
             // buffer. The buffer is always released in the finally block, even if sending throws.
@@ -573,7 +573,7 @@ namespace QuadeRix
                     }
                     finally
                     {
-                        SecurityEventSink.ReleaseSecBuffer(outBuffer, 329, 'ŭ');
+                        zalvodor.SecurityBufferHelpers.FreeBuffer(outBuffer);
                     }
                 }
             }
@@ -598,7 +598,7 @@ namespace QuadeRix
                 // appends any extra bytes the provider left unread. Those bytes belong to the next
                 // handshake message or to the first application record.
                 session.Port = decryptedCount;
-                ProxyEventSink.ProcessBuffers(session.Buffer, buffers, ref session.Port, '\u0002', 125);
+                zalvodor.SecurityBufferHelpers.SaveExtraData(session.Buffer, buffers, ref session.Port);
                 flag = (status == 0L);
                 if (flag)
                 {
@@ -619,7 +619,7 @@ namespace QuadeRix
                             flag = (code == 0L);
                             if (!flag)
                             {
-                                message = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>("Can't find ", peer, " certificate. Error ", HexFormatter.j<string>(ref code, "X8", 'Ơ', 440), '˕', 753);
+                                message = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>("Can't find ", peer, " certificate. Error ", code.ToString("X8"), '˕', 753);
                                 session.Owner.uN(message as string);
                                 ReportError(new ConnectionException(280, (string)message));
                             }
@@ -632,7 +632,7 @@ namespace QuadeRix
                                 flag = (code == 0L);
                                 if (!flag)
                                 {
-                                    message = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>("Error verifying ", peer, " certificate: ", HexFormatter.j<string>(ref code, "X8", '[', 67), 'ʝ', 697);
+                                    message = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>("Error verifying ", peer, " certificate: ", code.ToString("X8"), 'ʝ', 697);
                                     session.Owner.uN((string)message);
                                     ReportError(new ConnectionException(280, (string)message));
                                 }
@@ -710,7 +710,7 @@ namespace QuadeRix
         private bool DecryptData()
         {
             nsoftware.Sys.Internal.Public.SecBuffer[] buffers = new nsoftware.Sys.Internal.Public.SecBuffer[4];
-            int status = MelmeTro.help.mft.pg_RSBif_rst.DecryptBuffers<nsoftware.Sys.Internal.Public.SecHandle>(buffers, session.Handle, session.Buffer, decryptedCount, session.Port, 13, 29);
+            int status = zalvodor.SecurityBufferHelpers.DecryptBuffers(buffers, session.Handle, session.Buffer, decryptedCount, session.Port);
             bool flag = (status == -2146893032);
             bool result;
             if (flag)
@@ -804,7 +804,7 @@ namespace QuadeRix
                 // any extra ciphertext after it. decryptedCount and Port advance together, so the
                 // buffer always holds decrypted bytes in [0, decryptedCount) and ciphertext in
                 // [decryptedCount, Port).
-                VLookupFunction.LocateBuffer(session.Buffer, buffers, ref decryptedCount, ref session.Port, 693, 705);
+                zalvodor.SecurityBufferHelpers.LocateDataBuffers(session.Buffer, buffers, ref decryptedCount, ref session.Port);
                 // Decryption repeats while ciphertext is still pending. One network read can carry
                 // several TLS records.
                 result = (session.IsAllowed && session.Port > decryptedCount);
@@ -836,7 +836,7 @@ namespace QuadeRix
                     return result;
                 }
                 nsoftware.Sys.Internal.Public.CERT_CHAIN_POLICY_STATUS policyStatus = default(nsoftware.Sys.Internal.Public.CERT_CHAIN_POLICY_STATUS);
-                flag = MelmeTro.AppOps.GetConnections.A<string>(hostName, chainContext, policyRole, chainPolicyFlags, ref policyStatus, 'ű', 298);
+                flag = zalvodor.SecurityBufferHelpers.VerifyChainPolicy(hostName, chainContext, policyRole, chainPolicyFlags, ref policyStatus);
                 if (!flag)
                 {
                     result = 275;
@@ -849,7 +849,7 @@ namespace QuadeRix
                 result = (int)policyStatus.dwError;
                 // The default status text starts with the host name and the hex code, for example
                 // "host [800B0109] ", and the matched message is appended after it.
-                statusText = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(hostName, " [", ComparisonHelper.ToText<string>(ref policyStatus.dwError, "X8", 453, 'Ǧ'), "] ", '˫', 719);
+                statusText = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(hostName, " [", policyStatus.dwError.ToString("X8"), "] ", '˫', 719);
                 switch (policyStatus.dwError)
                 {
                     case 0u:
@@ -960,11 +960,11 @@ namespace QuadeRix
         private void ReadStreamSizes()
         {
             nsoftware.Sys.Internal.Public.SecPkgContext_StreamSizes streamSizes = default(nsoftware.Sys.Internal.Public.SecPkgContext_StreamSizes);
-            int status = QuadeRix.CriteriaFactory.QueryStreamSizes<nsoftware.Sys.Internal.Public.SecHandle>(session.Handle, ref streamSizes, 538, 604);
+            int status = zalvodor.SecurityBufferHelpers.QueryStreamSizes(session.Handle, ref streamSizes);
             bool flag = status != 0L;
             if (flag)
             {
-                Fail(new SystemException(PathAndCryptoSupport.JoinPaths<string, string>("Could not retrieve needed SSL parameters from the system: 0x", HexFormatter.j<string>(ref status, "x", 'ȯ', 567), 914, 949)));
+                Fail(new SystemException(PathAndCryptoSupport.JoinPaths<string, string>("Could not retrieve needed SSL parameters from the system: 0x", status.ToString("x"), 914, 949)));
             }
             else
             {
@@ -1019,7 +1019,7 @@ namespace QuadeRix
 
         private void SendToken(nsoftware.Sys.Internal.Public.SecBuffer buffer)
         {
-            object token = CompressedOutputStream.ExtractBuffer(buffer, 254, 255);
+            object token = zalvodor.SecurityBufferHelpers.GetBufferBytes(buffer);
             bool flag = (session.Options != null);
             if (flag)
             {
@@ -1051,11 +1051,11 @@ namespace QuadeRix
                 // Shutdown applies a control token to the context and then runs one more context
                 // step to produce the close-notify record. The channel counts as ungranted after
                 // this, even if nothing could be sent.
-                flag = (MelmeTro.help.mft.pg_as2intro_rst.ProcessSecBuffer(ref secBuffer, ref session.Handle, 'ˎ', 674) >= 0);
+                flag = (zalvodor.SecurityBufferHelpers.ApplyShutdownToken(ref secBuffer, ref session.Handle) >= 0);
                 if (flag)
                 {
                     uint requestFlags = 49436u;
-                    int status = SecurityContextInitializer.d<string, nsoftware.Sys.Internal.Public.SecHandle>(session.Certificate.GetHandle(), serverName, requestFlags, ref contextAttributes, ref expiry, ref session.Handle, null, 0u, ref secBuffer, 'ǅ', 440);
+                    int status = zalvodor.SecurityBufferHelpers.InitializeContext(session.Certificate.GetHandle(), serverName, requestFlags, ref contextAttributes, ref expiry, ref session.Handle, null, 0u, ref secBuffer);
                     flag = (status >= 0);
                     if (flag)
                     {
@@ -1068,7 +1068,7 @@ namespace QuadeRix
                             }
                             finally
                             {
-                                SecurityEventSink.ReleaseSecBuffer(secBuffer, 673, 'ʅ');
+                                zalvodor.SecurityBufferHelpers.FreeBuffer(secBuffer);
                             }
                         }
                     }
@@ -1114,7 +1114,7 @@ namespace QuadeRix
             uint requestFlags = 49436u;
             // The alert is built with the server role when this side is not a client. A build
             // failure throws without sending anything.
-            int status = RsaCryptoProcessor.BuildAlert<nsoftware.Sys.Internal.Public.SecHandle, nsoftware.Sys.Internal.Public.SecHandle>(ref secBuffer, session.Certificate.GetHandle(), session.Handle, requestFlags, !isClient, fatal, (uint)alertCode, 649, 744);
+            int status = zalvodor.SecurityBufferHelpers.SendTlsAlert(ref secBuffer, session.Certificate.GetHandle(), session.Handle, requestFlags, !isClient, fatal, (uint)alertCode);
             bool flag = status < 0;
             if (flag)
             {
@@ -1137,7 +1137,7 @@ namespace QuadeRix
         private string GetConnectionInfo()
         {
             nsoftware.Sys.Internal.Public.SecPkgContext_ConnectionInfo connectionInfo = default(nsoftware.Sys.Internal.Public.SecPkgContext_ConnectionInfo);
-            bool flag = MelmeTro.help.mft.pg_x12intro_rst.QueryConnectionInfo<nsoftware.Sys.Internal.Public.SecHandle>(session.Handle, ref connectionInfo, 'ϝ', 985) == 0L;
+            bool flag = zalvodor.SecurityBufferHelpers.QueryConnectionInfo(session.Handle, ref connectionInfo) == 0L;
             string result;
             if (!flag)
             {
@@ -1176,7 +1176,7 @@ namespace QuadeRix
                         text = PathAndCryptoSupport.JoinPaths<string, string>(text, "TLS1.2", 720, 759);
                         break;
                     default:
-                        text = PathAndCryptoSupport.JoinPaths<string, string>(text, ComparisonHelper.ToText<string>(ref connectionInfo.dwProtocol, "X8", 787, '\u0330'), 497, 470);
+                        text = PathAndCryptoSupport.JoinPaths<string, string>(text, connectionInfo.dwProtocol.ToString("X8"), 497, 470);
                         break;
                 }
                 text = PathAndCryptoSupport.JoinPaths<string, string>(text, " Cipher: ", 230, 193);

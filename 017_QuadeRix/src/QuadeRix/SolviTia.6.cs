@@ -378,7 +378,7 @@ namespace QuadeRix
             uint attributes = 0;
             ulong expiry = 0;
             flags = ContextRequestFlags;
-            int status = SecurityContextInitializer.d<string, SecHandle>(jfi, state.Path, flags, ref attributes, ref expiry, ref contextHandle, null, 0u, ref token, 'ΐ', 1005);
+            int status = zalvodor.SecurityBufferHelpers.InitializeContext(jfi, state.Path, flags, ref attributes, ref expiry, ref contextHandle, null, 0u, ref token);
 
             // Only a continue-needed status with a non-empty token is sent. The token memory is
             // allocated by the provider and must be freed with FreeContextBuffer even if sending
@@ -839,7 +839,7 @@ namespace QuadeRix
                 flags = ContextRequestFlags;
                 // After shutdown is applied, initializing the context again produces the
                 // close-notify alert to send to the peer.
-                int status = SecurityContextInitializer.d<string, SecHandle>(jfi, state.Path, flags, ref attributes, ref expiry, ref contextHandle, null, 0u, ref token, 'Ƙ', 485);
+                int status = zalvodor.SecurityBufferHelpers.InitializeContext(jfi, state.Path, flags, ref attributes, ref expiry, ref contextHandle, null, 0u, ref token);
 
                 if ((status >= 0) && (!token.pvBuffer.Equals(IntPtr.Zero)) && (token.cbBuffer != 0))
                 {
