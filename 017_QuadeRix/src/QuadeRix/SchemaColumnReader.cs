@@ -29,7 +29,7 @@ public class SchemaColumnReader
 		// DbType.Object instead of Time.
 		if (type != typeof(TimeSpan))
 		{
-			switch (NodeFactory.GetTypeCode<Type>(type, 123, 25))
+			switch (Type.GetTypeCode(type))
 			{
 				case TypeCode.DateTime:
 				{
@@ -223,7 +223,7 @@ public class SchemaColumnReader
 			ColumnEnumerator enumerator;
 			// Only the first caller can swap -2 for 0 and take this instance; any concurrent or
 			// repeated call gets its own enumerator, so two loops never share cursor state.
-			if (XmlTreeBuilder.InterlockedExchangeState(ref state, 0, -2, 660, 700) == -2)
+			if (System.Threading.Interlocked.CompareExchange(ref state, 0, -2) == -2)
 			{
 				enumerator = this;
 			}
@@ -291,7 +291,7 @@ public class SchemaColumnReader
 					// needed for IsKey to be filled in.
 					Reader = Command.ExecuteReader(CommandBehavior.SchemaOnly | CommandBehavior.KeyInfo);
 					SchemaTable = Reader.GetSchemaTable();
-					RowEnumerator = CleanFunction.GetRowEnumerator<InternalDataCollectionBase>(SqrtPiImplementation.GetRows<DataTable>(SchemaTable, 'ı', 'ţ'), '\u0002', 55);
+					RowEnumerator = SchemaTable.Rows.GetEnumerator();
 					state = 1;
 				}
 				else if (state == 2)

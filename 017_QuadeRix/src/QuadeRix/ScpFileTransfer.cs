@@ -1151,7 +1151,7 @@ namespace QuadeRix
 					// bytes sent after the data in the same packet are never written into the
 					// file; e.g. gex 1000, bytesReceived 900 and a 300-byte frame keeps only 100
 					// bytes.
-					int ae = (int) ProtocolHandler.ClampToLimit(gex - bytesReceived, ad.Length, 'Ƒ', 446);
+					int ae = (int) System.Math.Min(gex - bytesReceived, ad.Length);
 
 					// Adjust download progress.
 					bytesReceived += ae;

@@ -26,7 +26,7 @@ namespace QuadeRix
                 return ExcelError.Value;
             }
 
-            return MonthReader.Q(ref dates[0], '׬', 1528);
+            return dates[0].Second;
         }
 
         public override int GetMinArgs()

@@ -64,7 +64,7 @@ namespace QuadeRix
             SecureChannel.isWindowsXp = FieldInfoEncoder.N<Version>(version as Version, 760, SessionBase.CodeAborted) == 5 && FindFunction.b<Version>(version as Version, 'Ƿ', 'ƙ') == 1;
             try
             {
-                int packedVersion = ArchiveCallbacks.ComputeChecksum(353, 295);
+                int packedVersion = zalvodor.Win32Platform.GetWindowsVersion();
                 int minor = packedVersion & 65535;
                 int major = packedVersion >> 16;
                 bool flag = (major > 6 || (major == 6 && minor >= 3));

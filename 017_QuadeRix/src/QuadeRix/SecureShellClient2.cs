@@ -537,7 +537,7 @@ namespace QuadeRix
 
                         try
                         {
-                            MelmeTro.help.mft.pg_RSBcase_rst.SetFileAccessTime<string>(settings.localFile, new DateTimeHelper(settings.accessTimeMillis).GetDateTime(), 789, 845);
+                            System.IO.File.SetLastAccessTime(settings.localFile, new DateTimeHelper(settings.accessTimeMillis).GetDateTime());
                         }
                         catch { }
                     }

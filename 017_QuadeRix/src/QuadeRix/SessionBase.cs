@@ -211,7 +211,7 @@ namespace QuadeRix
 				// Set in finally so the object counts as disposed even when derived cleanup
 				// throws.
 				isDisposed = true;
-				MelmeTro.help.mft.pg_startoftpsendreceive_rst.ReleaseResource<object>(this, 12, 74);
+				MelmeTro.help.mft.pg_startoftpsendreceive_rst.ReleaseResource(this, 12, 74);
 			}
 		}
 
@@ -244,7 +244,7 @@ namespace QuadeRix
 		protected internal virtual int GetDefaultEncoding()
 		{
 			int @out;
-			if (MelmeTro.default_rst.q<System.Text.Encoding>(EncodingHelper.CreateDefaultEncoding(), 314, 359) == 932)
+			if (EncodingHelper.CreateDefaultEncoding().CodePage == 932)
 			{
 				@out = 1;
 			}

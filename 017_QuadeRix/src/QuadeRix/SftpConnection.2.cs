@@ -129,7 +129,7 @@ namespace QuadeRix
 			finally
 			{
 				isDirty = true;
-				MelmeTro.help.mft.pg_startoftpsendreceive_rst.ReleaseResource<object>(this, 989, 923);
+				MelmeTro.help.mft.pg_startoftpsendreceive_rst.ReleaseResource(this, 989, 923);
 			}
 		}
 
@@ -528,7 +528,7 @@ namespace QuadeRix
 			global::System.Type type = XmlDecryptionHandler.ResolveType<string>(typeName, 415, 483) as global::System.Type;
 			if (type != null)
 			{
-				PropertyInfo property = XmlOutputWriter.FindProperty<string, global::System.Type>(type, "Current", 383, 'Ĥ') as PropertyInfo;
+				PropertyInfo property = type.GetProperty("Current") as PropertyInfo;
 				if (property != null)
 				{
 					return property.GetValue(null, null);

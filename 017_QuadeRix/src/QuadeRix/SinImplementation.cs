@@ -17,7 +17,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = CellValueConverter.ToCellValue(PlainInsertStatement.ComputeValue(number[0], '\u008E', 157));
+				result = CellValueConverter.ToCellValue(System.Math.Sin(number[0]));
 			}
 			return result;
 		}

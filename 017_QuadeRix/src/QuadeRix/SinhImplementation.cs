@@ -17,7 +17,7 @@ namespace QuadeRix
 			else
 			{
 				double value = number[0];
-				result = CellValueConverter.ToCellValue(DsaPrivateKeyReader.ComputeMath(value, 802, 852));
+				result = CellValueConverter.ToCellValue(System.Math.Sinh(value));
 			}
 			return result;
 		}
