@@ -817,7 +817,7 @@ namespace QuadeRix
             IntPtr chainContext = IntPtr.Zero;
             pemChain = "";
             int result = 0;
-            subject = MelmeTro.BeldeVio.DataServices.GetCertField(certContext, 51, 55);
+            subject = nsoftware.Sys.Internal.Public.CertLib.GetSubject(certContext);
             issuer = RemoteQueryClient.GetIssuerName(certContext, 595, 632);
             bool flag;
             try
@@ -918,12 +918,12 @@ namespace QuadeRix
                 flag = useSingleCertificate;
                 if (!flag)
                 {
-                    IntPtr chain = MelmeTro.help.mft.pg_upgradeinstall_rst.BuildCertChain(chainContext, 'ǽ', 'Ǉ');
-                    int chainCount = MelmeTro.Formatters.pathmakerelative.CountChainCertificates(chainContext, 368, 375);
+                    IntPtr chain = nsoftware.Sys.Internal.Public.CertMgrLib.GetChain(chainContext);
+                    int chainCount = nsoftware.Sys.Internal.Public.CertMgrLib.GetChainCount(chainContext);
                     for (int i = 0; i < chainCount; i++)
                     {
-                        IntPtr element = MelmeTro.help.mft.pg_upgradeinstall_rst.BuildCertChain(chain, '\u0313', '\u0378');
-                        int elementCount = BlockAdapter.ComputeCertChecksum(chain, 'ĉ', 293);
+                        IntPtr element = nsoftware.Sys.Internal.Public.CertMgrLib.GetChainElem(chain);
+                        int elementCount = nsoftware.Sys.Internal.Public.CertMgrLib.GetChainElemCount(chain);
                         // Elements are walked until the count is reached or a null certificate
                         // context appears. PEM blocks are separated by SessionBase.NewLine.
                         for (int k = 0; k < elementCount && nsoftware.Sys.Internal.Public.CertMgrLib.GetCertContext(element) != IntPtr.Zero; k++)

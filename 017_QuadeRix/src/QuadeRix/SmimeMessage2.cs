@@ -218,7 +218,7 @@ namespace QuadeRix
 			{
 				array3 = context.Message.Result;
 			}
-			object obj = pg_upgradeimport_rst.SignMessage(array, array3, context.Message.SigningId.GetNativeHandle(), context.Message.DetachedSignature, EncodingHelper.EncodePlatformText(context.Message.DigestAlgorithm), context.Message.IncludeCertChain, 311, 361);
+			object obj = nsoftware.Sys.Internal.Public.CSystemCrypto.SignMessageCore(array, array3, context.Message.SigningId.GetNativeHandle(), context.Message.IncludeCertChain, EncodingHelper.EncodePlatformText(context.Message.DigestAlgorithm), context.Message.DetachedSignature);
 			if (context.Message.IncludeCertChain)
 			{
 				ByteBuffer5 buffer2 = new ByteBuffer5();
@@ -293,7 +293,7 @@ namespace QuadeRix
 			try
 			{
 				CRYPT_VERIFY_MESSAGE_PARA verifyPara = default(CRYPT_VERIFY_MESSAGE_PARA);
-				verifyPara.cbSize = lRJ.o<object>(verifyPara, 'ʉ', 740);
+				verifyPara.cbSize = System.Runtime.InteropServices.Marshal.SizeOf(verifyPara);
 				// 65537 is X509_ASN_ENCODING | PKCS_7_ASN_ENCODING.
 				verifyPara.dwMsgAndCertEncodingType = 65537;
 				verifyPara.hCryptProv = EventSinkBase5.DerefHandle<SMIMECryptProv>(cryptProv, 222, 237);
@@ -411,7 +411,7 @@ namespace QuadeRix
 					{
 						array2 = EncodeBase64(array2);
 					}
-					array[i] = PercentOperator.CreateContext(65537, array2, array2.Length, 602, 545);
+					array[i] = nsoftware.Sys.Internal.Public.WinSSL.CertCreateCertificateContext(65537, array2, array2.Length);
 					if (WhoisClient2.IsSameHandle(array[i], IntPtr.Zero, 471, 458))
 					{
 						int errorCode = MelmeTro.FeedOps.Range.ResolveErrorCode(98, 25);
