@@ -2081,12 +2081,12 @@ namespace QuadeRix {
 		}
 
 		/// <summary>
-		/// Forwards the value to AppendTables, and SetPoolSize selects the current table. The table
+		/// Forwards the value to SetTableCount, and SetPoolSize selects the current table. The table
 		/// getters nearby report on whichever table is selected.
 		/// </summary>
 		public void SetConnectionLimit(int value) {
 			try {
-				state.Connection.AppendTables(value);
+				state.Connection.SetTableCount(value);
 			} catch(ConnectionException ex) {
 				throw new ErrorCodeException2(ex);
 			}

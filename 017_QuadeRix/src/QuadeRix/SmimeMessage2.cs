@@ -416,7 +416,7 @@ namespace QuadeRix
 					{
 						int errorCode = MelmeTro.FeedOps.Range.ResolveErrorCode(98, 25);
 						// The error text shows the resolved code in hexadecimal.
-						throw new ConnectionException(10280, TransferPump.ReplaceText<string, string, string>(" Error ", BotsParser.j<string>(ref errorCode, "x", 'ˋ', 723), ".", 'ͦ', 'ͭ'));
+						throw new ConnectionException(10280, TransferPump.ReplaceText<string, string, string>(" Error ", errorCode.ToString("x"), ".", 'ͦ', 'ͭ'));
 					}
 				}
 				else
