@@ -468,7 +468,7 @@ namespace QuadeRix
                 bool check = !connect || socket == null;
                 if (!check)
                 {
-                    check = !FileStreamReader.CheckSocketState(socket, 'Œ', 'Ĵ');
+                    check = !socket.Connected;
                     if (!check)
                     {
                         throw new ConnectionException(104, "Already connected. If you want to reconnect, close the current connection first.");
@@ -1215,7 +1215,7 @@ namespace QuadeRix
 
         public void AttachHandler(IBinaryStream handler)
         {
-            SubtractOperator.SetSocketBlocking(socket, true, 227, '½');
+            socket.Blocking = true;
             handlerBuffer = new byte[20480];
             this.wantsSend = !hasConnected;
             this.transferring = false;

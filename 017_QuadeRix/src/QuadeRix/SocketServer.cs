@@ -70,7 +70,7 @@ namespace QuadeRix
             // empty string otherwise.
             if (option.H("ServerSocketHandle") && option.D())
             {
-                return serverSocket != null && LookupEntry.IsDifferent(CellReference.GetSocketHandle(serverSocket, 39, 122), IntPtr.Zero, '5', 36) ? CellReference.GetSocketHandle(serverSocket, 396, 465).ToString() : "";
+                return serverSocket != null && LookupEntry.IsDifferent(serverSocket.Handle, IntPtr.Zero, '5', 36) ? serverSocket.Handle.ToString() : "";
             }
 
             if (option.H("UseBackgroundThread"))
@@ -263,7 +263,7 @@ namespace QuadeRix
                     {
                         if (!EncodingHelper.EqualsIgnoreCaseText((string)localhost, "localhost"))
                         {
-                            IPHostEntry entry = DnsResolver2.H((string)localhost, 810, 772);
+                            IPHostEntry entry = System.Net.Dns.GetHostEntry((string)localhost);
                             if (OlapCubeCommand.GetHostAddresses(entry, 'Z', '-').Length > 0)
                             {
                                 // Takes the first resolved address of the wanted family. If none
@@ -327,7 +327,7 @@ namespace QuadeRix
                 try
                 {
                     // ExclusiveAddressUse is set only when the Mono runtime type is absent.
-                    if (FileBackedZipWriter.ResolveType("Mono.Runtime", false, 658, '\u02F8') == null)
+                    if (System.Type.GetType("Mono.Runtime", false) == null)
                     {
                         TrustList.ConfigureSocket(serverSocket, SocketOptionLevel.Socket, SocketOptionName.ExclusiveAddressUse, ExclusiveAddress ? 1 : 0, 831, 878);
                     }
@@ -371,7 +371,7 @@ namespace QuadeRix
                         MimeMessageWriter.K(serverSocket, new IPEndPoint(localip, localport), 195, 123);
                         // A backlog of 0 means "unset", and 50 is used in that case. SetBacklog
                         // clamps negative values to 0.
-                        MelmeTro.includes.rnifProfileSettingsForm_rst.ListenOnSocket(serverSocket, Backlog == 0 ? 50 : Backlog, 19, '\u00CA');
+                        serverSocket.Listen(Backlog == 0 ? 50 : Backlog);
                         // Remembered so GetLocalPort-independent restarts and FindNextPort
                         // continue from the port actually bound.
                         boundPort = localport;
@@ -552,7 +552,7 @@ namespace QuadeRix
 
                 try
                 {
-                    object client = MelmeTro.ScriptportOps.AutomationService.AcceptSocket(serverSocket, 252, 168);
+                    object client = serverSocket.Accept();
                     lock (syncObject)
                     {
                         // With no free slot, the client is shut down and closed at once, and

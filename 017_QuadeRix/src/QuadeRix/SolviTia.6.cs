@@ -337,7 +337,7 @@ namespace QuadeRix
 
                         try
                         {
-                            encrypted = MelmeTro.help.mft.pg_publicprofile_rst.EncryptBlock<SecHandle>(state.Buffer, state.Length, trailerSize, chunk, contextHandle, 151, '\u0096');
+                            encrypted = zalvodor.SecurityBufferHelpers.EncryptBuffer(state.Buffer, state.Length, trailerSize, chunk, contextHandle);
                         }
                         catch (NSSystemException ex)
                         {
@@ -436,7 +436,7 @@ namespace QuadeRix
                     }
                     finally
                     {
-                        SecurityEventSink.ReleaseSecBuffer(outToken, 953, 'Ν');
+                        zalvodor.SecurityBufferHelpers.FreeBuffer(outToken);
                     }
                 }
             }
@@ -460,7 +460,7 @@ namespace QuadeRix
             // bytes (for example early application data) at the front of receiveBuffer.
             jfg = state.Offset;
 
-            ProxyEventSink.ProcessBuffers(receiveBuffer, buffers, ref jfg, 'Ό', 1011);
+            zalvodor.SecurityBufferHelpers.SaveExtraData(receiveBuffer, buffers, ref jfg);
 
             if (status == SecEOk)
             {
@@ -556,7 +556,7 @@ namespace QuadeRix
         private bool DecryptIncoming()
         {
             SecBuffer[] buffers = new SecBuffer[4];
-            int status = MelmeTro.help.mft.pg_RSBif_rst.DecryptBuffers<SecHandle>(buffers, contextHandle, receiveBuffer, state.Offset, jfg, 210, 194);
+            int status = zalvodor.SecurityBufferHelpers.DecryptBuffers(buffers, contextHandle, receiveBuffer, state.Offset, jfg);
 
             // A partial record is not an error; return false and wait for more bytes to be
             // appended by WriteData.
@@ -611,7 +611,7 @@ namespace QuadeRix
             // extra ciphertext after it, updating both counters. Callers rely on plaintext
             // occupying receiveBuffer[0, state.Offset) and unread ciphertext occupying
             // [state.Offset, jfg).
-            VLookupFunction.LocateBuffer(receiveBuffer, buffers, ref state.Offset, ref jfg, 9, 125);
+            zalvodor.SecurityBufferHelpers.LocateDataBuffers(receiveBuffer, buffers, ref state.Offset, ref jfg);
 
             // Keep looping only while the channel is still secured and undecrypted bytes remain
             // past the plaintext region.
@@ -622,7 +622,7 @@ namespace QuadeRix
         {
             IntPtr chainContext = IntPtr.Zero;
             int result = 0;
-            subjectName = MelmeTro.BeldeVio.DataServices.GetCertField(certContext, 960, 964);
+            subjectName = nsoftware.Sys.Internal.Public.CertLib.GetSubject(certContext);
             issuerName = RemoteQueryClient.GetIssuerName(certContext, 734, 757);
 
             try
@@ -642,7 +642,7 @@ namespace QuadeRix
 
                 CERT_CHAIN_POLICY_STATUS policyStatus = default(CERT_CHAIN_POLICY_STATUS);
 
-                if (!MelmeTro.AppOps.GetConnections.A<string>(hostName, chainContext, policy, state.Retries, ref policyStatus, 'κ', 993))
+                if (!zalvodor.SecurityBufferHelpers.VerifyChainPolicy(hostName, chainContext, policy, state.Retries, ref policyStatus))
                 {
                     result = 275;
                     string message = "Cannot verify certificate chain: " + HmacSha256.GetErrorText(462, 460);
@@ -743,7 +743,7 @@ namespace QuadeRix
         private void ReadStreamSizes()
         {
             SecPkgContext_StreamSizes sizes = default(SecPkgContext_StreamSizes);
-            int status = CriteriaFactory.QueryStreamSizes<SecHandle>(contextHandle, ref sizes, 869, 803);
+            int status = zalvodor.SecurityBufferHelpers.QueryStreamSizes(contextHandle, ref sizes);
 
             if (status != 0)
             {
@@ -799,7 +799,7 @@ namespace QuadeRix
 
         private void SendToken(SecBuffer token)
         {
-            object data = CompressedOutputStream.ExtractBuffer(token, 509, ProviderBase.ErrorConnectionLost);
+            object data = zalvodor.SecurityBufferHelpers.GetBufferBytes(token);
 
             if (state.Reader != null)
             {
@@ -831,7 +831,7 @@ namespace QuadeRix
 
                 // Applies the shutdown control token to the context first; if that fails, no close
                 // alert is sent.
-                if (MelmeTro.help.mft.pg_as2intro_rst.ProcessSecBuffer(ref token, ref contextHandle, 'ɝ', 561) < 0)
+                if (zalvodor.SecurityBufferHelpers.ApplyShutdownToken(ref token, ref contextHandle) < 0)
                 {
                     return;
                 }
@@ -895,7 +895,7 @@ namespace QuadeRix
         private string DescribeConnection()
         {
             SecPkgContext_ConnectionInfo info = default(SecPkgContext_ConnectionInfo);
-            if (MelmeTro.help.mft.pg_x12intro_rst.QueryConnectionInfo<SecHandle>(contextHandle, ref info, 'Ǡ', 484) != 0)
+            if (zalvodor.SecurityBufferHelpers.QueryConnectionInfo(contextHandle, ref info) != 0)
             {
                 return "Connection info not available.";
             }
