@@ -383,7 +383,7 @@ namespace QuadeRix
             // Only a continue-needed status with a non-empty token is sent. The token memory is
             // allocated by the provider and must be freed with FreeContextBuffer even if sending
             // fails.
-            if ((status == SecIContinueNeeded) && (token.cbBuffer != 0) && (!token.pvBuffer.Equals(IntPtr.Zero)))
+            if ((status == SecIContinueNeeded) && (token.cbBuffer != 0) && (!zalvodor.SecurityBufferHelpers.GetBufferPointer(token).Equals(IntPtr.Zero)))
             {
                 try
                 {
@@ -427,7 +427,7 @@ namespace QuadeRix
             // set, so the peer receives the provider's alert before the connection is aborted.
             if ((status == SecEOk) || (status == SecIContinueNeeded) || ((status < SecEOk) && ((attributes & ExtendedErrorFlag) != 0)))
             {
-                if ((outToken.cbBuffer != 0) && (!outToken.pvBuffer.Equals(IntPtr.Zero)))
+                if ((outToken.cbBuffer != 0) && (!zalvodor.SecurityBufferHelpers.GetBufferPointer(outToken).Equals(IntPtr.Zero)))
                 {
                     try
                     {
@@ -841,7 +841,7 @@ namespace QuadeRix
                 // close-notify alert to send to the peer.
                 int status = zalvodor.SecurityBufferHelpers.InitializeContext(jfi, state.Path, flags, ref attributes, ref expiry, ref contextHandle, null, 0u, ref token);
 
-                if ((status >= 0) && (!token.pvBuffer.Equals(IntPtr.Zero)) && (token.cbBuffer != 0))
+                if ((status >= 0) && (!zalvodor.SecurityBufferHelpers.GetBufferPointer(token).Equals(IntPtr.Zero)) && (token.cbBuffer != 0))
                 {
                     try
                     {
