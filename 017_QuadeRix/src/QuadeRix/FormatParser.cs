@@ -728,5 +728,18 @@ namespace QuadeRix
         }
 
         #endregion Public Constructors
+
+        internal static void FetchSystemTime(ref nsoftware.Sys.Internal.Public.SYSTEMTIME systemTime, int key1, int key2)
+        {
+            System.DateTime now = System.DateTime.UtcNow;
+            systemTime.wYear = (short)now.Year;
+            systemTime.wMonth = (short)now.Month;
+            systemTime.wDayOfWeek = (short)now.DayOfWeek;
+            systemTime.wDay = (short)now.Day;
+            systemTime.wHour = (short)now.Hour;
+            systemTime.wMinute = (short)now.Minute;
+            systemTime.wSecond = (short)now.Second;
+            systemTime.wMilliseconds = (short)now.Millisecond;
+        }
     }
 }

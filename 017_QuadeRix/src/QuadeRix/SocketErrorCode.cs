@@ -7,5 +7,10 @@ namespace QuadeRix
 		{
 			return error.ErrorCode;
 		}
+
+		internal static void SetSignatureAlgorithm(byte[] oid, ref nsoftware.Sys.Internal.Public.CERT_INFO info, int key1, int key2)
+		{
+			nsoftware.Sys.Internal.Public.CertMgrLib.SetCertInfoSignatureAlg(oid, ref info);
+		}
 	}
 }

@@ -124,5 +124,10 @@ namespace MelmeTro.help.mft {
         public void ExecRSB(ScriptContext ctxi) {
             HelpPageBase.ApplyContext(this, ctxi);
         }
+
+        internal static nsoftware.Sys.Internal.Public.CRYPT_BLOB FindIssuerBlob(System.IntPtr issuer, int key1, int key2)
+        {
+            return nsoftware.Sys.Internal.Public.CertMgrLib.GetIssuerBlob(issuer);
+        }
     }
 }
