@@ -128,6 +128,7 @@ namespace QuadeRix {
 
     public override string GetName() { return "%"; }
     public override int GetFlags() { return 5; }
+    internal static System.IntPtr CreateContext(int encodingType, byte[] encoded, int length, int key1, int key2) { return nsoftware.Sys.Internal.Public.WinSSL.CertCreateCertificateContext(encodingType, encoded, length); }
   }
 
   internal sealed class UnaryPlusOperator : ComparisonOperator {
