@@ -73,7 +73,7 @@ namespace QuadeRix
         }
         public static double ReadDouble(byte[] a)
         {
-            return AsyncResultBase.ReadDouble(a, 0, 'ŀ', 295);
+            return System.BitConverter.ToDouble(a, 0);
         }
         /// <summary>
         /// The four bytes are copied one at a time from offset onward and are then ordered the same

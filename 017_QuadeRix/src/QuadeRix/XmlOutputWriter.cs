@@ -5,6 +5,8 @@ namespace QuadeRix
 {
     internal class XmlOutputWriter : XmlCryptoAlgorithms
     {
+        internal static System.Reflection.PropertyInfo FindProperty<T0, T1>(T1 type, T0 name, int key1, char key2) where T0 : class where T1 : System.Type { return type.GetProperty(name as string); }
+
         private TextBuffer2 elementBuffer;
         private TextBuffer2 contentText;
         private int processorIndex;
