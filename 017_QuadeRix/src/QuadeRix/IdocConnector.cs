@@ -1502,7 +1502,7 @@ namespace QuadeRix
     {
       TextBuffer2 data = new TextBuffer2();
       int row = GetRowCount();
-      y(row + 1);
+      SetFieldOffset(row + 1);
       SelectRow(row);
       segment.xK(data);
       data.L(EndianConverter.TrimString(data.y()));
@@ -1554,7 +1554,7 @@ namespace QuadeRix
 
     private void FillControlRecord()
     {
-      y(1);
+      SetFieldOffset(1);
       SelectRow(0);
       for (int column = 0; column < GetColumnInfos().F(); column++)
       {
