@@ -339,7 +339,7 @@ namespace QuadeRix
         {
             Log = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(Log, "[InSitu.cs] Parse XML requested. Filename: ", fileName, "\r\n", 'ɢ', 582);
             OutputSettings settings = new OutputSettings();
-            settings.Evaluation = null;
+            settings.Root = null;
             // Resetting, enabling the DOM and reading the file must come before any XPath lookup.
             // All later lookups run against the tree built here.
             base.Codes.ResetParser();
@@ -561,7 +561,7 @@ namespace QuadeRix
                 }
                 if (base.Codes.GetNodeLocalName().Equals("EvaluateTest"))
                 {
-                    settings.Evaluation = this.ParseSendInstruction(instructionPath);
+                    settings.Root = this.ParseSendInstruction(instructionPath);
                 }
             }
             this.Log += "[InSitu.cs] XML was successfully parsed.\r\n";

@@ -10,6 +10,7 @@ Arguments:
 */
     sealed class ValueFunction : ScalarFunction
     {
+        internal static string GetFullName<T0>(T0 info, int key1, int key2) where T0 : System.IO.FileSystemInfo { return info.FullName; }
 		#region ScalarFunction
 		/// <summary>
 		/// Tries a plain number first; only when that fails is the argument read as a date and then
