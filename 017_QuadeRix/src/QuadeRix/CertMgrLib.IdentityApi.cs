@@ -39,7 +39,7 @@ namespace QuadeRix
 
     internal sealed class EntryCache
     {
-        internal static System.IO.FileInfo[] GetFiles<T0>(T0 directory, int key1, int key2) where T0 : System.IO.DirectoryInfo { return directory.GetFiles(); }
+        internal static System.IO.FileInfo[] GetFiles<T0>(T0 directory, int key1, int key2) where T0 : class { return (directory as System.IO.DirectoryInfo).GetFiles(); }
         public const int MaxEntries = 0xC8;
         private object sync;
         RecordCounterBase.CacheSettings settings;
