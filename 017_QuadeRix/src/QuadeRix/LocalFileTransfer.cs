@@ -285,10 +285,10 @@ namespace QuadeRix
 							// The compressed array replaces buffer, so the next read uses that
 							// array's length as its read size.
 							buffer = base.Status.CompressRange(buffer, 0, read);
-							y(buffer, 0, buffer.Length, 3);
+							SendRawRange(buffer, 0, buffer.Length, 3);
 						}
 						else
-							y(buffer, 0, read, 3);
+							SendRawRange(buffer, 0, read, 3);
 						offset += read;
 						// When following a file, -1 is reported because the final size is unknown.
 						base.Options.OnDataBlock(0, followFile ? -1L : offset, SessionBase.emptyBytes);

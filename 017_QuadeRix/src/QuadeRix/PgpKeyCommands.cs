@@ -1129,7 +1129,7 @@ namespace QuadeRix {
                 try
                 {
                     stream = new FileWriteStream(fileName);
-                    stream.uO(data.A(), 0, data.j());
+                    stream.WriteBlock(data.A(), 0, data.j());
                 }
                 catch (System.IO.IOException ex)
                 {
@@ -1146,7 +1146,7 @@ namespace QuadeRix {
                     // writing.
                     try
                     {
-                        stream.Oa();
+                        stream.Close();
                     }
                     catch (System.IO.IOException)
                     {

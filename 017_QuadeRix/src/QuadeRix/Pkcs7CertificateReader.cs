@@ -36,9 +36,9 @@ internal sealed class Pkcs7CertificateReader : QuadeRix.KeyStore, QuadeRix.IFile
 				QuadeRix.FileReadStream input = new QuadeRix.FileReadStream(file);
 				// Reads in MaxBufferSize chunks until the stream reports zero bytes, so files of
 				// any length are gathered whole.
-				while ((read = input.Ya(chunk)) > 0)
+				while ((read = input.Read(chunk)) > 0)
 					buffer.AppendRange(chunk, 0, read);
-				input.Oa();
+				input.Close();
 			}
 			catch (System.Exception)
 			{
