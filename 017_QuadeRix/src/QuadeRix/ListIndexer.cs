@@ -101,7 +101,7 @@ namespace QuadeRix
           quoter.QuoteIdentifier(hint))
       .Append("(");
 
-      for (int i = 0; i < columns.X(); i++)
+      for (int i = 0; i < columns.GetItemCount(); i++)
       {
         // The separator goes before every item but the first, so one column gives "(?)".
         if (i > 0)

@@ -86,10 +86,10 @@ internal sealed class Pkcs7CertificateReader : QuadeRix.KeyStore, QuadeRix.IFile
 		QuadeRix.SignedData signedData = (QuadeRix.SignedData)parser.ContentHandler.InnerCodec;
 		int index;
 		QuadeRix.CertificateInfo info;
-		for (index = 0; index < signedData.Certificates.H(); index++)
+		for (index = 0; index < signedData.Certificates.GetChildCount(); index++)
 		{
 			info = new QuadeRix.CertificateInfo();
-			info.Certificate = (QuadeRix.CertificateChoice)signedData.Certificates.T(index);
+			info.Certificate = (QuadeRix.CertificateChoice)signedData.Certificates.GetChild(index);
 			info.Name = KeyStore.GetIssuerName(info.Certificate);
 			SessionHandler.CollectState<System.Collections.ArrayList, object>(entries, info, 733, 696);
 		}
