@@ -85,7 +85,7 @@ namespace QuadeRix
 			// includes are ignored.
 			if (name.dy(".segment"))
 			{
-				context.Handler.o(file.GetPathOrFallback());
+				context.Handler.SetDefaultNamespace(file.GetPathOrFallback());
 			}
 			else if (name.dy(".codelist"))
 			{
