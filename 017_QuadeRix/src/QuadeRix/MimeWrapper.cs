@@ -669,7 +669,7 @@ namespace QuadeRix
 		{
 			if(this.callback != null)
 			{
-				this.callback.ad(index, text);
+				this.callback.ReportCount(index, text);
 			}
 		}
 
@@ -681,7 +681,7 @@ namespace QuadeRix
 		{
 			if(this.callback != null)
 			{
-				this.callback.Jh(index, text, data);
+				this.callback.ReportData(index, text, data);
 			}
 		}
 
@@ -691,7 +691,7 @@ namespace QuadeRix
 		{
 			if(this.callback != null)
 			{
-				this.callback.Wp(index);
+				this.callback.ReportTotal(index);
 			}
 		}
 	}

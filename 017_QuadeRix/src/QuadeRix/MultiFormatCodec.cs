@@ -2731,7 +2731,7 @@ namespace QuadeRix {
         /// </summary>
         public void ReportProgressStep(int step) {
             if (settings.Flags != null) {
-                settings.Flags.CW(step);
+                settings.Flags.OnComplete(step);
             }
         }
 

@@ -320,14 +320,14 @@ namespace QuadeRix
         {
             if (this.chunkWriter != null)
             {
-                this.chunkWriter.H(data, source, port);
+                this.chunkWriter.WriteChunk(data, source, port);
             }
         }
         public override void OnResult(int code, string description)
         {
             if (this.chunkWriter != null)
             {
-                this.chunkWriter.i(code, description);
+                this.chunkWriter.WriteHeader(code, description);
             }
         }
     }

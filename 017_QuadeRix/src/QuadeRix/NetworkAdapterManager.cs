@@ -736,16 +736,16 @@ namespace QuadeRix {
         return;
       }
       if (error != null) {
-        poEvents.Notify(requestId, error.ReadErrorCode(), error.Describe());
+        poEvents.WriteIndex(requestId, error.ReadErrorCode(), error.Describe());
       }
       else {
-        poEvents.Notify(requestId, 0, "OK");
+        poEvents.WriteIndex(requestId, 0, "OK");
       }
     }
 
     public override void OnResult(int code, string text) {
       if (poEvents != null) {
-        poEvents.Notify(code, text);
+        poEvents.WriteIndex(code, text);
       }
     }
   }

@@ -440,7 +440,7 @@ namespace QuadeRix
 			bool noListener = listener == null;
 			if (!noListener)
 			{
-				listener.JB(code, message);
+				listener.NotifyRange(code, message);
 			}
 		}
 

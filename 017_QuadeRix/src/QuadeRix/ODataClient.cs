@@ -1529,7 +1529,7 @@ namespace QuadeRix
         {
             if (this.state.b != null)
             {
-                this.state.b.Cf(name);
+                this.state.b.OnOpen(name);
             }
         }
 
@@ -1542,7 +1542,7 @@ namespace QuadeRix
         {
             if (this.state.b != null)
             {
-                this.state.b.QY(id, title, summary, etag);
+                this.state.b.OnFieldDefined(id, title, summary, etag);
             }
         }
 
@@ -1550,7 +1550,7 @@ namespace QuadeRix
         {
             if (this.state.b != null)
             {
-                this.state.b.Oa(name, typeName, isNullable);
+                this.state.b.OnFieldEncoding(name, typeName, isNullable);
             }
         }
 
@@ -1578,7 +1578,7 @@ namespace QuadeRix
         {
             if (this.state.b != null)
             {
-                this.state.b.Jt(field, value);
+                this.state.b.OnKey(field, value);
             }
         }
 
@@ -1586,7 +1586,7 @@ namespace QuadeRix
         {
             if (this.state.b != null)
             {
-                this.state.b.K(name, value, expires, domain, path, secure);
+                this.state.b.OnSource(name, value, expires, domain, path, secure);
             }
         }
 
@@ -1599,7 +1599,7 @@ namespace QuadeRix
             {
                 if (this.state.b != null)
                 {
-                    this.state.b.CZ(direction);
+                    this.state.b.OnBegin(direction);
                 }
             }
         }
@@ -1613,7 +1613,7 @@ namespace QuadeRix
             {
                 if (this.state.b != null)
                 {
-                    this.state.b.QB(direction, bytesTransferred, percentDone, data);
+                    this.state.b.OnWrite(direction, bytesTransferred, percentDone, data);
                 }
             }
         }
@@ -1627,7 +1627,7 @@ namespace QuadeRix
             {
                 if (this.state.b != null)
                 {
-                    this.state.b.CV(direction);
+                    this.state.b.OnEnd(direction);
                 }
             }
         }
@@ -1644,7 +1644,7 @@ namespace QuadeRix
         {
             if (this.state.b != null)
             {
-                this.state.b.OK(message, level, messageType);
+                this.state.b.OnLog(message, level, messageType);
             }
         }
 

@@ -503,12 +503,12 @@ namespace QuadeRix {
       }
       public override void OnResult(int code, string message) {
          if (this.progressSink != null) {
-            this.progressSink.H(code, message);
+            this.progressSink.SetSource(code, message);
          }
       }
       public void NotifyProgress(long bytes, int percent) {
          if (this.progressSink != null) {
-            this.progressSink.q(bytes, percent);
+            this.progressSink.ReadRange(bytes, percent);
          }
       }
       private DsaKeyData keyData;
