@@ -76,7 +76,7 @@ namespace QuadeRix
                 }
                 catch (ConnectionException ex)
                 {
-                    this.OnError(ex);
+                    this.ReportResult(ex);
                 }
             }
 
