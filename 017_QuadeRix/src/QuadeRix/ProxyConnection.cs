@@ -509,7 +509,7 @@ namespace QuadeRix {
 
         public void WriteRawData(byte[] data) {
             try {
-                host.Client.Ua(data);
+                host.Client.Send(data);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -540,7 +540,7 @@ namespace QuadeRix {
         /// </summary>
         public void SendStream(Stream stream) {
             try {
-                host.Client.Ur((StreamWrapper)stream);
+                host.Client.SendStream((StreamWrapper)stream);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
@@ -549,7 +549,7 @@ namespace QuadeRix {
 
         public void ReceiveStream(Stream stream) {
             try {
-                host.Client.Ue((StreamWrapper)stream);
+                host.Client.SetOutputStream((StreamWrapper)stream);
             }
             catch (ConnectionException e) {
                 throw new ErrorCodeException(e);
