@@ -183,22 +183,22 @@ namespace QuadeRix
 
 		public int GetCount()
 		{
-			return store.t;
+			return store.count;
 		}
 
 		public void SetCount(int count)
 		{
-			store.t = count;
+			store.count = count;
 		}
 
 		public OwnerType GetOwner()
 		{
-			return (OwnerType)store.y;
+			return (OwnerType)store.owner;
 		}
 
 		public void SetOwner(OwnerType owner)
 		{
-			store.y = owner;
+			store.owner = owner;
 		}
 
 		public void SetTable(Hashtable value)
