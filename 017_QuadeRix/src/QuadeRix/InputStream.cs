@@ -94,7 +94,7 @@ namespace QuadeRix
 			return skipped;
 		}
 
-		public long Skip(long count)
+		public virtual long Skip(long count)
 		{
 			return Seek(count);
 		}

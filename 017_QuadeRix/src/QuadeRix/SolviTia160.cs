@@ -351,6 +351,7 @@ namespace QuadeRix
 		internal int modifiedSeconds;
 		internal long skipLength;
 		internal bool finished;
+		internal bool g;
 		public void SetLeaveOpen(bool b)
 		{
 			leaveOpen = b;
@@ -507,7 +508,7 @@ namespace QuadeRix
 				// The CRC covers exactly the decompressed bytes handed to the caller.
 				if (crc != null)
 				{
-					crc.UpdateBlock(b, off, n);
+					crc.Update(b, off, n);
 				}
 
 				if (n > 0)
