@@ -62,7 +62,7 @@ namespace nsoftware.Sys.Internal.Public
 	/// RASDIALPARAMS: what RasDial dials with.
 	/// </summary>
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	internal sealed class RASDIALPARAMS : RasBase
+	internal class RASDIALPARAMS : RasBase
 	{
 		internal static int posEntryName = 4;
 		internal static int posPhoneNumber = posEntryName + RAS_MaxEntryName + TERM;
