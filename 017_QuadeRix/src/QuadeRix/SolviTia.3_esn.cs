@@ -71,7 +71,7 @@ namespace QuadeRix {
                 // The cached copy takes precedence over the file. Once cached, edits made directly
                 // to the file are not seen until the cache is replaced.
                 if (ContextProvider.GetCurrentContext('5', 'Q') != null) {
-                    profile = (ObjectTable)MelmeTro.PortOps.SetMessageHeader.f<string, HttpApplicationState>(MelmeTro.S3portOps.DownloadFile.u<HttpContext>(ContextProvider.GetCurrentContext('ʶ', '˒'), 856, 847), ProfileRootElement, 637, 594);
+                    profile = (ObjectTable)ContextProvider.GetCurrentContext('ʶ', '˒').Application[ProfileRootElement];
                 }
 
                 if (profile == null) {
@@ -105,7 +105,7 @@ namespace QuadeRix {
                     // until it has content.
                     bool skipCache = ContextProvider.GetCurrentContext('ž', 'Ě') == null || profile == null || !(PortOperationBase.CountEntries<Hashtable>(profile, 881, 786) > 0);
                     if (!skipCache) {
-                        Buffers.F<string, object, HttpApplicationState>(MelmeTro.S3portOps.DownloadFile.u<HttpContext>(ContextProvider.GetCurrentContext('X', '<'), 485, 498), ProfileRootElement, profile, 44, 6);
+                        ContextProvider.GetCurrentContext('X', '<').Application[ProfileRootElement] = profile;
                     }
                 }
             } catch (Exception) {
@@ -187,7 +187,7 @@ namespace QuadeRix {
                     // The cache is updated only after the bytes are written, so a failed write
                     // never replaces the cached profile.
                     if (ContextProvider.GetCurrentContext('\u0096', 'ò') != null) {
-                        Buffers.F<string, object, HttpApplicationState>(MelmeTro.S3portOps.DownloadFile.u<HttpContext>(ContextProvider.GetCurrentContext('Ȃ', 'ɦ'), 784, 775), ProfileRootElement, profile, 553, 515);
+                        ContextProvider.GetCurrentContext('Ȃ', 'ɦ').Application[ProfileRootElement] = profile;
                     }
                 }
             } catch (Exception ex) {
