@@ -81,5 +81,6 @@ namespace QuadeRix
 			string name = "ROUNDDOWN";
 			return name;
 		}
+		internal static void q<T0>(T0 button, bool value, int key1, int key2) where T0 : System.Windows.Forms.ButtonBase { button.UseVisualStyleBackColor = value; }
 	}
 }

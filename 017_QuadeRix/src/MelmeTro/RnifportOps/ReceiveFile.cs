@@ -658,5 +658,6 @@ namespace MelmeTro.RnifportOps
 		{
 			return (string)(object)first + (string)(object)second + (string)(object)third + (string)(object)fourth;
 		}
+		internal static bool GetCheckedState<T0>(T0 box, char key1, int key2) where T0 : System.Windows.Forms.CheckBox { return box.Checked; }
 	}
 }
