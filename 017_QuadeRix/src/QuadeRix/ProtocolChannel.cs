@@ -182,7 +182,7 @@ namespace QuadeRix {
 
         // send a custom command
         public void SendRange(byte[] arBytes, int aiOffset, int aiSize) {
-            K(arBytes, aiOffset, aiSize);
+            Send(arBytes, aiOffset, aiSize);
         }
 
         // send a command with two bytes
@@ -241,7 +241,7 @@ namespace QuadeRix {
             // Frames the payload as 255 250, the payload, then 255 240. A 255 inside the payload
             // is sent as it stands by this method.
             this.UT(new byte[2] { 255, 250 });
-            K(arBytes, aiOffset, aiSize);
+            Send(arBytes, aiOffset, aiSize);
             this.UT(new byte[2] { 255, 240 });
         }
 
