@@ -3937,7 +3937,7 @@ namespace QuadeRix
       }
       else if (state.Reader != null)
       {
-        state.Reader.OnMessage(message);
+        state.Reader.uN(message);
       }
     }
     
@@ -4010,7 +4010,7 @@ namespace QuadeRix
 
         if (state.Reader != null)
         {
-          state.Reader.OnReceive(certificate, subject, issuer, status, accept);
+          state.Reader.J(certificate, subject, issuer, status, accept);
         }
       }
     }
