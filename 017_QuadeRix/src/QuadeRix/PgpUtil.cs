@@ -744,9 +744,9 @@ namespace QuadeRix
 				flag = (algorithm == 17);
 				if (flag)
 				{
-					AsymmetricAlgorithm asymmetricAlgorithm = (VersionReader)CryptoHelper.CreateAsymmetricAlgorithm("DSA");
-					MelmeTro.src.databaseListMetadata_rsb.ApplyKeySize<AsymmetricAlgorithm>((VersionReader)asymmetricAlgorithm, keySize, 71, 124);
-					obj = (asymmetricAlgorithm as VersionReader).N(true);
+					AsymmetricAlgorithm asymmetricAlgorithm = (DsaAlgorithm)CryptoHelper.CreateAsymmetricAlgorithm("DSA");
+					MelmeTro.src.databaseListMetadata_rsb.ApplyKeySize<AsymmetricAlgorithm>((DsaAlgorithm)asymmetricAlgorithm, keySize, 71, 124);
+					obj = (asymmetricAlgorithm as DsaAlgorithm).N(true);
 				}
 				else
 				{
