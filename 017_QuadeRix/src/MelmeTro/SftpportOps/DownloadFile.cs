@@ -180,12 +180,12 @@ namespace MelmeTro.SftpportOps {
     private void DownloadPath(string path, string dp) {
       FileUtils.CreateDirectory(Context, dp);
 
-      if (!Client.G()) {
+      if (!Client.IsConnected()) {
         this.Connect();
       }
 
       if (!FileUtils.IsNullOrEmpty(path)) {
-        Client.OH(path);
+        Client.SetCurrentDirectory(path);
       }
 
       object metadata = this.ListFiles();
@@ -273,7 +273,7 @@ namespace MelmeTro.SftpportOps {
           message.SetFileName(localFile);
           t1 = (InputStream)message.GetContentStream();
           try {
-            Client.RD((System.IO.Stream)(InputStream)t1);
+            Client.DownloadStream((System.IO.Stream)(InputStream)t1);
             Client.On(remoteFilePath);
             Client.bn();
           } finally {
@@ -285,7 +285,7 @@ namespace MelmeTro.SftpportOps {
           // this line is never reached and the file stays on the server.
           if (this.deleteAfterDownload) {
             this.LogMessage("Deleting " + remoteFilePath + "...");
-            this.Client.RH((string)remoteFilePath);
+            this.Client.DeleteRemote((string)remoteFilePath);
             this.LogMessage(remoteFilePath + " was deleted successfully.");
           }
 
@@ -353,7 +353,7 @@ namespace MelmeTro.SftpportOps {
           if (((CacheRecord)t1).IsDirty) {
             String src = FileUtils.CombineRelativePath(dp, ((CacheRecord)t1).Value);
             DownloadPath(((CacheRecord)t1).Value, (String)src);
-            Client.OH("..");
+            Client.SetCurrentDirectory("..");
           }
         }
       }

@@ -32,7 +32,7 @@ namespace MelmeTro.SftpportOps {
             this.Connect();
             // Stored in RemotePath so that the session log shows the removed path.
             this.RemotePath = FileUtils.TrimOrEmpty(Context.GetInput("directory"));
-            Client.Ri(RemotePath);
+            Client.RemoveRemote(RemotePath);
         }
     }
 }
