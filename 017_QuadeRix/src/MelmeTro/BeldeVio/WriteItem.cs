@@ -27,7 +27,7 @@ namespace MelmeTro.BeldeVio {
                 // The writer is built over the archive stream so the item is encoded before it
                 // reaches the file. Any failure in opening or writing comes back as one generic
                 // open error.
-                content.uJC(writer);
+                content.WriteCard(writer);
                 WriterHelper.y<System.IO.TextWriter>(writer, 391, 502);
             } catch (Exception) {
                 throw new RSBException("mirorel:read", "Unable to open the file.");
