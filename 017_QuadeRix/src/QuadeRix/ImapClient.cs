@@ -1644,7 +1644,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             }
 
             Tokenizer tokens = new Tokenizer(this.ResponseText);
-            string last = tokens.T();
+            string last = tokens.T(true);
             if (depth == 0) {
                 if (EncodingHelper.IsNullOrEmpty(last)) {
                     return;
