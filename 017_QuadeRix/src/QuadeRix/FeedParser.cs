@@ -409,7 +409,7 @@ namespace QuadeRix
           {
             string text5 = (string)((ListCursor)keys).Next();
             string text6 = (string)values.Get(text5);
-            item.w(text5, text6);
+            item.AddAttribute(text5, text6);
           }
         }
         num++;
