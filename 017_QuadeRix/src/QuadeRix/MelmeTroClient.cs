@@ -255,7 +255,7 @@ namespace QuadeRix
 			string result;
 			try
 			{
-				result = this.context.Source.b(filename) as string;
+				result = this.context.Source.GetConfigValue(filename) as string;
 			}
 			catch (ConnectionException ex)
 			{
