@@ -594,13 +594,13 @@ namespace QuadeRix
 
 		protected internal string GetNotBefore (CertificateChoice choice)
 		{
-			DateTime notBefore = CryptoKeyCodec.ParseAsn1Time (((BerElement)choice.Certificate.SignedData.U.H).tag, choice.Certificate.SignedData.U.H.j);
+			DateTime notBefore = CryptoKeyCodec.ParseAsn1Time (((BerElement)choice.Certificate.SignedData.U.H).tag, choice.Certificate.SignedData.U.H.Value);
 			return DateTimeHelper.FormatNumericOffset (notBefore, "dd-MMM-yyyy HH:mm:ss");
 		}
 
 		protected internal string GetNotAfter (CertificateChoice choice)
 		{
-			DateTime notAfter = CryptoKeyCodec.ParseAsn1Time (((BerElement)choice.Certificate.SignedData.U.y).tag, choice.Certificate.SignedData.U.y.j);
+			DateTime notAfter = CryptoKeyCodec.ParseAsn1Time (((BerElement)choice.Certificate.SignedData.U.y).tag, choice.Certificate.SignedData.U.y.Value);
 			return DateTimeHelper.FormatNumericOffset (notAfter, "dd-MMM-yyyy HH:mm:ss");
 		}
 
