@@ -67,5 +67,7 @@ internal sealed class default_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordReso
     QuadeRix.HelpPageBase.ApplyContext(this, ctxi);
   }
   #pragma warning restore 162
+  // q: the code page of an encoding (932 marks a Shift-JIS default), as the mail codecs call it.
+  internal static int q<T0>(T0 encoding, int keyA, int keyB) where T0 : System.Text.Encoding { return encoding.CodePage; }
 }
 }
