@@ -2799,7 +2799,7 @@ namespace QuadeRix
 				{
 				}
 
-				internal static System.Text.StringBuilder AppendChar<T0>(T0 builder, char value, int key1, int key2) where T0 : System.Text.StringBuilder
+				internal static System.Text.StringBuilder AppendChar<T0>(System.Text.StringBuilder builder, char value, int key1, int key2)
 				{
 					return builder.Append(value);
 				}
