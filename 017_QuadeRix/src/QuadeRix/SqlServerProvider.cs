@@ -165,9 +165,9 @@ namespace QuadeRix
             }
             else
             {
-                if (c.AsSelect().joins.X() <= 0)
+                if (c.AsSelect().joins.GetItemCount() <= 0)
                     throw ErrorCodes3.CreateException(403);
-                ParameterBinding binding = (ParameterBinding)select.joins.T(0);
+                ParameterBinding binding = (ParameterBinding)select.joins.GetAt(0);
                 string orderColumn = f.QuoteIdentifier(binding.Name);
                 bool flag = binding.Binding == TraceFlag.Flag0;
                 int offset = select.offset;

@@ -497,6 +497,11 @@ namespace QuadeRix
 		public byte[] c(byte[] secret, byte[] label, byte[] seed, int length) { return Prf(secret, label, seed, length); }
 		public CacheEntry A() { return CreateCacheEntry(); }
 		public byte[] U(bool b) { return GetFinishedLabel(b); }
+		public bool S() { return IsSendConnected(); }
+		public bool L() { return IsReceiveConnected(); }
+		public bool w() { return isTLS1_1(); }
+		public void w(TlsSecurityContext b) { CopyFrom(b); }
+		public int b() { return GetKeyExchangeBits(); }
 
 		public TlsSecurityContext()
 		{

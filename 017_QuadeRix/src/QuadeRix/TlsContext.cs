@@ -176,7 +176,7 @@ namespace QuadeRix
 		{
 			System.Security.Cryptography.RSAParameters a;
 			bool d;
-			if (ReadCipherState!.Cipher!.PE())
+			if (ReadCipherState!.Cipher!.IsExportGrade())
 			{
 				if (RemoteCertificate != null)
 				{

@@ -2803,6 +2803,7 @@ namespace QuadeRix
 				{
 					return builder.Append(value);
 				}
+				internal static System.Text.StringBuilder h<T0>(System.Text.StringBuilder builder, char value, int key1, int key2) { return AppendChar<T0>(builder, value, key1, key2); }
 			}
 		}
 
