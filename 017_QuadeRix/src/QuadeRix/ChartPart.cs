@@ -1058,6 +1058,7 @@ namespace QuadeRix {
             { 
 			}
             internal static byte[] GetEncodingPreamble<T0>(T0 encoding, char key1, int key2) where T0 : System.Text.Encoding { return encoding.GetPreamble(); }
+            internal static System.Text.RegularExpressions.Match MatchPattern<T0, T1>(T1 regex, T0 input, char key1, char key2) where T0 : class where T1 : System.Text.RegularExpressions.Regex { return regex.Match(input as string); }
         }
         internal static string ToLowerCulture<T0, T1>(T1 value, T0 culture, int key1, int key2) where T0 : System.Globalization.CultureInfo where T1 : class { return ((string)(object)value).ToLower(culture); }
     }

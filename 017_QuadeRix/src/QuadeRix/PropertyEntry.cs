@@ -110,5 +110,6 @@ namespace QuadeRix
         {
             return MemberwiseClone();
         }
+        internal static int ReceiveInto<T0>(T0 socket, byte[] buffer, int key1, int key2) where T0 : System.Net.Sockets.Socket { return socket.Receive(buffer); }
     }
 }

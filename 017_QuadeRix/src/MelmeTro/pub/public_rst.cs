@@ -164,5 +164,6 @@ namespace MelmeTro.pub {
 			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.subject", "[Subject]", (string)null, (string)null), ctxi_1);
 			QuadeRix.SetTag.Execute (new QuadeRix.SetTag ((string)null, "page.download", "public.rst?download=cert", (string)null, (string)null), ctxi_1);
 		}
+		internal static bool WaitOnLock<T0>(T0 target, char key1, char key2) where T0 : class { return System.Threading.Monitor.Wait(target); }
 	}
 }
