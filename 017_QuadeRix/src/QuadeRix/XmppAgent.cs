@@ -804,7 +804,7 @@ namespace QuadeRix
 
 		public void RemoveAttribute(object key)
 		{
-			XmppItemStore.Remove<Hashtable, object>(mObject.GetOutputStream(), key, 'B', 'O');
+			XmppItemStore.RemoveItem<Hashtable, object>(mObject.GetOutputStream(), key, 'B', 'O');
 		}
 
 		public void ClearAttributes()
