@@ -1,6 +1,6 @@
 namespace QuadeRix {
 	/// <summary>Sets one character of a string builder; the last two arguments are not used.</summary>
 	internal static class BuilderCharWriter {
-		internal static void SetChar<T0>(T0 builder, int index, char value, int key1, int key2) where T0 : System.Text.StringBuilder { builder[index] = value; }
+		internal static void SetChar<T0>(System.Text.StringBuilder builder, int index, char value, int key1, int key2) { builder[index] = value; }
 	}
 }
