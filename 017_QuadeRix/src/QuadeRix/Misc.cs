@@ -34,6 +34,7 @@ namespace QuadeRix
 			node.text.lJ(text);
 			return node;
 		}
+		internal static string ResolveTempFolder(char key1, char key2) { return System.IO.Path.GetTempPath(); }
 	}
 
 	internal sealed class TextAccumulator : EdiNodeBase
