@@ -1094,7 +1094,7 @@ namespace QuadeRix
 		
 		/// <summary>
 		/// The whole array f is passed as the blob, so f must hold exactly one complete key blob. A
-		/// failure raises lIN with the native error code.
+		/// failure raises ProtocolException with the native error code.
 		/// </summary>
 		internal void ImportKeyInternal(byte[] f, uint j)
 		{
@@ -1102,7 +1102,7 @@ namespace QuadeRix
 			
 			if (!Z24)
 			{
-				throw new lIN(StringLiteral.ReadErrorCode(290, 368), "Could not import key.");
+				throw new ProtocolException(StringLiteral.ReadErrorCode(290, 368), "Could not import key.");
 			}
 		}
 		
