@@ -346,7 +346,7 @@ namespace QuadeRix
 			CellRange2 obj = this.ComputeRange(cell.Column, cell.Row, cell.SheetIndex);
 			if ((object)obj != (object)CellRange2.Empty)
 			{
-				this.Context.Dependencies.w(cell, obj);
+				this.Context.Dependencies.AddRule(cell, obj);
 			}
 		}
 

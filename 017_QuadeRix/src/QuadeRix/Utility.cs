@@ -402,7 +402,7 @@ namespace QuadeRix
 			// The available byte count is read only when a source was set; with neither a stream
 			// nor a path nothing is reported.
 			if ( inputStream != null )
-				this.j( (long)inputStream.GetAvailable() );
+				this.SetTotal( (long)inputStream.GetAvailable() );
 		}
 
 		public void WriteChunk( byte[] data )
