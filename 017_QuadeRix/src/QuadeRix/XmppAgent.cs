@@ -880,7 +880,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				mObject.SendPresence(iqIDLabel);
+				mObject.ProbePresence(iqIDLabel);
 			}
 			catch (ConnectionException exception)
 			{

@@ -1603,7 +1603,7 @@ namespace QuadeRix {
 			}
 		}
 		
-		internal void SendPresence() {
+		private void SendPresence() {
 			string[] parts = new string[5];
 			parts[0] = "<presence><show>";
 			parts[1] = ShowValues[ErrorCode];
