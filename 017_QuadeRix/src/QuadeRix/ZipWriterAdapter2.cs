@@ -28,7 +28,7 @@ namespace QuadeRix
 		}
 		public void SetLevel(int level)
 		{
-			this.entryWriter.A(level);
+			this.entryWriter.SetLevel(level);
 		}
 		public void SetIgnoreStreamEnd(bool value)
 		{
