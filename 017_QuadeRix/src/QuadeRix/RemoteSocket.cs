@@ -8,6 +8,7 @@ namespace QuadeRix {
     /// </summary>
     internal sealed class RemoteSocket : ContextProvider {
         private JsonServiceDocumentWriter.EndpointHolder requested = new JsonServiceDocumentWriter.EndpointHolder();
+        private IPEndPoint fle;
         internal RemoteSocket(ContextProvider a, TraceClient c) : base(a) {
             fle = c.RemoteEndPoint;
         }
