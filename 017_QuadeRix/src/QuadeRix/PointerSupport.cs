@@ -27,6 +27,14 @@ namespace QuadeRix {
         public int GetPortNumber() { return GetRemotePort(); }
         public void SetPortNumber(int port) { SetRemotePort(port); }
         public int GetSslMode() { return GetSslStartMode(); }
+        public void SetPortValue(int value) { SendSingleByte(value); }
+        public void WriteByteValue(int value) { SendShortCommand(value); }
+        public void SetIntOption(int value) { SendIntCommand(value); }
+        public bool IsSslCompressed() { return GetSigningCertificate(); }
+        public void SetSslCompressed(bool value) { SetBuffering(value); }
+        public void SetSslBytes(byte[] data) { SendAll(data); }
+        public void SetSslFlags(int value) { SendByteCommand(value); }
+        public void SetSslLevel(int value) { SendCharCommand(value); }
 
         /// <summary>
         /// Returns 15 instead of the pointer value unless key XOR salt equals 107.
