@@ -513,14 +513,14 @@ namespace QuadeRix
         {
             if (this.ProgressSink == null)
                 return;
-            this.ProgressSink.i(code, message);
+            this.ProgressSink.SetSource(code, message);
         }
 
         public void NotifyProgress(long bytesProcessed, int percent)
         {
             if (this.ProgressSink == null)
                 return;
-            this.ProgressSink.u(bytesProcessed, percent);
+            this.ProgressSink.WriteRange(bytesProcessed, percent);
         }
     }
 }

@@ -260,7 +260,7 @@ namespace QuadeRix {
                 EncryptedDataWriter encryptedKey = new EncryptedDataWriter();
                 encryptedKey.IsEncryptedKey = true;
                 if (((SessionBase)this).AddSignedElementId(this.Inner.GetDefaultName()) > 0) {
-                    encryptedKey.KeyInfo.y.L(this.Inner.GetDefaultName());
+                    encryptedKey.KeyInfo.KeyName.L(this.Inner.GetDefaultName());
                 }
                 if (this.Offset != -1 && ((SessionBase)this).AddSignedElementId(record.GetElementValue()) > 0) {
                     encryptedKey.DataReferences.q(record.GetElementValue());
@@ -277,7 +277,7 @@ namespace QuadeRix {
                 // KeyInfo. Otherwise it is queued together with its XPath, and
                 // EncryptedKeyInserter places it later.
                 if (((SessionBase)this).AddSignedElementId(this.Inner.GetDescription()) == 0) {
-                    this.Info.KeyInfo.g.L(keyXml.y());
+                    this.Info.KeyInfo.Suffix.L(keyXml.y());
                 }
                 else {
                     this.Header.q(keyXml.y());
@@ -293,7 +293,7 @@ namespace QuadeRix {
                 }
                 symmetricKey = this.state.Item;
                 if (((SessionBase)this).AddSignedElementId(this.Inner.GetDefaultName()) > 0) {
-                    this.Info.KeyInfo.y.L(this.Inner.GetDefaultName());
+                    this.Info.KeyInfo.KeyName.L(this.Inner.GetDefaultName());
                 }
             }
             this.AppendCipherUri(algorithm, this.Info.EncryptionAlgorithm);
