@@ -311,7 +311,7 @@ namespace QuadeRix
 		
 		public override long SeekTo(long position)
 		{
-			long result = holder.H.SeekTo(position);
+			long result = ((StreamWrapper)holder.H).SeekTo(position);
 			return result;
 		}
 		
@@ -319,10 +319,10 @@ namespace QuadeRix
 		public override int GetAvailable()
 		{
 			int available;
-			if ((numbered && (holder.H.GetAvailable() == 0))) {
+			if ((numbered && (((StreamWrapper)holder.H).GetAvailable() == 0))) {
 				OpenNext(name);
 			}
-			available = (holder.H == null ? 0 : holder.H.GetAvailable());
+			available = (holder.H == null ? 0 : ((StreamWrapper)holder.H).GetAvailable());
 			return available;
 		}
 		
@@ -337,7 +337,7 @@ namespace QuadeRix
 		
 		public override bool EnsureDirectory()
 		{
-			bool result = holder.H.EnsureDirectory();
+			bool result = ((StreamWrapper)holder.H).EnsureDirectory();
 			return result;
 		}
 		

@@ -42,7 +42,7 @@ namespace QuadeRix
 				// content with everything read.
 				byte[] array = new byte[65536];
 				ByteBuffer5 buffer = new ByteBuffer5();
-				while ((count = context.Message.InputStream.Ya(array)) > 0)
+				while ((count = context.Message.InputStream.Read(array)) > 0)
 				{
 					buffer.AppendRange(array, 0, count);
 				}
@@ -58,7 +58,7 @@ namespace QuadeRix
 		{
 			if (context.Message.OutputStream != null)
 			{
-				context.Message.OutputStream.YK(context.Message.Content);
+				context.Message.OutputStream.Write(context.Message.Content);
 			}
 			if (context.Message.InputStream != null)
 			{

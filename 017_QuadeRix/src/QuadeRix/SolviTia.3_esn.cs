@@ -93,7 +93,7 @@ namespace QuadeRix {
                         parser.ValidateXPath("/MelmeTroGlobalProfile/");
                         // Child elements are walked by 1-based position, each time returning to
                         // the root before selecting the next child.
-                        for (int i = 1; i <= parser.documentRoot.qH(); i++) {
+                        for (int i = 1; i <= parser.documentRoot.GetCount(); i++) {
                             parser.ValidateXPath(Asn1BitString.JoinValues<object, object, object>("/MelmeTroGlobalProfile/[", i, "]", 361, 265));
                             object elementName = parser.VL();
                             object elementValue = parser.VR(); profile.Set(TransferEventsBase.EncodeValue<string>(elementName as string, 'E', 94), elementValue as string);
