@@ -207,7 +207,7 @@ namespace QuadeRix
 
         public Stream GetAttachmentOutputStream(int index)
         {
-            return ((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, '\u0088', 185)).TryGetFile() as Stream;
+            return (Stream)((EdiDocument)ListItemGetter.GetItem<ArrayList>(holder.Origin.GetAttachmentParts(), index, '\u0088', 185)).TryGetFile();
         }
 
         public void SetAttachmentOutputStream(int index, Stream value)
@@ -813,7 +813,7 @@ namespace QuadeRix
 
         public Stream GetEdiOutputStream()
         {
-            return ((As2Receiver)holder.Origin).GetSignatureAlgorithm().GetOsMajorVersion() as Stream;
+            return (Stream)((As2Receiver)holder.Origin).GetSignatureAlgorithm().GetOsMajorVersion();
         }
 
         public void SetEdiOutputStream(Stream value)
