@@ -421,7 +421,7 @@ namespace QuadeRix {
 					Context.PushItem();
 				}
 				else {
-					ItemSink.k(Context);
+					ItemSink.SetContext(Context);
 				}
 			}
 		}

@@ -20,7 +20,7 @@ namespace QuadeRix
 
 		public void RemoveEntry(SheetEngine.Cell2 cell)
 		{
-			XmppItemStore.u(this.resolverCache.Table, cell, 'ϴ', 'Ϲ');
+			IdeaTransforms.RemoveItem(this.resolverCache.Table, cell, 'ϴ', 'Ϲ');
 		}
 
 		/// <summary>

@@ -37,7 +37,7 @@ if (aa is INodeWriter)
 this.l.Writer = (INodeWriter) aa;
 }
 this.UI(SessionBase.crLfBytes);
-j(true);
+SetOverwriteFlag(true);
 try {
 Uc(DefaultPort);
 } catch (ConnectionException) {
