@@ -119,7 +119,7 @@ namespace QuadeRix
                 }
 
                 localHost = value;
-                socketWrapper.sB(EncodingHelper.NullToEmptyString(value));
+                socketWrapper.SetLocalHost(EncodingHelper.NullToEmptyString(value));
             }
             finally
             {

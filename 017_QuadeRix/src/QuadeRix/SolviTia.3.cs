@@ -962,7 +962,7 @@ public string ReadEquatableTextB() {
       try {
         // Calls the store member named b directly and returns its result as a string, or null if
         // it is not a string.
-        var result = _rsscore.b.b(name);
+        var result = _rsscore.b.GetConfigValue(name);
         return (result as System.String);}
       catch (ConnectionException e) {
         throw new BusConnectException((ConnectionException) e);
