@@ -496,6 +496,11 @@ namespace QuadeRix
 			return value as string;
 		}
 		//----------------------------------------------------------------------------
+		public string GetServerVariable(string name)
+		{
+			return SearchFunction.GetServerVariables<HttpRequest>(state.Request, 0, 0)[name];
+		}
+		//----------------------------------------------------------------------------
 		public string[] GetServerVariableNames()
 		{
 			object values = PgpEncryptionProcessor.GetAllKeys<System.Collections.Specialized.NameValueCollection>(MetaQuery.q<HttpRequest>(state.Request, 265, 309), 'Ã', 188);

@@ -1537,6 +1537,7 @@ namespace QuadeRix
 		string GetRequestPath();
 		string GetRequestUri();
 		void TransferTo(string row_index);
+		string GetServerVariable(string name);
 	}
 }
 namespace QuadeRix

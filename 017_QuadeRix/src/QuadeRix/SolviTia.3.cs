@@ -960,7 +960,7 @@ public string ReadEquatableTextB() {
     public string ReadNamedText(string name) {
       
       try {
-        // Calls the store member named b directly and returns its result as a string, or null if
+        // Reads the store's configuration value by name and returns it as a string, or null if
         // it is not a string.
         var result = _rsscore.b.GetConfigValue(name);
         return (result as System.String);}
