@@ -974,8 +974,8 @@ namespace QuadeRix
 			authenticatedSafe.AddChild(keyContentInfo);
 			authenticatedSafe.AddChild(certContentInfo);
 			SafeContentsInfo macData = new SafeContentsInfo();
-			macData.Version.l.i.b = "1.3.14.3.2.26";
-			macData.Version.l.k.H(false);
+			macData.Version.Algorithm.ObjectId.Oid = "1.3.14.3.2.26";
+			macData.Version.Algorithm.Parameters.SetDefiniteLength(false);
 			salt = new byte[20];
 			CryptoHelper.FillRandomBytes(salt);
 			macData.Data.i = salt;

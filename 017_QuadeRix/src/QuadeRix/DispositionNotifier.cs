@@ -54,7 +54,7 @@ namespace QuadeRix
 			logger.WriteText(".log", "Subject: Message Disposition Notification for " + Us() + SessionBase.NewLine);
 			logger.WriteText(".log", "<Note: this is not the complete list of SMTP headers.>");
 			logger.WriteText(".log", "\r\n\r\n");
-			logger.WriteBytes(".log", receipt.F());
+			logger.WriteBytes(".log", receipt.GetBytes());
 			logger.WriteText(".log", "\r\n---END RESPONSE---\r\n");
 		}
 		
@@ -133,8 +133,8 @@ namespace QuadeRix
 				session.G.SetToAddress(recipientAddress);
 				session.G.SetSubject("Message Disposition Notification for " + Us());
 				session.G.SetMessageId("*");
-				session.G.SetOtherHeaders(receipt.b());
-				session.G.SetBodyBytes(receipt.F());
+				session.G.SetOtherHeaders(receipt.GetContent());
+				session.G.SetBodyBytes(receipt.GetBytes());
 				if (logger.IsPathSet())
 					LogResponses();
 				
