@@ -989,7 +989,7 @@ namespace QuadeRix
 
 		internal static string FormatIntHex(int n)
 		{
-			return (string)BotsParser.j<string>(ref n, "X", '6', 46);
+			return (string)BotsParser.FormatValue<string>(ref n, "X", '6', 46);
 		}
 
 		internal static long ParseHexLong(string s)

@@ -67,12 +67,12 @@ reader = new CompressedInputStream(input as InputStream);
 } else if (Mode == ModeStored) {
 reader = new DeflateStream(input as InputStream);
 }
-// The close-inner setting is applied only when a reader was created. An unknown Mode passes null
-// into StreamAdapter.
+// The close-inner setting is applied only when a reader was created. An unknown Mode gives a null
+// stream (InputStream converts to System.IO.Stream).
 if (reader != null) {
 ((DeflateStream)reader).SetCloseInner(closeOptions.enabled);
 }
-result = new StreamAdapter(reader as DeflateStream);
+result = (System.IO.Stream)(reader as DeflateStream);
 } catch (System.IO.IOException error) {
 throw new ProtocolException(error as System.IO.IOException);
 }
