@@ -90,5 +90,7 @@ namespace QuadeRix
 			string name = "PRODUCT";
 			return name;
 		}
+		// j: the two-byte (UTF-16) encoding that EndianConverter's wide mode reads and writes chars in.
+		internal static System.Text.Encoding j(int key1, int key2) { return System.Text.Encoding.Unicode; }
 	}
 }
