@@ -10,6 +10,7 @@ namespace QuadeRix
 {
 	internal sealed class KeywordParser
 	{
+		internal static byte[] parseTable;
         /// <summary>
         /// Maps a keyword element to its handler by its qualified name, compared without regard to
         /// case. Several names share a handler, such as "select" and "switch", "equal" and

@@ -7,6 +7,8 @@ namespace QuadeRix
 {
   internal sealed class NamespaceDeclaration
   {
+    internal static char[] Characters;
+
     internal string Prefix = null;
 
     internal string Declaration = null;
