@@ -1035,7 +1035,7 @@ internal class EncodingHelper : EdiConstants2
 
 	internal static string FormatLongWithFlag(long value, int size, bool upperCase)
 	{
-		return DecodeBytesToText(MultiFormatCodec.EncodeHex(GetBigEndianBytes(value, size), upperCase));
+		return DecodeBytesToText(MultiFormatCodec.EncodeBytesToHex(GetBigEndianBytes(value, size), upperCase));
 	}
 
 	public static char CharAt(TextBuffer3 buffer, int index)

@@ -9,5 +9,13 @@ namespace QuadeRix
 		{
 			return random.Next(low, high + 1);
 		}
+
+		/// <summary>
+		/// Whether a char is a letter, as an XML name may start with.
+		/// </summary>
+		internal static bool P(char value, char key1, int key2)
+		{
+			return char.IsLetter(value);
+		}
 	}
 }
