@@ -95,9 +95,9 @@ namespace MelmeTro.IdocportOps
 		}
 
 		// k: adds a cookie to a cookie collection (CookieStore adds a new response cookie so).
-		internal static void k<T0, T1>(T1 cookies, T0 cookie, int key1, int key2) where T0 : System.Web.HttpCookie where T1 : System.Web.HttpCookieCollection
+		internal static void k<T0, T1>(T1 cookies, T0 cookie, int key1, int key2) where T0 : class where T1 : class
 		{
-			cookies.Add(cookie);
+			(cookies as System.Web.HttpCookieCollection).Add(cookie as System.Web.HttpCookie);
 		}
 	}
 }
