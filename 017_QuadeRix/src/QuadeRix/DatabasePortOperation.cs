@@ -299,13 +299,13 @@ namespace QuadeRix
 
 		protected internal string GetFilePath(ColumnFilter column)
 		{
-			object path = connection.EscapeValue(FileUtils.DefaultIfEmpty(column.ColumnName(), column.k()));
+			object path = connection.EscapeValue(FileUtils.DefaultIfEmpty(column.ColumnName(), column.Name()));
 			return path as string;
 		}
 
 		protected internal string GetTemplatePath(TemplateSchema template)
 		{
-			object sql = DictionaryLookup.i<object, string>(connection.GetDialect(), FileUtils.DefaultIfEmpty(template.GetTable(), template.k()), 'Ǌ', 481);
+			object sql = DictionaryLookup.i<object, string>(connection.GetDialect(), FileUtils.DefaultIfEmpty(template.GetTable(), template.Name()), 'Ǌ', 481);
 			return sql as string;
 		}
 
