@@ -5,7 +5,7 @@ namespace QuadeRix
 {
     internal class ConnectionSettings5 : IRemoteQuery, ConnectionBase7, IBulkWriter, IClientSession, IDisposable
     {
-        internal static void h<T0, T1>(T0 collection, T1 property, int key1, int key2) where T0 : System.Configuration.ConfigurationPropertyCollection where T1 : System.Configuration.ConfigurationProperty { collection.Add(property); }
+        internal static void h<T0, T1>(T0 collection, T1 property, int key1, int key2) where T0 : System.Configuration.ConfigurationPropertyCollection where T1 : class { collection.Add(property as System.Configuration.ConfigurationProperty); }
         public const int AuthUserPassword = 0;
         public const int AuthCramMd5 = 1;
         public const int AuthNtlm = 2;

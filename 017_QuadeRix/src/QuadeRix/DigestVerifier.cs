@@ -42,7 +42,7 @@ internal sealed class DigestVerifier : XmlStackWriter
 			if (!expected.dn(reference.GetKeyInfoValue()))
 			{
 				TextBuffer2 message = new TextBuffer2();
-				if (AddSignedElementId(reference.GetKeyInfoValue()) == 0)
+				if (EncodingHelper.IsNullOrEmpty(reference.GetKeyInfoValue()))
 				{
 					message.L("Cannot find XMLElement \"{1}\" with URI \"{0}\".");
 					message.NX("{0}", reference.GetNameValue());
