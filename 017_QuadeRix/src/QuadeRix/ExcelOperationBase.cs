@@ -590,7 +590,7 @@ namespace QuadeRix
         {
             Guid guid = ElementBase.CreateGuid(594, 563);
             int hash = guid.GetHashCode();
-            return HexFormatter.Format<string>(ref hash, "x", 'ˋ', 723);
+            return BotsParser.FormatValue<string>(ref hash, "x", 'ˋ', 723);
         }
 
         public enum CellValueType : int
