@@ -74,7 +74,7 @@ namespace QuadeRix
 					cipher = new EcbBlockCipher(engine);
 					break;
 				case CipherMode.CBC:
-					cipher = new CbcBlockCipher(engine);
+					cipher = new Org.BouncyCastle.Crypto.Modes.CbcBlockCipher(engine);
 					break;
 				case CipherMode.CFB:
 					cipher = new CfbBlockCipher(engine, FeedbackSizeValue);

@@ -66,7 +66,7 @@ namespace QuadeRix
 		public void SetNamedValue(string name, string value) { h(name, value); }
 		public void SetNamedPair(string name, string value) { b(name, value); }
 		public void SetNamedEntry(string name, string value) { F(name, value); }
-		public object GetNamedValue(string name) { return F(name); }
+		public string GetNamedValue(string name) { return (string)F(name); }
 
 		internal RfcConnection2 Sink;
 
