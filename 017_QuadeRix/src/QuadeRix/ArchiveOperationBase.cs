@@ -37,6 +37,7 @@ namespace QuadeRix {
 			/// <summary>Specifies whether to delete the partially written file in the event of an abort.</summary>
 			protected internal bool DeleteOnAbort = true;
 			protected internal bool CloseStreamAfterCompress = true;
+			protected internal bool CloseStreamAfterExtract = true;
 			/// <summary>Specifies whether to write to file.</summary>
 			protected internal bool WriteToFile = true;
 			protected internal StreamWrapper OutputSink = null;
@@ -201,6 +202,10 @@ namespace QuadeRix {
 			
 			public void SetQuiet(bool quiet) {
 				IsQuiet = quiet;
+			}
+			
+			public void SetOverwriteAllowed(bool overwrite) {
+				ShouldOverwrite = overwrite;
 			}
 			
 			public void SetStreamingEnabled(bool streaming) {
