@@ -285,17 +285,17 @@ namespace QuadeRix
             }
             private void LoadConnectionProperties(Uri uri)
             {
-                IEnumerator enumerator = NameValuePair2.ParseRow(uri.Query, '&').GetEnumerator();
+                IEnumerator enumerator = ParamEntry.ParseParams(uri.Query, '&').GetEnumerator();
                 while (((IEnumerator)enumerator).MoveNext())
                 {
-                    NameValuePair2 pair = (NameValuePair2)enumerator.Current;
+                    ParamEntry pair = (ParamEntry)enumerator.Current;
                     if (pair.MatchesName("ContentType"))
                     {
-                        properties.Fourth = pair.GetRawValue();
+                        properties.Fourth = pair.GetValue();
                     }
                     else if (pair.MatchesName("SharedKey"))
                     {
-                        signature = pair.GetRawValue();
+                        signature = pair.GetValue();
                     }
                 }
                 // Every location built from an address must carry a key; a missing or empty
