@@ -61,7 +61,7 @@ namespace QuadeRix {
                 return false;
             }
 
-            return RegexMatcher.q<string, Regex>(cellNamePattern, cellName, 28, 'W');
+            return LicenseData.IsMatch<string, Regex>(cellNamePattern, cellName, 28, 'W');
         }
 
         /// <summary>

@@ -458,7 +458,7 @@ namespace QuadeRix
 				// other key transport is supported.
 				if (recipientInfo.SignedSignature.i.b.Contains("1.2.840.113549.1.1.1"))
 				{
-					secretKey = RsaDecryptor.H(encryptedContent, recInfo.GetRsaExponent(), recInfo.GetRsaModulus());
+					secretKey = RsaPkcs1Padding.Decrypt(encryptedContent, recInfo.GetRsaModulus(), recInfo.GetRsaExponent());
 				}
 				else if (recipientInfo.SignedSignature.i.b.Contains("1.2.840.113549.1.1.7"))
 				{
