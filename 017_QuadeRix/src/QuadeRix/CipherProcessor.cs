@@ -231,7 +231,7 @@ namespace QuadeRix
         {
             try
             {
-                AlgorithmValidator.l<SymmetricAlgorithm>((this).Algorithm, value, 484, 467);
+                CryptoHelper.SetFeedbackSize((this).Algorithm, value);
             }
             catch (CryptographicException)
             {
