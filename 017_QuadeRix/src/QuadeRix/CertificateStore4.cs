@@ -270,18 +270,18 @@ internal sealed class CertificateStore4 : KeyStore
         ChainedSequenceCodec _obj6 = new ChainedSequenceCodec();
         _obj6.DecodeExact(_obj5);
 
-        PasswordDeriver _obj7 = new PasswordDeriver();
-        _obj7.b(_obj6.HeadCodec.content);
-        _obj7.y("SHA1");
-        _obj7.x(this.comment);
+        PasswordDeriver2 _obj7 = new PasswordDeriver2();
+        _obj7.SetSalt(_obj6.HeadCodec.content);
+        _obj7.SetHashName("SHA1");
+        _obj7.SetPassword(this.comment);
 
 
         try
         {
             // The iteration count comes from the parameters' tail, the salt from its head; the IV
             // is always 8 bytes, the block size of both DES and RC2.
-            byte[] key = _obj7.j(_obj6.TailCodec.y, keybits / 8);
-            byte[] iv = _obj7.w(_obj6.TailCodec.y, 8);
+            byte[] key = _obj7.DeriveKeyBytes(_obj6.TailCodec.y, keybits / 8);
+            byte[] iv = _obj7.DeriveIvBytes(_obj6.TailCodec.y, 8);
 
             if (oid == "1.2.840.113549.1.12.1.1" || oid == "1.2.840.113549.1.12.1.2")
             {
