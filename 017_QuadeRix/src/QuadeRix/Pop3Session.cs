@@ -1375,7 +1375,7 @@ namespace QuadeRix
                     au = !ac;
                     if (!au)
                     {
-                        // An empty line ends the header block. ExpectedBytes is reduced by the
+                        // An empty line ends the header block. The expected size (A) is reduced by the
                         // terminator length only when enough remains, so it never goes negative.
                         au = !(aa.Length == 0);
                         if (!au)
