@@ -8,7 +8,7 @@ namespace QuadeRix
 		internal struct TrustRecord
 		{
 			internal bool IsTrusted;
-			internal NHb Payload;
+			internal PpmdModel Payload;
 		}
 
 		internal static nsoftware.Sys.Internal.Public.CERT_TRUST_STATUS GetCertificateTrustStatus(System.IntPtr chainContext, int check1, int check2)

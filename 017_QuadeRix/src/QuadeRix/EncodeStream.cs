@@ -268,7 +268,7 @@ namespace QuadeRix
 						header = MaxUInt16 & (order - 1 | Level - 1 << 4);
 						BitReader.WriteBits(header & 255, 8);
 						BitReader.WriteBits(header >> 8 & 255, 8);
-						model.Payload = new NHb(order, Level);
+						model.Payload = new PpmdModel(order, Level);
 						if (!model.Payload.Allocate(0L))
 						{
 							throw new ConnectionException(153, "Memory allocation for PPMd failed!");
@@ -289,13 +289,13 @@ namespace QuadeRix
 						}
 						if (model.Payload == null)
 						{
-							model.Payload = new NHb(order, Level);
+							model.Payload = new PpmdModel(order, Level);
 							if (!model.Payload.Allocate(0L))
 							{
 								throw new ConnectionException(153, "Memory allocation for PPMd failed!");
 							}
 						}
-						model.Payload.Encode(new NHb.Do(), BitReader);
+						model.Payload.Encode(new PpmdModel.ModelContext(), BitReader);
 						int count = ReadCounted(a, b, k);
 						State = 2;
 						// Clearing the flag means a later stream written from state 1 writes its
@@ -308,7 +308,7 @@ namespace QuadeRix
 				}
 
 				model.IsTrusted = true;
-				int status = model.Payload.Encode(new NHb.Do(this), BitReader);
+				int status = model.Payload.Encode(new PpmdModel.ModelContext(this), BitReader);
 				int result = ReadCounted(a, b, k);
 				// The model returns 1 when its input is used up, and the stream moves to the
 				// finished state 2.

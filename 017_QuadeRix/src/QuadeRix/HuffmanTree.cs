@@ -212,5 +212,119 @@ namespace QuadeRix {
                 Lengths[0] = 1;
             }
         }
+    
+        // The decoding side, for the inflater (DecoderBase in SolviTia160.cs): a tree built from
+        // the code lengths of its symbols; w reads the next symbol (-1 while too few bits are
+        // there); b() and F() give the fixed literal/length and distance codes of RFC 1951.
+        private static readonly HuffmanTree FixedLiterals = FixedTree(288);
+
+        private static readonly HuffmanTree FixedDistances = FixedTree(32);
+
+        // Entries for codes of up to 9 bits hold symbol << 4 | length; longer codes point, as
+        // -(subtable << 4) | length, to a subtable indexed by the bits after the first nine.
+        private short[] decodeTable;
+
+        private static HuffmanTree FixedTree(int count) {
+            var lengths = new byte[count];
+            for (var i = 0; i < count; i++) {
+                lengths[i] = (byte) (count == 32 ? 5 : i < 144 ? 8 : i < 256 ? 9 : i < 280 ? 7 : 8);
+            }
+            return new HuffmanTree(lengths);
+        }
+
+        // Not ReverseBits: its table is filled by the static constructor, after the fixed trees.
+        private static int Reverse16(int code) {
+            var result = 0;
+            for (var i = 0; i < 16; i++) {
+                result = (result << 1) | (code & 1);
+                code >>= 1;
+            }
+            return result;
+        }
+
+        public static HuffmanTree b() {
+            return FixedLiterals;
+        }
+
+        public static HuffmanTree F() {
+            return FixedDistances;
+        }
+
+        public HuffmanTree(byte[] lengths) {
+            var counts = new int[16];
+            var nextCode = new int[16];
+            foreach (var bits in lengths) {
+                if (bits > 0) counts[bits]++;
+            }
+            var code = 0;
+            var size = 512;
+            for (var bits = 1; bits <= 15; bits++) {
+                nextCode[bits] = code;
+                code += counts[bits] << (16 - bits);
+                if (bits >= 10) {
+                    size += ((code & 0x1ff80) - (nextCode[bits] & 0x1ff80)) >> (16 - bits);
+                }
+            }
+            decodeTable = new short[size];
+            var pointer = 512;
+            for (var bits = 15; bits >= 10; bits--) {
+                var last = code & 0x1ff80;
+                code -= counts[bits] << (16 - bits);
+                for (var i = code & 0x1ff80; i < last; i += 1 << 7) {
+                    decodeTable[Reverse16(i)] = (short) ((-pointer << 4) | bits);
+                    pointer += 1 << (bits - 9);
+                }
+            }
+            for (var symbol = 0; symbol < lengths.Length; symbol++) {
+                int bits = lengths[symbol];
+                if (bits == 0) continue;
+                code = nextCode[bits];
+                var reversed = Reverse16(code);
+                if (bits <= 9) {
+                    do {
+                        decodeTable[reversed] = (short) ((symbol << 4) | bits);
+                        reversed += 1 << bits;
+                    } while (reversed < 512);
+                } else {
+                    int sub = decodeTable[reversed & 511];
+                    var subLength = 1 << (sub & 15);
+                    sub = -(sub >> 4);
+                    do {
+                        decodeTable[sub | (reversed >> 9)] = (short) ((symbol << 4) | bits);
+                        reversed += 1 << bits;
+                    } while (reversed < subLength);
+                }
+                nextCode[bits] = code + (1 << (16 - bits));
+            }
+        }
+
+        public int w(CertificateSettings input) {
+            var look = input.q(9);
+            int symbol;
+            if (look >= 0) {
+                symbol = decodeTable[look];
+                if (symbol >= 0) {
+                    input.U(symbol & 15);
+                    return symbol >> 4;
+                }
+                var sub = -(symbol >> 4);
+                var bits = symbol & 15;
+                look = input.q(bits);
+                if (look < 0) {
+                    bits = input.AvailableBits();
+                    look = input.q(bits);
+                }
+                symbol = decodeTable[sub | (look >> 9)];
+                if ((symbol & 15) > bits) return -1;
+                input.U(symbol & 15);
+                return symbol >> 4;
+            }
+            var available = input.AvailableBits();
+            look = input.q(available);
+            symbol = decodeTable[look];
+            if (symbol < 0 || (symbol & 15) > available) return -1;
+            input.U(symbol & 15);
+            return symbol >> 4;
+        }
     }
 }

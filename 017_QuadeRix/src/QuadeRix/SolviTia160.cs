@@ -664,6 +664,12 @@ namespace QuadeRix
 
 		private const int DefaultBufferSize = 4096;
 
+		public GzipInputStream(InputStream @is)
+			: base(AsHashComputer(@is, DefaultBufferSize), new DecoderBase(), DefaultBufferSize)
+		{
+			fileComment = new CDataMySqlProvider.ProviderInfo();
+		}
+
 		internal string GetFileComment()
 		{
 			return fileComment.Value;
@@ -1416,6 +1422,17 @@ namespace QuadeRix
 				// Any other exception surfaces as error 101.
 				throw new ProtocolException(101, @"Error decoding compressed data.");
 			}
+		}
+
+		/// Starts over for a new stream; input not yet used is dropped.
+		public virtual void Reset()
+		{
+			State = StateNewBlock;
+			isLastBlock = false;
+			TotalIn = 0;
+			TotalOut = 0;
+			BitInput = new CertificateSettings();
+			OutputWindow = new OutputWindow(32768);
 		}
 
 		/// Adds more input for the decompressor to use.
