@@ -18,7 +18,7 @@ namespace QuadeRix
 		private static bool defaultGuiAvailable;
 		internal static string[] ModeNames;
 
-		protected internal StateHolder timeoutTimer;
+		protected internal TimeoutHandle timeoutTimer;
 		protected internal int timeoutSeconds;
 		protected internal long startTicks;
 		protected internal bool absoluteTimeout;

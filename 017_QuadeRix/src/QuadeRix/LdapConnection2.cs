@@ -374,7 +374,7 @@ namespace QuadeRix
 			protocolVersion = aa;
 		}
 
-		protected internal override string ApplyConfigProperty(SettingsReader aa)
+		protected internal override string ApplyConfigProperty(OptionSet aa)
 		{
 			if (aa.H("IgnoreUnidentifiedPackets"))
 			{
@@ -695,10 +695,10 @@ namespace QuadeRix
 				{
 						// When no service principal is set, it defaults to LDAP/ followed by the
 						// host.
-						object spn = HH();
+						object spn = GetKerberosSpn();
 						if ((string)spn == null || EncodeStream.GetStringLength<string>(spn as string, 458, 509) == 0)
 							spn = PathAndCryptoSupport.JoinPaths<string, string>("LDAP/", Hx(), 240, 215);
-						challenge = g((base.GetAttachments() == 2) ? "NTLM" : "Kerberos", GetBindDn(), GetBindPassword(), spn as string, text);
+						challenge = BuildAuthHeader((base.GetAttachments() == 2) ? "NTLM" : "Kerberos", GetBindDn(), GetBindPassword(), spn as string, text);
 						break;
 					}
 			}
@@ -720,11 +720,11 @@ namespace QuadeRix
 			// The waiter carries the message ID of the request about to be sent, which
 			// OnDataReceived compares against. With startTicks at 0, no waiter is made and
 			// requests are not awaited.
-			timeoutTimer = (((ExpectSession)this).startTicks != 0L) ? new StateHolder(FrameSize) : null;
+			timeoutTimer = (((ExpectSession)this).startTicks != 0L) ? new TimeoutHandle(FrameSize) : null;
 			WriteRequest(aa, timeoutTimer);
 		}
 
-		private void WriteRequest(int aa, StateHolder ac)
+		private void WriteRequest(int aa, TimeoutHandle ac)
 		{
 			// BER-encoded request; the layout is fixed by the protocol
 			this.responseControlTypes.TrimTo(0);
@@ -1678,7 +1678,7 @@ namespace QuadeRix
 					int ae = ad.ReadIntegerAt(0); // messageID
 
 					// a message for another request than the awaited one stops processing
-					if (ignoreUnidentifiedPackets && timeoutTimer != null && (timeoutTimer.Count != ae || timeoutTimer.IsSet))
+					if (ignoreUnidentifiedPackets && timeoutTimer != null && (timeoutTimer.Value != ae || timeoutTimer.IsSet))
 					{
 						return;
 					}

@@ -174,7 +174,7 @@ namespace QuadeRix
 		/// <summary>
 		/// See RssSession.ApplyConfigProperty.
 		/// </summary>
-		protected internal override string ApplyConfigProperty(SettingsReader config)
+		protected internal override string ApplyConfigProperty(OptionSet config)
 		{
 			string result;
 			bool other = !config.H("ReturnSecondsFraction");

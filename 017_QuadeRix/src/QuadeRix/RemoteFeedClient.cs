@@ -252,7 +252,7 @@ namespace QuadeRix
                         client.UH(proxy);
                     }
                 }
-                ((ProviderBase)client).GetConfigValue("useragent=FeedConnect - http://www.feedconnect.example");
+                ((SessionBase)client).GetConfigValue("useragent=FeedConnect - http://www.feedconnect.example");
                 client.fH(1);
                 string scheme = a.Format.Alias;
                 // A null scheme or "http" routes through the HTTP proxy, every other scheme

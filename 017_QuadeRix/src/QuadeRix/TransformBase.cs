@@ -298,7 +298,7 @@ namespace QuadeRix
 			}
 		}
 
-		protected internal override string ApplyConfigProperty(SettingsReader pSetting)
+		protected internal override string ApplyConfigProperty(OptionSet pSetting)
 		{
 			// Writing the Transform setting runs the transform at once on the given value, using
 			// the type and URI from TransformOptions, and returns the result.

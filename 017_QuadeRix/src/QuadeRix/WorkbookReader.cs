@@ -239,7 +239,7 @@ namespace QuadeRix {
         /// Use1904 and Dimension are answered here only when aa.D() is true. All other names go to
         /// the base class.
         /// </summary>
-        protected internal override string ApplyConfigProperty(SettingsReader aa) {
+        protected internal override string ApplyConfigProperty(OptionSet aa) {
             // The result is an empty string when the matching part is not loaded yet or when
             // aa.D() is false.
             object ad = "";
