@@ -526,7 +526,7 @@ namespace QuadeRix
 				base.ThrowPendingErrors();
 
 				// Events are pumped only when a GUI is available and the check returns true.
-				if (settings.isPlain && TbsEncoder.FlushDnsCache(136, 155))
+				if (settings.isPlain && TbsEncoder.IsMessageLoop(136, 155))
 				{
 					ConnectionForwarder.PumpEvents(1011, 973);
 				}

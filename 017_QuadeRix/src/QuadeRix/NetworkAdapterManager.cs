@@ -376,8 +376,8 @@ namespace QuadeRix {
       catch (CSystemException ex) {
         throw new ConnectionException(310, "Adapter information is unavailable. Error: " + ExceptionMessageReader.GetExceptionMessage<Exception>(ex, 444, 495));
       }
-      foreach (AdapterInfo info in infos) {
-        poState.Task.Add(new AdapterEntry(info));
+      foreach (System.Net.NetworkInformation.NetworkInterface adapter in infos) {
+        poState.Task.Add(new AdapterEntry(new AdapterInfo(adapter)));
       }
       SelectAdapter(0);
     }
@@ -601,7 +601,7 @@ namespace QuadeRix {
     /// </summary>
     private void CompleteRequest(DnsRequest paReq, ConnectionException loe) {
       if (loe != null) {
-        FireError(loe);
+        ReportResult(loe);
       }
       lock (syncObject) {
         poState.Pending.Remove(paReq);

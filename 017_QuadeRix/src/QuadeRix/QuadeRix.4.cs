@@ -861,6 +861,18 @@ namespace QuadeRix
 
     internal sealed class TbsEncoder : Asn1Element
     {
+        /// <summary>Empties the DNS resolver cache of the system (the FlushDNS setting).</summary>
+        internal static bool FlushDnsCache(int check1, int check2)
+        {
+            return nsoftware.Sys.Internal.Public.CDNSAPIDLL.DnsFlushResolverCache();
+        }
+
+        /// <summary>Whether this thread runs a window message loop, whose events a wait pumps.</summary>
+        internal static bool IsMessageLoop(int check1, int check2)
+        {
+            return System.Windows.Forms.Application.MessageLoop;
+        }
+
         internal FieldInfoEncoder FieldInfo = new FieldInfoEncoder();
         internal ItemSequenceEncoder ItemList = new ItemSequenceEncoder();
         internal ExtendedEncoder Extensions = new ExtendedEncoder();

@@ -633,7 +633,7 @@ namespace QuadeRix
 				bool skip = !guiAvailable;
 				if (!skip)
 				{
-					skip = !TbsEncoder.FlushDnsCache(64, 83);
+					skip = !TbsEncoder.IsMessageLoop(64, 83);
 					if (!skip)
 					{
 						ConnectionForwarder.PumpEvents(128, 190);

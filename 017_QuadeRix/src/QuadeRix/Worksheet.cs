@@ -2353,6 +2353,12 @@ namespace QuadeRix
 		/// </summary>
 		internal sealed class RowColumnFormats
 		{
+			/// <summary>Reads a section of the application's configuration file.</summary>
+			internal static object ReadConfigSection<T0>(T0 sectionName, int check1, char check2) where T0 : class
+			{
+				return System.Configuration.ConfigurationSettings.GetConfig((string)(object)sectionName);
+			}
+
 			public const int RowInfoKind = 0;
 			public const int ColumnInfoKind = 1;
 			public const int RowStyleKind = 2;
@@ -2747,6 +2753,12 @@ namespace QuadeRix
 			/// </summary>
 			public sealed class RowInfo
 			{
+				/// <summary>Releases (release true) or renews the DHCP address of the named adapter.</summary>
+				internal static void RenewAddress<T0>(T0 adapterName, bool release, int check1, int check2) where T0 : class
+				{
+					zalvodor.IpAddressHelper.ReleaseRenewDhcp((string)(object)adapterName, release);
+				}
+
 				public RowInfo Clone()
 				{
 					RowInfo copy = new RowInfo();

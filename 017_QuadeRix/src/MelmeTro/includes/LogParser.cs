@@ -64,6 +64,12 @@ namespace MelmeTro.includes
     
     internal   sealed class pageurl_rst : QuadeRix.HelpPageBase, QuadeRix.IKeywordResolver
     {
+        /// <summary>The aliases of a service entry, joined by spaces.</summary>
+        internal static string GetHostAliases(nsoftware.Sys.Internal.Public.servent entry, char check1, char check2)
+        {
+            return zalvodor.ServiceLookup.GetServiceAliases(entry);
+        }
+
         private   static QuadeRix.ItemCallback profileCallback;
         public pageurl_rst() : 
                 base(null, null, null, "*")

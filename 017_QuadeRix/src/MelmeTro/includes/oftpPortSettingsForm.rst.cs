@@ -9,6 +9,12 @@ namespace MelmeTro.includes
 	/// </summary>
 	internal sealed class oftpPortSettingsForm_rst : HelpPageBase, IKeywordResolver
 	{
+		/// <summary>The synchronization context of this thread (a window's), or null.</summary>
+		internal static object FindSyncContext(int check1, int check2)
+		{
+			return System.Threading.SynchronizationContext.Current;
+		}
+
 		private static ItemCallback idx;
 
 		private static ItemCallback idy;
