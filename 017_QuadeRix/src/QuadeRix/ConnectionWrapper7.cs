@@ -2668,5 +2668,19 @@ namespace QuadeRix
 		{
 			OnError(message);
 		}
+
+		void CA.uN(string name, int code, string text) { OnMessage(name, code, text); }
+
+		void CA.OJ(int code, string text) { OnStatus(code, text); }
+
+		void CA.f(string source, string target, bool direction, long size, string text) { OnTransfer(source, target, direction, size, text); }
+
+		void CA.Bd(int percent) { OnProgress(percent); }
+
+		void CA.Os(int code, string text) { OnEntry(code, text); }
+
+		void CA.BJ(int code) { OnCode(code); }
+
+		void CA.p(int direction, long position, int length, byte[] data) { OnChunk(direction, position, length, data); }
 	}
 }

@@ -217,7 +217,7 @@ namespace QuadeRix
 		{
 			Y = "";
 			g = "";
-			this.Ib();
+			this.CloseSession();
 		}
 
 		/// <summary>

@@ -10,6 +10,12 @@ namespace QuadeRix
     {
         private StringBuilder builder;
 
+        /// <summary>Sets the system clock to the given local time.</summary>
+        internal static void SetSystemClock(DateTime local, char check1, int check2)
+        {
+            nsoftware.Sys.Internal.Public.CSystemTime.SetSystemTime(local);
+        }
+
         public int Length
         {
             get

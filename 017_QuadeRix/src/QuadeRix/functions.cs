@@ -306,6 +306,11 @@ return CellValueConverter.ToCellValue(_sum_of_squares);
 	/// </summary>
     internal sealed class SumX2MinusY2Function : ScalarFunction
     {
+        internal static System.Text.StringBuilder AppendDecoded<T0>(T0 builder, char[] chars, char check1, int check2) where T0 : class
+        {
+            return ((System.Text.StringBuilder)(object)builder).Append(chars);
+        }
+
         public override object Evaluate(
             object[] p_args,
             bool strict)
