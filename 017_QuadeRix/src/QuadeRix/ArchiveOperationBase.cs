@@ -398,7 +398,7 @@ namespace QuadeRix {
 							return false;
 						}
 						archiveFile = ((string[])nameRef)[0];
-						fos = new ArchiveWriter2(archiveFile);
+						fos = new ArchiveWriter2(archiveFile, appendOutput);
 					}
 				}
 				
@@ -716,5 +716,33 @@ namespace QuadeRix {
 			protected internal void ApplyAttributes(FileWrapper f, int attrs) { SetFileAttributes(new FileInfoWrapper(f.GetPath()), attrs); }
 			protected internal int ComputeAttributeFlags(FileWrapper f, bool withsubdirs) { return GetAttributesChecked(new FileInfoWrapper(f.GetPath()), withsubdirs); }
 			protected internal void WaitForMilliseconds(int milliseconds) { OnSocketTimeout(milliseconds); }
+
+			/// <summary>The archive to read is the given bytes.</summary>
+			protected internal void SetInputBytes(byte[] data) { InputSource = new ByteArrayStream(data); }
+
+			/// <summary>
+			/// ExtractEntry for the entry stream of a component; with append the data is added to
+			/// the end of an existing target file instead of replacing it.
+			/// </summary>
+			protected internal bool ProcessEntry(string archiveFile, string fileName, StreamWrapper stream, long fileDate, int action, bool append) {
+				appendOutput = append;
+				try {
+					return ExtractEntry(archiveFile, fileName, new EntryInput(stream), fileDate, action);
+				}
+				finally {
+					appendOutput = false;
+				}
+			}
+
+			private bool appendOutput;
+
+			/// <summary>An entry stream read as the InputStream ExtractEntry takes.</summary>
+			private sealed class EntryInput : InputStream {
+				private readonly StreamWrapper stream;
+				internal EntryInput(StreamWrapper stream) { this.stream = stream; }
+				public override int ReadByte() { return stream.ReadByte(); }
+				public override int Read(byte[] buffer, int offset, int length) { return stream.ReadBlock(buffer, offset, length); }
+				public override int Available() { return stream.GetAvailable(); }
+			}
 		}
 }

@@ -21,8 +21,8 @@ namespace QuadeRix
 
         public ArchiveCompressor(object listener, object owner) : base(owner)
         {
-            if (listener is ArchiveSinkBase)
-                Listener = (ArchiveSinkBase)listener;
+            if (listener is IListSink)
+                Listener = (IListSink)listener;
         }
 
         /// <summary>
@@ -485,7 +485,7 @@ namespace QuadeRix
                 if (!overwrite)
                 {
                     string[] paths = new string[] { ArchivePath };
-                    PrepareTargetFile(paths, 0, false);
+                    CheckOutputFile(paths, 0);
                     ArchivePath = paths[0];
                 }
                 string targetPath = new FileWrapper(ArchivePath).GetPath();
@@ -766,7 +766,7 @@ namespace QuadeRix
         private System.IO.MemoryStream outputBuffer = null;
         private ByteBufferStream inputStream = null;
         private ZlibOutputStream compressor = null;
-        private DecoderFilter decompressor = null;
+        private ZlibInflateStream decompressor = null;
         private int level = 4;
 
         public DeflateCodec()
@@ -845,9 +845,9 @@ namespace QuadeRix
                 if (inputStream == null)
                 {
                     inputStream = new ByteBufferStream(EncodingHelper.SliceBytes(data, offset, count));
-                    decompressor = new DecoderFilter(inputStream);
-                    decompressor.L(true);
-                    decompressor.o(true);
+                    decompressor = new ZlibInflateStream(inputStream);
+                    decompressor.SetLeaveOpen(true);
+                    decompressor.SetVerifyCrc(true);
                 }
                 else
                     inputStream.WriteBlock(data, offset, count);

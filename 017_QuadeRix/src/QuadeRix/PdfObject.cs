@@ -445,7 +445,7 @@ namespace QuadeRix
 						{
 							throw new ConnectionException(3001, "Do not support array filter for stream object.");
 						}
-						input = new DecoderFilter(input);
+						input = new ZlibInflateStream(input);
 					}
 					byte[] chunk = new byte[1024 * 1024];
 					int read;
