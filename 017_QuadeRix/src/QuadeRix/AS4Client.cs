@@ -228,7 +228,7 @@ namespace QuadeRix
             base.CancelQuery(id, reason);
             if (target.Buffer != null)
             {
-                target.Buffer.OnCancelQuery(id, reason);
+                target.Buffer.OM(id, reason);
             }
         }
 
@@ -236,7 +236,7 @@ namespace QuadeRix
         {
             if (target.Buffer != null)
             {
-                target.Buffer.OnExecuteQuery(id, statement, parameters, options);
+                target.Buffer.x(id, statement, parameters, options);
             }
             base.ExecuteQuery(id, statement, parameters, options);
         }
@@ -245,7 +245,7 @@ namespace QuadeRix
         {
             if (target.Buffer != null)
             {
-                target.Buffer.OnBeginQuery(id, statement, options);
+                target.Buffer.uM(id, statement, options);
             }
             base.BeginQuery(id, statement, options);
         }
@@ -254,7 +254,7 @@ namespace QuadeRix
         {
             if (target.Buffer != null)
             {
-                target.Buffer.OnStatusText(code, text);
+                target.Buffer.Oe(code, text);
             }
         }
 
@@ -262,7 +262,7 @@ namespace QuadeRix
         {
             if (target.Buffer != null)
             {
-                target.Buffer.OnCodeText(code, text);
+                target.Buffer.Og(code, text);
             }
         }
 
@@ -270,7 +270,7 @@ namespace QuadeRix
         {
             if (target.Buffer != null)
             {
-                target.Buffer.OnCode(code);
+                target.Buffer.BN(code);
             }
         }
 
@@ -278,7 +278,7 @@ namespace QuadeRix
         {
             if (target.Buffer != null)
             {
-                target.Buffer.OnOption(option, value);
+                target.Buffer.Oh(option, value);
             }
         }
 
@@ -286,7 +286,7 @@ namespace QuadeRix
         {
             if (target.Buffer != null)
             {
-                target.Buffer.OnPair(name, value);
+                target.Buffer.Oa(name, value);
             }
         }
 
@@ -294,7 +294,7 @@ namespace QuadeRix
         {
             if (target.Buffer != null)
             {
-                target.Buffer.OnMessageDetails(first, second, third, fourth, fifth, flag);
+                target.Buffer.d(first, second, third, fourth, fifth, flag);
             }
         }
 
@@ -302,7 +302,7 @@ namespace QuadeRix
         {
             if (target.Buffer != null)
             {
-                target.Buffer.OnFlag(flag);
+                target.Buffer.Bl(flag);
             }
         }
 
@@ -310,7 +310,7 @@ namespace QuadeRix
         {
             if (target.Buffer != null)
             {
-                target.Buffer.OnPayload(index, offset, length, data);
+                target.Buffer.R(index, offset, length, data);
             }
         }
 

@@ -39,7 +39,7 @@ namespace QuadeRix //,Version=16.0.0.0, Culture=neutral
 		internal sealed class StateHolder
 		{
 			internal StateHolder() {}
-			internal ConnectionHolder connectionHolder;
+			internal BusMessageBase.ConnectionHolder connectionHolder;
 		}
 	}
 	

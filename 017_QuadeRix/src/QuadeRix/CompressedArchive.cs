@@ -53,9 +53,9 @@ namespace QuadeRix
       work.c = "";
       work.J = 0L;
       
-      if(listener is ArchiveOptions)
+      if(listener is IListSink)
       {
-        Listener = (ArchiveOptions) listener;
+        Listener = (IListSink) listener;
       }
     }
     

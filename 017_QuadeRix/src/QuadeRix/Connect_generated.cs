@@ -248,9 +248,9 @@ namespace QuadeRix
                 throw new ConnectionException(1001, "You must set the request filename first.");
             }
             protocol.iM(fileName);
-            // When dn is set, a fresh log file is opened and the ready flag is raised; IsReady
+            // When logDirectory is set, a fresh log file is opened and the ready flag is raised; IsReady
             // reports that flag, and ResetState clears it.
-            if (!TextHelper2.Matches<string, string>(dn, "", 987, 1004))
+            if (!TextHelper2.Matches<string, string>(logDirectory, "", 987, 1004))
             {
                 logger.ClearPath();
                 logger.OpenLogFile(this);
@@ -263,7 +263,7 @@ namespace QuadeRix
             {
                 try
                 {
-                    btq = protocol.GetTargetFilePath();
+                    requestFile = protocol.GetTargetFilePath();
                     requestStream = new FileReadStream(protocol.GetTargetFilePath());
                     ReadHeaders();
                     ListClearer.ClearList<System.Collections.ArrayList>(bur, 'ϔ', '·');
@@ -307,7 +307,7 @@ namespace QuadeRix
             {
                 throw new ConnectionException(903, "You must specify a remote file.");
             }
-            if (!(logger.IsPathSet() || TextHelper2.Matches<string, string>(dn, "", 1009, 966)))
+            if (!(logger.IsPathSet() || TextHelper2.Matches<string, string>(logDirectory, "", 1009, 966)))
             {
                 logger = new LogFile();
                 logger.OpenLogFile(this);
@@ -344,9 +344,9 @@ namespace QuadeRix
                 {
                 }
             }
-            // Ua() must be non-null and non-empty; this check runs after the file is written, so a
+            // GetDispositionNotificationTo() must be non-null and non-empty; this check runs after the file is written, so a
             // refused upload still leaves the temp file on disk.
-            if (!(Ua() != null && !TextHelper2.Matches<string, string>(Ua(), "", 474, 493)))
+            if (!(GetDispositionNotificationTo() != null && !TextHelper2.Matches<string, string>(GetDispositionNotificationTo(), "", 474, 493)))
             {
                 throw new ConnectionException(1002, "A response was not requested or MDNTo was not specified.");
             }
@@ -514,7 +514,7 @@ namespace QuadeRix
             {
                 if (setting.D())
                 {
-                    return this.Ul() as string;
+                    return base.GetSignatureType() as string;
                 }
             }
             else if (setting.H("EncryptionType"))
@@ -538,7 +538,7 @@ namespace QuadeRix
                 {
                     return GetLogFilename();
                 }
-                xO(setting.w());
+                SetLogFilename(setting.w());
             }
             else
             {

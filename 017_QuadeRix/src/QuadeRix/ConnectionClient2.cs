@@ -2066,6 +2066,8 @@ namespace QuadeRix
 		{
 			return holder.Handle.GetReceipt().GetOsMajorVersion() as string;
 		}
+		public string GetReceiptRefToMessageId() { return GetReceiptService(); }
+		public string GetReceiptContent() { return GetReceiptAction(); }
 		public int GetReceiptReplyMode()
 		{
 			return holder.Handle.GetProcessingMode();

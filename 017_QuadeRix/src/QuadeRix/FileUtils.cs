@@ -3835,5 +3835,34 @@ namespace QuadeRix
 		{
 			return Path.GetFileNameWithoutExtension(fileName);
 		}
+
+		/// <summary>Decodes the %XX escapes of a URL path segment.</summary>
+		public static string Dq(string str)
+		{
+			return IsNullOrEmpty(str) ? str : Uri.UnescapeDataString(str);
+		}
+
+		/// <summary>
+		/// The IDoc type (IDOCTYP) of an IDoc file waiting in the send folder of the port named by
+		/// the portid input: the IDOCTYP element of an XML IDoc, or characters 40 to 69 of the
+		/// EDI_DC40 control record of a flat one. Null when the file shows none.
+		/// </summary>
+		public static string ReadIDocType(RSBContext context, string fileName)
+		{
+			Port2 port = Port2.GetPort(DbHelper.ReadDataPath(context), context.GetInput("portid"));
+			string path = CombineRelativePath(port.GetSendFolder(), fileName);
+			if (!FileExists(path))
+			{
+				return null;
+			}
+			string text = ReadAllText(path);
+			int start = text.IndexOf("<IDOCTYP>");
+			if (start >= 0)
+			{
+				int end = text.IndexOf("</IDOCTYP>", start);
+				return end < 0 ? null : text.Substring(start + 9, end - start - 9).Trim();
+			}
+			return text.StartsWith("EDI_DC40") && text.Length >= 69 ? text.Substring(39, 30).Trim() : null;
+		}
 	}
 }

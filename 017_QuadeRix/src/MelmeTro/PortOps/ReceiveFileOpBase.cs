@@ -55,6 +55,15 @@ namespace MelmeTro.PortOps
 		}
 
 		/// <summary>
+		/// Whether a file of the message (its name, and the message id) is left out when the
+		/// message's logs are copied; none is by default.
+		/// </summary>
+		protected virtual bool ShouldSkipFile(string fileName, string messageId)
+		{
+			return false;
+		}
+
+		/// <summary>
 		/// Name/value pairs handed to the after-receive script; none by default.
 		/// </summary>
 		protected virtual string[] GetNotificationParams(MimeMessage3 message, int status)
