@@ -75,11 +75,11 @@ namespace QuadeRix
             // The reply is read only after a successful post; PostRequest throws 1212 on any
             // failure, so this point is never reached with no response.
             inputStream = new ByteArrayStream(GetResponseBody());
-            SetMessageHeaders(GetResponseHeaders());
+            SetRequestHeaders(GetResponseHeaders());
             ReadMessage();
             ParseMessage();
             // Errors in the reply are raised against the id of the user message just sent.
-            RaiseReceiveErrors(GetUserMessageId());
+            RaiseReceiveErrors(GetMessageId());
             CompleteExchange();
         }
 
@@ -104,7 +104,7 @@ namespace QuadeRix
             // building.
             ParseState = 0;
             inputStream = new ByteArrayStream(GetResponseBody());
-            SetMessageHeaders(GetResponseHeaders());
+            SetRequestHeaders(GetResponseHeaders());
             ReadMessage();
             ParseMessage();
             RaiseReceiveErrors(this.GetPullMessageId());
@@ -133,7 +133,7 @@ namespace QuadeRix
             }
             ParseState = 0;
             inputStream = new ByteArrayStream(GetResponseBody());
-            SetMessageHeaders(GetResponseHeaders());
+            SetRequestHeaders(GetResponseHeaders());
             ReadMessage();
             ParseMessage();
             RaiseReceiveErrors(this.ReceiptMessageId);
@@ -172,7 +172,7 @@ namespace QuadeRix
                 {
                     SaveOriginalMessage(encoder.GetRootPartText());
                 }
-                PostTo(GetUrl());
+                Post(GetUrl());
             }
             catch (Exception ex)
             {

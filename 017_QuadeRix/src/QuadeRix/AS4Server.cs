@@ -202,7 +202,7 @@ namespace QuadeRix
             if (pullRequested && !hasPayload && (1 == (1 & GetFlags())))
             {
                 object error = new ErrorDetail("EBMS:0006", 0, "The MPC " + this.Mpc + " is empty!", "EmptyMessagePartitionChannel");
-                (error as ErrorDetail).SetReference(GetRequestMessageId());
+                (error as ErrorDetail).SetReference(GetPullMessageId());
                 SessionHandler.CollectState(Errors, error as ErrorDetail, 177, 212);
             }
             string signature = "";
@@ -321,7 +321,7 @@ namespace QuadeRix
 
         public void SetPayload(string headers)
         {
-            SetMessageHeaders(headers);
+            SetRequestHeaders(headers);
         }
 
         /// <summary>
