@@ -80,7 +80,7 @@ namespace QuadeRix
             ParseMessage();
             // Errors in the reply are raised against the id of the user message just sent.
             RaiseReceiveErrors(GetMessageId());
-            CompleteExchange();
+            VerifyReceipt();
         }
 
         public void SendPullRequest()

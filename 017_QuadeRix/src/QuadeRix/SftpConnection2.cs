@@ -2395,6 +2395,58 @@ namespace QuadeRix
 			}
 		}
 
+		/// <summary>The remote file the next Download reads (a path, or a file mask for ListDirectory).</summary>
+		public void On(string aremoteFile)
+		{
+			try
+			{
+				session.SetRemoteFile(aremoteFile);
+			}
+			catch (ConnectionException ex1)
+			{
+				throw new MelmeTroErrorException(ex1);
+			}
+		}
+
+		/// <summary>Downloads the remote file set by On into the stream given to DownloadStream.</summary>
+		public void bn()
+		{
+			try
+			{
+				session.Download();
+			}
+			catch (ConnectionException ex1)
+			{
+				throw new MelmeTroErrorException(ex1);
+			}
+		}
+
+		/// <summary>Lists the current remote directory, filtered by the mask set by On; entries arrive as events.</summary>
+		public void by()
+		{
+			try
+			{
+				session.ListDirectory();
+			}
+			catch (ConnectionException ex1)
+			{
+				throw new MelmeTroErrorException(ex1);
+			}
+		}
+
+		/// <summary>Creates a directory on the server.</summary>
+		public void Re(string aremoteDir)
+		{
+			try
+			{
+				session.MakeDirectory(aremoteDir);
+			}
+			catch (ConnectionException ex1)
+			{
+				throw new MelmeTroErrorException(ex1);
+			}
+		}
+
 		public void Reconnect()
 		{
 			try
