@@ -198,8 +198,9 @@ namespace QuadeRix
                 }
             }
             // A pull with nothing to return adds EBMS:0006 EmptyMessagePartitionChannel,
-            // referencing the pull request's id, but only when bit 1 of GetFlags() is set.
-            if (pullRequested && !hasPayload && (1 == (1 & GetFlags())))
+            // referencing the pull request's id, but only when bit 1 of GetMessageType() (a pull
+            // request was read) is set.
+            if (pullRequested && !hasPayload && (1 == (1 & GetMessageType())))
             {
                 object error = new ErrorDetail("EBMS:0006", 0, "The MPC " + this.Mpc + " is empty!", "EmptyMessagePartitionChannel");
                 (error as ErrorDetail).SetReference(GetPullMessageId());
@@ -316,7 +317,7 @@ namespace QuadeRix
 
         public string GetRawBody()
         {
-            return GetMessageBody() as string;
+            return GetRequestHeaders() as string;
         }
 
         public void SetPayload(string headers)
