@@ -103,7 +103,7 @@ public class ExchangeCert : RSBOperation
                 if (isCEMRequest)
                 {
                     cemRequest.SendRequest(context.GetInput("requestid"));
-                    object fileLocationObj = FileUtils.CombineRelativePath(port.GetCemDirectory(), cemRequest.GetConfig("CEMRequestId"));
+                    object fileLocationObj = FileUtils.CombineRelativePath(port.GetCemDirectory(), cemRequest.Config("CEMRequestId"));
                     if (!FileUtils.FileExists(fileLocationObj as string))
                         FileUtils.CreateDirectoryOrThrow(fileLocationObj as string);
                 }
@@ -114,7 +114,7 @@ public class ExchangeCert : RSBOperation
                 if (!port.IsSyncMdnDelivery())
                     logStatus = LogStatusPendingMDN;
 
-				FileUtils.WriteText(context, isCEMRequest ? "Request" : "Response", FileUtils.CombineRelativePath(cemRequest.GetLogDirectory() as string, cemRequest.GetConfig("CEMRequestId") + ".cem"), false);
+				FileUtils.WriteText(context, isCEMRequest ? "Request" : "Response", FileUtils.CombineRelativePath(cemRequest.GetLogDirectory() as string, cemRequest.Config("CEMRequestId") + ".cem"), false);
             }
             catch (Exception e)
             {
@@ -125,7 +125,7 @@ public class ExchangeCert : RSBOperation
             finally
             {
                 string multimessage = cemRequest.GetMultipartMessage() as string;
-                string cemRequestId = cemRequest.GetConfig("CEMRequestId") as string;
+                string cemRequestId = cemRequest.Config("CEMRequestId") as string;
                 try
                 {
                      RSBItem setItem = context.CreateItem() as RSBItem;

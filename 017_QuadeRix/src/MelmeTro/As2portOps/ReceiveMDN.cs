@@ -101,14 +101,14 @@ namespace MelmeTro.As2portOps
 				}
 				receiveHandler.wJ();
 
-				mdnMessageId = receiveHandler.KB();
+				mdnMessageId = receiveHandler.GetMessageId();
 				pendingInfo = new FileInfoWrapper(FileUtils.CombineRelativePath(port.GetPendingInfoFolder(), mdnMessageId));
 				// An MDN is accepted only if a pending-info file exists for its message id;
 				// anything else fails with error 901.
 				if(!pendingInfo.Re())
 				{
 					SelectedIndex = 901;
-					throw As2Helper.CreateException("receivemdn", "The MDN received for the message Id " + receiveHandler.KB() + " was not expected");
+					throw As2Helper.CreateException("receivemdn", "The MDN received for the message Id " + receiveHandler.GetMessageId() + " was not expected");
 				}
 
 				try
@@ -128,7 +128,7 @@ namespace MelmeTro.As2portOps
 				}
 				finally
 				{
-					string customData = receiveHandler.Ic("CustomData") as string;
+					string customData = receiveHandler.Config("CustomData") as string;
 					if(null != customData)
 					{
 						string[] refValues = FileUtils.SplitByString(customData, FileUtils.ValueSeparator);
@@ -137,9 +137,9 @@ namespace MelmeTro.As2portOps
 							messageRef = refValues[0];
 							if(messageRef != null && messageRef.Length > 0)
 							{
-								if(FileUtils.FileExists(receiveHandler.xE()))
+								if(FileUtils.FileExists(receiveHandler.GetLogDirectory()))
 								{
-									string[] files = FileUtils.SplitString(receiveHandler.xE(), "*") as string[];
+									string[] files = FileUtils.SplitString(receiveHandler.GetLogDirectory(), "*") as string[];
 									if(files != null && files.Length > 0)
 									{
 										string mdnFolder = FileUtils.CombineRelativePath(port.GetAsyncMdnFolder(), messageRef);
@@ -149,7 +149,7 @@ namespace MelmeTro.As2portOps
 											FileUtils.CopyFileIfNewer(file, FileUtils.ResolveFirstExisting(FileUtils.GetPathName(file), mdnFolder));
 										}
 									}
-									FileUtils.CreateFolderRecursive(receiveHandler.xE());
+									FileUtils.CreateFolderRecursive(receiveHandler.GetLogDirectory());
 								}
 								receiveHandler.EL(FileUtils.CombineRelativePath(port.GetAsyncMdnFolder(), messageRef));
 								// The lookup runs after verification has either passed or failed,
@@ -216,8 +216,8 @@ namespace MelmeTro.As2portOps
 				{
 					try
 					{
-						messageId = receiveHandler.KB();
-						Name = receiveHandler.Ic("DebugInfo");
+						messageId = receiveHandler.GetMessageId();
+						Name = receiveHandler.Config("DebugInfo");
 						NotifyDocumentPart(receiveHandler, port, errMsg);
 					}
 					catch (System.Exception ignoredException)
@@ -255,13 +255,13 @@ namespace MelmeTro.As2portOps
 					RSBItem logItem = cx.CreateItem();
 					logItem.SetAttr("portid", ((Port2)port).GetPortId());
 					logItem.SetAttr("direction", "Send");
-					logItem.SetAttr("etag", receiveHandler == null ? "" : receiveHandler.xl());
+					logItem.SetAttr("etag", receiveHandler == null ? "" : receiveHandler.GetEtag());
 					logItem.SetAttr("timestamp", "" + FlexibleDateTime.Create().FormatWith("yyyy-MM-dd'T'HH:mm:ss.fff"));
 					// Status is "MDN Warning" only for a verified receipt whose disposition starts
 					// with "processed/Warning"; an unverified receipt is always "MDN Error".
 					if(bFileVerifyPassed)
 					{
-						string disposition = receiveHandler.Ic("MDNDisposition");
+						string disposition = receiveHandler.Config("MDNDisposition");
 						if(disposition != null && disposition.StartsWith("processed/Warning", StringComparison.Ordinal))
 						{
 							logItem.SetAttr("status", "MDN Warning");
@@ -298,7 +298,7 @@ namespace MelmeTro.As2portOps
 			cx.SetOutput("messageid", messageRef);
 			// This dereferences receiveHandler without a null check, so it is reached only when
 			// the handler was built and no exception escaped.
-			cx.SetOutput("as2messageid", receiveHandler.KB());
+			cx.SetOutput("as2messageid", receiveHandler.GetMessageId());
 			cx.PushItem();
 		}
 
@@ -390,10 +390,10 @@ namespace MelmeTro.As2portOps
 			{
 				logParams = new string[6];
 				logParams[0] = "IsSynchronous";
-				// The MDN counts as synchronous when KA() is empty.
-				logParams[1] = FileUtils.BoolToString(FileUtils.IsNullOrEmpty(mdn.KA()));
+				// The MDN counts as synchronous when GetAsyncMdnUrl() is empty.
+				logParams[1] = FileUtils.BoolToString(FileUtils.IsNullOrEmpty(mdn.GetAsyncMdnUrl()));
 				logParams[2] = "As2MessageId";
-				logParams[3] = mdn.KB();
+				logParams[3] = mdn.GetMessageId();
 				logParams[4] = "OriginalFilename";
 				logParams[5] = message.GetFileName();
 			}
