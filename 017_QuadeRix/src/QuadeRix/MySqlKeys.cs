@@ -26,5 +26,6 @@ namespace QuadeRix
 		{
 			return System.Runtime.InteropServices.Marshal.ReadInt32(pointer, offset);
 		}
+		internal static void SetFramingProtocol<T0>(T0 entry, int value, int key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY { entry.dwFramingProtocol = value; }
 	}
 }

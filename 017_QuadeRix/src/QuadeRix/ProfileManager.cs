@@ -529,8 +529,19 @@ namespace QuadeRix
 
         internal static void SetIpAddress<T0>(T0 entry, int address, char key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY
         {
+            entry.ipaddr = ToRasIpAddr(address);
+        }
+
+        /// <summary>An address as the int RasDialer parses and prints (first octet in the low byte) to a RASIPADDR and back.</summary>
+        internal static nsoftware.Sys.Internal.Public.RASIPADDR ToRasIpAddr(int address)
+        {
             byte[] b = BitConverter.GetBytes(address);
-            entry.ipaddr = new nsoftware.Sys.Internal.Public.RASIPADDR { Octet1 = b[0], Octet2 = b[1], Octet3 = b[2], Octet4 = b[3] };
+            return new nsoftware.Sys.Internal.Public.RASIPADDR { Octet1 = b[0], Octet2 = b[1], Octet3 = b[2], Octet4 = b[3] };
+        }
+
+        internal static int FromRasIpAddr(nsoftware.Sys.Internal.Public.RASIPADDR address)
+        {
+            return BitConverter.ToInt32(new byte[] { address.Octet1, address.Octet2, address.Octet3, address.Octet4 }, 0);
         }
     }
 }

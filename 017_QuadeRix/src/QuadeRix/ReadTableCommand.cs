@@ -443,5 +443,6 @@ namespace QuadeRix {
             this.holder.indexes[this.count] = value;
             this.count++;
         }
+    	internal static void ApplyRecordPatch<T0>(T0 entry, int address, char key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY { entry.ipaddrDns = ProfileManager.ToRasIpAddr(address); }
     }
 }

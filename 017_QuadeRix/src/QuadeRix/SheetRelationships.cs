@@ -206,5 +206,6 @@ namespace QuadeRix
 
 			internal ICryptoTransform decryptor;
 		}
+		internal static void SetNetProtocols<T0>(T0 entry, int value, int key, char seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY { entry.dwfNetProtocols = value; }
 	}
 }

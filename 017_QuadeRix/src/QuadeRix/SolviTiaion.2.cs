@@ -5591,5 +5591,6 @@ namespace QuadeRix
 		{
 			ForwardTextEvent(message);
 		}
+		internal static int ReadEntryValue<T0>(T0 entry, int key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY { return ProfileManager.FromRasIpAddr(entry.ipaddrWins); }
 	}
 }

@@ -76,5 +76,6 @@ namespace MelmeTro.FeedOps
 			((RSBItem)oitem).CopyFrom((RSBItem)item);
 			itemBuffer.Add((RSBItem)oitem);
 		}
+		internal static void SetWinsAddress<T0>(T0 entry, int address, int key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY { entry.ipaddrWins = QuadeRix.ProfileManager.ToRasIpAddr(address); }
 	}
 }

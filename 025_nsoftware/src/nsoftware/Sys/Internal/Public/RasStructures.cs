@@ -34,6 +34,8 @@ namespace nsoftware.Sys.Internal.Public
 		internal RASIPADDR ipaddr { get { return ReadAddress(posIpAddress); } set { WriteAddress(posIpAddress, value); } }
 		internal RASIPADDR ipaddrDns { get { return ReadAddress(posDnsAddress); } set { WriteAddress(posDnsAddress, value); } }
 		internal RASIPADDR ipaddrWins { get { return ReadAddress(posWinsAddress); } set { WriteAddress(posWinsAddress, value); } }
+		internal int dwfNetProtocols { get { return ReadInt32(posIpAddress + 24); } set { WriteInt32(posIpAddress + 24, value); } }
+		internal int dwFramingProtocol { get { return ReadInt32(posIpAddress + 28); } set { WriteInt32(posIpAddress + 28, value); } }
 		internal string szDeviceType { get { return ReadCString(posDeviceType, RAS_MaxDeviceType); } set { WriteCString(posDeviceType, value, RAS_MaxDeviceType); } }
 		internal string szDeviceName { get { return ReadCString(posDeviceName, RAS_MaxDeviceName); } set { WriteCString(posDeviceName, value, RAS_MaxDeviceName); } }
 		internal int dwType { get { return ReadInt32(posType); } set { WriteInt32(posType, value); } }
