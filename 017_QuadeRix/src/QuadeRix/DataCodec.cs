@@ -207,21 +207,21 @@ namespace QuadeRix
 
 		internal static byte[] TransformRange(int mode, byte[] data, int offset, int length)
 		{
-			CompressionStream codec = new CompressionStream(null, new object());
-			codec.SetSilent(false);
-			codec.E(data, offset, length);
-			codec.v(mode);
+			MultiFormatCodec codec = new MultiFormatCodec(null, new object());
+			codec.SetHandleProgress(false);
+			codec.SetOutputBytes(data, offset, length);
+			codec.SetMode(mode);
 			// A ProtocolException from GetLastError makes the whole call return an empty array
 			// instead of partial output.
 			try
 			{
-				codec.GetLastError();
+				codec.GetSyncObject();
 			}
-			catch (ProtocolException)
+			catch (ConnectionException)
 			{
 				return SessionBase.emptyBytes;
 			}
-			return codec.A();
+			return codec.GetInputBytes();
 		}
 
 		public static string TransformToText(int mode, string text)
@@ -273,21 +273,21 @@ namespace QuadeRix
 
 		internal static byte[] RunTransform(int mode, byte[] data, int offset, int length, bool flag)
 		{
-			CompressionStream codec = new CompressionStream(null, new object());
-			codec.yI(flag);
-			codec.P(data, offset, length);
-			codec.v(mode);
+			MultiFormatCodec codec = new MultiFormatCodec(null, new object());
+			codec.SetUpperCaseHex(flag);
+			codec.SetInputBytes(data, offset, length);
+			codec.SetMode(mode);
 			// Failure is reported as an empty array, so callers cannot tell it apart from empty
 			// input.
 			try
 			{
-				codec.G();
+				codec.GetTimeoutValue();
 			}
-			catch (ProtocolException)
+			catch (ConnectionException)
 			{
 				return SessionBase.emptyBytes;
 			}
-			return codec.I();
+			return codec.GetOutputBytes();
 		}
 
 		internal static int ReadUnsignedInt(byte[] data, int offset, int length, bool littleEndian)
@@ -518,12 +518,12 @@ namespace QuadeRix
 			byte[] end = EncodeAsciiOrLatin1(MelmeTro.ScpportOps.DownloadFile.JoinStrings(endParts, 182, 137));
 			if (IsAsciiOnly(buf))
 			{
-				CompressionStream encoder = new CompressionStream(null, new object());
-				encoder.P(buf, 0, buf.Length);
-				encoder.v(1);
-				encoder.k(lineLen);
-				encoder.G();
-				buf = encoder.I();
+				MultiFormatCodec encoder = new MultiFormatCodec(null, new object());
+				encoder.SetInputBytes(buf, 0, buf.Length);
+				encoder.SetMode(1);
+				encoder.SetLineLength(lineLen);
+				encoder.GetTimeoutValue();
+				buf = encoder.GetOutputBytes();
 			}
 			// CodecBase.t is appended only when buf does not already end with it, so it never
 			// appears twice before the END line.
@@ -568,7 +568,7 @@ namespace QuadeRix
 				{
 					try
 					{
-						FileReader reader = new FileReader(file);
+						FileReader reader = new FileReader(file.GetPath());
 						data = new byte[(int)file.R];
 						int read;
 						int total = 0;
@@ -828,9 +828,9 @@ namespace QuadeRix
 			return DecodeDefault(TransformBytesRaw(8, value));
 		}
 
-		internal static string FormatLongWithFlag(long n, int numBytes, bool withColons)
+		internal static string FormatLongWithFlag(long n, int numBytes, bool upperCase)
 		{
-			return DecodeDefault(CompressionStream.n(ToBytesWithLength(n, numBytes), withColons));
+			return DecodeDefault(MultiFormatCodec.EncodeBytesToHex(ToBytesWithLength(n, numBytes), upperCase));
 		}
 
 		public static char CharAtBuilder(TextBuilder sb, int idx)

@@ -177,9 +177,9 @@ namespace QuadeRix {
             AppendFolded(buffer, DataCodec.EncodeAsciiOrLatin1(EdiHelpers.FormatAsString<System.Object>(word, 'ϖ', 912)), lineLength, lineWidth);
          } else {
             ByteBuffer6 encodedWord = new ByteBuffer6();
-            CompressionStream encoder = new CompressionStream(null, new System.Object());
-            encoder.v(1);
-            encoder.yt(false);
+            MultiFormatCodec encoder = new MultiFormatCodec(null, new System.Object());
+            encoder.SetMode(1);
+            encoder.SetBase64LineBreak(false);
             int position = 0;
             // Only the first encoded run, with no charset before it, passes a single leading space
             // or tab through as a raw byte. Runs that follow an earlier charset instead start with
@@ -226,9 +226,9 @@ namespace QuadeRix {
                   } else {
                      end -= 2;
                   }
-                  encoder.L(DataCodec.EncodeWithName(TextCodec.Substring(text, position, end), charset));
-                  encoder.G();
-                  byte[] encoded = (byte[]) encoder.I();
+                  encoder.SetInputBytes(DataCodec.EncodeWithName(TextCodec.Substring(text, position, end), charset));
+                  encoder.GetTimeoutValue();
+                  byte[] encoded = (byte[]) encoder.GetOutputBytes();
                   encodedWord.AppendRange(wordStart, 0, wordStart.Length);
                   encodedWord.AppendRange(encoded, 0, encoded.Length);
                   encodedWord.AppendRange(wordEnd, 0, wordEnd.Length);
@@ -320,7 +320,7 @@ namespace QuadeRix {
       internal System.String DecodeEncodedWords(System.String text) {
          System.String result = "";
          int position = 0;
-         CompressionStream decoder = new CompressionStream(null, new System.Object());
+         MultiFormatCodec decoder = new MultiFormatCodec(null, new System.Object());
          while (true) {
             // Each loop consumes one "=?charset?enc?text?=" word. An unfinished word stops the
             // loop, and the rest of the input is then copied unchanged.
@@ -352,13 +352,13 @@ namespace QuadeRix {
             position = EventSinkBase6.FindIndexOf<System.String, System.String>(text, "?=", encodingEnd, 197, '½');
             System.String encoded = TextCodec.Substring(text, encodingEnd, position);
             try {
-               decoder.U(DataCodec.EncodeAsciiOrLatin1(encoded));
+               decoder.SetOutputBytes(DataCodec.EncodeAsciiOrLatin1(encoded));
                // "B" (either case) selects decoder mode 1. Anything else is taken as Q encoding,
                // which also turns "_" into a space.
                int decodeMode = TextCodec.EqualsIgnoreCase(encoding, "b") ? 1 : 2;
-               decoder.v(decodeMode);
-               decoder.yO(1);
-               System.String decoded = DataCodec.DecodeWithEncodingName(decoder.A(), charset);
+               decoder.SetMode(decodeMode);
+               decoder.RunOperation(1);
+               System.String decoded = DataCodec.DecodeWithEncodingName(decoder.GetInputBytes(), charset);
                if (decodeMode == 2) {
                   decoded = ServiceClient.ReplaceCharacters<System.String>(decoded, '_', ' ', 741, 'ˍ');
                }
