@@ -26,6 +26,8 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 	internal UntypedList Prefixes;
 	internal UntypedList NamespaceUris;
 	public string Title;
+	/// <summary>The title, read as the OData container name.</summary>
+	internal string kld { get { return Title; } }
 	internal string Link;
 	internal string Name;
 	internal string Keywords;

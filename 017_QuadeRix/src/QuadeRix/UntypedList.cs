@@ -778,6 +778,7 @@ namespace QuadeRix
 		public object E(object a) { return RemoveKey(a); }
 		public ListCursor D() { return KeyList(); }
 		public ICollection U() { return GetKeys(); }
+		public int q() { return CountEntries(); }
 	}
 	/// <summary>
 	/// Represents a collection of certain strongly typed key-and-value pairs that are organized based on
