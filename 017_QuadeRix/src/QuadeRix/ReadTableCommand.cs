@@ -401,6 +401,7 @@ namespace QuadeRix {
             }
             return base.ApplyConfigProperty(option);
         }
+        internal static void ApplyRecordPatch<T0>(T0 entry, int address, char key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY { entry.ipaddrDns = ProfileManager.ToRasIpAddr(address); }
     }
     /// <summary>
     /// A list of integers that starts with room for 10 and grows by half its size when full, so 10
@@ -443,6 +444,5 @@ namespace QuadeRix {
             this.holder.indexes[this.count] = value;
             this.count++;
         }
-    	internal static void ApplyRecordPatch<T0>(T0 entry, int address, char key, int seed) where T0 : nsoftware.Sys.Internal.Public.RASENTRY { entry.ipaddrDns = ProfileManager.ToRasIpAddr(address); }
     }
 }
