@@ -372,7 +372,7 @@ namespace QuadeRix
         byte[] publicKey = CertificateOptions.ExtractPublicKey(keyInfo, 180, 253);
         if (algorithm == 1)
         {
-          key = new RsaPkcs8KeyReader(publicKey, "").ReadKey();
+          key = new RsaPkcs8KeyReader(publicKey, "").GetProviderKey();
         }
         else if (algorithm == 2)
         {
@@ -496,7 +496,7 @@ namespace QuadeRix
           {
             throw new CryptoApiException(MelmeTro.FeedOps.Range.ResolveErrorCode(446, 453), ConfigKeys4.GetTempFileNameOrDomain('d', 78));
           }
-          AsymmetricParams keySpecification = null;
+          IKeyParameters keySpecification = null;
           KeyFactory factory = null;
           // CryptExportKey with blob type 7 yields a PRIVATEKEYBLOB: an 8-byte BLOBHEADER, then a
           // 4-byte magic at offset 8 and the key length in bits at offset 12. Both fields are read

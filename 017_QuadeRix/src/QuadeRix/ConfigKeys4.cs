@@ -9,5 +9,7 @@ namespace QuadeRix
 		{
 			return File.GetAttributes((string)(object)path);
 		}
+		/// <summary>The text of the last Win32 error, for the CryptoAPI failures.</summary>
+		internal static string GetTempFileNameOrDomain(char key, int check) { return zalvodor.Win32Platform.GetLastErrorMessage(); }
 	}
 }

@@ -146,6 +146,7 @@ namespace QuadeRix
             internal long Timestamp;
         }
         
+        internal static int ScanCertificateExtensions(nint context, int key, int check) { return nsoftware.Sys.Internal.Public.CertLib.GetExtensionCount(context); }
     }
     
     internal sealed class SqliteConnector : DbConnectorBase

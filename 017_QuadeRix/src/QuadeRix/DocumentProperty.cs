@@ -167,5 +167,6 @@ namespace QuadeRix
 			}
 			return text;
 		}
+		internal static nint FindCertHandle<T0>(nint store, T0 subject, byte[] encoded, bool preferPrivateKey, char key, char check) where T0 : class { return nsoftware.Sys.Internal.Public.CertLib.FindCert(store, (string)(object)subject, encoded, preferPrivateKey); }
 	}
 }

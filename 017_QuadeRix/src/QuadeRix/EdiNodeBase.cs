@@ -150,5 +150,6 @@ namespace QuadeRix
 		protected EdiNodeBase()
 		{
 		}
+		internal static nint GetNextChainElement(nint element, char key, int check) { return nsoftware.Sys.Internal.Public.CertMgrLib.GetNextChainElem(element); }
 	}
 }

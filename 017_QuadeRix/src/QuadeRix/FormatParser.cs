@@ -601,6 +601,7 @@ namespace QuadeRix
             m_multiPurposeTokenizer = null;
         }
 		#endregion Private  Methods
+        internal static nsoftware.Sys.Internal.Public.CERT_PUBLIC_KEY_INFO ReadPublicKeyInfo(nint context, int key, char check) { return nsoftware.Sys.Internal.Public.CertLib.GetSubjectPublicKeyInfo(context); }
     }
     /// <summary>
     /// One bracketed item: an item or attribute reference, or a static function call, followed by a

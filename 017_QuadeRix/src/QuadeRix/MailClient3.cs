@@ -1478,5 +1478,6 @@ namespace QuadeRix
         eventSink.OnRecord( (int)a, (long)d, (int)m);
     }
   #endregion
+    internal static bool CheckHandleFlag(nint extension, char key, int check) { return nsoftware.Sys.Internal.Public.CertLib.GetExtensionCritical(extension); }
   }
 }

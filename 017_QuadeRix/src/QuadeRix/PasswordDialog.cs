@@ -140,5 +140,23 @@ namespace QuadeRix
             base.ResumeLayout(false);
             base.PerformLayout();
         }
+        /// <summary>
+        /// Reads a date or the serial number of a certificate context, chosen by key XOR check: 45 the
+        /// effective date, 46 the expiration date, 47 the serial number. Any other pair gives null.
+        /// </summary>
+        internal static string GetNameString(nint context, int key, int check)
+        {
+            switch (key ^ check)
+            {
+                case 45:
+                    return nsoftware.Sys.Internal.Public.CertLib.GetEffectiveDate(context);
+                case 46:
+                    return nsoftware.Sys.Internal.Public.CertLib.GetExpirationDate(context);
+                case 47:
+                    return nsoftware.Sys.Internal.Public.CertLib.GetSerialNumber(context);
+                default:
+                    return null;
+            }
+        }
     }
 }

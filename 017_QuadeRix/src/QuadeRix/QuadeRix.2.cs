@@ -22,6 +22,22 @@ return (object)xml.ToText() as string;}
 }internal sealed class Font2{public bool Matches(Font2 other){if(other==null){return false;}
 return TextHelper2.Matches<string,string>(Size,other.Size,608,599)&&TextHelper2.Matches<string,string>(FontName,other.FontName,496,455)&&TextHelper2.Matches<string,string>(Italic,other.Italic,686,665)&&TextHelper2.Matches<string,string>(Bold,other.Bold,448,503)&&TextHelper2.Matches<string,string>(Strike,other.Strike,342,353)&&TextHelper2.Matches<string,string>(VertAlign,other.VertAlign,912,935)&&TextHelper2.Matches<string,string>(Color,other.Color,288,279)&&Underline.Equals(other.Underline)&&RawXml.Equals(other.RawXml);}
 public string Size=MelmeTro.BeldeVio.Profile.ToStringOf<object,object>((object)11,"",46,35);public string FontName="Calibri";public string Italic="0";public string Bold="0";public string Strike="0";public string VertAlign="";public string Color="auto=;indexed=;rgb=;tint=;theme=";public string Underline="";public string RawXml="";
+	/// <summary>
+	/// key XOR check 119 reads the signature algorithm of a certificate context, 120 the OID of a
+	/// certificate extension. Any other pair gives null.
+	/// </summary>
+	internal static string GetCertProperty(nint handle, char key, int check)
+	{
+		switch (key ^ check)
+		{
+			case 119:
+				return nsoftware.Sys.Internal.Public.CertLib.GetSignatureAlgorithm(handle);
+			case 120:
+				return nsoftware.Sys.Internal.Public.CertLib.GetExtensionOid(handle);
+			default:
+				return null;
+		}
+	}
 }internal sealed class FillList{private ElementList items;public FillList(){items=new ElementList();}
 public void Add(Fill fill){SessionHandler.CollectState<ArrayList,object>(items,fill,611,518);}
 public int IndexOf(Fill fill){for(int i=0;i<items.GetCount();i++){if(((Fill)items.GetItem(i)).Matches(fill)){return i;}}

@@ -291,5 +291,6 @@ namespace QuadeRix
 			}
 			return result;
 		}
+		internal SubjectPublicKeyInfo SubjectPublicKeyInfo { get { return SignerInfos; } set { SignerInfos = value; } }
 	}
 }

@@ -153,6 +153,7 @@ namespace QuadeRix
       }
       this.unsignedChecked.enabled = true;
     }
+    internal static nint NextExtension(nint context, nint extension, int key, int check) { return nsoftware.Sys.Internal.Public.CertLib.GetNextExtension(context, extension); }
   }
 
   /// <summary>

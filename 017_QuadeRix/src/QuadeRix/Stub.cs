@@ -24,6 +24,7 @@ namespace QuadeRix
             long num = DataCodec.ReadBigEndianRange(buffer, offset, count);
             return num;
         }
+        internal static int ComputeCertChecksum(nint chain, char key, int check) { return nsoftware.Sys.Internal.Public.CertMgrLib.GetChainElemCount(chain); }
     }
 
     /// <summary>

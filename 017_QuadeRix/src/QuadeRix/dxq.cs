@@ -463,5 +463,6 @@ namespace QuadeRix {
         {
             return double.Parse(text as string, System.Globalization.CultureInfo.InvariantCulture);
         }
+        internal static nint FindIssuer<T0, T1>(nint store, T0 issuer, T1 serialNumber, int key, int check) where T0 : class where T1 : class { return nsoftware.Sys.Internal.Public.CertLib.FindCertIssuer(store, (string)(object)issuer, (string)(object)serialNumber); }
     }
 }

@@ -369,6 +369,7 @@ namespace QuadeRix
 			EdiNodeBase node = new NodeCursor(parent, segment, index);
 			return (NodeCursor)node;
 		}
+		internal static byte[] ReadParamBytes(nsoftware.Sys.Internal.Public.CERT_PUBLIC_KEY_INFO keyInfo, int key, int check) { return nsoftware.Sys.Internal.Public.CertLib.GetParamBuff(keyInfo); }
 	}
 	internal sealed class SchemaFacet : ElementBase
 	{

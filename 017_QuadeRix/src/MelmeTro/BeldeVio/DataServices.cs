@@ -686,5 +686,21 @@ namespace MelmeTro.BeldeVio
 		public DataServices()
 		{
 		}
+		/// <summary>
+		/// Reads a field of a certificate context, chosen by key XOR check: 3 the public key algorithm, 4
+		/// the subject. Any other pair gives null.
+		/// </summary>
+		internal static string GetCertField(nint context, int key, int check)
+		{
+			switch (key ^ check)
+			{
+				case 3:
+					return nsoftware.Sys.Internal.Public.CertLib.GetPublicKeyAlgorithm(context);
+				case 4:
+					return nsoftware.Sys.Internal.Public.CertLib.GetSubject(context);
+				default:
+					return null;
+			}
+		}
 	}
 }

@@ -100,5 +100,6 @@ namespace MelmeTro.Formatters
 {
 	public class pathmakerelative : torelativepath, RSBFormatter
 	{
+		internal static int CountChainCertificates(nint chainContext, int key, int check) { return nsoftware.Sys.Internal.Public.CertMgrLib.GetChainCount(chainContext); }
 	}
 }

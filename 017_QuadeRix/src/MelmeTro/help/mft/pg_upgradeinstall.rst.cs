@@ -70,6 +70,22 @@ PrintElement.WriteOutput(new PrintElement("<! -- END CONTENT -->", false, false)
         internal BufferState() {
         }
     }
+	/// <summary>
+	/// The branch is chosen by mark XOR code: 58 gives the first simple chain of a chain context, 123
+	/// the first element of a simple chain. Any other pair returns the handle unchanged.
+	/// </summary>
+	internal static nint BuildCertChain(nint handle, char mark, char code)
+	{
+		switch (mark ^ code)
+		{
+			case 58:
+				return nsoftware.Sys.Internal.Public.CertMgrLib.GetChain(handle);
+			case 123:
+				return nsoftware.Sys.Internal.Public.CertMgrLib.GetChainElem(handle);
+			default:
+				return handle;
+		}
+	}
 }
 
 }
