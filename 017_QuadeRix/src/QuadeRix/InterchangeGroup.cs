@@ -21,6 +21,10 @@ namespace QuadeRix {
 		public SegmentBase Sibling = null;
 		
 		public System.Collections.ArrayList Elements=new System.Collections.ArrayList();
+		// The report, the upload and the signature check of a sender's MDN instructions.
+		internal SegmentBase o { get { return Header; } }
+		internal DecimalParser H { get { return Footer; } }
+		internal SegmentBase b { get { return Envelope; } }
 		[StructLayout(LayoutKind.Auto)]
 		internal struct ElementInfo {
 		internal byte[] RawData;
