@@ -588,7 +588,7 @@ namespace QuadeRix
         {
             try
             {
-                this.state.Formatter.E();
+                this.state.Formatter.StartGroup();
             }
             catch (ConnectionException e)
             {
@@ -600,7 +600,7 @@ namespace QuadeRix
         {
             try
             {
-                this.state.Formatter.b(value);
+                this.state.Formatter.GetConfigValue(value);
             }
             catch (ConnectionException e)
             {
@@ -612,7 +612,7 @@ namespace QuadeRix
         {
             try
             {
-                this.state.Formatter.o(value);
+                this.state.Formatter.StartLoop(value);
             }
             catch (ConnectionException e)
             {
@@ -624,7 +624,7 @@ namespace QuadeRix
         {
             try
             {
-                this.state.Formatter.H(value);
+                this.state.Formatter.StartSegment(value);
             }
             catch (ConnectionException e)
             {
@@ -636,7 +636,7 @@ namespace QuadeRix
         {
             try
             {
-                this.state.Formatter.XN(value);
+                this.state.Formatter.StartTransaction(value);
             }
             catch (ConnectionException e)
             {
@@ -660,7 +660,7 @@ namespace QuadeRix
         {
             try
             {
-                this.state.Formatter.XX(value);
+                this.state.Formatter.WriteComponentString(value);
             }
             catch (ConnectionException e)
             {

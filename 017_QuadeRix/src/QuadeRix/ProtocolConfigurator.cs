@@ -806,14 +806,14 @@ namespace QuadeRix
 
 		public string GetProxyRealm()
 		{
-			return session.Sender.GetDomainName();
+			return session.Sender.GetMessageHeaders();
 		}
 
 		public void SetProxyDomain(string value)
 		{
 			try
 			{
-				session.Sender.SetDomainName(value);
+				session.Sender.SetMessageHeaders(value);
 			}
 			catch (ConnectionException ex)
 			{
