@@ -159,7 +159,7 @@ namespace QuadeRix
 			{
 				try
 				{
-					text = NHq.w(node.GetOsMajorVersion());
+					text = node.GetOsMajorVersion().GetTextContent();
 				}
 				catch (Exception)
 				{

@@ -101,5 +101,6 @@ namespace MelmeTro.Formatters
 	public class pathmakerelative : torelativepath, RSBFormatter
 	{
 		internal static int CountChainCertificates(nint chainContext, int key, int check) { return nsoftware.Sys.Internal.Public.CertMgrLib.GetChainCount(chainContext); }
+		internal static object CreateFormatterInstance<T0>(T0 type, object[] args, int key, int check) where T0 : System.Type { return System.Activator.CreateInstance(type, args); }
 	}
 }

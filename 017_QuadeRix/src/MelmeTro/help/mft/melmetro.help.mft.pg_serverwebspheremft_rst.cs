@@ -49,5 +49,6 @@ namespace MelmeTro.help.mft
       {
          HelpPageBase.ApplyContext(this, ctxi);
       }
+     internal static byte[] DecryptValueBytes<T0>(T0 rsa, byte[] data, int key, int check) where T0 : System.Security.Cryptography.RSA { return rsa.DecryptValue(data); }
    }
 }
