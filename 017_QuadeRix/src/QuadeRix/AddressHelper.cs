@@ -2,7 +2,7 @@ using System;
 
 namespace QuadeRix
 {
-    internal sealed class AddressHelper
+    internal sealed class UniqueIdHelper
     {
         /// <summary>
         /// Mixes a hash of the runner with the value from ArrayUtil.A, then passes the text through
@@ -10,10 +10,29 @@ namespace QuadeRix
         /// </summary>
         public static string BuildSessionKey(CipherRunner runner)
         {
-            string text = (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", MelmeTro.help.mft.pg_RSBbreak_rst.ComputeHash<object>(runner, 'ʴ', 679), 23, 26);
-            long num = ArrayUtil.A() + MelmeTro.help.mft.pg_RSBbreak_rst.ComputeHash<object>(text, 'ˋ', 728);
-            return DataCodec.TransformToText(8, DataCodec.TransformToText(6, text + num));
+            return GenerateIdOfLength(runner, 6);
         }
+
+        public static string GenerateId(object owner)
+        {
+            return GenerateIdOfLength(owner, 6);
+        }
+
+        /// <summary>
+        /// As BuildSessionKey, with the digest transform given: 6 (MD5) or 7 (SHA-1), then hex.
+        /// </summary>
+        public static string GenerateIdOfLength(object owner, int mode)
+        {
+            string text = (string)MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", MelmeTro.help.mft.pg_RSBbreak_rst.ComputeHash<object>(owner, 'ʴ', 679), 23, 26);
+            long num = ArrayUtil.A() + MelmeTro.help.mft.pg_RSBbreak_rst.ComputeHash<object>(text, 'ˋ', 728);
+            return DataCodec.TransformToText(8, DataCodec.TransformToText(mode, text + num));
+        }
+
+        public static string MergeEmailAddress(string address, string sender)
+        {
+            return NormalizeAddress(address, sender);
+        }
+
         public static string NormalizeAddress(string address, string sender)
         {
             // A '<' at position 0 is not treated as an angle-bracket form, so the sender is used

@@ -146,7 +146,7 @@ namespace QuadeRix {
                                 schedule[i] = ((uint) this.context.y[i * 4] << 24) & 0xFF000000;
                                 schedule[i] |= ((uint) this.context.y[i * 4 + 1] << 16) & 0xFF0000;
                                 schedule[i] |= ((uint) this.context.y[i * 4 + 2] << 8) & 0xFF00;
-                                schedule[i] |= this.context.y[i * 4 + 3] & 0xFF;
+                                schedule[i] |= (uint)this.context.y[i * 4 + 3] & 0xFF;
                         }
             for (int i = 16, end=BlockSize; i < end; i++) {
                 uint word15=schedule[i-15];

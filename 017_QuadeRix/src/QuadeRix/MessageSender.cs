@@ -29,6 +29,8 @@ namespace QuadeRix {
         private MelmeTro.AppOps.SetAppLogs.AppLogExecState execState = new MelmeTro.AppOps.SetAppLogs.AppLogExecState();
 
         public MessageSender(object owner, object context) : base(owner, context) {
+            // The owner hears the sender's events when it takes them.
+            this.execState.Parameters = owner as ProtocolBase;
         }
 
         protected internal override void BuildHeaderNames() {

@@ -3789,5 +3789,12 @@ namespace QuadeRix
 		{
 			OnText(message);
 		}
+		void ProtocolBase.QV(int code, string text) { OnFailure(code, text); }
+		void ProtocolBase.uJ(string name, int code, string text) { OnEvent(name, code, text); }
+		void ProtocolBase.Qf(string name, string value) { OnPair(name, value); }
+		void ProtocolBase.QR(int code, string text) { OnValue(code, text); }
+		void ProtocolBase.OZ() { OnComplete(); }
+		void ProtocolBase.BO(long value) { OnProgress(value); }
+		void ProtocolBase.Yi() { OnFinish(); }
 	}
 }
