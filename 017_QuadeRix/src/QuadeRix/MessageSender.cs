@@ -293,7 +293,7 @@ namespace QuadeRix {
                     return ((string) result);
                 }
                 this.execState.Provider.UD(settings.o());
-                this.execState.Transaction.UD(settings.o());
+                this.execState.Transaction.SetAcceptAnyServerCert(settings.o());
             }
             else {
                 skip = !(settings.H("SMTPPort"));
@@ -357,7 +357,7 @@ namespace QuadeRix {
                                         if (!skip) {
                                             skip = !(settings.D());
                                             if (!skip) {
-                                                result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.execState.Transaction.y(), 138, 135);
+                                                result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.execState.Transaction.GetAttachments(), 138, 135);
                                                 return ((string) result);
                                             }
                                             this.execState.Transaction.SetPhase(settings.y());
