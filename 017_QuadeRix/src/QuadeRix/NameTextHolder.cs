@@ -1,7 +1,6 @@
 using System.Data.Common;
 using System.Data.SqlTypes;
 using MelmeTro;
-using MelmeTro.RSBImpl;
 using MelmeTro.BeldeVio;
 using MelmeTro.src;
 namespace QuadeRix

@@ -1,5 +1,4 @@
 using MelmeTro;
-using MelmeTro.RSBImpl;
 using MelmeTro.BeldeVio;
 using MelmeTro.src;
 namespace QuadeRix

@@ -6,7 +6,7 @@ using QuadeRix;
 
 namespace MelmeTro.RnifportOps
 {
-    public class ReceiveFile : MelmeTro.PortOps.ReceiveFileOpBase, RSBOperation, QuadeRix.IServiceEventSink, QuadeRix.IPublicRouteNotifier
+    public class ReceiveFile : MelmeTro.PortOps.ReceiveFileOpBase, RSBOperation, QuadeRix.ClientOptions, QuadeRix.IPublicRouteNotifier
     {
         private const string AckDescription = "Receipt Acknowledgment";
         private const string AckDocumentTemplate = "<?xml version=\"1.0\" encoding=\"utf-8\"?><!DOCTYPE ReceiptAcknowledgment SYSTEM \"AcknowledgmentOfReceipt_MS_V02_00.dtd\"><ReceiptAcknowledgment>{0}</ReceiptAcknowledgment>";
