@@ -29,6 +29,8 @@ namespace QuadeRix {
         private MelmeTro.AppOps.SetAppLogs.AppLogExecState execState = new MelmeTro.AppOps.SetAppLogs.AppLogExecState();
 
         public MessageSender(object owner, object context) : base(owner, context) {
+            // The owner hears the sender's events when it takes them.
+            this.execState.Parameters = owner as ProtocolBase;
         }
 
         protected internal override void BuildHeaderNames() {
@@ -291,7 +293,7 @@ namespace QuadeRix {
                     return ((string) result);
                 }
                 this.execState.Provider.UD(settings.o());
-                this.execState.Transaction.UD(settings.o());
+                this.execState.Transaction.SetAcceptAnyServerCert(settings.o());
             }
             else {
                 skip = !(settings.H("SMTPPort"));
@@ -355,7 +357,7 @@ namespace QuadeRix {
                                         if (!skip) {
                                             skip = !(settings.D());
                                             if (!skip) {
-                                                result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.execState.Transaction.y(), 138, 135);
+                                                result = MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", this.execState.Transaction.GetAttachments(), 138, 135);
                                                 return ((string) result);
                                             }
                                             this.execState.Transaction.SetPhase(settings.y());

@@ -806,14 +806,14 @@ namespace QuadeRix
 
 		public string GetProxyRealm()
 		{
-			return session.Sender.GetDomainName();
+			return session.Sender.GetMessageHeaders();
 		}
 
 		public void SetProxyDomain(string value)
 		{
 			try
 			{
-				session.Sender.SetDomainName(value);
+				session.Sender.SetMessageHeaders(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3789,5 +3789,12 @@ namespace QuadeRix
 		{
 			OnText(message);
 		}
+		void ProtocolBase.QV(int code, string text) { OnFailure(code, text); }
+		void ProtocolBase.uJ(string name, int code, string text) { OnEvent(name, code, text); }
+		void ProtocolBase.Qf(string name, string value) { OnPair(name, value); }
+		void ProtocolBase.QR(int code, string text) { OnValue(code, text); }
+		void ProtocolBase.OZ() { OnComplete(); }
+		void ProtocolBase.BO(long value) { OnProgress(value); }
+		void ProtocolBase.Yi() { OnFinish(); }
 	}
 }
