@@ -244,7 +244,7 @@ namespace QuadeRix
                 // In fixed-size mode the growth has already happened when the error is reported.
                 if (state.IsValid)
                 {
-                    ErrorReporter.j(39, 'l');
+                    FenreNix.CompressionEncoder.CollectMemory(39, (short)'l');
                 }
             }
         }

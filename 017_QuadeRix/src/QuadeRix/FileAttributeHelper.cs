@@ -6,7 +6,7 @@ namespace QuadeRix
 	/// <summary>
 	/// Holds the list and file helpers that UntypedList, Utils and the file transfer code call.
 	/// </summary>
-	internal class FileAttributeHelper
+	internal partial class FileAttributeHelper
 	{
 		/// <summary>
 		/// Removes count items from index on; the last two arguments are ignored.

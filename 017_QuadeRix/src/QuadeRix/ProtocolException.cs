@@ -245,7 +245,7 @@ namespace QuadeRix {
       }
 
       public static bool IsHostName(System.String value) {
-         bool result = FileModeCheck.l<System.String>(value, 964, 975);
+         bool result = NetworkHelper.IsValidPattern(value);
          return result;
       }
 

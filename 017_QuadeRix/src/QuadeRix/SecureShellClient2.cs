@@ -301,7 +301,7 @@ namespace QuadeRix
             }
             try
             {
-                PrepareTransfer();							// prepares the control for command execution
+                CloseSession();							// prepares the control for command execution
                 SetTransferState(StateUpload);				// sets the control to the uploading state
                 UploadCore();
                 if (lastError != null)

@@ -94,7 +94,7 @@ namespace QuadeRix {
             bool unmatched = !PortOperationBase.TryCreateUri<string>(path, UriKind.RelativeOrAbsolute, ref uri, 943, 922);
             if (!unmatched) {
                 // A parsed URI still counts as local when the H check and IsFileUri both pass.
-                unmatched = dUe.H<Uri>(uri, 254, 234) && !MelmeTro.src.executeTemplate_rsb.IsFileUri<Uri>(uri, 812, 808);
+                unmatched = uri.IsAbsoluteUri && !MelmeTro.src.executeTemplate_rsb.IsFileUri<Uri>(uri, 812, 808);
                 if (!unmatched) {
                     service = new LocalFileService(context);
                 }

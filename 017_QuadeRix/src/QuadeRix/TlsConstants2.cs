@@ -228,7 +228,7 @@ namespace QuadeRix
 		internal static bool IsRecordContentType(byte a) => a is >= 20 and <= 23;
 
 		internal static int ParseInt(string a) =>
-			IntQueue.ParseRadix<string>(a, 16, 733, 679);
+			Convert.ToInt32(a, 16);
 
 		internal static bool IsSpecialChar(char a)
 		{
@@ -333,7 +333,7 @@ namespace QuadeRix
 				IComparable<string> q = TransferEventsBase.EncodeValue<string>((string)((h as UntypedList)!).PeekAt(n)!, 'Ì', 215);
 				if (TextHelper2.Matches<string, string>((string)q!, "cn=", 607, 615))
 				{
-					return lHU.I(f, TextCodec.TailOfString((string)q!, 3), true);
+					return FenreNix.StringMatcher.MatchPatternCase(f, TextCodec.TailOfString((string)q!, 3), true);
 				}
 			}
 

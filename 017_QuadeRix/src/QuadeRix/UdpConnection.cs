@@ -159,7 +159,8 @@ namespace QuadeRix
 			base.DisposeManaged(disposing);
 			if (nativeHandle != IntPtr.Zero)
 			{
-				dKq.A(ref nativeHandle);
+				FormulaEngine.QosNativeInterop.CloseQosHandle(nativeHandle);
+				nativeHandle = IntPtr.Zero;
 			}
 		}
 

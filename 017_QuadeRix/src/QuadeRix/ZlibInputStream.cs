@@ -5,6 +5,12 @@ namespace QuadeRix {
 		public ZlibInputStream(InputStream b) : this(b, true) {
 		}
 
+		/// <summary>closeBase: Close also closes b (DeflateStream's leaveOpen flag).</summary>
+		public ZlibInputStream(InputStream b, bool closeBase) : base(b) {
+			this.adler = new Adler32Checksum();
+			SetLeaveOpen(closeBase);
+		}
+
 		private void ReadHeader() {
 			int cmf = baseStream.ReadByte();
 			bool ok = (cmf != -1);
