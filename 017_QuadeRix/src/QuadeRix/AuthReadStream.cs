@@ -1,8 +1,8 @@
 namespace QuadeRix
 {
     /// <summary>
-    /// Reads bytes one at a time from the source. When the source reports U(), the inflater is
-    /// first told via NN().
+    /// Reads bytes one at a time from the source. When the source reports N() (all input used), the inflater
+    /// is first told via NN().
     /// </summary>
     internal sealed class AuthReadStream : StreamWrapper
     {
@@ -12,11 +12,11 @@ namespace QuadeRix
 			return type.GetMethod((string)(object)name, types);
 		}
 
-        private NWg source;
+        private FenreNix.BitInput source;
 
         private Pkcs7VerifyStream.SignerHolder holder;
 
-        public AuthReadStream(NWg input, NWK inflater)
+        public AuthReadStream(FenreNix.BitInput input, NWK inflater)
         {
 			this.holder = new Pkcs7VerifyStream.SignerHolder();
             source = null;
@@ -33,11 +33,11 @@ namespace QuadeRix
         {
             int result;
 
-            if (source.U())
+            if (source.N())
             {
                 this.holder.Payload.NN();
             }
-            result = source.b(8);
+            result = source.F(8);
 
             return result;
         }

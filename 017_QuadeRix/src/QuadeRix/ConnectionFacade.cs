@@ -48,13 +48,13 @@ namespace QuadeRix
             {
                 session = new TraceWriterBase(this, this);
                 session.SetUserName("");
-                session.SetCulture("");
+                session.y("");
                 session.SetToken("");
                 session.SetAuthSchemeCode(0);
                 session.SetRedirectCode(0);
                 ((TransferConnection)session).SetTargetFilePath("");
-                session.AddSignedElementId("");
-                session.StringToString("");
+                session.q("");
+                session.E("");
                 session.SetRequestBody("");
                 session.SetStorePath(@"http://schemas.xmlsoap.org/soap/encoding/");
                 session.SetTimeout(60);
@@ -110,7 +110,7 @@ namespace QuadeRix
         //---------------------------------------------------------------------
         public string GetPassword()
         {
-            string password = session.HasValidHeader();
+            string password = session.L();
             return password;
         }
         //---------------------------------------------------------------------
@@ -118,7 +118,7 @@ namespace QuadeRix
         {
             try
             {
-                session.SetCulture(value);
+                session.y(value);
             }
             catch (ConnectionException ex)
             {
@@ -779,7 +779,7 @@ namespace QuadeRix
         {
             try
             {
-                session.AddSignedElementId(value);
+                session.q(value);
             }
             catch (ConnectionException ex)
             {
@@ -789,7 +789,7 @@ namespace QuadeRix
         //---------------------------------------------------------------------
         public string GetSslServerName()
         {
-            string sslServerName = session.GetLocalFilePath();
+            string sslServerName = session.c();
             return sslServerName;
         }
         //---------------------------------------------------------------------
@@ -797,7 +797,7 @@ namespace QuadeRix
         {
             try
             {
-                session.StringToString(value);
+                session.E(value);
             }
             catch (ConnectionException ex)
             {
@@ -3605,7 +3605,7 @@ namespace QuadeRix
             try
             {
                 hasOption
-                    = session.SetLocalFilePath(name);
+                    = session.D(name);
             }
             catch (ConnectionException ex)
             {
@@ -3685,7 +3685,7 @@ namespace QuadeRix
             bool noListener = listenerHolder.Target == null;
             if (!noListener)
             {
-                listenerHolder.Target.OnPair(keyId, name);
+                listenerHolder.Target.OnStatus(keyId, name);
             }
             return;
         }
@@ -3698,7 +3698,7 @@ namespace QuadeRix
             bool noListener = listenerHolder.Target == null;
             if (!noListener)
             {
-                listenerHolder.Target.OnTriple(label, dataLength, dataSource);
+                listenerHolder.Target.OnNotification(label, dataLength, dataSource);
             }
             return;
         }
@@ -3710,7 +3710,7 @@ namespace QuadeRix
             bool noListener = listenerHolder.Target == null;
             if (!noListener)
             {
-                listenerHolder.Target.OnIdValue(keyId, fileName);
+                listenerHolder.Target.OnError(keyId, fileName);
             }
             return;
         }
@@ -3722,7 +3722,7 @@ namespace QuadeRix
             bool noListener = listenerHolder.Target == null;
             if (!noListener)
             {
-                listenerHolder.Target.OnIndex(bytesTransferred);
+                listenerHolder.Target.OnCode(bytesTransferred);
             }
             return;
         }
@@ -3734,7 +3734,7 @@ namespace QuadeRix
             bool noListener = listenerHolder.Target == null;
             if (!noListener)
             {
-                listenerHolder.Target.OnIndexedValue(certType, certName);
+                listenerHolder.Target.OnWarning(certType, certName);
             }
             return;
         }
@@ -3747,7 +3747,7 @@ namespace QuadeRix
             bool noListener = listenerHolder.Target == null;
             if (!noListener)
             {
-                listenerHolder.Target.OnStringPair(httpServerCertName, httpServerCertChain);
+                listenerHolder.Target.OnPair(httpServerCertName, httpServerCertChain);
             }
             return;
         }
@@ -3759,7 +3759,7 @@ namespace QuadeRix
             bool noListener = listenerHolder.Target == null;
             if (!noListener)
             {
-                listenerHolder.Target.OnFlagArray(certEncoded, done);
+                listenerHolder.Target.OnFlags(certEncoded, done);
             }
             return;
         }
@@ -3773,7 +3773,7 @@ namespace QuadeRix
             bool noListener = listenerHolder.Target == null;
             if (!noListener)
             {
-                listenerHolder.Target.OnFullRequest(fileName, contentType, transferredData, title,
+                listenerHolder.Target.OnRecord(fileName, contentType, transferredData, title,
                     description, done);
             }
             return;
@@ -3787,7 +3787,7 @@ namespace QuadeRix
             bool noListener = listenerHolder.Target == null;
             if (!noListener)
             {
-                listenerHolder.Target.OnBytesFlags(data, fileName, transferredData, contentType,
+                listenerHolder.Target.OnBinaryData(data, fileName, transferredData, contentType,
                     done);
             }
             return;
@@ -3800,7 +3800,7 @@ namespace QuadeRix
             bool noListener = listenerHolder.Target == null;
             if (!noListener)
             {
-                listenerHolder.Target.OnText(eventText);
+                listenerHolder.Target.OnMessage(eventText);
             }
             return;
         }
@@ -3825,7 +3825,7 @@ namespace QuadeRix
             bool noListener = listenerHolder.Target == null;
             if (!noListener)
             {
-                listenerHolder.Target.OnOrderedTriple(auxMessage, totalBytes, dataSource);
+                listenerHolder.Target.OnEntry(auxMessage, totalBytes, dataSource);
             }
             return;
         }
@@ -3838,7 +3838,7 @@ namespace QuadeRix
             bool noListener = listenerHolder.Target == null;
             if (!noListener)
             {
-                listenerHolder.Target.OnLongValue(bytesTransferred, totalBytes, period);
+                listenerHolder.Target.OnProgress(bytesTransferred, totalBytes, period);
             }
             return;
         }

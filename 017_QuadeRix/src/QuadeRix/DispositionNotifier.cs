@@ -7,7 +7,7 @@ namespace QuadeRix
 {
 	internal sealed class DispositionNotifier : As2Receiver, IBulkWriter, IRowWriter2, IClientSession
 	{
-		internal sealed class ResultHolder {
+		internal struct ResultHolder {
 			internal ClientOptions Payload;
 		}
 		private PgpHashProcessorBase TransportSocket;
@@ -27,12 +27,17 @@ namespace QuadeRix
 		public string smtpPassword;
 		public int popPort;
 		public int smtpPort;
+		private bool detachedSignature;
 
-		private NWP.R session;
+		internal struct EngineHolder {
+			internal RemoteClient W;
+			internal FileStreamProcessorBase G;
+		}
+		private EngineHolder session;
 
 		public override void SetOwner(object value)
 		{
-			if (value is CR) session.W = (CR)value;
+			if (value is RemoteClient) session.W = (RemoteClient)value;
 
 			base.SetOwner(value);
 		}
@@ -41,7 +46,7 @@ namespace QuadeRix
 		{
 			TransportSocket.GetSyncObject();
 			requestStream = new ByteArrayStream(TransportSocket.GetBodyBytes());
-			xg(TransportSocket.GetHeaderList());
+			SetRequestHeaders(TransportSocket.GetHeaderList());
 			recipientAddress = TransportSocket.GetFromText();
 			senderAddress = TransportSocket.GetToText();
 		}
@@ -51,7 +56,7 @@ namespace QuadeRix
 			logger.WriteText(".log", "---BEGIN RESPONSE---\r\n");
 			logger.WriteText(".log", "From: " + senderAddress + SessionBase.NewLine);
 			logger.WriteText(".log", "To: " + recipientAddress + SessionBase.NewLine);
-			logger.WriteText(".log", "Subject: Message Disposition Notification for " + Us() + SessionBase.NewLine);
+			logger.WriteText(".log", "Subject: Message Disposition Notification for " + GetMessageId() + SessionBase.NewLine);
 			logger.WriteText(".log", "<Note: this is not the complete list of SMTP headers.>");
 			logger.WriteText(".log", "\r\n\r\n");
 			logger.WriteBytes(".log", receipt.GetBytes());
@@ -96,7 +101,7 @@ namespace QuadeRix
 				exception = ex;
 			}
 
-			if (buz != null)
+			if (inSituResult != null)
 				FinishInSitu(exception as ConnectionException);
 			
 			if (exception as ConnectionException != null)
@@ -117,7 +122,7 @@ namespace QuadeRix
 		
 		public bool GetEncryptionType()
 		{
-			if (!logger.IsPathSet() && dn != "")
+			if (!logger.IsPathSet() && logDirectory != "")
 			{
 				logger = new LogFile();
 				logger.OpenLogFile(this);
@@ -131,7 +136,7 @@ namespace QuadeRix
 			{
 				session.G.SetFrom(senderAddress);
 				session.G.SetToAddress(recipientAddress);
-				session.G.SetSubject("Message Disposition Notification for " + Us());
+				session.G.SetSubject("Message Disposition Notification for " + GetMessageId());
 				session.G.SetMessageId("*");
 				session.G.SetOtherHeaders(receipt.GetContent());
 				session.G.SetBodyBytes(receipt.GetBytes());
@@ -166,13 +171,13 @@ namespace QuadeRix
 		public void OnResult(int wParam, string lParam)
 		{
 			if (session.W != null)
-				session.W.QW(wParam, lParam);
+				session.W.OnStatusChanged(wParam, lParam);
 		}
 
 		public void WriteRecord(string szSource, int wParam, string lParam)
 		{
 			if (session.W != null)
-				session.W.ud(szSource, wParam, lParam);
+				session.W.OnLogMessage(szSource, wParam, lParam);
 		}
 
 		protected internal override string ApplyConfigProperty(OptionSet attrlist)
@@ -263,9 +268,9 @@ namespace QuadeRix
 			{
 				if (attrlist.D())
 				{
-					return btm.ToString();
+					return detachedSignature.ToString();
 				}
-				btm = attrlist.o();
+				detachedSignature = attrlist.o();
 				return "";
 			}
 			else if (attrlist.H("SMTPUseIPv6"))
@@ -451,10 +456,10 @@ namespace QuadeRix
 			catch (ConnectionException)
 			{
 			}
-			df = "";
-			dz = "";
-			bo = "";
-			btl = true;
+			as2FromHeaderName = "";
+			as2ToHeaderName = "";
+			as2VersionHeaderName = "";
+			closeStreamAfterProcessing = true;
 		}
 
 		public void Reset()
@@ -499,7 +504,7 @@ namespace QuadeRix
 		public void WriteText(string szSource, string lParam)
 		{
 			if (session.W != null)
-				session.W.Qp(szSource, lParam);
+				session.W.OnHeaderReceived(szSource, lParam);
 		}
 
 		public void OnIdleTick(int wParam, int lParam)
@@ -521,43 +526,43 @@ namespace QuadeRix
 		public void SetColumn(int wParam, string lParam)
 		{
 			if (session.W != null)
-				session.W.Qt(wParam, lParam);
+				session.W.OnProgress(wParam, lParam);
 		}
 
 		public void OnCompleted()
 		{
 			if (session.W != null)
-				session.W.OV();
+				session.W.OnConnected();
 		}
 
 		public void WriteRange(int wParam, long position, int length)
 		{
 			if (session.W != null)
-				session.W.BQ(position);
+				session.W.OnBytesTransferred(position);
 		}
 
 		public void WriteBlockFlagged(int wParam, long position, int length, byte[] data, bool flag)
 		{
 			if (session.W != null)
-				session.W.BQ(position);
+				session.W.OnBytesTransferred(position);
 		}
 
 		public void OnFinished()
 		{
 			if (session.W != null)
-				session.W.Of();
+				session.W.OnDisconnected();
 		}
 
 		public void NotifyMessage(string message)
 		{
 			if (session.W != null)
-				session.W.uN(message);
+				session.W.OnMessageReceived(message);
 		}
 
 		public void NotifyAttachments(byte[] data, string charSet, string mimeType, string fileName, bool[] bHeaderFlags)
 		{
 			if (session.W != null)
-				session.W.J(data, charSet, mimeType, fileName, bHeaderFlags);
+				session.W.OnDataReceived(data, charSet, mimeType, fileName, bHeaderFlags);
 		}
 
 		public void SetCertificate(FirewallSettings body)
@@ -570,14 +575,14 @@ namespace QuadeRix
 
 		public FirewallSettings GetCertificate()
 		{
-			EdiNodeBase body = null;
+			FirewallSettings body = null;
 
 			if (TransportSocket != null)
 				body = TransportSocket.HK();
 			else if (session.G != null)
 				body = session.G.HK();
 
-			return body as FirewallSettings;
+			return body;
 		}
 
 		public void SetCredential(CertificateRecord value)
@@ -609,7 +614,7 @@ namespace QuadeRix
 
 		protected internal override OutputSettings CreateResult()
 		{
-			return X(GetRecipient(), GetAttachments());
+			return FindInSituResult(GetRecipient(), GetAttachments());
 		}
 	}
 }

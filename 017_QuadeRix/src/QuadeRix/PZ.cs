@@ -394,8 +394,8 @@ namespace QuadeRix {
       manifest.Value = "";
       CreateJarExtraField();
       SetEncoding("UTF-8");
-      if (owner is ArchiveSource2) {
-        Listener = ((ArchiveSource2)owner);
+      if (owner is IListSink) {
+        Listener = ((IListSink)owner);
       }
     }
 
@@ -420,7 +420,7 @@ namespace QuadeRix {
     }
 
     protected internal override void AddItem() {
-      SessionHandler.CollectState<ArrayList, object>(items, new global::ArchiveEntry(), 599, 562);
+      SessionHandler.CollectState<ArrayList, object>(items, new TarHeader(), 599, 562);
     }
 
     public override void Prepare() {
@@ -432,7 +432,7 @@ namespace QuadeRix {
       int manifestIndex = -1;
       // The search stops as soon as both the directory entry and the manifest entry are found.
       for (int index = 0; index < items.F() && (directoryIndex == -1 || manifestIndex == -1); index++) {
-        string entryName = ((global::ArchiveEntry)items.b(index)).U();
+        string entryName = ((TarHeader)items.b(index)).GetFileName();
         if (TextHelper2.Matches(EnumParser.TrimText(entryName, 835, 842), "META-INF/", 93, 106)) {
           directoryIndex = index;
         } else if (TextHelper2.Matches(EnumParser.TrimText(entryName, 967, 974), "/META-INF/", 657, 678)) {
@@ -445,33 +445,33 @@ namespace QuadeRix {
       // The manifest is inserted at index 0 first. If the directory entry is added later, it goes
       // in front of the manifest, so the directory always comes first.
       if (manifestIndex == -1) {
-        items.BN(0, new global::ArchiveEntry());
-        ((global::ArchiveEntry)items.b(0)).w("META-INF/MANIFEST.MF");
-        ((global::ArchiveEntry)items.b(0)).r(manifest.Value);
-        ((global::ArchiveEntry)items.b(0)).L(0x020);
-        ((global::ArchiveEntry)items.b(0)).U("");
+        items.BN(0, new TarHeader());
+        ((TarHeader)items.b(0)).SetFileName("META-INF/MANIFEST.MF");
+        ((TarHeader)items.b(0)).SetPath(manifest.Value);
+        ((TarHeader)items.b(0)).SetFlags(0x020);
+        ((TarHeader)items.b(0)).SetUserName("");
         manifestIndex = 0;
       }
 
       if (directoryIndex == -1) {
-        items.BN(0, new global::ArchiveEntry());
-        ((global::ArchiveEntry)items.b(0)).w("META-INF/");
-        ((global::ArchiveEntry)items.b(0)).r("");
-        ((global::ArchiveEntry)items.b(0)).L(0x010);
-        ((global::ArchiveEntry)items.b(0)).U("");
+        items.BN(0, new TarHeader());
+        ((TarHeader)items.b(0)).SetFileName("META-INF/");
+        ((TarHeader)items.b(0)).SetPath("");
+        ((TarHeader)items.b(0)).SetFlags(0x010);
+        ((TarHeader)items.b(0)).SetUserName("");
         // Inserting the directory at 0 moves the manifest down by one.
         manifestIndex++;
       }
 
       // A caller-supplied manifest value replaces whatever the manifest entry held.
       if (!TextHelper2.Matches(manifest.Value, "", 430, 409)) {
-        ((global::ArchiveEntry)items.b(manifestIndex)).r(manifest.Value);
+        ((TarHeader)items.b(manifestIndex)).SetPath(manifest.Value);
       }
 
       Dirty = true;
 
       // An empty manifest entry means UpdateEntry must write the default manifest.
-      manifestPending = ((global::ArchiveEntry)items.b(manifestIndex)).v().Equals("");
+      manifestPending = ((TarHeader)items.b(manifestIndex)).GetPath().Equals("");
 
       base.Prepare();
     }
@@ -483,16 +483,16 @@ namespace QuadeRix {
       // it stays empty.
       manifest.Value = "";
       for (int index = 0; index < items.F(); index++) {
-        string entryName = EnumParser.TrimText(((global::ArchiveEntry)items.b(index)).U(), 849, 856);
+        string entryName = EnumParser.TrimText(((TarHeader)items.b(index)).GetFileName(), 849, 856);
         if (TextHelper2.Matches(entryName, "META-INF/MANIFEST.MF", 618, 605) || TextHelper2.Matches(entryName, "/META-INF/MANIFEST.MF", 133, 178)) {
-          manifest.Value = ((global::ArchiveEntry)items.b(index)).v();
+          manifest.Value = ((TarHeader)items.b(index)).GetPath();
           break;
         }
       }
     }
 
     protected internal override void UpdateEntry(int index, IAuthCredentialSink sink) {
-      string entryName = EnumParser.TrimText(((global::ArchiveEntry)items.b(index)).U(), 337, 344);
+      string entryName = EnumParser.TrimText(((TarHeader)items.b(index)).GetFileName(), 337, 344);
       // Dirty is set by Prepare and cleared here. This means only the first META-INF/ entry is
       // replaced by the generated directory entry.
       if (Dirty) {
@@ -533,12 +533,12 @@ namespace QuadeRix {
     }
 
     protected internal override void ProcessItem(int index) {
-      string entryName = EnumParser.TrimText(((global::ArchiveEntry)items.b(index)).U(), 800, 809);
+      string entryName = EnumParser.TrimText(((TarHeader)items.b(index)).GetFileName(), 800, 809);
       // When a manifest value is set and nothing has failed, the manifest entry is extracted using
       // that value as the path.
       if ((TextHelper2.Matches(entryName, "META-INF/MANIFEST.MF", 151, 160) || TextHelper2.Matches(entryName, "/META-INF/MANIFEST.MF", 51, 4)) && (!TextHelper2.Matches(manifest.Value, "", 316, 267) && (!HasFailed))) {
         try {
-          ExtractFile(manifest.Value, manifest.Value, Reader.w(index), Reader.r(index).GetLastWriteTime(), index);
+          ExtractFile(manifest.Value, manifest.Value, Reader.OpenEntryStream(index), Reader.GetEntry(index).GetLastWriteTime(), index);
         } catch (System.IO.IOException exception) {
           ThrowWrappedError(exception);
         }

@@ -67,6 +67,17 @@ namespace QuadeRix
 		public void SetNamedPair(string name, string value) { b(name, value); }
 		public void SetNamedEntry(string name, string value) { F(name, value); }
 		public string GetNamedValue(string name) { return (string)F(name); }
+		public string GetServerName() { return EE(); }
+		public string GetClientCertPath() { return Ek(); }
+		public string GetSslCertName() { return EV(); }
+		public string GetTempFolder() { return Vj(); }
+		public int GetRetryCount() { return Vo(); }
+		public string GetPrefix() { return Vf(); }
+		public string GetLocalPath() { return Vg(); }
+		public string GetTempName() { return VH(); }
+		public string GetEncoding() { return VD(); }
+		public string GetResponseMessage() { return Vc(); }
+		public string GetOptionValue(string name) { return G(name) as string; }
 
 		internal RfcConnection2 Sink;
 

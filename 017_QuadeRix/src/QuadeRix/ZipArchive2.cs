@@ -1122,7 +1122,7 @@ namespace QuadeRix {
 				if (entry.IsAesEncrypted()) {
 					zis = new AesDecryptStream(zis, Password, entry.GetEncryptionStrength(), entry.GetCompressedSize(), CryptoContext);
 				} else if (entry.IsLegacyEncrypted()) {
-					zis = new NHJ(zis, Password, entry.GetCompressedSize());
+					zis = new DecryptStream(zis, Password, entry.GetCompressedSize());
 				} else zis = new ZipDecryptStream(zis, Password, entry.GetCrc(), entry.GetDosTime());
 			}
 
@@ -1142,12 +1142,12 @@ namespace QuadeRix {
 				}
 			case 9:
 				{
-					zis = new InflateStream(zis, new NWP(), 4096, (int)(entry.GetCrc() & 0xFFFFFFFFL), verifyCrc);
+					zis = new InflateStream(zis, new FenreNix.LargeWindowInflater(), 4096, (int)(entry.GetCrc() & 0xFFFFFFFFL), verifyCrc);
 					break;
 				}
 			case 98:
 				{
-					zis = new InflateStream(zis, new NWq(entry.GetCompressedSize()), 4096, (int)(entry.GetCrc() & 0xFFFFFFFFL), verifyCrc);
+					zis = new InflateStream(zis, new FenreNix.VendorInflater(entry.GetCompressedSize()), 4096, (int)(entry.GetCrc() & 0xFFFFFFFFL), verifyCrc);
 					break;
 				}
 			case 12:
