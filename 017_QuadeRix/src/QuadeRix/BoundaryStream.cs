@@ -45,7 +45,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Holds the ending indices of the buffer and of the scan, not inclusive.
 		/// </summary>
-		private GetTranslationScript.ScanContext scanState = new GetTranslationScript.ScanContext();
+		private ScanContext scanState = new ScanContext();
 
 		/// <summary>
 		/// Initializes the input stream.

@@ -27,7 +27,7 @@ namespace QuadeRix
 
         public void SetEnabled(bool def)
         {
-        	command.n(def);
+        	command.SetShouldTranslate(def);
         }
 
         public void GetAutoCommit(){

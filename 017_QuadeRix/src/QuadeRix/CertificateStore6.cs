@@ -447,7 +447,7 @@ namespace QuadeRix {
     protected internal string GetVersion(X509Certificate3 certificate) {
       string version;
       // The X.509 version field counts from zero, so 0, 1 and 2 mean V1, V2 and V3.
-      switch(certificate.G.a.t.s.h) {
+      switch(((Asn1Integer)certificate.G.a.t.s).h) {
       case 0:
         version = "V1";
         break;

@@ -1,10 +1,10 @@
 namespace QuadeRix
 {
 	/// <summary>
-	/// The options a CryptoServiceProxy is created with (or given through SetConfiguration) and
-	/// keeps; providers derive from it.
+	/// What a CryptoServiceProxy is created with (or given through SetConfiguration) and keeps: the
+	/// receiver of its handler's events (the RNIF operations pass themselves); providers derive from it.
 	/// </summary>
-	public class ClientOptions
+	public interface ClientOptions
 	{
 	}
 }

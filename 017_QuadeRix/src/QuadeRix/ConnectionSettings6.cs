@@ -2496,7 +2496,7 @@ namespace QuadeRix {
 
 		public string GetNamedValue(string id) {
 			try {
-				return (string) _module.GetNamedValue(id);
+				return (string) _module.GetConfigValue(id);
 			} catch (ConnectionException ex) {
 				throw new MelmeTroException(ex);
 			}
@@ -2504,7 +2504,7 @@ namespace QuadeRix {
 
 		public void SetNamedEntry(string id) {
 			try {
-				_module.SetNamedEntry(id);
+				_module.j(id);
 			} catch (ConnectionException e) {
 				throw new MelmeTroException(e);
 			}

@@ -189,7 +189,7 @@ namespace QuadeRix
 					return TransportSocket.Hd().ToString();
 				}
 				TransportSocket.UD(attrlist.o());
-				session.G.UD(attrlist.o());
+				session.G.SetAcceptAnyServerCert(attrlist.o());
 				return "";
 			}
 			else if (attrlist.H("SMTPPort"))

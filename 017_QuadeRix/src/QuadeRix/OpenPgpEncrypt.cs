@@ -406,6 +406,9 @@ namespace QuadeRix
 		{
 			Host.v(value);
 		}
+		// The ASCII armor setting of the PGP engine, under the names ConnectionProxy calls.
+		public bool GetAsciiArmor() { return Host.GetTimeoutValue(); }
+		public void SetAsciiArmor(bool value) { Host.SetAsciiArmor(value); }
 		public System.String GetDefaultHost()
 		{
 			System.Object _tmp854 = Host.GetDefaultCompression();

@@ -424,7 +424,7 @@ namespace QuadeRix {
     }
 
     public override void Prepare() {
-      if (IsDeliveryMode()) {
+      if (((ArchiveOperation)this).IsDeliveryMode()) {
         ThrowError(125, "Component is busy.");
       }
 

@@ -345,7 +345,7 @@ namespace QuadeRix
 
 			internal int Index;
 
-			internal TagInfo Parent;
+			internal TagHeader Parent;
 
 			internal LengthInfo Info;
 
