@@ -143,7 +143,7 @@ namespace QuadeRix
 					{
 						ck = new HttpCookie(n);
 						IcmpConnection.N<string, HttpCookie>(ck, s, 14, '\u0006');
-						MelmeTro.IdocportOps.WebEnd.k<HttpCookie, HttpCookieCollection>(context.Response.Cookies, ck, 832, 792);
+						MelmeTro.IdocportOps.WebStart.k<HttpCookie, HttpCookieCollection>(context.Response.Cookies, ck, 832, 792);
 					}
 					else
 					{

@@ -8,7 +8,7 @@ namespace QuadeRix {
   /// Wraps an EdiConnectorSession, exposes its state as integer enums with string-name forms, and
   /// forwards parse events to an optional listener.
   /// </summary>
-  internal class EdiConnection : EdiConnectionBase, IEdiDocument, IDisposable {
+  internal class EdiConnection : EdiConnectionBase, IParseListener, IDisposable {
     /// <summary>
     /// These codes match the switch cases in GetDocumentLevelName and SetDocumentLevelName;
     /// renumber both together.
@@ -811,6 +811,20 @@ namespace QuadeRix {
       }
       return;
     }
+
+    // The engine's events (IParseListener), each raised under the name it has here.
+    void IParseListener.OnResult(int code, string message) { RaiseSegmentError(code, message); }
+    void IParseListener.OnEvent(string transactionCode, string standardVersion) { RaiseTransactionStart(transactionCode, standardVersion); }
+    void IParseListener.OnFullElement(int code, string message, int segmentNumber, string segmentTag, string technicalError, string segmentError, string elementError, int elementPosition) { RaiseElementRead(code, message, segmentNumber, segmentTag, technicalError, segmentError, elementError, elementPosition); }
+    void IParseListener.OnSegmentStart(string tag, string controlNumber, string fullSegment) { RaiseSegmentStart(tag, controlNumber, fullSegment); }
+    void IParseListener.OnElementEnd(string tag, string controlNumber, string fullSegment) { RaiseTransactionEnd(tag, controlNumber, fullSegment); }
+    void IParseListener.OnCompositeStart(string tag, string controlNumber, string code, string fullSegment) { RaiseSegmentEnd(tag, controlNumber, code, fullSegment); }
+    void IParseListener.OnText(string name) { RaiseLoopStart(name); }
+    void IParseListener.OnClose() { RaiseBatchComplete(); }
+    void IParseListener.OnChars(string tag, string controlNumber, int count, string fullSegment) { RaiseGroupStart(tag, controlNumber, count, fullSegment); }
+    void IParseListener.OnEndSegment(string tag, string controlNumber, int count, string fullSegment) { RaiseInterchangeStart(tag, controlNumber, count, fullSegment); }
+    void IParseListener.OnEndInterchange(string tag, string controlNumber, string fullSegment) { RaiseInterchangeEnd(tag, controlNumber, fullSegment); }
+    void IParseListener.OnProcessingInstruction(string tag, string name, string loopName, string fullSegment) { RaiseGroupEnd(tag, name, loopName, fullSegment); }
 
     /// <summary>
     /// LayoutKind.Auto lets the runtime reorder the fields, so this struct must not be marshalled

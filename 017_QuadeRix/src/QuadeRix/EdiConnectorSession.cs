@@ -18,5 +18,10 @@ namespace QuadeRix{
 			base(aIniFile,context){
 			SetMode(RUNTIME_HAVENAME);
 		}
+
+		/// <summary>The configuration value under the name EdiConnection and EdiConnection2 call.</summary>
+		public object b(string name) {
+			return GetConfigValue(name);
+		}
 	}
 }
