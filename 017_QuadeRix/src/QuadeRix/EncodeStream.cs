@@ -955,7 +955,7 @@ namespace QuadeRix
 			Caption = "";
 			checksum = new Crc32();
 			sink = new BufferedZipSink(r, z);
-			writer = new NWW(sink);
+			writer = new ZipOutputBase(sink);
 			headerWritten = false;
 			bytesWritten = 0L;
 		}

@@ -19,7 +19,7 @@ namespace QuadeRix {
             while (true) {
                 int b = ConnectionEventsBase4.ReadDecoded<Stream>(stream, 330, 'ŷ');
                 if (b == -1) {
-                    line = NWW.x<StringBuilder>(builder, 'Δ', 977) != 0 ? EdiHelpers.FormatAsString<object>(builder, 'S', 21) : null;
+                    line = builder.Length != 0 ? EdiHelpers.FormatAsString<object>(builder, 'S', 21) : null;
                     break;
                 }
                 if (b == 13) {

@@ -24,7 +24,7 @@ namespace QuadeRix
 			handles.SecondaryKey = sink;
 			try
 			{
-				handles.PrimaryKey = new IConnection(this, this);
+				handles.PrimaryKey = new IdocConnector(this, this);
 				handles.PrimaryKey.SetFormat(0);
 				handles.PrimaryKey.SetTextBuffer("");
 				handles.PrimaryKey.SetTimeout(60);

@@ -6,7 +6,7 @@ namespace QuadeRix
     internal class MySqlProvider : DatabaseProvider
     {
         internal sealed class TableEntry {
-            internal IConnection PrimaryKey;
+            internal IdocConnector PrimaryKey;
             internal IMetricsSink SecondaryKey;
         }
         public const string MySqlAssemblyName = "MySql.Data.MySqlClient";

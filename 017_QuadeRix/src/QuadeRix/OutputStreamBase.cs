@@ -4,12 +4,12 @@ using System.IO;
 namespace QuadeRix
 {
 	/// <summary>
-	/// The base output stream writes through an NWW writer into a BufferedZipSink. isOpen2 being
+	/// The base output stream writes through an ZipOutputBase writer into a BufferedZipSink. isOpen2 being
 	/// true actually means the stream is closed.
 	/// </summary>
 	internal class OutputStreamBase : StreamWrapper
 	{
-		protected internal NWW writer = null;
+		protected internal ZipOutputBase writer = null;
 
 		protected internal IAuthTokenSource sink = null;
 
@@ -31,7 +31,7 @@ namespace QuadeRix
 		public OutputStreamBase(StreamWrapper output)
 		{
 			this.sink = new BufferedZipSink(output, null);
-			this.writer = new NWW(this.sink);
+			this.writer = new ZipOutputBase(this.sink);
 			this.headerWritten = false;
 			this.isOpen2 = false;
 		}
@@ -46,7 +46,7 @@ namespace QuadeRix
 
 		internal void ReserveSpace(int size)
 		{
-			this.writer.F(size);
+			this.writer.SetCompressionLevel(size);
 		}
 
 		protected internal virtual void OnFirstWrite()
@@ -89,7 +89,7 @@ namespace QuadeRix
 				this.OnFirstWrite();
 				this.headerWritten = true;
 			}
-			this.writer.Bt(data, offset, count);
+			this.writer.Write(data, offset, count);
 		}
 
 		/// <summary>
@@ -106,7 +106,7 @@ namespace QuadeRix
 			{
 				this.OnFirstWrite();
 			}
-			this.writer.NY();
+			this.writer.WriteCentralDirectory();
 			this.OnBeforeClose();
 			this.sink.Flush();
 			this.sink.Close();
@@ -122,23 +122,23 @@ namespace QuadeRix
 			{
 				throw new IOException("Output stream was already closed.");
 			}
-			this.writer.U();
+			this.writer.Flush();
 			this.sink.Flush();
 		}
 
 		protected internal void SetFrameSize(int size)
 		{
-			this.writer.j(size);
+			this.writer.WriteShort(size);
 		}
 
 		protected internal void SetFrameCount(int count)
 		{
-			this.writer.S(count);
+			this.writer.WriteInt(count);
 		}
 
 		protected internal void SetFrameOffset(int offset)
 		{
-			this.writer.D(offset);
+			this.writer.WriteLong(offset);
 		}
 
 		internal sealed class PendingState

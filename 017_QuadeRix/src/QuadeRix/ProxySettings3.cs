@@ -13,7 +13,14 @@ namespace QuadeRix
         public string AuthHeader;
         private int port;
         private int retries;
-        private NVb.MulticastOptions options;
+        private CredentialState options;
+        /// <summary>The proxy user (k), password (V) and whether authentication is on (E).</summary>
+        private struct CredentialState
+        {
+            internal string k;
+            internal string V;
+            internal bool E;
+        }
         private int jft;
 
         public ProxySettings3()

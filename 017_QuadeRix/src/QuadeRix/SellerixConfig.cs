@@ -12,7 +12,7 @@ internal sealed class CertificateExtensionSet : Asn1Element
         
         internal ContentInfo3 Issuer = new ContentInfo3(true);
         
-        internal ChoiceSet Critical = new ChoiceSet();
+        internal ExtendedCertificatesAndCertificates Critical = new ExtendedCertificatesAndCertificates();
         
         internal Asn1ConstructedElement Usage = new Asn1ConstructedElement();
         

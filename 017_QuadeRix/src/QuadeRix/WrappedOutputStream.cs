@@ -42,7 +42,7 @@ namespace QuadeRix
             object encoder = new EncodeStream(level);
 
             ((EncodeStream)encoder).SetOutput(this);
-            this.writer = new NWW(this.sink, (CompressionStreamBase)(EncodeStream)encoder);
+            this.writer = new ZipOutputBase(this.sink, (CompressionStreamBase)(EncodeStream)encoder);
             // This is set to true at construction, so the base class never calls OnFirstWrite for
             // this stream.
             this.headerWritten = true;
@@ -57,7 +57,7 @@ namespace QuadeRix
         /// </summary>
         public override void WriteBlock(byte[] data, int offset, int count)
         {
-            this.writer.Bt(data, offset, count);
+            this.writer.Write(data, offset, count);
         }
 
         protected internal override void OnBeforeClose()
@@ -72,7 +72,7 @@ namespace QuadeRix
         {
             try
             {
-                this.writer.G(data, count);
+                this.writer.WriteCompressed(data, count);
             }
             catch (IOException)
             {

@@ -95,6 +95,19 @@ namespace QuadeRix
 		}
 
 		/// <summary>
+		/// Writes out everything the compressor holds so far (a sync flush), leaving the stream
+		/// open for more input.
+		/// </summary>
+		public virtual void Flush()
+		{
+			this.Compressor.SetStateReady();
+			while (!this.Compressor.IsFinished())
+			{
+				this.DrainOutput();
+			}
+		}
+
+		/// <summary>
 		/// Ends the current entry's compressed data: the compressor is told the input is complete
 		/// and everything it still holds is written.
 		/// </summary>
