@@ -6,7 +6,7 @@ namespace QuadeRix
         private StringJoinOperation desCipher;
         private CredentialOperation aesCipher;
         private RequestMessage tripleDesCipher;
-        private TreeFileWriter.WriteContext writeContext;
+        private TreeFileWriter.WriteContext writeContext = new TreeFileWriter.WriteContext();
 
         public void Encrypt(XmlStackWriter writer, ByteBuffer key, string algorithm)
         {

@@ -546,10 +546,10 @@ namespace QuadeRix
 							}
 							else
 							{
-								flag = (hash is HandleFactory);
+								flag = (hash is App.Feeds.Ripemd160Hasher);
 								if (flag)
 								{
-									result = (HashAlgorithm)(hash as HandleFactory).j();
+									result = (HashAlgorithm)(hash as App.Feeds.Ripemd160Hasher).Clone();
 								}
 								else
 								{

@@ -19,7 +19,7 @@ namespace QuadeRix
 		protected internal int Progress;
 		protected internal int RangeStart;
 		protected internal int RangeEnd;
-		internal NamespaceScope Context;
+		internal SignatureBuilder Context;
 		internal StringList Entries;
 		internal int Count;
 		internal CertificateRecord Options;

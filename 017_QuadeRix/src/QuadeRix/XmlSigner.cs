@@ -26,7 +26,7 @@ internal sealed class XmlSigner : TransformBase
     public XmlSigner(object owner, object context) : base(owner, context)
     {
         state = new CipherDecryptorBase.DecryptState();
-        base.Context = new NamespaceScope();
+        base.Context = new SignatureBuilder();
         Entries = new StringList();
         TextBuffer2 keyInfoText = new TextBuffer2();
         state.keyInfo = keyInfoText;
@@ -53,7 +53,7 @@ internal sealed class XmlSigner : TransformBase
 
     public ElementList LoadInput()
     {
-        object list = base.Context.SignedInfos;
+        object list = base.Context.References;
         return list as ElementList;
     }
 
@@ -125,10 +125,10 @@ internal sealed class XmlSigner : TransformBase
             notMatched = !option.IsGet();
             if (!notMatched)
             {
-                result = base.Context.KeyInfo.Xml.GetValue();
+                result = base.Context.Writer.PendingContent.GetValue();
                 return result;
             }
-            base.Context.KeyInfo.Xml.SetValue(option.GetString());
+            base.Context.Writer.PendingContent.SetValue(option.GetString());
             return "";
         }
 
@@ -138,10 +138,10 @@ internal sealed class XmlSigner : TransformBase
             notMatched = !option.IsGet();
             if (!notMatched)
             {
-                result = base.Context.KeyInfo.KeyName.GetValue();
+                result = base.Context.Writer.KeyName.GetValue();
                 return result;
             }
-            base.Context.KeyInfo.KeyName.SetValue(option.GetString());
+            base.Context.Writer.KeyName.SetValue(option.GetString());
             return "";
         }
 
@@ -161,19 +161,19 @@ internal sealed class XmlSigner : TransformBase
         notMatched = !option.NameEquals("SignerCertCount");
         if (!notMatched && option.IsGet())
         {
-            return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.Context.KeyInfo.Certificates.GetCount(), 147, 158) as string;
+            return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object) base.Context.Writer.Certificates.GetCount(), 147, 158) as string;
         }
 
         notMatched = !option.NameEquals("SignerCertEncoded");
         if (!notMatched && option.IsGet())
         {
             index = option.GetIndex();
-            notMatched = index >= 0 && index < base.Context.KeyInfo.Certificates.GetCount();
+            notMatched = index >= 0 && index < base.Context.Writer.Certificates.GetCount();
             if (!notMatched)
             {
                 return "";
             }
-            return base.Context.KeyInfo.Certificates.GetItem(index);
+            return base.Context.Writer.Certificates.GetItem(index);
         }
 
         return base.ApplyConfigProperty(option);
@@ -217,7 +217,7 @@ internal sealed class XmlSigner : TransformBase
 
     public int PeekElement()
     {
-        int result = this.AddSignedElementId(base.Context.CanonicalizationMethod.GetValue());
+        int result = ((SessionBase)this).AddSignedElementId(base.Context.CanonicalizationMethod.GetValue());
         return result;
     }
 
@@ -287,7 +287,7 @@ internal sealed class XmlSigner : TransformBase
         bool exists = !(base.Context == null);
         if (!exists)
         {
-            base.Context = new NamespaceScope();
+            base.Context = new SignatureBuilder();
         }
 
         exists = !(Entries == null);
@@ -325,12 +325,12 @@ internal sealed class XmlSigner : TransformBase
         bool added = false;
         try
         {
-            added = base.Context.SignedInfos.GetCount() == 0;
+            added = base.Context.References.GetCount() == 0;
             bool skip = !added;
             if (!skip)
             {
                 SignedInfoBuilder builder = new SignedInfoBuilder();
-                SessionHandler.CollectState<ArrayList, object>(base.Context.SignedInfos, builder, 992, 901);
+                SessionHandler.CollectState<ArrayList, object>(base.Context.References, builder, 992, 901);
             }
 
             skip = inputTarget == null && !ReadFromProgressEvent;
@@ -356,7 +356,7 @@ internal sealed class XmlSigner : TransformBase
             bool notAdded = !added;
             if (!notAdded)
             {
-                ListClearer.ClearList<ArrayList>(base.Context.SignedInfos, '\u0082', 'Ñ');
+                ListClearer.ClearList<ArrayList>(base.Context.References, '\u0082', 'Ñ');
             }
             base.TryDeleteFile(base.GetElementText());
             SetElementBuffer("");
@@ -435,25 +435,25 @@ internal sealed class XmlSigner : TransformBase
         }
 
         certificate = new CertificateRecord();
-        base.Context.SetVerifyMode(true);
+        base.Context.ResetState(true);
         ReadFile("");
         base.Context.SignatureXml.SetValue(signatureXml);
         ResetRange(10, 0);
 
-        base.Context.ParseSignature(this, certificate);
+        base.Context.ProcessSignature(this, certificate);
 
         ResetRange(30, 0);
 
-        exists = !base.Context.KeyInfo.HasCertificate;
+        exists = !base.Context.Writer.CertificateParsed;
         if (!exists)
         {
             Options = certificate;
         }
 
         SetDefaultNamespace("Firing SignatureInfo event.");
-        Parse(IsBuffering(), base.Context.KeyInfo.HasCertificate);
+        Parse(IsBuffering(), base.Context.Writer.CertificateParsed);
         SetDefaultNamespace("SignatureInfo event has returned. The current references are:");
-        base.Context.LogReferences();
+        base.Context.ReportReferences();
         NotifyLevel(first + (second - first) * 35 / 100);
         NotifyCode(first + (second - first) * 65 / 100);
 
@@ -467,7 +467,7 @@ internal sealed class XmlSigner : TransformBase
     private void VerifyReferences()
     {
         AppendXPath("Verifying digest value for all references.");
-        ReferenceProcessor processor = new ReferenceProcessor();
+        DigestVerifier processor = new DigestVerifier();
         processor.SetTarget(GetTarget());
         processor.CopyFrom(this);
         processor.VerifyDigests(base.Context, base.GetPreserveWhitespace2(), GetNormalizeLineEndings());
@@ -600,7 +600,7 @@ internal sealed class XmlSigner : TransformBase
 
     private void DigestReferences()
     {
-        ReferenceProcessor processor = new ReferenceProcessor();
+        DigestVerifier processor = new DigestVerifier();
         NotifyLevel(5);
         NotifyCode(45);
         processor.SetTarget(GetTarget());
@@ -612,7 +612,7 @@ internal sealed class XmlSigner : TransformBase
     {
         ResetRangeWide(50, 70, 0, 0);
         this.ApplyCertificateKeyInfo();
-        base.Context.BuildKeyInfo();
+        base.Context.BuildSignatureXml();
         ResetRangeWide(50, 70, 100, 0);
     }
 
@@ -626,11 +626,11 @@ internal sealed class XmlSigner : TransformBase
             bool notX509 = !keyInfoXml.Contains("<X509Data>");
             if (!notX509)
             {
-                base.Context.KeyInfo.X509Data.SetValue(keyInfoXml.GetValue());
+                base.Context.Writer.X509Data.SetValue(keyInfoXml.GetValue());
             }
             else
             {
-                base.Context.KeyInfo.KeyValue.SetValue(keyInfoXml.GetValue());
+                base.Context.Writer.KeyValue.SetValue(keyInfoXml.GetValue());
             }
         }
     }

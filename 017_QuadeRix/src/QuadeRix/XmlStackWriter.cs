@@ -20,7 +20,7 @@ namespace QuadeRix
         internal StringList pathSegments;
         internal bool isClosed;
         internal XmlOutputWriter parentWriter;
-        internal NamespaceScope namespaceScope;
+        internal SignatureBuilder namespaceScope;
         internal CertificateRecord outputSettings;
         internal ByteBuffer encodingState;
         internal bool hasPendingNewline;

@@ -190,7 +190,7 @@ namespace QuadeRix {
             // ListClearer over the compressed stream, so the signer reads the compressed data and
             // GetContentBytes reflects it rather than the raw input.
             if (compressData && this.W) {
-                stream = new dxV(stream as StreamWrapper, this.headers);
+                stream = new CompressingStream(stream as StreamWrapper, this.headers);
                 // Base64 is applied only when this layer is the outermost one. If signing or
                 // encryption follows, the encoding belongs to that later layer instead, so the
                 // data is never base64-encoded twice.
@@ -250,7 +250,7 @@ namespace QuadeRix {
             // signature headers. Only a following encryption step can still claim the base64
             // encoding.
             if (compressData && !this.W) {
-                stream = new dxV(stream as StreamWrapper, this.headers);
+                stream = new CompressingStream(stream as StreamWrapper, this.headers);
                 flag = encode && !encrypt;
                 this.headers = "Content-Type: application/pkcs7-mime; smime-type=compressed-data; name=\"smime.p7z\"\r\n";
                 this.headers = PathAndCryptoSupport.JoinPaths<string, string>(this.headers, "Content-Disposition: attachment; filename=smime.p7z\r\n", 589, 618);

@@ -1,0 +1,18 @@
+namespace QuadeRix
+{
+	/// <summary>Holder of the settings and open files of XmlOutputWriter.</summary>
+	internal sealed class WriterStates
+	{
+		internal struct WriterState
+		{
+			internal TextBuffer2 j, w, u;
+			/// <summary>The output file while it is open.</summary>
+			internal StreamWrapper h;
+			/// <summary>The log file while it is open.</summary>
+			internal StreamWrapper v;
+			internal bool K;
+			/// <summary>Append to an existing output file.</summary>
+			internal bool g;
+		}
+	}
+}
