@@ -16,6 +16,12 @@ namespace QuadeRix
 			return ((System.Text.RegularExpressions.Capture)(object)capture).Length;
 		}
 
+		/// <summary>Sets a socket option to the given bytes; the last two arguments are not used.</summary>
+		internal static void i<T0>(T0 socket, System.Net.Sockets.SocketOptionLevel level, System.Net.Sockets.SocketOptionName name, byte[] value, char key1, int key2) where T0 : class
+		{
+			((System.Net.Sockets.Socket)(object)socket).SetSocketOption(level, name, value);
+		}
+
 		private static byte[] ToBytes(object value)
 		{
 			int size = Marshal.SizeOf(value);

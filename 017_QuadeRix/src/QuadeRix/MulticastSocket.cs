@@ -307,13 +307,13 @@ namespace QuadeRix
             if (this.qosTrafficType != 0 || this.extraFlags != 0)
             {
                 this.EnsureRemoteEndPoint();
-                dUC.I<Socket, Socket, EndPoint>(null, this.socket, this.remoteEndPoint, ref this.nativeHandle, this.qosTrafficType, ref this.pendingBytes, this.extraFlags, 'ė', 367);
+                FormulaEngine.QosNativeInterop.ApplySocketQosWithDscp(null, this.socket, this.remoteEndPoint, ref this.nativeHandle, this.qosTrafficType, ref this.pendingBytes, this.extraFlags);
             }
         }
         protected override void CloseSocket()
         {
             // QoS is released before the base class closes the socket.
-            MelmeTro.FeedOps.Search.ApplyQos<Socket, Socket>(this.socket, null, ref this.nativeHandle, this.qosTrafficType, ref this.pendingBytes, 456, 'ǥ');
+            FormulaEngine.QosNativeInterop.ApplySocketQosDefault(this.socket, null, ref this.nativeHandle, this.qosTrafficType, ref this.pendingBytes);
             base.CloseSocket();
         }
         public override void OnDataReceived(byte[] data, string source, int port)

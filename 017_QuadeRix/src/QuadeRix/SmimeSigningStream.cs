@@ -190,6 +190,11 @@ namespace QuadeRix {
         /// 
         /// <exception cref="ConnectionException" />
         public static byte[] BuildSignedData(byte[] digest, CertificateRecord signer, int hashAlgorithm, bool signedAttributes, bool includeCertificates, bool includeChain, CertificateRecord secondSigner) {
+            return BuildSignedData(digest, signer, hashAlgorithm, signedAttributes, includeCertificates, includeChain, secondSigner, null);
+        }
+
+        /// <param name="content">The content the signed data carries (an opaque signature), or null for a detached one.</param>
+        public static byte[] BuildSignedData(byte[] digest, CertificateRecord signer, int hashAlgorithm, bool signedAttributes, bool includeCertificates, bool includeChain, CertificateRecord secondSigner, byte[] content) {
             byte[] encoded;
             try {
                 ContentSequenceParser signerCert = ParseCertificate(signer);
@@ -201,8 +206,14 @@ namespace QuadeRix {
                 signedData.Version.y = 1;
                 signedData.DigestAlgorithms.AddChild(algorithm);
                 signedData.ContentData.ContentInfo.Oid = "1.2.840.113549.1.7.1";
-                signedData.ContentData.ContentHandler.q = new NullDecoder();
-                signedData.ContentData.ContentHandler.SetLengthKnown(false);
+                if (content == null) {
+                    signedData.ContentData.ContentHandler.q = new NullDecoder();
+                } else {
+                    OctetString2 data = new OctetString2();
+                    data.content = content;
+                    signedData.ContentData.ContentHandler.q = data;
+                }
+                signedData.ContentData.ContentHandler.SetLengthKnown(content != null);
                 if (includeCertificates) {
                     CertificateSet certificates = new CertificateSet();
                     AddCertificates(certificates, signer, signerCert, includeChain);
@@ -271,7 +282,7 @@ namespace QuadeRix {
             AlgorithmWithParameters digestInfo = new AlgorithmWithParameters();
             digestInfo.Algorithm.PrefixCodec = algorithm.PrefixCodec;
             digestInfo.Parameters.content = digest;
-            byte[] signature = RsaDecryptor.QK(digestInfo.Encode(), signer.GetRsaExponent(), signer.GetRsaModulus(), true);
+            byte[] signature = RsaPkcs1Padding.EncryptWithPadding(digestInfo.Encode(), signer.GetRsaModulus(), signer.GetRsaExponent(), true);
             info.Version.y = 1;
             info.SignerIdentifier.I = certificate.SignedData.q;
             info.SignerIdentifier.l = certificate.SignedData.i;

@@ -53,14 +53,14 @@ namespace QuadeRix
 			base.Bind();
 			if(qosTrafficType != 0 || extraFlags != 0)
 			{
-				dKq.P(null, socket, ref nativeHandle, qosTrafficType, ref pendingBytes, extraFlags);
+				FormulaEngine.QosNativeInterop.ApplySocketQosWithDscp(null, socket, null, ref nativeHandle, qosTrafficType, ref pendingBytes, extraFlags);
 			}
 		}
 		protected override void CloseSocket()
 		{
 			if(qosTrafficType != 0 || extraFlags != 0)
 			{
-				dKq.P(socket, null, ref nativeHandle, qosTrafficType, ref pendingBytes, extraFlags);
+				FormulaEngine.QosNativeInterop.ApplySocketQosWithDscp(socket, null, null, ref nativeHandle, qosTrafficType, ref pendingBytes, extraFlags);
 			}
 			base.CloseSocket();
 		}
