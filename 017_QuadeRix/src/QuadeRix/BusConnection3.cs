@@ -4,7 +4,7 @@ using System;
 namespace QuadeRix
 {
 	/// <summary>
-	/// Wraps a BusClient and turns its ConnectionException failures into ErrorCodeException2. It
+	/// Wraps a RfcConnection2 and turns its ConnectionException failures into ErrorCodeException2. It
 	/// serves as both session arguments passed to the client, so the client's server messages and
 	/// data come back through Notify, Broadcast, Track and Untrack. Three certificate slots are
 	/// exposed: the unprefixed members use GetEncryptionType, the Owner members use GetAttachments,
@@ -12,7 +12,7 @@ namespace QuadeRix
 	/// </summary>
 	internal class BusConnection3 : IConnectionBase, IClientSession, System.IDisposable
 	{
-		private BusClient client;
+		private RfcConnection2 client;
 
 		/// <summary>
 		/// Holds the current listener. SetTarget can swap it at any time, and the callbacks read it
@@ -29,7 +29,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// The holder is created and filled before BusClient is built. The client receives this
+		/// The holder is created and filled before RfcConnection2 is built. The client receives this
 		/// object as its callback target, and every callback reads listenerHolder, so the holder
 		/// must already exist when the client can call back.
 		/// </summary>
@@ -38,11 +38,11 @@ namespace QuadeRix
 			this.listenerHolder = new RsaPrivateKeyReader.RsaKeyHolder();
 			this.listenerHolder.Key = listener;
 			// A ConnectionException raised here is swallowed, so construction never fails for that
-			// reason. If BusClient itself threw, client stays null, and any later member that uses
+			// reason. If RfcConnection2 itself threw, client stays null, and any later member that uses
 			// it throws NullReferenceException instead of ErrorCodeException2.
 			try
 			{
-				this.client = new BusClient(this, this);
+				this.client = new RfcConnection2(this, this);
 				// Starts with an empty id. Open later replaces it with the caller's value.
 				this.client.AddSignedElementId("");
 				// Starts with a timeout of 60. SetTimeout overrides it.

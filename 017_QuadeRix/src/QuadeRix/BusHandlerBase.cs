@@ -2,7 +2,6 @@ using MelmeTro;
 using System.Security;
 using System.Web;
 using System.Data.Common;
-using vcm;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Management;

@@ -525,7 +525,7 @@ namespace QuadeRix
         {
             // Binds only when a resolver is given, the right token is empty, and the right
             // function exists and is at Level2.
-            if (null == resolver || !ConnectionFacade5.ValuesEqual<object, object>(rightToken, "", 169, 240) || this.rightOperand == null || this.rightOperand.Level != TraceLevel.Level2) return;
+            if (null == resolver || !ConnectionFacade5.ValuesEqual<object, object>(rightToken, "", 169, 240) || this.rightOperand == null || this.rightOperand.Security != TraceLevel.Level2) return;
             if (IsConstantFunction(this.rightOperand)) {
                 try {
                     // Any failure while resolving leaves the condition unchanged, because the

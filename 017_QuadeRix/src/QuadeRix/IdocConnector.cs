@@ -1411,7 +1411,7 @@ namespace QuadeRix
       }
       for (int index = 0; index < parser.GetNodeIndex(); index++)
       {
-        string nodeName = (string)parser.GetNodeAt(index).o();
+        string nodeName = (string)parser.GetNodeAt(index).GetValueText();
         if (CompareStrings(nodeName, "simpleType") == 0)
         {
           return true;

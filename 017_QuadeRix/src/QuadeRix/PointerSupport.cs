@@ -35,6 +35,10 @@ namespace QuadeRix {
         public void SetSslBytes(byte[] data) { SendAll(data); }
         public void SetSslFlags(int value) { SendByteCommand(value); }
         public void SetSslLevel(int value) { SendCharCommand(value); }
+        // Connecting to a host on the set remote port, starting SSL on the connection, sending data.
+        public void SetSslHost(string host) { Connect(host, GetRemotePort()); }
+        public void ConnectSsl() { StartSsl(); }
+        public void SetSslPayload(byte[] data) { Send(data); }
 
         /// <summary>
         /// Returns 15 instead of the pointer value unless key XOR salt equals 107.

@@ -471,6 +471,29 @@ namespace QuadeRix
 			return name;
 		}
 
+		/// <summary>
+		/// The app root and bin paths of the host this script runs in, as the scheduler ops give
+		/// them to a task: the url and settings name the RsbConnection2 host was made with.
+		/// </summary>
+		internal RuntimePaths Runtime
+		{
+			get { return new RuntimePaths(ownerContext.owner); }
+		}
+
+		internal struct RuntimePaths
+		{
+			private readonly RsbConnection2 host;
+
+			internal RuntimePaths(RsbConnection2 host)
+			{
+				this.host = host;
+			}
+
+			internal string AppRootDir { get { return host.GetConnectionUrl(); } }
+
+			internal string AppBinPath { get { return host.GetSettingsName(); } }
+		}
+
 		public ScriptContext Clone(IItemReporter reporter, InputStream source, InputStream input)
 		{
 			// The clone builds its own input and output items, but its meta is the caller's

@@ -1,5 +1,4 @@
 using System;
-using nsoftware.MelmeTro;
 using nsoftware.Sys.Internal.Public;
 
 namespace QuadeRix

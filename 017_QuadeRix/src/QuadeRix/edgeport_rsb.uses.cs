@@ -13,13 +13,8 @@ using MelmeTro.src;
 using MelmeTro.ExcelportOps;
 using Microsoft.Win32;
 using nsoftware.Sys.Internal.Public;
-using MelmeTro.BeldeVio.Scpinference;
-using MelmeTro.Scp;
 using MelmeTro.BeldeVio;
-using MelmeTro.BeldeVio.Command;
 using MelmeTro.ScpportOps;
-using MelmeTro.ScriptOps;
-using MelmeTro.RsbScript;
 using System.Timers;
 using System.Net.NetworkInformation;
 using System.Security.Principal;
@@ -27,7 +22,6 @@ using System.Web.Configuration;
 using System.Net.Configuration;
 using System.Windows;
 using MelmeTro.includes;
-using MelmeTro.BeldeVio.Datasources;
 namespace QuadeRix
 {
   internal sealed class TextHelper2
