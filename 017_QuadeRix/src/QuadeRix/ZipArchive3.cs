@@ -541,7 +541,7 @@ namespace QuadeRix
 		protected internal void ReportError(bool retry, ProtocolException error, int index)
 		{
 			bool[] toRetry = new[] { retry };
-			errorHandler.k(error.GetErrorMessage(), 0, index, FileName, toRetry);
+			errorHandler.WriteFile(error.GetErrorMessage(), 0, index, FileName, toRetry);
 			bool flag2 = toRetry[0];
             if (!flag2)
             {
@@ -1242,7 +1242,7 @@ namespace QuadeRix
 					result = new DeflateStream(baseStream, new DecoderBase(), 4096, (int)(entry.GetSize() & unchecked((long)0xffffffffu)), checkCrc);
 					break;
 				case 9:
-					result = new DeflateStream(baseStream, (DecoderBase)new ConnectionHost2(), 4096, (int)(entry.GetSize() & unchecked((long)0xffffffffu)), checkCrc);
+					result = new DeflateStream(baseStream, new WideWindowInflater(), 4096, (int)(entry.GetSize() & unchecked((long)0xffffffffu)), checkCrc);
 					break;
 				case 98:
 					result = new DeflateStream(baseStream, (DecoderBase)new PpmdDecoder(entry.GetLocalOffset()), 4096, (int)(entry.GetSize() & unchecked((long)0xffffffffu)), checkCrc);
