@@ -102,7 +102,7 @@ namespace QuadeRix
             {
                 base.BoolToString(false);
             }
-            n(aa);
+            ServerHost(aa);
         }
 
         new public ElementList GetCurrentRecords()

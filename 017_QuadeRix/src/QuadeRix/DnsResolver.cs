@@ -148,7 +148,7 @@ internal class DnsResolver : IRangeHandler, IDisposable
     {
         try
         {
-            ((DnsClientBase)context.Target).D(i);
+            ((DnsClientBase)context.Target).ServerPort(i);
         }
         catch (ConnectionException ex)
         {
@@ -644,7 +644,7 @@ internal class DnsResolver : IRangeHandler, IDisposable
 
     public int GetResponseCode()
     {
-        int retVal = context.Target.c();
+        int retVal = context.Target.Request();
         return retVal;
     }
 
@@ -652,7 +652,7 @@ internal class DnsResolver : IRangeHandler, IDisposable
     {
         try
         {
-            context.Target.w(i);
+            context.Target.Request(i);
         }
         catch (ConnectionException ex)
         {
@@ -697,7 +697,7 @@ internal class DnsResolver : IRangeHandler, IDisposable
         string retVal;
         try
         {
-            retVal = context.Target.b(n);
+            retVal = context.Target.GetConfigValue(n);
         }
         catch (ConnectionException ex)
         {
@@ -711,7 +711,7 @@ internal class DnsResolver : IRangeHandler, IDisposable
     {
         try
         {
-            context.Target.Ih();
+            context.Target.WaitShort();
         }
         catch (ConnectionException ex)
         {
