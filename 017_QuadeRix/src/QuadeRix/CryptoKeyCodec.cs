@@ -1331,16 +1331,16 @@ namespace QuadeRix
 					}
 				}
 			}
-			PasswordDeriver deriver = new PasswordDeriver();
-			deriver.b(salt);
-			deriver.y("SHA1");
-			deriver.x(password);
+			PasswordDeriver2 deriver = new PasswordDeriver2();
+			deriver.SetSalt(salt);
+			deriver.SetHashName("SHA1");
+			deriver.SetPassword(password);
 			byte[] array;
 			byte[] iV;
 			try
 			{
-				array = deriver.j(iterations, num / 8);
-				iV = deriver.w(iterations, 8);
+				array = deriver.DeriveKeyBytes(iterations, num / 8);
+				iV = deriver.DeriveIvBytes(iterations, 8);
 				if (TextHelper2.Matches(algorithm, "1.2.840.113549.1.12.1.1", 440, 399) || TextHelper2.Matches(algorithm, "1.2.840.113549.1.12.1.2", 918, 929))
 				{
 					return Rc4Codec.Rc4Encrypt(data, array);
@@ -1391,15 +1391,15 @@ namespace QuadeRix
 		}
 		private static byte[] ComputeMac(byte[] data, byte[] salt, string password)
 		{
-			PasswordDeriver deriver = new PasswordDeriver();
-			deriver.b(salt);
-			deriver.y("SHA1");
-			deriver.x(password);
+			PasswordDeriver2 deriver = new PasswordDeriver2();
+			deriver.SetSalt(salt);
+			deriver.SetHashName("SHA1");
+			deriver.SetPassword(password);
 			byte[] rgbKey;
 			byte[] result;
 			try
 			{
-				rgbKey = deriver.K(1, 20);
+				rgbKey = deriver.DeriveMacBytes(1, 20);
 				HmacBase hmac = new HmacSha1(rgbKey);
 				result = HashComputer.C(hmac, data, 833, 788);
 			}

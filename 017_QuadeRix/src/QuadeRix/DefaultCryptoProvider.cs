@@ -513,7 +513,7 @@ namespace QuadeRix
 												notMatched = !TextHelper2.Matches<string, string>(key, "tea", 504, 463);
 												if (!notMatched)
 												{
-													algorithm = new TeaAlgorithm();
+													algorithm = new TeaTransform();
 												}
 												else
 												{
@@ -522,7 +522,7 @@ namespace QuadeRix
 													notMatched = !key.Equals("xtea") && !key.Equals("blocktea");
 													if (!notMatched)
 													{
-														algorithm = new XteaAlgorithm();
+														algorithm = new XteaTransform();
 													}
 													else
 													{

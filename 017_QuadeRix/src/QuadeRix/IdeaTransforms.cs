@@ -47,5 +47,6 @@ namespace QuadeRix
 			IdeaCipher.ProcessBlock(workBlock, schedule);
 		}
 		internal static void RemoveItem<T0, T1>(T0 table, T1 key, char key1, char key2) where T0 : System.Collections.Hashtable { table.Remove(key); }
+		internal static void u<T0, T1>(T0 table, T1 key, char key1, char key2) where T0 : System.Collections.Hashtable { table.Remove(key); }
 	}
 }

@@ -157,7 +157,7 @@ public void ReleaseResources() {
 if (useSecurityProvider || sessionState.h != null || securityContext != null) {
 SecHandleInterop.SyncSecHandles(ref sessionState.h, ref securityContext);
 }
-MelmeTro.help.mft.pg_startoftpsendreceive_rst.ReleaseResource<object>(this, 915, 981);
+MelmeTro.help.mft.pg_startoftpsendreceive_rst.ReleaseResource(this, 915, 981);
 }
 
 public static bool HasMd5Oid(string token) {

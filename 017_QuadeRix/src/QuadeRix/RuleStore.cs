@@ -20,7 +20,7 @@ namespace QuadeRix
 
 		public void RemoveEntry(SheetEngine.Cell2 cell)
 		{
-			IdeaTransforms.RemoveItem(this.resolverCache.Table, cell, 'ϴ', 'Ϲ');
+			XmppItemStore.RemoveItem(this.resolverCache.Table, cell, 'ϴ', 'Ϲ');
 		}
 
 		/// <summary>

@@ -8,7 +8,7 @@ namespace QuadeRix
 	{
 		public static string NormalizeString(string value)
 		{
-			return TransferEventsBase.EncodeValue<string>(value, '˩', 757) as string;
+			return MelmeTro.core.j2cs.CHttpUtility.UrlEncode(value);
 		}
 
 		public static string DecodeBytes(byte[] data)

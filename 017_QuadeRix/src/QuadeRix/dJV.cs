@@ -1,0 +1,16 @@
+using System.Security.Cryptography;
+
+namespace QuadeRix
+{
+	/// <summary>Holds the state DecryptingStream keeps in its cryptoState field.</summary>
+	internal sealed class dJV
+	{
+		/// <summary>The transform (P), the work buffer (H) and the bytes ready in it (T).</summary>
+		internal sealed class l
+		{
+			internal ICryptoTransform P;
+			internal byte[] H;
+			internal int T;
+		}
+	}
+}
