@@ -912,5 +912,7 @@ namespace QuadeRix {
     }
 
     protected internal static int DefaultBufferSize = 256;
+    /// <summary>Whether extracted files and existing directories get the entry's modification time.</summary>
+    protected internal bool PreserveModifiedTime = true;
   }
 }

@@ -341,6 +341,10 @@ namespace QuadeRix {
     }
 
     #endregion
+    /// <summary>Sets whether the proxy is auto-detected (SetEnabled).</summary>
+    public void yH(bool value) { SetEnabled(value); }
+    /// <summary>Whether the proxy is auto-detected (IsEnabled).</summary>
+    public bool X() { return IsEnabled(); }
   }
 }
 

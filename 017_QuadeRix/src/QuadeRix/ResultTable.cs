@@ -252,5 +252,121 @@ namespace QuadeRix
 			}
 			return values;
 		}
+		/// <summary>Adds a column by its type code (as y gives it for an ABAP type letter).</summary>
+		public void x(string columnName, int offset, int length, int decimals, int type, string text)
+		{
+			DbColumn column = new DbColumn(columnName, length, type, type == 2 ? decimals : intType, offset, length, isUnicode);
+			column.SetIndex(columns.GetCount());
+			columns.AddItem(column);
+		}
+		
+		/// <summary>
+		/// The SOAP value of the table: one item element per row, or for a structure (table false) the
+		/// columns of the first row. trim drops the trailing blanks of the values.
+		/// </summary>
+		public void w(TextBuffer2 value, bool table, RfcConnection connection, bool trim)
+		{
+			if (table)
+			{
+				H(value, connection, trim);
+			}
+			else if (rows.GetCount() > 0)
+			{
+				AppendColumns(value, KF(0), trim);
+			}
+		}
+		
+		/// <summary>The rows as SOAP item elements, each holding one element per column.</summary>
+		public void H(TextBuffer2 value, RfcConnection connection, bool trim)
+		{
+			for (int i = 0; i < rows.GetCount(); i++)
+			{
+				value.o("<item>");
+				AppendColumns(value, KF(i), trim);
+				value.o("</item>");
+			}
+		}
+		
+		private static void AppendColumns(TextBuffer2 value, TableRow row, bool trim)
+		{
+			ElementList values = row.y();
+			for (int i = 0; i < values.GetCount(); i++)
+			{
+				DbColumn column = (DbColumn)values[i];
+				string text = column.GetDataString();
+				if (trim)
+				{
+					text = text.TrimEnd(' ');
+				}
+				value.o("<").o(column.GetName()).o(">").o(System.Security.SecurityElement.Escape(text)).o("</").o(column.GetName()).o(">");
+			}
+		}
+		
+		/// <summary>
+		/// Reads the rows of the table from the SOAP reply, the return value named as the table: its
+		/// item elements, or for a structure (table false) the element itself as one row. convert turns
+		/// SOAP dates and times into the RFC forms (KD, KU).
+		/// </summary>
+		public void v(ISoapClientEngine engine, bool table, bool convert)
+		{
+			System.Xml.XmlElement element = ((TraceWriter)engine).ReturnElement(name);
+			if (element == null)
+			{
+				return;
+			}
+			j();
+			if (!table)
+			{
+				ReadRow(element, convert);
+				return;
+			}
+			foreach (System.Xml.XmlNode item in element.ChildNodes)
+			{
+				if (item is System.Xml.XmlElement)
+				{
+					ReadRow(item, convert);
+				}
+			}
+		}
+		
+		/// <summary>Reads the rows of the table parameter from the SOAP reply (see v).</summary>
+		public void U(ISoapClientEngine engine, bool convert)
+		{
+			v(engine, true, convert);
+		}
+		
+		private void ReadRow(System.Xml.XmlNode item, bool convert)
+		{
+			q();
+			ElementList values = KF(rows.GetCount() - 1).y();
+			for (int i = 0; i < values.GetCount(); i++)
+			{
+				DbColumn column = (DbColumn)values[i];
+				System.Xml.XmlNode field = null;
+				foreach (System.Xml.XmlNode child in item.ChildNodes)
+				{
+					if (child is System.Xml.XmlElement && child.LocalName == column.GetName())
+					{
+						field = child;
+						break;
+					}
+				}
+				if (field == null)
+				{
+					continue;
+				}
+				TextBuffer2 text = new TextBuffer2();
+				text.L(field.InnerText);
+				if (convert && column.GetColumnType() == 1)
+				{
+					KD(text);
+				}
+				else if (convert && column.GetColumnType() == 3)
+				{
+					KU(text);
+				}
+				column.SetDataFromString(text.y());
+			}
+		}
 	}
 }

@@ -201,11 +201,11 @@ return web;		}
                 try
                 {
                     ScriptContext impl = (ScriptContext) ((OperationContext) (object) ctx).GetServerContext();
-                    RSBEngine inst = new RSBEngine(impl.GetFormatting().CachePath,
-                        impl.GetFormatting().Location);
+                    RSBEngine inst = new RSBEngine(impl.GetFormatting().D,
+                        impl.GetFormatting().l);
 
                     IFileService fs = (IFileService) ctx.GetService("file.service");
-                    DoIt(ctx, inst, impl.GetFormatting().CachePath, "", fs);
+                    DoIt(ctx, inst, impl.GetFormatting().D, "", fs);
                 }
                 catch (Exception e)
                 {
