@@ -14,7 +14,7 @@ namespace QuadeRix
         private int segmentCount;
         private TextBuffer2 loopBuffer;
         private bool hasDelimiters;
-        private FileInputStream.NameRegistry registry;
+        private FileReadStream.NameRegistry registry = new FileReadStream.NameRegistry();
 
         public EdiXmlConverter()
         {

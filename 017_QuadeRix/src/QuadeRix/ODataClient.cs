@@ -1461,7 +1461,7 @@ namespace QuadeRix
                 {
                     try
                     {
-                        stream = (StreamWrapper) (System.IO.Stream) new StreamWrapper2((System.IO.Stream) new FileInputStream(option.w()));
+                        stream = (StreamWrapper) (System.IO.Stream) new StreamWrapper((System.IO.Stream) new FileReadStream(option.w()));
                         byte[] buffer = new byte[16384];
                         int read;
                         while ((read = stream.ReadBlock(buffer, 0, buffer.Length)) > 0)

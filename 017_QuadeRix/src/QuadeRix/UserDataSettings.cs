@@ -35,7 +35,7 @@ namespace QuadeRix
 
 		/* Private Fields */
 
-		FileInputStream.NameRegistry settings;
+		FileReadStream.NameRegistry settings = new FileReadStream.NameRegistry();
 
 
 		/// <summary>
