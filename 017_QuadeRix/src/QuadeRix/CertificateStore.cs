@@ -392,7 +392,7 @@ internal sealed class CertificateStore: SessionBase
 								int lineLength = 72;
 								if (details.Parts.Length > 1)
 								{
-									lineLength = NumberParser.l<string>(details.Parts[1], 712, 665);
+									lineLength = NumberParser.ParseIntValue<string>(details.Parts[1], 712, 665);
 								}
 								data = (byte[])EncodingHelper.BuildPemBlock(buffer.ToArray(), "SSH2 PUBLIC KEY", 4, lineLength, details.Prefix);
 							}
@@ -746,7 +746,7 @@ internal sealed class CertificateStore: SessionBase
 					BerCodec altNamesCodec = new BerCodec();
 					altNamesCodec.BeginSequence();
 					altNamesCodec.WriteObjectId("2.5.29.17");
-					altNamesCodec.WriteOctetString(altNames.b());
+					altNamesCodec.WriteOctetString(altNames.Encode());
 					if (attributes == null)
 					{
 						attributes = new BerCodec();
@@ -765,12 +765,12 @@ internal sealed class CertificateStore: SessionBase
 				}
 				request.Second.i.b = "1.2.840.113549.1.1.5";
 				byte[] signature =
-					rsa.SignData(request.First.b(),
+					rsa.SignData(request.First.Encode(),
 					 new System.Security.Cryptography.SHA1CryptoServiceProvider());
 				byte[] signatureBits = new byte[signature.Length + 1];
 				System.Array.Copy(signature, 0, signatureBits, 1, signature.Length);
 				request.Third.i = signatureBits;
-				byte[] encodedRequest = (byte[])request.b();
+				byte[] encodedRequest = (byte[])request.Encode();
 				return EncodingHelper.DecodeBytesToText((byte[])EncodingHelper.WrapWithLabel(encodedRequest,
 					 "NEW CERTIFICATE REQUEST"));
 			}

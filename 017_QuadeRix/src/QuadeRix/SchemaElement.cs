@@ -128,6 +128,15 @@ namespace QuadeRix
         internal string[] propertyNames;
 
         /// <summary>
+        /// Passes on the algorithm name a key's OID was found under (CertificateManager and
+        /// CertificateStore list a key container's algorithm through it).
+        /// </summary>
+        internal static T0 ResolveValue<T0>(T0 name, int key1, int key2) where T0 : class
+        {
+            return name;
+        }
+
+        /// <summary>
         /// Hides the base GetName and returns the property list instead. Callers that need the
         /// namespace must call it through a SchemaElement reference.
         /// </summary>
@@ -279,6 +288,12 @@ namespace QuadeRix
     /// </summary>
     internal sealed class AssociationEnd : SchemaElement
     {
+        internal static System.DateTime AddMonths(ref System.DateTime time, int years, char key1, int key2)
+        {
+            // ExcelDate.AddYears adds whole years through this helper.
+            return time.AddYears(years);
+        }
+
         private string typeName;
         private int multiplicity;
         private int deleteAction;

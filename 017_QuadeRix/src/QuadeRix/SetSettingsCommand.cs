@@ -11,6 +11,9 @@ namespace QuadeRix
 		internal sealed class StateHolder {
 			internal PgpStreamProcessorBase Value;
 		}
+		internal static DayOfWeek GetDayOfWeek(ref DateTime time, int key1, int key2) {
+			return time.DayOfWeek;
+		}
 		private TextBuilder propertiesQuery = new TextBuilder();
 		private RSBItem propertiesParams = null;
 		private int propertiesParamCount = 0;

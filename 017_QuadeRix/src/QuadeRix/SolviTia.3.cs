@@ -1140,6 +1140,11 @@ public string ReadEquatableTextB() {
     public virtual void ForwardIdRecord(int id, string text) {if(_listener != null) {_listener.OnIdRecord(id, text);}}
     public virtual void ForwardNamedRecord(string name, int id, string text, int count) {if(_listener != null) {_listener.OnNamedRecord(name, id, text, count);}}
     public virtual void ForwardTextRecord(string text) {if(_listener != null) {_listener.OnTextRecord(text);}}
+    void CertificateSource.i(byte[] data, string subject, string issuer, string friendlyName, int errorStatus, int infoStatus) { ForwardBlobRecord(data, subject, issuer, friendlyName, errorStatus, infoStatus); }
+    void CertificateSource.d(byte[] data, string subject, string issuer, string friendlyName, bool hasPrivateKey) { ForwardBlobFlagRecord(data, subject, issuer, friendlyName, hasPrivateKey); }
+    void CertificateSource.u(string containerName, int keySpec, string algorithm, int keyLength) { ForwardNamedRecord(containerName, keySpec, algorithm, keyLength); }
+    void CertificateSource.Q(int code, string message) { ForwardIdRecord(code, message); }
+    void CertificateSource.x(string line) { ForwardTextRecord(line); }
   }
 
 }

@@ -3249,6 +3249,11 @@ namespace QuadeRix
 			public void HandleWarning(String text, int code, String description, int level) { }
 
 			public void HandleMessage(String message) { }
+			void CertificateSource.i(byte[] data, String subject, String issuer, String text, int status, int depth) { SetChainDepth(data, subject, issuer, text, status, depth); }
+			void CertificateSource.d(byte[] data, String subject, String issuer, String text, bool flag) { AddCertificateBlob(data, subject, issuer, text, flag); }
+			void CertificateSource.u(String text, int code, String description, int level) { HandleWarning(text, code, description, level); }
+			void CertificateSource.Q(int code, String description) { HandleErrorCode(code, description); }
+			void CertificateSource.x(String message) { HandleMessage(message); }
 
 			/// <summary>
 			/// Returns the DER encoding of the given distinguished name.

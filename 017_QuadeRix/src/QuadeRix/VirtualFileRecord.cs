@@ -6,6 +6,12 @@ namespace QuadeRix
     /// </summary>
     internal sealed class VirtualFileRecord
     {
+        internal static int ComputeMillisecondKey(ref System.DateTime time, int key1, char key2)
+        {
+            // ExcelDate.Second reads the seconds through this helper.
+            return time.Second;
+        }
+
         private string virtualFileName;
         private string fileId;
         private string originator;

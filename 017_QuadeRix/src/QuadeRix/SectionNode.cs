@@ -1,0 +1,21 @@
+namespace QuadeRix
+{
+    /// <summary>
+    /// A transaction set definition of a SEF file's .SETS section, kept by SefDocument under its set id.
+    /// </summary>
+    internal sealed class SectionNode : EdiNodeBase
+    {
+        private TextBuffer2 id = new TextBuffer2();
+
+        public SectionNode(string id)
+        {
+            this.id.L(id);
+        }
+
+        /// <summary>The id the node is kept under.</summary>
+        public string o()
+        {
+            return (string)this.id.y();
+        }
+    }
+}
