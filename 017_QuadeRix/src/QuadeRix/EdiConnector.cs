@@ -214,7 +214,7 @@ namespace QuadeRix{
 			int nVal;
 
 			if(m_domEDI!=null){
-				RP vtRole=m_domEDI.GetElement();
+				NodeBase vtRole=m_domEDI.GetElement();
 				if(vtRole is Segment){
 					nVal=((Segment)vtRole).GetPosition();
 				}else{
@@ -696,7 +696,7 @@ namespace QuadeRix{
 			PathNode node = FindNode(xpath);
 			if (node != null) {
 				m_domEDI = node;
-				RP element = m_domEDI.GetElement();
+				NodeBase element = m_domEDI.GetElement();
 				if (element is Segment) {
 					((Segment)element).ResetFields();
 				}

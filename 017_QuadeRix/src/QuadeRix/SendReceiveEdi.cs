@@ -613,7 +613,7 @@ namespace QuadeRix
 			object rv;
 			try
 			{
-				rv = state.k.b(name);
+				rv = state.k.GetConfigValue(name);
 			}
 			catch (ConnectionException ex)
 			{
@@ -809,6 +809,20 @@ namespace QuadeRix
 				state.V.OnDetailed(code, name, position, tag, text, detail, extra, length);
 			}
 		}
+
+		// The connector's events, each passed to the Notify method that reports it.
+		void IParseListener.OnResult(int code, string message) { NotifyMessage(code, message); }
+		void IParseListener.OnEvent(string transactionCode, string standardVersion) { NotifyRecordUpdated(transactionCode, standardVersion); }
+		void IParseListener.OnFullElement(int code, string message, int segmentNumber, string segmentTag, string technicalError, string segmentError, string elementError, int elementPosition) { NotifyFullSegment(code, message, segmentNumber, segmentTag, technicalError, segmentError, elementError, elementPosition); }
+		void IParseListener.OnSegmentStart(string tag, string controlNumber, string fullSegment) { NotifyBatchEnd(tag, controlNumber, fullSegment); }
+		void IParseListener.OnElementEnd(string tag, string controlNumber, string fullSegment) { NotifyBatchStart(tag, controlNumber, fullSegment); }
+		void IParseListener.OnCompositeStart(string tag, string controlNumber, string code, string fullSegment) { NotifyValidationError(tag, controlNumber, code, fullSegment); }
+		void IParseListener.OnText(string name) { NotifyReferenceAdded(name); }
+		void IParseListener.OnClose() { NotifyDone(); }
+		void IParseListener.OnChars(string tag, string controlNumber, int count, string fullSegment) { NotifyWarning(tag, controlNumber, count, fullSegment); }
+		void IParseListener.OnEndSegment(string tag, string controlNumber, int count, string fullSegment) { NotifyIssueFound(tag, controlNumber, count, fullSegment); }
+		void IParseListener.OnEndInterchange(string tag, string controlNumber, string fullSegment) { NotifyFileSaved(tag, controlNumber, fullSegment); }
+		void IParseListener.OnProcessingInstruction(string tag, string name, string loopName, string fullSegment) { NotifyErrorDetail(tag, name, loopName, fullSegment); }
 
 		/// <summary>
 		/// None of these fields are read or written by the members shown.

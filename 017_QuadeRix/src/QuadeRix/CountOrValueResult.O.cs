@@ -1,0 +1,15 @@
+namespace QuadeRix
+{
+    internal sealed partial class CountOrValueResult
+    {
+        /// <summary>
+        /// An EdiConnection2's state: the connector it wraps (k) and the listener its events go
+        /// to (V). A value type, so the connection's field needs no allocation.
+        /// </summary>
+        internal struct O
+        {
+            internal EdiConnector k;
+            internal IRequestWriter V;
+        }
+    }
+}
