@@ -18,6 +18,20 @@ namespace QuadeRix
         public EdiSession(string data, string standard) : base(data, standard, "edi.dat") { }
         public EdiSession(string data, string standard, string fileName) : base(data, standard, fileName) { }
 
+        // The message's parts under the names the GISB component (BusConnection6) reads and
+        // writes them by: the data, the content string, the EDI type, the name and the streams.
+        public byte[] GetPayload() { return GetData(); }
+        public void SetPayload(byte[] value) { SetData(value); }
+        public string ReadText() { return GetDotNetLabelText(); }
+        public string GetAlias() { return GetFrameworkLabel(); }
+        public void SetAlias(string value) { ParseMimeType(value); }
+        public System.IO.Stream OpenStream() { return GetDocument(); }
+        public void WriteStream(StreamWrapper value) { SetDocument(value); }
+        public string ReadAllChars() { return GetLookupText(); }
+        public void SetTag(string value) { SetFileName(value); }
+        public System.IO.Stream ReadStream() { return GetOsMajorVersion(); }
+        public void ReplaceStream(StreamWrapper value) { SetAttachment(value); }
+
         /// <summary>
         /// Holds parsing state for one envelope; fields start at defaults, so callers set each
         /// before use.

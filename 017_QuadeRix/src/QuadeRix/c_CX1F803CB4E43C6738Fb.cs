@@ -363,7 +363,7 @@ internal class BusConnection6 : BusComponent, IDisposable {
   public string LookupValue(string a) {
     string b;
     try {
-      b = renderState.State.LookupValue(a);
+      b = renderState.State.GetConfigValue(a);
     } catch (ConnectionException d) {
       object c = d;
       throw new MelmeTroErrorException((ConnectionException)c);
