@@ -6,7 +6,7 @@ namespace QuadeRix
 	/// <summary>
 	/// Socket helper: the remote end point, read under a key pair as ProtocolException reads the local one.
 	/// </summary>
-	internal class XmlWriter2
+	internal partial class XmlWriter2
 	{
 		internal static EndPoint K<T0>(T0 socket, char check, int key) where T0 : Socket
 		{
