@@ -2599,7 +2599,7 @@ namespace QuadeRix
       }
       else if (this.encryptionAlgorithm == 3)
       {
-        n = new EnumParser(e2.ToBytes(), e1.ToBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);
+        n = new Cipher3Decryptor(e2.ToBytes(), e1.ToBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);
       }
       else if (this.encryptionAlgorithm == 4)
       {
@@ -2619,7 +2619,7 @@ namespace QuadeRix
       }
       else if (this.encryptionAlgorithm == 8)
       {
-        n = new ThreadNamer(e2.ToBytes(), e1.ToBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);
+        n = new Cipher8Decryptor(e2.ToBytes(), e1.ToBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);
       }
       else if (this.encryptionAlgorithm == 9)
       {

@@ -1371,10 +1371,10 @@ namespace QuadeRix
 					decryptor = new WriterHelper(key.A(), iv.A(), mode, padding);
 					break;
 				case 2:
-					decryptor = new dV(key.A(), iv.A(), mode, padding);
+					decryptor = new Cipher2Decryptor(key.A(), iv.A(), mode, padding);
 					break;
 				case 3:
-					decryptor = new EnumParser(key.A(), iv.A(), mode, padding);
+					decryptor = new Cipher3Decryptor(key.A(), iv.A(), mode, padding);
 					break;
 				case 4:
 					decryptor = new Ng(key.A(), iv.A(), mode, padding);
@@ -1386,13 +1386,13 @@ namespace QuadeRix
 					decryptor = new LongDecryptTransform(key.A(), iv.A(), mode, padding);
 					break;
 				case 7:
-					decryptor = new lz(key.A(), iv.A(), mode, padding, 64);
+					decryptor = new Cipher7Decryptor(key.A(), iv.A(), mode, padding, 64);
 					break;
 				case 8:
-					decryptor = new ThreadNamer(key.A(), iv.A(), mode, padding);
+					decryptor = new Cipher8Decryptor(key.A(), iv.A(), mode, padding);
 					break;
 				case 9:
-					decryptor = new Wb(key.A(), iv.A(), mode, padding);
+					decryptor = new Cipher9Decryptor(key.A(), iv.A(), mode, padding);
 					break;
 				default:
 					throw new ConnectionException(2801, "Error when get decryptor.");
