@@ -59,10 +59,10 @@ namespace QuadeRix
         /// No bounds check here, unlike ConfigSection, so an out-of-range index goes straight to
         /// the list.
         /// </summary>
-        public ResultItem GetResult(int num)
+        public ConfigSection GetResult(int num)
         {
             EdiNodeBase node = (EdiNodeBase)this.results.GetItem(num);
-            return (ResultItem)node;
+            return (ConfigSection)node;
         }
 
         /// <summary>
@@ -88,10 +88,10 @@ namespace QuadeRix
             return;
         }
 
-        public NamedItem FindNamed(string text)
+        public ConfigSection FindNamed(string text)
         {
             EdiNodeBase node = (EdiNodeBase)NetworkHelper.GetDictionaryValue(this.lookup, text);
-            return (NamedItem)node;
+            return (ConfigSection)node;
         }
 
     }

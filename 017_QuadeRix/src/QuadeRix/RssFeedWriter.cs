@@ -53,7 +53,13 @@ namespace QuadeRix
       buffers.Source.Append("</rss>\n");
       Flush(context);
     }
-    private MelmeTro.DbOps.NonQuery.ParameterHolder buffers;
+    /// <summary>The feed text being written (Source) and the namespaces it declares (Target).</summary>
+    internal sealed class FeedBuffers
+    {
+      internal TextBuilder Source;
+      internal ObjectTable Target;
+    }
+    private FeedBuffers buffers;
     public const int NotImplementedStatus = 501;
     private bool headerWritten;
     public ChannelInfo Context;
@@ -175,7 +181,7 @@ namespace QuadeRix
     }
     public RssFeedWriter()
     {
-      buffers = new MelmeTro.DbOps.NonQuery.ParameterHolder();
+      buffers = new FeedBuffers();
       headerWritten = false;
       Context = null;
       Output = null;

@@ -563,6 +563,12 @@ namespace QuadeRix
 			return X();
 		}
 
+		/// <summary>Trim, under the name SignedServiceClient calls after setting its access key.</summary>
+		public int Normalize()
+		{
+			return X();
+		}
+
 		public int TrimStart()
 		{
 			return TrimRange(true, false, ' ', true);
@@ -662,6 +668,12 @@ namespace QuadeRix
 		public int dk(char value)
 		{
 			return count == 0 ? -1 : Array.LastIndexOf(chars, value, count - 1, count);
+		}
+
+		/// <summary>The last position of value, or -1.</summary>
+		public int dP(string value)
+		{
+			return y().LastIndexOf(value, StringComparison.Ordinal);
 		}
 
 		public bool dn(string value)
