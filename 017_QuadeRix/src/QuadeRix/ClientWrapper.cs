@@ -327,7 +327,7 @@ public class ClientWrapper : ConnectionBase2 , IDisposable
   {
     try
     {
-      parser.Qs();
+      parser.Complete();
     }
     catch (ConnectionException ex)
     {

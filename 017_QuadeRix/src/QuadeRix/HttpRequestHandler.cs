@@ -62,7 +62,7 @@ namespace QuadeRix {
 			// Keeps servicing the connection every 20 ms until Hz reports true, then stops the
 			// listener.
 			while (!this.Hz()) {
-				this.connection.Ie();
+				this.connection.DoEvents();
 				WaitForMilliseconds(20);
 			}
 			this.Start(false);

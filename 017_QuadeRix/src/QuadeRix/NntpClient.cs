@@ -221,7 +221,7 @@ namespace QuadeRix {
       this.Run(10);
     }
 
-    public void Process (FC aa) {
+    public void Process (StreamWrapper aa) {
       this.SetOutputStream(aa);
       if(this.OutputStream != null) {
         this.TargetFilePath = "";

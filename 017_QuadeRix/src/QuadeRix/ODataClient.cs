@@ -1558,7 +1558,7 @@ namespace QuadeRix
         {
             if (this.state.b != null)
             {
-                this.state.b.JK(code, description);
+                this.state.b.OnStatus(code, description);
             }
         }
 
@@ -1570,7 +1570,7 @@ namespace QuadeRix
             base.OnMessage(code, description);
             if (this.state.b != null)
             {
-                this.state.b.JW(code, description);
+                this.state.b.OnProperty(code, description);
             }
         }
 
@@ -1636,7 +1636,7 @@ namespace QuadeRix
         {
             if (this.state.b != null)
             {
-                this.state.b.Jp(code, text);
+                this.state.b.OnValue(code, text);
             }
         }
 

@@ -167,6 +167,12 @@ namespace QuadeRix
 		{
 			return state.keyData.GetAuthUser();
 		}
+		/// <summary>True while a list call left a token for a further page.</summary>
+		public bool HasMoreResults()
+		{
+			return nextToken.j() > 0;
+		}
+
 		public void SetNextToken(string value)
 		{
 			nextToken.L(value);

@@ -484,7 +484,7 @@ namespace QuadeRix
             System.IComparable value;
             try
             {
-                value = parserHolder.Context.ResolveValue(id);
+                value = parserHolder.Context.GetConfigValue(id);
             }
             catch (ConnectionException ex)
             {
@@ -500,7 +500,7 @@ namespace QuadeRix
         {
             try
             {
-                parserHolder.Context.Refresh();
+                parserHolder.Context.Complete();
             }
             catch (ConnectionException ex)
             {

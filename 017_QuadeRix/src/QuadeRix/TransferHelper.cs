@@ -134,7 +134,7 @@ namespace QuadeRix{
 			target = FileUtils.ResolveTemplatePath(context, target, failedDir);
 			FileUtils.CopyFileIfNewer(fileName, target);
 		}
-		public static void OpenTransferLog(RSBContext context, WbU log, string logDir, string fileName, string prefix, bool isError){
+		public static void OpenTransferLog(RSBContext context, System.Text.StringBuilder log, string logDir, string fileName, string prefix, bool isError){
 			try{
 				string logName = FileUtils.DateToFormattedString(FileUtils.GetUtcNow(), TransferHelper.TimestampFormat);
 				fileName = FileUtils.FirstNonEmpty(fileName, prefix, "");
@@ -399,7 +399,7 @@ namespace QuadeRix{
 		public string TasksFolder = "Tasks";
 		public string SettingsFolder = "Settings";
 		public bool IsActive = false;
-		protected internal WbU LogSink = new WbU();
+		protected internal System.Text.StringBuilder LogSink = new System.Text.StringBuilder();
 		protected internal static char[] KeyChars = new char[]{'K', 'E', 'Y', '_', 'P', 'L', 'A', 'C', 'E', 'H', 'O', 'L', 'D', 'E', 'R'};
 	}
 }

@@ -28,7 +28,7 @@ namespace QuadeRix
         {
             TransformPipe pipe = new TransformPipe();
             TextBuffer2 transformName = new TextBuffer2();
-            pipe.ResolveTransformName(algorithm, transformName);
+            pipe.AppendTransformName(algorithm, transformName);
             pipe.AddTransform(transformName.GetText(), key, true, true, options);
             pipe.SetFirstInput(input, true);
             return pipe.GetOutput();
