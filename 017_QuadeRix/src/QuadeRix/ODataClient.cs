@@ -1461,7 +1461,7 @@ namespace QuadeRix
                 {
                     try
                     {
-                        stream = (StreamWrapper) (System.IO.Stream) new StreamWrapper2((System.IO.Stream) new FileInputStream(option.w()));
+                        stream = (StreamWrapper) (System.IO.Stream) new StreamWrapper((System.IO.Stream) new FileReadStream(option.w()));
                         byte[] buffer = new byte[16384];
                         int read;
                         while ((read = stream.ReadBlock(buffer, 0, buffer.Length)) > 0)
@@ -1558,7 +1558,7 @@ namespace QuadeRix
         {
             if (this.state.b != null)
             {
-                this.state.b.JK(code, description);
+                this.state.b.OnStatus(code, description);
             }
         }
 
@@ -1570,7 +1570,7 @@ namespace QuadeRix
             base.OnMessage(code, description);
             if (this.state.b != null)
             {
-                this.state.b.JW(code, description);
+                this.state.b.OnProperty(code, description);
             }
         }
 
@@ -1636,7 +1636,7 @@ namespace QuadeRix
         {
             if (this.state.b != null)
             {
-                this.state.b.Jp(code, text);
+                this.state.b.OnValue(code, text);
             }
         }
 
