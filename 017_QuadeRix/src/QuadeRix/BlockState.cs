@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using SharpCompress.Compressors;
-using SharpCompress.Compressors.BZip2;
 
 namespace QuadeRix
 {
@@ -12,7 +11,7 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class BlockState
 	{
-		private readonly BZip2Stream encoder;
+		private readonly SharpCompress.Compressors.BZip2.BZip2Stream encoder;
 
 		public BlockState(StreamWrapper target, int blockSize, IChunkWriter2 sink) : this(target, blockSize, sink, 4096)
 		{
@@ -24,7 +23,7 @@ namespace QuadeRix
 		/// </summary>
 		public BlockState(StreamWrapper target, int blockSize, IChunkWriter2 sink, int bufferSize)
 		{
-			this.encoder = new BZip2Stream(new ChunkOutput(target, sink), CompressionMode.Compress, false);
+			this.encoder = new SharpCompress.Compressors.BZip2.BZip2Stream(new ChunkOutput(target, sink), CompressionMode.Compress, false);
 		}
 
 		public void WriteByte(int value)

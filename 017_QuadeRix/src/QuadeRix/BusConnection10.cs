@@ -170,6 +170,8 @@ namespace QuadeRix
 			Output.FinishOutput();
 		}
 
+		public void Finish() { FinishArchive(); }
+
 		public virtual void Close()
 		{
 			//通知缓冲区流输入完毕                          

@@ -60,17 +60,17 @@ object result;
 try {
 reader = null;
 if (Mode == ModeZlib) {
-reader = new ZlibInputStream((InputStream)input);
-((ZlibInputStream)reader).ReadHeader();
+reader = new GzipInputStream((InputStream)input);
+((GzipInputStream)reader).ReadHeader();
 } else if (Mode == ModeDeflate) {
-reader = new CompressedInputStream(input as InputStream);
+reader = new ZlibInputStream(input as InputStream);
 } else if (Mode == ModeStored) {
 reader = new DeflateStream(input as InputStream);
 }
 // The close-inner setting is applied only when a reader was created. An unknown Mode gives a null
 // stream (InputStream converts to System.IO.Stream).
 if (reader != null) {
-((DeflateStream)reader).SetCloseInner(closeOptions.enabled);
+((DeflateStream)reader).SetLeaveOpen(closeOptions.enabled);
 }
 result = (System.IO.Stream)(reader as DeflateStream);
 } catch (System.IO.IOException error) {
@@ -85,7 +85,7 @@ object result;
 input = new InputStream(stream);
 output = null;
 if (Mode == ModeZlib) {
-output = new ZlibOutputStream((InputStream)input);
+output = new GzipOutputStream((InputStream)input);
 } else if (Mode == ModeDeflate) {
 output = new ZlibStream(input as InputStream);
 } else if (Mode == ModeStored) {
@@ -96,7 +96,7 @@ if (output != null) {
 (output as DeflateOutputStream).SetFlushMode(closeOptions.enabled);
 (output as DeflateOutputStream).SetLevel(level);
 }
-result = new NodeStorage(output as DeflateOutputStream);
+result = (System.IO.Stream)(output as DeflateOutputStream);
 return (System.IO.Stream)result;
 }
 public byte[] Compress(byte[] data){

@@ -137,6 +137,9 @@ namespace QuadeRix
 		/// <summary>The request header bytes the last request sent (the SentHeaders setting).</summary>
 		protected internal byte[] bfy = SessionBase.emptyBytes;
 
+		/// <summary>The request body the last request sent (with bfy, the FullRequest setting).</summary>
+		protected internal byte[] bfz = SessionBase.emptyBytes;
+
 		/// <summary>The actions of yj: 1 GET, 2 POST, 3 HEAD, 4 reset, 5 PUT, 6 DELETE.</summary>
 		protected internal const int ActionGet = 1;
 		protected internal const int ActionPost = 2;
@@ -404,6 +407,7 @@ namespace QuadeRix
 					request.ContentLength = body.Length;
 				}
 				bfy = EncodingHelper.EncodeDefault(verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\n" + request.Headers.ToString());
+				bfz = sendsBody ? body : SessionBase.emptyBytes;
 				uK(0);
 				try
 				{

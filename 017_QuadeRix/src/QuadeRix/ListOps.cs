@@ -1,6 +1,5 @@
 using System.IO;
 using SharpCompress.Compressors;
-using SharpCompress.Compressors.BZip2;
 
 namespace QuadeRix
 {
@@ -51,7 +50,7 @@ namespace QuadeRix
 		public void b()
 		{
 			started = true;
-			current = new BZip2Stream(baseStream, CompressionMode.Decompress, concatenated);
+			current = new SharpCompress.Compressors.BZip2.BZip2Stream(baseStream, CompressionMode.Decompress, concatenated);
 		}
 
 		public override int ReadByte()

@@ -355,13 +355,13 @@ namespace QuadeRix {
             Engine.FinishOutput();
         }
         protected internal void SetStrategy(int a) {
-            Writer.SetStrategy(a);
+            Writer.WriteInt16(a);
         }
         protected internal void SetMemoryLevel(int a) {
-            Writer.SetMemoryLevel(a);
+            Writer.WriteInt32(a);
         }
         protected internal void SetWindowSize(int a) {
-            Writer.SetWindowSize(a);
+            Writer.WriteInt64(a);
         }
     }
 }

@@ -795,7 +795,7 @@ namespace QuadeRix
 				}
 				if (option.D())
 				{
-					return PathAndCryptoSupport.JoinPaths<string, string>(EncodingHelper.DecodePlatformText(bfy), EncodingHelper.DecodePlatformText(bfz.w()), 228, 195);
+					return PathAndCryptoSupport.JoinPaths<string, string>(EncodingHelper.DecodePlatformText(bfy), EncodingHelper.DecodePlatformText(bfz), 228, 195);
 				}
 				return "";
 			}

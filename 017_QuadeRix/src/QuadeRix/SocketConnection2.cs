@@ -684,9 +684,9 @@ namespace QuadeRix
 				// If the handler consumes the data itself, it is passed to the protocol, the write
 				// index advances past the handled bytes, and sending is re-enabled without
 				// touching the socket.
-				if (currentHandler.CR())
+				if (currentHandler.HasBufferedData())
 				{
-					int handled = currentHandler.BK(data as byte[], offset, pending);
+					int handled = currentHandler.ConsumeBufferedData(data as byte[], offset, pending);
 					protocol.RecordData(1, data as byte[], offset, handled);
 					writeIndex = WrapIndex(writeIndex, handled);
 					hasConnected = true;

@@ -213,9 +213,9 @@ namespace QuadeRix
 			{
 			}
 
-			if (AddSignedElementId(GetFirstBuffer()) > 0)
-				SetDefaultNamespace(FormatWithDelimiter("Input file is: ", GetFirstBuffer()));
-			else if (AddSignedElementId(GetSigningCertificate()) > 0)
+			if (((SessionBase)this).AddSignedElementId(((XmlOutputWriter)this).GetFirstBuffer()) > 0)
+				SetDefaultNamespace(FormatWithDelimiter("Input file is: ", ((XmlOutputWriter)this).GetFirstBuffer()));
+			else if (((SessionBase)this).AddSignedElementId(GetSigningCertificate()) > 0)
 			{
 				SetDefaultNamespace("Input XML is:");
 				SetDefaultNamespace(GetSigningCertificate());
@@ -228,7 +228,7 @@ namespace QuadeRix
 		{
 			// Input shorter than 256 characters with no '<' is taken as a source reference rather
 			// than XML text, and is run through the source path.
-			bool lShortInput = AddSignedElementId(pInput) < 256 &&
+			bool lShortInput = ((SessionBase)this).AddSignedElementId(pInput) < 256 &&
 			                   IndexOfText(pInput, "<", 0) < 0;
 			TransformPipe lTransform = new TransformPipe();
 			lTransform.AddTransform(pTransformType, pTransformUri,
