@@ -752,7 +752,124 @@ namespace QuadeRix
 		public int VN() { return valueFormat; }
 		public void WJ(int value) { valueFormat = value; }
 		public string VL() { return sessionState; }
-		public void Wq(string value) { sessionState = EncodingHelper.NullToEmptyString(value); }
+
+		/// <summary>Sets the XPath; with a response at hand, Vu then lists the children of its element.</summary>
+		public void Wq(string value)
+		{
+			sessionState = EncodingHelper.NullToEmptyString(value);
+			entries.Clear();
+			if (transferredData.Length > 0)
+			{
+				foreach (System.Xml.XmlNode child in XNode().ChildNodes)
+				{
+					if (child.NodeType == System.Xml.XmlNodeType.Element)
+					{
+						entries.Add(new PropertyEntry(child.LocalName, child.NamespaceURI, child.Prefix, child.InnerText));
+					}
+				}
+			}
+		}
+
+		// The response read as a SOAP response: the fault's actor (EE), code (Ek) and string (EV),
+		// the return value (Vj), and the element at the XPath set by Wq ("/" the root element, steps
+		// by name or local name, "name[2]" the second of them, "*" any, ".." the parent): its count
+		// of child elements (Vo), name (Vf), namespace (Vg), parent's name (VH), subtree (VD) and
+		// text (Vc).
+		public string EE() { return FaultPart("faultactor"); }
+		public string Ek() { return FaultPart("faultcode"); }
+		public string EV() { return FaultPart("faultstring"); }
+		public int Vo() { return XNode().SelectNodes("*").Count; }
+		public string Vf() { return XNode().Name; }
+		public string Vg() { return XNode().NamespaceURI; }
+		public string VH() { System.Xml.XmlNode parent = XNode().ParentNode; return parent is System.Xml.XmlElement ? parent.Name : ""; }
+		public string VD() { return XNode().OuterXml; }
+		public string Vc() { return XNode().InnerText; }
+
+		public string Vj()
+		{
+			foreach (System.Xml.XmlNode body in ResponseDocument().GetElementsByTagName("*"))
+			{
+				if (body.LocalName == "Body")
+				{
+					System.Xml.XmlNode result = body.SelectSingleNode("*/*");
+					return result == null ? "" : result.InnerText;
+				}
+			}
+			return "";
+		}
+
+		private string FaultPart(string name)
+		{
+			foreach (System.Xml.XmlNode fault in ResponseDocument().GetElementsByTagName("*"))
+			{
+				if (fault.LocalName == "Fault")
+				{
+					foreach (System.Xml.XmlNode part in fault.ChildNodes)
+					{
+						if (string.Equals(part.LocalName, name, StringComparison.OrdinalIgnoreCase))
+						{
+							return part.InnerText;
+						}
+					}
+				}
+			}
+			return "";
+		}
+
+		private System.Xml.XmlDocument ResponseDocument()
+		{
+			System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+			try
+			{
+				document.Load(new MemoryStream(transferredData));
+			}
+			catch (System.Xml.XmlException ex)
+			{
+				throw new ConnectionException(ProtocolErrorCode, "The response is not XML: " + ex.Message);
+			}
+			return document;
+		}
+
+		private System.Xml.XmlNode XNode()
+		{
+			System.Xml.XmlNode document = ResponseDocument();
+			System.Xml.XmlNode node = document;
+			foreach (string step in sessionState.Split('/'))
+			{
+				if (step.Length == 0 || step == ".")
+				{
+					continue;
+				}
+				if (step == "..")
+				{
+					node = node.ParentNode ?? node;
+					continue;
+				}
+				string name = step;
+				int index = 1;
+				int open = step.IndexOf('[');
+				if (open >= 0 && step.EndsWith("]"))
+				{
+					name = step.Substring(0, open);
+					index = int.Parse(step.Substring(open + 1, step.Length - open - 2));
+				}
+				System.Xml.XmlNode found = null;
+				foreach (System.Xml.XmlNode child in node.ChildNodes)
+				{
+					if (child.NodeType == System.Xml.XmlNodeType.Element && (name.Length == 0 || name == "*" || child.Name == name || child.LocalName == name) && --index == 0)
+					{
+						found = child;
+						break;
+					}
+				}
+				if (found == null)
+				{
+					throw new ConnectionException(ProtocolErrorCode, "XPath not found: " + sessionState);
+				}
+				node = found;
+			}
+			return node == document ? ((System.Xml.XmlDocument)document).DocumentElement : node;
+		}
 
 		/// <summary>The named values (b, h) and flags (F) the wrappers set and read back by name.</summary>
 		public string b(string name) { return (string)namedValues[name]; }
