@@ -751,6 +751,21 @@ namespace QuadeRix
 		public void WW(string value) { userAgentName = EncodingHelper.NullToEmptyString(value); }
 		public int VN() { return valueFormat; }
 		public void WJ(int value) { valueFormat = value; }
+		/// <summary>The UserAgent setting (the User-Agent header the requests send), then those of the session.</summary>
+		protected internal override string ApplyConfigProperty(OptionSet option)
+		{
+			if (option.H("UserAgent"))
+			{
+				if (option.D())
+				{
+					return userAgent;
+				}
+				QM(option.w());
+				return "";
+			}
+			return base.ApplyConfigProperty(option);
+		}
+
 		public string VL() { return sessionState; }
 
 		/// <summary>Sets the XPath; with a response at hand, Vu then lists the children of its element.</summary>
