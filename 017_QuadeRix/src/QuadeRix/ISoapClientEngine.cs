@@ -137,6 +137,9 @@ namespace QuadeRix
 		/// <summary>The request header bytes the last request sent (the SentHeaders setting).</summary>
 		protected internal byte[] bfy = SessionBase.emptyBytes;
 
+		/// <summary>The request body the last request sent (with bfy, the FullRequest setting).</summary>
+		protected internal byte[] bfz = SessionBase.emptyBytes;
+
 		/// <summary>The actions of yj: 1 GET, 2 POST, 3 HEAD, 4 reset, 5 PUT, 6 DELETE.</summary>
 		protected internal const int ActionGet = 1;
 		protected internal const int ActionPost = 2;
@@ -404,6 +407,7 @@ namespace QuadeRix
 					request.ContentLength = body.Length;
 				}
 				bfy = EncodingHelper.EncodeDefault(verb + " " + request.RequestUri.PathAndQuery + " HTTP/" + httpVersion + "\r\n" + request.Headers.ToString());
+				bfz = sendsBody ? body : SessionBase.emptyBytes;
 				uK(0);
 				try
 				{
@@ -747,8 +751,140 @@ namespace QuadeRix
 		public void WW(string value) { userAgentName = EncodingHelper.NullToEmptyString(value); }
 		public int VN() { return valueFormat; }
 		public void WJ(int value) { valueFormat = value; }
+		/// <summary>The UserAgent setting (the User-Agent header the requests send), then those of the session.</summary>
+		protected internal override string ApplyConfigProperty(OptionSet option)
+		{
+			if (option.H("UserAgent"))
+			{
+				if (option.D())
+				{
+					return userAgent;
+				}
+				QM(option.w());
+				return "";
+			}
+			return base.ApplyConfigProperty(option);
+		}
+
 		public string VL() { return sessionState; }
-		public void Wq(string value) { sessionState = EncodingHelper.NullToEmptyString(value); }
+
+		/// <summary>Sets the XPath; with a response at hand, Vu then lists the children of its element.</summary>
+		public void Wq(string value)
+		{
+			sessionState = EncodingHelper.NullToEmptyString(value);
+			entries.Clear();
+			if (transferredData.Length > 0)
+			{
+				foreach (System.Xml.XmlNode child in XNode().ChildNodes)
+				{
+					if (child.NodeType == System.Xml.XmlNodeType.Element)
+					{
+						entries.Add(new PropertyEntry(child.LocalName, child.NamespaceURI, child.Prefix, child.InnerText));
+					}
+				}
+			}
+		}
+
+		// The response read as a SOAP response: the fault's actor (EE), code (Ek) and string (EV),
+		// the return value (Vj), and the element at the XPath set by Wq ("/" the root element, steps
+		// by name or local name, "name[2]" the second of them, "*" any, ".." the parent): its count
+		// of child elements (Vo), name (Vf), namespace (Vg), parent's name (VH), subtree (VD) and
+		// text (Vc).
+		public string EE() { return FaultPart("faultactor"); }
+		public string Ek() { return FaultPart("faultcode"); }
+		public string EV() { return FaultPart("faultstring"); }
+		public int Vo() { return XNode().SelectNodes("*").Count; }
+		public string Vf() { return XNode().Name; }
+		public string Vg() { return XNode().NamespaceURI; }
+		public string VH() { System.Xml.XmlNode parent = XNode().ParentNode; return parent is System.Xml.XmlElement ? parent.Name : ""; }
+		public string VD() { return XNode().OuterXml; }
+		public string Vc() { return XNode().InnerText; }
+
+		public string Vj()
+		{
+			foreach (System.Xml.XmlNode body in ResponseDocument().GetElementsByTagName("*"))
+			{
+				if (body.LocalName == "Body")
+				{
+					System.Xml.XmlNode result = body.SelectSingleNode("*/*");
+					return result == null ? "" : result.InnerText;
+				}
+			}
+			return "";
+		}
+
+		private string FaultPart(string name)
+		{
+			foreach (System.Xml.XmlNode fault in ResponseDocument().GetElementsByTagName("*"))
+			{
+				if (fault.LocalName == "Fault")
+				{
+					foreach (System.Xml.XmlNode part in fault.ChildNodes)
+					{
+						if (string.Equals(part.LocalName, name, StringComparison.OrdinalIgnoreCase))
+						{
+							return part.InnerText;
+						}
+					}
+				}
+			}
+			return "";
+		}
+
+		private System.Xml.XmlDocument ResponseDocument()
+		{
+			System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+			try
+			{
+				document.Load(new MemoryStream(transferredData));
+			}
+			catch (System.Xml.XmlException ex)
+			{
+				throw new ConnectionException(ProtocolErrorCode, "The response is not XML: " + ex.Message);
+			}
+			return document;
+		}
+
+		private System.Xml.XmlNode XNode()
+		{
+			System.Xml.XmlNode document = ResponseDocument();
+			System.Xml.XmlNode node = document;
+			foreach (string step in sessionState.Split('/'))
+			{
+				if (step.Length == 0 || step == ".")
+				{
+					continue;
+				}
+				if (step == "..")
+				{
+					node = node.ParentNode ?? node;
+					continue;
+				}
+				string name = step;
+				int index = 1;
+				int open = step.IndexOf('[');
+				if (open >= 0 && step.EndsWith("]"))
+				{
+					name = step.Substring(0, open);
+					index = int.Parse(step.Substring(open + 1, step.Length - open - 2));
+				}
+				System.Xml.XmlNode found = null;
+				foreach (System.Xml.XmlNode child in node.ChildNodes)
+				{
+					if (child.NodeType == System.Xml.XmlNodeType.Element && (name.Length == 0 || name == "*" || child.Name == name || child.LocalName == name) && --index == 0)
+					{
+						found = child;
+						break;
+					}
+				}
+				if (found == null)
+				{
+					throw new ConnectionException(ProtocolErrorCode, "XPath not found: " + sessionState);
+				}
+				node = found;
+			}
+			return node == document ? ((System.Xml.XmlDocument)document).DocumentElement : node;
+		}
 
 		/// <summary>The named values (b, h) and flags (F) the wrappers set and read back by name.</summary>
 		public string b(string name) { return (string)namedValues[name]; }
