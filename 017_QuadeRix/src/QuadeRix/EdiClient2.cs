@@ -16,6 +16,12 @@ namespace QuadeRix
 			sender = new As2Sender2(this, this);
 		}
 
+		/// <summary>The engine, for As2MessageBuilder to set up.</summary>
+		internal As2Sender2 Engine
+		{
+			get { return sender; }
+		}
+
 		public void Dispose()
 		{
 			if (sender != null)
