@@ -65,7 +65,7 @@ namespace MelmeTro
 					string loogKey = FileLockHelper.ReadLockedFile(context, endpoint.GetLockFolder(), (string)etag);
 					if (port.IsThreadSafe())
 					{
-						if (!FileUtils.IsNullOrEmpty(loogKey))
+						if (FileUtils.IsNullOrEmpty(loogKey))
 						{
 							((RSBLogService)context.GetService("log.service")).Log("debug", "[" + etag + "] is sending already, so skip.");
 							return;

@@ -125,6 +125,40 @@ namespace QuadeRix
 			return sender.GetOutgoingFile().GetDotNetLabelText();
 		}
 
+		/// <summary>The file to send and its content type (the engine's default when empty).</summary>
+		public void SetFile(string path, string contentType)
+		{
+			sender.GetOutgoingFile().SetName(path);
+			if (!FileUtils.IsNullOrEmpty(contentType))
+			{
+				sender.GetOutgoingFile().ParseMimeType(contentType);
+			}
+		}
+
+		/// <summary>Adds a file sent as a further part of the message.</summary>
+		public void AddAttachment(string path, string contentType)
+		{
+			sender.GetMimeParts().Add(new EdiDocument(path, contentType));
+		}
+
+		public void SetSubject(string value)
+		{
+			sender.SetSubject(value);
+		}
+
+		/// <summary>Posts the message; with a restart directory it can be restarted where it stopped.</summary>
+		public void Post()
+		{
+			try
+			{
+				sender.ResumeOrSend();
+			}
+			catch (ConnectionException e)
+			{
+				throw new MelmeTroErrorException(e);
+			}
+		}
+
 		/// <summary>Reads an asynchronous MDN from the HTTP request of the running call.</summary>
 		public void wJ()
 		{
