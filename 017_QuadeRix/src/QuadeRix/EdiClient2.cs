@@ -16,6 +16,12 @@ namespace QuadeRix
 			sender = new As2Sender2(this, this);
 		}
 
+		/// <summary>The engine, for As2MessageBuilder to set up.</summary>
+		internal As2Sender2 Engine
+		{
+			get { return sender; }
+		}
+
 		public void Dispose()
 		{
 			if (sender != null)
@@ -117,6 +123,40 @@ namespace QuadeRix
 		public string GetFilePath()
 		{
 			return sender.GetOutgoingFile().GetDotNetLabelText();
+		}
+
+		/// <summary>The file to send and its content type (the engine's default when empty).</summary>
+		public void SetFile(string path, string contentType)
+		{
+			sender.GetOutgoingFile().SetName(path);
+			if (!FileUtils.IsNullOrEmpty(contentType))
+			{
+				sender.GetOutgoingFile().ParseMimeType(contentType);
+			}
+		}
+
+		/// <summary>Adds a file sent as a further part of the message.</summary>
+		public void AddAttachment(string path, string contentType)
+		{
+			sender.GetMimeParts().Add(new EdiDocument(path, contentType));
+		}
+
+		public void SetSubject(string value)
+		{
+			sender.SetSubject(value);
+		}
+
+		/// <summary>Posts the message; with a restart directory it can be restarted where it stopped.</summary>
+		public void Post()
+		{
+			try
+			{
+				sender.ResumeOrSend();
+			}
+			catch (ConnectionException e)
+			{
+				throw new MelmeTroErrorException(e);
+			}
 		}
 
 		/// <summary>Reads an asynchronous MDN from the HTTP request of the running call.</summary>
