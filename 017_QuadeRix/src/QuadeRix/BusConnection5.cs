@@ -36,14 +36,14 @@ namespace QuadeRix
             {
                 // This object is passed as both constructor arguments, so the session's events
                 // come back to the On* methods below and on to the sink.
-                holder.S = new Kg(this, this);
+                holder.S = new IdocSchemaGenerator(this, this);
                 // Seeds the defaults: format index 0 (PLAIN_TEXT in GetFormatName), an empty
                 // payload, empty command and source text, and a wait value of 60.
-                holder.S.S(0);
-                holder.S.q(new byte[0]);
-                holder.S.D("");
-                holder.S.xA("");
-                holder.S.uu(60);
+                holder.S.SetImportFormat(0);
+                holder.S.AppendBytes(new byte[0]);
+                holder.S.SetFieldTypeName("");
+                holder.S.SetTextBuffer("");
+                holder.S.SetTimeout(60);
             }
             catch (ConnectionException)
             {
@@ -157,14 +157,14 @@ namespace QuadeRix
         public bool IsConnected()
         {
             // Not wrapped, so it throws NullReferenceException after Dispose.
-            return holder.S.fm();
+            return holder.S.GetAppend();
         }
 
         public void SetConnected(bool value)
         {
             try
             {
-                holder.S.E(value);
+                holder.S.SetAppend(value);
             }
             catch (ConnectionException ex)
             {
@@ -174,7 +174,7 @@ namespace QuadeRix
 
         public bool IsAuthenticated()
         {
-            return holder.S.xN();
+            return holder.S.IsConnected();
         }
 
         public void ResetSettings()
@@ -183,7 +183,7 @@ namespace QuadeRix
             {
                 // Replaces the settings with a fresh, empty SettingsBag, so none of the earlier
                 // values carry over.
-                holder.S.A(new SettingsBag());
+                holder.S.SetControlRecord(new SettingsBag());
             }
             catch (ConnectionException ex)
             {
@@ -811,17 +811,17 @@ namespace QuadeRix
 
         public long GetTimeoutTicks()
         {
-            return holder.S.n();
+            return holder.S.GetCurrentSegment();
         }
 
         public string GetStatusText()
         {
-            return (string) holder.S.D();
+            return (string) holder.S.ExecuteTransactional();
         }
 
         public int GetFormatIndex()
         {
-            return holder.S.j();
+            return holder.S.GetTimeoutValue();
         }
 
         /// <summary>
@@ -862,7 +862,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.S(value);
+                holder.S.SetImportFormat(value);
             }
             catch (ConnectionException ex)
             {
@@ -915,14 +915,14 @@ namespace QuadeRix
 
         public byte[] GetPayload()
         {
-            return (byte[]) holder.S.y();
+            return (byte[]) holder.S.GetAttachments();
         }
 
         public void SetPayload(byte[] value)
         {
             try
             {
-                holder.S.q(value);
+                holder.S.AppendBytes(value);
             }
             catch (ConnectionException ex)
             {
@@ -937,7 +937,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.q(EncodingHelper.SliceBytes(data, offset, length));
+                holder.S.AppendBytes(EncodingHelper.SliceBytes(data, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -953,7 +953,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.q(EncodingHelper.EncodeDefault(text));
+                holder.S.AppendBytes(EncodingHelper.EncodeDefault(text));
             }
             catch (ConnectionException ex)
             {
@@ -963,14 +963,14 @@ namespace QuadeRix
 
         public string GetCommandText()
         {
-            return (string) holder.S.c();
+            return (string) holder.S.GetCurrentTable();
         }
 
         public void SetCommandText(string value)
         {
             try
             {
-                holder.S.D(value);
+                holder.S.SetFieldTypeName(value);
             }
             catch (ConnectionException ex)
             {
@@ -980,29 +980,29 @@ namespace QuadeRix
 
         public int GetRowCount()
         {
-            return holder.S.ff();
+            return holder.S.GetCurrentType();
         }
 
         public int GetColumnCount()
         {
-            return holder.S.fw();
+            return holder.S.GetCurrentSize();
         }
 
         public byte[] GetRawBuffer()
         {
-            return (byte[]) holder.S.fR();
+            return (byte[]) holder.S.GetBinaryData();
         }
 
         public string GetSourceText()
         {
-            return (string) holder.S.fb();
+            return (string) holder.S.GetTextData();
         }
 
         public void SetSourceText(string value)
         {
             try
             {
-                holder.S.xA(value);
+                holder.S.SetTextBuffer(value);
             }
             catch (ConnectionException ex)
             {
@@ -1012,14 +1012,14 @@ namespace QuadeRix
 
         public bool HasMoreRows()
         {
-            return holder.S.fy();
+            return holder.S.GetOverwrite();
         }
 
         public void SetAutoCommit(bool value)
         {
             try
             {
-                holder.S.c(value);
+                holder.S.SetOverwrite(value);
             }
             catch (ConnectionException ex)
             {
@@ -1274,7 +1274,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.P(new ConnectionSettings2(first, second, third, fourth));
+                holder.S.SetSettings(new ConnectionSettings2(first, second, third, fourth));
             }
             catch (ConnectionException ex)
             {
@@ -1290,7 +1290,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.P(new ConnectionSettings2());
+                holder.S.SetSettings(new ConnectionSettings2());
             }
             catch (ConnectionException ex)
             {
@@ -1572,7 +1572,7 @@ namespace QuadeRix
 
         public int GetTimeout()
         {
-            return holder.S.S();
+            return holder.S.GetTimeout();
         }
 
         public int GetSegmentCode()
@@ -1702,19 +1702,19 @@ namespace QuadeRix
 
         public int GetTableCount()
         {
-            return holder.S.E();
+            return holder.S.GetTableCount();
         }
 
         public int GetCurrentIndex()
         {
-            return holder.S.fl();
+            return holder.S.GetCurrentIndex();
         }
 
         public void SetCurrentIndex(int value)
         {
             try
             {
-                holder.S.m(value);
+                holder.S.SetFieldLength(value);
             }
             catch (ConnectionException ex)
             {
@@ -1724,17 +1724,17 @@ namespace QuadeRix
 
         public string GetCurrentText()
         {
-            return (string) holder.S.fp();
+            return (string) holder.S.GetCurrentText();
         }
 
         public string GetCurrentPath()
         {
-            return (string) holder.S.fj();
+            return (string) holder.S.GetCurrentPath();
         }
 
         public int GetCurrentLength()
         {
-            return holder.S.fh();
+            return holder.S.GetCurrentLength();
         }
 
         /// <summary>
@@ -1745,7 +1745,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.j(new CertificateRecord());
+                holder.S.SetFunction(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -1757,7 +1757,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.j(new CertificateRecord(encoded));
+                holder.S.SetFunction(new CertificateRecord(encoded));
             }
             catch (ConnectionException ex)
             {
@@ -1778,7 +1778,7 @@ namespace QuadeRix
                 {
                     dataCopy = (byte[]) SinkBase.CloneObject<Array>(data, 12, '\u0001');
                 }
-                holder.S.j(new CertificateRecord(dataCopy));
+                holder.S.SetFunction(new CertificateRecord(dataCopy));
             }
             catch (ConnectionException ex)
             {
@@ -1793,7 +1793,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.j(new CertificateRecord(storeType, store, password, subject));
+                holder.S.SetFunction(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1814,7 +1814,7 @@ namespace QuadeRix
                 {
                     dataCopy = (byte[]) SinkBase.CloneObject<Array>(subjectData, 1001, '\u03E4');
                 }
-                holder.S.j(new CertificateRecord(storeType, store, password, dataCopy));
+                holder.S.SetFunction(new CertificateRecord(storeType, store, password, dataCopy));
             }
             catch (ConnectionException ex)
             {
@@ -1831,7 +1831,7 @@ namespace QuadeRix
                 {
                     dataCopy = (byte[]) SinkBase.CloneObject<Array>(storeData, 567, '\u023A');
                 }
-                holder.S.j(new CertificateRecord(storeType, dataCopy, password, subject));
+                holder.S.SetFunction(new CertificateRecord(storeType, dataCopy, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1856,7 +1856,7 @@ namespace QuadeRix
                 {
                     extraCopy = (byte[]) SinkBase.CloneObject<Array>(subjectData, 927, '\u0392');
                 }
-                holder.S.j(new CertificateRecord(storeType, dataCopy, password, extraCopy));
+                holder.S.SetFunction(new CertificateRecord(storeType, dataCopy, password, extraCopy));
             }
             catch (ConnectionException ex)
             {
@@ -2429,7 +2429,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.w(new CertificateRecord());
+                holder.S.SetCurrentFunction(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -2444,7 +2444,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.w(new CertificateRecord(encoded));
+                holder.S.SetCurrentFunction(new CertificateRecord(encoded));
             }
             catch (ConnectionException ex)
             {
@@ -2464,7 +2464,7 @@ namespace QuadeRix
                 {
                     dataCopy = (byte[]) SinkBase.CloneObject<Array>(data, 532, '\u0219');
                 }
-                holder.S.w(new CertificateRecord(dataCopy));
+                holder.S.SetCurrentFunction(new CertificateRecord(dataCopy));
             }
             catch (ConnectionException ex)
             {
@@ -2476,7 +2476,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.w(new CertificateRecord(storeType, store, password, subject));
+                holder.S.SetCurrentFunction(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -2493,7 +2493,7 @@ namespace QuadeRix
                 {
                     dataCopy = (byte[]) SinkBase.CloneObject<Array>(subjectData, 29, '\u0010');
                 }
-                holder.S.w(new CertificateRecord(storeType, store, password, dataCopy));
+                holder.S.SetCurrentFunction(new CertificateRecord(storeType, store, password, dataCopy));
             }
             catch (ConnectionException ex)
             {
@@ -2510,7 +2510,7 @@ namespace QuadeRix
                 {
                     dataCopy = (byte[]) SinkBase.CloneObject<Array>(storeData, 883, ';');
                 }
-                holder.S.w(new CertificateRecord(storeType, dataCopy, password, subject));
+                holder.S.SetCurrentFunction(new CertificateRecord(storeType, dataCopy, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -2535,7 +2535,7 @@ namespace QuadeRix
                 {
                     extraCopy = (byte[]) SinkBase.CloneObject<Array>(subjectData, 252, '\u00F1');
                 }
-                holder.S.w(new CertificateRecord(storeType, dataCopy, password, extraCopy));
+                holder.S.SetCurrentFunction(new CertificateRecord(storeType, dataCopy, password, extraCopy));
             }
             catch (ConnectionException ex)
             {
@@ -3649,7 +3649,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.uu(value);
+                holder.S.SetTimeout(value);
             }
             catch (ConnectionException ex)
             {
@@ -3659,7 +3659,7 @@ namespace QuadeRix
 
         public int GetRetryCount()
         {
-            return holder.S.w();
+            return holder.S.GetSigningCertificate2();
         }
 
         /// <summary>
@@ -3668,7 +3668,7 @@ namespace QuadeRix
         /// </summary>
         public int GetParamCount()
         {
-            return Pop3Connection.CountItems<ArrayList>(holder.S.U(), 845, '\u0341');
+            return Pop3Connection.CountItems<ArrayList>(holder.S.ExecuteUnsupportedSoap(), 845, '\u0341');
         }
 
         /// <summary>
@@ -3677,14 +3677,14 @@ namespace QuadeRix
         /// </summary>
         public string GetParamName(int index)
         {
-            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u0268', 601)).GetTypeName();
+            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.ExecuteUnsupportedSoap(), index, '\u0268', 601)).GetTypeName();
         }
 
         public void SetParamName(int index, string value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '5', 4)).SetTypeName(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.ExecuteUnsupportedSoap(), index, '5', 4)).SetTypeName(value);
             }
             catch (ConnectionException ex)
             {
@@ -3694,14 +3694,14 @@ namespace QuadeRix
 
         public string GetParamValue(int index)
         {
-            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u013A', 267)).GetDescription();
+            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.ExecuteUnsupportedSoap(), index, '\u013A', 267)).GetDescription();
         }
 
         public void SetParamValue(int index, string value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u00D2', 227)).SetDescription(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.ExecuteUnsupportedSoap(), index, '\u00D2', 227)).SetDescription(value);
             }
             catch (ConnectionException ex)
             {
@@ -3711,14 +3711,14 @@ namespace QuadeRix
 
         public int GetParamLength(int index)
         {
-            return ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u03B5', 900)).GetLength();
+            return ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.ExecuteUnsupportedSoap(), index, '\u03B5', 900)).GetLength();
         }
 
         public void SetParamLength(int index, int value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u02FE', 719)).SetLength(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.ExecuteUnsupportedSoap(), index, '\u02FE', 719)).SetLength(value);
             }
             catch (ConnectionException ex)
             {
@@ -3728,14 +3728,14 @@ namespace QuadeRix
 
         public string GetParamDescription(int index)
         {
-            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u03A2', 915)).GetName();
+            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.ExecuteUnsupportedSoap(), index, '\u03A2', 915)).GetName();
         }
 
         public void SetParamDescription(int index, string value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u0187', 438)).SetName(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.ExecuteUnsupportedSoap(), index, '\u0187', 438)).SetName(value);
             }
             catch (ConnectionException ex)
             {
@@ -3745,14 +3745,14 @@ namespace QuadeRix
 
         public int GetParamOffset(int index)
         {
-            return ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u01A8', 409)).GetOffset();
+            return ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.ExecuteUnsupportedSoap(), index, '\u01A8', 409)).GetOffset();
         }
 
         public void SetParamOffset(int index, int value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u02EB', 730)).SetOffset(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.ExecuteUnsupportedSoap(), index, '\u02EB', 730)).SetOffset(value);
             }
             catch (ConnectionException ex)
             {
@@ -3762,14 +3762,14 @@ namespace QuadeRix
 
         public string GetParamDataType(int index)
         {
-            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '\u02A0', 657)).GetValue();
+            return (string) ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.ExecuteUnsupportedSoap(), index, '\u02A0', 657)).GetValue();
         }
 
         public void SetParamDataType(int index, string value)
         {
             try
             {
-                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.U(), index, '0', 1)).SetValue(value);
+                ((IFieldAccessor) ListItemGetter.x<ArrayList>(holder.S.ExecuteUnsupportedSoap(), index, '0', 1)).SetValue(value);
             }
             catch (ConnectionException ex)
             {
@@ -3779,14 +3779,14 @@ namespace QuadeRix
 
         public string GetTargetName()
         {
-            return (string) holder.S.X();
+            return (string) holder.S.GetCurrentName();
         }
 
         public void SetTargetName(string value)
         {
             try
             {
-                holder.S.H(value);
+                holder.S.ValidateXPath(value);
             }
             catch (ConnectionException ex)
             {
@@ -3796,14 +3796,14 @@ namespace QuadeRix
 
         public string GetCallId()
         {
-            return (string) holder.S.o();
+            return (string) holder.S.GetNodeName();
         }
 
         public void SetCallId(string value)
         {
             try
             {
-                holder.S.Bt(value);
+                holder.S.AbortCall(value);
             }
             catch (ConnectionException ex)
             {
@@ -3815,7 +3815,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.Yd();
+                holder.S.Disconnect();
             }
             catch (ConnectionException ex)
             {
@@ -3830,7 +3830,7 @@ namespace QuadeRix
         {
             try
             {
-                return (string) holder.S.b(name);
+                return (string) holder.S.GetConfigValue(name);
             }
             catch (ConnectionException ex)
             {
@@ -3842,7 +3842,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.Ih();
+                holder.S.WaitShort();
             }
             catch (ConnectionException ex)
             {
@@ -3854,7 +3854,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.v(command);
+                holder.S.SetFieldName(command);
             }
             catch (ConnectionException ex)
             {
@@ -3866,7 +3866,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.H();
+                holder.S.GetImportParams();
             }
             catch (ConnectionException ex)
             {
@@ -3878,7 +3878,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.YJ();
+                holder.S.FetchAttributes();
             }
             catch (ConnectionException ex)
             {
@@ -3890,7 +3890,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.E(first, second);
+                holder.S.ImportIdocSchema(first, second);
             }
             catch (ConnectionException ex)
             {
@@ -3902,7 +3902,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.xK(query);
+                holder.S.LoadSchema(query);
             }
             catch (ConnectionException ex)
             {
@@ -3914,7 +3914,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.uB();
+                holder.S.Abort();
             }
             catch (ConnectionException ex)
             {
@@ -3926,7 +3926,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.YB();
+                holder.S.Connect();
             }
             catch (ConnectionException ex)
             {
@@ -3938,7 +3938,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.Ys();
+                holder.S.Reset();
             }
             catch (ConnectionException ex)
             {
@@ -3954,7 +3954,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.y((StreamWrapper) stream);
+                holder.S.SetStream((StreamWrapper) stream);
             }
             catch (ConnectionException ex)
             {
@@ -3969,7 +3969,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.xp((StreamWrapper) stream);
+                holder.S.SetOutputStream((StreamWrapper) stream);
             }
             catch (ConnectionException ex)
             {
@@ -3981,7 +3981,7 @@ namespace QuadeRix
         {
             try
             {
-                holder.S.b();
+                holder.S.GenerateKeyParameters();
             }
             catch (ConnectionException ex)
             {
@@ -3998,5 +3998,7 @@ namespace QuadeRix
         {
             OnNotice(message);
         }
+        /// <summary>Writes the loaded IDoc schema to the given file (what RunCommand does).</summary>
+        public void ExportSchema(string file) { RunCommand(file); }
     }
 }

@@ -1,0 +1,9 @@
+namespace QuadeRix
+{
+	/// <summary>
+	/// The role of the IDoc facade (BusConnection5) toward its users; nothing calls a member through it.
+	/// </summary>
+	internal interface II
+	{
+	}
+}
