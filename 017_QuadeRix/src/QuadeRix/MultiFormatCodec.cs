@@ -8,7 +8,7 @@ namespace QuadeRix {
     /// output (stream, file or memory). Mode selects the format, and RunOperation selects decode or
     /// encode.
     /// </summary>
-    internal sealed class MultiFormatCodec : ExpectSession {
+    internal class MultiFormatCodec : ExpectSession {
         /// <summary>
         /// Format codes are stored in Mode and dispatched in Run. Decoding and encoding use
         /// separate switch statements, so a code can be valid in only one of them.
