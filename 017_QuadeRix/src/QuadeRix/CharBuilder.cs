@@ -15,7 +15,7 @@ namespace QuadeRix {
 			internal char[] chars;
 			internal TextBuffer2 owner;
 		}
-		private AsyncResultBase.ReadState c;
+		private AsyncResult.ReadState c;
 
 		/// <summary>
 		/// Constructor
@@ -28,7 +28,7 @@ namespace QuadeRix {
 		/// </summary>
 		/// <param name="i">Initial capacity of the character buffer.</param>
 		public CharBuilder(int i) {
-			c = new AsyncResultBase.ReadState();
+			c = new AsyncResult.ReadState();
 			c.chars = null;
 			c.index = 0;
 			c.count = 0;

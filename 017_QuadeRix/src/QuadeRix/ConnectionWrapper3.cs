@@ -85,7 +85,7 @@ namespace QuadeRix
 
         public string GetAccessKeyId()
         {
-            return context.Target.GetAccessKeyId() as string;
+            return ((SignedQueryRequest)context.Target).GetAccessKeyId() as string;
         }
 
         public void SetAccessKeyId(string accessKeyId)

@@ -52,7 +52,7 @@ namespace QuadeRix {
 
 		protected internal override void WriteErrorBody(ScriptContext context, MelmeTro.RSBException error) {
 			object accessor = ContextFactory.CreateWrapper();
-			((IFileAccessor)accessor).CreateResponse().px();
+			((IFileAccessor)accessor).CreateResponse().Close();
 		}
 
 		private void WriteHeader(ScriptContext context) {

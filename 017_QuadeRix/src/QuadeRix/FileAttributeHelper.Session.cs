@@ -10,6 +10,12 @@ namespace QuadeRix
 		{
 		}
 
+		/// <summary>Sets the record length of the channel with the given id.</summary>
+		public void T(string channelId, int recordLength) { GetChannel(channelId).SetRecordLength(recordLength); }
+
+		/// <summary>Opens a direct TCP channel to host:port, from this side's local address.</summary>
+		public void A(string host, int port) { ReadProperty(host, port, GetLocalHost(), GetLocalPort()); }
+
 		/// <summary>True while keys are being exchanged again, when no channel data may be sent.</summary>
 		public bool en() { return Rekeying; }
 

@@ -24,8 +24,8 @@ namespace QuadeRix
             m.WriteConnectionFormat(sender.GetBusinessIdentifier());
             m.WriteConnectionOrigin(sender.DataDirectory());
             m.WriteSessionToken(receiver.GetUrl());
-            m.WriteEncryptionModeCode(receiver.DataDirectory());
-            m.WriteSessionTimeout(receiver.GetPortType());
+            m.WriteEncryptionModeCode(receiver.GetEncryptionLevel());
+            m.WriteSessionTimeout(receiver.GetTimeout());
             m.WriteSyncModeName(receiver.GetSendFolder());
             flag = receiver.IsSignData();
             if (flag)
@@ -48,7 +48,7 @@ namespace QuadeRix
                     }
                 }
             }
-            flag = receiver.DataDirectory() != 0;
+            flag = receiver.GetEncryptionLevel() != 0;
             if (flag)
             {
                 flag = !FileUtils.IsNullOrEmpty(receiver.GetEncryptionCertificate());
@@ -74,7 +74,7 @@ namespace QuadeRix
                     m.SendTaggedMessage(CertificateHelper.GetCertificateType(receiver.GetEncryptionCertificate()), receiver.GetEncryptionCertificate(), null, "*");
                 }
             }
-            string mdnCertificate = receiver.GetReceiveFolder();
+            string mdnCertificate = receiver.GetSslServerCertificate();
             bool flag2 = !FileUtils.IsNullOrEmpty(mdnCertificate);
             if (flag2)
             {
@@ -85,7 +85,7 @@ namespace QuadeRix
                 }
                 else
                 {
-                    m.SendTaggedNotice(CertificateHelper.GetCertificateType(receiver.GetReceiveFolder()), receiver.GetReceiveFolder(), null, "*");
+                    m.SendTaggedNotice(CertificateHelper.GetCertificateType(mdnCertificate), mdnCertificate, null, "*");
                 }
             }
             flag = !FileUtils.IsNullOrEmpty(sender.GetSettings());
@@ -99,7 +99,7 @@ namespace QuadeRix
 
         public static void BuildReceiver(CryptoServiceProxy message, RnifCertificateSettings sender, RnifPortSettings receiver, bool nohash)
         {
-            bool flag = receiver.GetPendingFolder();
+            bool flag = receiver.IsRequireSignature();
             if (flag)
             {
                 flag = !FileUtils.IsNullOrEmpty(receiver.GetVerificationCertificate());

@@ -211,9 +211,9 @@ namespace QuadeRix
 		/// Looks the key up in the table from SetTable; until SetTable is called, the table is
 		/// null.
 		/// </summary>
-		public LookupItem FindEntry(string key)
+		public ElementInfo FindEntry(string key)
 		{
-			return (LookupItem)NetworkHelper.GetDictionaryValue(table, key);
+			return (ElementInfo)NetworkHelper.GetDictionaryValue(table, key);
 		}
 	}
 }

@@ -667,6 +667,22 @@ internal sealed class SqsClient : SignedQueryRequest {
 		return (string)settings.DigestData.y();
 	}
 
+	/// <summary>
+	/// The queue of the given name (GetQueueUrl), cut like CreateQueue's result to the path part
+	/// the other actions take.
+	/// </summary>
+	public string T (string queueName) {
+		PrepareRequest();
+		AddParameter("Action", "GetQueueUrl");
+		AddParameter("QueueName", queueName);
+		SendAction(null);
+		cache.wf("/GetQueueUrlResponse/GetQueueUrlResult/QueueUrl");
+		TextBuffer2 queue = new TextBuffer2();
+		queue.L(cache.Os());
+		queue.db(queue.Nb('/', 8) + 1);
+		return (string)queue.y();
+	}
+
 	public string SendMessage (string queuePath, string body) {
 		PrepareRequest();
 		AddParameter("Action", "SendMessage");

@@ -89,6 +89,36 @@ namespace QuadeRix
 			return FileUtils.ParseBool(GetValue("autosendack"), true);
 		}
 
+		/// <summary>Whether messages from the partner must be signed.</summary>
+		public bool IsRequireSignature()
+		{
+			return FileUtils.ParseBool(GetValue("requiresignature"), true);
+		}
+
+		/// <summary>"SYNC" or "ASYNC", the partner's response mode (an RNIF port has no send folder).</summary>
+		public new string GetSendFolder()
+		{
+			return FileUtils.DefaultIfEmpty(GetValue("syncmode"), "SYNC");
+		}
+
+		/// <summary>0 no encryption, 1 the service content, 2 the payload container too.</summary>
+		public int GetEncryptionLevel()
+		{
+			return FileUtils.ParseIntOrDefault(GetValue("encryptionlevel"), RequireEncryption() ? 1 : 0);
+		}
+
+		/// <summary>Seconds to wait for the partner.</summary>
+		public int GetTimeout()
+		{
+			return FileUtils.ParseIntOrDefault(GetValue("timeout"), 60);
+		}
+
+		/// <summary>The partner's TLS server certificate ("*" accepts any).</summary>
+		public string GetSslServerCertificate()
+		{
+			return ResolveCertificate("sslservercert");
+		}
+
 		private string ResolveCertificate(string key)
 		{
 			string certificate = FileUtils.DefaultIfEmpty(GetValue(key), "");

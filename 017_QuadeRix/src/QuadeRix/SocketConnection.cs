@@ -20,6 +20,10 @@ namespace QuadeRix
 			this.connectionId = connectionId;
 		}
 
+		// The connection's id and local address, as the server wrapper (FtpSession) reads them.
+		public new string GetState() { return connectionId; }
+		public new string GetAttachments() { return GetLocalHost(); }
+
 		/// <summary>Shares the host's SSL session cache.</summary>
 		internal void Un(CacheManager cache)
 		{

@@ -174,6 +174,13 @@ namespace QuadeRix
     }
     internal class AsyncResult : IAsyncResult
     {
+        /// <summary>CharBuilder's buffer: the characters, the count used and the capacity.</summary>
+        internal sealed class ReadState
+        {
+            internal char[] chars;
+            internal int index;
+            internal int count;
+        }
         internal object StateObject;
         internal bool CompletedFlag;
         internal bool FinishedFlag;

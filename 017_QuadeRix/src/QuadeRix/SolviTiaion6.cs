@@ -18,6 +18,10 @@ namespace QuadeRix {
         public SolviTiaion6(string connectionstring, string provider) : base(connectionstring, provider) {
         }
 
+        // The attribute's name and value, as the queue wrapper (ConnectionWrapper3) reads them.
+        public string o() { return GetName(); }
+        public string n() { return GetValue(); }
+
 
 
         /// <summary>

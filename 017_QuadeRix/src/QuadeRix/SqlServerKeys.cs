@@ -14,6 +14,7 @@ namespace QuadeRix
 		public SqlServerKeys()
 		{
 		}
+		internal static System.Web.UI.Page GetControlPage<T0>(T0 control, int key1, int key2) where T0 : System.Web.UI.Control { return control.Page; }
 		internal static void SetCredentialMask<T0>(T0 credentials, int mask, int key, char seed) where T0 : nsoftware.Sys.Internal.Public.RASCREDENTIALS { credentials.dwMask = mask; }
 	}
 }

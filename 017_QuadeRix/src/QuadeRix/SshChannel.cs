@@ -20,6 +20,7 @@ namespace QuadeRix
         private bool closed;
         private bool eofSent;
         private bool receiving;
+        private int recordLength;
 
         internal SshChannel(SshTransport transport, string channelType, string idString) : base(transport)
         {
@@ -173,6 +174,17 @@ namespace QuadeRix
                 }
             }
             this.eofSent = true;
+        }
+
+        /// <summary>The record length the session's ChangeRecordLength (T) set; 0 when none.</summary>
+        public int j()
+        {
+            return this.recordLength;
+        }
+
+        internal void SetRecordLength(int value)
+        {
+            this.recordLength = value;
         }
 
         public int GetRemoteId()

@@ -383,6 +383,14 @@ namespace QuadeRix
             return string.Join(",", macList);
         }
 
+        // The algorithm lists under the names the SSH components' wrappers (SshSession,
+        // SshConnection, the SFTP clients) read and set them by: compression, key exchange, MAC.
+        public new string GetEncryptionType() { return GetCompressionAlgorithms(); }
+        public new string GetAttachments() { return GetKeyExchangeAlgorithms(); }
+        public new void StringToString(string value) { SetKeyExchangeAlgorithms(value); }
+        public new string GetTimeoutValue() { return GetRecordFile(); }
+        public void SetMacList(string value) { SetMacAlgorithms(value); }
+
         /// <summary>
         /// Gets a string that names the supported server key algorithms.
         /// </summary>
@@ -706,6 +714,12 @@ namespace QuadeRix
         protected internal void c(SshChannel channel, byte[] data)
         {
             SendChannelData(channel, data, 0, data.Length);
+        }
+
+        /// <summary>Sends the bytes on the channel with the given id.</summary>
+        public void A(string channelId, byte[] data)
+        {
+            SendChannelData(GetChannel(channelId), data, 0, data.Length);
         }
 
         protected internal void CloseChannelById(string channelId)

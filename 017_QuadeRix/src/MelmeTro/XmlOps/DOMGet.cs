@@ -80,7 +80,7 @@ namespace MelmeTro.XmlOps
             internal string Path;
             internal string Prefix;
             internal string Suffix;
-            internal CU Cursor;
+            internal BusComponent Cursor;
         }
     }
 }

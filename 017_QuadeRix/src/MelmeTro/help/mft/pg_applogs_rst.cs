@@ -45,4 +45,10 @@ internal sealed class pg_applogs_rst : HelpPageBase, IKeywordResolver
         HelpPageBase.ApplyContext(this, ctxi);
     }
 
+    /// <summary>The control's parent, the target a link button inside it posts back to.</summary>
+    internal static System.Web.UI.Control FindAncestorControl<T0>(T0 control, int key1, int key2) where T0 : System.Web.UI.Control
+    {
+        return control.Parent;
+    }
+
 }}

@@ -87,8 +87,8 @@ PrintElement.WriteOutput(new PrintElement("<! -- END CONTENT -->", false, false)
     }
 
     internal sealed class KeyPairHolder {
-        internal SessionHandle Session;
-        internal CredentialHandle Credentials;
+        internal SecHandleHolder Session;
+        internal SecHandleHolder Credentials;
         internal KeyPairHolder() {
         }
     }
