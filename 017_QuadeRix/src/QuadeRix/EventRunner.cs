@@ -34,7 +34,7 @@ namespace QuadeRix
 				ScriptEvent evt = null;
 				// Until the connection has a runtime, events stay queued and the thread sleeps and
 				// retries; an interrupted sleep ends the thread.
-				if (connection.GetRuntime() == null)
+				if (connection.GetFolderNavigator() == null)
 				{
 					try
 					{

@@ -429,8 +429,8 @@ namespace QuadeRix
       else if (aa.H("PortRange"))
       {
         if (aa.D())
-          return (string) PathAndCryptoSupport.JoinPaths<string, string>("", base.l.m(), 512, 551);
-        base.l.n(aa.X());
+          return (string) PathAndCryptoSupport.JoinPaths<string, string>("", base.l.GetSyncObject(), 512, 551);
+        base.l.SetHost(aa.X());
       }
       else if (aa.H("UseRemoteHostAddressForPassive"))
       {
@@ -1596,7 +1596,7 @@ namespace QuadeRix
                 byte.MaxValue,
                 (byte) 242
               };
-              this.ff(true);
+              this.SetTcpNoDelay(true);
               this.Ul(aa2);
               this.SendFtpCommandCore("ABOR", (string) null, false, false);
               flag = true;
@@ -1682,7 +1682,7 @@ namespace QuadeRix
               if (this.clearCommandChannel)
               {
                 this.SendFtpCommand("CCC");
-                this.HV();
+                this.CancelNegotiation();
               }
               if (this.transferType == 1)
                 this.SendFtpCommand("TYPE", "A");
@@ -1715,7 +1715,7 @@ namespace QuadeRix
                 finally
                 {
                   if (this.stopSslBeforeDisconnecting && this.connectRetryCount == 3)
-                    this.HV();
+                    this.CancelNegotiation();
                   this.ConnectOrDisconnect(false);
                 }
               }
@@ -1918,7 +1918,7 @@ namespace QuadeRix
             while (base.l.TP())
               this.WaitRemaining();
             base.l.c(false, false);
-            base.l.n();
+            base.l.HasPendingWrite();
             while (base.l.GetTimeoutValue() == 0)
               this.WaitRemaining();
           }

@@ -39,9 +39,9 @@ namespace QuadeRix
 
 		public void GenerateKeyParameters()
 		{
-			I(base.Options.GenerateKeyParameters());
+			SetCloseStream(base.Options.GenerateKeyParameters());
 			if (base.Options.GetResponseText())
-				w(((ProxyClient)base.Options).HasPendingWrite());
+				SetSessionObject(((ProxyClient)base.Options).HasPendingWrite());
 			SetHost(base.Options.GetLocalFilePath());
 			if (!EncodingHelper.IsNullOrEmpty(base.Options.localHost))
 				SetLocalHost(base.Options.GetLocalHost());
@@ -54,9 +54,9 @@ namespace QuadeRix
 
 		public override void Start(bool listen)
 		{
-			I(base.Options.GenerateKeyParameters());
+			SetCloseStream(base.Options.GenerateKeyParameters());
 			if (base.Options.GetResponseText())
-				w(((ProxyClient)base.Options).HasPendingWrite());
+				SetSessionObject(((ProxyClient)base.Options).HasPendingWrite());
 			SetHost(base.Options.GetLocalFilePath());
 			SetLocalHost(base.Options.GetLocalHost());
 			Uk(false);
@@ -241,7 +241,7 @@ namespace QuadeRix
 			// closes or the connection arrives.
 			while (waitForConnection && this.TH())
 			{
-				this.Ie();
+				this.WaitShort();
 			}
 			if (!this.TH())
 			{
@@ -299,7 +299,7 @@ namespace QuadeRix
 					keepWaiting = followFile && read <= 0 && (deadline as DateTimeHelper).CompareTo2(DateTimeHelper.Create()) > 0;
 					if (keepWaiting)
 					{
-						base.Options.Ie();
+						base.Options.WaitShort();
 					}
 				}
 				while (keepWaiting);

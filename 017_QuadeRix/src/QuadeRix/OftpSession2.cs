@@ -2354,7 +2354,7 @@ namespace QuadeRix {
 		private void CloseSession() {
 			if (GetUseSsl())
 			{
-				EndSsl();
+				CancelNegotiation();
 			}
 			Disconnect();
 		}

@@ -409,7 +409,7 @@ namespace QuadeRix
 
         public string GetCharset()
         {
-            return (string) this.impl.Head.X();
+            return (string) this.impl.Head.GetTargetFilePath();
         }
 
         public void SetDirectory(string directory)

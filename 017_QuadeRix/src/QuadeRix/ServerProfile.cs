@@ -130,11 +130,11 @@ internal sealed class ServerProfile  :  ICloneable {
   }
 
   /// <summary>
-  /// Returns the result of v, not the stored count.
+  /// Returns the length of the text v leaves, not the stored count.
   /// </summary>
   public int ResetCount(int value) {
     counter.L();
-    return counter.v(value);
+    return counter.v(value).j();
   }
 
   public int AssignCounter(string value) {

@@ -49,6 +49,25 @@ namespace QuadeRix
 
         #region Constructors and Destructors
         /// <summary>
+        /// The settings the credentials are acquired with: the side, whether the logged-on user's
+        /// credentials are used, the cipher strength, the provider, the chain policy flags, whether
+        /// an earlier credential handle is reused and the chain flags.
+        /// </summary>
+        public SecureChannel2(bool clientMode, bool useDefaultCredentials, int cipherStrength, string provider, int policyFlags, bool reuseCredentials, int chainFlags) : base(new object())
+        {
+            state = new SolviTiaion4.RequestState();
+            state.Context = new object();
+            syncLock = new object();
+            state.IsDone = clientMode;
+            state.Text = provider;
+            this.chainFlags = chainFlags;
+            credentialOption = useDefaultCredentials;
+            credentialFlags = cipherStrength;
+            state.Retries = policyFlags;
+            allowSessionResume = reuseCredentials;
+        }
+
+        /// <summary>
         /// Detects Windows XP (version 5.1) once per process for the close-alert handling in
         /// DecryptIncoming.
         /// </summary>

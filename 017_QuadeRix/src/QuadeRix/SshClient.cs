@@ -123,7 +123,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.session.Key.G(value);
+				this.session.Key.Uj(value);
 			}
 			catch (ConnectionException e)
 			{
@@ -1564,7 +1564,7 @@ namespace QuadeRix
 
 		public string GetTag()
 		{
-			string result = (string)this.session.Key.GetEncryptionType();
+			string result = ((SshTransport)this.session.Key).GetCompressionAlgorithms();
 			return result;
 		}
 

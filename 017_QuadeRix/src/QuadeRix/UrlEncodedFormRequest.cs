@@ -169,7 +169,7 @@ namespace QuadeRix
                     {
                         throw new ConnectionException(143, "Busy performing other action.");
                     }
-                    UU();
+                    Hr();
                     busyState = aa;
                 }
                 finally
