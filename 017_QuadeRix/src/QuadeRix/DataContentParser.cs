@@ -177,7 +177,7 @@ namespace QuadeRix
 			bool valid = ((key ^ check) - 119) == 0;
 			if (valid)
 			{
-				result = Ws2_32.GetServiceByName((string)(object)name, (string)(object)protocol);
+				result = zalvodor.ServiceLookup.FindServiceByName((string)(object)name, (string)(object)protocol);
 			}
 			return result;
 		}

@@ -1522,7 +1522,7 @@ namespace QuadeRix
         }
         public string GetRawValue()
         {
-            return (string)state.context.GetEncryptionType();
+            return ((SshTransport)state.context).GetCompressionAlgorithms();
         }
         /// <summary>
         /// Replaces the "none,zlib" default that the constructor set.

@@ -37,7 +37,7 @@ namespace QuadeRix
 			{
 				return default(nsoftware.Sys.Internal.Public.servent);
 			}
-			return nsoftware.Sys.Internal.Public.Ws2_32.GetServiceByPort(a, (string)(object)c);
+			return zalvodor.ServiceLookup.FindServiceByPort(a, (string)(object)c);
 		}
 	}
 }
