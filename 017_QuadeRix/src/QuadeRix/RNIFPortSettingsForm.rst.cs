@@ -3133,7 +3133,7 @@ namespace QuadeRix
         {
             if (base.y != null)
             {
-                base.y.H(code, description);
+                base.y.OnStatus(code, description);
             }
         }
 
@@ -3161,7 +3161,7 @@ namespace QuadeRix
         {
             if (base.y != null)
             {
-                base.y.d(code, description);
+                base.y.OnWarning(code, description);
             }
         }
 
@@ -3177,7 +3177,7 @@ namespace QuadeRix
         {
             if (base.y != null)
             {
-                base.y.Q(code, description);
+                base.y.OnMessage(code, description);
             }
         }
 
