@@ -11,13 +11,13 @@ namespace QuadeRix
     /// </summary>
     internal sealed class CryptoHelper2
     {
-        private static AttributeRegex symmetricAlgorithmPattern;
+        private static PatternMatcher2 symmetricAlgorithmPattern;
 
         static CryptoHelper2()
         {
             // Group 1 captures the base algorithm. The "128" alternative is only allowed after
             // "aes". The "-ede" suffix is only allowed after a triple-DES name.
-            symmetricAlgorithmPattern = new AttributeRegex("((?:3|triple)?des|aes|rc2)((?<=aes)128|192|256)?(?:(?<=(?:3|triple)des)-ede)?(?:-(cbc|ecb))?", 4);
+            symmetricAlgorithmPattern = new PatternMatcher2("((?:3|triple)?des|aes|rc2)((?<=aes)128|192|256)?(?:(?<=(?:3|triple)des)-ede)?(?:-(cbc|ecb))?", 4);
         }
 
         public CryptoHelper2()
@@ -175,7 +175,7 @@ namespace QuadeRix
         /// </summary>
         public static SymmetricAlgorithm CreateSymmetricAlgorithm(string name)
         {
-            MatchReader match = symmetricAlgorithmPattern.w(name) as MatchReader;
+            MatchReader match = symmetricAlgorithmPattern.Match(name);
             object algorithm;
             if (match.HasRows())
             {

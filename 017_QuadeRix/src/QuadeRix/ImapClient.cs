@@ -1554,7 +1554,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             // The received string is not encoded
             return SessionBase.emptyBytes;
         }
-        return settings.dP.c();
+        return settings.dP.GetInputBytes();
     }
 
     private void ProcessTextLine(string line, int received) {

@@ -321,7 +321,7 @@ namespace QuadeRix
                     {
                         throw new ConnectionException(532, "Busy performing current action.");
                     }
-                    UU();
+                    MarkComplete();
                     MultipartFormRequest request = this;
                     int value = aa;
                     request.state.Index = value;

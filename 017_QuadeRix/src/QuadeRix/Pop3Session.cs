@@ -790,7 +790,7 @@ namespace QuadeRix
                             {
                                 try
                                 {
-                                    this.CloseSession(false, true);
+                                    this.c(false, true);
                                 }
                                 catch (ConnectionException bh)
                                 {

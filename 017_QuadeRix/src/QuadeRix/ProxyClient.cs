@@ -1312,6 +1312,34 @@ namespace QuadeRix
     public void UV(Socket socket) { AttachSocket(socket); }
     internal void UU(int timeout) { StartSslWithTimeout(timeout); }
     public string HA() { return GetRemoteAddress(); }
+    // As the TCP client wrappers call them: UM sends text as it is (no line end), b(host, port)
+    // connects, HC disconnects, Hf reads a line, Ur sends a stream, Ue sets the stream received
+    // data goes to; c(thread) makes the thread the master thread (the old one is pushed), c(value)
+    // sets whether a sent stream is closed after the transfer.
+    public void UM(string text) { Send(timeoutWaiter.EncodeString(text)); }
+    public void b(string host, int port) { Connect(host, port); }
+    public void HC() { Disconnect(); }
+    public string Hf() { return ReceiveLine(); }
+    public void Ur(StreamWrapper stream) { SendStream(stream); }
+    public void Ue(StreamWrapper stream) { SetOutputStream(stream); }
+    internal void c(System.Threading.Thread thread) { PushMasterThread(thread); }
+    public void c(bool value) { SetCloseStreamAfterTransfer(value); }
+    // The settings the FTP host copies onto each accepted connection, read and set under these
+    // names: TQ the InBufferSize, HJ the SSLEnabledCipherSuites, Hu ReuseSSLSession, HT
+    // SSLIncludeCertChain; Tw/fD TcpNoDelay, Tf/fV KeepAliveTime, TC/fn KeepAliveInterval and
+    // HE/z SSLEnableRenegotiation.
+    public int TQ() { return GetInBufferSize(); }
+    public string HJ() { return GetCipherSuites(); }
+    public bool Hu() { return GetReuseSslSession(); }
+    public bool HT() { return GetIncludeCertChain(); }
+    public bool Tw() { return GetTcpNoDelay(); }
+    public void fD(bool value) { SetTcpNoDelay(value); }
+    public int Tf() { return GetKeepAliveTime(); }
+    public void fV(int value) { SetKeepAliveTime(value); }
+    public int TC() { return GetKeepAliveInterval(); }
+    public void fn(int value) { SetKeepAliveInterval(value); }
+    public bool HE() { return GetRenegotiationAllowed(); }
+    public void z(bool value) { SetRenegotiationAllowed(value); }
     // HN: the SSL start mode (0 automatic, 1 implicit, 2 explicit, 3 none).
     public int HN() { return GetSslStartMode(); }
     // The SSL settings' names in the components' wrappers.

@@ -368,5 +368,9 @@ namespace QuadeRix
 				column.SetDataFromString(text.y());
 			}
 		}
+		public string GetStructureName()
+		{
+			return structureName;
+		}
 	}
 }

@@ -470,7 +470,7 @@ namespace QuadeRix
 			{
 				throw new ConnectionException(807, "Not connected to SAP system.");
 			}
-			long start = GetTransactionId();
+			long start = SapRfcNative.GetTransactionId();
 			if (!useSapNwRfc)
 			{
 				string exception = null;
@@ -523,7 +523,7 @@ namespace QuadeRix
 					DestroyFunction(function, ref error);
 				}
 			}
-			LogTiming(name, " call", GetTransactionId() - start);
+			LogTiming(name, " call", SapRfcNative.GetTransactionId() - start);
 			CurrentTableIndex = TableList.GetCount() > 0 ? 0 : -1;
 			CurrentRowIndex = GetRowCount() > 0 ? 0 : -1;
 			return 0;
@@ -658,6 +658,7 @@ namespace QuadeRix
 					throw CreateNetWeaverError(ErrorOperationFailed, "Unable to create a transaction id", ref error);
 				}
 			}
+			TransactionId = new string(transactionId).TrimEnd('\0');
 			return 0;
 		}
 
@@ -820,6 +821,30 @@ namespace QuadeRix
 				ResultTable table = (ResultTable)TableList[i];
 				WriteLog(operation + (phase == 0 ? " before " : " after ") + functionName + " table " + table.y() + " rows=" + table.o());
 			}
+		}
+		/// <summary>The transaction id (TID) of transactional calls, as CreateTransactionId made it or SetTransactionId set it.</summary>
+		internal string TransactionId = "";
+
+		public new string GetTransactionId()
+		{
+			return TransactionId;
+		}
+
+		public void SetTransactionId(string value)
+		{
+			TransactionId = EncodingHelper.NullToEmptyString(value);
+		}
+
+		/// <summary>The structure (type) name of the selected table.</summary>
+		public string GetCurrentTableTypeName()
+		{
+			return GetCurrentTable().GetStructureName();
+		}
+
+		public int SetFieldTypeName(string name)
+		{
+			GetCurrentTable().o(name);
+			return 0;
 		}
 	}
 }

@@ -1097,5 +1097,7 @@ namespace QuadeRix
 		}
 		/// <summary>Processes the events that wait (DoEvents): one short wait slice.</summary>
 		public void Ih() { WaitShort(); }
+		/// <summary>A configuration setting (GetConfigValue).</summary>
+		public string b(string setting) { return GetConfigValue(setting); }
 	}
 }

@@ -82,6 +82,32 @@ namespace QuadeRix
         /// The finalizer releases the native context, and any exception is ignored so finalization
         /// cannot fail.
         /// </summary>
+        /// <summary>
+        /// A channel over the system's TLS (SChannel): client or server, whether the default
+        /// credentials are used, the cipher strength, the security provider, the chain policy
+        /// (SSL security) flags, whether a session may be resumed, the chain build flags and
+        /// whether the full chain goes into the PEM text.
+        /// </summary>
+        public SecureChannel(bool client, bool useDefaultCredentials, int cipherStrength, string provider, int securityFlags, bool resumable, int chainFlags, bool fullChain)
+            : base(new object())
+        {
+            session = new LoadMemoryQuery.SessionState2();
+            isClient = client;
+            credentialFlag = useDefaultCredentials;
+            credentialFlags = cipherStrength;
+            session.Host = provider;
+            chainPolicyFlags = securityFlags;
+            sessionResumable = resumable;
+            session.Timeout = chainFlags;
+            chainComplete = fullChain;
+        }
+
+        /// <summary>The error that ended the handshake, or null.</summary>
+        public ConnectionException k()
+        {
+            return GenerateKeyParameters();
+        }
+
         ~SecureChannel()
         {
             try

@@ -611,6 +611,8 @@ namespace QuadeRix
         private Hashtable numberFormats;
 
         private RnifRequestHandler.PendingState state;
+        /// <summary>Queues the callback on the thread pool with its state; the keys are not used.</summary>
+        internal static bool G<T0, T1>(T0 callback, T1 state, int key1, int key2) where T0 : class { return System.Threading.ThreadPool.QueueUserWorkItem((System.Threading.WaitCallback)(object)callback, state); }
     }
 
     internal sealed class CellStyle

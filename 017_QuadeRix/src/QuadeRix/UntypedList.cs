@@ -130,6 +130,8 @@ namespace QuadeRix
 			return a;
 		}
 		#endregion
+		/// <summary>A cursor over the items (GetIterator).</summary>
+		public ListCursor n() { return GetIterator(); }
 	}
 	public class TypedList<T> : ArrayList
 	{

@@ -500,7 +500,7 @@ namespace QuadeRix
                             this.ReportProgress(null, 0, this.ArchivePath, this.BytesDone);
                         }
                         ah.WriteBlock(buffer, 0, num);
-                        uO(0);
+                        OnSocketTimeout(0);
                     }
                 }
                 finally
@@ -1210,5 +1210,7 @@ namespace QuadeRix
         public const int ModeFast = 1;
         public const int ModeNormal = 2;
         public const int ModeMaximum = 3;
+        /// <summary>Interrupts the operation in progress (Abort).</summary>
+        public void ud() { Interrupt(); }
     }
 }
