@@ -320,5 +320,17 @@ namespace QuadeRix
 		internal bool IsTagged;
 
 		internal bool IsExplicit;
+
+		/// <summary>Whether the element is present and written (SetLengthKnown), as some callers name it.</summary>
+		public void SetDefiniteLength(bool present)
+		{
+			SetLengthKnown(present);
+		}
+
+		/// <summary>The encoding (Encode), as some callers name it.</summary>
+		internal byte[] b()
+		{
+			return Encode();
+		}
 	}
 }

@@ -862,7 +862,7 @@ namespace QuadeRix
 				},
 				Content = 
 				{
-					i = privateValue.Encode()
+					i = ((BerElement)privateValue).Encode()
 				},
 				Trailer = 
 				{

@@ -43,5 +43,11 @@ namespace QuadeRix
 		}
 
 		private const int MaxLength = 4;
+
+		/// <summary>Whether the value is present and written (SetLengthKnown), as some callers name it.</summary>
+		internal void H(bool present)
+		{
+			SetLengthKnown(present);
+		}
 	}
 }

@@ -41,6 +41,12 @@ namespace QuadeRix
       ofs = this.SkipEndOfContents(b, ofs);
       return ofs;
     }
+
+    /// <summary>The octet string after the algorithm (the digest of a DigestInfo), as some callers name it.</summary>
+    internal AlgorithmParameters fit
+    {
+      get { return this.Parameters; }
+    }
   }
 
   /// <summary>
