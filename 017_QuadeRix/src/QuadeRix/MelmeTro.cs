@@ -325,6 +325,8 @@ namespace QuadeRix
 		void SetReceiveEnabled(bool value);
 		void ConnectCore(bool value, bool value2);
 		void SendUrgentData(byte[] value);
+		/// <summary>Whether received data is already waiting on the socket.</summary>
+		bool HasPendingData();
 		/// <summary>
 		/// The three send variants take the buffer first and then integer positions. Keep the
 		/// argument order when adding overloads, because swapped ints still compile.

@@ -727,6 +727,11 @@ namespace QuadeRix
 
 		/// <summary>
 		/// Sends out-of-band data.</summary>
+		public bool HasPendingData()
+		{
+			return socket != null && socket.Available > 0;
+		}
+
 		public void SendUrgentData(byte[] data)
 		{
 			if (data != null && data.Length > 0 && GetSignatureAlgorithm())
