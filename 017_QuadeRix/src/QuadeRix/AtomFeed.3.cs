@@ -269,7 +269,7 @@ namespace QuadeRix
         {
             if (listener != null)
             {
-                listener.OnColumnData(index, position, bbr[index].w(position), block);
+                listener.OnColumnData(index, position, Chunks[index].w(position), block);
             }
         }
 
@@ -297,7 +297,7 @@ namespace QuadeRix
             }
         }
 
-        public override void l(string text, bool[] flags)
+        public override void OnRedirect(string text, bool[] flags)
         {
             if (listener != null)
             {

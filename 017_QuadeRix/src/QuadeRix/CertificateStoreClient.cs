@@ -766,7 +766,7 @@ namespace QuadeRix
 		/// </summary>
 		public string GetItemLabel(object connectionId)
 		{
-			return ((SocketConnection)(OftpClientSession)MelmeTro.help.mft.pg_advintro_rst.LookupHashtableItem<object, Hashtable>(((ConnectionHost)this.state.Sink).GetAttachments(), connectionId, '\u00D0', 187)).GetState();
+			return ((SocketConnection)(OftpClientSession)MelmeTro.help.mft.pg_advintro_rst.LookupHashtableItem<object, Hashtable>(((ConnectionHost)this.state.Sink).GetAttachments(), connectionId, '\u00D0', 187)).GetLocalHost();
 		}
 
 		public string GetItemChars(object connectionId)
@@ -805,7 +805,7 @@ namespace QuadeRix
 
 		public string GetItemSequence(object connectionId)
 		{
-			return ((SocketConnection)(OftpClientSession)MelmeTro.help.mft.pg_advintro_rst.LookupHashtableItem<object, Hashtable>(((ConnectionHost)this.state.Sink).GetAttachments(), connectionId, '\u02A4', 719)).GetAttachments();
+			return ((SocketConnection)(OftpClientSession)MelmeTro.help.mft.pg_advintro_rst.LookupHashtableItem<object, Hashtable>(((ConnectionHost)this.state.Sink).GetAttachments(), connectionId, '\u02A4', 719)).GetRemoteHost();
 		}
 
 		public int GetItemInt(object connectionId)

@@ -2094,7 +2094,7 @@ namespace QuadeRix
       base.IndexOfAction("/json/code");
       base.IndexOfEndpoint("/json/message");
 
-      this.SetResponseMode(true);
+      this.IsJsonResponse = true;
       this.encryptor = null;
     }
 

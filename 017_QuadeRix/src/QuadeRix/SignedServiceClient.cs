@@ -1052,7 +1052,7 @@ namespace QuadeRix
 								ad = !aa.IsSet();
 								if (!ad) 
 								{
-									ac = PathAndCryptoSupport.Concat2<string, string>(EncodingHelper.DecodePlatformText(this.sentHeaderBytes), EncodingHelper.DecodePlatformText(this.transferredRequestBody.GetBytes()), 219, 252);
+									ac = PathAndCryptoSupport.Concat2<string, string>(EncodingHelper.DecodePlatformText(this.sentHeaderBytes), EncodingHelper.DecodePlatformText(this.Us()), 219, 252);
 								}
 								else 
 								{
