@@ -4,7 +4,7 @@ using System.Data;
 
 namespace QuadeRix;
 
-public class ClientWrapper : ConnectionBase2 , IDisposable
+public class ClientWrapper : ConnectionBase2 , IXmlEventSink, IDisposable
 {
   private XmlParser parser;
   private MaskGenerationFunction.EventRouter router;
@@ -467,6 +467,20 @@ public class ClientWrapper : ConnectionBase2 , IDisposable
   {
     router.A?.OnNamedValue(name, value);
   }
+
+  // The parser's events, each passed to the event method that reports it.
+  void IXmlEventSink.uf(byte[] text) { OnBinary(text); }
+  void IXmlEventSink.uV(string text) { OnText(text); }
+  void IXmlEventSink.Y(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { OnTransferBegin(namespaceUri, localName, qualifiedName, isEmpty); }
+  void IXmlEventSink.uZ(string prefix) { OnNoticeText(prefix); }
+  void IXmlEventSink.O(int code, string description) { OnStatusCode(code, description); }
+  void IXmlEventSink.M(string entity, string[] value) { OnMultiLine(entity, value); }
+  void IXmlEventSink.Qi(string text) { OnWarningText(text); }
+  void IXmlEventSink.Qu(string text) { OnInfoText(text); }
+  void IXmlEventSink.QQ(string text) { OnDebugText(text); }
+  void IXmlEventSink.e(string sectionId, string text) { OnHeaderLine(sectionId, text); }
+  void IXmlEventSink.B(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { OnTransferDone(namespaceUri, localName, qualifiedName, isEmpty); }
+  void IXmlEventSink.g(string prefix, string uri) { OnNamedText(prefix, uri); }
 
   internal static bool IsDataRowNull<T0, T1>(T1 row, T0 columnName, int key, int seed)
       where T0 : class

@@ -13,7 +13,7 @@ namespace QuadeRix
             internal XmlAttribute Channel;
             internal int Count;
             internal char Delimiter;
-            internal ConnectionBase2 Details;
+            internal IXmlEventSink Details;
             internal bool HasValue;
             internal bool IsClosed;
             internal bool IsEnabled;

@@ -7,7 +7,7 @@ namespace QuadeRix
     /// Wraps one XmlParser. Parser errors from setters and actions are rethrown as
     /// MelmeTroErrorException, and parser events are forwarded to the sink when one is set.
     /// </summary>
-    public class SolviTiaion4 : ConnectionBase2, System.IDisposable
+    public class SolviTiaion4 : ConnectionBase2, IXmlEventSink, System.IDisposable
     {
         private IPublicTraceSink sink;
         private TransportOptions.ContextHolder parserHolder;
@@ -751,6 +751,20 @@ namespace QuadeRix
 				sink.OnReply(name, value);
 			}
 		}
+
+		// The parser's events, each passed to the event method that reports it.
+		void IXmlEventSink.uf(byte[] text) { OnDataReceived(text); }
+		void IXmlEventSink.uV(string text) { OnMessage(text); }
+		void IXmlEventSink.Y(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { OnStatus(namespaceUri, localName, qualifiedName, isEmpty); }
+		void IXmlEventSink.uZ(string prefix) { OnError(prefix); }
+		void IXmlEventSink.O(int code, string description) { OnItemChanged(code, description); }
+		void IXmlEventSink.M(string entity, string[] value) { OnListChanged(entity, value); }
+		void IXmlEventSink.Qi(string text) { OnClosed(text); }
+		void IXmlEventSink.Qu(string text) { OnOpened(text); }
+		void IXmlEventSink.QQ(string text) { OnTimeout(text); }
+		void IXmlEventSink.e(string sectionId, string text) { OnProgress(sectionId, text); }
+		void IXmlEventSink.B(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { OnAlert(namespaceUri, localName, qualifiedName, isEmpty); }
+		void IXmlEventSink.g(string prefix, string uri) { OnWarning(prefix, uri); }
 		/// <summary>
 		/// Only the port is written. The seed and key arguments are not used.
 		/// </summary>

@@ -210,9 +210,9 @@ namespace QuadeRix
 			this.parseState.Details = null;
 			this.parseState.HasValue = true;
 			this.allowLeadingDigit = false;
-			if (listener is ConnectionBase2)
+			if (listener is IXmlEventSink)
 			{
-				this.parseState.Details = (ConnectionBase2)listener;
+				this.parseState.Details = (IXmlEventSink)listener;
 			}
 			this.textBuffer = new TextBuffer3();
 			this.InitializeBuffers();
@@ -220,9 +220,9 @@ namespace QuadeRix
 
 		public void SetListener(object listener)
 		{
-			if (listener is ConnectionBase2)
+			if (listener is IXmlEventSink)
 			{
-				this.parseState.Details = (ConnectionBase2)listener;
+				this.parseState.Details = (IXmlEventSink)listener;
 			}
 		}
 
