@@ -176,7 +176,7 @@ namespace QuadeRix
 						notMatched = !TextHelper2.Matches<string, string>(key, "ecc", 58, 13);
 						if (!notMatched)
 						{
-							algorithm = new EccAlgorithm();
+							algorithm = new CngEcdsaKey();
 						}
 						else
 						{

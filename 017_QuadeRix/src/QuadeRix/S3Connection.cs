@@ -705,7 +705,7 @@ namespace QuadeRix
 				TextBuffer2 message = new TextBuffer2();
 				message.L("Data to sign: ");
 				message.o(stringToSign.y());
-				OnTrace("", -1, message.y());
+				OnStatus("", -1, message.y());
 			}
 			TextBuffer2 signature = new TextBuffer2();
 			byte[] key = EncodingHelper.EncodePlatformText(base.GetSecretKey());

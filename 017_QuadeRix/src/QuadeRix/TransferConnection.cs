@@ -435,7 +435,7 @@ internal class TransferConnection : ProxyClient
 		}
 		else
 		{
-			y(aa, ac, ad, ae);
+			SendRawRange(aa, ac, ad, ae);
 		}
 	}
 
