@@ -152,7 +152,7 @@ namespace QuadeRix
                 // the formatted POST headers.
                 encoder.WriteHeaders(headers);
                 SetRequestHeaders(headers.GetText());
-                encoder.ParseMultipartContent(FormatRequestHeaders("POST"));
+                encoder.ParseMultipartContent(ya("POST"));
                 // Without streaming, the whole body is encoded into memory first. With streaming,
                 // the encoder's stream is handed over directly.
                 if (!IsStreamingEnabled())
