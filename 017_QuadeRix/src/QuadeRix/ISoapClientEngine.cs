@@ -931,6 +931,7 @@ namespace QuadeRix
 		public string GetResponseStatus() { return fp(); }
 		public string GetResponseHeaders() { return fg(); }
 		public void Reset() { ux(); }
+		public void I() { ux(); }
 		public int GetRedirectMode() { return fw(); }
 		public void SetRedirectMode(int value) { QK(value); }
 		public bool GetFlag() { return TH(); }
