@@ -931,7 +931,9 @@ namespace QuadeRix
 		public string GetResponseStatus() { return fp(); }
 		public string GetResponseHeaders() { return fg(); }
 		public void Reset() { ux(); }
+		// I resets and q interrupts, as RfcConnection2 and ConnectionProxy4 call them.
 		public void I() { ux(); }
+		public void q() { uB(); }
 		public int GetRedirectMode() { return fw(); }
 		public void SetRedirectMode(int value) { QK(value); }
 		public bool GetFlag() { return TH(); }
