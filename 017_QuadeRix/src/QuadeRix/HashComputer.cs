@@ -13,10 +13,6 @@ namespace QuadeRix
 		private byte[] pushed;
 		private int pushedStart;
 
-		public HashComputer()
-		{
-		}
-
 		public HashComputer(InputStream source, int size)
 		{
 			this.source = source;
