@@ -4,8 +4,8 @@ using MelmeTro;
 using System.IO;
 using System.IO.Compression;
 /// <summary>
-/// Chooses a stream codec by Mode: ModeZlib, ModeDeflate or ModeStored. Any other Mode leaves the
-/// reader or writer null.
+/// Chooses a stream codec by Mode: ModeStored (0) raw deflate, ModeDeflate (1) zlib, ModeZlib (2)
+/// gzip. Any other Mode leaves the reader or writer null.
 /// </summary>
 internal sealed class DataTransformer : CodecBase2 {
 public static int ModeStored = 0;
