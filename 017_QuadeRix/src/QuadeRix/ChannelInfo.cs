@@ -1129,5 +1129,12 @@ namespace QuadeRix
   public virtual void Clear() { RemoveAttribute("*"); }
   public virtual ObjectTable CreateAttributeTable() { return GetCustomAttributes(); }
   public virtual bool IgnoreCase() { return IsActive(); }
+  // The prefix list, child reset, case flag, custom attribute and name list under the names
+  // RSBCallKeyWord, RsbUtilities, ODataRequestBuilder and oDataHelper call.
+  public void udW(UntypedList b) { SetValues(b); }
+  public void WW() { SortChildren(); }
+  public bool j() { return IsActive(); }
+  public string GetHeaderValue2(string b) { return GetCustomAttribute(b); }
+  public virtual UntypedList GetNames(string b) { return FindChildren(b, false); }
  }
 }

@@ -7,7 +7,12 @@ namespace QuadeRix
 {
   internal sealed class DefaultCaseElement : ISyntaxVisitor
   {
-    private RsaTokenReader.RsaTokenState state = new RsaTokenReader.RsaTokenState();
+    private NodeState state;
+    /// <summary>The rsb:default node this element was built from.</summary>
+    private struct NodeState
+    {
+      internal XPathNode Reader;
+    }
 
     public DefaultCaseElement(XPathNode a)
     {

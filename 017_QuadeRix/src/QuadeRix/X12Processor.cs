@@ -27,7 +27,13 @@ namespace QuadeRix {
 		
 		private SegmentRef geSchema;
 		
-		private ReferenceFunction.Adjustment adjustment;
+		private BuilderState adjustment;
+		
+		/// <summary>The tree builder that reads the ISA, and whether strict mode is on.</summary>
+		private struct BuilderState {
+			internal TreeBuilder Details;
+			internal bool IsSet;
+		}
 		
 		public X12Processor() {
 			EdiNodeBase builder;

@@ -113,11 +113,11 @@ namespace QuadeRix
             attributeList.SetAlgorithmUri(cipherAlgorithm);
             if (encryptedKey != null)
             {
-                attributeList.SetDigestMethod(encryptedKey.KeyInfo.y.y());
+                attributeList.SetDigestMethod(encryptedKey.KeyInfo.KeyName.y());
             }
-            else if (encryptedData.KeyInfo.y.j() > 0)
+            else if (encryptedData.KeyInfo.KeyName.j() > 0)
             {
-                attributeList.SetDigestMethod(encryptedData.KeyInfo.y.y());
+                attributeList.SetDigestMethod(encryptedData.KeyInfo.KeyName.y());
             }
 
             attributeList.SetKeyParameters(encryptedData.Id.y(), GetElementKindIndex(encryptedData.Type.y()), encryptedData.MimeType.y());
