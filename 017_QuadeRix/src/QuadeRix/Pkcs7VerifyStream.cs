@@ -565,7 +565,7 @@ namespace QuadeRix
 						}
 						else if (certholder.ExtendedCertificate != null)
 						{
-							cert2 = (ContentSequenceParser)certholder.ExtendedCertificate.x.N;
+							cert2 = (ContentSequenceParser)certholder.ExtendedCertificate.Parser.ContentSequence;
 						}
 						else
 						{
@@ -595,7 +595,7 @@ namespace QuadeRix
 
 
 				RsaPublicKeyParser publicKey = (RsaPublicKeyParser)certificate.SignedData.s.G;
-				byte[] decryptedDigest = (byte[])RsaDecryptor.H(encryptedDigestData, publicKey.Modulus.i, publicKey.Exponent.i);
+				byte[] decryptedDigest = (byte[])RsaPkcs1Padding.Decrypt(encryptedDigestData, publicKey.Modulus.i, publicKey.Exponent.i);
 
 // Digest Algorithm OID Translational Map
 // SHA-1 -> 1.3.14.3.2.26
