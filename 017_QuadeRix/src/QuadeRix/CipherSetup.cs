@@ -65,6 +65,7 @@ namespace QuadeRix
 				Host.OnDataSent(data);
 			}
 		}
+
 		internal static void V<T0>(T0 algorithm, int blockSize, int key1, char key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm { algorithm.BlockSize = blockSize; }
 	}
 }

@@ -28,6 +28,7 @@ namespace QuadeRix {
             internal bool IsMatch;
             internal bool IsFlagged;
         }
+
         /// <summary>Cancels a subscription of the contact (DeclineSubscription).</summary>
         public void ha(string jid) { DeclineSubscription(jid); }
     }

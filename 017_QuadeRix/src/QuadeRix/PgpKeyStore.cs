@@ -14,6 +14,7 @@ namespace QuadeRix {
             internal ElementList m_Signatures;
             internal TextBuffer2 m_PrimaryUserIds;
         }
+
         /// <summary>Whether a file name matches a wildcard pattern (WildcardMatcher); ignoreCase compares both lower-cased.</summary>
         internal static bool A(string name, string pattern, bool ignoreCase) { return ignoreCase ? WildcardMatcher.MatchWildcard(name.ToLowerInvariant(), pattern.ToLowerInvariant()) : WildcardMatcher.MatchWildcard(name, pattern); }
     }

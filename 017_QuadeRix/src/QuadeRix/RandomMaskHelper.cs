@@ -29,6 +29,7 @@ namespace QuadeRix
 		{
 			XorWithRandom(pwdHashCombined, randomPadding);
 		}
+
 		/// <summary>Sets the key (WriteKey).</summary>
 		public void u(byte[] key) { WriteKey(key); }
 	}

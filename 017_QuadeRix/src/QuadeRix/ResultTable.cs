@@ -252,6 +252,7 @@ namespace QuadeRix
 			}
 			return values;
 		}
+
 		/// <summary>Adds a column by its type code (as y gives it for an ABAP type letter).</summary>
 		public void x(string columnName, int offset, int length, int decimals, int type, string text)
 		{

@@ -822,6 +822,7 @@ namespace QuadeRix
 				WriteLog(operation + (phase == 0 ? " before " : " after ") + functionName + " table " + table.y() + " rows=" + table.o());
 			}
 		}
+
 		/// <summary>The transaction id (TID) of transactional calls, as CreateTransactionId made it or SetTransactionId set it.</summary>
 		internal string TransactionId = "";
 

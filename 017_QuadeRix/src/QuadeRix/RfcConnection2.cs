@@ -1095,6 +1095,7 @@ namespace QuadeRix
 			}
 			return System.IO.Path.GetFullPath((string)(object)text);
 		}
+
 		/// <summary>Processes the events that wait (DoEvents): one short wait slice.</summary>
 		public void Ih() { WaitShort(); }
 		/// <summary>A configuration setting (GetConfigValue).</summary>

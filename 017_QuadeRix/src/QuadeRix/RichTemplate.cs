@@ -36,6 +36,7 @@ namespace QuadeRix
         {
             this.o.Owner.Reset();
         }
+
     	internal static string DecodeUrlText<T0>(T0 text, char key1, int key2) where T0 : class { return MelmeTro.core.j2cs.CHttpUtility.UrlDecode((string)(object)text); }
     }
 }

@@ -43,6 +43,7 @@ namespace QuadeRix
 		{
 			Sink.SendBuffer(data, name, contentType, value, flags);
 		}
+
 		// The SOAP client RfcConnection2 runs its SOAP path on: the call (method, its namespace and
 		// action, the parameters) is sent as a SOAP 1.1 envelope over the HTTP engine, and the reply
 		// is read as XML: its return values, its fault, and any element by path.

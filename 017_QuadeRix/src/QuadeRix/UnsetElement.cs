@@ -155,6 +155,7 @@ namespace QuadeRix
 		{
 			internal RsbConnection2 owner;
 		}
+
 		internal static void ConfigureWebRequest<T0>(T0 request, bool useDefaultCredentials, int key1, char key2) where T0 : System.Net.WebRequest { request.UseDefaultCredentials = useDefaultCredentials; }
 	}
 }

@@ -276,6 +276,7 @@ false;
             return 
 "FALSE";
         }
+
         /// <summary>Sets the UI culture of the thread; the keys are not used.</summary>
         internal static void H<T0, T1>(object thread, T0 culture, char key1, char key2) where T0 : System.Globalization.CultureInfo { ((System.Threading.Thread)thread).CurrentUICulture = culture; }
     }

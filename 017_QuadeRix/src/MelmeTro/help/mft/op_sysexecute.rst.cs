@@ -117,6 +117,7 @@ namespace MelmeTro.help.mft {
         public void ExecRSB(ScriptContext ctxi) {
             HelpPageBase.ApplyContext(this, ctxi);
         }
+
         /// <summary>Sets the culture of the thread; the keys are not used.</summary>
         internal static void q<T0, T1>(object thread, T1 culture, int key1, int key2) where T1 : System.Globalization.CultureInfo { ((System.Threading.Thread)thread).CurrentCulture = culture; }
     }
