@@ -411,13 +411,13 @@ namespace QuadeRix
 		public void NotifyElementStart(Segment segment)
 		{
 			this.openStructures |= 4;
+			TextBuffer2 controlNumber = new TextBuffer2();
 			TextBuffer2 code = new TextBuffer2();
-			TextBuffer2 header = new TextBuffer2();
-			GetHandler().ProcessSubComponent(segment, code);
-			GetHandler().ProcessHeader(segment, header);
+			GetHandler().ProcessSubComponent(segment, controlNumber);
+			GetHandler().ProcessHeader(segment, code);
 			if (this.events != null)
 			{
-				this.events.OnSegmentEnd(segment.GetTextBuffer(), code.GetText(), header.GetText(), this.parser.GetSegmentText());
+				this.events.OnSegmentEnd(segment.GetTextBuffer(), controlNumber.GetText(), code.GetText(), this.parser.GetSegmentText());
 			}
 			this.writer.StartTransaction(code.GetText());
 			WriteElements(segment);
