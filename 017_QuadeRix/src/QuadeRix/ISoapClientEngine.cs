@@ -694,7 +694,6 @@ namespace QuadeRix
 		private string sslCipher = "";
 		private string statusHint = "";
 		private string fieldD = "";
-		private string fieldQ = "";
 		private string encoding = "";
 		private string charset = "";
 		private string origin = "";
@@ -740,7 +739,7 @@ namespace QuadeRix
 		public string D() { return fieldD; }
 		public void n(string value) { fieldD = EncodingHelper.NullToEmptyString(value); }
 		public bool D(string name) { return namedValues.ContainsKey(name); }
-		public void q(string value) { fieldQ = EncodingHelper.NullToEmptyString(value); }
+		public void q(string value) { fieldD = EncodingHelper.NullToEmptyString(value); }
 		public string Vq() { return encoding; }
 		public void I(string value) { encoding = EncodingHelper.NullToEmptyString(value); }
 		public string c() { return charset; }
@@ -802,15 +801,86 @@ namespace QuadeRix
 
 		public string Vj()
 		{
+			System.Xml.XmlNode result = ResponseElement();
+			result = result == null ? null : result.SelectSingleNode("*");
+			return result == null ? "" : result.InnerText;
+		}
+
+		/// <summary>The method's response element, the first in the response's Body.</summary>
+		private System.Xml.XmlNode ResponseElement()
+		{
 			foreach (System.Xml.XmlNode body in ResponseDocument().GetElementsByTagName("*"))
 			{
 				if (body.LocalName == "Body")
 				{
-					System.Xml.XmlNode result = body.SelectSingleNode("*/*");
-					return result == null ? "" : result.InnerText;
+					return body.SelectSingleNode("*");
 				}
 			}
-			return "";
+			return null;
+		}
+
+		// The SOAP request, as the SOAP components' wrappers (ConnectionProxy4) and RfcConnection2
+		// call it: E builds the packet (the method D in the namespace c, with the parameters fo,
+		// name and value each), b sends it (with SOAPAction L, to the URL Up), j evaluates the
+		// response, where a fault raises error 173 with its code and string (Ek, EV).
+		private byte[] soapPacket = SessionBase.emptyBytes;
+
+		public void E()
+		{
+			System.Text.StringBuilder packet = new System.Text.StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><m:");
+			packet.Append(D()).Append(" xmlns:m=\"").Append(System.Security.SecurityElement.Escape(c())).Append("\">");
+			foreach (TextAccumulator2 parameter in parameters)
+			{
+				packet.Append('<').Append(parameter.GetFrameworkLabel()).Append('>').Append(System.Security.SecurityElement.Escape(parameter.GetBuffer()));
+				packet.Append("</").Append(parameter.GetFrameworkLabel()).Append('>');
+			}
+			packet.Append("</m:").Append(D()).Append("></soap:Body></soap:Envelope>");
+			soapPacket = System.Text.Encoding.UTF8.GetBytes(packet.ToString());
+		}
+
+		public void b()
+		{
+			string headers = fD();
+			string action = "SOAPAction: \"" + L() + "\"";
+			Qy(soapPacket);
+			Qd("text/xml; charset=\"utf-8\"");
+			Qj(headers.Length > 0 ? headers + "\r\n" + action : action);
+			try
+			{
+				yj(ActionPost);
+			}
+			catch (ConnectionException)
+			{
+				// A fault comes with an error status; j reports it.
+				if (!HasFault())
+				{
+					throw;
+				}
+			}
+			finally
+			{
+				Qj(headers);
+			}
+		}
+
+		public void j()
+		{
+			if (HasFault())
+			{
+				throw new ConnectionException(173, Ek() + ": " + EV());
+			}
+		}
+
+		private bool HasFault()
+		{
+			try
+			{
+				return Ek().Length > 0;
+			}
+			catch (ConnectionException)
+			{
+				return false;
+			}
 		}
 
 		private string FaultPart(string name)
