@@ -5,7 +5,8 @@ namespace QuadeRix
 {
 	/// <summary>
 	/// The reader of ArchiveCompressor (ElriRio.cs): the bzip2 streams that follow each other in
-	/// its input, one entry each, decoded by SharpCompress's bzip2 coder. H tells whether another
+	/// its input, one entry each, decoded by SharpCompress's bzip2 coder (over a stream it may not
+	/// close, since it closes its input at the end of a stream). H tells whether another
 	/// stream follows (on a stream that cannot seek, only the first), b starts it, the reads end
 	/// at its end; y(true) reads all following streams as one; o is the size of the input; c
 	/// whether Flush, which ends the reader, closes the input.
@@ -50,7 +51,7 @@ namespace QuadeRix
 		public void b()
 		{
 			started = true;
-			current = new SharpCompress.Compressors.BZip2.BZip2Stream(baseStream, CompressionMode.Decompress, concatenated);
+			current = new SharpCompress.Compressors.BZip2.BZip2Stream(SharpCompress.IO.NonDisposingStream.Create(baseStream), CompressionMode.Decompress, concatenated);
 		}
 
 		public override int ReadByte()
