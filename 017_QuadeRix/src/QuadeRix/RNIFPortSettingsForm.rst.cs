@@ -111,7 +111,7 @@ namespace QuadeRix
 
         protected internal string localHostAddress;
 
-        private NtlmAuthenticator2 authenticator;
+        private shared30l.NtlmAuthenticator authenticator;
 
         protected internal bool useSystemSspi;
 
@@ -1989,7 +1989,7 @@ namespace QuadeRix
         {
             if (authenticator == null)
             {
-                authenticator = new NtlmAuthenticator2(false, useSystemSspi);
+                authenticator = new shared30l.NtlmAuthenticator(false, useSystemSspi);
             }
             try
             {
@@ -2017,7 +2017,7 @@ namespace QuadeRix
             try
             {
                 byte[] bytes = DataCodec.DecodeBytes(DataCodec.EncodeAsciiOrLatin1(data));
-                object decrypted = authenticator.Decrypt(bytes, flags, result);
+                object decrypted = authenticator.Unseal(bytes, flags, result);
                 return DataCodec.DecodeAsciiOrLatin1(DataCodec.ReadAllBytes((byte[])decrypted));
             }
             catch (Exception ex)
@@ -2034,7 +2034,7 @@ namespace QuadeRix
             }
             try
             {
-                object encrypted = authenticator.Encrypt(data, flags, last);
+                object encrypted = authenticator.Seal(data, flags, last);
                 string encoded = DataCodec.DecodeAsciiOrLatin1(DataCodec.ReadAllBytes((byte[])encrypted));
                 return TransferPump.ReplaceText<string, string, string>(encoded, "\r\n", "", 'π', 'ό');
             }
@@ -2547,7 +2547,7 @@ namespace QuadeRix
                 FinishWithError(error);
                 return;
             }
-            oB();
+            StartRecording();
             try
             {
                 if (firewallSettings == null || firewallSettings.GetNamespaceUri() == 0)
@@ -2702,7 +2702,7 @@ namespace QuadeRix
             {
                 SetLastError(error);
             }
-            ou();
+            StopRecording();
             sslState = 0;
             if (readyState == 1)
             {

@@ -33,7 +33,7 @@ namespace MelmeTro.TimerOps
 				int timeout = TimerHelper.ParseIntOrDefault(ctx.GetInput("timeout"), (int)60);
 				string sslacceptcert = TimerHelper.TextOrDefault(ctx.GetInput("sslacceptcert"), "*");
 				int runcount = TimerHelper.ParseIntOrDefault(ctx.GetInput("runcount"), (int)-1);
-				TimerHelper.SetTimer((string)url, interval, timeout, sslacceptcert, runcount, (string)logfile, ((OperationContext)ctx).GetServerContext().Credentials.User, ((OperationContext)ctx).GetServerContext().Credentials.Password);
+				TimerHelper.SetTimer((string)url, interval, timeout, sslacceptcert, runcount, (string)logfile, ((OperationContext)ctx).GetServerContext().Runtime.AppRootDir, ((OperationContext)ctx).GetServerContext().Runtime.AppBinPath);
 				result = true;
 			}
 			finally

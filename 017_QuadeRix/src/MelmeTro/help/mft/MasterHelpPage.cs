@@ -10,6 +10,6 @@ namespace MelmeTro.help.mft
 			return ((RSACryptoServiceProvider)(object)rsa).Encrypt(data, useOaep);
 		}
 		/// <summary>RSA encryption with the public key, with OAEP padding when asked; the last two arguments are not used.</summary>
-		internal static byte[] SignData<T0>(T0 rsa, byte[] data, bool useOaep, char key, int check) where T0 : System.Security.Cryptography.RSACryptoServiceProvider { return rsa.Encrypt(data, useOaep); }
+		internal static byte[] SignData<T0>(T0 rsa, byte[] data, bool useOaep, char key, int check) { return ((RSACryptoServiceProvider)(object)rsa).Encrypt(data, useOaep); }
 	}
 }
