@@ -291,5 +291,30 @@ namespace QuadeRix
         {
             SessionHandler.CollectState<ArrayList, object>(context.Left, new XmlAttribute(value, name), 932, 961);
         }
+
+        // The request settings and results under the names BusConnection7 calls.
+        private long transferredDataLimit = 65536;
+        public string GetAccept() { return UT(); }
+        public void SetAccept(string value) { QR(value); }
+        public string GetAuthorization() { return Uk(); }
+        public int GetAuthScheme() { return Ul(); }
+        public void SetAuthScheme(int value) { Qc(value); }
+        public string GetIfModifiedSince() { return fq(); }
+        public void SetIfModifiedSince(string value) { Qe(value); }
+        public ArrayList GetParsedHeaders() { return bgc; }
+        public string GetPassword() { return Ur(); }
+        public void SetPassword(string value) { Qp(value); }
+        public string GetReferer() { return fU(); }
+        public void SetReferer(string value) { Qw(value); }
+        public string GetUser() { return Ue(); }
+        public void SetUser(string value) { Qa(value); }
+        public ArrayList GetCookies() { return fX(); }
+        public void AddCookie(string name, string value) { fX().Add(new Cookie(name, value)); }
+        public byte[] GetTransferredData() { return fj(); }
+        public string GetTransferredHeaders() { return fg(); }
+        public long GetTransferredDataLimit() { return transferredDataLimit; }
+        public void SetTransferredDataLimit(long value) { transferredDataLimit = value; uh((int)value); }
+        /// <summary>Puts the file, or the selected entry, to the url, as SaveAsFile does.</summary>
+        public void PutResource(string url) { SaveAsFile(url); }
     }
 }

@@ -778,17 +778,17 @@ namespace QuadeRix
 
 		public string GetStatusKind()
 		{
-			return handles.PrimaryKey.GetSyncObject().GetKind();
+			return handles.PrimaryKey.GetSyncObject().GetText();
 		}
 
 		public string GetStatusMessage()
 		{
-			return handles.PrimaryKey.GetSyncObject().GetMessage();
+			return handles.PrimaryKey.GetSyncObject().GetDate();
 		}
 
 		public string GetStatusDescription()
 		{
-			return handles.PrimaryKey.GetSyncObject().GetDescription();
+			return handles.PrimaryKey.GetSyncObject().GetTime();
 		}
 
 		public int GetCurrentType()
@@ -1403,14 +1403,14 @@ namespace QuadeRix
 
 		public string GetListItemType(int index)
 		{
-			return ((IFieldAccessor)((IdocConnector)handles.PrimaryKey).GetTimeoutValue()[index]).GetDataType();
+			return ((IFieldAccessor)((IdocConnector)handles.PrimaryKey).GetTimeoutValue()[index]).GetTypeName();
 		}
 
 		public void SetListItemType(int index, string value)
 		{
 			try
 			{
-				((IFieldAccessor)((IdocConnector)handles.PrimaryKey).GetTimeoutValue()[index]).SetDataType(value);
+				((IFieldAccessor)((IdocConnector)handles.PrimaryKey).GetTimeoutValue()[index]).SetTypeName(value);
 			}
 			catch (ConnectionException ex)
 			{
