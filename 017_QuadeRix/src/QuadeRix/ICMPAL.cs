@@ -270,9 +270,9 @@ namespace QuadeRix{
 			if(GetAttachments() || GetSigningCertificate2()){
 				if(icmpHandle == IntPtr.Zero){
 					if(!GetSigningCertificate2()){
-						icmpHandle = MelmeTro.help.mft.pg_serveriisconfigmft_rst.CreateIcmpHandle(920, 909);
+						icmpHandle = nsoftware.Sys.Internal.Public.CICMPDLL.IcmpCreateFileNT();
 					}else{
-						icmpHandle = HandleFactory.o('\u02F2', '\u02E3');
+						icmpHandle = nsoftware.Sys.Internal.Public.CICMPDLL.IcmpCreateFileCE();
 					}
 				}
 				if(icmpHandle == IntPtr.Zero){
@@ -287,9 +287,9 @@ namespace QuadeRix{
 			if(GetAttachments() || GetSigningCertificate2()){
 				if(icmpHandle != IntPtr.Zero){
 					if(!GetSigningCertificate2()){
-						MelmeTro.DbOps.BeginTransaction.CloseHandle(icmpHandle, 386, 415);
+						nsoftware.Sys.Internal.Public.CICMPDLL.IcmpCloseHandleNT(icmpHandle);
 					}else{
-						MelmeTro.DbOps.BeginTransaction.CloseHandle(icmpHandle, 197, 219);
+						nsoftware.Sys.Internal.Public.CICMPDLL.IcmpCloseHandleCE(icmpHandle);
 					}
 				}
 				icmpHandle = IntPtr.Zero;
@@ -422,7 +422,7 @@ namespace QuadeRix{
 					aj = 11;
 					break;
 				}
-				byte[] al = (byte[])DbOperationBase.ReadBufferFromPointer(ai.Data, ai.DataSize, 186, 216);
+				byte[] al = nsoftware.Sys.Internal.Public.NSSystem.PtrToByteArray(ai.Data, ai.DataSize);
 				CheckTimeout(((byte[])al).Length);
 				RaiseDataReceived(aj, 0, (byte[])al, false, new IPAddress((long)((uint)ai.Address)).ToString());
 				af += ag;
@@ -441,9 +441,9 @@ namespace QuadeRix{
 			try{
 				lock(syncObject){
 					if(GetSigningCertificate2()){
-						ac.ReplyCount = MessageNode.SendEcho(icmpHandle, (int)remoteAddress.Address, ac.Payload, ((short)(ac.Payload).Length), ref ac.IpOptions, ac.ReplyBuffer, ac.PayloadSize, GetMaxBufferSize(), 217, 152);
+						ac.ReplyCount = nsoftware.Sys.Internal.Public.CICMPDLL.IcmpSendEchoCE(icmpHandle, (int)remoteAddress.Address, ac.Payload, ((short)(ac.Payload).Length), ref ac.IpOptions, ac.ReplyBuffer, ac.PayloadSize, GetMaxBufferSize());
 					}else{
-						ac.ReplyCount = SshCommandChannel.SendPing(icmpHandle, (int)remoteAddress.Address, ac.Payload, ((short)(ac.Payload).Length), ref ac.IpOptions, ac.ReplyBuffer, ac.PayloadSize, GetMaxBufferSize(), 937, 929);
+						ac.ReplyCount = nsoftware.Sys.Internal.Public.CICMPDLL.IcmpSendEchoNT(icmpHandle, (int)remoteAddress.Address, ac.Payload, ((short)(ac.Payload).Length), ref ac.IpOptions, ac.ReplyBuffer, ac.PayloadSize, GetMaxBufferSize());
 					}
 				}
 			}catch(Exception ai){
@@ -572,12 +572,12 @@ namespace QuadeRix{
 		}
 		public virtual void RaiseDataReceived(int aa, int ac, byte[] ad, bool ae, string af){
 			if(listener != null && ((SessionBase)this).lastError == null){
-				listener.b(aa, ac, ad, ae ? 1 : 0, af);
+				listener.AddPacket(aa, ac, ad, ae ? 1 : 0, af);
 			}
 		}
 		public override void OnResult(int aa, string ac){
 			if(listener != null){
-				listener.H(aa, ac);
+				listener.SetStatus(aa, ac);
 			}
 		}
 	}
