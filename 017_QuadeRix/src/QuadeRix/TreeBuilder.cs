@@ -179,7 +179,8 @@ namespace QuadeRix
 		/// <summary>Ends the value of the current repeat: the last component, or the simple value.</summary>
 		private void EndValue()
 		{
-			if (composite)
+			// A lone value of an element the schema gives as composite is its first component.
+			if (composite || (text.Length > 0 && field.GetSchema() != null && field.GetSchema().GetOsMajorVersion()))
 			{
 				EndComponent();
 			}
