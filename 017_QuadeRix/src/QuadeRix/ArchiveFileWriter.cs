@@ -113,6 +113,18 @@ namespace QuadeRix
 			this.Writer.SetOffset(offset);
 		}
 
+		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
+		internal struct HeaderData
+		{
+			internal int o;
+			internal CellRange d;
+			internal CellRange b;
+			internal string R;
+			internal string n;
+			internal string v;
+			internal string y;
+		}
+
 		internal static System.Reflection.ParameterInfo[] GetParameters<T0>(T0 method, int key1, int key2) where T0 : System.Reflection.MethodBase
 		{
 			return method.GetParameters();

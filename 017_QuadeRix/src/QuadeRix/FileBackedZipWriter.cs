@@ -107,17 +107,5 @@ namespace QuadeRix
 		{
 			Writer.SetOffset(offset);
 		}
-		
-		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
-		internal struct HeaderData
-		{
-			internal int o;
-			internal CellRange d;
-			internal CellRange b;
-			internal string R;
-			internal string n;
-			internal string v;
-			internal string y;
-		}
 	}
 }

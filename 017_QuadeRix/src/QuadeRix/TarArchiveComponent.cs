@@ -51,7 +51,7 @@ namespace QuadeRix {
 			if(owner is IListSink) {
 				Listener = (IListSink)owner;
 			}
-			HasKnownSize = true;
+			ShouldRetry = true;
 		}
 		public override void Dispose4(bool disposing) {
 			try {

@@ -260,7 +260,7 @@ namespace QuadeRix
 			
 			private string autoFill;
 			
-			private FileBackedZipWriter.HeaderData header;
+			private ArchiveFileWriter.HeaderData header;
 			
 			public string GetObjectType()
 			{

@@ -467,22 +467,22 @@ namespace QuadeRix
 				throw new System.IO.IOException("AES: Unrecognized format for extra data.");
 			}
 
-			settings.Flags = ZipArchive3.ReadUInt16(from, 0);
+			settings.Flags = ZipArchive2.ReadUInt16(from, 0);
 			if (settings.Flags != ModeOne && settings.Flags != KeyTwo)
 				throw new System.IO.IOException(Asn1BitString.JoinValues<object, object, object>("AES: Unknown specification. [", (object)settings.Flags, "]", 407, 503));
 
-			len = ZipArchive3.ReadUInt16(from, 2);
+			len = ZipArchive2.ReadUInt16(from, 2);
 			settings.Port = from[4];
-			this.SetFileMode(ZipArchive3.ReadUInt16(from, 5));
+			this.SetFileMode(ZipArchive2.ReadUInt16(from, 5));
 		}
 
 
 		public void ReadZipCryptoExtra(byte[] from)
 		{
-			int sig = ZipArchive3.ReadUInt16(from, 0);
-			int reg1 = ZipArchive3.ReadUInt16(from, 2);
-			int reg2 = ZipArchive3.ReadUInt16(from, 4);
-			int reg3 = ZipArchive3.ReadUInt16(from, 6);
+			int sig = ZipArchive2.ReadUInt16(from, 0);
+			int reg1 = ZipArchive2.ReadUInt16(from, 2);
+			int reg2 = ZipArchive2.ReadUInt16(from, 4);
+			int reg3 = ZipArchive2.ReadUInt16(from, 6);
 
 			// The first two flag tests share bits, so the ModeOne branch catches almost every
 			// nonzero reg1, and the later branches rarely run.
