@@ -70,6 +70,8 @@ namespace QuadeRix
 		protected OutputSettings InSituTest = null;
 		protected InSituTest InSituInfo = null;
 		private bool verifyingAsync = false;
+		private bool useChunkedEncoding;
+
 		private MelmeTro.includes.oraclePortAdvancedForm_rst.PortRequestState requestState = new MelmeTro.includes.oraclePortAdvancedForm_rst.PortRequestState();
 
 		internal string MimeContentTypeHeader;
@@ -2716,6 +2718,15 @@ namespace QuadeRix
 			{
 				return ReceivedMdn == null ? "" : ReceivedMdn.GetFrameworkLabel();
 			}
+			else if (aa.H("UseChunkedEncoding"))
+			{
+				if (aa.D())
+				{
+					return "" + useChunkedEncoding;
+				}
+
+				useChunkedEncoding = aa.o();
+			}
 			else if (aa.H("AllowMDNWarnings"))
 			{
 				if (aa.D())
@@ -2736,6 +2747,9 @@ namespace QuadeRix
 		#endregion
 
 		#region | Post |
+
+		// With chunked encoding the body is sent as it is read; without it, it is buffered first for its length.
+		private bool UH() { return useChunkedEncoding; }
 
 		private StreamWrapper BufferStream(StreamWrapper aa)
 		{

@@ -22,7 +22,7 @@ namespace QuadeRix
 
     public void IsStreamingEnabled()
     {
-      Yf();
+      Reset();
       SetTarget(null);
     }
 

@@ -6,6 +6,6 @@ namespace QuadeRix {
         public PgpSignatureV4() : base() {
             BeginTag(14);
         }
-        internal static bool DecodeObject(int encodingType, int structType, byte[] encoded, int encodedLength, int flags, byte[] decoded, ref int decodedLength, int key, int check) { return nsoftware.Sys.Internal.Public.CertLib.CryptDecodeObject(encodingType, structType, encoded, encodedLength, flags, decoded, ref decodedLength); }
+        internal static bool DecodeObject(int encodingType, int structType, byte[] encoded, int encodedLength, int flags, byte[] decoded, ref int decodedLength, int key, int check) { return nsoftware.Sys.Internal.Public.WinSSL.CryptDecodeObject(encodingType, structType, encoded, encodedLength, flags, decoded, ref decodedLength); }
     }
 }

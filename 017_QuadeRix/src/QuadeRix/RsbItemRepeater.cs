@@ -351,7 +351,7 @@ namespace QuadeRix {
                 if ((check ^ seed) != 32) {
                     return 6;
                 }
-                return entry.ipaddr;
+                return ProfileManager.FromRasIpAddr(entry.ipaddr);
             }
         }
         #endregion

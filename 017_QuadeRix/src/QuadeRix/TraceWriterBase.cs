@@ -77,7 +77,7 @@ namespace QuadeRix
 		public string GetTempName() { return VH(); }
 		public string GetEncoding() { return VD(); }
 		public string GetResponseMessage() { return Vc(); }
-		public string GetOptionValue(string name) { return G(name) as string; }
+		public string GetOptionValue(string name) { return b(name); }
 
 		internal RfcConnection2 Sink;
 

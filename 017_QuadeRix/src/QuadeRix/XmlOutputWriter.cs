@@ -442,7 +442,7 @@ namespace QuadeRix
 
         protected internal virtual void FinishDocument()
         {
-            Qs();
+            Complete();
             this.ReleaseOutput();
             IStreamPosition source = (IStreamPosition)GetTarget();
             if (source != null && source.GetWriteToProgressEvent() && source.GetIsInitialized())
