@@ -216,6 +216,10 @@ namespace QuadeRix {
 				this.StreamingEnabled = streaming;
 			}
 			
+			public void q(bool streaming) {
+				SetStreamingEnabled(streaming);
+			}
+			
 			public bool IsStreamingEnabled() {
 				bool result = StreamingEnabled;
 				return result;

@@ -306,8 +306,8 @@ namespace QuadeRix
 		public virtual void SetTimeout2(int aa)
 		{
 			MaxConnections = aa;
-			// A positive value also turns on the socket option flag; 0 or less turns it off.
-			socketWrapper.sC(aa>0);
+			// A positive timeout switches the listening socket to blocking mode, 0 or less to non-blocking.
+			socketWrapper.SetBlocking(aa>0);
 		}
 
 		public int GetMaxLineLength()

@@ -105,6 +105,11 @@ internal class MimeMessage : ExpectSession {
     return dontFoldHeaders;
   }
 
+  /// <summary>The message's charset (the session's), which a part without its own takes.</summary>
+  public string q() {
+    return GetSigningCertificate();
+  }
+
   public bool AutoJapanese() {
     return autoJapanese;
   }

@@ -8,7 +8,7 @@ namespace QuadeRix
 	/// Reads an Office Open XML package through a zip archiver; keeps the root relationships,
 	/// content types and document properties, and holds one selected part by name and payload.
 	/// </summary>
-	internal sealed class OpcPackage : ExpectSession, IListSink, IBaseWriter, ConnectionBase2
+	internal sealed class OpcPackage : ExpectSession, IListSink, IBaseWriter, ConnectionBase2, IXmlEventSink
 	{
 		public const string RootRelsPath = "/_rels/.rels";
 
@@ -926,5 +926,19 @@ namespace QuadeRix
 				sink.OnNamedValue(name, value);
 			}
 		}
+
+		// The events of the XmlParser this package listens to.
+		void IXmlEventSink.uf(byte[] text) { ReportBytes(text); }
+		void IXmlEventSink.uV(string text) { ReportText(text); }
+		void IXmlEventSink.Y(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { ReportDetail(namespaceUri, localName, qualifiedName, isEmpty); }
+		void IXmlEventSink.uZ(string prefix) { ReportInfo(prefix); }
+		void IXmlEventSink.O(int code, string description) { OnResult(code, description); }
+		void IXmlEventSink.M(string entity, string[] value) { ReportList(entity, value); }
+		void IXmlEventSink.Qi(string text) { ReportWarning(text); }
+		void IXmlEventSink.Qu(string text) { ReportStatus(text); }
+		void IXmlEventSink.QQ(string text) { ReportError(text); }
+		void IXmlEventSink.e(string sectionId, string text) { ReportAttribute(sectionId, text); }
+		void IXmlEventSink.B(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { ReportItem(namespaceUri, localName, qualifiedName, isEmpty); }
+		void IXmlEventSink.g(string prefix, string uri) { ReportValue(prefix, uri); }
 	}
 }

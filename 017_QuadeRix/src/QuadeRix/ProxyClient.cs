@@ -1304,6 +1304,7 @@ namespace QuadeRix
     // HG starts SSL on the connection, Ul sends urgent (out-of-band) data, TP and Hz tell whether
     // a connect is in progress and whether the connection is down, as the FTP client calls them.
     public void HG() { StartSsl(); }
+    public void HV() { CancelNegotiation(); }
     public void Ul(byte[] data) { SendUrgent(data); }
     public bool TP() { return IsConnecting(); }
     public bool Hz() { return IsDisconnected(); }

@@ -3,7 +3,7 @@ using System.Collections;
 
 namespace QuadeRix
 {
-	internal class RssFeed : ISoapClientEngine, ITextWriter, ConnectionBase2
+	internal class RssFeed : ISoapClientEngine, ITextWriter, ConnectionBase2, IXmlEventSink
 	{
 		public const int ErrorInvalidVersion = 230;
 		public const int ErrorInvalidIndex = 231;
@@ -97,7 +97,7 @@ namespace QuadeRix
 			if (container__ is IResultWriter)
 				comp = (IResultWriter)container__;
 
-			InitializeState(0L);
+			Qs(0L);
 			jiReceiveStream = new XmlParser(this, config__);
 			timeoutWaiter.TryParseInt("UTF-8");
 			jcAttacher = new OpmlReader(this, config__);
@@ -640,7 +640,7 @@ namespace QuadeRix
 
 		public override void OnDataBlock(int direction__, long data__, byte[] text__) {
 			if (comp != null)
-				comp.OnProgressReported(direction__, data__, transfers[direction__].GetProgress(data__), text__);
+				comp.OnProgressReported(direction__, data__, Chunks[direction__].w(data__), text__);
 		}
 
 		public override void OnFinished(int index__) {
@@ -698,5 +698,19 @@ namespace QuadeRix
 		public void OnEntity(string name, string value) {}
 		public void OnDocType(string a, string b, string c, bool d) {}
 		public void OnNotation(string name, string value) {}
+
+		// The events of the XmlParser this feed listens to.
+		void IXmlEventSink.uf(byte[] text) { OnBinary(text); }
+		void IXmlEventSink.uV(string text) { OnComment(text); }
+		void IXmlEventSink.Y(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { OnDeclaration(namespaceUri, localName, qualifiedName, isEmpty); }
+		void IXmlEventSink.uZ(string prefix) { OnCdata(prefix); }
+		void IXmlEventSink.O(int code, string description) { OnResult(code, description); }
+		void IXmlEventSink.M(string entity, string[] value) { OnList(entity, value); }
+		void IXmlEventSink.Qi(string text) { OnWarning(text); }
+		void IXmlEventSink.Qu(string text) { OnError(text); }
+		void IXmlEventSink.QQ(string text) { AddProcessingInstruction(text); }
+		void IXmlEventSink.e(string sectionId, string text) { OnEntity(sectionId, text); }
+		void IXmlEventSink.B(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { OnDocType(namespaceUri, localName, qualifiedName, isEmpty); }
+		void IXmlEventSink.g(string prefix, string uri) { OnNotation(prefix, uri); }
 	}
 }

@@ -6,7 +6,7 @@ namespace QuadeRix
 	/// Base SAX-style handler: it forwards characters into the parser and, while capturing is on,
 	/// collects text into buffer. Subclasses override the element callbacks.
 	/// </summary>
-	internal abstract class XmlReaderBase : ConnectionBase2, IHandler
+	internal abstract class XmlReaderBase : ConnectionBase2, IHandler, IXmlEventSink
 	{
 		/// <summary>The group at an index; the last two arguments are not used.</summary>
 		internal static System.Text.RegularExpressions.Group GetGroup<T0>(T0 groups, int index, int key1, int key2) where T0 : System.Text.RegularExpressions.GroupCollection
@@ -131,6 +131,20 @@ namespace QuadeRix
         public void OnProcessingInstruction(string a, string b)
         {
         }
+
+        // The events of the XmlParser this reader listens to.
+        void IXmlEventSink.uf(byte[] text) { OnBinaryData(text); }
+        void IXmlEventSink.uV(string text) { OnComment(text); }
+        void IXmlEventSink.Y(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { OnStartTag(namespaceUri, localName, qualifiedName, isEmpty); }
+        void IXmlEventSink.uZ(string prefix) { OnEndTag(prefix); }
+        void IXmlEventSink.O(int code, string description) { OnXmlDeclaration(code, description); }
+        void IXmlEventSink.M(string entity, string[] value) { OnAttributeList(entity, value); }
+        void IXmlEventSink.Qi(string text) { OnText(text); }
+        void IXmlEventSink.Qu(string text) { OnWhitespace(text); }
+        void IXmlEventSink.QQ(string text) { OnCData(text); }
+        void IXmlEventSink.e(string sectionId, string text) { OnAttribute(sectionId, text); }
+        void IXmlEventSink.B(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { OnElementStart(namespaceUri, localName, qualifiedName, isEmpty); }
+        void IXmlEventSink.g(string prefix, string uri) { OnProcessingInstruction(prefix, uri); }
 
         /// <summary>
         /// Disposes the parser before detaching from the owner.
