@@ -111,6 +111,19 @@ namespace QuadeRix
 			this.parser.SetState(GetHandler());
 		}
 
+		/// <summary>Settings the translator does not know are the writer's (delimiters, DontUseUNA, ReleaseChar ...).</summary>
+		protected internal override string ApplyConfigProperty(OptionSet option)
+		{
+			try
+			{
+				return base.ApplyConfigProperty(option);
+			}
+			catch (ConnectionException)
+			{
+				return this.writer.ApplyConfigProperty(option);
+			}
+		}
+
 		/// <summary>
 		/// A rule "from=to" renames a segment or element named from to to when EDI is translated
 		/// to XML; a rule with an empty to drops it.

@@ -16,7 +16,7 @@ namespace MelmeTro.EdifactportOps
 			base.Exec(rsbContext);
 		}
 
-		protected internal override int RetryCount()
+		protected internal override int GetFormatCode()
 		{
 			return 0;
 		}
@@ -28,15 +28,15 @@ namespace MelmeTro.EdifactportOps
 			{
 				// Separator options are written only when value is false; empty release and
 				// repetition characters are left out entirely.
-				EdifactConnection connection = iru as EdifactConnection;
-				d.dn("DontUseUNA=" + connection.DontUseUna());
+				EdifactConnection connection = inbody as EdifactConnection;
+				translator.GetConfigValue("DontUseUNA=" + connection.DontUseUna());
 				if (!FileUtils.IsNullOrEmpty((connection as EdifactConnection).ReleaseChar()))
 				{
-					d.dn("ReleaseChar=" + (connection as EdifactConnection).ReleaseChar());
+					translator.GetConfigValue("ReleaseChar=" + (connection as EdifactConnection).ReleaseChar());
 				}
 				if (!FileUtils.IsNullOrEmpty(connection.RepetitionChar()))
 				{
-					d.dn("RepetitionChar=" + connection.RepetitionChar());
+					translator.GetConfigValue("RepetitionChar=" + connection.RepetitionChar());
 				}
 			}
 		}
@@ -44,12 +44,12 @@ namespace MelmeTro.EdifactportOps
 		protected internal override string GetFileExtension()
 		{
 			// Automation mode 1 (EDI to XML) gives ".xml" and any other mode ".edi".
-			return iru.GetAutomationMode() == 1 ? ".xml" : ".edi";
+			return inbody.GetAutomationMode() == 1 ? ".xml" : ".edi";
 		}
 
-		protected internal override string TransformFile(string payload)
+		protected internal override string ResolveSetting(string payload)
 		{
-			return EdiAckBuilder.BuildInterchange(iru as EdifactConnection, payload) as string;
+			return EdiAckBuilder.BuildInterchange(inbody as EdifactConnection, payload) as string;
 		}
 
 		protected internal override bool ValidateInterchange(SolviTiaion4 payload)
@@ -57,66 +57,66 @@ namespace MelmeTro.EdifactportOps
 			return EdiAckBuilder.HasControlUci(payload);
 		}
 
-		protected internal override bool ValidateFunctionalGroup(SolviTiaion4 payload)
+		protected internal override bool CheckEnvelope(SolviTiaion4 payload)
 		{
 			return EdiAckBuilder.HasValidAckMeta(payload);
 		}
 
-		protected internal override bool ValidateMessage(SolviTiaion4 payload)
+		protected internal override bool IsInterchangeValid(SolviTiaion4 payload)
 		{
 			return EdiAckBuilder.HasAckLoops(payload);
 		}
 
-		protected internal override TypedList<string> SplitMessages(SolviTiaion4 payload)
+		protected internal override TypedList<string> GetSegmentList(SolviTiaion4 payload)
 		{
 			return EdiAckBuilder.BuildUciResults(payload) as TypedList<string>;
 		}
 
-		protected internal override TypedList<string> ExtractMessages(SolviTiaion4 payload)
+		protected internal override TypedList<string> GetGroupSegments(SolviTiaion4 payload)
 		{
 			return EdiAckBuilder.BuildUcfResults(payload) as TypedList<string>;
 		}
 
-		protected internal override string GetReceivedFileName()
+		protected internal override string BuildReceiptFileName()
 		{
 			string value;
-			return (value = Y + ".rcv") as string;
+			return (value = controlNumber + ".rcv") as string;
 		}
 
-		protected internal override string AppendReceivedExtension(string payload, bool listing)
+		protected internal override string FormatAckFileName(string payload, bool listing)
 		{
 			string value;
 			return (value = payload + ".rcv") as string;
 		}
 
-		protected internal override TypedList<MimeMessage3> ParseMessages(MimeMessage3 transitNode, SolviTiaion4 edi_payload)
+		protected internal override TypedList<MimeMessage3> GetTransactionSet(MimeMessage3 transitNode, SolviTiaion4 edi_payload)
 		{
 			return EdiAckBuilder.BuildGroupedMessages(transitNode, edi_payload) as TypedList<MimeMessage3>;
 		}
 
-		protected internal override void SendTechnicalAck(string targetPath, string senderPath)
+		protected internal override void RouteTa1Ack(string targetPath, string senderPath)
 		{
-			if (iru.GetAckMode() == 1)
+			if (inbody.GetAckMode() == 1)
 			{
 				// Splits the raw interchange on the data element separator; at least six elements
 				// are needed, because indexes 2, 3 and 5 are read.
-				string[] segments = FileUtils.SplitByString(iry, false, iru.GetDataElementSeparator()) as string[];
+				string[] segments = FileUtils.SplitByString(isaSegment, false, inbody.GetDataElementSeparator()) as string[];
 				if (segments.Length > 5)
 				{
 					// A trailing component separator is added before splitting, so a sender id
 					// with no qualifier still gives a second, empty element and indexing [1] does
 					// not fail.
-					string[] sender = FileUtils.SplitByString(segments[2] + iru.GetComponentElementSeparator(), false, iru.GetComponentElementSeparator()) as string[];
-					string[] recipient = FileUtils.SplitByString(segments[3] + iru.GetComponentElementSeparator(), false, iru.GetComponentElementSeparator()) as string[];
+					string[] sender = FileUtils.SplitByString(segments[2] + inbody.GetComponentElementSeparator(), false, inbody.GetComponentElementSeparator()) as string[];
+					string[] recipient = FileUtils.SplitByString(segments[3] + inbody.GetComponentElementSeparator(), false, inbody.GetComponentElementSeparator()) as string[];
 					string ack = EdiAckBuilder.BuildUnbSegment(sender[0], sender[1], recipient[0], recipient[1], segments[5], "18") as string;
-					c(ack, xx().X(), targetPath, senderPath + "_Technical_ACK.xml");
+					SendMessage(ack, GetRoutePort().GetSendFolder(), targetPath, senderPath + "_Technical_ACK.xml");
 				}
 			}
 		}
 
-		protected internal override void SendInterchangeAcks(SolviTiaion4 interchange_payload, string targetPath, string senderPath)
+		protected internal override void ProcessInterchangeEnvelope(SolviTiaion4 interchange_payload, string targetPath, string senderPath)
 		{
-			EdifactConnection rnif_message_record = iru as EdifactConnection;
+			EdifactConnection rnif_message_record = inbody as EdifactConnection;
 			string interchangeStatus = "0";
 			TypedTable<string, string> elements = EdiAckBuilder.LoadSegments(interchange_payload, "/Interchange/Meta/", 2) as TypedTable<string, string>;
 			string unb9 = FileUtils.DefaultIfEmpty(elements.Get("UNB9"), "0") as string;
@@ -125,11 +125,11 @@ namespace MelmeTro.EdifactportOps
 			if (rnif_message_record.TechnicalAckRequested() || (unb9 == "2"))
 			{
 				string[] array = EdiAckBuilder.ValidateInterchangeHeader(elements, rnif_message_record) as string[];
-				o("Validating Interchange segment: " + array[1]);
+				Log("Validating Interchange segment: " + array[1]);
 				interchangeStatus = array[0];
 				object obj = EdiAckBuilder.BuildUciElement(elements, array[0]);
-				i = c(obj as string, xx().X(), targetPath, senderPath + "_Technical_ACK.xml");
-				o("Route generated Interchange ACKs to Port: [" + rnif_message_record.GetRouteAcksToPort() + "] & MessageId=" + i);
+				ta1MessageId = SendMessage(obj as string, GetRoutePort().GetSendFolder(), targetPath, senderPath + "_Technical_ACK.xml");
+				Log("Route generated Interchange ACKs to Port: [" + rnif_message_record.GetRouteAcksToPort() + "] & MessageId=" + ta1MessageId);
 			}
 			// A functional ack is built only when the technical validation left the status at "0"
 			// (no technical ack, or a status of "0"), and only if the port or element 9 ("1") asks
@@ -138,21 +138,21 @@ namespace MelmeTro.EdifactportOps
 			{
 				TextBuilder buffer = new TextBuilder(1048576);
 				string[] array = EdiAckBuilder.WriteAckTransaction(interchange_payload, rnif_message_record as EdifactConnection, elements as TypedTable<string, string>, buffer) as string[];
-				o("Validating Functional Group segment: " + array[1]);
+				Log("Validating Functional Group segment: " + array[1]);
 				// The buffer starts at 1 MB to hold the whole functional ack document.
-				this.N = c(EdiHelpers.FormatAsString<object>(buffer, '\u0006', 64), xx().X(), targetPath, senderPath + "_Functional_ACK.xml");
-				o("Route generated Functional ACKs to Port: [" + rnif_message_record.GetRouteAcksToPort() + "] & MessageId=" + this.N);
+				funcAckMessageId = SendMessage(EdiHelpers.FormatAsString<object>(buffer, '\u0006', 64), GetRoutePort().GetSendFolder(), targetPath, senderPath + "_Functional_ACK.xml");
+				Log("Route generated Functional ACKs to Port: [" + rnif_message_record.GetRouteAcksToPort() + "] & MessageId=" + funcAckMessageId);
 			}
 		}
 
-		protected internal override string[] GetMessageIds()
+		protected internal override string[] GetAckReferences()
 		{
 			return new string[4]
 			{
 				"TacMessageId",
-				Y,
+				controlNumber,
 				"FuncMessageId",
-				this.N
+				funcAckMessageId
 			} as string[];
 		}
 
@@ -161,7 +161,7 @@ namespace MelmeTro.EdifactportOps
 			return FileUtils.CombineRelativePath(value, "edifact_schemas") as string;
 		}
 
-		protected internal override string ResolveStandardVersion(string fld_format, string original)
+		protected internal override string NormalizeStandardVersion(string fld_format, string original)
 		{
 			bool flag = TextHelper2.Matches<string, string>(fld_format, "CONTRL", 112, 71);
 			object obj;
@@ -170,7 +170,7 @@ namespace MelmeTro.EdifactportOps
 			if (FileUtils.IsNullOrEmpty((object)obj as string))
 			{
 				obj = (flag ? "4.1" : "D97A");
-				o("Unknown EDI Standard Version, loading default: " + (obj as string));
+				Log("Unknown EDI Standard Version, loading default: " + (obj as string));
 			}
 			else if (flag)
 			{

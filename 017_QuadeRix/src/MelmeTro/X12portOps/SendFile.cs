@@ -78,7 +78,7 @@ namespace MelmeTro.X12portOps {
 
 	protected internal override void RouteTa1Ack(string path_ACK_FILE, string path_X12_FILE)
 	  {
-			string[] isaElements = FileUtils.SplitByChar(isaSegment, false, inbody.GetDataElementSeparator());
+			string[] isaElements = FileUtils.SplitByString(isaSegment, false, inbody.GetDataElementSeparator());
 
 			// Needs at least 16 ISA elements because indexes 9, 10, 13 and 14 are read; a TA1 goes
 			// out when ack mode is 1 or ISA14 parses true.
