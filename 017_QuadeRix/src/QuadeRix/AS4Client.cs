@@ -155,16 +155,16 @@ namespace QuadeRix
                 encoder.ParseMultipartContent(ya("POST"));
                 // Without streaming, the whole body is encoded into memory first. With streaming,
                 // the encoder's stream is handed over directly.
-                if (!IsStreamingEnabled())
+                if (BufferRequest)
                 {
                     MemoryBufferStream body = new MemoryBufferStream();
                     encoder.SetOutputStream(body);
                     encoder.Encode();
-                    SetRequestBody(new ByteArrayStream(body.ToArray2()));
+                    yQ(new ByteArrayStream(body.ToArray2()));
                 }
                 else
                 {
-                    SetRequestBody(encoder.GetEncodedStream());
+                    yQ(encoder.GetEncodedStream());
                 }
                 // In processing mode 1 the root part is kept, so a later asynchronous receipt can
                 // be matched to it.
@@ -191,20 +191,20 @@ namespace QuadeRix
             if (option.IsNamed("AuthScheme"))
             {
                 if (option.IsQuery())
-                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(GetAuthScheme(), "", 443, 438) as string;
-                SetAuthScheme(option.GetInt());
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>(Ul(), "", 443, 438) as string;
+                Qc(option.GetInt());
             }
             else if (option.IsNamed("User"))
             {
                 if (option.IsQuery())
-                    return PathAndCryptoSupport.JoinPaths<string, string>(GetUser(), "", 357, 322) as string;
-                SetUser(option.GetText());
+                    return PathAndCryptoSupport.JoinPaths<string, string>(Ue(), "", 357, 322) as string;
+                Qa(option.GetText());
             }
             else if (option.IsNamed("Password"))
             {
                 if (option.IsQuery())
-                    return PathAndCryptoSupport.JoinPaths<string, string>(GetPassword(), "", 840, 879) as string;
-                SetPassword(option.GetText());
+                    return PathAndCryptoSupport.JoinPaths<string, string>(Ur(), "", 840, 879) as string;
+                Qp(option.GetText());
             }
             else
             {
