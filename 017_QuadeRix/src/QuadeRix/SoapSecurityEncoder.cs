@@ -662,6 +662,85 @@ namespace QuadeRix
 				logger.WriteText(".log", "[Debug]" + text + SessionBase.NewLine);
 		}
 
+		// The members below are those of the stand-alone security component (CryptoStoreClient).
+
+		/// <summary>The SOAP envelope to process, or the one built.</summary>
+		public new string ThrowPendingErrors() { return GetRootPartText(); }
+		public new void StringToString(string xml) { rootText = EncodingHelper.NullToEmptyString(xml); built = rootText.Length > 0; }
+		/// <summary>The canonicalization method (CryptoStoreClient.C14N ... ExcC14NComments).</summary>
+		public int GetReservedInt() { return reservedInt; }
+		public void SetReservedInt(int value) { reservedInt = value; }
+		public string GetPlaceholderString() { return ""; }
+		public void NoOpStringSetter(string value) { }
+		public string GetEmptyValue() { return ""; }
+		public void NoOpValueSetter(string value) { }
+		/// <summary>The MIME headers of the message: the ones read, or the ones made for sending.</summary>
+		public string GetMimeHeaders() { return mimeHeaders; }
+		public void SetMimeHeaders(string value) { mimeHeaders = EncodingHelper.NullToEmptyString(value); ParseMultipartContent(mimeHeaders); }
+		/// <summary>The wsu:Ids of the envelope to sign, comma separated.</summary>
+		public string GetSignedElementIds() { return string.Join(",", (string[])signIds.ToArray(typeof(string))); }
+		public new void AddSignedElementId(string ids)
+		{
+			signIds.Clear();
+			foreach (string id in EncodingHelper.NullToEmptyString(ids).Split(','))
+				if (id.Trim().Length > 0)
+					signIds.Add(id.Trim());
+		}
+		public string GetSignatureAlgorithm2() { return hashName; }
+		public void ResetState() { ResetSecurityState(); }
+
+		/// <summary>The canonical form of an XML text by the canonicalization method set.</summary>
+		public string ComputeText(string xml)
+		{
+			SX.XmlDocument doc = Load(xml);
+			if (reservedInt >= 4)
+				return Encoding.UTF8.GetString(Canonical(doc.DocumentElement));
+			System.Security.Cryptography.Xml.Transform t = new System.Security.Cryptography.Xml.XmlDsigC14NTransform(reservedInt % 2 == 1);
+			t.LoadInput(doc);
+			return new System.IO.StreamReader((System.IO.Stream)t.GetOutput(typeof(System.IO.Stream)), Encoding.UTF8).ReadToEnd();
+		}
+
+		/// <summary>Signs and encrypts the envelope set (or given by its parts) into the root text.</summary>
+		public void StartEncoding()
+		{
+			if (built && rootText.Length > 0 && headerBlocks.Count == 0 && bodyText.Length == 0)
+				ReadParts(Load(rootText));
+			string header = headerText;
+			if (header.Length > 0 && headerBlocks.Count == 0)
+				headerBlocks.Add(header);
+			Build();
+		}
+
+		/// <summary>Writes the MIME headers of the message into GetMimeHeaders.</summary>
+		public void FinishEncoding()
+		{
+			TextBuffer2 headers = new TextBuffer2();
+			WriteHeaders(headers);
+			mimeHeaders = headers.GetText();
+		}
+
+		/// <summary>Writes the multipart message to the output stream.</summary>
+		public void EncodeBody() { Encode(); }
+
+		/// <summary>Reads the message: from the input stream, or the root text set.</summary>
+		public void StartDecoding()
+		{
+			if (input != null)
+				DecodeIncomingMessage();
+			else
+				ReadParts(Load(rootText));
+		}
+
+		/// <summary>Decrypts and verifies the message read.</summary>
+		public void DecodeBody() { ProcessSecurityHeaders(); }
+
+		/// <summary>Closes the parts read.</summary>
+		public void FinishDecoding()
+		{
+			foreach (MimeAttachment part in parts)
+				part.ClosePendingFile();
+		}
+
 		/// <summary>The signature algorithm: a hash name or its OID ("sha256" when empty).</summary>
 		public void SetSignatureAlgorithm(string value)
 		{
