@@ -2511,7 +2511,7 @@ namespace QuadeRix
 		
 		public string GetChannelRef()
 		{
-			System.IEquatable<string> retval_ = ((SshTransport)session.A).GetSigningCertificate();
+			System.IEquatable<string> retval_ = ((SshTransport)session.A).GetRemoteHost();
 			return (string)(object)retval_;
 		}
 		

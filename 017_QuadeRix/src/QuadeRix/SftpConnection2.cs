@@ -2049,7 +2049,7 @@ namespace QuadeRix
 
 		public string GetSessionId()
 		{
-			string availableSession = (string)((SshTransport)session).GetSigningCertificate();
+			string availableSession = (string)((SshTransport)session).GetRemoteHost();
 			return availableSession;
 		}
 

@@ -53,12 +53,13 @@ namespace QuadeRix
 		public void F(string local, string remote) { queue.Add(new string[] { local, remote }); }
 		public void fR() { queue.Clear(); }
 
-		// The names SftpConnection2 calls the SSH settings by.
+		// The names SftpConnection2 calls the SSH settings by; b(string) sets SSHHost for both wrappers.
 		public new int D() { return GetHostKey(); }
 		public void G(bool value) { OpenConnection(value); }
 		public new void w(CertificateRecord value) { SetHostKey2(value); }
 		public CertificateRecord q() { return GetSigningCertificate(); }
 		public void b(int value) { SetAuthMode(value); }
+		public new void b(string host) { GetConfigValue(host); }
 		public string k() { return GenerateKeyParameters(); }
 		public void y(string value) { SetCulture(value); }
 		public void y(string host, int port) { Connect(host, port); }
