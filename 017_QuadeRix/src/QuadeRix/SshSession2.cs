@@ -64,11 +64,11 @@ namespace QuadeRix
 		public void y(string value) { SetCulture(value); }
 		public void y(string host, int port) { Connect(host, port); }
 
-		/// <summary>RemotePath: once the SFTP session runs, the server resolves the new path against the current one.</summary>
+		/// <summary>RemotePath: a new path is taken relative to the current one; once the SFTP session runs the server resolves it.</summary>
 		public void xK(string value)
 		{
 			value = value ?? "";
-			remotePath = value.Length > 0 && sftp != null && TH() ? RealPath(Full(value)) : value;
+			remotePath = value.Length == 0 ? "" : sftp != null && TH() ? RealPath(Full(value)) : Full(value);
 		}
 
 		/// <summary>FileAttributes of RemoteFile, read from the server (STAT) the first time they are asked for.</summary>
@@ -320,6 +320,10 @@ namespace QuadeRix
 					CloseHandle(handle);
 				}
 			}
+			catch (IOException ex)
+			{
+				throw new ConnectionException(ex, 304, "Cannot access LocalFile " + local + ": " + ex.Message);
+			}
 			finally
 			{
 				if (ownStream && stream != null)
@@ -493,7 +497,10 @@ namespace QuadeRix
 		{
 			if (channel == sftp)
 			{
-				input.Append(packet.ReadFrame());
+				lock (syncObject)
+				{
+					input.Append(packet.ReadFrame());
+				}
 				return;
 			}
 			base.OnChannelData(channel, packet);
