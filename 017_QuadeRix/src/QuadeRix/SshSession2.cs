@@ -116,7 +116,6 @@ namespace QuadeRix
 			request.WriteEncodedString(Full(remoteFile), "UTF-8");
 			request.WriteEncodedString(Full(newName), "UTF-8");
 			Expect(Call(request), Status);
-			remoteFile = newName ?? "";
 			attributes = new Attributes();
 		}
 
