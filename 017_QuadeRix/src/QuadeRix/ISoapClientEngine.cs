@@ -181,6 +181,10 @@ namespace QuadeRix
 		public void yf(string value) { url = EncodingHelper.NullToEmptyString(value); }
 		public long fa() { return startByte; }
 		public void Qs(long value) { startByte = value; }
+
+		/// <summary>Whether the response body goes on the end of the target file (a resumed download) rather than replacing it.</summary>
+		private bool appendToTarget;
+		public void w(bool value) { appendToTarget = value; }
 		public int Is() { return GetTimeoutSeconds(); }
 		public void uu(int value) { SetTimeout(value); }
 		public string Uz() { return userAgent; }
@@ -644,7 +648,7 @@ namespace QuadeRix
 				}
 				else if (TargetFilePath.Length > 0)
 				{
-					output = new FileStream(TargetFilePath, startByte > 0 ? FileMode.Append : FileMode.Create, FileAccess.Write);
+					output = new FileStream(TargetFilePath, startByte > 0 || appendToTarget ? FileMode.Append : FileMode.Create, FileAccess.Write);
 					closeOutput = true;
 				}
 			}
