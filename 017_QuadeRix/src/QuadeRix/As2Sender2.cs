@@ -21,6 +21,9 @@ namespace QuadeRix
 		protected internal byte[] ExpectedMic = null;
 		public MimeEnvelope OutgoingFile;
 		private CertificateExchangeMessage cemMessage;
+
+		/// <summary>The multipart body of the last CEM request or response built.</summary>
+		internal string CemMultipartMessage = "";
 		protected internal bool Enabled;
 		public string As2From;
 		public string As2To;
@@ -2937,6 +2940,7 @@ namespace QuadeRix
 
 			af.WriteToStream();
 			aa[0] = af.GetContentType();
+			CemMultipartMessage = EncodingHelper.DecodeAsciiText(af.GetBody());
 			StreamWrapper an = new ByteArrayStream(af.GetBody());
 			return an;
 		}

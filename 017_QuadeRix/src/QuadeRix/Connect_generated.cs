@@ -266,7 +266,7 @@ namespace QuadeRix
                     requestFile = protocol.GetTargetFilePath();
                     requestStream = new FileReadStream(protocol.GetTargetFilePath());
                     ReadHeaders();
-                    ListClearer.ClearList<System.Collections.ArrayList>(bur, 'ϔ', '·');
+                    ListClearer.ClearList<System.Collections.ArrayList>(requestHeaders, 'ϔ', '·');
                 }
                 catch (IOException)
                 {
@@ -370,7 +370,7 @@ namespace QuadeRix
 
         public string GetSigningCertificate()
         {
-            return this.w() as string;
+            return base.GetAs2Version() as string;
         }
 
         public void SetSubject(string value)
@@ -396,7 +396,7 @@ namespace QuadeRix
 
         public string GetMessageText()
         {
-            return this.U() as string;
+            return base.GetAs2From() as string;
         }
 
         public string GetSender()
@@ -661,7 +661,7 @@ namespace QuadeRix
         {
             if (this.listener != null)
             {
-                ((IClientSession)this.listener).NotifyMessage(message);
+                ((IClientSession)this.listener).uN(message);
             }
         }
 

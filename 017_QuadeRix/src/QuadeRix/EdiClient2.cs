@@ -246,6 +246,12 @@ namespace QuadeRix
 			Certificate(index).SetAccepted(value);
 		}
 
+		/// <summary>The multipart body (CEM XML and certificates) of the last CEM request or response sent.</summary>
+		public string GetMultipartMessage()
+		{
+			return sender.CemMultipartMessage;
+		}
+
 		/// <summary>Sends a CEM request with the certificates added, under the request id.</summary>
 		public void SendRequest(string requestId)
 		{
