@@ -17,6 +17,10 @@ namespace QuadeRix
 	{
 		protected internal bool suppressPending;
 
+		// The workbook's XMLCheckPendingException: when off, a part whose XML breaks off is kept as
+		// far as it was read instead of failing.
+		protected internal bool checkPending = true;
+
 		// The ids of a relationships part, kept here as SheetRelationships reads them (base.bufferB).
 		protected internal ElementList bufferB;
 
@@ -54,7 +58,13 @@ namespace QuadeRix
 			{
 			}
 			source.Detach();
-			this.Parse(this.received.ToString());
+			try
+			{
+				this.Parse(this.received.ToString());
+			}
+			catch (XmlException) when (!this.checkPending)
+			{
+			}
 		}
 
 		protected internal string GetOption(string name)

@@ -71,7 +71,7 @@ namespace QuadeRix
                 stb.AppendString("</t></si>");
             }
 
-            stb.AppendString("");
+            stb.AppendString("</sst>");
 
             return stb.ToText();
         }

@@ -211,6 +211,10 @@ namespace QuadeRix {
       if (N.Filter != null) N.Filter.ApplyStyle(N.Route, N.Profile);
     }
 
+    // The user name under the names the bridge calls.
+    public string XN() { return GetUserName(); }
+    public void k(string value) { SetUserName(value); }
+
     public int GetProtocol() {
       int p = N.Profile.GetProtocol();
       return p;

@@ -102,6 +102,19 @@ namespace QuadeRix
 			return this.enabled;
 		}
 
+		// The members above and below under the names the workbook's callers use.
+		public string r() { return this.GetSheetName(); }
+		public bool n() { return this.IsEnabled(); }
+		public void uc(bool value) { this.SetEnabled(value); }
+		public int o() { return this.RowCount(); }
+		public int y() { return this.ColumnCount(); }
+		public void sm(int row, int column) { this.SetSelection(row, column); }
+		public void Vx() { this.ClearSelection(); }
+		public int VV() { return this.GetSelectionRow(); }
+		public int VW() { return this.GetSelectionColumn(); }
+		public int G(int start, int count) { return this.GetUniformRowHeight(start, count); }
+		public int m(int start, int count) { return this.GetUniformColumnWidth(start, count); }
+
 		/// <summary>
 		/// Determines whether an empty cell is read as an empty string instead of null.
 		/// </summary>
@@ -2864,7 +2877,7 @@ namespace QuadeRix
 				this.sourceBuffer = worksheet;
 				this.sharedStrings = this.sourceBuffer.GetWorkbook().oJ() as SharedStringTable;
 				this.optionSet = this.sourceBuffer.GetWorkbook().oS();
-				this.CopyTo(this.sourceBuffer.GetWorkbook().oB());
+				this.checkPending = this.sourceBuffer.GetWorkbook().oB();
 			}
 
 			protected internal override void OnBegin(string prefix, string localName, string qualifiedName, bool start)
