@@ -6,6 +6,10 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class CompositeTerm
 	{
+		/// <summary>The term's kind ("P", "R", "C", "E", "L" ... or the name of a "D" term) and its text.</summary>
+		internal string Name;
+		internal string Value;
+
 		internal sealed class SmimeContext
 		{
 			internal SmimeMessage Message;
