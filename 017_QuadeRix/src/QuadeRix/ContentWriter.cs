@@ -17,6 +17,22 @@ namespace QuadeRix {
 		public abstract void WriteCard (StreamWriter Q);
 		public abstract void ReadCard (StreamReader Q);
 
+		/// <summary>
+		/// The handler of the call's "format" input, reset and bound to the call. VCARD is the one
+		/// format 017 holds a handler for; any other is refused as unsupported.
+		/// </summary>
+		internal static ContentWriter b (RSBContext context) {
+			if (context == null)
+				throw new RSBException("mirorel:context", "The context cannot be null.");
+			string format = ((string)context.GetInput("format") ?? "").Trim();
+			if (!string.Equals(format, "VCARD", StringComparison.OrdinalIgnoreCase))
+				throw new RSBException("mirorel:format", "Unable to read the item from the file. The format of the file is not supported.");
+			ContentWriter handler = new VCardHandler();
+			handler.Reset();
+			handler.Context = context;
+			return handler;
+		}
+
 		protected RSBContext GetInput () {
 			return Context;
 		}
