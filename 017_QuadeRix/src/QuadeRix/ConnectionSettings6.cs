@@ -491,13 +491,13 @@ namespace QuadeRix {
 		}
 
 		public string GetSslCertificate() {
-			string s = _module.GetSslCertificate();
+			string s = _module.UB();
 			return s;
 		}
 
 		public void SetSslCertificate(string value) {
 			try {
-				_module.SetSslCertificate(value);
+				_module.Qt(value);
 			} catch (ConnectionException e) {
 				ConnectionException cause = e;
 				MelmeTroException wrapped = new MelmeTroException(cause);

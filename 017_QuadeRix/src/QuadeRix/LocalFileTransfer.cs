@@ -42,7 +42,7 @@ namespace QuadeRix
 			SetCloseStream(base.Options.GenerateKeyParameters());
 			if (base.Options.GetResponseText())
 				SetSessionObject(((ProxyClient)base.Options).HasPendingWrite());
-			SetHost(base.Options.GetLocalFilePath());
+			SetAutoRetry(base.Options.GetLocalFilePath());
 			if (!EncodingHelper.IsNullOrEmpty(base.Options.localHost))
 				SetLocalHost(base.Options.GetLocalHost());
 			Uk(false);
@@ -57,7 +57,7 @@ namespace QuadeRix
 			SetCloseStream(base.Options.GenerateKeyParameters());
 			if (base.Options.GetResponseText())
 				SetSessionObject(((ProxyClient)base.Options).HasPendingWrite());
-			SetHost(base.Options.GetLocalFilePath());
+			SetAutoRetry(base.Options.GetLocalFilePath());
 			SetLocalHost(base.Options.GetLocalHost());
 			Uk(false);
 			if (listen)

@@ -18,7 +18,7 @@ namespace QuadeRix
         public System.Collections.ArrayList GetCookieList() { return fo(); }
         public System.Collections.ArrayList GetListEntries() { return fX(); }
         // The other settings ConnectionSettings6 reads and sets, under its names (in the order of
-        // ConnectionSettings9's calls to the same engine).
+        // ConnectionWrapper6's calls to the same engine).
         public string GetStringValue() { return UT(); }
         public void SetStringValue(string value) { QR(value); }
         public string GetNameValue() { return Uk(); }
@@ -31,11 +31,11 @@ namespace QuadeRix
         public void SetSecondaryName(string value) { Qd(value); }
         public int GetSslMode() { return fw(); }
         public void SetSslMode(int value) { QK(value); }
-        public string GetSslKeyPath() { return UB(); }
-        public void SetSslKeyPath(string value) { Qt(value); }
+        public string GetSslKeyPath() { return fc(); }
+        public void SetSslKeyPath(string value) { dd(value); }
         public bool GetSslValidate() { return UD(); }
-        public string GetSslServerName() { return uK(); }
-        public void SetSslServerName(string value) { uM(value); }
+        public string GetSslServerName() { return fq(); }
+        public void SetSslServerName(string value) { Qe(value); }
         public string GetUserAgent() { return GetLocalHost(); }
         public void SetUserAgent(string value) { SetLocalHost(value); }
         public string GetCustomData() { return fD(); }
