@@ -29,6 +29,7 @@ namespace QuadeRix
     protected internal TextBuffer2 DescriptionBuilder;
     protected internal TextBuffer2 EncodingBuilder;
     protected internal int LineEndingMode;
+    protected internal int Format;
     protected internal ByteBuffer BinaryData;
     protected internal HeaderCollection TextBuffer;
     protected internal bool Overwrite;
@@ -65,6 +66,8 @@ namespace QuadeRix
       Overwrite = false;
       Append2 = false;
       LineEndingMode = 0;
+      Format = 0;
+      CurrentSegment = null;
       SegmentCounter = 0;
       BinaryData.y();
       TextBuffer.S();
@@ -421,6 +424,64 @@ namespace QuadeRix
       }
       LineEndingMode = mode;
       return 0;
+    }
+
+    public int GetFormat()
+    {
+      return Format;
+    }
+
+    /// <summary>Sets the output format: 0 plain text (flat records), 1 XML.</summary>
+    public int SetFormat(int format)
+    {
+      if (format != 0 && format != 1)
+      {
+        throw new ConnectionException(ErrorSchemaImport, "Invalid format value.");
+      }
+      Format = format;
+      return 0;
+    }
+
+    /// <summary>
+    /// Starts a segment of the named schema type, its fields empty, under the latest started
+    /// segment of its parent type (at the top level when there is none); SetConfig fills it.
+    /// </summary>
+    public void SetSource(string name)
+    {
+      IdocSegment schema = FindSegmentByName(name);
+      if (schema == null)
+      {
+        throw new ConnectionException(ErrorSchemaImport, "Invalid segment name, not found in IDoc type schema, segment name: " + name + ".");
+      }
+      IdocSegment segment = new IdocSegment();
+      schema.xH(segment);
+      IdocSegment parent = null;
+      for (IdocSegment open = GetRootSegment(LoadLibraryPath() - 1); open != null; open = open.xT() > 0 ? (IdocSegment)open.xi(open.xT() - 1) : null)
+      {
+        if (CompareOrdinal(open.S(), schema.F()) == 0)
+        {
+          parent = open;
+        }
+      }
+      if (parent == null)
+      {
+        AddRootSegment(segment);
+      }
+      else
+      {
+        parent.xY(segment);
+      }
+      CurrentSegment = segment;
+    }
+
+    /// <summary>Sets a field of the segment SetSource started last.</summary>
+    public void SetConfig(string name, string value)
+    {
+      if (CurrentSegment == null)
+      {
+        throw new ConnectionException(ErrorDataEmpty, "No segment started.");
+      }
+      CurrentSegment.A(name, value);
     }
 
     public void ImportIdocSchema(string idocType, string extensionType)
