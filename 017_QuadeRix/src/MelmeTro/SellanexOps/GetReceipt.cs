@@ -1,6 +1,6 @@
 namespace MelmeTro.SellanexOps
 {
-	internal static class GetReceipt
+	internal static partial class GetReceipt
 	{
 		/// <summary>
 		/// Reads the high-resolution counter, in the ticks pg_RSBrestrict_rst.TryGetPerformanceFrequency
