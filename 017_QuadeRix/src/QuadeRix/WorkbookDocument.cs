@@ -16,10 +16,10 @@ namespace QuadeRix
 		private readonly ElementList sheets = new ElementList();
 		private readonly SheetEngine engine;
 		private SharedStringTable sharedStrings = new SharedStringTable();
-		private StyleSheetSerializer styles = new StyleSheetSerializer();
+		private StyleSheetSerializer styles = NewStyles();
 		private ArchiveWriter package;
-		private Hashtable sheetParts = new Hashtable();
-		private string fileName = "";
+		private Hashtable sheetParts = new Hashtable(), loaded = new Hashtable();
+		private string fileName = "", tempFile;
 		private string logPath = "";
 		private string reference = "A1";
 		private string password = "";
@@ -313,8 +313,9 @@ namespace QuadeRix
 			this.sheets.Clear();
 			this.engine.Reset();
 			this.sharedStrings.Reset();
-			this.styles = new StyleSheetSerializer();
+			this.styles = NewStyles();
 			this.sheetParts.Clear();
+			this.loaded.Clear();
 			this.fileName = "";
 			this.active = 0;
 			this.qb("Sheet1");
@@ -340,7 +341,10 @@ namespace QuadeRix
 			if (this.package.CanWrite("xl/sharedStrings.xml"))
 				this.sharedStrings.Configure(this.package.CreateProgressWriter("xl/sharedStrings.xml"));
 			if (this.package.CanWrite("xl/styles.xml"))
+			{
+				this.styles = new StyleSheetSerializer();
 				this.styles.Configure(this.package.CreateProgressWriter("xl/styles.xml"));
+			}
 			this.engine.SuppressEvents = book.Date1904;
 			this.sheets.Clear();
 			for (int i = 0; i < book.Names.Count; i++)
@@ -368,12 +372,13 @@ namespace QuadeRix
 			if (part == null || !this.package.CanWrite(part))
 				return;
 			Worksheet sheet = this.F(index);
+			this.loaded[index] = true;
 			sheet.AddDrawing(this.package.CreateProgressWriter(part));
 			int slash = part.LastIndexOf('/');
 			sheet.WriteRelatedParts(this.package, part.Substring(0, slash) + "/_rels" + part.Substring(slash) + ".rels");
 		}
 
-		// Opens a workbook from a stream (through a temporary file).
+		// Opens a workbook from a stream (through a temporary file, removed when the workbook closes).
 		public void I(StreamWrapper input)
 		{
 			string temp = Path.GetTempFileName();
@@ -383,6 +388,7 @@ namespace QuadeRix
 				((Stream)input).Close();
 			this.qY(temp);
 			this.fileName = "";
+			this.tempFile = temp;
 		}
 
 		// Writes the workbook to a stream.
@@ -394,16 +400,19 @@ namespace QuadeRix
 			this.Save(archive);
 		}
 
-		// Writes the workbook back to the file it was opened from, loading the given sheet first
-		// when it was not loaded.
+		// Makes the given sheet active and writes the workbook back to the file it was opened from;
+		// sheets not loaded yet are loaded first, so none is lost.
 		public void qg(int index)
 		{
 			if (EncodingHelper.IsNullOrEmpty(this.fileName))
 				throw new ConnectionException(553, "No workbook file is open.");
-			if (this.package == null || !this.loadAll)
-				this.qK(index);
+			this.D(index);
+			for (int i = 0; i < this.sheets.Count; i++)
+				if (this.package != null && this.loaded[i] == null)
+					this.qK(i);
 			string path = this.fileName;
 			this.Close();
+			File.Delete(path);
 			ArchiveWriter archive = new ArchiveWriter();
 			archive.WriteToFile(path);
 			this.Save(archive);
@@ -422,7 +431,7 @@ namespace QuadeRix
 				int number = i + 1;
 				sheet.WriteRelationships(archive, number);
 				TextBuffer3 xml = new TextBuffer3();
-				sheet.WriteSheetXml(xml, true);
+				sheet.WriteSheetXml(xml, false);
 				archive.AddEntry("xl/worksheets/sheet" + number + ".xml", Encoding.UTF8.GetBytes(xml.ToText()));
 				types.Append("<Override PartName=\"/xl/worksheets/sheet").Append(number).Append(".xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/>");
 				if (sheet.GetCommentCount() > 0)
@@ -461,6 +470,19 @@ namespace QuadeRix
 			if (this.package != null)
 				this.package.Shutdown();
 			this.package = null;
+			if (this.tempFile != null)
+			{
+				try { File.Delete(this.tempFile); } catch (IOException) { }
+				this.tempFile = null;
+			}
+		}
+
+		// The styles of a new workbook: the default cell format.
+		private static StyleSheetSerializer NewStyles()
+		{
+			StyleSheetSerializer styles = new StyleSheetSerializer();
+			styles.AppendDefaultCellXf();
+			return styles;
 		}
 
 		private PartReader ReadPart(string name)
