@@ -22,7 +22,6 @@ namespace QuadeRix
 		private string fileName = "", tempFile;
 		private string logPath = "";
 		private string reference = "A1";
-		private string password = "";
 		private int active;
 		private int selected;
 		private int nextSheetId = 1;
