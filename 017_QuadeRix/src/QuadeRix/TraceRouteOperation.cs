@@ -81,7 +81,7 @@ namespace QuadeRix {
         /// </summary>
         private long CurrentMilliseconds() {
             long counter = 0;
-            if (counterFrequency != 0 && MelmeTro.SellanexOps.GetReceipt.R(ref counter, 198, 158)) {
+            if (counterFrequency != 0 && MelmeTro.help.mft.pg_RSBrestrict_rst.ReadPerformanceCounter(ref counter, 198, 158)) {
                 return counter / counterFrequency;
             } else {
                 return MelmeTro.help.mft.pg_as4startpartner_rst.MixValue(184, 176);

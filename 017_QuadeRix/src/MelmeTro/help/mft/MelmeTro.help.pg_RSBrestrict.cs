@@ -7,6 +7,7 @@ namespace MelmeTro.help.mft {
     /// </summary>
     internal sealed class pg_RSBrestrict_rst : HelpPageBase, IKeywordResolver {
         internal static bool TryGetPerformanceFrequency(ref long frequency, int key1, int key2) { frequency = System.Diagnostics.Stopwatch.Frequency; return System.Diagnostics.Stopwatch.IsHighResolution; }
+        internal static bool ReadPerformanceCounter(ref long counter, int key1, int key2) { counter = System.Diagnostics.Stopwatch.GetTimestamp(); return System.Diagnostics.Stopwatch.IsHighResolution; }
         /// <summary>
         /// It uses the same base arguments as the sibling pages, three nulls and "*", so all help
         /// pages are registered the same way.
