@@ -246,6 +246,24 @@ namespace QuadeRix
 			Certificate(index).SetAccepted(value);
 		}
 
+		/// <summary>The headers of the MDN received (or built), empty when there is none.</summary>
+		internal string GetMdnContent()
+		{
+			return sender.GetMdn() == null ? "" : sender.GetMdn().GetContent();
+		}
+
+		/// <summary>The body of the MDN received (or built), null when there is none.</summary>
+		internal byte[] GetMdnBytes()
+		{
+			return sender.GetMdn() == null ? null : sender.GetMdn().GetBytes();
+		}
+
+		/// <summary>The content of the file sent when it was given as data rather than a path.</summary>
+		internal byte[] GetFileData()
+		{
+			return sender.GetOutgoingFile().GetData();
+		}
+
 		/// <summary>The multipart body (CEM XML and certificates) of the last CEM request or response sent.</summary>
 		public string GetMultipartMessage()
 		{
