@@ -217,6 +217,8 @@ namespace QuadeRix
 					part.SetContentId(id.Substring(4));
 			}
 			string envelope = "<" + p + ":Envelope xmlns:" + p + "=\"" + SoapNs() + "\"><" + p + ":Header>\u0001" + header + "</" + p + ":Header><" + p + ":Body xmlns:wsu=\"" + WsuNs + "\" wsu:Id=\"" + bodyId + "\">" + bodyText + "</" + p + ":Body></" + p + ":Envelope>";
+			foreach (MimeAttachment part in parts)
+				LoadContent(part);
 			StringBuilder security = new StringBuilder();
 			if (passwordRequired)
 				security.Append(UsernameToken());
@@ -245,6 +247,27 @@ namespace QuadeRix
 			soapPart.SetContentId(startId);
 			soapPart.SetContentType(SoapMediaType() + "; charset=UTF-8");
 			Log(3, "SOAP envelope built: " + rootText);
+		}
+
+		/// <summary>
+		/// Reads a part given as a stream into its content, so that it can be digested and then
+		/// encrypted or sent; the part is marked as transformed so the digest takes that content.
+		/// </summary>
+		private static void LoadContent(MimeAttachment part)
+		{
+			StreamWrapper file = part.GetPendingFile();
+			if (file != null)
+			{
+				System.IO.MemoryStream data = new System.IO.MemoryStream();
+				byte[] buffer = new byte[4096];
+				int read;
+				while ((read = file.Read(buffer)) > 0)
+					data.Write(buffer, 0, read);
+				part.ClosePendingFile();
+				part.SetPendingFile(null);
+				part.WriteBytes(data.ToArray());
+			}
+			part.SetTransformed(true);
 		}
 
 		private string UsernameToken()
@@ -353,8 +376,8 @@ namespace QuadeRix
 				string id = "ED-" + Guid.NewGuid().ToString("N");
 				dataRefs.Add("#" + id);
 				data.Append(XmlSecurityHelper.BuildAttachmentEncryptedDataXml(id, uri, "#" + keyId, part.GetContentType(), "cid:" + part.GetContentId(), MimeAttachment.CiphertextTransform, "wsse"));
-				part.EncryptStream(key, uri);
-				part.SetTransformed(true);
+				// MimeAttachment.DecryptStream runs the Encryptor: the content goes out encrypted.
+				part.DecryptStream(key, uri);
 				part.SetContentType("application/octet-stream");
 			}
 			StringBuilder keys = new StringBuilder();
@@ -443,11 +466,13 @@ namespace QuadeRix
 						else if (name == "content-description") part.SetContentDescription(value);
 						else if (name == "content-transfer-encoding") cte = value.ToLowerInvariant();
 					}
-					part.SetContentMode(cte == "base64" ? 2 : -1);
+					if (cte == "base64")
+						body = Convert.FromBase64String(Encoding.ASCII.GetString(body));
+					part.SetContentMode(-1);
 					bool isRoot = root == null && (startId.Length == 0 || part.MatchesContentId(startId));
 					if (isRoot)
 					{
-						root = cte == "base64" ? Convert.FromBase64String(Encoding.ASCII.GetString(body)) : body;
+						root = body;
 						soapPart = part;
 					}
 					else
@@ -461,6 +486,11 @@ namespace QuadeRix
 					throw new ConnectionException(1201, "No SOAP part in the message.");
 			}
 			rootText = Encoding.UTF8.GetString(root);
+			if (rootText.Trim().Length == 0)
+			{
+				rootText = "";
+				return;
+			}
 			if (soapPart == null)
 			{
 				soapPart = new MimeAttachment();
@@ -536,10 +566,9 @@ namespace QuadeRix
 				MimeAttachment part = FindPart(reference.GetAttribute("URI").Substring(4));
 				if (part == null)
 					throw new ConnectionException(1204, "No part for " + reference.GetAttribute("URI"));
-				part.SetStreaming(true);
-				part.DecryptStream(key, algorithm.GetAttribute("Algorithm"));
-				part.SetStreaming(false);
-				part.SetContentMode(-1);
+				// MimeAttachment.EncryptStream runs the Decryptor over the part as received.
+				part.EncryptStream(key, algorithm.GetAttribute("Algorithm"));
+				part.SetTransformed(true);
 				if (data.GetAttribute("MimeType").Length > 0)
 					part.SetContentType(data.GetAttribute("MimeType"));
 				decrypted = true;
