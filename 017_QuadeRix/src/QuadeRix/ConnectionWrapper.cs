@@ -2281,7 +2281,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.SetTrustedCertificate(new CertificateRecord());
+				holder.Connection.uC(new CertificateRecord());
 			}
 			catch (ConnectionException ex)
 			{
@@ -2297,7 +2297,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.SetTrustedCertificate(new CertificateRecord(value));
+				holder.Connection.uC(new CertificateRecord(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2313,7 +2313,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.SetTrustedCertificate(new CertificateRecord(value == null ? null : (System.Byte[])
+				holder.Connection.uC(new CertificateRecord(value == null ? null : (System.Byte[])
 				(value.Clone())));
 			}
 			catch (ConnectionException ex)
@@ -2327,7 +2327,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.SetTrustedCertificate(new CertificateRecord(storeType, store, password, subject));
+				holder.Connection.uC(new CertificateRecord(storeType, store, password, subject));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2340,7 +2340,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.SetTrustedCertificate(new CertificateRecord(storeType, store, password, data == null ? null : (System.Byte[])
+				holder.Connection.uC(new CertificateRecord(storeType, store, password, data == null ? null : (System.Byte[])
 				(data.Clone())));
 			}
 			catch (ConnectionException ex)
@@ -2354,7 +2354,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.SetTrustedCertificate(new CertificateRecord(storeType, store == null ? null : (System.Byte[])
+				holder.Connection.uC(new CertificateRecord(storeType, store == null ? null : (System.Byte[])
 				(store.Clone()), password, subject));
 			}
 			catch (ConnectionException ex)
@@ -2368,7 +2368,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.SetTrustedCertificate(new CertificateRecord(storeType, store == null ? null : (System.Byte[])
+				holder.Connection.uC(new CertificateRecord(storeType, store == null ? null : (System.Byte[])
 				(store.Clone()), password, data == null ? null : (System.Byte[])
 				(data.Clone())));
 			}
@@ -2890,20 +2890,20 @@ namespace QuadeRix
 		public System.String GetSslCertificateText()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetValidFromText();
+			result = (System.String)holder.Connection.Hw().GetValidFromText();
 			return result;
 		}
 		public System.Byte[] GetSslCertificateBytes()
 		{
 			System.Byte[] result;
-			result = (System.Byte[])holder.Connection.GetSslCertificate().GetExportData();
+			result = (System.Byte[])holder.Connection.Hw().GetExportData();
 			return result;
 		}
 		public void SetSslCertificateBytes(System.Byte[] value)
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().LoadFromData(value == null ? null : (System.Byte[])
+				holder.Connection.Hw().LoadFromData(value == null ? null : (System.Byte[])
 				(value.Clone()));
 			}
 			catch (ConnectionException ex)
@@ -2917,7 +2917,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Connection.Hw().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2930,7 +2930,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+				holder.Connection.Hw().LoadFromData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -2942,20 +2942,20 @@ namespace QuadeRix
 		public System.String GetSslCertificateName()
 		{
 			System.String result;
-			result = holder.Connection.GetSslCertificate().GetValidToText() as string;
+			result = holder.Connection.Hw().GetValidToText() as string;
 			return result;
 		}
 		public System.String GetSslCertificateType()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetEnhancedKeyUsage();
+			result = (System.String)holder.Connection.Hw().GetEnhancedKeyUsage();
 			return result;
 		}
 		public void SetSslCertificatePath(System.String value)
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().SetEnhancedKeyUsage(value);
+				holder.Connection.Hw().SetEnhancedKeyUsage(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -2967,50 +2967,50 @@ namespace QuadeRix
 		public System.String GetSslCertificateSubject()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetSshPublicKey();
+			result = (System.String)holder.Connection.Hw().GetSshPublicKey();
 			return result;
 		}
 		public System.String GetSslCertificateAlias()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetSerialNumber();
+			result = (System.String)holder.Connection.Hw().GetSerialNumber();
 			return result;
 		}
 		public System.String GetSslCertificateLabel()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetTextData();
+			result = (System.String)holder.Connection.Hw().GetTextData();
 			return result;
 		}
 		public System.Boolean GetSslCertificateEncrypted()
 		{
 			System.Boolean result;
-			result = holder.Connection.GetSslCertificate().HasPrivateKey();
+			result = holder.Connection.Hw().HasPrivateKey();
 			return result;
 		}
 		public System.String GetSslCertificateIssuer()
 		{
 			System.String result;
-			result = holder.Connection.GetSslCertificate().GetKeyContainer() as string;
+			result = holder.Connection.Hw().GetKeyContainer() as string;
 			return result;
 		}
 		public System.String GetSslCertificateSerial()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetCharData();
+			result = (System.String)holder.Connection.Hw().GetCharData();
 			return result;
 		}
 		public System.String GetSslCertificateKey()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetKeyAlgorithmName();
+			result = (System.String)holder.Connection.Hw().GetKeyAlgorithmName();
 			return result;
 		}
 		public void SetSslCertificateKey(System.String value)
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().SetKeyAlgorithm(value);
+				holder.Connection.Hw().SetKeyAlgorithm(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3022,33 +3022,33 @@ namespace QuadeRix
 		public System.Int32 GetSslCertificateKeyBits()
 		{
 			System.Int32 result;
-			result = holder.Connection.GetSslCertificate().GetVersion();
+			result = holder.Connection.Hw().GetVersion();
 			return result;
 		}
 		public System.String GetSslCertificateStore()
 		{
 			System.String result;
-			result = holder.Connection.GetSslCertificate().GetFriendlyName() as string;
+			result = holder.Connection.Hw().GetFriendlyName() as string;
 			return result;
 		}
 		public System.String GetSslCertificateStorePassword()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetSubjectSummary();
+			result = (System.String)holder.Connection.Hw().GetSubjectSummary();
 			return result;
 		}
 
 		public System.Byte[] GetSslCertificateStoreBytes()
 		{
 			System.Byte[] result;
-			result = (System.Byte[])holder.Connection.GetSslCertificate().GetStoreBytes();
+			result = (System.Byte[])holder.Connection.Hw().GetStoreBytes();
 			return result;
 		}
 		public void SetSslCertificateStoreBytes(System.Byte[] value)
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().SetStoreData(value == null ? null : (System.Byte[])
+				holder.Connection.Hw().SetStoreData(value == null ? null : (System.Byte[])
 				(value.Clone()));
 			}
 			catch (ConnectionException ex)
@@ -3062,7 +3062,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+				holder.Connection.Hw().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
 			}
 			catch (ConnectionException ex)
 			{
@@ -3075,7 +3075,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+				holder.Connection.Hw().SetStoreData(EncodingHelper.EncodeDefault(value));
 			}
 			catch (ConnectionException ex)
 			{
@@ -3087,14 +3087,14 @@ namespace QuadeRix
 		public System.String GetSslCertificateStoreName()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetDotNetLabelText();
+			result = (System.String)holder.Connection.Hw().GetDotNetLabelText();
 			return result;
 		}
 		public void SetSslCertificateStoreName(System.String value)
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().SetStorePath(value);
+				holder.Connection.Hw().SetStorePath(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3106,7 +3106,7 @@ namespace QuadeRix
 		public System.Int32 GetSslCertificateStoreType()
 		{
 			System.Int32 result;
-			result = holder.Connection.GetSslCertificate().GetStoreType();
+			result = holder.Connection.Hw().GetStoreType();
 			return result;
 		}
 		public System.String GetSslCertificateStoreTypeName()
@@ -3188,7 +3188,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().SetStoreType(value);
+				holder.Connection.Hw().SetStoreType(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3316,14 +3316,14 @@ namespace QuadeRix
 		public System.String GetSslCertificateStoreSubject()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetSubjectName();
+			result = (System.String)holder.Connection.Hw().GetSubjectName();
 			return result;
 		}
 		public void SetSslCertificateStoreSubject(System.String value)
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().LoadBySubject(value);
+				holder.Connection.Hw().LoadBySubject(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3335,32 +3335,32 @@ namespace QuadeRix
 		public System.String GetSslCertificateStoreAlias()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetSubjectAltNameText();
+			result = (System.String)holder.Connection.Hw().GetSubjectAltNameText();
 			return result;
 		}
 		public System.String GetSslCertificateStoreIssuer()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetThumbprintText();
+			result = (System.String)holder.Connection.Hw().GetThumbprintText();
 			return result;
 		}
 		public System.String GetSslCertificateStoreSerial()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetIssuerText();
+			result = (System.String)holder.Connection.Hw().GetIssuerText();
 			return result;
 		}
 		public System.String GetSslCertificateStoreKeyType()
 		{
 			System.String result;
-			result = (System.String)holder.Connection.GetSslCertificate().GetKeyUsageText();
+			result = (System.String)holder.Connection.Hw().GetKeyUsageText();
 			return result;
 		}
 		public void SetSslCertificateStoreKeyType(System.String value)
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().SetKeyUsageText(value);
+				holder.Connection.Hw().SetKeyUsageText(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3372,14 +3372,14 @@ namespace QuadeRix
 		public System.Int32 GetSslCertificateStoreKeyBits()
 		{
 			System.Int32 result;
-			result = holder.Connection.GetSslCertificate().GetKeyUsageFlags();
+			result = holder.Connection.Hw().GetKeyUsageFlags();
 			return result;
 		}
 		public void SetSslCertificateStoreKeyBits(System.Int32 value)
 		{
 			try
 			{
-				holder.Connection.GetSslCertificate().SetKeyUsageFlags(value);
+				holder.Connection.Hw().SetKeyUsageFlags(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -3391,13 +3391,13 @@ namespace QuadeRix
 		public System.String GetSslCertificateStoreFingerprint()
 		{
 			System.String result;
-			result = holder.Connection.GetSslCertificate().GetPrivateKeyName() as string;
+			result = holder.Connection.Hw().GetPrivateKeyName() as string;
 			return result;
 		}
 		public System.String GetTimeout()
 		{
 			System.String result;
-			result = holder.Connection.GetTimeout() as string;
+			result = holder.Connection.fp() as string;
 			return result;
 		}
 		/// <summary>

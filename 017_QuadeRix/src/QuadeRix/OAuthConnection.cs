@@ -1254,6 +1254,56 @@ namespace QuadeRix {
 			return m_sSSLCertSubject;
 		}
 
+		// The HTTP settings of the engine under the names ConnectionWrapper calls them (in the
+		// order of ConnectionWrapper6's calls to the same engine): Accept, AllowHTTPCompression,
+		// Connected, ContentType, the cookies, the firewall, FollowRedirects, From, HTTPMethod,
+		// Idle, IfModifiedSince, LocalHost, OtherHeaders, the parsed headers, Pragma, the proxy,
+		// Range, Referer, the accepted server and SSL client certificates, Timeout, the
+		// transferred data, its limit and headers; SetOption adds a cookie, GetOption reads a setting.
+		public string GetUserName() { return UT(); }
+		public void SetUserName(string value) { QR(value); }
+		public bool GetUseSsl() { return Ug(); }
+		public void SetUseSsl(bool value) { Qn(value); }
+		public bool GetUseTimeout() { return TH(); }
+		public void SetUseTimeout(bool value) { Uj(value); }
+		public string GetTimeoutText() { return Uo(); }
+		public void SetTimeoutText(string value) { Qd(value); }
+		public ArrayList GetCookies() { return fX(); }
+		public FirewallSettings GetFirewallSettings() { return HK(); }
+		public void SetFirewallSettings(FirewallSettings value) { Us(value); }
+		public int GetProxyAutoAuthMode() { return fw(); }
+		public void SetProxyAutoAuthMode(int value) { QK(value); }
+		public string GetProxySslType() { return UB(); }
+		public void SetProxySslType(string value) { Qt(value); }
+		public string GetFirewallHost() { return fc(); }
+		public void SetFirewallHost(string value) { dd(value); }
+		public bool GetUseFirewall() { return UD(); }
+		public string GetFirewallUser() { return fq(); }
+		public void SetFirewallUser(string value) { Qe(value); }
+		public string GetFirewallPassword() { return GetLocalHost(); }
+		public void SetFirewallPassword(string value) { SetLocalHost(value); }
+		public string GetFirewallType() { return fD(); }
+		public void SetFirewallType(string value) { Qj(value); }
+		public ArrayList GetTextItems() { return fo(); }
+		public string GetCustomText() { return ff(); }
+		public void SetCustomText(string value) { QV(value); }
+		public ProxySettings2 GetProxySettings() { return UX(); }
+		public void SetProxySettings(ProxySettings2 value) { QH(value); }
+		public string GetFileName() { return U(); }
+		public void SetFileName(string value) { y(value); }
+		public string GetFileDirectory() { return fU(); }
+		public void SetFileDirectory(string value) { Qw(value); }
+		public CertificateRecord GetCertificate() { return HM(); }
+		public void SetCertificate(CertificateRecord value) { Uf(value); }
+		public CertificateRecord GetSshKey() { return ug(); }
+		public void SetTimeoutSeconds(int value) { uu(value); }
+		public byte[] GetPayloadBytes() { return fj(); }
+		public long GetPayloadLength() { return fa(); }
+		public void SetPayloadLength(long value) { Qs(value); }
+		public string GetPayloadName() { return fg(); }
+		public void SetOption(string name, string value) { fX().Add(new Cookie(name, value)); }
+		public string GetOption(string name) { return GetConfigValue(name); }
+
 		protected internal override string ApplyConfigProperty(OptionSet settingName) {
 			int tempCount;
 
