@@ -2504,6 +2504,8 @@ namespace QuadeRix
 		{
 			return holder.Handle.GetSigningAlgorithm() as string;
 		}
+		public void ApplySettings(string value) { SetSignatureAlgorithm(value); }
+		public void tn(string value) { SetSignatureAlgorithm(value); }
 		public void SetSignatureAlgorithm(string value)
 		{
 			try

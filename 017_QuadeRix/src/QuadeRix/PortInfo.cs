@@ -180,6 +180,12 @@ namespace QuadeRix
 			return FileUtils.ParseBool(GetValue("logrequests"), true);
 		}
 
+		/// <summary>The partner's signing algorithm, which the send and the pull hand to the client.</summary>
+		public new string GetSettingsCursor()
+		{
+			return FileUtils.DefaultIfEmpty(GetValue("signaturealgorithm"), "sha256");
+		}
+
 		private string ResolveCertificate(string key)
 		{
 			string certificate = FileUtils.DefaultIfEmpty(GetValue(key), "");
