@@ -27,6 +27,30 @@ namespace QuadeRix
 		public void F(string value) { version = value ?? ""; }
 		public new string n() { return version; }
 
+		public override XmlNode BuildNode()
+		{
+			ElementList fields = new ElementList();
+			fields.Add(NodeFactory.CreateField("name", b()));
+			fields.Add(NodeFactory.CreateField("docType", documentType));
+			fields.Add(NodeFactory.CreateField("specName", standard));
+			fields.Add(NodeFactory.CreateField("version", version));
+			XmlNode node = NodeFactory.CreateNode("schema", fields, "");
+			AppendChildNodes(node);
+			return node;
+		}
+
+		/// <summary>
+		/// The schema as a document tree (a parser holding it, BuildDOM on), the form SchemaReader
+		/// reads back, so that a compiled schema can be saved (SchemaDefinition).
+		/// </summary>
+		public new SessionBase j()
+		{
+			XmlParser parser = new XmlParser(null, new object());
+			parser.SetBuildDom(true);
+			parser.rootNode = BuildNode();
+			return parser;
+		}
+
 		/// <summary>The key the document is found by: its document type.</summary>
 		public void q(TextBuffer2 key)
 		{

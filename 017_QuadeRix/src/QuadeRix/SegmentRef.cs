@@ -53,6 +53,20 @@ namespace QuadeRix
 
 		public int H() { return elements.GetCount(); }
 
+		public override XmlNode BuildNode()
+		{
+			XmlNode node = NodeFactory.CreateNode("seg", BuildFields(true), "");
+			for (int i = 0; i < elements.GetCount(); i++)
+			{
+				node.AppendChild(((ElementBase)elements[i]).BuildNode());
+			}
+			for (int i = 0; i < rules.GetCount(); i++)
+			{
+				node.AppendChild(((RuleValidator)rules[i]).BuildResult());
+			}
+			return node;
+		}
+
 		/// <summary>Checks the segment against each of its rules.</summary>
 		public void q(Segment segment, int line, string text, int position, IDetailSink sink)
 		{

@@ -76,6 +76,36 @@ namespace QuadeRix
 			return child as SegmentRef;
 		}
 
+		/// <summary>The node as SchemaReader reads it back (a segment is seg, a loop is loop).</summary>
+		public abstract XmlNode BuildNode();
+
+		/// <summary>The name, minOccurs and maxOccurs fields of the node (and its tag, withTag).</summary>
+		protected ElementList BuildFields(bool withTag)
+		{
+			ElementList fields = new ElementList();
+			fields.Add(NodeFactory.CreateField("name", name));
+			if (withTag)
+			{
+				fields.Add(NodeFactory.CreateField("tag", tag));
+			}
+			fields.Add(NodeFactory.CreateIntField("minOccurs", minOccurs));
+			fields.Add(NodeFactory.CreateIntField("maxOccurs", maxOccurs));
+			return fields;
+		}
+
+		/// <summary>Appends the nodes of the children (an unknown, null child is left out).</summary>
+		protected void AppendChildNodes(XmlNode node)
+		{
+			for (int i = 0; i < children.GetCount(); i++)
+			{
+				ValidationSegment child = children[i] as ValidationSegment;
+				if (child != null)
+				{
+					node.AppendChild(child.BuildNode());
+				}
+			}
+		}
+
 		/// <summary>Reports a required node that is missing.</summary>
 		public void y(IDetailSink sink, int code, string text)
 		{
@@ -99,5 +129,12 @@ namespace QuadeRix
 	internal class ChildElementDefinition : ValidationSegment
 	{
 		public override int o() { return 2; }
+
+		public override XmlNode BuildNode()
+		{
+			XmlNode node = NodeFactory.CreateNode("loop", BuildFields(false), "");
+			AppendChildNodes(node);
+			return node;
+		}
 	}
 }
