@@ -5,7 +5,7 @@ using System.Net.Sockets;
 
 namespace QuadeRix
 {
-    internal class MelmeTroSession : ISoapClientEngine, ConnectionBase2, IOutputSink
+    internal class MelmeTroSession : ISoapClientEngine, ConnectionBase2, IOutputSink, IXmlEventSink
     {
         protected internal XmlParser memoryStore;
         JsonParser2 jsonParser;
@@ -286,9 +286,24 @@ namespace QuadeRix
             if(writer != null) writer.NotifyStatus(name, value);
         }
         void IOutputSink.uf(byte[] text) { SendBytes(text); }
-        void IOutputSink.QO(string path) { SendText(path); }
-        void IOutputSink.O(int code, string description) { OnMessage(code, description); }
-        void IOutputSink.Qi(string text) { SendNotice(text); }
-        void IOutputSink.QY(string text) { SendLine(text); }
+        // The JSON parser's end (QO) and start (QY) of an element go out as the name-only forms
+        // of the XML end and start element events; its whitespace (Qi) and errors (O) as the XML ones.
+        void IOutputSink.QO(string path) { SendNotice(path); }
+        void IOutputSink.O(int code, string description) { OnResult(code, description); }
+        void IOutputSink.Qi(string text) { SendOption(text); }
+        void IOutputSink.QY(string text) { SendSimpleRecord(text); }
+        // The events of the XmlParser that reads the responses.
+        void IXmlEventSink.uf(byte[] text) { SendBytes(text); }
+        void IXmlEventSink.uV(string text) { SendText(text); }
+        void IXmlEventSink.Y(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { SendMessage(namespaceUri, localName, qualifiedName, isEmpty); }
+        void IXmlEventSink.uZ(string prefix) { SendLine(prefix); }
+        void IXmlEventSink.O(int code, string description) { OnResult(code, description); }
+        void IXmlEventSink.M(string entity, string[] value) { SendList(entity, value); }
+        void IXmlEventSink.Qi(string text) { SendOption(text); }
+        void IXmlEventSink.Qu(string text) { SendField(text); }
+        void IXmlEventSink.QQ(string text) { SendBlock(text); }
+        void IXmlEventSink.e(string sectionId, string text) { SendPair(sectionId, text); }
+        void IXmlEventSink.B(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { SendRecord(namespaceUri, localName, qualifiedName, isEmpty); }
+        void IXmlEventSink.g(string prefix, string uri) { SendAttribute(prefix, uri); }
     }
 }

@@ -441,7 +441,7 @@ namespace QuadeRix
         private static byte[] Utf8Bom = new byte[] { 0xef, 0xbb, 0xbf };
         void IOutputSink.uf(byte[] text) { ForwardBinary(text); }
         void IOutputSink.QO(string path) { ForwardText(path); }
-        void IOutputSink.O(int code, string description) { OnMessage(code, description); }
+        void IOutputSink.O(int code, string description) { OnResult(code, description); }
         void IOutputSink.Qi(string text) { ForwardComment(text); }
         void IOutputSink.QY(string text) { ForwardCdata(text); }
     }

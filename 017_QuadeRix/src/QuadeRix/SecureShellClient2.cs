@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 
 namespace QuadeRix
 {
-    internal sealed class SecureShellClient2 : SshClientSession, ConnectionBase2
+    internal sealed class SecureShellClient2 : SshClientSession, ConnectionBase2, IXmlEventSink
     {
         public const int ErrorBase = 1500;
         public const int ErrorInvalidIndex = 1501;
@@ -938,6 +938,20 @@ namespace QuadeRix
         public void OnHeader(string name, string value) { }
 
         public void OnTrailer(string name, string value) { }
+
+        // The events of the XmlParser that reads the command output.
+        void IXmlEventSink.uf(byte[] text) { OnBinaryMessage(text); }
+        void IXmlEventSink.uV(string text) { OnInfo(text); }
+        void IXmlEventSink.Y(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { OnItemComplete(namespaceUri, localName, qualifiedName, isEmpty); }
+        void IXmlEventSink.uZ(string prefix) { OnDebugLine(prefix); }
+        void IXmlEventSink.O(int code, string description) { OnResult(code, description); }
+        void IXmlEventSink.M(string entity, string[] value) { OnPromptList(entity, value); }
+        void IXmlEventSink.Qi(string text) { OnBannerLine(text); }
+        void IXmlEventSink.Qu(string text) { OnAlert(text); }
+        void IXmlEventSink.QQ(string text) { OnFlush(text); }
+        void IXmlEventSink.e(string sectionId, string text) { OnHeader(sectionId, text); }
+        void IXmlEventSink.B(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { OnItem(namespaceUri, localName, qualifiedName, isEmpty); }
+        void IXmlEventSink.g(string prefix, string uri) { OnTrailer(prefix, uri); }
 
         #endregion
     }

@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading;
 
 namespace QuadeRix {
-	internal class XmppClient : TransferConnection, ConnectionBase2 {
+	internal class XmppClient : TransferConnection, ConnectionBase2, IXmlEventSink {
 		public const int ErrorProtocol = 600;
 		
 		public const int ErrorServerDisconnected = 601;
@@ -2690,6 +2690,20 @@ namespace QuadeRix {
 		public void OnWhitespace(string text) {
 			AppendTo(htmlBuilder, TransferPump.ReplaceText<string, string, string>("<!", text, ">", 'Ō', 'Ň'));
 		}
+		
+		// The events of the XmlParser that reads a message's HTML body into text.
+		void IXmlEventSink.uf(byte[] text) { OnBinaryData(text); }
+		void IXmlEventSink.uV(string text) { OnComment(text); }
+		void IXmlEventSink.Y(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { OnStartTag(namespaceUri, localName, qualifiedName, isEmpty); }
+		void IXmlEventSink.uZ(string prefix) { OnEndTag(prefix); }
+		void IXmlEventSink.O(int code, string description) { OnResult(code, description); }
+		void IXmlEventSink.M(string entity, string[] value) { OnAttributeList(entity, value); }
+		void IXmlEventSink.Qi(string text) { OnText(text); }
+		void IXmlEventSink.Qu(string text) { OnWhitespace(text); }
+		void IXmlEventSink.QQ(string text) { OnCData(text); }
+		void IXmlEventSink.e(string sectionId, string text) { OnAttribute(sectionId, text); }
+		void IXmlEventSink.B(string namespaceUri, string localName, string qualifiedName, bool isEmpty) { OnElementStart(namespaceUri, localName, qualifiedName, isEmpty); }
+		void IXmlEventSink.g(string prefix, string uri) { OnProcessingInstruction(prefix, uri); }
 		
 		static XmppClient() {
 			StreamEnd = "</stream:stream>";
