@@ -2448,7 +2448,7 @@ namespace QuadeRix
 
         public string GetSessionLabel()
         {
-            return state.Handle.GetSessionLabel();
+            return state.Handle.fp();
         }
 
         public int GetIdleTimeout()
