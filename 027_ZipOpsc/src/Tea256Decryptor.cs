@@ -9,7 +9,7 @@ namespace ZipOpsc
 			return builder.Capacity;
 		}
 
-		internal static string GetExceptionMessage(System.Exception error, int key1, int key2)
+		internal static string GetExceptionMessage<T0>(T0 error, int key1, int key2) where T0 : System.Exception
 		{
 			return error.Message;
 		}

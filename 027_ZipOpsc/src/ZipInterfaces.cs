@@ -35,7 +35,7 @@ namespace ZipOpsc
 	interface IRecordWriter {
 		void SetLevel(int index);
 		void SetFlag(bool skip);
-		void SetMode(ZipEntry directories);
+		void SetMode(FenreNix.ZipEntryOptions2 directories);
 		void Reset();
 		void SetEnabled(bool force);
 		void WriteBytes(byte[] Data, int Offset, int Count);

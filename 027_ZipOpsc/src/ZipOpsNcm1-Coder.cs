@@ -129,6 +129,11 @@ namespace ZipOpsc
 
     internal sealed class TeaCore2 : TeaAlgorithm2
     {
+        internal static int GetListCount<T0>(T0 list, int key1, int key2) where T0 : System.Collections.ArrayList
+        {
+            return list.Count;
+        }
+
         internal static DateTime GetTimestamp(int key1, int key2)
         {
             return DateTime.UtcNow;

@@ -86,7 +86,7 @@ namespace ZipOpsc
   /// </summary>
   internal sealed class ForwardingArchiveStream : ZipArchiveReader, IRecordWriter
   {
-    public void SetMode(ZipEntry entry)
+    public void SetMode(FenreNix.ZipEntryOptions2 entry)
     {
       // A non-zero CentralDirectoryOffset marks an offset that is still pending; it is settled
       // before the inner writer starts the next entry, so each entry begins after it.

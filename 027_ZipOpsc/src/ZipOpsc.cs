@@ -435,7 +435,7 @@ internal class ArchiveWrapper :
 
 namespace ZipOpsc {
 internal class ArchiveFacade :
-	hV, IExtractCallbacks, System.IDisposable {
+	IWriteSink, IExtractCallbacks, System.IDisposable {
   private IArchiveNotifier notifier;
   private AssemblyLoader.ac context;
 
@@ -484,7 +484,7 @@ internal class ArchiveFacade :
   public void AddEntry (string name,System.IO.Stream stream) {
       // The stream is cast to ReadStream, so a plain Stream of another type throws
       // InvalidCastException here.
-      ArchiveWrapper.AddToList<object,System.Collections.ArrayList>(this.context.A.i (),new qM (name,(ReadStream)stream),'Ǒ','ǃ');
+      ArchiveWrapper.AddToList<object,System.Collections.ArrayList>(this.context.A.i (),new ZipEntryOptions (name,(ReadStream)stream),'Ǒ','ǃ');
   }
 
   public int GetCount () {
@@ -496,26 +496,26 @@ internal class ArchiveFacade :
   public long GetSize (int index) {
       // The index is passed straight through to the worker's list. An out-of-range index is not
       // checked in this class.
-      long size = ((qM)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,2,84)).A ();
+      long size = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,2,84)).A ();
 
       return size;
   }
 
   public long GetOffset (int index) {
-      long offset = ((qM)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,385,471)).R ();
+      long offset = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,385,471)).R ();
 
       return offset;
   }
 
   public string GetName (int index) {
-      System.Collections.IEnumerable name = ((qM)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,282,332)).C ();
+      System.Collections.IEnumerable name = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,282,332)).C ();
 
       return name as string;
   }
 
   public void SetName (int index,string name) {
     try {
-      ((qM)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,576,534)).R (name);
+      ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,576,534)).R (name);
     }
     catch (ZipException error) {
       throw new ArchiveException(error);
@@ -523,7 +523,7 @@ internal class ArchiveFacade :
   }
 
   public long GetCrc (int index) {
-      long crc = ((qM)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,998,944)).B ();
+      long crc = ((ZipEntryOptions)MatchEnumerator.GetItem<System.Collections.ArrayList>(this.context.A.i (),index,998,944)).B ();
 
       return crc;
   }

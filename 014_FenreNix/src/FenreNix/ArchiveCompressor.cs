@@ -201,6 +201,8 @@ namespace FenreNix {
         /// Values outside 0..6 are clamped rather than rejected. For example, -3 becomes 0 and 9
         /// becomes 6.
         /// </summary>
+        public void j(int ad) { SetCompressionLevel(ad); }
+
         public void SetCompressionLevel(int ad) {
             CompressionLevel = ad;
             if (CompressionLevel < 0) {

@@ -84,6 +84,8 @@ namespace FenreNix
 			get { return file.Length; }
 		}
 
+		internal void v(long length) { SetLength(length); }
+
 		public void SetLength(long length) {
 			file.SetLength(length);
 		}

@@ -375,6 +375,8 @@ namespace FenreNix
 			return result;
 		}
 
+		internal void Y(long position) { Seek(position); }
+
 		public void Seek(long position)
 		{
 			if (this.file != null)
