@@ -24,6 +24,11 @@ namespace ZipOpsc
 			return string.Concat(first, second);
 		}
 
+		internal static string F(string first, string second, int key1, int key2)
+		{
+			return string.Concat(first, second);
+		}
+
 		public void R(Stream stream)
 		{
 			worker.SetInputSource((ReadStream)stream);

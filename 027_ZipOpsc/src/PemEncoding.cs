@@ -18,6 +18,22 @@ namespace ZipOpsc
 			return Encoding.Default;
 		}
 
+		/// <summary>The value's bytes, low byte first, without its high zero bytes (one byte at least).</summary>
+		internal static byte[] PackLength(int value)
+		{
+			int count = 4;
+			while (count > 1 && (value & (255 << (8 * (count - 1)))) == 0)
+			{
+				count--;
+			}
+			byte[] bytes = new byte[count];
+			for (int i = 0; i < count; i++, value >>= 8)
+			{
+				bytes[i] = (byte)value;
+			}
+			return bytes;
+		}
+
 		internal static byte[] EncodeDefault(string text)
 		{
 			return DefaultEncoding().GetBytes(text);

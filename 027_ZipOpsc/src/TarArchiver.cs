@@ -62,7 +62,7 @@ namespace ZipOpsc
 			{
 				((ArchiveCompressor)this).Callback = (IChunkWriter)events;
 			}
-			IsInitialized = true;
+			ownsHandle = true;
 		}
 
 		public override void Release(bool value)
@@ -427,7 +427,7 @@ namespace ZipOpsc
 			FileItem item = (FileItem)this.Entries.ItemAt(index);
 			string path = item.GetPath();
 			TarHeader header = new TarHeader();
-			header.Name = NormalizeName(item.GetName());
+			header.Name = StripDrive(item.GetName());
 			bool isPlain = EncodingGuard.CompareStrings<string, string>(item.GetSymLink(), "", 805, '̬') && EncodingGuard.CompareStrings<string, string>(item.GetHardLink(), "", 35, '*');
 			byte[] headerBytes;
 			if (!isPlain)
@@ -596,7 +596,7 @@ namespace ZipOpsc
 					}
 					if (IsCancelled)
 					{
-						output = new GzipWriter((ReadStream)target, CompressedFileName, Streaming ? this : null);
+						output = new GzipWriter((ReadStream)target, GetTempTarName(((ArchiveCompressor)this).ArchivePath), Streaming ? this : null);
 						((GzipWriter)output).SetComment(GetTempTarName(((ArchiveCompressor)this).ArchivePath));
 						((GzipWriter)output).ApplyEndMark(Output != null ? CloseStreamAfterCompress : true);
 					}
@@ -788,7 +788,7 @@ namespace ZipOpsc
 			}
 			else if (InputStream != null)
 			{
-				this.ArchiveStream = new ArchiveStream(InputStream);
+				this.ArchiveStream = new ArchiveStream((ReadStream)InputStream);
 			}
 			else
 			{
@@ -847,7 +847,7 @@ namespace ZipOpsc
 				ArchiveWrapper.AddToList<object, ArrayList>(this.Entries, new FileItem(), 'ɕ', 'ɇ');
 				FileItem item = (FileItem)this.Entries.ItemAt(i);
 				item.SetModifiedTime(DateTimeConverter.FromUnixMilliseconds(header.ModifiedTime * 1000L));
-				item.SetName(NormalizeName(header.Name));
+				item.SetName(StripDrive(header.Name));
 				item.SetDirectory(endsWithSeparator(header.Name));
 				item.SetSize(header.Size);
 				item.SetCompressedSize(item.GetSize());

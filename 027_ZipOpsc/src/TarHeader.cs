@@ -17,5 +17,11 @@ namespace ZipOpsc
 		internal bool IsDirectory;
 		internal bool IsLongName;
 		internal long DataOffset;
+
+		/// <summary>A directory entry carries no data.</summary>
+		internal void ClearData()
+		{
+			Size = 0L;
+		}
 	}
 }

@@ -21,6 +21,16 @@ namespace ZipOpsc
 			this.events = events;
 		}
 
+		internal static bool a<T0>(T0 path, int key1, int key2) where T0 : class
+		{
+			return Path.HasExtension((string)(object)path);
+		}
+
+		internal static void CloseStream<T0>(T0 stream, int key1, int key2) where T0 : Stream
+		{
+			stream.Close();
+		}
+
 		public void m(Stream stream)
 		{
 			worker.SetInputStream((ReadStream)stream);

@@ -687,6 +687,10 @@ namespace FenreNix
 
 	internal sealed class ZipOutputStream : DeflaterEngine, IBlockWriter
 	{
+		internal static byte[] H<T0>(T0 hash, byte[] data, int offset, int count, int key1, int key2) where T0 : HashAlgorithm { return hash.TransformFinalBlock(data, offset, count); }
+
+		internal static string GetDirectoryPath<T0>(T0 path, char key1, char key2) where T0 : class { return Path.GetDirectoryName(path as string); }
+
 		public const int FlagBit1 = 1;
 
 		public const int FlagBit2 = 2;
