@@ -223,7 +223,7 @@ namespace QuadeRix
 
 					FireAfterDownloadEvent ( context, ProfileKey, args.Get ( ProfileNameKey ), destTmpFile, true, "" );
 					OpenTransferLog ( context, LogSink, FileUtils.CombineRelativePath ( args.Get ( DirLogsKey ), ReceivedStatus ), destTmpFile, args.Get ( DirIncomingKey ), hasError );
-					LogSink = new TextBuilder ();
+					LogSink = new System.Text.StringBuilder ();
 					context.PushItem ();
 				}
 			}
@@ -434,7 +434,7 @@ namespace QuadeRix
 				finally
 				{
 					OpenTransferLog ( context, LogSink, FileUtils.CombineRelativePath ( args.Get ( DirLogsKey ), ReceivedStatus ), destFileName, args.Get ( DirIncomingKey ), hasError );
-					LogSink = new TextBuilder ();
+					LogSink = new System.Text.StringBuilder ();
 					context.PushItem ();
 				}
 			}

@@ -615,7 +615,7 @@ namespace QuadeRix {
 										}
 									} else {
 										RasApi.MY_RASDIALDLG dialog = default(RasApi.MY_RASDIALDLG);
-										dialog.dwSize = MelmeTro.S3portOps.DownloadFile.GetStructSize<System.Type>(typeof(RasApi.MY_RASDIALDLG), 406, 488);
+										dialog.dwSize = RasApi.SecurityBase.p(typeof(RasApi.MY_RASDIALDLG), 406, 488);
 										// An empty callback number is passed as null, so the
 										// dialog uses the entry's own setting.
 										result = RasApi.Ras.RasDialDlg.Invoke(GetPhonebookPath(), entryName, (EncodeStream.GetStringLength<string>(runtime.D, 931, 916) > 0) ? runtime.D : null, ref dialog);

@@ -293,7 +293,7 @@ namespace QuadeRix {
 							// Runs for success and failure alike, so every attempted file gets a
 							// log entry, a fresh log buffer and a pushed result item.
 							OpenTransferLog(context, LogSink, FileUtils.CombineRelativePath(args.q(DirLogsKey), SentStatus), file, args.q(DirOutgoingKey), failed);
-							LogSink = new TextBuilder();
+							LogSink = new System.Text.StringBuilder();
 							context.PushItem();
 						}
 					}

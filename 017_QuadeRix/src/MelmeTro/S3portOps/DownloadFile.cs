@@ -129,5 +129,16 @@ namespace MelmeTro.S3portOps
 				throw S3Helpers.CreateS3Exception(OperationName, "One or more files could not be received from [" + PortId + "]!\r\n\t" + errors);
 			}
 		}
+
+		/// <summary>The progress of a ResolveCursor through a sequence rule.</summary>
+		internal sealed class TransferState
+		{
+			internal TextBuffer2 Handler;
+			internal int RetryCount;
+			internal int Offset;
+			internal int Length;
+			internal StringPairMap SourceStream;
+			internal StringPairMap TargetStream;
+		}
 	}
 }
