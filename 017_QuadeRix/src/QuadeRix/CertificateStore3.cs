@@ -1039,7 +1039,7 @@ namespace QuadeRix
             byte[] certificateKey = null;
             if (decoded.Certificate != null)
             {
-              certificateKey = decoded.Certificate.SignedData.SubjectPublicKeyInfo.PublicKey.GetBytes().Data as byte[];
+              certificateKey = decoded.Certificate.SignedData.SubjectPublicKeyInfo.PublicKey;
             }
             // Installation is refused when the container's public key differs from the
             // certificate's key. Decode failures from the native layer are ignored and

@@ -223,7 +223,7 @@ namespace QuadeRix
       return work.N != null && !work.N.isClosed ? work.N.HasRemaining() : false;
     }
     
-    protected internal override string ApplyConfigProperty(SettingsReader setting)
+    protected internal override string ApplyConfigProperty(OptionSet setting)
     {
       if(setting.H("writetoprogressevent"))
       {

@@ -19,6 +19,17 @@ namespace QuadeRix
 		internal SignatureCodec R { get { return Algorithm; } set { Algorithm = value; } }
 		internal BitString fii { get { return PublicKeyBits; } set { PublicKeyBits = value; } }
 		internal BerElement G { get { return KeyParser; } set { KeyParser = value; } }
+		// The key bits without the leading unused-bits count, as CryptoAPI gives a key's bit string.
+		internal byte[] PublicKey
+		{
+			get
+			{
+				byte[] bits = PublicKeyBits.content;
+				byte[] key = new byte[Math.Max(bits.Length - 1, 0)];
+				Array.Copy(bits, bits.Length - key.Length, key, 0, key.Length);
+				return key;
+			}
+		}
 		public SubjectPublicKeyInfo()
 		{
 			Algorithm = new SignatureCodec();
