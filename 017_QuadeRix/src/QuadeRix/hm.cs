@@ -183,7 +183,7 @@ namespace QuadeRix
 		private bool ReadDnsOverride()
 		{
 			bool ResultCode = default(bool);
-			object OverrideServer = MelmeTro.includes.uploadCertModal_rst.GetUserName(812, '\u0311');
+			object OverrideServer = MelmeTro.includes.uploadCertModal_rst.GetDnsServer(812, '\u0311');
 			if ((string)OverrideServer != null)
 			{
 				ServerHost((string)OverrideServer);

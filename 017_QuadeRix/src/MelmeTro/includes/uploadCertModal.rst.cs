@@ -47,6 +47,16 @@ namespace MelmeTro.includes
 			return System.IO.Path.GetDirectoryName((string)(object)path);
 		}
 
+		/// <summary>
+		/// The first DNS server of this machine's adapters that are up, or null when there is none
+		/// (the DNS client then reads the name server from the registry).
+		/// </summary>
+		internal static object GetDnsServer(int key1, char key2)
+		{
+			string server = nsoftware.Sys.Internal.Public.SystemIPHlpAPI.GetDnsServer();
+			return server.Length > 0 ? server : null;
+		}
+
 		internal static System.Text.StringBuilder b<T0>(T0 builder, long value, int key1, int key2) where T0 : class
 		{
 			return (builder as System.Text.StringBuilder).Append(value);
