@@ -941,7 +941,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 
     internal override void AwaitResponse() {
         try {
-            socketWrapper.JW(true);
+            socketWrapper.SetBlocking(true);
             if (this.currentAction != ActionFetchText && this.currentAction != ActionFetchPart) {
                 base.AwaitResponse();
                 return;
@@ -999,7 +999,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 
             this.ResponseText = response.ToText();
         } finally {
-            this.socketWrapper.JW(false);
+            this.socketWrapper.SetBlocking(false);
         }
 	}
 

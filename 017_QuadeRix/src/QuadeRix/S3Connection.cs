@@ -4047,7 +4047,7 @@ namespace QuadeRix
 
 		protected internal int RewindContent(bool reset)
 		{
-			if (((ISoapClientEngine)this).q())
+			if (((ISoapClientEngine)this).TH())
 			{
 				SetLocalFilePath("");
 				Qy(null);
