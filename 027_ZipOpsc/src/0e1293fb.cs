@@ -286,7 +286,7 @@ namespace ZipOpsc
 
         internal sealed class ModelHolder
         {
-            internal BitWriter Model;
+            internal BitBuffer Model;
         }
     }
 
@@ -311,12 +311,12 @@ namespace ZipOpsc
             this.levelChainLimits[4] = 200;
             this.levelChainLimits[5] = 1000;
             this.Coder = new DeflateEncoder();
-            this.bits = new BitWriter();
-            this.mode = 0;
-            this.totalBytes = 0L;
-            this.buffer = new byte[65535];
-            this.state = 0;
-            this.phase = 0;
+            this.Bits = new BitBuffer();
+            this.State = 0;
+            this.TotalBytes = 0L;
+            this.WorkBuffer = new byte[65535];
+            this.HeadPosition = 0;
+            this.TailPosition = 0;
             this.HashHead = new short[HashSize];
             for (int index = 0; index < HashSize; ++index)
                 this.HashHead[index] = CodecBase.NoValue;
@@ -381,7 +381,7 @@ namespace ZipOpsc
             // Only positions from minPos up to the scan position can still be reached, so the
             // chain links for those slots are shifted down by minPos in step with the buffer copy;
             // links that point below minPos become NoValue.
-            for (int index = minPos; index < this.state; ++index)
+            for (int index = minPos; index < this.HeadPosition; ++index)
             {
                 int prev = this.HashPrev[index] & 65535;
                 if (prev == 65535 || prev < minPos)
@@ -395,7 +395,7 @@ namespace ZipOpsc
         {
             int chainLength = this.ChainLimit;
             int matchPos = this.HashHead[hashIndex] & 65535;
-            int scan = this.state + offset;
+            int scan = this.HeadPosition + offset;
             // Walks the chain only while the candidate lies within 32768 bytes behind the scan
             // position and the ChainLimit budget lasts; chainLength is decremented here and again
             // below, so each step uses two of the budget.
@@ -403,10 +403,10 @@ namespace ZipOpsc
             {
                 // A quick test on the byte just past the current best length: a candidate that
                 // differs there cannot give a longer match, so the full comparison is skipped.
-                if (this.buffer[matchPos + this.BestLength] == this.buffer[scan + this.BestLength])
+                if (this.WorkBuffer[matchPos + this.BestLength] == this.WorkBuffer[scan + this.BestLength])
                 {
                     int len = 0;
-                    while (len < this.MaxLength && this.buffer[matchPos + len] == this.buffer[scan + len])
+                    while (len < this.MaxLength && this.WorkBuffer[matchPos + len] == this.WorkBuffer[scan + len])
                         ++len;
                     if (len > this.BestLength)
                     {
@@ -432,11 +432,11 @@ namespace ZipOpsc
             bool full = false;
             // Leaves 259 bytes of lookahead (a 258-byte maximum match plus the extra byte for the
             // lazy check at state+1) so that neither match search can read past the filled data.
-            int limit = this.phase - 257 - 2;
+            int limit = this.TailPosition - 257 - 2;
             this.MaxLength = 258;
-            while (this.state < limit)
+            while (this.HeadPosition < limit)
             {
-                int hash = this.GetHash(this.buffer[this.state], this.buffer[this.state + 1], this.buffer[this.state + 2]);
+                int hash = this.GetHash(this.WorkBuffer[this.HeadPosition], this.WorkBuffer[this.HeadPosition + 1], this.WorkBuffer[this.HeadPosition + 2]);
                 this.BestLength = 0;
                 if (this.HashHead[hash] != CodecBase.NoValue)
                     this.FindLongestMatch(hash, 0);
@@ -446,48 +446,48 @@ namespace ZipOpsc
                     // Lazy matching: if the match that starts one byte later is longer, the
                     // current byte goes out as a literal and the loop moves on, rather than
                     // committing to the shorter match.
-                    hash = this.GetHash(this.buffer[this.state + 1], this.buffer[this.state + 2], this.buffer[this.state + 3]);
+                    hash = this.GetHash(this.WorkBuffer[this.HeadPosition + 1], this.WorkBuffer[this.HeadPosition + 2], this.WorkBuffer[this.HeadPosition + 3]);
                     if (this.HashHead[hash] != CodecBase.NoValue)
                     {
                         this.FindLongestMatch(hash, 1);
                         if (matchLen < this.BestLength)
                         {
-                            this.InsertHash(this.buffer[this.state], this.buffer[this.state + 1], this.buffer[this.state + 2], this.state);
-                            full = this.Coder.AddLiteral(this.buffer[this.state++] & 255);
+                            this.InsertHash(this.WorkBuffer[this.HeadPosition], this.WorkBuffer[this.HeadPosition + 1], this.WorkBuffer[this.HeadPosition + 2], this.HeadPosition);
+                            full = this.Coder.AddLiteral(this.WorkBuffer[this.HeadPosition++] & 255);
                             if (full)
                                 return true;
                         }
                     }
-                    this.InsertHash(this.buffer[this.state], this.buffer[this.state + 1], this.buffer[this.state + 2], this.state);
+                    this.InsertHash(this.WorkBuffer[this.HeadPosition], this.WorkBuffer[this.HeadPosition + 1], this.WorkBuffer[this.HeadPosition + 2], this.HeadPosition);
                     // The distance is the scan position minus the match position; both index the
                     // same sliding buffer, so the distance stays within 32768.
-                    full = this.Coder.AddMatch(this.BestLength, this.state - this.BestMatchPos);
-                    int end = this.state + this.BestLength;
-                    ++this.state;
+                    full = this.Coder.AddMatch(this.BestLength, this.HeadPosition - this.BestMatchPos);
+                    int end = this.HeadPosition + this.BestLength;
+                    ++this.HeadPosition;
                     if (full)
                     {
                         // If the coder is full after the match, state still jumps to the end of
                         // the match, because those bytes are now encoded; their hash entries are
                         // left out.
-                        this.state = end;
+                        this.HeadPosition = end;
                         return true;
                     }
-                    while (this.state < end)
+                    while (this.HeadPosition < end)
                     {
-                        int index = (this.buffer[this.state] << 6 ^ this.buffer[this.state + 1] << 3 ^ this.buffer[this.state + 2]) & 16383;
+                        int index = (this.WorkBuffer[this.HeadPosition] << 6 ^ this.WorkBuffer[this.HeadPosition + 1] << 3 ^ this.WorkBuffer[this.HeadPosition + 2]) & 16383;
                         int prev = this.HashHead[index];
-                        this.HashHead[index] = (short)this.state;
-                        this.HashPrev[this.state] = (short)prev;
-                        ++this.state;
+                        this.HashHead[index] = (short)this.HeadPosition;
+                        this.HashPrev[this.HeadPosition] = (short)prev;
+                        ++this.HeadPosition;
                     }
                 }
                 else
                 {
-                    int index = (this.buffer[this.state] << 6 ^ this.buffer[this.state + 1] << 3 ^ this.buffer[this.state + 2]) & 16383;
+                    int index = (this.WorkBuffer[this.HeadPosition] << 6 ^ this.WorkBuffer[this.HeadPosition + 1] << 3 ^ this.WorkBuffer[this.HeadPosition + 2]) & 16383;
                     int prev = this.HashHead[index];
-                    this.HashHead[index] = (short)this.state;
-                    this.HashPrev[this.state] = (short)prev;
-                    full = this.Coder.AddLiteral(this.buffer[this.state++] & 255);
+                    this.HashHead[index] = (short)this.HeadPosition;
+                    this.HashPrev[this.HeadPosition] = (short)prev;
+                    full = this.Coder.AddLiteral(this.WorkBuffer[this.HeadPosition++] & 255);
                 }
                 if (full)
                     return true;
@@ -503,41 +503,41 @@ namespace ZipOpsc
         private void CompressTail()
         {
             bool full;
-            while (this.state < this.phase - 2)
+            while (this.HeadPosition < this.TailPosition - 2)
             {
-                int hash = this.GetHash(this.buffer[this.state], this.buffer[this.state + 1], this.buffer[this.state + 2]);
+                int hash = this.GetHash(this.WorkBuffer[this.HeadPosition], this.WorkBuffer[this.HeadPosition + 1], this.WorkBuffer[this.HeadPosition + 2]);
                 this.BestLength = 0;
                 if (this.HashHead[hash] != CodecBase.NoValue)
                 {
                     // Near the end of the data the match length is capped at the bytes that
                     // remain, so the comparison never reads past phase.
-                    this.MaxLength = this.phase - this.state < 258 ? this.phase - this.state : 258;
+                    this.MaxLength = this.TailPosition - this.HeadPosition < 258 ? this.TailPosition - this.HeadPosition : 258;
                     this.FindLongestMatch(hash, 0);
                 }
-                this.InsertHash(this.buffer[this.state], this.buffer[this.state + 1], this.buffer[this.state + 2], this.state);
+                this.InsertHash(this.WorkBuffer[this.HeadPosition], this.WorkBuffer[this.HeadPosition + 1], this.WorkBuffer[this.HeadPosition + 2], this.HeadPosition);
                 if (this.BestLength >= 3)
                 {
-                    full = this.Coder.AddMatch(this.BestLength, this.state - this.BestMatchPos);
-                    int end = this.state + this.BestLength;
-                    ++this.state;
-                    while (this.state < end)
+                    full = this.Coder.AddMatch(this.BestLength, this.HeadPosition - this.BestMatchPos);
+                    int end = this.HeadPosition + this.BestLength;
+                    ++this.HeadPosition;
+                    while (this.HeadPosition < end)
                     {
                         // A hash needs three bytes, so positions inside the last two bytes are not
                         // inserted.
-                        if (this.state < this.phase - 2)
-                            this.InsertHash(this.buffer[this.state], this.buffer[this.state + 1], this.buffer[this.state + 2], this.state);
-                        ++this.state;
+                        if (this.HeadPosition < this.TailPosition - 2)
+                            this.InsertHash(this.WorkBuffer[this.HeadPosition], this.WorkBuffer[this.HeadPosition + 1], this.WorkBuffer[this.HeadPosition + 2], this.HeadPosition);
+                        ++this.HeadPosition;
                     }
                 }
                 else
-                    full = this.Coder.AddLiteral(this.buffer[this.state++] & 255);
+                    full = this.Coder.AddLiteral(this.WorkBuffer[this.HeadPosition++] & 255);
                 if (full)
                     return;
             }
             // The final one or two bytes are too short to hash and are always emitted as literals.
-            while (this.state < this.phase)
+            while (this.HeadPosition < this.TailPosition)
             {
-                full = this.Coder.AddLiteral(this.buffer[this.state++] & 255);
+                full = this.Coder.AddLiteral(this.WorkBuffer[this.HeadPosition++] & 255);
                 if (full)
                     return;
             }
@@ -547,62 +547,62 @@ namespace ZipOpsc
         {
             // Slides only when the incoming bytes would not fit in the 65535-byte buffer; the hash
             // positions must be rebased in the same step, or the chains would point at moved data.
-            if (this.phase + this.inEnd - this.inPos >= 65535)
+            if (this.TailPosition + this.InputEnd - this.InputIndex >= 65535)
             {
                 // Keeps the last 32768 bytes before the scan position, the full deflate
                 // back-reference distance, then moves them to the start of the buffer. Example:
                 // with state at 40000, shift is 7232 and state becomes 32768.
-                int shift = this.state - 32768;
-                ZipUtilities.CopyBlock(this.buffer, shift, this.buffer, 0, this.phase - shift);
+                int shift = this.HeadPosition - 32768;
+                ZipUtilities.CopyBlock(this.WorkBuffer, shift, this.WorkBuffer, 0, this.TailPosition - shift);
                 this.SlideHashes(shift);
-                this.state -= shift;
-                this.phase -= shift;
+                this.HeadPosition -= shift;
+                this.TailPosition -= shift;
             }
-            int num = MathUtil.U(65535 - this.state, this.inEnd - this.inPos, 'ɗ', 'ȝ');
-            ZipUtilities.CopyBlock(this.input, this.inPos, this.buffer, this.phase, num);
-            this.phase += num;
-            this.inPos += num;
+            int num = MathUtil.U(65535 - this.HeadPosition, this.InputEnd - this.InputIndex, 'ɗ', 'ȝ');
+            ZipUtilities.CopyBlock(this.Input, this.InputIndex, this.WorkBuffer, this.TailPosition, num);
+            this.TailPosition += num;
+            this.InputIndex += num;
         }
 
-        public override int Encode(byte[] output, int offset, int length)
+        public override int ProcessBytes(byte[] output, int offset, int length)
         {
             // Output already buffered in the bit writer is drained before any new input is
             // compressed.
-            if (!this.bits.IsEmpty())
-                return this.ReadCounted(output, offset, length);
-            if (this.inPos < this.inEnd)
+            if (!this.Bits.IsEmpty())
+                return this.CopyOut(output, offset, length);
+            if (this.InputIndex < this.InputEnd)
                 this.FillWindow();
             // Compresses only when at least 257 bytes of lookahead are ready; a full coder block
             // is written as a non-final block.
-            if (this.state + 257 <= this.phase && this.CompressLazy(true))
+            if (this.HeadPosition + 257 <= this.TailPosition && this.CompressLazy(true))
             {
-                this.Coder.WriteBlock(this.bits, false);
+                this.Coder.FlushBlock(this.Bits, false);
                 this.Coder.Reset();
-                return this.ReadCounted(output, offset, length);
+                return this.CopyOut(output, offset, length);
             }
             // Modes 1 and 3 flush everything that is pending. Only mode 1 marks the last block as
             // final and then moves to mode 2, where only output is drained; mode 3 goes back to
             // mode 0.
-            if (this.mode == 1 || this.mode == 3)
+            if (this.State == 1 || this.State == 3)
             {
                 this.CompressLazy(false);
                 // If the coder filled up before the data ran out, a non-final block is written and
                 // the flush carries on in the next call.
-                if (this.state != this.phase)
+                if (this.HeadPosition != this.TailPosition)
                 {
-                    this.Coder.WriteBlock(this.bits, false);
+                    this.Coder.FlushBlock(this.Bits, false);
                     this.Coder.Reset();
-                    return this.ReadCounted(output, offset, length);
+                    return this.CopyOut(output, offset, length);
                 }
-                this.Coder.WriteBlock(this.bits, this.mode == 1);
+                this.Coder.FlushBlock(this.Bits, this.State == 1);
                 this.Coder.Reset();
-                if (this.mode == 1)
-                    this.bits.A();
-                this.mode = this.mode == 1 ? 2 : 0;
-                return this.ReadCounted(output, offset, length);
+                if (this.State == 1)
+                    this.Bits.FlushBits();
+                this.State = this.State == 1 ? 2 : 0;
+                return this.CopyOut(output, offset, length);
             }
-            if (this.mode == 2)
-                return this.ReadCounted(output, offset, length);
+            if (this.State == 2)
+                return this.CopyOut(output, offset, length);
             return 0;
         }
     }

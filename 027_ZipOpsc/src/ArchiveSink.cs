@@ -39,9 +39,9 @@ namespace ZipOpsc
 		}
         internal sealed class Counters
         {
-            internal int First;
-            internal int Second;
-            internal int Third;
+            internal int b;
+            internal int N;
+            internal int o;
 		}
         /// <summary>
         /// The key and salt arguments are ignored; only the runtime type of the exception is

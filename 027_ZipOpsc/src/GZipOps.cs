@@ -156,13 +156,13 @@ namespace ZipOpsc
 
 
 
-	internal sealed class AesEncryptStream : CipherOutputStreamBase, IBufferWriter
+	internal sealed class AesEncryptStream : CipherOutputStreamBase, IBlockWriter
 	{
 		public AesEncryptStream (ReadStream output, int bufferSize, IBlockWriter target)
 		{
 			Flusher = new BufferedTransport (output, target);
-			BlockEncoder encoder = new BlockEncoder (bufferSize);
-			encoder.ChainWriter(this);
+			CompressionEncoder encoder = new CompressionEncoder (bufferSize);
+			encoder.Chain(this);
 			this.Writer = new DeflaterEngine(Flusher, encoder as CodecBase);
 			// This stream writes no header, so it is marked as already written.
 			this.HeaderWritten = true;
@@ -187,7 +187,7 @@ namespace ZipOpsc
 		}
 
 
-		public void WriteBytes (byte[] data, int offset, int count)
+		public void WriteBlock (byte[] data, int offset, int count)
 		{
 			try
 			{

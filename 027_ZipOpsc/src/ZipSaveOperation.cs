@@ -8,7 +8,7 @@ namespace ZipOpsc
 	/// Extracts single-file compressed data from a file or stream, one entry per call, and derives
 	/// the output name.
 	/// </summary>
-	internal sealed class ZipSaveOperation : ArchiveCompressor, IBufferWriter
+	internal sealed class ZipSaveOperation : ArchiveCompressor, IBlockWriter
 	{
 		internal static DirectoryInfo CreateDirectory<T0>(T0 path, int key1, int key2) where T0 : class
 		{
@@ -181,7 +181,7 @@ namespace ZipOpsc
 			}
 		}
 
-		public void WriteBytes(byte[] data, int offset, int count)
+		public void WriteBlock(byte[] data, int offset, int count)
 		{
 			ReportProgress(data, count, base.ArchivePath, BytesProcessed);
 		}
