@@ -1,5 +1,5 @@
 namespace QuadeRix {
-    internal class SecureClient : ISoapClientEngine, IStreamReceiver, IClientSession, System.IDisposable {
+    internal class SecureClient : IStreamReceiver, IClientSession, System.IDisposable {
         public const int ProxyNone = 0;
         public const int ProxyTunnel = 1;
         public const int ProxySocks4 = 2;
