@@ -2397,7 +2397,8 @@ namespace QuadeRix
 		{
 			try
 			{
-				this.client.b();
+				// Reads the current function's definition (its function info), which a call needs first.
+				this.client.GetTransactionId();
 			}
 			catch (ConnectionException ex)
 			{
