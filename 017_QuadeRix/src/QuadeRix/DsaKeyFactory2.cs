@@ -1,5 +1,5 @@
 using System;
-using MelmeTro.SftpportOps.SendFile;
+using static MelmeTro.SftpportOps.SendFile;
 
 namespace QuadeRix
 {

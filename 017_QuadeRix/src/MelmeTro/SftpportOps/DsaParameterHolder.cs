@@ -1,12 +1,15 @@
 using QuadeRix;
 
-namespace MelmeTro.SftpportOps.SendFile
+namespace MelmeTro.SftpportOps
 {
-	/// <summary>
-	/// Holds a DSA key's domain parameters (p, q, g), null when the key has none.
-	/// </summary>
-	internal sealed class DsaParameterHolder
+	public partial class SendFile
 	{
-		internal IEntryGroup H;
+		/// <summary>
+		/// Holds a DSA key's domain parameters (p, q, g), null when the key has none.
+		/// </summary>
+		internal sealed class DsaParameterHolder
+		{
+			internal IEntryGroup H;
+		}
 	}
 }
