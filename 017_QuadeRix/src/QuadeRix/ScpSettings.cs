@@ -134,5 +134,25 @@ namespace QuadeRix
 		{
 			return FileUtils.ParseBool(GetValue("automationupload"), false);
 		}
+
+		public bool IsAutomationDownload()
+		{
+			return FileUtils.ParseBool(GetValue("automationdownload"), false);
+		}
+
+		public string GetDownloadDirectory()
+		{
+			return FileUtils.DefaultIfEmpty(GetValue("downloaddirectory"), "");
+		}
+
+		public string GetDownloadFileMask()
+		{
+			return FileUtils.DefaultIfEmpty(GetValue("downloadfilemask"), "*");
+		}
+
+		public string LocalFileScheme()
+		{
+			return FileUtils.DefaultIfEmpty(GetValue("localfilescheme"), "");
+		}
 	}
 }

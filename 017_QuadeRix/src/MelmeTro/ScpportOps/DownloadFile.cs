@@ -1,10 +1,10 @@
 namespace MelmeTro.ScpportOps
 {
 	/// <summary>
-	/// Holds the string helper that the engine's writers call (the SCP download operation itself
-	/// is not among the shipped operations).
+	/// Holds the string helper that the engine's writers call; the SCP download operation itself
+	/// is the other part of this class, in DownloadFileOp.cs.
 	/// </summary>
-	internal static class DownloadFile
+	public partial class DownloadFile
 	{
 		/// <summary>
 		/// The parts joined in order, a null part as empty; the last two arguments are ignored.
