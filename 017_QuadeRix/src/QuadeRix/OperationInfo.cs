@@ -1591,7 +1591,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		for (int i = 0; i < Inputs.CountItems(); i++)
 		{
 			ConnectionOptions inputItem = (ConnectionOptions)Inputs.GetAt(i);
-			string searchAttribute = inputItem.domain + " ";
+			string searchAttribute = inputItem.domain.Replace(" ", "");
 			ColumnReader inputRsbAttribute = RsbUtilities.ParseUri(searchAttribute) as ColumnReader;
 			if (inputRsbAttribute == null)
 			{
