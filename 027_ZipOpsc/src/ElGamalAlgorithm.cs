@@ -1,4 +1,5 @@
 using FenreNix;
+using NO = FenreNix.BigIntegerWrapper;
 using System;
 using System.Text;
 using System.Security.Cryptography;
@@ -380,7 +381,7 @@ namespace ZipOpsc
             m_hash2 = CreateHashAlgorithm(m_state.Name);
             m_bHashing = false;
             // The hash size comes from the second hash, and HashValue is sized from it in bytes.
-            HashSizeValue = AuthCodeBuilder.N(m_hash2);
+            HashSizeValue = FenreNix.CryptoHelper.N(m_hash2);
             HashValue = new byte[HashSizeValue / 8];
         }
 
@@ -388,7 +389,7 @@ namespace ZipOpsc
         {
             // An unsupported name is already rejected by SetBlockSize, which runs first in the
             // constructor.
-            object Y = AuthCodeBuilder.W(strHashName);
+            object Y = FenreNix.CryptoHelper.W(strHashName);
             return Y as System.Security.Cryptography.HashAlgorithm;
         }
 
@@ -495,9 +496,9 @@ object HashValue1 = FenreNix.CryptoHelper.GetHash(m_hash1);
 
     internal sealed class HmacMd5 : KeyedHmacBase
     {
-        internal static void AppendString<T0, T1>(T1 builder, T0 text, int key1, int key2) where T0 : class where T1 : System.Text.StringBuilder
+        internal static void AppendString<T0, T1>(T1 builder, T0 text, int key1, int key2) where T0 : class where T1 : class
         {
-            builder.Append((string)(object)text);
+            ((System.Text.StringBuilder)(object)builder).Append((string)(object)text);
         }
 
         /// <summary>
@@ -509,9 +510,9 @@ object HashValue1 = FenreNix.CryptoHelper.GetHash(m_hash1);
 
     internal sealed class HmacRipemd160 : KeyedHmacBase
     {
-        internal static void AppendChar<T0>(T0 builder, char value, int key1, int key2) where T0 : System.Text.StringBuilder
+        internal static void AppendChar<T0>(T0 builder, char value, int key1, int key2) where T0 : class
         {
-            builder.Append(value);
+            ((System.Text.StringBuilder)(object)builder).Append(value);
         }
 
         public HmacRipemd160() : this(null) { }
@@ -520,9 +521,9 @@ object HashValue1 = FenreNix.CryptoHelper.GetHash(m_hash1);
 
     internal sealed class HmacSha1 : KeyedHmacBase
     {
-        internal static void AppendChars<T0>(T0 builder, char[] chars, int offset, int count, int key1, int key2) where T0 : System.Text.StringBuilder
+        internal static void AppendChars<T0>(T0 builder, char[] chars, int offset, int count, int key1, int key2) where T0 : class
         {
-            builder.Append(chars, offset, count);
+            ((System.Text.StringBuilder)(object)builder).Append(chars, offset, count);
         }
 
         public HmacSha1() : this(null) { }

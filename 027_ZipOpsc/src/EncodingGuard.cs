@@ -7,13 +7,13 @@ namespace ZipOpsc
     /// </summary>
     internal abstract class EncodingGuard : System.Security.Cryptography.AsymmetricAlgorithm
     {
-        internal BigInteger primeBuffer;
-        internal BigInteger orderBuffer;
-        internal BigInteger generatorBuffer;
-        public abstract byte[] ConcatenateBlocks(byte[][] blocks);
-        public abstract byte[][] SplitBlocks(byte[] data);
-        public abstract ElGamalParameters CreateParameters(bool includePrivateParameters);
-        public abstract void ApplyParameters(ElGamalParameters parameters);
+        internal BigInteger dj;
+        internal BigInteger dk;
+        internal BigInteger dl;
+        public abstract byte[] DecryptKeyExchange(byte[][] blocks);
+        public abstract byte[][] EncryptKeyExchange(byte[] data);
+        public abstract ElGamalParameters ExportParameters(bool includePrivateParameters);
+        public abstract void ImportParameters(ElGamalParameters parameters);
         /// <summary>
         /// XML import ignores its input, and export always returns an empty string.
         /// </summary>

@@ -1,8 +1,8 @@
 namespace ZipOpsc {
     internal sealed class HmacSha512 : KeyedHmacBase {
-        internal static object CloneValue<T0>(T0 value, int key1, int key2) where T0 : System.Array
+        internal static object CloneValue<T0>(T0 value, int key1, int key2) where T0 : class
         {
-            return value.Clone();
+            return ((System.Array)(object)value).Clone();
         }
 
         public HmacSha512() : this(null) { }

@@ -4,9 +4,9 @@ namespace ZipOpsc
 {
 	internal sealed class Tea256Decryptor : ModeTransformBase
 	{
-		internal static int GetCapacity<T0>(T0 builder, int key1, int key2) where T0 : System.Text.StringBuilder
+		internal static int GetCapacity<T0>(T0 builder, int key1, int key2) where T0 : class
 		{
-			return builder.Capacity;
+			return ((System.Text.StringBuilder)(object)builder).Capacity;
 		}
 
 		internal static string GetExceptionMessage<T0>(T0 error, int key1, int key2) where T0 : System.Exception

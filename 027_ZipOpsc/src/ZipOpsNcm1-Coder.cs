@@ -54,9 +54,9 @@ namespace ZipOpsc
             return algorithm.FeedbackSize;
         }
 
-        internal static void AppendByte<T0>(T0 builder, byte value, int key1, int key2) where T0 : System.Text.StringBuilder
+        internal static void AppendByte<T0>(T0 builder, byte value, int key1, int key2) where T0 : class
         {
-            builder.Append(value);
+            ((System.Text.StringBuilder)(object)builder).Append(value);
         }
 
         private int rounds;

@@ -82,6 +82,18 @@ namespace FenreNix
 			value = candidate;
 		}
 
+		// The names ZipOpsc's ElGamalAlgorithm and ManagedDsaAlgorithm call.
+		public static readonly BigIntegerWrapper E = One;
+		public BigIntegerWrapper(int bits, Random random) { value = RandomBits(bits, random); }
+		public BigIntegerWrapper c(BigIntegerWrapper other) { return Multiply(other); }
+		public int c() { return (int)(uint)(value & uint.MaxValue); }
+		public int lE(BigIntegerWrapper other) { return CompareTo(other); }
+		public int Y() { return h(); }
+		public BigIntegerWrapper Y(BigIntegerWrapper other) { return Subtract(other); }
+		public BigIntegerWrapper t(BigIntegerWrapper exponent, BigIntegerWrapper modulus) { return ModPow(exponent, modulus); }
+		public BigIntegerWrapper X(BigIntegerWrapper modulus) { return Mod(modulus); }
+		public byte[] O() { return ToByteArray(); }
+
 		public static BigIntegerWrapper h(long number) {
 			return new BigIntegerWrapper(new BigInteger(number));
 		}

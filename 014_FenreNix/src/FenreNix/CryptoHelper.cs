@@ -47,6 +47,10 @@ namespace FenreNix
 		/// <summary>
 		/// The hash of a finished HashAlgorithm or HMAC.
 		/// </summary>
+		internal static int N(HashAlgorithm hash) { return hash.HashSize; }
+
+		internal static HashAlgorithm W(string name) { return HashAlgorithm.Create(name); }
+
 		internal static byte[] I(HashAlgorithm hash) {
 			return hash.Hash;
 		}
