@@ -105,7 +105,7 @@ namespace QuadeRix
 
 		private SegmentRef Segment(TreeNode2 item)
 		{
-			string reference = Text(item, "seg");
+			string reference = Text(item, "seg") ?? "";
 			TreeNode2 definition = segs[reference] as TreeNode2;
 			string id = definition != null ? Text(definition, "id") ?? reference : reference;
 			SegmentRef segment = new SegmentRef();
