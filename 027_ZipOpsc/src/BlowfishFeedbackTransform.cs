@@ -31,7 +31,7 @@ namespace ZipOpsc
 			this.ca = true;
 		}
 
-		protected override void TransformFeedbackBlock()
+		protected override void ProcessRounds()
 		{
 			// CFB and OFB only ever run the cipher forward on the feedback register, so even
 			// decryption uses bO.F here; other modes use bO.v.

@@ -380,7 +380,7 @@ internal sealed class DesDecryptor
         isBlockAtATime = true;
     }
 
-    protected override void ProcessCipherBlock()
+    protected override void ProcessRounds()
     {
         // In CFB and OFB the cipher only produces a keystream that is combined with the data, so
         // decryption needs the forward DES operation. The other modes need the inverse operation.

@@ -11,11 +11,15 @@ namespace ZipOpsc
 
 	/// <summary>
 	/// The base of the block decryptors (DesDecryptor, IdeaDecryptor, TeaDecryptor, XteaDecryptor,
-	/// BlowfishFeedbackTransform) and host of the worker holder ac of ArchiveFacade (the JAR
-	/// worker A). The decryptor members are not written yet.
+	/// BlowfishFeedbackTransform): ModeTransformBase, whose ProcessRounds they override; also the
+	/// host of the worker holder ac of ArchiveFacade (the JAR worker A).
 	/// </summary>
-	internal abstract class AssemblyLoader
+	internal abstract class AssemblyLoader : ModeTransformBase
 	{
+		protected AssemblyLoader(byte[] iv, int blockSize, int feedbackSize, System.Security.Cryptography.CipherMode mode, System.Security.Cryptography.PaddingMode padding) : base(iv, blockSize, feedbackSize, mode, padding)
+		{
+		}
+
 		internal sealed class ac
 		{
 			internal qD A;

@@ -30,7 +30,7 @@ namespace ZipOpsc {
             ca = true;
         }
 
-        protected override void DecryptBlock() {
+        protected override void ProcessRounds() {
             IdeaCipher.CipherBlock(cd, keySchedule.Values);
         }
 

@@ -103,7 +103,7 @@ namespace ZipOpsc
             base.ca = true;
         }
 
-        protected override void p()
+        protected override void ProcessRounds()
         {
             if (base.cf == CipherMode.CFB || base.cf == CipherMode.OFB)
             {
@@ -307,7 +307,7 @@ namespace ZipOpsc
             base.ca = true;
         }
 
-        protected override void p()
+        protected override void ProcessRounds()
         {
             if (base.cf == CipherMode.CFB || base.cf == CipherMode.OFB)
             {
