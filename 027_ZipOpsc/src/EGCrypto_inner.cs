@@ -358,9 +358,9 @@ internal sealed class DesDecryptor
 {
     private ConfigPropertyReader.DesKeyState keyState;
 
-    internal static void F<T0, T1>(T0 info, T1 name, int value, int key1, int key2) where T0 : System.Runtime.Serialization.SerializationInfo where T1 : class
+    internal static void F<T0, T1>(T0 info, T1 name, int value, int key1, int key2) where T0 : class where T1 : class
     {
-        info.AddValue((string)(object)name, value);
+        ((System.Runtime.Serialization.SerializationInfo)(object)info).AddValue((string)(object)name, value);
     }
 
     internal DesDecryptor(
