@@ -10,6 +10,7 @@ namespace ZipOpsc
     internal abstract class BlockCipherEncryptorBase : TransformBase {
 
         internal uint[] RoundTablesA;
+        internal uint[] l { get { return RoundTablesA; } set { RoundTablesA = value; } }
         internal uint[] RoundTablesB;
         internal uint[] RoundTablesC;
         internal uint[] RoundTablesD;

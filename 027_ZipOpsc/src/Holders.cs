@@ -9,6 +9,29 @@ namespace ZipOpsc
 		}
 	}
 
+	/// <summary>The round-count holder of the TEA algorithm and transforms (A).</summary>
+	internal sealed class iu
+	{
+		internal sealed class StateHolder
+		{
+			internal int A;
+		}
+	}
+
+	/// <summary>The key word holders of the XTEA encryptor (s) and the triple TEA decryptor.</summary>
+	internal sealed class KeyStore
+	{
+		internal sealed class KeySchedule
+		{
+			internal uint[] s;
+		}
+
+		internal sealed class KeyHolder
+		{
+			internal uint[] U;
+		}
+	}
+
 	/// <summary>
 	/// The base of the block decryptors (DesDecryptor, IdeaDecryptor, TeaDecryptor, XteaDecryptor,
 	/// BlowfishFeedbackTransform): ModeTransformBase, whose ProcessRounds they override; also the

@@ -11,6 +11,7 @@ namespace ZipOpsc
         #region Variables
 
         internal uint[] RoundKeys;
+        internal uint[] b { get { return RoundKeys; } set { RoundKeys = value; } }
         internal int RoundCount;
         internal uint[] InverseRoundKeys;
         internal int[] Permutation;

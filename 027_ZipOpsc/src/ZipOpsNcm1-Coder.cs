@@ -289,9 +289,9 @@ namespace ZipOpsc
         [StructLayout(LayoutKind.Auto)]
         internal struct KeyPair
         {
-            internal BigInteger First;
+            internal FenreNix.BigIntegerWrapper First;
 
-            internal BigInteger Second;
+            internal FenreNix.BigIntegerWrapper Second;
 
             internal int Index;
         }
