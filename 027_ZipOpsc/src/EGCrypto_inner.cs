@@ -358,9 +358,9 @@ internal sealed class DesDecryptor
 {
     private ConfigPropertyReader.DesKeyState keyState;
 
-    internal static void F<T0, T1>(T0 info, T1 name, int value, int key1, int key2) where T0 : System.Runtime.Serialization.SerializationInfo where T1 : class
+    internal static void F<T0, T1>(T0 info, T1 name, int value, int key1, int key2) where T0 : class where T1 : class
     {
-        info.AddValue((string)(object)name, value);
+        ((System.Runtime.Serialization.SerializationInfo)(object)info).AddValue((string)(object)name, value);
     }
 
     internal DesDecryptor(
@@ -380,7 +380,7 @@ internal sealed class DesDecryptor
         isBlockAtATime = true;
     }
 
-    protected override void ProcessCipherBlock()
+    protected override void ProcessRounds()
     {
         // In CFB and OFB the cipher only produces a keystream that is combined with the data, so
         // decryption needs the forward DES operation. The other modes need the inverse operation.

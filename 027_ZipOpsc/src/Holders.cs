@@ -9,13 +9,40 @@ namespace ZipOpsc
 		}
 	}
 
+	/// <summary>The round-count holder of the TEA algorithm and transforms (A).</summary>
+	internal sealed class iu
+	{
+		internal sealed class StateHolder
+		{
+			internal int A;
+		}
+	}
+
+	/// <summary>The key word holders of the XTEA encryptor (s) and the triple TEA decryptor.</summary>
+	internal sealed class KeyStore
+	{
+		internal sealed class KeySchedule
+		{
+			internal uint[] s;
+		}
+
+		internal sealed class KeyHolder
+		{
+			internal uint[] U;
+		}
+	}
+
 	/// <summary>
 	/// The base of the block decryptors (DesDecryptor, IdeaDecryptor, TeaDecryptor, XteaDecryptor,
-	/// BlowfishFeedbackTransform) and host of the worker holder ac of ArchiveFacade (the JAR
-	/// worker A). The decryptor members are not written yet.
+	/// BlowfishFeedbackTransform): ModeTransformBase, whose ProcessRounds they override; also the
+	/// host of the worker holder ac of ArchiveFacade (the JAR worker A).
 	/// </summary>
-	internal abstract class AssemblyLoader
+	internal abstract class AssemblyLoader : ModeTransformBase
 	{
+		protected AssemblyLoader(byte[] iv, int blockSize, int feedbackSize, System.Security.Cryptography.CipherMode mode, System.Security.Cryptography.PaddingMode padding) : base(iv, blockSize, feedbackSize, mode, padding)
+		{
+		}
+
 		internal sealed class ac
 		{
 			internal qD A;

@@ -103,7 +103,7 @@ namespace ZipOpsc
             base.ca = true;
         }
 
-        protected override void p()
+        protected override void ProcessRounds()
         {
             if (base.cf == CipherMode.CFB || base.cf == CipherMode.OFB)
             {
@@ -289,9 +289,9 @@ namespace ZipOpsc
         [StructLayout(LayoutKind.Auto)]
         internal struct KeyPair
         {
-            internal BigInteger First;
+            internal FenreNix.BigIntegerWrapper First;
 
-            internal BigInteger Second;
+            internal FenreNix.BigIntegerWrapper Second;
 
             internal int Index;
         }
@@ -307,7 +307,7 @@ namespace ZipOpsc
             base.ca = true;
         }
 
-        protected override void p()
+        protected override void ProcessRounds()
         {
             if (base.cf == CipherMode.CFB || base.cf == CipherMode.OFB)
             {
