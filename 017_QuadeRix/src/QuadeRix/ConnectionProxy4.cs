@@ -1980,12 +1980,12 @@ namespace QuadeRix
 
 
 		/// <summary>
-		/// Like GetValueByKey, any result that is not a string comes back as null.
+		/// The value SetOption stored under the name (the engine keeps options with the named values).
 		/// </summary>
 		public String GetIdByKey(String pField)
 		{
 			try {
-				return (_impl.Key.G(pField) as String);
+				return _impl.Key.b(pField);
 			}
 			catch (ConnectionException e) {
 				throw new ErrorCodeException(e);
