@@ -250,7 +250,7 @@ namespace MelmeTro
 					// skipped but still reported with result "sending", so the caller sees a row
 					// for it.
 					lpf = QuadeRix.FileLockHelper.ReadLockedFile(Context, Settings.GetLockFolder(), portFile.GetSourcePath());
-					if (!QuadeRix.FileUtils.IsNullOrEmpty(lpf))
+					if (QuadeRix.FileUtils.IsNullOrEmpty(lpf))
 					{
 						System.String logstring = QuadeRix.TransferPump.ReplaceText<string, string, string>("[", portFile.GetSourcePath(), "] is translating already, so skip.", 'ʦ', 'ʭ');
 						RSBLogService log = (RSBLogService)(Object)Context.GetService("log.service");

@@ -293,7 +293,7 @@ public class SendFile : S3TransferBase, RSBOperation
 				continue;
 			}
 			object lockFile = FileLockHelper.ReadLockedFile(Context, PortSettings.GetLockFolder(), message.GetSourcePath());
-			if (!FileUtils.IsNullOrEmpty((string)lockFile))
+			if (FileUtils.IsNullOrEmpty((string)lockFile))
 			{
 				string skipMessage = TransferPump.ReplaceText<string, string, string>("[", message.GetSourcePath(), "] is translating already, so skip.", 'Ä', 'Ï') as string;
 				RSBLogService logService = (RSBLogService)Context.GetService("log.service");

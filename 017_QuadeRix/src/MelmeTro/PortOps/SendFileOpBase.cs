@@ -89,7 +89,7 @@ namespace MelmeTro.PortOps
 							uniqueIdLockFile = FileLockHelper.ReadLockedFile(context, portInfo.GetLockFolder(), ((MimeMessage3)fileDB).GetSourcePath());
 							// A lock already held on the source path means another send owns this
 							// file. It is reported with status 5 and left untouched.
-							if (!FileUtils.IsNullOrEmpty(uniqueIdLockFile as string))
+							if (FileUtils.IsNullOrEmpty(uniqueIdLockFile as string))
 							{
 								((RSBLogService)context.GetService("log.service")).Log("debug", NoW_ReplaceText("[", ((MimeMessage3)fileDB).GetFileName(), "] is sending already, so skip.", '\u0342', '\u0349'));
 								if (PushResults)
