@@ -43,6 +43,11 @@ namespace ZipOpsc
 		{
 		}
 
+		internal static int ResolveKeyLength<T0>(T0 algorithm, char key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
+		{
+			return algorithm.BlockSize;
+		}
+
 		internal sealed class ac
 		{
 			internal qD A;

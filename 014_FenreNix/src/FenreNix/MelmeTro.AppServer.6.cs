@@ -106,6 +106,8 @@ namespace FenreNix
 
 	internal sealed class CrcCheckStream : ByteSink
 	{
+		internal static void SetStreamLength<T0>(T0 stream, long length, int key1, char key2) where T0 : Stream { stream.SetLength(length); }
+
 		internal ByteSink BaseStream;
 
 		internal ChecksumState Checksum;
