@@ -174,7 +174,7 @@ namespace ZipOpsc
 			long result;
 			if (holder.s != null)
 			{
-				result = holder.s.Length();
+				result = holder.s.Length;
 			}
 			else if (stream != null)
 			{

@@ -38,7 +38,7 @@ namespace ZipOpsc
 
 		public override void GenerateKey()
 		{
-			this.SetKey(FenreNix.CryptoHelper.GetRandomBytes(this.KeySizeValue / 8));
+			this.WriteKey(FenreNix.CryptoHelper.GetRandomBytes(this.KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()
@@ -47,9 +47,9 @@ namespace ZipOpsc
 			this.G(FenreNix.CryptoHelper.GetRandomBytes(this.FeedbackSizeValue / 8));
 		}
 
-		public override void SetKey(byte[] key)
+		public override void WriteKey(byte[] key)
 		{
-			base.SetKey(key);
+			base.WriteKey(key);
 		}
 	}
 }

@@ -214,24 +214,24 @@ internal class DesAlgorithm
 
     public override void GenerateKey()
     {
-        // 64 / 8 = 8 random bytes. The key goes through SetKey, so a random weak or semi-weak key
+        // 64 / 8 = 8 random bytes. The key goes through WriteKey, so a random weak or semi-weak key
         // throws rather than being redrawn.
-        SetKey(FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue / 8));
+        WriteKey(FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue / 8));
     }
 
     public override void GenerateIV()
     {
         // The IV is one feedback unit: 64 / 8 = 8 bytes.
-        SetIV(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
+        WriteIV(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
     }
 
-    public override void SetKey(
+    public override void WriteKey(
         byte[] rgbKey)
     {
         // The check runs before the base stores the key, so a rejected key never replaces the
         // current one.
         CheckKeyNotWeak(rgbKey, 0);
-        base.SetKey(rgbKey);
+        base.WriteKey(rgbKey);
     }
 
     /// <summary>

@@ -35,15 +35,15 @@ namespace ZipOpsc {
 
         public override void GenerateKey() {
             // 128 bits over 8 gives a 16-byte key.
-            SetKey(FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue / 8));
+            WriteKey(FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue / 8));
         }
 
         public override void GenerateIV() {
             // The IV length follows the 64-bit feedback size, so it is 8 bytes.
             G(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
         }
-        public override void SetKey(byte[] key) {
-            base.SetKey(key);
+        public override void WriteKey(byte[] key) {
+            base.WriteKey(key);
         }
     }
 }

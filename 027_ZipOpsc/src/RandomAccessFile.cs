@@ -133,7 +133,7 @@ namespace ZipOpsc
         {
             try
             {
-                CrcCheckStream.SetStreamLength<Stream>(holder.Source, length, 73, ',');
+                FenreNix.CrcCheckStream.SetStreamLength<Stream>(holder.Source, length, 73, ',');
             }
             catch (Exception ex)
             {
