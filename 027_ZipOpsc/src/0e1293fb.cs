@@ -165,7 +165,7 @@ namespace ZipOpsc
                     case 0:
                         // A 16-bit header: the low 4 bits hold the order minus 1, and the next 8
                         // bits hold the allocation size minus 1.
-                        int header = this.Input.k(16);
+                        int header = this.Input.F(16);
                         if (header == -1)
                             throw new ZipException(130, "Out of input.");
                         int order = (header & 15) + 1;
@@ -183,11 +183,11 @@ namespace ZipOpsc
                         break;
                     case 1:
                         break;
-                    // State 14 is set by OnEndedEarly; it runs one last decode pass and then moves
+                    // State 14 is set by ThrowEndedEarly; it runs one last decode pass and then moves
                     // to the finished state 7.
                     case 14:
                         this.model.P(0);
-                        this.model.b(this.Input, this.OutputWindow);
+                        this.model.b(this.Input, this.Window);
                         this.State = 7;
                         return true;
                     case 7:
@@ -195,7 +195,7 @@ namespace ZipOpsc
                     default:
                         throw new ZipException(199, "End of case statement!");
                 }
-                if (this.model.b(this.Input, this.OutputWindow) == 1)
+                if (this.model.b(this.Input, this.Window) == 1)
                 {
                     this.State = 7;
                     return true;
@@ -216,7 +216,7 @@ namespace ZipOpsc
             }
         }
 
-        public override void OnEndedEarly()
+        public override void ThrowEndedEarly()
         {
             this.State = 14;
         }

@@ -9,6 +9,10 @@ namespace ZipOpsc
    /// </summary>
    internal abstract class DsaSignerBase : AsymmetricAlgorithm
 	{
+		internal static char DecodeCharacter(char c, char key1, int key2)
+		{
+			return char.ToUpper(c);
+		}
 
 		internal HashAlgorithm HashAlgorithm;
 

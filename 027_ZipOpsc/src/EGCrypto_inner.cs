@@ -21,7 +21,7 @@ internal sealed class ReflectionCryptoConfig
 
         // The first character is replaced only when this check fails, so names that already pass
         // it are returned unchanged.
-        if (!InflaterStream.ClassifyChars(first, 'ŏ', 344))
+        if (!FenreNix.CompressionInputStream.ClassifyChars(first, 'ŏ', 344))
         {
             methodName = string.Concat((object)DsaSignerBase.DecodeCharacter(first, 'ǭ', 452), (object)methodName.Substring(1));
         }

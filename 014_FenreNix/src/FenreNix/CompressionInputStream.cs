@@ -39,6 +39,8 @@ namespace FenreNix {
 
         internal string Comment;
 
+        internal static bool ClassifyChars(char c, char key1, int key2) { return char.IsUpper(c); }
+
         public void SetLeaveOpen(bool b) {
             LeaveOpen = b;
         }
