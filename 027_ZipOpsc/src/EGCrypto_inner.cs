@@ -371,8 +371,8 @@ internal sealed class DesDecryptor
         : base(iv, 8, 8, mode, padding)
     {
         keyState = new ConfigPropertyReader.DesKeyState();
-        keyState.WorkingKey = new uint[32];
-        DesCore.GenerateWorkingKey(key, 0, keyState.WorkingKey);
+        keyState.Words = new uint[32];
+        DesCore.GenerateWorkingKey(key, 0, keyState.Words);
 
         // Decryptor shares the same 8-byte block setup and 32-word key schedule as the encryptor.
         IsEncryption = true;
@@ -387,11 +387,11 @@ internal sealed class DesDecryptor
         if (cipherMode == CipherMode.CFB ||
             cipherMode == CipherMode.OFB)
         {
-            DesCore.EncryptBlock(cipherText, keyState.WorkingKey);
+            DesCore.EncryptBlock(cipherText, keyState.Words);
         }
         else
         {
-            DesCore.DecryptBlock(cipherText, keyState.WorkingKey);
+            DesCore.DecryptBlock(cipherText, keyState.Words);
         }
     }
 }

@@ -23,9 +23,9 @@ namespace ZipOpsc
 			return transform as ICryptoTransform;
 		}
 
-		public override void SetKey(byte[] key)
+		public override void WriteKey(byte[] key)
 		{
-			base.SetKey(key);
+			base.WriteKey(key);
 			DesAlgorithm.CheckKeyNotWeak(KeyValue, 0);
 			DesAlgorithm.CheckKeyNotWeak(KeyValue, 8);
 			if (KeyValue.Length == 24)
