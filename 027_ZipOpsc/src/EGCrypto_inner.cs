@@ -21,7 +21,7 @@ internal sealed class ReflectionCryptoConfig
 
         // The first character is replaced only when this check fails, so names that already pass
         // it are returned unchanged.
-        if (!InflaterStream.ClassifyChars(first, 'ŏ', 344))
+        if (!FenreNix.CompressionInputStream.ClassifyChars(first, 'ŏ', 344))
         {
             methodName = string.Concat((object)DsaSignerBase.DecodeCharacter(first, 'ǭ', 452), (object)methodName.Substring(1));
         }
@@ -214,24 +214,24 @@ internal class DesAlgorithm
 
     public override void GenerateKey()
     {
-        // 64 / 8 = 8 random bytes. The key goes through SetKey, so a random weak or semi-weak key
+        // 64 / 8 = 8 random bytes. The key goes through WriteKey, so a random weak or semi-weak key
         // throws rather than being redrawn.
-        SetKey(FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue / 8));
+        WriteKey(FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue / 8));
     }
 
     public override void GenerateIV()
     {
         // The IV is one feedback unit: 64 / 8 = 8 bytes.
-        SetIV(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
+        WriteIV(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
     }
 
-    public override void SetKey(
+    public override void WriteKey(
         byte[] rgbKey)
     {
         // The check runs before the base stores the key, so a rejected key never replaces the
         // current one.
         CheckKeyNotWeak(rgbKey, 0);
-        base.SetKey(rgbKey);
+        base.WriteKey(rgbKey);
     }
 
     /// <summary>
@@ -371,8 +371,8 @@ internal sealed class DesDecryptor
         : base(iv, 8, 8, mode, padding)
     {
         keyState = new ConfigPropertyReader.DesKeyState();
-        keyState.WorkingKey = new uint[32];
-        DesCore.GenerateWorkingKey(key, 0, keyState.WorkingKey);
+        keyState.Words = new uint[32];
+        DesCore.GenerateWorkingKey(key, 0, keyState.Words);
 
         // Decryptor shares the same 8-byte block setup and 32-word key schedule as the encryptor.
         IsEncryption = true;
@@ -387,11 +387,11 @@ internal sealed class DesDecryptor
         if (cipherMode == CipherMode.CFB ||
             cipherMode == CipherMode.OFB)
         {
-            DesCore.EncryptBlock(cipherText, keyState.WorkingKey);
+            DesCore.EncryptBlock(cipherText, keyState.Words);
         }
         else
         {
-            DesCore.DecryptBlock(cipherText, keyState.WorkingKey);
+            DesCore.DecryptBlock(cipherText, keyState.Words);
         }
     }
 }
