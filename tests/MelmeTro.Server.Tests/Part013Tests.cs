@@ -1,4 +1,7 @@
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using MelmeTro.core.j2cs;
 using Xunit;
 
@@ -6,6 +9,46 @@ namespace MelmeTro.Server.Tests
 {
     public class Part013Tests
     {
+        // The engine as the console starts it: the application root, the folder whose assemblies
+        // hold the operations (here the tests' own), inputs as value lists, output to a stream.
+        internal static string RunThroughEngine(string operation, Hashtable inputs)
+        {
+            string root = Path.Combine(Path.GetTempPath(), "part013-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(root);
+            try
+            {
+                RSBEngine engine = new RSBEngine(root, Path.GetDirectoryName(typeof(Part013Tests).Assembly.Location));
+                MemoryStream output = new MemoryStream();
+                engine.SetResponseStream(output);
+                engine.SetTemplateStream(output);
+                inputs["@console"] = "console";
+                engine.SetInput(inputs);
+                engine.Call(operation);
+                engine.Dispose();
+                return Encoding.UTF8.GetString(output.ToArray());
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void EngineFindsAnOperationOfTheFolderItIsPointedAtByNameAndChecksItsInfo()
+        {
+            Hashtable inputs = new Hashtable();
+            inputs["name"] = new List<string> { "Ann", "Bob" };
+            inputs["greeting"] = new List<string> { "Hi" };
+            string rss = RunThroughEngine("testGreet", inputs);
+            Assert.Contains("<x:text>Hi, Ann!</x:text>", rss);
+            Assert.Contains("<x:text>Hi, Bob!</x:text>", rss);
+            Assert.Contains("<description>Greets each name.</description>", rss);
+
+            rss = RunThroughEngine("testGreet", new Hashtable());
+            Assert.Contains("<rsb:emessage>The attribute name# is required by testGreet.</rsb:emessage>", rss);
+            Assert.DoesNotContain("<item", rss);
+        }
+
         [Fact]
         public void DortaRoParsesOperationInputsAndRejectsOthersWithStrFormat()
         {
@@ -54,6 +97,35 @@ namespace MelmeTro.Server.Tests
             buffer.Append(0x01020304).Append(0x0506, 2).Append("\u00e9");
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 0xC3, 0xA9 }, buffer.GetBytes());
             Assert.Equal("\u00e9", buffer.SubString(6, 8));
+        }
+    }
+}
+
+namespace MelmeTro.Server.Tests.TestOps
+{
+    /// <summary>
+    /// An operation written against the extension API, found by the engine as "testGreet" in the
+    /// assemblies of the folder it is pointed at.
+    /// </summary>
+    public class Greet : RSBOperation
+    {
+        public string Info()
+        {
+            return "<rsb:info desc='Greets each name.'>" +
+                "<input name='name#' desc='Who to greet.' required='true'/>" +
+                "<input name='greeting' desc='The word to use.' default='Hello'/>" +
+                "<output name='text' desc='The greeting.'/>" +
+                "</rsb:info>";
+        }
+
+        public void Exec(RSBContext ctx)
+        {
+            string greeting = ctx.GetInput("greeting") ?? "Hello";
+            for (int i = 0; i < ctx.GetInputCount("name"); i++)
+            {
+                ctx.SetOutput("text", greeting + ", " + ctx.GetInput("name", i) + "!");
+                ctx.PushItem();
+            }
         }
     }
 }
