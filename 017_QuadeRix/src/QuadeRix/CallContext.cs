@@ -209,8 +209,8 @@ namespace QuadeRix
 		private void CollectValuelessQueryKeys()
 		{
 			object query = MelmeTro.SoapportOps.ExecuteEndpoint.I<Uri>(XmlTree.u<HttpRequest>(state.Request, 'L', '\u001E'), 662, 681);
-			// Returns early when this check on the query fails, which leaves Items empty.
-			if (!ReadOnlyItemException.ParseBool<string>(query as string, 63, 105))
+			// Returns early when the query is empty, which leaves Items empty.
+			if (ReadOnlyItemException.ParseBool<string>(query as string, 63, 105))
 			{
 				return;
 			}
