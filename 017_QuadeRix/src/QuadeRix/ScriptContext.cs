@@ -65,8 +65,8 @@ namespace QuadeRix
 			itemStack = new ObjectStack();
 			serviceStack = new ObjectStack();
 			separators = new ObjectStack();
-			// A null bottom entry lets separators.Peek() succeed when there is no HTTP context. In
-			// that case LookupPlugin and Execute pass null as the base location.
+			// A null bottom entry lets separators.Peek() succeed whatever is pushed later: the
+			// application root of the web context, or else the connection's root folder.
 			separators.Push(null);
 			ChannelInfo inputItem = GetOrCreateItem(Input);
 			GetObjects().Set(Input, inputItem);
@@ -86,8 +86,8 @@ namespace QuadeRix
 			serviceStack.Push(reporter);
 			GetObjects().Set("_", new ForwardingItem(this));
 			IFileAccessor httpContext = (IFileAccessor)ContextFactory.CreateWrapper();
-			// The HTTP-only objects, the "<br/>" line break and the application root on the
-			// separator stack are added only when a web context wrapper exists.
+			// The HTTP-only objects and the "<br/>" line break are added only when a web context
+			// wrapper exists; the separator stack gets the web root, or else the connection's root.
 			if (httpContext != null)
 			{
 				NewLine = "<br/>";
@@ -101,6 +101,10 @@ namespace QuadeRix
 					GetObjects().Set("_session", new SessionStore());
 				}
 				separators.Push(httpContext.MapPath("~"));
+			}
+			else
+			{
+				separators.Push(connection.GetConnectionUrl());
 			}
 			GetObjects().Set(LogStore.LogKey, new LogStore(this));
 			GetObjects().Set("_about", new AboutItem(this));
@@ -131,8 +135,7 @@ namespace QuadeRix
 
 		public OperationInfo LookupPlugin(string name)
 		{
-			// Names are resolved against the base location on top of the separator stack, which is
-			// null outside a web context.
+			// Names are resolved against the base location on top of the separator stack.
 			ITransferHandler handler = (ITransferHandler)RsbUtilities.OpenResourceFromUrl(this, (string)separators.Peek(), name);
 			return (OperationInfo)handler.GetInfo(this);
 		}

@@ -108,7 +108,7 @@ namespace QuadeRix {
             File.Copy(path, target, overwrite);
         }
         /// <summary>
-        /// For an absolute URI, the query part is used as the path. If reading it throws, the raw
+        /// For an absolute URI (file:///x, or /x under Mono), its local path is used. If reading it throws, the raw
         /// path is kept. The result is then made absolute against the script context.
         /// </summary>
         public string ResolvePath(string path) { // Path
@@ -117,7 +117,7 @@ namespace QuadeRix {
             if (absolute) {
                 try {
                     UriWrapper wrapper = new UriWrapper(path);
-                    resolved = wrapper.GetQuery();
+                    resolved = wrapper.GetLocalPath();
                 } catch (Exception) {
                 }
             }
