@@ -10,7 +10,7 @@ namespace QuadeRix {
 	internal sealed class VCardHandler : ContentWriter, IFileMover {
 		ObjectTable hash;
 		bool CardOnly;
-		BitBuffer2.Slot output;
+		BitBuffer2.Slot output = new BitBuffer2.Slot();
 		static string crlf = "\r\n";
 
 		static ObjectTable csvAliases;

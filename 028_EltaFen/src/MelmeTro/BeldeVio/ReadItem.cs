@@ -1,7 +1,7 @@
 using System;
 using MelmeTro;
 using System.IO;
-using EltaFen;
+using QuadeRix;
 
 namespace MelmeTro.BeldeVio
 {
@@ -12,7 +12,7 @@ namespace MelmeTro.BeldeVio
     {
         public string Info()
         {
-            string info = string.Concat("<rsb:info desc='Reads an rsb item from a file.'>", ServiceCatalog.RsbNamespaceDeclaration, "<input name=file desc='The path of the file from which to read the item.' required='true'/><input name=format desc='The format of the file.' values='XML,JSON,RSS,ATOM,VCARD' def='XML'/><input name=cardpropertyonly desc='Indicates whether to output vCard pre-defined properties only.' def='false'/><input name=params:* desc='Specifies parameters for a vCard properties. For example, params:tel@type=WORK.' /><output name=* desc='The output varies depends on the file.'/></rsb:info>");
+            string info = string.Concat("<rsb:info desc='Reads an rsb item from a file.'>", ProfileHelper.RsbNamespaceDecl, "<input name=file desc='The path of the file from which to read the item.' required='true'/><input name=format desc='The format of the file.' values='XML,JSON,RSS,ATOM,VCARD' def='XML'/><input name=cardpropertyonly desc='Indicates whether to output vCard pre-defined properties only.' def='false'/><input name=params:* desc='Specifies parameters for a vCard properties. For example, params:tel@type=WORK.' /><output name=* desc='The output varies depends on the file.'/></rsb:info>");
             return info;
         }
 
@@ -27,20 +27,20 @@ namespace MelmeTro.BeldeVio
                 throw new RSBException("rsb:read", "The file name cannot be null.");
             }
 
-            EntryInfo file = new EntryInfo(filepath);
-            if (!file.o())
+            FileInfoWrapper file = new FileInfoWrapper(filepath);
+            if (!file.Re())
             {
                 throw new RSBException("rsb:read", "Unable to find the file specified.");
             }
 
-            ItemFormat reader = ItemFormat.Create(ctx);
-            FileReaderStream fs = null;
+            ContentWriter reader = ContentWriter.b(ctx);
+            FileReadStream fs = null;
             StreamReader rd = null;
             try
             {
-                fs = new FileReaderStream(filepath);
-                rd = new StreamReader((Stream)fs, WildcardMatcher.GetEncoding(202, 181));
-                reader.Read(rd);
+                fs = new FileReadStream(filepath);
+                rd = new StreamReader((Stream)fs, RsaKeyBase2.GetEncoding(12, '~'));
+                reader.ReadCard(rd);
             }
             catch (Exception)
             {
