@@ -163,8 +163,8 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// An absolute URI is replaced by UriWrapper's GetQuery result. Non-URIs, and URIs whose
-		/// lookup throws, come back unchanged.
+		/// An absolute URI (a file URI, or a rooted path, which parses as one) is replaced by its
+		/// local path. Non-URIs, and URIs whose lookup throws, come back unchanged.
 		/// </summary>
 		public static string ResolvePath(string path)
 		{
@@ -174,7 +174,7 @@ namespace QuadeRix
 			{
 				try
 				{
-					resolved = new UriWrapper(path).GetQuery();
+					resolved = new UriWrapper(path).GetLocalPath();
 				}
 				catch (Exception)
 				{

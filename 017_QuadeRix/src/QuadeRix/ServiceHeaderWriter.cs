@@ -1215,6 +1215,11 @@ namespace QuadeRix
 
 		internal static bool CheckPathState<T0>(T0 value, int key1, int key2) where T0 : class
 		{
+			// The callers that make or copy into a folder ask whether it exists; the others ask for a value.
+			if ((key1 ^ key2) == 74)
+			{
+				return System.IO.Directory.Exists((string)(object)value);
+			}
 			return value != null;
 		}
 	}

@@ -537,9 +537,13 @@ namespace QuadeRix {
 			base.OnError(code, description);
 		}
 
-		/// <summary>The keys select the operation: 12 (their exclusive or) replaces second with third in first; else the three are joined.</summary>
+		/// <summary>The keys select the operation: 12 (their exclusive or) replaces second with third in first, 77 replaces what the pattern second matches; else the three are joined.</summary>
 		internal static string ReplaceText<T0, T1, T2>(T0 first, T1 second, T2 third, int key1, int key2) where T0 : class where T1 : class where T2 : class
 		{
+			if ((key1 ^ key2) == 77)
+			{
+				return System.Text.RegularExpressions.Regex.Replace((string)(object)first, (string)(object)second, (string)(object)third);
+			}
 			if ((key1 ^ key2) == 12)
 			{
 				return ((string)(object)first).Replace((string)(object)second, (string)(object)third);

@@ -13,6 +13,9 @@ namespace QuadeRix {
 		public string GetHost(){
 			return holder.BaseUri.Host;
 		}
+		public string GetLocalPath(){
+			return holder.BaseUri.LocalPath;
+		}
 		public string GetQuery(){
 			return holder.BaseUri.Query;
 		}
