@@ -163,8 +163,8 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// An absolute URI is replaced by its local path. Non-URIs, and URIs whose
-		/// lookup throws, come back unchanged.
+		/// An absolute URI (a file URI, or a rooted path, which parses as one) is replaced by its
+		/// local path. Non-URIs, and URIs whose lookup throws, come back unchanged.
 		/// </summary>
 		public static string ResolvePath(string path)
 		{
