@@ -39,14 +39,13 @@ namespace MelmeTro.Server.Tests
             Hashtable inputs = new Hashtable();
             inputs["name"] = new List<string> { "Ann", "Bob" };
             inputs["greeting"] = new List<string> { "Hi" };
-            string rss = RunThroughEngine("testGreet", inputs);
-            Assert.Contains("<x:text>Hi, Ann!</x:text>", rss);
-            Assert.Contains("<x:text>Hi, Bob!</x:text>", rss);
-            Assert.Contains("<description>Greets each name.</description>", rss);
+            string table = RunThroughEngine("testGreet", inputs);
+            Assert.Contains("##### Item 1#####\n\ntext                 : Hi, Ann!", table);
+            Assert.Contains("##### Item 2#####\n\ntext                 : Hi, Bob!", table);
 
-            rss = RunThroughEngine("testGreet", new Hashtable());
-            Assert.Contains("<rsb:emessage>The attribute name# is required by testGreet.</rsb:emessage>", rss);
-            Assert.DoesNotContain("<item", rss);
+            RSBException e = Assert.Throws<RSBException>(() => RunThroughEngine("testGreet", new Hashtable()));
+            Assert.Equal("rsb:info_check", e.GetCode());
+            Assert.Equal("The attribute name# is required by testGreet.", e.GetMessage());
         }
 
         [Fact]

@@ -41,7 +41,7 @@ namespace QuadeRix
     public IFolderLookup Store;
     public string Issuer;
     public string Thumbprint;
-    public string SerialNumber;
+    public string SerialNumber { get { return G; } set { G = value; } } // the info request, read as G
     public string FriendlyName;
     public byte[] RawData;
     public bool HasPrivateKey;
@@ -65,7 +65,7 @@ namespace QuadeRix
     public string Name;
     public string Description;
     public string Scheme;
-    public string Pattern;
+    public string Pattern { get { return p; } set { p = value; } } // the output format, read as p
     public bool IsArchived;
     public bool IsCached = false;
     public ObjectStack Validity = new ObjectStack();
