@@ -227,7 +227,7 @@ namespace QuadeRix
 
 		public bool HasParameters()
 		{
-			bool result = this.results == null;
+			bool result = this.results != null;
 			return result;
 		}
 

@@ -1,0 +1,194 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace MelmeTro.Server.Tests
+{
+    /// <summary>
+    /// The app and port operations of 017 run by name through the engine, as the console runs them:
+    /// one RSBEngine a call on an app root in a temporary folder, the inputs set, the items handed
+    /// to a callback. appWebStart, which the web application calls first, sets the data folders: the
+    /// users and ports go in "data" beside the app root, the transaction log in its "app_data".
+    /// </summary>
+    public class Part017OpsTests : IClassFixture<Part017OpsTests.AppRoot>
+    {
+        /// <summary>
+        /// The engine's host, and so its app root, is made once a process; the folder is removed
+        /// at the end when the host was made on it.
+        /// </summary>
+        public class AppRoot : IDisposable
+        {
+            public readonly string Folder = Path.Combine(Path.GetTempPath(), "part017ops-" + Guid.NewGuid().ToString("N"));
+
+            public void Dispose()
+            {
+                if (Directory.Exists(Folder) && Path.Combine(Folder, "www") == RSBEngine.GetAppRoot())
+                    Directory.Delete(Folder, true);
+            }
+        }
+
+        private readonly string root;
+        private readonly string unique = Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        public Part017OpsTests(AppRoot app)
+        {
+            root = Path.Combine(app.Folder, "www");
+            Directory.CreateDirectory(root);
+            Call("appWebStart");
+        }
+
+        /// <summary>
+        /// The items of a call, as the engine's callback sees them (the item is reused, so its values
+        /// are copied); an error comes as its RSBException.
+        /// </summary>
+        private sealed class Feed : RSBCallback
+        {
+            public List<Dictionary<string, string>> Items = new List<Dictionary<string, string>>();
+            public RSBException Error;
+
+            public void FireItem(RSBItem item)
+            {
+                Items.Add(item.ListAttrs().Distinct().ToDictionary(name => name, name => item.GetAttr(name)));
+            }
+
+            public string ErrorMessage
+            {
+                get { return Error == null ? null : Error.GetMessage(); }
+            }
+        }
+
+        private Feed Call(string operation, params string[] inputs)
+        {
+            Hashtable args = new Hashtable();
+            for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
+            Feed feed = new Feed();
+            RSBEngine engine = new RSBEngine(root, null);
+            engine.SetResponseCallBack(feed);
+            engine.SetInput(args);
+            try
+            {
+                engine.Call(operation);
+            }
+            catch (RSBException e)
+            {
+                feed.Error = e;
+            }
+            engine.Dispose();
+            return feed;
+        }
+
+        private static Dictionary<string, string> Find(Feed feed, string name, string value)
+        {
+            return feed.Items.FirstOrDefault(i => i.ContainsKey(name) && i[name] == value);
+        }
+
+        [Fact]
+        public void AUserIsCreatedListedAndDeleted()
+        {
+            string user = "u" + unique;
+            Feed created = Call("appCreateUser", "user", user, "privileges", "GET");
+            Assert.Null(created.ErrorMessage);
+            string token = created.Items.Single()["authtoken"];
+            Assert.Equal(20, token.Length);
+
+            Dictionary<string, string> listed = Find(Call("appGetUsers"), "username", user);
+            Assert.NotNull(listed);
+            Assert.Equal(token, listed["authtoken"]);
+            Assert.Equal("GET", listed["method"]);
+            Assert.Equal("True", listed["active"]);
+
+            Assert.Null(Call("appDeleteUser", "user", user).ErrorMessage);
+            Assert.Null(Find(Call("appGetUsers"), "username", user));
+        }
+
+        [Fact]
+        public void AUserNameIsTakenOnce()
+        {
+            string user = "v" + unique;
+            Call("appCreateUser", "user", user);
+            try
+            {
+                Feed again = Call("appCreateUser", "user", user);
+                Assert.Equal("CreateUser", again.Error.GetCode());
+                Assert.Contains("already exist", again.ErrorMessage);
+            }
+            finally
+            {
+                Call("appDeleteUser", "user", user);
+            }
+        }
+
+        [Fact]
+        public void APortIsCreatedListedChangedAndDeleted()
+        {
+            string port = "p" + unique;
+            Feed created = Call("portCreatePort", "portid", port, "porttype", "Script");
+            Assert.Null(created.ErrorMessage);
+            string folder = created.Items.Single()["sendfolder"];
+            Assert.True(Directory.Exists(folder));
+
+            Assert.NotNull(Find(Call("portGetPorts"), "portid", port));
+            Assert.Null(Call("portSetPort", "portid", port, "logdebug", "true").ErrorMessage);
+            Assert.Equal("true", Call("portGetPorts", "portid", port).Items.Single()["logdebug"]);
+
+            Assert.Null(Call("portDeletePort", "portid", port).ErrorMessage);
+            Assert.Null(Find(Call("portGetPorts"), "portid", port));
+            Assert.False(Directory.Exists(folder));
+        }
+
+        [Fact]
+        public void APortIdIsOneFolderName()
+        {
+            string port = "q" + unique;
+            Assert.Contains("Illegal Port Id", Call("portCreatePort", "portid", port + " x", "porttype", "Script").ErrorMessage);
+            Assert.Contains("Unknown port type", Call("portCreatePort", "portid", port, "porttype", "Nothing").ErrorMessage);
+            Call("portCreatePort", "portid", port, "porttype", "Script");
+            try
+            {
+                Assert.Contains("already exists", Call("portCreatePort", "portid", port, "porttype", "Script").ErrorMessage);
+            }
+            finally
+            {
+                Call("portDeletePort", "portid", port);
+            }
+        }
+
+        /// <summary>
+        /// Sending is refused by the licence check of the send operations (no licence is found on
+        /// this system): the file stays in the Send folder and the log gets no entry for it. What a
+        /// send records (SetTransactionLogs, as the send operations call it) the port's log lists.
+        /// </summary>
+        [Fact]
+        public void TheTransactionLogListsWhatASendRecords()
+        {
+            string port = "s" + unique;
+            string folder = Call("portCreatePort", "portid", port, "porttype", "Script").Items.Single()["sendfolder"];
+            try
+            {
+                string file = Path.Combine(folder, "a.txt");
+                File.WriteAllText(file, "hello");
+                Feed sent = Call("scriptportSendFile", "portid", port, "file", "a.txt");
+                Assert.Equal("License", sent.Error.GetCode());
+                Assert.True(File.Exists(file));
+                Assert.Null(Find(Call("portGetTransactionLogs"), "portid", port));
+
+                Assert.Null(Call("portSetTransactionLogs", "portid", port, "messageid", "m" + unique, "direction", "Send", "status", "Sent",
+                    "filename", "a.txt", "filepath", file, "filesize", "5", "timestamp", "2026-12-13T16:00:00").ErrorMessage);
+                Dictionary<string, string> logged = Find(Call("portGetTransactionLogs"), "portid", port);
+                Assert.NotNull(logged);
+                Assert.Equal("m" + unique, logged["messageid"]);
+                Assert.Equal("Send", logged["direction"]);
+                Assert.Equal("Sent", logged["status"]);
+                Assert.Equal("a.txt", logged["filename"]);
+                Assert.Equal("5", logged["filesize"]);
+            }
+            finally
+            {
+                Call("portDeletePort", "portid", port);
+            }
+        }
+    }
+}
