@@ -19,9 +19,6 @@ namespace QuadeRix {
 		public string GetQuery(){
 			return holder.BaseUri.Query;
 		}
-		public string GetLocalPath(){
-			return holder.BaseUri.LocalPath;
-		}
 		public int GetPort(){
 			return holder.BaseUri.Port;
 		}
