@@ -67,6 +67,25 @@ namespace MelmeTro.Server.Tests
             Assert.Throws<RSBException>(() => Run(new lsplit(), "a,b", ","));
         }
 
+        // The console's @format through the engine: over its own table, a writer of the engine
+        // (json, csv) or, for other names, a feed formatter of this part by name.
+        private static string Greet(string format)
+        {
+            Hashtable inputs = new Hashtable();
+            inputs["name"] = new List<string> { "Ann", "B,o\"b" };
+            inputs["@format"] = new List<string> { format };
+            return Part013Tests.RunThroughEngine("testGreet", inputs);
+        }
+
+        [Fact]
+        public void FormatOptionShapesTheConsoleOutput()
+        {
+            Assert.Equal("{\"items\":[{\"text\":\"Hello, Ann!\"},\n{\"text\":\"Hello, B,o\\\"b!\"}]}", Greet("json"));
+            Assert.Equal("text\r\n\"Hello, Ann!\"\r\n\"Hello, B,o\"\"b!\"", Greet("csv"));
+            Assert.Equal("['Hello, Ann!'],['Hello, B,o\\\"b!']", Greet("extjson"));
+            Assert.Contains("<rsb:emessage>Feed formatter bogus could not be found. Using rss to report error.</rsb:emessage>", Greet("bogus"));
+        }
+
         [Fact]
         public void CsvFeedFormatterWritesAHeaderThenOneQuotedLinePerItem()
         {
