@@ -36,7 +36,7 @@ namespace QuadeRix
       if (!TextHelper2.Matches<string, string>(this.state.Handler.GetParent().GetName(), "rsb:select", 501, 450))
         throw new RsbScriptException("rsb:case", "rsb:case cannot be within " + this.state.Handler.GetParent().GetName() + ".", this.state.Handler);
       int index1 = 0;
-      object enumerator = this.state.Handler.Attributes.GetIterator();
+      object enumerator = this.state.Handler.Namespaces.GetIterator();
       while (((ListCursor) enumerator).HasNext())
       {
         ServerEntry current = (ServerEntry) ((ListCursor) enumerator).Next();

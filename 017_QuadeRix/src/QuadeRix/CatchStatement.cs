@@ -43,7 +43,7 @@ namespace QuadeRix
       // The default code is "*". It is replaced only if a code attribute is present, which is the
       // only attribute accepted.
       this.codeExpr = new FormatParser("*", this.state.Handler);
-      object enumerator = this.state.Handler.Attributes.GetIterator();
+      object enumerator = this.state.Handler.Namespaces.GetIterator();
       while (((ListCursor) enumerator).HasNext())
       {
         ServerEntry current = (ServerEntry) ((ListCursor) enumerator).Next();

@@ -27,7 +27,7 @@ namespace QuadeRix
       this.element = node;
       this.elseBranch = (ISyntaxVisitor) null;
       int index = 0;
-      object enumerator = this.element.Attributes.GetIterator();
+      object enumerator = this.element.Namespaces.GetIterator();
       while (((ListCursor) enumerator).HasNext())
       {
         ServerEntry current = (ServerEntry) ((ListCursor) enumerator).Next();

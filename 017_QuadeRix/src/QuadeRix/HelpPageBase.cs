@@ -42,7 +42,7 @@ namespace QuadeRix
 			}
 			fileBeingParsed = node.scope.fallbackText;
 			workingDirectory = node.scope.defaultPrefix;
-			ListCursor cursor = (ListCursor)node.Attributes.GetIterator();
+			ListCursor cursor = (ListCursor)node.Namespaces.GetIterator();
 			while (cursor.HasNext())
 			{
 				ServerEntry attribute = (ServerEntry)cursor.Next();

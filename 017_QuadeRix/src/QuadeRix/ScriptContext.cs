@@ -735,7 +735,12 @@ namespace QuadeRix
 				}
 				else if (TextHelper2.Matches<string, string>(name, "@console", 181, 130))
 				{
-					Format.Pattern = "console";
+					// The console gives @console on every run: a format it is given with (@json ...)
+					// wins, in whatever order the input's names come.
+					if (Format.Pattern == null)
+					{
+						Format.Pattern = "console";
+					}
 				}
 				else if (TextHelper2.Matches<string, string>(name, "@csv-x", 562, 517))
 				{

@@ -82,14 +82,15 @@ namespace QuadeRix
       return nsoftware.Sys.Internal.Public.CertLib.GetPublicKeyBlob(keyInfo) as byte[];
     }
 
-    // The state a script context keeps while it runs, by the names the engine reads it under.
+    // The state a script context keeps while it runs, by the names the engine reads it under;
+    // the format options (ScriptContext.ApplyFormatOptions) are the named fields above.
     public string D;
     public string l;
     public string j;
-    public string p;
-    public string G;
-    public string E;
-    public string O;
+    public string p { get { return Pattern; } set { Pattern = value; } }
+    public string G { get { return SerialNumber; } set { SerialNumber = value; } }
+    public string E { get { return Scheme; } set { Scheme = value; } }
+    public string O { get { return Container; } set { Container = value; } }
     public string B;
     public string ContentType;
     public string khf;
@@ -106,10 +107,10 @@ namespace QuadeRix
     public byte[] khc;
     public object C;
     public object u;
-    public object H;
+    public object H { get { return KeyUsage; } set { KeyUsage = (string)value; } }
     public bool o;
     public bool F;
-    public bool K;
+    public bool K { get { return IsExportable; } set { IsExportable = value; } }
     public bool khi;
     public bool R;
     public UntypedList A = new UntypedList();
