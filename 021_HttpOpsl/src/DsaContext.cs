@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using MelmeTro;
+using QuadeRix;
 
 namespace HttpOpsl
 {
@@ -23,13 +24,13 @@ namespace HttpOpsl
 			internal bool Done;
 		}
 
-		protected internal ObjectList items = new ObjectList();
+		protected internal UntypedList items = new UntypedList();
 
 		protected internal RSBContext context = null;
 
 		protected internal byte[] data = null;
 
-		protected internal ObjectList results = new ObjectList();
+		protected internal UntypedList results = new UntypedList();
 
 		protected internal bool enabled = true;
 
@@ -54,10 +55,10 @@ namespace HttpOpsl
 			{
 				if (!OAuthValidator.p(logFile))
 				{
-					SharedLogFile log = SharedLogFile.Find(logFile) as SharedLogFile;
+					SinkEventSession log = SinkEventSession.Find(logFile) as SinkEventSession;
 					if (log != null)
 					{
-						log.WriteFormat(4, "User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}", new string[3] { trustedCert, OAuthValidator.Ga(serverCert), OAuthValidator.S(accepted) });
+						log.WriteEntryWithFields(4, "User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}", new string[3] { trustedCert, OAuthValidator.Ga(serverCert), OAuthValidator.S(accepted) });
 					}
 				}
 			}
@@ -73,53 +74,53 @@ namespace HttpOpsl
 			try
 			{
 				trusted = trustedCert;
-				bool useSetting = trusted != null && FileReadStream.GetStringLength<string>(trusted, 521, '\u0218') > 0 && !StringMatcher.y<string, string>(NodeContext.NormalizeCase<string>(trusted, '\u00C2', '\u00AC'), "trusted", '\u0124', 359);
+				bool useSetting = trusted != null && trusted.Length > 0 && !string.Equals(trusted.ToLower(), "trusted");
 				if (!useSetting)
 				{
 					LogCertificateCheck(logFile, trusted, serverCert, result);
 					return result;
 				}
-				if (StringMatcher.y<string, string>(trusted, "*", '\u02E7', 676))
+				if (string.Equals(trusted, "*"))
 				{
 					LogCertificateCheck(logFile, trusted, serverCert, true);
 					return true;
 				}
-				CertCipherNameResolver resolver = new CertCipherNameResolver();
-				resolver.f(serverCert);
-				string thumbprint = TextReplacer.A<string, string, string>(TextReplacer.A<string, string, string>(trusted, " ", "", 28, 54), ":", "", 54, 28);
-				if (EncodingHelper.EqualsIgnoreCase(thumbprint, resolver.G()))
+				KeyStoreClient2 resolver = new KeyStoreClient2();
+				resolver.SendBytes(serverCert);
+				string thumbprint = trusted.Replace(" ", "").Replace(":", "");
+				if (TextCodec.EqualsIgnoreCase(thumbprint, resolver.ReadEnumerableText()))
 				{
 					result = true;
 				}
-				else if (EncodingHelper.EqualsIgnoreCase(thumbprint, resolver.A()))
+				else if (TextCodec.EqualsIgnoreCase(thumbprint, resolver.ReadEquatable()))
 				{
 					result = true;
 				}
-				else if (KeyFileReader.MatchesPrefix<string, string>(trusted, "-----BEGIN RSA PUBLIC KEY-----", '\u0265', 625))
+				else if (trusted.StartsWith("-----BEGIN RSA PUBLIC KEY-----", StringComparison.Ordinal))
 				{
-					string publicKey = TextReplacer.A<string, string, string>(trusted, " ", "\r\n", 679, 653);
-					publicKey = TextReplacer.A<string, string, string>(publicKey, "\r\nRSA\r\nPUBLIC\r\n", " RSA PUBLIC ", 637, 599);
-					if (KeyFileReader.MatchesPrefix<string, string>(publicKey, "\r", '\u02C7', 723))
+					string publicKey = trusted.Replace(" ", "\r\n");
+					publicKey = publicKey.Replace("\r\nRSA\r\nPUBLIC\r\n", " RSA PUBLIC ");
+					if (publicKey.StartsWith("\r", StringComparison.Ordinal))
 					{
-						publicKey = EncodingHelper.SubstringFrom(publicKey, 1);
+						publicKey = publicKey.Substring(1);
 					}
-					if (KeyFileReader.MatchesPrefix<string, string>(publicKey, "\n", '\u02BC', 680))
+					if (publicKey.StartsWith("\n", StringComparison.Ordinal))
 					{
-						publicKey = EncodingHelper.SubstringFrom(publicKey, 1);
+						publicKey = publicKey.Substring(1);
 					}
-					if (!SubjectAltName.MatchesName<string, string>(publicKey, "\r\n", 542, '\u027E'))
+					if (!publicKey.EndsWith("\r\n"))
 					{
-						publicKey = FeedbackTransformBase.JoinParts<string, string>(publicKey, "\r\n", '\u012C', 307);
+						publicKey = publicKey + "\r\n";
 					}
-					if (StringMatcher.y<string, string>(resolver.w(), publicKey, '\u01E2', 417))
+					if (string.Equals(resolver.ReadChars(), publicKey))
 					{
 						result = true;
 					}
 				}
-				else if (KeyFileReader.MatchesPrefix<string, string>(trusted, "-----BEGIN CERTIFICATE-----", '\u02A7', 691))
+				else if (trusted.StartsWith("-----BEGIN CERTIFICATE-----", StringComparison.Ordinal))
 				{
-					byte[] trustedBytes = IdeaCore.GetBytesFromText<string, Encoding>(new ASCIIEncoding(), TextReplacer.A<string, string, string>(TextReplacer.A<string, string, string>(trusted, " ", "", 925, 951), "\r\n", "", 110, 68), '\u020F', 628) as byte[];
-					byte[] serverBytes = IdeaCore.GetBytesFromText<string, Encoding>(new ASCIIEncoding(), TextReplacer.A<string, string, string>(TextReplacer.A<string, string, string>(OAuthValidator.Gd(serverCert), " ", "", 903, 941), "\r\n", "", 459, 481), '\u0254', 559) as byte[];
+					byte[] trustedBytes = new ASCIIEncoding().GetBytes(trusted.Replace(" ", "").Replace("\r\n", ""));
+					byte[] serverBytes = new ASCIIEncoding().GetBytes(OAuthValidator.Gd(serverCert).Replace(" ", "").Replace("\r\n", ""));
 					result = true;
 					if (trustedBytes.Length != serverBytes.Length)
 					{
@@ -140,9 +141,9 @@ namespace HttpOpsl
 				else
 				{
 					result = true;
-					resolver = new CertCipherNameResolver();
-					resolver.p(trusted);
-					if (resolver.v().Length != serverCert.Length)
+					resolver = new KeyStoreClient2();
+					resolver.SendText(trusted);
+					if (resolver.ReadBytes().Length != serverCert.Length)
 					{
 						result = false;
 					}
@@ -150,7 +151,7 @@ namespace HttpOpsl
 					{
 						for (int j = 0; j < serverCert.Length; j++)
 						{
-							if (serverCert[j] != resolver.v()[j])
+							if (serverCert[j] != resolver.ReadBytes()[j])
 							{
 								result = false;
 								break;
@@ -171,10 +172,10 @@ namespace HttpOpsl
 		{
 			IComparable logFile = ctx.GetInput("logfile");
 			int verbosity = OAuthValidator.y(ctx.GetInput("verbosity"), 1);
-			SharedLogFile log = null;
+			SinkEventSession log = null;
 			if ((verbosity > 1 && !OAuthValidator.p((string)logFile)) ? true : false)
 			{
-				log = SharedLogFile.Acquire((string)logFile as string, verbosity, null);
+				log = SinkEventSession.Acquire((string)logFile as string, verbosity, null);
 			}
 			try
 			{
@@ -182,15 +183,28 @@ namespace HttpOpsl
 			}
 			finally
 			{
-				if ((log is SharedLogFile) ? true : false)
+				if ((log is SinkEventSession) ? true : false)
 				{
-					SharedLogFile.Release(log.GetPath());
+					SinkEventSession.Release(log.GetUrl());
 				}
 			}
 		}
 
 		protected virtual void ExecInner(RSBContext ctx)
 		{
+		}
+
+		/// <summary>Execute under the name the HttpOps operations call.</summary>
+		public void handleRSBExceptions(RSBContext ctx)
+		{
+			Execute(ctx);
+		}
+
+		/// <summary>The context under the name the HttpOps operations set.</summary>
+		protected internal RSBContext ctx
+		{
+			get { return context; }
+			set { context = value; }
 		}
 	}
 }

@@ -109,6 +109,18 @@ namespace HttpOpsl
 			return ToBase64(data);
 		}
 
+		/// <summary>"True" or "False", as the certificate log writes a verdict.</summary>
+		public static string S(bool value)
+		{
+			return value ? "True" : "False";
+		}
+
+		/// <summary>The certificate as PEM text (base-64 between the CERTIFICATE lines).</summary>
+		public static string Gd(byte[] certificate)
+		{
+			return "-----BEGIN CERTIFICATE-----\r\n" + Convert.ToBase64String(certificate, Base64FormattingOptions.InsertLineBreaks) + "\r\n-----END CERTIFICATE-----\r\n";
+		}
+
 		/// <summary>True when a file stands at the path.</summary>
 		public static bool c(string path)
 		{

@@ -724,20 +724,20 @@ internal sealed class Core
     /// pairs with the unfiltered names, for example "a=1;b=2;". An empty table still sets
     /// "allcookies" to "".
     /// </summary>
-    public static void PrintCookies(RSBContext ctx, PropertyTable Cookies)
+    public static void PrintCookies(RSBContext ctx, QuadeRix.ObjectTable Cookies)
     {
         string allCookies= "";
-        ListCursor keys= Cookies.GetKeys();
-        while (keys.HasMore())
+        QuadeRix.ListCursor keys= Cookies.KeyList();
+        while (keys.HasNext())
         {
             string name= (string)keys.Next();
             string value;
-            if (Cookies.Get(name) is ObjectList)
+            if (Cookies.Get(name) is System.Collections.ArrayList)
             {
-                ObjectList values= (ObjectList)Cookies.Get(name);
-                for (int i= 0; i < values.GetCount(); i++)
+                System.Collections.ArrayList values= (System.Collections.ArrayList)Cookies.Get(name);
+                for (int i= 0; i < values.Count; i++)
                 {
-                    value= (string)values.GetItem(i);
+                    value= (string)values[i];
                     ctx.SetOutput(NamespaceScopes.JoinStrings<string, string, string>("cookie:", MakeValidAttributeName(name), "#", 349, 267), value);
                     // The original cookie name is used here, not the filtered one, so the combined
                     // string keeps characters the per-cookie outputs drop.
@@ -756,19 +756,19 @@ internal sealed class Core
     /// <summary>
     /// Same naming scheme as PrintCookies, but with the "header:" prefix and no combined output.
     /// </summary>
-    public static void PrintHeaders(RSBContext ctx, PropertyTable Headers)
+    public static void PrintHeaders(RSBContext ctx, QuadeRix.ObjectTable Headers)
     {
-        ListCursor keys= Headers.GetKeys();
-        while (keys.HasMore())
+        QuadeRix.ListCursor keys= Headers.KeyList();
+        while (keys.HasNext())
         {
             string name= (string)keys.Next();
             string value;
-            if (Headers.Get(name) is ObjectList)
+            if (Headers.Get(name) is System.Collections.ArrayList)
             {
-                ObjectList values= (ObjectList)Headers.Get(name);
-                for (int i= 0; i < values.GetCount(); i++)
+                System.Collections.ArrayList values= (System.Collections.ArrayList)Headers.Get(name);
+                for (int i= 0; i < values.Count; i++)
                 {
-                    value= (string)values.GetItem(i);
+                    value= (string)values[i];
                     ctx.SetOutput(NamespaceScopes.JoinStrings<string, string, string>("header:", MakeValidAttributeName(name), "#", 205, 155), value);
                 }
             }

@@ -1,11 +1,12 @@
 using System;
 using System.Net;
 using HttpOpsl;
+using QuadeRix;
 
 namespace MelmeTro.HttpOps {
 	public class Form : DsaContext, RSBOperation {
-		private PropertyTable _Cookies = new PropertyTable();
-		private PropertyTable _Headers = new PropertyTable();
+		private ObjectTable _Cookies = new ObjectTable();
+		private ObjectTable _Headers = new ObjectTable();
 
 		public string Info() {
 			return "<rsb:info desc='Post data to a Web form using the HTTP post method.'>"
@@ -26,7 +27,7 @@ namespace MelmeTro.HttpOps {
 		}
 
 		protected override void ExecInner(RSBContext ctx) {
-			HttpRequest2 request = null;
+			RssHttpClient request = null;
 
 			// Use SSL path if defined
 			if (OAuthValidator.isSecureRun())
@@ -34,7 +35,7 @@ namespace MelmeTro.HttpOps {
 
 			base.ctx = ctx;
 			string[] formInputs = ctx.GetInputItem().ListAttrs("form:*");
-			request = new HttpRequest2( ctx.GetInputItem() );
+			request = new RssHttpClient( ctx.GetInputItem() );
 			request.SetContentType( ctx.GetInput("contenttype"));
 			 
 			for ( int i = 0; i < formInputs.Length; i++ ) {
@@ -50,20 +51,20 @@ namespace MelmeTro.HttpOps {
 				OAuthSettings authorization = OAuthSettings.getAuth( ctx );
 
 				// Add authorization headers
-				request.AddHeader( "Authorization" , AuthHeaderBuilder.generateAuthSignature( authorization , "POST" , request.GetRequestUrl() ) );
+				request.AddHeader( "Authorization" , AuthHeaderBuilder.generateAuthSignature( authorization , "POST" , request.GetUrl() ) );
 			}
 				
-			request.PostForText();
+			request.Post();
 			ctx.SetOutput("statuscode", request.GetStatusLine());
 
-			string response = request.ResponseText();
+			string response = request.GetResponseText();
 			ctx.SetOutput("rss:guid", Core.Hash(response));
 
 
-			if ( !request.GetResponseMediaType().Equals("") && !request.GetResponseId().Equals(""))
+			if ( !request.GetResponseMimeType().Equals("") && !request.GetResponseFileName().Equals(""))
 			{
-				ctx.SetOutput("ssl:issuer", request.GetResponseMediaType());
-				ctx.SetOutput("ssl:subject", request.GetResponseId());
+				ctx.SetOutput("ssl:issuer", request.GetResponseMimeType());
+				ctx.SetOutput("ssl:subject", request.GetResponseFileName());
 			}
 
 			this._Cookies = request.GetCookies();

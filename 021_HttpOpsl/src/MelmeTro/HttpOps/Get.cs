@@ -1,12 +1,13 @@
 using System;
 using System.Net;
 using HttpOpsl;
+using QuadeRix;
 
 namespace MelmeTro.HttpOps {
 	public class Get : DsaContext, RSBOperation {
 
-		private PropertyTable _Cookies = new PropertyTable();
-		private PropertyTable _Headers = new PropertyTable();
+		private ObjectTable _Cookies = new ObjectTable();
+		private ObjectTable _Headers = new ObjectTable();
 		
 		public string Info() {
 			return "<rsb:info desc='Get a document from the Web using the HTTP get method.'>"
@@ -24,14 +25,14 @@ namespace MelmeTro.HttpOps {
 			this.handleRSBExceptions(ctx);
 		}
 		protected override void ExecInner(RSBContext ctx) {
-			HttpRequest2 request = null;
+			RssHttpClient request = null;
 
 			// Use SSL path if defined
 			if (OAuthValidator.isSecureRun())
 				OAuthValidator.handleSSLRunFlow(ctx, new string[] { "localfile" });
 
 			base.ctx = ctx;
-			request = new HttpRequest2( ctx.GetInputItem() );
+			request = new RssHttpClient( ctx.GetInputItem() );
 
 			String version = ctx.GetInput("version");
 			if ( !OAuthValidator.IsNullOrEmpty( version)
@@ -40,16 +41,16 @@ namespace MelmeTro.HttpOps {
 				OAuthSettings authorization = OAuthSettings.getAuth( ctx );
 
 				// Add authorization headers
-				request.AddHeader( "Authorization" , AuthHeaderBuilder.generateAuthSignature( authorization , "GET" , request.GetRequestUrl() ) );
+				request.AddHeader( "Authorization" , AuthHeaderBuilder.generateAuthSignature( authorization , "GET" , request.GetUrl() ) );
 			}
 				
 			//Read response text
-			string response = request.GetText();
+			string response = request.Get();
 
 			// write result to file
 			string localfile = ctx.GetInput("localfile") ;
 			if ( !OAuthValidator.IsNullOrEmpty( localfile) ) {
-				OAuthValidator.WriteStreamToFile( ctx , request.ResponseBytes(),
+				OAuthValidator.WriteStreamToFile( ctx , request.GetResponseBytes(),
 										 ctx.MapPath( localfile ) );
 			}
 
@@ -57,10 +58,10 @@ namespace MelmeTro.HttpOps {
 			this._Headers = request.GetResponseHeaders();
 			ctx.SetOutput("statuscode", request.GetStatusLine());
 			ctx.SetOutput("rss:guid", Core.Hash(response));
-			if ( !request.GetResponseMediaType().Equals("") && !request.GetResponseId().Equals("") )
+			if ( !request.GetResponseMimeType().Equals("") && !request.GetResponseFileName().Equals("") )
 			{
-				ctx.SetOutput("ssl:issuer", request.GetResponseMediaType());
-				ctx.SetOutput("ssl:subject", request.GetResponseId());
+				ctx.SetOutput("ssl:issuer", request.GetResponseMimeType());
+				ctx.SetOutput("ssl:subject", request.GetResponseFileName());
 			}
 			Core.PrintCookies( ctx, this._Cookies );
 			Core.PrintHeaders( ctx, this._Headers );

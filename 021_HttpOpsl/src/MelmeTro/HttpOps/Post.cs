@@ -4,11 +4,12 @@ using System.Text;
 
 using System.IO;
 using HttpOpsl;
+using QuadeRix;
 
 namespace MelmeTro.HttpOps {
 	public class Post : DsaContext, RSBOperation {
-		private PropertyTable _Cookies = new PropertyTable();
-		private PropertyTable _Headers = new PropertyTable();
+		private ObjectTable _Cookies = new ObjectTable();
+		private ObjectTable _Headers = new ObjectTable();
 
 		public string Info() {
 			return "<rsb:info desc='Post data to a URL using the HTTP post method.'>"
@@ -29,14 +30,14 @@ namespace MelmeTro.HttpOps {
 		}
 
 		protected override void ExecInner(RSBContext ctx) {
-			HttpRequest2 request = null;
+			RssHttpClient request = null;
 
 			// Use SSL path if defined
 			if (OAuthValidator.isSecureRun())
 				OAuthValidator.handleSSLRunFlow(ctx, null);
 
 			base.ctx = ctx;
-			request = new HttpRequest2( ctx.GetInputItem() );
+			request = new RssHttpClient( ctx.GetInputItem() );
 			string postdata = ctx.GetInput("postdata");
 			string contenttype = ctx.GetInput("contenttype");
 			string version = ctx.GetInput("version");
@@ -61,7 +62,7 @@ namespace MelmeTro.HttpOps {
 					bool isFormData = ctx.GetInput("formencoding").ToUpper().Equals("FORMDATA");
 					if ( isFormData ) {
 						// Set type
-						request.SetBodyMode("MULTIPARTFORMDATA");
+						request.SetRequestType("MULTIPARTFORMDATA");
 					}
 
 					for ( int i = 0; i < paramNameCount; i++ ) {
@@ -72,10 +73,7 @@ namespace MelmeTro.HttpOps {
 							if ( value.ToLower().StartsWith("file:///")) {
 								// File attachment special case
 								try {
-									request.AddFormData( 
-										name ,
-										OAuthValidator.GetStreamFromDataSource(new ByteHolder( value.Substring(8))) 
-										);
+									request.UploadFile( name , value.Substring(8) );
 								} catch ( Exception e) {
 									throw new WrappedBusException("Unable to open the file.");
 								}
@@ -118,7 +116,7 @@ namespace MelmeTro.HttpOps {
 			}
 
 			if ( tempPostData.Length > 0 ) {
-				request.LoadFromUrl( tempPostData.ToString() );
+				request.SetPostData( tempPostData.ToString() );
 			}
 
 			// Check for OAuth authorization
@@ -128,15 +126,15 @@ namespace MelmeTro.HttpOps {
 				OAuthSettings authorization = OAuthSettings.getAuth( ctx);
 				authorization.setContentType(contenttype);
 				if ( tempPostData.Length > 0 )
-					authorization.setRequestMessage( request.GetEffectiveUrl() );
+					authorization.setRequestMessage( request.GetPostData() );
 
 				// Add authorization headers
-				request.AddHeader( "Authorization" , AuthHeaderBuilder.generateAuthSignature( authorization , "POST" , request.GetRequestUrl() ) );
+				request.AddHeader( "Authorization" , AuthHeaderBuilder.generateAuthSignature( authorization , "POST" , request.GetUrl() ) );
 			}
 			request.SetContentType(contenttype);
 
 			// Read response
-			String response = request.PostForText();
+			String response = request.Post();
 
 
 			this._Cookies = request.GetCookies();
@@ -144,10 +142,10 @@ namespace MelmeTro.HttpOps {
 
 			ctx.SetOutput("statuscode", request.GetStatusLine());
 			ctx.SetOutput("rss:guid", Core.Hash(response));
-			if ( !request.GetResponseMediaType().Equals("") && !request.GetResponseId().Equals(""))
+			if ( !request.GetResponseMimeType().Equals("") && !request.GetResponseFileName().Equals(""))
 			{
-				ctx.SetOutput("ssl:issuer", request.GetResponseMediaType());
-				ctx.SetOutput("ssl:subject", request.GetResponseId());
+				ctx.SetOutput("ssl:issuer", request.GetResponseMimeType());
+				ctx.SetOutput("ssl:subject", request.GetResponseFileName());
 			}
 
 			Core.PrintCookies( ctx, this._Cookies );

@@ -2,12 +2,13 @@ using System;
 using System.Net;
 using System.Text;
 using HttpOpsl;
+using QuadeRix;
 
 namespace MelmeTro.HttpOps {
     public class Put : DsaContext, RSBOperation {
 
-        private PropertyTable _Cookies = new PropertyTable();
-        private PropertyTable _Headers = new PropertyTable();
+        private ObjectTable _Cookies = new ObjectTable();
+        private ObjectTable _Headers = new ObjectTable();
         public string Info() {
 			return "<rsb:info desc='Put a Web document using the HTTP put method. (Usually requires authentication.)'>"
 				 + Core.COMMON
@@ -27,12 +28,12 @@ namespace MelmeTro.HttpOps {
         }
 
         protected override void ExecInner(RSBContext ctx) {
-            HttpRequest2 request = new HttpRequest2( ctx.GetInputItem() );
+            RssHttpClient request = new RssHttpClient( ctx.GetInputItem() );
 
             // Use SSL path if defined
             if (OAuthValidator.isSecureRun()) {
 				OAuthValidator.handleSSLRunFlow(ctx, null);
-				request.SetKeepAlive( false );
+				request.SetBlocking( false );
 			}
             
             base.ctx = ctx;
@@ -82,7 +83,7 @@ namespace MelmeTro.HttpOps {
 				}
 			}
 
-            request.LoadFromUrl( tempPutData.ToString() );
+            request.SetPostData( tempPutData.ToString() );
 
             // Check for OAuth authorization
 			if ( !OAuthValidator.IsNullOrEmpty( version)
@@ -91,26 +92,26 @@ namespace MelmeTro.HttpOps {
 				OAuthSettings authorization = OAuthSettings.getAuth( ctx);
 				authorization.setContentType(contenttype);
 				if ( tempPutData.Length > 0 )
-					authorization.setRequestMessage( request.GetEffectiveUrl() );
+					authorization.setRequestMessage( request.GetPostData() );
 
 				// Add authorization headers
-				request.AddHeader( "Authorization" , AuthHeaderBuilder.generateAuthSignature( authorization , "PUT" , request.GetRequestUrl() ) );
+				request.AddHeader( "Authorization" , AuthHeaderBuilder.generateAuthSignature( authorization , "PUT" , request.GetUrl() ) );
 			}
 
 			request.SetContentType(contenttype);
 
 			//Read response text
-			string response = request.PutForText();
+			string response = request.Put();
 
             this._Cookies = request.GetCookies();
             this._Headers = request.GetResponseHeaders();
 
             ctx.SetOutput("statuscode", request.GetStatusLine());
             ctx.SetOutput("rss:guid", Core.Hash(response));
-            if ( !request.GetResponseMediaType().Equals("") && !request.GetResponseId().Equals(""))
+            if ( !request.GetResponseMimeType().Equals("") && !request.GetResponseFileName().Equals(""))
             {
-                ctx.SetOutput("ssl:issuer", request.GetResponseMediaType());
-                ctx.SetOutput("ssl:subject", request.GetResponseId());
+                ctx.SetOutput("ssl:issuer", request.GetResponseMimeType());
+                ctx.SetOutput("ssl:subject", request.GetResponseFileName());
             }
 
             Core.PrintCookies( ctx, this._Cookies );
