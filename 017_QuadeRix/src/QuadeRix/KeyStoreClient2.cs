@@ -7,16 +7,16 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class KeyStoreClient2 : System.IDisposable
 	{
-		private readonly CertificateRecord certificate = new CertificateRecord();
+		private CertificateRecord certificate = new CertificateRecord();
 
 		public void SendBytes(byte[] data)
 		{
-			certificate.LoadFromData(data);
+			certificate = new CertificateRecord(data);
 		}
 
 		public void SendText(string text)
 		{
-			certificate.LoadFromData(EncodingHelper.EncodeDefault(text));
+			certificate = new CertificateRecord(EncodingHelper.EncodeDefault(text));
 		}
 
 		public byte[] ReadBytes()
