@@ -16,17 +16,34 @@ namespace MelmeTro.Server.Tests
     public class Part017OpsTests : IClassFixture<Part017OpsTests.AppRoot>
     {
         /// <summary>
-        /// The engine's host, and so its app root, is made once a process; the folder is removed
-        /// at the end when the host was made on it.
+        /// The engine's host, and so its app root, is made once a process, by the first engine: the
+        /// folders the operations make are those of the root the host has (the temporary one, unless
+        /// another test made the host first); the ones that were not there before go at the end.
         /// </summary>
         public class AppRoot : IDisposable
         {
-            public readonly string Folder = Path.Combine(Path.GetTempPath(), "part017ops-" + Guid.NewGuid().ToString("N"));
+            private readonly string folder = Path.Combine(Path.GetTempPath(), "part017ops-" + Guid.NewGuid().ToString("N"));
+            private readonly List<string> made = new List<string>();
+
+            public AppRoot()
+            {
+                Directory.CreateDirectory(Path.Combine(folder, "www"));
+                new RSBEngine(Path.Combine(folder, "www"), null).Dispose();
+                string root = Path.GetFullPath(RSBEngine.GetAppRoot()).TrimEnd(Path.DirectorySeparatorChar);
+                made.Add(folder);
+                foreach (string dir in new[] { Path.Combine(Path.GetDirectoryName(root), "data"), Path.Combine(root, "app_data") })
+                    if (!Directory.Exists(dir)) made.Add(dir);
+            }
+
+            public string Root
+            {
+                get { return Path.Combine(folder, "www"); }
+            }
 
             public void Dispose()
             {
-                if (Directory.Exists(Folder) && Path.Combine(Folder, "www") == RSBEngine.GetAppRoot())
-                    Directory.Delete(Folder, true);
+                foreach (string dir in made)
+                    if (Directory.Exists(dir)) Directory.Delete(dir, true);
             }
         }
 
@@ -35,8 +52,7 @@ namespace MelmeTro.Server.Tests
 
         public Part017OpsTests(AppRoot app)
         {
-            root = Path.Combine(app.Folder, "www");
-            Directory.CreateDirectory(root);
+            root = app.Root;
             Call("appWebStart");
         }
 
