@@ -31,8 +31,8 @@ namespace MelmeTro.Server.Tests
                     engine.Call("BeldeVio.ReadItem");
                 }
                 string rss = Encoding.UTF8.GetString(output.ToArray());
-                Assert.Contains("<rsb:fn#1>Ann Lee</rsb:fn#1>", rss);
-                Assert.Contains("<rsb:tel#1>+1-555-1234</rsb:tel#1>", rss);
+                Assert.Contains("<rsb:fn>Ann Lee</rsb:fn>", rss);
+                Assert.Contains("<rsb:tel>+1-555-1234</rsb:tel>", rss);
                 Assert.Contains("<title>Ann Lee</title>", rss);
                 Assert.DoesNotContain("rsb:ecode", rss);
             }
