@@ -148,7 +148,7 @@ namespace ZipOpsc
 
     internal sealed class PpmdDecoder : Inflater
     {
-        private PpmdModel model;
+        private QuadeRix.PpmdModel model;
         private long memorySize = 0L;
 
         public PpmdDecoder(long memorySize)
@@ -174,7 +174,7 @@ namespace ZipOpsc
                             throw new ZipException(101, "Bad model order.");
                         if (memory < 1 || memory > 256)
                             throw new ZipException(101, "Bad allocation size.");
-                        this.model = new PpmdModel(order, memory);
+                        this.model = new QuadeRix.PpmdModel(order, memory);
                         // Two bytes are held back from the memory budget before the model is
                         // allocated.
                         if (!this.model.d(this.memorySize - 2L))

@@ -9,26 +9,19 @@ namespace ZipOpsc
 	/// </summary>
 	internal sealed class BlowfishEcbTransform : BlockCipherEncryptorBase
 	{
-		private ZipEntryData.aw boxes;
+		private readonly Org.BouncyCastle.Crypto.Engines.BlowfishEngine engine = new Org.BouncyCastle.Crypto.Engines.BlowfishEngine();
 
 		internal BlowfishEcbTransform(byte[] key, byte[] garble, System.Security.Cryptography.CipherMode mode, System.Security.Cryptography.PaddingMode padding) : base(garble, 8, 8, mode, padding)
 		{
-			// Blowfish needs 18 subkeys and four 256-entry tables; all five must exist before bO.x
-			// fills them from the key.
-			this.U = new uint[18UL];
-			uint[] array = new uint[256UL];
-			this.boxes.h = array;
-			this.E = new uint[256UL];
-			this.n = new uint[256UL];
-			this.q = new uint[256UL];
-			bO.x(key, this.U, this.boxes.h, this.E, this.n, this.q);
+			// BouncyCastle's Blowfish engine holds the 18 subkeys and the four tables built from the key.
+			engine.Init(true, new Org.BouncyCastle.Crypto.Parameters.KeyParameter(key));
 			this.N = true;
 			this.ca = true;
 		}
 
 		protected override void ProcessBlock()
 		{
-			bO.F(this.cd, this.U, this.boxes.h, this.E, this.n, this.q);
+			engine.ProcessBlock(this.cd, 0, this.cd, 0);
 		}
 
 		/// <summary>

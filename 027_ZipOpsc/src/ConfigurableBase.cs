@@ -41,7 +41,7 @@ namespace ZipOpsc {
 			NewLineBytes = PemEncoding.EncodeDefault(NewLine);
 			BackslashText = @"\";
 			try {
-				RuntimeProbe.l<string>("os.name", 567, 523);
+				QuadeRix.Worksheet.RowColumnFormats.ReadConfigSection<string>("os.name", 567, (char)523);
 			} catch (Exception) {
 			}
 
@@ -194,12 +194,12 @@ namespace ZipOpsc {
 					return "" + FipsCompliantEnabled;
 				}
 				FipsCompliantEnabled = config.AsBool();
-				CryptoConfigBase.E(FipsCompliantEnabled);
+				QuadeRix.CryptoProvider.SelectProvider(FipsCompliantEnabled);
 			} else if (config.MatchesName("CryptoProvider")) {
 				if (config.IsFlag()) {
-					return CryptoConfigBase.s().a();
+					return QuadeRix.CryptoProvider.GetActiveProvider().GetProviderName();
 				}
-				CryptoConfigBase.n(config.Value());
+				QuadeRix.CryptoProvider.ApplyProvider(config.Value());
 			} else if (config.MatchesName("charset") || config.MatchesName("encoding")) {
 				if (config.IsFlag()) {
 					return GetStringSetting();

@@ -9,9 +9,10 @@ namespace ZipOpsc {
 * Looks up crypto algorithms on a configured provider by calling its methods by name.
 */
 internal sealed class ReflectionCryptoConfig
-    : CryptoConfigBase
+    : QuadeRix.CryptoProvider
 {
     private readonly object cryptoAPIInstance;
+    private string name;
 
     private static string NormalizeMethodName(string methodName)
     {
@@ -89,21 +90,21 @@ internal sealed class ReflectionCryptoConfig
         cryptoAPIInstance = null;
         // The provider is created from the resolved name before the name is stored, so a failing
         // provider leaves no configured instance behind.
-        cryptoAPIInstance = CryptoConfigBase.CreateProvider(TypeLookup.Resolve<string>(n, 130, 172));
+        cryptoAPIInstance = QuadeRix.CryptoProvider.CreateInstance(QuadeRix.XmlDecryptionHandler.ResolveType<string>(n, 130, 172));
         name = n;
     }
 
-    public override string GetConfigName()
+    public override string GetProviderName()
     {
         return name;
     }
 
-    public override IList GetAsymmetricAlgorithms()
+    public override IList GetAsymmetricNames()
     {
         return (IList)CallMethod(cryptoAPIInstance, "getAsymmetricAlgorithms", null);
     }
 
-    public override IList GetHashAlgorithms()
+    public override IList GetHashNames()
     {
         return (IList)CallMethod(cryptoAPIInstance, "getHashAlgorithms", null);
     }
@@ -112,7 +113,7 @@ internal sealed class ReflectionCryptoConfig
     /// A provider without a TLS-specific list still answers; any failure of that call falls back to
     /// the general hash list.
     /// </summary>
-    public override IList GetTlsHashAlgorithms()
+    public override IList GetTlsHashNames()
     {
         try
         {
@@ -120,36 +121,36 @@ internal sealed class ReflectionCryptoConfig
         }
         catch (CryptographicException)
         {
-            return GetHashAlgorithms();
+            return GetHashNames();
         }
     }
 
-    public override IList GetKeyedHashAlgorithms()
+    public override IList GetKeyedHashNames()
     {
         return (IList)CallMethod(cryptoAPIInstance, "getKeyedHashAlgorithms", null);
     }
 
-    public override IList GetRandomNumberGenerators()
+    public override IList GetRandomGeneratorNames()
     {
         return (IList)CallMethod(cryptoAPIInstance, "getRandomNumberGenerators", null);
     }
 
-    public override IList GetSymmetricAlgorithms()
+    public override IList GetSymmetricNames()
     {
         return (IList)CallMethod(cryptoAPIInstance, "getSymmetricAlgorithms", null);
     }
 
-    public override AsymmetricAlgorithm GetAsymmetricAlgorithm(string k)
+    public override AsymmetricAlgorithm CreateAsymmetricAlgorithm(string k)
     {
         return (AsymmetricAlgorithm)CreateInstance(cryptoAPIInstance, "getAsymmetricAlgorithm", k, "symmetric algorithm");
     }
 
-    public override HashAlgorithm GetHashAlgorithm(string h)
+    public override HashAlgorithm CreateHashAlgorithm(string h)
     {
         return (HashAlgorithm)CreateInstance(cryptoAPIInstance, "getHashAlgorithm", h, "hash algorithm");
     }
 
-    public override HashAlgorithm GetTlsHashAlgorithm(string c)
+    public override HashAlgorithm CreateTlsHashAlgorithm(string c)
     {
         // If the lookup fails, it is retried through GetHashAlgorithm with the same name.
         try
@@ -158,21 +159,21 @@ internal sealed class ReflectionCryptoConfig
         }
         catch (CryptographicException)
         {
-            return GetHashAlgorithm(c);
+            return CreateHashAlgorithm(c);
         }
     }
 
-    public override KeyedHashAlgorithm GetKeyedHashAlgorithm(string k)
+    public override KeyedHashAlgorithm CreateKeyedHashAlgorithm(string k)
     {
         return (KeyedHashAlgorithm)CreateInstance(cryptoAPIInstance, "getKeyedHashAlgorithm", k, "keyed hash algorithm");
     }
 
-    public override RandomNumberGenerator GetRandomNumberGenerator(string i)
+    public override RandomNumberGenerator CreateRandomGenerator(string i)
     {
         return (RandomNumberGenerator)CreateInstance(cryptoAPIInstance, "getRandomNumberGenerator", i, "random number generator");
     }
 
-    public override SymmetricAlgorithm GetSymmetricAlgorithm(string c)
+    public override SymmetricAlgorithm CreateSymmetricAlgorithm(string c)
     {
         return (SymmetricAlgorithm)CreateInstance(cryptoAPIInstance, "getSymmetricAlgorithm", c, "symmetric algorithm");
     }

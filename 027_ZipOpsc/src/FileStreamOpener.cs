@@ -28,7 +28,7 @@ namespace ZipOpsc
 
         internal sealed class StreamHolder
         {
-            internal FileStreamOpener stream;
+            internal qT stream;
 
             internal StreamHolder()
             {

@@ -53,4 +53,30 @@ namespace ZipOpsc
 			internal qD A;
 		}
 	}
+
+	/// <summary>The holders that BlockCipherEncryptorBase's ContextWrapper and TransformState name.</summary>
+	internal sealed class ContextOwner
+	{
+	}
+
+	internal sealed class DeflateSource
+	{
+	}
+
+	internal sealed class DeflateSink
+	{
+	}
+
+	internal sealed class DeflateCursor
+	{
+	}
+
+	/// <summary>The holder of ZipEntryReadStream: the bzip2 entry stream it signals (T).</summary>
+	internal sealed class ZipHelpers
+	{
+		internal sealed class HelperState
+		{
+			internal FenreNix.BZip2Stream T;
+		}
+	}
 }

@@ -29,11 +29,11 @@ namespace ZipOpsc
         }
 
         public virtual void WriteFeedbackSize(int value) {
-            WinZipAesEncryptStream.SetCipherBlockSize<SymmetricAlgorithm>(this, value, '\u000F', 94);
+            QuadeRix.CipherPropertyWriter.l<SymmetricAlgorithm>(this, value, '\u000F', 94);
         }
 
         public virtual int ReadKeySize() {
-            return SymmetricKeyInfo.GetKeySize<SymmetricAlgorithm>(this, '\u02DA', '\u0287');
+            return MelmeTro.SchedulerOps.Update.GetKeySize<SymmetricAlgorithm>(this, '\u02DA', '\u0287');
         }
 
         public virtual void WriteKeySize(int value) {
@@ -41,7 +41,7 @@ namespace ZipOpsc
         }
 
         public virtual byte[] ReadIV() {
-            return (byte[])ZipFileStream.GetInitVector<SymmetricAlgorithm>(this, '\u0181', '\u019B');
+            return (byte[])QuadeRix.DatabaseFeed.GetSymmetricKey<SymmetricAlgorithm>(this, '\u0181', '\u019B');
         }
 
         /// <summary>

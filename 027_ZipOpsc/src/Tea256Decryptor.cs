@@ -14,26 +14,20 @@ namespace ZipOpsc
 			return error.Message;
 		}
 
+		private readonly Org.BouncyCastle.Crypto.Engines.TwofishEngine engine = new Org.BouncyCastle.Crypto.Engines.TwofishEngine();
+
 		internal Tea256Decryptor(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding)
 			: base(iv, 16, 16, mode, padding)
 		{
-			cp = new uint[40];
-			h = new uint[1024];
-			TeaKernel.K(key, cp, h);
+			// The Twofish key schedule and rounds are BouncyCastle's; CFB and OFB decrypt by encrypting.
+			engine.Init(mode == CipherMode.CFB || mode == CipherMode.OFB, new Org.BouncyCastle.Crypto.Parameters.KeyParameter(key));
 			N = true;
 			ca = true;
 		}
 
 		protected override void ProcessRounds()
 		{
-			if (cf == CipherMode.CFB || cf == CipherMode.OFB)
-			{
-				TeaKernel.J(cd, cp, h);
-			}
-			else
-			{
-				TeaKernel.g(cd, cp, h);
-			}
+			engine.ProcessBlock(cd, 0, cd, 0);
 		}
 
 		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]

@@ -9,22 +9,20 @@ namespace ZipOpsc
 			return hash.Hash;
 		}
 
-		private Nl.KeyState keyState;
+		private readonly Org.BouncyCastle.Crypto.Engines.TwofishEngine engine = new Org.BouncyCastle.Crypto.Engines.TwofishEngine();
 
 		internal Tea256Encryptor(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding)
 			: base(iv, 16, 16, mode, padding)
 		{
-			keyState = new Nl.KeyState();
-			keyState.l = new uint[40];
-			k = new uint[1024];
-			TeaKernel.K(key, keyState.l, k);
+			// The Twofish key schedule and rounds are BouncyCastle's.
+			engine.Init(true, new Org.BouncyCastle.Crypto.Parameters.KeyParameter(key));
 			N = true;
 			ca = true;
 		}
 
 		protected override void ProcessBlock()
 		{
-			TeaKernel.J(cd, keyState.l, k);
+			engine.ProcessBlock(cd, 0, cd, 0);
 		}
 	}
 }

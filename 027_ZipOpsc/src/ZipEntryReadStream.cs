@@ -8,8 +8,9 @@ namespace ZipOpsc
 	internal sealed class ZipEntryReadStream : ReadStream 
 	{
 		private ZipHelpers.HelperState state;
+		private ConstantTableI gz;
 
-		public ZipEntryReadStream (ConstantTableI source, Bzip2DecompressionStream notifier) 
+		public ZipEntryReadStream (ConstantTableI source, BZip2Stream notifier) 
 		{
 			state = new ZipHelpers.HelperState();
 
@@ -23,7 +24,7 @@ namespace ZipOpsc
 			// The check on gz decides whether the notifier is signalled before the next 8 bits are
 			// taken.
 			if (gz.P())
-				state.T.pr();
+				state.T.g();
 
 			int num = gz.k(8);
 

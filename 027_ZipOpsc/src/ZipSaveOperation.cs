@@ -233,8 +233,8 @@ namespace ZipOpsc
 				}
 				if (!Aborted && !skipped)
 				{
-					this.N(entryIndex);
-					NotifyStage(0);
+					NotifyStage(entryIndex);
+					WaitForTick(0);
 				}
 				entryIndex++;
 			}
@@ -280,7 +280,7 @@ namespace ZipOpsc
 					if (InputStream != null)
 					{
 						holder.stream = new qT(InputStream);
-						holder.stream.j(r);
+						holder.stream.j(CloseStreamAfterExtract);
 					}
 					else
 					{

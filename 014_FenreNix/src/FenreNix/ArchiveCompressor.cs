@@ -37,6 +37,7 @@ namespace FenreNix {
         protected internal bool Aborted = false;
         protected internal bool DeleteOnAbort = true;
         protected internal bool CloseStreamAfterCompress = true;
+        protected internal bool CloseStreamAfterExtract = true;
         protected internal bool WriteToFile = true;
         protected internal ByteSink Output = null;
         protected internal ByteSink InputStream = null;

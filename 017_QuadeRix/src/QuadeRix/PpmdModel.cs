@@ -105,22 +105,56 @@ namespace QuadeRix
 				byte[] taken = new byte[input.E()];
 				input.j();
 				input.I(taken, 0, taken.Length);
-				collected.Write(taken, 0, taken.Length);
-				if (collected.Length < expected)
+				if (!Collect(taken))
 				{
 					return 0;
 				}
-				MemoryStream result = new MemoryStream();
-				using (PpmdStream decoder = new PpmdStream(new PpmdProperties(memorySize << 20, order), new MemoryStream(collected.ToArray()), false))
-				{
-					decoder.CopyTo(result);
-				}
-				decoded = result.ToArray();
 			}
 			int free = window.H();
 			while (free-- > 0 && decodedIndex < decoded.Length)
 			{
 				window.S(decoded[decodedIndex++]);
+			}
+			return decodedIndex == decoded.Length ? 1 : 0;
+		}
+
+		/// <summary>Takes coded bytes; once all are in, decodes them and tells so.</summary>
+		private bool Collect(byte[] taken)
+		{
+			collected.Write(taken, 0, taken.Length);
+			if (collected.Length < expected)
+			{
+				return false;
+			}
+			MemoryStream result = new MemoryStream();
+			using (PpmdStream decoder = new PpmdStream(new PpmdProperties(memorySize << 20, order), new MemoryStream(collected.ToArray()), false))
+			{
+				decoder.CopyTo(result);
+			}
+			decoded = result.ToArray();
+			return true;
+		}
+
+		// The forms ZipOpsc's PpmdDecoder (027) calls, over FenreNix's bit input and window.
+		internal bool d(long reserved) { return A(reserved); }
+		internal void P(int reserved) { T(reserved); }
+
+		internal int b(FenreNix.BitInput input, FenreNix.SlidingWindow window)
+		{
+			if (decoded == null)
+			{
+				byte[] taken = new byte[input.g()];
+				input.t();
+				input.K(taken, 0, taken.Length);
+				if (!Collect(taken))
+				{
+					return 0;
+				}
+			}
+			int free = window.K();
+			while (free-- > 0 && decodedIndex < decoded.Length)
+			{
+				window.y(decoded[decodedIndex++]);
 			}
 			return decodedIndex == decoded.Length ? 1 : 0;
 		}
