@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using MelmeTro.FeedFormatters;
 using MelmeTro.Formatters;
 using Xunit;
@@ -65,6 +66,46 @@ namespace MelmeTro.Server.Tests
             e = Assert.Throws<RSBException>(() => new abs().Format(new string[] { null }, new string[0]));
             Assert.Contains("does not exist", e.Message);
             Assert.Throws<RSBException>(() => Run(new lsplit(), "a,b", ","));
+        }
+
+        // A script of value formatters run by the engine as the console runs a script, its output as JSON.
+        private static string RunScript(params string[] lines)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part020-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string script = Path.Combine(dir, "fmt.rsb");
+                File.WriteAllLines(script, lines);
+                Hashtable inputs = new Hashtable();
+                inputs["@format"] = new List<string> { "json" };
+                return Part013Tests.RunThroughEngine(script, inputs);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void ScriptFormatsDatesNumbersAndStringsThroughTheEngine()
+        {
+            string json = RunScript(
+                "<rsb:set attr=\"x.d\" value=\"2024-01-31 10:00:00\"/>",
+                "<rsb:set attr=\"x.n\" value=\"-1234.5678\"/>",
+                "<rsb:set attr=\"x.s\" value=\"hello world\"/>",
+                "<rsb:set attr=\"out.day\" value=\"[x.d | dateadd('day', 1, 'yyyy-MM-dd')]\"/>",
+                "<rsb:set attr=\"out.hours\" value=\"[x.d | datediff('hour', '2024-01-30 10:00:00')]\"/>",
+                "<rsb:set attr=\"out.abs\" value=\"[x.n | abs | mathround(2)]\"/>",
+                "<rsb:set attr=\"out.size\" value=\"[x.n | abs | readablesize]\"/>",
+                "<rsb:set attr=\"out.text\" value=\"[x.s | replace('world', 'there') | capitalizeall]\"/>",
+                "<rsb:push item=\"out\"/>");
+            Assert.Equal("{\"items\":[{\"abs\":\"1234.57\",\"day\":\"2024-02-01\",\"hours\":\"24\",\"size\":\"1.21 KB\",\"text\":\"Hello There\"}]}", json);
+
+            json = RunScript("<rsb:set attr=\"x.d\" value=\"2024-01-31\"/>", "<rsb:set attr=\"out.bad\" value=\"[x.d | dateadd('fortnight', 1)]\"/>", "<rsb:push item=\"out\"/>");
+            Assert.StartsWith("{\"items\":[{\"rsb:ecode\":\"rsb:format\",", json);
+            Assert.Contains("The error was:\\nWrong interval specified.", json);
+            Assert.DoesNotContain("\"bad\"", json);
         }
 
         // The console's @format through the engine: over its own table, a writer of the engine

@@ -42,14 +42,14 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// The first type whose full name ends with the name and that implements the interface of
-		/// the kind; null when none does.
+		/// The first type whose full name is the name or ends with "." and the name, and that
+		/// implements the interface of the kind; null when none does.
 		/// </summary>
 		public TypeHandle FindFormatter(string name, int kind)
 		{
 			foreach (Type type in assembly.GetTypes())
 			{
-				if (type.FullName.EndsWith(name, StringComparison.OrdinalIgnoreCase) && IsOfKind(type, kind))
+				if ((type.FullName.Equals(name, StringComparison.OrdinalIgnoreCase) || type.FullName.EndsWith("." + name, StringComparison.OrdinalIgnoreCase)) && IsOfKind(type, kind))
 				{
 					TypeHandle handle = new TypeHandle();
 					handle.Type = type;
