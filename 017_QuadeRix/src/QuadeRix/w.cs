@@ -177,7 +177,7 @@ namespace QuadeRix
 					{
 						foreach (string item in (IEnumerable<string>)value)
 						{
-							input.uOe(PathAndCryptoSupport.JoinPaths<string, string>(name, "#", 93, 122), item);
+							input.uOM(PathAndCryptoSupport.JoinPaths<string, string>(name, "#", 93, 122), item);
 						}
 					}
 				}
