@@ -39,9 +39,10 @@ namespace MelmeTro.Server.Tests
             Hashtable inputs = new Hashtable();
             inputs["name"] = new List<string> { "Ann", "Bob" };
             inputs["greeting"] = new List<string> { "Hi" };
+            inputs["date"] = new List<string> { "2024-02-28" };
             string table = RunThroughEngine("testGreet", inputs);
-            Assert.Contains("##### Item 1#####\n\ntext                 : Hi, Ann!", table);
-            Assert.Contains("##### Item 2#####\n\ntext                 : Hi, Bob!", table);
+            Assert.Contains("##### Item 1#####\n\ntext                 : Hi on 2024-02-29, Ann!", table);
+            Assert.Contains("##### Item 2#####\n\ntext                 : Hi on 2024-02-29, Bob!", table);
 
             RSBException e = Assert.Throws<RSBException>(() => RunThroughEngine("testGreet", new Hashtable()));
             Assert.Equal("rsb:info_check", e.GetCode());
@@ -113,6 +114,7 @@ namespace MelmeTro.Server.Tests.TestOps
             return "<rsb:info desc='Greets each name.'>" +
                 "<input name='name#' desc='Who to greet.' required='true'/>" +
                 "<input name='greeting' desc='The word to use.' default='Hello'/>" +
+                "<input name='date' desc='A date given back a day later.'/>" +
                 "<output name='text' desc='The greeting.'/>" +
                 "</rsb:info>";
         }
@@ -120,6 +122,11 @@ namespace MelmeTro.Server.Tests.TestOps
         public void Exec(RSBContext ctx)
         {
             string greeting = ctx.GetInput("greeting") ?? "Hello";
+            if (ctx.GetInput("date") != null)
+            {
+                RSBLanguageService language = (RSBLanguageService)ctx.GetService("language.service");
+                greeting += " on " + language.Format("dateadd", new[] { ctx.GetInput("date") }, new[] { "day", "1", "yyyy-MM-dd" });
+            }
             for (int i = 0; i < ctx.GetInputCount("name"); i++)
             {
                 ctx.SetOutput("text", greeting + ", " + ctx.GetInput("name", i) + "!");
