@@ -167,7 +167,7 @@ namespace QuadeRix
                                         }
                                         else
                                         {
-                                            if (TextHelper2.Matches<string, string>(format, "infoxml", 216, 239))
+                                            if (TextHelper2.Matches<string, string>(format, "infoxml", 216, 239) || TextHelper2.Matches<string, string>(format, "infocon", 216, 239))
                                             {
                                                 this.writers.N = (IProgressHandler)new ResponseWriter();
                                             }

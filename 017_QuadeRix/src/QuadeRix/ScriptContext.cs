@@ -735,12 +735,9 @@ namespace QuadeRix
 				}
 				else if (TextHelper2.Matches<string, string>(name, "@console", 181, 130))
 				{
-					// The console gives @console on every run: a format it is given with (@json ...)
-					// wins, in whatever order the input's names come.
+					// The console's own mark: its table is the output unless a format was asked for.
 					if (Format.Pattern == null)
-					{
 						Format.Pattern = "console";
-					}
 				}
 				else if (TextHelper2.Matches<string, string>(name, "@csv-x", 562, 517))
 				{

@@ -129,9 +129,9 @@ namespace QuadeRix {
                 }
                 if (dot != -1) {
                     ChannelInfo target = context.CreateItem(TextCodec.Substring(attr, 0, dot));
-                    target.SetAttribute(TextCodec.TailOfString(attr, dot + 1), value);
+                    target.AddAttribute(TextCodec.TailOfString(attr, dot + 1), value);
                 } else {
-                    item.SetAttribute(attr, value);
+                    item.AddAttribute(attr, value);
                 }
             }
             if (tag.nsParser != null) {

@@ -41,18 +41,18 @@ namespace QuadeRix
     public IFolderLookup Store;
     public string Issuer;
     public string Thumbprint;
-    public string SerialNumber;
+    public string SerialNumber { get { return G; } set { G = value; } } // the info request, read as G
     public string FriendlyName;
     public byte[] RawData;
     public bool HasPrivateKey;
-    public bool IsExportable;
-    public string KeyUsage;
+    public bool IsExportable { get { return K; } set { K = value; } } // @ctable, read as K
+    public string KeyUsage { get { return H as string; } set { H = value; } } // @csize, read as H
     public string Algorithm;
     public bool IsMachineKey;
     public string Provider;
     public bool IsValid;
     public bool IsTrusted;
-    public string Container;
+    public string Container { get { return O; } set { O = value; } } // the jsonp callback, read as O
     public string Password;
     public string Alias;
     public string Oid;
@@ -65,7 +65,7 @@ namespace QuadeRix
     public string Name;
     public string Description;
     public string Scheme;
-    public string Pattern;
+    public string Pattern { get { return p; } set { p = value; } } // the output format, read as p
     public bool IsArchived;
     public bool IsCached = false;
     public ObjectStack Validity = new ObjectStack();
@@ -82,15 +82,14 @@ namespace QuadeRix
       return nsoftware.Sys.Internal.Public.CertLib.GetPublicKeyBlob(keyInfo) as byte[];
     }
 
-    // The state a script context keeps while it runs, by the names the engine reads it under;
-    // the format options (ScriptContext.ApplyFormatOptions) are the named fields above.
+    // The state a script context keeps while it runs, by the names the engine reads it under.
     public string D;
     public string l;
     public string j;
-    public string p { get { return Pattern; } set { Pattern = value; } }
-    public string G { get { return SerialNumber; } set { SerialNumber = value; } }
-    public string E { get { return Scheme; } set { Scheme = value; } }
-    public string O { get { return Container; } set { Container = value; } }
+    public string p;
+    public string G;
+    public string E;
+    public string O;
     public string B;
     public string ContentType;
     public string khf;
@@ -107,10 +106,10 @@ namespace QuadeRix
     public byte[] khc;
     public object C;
     public object u;
-    public object H { get { return KeyUsage; } set { KeyUsage = (string)value; } }
+    public object H;
     public bool o;
     public bool F;
-    public bool K { get { return IsExportable; } set { IsExportable = value; } }
+    public bool K;
     public bool khi;
     public bool R;
     public UntypedList A = new UntypedList();
