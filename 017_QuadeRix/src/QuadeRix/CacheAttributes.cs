@@ -36,7 +36,7 @@ namespace QuadeRix
 			return item;
 		}
 
-		public override string GetAttr(string pName, bool pReturnType)
+		public override string ResolveAttribute(string pName, bool pReturnType)
 		{
 			string result = null;
 			HelpPageBase page = (HelpPageBase)BackupConnection.Format.Validity.A();
@@ -124,7 +124,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Only the two template cache attributes are writable; any other name throws.
 		/// </summary>
-		public override void WriteAttr(string pName, string pValue)
+		public override void UpdateAttribute(string pName, string pValue)
 		{	
 
 			if (TextCodec.EqualsIgnoreCase(pName, "templateCacheFile"))
@@ -166,7 +166,7 @@ namespace QuadeRix
 		/// <summary>
 		/// The list omits "authuser", so that attribute can be read but is not enumerated.
 		/// </summary>
-		public override UntypedList ListAttrNames(string pNamespace, bool pReturnType)
+		public override UntypedList FindChildren(string pNamespace, bool pReturnType)
 		{
 			ArrayList parameterList = new UntypedList();
 

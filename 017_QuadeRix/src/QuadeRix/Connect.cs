@@ -96,6 +96,11 @@ namespace QuadeRix {
 			}
 		}
 
+		// rsb:set stores through AddAttribute; on these items it writes as WriteAttr does.
+		public override void AddAttribute( string attr, string attrv) {
+			WriteAttr(attr, attrv);
+		}
+
 		public override UntypedList FindChildren( string attr, bool bDiff) {
 			UntypedList ret = new UntypedList();
 			return ret;

@@ -38,7 +38,7 @@ namespace QuadeRix
 			return item;
 		}
 
-		public override string GetAttr(string ixpath, bool eval)
+		public override string ResolveAttribute(string ixpath, bool eval)
 		{
 			string prefix = "";
 			string name = ixpath;
@@ -76,7 +76,7 @@ namespace QuadeRix
 		/// <summary>Gets a collection of strings representing the item.</summary>
 		/// <param name="ixpath">The string representation of the XPath item addressed by the object.</param>
 		/// <returns>A collection of strings.</returns>
-		public override UntypedList ListAttrNames(string ixpath, bool eval)
+		public override UntypedList FindChildren(string ixpath, bool eval)
 		{
 			if (ixpath == null)
 			{
@@ -117,7 +117,7 @@ namespace QuadeRix
 		/// <summary>Sets the string in the item.</summary>
 		/// <param name="ix">The string representation of the XPath item addressed by the object.</param>
 		/// <param name="s">The string value.</param>
-		public override void WriteAttr(string ix, string s)
+		public override void UpdateAttribute(string ix, string s)
 		{
 			string cn = "";
 			string n = ix;

@@ -387,6 +387,12 @@ namespace QuadeRix
 		public void v(string path)
 		{
 			fileBeingParsed = path;
+			// A compiled page adds its rules before its path is known; they check against it.
+			for (int i = 0; i < accessRules.CountItems(); i++)
+			{
+				if (((RestrictKeyword)accessRules.GetAt(i)).GetSourceName() == null)
+					((RestrictKeyword)accessRules.GetAt(i)).SetSourceName(path);
+			}
 		}
 
 		/// <summary>

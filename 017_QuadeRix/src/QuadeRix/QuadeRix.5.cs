@@ -36,7 +36,7 @@ namespace QuadeRix
       /// An index can follow the name after '#', and it is one-based: "timeout#2" reads the second
       /// value. When there is no suffix, or it does not parse, the first value is read.
       /// </summary>
-      public override string GetAttr(string name, bool flag)
+      public override string ResolveAttribute(string name, bool flag)
       {
          int index = 1;
          if (!FileUtils.IsNullOrEmpty(name))
@@ -68,7 +68,7 @@ namespace QuadeRix
       /// A failed load or lookup gives null here instead of an exception, so callers must check for
       /// null.
       /// </summary>
-      public override UntypedList GetAttrValues(string name, bool flag)
+      public override UntypedList FindValues(string name, bool flag)
       {
          try
          {
@@ -84,7 +84,7 @@ namespace QuadeRix
       /// A SET request for one attribute. The cache is cleared under the same lock, so the next
       /// read does a full GET and sees the new value.
       /// </summary>
-      public override void WriteAttr(string name, string value)
+      public override void UpdateAttribute(string name, string value)
       {
          ChannelInfo request = this.settings.Context.CreateBlankItem();
          request.WriteAttr("action", "SET");
@@ -101,7 +101,7 @@ namespace QuadeRix
       /// 9 characters, so "settings:timeout" becomes "timeout". Any failure is logged, and the
       /// names collected so far are returned, which may be an empty list.
       /// </summary>
-      public override UntypedList ListAttrNames(string pattern, bool flag)
+      public override UntypedList FindChildren(string pattern, bool flag)
       {
          UntypedList names = new UntypedList();
          if (FileUtils.IsNullOrEmpty(pattern))
@@ -128,7 +128,7 @@ namespace QuadeRix
       /// <summary>
       /// Only one plain attribute name is accepted. Any name that contains ':' is rejected.
       /// </summary>
-      public override void ClearAttr(string name)
+      public override void RemoveAttribute(string name)
       {
          if (name.IndexOf(':') > -1)
          {

@@ -225,7 +225,7 @@ namespace QuadeRix
           string authMethod = "";
           if ((IFileAccessor)requestContext != null)
           {
-            var headers = context.LookupItem("");
+            var headers = context.LookupItem(HttpHeaderItem.HttpHeaderName);
             var authorization = (string)(headers as ChannelInfo).udt("Authorization");
             if (authorization != null && EncodeStream.GetStringLength<string>(authorization, 308, 259) > 0)
             {
@@ -302,7 +302,7 @@ namespace QuadeRix
       }
       if (!authorized && requestContext as IFileAccessor != null)
       {
-        var headers = context.LookupItem("");
+        var headers = context.LookupItem(HttpHeaderItem.HttpHeaderName);
         (headers as ChannelInfo).WriteAttr("WWW-Authenticate", "Basic realm=\"EvdeFen Web Server\"");
         var response = context.LookupItem("_response");
         ((ChannelInfo)response).WriteAttr("statuscode", "401");

@@ -100,9 +100,10 @@ Arguments:
 		}
 		#endregion
 
+		/// <summary>The keys select the collection: 70 (their exclusive or) the server variables, else the form.</summary>
 		internal static System.Collections.Specialized.NameValueCollection i<T0>(T0 request, int key1, int key2) where T0 : class
 		{
-			return (request as System.Web.HttpRequest).Form;
+			return (key1 ^ key2) == 70 ? (request as System.Web.HttpRequest).ServerVariables : (request as System.Web.HttpRequest).Form;
 		}
 
 		internal static System.Collections.Specialized.NameValueCollection GetServerVariables<T0>(T0 request, int key1, int key2) where T0 : class

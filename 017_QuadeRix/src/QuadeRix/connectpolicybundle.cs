@@ -29,7 +29,7 @@ namespace QuadeRix
 	        return (RequestStore)a;
         }
 
-        public override string GetAttr(string ixpath, bool eval)
+        public override string ResolveAttribute(string ixpath, bool eval)
         {
             string prefix = "";
 	        string name = ixpath;
@@ -105,7 +105,7 @@ namespace QuadeRix
         /// <summary>Gets a collection of strings representing the item.</summary>
         /// <param name="ixpath">The string representation of the XPath item addressed by the object.</param>
         /// <returns>A collection of strings.</returns>
-        public override UntypedList ListAttrNames(string ixpath, bool eval)
+        public override UntypedList FindChildren(string ixpath, bool eval)
         {
 
             // Lists names from three request collections, each with a prefix, plus the fixed
@@ -154,7 +154,7 @@ namespace QuadeRix
         /// <summary>Sets the string in the item.</summary>
         /// <param name="ix">The string representation of the XPath item addressed by the object.</param>
         /// <param name="s">The string value.</param>
-        public override void WriteAttr(string ix, string s)
+        public override void UpdateAttribute(string ix, string s)
         {
 	        // Only the name after any colon counts, so "x:transfer" and "transfer" both transfer.
 	        string n = ix;
@@ -210,7 +210,7 @@ namespace QuadeRix
             return a;
         }
 
-        public override string GetAttr(string ixpath, bool eval)
+        public override string ResolveAttribute(string ixpath, bool eval)
         {
 	        string name = ixpath;
 	        object value = null;
@@ -242,7 +242,7 @@ namespace QuadeRix
             return (string)value;
         }
 
-        public override UntypedList ListAttrNames(string ixpath, bool eval)
+        public override UntypedList FindChildren(string ixpath, bool eval)
         {
             if (ixpath == null)
 	        {
@@ -268,7 +268,7 @@ namespace QuadeRix
 	        return aR;
         }
 
-        public override void WriteAttr(string ix, string s)
+        public override void UpdateAttribute(string ix, string s)
         {
             string prefix = "";
 	        string n = ix;
@@ -382,7 +382,7 @@ namespace QuadeRix
         /// <summary>Gets a string representing the item.</summary>
         /// <param name="ixpath">The string representation of the XPath item addressed by the object.</param>
         /// <returns>A string.</returns>
-        public override string GetAttr(string ixpath, bool eval)
+        public override string ResolveAttribute(string ixpath, bool eval)
         {
             object gP = null;
 
@@ -403,7 +403,7 @@ namespace QuadeRix
         /// <summary>Gets a collection of strings representing the item.</summary>
         /// <param name="ixpath">The string representation of the XPath item addressed by the object.</param>
         /// <returns>A collection of strings.</returns>
-        public override UntypedList ListAttrNames(string ixpath, bool eval)
+        public override UntypedList FindChildren(string ixpath, bool eval)
         {
             if (ixpath == null)
 	        {
@@ -434,7 +434,7 @@ namespace QuadeRix
         /// <summary>Sets the string in the item.</summary>
         /// <param name="ixpath">The string representation of the XPath item addressed by the object.</param>
         /// <param name="s">The session string value.</param>
-        public override void WriteAttr(string ixpath, string s)
+        public override void UpdateAttribute(string ixpath, string s)
         {
             if (this.scope.Directory != null && this.scope.Directory.CreateSession() != null)
 	        {
@@ -483,7 +483,7 @@ namespace QuadeRix
         /// <summary>Gets a string representing the item.</summary>
         /// <param name="ixpath">The string representation of the XPath item addressed by the object.</param>
         /// <returns>A string.</returns>
-        public override string GetAttr(string ixpath, bool eval)
+        public override string ResolveAttribute(string ixpath, bool eval)
         {
             // The "get" action refills Attributes through AddItem, so the lookup afterwards sees
             // freshly loaded values.
@@ -500,7 +500,7 @@ namespace QuadeRix
         /// <summary>Sets the string in the item.</summary>
         /// <param name="ixpath">The string representation of the XPath item addressed by the object.</param>
         /// <param name="s">The string value.</param>
-        public override void WriteAttr(string ixpath, string s)
+        public override void UpdateAttribute(string ixpath, string s)
         {
             System.Object exec_action = this.settings.R.CreateBlankItem();
 
@@ -526,7 +526,7 @@ namespace QuadeRix
         /// <summary>Gets a collection of strings representing the item.</summary>
         /// <param name="ixpath">The string representation of the XPath item addressed by the object.</param>
         /// <returns>A collection of strings.</returns>
-        public override UntypedList ListAttrNames(string ixpath, bool eval)
+        public override UntypedList FindChildren(string ixpath, bool eval)
         {
             UntypedList xD = new UntypedList();
 
@@ -621,7 +621,7 @@ namespace QuadeRix
             return this;
         }
 
-        public override string GetAttr(string d, bool f)
+        public override string ResolveAttribute(string d, bool f)
         {
             if (TextHelper2.Matches<string, string>(TransferEventsBase.EncodeValue<string>(d, 'ƚ', 385), "info", 441, 398))
             {
@@ -646,7 +646,7 @@ namespace QuadeRix
         /// <summary>Set a value representing the item.</summary>
         /// <param name="ixpath">The string representation of the XPath item addressed by the object.</param>
         /// <param name="e">The new value.</param>
-        public override void WriteAttr(string ixpath, string e)
+        public override void UpdateAttribute(string ixpath, string e)
         {
             // The logger is resolved lazily from the context on first write. When none is found,
             // the write is dropped without error.
@@ -676,7 +676,7 @@ namespace QuadeRix
             }
         }
 
-        public override UntypedList ListAttrNames(string ixpath, bool eval)
+        public override UntypedList FindChildren(string ixpath, bool eval)
         {
             var d = new UntypedList();
 	        SessionHandler.CollectState<ArrayList, object>(d, "error", 694, 723);
@@ -712,7 +712,7 @@ namespace QuadeRix
 	        return x;
         }
 
-        public override string GetAttr(string ixpath, bool eval)
+        public override string ResolveAttribute(string ixpath, bool eval)
         {
             // The bare "_context" name gives a fixed marker instead of a dump.
             if (TextHelper2.Matches<string, string>(ixpath, ContextKey, 465, 486))
@@ -774,7 +774,7 @@ namespace QuadeRix
 	        return xD;
         }
 
-        public override void WriteAttr(string ixpath, string s)
+        public override void UpdateAttribute(string ixpath, string s)
         {
             // The path must contain "settings:". The setting name is then taken from after the
             // length of that prefix, which assumes the prefix starts the path.
@@ -795,7 +795,7 @@ namespace QuadeRix
             }
         }
 
-        public override UntypedList ListAttrNames(string ixpath, bool eval)
+        public override UntypedList FindChildren(string ixpath, bool eval)
         {
             if (ixpath == null)
 	        {
