@@ -17,7 +17,7 @@ internal sealed class ExtensionListEncoder : FrameStream {
   public override void Encode(Asn1Codec data) {
     Asn1Codec vData = new Asn1Codec();
     int i;
-    for (i = 0; i < Frames.Count(); i++) {
+    for (i = 0; i < Frames.GetSize(); i++) {
       // A frame of any other type stops encoding with error 222, so nothing is written for the
       // list.
       if (!(Frames.ItemAt(i) is ExtensionSequence)) {

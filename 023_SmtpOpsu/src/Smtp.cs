@@ -175,9 +175,9 @@ namespace SmtpOpsu
     public override void Encode(Asn1Codec writer)
     {
       Asn1Codec inner = new Asn1Codec();
-      for (int i = 0; i < Frames.GetCount(); i++)
+      for (int i = 0; i < Frames.GetSize(); i++)
       {
-        SignerInfo2 info = Frames.GetItem(i) as SignerInfo2;
+        SignerInfo2 info = Frames.ItemAt(i) as SignerInfo2;
         if (info == null)
           throw new SmtpException(222, "Type validation error in SignerInfos.");
         info.Encode(inner);

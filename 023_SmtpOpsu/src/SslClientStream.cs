@@ -208,7 +208,7 @@ namespace SmtpOpsu
 			if (remoteClosed && receivedLength == 0)
 			{
 				SendCloseNotify();
-				writer.lR(true);
+				writer.SetClosed(true);
 			}
 			return i2;
 		}
@@ -297,7 +297,7 @@ namespace SmtpOpsu
 				// Before authentication, everything buffered is passed through as-is, so the full
 				// receivedLength is offered to the writer.
 				int num = (state.IsAuthenticated ? state.Flags : receivedLength);
-				num = writer.x(state.Token, 0, num);
+				num = writer.Receive(state.Token, 0, num);
 				if (state.IsAuthenticated)
 				{
 					state.Flags -= num;
@@ -307,7 +307,7 @@ namespace SmtpOpsu
 			}
 			if (remoteClosed && receivedLength == 0)
 			{
-				writer.lR(true);
+				writer.SetClosed(true);
 			}
 		}
 		/// <summary>
@@ -346,16 +346,16 @@ namespace SmtpOpsu
 						{
 							throw new SmtpException(ssSystemException, 283, ssSystemException.Message);
 						}
-						writer.S(state.Challenge, 0, num3, 1, num2);
+						writer.Send(state.Challenge, 0, num3, 1, num2);
 						if (j == 2)
 						{
 							byte[] array = new byte[i2];
 							Array.Copy(b, i, array, 0, num2);
-							writer.lw(array);
+							writer.WriteRecord(array);
 						}
 						else if (j == 3)
 						{
-							writer.lw(null);
+							writer.WriteRecord(null);
 						}
 						i2 -= num2;
 						i += num2;
@@ -364,7 +364,7 @@ namespace SmtpOpsu
 				}
 				else
 				{
-					writer.S(b, i, i2, j, i2);
+					writer.Send(b, i, i2, j, i2);
 				}
 			}
 		}
@@ -789,7 +789,7 @@ namespace SmtpOpsu
 			SmtpException smtpException = ((exc is SmtpException) ? ((SmtpException)exc) : new SmtpException(exc));
 			if (writer != null)
 			{
-				writer.lO(smtpException);
+				writer.OnError(smtpException);
 			}
 			if (logger != null)
 			{
@@ -805,7 +805,7 @@ namespace SmtpOpsu
 			byte[] owner = BufferFrame.GetBufferBytes(sb, 299, 336);
 			if (writer != null)
 			{
-				writer.S(owner, 0, owner.Length, 1, owner.Length);
+				writer.Send(owner, 0, owner.Length, 1, owner.Length);
 			}
 		}
 		private void DeleteContext()
@@ -1047,7 +1047,7 @@ namespace SmtpOpsu
 			}
 			if (writer != null)
 			{
-				writer.VV();
+				writer.Close();
 			}
 		}
 		/// <summary>
