@@ -1,9 +1,10 @@
 namespace ZipOpsc
 {
-	/// <summary>The file holder of ArchiveStream (s, the random-access file it reads).</summary>
+	/// <summary>The file holder of ArchiveStream (s, the random-access file it reads): a struct, as
+	/// ArchiveStream uses it without making one.</summary>
 	internal sealed class CryptoTransforms
 	{
-		internal sealed class StreamHolder
+		internal struct StreamHolder
 		{
 			internal RandomAccessFile s;
 		}

@@ -10,7 +10,7 @@ namespace MelmeTro.ZipOps
 	public class Core
 	{
 		public static String CONNECTOR_NAME = "zip";
-		public static String NS = "<ns prefix=" + CONNECTOR_NAME + " name=http://www.zipops.example/ns?ZipOps/v1/>";
+		public static String NS = "<ns prefix='" + CONNECTOR_NAME + "' name='http://www.melmetro.com/ns?ZipOps/v1/'/>";
 		public static String TYPE = "<input name='type' values='GZIP,JAR,TAR,ZIP' default='ZIP' desc='The type of the archive.' />";
 		public static String ARCHIVE = "<input name='archive' desc='The path of the archive file, or the archive stream.' />";
 
