@@ -9,41 +9,21 @@ namespace ZipOpsc
 	/// </summary>
 	internal sealed class BlowfishFeedbackTransform : AssemblyLoader
 	{
-		private uint[] sBox3;
-
-		private ZipArchiveWorker.HashBuffers buffers;
+		private readonly Org.BouncyCastle.Crypto.Engines.BlowfishEngine engine = new Org.BouncyCastle.Crypto.Engines.BlowfishEngine();
 
 		internal BlowfishFeedbackTransform(byte[] key, byte[] garble, System.Security.Cryptography.CipherMode mode, System.Security.Cryptography.PaddingMode padding) : base(garble, 8, 8, mode, padding)
 		{
-			this.buffers = new ZipArchiveWorker.HashBuffers();
-			uint[] array = new uint[18UL];
-			this.buffers.InputTable = array;
-			this.V = new uint[256UL];
-			uint[] u = new uint[256UL];
-			this.buffers.KeyTable = u;
-			this.sBox3 = new uint[256UL];
-			uint[] l = new uint[256UL];
-			this.buffers.OutputTable = l;
-			// Argument order matters: the 18-entry table goes first, then the four 256-entry
-			// tables in the same order the block routines take them.
-			bO.x(key, this.buffers.InputTable, this.V, this.buffers.KeyTable, this.sBox3, this.buffers.OutputTable);
+			// BouncyCastle's Blowfish engine holds the 18 subkeys and the four tables built from the
+			// key. CFB and OFB only ever run the cipher forward on the feedback register, so even
+			// decryption encrypts there.
+			engine.Init(mode == System.Security.Cryptography.CipherMode.CFB || mode == System.Security.Cryptography.CipherMode.OFB, new Org.BouncyCastle.Crypto.Parameters.KeyParameter(key));
 			this.N = true;
 			this.ca = true;
 		}
 
 		protected override void ProcessRounds()
 		{
-			// CFB and OFB only ever run the cipher forward on the feedback register, so even
-			// decryption uses bO.F here; other modes use bO.v.
-			bool flag = this.cf == System.Security.Cryptography.CipherMode.CFB || this.cf == System.Security.Cryptography.CipherMode.OFB;
-			if (flag)
-			{
-				bO.F(this.cd, this.buffers.InputTable, this.V, this.buffers.KeyTable, this.sBox3, this.buffers.OutputTable);
-			}
-			else
-			{
-				bO.v(this.cd, this.buffers.InputTable, this.V, this.buffers.KeyTable, this.sBox3, this.buffers.OutputTable);
-			}
+			engine.ProcessBlock(this.cd, 0, this.cd, 0);
 		}
 
 		/// <summary>

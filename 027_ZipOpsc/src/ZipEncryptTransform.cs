@@ -1,26 +1,13 @@
 namespace ZipOpsc {
     internal sealed class ZipEncryptTransform : ZipOpsc.BlockCipherEncryptorBase {
-        private uint[] words;
-
-        private CipherState cipherState;
+        private readonly Org.BouncyCastle.Crypto.Engines.Cast5Engine engine = new Org.BouncyCastle.Crypto.Engines.Cast5Engine();
 
         /// <summary>
-        /// Both buffers get 16 entries before ExpandKey fills them; the schedule words and key
-        /// bytes go to every EncryptBlock call.
+        /// The CAST-128 key schedule and rounds (12 for keys up to 80 bits) are BouncyCastle's.
         /// </summary>
         internal ZipEncryptTransform(byte[] key, byte[] iv, System.Security.Cryptography.CipherMode cipherMode, System.Security.Cryptography.PaddingMode paddingMode)
             : base(iv, 8, 8, cipherMode, paddingMode) {
-            this.cipherState = new CipherState();
-            this.words = new uint[16];
-            int num = 16;
-            object buffer = new byte[num];
-            this.cipherState.M = (byte[])buffer;
-            int initialLength = 16;
-            this.cipherState.F = initialLength;
-            int keyLength = BlockCipher2.ExpandKey(key, this.words, this.cipherState.M);
-            // The length ExpandKey returns replaces the initial 16, and each block is processed
-            // with that length.
-            this.cipherState.F = keyLength;
+            engine.Init(true, new Org.BouncyCastle.Crypto.Parameters.KeyParameter(key));
             base.N = true;
             base.ca = true;
         }
@@ -30,7 +17,7 @@ namespace ZipOpsc {
         /// branch of the decrypting transform.
         /// </summary>
         protected override void ProcessBlock() {
-            BlockCipher2.EncryptBlock(base.cd, this.words, this.cipherState.M, this.cipherState.F);
+            engine.ProcessBlock(base.cd, 0, base.cd, 0);
         }
 
         internal sealed class TextBuffer {
