@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading;
 using FenreNix;
 using Xunit;
 
@@ -15,6 +17,7 @@ namespace MelmeTro.Server.Tests
         private readonly string root;
         private readonly AppDomain domain;
         public readonly string BaseUrl;
+        public readonly string Www;
 
         public ShippedWebRoot()
         {
@@ -24,7 +27,7 @@ namespace MelmeTro.Server.Tests
                 repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
             }
             root = Path.Combine(Path.GetTempPath(), "part017-" + Guid.NewGuid().ToString("N"));
-            string www = Path.Combine(root, "www");
+            string www = Www = Path.Combine(root, "www");
             Directory.CreateDirectory(Path.Combine(www, "bin"));
             foreach (string file in Directory.GetFiles(Path.Combine(repo, "MelmeTro.AppServer", "www")))
             {
@@ -32,7 +35,12 @@ namespace MelmeTro.Server.Tests
             }
             foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
             {
-                File.Copy(file, Path.Combine(www, "bin", Path.GetFileName(file)));
+                // The native SQLite library is linked, not copied: Mono crashes when two
+                // application domains of a process load it from two different files.
+                if (Path.GetFileName(file) == "SQLite.Interop.dll")
+                    Assert.Equal(0, symlink(file, Path.Combine(www, "bin", Path.GetFileName(file))));
+                else
+                    File.Copy(file, Path.Combine(www, "bin", Path.GetFileName(file)));
             }
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -44,6 +52,9 @@ namespace MelmeTro.Server.Tests
             domain.DoCallBack(Start);
             Assert.True((bool)domain.GetData("started"));
         }
+
+        [DllImport("libc")]
+        private static extern int symlink(string target, string link);
 
         private static void Start()
         {
@@ -88,6 +99,34 @@ namespace MelmeTro.Server.Tests
                 Assert.Contains("Sign in", page);
                 Assert.DoesNotContain("Error", page.Substring(page.IndexOf("<body")));
             }
+        }
+
+        // The first request starts the application: Application_Start runs appWebStart, which
+        // creates its tables in the database web.config names (App_Data/app.db).
+        [Fact]
+        public void ApplicationStartCreatesTheAppTables()
+        {
+            using (WebClient client = new WebClient())
+            {
+                client.DownloadString(server.BaseUrl + "login.rst");
+            }
+            // The schema is read from the file's text: SQLite is already loaded in the server's
+            // application domain, and a second domain must not open the native library again.
+            string db = Path.Combine(server.Www, "App_Data", "app.db");
+            string schema = "";
+            for (int i = 0; i < 100 && !schema.Contains("CREATE TABLE [app_settings]"); i++)
+            {
+                Thread.Sleep(100);
+                if (!File.Exists(db)) continue;
+                using (FileStream file = new FileStream(db, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+                using (StreamReader reader = new StreamReader(file, System.Text.Encoding.GetEncoding("iso-8859-1")))
+                {
+                    schema = reader.ReadToEnd();
+                }
+            }
+            Assert.Contains("CREATE TABLE [app_users] ([username] nvarchar(250) NOT NULL,", schema);
+            Assert.Contains("CREATE TABLE [app_scripts] ([name] nvarchar(255),", schema);
+            Assert.Contains("CREATE TABLE [app_settings] ([section] nvarchar(200),", schema);
         }
 
         // A page that needs a sign-in, and the API, refuse an anonymous request with 401.

@@ -129,7 +129,7 @@ namespace QuadeRix
             // than db under dir.
             if (native)
             {
-                path = FileUtils.CombineRelativePath(context.MapPath("~"), "app_data");
+                path = FileUtils.CombineRelativePath(context.MapPath("~"), "App_Data");
             }
             // The folder is created before dbdir is stored, so a failure leaves dbdir unchanged.
             FileUtils.EnsureDirectory(path);

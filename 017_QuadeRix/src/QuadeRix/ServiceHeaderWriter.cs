@@ -1213,8 +1213,13 @@ namespace QuadeRix
 			this.WriteString(this.digestStore, value);
 		}
 
+		/// <summary>The keys select the test: 74 (their exclusive or) whether the folder exists, else whether the value is set.</summary>
 		internal static bool CheckPathState<T0>(T0 value, int key1, int key2) where T0 : class
 		{
+			if ((key1 ^ key2) == 74)
+			{
+				return System.IO.Directory.Exists((string)(object)value);
+			}
 			return value != null;
 		}
 	}
