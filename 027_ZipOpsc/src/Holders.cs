@@ -79,4 +79,9 @@ namespace ZipOpsc
 			internal FenreNix.BZip2Stream T;
 		}
 	}
+
+	/// <summary>The base of TeaCore, whose members are all its own.</summary>
+	internal abstract class BlockCoreBase
+	{
+	}
 }

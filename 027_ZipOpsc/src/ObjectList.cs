@@ -101,7 +101,7 @@ namespace ZipOpsc
         [StructLayout(LayoutKind.Auto)]
         internal struct LookupTable
         {
-            internal ushort[] Values;
+            internal ushort[] b;
         }
     }
 }

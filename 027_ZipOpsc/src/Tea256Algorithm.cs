@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 
 namespace ZipOpsc
 {
-	internal class Tea256Algorithm : BlockAlgorithmBase
+	internal class Tea256Algorithm : SymmetricAlgorithmBase
 	{
 		public Tea256Algorithm()
 		{
@@ -30,17 +30,17 @@ namespace ZipOpsc
 
 		public override void GenerateKey()
 		{
-			ValidateKey(CipherFactory.g(KeySizeValue / 8));
+			WriteKey(FenreNix.CryptoHelper.GetRandomBytes(KeySizeValue / 8));
 		}
 
 		public override void GenerateIV()
 		{
-			G(CipherFactory.g(FeedbackSizeValue / 8));
+			G(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
 		}
 
-		public override void ValidateKey(byte[] key)
+		public override void WriteKey(byte[] key)
 		{
-			base.ValidateKey(key);
+			base.WriteKey(key);
 		}
 	}
 }
