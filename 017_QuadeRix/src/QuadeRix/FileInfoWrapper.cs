@@ -260,14 +260,19 @@ namespace QuadeRix
 			return TryCreate();
 		}
 
+		// Makes the folder and its parents; one that exists already is no failure (the file
+		// service's "f" opens make the parent folder of the file they write).
 		public bool fu()
 		{
-			if (RV())
+			try
+			{
+				Directory.CreateDirectory(path);
+				return true;
+			}
+			catch (Exception)
 			{
 				return false;
 			}
-			Directory.CreateDirectory(path);
-			return true;
 		}
 
 		public bool MakeDirectories()
