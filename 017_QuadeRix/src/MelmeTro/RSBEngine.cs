@@ -200,6 +200,8 @@ public class RSBEngine : IDisposable {
     ScriptContext server = GetServerContext();
     RsbScript script = new RsbScript(RsbUtilities.ResolveFullPath(server, path), (string)null);
     script.SetLanguage(encoding);
+    // The parser keeps the script text, which the source cites beside each keyword.
+    script.SetVerbose(true);
     script.LoadFile();
     CodeWriter writer = new CodeWriter();
     script.WriteSource(writer, path);
