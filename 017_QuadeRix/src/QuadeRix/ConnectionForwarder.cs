@@ -6,7 +6,7 @@ namespace QuadeRix
     /// </summary>
     internal sealed class ConnectionForwarder : SocketConnection2
     {
-        private MelmeTro.help.mft.pg_oftpintro_rst.PartnerRef partnerRef;
+        private MelmeTro.help.mft.pg_oftpintro_rst.PartnerRef partnerRef = new MelmeTro.help.mft.pg_oftpintro_rst.PartnerRef();
 
         public ConnectionForwarder(ProxyClient client, System.Net.Sockets.Socket socket, object state)
             : base(client, socket, state)

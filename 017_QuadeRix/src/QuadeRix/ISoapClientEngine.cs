@@ -57,6 +57,8 @@ namespace QuadeRix
 
 		public ISoapClientEngine(object owner, object context) : base(owner, context)
 		{
+			// The owner (HttpClientComponent and the like) takes the events of its requests.
+			StateMachine = owner as IFileWriteSink;
 		}
 
 		// The SSL client certificate and the proxy, under the names the components' wrappers call.
@@ -475,19 +477,24 @@ namespace QuadeRix
 
 		public virtual void OnSetCookie(string name, string value, string expires, string domain, string path, bool secure)
 		{
+			if (StateMachine != null) StateMachine.OnDetails(name, value, expires, domain, path, secure);
 		}
 
 		public virtual void OnTransfer(int direction, long bytesTransferred, int percentDone, byte[] text)
 		{
+			if (StateMachine != null) StateMachine.WriteBlock(direction, bytesTransferred, percentDone, text);
 		}
 
 		public virtual void OnRedirect(string location, bool[] accept)
 		{
+			if (StateMachine != null) StateMachine.OnFlags(location, accept);
 		}
 
 		/// <summary>Raised as the status line of a response comes in.</summary>
 		public virtual void OnStatus(string httpVersion, int statusCode, string description)
 		{
+			// The owner takes the version without its "HTTP/" (its status line adds it).
+			if (StateMachine != null) StateMachine.OnFile(httpVersion.StartsWith("HTTP/") ? httpVersion.Substring(5) : httpVersion, statusCode, description);
 		}
 
 		/// <summary>

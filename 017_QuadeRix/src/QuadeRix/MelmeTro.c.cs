@@ -18,7 +18,7 @@ namespace QuadeRix
         public const int RedirectNever = 0;
         public const int RedirectAlways = 1;
         public const int RedirectSameScheme = 2;
-        private SshClient2.ClientState state;
+        private SshClient2.ClientState state = new SshClient2.ClientState();
 
         public HttpClientComponent()
             : this(null)

@@ -28,7 +28,7 @@ namespace QuadeRix {
     public string AuthHeader;
     private int mode;
     private bool enabled;
-    private HuffmanNode.NodeInfo settings;
+    private HuffmanNode.NodeInfo settings = new HuffmanNode.NodeInfo();
 
     #region Constructors
 
