@@ -73,5 +73,97 @@ namespace MelmeTro.Server.Tests
             other[other.Length - 1] ^= 1;
             Assert.False(DsaContext.ValidateServerCertificate(pem, null, other, true));
         }
+
+        /// <summary>
+        /// A server on 127.0.0.1 that answers each request with its method, path and body, sets a
+        /// header and a cookie, and gives 404 for /missing; the requests it saw are kept.
+        /// </summary>
+        private sealed class EchoServer : IDisposable
+        {
+            private readonly System.Net.HttpListener listener = new System.Net.HttpListener();
+            public readonly System.Collections.Generic.List<string> Seen = new System.Collections.Generic.List<string>();
+            public readonly string Url;
+
+            public EchoServer()
+            {
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Url = "http://127.0.0.1:" + port + "/";
+                listener.Prefixes.Add(Url);
+                listener.Start();
+                new System.Threading.Thread(Serve) { IsBackground = true }.Start();
+            }
+
+            private void Serve()
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var c = listener.GetContext();
+                        string body = new StreamReader(c.Request.InputStream).ReadToEnd();
+                        lock (Seen) Seen.Add(c.Request.HttpMethod + " " + c.Request.ContentType + " " + c.Request.Headers["X-Asked"] + " " + body);
+                        c.Response.StatusCode = c.Request.Url.AbsolutePath == "/missing" ? 404 : 200;
+                        c.Response.Headers.Add("X-Served", "yes");
+                        c.Response.SetCookie(new System.Net.Cookie("sid", "42"));
+                        byte[] answer = System.Text.Encoding.UTF8.GetBytes(c.Request.HttpMethod + " " + c.Request.Url.AbsolutePath + " " + body);
+                        c.Response.OutputStream.Write(answer, 0, answer.Length);
+                        c.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }
+
+            public void Dispose() { listener.Close(); }
+        }
+
+        [Fact]
+        public void TheRequestOfTheHttpOperationsGetsPostsPutsAndPostsFormsToAServer()
+        {
+            using (var server = new EchoServer())
+            {
+                var get = new QuadeRix.RssHttpClient(new OpItem("url", server.Url + "doc", "header:name", "X-Asked", "header:value", "please"));
+                Assert.Equal("GET /doc ", get.Get());
+                Assert.Equal("HTTP/1.1 200 OK", get.GetStatusLine());
+                Assert.Equal("yes", get.GetResponseHeaders().Get("x-served"));
+                Assert.StartsWith("42", (string)get.GetCookies().Get("sid"));
+
+                var post = new QuadeRix.RssHttpClient(new OpItem("url", server.Url + "in"));
+                post.SetPostData("a=1&b=2");
+                Assert.Equal("POST /in a=1&b=2", post.Post());
+
+                var put = new QuadeRix.RssHttpClient(new OpItem("url", server.Url + "doc"));
+                put.SetPostData("<doc/>");
+                Assert.Equal("PUT /doc <doc/>", put.Put());
+
+                var form = new QuadeRix.RssHttpClient(new OpItem("url", server.Url + "form"));
+                form.AddFormField("name", "Ann Lee");
+                Assert.Equal("POST /form name=Ann+Lee", form.Post());
+
+                Assert.Equal("GET  please ", server.Seen[0]);
+                Assert.Equal("POST application/x-www-form-urlencoded  a=1&b=2", server.Seen[1]);
+                Assert.StartsWith("PUT ", server.Seen[2]);
+            }
+        }
+
+        [Fact]
+        public void ARequestGivesTheServersErrorStatusAndARefusedConnectionItsError()
+        {
+            using (var server = new EchoServer())
+            {
+                var missing = new QuadeRix.RssHttpClient(new OpItem("url", server.Url + "missing"));
+                Exception e = Assert.ThrowsAny<RSBException>(() => missing.Get());
+                Assert.Contains("404", e.Message);
+            }
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int closed = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var refused = new QuadeRix.RssHttpClient(new OpItem("url", "http://127.0.0.1:" + closed + "/"));
+            Exception r = Assert.ThrowsAny<RSBException>(() => refused.Get());
+            Assert.Contains("refused", r.Message);
+        }
     }
 }
