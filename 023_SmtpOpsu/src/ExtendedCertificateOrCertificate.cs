@@ -15,7 +15,7 @@ namespace SmtpOpsu
         {
             Certificate = null;
             ExtendedCertificate = null;
-            this.DecodeExact = false;
+            this.IsNegative = false;
         }
 
         public override void Encode(Asn1Codec output)
@@ -52,9 +52,9 @@ namespace SmtpOpsu
             }
             Certificate = null;
             ExtendedCertificate = null;
-            // The flag v records that a choice was made, so a resumed read keeps the same
+            // The flag IsNegative records that a choice was made, so a resumed read keeps the same
             // alternative instead of checking the tag again.
-            bool skip = this.DecodeExact;
+            bool skip = this.IsNegative;
             if (!skip)
             {
                 // With no bytes left, nothing is chosen yet and the offset is returned so the
@@ -69,7 +69,7 @@ namespace SmtpOpsu
                 if (!skip)
                 {
                     ExtendedCertificate = new ExtendedCertificateSet();
-                    this.DecodeExact = true;
+                    this.IsNegative = true;
                 }
                 else
                 {
@@ -77,7 +77,7 @@ namespace SmtpOpsu
                     if (!skip)
                     {
                         Certificate = new CertificateSet();
-                        this.DecodeExact = true;
+                        this.IsNegative = true;
                     }
                     else
                     {

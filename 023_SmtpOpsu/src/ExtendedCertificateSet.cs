@@ -7,7 +7,7 @@ namespace SmtpOpsu
     internal sealed class ExtendedCertificateSet : AsnElement
     {
         internal RecipientInfoSet CertificateSet = new RecipientInfoSet();
-        internal CryptoHelper RevocationSet = new CryptoHelper();
+        internal SignatureAlgorithm RevocationSet = new SignatureAlgorithm();
         internal ValueFrame SignerSet = new ValueFrame();
         public ExtendedCertificateSet()
         {
@@ -38,7 +38,7 @@ namespace SmtpOpsu
             else
             {
                 offset = this.RevocationSet.ReadFrom(data, offset);
-                complete = this.RevocationSet.K;
+                complete = this.RevocationSet.IsComplete;
                 if (!complete)
                 {
                     result = offset;
