@@ -28,7 +28,7 @@ namespace MelmeTro.Server.Tests
             public AppRoot()
             {
                 Directory.CreateDirectory(Path.Combine(folder, "www"));
-                new RSBEngine(Path.Combine(folder, "www"), null).Dispose();
+                new RSBEngine(Path.Combine(folder, "www"), Path.GetDirectoryName(typeof(Part017OpsTests).Assembly.Location)).Dispose();
                 string root = Path.GetFullPath(RSBEngine.GetAppRoot()).TrimEnd(Path.DirectorySeparatorChar);
                 made.Add(folder);
                 foreach (string dir in new[] { Path.Combine(Path.GetDirectoryName(root), "data"), Path.Combine(root, "app_data") })
@@ -81,7 +81,7 @@ namespace MelmeTro.Server.Tests
             Hashtable args = new Hashtable();
             for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
             Feed feed = new Feed();
-            RSBEngine engine = new RSBEngine(root, null);
+            RSBEngine engine = new RSBEngine(root, Path.GetDirectoryName(typeof(Part017OpsTests).Assembly.Location));
             engine.SetResponseCallBack(feed);
             engine.SetInput(args);
             try

@@ -21,7 +21,7 @@ namespace MelmeTro.Server.Tests
                 string file = Path.Combine(dir, "ann.vcf");
                 File.WriteAllText(file, "BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Ann Lee\r\nTEL;TYPE=work;VALUE=uri:tel:+1-555-1234\r\nEND:VCARD\r\n");
                 MemoryStream output = new MemoryStream();
-                using (RSBEngine engine = new RSBEngine(dir, dir))
+                using (RSBEngine engine = new RSBEngine(dir, Path.GetDirectoryName(typeof(Part028OpsTests).Assembly.Location)))
                 {
                     engine.SetResponseStream(output);
                     Hashtable input = new Hashtable();
