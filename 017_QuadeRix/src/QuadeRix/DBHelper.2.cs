@@ -227,7 +227,7 @@ namespace QuadeRix
 
 		public bool HasParameters()
 		{
-			bool result = this.results == null;
+			bool result = this.results != null;
 			return result;
 		}
 
@@ -236,7 +236,7 @@ namespace QuadeRix
 			object obj;
 			// The cursor starts at 0 and is checked against the list size; with no results
 			// appended or an out-of-range cursor every accessor sees no current result.
-			bool flag = this.cursor.Count > -1 && this.cursor.Count < this.results.CountItems();
+			bool flag = this.results != null && this.cursor.Count > -1 && this.cursor.Count < this.results.CountItems();
 			if (flag)
 			{
 				obj = (DataResult)this.results.PeekAt(this.cursor.Count);

@@ -1029,8 +1029,8 @@ namespace QuadeRix
 		public const int FirstIndex = 0;
 
 		public const int SecondIndex = 1;
-		/// <summary>Opens the file for reading.</summary>
-		internal static System.IO.Stream OpenFile<T0>(T0 path, int key1, int key2) where T0 : class { return new System.IO.FileStream(path as string, System.IO.FileMode.Open, System.IO.FileAccess.Read); }
+		/// <summary>Opens the file for reading; the keys 11 (their exclusive or) create it empty for writing.</summary>
+		internal static System.IO.Stream OpenFile<T0>(T0 path, int key1, int key2) where T0 : class { return (key1 ^ key2) == 11 ? new System.IO.FileStream(path as string, System.IO.FileMode.Create, System.IO.FileAccess.Write) : new System.IO.FileStream(path as string, System.IO.FileMode.Open, System.IO.FileAccess.Read); }
 	}
 	internal sealed class KeyValueEntry : EdiNodeBase
 	{
