@@ -227,7 +227,7 @@ namespace SmtpOpsu
 					try
 					{
 						Stream stream = dataStream.BaseStream as Stream;
-						return CertificateSet.GetLength<Stream>(stream, 750, 757) - nb.StreamMath.GetPosition<Stream>(stream, 716, 745);
+						return StreamMath.GetLength<Stream>(stream, 750, 757) - StreamMath.GetPosition<Stream>(stream, 716, 745);
 					}
 					catch (IOException)
 					{

@@ -106,7 +106,7 @@ namespace SmtpOpsu
       catch (Exception ex)
       {
         // A failed resize counts as success when the length already matches.
-        if (CertificateSet.GetLength<Stream>(this.handle.D, 445, 422) == length)
+        if (StreamMath.GetLength<Stream>(this.handle.D, 445, 422) == length)
           return;
         throw ex;
       }

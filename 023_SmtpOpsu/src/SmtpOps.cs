@@ -163,7 +163,7 @@ namespace SmtpOpsu
 		{
 			// Remaining bytes are length minus position, masked to the low 28 bits before the int
 			// cast, so a gap of 2^28 or more wraps (0x10000005 gives 5).
-			int result = (int)(CertificateSet.GetLength<Stream>(this.BaseStream, 685, 694) - StreamMath.GetPosition<Stream>(this.BaseStream, 1001, 972) & 268435455L);
+			int result = (int)(StreamMath.GetLength<Stream>(this.BaseStream, 685, 694) - StreamMath.GetPosition<Stream>(this.BaseStream, 1001, 972) & 268435455L);
 			return result;
 		}
 
@@ -624,12 +624,12 @@ namespace SmtpOpsu
 				{
 					this.CheckLogFileSize();
 					Asn1Codec.WriteMessageLine<TextWriter, string>(this.writer, dataR2W, 'ό', 1021);
-					this.bytesWrittenSinceLastFileCheck += (long)PathHelper.GetBytes(dataR2W).Length;
+					this.bytesWrittenSinceLastFileCheck += (long)PathHelper.GetUtf8Bytes(dataR2W).Length;
 					// Flush after each batch or after 512000 bytes, then re-read the real size so
 					// rotation uses what is on disk.
 					if (isLastW || this.bytesWrittenSinceLastFileCheck > 512000L)
 					{
-						ContentWriter.FlushOutput<TextWriter>(this.writer, 590, 573);
+						this.writer.Flush();
 						this.bytesWrittenSinceLastFileCheck = 0L;
 						this.args.ReceivedBytes = new FileReference(this.logFilePath).GetFileSize();
 					}

@@ -14,14 +14,14 @@ namespace SmtpOpsu
 		internal WordKeyTransform(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding)
 			: base(iv, 8, 8, mode, padding)
 		{
-			this.roundKeys = WordCodec.R(key);
+			this.roundKeys = QuadeRix.lWN.q(key);
 			Reusable = true;
 			MultipleBlocks = true;
 		}
 
 		protected override void ProcessBlock()
 		{
-			WordCodec.v(InputBuffer, this.roundKeys);
+			QuadeRix.lWN.b(InputBuffer, this.roundKeys);
 		}
 	}
 	internal sealed class StateTransform : DecryptTransformBase
@@ -37,11 +37,11 @@ namespace SmtpOpsu
 			switch (this.Mode)
 			{
 			default:
-				this.state.Items = (object)WordCodec.R(key) as int[];
+				this.state.Items = (object)QuadeRix.lWN.q(key) as int[];
 				break;
 			case CipherMode.CFB:
 			case CipherMode.OFB:
-				this.state.Items = WordCodec.R(key) as int[];
+				this.state.Items = QuadeRix.lWN.q(key) as int[];
 				break;
 			}
 			Reusable = true;
@@ -53,11 +53,11 @@ namespace SmtpOpsu
 			switch (this.Mode)
 			{
 			default:
-				WordCodec.E(InputBuffer, state.Items);
+				QuadeRix.lWN.A(InputBuffer, state.Items);
 				break;
 			case CipherMode.CFB:
 			case CipherMode.OFB:
-				WordCodec.v(InputBuffer, state.Items);
+				QuadeRix.lWN.b(InputBuffer, state.Items);
 				break;
 			}
 		}

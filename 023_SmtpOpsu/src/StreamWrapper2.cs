@@ -62,7 +62,7 @@ namespace SmtpOpsu
 		{
 			// The difference is masked to its low 31 bits before the cast, so the result is never
 			// negative.
-			return (int)(CertificateSet.GetLength(this.BaseStream, 289, 314) - StreamMath.h(this.BaseStream, 309, 272) & 0x7FFFFFFFL);
+			return (int)(StreamMath.GetLength(this.BaseStream, 289, 314) - StreamMath.h(this.BaseStream, 309, 272) & 0x7FFFFFFFL);
 		}
 
 		public virtual long Seek(long offset)
