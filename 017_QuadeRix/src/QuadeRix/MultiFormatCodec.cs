@@ -186,9 +186,9 @@ namespace QuadeRix {
             inputChunk = new byte[63];
             outputLine = lineBuffers[bufferIndex];
 
-            // The static alphabet and lookup tables are filled from every constructor call, and
-            // each call writes the same values.
-            InitDecodeTables();
+            // The static alphabet and lookup tables are filled by the first constructor call; a
+            // refill would mark every entry unknown for a moment under another thread's decoder.
+            lock (base64Alphabet) { if (base64Lookup['='] != 99) InitDecodeTables(); }
 
             // '@' and '*' are added to the URL characters left unescaped by default, on top of the
             // escape map.
