@@ -1063,7 +1063,7 @@ namespace QuadeRix
   public static ChannelInfo U(ChannelInfo b, bool d) { return Duplicate(b, d); }
   public void uOe(string b, string d) { AddAttribute(b, d); }
   public void uOe(string b, UntypedList d) { SetAttributeValues(b, d); }
-  public void uOM(string b, string d) { SetAttributeValue(b, d); }
+  public void uOM(string b, string d) { AddAttribute(b, d); }
   public void uOl(string b, string d) { AddAttribute(b, d); }
   public void uOY(string b, string d) { SetAttribute(b, d); }
   public void n(string b, UntypedList d) { SetAttributeValues(b, d); }
