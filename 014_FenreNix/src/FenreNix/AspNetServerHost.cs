@@ -349,7 +349,7 @@ namespace FenreNix {
       }
       try {
         StringBuilder url = new StringBuilder();
-        url.Append(this.listenerState.Secure ? "http://" : "https://").Append("localhost:").Append(this.listenerState.Secure ? this.listenerState.Port : this.port);
+        url.Append(this.listenerState.Secure ? "http://" : "https://").Append(this.hostName == "+" || this.hostName == "*" ? "localhost" : this.hostName).Append(":").Append(this.listenerState.Secure ? this.listenerState.Port : this.port);
         bool flag = ConfigurationRecord.GetHeaderIndex(this.listenerState.Host, 625, 635) != 0 && this.listenerState.Host.StartsWith("/");
         if (!flag) {
           url.Append("/");
