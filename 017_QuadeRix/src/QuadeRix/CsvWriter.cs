@@ -219,9 +219,9 @@ namespace QuadeRix
           header = PathAndCryptoSupport.JoinPaths<string, string>(filename3, ".csv", 955, 924);
         }
 
-        if (rs.LookupItem("") != null)
+        if (rs.LookupItem(HttpHeaderItem.HttpHeaderName) != null)
         {
-          rs.LookupItem("").uOM("Content-Disposition", PathAndCryptoSupport.JoinPaths<string, string>("attachment; filename=", header, 325, 354));
+          rs.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Disposition", PathAndCryptoSupport.JoinPaths<string, string>("attachment; filename=", header, 325, 354));
         }
 
         this.p.delimiter = ',';
@@ -239,9 +239,9 @@ namespace QuadeRix
           header = PathAndCryptoSupport.JoinPaths<string, string>(filename3, ".tsv", 914, 949);
         }
 
-        if (rs.LookupItem("") != null)
+        if (rs.LookupItem(HttpHeaderItem.HttpHeaderName) != null)
         {
-          rs.LookupItem("").uOM("Content-Disposition", PathAndCryptoSupport.JoinPaths<string, string>("attachment; filename=", header, 291, 260));
+          rs.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Disposition", PathAndCryptoSupport.JoinPaths<string, string>("attachment; filename=", header, 291, 260));
         }
 
         this.p.delimiter = '\t';

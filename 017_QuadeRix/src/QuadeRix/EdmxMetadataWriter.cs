@@ -62,8 +62,8 @@ namespace QuadeRix {
 					object baseItem = context.PeekBaseItem();
 					this.state.U = baseItem as ChannelInfo;
 				}
-				if (context.LookupItem("") != null) {
-					context.LookupItem("").uOM("Content-Type", "application/xml;charset=utf-8");
+				if (context.LookupItem(HttpHeaderItem.HttpHeaderName) != null) {
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/xml;charset=utf-8");
 				}
 				if (!(this.containerName != null && EncodeStream.GetStringLength<string>(this.containerName, 842, 893) > 0)) {
 					this.containerName = "IxsaRen";

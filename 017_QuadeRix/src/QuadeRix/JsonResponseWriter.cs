@@ -303,9 +303,9 @@ namespace QuadeRix
 				filename = (string)title + ".json";
 			}
 
-			if (hlOp.LookupItem("") != null)
+			if (hlOp.LookupItem(HttpHeaderItem.HttpHeaderName) != null)
 			{
-				hlOp.LookupItem("").uOM("Content-Disposition", 
+				hlOp.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Disposition", 
 				 "attachment; filename=" + filename);
 			}
 

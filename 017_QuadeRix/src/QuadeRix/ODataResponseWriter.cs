@@ -95,14 +95,14 @@ namespace QuadeRix
         {
             NegotiateVersion(context);
 
-            if (context.LookupItem("") != null)
+            if (context.LookupItem(HttpHeaderItem.HttpHeaderName) != null)
             {
-                context.LookupItem("").SetAttr("Content-Type", GetContentType(context));
+                context.LookupItem(HttpHeaderItem.HttpHeaderName).SetAttr("Content-Type", GetContentType(context));
 
                 if (FileUtils.IsNullOrEmpty(dataServiceVersion) || dataServiceVersion == "4.0")
-                    context.LookupItem("").SetAttr("OData-Version", dataServiceVersion + ";");
+                    context.LookupItem(HttpHeaderItem.HttpHeaderName).SetAttr("OData-Version", dataServiceVersion + ";");
                 else
-                    context.LookupItem("").SetAttr("DataServiceVersion", dataServiceVersion + ";");
+                    context.LookupItem(HttpHeaderItem.HttpHeaderName).SetAttr("DataServiceVersion", dataServiceVersion + ";");
             }
 
             ChannelInfo baseItem = context.PeekBaseItem();
@@ -266,7 +266,7 @@ namespace QuadeRix
                 }
                 else
                 {
-                    context.LookupItem("").SetAttr("Content-Type", "application/xml");
+                    context.LookupItem(HttpHeaderItem.HttpHeaderName).SetAttr("Content-Type", "application/xml");
 
                     textWriter.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n");
                     textWriter.Append("<error xmlns=\"" + MetadataNamespace() + "\">\r\n");
@@ -356,7 +356,7 @@ namespace QuadeRix
         /// <param name="context">The current context.</param>
         public void NegotiateVersion(ScriptContext context)
         {
-            ChannelInfo headers = context.LookupItem("") as ChannelInfo;
+            ChannelInfo headers = context.LookupItem(HttpHeaderItem.HttpHeaderName) as ChannelInfo;
 
             if (!FileUtils.IsNullOrEmpty(context.PeekBaseItem().GetAttr("odata:defaultversion", true)))
                 maxVersion = GetVersion(context.PeekBaseItem().GetAttr("odata:defaultversion", true), VersionFour);

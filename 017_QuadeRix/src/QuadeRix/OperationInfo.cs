@@ -644,7 +644,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		else if (runtimeContext.Format.p != null && TextHelper2.Matches<string, string>(runtimeContext.Format.p, "googlegadgetinfo", 571, 524))
 		{
 			string gmodule = getGoogleGadget();
-			if (runtimeContext.LookupItem("") != null) runtimeContext.LookupItem("").uOM("Content-Type", "application/xml");
+			if (runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName) != null) runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/xml");
 			runtimeContext.Format.khc = DataCodec.EncodeDefault(gmodule);
 		}
 		else if (runtimeContext.Format.p != null && TextHelper2.Matches<string, string>(runtimeContext.Format.p, "iqy", 198, 241))
@@ -655,10 +655,10 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				tempContents = "@html-x";
 			}
 			string strContents = findXml(runtimeContext.PeekPrimaryItem(), tempContents);
-			if (runtimeContext.LookupItem("") != null)
+			if (runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName) != null)
 			{
-				runtimeContext.LookupItem("").uOM("Content-Type", "application/vnd.ms-excel");
-				runtimeContext.LookupItem("").uOM("Content-Disposition", "attachment; filename=" + safeTitle() + ".xml");
+				runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/vnd.ms-excel");
+				runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Disposition", "attachment; filename=" + safeTitle() + ".xml");
 			}
 			runtimeContext.Format.khc = DataCodec.EncodeDefault(strContents);
 		}
@@ -669,7 +669,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		}
 		else if (runtimeContext.Format.p != null && TextHelper2.Matches<string, string>(runtimeContext.Format.p, "info-j", 622, 601))
 		{
-			runtimeContext.LookupItem("").uOM("Content-Type", "application/json;charset=utf-8");
+			runtimeContext.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/json;charset=utf-8");
 			string strInfoJson = BuildJson();
 			runtimeContext.Format.khc = DataCodec.EncodeDefault(strInfoJson);
 		}

@@ -1497,7 +1497,7 @@ namespace QuadeRix
 
 		internal static void SetContentTypeByFormat(ScriptContext context)
 		{
-			if (context.LookupItem("") == null)
+			if (context.LookupItem(HttpHeaderItem.HttpHeaderName) == null)
 				return;
 
 			if (context.Format.u != null)
@@ -1509,56 +1509,56 @@ namespace QuadeRix
 			{
 				if (TextHelper2.Matches<string, string>(format, "rss", 265, 318))
 				{
-					context.LookupItem("").uOM("Content-Type", "application/xml");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/xml");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "json", 512, 567)
 					|| TextHelper2.Matches<string, string>(format, "odata_json", 577, 630)
 					|| TextHelper2.Matches<string, string>(format, "dsdefault_json", 379, 332)
 					|| TextHelper2.Matches<string, string>(format, "odata_action_json", 933, 914))
 				{
-					context.LookupItem("").uOM("Content-Type", "application/json;charset=utf-8");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/json;charset=utf-8");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "jsonp", 422, 401))
 				{
-					context.LookupItem("").uOM("Content-Type", "application/javascript");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/javascript");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "atom", 209, 230)
 					|| TextHelper2.Matches<string, string>(format, "odata", 418, 405)
 					|| TextHelper2.Matches<string, string>(format, "odata_action", 332, 379))
 				{
-					context.LookupItem("").uOM("Content-Type", "application/atom+xml");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/atom+xml");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "html", 812, 795)
 					|| TextHelper2.Matches<string, string>(format, "phone", 186, 141)
 					|| TextHelper2.Matches<string, string>(format, "phoneinfo", 2, 53))
 				{
-					context.LookupItem("").uOM("Content-Type", "text/html");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "text/html");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "csv", 909, 954))
 				{
-					context.LookupItem("").uOM("Content-Type", "application/vnd.ms-excel");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/vnd.ms-excel");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "tsv", 490, 477))
 				{
-					context.LookupItem("").uOM("Content-Type", "text/tsv");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "text/tsv");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "infoxml", 983, 992)
 					|| TextHelper2.Matches<string, string>(format, "dsmetadata", 476, 491)
 					|| TextHelper2.Matches<string, string>(format, "dsdefault", 366, 345))
 				{
-					context.LookupItem("").uOM("Content-Type", "application/xml");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/xml");
 				}
 				else if (TextHelper2.Matches<string, string>(format, "iqy", 357, 338))
 				{
-					context.LookupItem("").uOM("Content-Type", "application/force-download");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "application/force-download");
 				}
 				else if (format.Equals("wsdl"))
 				{
-					context.LookupItem("").uOM("Content-Type", "text/xml");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "text/xml");
 				}
 				else if (format.Equals("soap"))
 				{
-					context.LookupItem("").uOM("Content-Type", "text/xml");
+					context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Type", "text/xml");
 				}
 			}
 		}

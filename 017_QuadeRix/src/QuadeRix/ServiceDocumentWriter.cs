@@ -90,7 +90,7 @@ namespace QuadeRix {
       var d = a.PeekBaseItem();
       var j = (d as ChannelInfo).udt("odata:format");
       if (RsbUtilities.IsNullOrEmpty(j as string)) {
-        var k = a.LookupItem("").udt("Accept");
+        var k = a.LookupItem(HttpHeaderItem.HttpHeaderName).udt("Accept");
         if (!RsbUtilities.IsNullOrEmpty(k as string)) {
           if (ConnectionHandlerBase2.FindTextIndex<string, string>(k, "application/xml", 304, 344) > -1 || ConnectionHandlerBase2.FindTextIndex<string, string>(k, "application/atom+xml", 505, 401) > -1) {
             return "application/xml;charset=utf-8";

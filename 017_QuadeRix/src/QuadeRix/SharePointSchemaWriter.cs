@@ -55,9 +55,9 @@ namespace QuadeRix
 			{
 				fileName = tableName + ".ect";
 			}
-			if (context.LookupItem("") != null)
+			if (context.LookupItem(HttpHeaderItem.HttpHeaderName) != null)
 			{
-				context.LookupItem("").uOM("Content-Disposition", "attachment; filename=" + fileName);
+				context.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Content-Disposition", "attachment; filename=" + fileName);
 			}
 			if (context.Format.Validity.Depth() > 0)
 			{

@@ -371,13 +371,13 @@ namespace QuadeRix
 			condition = this.entryState.Text == null || !TextCodec.EqualsIgnoreCase(this.entryState.Text, "post");
 			if (!condition)
 			{
-				condition = p.LookupItem("") == null;
+				condition = p.LookupItem(HttpHeaderItem.HttpHeaderName) == null;
 				if (!condition)
 				{
 					condition = this.KeyBuilder == null || !(this.KeyBuilder.Length > 0);
 					if (!condition)
 					{
-						p.LookupItem("").uOM("Location", Asn1BitString.JoinValues<object, object, object>(this.BaseUri, this.SetName, this.KeyBuilder, 1001, 905));
+						p.LookupItem(HttpHeaderItem.HttpHeaderName).uOM("Location", Asn1BitString.JoinValues<object, object, object>(this.BaseUri, this.SetName, this.KeyBuilder, 1001, 905));
 					}
 					p.LookupItem("_response").uOM("statuscode", "201");
 				}
@@ -386,7 +386,7 @@ namespace QuadeRix
 			condition = this.entryState.Text == null || !TextCodec.EqualsIgnoreCase(this.entryState.Text, "delete");
 			if (!condition)
 			{
-				condition = p.LookupItem("") == null;
+				condition = p.LookupItem(HttpHeaderItem.HttpHeaderName) == null;
 				if (!condition)
 				{
 					p.LookupItem("_response").uOM("statuscode", "204");
