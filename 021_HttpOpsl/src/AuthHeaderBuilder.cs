@@ -53,6 +53,10 @@ namespace HttpOpsl
 
 
 
+        /// <summary>CreateSignedUrl and UrlEncode under the names the HTTP operations call.</summary>
+        public static string generateAuthSignature(OAuthSettings settings, string method, string url) { return CreateSignedUrl(settings, method, url); }
+        public static string urlEncode(string value) { return UrlEncode(value); }
+
         /**
          * Url encodes a string according to the spec.
          */

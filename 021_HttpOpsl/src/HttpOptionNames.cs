@@ -16,6 +16,12 @@ namespace HttpOpsl
 			return BuildNamespace(name, prefix, 1);
 		}
 
+		/// <summary>GetNamespace(name, prefix) under the short name Core's input list calls.</summary>
+		public static string y(string name, string prefix)
+		{
+			return GetNamespace(name, prefix);
+		}
+
 		public static string BuildNamespace(string name, string prefix, int version)
 		{
 			return (ErrorText.L(new object[]

@@ -206,6 +206,45 @@ namespace HttpOpsl
 			File.WriteAllText(path, text);
 		}
 
+		/// <summary>ParseBool under the short name the settings readers call.</summary>
+		public static bool h(string text, bool fallback)
+		{
+			return ParseBool(text, fallback);
+		}
+
+		/// <summary>The code (0..17) of a certificate store type name; -1 for null or an unknown name.</summary>
+		public static int Gr(string storeType)
+		{
+			return QuadeRix.FileUtils.GetCertificateStoreType(storeType);
+		}
+
+		/// <summary>The item's attributes matching the pattern (e.g. "param:*"), keyed by the name after the prefix; null when none.</summary>
+		public static QuadeRix.ObjectTable Sm(MelmeTro.RSBItem item, string pattern)
+		{
+			return QuadeRix.FileUtils.GetAttributeMap(item, pattern);
+		}
+
+		/// <summary>The MD5 digest of the bytes, the hash the operations give as an item's guid.</summary>
+		public static byte[] GY(byte[] data)
+		{
+			using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+			{
+				return md5.ComputeHash(data);
+			}
+		}
+
+		/// <summary>Whether the operations run on a separate SSL path; this program defines none, so they run their own request.</summary>
+		public static bool isSecureRun()
+		{
+			return false;
+		}
+
+		/// <summary>The SSL path's run of the operation; reached only when isSecureRun says one is defined.</summary>
+		public static void handleSSLRunFlow(MelmeTro.RSBContext ctx, string[] fileInputs)
+		{
+			throw new NotSupportedException("No SSL run path is defined.");
+		}
+
 		/// <summary>Writes the bytes an operation received to the file at the path.</summary>
 		public static void WriteStreamToFile(MelmeTro.RSBContext context, byte[] data, string path)
 		{

@@ -53,6 +53,12 @@ namespace HttpOpsl
 	/// </summary>
 	internal sealed class FastPacketBuffer : PacketBuffer
 	{
+		/// <summary>The encoding (UTF-8) Core.Hash reads the text in.</summary>
+		internal static System.Text.Encoding GetEncoding(char key1, int key2)
+		{
+			return System.Text.Encoding.UTF8;
+		}
+
 		internal FastPacketBuffer()
 		{
 		}

@@ -22,7 +22,7 @@ private string jwtCertSubject;
 private string jwtSignatureAlgorithm;
 private int jwtValidityTime;
 private int signatureMethod;
-private PropertyTable parameters;
+private QuadeRix.ObjectTable parameters;
 private string authorizationCode;
 private string successMessage;
 private string otherOptions;
@@ -38,7 +38,7 @@ private string firewallPort;
 private string proxyServer;
 private string proxyPort;
 private string recordToFile;
-private TextBuilder.RequestInfo request;
+private QuadeRix.TextBuilder.RequestInfo request;
 public void SetAccessTokenUrl(string value)
 {
     if (value == null)
@@ -226,7 +226,7 @@ public void SetPostData(string value)
     }
     this.request.Nonce = value;
 }
-public PropertyTable GetParameters()
+public QuadeRix.ObjectTable GetParameters()
 {
     return this.parameters;
 }
@@ -234,11 +234,11 @@ public PropertyTable GetParameters()
 /// A null table is replaced by a new empty one, so GetParameters does not return null after this
 /// call.
 /// </summary>
-public void SetParameters(PropertyTable value)
+public void SetParameters(QuadeRix.ObjectTable value)
 {
     if (value == null)
     {
-        value = new PropertyTable();
+        value = new QuadeRix.ObjectTable();
     }
     this.parameters = value;
 }
@@ -334,7 +334,7 @@ public void SetJwtCertStoreType(string value)
     {
         if (storeType == -1)
         {
-            throw OAuthMessages.CreateException("OAuthContextException", NamespaceScopes.JoinStrings<string, string, string>("The OAuthJWTCertType value '", value, "' is invalid.", 294, 368));
+            throw OAuthMessages.CreateException("OAuthContextException", string.Concat("The OAuthJWTCertType value '", value, "' is invalid."));
         }
         this.SetJwtCertStoreTypeValue(storeType);
     }
@@ -576,6 +576,11 @@ public static OAuthSettings FromContext(MelmeTro.RSBContext ctx)
     settings.SetContext(ctx);
     return settings;
 }
+/// <summary>FromContext under the name the HTTP operations call.</summary>
+public static OAuthSettings getAuth(MelmeTro.RSBContext ctx) { return FromContext(ctx); }
+/// <summary>The content type and body of the request to sign, as the post and put operations hand them.</summary>
+public void setContentType(string value) { this.auxiliaryText = value ?? ""; }
+public void setRequestMessage(string value) { this.auxiliaryData = value ?? ""; }
 public byte[] GetPayload()
 {
     return this.request.Payload as byte[];
@@ -621,12 +626,12 @@ public OAuthSettings()
     this.signatureMethod = 0;
     this.request.Realm = "";
     this.request.Nonce = "";
-    this.parameters = new PropertyTable();
-    this.request.RequestHeaders = new PropertyTable();
-    this.request.ResponseHeaders = new PropertyTable();
-    this.request.Headers = new PropertyTable();
-    this.request.Body = new PropertyTable();
-    this.request.Trailers = new PropertyTable();
+    this.parameters = new QuadeRix.ObjectTable();
+    this.request.RequestHeaders = new QuadeRix.ObjectTable();
+    this.request.ResponseHeaders = new QuadeRix.ObjectTable();
+    this.request.Headers = new QuadeRix.ObjectTable();
+    this.request.Body = new QuadeRix.ObjectTable();
+    this.request.Trailers = new QuadeRix.ObjectTable();
     this.authorizationCode = "";
     this.successMessage = "OAuth Authorization Successful!";
     this.request.Boundary = "OAuth Authorization Failed!";
@@ -738,7 +743,7 @@ internal sealed class Core
                 for (int i= 0; i < values.Count; i++)
                 {
                     value= (string)values[i];
-                    ctx.SetOutput(NamespaceScopes.JoinStrings<string, string, string>("cookie:", MakeValidAttributeName(name), "#", 349, 267), value);
+                    ctx.SetOutput(string.Concat("cookie:", MakeValidAttributeName(name), "#"), value);
                     // The original cookie name is used here, not the filtered one, so the combined
                     // string keeps characters the per-cookie outputs drop.
                     allCookies= string.Concat(new string[] { allCookies, name, "=", value, ";" });
@@ -747,7 +752,7 @@ internal sealed class Core
             else
             {
                 value= (string)Cookies.Get(name);
-                ctx.SetOutput(FeedbackTransformBase.JoinParts<string, string>("cookie:", MakeValidAttributeName(name), (char)122, 101), value);
+                ctx.SetOutput(string.Concat("cookie:", MakeValidAttributeName(name)), value);
                 allCookies= string.Concat(new string[] { allCookies, name, "=", value, ";" });
             }
         }
@@ -769,13 +774,13 @@ internal sealed class Core
                 for (int i= 0; i < values.Count; i++)
                 {
                     value= (string)values[i];
-                    ctx.SetOutput(NamespaceScopes.JoinStrings<string, string, string>("header:", MakeValidAttributeName(name), "#", 205, 155), value);
+                    ctx.SetOutput(string.Concat("header:", MakeValidAttributeName(name), "#"), value);
                 }
             }
             else
             {
                 value= (string)Headers.Get(name);
-                ctx.SetOutput(FeedbackTransformBase.JoinParts<string, string>("header:", MakeValidAttributeName(name), (char)357, 378), value);
+                ctx.SetOutput(string.Concat("header:", MakeValidAttributeName(name)), value);
             }
         }
     }
@@ -785,7 +790,7 @@ internal sealed class Core
     /// </summary>
     public static string Hash(string Input)
     {
-        string hash= OAuthValidator.Ga(OAuthValidator.GY(IdeaCore.GetBytesFromText<string, Encoding>(FastPacketBuffer.GetEncoding((char)1005, 958), Input, (char)117, 14)));
+        string hash= OAuthValidator.Ga(OAuthValidator.GY(FastPacketBuffer.GetEncoding((char)1005, 958).GetBytes(Input)));
         return hash;
     }
 }
@@ -801,7 +806,7 @@ private Qf.MessageStore messages;
 protected internal OAuthMessages()
 {
     this.messages= new Qf.MessageStore();
-    this.messages.N= new TypedTable<string, string>();
+    this.messages.N= new QuadeRix.TypedTable<string, string>();
     // Lookups use the exact English text as the key, so any change to the wording at a call site
     // loses its translation.
     this.messages.N.Put("Timeout. Please try again.", "タイムアウトしました。再度試してください。");

@@ -741,6 +741,9 @@ namespace QuadeRix {
             this.connection.SetUser((string)value);
         }
 
+        /// <summary>The request's content type (SetLogOption) under the name the HTTP operations call.</summary>
+        public void SetContentType(string value) { SetLogOption(value); }
+
         public void SetLogOption(string value) {
             this.connection.SetRealm((string)value);
         }

@@ -8,6 +8,47 @@ namespace QuadeRix
     /// </remarks>
     public class TextBuilder
     {
+        /// <summary>The OAuth settings record HttpOpsl.OAuthSettings keeps its values in (ported from 021's TextBuilder).</summary>
+        [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
+        internal struct RequestInfo
+        {
+            internal string Method;
+            internal string Url;
+            internal string ProtocolVersion;
+            internal string Status;
+            internal string Reason;
+            internal string Referer;
+            internal string Cookies;
+            internal string UserAgent;
+            internal string Accept;
+            internal string ContentEncoding;
+            internal string Charset;
+            internal int Retries;
+            internal string Proxy;
+            internal string Realm;
+            internal string Nonce;
+            internal ObjectTable RequestHeaders;
+            internal ObjectTable ResponseHeaders;
+            internal ObjectTable Headers;
+            internal ObjectTable Body;
+            internal ObjectTable Trailers;
+            internal string Boundary;
+            internal string Salt;
+            internal string Digest;
+            internal int Timeout;
+            internal byte[] Payload;
+            internal string Prefix;
+            internal string Suffix;
+            internal string Note;
+            internal string Tag;
+            internal string Alias;
+            internal string Path;
+            internal string Query;
+            internal string Fragment;
+            internal string Session;
+            internal bool IsSecure;
+        }
+
         private StringBuilder builder;
 
         /// <summary>Sets the system clock to the given local time.</summary>

@@ -1,0 +1,11 @@
+namespace HttpOpsl
+{
+    /// <summary>Holds the message table OAuthMessages fills and reads its translations from.</summary>
+    internal sealed class Qf
+    {
+        internal sealed class MessageStore
+        {
+            internal QuadeRix.TypedTable<string, string> N;
+        }
+    }
+}
