@@ -9,7 +9,7 @@ namespace HttpOpsl
     {
         private FileInfo _fInfo;
         private string _szPath;
-        private KeyFileReader.FileNotFoundHolder _expt = new KeyFileReader.FileNotFoundHolder();
+        private QuadeRix.MelmeTroClient.FileState _expt = new QuadeRix.MelmeTroClient.FileState();
 
         /// <summary>
         /// A null, empty or unparsable path leaves _fInfo null. Then Exists is false, directory and
@@ -35,7 +35,7 @@ namespace HttpOpsl
                 }
             }
 
-            _expt.MissingFile = new FileNotFoundException( "File " + szFile + " not found.");
+            _expt.NotFoundError = new FileNotFoundException( "File " + szFile + " not found.");
         }
 
         internal FileReference(string szFile, string szDir)
@@ -132,7 +132,7 @@ namespace HttpOpsl
             string szPath;
             if (_fInfo == null)
             {
-                throw _expt.MissingFile;
+                throw _expt.NotFoundError;
             }
             szPath = (string)_fInfo.FullName;
             return szPath;
