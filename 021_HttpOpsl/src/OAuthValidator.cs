@@ -245,6 +245,54 @@ namespace HttpOpsl
 			throw new NotSupportedException("No SSL run path is defined.");
 		}
 
+		/// <summary>Copies every attribute of the source item to the target (CopyAttributes), the prefix before ':' dropped when asked.</summary>
+		public static void i(MelmeTro.RSBItem source, MelmeTro.RSBItem target, bool stripPrefix)
+		{
+			QuadeRix.FileUtils.CopyAttributes(source, target, stripPrefix);
+		}
+
+		/// <summary>ReplaceText under the short name the signer calls.</summary>
+		public static string q(string text, string oldValue, string newValue)
+		{
+			return ReplaceText(text, oldValue, newValue);
+		}
+
+		/// <summary>The text, or the fallback when it is null or empty.</summary>
+		public static string q(string text, string fallback)
+		{
+			return p(text) ? fallback : text;
+		}
+
+		/// <summary>SplitString under the short name the signer calls.</summary>
+		public static string[] c(string text, string separator)
+		{
+			return SplitString(text, separator);
+		}
+
+		/// <summary>A fresh nonce: 32 random hex digits.</summary>
+		public static string k()
+		{
+			return Guid.NewGuid().ToString("N");
+		}
+
+		/// <summary>Encodes a value: RFC 3986 percent-encoding (the OAuth spec's, as AuthHeaderBuilder.UrlEncode) when asked, else form encoding.</summary>
+		public static string t(string text, bool spec)
+		{
+			return spec ? Uri.EscapeDataString(text) : Encode(text);
+		}
+
+		/// <summary>UrlDecode under the short name the signer calls.</summary>
+		public static string GU(string text)
+		{
+			return UrlDecode(text);
+		}
+
+		/// <summary>The text's UTF-8 bytes.</summary>
+		public static byte[] Gw(string text)
+		{
+			return Encoding.UTF8.GetBytes(text);
+		}
+
 		/// <summary>Writes the bytes an operation received to the file at the path.</summary>
 		public static void WriteStreamToFile(MelmeTro.RSBContext context, byte[] data, string path)
 		{
