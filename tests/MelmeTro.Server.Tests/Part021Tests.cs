@@ -165,5 +165,41 @@ namespace MelmeTro.Server.Tests
             Exception r = Assert.ThrowsAny<RSBException>(() => refused.Get());
             Assert.Contains("refused", r.Message);
         }
+
+        [Fact]
+        public void TheOperationsWriteResponseCookiesAndHeadersUnderFilteredNames()
+        {
+            OpContext ctx = new OpContext();
+            QuadeRix.ObjectTable cookies = new QuadeRix.ObjectTable();
+            cookies.Set("sess-id", "42");
+            cookies.Set("pref", new System.Collections.ArrayList { "a", "b" });
+            MelmeTro.HttpOps.Core.PrintCookies(ctx, cookies);
+            QuadeRix.ObjectTable headers = new QuadeRix.ObjectTable();
+            headers.Set("Content-Type", "text/plain");
+            MelmeTro.HttpOps.Core.PrintHeaders(ctx, headers);
+
+            RSBItem output = ctx.GetOutputItem();
+            // Output names keep only letters, digits and '@'; a multi-valued cookie gets '#'.
+            Assert.Equal("42", output.GetAttr("cookie:sessid"));
+            Assert.Equal("b", output.GetAttr("cookie:pref#"));
+            Assert.Equal("text/plain", output.GetAttr("header:ContentType"));
+            // allcookies keeps the names as the server sent them, every value once.
+            string all = output.GetAttr("allcookies");
+            Assert.Contains("sess-id=42;", all);
+            Assert.Contains("pref=a;pref=b;", all);
+        }
+
+        [Fact]
+        public void TheOAuthSettingsReadTheParamInputsAndRefuseAnUnknownJwtStoreType()
+        {
+            HttpOpsl.OAuthSettings settings = HttpOpsl.OAuthSettings.FromContext(new OpContext("param:scope", "read", "state", "s1", "sign_method", "plaintext"));
+            Assert.Equal("read", settings.GetParameters().Get("scope"));
+            Assert.Equal("s1", settings.GetParameters().Get("state"));
+            Assert.Equal(2, settings.GetSignatureMethod());
+            Assert.Equal("1.0", settings.GetVersion());
+
+            RSBException e = Assert.ThrowsAny<RSBException>(() => HttpOpsl.OAuthSettings.FromContext(new OpContext("jwt_cert_store_type", "NOSUCH")));
+            Assert.Contains("'NOSUCH' is invalid", e.Message);
+        }
     }
 }
