@@ -53,12 +53,12 @@ namespace QuadeRix
 
 		public string ReadEnumerableText()
 		{
-			return CertificateCodec.ComputeHashString("MD5", certificate.GetExportData());
+			return CertificateCodec.ComputeHashString("MD5", certificate.GetCertBytes());
 		}
 
 		public string ReadEquatable()
 		{
-			return CertificateCodec.ComputeHashString("SHA1", certificate.GetExportData());
+			return CertificateCodec.ComputeHashString("SHA1", certificate.GetCertBytes());
 		}
 
 		/// <summary>The public key as PEM text.</summary>
