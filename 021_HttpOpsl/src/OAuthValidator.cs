@@ -206,6 +206,93 @@ namespace HttpOpsl
 			File.WriteAllText(path, text);
 		}
 
+		/// <summary>ParseBool under the short name the settings readers call.</summary>
+		public static bool h(string text, bool fallback)
+		{
+			return ParseBool(text, fallback);
+		}
+
+		/// <summary>The code (0..17) of a certificate store type name; -1 for null or an unknown name.</summary>
+		public static int Gr(string storeType)
+		{
+			return QuadeRix.FileUtils.GetCertificateStoreType(storeType);
+		}
+
+		/// <summary>The item's attributes matching the pattern (e.g. "param:*"), keyed by the name after the prefix; null when none.</summary>
+		public static QuadeRix.ObjectTable Sm(MelmeTro.RSBItem item, string pattern)
+		{
+			return QuadeRix.FileUtils.GetAttributeMap(item, pattern);
+		}
+
+		/// <summary>The MD5 digest of the bytes, the hash the operations give as an item's guid.</summary>
+		public static byte[] GY(byte[] data)
+		{
+			using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+			{
+				return md5.ComputeHash(data);
+			}
+		}
+
+		/// <summary>Whether the operations run on a separate SSL path; this program defines none, so they run their own request.</summary>
+		public static bool isSecureRun()
+		{
+			return false;
+		}
+
+		/// <summary>The SSL path's run of the operation; reached only when isSecureRun says one is defined.</summary>
+		public static void handleSSLRunFlow(MelmeTro.RSBContext ctx, string[] fileInputs)
+		{
+			throw new NotSupportedException("No SSL run path is defined.");
+		}
+
+		/// <summary>Copies every attribute of the source item to the target (CopyAttributes), the prefix before ':' dropped when asked.</summary>
+		public static void i(MelmeTro.RSBItem source, MelmeTro.RSBItem target, bool stripPrefix)
+		{
+			QuadeRix.FileUtils.CopyAttributes(source, target, stripPrefix);
+		}
+
+		/// <summary>ReplaceText under the short name the signer calls.</summary>
+		public static string q(string text, string oldValue, string newValue)
+		{
+			return ReplaceText(text, oldValue, newValue);
+		}
+
+		/// <summary>The text, or the fallback when it is null or empty.</summary>
+		public static string q(string text, string fallback)
+		{
+			return p(text) ? fallback : text;
+		}
+
+		/// <summary>SplitString under the short name the signer calls.</summary>
+		public static string[] c(string text, string separator)
+		{
+			return SplitString(text, separator);
+		}
+
+		/// <summary>A fresh nonce: 32 random hex digits.</summary>
+		public static string k()
+		{
+			return Guid.NewGuid().ToString("N");
+		}
+
+		/// <summary>Encodes a value: RFC 3986 percent-encoding (the OAuth spec's, as AuthHeaderBuilder.UrlEncode) when asked, else form encoding.</summary>
+		public static string t(string text, bool spec)
+		{
+			return spec ? Uri.EscapeDataString(text) : Encode(text);
+		}
+
+		/// <summary>UrlDecode under the short name the signer calls.</summary>
+		public static string GU(string text)
+		{
+			return UrlDecode(text);
+		}
+
+		/// <summary>The text's UTF-8 bytes.</summary>
+		public static byte[] Gw(string text)
+		{
+			return Encoding.UTF8.GetBytes(text);
+		}
+
 		/// <summary>Writes the bytes an operation received to the file at the path.</summary>
 		public static void WriteStreamToFile(MelmeTro.RSBContext context, byte[] data, string path)
 		{
