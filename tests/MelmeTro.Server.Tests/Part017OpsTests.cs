@@ -206,5 +206,20 @@ namespace MelmeTro.Server.Tests
                 Call("portDeletePort", "portid", port);
             }
         }
+
+        /// <summary>
+        /// appSetAppLogs, which the engine's logger and the web application's error event call, writes
+        /// the row appGetAppLogs lists (the app_logs table is made on first use).
+        /// </summary>
+        [Fact]
+        public void AnAppLogEntryIsWrittenAndListed()
+        {
+            string message = "m" + unique;
+            Assert.Null(Call("appSetAppLogs", "script", "~/x.rsb", "type", "error", "message", message, "timestamp", "2026-12-13T16:00:00.000").ErrorMessage);
+            Dictionary<string, string> logged = Find(Call("appGetAppLogs"), "message", message);
+            Assert.NotNull(logged);
+            Assert.Equal("error", logged["type"]);
+            Assert.Equal("~/x.rsb", logged["script"]);
+        }
     }
 }

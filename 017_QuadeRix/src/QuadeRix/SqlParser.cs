@@ -811,7 +811,7 @@ namespace QuadeRix
         public void P(string word) { ExpectWord(word); }
         public string P() { return ReadNextToken().Text; }
         public static string P(Token token, IdentifierQuoter quoter) { return FormatToken(token, quoter); }
-        public void Expect(string word) { ExpectWord(word); }
+        public void Expect(string word) { ExpectToken(word); }
         public void ExpectKeyword(string word) { ExpectWord(word); }
         public Exception j(string message) { return CreateError(message); }
         public Exception Error(string message) { return CreateError(message); }

@@ -117,7 +117,7 @@ namespace QuadeRix
 					while (e2.MoveNext())
 					{
 						ColumnDefinition column = (ColumnDefinition)(object)e2.Current;
-						if ((column.Identity != null) && (EncodeStream.GetStringLength<string>(column.Identity, 191, 136) > 0))
+						if ((column.AutoIncrement != null) && (EncodeStream.GetStringLength<string>(column.AutoIncrement, 191, 136) > 0))
 						{
 							if (column.IsPrimaryKey == false)
 							{
@@ -154,7 +154,7 @@ namespace QuadeRix
 						throw ErrorCodes3.CreateException(409);
 					}
 					autoIncrementColumn.IsPrimaryKey = false;
-					autoIncrementColumn.Identity = "PRIMARY KEY AUTOINCREMENT";
+					autoIncrementColumn.AutoIncrement = "PRIMARY KEY AUTOINCREMENT";
 				}
 			}
 			IComparable<string> sql = parsed.Render(GetSettings());
