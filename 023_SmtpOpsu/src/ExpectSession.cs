@@ -355,8 +355,8 @@ namespace SmtpOpsu {
                 // Events are pumped only when a GUI is available and a message loop is running, so
                 // a UI thread that waits here stays responsive.
                 if (this.guiAvailable) {
-                    if (XteaEncryptor.IsMessageLoopRunning(701, 691)) {
-                        Digest128Algorithm.PumpEvents('ɷ', 'Ȱ');
+                    if (System.Windows.Forms.Application.MessageLoop) {
+                        System.Windows.Forms.Application.DoEvents();
                     }
                 }
                 if (timeout > 0) {

@@ -183,6 +183,18 @@ namespace SmtpOpsu
         }
 
         /// <summary>
+        /// A DER certificate as PEM text, in lines of 64 characters.
+        /// </summary>
+        public static String ToPem(byte[] der)
+        {
+            String b64 = Convert.ToBase64String(der == null ? new byte[0] : der);
+            StringBuilder pem = new StringBuilder("-----BEGIN CERTIFICATE-----\r\n");
+            for (int i = 0; i < b64.Length; i += 64)
+                pem.Append(b64.Substring(i, Math.Min(64, b64.Length - i))).Append("\r\n");
+            return pem.Append("-----END CERTIFICATE-----\r\n").ToString();
+        }
+
+        /// <summary>
         /// Null and empty input both give "", never null.
         /// </summary>
         public static String ToBase64String(byte[] data)

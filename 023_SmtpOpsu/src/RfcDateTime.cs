@@ -81,7 +81,7 @@ namespace SmtpOpsu
 			try
 			{
 				string text = date.ToString(format, formatInfo);
-				return PatternMatcher.Replace(text,
+				return RegexPattern.Replace(text,
 					"([+-]\\d\\d):(\\d\\d)", "$1$2");
 			}
 			catch (Exception)

@@ -101,7 +101,7 @@ namespace SmtpOpsu
 					if (logger != null)
 					{
 						logger.Log(4, "User Authorized SSL Cert: [{0}] Server Cert: [{1}] Accepted: {2}",
-							new string[] { trustedCert, PathHelper.L(serverCert), PathHelper.BoolToString(accepted) });
+							new string[] { trustedCert, PathHelper.ToPem(serverCert), PathHelper.BoolToString(accepted) });
 					}
 				}
 			}
@@ -172,7 +172,7 @@ namespace SmtpOpsu
 					// Whitespace and CRLF are stripped from both PEMs and the bytes are compared
 					// one by one; if the lengths differ the certificate is rejected.
 					byte[] expected = new ASCIIEncoding().GetBytes(trusted.Replace(" ", "").Replace("\r\n", ""));
-					byte[] actual = new ASCIIEncoding().GetBytes(PathHelper.Q(certificate).Replace(" ", "").Replace("\r\n", ""));
+					byte[] actual = new ASCIIEncoding().GetBytes(PathHelper.ToPem(certificate).Replace(" ", "").Replace("\r\n", ""));
 					accepted = true;
 					if (expected.Length != actual.Length)
 					{
