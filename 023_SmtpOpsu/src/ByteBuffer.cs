@@ -13,7 +13,7 @@ namespace SmtpOpsu
 		internal ByteBuffer
 			()
 		{
-			this.encoding=CertificateCodec.DefaultEncoding();
+			this.encoding=CertificateCodec.DefaultEncoding().WebName;
 			this.buffer=new byte[256];
 		}
 		internal ByteBuffer
@@ -26,7 +26,7 @@ namespace SmtpOpsu
 			(byte[] b,int i,int l
 			)
 		{
-			this.encoding=CertificateCodec.DefaultEncoding();
+			this.encoding=CertificateCodec.DefaultEncoding().WebName;
 			this.buffer=new byte[256];
 			this.Set(b,i,l);
 		}

@@ -135,7 +135,7 @@ namespace SmtpOpsu {
         public string GetThreadCulture() {
             return this.threadCulture;
         }
-        public void ApplyConfigString(string value) {
+        public void SetThreadCulture(string value) {
             this.threadCulture = value;
         }
         public string GetEncodingMode() {
@@ -206,7 +206,7 @@ namespace SmtpOpsu {
                 if (setting.IsBare()) {
                     return this.GetThreadCulture();
                 }
-                this.ApplyConfigString(setting.GetValueText());
+                this.SetThreadCulture(setting.GetValueText());
             }
             else if (setting.NameEquals("ThreadUICulture")) {
                 if (setting.IsBare()) {

@@ -134,7 +134,7 @@ namespace SmtpOpsu
 			{
 				if (config.IsBare())
 					return ThrowInterrupted();
-				ApplyConfigString(config.GetValueText());
+				SetHmacKey(config.GetValueText());
 			}
 			else if (config.NameEquals("HMACAlgorithm"))
 			{
@@ -281,7 +281,7 @@ namespace SmtpOpsu
 			return CertificateCodec.DecodeDefault(options.Buffer);
 		}
 
-		public void ApplyConfigString(string value)
+		public void SetHmacKey(string value)
 		{
 			if (value == null || value.Length == 0)
 			{
