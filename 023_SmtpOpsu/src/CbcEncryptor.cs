@@ -8,6 +8,8 @@ namespace SmtpOpsu
     /// </summary>
     internal sealed class CbcEncryptor : EncryptTransformBase
     {
+        private ChaCha20Core PaddingSource;
+
         internal CbcEncryptor(byte[] array, byte[] array2, CipherMode num, PaddingMode padding, long num3) : base(array2, 64, 64, num, padding)
         {
             this.PaddingSource = new ChaCha20Core();

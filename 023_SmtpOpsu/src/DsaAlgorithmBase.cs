@@ -28,6 +28,8 @@ namespace SmtpOpsu
 
 		protected DsaAlgorithmBase () {}
 
+		internal static int GetCodePage<T0>(T0 a, int c, char d) where T0 : System.Text.Encoding { return a.CodePage; }
+
 		#region Key data
 
 		/// <summary>

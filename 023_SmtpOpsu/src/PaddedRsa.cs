@@ -29,7 +29,7 @@ namespace SmtpOpsu {
         private static byte[] GetHashPrefix (HashAlgorithm hash) {
             if (hash is Md5Algorithm)
                 return Md5Prefix;
-            else if (hash is Md2Hash)
+            else if (hash is QuadeRix.Md2Hash)
                 return Md2Prefix;
             else if (hash is Hash160Algorithm)
                 return Sha1Prefix;

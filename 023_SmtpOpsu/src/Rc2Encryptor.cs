@@ -17,7 +17,7 @@ namespace SmtpOpsu
 			else
 				transform = null;
 
-			SymmetricAlgorithm algorithm = new WordCodec();
+			SymmetricAlgorithm algorithm = new QuadeRix.lWN();
 			algorithm.KeySize = keySize;
 			algorithm.Padding = PaddingMode.PKCS7;
 			transform = (IDisposable)algorithm.CreateEncryptor(key, iv);
