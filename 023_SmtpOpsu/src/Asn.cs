@@ -461,7 +461,7 @@ namespace SmtpOpsu
 			while (e < d)
 			{
 				// The value is masked to its unsigned 32-bit form before it is written.
-				SubjectAltNameListEncoder.ReadByte<System.Text.StringBuilder>(c, 4294967295L & a[e], 766, 'ʘ');
+				c.Append(4294967295L & a[e]);
 				if (e < d - 1)
 				{
 					CbcDecryptor.i<System.Text.StringBuilder>(c, '.', 306, 'ą');

@@ -106,7 +106,7 @@ namespace SmtpOpsu
 			m_boolAutoJapaneseCharset = value;
 		}
 
-		public bool GetStringValue()
+		public bool GetAllowMissingBoundary()
 		{
 			return m_boolAllowMissingBoundary;
 		}
@@ -227,7 +227,7 @@ namespace SmtpOpsu
 			{
 				if (rec.IsBare())
 				{
-					return Convert.ToString(GetStringValue());
+					return Convert.ToString(GetAllowMissingBoundary());
 				}
 
 				SetManagedOnly(rec.AsBool());
@@ -696,7 +696,7 @@ namespace SmtpOpsu
 					// input as the last part and stops. Otherwise the message is rejected.
 					if (!reader.ReachedBoundary())
 					{
-						if (GetStringValue())
+						if (GetAllowMissingBoundary())
 						{
 							part.RawDataLength = reader.GetLogicalPosition() - part.StartOffset;
 							AddPart(part);
