@@ -35,7 +35,7 @@ namespace SmtpOpsu
 				throw new ArgumentOutOfRangeException("maxValue");
 			}
 
-			return XmlAttribute.NextInRange<System.Random>(this, 0, maxValue, 'ɖ', 'ȿ');
+			return this.Next(0, maxValue);
 		}
 
 		public override int Next(int minValue, int maxValue)
@@ -48,8 +48,8 @@ namespace SmtpOpsu
 			// The value is scaled into the range, shifted down by 0.5 and rounded away from zero,
 			// then clamped below at minValue and above at maxValue, so the result always stays
 			// within [minValue, maxValue].
-			return (int)Math.Min(SecretDeriver.ComputeBound(LimitedStream.RoundValue(minValue + (WideKeyAlgorithm.NextRandomDouble<System.Random>(this, 174, 140) *
-												(maxValue - minValue)) - 0.5, 0, MidpointRounding.AwayFromZero, 1008, 954), minValue, 466, 'ǫ'), (double)maxValue);
+			return (int)Math.Min(Math.Max(LimitedStream.RoundValue(minValue + (WideKeyAlgorithm.NextRandomDouble<System.Random>(this, 174, 140) *
+												(maxValue - minValue)) - 0.5, 0, MidpointRounding.AwayFromZero, 1008, 954), (double)minValue), (double)maxValue);
 		}
 
 		public override void NextBytes(byte[] buffer)

@@ -7,6 +7,8 @@ namespace SmtpOpsu
 
 	internal sealed class ParameterItem
 	{
+		private static class ValueHolder { internal struct ValueState { internal string E; internal bool g; } }
+
 		private string parameterName;
 		
 		private string charset;

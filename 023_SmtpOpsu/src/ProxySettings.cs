@@ -4,6 +4,8 @@ namespace SmtpOpsu
 {
 	internal sealed class ProxySettings : ProtocolMessage
 	{
+		private sealed class ContentText { internal string Text; }
+
 		public string ProxyHost;
 
 		private string m_username;

@@ -11,6 +11,8 @@ namespace SmtpOpsu
 	[DefaultMember("Item")]
 	public class TextBuilder
 	{
+		internal struct FileHandle { internal Stream D; }
+
 		private StringBuilder builder;
 
 		public TextBuilder()

@@ -11,6 +11,8 @@ namespace SmtpOpsu {
     /// </summary>
     internal sealed class RegistryStoreHandler : CodecBase, ICertificateStore {
 
+    internal struct co { internal string v; internal System.IO.FileInfo X; }
+
     private X509Store certStore;
 
     /// <summary>
