@@ -152,10 +152,9 @@ namespace SmtpOpsu
 		{
 			return
 				EncodeDefault(
-				  BlockDecryptor2.ToBase64Text(
+				  Convert.ToBase64String(
 					data, offset, count,
-					lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None,
-					'͎', 829
+					lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None
 				  )
 				)
 				as byte[];

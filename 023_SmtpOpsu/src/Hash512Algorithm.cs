@@ -19,13 +19,15 @@ namespace SmtpOpsu
 		/// bits of the bit count), Low (the carry word above it) and IsFinal (set when the count
 		/// overflows).
 		/// </summary>
-		private BlockDecryptor2.TransformState state;
+		private TransformState state;
+
+		private sealed class TransformState { internal int Position; internal byte[] Buffer; internal ulong High; internal ulong Low; internal bool IsFinal; }
 
 		protected ulong[] WordState;
 
 		public Hash512Algorithm()
 		{
-			this.state = new BlockDecryptor2.TransformState();
+			this.state = new TransformState();
 			this.WordState = new ulong[8];
 			this.state.Position = 0;
 			this.state.Buffer = new byte[128];
