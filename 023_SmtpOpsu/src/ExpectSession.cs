@@ -135,7 +135,7 @@ namespace SmtpOpsu {
         public string GetThreadCulture() {
             return this.threadCulture;
         }
-        public void ApplyConfigString(string value) {
+        public void SetThreadCulture(string value) {
             this.threadCulture = value;
         }
         public string GetEncodingMode() {
@@ -206,7 +206,7 @@ namespace SmtpOpsu {
                 if (setting.IsBare()) {
                     return this.GetThreadCulture();
                 }
-                this.ApplyConfigString(setting.GetValueText());
+                this.SetThreadCulture(setting.GetValueText());
             }
             else if (setting.NameEquals("ThreadUICulture")) {
                 if (setting.IsBare()) {
@@ -355,8 +355,8 @@ namespace SmtpOpsu {
                 // Events are pumped only when a GUI is available and a message loop is running, so
                 // a UI thread that waits here stays responsive.
                 if (this.guiAvailable) {
-                    if (XteaEncryptor.IsMessageLoopRunning(701, 691)) {
-                        Digest128Algorithm.PumpEvents('ɷ', 'Ȱ');
+                    if (System.Windows.Forms.Application.MessageLoop) {
+                        System.Windows.Forms.Application.DoEvents();
                     }
                 }
                 if (timeout > 0) {
