@@ -510,6 +510,7 @@ namespace QuadeRix
 			// The operation table is shared by reference, so registrations made through the clone
 			// are visible here too.
 			clone.operations = operations;
+			clone.Format.D = Format.D;
 			return clone;
 		}
 
