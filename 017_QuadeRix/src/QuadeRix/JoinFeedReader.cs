@@ -11,7 +11,9 @@ namespace QuadeRix
 		internal JoinFeedReader(RSBContext ctx, string url, string prefix)
 		{
 			SourceContext = ctx;
-			CallContext = ctx;
+			// A context of its own, so the called feed builds its items on a fresh output item rather than
+			// on the join's, which holds the join's inputs.
+			CallContext = FeedRequestHelpers.FetchFeed(ctx, this);
 			Url = url;
 			Label = prefix;
 		}

@@ -1,0 +1,102 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace MelmeTro.Server.Tests
+{
+    public class Part017FeedTests
+    {
+        const string Fruit =
+            "<rsb:set attr=\"id\" value=\"1\"/><rsb:set attr=\"name\" value=\"pear\"/><rsb:push/>" +
+            "<rsb:set attr=\"id\" value=\"2\"/><rsb:set attr=\"name\" value=\"apple\"/><rsb:push/>" +
+            "<rsb:set attr=\"id\" value=\"3\"/><rsb:set attr=\"name\" value=\"fig\"/><rsb:push/>";
+        const string Colors =
+            "<rsb:set attr=\"id\" value=\"2\"/><rsb:set attr=\"color\" value=\"red\"/><rsb:push/>" +
+            "<rsb:set attr=\"id\" value=\"3\"/><rsb:set attr=\"color\" value=\"purple\"/><rsb:push/>";
+
+        // Runs a feed operation through the engine on two scripts written to a temp folder; inputs
+        // name them as {fruit} and {colors}.
+        static string RunFeedOp(string operation, params string[] nameValues)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "fruit.rsb"), Fruit);
+                File.WriteAllText(Path.Combine(dir, "colors.rsb"), Colors);
+                Hashtable inputs = new Hashtable();
+                inputs["@format"] = new List<string> { "json" };
+                for (int i = 0; i < nameValues.Length; i += 2)
+                {
+                    string value = nameValues[i + 1].Replace("{fruit}", Path.Combine(dir, "fruit.rsb")).Replace("{colors}", Path.Combine(dir, "colors.rsb"));
+                    if (!inputs.ContainsKey(nameValues[i]))
+                        inputs[nameValues[i]] = new List<string>();
+                    ((List<string>)inputs[nameValues[i]]).Add(value);
+                }
+                return Part013Tests.RunThroughEngine(operation, inputs);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void FeedOperationsJoinSortFilterSearchAndRangeTheItemsOfScripts()
+        {
+            foreach (string parallel in new[] { "false", "true" })
+            {
+                string joined = RunFeedOp("feedJoin", "master", "{fruit}", "detail", "{colors}", "jointype", "Inner Join",
+                    "master:attr", "id", "detail:attr", "id", "parallel", parallel);
+                Assert.Contains("\"id\":\"2\",\"id_detail\":\"2\",\"name\":\"apple\"", joined);
+                Assert.Contains("\"color\":\"purple\"", joined);
+                Assert.DoesNotContain("pear", joined);
+            }
+            Assert.Equal("{\"items\":[{\"id\":\"1\",\"name\":\"pear\"},\n{\"id\":\"3\",\"name\":\"fig\"},\n{\"id\":\"2\",\"name\":\"apple\"}]}",
+                RunFeedOp("feedSort", "feed", "{fruit}", "sort", "-name"));
+            string filtered = RunFeedOp("feedFilter", "feed", "{fruit}", "query", "apple");
+            Assert.Contains("\"name\":\"pear\"", filtered);
+            Assert.Contains("\"name\":\"fig\"", filtered);
+            Assert.DoesNotContain("apple", filtered);
+            string found = RunFeedOp("feedSearch", "feed", "{fruit}", "query", "apple fig", "attrs", "name");
+            Assert.Contains("\"feed:matchcount\":\"1\",\"id\":\"2\",\"name\":\"apple\"", found);
+            Assert.DoesNotContain("pear", found);
+            Assert.Equal("{\"items\":[{\"id\":\"2\",\"name\":\"apple\"},\n{\"id\":\"3\",\"name\":\"fig\"}]}",
+                RunFeedOp("feedRange", "feed", "{fruit}", "first", "1", "last", "2"));
+            string all = RunFeedOp("feedConcat", "feed", "{fruit}", "feed", "{colors}");
+            Assert.Contains("\"name\":\"fig\"", all);
+            Assert.Contains("\"color\":\"purple\"", all);
+        }
+
+        [Fact]
+        public void ScriptLoopsOverARangeAndAListWithAConditionInside()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string script = Path.Combine(dir, "loop.rsb");
+                File.WriteAllText(script,
+                    "<rsb:enum range=\"1..4\"><rsb:set attr=\"n\" value=\"[_value]\"/>" +
+                    "<rsb:equals attr=\"n\" value=\"3\"><rsb:set attr=\"kind\" value=\"three\"/>" +
+                    "<rsb:else><rsb:set attr=\"kind\" value=\"other\"/></rsb:else></rsb:equals>" +
+                    "<rsb:check attr=\"n\"><rsb:push/></rsb:check></rsb:enum>" +
+                    "<rsb:enum list=\"x,y\" separator=\",\"><rsb:set attr=\"n\" value=\"[_value]\"/>" +
+                    "<rsb:set attr=\"kind\" value=\"list [_index]\"/><rsb:push/></rsb:enum>");
+                Hashtable inputs = new Hashtable();
+                inputs["@format"] = new List<string> { "json" };
+                string json = Part013Tests.RunThroughEngine(script, inputs);
+                Assert.Contains("\"kind\":\"other\",\"n\":\"2\"", json);
+                Assert.Contains("\"kind\":\"three\",\"n\":\"3\"", json);
+                Assert.Contains("\"kind\":\"other\",\"n\":\"4\"", json);
+                Assert.Contains("\"kind\":\"list 2\",\"n\":\"y\"", json);
+                Assert.Equal(6, json.Split(new[] { "\"kind\"" }, System.StringSplitOptions.None).Length - 1);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
