@@ -67,6 +67,9 @@ namespace MelmeTro.Server.Tests
             string all = RunFeedOp("feedConcat", "feed", "{fruit}", "feed", "{colors}");
             Assert.Contains("\"name\":\"fig\"", all);
             Assert.Contains("\"color\":\"purple\"", all);
+            string union = RunFeedOp("feedUnion", "feed", "{fruit}", "feed", "{colors}", "filter", "id");
+            Assert.Contains("\"feed:count\":\"2\"", union);
+            Assert.Contains("\"feed:count\":\"1\",\"feed:description\":\"\",\"feed:link\":\"\"", union);
         }
 
         [Fact]

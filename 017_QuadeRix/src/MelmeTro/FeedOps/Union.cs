@@ -100,9 +100,9 @@ namespace MelmeTro.FeedOps
 			}
 			//Do the first feed in the main thread.
 			ops[0].Run();
-			// The first feed always runs on this thread, so its completion is awaited here, and
-			// the remaining feeds are awaited only when they were queued in parallel.
-			ops[0].Completed.WaitOne();
+			// The first feed ran on this thread, so its completion is signalled here (Run does not),
+			// and the remaining feeds are awaited only when they were queued in parallel.
+			ops[0].Completed.Set();
 			if( parallel )
 				FeedRequestHelpers.WaitForFeeds( ops );
 			for( int i=0; i<ops.Length; i++ )
