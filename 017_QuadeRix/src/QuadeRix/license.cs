@@ -64,7 +64,7 @@ namespace QuadeRix
     public string Location;
     public string Name;
     public string Description;
-    public string Scheme;
+    public string Scheme { get { return E; } set { E = value; } } // the @authtoken value, read as E
     public string Pattern { get { return p; } set { p = value; } } // the output format, read as p
     public bool IsArchived;
     public bool IsCached = false;
