@@ -37,8 +37,30 @@ namespace Community.CsharpSqlite.SQLiteClient
         public override void ChangeDatabase(string databaseName) { inner.ChangeDatabase(databaseName); }
         public override void Open() { inner.Open(); }
         public override void Close() { inner.Close(); }
-        public override DataTable GetSchema(string collectionName, string[] restrictionValues) { return inner.GetSchema(collectionName, restrictionValues); }
-        public override DataTable GetSchema(string collectionName) { return inner.GetSchema(collectionName); }
+        public override DataTable GetSchema(string collectionName) { return GetSchema(collectionName, null); }
+
+        /// <summary>
+        /// The port's own collections: "tables" and "views" are rows of sqlite_master (type, name,
+        /// tbl_name, rootpage, sql), "columns" the table_info rows (cid, name, type, notnull,
+        /// dflt_value, pk) of the table named first; the name restriction may be in brackets.
+        /// </summary>
+        public override DataTable GetSchema(string collectionName, string[] restrictionValues)
+        {
+            string kind = collectionName.ToLowerInvariant();
+            object name = restrictionValues != null && restrictionValues.Length > 0 && restrictionValues[0] != null ? (object)restrictionValues[0].Trim('[', ']') : DBNull.Value;
+            SQLiteCommand command = inner.CreateCommand();
+            if (kind == "tables" || kind == "views")
+                command.CommandText = "SELECT type, name, tbl_name, rootpage, sql FROM sqlite_master WHERE (name = @name OR @name IS NULL) AND type = @type ORDER BY name";
+            else if (kind == "columns")
+                command.CommandText = "SELECT * FROM pragma_table_info(@name)";
+            else
+                return inner.GetSchema(collectionName, restrictionValues);
+            command.Parameters.AddWithValue("@name", name);
+            command.Parameters.AddWithValue("@type", kind == "tables" ? "table" : "view");
+            DataTable table = new DataTable(collectionName);
+            using (DbDataReader reader = command.ExecuteReader()) table.Load(reader);
+            return table;
+        }
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) { return inner.BeginTransaction(isolationLevel); }
         protected override DbCommand CreateDbCommand() { return new SqliteCommand(this); }
     }

@@ -77,9 +77,12 @@ namespace MelmeTro.Server.Tests
         public void ListsTheSchema()
         {
             Exec(new NonQuery(), "query", "CREATE VIEW named AS SELECT name FROM people");
-            Assert.Contains(Exec(new ListTables()).Items, i => i.GetAttr("name") == "people");
-            Assert.Contains(Exec(new ListViews()).Items, i => i.GetAttr("name") == "named");
-            Assert.Equal(2, Exec(new ListColumns(), "table", "people").Items.Count);
+            foreach (string drivertype in new[] { "Native", "Managed" })
+            {
+                Assert.Contains(Exec(new ListTables(), "drivertype", drivertype).Items, i => i.GetAttr("name") == "people");
+                Assert.Contains(Exec(new ListViews(), "drivertype", drivertype).Items, i => i.GetAttr("name") == "named");
+                Assert.Equal(new[] { "id", "name" }, Exec(new ListColumns(), "table", "people", "drivertype", drivertype).Items.ConvertAll(i => i.GetAttr("columnname")));
+            }
         }
 
         [Fact]
