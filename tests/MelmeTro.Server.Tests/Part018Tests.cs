@@ -1,5 +1,6 @@
 using System;
 using System.Data.Common;
+using System.Data.Odbc;
 using System.IO;
 using MelmeTro.DbOps;
 using Xunit;
@@ -77,6 +78,67 @@ namespace MelmeTro.Server.Tests
             Assert.Contains(Exec(new ListTables()).Items, i => i.GetAttr("name") == "people");
             Assert.Contains(Exec(new ListViews()).Items, i => i.GetAttr("name") == "named");
             Assert.Equal(2, Exec(new ListColumns(), "table", "people").Items.Count);
+        }
+    }
+    /// <summary>
+    /// The DbOps operations through ODBC (unixODBC and the PostgreSQL driver) against a server on
+    /// 127.0.0.1: the connection string MELMETRO_TEST_ODBC names, or database and user melmetro
+    /// (password melmetro) on port 5432. Where no such server answers, there is nothing to run.
+    /// </summary>
+    public class Part018OdbcTests
+    {
+        private readonly string conn = Environment.GetEnvironmentVariable("MELMETRO_TEST_ODBC")
+            ?? "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=5432;Database=melmetro;Uid=melmetro;Pwd=melmetro";
+        private readonly string table = "part018_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        private OpContext Exec(RSBOperation operation, params string[] inputs)
+        {
+            OpContext ctx = new OpContext("provider", "System.Data.Odbc", "conn", conn);
+            for (int i = 0; i < inputs.Length; i += 2) ctx.Input.AppendAttr(inputs[i], inputs[i + 1]);
+            operation.Exec(ctx);
+            return ctx;
+        }
+
+        private bool ServerAnswers()
+        {
+            try { using (OdbcConnection c = new OdbcConnection(conn)) c.Open(); return true; }
+            catch (Exception) { return Environment.GetEnvironmentVariable("MELMETRO_TEST_ODBC") != null; }
+        }
+
+        private int Count()
+        {
+            return int.Parse(Exec(new Query(), "query", "SELECT count(*) AS n FROM " + table).Items[0].GetAttr("n"));
+        }
+
+        [Fact]
+        public void TheOperationsRunAgainstAServer()
+        {
+            if (!ServerAnswers()) return;
+            Exec(new NonQuery(), "query", "CREATE TABLE " + table + " (id INTEGER PRIMARY KEY, name VARCHAR(20))");
+            try
+            {
+                Exec(new NonQuery(), "query", "CREATE VIEW " + table + "_v AS SELECT name FROM " + table);
+                Exec(new Query(), "query", "INSERT INTO " + table + " VALUES (?, ?)", "paramname", "id", "paramvalue", "1", "paramname", "name", "paramvalue", "Ann");
+                Assert.Equal("Ann", Exec(new Query(), "query", "SELECT name FROM " + table + " WHERE id = ?", "paramname", "id", "paramvalue", "1").Items[0].GetAttr("name"));
+
+                string id = Exec(new BeginTransaction()).Items[0].GetAttr("transactionid");
+                Exec(new Query(), "query", "INSERT INTO " + table + " VALUES (2, 'Bob')", "transactionid", id);
+                Exec(new EndTransaction(), "transactionid", id, "transactionaction", "rollback");
+                Assert.Equal(1, Count());
+
+                Assert.Contains(Exec(new ListTables()).Items, i => i.GetAttr("name") == table && i.GetAttr("type") == "TABLE");
+                Assert.Contains(Exec(new ListViews()).Items, i => i.GetAttr("name") == table + "_v");
+                Assert.Equal(new[] { "id", "name" }, Exec(new ListColumns(), "table", table).Items.ConvertAll(i => i.GetAttr("columnname")));
+                Assert.Equal("5", Exec(new Call(), "sp", "{? = call abs(?)}", "inparam:n", "-5", "paramtype:n", "integer").Items[0].GetAttr("retvalue"));
+
+                OdbcException e = Assert.Throws<OdbcException>(() => Exec(new NonQuery(), "query", "INSERT INTO " + table + "_none VALUES (1)"));
+                Assert.Contains("does not exist", e.Message);
+            }
+            finally
+            {
+                Exec(new NonQuery(), "query", "DROP VIEW IF EXISTS " + table + "_v");
+                Exec(new NonQuery(), "query", "DROP TABLE " + table);
+            }
         }
     }
 }

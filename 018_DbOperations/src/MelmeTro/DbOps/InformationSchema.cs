@@ -66,7 +66,7 @@ namespace MelmeTro.DbOps
             table = table.Trim();
 
             // Each provider gets its own quoting: double quotes for Oracle, backticks for MySQL,
-            // brackets for everything else. Embedded quote characters are doubled, so "a]b"
+            // the driver's quote for ODBC, brackets for everything else. Embedded quote characters are doubled, so "a]b"
             // becomes [a]]b].
             if (provider.ToLower().IndexOf("oracle.dataaccess.client") >= 0 && !table.StartsWith("\"") && !table.EndsWith("\""))
                 command.CommandText = "SELECT * FROM \"" + table.Replace("\"", "\"\"") + "\"";
@@ -78,6 +78,12 @@ namespace MelmeTro.DbOps
                     command.CommandText = "SELECT * FROM `" + table.Replace("`", "``") + "`";
                 else
                     command.CommandText = "SELECT * FROM " + table;
+            }
+            else if (connection is System.Data.Odbc.OdbcConnection && !table.StartsWith("[") && !table.EndsWith("]"))
+            {
+                // An ODBC driver names its own quote character (" for PostgreSQL, ` for MariaDB).
+                string quoted = new System.Data.Odbc.OdbcCommandBuilder().QuoteIdentifier(table, (System.Data.Odbc.OdbcConnection)connection);
+                command.CommandText = "SELECT * FROM " + (table.StartsWith(quoted.Substring(0, 1)) ? table : quoted);
             }
             else if (!table.StartsWith("[") && !table.EndsWith("]"))
                 command.CommandText = "SELECT * FROM [" + table.Replace("]", "]]") + "]";

@@ -50,6 +50,7 @@ namespace MelmeTro.DbOps
 
 		  this.Connection.ConnectionString = this.BuildConnectionString();
 		  this.Connection.Open();
+		  System.Data.Odbc.OdbcMetaDataResource.Supply(this.Connection);
 
       // The counter goes to 1 while open and back to 0 in Close.
       SetTimeout(1);
