@@ -95,9 +95,9 @@ namespace MelmeTro.Server.Tests
         [Fact]
         public void EnforcedParameterizedQueryRefusesLiterals()
         {
-            RSBException e = Assert.ThrowsAny<RSBException>(() => Exec(new Query(), "query", "SELECT name FROM people WHERE id = 1", "EnforceParameterizedQuery", "true"));
+            RSBException e = Assert.ThrowsAny<RSBException>(() => Exec(new Query(), "query", "SELECT name FROM people WHERE id = 1", "enforceparameterizedquery", "true"));
             Assert.Contains("non-parameterized", e.Message);
-            Assert.Single(Exec(new Query(), "query", "SELECT name FROM people WHERE id = @id", "paramname", "id", "paramvalue", "1", "EnforceParameterizedQuery", "true").Items);
+            Assert.Single(Exec(new Query(), "query", "SELECT name FROM people WHERE id = @id", "paramname", "id", "paramvalue", "1", "enforceparameterizedquery", "true").Items);
         }
     }
 

@@ -904,8 +904,8 @@ namespace SqliteOpsx
 
 		/// <summary>
 		/// Only byte[] values are written. For any other value it returns null, and the caller then
-		/// outputs the value as text. Example: the path "out/" becomes "out\" followed by a new
-		/// GUID.
+		/// outputs the value as text. Example: the path "out/" becomes "out", the directory
+		/// separator and a new GUID.
 		/// </summary>
 		private string WriteBlob(RSBContext context, SqliteCommandBase reader, string column, object value) {
 			if (!(value is byte[])) {
@@ -918,7 +918,7 @@ namespace SqliteOpsx
 				if (path.EndsWith("\\") || path.EndsWith("/")) {
 					path = path.Substring(0, path.Length - 1);
 				}
-				path = path + "\\" + NewId();
+				path = path + System.IO.Path.DirectorySeparatorChar + NewId();
 				DataStream stream = (DataStream)files.OpenWrite(path, "w", true);
 				stream.Write(data);
 				stream.Close();
@@ -1019,7 +1019,7 @@ namespace SqliteOpsx
 			}
 			// Checking applies only when the input is "true" in any case. A missing input or any
 			// other value skips it.
-			string value = context.GetInput("EnforceParameterizedQuery");
+			string value = context.GetInput("enforceparameterizedquery");
 			return value != null && string.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
 		}
 
