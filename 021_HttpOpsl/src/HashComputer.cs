@@ -20,7 +20,7 @@ namespace HttpOpsl
 
         private MelmeTro.RSBItem item;
         
-        private DsaParametersKey.KeyDetails settings = new DsaParametersKey.KeyDetails();
+        private KeyDetails settings = new KeyDetails();
         
         // Use this list for building complex parameter lists.
         private ObjectList paramList = new ObjectList();
@@ -36,8 +36,8 @@ namespace HttpOpsl
             settings.l = 1;
 
             settings.s = 0;
-            settings.C = new ExtensionListReader();
-            settings.f = new CertificateStoreReader();
+            settings.C = new QuadeRix.JsonParser2(null, new object());
+            settings.f = new QuadeRix.SolviTiaion4();
 
             if (ctx != null)
             {
@@ -668,6 +668,30 @@ namespace HttpOpsl
             settings.J = value;
         }
 
+
+        /// <summary>
+        /// The signer's settings record (DsaParametersKey.cs's nested KeyDetails, ported): realm N, consumer
+        /// key value a, signature method b, token d, post body Q, version l, content type J and body h
+        /// of the request, key bytes m; the JSON (C) and XML (f) parsers of 017 it keeps for token replies.
+        /// </summary>
+        internal sealed class KeyDetails
+        {
+            internal string N;
+            internal string a;
+            internal int b;
+            internal string d;
+            internal string Q;
+            internal int l;
+            internal QuadeRix.JsonParser2 C;
+            internal QuadeRix.SolviTiaion4 f;
+            internal int s;
+            internal string h;
+            internal byte[] m;
+            internal string J;
+            internal string y;
+            internal string t;
+            internal string E;
+        }
 
         internal static byte[] ComputeHashValue<THash>(THash algorithm, byte[] data, char marker1, char marker2) where THash : HashAlgorithm
         {

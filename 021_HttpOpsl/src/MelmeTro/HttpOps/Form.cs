@@ -37,6 +37,7 @@ namespace MelmeTro.HttpOps {
 			string[] formInputs = ctx.GetInputItem().ListAttrs("form:*");
 			request = new RssHttpClient( ctx.GetInputItem() );
 			request.SetContentType( ctx.GetInput("contenttype"));
+			request.SetRequestType( ctx.GetInput("enctype"));
 			 
 			for ( int i = 0; i < formInputs.Length; i++ ) {
 				string inputName = formInputs[i];
