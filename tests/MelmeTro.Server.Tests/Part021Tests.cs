@@ -76,7 +76,8 @@ namespace MelmeTro.Server.Tests
 
         /// <summary>
         /// A server on 127.0.0.1 that answers each request with its method, path and body, sets a
-        /// header and a cookie, and gives 404 for /missing; the requests it saw are kept.
+        /// header and a cookie, and gives 404 for /missing; the requests it saw are kept (method,
+        /// content type, X-Asked and Authorization headers, body).
         /// </summary>
         private sealed class EchoServer : IDisposable
         {
@@ -104,7 +105,7 @@ namespace MelmeTro.Server.Tests
                     {
                         var c = listener.GetContext();
                         string body = new StreamReader(c.Request.InputStream).ReadToEnd();
-                        lock (Seen) Seen.Add(c.Request.HttpMethod + " " + c.Request.ContentType + " " + c.Request.Headers["X-Asked"] + " " + body);
+                        lock (Seen) Seen.Add(c.Request.HttpMethod + " " + c.Request.ContentType + " | " + c.Request.Headers["X-Asked"] + " | " + c.Request.Headers["Authorization"] + " | " + body);
                         c.Response.StatusCode = c.Request.Url.AbsolutePath == "/missing" ? 404 : 200;
                         c.Response.Headers.Add("X-Served", "yes");
                         c.Response.SetCookie(new System.Net.Cookie("sid", "42"));
@@ -119,51 +120,135 @@ namespace MelmeTro.Server.Tests
             public void Dispose() { listener.Close(); }
         }
 
+        /// <summary>
+        /// The items of an operation run by name through the engine, as the console runs it (an app root
+        /// in a temporary folder, the inputs set, the items handed to a callback and copied); an error
+        /// comes as its RSBException.
+        /// </summary>
+        private sealed class Feed : RSBCallback
+        {
+            public readonly System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> Items = new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>>();
+            public RSBException Error;
+
+            public void FireItem(RSBItem item)
+            {
+                var values = new System.Collections.Generic.Dictionary<string, string>();
+                foreach (string name in item.ListAttrs()) values[name] = item.GetAttr(name);
+                Items.Add(values);
+            }
+
+            public System.Collections.Generic.Dictionary<string, string> Item { get { Assert.Null(Error); return Items[0]; } }
+        }
+
+        private static Feed Call(string operation, params string[] inputs)
+        {
+            var args = new System.Collections.Hashtable();
+            for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
+            string dir = Path.Combine(Path.GetTempPath(), "part021ops-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Feed feed = new Feed();
+            try
+            {
+                using (RSBEngine engine = new RSBEngine(dir, Path.GetDirectoryName(typeof(Part021Tests).Assembly.Location)))
+                {
+                    engine.SetResponseCallBack(feed);
+                    engine.SetInput(args);
+                    try { engine.Call(operation); }
+                    catch (RSBException e) { feed.Error = e; }
+                }
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+            return feed;
+        }
+
         [Fact]
-        public void TheRequestOfTheHttpOperationsGetsPostsPutsAndPostsFormsToAServer()
+        public void HttpGetFetchesTheDocumentWithTheStatusHeadersAndCookiesAndSendsTheCustomHeader()
         {
             using (var server = new EchoServer())
             {
-                var get = new QuadeRix.RssHttpClient(new OpItem("url", server.Url + "doc", "header:name", "X-Asked", "header:value", "please"));
-                Assert.Equal("GET /doc ", get.Get());
-                Assert.Equal("HTTP/1.1 200 OK", get.GetStatusLine());
-                Assert.Equal("yes", get.GetResponseHeaders().Get("x-served"));
-                Assert.StartsWith("42", (string)get.GetCookies().Get("sid"));
-
-                var post = new QuadeRix.RssHttpClient(new OpItem("url", server.Url + "in"));
-                post.SetPostData("a=1&b=2");
-                Assert.Equal("POST /in a=1&b=2", post.Post());
-
-                var put = new QuadeRix.RssHttpClient(new OpItem("url", server.Url + "doc"));
-                put.SetPostData("<doc/>");
-                Assert.Equal("PUT /doc <doc/>", put.Put());
-
-                var form = new QuadeRix.RssHttpClient(new OpItem("url", server.Url + "form"));
-                form.AddFormField("name", "Ann Lee");
-                Assert.Equal("POST /form name=Ann+Lee", form.Post());
-
-                Assert.Equal("GET  please ", server.Seen[0]);
-                Assert.Equal("POST application/x-www-form-urlencoded  a=1&b=2", server.Seen[1]);
-                Assert.StartsWith("PUT ", server.Seen[2]);
+                var item = Call("httpGet", "url", server.Url + "doc", "header:name", "X-Asked", "header:value", "please").Item;
+                Assert.Equal("GET /doc ", item["http:content"]);
+                Assert.Equal("HTTP/1.1 200 OK", item["http:statuscode"]);
+                Assert.Equal("yes", item["header:xserved"]);
+                Assert.StartsWith("42", item["cookie:sid"]);
+                Assert.Equal("GET  | please |  | ", server.Seen[0]);
             }
         }
 
         [Fact]
-        public void ARequestGivesTheServersErrorStatusAndARefusedConnectionItsError()
+        public void HttpPostSendsThePostdataUnderItsContentTypeOrTheParamsFormEncoded()
         {
             using (var server = new EchoServer())
             {
-                var missing = new QuadeRix.RssHttpClient(new OpItem("url", server.Url + "missing"));
-                Exception e = Assert.ThrowsAny<RSBException>(() => missing.Get());
-                Assert.Contains("404", e.Message);
+                Assert.Equal("POST /in <a x='1'/>", Call("httpPost", "url", server.Url + "in", "postdata", "<a x='1'/>", "contenttype", "text/xml").Item["http:content"]);
+                Assert.Equal("POST /in a=b+c", Call("httpPost", "url", server.Url + "in", "paramname", "a", "paramvalue", "b c").Item["http:content"]);
+                Assert.Equal("POST text/xml |  |  | <a x='1'/>", server.Seen[0]);
+                Assert.Equal("POST application/x-www-form-urlencoded |  |  | a=b+c", server.Seen[1]);
+            }
+        }
+
+        [Fact]
+        public void HttpPutSendsThePutdata()
+        {
+            using (var server = new EchoServer())
+            {
+                Assert.Equal("PUT /doc <doc/>", Call("httpPut", "url", server.Url + "doc", "putdata", "<doc/>", "contenttype", "text/xml").Item["http:content"]);
+                Assert.Equal("PUT text/xml |  |  | <doc/>", server.Seen[0]);
+            }
+        }
+
+        [Fact]
+        public void HttpFormPostsTheFormFieldsUrlEncodedOrAsMultipartFormData()
+        {
+            using (var server = new EchoServer())
+            {
+                Assert.Equal("POST /form name=Ann+Lee", Call("httpForm", "url", server.Url + "form", "form:name", "Ann Lee").Item["http:content"]);
+                Call("httpForm", "url", server.Url + "form", "form:name", "Ann", "enctype", "MULTIPARTFORMDATA");
+                Assert.StartsWith("POST multipart/form-data; boundary=", server.Seen[1]);
+                Assert.Contains("Content-Disposition: form-data; name=\"name\"\r\n\r\nAnn\r\n", server.Seen[1]);
+            }
+        }
+
+        [Fact]
+        public void AnHttpErrorStatusAndARefusedConnectionGiveTheirErrors()
+        {
+            using (var server = new EchoServer())
+            {
+                Assert.Contains("404", Call("httpGet", "url", server.Url + "missing").Error.Message);
             }
             var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();
             int closed = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            var refused = new QuadeRix.RssHttpClient(new OpItem("url", "http://127.0.0.1:" + closed + "/"));
-            Exception r = Assert.ThrowsAny<RSBException>(() => refused.Get());
-            Assert.Contains("refused", r.Message);
+            Assert.Contains("refused", Call("httpPost", "url", "http://127.0.0.1:" + closed + "/", "postdata", "x").Error.Message);
+        }
+
+        [Fact]
+        public void OAuthSignsTheRequestWithHmacSha1OrPlaintextOrSendsTheBearerToken()
+        {
+            using (var server = new EchoServer())
+            {
+                Call("httpGet", "url", server.Url + "doc?x=1", "version", "1.0", "client_id", "ck", "client_secret", "cs", "token", "tk", "token_secret", "ts");
+                string header = server.Seen[0].Split('|')[2].Trim();
+                Assert.StartsWith("OAuth oauth_token=\"tk\",oauth_version=\"1.0\",oauth_signature_method=\"HMAC-SHA1\",oauth_consumer_key=\"ck\",", header);
+                var p = new System.Collections.Generic.SortedDictionary<string, string>(StringComparer.Ordinal);
+                foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(header, "(\\w+)=\"([^\"]*)\"")) p[m.Groups[1].Value] = Uri.UnescapeDataString(m.Groups[2].Value);
+                string signature = p["oauth_signature"];
+                p.Remove("oauth_signature");
+                p["x"] = "1";
+                string parameters = string.Join("&", System.Linq.Enumerable.Select(p, kv => kv.Key + "=" + Uri.EscapeDataString(kv.Value)));
+                string text = "GET&" + Uri.EscapeDataString(server.Url + "doc") + "&" + Uri.EscapeDataString(parameters);
+                byte[] mac = new System.Security.Cryptography.HMACSHA1(System.Text.Encoding.ASCII.GetBytes("cs&ts")).ComputeHash(System.Text.Encoding.ASCII.GetBytes(text));
+                Assert.Equal(Convert.ToBase64String(mac), signature);
+
+                Call("httpPost", "url", server.Url + "in", "postdata", "a", "version", "1.0", "client_id", "ck", "client_secret", "cs", "token", "tk", "token_secret", "ts", "sign_method", "PLAINTEXT");
+                Assert.Contains("oauth_signature=\"cs%26ts\"", server.Seen[1]);
+                Call("httpGet", "url", server.Url + "doc", "version", "2.0", "token", "tk2");
+                Assert.Equal("GET  |  | Bearer tk2 | ", server.Seen[2]);
+            }
         }
 
         [Fact]
