@@ -9,7 +9,7 @@ namespace HttpOpsl
 
 		private string name = null;
 
-		private IdeaCore.KeyBlock block = null;
+		private IdeaCore.KeyBlock block = new IdeaCore.KeyBlock();
 
 		public CertificateInfo[] GetCertificates()
 		{
@@ -26,5 +26,10 @@ namespace HttpOpsl
 		{
 			name = value;
 		}
+
+		/// <summary>The parts (A, v) and the boundary (q) under the names CertificateLoader and httpReceive call.</summary>
+		public CertificateInfo[] A() { return GetCertificates(); }
+		public void v(CertificateInfo[] certificates) { SetCertificates(certificates); }
+		public void q(string value) { SetName(value); }
 	}
 }

@@ -108,5 +108,27 @@ namespace HttpOpsl
 			CertificateInfo info = this;
 			info.part.Prefix = value;
 		}
+
+		/// <summary>
+		/// A MIME part's values under the names CertificateLoader sets and httpReceive reads: its form
+		/// field name f (Subject), file name X/c (Tag), body S/w (Data), saved file y/t (FilePath), and
+		/// content type u, content id N, type parameters ur, encoding i, body length d, disposition q,
+		/// disposition parameters uu.
+		/// </summary>
+		public void f(string value) { SetSubject(value); }
+		public string f() { return GetSubject(); }
+		public void X(string value) { SetTag(value); }
+		public string c() { return GetTag(); }
+		public void S(byte[] value) { SetData(value); }
+		public byte[] w() { return GetData(); }
+		public void y(string value) { SetFilePath(value); }
+		public string t() { return GetFilePath(); }
+		public void u(string value) { SetIssuer(value); }
+		public void N(string value) { SetStore(value); }
+		public void ur(string value) { SetValue(value); }
+		public void i(int value) { SetOffset(value); }
+		public void d(int value) { SetLength(value); }
+		public void q(string value) { SetLabel(value); }
+		public void uu(string value) { SetPrefix(value); }
 	}
 }

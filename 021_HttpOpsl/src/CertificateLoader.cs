@@ -3,7 +3,8 @@ using System;
 namespace HttpOpsl
 {
     /// <summary>
-    /// Turns a MIME message into a CertificateCollection, one CertificateInfo per part.
+    /// Turns a MIME message into a CertificateCollection, one CertificateInfo per part, with 017's
+    /// MIME reader MimeWrapper (of which CertificateListReader is the other version).
     /// </summary>
     public class CertificateLoader
     {
@@ -14,7 +15,7 @@ namespace HttpOpsl
 
         public static CertificateCollection LoadFromBytesWithOptions(byte[] Content, string setting, string charset, string tempFilePath)
         {
-            return Load(new ByteArrayStream(Content), setting, charset, tempFilePath);
+            return Load(new QuadeRix.ByteArrayStream(Content), setting, charset, tempFilePath);
         }
 
         /// <summary>
@@ -23,7 +24,7 @@ namespace HttpOpsl
         /// </summary>
         public static CertificateCollection LoadFromFile(string Content, string setting, string charset, string tempFilePath)
         {
-            StreamWrapper2 msResponse = new ByteHolder(Content);
+            QuadeRix.StreamWrapper msResponse = new QuadeRix.FileReadStream(Content);
             try
             {
                 return Load(msResponse, setting, charset, tempFilePath);
@@ -40,62 +41,62 @@ namespace HttpOpsl
             }
         }
 
-        private static CertificateCollection Load(StreamWrapper2 msResponse, string setting, string charset, string tempFilePath)
+        private static CertificateCollection Load(QuadeRix.StreamWrapper msResponse, string setting, string charset, string tempFilePath)
         {
             CertificateCollection ret = new CertificateCollection();
             // The reader is never disposed here, so its message stays alive after Load returns.
-            CertificateListReader http = new CertificateListReader();
+            QuadeRix.MimeWrapper http = new QuadeRix.MimeWrapper();
             // Turns off any GUI use before a setting can change other behavior.
-            http.LookupEntry("GUIAvailable=false");
+            http.Config("GUIAvailable=false");
 
             // Each optional value is applied only when OAuthValidator.p rejects it; the same test
             // on tempFilePath later chooses between file path and content.
             if (!OAuthValidator.p(setting))
             {
-                http.AddSetting(setting);
+                http.SetBoundary(setting);
             }
 
             if (!OAuthValidator.p(charset))
             {
-                http.LookupEntry("CharSet=" + charset);
+                http.Config("CharSet=" + charset);
             }
 
             if (!OAuthValidator.p(tempFilePath))
             {
-                http.LookupEntry("TempFilePath=" + tempFilePath);
+                http.Config("TempFilePath=" + tempFilePath);
             }
 
             // All configuration must come before loading, because the parts are read while the
             // stream loads.
-            http.LoadStream((System.IO.Stream)msResponse);
+            http.SetInputStream((System.IO.Stream)msResponse);
 
-            CertificateInfo[] headers = new CertificateInfo[http.GetCount()];
-            for (int i = 0; i < http.GetCount(); i++)
+            CertificateInfo[] headers = new CertificateInfo[http.GetPartCount()];
+            for (int i = 0; i < http.GetPartCount(); i++)
             {
                 headers[i] = new CertificateInfo();
-                headers[i].u(http.GetIssuer(i));
-                headers[i].d(http.GetKeyLength(i));
-                headers[i].N(http.GetFriendlyName(i));
-                headers[i].ur(http.GetThumbprint(i));
-                headers[i].i(http.GetFlags(i));
-                headers[i].f(http.GetHashValue(i));
-                headers[i].X(http.GetSerialNumber(i));
-                headers[i].q(http.GetName(i));
-                headers[i].uu(http.GetNotes(i));
+                headers[i].u(http.GetPartContentType(i));
+                headers[i].d(http.GetPartBodyLength(i));
+                headers[i].N(http.GetPartContentId(i));
+                headers[i].ur(http.GetPartContentTypeParameters(i));
+                headers[i].i(http.GetPartEncoding(i));
+                headers[i].f(http.GetPartName(i));
+                headers[i].X(http.GetPartFileName(i));
+                headers[i].q(http.GetPartContentDisposition(i));
+                headers[i].uu(http.GetPartDispositionParameters(i));
                 // With a temp path, parts are saved to files and only the saved path is stored;
                 // without one, the raw bytes are stored in memory.
                 if (!OAuthValidator.p(tempFilePath))
                 {
-                    headers[i].y(http.GetPublicKey(i));
+                    headers[i].y(http.GetPartSourcePath(i));
                 }
                 else
                 {
-                    headers[i].S(http.GetRawData(i));
+                    headers[i].S(http.GetPartBody(i));
                 }
             }
 
             ret.v(headers);
-            ret.q(http.ReadDetails());
+            ret.q(http.GetBoundary());
             return ret;
         }
     }

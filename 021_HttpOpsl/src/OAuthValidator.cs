@@ -293,6 +293,77 @@ namespace HttpOpsl
 			return Encoding.UTF8.GetBytes(text);
 		}
 
+		/// <summary>The engine's HTTP service of the context (its request and response); null outside a web request.</summary>
+		public static MelmeTro.RSBHttpService GS(MelmeTro.RSBContext ctx)
+		{
+			return QuadeRix.FileUtils.GetHttpService(ctx);
+		}
+
+		/// <summary>EqualsNoCase under the short name httpReceive calls.</summary>
+		public static bool u(string first, string second)
+		{
+			return EqualsNoCase(first, second);
+		}
+
+		/// <summary>Copies the input stream to its end into the output, closing both when asked.</summary>
+		public static void k(Stream input, Stream output, bool close)
+		{
+			input.CopyTo(output);
+			if (close)
+			{
+				input.Close();
+				output.Close();
+			}
+		}
+
+		/// <summary>The items of a list at the separator, empty ones dropped, trimmed when asked; null for null or empty text.</summary>
+		public static string[] h(string text, bool trim, char separator)
+		{
+			return p(text) ? null : SplitLines(text, true, separator.ToString(), trim);
+		}
+
+		/// <summary>The text in lower case, as file names and extensions are compared.</summary>
+		public static string t(string text)
+		{
+			return text.ToLowerInvariant();
+		}
+
+		/// <summary>The file name a client sent, without the folders some browsers send with it (after the last '/', '\\' or ':').</summary>
+		public static string S(MelmeTro.RSBContext ctx, string name)
+		{
+			return name == null ? null : name.Substring(name.LastIndexOfAny(new char[] { '/', '\\', ':' }) + 1);
+		}
+
+		/// <summary>WriteStreamToFile under the short name httpReceive calls.</summary>
+		public static void S(MelmeTro.RSBContext ctx, byte[] data, string path)
+		{
+			WriteStreamToFile(ctx, data, path);
+		}
+
+		/// <summary>Deletes the file at the path, if one stands there.</summary>
+		public static void w(string path)
+		{
+			File.Delete(path);
+		}
+
+		/// <summary>Moves the file to the target path.</summary>
+		public static void f(string source, string target)
+		{
+			File.Move(source, target);
+		}
+
+		/// <summary>Base64 of the file's bytes, as httpReceive gives a received file's data.</summary>
+		public static string v(string path)
+		{
+			return ToBase64(File.ReadAllBytes(path));
+		}
+
+		/// <summary>The file name joined to the folder path.</summary>
+		public static string R(string path, string name)
+		{
+			return Path.Combine(path, name);
+		}
+
 		/// <summary>Writes the bytes an operation received to the file at the path.</summary>
 		public static void WriteStreamToFile(MelmeTro.RSBContext context, byte[] data, string path)
 		{

@@ -23,7 +23,7 @@ namespace MelmeTro {
       eng.SetInput(this.Context.Request);
       eng.SetOdataInput(this.Context.Request);
 
-    	string op = QuadeRix.RsbUtilities.ResolveFullPath(((QuadeRix.OperationContext)((object)eng.context)).GetServerContext(), this.Context.Request.FilePath);
+    	string op = QuadeRix.RsbUtilities.ResolveFullPath(((QuadeRix.OperationContext)((object)eng.context)).GetServerContext(), filePath);
       if(System.IO.File.Exists(op))
 			{
 				eng.Call(op);

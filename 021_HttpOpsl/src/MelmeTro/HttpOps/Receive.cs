@@ -85,7 +85,7 @@ namespace MelmeTro.HttpOps
                     useStreamInput = true;
                     memFile = FileReference.Create(tempPath);
 
-                    StreamWrapper2 outStream = new FileWriterStream(memFile);
+                    QuadeRix.StreamWrapper outStream = new QuadeRix.FileWriteStream(memFile.GetFullPath());
                     try
                     {
                         // The whole body must be copied to disk before parsing, because the parts
@@ -121,9 +121,9 @@ namespace MelmeTro.HttpOps
                 }
                 else
                 {
-                    ByteStream streamData = new ByteStream();
+                    QuadeRix.MemoryBufferStream streamData = new QuadeRix.MemoryBufferStream();
                     OAuthValidator.k(request.InputStream, (Stream)streamData, false);
-                    reqParts = CertificateLoader.LoadFromBytes(streamData.ToByteArray(),
+                    reqParts = CertificateLoader.LoadFromBytes(streamData.ToArray2(),
                             "Content-Type: " + request.Headers.Get("Content-Type"), "UTF-8");
                 }
 
@@ -249,7 +249,7 @@ namespace MelmeTro.HttpOps
                         }
                         else
                         {
-                            ctx.SetOutput("filedata", OAuthValidator.Gd(value), i);
+                            ctx.SetOutput("filedata", OAuthValidator.Ga(value), i);
                         }
                     }
                     else
