@@ -221,5 +221,75 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("error", logged["type"]);
             Assert.Equal("~/x.rsb", logged["script"]);
         }
+
+        /// <summary>
+        /// appWebStart (through portWebStart) starts the automation service on a timer and the
+        /// retention task on the scheduler; the service, as the timer calls it, takes the file
+        /// dropped in the Send folder of a port with automation on to the port's send, which stops
+        /// at the licence check: the file stays and the failure is in the app log.
+        /// </summary>
+        [Fact]
+        public void TheAutomationServicePicksUpADroppedFile()
+        {
+            Assert.NotNull(Find(Call("timerList"), "timer:url", "portAutomationService"));
+            Assert.NotNull(Find(Call("schedulerListTasks"), "scheduler:url", "portAutomationTask"));
+
+            string port = "a" + unique;
+            string folder = Call("portCreatePort", "portid", port, "porttype", "SFTP").Items.Single()["sendfolder"];
+            try
+            {
+                Call("portSetPort", "portid", port, "automationupload", "True", "remotehost", "127.0.0.1");
+                string file = Path.Combine(folder, "dropped.txt");
+                File.WriteAllText(file, "hello");
+                Assert.Null(Call("portAutomationService").ErrorMessage);
+                Assert.True(File.Exists(file));
+                // The engine's log goes to the app log on a thread of its own: it is there a moment later.
+                Func<bool> logged = () => Call("appGetAppLogs").Items.Any(i => i["message"].StartsWith("Unable to send files to [" + port + "]: [License]"));
+                for (int i = 0; i < 50 && !logged(); i++) System.Threading.Thread.Sleep(100);
+                Assert.True(logged());
+            }
+            finally
+            {
+                Call("portDeletePort", "portid", port);
+            }
+        }
+
+        /// <summary>
+        /// The retention task, with the profile's delete action, deletes the transactions and the
+        /// port's log folders older than the days it keeps and leaves the newer ones; an AS2 port
+        /// has its PendingInfo folder swept too.
+        /// </summary>
+        [Fact]
+        public void TheRetentionTaskDeletesOldTransactions()
+        {
+            string port = "r" + unique, as2 = "t" + unique;
+            string logs = Call("portCreatePort", "portid", port, "porttype", "SFTP").Items.Single()["logfolder"];
+            string pending = Call("portCreatePort", "portid", as2, "porttype", "AS2").Items.Single()["pendinginfofolder"];
+            try
+            {
+                string old = Path.Combine(logs, "Sent", "old"), recent = Path.Combine(logs, "Sent", "new"), info = Path.Combine(pending, "m1");
+                foreach (string dir in new[] { old, recent, info }) Directory.CreateDirectory(dir);
+                Directory.SetLastWriteTime(old, DateTime.Now.AddDays(-30));
+                Directory.SetLastWriteTime(info, DateTime.Now.AddDays(-30));
+                string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+                Call("portSetTransactionLogs", "portid", port, "messageid", "old" + unique, "direction", "Send", "status", "Sent", "filename", "a.txt", "filepath", "a.txt", "filesize", "1", "timestamp", DateTime.Now.AddDays(-30).ToString("yyyy-MM-ddTHH:mm:ss"));
+                Call("portSetTransactionLogs", "portid", port, "messageid", "new" + unique, "direction", "Send", "status", "Sent", "filename", "a.txt", "filepath", "a.txt", "filesize", "1", "timestamp", now);
+
+                Call("portSetProfile", "autotasktype", "Delete", "autotaskinterval", "7");
+                Assert.Null(Call("portAutomationTask").ErrorMessage);
+                Feed logged = Call("portGetTransactionLogs");
+                Assert.Null(Find(logged, "messageid", "old" + unique));
+                Assert.NotNull(Find(logged, "messageid", "new" + unique));
+                Assert.False(Directory.Exists(old));
+                Assert.True(Directory.Exists(recent));
+                Assert.False(Directory.Exists(info));
+            }
+            finally
+            {
+                Call("portSetProfile", "autotasktype", "", "autotaskinterval", "");
+                Call("portDeletePort", "portid", port);
+                Call("portDeletePort", "portid", as2);
+            }
+        }
     }
 }

@@ -12,6 +12,26 @@ namespace QuadeRix
 		}
 
 		/// <summary>
+		/// Besides the common folders, the port keeps the messages that wait for their receipt
+		/// (Pending) and what the receipt is matched with (PendingInfo) under its own directory.
+		/// </summary>
+		protected override TypedTable<string, string> CreateFolderSettings()
+		{
+			TypedTable<string, string> folders = base.CreateFolderSettings();
+			string home = Port2.GetPortDirectory(DataDirectory(), GetPortId());
+			folders.Put("pendingfolder", FileUtils.CombineRelativePath(home, "Pending"));
+			folders.Put("pendinginfofolder", FileUtils.CombineRelativePath(home, "PendingInfo"));
+			return folders;
+		}
+
+		protected override void OnSaved()
+		{
+			base.OnSaved();
+			FileUtils.EnsureDirectory(GetPendingFolder());
+			FileUtils.EnsureDirectory(GetPendingInfoFolder());
+		}
+
+		/// <summary>
 		/// The AS2 port of a partner: the one whose AS2 identifier (its port id unless the
 		/// identifier was renamed on import) is partnerId; null when there is none. The local
 		/// identifier the message was addressed to does not select the port.

@@ -11,6 +11,26 @@ namespace QuadeRix
 			SetPortType("AS4");
 		}
 
+		/// <summary>
+		/// Besides the common folders, the port keeps the messages that wait for their receipt
+		/// (Pending) and what the receipt is matched with (PendingInfo) under its own directory.
+		/// </summary>
+		protected override TypedTable<string, string> CreateFolderSettings()
+		{
+			TypedTable<string, string> folders = base.CreateFolderSettings();
+			string home = Port2.GetPortDirectory(DataDirectory(), GetPortId());
+			folders.Put("pendingfolder", FileUtils.CombineRelativePath(home, "Pending"));
+			folders.Put("pendinginfofolder", FileUtils.CombineRelativePath(home, "PendingInfo"));
+			return folders;
+		}
+
+		protected override void OnSaved()
+		{
+			base.OnSaved();
+			FileUtils.EnsureDirectory(GetPendingFolder());
+			FileUtils.EnsureDirectory(GetPendingInfoFolder());
+		}
+
 		/// <summary>The partner's party id.</summary>
 		public string Identifier()
 		{
