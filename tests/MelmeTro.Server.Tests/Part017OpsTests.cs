@@ -291,5 +291,65 @@ namespace MelmeTro.Server.Tests
                 Call("portDeletePort", "portid", as2);
             }
         }
+
+        /// <summary>
+        /// The port operations the pages and scripts call are found by the names they call them
+        /// by: each answers with its own check (a missing input, the licence), not with an
+        /// unknown operation.
+        /// </summary>
+        [Fact]
+        public void ThePortOperationsThePagesCallAreFoundByTheirNames()
+        {
+            foreach (string name in new[] { "scriptportGetTranslationScript", "excelportListTemplate", "sellanexGetReceipt", "oftpportStartServer",
+                "openpgpportImportPGPKey", "openpgpportListPGPKey", "rnifportReceiveFile", "portReceive" })
+            {
+                Feed called = Call(name);
+                Assert.NotNull(called.Error);
+                Assert.NotEqual("rsb:load_operation", called.Error.GetCode());
+            }
+        }
+
+        /// <summary>
+        /// A Script port's translation script is saved and read back by the settings page's
+        /// operations; a second save replaces the first (the reader of the first read is closed).
+        /// </summary>
+        [Fact]
+        public void AScriptPortsTranslationScriptIsSavedAndReadBack()
+        {
+            string port = "w" + unique;
+            Call("portCreatePort", "portid", port, "porttype", "Script");
+            try
+            {
+                Assert.Null(Call("scriptportSaveTranslationScript", "portid", port, "data", "<rsb:set attr=\"a\" value=\"1\"/>").ErrorMessage);
+                Assert.Equal("<rsb:set attr=\"a\" value=\"1\"/>", Call("scriptportGetTranslationScript", "portid", port).Items.Single()["data"]);
+                Assert.Null(Call("scriptportSaveTranslationScript", "portid", port, "data", "<x/>").ErrorMessage);
+                Assert.Equal("<x/>", Call("scriptportGetTranslationScript", "portid", port).Items.Single()["data"]);
+            }
+            finally
+            {
+                Call("portDeletePort", "portid", port);
+            }
+        }
+
+        /// <summary>
+        /// An Excel port lists the workbook and XML templates in its folder, where its send looks
+        /// the template up, and nothing else there.
+        /// </summary>
+        [Fact]
+        public void AnExcelPortListsItsTemplates()
+        {
+            string port = "x" + unique;
+            string home = Path.GetDirectoryName(Call("portCreatePort", "portid", port, "porttype", "Excel").Items.Single()["sendfolder"]);
+            try
+            {
+                File.WriteAllText(Path.Combine(home, "Invoice.xlsx"), "");
+                File.WriteAllText(Path.Combine(home, "notes.txt"), "");
+                Assert.Equal(new[] { "Invoice.xlsx" }, Call("excelportListTemplate", "portid", port).Items.Select(i => i["filename"]).ToArray());
+            }
+            finally
+            {
+                Call("portDeletePort", "portid", port);
+            }
+        }
     }
 }

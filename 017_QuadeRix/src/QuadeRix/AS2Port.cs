@@ -4,31 +4,11 @@ namespace QuadeRix
 	/// Port configuration type for AS2: the partner's MDN, resend, restart, CEM and In-Situ settings
 	/// that As2portOps and the AS2 receiver read.
 	/// </summary>
-	public class AS2Port : Port2
+	public class AS2Port : PendingFoldersPort
 	{
 		public AS2Port(string dataDirectory, string portId) : base(dataDirectory, portId)
 		{
 			SetPortType("AS2");
-		}
-
-		/// <summary>
-		/// Besides the common folders, the port keeps the messages that wait for their receipt
-		/// (Pending) and what the receipt is matched with (PendingInfo) under its own directory.
-		/// </summary>
-		protected override TypedTable<string, string> CreateFolderSettings()
-		{
-			TypedTable<string, string> folders = base.CreateFolderSettings();
-			string home = Port2.GetPortDirectory(DataDirectory(), GetPortId());
-			folders.Put("pendingfolder", FileUtils.CombineRelativePath(home, "Pending"));
-			folders.Put("pendinginfofolder", FileUtils.CombineRelativePath(home, "PendingInfo"));
-			return folders;
-		}
-
-		protected override void OnSaved()
-		{
-			base.OnSaved();
-			FileUtils.EnsureDirectory(GetPendingFolder());
-			FileUtils.EnsureDirectory(GetPendingInfoFolder());
 		}
 
 		/// <summary>

@@ -4,31 +4,11 @@ namespace QuadeRix
 	/// Port configuration type for AS4: the partner's identifier, roles, URLs, certificates and
 	/// the ebMS message settings that As4portOps send and pull with.
 	/// </summary>
-	public class PortInfo : Port2
+	public class PortInfo : PendingFoldersPort
 	{
 		public PortInfo(string dataDirectory, string portId) : base(dataDirectory, portId)
 		{
 			SetPortType("AS4");
-		}
-
-		/// <summary>
-		/// Besides the common folders, the port keeps the messages that wait for their receipt
-		/// (Pending) and what the receipt is matched with (PendingInfo) under its own directory.
-		/// </summary>
-		protected override TypedTable<string, string> CreateFolderSettings()
-		{
-			TypedTable<string, string> folders = base.CreateFolderSettings();
-			string home = Port2.GetPortDirectory(DataDirectory(), GetPortId());
-			folders.Put("pendingfolder", FileUtils.CombineRelativePath(home, "Pending"));
-			folders.Put("pendinginfofolder", FileUtils.CombineRelativePath(home, "PendingInfo"));
-			return folders;
-		}
-
-		protected override void OnSaved()
-		{
-			base.OnSaved();
-			FileUtils.EnsureDirectory(GetPendingFolder());
-			FileUtils.EnsureDirectory(GetPendingInfoFolder());
 		}
 
 		/// <summary>The partner's party id.</summary>

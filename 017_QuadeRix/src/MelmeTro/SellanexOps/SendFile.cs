@@ -169,7 +169,7 @@ namespace MelmeTro.SellanexOps
 
 		private string GetStatus(string loadCode)
 		{
-			string result = GetReceipt.FetchStatus(LogWriter, loadCode, "GLOBAL");
+			string result = ElaborationStatus.FetchStatus(LogWriter, loadCode, "GLOBAL");
 			return result;
 		}
 	}

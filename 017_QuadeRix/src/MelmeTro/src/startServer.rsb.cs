@@ -51,7 +51,7 @@ namespace MelmeTro.src {
         // Without a PortType, the OFTP server is restarted. The stop call runs before the start
         // call, and reversing the order would start it while the old instance is still running.
         RSBCallKeyWord.Execute(new RSBCallKeyWord("oftpportStopServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
-        RSBCallKeyWord.Execute(new RSBCallKeyWord("oftpportOftpStartServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
+        RSBCallKeyWord.Execute(new RSBCallKeyWord("oftpportStartServer", null, null, "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, null, null, null, null), ctxi);
       }
     }
     public HelpPageBase GetRootKeyWord() { return this; }

@@ -55,9 +55,10 @@ namespace MelmeTro.help.mft
         }
 
 
-        internal static string ConsumeReader<T0>(T0 reader, int key1, int key2) where T0 : System.IO.TextReader
+        /// <summary>Closes a reader; the callers release theirs with it when they are done.</summary>
+        internal static void ConsumeReader<T0>(T0 reader, int key1, int key2) where T0 : System.IO.TextReader
         {
-            return reader.ReadToEnd();
+            reader.Close();
         }
     }
 }

@@ -3,7 +3,7 @@
 // stays pending and nothing is filed as sent on the word of a service that was never asked.
 namespace MelmeTro.SellanexOps
 {
-	internal static class GetReceipt
+	internal static class ElaborationStatus
 	{
 		/// <summary>The elaboration status of a load: "Success", "Process" or an error status.</summary>
 		internal static string FetchStatus(RSBLogService log, string loadCode, string scope)
