@@ -4,7 +4,7 @@ namespace QuadeRix
 	/// Port configuration type for AS2: the partner's MDN, resend, restart, CEM and In-Situ settings
 	/// that As2portOps and the AS2 receiver read.
 	/// </summary>
-	public class AS2Port : Port2
+	public class AS2Port : PendingFoldersPort
 	{
 		public AS2Port(string dataDirectory, string portId) : base(dataDirectory, portId)
 		{

@@ -4,7 +4,7 @@ namespace QuadeRix
 	/// Port configuration type for AS4: the partner's identifier, roles, URLs, certificates and
 	/// the ebMS message settings that As4portOps send and pull with.
 	/// </summary>
-	public class PortInfo : Port2
+	public class PortInfo : PendingFoldersPort
 	{
 		public PortInfo(string dataDirectory, string portId) : base(dataDirectory, portId)
 		{
