@@ -362,6 +362,31 @@ namespace App.Data.Sql {
             return ParseRequired(sql, false);
         }
 
+        /// <summary>
+        /// Parses statements separated by semicolons outside quotes and brackets; empty ones are skipped.
+        /// </summary>
+        public static CommandNode[] ParseBatch(string sql) {
+            System.Collections.Generic.List<CommandNode> nodes = new System.Collections.Generic.List<CommandNode>();
+            char quote = '\0';
+            int start = 0;
+            for (int i = 0; i <= sql.Length; i++) {
+                char c = i < sql.Length ? sql[i] : ';';
+                if (quote != '\0') {
+                    if (c == quote) quote = '\0';
+                }
+                else if (c == '\'' || c == '"' || c == '[' || c == '`') {
+                    quote = c == '[' ? ']' : c;
+                }
+                else if (c == ';') {
+                    string text = sql.Substring(start, System.Math.Min(i, sql.Length) - start);
+                    if (text.Trim().Length > 0) nodes.Add(Parse(text));
+                    start = i + 1;
+                }
+            }
+            if (nodes.Count == 0) throw new Tokenizer(sql).CreateError("Empty statement.");
+            return nodes.ToArray();
+        }
+
         // Construct the statement
         private static CommandNode ParseStatement(Tokenizer s) {
             SqlParserBase statement = null;

@@ -187,6 +187,11 @@ namespace App.Data.Sql {
         /// TimeSpan needs its own check because its TypeCode is Object and would otherwise map to
         /// DbType.Object. A null type gives TypeCode.Empty and throws.
         /// </summary>
+        // The provider's session takes the ADO.NET command type, behaviour and parameter type as they are.
+        public static System.Data.CommandType ToCommandType(System.Data.CommandType type) { return type; }
+        public static System.Data.CommandBehavior ToCommandBehaviour(System.Data.CommandBehavior behavior) { return behavior; }
+        public static System.Data.DbType ToDbType(System.Data.DbType type) { return type; }
+
         public static System.Data.DbType ToDbType(Type type) {
             System.Data.DbType dbType;
             if (type == typeof(TimeSpan)) {

@@ -105,7 +105,7 @@ namespace Community.CsharpSqlite.SQLiteClient
         }
 
         public override DbType DbType { get; set; }
-        public override ParameterDirection Direction { get; set; }
+        public override ParameterDirection Direction { get; set; } = ParameterDirection.Input;
         public override bool IsNullable { get; set; }
         public override string ParameterName { get; set; }
         public override int Size { get; set; }

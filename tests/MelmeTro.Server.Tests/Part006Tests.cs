@@ -62,5 +62,50 @@ namespace MelmeTro.Server.Tests
             Exception e = Assert.ThrowsAny<Exception>(() => new MelmeTro.Formatters.expr().Format("", new[] { "1+(2" }));
             Assert.StartsWith("Invalid expression syntax.", e.Message);
         }
+            // A workbook made by the Excel operations is opened through the ADO.NET provider: a SELECT
+        // returns its rows through a reader and a data adapter; a statement the parser rejects, and a
+        // workbook that does not exist, give the provider's error.
+        [Fact]
+        public void ProviderSelectsTheRowsOfAWorkbook()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
+                using (ExcelConnection connection = new ExcelConnection("Excel File=" + file))
+                {
+                    connection.Open();
+                    ExcelCommand command = connection.CreateCommand();
+                    command.CommandText = "SELECT * FROM Sheet1";
+                    using (ExcelDataReader reader = command.ExecuteReader())
+                    {
+                        Assert.True(reader.Read());
+                        Assert.Equal("pen", reader["item"]);
+                        Assert.Equal(3, Convert.ToInt32(reader["qty"]));
+                        Assert.True(reader.Read());
+                        Assert.Equal("ink", reader["item"]);
+                        Assert.False(reader.Read());
+                    }
+                    DataTable table = new DataTable();
+                    command.CommandText = "SELECT item FROM Sheet1 WHERE qty > @p1";
+                    command.Parameters.AddWithValue("@p1", 4);
+                    new ExcelDataAdapter(command).Fill(table);
+                    Assert.Equal(1, table.Rows.Count);
+                    Assert.Equal("ink", table.Rows[0]["item"]);
+
+                    command.CommandText = "SELEC * FROM Sheet1";
+                    ExcelException bad = Assert.Throws<ExcelException>(() => command.ExecuteReader());
+                    Assert.Contains("Unrecognized keyword: SELEC", bad.Message);
+                }
+                ExcelException missing = Assert.Throws<ExcelException>(() => new ExcelConnection("Excel File=" + file + ".missing").Open());
+                Assert.Contains("does not exist", missing.Message);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
     }
 }

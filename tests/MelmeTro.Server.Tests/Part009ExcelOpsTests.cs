@@ -7,7 +7,7 @@ namespace MelmeTro.Server.Tests
 {
     public class Part009ExcelOpsTests
     {
-        private static FakeContext Exec(RSBOperation operation, params string[] inputs)
+        internal static FakeContext Exec(RSBOperation operation, params string[] inputs)
         {
             FakeContext ctx = new FakeContext(new FakeItem(inputs));
             operation.Exec(ctx);

@@ -658,7 +658,7 @@ namespace FormulaEngine
             }
             return index;
         }
-        private static SheetTable OpenTable(RSBContext context, RecordMode mode)
+        internal static SheetTable OpenTable(RSBContext context, RecordMode mode)
         {
             bool ignoreErrors = DortaRo.GetAsBool(context.GetInput(OptionNames.IgnoreCalcErrorOption));
             bool recalculate = DortaRo.GetAsBool(context.GetInput(OptionNames.RecalculateOption));
@@ -772,7 +772,7 @@ namespace FormulaEngine
             table.calcEnabled = autoDiscover;
             return table;
         }
-        private static void LoadIntoDatabase(SheetTable table, SqliteDatabase database)
+        internal static void LoadIntoDatabase(SheetTable table, SqliteDatabase database)
         {
             RowSet rows = table.BuildRowSet();
             Worksheet sheet = table.GetOwner();

@@ -18,6 +18,15 @@ namespace App.Archiving {
 			return s == null || s.Length == 0;
 		}
 
+		/// <summary>
+		/// Reads true or false, ignoring case; other text gives the default.
+		/// </summary>
+		public static bool mv(string s, bool defaultValue)
+		{
+			bool value;
+			return bool.TryParse(s, out value) ? value : defaultValue;
+		}
+
 		public static bool FileExists(string path)
 		{
 			return System.IO.File.Exists(path);

@@ -138,7 +138,7 @@ namespace App.Archiving
 				return result;
 			}
 			RSBItem winner = rsbItems[rsbItems.Count-1];
-			AttributeDictionary schema = ((ItemWrapper)winner).GetNode().mz();
+			QuadeRix.ObjectTable schema = ((QuadeRix.ItemWrapper)winner).GetRecord().GetCustomAttributes();
 
 			//this table contains all the information being sent from the server 
 			//we preprocess it so that each column has the table name in it
@@ -192,7 +192,7 @@ namespace App.Archiving
 			// open.
 			if (nativeSession.jw())
 			{
-				throw Y.Q(200, "Can't change connection string after the connection has been opened.");
+				throw ErrorFactory.CreateErrorWithMessage(200, "Can't change connection string after the connection has been opened.");
 			}
 		}
 		
@@ -388,7 +388,7 @@ namespace App.Archiving
 			DataRow row = dataTypeTable.NewRow();
 			row[DbMetaDataColumnNames.TypeName] = type.Name;
 			// ProviderDbType holds the integer value of the mapped type.
-			row[DbMetaDataColumnNames.ProviderDbType] = (int)TypeMapper.m(type);
+			row[DbMetaDataColumnNames.ProviderDbType] = (int)App.Data.Sql.TypeMapper.ToDbType(type);
 			row[DbMetaDataColumnNames.DataType] = type.ToString();
 			row [DbMetaDataColumnNames.IsBestMatch] = true;
 			// Literals are marked supported only for primitive types and string, so decimal,

@@ -5,6 +5,7 @@ using System.Data.Common;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using App.Archiving;
+using App.Data.Sql;
 
 namespace System.Data.RSSBus.Excel
 {
@@ -56,7 +57,7 @@ namespace System.Data.RSSBus.Excel
         bool _designTimeVisible = true;
         string _commandText = "";
         QueryRequest __context = null;
-        QueryStatement[] _queries = null;
+        CommandNode[] _queries = null;
 
         /// <summary>
         /// _Construct must run before Connection is set, because the Connection setter writes into
@@ -351,11 +352,11 @@ namespace System.Data.RSSBus.Excel
             if ((!this._connection.IsReady()) && (this.CommandType == System.Data.CommandType.Text) && !passthrough)
             {
                 if (_queries == null)
-                    _queries = QueryStatement.ParseBatch(_commandText);
+                    _queries = CommandNode.ParseBatch(_commandText);
             }
             else
             {
-                _queries = new QueryStatement[] { QueryStatement.Parse(_commandText) };
+                _queries = new CommandNode[] { CommandNode.Parse(_commandText) };
             }
         }
 

@@ -223,7 +223,7 @@ namespace System.Data.RSSBus.Excel {
 			}
 			set {
 				// Throws unless the connection is closed.
-				CheckStateClosed();
+				CheckStateForProperties();
 				connectionStringBuilder.ConnectionString = value;
 			}
 		}
@@ -462,7 +462,7 @@ namespace System.Data.RSSBus.Excel {
 		}
 
 		public void TestConnection() {
-			TestConnectionCore();
+			base.TestConnection();
 		}
 
 		public override DataTable GetSchema() {
