@@ -63,10 +63,11 @@ namespace MelmeTro.Server.Tests
             Assert.StartsWith("Invalid expression syntax.", e.Message);
         }
             // A workbook made by the Excel operations is opened through the ADO.NET provider: a SELECT
-        // returns its rows through a reader and a data adapter; a statement the parser rejects, and a
-        // workbook that does not exist, give the provider's error.
+        // returns its rows through a reader and a data adapter, INSERT, UPDATE and DELETE write the
+        // workbook; a statement the parser rejects, and a workbook that does not exist, give the
+        // provider's error.
         [Fact]
-        public void ProviderSelectsTheRowsOfAWorkbook()
+        public void ProviderQueriesAndChangesTheRowsOfAWorkbook()
         {
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             try
@@ -94,6 +95,22 @@ namespace MelmeTro.Server.Tests
                     new ExcelDataAdapter(command).Fill(table);
                     Assert.Equal(1, table.Rows.Count);
                     Assert.Equal("ink", table.Rows[0]["item"]);
+
+                    command.Parameters.Clear();
+                    command.CommandText = "INSERT INTO Sheet1 (item, qty) VALUES ('cap', 7)";
+                    Assert.Equal(1, command.ExecuteNonQuery());
+                    command.CommandText = "UPDATE Sheet1 SET qty = @p1 WHERE item = 'pen'";
+                    command.Parameters.AddWithValue("@p1", 9);
+                    Assert.Equal(1, command.ExecuteNonQuery());
+                    command.Parameters.Clear();
+                    command.CommandText = "DELETE FROM Sheet1 WHERE item = 'ink'";
+                    Assert.Equal(1, command.ExecuteNonQuery());
+                    command.CommandText = "SELECT item, qty FROM Sheet1";
+                    string rows = "";
+                    using (ExcelDataReader reader = command.ExecuteReader())
+                        while (reader.Read())
+                            rows += reader.GetString(0) + "=" + reader.GetInt32(1) + ";";
+                    Assert.Equal("pen=9;cap=7;", rows);
 
                     command.CommandText = "SELEC * FROM Sheet1";
                     ExcelException bad = Assert.Throws<ExcelException>(() => command.ExecuteReader());

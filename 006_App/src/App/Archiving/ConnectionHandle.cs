@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.IO;
 using App.Data.Sql;
 using FormulaEngine;
@@ -101,19 +102,22 @@ namespace App.Archiving
 		}
 
 		/// <summary>
-		/// Runs one statement: its tables are loaded from the workbook, then the statement runs on
-		/// them with the parameters bound in order as @p1, @p2 ... Rows come back in a table.
+		/// Runs one statement with the parameters bound in order as @p1, @p2 ... The sheets it names
+		/// are loaded into an in-memory database; a SELECT runs there and gives its rows. INSERT,
+		/// UPDATE and DELETE find their values and rows there and write them to the workbook by the
+		/// workbook engine's row actions; affected tells how many rows they wrote.
 		/// </summary>
-		internal DataTable Execute(CommandNode statement, ParamList<ParamDescriptor> parameters)
+		internal DataTable Execute(CommandNode statement, ParamList<ParamDescriptor> parameters, out int affected)
 		{
-			if (!(statement.Statement is SelectStatement2))
-				throw new NotSupportedException("Only SELECT statements can run on the workbook: " + statement.ToSql(NameFormatter.Default));
+			SqlParserBase parsed = statement.Statement;
+			NameFormatter formatter = NameFormatter.Default;
+			affected = -1;
 			SqliteDatabase database = new SqliteDatabase(":memory:");
 			try
 			{
 				database.Open();
 				List<string> loaded = new List<string>();
-				foreach (string table in TableNames(statement.Statement))
+				foreach (string table in TableNames(parsed))
 				{
 					if (loaded.Contains(table.ToLower()))
 						continue;
@@ -122,27 +126,81 @@ namespace App.Archiving
 					if (sheet != null)
 						ExcelActions.LoadIntoDatabase(sheet, database);
 				}
-				database.PrepareStatement(statement.ToSql(NameFormatter.Default));
-				foreach (ParamDescriptor parameter in parameters)
-					database.AddParameter(parameter._Value);
-				database.ExecuteReader();
-				DataTable result = new DataTable();
-				while (database.Next())
+				if (parsed is SelectStatement2)
+					return Query(database, statement.ToSql(formatter), parameters);
+
+				string from = " FROM " + formatter.FormatName(parsed.Prefix);
+				string where = "";
+				if (parsed.WhereCriteria != null)
 				{
-					if (result.Columns.Count == 0)
-						for (int i = 0; i < database.GetColumnCount(); i++)
-							result.Columns.Add(database.GetColumnName(i), typeof(object));
-					object[] values = new object[result.Columns.Count];
-					for (int i = 0; i < values.Length; i++)
-						values[i] = database.GetValue(i) ?? DBNull.Value;
-					result.Rows.Add(values);
+					System.Text.StringBuilder criteria = new System.Text.StringBuilder(" WHERE ");
+					parsed.WhereCriteria.WriteTo(criteria, formatter);
+					where = criteria.ToString();
 				}
-				return result;
+				List<string> columns = new List<string>();
+				List<string> values = new List<string>();
+				foreach (Assignment item in parsed.SelectItems)
+				{
+					columns.Add(item.Name);
+					values.Add(item.Value.IsParameter() ? item.Value.Format(formatter) : App.Data.Sql.Tokenizer.FormatValue(item.Value, formatter));
+				}
+				DataTable rows;
+				if (parsed is InsertStatement && values.Count > 0 && !statement.ToSql(formatter).Contains(" SELECT "))
+					rows = Query(database, "SELECT NULL, " + string.Join(", ", values.ToArray()), parameters);
+				else if (parsed is UpdateStatement && values.Count > 0 && !statement.ToSql(formatter).Contains(" SELECT "))
+					rows = Query(database, "SELECT " + formatter.FormatName(qu) + ", " + string.Join(", ", values.ToArray()) + from + where, parameters);
+				else if (parsed is DeleteStatement && !(where == "" && statement.ToSql(formatter).Contains(" WHERE ")))
+					rows = Query(database, "SELECT " + formatter.FormatName(qu) + from + where + " ORDER BY 1 DESC", parameters);
+				else
+					throw new NotSupportedException("This statement can not run on the workbook: " + statement.ToSql(formatter));
+
+				foreach (DataRow row in rows.Rows)
+				{
+					SheetContext context = new SheetContext(this, parsed.Prefix);
+					if (row[0] != DBNull.Value)
+						context.Set("ID", Convert.ToString(row[0], CultureInfo.InvariantCulture));
+					for (int i = 0; i < columns.Count && parsed is DeleteStatement == false; i++)
+					{
+						context.Set("cell", i, columns[i]);
+						context.Set("value", i, row[i + 1] == DBNull.Value ? "" : Convert.ToString(row[i + 1], CultureInfo.InvariantCulture));
+					}
+					if (parsed is InsertStatement)
+						ExcelActions.InsertRow(context);
+					else if (parsed is UpdateStatement)
+						ExcelActions.UpdateRow(context);
+					else
+					{
+						context.Set("count", "1");
+						ExcelActions.DeleteRows(context);
+					}
+				}
+				affected = rows.Rows.Count;
+				return new DataTable();
 			}
 			finally
 			{
 				database.Close();
 			}
+		}
+
+		private static DataTable Query(SqliteDatabase database, string sql, ParamList<ParamDescriptor> parameters)
+		{
+			database.PrepareStatement(sql);
+			foreach (ParamDescriptor parameter in parameters)
+				database.AddParameter(parameter._Value);
+			database.ExecuteReader();
+			DataTable result = new DataTable();
+			while (database.Next())
+			{
+				if (result.Columns.Count == 0)
+					for (int i = 0; i < database.GetColumnCount(); i++)
+						result.Columns.Add(database.GetColumnName(i), typeof(object));
+				object[] values = new object[result.Columns.Count];
+				for (int i = 0; i < values.Length; i++)
+					values[i] = database.GetValue(i) ?? DBNull.Value;
+				result.Rows.Add(values);
+			}
+			return result;
 		}
 
 		private static List<string> TableNames(SqlParserBase statement)
@@ -166,41 +224,52 @@ namespace App.Archiving
 	/// </summary>
 	internal sealed class SheetContext : RSBContext
 	{
-		private Dictionary<string, string> inputs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+		private QuadeRix.ItemWrapper input = new QuadeRix.ItemWrapper(new QuadeRix.ChannelInfo(), true);
 
 		public SheetContext(ConnectionHandle connection, string sheet)
 		{
-			inputs[OptionNames.FileOption] = connection.GetProperty("ExcelFile");
-			inputs[OptionNames.SheetOption] = sheet;
-			inputs[OptionNames.HeaderLocationOption] = ExpressionUtil.mv(connection.GetProperty("Header"), true) ? "top" : "none";
-			inputs[OptionNames.IgnoreCalcErrorOption] = connection.GetProperty("IgnoreCalcError");
-			inputs[OptionNames.RecalculateOption] = connection.GetProperty("Recalculate");
-			inputs[OptionNames.AutoDiscoverColumnTypeOption] = connection.GetProperty("AutoDiscoverColumnType");
-			inputs[OptionNames.EmptyValueReadModeOption] = connection.GetProperty("EmptyValueMode");
-			inputs[OptionNames.NullValueReadModeOption] = connection.GetProperty("NullValueMode");
-			inputs[OptionNames.LogFileOption] = connection.GetProperty("Logfile");
+			Set(OptionNames.FileOption, connection.GetProperty("ExcelFile"));
+			Set(OptionNames.SheetOption, sheet);
+			Set(OptionNames.HeaderLocationOption, ExpressionUtil.mv(connection.GetProperty("Header"), true) ? "top" : "none");
+			Set(OptionNames.AllowFormulaOption, connection.GetProperty("AllowFormula"));
+			Set(OptionNames.IgnoreCalcErrorOption, connection.GetProperty("IgnoreCalcError"));
+			Set(OptionNames.RecalculateOption, connection.GetProperty("Recalculate"));
+			Set(OptionNames.AutoDiscoverColumnTypeOption, connection.GetProperty("AutoDiscoverColumnType"));
+			Set(OptionNames.EmptyValueReadModeOption, connection.GetProperty("EmptyValueMode"));
+			Set(OptionNames.NullValueReadModeOption, connection.GetProperty("NullValueMode"));
+			Set(OptionNames.LogFileOption, connection.GetProperty("Logfile"));
 		}
 
-		public string GetInput(string attr)
+		// Input names are kept in lower case: the item finds a name in capitals (the row actions'
+		// "ID") only when it is stored and asked for in lower case.
+		internal void Set(string name, string value)
 		{
-			string value;
-			return inputs.TryGetValue(attr, out value) ? value : null;
+			if (value != null)
+				input.SetAttr(name.ToLower(), value);
 		}
-		public string GetInput(string attr, int index) { return index == 0 ? GetInput(attr) : null; }
-		public int GetInputCount(string attr) { return GetInput(attr) == null ? 0 : 1; }
+
+		internal void Set(string name, int index, string value)
+		{
+			input.SetAttr(name.ToLower(), value, index);
+		}
+
+		public RSBItem GetInputItem() { return input; }
+		public string GetInput(string attr) { return input.GetAttr(attr.ToLower()); }
+		public string GetInput(string attr, int index) { return input.GetAttr(attr.ToLower(), index); }
+		public int GetInputCount(string attr) { return input.GetAttrCount(attr.ToLower()); }
 		public string MapPath(string path) { return path; }
 		public object GetService(string name) { return null; }
+		/// <summary>The row actions report what they wrote; the provider counts rows instead.</summary>
+		public void SetOutput(string attr, string value) { }
+		public void PushItem() { }
+		public void PushItem(string title, string description) { }
 
 		private static Exception NotHere() { return new NotSupportedException("A sheet read of the provider has inputs only."); }
-		public RSBItem GetInputItem() { throw NotHere(); }
 		public RSBItem GetOutputItem() { throw NotHere(); }
 		public RSBItem GetMetaItem() { throw NotHere(); }
-		public void SetOutput(string attr, string value) { throw NotHere(); }
 		public void SetOutput(string attr, string value, int index) { throw NotHere(); }
 		public void Clear(string prefix) { throw NotHere(); }
 		public RSBItem CreateItem() { throw NotHere(); }
-		public void PushItem() { throw NotHere(); }
-		public void PushItem(string title, string description) { throw NotHere(); }
 		public void Call(string feed) { throw NotHere(); }
 		public void Call(string feed, RSBItem inputItem) { throw NotHere(); }
 		public void Call(string feed, RSBItem inputItem, RSBCallback cb) { throw NotHere(); }

@@ -9,7 +9,8 @@ namespace System.Data.RSSBus.Excel
 {
 	/// <summary>
 	/// Reads the results of a command's statements, one result set a statement: the first is run
-	/// when the reader is made, each NextResult runs the next. Closing the reader raises Closed.
+	/// when the reader is made, each NextResult runs the next (statements that change rows
+	/// run on to the next one that gives rows). Closing the reader raises Closed.
 	/// </summary>
 	public sealed class ExcelDataReader : DbDataReader
 	{
@@ -18,6 +19,7 @@ namespace System.Data.RSSBus.Excel
 		private int next;
 		private DataTableReader current;
 		private bool closed;
+		private int recordsAffected = -1;
 
 		public event EventHandler Closed;
 
@@ -44,7 +46,14 @@ namespace System.Data.RSSBus.Excel
 				throw ErrorFactory.CreateError(300);
 			if (queries == null || next >= queries.Length)
 				return false;
-			current = request.NativeConnection.Execute(queries[next++], request.queryParams).CreateDataReader();
+			// Statements that change rows give no result set; they run on until one gives rows.
+			int affected;
+			do
+			{
+				current = request.NativeConnection.Execute(queries[next++], request.queryParams, out affected).CreateDataReader();
+				if (affected >= 0)
+					recordsAffected = Math.Max(recordsAffected, 0) + affected;
+			} while (affected >= 0 && next < queries.Length);
 			return true;
 		}
 
@@ -62,7 +71,7 @@ namespace System.Data.RSSBus.Excel
 		public override bool Read() { return R != null && R.Read(); }
 		public override bool IsClosed { get { return closed; } }
 		public override int Depth { get { return 0; } }
-		public override int RecordsAffected { get { return -1; } }
+		public override int RecordsAffected { get { return recordsAffected; } }
 		public override bool HasRows { get { return R != null && R.HasRows; } }
 		public override int FieldCount { get { return R == null ? 0 : R.FieldCount; } }
 		public override object this[int ordinal] { get { return GetValue(ordinal); } }
