@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Data.RSSBus.Excel;
 using Xunit;
 
@@ -64,7 +65,7 @@ namespace MelmeTro.Server.Tests
         }
             // A workbook made by the Excel operations is opened through the ADO.NET provider: a SELECT
         // returns its rows through a reader and a data adapter, INSERT, UPDATE and DELETE write the
-        // workbook; a statement the parser rejects, and a workbook that does not exist, give the
+        // workbook, and GetSchema lists its sheets and columns; a statement the parser rejects, and a workbook that does not exist, give the
         // provider's error.
         [Fact]
         public void ProviderQueriesAndChangesTheRowsOfAWorkbook()
@@ -111,6 +112,13 @@ namespace MelmeTro.Server.Tests
                         while (reader.Read())
                             rows += reader.GetString(0) + "=" + reader.GetInt32(1) + ";";
                     Assert.Equal("pen=9;cap=7;", rows);
+
+                    DataTable sheets = connection.GetSchema("Tables");
+                    Assert.Equal("Sheet1", sheets.Rows[0]["TABLE_NAME"]);
+                    DataTable columns = connection.GetSchema("Columns", new[] { "Sheet1" });
+                    Assert.Equal("ID,item,qty", string.Join(",", columns.Rows.Cast<DataRow>().Select(r => (string)r["ColumnName"])));
+                    Assert.Equal(typeof(int), columns.Rows[0]["DataType"]);
+                    Assert.Equal(typeof(string), columns.Rows[1]["DataType"]);
 
                     command.CommandText = "SELEC * FROM Sheet1";
                     ExcelException bad = Assert.Throws<ExcelException>(() => command.ExecuteReader());

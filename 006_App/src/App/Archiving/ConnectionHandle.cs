@@ -122,12 +122,29 @@ namespace App.Archiving
 					if (loaded.Contains(table.ToLower()))
 						continue;
 					loaded.Add(table.ToLower());
+					if (table.StartsWith("sys_", StringComparison.OrdinalIgnoreCase))
+					{
+						LoadSystemTable(table.ToLower(), database);
+						continue;
+					}
 					SheetTable sheet = ExcelActions.OpenTable(new SheetContext(this, table), RecordMode.Read);
 					if (sheet != null)
 						ExcelActions.LoadIntoDatabase(sheet, database);
 				}
 				if (parsed is SelectStatement2)
-					return Query(database, statement.ToSql(formatter), parameters);
+				{
+					DataTable result = Query(database, statement.ToSql(formatter), parameters);
+					// The catalog holds column types by name; they are handed on as types.
+					foreach (Assignment item in parsed.SelectItems)
+					{
+						string column = string.IsNullOrEmpty(item.Alias) ? item.Name : item.Alias;
+						if (string.Equals(item.Name, "SystemDataType", StringComparison.OrdinalIgnoreCase) && result.Columns.Contains(column) && loaded.Exists(t => t.StartsWith("sys_")))
+							foreach (DataRow row in result.Rows)
+								if (row[column] is string)
+									row[column] = Type.GetType((string)row[column]);
+					}
+					return result;
+				}
 
 				string from = " FROM " + formatter.FormatName(parsed.Prefix);
 				string where = "";
@@ -190,17 +207,63 @@ namespace App.Archiving
 				database.AddParameter(parameter._Value);
 			database.ExecuteReader();
 			DataTable result = new DataTable();
+			for (int i = 0; i < database.GetColumnCount(); i++)
+				result.Columns.Add(database.GetColumnName(i), typeof(object));
 			while (database.Next())
 			{
-				if (result.Columns.Count == 0)
-					for (int i = 0; i < database.GetColumnCount(); i++)
-						result.Columns.Add(database.GetColumnName(i), typeof(object));
 				object[] values = new object[result.Columns.Count];
 				for (int i = 0; i < values.Length; i++)
 					values[i] = database.GetValue(i) ?? DBNull.Value;
 				result.Rows.Add(values);
 			}
 			return result;
+		}
+
+		/// <summary>
+		/// The catalog tables the schema collections query: sys_tables lists the sheets,
+		/// sys_tablecolumns their columns (the row's ID first, as SELECT * gives them); a workbook
+		/// has no views or procedures, so the others are empty.
+		/// </summary>
+		private void LoadSystemTable(string name, SqliteDatabase database)
+		{
+			string[] columns = name == "sys_tablecolumns"
+				? new string[] { "TableName", "ColumnName", "Ordinal", "ORDINAL_POSITION", "ColumnSize", "IsDBGenerated", "IsKey", "SystemDataType", "IsNullable", "ProviderType", "IsExpression", "IsReadOnly", "Description", "NumericScale", "NumericPrecision" }
+				: name == "sys_keycolumns" ? new string[] { "TableName", "ColumnName", "IsForeignKey", "ReferencedTableName", "ReferencedColumnName" }
+				: name == "sys_procedures" ? new string[] { "CatalogName", "SchemaName", "ProcedureName" }
+				: name == "sys_procedureparameters" ? new string[] { "ProcedureName", "ParameterName", "Ordinal", "Direction", "SystemDataType", "Description" }
+				: new string[] { "CatalogName", "SchemaName", "TableName" };
+			database.PrepareStatement("CREATE TABLE " + name + " (" + string.Join(", ", columns) + ")");
+			database.ExecuteNonQuery();
+			if (name != "sys_tables" && name != "sys_tablecolumns")
+				return;
+			ExcelWorkbook workbook = new ExcelWorkbook();
+			workbook.ParseOptions("LoadSheet=false");
+			workbook.OpenFile(GetProperty("ExcelFile"));
+			for (int i = 0; i < workbook.GetSheetCount(); i++)
+			{
+				string sheetName = workbook.GetSheet(i).GetSheetName();
+				if (name == "sys_tables")
+				{
+					database.PrepareStatement("INSERT INTO sys_tables VALUES (NULL, NULL, @p1)");
+					database.AddParameter(sheetName);
+					database.ExecuteNonQuery();
+					continue;
+				}
+				SheetTable sheet = ExcelActions.OpenTable(new SheetContext(this, sheetName), RecordMode.Read);
+				if (sheet == null)
+					continue;
+				RowSet rows = sheet.BuildRowSet();
+				string[] names = rows.GetColumnNames();
+				CellKind[] kinds = rows.GetColumnKinds();
+				for (int c = 0; c < names.Length; c++)
+				{
+					Type type = c == 0 ? typeof(int) : kinds[c] == CellKind.Number ? typeof(double) : kinds[c] == CellKind.Boolean ? typeof(bool) : kinds[c] == CellKind.DateTime ? typeof(DateTime) : typeof(string);
+					database.PrepareStatement("INSERT INTO sys_tablecolumns VALUES (@p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, 0, @p11, NULL, NULL, NULL)");
+					foreach (object value in new object[] { sheetName, names[c], c, c + 1, type == typeof(string) ? 2000 : 0, c == 0, c == 0, type.FullName, c != 0, (int)App.Data.Sql.TypeMapper.ToDbType(type), c == 0 })
+						database.AddParameter(value);
+					database.ExecuteNonQuery();
+				}
+			}
 		}
 
 		private static List<string> TableNames(SqlParserBase statement)
