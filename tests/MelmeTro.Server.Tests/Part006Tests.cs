@@ -112,6 +112,8 @@ namespace MelmeTro.Server.Tests
                         while (reader.Read())
                             rows += reader.GetString(0) + "=" + reader.GetInt32(1) + ";";
                     Assert.Equal("pen=9;cap=7;", rows);
+                    command.CommandText = "SELECT item FROM Sheet1 ORDER BY item LIMIT 1";
+                    Assert.Equal("cap", command.ExecuteScalar());
 
                     DataTable sheets = connection.GetSchema("Tables");
                     Assert.Equal("Sheet1", sheets.Rows[0]["TABLE_NAME"]);
