@@ -19,8 +19,8 @@ namespace App.Archiving
 	/// </summary>
 	internal class ConnectionHandle
 	{
-		/// <summary>Name of the pseudo column that holds the row of the sheet.</summary>
-		internal static readonly string qu = "ID";
+		/// <summary>The column the workbook engine puts first: the row's number in the sheet.</summary>
+		private const string RowIdColumn = "ID";
 
 		private Dictionary<string, string> properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		private bool open;
@@ -165,9 +165,9 @@ namespace App.Archiving
 				if (parsed is InsertStatement && values.Count > 0 && !statement.ToSql(formatter).Contains(" SELECT "))
 					rows = Query(database, "SELECT NULL, " + string.Join(", ", values.ToArray()), parameters);
 				else if (parsed is UpdateStatement && values.Count > 0 && !statement.ToSql(formatter).Contains(" SELECT "))
-					rows = Query(database, "SELECT " + formatter.FormatName(qu) + ", " + string.Join(", ", values.ToArray()) + from + where, parameters);
+					rows = Query(database, "SELECT " + formatter.FormatName(RowIdColumn) + ", " + string.Join(", ", values.ToArray()) + from + where, parameters);
 				else if (parsed is DeleteStatement && !(where == "" && statement.ToSql(formatter).Contains(" WHERE ")))
-					rows = Query(database, "SELECT " + formatter.FormatName(qu) + from + where + " ORDER BY 1 DESC", parameters);
+					rows = Query(database, "SELECT " + formatter.FormatName(RowIdColumn) + from + where + " ORDER BY 1 DESC", parameters);
 				else
 					throw new NotSupportedException("This statement can not run on the workbook: " + statement.ToSql(formatter));
 
@@ -421,7 +421,10 @@ namespace App.Archiving
 		public CommandType requestedCmdType;
 		public CommandBehavior requestedBehaviour;
 
-		/// <summary>A statement needs the table schema before it runs when it selects every column.</summary>
+		/// <summary>
+		/// Tells whether a statement selects every column, so its columns are known only from the
+		/// sheet; the command asks this before it runs.
+		/// </summary>
 		public static bool RequiresSchemaAwareness(CommandNode statement)
 		{
 			SelectStatement2 select = statement.GetSelect();
