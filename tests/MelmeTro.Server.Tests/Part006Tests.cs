@@ -100,8 +100,9 @@ namespace MelmeTro.Server.Tests
                     command.Parameters.Clear();
                     command.CommandText = "INSERT INTO Sheet1 (item, qty) VALUES ('cap', 7)";
                     Assert.Equal(1, command.ExecuteNonQuery());
-                    command.CommandText = "UPDATE Sheet1 SET qty = @p1 WHERE item = 'pen'";
-                    command.Parameters.AddWithValue("@p1", 9);
+                    command.CommandText = "UPDATE Sheet1 SET qty = @qty WHERE item = @item";
+                    command.Parameters.AddWithValue("@item", "pen");
+                    command.Parameters.AddWithValue("@qty", 9);
                     Assert.Equal(1, command.ExecuteNonQuery());
                     command.Parameters.Clear();
                     command.CommandText = "DELETE FROM Sheet1 WHERE item = 'ink'";

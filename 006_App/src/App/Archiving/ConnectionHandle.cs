@@ -102,7 +102,7 @@ namespace App.Archiving
 		}
 
 		/// <summary>
-		/// Runs one statement with the parameters bound in order as @p1, @p2 ... The sheets it names
+		/// Runs one statement with its parameters. The sheets it names
 		/// are loaded into an in-memory database; a SELECT runs there and gives its rows. INSERT,
 		/// UPDATE and DELETE find their values and rows there and write them to the workbook by the
 		/// workbook engine's row actions; affected tells how many rows they wrote.
@@ -200,11 +200,45 @@ namespace App.Archiving
 			}
 		}
 
+		/// <summary>
+		/// Runs a query; each parameter reference (@name, or @1, @2 ... for the statement's "?"
+		/// placeholders, taken in order) is bound as the database's @p1, @p2 ...
+		/// </summary>
 		private static DataTable Query(SqliteDatabase database, string sql, ParamList<ParamDescriptor> parameters)
 		{
-			database.PrepareStatement(sql);
-			foreach (ParamDescriptor parameter in parameters)
-				database.AddParameter(parameter._Value);
+			List<ParamDescriptor> given = new List<ParamDescriptor>(parameters);
+			List<object> bound = new List<object>();
+			System.Text.StringBuilder text = new System.Text.StringBuilder();
+			char quote = '\0';
+			for (int i = 0; i < sql.Length; i++)
+			{
+				char c = sql[i];
+				if (quote == '\0' && c == '@')
+				{
+					int end = i + 1;
+					while (end < sql.Length && (char.IsLetterOrDigit(sql[end]) || sql[end] == '_' || sql[end] == '#' || sql[end] == '$'))
+						end++;
+					string name = sql.Substring(i + 1, end - i - 1);
+					ParamDescriptor parameter = given.Find(g => string.Equals(g._Name, name, StringComparison.OrdinalIgnoreCase));
+					int position;
+					if (parameter == null && int.TryParse(name, out position) && position >= 1 && position <= given.Count)
+						parameter = given[position - 1];
+					if (parameter == null)
+						throw new ArgumentException("No value was given for the parameter @" + name + ".");
+					bound.Add(parameter._Value);
+					text.Append("@p").Append(bound.Count);
+					i = end - 1;
+					continue;
+				}
+				if (quote != '\0' && c == quote)
+					quote = '\0';
+				else if (quote == '\0' && (c == '\'' || c == '"' || c == '['))
+					quote = c == '[' ? ']' : c;
+				text.Append(c);
+			}
+			database.PrepareStatement(text.ToString());
+			foreach (object value in bound)
+				database.AddParameter(value);
 			database.ExecuteReader();
 			DataTable result = new DataTable();
 			for (int i = 0; i < database.GetColumnCount(); i++)
