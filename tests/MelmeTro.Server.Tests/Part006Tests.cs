@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Data.RSSBus.Excel;
 using Xunit;
 
@@ -61,6 +62,78 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("", failed);
             Exception e = Assert.ThrowsAny<Exception>(() => new MelmeTro.Formatters.expr().Format("", new[] { "1+(2" }));
             Assert.StartsWith("Invalid expression syntax.", e.Message);
+        }
+            // A workbook made by the Excel operations is opened through the ADO.NET provider: a SELECT
+        // returns its rows through a reader and a data adapter, INSERT, UPDATE and DELETE write the
+        // workbook, and GetSchema lists its sheets and columns; a statement the parser rejects, and a workbook that does not exist, give the
+        // provider's error.
+        [Fact]
+        public void ProviderQueriesAndChangesTheRowsOfAWorkbook()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
+                using (ExcelConnection connection = new ExcelConnection("Excel File=" + file))
+                {
+                    connection.Open();
+                    ExcelCommand command = connection.CreateCommand();
+                    command.CommandText = "SELECT * FROM Sheet1";
+                    using (ExcelDataReader reader = command.ExecuteReader())
+                    {
+                        Assert.True(reader.Read());
+                        Assert.Equal("pen", reader["item"]);
+                        Assert.Equal(3, Convert.ToInt32(reader["qty"]));
+                        Assert.True(reader.Read());
+                        Assert.Equal("ink", reader["item"]);
+                        Assert.False(reader.Read());
+                    }
+                    DataTable table = new DataTable();
+                    command.CommandText = "SELECT item FROM Sheet1 WHERE qty > @p1";
+                    command.Parameters.AddWithValue("@p1", 4);
+                    new ExcelDataAdapter(command).Fill(table);
+                    Assert.Equal(1, table.Rows.Count);
+                    Assert.Equal("ink", table.Rows[0]["item"]);
+
+                    command.Parameters.Clear();
+                    command.CommandText = "INSERT INTO Sheet1 (item, qty) VALUES ('cap', 7)";
+                    Assert.Equal(1, command.ExecuteNonQuery());
+                    command.CommandText = "UPDATE Sheet1 SET qty = @qty WHERE item = @item";
+                    command.Parameters.AddWithValue("@item", "pen");
+                    command.Parameters.AddWithValue("@qty", 9);
+                    Assert.Equal(1, command.ExecuteNonQuery());
+                    command.Parameters.Clear();
+                    command.CommandText = "DELETE FROM Sheet1 WHERE item = 'ink'";
+                    Assert.Equal(1, command.ExecuteNonQuery());
+                    command.CommandText = "SELECT item, qty FROM Sheet1";
+                    string rows = "";
+                    using (ExcelDataReader reader = command.ExecuteReader())
+                        while (reader.Read())
+                            rows += reader.GetString(0) + "=" + reader.GetInt32(1) + ";";
+                    Assert.Equal("pen=9;cap=7;", rows);
+                    command.CommandText = "SELECT item FROM Sheet1 ORDER BY item LIMIT 1";
+                    Assert.Equal("cap", command.ExecuteScalar());
+
+                    DataTable sheets = connection.GetSchema("Tables");
+                    Assert.Equal("Sheet1", sheets.Rows[0]["TABLE_NAME"]);
+                    DataTable columns = connection.GetSchema("Columns", new[] { "Sheet1" });
+                    Assert.Equal("ID,item,qty", string.Join(",", columns.Rows.Cast<DataRow>().Select(r => (string)r["ColumnName"])));
+                    Assert.Equal(typeof(int), columns.Rows[0]["DataType"]);
+                    Assert.Equal(typeof(string), columns.Rows[1]["DataType"]);
+
+                    command.CommandText = "SELEC * FROM Sheet1";
+                    ExcelException bad = Assert.Throws<ExcelException>(() => command.ExecuteReader());
+                    Assert.Contains("Unrecognized keyword: SELEC", bad.Message);
+                }
+                ExcelException missing = Assert.Throws<ExcelException>(() => new ExcelConnection("Excel File=" + file + ".missing").Open());
+                Assert.Contains("does not exist", missing.Message);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
         }
     }
 }
