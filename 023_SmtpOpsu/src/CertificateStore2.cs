@@ -1168,14 +1168,14 @@ namespace SmtpOpsu
 
         protected internal string GetNotBefore(ExtendedCertificateOrCertificate certificate)
         {
-            System.DateTime notBefore = CertificateFormatter.c(certificate.Certificate.D.H.g.h, certificate.Certificate.D.H.g.C);
+            System.DateTime notBefore = CertificateFormatter.c(certificate.Certificate.certificate.H.g.ExpectedTag, certificate.Certificate.certificate.H.g.TimeText);
             string text = RfcDateTime.FormatWithOffset(notBefore, "dd-MMM-yyyy HH:mm:ss");
             return text;
         }
 
         protected internal string GetNotAfter(ExtendedCertificateOrCertificate certificate)
         {
-            System.DateTime notAfter = CertificateFormatter.c(certificate.Certificate.D.H.n.h, certificate.Certificate.D.H.n.C);
+            System.DateTime notAfter = CertificateFormatter.c(certificate.Certificate.certificate.H.n.ExpectedTag, certificate.Certificate.certificate.H.n.TimeText);
             string text = RfcDateTime.FormatWithOffset(notAfter, "dd-MMM-yyyy HH:mm:ss");
             return text;
         }
@@ -1183,10 +1183,10 @@ namespace SmtpOpsu
         protected internal ExtendedArrayList GetExtensions(ExtendedCertificateOrCertificate certificate)
         {
             ExtendedArrayList result;
-            if (certificate.Certificate.D.ahk.u)
+            if (certificate.Certificate.certificate.ahk.IsPresent)
             {
                 ExtensionListEncoder extensions = new ExtensionListEncoder();
-                extensions.DecodeExact(certificate.Certificate.D.ahk.qc);
+                extensions.DecodeExact(certificate.Certificate.certificate.ahk.Content);
                 result = (ExtendedArrayList)(object)CertificateFormatter.mu(extensions);
             }
             else
@@ -1199,28 +1199,28 @@ namespace SmtpOpsu
 
         protected internal string GetSubject(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateFormatter.r(certificate.Certificate.D.r.t) as string;
+            return CertificateFormatter.r(certificate.Certificate.certificate.r.Rdns) as string;
         }
 
         protected internal static string GetSignatureAlgorithm(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateFormatter.mK(certificate.Certificate.D.p) as string;
+            return CertificateFormatter.mK(certificate.Certificate.certificate.p) as string;
         }
 
         protected internal string GetPublicKeyAlgorithm(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateFormatter.mA(certificate.Certificate.D.p) as string;
+            return CertificateFormatter.mA(certificate.Certificate.certificate.p) as string;
         }
 
         protected internal int GetKeySize(ExtendedCertificateOrCertificate certificate)
         {
-            int size = CertificateFormatter.mE(certificate.Certificate.D.p);
+            int size = CertificateFormatter.mE(certificate.Certificate.certificate.p);
             return size;
         }
 
         protected internal string GetSerialHex(ExtendedCertificateOrCertificate certificate)
         {
-            byte[] serial = (byte[])(object)certificate.Certificate.D.o.qc;
+            byte[] serial = (byte[])(object)certificate.Certificate.certificate.o.Content;
             // The serial is unsigned. Leading zero nibbles lost in conversion are restored so the
             // text is always two characters per serial byte. For example, bytes 00 0A give "A",
             // which is padded to "000A".
@@ -1238,13 +1238,13 @@ namespace SmtpOpsu
 
         protected internal string GetPublicKeyOid(ExtendedCertificateOrCertificate certificate)
         {
-            string algorithm = (string)(object)certificate.Certificate.E.C.D;
+            string algorithm = (string)(object)certificate.Certificate.algorithmId.Identifier.Oid;
             return CertificateFormatter.ms(algorithm) as string;
         }
 
         protected internal static string GetCommonName(ExtendedCertificateOrCertificate certificate)
         {
-            return CertificateFormatter.r(certificate.Certificate.D.ahj.t) as string;
+            return CertificateFormatter.r(certificate.Certificate.certificate.ahj.Rdns) as string;
         }
 
         protected internal string GetVersion(ExtendedCertificateOrCertificate certificate)
@@ -1253,7 +1253,7 @@ namespace SmtpOpsu
 
             // The stored version number is zero-based: 0 gives V1, 1 gives V2 and 2 gives V3. Any
             // other value gives an empty string.
-            switch (((VersionNumber)(object)certificate.Certificate.D.F.X).t)
+            switch (((VersionNumber)(object)certificate.Certificate.certificate.F.Wrapped).Value)
             {
                 case 0:
                     version = "V1";
@@ -1346,7 +1346,7 @@ namespace SmtpOpsu
             IEncodableKey key;
             if (certificate != null)
             {
-                key = CertificateFormatter.mL(certificate.Certificate.D.p);
+                key = CertificateFormatter.mL(certificate.Certificate.certificate.p);
             }
             else
             {

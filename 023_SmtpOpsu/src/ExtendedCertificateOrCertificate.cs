@@ -104,9 +104,9 @@ namespace SmtpOpsu
                 if (!skip)
                 {
                     offset = Certificate.ReadFrom(data, offset);
-                    HeaderLength = Certificate.I;
-                    ContentLength = Certificate.M;
-                    IsComplete = Certificate.K;
+                    HeaderLength = Certificate.HeaderLength;
+                    ContentLength = Certificate.ContentLength;
+                    IsComplete = Certificate.IsComplete;
                 }
             }
 

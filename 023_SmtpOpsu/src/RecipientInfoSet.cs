@@ -40,7 +40,7 @@ namespace SmtpOpsu
             else
             {
                 offset = Body.ReadFrom(data, offset);
-                complete = Body.K;
+                complete = Body.IsComplete;
                 if (!complete)
                 {
                     result = offset;

@@ -19,7 +19,7 @@ internal sealed class SubjectAltNameListEncoder : FrameStream {
   public override void Encode(Asn1Codec data) {
     Asn1Codec vData = new Asn1Codec();
     int i;
-    for (i = 0; i < Frames.Count(); i++) {
+    for (i = 0; i < Frames.GetSize(); i++) {
       // A frame of any other type stops encoding with error 222, which reuses the extensions
       // message text.
       if (!(Frames.ItemAt(i) is SubjectAltName)) {

@@ -1081,44 +1081,44 @@ namespace SmtpOpsu {
         version.Value = 2;
 
         CertificateSet cert_x = new CertificateSet();
-        cert_x.certificate.F.X = version;
+        cert_x.certificate.F.Wrapped = version;
         // The serial is turned into 8 bytes and read as positive, so a negative long still becomes
         // a positive serial.
-        cert_x.certificate.o.qc = new BigNum(1, CertificateCodec.LongToBytes8(serial)).E();
-        cert_x.certificate.y.Identifier.D = CertificateFormatter.mj(sigalg);
+        cert_x.certificate.o.Content = new BigNum(1, CertificateCodec.LongToBytes8(serial)).E();
+        cert_x.certificate.y.Identifier.Oid = CertificateFormatter.mj(sigalg);
         // The issuer name comes from the certificate found by the last LookupCertificate.
-        cert_x.certificate.r.t = CertificateFormatter.W(selection.D.GetName());
+        cert_x.certificate.r.Rdns = CertificateFormatter.W(selection.D.GetName());
 
         // Validity period
         ListHelper startDate = cert_x.certificate.H.g;
         DateTime now = DateTime.UtcNow;
         // Start of validity is the current UTC time moved by t_p.
-        startDate.C = CertificateFormatter.s(ExtendedMailClient.AddTime(ref now, t_p, 60, 9));
+        startDate.TimeText = CertificateFormatter.s(ExtendedMailClient.AddTime(ref now, t_p, 60, 9));
 
         ListHelper endDate = cert_x.certificate.H.n;
         now = DateTime.UtcNow;
         // End of validity is moved by t_p and then by x_p, so x_p is measured from the start date.
         now = ExtendedMailClient.AddTime(ref now, t_p, 663, 674);
-        endDate.C = CertificateFormatter.s(ExtendedMailClient.AddTime(ref now, x_p, 988, 1001));
+        endDate.TimeText = CertificateFormatter.s(ExtendedMailClient.AddTime(ref now, x_p, 988, 1001));
 
         // Subject and public key are taken from the request; the algorithm is always written as
         // rsaEncryption.
-        cert_x.certificate.ahj = info.Header.D;
-        cert_x.certificate.p.algorithmId.Identifier.D = "1.2.840.113549.1.1.1";
-        cert_x.certificate.p.keyBits = info.Header.i.keyBits;
+        cert_x.certificate.ahj = info.Header.Domain;
+        cert_x.certificate.p.algorithmId.Identifier.Oid = "1.2.840.113549.1.1.1";
+        cert_x.certificate.p.keyBits = info.Header.Scope.keyBits;
         // The outer signature algorithm must equal the one inside the signed part.
-        cert_x.algorithmId.Identifier.D = cert_x.certificate.y.Identifier.D;
+        cert_x.algorithmId.Identifier.Oid = cert_x.certificate.y.Identifier.Oid;
 
         // Copy the requested extensions
-        object attributes = info.Header.ahv;
+        object attributes = info.Header.Token;
 
         // Extensions are copied only when the request holds at least one attribute.
         if (attributes is SetOfAttributeValues &&
             ((SetOfAttributeValues) attributes).FrameCount() > 0)
         {
-            cert_x.certificate.ahk.u = true;
+            cert_x.certificate.ahk.IsPresent = true;
             FrameStream extensions = CertificateFormatter.mx((SetOfAttributeValues) attributes);
-            cert_x.certificate.ahk.qc = ((ExtensionListEncoder)(object) extensions).GetContentBytes();
+            cert_x.certificate.ahk.Content = ((ExtensionListEncoder)(object) extensions).GetContentBytes();
         }
 
         // The private key comes from the certificate described by the last lookup, found by its
@@ -1161,7 +1161,7 @@ namespace SmtpOpsu {
             PaddedRsa rx = new PaddedRsa();
             rx.ImportParameters(RS);
 
-            Byte[] bitmap = rx.SignData(cert_x.certificate.E(), (object) Cy.W().u(sigalg));
+            Byte[] bitmap = rx.SignData(cert_x.certificate.GetContentBytes(), (object) Cy.W().u(sigalg));
 
             // A leading zero is added only when the first byte of the signature is nonzero; when
             // it is already zero the bytes are stored as they are.
@@ -1172,15 +1172,15 @@ namespace SmtpOpsu {
                     new Byte[bitmap.Length + 1];
 
                 Array.Copy(bitmap, 0, bitmap2, 1, bitmap.Length);
-                cert_x.signatureValue.qc = bitmap2;
+                cert_x.signatureValue.Content = bitmap2;
             }
             else
             {
-                cert_x.signatureValue.qc = bitmap;
+                cert_x.signatureValue.Content = bitmap;
             }
 
             return CertificateCodec.DecodeDefault(
-                CertificateCodec.ExtractPemBlock(cert_x.E(), "CERTIFICATE"));
+                CertificateCodec.ExtractPemBlock(cert_x.GetContentBytes(), "CERTIFICATE"));
         }
         // Null means no signing key was found.
         return null;
