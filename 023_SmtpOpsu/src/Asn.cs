@@ -356,7 +356,7 @@ namespace SmtpOpsu
 			internal string Caption;
 			internal bool IsActive;
 			internal bool IsReady;
-			internal sv Metadata;
+			internal object Metadata;
 			internal int Priority;
 			internal string Label;
 			internal string Summary;

@@ -507,7 +507,7 @@ namespace SmtpOpsu
             for (int i = 0; i < this.TagSizes.Length; i++)
             {
                 KeySizes sizes = this.TagSizes[i];
-                for (int num = CertificateEntry2.R<KeySizes>(sizes, 694, 681); num <= Aes256Encryptor.p<KeySizes>(sizes, 'ȷ', 'ȏ'); num += XteaBlockProcessor.r<KeySizes>(sizes, 'Å', '¥'))
+                for (int num = sizes.MinSize; num <= sizes.MaxSize; num += sizes.SkipSize)
                 {
                     if (num == a)
                     {

@@ -7,6 +7,12 @@ namespace SmtpOpsu
 	/// </summary>
 	internal sealed class BufferedReadStream : StreamWrapper2
 	{
+		/// <summary>Whether the macOS Security framework (the native trust evaluation) is at hand.</summary>
+		internal static bool E(int c, int d)
+		{
+			return Directory.Exists("/System/Library/Frameworks/Security.framework");
+		}
+
 		internal BufferedReadStream(Stream inner) : base(new BufferedStream(inner))
 		{
 		}

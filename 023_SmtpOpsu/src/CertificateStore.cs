@@ -13,6 +13,7 @@ namespace SmtpOpsu {
     private int publicExponent;
     private int validityDays;
     private string extraInfo;
+    private string u;
     private string extraName;
     private string cspName;
     private byte[] storeName;
@@ -412,7 +413,7 @@ namespace SmtpOpsu {
       if (this.IsNativeSupported()) {
         // 0x00010000 and 0x00020000 are the CryptoAPI system-store location flags for current user
         // and local machine. Each store found is written by OnStoreEnumerated.
-        if (!NativeSslHelper.EnumerateCertStore<WinSSL.StoreEnumCallbackDelegate>(0x00010000, System.IntPtr.Zero, System.IntPtr.Zero, this.storeEnumCallback, '\u018E', 431)) {
+        if (!WinSSL.CertEnumSystemStore(0x00010000, System.IntPtr.Zero, System.IntPtr.Zero, this.storeEnumCallback)) {
           // Errors raised inside the callback are rethrown before the generic enumeration error,
           // so the more specific cause wins.
           this.ThrowPendingErrors();
@@ -431,7 +432,7 @@ namespace SmtpOpsu {
 
       this.outputWriter = new System.IO.StringWriter();
       if (this.IsNativeSupported()) {
-        if (!NativeSslHelper.EnumerateCertStore<WinSSL.StoreEnumCallbackDelegate>(0x00020000, System.IntPtr.Zero, System.IntPtr.Zero, this.storeEnumCallback, '\u01DE', 511)) {
+        if (!WinSSL.CertEnumSystemStore(0x00020000, System.IntPtr.Zero, System.IntPtr.Zero, this.storeEnumCallback)) {
           this.ThrowPendingErrors();
           certTrusts = (string)TaggedStringValue.FormatString<object, string>("Error enumerating certificate stores: {0}", OverwriteFileWriter.CreateTempFileName(177, '\u00BE'), 935, 916);
           throw new SmtpException(279, certTrusts);

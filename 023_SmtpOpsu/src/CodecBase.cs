@@ -118,7 +118,7 @@ namespace SmtpOpsu
 			// Exceptions here are ignored so that static setup still finishes.
 			try
 			{
-				XteaManaged.ReadConfigSetting<string>("", 'Ɲ', 437);
+				QuadeRix.Worksheet.RowColumnFormats.ReadConfigSection<string>("", 437, 'Ɲ');
 			}
 			catch (Exception)
 			{
@@ -338,15 +338,15 @@ namespace SmtpOpsu
 					return TextBuilder.Concat<object, object>("", (object)CodecBase.UseFipsCompliantApi, 893, 'ͣ');
 				}
 				CodecBase.UseFipsCompliantApi = a.AsBool();
-				Cy.R(CodecBase.UseFipsCompliantApi);
+				QuadeRix.CryptoProvider.SelectProvider(CodecBase.UseFipsCompliantApi);
 			}
 			else if (a.NameEquals("CryptoProvider"))
 			{
 				if (a.IsBare())
 				{
-					return Cy.W().b();
+					return QuadeRix.CryptoProvider.GetActiveProvider().GetProviderName();
 				}
-				Cy.M(a.GetValueText());
+				QuadeRix.CryptoProvider.ApplyProvider(a.GetValueText());
 			}
 			else if (a.NameEquals("charset") || a.NameEquals("encoding"))
 			{

@@ -7,6 +7,8 @@ namespace SmtpOpsu
 	/// </summary>
 	internal class AlgorithmEncoder : AsnElement
 	{
+		// Shared state table read by the state loops (BlockCipherCore2); null until assigned.
+		internal static char[] LookupChars;
 		internal SignatureAlgorithm Identity = new SignatureAlgorithm();
 
 		public AlgorithmEncoder()

@@ -10,6 +10,8 @@ namespace SmtpOpsu
 	/// </summary>
 	public class SmtpSessionBase
 	{
+		// Shared state table read and updated by the state loops (ByteTransform); null until assigned.
+		internal static char[] LookupChars;
 		protected internal ExtendedArrayList2 SslStatusMessages;
 		protected internal MelmeTro.RSBContext Context;
 		protected internal byte[] CertificateData;

@@ -1161,7 +1161,7 @@ namespace SmtpOpsu {
             PaddedRsa rx = new PaddedRsa();
             rx.ImportParameters(RS);
 
-            Byte[] bitmap = rx.SignData(cert_x.certificate.GetContentBytes(), (object) Cy.W().u(sigalg));
+            Byte[] bitmap = rx.SignData(cert_x.certificate.GetContentBytes(), (object) QuadeRix.CryptoProvider.GetActiveProvider().CreateHashAlgorithm(sigalg));
 
             // A leading zero is added only when the first byte of the signature is nonzero; when
             // it is already zero the bytes are stored as they are.
