@@ -24,7 +24,7 @@ namespace SmtpOpsu
             HashAlgorithm.Identifier.Oid = "1.3.14.3.2.26";
         }
 
-        protected internal override void lS()
+        protected internal override void OnComplete()
         { }
 
         protected internal override int Decode(byte[] a, int c)

@@ -382,6 +382,8 @@ namespace SmtpOpsu
 
 	internal sealed class Rc5Encryptor : EncryptTransformBase
 	{
+		private ushort[] RotationTable;
+
 		internal Rc5Encryptor(byte[] key, byte[] iv, System.Security.Cryptography.CipherMode mode, System.Security.Cryptography.PaddingMode padding) : base(iv, 8, 8, mode, padding)
 		{
 			RotationTable = new ushort[52];

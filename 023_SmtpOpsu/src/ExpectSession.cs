@@ -15,7 +15,7 @@ namespace SmtpOpsu {
         private bool guiAvailable;
         private string threadCulture;
         private string threadUICulture;
-        protected internal CharSearchHelper Transport;
+        protected internal object Transport;
         protected internal int Retries;
         protected internal long StartTicks;
         protected internal bool AbsoluteTimeout;

@@ -15,6 +15,7 @@ namespace SmtpOpsu
 
 		private SecHandle handle = null;
 		private bool disposed = false;
+		private static class Aes256Decryptor { internal sealed class DecryptState { internal int Offset; internal bool IsDone; internal IntPtr Handle; } }
 		private Aes256Decryptor.DecryptState state = new Aes256Decryptor.DecryptState();
 		private bool firstFlag;
 		private bool secondFlag;
@@ -41,7 +42,7 @@ namespace SmtpOpsu
 			{
 				try
 				{
-					Releaser.i<SecHandle>(handle, 'Κ', 950);
+					SecurityBase.FreeCredentialsHandle(handle);
 				}
 				catch
 				{ }

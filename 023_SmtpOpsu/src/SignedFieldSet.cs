@@ -4,6 +4,12 @@ namespace SmtpOpsu
 {
     internal sealed class SignedFieldSet : AsnElement
     {
+		/// <summary>The seed StringInternPool mixes into its hashes (the tick count, as a name table takes it).</summary>
+		internal static int GetStatusCode(char c, char d)
+		{
+			return System.Environment.TickCount;
+		}
+
     	internal static string ConcatValues<T0, T1, T2>(T0 a, T1 b, T2 c, char d, char e) { return string.Concat((object)a, (object)b, (object)c); }
 
         #region "Public Fields"

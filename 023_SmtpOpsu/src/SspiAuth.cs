@@ -22,7 +22,7 @@ namespace SmtpOpsu {
 		}
 		public static byte[] WrapMessage(object context, bool encrypt, byte[] data, int sequence) {
 			object handle = (nsoftware.Sys.Internal.Public.SecHandle)context;
-			System.Array result = EncryptedRsaKey.EncryptMessage((nsoftware.Sys.Internal.Public.SecHandle)handle, encrypt, data, sequence, 'Ɏ', 'ȣ');
+			System.Array result = nsoftware.Sys.Internal.Public.SystemNTLM.EncryptMessage((nsoftware.Sys.Internal.Public.SecHandle)handle, encrypt, data, sequence);
 			return result as byte[];
 		}
 		public static string QueryAttributeName(object context) {
@@ -32,7 +32,7 @@ namespace SmtpOpsu {
 		}
 		public static byte[] UnwrapMessage(object context, byte[] data, int sequence, ref bool encrypted) {
 			object handle = (nsoftware.Sys.Internal.Public.SecHandle)context;
-			System.Array result = XteaEncryptor.DecryptSecureMessage((nsoftware.Sys.Internal.Public.SecHandle)handle, data, sequence, ref encrypted, 59, 19);
+			System.Array result = nsoftware.Sys.Internal.Public.SystemNTLM.DecryptMessage((nsoftware.Sys.Internal.Public.SecHandle)handle, data, sequence, ref encrypted);
 			return (byte[])result;
 		}
 		public static string QueryUserName(object credentials) {
@@ -64,7 +64,7 @@ namespace SmtpOpsu {
 				nsoftware.Sys.Internal.Public.SecHandle credHandle = (nsoftware.Sys.Internal.Public.SecHandle)credentials;
 				nsoftware.Sys.Internal.Public.SecHandle contextHandle = (nsoftware.Sys.Internal.Public.SecHandle)securityContext;
 				nsoftware.Sys.Internal.Public.SecHandle schannelHandle = (nsoftware.Sys.Internal.Public.SecHandle)schannelContext;
-				object token = NtlmAuthenticator.W(auth, remoteHost, user, domain, password, inputToken, serverSide, ref credHandle, ref contextHandle, ref schannelHandle, extendedProtection, flags, 884, '͋');
+				object token = nsoftware.Sys.Internal.Public.SystemNTLM.GetAuthenticationToken(auth, remoteHost, user, domain, password, inputToken, serverSide, ref credHandle, ref contextHandle, ref schannelHandle, extendedProtection, flags);
 				if (token is byte[] && ((byte[])token).Length > 0) {
 					log.Append("Generated token - ");
 					NtlmAuthenticator2.LogNtlmToken((byte[])token, log);

@@ -13,6 +13,11 @@ namespace SmtpOpsu {
 
     internal struct co { internal string v; internal System.IO.FileInfo X; }
 
+    private static class ValueHolder { internal struct m { internal string T; internal MessageData D; } }
+
+    internal RegistryStoreHandler() : base(new object()) {
+    }
+
     private X509Store certStore;
 
     /// <summary>
@@ -1192,8 +1197,8 @@ namespace SmtpOpsu {
     ///
     public void ImportKeyBlob(byte [] importstring, string container, string location, int p)
     {
-        // FR.j may change location, so the changed value is used for both CspParameters below.
-        uint spec = FR.j(ref location);
+        // ProviderTypeFromName may change location, so the changed value is used for both CspParameters below.
+        uint spec = QuadeRix.CryptoProviderHandle.ProviderTypeFromName(ref location);
 
         CspKeyContainerInfo k1 =  new
              CspKeyContainerInfo(
