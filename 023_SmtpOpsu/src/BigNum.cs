@@ -34,6 +34,12 @@ namespace SmtpOpsu
                 value = -value;
         }
 
+        /// <summary>The magnitude of a PrimalityTester with the sign given.</summary>
+        public BigNum(PrimalityTester magnitude, int signum)
+        {
+            value = signum < 0 ? -magnitude.Value : magnitude.Value;
+        }
+
         public BigNum(string text)
         {
             value = BigInteger.Parse(text, CultureInfo.InvariantCulture);
