@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using MelmeTro.SysOps;
 using Xunit;
 
@@ -10,54 +11,82 @@ namespace MelmeTro.Server.Tests
 {
     public class Part024Tests
     {
-        private static FakeContext Exec(RSBOperation operation, params string[] inputs)
+        /// <summary>
+        /// The items of a call as the engine's callback sees them (the item is reused, so its
+        /// values are copied, without the "sys:" prefix); an error comes as its RSBException.
+        /// </summary>
+        private sealed class Feed : RSBCallback
         {
-            FakeContext ctx = new FakeContext(new FakeItem(inputs));
-            operation.Exec(ctx);
-            return ctx;
+            public readonly List<Dictionary<string, string>> Items = new List<Dictionary<string, string>>();
+
+            public void FireItem(RSBItem item)
+            {
+                Dictionary<string, string> values = new Dictionary<string, string>();
+                foreach (string name in item.ListAttrs()) values[name.StartsWith("sys:") ? name.Substring(4) : name] = item.GetAttr(name);
+                Items.Add(values);
+            }
         }
 
-        [Fact]
-        public void ProcessesListsThisProcessWithItsCommandLine()
+        // A SysOps operation by the name a script or the console calls it, through the engine.
+        private static List<Dictionary<string, string>> Call(string operation, params string[] inputs)
         {
-            FakeContext ctx = Exec(new Processes(), "computer", "");
-            string pid = Process.GetCurrentProcess().Id.ToString();
-            FakeItem self = ctx.Items.Find(i => i.GetAttr("pid") == pid);
-            Assert.NotNull(self);
-            Assert.Equal(Environment.MachineName, self.GetAttr("computer"));
-            Assert.Contains("xunit", self.GetAttr("cmd"));
-            Assert.Matches(@"^\.?\d*\.\d{3}$", self.GetAttr("usrcpu"));
-        }
-
-        [Fact]
-        public void FileInformationReportsTheFileItWasGiven()
-        {
-            string path = Path.GetTempFileName();
+            string root = Path.Combine(Path.GetTempPath(), "part024-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(root);
             try
             {
-                FakeContext ctx = Exec(new FileInformation(), "path", path);
-                Assert.Single(ctx.Items);
-                Assert.Equal(path, ctx.Items[0].GetAttr("FileName"));
-                Assert.Throws<RSBException>(() => Exec(new FileInformation(), "path", path + ".missing"));
+                Hashtable args = new Hashtable();
+                for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
+                Feed feed = new Feed();
+                using (RSBEngine engine = new RSBEngine(root, Path.GetDirectoryName(typeof(Part024Tests).Assembly.Location)))
+                {
+                    engine.SetResponseCallBack(feed);
+                    engine.SetInput(args);
+                    engine.Call(operation);
+                }
+                return feed.Items;
             }
             finally
             {
-                File.Delete(path);
+                Directory.Delete(root, true);
             }
         }
 
         [Fact]
-        public void WmiQueryOutputsTheSelectedPropertiesOfEachRow()
+        public void SysProcessesListsThisProcessWithItsCommandLine()
         {
-            FakeContext ctx = Exec(new WMIQuery(), "query", "SELECT Name, ProcessId FROM Win32_Process");
             string pid = Process.GetCurrentProcess().Id.ToString();
-            FakeItem self = ctx.Items.Find(i => i.GetAttr("ProcessId") == pid);
+            Dictionary<string, string> self = Call("sysProcesses").Find(i => i["pid"] == pid);
             Assert.NotNull(self);
-            Assert.Equal(Process.GetCurrentProcess().ProcessName, self.GetAttr("Name"));
-            Assert.Null(self.GetAttr("WorkingSetSize"));
+            Assert.Equal(Environment.MachineName, self["computer"]);
+            Assert.Contains("xunit", self["cmd"]);
+            Assert.Matches(@"^\.?\d*\.\d{3}$", self["usrcpu"]);
+        }
 
-            ctx = Exec(new WMIQuery(), "query", "SELECT * FROM Win32_Nothing");
-            Assert.Equal(".NET Error", ctx.Items[0].Title);
+        [Fact]
+        public void SysFileInformationReportsTheFileItWasGiven()
+        {
+            string path = typeof(RSBEngine).Assembly.Location;
+            Dictionary<string, string> info = Assert.Single(Call("sysFileInformation", "path", path));
+            Assert.Equal(path, info["filename"]);
+            Assert.Equal(typeof(RSBEngine).Assembly.GetName().Version.ToString(), info["fileversion"]);
+            Assert.Equal("FILEINFORMATION_FAILED", Assert.Throws<RSBException>(() => Call("sysFileInformation", "path", path + ".missing")).GetCode());
+        }
+
+        [Fact]
+        public void SysWmiQueryOutputsTheSelectedPropertiesOfEachRow()
+        {
+            string pid = Process.GetCurrentProcess().Id.ToString();
+            Dictionary<string, string> self = Call("sysWMIQuery", "query", "SELECT Name, ProcessId FROM Win32_Process WHERE ProcessId = " + pid).Single();
+            Assert.Equal(Process.GetCurrentProcess().ProcessName, self["name"]);
+            Assert.False(self.ContainsKey("workingsetsize"));
+
+            Assert.Equal(".NET Error", Call("sysWMIQuery", "query", "SELECT * FROM Win32_Nothing").Single()["rss:title"]);
+        }
+
+        [Fact]
+        public void SysFeaturesListsTheStandInsInstallerFeaturesNone()
+        {
+            Assert.Empty(Call("sysFeatures"));
         }
 
         [Fact]
@@ -68,19 +97,73 @@ namespace MelmeTro.Server.Tests
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + dir);
             try
             {
-                Exec(new WriteEventLog(), "log", "application", "src", "part024", "sev", "w", "msg", "disk low");
-                FakeContext ctx = Exec(new ReadEventLog(), "computer", "", "log", "APPLICATION", "sev", "w", "datefrom", "", "dateto", "", "id", "");
-                FakeItem entry = Assert.Single(ctx.Items);
-                Assert.Equal("part024", entry.GetAttr("src"));
-                Assert.Equal("Warning", entry.GetAttr("sev"));
-                Assert.Equal("disk low", entry.GetAttr("msg"));
-                Assert.Empty(Exec(new ReadEventLog(), "computer", "", "log", "APPLICATION", "sev", "e", "datefrom", "", "dateto", "", "id", "").Items);
-                Assert.Throws<RSBException>(() => Exec(new ReadEventLog(), "computer", "", "log", "sys", "sev", "e", "datefrom", "", "dateto", "", "id", ""));
+                Assert.Empty(Call("sysWriteEventLog", "log", "APPLICATION", "src", "part024", "sev", "w", "msg", "disk low", "id", "7"));
+                Dictionary<string, string> entry = Assert.Single(Call("sysReadEventLog", "log", "APPLICATION", "sev", "wi"));
+                Assert.Equal("part024", entry["src"]);
+                Assert.Equal("Warning", entry["sev"]);
+                Assert.Equal("disk low", entry["msg"]);
+                Assert.Equal("7", entry["id"]);
+                Assert.Empty(Call("sysReadEventLog", "log", "APPLICATION", "sev", "e"));
+                Assert.Empty(Call("sysReadEventLog", "log", "APPLICATION", "sev", "w", "id", "8 9"));
+                Assert.Equal("evt04", Assert.Throws<RSBException>(() => Call("sysReadEventLog", "log", "APPLICATION", "sev", "w", "dateto", "20000101")).GetCode());
+                Assert.Equal("rsb:info_check", Assert.Throws<RSBException>(() => Call("sysReadEventLog", "log", "sys")).GetCode());
             }
             finally
             {
                 Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", null);
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            }
+        }
+
+        // Services and Software read the registry, which Mono keeps in files under the folder
+        // MONO_REGISTRY_PATH names, read once a process: so they run in melmetro.exe, as started.
+        [Fact]
+        public void SysServicesAndSysSoftwareListThisComputersRegistryThroughTheConsole()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part024-" + Path.GetRandomFileName());
+            string machine = Path.Combine(dir, "registry", "LocalMachine");
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(machine, "system", "currentcontrolset", "services", "sshd"));
+                File.WriteAllText(Path.Combine(machine, "system", "currentcontrolset", "services", "sshd", "values.xml"),
+                    "<values><value name=\"ImagePath\" type=\"string\">/usr/sbin/sshd</value><value name=\"Start\" type=\"int\">3</value>" +
+                    "<value name=\"Type\" type=\"int\">16</value><value name=\"DependOnService\" type=\"string-array\"><string>net</string><string>log</string></value></values>");
+                Directory.CreateDirectory(Path.Combine(machine, "system", "currentcontrolset", "services", "nopath"));
+                string uninstall = Path.Combine(machine, "software", "microsoft", "windows", "currentversion", "uninstall", "tool");
+                Directory.CreateDirectory(uninstall);
+                File.WriteAllText(Path.Combine(uninstall, "values.xml"),
+                    "<values><value name=\"DisplayName\" type=\"string\">My Tool</value><value name=\"VersionMajor\" type=\"int\">2</value>" +
+                    "<value name=\"VersionMinor\" type=\"int\">5</value></values>");
+
+                string stdout = RunConsole(dir, "sysServices", "@json");
+                Assert.Equal("{\"items\":[{\"rss:title\":\"sshd\",\"sys:caption\":\"\",\"sys:computer\":\"" + Environment.MachineName + "\",\"sys:context\":\"\",\"sys:desc\":\"\"," +
+                    "\"sys:group\":\"\",\"sys:grpdep\":\"\",\"sys:name\":\"sshd\",\"sys:path\":\"/usr/sbin/sshd\",\"sys:start\":\"Manual\",\"sys:svcdep\":\"\\\"net\\\",\\\"log\\\"\"," +
+                    "\"sys:tag\":\"\",\"sys:type\":\"Own Process \"}]}", stdout);
+                Assert.Contains("\"sys:name\":\"My Tool\",\"sys:version\":\"2.5\"", RunConsole(dir, "sysSoftware", "@json"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        private static string RunConsole(string dir, params string[] args)
+        {
+            ProcessStartInfo start = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
+                string.Join(" ", new[] { typeof(RSBConsole).Assembly.Location }.Concat(args).Select(a => "\"" + a + "\"")));
+            start.UseShellExecute = false;
+            start.RedirectStandardOutput = true;
+            start.RedirectStandardError = true;
+            start.WorkingDirectory = dir;
+            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "registry");
+            using (Process process = Process.Start(start))
+            {
+                var error = process.StandardError.ReadToEndAsync();
+                string stdout = process.StandardOutput.ReadToEnd();
+                Assert.True(process.WaitForExit(60000));
+                Assert.Equal("", error.Result);
+                Assert.Equal(0, process.ExitCode);
+                return stdout;
             }
         }
 
@@ -95,8 +178,8 @@ namespace MelmeTro.Server.Tests
         [Fact]
         public void LicenceSigningIsRefused()
         {
-            Assert.Throws<RSBException>(() => Exec(new Processes(), "license:data", "1234"));
-            Assert.Throws<RSBException>(() => Exec(new Software(), "license:data", "1234"));
+            Assert.Throws<RSBException>(() => new Processes().Exec(new FakeContext(new FakeItem("license:data", "1234"))));
+            Assert.Throws<RSBException>(() => new Software().Exec(new FakeContext(new FakeItem("license:data", "1234"))));
         }
     }
 

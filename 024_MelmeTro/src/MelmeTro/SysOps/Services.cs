@@ -74,7 +74,8 @@ namespace MelmeTro.SysOps
 			RegistryKey rcname=null;
 			RegistryKey rc;
 
-			if (computer.Length > 0)
+			// This computer (the name GetServerList hands back for an empty list) is read locally.
+			if (computer.Length > 0 && !computer.Equals(WhoAmI, StringComparison.OrdinalIgnoreCase))
 			{
 				try
 				{
@@ -94,6 +95,7 @@ namespace MelmeTro.SysOps
 			{
 				rc = Registry.LocalMachine.OpenSubKey(@"System\CurrentControlSet\Services");
 			}
+			if (rc == null) return;	// no services key: nothing to list
 			Object regdata;
 			string[] services = rc.GetSubKeyNames();
 

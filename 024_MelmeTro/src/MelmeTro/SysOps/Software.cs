@@ -57,7 +57,8 @@ namespace MelmeTro.SysOps
             RegistryKey sOpenSubKey = Registry.LocalMachine;
             string lmkey =
                 @"Software\Microsoft\Windows\CurrentVersion\Uninstall";
-            if (computer.Length > 0)
+            // This computer (the name GetServerList hands back for an empty list) is read locally.
+            if (computer.Length > 0 && !computer.Equals(WhoAmI, StringComparison.OrdinalIgnoreCase))
             {
                 try
                 {
@@ -78,6 +79,7 @@ namespace MelmeTro.SysOps
             {
                 sOpenSubKey = Registry.LocalMachine.OpenSubKey(lmkey);
             }
+            if (sOpenSubKey == null) return; // no uninstall key: nothing to list
             string[] sfts = sOpenSubKey.GetSubKeyNames();
             for (int i = 0; i < sfts.Length; i++)
             {
