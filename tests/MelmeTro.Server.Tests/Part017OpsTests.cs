@@ -221,5 +221,41 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("error", logged["type"]);
             Assert.Equal("~/x.rsb", logged["script"]);
         }
+
+        /// <summary>
+        /// The certificate files of the data folder (the ports' certificates) are listed with the
+        /// store type their extension names, and one is described by the subject and expiry it holds.
+        /// </summary>
+        [Fact]
+        public void ACertificateFileOfTheDataFolderIsListedAndDescribed()
+        {
+            string name = "c" + unique + ".cer";
+            string path = Path.Combine(QuadeRix.DbHelper.ReadDataPath(null), name);
+            File.WriteAllBytes(path, Convert.FromBase64String(
+                "MIICHjCCAYegAwIBAgIUQrpS5O7ZS5DqUGP3rXlZ7jkBDEwwDQYJKoZIhvcNAQELBQAwIDEQMA4GA1UEAwwHcGFydDAxNzEMMAoG" +
+                "A1UECgwDb3JnMCAXDTI2MTIxMzE3NTgzMloYDzIxMjYxMTE5MTc1ODMyWjAgMRAwDgYDVQQDDAdwYXJ0MDE3MQwwCgYDVQQKDANv" +
+                "cmcwgZ8wDQYJKoZIhvcNAQEBBQADgY0AMIGJAoGBALSy68RyfXGExs3DG5tye9nbLTJLkFURJ5ikX5A5d3qVnkyznPEWpmwGVLFB" +
+                "YenFpMWWIs9p05EPkdF4AT5Lol37J6qi6Z6j+1aro3P8LnJcog5AZ7Jw1H3Eydx+ToS+8AB5jNiRgfYfvWjc27KeNzVHhe+6gos/" +
+                "2iv40q1UvlcVAgMBAAGjUzBRMB0GA1UdDgQWBBSNTe1R6tQ4gQHxLt/W7VO5IWXAajAfBgNVHSMEGDAWgBSNTe1R6tQ4gQHxLt/W" +
+                "7VO5IWXAajAPBgNVHRMBAf8EBTADAQH/MA0GCSqGSIb3DQEBCwUAA4GBAFF6cc5qDd7nwCLoxQCvBq3fIun2CSp//9oo2iAHKi3q" +
+                "rTLtbm4ZyI2BpJ1IdvK5DN366jYaAO7LV8N9MU6JUT4bAlqypTVPhmJnZV9sYp/Y/vkuPeM/e8J5M+ZfmNMZAVwWN5Ovg+nbauan" +
+                "8A8MrlWCzquzCd8JN4tmDaexobrb"));
+            try
+            {
+                Dictionary<string, string> listed = Find(Call("portGetCertificates", "category", "Public"), "name", name);
+                Assert.Equal("Public", listed["storetype"]);
+                Assert.Equal(File.ReadAllBytes(path), Convert.FromBase64String(listed["data"]));
+                Assert.Null(Find(Call("portGetCertificates", "category", "Private"), "name", name));
+
+                Dictionary<string, string> described = Call("portGetCertificates", "name", name).Items.Single();
+                Assert.Equal("CN=part017, O=org", described["subject"]);
+                Assert.Contains("-2126 ", described["expirationdate"]);
+                Assert.Equal("Invalid certificate name.", Call("portGetCertificates", "name", "../" + name).ErrorMessage);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }

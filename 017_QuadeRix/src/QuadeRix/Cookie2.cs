@@ -172,52 +172,18 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// Only the unescaping branch returns a decoded value; the other exits return null or the
-        /// value left by an earlier branch.
+        /// The key pair picks the part: XOR 0 the file extension (as FileUtils.ToStringOrEmpty and
+        /// CertificateHelper read it), 1 the unescaped text, any other null.
         /// </summary>
         internal static string DecodeSegment<T0>(T0 text, char key, short check)
             where T0: class {
-            string segment = null;
-            int state = 4;
-            while (true) {
-                switch (state) {
-                case 0:
-                    segment = System.IO.Path.GetExtension((string)(object)text);
-                    state = ByteTables.Lookup[416] - 73;
-                    break;
-                case 1:
-                    segment = null;
-                    return segment;
-                case 2:
-                case 5:
-                    switch (check ^ key) {
-                    case 0:
-                        state = ElementEnumerator.Separators[215] - 3208;
-                        break;
-                    case 1:
-                        state = UpsertStatement.ColumnIndexes[10] - 61355;
-                        break;
-                    default:
-                        state = 1;
-                        break;
-                    }
-                    break;
-                case 3:
-                case 6:
-                case 7:
-                case 12:
-                    return segment;
-                case 8:
-                case 9:
-                    state = ByteTables.Lookup[200] - ByteTables.Lookup[400];
-                    break;
-                case 11:
-                    segment = Uri.UnescapeDataString((string)(object)text);
-                    return segment;
-                default:
-                    state = 5;
-                    break;
-                }
+            switch (check ^ key) {
+            case 0:
+                return System.IO.Path.GetExtension((string)(object)text);
+            case 1:
+                return Uri.UnescapeDataString((string)(object)text);
+            default:
+                return null;
             }
         }
     }

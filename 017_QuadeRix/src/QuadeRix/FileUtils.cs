@@ -272,7 +272,7 @@ namespace QuadeRix
 			try
 			{
 				RSBFileService fileservice = GetFileService(ctx);
-				data = ReadStreamBytes((InputStream)(object)fileservice.Open(filename, "r", false));
+				data = ReadStreamBytes(fileservice.Open(filename, "r", false));
 			}
 			catch (Exception ex)
 			{

@@ -3955,56 +3955,11 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// A state machine that ends when state 8 returns result. The states it passes through
-		/// depend on the shared tables it reads.
+		/// The year of the date (the key pair XOR 111, as every caller passes it).
 		/// </summary>
 		internal static int DateFromParts(ref DateTime date, char first, short second)
 		{
-			int result = 0;
-			int attempt = 0;
-			int[] counters = DecryptingStream2.CounterTable;
-			char[] characters = NamespaceDeclaration.Characters;
-			byte[] lookup = ByteTables.Lookup;
-			int state = 0;
-
-			while (true)
-			{
-				switch (state)
-				{
-					case 0:
-					case 3:
-						state = ((((first ^ second) - 111) ^ attempt) == 0) ? 2 : counters[377] - 9435;
-						break;
-					case 1:
-					case 2:
-						result = date.Year;
-						state = characters[399] - 29124;
-						break;
-					case 4:
-					case 5:
-						attempt++;
-						int limit = 975;
-						int margin = 26;
-						state = (325 < limit / 3 - margin) ? 0 : 8;
-						break;
-					case 6:
-						attempt = 0;
-						state = 0;
-						break;
-					case 7:
-						result = 14;
-						state = 4;
-						break;
-					case 8:
-						return result;
-					case 9:
-						state = lookup[329] * 7;
-						break;
-					default:
-						state = 6;
-						break;
-				}
-			}
+			return (first ^ second) == 111 ? date.Year : 0;
 		}
 
 		void IClientSession.J(byte[] certificate, string subject, string issuer, string status, bool[] accept)
