@@ -43,9 +43,9 @@ namespace MelmeTro
     
     protected void Application_EndRequest(object sender, EventArgs e) {
       HttpApplication app = (HttpApplication)sender;
-      // Every 302 this application produces goes out as 401, so no redirect ever reaches the
-      // client.
-      if (app.Context.Response.StatusCode == 302) {
+      // The redirect of a request that is not signed in (forms authentication's, to login.rst)
+      // goes out as 401; a signed-in page's redirect (default.rst to status.rst) is kept.
+      if (app.Context.Response.StatusCode == 302 && !app.Context.Request.IsAuthenticated) {
         app.Context.Response.StatusCode = 401;
       }
     }

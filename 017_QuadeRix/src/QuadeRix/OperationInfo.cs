@@ -1444,7 +1444,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		for (int k = 0; k < Attributes.CountItems(); k++)
 		{
 			ConnectionOptions syncInfoDataItem = (ConnectionOptions)Attributes.GetAt(k);
-			ColumnReader rsbInfoAttribute = RsbUtilities.ParseUri(syncInfoDataItem.domain + " ") as ColumnReader;
+			ColumnReader rsbInfoAttribute = RsbUtilities.ParseUri(syncInfoDataItem.domain) as ColumnReader;
 			if (rsbInfoAttribute == null)
 			{
 				throw new RSBException("rsb:info_check", "Info could not be processed. An invalid attribute name '" + syncInfoDataItem.domain + "' was used.");
