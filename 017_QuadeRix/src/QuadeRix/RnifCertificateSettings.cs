@@ -5,8 +5,34 @@ namespace QuadeRix
 	/// </summary>
 	public class RnifCertificateSettings : ConnectionProfile
 	{
+		// The settings the profile form shows, added empty when the profile has none yet.
+		private static readonly TypedTable<string, string> Keys = new TypedTable<string, string>();
+
+		static RnifCertificateSettings()
+		{
+			foreach (string key in new string[] { "businessidentifier", "businesslocation", "publicdomain", "privatecertificate", "privatecertificatepassword", "privatecertificatesubject", "signingcertificate", "signingcertificatepassword", "signingcertificatesubject" })
+				Keys.Put(key, "");
+		}
+
 		public RnifCertificateSettings(string dataDirectory) : base(dataDirectory)
 		{
+		}
+
+		protected override void OnLoaded()
+		{
+			AddMissing(Keys);
+			base.OnLoaded();
+		}
+
+		protected override void PrepareSave()
+		{
+			AddMissing(Keys);
+			base.PrepareSave();
+		}
+
+		protected override string GetSectionName()
+		{
+			return "RNIF";
 		}
 
 		public string GetBusinessIdentifier()

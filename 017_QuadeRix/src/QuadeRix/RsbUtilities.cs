@@ -2198,7 +2198,7 @@ namespace QuadeRix
 			}
 
 			IFileInfoReader request = (IFileInfoReader)ContextFactory.CreateWrapper().CreateRequest();
-			string method = request.GetApplicationPath() as string;
+			string method = request.GetHttpMethod() as string;
 			string origin = request.GetFormValue("Origin") as string;
 			string allowOrigin = settings.GetAttr("CORSAllowOrigin");
 			string allowMethods = settings.GetAttr("CORSAllowMethods");

@@ -204,7 +204,7 @@ namespace QuadeRix
 			if (accessor != null && accessor.CreateRequest() != null)
 			{
 				UpdateLink(scriptContext);
-				string method = TransferEventsBase.EncodeValue<string>(accessor.CreateRequest().GetApplicationPath(), 'ɖ', 589);
+				string method = TransferEventsBase.EncodeValue<string>(accessor.CreateRequest().GetHttpMethod(), 'ɖ', 589);
 				string overrideMethod = accessor.CreateRequest().GetFormValue("X-HTTP-Method");
 				if (TextCodec.EqualsIgnoreCase(method, "post") && overrideMethod != null)
 				{
