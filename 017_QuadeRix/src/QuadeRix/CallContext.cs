@@ -417,7 +417,7 @@ namespace QuadeRix
 		//----------------------------------------------------------------------------
 		public string GetUserHostAddress()
 		{
-			object value = OwnerType.l<System.Uri>(XmlTree.u<HttpRequest>(state.Request, '\u000C', '^'), 127, 89);
+			object value = state.Request.UserHostAddress;
 			return value as string;
 		}
 		//----------------------------------------------------------------------------

@@ -57,7 +57,7 @@ namespace QuadeRix
                     {
                         scheme = "https";
                     }
-                    string link = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(scheme, "://", accessor.CreateRequest().GetHeaderValue2("HTTP_HOST"), accessor.CreateRequest().GetUserHostAddress(), 'õ', 209);
+                    string link = MelmeTro.RnifportOps.ReceiveFile.ConcatStrings<string, string, string, string>(scheme, "://", accessor.CreateRequest().GetHeaderValue2("HTTP_HOST"), accessor.CreateRequest().GetFilePath() + accessor.CreateRequest().GetPathInfo(), 'õ', 209);
                     string requestQuery = accessor.CreateRequest().GetRequestUri();
                     if (!RsbUtilities.IsNullOrEmpty(requestQuery))
                     {

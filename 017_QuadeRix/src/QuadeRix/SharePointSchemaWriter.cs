@@ -196,7 +196,7 @@ namespace QuadeRix
 		private string GetTokenFromPath(IFileInfoReader request)
 		{
 			string token = null;
-			string path = request.GetUserHostAddress();
+			string path = request.GetRawUrl();
 			string basePath = request.GetFilePath();
 			string rest = TextCodec.TailOfString(path, basePath.Length);
 			if (rest.Length > 1)
