@@ -14,7 +14,7 @@ public class ConnectorHelpers {
   private static char[] charTableA;
   private static char[] charTableB;
   private static string auxiliaryName;
-  private static string fileServiceName;
+  private static string fileServiceName = "file.service"; // the name the engine registers its file service under
   public static Stream OpenFileStream(RSBContext context, string path) {
     try {
       var service=GetFileService(context);

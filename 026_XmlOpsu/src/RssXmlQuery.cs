@@ -18,10 +18,11 @@ public class RssXmlQuery
 	public RssXmlQuery(RSBContext context, string document)
 	{
 		this.context = context;
-		this.cache = new NodeCache();
-		((NodeCache)this.cache).NP(true);
-		((NodeCache)this.cache).NV("CacheContent=true");
-		((NodeCache)this.cache).Nc(document);
+		this.cache = new QuadeRix.ClientWrapper();
+		((QuadeRix.ClientWrapper)this.cache).SetSecure(true);
+		((QuadeRix.ClientWrapper)this.cache).ResolveItem("CacheContent=true");
+		((QuadeRix.ClientWrapper)this.cache).SetItemName(document);
+		((QuadeRix.ClientWrapper)this.cache).ClearItems();
 		this.SetPath("//");
 		if (this.context != null) {
 			this.attributes = this.context.GetInputItem().ListAttrs("attr#");
@@ -673,7 +674,7 @@ public class RssXmlQuery
 				return;
 			}
 		}
-		((NodeCache)this.cache).NV(entry);
+		((QuadeRix.ClientWrapper)this.cache).ResolveItem(entry);
 	}
 
 	/// <summary>
@@ -1002,132 +1003,132 @@ public class RssXmlQuery
 
 	public virtual int GetNodeCount()
 	{
-		int count = ((NodeCache)this.cache).Mw();
+		int count = ((QuadeRix.ClientWrapper)this.cache).GetCount();
 		return count;
 	}
 
 	public virtual string GetNameAt(int index)
 	{
-		string value = ((NodeCache)this.cache).NN(index);
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetEntryId(index);
 		return value;
 	}
 
 	public virtual string GetValueAt(int index)
 	{
-		string value = ((NodeCache)this.cache).Nk(index);
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetEntryTitle(index);
 		return value;
 	}
 
 	public virtual string GetNamespaceAt(int index)
 	{
-		string value = ((NodeCache)this.cache).Nd(index);
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetEntryBody(index);
 		return value;
 	}
 
 	public virtual string GetAttributeValueAt(int index)
 	{
-		string value = ((NodeCache)this.cache).Nj(index);
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetEntryTag(index);
 		return value;
 	}
 
 	public virtual int GetAttributeCount()
 	{
-		int count = ((NodeCache)this.cache).MP();
+		int count = ((QuadeRix.ClientWrapper)this.cache).GetEntryTotal();
 		return count;
 	}
 
 	public virtual string GetPrefixAt(int index)
 	{
-		string value = ((NodeCache)this.cache).Nl(index);
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetRecordField(index);
 		return value;
 	}
 
 	public virtual string GetUriAt(int index)
 	{
-		string value = ((NodeCache)this.cache).NU(index);
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetRecordValue(index);
 		return value;
 	}
 
 	public virtual string GetLocalNameAt(int index)
 	{
-		string value = ((NodeCache)this.cache).Nb(index);
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetRecordLabel(index);
 		return value;
 	}
 
 	public virtual string GetParentNameAt(int index)
 	{
-		string value = ((NodeCache)this.cache).Ny(index);
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetRecordNote(index);
 		return value;
 	}
 
 	public virtual string GetCurrentName()
 	{
-		string value = ((NodeCache)this.cache).Mh();
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetDefaultTitle();
 		return value;
 	}
 
 	public virtual string GetCurrentPrefix()
 	{
-		string value = ((NodeCache)this.cache).MM();
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetDefaultName();
 		return value;
 	}
 
 	public virtual string GetCurrentUri()
 	{
-		string value = ((NodeCache)this.cache).MN();
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetDefaultBody();
 		return value;
 	}
 
 	public virtual string GetRootPath()
 	{
-		string value = ((NodeCache)this.cache).Mk();
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetDefaultId();
 		return value;
 	}
 
 	public virtual void SetPath(string path)
 	{
-		((NodeCache)this.cache).NQ(path);
+		((QuadeRix.ClientWrapper)this.cache).AddItem(path);
 	}
 
 	public virtual bool HasXPath(string path)
 	{
-		bool exists = ConnectorHelpers.ParseBoolOrDefault(((NodeCache)this.cache).NV(MessageFormatter.w("HasXPath=", path, 394, 419)), false);
+		bool exists = ConnectorHelpers.ParseBoolOrDefault(((QuadeRix.ClientWrapper)this.cache).ResolveItem(MessageFormatter.w("HasXPath=", path, 394, 419)), false);
 		return exists;
 	}
 
 	public virtual string GetDocumentText()
 	{
-		string value = ((NodeCache)this.cache).Md();
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetDefaultTag();
 		return value;
 	}
 
 	public virtual string GetOuterXml()
 	{
-		string value = ((NodeCache)this.cache).Mj();
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetDefaultValue();
 		return value;
 	}
 
 	public virtual string GetCurrentText()
 	{
-		string value = ((NodeCache)this.cache).Ml();
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetDefaultNote();
 		return value;
 	}
 
 	public virtual string GetValueByIndex(int index)
 	{
-		string value = ((NodeCache)this.cache).Nh(index);
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetItemText(index);
 		return value;
 	}
 
 	public virtual int GetRecordCount()
 	{
-		int count = ((NodeCache)this.cache).Mx();
+		int count = ((QuadeRix.ClientWrapper)this.cache).GetItemCount();
 		return count;
 	}
 
 	public virtual string GetNodeNameAt(int index)
 	{
-		string value = ((NodeCache)this.cache).NM(index);
+		string value = ((QuadeRix.ClientWrapper)this.cache).GetItemName(index);
 		return value;
 	}
 }

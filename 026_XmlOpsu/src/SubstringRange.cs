@@ -99,5 +99,9 @@ namespace XmlOpsu {
         internal static System.Security.Cryptography.ICryptoTransform CreateEncryptor(System.Security.Cryptography.SymmetricAlgorithm algorithm, int key1, int key2) {
             return algorithm.CreateEncryptor();
         }
+        // AppendString, SubstringOf and GetPlatform under the short names their callers use
+        internal static System.Text.StringBuilder x(System.Text.StringBuilder builder, string value, int key1, int key2) { return AppendString(builder, value, key1, key2); }
+        internal static string h(string value, int start, int length, int key1, int key2) { return SubstringOf(value, start, length, key1, key2); }
+        internal static PlatformID N(System.OperatingSystem system, int key1, int key2) { return GetPlatform(system, key1, key2); }
     }
 }

@@ -480,7 +480,7 @@ namespace QuadeRix {
         CryptoSettings, 
         IExtendedWriter, 
         IBaseWriter2 {
-        internal sealed class EncryptionState {
+        internal struct EncryptionState {
             internal int index;
             internal XmlNode primary, secondary, tertiary;
         }

@@ -5,7 +5,7 @@ using HttpOpsl;
 
 namespace nsoftware.BribeNexSSL {
   [Serializable()]
-	class BribeNexSSLException : System.SystemException {
+	partial class BribeNexSSLException : System.SystemException {
     internal BribeNexSSLException(HttpOpsException nativeEx)
 			: this(nativeEx.ReadMessage(), (System.Exception)nativeEx) { }
 

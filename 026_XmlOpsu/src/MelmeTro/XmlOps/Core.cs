@@ -2,6 +2,9 @@ using System;
 using System.Text;
 using MelmeTro;
 using XmlOpsu;
+// the OAuth signer and its settings stand in 021 HttpOpsl
+using OAuthSigner = HttpOpsl.AuthHeaderBuilder;
+using OAuthRequest = HttpOpsl.OAuthSettings;
 
 namespace MelmeTro.XmlOps
 {
@@ -103,7 +106,7 @@ public class Core
 				      			
 				      			if (!ConnectorHelpers.IsBlank(version) && (version.Equals("1.0") || version.Equals("2.0")))
 				      			{
-				      				credentials.AppendText(OAuthSigner.EncodeParameter(paramValue));
+				      				credentials.AppendText(OAuthSigner.UrlEncode(paramValue));
 				      			}
 				      			else
 				      			{
@@ -132,7 +135,7 @@ public class Core
                         {
 							if (contentType.Equals("application/x-www-form-urlencoded")) {
 				      			if (!ConnectorHelpers.IsBlank(version) && (version.Equals("1.0") || version.Equals("2.0"))) {
-				      				credentials.AppendText(OAuthSigner.EncodeParameter(text));
+				      				credentials.AppendText(OAuthSigner.UrlEncode(text));
 				      			}
 				      			else {
 				      				credentials.AppendText(ConnectorHelpers.EncodeForUrl(text));
@@ -152,14 +155,14 @@ public class Core
 		        		if (!ConnectorHelpers.IsBlank(version) && (version.Equals("1.0") || version.Equals("2.0")))
 		        		{
 		        			OAuthRequest oauth_helper = OAuthRequest.FromContext(ctx);
-		        			oauth_helper.SetContentType(contentType);
+		        			oauth_helper.setContentType(contentType);
 		        			
 		        			if (credentials.GetLength() > 0)
 		        			{
-		        				oauth_helper.SetRequestBody(request.BuildRequestBody());
+		        				oauth_helper.setRequestMessage(request.BuildRequestBody());
 		        			}
 		        			
-		        			request.AddHeader("Authorization", OAuthSigner.BuildAuthorizationHeader(oauth_helper, currMethod, request.GetUrl()));
+		        			request.AddHeader("Authorization", OAuthSigner.CreateSignedUrl(oauth_helper, currMethod, request.GetUrl()));
 		        		}
 		        		request.Invoke();
 		        	}
@@ -177,7 +180,7 @@ public class Core
 		        	text = request.ReadResponseText();
 		      	}
 		    } else {
-		      	text = doc;
+		      	doc = text;
 		    }
     	}
 

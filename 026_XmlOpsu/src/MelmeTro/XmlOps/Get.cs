@@ -188,6 +188,16 @@ namespace XmlOpsu
 {
 using System;
 using System.IO;
+// the library types these interfaces name stand in 017 QuadeRix (and 027) under these names
+using KeyInteger = QuadeRix.BigIntegerValue;
+using KeyParameters = QuadeRix.IPrivateKey;
+using AsymmetricKey = QuadeRix.ICertificate;
+using Command = QuadeRix.ConnectionException;
+using CertificateStore = QuadeRix.CertificateStore;
+using SecurityRecord = QuadeRix.CertificateRecord;
+using ObjectList = ZipOpsc.ObjectList;
+using CertificateRequestSettings = QuadeRix.CertificateManager;
+using CertificateCache = QuadeRix.EntryCache;
 
 	internal interface IValueSet
   	{
