@@ -31,7 +31,9 @@ namespace MelmeTro.DbOps
       // stored password, matching the setters in DbConnectionBase.
       if (!SqliteExecutionException.IsNullOrEmpty<string>(user, 168, '\u00AD'))
       {
-          url = IdentifierQuoter.FormatString<object, string, object, object>("{0};User ID={1};Password={2};", url, user, password, 'Ģ', 367);
+          // ODBC drivers read the user and password under UID and PWD.
+          string format = this.Connection is System.Data.Odbc.OdbcConnection ? "{0};UID={1};PWD={2};" : "{0};User ID={1};Password={2};";
+          url = IdentifierQuoter.FormatString<object, string, object, object>(format, url, user, password, 'Ģ', 367);
       }
       return url;
     }
