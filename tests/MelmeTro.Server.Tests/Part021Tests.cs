@@ -251,6 +251,90 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        /// <summary>
+        /// httpReceive in a script the web application serves (014's hosting chain on a free 127.0.0.1
+        /// port, a web root with the .rsb handler): it gives an uploaded file's data (base64), saves it
+        /// to the path, and refuses a file of a blocked extension.
+        /// </summary>
+        [Fact]
+        public void HttpReceiveGivesOrSavesTheUploadedFileAndRefusesABlockedOne()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "part021web-" + Guid.NewGuid().ToString("N"));
+            string www = Path.Combine(root, "www"), saved = Path.Combine(root, "saved");
+            Directory.CreateDirectory(Path.Combine(www, "bin"));
+            Directory.CreateDirectory(saved);
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                // The native SQLite library is linked, not copied (Mono crashes when two domains load it from two files).
+                if (Path.GetFileName(file) == "SQLite.Interop.dll")
+                    Assert.Equal(0, symlink(file, Path.Combine(www, "bin", Path.GetFileName(file))));
+                else
+                    File.Copy(file, Path.Combine(www, "bin", Path.GetFileName(file)));
+            }
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            File.WriteAllText(Path.Combine(root, "SolviTia.xml"), "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\n<SolviTia>\n<HostName>127.0.0.1</HostName>\n<PlainPort>" + port + "</PlainPort>\n<UsePlain>true</UsePlain>\n</SolviTia>\n");
+            File.WriteAllText(Path.Combine(www, "web.config"), "<configuration><system.web><httpHandlers><add verb=\"*\" path=\"*.rsb\" type=\"MelmeTro.RSBData, MelmeTro.Server\" /></httpHandlers></system.web></configuration>");
+            File.WriteAllText(Path.Combine(www, "receive.rsb"), "<rsb:set attr=\"in.inputname\" value=\"doc\"/><rsb:set attr=\"in.path\" value=\"[_input.dest | def('')]\"/>" +
+                "<rsb:set attr=\"in.blockedextensions\" value=\".exe\"/><rsb:call op=\"httpReceive\" in=\"in\"><rsb:push/></rsb:call>");
+            AppDomain domain = AppDomain.CreateDomain("appserver021", null, new AppDomainSetup { ApplicationBase = Path.Combine(www, "bin") });
+            try
+            {
+                domain.DoCallBack(StartListener);
+                Assert.True((bool)domain.GetData("started"));
+                string url = "http://127.0.0.1:" + port + "/receive.rsb";
+                string given = Upload(url, "a.txt", "hello");
+                Assert.Contains("<http:filedata>aGVsbG8=</http:filedata>", given);
+                Assert.Contains("<http:filename>a.txt</http:filename>", given);
+                Assert.Contains("<http:filename>b.txt</http:filename>", Upload(url + "?dest=" + Uri.EscapeDataString(saved), "b.txt", "kept"));
+                Assert.Equal("kept", File.ReadAllText(Path.Combine(saved, "b.txt")));
+                Assert.Contains("The file &quot;c.exe&quot; is not accepted.", Upload(url + "?dest=" + Uri.EscapeDataString(saved), "c.exe", "MZ"));
+                Assert.False(File.Exists(Path.Combine(saved, "c.exe")));
+            }
+            finally
+            {
+                domain.DoCallBack(StopListener);
+                AppDomain.Unload(domain);
+                Directory.Delete(root, true);
+            }
+        }
+
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int symlink(string target, string link);
+
+        private static void StartListener()
+        {
+            var listener = new FenreNix.AspNetListener();
+            AppDomain.CurrentDomain.SetData("listener", listener);
+            AppDomain.CurrentDomain.SetData("started", listener.Start(true));
+        }
+
+        private static void StopListener()
+        {
+            ((FenreNix.AspNetListener)AppDomain.CurrentDomain.GetData("listener")).Stop();
+        }
+
+        /// <summary>Posts one file as the form field "doc" (multipart/form-data) and gives the answer, an error status's too.</summary>
+        private static string Upload(string url, string fileName, string text)
+        {
+            string body = "--part021\r\nContent-Disposition: form-data; name=\"doc\"; filename=\"" + fileName + "\"\r\nContent-Type: application/octet-stream\r\n\r\n" + text + "\r\n--part021--\r\n";
+            using (var client = new System.Net.WebClient())
+            {
+                client.Headers[System.Net.HttpRequestHeader.ContentType] = "multipart/form-data; boundary=part021";
+                try
+                {
+                    return System.Text.Encoding.UTF8.GetString(client.UploadData(url, System.Text.Encoding.UTF8.GetBytes(body)));
+                }
+                catch (System.Net.WebException e)
+                {
+                    Assert.NotNull(e.Response);
+                    return new StreamReader(e.Response.GetResponseStream()).ReadToEnd();
+                }
+            }
+        }
+
         [Fact]
         public void TheOperationsWriteResponseCookiesAndHeadersUnderFilteredNames()
         {
