@@ -97,6 +97,18 @@ namespace MelmeTro.Server.Tests
                     Assert.Equal(1, table.Rows.Count);
                     Assert.Equal("ink", table.Rows[0]["item"]);
 
+                    // The data adapter writes a changed row back through the command builder's UPDATE.
+                    command.Parameters.Clear();
+                    command.CommandText = "SELECT * FROM Sheet1";
+                    ExcelDataAdapter adapter = new ExcelDataAdapter(command);
+                    new ExcelCommandBuilder(adapter);
+                    DataTable sheet = new DataTable();
+                    adapter.Fill(sheet);
+                    sheet.Rows[1]["qty"] = "6";
+                    Assert.Equal(1, adapter.Update(sheet));
+                    command.CommandText = "SELECT qty FROM Sheet1 WHERE item = 'ink'";
+                    Assert.Equal("6", Convert.ToString(command.ExecuteScalar()));
+
                     command.Parameters.Clear();
                     command.CommandText = "INSERT INTO Sheet1 (item, qty) VALUES ('cap', 7)";
                     Assert.Equal(1, command.ExecuteNonQuery());

@@ -143,6 +143,13 @@ namespace App.Archiving
 								if (row[column] is string)
 									row[column] = Type.GetType((string)row[column]);
 					}
+					// A query of one sheet names it and keys its rows by the row number, which is not written.
+					if (result.Columns.Contains(RowIdColumn) && parsed.OrderByItems.CountItems() == 0 && !loaded.Exists(t => t.StartsWith("sys_")))
+					{
+						result.PrimaryKey = new DataColumn[] { result.Columns[RowIdColumn] };
+						result.Columns[RowIdColumn].ReadOnly = true;
+						result.TableName = parsed.Prefix;
+					}
 					return result;
 				}
 
@@ -242,7 +249,12 @@ namespace App.Archiving
 			database.ExecuteReader();
 			DataTable result = new DataTable();
 			for (int i = 0; i < database.GetColumnCount(); i++)
-				result.Columns.Add(database.GetColumnName(i), typeof(object));
+			{
+				string name = database.GetColumnName(i);
+				for (int n = 1; result.Columns.Contains(name); n++)
+					name = database.GetColumnName(i) + n;
+				result.Columns.Add(name, typeof(object));
+			}
 			while (database.Next())
 			{
 				object[] values = new object[result.Columns.Count];
