@@ -63,10 +63,11 @@ namespace MelmeTro.Server.Tests
             Exception e = Assert.ThrowsAny<Exception>(() => new MelmeTro.Formatters.expr().Format("", new[] { "1+(2" }));
             Assert.StartsWith("Invalid expression syntax.", e.Message);
         }
-            // A workbook made by the Excel operations is opened through the ADO.NET provider: a SELECT
-        // returns its rows through a reader and a data adapter, INSERT, UPDATE and DELETE write the
-        // workbook, and GetSchema lists its sheets and columns; a statement the parser rejects, and a workbook that does not exist, give the
-        // provider's error.
+
+        // A workbook made by the Excel operations is opened through the ADO.NET provider: a SELECT
+        // returns its rows through a reader and a data adapter, INSERT, UPDATE and DELETE (and the
+        // adapter's changes) write the workbook, and GetSchema lists its sheets and columns; a
+        // statement the parser rejects, and a workbook that does not exist, give the provider's error.
         [Fact]
         public void ProviderQueriesAndChangesTheRowsOfAWorkbook()
         {
