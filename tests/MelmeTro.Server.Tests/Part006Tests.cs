@@ -63,10 +63,11 @@ namespace MelmeTro.Server.Tests
             Exception e = Assert.ThrowsAny<Exception>(() => new MelmeTro.Formatters.expr().Format("", new[] { "1+(2" }));
             Assert.StartsWith("Invalid expression syntax.", e.Message);
         }
-            // A workbook made by the Excel operations is opened through the ADO.NET provider: a SELECT
-        // returns its rows through a reader and a data adapter, INSERT, UPDATE and DELETE write the
-        // workbook, and GetSchema lists its sheets and columns; a statement the parser rejects, and a workbook that does not exist, give the
-        // provider's error.
+
+        // A workbook made by the Excel operations is opened through the ADO.NET provider: a SELECT
+        // returns its rows through a reader and a data adapter, INSERT, UPDATE and DELETE (and the
+        // adapter's changes) write the workbook, and GetSchema lists its sheets and columns; a
+        // statement the parser rejects, and a workbook that does not exist, give the provider's error.
         [Fact]
         public void ProviderQueriesAndChangesTheRowsOfAWorkbook()
         {
@@ -96,6 +97,18 @@ namespace MelmeTro.Server.Tests
                     new ExcelDataAdapter(command).Fill(table);
                     Assert.Equal(1, table.Rows.Count);
                     Assert.Equal("ink", table.Rows[0]["item"]);
+
+                    // The data adapter writes a changed row back through the command builder's UPDATE.
+                    command.Parameters.Clear();
+                    command.CommandText = "SELECT * FROM Sheet1";
+                    ExcelDataAdapter adapter = new ExcelDataAdapter(command);
+                    new ExcelCommandBuilder(adapter);
+                    DataTable sheet = new DataTable();
+                    adapter.Fill(sheet);
+                    sheet.Rows[1]["qty"] = "6";
+                    Assert.Equal(1, adapter.Update(sheet));
+                    command.CommandText = "SELECT qty FROM Sheet1 WHERE item = 'ink'";
+                    Assert.Equal("6", Convert.ToString(command.ExecuteScalar()));
 
                     command.Parameters.Clear();
                     command.CommandText = "INSERT INTO Sheet1 (item, qty) VALUES ('cap', 7)";
