@@ -67,6 +67,12 @@ namespace QuadeRix
 		public IEnumerable<FormatterEntry> GetFormatters(int kind)
 		{
 			List<FormatterEntry> entries = new List<FormatterEntry>();
+			// Only the library that defines RSBOperation, or one that references it, can hold an
+			// operation or a formatter; the others in bin are not scanned (Mono overflows its stack
+			// loading some types of ZstdSharp, which SharpCompress brings along).
+			Assembly library = typeof(RSBOperation).Assembly;
+			if (assembly != library && !Array.Exists(assembly.GetReferencedAssemblies(), r => r.Name == library.GetName().Name))
+				return entries;
 			foreach (Type type in assembly.GetTypes())
 			{
 				if (type.IsClass && !type.IsAbstract && type.IsPublic && IsOfKind(type, kind))

@@ -137,8 +137,9 @@ namespace QuadeRix
 				return null;
 
 			chars[0] = (char)(chars[0] - 32);
+			// The rsb operations (rsbGetInfo, rsbDataServices ...) stand in the namespace BeldeVio.
 			if (mode == RsbUtilities.ModeOperation)
-				return new string(chars, 0, upperIndex) + "Ops." + name.Substring(upperIndex);
+				return (name.StartsWith("rsb") && upperIndex == 3 ? "BeldeVio" : new string(chars, 0, upperIndex) + "Ops") + "." + name.Substring(upperIndex);
 			else if (mode == RsbUtilities.ModeEntity)
 				return TransferEventsBase.EncodeValue<string>(new string(chars, 0, upperIndex), 'Ç', 218) + ":" + name.Substring(upperIndex).ToLower();
 			else
