@@ -251,7 +251,7 @@ namespace MelmeTro.Server.Tests
             }
         }
 
-        private static X509Certificate2 SelfSignedCertificate()
+        internal static X509Certificate2 SelfSignedCertificate()
         {
             Org.BouncyCastle.Security.SecureRandom random = new Org.BouncyCastle.Security.SecureRandom();
             Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator keys = new Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator();

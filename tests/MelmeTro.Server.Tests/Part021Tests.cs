@@ -251,6 +251,49 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        [Fact]
+        public void HttpGetOverTlsTakesTheServerCertificateTheSslcertInputNamesAndRefusesAnUntrustedOne()
+        {
+            var certificate = Part014Tests.SelfSignedCertificate();
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (var client = listener.AcceptTcpClient())
+                        using (var tls = new System.Net.Security.SslStream(client.GetStream()))
+                        {
+                            try
+                            {
+                                tls.AuthenticateAsServer(certificate);
+                                var reader = new StreamReader(tls);
+                                while (reader.ReadLine() != "") { }
+                                byte[] answer = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 12\r\nConnection: close\r\n\r\nsecure hello");
+                                tls.Write(answer, 0, answer.Length);
+                            }
+                            catch (Exception) { }
+                        }
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                string url = "https://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/doc";
+                var item = Call("httpGet", "url", url, "sslcert", certificate.Thumbprint).Item;
+                Assert.Equal("secure hello", item["http:content"]);
+                Assert.Equal("CN=127.0.0.1", item["ssl:subject"]);
+                Assert.Contains("TrustFailure", Call("httpGet", "url", url).Error.Message);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         /// <summary>
         /// httpReceive in a script the web application serves (014's hosting chain on a free 127.0.0.1
         /// port, a web root with the .rsb handler): it gives an uploaded file's data (base64), saves it

@@ -398,6 +398,17 @@ namespace QuadeRix
 			{
 				request.ServerCertificateValidationCallback = delegate { return true; };
 			}
+			else
+			{
+				// The server's certificate goes to the session's check and its owner's (the sslcert
+				// input), with the verdict of the chain check as the starting answer.
+				request.ServerCertificateValidationCallback = (sender, certificate, chain, errors) =>
+				{
+					bool[] accept = { errors == System.Net.Security.SslPolicyErrors.None };
+					OnReceive(certificate.GetRawCertData(), certificate.Subject, certificate.Issuer, errors.ToString(), accept);
+					return accept[0];
+				};
+			}
 			ApplyRequestHeaders(request);
 			statusLine = "";
 			transferredHeaders = "";
