@@ -54,7 +54,7 @@ namespace HttpOpsl
 		public void Reset() { Run(() => rsa.SetCertificate(new CertificateRecord())); }
 
 		/// <summary>The certificate store (its name, path or blob).</summary>
-		public void SetKeyName(string x) { Run(() => rsa.GetCertificate().SetStoreData(EncodingHelper.EncodeDefault(x))); }
+		public void SetKeyName(string x) { Run(() => rsa.GetCertificate().SetStoreData(QuadeRix.EncodingHelper.EncodeDefault(x))); }
 
 		public void SetPassword(string x) { Run(() => rsa.GetCertificate().SetStorePath(x)); }
 
@@ -74,7 +74,7 @@ namespace HttpOpsl
 
 		public void SetMode(int x) { rsa.SetHashAlgorithmId(x); }
 
-		public void SetKeyValue(string x) { Run(() => rsa.SetData(EncodingHelper.EncodeWithCharset(x, rsa.GetSigningCertificate()))); }
+		public void SetKeyValue(string x) { Run(() => rsa.SetData(QuadeRix.EncodingHelper.EncodeWithCharset(x, rsa.GetSigningCertificate()))); }
 
 		public void Commit() { Run(() => rsa.Sign()); }
 
