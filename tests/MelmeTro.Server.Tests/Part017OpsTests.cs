@@ -351,5 +351,62 @@ namespace MelmeTro.Server.Tests
                 Call("portDeletePort", "portid", port);
             }
         }
+
+        /// <summary>
+        /// The FTP port's test connection logs on to an FTP server on 127.0.0.1 with the port's user
+        /// and password and logs off; a refused password comes back as the item's error. The
+        /// server here answers the logon commands as an FTP server does and records them.
+        /// </summary>
+        [Fact]
+        public void AnFtpPortTestsItsConnection()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var commands = new List<string>();
+            var server = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var reader = new StreamReader(stream);
+                            var writer = new StreamWriter(stream) { NewLine = "\r\n", AutoFlush = true };
+                            writer.WriteLine("220 ready");
+                            for (string line; (line = reader.ReadLine()) != null;)
+                            {
+                                lock (commands) commands.Add(line);
+                                string verb = line.Split(' ')[0].ToUpperInvariant();
+                                writer.WriteLine(verb == "USER" ? "331 Password required." : verb == "PASS" ? (line == "PASS secret" ? "230 Logged in." : "530 Login incorrect.")
+                                    : verb == "QUIT" ? "221 Goodbye." : "502 Not implemented.");
+                                if (verb == "QUIT") break;
+                            }
+                        }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true };
+            server.Start();
+
+            string port = "f" + unique;
+            Call("portCreatePort", "portid", port, "porttype", "FTP");
+            try
+            {
+                string remotePort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port.ToString();
+                Call("portSetPort", "portid", port, "remotehost", "127.0.0.1", "remoteport", remotePort, "ssluser", "alice", "sslpassword", "secret", "timeout", "10");
+                Assert.DoesNotContain(Call("ftpportTestConnection", "portid", port).Items, i => i.ContainsKey("errormessage"));
+                lock (commands) Assert.Equal(new[] { "USER alice", "PASS secret", "QUIT" }, commands.ToArray());
+
+                Call("portSetPort", "portid", port, "sslpassword", "wrong");
+                Assert.Contains("530 Login incorrect", Call("ftpportTestConnection", "portid", port).Items.Single()["errormessage"]);
+            }
+            finally
+            {
+                listener.Stop();
+                Call("portDeletePort", "portid", port);
+            }
+        }
     }
 }

@@ -99,7 +99,7 @@ namespace QuadeRix
     private bool calculatePercentDone;
     private bool useMlsd;
     private bool useMlst;
-    private MelmeTro.includes.edifactPortAdvancedForm_rst.FormOptions options;
+    private MelmeTro.includes.edifactPortAdvancedForm_rst.FormOptions options = new MelmeTro.includes.edifactPortAdvancedForm_rst.FormOptions();
     public FtpClient2(object aa, object ac) : base(aa, ac)
     {
       this.options = new MelmeTro.includes.edifactPortAdvancedForm_rst.FormOptions();
@@ -1754,7 +1754,7 @@ namespace QuadeRix
               if (EncodeStream.GetStringLength<string>(this.startByte, 915, 932) > 0 && !TextHelper2.Matches<string, string>(this.startByte, "0", 414, 425))
                 this.SendFtpCommand("REST", this.startByte);
               this.SendFtpCommand("RETR", this.remoteFile);
-              while (base.l.GetTimeoutValue() == 0)
+              while (base.l.GetTimeoutValue() != 0)
                 this.WaitRemaining();
               break;
             case 5:
@@ -1802,7 +1802,7 @@ namespace QuadeRix
                   this.SendFtpCommand("STOU", this.remoteFile);
                   break;
               }
-              while (base.l.GetTimeoutValue() == 0)
+              while (base.l.GetTimeoutValue() != 0)
                 this.WaitRemaining();
               break;
             case 6:
@@ -1819,7 +1819,7 @@ namespace QuadeRix
                 base.l.SetStage(this.useMlsd ? 6 : 4);
                 this.OpenDataConnection();
                 this.SendFtpCommand(this.useMlsd ? "MLSD" : "NLST", this.remoteFile);
-                while (base.l.GetTimeoutValue() == 0)
+                while (base.l.GetTimeoutValue() != 0)
                   this.WaitRemaining();
               }
               else
@@ -1836,7 +1836,7 @@ namespace QuadeRix
                 base.l.SetStage(this.useMlsd ? 6 : 5);
                 this.OpenDataConnection();
                 this.SendFtpCommand(this.useMlsd ? "MLSD" : "LIST", this.remoteFile);
-                while (base.l.GetTimeoutValue() == 0)
+                while (base.l.GetTimeoutValue() != 0)
                   this.WaitRemaining();
               }
               else
@@ -1919,7 +1919,7 @@ namespace QuadeRix
               this.WaitRemaining();
             base.l.c(false, false);
             base.l.HasPendingWrite();
-            while (base.l.GetTimeoutValue() == 0)
+            while (base.l.GetTimeoutValue() != 0)
               this.WaitRemaining();
           }
           finally

@@ -248,8 +248,9 @@ namespace QuadeRix
 
       SetSettingsObject(settings);
 
-      // Without a listener, the SSL start mode is forced to 0, which UpdateState later maps to 1.
-      if (!hasListener)
+      // A listener of the SSL events makes an SSL connection: the start mode becomes 0, which
+      // UpdateState later maps to 1; without one the connection stays plain (3).
+      if (hasListener)
       {
         state.Size = 0;
       }

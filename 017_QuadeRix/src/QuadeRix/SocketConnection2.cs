@@ -666,15 +666,15 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Starts sending the buffered data.</summary>
+		/// Starts receiving into the free space of the buffer (ConfirmRead takes what came).</summary>
 		public override void OnStart()
 		{
 			if (!hasConnected) return;
 			int pending = GetFreeSpace();
-			// Nothing is sent unless a send is allowed (hasConnected) and bytes are pending;
-			// hasConnected is cleared so only one BeginSend is outstanding until OnSendCompleted
+			// Nothing is received unless receiving is on (hasConnected) and the buffer has room;
+			// hasConnected is cleared so only one BeginReceive is outstanding until OnSendCompleted
 			// confirms it.
-			if (pending <= 0) return; // nothing to send.
+			if (pending <= 0) return; // no room.
 			hasConnected = false;
 			object data = buffer;
 			int offset = writeIndex;
@@ -697,10 +697,10 @@ namespace QuadeRix
 				offset = 0;
 				pending = handlerBuffer.Length;
 			}
-			// Do Send.
+			// Do Receive.
 			try
 			{
-				socket.BeginSend((byte[])data, offset, pending, SocketFlags.None, sendCallback, socket);
+				socket.BeginReceive((byte[])data, offset, pending, SocketFlags.None, sendCallback, socket);
 			}
 			catch (Exception ex)
 			{
@@ -1207,7 +1207,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Callback when an asynchronous send finishes.</summary>
+		/// Callback when an asynchronous receive finishes.</summary>
 		private void OnSendCompleted(IAsyncResult result)
 		{
 			lock (G)
@@ -1235,7 +1235,7 @@ namespace QuadeRix
 				int sent = 0;
 				try
 				{
-					sent = socket.EndSend(result);
+					sent = socket.EndReceive(result);
 				}
 				catch (Exception ex)
 				{

@@ -16,7 +16,7 @@ namespace QuadeRix
 {
 	internal class SshClientSession : SshTransport
 	{
-		private MelmeTro.src.databaseTemplate_rsd.TemplateEntry settings;
+		private MelmeTro.src.databaseTemplate_rsd.TemplateEntry settings = new MelmeTro.src.databaseTemplate_rsd.TemplateEntry();
 
 		private CertificateRecord trustedHostKey;
 
