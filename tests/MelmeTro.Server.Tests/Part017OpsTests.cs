@@ -408,5 +408,42 @@ namespace MelmeTro.Server.Tests
                 Call("portDeletePort", "portid", port);
             }
         }
+
+        /// <summary>
+        /// 017's XML operations: a document written through a write handle (elements, an attribute
+        /// that needs escaping, a namespaced element, a comment) reads back through a read handle
+        /// by DOM search and DOM get; a closed handle is refused.
+        /// </summary>
+        [Fact]
+        public void AnXmlDocumentIsWrittenAndReadThroughHandles()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "part017xml-" + unique + ".xml");
+            try
+            {
+                string writer = Call("xmlOpen", "uri", file, "mode", "WRITE").Items.Single()["handle"];
+                Call("xmlPut", "handle", writer, "type", "ELEMENT", "name", "root");
+                Call("xmlPut", "handle", writer, "type", "ATTRIBUTE", "name", "version", "value", "2&3");
+                Call("xmlPut", "handle", writer, "name", "item", "value", "alpha");
+                Call("xmlPut", "handle", writer, "name", "item", "value", "beta");
+                Call("xmlPut", "handle", writer, "name", "p:x", "value", "1", "namespace", "urn:x");
+                Call("xmlPut", "handle", writer, "type", "COMMENT", "value", "note");
+                Call("xmlPut", "handle", writer, "type", "ENDELEMENT", "name", "root");
+                Assert.Null(Call("xmlClose", "handle", writer).ErrorMessage);
+                var written = new System.Xml.XmlDocument();
+                written.Load(file);
+                Assert.Equal("urn:x", written.DocumentElement.LastChild.PreviousSibling.NamespaceURI);
+
+                string reader = Call("xmlOpen", "uri", file).Items.Single()["handle"];
+                Assert.Equal(new[] { "/root/item[1]", "/root/item[2]" }, Call("xmlDOMSearch", "handle", reader, "xpath", "/root/item").Items.Select(i => i["xpath"]).ToArray());
+                Assert.Equal(new[] { "alpha", "beta" }, Call("xmlDOMGet", "handle", reader, "repeatelement", "/root/item", "map:name", ".").Items.Select(i => i["name"]).ToArray());
+                Assert.Equal("2&3", Call("xmlDOMGet", "handle", reader, "map:v", "/root/@version").Items.Single()["v"]);
+                Assert.Null(Call("xmlClose", "handle", reader).ErrorMessage);
+                Assert.Contains("is invalid", Call("xmlDOMSearch", "handle", reader, "xpath", "/root/item").ErrorMessage);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

@@ -198,7 +198,7 @@ namespace QuadeRix {
 				for (int i = 0; i < names.CountItems(); i++) {
 					object name = names.PeekAt(i);
 					object value = i < values.CountItems() ? values.PeekAt(i) : null;
-					object namespc = i < namespaces.CountItems() ? namespaces.PeekAt(i) : null;
+					object namespc = i < namespaces.CountItems() ? namespaces.PeekAt(i) : "";
 					
 					if (type == WriteElement) {
 						if (value == null) {

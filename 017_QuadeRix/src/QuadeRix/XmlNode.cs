@@ -25,7 +25,7 @@ namespace QuadeRix
         private NodeName nodeName;
         
         // holds the header (first) and end (last) nodes of the Children property
-        private XmlEncryptor.EncryptionState links;
+        private XmlEncryptor.EncryptionState links = new XmlEncryptor.EncryptionState();
         #endregion
         #region constructors
         /// <summary>

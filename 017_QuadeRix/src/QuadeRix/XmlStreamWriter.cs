@@ -628,7 +628,7 @@ namespace QuadeRix
                 if (!attribute.IsDefault())
                 {
                     attribute.SetDefault(true);
-                    WriteLiteral("");
+                    WriteLiteral(" xmlns");
                     if (EncodeStream.GetStringLength(attribute.GetName(), 598, 609) > 0)
                     {
                         WriteLiteral(PathAndCryptoSupport.Concat2(":", attribute.GetName(), 604, 635));
