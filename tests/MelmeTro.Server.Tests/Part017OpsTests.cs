@@ -387,5 +387,99 @@ namespace MelmeTro.Server.Tests
                 File.Delete(path);
             }
         }
+
+        /// <summary>
+        /// The FTP port's test connection logs on to an FTP server on 127.0.0.1 with the port's user
+        /// and password and logs off; a refused password comes back as the item's error. The
+        /// server here answers the logon commands as an FTP server does and records them.
+        /// </summary>
+        [Fact]
+        public void AnFtpPortTestsItsConnection()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var commands = new List<string>();
+            var server = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var client = listener.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var reader = new StreamReader(stream);
+                            var writer = new StreamWriter(stream) { NewLine = "\r\n", AutoFlush = true };
+                            writer.WriteLine("220 ready");
+                            for (string line; (line = reader.ReadLine()) != null;)
+                            {
+                                lock (commands) commands.Add(line);
+                                string verb = line.Split(' ')[0].ToUpperInvariant();
+                                writer.WriteLine(verb == "USER" ? "331 Password required." : verb == "PASS" ? (line == "PASS secret" ? "230 Logged in." : "530 Login incorrect.")
+                                    : verb == "QUIT" ? "221 Goodbye." : "502 Not implemented.");
+                                if (verb == "QUIT") break;
+                            }
+                        }
+                }
+                catch (Exception)
+                {
+                }
+            }) { IsBackground = true };
+            server.Start();
+
+            string port = "f" + unique;
+            Call("portCreatePort", "portid", port, "porttype", "FTP");
+            try
+            {
+                string remotePort = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port.ToString();
+                Call("portSetPort", "portid", port, "remotehost", "127.0.0.1", "remoteport", remotePort, "ssluser", "alice", "sslpassword", "secret", "timeout", "10");
+                Assert.DoesNotContain(Call("ftpportTestConnection", "portid", port).Items, i => i.ContainsKey("errormessage"));
+                lock (commands) Assert.Equal(new[] { "USER alice", "PASS secret", "QUIT" }, commands.ToArray());
+
+                Call("portSetPort", "portid", port, "sslpassword", "wrong");
+                Assert.Contains("530 Login incorrect", Call("ftpportTestConnection", "portid", port).Items.Single()["errormessage"]);
+            }
+            finally
+            {
+                listener.Stop();
+                Call("portDeletePort", "portid", port);
+            }
+        }
+
+        /// <summary>
+        /// 017's XML operations: a document written through a write handle (elements, an attribute
+        /// that needs escaping, a namespaced element, a comment) reads back through a read handle
+        /// by DOM search and DOM get; a closed handle is refused.
+        /// </summary>
+        [Fact]
+        public void AnXmlDocumentIsWrittenAndReadThroughHandles()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "part017xml-" + unique + ".xml");
+            try
+            {
+                string writer = Call("xmlOpen", "uri", file, "mode", "WRITE").Items.Single()["handle"];
+                Call("xmlPut", "handle", writer, "type", "ELEMENT", "name", "root");
+                Call("xmlPut", "handle", writer, "type", "ATTRIBUTE", "name", "version", "value", "2&3");
+                Call("xmlPut", "handle", writer, "name", "item", "value", "alpha");
+                Call("xmlPut", "handle", writer, "name", "item", "value", "beta");
+                Call("xmlPut", "handle", writer, "name", "p:x", "value", "1", "namespace", "urn:x");
+                Call("xmlPut", "handle", writer, "type", "COMMENT", "value", "note");
+                Call("xmlPut", "handle", writer, "type", "ENDELEMENT", "name", "root");
+                Assert.Null(Call("xmlClose", "handle", writer).ErrorMessage);
+                var written = new System.Xml.XmlDocument();
+                written.Load(file);
+                Assert.Equal("urn:x", written.DocumentElement.LastChild.PreviousSibling.NamespaceURI);
+
+                string reader = Call("xmlOpen", "uri", file).Items.Single()["handle"];
+                Assert.Equal(new[] { "/root/item[1]", "/root/item[2]" }, Call("xmlDOMSearch", "handle", reader, "xpath", "/root/item").Items.Select(i => i["xpath"]).ToArray());
+                Assert.Equal(new[] { "alpha", "beta" }, Call("xmlDOMGet", "handle", reader, "repeatelement", "/root/item", "map:name", ".").Items.Select(i => i["name"]).ToArray());
+                Assert.Equal("2&3", Call("xmlDOMGet", "handle", reader, "map:v", "/root/@version").Items.Single()["v"]);
+                Assert.Null(Call("xmlClose", "handle", reader).ErrorMessage);
+                Assert.Contains("is invalid", Call("xmlDOMSearch", "handle", reader, "xpath", "/root/item").ErrorMessage);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
