@@ -179,7 +179,7 @@ namespace MelmeTro.Server.Tests
         }
 
         [Fact]
-        public void HttpPostSendsThePostdataUnderItsContentTypeOrTheParamsFormEncoded()
+        public void HttpPostSendsThePostdataUnderItsContentTypeOrTheParamsFormEncodedOrAsFormDataWithFiles()
         {
             using (var server = new EchoServer())
             {
@@ -187,6 +187,19 @@ namespace MelmeTro.Server.Tests
                 Assert.Equal("POST /in a=b+c", Call("httpPost", "url", server.Url + "in", "paramname", "a", "paramvalue", "b c").Item["http:content"]);
                 Assert.Equal("POST text/xml |  |  | <a x='1'/>", server.Seen[0]);
                 Assert.Equal("POST application/x-www-form-urlencoded |  |  | a=b+c", server.Seen[1]);
+                // A form-data post sends a file:/// value as a file part.
+                string file = Path.GetTempFileName();
+                try
+                {
+                    File.WriteAllText(file, "file body");
+                    Assert.Null(Call("httpPost", "url", server.Url + "in", "paramname", "doc", "paramvalue", "file:///" + file, "formencoding", "FORMDATA").Error);
+                    Assert.StartsWith("POST multipart/form-data; boundary=", server.Seen[2]);
+                    Assert.Contains("name=\"doc\"; filename=\"" + file + "\"\r\nContent-Type: application/octet-stream\r\n\r\nfile body\r\n", server.Seen[2]);
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
             }
         }
 

@@ -1178,6 +1178,12 @@ namespace QuadeRix {
                             multipart = ResizeArray(multipart, multipart.Length + fields.Length);
                             CopyArray(fields, multipart, offset);
                         }
+                        // The file parts UploadFile added (a form-data post's file:/// values) follow the fields.
+                        if (this.uploadData != null && this.uploadData.Length > 0) {
+                            offset = multipart.Length;
+                            multipart = ResizeArray(multipart, multipart.Length + this.uploadData.Length);
+                            CopyArray(this.uploadData, multipart, offset);
+                        }
                         offset = multipart.Length;
                         multipart = ResizeArray(multipart, offset + 2);
                         // The bytes 45, 45 are "--". Put after the last delimiter, they mark the
