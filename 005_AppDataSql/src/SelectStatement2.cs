@@ -103,6 +103,18 @@ namespace App.Data.Sql
                     builder.Append(" WHERE ");
                     this.AppendWhere(builder, formatter);
                 }
+                if (this.GroupByColumns.CountItems() > 0)
+                {
+                    builder.Append(" GROUP BY ");
+                    for (i = 0; i < this.GroupByColumns.CountItems(); i++)
+                    {
+                        if (i > 0)
+                        {
+                            builder.Append(", ");
+                        }
+                        builder.Append(formatter.FormatName(this.GroupByColumns.GetAt(i).Text));
+                    }
+                }
                 // The ORDER BY entries collected by ParseOrderBy are held in FromItems, and each
                 // is written as name and direction, for example "Price DESC, Name ASC".
                 if (this.FromItems.CountItems() > 0)
@@ -115,18 +127,6 @@ namespace App.Data.Sql
                             builder.Append(", ");
                         }
                         builder.Append(formatter.FormatName(this.FromItems.GetAt(i).Name)).Append(" ").Append(this.GetDirectionText(this.FromItems.GetAt(i).ColumnType));
-                    }
-                }
-                if (this.GroupByColumns.CountItems() > 0)
-                {
-                    builder.Append(" GROUP BY ");
-                    for (i = 0; i < this.GroupByColumns.CountItems(); i++)
-                    {
-                        if (i > 0)
-                        {
-                            builder.Append(", ");
-                        }
-                        builder.Append(formatter.FormatName(this.GroupByColumns.GetAt(i).Text));
                     }
                 }
                 // LIMIT is written only if it was not already written as TOP and the formatter

@@ -1,4 +1,5 @@
 using System;
+using System.Data.RSSBus.Excel;
 using App.Data.Sql;
 using Xunit;
 
@@ -18,6 +19,35 @@ namespace MelmeTro.Server.Tests
                 Parse("SELECT Name, Age FROM Sheet1 WHERE Age > 30 AND Name = 'Bob' LIMIT 5"));
             Assert.Equal("SELECT * FROM [Sheet1] WHERE ([Age] >= 30) ORDER BY [Name] DESC LIMIT 2,5",
                 Parse("SELECT * FROM [Sheet1] WHERE Age >= 30 ORDER BY Name DESC LIMIT 2, 5"));
+        }
+
+        // The provider's dialect takes ORDER BY before GROUP BY; the SQL written for the database
+        // puts GROUP BY first, as the database needs it.
+        [Fact]
+        public void GroupedSelectThroughTheProviderGivesTheGroupsInOrder()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                foreach (string item in new[] { "pen", "ink", "pen" })
+                    Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", item, "cell", "qty", "value", "1");
+                using (ExcelConnection connection = new ExcelConnection("Excel File=" + file))
+                {
+                    connection.Open();
+                    ExcelCommand command = connection.CreateCommand();
+                    command.CommandText = "SELECT item, COUNT(*) AS n FROM Sheet1 ORDER BY item DESC GROUP BY item LIMIT 5";
+                    string rows = "";
+                    using (ExcelDataReader reader = command.ExecuteReader())
+                        while (reader.Read())
+                            rows += reader.GetString(0) + "=" + Convert.ToInt32(reader[1]) + ";";
+                    Assert.Equal("pen=2;ink=1;", rows);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
         }
 
         [Fact]
