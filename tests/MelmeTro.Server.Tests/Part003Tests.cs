@@ -18,21 +18,27 @@ namespace MelmeTro.Server.Tests
     /// </summary>
     public class Part003Tests : IDisposable
     {
-        private readonly MetadataWorkspace workspace = new MetadataWorkspace();
+        private readonly MetadataWorkspace workspace;
         private readonly EntitySet people;
         private readonly SQLiteConnection connection = new SQLiteConnection("Data Source=:memory:");
 
         public Part003Tests()
         {
+            workspace = StoreModel("people", new[] { "id", "name" }, out people);
+            connection.Open();
+            Run("CREATE TABLE people (id INTEGER, name TEXT)", null);
+            Run("INSERT INTO people (id, name) VALUES (1, 'Ann'), (2, 'Bob')", null);
+        }
+
+        /// <summary>The store metadata of one table, whose first column is its Int32 key and the others strings.</summary>
+        internal static MetadataWorkspace StoreModel(string table, string[] columns, out EntitySet people)
+        {
+            MetadataWorkspace workspace = new MetadataWorkspace();
             // Entity Framework loads this metadata from a store schema; Mono's System.Data.Entity holds no schema
             // definitions to read one with, so the test makes the store metadata of one table as the loader would.
-            var members = new EdmMember[]
-            {
-                Tree<EdmProperty>("id", TypeUsage.CreateDefaultTypeUsage(PrimitiveType.GetEdmPrimitiveType(PrimitiveTypeKind.Int32))),
-                Tree<EdmProperty>("name", TypeUsage.CreateDefaultTypeUsage(PrimitiveType.GetEdmPrimitiveType(PrimitiveTypeKind.String))),
-            };
-            EntityType person = Tree<EntityType>("person", "Store", DataSpace.SSpace, new[] { "id" }, members);
-            people = Tree<EntitySet>("people", "main", "people", null, person);
+            EdmMember[] members = columns.Select((c, i) => (EdmMember)Tree<EdmProperty>(c, TypeUsage.CreateDefaultTypeUsage(PrimitiveType.GetEdmPrimitiveType(i == 0 ? PrimitiveTypeKind.Int32 : PrimitiveTypeKind.String)))).ToArray();
+            EntityType person = Tree<EntityType>("row", "Store", DataSpace.SSpace, new[] { columns[0] }, members);
+            people = Tree<EntitySet>(table, "main", table, null, person);
             EntityContainer container = Tree<EntityContainer>("StoreContainer", DataSpace.SSpace);
             typeof(EntityContainer).GetMethod("AddEntitySetBase", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(container, new object[] { people });
             typeof(GlobalItem).GetMethod("SetReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(container, null);
@@ -46,9 +52,7 @@ namespace MelmeTro.Server.Tests
             mapping.GetType().GetField("m_edmCollection", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(mapping, model);
             mapping.GetType().GetField("m_storeItemCollection", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(mapping, store);
             workspace.RegisterItemCollection(mapping);
-            connection.Open();
-            Run("CREATE TABLE people (id INTEGER, name TEXT)", null);
-            Run("INSERT INTO people (id, name) VALUES (1, 'Ann'), (2, 'Bob')", null);
+            return workspace;
         }
 
         public void Dispose()
@@ -68,7 +72,7 @@ namespace MelmeTro.Server.Tests
         }
 
         // Entity Framework makes its command trees and metadata itself (their constructors are internal): the test makes them the same way.
-        private static T Tree<T>(params object[] arguments)
+        internal static T Tree<T>(params object[] arguments)
         {
             return (T)Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, arguments, null);
         }

@@ -1,4 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Data.Common.CommandTrees;
+using System.Data.Common.CommandTrees.ExpressionBuilder;
+using System.Data.Metadata.Edm;
 using System.Data.RSSBus.Excel;
 using App.Data.Sql;
 using Xunit;
@@ -42,6 +47,39 @@ namespace MelmeTro.Server.Tests
                         while (reader.Read())
                             rows += reader.GetString(0) + "=" + Convert.ToInt32(reader[1]) + ";";
                     Assert.Equal("pen=2;ink=1;", rows);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
+        // Entity Framework finds the provider services through the provider factory; a command tree
+        // over a sheet becomes an ExcelCommand whose statement reads the workbook's rows.
+        [Fact]
+        public void EntityFrameworkTreeRunsAsAnExcelCommand()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
+                using (ExcelConnection connection = new ExcelConnection("Excel File=" + file))
+                {
+                    DbProviderServices services = DbProviderServices.GetProviderServices(connection);
+                    Assert.Same(ExcelProviderServices.Instance, services);
+                    EntitySet sheet;
+                    MetadataWorkspace workspace = Part003Tests.StoreModel("Sheet1", new[] { "ID", "item", "qty" }, out sheet);
+                    DbExpressionBinding binding = sheet.Scan().BindAs("s");
+                    DbExpressionBinding filtered = binding.Filter(binding.Variable.Property("item").Equal(DbExpression.FromString("ink"))).BindAs("f");
+                    DbExpression projection = filtered.Project(DbExpressionBuilder.NewRow(new[] { new KeyValuePair<string, DbExpression>("q", filtered.Variable.Property("qty")) }));
+                    DbCommand command = services.CreateCommandDefinition(Part003Tests.Tree<DbQueryCommandTree>(workspace, DataSpace.SSpace, projection, false)).CreateCommand();
+                    Assert.IsType<ExcelCommand>(command);
+                    command.Connection = connection;
+                    connection.Open();
+                    Assert.Equal("5", Convert.ToString(command.ExecuteScalar()));
                 }
             }
             finally

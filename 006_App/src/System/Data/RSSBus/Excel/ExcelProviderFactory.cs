@@ -62,8 +62,8 @@ namespace System.Data.RSSBus.Excel
 		{
 			if (serviceType == DbProviderServicesType)
 			{
-				// Throws if the Entities assembly is not available, instead of returning null.
-				var assembly = Assembly.Load("System.Data.RSSBus.Excel.Entities, Version=1.0.0.40, Culture=neutral, PublicKeyToken=cdc168f89cffe9cf");
+				// The provider services are built into this library.
+				var assembly = typeof(ExcelProviderFactory).Assembly;
 
 				var providerType = assembly.GetType("System.Data.RSSBus.Excel.ExcelProviderServices");
 				if (providerType != null)
