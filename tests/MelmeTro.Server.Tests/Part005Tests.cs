@@ -1,4 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Data.Common.CommandTrees;
+using System.Data.Common.CommandTrees.ExpressionBuilder;
+using System.Data.Metadata.Edm;
+using System.Data.RSSBus.Excel;
 using App.Data.Sql;
 using Xunit;
 
@@ -18,6 +24,68 @@ namespace MelmeTro.Server.Tests
                 Parse("SELECT Name, Age FROM Sheet1 WHERE Age > 30 AND Name = 'Bob' LIMIT 5"));
             Assert.Equal("SELECT * FROM [Sheet1] WHERE ([Age] >= 30) ORDER BY [Name] DESC LIMIT 2,5",
                 Parse("SELECT * FROM [Sheet1] WHERE Age >= 30 ORDER BY Name DESC LIMIT 2, 5"));
+        }
+
+        // The provider's dialect takes ORDER BY before GROUP BY; the SQL written for the database
+        // puts GROUP BY first, as the database needs it.
+        [Fact]
+        public void GroupedSelectThroughTheProviderGivesTheGroupsInOrder()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                foreach (string item in new[] { "pen", "ink", "pen" })
+                    Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", item, "cell", "qty", "value", "1");
+                using (ExcelConnection connection = new ExcelConnection("Excel File=" + file))
+                {
+                    connection.Open();
+                    ExcelCommand command = connection.CreateCommand();
+                    command.CommandText = "SELECT item, COUNT(*) AS n FROM Sheet1 ORDER BY item DESC GROUP BY item LIMIT 5";
+                    string rows = "";
+                    using (ExcelDataReader reader = command.ExecuteReader())
+                        while (reader.Read())
+                            rows += reader.GetString(0) + "=" + Convert.ToInt32(reader[1]) + ";";
+                    Assert.Equal("pen=2;ink=1;", rows);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
+        // Entity Framework finds the provider services through the provider factory; a command tree
+        // over a sheet becomes an ExcelCommand whose statement reads the workbook's rows.
+        [Fact]
+        public void EntityFrameworkTreeRunsAsAnExcelCommand()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
+                using (ExcelConnection connection = new ExcelConnection("Excel File=" + file))
+                {
+                    DbProviderServices services = DbProviderServices.GetProviderServices(connection);
+                    Assert.Same(ExcelProviderServices.Instance, services);
+                    EntitySet sheet;
+                    MetadataWorkspace workspace = Part003Tests.StoreModel("Sheet1", new[] { "ID", "item", "qty" }, out sheet);
+                    DbExpressionBinding binding = sheet.Scan().BindAs("s");
+                    DbExpressionBinding filtered = binding.Filter(binding.Variable.Property("item").Equal(DbExpression.FromString("ink"))).BindAs("f");
+                    DbExpression projection = filtered.Project(DbExpressionBuilder.NewRow(new[] { new KeyValuePair<string, DbExpression>("q", filtered.Variable.Property("qty")) }));
+                    DbCommand command = services.CreateCommandDefinition(Part003Tests.Tree<DbQueryCommandTree>(workspace, DataSpace.SSpace, projection, false)).CreateCommand();
+                    Assert.IsType<ExcelCommand>(command);
+                    command.Connection = connection;
+                    connection.Open();
+                    Assert.Equal("5", Convert.ToString(command.ExecuteScalar()));
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
         }
 
         [Fact]
