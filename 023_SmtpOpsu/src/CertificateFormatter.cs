@@ -1,6 +1,17 @@
 using System;
 using System.IO;
 using System.Security.Cryptography;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Asn1.X9;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Operators;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 
 namespace SmtpOpsu
 {
@@ -330,6 +341,228 @@ namespace SmtpOpsu
                 }
             }
             return data;
+        }
+
+        /// <summary>
+        /// An SSH public key line: the key type (group 1), then the base64 key body (group 6) and
+        /// an optional comment (group 7).
+        /// </summary>
+        internal static RegexPattern G = new RegexPattern("((ssh-(rsa|dss))|(ecdsa-sha2-nistp\\d+)|(ssh-ed25519)) ([a-zA-Z0-9+/]+={0,2})(?: (.*))?", 6);
+
+        /// <summary>The extensions of a certificate as Attachment entries (OID, DER value, critical flag).</summary>
+        internal static ExtendedArrayList mu(ExtensionListEncoder extensions)
+        {
+            ExtendedArrayList list = new ExtendedArrayList();
+            X509Extensions all = X509Extensions.GetInstance(Asn1Object.FromByteArray(extensions.GetContentBytes()));
+            foreach (DerObjectIdentifier oid in all.ExtensionOids)
+            {
+                X509Extension extension = all.GetExtension(oid);
+                list.AddItem(new Attachment(oid.Id, extension.Value.GetOctets(), extension.IsCritical));
+            }
+            return list;
+        }
+
+        /// <summary>The extensions an extension request attribute (PKCS#9 extensionRequest) of a request asks for.</summary>
+        internal static FrameStream mx(SetOfAttributeValues attributes)
+        {
+            ExtensionListEncoder extensions = new ExtensionListEncoder();
+            Asn1Set set = Asn1Set.GetInstance(Asn1Object.FromByteArray(attributes.GetContentBytes()));
+            foreach (Asn1Encodable item in set)
+            {
+                AttributePkcs attribute = AttributePkcs.GetInstance(item);
+                if (attribute.AttrType.Id == "1.2.840.113549.1.9.14" && attribute.AttrValues.Count > 0)
+                {
+                    extensions.DecodeExact(attribute.AttrValues[0].GetDerEncoded());
+                }
+            }
+            return extensions;
+        }
+
+        /// <summary>A distinguished name as text, most specific part first ("CN=..., O=...").</summary>
+        internal static string r(RdnSequence name)
+        {
+            return NormalizeName(X509Name.GetInstance(Asn1Object.FromByteArray(name.GetContentBytes())).ToString(true, X509Name.DefaultSymbols));
+        }
+
+        /// <summary>A distinguished name from its text, most specific part first.</summary>
+        internal static RdnSequence W(string name)
+        {
+            RdnSequence sequence = new RdnSequence();
+            sequence.DecodeExact(new X509Name(true, name).GetDerEncoded());
+            return sequence;
+        }
+
+        /// <summary>The key algorithm of a public key as the stores name it (RSA_RSA, X957_DSA, IdEcPublicKey), else its OID's name.</summary>
+        internal static string mA(PublicKeyInfo key)
+        {
+            string oid = key.algorithmId.Identifier.Oid;
+            return oid == "1.2.840.113549.1.1.1" ? "RSA_RSA" : oid == "1.2.840.10040.4.1" ? "X957_DSA" : oid == "1.2.840.10045.2.1" ? "IdEcPublicKey" : ms(oid);
+        }
+
+        /// <summary>The size of a public key in bits (RSA modulus, DSA prime, EC field).</summary>
+        internal static int mE(PublicKeyInfo key)
+        {
+            AsymmetricKeyParameter parameters = PublicKeyFactory.CreateKey(key.GetContentBytes());
+            if (parameters is RsaKeyParameters)
+            {
+                return ((RsaKeyParameters)parameters).Modulus.BitLength;
+            }
+            if (parameters is DsaPublicKeyParameters)
+            {
+                return ((DsaPublicKeyParameters)parameters).Parameters.P.BitLength;
+            }
+            return parameters is ECPublicKeyParameters ? ((ECPublicKeyParameters)parameters).Parameters.Curve.FieldSize : 0;
+        }
+
+        /// <summary>A public key as the key factories make it (RSA, DSA or EC); null for another algorithm.</summary>
+        internal static IEncodableKey mL(PublicKeyInfo key)
+        {
+            AsymmetricKeyParameter parameters = PublicKeyFactory.CreateKey(key.GetContentBytes());
+            if (parameters is RsaKeyParameters)
+            {
+                RsaKeyParameters rsa = (RsaKeyParameters)parameters;
+                return new RsaKeyFactory().CreatePublicKey(new RsaPublicKeySpec(ToBigNum(rsa.Modulus), ToBigNum(rsa.Exponent)));
+            }
+            if (parameters is DsaPublicKeyParameters)
+            {
+                DsaPublicKeyParameters dsa = (DsaPublicKeyParameters)parameters;
+                return new DsaKeyFactory().CreatePublicKey(new DsaKeySpec(ToBigNum(dsa.Y), ToBigNum(dsa.Parameters.P), ToBigNum(dsa.Parameters.Q), ToBigNum(dsa.Parameters.G)));
+            }
+            if (parameters is ECPublicKeyParameters)
+            {
+                string curve = DerObjectIdentifier.GetInstance(Asn1Object.FromByteArray(key.algorithmId.Parameters.GetContentBytes())).Id;
+                byte[] point = ((ECPublicKeyParameters)parameters).Q.GetEncoded(false);
+                return new EcKeyFactory().CreatePublicKey(new EcPublicKeySpec(EcKeyBase.DecodePublicPoint(point, curve), EcKeyBase.LookupCurve(curve)));
+            }
+            return null;
+        }
+
+        /// <summary>A public key as PEM text, labelled by its algorithm (RSA, DSA or EC PUBLIC KEY).</summary>
+        internal static string mK(PublicKeyInfo key)
+        {
+            IEncodableKey publicKey = mL(key);
+            string algorithm = mA(key);
+            string label = algorithm == "RSA_RSA" ? "RSA" : algorithm == "X957_DSA" ? "DSA" : "EC";
+            return publicKey == null ? "" : CertificateCodec.DecodeDefault(CertificateCodec.ExtractPemBlock(publicKey.Encode(), label + " PUBLIC KEY"));
+        }
+
+        /// <summary>True when the certificate is signed by the key of the candidate issuer.</summary>
+        internal static bool L(CertificateSet certificate, Certificate issuer)
+        {
+            return A(certificate.GetContentBytes(), issuer.GetData());
+        }
+
+        /// <summary>
+        /// Decrypts a PKCS#8 body under PBES2: the key from PBKDF2 (HMAC-SHA1) over the password,
+        /// salt and iteration count, the cipher DES-EDE3-CBC with the IV given.
+        /// </summary>
+        internal static byte[] r(byte[] data, string password, string algorithm, byte[] salt, bool zeroIv, string prf, int iterations, byte[] iv)
+        {
+            if (!CertificateCodec.EqualsIgnoreCase(algorithm, "DES-EDE3-CBC") || !CertificateCodec.EqualsIgnoreCase(prf, "hmacsha1"))
+            {
+                throw new SmtpException(271, "Cannot open certificate store: unknown algorithm identifer \"" + algorithm + "\".");
+            }
+            try
+            {
+                byte[] key = new Rfc2898DeriveBytes(CertificateCodec.EncodeDefault(password), salt, iterations).GetBytes(24);
+                using (TripleDES cipher = TripleDES.Create())
+                {
+                    cipher.Mode = CipherMode.CBC;
+                    cipher.Padding = PaddingMode.PKCS7;
+                    return cipher.CreateDecryptor(key, zeroIv ? new byte[8] : iv).TransformFinalBlock(data, 0, data.Length);
+                }
+            }
+            catch (CryptographicException ex)
+            {
+                throw new SmtpException(ex, 271, "Cannot open certificate store: could not decrypt data (" + ex.Message + ").");
+            }
+        }
+
+        /// <summary>The key pair of an RSA private key and its public key.</summary>
+        internal static AsymmetricCipherKeyPair H(EcPublicParams privateKey, EcParamsSet publicKey)
+        {
+            return new AsymmetricCipherKeyPair(new RsaKeyParameters(false, ToBig(publicKey.FirstPart()), ToBig(publicKey.PublicExponent())),
+                new RsaKeyParameters(true, ToBig(privateKey.FirstPart()), ToBig(privateKey.SecondPart())));
+        }
+
+        /// <summary>The key pair of a DSA private key and its public key.</summary>
+        internal static AsymmetricCipherKeyPair k(DsaKeyContainer privateKey, DsaPublicKeyInfo publicKey)
+        {
+            CertificateInfo domain = publicKey.DomainParameters();
+            DsaParameters parameters = new DsaParameters(ToBig(domain.P()), ToBig(domain.Q()), ToBig(domain.G()));
+            return new AsymmetricCipherKeyPair(new DsaPublicKeyParameters(ToBig(publicKey.PublicValue()), parameters), new DsaPrivateKeyParameters(ToBig(privateKey.PrivateValue()), parameters));
+        }
+
+        /// <summary>The key pair of an EC private key and its public key, on the named curve of the key's parameters.</summary>
+        internal static AsymmetricCipherKeyPair O(DsaPublicParams privateKey, DsaParamsSet publicKey)
+        {
+            DerObjectIdentifier curve = new DerObjectIdentifier(EcCurveTable.v(EcKeyBase.GetCurveId(publicKey.Params())));
+            ECNamedDomainParameters parameters = new ECNamedDomainParameters(curve, ECNamedCurveTable.GetByOid(curve));
+            Org.BouncyCastle.Math.EC.ECPoint point = parameters.Curve.CreatePoint(ToBig(publicKey.Point().AffineX()), ToBig(publicKey.Point().AffineY()));
+            return new AsymmetricCipherKeyPair(new ECPublicKeyParameters(point, parameters), new ECPrivateKeyParameters(ToBig(privateKey.PrivateValue()), parameters));
+        }
+
+        /// <summary>
+        /// A certificate for a key pair: the subject given, valid from offsetDays (from now) for
+        /// validDays, signed with the pair's private key under the hash named (self-signed; the
+        /// issuer is not used to sign), with the extensions given (Attachment entries).
+        /// </summary>
+        internal static CertificateSet o(object keyPair, string subject, int serial, int offsetDays, int validDays, Certificate issuer, ExtendedArrayList extensions, string hashName)
+        {
+            AsymmetricCipherKeyPair pair = (AsymmetricCipherKeyPair)keyPair;
+            X509V3CertificateGenerator generator = new X509V3CertificateGenerator();
+            X509Name name = new X509Name(true, subject);
+            generator.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.ValueOf(serial));
+            generator.SetIssuerDN(name);
+            generator.SetSubjectDN(name);
+            generator.SetNotBefore(DateTime.UtcNow.AddDays(offsetDays));
+            generator.SetNotAfter(DateTime.UtcNow.AddDays(offsetDays + validDays));
+            generator.SetPublicKey(pair.Public);
+            for (int i = 0; extensions != null && i < extensions.GetSize(); i++)
+            {
+                Attachment extension = (Attachment)extensions.ItemAt(i);
+                generator.AddExtension(extension.GetName2(), extension.IsEmbedded(), Asn1Object.FromByteArray(extension.GetData()));
+            }
+            string hash = (hashName ?? "SHA1").Replace("-", "").ToUpper();
+            string algorithm = pair.Private is RsaKeyParameters ? "RSA" : pair.Private is DsaKeyParameters ? "DSA" : "ECDSA";
+            CertificateSet certificate = new CertificateSet();
+            certificate.DecodeExact(generator.Generate(new Asn1SignatureFactory(hash + "WITH" + algorithm, pair.Private)).GetEncoded());
+            return certificate;
+        }
+
+        /// <summary>
+        /// A PKCS#12 store under the password given, holding a new RSA key of keyBits bits and a
+        /// certificate for it (o) with the subject, serial, validity and extensions given.
+        /// </summary>
+        internal static byte[] D(string subject, int serial, string password, int offsetDays, int validDays, Certificate issuer, MessageData info, ExtendedArrayList extensions, int keyBits, string hashName)
+        {
+            RsaKeyPairGenerator keys = new RsaKeyPairGenerator();
+            keys.Init(new KeyGenerationParameters(new SecureRandom(), keyBits > 0 ? keyBits : 1024));
+            AsymmetricCipherKeyPair pair = keys.GenerateKeyPair();
+            CertificateSet certificate = o(pair, subject, serial, offsetDays, validDays, issuer, extensions, hashName);
+            Pkcs12Store store = new Pkcs12StoreBuilder().Build();
+            X509CertificateEntry entry = new X509CertificateEntry(new X509CertificateParser().ReadCertificate(certificate.GetContentBytes()));
+            store.SetKeyEntry(subject, new AsymmetricKeyEntry(pair.Private), new X509CertificateEntry[] { entry });
+            using (MemoryStream output = new MemoryStream())
+            {
+                store.Save(output, (password ?? "").ToCharArray(), new SecureRandom());
+                return output.ToArray();
+            }
+        }
+
+        internal static byte[] BuildPkcs12(string subject, int serial, string password, int keyBits, int validDays, Certificate issuer, MessageData info, ExtendedArrayList extensions, int offsetDays, string hashName)
+        {
+            return D(subject, serial, password, offsetDays, validDays, issuer, info, extensions, keyBits, hashName);
+        }
+
+        private static Org.BouncyCastle.Math.BigInteger ToBig(BigNum value)
+        {
+            return new Org.BouncyCastle.Math.BigInteger(value.E());
+        }
+
+        private static BigNum ToBigNum(Org.BouncyCastle.Math.BigInteger value)
+        {
+            return new BigNum(value.SignValue, value.Abs().ToByteArrayUnsigned());
         }
     }
 }

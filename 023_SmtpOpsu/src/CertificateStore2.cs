@@ -38,14 +38,14 @@ namespace SmtpOpsu
         private void LoadStore(int format, byte[] data)
         {
             string text = CertificateCodec.DecodeTrimmedNulString(data);
-            // For formats 6, 8, 13, 14 and 16 the input is first treated as encoded text. That
-            // text is kept in originalText and turned into bytes, which are decoded again as text.
-            // Every other format parses the raw bytes as text directly.
+            // For formats 6, 8, 13, 14 and 16 the input is a file path: it is kept in
+            // originalText and the file's bytes are read and decoded as text. Every other format
+            // parses the raw bytes as text directly.
             bool isEncodedFormat = format == 6 || format == 8 || format == 13 || format == 14 || format == 16;
             if (isEncodedFormat)
             {
                 originalText = text;
-                data = CertificateFormatter.H(text);
+                data = CertificateFormatter.ReadFileData(text);
                 text = CertificateCodec.DecodeDefault(data);
             }
 
@@ -644,8 +644,8 @@ namespace SmtpOpsu
                 int stride = (remaining + 32 - 1) / 32;
                 int amount = (remaining + stride - 1) / stride;
                 int originalLength = remaining;
-                // The password is hashed once with SHA-512 and reused as the left operand of every
-                // XOR below. The hash object is re-initialised before each use.
+                // The password is hashed once with SHA-512 and reused as the key of every bcrypt
+                // hash below. The hash object is re-initialised before each use.
                 System.Security.Cryptography.HashAlgorithm hash = (System.Security.Cryptography.HashAlgorithm)ArrayZeroer.i("sha512");
                 SetOfEncoder.InitializeHash<System.Security.Cryptography.HashAlgorithm>(hash, 496, 469);
                 byte[] passwordBytes = CertificateCodec.EncodeDefault(password);
@@ -665,11 +665,12 @@ namespace SmtpOpsu
                     BlockEncryptor2.TransformFinal<System.Security.Cryptography.HashAlgorithm>(hash, countSalt, 0, countSalt.Length, 11, 114);
                     byte[] digest = (byte[])ArrayZeroer.Y(hash);
                     // The first round seeds both output and temp. Each later round hashes temp,
-                    // XORs it with the password hash back into temp, and folds temp into output.
+                    // runs the bcrypt hash of it with the password hash back into temp, and folds
+                    // temp into output.
                     XorHelper.u(passwordHash, digest, output);
                     ElGamalParameters.b<System.Array, System.Array>(output, 0, temp, 0, temp.Length, 886, '̗');
                     // rounds comes straight from the key file. A value of 0 or 1 runs no extra
-                    // rounds, so output is just the first XOR.
+                    // rounds, so output is just the first bcrypt hash.
                     for (int round = 1; round < rounds; round++)
                     {
                         SetOfEncoder.InitializeHash<System.Security.Cryptography.HashAlgorithm>(hash, 1022, 987);

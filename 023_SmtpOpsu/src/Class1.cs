@@ -705,7 +705,7 @@ namespace SmtpOpsu
 					// For EC keys the whole decrypted key structure is handed over, not only the
 					// inner key bytes.
 					object ecKey = new EncryptedEcPrivateKey((byte[])decrypted, null);
-					return (IPrivateKey)((ecKey as EncryptedEcPrivateKey).ToPrivateKey());
+					return (IPrivateKey)((ecKey as EncryptedEcPrivateKey).GetKeyObject());
 				}
 
                 // An unknown algorithm returns null instead of throwing.
