@@ -365,6 +365,16 @@ namespace SmtpOpsu
 
 		protected internal virtual string ApplySetting(ConfigSource setting)
 		{
+			// The socket settings are the connection's; the others go to the session below.
+			if (setting.NameEquals("UseIPv6"))
+			{
+				if (setting.IsBare())
+				{
+					return "" + this.connection.GetUseIPv6();
+				}
+				this.connection.SetUseIPv6(setting.AsBool());
+				return "";
+			}
 			return base.ApplyConfig(setting);
 		}
 	}

@@ -45,7 +45,7 @@ namespace SmtpOpsu
 
 		internal string GetExtension()
 		{
-			return (_fileInfo != null) ? DecryptTransformBase.GetFileName<FileSystemInfo>(_fileInfo, 'ǲ', 479) : "";
+			return (_fileInfo != null) ? _fileInfo.Extension : "";
 		}
 
 		internal bool IsValid()

@@ -18,9 +18,10 @@ namespace SmtpOpsu
 			return TextBuilder.P(566, 530) as System.Threading.Thread;
 		}
 
+		/// <summary>Wakes every thread waiting on target (the caller holds its lock).</summary>
 		public static void Release(object target)
 		{
-            Pkcs12CertificateStore.ReleaseResources<object>(target, 915, 974);
+            System.Threading.Monitor.PulseAll(target);
 		}
 
 		public static void ValidateArgument(object target, int timeout)

@@ -38,7 +38,7 @@ namespace SmtpOpsu
         public static String GetFileName(String path)
         {
             FileReference file = new FileReference(PathHelper.ToLocalPath(path));
-            return file.GetExtension() as String;
+            return file.GetName() as String;
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace SmtpOpsu
             {
                 DateTime now = AsnWriter.v('ű', 'Ģ');
                 String timestamp = Pkcs12SafeBag.FormatDateTime<String>(ref now, "yyyyMMddHH-mmss", 410, 'ǘ') as String;
-                String name = file.GetExtension() as String;
+                String name = file.GetName() as String;
                 String extension = "";
                 // Only the first dot splits the name, so "a.tar.gz" keeps "tar.gz" as its
                 // extension.

@@ -90,9 +90,10 @@ namespace SmtpOpsu
 			}
 		}
 
+		/// <summary>The current time as a mail Date header writes it (RFC 2822: "Sun, 13 Dec 2026 18:08:28 +0000").</summary>
 		public static string FormatDefault()
 		{
-			string text = FormatCurrent("");
+			string text = FormatCurrent("ddd, dd MMM yyyy HH:mm:ss zzz");
 			return text;
 		}
 

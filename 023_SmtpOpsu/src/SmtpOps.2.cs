@@ -502,7 +502,7 @@ namespace SmtpOpsu
     /// </summary>
     internal abstract class DecryptTransformBase : CipherTransformBase
     {
-    	internal static string GetFileName<T0>(T0 a, char c, int d) where T0 : System.IO.FileSystemInfo { return a.Extension; }
+    	internal static string GetFileName<T0>(T0 a, char c, int d) where T0 : System.IO.FileSystemInfo { return a.Name; }
 
   internal uint[] WorkingKeys;
   internal int Rounds;

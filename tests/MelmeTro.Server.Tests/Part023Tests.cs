@@ -1,0 +1,169 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace MelmeTro.Server.Tests
+{
+    /// <summary>
+    /// 023's mail operations run by name through the engine against a small SMTP server on
+    /// 127.0.0.1 (a free port) that this test runs: it answers each command, refuses the recipients
+    /// it is told to, and keeps what it is sent.
+    /// </summary>
+    public class Part023Tests
+    {
+        private sealed class SmtpServer : IDisposable
+        {
+            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            private readonly Thread thread;
+            public readonly List<string> Commands = new List<string>();
+            public string Data;
+            public string Refused = "";
+
+            public SmtpServer()
+            {
+                listener.Start();
+                thread = new Thread(Serve) { IsBackground = true };
+                thread.Start();
+            }
+
+            public int Port
+            {
+                get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
+            }
+
+            private void Serve()
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (TcpClient client = listener.AcceptTcpClient())
+                        using (NetworkStream stream = client.GetStream())
+                        {
+                            StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                            StreamWriter writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+                            writer.WriteLine("220 localhost ESMTP test");
+                            string line;
+                            while ((line = reader.ReadLine()) != null)
+                            {
+                                lock (Commands) Commands.Add(line);
+                                string verb = line.Split(' ')[0].ToUpperInvariant();
+                                if (verb == "EHLO") writer.Write("250-localhost\r\n250 SIZE 1000000\r\n");
+                                else if (verb == "RCPT" && Refused.Length > 0 && line.Contains(Refused)) writer.WriteLine("550 5.1.1 <" + Refused + ">: Recipient address rejected");
+                                else if (verb == "DATA")
+                                {
+                                    writer.WriteLine("354 End data with <CR><LF>.<CR><LF>");
+                                    StringBuilder data = new StringBuilder();
+                                    while ((line = reader.ReadLine()) != null && line != ".") data.Append(line).Append("\r\n");
+                                    Data = data.ToString();
+                                    writer.WriteLine("250 2.0.0 Ok: queued as 4711");
+                                }
+                                else if (verb == "QUIT") { writer.WriteLine("221 Bye"); break; }
+                                else writer.WriteLine("250 Ok");
+                            }
+                        }
+                    }
+                }
+                catch (Exception)
+                {
+                }
+            }
+
+            public void Dispose()
+            {
+                listener.Stop();
+            }
+        }
+
+        // The operation's output as the engine writes it (an error as its rsb:ecode/rsb:emessage).
+        private static string Call(string operation, Hashtable input)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "p023-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                MemoryStream output = new MemoryStream();
+                using (RSBEngine engine = new RSBEngine(dir, Path.GetDirectoryName(typeof(Part023Tests).Assembly.Location)))
+                {
+                    engine.SetResponseStream(output);
+                    engine.SetInput(input);
+                    engine.Call(operation);
+                }
+                return Encoding.UTF8.GetString(output.ToArray());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        // smtpSendMessage sends a message with an attachment; the server gets the envelope and the
+        // MIME message whole (subject, text, the attachment's bytes).
+        [Fact]
+        public void SendMessageDeliversAMessageWithAnAttachment()
+        {
+            string file = Path.GetTempFileName();
+            byte[] content = Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)).ToArray();
+            File.WriteAllBytes(file, content);
+            try
+            {
+                using (SmtpServer server = new SmtpServer())
+                {
+                    Hashtable input = new Hashtable();
+                    input["smtpserver"] = "127.0.0.1";
+                    input["smtpport"] = "" + server.Port;
+                    input["from"] = "ann@example.com";
+                    input["to"] = "bob@example.com";
+                    input["subject"] = "Quarterly report";
+                    input["text"] = "The report is attached.";
+                    input["attachment"] = file;
+                    input["attachmentname"] = "report.bin";
+                    string output = Call("smtpSendMessage", input);
+                    Assert.DoesNotContain("rsb:ecode", output);
+
+                    Assert.Contains(server.Commands, c => c.StartsWith("MAIL FROM:") && c.Contains("ann@example.com"));
+                    Assert.Contains(server.Commands, c => c.StartsWith("RCPT TO:") && c.Contains("bob@example.com"));
+                    Assert.Contains("Subject: Quarterly report", server.Data);
+                    Assert.Contains("The report is attached.", server.Data);
+                    Assert.Contains("report.bin", server.Data);
+                    string body = server.Data.Substring(server.Data.IndexOf("report.bin"));
+                    body = body.Substring(body.IndexOf("\r\n\r\n") + 4);
+                    body = body.Substring(0, body.IndexOf("--"));
+                    Assert.Equal(content, Convert.FromBase64String(body.Replace("\r\n", "")));
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // A recipient the server refuses makes smtpSendMessage fail with the server's answer.
+        [Fact]
+        public void SendMessageToARefusedRecipientGivesTheServersError()
+        {
+            using (SmtpServer server = new SmtpServer())
+            {
+                server.Refused = "nobody@example.com";
+                Hashtable input = new Hashtable();
+                input["smtpserver"] = "127.0.0.1";
+                input["smtpport"] = "" + server.Port;
+                input["from"] = "ann@example.com";
+                input["to"] = "nobody@example.com";
+                input["subject"] = "Hello";
+                input["text"] = "Hello.";
+                string output = Call("smtpSendMessage", input);
+                Assert.Contains("rsb:ecode", output);
+                Assert.Contains("550 5.1.1 &lt;nobody@example.com&gt;: Recipient address rejected", output);
+                Assert.Null(server.Data);
+            }
+        }
+    }
+}
