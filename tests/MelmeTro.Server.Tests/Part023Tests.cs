@@ -56,6 +56,8 @@ namespace MelmeTro.Server.Tests
                                 lock (Commands) Commands.Add(line);
                                 string verb = line.Split(' ')[0].ToUpperInvariant();
                                 if (verb == "EHLO") writer.Write("250-localhost\r\n250 SIZE 1000000\r\n");
+                                else if (verb == "VRFY") writer.WriteLine("250 Bob Lee <bob@example.com>");
+                                else if (verb == "EXPN") writer.Write("250-Ann Lee <ann@example.com>\r\n250 Bob Lee <bob@example.com>\r\n");
                                 else if (verb == "RCPT" && Refused.Length > 0 && line.Contains(Refused)) writer.WriteLine("550 5.1.1 <" + Refused + ">: Recipient address rejected");
                                 else if (verb == "DATA")
                                 {
@@ -163,6 +165,40 @@ namespace MelmeTro.Server.Tests
                 Assert.Contains("rsb:ecode", output);
                 Assert.Contains("550 5.1.1 &lt;nobody@example.com&gt;: Recipient address rejected", output);
                 Assert.Null(server.Data);
+            }
+        }
+
+        // smtpVerifyAddress gives the server's answer to VRFY.
+        [Fact]
+        public void VerifyAddressGivesTheServersAnswer()
+        {
+            using (SmtpServer server = new SmtpServer())
+            {
+                Hashtable input = new Hashtable();
+                input["server"] = "127.0.0.1";
+                input["port"] = "" + server.Port;
+                input["email"] = "bob@example.com";
+                string output = Call("smtpVerifyAddress", input);
+                Assert.DoesNotContain("rsb:ecode", output);
+                Assert.Contains("<smtp:response>250 Bob Lee &lt;bob@example.com&gt;</smtp:response>", output);
+                Assert.Contains("VRFY bob@example.com", server.Commands);
+            }
+        }
+
+        // smtpExpand gives each address of the server's answer to EXPN.
+        [Fact]
+        public void ExpandGivesTheListsAddresses()
+        {
+            using (SmtpServer server = new SmtpServer())
+            {
+                Hashtable input = new Hashtable();
+                input["server"] = "127.0.0.1";
+                input["port"] = "" + server.Port;
+                input["email"] = "staff";
+                string output = Call("smtpExpand", input);
+                Assert.DoesNotContain("rsb:ecode", output);
+                Assert.Contains("<smtp:address>Ann Lee &lt;ann@example.com&gt;</smtp:address>", output);
+                Assert.Contains("<smtp:address>Bob Lee &lt;bob@example.com&gt;</smtp:address>", output);
             }
         }
     }

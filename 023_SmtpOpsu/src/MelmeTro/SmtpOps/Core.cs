@@ -46,6 +46,28 @@ public class Core : SmtpOpsu.SmtpSessionBase {
             "<output name=ssl:status#          desc='Shows the progress of the secure connection. Only returned if &apos;showsslstatus&apos; is TRUE.'/>" +
             "<output name=ssl:subject          desc='The subject of the SSL certificate.' />";
 
+	/// <summary>The shared options as the operations on the Smtp component declare them.</summary>
+	public const string COMMON_INPUT = COMMON;
+
+	/// <summary>
+	/// The Smtp component's TLS start mode for the sslmode input: 1 implicit, 2 explicit
+	/// (STARTTLS), 0 automatic, 3 none (also when sslmode is not given).
+	/// </summary>
+	internal static int GetStartMode(RSBContext ctx) {
+		string mode = (ctx.GetInput("sslmode") ?? "").ToLower();
+		return mode == "implicit" ? 1 : mode == "explicit" ? 2 : mode == "auto" ? 0 : 3;
+	}
+
+	/// <summary>The connection inputs on the Smtp component: server, port (25), timeout in seconds (60), local host.</summary>
+	internal static void SetCommonInput(RSBContext ctx, nsoftware.BribeNexX.Smtp smtp) {
+		smtp.MailServer = ctx.GetInput("server");
+		smtp.MailPort = SmtpOpsu.PathHelper.ParseInt(ctx.GetInput("port"), 25);
+		smtp.Timeout = SmtpOpsu.PathHelper.ParseInt(ctx.GetInput("timeout"), 60);
+		if (!SmtpOpsu.PathHelper.IsNullOrEmpty(ctx.GetInput("localhost"))) {
+			smtp.LocalHost = ctx.GetInput("localhost");
+		}
+	}
+
 	/// <summary>
 	/// Setup is left to SmtpSessionBase; Context stays null until something assigns it, and every
 	/// output method reads it.

@@ -56,8 +56,8 @@ public void  Exec (RSBContext ctx) {
 public string Info() {
    InfoList ilist = new InfoList();
    ilist.Add("<rsb:info desc='Asks the MailServer to expand a name or mailing list.'>");
-   ilist.Add(DortaRo.GetSourceDefinition("smtp"));
-   ilist.Add(DortaRo.SSL_INPUT);
+   ilist.Add(SmtpOpsu.OpsNamespaceBuilder.BuildNamespaceXml("smtp"));
+   ilist.Add(QuadeRix.SslCertificateCommand.SslInputDefs);
    ilist.Add("<input name=server      desc='The SMTP server to verify with.' required=true source=smtp_server/>");
    ilist.Add("<input name=port        desc='The SMTP port to connect with.' default='25' source=smtp_port />");
    ilist.Add("<input name=sslmode     desc='The SSL mode to use while connecting to your server.' default='NONE' values='NONE,IMPLICIT,EXPLICIT' source=smtp_sslmode />");

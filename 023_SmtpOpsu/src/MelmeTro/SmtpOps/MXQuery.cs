@@ -60,7 +60,7 @@ internal ArrayList _response = new ArrayList();
    public string Info() {
       InfoList ilist = new InfoList();
       ilist.Add("<rsb:info desc='Retrieves the best mail servers to use for a particular email recipient address.'>");
-      ilist.Add(DortaRo.GetSourceDefinition("smtp"));
+      ilist.Add(SmtpOpsu.OpsNamespaceBuilder.BuildNamespaceXml("smtp"));
       ilist.Add("<input name=email           desc='The email address to resolve.' required='true'/>");
       ilist.Add("<input name=server          desc='DNS server to query. If not specified, the operation will automatically use the default DNS server of the first network interface it finds.' required='true'/>");
       ilist.Add("<input name=port            desc='DNS server port to query.' default='53'/>");

@@ -66,9 +66,9 @@ namespace MelmeTro.SmtpOps
     {
       InfoList ilist = new InfoList();
       ilist.Add("<rsb:info desc='Asks the server to verify the email address provided in the email attribute.  Please note that some mail servers will not respond to a Verify request.'>");
-      ilist.Add(DortaRo.GetSourceDefinition("smtp"));
+      ilist.Add(SmtpOpsu.OpsNamespaceBuilder.BuildNamespaceXml("smtp"));
       ilist.Add(Core.COMMON_INPUT);
-      ilist.Add(DortaRo.SSL_INPUT);
+      ilist.Add(QuadeRix.SslCertificateCommand.SslInputDefs);
       ilist.Add("<input name=server      desc='The SMTP server to connect to.' required=true source=smtp_server/>");
       ilist.Add("<input name=port        desc='The SMTP port to connect with.' default='25' source=smtp_port />");
       ilist.Add("<input name=sslmode     desc='The SSL mode to use while connecting to your server.' default='NONE' values='NONE,IMPLICIT,EXPLICIT' source=smtp_sslmode />");
