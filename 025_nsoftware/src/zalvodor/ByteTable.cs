@@ -61,18 +61,19 @@ namespace zalvodor
 		}
 
 		/// <summary>
-		/// Deletes the context, then frees the credentials; both end up null.
+		/// Deletes the context, then frees the credentials; both end up null. A handle still empty
+		/// (its acquisition failed or never ran) holds nothing to release.
 		/// </summary>
 		internal static void t(ref SecHandle credentials, ref SecHandle context)
 		{
 			if (context != null)
 			{
-				DeleteSecurityContext(context);
+				if (!IsEmpty(context)) DeleteSecurityContext(context);
 				context = null;
 			}
 			if (credentials != null)
 			{
-				FreeCredentialsHandle(credentials);
+				if (!IsEmpty(credentials)) FreeCredentialsHandle(credentials);
 				credentials = null;
 			}
 		}
