@@ -81,6 +81,9 @@ namespace MelmeTro.Server.Tests
             Assert.False(self.ContainsKey("workingsetsize"));
 
             Assert.Equal(".NET Error", Call("sysWMIQuery", "query", "SELECT * FROM Win32_Nothing").Single()["rss:title"]);
+            // The query runs on the computer given (the stand-in serves this one only).
+            Assert.Single(Call("sysWMIQuery", "computer", @"\\" + Environment.MachineName + @"\root\cimv2", "query", "SELECT Name FROM Win32_Process WHERE ProcessId = " + pid));
+            Assert.Equal(".NET Error", Call("sysWMIQuery", "computer", @"\\otherbox\root\cimv2", "query", "SELECT Name FROM Win32_Process").Single()["rss:title"]);
         }
 
         [Fact]

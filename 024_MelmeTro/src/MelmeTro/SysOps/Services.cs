@@ -420,7 +420,7 @@ namespace MelmeTro.SysOps
                 ManagementScope scope = new ManagementScope(computer, options);
 
                 ObjectQuery objquery = new ObjectQuery(query);
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(objquery);
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, objquery);
 
                 if (WriteEventLog.CountObjects<ManagementObjectCollection>(Processes.RunSearch<ManagementObjectSearcher>(searcher, 804, 843), 260, 361) > 0)
                 {
