@@ -509,7 +509,7 @@ namespace QuadeRix
 		//----------------------------------------------------------------------------
 		public string GetRequestPath()
 		{
-			object value = MelmeTro.help.mft.pg_allops_rst.k<HttpRequest>(state.Request, 152, 'æ');
+			object value = state.Request.PathInfo;
 			return (string)value;
 		}
 		//----------------------------------------------------------------------------

@@ -172,8 +172,9 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// Only the unescaping branch returns a decoded value; the other exits return null or the
-        /// value left by an earlier branch.
+        /// Equal key and check give the extension of the text (FileUtils.ToStringOrEmpty), a key
+        /// one off the check its unescaped form, any other pair null. (The steps were taken from
+        /// tables of constants that nothing fills.)
         /// </summary>
         internal static string DecodeSegment<T0>(T0 text, char key, short check)
             where T0: class {
@@ -183,7 +184,7 @@ namespace QuadeRix {
                 switch (state) {
                 case 0:
                     segment = System.IO.Path.GetExtension((string)(object)text);
-                    state = ByteTables.Lookup[416] - 73;
+                    state = 3;
                     break;
                 case 1:
                     segment = null;
@@ -192,10 +193,10 @@ namespace QuadeRix {
                 case 5:
                     switch (check ^ key) {
                     case 0:
-                        state = ElementEnumerator.Separators[215] - 3208;
+                        state = 0;
                         break;
                     case 1:
-                        state = UpsertStatement.ColumnIndexes[10] - 61355;
+                        state = 11;
                         break;
                     default:
                         state = 1;

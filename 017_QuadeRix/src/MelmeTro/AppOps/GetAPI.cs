@@ -56,6 +56,17 @@ namespace MelmeTro.AppOps
 
                     }
 
+                    // The API scripts compiled into the library (MelmeTro.api.ports_rsd ...) stand
+                    // for the files of ~/api/ that are not there.
+                    foreach (Type type in typeof(GetAPI).Assembly.GetTypes())
+                    {
+                        if (type.Namespace == "MelmeTro.api" && (type.Name.EndsWith("_rsd") || type.Name.EndsWith("_rsb")) && typeof(HelpPageBase).IsAssignableFrom(type))
+                        {
+                            string name = type.Name.Substring(0, type.Name.Length - 4);
+                            if ((files as ObjectTable).Get(name) == null)
+                                (files as ObjectTable).Set(name, cx.MapPath("~/api/" + name + "." + type.Name.Substring(type.Name.Length - 3)));
+                        }
+                    }
                     //Get List of Files
                     object af = (files as ObjectTable).KeyList();
                     while ((af as ListCursor).HasNext())

@@ -190,19 +190,33 @@ namespace MelmeTro.BeldeVio
 					if (opInfo == null)
 					{
 						RsbScript script = null;
+						HelpPageBase root = null;
 						try
 						{
-							script = new RsbScript(context.MapPath(opName));
-							script.LoadFile();
+							// A script compiled into the library (a page of the web application) has
+							// its info in its class, as the engine runs it when the file is missing.
+							string appPath = RsbUtilities.ResolveAppPath(context.MapPath(opName));
+							if (!File.Exists(context.MapPath(opName)) && connection.GetProcessor().ResolveType(CodeWriter.ToClassNameSimple(appPath) + "." + CodeWriter.ToClassNameFromFile(appPath), 5) != null)
+							{
+								FileScript compiled = new FileScript(appPath, null);
+								compiled.Load(connection);
+								root = compiled.GetRootKeyWord();
+							}
+							else
+							{
+								script = new RsbScript(context.MapPath(opName));
+								script.LoadFile();
+								root = script.RootKeyWordNode;
+							}
 						}
 						catch (Exception ee)
 						{
 							throw new RSBException("mirorel:getinfo", "Could not get the Info for the script '" + opName + "' because of the following error. " + ee.Message);
 						}
 
-						if (script != null && script.RootKeyWordNode != null)
+						if (root != null)
 						{
-							OperationInfo pr = script.RootKeyWordNode.GetOperationInfo();
+							OperationInfo pr = root.GetOperationInfo();
 
 							if (pr == null)
 							{
