@@ -122,6 +122,14 @@ namespace FenreNix
 		}
 
 		/// <summary>
+		/// what follows the .torratia script in the path (the API's resource, e.g. /ports)
+		/// </summary>
+		public override string GetPathInfo() {
+			string path = (string) ctxWrapper.GetFilePath();
+			return path.Contains(".torratia/") ? path.Substring(path.IndexOf(".torratia/") + ".torratia".Length) : "";
+		}
+
+		/// <summary>
 		/// full file system path where requested file is
 		/// </summary>
 		/// <returns></returns>
