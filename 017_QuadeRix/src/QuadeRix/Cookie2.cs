@@ -172,18 +172,53 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// The key pair picks the part: XOR 0 the file extension (as FileUtils.ToStringOrEmpty and
-        /// CertificateHelper read it), 1 the unescaped text, any other null.
+        /// Equal key and check give the extension of the text (FileUtils.ToStringOrEmpty), a key
+        /// one off the check its unescaped form, any other pair null. (The steps were taken from
+        /// tables of constants that nothing fills.)
         /// </summary>
         internal static string DecodeSegment<T0>(T0 text, char key, short check)
             where T0: class {
-            switch (check ^ key) {
-            case 0:
-                return System.IO.Path.GetExtension((string)(object)text);
-            case 1:
-                return Uri.UnescapeDataString((string)(object)text);
-            default:
-                return null;
+            string segment = null;
+            int state = 4;
+            while (true) {
+                switch (state) {
+                case 0:
+                    segment = System.IO.Path.GetExtension((string)(object)text);
+                    state = 3;
+                    break;
+                case 1:
+                    segment = null;
+                    return segment;
+                case 2:
+                case 5:
+                    switch (check ^ key) {
+                    case 0:
+                        state = 0;
+                        break;
+                    case 1:
+                        state = 11;
+                        break;
+                    default:
+                        state = 1;
+                        break;
+                    }
+                    break;
+                case 3:
+                case 6:
+                case 7:
+                case 12:
+                    return segment;
+                case 8:
+                case 9:
+                    state = ByteTables.Lookup[200] - ByteTables.Lookup[400];
+                    break;
+                case 11:
+                    segment = Uri.UnescapeDataString((string)(object)text);
+                    return segment;
+                default:
+                    state = 5;
+                    break;
+                }
             }
         }
     }
