@@ -82,27 +82,26 @@ namespace MelmeTro.Server.Tests
     }
     /// <summary>
     /// The DbOps operations through ODBC (unixODBC and the PostgreSQL driver) against a server on
-    /// 127.0.0.1: the connection string MELMETRO_TEST_ODBC names, or database and user melmetro
-    /// (password melmetro) on port 5432. Where no such server answers, there is nothing to run.
+    /// 127.0.0.1:5432 with a database and user melmetro (password melmetro). Where no such server
+    /// answers, there is nothing to run.
     /// </summary>
     public class Part018OdbcTests
     {
-        private readonly string conn = Environment.GetEnvironmentVariable("MELMETRO_TEST_ODBC")
-            ?? "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=5432;Database=melmetro;Uid=melmetro;Pwd=melmetro";
+        private const string conn = "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=5432;Database=melmetro";
         private readonly string table = "part018_" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         private OpContext Exec(RSBOperation operation, params string[] inputs)
         {
-            OpContext ctx = new OpContext("provider", "System.Data.Odbc", "conn", conn);
+            OpContext ctx = new OpContext("provider", "System.Data.Odbc", "conn", conn, "user", "melmetro", "password", "melmetro");
             for (int i = 0; i < inputs.Length; i += 2) ctx.Input.AppendAttr(inputs[i], inputs[i + 1]);
             operation.Exec(ctx);
             return ctx;
         }
 
-        private bool ServerAnswers()
+        private static bool ServerAnswers()
         {
-            try { using (OdbcConnection c = new OdbcConnection(conn)) c.Open(); return true; }
-            catch (Exception) { return Environment.GetEnvironmentVariable("MELMETRO_TEST_ODBC") != null; }
+            try { using (OdbcConnection c = new OdbcConnection(conn + ";UID=melmetro;PWD=melmetro")) c.Open(); return true; }
+            catch (Exception) { return false; }
         }
 
         private int Count()
