@@ -66,8 +66,8 @@ namespace MelmeTro.DbOps
             table = table.Trim();
 
             // Each provider gets its own quoting: double quotes for Oracle, backticks for MySQL,
-            // the driver's quote for ODBC, brackets for everything else. Embedded quote characters are doubled, so "a]b"
-            // becomes [a]]b].
+            // the driver's quote for ODBC, brackets for everything else. Embedded quote characters
+            // are doubled, so "a]b" becomes [a]]b].
             if (provider.ToLower().IndexOf("oracle.dataaccess.client") >= 0 && !table.StartsWith("\"") && !table.EndsWith("\""))
                 command.CommandText = "SELECT * FROM \"" + table.Replace("\"", "\"\"") + "\"";
             else if (provider.ToLower().IndexOf("mysql.data.mysqlclient") >= 0)
