@@ -168,7 +168,7 @@ namespace QuadeRix
 
             string conn = dataSource;
             if (!String.IsNullOrEmpty(uid))
-                conn = String.Format("{0};User ID={1};Password={2};", dataSource, uid, pwd);
+                conn = String.Format(Connection is System.Data.Odbc.OdbcConnection ? "{0};UID={1};PWD={2};" : "{0};User ID={1};Password={2};", dataSource, uid, pwd); // ODBC drivers read UID and PWD
             
             return conn;
         }
