@@ -16,8 +16,47 @@ namespace MelmeTro.Server.Tests
     /// 127.0.0.1 (a free port) that this test runs: it answers each command, refuses the recipients
     /// it is told to, and keeps what it is sent.
     /// </summary>
-    public class Part023Tests
+    public class Part023Tests : IClassFixture<Part023Tests.AppRoot>
     {
+        /// <summary>
+        /// The engines' app root, a temporary folder (the engine's host, made once a process, may
+        /// have another): the folders the operations make beside the host's root that were not
+        /// there before (its data folder, with the profiles) go at the end.
+        /// </summary>
+        public class AppRoot : IDisposable
+        {
+            private readonly string folder = Path.Combine(Path.GetTempPath(), "part023-" + Guid.NewGuid().ToString("N"));
+            private readonly List<string> made = new List<string>();
+
+            public AppRoot()
+            {
+                Directory.CreateDirectory(Path.Combine(folder, "www"));
+                new RSBEngine(Root, Path.GetDirectoryName(typeof(Part023Tests).Assembly.Location)).Dispose();
+                string root = Path.GetFullPath(RSBEngine.GetAppRoot()).TrimEnd(Path.DirectorySeparatorChar);
+                made.Add(folder);
+                foreach (string dir in new[] { Path.Combine(Path.GetDirectoryName(root), "data"), Path.Combine(root, "app_data") })
+                    if (!Directory.Exists(dir)) made.Add(dir);
+            }
+
+            public string Root
+            {
+                get { return Path.Combine(folder, "www"); }
+            }
+
+            public void Dispose()
+            {
+                foreach (string dir in made)
+                    if (Directory.Exists(dir)) Directory.Delete(dir, true);
+            }
+        }
+
+        private readonly string root;
+
+        public Part023Tests(AppRoot app)
+        {
+            root = app.Root;
+        }
+
         private sealed class SmtpServer : IDisposable
         {
             private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
@@ -85,25 +124,16 @@ namespace MelmeTro.Server.Tests
         }
 
         // The operation's output as the engine writes it (an error as its rsb:ecode/rsb:emessage).
-        private static string Call(string operation, Hashtable input)
+        private string Call(string operation, Hashtable input)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "p023-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
+            MemoryStream output = new MemoryStream();
+            using (RSBEngine engine = new RSBEngine(root, Path.GetDirectoryName(typeof(Part023Tests).Assembly.Location)))
             {
-                MemoryStream output = new MemoryStream();
-                using (RSBEngine engine = new RSBEngine(dir, Path.GetDirectoryName(typeof(Part023Tests).Assembly.Location)))
-                {
-                    engine.SetResponseStream(output);
-                    engine.SetInput(input);
-                    engine.Call(operation);
-                }
-                return Encoding.UTF8.GetString(output.ToArray());
+                engine.SetResponseStream(output);
+                engine.SetInput(input);
+                engine.Call(operation);
             }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
+            return Encoding.UTF8.GetString(output.ToArray());
         }
 
         // smtpSendMessage sends a message with an attachment; the server gets the envelope and the
@@ -199,6 +229,36 @@ namespace MelmeTro.Server.Tests
                 Assert.DoesNotContain("rsb:ecode", output);
                 Assert.Contains("<smtp:address>Ann Lee &lt;ann@example.com&gt;</smtp:address>", output);
                 Assert.Contains("<smtp:address>Bob Lee &lt;bob@example.com&gt;</smtp:address>", output);
+            }
+        }
+
+        // appSendEmail (the notification mail of the application) sends through smtpSendMessage
+        // with the SMTP settings of the profile named by its type.
+        [Fact]
+        public void AppSendEmailSendsThroughTheProfilesServer()
+        {
+            using (SmtpServer server = new SmtpServer())
+            {
+                string type = "Part023" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                Hashtable profile = new Hashtable();
+                profile["type"] = type;
+                profile["SMTPServer"] = "127.0.0.1";
+                profile["SMTPPort"] = "" + server.Port;
+                profile["NotifyEmailFrom"] = "mft@example.com";
+                profile["NotifyEmailTo"] = "ops@example.com";
+                profile["NotifyEmailSubject"] = "Notice";
+                Assert.DoesNotContain("rsb:ecode", Call("portSetProfile", profile));
+
+                Hashtable input = new Hashtable();
+                input["type"] = type;
+                input["subject"] = "Port down";
+                input["message"] = "The AS2 port stopped.";
+                input["async"] = "false";
+                string output = Call("appSendEmail", input);
+                Assert.DoesNotContain("rsb:ecode", output);
+                Assert.Contains(server.Commands, c => c.StartsWith("RCPT TO:") && c.Contains("ops@example.com"));
+                Assert.Contains("Subject: Notice - Port down", server.Data);
+                Assert.Contains("The AS2 port stopped.", server.Data);
             }
         }
     }

@@ -20,12 +20,12 @@ namespace MelmeTro.AppOps
 		public void Exec(RSBContext context) {			
 			try {
 				RSBItem settings = LoadSettings(context);
-                if (FileUtils.ParseBool((settings as RSBItem).GetAttr("NotifyEmail"), false) == true)
+                if (FileUtils.ParseBool((settings as RSBItem).GetAttr("notifyemail"), false) == true)
                 {
                     context.Call("appSendEmail", context.GetInputItem());
                 }
 
-                if (FileUtils.ParseBool((settings as RSBItem).GetAttr("NotifyWindowsEvent"), false) == true)
+                if (FileUtils.ParseBool((settings as RSBItem).GetAttr("notifywindowsevent"), false) == true)
                 {
                     RSBItem CreateItemTemp = context.CreateItem();
                     (CreateItemTemp as RSBItem).SetAttr("log", "APPLICATION");

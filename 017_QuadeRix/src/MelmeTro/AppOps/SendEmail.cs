@@ -27,24 +27,24 @@ namespace MelmeTro.AppOps
 
             RSBItem CreateItemTemp;
 
-            if (FileUtils.IsNullOrEmpty((c as RSBItem).GetAttr("SMTPServer") as string) == true)
+            if (FileUtils.IsNullOrEmpty((c as RSBItem).GetAttr("smtpserver") as string) == true)
 			{
 				throw new BusException("No mail server has been configured.");
 			}
 
-            if (FileUtils.IsNullOrEmpty((c as RSBItem).GetAttr("NotifyEmailTo") as string) == true)
+            if (FileUtils.IsNullOrEmpty((c as RSBItem).GetAttr("notifyemailto") as string) == true)
             {
                 throw new BusException("No recipients were configured.");
             }
 
             {
                 CreateItemTemp = context.CreateItem();
-                (CreateItemTemp as RSBItem).SetAttr("smtpserver", ((RSBItem)(c as RSBItem)).GetAttr("SMTPServer"));
-                (CreateItemTemp as RSBItem).SetAttr("smtpport", ((RSBItem)c).GetAttr("SMTPPort"));
-                (CreateItemTemp as RSBItem).SetAttr("from", ((RSBItem)c).GetAttr("NotifyEmailFrom"));
-                (CreateItemTemp as RSBItem).SetAttr("to", FileUtils.DefaultIfEmpty((string)(context.GetInput("To")), ((RSBItem)c).GetAttr("NotifyEmailTo") as string) as string);
+                (CreateItemTemp as RSBItem).SetAttr("smtpserver", ((RSBItem)(c as RSBItem)).GetAttr("smtpserver"));
+                (CreateItemTemp as RSBItem).SetAttr("smtpport", ((RSBItem)c).GetAttr("smtpport"));
+                (CreateItemTemp as RSBItem).SetAttr("from", ((RSBItem)c).GetAttr("notifyemailfrom"));
+                (CreateItemTemp as RSBItem).SetAttr("to", FileUtils.DefaultIfEmpty((string)(context.GetInput("To")), ((RSBItem)c).GetAttr("notifyemailto") as string) as string);
 
-                object subject = (c as RSBItem).GetAttr("NotifyEmailSubject");
+                object subject = (c as RSBItem).GetAttr("notifyemailsubject");
                 if (FileUtils.IsNullOrEmpty(context.GetInput("subject") as string) == false)
 				{
                     subject = (String.Concat(subject as string, " - ", context.GetInput("subject")));
@@ -60,10 +60,10 @@ namespace MelmeTro.AppOps
                     i++;
                 }
 
-                if (FileUtils.IsNullOrEmpty((c as RSBItem).GetAttr("SMTPUser") as string) == false)
+                if (FileUtils.IsNullOrEmpty((c as RSBItem).GetAttr("smtpuser") as string) == false)
 
                 {
-                    ((RSBItem)(CreateItemTemp)).SetAttr("user", ((RSBItem)(c as RSBItem)).GetAttr("SMTPUser"));
+                    ((RSBItem)(CreateItemTemp)).SetAttr("user", ((RSBItem)(c as RSBItem)).GetAttr("smtpuser"));
                 }
                 else
                 {
@@ -71,9 +71,9 @@ namespace MelmeTro.AppOps
 
                 }
 
-                if (FileUtils.IsNullOrEmpty((c as RSBItem).GetAttr("SMTPPassword") as string) == false)
+                if (FileUtils.IsNullOrEmpty((c as RSBItem).GetAttr("smtppassword") as string) == false)
                 {
-                    ((RSBItem)(CreateItemTemp as RSBItem)).SetAttr("password", ((RSBItem)(c as RSBItem)).GetAttr("SMTPPassword"));
+                    ((RSBItem)(CreateItemTemp as RSBItem)).SetAttr("password", ((RSBItem)(c as RSBItem)).GetAttr("smtppassword"));
                 }
                 else
                 {
@@ -81,7 +81,7 @@ namespace MelmeTro.AppOps
 
                 }
 
-                (CreateItemTemp as RSBItem).SetAttr("sslmode", (c as RSBItem).GetAttr("SMTPSSLMode"));
+                (CreateItemTemp as RSBItem).SetAttr("sslmode", (c as RSBItem).GetAttr("smtpsslmode"));
             }
             if (FileUtils.ParseBool((context.GetInput("async")), false) == true)
 			{
