@@ -301,7 +301,7 @@ namespace MelmeTro.Server.Tests
         public void ThePortOperationsThePagesCallAreFoundByTheirNames()
         {
             foreach (string name in new[] { "scriptportGetTranslationScript", "excelportListTemplate", "sellanexGetReceipt", "oftpportStartServer",
-                "openpgpportImportPGPKey", "openpgpportListPGPKey", "rnifportReceiveFile", "portReceive" })
+                "openpgpportImportPGPKey", "openpgpportListPGPKey", "openpgpportCreatePGPKey", "openpgpportExportPGPKey", "rnifportReceiveFile", "portReceive" })
             {
                 Feed called = Call(name);
                 Assert.NotNull(called.Error);
@@ -443,6 +443,41 @@ namespace MelmeTro.Server.Tests
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// An OpenPGP port's key page: a key created in the port's keyring (its home directory) is
+        /// listed with its secret part, and exported as an armored public key whose key packet
+        /// holds the public fields only (the public ring is the smaller of the two).
+        /// </summary>
+        [Fact]
+        public void AnOpenPgpPortCreatesListsAndExportsAKey()
+        {
+            string port = "g" + unique;
+            string home = Path.Combine(Path.GetTempPath(), "part017pgp-" + unique);
+            Directory.CreateDirectory(home);
+            Call("portCreatePort", "portid", port, "porttype", "OpenPGP");
+            try
+            {
+                Call("portSetPort", "portid", port, "homedirectory", home);
+                Feed created = Call("openpgpportCreatePGPKey", "portid", port, "firstname", "Ann", "lastname", "Lee", "email", "ann@example.org",
+                    "passphrase", "pw1", "keyalgorithm", "RSA", "keylength", "1024", "validityperiod", "1");
+                Assert.Null(created.ErrorMessage);
+                Assert.Equal("Ann Lee <ann@example.org>", created.Items.Single()["userid"]);
+
+                Dictionary<string, string> listed = Call("openpgpportListPGPKey", "portid", port).Items.Single();
+                Assert.Equal("Ann Lee <ann@example.org>", listed["userid"]);
+                Assert.Equal("True", listed["hassecretkey"]);
+
+                string exported = Call("openpgpportExportPGPKey", "portid", port, "userid", "ann@example.org").Items.Single()["pubkickey"];
+                Assert.StartsWith("-----BEGIN PGP PUBLIC KEY BLOCK-----", exported.Trim());
+                Assert.True(new FileInfo(Path.Combine(home, "pubring.gpg")).Length < new FileInfo(Path.Combine(home, "secring.gpg")).Length);
+            }
+            finally
+            {
+                Call("portDeletePort", "portid", port);
+                Directory.Delete(home, true);
             }
         }
     }

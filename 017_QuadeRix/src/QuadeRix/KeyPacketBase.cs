@@ -105,8 +105,9 @@ namespace QuadeRix {
             SetAlgorithm(value);
         }
 
+        /// <summary>The length of the public fields (a secret key packet's body goes on with its secret part).</summary>
         public int CM() {
-            return GetLength();
+            return GetChecksum();
         }
 
         public byte[] GetPData() {

@@ -475,12 +475,14 @@ namespace QuadeRix
 					data = SessionBase.emptyBytes;
 					length = 0;
 				}
-				MelmeTro.OpenpgpportOps.AutomationService.TransformData<HashAlgorithm>(hash, data, 0, length, 999, 932);
+				PgpUtil.HashRange(hash, data, 0, length);
 			}
 		}
 
+		/// <summary>Ends the hash of what HashBlock, HashRange and HashWithDefaults gave it and appends the digest.</summary>
 		public static void AppendHashResult(HashAlgorithm hash, TextBuffer2 output)
 		{
+			MelmeTro.OpenpgpportOps.AutomationService.TransformData<HashAlgorithm>(hash, SessionBase.emptyBytes, 0, 0, 999, 932);
 			output.b(CryptoHelper.GetHashValue(hash));
 		}
 
@@ -690,7 +692,7 @@ namespace QuadeRix
 			try
 			{
 				object obj = CryptoHelper.CreateSymmetricAlgorithm(PgpUtil.GetSymmetricAlgorithmName(algorithm));
-				CryptoHelper.SetFeedbackSize(obj as SymmetricAlgorithm, PgpUtil.GetSymmetricKeySize(algorithm));
+				CryptoHelper.SetKeySize(obj as SymmetricAlgorithm, PgpUtil.GetSymmetricKeySize(algorithm));
 				result = (SymmetricAlgorithm)obj;
 			}
 			catch (CryptographicException ex)

@@ -99,6 +99,11 @@ namespace QuadeRix
 			aSymAlgo.FeedbackSize = aFeedbackSize;
 		}
 
+		public static void SetKeySize(SymmetricAlgorithm aSymAlgo, int aKeySize)
+		{
+			aSymAlgo.KeySize = aKeySize;
+		}
+
 		public static int GetBlockSize(SymmetricAlgorithm aSymAlgo)
 		{
 			int result = aSymAlgo.BlockSize;
