@@ -9,7 +9,7 @@ namespace MelmeTro.Server.Tests
     {
         // melmetro.exe as it is started (it writes to the process's standard output and ends a
         // failed run with Environment.Exit): a child of this Mono, in a temporary folder.
-        static int RunConsole(string dir, out string stdout, out string stderr, params string[] args)
+        internal static int RunConsole(string dir, out string stdout, out string stderr, params string[] args)
         {
             ProcessStartInfo start = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName,
                 string.Join(" ", new[] { typeof(RSBConsole).Assembly.Location }.Concat(args).Select(a => "\"" + a + "\"")));

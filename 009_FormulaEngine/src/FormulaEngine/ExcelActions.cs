@@ -431,7 +431,7 @@ namespace FormulaEngine
                 sheet.FlushSheet();
                 context.SetOutput("file", file);
                 context.SetOutput("sheet", sheet.GetSheetName());
-                context.PushItem("Updated workbook: " + file, count + " rows deleted from " + sheet);
+                context.PushItem("Updated workbook: " + file, count + " rows deleted from " + sheet.GetSheetName());
             } catch (Exception ex) {
                 throw new DateParseException(ex);
             }

@@ -608,6 +608,9 @@ namespace QuadeRix
 		
 		public UntypedList FindValues(string name)
 		{
+			// Names are kept in lower case when the item is not case-sensitive (TrySetAttribute).
+			if (!state.U && name != null)
+				name = name.ToLowerInvariant();
 			UntypedList values = (UntypedList)state.q.Get(name);
 			if (values == null && prefixes != null && SocketSupport.IndexOfChar<string>(name, ':', 716, 650) == -1)
 			{
