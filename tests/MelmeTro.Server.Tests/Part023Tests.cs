@@ -261,5 +261,42 @@ namespace MelmeTro.Server.Tests
                 Assert.Contains("The AS2 port stopped.", server.Data);
             }
         }
+
+        // smtpMXQuery asks the DNS server given (here one on 127.0.0.1 that answers with two MX
+        // records) and gives each mail server and the one of lowest preference.
+        [Fact]
+        public void MXQueryGivesTheDomainsMailServers()
+        {
+            using (UdpClient dns = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                Thread answer = new Thread(() =>
+                {
+                    IPEndPoint from = null;
+                    byte[] query = dns.Receive(ref from);
+                    List<byte> reply = new List<byte>(query);
+                    reply[2] = 0x85; reply[3] = 0x80; reply[7] = 2;
+                    foreach (string[] mx in new[] { new[] { "20", "backup" }, new[] { "10", "mail" } })
+                    {
+                        byte[] host = Encoding.ASCII.GetBytes(mx[1]);
+                        reply.AddRange(new byte[] { 0xC0, 12, 0, 15, 0, 1, 0, 0, 14, 16, 0, (byte)(host.Length + 5), 0, byte.Parse(mx[0]), (byte)host.Length });
+                        reply.AddRange(host);
+                        reply.AddRange(new byte[] { 0xC0, 12 });
+                    }
+                    dns.Send(reply.ToArray(), reply.Count, from);
+                }) { IsBackground = true };
+                answer.Start();
+                Hashtable input = new Hashtable();
+                input["email"] = "ann@example.com";
+                input["server"] = "127.0.0.1";
+                input["port"] = "" + ((IPEndPoint)dns.Client.LocalEndPoint).Port;
+                input["timeout"] = "10";
+                string output = Call("smtpMXQuery", input);
+                Assert.DoesNotContain("rsb:ecode", output);
+                Assert.Contains("<smtp:mailserver>backup.example.com</smtp:mailserver>", output);
+                Assert.Contains("<smtp:mailserver>mail.example.com</smtp:mailserver>", output);
+                Assert.Contains("<smtp:bestserver>mail.example.com</smtp:bestserver>", output);
+                Assert.Contains("<smtp:status>OK</smtp:status>", output);
+            }
+        }
     }
 }
