@@ -110,6 +110,31 @@ namespace MelmeTro.Server.Tests
                 Hex(HmacBase3.ComputeHmac(md5, HmacBase3.NormalizeKey(md5, Enumerable.Repeat((byte)0xaa, 80).ToArray()), Encoding.ASCII.GetBytes("Test Using Larger Than Block-Size Key - Hash Key First"))));
         }
     
+        // FIPS 180 SHA-1 (a fresh instance, and a message whose padding takes a second block) and
+        // RFC 2202 HMAC-SHA1 case 1: the SHA-1 that DefaultCryptoProvider creates by name and the
+        // PKCS #12 MACs use.
+        [Fact]
+        public void Sha1AndHmacSha1GiveTheirKnownAnswers()
+        {
+            Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", Hex(new Hash160Algorithm().ComputeHash(Encoding.ASCII.GetBytes("abc"))));
+            Assert.Equal("84983e441c3bd26ebaae4aa1f95129e5e54670f1",
+                Hex(CryptoHelper.CreateHashTransform("SHA1").ComputeHash(Encoding.ASCII.GetBytes("abcdbcdecdefdefgefghfghighijhijkijkljklmklmnlmnomnopnopq"))));
+            Assert.Equal("b617318655057264e28bc0b6fb378c8ef146be00",
+                Hex(new HmacSha1(Enumerable.Repeat((byte)0x0b, 20).ToArray()).ComputeHash(Encoding.ASCII.GetBytes("Hi There"))));
+        }
+
+        // The PKCS #12 file a new certificate is made as (portCreateCertificate) opens with its
+        // password in the framework's certificate class, key included.
+        [Fact]
+        public void AGeneratedPkcs12OpensWithItsPassword()
+        {
+            byte[] pfx = CryptoKeyCodec.CreatePkcs12("CN=part017, O=org", 7, "pw", 30, null, null, null, 1024, "SHA256");
+            System.Security.Cryptography.X509Certificates.X509Certificate2 certificate = new System.Security.Cryptography.X509Certificates.X509Certificate2(pfx, "pw");
+            Assert.Equal("part017", certificate.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.SimpleName, false));
+            Assert.True(certificate.HasPrivateKey);
+            Assert.Throws<CryptographicException>(() => new System.Security.Cryptography.X509Certificates.X509Certificate2(pfx, "other"));
+        }
+
         // MD2 and SHA-3, the hashes DefaultCryptoProvider creates by name, on the served package.
         [Fact]
         public void Md2AndSha3GiveTheirKnownAnswers()

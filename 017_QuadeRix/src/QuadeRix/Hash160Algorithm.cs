@@ -23,8 +23,6 @@ namespace QuadeRix {
                 private LineReader3.BlockState context;
         
                 public Hash160Algorithm() {
-                        // The state words stay zero until Initialize runs, so the chaining values
-                        // depend on the framework calling Initialize before the first block.
                         this.context = new LineReader3.BlockState();
                         this.context.Words = new uint[HashSize];
                         this.bufferLength = 0;
@@ -36,6 +34,8 @@ namespace QuadeRix {
                         // per call.
                         this.context.Buffer = new uint[80];
                         HashSizeValue = 160;
+                        // A new instance starts from the SHA-1 initial chaining values.
+                        Initialize();
                 }
         
                 public object Clone() {
@@ -168,7 +168,7 @@ namespace QuadeRix {
                                 stateD = stateC;
                                 // Rotate left by 30, written as a left shift of 30 with a right
                                 // shift of 2.
-                                stateC = (stateB << 30) | (stateB >> (32-2));
+                                stateC = (stateB << 30) | (stateB >> 2);
                                 stateB = stateA;
                                 stateA = temp;
                         }
