@@ -148,5 +148,47 @@ namespace MelmeTro.Server.Tests
                 System.IO.File.Delete(file);
             }
         }
+
+        // With a cache database (Cache Location), Auto Cache writes each sheet a query reads into
+        // it, a CACHE statement fills a table of it, and Offline answers queries from it alone.
+        [Fact]
+        public void QueriesAreCachedAndAnsweredOfflineFromTheCache()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            string cache = file + ".db";
+            Func<string, string, string> items = (settings, sql) =>
+            {
+                using (ExcelConnection connection = new ExcelConnection("Excel File=" + file + ";Cache Location=" + cache + ";" + settings))
+                {
+                    connection.Open();
+                    ExcelCommand command = connection.CreateCommand();
+                    command.CommandText = sql;
+                    if (!sql.StartsWith("SELECT"))
+                        return command.ExecuteNonQuery().ToString();
+                    string rows = "";
+                    using (ExcelDataReader reader = command.ExecuteReader())
+                        while (reader.Read())
+                            rows += reader["item"] + ";";
+                    return rows;
+                }
+            };
+            try
+            {
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
+                Assert.Equal("pen;", items("Auto Cache=true", "SELECT * FROM Sheet1"));
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
+                Assert.Equal("pen;", items("Offline=true", "SELECT item FROM Sheet1"));
+                Assert.Equal("2", items("", "CACHE Sheet1 WITH TRUNCATE SELECT * FROM Sheet1"));
+                Assert.Equal("ink;", items("Offline=true", "SELECT item FROM Sheet1 WHERE qty > 4"));
+                ExcelException offline = Assert.Throws<ExcelException>(() => items("Offline=true", "DELETE FROM Sheet1"));
+                Assert.Contains("Offline", offline.Message);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+                System.IO.File.Delete(cache);
+            }
+        }
     }
 }

@@ -116,8 +116,19 @@ namespace App.Archiving
 			try
 			{
 				database.Open();
+				// The cache database (Cache Location) is attached as "cache": Offline reads the
+				// sheets from it, Auto Cache writes each sheet a SELECT reads into it, and a CACHE
+				// statement fills a table of it.
+				CacheStatement cacheStatement = parsed as CacheStatement;
+				bool offline = ExpressionUtil.mv(GetProperty("Offline"), false);
+				string cacheFile = GetProperty("CacheLocation");
+				bool autoCache = parsed is SelectStatement2 && ExpressionUtil.mv(GetProperty("AutoCache"), false);
+				if (string.IsNullOrEmpty(cacheFile) && (offline || cacheStatement != null))
+					throw new InvalidOperationException("The cache can not be used: no Cache Location is set.");
+				if (!string.IsNullOrEmpty(cacheFile) && (offline || autoCache || cacheStatement != null))
+					Run(database, "ATTACH DATABASE @p1 AS cache", cacheFile);
 				List<string> loaded = new List<string>();
-				foreach (string table in TableNames(parsed))
+				foreach (string table in TableNames(cacheStatement != null ? cacheStatement.Statement : parsed))
 				{
 					if (loaded.Contains(table.ToLower()))
 						continue;
@@ -127,10 +138,32 @@ namespace App.Archiving
 						LoadSystemTable(table.ToLower(), database);
 						continue;
 					}
+					if (offline)
+					{
+						Run(database, "CREATE TABLE main." + formatter.FormatName(table) + " AS SELECT * FROM cache." + formatter.FormatName(table));
+						continue;
+					}
 					SheetTable sheet = ExcelActions.OpenTable(new SheetContext(this, table), RecordMode.Read);
 					if (sheet != null)
 						ExcelActions.LoadIntoDatabase(sheet, database);
+					if (sheet != null && autoCache && !string.IsNullOrEmpty(cacheFile))
+					{
+						Run(database, "DROP TABLE IF EXISTS cache." + formatter.FormatName(table));
+						Run(database, "CREATE TABLE cache." + formatter.FormatName(table) + " AS SELECT * FROM main." + formatter.FormatName(table));
+					}
 				}
+				if (cacheStatement != null)
+				{
+					string target = "cache." + formatter.FormatName(cacheStatement.Prefix);
+					string select = cacheStatement.Statement.ToSqlWith(formatter);
+					Run(database, "CREATE TABLE IF NOT EXISTS " + target + " AS SELECT * FROM (" + select + ") WHERE 0");
+					if (cacheStatement.Truncate)
+						Run(database, "DELETE FROM " + target);
+					affected = cacheStatement.SchemaOnly ? 0 : Run(database, "INSERT INTO " + target + " " + select);
+					return new DataTable();
+				}
+				if (offline && !(parsed is SelectStatement2))
+					throw new InvalidOperationException("Offline, only SELECT statements can run (on the cache).");
 				if (parsed is SelectStatement2)
 				{
 					DataTable result = Query(database, statement.ToSql(formatter), parameters);
@@ -205,6 +238,16 @@ namespace App.Archiving
 			{
 				database.Close();
 			}
+		}
+
+		/// <summary>Runs a statement with the given values as @p1, @p2 ...; gives the rows it changed.</summary>
+		private static int Run(SqliteDatabase database, string sql, params object[] values)
+		{
+			database.PrepareStatement(sql);
+			foreach (object value in values)
+				database.AddParameter(value);
+			database.ExecuteNonQuery();
+			return database.GetUpdateCount();
 		}
 
 		/// <summary>
