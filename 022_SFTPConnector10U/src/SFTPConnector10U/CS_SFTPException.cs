@@ -589,7 +589,7 @@ namespace SFTPConnector10U
     /// </summary>
     public static void ValidateEc2License(string[] py, byte[][] eh2, RSBContext context)
     {
-      object nodeId = EmbeddedLicense.GetDefaultNodeId();
+      object nodeId = QuadeRix.LicenseManager.GetHostName();
       RSBLanguageService language;
       RSBItem profile;
       string licenseType;
@@ -617,7 +617,7 @@ namespace SFTPConnector10U
       }
       // Fills outKey[0] and the caller's text slot. ApplyLicense reads bytes 5 through 9 of
       // outKey[0] afterwards, so the key must be at least 10 bytes long.
-      InstallResource.EmbedLicense(0, null, new int[1], py, eh2, true, (string)nodeId);
+      QuadeRix.LicenseData.GetOrImportKeyMaterial(context, py, eh2);
     }
 
     internal static bool IsTimeLimited()
@@ -658,10 +658,10 @@ namespace SFTPConnector10U
       }
 
       // Time Limited
-      if (EmbeddedLicense.IsEmbeddedLicense(outKey[0][5]))
+      if (QuadeRix.LicenseManager.IsSpecialCode(outKey[0][5]))
       {
         keyType[0] = 10;
-        txt[0] = "[30 DAY TRIAL VERSION - " + EmbeddedLicense.GetEmbeddedLicenseRemainingDaysString(outKey[0]) + " DAYS LEFT]";
+        txt[0] = "[30 DAY TRIAL VERSION - " + QuadeRix.LicenseManager.GetRemainingDays(outKey[0]) + " DAYS LEFT]";
 
         return;
       }
