@@ -315,7 +315,7 @@ namespace SmtpOpsu
 		public void SetContentSubtype(string str)
 		{
 			// The subtype is not changed when it matches the current one.
-			if (NodeLocation.MatchesText<string, string>(str, Monitor.GetContentType(), 562, 'ȍ'))
+			if (str == Monitor.GetContentType())
 			{
 				return;
 			}
@@ -569,9 +569,10 @@ namespace SmtpOpsu
 			GetPart(i).SetBytes(data);
 		}
 
+		// The part's headers from their text (GetBodyText gives a message's root headers so).
 		public void SetPartText(int i, string str)
 		{
-			GetPart(i).SetBody(str);
+			GetPart(i).SetHeadersString(str);
 		}
 
 		public int GetPartSize(int i)
