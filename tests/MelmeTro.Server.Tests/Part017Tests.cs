@@ -48,9 +48,73 @@ namespace MelmeTro.Server.Tests
             probe.Stop();
             File.WriteAllText(Path.Combine(root, "SolviTia.xml"), File.ReadAllText(Path.Combine(repo, "MelmeTro.AppServer", "SolviTia.xml")).Replace("8181", port.ToString()));
             BaseUrl = "http://127.0.0.1:" + port + "/";
+            // No user exists at first start: the admin user is made with appCreateUser (its auth
+            // token is its password), and one transaction is recorded, by the application's own
+            // operations in a domain set up as the web application's (web.config, App_Data).
+            AppDomain setup = AppDomain.CreateDomain("setup017", null, new AppDomainSetup { ApplicationBase = Path.Combine(www, "bin"), ConfigurationFile = Path.Combine(www, "web.config") });
+            setup.SetData("DataDirectory", Path.Combine(www, "App_Data"));
+            setup.SetData("www", www);
+            setup.DoCallBack(CreateAdmin);
+            AdminToken = (string)setup.GetData("token");
+            AppDomain.Unload(setup);
+            Assert.Equal(20, AdminToken.Length);
             domain = AppDomain.CreateDomain("appserver017", null, new AppDomainSetup { ApplicationBase = Path.Combine(www, "bin") });
             domain.DoCallBack(Start);
             Assert.True((bool)domain.GetData("started"));
+            // Application_Start runs appWebStart without waiting for it; until it has read the
+            // application's settings no user is found.
+            using (WebClient client = new WebClient())
+            {
+                client.DownloadString(BaseUrl + "login.rst");
+            }
+            for (int i = 0; i < 100 && !SignsIn(); i++) Thread.Sleep(100);
+        }
+
+        private bool SignsIn()
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(BaseUrl + "api.torratia");
+            request.Headers["x-melmetro-authtoken"] = AdminToken;
+            try
+            {
+                request.GetResponse().Close();
+                return true;
+            }
+            catch (WebException e)
+            {
+                if (e.Response != null) e.Response.Close();
+                return false;
+            }
+        }
+
+        public readonly string AdminToken;
+
+        private sealed class Items : MarshalByRefObject, RSBCallback
+        {
+            public string Token;
+
+            public void FireItem(RSBItem item)
+            {
+                Token = item.GetAttr("authtoken") ?? Token;
+            }
+        }
+
+        private static void CreateAdmin()
+        {
+            string www = (string)AppDomain.CurrentDomain.GetData("www");
+            Items items = new Items();
+            foreach (string[] call in new[] {
+                new[] { "appWebStart" },
+                new[] { "appCreateUser", "user", "admin", "privileges", "*" },
+                new[] { "portSetTransactionLogs", "portid", "p017web", "messageid", "m017web", "direction", "Send", "status", "Sent", "filename", "a.txt", "filesize", "5", "timestamp", "2026-12-13T16:00:00" } })
+            {
+                RSBEngine engine = new RSBEngine(www, Path.Combine(www, "bin"));
+                engine.SetResponseCallBack(items);
+                System.Collections.Hashtable args = new System.Collections.Hashtable();
+                for (int i = 1; i < call.Length; i += 2) args[call[i]] = call[i + 1];
+                engine.SetInput(args);
+                engine.Call(call[0]);
+            }
+            AppDomain.CurrentDomain.SetData("token", items.Token);
         }
 
         [DllImport("libc")]
@@ -129,17 +193,142 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("CREATE TABLE [app_settings] ([section] nvarchar(200),", schema);
         }
 
-        // A page that needs a sign-in, and the API, refuse an anonymous request with 401.
+        // A page that needs a sign-in, and the API, refuse an anonymous request, or one with a
+        // token no user has, with 401.
         [Fact]
         public void AnonymousRequestsToPagesAndTheApiAreRefused()
         {
-            using (WebClient client = new WebClient())
+            foreach (string path in new[] { "status.rst", "api.torratia", "api.torratia/ports", "api/ports.rsd" })
+                Assert.Equal(HttpStatusCode.Unauthorized, Status(Send("GET", path, null, null)));
+            Assert.Equal(HttpStatusCode.Unauthorized, Status(Send("GET", "api.torratia/ports", null, null, "x" + server.AdminToken)));
+        }
+
+        // The sign-in form posts to Login.aspx: a wrong password goes back to login.rst with its
+        // error; the admin user with its auth token as password gets the forms cookie and goes on
+        // (303: Global answers a redirect without a sign-in as 401) to default.rst, which sends
+        // him on (to about.rst, as no licence is installed); Logout.aspx ends the sign-in.
+        [Fact]
+        public void TheAdminUserSignsInWithItsTokenAndOut()
+        {
+            CookieContainer cookies = new CookieContainer();
+            HttpWebResponse wrong = Send("POST", "Login.aspx", "j_username=admin&j_password=wrong", cookies);
+            Assert.Equal("login.rst?action=error", wrong.Headers["Location"]);
+            Assert.Equal(HttpStatusCode.SeeOther, Status(wrong));
+            Assert.Contains("Authentication failed.", Text(Send("GET", "login.rst?action=error", null, cookies)));
+            Assert.Equal(HttpStatusCode.Unauthorized, Status(Send("GET", "status.rst", null, cookies)));
+
+            cookies = SignIn();
+            HttpWebResponse dashboard = Send("GET", "default.rst", null, cookies);
+            Assert.Equal("/about.rst", dashboard.Headers["Location"]);
+            Assert.Equal(HttpStatusCode.Found, Status(dashboard));
+
+            HttpWebResponse signOut = Send("GET", "Logout.aspx", null, cookies);
+            Assert.Equal("login.rst", signOut.Headers["Location"]);
+            Assert.Equal(HttpStatusCode.SeeOther, Status(signOut));
+            Assert.Equal(HttpStatusCode.Unauthorized, Status(Send("GET", "status.rst", null, cookies)));
+        }
+
+        // Signed in, the dashboard, status, ports, profile, about and help pages render whole
+        // (an error of a page shows as a danger panel, of the handler as a code line).
+        [Fact]
+        public void TheSignedInPagesRender()
+        {
+            CookieContainer cookies = SignIn();
+            foreach (string[] page in new[] {
+                new[] { "status.rst", "Transactions Today" }, new[] { "ports.rst", "Add Port (Partner)" },
+                new[] { "profile.rst", "RNIF Profile" }, new[] { "about.rst", "Licensing Information" },
+                new[] { "help/mft/default.rst", "<h1>Introduction</h1>" } })
             {
-                foreach (string path in new[] { "status.rst", "api.torratia" })
-                {
-                    WebException refused = Assert.Throws<WebException>(() => client.DownloadString(server.BaseUrl + path));
-                    Assert.Equal(HttpStatusCode.Unauthorized, ((HttpWebResponse)refused.Response).StatusCode);
-                }
+                string text = Text(Send("GET", page[0], null, cookies));
+                Assert.Contains(page[1], text);
+                Assert.DoesNotContain("panel-danger", text);
+                Assert.DoesNotContain("Code</b>", System.Net.WebUtility.HtmlDecode(text));
+            }
+        }
+
+        // The ports page's forms: Add Port posts to api/ports.rsd, the settings form puts to it,
+        // Delete Port posts with @x-http-method DELETE; the page shows the new port.
+        [Fact]
+        public void APortIsCreatedEditedAndDeletedFromThePortsPage()
+        {
+            CookieContainer cookies = SignIn();
+            Assert.Contains("\"portid\":\"pw017\"", Text(Send("POST", "api/ports.rsd?@json", "portType=Script&portId=pw017", cookies)));
+            string page = Text(Send("GET", "ports.rst?portid=pw017", null, cookies));
+            Assert.Contains(Path.Combine("data", "pw017", "Send"), page);
+            Assert.DoesNotContain("panel-danger", page);
+
+            Assert.Contains("\"logdebug\":\"true\"", Text(Send("PUT", "api/ports.rsd?@json", "portid=pw017&logdebug=true", cookies)));
+            Assert.Contains("\"logdebug\":\"true\"", Text(Send("GET", "api/ports.rsd?portid=pw017&@json", null, cookies)));
+
+            Text(Send("POST", "api/ports.rsd?@json", "PortId=pw017&%40x-http-method=DELETE", cookies));
+            Assert.DoesNotContain("pw017", Text(Send("GET", "api/ports.rsd?@json", null, cookies)));
+        }
+
+        // The REST API with the admin user's token (x-melmetro-authtoken): ports are listed,
+        // created, changed and deleted; the transactions list what was recorded, the logs what
+        // went wrong (the read of the deleted port).
+        [Fact]
+        public void TheApiManagesPortsAndReadsTransactionsAndLogsWithAToken()
+        {
+            string token = server.AdminToken;
+            Assert.Contains("\"portid\":\"pa017\"", Text(Send("POST", "api.torratia/ports?@json", "PortId=pa017&PortType=Script", null, token)));
+            Assert.Contains("\"portid\":\"pa017\"", Text(Send("GET", "api.torratia/ports?@json", null, null, token)));
+            Assert.Contains("\"logdebug\":\"true\"", Text(Send("PUT", "api.torratia/ports('pa017')?@json", "LogDebug=true", null, token)));
+            Assert.Contains("\"logdebug\":\"true\"", Text(Send("GET", "api.torratia/ports('pa017')?@json", null, null, token)));
+            Text(Send("DELETE", "api.torratia/ports('pa017')?@json", null, null, token));
+            Assert.Contains("Port [pa017] doesn't exists.", Text(Send("GET", "api.torratia/ports('pa017')?@json", null, null, token)));
+
+            Assert.Contains("\"messageid\":\"m017web\"", Text(Send("GET", "api.torratia/transactions?@json", null, null, token)));
+            Assert.Contains("Port [pa017] doesn't exists.", Text(Send("GET", "api.torratia/logs?@json", null, null, token)));
+        }
+
+        private CookieContainer SignIn()
+        {
+            CookieContainer cookies = new CookieContainer();
+            HttpWebResponse signIn = Send("POST", "Login.aspx", "j_username=admin&j_password=" + server.AdminToken, cookies);
+            Assert.Equal("default.rst", signIn.Headers["Location"]);
+            Assert.Equal(HttpStatusCode.SeeOther, Status(signIn));
+            return cookies;
+        }
+
+        // A request as the pages' scripts send it (from a page of the site, so with its Referer),
+        // redirects not followed; an answer with an error status is returned like any other.
+        private HttpWebResponse Send(string method, string path, string form, CookieContainer cookies, string token = null)
+        {
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(server.BaseUrl + path);
+            request.Method = method;
+            request.AllowAutoRedirect = false;
+            request.CookieContainer = cookies ?? new CookieContainer();
+            request.Referer = server.BaseUrl + "ports.rst";
+            if (token != null) request.Headers["x-melmetro-authtoken"] = token;
+            if (form != null)
+            {
+                request.ContentType = "application/x-www-form-urlencoded";
+                byte[] body = System.Text.Encoding.UTF8.GetBytes(form);
+                using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
+            }
+            try
+            {
+                return (HttpWebResponse)request.GetResponse();
+            }
+            catch (WebException e) when (e.Response != null)
+            {
+                return (HttpWebResponse)e.Response;
+            }
+        }
+
+        private static HttpStatusCode Status(HttpWebResponse response)
+        {
+            using (response) return response.StatusCode;
+        }
+
+        private static string Text(HttpWebResponse response)
+        {
+            using (response)
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                return reader.ReadToEnd();
             }
         }
     }
