@@ -140,4 +140,125 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("invalid signature", error.Message);
         }
     }
+
+    /// <summary>
+    /// The jobs: a URL timer (timerStart) and a cron task (schedulerStart) started through the engine
+    /// as appWebStart starts them, each requesting a page of an HttpListener on 127.0.0.1.
+    /// </summary>
+    public class Part019JobTests
+    {
+        private static string Call(string operation, params string[] inputs)
+        {
+            System.Collections.Hashtable args = new System.Collections.Hashtable();
+            for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
+            string bin = System.IO.Path.GetDirectoryName(typeof(Part019JobTests).Assembly.Location);
+            RSBEngine engine = new RSBEngine(bin, bin);
+            Result result = new Result();
+            engine.SetResponseCallBack(result);
+            engine.SetInput(args);
+            engine.Call(operation);
+            engine.Dispose();
+            return result.Value;
+        }
+
+        // The output "result" under the prefix of the operations' namespace (timer:, scheduler:).
+        private sealed class Result : RSBCallback
+        {
+            public string Value;
+
+            public void FireItem(RSBItem item)
+            {
+                foreach (string name in item.ListAttrs())
+                    if (name.EndsWith(":result")) Value = item.GetAttr(name);
+            }
+        }
+
+        /// <summary>
+        /// A listener on a free port of 127.0.0.1 that notes the time of each request.
+        /// </summary>
+        private sealed class Page : IDisposable
+        {
+            private readonly System.Net.HttpListener listener = new System.Net.HttpListener();
+            public readonly System.Collections.Concurrent.BlockingCollection<DateTime> Hits = new System.Collections.Concurrent.BlockingCollection<DateTime>();
+            public readonly string Url;
+
+            public Page()
+            {
+                System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Url = "http://127.0.0.1:" + port + "/job/";
+                listener.Prefixes.Add(Url);
+                listener.Start();
+                listener.BeginGetContext(OnRequest, null);
+            }
+
+            private void OnRequest(IAsyncResult ar)
+            {
+                try
+                {
+                    System.Net.HttpListenerContext ctx = listener.EndGetContext(ar);
+                    Hits.Add(DateTime.Now);
+                    byte[] body = Encoding.UTF8.GetBytes("<rss version='2.0'><channel><title>job</title></channel></rss>");
+                    ctx.Response.ContentType = "application/rss+xml";
+                    ctx.Response.OutputStream.Write(body, 0, body.Length);
+                    ctx.Response.Close();
+                    listener.BeginGetContext(OnRequest, null);
+                }
+                catch (Exception)
+                {
+                }
+            }
+
+            public void Dispose()
+            {
+                listener.Close();
+            }
+        }
+
+        [Fact]
+        public void UrlTimerRequestsThePageEachInterval()
+        {
+            using (Page page = new Page())
+            {
+                DateTime start = DateTime.Now;
+                Assert.Equal("True", Call("timerStart", "url", page.Url, "interval", "0.02", "runcount", "2"));
+                try
+                {
+                    DateTime first, second;
+                    Assert.True(page.Hits.TryTake(out first, 20000), "no request");
+                    Assert.True(page.Hits.TryTake(out second, 20000), "no second request");
+                    Assert.InRange((first - start).TotalSeconds, 0.5, 10);
+                    Assert.InRange((second - first).TotalSeconds, 0.5, 10);
+                }
+                finally
+                {
+                    Call("timerStop", "url", page.Url);
+                }
+            }
+        }
+
+        [Fact]
+        public void CronTaskRequestsThePageInItsMinute()
+        {
+            using (Page page = new Page())
+            {
+                // The task checks its cron a minute after it starts: that minute is the one set.
+                if (DateTime.Now.Second >= 58) System.Threading.Thread.Sleep(3000);
+                string minute = DateTime.Now.AddMinutes(1).Minute.ToString();
+                Assert.Equal("True", Call("schedulerStart", "url", page.Url, "minutes", minute, "runcount", "1"));
+                try
+                {
+                    DateTime hit;
+                    Assert.True(page.Hits.TryTake(out hit, 90000), "no request");
+                    Assert.Equal(minute, hit.Minute.ToString());
+                }
+                finally
+                {
+                    Call("schedulerStop", "url", page.Url);
+                }
+            }
+        }
+    }
 }
