@@ -473,6 +473,16 @@ namespace MelmeTro.Server.Tests
                 string exported = Call("openpgpportExportPGPKey", "portid", port, "userid", "ann@example.org").Items.Single()["pubkickey"];
                 Assert.StartsWith("-----BEGIN PGP PUBLIC KEY BLOCK-----", exported.Trim());
                 Assert.True(new FileInfo(Path.Combine(home, "pubring.gpg")).Length < new FileInfo(Path.Combine(home, "secring.gpg")).Length);
+
+                // The key id is the end of the SHA-1 fingerprint of the public key packet (0x99, its
+                // two-byte length, its body), as any OpenPGP reader computes it from the ring.
+                byte[] ring = File.ReadAllBytes(Path.Combine(home, "pubring.gpg"));
+                int length = ring[1] < 192 ? ring[1] : ((ring[1] - 192) << 8) + ring[2] + 192, start = ring[1] < 192 ? 2 : 3;
+                byte[] hashed = new byte[length + 3];
+                hashed[0] = 0x99; hashed[1] = (byte)(length >> 8); hashed[2] = (byte)length;
+                Array.Copy(ring, start, hashed, 3, length);
+                string fingerprint = BitConverter.ToString(System.Security.Cryptography.SHA1.Create().ComputeHash(hashed)).Replace("-", "");
+                Assert.Equal(fingerprint.Substring(32), listed["keyid"]);
             }
             finally
             {

@@ -23,8 +23,6 @@ namespace QuadeRix {
                 private LineReader3.BlockState context;
         
                 public Hash160Algorithm() {
-                        // The state words stay zero until Initialize runs, so the chaining values
-                        // depend on the framework calling Initialize before the first block.
                         this.context = new LineReader3.BlockState();
                         this.context.Words = new uint[HashSize];
                         this.bufferLength = 0;
@@ -36,6 +34,9 @@ namespace QuadeRix {
                         // per call.
                         this.context.Buffer = new uint[80];
                         HashSizeValue = 160;
+                        // The framework initializes only after a hash is done: the first one
+                        // starts from the SHA-1 chaining values set here.
+                        Initialize();
                 }
         
                 public object Clone() {
@@ -166,9 +167,8 @@ namespace QuadeRix {
                                         + this.context.Buffer[i] + RoundConstants[0];
                                 stateE = stateD;
                                 stateD = stateC;
-                                // Rotate left by 30, written as a left shift of 30 with a right
-                                // shift of 2.
-                                stateC = (stateB << 30) | (stateB >> (32-2));
+                                // Rotate left by 30: a left shift of 30 with a right shift of 2.
+                                stateC = (stateB << 30) | (stateB >> 2);
                                 stateB = stateA;
                                 stateA = temp;
                         }
