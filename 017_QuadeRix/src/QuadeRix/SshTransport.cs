@@ -1962,11 +1962,13 @@ namespace QuadeRix
                     {
                         throw new ConnectionException(13003, "Received unexpected message SSH_MSG_NEWKEYS.");
                     }
-                    OnKeysActivated();
+                    // The peer's new keys take effect now; ours were sent after the key exchange
+                    // reply unless they wait for the peer's.
                     if (SendLocalKeysAfterRemote)
                     {
-                        OnNewKeysSent();
+                        OnKeysActivated();
                     }
+                    OnNewKeysSent();
                     LogMessage("Key exchange complete.");
                     sessionState = 4;
                     bytesSinceKex = 0L;
