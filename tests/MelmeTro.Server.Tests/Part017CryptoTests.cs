@@ -118,5 +118,25 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("da853b0d3f88d99b30283a69e6ded6bb", Hex(new Md2Hash().ComputeHash(abc)));
             Assert.Equal("3a985da74fe225b2045c172d6bd390bd855f086e3e9d525b46bfe24511431532", Hex(new Sha3256Hash().ComputeHash(abc)));
         }
+
+        // SHA-1 and SHA-2 as the SSH, OpenPGP and TLS code gets them by name (a new instance each),
+        // on the FIPS 180 examples "abc" and the two-block message.
+        [Fact]
+        public void ShaHashesByNameGiveTheFipsKnownAnswers()
+        {
+            byte[] abc = Encoding.ASCII.GetBytes("abc"), twoBlocks = Encoding.ASCII.GetBytes("abcdbcdecdefdefgefghfghighijhijkijkljklmklmnlmnomnopnopq");
+            foreach (string[] known in new[]
+            {
+                new[] { "SHA1", "a9993e364706816aba3e25717850c26c9cd0d89d", "84983e441c3bd26ebaae4aa1f95129e5e54670f1" },
+                new[] { "SHA224", "23097d223405d8228642a477bda255b32aadbce4bda0b3f7e36c9da7", "75388b16512776cc5dba5da1fd890150b0c6455cb4f58b1952522525" },
+                new[] { "SHA256", "ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", "248d6a61d20638b8e5c026930c3e6039a33ce45964ff2167f6ecedd419db06c1" },
+                new[] { "SHA384", "cb00753f45a35e8bb5a03d699ac65007272c32ab0eded1631a8b605a43ff5bed8086072ba1e7cc2358baeca134c825a7", "3391fdddfc8dc7393707a65b1b4709397cf8b1d162af05abfe8f450de5f36bc6b0455a8520bc4e6f5fe95b1fe3c8452b" },
+                new[] { "SHA512", "ddaf35a193617abacc417349ae20413112e6fa4e89a97ea20a9eeee64b55d39a2192992a274fc1a836ba3c23a3feebbd454d4423643ce80e2a9ac94fa54ca49f", "204a8fc6dda82f0a0ced7beb8e08a41657c16ef468b228a8279be331a703c33596fd15c13b1b07f9aa1d3bea57789ca031ad85c7a71dd70354ec631238ca3445" },
+            })
+            {
+                Assert.Equal(known[1], Hex(CryptoHelper.CreateHashTransform(known[0]).ComputeHash(abc)));
+                Assert.Equal(known[2], Hex(CryptoHelper.CreateHashTransform(known[0]).ComputeHash(twoBlocks)));
+            }
+        }
 }
 }

@@ -29,6 +29,9 @@ namespace QuadeRix {
                         finalized = false;
                         this.context.B = false;
                         HashSizeValue = 256;
+                        // The framework initializes only after a hash is done: the first one starts
+                        // from the initial hash values set here.
+                        Initialize();
                 }
         
                 /// <summary>

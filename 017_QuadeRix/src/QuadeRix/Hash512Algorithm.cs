@@ -35,6 +35,9 @@ namespace QuadeRix {
                         this.context.IsValid = false;
                         overflowed = false;
                         HashSizeValue = 512;
+                        // The framework initializes only after a hash is done: the first one starts
+                        // from the initial hash values set here.
+                        Initialize();
                 }
         
                 /// <summary>
