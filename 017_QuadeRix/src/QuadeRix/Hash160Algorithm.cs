@@ -34,12 +34,7 @@ namespace QuadeRix {
                         // per call.
                         this.context.Buffer = new uint[80];
                         HashSizeValue = 160;
-<<<<<<< HEAD
                         // A new instance starts from the SHA-1 initial chaining values.
-=======
-                        // The framework initializes only after a hash is done: the first one
-                        // starts from the SHA-1 chaining values set here.
->>>>>>> w4-ops
                         Initialize();
                 }
         
@@ -171,12 +166,8 @@ namespace QuadeRix {
                                         + this.context.Buffer[i] + RoundConstants[0];
                                 stateE = stateD;
                                 stateD = stateC;
-<<<<<<< HEAD
                                 // Rotate left by 30, written as a left shift of 30 with a right
                                 // shift of 2.
-=======
-                                // Rotate left by 30: a left shift of 30 with a right shift of 2.
->>>>>>> w4-ops
                                 stateC = (stateB << 30) | (stateB >> 2);
                                 stateB = stateA;
                                 stateA = temp;
