@@ -354,11 +354,12 @@ namespace MelmeTro.Server.Tests
 
         /// <summary>
         /// The FTP port's test connection logs on to an FTP server on 127.0.0.1 with the port's user
-        /// and password and logs off; a refused password comes back as the item's error. The
-        /// server here answers the logon commands as an FTP server does and records them.
+        /// and password and logs off; a refused password comes back as the item's error. The port's
+        /// remote listing changes to the folder (CWD, not DELE) and reads the listing over a passive
+        /// data connection. The server here answers as an FTP server does and records the commands.
         /// </summary>
         [Fact]
-        public void AnFtpPortTestsItsConnection()
+        public void AnFtpPortTestsItsConnectionAndListsARemoteFolder()
         {
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             listener.Start();
@@ -373,13 +374,34 @@ namespace MelmeTro.Server.Tests
                         {
                             var reader = new StreamReader(stream);
                             var writer = new StreamWriter(stream) { NewLine = "\r\n", AutoFlush = true };
+                            System.Net.Sockets.TcpListener data = null;
                             writer.WriteLine("220 ready");
                             for (string line; (line = reader.ReadLine()) != null;)
                             {
                                 lock (commands) commands.Add(line);
                                 string verb = line.Split(' ')[0].ToUpperInvariant();
-                                writer.WriteLine(verb == "USER" ? "331 Password required." : verb == "PASS" ? (line == "PASS secret" ? "230 Logged in." : "530 Login incorrect.")
-                                    : verb == "QUIT" ? "221 Goodbye." : "502 Not implemented.");
+                                if (verb == "PASV")
+                                {
+                                    data = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                                    data.Start();
+                                    int port = ((System.Net.IPEndPoint)data.LocalEndpoint).Port;
+                                    writer.WriteLine("227 Entering Passive Mode (127,0,0,1," + (port >> 8) + "," + (port & 255) + ").");
+                                }
+                                else if (verb == "LIST" && data != null)
+                                {
+                                    writer.WriteLine("150 Here comes the directory listing.");
+                                    using (var connection = data.AcceptTcpClient())
+                                    {
+                                        byte[] listing = System.Text.Encoding.ASCII.GetBytes("-rw-r--r--    1 1001     0               5 Dec 13 18:31 f1.txt\r\n");
+                                        connection.GetStream().Write(listing, 0, listing.Length);
+                                    }
+                                    data.Stop();
+                                    data = null;
+                                    writer.WriteLine("226 Directory send OK.");
+                                }
+                                else
+                                    writer.WriteLine(verb == "USER" ? "331 Password required." : verb == "PASS" ? (line == "PASS secret" ? "230 Logged in." : "530 Login incorrect.")
+                                        : verb == "CWD" ? "250 Directory successfully changed." : verb == "QUIT" ? "221 Goodbye." : verb == "DELE" ? "250 Deleted." : "200 OK.");
                                 if (verb == "QUIT") break;
                             }
                         }
@@ -398,6 +420,17 @@ namespace MelmeTro.Server.Tests
                 Call("portSetPort", "portid", port, "remotehost", "127.0.0.1", "remoteport", remotePort, "ssluser", "alice", "sslpassword", "secret", "timeout", "10");
                 Assert.DoesNotContain(Call("ftpportTestConnection", "portid", port).Items, i => i.ContainsKey("errormessage"));
                 lock (commands) Assert.Equal(new[] { "USER alice", "PASS secret", "QUIT" }, commands.ToArray());
+
+                lock (commands) commands.Clear();
+                Dictionary<string, string> listed = Call("ftpportIList", "portid", port, "remotepath", "/dl").Items.Single();
+                Assert.Equal("f1.txt", listed["name"]);
+                Assert.Equal("5", listed["size"]);
+                Assert.Equal("False", listed["isdir"]);
+                lock (commands)
+                {
+                    Assert.Contains("CWD /dl", commands);
+                    Assert.DoesNotContain(commands, c => c.StartsWith("DELE"));
+                }
 
                 Call("portSetPort", "portid", port, "sslpassword", "wrong");
                 Assert.Contains("530 Login incorrect", Call("ftpportTestConnection", "portid", port).Items.Single()["errormessage"]);

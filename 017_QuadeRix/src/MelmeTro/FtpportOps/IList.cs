@@ -57,7 +57,8 @@ namespace MelmeTro.FtpportOps
             string strRemotePath = FileUtils.TrimOrEmpty(Context.GetInput("remotepath"));
             if (!string.IsNullOrEmpty(strRemotePath as string))
             {
-                Client.ChangeDirectory(strRemotePath);
+                // SetKeyPassphrase changes the remote directory (CWD); ChangeDirectory deletes a file.
+                Client.SetKeyPassphrase(strRemotePath);
             }
 
             string strFilter = FileUtils.TrimOrEmpty(Context.GetInput("filter"));
