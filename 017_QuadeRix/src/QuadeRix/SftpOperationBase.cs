@@ -480,7 +480,10 @@ namespace QuadeRix {
 				if (logState.Payload == null) {
 					InitializeLog();
 				}
-				logState.Payload.WriteEntry(message);
+				// An operation that keeps no log file (a listing) leaves it unset.
+				if (logState.Payload != null) {
+					logState.Payload.WriteEntry(message);
+				}
 			}
 			catch (RSBException ex)
 			{

@@ -1237,7 +1237,7 @@ namespace QuadeRix
 				99,
 				100
 			});
-			if (SshTransport.ReadMessageType(response) != 100)
+			if (SshTransport.ReadMessageType(response) == 100)
 			{
 				throw new ConnectionException(1033, string.Concat(new object[]
 				{
@@ -1304,7 +1304,7 @@ namespace QuadeRix
 				99,
 				100
 			});
-			if (SshTransport.ReadMessageType(response) != 100)
+			if (SshTransport.ReadMessageType(response) == 100)
 			{
 				string obj3 = TransferPump.ReplaceText<string, string, string>("Channel request failed: could not start \"", obj, "\".", '\u008A', '\u0081');
 				throw new ConnectionException(1033, obj3);

@@ -185,7 +185,7 @@ namespace MelmeTro.SftpportOps {
       }
 
       if (!FileUtils.IsNullOrEmpty(path)) {
-        Client.SetCurrentDirectory(path);
+        Client.SetWorkingPath(path);
       }
 
       object metadata = this.ListFiles();
@@ -353,7 +353,7 @@ namespace MelmeTro.SftpportOps {
           if (((CacheRecord)t1).IsDirty) {
             String src = FileUtils.CombineRelativePath(dp, ((CacheRecord)t1).Value);
             DownloadPath(((CacheRecord)t1).Value, (String)src);
-            Client.SetCurrentDirectory("..");
+            Client.SetWorkingPath("..");
           }
         }
       }

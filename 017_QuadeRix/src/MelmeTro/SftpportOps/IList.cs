@@ -41,7 +41,7 @@ namespace MelmeTro.SftpportOps {
       // The path and filter are trimmed; an empty path lists the session's starting directory.
       string object1 = FileUtils.TrimOrEmpty(Context.GetInput("remotepath"));
       if (!FileUtils.IsNullOrEmpty(object1)) {
-        this.Client.SetCurrentDirectory(object1);
+        this.Client.SetWorkingPath(object1);
       }
       string str1 = FileUtils.TrimOrEmpty(Context.GetInput("filter"));
       this.Client.On(str1);
