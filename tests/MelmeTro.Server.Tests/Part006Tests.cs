@@ -150,7 +150,8 @@ namespace MelmeTro.Server.Tests
         }
 
         // With a cache database (Cache Location), Auto Cache writes each sheet a query reads into
-        // it, a CACHE statement fills a table of it, and Offline answers queries from it alone.
+        // it, a CACHE statement fills a table of it, and Offline answers queries from it alone;
+        // Query Cache keeps what a query read in memory for the seconds it gives.
         [Fact]
         public void QueriesAreCachedAndAnsweredOfflineFromTheCache()
         {
@@ -183,6 +184,16 @@ namespace MelmeTro.Server.Tests
                 Assert.Equal("ink;", items("Offline=true", "SELECT item FROM Sheet1 WHERE qty > 4"));
                 ExcelException offline = Assert.Throws<ExcelException>(() => items("Offline=true", "DELETE FROM Sheet1"));
                 Assert.Contains("Offline", offline.Message);
+
+                // Query Cache: the sheet read by the first query answers the next ones for that
+                // many seconds, until the provider itself writes the sheet.
+                Assert.Equal("pen;ink;", items("Query Cache=600", "SELECT * FROM Sheet1"));
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "cap", "cell", "qty", "value", "7");
+                Assert.Equal("ink;", items("Query Cache=600", "SELECT * FROM Sheet1 WHERE qty > 4"));
+                Assert.Equal("pen;ink;cap;", items("", "SELECT * FROM Sheet1"));
+                Assert.Equal("1", items("Query Cache=600", "DELETE FROM Sheet1 WHERE item = 'pen'"));
+                Assert.Equal("ink;cap;", items("Query Cache=600", "SELECT * FROM Sheet1"));
+                Assert.Throws<ExcelException>(() => items("Query Cache=soon", "SELECT * FROM Sheet1"));
             }
             finally
             {

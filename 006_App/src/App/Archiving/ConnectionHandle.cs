@@ -112,6 +112,12 @@ namespace App.Archiving
 			SqlParserBase parsed = statement.Statement;
 			NameFormatter formatter = NameFormatter.Default;
 			affected = -1;
+			int lifetime = 0;
+			if (!string.IsNullOrEmpty(GetProperty("QueryCache")) && !int.TryParse(GetProperty("QueryCache"), out lifetime))
+				throw new ArgumentException("You must provide a numeric value for QueryCache.");
+			if (lifetime > 0 && parsed is SelectStatement2 && parsed.OrderByItems.CountItems() == 0 && !string.IsNullOrEmpty(parsed.Prefix)
+				&& !parsed.Prefix.StartsWith("sys_", StringComparison.OrdinalIgnoreCase) && !ExpressionUtil.mv(GetProperty("Offline"), false))
+				return QueryCached(statement, parameters, lifetime);
 			SqliteDatabase database = new SqliteDatabase(":memory:");
 			try
 			{
@@ -232,11 +238,56 @@ namespace App.Archiving
 					}
 				}
 				affected = rows.Rows.Count;
+				// A sheet written here is read again by the next cached query.
+				lock (queryCaches)
+					if (queryCaches.ContainsKey(QueryCacheKey()))
+						queryCaches[QueryCacheKey()].Value.Remove(parsed.Prefix);
 				return new DataTable();
 			}
 			finally
 			{
 				database.Close();
+			}
+		}
+
+		/// <summary>
+		/// The query cache (Query Cache = seconds): one in-memory database for each connection's
+		/// settings. The sheet a SELECT reads is loaded into it once, and its queries are answered
+		/// there until the sheet was loaded longer ago than the given seconds; then it is read again.
+		/// </summary>
+		private static Dictionary<string, KeyValuePair<SqliteDatabase, Dictionary<string, DateTime>>> queryCaches = new Dictionary<string, KeyValuePair<SqliteDatabase, Dictionary<string, DateTime>>>();
+
+		private string QueryCacheKey()
+		{
+			List<string> settings = new List<string>();
+			foreach (KeyValuePair<string, string> pair in properties)
+				settings.Add(pair.Key.ToLower() + "=" + pair.Value);
+			settings.Sort(StringComparer.Ordinal);
+			return string.Join(";", settings.ToArray());
+		}
+
+		private DataTable QueryCached(CommandNode statement, ParamList<ParamDescriptor> parameters, int lifetime)
+		{
+			string table = statement.Statement.Prefix;
+			lock (queryCaches)
+			{
+				KeyValuePair<SqliteDatabase, Dictionary<string, DateTime>> cache;
+				if (!queryCaches.TryGetValue(QueryCacheKey(), out cache))
+				{
+					cache = new KeyValuePair<SqliteDatabase, Dictionary<string, DateTime>>(new SqliteDatabase(":memory:"), new Dictionary<string, DateTime>(StringComparer.OrdinalIgnoreCase));
+					cache.Key.Open();
+					queryCaches[QueryCacheKey()] = cache;
+				}
+				DateTime loaded;
+				if (!cache.Value.TryGetValue(table, out loaded) || (DateTime.Now - loaded).TotalSeconds > lifetime)
+				{
+					Run(cache.Key, "DROP TABLE IF EXISTS " + NameFormatter.Default.FormatName(table));
+					SheetTable sheet = ExcelActions.OpenTable(new SheetContext(this, table), RecordMode.Read);
+					if (sheet != null)
+						ExcelActions.LoadIntoDatabase(sheet, cache.Key);
+					cache.Value[table] = DateTime.Now;
+				}
+				return Query(cache.Key, statement.ToSql(NameFormatter.Default), parameters);
 			}
 		}
 
