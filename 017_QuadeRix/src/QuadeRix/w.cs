@@ -608,9 +608,15 @@ namespace QuadeRix
 		
 		public UntypedList FindValues(string name)
 		{
-			// Names are kept in lower case when the item is not case-sensitive (TrySetAttribute).
+			// Names are kept with A-Z in lower case when the item is not case-sensitive (TrySetAttribute).
 			if (!state.U && name != null)
-				name = name.ToLowerInvariant();
+			{
+				char[] chars = name.ToCharArray();
+				for (int i = 0; i < chars.Length; i++)
+					if (chars[i] >= 'A' && chars[i] <= 'Z')
+						chars[i] = (char)(chars[i] + 32);
+				name = new string(chars);
+			}
 			UntypedList values = (UntypedList)state.q.Get(name);
 			if (values == null && prefixes != null && SocketSupport.IndexOfChar<string>(name, ':', 716, 650) == -1)
 			{
