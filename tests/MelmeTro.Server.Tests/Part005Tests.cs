@@ -80,6 +80,20 @@ namespace MelmeTro.Server.Tests
                     command.Connection = connection;
                     connection.Open();
                     Assert.Equal("5", Convert.ToString(command.ExecuteScalar()));
+
+                    DbExpressionBinding target = sheet.Scan().BindAs("t");
+                    TypeUsage text = sheet.ElementType.Properties["qty"].TypeUsage;
+                    var setClauses = new List<DbModificationClause>
+                    {
+                        Part003Tests.Tree<DbSetClause>(target.Variable.Property("item"), DbExpression.FromString("cap")),
+                        Part003Tests.Tree<DbSetClause>(target.Variable.Property("qty"), text.Parameter("q")),
+                    };
+                    DbCommand insert = services.CreateCommandDefinition(Part003Tests.Tree<DbInsertCommandTree>(workspace, DataSpace.SSpace, target, setClauses.AsReadOnly(), null)).CreateCommand();
+                    insert.Connection = connection;
+                    insert.Parameters["q"].Value = "7";
+                    Assert.Equal(1, insert.ExecuteNonQuery());
+                    command.CommandText = "SELECT qty FROM Sheet1 WHERE item = 'cap'";
+                    Assert.Equal("7", Convert.ToString(command.ExecuteScalar()));
                 }
             }
             finally
