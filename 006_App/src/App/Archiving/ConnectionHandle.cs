@@ -183,12 +183,8 @@ namespace App.Archiving
 									row[column] = Type.GetType((string)row[column]);
 					}
 					// A query of one sheet names it and keys its rows by the row number, which is not written.
-					if (result.Columns.Contains(RowIdColumn) && parsed.OrderByItems.CountItems() == 0 && !loaded.Exists(t => t.StartsWith("sys_")))
-					{
-						result.PrimaryKey = new DataColumn[] { result.Columns[RowIdColumn] };
-						result.Columns[RowIdColumn].ReadOnly = true;
-						result.TableName = parsed.Prefix;
-					}
+					if (parsed.OrderByItems.CountItems() == 0 && !loaded.Exists(t => t.StartsWith("sys_")))
+						KeyByRowId(result, parsed.Prefix);
 					return result;
 				}
 
@@ -287,8 +283,19 @@ namespace App.Archiving
 						ExcelActions.LoadIntoDatabase(sheet, cache.Key);
 					cache.Value[table] = DateTime.Now;
 				}
-				return Query(cache.Key, statement.ToSql(NameFormatter.Default), parameters);
+				return KeyByRowId(Query(cache.Key, statement.ToSql(NameFormatter.Default), parameters), table);
 			}
+		}
+
+		private static DataTable KeyByRowId(DataTable result, string table)
+		{
+			if (result.Columns.Contains(RowIdColumn))
+			{
+				result.PrimaryKey = new DataColumn[] { result.Columns[RowIdColumn] };
+				result.Columns[RowIdColumn].ReadOnly = true;
+				result.TableName = table;
+			}
+			return result;
 		}
 
 		/// <summary>Runs a statement with the given values as @p1, @p2 ...; gives the rows it changed.</summary>
