@@ -115,6 +115,7 @@ namespace System.Data.RSSBus.Excel
         {
             get { return this._parameters; }
         }
+        public ExcelParameterCollection GetParameters() { return Parameters; }
 
         [DesignOnly(true), DefaultValue(true), EditorBrowsable(EditorBrowsableState.Never), Browsable(false)]
         public override bool  DesignTimeVisible
@@ -235,6 +236,7 @@ namespace System.Data.RSSBus.Excel
         {
             return (ExcelDataReader)base.ExecuteReader(behavior);
         }
+        public ExcelDataReader ExecuteExcelReaderBehavior(CommandBehavior behavior) { return ExecuteReader(behavior); }
 
         public override void Prepare()
         {

@@ -76,6 +76,7 @@ namespace System.Data.RSSBus.Excel {
     public ExcelConnection() : this("") { }
     
     internal ExcelConnectionStringBuilder connectionStringBuilder = new ExcelConnectionStringBuilder();
+    public ExcelConnectionStringBuilder Settings { get { return connectionStringBuilder; } }
 		
     /// <summary>
     /// Initializes a new instance of the <see cref="ExcelConnection"/> class.
@@ -368,6 +369,7 @@ namespace System.Data.RSSBus.Excel {
     public new ExcelCommand CreateCommand() {
 		  	return new ExcelCommand("", this);
 		}
+    public ExcelCommand CreateExcelCommand() { return CreateCommand(); }
 
 						    /*
 					 * this.Open()	
