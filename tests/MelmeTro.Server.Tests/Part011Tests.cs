@@ -9,8 +9,9 @@ namespace MelmeTro.Server.Tests
     {
         // The report server loads the data extension by the type name InstallProvider registers
         // (Part007Tests), opens a workbook made by the Excel operations, runs a SELECT and reads its
-        // rows and fields through the extension's reader; a query the provider rejects gives its
-        // error, and the credentials and transactions the provider lacks are refused.
+        // rows and fields through the extension's reader, with a report parameter; a query the
+        // provider rejects gives its error, and what the provider lacks (integrated security,
+        // transactions) is refused.
         [Fact]
         public void ReportServerExtensionReadsTheRowsOfAWorkbook()
         {
@@ -42,6 +43,23 @@ namespace MelmeTro.Server.Tests
                         Assert.True(reader.Read());
                         Assert.Equal("pen", reader.GetValue(0));
                         Assert.Equal(3, Convert.ToInt32(reader.GetValue(1)));
+                        Assert.True(reader.Read());
+                        Assert.Equal("ink", reader.GetValue(0));
+                        Assert.False(reader.Read());
+                    }
+                    // The report designer asks for the fields alone.
+                    using (IDataReader reader = command.ExecuteReader(CommandBehavior.SchemaOnly))
+                    {
+                        Assert.Equal("qty", reader.GetName(1));
+                    }
+                    // A report parameter is added the way the report server adds it.
+                    command.CommandText = "SELECT item FROM Sheet1 WHERE qty > @p1";
+                    IDataParameter parameter = command.CreateParameter();
+                    parameter.ParameterName = "@p1";
+                    parameter.Value = 4;
+                    command.Parameters.Add(parameter);
+                    using (IDataReader reader = command.ExecuteReader(CommandBehavior.SingleResult))
+                    {
                         Assert.True(reader.Read());
                         Assert.Equal("ink", reader.GetValue(0));
                         Assert.False(reader.Read());

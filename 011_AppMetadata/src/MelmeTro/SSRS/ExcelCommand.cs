@@ -83,8 +83,8 @@ namespace MelmeTro.SSRS
         }
 
         /// <summary>
-        /// Each read builds a new copy of the provider's parameters, so adding to the returned
-        /// collection does not change the command.
+        /// Each read builds a new copy of the provider's parameters; a parameter added to it is
+        /// added to the command's too.
         /// </summary>
         public IDataParameterCollection Parameters
         {

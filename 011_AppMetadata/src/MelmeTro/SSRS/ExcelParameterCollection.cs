@@ -6,15 +6,17 @@ using System.Data.RSSBus.Excel;
 namespace MelmeTro.SSRS
 {
     /// <summary>
-    /// Holds copies of parameters. Adding to this collection does not change the provider
-    /// collection it was built from.
+    /// Holds copies of parameters; a parameter added here is added to the provider collection it
+    /// was built from too, so the command runs with it.
     /// </summary>
     public class ExcelParameterCollection : IDataParameterCollection
     {
         private List<ExcelParameter> m_collection = new System.Collections.Generic.List<ExcelParameter>();
+        private System.Data.RSSBus.Excel.ExcelParameterCollection m_native;
 
         public ExcelParameterCollection(System.Data.RSSBus.Excel.ExcelParameterCollection collection)
         {
+            m_native = collection;
             foreach (System.Data.RSSBus.Excel.ExcelParameter param in collection)
             {
                 m_collection.Add(new ExcelParameter(param));
@@ -30,6 +32,7 @@ namespace MelmeTro.SSRS
         public int Add(IDataParameter parameter)
         {
             m_collection.Add(new ExcelParameter(parameter.ParameterName, parameter.Value));
+            m_native.Add(m_collection[m_collection.Count - 1].nativeParameter);
             return m_collection.Count - 1;
         }
 
