@@ -209,11 +209,10 @@ namespace SmtpOpsu
 			this.StartTicks = 0;
 		}
 
-		// TLS over this connection is not joined yet: SslClientStream works through the Windows
-		// security provider, and its record writer is not written.
+		// TLS with the mail server, over the open connection.
 		protected internal void StartSsl()
 		{
-			throw new SmtpException(280, "TLS is not available on this connection.");
+			this.connection.StartTls(this.remoteHost);
 		}
 
 		// The domain the user signs in to.

@@ -641,6 +641,7 @@ namespace SmtpOpsu
 				}
 				try
 				{
+					this.rawReceive = this.decoder != null;
 					this.socket.BeginReceive(buffer, offset, count, SocketFlags.None, this.receiveCallback, this.socket);
 				}
 				catch (Exception ex)
@@ -663,6 +664,28 @@ namespace SmtpOpsu
 					{
 					}
 				}
+			}
+		}
+
+		/// <summary>
+		/// Starts TLS with the host over the open socket: the handshake runs here (the server's
+		/// records come in through the receive under way); the server certificate goes to the
+		/// owner's certificate event.
+		/// </summary>
+		internal void StartTls(string host)
+		{
+			SslStreamLayer layer = new SslStreamLayer(this.socket);
+			layer.SetTargetHost(host);
+			layer.SetLogger(this.owner as LogWriter);
+			this.decoder = layer;
+			try
+			{
+				layer.StartHandshake(null);
+			}
+			catch (Exception ex)
+			{
+				this.decoder = null;
+				throw new SmtpException(280, "TLS handshake failed: " + (ex.InnerException != null ? ex.InnerException.Message : ex.Message));
 			}
 		}
 
@@ -719,7 +742,15 @@ namespace SmtpOpsu
 					}
 					try
 					{
-						int sent = this.socket.Send(buffer, offset, count, SocketFlags.None);
+						int sent = count;
+						if (this.decoder != null)
+						{
+							this.decoder.SendRecord(buffer, offset, count, 0);
+						}
+						else
+						{
+							sent = this.socket.Send(buffer, offset, count, SocketFlags.None);
+						}
 						this.session.RefreshTimestamps(sent);
 						if (mode != 1)
 						{

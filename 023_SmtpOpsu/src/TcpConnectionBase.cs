@@ -18,6 +18,8 @@ namespace SmtpOpsu
 		protected internal SmtpException pendingException;
 		// The TLS layer once started: received bytes are fed to it and read back as plain text.
 		protected internal ISecureStream decoder;
+		// Whether the receive under way reads into readBuffer (for the decoder) rather than receiveBuffer.
+		protected internal bool rawReceive;
 		protected internal byte[] receiveBuffer;
 		protected internal byte[] readBuffer;
 		protected internal int receiveStart;
@@ -226,7 +228,15 @@ namespace SmtpOpsu
 			{
 				try
 				{
-					this.decoder.FeedEncrypted(this.readBuffer, 0, received);
+					// A receive started before TLS began read into receiveBuffer.
+					if (this.rawReceive)
+					{
+						this.decoder.FeedEncrypted(this.readBuffer, 0, received);
+					}
+					else
+					{
+						this.decoder.FeedEncrypted(this.receiveBuffer, this.receiveOffset, received);
+					}
 				}
 				catch (SmtpException ex)
 				{

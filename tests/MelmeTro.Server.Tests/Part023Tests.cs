@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -77,6 +79,9 @@ namespace MelmeTro.Server.Tests
                 get { return ((IPEndPoint)listener.LocalEndpoint).Port; }
             }
 
+            // With a certificate the server offers STARTTLS and goes on over TLS after it.
+            public X509Certificate2 Certificate;
+
             private void Serve()
             {
                 try
@@ -84,8 +89,8 @@ namespace MelmeTro.Server.Tests
                     while (true)
                     {
                         using (TcpClient client = listener.AcceptTcpClient())
-                        using (NetworkStream stream = client.GetStream())
                         {
+                            Stream stream = client.GetStream();
                             StreamReader reader = new StreamReader(stream, Encoding.ASCII);
                             StreamWriter writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
                             writer.WriteLine("220 localhost ESMTP test");
@@ -94,7 +99,16 @@ namespace MelmeTro.Server.Tests
                             {
                                 lock (Commands) Commands.Add(line);
                                 string verb = line.Split(' ')[0].ToUpperInvariant();
-                                if (verb == "EHLO") writer.Write("250-localhost\r\n250 SIZE 1000000\r\n");
+                                if (verb == "EHLO") writer.Write("250-localhost\r\n" + (Certificate != null ? "250-STARTTLS\r\n" : "") + "250 SIZE 1000000\r\n");
+                                else if (verb == "STARTTLS")
+                                {
+                                    writer.WriteLine("220 2.0.0 Ready to start TLS");
+                                    SslStream tls = new SslStream(stream);
+                                    tls.AuthenticateAsServer(Certificate);
+                                    stream = tls;
+                                    reader = new StreamReader(stream, Encoding.ASCII);
+                                    writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+                                }
                                 else if (verb == "VRFY") writer.WriteLine("250 Bob Lee <bob@example.com>");
                                 else if (verb == "EXPN") writer.Write("250-Ann Lee <ann@example.com>\r\n250 Bob Lee <bob@example.com>\r\n");
                                 else if (verb == "RCPT" && Refused.Length > 0 && line.Contains(Refused)) writer.WriteLine("550 5.1.1 <" + Refused + ">: Recipient address rejected");
@@ -297,6 +311,59 @@ namespace MelmeTro.Server.Tests
                 Assert.Contains("<smtp:bestserver>mail.example.com</smtp:bestserver>", output);
                 Assert.Contains("<smtp:status>OK</smtp:status>", output);
             }
+        }
+
+        // With sslmode EXPLICIT the message goes after STARTTLS over TLS; the server's
+        // self-signed certificate is taken because sslcert accepts any ("*"), and refused when
+        // sslcert is left to the trusted ones.
+        [Fact]
+        public void SendMessageGoesOverStartTls()
+        {
+            using (SmtpServer server = new SmtpServer())
+            {
+                server.Certificate = SelfSigned("CN=localhost");
+                Hashtable input = new Hashtable();
+                input["smtpserver"] = "127.0.0.1";
+                input["smtpport"] = "" + server.Port;
+                input["sslmode"] = "EXPLICIT";
+                input["from"] = "ann@example.com";
+                input["to"] = "bob@example.com";
+                input["subject"] = "Over TLS";
+                input["text"] = "Sent after STARTTLS.";
+                input["sslcert"] = "*";
+                string output = Call("smtpSendMessage", input);
+                Assert.DoesNotContain("rsb:ecode", output);
+                Assert.Contains("STARTTLS", server.Commands);
+                Assert.Contains("Sent after STARTTLS.", server.Data);
+
+                server.Data = null;
+                input.Remove("sslcert");
+                output = Call("smtpSendMessage", input);
+                Assert.Contains("rsb:ecode", output);
+                Assert.Null(server.Data);
+            }
+        }
+
+        // A self-signed certificate with its RSA key (made with BouncyCastle, as Mono has no CertificateRequest).
+        private static X509Certificate2 SelfSigned(string subject)
+        {
+            Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator keys = new Org.BouncyCastle.Crypto.Generators.RsaKeyPairGenerator();
+            keys.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new Org.BouncyCastle.Security.SecureRandom(), 2048));
+            Org.BouncyCastle.Crypto.AsymmetricCipherKeyPair pair = keys.GenerateKeyPair();
+            Org.BouncyCastle.X509.X509V3CertificateGenerator generator = new Org.BouncyCastle.X509.X509V3CertificateGenerator();
+            Org.BouncyCastle.Asn1.X509.X509Name name = new Org.BouncyCastle.Asn1.X509.X509Name(subject);
+            generator.SetSerialNumber(Org.BouncyCastle.Math.BigInteger.One);
+            generator.SetIssuerDN(name);
+            generator.SetSubjectDN(name);
+            generator.SetNotBefore(DateTime.UtcNow.AddDays(-1));
+            generator.SetNotAfter(DateTime.UtcNow.AddDays(1));
+            generator.SetPublicKey(pair.Public);
+            Org.BouncyCastle.X509.X509Certificate certificate = generator.Generate(new Org.BouncyCastle.Crypto.Operators.Asn1SignatureFactory("SHA256WITHRSA", pair.Private));
+            Org.BouncyCastle.Pkcs.Pkcs12Store store = new Org.BouncyCastle.Pkcs.Pkcs12StoreBuilder().Build();
+            store.SetKeyEntry("server", new Org.BouncyCastle.Pkcs.AsymmetricKeyEntry(pair.Private), new[] { new Org.BouncyCastle.Pkcs.X509CertificateEntry(certificate) });
+            MemoryStream pfx = new MemoryStream();
+            store.Save(pfx, "p".ToCharArray(), new Org.BouncyCastle.Security.SecureRandom());
+            return new X509Certificate2(pfx.ToArray(), "p", X509KeyStorageFlags.Exportable);
         }
     }
 }
