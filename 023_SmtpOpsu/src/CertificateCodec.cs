@@ -427,7 +427,7 @@ namespace SmtpOpsu
         // that the payload starts on its own line.
         if (LimitedStream.GetStringLength<string>(headers, 730, 723) > 0)
         {
-          if (!NodeLocation.MatchesText<string, string>(headers, "\r\n", 788, '͔'))
+          if (!headers.EndsWith("\r\n"))
             headers = ContentTypeInfo.ConcatStrings<string, string>(headers, "\r\n", 782, 820);
         }
       }

@@ -302,7 +302,7 @@ namespace SmtpOpsu
 					// An unescaped quote flushes the pending run and is written as plain ASCII,
 					// resetting all charset state so quoted strings begin unencoded.
 					if( current == '"' ) {
-						if( !SmtpOpsu.NodeLocation.MatchesText<string, string>(word.ToString(), "\\", 25, 'Y') ) {
+						if( !word.ToString().EndsWith("\\") ) {
 							pending += (string)word;
 
 							if( pending.Length > 0 ) {

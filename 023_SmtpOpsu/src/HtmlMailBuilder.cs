@@ -302,7 +302,7 @@ namespace SmtpOpsu
                                 strBaseName = CertificateCodec.SubstringFrom(strFilename, XOAuth2Mechanism.IndexOfText<string, string>(strFilename, ".", '\u0344', 889));
                             }
 
-                            if (NodeLocation.MatchesText<string, string>(strBaseName, ".css", 589, '\u0272'))
+                            if (strBaseName.EndsWith(".css"))
                             {
                                 pMimeMessageParent.SetPartSize(nCurrentPart, 1);
                                 pMimeMessageParent.SetPartContentId(nCurrentPart, "text/css");
@@ -802,7 +802,7 @@ namespace SmtpOpsu
                 }
                 strRelative = CertificateCodec.SubstringFrom(strRelative, 1);
             }
-            if (!(NodeLocation.MatchesText<string, string>(strBase, "/", 643, '\u02C3') || strBase.EndsWith("\\")))
+            if (!(strBase.EndsWith("/") || strBase.EndsWith("\\")))
             {
                 strBase += "/";
             }
@@ -1158,10 +1158,10 @@ namespace SmtpOpsu
         {
             string strLowered = TextNormalizer.H<string>(AttachmentPart.V<string>(strImageFilename, 511, 466), 691, 751);
 
-            if (NodeLocation.MatchesText<string, string>(strLowered, ".jpg", 650, '\u02CA')
-                || NodeLocation.MatchesText<string, string>(strLowered, ".bmp", 502, '\u01B6')
-                || NodeLocation.MatchesText<string, string>(strLowered, ".png", 28, '\\')
-                || NodeLocation.MatchesText<string, string>(strLowered, ".gif", 165, '\u00E5') || strLowered.EndsWith(".jpeg"))
+            if (strLowered.EndsWith(".jpg")
+                || strLowered.EndsWith(".bmp")
+                || strLowered.EndsWith(".png")
+                || strLowered.EndsWith(".gif") || strLowered.EndsWith(".jpeg"))
             {
                 return true;
             }

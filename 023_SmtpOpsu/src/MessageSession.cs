@@ -182,7 +182,7 @@ namespace SmtpOpsu
 			{
 				return "";
 			}
-			string text = NodeLocation.MatchesText<string, string>(headers, "\r", 860, '̜')
+			string text = headers.EndsWith("\r")
 				? ContentTypeInfo.ConcatStrings<string, string>(headers, "\n\r\n", 165, 159)
 				: ContentTypeInfo.ConcatStrings<string, string>(headers, "\r\n\r\n", 145, 171);
 			int end = text.IndexOf("\r\n\r\n");

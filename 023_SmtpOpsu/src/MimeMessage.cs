@@ -742,7 +742,7 @@ namespace SmtpOpsu
 			}
 
 			// A root with no content subtype set becomes multipart/mixed.
-			if (part == Monitor && NodeLocation.MatchesText<string, string>(part.GetContentType(), "", 729, '˦'))
+			if (part == Monitor && part.GetContentType().Length == 0)
 			{
 				part.SetContentType("multipart/mixed");
 			}
@@ -807,7 +807,7 @@ namespace SmtpOpsu
 
 			// AlternateCharsetNames is a ";" list of "name:replacement" entries. When part.zb
 			// matches an entry's name followed by ":", zb becomes the text after that colon.
-			if (m_options.description.Length > 0 && part.mstrCharset.Length > 0 && NodeLocation.MatchesText<string, string>(AttachmentPart.V<string>(m_options.description, 229, 200), AttachmentPart.V<string>(part.mstrCharset, 868, 841) + ":", 59, 'z'))
+			if (m_options.description.Length > 0 && part.mstrCharset.Length > 0 && AttachmentPart.V<string>(m_options.description, 229, 200).Contains(AttachmentPart.V<string>(part.mstrCharset, 868, 841) + ":"))
 			{
 				string[] names = CertificateCodec.SplitTextIgnoreEmpty(m_options.description, ";", true);
 				for (int i = 0; i < names.Length; i++)

@@ -109,7 +109,7 @@ namespace SmtpOpsu {
 					}
 
 					internal static bool MatchesText<T0, T1>(T0 a, T1 b, int c, int d) where T0 : class where T1 : class {
-						return (a as string).EndsWith(b as string);
+						return (a as string) == (b as string);
 					}
 
 					public bool MatchesLocation(string location) {

@@ -7,7 +7,7 @@ namespace SmtpOpsu
   {
     public bool HasQueuedFile(FileEntry entry, string name)
     {
-      bool fK = NodeLocation.MatchesText<string, string>(name, ".queued", 685, '˭');
+      bool fK = name.EndsWith(".queued");
       return fK;
     }
 

@@ -164,7 +164,7 @@ namespace SmtpOpsu
 					if (key.StartsWith("\n"))
 						key = Encodings.p(key, 1);
 					// Adds a trailing line break so the key matches the session text's format.
-					if (!NodeLocation.MatchesText<string, string>(key, "\r\n", 1009, '\u03B1'))
+					if (!key.EndsWith("\r\n"))
 						key = key + "\r\n";
 					if (NodeLocation.MatchesText<string, string>(session.GetComparableText(), key, 511, '\u01C0'))
 						accepted = true;

@@ -416,7 +416,7 @@ namespace MelmeTro.SmtpOps
 
 					SmtpOpsu.Logger logger = SmtpOpsu.Logger.GetInstance(logFile);
 
-					if (direction == 0 && SmtpOpsu.NodeLocation.MatchesText<string, string>(message, "LOGIN", 159, '\u00DE'))
+					if (direction == 0 && message.EndsWith("LOGIN"))
 					{
 						message = "LOGIN *****";
 					}
