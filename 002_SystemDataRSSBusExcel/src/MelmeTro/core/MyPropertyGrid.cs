@@ -14,6 +14,7 @@ namespace MelmeTro.core
     private ToolStripButton showRequiredButton = null;
     private ToolStripButton showAllButton = null;
     private Attribute _myAttribute = null;
+    private bool refreshing = false;
 
     public MyPropertyGrid() : this(null) {}
 
@@ -123,6 +124,12 @@ namespace MelmeTro.core
         {
           this.RemoveFilterAttribute(this._myAttribute);
         }
+
+        // Mono's grid keeps showing the old rows until it is refreshed, which selects the same
+        // objects again; that is no change of selection.
+        this.refreshing = true;
+        this.Refresh();
+        this.refreshing = false;
       }
     }
 
@@ -184,6 +191,18 @@ namespace MelmeTro.core
     protected override void OnSelectedObjectsChanged(System.EventArgs e)
     {
       base.OnSelectedObjectsChanged(e);
+
+      // Mono's grid clears and refills its toolbar when the selection changes, dropping the
+      // buttons the constructor added: they are put back in front.
+      foreach (Control c in Controls)
+        if (c is ToolStrip && showAllButton != null && !((ToolStrip) c).Items.Contains(showAllButton))
+        {
+          ((ToolStrip) c).Items.Insert(0, new ToolStripSeparator());
+          ((ToolStrip) c).Items.Insert(0, showAllButton);
+          ((ToolStrip) c).Items.Insert(0, showRequiredButton);
+        }
+      if (this.refreshing)
+        return;
 
       // Changing the selection drops the filter and forgets the attribute, so Show Required
       // filters nothing until FilterAttribute is set again.

@@ -9,7 +9,7 @@ using App.Data.Sql;
 
 namespace System.Data.RSSBus.Excel
 {
-    [DesignerAttribute("System.Data.RSSBus.Excel.ExcelCommandDesigner, System.Data.RSSBus.Excel.Designer, Version=1.0.0.40, Culture=neutral, PublicKeyToken=cdc168f89cffe9cf")]
+    [DesignerAttribute(typeof(ExcelCommandDesigner))]
     public class ExcelCommand : DbCommand, IDbCommand, ICloneable
     {
         /// <summary>

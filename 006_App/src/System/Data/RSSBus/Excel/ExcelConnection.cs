@@ -15,8 +15,8 @@ namespace System.Data.RSSBus.Excel {
 	/// <summary>
 	/// Represents a connection to an Excel data source.
 	/// </summary>
-  [Designer("System.Data.RSSBus.Excel.ExcelConnectionDesigner, System.Data.RSSBus.Excel.Designer, Version=1.0.0.40, Culture=neutral, PublicKeyToken=cdc168f89cffe9cf")]
-	[ToolboxItem("System.Data.RSSBus.Excel.ExcelConnectionToolboxItem, System.Data.RSSBus.Excel.Designer, Version=1.0.0.40, Culture=neutral, PublicKeyToken=cdc168f89cffe9cf")]
+  [Designer(typeof(ExcelConnectionDesigner))]
+	[ToolboxItem(typeof(ExcelConnectionToolboxItem))]
   [LicenseProvider (typeof(ExcelLicenseProvider))]
   public class ExcelConnection : SchemaConnectionBase, IDbConnection, ICloneable {
     /// <summary>
