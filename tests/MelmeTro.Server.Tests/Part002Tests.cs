@@ -37,7 +37,7 @@ namespace MelmeTro.Server.Tests
 
             public void Dispose()
             {
-                x.Kill();
+                if (!x.HasExited) x.Kill();
                 x.WaitForExit();
                 File.Delete("/tmp/.X" + n + "-lock");
                 File.Delete("/tmp/.X11-unix/X" + n);
@@ -177,6 +177,36 @@ namespace MelmeTro.Server.Tests
                 Assert.Equal(0, cmd.Parameters.Count);
                 host.DestroyComponent(conn);
                 Assert.Null(cmd.Connection);
+            });
+        }
+
+        [Fact]
+        public void DataAdapterDesignerRemovesTheHiddenCommandsItLets()
+        {
+            InDesigner(host =>
+            {
+                // ExcelDataAdapter names no designer, so it is given its own; the commands are hidden and
+                // sited as the adapter's toolbox item makes them
+                Func<string, ExcelCommand> hidden = name =>
+                {
+                    ExcelCommand c = new ExcelCommand { DesignTimeVisible = false };
+                    host.Container.Add(c, name);
+                    // Mono's TypeDescriptor keeps the attributes it read before the command designer existed
+                    TypeDescriptor.Refresh(c);
+                    return c;
+                };
+                ExcelDataAdapter adapter = (ExcelDataAdapter)host.CreateComponent(typeof(ExcelDataAdapter));
+                ExcelDataAdapterDesigner designer = new ExcelDataAdapterDesigner();
+                designer.Initialize(adapter);
+                adapter.SelectCommand = hidden("select1");
+                adapter.UpdateCommand = hidden("update1");
+                TypeDescriptor.GetProperties(adapter)["SelectCommand"].SetValue(adapter, hidden("select2"));
+                Assert.Null(host.Container.Components["select1"]);
+                host.DestroyComponent(adapter.SelectCommand);
+                Assert.Null(adapter.SelectCommand);
+                designer.Dispose();
+                Assert.Null(adapter.UpdateCommand);
+                Assert.Null(host.Container.Components["update1"]);
             });
         }
 
