@@ -265,15 +265,15 @@ namespace MelmeTro.Server.Tests
         }
 
         // The REST API with the admin user's token (x-melmetro-authtoken): ports are listed,
-        // created, changed and deleted; the transactions list what was recorded, the logs what
+        // created and changed (JSON bodies) and deleted; the transactions list what was recorded, the logs what
         // went wrong (the read of the deleted port).
         [Fact]
         public void TheApiManagesPortsAndReadsTransactionsAndLogsWithAToken()
         {
             string token = server.AdminToken;
-            Assert.Contains("\"portid\":\"pa017\"", Text(Send("POST", "api.torratia/ports?@json", "PortId=pa017&PortType=Script", null, token)));
+            Assert.Contains("\"portid\":\"pa017\"", Text(Send("POST", "api.torratia/ports?@json", "{\"PortId\":\"pa017\",\"PortType\":\"Script\"}", null, token)));
             Assert.Contains("\"portid\":\"pa017\"", Text(Send("GET", "api.torratia/ports?@json", null, null, token)));
-            Assert.Contains("\"logdebug\":\"true\"", Text(Send("PUT", "api.torratia/ports('pa017')?@json", "LogDebug=true", null, token)));
+            Assert.Contains("\"logdebug\":\"true\"", Text(Send("PUT", "api.torratia/ports('pa017')?@json", "{\"LogDebug\":\"true\"}", null, token)));
             Assert.Contains("\"logdebug\":\"true\"", Text(Send("GET", "api.torratia/ports('pa017')?@json", null, null, token)));
             Text(Send("DELETE", "api.torratia/ports('pa017')?@json", null, null, token));
             Assert.Contains("Port [pa017] doesn't exists.", Text(Send("GET", "api.torratia/ports('pa017')?@json", null, null, token)));
@@ -291,8 +291,9 @@ namespace MelmeTro.Server.Tests
             return cookies;
         }
 
-        // A request as the pages' scripts send it (from a page of the site, so with its Referer),
-        // redirects not followed; an answer with an error status is returned like any other.
+        // A request as the pages' scripts send it (from a page of the site, so with its Referer;
+        // a form or a JSON body), redirects not followed; an answer with an error status is
+        // returned like any other.
         private HttpWebResponse Send(string method, string path, string form, CookieContainer cookies, string token = null)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(server.BaseUrl + path);
@@ -303,7 +304,7 @@ namespace MelmeTro.Server.Tests
             if (token != null) request.Headers["x-melmetro-authtoken"] = token;
             if (form != null)
             {
-                request.ContentType = "application/x-www-form-urlencoded";
+                request.ContentType = form.StartsWith("{") ? "application/json" : "application/x-www-form-urlencoded";
                 byte[] body = System.Text.Encoding.UTF8.GetBytes(form);
                 using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
             }

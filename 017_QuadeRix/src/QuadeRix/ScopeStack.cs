@@ -9,7 +9,7 @@ namespace QuadeRix {
 
 		private int capacity, onCounter;
 
-		private ServerEntry.Offsets contents;
+		private ServerEntry.Offsets contents = new ServerEntry.Offsets();
 
 		/// <summary>
 		/// Remove all elements from the stack.
