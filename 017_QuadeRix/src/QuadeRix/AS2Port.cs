@@ -6,9 +6,26 @@ namespace QuadeRix
 	/// </summary>
 	public class AS2Port : Port2
 	{
+		// The settings the AS2 port's forms show, added empty when the port has none yet (the
+		// getters below give their defaults for an empty value).
+		private static readonly TypedTable<string, string> FormSettings = new TypedTable<string, string>();
+
+		static AS2Port()
+		{
+			foreach (string key in ("as2identifier certificate connectiontimeout mdndeliverytype mdnrequested mdnsigned requireencryption requiresignature resendinterval resendmaxattempts signingcertificate sslcertificate url usecompression useencryption usesigning " +
+				"alternateas2identifier alternatecertificate alternatecertificatepassword asyncmdntimeout enablereliability encryptionalgorithm extensionmap httpauthenticationtype httpcustomheader httpenablechunkencoding httppassword httpsubject httpuser invalidfilenamemdnaction invalidfilenamemdninterval logrequests messageid parsefdaextensions signaturealgorithm sslclientcertificate sslclientcertificatepassword sslclientusepersonal sslenabledprotocols useas2restart usehttpauthentication automationenabled").Split(' '))
+				FormSettings.Put(key, "");
+		}
+
 		public AS2Port(string dataDirectory, string portId) : base(dataDirectory, portId)
 		{
 			SetPortType("AS2");
+		}
+
+		protected override void OnLoaded()
+		{
+			AddMissing(FormSettings);
+			base.OnLoaded();
 		}
 
 		/// <summary>
