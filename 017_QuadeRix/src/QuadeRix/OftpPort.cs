@@ -7,9 +7,26 @@ namespace QuadeRix
 	/// </summary>
 	public class OftpPort : Port2
 	{
+		// The settings the OFTP port's forms show, added empty when the port has none yet (the
+		// getters below give their defaults for an empty value).
+		private static readonly TypedTable<string, string> FormSettings = new TypedTable<string, string>();
+
+		static OftpPort()
+		{
+			foreach (string key in ("alternatecert alternatecertpassword alternatepassword alternatessid authchallengecert authchallengecertmatchpattern automationenabled certificate certmatchpattern connecttoreceive encryptionalgorithm enforceprotocolversion filedescriptionmap maxfilestoupload maxrecordsize overwritelocal password port " +
+				"receiptsigncert receiptsigncertmatchpattern remotehost requestsignedreceipt rollovercert rolloversigncert routingpartner secureauthentication signcert signcertmatchpattern ssid sslacceptcertmatchpattern sslcertificate sslclientcert sslclientcertpassword usecompression useencrypt usesign usessl version virtualfileformat virtualfilenamemap").Split(' '))
+				FormSettings.Put(key, "");
+		}
+
 		public OftpPort(string dataDirectory, string portId) : base(dataDirectory, portId)
 		{
 			SetPortType("OFTP");
+		}
+
+		protected override void OnLoaded()
+		{
+			AddMissing(FormSettings);
+			base.OnLoaded();
 		}
 
 		/// <summary>
