@@ -32,7 +32,7 @@ public class ImportPGPKey: RSBOperation {
          if (items.Length == 0 || FileUtils.IsNullOrEmpty(items[0].GetAttr("filename"))) {
             throw new RSBException("ImportPGPKey", "No key file was received.");
          }
-         PgpKeyCommands keys = new PgpKeyCommands(null, null);
+         PgpKeyCommands keys = new PgpKeyCommands(null, this);
          keys.OpenKeyring(port.HomeDirectory());
          keys.ImportKey(Path.Combine(folder, Path.GetFileName(items[0].GetAttr("filename"))), "*");
          PgpKey key = keys.GetSyncObject();

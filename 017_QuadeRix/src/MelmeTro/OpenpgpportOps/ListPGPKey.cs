@@ -21,7 +21,7 @@ public class ListPGPKey: RSBOperation, IRemoteCommands {
       PgpSettings port = (PgpSettings)Port2.GetPort(DbHelper.ReadDataPath(ctx), ctx.GetInput("portid"));
       this.context = ctx;
       // The keyring reports each key it lists through uu, which pushes one item a key.
-      PgpKeyCommands keys = new PgpKeyCommands(this, null);
+      PgpKeyCommands keys = new PgpKeyCommands(this, this);
       keys.OpenKeyring(port.HomeDirectory());
       keys.ListKeys();
    }
