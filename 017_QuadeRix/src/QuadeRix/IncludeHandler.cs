@@ -164,7 +164,7 @@ namespace QuadeRix
               }
               string className = TransferPump.ReplaceText<string, string, string>(CodeWriter.ToClassNameSimple(appPath), ".", CodeWriter.ToClassNameFromFile(appPath), '̖', '̝');
               engine = (IKeywordResolver)context.GetFilter(className);
-              FileScript.AttachRoot(context, engine, workingDirectory, original);
+              if (engine != null) FileScript.AttachRoot(context, engine, workingDirectory, original);
             }
             catch (MelmeTro.RSBException) 
             {
