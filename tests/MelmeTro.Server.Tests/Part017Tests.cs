@@ -264,6 +264,29 @@ namespace MelmeTro.Server.Tests
             Assert.DoesNotContain("pw017", Text(Send("GET", "api/ports.rsd?@json", null, cookies)));
         }
 
+        // The ports page of each port type whose settings forms the application has renders them
+        // with the new port's settings (the forms read settings a new port has empty).
+        [Fact]
+        public void ThePortsPageRendersEachPortTypesForms()
+        {
+            CookieContainer cookies = SignIn();
+            foreach (string type in new[] { "AS2", "EDIFACT", "Excel", "OFTP", "OpenPGP", "SOAP" })
+            {
+                string port = "pt" + type.ToLower();
+                Text(Send("POST", "api/ports.rsd?@json", "portType=" + type + "&portId=" + port, cookies));
+                try
+                {
+                    string page = Text(Send("GET", "ports.rst?portid=" + port, null, cookies));
+                    Assert.Contains("[" + type + "]", page);
+                    Assert.DoesNotContain("panel-danger", page);
+                }
+                finally
+                {
+                    Text(Send("POST", "api/ports.rsd?@json", "PortId=" + port + "&%40x-http-method=DELETE", cookies));
+                }
+            }
+        }
+
         // The REST API with the admin user's token (x-melmetro-authtoken): ports are listed,
         // created and changed (JSON bodies) and deleted; the transactions list what was recorded, the logs what
         // went wrong (the read of the deleted port).
