@@ -1,5 +1,6 @@
 using System;
 using System.Security.Cryptography;
+using System.Linq;
 using System.Text;
 using FenreNix;
 using Xunit;
@@ -259,6 +260,69 @@ namespace MelmeTro.Server.Tests
                     Call("schedulerStop", "url", page.Url);
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// The AppOps settings operations through the engine, on a SQLite file holding the cdata_* tables
+    /// they read and write.
+    /// </summary>
+    public class Part019SettingsTests : IDisposable
+    {
+        private readonly string database = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "part019-" + Guid.NewGuid().ToString("N") + ".db");
+
+        private System.Collections.Generic.List<RSBItem> Call(string operation, params string[] inputs)
+        {
+            System.Collections.Hashtable args = new System.Collections.Hashtable();
+            args["provider"] = "System.Data.SQLite";
+            args["conn"] = "Data Source=" + database;
+            for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
+            string bin = System.IO.Path.GetDirectoryName(typeof(Part019SettingsTests).Assembly.Location);
+            RSBEngine engine = new RSBEngine(bin, bin);
+            Items items = new Items();
+            engine.SetResponseCallBack(items);
+            engine.SetInput(args);
+            engine.Call(operation);
+            engine.Dispose();
+            return items.List;
+        }
+
+        private sealed class Items : RSBCallback
+        {
+            public readonly System.Collections.Generic.List<RSBItem> List = new System.Collections.Generic.List<RSBItem>();
+
+            public void FireItem(RSBItem item)
+            {
+                RSBItem copy = new OpItem();
+                foreach (string name in item.ListAttrs()) copy.SetAttr(name, item.GetAttr(name));
+                List.Add(copy);
+            }
+        }
+
+        public Part019SettingsTests()
+        {
+            Call("dbQuery", "query", "CREATE TABLE cdata_apps (id INTEGER PRIMARY KEY, app_name TEXT)");
+            Call("dbQuery", "query", "CREATE TABLE cdata_groups (id INTEGER PRIMARY KEY, group_name TEXT, app_id INTEGER)");
+            Call("dbQuery", "query", "CREATE TABLE cdata_properties (group_id INTEGER, prop_name TEXT, prop_value TEXT, other TEXT, PRIMARY KEY (group_id, prop_name))");
+        }
+
+        public void Dispose()
+        {
+            foreach (string file in System.IO.Directory.GetFiles(System.IO.Path.GetTempPath(), System.IO.Path.GetFileName(database) + "*"))
+                System.IO.File.Delete(file);
+        }
+
+        [Fact]
+        public void SettingsAreSetReadAndDeleted()
+        {
+            Assert.Equal("Settings save success.", Call("appSetSettings", "app", "demo", "group", "default", "rec:color", "blue", "rec:size", "10").Single().GetAttr("app:setsettings"));
+            Call("appSetSettings", "app", "demo", "group", "default", "rec:color", "red");
+            RSBItem read = Call("appGetSettings", "app", "demo", "group", "default").Single();
+            // The settings are copied into the output item under their own names.
+            Assert.Equal("red", read.GetAttr("color"));
+            Assert.Equal("10", read.GetAttr("size"));
+            Assert.Equal("true", Call("appDeleteSettings", "app", "demo", "group", "default").Single().GetAttr("app:success"));
+            Assert.Null(Call("appGetSettings", "app", "demo", "group", "default").Single().GetAttr("color"));
         }
     }
 }
