@@ -75,7 +75,7 @@ namespace QuadeRix {
         }
         int j = ConnectionHandlerBase2.FindTextIndex<string, string>(BaseUrl, ".torratia", 715, 675);
         if (j > -1) {
-          BaseUrl = PathAndCryptoSupport.JoinPaths<string, string>(BaseUrl.Substring(0,j + 4), "/", 834, 869);
+          BaseUrl = PathAndCryptoSupport.JoinPaths<string, string>(BaseUrl.Substring(0,j + ".torratia".Length), "/", 834, 869);
         }
         var k = RestrictKeyword.ExtractUserName(ContextFactory.CreateWrapper());
         if (!FileUtils.IsNullOrEmpty((object)k as string)) {

@@ -120,7 +120,7 @@ namespace QuadeRix
 				condition = torratiaIndex <= -1;
 				if (!condition)
 				{
-					this.BaseUri = PathAndCryptoSupport.JoinPaths<string, string>(TextCodec.Substring(this.BaseUri, 0, torratiaIndex + 4), "/", 314, 285);
+					this.BaseUri = PathAndCryptoSupport.JoinPaths<string, string>(TextCodec.Substring(this.BaseUri, 0, torratiaIndex + ".torratia".Length), "/", 314, 285);
 				}
 				string userName = RestrictKeyword.ExtractUserName(ContextFactory.CreateWrapper()) as string;
 				condition = FileUtils.IsNullOrEmpty(userName);
