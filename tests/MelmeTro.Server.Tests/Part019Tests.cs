@@ -325,4 +325,40 @@ namespace MelmeTro.Server.Tests
             Assert.Null(Call("appGetSettings", "app", "demo", "group", "default").Single().GetAttr("color"));
         }
     }
+
+    /// <summary>
+    /// The event service an operation gets from its context (GetService("event.service"), as the
+    /// upload and download operations fire their events): it runs the event script under the app
+    /// root with the item as input.
+    /// </summary>
+    public class Part019EventTests
+    {
+        [Fact]
+        public void EventServiceRunsTheEventScriptWithTheItem()
+        {
+            string bin = System.IO.Path.GetDirectoryName(typeof(Part019EventTests).Assembly.Location);
+            RSBEngine engine = new RSBEngine(bin, bin);
+            string folder = "part019-events-" + Guid.NewGuid().ToString("N");
+            string dir = System.IO.Path.Combine(System.IO.Path.GetFullPath(RSBEngine.GetAppRoot()), folder);
+            System.IO.Directory.CreateDirectory(dir);
+            try
+            {
+                System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "AfterUpload.rsb"),
+                    "<rsb:set attr=\"seen\" value=\"[Filename]\"/><rsb:push/>");
+                RSBContext context = engine.GetContext();
+                RSBEventService events = (RSBEventService)context.GetService("event.service");
+                RSBItem item = context.CreateItem();
+                item.SetAttr("Filename", "a.txt");
+                // ".rsb" is added to the event name when missing.
+                RSBItem[] results = events.FireEventSync("~/" + folder + "/AfterUpload", item);
+                Assert.Equal("a.txt", Assert.Single(results).GetAttr("seen"));
+                Assert.Null(events.FireEventSync("~/" + folder + "/BeforeUpload.rsb", item));
+            }
+            finally
+            {
+                System.IO.Directory.Delete(dir, true);
+                engine.Dispose();
+            }
+        }
+    }
 }

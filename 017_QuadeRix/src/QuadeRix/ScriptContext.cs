@@ -538,6 +538,10 @@ namespace QuadeRix
 			{
 				service = new RsbLogService(this);
 			}
+			else if (name == "event.service")
+			{
+				service = new EventService(ownerContext.owner);
+			}
 			else
 			{
 				service = null;
