@@ -23,7 +23,7 @@ namespace MelmeTro.As2connectorOps
 		/// <summary>
 		/// Sending is delegated in full; the input properties are read by the wrapped operation.
 		/// </summary>
-		AS2Connector34y.SendFileOperation obj = new AS2Connector34y.SendFileOperation();
+		MelmeTro.As2portOps.SendFile obj = new MelmeTro.As2portOps.SendFile();
 
 		///<summary>
 		///Defines operation-specific metadata.
@@ -41,7 +41,7 @@ namespace MelmeTro.As2connectorOps
 		{
 			// The license check comes first so an invalid license stops the send before anything
 			// goes to the partner.
-			AS2Connector34y.LicenseValidator.CheckLicense(ctx);
+			MelmeTro.PortOps.GetLicenseInfo.Run(ctx);
 			obj.Exec(ctx);
 		}
 	}

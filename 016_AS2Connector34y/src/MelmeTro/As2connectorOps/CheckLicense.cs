@@ -31,7 +31,7 @@ namespace MelmeTro.As2connectorOps
 			// result.
 			string[] serialnumber = new string[1];
 			int[] partnercount = new int[1];
-			AS2Connector34y.LicenseValidator.ValidateLicense(ctx, serialnumber, partnercount);
+			MelmeTro.PortOps.GetLicenseInfo.CheckLicense(ctx, serialnumber, partnercount, new bool[1]);
 			// The output is set even if the validator leaves the serial number null.
 			ctx.SetOutput("license:serialnumber", serialnumber[0]);
 			ctx.SetOutput("license:maxpartners", partnercount[0].ToString());

@@ -18,7 +18,7 @@ namespace MelmeTro.As2connectorOps
 			maxPartners[0] = 0;
 			try
 			{
-				LicenseValidator.ValidateLicense(ctx, serialNumber, maxPartners);
+				MelmeTro.PortOps.GetLicenseInfo.CheckLicense(ctx, serialNumber, maxPartners, new bool[1]);
 			}
 			catch (Exception)
 			{
