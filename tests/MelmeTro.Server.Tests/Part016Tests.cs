@@ -86,12 +86,14 @@ namespace MelmeTro.Server.Tests
 
         /// <summary>
         /// The licence operations read the program's licence: as2connectorCheckLicense refuses
-        /// without one, as2connectorGetLicenseInfo reports no serial number and no partners.
+        /// without one, as do the receive-MDN and restart operations before they read an input;
+        /// as2connectorGetLicenseInfo reports no partners.
         /// </summary>
         [Fact]
         public void WithoutALicenceNoPartnerIsLicensed()
         {
-            Assert.Equal("License", Call("as2connectorCheckLicense").Error.GetCode());
+            foreach (string operation in new[] { "as2connectorCheckLicense", "as2connectorAs2ReceiveMDN", "as2connectorAs2RestartFile" })
+                Assert.Equal("License", Call(operation, "portid", "p" + unique, "etag", "e", "filename", "f", "as2identifier", "a", "as2from", "a", "as2to", "b").Error.GetCode());
             Feed info = Call("as2connectorGetLicenseInfo");
             Assert.Null(info.Error);
             Assert.Equal("0", info.Items.Single()["license:maxpartners"]);

@@ -29,7 +29,7 @@ namespace MelmeTro.As2connectorOps
 		/// <summary>
 		/// MDN receipts are handled by a separate wrapped type from payload files.
 		/// </summary>
-		AS2Connector34y.ReceiveMdnOperation obj = new AS2Connector34y.ReceiveMdnOperation();
+		MelmeTro.As2portOps.ReceiveMDN obj = new MelmeTro.As2portOps.ReceiveMDN();
 
 		///<summary>
 		///Defines operation-specific metadata.
@@ -46,7 +46,7 @@ namespace MelmeTro.As2connectorOps
 		public void Exec(RSBContext ctx)
 		{
       // The license is checked before receiving, so with an invalid license no MDN is taken in.
-      AS2Connector34y.LicenseValidator.CheckLicense(ctx);
+      MelmeTro.PortOps.GetLicenseInfo.Run(ctx);
 			obj.Exec(ctx);
 		}
   }

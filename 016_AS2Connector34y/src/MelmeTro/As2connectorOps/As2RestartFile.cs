@@ -8,7 +8,7 @@ namespace MelmeTro.As2connectorOps
 	/// </summary>
   public class As2RestartFile : RSBOperation
   {
-    AS2Connector34y.RestartFileOperation obj = new AS2Connector34y.RestartFileOperation();
+    MelmeTro.PortOps.RestartFile obj = new MelmeTro.PortOps.RestartFile();
 
     public string Info()
     {
@@ -21,7 +21,7 @@ namespace MelmeTro.As2connectorOps
     /// </summary>
     public void Exec(RSBContext ctx)
     {
-      AS2Connector34y.LicenseValidator.CheckLicense(ctx);
+      MelmeTro.PortOps.GetLicenseInfo.Run(ctx);
       obj.Exec(ctx);
     }
   }
