@@ -1,4 +1,7 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
 using System.Data;
 using System.Linq;
 using System.Data.RSSBus.Excel;
@@ -199,6 +202,53 @@ namespace MelmeTro.Server.Tests
             {
                 System.IO.File.Delete(file);
                 System.IO.File.Delete(cache);
+            }
+        }
+
+        private sealed class Feed : RSBCallback
+        {
+            public List<Dictionary<string, string>> Items = new List<Dictionary<string, string>>();
+
+            public void FireItem(RSBItem item)
+            {
+                Items.Add(item.ListAttrs().Distinct().ToDictionary(name => name, name => item.GetAttr(name)));
+            }
+        }
+
+        // excelado:GetTables and GetTableColumns run by name through the engine over the provider's
+        // connection; a wrong file gives the operation's error.
+        [Fact]
+        public void TablesAndColumnsAreListedThroughTheEngine()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "p006-" + Guid.NewGuid().ToString("N"));
+            string file = Path.Combine(dir, "book.xlsx");
+            Directory.CreateDirectory(dir);
+            try
+            {
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Stock", "columnnames", "item,qty");
+                Func<string, string[], Feed> call = (operation, inputs) =>
+                {
+                    Hashtable args = new Hashtable();
+                    for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
+                    Feed feed = new Feed();
+                    using (RSBEngine engine = new RSBEngine(dir, Path.GetDirectoryName(typeof(Part006Tests).Assembly.Location)))
+                    {
+                        engine.SetResponseCallBack(feed);
+                        engine.SetInput(args);
+                        engine.Call(operation);
+                    }
+                    return feed;
+                };
+                Feed tables = call("exceladoGetTables", new[] { "connectionobject", "Excel File=" + file });
+                Assert.Equal("Stock", tables.Items.Single()["tablename"]);
+                Feed columns = call("exceladoGetTableColumns", new[] { "connectionobject", "Excel File=" + file, "query:table", "Stock" });
+                Assert.Equal(new[] { "item", "qty" }, columns.Items.Select(c => c["columnname"]).Skip(1).ToArray());
+                RSBException error = Assert.Throws<RSBException>(() => call("exceladoGetTables", new[] { "connectionobject", "Excel File=" + Path.Combine(dir, "none.xlsx") }));
+                Assert.Contains("Unable to get table meta-data", error.GetMessage());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
             }
         }
     }
