@@ -33,7 +33,8 @@ namespace MelmeTro.PortOps
 			profileName = DbHelper.ReadDataPath(context);
 			licensed = GetLicenseInfo.IsEnabled();
 			isAutomation = FileUtils.ParseBool(context.GetInput("isauto"), false);
-			portInfo = Port2.GetPort(profileName, context.GetInput("portid"));
+			// A receive from a partner endpoint names no port: the operation finds it by the message.
+			portInfo = FileUtils.IsNullOrEmpty(context.GetInput("portid")) ? null : Port2.GetPort(profileName, context.GetInput("portid"));
 			if (portInfo != null)
 			{
 				profileInfo = ConnectionProfile.GetProfile(profileName, portInfo.GetPortType());
