@@ -355,5 +355,45 @@ namespace MelmeTro.Server.Tests
                 return reader.ReadToEnd();
             }
         }
+
+        // A partner posts an AS2 message to the partner endpoints (AS2-From/AS2-To headers) and an
+        // AS4 message (none) to pub/Receive.rsb: the pages hand the request to as2portReceiveFile
+        // and as4portReceive, which stop at the receive base's licence check (no licence ships).
+        [Fact]
+        public void PartnerMessagesReachTheReceiveOperations()
+        {
+            foreach (string[] post in new[] {
+                new[] { "pub/Receive.rsb", "PARTNER", "application/pkcs7-mime; smime-type=enveloped-data" },
+                new[] { "as2connector/pub/ReceiveFile.rsb", "PARTNER", "application/pkcs7-mime; smime-type=enveloped-data" },
+                new[] { "pub/Receive.rsb", null, "multipart/related; type=\"application/soap+xml\"; boundary=b" } })
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(server.BaseUrl + post[0]);
+                request.Method = "POST";
+                request.ContentType = post[2];
+                if (post[1] != null)
+                {
+                    request.Headers["AS2-From"] = "\"" + post[1] + "\"";
+                    request.Headers["AS2-To"] = "ME";
+                    request.Headers["AS2-Version"] = "1.2";
+                    request.Headers["Message-ID"] = "<m017@partner>";
+                }
+                byte[] body = System.Text.Encoding.ASCII.GetBytes("MIAGCSqGSIb3DQEHA6CAMIACAQAxggE=");
+                using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
+                HttpWebResponse response;
+                try
+                {
+                    response = (HttpWebResponse)request.GetResponse();
+                }
+                catch (WebException e) when (e.Response != null)
+                {
+                    response = (HttpWebResponse)e.Response;
+                }
+                string text;
+                using (response)
+                using (StreamReader reader = new StreamReader(response.GetResponseStream())) text = reader.ReadToEnd();
+                Assert.Contains("Could not find a valid license", text);
+                Assert.DoesNotContain("could not be found", text);
+            }
+        }
     }
 }
