@@ -48,6 +48,7 @@ namespace MelmeTro.As2portOps
 			{
 				As2MessageBuilder.ValidateEdiRecipient(null, profile, port, licensed, context.GetInput("as2to"), context.GetInput("as2from"));
 				receiver.Config("DetectDuplicates=True");
+				receiver.Config("WarnOnMDNFailure=True");
 				receiver.Config("GuiAvailable=false");
 				receiver.SetResponseFileName(FileUtils.CombineRelativePath(port.GetReceivedSubfolder(), message.GetMessageId()));
 				// The private certificate decrypts the message and signs the MDN; the partner's
@@ -75,10 +76,12 @@ namespace MelmeTro.As2portOps
 			}
 			finally
 			{
-				// The MDN reports the processing error, if any, to the partner.
+				// The MDN reports the processing error, if any, to the partner: in the response, or
+				// after a bare 200 when it is asked for asynchronously.
 				try
 				{
 					receiver.ApplySettings("", "", error ?? "");
+					receiver.SendMdnHttp();
 					receiver.SendResponse();
 				}
 				catch (Exception ex)
