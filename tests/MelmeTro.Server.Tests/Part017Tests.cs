@@ -264,13 +264,14 @@ namespace MelmeTro.Server.Tests
             Assert.DoesNotContain("pw017", Text(Send("GET", "api/ports.rsd?@json", null, cookies)));
         }
 
-        // The ports page of each port type whose settings forms the application has renders them
-        // with the new port's settings (the forms read settings a new port has empty).
+        // The ports page of each port type Add Port offers renders its forms with the new port's
+        // settings (the forms read settings a new port has empty; FTP, SFTP, SCP, X12, AS4 and
+        // IDoc have the settings form that lists the port's settings).
         [Fact]
         public void ThePortsPageRendersEachPortTypesForms()
         {
             CookieContainer cookies = SignIn();
-            foreach (string type in new[] { "AS2", "EDIFACT", "Excel", "OFTP", "OpenPGP", "SOAP" })
+            foreach (string type in new[] { "AS2", "AS4", "EDIFACT", "Excel", "FTP", "IDoc", "OFTP", "OpenPGP", "SCP", "SFTP", "SOAP", "X12" })
             {
                 string port = "pt" + type.ToLower();
                 Text(Send("POST", "api/ports.rsd?@json", "portType=" + type + "&portId=" + port, cookies));

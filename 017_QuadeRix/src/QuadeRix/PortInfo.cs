@@ -6,9 +6,25 @@ namespace QuadeRix
 	/// </summary>
 	public class PortInfo : Port2
 	{
+		// The settings the AS4 port's forms show, added empty when the port has none yet (the
+		// getters below give their defaults for an empty value).
+		private static readonly TypedTable<string, string> FormSettings = new TypedTable<string, string>();
+
+		static PortInfo()
+		{
+			foreach (string key in "identifier initiatorrole logrequests pullurl receipturl responderrole tokenpassword tokenpasswordtype tokenuser url usecompression useencryption usereceipt usesigning".Split(' '))
+				FormSettings.Put(key, "");
+		}
+
 		public PortInfo(string dataDirectory, string portId) : base(dataDirectory, portId)
 		{
 			SetPortType("AS4");
+		}
+
+		protected override void OnLoaded()
+		{
+			AddMissing(FormSettings);
+			base.OnLoaded();
 		}
 
 		/// <summary>The partner's party id.</summary>

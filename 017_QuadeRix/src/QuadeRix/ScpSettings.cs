@@ -9,9 +9,25 @@ namespace QuadeRix
 	/// </summary>
 	public class ScpSettings : Port2
 	{
+		// The settings the SCP port's forms show, added empty when the port has none yet (the
+		// getters below give their defaults for an empty value).
+		private static readonly TypedTable<string, string> FormSettings = new TypedTable<string, string>();
+
+		static ScpSettings()
+		{
+			foreach (string key in "automationdownload automationupload deletecommand downloaddirectory downloadfilemask localfilescheme maxfilestoupload recursesubdirectories remotehost remoteport sshauthmode sshclientcert sshclientcertpassword sshencryptionalgorithms sshmacalgorithms sshpassword sshservercert sshuser timeout uploaddirectory uploadfilepermissions".Split(' '))
+				FormSettings.Put(key, "");
+		}
+
 		public ScpSettings(string dataPath, string portId) : base(dataPath, portId)
 		{
 			SetPortType("SCP");
+		}
+
+		protected override void OnLoaded()
+		{
+			AddMissing(FormSettings);
+			base.OnLoaded();
 		}
 
 		public string GetRemoteHost()

@@ -2,7 +2,7 @@ namespace MelmeTro.includes {
     /// <summary>
     /// Holds the dialer's run state that RasDialer keeps as idocPortSettingsForm_rst.SettingsStore.
     /// </summary>
-    internal sealed class idocPortSettingsForm_rst {
+    internal sealed partial class idocPortSettingsForm_rst {
         internal sealed class SettingsStore {
             internal int q, o;
             internal string U, f, D, p;
