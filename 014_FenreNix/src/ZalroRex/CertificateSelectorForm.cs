@@ -1,29 +1,29 @@
 namespace ZalroRex
 {
-  internal sealed class CertificateSelectorForm : shared30r.CertificateFormBase
+  internal sealed class CertificateSelectorForm : SyleNia.CertificateSelectorForm2
   {
     /// <summary>
     /// The base constructor receives true; its meaning is defined in the base form, not here.
     /// </summary>
-    public CertificateSelectorForm(shared30r.CertificateInfo certificate) : base(true)
+    public CertificateSelectorForm(QuadeRix.CertificateRecord certificate) : base(true)
     {
       this.Cert = certificate;
     }
 
     /// <summary>
-    /// Reads and writes go straight through to the base form's F, so the two never disagree.
+    /// Reads and writes go straight through to the base form's SelectedEntry, so the two never disagree.
     /// </summary>
-    public shared30r.CertificateInfo Cert
+    public QuadeRix.CertificateRecord Cert
     {
       get
       {
-        shared30r.CertificateInfo qi;
-        qi = base.F;
+        QuadeRix.CertificateRecord qi;
+        qi = base.SelectedEntry;
         return qi;
       }
       set
       {
-        base.F = value;
+        base.SelectedEntry = value;
       }
     }
   }

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 namespace SyleNia {
-	internal class CertificateSelectorForm2 : System.Windows.Forms.Form, IFileOperations {
+	internal class CertificateSelectorForm2 : System.Windows.Forms.Form, QuadeRix.CertificateSource {
 		public const int ModeBasic =  1;
 		public const int ModePrivateKey = 2;
 		public const int ModeFull = 3;
@@ -13,9 +13,9 @@ namespace SyleNia {
 		private const string DateFormat = "dd-MMM-yyyy HH:mm:ss";
 		private static System.IFormatProvider formatProvider = System.Globalization.CultureInfo.InvariantCulture;
 
-		private X509Certificate3 selectedCertificate = null;
+		private QuadeRix.CertificateRecord selectedCertificate = null;
 		private Impersonator impersonator = null;
-		private CertificateStore2 certStore = null;
+		private QuadeRix.CertificateStore certStore = null;
 		private System.Collections.ArrayList certificates = new System.Collections.ArrayList();
 		private System.Collections.ArrayList storeNames = new System.Collections.ArrayList();
 		private static string FormatDate(string value) {
@@ -102,7 +102,7 @@ namespace SyleNia {
 			//
 			InitializeComponent();
 
-			this.certStore = new CertificateStore2(this, this);
+			this.certStore = new QuadeRix.CertificateStore(this, this);
 			this.impersonator = new Impersonator();
 
 			if (privateKeyMode) {
@@ -926,27 +926,27 @@ namespace SyleNia {
 		}
 
 
-		void IFileOperations.LogEntry(byte[] certEncoded, string subject, string issuer, string serialNumber, int trustStatus, int trustInfo) {
+		void QuadeRix.CertificateSource.i(byte[] certEncoded, string subject, string issuer, string serialNumber, int trustStatus, int trustInfo) {
 		}
 
-		void IFileOperations.LogEntryWithFlag(byte[] certEncoded, string subject, string issuer, string serialNumber, bool hasPrivateKey) {
+		void QuadeRix.CertificateSource.d(byte[] certEncoded, string subject, string issuer, string serialNumber, bool hasPrivateKey) {
 			// In private key mode, entries without a private key are dropped. In basic mode every
 			// entry is kept.
 			if (!privateKeyMode || hasPrivateKey) {
 				// The entry is built from the store's current state, not from the encoded bytes
 				// passed in. This assumes DumpStore has moved the store onto that entry before
 				// making the call.
-				this.certificates.Add(new X509Certificate3(certStore.GetStringValue(), certStore.GetBytes(), certStore.GetStorePassword(), subject));
+				this.certificates.Add(new QuadeRix.CertificateRecord(certStore.GetStoreType(), certStore.GetData(), certStore.GetStorePassword(), subject));
 			}
 		}
 
-		void IFileOperations.LogMessage(string keyContainer, int keyType, string algorithmId, int keyLength) {
+		void QuadeRix.CertificateSource.u(string keyContainer, int keyType, string algorithmId, int keyLength) {
 		}
 
-		void IFileOperations.OnStatus(int errorCode, string description) {
+		void QuadeRix.CertificateSource.Q(int errorCode, string description) {
 		}
 
-		void IFileOperations.OnText(string storeName) {
+		void QuadeRix.CertificateSource.x(string storeName) {
 			this.storeNames.Add(storeName);
 		}
 
@@ -955,9 +955,9 @@ namespace SyleNia {
 		/// source and reselects the entry. Store types that have no case leave the tab unchanged. A
 		/// null value selects the System Store tab and selects nothing.
 		/// </summary>
-		protected X509Certificate3 SelectedEntry {
+		protected QuadeRix.CertificateRecord SelectedEntry {
 			get {
-				return this.selectedCertificate as X509Certificate3;
+				return this.selectedCertificate as QuadeRix.CertificateRecord;
 			}
 			set {
 				try {
@@ -999,8 +999,8 @@ namespace SyleNia {
 							break;
 						case 2:
 							// load PFX
-							tbPFXPath.Text = ByteArrayHelper.xc(value.GetRuntimeName());
-							tbPFXPassword.Text = value.GetStoreName();
+							tbPFXPath.Text = QuadeRix.EncodingHelper.DecodeBytesToText(value.GetStoreBytes());
+							tbPFXPassword.Text = value.GetDotNetLabelText();
 							loadStoreEntry(2, tbPFXPath.Text, tbPFXPassword.Text);
 							enumerateCertificateStore(PFXListView);
 							this.certificateSelectedIndexChanged(PFXListView, value);
@@ -1047,9 +1047,9 @@ namespace SyleNia {
 			certStore.SetStoreType(type);
 			switch (type) {
 				case 0:
-					certStore.ListCurrentUserStores(); break;
+					certStore.EnumerateCurrentUserStores(); break;
 				case 1:
-					certStore.ListLocalMachineStores(); break;
+					certStore.EnumerateLocalMachineStores(); break;
 			}
 
 			foreach (String storeName in storeNames)
@@ -1066,7 +1066,7 @@ namespace SyleNia {
 		private void loadStoreEntry(int storeType, String storeName, String password) {
 			certStore.SetStoreType(storeType);
 			certStore.SetStorePassword(password);
-			certStore.SetData(ByteArrayHelper.xE(storeName));
+			certStore.SetData(QuadeRix.EncodingHelper.EncodeDefault(storeName));
 		}
 
 		private void cboUserCertificateStores_SelectedIndexChanged(object sender, System.EventArgs e) {
@@ -1089,13 +1089,13 @@ namespace SyleNia {
 			// DumpStore reports each entry back through IFileOperations.O, which fills
 			// this.certificates. The list must be cleared first so that entries from an earlier
 			// store do not show up.
-			certStore.DumpStore();
+			certStore.GetStoreListing();
 
-			foreach (X509Certificate3 cert in this.certificates) {
+			foreach (QuadeRix.CertificateRecord cert in this.certificates) {
 				System.Windows.Forms.ListViewItem item = new System.Windows.Forms.ListViewItem();
-				item.Text = cert.GetFriendlyName();
-				item.SubItems.Add(cert.GetThumbprint());
-				item.SubItems.Add(FormatDate(cert.GetExpiration()));
+				item.Text = cert.GetSubjectName();
+				item.SubItems.Add(cert.GetSerialNumber());
+				item.SubItems.Add(FormatDate(cert.GetValidToText()));
 				item.Tag = cert;
 				listView.Items.Add(item);
 			}
@@ -1106,14 +1106,14 @@ namespace SyleNia {
 
 			// A non-empty store always selects its first row, which enables OK and Clear.
 			if (listView.Items.Count > 0)
-				this.certificateSelectedIndexChanged(listView, (X509Certificate3)listView.Items[0].Tag);
+				this.certificateSelectedIndexChanged(listView, (QuadeRix.CertificateRecord)listView.Items[0].Tag);
 		}
 
 		private void certificateSelectedIndexChanged(object sender, System.EventArgs e) {
 			System.Windows.Forms.ListView listView = sender as System.Windows.Forms.ListView;
 
 			if (listView != null && listView.SelectedItems.Count > 0) {
-				this.selectedCertificate = (X509Certificate3)listView.SelectedItems[0].Tag;
+				this.selectedCertificate = (QuadeRix.CertificateRecord)listView.SelectedItems[0].Tag;
 				certStore.SetCertificate(this.selectedCertificate);
 
 				// OK and Clear are only turned on here. Deselecting a row does not turn them off;
@@ -1126,14 +1126,14 @@ namespace SyleNia {
 		/// Rows are matched by friendly name through KO, not by identity. If two rows match, the
 		/// last one becomes selectedCertificate.
 		/// </summary>
-		private void certificateSelectedIndexChanged(System.Windows.Forms.ListView listView, X509Certificate3 cert) {
+		private void certificateSelectedIndexChanged(System.Windows.Forms.ListView listView, QuadeRix.CertificateRecord cert) {
 			listView.SelectedItems.Clear();
 
 			listView.Focus();
 
 			foreach (System.Windows.Forms.ListViewItem item in listView.Items) {
-				X509Certificate3 itemCert = (X509Certificate3)item.Tag;
-				if (ByteArrayHelper.KO(cert.GetFriendlyName(), itemCert.GetFriendlyName())) {
+				QuadeRix.CertificateRecord itemCert = (QuadeRix.CertificateRecord)item.Tag;
+				if (string.Equals(cert.GetSubjectName(), itemCert.GetSubjectName())) {
 					item.Selected = true;
 					item.Focused = true;
 					this.selectedCertificate = itemCert;
@@ -1168,11 +1168,11 @@ namespace SyleNia {
 				tb.Text = ofdCertificate.FileName;
 		}
 
-		private void loadPEM(X509Certificate3 cert) {
-			this.tbPEMKeyPath.Text = ByteArrayHelper.xc(cert.GetRuntimeName());
-			this.tbPEMPasscode.Text = cert.GetStoreName();
-			this.tbPEMKeyData.Text = cert.GetPrivateKeyContainer();
-			String certificateText = ByteArrayHelper.xc(cert.GetDerBytes());
+		private void loadPEM(QuadeRix.CertificateRecord cert) {
+			this.tbPEMKeyPath.Text = QuadeRix.EncodingHelper.DecodeBytesToText(cert.GetStoreBytes());
+			this.tbPEMPasscode.Text = cert.GetDotNetLabelText();
+			this.tbPEMKeyData.Text = cert.GetPasswordText();
+			String certificateText = QuadeRix.EncodingHelper.DecodeBytesToText(cert.GetRawData());
 			// The certificate text is added under the key text only when the entry carries one.
 			if (certificateText.Length > 0) {
 				this.tbPEMKeyData.Text = tbPEMKeyData.Text + "\r\n" + certificateText;
@@ -1188,24 +1188,24 @@ namespace SyleNia {
 					String data = this.tbPublicCertificateData.Text;
 					// Clearing the text clears the selection and disables OK and Clear.
 					if (data.Length == 0) this.loadPublicKeyCertificate(null);
-					else this.loadPublicKeyCertificate(new X509Certificate3(ByteArrayHelper.xE(data)));
+					else this.loadPublicKeyCertificate(new QuadeRix.CertificateRecord(QuadeRix.EncodingHelper.EncodeDefault(data)));
 				}
 				catch (System.Exception ex) {
 					System.Windows.Forms.MessageBox.Show(this, ex.Message, "Error Parsing Public Key Data", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 				}
 			}
 		}
-		private void loadPublicKeyCertificate(X509Certificate3 cert) {
+		private void loadPublicKeyCertificate(QuadeRix.CertificateRecord cert) {
 			if (cert != null) {
 				// Type 8 came from a file, so the path and its contents are shown. Any other type
 				// was typed in directly, and its data is shown with an empty path.
 				if (cert.GetStoreType() == 8) {
-					this.tbPublicKeyPath.Text = ByteArrayHelper.xc(cert.GetRuntimeName());
-					this.tbPublicCertificateData.Text = ByteArrayHelper.xc(cert.GetDerBytes());
+					this.tbPublicKeyPath.Text = QuadeRix.EncodingHelper.DecodeBytesToText(cert.GetStoreBytes());
+					this.tbPublicCertificateData.Text = QuadeRix.EncodingHelper.DecodeBytesToText(cert.GetRawData());
 				}
 				else {
 					this.tbPublicKeyPath.Text = "";
-					this.tbPublicCertificateData.Text = ByteArrayHelper.xc(cert.GetRuntimeName());
+					this.tbPublicCertificateData.Text = QuadeRix.EncodingHelper.DecodeBytesToText(cert.GetStoreBytes());
 				}
 				this.Clear.Enabled = this.OK.Enabled = true;
 			}
@@ -1221,16 +1221,16 @@ namespace SyleNia {
 				try {
 					String data = this.tbSSHCertificateData.Text;
 					if (data.Length == 0) this.loadSSHKeyCertificate(null);
-					else this.loadSSHKeyCertificate(new X509Certificate3(10, ByteArrayHelper.xE(data), "", "*"));
+					else this.loadSSHKeyCertificate(new QuadeRix.CertificateRecord(10, QuadeRix.EncodingHelper.EncodeDefault(data), "", "*"));
 				}
 				catch (System.Exception ex) {
 					System.Windows.Forms.MessageBox.Show(this, ex.Message, "Error Parsing SSH Public Key Data", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
 				}
 			}
 		}
-		private void loadSSHKeyCertificate(X509Certificate3 cert) {
+		private void loadSSHKeyCertificate(QuadeRix.CertificateRecord cert) {
 			if (cert != null) {
-				this.tbSSHCertificateData.Text = ByteArrayHelper.xc(cert.GetDerBytes());
+				this.tbSSHCertificateData.Text = QuadeRix.EncodingHelper.DecodeBytesToText(cert.GetRawData());
 				this.Clear.Enabled = this.OK.Enabled = true;
 			}
 			else {
@@ -1247,13 +1247,13 @@ namespace SyleNia {
 					this.enumerateCertificateStore(this.PFXListView);
 				}
 				else if (sender == (object)this.btnPEMOpen) {
-					this.loadPEM(new X509Certificate3(6, tbPEMKeyPath.Text, tbPEMPasscode.Text, "*"));
+					this.loadPEM(new QuadeRix.CertificateRecord(6, tbPEMKeyPath.Text, tbPEMPasscode.Text, "*"));
 				}
 				else if (sender == (object)this.btnPubicKeyOpen) {
-					this.loadPublicKeyCertificate(new X509Certificate3(tbPublicKeyPath.Text));
+					this.loadPublicKeyCertificate(new QuadeRix.CertificateRecord(tbPublicKeyPath.Text));
 				}
 				else if (sender == (object)this.btnSSHKeyOpen) {
-					this.loadSSHKeyCertificate(new X509Certificate3(10, tbSSHKeyPath.Text, "", "*"));
+					this.loadSSHKeyCertificate(new QuadeRix.CertificateRecord(10, tbSSHKeyPath.Text, "", "*"));
 				}
 			}
 			catch (System.Exception ex) {
@@ -1263,7 +1263,7 @@ namespace SyleNia {
 
 		private void btnChangeUser_Click(object sender, System.EventArgs e) {
 			try {
-				CredentialsForm credentials = new CredentialsForm();
+				shared30E.UserSelectorForm credentials = new shared30E.UserSelectorForm();
 				if (credentials.ShowDialog(this) == System.Windows.Forms.DialogResult.OK) {
 					// Impersonation happens before the user info is reloaded, so the label and
 					// store list reflect the new account. A failure is reported and the current
@@ -1285,17 +1285,17 @@ namespace SyleNia {
 				return;
 			}
 
-			CertificateStore2 newStore = new CertificateStore2(null, new Object());
+			QuadeRix.CertificateStore newStore = new QuadeRix.CertificateStore(null, new Object());
 			// Platform security is switched off only while the new certificate is built and added,
 			// and is switched back on below. An exception thrown between the two calls leaves it
 			// off.
 			newStore.GetConfigValue("UsePlatformSecurityAPI=false");
-			newStore.SetCertificate(new X509Certificate3());
-			newStore.GetSyncObject().SetEnhancedKeyUsage("1.3.6.1.5.5.7.3.1");
+			newStore.SetCertificate(new QuadeRix.CertificateRecord());
+			newStore.GetCertificate().SetEnhancedKeyUsage("1.3.6.1.5.5.7.3.1");
 			newStore.SetStoreType(1);
 			// The store name comes from the machine combo in private key mode and from the user
 			// combo otherwise, even though the store type set just before is always 1.
-			newStore.SetData(ByteArrayHelper.xR((String)(this.privateKeyMode ? cboMachineCertificateStores.SelectedItem : cboUserCertificateStores.SelectedItem)));
+			newStore.SetData(QuadeRix.EncodingHelper.EncodeDefault((String)(this.privateKeyMode ? cboMachineCertificateStores.SelectedItem : cboUserCertificateStores.SelectedItem)));
 			// 1825 days is five years of validity.
 			newStore.SetValidityDays(1825);
 			newStore.SetSignatureAlgorithm("sha256");
@@ -1305,7 +1305,7 @@ namespace SyleNia {
 			}
 			// The serial is four random bytes read as an int and masked with int.MaxValue, so it
 			// is never negative. For example, bytes that read as -5 become 2147483643.
-			newStore.AddToStore("CN=MelmeTro Connect", System.BitConverter.ToInt32(serialBytes, 0) & int.MaxValue);
+			newStore.CreateCertificate("CN=MelmeTro Connect", System.BitConverter.ToInt32(serialBytes, 0) & int.MaxValue);
 			newStore.GetConfigValue("UsePlatformSecurityAPI=true");
 
 			this.enumerateCertificateStore(this.systemCertificates);
@@ -1313,7 +1313,7 @@ namespace SyleNia {
 			// The new certificate is matched by friendly name against the refreshed machine list.
 			// It is selected only if some row has the same name.
 			if (systemCertificates.Items.Count > 0) {
-				certificateSelectedIndexChanged(systemCertificates, newStore.GetSyncObject());
+				certificateSelectedIndexChanged(systemCertificates, newStore.GetCertificate());
 			}
 		}
 	}
