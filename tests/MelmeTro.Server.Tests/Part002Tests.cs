@@ -26,14 +26,22 @@ namespace MelmeTro.Server.Tests
                 for (n = 120; n < 400; n++)
                 {
                     if (File.Exists("/tmp/.X" + n + "-lock") || File.Exists("/tmp/.X11-unix/X" + n)) continue;
-                    x = Process.Start(new ProcessStartInfo("Xvfb", ":" + n + " -nolisten tcp") { UseShellExecute = false, RedirectStandardError = true });
+                    x = Process.Start(new ProcessStartInfo("Xvfb", ":" + n + " -nolisten tcp -noreset") { UseShellExecute = false, RedirectStandardError = true });
                     x.ErrorDataReceived += (s, e) => { };
                     x.BeginErrorReadLine();
-                    for (int i = 0; i < 200 && !x.HasExited && !File.Exists("/tmp/.X11-unix/X" + n); i++) Thread.Sleep(50);
+                    // ready once a client can open it
+                    for (int i = 0; i < 200 && !x.HasExited; i++, Thread.Sleep(50))
+                    {
+                        IntPtr d = XOpenDisplay(":" + n);
+                        if (d != IntPtr.Zero && XCloseDisplay(d) == 0) break;
+                    }
                     if (!x.HasExited) break;
                 }
                 Environment.SetEnvironmentVariable("DISPLAY", ":" + n);
             }
+
+            [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(string name);
+            [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
 
             public void Dispose()
             {
