@@ -559,5 +559,80 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(home, true);
             }
         }
+
+        /// <summary>
+        /// An OpenSSH server of this test's own on 127.0.0.1 (a free port, its host key and config in
+        /// a temporary folder), letting the user the tests run as log on with the key it makes.
+        /// </summary>
+        private sealed class Sshd : IDisposable
+        {
+            public readonly string Folder = Path.Combine(Path.GetTempPath(), "part017sshd-" + Guid.NewGuid().ToString("N"));
+            public readonly int Port;
+            private readonly System.Diagnostics.Process server;
+
+            private void Run(string file, string arguments)
+            {
+                using (var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, arguments) { UseShellExecute = false, WorkingDirectory = Folder }))
+                    p.WaitForExit();
+            }
+
+            public Sshd()
+            {
+                Directory.CreateDirectory(Folder);
+                Directory.CreateDirectory("/run/sshd");
+                Run("ssh-keygen", "-q -t rsa -b 2048 -N \"\" -f host_key");
+                Run("ssh-keygen", "-q -t rsa -b 2048 -m PEM -N keypass -f client_key");
+                File.Copy(Path.Combine(Folder, "client_key.pub"), Path.Combine(Folder, "authorized_keys"));
+                var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                free.Start();
+                Port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+                File.WriteAllText(Path.Combine(Folder, "sshd_config"), "ListenAddress 127.0.0.1\nPort " + Port + "\nHostKey " + Folder + "/host_key\nAuthorizedKeysFile "
+                    + Folder + "/authorized_keys\nPidFile none\nStrictModes no\nUsePAM no\nPasswordAuthentication no\nPermitRootLogin prohibit-password\n"
+                    + "HostKeyAlgorithms +ssh-rsa\nPubkeyAcceptedAlgorithms +ssh-rsa\nSubsystem sftp internal-sftp\n");
+                server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/sbin/sshd", "-D -f " + Folder + "/sshd_config -E " + Folder + "/log") { UseShellExecute = false });
+                for (int i = 0; i < 100; i++, System.Threading.Thread.Sleep(100))
+                    try { new System.Net.Sockets.TcpClient("127.0.0.1", Port).Close(); return; } catch (System.Net.Sockets.SocketException) { }
+            }
+
+            public void Dispose()
+            {
+                server.Kill();
+                server.WaitForExit();
+                Directory.Delete(Folder, true);
+            }
+        }
+
+        /// <summary>
+        /// The SFTP port's test connection logs on with the private key its settings name (a PEM
+        /// file of the data folder and its password, as the ports page sets them); the host key is taken as
+        /// the port names it. A user the server refuses the key for, and a wrong key password, come
+        /// back as the item's error.
+        /// </summary>
+        [Fact]
+        public void AnSftpPortTestsItsConnectionWithAPrivateKey()
+        {
+            string port = "h" + unique;
+            Call("portCreatePort", "portid", port, "porttype", "SFTP");
+            string key = Path.Combine(QuadeRix.DbHelper.ReadDataPath(null), "k" + unique + ".pem");
+            using (var sshd = new Sshd())
+                try
+                {
+                    File.Copy(Path.Combine(sshd.Folder, "client_key"), key);
+                    Call("portSetPort", "portid", port, "remotehost", "127.0.0.1", "remoteport", sshd.Port.ToString(), "sshuser", Environment.UserName, "timeout", "20",
+                        "sshauthmode", "PublicKey", "sshclientcert", Path.GetFileName(key), "sshclientcertpassword", "keypass", "sshservercert", "*");
+                    Assert.Empty(Call("sftpportTestConnection", "portid", port).Items);
+
+                    Call("portSetPort", "portid", port, "sshuser", "nobody" + unique);
+                    Assert.Contains("Public key authentication failed", Call("sftpportTestConnection", "portid", port).Items.Single()["errormessage"]);
+                    Call("portSetPort", "portid", port, "sshclientcertpassword", "wrong");
+                    Assert.Contains("password was incorrect", Call("sftpportTestConnection", "portid", port).Items.Single()["errormessage"]);
+                }
+                finally
+                {
+                    Call("portDeletePort", "portid", port);
+                    File.Delete(key);
+                }
+        }
     }
 }

@@ -8,16 +8,16 @@ namespace QuadeRix
 
 	internal class CipherRunner : ProviderBase, global::System.IDisposable
 	{
-		// The encryptor helper the OpenPGP packets, the key codecs and the decrypting streams call
-		// under these names (BlockDigest128.CreateTransform).
+		// The decryptor helper the OpenPGP packets, the key codecs and the decrypting streams call
+		// under these names (their encrypting sides call BlockDigest128.CreateTransform).
 		internal static global::System.Security.Cryptography.ICryptoTransform x<T0>(T0 algorithm, byte[] key, byte[] iv, char marker, int seed) where T0 : global::System.Security.Cryptography.SymmetricAlgorithm
 		{
-			return BlockDigest128.CreateTransform(algorithm, key, iv, marker, seed);
+			return algorithm.CreateDecryptor(key, iv);
 		}
 
 		internal static global::System.Security.Cryptography.ICryptoTransform CreateTransform<T0>(T0 algorithm, byte[] key, byte[] iv, char marker, int seed) where T0 : global::System.Security.Cryptography.SymmetricAlgorithm
 		{
-			return BlockDigest128.CreateTransform(algorithm, key, iv, marker, seed);
+			return algorithm.CreateDecryptor(key, iv);
 		}
 
 		internal bool useMasterThread;

@@ -92,19 +92,19 @@ namespace QuadeRix
 
         public String ServerThumbprint()
         {
-            string hostkey_local = FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), this.GetValue("")), "");
+            string hostkey_local = FileUtils.DefaultIfEmpty(DbHelper.ResolvePath(base.DataDirectory(), this.GetValue("sshclientcert")), "");
 
             return hostkey_local as string;
         }
 
         public String GetPendingInfoFolder()
         {
-            return FileUtils.DefaultIfEmpty(this.GetValue(""), "") as string;
+            return FileUtils.DefaultIfEmpty(this.GetValue("sshclientcertpassword"), "") as string;
         }
 
         public Boolean UnusedFlag()
         {
-            return FileUtils.ParseBool(this.GetValue(""), false);
+            return FileUtils.ParseBool(this.GetValue("logsshpackets"), false);
         }
 
         public Int32 MaxFilesToUpload()
