@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Web;
 using MelmeTro.BeldeVio;
 using MelmeTro.Shared;
@@ -107,6 +109,83 @@ namespace MelmeTro.Server.Tests
             finally
             {
                 HttpContext.Current = null;
+            }
+        }
+
+        /// <summary>
+        /// The certificate selector opened as the app server's CertificateSelectorForm opens it (private keys, System Store
+        /// only), then in its basic mode, whose User Store tab's Change User opens the credentials form. WinForms binds to one
+        /// X display per process, so the windows open in a child process on an Xvfb of this test.
+        /// </summary>
+        [Fact]
+        public void CertificateSelectorOpensAndItsChangeUserOpensTheCredentialsForm()
+        {
+            const string child = @"using System; using System.Linq; using System.Reflection; using System.Windows.Forms;
+static class P {
+  const BindingFlags F = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+  static object Field(Form f, string n) { return f.GetType().GetField(n, F).GetValue(f); }
+  [STAThread] static void Main(string[] a) {
+    Type t = Assembly.LoadFrom(a[0]).GetType(""SyleNia.CertificateSelectorForm2"", true);
+    foreach (object mode in new object[] { true, 1 }) {
+      Form selector = (Form)Activator.CreateInstance(t, F, null, new object[] { mode }, null);
+      Timer timer = new Timer { Interval = 200 };
+      timer.Tick += (s, e) => {
+        Form other = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != selector && f.Visible);
+        if (other != null) { timer.Stop(); Console.WriteLine(""credentials: "" + other.GetType().FullName + "": "" + other.Text); other.DialogResult = DialogResult.Cancel; return; }
+        if (!selector.Visible || timer.Tag != null) return;
+        timer.Tag = selector;
+        Console.WriteLine(""selector: "" + selector.Text);
+        TabControl tabs = (TabControl)Field(selector, ""tabControl1"");
+        if (!tabs.TabPages.Contains((TabPage)Field(selector, ""userTab""))) { timer.Stop(); selector.Close(); return; }
+        tabs.SelectedTab = (TabPage)Field(selector, ""userTab"");
+        selector.BeginInvoke((MethodInvoker)delegate { ((Button)Field(selector, ""btnChangeUser"")).PerformClick(); selector.Close(); });
+      };
+      timer.Start();
+      Application.Run(selector);
+    }
+  }
+}";
+            string dir = Path.Combine(Path.GetTempPath(), "p015-forms-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            Process x = null;
+            int n = 420;
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "Open.cs"), child);
+                Assert.Equal("", Run("mcs", "-nologo -r:System.Windows.Forms -r:System.Drawing -out:\"" + Path.Combine(dir, "Open.exe") + "\" \"" + Path.Combine(dir, "Open.cs") + "\"", null));
+                for (; n < 700; n++)
+                {
+                    if (File.Exists("/tmp/.X" + n + "-lock") || File.Exists("/tmp/.X11-unix/X" + n)) continue;
+                    x = Process.Start(new ProcessStartInfo("Xvfb", ":" + n + " -nolisten tcp") { UseShellExecute = false, RedirectStandardError = true });
+                    x.ErrorDataReceived += (s, e) => { };
+                    x.BeginErrorReadLine();
+                    for (int i = 0; i < 200 && !x.HasExited && !File.Exists("/tmp/.X11-unix/X" + n); i++) Thread.Sleep(50);
+                    if (!x.HasExited) break;
+                }
+                string output = Run("mono", "\"" + Path.Combine(dir, "Open.exe") + "\" \"" + typeof(DailyFileTraceListener).Assembly.Location + "\"", ":" + n);
+                Assert.Equal("selector: Select a Private Key\nselector: Select a Public Key or Certificate\ncredentials: shared30E.UserSelectorForm: Enter a Username and Password\n", output.Replace("\r", ""));
+            }
+            finally
+            {
+                if (x != null && !x.HasExited) { x.Kill(); x.WaitForExit(); File.Delete("/tmp/.X" + n + "-lock"); File.Delete("/tmp/.X11-unix/X" + n); }
+                Directory.Delete(dir, true);
+            }
+        }
+
+        static string Run(string file, string args, string display)
+        {
+            ProcessStartInfo start = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            if (display != null) start.EnvironmentVariables["DISPLAY"] = display;
+            using (Process p = Process.Start(start))
+            {
+                string err = null;
+                Thread t = new Thread(() => err = p.StandardError.ReadToEnd());
+                t.Start();
+                string output = p.StandardOutput.ReadToEnd();
+                Assert.True(p.WaitForExit(120000), file + " hung");
+                t.Join();
+                Assert.True(p.ExitCode == 0, file + " failed: " + output + err);
+                return output;
             }
         }
     }
