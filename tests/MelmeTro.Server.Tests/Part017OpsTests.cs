@@ -605,9 +605,10 @@ namespace MelmeTro.Server.Tests
 
         /// <summary>
         /// The SFTP port's test connection logs on with the private key its settings name (a PEM
-        /// file of the data folder and its password, as the ports page sets them); the host key is taken as
-        /// the port names it. A user the server refuses the key for, and a wrong key password, come
-        /// back as the item's error.
+        /// file of the data folder and its password, as the ports page sets them). A host key the
+        /// port does not name is refused and its MD5 fingerprint handed back, which the page then
+        /// saves as the port's server key. A user the server refuses the key for, and a wrong key
+        /// password, come back as the item's error.
         /// </summary>
         [Fact]
         public void AnSftpPortTestsItsConnectionWithAPrivateKey()
@@ -620,7 +621,13 @@ namespace MelmeTro.Server.Tests
                 {
                     File.Copy(Path.Combine(sshd.Folder, "client_key"), key);
                     Call("portSetPort", "portid", port, "remotehost", "127.0.0.1", "remoteport", sshd.Port.ToString(), "sshuser", Environment.UserName, "timeout", "20",
-                        "sshauthmode", "PublicKey", "sshclientcert", Path.GetFileName(key), "sshclientcertpassword", "keypass", "sshservercert", "*");
+                        "sshauthmode", "PublicKey", "sshclientcert", Path.GetFileName(key), "sshclientcertpassword", "keypass");
+                    Dictionary<string, string> refused = Call("sftpportTestConnection", "portid", port).Items.Single();
+                    Assert.Contains("host key has been rejected", refused["errormessage"]);
+                    byte[] hostKey = Convert.FromBase64String(File.ReadAllText(Path.Combine(sshd.Folder, "host_key.pub")).Split(' ')[1]);
+                    Assert.Equal(BitConverter.ToString(System.Security.Cryptography.MD5.Create().ComputeHash(hostKey)).Replace('-', ':').ToLowerInvariant(), refused["thumbprint"]);
+
+                    Call("portSetPort", "portid", port, "sshservercert", refused["thumbprint"]);
                     Assert.Empty(Call("sftpportTestConnection", "portid", port).Items);
 
                     Call("portSetPort", "portid", port, "sshuser", "nobody" + unique);
@@ -633,6 +640,55 @@ namespace MelmeTro.Server.Tests
                     Call("portDeletePort", "portid", port);
                     File.Delete(key);
                 }
+        }
+
+        /// <summary>
+        /// The SCP port's test connection logs on to the same kind of server with a private key.
+        /// </summary>
+        [Fact]
+        public void AnScpPortTestsItsConnectionWithAPrivateKey()
+        {
+            string port = "i" + unique;
+            Call("portCreatePort", "portid", port, "porttype", "SCP");
+            using (var sshd = new Sshd())
+                try
+                {
+                    Call("portSetPort", "portid", port, "remotehost", "127.0.0.1", "remoteport", sshd.Port.ToString(), "sshuser", Environment.UserName, "timeout", "20",
+                        "sshauthmode", "PublicKey", "sshclientcert", Path.Combine(sshd.Folder, "client_key"), "sshclientcertpassword", "keypass", "sshservercert", "*");
+                    Assert.Empty(Call("scpportTestConnection", "portid", port).Items);
+                    Call("portSetPort", "portid", port, "sshuser", "nobody" + unique);
+                    Assert.Contains("Public key authentication failed", Call("scpportTestConnection", "portid", port).Items.Single()["errormessage"]);
+                }
+                finally
+                {
+                    Call("portDeletePort", "portid", port);
+                }
+        }
+
+        /// <summary>
+        /// A database port's test connection hands the port's provider, connection string, user
+        /// and password to the db test operation (the port operation itself stops at the licence
+        /// check): here through ODBC to the PostgreSQL server on 127.0.0.1 that the CI starts. A
+        /// refused password comes back as the operation's error.
+        /// </summary>
+        [Fact]
+        public void TheDatabaseConnectionTestLogsOnThroughOdbc()
+        {
+            string conn = "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=5432;Database=melmetro";
+            Feed tested = Call("dbTestConnection", "provider", "System.Data.Odbc", "conn", conn, "user", "melmetro", "password", "melmetro");
+            Assert.Null(tested.ErrorMessage);
+            Assert.Contains("password authentication failed", Call("dbTestConnection", "provider", "System.Data.Odbc", "conn", conn, "user", "melmetro", "password", "wrong").ErrorMessage);
+
+            string port = "j" + unique;
+            Call("portCreatePort", "portid", port, "porttype", "MySQL");
+            try
+            {
+                Assert.Equal("License", Call("databaseTestConnection", "portid", port).Error.GetCode());
+            }
+            finally
+            {
+                Call("portDeletePort", "portid", port);
+            }
         }
     }
 }
