@@ -108,6 +108,25 @@ namespace MelmeTro.Server.Tests
             Assert.DoesNotContain("\"bad\"", json);
         }
 
+        [Fact]
+        public void ScriptFindsTheDocumentedDivideSqrtAndDayFormatters()
+        {
+            string json = RunScript(
+                "<rsb:set attr=\"x.n\" value=\"10\"/>",
+                "<rsb:set attr=\"x.d\" value=\"2024-03-15\"/>",
+                "<rsb:set attr=\"out.div\" value=\"[x.n | div(4)]\"/>",
+                "<rsb:set attr=\"out.divide\" value=\"[x.n | divide]\"/>",
+                "<rsb:set attr=\"out.sqrt\" value=\"[x.n | multiply(6.4) | sqrt]\"/>",
+                "<rsb:set attr=\"out.dow\" value=\"[x.d | dayofweek]\"/>",
+                "<rsb:set attr=\"out.doy\" value=\"[x.d | dayofyear('yyyy-MM-dd')]\"/>",
+                "<rsb:push item=\"out\"/>");
+            Assert.Equal("{\"items\":[{\"div\":\"2.5\",\"divide\":\"5\",\"dow\":\"Friday\",\"doy\":\"75\",\"sqrt\":\"8\"}]}", json);
+
+            json = RunScript("<rsb:set attr=\"x.n\" value=\"10\"/>", "<rsb:set attr=\"out.bad\" value=\"[x.n | div(0)]\"/>", "<rsb:push item=\"out\"/>");
+            Assert.StartsWith("{\"items\":[{\"rsb:ecode\":\"rsb:format\",", json);
+            Assert.Contains("The error was:\\nCannot divide by zero.", json);
+        }
+
         // The console's @format through the engine: over its own table, a writer of the engine
         // (json, csv) or, for other names, a feed formatter of this part by name.
         private static string Greet(string format)

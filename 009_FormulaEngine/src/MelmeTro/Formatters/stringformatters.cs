@@ -269,6 +269,8 @@ public override string Format(string aval, string[] param) {
 
 
 }
+/// <summary> [rss:attr | sqrt()], the name the engine looks the formatter up by. </summary>
+public class sqrt : SquareRootFormatter { }
 /// <summary> startswith -- RSBFormatter </summary>
 /// <description>
 /// <para> Determines whether rss:attr starts with the specified string.

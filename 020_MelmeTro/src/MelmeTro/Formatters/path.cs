@@ -71,7 +71,7 @@ namespace MelmeTro.Formatters
 		/// </summary>
 		public override string Format(string aval, string[] param)
 		{
-			string retValue = core.RSBDateTime.Now().ToString("file");
+			string retValue = core.RSBDateTime.Now().ToString("filetime");
 			return retValue;
 		}
 	}
