@@ -27,6 +27,24 @@ namespace SFTPConnector10U
 		public static long GetFileLength(string path) { return GetFileSize(path); }
 		public static DateTime GetNow() { return GetCurrentTime(); }
 		public static DateTime ParseDate(string value) { return ParseDateValue(value); }
+		public static string valstring(string value, string defaultValue) { return DefaultIfEmpty(value, defaultValue); }
+		public static bool toBool(string value, bool defaultValue) { return ParseBool(value, defaultValue); }
+		public static int toInt(string value, int defaultValue) { return ParseIntOrDefault(value, defaultValue); }
+		public static int D(string value, int defaultValue) { return ParseIntOrDefault(value, defaultValue); }
+		public static string FormatBool(bool value) { return BoolToString(value); }
+		public static string s(RSBContext ctx, string path) { return GetFileNameWithoutExtension(ctx, path); }
+		public static DateTime now() { return GetCurrentTime(); }
+		public static DateTime Q() { return GetCurrentTime(); }
+		public static DateTime addMin(DateTime date, int minutes) { return AddMinutes(date, minutes); }
+		public static DateTime toDate(string value, DateTime defaultValue) { return ParseDateTimeOrDefault(value, defaultValue); }
+		public static string practoString(DateTime date, string format) { return FormatDate(date, format); }
+		public static string getStackTrace(Exception ex) { return ExceptionText(ex); }
+		public static string[] H(string path, string pattern) { return SplitString(path, pattern); }
+		public static string[] V(string path, string pattern) { return SplitStringStrict(path, pattern); }
+		public static string[] JJ(string value, string separator) { return SplitByString(value, separator); }
+		public static string r(long value) { return LongToString(value); }
+		public static void r(RSBContext ctx, string path) { CreateDirectory(ctx, path); }
+		public static byte[] Bytes(RSBContext ctx, string path) { return ReadAllBytes(ctx, path); }
 		public static string Format(string format, string[] args) { return string.Format(format, args); }
 	}
 
