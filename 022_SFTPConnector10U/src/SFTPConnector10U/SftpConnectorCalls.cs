@@ -1,6 +1,6 @@
 // The SFTP connector's helper classes under the names its files call them by, joined to the built
 // classes that hold the same work: StringHelper is 017's FileUtils, SqliteCommands is 017's
-// SqliteOperations. The members these callers name differently are one-line aliases.
+// SqliteOperations, ItemList is 017's UntypedList. The members these callers name differently are one-line aliases.
 using System;
 using MelmeTro;
 
@@ -54,5 +54,16 @@ namespace SFTPConnector10U
 		public static RSBItem[] BuildQuery(RSBContext ctx, string provider, string conn, string query, string tranid, RSBItem parameters, int mode) { return BuildQueryRows(ctx, provider, conn, query, tranid, parameters, mode); }
 		public static RSBItem[] BeginTransaction(RSBContext ctx, string provider, string conn, string tranid) { return BeginTransactionRows(ctx, provider, conn, tranid); }
 		public static RSBItem[] EndTransaction(RSBContext ctx, string provider, string conn, string tranid, bool commit) { return EndTransactionRows(ctx, provider, conn, tranid, commit); }
+	}
+
+	public class ItemList : QuadeRix.UntypedList
+	{
+		public ItemList() { }
+		public ItemList(System.Collections.ICollection items) : base(items) { }
+		internal virtual void AppendItem(object value) { Push(value); }
+		internal virtual void AppendRange(System.Collections.ICollection items) { AppendAll(items); }
+		internal object ItemAt(int index) { return GetAt(index); }
+		internal object ValueAt(int index) { return GetAt(index); }
+		internal virtual void RemoveAtIndex(int index) { RemoveIndex(index); }
 	}
 }
