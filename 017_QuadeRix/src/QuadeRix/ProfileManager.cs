@@ -387,6 +387,18 @@ namespace QuadeRix
         public bool GetRequestMdnSynchronous() { return GetFlag("RequestMDNSynchronous"); }
         public void SetRequestMdnSynchronous(bool value) { SetFlag("RequestMDNSynchronous", value); }
 
+        // The names the SFTP connector's partner operations (022) call these by.
+        public void GetConfigValue(string directory) { ParseIntValue2(directory); }
+        public void SetPartnerName(string name) { SelectPartnerForRead(name); }
+        public void LoadAllPartners() { ApplySslCertToPartners(); }
+        public void SyncSettings() { PushAllSettings(); }
+        public string GetTimeout() { return GetDeletedDir(); }
+        public string GetIncomingProfile() { return GetIncomingDir(); }
+        public string GetLogsProfile() { return GetLogsDir(); }
+        public string GetOutgoingProfile() { return GetOutgoingDir(); }
+        public string GetPendingProfile() { return GetPendingDir(); }
+        public string GetPendingInfo() { return GetPendingInfoFile(); }
+        public string GetHostName() { return GetSentDir(); }
         public string GetSetting(string name) { return (string)properties[name]; }
         public void SetSetting(string name, string value) { properties[name] = value; }
 

@@ -27,7 +27,7 @@ namespace SFTPConnector10U {
 			}
 		}
 		void Save(string dataDir, RSBContext context) {
-			ProfileManager m = new ProfileManager(this, this);
+			QuadeRix.ProfileManager m = new QuadeRix.ProfileManager(this, this);
 			m.GetConfigValue(dataDir);
 			m.SetPartnerName("self");
 			string organization_;
@@ -153,7 +153,7 @@ namespace SFTPConnector10U {
 			Da(m, "ReceviedFileNameFormat", context.GetInput("receviedfilenameformat"));
 			m.SavePartner("self");
 		}
-		void Da(ProfileManager config, string field, string value) {
+		void Da(QuadeRix.ProfileManager config, string field, string value) {
 			if(value == null) {
 				return;
 			}

@@ -138,7 +138,7 @@ public class PartnerConfigOperation: PathHelper, RSBOperation
 				string orgname = ctx.GetInput("orgname");
 
 				
-				ProfileManager settings = new ProfileManager(null, this);
+				QuadeRix.ProfileManager settings = new QuadeRix.ProfileManager(null, this);
 				settings.GetConfigValue(Path);
                 settings.SetPartnerName(orgname);
 							

@@ -160,7 +160,7 @@ namespace SFTPConnector10U
           // The datadir input is used only when Path has not already been set on this instance.
           Path = context.MapPath(context.GetInput("datadir"));
           }
-        ProfileManager partner = new ProfileManager(null, this);
+        QuadeRix.ProfileManager partner = new QuadeRix.ProfileManager(null, this);
         partner.GetConfigValue(Path);
         // orgname is the partner's current name and is present only when an existing partner is
         // edited. neworgname is the name to save under.
@@ -277,7 +277,7 @@ namespace SFTPConnector10U
     /// Queues all AS2 properties and saves them in one statement. Failures inside this method
     /// become warnings, so Exec does not throw for them.
     /// </summary>
-    private void SaveAs2Settings(ProfileManager partner, RSBContext context, string dataDir)
+    private void SaveAs2Settings(QuadeRix.ProfileManager partner, RSBContext context, string dataDir)
       {
       try
         {
@@ -389,7 +389,7 @@ namespace SFTPConnector10U
     /// Shared save path for FTP, SFTP and OFTP partners. It queues the common transfer properties
     /// after the protocol-specific ones and writes the whole batch once.
     /// </summary>
-    private void SaveTransferSettings(ProfileManager partner, RSBContext context, string dataDir)
+    private void SaveTransferSettings(QuadeRix.ProfileManager partner, RSBContext context, string dataDir)
       {
       try
         {
@@ -487,7 +487,7 @@ namespace SFTPConnector10U
     /// Only queues SSH properties. Saving happens in SaveTransferSettings, which Exec always calls
     /// next.
     /// </summary>
-    private void SaveSftpSettings(ProfileManager partner, RSBContext context, string dataDir)
+    private void SaveSftpSettings(QuadeRix.ProfileManager partner, RSBContext context, string dataDir)
       {
       //ssh
       SetProperty(partner, "AuthMode", context.GetInput("authmode"));
@@ -501,7 +501,7 @@ namespace SFTPConnector10U
     /// Only queues FTP properties. Saving happens in SaveTransferSettings, which Exec always calls
     /// next.
     /// </summary>
-    private void SaveFtpSettings(ProfileManager partner, RSBContext context, string dataDir)
+    private void SaveFtpSettings(QuadeRix.ProfileManager partner, RSBContext context, string dataDir)
       {
       //FTP client cert
       SetProperty(partner, "SSLMode", context.GetInput("ftpssltype"));
@@ -527,7 +527,7 @@ namespace SFTPConnector10U
     /// Only queues OFTP properties. Saving happens in SaveTransferSettings, which Exec always calls
     /// next.
     /// </summary>
-    private void SaveOftpSettings(ProfileManager partner, RSBContext context, string dataDir)
+    private void SaveOftpSettings(QuadeRix.ProfileManager partner, RSBContext context, string dataDir)
       {
       //general
       SetProperty(partner, "AlternateSSIDCode", context.GetInput("alternatessidcode"));
@@ -574,7 +574,7 @@ namespace SFTPConnector10U
       SetProperty(partner, "EnforceProtocolVersion", context.GetInput("enforceprotocolversion"));
       SetProperty(partner, "ConnectToReceive", context.GetInput("connecttoreceive"));
       }
-    private void SetProperty(ProfileManager partner, string name, string value)
+    private void SetProperty(QuadeRix.ProfileManager partner, string name, string value)
       {
       // A null value means the input was not supplied, so the stored property is left unchanged in
       // both the table and the data file. An empty string is not null and is written.

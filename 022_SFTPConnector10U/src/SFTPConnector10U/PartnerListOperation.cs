@@ -42,7 +42,7 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
       string conn = ctx.GetInput("conn");
       string provider = ctx.GetInput("provider");
       if (updatecache || rebuildcache) {
-        ProfileManager ftr = new ProfileManager(this, this);
+        QuadeRix.ProfileManager ftr = new QuadeRix.ProfileManager(this, this);
         ftr.GetConfigValue(Path);
         ftr.LoadAllPartners();
 

@@ -106,7 +106,7 @@ namespace SFTPConnector10U
     /// paths are resolved against it.
     /// </summary>
     private void WriteProfileOutputs(string dataDir, MelmeTro.RSBContext context) {
-      ProfileManager l = new ProfileManager((IDirectoryOps) this, this);
+      QuadeRix.ProfileManager l = new QuadeRix.ProfileManager((IDirectoryOps) this, this);
       l.GetConfigValue(dataDir);
       l.SetPartnerName("self");
       context.SetOutput("orgname", l.GetSetting("Organization"));

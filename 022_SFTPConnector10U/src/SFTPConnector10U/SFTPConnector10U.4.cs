@@ -418,10 +418,10 @@ if (Path == null || Path.Length == 0) {
 			if (orgname != null && !IsWithinDataDir(Path, (string)orgname)) {
 				throw new ArgumentException("The organization name does not refer to a location inside the data directory.");
 			}
-			object partner = new ProfileManager(null, this);
+			object partner = new QuadeRix.ProfileManager(null, this);
 
-			((ProfileManager)partner).GetConfigValue(Path);
-			((ProfileManager)partner).LoadPartner((string)orgname);
+			((QuadeRix.ProfileManager)partner).GetConfigValue(Path);
+			((QuadeRix.ProfileManager)partner).LoadPartner((string)orgname);
 
 			// Success is reported as True only on the file-deleting branch; a database-only run
 			// sets no success output unless it fails.
