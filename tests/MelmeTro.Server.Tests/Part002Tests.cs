@@ -26,16 +26,18 @@ namespace MelmeTro.Server.Tests
                 for (n = 120; n < 400; n++)
                 {
                     if (File.Exists("/tmp/.X" + n + "-lock") || File.Exists("/tmp/.X11-unix/X" + n)) continue;
-                    x = Process.Start(new ProcessStartInfo("Xvfb", ":" + n + " -nolisten tcp -noreset") { UseShellExecute = false, RedirectStandardError = true });
+                    // with -displayfd the server writes its number once the display is its own
+                    x = Process.Start(new ProcessStartInfo("Xvfb", ":" + n + " -nolisten tcp -noreset -displayfd 1") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
                     x.ErrorDataReceived += (s, e) => { };
                     x.BeginErrorReadLine();
-                    // ready once a client can open it
-                    for (int i = 0; i < 200 && !x.HasExited; i++, Thread.Sleep(50))
+                    if (x.StandardOutput.ReadLine() != n.ToString()) continue;
+                    // and is ready once a client can open it
+                    for (int i = 0; i < 200; i++, Thread.Sleep(50))
                     {
                         IntPtr d = XOpenDisplay(":" + n);
                         if (d != IntPtr.Zero && XCloseDisplay(d) == 0) break;
                     }
-                    if (!x.HasExited) break;
+                    break;
                 }
                 Environment.SetEnvironmentVariable("DISPLAY", ":" + n);
             }
