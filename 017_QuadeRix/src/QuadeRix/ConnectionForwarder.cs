@@ -51,7 +51,8 @@ namespace QuadeRix
         /// <summary>
         /// Loops as a state machine until it reaches a returning state. The path depends on the two
         /// keys and on values read from shared tables, so changing any of those tables can change
-        /// which states run or stop the loop from ending.
+        /// which states run or stop the loop from ending. The callers' keys pump the message queue
+        /// once and return (the state after pumping was read from a table nothing fills).
         /// </summary>
         internal static void PumpEvents(short keyA, short keyB)
         {
@@ -83,8 +84,7 @@ namespace QuadeRix
                         // Pumps the Windows Forms message queue on the calling thread. Any UI
                         // handler may therefore run re-entrantly before this call returns.
                         System.Windows.Forms.Application.DoEvents();
-                        state = lookup[152] - 192;
-                        break;
+                        return;
                     case 2:
                         System.Diagnostics.Debugger.Break();
                         return;
