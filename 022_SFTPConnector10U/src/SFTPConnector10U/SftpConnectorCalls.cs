@@ -1,6 +1,9 @@
 // The SFTP connector's helper classes under the names its files call them by, joined to the built
-// classes that hold the same work: StringHelper is 017's FileUtils, SqliteCommands is 017's
-// SqliteOperations, ItemList is 017's UntypedList. The members these callers name differently are one-line aliases.
+// classes that hold the same work: StringHelper and ConfigHelpers are 017's FileUtils, SqliteCommands
+// is 017's SqliteOperations, ItemList is 017's UntypedList, PemEncoding 017's EncodingHelper. The
+// members these callers name differently are one-line aliases. StringJoiner2, ObjectStack and
+// FileStreamWriter, which no file holds, are the static call proxies the callers name: StringJoiner2.K
+// joins three strings, or (keys 21) replaces the second in the first by the third.
 using System;
 using MelmeTro;
 
@@ -65,5 +68,39 @@ namespace SFTPConnector10U
 		internal object ItemAt(int index) { return GetAt(index); }
 		internal object ValueAt(int index) { return GetAt(index); }
 		internal virtual void RemoveAtIndex(int index) { RemoveIndex(index); }
+	}
+
+	internal class ConfigHelpers : QuadeRix.FileUtils
+	{
+		public static string FormatUrl(string path, string name) { return CombineRelativePath(path, name); }
+		public static string[] split(string value, bool removeEmpty, string separator) { return SplitByString(value, removeEmpty, separator); }
+		public static string ParseDotNetExceptionMessage(Exception ex) { return ExceptionMessage(ex); }
+	}
+
+	internal class PemEncoding : QuadeRix.EncodingHelper
+	{
+		public static string[] SplitSimple(string text, string separators) { return SplitTextDefault(text, separators); }
+		public static string Slice(string text, int start, int end) { return Substring(text, start, end); }
+		public static bool EqualsIgnoreCase(string first, string second) { return EqualsIgnoreCaseText(first, second); }
+	}
+
+	internal static class StringJoiner2
+	{
+		internal static string K<T0, T1, T2>(T0 first, T1 second, T2 third, int key1, int key2) where T0 : class where T1 : class where T2 : class
+		{
+			return (key1 ^ key2) == 21 ? ((string)(object)first).Replace((string)(object)second, (string)(object)third) : string.Concat((string)(object)first, (string)(object)second, (string)(object)third);
+		}
+		internal static string K(string first, string second, string third, int key1, int key2) { return K<string, string, string>(first, second, third, key1, key2); }
+		internal static string Replace<T0, T1, T2>(T0 text, T1 what, T2 with, int key1, int key2) where T0 : class where T1 : class where T2 : class { return K<T0, T1, T2>(text, what, with, 21, 0); }
+	}
+
+	internal static class ObjectStack
+	{
+		internal static string ConvertToStringOrNull<T0>(T0 value, int key1, int key2) { return value == null ? null : value.ToString(); }
+	}
+
+	internal static class FileStreamWriter
+	{
+		internal static bool ParseBoolean<T0>(T0 value, int key1, int key2) where T0 : class { return QuadeRix.FileUtils.ParseBool((string)(object)value, false); }
 	}
 }

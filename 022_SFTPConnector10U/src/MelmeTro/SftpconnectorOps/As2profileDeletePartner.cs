@@ -21,7 +21,7 @@ namespace MelmeTro.SftpconnectorOps
 		/// </summary>
 		public void Exec(RSBContext ctx)
 		{
-			mControl.V(Util.GetDataDirectory(ctx));
+			mControl.SetPath(Util.GetDataDirectory(ctx));
 			mControl.Exec(ctx);
 		}
 	}

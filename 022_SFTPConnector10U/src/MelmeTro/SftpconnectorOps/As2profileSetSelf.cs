@@ -20,7 +20,7 @@ namespace MelmeTro.SftpconnectorOps
 		/// </summary>
 		public void Exec(RSBContext ctx)
 		{
-			mControl.M(Util.GetDataDirectory(ctx));
+			mControl.SetValue(Util.GetDataDirectory(ctx));
 			mControl.Exec(ctx);
 		}
 	}
