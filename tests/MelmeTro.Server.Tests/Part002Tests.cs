@@ -71,6 +71,7 @@ namespace MelmeTro.Server.Tests
                 }
                 catch (Exception e) { error = e; }
             });
+            t.IsBackground = true;  // a hung window does not keep the runner from exiting
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
             Assert.True(t.Join(120000), "designer job hung");
