@@ -570,7 +570,7 @@ namespace MelmeTro.Server.Tests
             public readonly int Port;
             private readonly System.Diagnostics.Process server;
 
-            private void Run(string file, string arguments)
+            public void Run(string file, string arguments)
             {
                 using (var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, arguments) { UseShellExecute = false, WorkingDirectory = Folder }))
                     p.WaitForExit();
@@ -605,7 +605,9 @@ namespace MelmeTro.Server.Tests
 
         /// <summary>
         /// The SFTP port's test connection logs on with the private key its settings name (a PEM
-        /// file of the data folder and its password, as the ports page sets them). A host key the
+        /// file of the data folder, or a PFX file whose certificates are RC2-40 encrypted as
+        /// OpenSSL's and Windows' exports make them, read by the managed security API that the
+        /// application's profile names, and its password, as the ports page sets them). A host key the
         /// port does not name is refused and its MD5 fingerprint handed back, which the page then
         /// saves as the port's server key. A user the server refuses the key for, and a wrong key
         /// password, come back as the item's error.
@@ -634,9 +636,18 @@ namespace MelmeTro.Server.Tests
                     Assert.Contains("Public key authentication failed", Call("sftpportTestConnection", "portid", port).Items.Single()["errormessage"]);
                     Call("portSetPort", "portid", port, "sshclientcertpassword", "wrong");
                     Assert.Contains("password was incorrect", Call("sftpportTestConnection", "portid", port).Items.Single()["errormessage"]);
+
+                    sshd.Run("openssl", "req -new -x509 -key client_key -passin pass:keypass -subj /CN=k -days 1 -out client.crt");
+                    sshd.Run("openssl", "pkcs12 -export -legacy -inkey client_key -passin pass:keypass -in client.crt -out client.pfx -passout pass:keypass");
+                    Call("portSetPort", "portid", port, "sshuser", Environment.UserName, "sshclientcert", Path.Combine(sshd.Folder, "client.pfx"), "sshclientcertpassword", "keypass");
+                    Call("portSetProfile", "usemanagedsecurityapi", "true");
+                    Call("portWebStart");
+                    Assert.Empty(Call("sftpportTestConnection", "portid", port).Items);
                 }
                 finally
                 {
+                    Call("portSetProfile", "usemanagedsecurityapi", "false");
+                    Call("portWebStart");
                     Call("portDeletePort", "portid", port);
                     File.Delete(key);
                 }

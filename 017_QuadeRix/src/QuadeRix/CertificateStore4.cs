@@ -304,7 +304,7 @@ internal sealed class CertificateStore4 : KeyStore
                 CryptoHelper.SetPadding(_obj1, PaddingMode.PKCS7);
                 CryptoHelper.SetMode(_obj1, CipherMode.CBC);
                 // For RC2 the effective key size of 40 or 128 bits is passed along here.
-                CryptoHelper.SetFeedbackSize(_obj1, keybits);
+                CryptoHelper.SetKeySize(_obj1, keybits);
 
                 ICryptoTransform _obj2 = _obj1.CreateDecryptor(key, iv);
                 _obj4 = _obj2.TransformFinalBlock(encdata, 0, encdata.Length);
