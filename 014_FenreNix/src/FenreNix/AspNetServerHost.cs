@@ -370,6 +370,8 @@ namespace FenreNix {
     }
 
     public void OnAppDomainUnloaded(object c, EventArgs d) {
+      // StopServer unloads the domain itself: a stopped server is not rebuilt.
+      if (!this.running) return;
       Debugger.TR("ASP.NET AppDomain unloaded. Reloading...");
       this.InitializeApplication();
     }
