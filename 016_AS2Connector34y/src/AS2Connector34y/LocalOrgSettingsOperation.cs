@@ -26,7 +26,7 @@ using MelmeTro;
 public class LocalOrgSettingsOperation: ValueHolder,
 						// RSBOperation interface, for general methods
 						RSBOperation,
-						IConfigOwner
+						QuadeRix.IRouteTableSink
 {
 
 	/// <summary>
@@ -65,7 +65,7 @@ public class LocalOrgSettingsOperation: ValueHolder,
 		{
 			// Every failure, including RSBException from the context, is rethrown under the single
 			// "SetSelf" code, so callers cannot tell which setting failed from the code alone.
-			throw MiscHelpers.CreateProtocolException("SetSelf", FileHelper.RA(e_sml__));
+			throw MiscHelpers.CreateProtocolException("SetSelf", QuadeRix.FileUtils.ExceptionMessage(e_sml__));
 		}
 		finally 
 		{
@@ -81,17 +81,17 @@ public class LocalOrgSettingsOperation: ValueHolder,
 	/// <exception cref='RSBException'> If any internal processing error occurs during this operation </exception>
 	private void UpdateSelf(string datadir, RSBContext context)
 	{
-		As2ConfigClient setpartner = new As2ConfigClient(this);
-		setpartner.SetCertificate(datadir);
-		setpartner.SetMdnUrl("self");
+		QuadeRix.SecureStoreClient setpartner = new QuadeRix.SecureStoreClient(this);
+		setpartner.SetLabel(datadir);
+		setpartner.ConnectStore("self");
 		string org = context.GetInput("orgname");
 		// An empty organization name is skipped rather than written, so an existing name is never
 		// cleared by a blank input.
-		if (!FileHelper.RY(org))
+		if (!QuadeRix.FileUtils.IsNullOrEmpty(org))
 			SetProp(setpartner, "Organization", org);
 
 		string email = context.GetInput("email");
-		if (!FileHelper.RY(email))
+		if (!QuadeRix.FileUtils.IsNullOrEmpty(email))
 			SetProp(setpartner, "Email", email);
 
 		// From here on SetProp skips only null, so an input given as an empty string is still
@@ -123,7 +123,7 @@ public class LocalOrgSettingsOperation: ValueHolder,
 				object headerName = context.GetInput("headername", i);
 				object headerValue = context.GetInput("headervalue", i);
 				// Blank header names are skipped so no property is named just "Header_".
-				if (!FileHelper.RY((string) headerName))
+				if (!QuadeRix.FileUtils.IsNullOrEmpty((string) headerName))
 					SetProp(setpartner, ("Header_"+ (string)headerName), headerValue as string);
 			}
 			catch (RSBException) {
@@ -134,10 +134,10 @@ public class LocalOrgSettingsOperation: ValueHolder,
 		// Firewall and proxy settings are written only when fwtype is given; without it, fwhost,
 		// fwport and the rest are ignored even if supplied.
 		object fwtype = context.GetInput("fwtype");
-		if (!FileHelper.RY(fwtype as string))
+		if (!QuadeRix.FileUtils.IsNullOrEmpty(fwtype as string))
 		{
 			
-			fwtype = GetTaskCommand.TransformString<string>((string)fwtype, 'ŝ', 'Ť');
+			fwtype = ((string)fwtype).ToLower();
 			// Known names map to numeric codes, e.g. "socks5" becomes "3"; any other text is
 			// passed on unchanged.
 			if ("none".Equals(fwtype as string))
@@ -169,10 +169,10 @@ public class LocalOrgSettingsOperation: ValueHolder,
 			// The proxy auth scheme is read only inside the firewall branch, so it is never saved
 			// when fwtype is blank.
 			object proxyauthscheme = context.GetInput("pxauthscheme");
-			if (!FileHelper.RY((string) proxyauthscheme))
+			if (!QuadeRix.FileUtils.IsNullOrEmpty((string) proxyauthscheme))
 			{
 				
-				proxyauthscheme = GetTaskCommand.TransformString<string>((string) proxyauthscheme, 'Ə', 'ƶ');
+				proxyauthscheme = ((string) proxyauthscheme).ToLower();
 				// Known schemes map to codes, e.g. "ntlm" becomes "4"; unknown text is stored as
 				// given.
 				if ("basic".Equals((string) proxyauthscheme))
@@ -242,7 +242,7 @@ public class LocalOrgSettingsOperation: ValueHolder,
 		
 		
 		// Must stay last: everything added through SetProp before this call is what gets saved.
-		setpartner.SetDestination("self");
+		setpartner.RemoveStore("self");
 	} //UpdateSelf
 
 
@@ -253,33 +253,33 @@ public class LocalOrgSettingsOperation: ValueHolder,
 	/// </summary>
 	/// <param name='name'> The name of the property </param>
 	/// <param name='val'> The value of the property </param>
-	private void SetProp(As2ConfigClient p, string name, string val)
+	private void SetProp(QuadeRix.SecureStoreClient p, string name, string val)
 	{
 		// A null value means the input was absent and the property is left untouched; an empty
 		// string is still passed through.
 		if (val == null)
 			return;
 		
-		p.AddHeader(name, val);
+		p.AddStoreMapping(name, val);
 	} //SetProp
 
 	/// <summary>
-	/// The IConfigOwner callbacks below do nothing, so notifications from As2ConfigClient are
+	/// The IRouteTableSink callbacks below do nothing, so notifications from QuadeRix.SecureStoreClient are
 	/// dropped.
 	/// </summary>
-	public void  NotifyChanged(System.String name, System.String value)
+	public void  MapProfileSetting(System.String name, System.String value)
 	{
 	}
 
-	public void  ReportProgress(int code, System.String message)
+	public void  ReservedSettingHook(int code, System.String message)
 	{
 	}
 
-	public void  ReportMessage(System.String name, System.String message)
+	public void  RemovePartnerEntry(System.String name, System.String message)
 	{
 	}
 
-	public void  ReportFiles(System.String name, System.String[] files)
+	public void  ReservedListHook(System.String name, System.String[] files)
 	{
 	}
 

@@ -38,16 +38,16 @@ internal sealed class MiscHelpers
 	public static string ResolvePath(string baseDir, string file)
 	{
 	// Empty input is returned as is, with no lookup.
-	if (FileHelper.RY(file))
+	if (QuadeRix.FileUtils.IsNullOrEmpty(file))
 		return file;
 
 		// The joined path is used only when the file is not found as given but is found under
 		// baseDir; any error during the check keeps the original path.
 		try
 		{
-			if (!FileHelper.V(file))
-				if (FileHelper.V(FileHelper.L(baseDir, file)))
-					file = FileHelper.L(baseDir, file);
+			if (!QuadeRix.FileUtils.FileExists(file))
+				if (QuadeRix.FileUtils.FileExists(QuadeRix.FileUtils.CombineRelativePath(baseDir, file)))
+					file = QuadeRix.FileUtils.CombineRelativePath(baseDir, file);
 		}
 		catch (Exception) {}
 

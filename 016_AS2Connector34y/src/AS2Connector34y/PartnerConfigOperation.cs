@@ -133,7 +133,7 @@ namespace AS2Connector34y
         "</rsb:info>";
     }
 
-    internal TextBuilder Builder = new TextBuilder();
+    internal App.Data.Sql.TextBuilder Builder = new App.Data.Sql.TextBuilder();
     internal string Connection = null;
     internal string Provider = null;
     internal string OrgName = null;
@@ -149,8 +149,8 @@ namespace AS2Connector34y
           DataDirectory = context.MapPath(context.GetInput("datadir"));
         }
 
-        As2ConfigClient oDService = new As2ConfigClient();
-        oDService.SetCertificate(DataDirectory);
+        QuadeRix.SecureStoreClient oDService = new QuadeRix.SecureStoreClient();
+        oDService.SetLabel(DataDirectory);
         
         string strOrgname = (string)context.GetInput("orgname");
         if (strOrgname != null)
@@ -172,28 +172,28 @@ namespace AS2Connector34y
         name.SetAttr("paramname", "app", 0);
         name.SetAttr("paramvalue", ((String)app).Replace("'", "''"), 0);
 
-        RSBItem[] appDefs = SqliteQueryBuilder.ExecuteQuery(context, Provider, Connection, "SELECT id FROM cdata_apps WHERE app_name=@app", "", (RSBItem)name);
+        RSBItem[] appDefs = QuadeRix.SqliteOperations.QueryRowsWithParent(context, Provider, Connection, "SELECT id FROM cdata_apps WHERE app_name=@app", "", (RSBItem)name);
         if (appDefs.Length == 0)
         {
-          SqliteQueryBuilder.ExecuteQuery(context, Provider, Connection, "INSERT INTO cdata_apps (app_name) VALUES (@app)", "", (RSBItem)name);
-          appDefs = SqliteQueryBuilder.ExecuteQuery(context, Provider, Connection, "SELECT id FROM cdata_apps WHERE app_name=@app", "", (RSBItem)name);
+          QuadeRix.SqliteOperations.QueryRowsWithParent(context, Provider, Connection, "INSERT INTO cdata_apps (app_name) VALUES (@app)", "", (RSBItem)name);
+          appDefs = QuadeRix.SqliteOperations.QueryRowsWithParent(context, Provider, Connection, "SELECT id FROM cdata_apps WHERE app_name=@app", "", (RSBItem)name);
         }
         AppId = (string)appDefs[0].GetAttr("id");
 
         name = context.CreateItem();
         name.SetAttr("paramname", "group", 0);
-        name.SetAttr("paramvalue", (StringUtil.IsNullOrEmpty(this.OrgName) ? strOrgname : this.OrgName).Replace("'", "''"), 0);
+        name.SetAttr("paramvalue", (QuadeRix.FileUtils.IsNullOrEmpty(this.OrgName) ? strOrgname : this.OrgName).Replace("'", "''"), 0);
         name.SetAttr("paramname", "appid", 1);
         name.SetAttr("paramvalue", AppId.Replace("'", "''"), 1);
-        RSBItem[] orgs = SqliteQueryBuilder.ExecuteQuery(context, Provider, Connection, "SELECT id FROM cdata_groups WHERE group_name=@group AND app_id=@appid", "", (RSBItem)name);
+        RSBItem[] orgs = QuadeRix.SqliteOperations.QueryRowsWithParent(context, Provider, Connection, "SELECT id FROM cdata_groups WHERE group_name=@group AND app_id=@appid", "", (RSBItem)name);
         if (orgs.Length == 0)
         {
-          SqliteQueryBuilder.ExecuteQuery(context, Provider, Connection, "INSERT INTO cdata_groups (group_name, app_id) VALUES (@group, @appid)", "", (RSBItem)name);
-          orgs = SqliteQueryBuilder.ExecuteQuery(context, Provider, Connection, "SELECT id FROM cdata_groups WHERE group_name=@group AND app_id=@appid", "", (RSBItem)name);
+          QuadeRix.SqliteOperations.QueryRowsWithParent(context, Provider, Connection, "INSERT INTO cdata_groups (group_name, app_id) VALUES (@group, @appid)", "", (RSBItem)name);
+          orgs = QuadeRix.SqliteOperations.QueryRowsWithParent(context, Provider, Connection, "SELECT id FROM cdata_groups WHERE group_name=@group AND app_id=@appid", "", (RSBItem)name);
         }
         else
         {
-          if (StringUtil.IsNullOrEmpty(context.GetInput("orgname")))
+          if (QuadeRix.FileUtils.IsNullOrEmpty(context.GetInput("orgname")))
           {
             Warning(context, "The name '" + this.OrgName + "' already exists, please try other name.");
             context.PushItem();
@@ -202,14 +202,14 @@ namespace AS2Connector34y
         }
         GroupId = (string)orgs[0].GetAttr("id");
 
-        if (!StringUtil.IsNullOrEmpty(strOrgname))
+        if (!QuadeRix.FileUtils.IsNullOrEmpty(strOrgname))
         {
-          oDService.SetMdnUrl(strOrgname);
+          oDService.ConnectStore(strOrgname);
         }
 
         try
         {
-          string type = StringUtil.GetValueOrDefault(context.GetInput("type"), "AS2");
+          string type = QuadeRix.FileUtils.DefaultIfEmpty(context.GetInput("type"), "AS2");
 
           if ("AS2".Equals(type.ToUpper()))
           {
@@ -244,17 +244,17 @@ namespace AS2Connector34y
       }
       catch (Exception ex)
       {
-        throw MiscHelpers.CreateProtocolException("SetPartner", StringUtil.GetExceptionMessage(ex));
+        throw MiscHelpers.CreateProtocolException("SetPartner", QuadeRix.FileUtils.ExceptionMessage(ex));
       }
     }
 
-    private void SetAS2Partner(As2ConfigClient oDService, RSBContext context, string strTpDataDir)
+    private void SetAS2Partner(QuadeRix.SecureStoreClient oDService, RSBContext context, string strTpDataDir)
     {
       try
       {
         object app = context.GetInput("app");
 
-        if (StringUtil.IsNullOrEmpty(OrgName))
+        if (QuadeRix.FileUtils.IsNullOrEmpty(OrgName))
         {
           Warning(context, "The AS2 Identifier must be set");
           return;
@@ -353,22 +353,22 @@ namespace AS2Connector34y
         this.AddSetStatement(oDService, "DirEncodeTemp", context.GetInput("direncodetemp"));
         ApplyPartnerSettings(context);
 
-        oDService.SetDestination(this.OrgName);
+        oDService.RemoveStore(this.OrgName);
         context.SetOutput("orgname", this.OrgName);
       }
       catch (Exception ex)
       {
-        this.Warning(context, StringUtil.GetExceptionMessage(ex));
+        this.Warning(context, QuadeRix.FileUtils.ExceptionMessage(ex));
       }
     }
 
-    private void SetFTPPartner(As2ConfigClient oDService, RSBContext context, string strTpDataDir)
+    private void SetFTPPartner(QuadeRix.SecureStoreClient oDService, RSBContext context, string strTpDataDir)
     {
       try
       {
         object app = context.GetInput("app");
 
-        if (StringUtil.IsNullOrEmpty(OrgName))
+        if (QuadeRix.FileUtils.IsNullOrEmpty(OrgName))
         {
           Warning(context, "The organization name must be set");
           return;
@@ -452,16 +452,16 @@ namespace AS2Connector34y
 
         ApplyPartnerSettings(context);
 
-        oDService.SetDestination(this.OrgName);
+        oDService.RemoveStore(this.OrgName);
         context.SetOutput("orgname", this.OrgName);
       }
       catch (Exception ex)
       {
-        this.Warning(context, StringUtil.GetExceptionMessage(ex));
+        this.Warning(context, QuadeRix.FileUtils.ExceptionMessage(ex));
       }
     }
 
-    private void SetFTPSSLPartner(As2ConfigClient oDService, RSBContext context, string strTpDataDir)
+    private void SetFTPSSLPartner(QuadeRix.SecureStoreClient oDService, RSBContext context, string strTpDataDir)
     {
       this.AddSetStatement(oDService, "SSLMode", context.GetInput("ftpssltype"));
       this.AddSetStatement(oDService, "SSLServerCert", context.GetInput("ftpsslservercert"));
@@ -483,7 +483,7 @@ namespace AS2Connector34y
       this.AddSetStatement(oDService, "UseSimpleDirList", context.GetInput("usesimpledirlist"));
     }
 
-    private void SetSFTPPartner(As2ConfigClient oDService, RSBContext context, string strTpDataDir)
+    private void SetSFTPPartner(QuadeRix.SecureStoreClient oDService, RSBContext context, string strTpDataDir)
     {
       this.AddSetStatement(oDService, "AuthMode", context.GetInput("authmode"));
       this.AddSetStatement(oDService, "SSHClientCert", context.GetInput("sshclientcert"));
@@ -493,7 +493,7 @@ namespace AS2Connector34y
       this.AddSetStatement(oDService, "LogSSHPackets", context.GetInput("logsshpackets"));
     }
 
-    private void SetOFTPPartner(As2ConfigClient oDService, RSBContext context, string strTpDataDir)
+    private void SetOFTPPartner(QuadeRix.SecureStoreClient oDService, RSBContext context, string strTpDataDir)
     {
       this.AddSetStatement(oDService, "AlternateSSIDCode", context.GetInput("alternatessidcode"));
       this.AddSetStatement(oDService, "AlternateSFIDCode", context.GetInput("alternatesfidcode"));
@@ -543,24 +543,24 @@ namespace AS2Connector34y
       context.SetOutput("warning#", msg);
     }
 
-    private void AddSetStatement(As2ConfigClient oDService, string attr, string val)
+    private void AddSetStatement(QuadeRix.SecureStoreClient oDService, string attr, string val)
     {
       if (val == null) return;
       
       if (Builder.GetLength() > 0)
-        Builder.AppendString(" UNION ALL");
+        Builder.AppendText(" UNION ALL");
       
-      Builder.AppendString(" SELECT '").AppendString(GroupId).AppendString("', '").AppendString(attr).AppendString("', '")
-        .AppendString(val.Replace("'", "''")).AppendString("'");
+      Builder.AppendText(" SELECT '").AppendText(GroupId).AppendText("', '").AppendText(attr).AppendText("', '")
+        .AppendText(val.Replace("'", "''")).AppendText("'");
 
-      oDService.AddHeader(attr, val);
+      oDService.AddStoreMapping(attr, val);
     }
 
     // Apply the additional properties
     private void ApplyPartnerSettings(RSBContext context)
     {
-      SqliteQueryBuilder.ExecuteQueryWithMode(context, Provider, Connection,
-        "REPLACE INTO cdata_properties(group_id, prop_name, prop_value) " + Builder.ToString(),
+      QuadeRix.SqliteOperations.BuildQueryRows(context, Provider, Connection,
+        "REPLACE INTO cdata_properties(group_id, prop_name, prop_value) " + Builder.ToText(),
         "", (RSBItem)null, 2);
     }
   }

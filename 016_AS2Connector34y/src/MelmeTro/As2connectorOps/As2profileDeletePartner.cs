@@ -76,7 +76,7 @@ namespace MelmeTro.As2connectorOps{
     {
       // The data directory is passed in before Exec runs, so the wrapped operation resolves
       // partner files against the current context's data folder rather than a fixed path.
-      obj.W(Util.GetDataDirectory(ctx));
+      obj.SetDataDirectory(Util.GetDataDirectory(ctx));
 			// Unlike the send and receive operations, no license check runs here; deleting a
 			// partner works whatever the license state.
 			obj.Exec(ctx);

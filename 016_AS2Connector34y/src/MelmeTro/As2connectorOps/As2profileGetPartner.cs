@@ -76,7 +76,7 @@ namespace MelmeTro.As2connectorOps{
     {
       // The data directory must be handed over before Exec, because the partner profile is looked
       // up under it for this context.
-      obj.W(Util.GetDataDirectory(ctx));
+      obj.SetDataDirectory(Util.GetDataDirectory(ctx));
 			// No license check precedes this call, so partner details can be read without a valid
 			// license.
 			obj.Exec(ctx);

@@ -62,9 +62,9 @@ namespace MelmeTro.As2connectorOps{
 		///</summary> 
 		public void Exec(RSBContext ctx)
     {
-      // The self profile wrapper takes the data directory through U rather than W, as the partner
+      // The self profile wrapper takes the data directory through SetValue rather than SetDataDirectory, as the partner
       // wrappers do; the two are not interchangeable.
-      obj.U(Util.GetDataDirectory(ctx));
+      obj.SetValue(Util.GetDataDirectory(ctx));
 			// Runs with no license check, like the other profile operations.
 			obj.Exec(ctx);
     }

@@ -75,7 +75,7 @@ namespace MelmeTro.As2connectorOps{
     {
       // The data directory is set first so the wrapped operation enumerates partners under this
       // context's data folder.
-      obj.W(Util.GetDataDirectory(ctx));
+      obj.SetDataDirectory(Util.GetDataDirectory(ctx));
 			// No license check runs before the listing.
 			obj.Exec(ctx);
     }

@@ -81,7 +81,7 @@ namespace MelmeTro.As2connectorOps{
     {
       // The data directory has to be set before Exec so the partner profile is written under this
       // context's data folder.
-      obj.W(Util.GetDataDirectory(ctx));
+      obj.SetDataDirectory(Util.GetDataDirectory(ctx));
 			// Adds a new partner or updates an existing one by name; no license check runs here,
 			// even though the license can cap the partner count.
 			obj.Exec(ctx);

@@ -63,9 +63,9 @@ namespace MelmeTro.As2connectorOps{
 		///</summary> 
 		public void Exec(RSBContext ctx)
     {
-      // Passes the data directory through U, matching As2profileGetSelf, before Exec writes the
+      // Passes the data directory through SetValue, matching As2profileGetSelf, before Exec writes the
       // self profile there.
-      obj.U(Util.GetDataDirectory(ctx));
+      obj.SetValue(Util.GetDataDirectory(ctx));
 			// No license check runs; the self profile can be set whatever the license state.
 			obj.Exec(ctx);
     }

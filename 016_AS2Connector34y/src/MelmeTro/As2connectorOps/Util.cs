@@ -24,12 +24,12 @@ namespace MelmeTro.As2connectorOps
 			string dataDir;
 			if (profileDataDir != null && profileDataDir.Length > 0)
 			{
-				dataDir = FileHelper.Combine(ctx.MapPath(profileDataDir), "profiles");
+				dataDir = QuadeRix.FileUtils.CombineRelativePath(ctx.MapPath(profileDataDir), "profiles");
 			}
 			else
 			{
 				string defaultDataDir = items[0].GetAttr("profile:default_datadir_global");
-				dataDir = FileHelper.Combine(ctx.MapPath(defaultDataDir), "as2connector/profiles");
+				dataDir = QuadeRix.FileUtils.CombineRelativePath(ctx.MapPath(defaultDataDir), "as2connector/profiles");
 			}
 			return dataDir;
 		}
