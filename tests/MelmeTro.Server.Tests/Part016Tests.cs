@@ -98,5 +98,45 @@ namespace MelmeTro.Server.Tests
             Assert.Null(info.Error);
             Assert.Equal("0", info.Items.Single()["license:maxpartners"]);
         }
+
+        /// <summary>
+        /// The partner operations that the As2profile* operations wrap, run by type name through the
+        /// engine with the data folder as an input (the wrappers take it from rsbProfile): a partner is
+        /// rows of the app in cdata_groups/cdata_properties (a SQLite file here) and a folder
+        /// NAME/partner.cfg; set creates one, list and get read it back, delete removes rows and folder.
+        /// </summary>
+        [Fact]
+        public void AProfilePartnerIsCreatedListedAndDeleted()
+        {
+            string database = Path.Combine(Path.GetTempPath(), "part016-" + unique + ".db");
+            string db = "Data Source=" + database;
+            string partner = "p" + unique;
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "part016-" + unique)).FullName;
+            try
+            {
+                Call("dbQuery", "provider", "System.Data.SQLite", "conn", db, "query", "CREATE TABLE cdata_apps (id INTEGER PRIMARY KEY, app_name TEXT)");
+                Call("dbQuery", "provider", "System.Data.SQLite", "conn", db, "query", "CREATE TABLE cdata_groups (id INTEGER PRIMARY KEY, group_name TEXT, app_id INTEGER)");
+                Call("dbQuery", "provider", "System.Data.SQLite", "conn", db, "query", "CREATE TABLE cdata_properties (group_id INTEGER, prop_name TEXT, prop_value TEXT, PRIMARY KEY (group_id, prop_name))");
+                Feed set = Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner, "friendlyname", "Partner " + unique, "url", "http://127.0.0.1:1/pub/Receive.rsb");
+                Assert.Null(set.Error);
+                Assert.Equal(partner, set.Items.Single()["a2p:orgname"]);
+                Dictionary<string, string> listed = Call("AS2Connector34y.As2PartnerListOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2").Items.Single();
+                Assert.Equal(partner, listed["a2p:orgname"]);
+                Assert.Equal("Partner " + unique, listed["a2p:friendlyname"]);
+                Dictionary<string, string> read = Call("AS2Connector34y.PartnerConfigOperation2", "datadir", dir, "orgname", partner).Items.Single();
+                Assert.Equal("http://127.0.0.1:1/pub/Receive.rsb", read["a2p:url"]);
+                string folder = Path.GetDirectoryName(read["a2p:dirincoming"]);
+                Assert.True(File.Exists(Path.Combine(folder, "partner.cfg")));
+                Assert.Equal("True", Call("AS2Connector34y.DeletePartnerOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "orgname", partner).Items.Single()["a2p:success"]);
+                Assert.Empty(Call("AS2Connector34y.As2PartnerListOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2").Items);
+                Assert.False(Directory.Exists(folder));
+            }
+            finally
+            {
+                foreach (string file in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(database) + "*"))
+                    File.Delete(file);
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
