@@ -39,7 +39,7 @@ namespace MelmeTro.As2connectorOps
 			// Only the partner count is used here; the serial-number slot is passed as a new array
 			// and discarded.
 			int[] partnercount = new int[1];
-			AS2Connector34y.LicenseValidator.ValidateLicense(ctx, new string[1], partnercount);
+			MelmeTro.PortOps.GetLicenseInfo.CheckLicense(ctx, new string[1], partnercount, new bool[1]);
 			// The gate is a partner count above zero. A license reporting zero, documented as not
 			// tied to a partner count, is refused as well.
 			if (partnercount[0] > 0)

@@ -40,7 +40,7 @@ namespace MelmeTro.As2connectorOps
 			// The serial-number slot is a new array and discarded; only the partner count decides
 			// access.
 			int[] partnercount = new int[1];
-			AS2Connector34y.LicenseValidator.ValidateLicense(ctx, new string[1], partnercount);
+			MelmeTro.PortOps.GetLicenseInfo.CheckLicense(ctx, new string[1], partnercount, new bool[1]);
 			// The same rule as EdiGet applies: only a positive partner count allows loading. Both
 			// zero and an unvalidated result are refused.
 			if (partnercount[0] > 0)

@@ -14,7 +14,7 @@ namespace MelmeTro.As2connectorOps
 		public void Exec(RSBContext ctx)
 		{
 			int[] errorCode = new int[1];
-			LicenseValidator.ValidateLicense(ctx, new String[1], errorCode);
+			MelmeTro.PortOps.GetLicenseInfo.CheckLicense(ctx, new String[1], errorCode, new bool[1]);
 			if (errorCode[0] > 0)
 				obj.Exec(ctx);
 			else
