@@ -138,5 +138,64 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        /// <summary>
+        /// The local organization's profile: LocalOrgSettingsOperation (As2profileSetSelf) writes
+        /// me.cfg, As2SelfProfileOperation (As2profileGetSelf) reads it back by the same input names.
+        /// </summary>
+        [Fact]
+        public void TheSelfProfileIsWrittenAndReadBack()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "part016-" + unique)).FullName;
+            try
+            {
+                Assert.Null(Call("AS2Connector34y.LocalOrgSettingsOperation", "datadir", dir, "orgname", "me" + unique, "email", "me@127.0.0.1", "fwtype", "SOCKS5").Error);
+                Dictionary<string, string> self = Call("AS2Connector34y.As2SelfProfileOperation", "datadir", dir).Items.Single();
+                Assert.Equal("me" + unique, self["a2p:orgname"]);
+                Assert.Equal("me@127.0.0.1", self["a2p:email"]);
+                // A firewall type is stored as its code, whatever its case.
+                Assert.Equal("3", self["a2p:fwtype"]);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>
+        /// The rules the partner operations rest on: a new name that is taken is refused with a
+        /// warning and leaves the partner as it was; an unknown partner cannot be read; dbonly keeps
+        /// the partner folder.
+        /// </summary>
+        [Fact]
+        public void APartnerNameIsNotTakenTwiceAndDbOnlyKeepsTheFolder()
+        {
+            string database = Path.Combine(Path.GetTempPath(), "part016-" + unique + ".db");
+            string db = "Data Source=" + database;
+            string partner = "p" + unique;
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "part016-" + unique)).FullName;
+            try
+            {
+                Call("dbQuery", "provider", "System.Data.SQLite", "conn", db, "query", "CREATE TABLE cdata_apps (id INTEGER PRIMARY KEY, app_name TEXT)");
+                Call("dbQuery", "provider", "System.Data.SQLite", "conn", db, "query", "CREATE TABLE cdata_groups (id INTEGER PRIMARY KEY, group_name TEXT, app_id INTEGER)");
+                Call("dbQuery", "provider", "System.Data.SQLite", "conn", db, "query", "CREATE TABLE cdata_properties (group_id INTEGER, prop_name TEXT, prop_value TEXT, PRIMARY KEY (group_id, prop_name))");
+                Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner, "url", "http://127.0.0.1:1/a");
+                Feed again = Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner, "url", "http://127.0.0.1:1/b");
+                Assert.Contains("already exists", again.Items.Single()["a2p:warning"]);
+                Assert.Equal("http://127.0.0.1:1/a", Call("AS2Connector34y.PartnerConfigOperation2", "datadir", dir, "orgname", partner).Items.Single()["a2p:url"]);
+                Assert.Equal("a2p:GetPartner", Call("AS2Connector34y.PartnerConfigOperation2", "datadir", dir, "orgname", "q" + unique).Error.GetCode());
+                Assert.Empty(Call("AS2Connector34y.DeletePartnerOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "orgname", partner, "dbonly", "true").Items.Single().Keys.Where(k => k == "a2p:success"));
+                Assert.Empty(Call("AS2Connector34y.As2PartnerListOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2").Items);
+                Assert.True(File.Exists(Path.Combine(dir, partner, "partner.cfg")));
+                // updatecache lists the folders again into the app's groups.
+                Assert.Equal(partner, Call("AS2Connector34y.As2PartnerListOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "updatecache", "true").Items.Single()["a2p:orgname"]);
+            }
+            finally
+            {
+                foreach (string file in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(database) + "*"))
+                    File.Delete(file);
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
