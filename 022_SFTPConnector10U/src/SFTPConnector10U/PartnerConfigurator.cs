@@ -17,7 +17,7 @@ namespace SFTPConnector10U
      /// filled in step by SetProperty and read once by SaveProperties, so the parameter names in
      /// Sql must match the entries in SqlParameters.
      /// </summary>
-     internal QuadeRix.TextBuilder Sql = new QuadeRix.TextBuilder();
+     internal Formattersu.TextBuilder Sql = new Formattersu.TextBuilder();
      internal RSBItem SqlParameters = null;
      internal int SqlParameterCount = 0;
      internal string ConnectionString = null;

@@ -233,7 +233,7 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
       else if (CodeLengthEncoder.AreStringsEqual<string, string>(sortattr, "automationenabled", 'ƽ', 393))
         sortattr = "AutomateSend";
       if (!StringHelper.Z(sortattr)) {
-        SortedList hash = new UniqueSortedList();
+        SortedList hash = new QuadeRix.ObjectSortedList();
         for (int i = 0; i < partnerNames.CountItems(); i++) {
           string key = ObjectStack.ConvertToStringOrNull<object>(partnerNames.ValueAt(i), 492, 'ǒ');
           PropertyTable group = (PropertyTable)state.Payload.GetValue(key);
@@ -245,7 +245,7 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
           // two partners of type "AS2" at indexes 0 and 3 sort as "AS2" and "AS23".
           if (TypeHelpers.HasKey<object, SortedList>(hash, value, 204, '\u0098'))
             value = StringJoiner.JoinStrings<string, string>(value, StringHelper.a(i), 735, 'ʭ');
-          ((UniqueSortedList)hash).AddUnique(value, ObjectStack.ConvertToStringOrNull<object>(partnerNames.ValueAt(i), 863, '͡'));
+          ((QuadeRix.ObjectSortedList)hash).AddUnique(value, ObjectStack.ConvertToStringOrNull<object>(partnerNames.ValueAt(i), 863, '͡'));
         }
         IEnumerator enumerator = SignedDataSequence.ValueListOf<SortedList>(hash, 'ƻ', 451).GetEnumerator();
         while (enumerator.MoveNext())

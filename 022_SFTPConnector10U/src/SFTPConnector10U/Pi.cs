@@ -424,6 +424,7 @@ namespace SFTPConnector10U
 	}
 	internal sealed class CipherDecryptor : CipherTransformBase
 	{
+		internal static void AppendItem<T0, T1>(T0 list, T1 value, int key1, int key2) where T0 : System.Collections.ArrayList { list.Add(value); }
 		internal CipherDecryptor(byte[] n, byte[] k, CipherMode g, PaddingMode j)
 			: base(k, 8, 8, g, j)
 		{

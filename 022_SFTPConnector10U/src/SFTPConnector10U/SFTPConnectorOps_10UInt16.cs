@@ -142,6 +142,7 @@ namespace SFTPConnector10U
 	/// </summary>
 	internal sealed class SignedDataSequence : AsnElement
 	  {
+	    internal static System.Collections.IList ValueListOf<T0>(T0 list, int key1, int key2) where T0 : System.Collections.SortedList { return list.GetValueList(); }
 	    // internal members
 	    internal ContentStream Payload; // ANY
 	    internal EmptyPrimitive DigestAlgorithms = new EmptyPrimitive(); // OBJECT_IDENTIFIER
