@@ -245,8 +245,10 @@ namespace MelmeTro.Server.Tests
         {
             using (Page page = new Page())
             {
-                // The task checks its cron a minute after it starts: that minute is the one set.
-                if (DateTime.Now.Second >= 58) System.Threading.Thread.Sleep(3000);
+                // The task checks its cron a minute after it starts: that minute is the one set. The
+                // check and the request come a little later on a loaded machine, so the task starts
+                // early enough in its minute that both fall in the next.
+                if (DateTime.Now.Second >= 50) System.Threading.Thread.Sleep((61 - DateTime.Now.Second) * 1000);
                 string minute = DateTime.Now.AddMinutes(1).Minute.ToString();
                 Assert.Equal("True", Call("schedulerStart", "url", page.Url, "minutes", minute, "runcount", "1"));
                 try

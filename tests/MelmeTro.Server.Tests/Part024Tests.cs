@@ -161,9 +161,12 @@ namespace MelmeTro.Server.Tests
             start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "registry");
             using (Process process = Process.Start(start))
             {
+                var output = process.StandardOutput.ReadToEndAsync();
                 var error = process.StandardError.ReadToEndAsync();
-                string stdout = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(60000));
+                bool ended = process.WaitForExit(60000);
+                if (!ended) process.Kill();
+                Assert.True(ended && output.Wait(10000) && error.Wait(10000), "melmetro.exe did not end");
+                string stdout = output.Result;
                 Assert.Equal("", error.Result);
                 Assert.Equal(0, process.ExitCode);
                 return stdout;

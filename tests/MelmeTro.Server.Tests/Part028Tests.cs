@@ -19,10 +19,14 @@ namespace MelmeTro.Server.Tests
             start.WorkingDirectory = dir;
             using (Process process = Process.Start(start))
             {
+                // A child that does not end fails the test (and is ended) rather than holding the run.
+                var output = process.StandardOutput.ReadToEndAsync();
                 var error = process.StandardError.ReadToEndAsync();
-                stdout = process.StandardOutput.ReadToEnd();
+                bool ended = process.WaitForExit(60000);
+                if (!ended) process.Kill();
+                Assert.True(ended && output.Wait(10000) && error.Wait(10000), "melmetro.exe did not end");
+                stdout = output.Result;
                 stderr = error.Result;
-                Assert.True(process.WaitForExit(60000));
                 return process.ExitCode;
             }
         }
