@@ -50,9 +50,9 @@ namespace MelmeTro.Server.Tests
             BaseUrl = "http://127.0.0.1:" + port + "/";
             // No user exists at first start: the admin user is made with appCreateUser (its auth
             // token is its password), and one transaction is recorded, by the application's own
-            // operations in a domain set up as the web application's (web.config, App_Data).
+            // operations in a domain set up as melmetro.exe run from the web root is (web.config
+            // its configuration; appWebStart finds App_Data).
             AppDomain setup = AppDomain.CreateDomain("setup017", null, new AppDomainSetup { ApplicationBase = Path.Combine(www, "bin"), ConfigurationFile = Path.Combine(www, "web.config") });
-            setup.SetData("DataDirectory", Path.Combine(www, "App_Data"));
             setup.SetData("www", www);
             setup.DoCallBack(CreateAdmin);
             AdminToken = (string)setup.GetData("token");

@@ -134,6 +134,9 @@ namespace QuadeRix
             // The folder is created before dbdir is stored, so a failure leaves dbdir unchanged.
             FileUtils.EnsureDirectory(path);
             dbdir = path;
+            // The AppDb connection string names |DataDirectory|, which ASP.NET sets to this App_Data
+            // folder; in another process (the console run from the web root) nothing sets it.
+            if (AppDomain.CurrentDomain.GetData("DataDirectory") == null) AppDomain.CurrentDomain.SetData("DataDirectory", path);
         }
 
 
