@@ -17,6 +17,13 @@ namespace QuadeRix {
         private CDataMySqlProvider.ProviderInfo settings;
 
         public void Execute(RSBContext context){ // Execute
+            Apply(context);
+            // The response always reloads the profile, so it reflects the state after the commit
+            // and cache update.
+            RespondWith(context);
+        }
+        /// <summary>Applies the action of a profile request (rsbProfile's) to the stored profile.</summary>
+        public void Apply(RSBContext context){
             string action = context.GetInput("action");
             // "get" skips all changes and just returns the profile. "update" merges inputs into
             // the stored profile, "delete" removes the named keys, and "replace" discards every
@@ -60,10 +67,6 @@ namespace QuadeRix {
                     }
                 }
             }
-
-            // The response always reloads the profile, so it reflects the state after the commit
-            // and cache update.
-            RespondWith(context);
         }
         public ObjectTable LoadProfile(){ // Get
             ObjectTable profile = null; FileReader reader = null;

@@ -186,7 +186,7 @@ namespace QuadeRix
 
         public string VL() { return GetCurrentName(); }
 
-        public string VR() { return GetCurrentValue(); }
+        public string VR() { return GetCurrentText(); }
 
         public string q(int start, int end) { return GetCapturedRange(start, end); }
 

@@ -2,8 +2,7 @@ namespace MelmeTro.BeldeVio
 {
 	/// <summary>
 	/// The text join that the engine, the ports and the pages call on Profile (the rsbProfile
-	/// operation of 015_SyleNia/src/MelmeTro/BeldeVio/Profile.cs, which stays out of the build; that
-	/// declaration takes the partial modifier when it comes in).
+	/// operation of 019_shared30l/src/MelmeTro/BeldeVio/Profile.cs).
 	/// </summary>
 	public partial class Profile
 	{

@@ -4,6 +4,7 @@ using System.Collections;
 using System.Security.Principal;
 using System.Web.Security;
 using shared30l;
+using QuadeRix;
 
 namespace MelmeTro.BeldeVio {
   public class IntProfile {
@@ -14,7 +15,7 @@ namespace MelmeTro.BeldeVio {
     internal static string ProfileOutputDeclaration = "<output name=profile:* desc='The profile as a result of the action.'/>";
   }
 
-  public class Profile : RSBOperation {
+  public partial class Profile : RSBOperation {
     public Profile () {}
 
     /// <summary>
@@ -53,23 +54,21 @@ namespace MelmeTro.BeldeVio {
     /// its profile:* results merged with the stored settings.
     /// </summary>
     public void Exec (RSBContext ctx) {
-      QuerySession rc = ((RssScriptContext)ctx).GetContext ();
-      ProfileStore pr = new ProfileStore (rc.settings.RootPath);
+      ProfileManager2 pr = new ProfileManager2 (ctx.MapPath ("~"));
+      pr.Apply (ctx);
       Hashtable prof = pr.LoadProfile ();
 
       RSBItem it = ctx.GetOutputItem ();
-      RSBEngine eng = new RSBEngine (rc.settings.RootPath, rc.settings.Options);
+      RSBEventService eng = (RSBEventService)ctx.GetService ("event.service");
       RSBItem res;
       
-      RSBItem inp = eng.CreateItem();
+      RSBItem inp = ctx.CreateItem();
       inp.CopyFrom (ctx.GetInputItem());
       
       inp.SetAttr ("user", GetUser ());
       inp.SetAttr ("winuser", GetWinUser ());
       inp.SetAttr ("action", ctx.GetInput ("action")); 
-      eng.CallEventSync ("profile", inp);
-
-      RSBItem[] ri = eng.GetLastResult();
+      RSBItem[] ri = eng.FireEventSync ("~/events/profile", inp);
       // Only the first result item is used; attributes without the profile: prefix are dropped.
       if(ri != null && ri.Length > 0) {
         res = ri[0];
