@@ -197,5 +197,28 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(dir, true);
             }
         }
-    }
+    
+
+        /// <summary>
+        /// The wrapped operations by their own names: as2connectorAs2profileSetSelf and GetSelf take
+        /// their data folder from rsbProfile (default_datadir_global, the program's data folder, plus
+        /// as2connector/profiles).
+        /// </summary>
+        [Fact]
+        public void TheSelfProfileOpsRunByNameInTheProfilesDataFolder()
+        {
+            string data = Call("rsbProfile", "action", "get").Items.Single()["profile:default_datadir_global"];
+            string dir = Directory.CreateDirectory(Path.Combine(data, "as2connector", "profiles")).FullName;
+            try
+            {
+                Assert.Null(Call("as2connectorAs2profileSetSelf", "orgname", "me" + unique, "email", "me@127.0.0.1").Error);
+                Assert.True(File.Exists(Path.Combine(dir, "me.cfg")));
+                Assert.Equal("me" + unique, Call("as2connectorAs2profileGetSelf").Items.Single()["a2p:orgname"]);
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(data, "as2connector"), true);
+            }
+        }
+}
 }

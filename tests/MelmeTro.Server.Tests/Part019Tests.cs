@@ -1,4 +1,7 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
 using System.Security.Cryptography;
 using System.Linq;
 using System.Text;
@@ -358,6 +361,82 @@ namespace MelmeTro.Server.Tests
             {
                 System.IO.Directory.Delete(dir, true);
                 engine.Dispose();
+            }
+        }
+    }
+    /// <summary>
+    /// rsbProfile (MelmeTro.BeldeVio.Profile) through the engine: its actions on the stored profile
+    /// (MelmeTro.config in the app root), each answered with the profile as it then stands.
+    /// </summary>
+    public class Part019ProfileTests : IClassFixture<Part017OpsTests.AppRoot>
+    {
+        private readonly string root;
+        private readonly string key = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        public Part019ProfileTests(Part017OpsTests.AppRoot app)
+        {
+            root = app.Root;
+        }
+
+        private sealed class Feed : RSBCallback
+        {
+            public List<Dictionary<string, string>> Items = new List<Dictionary<string, string>>();
+
+            public void FireItem(RSBItem item)
+            {
+                Items.Add(item.ListAttrs().Distinct().ToDictionary(name => name, name => item.GetAttr(name)));
+            }
+        }
+
+        private Dictionary<string, string> Profile(params string[] inputs)
+        {
+            Hashtable args = new Hashtable();
+            for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
+            Feed feed = new Feed();
+            RSBEngine engine = new RSBEngine(root, Path.GetDirectoryName(typeof(Part019Tests).Assembly.Location));
+            try
+            {
+                engine.SetResponseCallBack(feed);
+                engine.SetInput(args);
+                engine.Call("rsbProfile");
+            }
+            finally
+            {
+                engine.Dispose();
+            }
+            return feed.Items.Single();
+        }
+
+        /// <summary>
+        /// An updated value (markup characters kept) comes back from a later get; delete removes it;
+        /// an action the Info does not name is refused by the engine's Info check and changes nothing.
+        /// </summary>
+        [Fact]
+        public void AnUpdatedValueIsReadBackAndDeleted()
+        {
+            // The engine's app root is the first engine's of the process (an earlier fixture's, maybe
+            // gone); the config file is written there.
+            string home = Path.GetFullPath(RSBEngine.GetAppRoot());
+            string made = home;
+            while (!Directory.Exists(Path.GetDirectoryName(made))) made = Path.GetDirectoryName(made);
+            if (Directory.Exists(home)) made = null;
+            string config = Path.Combine(home, "MelmeTro.config");
+            bool had = File.Exists(config);
+            Directory.CreateDirectory(home);
+            try
+            {
+                Profile("action", "update", "profile:" + key, "a<b & c>");
+                Assert.Equal("a<b & c>", Profile("action", "get")["profile:" + key]);
+                RSBException error = Assert.Throws<RSBException>(() => Profile("action", "set", "profile:" + key, "x"));
+                Assert.Equal("rsb:info_check", error.GetCode());
+                Assert.Equal("a<b & c>", Profile("action", "get")["profile:" + key]);
+            }
+            finally
+            {
+                Profile("action", "delete", "profile:" + key, "");
+                Assert.False(Profile("action", "get").ContainsKey("profile:" + key));
+                if (made != null) Directory.Delete(made, true);
+                else if (!had) File.Delete(config);
             }
         }
     }

@@ -50,8 +50,10 @@ namespace MelmeTro.BeldeVio {
     }
 
     /// <summary>
-    /// Runs the "profile" event with the request inputs plus user, winuser and action, then outputs
-    /// its profile:* results merged with the stored settings.
+    /// Applies the action to the stored settings (MelmeTro.config), runs the "profile" event
+    /// (~/events/profile.rsb) with the request inputs plus user, winuser and action, then outputs
+    /// the program's data folder as default_datadir_global, the event's profile:* results and the
+    /// stored settings, each overriding the one before.
     /// </summary>
     public void Exec (RSBContext ctx) {
       ProfileManager2 pr = new ProfileManager2 (ctx.MapPath ("~"));
@@ -69,6 +71,7 @@ namespace MelmeTro.BeldeVio {
       inp.SetAttr ("winuser", GetWinUser ());
       inp.SetAttr ("action", ctx.GetInput ("action")); 
       RSBItem[] ri = eng.FireEventSync ("~/events/profile", inp);
+      it.SetAttr ("profile:default_datadir_global", DbHelper.ReadDataPath (ctx));
       // Only the first result item is used; attributes without the profile: prefix are dropped.
       if(ri != null && ri.Length > 0) {
         res = ri[0];
