@@ -70,7 +70,7 @@ namespace MelmeTro.Server.Tests
                     }
                 }
                 catch (Exception e) { error = e; }
-            });
+            }) { IsBackground = true };
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
             Assert.True(t.Join(120000), "designer job hung");

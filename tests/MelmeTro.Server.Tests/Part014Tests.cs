@@ -208,7 +208,7 @@ namespace MelmeTro.Server.Tests
                     byte[] echo = Encoding.ASCII.GetBytes("echo " + received);
                     tls.Write(echo, 0, echo.Length);
                 }
-            });
+            }) { IsBackground = true };
             server.Start();
             TlsClient client = new TlsClient();
             client.SetConnectRetries(1);
