@@ -615,7 +615,18 @@ namespace QuadeRix
 		//----------------------------------------------------------------------------
 		public void Redirect(string url)
 		{
-			MelmeTro.TimerOps.Start.G<HttpResponse, string>(holder.Response, url, 972, 935);
+			try
+			{
+				MelmeTro.TimerOps.Start.G<HttpResponse, string>(holder.Response, url, 972, 935);
+			}
+			catch (System.Threading.ThreadAbortException e)
+			{
+				// Redirect ends the request with a thread abort, which the engine takes as a script
+				// error, so ASP.NET never resets it: it would stay on the pool thread and abort the
+				// thread's next work. It is reset here and goes on as the script's error.
+				System.Threading.Thread.ResetAbort();
+				throw new MelmeTro.RSBException("_response.redirect", e.Message);
+			}
 		}
 		//----------------------------------------------------------------------------
 		public void SetBuffering(bool buffer)
