@@ -159,7 +159,9 @@ static class P {
                     x = Process.Start(new ProcessStartInfo("Xvfb", ":" + n + " -nolisten tcp") { UseShellExecute = false, RedirectStandardError = true });
                     x.ErrorDataReceived += (s, e) => { };
                     x.BeginErrorReadLine();
-                    for (int i = 0; i < 200 && !x.HasExited && !File.Exists("/tmp/.X11-unix/X" + n); i++) Thread.Sleep(50);
+                    // The display is this Xvfb's once its socket is there and its lock names it (another
+                    // that started on the same number at the same time gives up and ends).
+                    for (int i = 0; i < 600 && !x.HasExited && !Serves(n, x); i++) Thread.Sleep(50);
                     if (!x.HasExited) break;
                 }
                 string output = Run("mono", "\"" + Path.Combine(dir, "Open.exe") + "\" \"" + typeof(DailyFileTraceListener).Assembly.Location + "\"", ":" + n);
@@ -170,6 +172,12 @@ static class P {
                 if (x != null && !x.HasExited) { x.Kill(); x.WaitForExit(); File.Delete("/tmp/.X" + n + "-lock"); File.Delete("/tmp/.X11-unix/X" + n); }
                 Directory.Delete(dir, true);
             }
+        }
+
+        static bool Serves(int n, Process x)
+        {
+            try { return File.Exists("/tmp/.X11-unix/X" + n) && File.ReadAllText("/tmp/.X" + n + "-lock").Trim() == x.Id.ToString(); }
+            catch (IOException) { return false; }
         }
 
         static string Run(string file, string args, string display)
