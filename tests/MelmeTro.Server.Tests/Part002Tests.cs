@@ -70,12 +70,8 @@ namespace MelmeTro.Server.Tests
                     }
                 }
                 catch (Exception e) { error = e; }
-<<<<<<< HEAD
             });
             t.IsBackground = true;  // a hung window does not keep the runner from exiting
-=======
-            }) { IsBackground = true };
->>>>>>> w4-ops
             t.SetApartmentState(ApartmentState.STA);
             t.Start();
             Assert.True(t.Join(120000), "designer job hung");
