@@ -18,9 +18,11 @@ namespace MelmeTro.Server.Tests
         /// <summary>
         /// The engine's host, and so its app root, is made once a process, by the first engine: the
         /// folders the operations make are those of the root the host has (the temporary one, unless
-        /// another test made the host first); the ones that were not there before go at the end.
+        /// another test made the host first); the ones that were not there before go when the
+        /// process ends, not with the class: the host and what it keeps for the process (the app
+        /// log's tables, made once in App_Data) outlive a class, and other classes share them.
         /// </summary>
-        public class AppRoot : IDisposable
+        public class AppRoot
         {
             private readonly string folder = Path.Combine(Path.GetTempPath(), "part017ops-" + Guid.NewGuid().ToString("N"));
             private readonly List<string> made = new List<string>();
@@ -33,6 +35,8 @@ namespace MelmeTro.Server.Tests
                 made.Add(folder);
                 foreach (string dir in new[] { Path.Combine(Path.GetDirectoryName(root), "data"), Path.Combine(root, "app_data") })
                     if (!Directory.Exists(dir)) made.Add(dir);
+                AppDomain.CurrentDomain.DomainUnload += Delete;
+                AppDomain.CurrentDomain.ProcessExit += Delete;
             }
 
             public string Root
@@ -40,7 +44,7 @@ namespace MelmeTro.Server.Tests
                 get { return Path.Combine(folder, "www"); }
             }
 
-            public void Dispose()
+            private void Delete(object sender, EventArgs e)
             {
                 foreach (string dir in made)
                     if (Directory.Exists(dir)) Directory.Delete(dir, true);

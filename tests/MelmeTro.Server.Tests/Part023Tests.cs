@@ -23,9 +23,9 @@ namespace MelmeTro.Server.Tests
         /// <summary>
         /// The engines' app root, a temporary folder (the engine's host, made once a process, may
         /// have another): the folders the operations make beside the host's root that were not
-        /// there before (its data folder, with the profiles) go at the end.
+        /// there before (its data folder, with the profiles) go when the process ends, as the host does.
         /// </summary>
-        public class AppRoot : IDisposable
+        public class AppRoot
         {
             private readonly string folder = Path.Combine(Path.GetTempPath(), "part023-" + Guid.NewGuid().ToString("N"));
             private readonly List<string> made = new List<string>();
@@ -38,6 +38,8 @@ namespace MelmeTro.Server.Tests
                 made.Add(folder);
                 foreach (string dir in new[] { Path.Combine(Path.GetDirectoryName(root), "data"), Path.Combine(root, "app_data") })
                     if (!Directory.Exists(dir)) made.Add(dir);
+                AppDomain.CurrentDomain.DomainUnload += Delete;
+                AppDomain.CurrentDomain.ProcessExit += Delete;
             }
 
             public string Root
@@ -45,7 +47,7 @@ namespace MelmeTro.Server.Tests
                 get { return Path.Combine(folder, "www"); }
             }
 
-            public void Dispose()
+            private void Delete(object sender, EventArgs e)
             {
                 foreach (string dir in made)
                     if (Directory.Exists(dir)) Directory.Delete(dir, true);
