@@ -480,7 +480,7 @@ namespace QuadeRix {
         CryptoSettings, 
         IExtendedWriter, 
         IBaseWriter2 {
-        internal struct EncryptionState {
+        internal sealed class EncryptionState {
             internal int index;
             internal XmlNode primary, secondary, tertiary;
         }
