@@ -27,7 +27,7 @@ namespace SFTPConnector10U
 		public virtual object NextItem()
 		{
 			// A null list behaves as empty.
-			if (items == null || position >= PbkdfKeyDeriver.CountElements<System.Collections.ArrayList>(items, '\u03F4', '\u03EB'))
+			if (items == null || position >= ZipOpsc.TeaCore2.GetListCount<System.Collections.ArrayList>(items, '\u03F4', '\u03EB'))
 			{
 				throw new NoMoreElementsException();
 			}
@@ -39,13 +39,13 @@ namespace SFTPConnector10U
 			// The position advances before the read, so each item is returned once.
 			position = index + 1;
 			
-			object item = PreAuthenticationHelper.GetItem<System.Collections.ArrayList>(list, index, '\u03C2', '\u0392');
+			object item = QuadeRix.ListItemGetter.GetItem<System.Collections.ArrayList>(list, index, '\u03C2', '\u0392');
 			
 			return item;
 		}
 		public virtual bool HasNext()
 		{
-			bool hasNext = items != null && position < PbkdfKeyDeriver.CountElements<System.Collections.ArrayList>(items, '\u026E', '\u0271');
+			bool hasNext = items != null && position < ZipOpsc.TeaCore2.GetListCount<System.Collections.ArrayList>(items, '\u026E', '\u0271');
 			
 			return hasNext;
 		}

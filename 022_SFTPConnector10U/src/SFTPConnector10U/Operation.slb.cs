@@ -13,6 +13,7 @@ namespace SFTPConnector10U
 	{
 		private MelmeTro.RSBItem feedItem;
 		private MelmeTro.RSBContext ctx;
+		internal string GetSetting(string name) { return GetProperty(name); }
 		/// <summary>
 		/// Settings are loaded only when the request names a localsettingsfeed. Otherwise no feed
 		/// is called and feedItem, vtFeed and ctx are left unset.
@@ -22,13 +23,13 @@ namespace SFTPConnector10U
 			object OperationsFeed = Context.GetInput("localsettingsfeed");
 			if (!string.IsNullOrEmpty(Convert.ToString(OperationsFeed)))
 			{
-				subinp = new PropertyTable();
+				properties = new PropertyTable();
 				Context.Call(Convert.ToString(OperationsFeed), Context.GetInputItem(), this);
 				// Runs after Context.Call so that Culture() reads the settings the feed just
 				// supplied.
-				LocalizationLookup.ID = this.Culture();
+				LocalizationLookup.DefaultLanguage = this.Culture();
 				feedItem = Context.CreateItem();
-				vtFeed = OperationsFeed as string;
+				tag = OperationsFeed as string;
 				ctx = Context;
 			}
 		}
@@ -78,6 +79,7 @@ namespace SFTPConnector10U
 	{
 		protected internal MelmeTro.RSBContext Context;
 		public int DefaultPort = 21;
+		internal string GetSetting(string name) { return GetProperty(name); }
 		public FtpConnectionSettings(RSBContext context, string path): base(context, path)
 		{
 			Context = context;
@@ -124,7 +126,7 @@ namespace SFTPConnector10U
 			if (!((ConnectorBase)this).IsUploadMode())
 				retur = StringHelper.toInt(Context.GetInput("timeout"), 60);
 			else
-				retur = gettimeoutfromxml();
+				retur = GetConnectionTimeout();
 			return retur;
 		}
 		public bool IsUploadMode()
@@ -172,7 +174,7 @@ namespace SFTPConnector10U
 			}
 			else if (((ConnectorBase)this).IsUploadMode())
 			{
-				ret2 = getConfigLocalPaths();
+				ret2 = GetOutgoingDir();
 			}
 			else
 				ret2 = (string)retu;
@@ -229,7 +231,7 @@ namespace SFTPConnector10U
 		{
 			// The "s" format pattern gives a sortable timestamp such as 2000-01-02T03:04:05, with
 			// no time zone.
-			setSubItem("lastpoll", StringHelper.practoString(timestamp, "s"));
+			UpdatePartner("lastpoll", StringHelper.practoString(timestamp, "s"));
 		}
 		public int PollingInterval()
 		{
@@ -316,7 +318,7 @@ namespace SFTPConnector10U
 		private string attributeName;
 		private int ringIndex;
 		private int position;
-		private ObjectStack stack;
+		private QuadeRix.ObjectStack stack;
 		private string value;
 
 		public static int NoError = 0;
@@ -338,7 +340,7 @@ namespace SFTPConnector10U
 			length = ringIndex = position = 0;
 			ring = new char[5];
 			root = null;
-			stack = new ObjectStack();
+			stack = new QuadeRix.ObjectStack();
 		}
 		/// <summary>
 		/// Appends characters to text until the next delimiter and leaves that delimiter in the
@@ -397,7 +399,7 @@ namespace SFTPConnector10U
 			node.Name = name;
 			// An empty stack means a top-level element. A second top-level element fails with code
 			// 6.
-			if (stack.Count() == 0)
+			if (stack.Depth() == 0)
 			{
 				if (root != null)
 					throw new XmlParseException(6, "The document cannot have more than one root tag");
@@ -637,7 +639,7 @@ namespace SFTPConnector10U
 		public int Parse(MelmeTro.RSBContext context, string path)
 		{
 			byte[] byteArray = (byte[])StringHelper.Bytes(context, path);
-			string sarr = DsaKeyReader.GetEncoding('ϴ', 'Ͽ').GetString(byteArray);
+			string sarr = QuadeRix.StringLiteral.GetEncoding('ϴ', 'Ͽ').GetString(byteArray);
 			int retu = ParseString(sarr);
 			return retu;
 		}
@@ -675,12 +677,12 @@ namespace SFTPConnector10U
 			string[] ret = null;
 			try
 			{
-				TokenEnumerator tokens = new TokenEnumerator(name, "/");
+				ZipOpsc.StringTokenizer tokens = new ZipOpsc.StringTokenizer(name, "/");
 				int count = 0;
 				XmlElementNode node = null;
 				while (tokens.HasMoreTokens())
 				{
-					string s = (string)tokens.ReadToken();
+					string s = (string)tokens.NextToken();
 					if (count++ == 0)
 					{
 						node = root;
@@ -800,7 +802,7 @@ namespace MelmeTro.Formatters
 					culture = param[1];
 				if (param.Length > 2)
 					basename = param[2];
-				ret = SFTPConnector10U.LocalizationLookup.getResourceFile(key, basename, culture);
+				ret = SFTPConnector10U.LocalizationLookup.GetResourceString(key, basename, culture);
 			}
 			catch (Exception ex)
 			{

@@ -59,7 +59,7 @@ namespace SFTPConnector10U
 			
 			while (entries.MoveNext())
 			{
-				CipherDecryptor2.AddEntry<object, object, System.Collections.Hashtable>(copy, entries.Key, entries.Value, 960, '\u03B5');
+				QuadeRix.SolviTiaion3.PutEntry<System.Collections.Hashtable, object, object>(copy, entries.Key, entries.Value, 960, '\u03B5');
 			}
 			
 			return copy;

@@ -49,6 +49,7 @@ namespace SFTPConnector10U
 		public static void r(RSBContext ctx, string path) { CreateDirectory(ctx, path); }
 		public static byte[] Bytes(RSBContext ctx, string path) { return ReadAllBytes(ctx, path); }
 		public static string Format(string format, string[] args) { return string.Format(format, args); }
+		public static string Qt(object formatter) { return Formattersu.FormatterUtil.GetTag(formatter); }
 	}
 
 	internal class SqliteCommands : QuadeRix.SqliteOperations
@@ -68,6 +69,7 @@ namespace SFTPConnector10U
 		internal object ItemAt(int index) { return GetAt(index); }
 		internal object ValueAt(int index) { return GetAt(index); }
 		internal virtual void RemoveAtIndex(int index) { RemoveIndex(index); }
+		public ItemEnumerator CreateEnumerator() { return new ItemEnumerator(this); }
 	}
 
 	internal class ConfigHelpers : QuadeRix.FileUtils
