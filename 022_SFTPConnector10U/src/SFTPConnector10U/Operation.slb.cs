@@ -585,6 +585,7 @@ namespace SFTPConnector10U
 							// elements.
 							if (ring[(ringIndex + 4) % 5] == '/')
 							{
+								text = text.Substring(0, text.Length - 1);
 								OpenElement(text);
 								CloseElement(text);
 								state = StateIdle;
