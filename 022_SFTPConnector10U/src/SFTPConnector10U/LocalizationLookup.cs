@@ -13,6 +13,7 @@ using MelmeTro.Formatters;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Reflection;
+using SftpClient = QuadeRix.SftpConnection2;
 
 namespace SFTPConnector10U {
 public class LocalizationLookup {
@@ -75,7 +76,7 @@ public static bool IsFileSettled(string path, int interval)
   FileHandle file = new FileHandle(path);
   // The file counts as settled when it exists, its path is valid, and its last write time plus the
   // interval is not after now. This keeps files that are still being written from being picked up.
-  return file.Exists() && file.IsPathValid() && CS.JW(new DateTime(FileTimeConverter.FromUnixTime(file.GetLastWriteTicks())), interval).CompareTo(CS.Q()) <= 0;
+  return file.Exists() && file.IsPathValid() && CS.JW(new DateTime(FenreNix.UnixTime.FromUnixTime(file.GetLastWriteTicks())), interval).CompareTo(CS.Q()) <= 0;
 }
 
 public static int GetAttemptCount(RSBContext context, string path)
@@ -105,7 +106,7 @@ public static bool ShouldRetry(RSBContext context, string path, int maxAttempts,
       retry = CanRetry(context, path, maxAttempts, retryInterval);
     // Touching the file restarts the wait that CanRetry checks the next time round.
     if(retry)
-      file.SetLastWriteTicks(FileTimeConverter.ToUnixTime(CS.Q().Ticks));
+      file.SetLastWriteTicks(FenreNix.UnixTime.ToUnixTime(CS.Q().Ticks));
   } catch(Exception) {
   }
   return retry;
@@ -121,7 +122,7 @@ public static bool CanRetry(RSBContext context, string path, int maxAttempts, in
       return false;
     // The file is retried only once the last write time plus retryInterval is no longer later than
     // now.
-    if((file.Exists() && file.IsPathValid()) && CS.JW(new DateTime(FileTimeConverter.FromUnixTime(file.GetLastWriteTicks())), retryInterval).CompareTo(CS.Q()) <= 0)
+    if((file.Exists() && file.IsPathValid()) && CS.JW(new DateTime(FenreNix.UnixTime.FromUnixTime(file.GetLastWriteTicks())), retryInterval).CompareTo(CS.Q()) <= 0)
       return true;
   } catch(Exception) {
   }
@@ -327,7 +328,7 @@ protected internal static string ExpandDateFormat(string text)
   Match match = macro.Match(text);
   if(match.Success) {
     // Only the first %dateformat:...% occurrence is expanded; the greedy group runs to the last %.
-    return text.Replace(match.Value, CS.JH(HmacMd5Hash.ComputeTimestamp(44, 72), match.Groups[1].Value));
+    return text.Replace(match.Value, CS.JH(QuadeRix.OpmlReader.GetTimestamp(44, 72), match.Groups[1].Value));
   }
   return text;
 }
@@ -368,12 +369,15 @@ private static string QuoteIfNeeded(string value)
 
 public static void RequestSslUrl(string url, string proxy)
 {
-  HashBlockFinalizer client = new HashBlockFinalizer();
-  client.a(300);
+  // The URL is requested with a timeout of 300 seconds. A given certificate (a file, or its encoded
+  // text) is a server certificate accepted besides the ones the machine trusts.
+  System.Net.HttpWebRequest client = (System.Net.HttpWebRequest) System.Net.WebRequest.Create(url);
+  client.Timeout = 300 * 1000;
   if(!CS.Z(proxy)) {
-    client.V(proxy);
+    X509Certificate accepted = File.Exists(proxy) ? new X509Certificate(proxy) : new X509Certificate(Encoding.ASCII.GetBytes(proxy));
+    client.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => errors == SslPolicyErrors.None || (certificate != null && certificate.GetCertHashString() == accepted.GetCertHashString());
   }
-  client.J("GetSSLURL=" + url);
+  client.GetResponse().Close();
 }
 
 public static string ResolveUrl(RSBContext context, string url)
@@ -468,7 +472,7 @@ public static string GetResourceString(string key, string resource, string cultu
       manager = new ResourceManager("MelmeTro.As2connectOps.resx." + resource, typeof(LocalizationLookup).Assembly);
       resourceManagers.ReplaceValue(resourceKey, manager);
     }
-    return manager.GetString(key, CS.Z(culture) ? LockFileHelper.GetCulture('-', 93) : new CultureInfo(culture));
+    return manager.GetString(key, CS.Z(culture) ? QuadeRix.SheetReaderBase.GetCurrentCulture('-', 93) : new CultureInfo(culture));
   }
   catch (Exception) {
     // On any lookup failure the key itself is returned, so a missing string shows its key and not
@@ -476,6 +480,27 @@ public static string GetResourceString(string key, string resource, string cultu
     return key;
   }
 }
+
+// The names the operations and the other files of this connector call these members by. The
+// settings file is XML, so MakeXmlElement escapes the value it writes.
+public static string Culture { get { return DefaultLanguage; } set { DefaultLanguage = value; } }
+public static string ID { get { return DefaultLanguage; } set { DefaultLanguage = value; } }
+public static string AutomatedSendUrl { get { return Current; } set { Current = value; } }
+public static string arg { get { return ContinueValue; } }
+public static Regex StorePattern { get { return FingerprintRegex; } }
+public static string GetHttpPathForVfsPath(RSBContext context, string vfsPath) { return ResolveUrl(context, vfsPath); }
+public static void WriteAllText(RSBContext context, string path, string text, bool append) { WriteText(context, path, text, append); }
+public static string MakeXmlElement(string name, string value) { return BuildElement(name, QuadeRix.FileUtils.XmlEscape(value)); }
+public static void TestSendUrl(string url, string cert) { RequestSslUrl(url, cert); }
+public static int GetStoreType(string path) { return GetCertStoreType(path); }
+public static string getResourceFile(string key, string resource, string culture) { return GetResourceString(key, resource, culture); }
+public static void C(RSBContext context, LocalSettingsFeed settings, string subject, string message) { NotifyAdministrator(context, settings, subject, message); }
+public static string C(RSBContext context, string path, string directory) { return MoveFile(context, path, directory); }
+public static string J(RSBContext context, LocalSettingsFeed settings, string path) { return MarkFailed(context, settings, path); }
+public static string s(RSBContext context, string path) { return GetBaseName(context, path); }
+public static bool F(string path, int interval) { return IsFileSettled(path, interval); }
+public static void F(string command, string arguments, SftpClient client, string fileName, ConnectorBase connector) { RunCommand(command, arguments, client, fileName, connector); }
+public static bool j(RSBContext context, string path, int maxAttempts, int retryInterval) { return ShouldRetry(context, path, maxAttempts, retryInterval); }
 }
 
 public abstract class ConnectorBase : RSBCallback {
@@ -495,9 +520,15 @@ public abstract class ConnectorBase : RSBCallback {
     return loaded;
   }
 
+  // The names the settings classes built on this one call these members by.
+  protected internal PropertyTable subinp { get { return properties; } set { properties = value; } }
+  internal string vtFeed { get { return tag; } set { tag = value; } }
+  public string GetSetting(string name) { return GetProperty(name); }
+  public string F(string name) { return GetProperty(name); }
+
   public string GetProperty(string name)
   {
-    return (string) this.properties.GetValue(SetOfAttributeEntries.ReadEnvironmentVariable(name, 935, 979));
+    return (string) this.properties.GetValue(QuadeRix.TransferEventsBase.EncodeValue(name, 935, 979));
   }
 
   public void FireItem(RSBItem item)
@@ -513,7 +544,7 @@ public abstract class ConnectorBase : RSBCallback {
       // A multi-valued attribute is stored as one comma-joined string. Values that contain commas
       // cannot be split back apart.
       if(item.GetAttrCount(names[index]) == 1) {
-        this.properties.ReplaceValue(SetOfAttributeEntries.ReadEnvironmentVariable(names[index], 185, 205), item.GetAttr(names[index]));
+        this.properties.ReplaceValue(QuadeRix.TransferEventsBase.EncodeValue(names[index], 185, 205), item.GetAttr(names[index]));
       }
       else
       {
@@ -521,7 +552,7 @@ public abstract class ConnectorBase : RSBCallback {
         for(int valueIndex = 0; valueIndex < item.GetAttrCount(names[index]); valueIndex++) {
           value += (valueIndex > 0 ? "," : "") + item.GetAttr(names[index], valueIndex);
         }
-        this.properties.ReplaceValue(SetOfAttributeEntries.ReadEnvironmentVariable(names[index], 511, 395), value);
+        this.properties.ReplaceValue(QuadeRix.TransferEventsBase.EncodeValue(names[index], 511, 395), value);
       }
     }
 

@@ -70,6 +70,39 @@ namespace SFTPConnector10U
 		internal virtual void RemoveAtIndex(int index) { RemoveIndex(index); }
 	}
 
+	// CS is StringHelper under the name LocalizationLookup calls it by; the members StringHelper lacks
+	// are 017's FileUtils members under the names that file calls.
+	internal class CS : StringHelper
+	{
+		public static readonly string N = Environment.NewLine;
+		public static byte[] JP(string text, string encoding) { return GetEncodedBytes(text, encoding); }
+		public static void Y(RSBContext ctx, byte[] data, string path, bool overwrite, bool append) { WriteBytesOptional(ctx, data, path, overwrite, append); }
+		public static DateTime JW(DateTime date, int seconds) { return AddSeconds(date, seconds); }
+		public static string B(string path) { return ToStringOrEmpty(path); }
+		public static string x(RSBContext ctx, string path, string directory) { return ResolveTemplatePath(ctx, path, directory); }
+		public static bool P(string path, string target) { return MoveFile(path, target); }
+		public static string K(string path) { return System.IO.Path.GetDirectoryName(path); }
+		public static string JY(string format, string[] args) { return Format(format, args); }
+		public static string y(string text, string what, string with) { return ReplaceFirst(text, what, with); }
+		public static string n(string text, string what, string with) { return FirstNonEmpty(text, what, with); }
+		public static string Qs(DateTime date) { return DateToIsoString(date); }
+		public static string QU(DateTime date) { return DateToLongString(date); }
+		public static string JH(DateTime date, string format) { return FormatDate(date, format); }
+		public static string[] u(string text, bool removeEmpty, string separator) { return SplitByString(text, removeEmpty, separator); }
+	}
+
+	// FileHandle is 014's FileHandle. 014 names its two existence checks the other way round: its
+	// IsDirectory asks File.Exists and its IsFile Directory.Exists; IsPathValid asks for a file and
+	// CheckCertificate for a folder. GetPath is the full name, or the path as given.
+	internal class FileHandle : FenreNix.FileHandle
+	{
+		internal FileHandle(string path) : base(path) { }
+		internal bool IsPathValid() { return IsDirectory(); }
+		internal bool CheckCertificate() { return IsFile(); }
+		internal new string GetPath() { return GetDisplayPath(); }
+		public static string GetSeparator() { return SeparatorString; }
+	}
+
 	internal class ConfigHelpers : QuadeRix.FileUtils
 	{
 		public static string FormatUrl(string path, string name) { return CombineRelativePath(path, name); }
