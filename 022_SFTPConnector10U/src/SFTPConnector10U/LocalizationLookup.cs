@@ -481,26 +481,16 @@ public static string GetResourceString(string key, string resource, string cultu
   }
 }
 
-// The names the operations and the other files of this connector call these members by. The
+// The names the connector's operations call these members by. The
 // settings file is XML, so MakeXmlElement escapes the value it writes.
 public static string Culture { get { return DefaultLanguage; } set { DefaultLanguage = value; } }
-public static string ID { get { return DefaultLanguage; } set { DefaultLanguage = value; } }
 public static string AutomatedSendUrl { get { return Current; } set { Current = value; } }
-public static string arg { get { return ContinueValue; } }
 public static Regex StorePattern { get { return FingerprintRegex; } }
 public static string GetHttpPathForVfsPath(RSBContext context, string vfsPath) { return ResolveUrl(context, vfsPath); }
 public static void WriteAllText(RSBContext context, string path, string text, bool append) { WriteText(context, path, text, append); }
 public static string MakeXmlElement(string name, string value) { return BuildElement(name, QuadeRix.FileUtils.XmlEscape(value)); }
 public static void TestSendUrl(string url, string cert) { RequestSslUrl(url, cert); }
 public static int GetStoreType(string path) { return GetCertStoreType(path); }
-public static string getResourceFile(string key, string resource, string culture) { return GetResourceString(key, resource, culture); }
-public static void C(RSBContext context, LocalSettingsFeed settings, string subject, string message) { NotifyAdministrator(context, settings, subject, message); }
-public static string C(RSBContext context, string path, string directory) { return MoveFile(context, path, directory); }
-public static string J(RSBContext context, LocalSettingsFeed settings, string path) { return MarkFailed(context, settings, path); }
-public static string s(RSBContext context, string path) { return GetBaseName(context, path); }
-public static bool F(string path, int interval) { return IsFileSettled(path, interval); }
-public static void F(string command, string arguments, SftpClient client, string fileName, ConnectorBase connector) { RunCommand(command, arguments, client, fileName, connector); }
-public static bool j(RSBContext context, string path, int maxAttempts, int retryInterval) { return ShouldRetry(context, path, maxAttempts, retryInterval); }
 }
 
 public abstract class ConnectorBase : RSBCallback {
@@ -520,10 +510,7 @@ public abstract class ConnectorBase : RSBCallback {
     return loaded;
   }
 
-  // The names the settings classes built on this one call these members by.
-  protected internal PropertyTable subinp { get { return properties; } set { properties = value; } }
-  internal string vtFeed { get { return tag; } set { tag = value; } }
-  public string GetSetting(string name) { return GetProperty(name); }
+  // The name the settings classes built on this one call GetProperty by.
   public string F(string name) { return GetProperty(name); }
 
   public string GetProperty(string name)
