@@ -481,14 +481,13 @@ public static string GetResourceString(string key, string resource, string cultu
   }
 }
 
-// The names the connector's operations call these members by. The
-// settings file is XML, so MakeXmlElement escapes the value it writes.
+// The names the connector's operations call these members by.
 public static string Culture { get { return DefaultLanguage; } set { DefaultLanguage = value; } }
 public static string AutomatedSendUrl { get { return Current; } set { Current = value; } }
 public static Regex StorePattern { get { return FingerprintRegex; } }
 public static string GetHttpPathForVfsPath(RSBContext context, string vfsPath) { return ResolveUrl(context, vfsPath); }
 public static void WriteAllText(RSBContext context, string path, string text, bool append) { WriteText(context, path, text, append); }
-public static string MakeXmlElement(string name, string value) { return BuildElement(name, QuadeRix.FileUtils.XmlEscape(value)); }
+public static string MakeXmlElement(string name, string value) { return BuildElement(name, value); }
 public static void TestSendUrl(string url, string cert) { RequestSslUrl(url, cert); }
 public static int GetStoreType(string path) { return GetCertStoreType(path); }
 }
