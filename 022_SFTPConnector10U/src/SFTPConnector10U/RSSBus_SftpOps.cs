@@ -14,17 +14,17 @@ namespace SFTPConnector10U {
       bool inQuotes;
       char ch;
       // A null or zero-length text yields no records, so enumeration returns nothing.
-      bool empty = text == null || !(HttpFileReceiver.GetStringLength<string>(text, 588, 'ș') > 0);
+      bool empty = text == null || !(QuadeRix.EncodeStream.GetStringLength<string>(text, 588, 'ș') > 0);
       if (!empty) {
-        lines = StringHelper.u(text, true, "\r\n") as string[];
+        lines = CS.u(text, true, "\r\n") as string[];
         fields = new ItemList();
         for (int index = 0; index < lines.Length; index++) {
           // Empty lines are skipped and produce no record, so record positions do not match line
           // numbers.
-          empty = HttpFileReceiver.GetStringLength<string>(lines[index], 786, '͇') <= 0;
+          empty = QuadeRix.EncodeStream.GetStringLength<string>(lines[index], 786, '͇') <= 0;
           if (!empty) {
             try {
-              chars = FileStreamBase.ConvertToCharArray<string>(lines[index], 'Ξ', 932) as char[];
+              chars = nsoftware.Sys.Internal.Public.RasNative.ConvertToCharArray<string>(lines[index], 'Ξ', 932) as char[];
               start = 0;
               inQuotes = false;
               for (pos = 0; pos < chars.Length; pos++) {
@@ -56,12 +56,12 @@ namespace SFTPConnector10U {
                 AddField(chars, start, pos, fields);
               }
 
-              arr.AppendItem((string[])BlockCipherTransform2.ToTypedArray<System.Collections.ArrayList, System.Type>(fields, typeof(string), 'Ľ', 302));
+              arr.AppendItem((string[])shared30l.MaskGenerator.ToTypedArray(fields, typeof(string), 'Ľ', 302));
             } catch (System.Exception) {
             } finally {
               // The shared field list is cleared after every line, whether or not it succeeded, so
               // fields never leak into the next record.
-              CompressedOutputStream.ClearList<System.Collections.ArrayList>(fields, 345, 360);
+              QuadeRix.ListClearer.ClearList<System.Collections.ArrayList>(fields, 345, 360);
             }
           }
         }
@@ -85,7 +85,7 @@ namespace SFTPConnector10U {
     }
 
     public System.Collections.IEnumerator GetEnumerator() {
-      object enumerator = ArrayListWrapper.M<System.Collections.ArrayList>(arr, 759, 711);
+      object enumerator = QuadeRix.MySqlKeys.GetItemEnumerator<System.Collections.ArrayList>(arr, 759, 711);
       return enumerator as System.Collections.IEnumerator;
     }
 
@@ -120,8 +120,8 @@ namespace SFTPConnector10U {
       internal byte[] ReceiveBuffer;
       internal object UserState;
       internal nsoftware.Sys.Internal.Public.SecHandle SecurityHandle;
-      internal IStreamOps ArsSettings;
-      internal ILineSink ProxySettings;
+      internal FenreNix.IByteSink ArsSettings;
+      internal FenreNix.IHeaderWriter ProxySettings;
     }
   }
 
@@ -208,8 +208,8 @@ namespace SFTPConnector10U {
         return;
       }
 
-      name = SetOfAttributeEntries.ReadEnvironmentVariable<string>(name, 730, 686);
-      if (CodeLengthEncoder.AreStringsEqual<string, string>(name, SetOfAttributeEntries.ReadEnvironmentVariable<string>("LastRun", 329, 317), 'ɠ', 596)) {
+      name = QuadeRix.TransferEventsBase.EncodeValue<string>(name, 730, 686);
+      if (HttpOpsl.CharsetComparer.AreEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("LastRun", 329, 317), 'ɠ', 596)) {
         try {
           // A LastRun value that cannot be parsed is rethrown as SftpConnectorException, with the
           // original as its cause.
@@ -217,13 +217,13 @@ namespace SFTPConnector10U {
         } catch (System.Exception ex) {
           throw new SftpConnectorException(ex);
         }
-      } else if (CodeLengthEncoder.AreStringsEqual<string, string>(name, SetOfAttributeEntries.ReadEnvironmentVariable<string>("RunInterval", 138, 254), 'v', 66)) {
+      } else if (HttpOpsl.CharsetComparer.AreEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("RunInterval", 138, 254), 'v', 66)) {
         RunInterval = StringHelper.Ql(value);
-      } else if (CodeLengthEncoder.AreStringsEqual<string, string>(name, SetOfAttributeEntries.ReadEnvironmentVariable<string>("FileAge", 569, 589), 'ɲ', 582)) {
+      } else if (HttpOpsl.CharsetComparer.AreEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("FileAge", 569, 589), 'ɲ', 582)) {
         FileAge = StringHelper.Ql(value);
-      } else if (CodeLengthEncoder.AreStringsEqual<string, string>(name, SetOfAttributeEntries.ReadEnvironmentVariable<string>("ArchiveScheme", 829, 841), '\u001F', 43)) {
+      } else if (HttpOpsl.CharsetComparer.AreEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("ArchiveScheme", 829, 841), '\u001F', 43)) {
         ArchiveScheme = value;
-      } else if (name.Equals(SetOfAttributeEntries.ReadEnvironmentVariable<string>("BeforeRun", 566, 578))) {
+      } else if (name.Equals(QuadeRix.TransferEventsBase.EncodeValue<string>("BeforeRun", 566, 578))) {
         BeforeRunCommand = value;
       } else if (name.Equals("AfterRun".ToLower())) {
         AfterRunCommand = value;
@@ -283,7 +283,7 @@ namespace SFTPConnector10U {
 
       parts[6] = "/' />";
 
-      object joined = SftpConnectorException.JoinToString(parts, 168, 224);
+      object joined = HttpOpsl.ErrorText.Concat(parts, 168, 224);
       return joined as string;
     }
 
@@ -304,9 +304,9 @@ namespace SFTPConnector10U {
     private int count;
     private int mark;
     private bool fixedSize;
-    private ReservedTypes.NamedValue encoding;
+    private App.Metadata.NamedValue encoding;
     public ByteWriter() {
-      encoding = new ReservedTypes.NamedValue();
+      encoding = new App.Metadata.NamedValue();
       string charset = "utf-8";
 
       encoding.Name = charset;
@@ -325,7 +325,7 @@ namespace SFTPConnector10U {
         length = end - start;
         // Must run before the copy so buffer has room at offset count.
         EnsureCapacity(length);
-        Utilities.CopyArray(data, start, buffer, count, length);
+        QuadeRix.UtilityHelpers.CopyArray(data, start, buffer, count, length);
         count += length;
       }
 
@@ -338,10 +338,10 @@ namespace SFTPConnector10U {
       if (buffer.Length < required) {
         // Grows to 25% above what is needed: count 250 plus 10 extra needs 260, giving 325.
         grown = new byte[required + required / 4];
-        Utilities.CopyArray(buffer, 0, grown, 0, count);
+        QuadeRix.UtilityHelpers.CopyArray(buffer, 0, grown, 0, count);
         buffer = grown;
         if (fixedSize) {
-          Guard.n(913, 1002);
+          QuadeRix.ErrorReporter.j(913, (char)1002);
         }
       }
     }
@@ -351,7 +351,7 @@ namespace SFTPConnector10U {
     /// </summary>
     public byte[] ToArray() {
       byte[] result = new byte[count];
-      Utilities.CopyArray(buffer, 0, result, 0, count);
+      QuadeRix.UtilityHelpers.CopyArray(buffer, 0, result, 0, count);
       return result;
     }
 

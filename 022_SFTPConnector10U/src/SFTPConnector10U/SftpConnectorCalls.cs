@@ -50,6 +50,8 @@ namespace SFTPConnector10U
 		public static byte[] Bytes(RSBContext ctx, string path) { return ReadAllBytes(ctx, path); }
 		public static string Format(string format, string[] args) { return string.Format(format, args); }
 		public static string Qt(object formatter) { return Formattersu.FormatterUtil.GetTag(formatter); }
+		public static DateTime Qn(string value) { return ParseDateValue(value); }
+		public static long Ql(string value) { return ParseTimeSpan(value); }
 	}
 
 	internal class SqliteCommands : QuadeRix.SqliteOperations
