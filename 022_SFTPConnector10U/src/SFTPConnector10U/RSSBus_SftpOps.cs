@@ -56,7 +56,7 @@ namespace SFTPConnector10U {
                 AddField(chars, start, pos, fields);
               }
 
-              arr.AppendItem((string[])shared30l.MaskGenerator.ToTypedArray(fields, typeof(string), 'Ľ', 302));
+              arr.AppendItem((string[])nsoftware.Sys.Internal.Public.NSSystem.ToArrayOfType<System.Collections.ArrayList, System.Type>(fields, typeof(string), (short)'Ľ', 302));
             } catch (System.Exception) {
             } finally {
               // The shared field list is cleared after every line, whether or not it succeeded, so
