@@ -1,6 +1,7 @@
 // The SFTP connector's helper classes under the names its files call them by, joined to the built
 // classes that hold the same work: StringHelper and ConfigHelpers are 017's FileUtils, SqliteCommands
-// is 017's SqliteOperations, ItemList is 017's UntypedList, PemEncoding 017's EncodingHelper. The
+// is 017's SqliteOperations, ItemList is 017's UntypedList, PemEncoding 017's EncodingHelper, CertificateInfo
+// 017's KeyStoreClient (the certificate manager). The
 // members these callers name differently are one-line aliases. StringJoiner2, ObjectStack and
 // FileStreamWriter, which no file holds, are the static call proxies the callers name: StringJoiner2.K
 // joins three strings, or (keys 21) replaces the second in the first by the third.
@@ -82,6 +83,19 @@ namespace SFTPConnector10U
 		public static string[] SplitSimple(string text, string separators) { return SplitTextDefault(text, separators); }
 		public static string Slice(string text, int start, int end) { return Substring(text, start, end); }
 		public static bool EqualsIgnoreCase(string first, string second) { return EqualsIgnoreCaseText(first, second); }
+	}
+
+	internal class CertificateInfo : QuadeRix.KeyStoreClient
+	{
+		public void Load(int storeType, string store, string password, string subject) { WriteRecord(storeType, store, password, subject); }
+		public string GetSubject() { return ReadKeyComparableAlt(); }
+		public string GetExpirationDate() { return ReadKeyText(); }
+		public string o(string setting) { return ReadEntryEnumerable(setting); }
+		public void F(int storeType) { SetStorageIndex(storeType); }
+		public void Q(string store) { CommitText(store); }
+		public void u(string password) { SetCommitText(password); }
+		public void C(string subject, int serialNumber) { SetEntry(subject, serialNumber); }
+		public void t(string cerFile) { WriteKeyTag(cerFile); }
 	}
 
 	internal static class StringJoiner2

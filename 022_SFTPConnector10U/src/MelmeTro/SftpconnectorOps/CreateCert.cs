@@ -114,17 +114,17 @@ namespace MelmeTro.SftpconnectorOps
 					{
 						// Certificate errors keep their numeric code in the message, as
 						// "code:message", and any other exception is wrapped.
-						if (ex is SFTPConnector10U.CertException)
+						if (ex is QuadeRix.BusConnectException)
 						{
-							SFTPConnector10U.CertException cmEx = ((SFTPConnector10U.CertException)ex);
+							QuadeRix.BusConnectException cmEx = ((QuadeRix.BusConnectException)ex);
 							//221 is a permission error even though it does not clearly seem like it.
-							if (cmEx.Q() == 221)
+							if (cmEx.GetCode() == 221)
 							{
 								throw new SFTPConnector10U.SftpConnectorException(cmEx.Message + Util.LineSeparator + "The application pool does not have sufficient permission to create a certificate. Suggestion: Configure the application pool to run as the Network Service account, or create the certificate on the standalone web server. provided.");
 							}
 							else
 							{
-								throw new SFTPConnector10U.SftpConnectorException(Util.GetStringValue(cmEx.Q()) + ":" + cmEx.Message);
+								throw new SFTPConnector10U.SftpConnectorException(Util.GetStringValue(cmEx.GetCode()) + ":" + cmEx.Message);
 							}
 						}
 						else

@@ -27,7 +27,7 @@ namespace MelmeTro.SftpconnectorOps
             obj.Exec(ctx);
         }
 
-        HttpFileReceiver obj = new HttpFileReceiver();
+        MelmeTro.HttpOps.Receive obj = new MelmeTro.HttpOps.Receive();
     }
 
     #region LocalSettings
@@ -375,7 +375,7 @@ namespace MelmeTro.SftpconnectorOps
                         continue;
                     else if (name.ToLower(CultureInfo.InvariantCulture) == "tasks")
                     {
-                        String id = StringHelper.GetFileNameWithoutExtension(StringHelper.GetVFSPath(ctx, path));
+                        String id = StringHelper.ReadAllText(path);
 
                         XPathResolver tp = new XPathResolver(ctx, id);
                         item.ReplaceValue("Tasks", tp.JoinValues(TaskXPath));
@@ -411,7 +411,7 @@ namespace MelmeTro.SftpconnectorOps
             obj.Exec(ctx);
         }
 
-        SftpDownloadOperation obj = new SftpDownloadOperation();
+        MelmeTro.SftpportOps.DownloadFile obj = new MelmeTro.SftpportOps.DownloadFile();
     }
 
     public class SftpUpload : RSBOperation
@@ -431,7 +431,7 @@ namespace MelmeTro.SftpconnectorOps
             obj.Exec(ctx);
         }
 
-        UploadOperation obj = new UploadOperation();
+        MelmeTro.SftpportOps.SendFile obj = new MelmeTro.SftpportOps.SendFile();
     }
 
     public class TestAutomateSendURL : RSBOperation
@@ -473,6 +473,12 @@ namespace MelmeTro.SftpconnectorOps
     {
         public const string NS = "<ns prefix='fa' name='http://www.connector.example/ns?As2connectorOps/v2/'/>";
         public const string NS_PREFIX = "fa";
+        public static readonly string LineSeparator = StringHelper.ValueSeparator;
+
+        public static bool IsEmpty(string value) { return StringHelper.IsEmpty(value); }
+        public static int GetIntegerValue(string value, int defaultValue) { return StringHelper.ParseIntOrDefault(value, defaultValue); }
+        public static string GetStringValue(string value, string defaultValue) { return StringHelper.DefaultIfEmpty(value, defaultValue); }
+        public static string GetStringValue(int value) { return StringHelper.IntToString(value); }
 
         public static RSBException CreateException(string name, string message)
         {
@@ -567,7 +573,7 @@ namespace MelmeTro.SftpconnectorOps
             }
             catch (Exception ex)
             {
-                if (ex is CertException && ((CertException)ex).GetCode() == 271)
+                if (ex is QuadeRix.BusConnectException && ((QuadeRix.BusConnectException)ex).GetCode() == 271)
                 {
                     ctx.SetOutput("error", "The certificate store could not be opened. " + StringHelper.ExceptionMessage(ex));
                 }
