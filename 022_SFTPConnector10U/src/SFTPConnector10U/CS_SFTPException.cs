@@ -1,5 +1,11 @@
 using System;
 using MelmeTro;
+using MimePart = QuadeRix.MimeEntity;
+using NamespaceEntry = QuadeRix.XmlAttribute;
+using KeyValueItem = QuadeRix.PropertyEntry;
+using RemoteNode = QuadeRix.XmlNode;
+using ObjectList = QuadeRix.ElementList;
+using Certificate = QuadeRix.CertificateRecord;
 
 namespace SFTPConnector10U
 {
@@ -61,7 +67,7 @@ namespace SFTPConnector10U
 
     }
 
-    private TokenParser.ParseContext m_ctx;
+    private ParseContext m_ctx;
 
     /// <summary>
     /// Clears Owner after disposing it, so a second Dispose call does nothing.
@@ -78,7 +84,7 @@ namespace SFTPConnector10U
 
     public SftpConnection(IProgressSink eh1)
     {
-      m_ctx = new TokenParser.ParseContext();
+      m_ctx = new ParseContext();
       m_ctx.Owner = null;
       m_eh = null;
       m_eh = eh1;
@@ -88,7 +94,7 @@ namespace SFTPConnector10U
       {
         m_ctx.Owner = new MimeEncoder2(this, this);
         m_ctx.Owner.SetHeaderValue("");
-        m_ctx.Owner.SetContentType("");
+        m_ctx.Owner.SetContentId("");
         m_ctx.Owner.SetLabel("");
         m_ctx.Owner.SetDescription("");
       }
@@ -143,7 +149,7 @@ namespace SFTPConnector10U
 
     public string GetName(int index)
     {
-      return (string)((MimePart)m_ctx.Owner.GetPartsList()[index]).GetDisposition();
+      return (string)((MimePart)m_ctx.Owner.GetPartsList()[index]).GetDispositionType();
     }
 
     public string GetDescription(int index)
@@ -158,17 +164,17 @@ namespace SFTPConnector10U
 
     public string GetPath(int index)
     {
-      return ((MimePart)m_ctx.Owner.GetPartsList()[index]).GetTypeParameters() as string;
+      return ((MimePart)m_ctx.Owner.GetPartsList()[index]).GetContentTypeParameters() as string;
     }
 
     public byte[] GetContent(int index)
     {
-      return (byte[])((MimePart)m_ctx.Owner.GetPartsList()[index]).GetContent();
+      return (byte[])((MimePart)m_ctx.Owner.GetPartsList()[index]).GetBody();
     }
 
     public int GetSize(int index)
     {
-      return ((MimePart)m_ctx.Owner.GetPartsList()[index]).GetEncodingId();
+      return ((MimePart)m_ctx.Owner.GetPartsList()[index]).GetOsMajorVersion();
     }
 
     public string GetPermissions(int index)
@@ -178,17 +184,17 @@ namespace SFTPConnector10U
 
     public string GetModified(int index)
     {
-      return (string)((MimePart)m_ctx.Owner.GetPartsList()[index]).GetHeaderText();
+      return (string)((MimePart)m_ctx.Owner.GetPartsList()[index]).GetHeadersText();
     }
 
     public string GetAccessed(int index)
     {
-      return (string)((MimePart)m_ctx.Owner.GetPartsList()[index]).GetName();
+      return (string)((MimePart)m_ctx.Owner.GetPartsList()[index]).GetFrameworkLabel();
     }
 
     public int GetFlags(int index)
     {
-      return ((MimePart)m_ctx.Owner.GetPartsList()[index]).GetContentSize();
+      return ((MimePart)m_ctx.Owner.GetPartsList()[index]).GetBodyLength();
     }
 
     public string ListDirectory(string path)
@@ -230,7 +236,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.h(connid, message);
+        m_eh.OnDataReceived(connid, message);
       }
     }
 
@@ -238,7 +244,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.M(connid, message, data);
+        m_eh.OnDataSent(connid, message, data);
       }
     }
 
@@ -246,7 +252,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.p(connid);
+        m_eh.OnStatus(connid);
       }
     }
 
@@ -339,17 +345,17 @@ namespace SFTPConnector10U
     /// </summary>
     public int GetEntryCount()
     {
-      return m_xml.GetChildNodes().Count;
+      return m_xml.GetNamespaces().Count;
     }
 
     public string GetEntryName(int index)
     {
-      return (string)((NamespaceEntry)m_xml.GetChildNodes()[index]).GetName();
+      return (string)((NamespaceEntry)m_xml.GetNamespaces()[index]).GetName();
     }
 
     public string GetEntryType(int index)
     {
-      return ((NamespaceEntry)m_xml.GetChildNodes()[index]).GetBanner() as string;
+      return ((NamespaceEntry)m_xml.GetNamespaces()[index]).GetValue() as string;
     }
 
     public int GetItemCount()
@@ -359,12 +365,12 @@ namespace SFTPConnector10U
 
     public string GetItemName(int index)
     {
-      return ((KeyValueItem)m_xml.GetPendingNodes()[index]).GetName() as string;
+      return ((KeyValueItem)m_xml.GetPendingNodes()[index]).GetKey() as string;
     }
 
     public string GetItemPath(int index)
     {
-      return ((KeyValueItem)m_xml.GetPendingNodes()[index]).GetAlias() as string;
+      return ((KeyValueItem)m_xml.GetPendingNodes()[index]).GetValue() as string;
     }
 
     public string GetItemOwner(int index)
@@ -374,7 +380,7 @@ namespace SFTPConnector10U
 
     public string GetItemGroup(int index)
     {
-      return ((KeyValueItem)m_xml.GetPendingNodes()[index]).GetValue() as string;
+      return ((KeyValueItem)m_xml.GetPendingNodes()[index]).GetContent() as string;
     }
 
     public int GetAttributeCount()
@@ -384,32 +390,32 @@ namespace SFTPConnector10U
 
     public string GetAttributeValue(int index)
     {
-      return ((RemoteNode)m_xml.GetSelectedNodes()[index]).GetName() as string;
+      return ((RemoteNode)m_xml.GetSelectedNodes()[index]).GetPrefix() as string;
     }
 
     public string GetAttributeName(int index)
     {
-      return ((RemoteNode)m_xml.GetSelectedNodes()[index]).GetProductTag() as string;
+      return ((RemoteNode)m_xml.GetSelectedNodes()[index]).GetNamespace() as string;
     }
 
     public string GetAttributeType(int index)
     {
-      return (string)((RemoteNode)m_xml.GetSelectedNodes()[index]).GetTitle();
+      return (string)((RemoteNode)m_xml.GetSelectedNodes()[index]).GetLookupText();
     }
 
     public string GetAttributeFlag(int index)
     {
-      return ((RemoteNode)m_xml.GetSelectedNodes()[index]).GetPath() as string;
+      return ((RemoteNode)m_xml.GetSelectedNodes()[index]).GetTextContent() as string;
     }
 
     public string GetCurrentDirectory()
     {
-      return (string)m_xml.GetNodeValue();
+      return (string)m_xml.GetNodeLocalName();
     }
 
     public string GetHomeDirectory()
     {
-      return (string)m_xml.GetNodeName();
+      return (string)m_xml.GetNodeNamespace();
     }
 
     public string GetWorkingDirectory()
@@ -436,7 +442,7 @@ namespace SFTPConnector10U
 
     public string GetLinkTarget()
     {
-      return (string)m_xml.GetNodeNamespace();
+      return (string)m_xml.GetNodeKey();
     }
 
     public string GetFileType()
@@ -446,7 +452,7 @@ namespace SFTPConnector10U
 
     public string GetFileMode()
     {
-      return (string)m_xml.GetNodeLocalName();
+      return (string)m_xml.GetNodeTextCache();
     }
 
     public string ReadFile(string path)
@@ -487,7 +493,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.M(data);
+        m_eh.OnWriteBytes(data);
       }
     }
 
@@ -495,7 +501,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.V(text);
+        m_eh.OnWriteText(text);
       }
     }
 
@@ -503,7 +509,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.R(source, target, extra, flag);
+        m_eh.OnRename(source, target, extra, flag);
       }
     }
 
@@ -511,7 +517,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.D(path);
+        m_eh.OnMakeDirectory(path);
       }
     }
 
@@ -519,7 +525,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.s(code, value);
+        m_eh.WriteValue(code, value);
       }
     }
 
@@ -527,7 +533,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.W(path, attributes);
+        m_eh.OnSetAttributes(path, attributes);
       }
     }
 
@@ -535,7 +541,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.s(path);
+        m_eh.OnRemove(path);
       }
     }
 
@@ -543,7 +549,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.H(path);
+        m_eh.OnOpenHandle(path);
       }
     }
 
@@ -551,7 +557,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.l(path);
+        m_eh.OnClose(path);
       }
     }
 
@@ -559,7 +565,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.r(source, target);
+        m_eh.OnLink(source, target);
       }
     }
 
@@ -567,7 +573,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.l(source, target, extra, flag);
+        m_eh.OnCopy(source, target, extra, flag);
       }
     }
 
@@ -575,7 +581,7 @@ namespace SFTPConnector10U
     {
       if ((m_eh != null))
       {
-        m_eh.P(source, target);
+        m_eh.OnSymlink(source, target);
       }
     }
 
@@ -601,9 +607,9 @@ namespace SFTPConnector10U
 
         profile = (RSBItem)language.GetItem("_profile");
         licenseType = profile.GetAttr("license_type_global");
-        // The stored license type is passed through ReadEnvironmentVariable with fixed arguments
-        // before it is compared. Only a result of "ec2" makes a node id mandatory.
-        if (licenseType != null && ("ec2").Equals(SetOfAttributeEntries.ReadEnvironmentVariable(licenseType, 125, 9)))
+        // The stored license type is lower-cased (ConvertToLower, with fixed arguments) before it
+        // is compared. Only a result of "ec2" makes a node id mandatory.
+        if (licenseType != null && ("ec2").Equals(DbOperations.SelectStatement2.ConvertToLower(licenseType, 125, 9)))
         {
           about = (RSBItem)language.GetItem("_about");
           nodeId = about.GetAttr("ec2nodeid");
