@@ -94,6 +94,8 @@ namespace SFTPConnector10U
 		internal static string Replace<T0, T1, T2>(T0 text, T1 what, T2 with, int key1, int key2) where T0 : class where T1 : class where T2 : class { return K<T0, T1, T2>(text, what, with, 21, 0); }
 	}
 
+	internal class SetTaskCommand : QuadeRix.SetTaskCommand { public string DescribeSetTask() { return GetInfo(); } public void ExecuteSetTask(RSBContext ctx) { Run(ctx); } }
+
 	internal static class ObjectStack
 	{
 		internal static string ConvertToStringOrNull<T0>(T0 value, int key1, int key2) { return value == null ? null : value.ToString(); }
