@@ -32,9 +32,9 @@ namespace SFTPConnector10U
           if (((DateHelper) nextRun).Compare(((DateHelper) now)) < 1 && ((ScheduleConfig) task).RunInterval > 0)
           {
             ((ScheduleConfig) task).Document = ((DateHelper) now);
-            if (((ScheduleConfig) task).GetScript() != null && HttpFileReceiver.GetStringLength<string>(((ScheduleConfig) task).GetScript(), 131, 'Ö') > 0)
+            if (((ScheduleConfig) task).GetScript() != null && QuadeRix.EncodeStream.GetStringLength<string>(((ScheduleConfig) task).GetScript(), 131, 'Ö') > 0)
             {
-              SetTaskCommand.SaveTask(context, ((string)(fileName)), ((string) root), ((ScheduleConfig)(task)).GetName(), ((ScheduleConfig) task).GetScript(), ((ScheduleConfig) task).GetRunInterval(), ((ScheduleConfig)(task)).GetLastRun(), ((ScheduleConfig) task).GetScriptInputs());
+              SetTaskCommand.SaveTask(context, ((string)(fileName)), ((string) root), ((ScheduleConfig)(task)).GetName(), ((ScheduleConfig) task).GetScript(), ((ScheduleConfig) task).GetRunInterval(), ((ScheduleConfig)(task)).GetLastRun(), ((ScheduleConfig) task).GetInputs());
               RunTask(context, ((ScheduleConfig) task));
             }
           }
@@ -56,7 +56,7 @@ namespace SFTPConnector10U
     private void RunTask(RSBContext context, ScheduleConfig task)
     {
       object log = ((RSBLogService) context.GetService("log.service"));
-      ((RSBLogService) log).Log("debug", KeyValueEncoder.JoinStrings(new string[] { "Running task '", task.GetName(), "': ", task.GetScript(), "."}, '¨', 'Ù'));
+      ((RSBLogService) log).Log("debug", MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[] { "Running task '", task.GetName(), "': ", task.GetScript(), "."}, '¨', 'Ù'));
       object item = context.CreateItem();
       object inputs = task.GetScriptInputs();
       object keys = ((PropertyTable) inputs).GetKeyEnumerator();
