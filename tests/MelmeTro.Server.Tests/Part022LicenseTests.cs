@@ -53,15 +53,17 @@ namespace MelmeTro.Server.Tests
         }
 
         /// <summary>
-        /// sftpconnectorCheckLicense and sftpconnectorAppSetTask are refused by the licence check (the
-        /// task file is not written); sftpconnectorGetLicenseInfo comes back with no hosts.
+        /// sftpconnectorCheckLicense and the task operations AppSetTask and AppRunTasks are refused by the
+        /// licence check (the task file is not written); sftpconnectorGetLicenseInfo comes back with no
+        /// hosts.
         /// </summary>
         [Fact]
         public void WithoutALicenceTheCheckRefuses()
         {
             string file = Path.Combine(Path.GetTempPath(), "part022-" + Guid.NewGuid().ToString("N") + ".xml");
             Assert.Equal("License", Call("sftpconnectorCheckLicense").Error.GetCode());
-            Assert.Equal("License", Call("sftpconnectorAppSetTask", "filename", file, "taskname", "t", "script", "s").Error.GetCode());
+            foreach (string operation in new[] { "sftpconnectorAppSetTask", "sftpconnectorAppRunTasks" })
+                Assert.Equal("License", Call(operation, "filename", file, "taskname", "t", "script", "s").Error.GetCode());
             Assert.False(File.Exists(file));
             Feed info = Call("sftpconnectorGetLicenseInfo");
             Assert.Null(info.Error);
