@@ -3,6 +3,7 @@ namespace AS2Connector34y
    using System;
    using MelmeTro;
    using System.Text;
+   using ConnectorException2 = QuadeRix.ConnectionException;
 
    /// <summary>
    /// Opens a reader or writer handle and outputs it together with any warnings raised while

@@ -5,6 +5,7 @@ namespace AS2Connector34y
 
 
 using MelmeTro;
+using StreamWrapper = QuadeRix.StreamWrapper;
 
 #endregion
 
@@ -199,7 +200,7 @@ public class EdiHandleManager
 	{
 		// Handles are successive counter values, so each is unique for the life of the process
 		// unless the counter overflows.
-		System.Object handle = RandomAccessFile.JoinStrings<System.Object, System.Object>("", (++handleCounter) , 'ǣ', 455);
+		System.Object handle = "" + (++handleCounter);
 		
 		return ((System.String) handle);
 	} //getHandle
@@ -220,11 +221,11 @@ public class EdiHandleManager
 		// null left side.
 		if (standard == null)
 		{
-			return MelmeTro.As2connectorOps.DummyClass.CompareStrings<string, string>(standard, str, 'ɩ', 545);
+			return standard == str;
 		}
 		else
 		{
-			return GetTaskCommand.TransformString<string>(standard, 'ʙ', 'ʣ').Equals(str.ToUpper()) ;
+			return standard.ToUpper().Equals(str.ToUpper()) ;
 		}
 	} //equalsIgnoringCase
 	

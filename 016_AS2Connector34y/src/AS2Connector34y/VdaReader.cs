@@ -2,6 +2,7 @@ namespace AS2Connector34y
 {
    using System;
    using MelmeTro;
+   using StreamWrapper = QuadeRix.StreamWrapper;
 
    /// <summary>
    /// Reader for VDA documents; state 20 reads raw fixed-width lines itself, while states 0 and 1
@@ -70,7 +71,7 @@ namespace AS2Connector34y
             length = line.Length - componentIndex;
          }
          
-         string answer = (string)(object)EdiElementNode2.NormalizeDirectory<string>(line.Substring(componentIndex,length), 954, 943);
+         string answer = line.Substring(componentIndex,length);
 
          // Advances the cursor so that the next read with omitted parts picks up right after this
          // field.

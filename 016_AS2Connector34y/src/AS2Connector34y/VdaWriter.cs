@@ -3,6 +3,7 @@ namespace AS2Connector34y
    using System;
    using System.Collections;
    using MelmeTro;
+   using StreamWrapper = QuadeRix.StreamWrapper;
 
    /// <summary>
    /// Writer counterpart; state 20 writes raw segments straight to the attached stream.
@@ -40,7 +41,7 @@ namespace AS2Connector34y
          
          try
          {
-            m_OutStream.WriteBytes(FileHelper.Rd(chunk));
+            m_OutStream.Write(FileHelper.Rd(chunk));
          }catch(System.IO.IOException e)
          {
             throw new TaskException("Write VDA error: "+FileHelper.RA(e));
