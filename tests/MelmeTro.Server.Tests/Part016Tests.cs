@@ -100,6 +100,17 @@ namespace MelmeTro.Server.Tests
         }
 
         /// <summary>
+        /// The EDI operations (begin, write, read and end a document through a reader or writer
+        /// handle) are found by name and refused by the licence check before they read an input.
+        /// </summary>
+        [Fact]
+        public void TheEdiOperationsAreRefusedWithoutALicence()
+        {
+            foreach (string operation in new[] { "EdiLoadFile", "EdiPut", "EdiGet", "EdiUnloadFile" })
+                Assert.Equal("License", Call("as2connector" + operation, "edifile", "a.edi", "standard", "X12", "mode", "READ", "handle", "1", "type", "SEGMENT", "xpath", "/").Error.GetCode());
+        }
+
+        /// <summary>
         /// The partner operations that the As2profile* operations wrap, run by type name through the
         /// engine with the data folder as an input (the wrappers take it from rsbProfile): a partner is
         /// rows of the app in cdata_groups/cdata_properties (a SQLite file here) and a folder
