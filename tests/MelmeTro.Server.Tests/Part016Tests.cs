@@ -213,13 +213,13 @@ namespace MelmeTro.Server.Tests
         /// <summary>
         /// The wrapped operations by their own names: as2connectorAs2profileSetSelf and GetSelf take
         /// their data folder from rsbProfile (default_datadir_global, the program's data folder, plus
-        /// as2connector/profiles).
+        /// as2connector/profiles), which the set makes when it is not there yet.
         /// </summary>
         [Fact]
         public void TheSelfProfileOpsRunByNameInTheProfilesDataFolder()
         {
             string data = Call("rsbProfile", "action", "get").Items.Single()["profile:default_datadir_global"];
-            string dir = Directory.CreateDirectory(Path.Combine(data, "as2connector", "profiles")).FullName;
+            string dir = Path.Combine(data, "as2connector", "profiles");
             try
             {
                 Assert.Null(Call("as2connectorAs2profileSetSelf", "orgname", "me" + unique, "email", "me@127.0.0.1").Error);

@@ -82,6 +82,8 @@ public class LocalOrgSettingsOperation: ValueHolder,
 	private void UpdateSelf(string datadir, RSBContext context)
 	{
 		QuadeRix.SecureStoreClient setpartner = new QuadeRix.SecureStoreClient(this);
+		// A fresh data folder (the program's profiles folder) is made here, where the profile is written.
+		if (!QuadeRix.FileUtils.IsNullOrEmpty(datadir)) QuadeRix.FileUtils.EnsureDirectory(datadir);
 		setpartner.SetLabel(datadir);
 		setpartner.ConnectStore("self");
 		string org = context.GetInput("orgname");

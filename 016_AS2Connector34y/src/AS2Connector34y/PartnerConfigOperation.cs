@@ -150,6 +150,8 @@ namespace AS2Connector34y
         }
 
         QuadeRix.SecureStoreClient oDService = new QuadeRix.SecureStoreClient();
+        // A fresh data folder (the program's profiles folder) is made here, where the partner is written.
+        if (!QuadeRix.FileUtils.IsNullOrEmpty(DataDirectory)) QuadeRix.FileUtils.EnsureDirectory(DataDirectory);
         oDService.SetLabel(DataDirectory);
         
         string strOrgname = (string)context.GetInput("orgname");
