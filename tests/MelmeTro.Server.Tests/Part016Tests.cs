@@ -100,6 +100,17 @@ namespace MelmeTro.Server.Tests
         }
 
         /// <summary>
+        /// The EDI operations (begin, write, read and end a document through a reader or writer
+        /// handle) are found by name and refused by the licence check before they read an input.
+        /// </summary>
+        [Fact]
+        public void TheEdiOperationsAreRefusedWithoutALicence()
+        {
+            foreach (string operation in new[] { "EdiLoadFile", "EdiPut", "EdiGet", "EdiUnloadFile" })
+                Assert.Equal("License", Call("as2connector" + operation, "edifile", "a.edi", "standard", "X12", "mode", "READ", "handle", "1", "type", "SEGMENT", "xpath", "/").Error.GetCode());
+        }
+
+        /// <summary>
         /// The partner operations that the As2profile* operations wrap, run by type name through the
         /// engine with the data folder as an input (the wrappers take it from rsbProfile): a partner is
         /// rows of the app in cdata_groups/cdata_properties (a SQLite file here) and a folder
@@ -202,13 +213,13 @@ namespace MelmeTro.Server.Tests
         /// <summary>
         /// The wrapped operations by their own names: as2connectorAs2profileSetSelf and GetSelf take
         /// their data folder from rsbProfile (default_datadir_global, the program's data folder, plus
-        /// as2connector/profiles).
+        /// as2connector/profiles), which the set makes when it is not there yet.
         /// </summary>
         [Fact]
         public void TheSelfProfileOpsRunByNameInTheProfilesDataFolder()
         {
             string data = Call("rsbProfile", "action", "get").Items.Single()["profile:default_datadir_global"];
-            string dir = Directory.CreateDirectory(Path.Combine(data, "as2connector", "profiles")).FullName;
+            string dir = Path.Combine(data, "as2connector", "profiles");
             try
             {
                 Assert.Null(Call("as2connectorAs2profileSetSelf", "orgname", "me" + unique, "email", "me@127.0.0.1").Error);
