@@ -357,6 +357,26 @@ namespace MelmeTro.Server.Tests
         }
 
         /// <summary>
+        /// The API listing names a script of ~/api/ by its base name (the file without its extension).
+        /// </summary>
+        [Fact]
+        public void TheApiListingNamesAScriptByItsBaseName()
+        {
+            string api = Path.Combine(RSBEngine.GetAppRoot(), "api");
+            string name = "q" + unique;
+            Directory.CreateDirectory(api);
+            File.WriteAllText(Path.Combine(api, name + ".rsd"), "<rsb:info title='t'/>");
+            try
+            {
+                Assert.Contains(name, Call("appGetAPI").Items.Select(i => i["name"]));
+            }
+            finally
+            {
+                File.Delete(Path.Combine(api, name + ".rsd"));
+            }
+        }
+
+        /// <summary>
         /// The certificate files of the data folder (the ports' certificates) are listed with the
         /// store type their extension names, and one is described by the subject and expiry it holds.
         /// </summary>

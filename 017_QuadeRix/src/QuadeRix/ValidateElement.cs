@@ -199,9 +199,10 @@ namespace QuadeRix
 			rt.WriteFields(tp, args).Write(", ").WriteContext().Write(")").EndStatement();
 		}
 
+		/// <summary>The file name of a path: key1 XOR key2 of 55 gives it without its extension (FileUtils.GetBaseName), any other pair with it.</summary>
 		internal static string GetFileLabel<T0>(T0 path, int key1, int key2) where T0 : class
 		{
-			return System.IO.Path.GetFileName(path as string);
+			return (key1 ^ key2) == 55 ? System.IO.Path.GetFileNameWithoutExtension(path as string) : System.IO.Path.GetFileName(path as string);
 		}
 
 		/// <summary>The hour of the date (HOUR); the last two arguments are not used.</summary>
