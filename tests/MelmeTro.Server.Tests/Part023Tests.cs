@@ -175,6 +175,7 @@ namespace MelmeTro.Server.Tests
                     input["attachmentname"] = "report.bin";
                     string output = Call("smtpSendMessage", input);
                     Assert.DoesNotContain("rsb:ecode", output);
+                    Assert.Matches("<smtp:messageid>[^<]+</smtp:messageid>", output);
 
                     Assert.Contains(server.Commands, c => c.StartsWith("MAIL FROM:") && c.Contains("ann@example.com"));
                     Assert.Contains(server.Commands, c => c.StartsWith("RCPT TO:") && c.Contains("bob@example.com"));

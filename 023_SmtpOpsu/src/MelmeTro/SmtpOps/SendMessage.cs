@@ -338,6 +338,7 @@ namespace MelmeTro.SmtpOps
 				}
 
 				ctx.SetOutput("messageid", "" + client.GetLocalAddress());
+				ctx.PushItem();
 				((RSBLogService)ctx.GetService("log.service")).Log("info", "Email to " + ctx.GetInput("to") + " with subject '" + ctx.GetInput("subject") + "' sent successfully.");
 
 			}
