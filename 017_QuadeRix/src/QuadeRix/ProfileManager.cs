@@ -28,6 +28,22 @@ namespace QuadeRix
         }
 
         /// <summary>
+        /// The SFTP connector's partner operations (022) listen through their IDirectoryOps: the
+        /// status, partner (name, URL), partner folders and each setting reach its four setters.
+        /// </summary>
+        public ProfileManager(SFTPConnector10U.IDirectoryOps owner, object context) : this(owner == null ? null : new DirectoryListener(owner), context) { }
+
+        private sealed class DirectoryListener : IPartnerListener
+        {
+            private readonly SFTPConnector10U.IDirectoryOps target;
+            public DirectoryListener(SFTPConnector10U.IDirectoryOps target) { this.target = target; }
+            public void NotifyStatusChanged(int code, string message) { target.SetIndexedInput(code, message); }
+            public void NotifyNameChanged(string name, string value) { target.SetInputValue(name, value); }
+            public void NotifyListChanged(string name, string[] values) { target.SetInputValues(name, values); }
+            public void NotifyValueChanged(string name, string value) { target.SetHeaderInput(name, value); }
+        }
+
+        /// <summary>
         /// URL-encodes a partner name into its folder name: '*' becomes "%2a", "%20" a space and a
         /// final '.' "%2E". DecodePartnerName reverses it.
         /// </summary>

@@ -28,6 +28,8 @@ namespace SFTPConnector10U {
 		}
 		void Save(string dataDir, RSBContext context) {
 			QuadeRix.ProfileManager m = new QuadeRix.ProfileManager(this, this);
+			// me.cfg is written into the data directory, which is made here on first use.
+			if(!StringHelper.Z(dataDir)) Directory.CreateDirectory(dataDir);
 			m.GetConfigValue(dataDir);
 			m.SetPartnerName("self");
 			string organization_;
@@ -192,7 +194,7 @@ namespace SFTPConnector10U {
 	}
 	public class HttpFileReceiver: RSBOperation {
 		public string Info() {
-			return "<rsb:info desc='Receive files included in the HTTP request. The file content is sent using the input type=file element and encoded as multipart form data.'>" + XmlNamespaceBuilder.WrapNamespace("http") + "<input name='inputname#' desc='The name of the file input tag.' required='true'/><input name='path#' desc='Save received data to the path.'/><input name='filename#' desc='The name of the received file.'/><output name='filename#' desc='The name of the received file.'/><output name='filedata#' desc='The data of the received file.  This parameter will output if the path parameter is not specified.'/></rsb:info>";
+			return "<rsb:info desc='Receive files included in the HTTP request. The file content is sent using the input type=file element and encoded as multipart form data.'>" + HttpOpsl.HttpOptionNames.GetNamespace("http") + "<input name='inputname#' desc='The name of the file input tag.' required='true'/><input name='path#' desc='Save received data to the path.'/><input name='filename#' desc='The name of the received file.'/><output name='filename#' desc='The name of the received file.'/><output name='filedata#' desc='The data of the received file.  This parameter will output if the path parameter is not specified.'/></rsb:info>";
 		}
 		public void Exec(RSBContext context) {
 			HttpRequest request = (HttpRequest)StringHelper.QK(context).GetRequest();
@@ -219,26 +221,26 @@ namespace SFTPConnector10U {
 			try {
 				SaveUploadedFiles(context, paths, filenames, request);
 			} catch(Exception exx) {
-				throw new SftpConnectorException(CRas.S(exx, 92, 87));
+				throw new SftpConnectorException(exx.Message);
 			}
 		}
 		protected internal void SaveUploadedFiles(RSBContext context, PropertyTable path, PropertyTable filenames, HttpRequest request) {
-			CertificateStore2 contenttype = (CertificateStore2)CertificateReader.Load(SignedDataSequence.t(request, TripleDesHelper.N(request, 163, 199), '\u0166', '\u011A'), "Content-Type: " + CertificateReader.GetNameValueEntry(KeyValueEncoder.i(request, 1008, 1009), "Content-Type", 982, 1021), "UTF-8");
-			CertificateEntry[] multipartInputs = (CertificateEntry[])contenttype.GetEntries();
+			HttpOpsl.CertificateCollection contenttype = HttpOpsl.CertificateLoader.LoadFromBytes(request.BinaryRead(request.TotalBytes), "Content-Type: " + request.Headers.Get("Content-Type"), "UTF-8");
+			HttpOpsl.CertificateInfo[] multipartInputs = contenttype.GetCertificates();
 			for (int i = 0; i < multipartInputs.Length; i++) {
-				CertificateEntry part = multipartInputs[i];
-				if(PrefixedTerminatedBlock.ContainsKeyOf<Hashtable, object>(path, part.GetSubject(), 248, 153)) {
+				HttpOpsl.CertificateInfo part = multipartInputs[i];
+				if(path.ContainsKey(part.GetSubject())) {
 					string file = (string)path.GetValue(part.GetSubject());
 					string savename = (string)filenames.GetValue(part.GetSubject());
 					if(StringHelper.Z(savename)) {
-						savename = Path.GetFileName(StringHelper.t(context, part.GetIssuer()));
+						savename = Path.GetFileName(StringHelper.t(context, part.GetTag()));
 					}
 					if(!StringHelper.Z(savename)) {
 						context.SetOutput("filedata", "");
 						if(!StringHelper.Z(file)) {
-							StringHelper.V(context, part.GetKeyData(), StringHelper.i(file, savename));
+							StringHelper.V(context, part.GetData(), StringHelper.i(file, savename));
 						} else {
-							context.SetOutput("filedata", StringHelper.QB(part.GetKeyData()), i);
+							context.SetOutput("filedata", StringHelper.QB(part.GetData()), i);
 						}
 						context.SetOutput("filename", savename);
 						context.PushItem("Received " + savename, (string)null);

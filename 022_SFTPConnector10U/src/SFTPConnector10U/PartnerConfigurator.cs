@@ -161,6 +161,8 @@ namespace SFTPConnector10U
           Path = context.MapPath(context.GetInput("datadir"));
           }
         QuadeRix.ProfileManager partner = new QuadeRix.ProfileManager(null, this);
+        // The partner is written under the data directory, which is made here on first use.
+        if (!string.IsNullOrEmpty(Path)) System.IO.Directory.CreateDirectory(Path);
         partner.GetConfigValue(Path);
         // orgname is the partner's current name and is present only when an existing partner is
         // edited. neworgname is the name to save under.

@@ -7,7 +7,7 @@ namespace SFTPConnector10U {
 public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
   
 
-  private CertificateDecryptor.StateHolder state;
+  private StateHolder state;
   
   private ItemList partnerNames;
 
@@ -177,12 +177,12 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
             // Property rows arrive one per name, so a group is created on its first row and reused
             // for the rest; a group with no stored properties never reaches partnerNames and is
             // not listed.
-            if (PrefixedTerminatedBlock.ContainsKeyOf<Hashtable, object>(state.Payload, orgname, 19, 114))
+            if (state.Payload.ContainsKey(orgname))
               group = (PropertyTable)state.Payload.GetValue(orgname);
             else {
               group = new PropertyTable();
               group.ReplaceValue("orgname", orgname);
-              CipherDecryptor.AppendItem<ArrayList, object>(partnerNames, orgname, 'ˣ', '˝');
+              partnerNames.AppendItem(orgname);
               state.Payload.ReplaceValue(orgname, group);
             }
             string propname = item.GetAttr("prop_name");
@@ -214,7 +214,7 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
   /// <summary>
   /// Each named input is taken as a partner name to load; values are ignored.
   /// </summary>
-  public void SetInputValue(string name, string value){CipherDecryptor.AppendItem<ArrayList, object>(partnerNames, name, '\u0080', '¾');}
+  public void SetInputValue(string name, string value){partnerNames.AppendItem(name);}
   public void SetInputValues(string name, string[] values){}
   /// <summary>
   /// Maps the public attribute names to the property keys stored per group; "orgname" maps to
@@ -223,7 +223,7 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
   private ItemList SortPartners(string sortattr) {
     ItemList lstGroups = new ItemList();
     if (!StringHelper.Z(sortattr)) {
-      sortattr = SetOfAttributeEntries.ReadEnvironmentVariable<string>(sortattr, 367, 283);
+      sortattr = sortattr.ToLower();
       if (CodeLengthEncoder.AreStringsEqual<string, string>(sortattr, "orgname", 'Ā', 308))
         sortattr = "";
       else if (CodeLengthEncoder.AreStringsEqual<string, string>(sortattr, "friendlyname", 'A', 117))
@@ -243,11 +243,11 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
             value = (string)group.GetValue(sortattr);
           // Sort keys must be unique, so a repeated value gets the partner's index appended, e.g.
           // two partners of type "AS2" at indexes 0 and 3 sort as "AS2" and "AS23".
-          if (TypeHelpers.HasKey<object, SortedList>(hash, value, 204, '\u0098'))
+          if (hash.ContainsKey(value))
             value = StringJoiner.JoinStrings<string, string>(value, StringHelper.a(i), 735, 'ʭ');
           ((QuadeRix.ObjectSortedList)hash).AddUnique(value, ObjectStack.ConvertToStringOrNull<object>(partnerNames.ValueAt(i), 863, '͡'));
         }
-        IEnumerator enumerator = SignedDataSequence.ValueListOf<SortedList>(hash, 'ƻ', 451).GetEnumerator();
+        IEnumerator enumerator = hash.GetValueList().GetEnumerator();
         while (enumerator.MoveNext())
           lstGroups.Add((string)enumerator.Current);
       }
@@ -264,10 +264,18 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
     /// </summary>
     public PartnerListOperation()
     {
-      state = new CertificateDecryptor.StateHolder();
+      state = new StateHolder();
       partnerNames = new ItemList();
       Hashtable m = new PropertyTable();
             state.Payload = (object)m as PropertyTable;
+    }
+
+    /// <summary>
+    /// Holds the per-partner payload table (one PropertyTable per partner name).
+    /// </summary>
+    internal sealed class StateHolder
+    {
+      internal PropertyTable Payload;
     }
 }
 

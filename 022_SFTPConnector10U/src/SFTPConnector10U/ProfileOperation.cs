@@ -218,7 +218,7 @@ namespace SFTPConnector10U
     /// during loading is ignored here, as are the other IDirectoryOps setters.
     /// </summary>
     public void SetHeaderInput(string name, string value) {
-      if (NameComponent.CheckPrefix<string, string>(name, "Header_", '\u0147', '\u0108'))
+      if (name.StartsWith("Header_"))
         headerValues.ReplaceValue(name, value);
 
     }

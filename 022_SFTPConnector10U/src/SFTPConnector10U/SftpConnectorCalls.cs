@@ -99,6 +99,13 @@ namespace SFTPConnector10U
 		internal static string ConvertToStringOrNull<T0>(T0 value, int key1, int key2) { return value == null ? null : value.ToString(); }
 	}
 
+	// CodeLengthEncoder.cs is the other version of 017's SymbolTree; its string-compare proxy, which
+	// the partner-profile operations call, stands here.
+	internal static class CodeLengthEncoder
+	{
+		internal static bool AreStringsEqual<T0, T1>(T0 b, T1 d, char e, short f) where T0 : class where T1 : class { return ((string)(object)b).Equals((string)(object)d); }
+	}
+
 	internal static class FileStreamWriter
 	{
 		internal static bool ParseBoolean<T0>(T0 value, int key1, int key2) where T0 : class { return QuadeRix.FileUtils.ParseBool((string)(object)value, false); }

@@ -33,8 +33,8 @@ namespace MelmeTro.SftpconnectorOps
 			internal bool Compressed;
 			internal string UserName;
 			internal string Password;
-			internal SFTPConnector10U.ObjectList Store;
-			internal SFTPConnector10U.MimeEncoder Handler;
+			internal HttpOpsl.ObjectList Store;
+			internal QuadeRix.MimeMessage Handler;
 			internal SFTPConnector10U.IBlockReader Options;
 		}
 	}
