@@ -50,6 +50,7 @@ namespace SFTPConnector10U
 		public static void r(RSBContext ctx, string path) { CreateDirectory(ctx, path); }
 		public static byte[] Bytes(RSBContext ctx, string path) { return ReadAllBytes(ctx, path); }
 		public static string Format(string format, string[] args) { return string.Format(format, args); }
+		public static PropertyTable GetObj(RSBItem item, string prefix) { QuadeRix.ObjectTable map = GetAttributeMap(item, prefix); if (map == null) return null; PropertyTable table = new PropertyTable(); foreach (System.Collections.DictionaryEntry entry in map) table.ReplaceValue(entry.Key, entry.Value); return table; }
 		public static string Qt(object formatter) { return Formattersu.FormatterUtil.GetTag(formatter); }
 		public static DateTime Qn(string value) { return ParseDateValue(value); }
 		public static long Ql(string value) { return ParseTimeSpan(value); }
