@@ -50,6 +50,7 @@ namespace SFTPConnector10U
 		public static void r(RSBContext ctx, string path) { CreateDirectory(ctx, path); }
 		public static byte[] Bytes(RSBContext ctx, string path) { return ReadAllBytes(ctx, path); }
 		public static string Format(string format, string[] args) { return string.Format(format, args); }
+		public static string Qt(object formatter) { return Formattersu.FormatterUtil.GetTag(formatter); }
 	}
 
 	internal class SqliteCommands : QuadeRix.SqliteOperations
@@ -69,6 +70,7 @@ namespace SFTPConnector10U
 		internal object ItemAt(int index) { return GetAt(index); }
 		internal object ValueAt(int index) { return GetAt(index); }
 		internal virtual void RemoveAtIndex(int index) { RemoveIndex(index); }
+		public ItemEnumerator CreateEnumerator() { return new ItemEnumerator(this); }
 	}
 
 	// CS is StringHelper under the name LocalizationLookup calls it by; the members StringHelper lacks
