@@ -51,6 +51,7 @@ namespace SFTPConnector10U
 		public static byte[] Bytes(RSBContext ctx, string path) { return ReadAllBytes(ctx, path); }
 		public static string Format(string format, string[] args) { return string.Format(format, args); }
 		public static string Qt(object formatter) { return Formattersu.FormatterUtil.GetTag(formatter); }
+		public static PropertyTable GetObj(RSBItem item, string prefix) { QuadeRix.ObjectTable map = GetAttributeMap(item, prefix); PropertyTable table = map == null ? null : new PropertyTable(); if (table != null) foreach (System.Collections.DictionaryEntry entry in map) table.ReplaceValue(entry.Key, entry.Value); return table; }
 	}
 
 	internal class SqliteCommands : QuadeRix.SqliteOperations
