@@ -1,0 +1,109 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace MelmeTro.Server.Tests
+{
+    /// <summary>
+    /// The SFTP connector's operations (022, MelmeTro.SftpconnectorOps) run by name through the
+    /// engine: the transfers are 017's SFTP port operations behind the connector's licence check.
+    /// No licence ships, so a transfer ends at that check.
+    /// </summary>
+    public class Part022Tests : IClassFixture<Part017OpsTests.AppRoot>
+    {
+        private readonly string root;
+
+        public Part022Tests(Part017OpsTests.AppRoot app)
+        {
+            root = app.Root;
+            Call("appWebStart");
+        }
+
+        private sealed class Feed : RSBCallback
+        {
+            public List<Dictionary<string, string>> Items = new List<Dictionary<string, string>>();
+            public RSBException Error;
+
+            public void FireItem(RSBItem item)
+            {
+                Items.Add(item.ListAttrs().Distinct().ToDictionary(name => name, name => item.GetAttr(name)));
+            }
+        }
+
+        private Feed Call(string operation, params string[] inputs)
+        {
+            Hashtable args = new Hashtable();
+            for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
+            Feed feed = new Feed();
+            RSBEngine engine = new RSBEngine(root, Path.GetDirectoryName(typeof(Part022Tests).Assembly.Location));
+            engine.SetResponseCallBack(feed);
+            engine.SetInput(args);
+            try
+            {
+                engine.Call(operation);
+            }
+            catch (RSBException e)
+            {
+                feed.Error = e;
+            }
+            engine.Dispose();
+            return feed;
+        }
+
+        /// <summary>
+        /// sftpconnectorSftpUpload and sftpconnectorSftpDownload for an SFTP port whose server is on
+        /// 127.0.0.1: the licence check comes first and refuses both (no licence), so nothing
+        /// connects to the server and the file waiting to be sent stays.
+        /// </summary>
+        [Fact]
+        public void AnSftpUploadOrDownloadEndsAtTheLicenceCheck()
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            string port = "s" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            try
+            {
+                string file = Path.Combine(Call("portCreatePort", "portid", port, "porttype", "SFTP").Items.Single()["sendfolder"], "a.txt");
+                File.WriteAllText(file, "hello");
+                Call("portSetPort", "portid", port, "remotehost", "127.0.0.1", "remoteport", ((IPEndPoint)server.LocalEndpoint).Port.ToString(), "sshuser", "u", "sshpassword", "p");
+                foreach (string operation in new[] { "sftpconnectorSftpUpload", "sftpconnectorSftpDownload" })
+                    Assert.Equal("License", Call(operation, "portid", port).Error.GetCode());
+                Assert.True(File.Exists(file));
+                Assert.False(server.Pending());
+            }
+            finally
+            {
+                server.Stop();
+                Call("portDeletePort", "portid", port);
+            }
+        }
+
+        /// <summary>
+        /// sftpconnectorLocalSettings (not licence-gated: it reports the licence in errorcode and
+        /// errormessage) writes a prop: input into LocalSettings.xml of the connector's data folder
+        /// (rsbProfile's default_datadir_global plus sftpconnector/profiles) and reads it back.
+        /// </summary>
+        [Fact]
+        public void ALocalSettingIsSetAndReadBack()
+        {
+            string data = Call("rsbProfile", "action", "get").Items.Single()["profile:default_datadir_global"];
+            Directory.CreateDirectory(Path.Combine(data, "sftpconnector", "profiles"));
+            try
+            {
+                Feed set = Call("sftpconnectorLocalSettings", "prop:logdebug", "true");
+                Assert.Null(set.Error);
+                Dictionary<string, string> read = Call("sftpconnectorLocalSettings").Items.Single();
+                Assert.Equal("true", read["fa:logdebug"]);
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(data, "sftpconnector"), true);
+            }
+        }
+    }
+}
