@@ -607,9 +607,9 @@ namespace SFTPConnector10U
 
         profile = (RSBItem)language.GetItem("_profile");
         licenseType = profile.GetAttr("license_type_global");
-        // The stored license type is lower-cased (ConvertToLower, with fixed arguments) before it
+        // The stored license type is lower-cased (EncodeValue, with fixed arguments) before it
         // is compared. Only a result of "ec2" makes a node id mandatory.
-        if (licenseType != null && ("ec2").Equals(DbOperations.SelectStatement2.ConvertToLower(licenseType, 125, 9)))
+        if (licenseType != null && ("ec2").Equals(QuadeRix.TransferEventsBase.EncodeValue<string>(licenseType, 125, 9)))
         {
           about = (RSBItem)language.GetItem("_about");
           nodeId = about.GetAttr("ec2nodeid");

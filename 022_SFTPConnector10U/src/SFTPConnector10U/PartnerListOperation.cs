@@ -223,7 +223,7 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
   private ItemList SortPartners(string sortattr) {
     ItemList lstGroups = new ItemList();
     if (!StringHelper.Z(sortattr)) {
-      sortattr = sortattr.ToLower();
+      sortattr = QuadeRix.TransferEventsBase.EncodeValue<string>(sortattr, 367, 283);
       if (CodeLengthEncoder.AreStringsEqual<string, string>(sortattr, "orgname", 'Ā', 308))
         sortattr = "";
       else if (CodeLengthEncoder.AreStringsEqual<string, string>(sortattr, "friendlyname", 'A', 117))
