@@ -209,7 +209,7 @@ namespace SFTPConnector10U {
       }
 
       name = QuadeRix.TransferEventsBase.EncodeValue<string>(name, 730, 686);
-      if (HttpOpsl.CharsetComparer.AreEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("LastRun", 329, 317), 'ɠ', 596)) {
+      if (CodeLengthEncoder.AreStringsEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("LastRun", 329, 317), 'ɠ', 596)) {
         try {
           // A LastRun value that cannot be parsed is rethrown as SftpConnectorException, with the
           // original as its cause.
@@ -217,11 +217,11 @@ namespace SFTPConnector10U {
         } catch (System.Exception ex) {
           throw new SftpConnectorException(ex);
         }
-      } else if (HttpOpsl.CharsetComparer.AreEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("RunInterval", 138, 254), 'v', 66)) {
+      } else if (CodeLengthEncoder.AreStringsEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("RunInterval", 138, 254), 'v', 66)) {
         RunInterval = StringHelper.Ql(value);
-      } else if (HttpOpsl.CharsetComparer.AreEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("FileAge", 569, 589), 'ɲ', 582)) {
+      } else if (CodeLengthEncoder.AreStringsEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("FileAge", 569, 589), 'ɲ', 582)) {
         FileAge = StringHelper.Ql(value);
-      } else if (HttpOpsl.CharsetComparer.AreEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("ArchiveScheme", 829, 841), '\u001F', 43)) {
+      } else if (CodeLengthEncoder.AreStringsEqual<string, string>(name, QuadeRix.TransferEventsBase.EncodeValue<string>("ArchiveScheme", 829, 841), '\u001F', 43)) {
         ArchiveScheme = value;
       } else if (name.Equals(QuadeRix.TransferEventsBase.EncodeValue<string>("BeforeRun", 566, 578))) {
         BeforeRunCommand = value;

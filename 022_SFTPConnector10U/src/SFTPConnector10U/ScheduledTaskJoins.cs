@@ -41,12 +41,7 @@ namespace SFTPConnector10U
 
 		public PropertyTable GetScriptInputs()
 		{
-			PropertyTable inputs = new PropertyTable();
-			foreach (DictionaryEntry entry in Inputs)
-			{
-				inputs[entry.Key] = entry.Value;
-			}
-			return inputs;
+			return StringHelper.ToPropertyTable(Inputs);
 		}
 	}
 

@@ -50,7 +50,8 @@ namespace SFTPConnector10U
 		public static void r(RSBContext ctx, string path) { CreateDirectory(ctx, path); }
 		public static byte[] Bytes(RSBContext ctx, string path) { return ReadAllBytes(ctx, path); }
 		public static string Format(string format, string[] args) { return string.Format(format, args); }
-		public static PropertyTable GetObj(RSBItem item, string prefix) { QuadeRix.ObjectTable map = GetAttributeMap(item, prefix); if (map == null) return null; PropertyTable table = new PropertyTable(); foreach (System.Collections.DictionaryEntry entry in map) table.ReplaceValue(entry.Key, entry.Value); return table; }
+		public static PropertyTable GetObj(RSBItem item, string prefix) { QuadeRix.ObjectTable map = GetAttributeMap(item, prefix); return map == null ? null : ToPropertyTable(map); }
+		internal static PropertyTable ToPropertyTable(System.Collections.IDictionary values) { PropertyTable table = new PropertyTable(); foreach (System.Collections.DictionaryEntry entry in values) table.ReplaceValue(entry.Key, entry.Value); return table; }
 		public static string Qt(object formatter) { return Formattersu.FormatterUtil.GetTag(formatter); }
 		public static DateTime Qn(string value) { return ParseDateValue(value); }
 		public static long Ql(string value) { return ParseTimeSpan(value); }
@@ -154,10 +155,10 @@ namespace SFTPConnector10U
 	}
 
 	// CodeLengthEncoder.cs is the other version of 017's SymbolTree; its string-compare proxy, which
-	// the partner-profile operations call, stands here.
+	// the partner-profile and archive-settings code call, is 021's built one.
 	internal static class CodeLengthEncoder
 	{
-		internal static bool AreStringsEqual<T0, T1>(T0 b, T1 d, char e, short f) where T0 : class where T1 : class { return ((string)(object)b).Equals((string)(object)d); }
+		internal static bool AreStringsEqual<T0, T1>(T0 b, T1 d, char e, short f) where T0 : class where T1 : class { return HttpOpsl.CharsetComparer.AreEqual(b, d, e, f); }
 	}
 
 	internal static class FileStreamWriter
