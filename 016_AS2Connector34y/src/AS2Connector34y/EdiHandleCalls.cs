@@ -27,12 +27,7 @@ namespace AS2Connector34y
 		public static byte[] A(Stream input)
 		{
 			MemoryStream data = new MemoryStream();
-			byte[] buffer = new byte[8192];
-			int read;
-			while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
-			{
-				data.Write(buffer, 0, read);
-			}
+			input.CopyTo(data);
 			return data.ToArray();
 		}
 	}
