@@ -104,5 +104,59 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(Path.Combine(data, "sftpconnector"), true);
             }
         }
+
+        /// <summary>
+        /// sftpconnectorCheckLicense and the task operations AppSetTask and AppRunTasks are refused by the
+        /// licence check (the task file is not written); sftpconnectorGetLicenseInfo comes back with no
+        /// hosts.
+        /// </summary>
+        [Fact]
+        public void WithoutALicenceTheCheckRefuses()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "part022-" + Guid.NewGuid().ToString("N") + ".xml");
+            Assert.Equal("License", Call("sftpconnectorCheckLicense").Error.GetCode());
+            foreach (string operation in new[] { "sftpconnectorAppSetTask", "sftpconnectorAppRunTasks" })
+                Assert.Equal("License", Call(operation, "filename", file, "taskname", "t", "script", "s").Error.GetCode());
+            Assert.False(File.Exists(file));
+            Feed info = Call("sftpconnectorGetLicenseInfo");
+            Assert.Null(info.Error);
+            Assert.Equal("0", info.Items.Single()["license:maxhosts"]);
+        }
+
+        /// <summary>
+        /// A partner is rows of the app in cdata_groups/cdata_properties (a SQLite file here) and a
+        /// folder NAME/partner.cfg in the profiles folder, which the first write makes: SetPartner
+        /// creates one, GetPartner reads its folders, ListPartners lists it, DeletePartner removes
+        /// rows and folder.
+        /// </summary>
+        [Fact]
+        public void APartnerProfileIsCreatedListedAndDeleted()
+        {
+            string partner = "p" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string database = Path.Combine(Path.GetTempPath(), "part022-" + partner + ".db");
+            string[] db = { "provider", "System.Data.SQLite", "conn", "Data Source=" + database, "app", "sftp" };
+            string folder = null;
+            try
+            {
+                foreach (string table in new[] { "cdata_apps (id INTEGER PRIMARY KEY, app_name TEXT)", "cdata_groups (id INTEGER PRIMARY KEY, group_name TEXT, app_id INTEGER)", "cdata_properties (group_id INTEGER, prop_name TEXT, prop_value TEXT, PRIMARY KEY (group_id, prop_name))" })
+                    Assert.Null(Call("dbQuery", db.Concat(new[] { "query", "CREATE TABLE " + table }).ToArray()).Error);
+                Assert.Null(Call("sftpconnectorAs2profileSetPartner", db.Concat(new[] { "neworgname", partner, "friendlyname", "Partner " + partner, "url", "http://127.0.0.1:1/pub/Receive.rsb" }).ToArray()).Error);
+                folder = Path.GetDirectoryName(Call("sftpconnectorAs2profileGetPartner", "orgname", partner).Items.Single()["a2p:dirincoming"]);
+                Assert.EndsWith(Path.Combine("sftpconnector", "profiles", partner), folder);
+                Assert.True(File.Exists(Path.Combine(folder, "partner.cfg")));
+                Dictionary<string, string> listed = Call("sftpconnectorAs2profileListPartners", db).Items.Single();
+                Assert.Equal(partner, listed["a2p:orgname"]);
+                Assert.Equal("Partner " + partner, listed["a2p:friendlyname"]);
+                Assert.Equal("True", Call("sftpconnectorAs2profileDeletePartner", db.Concat(new[] { "orgname", partner }).ToArray()).Items.Single()["a2p:success"]);
+                Assert.Empty(Call("sftpconnectorAs2profileListPartners", db).Items);
+                Assert.False(Directory.Exists(folder));
+            }
+            finally
+            {
+                foreach (string file in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(database) + "*"))
+                    File.Delete(file);
+                if (folder != null) Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(folder)), true);
+            }
+        }
     }
 }
