@@ -16,8 +16,8 @@ namespace MelmeTro.Server.Tests
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             try
             {
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
+                Engine.Call("excelCreate", "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                Engine.Call("excelAppend", "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
                 ExcelDataSource source = new ExcelDataSource();
                 source.ConnectionString = "Excel File=" + file;
                 source.SelectCommand = "SELECT item FROM Sheet1";

@@ -34,9 +34,9 @@ namespace MelmeTro.Server.Tests
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             try
             {
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                Engine.Call("excelCreate", "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
                 foreach (string item in new[] { "pen", "ink", "pen" })
-                    Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", item, "cell", "qty", "value", "1");
+                    Engine.Call("excelAppend", "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", item, "cell", "qty", "value", "1");
                 using (ExcelConnection connection = new ExcelConnection("Excel File=" + file))
                 {
                     connection.Open();
@@ -63,9 +63,9 @@ namespace MelmeTro.Server.Tests
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             try
             {
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
+                Engine.Call("excelCreate", "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                Engine.Call("excelAppend", "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
+                Engine.Call("excelAppend", "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
                 using (ExcelConnection connection = new ExcelConnection("Excel File=" + file))
                 {
                     DbProviderServices services = DbProviderServices.GetProviderServices(connection);

@@ -77,9 +77,9 @@ namespace MelmeTro.Server.Tests
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             try
             {
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
+                Engine.Call("excelCreate", "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                Engine.Call("excelAppend", "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
+                Engine.Call("excelAppend", "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
                 using (ExcelConnection connection = new ExcelConnection("Excel File=" + file))
                 {
                     connection.Open();
@@ -178,10 +178,10 @@ namespace MelmeTro.Server.Tests
             };
             try
             {
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
+                Engine.Call("excelCreate", "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                Engine.Call("excelAppend", "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
                 Assert.Equal("pen;", items("Auto Cache=true", "SELECT * FROM Sheet1"));
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
+                Engine.Call("excelAppend", "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
                 Assert.Equal("pen;", items("Offline=true", "SELECT item FROM Sheet1"));
                 Assert.Equal("2", items("", "CACHE Sheet1 WITH TRUNCATE SELECT * FROM Sheet1"));
                 Assert.Equal("ink;", items("Offline=true", "SELECT item FROM Sheet1 WHERE qty > 4"));
@@ -191,7 +191,7 @@ namespace MelmeTro.Server.Tests
                 // Query Cache: the sheet read by the first query answers the next ones for that
                 // many seconds, until the provider itself writes the sheet.
                 Assert.Equal("pen;ink;", items("Query Cache=600", "SELECT * FROM Sheet1"));
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "cap", "cell", "qty", "value", "7");
+                Engine.Call("excelAppend", "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "cap", "cell", "qty", "value", "7");
                 Assert.Equal("ink;", items("Query Cache=600", "SELECT * FROM Sheet1 WHERE qty > 4"));
                 Assert.Equal("pen;ink;cap;", items("", "SELECT * FROM Sheet1"));
                 Assert.Equal("1", items("Query Cache=600", "DELETE FROM Sheet1 WHERE item = 'pen'"));
@@ -225,7 +225,7 @@ namespace MelmeTro.Server.Tests
             Directory.CreateDirectory(dir);
             try
             {
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Stock", "columnnames", "item,qty");
+                Engine.Call("excelCreate", "file", file, "sheet", "Stock", "columnnames", "item,qty");
                 Func<string, string[], Feed> call = (operation, inputs) =>
                 {
                     Hashtable args = new Hashtable();

@@ -1,19 +1,11 @@
 using System;
 using System.IO;
-using MelmeTro.ExcelOps;
 using Xunit;
 
 namespace MelmeTro.Server.Tests
 {
     public class Part009ExcelOpsTests
     {
-        internal static FakeContext Exec(RSBOperation operation, params string[] inputs)
-        {
-            FakeContext ctx = new FakeContext(new FakeItem(inputs));
-            operation.Exec(ctx);
-            return ctx;
-        }
-
         // A workbook is created with its header row, rows are appended by header name (one holds a
         // formula whose text needs escaping in the sheet markup), and a query of the sheet reads
         // them back below the header, the formula evaluated.
@@ -23,18 +15,18 @@ namespace MelmeTro.Server.Tests
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             try
             {
-                Exec(new Create(), "file", file, "sheet", "Stock", "columnnames", "item,qty");
-                FakeContext appended = Exec(new Append(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "recalculate", "true",
+                Engine.Call("excelCreate", "file", file, "sheet", "Stock", "columnnames", "item,qty");
+                var appended = Engine.Call("excelAppend", "file", file, "sheet", "Stock", "headerlocation", "TOP", "recalculate", "true",
                     "cell", "item", "value", "pen", "cell", "qty", "value", "3");
-                Exec(new Append(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "allowformula", "true", "recalculate", "true", "cell", "item", "value", "ink", "cell", "qty", "value", "=A2&\"!\"");
-                Assert.Equal("Stock", appended.Items[0].GetAttr("sheet"));
+                Engine.Call("excelAppend", "file", file, "sheet", "Stock", "headerlocation", "TOP", "allowformula", "true", "recalculate", "true", "cell", "item", "value", "ink", "cell", "qty", "value", "=A2&\"!\"");
+                Assert.Equal("Stock", appended[0]["sheet"]);
 
-                FakeContext read = Exec(new Query(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "recalculate", "true", "connectionid", file);
-                Assert.Equal(2, read.Items.Count);
-                Assert.Equal("pen", read.Items[0].GetAttr("item"));
-                Assert.Equal("3", read.Items[0].GetAttr("qty"));
-                Assert.Equal("ink", read.Items[1].GetAttr("item"));
-                Assert.Equal("pen!", read.Items[1].GetAttr("qty"));
+                var read = Engine.Call("excelQuery", "file", file, "sheet", "Stock", "headerlocation", "TOP", "recalculate", "true", "connectionid", file, "query", "SELECT * FROM Stock");
+                Assert.Equal(2, read.Count);
+                Assert.Equal("pen", read[0]["item"]);
+                Assert.Equal("3", read[0]["qty"]);
+                Assert.Equal("ink", read[1]["item"]);
+                Assert.Equal("pen!", read[1]["qty"]);
             }
             finally
             {

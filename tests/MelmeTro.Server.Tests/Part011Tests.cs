@@ -18,9 +18,9 @@ namespace MelmeTro.Server.Tests
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             try
             {
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Append(), "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
+                Engine.Call("excelCreate", "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                Engine.Call("excelAppend", "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
+                Engine.Call("excelAppend", "file", file, "sheet", "Sheet1", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
 
                 Type type = Type.GetType("MelmeTro.SSRS.ExcelConnection,MelmeTro.Server", true);
                 using (IDbConnectionExtension connection = (IDbConnectionExtension)Activator.CreateInstance(type))

@@ -98,12 +98,12 @@ namespace MelmeTro.Server.Tests
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(TextWriter.Null));
             try
             {
-                new AuthenticateUser().Exec(new FakeContext(new FakeItem("username", "alice", "password", "secret")));
+                Engine.Call("rsbAuthenticateUser", "username", "alice", "password", "secret");
                 Assert.Equal("alice", HttpContext.Current.User.Identity.Name);
                 Assert.Equal("Basic", HttpContext.Current.User.Identity.AuthenticationType);
 
                 HttpContext.Current.User = null;
-                Assert.Throws<RSBException>(() => new AuthenticateUser().Exec(new FakeContext(new FakeItem("username", "alice", "password", ""))));
+                Assert.Throws<RSBException>(() => Engine.Call("rsbAuthenticateUser", "username", "alice", "password", ""));
                 Assert.Null(HttpContext.Current.User);
             }
             finally

@@ -304,13 +304,12 @@ namespace MelmeTro.Server.Tests
         [Fact]
         public void ThePortOperationsThePagesCallAreFoundByTheirNames()
         {
-            foreach (string name in new[] { "scriptportGetTranslationScript", "excelportListTemplate", "sellanexGetReceipt", "oftpportStartServer",
-                "openpgpportImportPGPKey", "openpgpportListPGPKey", "openpgpportCreatePGPKey", "openpgpportExportPGPKey", "rnifportReceiveFile", "portReceive" })
-            {
-                Feed called = Call(name);
-                Assert.NotNull(called.Error);
-                Assert.NotEqual("rsb:load_operation", called.Error.GetCode());
-            }
+            foreach (string name in new[] { "scriptportGetTranslationScript", "excelportListTemplate", "openpgpportImportPGPKey", "openpgpportListPGPKey",
+                "openpgpportCreatePGPKey", "openpgpportExportPGPKey", "portReceive" })
+                Assert.Equal("The attribute portid is required by " + name + ".", Call(name).Error.GetMessage());
+            Assert.Equal("The attribute PortId is required by sellanexGetReceipt.", Call("sellanexGetReceipt").Error.GetMessage());
+            Assert.Equal("License", Call("oftpportStartServer").Error.GetCode());
+            Assert.Equal("License", Call("rnifportReceiveFile").Error.GetCode());
         }
 
         /// <summary>

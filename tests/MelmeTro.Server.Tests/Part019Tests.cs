@@ -276,32 +276,9 @@ namespace MelmeTro.Server.Tests
     {
         private readonly string database = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "part019-" + Guid.NewGuid().ToString("N") + ".db");
 
-        private System.Collections.Generic.List<RSBItem> Call(string operation, params string[] inputs)
+        private System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> Call(string operation, params string[] inputs)
         {
-            System.Collections.Hashtable args = new System.Collections.Hashtable();
-            args["provider"] = "System.Data.SQLite";
-            args["conn"] = "Data Source=" + database;
-            for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
-            string bin = System.IO.Path.GetDirectoryName(typeof(Part019SettingsTests).Assembly.Location);
-            RSBEngine engine = new RSBEngine(bin, bin);
-            Items items = new Items();
-            engine.SetResponseCallBack(items);
-            engine.SetInput(args);
-            engine.Call(operation);
-            engine.Dispose();
-            return items.List;
-        }
-
-        private sealed class Items : RSBCallback
-        {
-            public readonly System.Collections.Generic.List<RSBItem> List = new System.Collections.Generic.List<RSBItem>();
-
-            public void FireItem(RSBItem item)
-            {
-                RSBItem copy = new OpItem();
-                foreach (string name in item.ListAttrs()) copy.SetAttr(name, item.GetAttr(name));
-                List.Add(copy);
-            }
+            return Engine.Call(operation, new[] { "provider", "System.Data.SQLite", "conn", "Data Source=" + database }.Concat(inputs).ToArray());
         }
 
         public Part019SettingsTests()
@@ -320,14 +297,14 @@ namespace MelmeTro.Server.Tests
         [Fact]
         public void SettingsAreSetReadAndDeleted()
         {
-            Assert.Equal("Settings save success.", Call("appSetSettings", "app", "demo", "group", "default", "rec:color", "blue", "rec:size", "10").Single().GetAttr("app:setsettings"));
+            Assert.Equal("Settings save success.", Call("appSetSettings", "app", "demo", "group", "default", "rec:color", "blue", "rec:size", "10").Single()["app:setsettings"]);
             Call("appSetSettings", "app", "demo", "group", "default", "rec:color", "red");
-            RSBItem read = Call("appGetSettings", "app", "demo", "group", "default").Single();
+            var read = Call("appGetSettings", "app", "demo", "group", "default").Single();
             // The settings are copied into the output item under their own names.
-            Assert.Equal("red", read.GetAttr("color"));
-            Assert.Equal("10", read.GetAttr("size"));
-            Assert.Equal("true", Call("appDeleteSettings", "app", "demo", "group", "default").Single().GetAttr("app:success"));
-            Assert.Null(Call("appGetSettings", "app", "demo", "group", "default").Single().GetAttr("color"));
+            Assert.Equal("red", read["color"]);
+            Assert.Equal("10", read["size"]);
+            Assert.Equal("true", Call("appDeleteSettings", "app", "demo", "group", "default").Single()["app:success"]);
+            Assert.False(Call("appGetSettings", "app", "demo", "group", "default").Single().ContainsKey("color"));
         }
     }
 

@@ -146,13 +146,21 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("<rsb:emessage>Feed formatter bogus could not be found. Using rss to report error.</rsb:emessage>", Greet("bogus"));
         }
 
+        // An item as the engine hands it to a feed formatter: its ItemWrapper over a ChannelInfo.
+        private static RSBItem Item(params string[] pairs)
+        {
+            RSBItem item = new QuadeRix.ItemWrapper(new QuadeRix.ChannelInfo(), true);
+            for (int i = 0; i < pairs.Length; i += 2) item.AppendAttr(pairs[i], pairs[i + 1]);
+            return item;
+        }
+
         [Fact]
         public void CsvFeedFormatterWritesAHeaderThenOneQuotedLinePerItem()
         {
             GalveMexFormatter csv = new csv();
-            string output = csv.FeedStart(new FakeItem(), new string[0])
-                + csv.FormatItem(new FakeItem("name", "a.txt", "size", "12", "_hidden", "x"))
-                + csv.FormatItem(new FakeItem("name", "b\r\n.txt", "size", "3"))
+            string output = csv.FeedStart(Item(), new string[0])
+                + csv.FormatItem(Item("name", "a.txt", "size", "12", "_hidden", "x"))
+                + csv.FormatItem(Item("name", "b\r\n.txt", "size", "3"))
                 + csv.FeedEnd();
             Assert.Equal("\"name\",\"size\"\r\n\"a.txt\",\"12\"\r\n\"b.txt\",\"3\"\r\n", output);
         }
@@ -161,9 +169,9 @@ namespace MelmeTro.Server.Tests
         public void JsonFeedFormatterWritesOneObjectPerItemWithNumericAttributesUnquoted()
         {
             GalveMexFormatter json = new tojsonitemlist();
-            string output = json.FeedStart(new FakeItem("attrs", "name size", "numeric", "size"), new string[0])
-                + json.FormatItem(new FakeItem("name", "a", "size", "12"))
-                + json.FormatItem(new FakeItem("name", "b\"", "size", "3"))
+            string output = json.FeedStart(Item("attrs", "name size", "numeric", "size"), new string[0])
+                + json.FormatItem(Item("name", "a", "size", "12"))
+                + json.FormatItem(Item("name", "b\"", "size", "3"))
                 + json.FeedEnd();
             Assert.Equal("[{\"name\":\"a\",\"size\":12},{\"name\":\"b\\\"\",\"size\":3}]", output.Replace("\n", "").Replace("\t", ""));
         }
@@ -172,55 +180,13 @@ namespace MelmeTro.Server.Tests
         public void CalendarFeedFormatterWritesOneEventPerItemFoldingLongLines()
         {
             GalveMexFormatter ical = new ICalendarFormatter();
-            string output = ical.FeedStart(new FakeItem("rss:title", "Team"), new string[0])
-                + ical.FormatItem(new FakeItem("rss:title", "Review", "rss:pubDate", "2024-01-31 10:30:00", "rss:description", new string('d', 80)))
+            string output = ical.FeedStart(Item("rss:title", "Team"), new string[0])
+                + ical.FormatItem(Item("rss:title", "Review", "rss:pubDate", "2024-01-31 10:30:00", "rss:description", new string('d', 80)))
                 + ical.FeedEnd();
             Assert.StartsWith("BEGIN:VCALENDAR\r\n", output);
             Assert.Contains("X-WR-CALNAME:Team\r\n", output);
             Assert.Contains("DTSTART;VALUE=DATE:20240131T103000\r\nDTEND;VALUE=DATE:20240201T103000\r\n", output);
             Assert.Contains("DESCRIPTION:" + new string('d', 63) + "\r\n " + new string('d', 17) + "\r\n", output);
         }
-    }
-
-    /// <summary>
-    /// An item as the engine hands it to a formatter: named attributes, each with its values.
-    /// </summary>
-    internal class FakeItem : RSBItem
-    {
-        private readonly List<string> names = new List<string>();
-        public string Title;
-        private readonly Dictionary<string, List<string>> values = new Dictionary<string, List<string>>();
-
-        public FakeItem(params string[] pairs)
-        {
-            for (int i = 0; i < pairs.Length; i += 2) AppendAttr(pairs[i], pairs[i + 1]);
-        }
-
-        public string GetAttr(string attr) { return GetAttr(attr, 0); }
-        public string GetAttr(string attr, int index) { List<string> v; return values.TryGetValue(attr, out v) && index < v.Count ? v[index] : null; }
-        public int GetAttrCount(string attr) { List<string> v; return values.TryGetValue(attr, out v) ? v.Count : 0; }
-        public string[] ListAttrs() { return names.ToArray(); }
-        public string[] ListAttrs(string prefix) { return prefix == "*" ? ListAttrs() : names.FindAll(n => n.StartsWith(prefix)).ToArray(); }
-        public void SetAttr(string name, string value) { if (!values.ContainsKey(name)) names.Add(name); values[name] = new List<string> { value }; }
-        public void AppendAttr(string name, string value) { if (!values.ContainsKey(name)) { names.Add(name); values[name] = new List<string>(); } values[name].Add(value); }
-        public void CopyFrom(RSBItem item) { foreach (string n in item.ListAttrs()) for (int i = 0; i < item.GetAttrCount(n); i++) AppendAttr(n, item.GetAttr(n, i)); }
-
-        public string GetNamespace(string prefix) { throw new NotSupportedException(); }
-        public void SetNamespace(string prefix, string ns) { throw new NotSupportedException(); }
-        public void SetAttr(string name, string value, int index) { throw new NotSupportedException(); }
-        public void SetAttr(int index, string value) { throw new NotSupportedException(); }
-        public void SetAttr(int index, string value, int arrayIndex) { throw new NotSupportedException(); }
-        public void ClearAttrs(string prefix) { throw new NotSupportedException(); }
-        public void UseVectorItem(bool type) { throw new NotSupportedException(); }
-        public bool IsVectorItem() { return false; }
-        public Hashtable GetKeyIndex() { throw new NotSupportedException(); }
-        public void SetKeyIndex(Hashtable h) { throw new NotSupportedException(); }
-        public ArrayList GetValues() { throw new NotSupportedException(); }
-        public void SetValues(ArrayList v) { throw new NotSupportedException(); }
-        public int GetAttrIndex(string attr) { return names.IndexOf(attr); }
-        public void SetAttrValues(string name, ArrayList value) { throw new NotSupportedException(); }
-        public string GetAttr(int index) { return GetAttr(names[index]); }
-        public string GetAttr(int index, int arrayIndex) { return GetAttr(names[index], arrayIndex); }
-        public int GetAttrCount(int index) { return GetAttrCount(names[index]); }
     }
 }

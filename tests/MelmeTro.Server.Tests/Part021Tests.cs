@@ -108,7 +108,7 @@ namespace MelmeTro.Server.Tests
                         lock (Seen) Seen.Add(c.Request.HttpMethod + " " + c.Request.ContentType + " | " + c.Request.Headers["X-Asked"] + " | " + c.Request.Headers["Authorization"] + " | " + body);
                         c.Response.StatusCode = c.Request.Url.AbsolutePath == "/missing" ? 404 : 200;
                         c.Response.Headers.Add("X-Served", "yes");
-                        c.Response.SetCookie(new System.Net.Cookie("sid", "42"));
+                        c.Response.SetCookie(new System.Net.Cookie("s-id", "42"));
                         byte[] answer = System.Text.Encoding.UTF8.GetBytes(c.Request.HttpMethod + " " + c.Request.Url.AbsolutePath + " " + body);
                         c.Response.OutputStream.Write(answer, 0, answer.Length);
                         c.Response.Close();
@@ -172,8 +172,10 @@ namespace MelmeTro.Server.Tests
                 var item = Call("httpGet", "url", server.Url + "doc", "header:name", "X-Asked", "header:value", "please").Item;
                 Assert.Equal("GET /doc ", item["http:content"]);
                 Assert.Equal("HTTP/1.1 200 OK", item["http:statuscode"]);
+                // Output names keep only letters, digits and '@'; allcookies keeps the names as the server sent them.
                 Assert.Equal("yes", item["header:xserved"]);
                 Assert.StartsWith("42", item["cookie:sid"]);
+                Assert.StartsWith("s-id=42", item["http:allcookies"]);
                 Assert.Equal("GET  | please |  | ", server.Seen[0]);
             }
         }
@@ -261,6 +263,7 @@ namespace MelmeTro.Server.Tests
                 Assert.Contains("oauth_signature=\"cs%26ts\"", server.Seen[1]);
                 Call("httpGet", "url", server.Url + "doc", "version", "2.0", "token", "tk2");
                 Assert.Equal("GET  |  | Bearer tk2 | ", server.Seen[2]);
+                Assert.Contains("'NOSUCH' is invalid", Call("httpGet", "url", server.Url + "doc", "version", "2.0", "token", "tk2", "jwt_cert_store_type", "NOSUCH").Error.Message);
             }
         }
 
@@ -389,42 +392,6 @@ namespace MelmeTro.Server.Tests
                     return new StreamReader(e.Response.GetResponseStream()).ReadToEnd();
                 }
             }
-        }
-
-        [Fact]
-        public void TheOperationsWriteResponseCookiesAndHeadersUnderFilteredNames()
-        {
-            OpContext ctx = new OpContext();
-            QuadeRix.ObjectTable cookies = new QuadeRix.ObjectTable();
-            cookies.Set("sess-id", "42");
-            cookies.Set("pref", new System.Collections.ArrayList { "a", "b" });
-            MelmeTro.HttpOps.Core.PrintCookies(ctx, cookies);
-            QuadeRix.ObjectTable headers = new QuadeRix.ObjectTable();
-            headers.Set("Content-Type", "text/plain");
-            MelmeTro.HttpOps.Core.PrintHeaders(ctx, headers);
-
-            RSBItem output = ctx.GetOutputItem();
-            // Output names keep only letters, digits and '@'; a multi-valued cookie gets '#'.
-            Assert.Equal("42", output.GetAttr("cookie:sessid"));
-            Assert.Equal("b", output.GetAttr("cookie:pref#"));
-            Assert.Equal("text/plain", output.GetAttr("header:ContentType"));
-            // allcookies keeps the names as the server sent them, every value once.
-            string all = output.GetAttr("allcookies");
-            Assert.Contains("sess-id=42;", all);
-            Assert.Contains("pref=a;pref=b;", all);
-        }
-
-        [Fact]
-        public void TheOAuthSettingsReadTheParamInputsAndRefuseAnUnknownJwtStoreType()
-        {
-            HttpOpsl.OAuthSettings settings = HttpOpsl.OAuthSettings.FromContext(new OpContext("param:scope", "read", "state", "s1", "sign_method", "plaintext"));
-            Assert.Equal("read", settings.GetParameters().Get("scope"));
-            Assert.Equal("s1", settings.GetParameters().Get("state"));
-            Assert.Equal(2, settings.GetSignatureMethod());
-            Assert.Equal("1.0", settings.GetVersion());
-
-            RSBException e = Assert.ThrowsAny<RSBException>(() => HttpOpsl.OAuthSettings.FromContext(new OpContext("jwt_cert_store_type", "NOSUCH")));
-            Assert.Contains("'NOSUCH' is invalid", e.Message);
         }
     }
 }

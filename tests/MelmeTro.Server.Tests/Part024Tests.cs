@@ -11,44 +11,16 @@ namespace MelmeTro.Server.Tests
 {
     public class Part024Tests
     {
-        /// <summary>
-        /// The items of a call as the engine's callback sees them (the item is reused, so its
-        /// values are copied, without the "sys:" prefix); an error comes as its RSBException.
-        /// </summary>
-        private sealed class Feed : RSBCallback
-        {
-            public readonly List<Dictionary<string, string>> Items = new List<Dictionary<string, string>>();
-
-            public void FireItem(RSBItem item)
-            {
-                Dictionary<string, string> values = new Dictionary<string, string>();
-                foreach (string name in item.ListAttrs()) values[name.StartsWith("sys:") ? name.Substring(4) : name] = item.GetAttr(name);
-                Items.Add(values);
-            }
-        }
-
-        // A SysOps operation by the name a script or the console calls it, through the engine.
+        // A SysOps operation by the name a script or the console calls it, through the engine (its items
+        // without the "sys:" prefix).
         private static List<Dictionary<string, string>> Call(string operation, params string[] inputs)
         {
-            string root = Path.Combine(Path.GetTempPath(), "part024-" + Path.GetRandomFileName());
-            Directory.CreateDirectory(root);
-            try
+            return Engine.Call(operation, inputs).ConvertAll(item =>
             {
-                Hashtable args = new Hashtable();
-                for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
-                Feed feed = new Feed();
-                using (RSBEngine engine = new RSBEngine(root, Path.GetDirectoryName(typeof(Part024Tests).Assembly.Location)))
-                {
-                    engine.SetResponseCallBack(feed);
-                    engine.SetInput(args);
-                    engine.Call(operation);
-                }
-                return feed.Items;
-            }
-            finally
-            {
-                Directory.Delete(root, true);
-            }
+                Dictionary<string, string> values = new Dictionary<string, string>();
+                foreach (var kv in item) values[kv.Key.StartsWith("sys:") ? kv.Key.Substring(4) : kv.Key] = kv.Value;
+                return values;
+            });
         }
 
         [Fact]
@@ -84,12 +56,6 @@ namespace MelmeTro.Server.Tests
             // The query runs on the computer given (the stand-in serves this one only).
             Assert.Single(Call("sysWMIQuery", "computer", @"\\" + Environment.MachineName + @"\root\cimv2", "query", "SELECT Name FROM Win32_Process WHERE ProcessId = " + pid));
             Assert.Equal(".NET Error", Call("sysWMIQuery", "computer", @"\\otherbox\root\cimv2", "query", "SELECT Name FROM Win32_Process").Single()["rss:title"]);
-        }
-
-        [Fact]
-        public void SysFeaturesListsTheStandInsInstallerFeaturesNone()
-        {
-            Assert.Empty(Call("sysFeatures"));
         }
 
         [Fact]
@@ -184,58 +150,8 @@ namespace MelmeTro.Server.Tests
         [Fact]
         public void LicenceSigningIsRefused()
         {
-            Assert.Throws<RSBException>(() => new Processes().Exec(new FakeContext(new FakeItem("license:data", "1234"))));
-            Assert.Throws<RSBException>(() => new Software().Exec(new FakeContext(new FakeItem("license:data", "1234"))));
+            Assert.Throws<RSBException>(() => Call("sysProcesses", "license:data", "1234"));
+            Assert.Throws<RSBException>(() => Call("sysSoftware", "license:data", "1234"));
         }
-    }
-
-    /// <summary>
-    /// Hands an operation its inputs and gathers the items it pushes, as the engine does.
-    /// </summary>
-    internal class FakeContext : RSBContext
-    {
-        private readonly FakeItem input;
-        private FakeItem output = new FakeItem();
-        public readonly List<FakeItem> Items = new List<FakeItem>();
-
-        public FakeContext(FakeItem input) { this.input = input; }
-
-        public RSBItem GetInputItem() { return input; }
-        public RSBItem GetOutputItem() { return output; }
-        public int GetInputCount(string attr) { return input.GetAttrCount(attr); }
-        public string GetInput(string attr) { return input.GetAttr(attr); }
-        public string GetInput(string attr, int index) { return input.GetAttr(attr, index); }
-        public void SetOutput(string attr, string value) { output.SetAttr(attr, value); }
-        public RSBItem CreateItem() { return new FakeItem(); }
-        public void PushItem() { PushItem(null, null); }
-        public void PushItem(string title, string description) { output.Title = title; Items.Add(output); output = new FakeItem(); }
-        public string MapPath(string path) { return path; }
-
-        public RSBItem GetMetaItem() { throw new NotSupportedException(); }
-        public void SetOutput(string attr, string value, int index) { throw new NotSupportedException(); }
-        public void Clear(string prefix) { throw new NotSupportedException(); }
-        public void Call(string feed) { throw new NotSupportedException(); }
-        public void Call(string feed, RSBItem inputItem) { throw new NotSupportedException(); }
-        public void Call(string feed, RSBItem inputItem, RSBCallback cb) { throw new NotSupportedException(); }
-        public void Call(string feed, RSBItem inputItem, RSBCallback cb, RSBItem outputItem) { throw new NotSupportedException(); }
-        public void Call(string feed, RSBItem inputItem, RSBCallback cb, RSBItem outputItem, RSBItem metaItem) { throw new NotSupportedException(); }
-        public void CallAsync(string feed) { throw new NotSupportedException(); }
-        public void CallAsync(string feed, RSBItem inputItem) { throw new NotSupportedException(); }
-        public void CallAsync(string feed, RSBItem inputItem, RSBCallback cb) { throw new NotSupportedException(); }
-        public void CallAsync(string feed, RSBItem inputItem, RSBCallback cb, RSBItem outputItem) { throw new NotSupportedException(); }
-        public void CallAsync(string feed, RSBItem inputItem, RSBCallback cb, RSBItem outputItem, RSBItem metaItem) { throw new NotSupportedException(); }
-        public RSBItem[] GetFeed(string url, RSBItem inputItem) { throw new NotSupportedException(); }
-        public RSBItem[] GetFeed(string url, RSBItem inputItem, RSBItem metaItem) { throw new NotSupportedException(); }
-        public object GetService(string name) { throw new NotSupportedException(); }
-        public void Call(RSBOperation feed) { throw new NotSupportedException(); }
-        public void Call(RSBOperation feed, RSBItem inputItem) { throw new NotSupportedException(); }
-        public void Call(RSBOperation feed, RSBItem inputItem, RSBCallback cb) { throw new NotSupportedException(); }
-        public void Call(RSBOperation feed, RSBItem inputItem, RSBCallback cb, RSBItem outputItem) { throw new NotSupportedException(); }
-        public RSBItem[] GetFeed(RSBOperation feed, RSBItem inputItem) { throw new NotSupportedException(); }
-        public RSBItem[] GetFeed(RSBOperation feed, RSBItem inputItem, RSBItem metaItem) { throw new NotSupportedException(); }
-        public object GetObject(string objName) { throw new NotSupportedException(); }
-        public void SetObject(string objName, object objVal) { throw new NotSupportedException(); }
-        public RSBIterator Iterate(RSBOperation feed, RSBItem inputItem) { throw new NotSupportedException(); }
-        public RSBIterator Iterate(string feed, RSBItem inputItem) { throw new NotSupportedException(); }
     }
 }

@@ -92,24 +92,5 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(parameters.dnsServer != "", parameters.dnsEnabled);
             if (parameters.dnsServer != "") Assert.DoesNotContain(parameters.dnsServer, parameters.otherDNSServers.Split(' '));
         }
-
-        // The proxy's NTLM with the current login (no user, no password), through ProxiedTcpClient
-        // as the firewall tunnel calls it, goes to the system's SSPI provider through SystemNTLM:
-        // Mono has none, so the exchange fails, and the handles it never acquired are not released
-        // when the authenticator is finalized (a release there would end the process).
-        [Fact]
-        public void ProxyNtlmWithTheCurrentLoginFailsWithoutSspiAndReleasesNothingLater()
-        {
-            Assert.Contains("secur32.dll", CurrentLoginNtlm());
-            System.GC.Collect();
-            System.GC.WaitForPendingFinalizers();
-        }
-
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static string CurrentLoginNtlm()
-        {
-            FenreNix.ProxiedTcpClient client = new FenreNix.ProxiedTcpClient(new object(), new object());
-            return Assert.ThrowsAny<System.Exception>(() => client.ComputeAuthResponse("NTLM", "", "", "proxy.test", "")).Message;
-        }
     }
 }

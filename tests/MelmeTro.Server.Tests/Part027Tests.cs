@@ -16,6 +16,7 @@ namespace MelmeTro.Server.Tests
 
         public void Dispose() { Directory.Delete(folder, true); }
 
+        // zipScan gives lastmodified in local time: UTC on the test machines.
         private static readonly DateTime Modified = new DateTime(2024, 5, 6, 7, 8, 10, DateTimeKind.Utc);
 
         private string Make(string name, Action<Stream> write)
@@ -38,26 +39,24 @@ namespace MelmeTro.Server.Tests
             });
         }
 
-        private List<OpItem> Scan(string type, string archive)
+        private static List<Dictionary<string, string>> Scan(string type, string archive)
         {
-            OpContext ctx = new OpContext("type", type, "archive", archive);
-            new MelmeTro.ZipOps.Scan().Exec(ctx);
-            return ctx.Items;
+            return Engine.Call("zipScan", "type", type, "archive", archive);
         }
 
-        // Scan through its Exec, as the engine runs zipScan, on archives made in a temp folder.
+        // zipScan through the engine, on archives made in a temp folder.
         [Fact]
         public void ScanListsTheEntriesOfAZipAJarATarAndAGzip()
         {
-            foreach (string type in new[] { "zip", "JAR" })
+            foreach (string type in new[] { "ZIP", "JAR" })
             {
-                List<OpItem> items = Scan(type, MakeZip("t." + type));
+                List<Dictionary<string, string>> items = Scan(type, MakeZip("t." + type));
                 Assert.Equal(2, items.Count);
-                Assert.Equal("a.txt", items[0].GetAttr("filename#"));
-                Assert.Equal("23", items[0].GetAttr("decompressedsize#"));
-                Assert.Equal("dir/b.txt", items[1].GetAttr("filename#"));
-                Assert.Equal("3", items[1].GetAttr("decompressedsize#"));
-                Assert.Equal(MelmeTro.ZipOps.Core.FormatDate(1714979290000L), items[1].GetAttr("lastmodified#"));
+                Assert.Equal("a.txt", items[0]["zip:filename"]);
+                Assert.Equal("23", items[0]["zip:decompressedsize"]);
+                Assert.Equal("dir/b.txt", items[1]["zip:filename"]);
+                Assert.Equal("3", items[1]["zip:decompressedsize"]);
+                Assert.Equal("2024-05-06 07:08:10", items[1]["zip:lastmodified"]);
             }
 
             string tar = Make("t.tar", file =>
@@ -68,11 +67,11 @@ namespace MelmeTro.Server.Tests
                     writer.Write("two.txt", new MemoryStream(new byte[5]), Modified);
                 }
             });
-            List<OpItem> entries = Scan("TAR", tar);
+            List<Dictionary<string, string>> entries = Scan("TAR", tar);
             Assert.Equal(2, entries.Count);
-            Assert.Equal("one.txt", entries[0].GetAttr("filename#"));
-            Assert.Equal("1024", entries[0].GetAttr("decompressedsize#"));
-            Assert.Equal("two.txt", entries[1].GetAttr("filename#"));
+            Assert.Equal("one.txt", entries[0]["zip:filename"]);
+            Assert.Equal("1024", entries[0]["zip:decompressedsize"]);
+            Assert.Equal("two.txt", entries[1]["zip:filename"]);
 
             string gz = Make("t.gz", file =>
             {
@@ -83,9 +82,9 @@ namespace MelmeTro.Server.Tests
                     gzip.Write(new byte[100], 0, 100);
                 }
             });
-            OpItem single = Assert.Single(Scan("gzip", gz));
-            Assert.Equal("data.txt", single.GetAttr("filename#"));
-            Assert.Equal(MelmeTro.ZipOps.Core.FormatDate(1714979290000L), single.GetAttr("lastmodified#"));
+            Dictionary<string, string> single = Assert.Single(Scan("GZIP", gz));
+            Assert.Equal("data.txt", single["zip:filename"]);
+            Assert.Equal("2024-05-06 07:08:10", single["zip:lastmodified"]);
         }
 
         // A zip cut short has no central directory: Scan gives the reader's error.
@@ -96,7 +95,7 @@ namespace MelmeTro.Server.Tests
             byte[] data = File.ReadAllBytes(path);
             Array.Resize(ref data, data.Length - 10);
             File.WriteAllBytes(path, data);
-            ArchiveException error = Assert.Throws<ArchiveException>(() => Scan("ZIP", path));
+            Exception error = Assert.ThrowsAny<Exception>(() => Scan("ZIP", path));
             Assert.Equal("The central directory was not found.", error.Message);
         }
 
