@@ -111,6 +111,30 @@ namespace MelmeTro.Server.Tests
         }
 
         /// <summary>
+        /// The certificate, automation-URL and receive operations are found by name and stop at the
+        /// licence check, as their 022 twins do.
+        /// </summary>
+        [Fact]
+        public void TheCertificateUrlAndReceiveOperationsAreRefusedWithoutALicence()
+        {
+            foreach (string operation in new[] { "VerifyCert", "TestAutomateSendURL", "CreateCert", "As2ReceiveFile", "HttpReceive" })
+                Assert.Equal("License", Call("as2connector" + operation, "store", "x", "url", "http://127.0.0.1:1/", "as2identifier", "a", "as2from", "a", "as2to", "b", "inputname", "doc").Error.GetCode());
+        }
+
+        /// <summary>
+        /// as2connectorLocalSettings keeps prop:* inputs in LocalSettings.xml of the profiles folder
+        /// and gives them back on a later call.
+        /// </summary>
+        [Fact]
+        public void LocalSettingsAreSetAndReadBack()
+        {
+            Assert.Null(Call("as2connectorLocalSettings", "prop:logdebug", "true", "prop:localhost", "h" + unique).Error);
+            Dictionary<string, string> read = Call("as2connectorLocalSettings").Items.Single();
+            Assert.Equal("true", read["fa:logdebug"]);
+            Assert.Equal("h" + unique, read["fa:localhost"]);
+        }
+
+        /// <summary>
         /// The partner operations that the As2profile* operations wrap, run by type name through the
         /// engine with the data folder as an input (the wrappers take it from rsbProfile): a partner is
         /// rows of the app in cdata_groups/cdata_properties (a SQLite file here) and a folder

@@ -29,7 +29,7 @@ namespace MelmeTro.As2connectorOps
 		/// <summary>
 		/// The receive logic and its output items all live in the wrapped operation.
 		/// </summary>
-		AS2Connector34y.As2ReceiveFileOperation obj = new AS2Connector34y.As2ReceiveFileOperation();
+		MelmeTro.As2portOps.ReceiveFile obj = new MelmeTro.As2portOps.ReceiveFile();
 
 		///<summary>
 		///Defines operation-specific metadata.
@@ -47,7 +47,7 @@ namespace MelmeTro.As2connectorOps
 		{
       // The license is checked first, so an invalid license stops the call before any file is
       // received.
-      AS2Connector34y.LicenseValidator.CheckLicense(ctx);
+      MelmeTro.PortOps.GetLicenseInfo.Run(ctx);
 			obj.Exec(ctx);
 		}
 	}

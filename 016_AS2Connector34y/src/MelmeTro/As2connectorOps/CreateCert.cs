@@ -55,7 +55,7 @@ namespace MelmeTro.As2connectorOps
     {
       // The license is checked before any input is read, so an unlicensed call makes no
       // certificate and sets no error output.
-      AS2Connector34y.LicenseValidator.CheckLicense(ctx);
+      MelmeTro.PortOps.GetLicenseInfo.Run(ctx);
       // Each present field is added with a leading ", "; for example, commonname A and country B
       // give ", CN=A, C=B".
       string subject = "";
@@ -107,11 +107,11 @@ namespace MelmeTro.As2connectorOps
         }
         else
         {
-          AS2Connector34y.As2Client certMgr = new AS2Connector34y.As2Client();
+          SFTPConnector10U.CertificateInfo certMgr = new SFTPConnector10U.CertificateInfo();
           try
           {
             string DataDirectory = Util.GetDataDirectory(ctx);
-            string fullFileName = AS2Connector34y.FileHelper.L(DataDirectory, filename);
+            string fullFileName = SFTPConnector10U.StringHelper.CombinePath(DataDirectory, filename);
             // The .cer file takes the .pfx path with everything from the last ".pfx" onward
             // replaced, so "x.pfx" becomes "x.cer". With no ".pfx", ".cer" is appended to the
             // whole name.
@@ -121,27 +121,27 @@ namespace MelmeTro.As2connectorOps
             // The expiration is given in years and turned into days; it defaults to 1, so the
             // default is 365 and 2 gives 730.
             int expiration = AS2Connector34y.FileHelper.D(ctx.GetInput("expiration"), 1) * 365;
-            certMgr.GetValue("CertValidityTime=" + AS2Connector34y.FileHelper.RS(expiration));
+            certMgr.o("CertValidityTime=" + SFTPConnector10U.StringHelper.IntToString(expiration));
 
-            string keysize = AS2Connector34y.FileHelper.P(ctx.GetInput("keysize"), "1024");
-            certMgr.GetValue("CertKeyLength=" + keysize);
+            string keysize = SFTPConnector10U.StringHelper.DefaultIfEmpty(ctx.GetInput("keysize"), "1024");
+            certMgr.o("CertKeyLength=" + keysize);
             if (String.Equals(keysize, "2048", StringComparison.InvariantCultureIgnoreCase))
             {
               // if the key length is above 1024, we need to use a CSP that support higher length
               // http://support.microsoft.com/kb/946438
-              certMgr.GetValue("CSP=\"Microsoft Strong Cryptographic Provider\"");
+              certMgr.o("CSP=\"Microsoft Strong Cryptographic Provider\"");
             }
-            String signaturealgorithm = AS2Connector34y.FileHelper.P(ctx.GetInput("signaturealgorithm"), "SHA256");
-            certMgr.GetValue("CertSignatureAlgorithm=" + signaturealgorithm);
+            String signaturealgorithm = SFTPConnector10U.StringHelper.DefaultIfEmpty(ctx.GetInput("signaturealgorithm"), "SHA256");
+            certMgr.o("CertSignatureAlgorithm=" + signaturealgorithm);
 
             // Only an RSBException from this inner block becomes the serial-number error output;
             // any other exception goes to the outer handler.
             try
             {
               int serial = AS2Connector34y.FileHelper.D(serialnumber, 0);
-              certMgr.SetOption(subject, serial);
-              certMgr.SetAttribute(fullFileName, password);
-              certMgr.ImportFile(filenamecer);
+              certMgr.C(subject, serial);
+              certMgr.MoveEntry(fullFileName, password);
+              certMgr.t(filenamecer);
             }
             catch (RSBException)
             {
@@ -150,16 +150,16 @@ namespace MelmeTro.As2connectorOps
           }
           catch (Exception exception)
           {
-            if (exception is AS2Connector34y.ClientException)
+            if (exception is QuadeRix.BusConnectException)
             {
-              AS2Connector34y.ClientException e = (AS2Connector34y.ClientException)exception;
+              QuadeRix.BusConnectException e = (QuadeRix.BusConnectException)exception;
               // Error code 221 gets a message about application-pool permissions; other client
               // errors are rethrown with their numeric code prefixed.
-              if (e.GetErrorCode() == 221)
+              if (e.GetCode() == 221)
               {
-                throw new AS2Connector34y.TaskException(AS2Connector34y.FileHelper.RA(e) + AS2Connector34y.FileHelper.aux + "The application pool does not have sufficient permission to create a certificate. Suggestion: Configure the application pool to run as the Network Service account, or create the certificate on the standalone web server. provided.");
+                throw new AS2Connector34y.TaskException(AS2Connector34y.FileHelper.RA(e) + QuadeRix.FileUtils.ValueSeparator + "The application pool does not have sufficient permission to create a certificate. Suggestion: Configure the application pool to run as the Network Service account, or create the certificate on the standalone web server. provided.");
               }
-              throw new AS2Connector34y.TaskException(AS2Connector34y.FileHelper.RS(e.GetErrorCode()) + ":" + AS2Connector34y.FileHelper.RA(e));
+              throw new AS2Connector34y.TaskException(SFTPConnector10U.StringHelper.IntToString(e.GetCode()) + ":" + AS2Connector34y.FileHelper.RA(e));
             }
             // Any other exception is wrapped so callers always see a TaskException.
             throw new AS2Connector34y.TaskException(exception);

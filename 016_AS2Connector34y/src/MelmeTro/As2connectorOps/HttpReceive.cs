@@ -13,10 +13,10 @@ namespace MelmeTro.As2connectorOps
 
 		public void Exec(RSBContext ctx)
 		{
-			LicenseValidator.CheckLicense(ctx);
+			MelmeTro.PortOps.GetLicenseInfo.Run(ctx);
 			obj.Exec(ctx);
 		}
 
-		ReceiveFileOperation obj = new ReceiveFileOperation();
+		MelmeTro.HttpOps.Receive obj = new MelmeTro.HttpOps.Receive();
 	}
 }

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Globalization;
 using MelmeTro;
-using AS2Connector34y;
+using SFTPConnector10U;
 
 namespace MelmeTro.As2connectorOps
 {
@@ -30,12 +30,12 @@ namespace MelmeTro.As2connectorOps
 				{
 					try
 					{
-						if (LicenseChecker.IsExpiredLicense())
+						if (QuadeRix.LicenseData.IsBetaRelease())
 						{
 							errorMessage[0] = "BETA";
 							errorCode[0] = 1000;
 						}
-						else LicenseValidator.ValidateLicense(ctx, errorMessage, errorCode);
+						else MelmeTro.PortOps.GetLicenseInfo.CheckLicense(ctx, errorMessage, errorCode, new bool[1]);
 					}
 					catch (Exception ex1)
 					{
@@ -44,31 +44,31 @@ namespace MelmeTro.As2connectorOps
 					}
 
 					string dataDir = Util.GetDataDirectory(ctx);
-					string path = FileHelper.Combine(dataDir, FileName);
+					string path = StringHelper.CombinePath(dataDir, FileName);
 
 					// 必要であれば、キーの初期値を格納する
-					if (!FileHelper.Exists(path) || FileHelper.Length(path) == 0)
+					if (!StringHelper.FileExists(path) || StringHelper.GetFileLength(path) == 0)
 					{
 						string autoUrl = "http://localhost:8181/as2/pub/sendall.rst";
 						try
 						{
-							autoUrl = As2Helper.GetRequestUrl(ctx, "~/as2connector/pub/heartbeat.rsb");
+							autoUrl = LocalizationLookup.GetHttpPathForVfsPath(ctx, "~/as2connector/pub/heartbeat.rsb");
 						}
 						catch (Exception autoEx)
 						{
 							ex = autoEx;
 						}
-						As2Helper.WriteAsciiFile(ctx, path, DEFAULT_CONTENT1 + autoUrl + DEFAULT_CONTENT2, false);
+						LocalizationLookup.WriteAllText(ctx, path, DEFAULT_CONTENT1 + autoUrl + DEFAULT_CONTENT2, false);
 					}
 
 					// 現在の値を出力;
-					ObjectHashtable currentSettings = Push(ctx, path);
+					PropertyTable currentSettings = Push(ctx, path);
 
 					// LocalSettings.xmlを更新
-					ObjectHashtable inputProps = FileHelper.GetProps(ctx.GetInputItem(), "prop:*");
+					PropertyTable inputProps = StringHelper.GetObj(ctx.GetInputItem(), "prop:*");
 					if (inputProps != null && inputProps.ContainsKey("culture"))
 					{
-						As2Helper.DefaultCulture = (string)inputProps.GetValue("culture");
+						LocalizationLookup.Culture = (string)inputProps.GetValue("culture");
 					}
 
 					// 自動送信URLの自動検出
@@ -77,12 +77,12 @@ namespace MelmeTro.As2connectorOps
 						string autoDetectAutomationUrl = (string)inputProps.GetValue("autodetectautomationurl");
 
 						// 指定がtrueの場合は、URLを自動検出する
-						if (!FileHelper.IsEmpty(autoDetectAutomationUrl) && autoDetectAutomationUrl.ToLower(CultureInfo.InvariantCulture).Equals("true"))
+						if (!StringHelper.IsEmpty(autoDetectAutomationUrl) && autoDetectAutomationUrl.ToLower(CultureInfo.InvariantCulture).Equals("true"))
 						{
 							try
 							{
-								string tmpUrl = As2Helper.GetRequestUrl(ctx, "~/as2connector/pub/heartbeat.rsb");
-								inputProps.SetValue("automatedsendurl", tmpUrl);
+								string tmpUrl = LocalizationLookup.GetHttpPathForVfsPath(ctx, "~/as2connector/pub/heartbeat.rsb");
+								inputProps.ReplaceValue("automatedsendurl", tmpUrl);
 							}
 							catch (Exception autoEx)
 							{
@@ -95,11 +95,11 @@ namespace MelmeTro.As2connectorOps
 					if (inputProps != null && inputProps.ContainsKey("localhost"))
 					{
 						string localhost = (string)inputProps.GetValue("localhost");
-						if (!FileHelper.IsEmpty(localhost))
+						if (!StringHelper.IsEmpty(localhost))
 						{
 							try
 							{
-								inputProps.SetValue("localhost", localhost);
+								inputProps.ReplaceValue("localhost", localhost);
 							}
 							catch (Exception autoEx)
 							{
@@ -114,11 +114,11 @@ namespace MelmeTro.As2connectorOps
 					if (inputProps != null && inputProps.ContainsKey("logdebug"))
 					{
 						string logdebug = (string)inputProps.GetValue("logdebug");
-						if (!FileHelper.IsEmpty(logdebug))
+						if (!StringHelper.IsEmpty(logdebug))
 						{
 							try
 							{
-								inputProps.SetValue("logdebug", logdebug);
+								inputProps.ReplaceValue("logdebug", logdebug);
 							}
 							catch (Exception autoEx)
 							{
@@ -129,11 +129,11 @@ namespace MelmeTro.As2connectorOps
 					if (inputProps != null && inputProps.ContainsKey("maxfilesperpartnerperthread"))
 					{
 						string maxfilesperpartnerperthread = (string)inputProps.GetValue("maxfilesperpartnerperthread");
-						if (!FileHelper.IsEmpty(maxfilesperpartnerperthread))
+						if (!StringHelper.IsEmpty(maxfilesperpartnerperthread))
 						{
 							try
 							{
-								inputProps.SetValue("maxfilesperpartnerperthread", maxfilesperpartnerperthread);
+								inputProps.ReplaceValue("maxfilesperpartnerperthread", maxfilesperpartnerperthread);
 							}
 							catch (Exception autoEx)
 							{
@@ -144,11 +144,11 @@ namespace MelmeTro.As2connectorOps
 					if (inputProps != null && inputProps.ContainsKey("maxconcurrentthreads"))
 					{
 						string maxconcurrentthreads = (string)inputProps.GetValue("maxconcurrentthreads");
-						if (!FileHelper.IsEmpty(maxconcurrentthreads))
+						if (!StringHelper.IsEmpty(maxconcurrentthreads))
 						{
 							try
 							{
-								inputProps.SetValue("maxconcurrentthreads", maxconcurrentthreads);
+								inputProps.ReplaceValue("maxconcurrentthreads", maxconcurrentthreads);
 							}
 							catch (Exception autoEx)
 							{
@@ -160,42 +160,42 @@ namespace MelmeTro.As2connectorOps
 					// 指定がある場合は、自動送信URLを書き換える
 					if (inputProps != null && inputProps.ContainsKey("automatedsendurl"))
 					{
-						As2Helper.OptionalValue = (string)inputProps.GetValue("automatedsendurl");
+						LocalizationLookup.AutomatedSendUrl = (string)inputProps.GetValue("automatedsendurl");
 					}
 
 					// LocalSettings.xmlの更新
-					if (inputProps != null && inputProps.GetCount() > 0)
+					if (inputProps != null && inputProps.GetSize() > 0)
 					{
-						TextBuilder writer = new TextBuilder();
-						writer.AppendString("<LocalSettings>").AppendString(FileHelper.NewLine);
-						ItemReader lst = currentSettings.GetKeyList();
+						System.Text.StringBuilder writer = new System.Text.StringBuilder();
+						writer.Append("<LocalSettings>").Append(StringHelper.NewLine);
+						ItemEnumerator lst = currentSettings.GetKeyEnumerator();
 						while (lst.HasNext())
 						{
-							string key = (string)lst.ReadNext();
+							string key = (string)lst.NextItem();
 							string upQuote = (string)currentSettings.GetValue(key);
 							if (inputProps != null && inputProps.ContainsKey(key.ToLower(CultureInfo.InvariantCulture)))
 							{
 								upQuote = (string)inputProps.GetValue(key.ToLower(CultureInfo.InvariantCulture));
 								inputProps.RemoveValue(key.ToLower(CultureInfo.InvariantCulture));
 							}
-							if (!FileHelper.IsEmpty(upQuote))
-								writer.AppendString("  ").AppendString(As2Helper.BuildXmlElement(key, upQuote));
+							if (!StringHelper.IsEmpty(upQuote))
+								writer.Append("  ").Append(LocalizationLookup.MakeXmlElement(key, upQuote));
 						}
 
 						if (inputProps != null)
 						{
-							lst = inputProps.GetKeyList();
+							lst = inputProps.GetKeyEnumerator();
 							while (lst.HasNext())
 							{
-								string key = (string)lst.ReadNext();
+								string key = (string)lst.NextItem();
 								string upQuote = (string)inputProps.GetValue(key);
-								if (!FileHelper.IsEmpty(upQuote))
-									writer.AppendString("  ").AppendString(As2Helper.BuildXmlElement(key, upQuote));
+								if (!StringHelper.IsEmpty(upQuote))
+									writer.Append("  ").Append(LocalizationLookup.MakeXmlElement(key, upQuote));
 							}
 						}
-						writer.AppendString("</LocalSettings>").AppendString(FileHelper.NewLine);
+						writer.Append("</LocalSettings>").Append(StringHelper.NewLine);
 
-						As2Helper.WriteAsciiFile(ctx, path, writer.ToString(), false);
+						LocalizationLookup.WriteAllText(ctx, path, writer.ToString(), false);
 
 						ctx.GetOutputItem().ClearAttrs("*");			// Because the value of inputProps is set in outputItem, it will release it once.
 						Push(ctx, path);							// It checks the local setting again and updates it.
@@ -204,25 +204,25 @@ namespace MelmeTro.As2connectorOps
 				catch (Exception ex2)
 				{
 					ex = ex2;
-					throw Util.CreateException("GetLocalSettings", FileHelper.GetErrorMessage(ex));
+					throw Util.CreateException("GetLocalSettings", StringHelper.ExceptionMessage(ex));
 				}
 			}
 			finally
 			{
-				ctx.SetOutput("errorcode", FileHelper.FormatInt(errorCode[0]));
+				ctx.SetOutput("errorcode", StringHelper.IntToString(errorCode[0]));
 				ctx.SetOutput("errormessage", errorMessage[0]);
 				ctx.PushItem();
 			}
 		}
 
-		ObjectHashtable Push(RSBContext ctx, string path)
+		PropertyTable Push(RSBContext ctx, string path)
 		{
-			XmlParser2 xml = new XmlParser2();
-			xml.ParseDocument(ctx, path);
+			XmlDocumentParser xml = new XmlDocumentParser();
+			xml.Parse(ctx, path);
 
-			ObjectHashtable parent = new ObjectHashtable();
+			PropertyTable parent = new PropertyTable();
 
-			string[] names = xml.SelectValues(RootXPath, 1);
+			string[] names = xml.SelectPaths(RootXPath, 1);
 			if (names != null)
 			{
 				for (int nameix = 0; nameix < names.Length; ++nameix)
@@ -235,15 +235,15 @@ namespace MelmeTro.As2connectorOps
 					if (name.ToLower(CultureInfo.InvariantCulture).Equals("tasks"))
 					{
 
-						string text = FileHelper.Decode(FileHelper.ReadFile(ctx, path));
-						NamespaceReader xmlPath = new NamespaceReader(ctx, text);
-						parent.SetValue("Tasks", xmlPath.ReadJoinedValues(TaskXPath));
+						string text = StringHelper.ReadAllText(path);
+						XPathResolver xmlPath = new XPathResolver(ctx, text);
+						parent.ReplaceValue("Tasks", xmlPath.JoinValues(TaskXPath));
 
 						continue;
 					}
-					xml.LoadXml("/LocalSettings/" + name);
-					parent.SetValue(name.ToLower(CultureInfo.InvariantCulture), xml.GetRawValue());
-					ctx.SetOutput(name, xml.GetRawValue());
+					xml.ParseAll("/LocalSettings/" + name);
+					parent.ReplaceValue(name.ToLower(CultureInfo.InvariantCulture), xml.GetDocumentValue());
+					ctx.SetOutput(name, xml.GetDocumentValue());
 				}
 			}
 

@@ -11,13 +11,13 @@ namespace MelmeTro.As2connectorOps
 		}
 
 		public void Exec(RSBContext ctx) {
-			LicenseValidator.CheckLicense(ctx);
+			MelmeTro.PortOps.GetLicenseInfo.Run(ctx);
 
 			string url = ctx.GetInput("url");
-			if (!FileHelper.IsEmpty(url)) {
+			if (!SFTPConnector10U.StringHelper.IsEmpty(url)) {
 				try {
-					LocalSettingsFeed settings = new LocalSettingsFeed(ctx);
-					As2Helper.SetSslUrl(url, settings.AutomationCertPath());
+					SFTPConnector10U.LocalSettingsFeed settings = new SFTPConnector10U.LocalSettingsFeed(ctx);
+					SFTPConnector10U.LocalizationLookup.TestSendUrl(url, settings.AutomationCert());
 				}
 				catch (Exception thr) {
 					throw new TaskException(thr);
