@@ -8,7 +8,7 @@ using MelmeTro;
 namespace SqliteOpsx
 {		
 // ------------------------------------------------
-//	ErrorFactory2
+//	ErrorFactory
 // ------------------------------------------------
 	/// <summary>
 	/// Static class containing utility functions for sqlite operations.

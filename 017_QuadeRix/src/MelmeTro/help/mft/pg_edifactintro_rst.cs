@@ -1,8 +1,7 @@
 namespace MelmeTro.help.mft
 {
 	/// <summary>
-	/// The first commit names this help page only for the RSA key values that CustomRsaProvider
-	/// keeps in it; the page itself is not among its files.
+	/// Holds the RSA key values that CustomRsaProvider keeps in this help page's class.
 	/// </summary>
 	internal sealed partial class pg_edifactintro_rst
 	{
