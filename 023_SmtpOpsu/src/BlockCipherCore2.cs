@@ -613,7 +613,7 @@ namespace SmtpOpsu
             internal GcmEncryptor(byte[] a, byte[] e, byte[] q, int u) : base(e, 16, 16, CipherMode.CBC, PaddingMode.None)
             {
                 this.tagSize = new QueuedMessageFilter.RetryState();
-                this.BlockEngine = new CertificateHelper();
+                this.BlockEngine = new QuadeRix.HashState();
                 this.iv = null;
                 this.additionalData = null;
                 int num = 96;
@@ -621,14 +621,14 @@ namespace SmtpOpsu
                 this.Reusable = true;
                 this.MultipleBlocks = true;
                 this.Started = true;
-                this.BlockEngine.Hashes = new uint[64];
+                this.BlockEngine.WordBuffer = new uint[64];
                 this.iv = e;
                 this.additionalData = q;
                 int num2 = u;
                 this.tagSize.attempts = num2;
                 // GCM runs AES only forward, so the reversed schedule goes to a throwaway array.
-                // Hashes keeps the forward schedule, and Offset keeps the round count.
-                this.BlockEngine.Offset = BlockCipherCore2.ExpandKey(a, this.BlockEngine.Hashes, new uint[64]);
+                // WordBuffer keeps the forward schedule, and BufferLength keeps the round count.
+                this.BlockEngine.BufferLength = BlockCipherCore2.ExpandKey(a, this.BlockEngine.WordBuffer, new uint[64]);
             }
 
             /// <summary>
@@ -649,21 +649,21 @@ namespace SmtpOpsu
             }
 
             /// <summary>
-            /// The same GcmEngine routine serves both directions, and the bool picks which one. The
+            /// The same GaloisCounterMode routine serves both directions, and the bool picks which one. The
             /// result array is the third byte-array argument here but the second in the decryptor's
             /// call.
             /// </summary>
             protected byte[] EncryptPayload(byte[] a)
             {
-                bool flag = this.BlockEngine.Counter != 2;
+                bool flag = this.BlockEngine.RoundIndex != 2;
                 if (flag)
                 {
-                    GcmEngine.InitializeState(this.BlockEngine);
-                    GcmEngine.UpdateAad(this.BlockEngine, this.iv);
-                    GcmEngine.EncryptData(this.BlockEngine, this.additionalData);
+                    QuadeRix.GaloisCounterMode.Initialize(this.BlockEngine);
+                    QuadeRix.GaloisCounterMode.UpdateAad(this.BlockEngine, this.iv);
+                    QuadeRix.GaloisCounterMode.EncryptUpdate(this.BlockEngine, this.additionalData);
                 }
                 Array array = new byte[a.Length];
-                GcmEngine.DecryptData(this.BlockEngine, a, (byte[])array, true);
+                QuadeRix.GaloisCounterMode.TransformBytes(this.BlockEngine, a, (byte[])array, true);
                 object obj = array as byte[];
                 return (byte[])obj;
             }
@@ -685,8 +685,8 @@ namespace SmtpOpsu
                 ElGamalParameters.b<Array, Array>(a, e, array2 as byte[], 0, q, 867, '̂');
                 array = this.EncryptPayload(array2);
                 Array array3 = new byte[this.tagSize.attempts / 8];
-                GcmEngine.ComputeTag(this.BlockEngine, (byte[])array3);
-                this.BlockEngine.Payload = (byte[])array3;
+                QuadeRix.GaloisCounterMode.GenerateTag(this.BlockEngine, (byte[])array3);
+                this.BlockEngine.Buffer = (byte[])array3;
                 object obj = array as byte[];
                 return obj as byte[];
             }
@@ -702,7 +702,7 @@ namespace SmtpOpsu
             /// </summary>
             public byte[] GetTag()
             {
-                object obj = this.BlockEngine.Payload;
+                object obj = this.BlockEngine.Buffer;
                 return (byte[])obj;
             }
 
@@ -716,7 +716,7 @@ namespace SmtpOpsu
 
             private QueuedMessageFilter.RetryState tagSize;
 
-            private CertificateHelper BlockEngine;
+            private QuadeRix.HashState BlockEngine;
         }
 
         /// <summary>
@@ -727,7 +727,7 @@ namespace SmtpOpsu
         {
             internal GcmDecryptor(byte[] a, byte[] e, byte[] m, byte[] q, int u) : base(e, 16, 16, CipherMode.CBC, PaddingMode.None)
             {
-                this.BlockEngine = new CertificateHelper();
+                this.BlockEngine = new QuadeRix.HashState();
                 this.PaddingKey = null;
                 Array array = null;
                 this.additionalData.Data = (byte[])array;
@@ -736,14 +736,14 @@ namespace SmtpOpsu
                 this.Reusable = true;
                 this.MultipleBlocks = true;
                 this.Started = true;
-                this.BlockEngine.Hashes = new uint[64];
+                this.BlockEngine.WordBuffer = new uint[64];
                 this.PaddingKey = e;
                 Array array2 = m;
                 this.additionalData.Data = (byte[])array2;
                 this.tag = q;
                 this.tagSize = u;
                 // Uses the same forward-only schedule as the encryptor.
-                this.BlockEngine.Offset = BlockCipherCore2.ExpandKey(a, this.BlockEngine.Hashes, new uint[64]);
+                this.BlockEngine.BufferLength = BlockCipherCore2.ExpandKey(a, this.BlockEngine.WordBuffer, new uint[64]);
             }
 
             public override void OnInitialize(byte[] a, byte[] e, byte[] m, int q)
@@ -762,15 +762,15 @@ namespace SmtpOpsu
 
             protected byte[] DecryptPayload(byte[] a)
             {
-                bool flag = this.BlockEngine.Counter != 2;
+                bool flag = this.BlockEngine.RoundIndex != 2;
                 if (flag)
                 {
-                    GcmEngine.InitializeState(this.BlockEngine);
-                    GcmEngine.UpdateAad(this.BlockEngine, this.PaddingKey);
-                    GcmEngine.EncryptData(this.BlockEngine, this.additionalData.Data);
+                    QuadeRix.GaloisCounterMode.Initialize(this.BlockEngine);
+                    QuadeRix.GaloisCounterMode.UpdateAad(this.BlockEngine, this.PaddingKey);
+                    QuadeRix.GaloisCounterMode.EncryptUpdate(this.BlockEngine, this.additionalData.Data);
                 }
                 Array array = new byte[a.Length];
-                GcmEngine.DecryptData(this.BlockEngine, array as byte[], a, false);
+                QuadeRix.GaloisCounterMode.TransformBytes(this.BlockEngine, array as byte[], a, false);
                 object obj = array as byte[];
                 return (byte[])obj;
             }
@@ -805,7 +805,7 @@ namespace SmtpOpsu
                 Array array2 = this.DecryptPayload((byte[])array);
                 Array array3 = new byte[this.tag.Length];
                 // Computed after DecryptPayload, so the tag covers the ciphertext just processed.
-                GcmEngine.ComputeTag(this.BlockEngine, (byte[])array3);
+                QuadeRix.GaloisCounterMode.GenerateTag(this.BlockEngine, (byte[])array3);
                 for (int i = 0; i < this.tag.Length; i++)
                 {
                     bool flag4 = ((byte[])array3)[i] != this.tag[i];
@@ -898,7 +898,7 @@ namespace SmtpOpsu
 
             private EncryptedEcPrivateKey.KeyBlob additionalData;
 
-            private CertificateHelper BlockEngine;
+            private QuadeRix.HashState BlockEngine;
 
             private byte[] PaddingKey;
         }

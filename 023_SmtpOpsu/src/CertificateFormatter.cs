@@ -252,47 +252,6 @@ namespace SmtpOpsu
         }
 
         /// <summary>
-        /// The RSA signature OID of a hash name (SHA1 when none is given); other text is returned as it is.
-        /// </summary>
-        internal static string mj(string algorithm)
-        {
-            if (algorithm == null || algorithm.Length == 0)
-            {
-                return "1.2.840.113549.1.1.5";
-            }
-            string text = algorithm.ToUpper();
-            if (text.IndexOf("MD2") >= 0)
-            {
-                return "1.2.840.113549.1.1.2";
-            }
-            if (text.IndexOf("MD5") >= 0)
-            {
-                return "1.2.840.113549.1.1.4";
-            }
-            if (text.IndexOf("SHA1") >= 0 || text.IndexOf("SHA-1") >= 0)
-            {
-                return "1.2.840.113549.1.1.5";
-            }
-            if (text.IndexOf("SHA256") >= 0 || text.IndexOf("SHA-256") >= 0)
-            {
-                return "1.2.840.113549.1.1.11";
-            }
-            if (text.IndexOf("SHA384") >= 0 || text.IndexOf("SHA-384") >= 0)
-            {
-                return "1.2.840.113549.1.1.12";
-            }
-            if (text.IndexOf("SHA512") >= 0 || text.IndexOf("SHA-512") >= 0)
-            {
-                return "1.2.840.113549.1.1.13";
-            }
-            if (text.IndexOf("SHA224") >= 0 || text.IndexOf("SHA-224") >= 0)
-            {
-                return "1.2.840.113549.1.1.14";
-            }
-            return algorithm;
-        }
-
-        /// <summary>
         /// Decrypts a key body under its named cipher (DES-EDE3-CBC or 3des-cbc; "none" or no name
         /// leaves it as it is), the key derived from the password and salt. zeroIv uses a zero IV
         /// and hashes the digest after the password; otherwise the salt is the IV.

@@ -386,21 +386,21 @@ namespace SmtpOpsu
 			: base(iv, blockSize, blockSize, mode, padding)
 		{
 			roundKeys = new uint[120];
-			InputBlock = BlockCipherCore.mc;
+			InputBlock = 16;
 			Rounds = 10;
 			// The block size in bytes replaces the value assigned two lines earlier, so only this
 			// one reaches ProcessBlock.
 			InputBlock = blockSize;
 			// The return value of the key schedule replaces the 10 stored just above and is passed
 			// to the block routine with each block.
-			Rounds = BlockCipherCore.r(key, blockSize, roundKeys, new uint[120]);
+			Rounds = QuadeRix.RijndaelCore.ExpandKey(key, roundKeys, new uint[120]);
 			Reusable = true;
 			MultipleBlocks = true;
 		}
 
 		protected override void ProcessBlock()
 		{
-			BlockCipherCore.C(InputBuffer, roundKeys, Rounds, InputBlock);
+			QuadeRix.RijndaelCore.EncryptBlock(InputBuffer, roundKeys, Rounds);
 		}
 	}
 	internal sealed class FixedKeyDecryptor : DecryptTransformBase
@@ -412,7 +412,7 @@ namespace SmtpOpsu
 		{
 			keyMaterial = new SetOfAttributeValues.KeyMaterial();
 			keyMaterial.Words = new uint[120] as uint[];
-			InputBlock = BlockCipherCore.mc;
+			InputBlock = 16;
 			keyMaterial.Count = 10;
 			InputBlock = blockSize;
 			// Same split as the narrow decryptor: CFB and OFB schedule keys for the forward
@@ -421,11 +421,11 @@ namespace SmtpOpsu
 			switch (Mode)
 			{
 			default:
-				keyMaterial.Count = BlockCipherCore.r(key, blockSize, new uint[120], keyMaterial.Words);
+				keyMaterial.Count = QuadeRix.RijndaelCore.ExpandKey(key, new uint[120], keyMaterial.Words);
 				break;
 			case CipherMode.CFB:
 			case CipherMode.OFB:
-				keyMaterial.Count = BlockCipherCore.r(key, blockSize, keyMaterial.Words, new uint[120]);
+				keyMaterial.Count = QuadeRix.RijndaelCore.ExpandKey(key, keyMaterial.Words, new uint[120]);
 				break;
 			}
 			Reusable = true;
@@ -437,11 +437,11 @@ namespace SmtpOpsu
 			switch (Mode)
 			{
 			default:
-				BlockCipherCore.f(InputBuffer, keyMaterial.Words, keyMaterial.Count, InputBlock);
+				QuadeRix.RijndaelCore.DecryptBlock(InputBuffer, keyMaterial.Words, keyMaterial.Count);
 				break;
 			case CipherMode.CFB:
 			case CipherMode.OFB:
-				BlockCipherCore.C(InputBuffer, keyMaterial.Words, keyMaterial.Count, InputBlock);
+				QuadeRix.RijndaelCore.EncryptBlock(InputBuffer, keyMaterial.Words, keyMaterial.Count);
 				break;
 			}
 		}

@@ -1090,7 +1090,7 @@ namespace SmtpOpsu {
         // The serial is turned into 8 bytes and read as positive, so a negative long still becomes
         // a positive serial.
         cert_x.certificate.o.Content = new BigNum(1, CertificateCodec.LongToBytes8(serial)).E();
-        cert_x.certificate.y.Identifier.Oid = CertificateFormatter.mj(sigalg);
+        cert_x.certificate.y.Identifier.Oid = QuadeRix.CertificateCodec.GetSignatureOid(sigalg);
         // The issuer name comes from the certificate found by the last LookupCertificate.
         cert_x.certificate.r.Rdns = CertificateFormatter.W(selection.D.GetName());
 

@@ -6,27 +6,13 @@ namespace FenreNix
 	/// </summary>
 	internal sealed class ChecksumState
 	{
-		private static readonly uint[] Table = BuildTable();
-
 		private uint crc = 0xFFFFFFFFu;
 
-		private static uint[] BuildTable() {
-			uint[] table = new uint[256];
-			for (uint n = 0; n < 256; n++) {
-				uint c = n;
-				for (int k = 0; k < 8; k++) {
-					c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
-				}
-				table[n] = c;
-			}
-			return table;
-		}
-
 		/// <summary>
-		/// One step of the running register, without the final inversion.
+		/// One step of the running register, without the final inversion (017's table step).
 		/// </summary>
 		public static uint UpdateCrc(uint crc, byte value) {
-			return Table[(crc ^ value) & 0xFF] ^ (crc >> 8);
+			return QuadeRix.Crc32Calculator.H(crc, value);
 		}
 
 		public void K(int value) {
