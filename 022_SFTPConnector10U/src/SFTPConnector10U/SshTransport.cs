@@ -2,32 +2,35 @@ using System;
 using System.Collections;
 using System.Net.Sockets;
 using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 
-namespace SFTPConnector10U
+namespace QuadeRix
 {
-    internal abstract class SshTransport : FirewallSocketClient
+    internal abstract class SshTransport : ProxyClient
     {
         private static byte[] zlibHeader = new byte[] { 120, 156 };
 
-        private static ParseDate versionPattern = new ParseDate("SSH-(1.99|2.0)-(.*)", 4);
+        private static Regex versionPattern = new Regex("SSH-(1.99|2.0)-(.*)");
 
         protected internal bool FailOnBadVersion;
 
         protected internal string RemoteVersion;
 
-        protected internal string KeyExchangeAlgorithm;
+        protected internal string KexAlgorithm;
 
-        protected internal string HostKeyAlgorithm;
+        protected internal string ServerHostKeyAlgorithm;
 
-        protected internal Hashtable Channels;
+        protected internal Hashtable channels;
 
         protected internal int LastChannelId;
 
         private int maxPacketSize;
 
-        protected internal int KexState;
+        protected internal int sessionState;
 
-        protected internal bool SendLocalKeysAfterRemoteKeys;
+        protected internal bool SendLocalKeysAfterRemote;
 
         protected internal bool KexGuessWrong;
 
@@ -47,17 +50,17 @@ namespace SFTPConnector10U
 
         protected internal BigNumber DhGenerator;
 
-        protected internal BigNumber ClientPublicValue;
+        protected internal BigNumber DhLocalPublic;
 
-        protected internal BigNumber SharedSecret;
+        protected internal BigNumber DhPeerPublic;
 
-        protected internal BigNumber ServerPublicValue;
+        protected internal BigNumber clientKexValue;
 
-        protected internal BigNumber ExchangeValue;
+        protected internal BigNumber serverKexValue;
 
         protected internal BigNumber PrimeSpare;
 
-        protected internal int GroupIndex;
+        protected internal int WindowSizeSeed;
 
         protected internal int MinWindowSize;
 
@@ -65,51 +68,51 @@ namespace SFTPConnector10U
 
         protected internal bool UseCompression;
 
-        protected internal HashAlgorithm ExchangeHashAlgorithm;
+        protected internal HashAlgorithm exchangeHasher;
 
         protected internal byte[] ExchangeHash;
 
         protected internal byte[] SessionId2;
 
-        protected internal string LocalVersion;
+        protected internal string localVersionString;
 
-        protected internal string PeerVersion;
+        protected internal string remoteVersionString;
 
-        protected internal byte[] ClientKexInitPayload;
+        protected internal byte[] clientKexInit;
 
-        protected internal byte[] ServerKexInitPayload;
+        protected internal byte[] serverKexInit;
 
         protected internal byte[] ServerHostKeyBlob;
 
         protected internal bool ReceiveGuard;
 
-        protected internal string ClientCipher;
+        protected internal string clientCipherName;
 
-        protected internal byte[] EncryptionKeyClientToServer;
+        protected internal byte[] clientCipherKeyIv;
 
-        protected internal byte[] IvClientToServer;
+        protected internal byte[] clientCipherKey;
 
-        protected internal string ClientMac;
+        protected internal string clientMacName;
 
-        protected internal byte[] MacKeyClientToServer;
+        protected internal byte[] clientMacKey;
 
         protected internal byte[] InboundIv;
 
         protected internal byte[] OutboundIv;
 
-        public string ClientCompression;
+        public string clientCompressionName;
 
-        protected internal string ServerCipher;
+        protected internal string serverCipherName;
 
-        protected internal byte[] EncryptionKeyServerToClient;
+        protected internal byte[] serverCipherKeyIv;
 
-        protected internal byte[] IvServerToClient;
+        protected internal byte[] serverCipherKey;
 
-        protected internal string ServerMac;
+        protected internal string serverMacName;
 
-        protected internal byte[] MacKeyServerToClient;
+        protected internal byte[] serverMacKey;
 
-        public string ServerCompression;
+        public string serverCompressionName;
 
         private ICryptoTransform outboundTransform;
 
@@ -131,7 +134,7 @@ namespace SFTPConnector10U
 
         private byte[] compressBuffer;
 
-        private Inflater inflater;
+        private DecoderBase inflater;
 
         private bool inflaterHeaderRead;
 
@@ -141,9 +144,43 @@ namespace SFTPConnector10U
 
         protected internal bool Rekeying;
 
-        private SftpConnection.ConnectionOptions options;
+        private SFTPConnector10U.SftpConnection.ConnectionOptions options;
 
-        internal Certificate HostKey2;
+
+
+
+
+
+
+
+
+
+
+
+
+
+
+        protected internal int MaxWindowSize;
+
+        protected internal bool LogPacketBytes;
+
+        protected internal bool IgnoreInvalidPackets;
+
+        protected internal int InBlockSize;
+
+        protected internal int OutMacLength;
+
+        protected internal KeyedHashAlgorithm InboundMac;
+
+        protected internal int InMacIndex;
+
+        protected internal int IsRunning;
+
+        protected internal DeflateEncoder Listener;
+
+        protected internal string Name;
+
+        internal CertificateRecord HostKey2;
 
         internal string Identity;
 
@@ -151,39 +188,41 @@ namespace SFTPConnector10U
 
         internal string ClientIdentity;
 
-        public abstract void SetSharedSecret(BigNumber value);
+        public abstract void SendDhInit(BigNumber value);
 
-        public abstract void SetExchangeValue(BigNumber value);
+        public abstract void SendDhReply(BigNumber value);
 
-        public abstract void SetLocalVersion(string version);
+        public abstract void SendLocalVersion(string version);
 
-        public abstract void NotifyRemoteVersion(string version);
+        public abstract void ReceiveRemoteVersion(string version);
 
-        public abstract void SetSessionId(byte[] data);
+        public abstract void SetExchangeHash(byte[] data);
 
-        public abstract void SetServerKeyBlob(byte[] data);
+        public abstract void SetServerKexInit(byte[] data);
 
-        public abstract void ResetHashState();
+        public abstract void ResetExchangeState();
 
-        protected internal abstract void SendKeyExchangeComplete();
+        protected internal abstract void OnNewKeysSent();
 
-        protected internal abstract void ActivateNewKeys();
+        protected internal abstract void OnKeysActivated();
 
         protected internal abstract string NegotiateAlgorithm(string[] local, string[] remote);
 
-        protected internal abstract void OnChannelClosed(SftpChannel channel);
+        protected internal abstract void OnChannelClosed(SshChannel channel);
 
-        protected internal abstract void OnChannelRequest(SftpChannel channel, PacketBuffer packet);
+        protected internal abstract void OnChannelData(SshChannel channel, PacketBuffer2 packet);
 
-        protected internal abstract void RaiseChannelOpening(string channelId, string channelType, byte[] extraData, bool[] accepted);
+        protected internal abstract void OnChannelOpenRequest(string channelId, string channelType, byte[] extraData, bool[] accepted);
 
-        protected internal abstract void OnChannelOpened(SftpChannel channel);
+        protected internal abstract void OnChannelOpened(SshChannel channel);
 
-        protected internal abstract void HandleChannelRequest(SftpChannel channel, string requestName, PacketBuffer packet, bool[] handled);
+        protected internal abstract void OnChannelRequest(SshChannel channel, string requestName, PacketBuffer2 packet, bool[] handled);
 
-        protected internal abstract void HandleChannelExit(SftpChannel channel, string requestName, PacketBuffer packet);
+        protected internal abstract void OnChannelRequestReply(SshChannel channel, string requestName, PacketBuffer2 packet);
 
         protected internal abstract void LogMessage(string message);
+
+        public abstract string ReadVersionLine();
 
         /// <summary>
         /// Tests to see if the given version string is valid.
@@ -195,18 +234,18 @@ namespace SFTPConnector10U
 
         public SshTransport(object owner, Socket socket, object context) : base(owner, socket, context)
         {
-            options = new SftpConnection.ConnectionOptions();
-            options.settings = new ObjectList();
+            options = new SFTPConnector10U.SftpConnection.ConnectionOptions();
+            options.settings = new ElementList();
             FailOnBadVersion = true;
             RemoteVersion = null;
-            KeyExchangeAlgorithm = "";
-            HostKeyAlgorithm = "";
-            Channels = new Hashtable();
+            KexAlgorithm = "";
+            ServerHostKeyAlgorithm = "";
+            channels = new Hashtable();
             LastChannelId = 0;
             MaxWindowSize = 1048576;
             maxPacketSize = 32768;
-            KexState = 0;
-            SendLocalKeysAfterRemoteKeys = false;
+            sessionState = 0;
+            SendLocalKeysAfterRemote = false;
             KexGuessWrong = false;
             options.timeout = 1073741824L;
             options.maxSize = 0L;
@@ -215,48 +254,48 @@ namespace SFTPConnector10U
             logDebug = false;
             puttyCompatible = true;
             openSshCompatible = true;
-            keyExchangeList = SshAlgorithms.KeyExchangeAlgorithms;
-            options.hostKeys = SshAlgorithms.HostKeyAlgorithms;
-            options.userKeys = SshAlgorithms.CipherAlgorithms;
-            macList = SshAlgorithms.MacAlgorithms;
-            compressionList = SshAlgorithms.CompressionAlgorithms;
+            keyExchangeList = SshAlgorithmNames.GetKeyExchangeAlgorithms();
+            options.hostKeys = SshAlgorithmNames.GetPublicKeyAlgorithms();
+            options.userKeys = SshAlgorithmNames.GetCipherAlgorithms();
+            macList = SshAlgorithmNames.GetMacAlgorithms();
+            compressionList = SshAlgorithmNames.GetCompressionAlgorithms();
             options.proxy = null;
             DhPrime = null;
             DhGenerator = null;
-            ClientPublicValue = null;
-            SharedSecret = null;
-            ServerPublicValue = null;
-            ExchangeValue = null;
+            DhLocalPublic = null;
+            DhPeerPublic = null;
+            clientKexValue = null;
+            serverKexValue = null;
             PrimeSpare = null;
-            GroupIndex = 0;
+            WindowSizeSeed = 0;
             MinWindowSize = 1024;
             MaxBufferSize = 8192;
             UseCompression = false;
-            ExchangeHashAlgorithm = null;
+            exchangeHasher = null;
             ExchangeHash = null;
             SessionId2 = null;
-            LocalVersion = "";
-            PeerVersion = "";
-            ClientKexInitPayload = null;
-            ServerKexInitPayload = null;
+            localVersionString = "";
+            remoteVersionString = "";
+            clientKexInit = null;
+            serverKexInit = null;
             ServerHostKeyBlob = null;
             options.isSecure = false;
             options.keepAlive = false;
             ReceiveGuard = false;
-            ClientCipher = null;
-            EncryptionKeyClientToServer = null;
-            IvClientToServer = null;
-            ClientMac = null;
-            MacKeyClientToServer = null;
+            clientCipherName = null;
+            clientCipherKeyIv = null;
+            clientCipherKey = null;
+            clientMacName = null;
+            clientMacKey = null;
             InboundIv = null;
             OutboundIv = null;
-            ClientCompression = null;
-            ServerCipher = null;
-            EncryptionKeyServerToClient = null;
-            IvServerToClient = null;
-            ServerMac = null;
-            MacKeyServerToClient = null;
-            ServerCompression = null;
+            clientCompressionName = null;
+            serverCipherName = null;
+            serverCipherKeyIv = null;
+            serverCipherKey = null;
+            serverMacName = null;
+            serverMacKey = null;
+            serverCompressionName = null;
             outboundTransform = null;
             outBlockSize = 0;
             inboundTransform = null;
@@ -270,28 +309,28 @@ namespace SFTPConnector10U
             InboundMac = null;
             OutMacLength = 0;
             inMacLength = 0;
-            inMac = SftpConnectionBase.EmptyBytes;
+            inMac = SessionBase.emptyBytes;
             InMacIndex = 0;
             outSequence = 0;
             inSequence = 0;
             Listener = null;
-            compressBuffer = SftpConnectionBase.EmptyBytes;
+            compressBuffer = SessionBase.emptyBytes;
             options.verbose = false;
             inflater = null;
-            options.salt = SftpConnectionBase.EmptyBytes;
+            options.salt = SessionBase.emptyBytes;
             inflaterHeaderRead = false;
             expectRawSignature = false;
             useBugCompatibleHmac = false;
             Rekeying = false;
             options.strictHostCheck = true;
             IgnoreInvalidPackets = false;
-            Transport.SetReady(true);
-            SetSynchronizeEvents(false);
-            SetMaxLineLength(65536);
-            SetBinaryMode(false);
+            SetReady(true);
+            SetAutoJapanese(false);
+            SetImportance(65536);
+            SetAcceptData(false);
             SetTcpNoDelay(true);
             SetTimeout(60);
-            InitializeSession();
+            OnInitialized();
         }
 
         public string Reset()
@@ -304,15 +343,15 @@ namespace SFTPConnector10U
         /// </summary>
         public string GetCompressionAlgorithms()
         {
-            return PemCodec.JoinStrings(",", compressionList);
+            return string.Join(",", compressionList);
         }
 
         /// <summary>
         /// Gets a string that names the supported encryption algorithms.
         /// </summary>
-        public string GetSynchronizeEvents()
+        public string GetClientEncryption()
         {
-            return PemCodec.JoinStrings(",", options.userKeys);
+            return string.Join(",", options.userKeys);
         }
 
         /// <summary>
@@ -320,7 +359,7 @@ namespace SFTPConnector10U
         /// </summary>
         public string GetKeyExchangeAlgorithms()
         {
-            return PemCodec.JoinStrings(",", keyExchangeList);
+            return string.Join(",", keyExchangeList);
         }
 
         /// <summary>
@@ -328,15 +367,23 @@ namespace SFTPConnector10U
         /// </summary>
         public string GetRecordFile()
         {
-            return PemCodec.JoinStrings(",", macList);
+            return string.Join(",", macList);
         }
+
+        // The algorithm lists under the names the SSH components' wrappers (SshSession,
+        // SshConnection, the SFTP clients) read and set them by: compression, key exchange, MAC.
+        public new string GetEncryptionType() { return GetCompressionAlgorithms(); }
+        public new string GetAttachments() { return GetKeyExchangeAlgorithms(); }
+        public new void StringToString(string value) { SetKeyExchangeAlgorithms(value); }
+        public new string GetTimeoutValue() { return GetRecordFile(); }
+        public void SetMacList(string value) { SetMacAlgorithms(value); }
 
         /// <summary>
         /// Gets a string that names the supported server key algorithms.
         /// </summary>
         public string GetHostKeyAlgorithms()
         {
-            return PemCodec.JoinStrings(",", options.hostKeys);
+            return string.Join(",", options.hostKeys);
         }
 
         public string GetRemoteVersion()
@@ -346,7 +393,7 @@ namespace SFTPConnector10U
 
         public Hashtable GetChannels()
         {
-            return Channels;
+            return channels;
         }
 
         public bool GetLogPackets()
@@ -354,74 +401,74 @@ namespace SFTPConnector10U
             return options.useCompression;
         }
 
-        public void SetIdentity(string value)
+        public void GetConfigValue(string value)
         {
-            SetRemoteHost(value);
+            SetHeaderText(value);
         }
 
-        public void SetBufferSize(int value)
+        public void SetIntSetting(int value)
         {
             SetRemotePort(value);
         }
 
-        public void SetCompressionAlgorithms(string value)
+        public void SetCompressionList(string value)
         {
-            SetCompressionList(PemCodec.SplitTextTrimmed(value, ",", true));
+            SetCompressionList(EncodingHelper.SplitTextSimple(value, ",", true));
         }
 
-        public void SetEncryptionAlgorithms(string value)
+        public void SetCulture(string value)
         {
-            SetEncryptionList(PemCodec.SplitTextTrimmed(value, ",", true));
+            SetEncryptionList(EncodingHelper.SplitTextSimple(value, ",", true));
         }
 
         public void SetKeyExchangeAlgorithms(string value)
         {
-            SetKeyExchangeList(PemCodec.SplitTextTrimmed(value, ",", true));
+            SetKeyExchangeList(EncodingHelper.SplitTextSimple(value, ",", true));
         }
 
         public void SetMacAlgorithms(string value)
         {
-            SetMacList(PemCodec.SplitTextTrimmed(value, ",", true));
+            SetMacList(EncodingHelper.SplitTextSimple(value, ",", true));
         }
 
         public void SetHostKeyAlgorithms(string value)
         {
-            SetHostKeyList(PemCodec.SplitTextTrimmed(value, ",", true));
+            SetHostKeyArray(EncodingHelper.SplitTextSimple(value, ",", true));
         }
 
         public void SetCompressionList(string[] values)
         {
-            compressionList = SshAlgorithms.FilterCompression(values);
+            compressionList = SshAlgorithmNames.FilterCompressionAlgorithms(values);
         }
 
         public void SetEncryptionList(string[] values)
         {
-            options.userKeys = SshAlgorithms.FilterCiphers(values);
+            options.userKeys = SshAlgorithmNames.FilterCipherAlgorithms(values);
         }
 
         public void SetKeyExchangeList(string[] values)
         {
-            keyExchangeList = SshAlgorithms.FilterKeyExchange(values);
+            keyExchangeList = SshAlgorithmNames.FilterKeyExchangeAlgorithms(values);
         }
 
         public void SetMacList(string[] values)
         {
-            macList = SshAlgorithms.FilterMacs(values);
+            macList = SshAlgorithmNames.FilterMacAlgorithms(values);
         }
 
-        public void SetHostKeyList(string[] values)
+        public void SetHostKeyArray(string[] values)
         {
-            options.hostKeys = SshAlgorithms.FilterHostKeys(values);
+            options.hostKeys = SshAlgorithmNames.FilterPublicKeyAlgorithms(values);
         }
 
         /// <summary>
-        /// Sets the RSA/DSA SSH Certificate.
+        /// Sets the RSA/DSA SSH CertificateRecord.
         /// </summary>
-        public void SetPrivateKey(Certificate certificate)
+        public void SetHostKey(CertificateRecord certificate)
         {
             if (!(certificate == null || certificate.HasPrivateKey()))
             {
-                throw new SftpException2(223, "SSHCert must have a private key.");
+                throw new ConnectionException(223, "SSHCert must have a private key.");
             }
             options.proxy = certificate;
         }
@@ -430,12 +477,12 @@ namespace SFTPConnector10U
         {
             if (!IsValidVersionString(value))
             {
-                throw new SftpException2(1002, "Unrecognized remote SSH version string format: " + value);
+                throw new ConnectionException(1002, "Unrecognized remote SSH version string format: " + value);
             }
             RemoteVersion = value;
         }
 
-        protected internal override string ApplyConfig(ConfigEntry entry)
+        protected internal override string ApplyConfigProperty(OptionSet entry)
         {
             if (entry.IsNamed("X"))
             {
@@ -495,15 +542,15 @@ namespace SFTPConnector10U
             }
             else if (entry.IsNamed("SSHKeyRenegotiate") && entry.IsQuery())
             {
-                PerformKeyExchange();
+                RunKeyExchange();
             }
             else if (entry.IsNamed("SSHEncryptionAlgorithms"))
             {
                 if (entry.IsQuery())
                 {
-                    return GetSynchronizeEvents();
+                    return GetClientEncryption();
                 }
-                SetEncryptionAlgorithms(entry.GetValue());
+                SetCulture(entry.GetValue());
             }
             else if (entry.IsNamed("SSHMacAlgorithms"))
             {
@@ -519,7 +566,7 @@ namespace SFTPConnector10U
                 {
                     return GetCompressionAlgorithms();
                 }
-                SetCompressionAlgorithms(entry.GetValue());
+                SetCompressionList(entry.GetValue());
             }
             else if (entry.IsNamed("SSHKeyExchangeAlgorithms"))
             {
@@ -595,7 +642,7 @@ namespace SFTPConnector10U
             }
             else if (entry.IsNamed("SSHHostIP") && entry.IsQuery())
             {
-                return GetCurrentStatus();
+                return GetRemoteAddress();
             }
             else if (entry.IsNamed("SendEOFBeforeCloseChannel"))
             {
@@ -615,7 +662,7 @@ namespace SFTPConnector10U
             }
             else
             {
-                return base.ApplyConfig(entry);
+                return base.ApplyConfigProperty(entry);
             }
             return "";
         }
@@ -623,58 +670,119 @@ namespace SFTPConnector10U
         /// <summary>
         ///  Converts bytes to a string.
         /// </summary>
-        public string BytesToString(byte[] data)
+        public string ToHex(byte[] data)
         {
-            return ChannelRequest.DecodeString(data);
+            return EncodingHelper.DecodeBytesToText(FileUtils.BytesToHex(data, true));
         }
 
         /// <summary>
         ///  Converts a string to bytes.
         /// </summary>
-        public byte[] StringToBytes(string text)
+        public byte[] FromHex(string text)
         {
-            return ChannelRequest.EncodeString(text);
+            return HexToBytes(text);
+        }
+
+        private static byte[] HexToBytes(string text)
+        {
+            byte[] data = new byte[text.Length / 2];
+            for (int i = 0; i < data.Length; i++)
+            {
+                data[i] = Convert.ToByte(text.Substring(i * 2, 2), 16);
+            }
+            return data;
+        }
+
+        public void SendData(string channelId, byte[] data)
+        {
+            SendChannelData(GetChannel(channelId), data, 0, data.Length);
+        }
+
+        protected internal void c(SshChannel channel, byte[] data)
+        {
+            SendChannelData(channel, data, 0, data.Length);
+        }
+
+        /// <summary>Sends the bytes on the channel with the given id.</summary>
+        public void A(string channelId, byte[] data)
+        {
+            SendChannelData(GetChannel(channelId), data, 0, data.Length);
+        }
+
+        protected internal void CloseChannelById(string channelId)
+        {
+            CloseChannel(GetChannel(channelId));
+        }
+
+        protected internal void q(SshChannel channel, byte[] data, int offset, int count)
+        {
+            SendChannelData(channel, data, offset, count);
+        }
+
+        public bool GetOpenSshCompatible()
+        {
+            return openSshCompatible;
+        }
+
+        protected internal new string[] GenerateKeyParameters()
+        {
+            return options.hostKeys;
+        }
+
+        public CertificateRecord GetHostKey()
+        {
+            return options.proxy;
+        }
+
+        public int ReadIntSetting()
+        {
+            return GetRemotePort();
+        }
+
+        protected internal SshChannel OpenDirectChannel(string host, int port, string originatorHost, int originatorPort)
+        {
+            return OpenChannelWithData("direct-tcpip", new object[] { host, port, originatorHost, originatorPort });
         }
 
         /// <summary>
         ///  Creates a new SSH packet of the given message type.
         /// </summary>
-        public static PacketBuffer CreateMessage(byte messageType)
+        public static PacketBuffer2 CreatePacket(byte messageType)
         {
-            PacketBuffer packet = new PacketBuffer();
-            packet.WriteUInt32(0);
-            packet.AppendByteInt(0);
-            packet.AppendByte(messageType);
+            PacketBuffer2 packet = new PacketBuffer2();
+            packet.WriteInt32(0);
+            packet.WriteByte(0);
+            packet.PutByte(messageType);
             return packet;
         }
 
-        protected internal virtual void InitializeSession()
+        protected internal virtual void OnInitialized()
         {
         }
 
-        protected internal void SendPacket(PacketBuffer packet)
+        protected internal void SendPacket(PacketBuffer2 packet)
         {
             WritePacket(packet, false);
         }
 
         protected internal virtual bool IsKexComplete()
         {
-            return KexState == 4;
+            return sessionState == 4;
         }
 
-        protected internal void WritePacket(PacketBuffer packet, bool keyExchange)
+        protected internal void WritePacket(PacketBuffer2 packet, bool keyExchange)
         {
-            lock (SyncRoot)
+            lock (syncObject)
             {
                 while (options.isSecure)
                 {
-                    UpdateRemainingTimeout();
+                    WaitRemaining();
                 }
                 if (!keyExchange)
                 {
                     while (!IsKexComplete())
                     {
-                        UpdateRemainingTimeout();
+                        WaitRemaining();
                     }
                 }
                 options.isSecure = true;
@@ -691,41 +799,41 @@ namespace SFTPConnector10U
                     int compressed = 0;
                     if (!options.verbose)
                     {
-                        NetworkHelpers.CopyArray(zlibHeader, 0, compressBuffer, 0, zlibHeader.Length);
+                        UtilityHelpers.CopyArray(zlibHeader, 0, compressBuffer, 0, zlibHeader.Length);
                         compressed += zlibHeader.Length;
                         options.verbose = true;
                     }
-                    Listener.SetInput(packet.GetRawBuffer(), 5, length - 5);
+                    Listener.SetInputRange(packet.GetRawBuffer(), 5, length - 5);
                     do
                     {
-                        Listener.SetFinishState();
-                        compressed += Listener.ProcessBlock(compressBuffer, compressed, compressBuffer.Length - compressed);
-                    } while (!Listener.IsIdle());
-                    compressed += Listener.ReadFinalBlock(compressBuffer, compressed, compressBuffer.Length - compressed);
+                        Listener.SetStateCompleted();
+                        compressed += Listener.ReadBytes(compressBuffer, compressed, compressBuffer.Length - compressed);
+                    } while (!Listener.IsInitial());
+                    compressed += Listener.ReadBytes(compressBuffer, compressed, compressBuffer.Length - compressed);
                     length = 5 + compressed;
                 }
-                total = PemCodec.RoundUpToMultiple(Math.Max(length + 4, 16), outBlockSize);
+                total = (Math.Max(length + 4, 16) + outBlockSize - 1) / outBlockSize * outBlockSize;
                 padding = total - length;
                 buffer = new byte[total + OutMacLength];
-                PemCodec.WriteBigEndian((long)(total - 4), buffer, 0, 4);
+                EncodingHelper.WriteBigEndian((long)(total - 4), buffer, 0, 4);
                 buffer[4] = (byte)padding;
                 if (Listener != null)
                 {
-                    NetworkHelpers.CopyArray(compressBuffer, 0, buffer, 5, length - 5);
+                    UtilityHelpers.CopyArray(compressBuffer, 0, buffer, 5, length - 5);
                 }
                 else
                 {
-                    packet.CopyTo(5, length - 5, buffer, 5);
+                    packet.CopyOut(5, length - 5, buffer, 5);
                 }
-                CryptoHelper.FillRandom(buffer, total - padding, padding);
+                CryptoHelper.FillRandomRange(buffer, total - padding, padding);
                 if (options.hashAlgorithm != null)
                 {
                     options.hashAlgorithm.Initialize();
-                    byte[] sequence = PemCodec.Int32ToBytes(outSequence);
+                    byte[] sequence = EncodingHelper.EncodeIntBytes(outSequence, 4);
                     options.hashAlgorithm.TransformBlock(sequence, 0, sequence.Length, sequence, 0);
                     options.hashAlgorithm.TransformBlock(buffer, 0, total, buffer, 0);
                     options.hashAlgorithm.TransformFinalBlock(new byte[0], 0, 0);
-                    NetworkHelpers.CopyArray(CryptoHelper.GetHash(options.hashAlgorithm), 0, buffer, total, OutMacLength);
+                    UtilityHelpers.CopyArray(CryptoHelper.GetHashValue(options.hashAlgorithm), 0, buffer, total, OutMacLength);
                 }
                 if (outboundTransform != null)
                 {
@@ -734,98 +842,98 @@ namespace SFTPConnector10U
             }
             catch (Exception ex)
             {
-                string message = "Error encrypting packet: " + SftpException2.GetErrorText(ex);
+                string message = "Error encrypting packet: " + ConnectionException.GetExceptionText(ex);
                 try
                 {
-                    Connect(false, false);
+                    ChangeConnection(false, false);
                 }
                 finally
                 {
-                    lock (SyncRoot)
+                    lock (syncObject)
                     {
                         options.isSecure = false;
-                        MimeTypeTable.PulseAll(SyncRoot);
+                        Monitor.PulseAll(syncObject);
                     }
                 }
-                throw new SftpException2(ex, 1014, message);
+                throw new ConnectionException(ex, 1014, message);
             }
-            lock (SyncRoot)
+            lock (syncObject)
             {
                 try
                 {
-                    SendBytes(buffer, 0, total + OutMacLength, 1);
+                    Send(buffer, 0, total + OutMacLength);
                 }
                 catch (Exception ex)
                 {
                     try
                     {
-                        Connect(false, false);
+                        ChangeConnection(false, false);
                     }
                     finally
                     {
                         options.isSecure = false;
                     }
-                    string message = "Error sending packet: " + SftpException2.GetErrorText(ex);
-                    throw new SftpException2(ex, 1000, message);
+                    string message = "Error options.isSecure packet: " + ConnectionException.GetExceptionText(ex);
+                    throw new ConnectionException(ex, 1000, message);
                 }
                 outSequence++;
                 options.isSecure = false;
-                if (KexState == 4)
+                if (sessionState == 4)
                 {
                     options.maxSize += total;
                 }
-                MimeTypeTable.PulseAll(SyncRoot);
+                Monitor.PulseAll(syncObject);
             }
         }
 
-        internal override void SignalInterrupt()
+        internal override void AbortInternal()
         {
             if (!IsConnected())
             {
                 return;
             }
-            lock (SyncRoot)
+            lock (syncObject)
             {
                 if (!ReceiveGuard)
                 {
                     ReceiveGuard = true;
                     while (options.isSecure || options.keepAlive)
                     {
-                        UpdateRemainingTimeout();
+                        WaitRemaining();
                     }
                 }
-                base.SignalInterrupt();
+                base.AbortInternal();
                 ReceiveGuard = false;
-                MimeTypeTable.PulseAll(SyncRoot);
+                Monitor.PulseAll(syncObject);
             }
         }
 
-        protected internal PacketBuffer ReceivePacket()
+        protected internal PacketBuffer2 ReceivePacket()
         {
-            lock (SyncRoot)
+            lock (syncObject)
             {
                 while (options.settings.GetCount() == 0)
                 {
-                    UpdateRemainingTimeout();
+                    WaitRemaining();
                     if (!IsConnected())
                     {
-                        throw new SftpException2(1001, "Encountered error while waiting for packet: remote end disconnected.");
+                        throw new ConnectionException(1001, "Encountered error while waiting for packet: remote end disconnected.");
                     }
                 }
                 try
                 {
-                    return (PacketBuffer)options.settings.GetItemAt(0);
+                    return (PacketBuffer2)options.settings[0];
                 }
                 finally
                 {
-                    options.settings.RemoveItemAt(0);
+                    options.settings.RemoveAt(0);
                 }
             }
         }
 
-        protected internal bool VerifySignature(Certificate certificate, string algorithm, byte[] signatureBlob, byte[] data)
+        protected internal bool VerifySignature(CertificateRecord certificate, string algorithm, byte[] signatureBlob, byte[] data)
         {
-            PacketBuffer reader = new PacketBuffer(signatureBlob);
+            PacketBuffer2 reader = new PacketBuffer2(signatureBlob);
             byte[] signature = null;
             if (expectRawSignature)
             {
@@ -833,10 +941,10 @@ namespace SFTPConnector10U
             }
             else
             {
-                string found = reader.ReadBigNumber();
+                string found = reader.ReadStringValue();
                 if (!(algorithm.Length <= 0 || string.Equals(algorithm, found)))
                 {
-                    throw new SftpException2(1010, string.Concat(new string[]
+                    throw new ConnectionException(1010, string.Concat(new string[]
                     {
                         "Cannot verify signature: found public key algorithm \"",
                         found,
@@ -845,101 +953,22 @@ namespace SFTPConnector10U
                         "\"."
                     }));
                 }
-                signature = reader.ReadLengthPrefixedBytes();
+                signature = reader.ReadFrame();
             }
             object parameters = GetKeyParameters(certificate, true);
-            return CryptoHelper.VerifySignature(parameters, signature, data, "SHA1");
+            return CryptoHelper.VerifyData(parameters, signature, data, "SHA1");
         }
 
-        private static byte[] ToUnsignedBytes(BigNumber value)
+        protected internal static object GetKeyParameters(CertificateRecord certificate, bool publicOnly)
         {
-            if (value == null)
+            if (certificate.GetKeyKind() == 1)
             {
-                return null;
-            }
-            byte[] bytes = value.ToByteArray();
-            if (bytes[0] == 0)
-            {
-                bytes = PemCodec.Slice(bytes, 1, bytes.Length - 1);
-            }
-            return bytes;
+                return CryptoKeyCodec.BuildRsaParameters(publicOnly ? null : (IRsaPrivateKeyParts)certificate.GetPrivateKey(), (IRsaPublicKeyParts)certificate.GetPublicKey());
+                }
+            return CryptoKeyCodec.BuildDsaParameters(publicOnly ? null : (IDsaPrivateKeyParts)certificate.GetPrivateKey(), (IDsaPublicKeyParts)certificate.GetPublicKey());
         }
 
-        protected internal static object GetKeyParameters(Certificate certificate, bool publicOnly)
-        {
-            if (certificate.GetKeyAlgorithmCode() == 1)
-            {
-                IChannelBase privateKey = null;
-                if (!publicOnly)
-                {
-                    privateKey = (IChannelBase)certificate.GetPrivateKeyInfo();
-                }
-                IChannelSource publicKey = (IChannelSource)certificate.GetPublicKeyInfo();
-                if (privateKey == null && publicKey == null)
-                {
-                    return null;
-                }
-                RSAParameters rsa = default(RSAParameters);
-                if (publicKey != null)
-                {
-                    rsa.Modulus = ToUnsignedBytes(publicKey.GetModulus());
-                    rsa.Exponent = ToUnsignedBytes(publicKey.GetSecond());
-                }
-                if (privateKey != null)
-                {
-                    rsa.Modulus = ToUnsignedBytes(privateKey.GetModulus());
-                    rsa.D = ToUnsignedBytes(privateKey.GetSecond());
-                    IChannelExtended fullKey = privateKey as IChannelExtended;
-                    if (fullKey != null)
-                    {
-                        rsa.Exponent = ToUnsignedBytes(fullKey.GetDp());
-                        rsa.P = ToUnsignedBytes(fullKey.GetDq());
-                        rsa.Q = ToUnsignedBytes(fullKey.GetQInverse());
-                        rsa.DP = ToUnsignedBytes(fullKey.GetD());
-                        rsa.DQ = ToUnsignedBytes(fullKey.GetP());
-                        rsa.InverseQ = ToUnsignedBytes(fullKey.GetQ());
-                    }
-                }
-                return rsa;
-            }
-            else
-            {
-                IChannelFactory privateKey = null;
-                if (!publicOnly)
-                {
-                    privateKey = (IChannelFactory)certificate.GetPrivateKeyInfo();
-                }
-                IChannelReader publicKey = (IChannelReader)certificate.GetPublicKeyInfo();
-                if (privateKey == null && publicKey == null)
-                {
-                    return null;
-                }
-                DSAParameters dsa = default(DSAParameters);
-                IStateActions parameters = null;
-                if (publicKey != null)
-                {
-                    dsa.Y = ToUnsignedBytes(publicKey.PublicValue());
-                    parameters = (IStateActions)publicKey.Parameters();
-                }
-                if (privateKey != null)
-                {
-                    dsa.X = ToUnsignedBytes(privateKey.PrivateValue());
-                    if (publicKey == null)
-                    {
-                        parameters = (IStateActions)privateKey.Parameters();
-                    }
-                }
-                if (parameters != null)
-                {
-                    dsa.P = ToUnsignedBytes(parameters.Prime());
-                    dsa.G = ToUnsignedBytes(parameters.Generator());
-                    dsa.Q = ToUnsignedBytes(parameters.SubPrime());
-                }
-                return dsa;
-            }
-        }
-
-        protected internal void SignData(PacketBuffer packet, byte[] data)
+        protected internal void SignData(PacketBuffer2 packet, byte[] data)
         {
             try
             {
@@ -948,12 +977,12 @@ namespace SFTPConnector10U
                 try
                 {
                     parameters = GetKeyParameters(options.proxy, false);
-                    signature = CryptoHelper.SignHash(parameters, data, "SHA1");
+                    signature = CryptoHelper.SignData(parameters, data, "SHA1");
                 }
-                catch (StringJoiner ex)
+                catch (CryptographicException ex)
                 {
-                    StringJoiner error = ex;
-                    if (SftpConnectionBase.UsePlatformSecurity)
+                    CryptographicException error = ex;
+                    if (SessionBase.usePlatformSecurity)
                     {
                         try
                         {
@@ -982,17 +1011,17 @@ namespace SFTPConnector10U
                 {
                     keyType = "ssh-dss";
                 }
-                packet.WriteUInt32(keyType.Length + signature.Length + 8);
+                packet.WriteInt32(keyType.Length + signature.Length + 8);
                 packet.WriteString(keyType);
-                packet.WriteBuffer(signature);
+                packet.WriteFrame(signature);
             }
             catch (CryptographicException ex)
             {
-                throw new SftpException2(1013, "Cannot sign data: " + SftpException2.GetErrorText(ex));
+                throw new ConnectionException(1013, "Cannot sign data: " + ConnectionException.GetExceptionText(ex));
             }
         }
 
-        protected internal virtual void SendChannelData(SftpChannel channel, byte[] data, int offset, int count)
+        protected internal virtual void SendChannelData(SshChannel channel, byte[] data, int offset, int count)
         {
             int sent = 0;
             int chunk = 0;
@@ -1000,19 +1029,19 @@ namespace SFTPConnector10U
             {
                 while (channel.GetBytesRemaining() == 0L)
                 {
-                    UpdateRemainingTimeout();
-                    if (!(IsConnected() && !channel.IsEnded()))
+                    WaitRemaining();
+                    if (!(IsConnected() && !channel.dv()))
                     {
-                        throw new SftpException2(1001, "Cannot send channel data: remote end disconnected before adjusting window.");
+                        throw new ConnectionException(1001, "Cannot send channel data: remote end disconnected before adjusting window.");
                     }
                 }
-                lock (SyncRoot)
+                lock (syncObject)
                 {
                     chunk = Math.Min(count - sent, channel.GetChannelFlags() - 48);
                     chunk = (int)Math.Min((long)chunk, channel.GetBytesRemaining());
-                    PacketBuffer message = CreateMessage(94);
-                    message.WriteUInt32(channel.GetStatusCode());
-                    message.WriteStringBytes(data, offset + sent, chunk);
+                    PacketBuffer2 message = CreatePacket(94);
+                    message.WriteInt32(channel.GetRemoteId());
+                    message.WriteLengthPrefixed(data, offset + sent, chunk);
                     SendPacket(message);
                     channel.ConsumeBytes(chunk);
                     sent += chunk;
@@ -1020,11 +1049,11 @@ namespace SFTPConnector10U
             }
         }
 
-        protected internal PacketBuffer WaitForReply(byte[] messageTypes)
+        protected internal PacketBuffer2 WaitForReply(byte[] messageTypes)
         {
             options.keepAlive = true;
-            PacketBuffer packet = null;
-            lock (SyncRoot)
+            PacketBuffer2 packet = null;
+            lock (syncObject)
             {
                 try
                 {
@@ -1043,7 +1072,7 @@ namespace SFTPConnector10U
                             }
                             if (options.keepAlive)
                             {
-                                ProcessMessage(packet);
+                                HandleMessage(packet);
                             }
                         }
                     }
@@ -1051,21 +1080,21 @@ namespace SFTPConnector10U
                 finally
                 {
                     options.keepAlive = false;
-                    MimeTypeTable.PulseAll(SyncRoot);
+                    Monitor.PulseAll(syncObject);
                 }
             }
             return packet;
         }
 
-        protected internal PacketBuffer SendRequest(PacketBuffer packet, byte replyType)
+        protected internal PacketBuffer2 SendRequest(PacketBuffer2 packet, byte replyType)
         {
-            return SendAndWait(packet, new byte[] { replyType });
+            return SendAndWaitFor(packet, new byte[] { replyType });
         }
 
-        protected internal PacketBuffer SendAndWait(PacketBuffer packet, byte[] replyTypes)
+        protected internal PacketBuffer2 SendAndWaitFor(PacketBuffer2 packet, byte[] replyTypes)
         {
-            PacketBuffer reply;
-            lock (SyncRoot)
+            PacketBuffer2 reply;
+            lock (syncObject)
             {
                 SendPacket(packet);
                 reply = WaitForReply(replyTypes);
@@ -1073,13 +1102,13 @@ namespace SFTPConnector10U
             return reply;
         }
 
-        protected internal virtual void ResetConnectionState()
+        protected internal virtual void ResetSession()
         {
-            keyExchangeList = SshAlgorithms.FilterKeyExchange(keyExchangeList);
-            options.hostKeys = SshAlgorithms.FilterHostKeys(options.hostKeys);
-            options.userKeys = SshAlgorithms.FilterCiphers(options.userKeys);
-            macList = SshAlgorithms.FilterMacs(macList);
-            compressionList = SshAlgorithms.FilterCompression(compressionList);
+            keyExchangeList = SshAlgorithmNames.FilterKeyExchangeAlgorithms(keyExchangeList);
+            options.hostKeys = SshAlgorithmNames.FilterPublicKeyAlgorithms(options.hostKeys);
+            options.userKeys = SshAlgorithmNames.FilterCipherAlgorithms(options.userKeys);
+            macList = SshAlgorithmNames.FilterMacAlgorithms(macList);
+            compressionList = SshAlgorithmNames.FilterCompressionAlgorithms(compressionList);
             outSequence = 0;
             inSequence = 0;
             outboundTransform = null;
@@ -1089,9 +1118,9 @@ namespace SFTPConnector10U
             OutMacLength = 0;
             inMacLength = 0;
             InMacIndex = 0;
-            compressBuffer = SftpConnectionBase.EmptyBytes;
-            options.salt = SftpConnectionBase.EmptyBytes;
-            inMac = SftpConnectionBase.EmptyBytes;
+            compressBuffer = SessionBase.emptyBytes;
+            options.salt = SessionBase.emptyBytes;
+            inMac = SessionBase.emptyBytes;
             Listener = null;
             inflater = null;
             options.verbose = false;
@@ -1104,38 +1133,38 @@ namespace SFTPConnector10U
             InBlockSize = 8;
             DhPrime = null;
             DhGenerator = null;
-            ClientPublicValue = null;
-            ServerPublicValue = null;
-            ExchangeValue = null;
-            SharedSecret = null;
-            ExchangeHashAlgorithm = null;
+            DhLocalPublic = null;
+            clientKexValue = null;
+            serverKexValue = null;
+            DhPeerPublic = null;
+            exchangeHasher = null;
             ExchangeHash = null;
             SessionId2 = null;
-            LocalVersion = "";
-            PeerVersion = "";
-            ClientKexInitPayload = null;
-            ServerKexInitPayload = null;
+            localVersionString = "";
+            remoteVersionString = "";
+            clientKexInit = null;
+            serverKexInit = null;
             ServerHostKeyBlob = null;
             LastChannelId = 0;
-            Channels.Clear();
+            channels.Clear();
             options.settings.Clear();
-            ResetStage();
+            BeginTimeout();
             NegotiateVersion();
-            PerformKeyExchange();
+            RunKeyExchange();
         }
 
         protected internal void NegotiateVersion()
         {
-            SetLocalVersion(RemoteVersion);
+            SendLocalVersion(RemoteVersion);
             LogMessage("Sending local version: \"" + RemoteVersion + "\".");
-            SendLine(RemoteVersion);
-            SetProxyPreamble(SftpConnectionBase.CrLfBytes);
-            SetLineMode(true);
+            SetDate(RemoteVersion);
+            SetEol(SessionBase.crLfBytes);
+            SetOverwriteFlag(true);
             string line = null;
             string received = "";
             while (true)
             {
-                line = ReadLine(1024);
+                line = ReadCount(1024);
                 received = received + line;
                 if (!line.StartsWith("SSH-") && received.Length < 65536)
                 {
@@ -1147,118 +1176,118 @@ namespace SFTPConnector10U
                     {
                         break;
                     }
-                    SftpException2 error = new SftpException2(1002, "Unrecognized remote SSH version string format: " + line);
+                    ConnectionException error = new ConnectionException(1002, "Unrecognized remote SSH version string format: " + line);
                     if (FailOnBadVersion)
                     {
                         throw error;
                     }
-                    ReportError(error);
+                    ReportResult(error);
                 }
             }
             LogMessage("Read remote version string: \"" + line + "\".");
-            NotifyRemoteVersion(received);
-            SetLineMode(false);
-            SetProxyPreamble(SftpConnectionBase.EmptyBytes);
+            ReceiveRemoteVersion(received);
+            SetOverwriteFlag(false);
+            SetEol(SessionBase.emptyBytes);
         }
 
         protected internal void SendAlgorithmList()
         {
             LogMessage("Preparing algorithm negotiation.");
-            PacketBuffer message = CreateMessage(20);
+            PacketBuffer2 message = CreatePacket(20);
             message.WriteZeros(16);
-            message.WriteString(PemCodec.JoinWithSeparator(keyExchangeList, ","));
-            message.WriteString(PemCodec.JoinWithSeparator(options.hostKeys, ","));
-            message.WriteString(PemCodec.JoinWithSeparator(options.userKeys, ","));
-            message.WriteString(PemCodec.JoinWithSeparator(options.userKeys, ","));
-            message.WriteString(PemCodec.JoinWithSeparator(macList, ","));
-            message.WriteString(PemCodec.JoinWithSeparator(macList, ","));
-            message.WriteString(PemCodec.JoinWithSeparator(compressionList, ","));
-            message.WriteString(PemCodec.JoinWithSeparator(compressionList, ","));
+            message.WriteString(string.Join(",", keyExchangeList));
+            message.WriteString(string.Join(",", options.hostKeys));
+            message.WriteString(string.Join(",", options.userKeys));
+            message.WriteString(string.Join(",", options.userKeys));
+            message.WriteString(string.Join(",", macList));
+            message.WriteString(string.Join(",", macList));
+            message.WriteString(string.Join(",", compressionList));
+            message.WriteString(string.Join(",", compressionList));
             message.WriteString("");
             message.WriteString("");
             message.WriteBool(false);
-            message.WriteBuffer(SftpConnectionBase.EmptyBytes);
-            SetSessionId(message.CopyFrom(5));
-            KexState = 0;
+            message.WriteFrame(SessionBase.emptyBytes);
+            SetExchangeHash(message.SliceFrom(5));
+            sessionState = 0;
             LogMessage("Sending local enabled algorithm list.");
             WritePacket(message, true);
         }
 
-        public void SetHostKeyBlob(byte[] blob)
+        public void SetSessionId(byte[] blob)
         {
             ServerHostKeyBlob = blob;
         }
 
-        public BigNumber GetExchangeValue()
+        public BigNumber GetClientKexValue()
         {
-            return ServerPublicValue;
+            return clientKexValue;
         }
 
         public void SetServerPublicValue(string value)
         {
-            SetSharedValue(new BigNumber(value, 16));
+            SetDhKey(new BigNumber(value, 16));
         }
 
         public string GetClientPublicValueHex()
         {
-            return ClientPublicValue != null ? ClientPublicValue.ToRadixString(16) : "";
+            return DhLocalPublic != null ? ToHex(DhLocalPublic.ToByteArray()) : "";
         }
 
-        public void GenerateDhKeys()
+        public void InitDhGroup()
         {
             int bits = 0;
             try
             {
-                if (string.Equals(KeyExchangeAlgorithm, SshAlgorithms.DhGroup1Sha1))
+                if (string.Equals(KexAlgorithm, SshAlgorithmNames.DiffieHellmanGroup1Sha1Kex))
                 {
-                    DhPrime = new BigNumber("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE65381FFFFFFFFFFFFFFFF", 16);
+                    DhPrime = new BigNumber(SshAlgorithmNames.DhGroup1Prime, 16);
                     DhGenerator = new BigNumber("2", 10);
                     bits = 1024;
-                    ExchangeHashAlgorithm = CryptoHelper.CreateHashAlgorithm("SHA1");
+                    exchangeHasher = CryptoHelper.CreateHashAlgorithm("SHA1");
                 }
-                else if (string.Equals(KeyExchangeAlgorithm, SshAlgorithms.DhGroup14Sha1))
+                else if (string.Equals(KexAlgorithm, SshAlgorithmNames.DiffieHellmanGroup14Sha1Kex))
                 {
-                    DhPrime = new BigNumber("FFFFFFFFFFFFFFFFC90FDAA22168C234C4C6628B80DC1CD129024E088A67CC74020BBEA63B139B22514A08798E3404DDEF9519B3CD3A431B302B0A6DF25F14374FE1356D6D51C245E485B576625E7EC6F44C42E9A637ED6B0BFF5CB6F406B7EDEE386BFB5A899FA5AE9F24117C4B1FE649286651ECE45B3DC2007CB8A163BF0598DA48361C55D39A69163FA8FD24CF5F83655D23DCA3AD961C62F356208552BB9ED529077096966D670C354E4ABC9804F1746C08CA18217C32905E462E36CE3BE39E772C180E86039B2783A2EC07A28FB5C55DF06F4C52C9DE2BCBF6955817183995497CEA956AE515D2261898FA051015728E5A8AACAA68FFFFFFFFFFFFFFFF", 16);
+                    DhPrime = new BigNumber(SshAlgorithmNames.DhGroup14Prime, 16);
                     DhGenerator = new BigNumber("2", 10);
                     bits = 2048;
-                    ExchangeHashAlgorithm = CryptoHelper.CreateHashAlgorithm("SHA1");
+                    exchangeHasher = CryptoHelper.CreateHashAlgorithm("SHA1");
                 }
             }
             catch (CryptographicException ex)
             {
-                throw new SftpException2(1006, "Cannot generate X: " + SftpException2.GetErrorText(ex));
+                throw new ConnectionException(1006, "Cannot generate X: " + ConnectionException.GetExceptionText(ex));
             }
-            SetSharedValue(new BigNumber(CryptoHelper.GetRandomBytes(bits / 8)));
+            SetDhKey(new BigNumber(CryptoHelper.GenerateRandomBytes(bits / 8)));
         }
 
-        public void SetSharedValue(BigNumber value)
+        public void SetDhKey(BigNumber value)
         {
-            ClientPublicValue = value;
-            SetSharedSecret(DhGenerator.ModPow(ClientPublicValue, DhPrime));
+            DhLocalPublic = value;
+            SendDhInit(DhGenerator.Y(DhLocalPublic, DhPrime));
         }
 
-        protected internal virtual void ProcessAlgorithmList(PacketBuffer packet)
+        protected internal virtual void ReadAlgorithmList(PacketBuffer2 packet)
         {
             LogMessage("Reading remote enabled algorithm list.");
-            SetServerKeyBlob(packet.ToArray());
+            SetServerKexInit(packet.ToArray());
             packet.ReadBytes(16);
-            string[] remoteKeyExchange = PemCodec.SplitLines(packet.ReadBigNumber(), ",");
-            string[] remoteHostKeys = PemCodec.SplitLines(packet.ReadBigNumber(), ",");
-            KeyExchangeAlgorithm = ChooseAlgorithm(keyExchangeList, remoteKeyExchange, "key exchange");
-            HostKeyAlgorithm = ChooseAlgorithm(options.hostKeys, remoteHostKeys, "server host key");
-            ClientCipher = ChooseAlgorithm(options.userKeys, PemCodec.SplitLines(packet.ReadBigNumber(), ","), "client encryption");
-            ServerCipher = ChooseAlgorithm(options.userKeys, PemCodec.SplitLines(packet.ReadBigNumber(), ","), "server encryption");
-            ClientMac = ChooseAlgorithm(macList, PemCodec.SplitLines(packet.ReadBigNumber(), ","), "client MAC");
-            ServerMac = ChooseAlgorithm(macList, PemCodec.SplitLines(packet.ReadBigNumber(), ","), "server MAC");
-            ClientCompression = ChooseAlgorithm(compressionList, PemCodec.SplitLines(packet.ReadBigNumber(), ","), "client compression");
-            ServerCompression = ChooseAlgorithm(compressionList, PemCodec.SplitLines(packet.ReadBigNumber(), ","), "server compression");
-            packet.ReadBigNumber();
-            packet.ReadBigNumber();
+            string[] remoteKeyExchange = packet.ReadStringValue().Split(',');
+            string[] remoteHostKeys = packet.ReadStringValue().Split(',');
+            KexAlgorithm = ChooseAlgorithm(keyExchangeList, remoteKeyExchange, "key exchange");
+            ServerHostKeyAlgorithm = ChooseAlgorithm(options.hostKeys, remoteHostKeys, "server host key");
+            clientCipherName = ChooseAlgorithm(options.userKeys, packet.ReadStringValue().Split(','), "client encryption");
+            serverCipherName = ChooseAlgorithm(options.userKeys, packet.ReadStringValue().Split(','), "server encryption");
+            clientMacName = ChooseAlgorithm(macList, packet.ReadStringValue().Split(','), "client MAC");
+            serverMacName = ChooseAlgorithm(macList, packet.ReadStringValue().Split(','), "server MAC");
+            clientCompressionName = ChooseAlgorithm(compressionList, packet.ReadStringValue().Split(','), "client compression");
+            serverCompressionName = ChooseAlgorithm(compressionList, packet.ReadStringValue().Split(','), "server compression");
+            packet.ReadStringValue();
+            packet.ReadStringValue();
             KexGuessWrong = false;
             bool firstKexFollows = packet.ReadBool();
             if (firstKexFollows)
             {
-                if (!(PemCodec.EqualsIgnoreCase(KeyExchangeAlgorithm, remoteKeyExchange[0]) && PemCodec.EqualsIgnoreCase(HostKeyAlgorithm, remoteHostKeys[0])))
+                if (!(EncodingHelper.EqualsIgnoreCaseText(KexAlgorithm, remoteKeyExchange[0]) && EncodingHelper.EqualsIgnoreCaseText(ServerHostKeyAlgorithm, remoteHostKeys[0])))
                 {
                     KexGuessWrong = true;
                 }
@@ -1268,12 +1297,12 @@ namespace SFTPConnector10U
 
         public void SetSendLocalKeysAfterRemote(bool value)
         {
-            SendLocalKeysAfterRemoteKeys = value;
+            SendLocalKeysAfterRemote = value;
         }
 
         public bool GetSendLocalKeysAfterRemote()
         {
-            return SendLocalKeysAfterRemoteKeys;
+            return SendLocalKeysAfterRemote;
         }
 
         public void SetRekeyThreshold(long value)
@@ -1286,20 +1315,20 @@ namespace SFTPConnector10U
             return options.timeout;
         }
 
-        protected internal void PerformKeyExchange()
+        protected internal void RunKeyExchange()
         {
-            lock (SyncRoot)
+            lock (syncObject)
             {
                 LogMessage("Beginning key exchange.");
                 SendAlgorithmList();
-                SetBinaryMode(true);
-                while (KexState != 4)
+                SetAcceptData(true);
+                while (sessionState != 4)
                 {
                     if (!IsConnected())
                     {
-                        throw new SftpException2(1001, "Other end disconnected during key negotiation.");
+                        throw new ConnectionException(1001, "Other end disconnected during key negotiation.");
                     }
-                    UpdateRemainingTimeout();
+                    WaitRemaining();
                 }
             }
         }
@@ -1309,50 +1338,50 @@ namespace SFTPConnector10U
             int index = version.ToUpper().IndexOf("SSH-");
             if (index > 0)
             {
-                return PemCodec.SubstringFrom(version, index);
+                return version.Substring(index);
             }
             return version;
         }
 
         protected internal void ComputeExchangeHash()
         {
-            ResetHashState();
-            PacketBuffer buffer = new PacketBuffer();
-            buffer.WriteString(StripVersionPrefix(LocalVersion));
-            buffer.WriteString(StripVersionPrefix(PeerVersion));
-            buffer.WriteBuffer(ClientKexInitPayload);
-            buffer.WriteBuffer(ServerKexInitPayload);
-            buffer.WriteBuffer(ServerHostKeyBlob);
-            if (SshAlgorithms.IsGssKeyExchange(KeyExchangeAlgorithm))
+            ResetExchangeState();
+            PacketBuffer2 buffer = new PacketBuffer2();
+            buffer.WriteString(StripVersionPrefix(localVersionString));
+            buffer.WriteString(StripVersionPrefix(remoteVersionString));
+            buffer.WriteFrame(clientKexInit);
+            buffer.WriteFrame(serverKexInit);
+            buffer.WriteFrame(ServerHostKeyBlob);
+            if (SshAlgorithmNames.IsGroupExchangeKex(KexAlgorithm))
             {
                 if (!UseCompression)
                 {
-                    buffer.WriteUInt32(MinWindowSize);
+                    buffer.WriteInt32(MinWindowSize);
                 }
-                buffer.WriteUInt32(GroupIndex);
+                buffer.WriteInt32(WindowSizeSeed);
                 if (!UseCompression)
                 {
-                    buffer.WriteUInt32(MaxBufferSize);
+                    buffer.WriteInt32(MaxBufferSize);
                 }
-                buffer.WriteBuffer(DhPrime.ToByteArray());
-                buffer.WriteBuffer(DhGenerator.ToByteArray());
-                buffer.WriteBuffer(ServerPublicValue.ToByteArray());
-                buffer.WriteBuffer(ExchangeValue.ToByteArray());
-                buffer.WriteBuffer(SharedSecret.ToByteArray());
+                buffer.WriteFrame(DhPrime.ToByteArray());
+                buffer.WriteFrame(DhGenerator.ToByteArray());
+                buffer.WriteFrame(clientKexValue.ToByteArray());
+                buffer.WriteFrame(serverKexValue.ToByteArray());
+                buffer.WriteFrame(DhPeerPublic.ToByteArray());
             }
             else
             {
-                buffer.WriteBuffer(ServerPublicValue.ToByteArray());
-                buffer.WriteBuffer(ExchangeValue.ToByteArray());
-                buffer.WriteBuffer(SharedSecret.ToByteArray());
+                buffer.WriteFrame(clientKexValue.ToByteArray());
+                buffer.WriteFrame(serverKexValue.ToByteArray());
+                buffer.WriteFrame(DhPeerPublic.ToByteArray());
             }
             try
             {
-                ExchangeHash = ExchangeHashAlgorithm.ComputeHash(buffer.ToArray());
+                ExchangeHash = exchangeHasher.ComputeHash(buffer.ToArray());
             }
             catch (CryptographicException ex)
             {
-                throw new SftpException2(1011, "Failed to generate exchange hash: " + SftpException2.GetErrorText(ex));
+                throw new ConnectionException(1011, "Failed to generate exchange hash: " + ConnectionException.GetExceptionText(ex));
             }
             if (SessionId2 == null)
             {
@@ -1369,7 +1398,7 @@ namespace SFTPConnector10U
             return ExchangeHash;
         }
 
-        public byte[] GetSessionId()
+        public byte[] GetSessionHash()
         {
             if (SessionId2 == null)
             {
@@ -1378,14 +1407,14 @@ namespace SFTPConnector10U
             return SessionId2;
         }
 
-        protected internal void DeriveKeys()
+        protected internal void SetupCipherKeys()
         {
-            IvClientToServer = DeriveKey('A', AlgorithmSizes.GetCipherBlockSize(ClientCipher));
-            EncryptionKeyClientToServer = DeriveKey('C', AlgorithmSizes.GetCipherKeySize(ClientCipher));
-            MacKeyClientToServer = DeriveKey('E', AlgorithmSizes.GetMacSize(ClientMac, useBugCompatibleHmac));
-            IvServerToClient = DeriveKey('B', AlgorithmSizes.GetCipherBlockSize(ServerCipher));
-            EncryptionKeyServerToClient = DeriveKey('D', AlgorithmSizes.GetCipherKeySize(ServerCipher));
-            MacKeyServerToClient = DeriveKey('F', AlgorithmSizes.GetMacSize(ServerMac, useBugCompatibleHmac));
+            clientCipherKey = DeriveKey('A', CipherSizeResolver.GetIvSize(clientCipherName));
+            clientCipherKeyIv = DeriveKey('C', CipherSizeResolver.GetKeySize(clientCipherName));
+            clientMacKey = DeriveKey('E', CipherSizeResolver.GetMacSize(clientMacName, useBugCompatibleHmac));
+            serverCipherKey = DeriveKey('B', CipherSizeResolver.GetIvSize(serverCipherName));
+            serverCipherKeyIv = DeriveKey('D', CipherSizeResolver.GetKeySize(serverCipherName));
+            serverMacKey = DeriveKey('F', CipherSizeResolver.GetMacSize(serverMacName, useBugCompatibleHmac));
         }
 
         public byte[] DeriveKey(char letter, int length)
@@ -1394,37 +1423,37 @@ namespace SFTPConnector10U
             {
                 byte[] key = new byte[length];
                 byte[] hash = GetExchangeHash();
-                byte[] secret = SharedSecret.ToByteArray();
-                PacketBuffer buffer = new PacketBuffer();
-                buffer.WriteBuffer(secret);
-                buffer.WriteAll(hash);
-                buffer.AppendByte((byte)letter);
-                buffer.WriteAll(SessionId2);
-                byte[] digest = ExchangeHashAlgorithm.ComputeHash(buffer.ToArray());
+                byte[] secret = DhPeerPublic.ToByteArray();
+                PacketBuffer2 buffer = new PacketBuffer2();
+                buffer.WriteFrame(secret);
+                buffer.AppendBytes(hash);
+                buffer.PutByte((byte)letter);
+                buffer.AppendBytes(SessionId2);
+                byte[] digest = exchangeHasher.ComputeHash(buffer.ToArray());
                 int filled = Math.Min(digest.Length, length);
-                NetworkHelpers.CopyArray(digest, 0, key, 0, filled);
+                UtilityHelpers.CopyArray(digest, 0, key, 0, filled);
                 while (filled < key.Length)
                 {
-                    buffer = new PacketBuffer();
-                    buffer.WriteBuffer(secret);
-                    buffer.WriteAll(hash);
+                    buffer = new PacketBuffer2();
+                    buffer.WriteFrame(secret);
+                    buffer.AppendBytes(hash);
                     buffer.AppendRange(key, 0, filled);
-                    digest = ExchangeHashAlgorithm.ComputeHash(buffer.ToArray());
-                    NetworkHelpers.CopyArray(digest, 0, key, filled, Math.Min(length - filled, digest.Length));
+                    digest = exchangeHasher.ComputeHash(buffer.ToArray());
+                    UtilityHelpers.CopyArray(digest, 0, key, filled, Math.Min(length - filled, digest.Length));
                     filled += digest.Length;
                 }
                 return key;
             }
             catch (CryptographicException ex)
             {
-                throw new SftpException2(1012, "Failed to calculate key '" + letter + "': " + SftpException2.GetErrorText(ex));
+                throw new ConnectionException(1012, "Failed to calculate key '" + letter + "': " + ConnectionException.GetExceptionText(ex));
             }
         }
 
         private static string GetHmacName(string macAlgorithm)
         {
-            string[] parts = PemCodec.SplitLines(macAlgorithm, "-");
-            string name = PemCodec.JoinFrom("", parts, 0, 2);
+            string[] parts = macAlgorithm.Split('-');
+            string name = string.Join("", parts, 0, 2);
             if (string.Equals(name, "hmacsha2"))
             {
                 if (!(parts.Length >= 3 && !string.Equals(parts[2], "256")))
@@ -1439,13 +1468,13 @@ namespace SFTPConnector10U
             return name;
         }
 
-        protected internal void InitializeOutboundCipher(string cipher, byte[] iv, byte[] key, string mac, byte[] macKey, string compression)
+        protected internal void SetClientKeys(string cipher, byte[] iv, byte[] key, string mac, byte[] macKey, string compression)
         {
             try
             {
                 OutboundIv = null;
                 outboundTransform = CreateCipher(cipher, 1, key, iv);
-                outBlockSize = CryptoHelper.GetBlockSize(outboundTransform);
+                outBlockSize = CryptoHelper.GetInputBlockSize(outboundTransform);
                 if (string.Equals(cipher, "arcfour128") || string.Equals(cipher, "arcfour256"))
                 {
                     try
@@ -1463,8 +1492,8 @@ namespace SFTPConnector10U
                 }
                 else
                 {
-                    options.hashAlgorithm = (KeyedHashAlgorithm)CryptoHelper.CreateHmac(GetHmacName(mac));
-                    CryptoHelper.SetHmacKey(options.hashAlgorithm, macKey);
+                    options.hashAlgorithm = (KeyedHashAlgorithm)CryptoHelper.CreateKeyedHashAlgorithm(GetHmacName(mac));
+                    CryptoHelper.SetHashKey(options.hashAlgorithm, macKey);
                     OutMacLength = CryptoHelper.GetHashSize(options.hashAlgorithm);
                     if (mac.IndexOf("-96") > -1)
                     {
@@ -1474,7 +1503,7 @@ namespace SFTPConnector10U
                 }
                 if (string.Equals(compression, "zlib"))
                 {
-                    Listener = new DeflateCompressor();
+                    Listener = new DeflateEncoder();
                     compressBuffer = new byte[65536];
                 }
                 else
@@ -1486,7 +1515,7 @@ namespace SFTPConnector10U
             }
             catch (CryptographicException ex)
             {
-                throw new SftpException2(1006, "Error calculating encryption keyset: " + SftpException2.GetErrorText(ex));
+                throw new ConnectionException(1006, "Error calculating encryption keyset: " + ConnectionException.GetExceptionText(ex));
             }
         }
 
@@ -1497,11 +1526,11 @@ namespace SFTPConnector10U
             byte[] transformIv = iv;
             if (cipher.EndsWith("-ctr"))
             {
-                if (SftpConnectionBase.UseFipsCompliant)
+                if (SessionBase.useFipsCompliant)
                 {
-                    throw new SftpException2(702, "Could not create symmetric algorithm: " + cipher + ". Not supported in FIPS mode.");
+                    throw new ConnectionException(702, "Could not create symmetric algorithm: " + cipher + ". Not supported in FIPS mode.");
                 }
-                cipher = PemCodec.Substring(cipher, 0, cipher.Length - 4);
+                cipher = cipher.Substring(0, cipher.Length - 4);
                 algorithm = CryptoHelper.CreateSymmetricAlgorithm(cipher);
                 CryptoHelper.SetMode(algorithm, CipherMode.ECB);
                 transformIv = null;
@@ -1534,13 +1563,13 @@ namespace SFTPConnector10U
             return algorithm.CreateEncryptor(key, transformIv);
         }
 
-        protected internal void InitializeInboundCipher(string cipher, byte[] iv, byte[] key, string mac, byte[] macKey, string compression)
+        protected internal void SetServerKeys(string cipher, byte[] iv, byte[] key, string mac, byte[] macKey, string compression)
         {
             try
             {
                 InboundIv = null;
                 inboundTransform = CreateCipher(cipher, 0, key, iv);
-                InBlockSize = CryptoHelper.GetBlockSize(inboundTransform);
+                InBlockSize = CryptoHelper.GetInputBlockSize(inboundTransform);
                 if (string.Equals(cipher, "arcfour128") || string.Equals(cipher, "arcfour256"))
                 {
                     try
@@ -1558,8 +1587,8 @@ namespace SFTPConnector10U
                 }
                 else
                 {
-                    InboundMac = CryptoHelper.CreateHmac(GetHmacName(mac));
-                    CryptoHelper.SetHmacKey(InboundMac, macKey);
+                    InboundMac = CryptoHelper.CreateKeyedHashAlgorithm(GetHmacName(mac));
+                    CryptoHelper.SetHashKey(InboundMac, macKey);
                     inMacLength = CryptoHelper.GetHashSize(InboundMac);
                     if (mac.IndexOf("-96") > -1)
                     {
@@ -1570,7 +1599,7 @@ namespace SFTPConnector10U
                 inMac = new byte[inMacLength];
                 if (string.Equals(compression, "zlib"))
                 {
-                    inflater = new Inflater();
+                    inflater = new DecoderBase();
                     options.salt = new byte[65536];
                 }
                 else
@@ -1582,7 +1611,7 @@ namespace SFTPConnector10U
             }
             catch (CryptographicException ex)
             {
-                throw new SftpException2(1006, "Error calculating decryption keyset: " + SftpException2.GetErrorText(ex));
+                throw new ConnectionException(1006, "Error calculating decryption keyset: " + ConnectionException.GetExceptionText(ex));
             }
         }
 
@@ -1614,79 +1643,79 @@ namespace SFTPConnector10U
             int index = counter.Length - 4;
             while (index > 0)
             {
-                long value = PemCodec.ReadUnsignedBigEndianLong(counter, index, 4);
+                long value = EncodingHelper.ReadBigEndianLong(counter, index, 4);
                 value++;
                 if (value <= 4294967295L)
                 {
-                    PemCodec.WriteBigEndian(value, counter, index, 4);
+                    EncodingHelper.WriteBigEndian(value, counter, index, 4);
                     return;
                 }
                 value = 0L;
-                PemCodec.WriteBigEndian(value, counter, index, 4);
+                EncodingHelper.WriteBigEndian(value, counter, index, 4);
                 index -= 4;
             }
         }
 
-        protected internal int GetKeyBlockSize()
+        protected internal int GetKeySize()
         {
             if (options.proxy != null && options.proxy.HasPrivateKey())
             {
-                return options.proxy.GetKeyAlgorithmCode();
+                return options.proxy.GetKeyKind();
             }
             return 0;
         }
 
         protected internal byte[] GetPublicKeyBlob()
         {
-            PacketBuffer buffer = new PacketBuffer();
+            PacketBuffer2 buffer = new PacketBuffer2();
             object parameters = GetKeyParameters(options.proxy, true);
             if (parameters is RSAParameters)
             {
                 RSAParameters rsa = (RSAParameters)parameters;
                 buffer.WriteString("ssh-rsa");
-                buffer.WriteBuffer(new BigNumber(1, rsa.Exponent).ToByteArray());
-                buffer.WriteBuffer(new BigNumber(1, rsa.Modulus).ToByteArray());
+                buffer.WriteFrame(new BigNumber(1, rsa.Exponent).ToByteArray());
+                buffer.WriteFrame(new BigNumber(1, rsa.Modulus).ToByteArray());
             }
             else
             {
                 DSAParameters dsa = (DSAParameters)parameters;
                 buffer.WriteString("");
-                buffer.WriteBuffer(new BigNumber(1, dsa.P).ToByteArray());
-                buffer.WriteBuffer(new BigNumber(1, dsa.Q).ToByteArray());
-                buffer.WriteBuffer(new BigNumber(1, dsa.G).ToByteArray());
-                buffer.WriteBuffer(new BigNumber(1, dsa.Y).ToByteArray());
+                buffer.WriteFrame(new BigNumber(1, dsa.P).ToByteArray());
+                buffer.WriteFrame(new BigNumber(1, dsa.Q).ToByteArray());
+                buffer.WriteFrame(new BigNumber(1, dsa.G).ToByteArray());
+                buffer.WriteFrame(new BigNumber(1, dsa.Y).ToByteArray());
             }
             return buffer.ToArray();
         }
 
-        protected internal SftpChannel CreateChannel(string channelType)
+        protected internal SshChannel CreateChannel(string channelType)
         {
-            return OpenChannelWithArgs(channelType, (object[])null);
+            return OpenChannelWithData(channelType, (object[])null);
         }
 
-        protected internal SftpChannel OpenChannelWithArgs(string channelType, object[] args)
+        protected internal SshChannel OpenChannelWithData(string channelType, object[] args)
         {
-            SftpChannel channel = OpenChannel(channelType);
+            SshChannel channel = OpenChannel(channelType);
             SendChannelOpen(channel, args);
             return channel;
         }
 
-        public void SendChannelOpen(SftpChannel channel, object[] args)
+        public void SendChannelOpen(SshChannel channel, object[] args)
         {
             string channelType = channel.GetProductTag();
-            PacketBuffer message = CreateMessage(90);
+            PacketBuffer2 message = CreatePacket(90);
             message.WriteString(channelType);
-            message.WriteUInt32(channel.GetWindowStart());
-            message.WriteUInt32(channel.GetWindowSize());
-            message.WriteUInt32(channel.GetWindowCount());
-            if (PemCodec.EqualsIgnoreCase(channelType, "direct-tcpip") || PemCodec.EqualsIgnoreCase(channelType, "forwarded-tcpip"))
+            message.WriteInt32(channel.GetLocalId());
+            message.WriteInt32(channel.GetWindowSize());
+            message.WriteInt32(channel.GetWindowCount());
+            if (EncodingHelper.EqualsIgnoreCaseText(channelType, "direct-tcpip") || EncodingHelper.EqualsIgnoreCaseText(channelType, "forwarded-tcpip"))
             {
                 message.WriteString((string)args[0]);
-                message.WriteUInt32((int)args[1]);
+                message.WriteInt32((int)args[1]);
                 message.WriteString((string)args[2]);
-                message.WriteUInt32((int)args[3]);
+                message.WriteInt32((int)args[3]);
             }
-            PacketBuffer reply = SendAndWait(message, new byte[] { 91, 92 });
+            PacketBuffer2 reply = SendAndWaitFor(message, new byte[] { 91, 92 });
             switch (ReadMessageType(reply))
             {
                 case 91:
@@ -1695,13 +1724,13 @@ namespace SFTPConnector10U
                     {
                         break;
                     }
-                    channel.ConfigureBuffer(reply.ReadUInt32(), reply.ReadUnsigned(4), reply.ReadUInt32());
+                    channel.ConfigureBuffer(reply.ReadInt32(), reply.ReadInteger(4), reply.ReadInt32());
                     LogMessage(string.Concat(new string[]
                     {
                         "Successfully opened \"",
                         channel.GetProductTag(),
                         "\" channel [",
-                        channel.GetHandle(),
+                        channel.GetIdString(),
                         "]."
                     }));
                     OnChannelOpened(channel);
@@ -1712,99 +1741,99 @@ namespace SFTPConnector10U
                     {
                         break;
                     }
-                    Channels.Remove(channel.GetHandle());
-                    throw new SftpException2(1020, "Could not open channel.");
+                    channels.Remove(channel.GetIdString());
+                    throw new ConnectionException(1020, "Could not open channel.");
             }
         }
 
-        public virtual SftpChannel OpenChannel(string channelType)
+        public virtual SshChannel OpenChannel(string channelType)
         {
             int id = LastChannelId;
-            while (Channels["" + id] != null)
+            while (channels["" + id] != null)
             {
                 id = (id + 1) % 100;
                 if (id == LastChannelId)
                 {
-                    throw new SftpException2(1020, "No channels available.");
+                    throw new ConnectionException(1020, "No channels available.");
                 }
             }
             LastChannelId = id;
             LogMessage(string.Concat(new object[] { "Attempting to open \"", channelType, "\" channel [", id, "]." }));
-            SftpChannel channel = new SftpChannel(this, channelType, "" + id);
+            SshChannel channel = new SshChannel(this, channelType, "" + id);
             channel.SetWindow(id, MaxWindowSize, maxPacketSize);
-            Channels["" + id] = channel;
+            channels["" + id] = channel;
             return channel;
         }
 
-        protected internal virtual void HandleChannelOpen(PacketBuffer packet)
+        protected internal virtual void HandleChannelOpen(PacketBuffer2 packet)
         {
             int id = LastChannelId;
-            while (Channels["" + id] != null)
+            while (channels["" + id] != null)
             {
                 id = (id + 1) % 100;
                 if (id == LastChannelId)
                 {
-                    throw new SftpException2(1020, "No channels available.");
+                    throw new ConnectionException(1020, "No channels available.");
                 }
             }
             LastChannelId = id;
-            string channelType = packet.ReadBigNumber();
-            int senderId = packet.ReadUInt32();
-            long windowSize = packet.ReadUInt32();
-            int maxPacket = packet.ReadUInt32();
-            byte[] extraData = packet.CopyRange(packet.GetOffset(), packet.GetLength() - packet.GetOffset());
+            string channelType = packet.ReadStringValue();
+            int senderId = packet.ReadInt32();
+            long windowSize = packet.ReadInt32();
+            int maxPacket = packet.ReadInt32();
+            byte[] extraData = packet.CopyBytes(packet.GetReadPosition(), packet.GetLength() - packet.GetReadPosition());
             bool[] accepted = new bool[1];
-            RaiseChannelOpening("" + id, channelType, extraData, accepted);
+            OnChannelOpenRequest("" + id, channelType, extraData, accepted);
             if (!accepted[0])
             {
-                packet = CreateMessage(92);
-                packet.WriteUInt32(senderId);
-                packet.WriteUInt32(2);
+                packet = CreatePacket(92);
+                packet.WriteInt32(senderId);
+                packet.WriteInt32(2);
                 packet.WriteString("Connection denied by software.");
                 packet.WriteString("");
             }
             else
             {
-                SftpChannel channel = new SftpChannel(this, channelType, "" + id);
+                SshChannel channel = new SshChannel(this, channelType, "" + id);
                 channel.SetWindow(LastChannelId, 1048576, 16384);
                 channel.ConfigureBuffer(senderId, windowSize, maxPacket);
-                Channels["" + id] = channel;
-                packet = CreateMessage(91);
-                packet.WriteUInt32(channel.GetStatusCode());
-                packet.WriteUInt32(channel.GetWindowStart());
-                packet.WriteUInt32(channel.GetWindowSize());
-                packet.WriteUInt32(channel.GetWindowCount());
+                channels["" + id] = channel;
+                packet = CreatePacket(91);
+                packet.WriteInt32(channel.GetRemoteId());
+                packet.WriteInt32(channel.GetLocalId());
+                packet.WriteInt32(channel.GetWindowSize());
+                packet.WriteInt32(channel.GetWindowCount());
                 OnChannelOpened(channel);
             }
             SendPacket(packet);
         }
 
-        protected internal SftpChannel GetChannel(string channelId)
+        protected internal SshChannel GetChannel(string channelId)
         {
-            if (!Channels.ContainsKey(channelId))
+            if (!channels.ContainsKey(channelId))
             {
-                throw new SftpException2(1021, "Invalid channel id.");
+                throw new ConnectionException(1021, "Invalid channel id.");
             }
-            return (SftpChannel)Channels[channelId];
+            return (SshChannel)channels[channelId];
         }
 
-        protected internal SftpChannel GetChannelForMessage(PacketBuffer packet, bool consumeWindow)
+        protected internal SshChannel GetChannelForMessage(PacketBuffer2 packet, bool consumeWindow)
         {
-            string channelId = "" + packet.ReadUInt32();
-            if (!Channels.ContainsKey(channelId))
+            string channelId = "" + packet.ReadInt32();
+            if (!channels.ContainsKey(channelId))
             {
                 if (IgnoreInvalidPackets)
                 {
                     return null;
                 }
-                throw new SftpException2(1023, "Received channel message with an invalid channel id.");
+                throw new ConnectionException(1023, "Received channel message with an invalid channel id.");
             }
-            SftpChannel channel = (SftpChannel)Channels[channelId];
+            SshChannel channel = (SshChannel)channels[channelId];
             if (consumeWindow)
             {
                 int length = packet.GetLength();
                 channel.ConsumeWindow(length);
-                if (channel.GetWindowSize() <= 0 && IsKexComplete())
+                if (channel.GetWindowSize() <= 0 && IsKexComplete() && channel.db())
                 {
                     SendWindowAdjust(channel);
                 }
@@ -1812,29 +1841,29 @@ namespace SFTPConnector10U
             return channel;
         }
 
-        protected internal void SendWindowAdjust(SftpChannel channel)
+        protected internal void SendWindowAdjust(SshChannel channel)
         {
             int increment = MaxWindowSize - channel.GetWindowSize();
-            PacketBuffer message = CreateMessage(93);
-            message.WriteUInt32(channel.GetStatusCode());
-            message.WriteUInt32(increment);
+            PacketBuffer2 message = CreatePacket(93);
+            message.WriteInt32(channel.GetRemoteId());
+            message.WriteInt32(increment);
             SendPacket(message);
             channel.ExtendWindow(increment);
         }
 
-        public void CloseChannelData(SftpChannel channel)
+        public void CloseChannel(SshChannel channel)
         {
             if (options.strictHostCheck)
             {
-                channel.SendEof();
+                channel.dw();
             }
-            channel.SendClose();
+            channel.dy();
         }
 
         protected internal void RequestService(string service)
         {
             LogMessage("Requesting service: \"" + service + "\".");
-            PacketBuffer message = CreateMessage(5);
+            PacketBuffer2 message = CreatePacket(5);
             message.WriteString(service);
             SendRequest(message, 6);
             LogMessage("Service request \"" + service + "\" accepted.");
@@ -1845,12 +1874,12 @@ namespace SFTPConnector10U
             string selected = NegotiateAlgorithm(local, remote);
             if (selected == null)
             {
-                throw new SftpException2(1003, string.Concat(new string[]
+                throw new ConnectionException(1003, string.Concat(new string[]
                 {
                     "Could not negotiate ",
                     kind,
                     " algorithm. Remote host supports the following algorithms: \"",
-                    PemCodec.JoinWithSeparator(remote, ","),
+                    string.Join(",", remote),
                     "\"."
                 }));
             }
@@ -1864,7 +1893,7 @@ namespace SFTPConnector10U
             {
                 for (int j = 0; j < remote.Length; j++)
                 {
-                    if (PemCodec.EqualsIgnoreCase(local[i], remote[j]))
+                    if (EncodingHelper.EqualsIgnoreCaseText(local[i], remote[j]))
                     {
                         return local[i];
                     }
@@ -1873,64 +1902,66 @@ namespace SFTPConnector10U
             return null;
         }
 
-        public static int ReadMessageType(PacketBuffer packet)
+        public static int ReadMessageType(PacketBuffer2 packet)
         {
-            return packet.ReadByteAt(0);
+            return packet.GetByte(0);
         }
 
-        protected internal virtual void SetChannelWindow(SftpChannel channel, int bytes)
+        protected internal virtual void SetChannelWindow(SshChannel channel, int bytes)
         {
             channel.AddBytes(bytes);
         }
 
-        protected internal virtual bool ProcessMessage(PacketBuffer packet)
+        protected internal virtual bool HandleMessage(PacketBuffer2 packet)
         {
             if (Rekeying && ReadMessageType(packet) == 20)
             {
-                KexState = 0;
+                sessionState = 0;
                 Rekeying = false;
             }
-            SftpChannel channel;
+            SshChannel channel;
             switch (ReadMessageType(packet))
             {
                 case 1:
-                    int reasonCode = packet.ReadUInt32();
-                    string description = packet.ReadBigNumber();
-                    packet.ReadBigNumber();
+                    int reasonCode = packet.ReadInt32();
+                    string description = packet.ReadStringValue();
+                    packet.ReadStringValue();
                     LogMessage(string.Concat(new object[] { "Disconnected: [", reasonCode, "] ", description }));
-                    Connect(false, false);
+                    ChangeConnection(false, false);
                     return true;
                 case 2:
                     return true;
                 case 20:
-                    if (KexState == 4)
+                    if (sessionState == 4)
                     {
                         LogMessage("Server requested renegotiation of SSH session keys. Beginning key exchange.");
                         SendAlgorithmList();
                     }
-                    else if (KexState != 0)
+                    else if (sessionState != 0)
                     {
-                        throw new SftpException2(13003, "Received unexpected message SSH_MSG_KEXINIT during kex exchange.");
+                        throw new ConnectionException(13003, "Received unexpected message SSH_MSG_KEXINIT during kex exchange.");
                     }
-                    ProcessAlgorithmList(packet);
-                    KexState = 1;
+                    ReadAlgorithmList(packet);
+                    sessionState = 1;
                     return true;
                 case 21:
-                    if (KexState != 3)
+                    if (sessionState != 3)
                     {
-                        throw new SftpException2(13003, "Received unexpected message SSH_MSG_NEWKEYS.");
+                        throw new ConnectionException(13003, "Received unexpected message SSH_MSG_NEWKEYS.");
                     }
-                    ActivateNewKeys();
-                    if (SendLocalKeysAfterRemoteKeys)
+                    // The peer's new keys take effect now; ours were sent after the key exchange
+                    // reply unless they wait for the peer's.
+                    if (SendLocalKeysAfterRemote)
                     {
-                        SendKeyExchangeComplete();
+                        OnKeysActivated();
                     }
+                    OnNewKeysSent();
                     LogMessage("Key exchange complete.");
-                    KexState = 4;
+                    sessionState = 4;
                     options.maxSize = 0L;
-                    foreach (SftpChannel openChannel in Channels.Values)
+                    foreach (SshChannel openChannel in channels.Values)
                     {
-                        if (openChannel.GetWindowSize() <= 0)
+                        if (openChannel.GetWindowSize() <= 0 && openChannel.db())
                         {
                             SendWindowAdjust(openChannel);
                         }
@@ -1948,7 +1979,7 @@ namespace SFTPConnector10U
                     channel = GetChannelForMessage(packet, false);
                     if (channel != null)
                     {
-                        SetChannelWindow(channel, packet.ReadUInt32());
+                        SetChannelWindow(channel, packet.ReadInt32());
                     }
                     return true;
                 case 94:
@@ -1959,14 +1990,14 @@ namespace SFTPConnector10U
                     channel = GetChannelForMessage(packet, true);
                     if (channel != null)
                     {
-                        OnChannelRequest(channel, packet);
+                        OnChannelData(channel, packet);
                     }
                     return true;
                 case 95:
                     channel = GetChannelForMessage(packet, true);
                     if (channel != null)
                     {
-                        OnChannelData(channel, packet);
+                        OnChannelExtended(channel, packet);
                     }
                     return true;
                 case 96:
@@ -1975,7 +2006,7 @@ namespace SFTPConnector10U
                     {
                         return true;
                     }
-                    LogMessage("Reached end of data channel [" + channel.GetHandle() + "].");
+                    LogMessage("Reached end of data channel [" + channel.GetIdString() + "].");
                     OnChannelEof(channel);
                     return true;
                 case 97:
@@ -1984,9 +2015,9 @@ namespace SFTPConnector10U
                     {
                         return true;
                     }
-                    CloseChannelData(channel);
-                    Channels.Remove("" + channel.GetWindowStart());
-                    LogMessage("SSH channel [" + channel.GetHandle() + "] closed.");
+                    CloseChannel(channel);
+                    channels.Remove("" + channel.GetLocalId());
+                    LogMessage("SSH channel [" + channel.GetIdString() + "] closed.");
                     OnChannelClosed(channel);
                     return true;
                 case 98:
@@ -1995,34 +2026,34 @@ namespace SFTPConnector10U
                     {
                         return true;
                     }
-                    string requestName = packet.ReadBigNumber();
+                    string requestName = packet.ReadStringValue();
                     bool wantReply = packet.ReadBool();
                     bool[] handled = new bool[1];
-                    if (puttyCompatible && PemCodec.EqualsIgnoreCase(requestName, "winadj@putty.projects.tartarus.org"))
+                    if (puttyCompatible && EncodingHelper.EqualsIgnoreCaseText(requestName, "winadj@putty.projects.tartarus.org"))
                     {
                         options.timeout = 0L;
                     }
                     else
                     {
-                        HandleChannelRequest(channel, requestName, packet, handled);
+                        OnChannelRequest(channel, requestName, packet, handled);
                     }
                     if (wantReply)
                     {
-                        PacketBuffer reply = null;
+                        PacketBuffer2 reply = null;
                         if (handled[0])
                         {
-                            reply = CreateMessage(99);
+                            reply = CreatePacket(99);
                         }
                         else
                         {
-                            reply = CreateMessage(100);
+                            reply = CreatePacket(100);
                         }
-                        reply.WriteUInt32(channel.GetStatusCode());
+                        reply.WriteInt32(channel.GetRemoteId());
                         channel.Send(reply);
                     }
                     if (handled[0])
                     {
-                        HandleChannelExit(channel, requestName, packet);
+                        OnChannelRequestReply(channel, requestName, packet);
                     }
                     return true;
                 default:
@@ -2032,32 +2063,32 @@ namespace SFTPConnector10U
 
         private void ProcessQueuedPackets()
         {
-            lock (SyncRoot)
+            lock (syncObject)
             {
                 while (options.settings.GetCount() > 0)
                 {
                     try
                     {
-                        PacketBuffer packet = (PacketBuffer)options.settings.GetItemAt(0);
-                        if (!ProcessMessage(packet))
+                        PacketBuffer2 packet = (PacketBuffer2)options.settings[0];
+                        if (!HandleMessage(packet))
                         {
                             return;
                         }
                     }
                     finally
                     {
-                        options.settings.RemoveItemAt(0);
+                        options.settings.RemoveAt(0);
                     }
                 }
             }
         }
 
-        protected internal void ResetCompressionState()
+        protected internal void ResetReceiveState()
         {
-            inflater = new Inflater();
+            inflater = new DecoderBase();
             options.salt = new byte[65536];
             inflaterHeaderRead = false;
-            Listener = new DeflateCompressor();
+            Listener = new DeflateEncoder();
             compressBuffer = new byte[65536];
             options.verbose = false;
         }
@@ -2066,11 +2097,11 @@ namespace SFTPConnector10U
         {
             try
             {
-                NetworkHelpers.CopyArray(data, offset, options.keyData, options.retryCount, count);
+                UtilityHelpers.CopyArray(data, offset, options.keyData, options.retryCount, count);
             }
             catch (Exception ex)
             {
-                throw new SftpException2(ex, 1015, "Packet processing failed: " + SftpException2.GetErrorText(ex));
+                throw new ConnectionException(ex, 1015, "Packet processing failed: " + ConnectionException.GetExceptionText(ex));
             }
             options.retryCount += count;
             if (inboundTransform != null)
@@ -2084,7 +2115,7 @@ namespace SFTPConnector10U
                     }
                     catch (Exception ex)
                     {
-                        throw new SftpException2(1015, "Packet decryption failed: " + SftpException2.GetErrorText(ex));
+                        throw new ConnectionException(1015, "Packet decryption failed: " + ConnectionException.GetExceptionText(ex));
                     }
                 }
             }
@@ -2099,7 +2130,7 @@ namespace SFTPConnector10U
                     WriteDebug(string.Concat(new object[] { "Received ", data.Length, " bytes:\r\n", ToHexDump(data) }));
                     WriteDebug(string.Concat(new object[]
                     {
-                        "Parameters:\r\n  SingleLineMode:  ", IsLineMode(),
+                        "Parameters:\r\n  SingleLineMode:  ", GetHashAlgorithm(),
                         "\r\n  ProcessState:    ", IsRunning,
                         "\r\n  InRead:          ", options.retryCount,
                         "\r\n  InDecrypted:     ", inDecrypted,
@@ -2110,7 +2141,7 @@ namespace SFTPConnector10U
                         "\r\n"
                     }));
                 }
-                if (IsLineMode())
+                if (GetHashAlgorithm())
                 {
                     return;
                 }
@@ -2137,10 +2168,10 @@ namespace SFTPConnector10U
                         {
                             continue;
                         }
-                        inPacketLength = PemCodec.ReadInt32BigEndian(options.keyData, 0) + 4;
+                        inPacketLength = EncodingHelper.ReadBigEndianInt(options.keyData, 0, 4) + 4;
                         if (inPacketLength < options.retryCount || inPacketLength < 5 || inPacketLength > GetMaxInboundPacketLength())
                         {
-                            throw new SftpException2(1015, "SSH packet verification failed: invalid packet length (sequence number " + inSequence + ").");
+                            throw new ConnectionException(1015, "SSH packet verification failed: invalid packet length (sequence number " + inSequence + ").");
                         }
                         if (logDebug)
                         {
@@ -2155,7 +2186,7 @@ namespace SFTPConnector10U
                         if (inPacketLength > options.keyData.Length)
                         {
                             byte[] larger = new byte[inPacketLength];
-                            NetworkHelpers.CopyArray(options.keyData, 0, larger, 0, options.retryCount);
+                            UtilityHelpers.CopyArray(options.keyData, 0, larger, 0, options.retryCount);
                             options.keyData = larger;
                         }
                         IsRunning = 2;
@@ -2184,7 +2215,7 @@ namespace SFTPConnector10U
                     if (inMacLength > 0)
                     {
                         count = Math.Min(remaining, inMacLength - InMacIndex);
-                        NetworkHelpers.CopyArray(data, offset, inMac, InMacIndex, count);
+                        UtilityHelpers.CopyArray(data, offset, inMac, InMacIndex, count);
                         InMacIndex += count;
                         offset += count;
                         remaining -= count;
@@ -2196,21 +2227,21 @@ namespace SFTPConnector10U
                     if (InboundMac != null)
                     {
                         InboundMac.Initialize();
-                        byte[] sequence = PemCodec.Int32ToBytes(inSequence);
+                        byte[] sequence = EncodingHelper.EncodeIntBytes(inSequence, 4);
                         InboundMac.TransformBlock(sequence, 0, sequence.Length, sequence, 0);
                         InboundMac.TransformBlock(options.keyData, 0, inPacketLength, options.keyData, 0);
-                        InboundMac.TransformFinalBlock(SftpConnectionBase.EmptyBytes, 0, 0);
-                        byte[] computed = CryptoHelper.GetHash(InboundMac);
+                        InboundMac.TransformFinalBlock(SessionBase.emptyBytes, 0, 0);
+                        byte[] computed = CryptoHelper.GetHashValue(InboundMac);
                         for (int i = 0; i < inMacLength; i++)
                         {
                             if (computed[i] != inMac[i])
                             {
-                                throw new SftpException2(1015, string.Concat("SSH packet verification failed: HMAC mismatch (sequence number ", inSequence, ")."));
+                                throw new ConnectionException(1015, string.Concat("SSH packet verification failed: HMAC mismatch (sequence number ", inSequence, ")."));
                             }
                         }
                     }
                     inSequence++;
-                    byte[] payload = PemCodec.Slice(options.keyData, 5, inPacketLength - 5 - options.keyData[4]);
+                    byte[] payload = EncodingHelper.SliceBytes(options.keyData, 5, inPacketLength - 5 - options.keyData[4]);
                     int index = 0;
                     if (inflater != null)
                     {
@@ -2237,28 +2268,28 @@ namespace SFTPConnector10U
                             }
                             if (error != null)
                             {
-                                throw new SftpException2(1016, error);
+                                throw new ConnectionException(1016, error);
                             }
                             inflaterHeaderRead = true;
                         }
-                        inflater.SetInput(payload, index, payload.Length - index);
+                        inflater.SetInputRange(payload, index, payload.Length - index);
                         int inflated = 0;
                         do
                         {
                             inflated += inflater.Inflate(options.salt, inflated, options.salt.Length - inflated);
-                        } while (inflater.GetPendingOutput() > 0);
-                        payload = PemCodec.Slice(options.salt, 0, inflated);
+                        } while (!inflater.NeedsInput());
+                        payload = EncodingHelper.SliceBytes(options.salt, 0, inflated);
                     }
                     IsRunning = 0;
-                    PacketBuffer packet = new PacketBuffer(payload);
+                    PacketBuffer2 packet = new PacketBuffer2(payload);
                     packet.ReadByte();
                     LogPacket(packet, false);
-                    if (!ProcessMessage(packet))
+                    if (!HandleMessage(packet))
                     {
                         options.settings.Add(packet);
                     }
-                    MimeTypeTable.PulseAll(SyncRoot);
-                    if (KexState == 4)
+                    Monitor.PulseAll(syncObject);
+                    if (sessionState == 4)
                     {
                         options.maxSize += inPacketLength;
                         if (!(options.maxSize < options.timeout || options.timeout <= 0L || Rekeying))
@@ -2266,14 +2297,14 @@ namespace SFTPConnector10U
                             LogMessage("Key renegotiation threshold exceeded. Beginning key renegotiation.");
                             SendAlgorithmList();
                             Rekeying = true;
-                            KexState = 4;
+                            sessionState = 4;
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
-                SetError(ex is SftpException2 ? (SftpException2)ex : new SftpException2(ex));
+                SetError(ex is ConnectionException ? (ConnectionException)ex : new ConnectionException(ex));
             }
         }
 
@@ -2282,14 +2313,14 @@ namespace SFTPConnector10U
             return Math.Max((long)options.keyData.Length, Math.Max((long)MaxWindowSize, (long)maxPacketSize) + 65536L);
         }
 
-        private void LogPacket(PacketBuffer packet, bool outgoing)
+        private void LogPacket(PacketBuffer2 packet, bool outgoing)
         {
             if (!options.useCompression)
             {
                 return;
             }
-            TextBuffer text = new TextBuffer();
-            TextBuffer ascii = new TextBuffer();
+            StringBuilder text = new StringBuilder();
+            StringBuilder ascii = new StringBuilder();
             text.Append("[SSH] ");
             text.Append(outgoing ? "Outgoing" : "Incoming");
             text.Append(" packet type ");
@@ -2347,9 +2378,9 @@ namespace SFTPConnector10U
                 while (position < rounded)
                 {
                     text.Append("\r\n");
-                    text.Append(PemCodec.LongToBase64Text(position, 4, true));
+                    text.Append(((long)position).ToString("X8"));
                     text.Append("  ");
-                    ascii.SetLength(0);
+                    ascii.Length = 0;
                     for (int column = 0; column < 16; column++, position++)
                     {
                         char shown;
@@ -2360,17 +2391,17 @@ namespace SFTPConnector10U
                         }
                         else
                         {
-                            text.Append(PemCodec.LongToBase64Text(raw[start + position], 1, true));
+                            text.Append(((long)raw[start + position]).ToString("X2"));
                             byte value = raw[start + position];
                             shown = (value >= 32 && value <= 126) ? (char)value : '.';
                         }
                         text.Append(' ');
                         ascii.Append(shown);
                     }
-                    text.Append("  ").Append(ascii.ToText());
+                    text.Append("  ").Append(ascii.ToString());
                 }
             }
-            LogMessage(text.ToText());
+            LogMessage(text.ToString());
         }
 
         private void WriteDebug(string message)
@@ -2392,26 +2423,26 @@ namespace SFTPConnector10U
 
         private string FormatHex(byte[] data, int offset, int count)
         {
-            TextBuffer text = new TextBuffer();
+            StringBuilder text = new StringBuilder();
             int index = offset;
             int end = Math.Min(data.Length, offset + count);
             while (index < end)
             {
                 for (int column = 0; column < 16 && index < data.Length; column++, index++)
                 {
-                    text.Append(PemCodec.LongToBase64Text(data[index], 1, true));
+                    text.Append(((long)data[index]).ToString("X2"));
                     text.Append(" ");
                 }
                 text.Append("\r\n");
             }
-            return text.ToText();
+            return text.ToString();
         }
 
-        protected internal virtual void OnChannelEof(SftpChannel channel)
+        protected internal virtual void OnChannelEof(SshChannel channel)
         {
         }
 
-        protected internal virtual void OnChannelData(SftpChannel channel, PacketBuffer packet)
+        protected internal virtual void OnChannelExtended(SshChannel channel, PacketBuffer2 packet)
         {
         }
     }
