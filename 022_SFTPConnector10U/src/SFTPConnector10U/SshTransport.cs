@@ -3,7 +3,6 @@ using System.Collections;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace QuadeRix
@@ -12,7 +11,7 @@ namespace QuadeRix
     {
         private static byte[] zlibHeader = new byte[] { 120, 156 };
 
-        private static Regex versionPattern = new Regex("SSH-(1.99|2.0)-(.*)");
+        private static ListingPatternParser versionPattern = new ListingPatternParser("SSH-(1.99|2.0)-(.*)", 4);
 
         protected internal bool FailOnBadVersion;
 
