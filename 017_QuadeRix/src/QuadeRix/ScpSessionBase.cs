@@ -153,14 +153,14 @@ namespace QuadeRix
 			}
 			catch (Exception ex)
 			{
-				throw ProxySettings.CreateException(OperationName, "Error establishing connection to " + this.SshClient.GetHostKeyData() + "\r\n\t" + FileUtils.ExceptionMessage(ex));
+				throw ProxySettings.CreateException(OperationName, "Error establishing connection to " + host + "\r\n\t" + FileUtils.ExceptionMessage(ex));
 			}
 		}
 		protected internal void CloseConnection()
 		{
 			if (this.SshClient != null)
 			{
-				WriteLog("Logging off of " + this.SshClient.GetHostKeyData() + ".");
+				WriteLog("Logging off of " + this.Settings.GetRemoteHost() + ".");
 				this.SshClient.ResetChannel();
 				WriteLog("SCP session complete.");
 			}
