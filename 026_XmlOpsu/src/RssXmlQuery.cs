@@ -65,9 +65,10 @@ public class RssXmlQuery
 			index++;
 		}
 		ObjectList2 result = new ObjectList2();
-		// A step that already carries a numeric index is appended to each path as given, without
-		// checking that such a child exists.
-		if (this.IsIndexedPath(step)) {
+		// A step that already carries a numeric index, or another predicate ("book[@id='b2']"), is
+		// appended to each path as given, without checking that such a child exists; the parser
+		// (017's XmlNode.SelectNodeCore) selects the node it names.
+		if (this.IsIndexedPath(step) || step.EndsWith("]")) {
 			index = 0;
 			while (index < paths.GetSize()) {
 				string path = (string)paths.GetItem(index);
@@ -239,15 +240,15 @@ public class RssXmlQuery
 	}
 
 	/// <summary>
-	/// Returns the text before the last slash when that slash is past the first character;
-	/// otherwise the path comes back unchanged.
+	/// Returns the text before the last slash, or "/" when that slash is the first character;
+	/// a path without a slash comes back unchanged.
 	/// </summary>
 	private string GetParentPath(string path)
 	{
 		string parent = path;
 		int position = nsoftware.BribeNexSSL.BribeNexSSLException.l(path, '/', 136, 160);
-		if (position > 0) {
-			parent = StringSplitter.Substring(path, 0, position);
+		if (position > -1) {
+			parent = StringSplitter.Substring(path, 0, position > 0 ? position : 1);
 		}
 		return parent;
 	}
@@ -774,8 +775,9 @@ public class RssXmlQuery
 			string path = xpath;
 			string targetName = null;
 			bool isAttribute = false;
-			int at = StringFinder.x(xpath, "@", 258, 376);
-			if (at > -1)
+			// an attribute is the last step ("/a/@id"), not an "@" inside a predicate
+			int at = StringFinder.x(xpath, "/", 258, 376) + 1;
+			if (at < xpath.Length && xpath[at] == '@')
 			{
 				path = StringSplitter.Substring(xpath, 0, at);
 				targetName = StringSplitter.Substring(xpath, at + 1, CryptoProvider.GetStringLength(xpath, 746, 649));
@@ -802,6 +804,7 @@ public class RssXmlQuery
 					}
 					catch (System.FormatException)
 					{
+						indexedName = null;
 					}
 				}
 			}
@@ -819,7 +822,8 @@ public class RssXmlQuery
 			}
 			string rootParent = this.GetParentPath(this.GetRootPath());
 			string parentPath = this.GetParentPath(path);
-			ObjectList2 matches = this.SelectNodes(parentPath, isAttribute ? "" : targetName);
+			// a last step with another predicate ("book[@id='b2']") is the one node the parser selects
+			ObjectList2 matches = indexedName == null ? this.ExpandPath(path) : this.SelectNodes(parentPath, isAttribute ? "" : targetName);
 			if (!isAttribute)
 			{
 				this.SetPath(path);

@@ -114,6 +114,17 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("id=\"2\"", attribute["pxml:outerxml"]);
         }
 
+        // a predicate is the parser's (017's XmlNode.SelectNodeCore), a top-level element is itself
+        [Fact]
+        public void XPathAndGetTakePredicatesAndTopLevelPaths()
+        {
+            string lib = "<library city=\"Bern\"><book id=\"b1\" lang=\"en\"><title>One</title></book><book id=\"b2\"><title>Two</title></book></library>";
+            Assert.Equal("Two", Call("xmlXPath", "text", lib, "expression", "/library/book[@id='b2']/title").Items.Single()["pxml:value"]);
+            Assert.Equal("library", Call("xmlXPath", "text", lib, "expression", "/library").Items.Single()["pxml:name"]);
+            Assert.Equal("Bern", Call("xmlXPath", "text", lib, "expression", "/library/@city").Items.Single()["pxml:value"]);
+            Assert.Equal("b1", Call("xmlGet", "text", lib, "item", "/library/book[@lang='en']").Items.Single()["pxml:id"]);
+        }
+
         [Fact]
         public void MalformedOrMissingXmlGivesItsError()
         {
