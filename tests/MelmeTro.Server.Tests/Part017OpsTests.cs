@@ -678,6 +678,43 @@ namespace MelmeTro.Server.Tests
         }
 
         /// <summary>
+        /// CreateTestFiles copies the sample documents that ship in the web root's testdata folder
+        /// (MelmeTro.AppServer/www) to a port's Send folder: the X12 850 for an X12 port, in the
+        /// interchange and group envelopes the port's settings make; the flat IDoc for an IDoc port.
+        /// </summary>
+        [Fact]
+        public void CreateTestFilesCopiesTheShippedSampleDocuments()
+        {
+            string repo = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(repo, "MelmeTro.AppServer", "www", "testdata"))) repo = Path.GetDirectoryName(repo.TrimEnd(Path.DirectorySeparatorChar));
+            string shipped = Path.Combine(repo, "MelmeTro.AppServer", "www", "testdata"), testdata = Path.Combine(RSBEngine.GetAppRoot(), "testdata");
+            foreach (string file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(testdata + file.Substring(shipped.Length)));
+                File.Copy(file, testdata + file.Substring(shipped.Length));
+            }
+            string x12 = "x" + unique, idoc = "d" + unique, data = QuadeRix.DbHelper.ReadDataPath(null);
+            Call("portCreatePort", "portid", x12, "porttype", "X12");
+            Call("portCreatePort", "portid", idoc, "porttype", "IDOC");
+            try
+            {
+                Assert.Equal("test850.edi", Path.GetFileName(Call("x12portCreateTestFiles", "portid", x12).Items.Single()["destinationfile"]));
+                string sent = File.ReadAllText(Path.Combine(data, x12, "Send", "test850.edi"));
+                Assert.StartsWith("ISA*", sent);
+                Assert.Contains("GS*PO*", sent);
+                Assert.Contains("ST*850*0001~", sent);
+                Assert.Null(Call("portCreateTestFiles", "portid", idoc).ErrorMessage);
+                Assert.StartsWith("EDI_DC40", File.ReadAllText(Path.Combine(data, idoc, "Send", "ORDERS05.idoc")));
+            }
+            finally
+            {
+                Call("portDeletePort", "portid", x12);
+                Call("portDeletePort", "portid", idoc);
+                Directory.Delete(testdata, true);
+            }
+        }
+
+        /// <summary>
         /// The SCP port's test connection logs on to the same kind of server with a private key.
         /// </summary>
         [Fact]
@@ -692,7 +729,9 @@ namespace MelmeTro.Server.Tests
                         "sshauthmode", "PublicKey", "sshclientcert", Path.Combine(sshd.Folder, "client_key"), "sshclientcertpassword", "keypass", "sshservercert", "*");
                     Assert.Empty(Call("scpportTestConnection", "portid", port).Items);
                     Call("portSetPort", "portid", port, "sshuser", "nobody" + unique);
-                    Assert.Contains("Public key authentication failed", Call("scpportTestConnection", "portid", port).Items.Single()["errormessage"]);
+                    string refused = Call("scpportTestConnection", "portid", port).Items.Single()["errormessage"];
+                    Assert.Contains("Error establishing connection to 127.0.0.1", refused);
+                    Assert.Contains("Public key authentication failed", refused);
                 }
                 finally
                 {
