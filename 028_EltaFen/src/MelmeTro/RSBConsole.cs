@@ -177,8 +177,7 @@ namespace MelmeTro
 					wr.Call(operation);
 				}
 
-				// Dispose is skipped when an exception is thrown, since the process exits in the
-				// catch.
+				// Dispose is skipped when an exception is thrown.
 				wr.Dispose();
 			}
 			catch(Exception ex) {
@@ -192,8 +191,11 @@ namespace MelmeTro
 				}
 				Console.Error.WriteLine(message);
 				// Exit code 1 marks any failure; RSBException errors print their code and
-				// description.
-				Environment.Exit(1);
+				// description. The process ends as after a success, when Main returns and the
+				// engine's event runner thread has ended: Environment.Exit here could stop that
+				// thread holding its queue's lock, which the engine's finalizer (EventDispatcher.Stop)
+				// then waited on for the runtime's 40 s finalizer timeout.
+				Environment.ExitCode = 1;
 			}
 		}
 
