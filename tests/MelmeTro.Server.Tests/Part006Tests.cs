@@ -152,6 +152,30 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // A literal with a quote in it is inserted and matched as the value it stands for.
+        [Fact]
+        public void LiteralWithAQuoteIsInsertedAndSelected()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                using (ExcelConnection connection = new ExcelConnection("Excel File=" + file))
+                {
+                    connection.Open();
+                    ExcelCommand command = connection.CreateCommand();
+                    command.CommandText = "INSERT INTO Sheet1 (item, qty) VALUES ('it''s', 1)";
+                    Assert.Equal(1, command.ExecuteNonQuery());
+                    command.CommandText = "SELECT item FROM Sheet1 WHERE item = 'it''s'";
+                    Assert.Equal("it's", command.ExecuteScalar());
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
         // With a cache database (Cache Location), Auto Cache writes each sheet a query reads into
         // it, a CACHE statement fills a table of it, and Offline answers queries from it alone;
         // Query Cache keeps what a query read in memory for the seconds it gives.
@@ -215,8 +239,8 @@ namespace MelmeTro.Server.Tests
             }
         }
 
-        // excelado:GetTables and GetTableColumns run by name through the engine over the provider's
-        // connection; a wrong file gives the operation's error.
+        // excelado:GetTables, ListTables and GetTableColumns run by name through the engine over the
+        // provider's connection; a wrong file gives the operation's error.
         [Fact]
         public void TablesAndColumnsAreListedThroughTheEngine()
         {
@@ -241,6 +265,7 @@ namespace MelmeTro.Server.Tests
                 };
                 Feed tables = call("exceladoGetTables", new[] { "connectionobject", "Excel File=" + file });
                 Assert.Equal("Stock", tables.Items.Single()["tablename"]);
+                Assert.Equal("Stock", call("exceladoListTables", new[] { "excelfile", file }).Items.Single()["excelado:tablename"]);
                 Feed columns = call("exceladoGetTableColumns", new[] { "connectionobject", "Excel File=" + file, "query:table", "Stock" });
                 Assert.Equal(new[] { "item", "qty" }, columns.Items.Select(c => c["columnname"]).Skip(1).ToArray());
                 RSBException error = Assert.Throws<RSBException>(() => call("exceladoGetTables", new[] { "connectionobject", "Excel File=" + Path.Combine(dir, "none.xlsx") }));

@@ -41,5 +41,66 @@ namespace MelmeTro.Server.Tests
                 File.Delete(file);
             }
         }
+
+        // Every XML part of a created and appended workbook is one well-formed document.
+        [Fact]
+        public void CreatedWorkbookPartsAreWellFormed()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                Exec(new Create(), "file", file, "sheet", "Stock", "columnnames", "item,qty");
+                Exec(new Append(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "cell", "item", "value", "pen");
+                using (System.IO.Compression.ZipArchive zip = System.IO.Compression.ZipFile.OpenRead(file))
+                    foreach (System.IO.Compression.ZipArchiveEntry entry in zip.Entries)
+                        using (Stream stream = entry.Open())
+                            new System.Xml.XmlDocument().Load(stream);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // A formula that gives an error reads back as the error's text.
+        [Fact]
+        public void FormulaErrorReadsBackAsItsText()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                Exec(new Create(), "file", file, "sheet", "Stock", "columnnames", "item,qty");
+                Exec(new Append(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "allowformula", "true", "recalculate", "true", "cell", "item", "value", "1", "cell", "qty", "value", "=A2/0");
+                FakeContext read = Exec(new Query(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "recalculate", "true", "connectionid", file);
+                Assert.Equal("#DIV/0!", read.Items[0].GetAttr("qty"));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // excelQuery, as the console runs it, needs no -connectionid and binds each -param to a "?".
+        [Fact]
+        public void ConsoleQueryBindsItsParamsWithoutAConnectionId()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "p009-" + Path.GetRandomFileName());
+            string file = Path.Combine(dir, "book.xlsx");
+            Directory.CreateDirectory(dir);
+            try
+            {
+                Exec(new Create(), "file", file, "sheet", "Stock", "columnnames", "item,qty");
+                Exec(new Append(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "cell", "item", "value", "pen");
+                Exec(new Append(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "cell", "item", "value", "fig");
+                string stdout, stderr;
+                Assert.Equal(0, Part028Tests.RunConsole(dir, out stdout, out stderr, "excelQuery", "-file", file, "-sheet", "Stock",
+                    "-query", "SELECT item FROM Stock WHERE item = ?", "-param", "fig", "@json"));
+                Assert.Equal("{\"items\":[{\"item\":\"fig\"}]}", stdout.Trim());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

@@ -50,6 +50,11 @@ namespace FormulaEngine
             return result;
         }
 
+        public override string ToString()
+        {
+            return text;
+        }
+
         /// <summary>
         /// Returns the shared instance whose text matches, ignoring case, or null when the name is
         /// null, empty, lacks a leading '#', or matches no known error.

@@ -50,9 +50,11 @@ namespace FormulaEngine
             }
             SheetTable table = null;
             string sheetKey = sheetName.ToUpper();
-            if (WorkbookCache.ContainsKey(connectionId) && WorkbookCache.Lookup(connectionId).ContainsKey(sheetKey)) {
+            if (connectionId != null && WorkbookCache.ContainsKey(connectionId) && WorkbookCache.Lookup(connectionId).ContainsKey(sheetKey)) {
                 table = WorkbookCache.Lookup(connectionId).Lookup(sheetKey);
                 table.GetOwner().ProcessStream();
+            } else if (connectionId == null) {
+                table = OpenTable(context, RecordMode.Read);
             } else {
                 WorkbookCache.Exchange(connectionId, new GenericTable<string, SheetTable>());
                 table = OpenTable(context, RecordMode.Read);
@@ -67,6 +69,8 @@ namespace FormulaEngine
                     SqlHelper.ApplyPragmas(database);
                     LoadIntoDatabase(table, database);
                     database.PrepareStatement(query);
+                    foreach (string param in GetInputValues(context, "param"))
+                        database.AddParameter(param);
                     database.ExecuteReader();
                     while (database.Next()) {
                         context.GetOutputItem().ClearAttrs("excel:*");
@@ -118,7 +122,7 @@ namespace FormulaEngine
                     if (rowIndex == rows.GetColumnCount() - 1) {
                         if (table.GetOwner().stopParsing) {
                             context.SetOutput(NextRowsAttribute, values[0] + "");
-                        } else if (WorkbookCache.ContainsKey(connectionId)) {
+                        } else if (connectionId != null && WorkbookCache.ContainsKey(connectionId)) {
                             WorkbookCache.Lookup(connectionId).TakeValue(sheetName.ToUpper());
                         }
                     }

@@ -310,7 +310,8 @@ namespace App.Archiving
 
 		/// <summary>
 		/// Runs a query; each parameter reference (@name, or @1, @2 ... for the statement's "?"
-		/// placeholders, taken in order) is bound as the database's @p1, @p2 ...
+		/// placeholders, taken in order) and each quoted literal (as Tokenizer.FormatValue writes it,
+		/// a quote or backslash escaped by a backslash) is bound as the database's @p1, @p2 ...
 		/// </summary>
 		private static DataTable Query(SqliteDatabase database, string sql, ParamList<ParamDescriptor> parameters)
 		{
@@ -338,9 +339,18 @@ namespace App.Archiving
 					i = end - 1;
 					continue;
 				}
+				if (quote == '\0' && c == '\'')
+				{
+					System.Text.StringBuilder literal = new System.Text.StringBuilder();
+					for (i++; i < sql.Length && sql[i] != '\''; i++)
+						literal.Append(sql[i] == '\\' && i + 1 < sql.Length && (sql[i + 1] == '\\' || sql[i + 1] == '\'') ? sql[++i] : sql[i]);
+					bound.Add(literal.ToString());
+					text.Append("@p").Append(bound.Count);
+					continue;
+				}
 				if (quote != '\0' && c == quote)
 					quote = '\0';
-				else if (quote == '\0' && (c == '\'' || c == '"' || c == '['))
+				else if (quote == '\0' && (c == '"' || c == '['))
 					quote = c == '[' ? ']' : c;
 				text.Append(c);
 			}

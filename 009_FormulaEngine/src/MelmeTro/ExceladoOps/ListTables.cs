@@ -84,12 +84,12 @@ namespace MelmeTro.ExceladoOps {
                         {
                             RSBItem resItem = results.Current;
 
-                            String tname = resItem.GetAttr("excel:sheet");
+                            String tname = resItem.GetAttr("sheet");
                             // Entries with no sheet name, such as custom names, fall back to their
                             // custom name.
                             if (GeneralHelper.IsNullOrEmpty(tname))
                             {
-                                tname = resItem.GetAttr("excel:customname");
+                                tname = resItem.GetAttr("customname");
                             }
                             ctx.SetOutput("tablename", tname);
                             ctx.PushItem();
