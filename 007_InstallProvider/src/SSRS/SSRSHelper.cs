@@ -5,19 +5,23 @@ using System.Xml;
 namespace SSRS
 {
   // Installs the provider's data extension (MelmeTro.SSRS.ExcelConnection) into a report server:
-  // the assembly that holds it is copied into the server's library folder (SSRSLibPath, its bin) and
-  // the extension is registered under Extensions/Data of rsreportserver.config, the file in that
-  // folder's parent. Uninstall takes both back.
+  // the assembly that holds it and what it loads are copied into the server's library folder
+  // (SSRSLibPath, its bin) and the extension is registered under Extensions/Data of
+  // rsreportserver.config, the file in that folder's parent. Uninstall takes both back.
   public class SSRSHelper
   {
     private const string ExtensionName = "MelmeTro.Excel";
     private const string ExtensionType = "MelmeTro.SSRS.ExcelConnection";
     private const string ConfigFile = "rsreportserver.config";
+    // What the extension loads beside its assembly: the SQLite engine and its native library.
+    private static readonly string[] Dependencies = { "System.Data.SQLite.dll", "SQLite.Interop.dll" };
 
     public static void Install(string libPath)
     {
       string assembly = typeof(MelmeTro.RSBOperation).Assembly.Location;
       File.Copy(assembly, Path.Combine(libPath, Path.GetFileName(assembly)), true);
+      foreach (string file in Dependencies)
+        File.Copy(Path.Combine(Path.GetDirectoryName(assembly), file), Path.Combine(libPath, file), true);
       Console.WriteLine("Assembly copied to {0}.", libPath);
 
       XmlDocument doc = LoadConfig(libPath);
@@ -46,6 +50,8 @@ namespace SSRS
       if (File.Exists(copied))
       {
         File.Delete(copied);
+        foreach (string file in Dependencies)
+          File.Delete(Path.Combine(libPath, file));
         Console.WriteLine("Assembly removed from {0}.", libPath);
       }
 
