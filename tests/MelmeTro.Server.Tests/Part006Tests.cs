@@ -159,7 +159,7 @@ namespace MelmeTro.Server.Tests
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             try
             {
-                Part009ExcelOpsTests.Exec(new MelmeTro.ExcelOps.Create(), "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
+                Engine.Call("excelCreate", "file", file, "sheet", "Sheet1", "columnnames", "item,qty");
                 using (ExcelConnection connection = new ExcelConnection("Excel File=" + file))
                 {
                     connection.Open();

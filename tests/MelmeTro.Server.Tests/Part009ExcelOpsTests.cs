@@ -41,8 +41,8 @@ namespace MelmeTro.Server.Tests
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             try
             {
-                Exec(new Create(), "file", file, "sheet", "Stock", "columnnames", "item,qty");
-                Exec(new Append(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "cell", "item", "value", "pen");
+                Engine.Call("excelCreate", "file", file, "sheet", "Stock", "columnnames", "item,qty");
+                Engine.Call("excelAppend", "file", file, "sheet", "Stock", "headerlocation", "TOP", "cell", "item", "value", "pen");
                 using (System.IO.Compression.ZipArchive zip = System.IO.Compression.ZipFile.OpenRead(file))
                     foreach (System.IO.Compression.ZipArchiveEntry entry in zip.Entries)
                         using (Stream stream = entry.Open())
@@ -61,10 +61,10 @@ namespace MelmeTro.Server.Tests
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
             try
             {
-                Exec(new Create(), "file", file, "sheet", "Stock", "columnnames", "item,qty");
-                Exec(new Append(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "allowformula", "true", "recalculate", "true", "cell", "item", "value", "1", "cell", "qty", "value", "=A2/0");
-                FakeContext read = Exec(new Query(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "recalculate", "true", "connectionid", file);
-                Assert.Equal("#DIV/0!", read.Items[0].GetAttr("qty"));
+                Engine.Call("excelCreate", "file", file, "sheet", "Stock", "columnnames", "item,qty");
+                Engine.Call("excelAppend", "file", file, "sheet", "Stock", "headerlocation", "TOP", "allowformula", "true", "recalculate", "true", "cell", "item", "value", "1", "cell", "qty", "value", "=A2/0");
+                var read = Engine.Call("excelQuery", "file", file, "sheet", "Stock", "headerlocation", "TOP", "recalculate", "true", "connectionid", file, "query", "SELECT * FROM Stock");
+                Assert.Equal("#DIV/0!", read[0]["qty"]);
             }
             finally
             {
@@ -81,9 +81,9 @@ namespace MelmeTro.Server.Tests
             Directory.CreateDirectory(dir);
             try
             {
-                Exec(new Create(), "file", file, "sheet", "Stock", "columnnames", "item,qty");
-                Exec(new Append(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "cell", "item", "value", "pen");
-                Exec(new Append(), "file", file, "sheet", "Stock", "headerlocation", "TOP", "cell", "item", "value", "fig");
+                Engine.Call("excelCreate", "file", file, "sheet", "Stock", "columnnames", "item,qty");
+                Engine.Call("excelAppend", "file", file, "sheet", "Stock", "headerlocation", "TOP", "cell", "item", "value", "pen");
+                Engine.Call("excelAppend", "file", file, "sheet", "Stock", "headerlocation", "TOP", "cell", "item", "value", "fig");
                 string stdout, stderr;
                 Assert.Equal(0, Part028Tests.RunConsole(dir, out stdout, out stderr, "excelQuery", "-file", file, "-sheet", "Stock",
                     "-query", "SELECT item FROM Stock WHERE item = ?", "-param", "fig", "@json"));
