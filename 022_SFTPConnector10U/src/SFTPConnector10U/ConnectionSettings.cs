@@ -2,7 +2,7 @@ using System;
 
 namespace SFTPConnector10U
 {
-	internal sealed class ConnectionSettings : SessionBase
+	internal sealed class ConnectionSettings : QuadeRix.EdiNodeBase
 	{
 		public ConnectionSettings(string host, string userName, bool enabled, long timeout, string homeDirectory)
 		{

@@ -5,6 +5,8 @@ using Microsoft.VisualBasic;
 using nsoftware.Sys.Internal.Public;
 using System.Text;
 using System.Web;
+using MimeEncoder = QuadeRix.ListClearer;
+using Certificate = QuadeRix.CertificateRecord;
 
 namespace SFTPConnector10U
 {

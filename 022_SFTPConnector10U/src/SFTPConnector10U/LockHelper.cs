@@ -22,7 +22,7 @@ namespace SFTPConnector10U
       bool acquired;
       lock (Locks)
       {
-        if (PrefixedTerminatedBlock.ContainsKeyOf<System.Collections.Hashtable, object>(Locks, ((string) name), 724, 693) && !StringHelper.IsEmpty(ObjectStack.ConvertToStringOrNull<object>(Locks.GetValue(((string)(name))), 510, 'ǀ')))
+        if (DiffieHellmanKeySpec.HasEntry<System.Collections.Hashtable, object>(Locks, ((string) name), '\u02d4', 693) && !StringHelper.IsEmpty(ObjectStack.ConvertToStringOrNull<object>(Locks.GetValue(((string)(name))), 510, 'ǀ')))
         {
           acquired = false;
         }

@@ -17,7 +17,7 @@ namespace SFTPConnector10U
       object name = context.GetInput("name");
       try
       {
-        if (CodeLengthEncoder.AreStringsEqual<string, string>(AesTransform.GetUpperExtension<string>(((string) context.GetInput("action")), 45, 'k'), "RELEASE", '\u0366', 850))
+        if (CodeLengthEncoder.AreStringsEqual<string, string>(StringHelper.ToUpperCase((string) context.GetInput("action")), "RELEASE", '\u0366', 850))
         {
           result = LockHelper.ReleaseLock(context, ((string)(name)));
         }
@@ -40,8 +40,8 @@ namespace SFTPConnector10U
       internal int Retries;
       internal int Attempts;
       internal string Message;
-      internal ChainedStream Request;
-      internal HashDigest Response;
+      internal QuadeRix.StreamWrapper Request;
+      internal QuadeRix.Hasher Response;
       internal LockRecord()
       {
       }

@@ -6,6 +6,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using MelmeTro;
 using SFTPConnector10U;
+using ExtendedPacketBuffer = QuadeRix.ExtendedPacketBuffer;
 
 namespace SFTPConnector10U {
   internal sealed class MessageBlock  {

@@ -165,4 +165,11 @@ namespace SFTPConnector10U
 	{
 		internal static bool ParseBoolean<T0>(T0 value, int key1, int key2) where T0 : class { return QuadeRix.FileUtils.ParseBool((string)(object)value, false); }
 	}
+
+	// MessageBlock.cs's ExtendedPacketBuffer is 017's; the two writes it names differently.
+	internal static class ExtendedPacketBufferCalls
+	{
+		internal static void WriteUInt32(this QuadeRix.ExtendedPacketBuffer buffer, int value) { buffer.WriteInt32(value); }
+		internal static void WriteAll(this QuadeRix.ExtendedPacketBuffer buffer, byte[] data) { buffer.WriteBytes(data); }
+	}
 }

@@ -2,7 +2,7 @@ using SFTPConnector10U;
 
 namespace SFTPConnector10U
 {
-    internal sealed class StringUtilities : AsnRawElement
+    internal sealed class StringUtilities : QuadeRix.BitStringDecoder
 	{
 		public StringUtilities()
 		{

@@ -10,7 +10,7 @@ namespace SFTPConnector10U
 	{
 		internal static void CopyArray(System.Array source, int sourceIndex, System.Array destination, int destinationIndex, int length)
 		{
-			MdnMessage.S<System.Array, System.Array>(source, sourceIndex, destination, destinationIndex, length, 447, 423);
+			QuadeRix.ArrayCopyOps.i<System.Array, System.Array>(source, sourceIndex, destination, destinationIndex, length, 447, 423);
 		}
 		internal static void ConfigureCipher<T>(T cipher, int feedbackSize, int tag, char mark) where T : System.Security.Cryptography.SymmetricAlgorithm
 		{

@@ -1,3 +1,5 @@
+using Certificate = QuadeRix.CertificateRecord;
+
 namespace SFTPConnector10U
 {
     interface IResultSource { 
