@@ -29,9 +29,16 @@ namespace MelmeTro.Server.Tests
             root = Path.Combine(Path.GetTempPath(), "part017-" + Guid.NewGuid().ToString("N"));
             string www = Www = Path.Combine(root, "www");
             Directory.CreateDirectory(Path.Combine(www, "bin"));
-            foreach (string file in Directory.GetFiles(Path.Combine(repo, "MelmeTro.AppServer", "www")))
+            string shipped = Path.Combine(repo, "MelmeTro.AppServer", "www");
+            foreach (string file in Directory.GetFiles(shipped))
             {
                 File.Copy(file, Path.Combine(www, Path.GetFileName(file)));
+            }
+            // the pages' scripts, styles and images (ui: the build copies the libraries there)
+            foreach (string file in Directory.GetFiles(Path.Combine(shipped, "ui"), "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(www + file.Substring(shipped.Length)));
+                File.Copy(file, www + file.Substring(shipped.Length));
             }
             foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
             {
@@ -163,6 +170,15 @@ namespace MelmeTro.Server.Tests
                 Assert.Contains("Sign in", page);
                 Assert.DoesNotContain("Error", page.Substring(page.IndexOf("<body")));
             }
+        }
+
+        // The pages' own script and a library that the build fetched (npm) and copied to www/ui are
+        // served, before a sign-in too (the sign-in page loads them).
+        [Fact]
+        public void TheConsolesScriptsAreServedBeforeSignIn()
+        {
+            foreach (string path in new[] { "ui/common/js/main.js", "ui/common/js/jquery-1.8.3.min.js" })
+                Assert.NotEmpty(Text(Send("GET", path, null, null)));
         }
 
         // The first request starts the application: Application_Start runs appWebStart, which
