@@ -701,6 +701,32 @@ namespace MelmeTro.Server.Tests
         }
 
         /// <summary>
+        /// The SFTP port's RemoveDirectory removes an empty remote folder (an RMDIR request), and a
+        /// missing one is the server's error, not a folder made.
+        /// </summary>
+        [Fact]
+        public void AnSftpPortRemovesARemoteDirectory()
+        {
+            string port = "r" + unique;
+            Call("portCreatePort", "portid", port, "porttype", "SFTP");
+            using (var sshd = new Sshd())
+                try
+                {
+                    Call("portSetPort", "portid", port, "remotehost", "127.0.0.1", "remoteport", sshd.Port.ToString(), "sshuser", Environment.UserName, "timeout", "20",
+                        "sshauthmode", "PublicKey", "sshclientcert", Path.Combine(sshd.Folder, "client_key"), "sshclientcertpassword", "keypass", "sshservercert", "*");
+                    string dir = Directory.CreateDirectory(Path.Combine(sshd.Folder, "empty")).FullName;
+                    Assert.Null(Call("sftpportRemoveDirectory", "portid", port, "directory", dir).ErrorMessage);
+                    Assert.False(Directory.Exists(dir));
+                    Assert.Contains("No such file", Call("sftpportRemoveDirectory", "portid", port, "directory", dir).ErrorMessage);
+                    Assert.False(Directory.Exists(dir));
+                }
+                finally
+                {
+                    Call("portDeletePort", "portid", port);
+                }
+        }
+
+        /// <summary>
         /// A database port's test connection hands the port's provider, connection string, user
         /// and password to the db test operation (the port operation itself stops at the licence
         /// check): here through ODBC to the PostgreSQL server on 127.0.0.1 that the CI starts. A

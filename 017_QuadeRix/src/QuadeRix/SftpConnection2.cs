@@ -2297,7 +2297,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				session.xY(adestinationDir);
+				session.xH(adestinationDir);
 			}
 			catch (ConnectionException ex1)
 			{

@@ -248,14 +248,14 @@ namespace QuadeRix {
 						} else if (TextHelper2.Matches(command, "cd", 471, 480)) {
 							Client.SetWorkingPath(ExpandMacros(parts[1]));
 						} else if (TextHelper2.Matches(command, "mkdir", 98, 85)) {
-							Client.RemoveRemote(ExpandMacros(parts[1]));
+							Client.Re(ExpandMacros(parts[1]));
 						} else if (TextHelper2.Matches(command, "rn", 589, 634) || TextHelper2.Matches(command, "move", 511, 456)) {
 							Client.SetHostName(ExpandMacros(parts[1]));
 							Client.ChangeRemoteOwner(ExpandMacros(parts[2]));
 						} else if (TextHelper2.Matches(command, "del", 642, 693) || TextHelper2.Matches(command, "rm", 308, 259)) {
 							Client.DeleteRemote(ExpandMacros(parts[1]));
 						} else if (TextHelper2.Matches(command, "rmdir", 418, 405)) {
-							Client.ChangeRemoteMode(ExpandMacros(parts[1]));
+							Client.RemoveRemote(ExpandMacros(parts[1]));
 						}
 					}
 					catch (Exception ex) {
