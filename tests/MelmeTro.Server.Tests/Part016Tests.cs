@@ -125,9 +125,6 @@ namespace MelmeTro.Server.Tests
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "part016-" + unique)).FullName;
             try
             {
-                Call("dbQuery", "provider", "System.Data.SQLite", "conn", db, "query", "CREATE TABLE cdata_apps (id INTEGER PRIMARY KEY, app_name TEXT)");
-                Call("dbQuery", "provider", "System.Data.SQLite", "conn", db, "query", "CREATE TABLE cdata_groups (id INTEGER PRIMARY KEY, group_name TEXT, app_id INTEGER)");
-                Call("dbQuery", "provider", "System.Data.SQLite", "conn", db, "query", "CREATE TABLE cdata_properties (group_id INTEGER, prop_name TEXT, prop_value TEXT, PRIMARY KEY (group_id, prop_name))");
                 Feed set = Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner, "friendlyname", "Partner " + unique, "url", "http://127.0.0.1:1/pub/Receive.rsb");
                 Assert.Null(set.Error);
                 Assert.Equal(partner, set.Items.Single()["a2p:orgname"]);
@@ -187,9 +184,6 @@ namespace MelmeTro.Server.Tests
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "part016-" + unique)).FullName;
             try
             {
-                Call("dbQuery", "provider", "System.Data.SQLite", "conn", db, "query", "CREATE TABLE cdata_apps (id INTEGER PRIMARY KEY, app_name TEXT)");
-                Call("dbQuery", "provider", "System.Data.SQLite", "conn", db, "query", "CREATE TABLE cdata_groups (id INTEGER PRIMARY KEY, group_name TEXT, app_id INTEGER)");
-                Call("dbQuery", "provider", "System.Data.SQLite", "conn", db, "query", "CREATE TABLE cdata_properties (group_id INTEGER, prop_name TEXT, prop_value TEXT, PRIMARY KEY (group_id, prop_name))");
                 Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner, "url", "http://127.0.0.1:1/a");
                 Feed again = Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner, "url", "http://127.0.0.1:1/b");
                 Assert.Contains("already exists", again.Items.Single()["a2p:warning"]);

@@ -269,12 +269,12 @@ namespace MelmeTro.Server.Tests
     }
 
     /// <summary>
-    /// The AppOps settings operations through the engine, on a SQLite file holding the cdata_* tables
-    /// they read and write.
+    /// The AppOps settings operations through the engine, on a new SQLite file (its name keeps its
+    /// case) in which appSetSettings makes the cdata_* tables they read and write.
     /// </summary>
     public class Part019SettingsTests : IDisposable
     {
-        private readonly string database = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "part019-" + Guid.NewGuid().ToString("N") + ".db");
+        private readonly string database = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Part019-" + Guid.NewGuid().ToString("N") + ".db");
 
         private System.Collections.Generic.List<RSBItem> Call(string operation, params string[] inputs)
         {
@@ -302,13 +302,6 @@ namespace MelmeTro.Server.Tests
                 foreach (string name in item.ListAttrs()) copy.SetAttr(name, item.GetAttr(name));
                 List.Add(copy);
             }
-        }
-
-        public Part019SettingsTests()
-        {
-            Call("dbQuery", "query", "CREATE TABLE cdata_apps (id INTEGER PRIMARY KEY, app_name TEXT)");
-            Call("dbQuery", "query", "CREATE TABLE cdata_groups (id INTEGER PRIMARY KEY, group_name TEXT, app_id INTEGER)");
-            Call("dbQuery", "query", "CREATE TABLE cdata_properties (group_id INTEGER, prop_name TEXT, prop_value TEXT, other TEXT, PRIMARY KEY (group_id, prop_name))");
         }
 
         public void Dispose()

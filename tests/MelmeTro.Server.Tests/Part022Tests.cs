@@ -138,8 +138,6 @@ namespace MelmeTro.Server.Tests
             string folder = null;
             try
             {
-                foreach (string table in new[] { "cdata_apps (id INTEGER PRIMARY KEY, app_name TEXT)", "cdata_groups (id INTEGER PRIMARY KEY, group_name TEXT, app_id INTEGER)", "cdata_properties (group_id INTEGER, prop_name TEXT, prop_value TEXT, PRIMARY KEY (group_id, prop_name))" })
-                    Assert.Null(Call("dbQuery", db.Concat(new[] { "query", "CREATE TABLE " + table }).ToArray()).Error);
                 Assert.Null(Call("sftpconnectorAs2profileSetPartner", db.Concat(new[] { "neworgname", partner, "friendlyname", "Partner " + partner, "url", "http://127.0.0.1:1/pub/Receive.rsb" }).ToArray()).Error);
                 folder = Path.GetDirectoryName(Call("sftpconnectorAs2profileGetPartner", "orgname", partner).Items.Single()["a2p:dirincoming"]);
                 Assert.EndsWith(Path.Combine("sftpconnector", "profiles", partner), folder);

@@ -48,6 +48,7 @@ namespace AS2Connector34y
                 string conn = ctx.GetInput("conn"), provider = ctx.GetInput("provider");
                 // Names are stored with single quotes doubled, as PartnerConfigOperation stores them.
                 RSBItem app = Params(ctx, "app", ctx.GetInput("app").Replace("'", "''"));
+                QuadeRix.SqliteOperations.CreateAppTables(ctx, provider, conn, "");
                 RSBItem[] rows = QuadeRix.SqliteOperations.QueryRowsWithParent(ctx, provider, conn, "SELECT id FROM cdata_apps WHERE app_name=@app", "", app);
                 if (QuadeRix.FileUtils.ParseBool(ctx.GetInput("updatecache"), false))
                 {

@@ -174,6 +174,7 @@ namespace AS2Connector34y
         name.SetAttr("paramname", "app", 0);
         name.SetAttr("paramvalue", ((String)app).Replace("'", "''"), 0);
 
+        QuadeRix.SqliteOperations.CreateAppTables(context, Provider, Connection, "");
         RSBItem[] appDefs = QuadeRix.SqliteOperations.QueryRowsWithParent(context, Provider, Connection, "SELECT id FROM cdata_apps WHERE app_name=@app", "", (RSBItem)name);
         if (appDefs.Length == 0)
         {

@@ -157,22 +157,29 @@ namespace QuadeRix{
 			values = collector.ToItemArray();
 			return values;
 		}
+		// The settings and partner operations keep an app's groups and their properties in these
+		// tables; the first call on a new database makes them.
+		public static void CreateAppTables(RSBContext context, string provider, string connection, string transactionId){
+			foreach(string table in new string[] { "cdata_apps (id INTEGER PRIMARY KEY, app_name TEXT)", "cdata_groups (id INTEGER PRIMARY KEY, group_name TEXT, app_id INTEGER)", "cdata_properties (group_id INTEGER, prop_name TEXT, prop_value TEXT, other TEXT, PRIMARY KEY (group_id, prop_name))" })
+			{
+				SqliteOperations.QueryRows(context, provider, connection, "CREATE TABLE IF NOT EXISTS " + table, transactionId);
+			}
+		}
 		static string TuneConnectionString(string provider, string connection){
 			string return_v;
-			// The whole string is lowercased before the searches below, so "Synchronous=FULL" is
-			// found and kept, as lowercase.
+			// The searches below look at a lowercased copy, so "Synchronous=FULL" is found; the
+			// string itself keeps its case (a file path may need it).
 			if(String.Equals("System.Data.SQLite", provider, StringComparison.CurrentCultureIgnoreCase) && connection != null)
 			{
-				connection = connection.ToLower();
 				if(IsSqliteAvailable())
 				{
 					// Settings the caller already wrote are never overridden; otherwise
 					// synchronous=normal and WAL journal mode are appended.
-					if(connection.IndexOf("synchronous=") < 0)
+					if(connection.ToLower().IndexOf("synchronous=") < 0)
 					{
 						connection = connection + ";synchronous=normal;";
 					}
-					if(connection.IndexOf("journal mode=") < 0)
+					if(connection.ToLower().IndexOf("journal mode=") < 0)
 					{
 						connection += ";journal mode=WAL;";
 					}

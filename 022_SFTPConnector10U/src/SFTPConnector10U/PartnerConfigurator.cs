@@ -184,6 +184,7 @@ namespace SFTPConnector10U
         // app is marked required in Info. If it is missing, Replace throws and the outer catch
         // reports the error as a SetPartner error.
         parameters.SetAttr("paramvalue", app.Replace("'", "''"), 0);
+        SqliteCommands.CreateAppTables(context, Provider, ConnectionString, "");
         RSBItem[] rows = SqliteCommands.Query(context, Provider, ConnectionString, "SELECT id FROM cdata_apps WHERE app_name=@app", "", parameters);
         // If the application is missing it is inserted and then selected again, because the insert
         // returns no id. After the second select, rows[0] depends on the insert having produced

@@ -58,6 +58,7 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
           RSBItem paramApp = ctx.CreateItem();
           paramApp.SetAttr("paramname", "app", 0);
           paramApp.SetAttr("paramvalue", StringJoiner2.K<string, string, string>(app, "'", "''", 662, 643), 0);
+          SqliteCommands.CreateAppTables(ctx, provider, conn, tranid);
           RSBItem[] rows = SqliteCommands.Query(ctx, provider, conn, "SELECT id FROM cdata_apps WHERE app_name=@app", tranid, paramApp) as RSBItem[];
           
           // The app row is created on first use, then read back, so rows[0] below always holds an

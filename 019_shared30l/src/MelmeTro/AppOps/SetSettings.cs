@@ -65,6 +65,7 @@ namespace MelmeTro.AppOps
                     attrs = (RSBItem)ctx.CreateItem();
                     attrs.SetAttr("paramname", "app", 0);
                     attrs.SetAttr("paramvalue", app.ToString().Replace("'", "''"), 0);
+					QuadeRix.SqliteOperations.CreateAppTables(ctx, dbProvider, constr, ta as string);
 					dts = QuadeRix.SqliteOperations.QueryRowsWithParent(ctx, dbProvider, constr, "SELECT id FROM cdata_apps WHERE app_name=@app", ta as string, attrs);
 					if (((RSBItem[])dts).Length == 0)
 					{
