@@ -72,6 +72,32 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("\"feed:count\":\"1\",\"feed:description\":\"\",\"feed:link\":\"\"", union);
         }
 
+        /// <summary>
+        /// A feed operation on an RSS document, whose channel title joins the operation's own in the
+        /// output's meta item, writes its items as JSON and CSV.
+        /// </summary>
+        [Fact]
+        public void AFeedOperationOnAnRssDocumentWritesJsonAndCsv()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName() + ".xml");
+            File.WriteAllText(file, "<rss version='2.0'><channel><title>Shop</title><item><title>Fig</title></item><item><title>Pear</title></item></channel></rss>");
+            try
+            {
+                foreach (string[] format in new[] { new[] { "json", "{\"items\":[{\"rss:title\":\"Pear\"},\n{\"rss:title\":\"Fig\"}]}" }, new[] { "csv", "rss:title\r\nPear\r\nFig" } })
+                {
+                    Hashtable inputs = new Hashtable();
+                    inputs["@format"] = new List<string> { format[0] };
+                    inputs["feed"] = new List<string> { new System.Uri(file).AbsoluteUri };
+                    inputs["sort"] = new List<string> { "-rss:title" };
+                    Assert.Equal(format[1], Part013Tests.RunThroughEngine("feedSort", inputs).Trim());
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         [Fact]
         public void ScriptLoopsOverARangeAndAListWithAConditionInside()
         {

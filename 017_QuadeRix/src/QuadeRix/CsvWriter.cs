@@ -203,7 +203,7 @@ namespace QuadeRix
       else
       {
         object response = rs.PeekBaseItem();
-        filename3 = (response as ChannelInfo).udt("rss:title");
+        filename3 = (response as ChannelInfo).udt("rss:title#1");
       }
 
       if (TextHelper2.Matches<string, string>(format, "csv", 34, 21))

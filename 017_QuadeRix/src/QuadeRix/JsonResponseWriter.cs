@@ -296,7 +296,7 @@ namespace QuadeRix
 			string filename = "melmetro.json";
 
 			ChannelInfo schemainfo = (ChannelInfo)hlOp.PeekBaseItem();
-			object title = schemainfo.udt("rss:title");
+			object title = schemainfo.udt("rss:title#1");
 
 			if (title as string != null)
 			{
