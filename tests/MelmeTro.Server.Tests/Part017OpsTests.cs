@@ -727,6 +727,27 @@ namespace MelmeTro.Server.Tests
         }
 
         /// <summary>
+        /// The console, run in a folder of its own (a relative data folder), saves a database
+        /// port's send template in the port's template folder.
+        /// </summary>
+        [Fact]
+        public void TheConsoleSavesADatabaseTemplateUnderARelativeDataFolder()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "part017tpl-" + unique)).FullName;
+            try
+            {
+                string stdout, stderr;
+                Assert.Equal(0, Part028Tests.RunConsole(dir, out stdout, out stderr, "portCreatePort", "-portid", "t1", "-porttype", "MySQL"));
+                Assert.Equal(0, Part028Tests.RunConsole(dir, out stdout, out stderr, "databaseSetTemplate", "-portid", "t1", "-direction", "Send", "-templatename", "orders", "-content", "<Items/>"));
+                Assert.Equal("<Items/>", File.ReadAllText(Path.Combine(dir, "data", "t1", "Templates", "Input", "orders.xml")));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>
         /// A database port's test connection hands the port's provider, connection string, user
         /// and password to the db test operation (the port operation itself stops at the licence
         /// check): here through ODBC to the PostgreSQL server on 127.0.0.1 that the CI starts. A

@@ -43,9 +43,9 @@ namespace MelmeTro.DatabaseOps
             {
                 fp = FileUtils.CombineRelativePath(sPath, fp);
             }
-            // The template is saved only when the normalized path equals the chosen folder.
-            // Otherwise the request is rejected with the resolved path in the message.
-            if (string.Equals(sPath, FileUtils.NormalizePath(fp)))
+            // The template is saved only when the normalized path equals the chosen folder (both
+            // made full). Otherwise the request is rejected with the resolved path in the message.
+            if (string.Equals(FileUtils.NormalizePathIfSet(sPath), FileUtils.NormalizePath(fp)))
             {
                 //validate the new template
                 FileUtils.EnsureDirectory(sPath);
