@@ -84,6 +84,8 @@ namespace FenreNix
 				return (string) this.GetServerName();
 			else if (upperName == "SERVER_SOFTWARE")
 				return "MelmeTro Web Server";
+			else if (upperName == "GATEWAY_INTERFACE")
+				return "CGI/1.1";
 			else if (upperName == "PATH_TRANSLATED")
 				return (string) this.GetFilePathTranslated();
 			else if (upperName == "SCRIPT_TRANSLATED")

@@ -1064,7 +1064,7 @@ namespace QuadeRix
   public void uOe(string b, string d) { AddAttribute(b, d); }
   public void uOe(string b, UntypedList d) { SetAttributeValues(b, d); }
   public void uOM(string b, string d) { AddAttribute(b, d); }
-  public void uOl(string b, string d) { AddAttribute(b, d); }
+  public void uOl(string b, string d) { TrySetAttribute(b, d); }
   public void uOY(string b, string d) { SetAttribute(b, d); }
   public void n(string b, UntypedList d) { SetAttributeValues(b, d); }
   public string udt(string b) { return GetAttributeValue(b); }

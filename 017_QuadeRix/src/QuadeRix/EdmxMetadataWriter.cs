@@ -9,7 +9,7 @@ namespace QuadeRix {
 
 		internal MelmeTro.RSBException LastError;
 
-		private ScheduledTask.TaskFlags state;
+		private ScheduledTask.TaskFlags state = new ScheduledTask.TaskFlags();
 
 		public EdmxMetadataWriter() {
 			this.state.q = false;

@@ -4,7 +4,8 @@ namespace QuadeRix
     /// Callback that gathers what rsbGetInfo reports on one operation, for the OData service: the
     /// summary item gives x the name, e the connection, kqt the methods, j the treatas value and F
     /// the description; each "data" item becomes a FieldInfo2 in U (keyed by the lower-cased
-    /// name) and each "input" or "output" item a ParameterInfo2 in S.
+    /// name) and each "input" or "output" item a ParameterInfo2 in S (a missing description,
+    /// required or default is empty, so the parameter lists the service builds stay in step).
     /// </summary>
     internal sealed class EntityInfo : MelmeTro.RSBCallback
     {
@@ -46,10 +47,10 @@ namespace QuadeRix
             {
                 ParameterInfo2 param = new ParameterInfo2();
                 param.N = item.GetAttr("info:name");
-                param.X = item.GetAttr("info:description");
-                param.s = item.GetAttr("info:required");
+                param.X = item.GetAttr("info:description") ?? "";
+                param.s = item.GetAttr("info:required") ?? "";
                 param.G = type;
-                param.q = item.GetAttr("info:default");
+                param.q = item.GetAttr("info:default") ?? "";
                 S.Add(param);
             }
         }

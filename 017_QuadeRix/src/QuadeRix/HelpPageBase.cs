@@ -87,12 +87,24 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Order matters: access is checked first, then the request's HTTP method, then an info
-		/// request, and only then the cache and the body. A request that fails an earlier step never
-		/// reaches the body; the finally block runs whenever the body was started.
+		/// Order matters: an info request is answered first (as rsb:info, which stands before
+		/// rsb:restrict, answers it), then access is checked, then the request's HTTP method, and only
+		/// then the cache and the body. A request that fails an earlier step never reaches the body;
+		/// the finally block runs whenever the body was started.
 		/// </summary>
 		public static void ApplyContext(HelpPageBase page, ScriptContext context)
 		{
+			if (string.Equals(context.Format.SerialNumber, "info"))
+			{
+				if (page.info == null)
+				{
+					throw new RSBException("rsb:script", "Info is not available for the called operation.");
+				}
+				// Clearing the action keeps nested sections from writing the info again.
+				page.info.WriteResponse(context);
+				context.Format.SerialNumber = null;
+				return;
+			}
 			bool allowed = page.accessRules.CountItems() == 0;
 			for (int i = 0; i < page.accessRules.CountItems() && !allowed; i++)
 			{
@@ -106,17 +118,6 @@ namespace QuadeRix
 			string httpMethod = context.PeekTopItem() == null ? null : context.PeekTopItem().GetAttributeValue("data:httpmethod");
 			if (page.method != null && httpMethod != null && !page.AnswersMethod(httpMethod))
 			{
-				return;
-			}
-			if (string.Equals(context.Format.SerialNumber, "info"))
-			{
-				if (page.info == null)
-				{
-					throw new RSBException("rsb:script", "Info is not available for the called operation.");
-				}
-				// Clearing the action keeps nested sections from writing the info again.
-				page.info.WriteResponse(context);
-				context.Format.SerialNumber = null;
 				return;
 			}
 			// The info checks the inputs (required ones, listed values, defaults); a data script

@@ -625,9 +625,9 @@ namespace QuadeRix
 				{
 					IFileInfoReader request = (IFileInfoReader)ContextFactory.CreateWrapper().CreateRequest();
 					UriWrapper uri = new UriWrapper(request.GetHostName());
-					string port = uri.IsAbsolute() ? "" : ":" + uri.GetPort();
+					string port = uri.GetPort() == uri.GetDefaultPort() ? "" : ":" + uri.GetPort();
 
-					result = MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[] { uri.GetScheme(), "://", uri.GetAbsoluteUri(), port, uri.GetHost() }, 725, 746) as string;
+					result = MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[] { uri.GetScheme(), "://", uri.GetHost(), port, uri.GetLocalPath() }, 725, 746) as string;
 				}
 				catch (System.Exception)
 				{
@@ -649,9 +649,9 @@ namespace QuadeRix
 				{
 					UriWrapper uri = new UriWrapper(request.GetHostName());
 
-					string port = uri.IsAbsolute() ? "" : ":" + uri.GetPort();
+					string port = uri.GetPort() == uri.GetDefaultPort() ? "" : ":" + uri.GetPort();
 
-					string[] parts = new string[] { uri.GetScheme(), "://", uri.GetAbsoluteUri(), port, request.GetRawUrl() };
+					string[] parts = new string[] { uri.GetScheme(), "://", uri.GetHost(), port, request.GetRawUrl() };
 
 					result = MelmeTro.ScpportOps.DownloadFile.JoinStrings(parts, 198, 249) as string;
 				}

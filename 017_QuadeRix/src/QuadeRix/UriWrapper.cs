@@ -26,7 +26,7 @@ namespace QuadeRix {
 		/// Returns -1 for schemes other than http, https, ftp and ssh. Comparison is
 		/// case-sensitive, though Uri.Scheme is lowercase.
 		/// </summary>
-		int GetDefaultPort(){
+		public int GetDefaultPort(){
 			string scheme=this.GetScheme();
 			int port=-1;
 			if(string.Equals(scheme,"http")) {

@@ -42,7 +42,7 @@ namespace QuadeRix
     public string Issuer;
     public string Thumbprint;
     public string SerialNumber { get { return G; } set { G = value; } } // the info request, read as G
-    public string FriendlyName;
+    public string FriendlyName { get { return C as string; } set { C = value; } } // the @fmtoptions lines, read as C
     public byte[] RawData;
     public bool HasPrivateKey;
     public bool IsExportable { get { return K; } set { K = value; } } // @ctable, read as K
