@@ -85,7 +85,7 @@ namespace QuadeRix
 			{
 				this.Options = p.PeekBaseItem();
 			}
-			this.entryState.Text = (this.Options.udt("_method") as string);
+			this.entryState.Text = (this.Options.udt("data:httpmethod") as string);
 			condition = p.Format.Validity.Depth() <= 0;
 			if (!condition)
 			{
