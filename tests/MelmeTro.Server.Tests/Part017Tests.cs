@@ -306,6 +306,29 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("Port [pa017] doesn't exists.", Text(Send("GET", "api.torratia/logs?@json", null, null, token)));
         }
 
+        // Ports created through the API (201, as its help page says) are listed by its JSON
+        // answer, whose body ends where the JSON ends (the chunk framing is the listener's only).
+        [Fact]
+        public void TheApiListsCreatedPortsAsJson()
+        {
+            foreach (string port in new[] { "pj017a", "pj017b" })
+                Assert.Equal(HttpStatusCode.Created, Status(Send("POST", "api.torratia/ports", "{\"PortId\":\"" + port + "\",\"PortType\":\"Script\"}", null, server.AdminToken)));
+            string json = Text(Send("GET", "api.torratia/ports?@json", null, null, server.AdminToken));
+            Assert.StartsWith("{\"items\":[", json);
+            Assert.EndsWith("}]}", json);
+            Assert.Contains("\"portid\":\"pj017a\"", json);
+            Assert.Contains("\"portid\":\"pj017b\"", json);
+        }
+
+        // An OData $filter reaches the transactions' query: the recorded one matches, another
+        // message id none.
+        [Fact]
+        public void TheApiFiltersTransactions()
+        {
+            Assert.Contains("\"messageid\":\"m017web\"", Text(Send("GET", "api.torratia/transactions?@json&$filter=MessageId%20eq%20'm017web'", null, null, server.AdminToken)));
+            Assert.Equal("{\"items\":[]}", Text(Send("GET", "api.torratia/transactions?@json&$filter=MessageId%20eq%20'none'", null, null, server.AdminToken)));
+        }
+
         private CookieContainer SignIn()
         {
             CookieContainer cookies = new CookieContainer();
