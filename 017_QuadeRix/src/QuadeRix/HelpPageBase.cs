@@ -87,13 +87,32 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Order matters: an info request is answered first (as rsb:info, which stands before
-		/// rsb:restrict, answers it), then access is checked, then the request's HTTP method, and only
-		/// then the cache and the body. A request that fails an earlier step never reaches the body;
-		/// the finally block runs whenever the body was started.
+		/// Order matters: access is checked first, then the request's HTTP method, then an info
+		/// request, and only then the cache and the body. A request that fails an earlier step never
+		/// reaches the body; the finally block runs whenever the body was started.
 		/// </summary>
 		public static void ApplyContext(HelpPageBase page, ScriptContext context)
 		{
+			// The rules run the authorize and authenticate operations, which would only describe
+			// themselves during an info request (the data services' @info calls).
+			string action = context.Format.SerialNumber;
+			context.Format.SerialNumber = null;
+			bool allowed = page.accessRules.CountItems() == 0;
+			for (int i = 0; i < page.accessRules.CountItems() && !allowed; i++)
+			{
+				allowed = ((RestrictKeyword)page.accessRules.GetAt(i)).IsAuthorized(context);
+			}
+			context.Format.SerialNumber = action;
+			// An unauthorized request has already been answered with 401 by the rule.
+			if (!allowed)
+			{
+				return;
+			}
+			string httpMethod = context.PeekTopItem() == null ? null : context.PeekTopItem().GetAttributeValue("data:httpmethod");
+			if (page.method != null && httpMethod != null && !page.AnswersMethod(httpMethod))
+			{
+				return;
+			}
 			if (string.Equals(context.Format.SerialNumber, "info"))
 			{
 				if (page.info == null)
@@ -103,21 +122,6 @@ namespace QuadeRix
 				// Clearing the action keeps nested sections from writing the info again.
 				page.info.WriteResponse(context);
 				context.Format.SerialNumber = null;
-				return;
-			}
-			bool allowed = page.accessRules.CountItems() == 0;
-			for (int i = 0; i < page.accessRules.CountItems() && !allowed; i++)
-			{
-				allowed = ((RestrictKeyword)page.accessRules.GetAt(i)).IsAuthorized(context);
-			}
-			// An unauthorized request has already been answered with 401 by the rule.
-			if (!allowed)
-			{
-				return;
-			}
-			string httpMethod = context.PeekTopItem() == null ? null : context.PeekTopItem().GetAttributeValue("data:httpmethod");
-			if (page.method != null && httpMethod != null && !page.AnswersMethod(httpMethod))
-			{
 				return;
 			}
 			// The info checks the inputs (required ones, listed values, defaults); a data script
