@@ -93,11 +93,16 @@ namespace QuadeRix
 		/// </summary>
 		public static void ApplyContext(HelpPageBase page, ScriptContext context)
 		{
+			// The rules run the authorize and authenticate operations, which would only describe
+			// themselves during an info request (the data services' @info calls).
+			string action = context.Format.SerialNumber;
+			context.Format.SerialNumber = null;
 			bool allowed = page.accessRules.CountItems() == 0;
 			for (int i = 0; i < page.accessRules.CountItems() && !allowed; i++)
 			{
 				allowed = ((RestrictKeyword)page.accessRules.GetAt(i)).IsAuthorized(context);
 			}
+			context.Format.SerialNumber = action;
 			// An unauthorized request has already been answered with 401 by the rule.
 			if (!allowed)
 			{
