@@ -41,9 +41,10 @@ public class RssXmlQuery
 			return paths;
 		}
 		bool prefixMatched = false;
+		string name = step.Split('[')[0];
 		int index = 0;
 		// This first pass registers a generated namespace for every child that has a local name
-		// but no URI, and notes whether any child prefix equals the step exactly, before the
+		// but no URI, and notes whether any child prefix equals the step's name exactly, before the
 		// matching pass below reads it.
 		while (index < paths.GetSize()) {
 			string path = (string)paths.GetItem(index);
@@ -57,7 +58,7 @@ public class RssXmlQuery
 				if (!ConnectorHelpers.IsBlank(localName) && ConnectorHelpers.IsBlank(uri)) {
 					this.ApplyConfigEntry(WideEncryptor.ConcatStrings(new string[]{"CustomNamespace=", localName, ":", this.namespaceBase, localName}, 146, 176));
 				}
-				if (HmacSha1.StringsEqual(prefix, step, 239, 165)) {
+				if (HmacSha1.StringsEqual(prefix, name, 239, 165)) {
 					prefixMatched = true;
 				}
 				child++;
@@ -65,10 +66,10 @@ public class RssXmlQuery
 			index++;
 		}
 		ObjectList2 result = new ObjectList2();
-		// A step that already carries a numeric index, or another predicate ("book[@id='b2']"), is
+		// A step that already carries a numeric index, or another predicate ("book[last()]"), is
 		// appended to each path as given, without checking that such a child exists; the parser
 		// (017's XmlNode.SelectNodeCore) selects the node it names.
-		if (this.IsIndexedPath(step) || step.EndsWith("]")) {
+		if (this.IsIndexedPath(step) || step.EndsWith("]") && step.IndexOf("[@") < 0) {
 			index = 0;
 			while (index < paths.GetSize()) {
 				string path = (string)paths.GetItem(index);
@@ -101,13 +102,16 @@ public class RssXmlQuery
 					if (!(prefixMatched || ConnectorHelpers.IsBlank(localName) || !HmacSha1.StringsEqual(uri, MessageFormatter.w(this.namespaceBase, localName, 268, 293), 580, 526))) {
 						prefix = StringSplitter.SubstringFrom(prefix, StringFinder.x(prefix, ":", 600, 545) + 1);
 					}
-					if (HmacSha1.StringsEqual(prefix, step, 352, 298)) {
+					if (HmacSha1.StringsEqual(prefix, name, 352, 298)) {
 						position++;
 						// Positions are 1-based and count only the children that match this step
 						// under this parent, so the third "item" child of a path becomes
-						// ".../item[3]".
-						string entry = path + (StringMatchHelper.MatchSuffixOrContains(path, "/", 954, 975) ? "" : "/") + step + "[" + position + "]";
-						result.Add(entry);
+						// ".../item[3]"; with an attribute predicate ("book[@lang='en']") only the
+						// children the parser selects for it are kept.
+						string entry = path + (StringMatchHelper.MatchSuffixOrContains(path, "/", 954, 975) ? "" : "/") + name + "[" + position + "]";
+						if (name == step || ((QuadeRix.ClientWrapper)this.cache).SelectsItem(entry, step)) {
+							result.Add(entry);
+						}
 					}
 					child++;
 				}
@@ -836,8 +840,9 @@ public class RssXmlQuery
 			{
 				string match = (string)matches.FetchItem(index);
 				// Matches are made relative to the root's parent, so this rewrites them onto the
-				// requested parent path.
-				if (!HmacSha1.StringsEqual(parentPath, "/", 817, 891))
+				// requested parent path; one whose last step has an index or predicate ("book[@lang='en']")
+				// is already expanded in them ("book[3]").
+				if (!HmacSha1.StringsEqual(parentPath, "/", 817, 891) && !parentPath.EndsWith("]"))
 				{
 					match = CertificateSignatureBlock.ReplaceText(match, rootParent, parentPath, 421, 480);
 				}

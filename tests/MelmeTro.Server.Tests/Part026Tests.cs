@@ -118,11 +118,11 @@ namespace MelmeTro.Server.Tests
         [Fact]
         public void XPathAndGetTakePredicatesAndTopLevelPaths()
         {
-            string lib = "<library city=\"Bern\"><book id=\"b1\" lang=\"en\"><title>One</title></book><book id=\"b2\"><title>Two</title></book></library>";
+            string lib = "<library city=\"Bern\"><book id=\"b1\" lang=\"en\"><title>One</title></book><book id=\"b2\"><title>Two</title></book><book id=\"b3\" lang=\"en\"><title>Three</title></book></library>";
             Assert.Equal("Two", Call("xmlXPath", "text", lib, "expression", "/library/book[@id='b2']/title").Items.Single()["pxml:value"]);
             Assert.Equal("library", Call("xmlXPath", "text", lib, "expression", "/library").Items.Single()["pxml:name"]);
             Assert.Equal("Bern", Call("xmlXPath", "text", lib, "expression", "/library/@city").Items.Single()["pxml:value"]);
-            Assert.Equal("b1", Call("xmlGet", "text", lib, "item", "/library/book[@lang='en']").Items.Single()["pxml:id"]);
+            Assert.Equal(new[] { "b1", "b3" }, Call("xmlGet", "text", lib, "item", "/library/book[@lang='en']").Items.Select(i => i["pxml:id"]).ToArray());
         }
 
         [Fact]

@@ -348,6 +348,12 @@ public class ClientWrapper : ConnectionBase2 , IXmlEventSink, IDisposable
     }
   }
 
+  // whether the node at path is one that step (e.g. "book[@lang='en']") selects, as the parser tests the root
+  public bool SelectsItem(string path, string step)
+  {
+    return parser.FindNode(path).SelectNodeCore(new StringTokenizer2(step, "/"), true) != null;
+  }
+
   public void SetItemName(string value)
   {
     try

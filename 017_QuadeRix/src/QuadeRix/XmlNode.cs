@@ -256,12 +256,12 @@ namespace QuadeRix
                     return (XmlNode)null;
                     }                    
                 
-                else if (predicate.Length > 0 && links.secondary != null)
+                else if (predicate.Length > 0 && (links.secondary != null || pIncludeBranch))
                     {
                     if (IsAllDigits(predicate))
                         {
                         int nth = ParseDigits(predicate);
-                        if (nth < 1 || nth > links.index)
+                        if (nth < 1 || nth > links.index && !pIncludeBranch)
                             return (XmlNode)null;
 
                         if (!pIncludeBranch)
