@@ -334,6 +334,12 @@ namespace MelmeTro.Server.Tests
             Assert.EndsWith("}]}", json);
             Assert.Contains("\"portid\":\"pj017a\"", json);
             Assert.Contains("\"portid\":\"pj017b\"", json);
+            // $top and a $filter leave one port; a port that does not exist answers 404.
+            Assert.Equal(2, Text(Send("GET", "api.torratia/ports?@json&$top=1", null, null, server.AdminToken)).Split(new[] { "\"portid\":" }, StringSplitOptions.None).Length);
+            string filtered = Text(Send("GET", "api.torratia/ports?@json&$filter=PortId%20eq%20'pj017b'", null, null, server.AdminToken));
+            Assert.Contains("\"portid\":\"pj017b\"", filtered);
+            Assert.DoesNotContain("pj017a", filtered);
+            Assert.Equal(HttpStatusCode.NotFound, Status(Send("GET", "api.torratia/ports('nosuch')", null, null, server.AdminToken)));
         }
 
         // An OData $filter reaches the transactions' query: the recorded one matches, another

@@ -402,6 +402,13 @@ namespace QuadeRix
 				if (!condition)
 				{
 					this.SetResponseStatus(p, true);
+					// The error the port operations give for a port that does not exist (Port2.GetPort's)
+					// answers 404, as the API's help page says of an entity that does not exist.
+					condition = !TextCodec.EqualsIgnoreCase(x.GetCode(), "GetPort");
+					if (!condition)
+					{
+						p.LookupItem("_response").uOM("statuscode", "404");
+					}
 					this.statusWritten = true;
 				}
 			}

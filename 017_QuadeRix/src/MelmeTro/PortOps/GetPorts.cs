@@ -23,6 +23,7 @@ namespace MelmeTro.PortOps
         {
             string dataDir = DbHelper.ReadDataPath(c);
             object portIDs = null;
+            string filterPortId = null;
             if (FileUtils.IsNullOrEmpty(c.GetInput("portid")) == false)
             {
                 portIDs = new TypedList<string>();
@@ -30,7 +31,33 @@ namespace MelmeTro.PortOps
             }
             else
             {
-                portIDs = Port2.LoadPortIds(dataDir, c.GetInput("porttype"));
+                // As GetFiles reads its filter: an 'eq' on PortType stands for the porttype input, one
+                // on PortId keeps only that port.
+                string porttype = c.GetInput("porttype");
+                string filter = c.GetMetaItem().GetAttr("odata:filter");
+                if (FileUtils.IsNullOrEmpty(filter) == false)
+                {
+                    ODataQueryBuilder query = ODataQueryBuilder.Parse(null, "ports", null, filter, null, null, null, null);
+                    TypedList<BinaryCondition2> filterCols = new TypedList<BinaryCondition2>();
+                    As2Connector.CollectLeafConditions(query.Query.where, filterCols);
+                    for (int z = 0; z < filterCols.CountItems(); z++)
+                    {
+                        BinaryCondition2 col = (BinaryCondition2)filterCols.PeekAt(z);
+                        if (col.operatorText == "=" && TextCodec.EqualsIgnoreCase(col.leftToken.Text, "PortId"))
+                        {
+                            filterPortId = query.FilterValues.PeekAt(z).Text;
+                        }
+                        else if (col.operatorText == "=" && TextCodec.EqualsIgnoreCase(col.leftToken.Text, "PortType"))
+                        {
+                            porttype = query.FilterValues.PeekAt(z).Text;
+                        }
+                        else
+                        {
+                            throw new RSBException("GetPorts", "Only PortId and PortType can be filtered, with the 'eq' operator: " + filter);
+                        }
+                    }
+                }
+                portIDs = Port2.LoadPortIds(dataDir, porttype);
             }
             string select = c.GetMetaItem().GetAttr("odata:select");
             string[] selectProprty = null;
@@ -57,6 +84,7 @@ namespace MelmeTro.PortOps
                 while (portEnum.MoveNext())
                 {
                     string portid = (string)portEnum.Current;
+                    if (filterPortId != null && !TextCodec.EqualsIgnoreCase(portid, filterPortId)) continue;
                     PortBase2 port = Port2.GetPort(dataDir, portid);
                     SessionHandler.CollectState<ArrayList, object>(ports, port as Port2, 386, 487);
                 }
@@ -79,6 +107,11 @@ namespace MelmeTro.PortOps
                 }
                 IComparer myComparer = new GetPorts.PortOrderComparer(odataorderbytype);
                 ProxySettings2.SortWithComparer<IComparer, ArrayList>(ports, myComparer as GetPorts.PortOrderComparer, 438, 453);
+            }
+            int top = FileUtils.ParseIntOrDefault(c.GetMetaItem().GetAttr("odata:top"), -1);
+            if (top > -1 && top < ports.Count)
+            {
+                ports.RemoveRange(top, ports.Count - top);
             }
             portEnum = (IEnumerator)MySqlKeys.GetItemEnumerator<ArrayList>(ports, 515, 595);
             try
