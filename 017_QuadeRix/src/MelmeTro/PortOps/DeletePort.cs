@@ -24,9 +24,6 @@ namespace MelmeTro.PortOps
 		{
 			var portid = pContext.GetInput("portid");
 			string dirpath = DbHelper.ReadDataPath(pContext);
-			// A port that does not exist is refused with GetPort's error (404 through the API),
-			// as the other port operations refuse it.
-			Port2.GetPortTypeOf(dirpath, portid as string);
 			Port2.DeletePort(dirpath, portid as string);
 		} // Exec	
 	} // class DeletePort
