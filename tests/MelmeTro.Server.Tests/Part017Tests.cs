@@ -306,6 +306,28 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("Port [pa017] doesn't exists.", Text(Send("GET", "api.torratia/logs?@json", null, null, token)));
         }
 
+        // A partner's MDN to pub/ReceiveMDN.rsb (AS2-From an AS2 port) reaches the MDN handling of
+        // as2portReceiveMDN: it reads the original message id and refuses it, as no message of
+        // that id waits for an MDN (901).
+        [Fact]
+        public void APartnersMdnReachesTheMdnHandling()
+        {
+            Text(Send("POST", "api.torratia/ports?@json", "{\"PortId\":\"pm017\",\"PortType\":\"AS2\"}", null, server.AdminToken));
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(server.BaseUrl + "pub/ReceiveMDN.rsb");
+            request.Method = "POST";
+            request.ContentType = "multipart/report; report-type=disposition-notification; boundary=b";
+            request.Headers["AS2-From"] = "pm017";
+            request.Headers["AS2-To"] = "ME";
+            byte[] body = System.Text.Encoding.ASCII.GetBytes("--b\r\nContent-Type: message/disposition-notification\r\n\r\nOriginal-Message-ID: <m017@me>\r\nDisposition: automatic-action/MDN-sent-automatically; processed\r\n\r\n--b--\r\n");
+            using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
+            HttpWebResponse response;
+            try { response = (HttpWebResponse)request.GetResponse(); }
+            catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
+            using (response)
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                Assert.Contains("The MDN received for the message Id m017@me was not expected", reader.ReadToEnd());
+        }
+
         private CookieContainer SignIn()
         {
             CookieContainer cookies = new CookieContainer();

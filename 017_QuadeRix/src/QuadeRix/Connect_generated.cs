@@ -44,7 +44,7 @@ namespace QuadeRix
     internal sealed class HttpMessageCapture
     {
         private string headerText;
-        private ValidateElement.ValidateState capture;
+        private ValidateElement.ValidateState capture = new ValidateElement.ValidateState();
 
         private System.Web.HttpContext GetContext()
         {
