@@ -260,8 +260,8 @@ namespace MelmeTro.Server.Tests
 
         /// <summary>
         /// The retention task, with the profile's delete action, deletes the transactions and the
-        /// port's log folders older than the days it keeps and leaves the newer ones; an AS2 port
-        /// has its PendingInfo folder swept too.
+        /// port's log folders and files older than the days it keeps (in the log folder and in its
+        /// Sent folder) and leaves the newer ones; an AS2 port has its PendingInfo folder swept too.
         /// </summary>
         [Fact]
         public void TheRetentionTaskDeletesOldTransactions()
@@ -272,9 +272,11 @@ namespace MelmeTro.Server.Tests
             try
             {
                 string old = Path.Combine(logs, "Sent", "old"), recent = Path.Combine(logs, "Sent", "new"), info = Path.Combine(pending, "m1");
-                foreach (string dir in new[] { old, recent, info }) Directory.CreateDirectory(dir);
-                Directory.SetLastWriteTime(old, DateTime.Now.AddDays(-30));
-                Directory.SetLastWriteTime(info, DateTime.Now.AddDays(-30));
+                string message = Path.Combine(logs, "m-old"), loose = Path.Combine(logs, "m-old.log");
+                foreach (string dir in new[] { old, recent, info, message }) Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(message, "a.log"), "x");
+                File.WriteAllText(loose, "x");
+                foreach (string entry in new[] { old, info, Path.Combine(message, "a.log"), message, loose }) Directory.SetLastWriteTime(entry, DateTime.Now.AddDays(-30));
                 string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
                 Call("portSetTransactionLogs", "portid", port, "messageid", "old" + unique, "direction", "Send", "status", "Sent", "filename", "a.txt", "filepath", "a.txt", "filesize", "1", "timestamp", DateTime.Now.AddDays(-30).ToString("yyyy-MM-ddTHH:mm:ss"));
                 Call("portSetTransactionLogs", "portid", port, "messageid", "new" + unique, "direction", "Send", "status", "Sent", "filename", "a.txt", "filepath", "a.txt", "filesize", "1", "timestamp", now);
@@ -287,6 +289,8 @@ namespace MelmeTro.Server.Tests
                 Assert.False(Directory.Exists(old));
                 Assert.True(Directory.Exists(recent));
                 Assert.False(Directory.Exists(info));
+                Assert.False(Directory.Exists(message));
+                Assert.False(File.Exists(loose));
             }
             finally
             {

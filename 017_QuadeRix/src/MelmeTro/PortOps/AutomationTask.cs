@@ -118,6 +118,7 @@ namespace MelmeTro.PortOps
             {
                 var dir = paths.PeekAt(j);
                 var files = new FileInfoWrapper(dir as string).L(aa);
+                if (files == null) continue;
 
                 var td = FileUtils.CombineRelativePath(archdir, FileUtils.GetPathName(dir as string));
                 FileUtils.EnsureDirectory(td);
@@ -137,6 +138,7 @@ namespace MelmeTro.PortOps
             {
                 var dir = paths.PeekAt(j);                
                 var files = new FileInfoWrapper(dir as string).L(aa);
+                if (files == null) continue;
 
                 for (int i = 0; i < files.Length; i++)
                 {
@@ -149,8 +151,9 @@ namespace MelmeTro.PortOps
 
         private TypedList<string> CollectPaths(TypedList<string> paths, string path)
         {
-            // A saved path may list several folders separated by "*"; each one is collected on its
-            // own.
+            // The log folder's own old entries (message folders, loose log files) go first, then
+            // those of each of its subfolders (Sent, Received ...) still there.
+            SessionHandler.CollectState<ArrayList, object>(paths, path, 289, 324);
             var ps = FileUtils.SplitStringStrict(path, "*");
             for (int i = 0; i < ps.Length; i++)
             {
