@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using Xunit;
 
 namespace MelmeTro.Server.Tests
@@ -297,6 +298,54 @@ namespace MelmeTro.Server.Tests
                 Call("portSetProfile", "autotasktype", "", "autotaskinterval", "");
                 Call("portDeletePort", "portid", port);
                 Call("portDeletePort", "portid", as2);
+            }
+        }
+
+        /// <summary>
+        /// A certificate is made with the application's default profile (portWebStart applies its
+        /// usemanagedsecurityapi=false) and a common name that holds "CN=": the .pfx opens with its
+        /// password and holds the certificate of the .cer.
+        /// </summary>
+        [Fact]
+        public void ACertificateIsCreatedWithTheDefaultProfileAndACnCommonName()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "cert" + unique);
+            try
+            {
+                Call("portWebStart");
+                Assert.Null(Call("portCreateCertificate", "filename", file, "password", "secret1", "commonname", "CN=Acme Test").ErrorMessage);
+                var pfx = new X509Certificate2(file + ".pfx", "secret1");
+                Assert.Equal("CN=Acme Test", pfx.GetNameInfo(X509NameType.SimpleName, false));
+                Assert.Equal(pfx.RawData, new X509Certificate2(file + ".cer").RawData);
+            }
+            finally
+            {
+                File.Delete(file + ".pfx");
+                File.Delete(file + ".cer");
+            }
+        }
+
+        /// <summary>
+        /// Two certificates made with one subject: each .pfx holds its own certificate (the one of
+        /// its .cer) with its private key.
+        /// </summary>
+        [Fact]
+        public void EachCreatedCertificateIsExportedWithItsKey()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "cert" + unique);
+            try
+            {
+                foreach (string n in new[] { "1", "2" })
+                {
+                    Assert.Null(Call("portCreateCertificate", "filename", file + n, "password", "secret1", "commonname", "Part017 " + unique).ErrorMessage);
+                    var pfx = new X509Certificate2(file + n + ".pfx", "secret1");
+                    Assert.True(pfx.HasPrivateKey);
+                    Assert.Equal(new X509Certificate2(file + n + ".cer").Thumbprint, pfx.Thumbprint);
+                }
+            }
+            finally
+            {
+                foreach (string n in new[] { "1.pfx", "1.cer", "2.pfx", "2.cer" }) File.Delete(file + n);
             }
         }
 

@@ -453,7 +453,7 @@ internal sealed class CertificateStore: SessionBase
 				finally
 				{
 					if (fileStream != null)
-						fileStream.Flush();
+						fileStream.Close();
 				}
 			}
 

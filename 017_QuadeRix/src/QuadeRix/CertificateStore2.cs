@@ -14,9 +14,15 @@ namespace QuadeRix {
 		// Open certificate store
 		private X509Store store;
 
-		// Lookup parameters of the last search
+		// Lookup parameters of the last search, and the certificate it found
 		private string lookupSubject;
 		private byte[] lookupKeyData;
+		private X509Certificate2 lookupFound;
+
+		// The certificate ImportGenerated made last on this thread, with its private key: the
+		// lookup that follows it finds this one, as the store may name its subject otherwise (a
+		// value with "=" quoted) and keep it without its key (Mono's store does).
+		[ThreadStatic] private static X509Certificate2 generated;
 
 		// Store password
 		private CDataMySqlProvider.ProviderInfo storePassword = new CDataMySqlProvider.ProviderInfo();
@@ -93,6 +99,12 @@ namespace QuadeRix {
 					found = cert;
 				}
 			}
+
+			if (generated != null) {
+				found = generated;
+				generated = null;
+			}
+			lookupFound = found;
 
 			// A fresh result object is always stored, so a failed search leaves an empty
 			// certificateInfo rather than the previous one.
@@ -542,24 +554,18 @@ namespace QuadeRix {
 			store.Open(OpenFlags.ReadWrite);
 			store.Add(certificate);
 			store.Close();
+			generated = certificate;
 		}
 
 		/// <summary>
-		/// Export the matching certificates to a PFX file
+		/// Export the certificate the last lookup found to a PFX file
 		/// </summary>
 		public void ExportToFile(string path, string password) {
-			// Uses lookupSubject from the last FindCertificate call, and "*" matches every
-			// certificate. Each match overwrites path, so the file holds only the last certificate
-			// that matched.
-			store.Open(OpenFlags.ReadWrite);
-			foreach (X509Certificate2 cert in store.Certificates) {
-				if (lookupSubject == "*" || CryptoKeyCodec.IsInDnList(lookupSubject, cert.Subject)) {
-					// An empty password is passed as null, which exports the PFX without a
-					// password.
-					File.WriteAllBytes(path, cert.Export(X509ContentType.Pfx, password.Length == 0 ? null : password));
-				}
+			if (lookupFound != null) {
+				// An empty password is passed as null, which exports the PFX without a
+				// password.
+				File.WriteAllBytes(path, lookupFound.Export(X509ContentType.Pfx, password.Length == 0 ? null : password));
 			}
-			store.Close();
 		}
 
 		/// <summary>

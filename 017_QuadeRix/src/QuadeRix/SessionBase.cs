@@ -394,8 +394,9 @@ namespace QuadeRix
 				}
 
 				// The managed API flag is the inverse of the platform flag, so both names control
-				// the same field.
-				usePlatformSecurity = !option.o();
+				// the same field; under Mono, which has no Windows security API (crypt32), the
+				// managed API that the type's initializer chose stays.
+				usePlatformSecurity = !option.o() && !isMonoRuntime;
 			}
 			else if (option.H("UseFIPSCompliantAPI"))
 			{
