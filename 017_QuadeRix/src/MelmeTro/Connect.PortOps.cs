@@ -217,7 +217,7 @@ namespace QuadeRix
 
 		public string SmtpServer()
 		{
-			return FileUtils.DefaultIfEmpty(GetValue("notifyemailfrom"), "") as string;
+			return FileUtils.DefaultIfEmpty(GetValue("smtpserver"), "") as string;
 		}
 
 		public int SmtpPort()
@@ -233,12 +233,12 @@ namespace QuadeRix
 
 		public string SmtpPassword()
 		{
-			return FileUtils.DefaultIfEmpty(GetValue("smtpsslmode"), "") as string;
+			return FileUtils.DefaultIfEmpty(GetValue("smtppassword"), "") as string;
 		}
 
 		public string SmtpSslMode()
 		{
-			return FileUtils.DefaultIfEmpty(GetValue("notifyemail"), "") as string;
+			return FileUtils.DefaultIfEmpty(GetValue("smtpsslmode"), "") as string;
 		}
 
 		public string NotifyEmailFrom()
