@@ -703,7 +703,9 @@ namespace QuadeRix
 
 		public static bool MoveFile(string srcFile, string destFile)
 		{
-			File.Move(srcFile, destFile);
+			// A folder moves as a whole, as the retention's archive moves old log folders.
+			if (Directory.Exists(srcFile)) Directory.Move(srcFile, destFile);
+			else File.Move(srcFile, destFile);
 			return true;
 		}
 
