@@ -328,6 +328,16 @@ namespace MelmeTro.Server.Tests
                 Assert.Contains("The MDN received for the message Id m017@me was not expected", reader.ReadToEnd());
         }
 
+        // The profile page's Create Certificate posts to api/createCert.rsb from the site (its
+        // Referer, which the page's check wants): the certificate is made.
+        [Fact]
+        public void TheProfilePageCreatesACertificate()
+        {
+            CookieContainer cookies = SignIn();
+            string form = "Filename=pc017&CommonName=Page017&Serialnumber=1&Password=secret1";
+            Assert.Contains("\"pubname\":\"pc017.cer\"", Text(Send("POST", "api/createCert.rsb?@json", form, cookies)));
+        }
+
         private CookieContainer SignIn()
         {
             CookieContainer cookies = new CookieContainer();
