@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using Xunit;
 
 namespace MelmeTro.Server.Tests
@@ -260,8 +261,8 @@ namespace MelmeTro.Server.Tests
 
         /// <summary>
         /// The retention task, with the profile's delete action, deletes the transactions and the
-        /// port's log folders older than the days it keeps and leaves the newer ones; an AS2 port
-        /// has its PendingInfo folder swept too.
+        /// port's log folders and files older than the days it keeps (in the log folder and in its
+        /// Sent folder) and leaves the newer ones; an AS2 port has its PendingInfo folder swept too.
         /// </summary>
         [Fact]
         public void TheRetentionTaskDeletesOldTransactions()
@@ -272,9 +273,11 @@ namespace MelmeTro.Server.Tests
             try
             {
                 string old = Path.Combine(logs, "Sent", "old"), recent = Path.Combine(logs, "Sent", "new"), info = Path.Combine(pending, "m1");
-                foreach (string dir in new[] { old, recent, info }) Directory.CreateDirectory(dir);
-                Directory.SetLastWriteTime(old, DateTime.Now.AddDays(-30));
-                Directory.SetLastWriteTime(info, DateTime.Now.AddDays(-30));
+                string message = Path.Combine(logs, "m-old"), loose = Path.Combine(logs, "m-old.log");
+                foreach (string dir in new[] { old, recent, info, message }) Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(message, "a.log"), "x");
+                File.WriteAllText(loose, "x");
+                foreach (string entry in new[] { old, info, Path.Combine(message, "a.log"), message, loose }) Directory.SetLastWriteTime(entry, DateTime.Now.AddDays(-30));
                 string now = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
                 Call("portSetTransactionLogs", "portid", port, "messageid", "old" + unique, "direction", "Send", "status", "Sent", "filename", "a.txt", "filepath", "a.txt", "filesize", "1", "timestamp", DateTime.Now.AddDays(-30).ToString("yyyy-MM-ddTHH:mm:ss"));
                 Call("portSetTransactionLogs", "portid", port, "messageid", "new" + unique, "direction", "Send", "status", "Sent", "filename", "a.txt", "filepath", "a.txt", "filesize", "1", "timestamp", now);
@@ -287,12 +290,62 @@ namespace MelmeTro.Server.Tests
                 Assert.False(Directory.Exists(old));
                 Assert.True(Directory.Exists(recent));
                 Assert.False(Directory.Exists(info));
+                Assert.False(Directory.Exists(message));
+                Assert.False(File.Exists(loose));
             }
             finally
             {
                 Call("portSetProfile", "autotasktype", "", "autotaskinterval", "");
                 Call("portDeletePort", "portid", port);
                 Call("portDeletePort", "portid", as2);
+            }
+        }
+
+        /// <summary>
+        /// A certificate is made with the application's default profile (portWebStart applies its
+        /// usemanagedsecurityapi=false) and a common name that holds "CN=": the .pfx opens with its
+        /// password and holds the certificate of the .cer.
+        /// </summary>
+        [Fact]
+        public void ACertificateIsCreatedWithTheDefaultProfileAndACnCommonName()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "cert" + unique);
+            try
+            {
+                Call("portWebStart");
+                Assert.Null(Call("portCreateCertificate", "filename", file, "password", "secret1", "commonname", "CN=Acme Test").ErrorMessage);
+                var pfx = new X509Certificate2(file + ".pfx", "secret1");
+                Assert.Equal("CN=Acme Test", pfx.GetNameInfo(X509NameType.SimpleName, false));
+                Assert.Equal(pfx.RawData, new X509Certificate2(file + ".cer").RawData);
+            }
+            finally
+            {
+                File.Delete(file + ".pfx");
+                File.Delete(file + ".cer");
+            }
+        }
+
+        /// <summary>
+        /// Two certificates made with one subject: each .pfx holds its own certificate (the one of
+        /// its .cer) with its private key.
+        /// </summary>
+        [Fact]
+        public void EachCreatedCertificateIsExportedWithItsKey()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "cert" + unique);
+            try
+            {
+                foreach (string n in new[] { "1", "2" })
+                {
+                    Assert.Null(Call("portCreateCertificate", "filename", file + n, "password", "secret1", "commonname", "Part017 " + unique).ErrorMessage);
+                    var pfx = new X509Certificate2(file + n + ".pfx", "secret1");
+                    Assert.True(pfx.HasPrivateKey);
+                    Assert.Equal(new X509Certificate2(file + n + ".cer").Thumbprint, pfx.Thumbprint);
+                }
+            }
+            finally
+            {
+                foreach (string n in new[] { "1.pfx", "1.cer", "2.pfx", "2.cer" }) File.Delete(file + n);
             }
         }
 

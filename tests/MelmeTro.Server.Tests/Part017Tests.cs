@@ -351,6 +351,38 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("{\"items\":[]}", Text(Send("GET", "api.torratia/transactions?@json&$filter=MessageId%20eq%20'none'", null, null, server.AdminToken)));
         }
 
+        // A partner's MDN to pub/ReceiveMDN.rsb (AS2-From an AS2 port) reaches the MDN handling of
+        // as2portReceiveMDN: it reads the original message id and refuses it, as no message of
+        // that id waits for an MDN (901).
+        [Fact]
+        public void APartnersMdnReachesTheMdnHandling()
+        {
+            Text(Send("POST", "api.torratia/ports?@json", "{\"PortId\":\"pm017\",\"PortType\":\"AS2\"}", null, server.AdminToken));
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(server.BaseUrl + "pub/ReceiveMDN.rsb");
+            request.Method = "POST";
+            request.ContentType = "multipart/report; report-type=disposition-notification; boundary=b";
+            request.Headers["AS2-From"] = "pm017";
+            request.Headers["AS2-To"] = "ME";
+            byte[] body = System.Text.Encoding.ASCII.GetBytes("--b\r\nContent-Type: message/disposition-notification\r\n\r\nOriginal-Message-ID: <m017@me>\r\nDisposition: automatic-action/MDN-sent-automatically; processed\r\n\r\n--b--\r\n");
+            using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
+            HttpWebResponse response;
+            try { response = (HttpWebResponse)request.GetResponse(); }
+            catch (WebException e) when (e.Response != null) { response = (HttpWebResponse)e.Response; }
+            using (response)
+            using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                Assert.Contains("The MDN received for the message Id m017@me was not expected", reader.ReadToEnd());
+        }
+
+        // The profile page's Create Certificate posts to api/createCert.rsb from the site (its
+        // Referer, which the page's check wants): the certificate is made.
+        [Fact]
+        public void TheProfilePageCreatesACertificate()
+        {
+            CookieContainer cookies = SignIn();
+            string form = "Filename=pc017&CommonName=Page017&Serialnumber=1&Password=secret1";
+            Assert.Contains("\"pubname\":\"pc017.cer\"", Text(Send("POST", "api/createCert.rsb?@json", form, cookies)));
+        }
+
         private CookieContainer SignIn()
         {
             CookieContainer cookies = new CookieContainer();
