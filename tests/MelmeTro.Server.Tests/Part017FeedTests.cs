@@ -80,17 +80,19 @@ namespace MelmeTro.Server.Tests
         public void AFeedOperationOnAnRssDocumentWritesJsonAndCsv()
         {
             string file = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName() + ".xml");
-            File.WriteAllText(file, "<rss version='2.0'><channel><title>Shop</title><item><title>Fig</title></item><item><title>Pear</title></item></channel></rss>");
+            File.WriteAllText(file, "<rss version='2.0'><channel><title>Shop</title><description>Prices</description><item><title>Fig</title></item><item><title>Pear</title></item></channel></rss>");
             try
             {
+                Hashtable inputs = new Hashtable();
+                inputs["feed"] = new List<string> { new System.Uri(file).AbsoluteUri };
+                inputs["sort"] = new List<string> { "-rss:title" };
                 foreach (string[] format in new[] { new[] { "json", "{\"items\":[{\"rss:title\":\"Pear\"},\n{\"rss:title\":\"Fig\"}]}" }, new[] { "csv", "rss:title\r\nPear\r\nFig" } })
                 {
-                    Hashtable inputs = new Hashtable();
                     inputs["@format"] = new List<string> { format[0] };
-                    inputs["feed"] = new List<string> { new System.Uri(file).AbsoluteUri };
-                    inputs["sort"] = new List<string> { "-rss:title" };
                     Assert.Equal(format[1], Part013Tests.RunThroughEngine("feedSort", inputs).Trim());
                 }
+                inputs["@format"] = new List<string> { "atom" };
+                Assert.Matches("(?s)<feed .*<title type=\"html\">feedSort</title>.*<entry>\\s*<title type=\"html\">Pear</title>.*<entry>\\s*<title type=\"html\">Fig</title>.*</feed>\\s*$", Part013Tests.RunThroughEngine("feedSort", inputs));
             }
             finally
             {

@@ -251,7 +251,7 @@ namespace QuadeRix
         private void WriteTextConstruct(string name)
         {
             string element = PathAndCryptoSupport.JoinPaths<string, string>("atom:", name, 356, 323);
-            string text = state.Source.uOC(element, false);
+            string text = state.Source.uOC(element + "#1", false);
             string type = state.Source.uOC(PathAndCryptoSupport.JoinPaths<string, string>(element, "@type", 290, 261), false);
             if (type == null)
                 type = "html";
