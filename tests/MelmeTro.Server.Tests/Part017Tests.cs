@@ -334,6 +334,8 @@ namespace MelmeTro.Server.Tests
             Assert.EndsWith("}]}", json);
             Assert.Contains("\"portid\":\"pj017a\"", json);
             Assert.Contains("\"portid\":\"pj017b\"", json);
+            // A GET with a JSON content type and no body, as API clients send it, answers the same.
+            Assert.Equal(json, Text(Send("GET", "api.torratia/ports?@json", "", null, server.AdminToken)));
             // $top and a $filter leave one port; a port that does not exist answers 404.
             Assert.Equal(2, Text(Send("GET", "api.torratia/ports?@json&$top=1", null, null, server.AdminToken)).Split(new[] { "\"portid\":" }, StringSplitOptions.None).Length);
             string filtered = Text(Send("GET", "api.torratia/ports?@json&$filter=PortId%20eq%20'pj017b'", null, null, server.AdminToken));
@@ -361,8 +363,8 @@ namespace MelmeTro.Server.Tests
         }
 
         // A request as the pages' scripts send it (from a page of the site, so with its Referer;
-        // a form or a JSON body), redirects not followed; an answer with an error status is
-        // returned like any other.
+        // a form or a JSON body, "" a JSON content type and no body), redirects not followed; an
+        // answer with an error status is returned like any other.
         private HttpWebResponse Send(string method, string path, string form, CookieContainer cookies, string token = null)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(server.BaseUrl + path);
@@ -373,9 +375,9 @@ namespace MelmeTro.Server.Tests
             if (token != null) request.Headers["x-melmetro-authtoken"] = token;
             if (form != null)
             {
-                request.ContentType = form.StartsWith("{") ? "application/json" : "application/x-www-form-urlencoded";
+                request.ContentType = form.StartsWith("{") || form == "" ? "application/json" : "application/x-www-form-urlencoded";
                 byte[] body = System.Text.Encoding.UTF8.GetBytes(form);
-                using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
+                if (body.Length > 0) using (Stream stream = request.GetRequestStream()) stream.Write(body, 0, body.Length);
             }
             try
             {

@@ -454,15 +454,13 @@ namespace QuadeRix
 		public string ReadBodyText()
 		{
 			System.Text.Encoding encoding = (System.Text.Encoding)(object)SolviTiaion4.N<HttpRequest>(state.Request, 'î', 150);
-			// The using blocks dispose the reader and, through it, the request stream once the
-			// text has been read.
-			using (System.IO.Stream stream = (System.IO.Stream)(object)RequestCaster.GetInputStream<HttpRequest>(state.Request, 884, 836))
+			// The reader leaves the request stream open: the request is read on after its body
+			// (its length, for the access log).
+			System.IO.Stream stream = (System.IO.Stream)(object)RequestCaster.GetInputStream<HttpRequest>(state.Request, 884, 836);
+			using (System.IO.StreamReader reader = new System.IO.StreamReader(stream, encoding, true, 1024, true))
 			{
-				using (System.IO.StreamReader reader = new System.IO.StreamReader(stream, encoding))
-				{
-					object body = EdiListener.ReadTextToEnd<System.IO.TextReader>(reader, 2, 99);
-					return body as string;
-				}
+				object body = EdiListener.ReadTextToEnd<System.IO.TextReader>(reader, 2, 99);
+				return body as string;
 			}
 		}
 		//----------------------------------------------------------------------------
