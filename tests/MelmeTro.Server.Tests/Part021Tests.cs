@@ -120,56 +120,12 @@ namespace MelmeTro.Server.Tests
             public void Dispose() { listener.Close(); }
         }
 
-        /// <summary>
-        /// The items of an operation run by name through the engine, as the console runs it (an app root
-        /// in a temporary folder, the inputs set, the items handed to a callback and copied); an error
-        /// comes as its RSBException.
-        /// </summary>
-        private sealed class Feed : RSBCallback
-        {
-            public readonly System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> Items = new System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>>();
-            public RSBException Error;
-
-            public void FireItem(RSBItem item)
-            {
-                var values = new System.Collections.Generic.Dictionary<string, string>();
-                foreach (string name in item.ListAttrs()) values[name] = item.GetAttr(name);
-                Items.Add(values);
-            }
-
-            public System.Collections.Generic.Dictionary<string, string> Item { get { Assert.Null(Error); return Items[0]; } }
-        }
-
-        private static Feed Call(string operation, params string[] inputs)
-        {
-            var args = new System.Collections.Hashtable();
-            for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
-            string dir = Path.Combine(Path.GetTempPath(), "part021ops-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            Feed feed = new Feed();
-            try
-            {
-                using (RSBEngine engine = new RSBEngine(dir, Path.GetDirectoryName(typeof(Part021Tests).Assembly.Location)))
-                {
-                    engine.SetResponseCallBack(feed);
-                    engine.SetInput(args);
-                    try { engine.Call(operation); }
-                    catch (RSBException e) { feed.Error = e; }
-                }
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
-            return feed;
-        }
-
         [Fact]
         public void HttpGetFetchesTheDocumentWithTheStatusHeadersAndCookiesAndSendsTheCustomHeader()
         {
             using (var server = new EchoServer())
             {
-                var item = Call("httpGet", "url", server.Url + "doc", "header:name", "X-Asked", "header:value", "please").Item;
+                var item = Engine.Call("httpGet", "url", server.Url + "doc", "header:name", "X-Asked", "header:value", "please")[0];
                 Assert.Equal("GET /doc ", item["http:content"]);
                 Assert.Equal("HTTP/1.1 200 OK", item["http:statuscode"]);
                 // Output names keep only letters, digits and '@'; allcookies keeps the names as the server sent them.
@@ -185,8 +141,8 @@ namespace MelmeTro.Server.Tests
         {
             using (var server = new EchoServer())
             {
-                Assert.Equal("POST /in <a x='1'/>", Call("httpPost", "url", server.Url + "in", "postdata", "<a x='1'/>", "contenttype", "text/xml").Item["http:content"]);
-                Assert.Equal("POST /in a=b+c", Call("httpPost", "url", server.Url + "in", "paramname", "a", "paramvalue", "b c").Item["http:content"]);
+                Assert.Equal("POST /in <a x='1'/>", Engine.Call("httpPost", "url", server.Url + "in", "postdata", "<a x='1'/>", "contenttype", "text/xml")[0]["http:content"]);
+                Assert.Equal("POST /in a=b+c", Engine.Call("httpPost", "url", server.Url + "in", "paramname", "a", "paramvalue", "b c")[0]["http:content"]);
                 Assert.Equal("POST text/xml |  |  | <a x='1'/>", server.Seen[0]);
                 Assert.Equal("POST application/x-www-form-urlencoded |  |  | a=b+c", server.Seen[1]);
                 // A form-data post sends a file:/// value as a file part.
@@ -194,7 +150,7 @@ namespace MelmeTro.Server.Tests
                 try
                 {
                     File.WriteAllText(file, "file body");
-                    Assert.Null(Call("httpPost", "url", server.Url + "in", "paramname", "doc", "paramvalue", "file:///" + file, "formencoding", "FORMDATA").Error);
+                    Engine.Call("httpPost", "url", server.Url + "in", "paramname", "doc", "paramvalue", "file:///" + file, "formencoding", "FORMDATA");
                     Assert.StartsWith("POST multipart/form-data; boundary=", server.Seen[2]);
                     Assert.Contains("name=\"doc\"; filename=\"" + file + "\"\r\nContent-Type: application/octet-stream\r\n\r\nfile body\r\n", server.Seen[2]);
                 }
@@ -210,7 +166,7 @@ namespace MelmeTro.Server.Tests
         {
             using (var server = new EchoServer())
             {
-                Assert.Equal("PUT /doc <doc/>", Call("httpPut", "url", server.Url + "doc", "putdata", "<doc/>", "contenttype", "text/xml").Item["http:content"]);
+                Assert.Equal("PUT /doc <doc/>", Engine.Call("httpPut", "url", server.Url + "doc", "putdata", "<doc/>", "contenttype", "text/xml")[0]["http:content"]);
                 Assert.Equal("PUT text/xml |  |  | <doc/>", server.Seen[0]);
             }
         }
@@ -220,8 +176,8 @@ namespace MelmeTro.Server.Tests
         {
             using (var server = new EchoServer())
             {
-                Assert.Equal("POST /form name=Ann+Lee", Call("httpForm", "url", server.Url + "form", "form:name", "Ann Lee").Item["http:content"]);
-                Call("httpForm", "url", server.Url + "form", "form:name", "Ann", "enctype", "MULTIPARTFORMDATA");
+                Assert.Equal("POST /form name=Ann+Lee", Engine.Call("httpForm", "url", server.Url + "form", "form:name", "Ann Lee")[0]["http:content"]);
+                Engine.Call("httpForm", "url", server.Url + "form", "form:name", "Ann", "enctype", "MULTIPARTFORMDATA");
                 Assert.StartsWith("POST multipart/form-data; boundary=", server.Seen[1]);
                 Assert.Contains("Content-Disposition: form-data; name=\"name\"\r\n\r\nAnn\r\n", server.Seen[1]);
             }
@@ -232,13 +188,13 @@ namespace MelmeTro.Server.Tests
         {
             using (var server = new EchoServer())
             {
-                Assert.Contains("404", Call("httpGet", "url", server.Url + "missing").Error.Message);
+                Assert.Contains("404", Assert.ThrowsAny<RSBException>(() => Engine.Call("httpGet", "url", server.Url + "missing")).Message);
             }
             var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             probe.Start();
             int closed = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Assert.Contains("refused", Call("httpPost", "url", "http://127.0.0.1:" + closed + "/", "postdata", "x").Error.Message);
+            Assert.Contains("refused", Assert.ThrowsAny<RSBException>(() => Engine.Call("httpPost", "url", "http://127.0.0.1:" + closed + "/", "postdata", "x")).Message);
         }
 
         [Fact]
@@ -246,7 +202,7 @@ namespace MelmeTro.Server.Tests
         {
             using (var server = new EchoServer())
             {
-                Call("httpGet", "url", server.Url + "doc?x=1", "version", "1.0", "client_id", "ck", "client_secret", "cs", "token", "tk", "token_secret", "ts");
+                Engine.Call("httpGet", "url", server.Url + "doc?x=1", "version", "1.0", "client_id", "ck", "client_secret", "cs", "token", "tk", "token_secret", "ts");
                 string header = server.Seen[0].Split('|')[2].Trim();
                 Assert.StartsWith("OAuth oauth_token=\"tk\",oauth_version=\"1.0\",oauth_signature_method=\"HMAC-SHA1\",oauth_consumer_key=\"ck\",", header);
                 var p = new System.Collections.Generic.SortedDictionary<string, string>(StringComparer.Ordinal);
@@ -259,11 +215,11 @@ namespace MelmeTro.Server.Tests
                 byte[] mac = new System.Security.Cryptography.HMACSHA1(System.Text.Encoding.ASCII.GetBytes("cs&ts")).ComputeHash(System.Text.Encoding.ASCII.GetBytes(text));
                 Assert.Equal(Convert.ToBase64String(mac), signature);
 
-                Call("httpPost", "url", server.Url + "in", "postdata", "a", "version", "1.0", "client_id", "ck", "client_secret", "cs", "token", "tk", "token_secret", "ts", "sign_method", "PLAINTEXT");
+                Engine.Call("httpPost", "url", server.Url + "in", "postdata", "a", "version", "1.0", "client_id", "ck", "client_secret", "cs", "token", "tk", "token_secret", "ts", "sign_method", "PLAINTEXT");
                 Assert.Contains("oauth_signature=\"cs%26ts\"", server.Seen[1]);
-                Call("httpGet", "url", server.Url + "doc", "version", "2.0", "token", "tk2");
+                Engine.Call("httpGet", "url", server.Url + "doc", "version", "2.0", "token", "tk2");
                 Assert.Equal("GET  |  | Bearer tk2 | ", server.Seen[2]);
-                Assert.Contains("'NOSUCH' is invalid", Call("httpGet", "url", server.Url + "doc", "version", "2.0", "token", "tk2", "jwt_cert_store_type", "NOSUCH").Error.Message);
+                Assert.Contains("'NOSUCH' is invalid", Assert.ThrowsAny<RSBException>(() => Engine.Call("httpGet", "url", server.Url + "doc", "version", "2.0", "token", "tk2", "jwt_cert_store_type", "NOSUCH")).Message);
             }
         }
 
@@ -299,10 +255,10 @@ namespace MelmeTro.Server.Tests
             try
             {
                 string url = "https://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/doc";
-                var item = Call("httpGet", "url", url, "sslcert", certificate.Thumbprint).Item;
+                var item = Engine.Call("httpGet", "url", url, "sslcert", certificate.Thumbprint)[0];
                 Assert.Equal("secure hello", item["http:content"]);
                 Assert.Equal("CN=127.0.0.1", item["ssl:subject"]);
-                Assert.Contains("TrustFailure", Call("httpGet", "url", url).Error.Message);
+                Assert.Contains("TrustFailure", Assert.ThrowsAny<RSBException>(() => Engine.Call("httpGet", "url", url)).Message);
             }
             finally
             {
