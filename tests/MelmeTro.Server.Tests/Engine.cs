@@ -8,13 +8,14 @@ namespace MelmeTro.Server.Tests
     /// An operation run by name through the engine, as the console runs it: an app root in a temporary
     /// folder (the first engine of the process sets the host's, which later ones keep), the inputs set
     /// (a repeated name gives a list of values), the items handed to a callback and copied (each
-    /// attribute's first value); an error comes as its RSBException.
+    /// attribute's first value); an error comes as its RSBException (Call throws it, Run keeps it).
     /// </summary>
     internal static class Engine
     {
-        private sealed class Feed : RSBCallback
+        internal sealed class Feed : RSBCallback
         {
             public readonly List<Dictionary<string, string>> Items = new List<Dictionary<string, string>>();
+            public RSBException Error;
 
             public void FireItem(RSBItem item)
             {
@@ -25,6 +26,13 @@ namespace MelmeTro.Server.Tests
         }
 
         internal static List<Dictionary<string, string>> Call(string operation, params string[] inputs)
+        {
+            Feed feed = Run(operation, inputs);
+            if (feed.Error != null) throw feed.Error;
+            return feed.Items;
+        }
+
+        internal static Feed Run(string operation, params string[] inputs)
         {
             Hashtable args = new Hashtable();
             for (int i = 0; i < inputs.Length; i += 2)
@@ -42,9 +50,10 @@ namespace MelmeTro.Server.Tests
                 {
                     engine.SetResponseCallBack(feed);
                     engine.SetInput(args);
-                    engine.Call(operation);
+                    try { engine.Call(operation); }
+                    catch (RSBException e) { feed.Error = e; }
                 }
-                return feed.Items;
+                return feed;
             }
             finally
             {

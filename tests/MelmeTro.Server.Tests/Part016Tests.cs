@@ -16,44 +16,16 @@ namespace MelmeTro.Server.Tests
     /// </summary>
     public class Part016Tests : IClassFixture<Part017OpsTests.AppRoot>
     {
-        private readonly string root;
         private readonly string unique = Guid.NewGuid().ToString("N").Substring(0, 8);
 
         public Part016Tests(Part017OpsTests.AppRoot app)
         {
-            root = app.Root;
             Call("appWebStart");
         }
 
-        private sealed class Feed : RSBCallback
+        private static Engine.Feed Call(string operation, params string[] inputs)
         {
-            public List<Dictionary<string, string>> Items = new List<Dictionary<string, string>>();
-            public RSBException Error;
-
-            public void FireItem(RSBItem item)
-            {
-                Items.Add(item.ListAttrs().Distinct().ToDictionary(name => name, name => item.GetAttr(name)));
-            }
-        }
-
-        private Feed Call(string operation, params string[] inputs)
-        {
-            Hashtable args = new Hashtable();
-            for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
-            Feed feed = new Feed();
-            RSBEngine engine = new RSBEngine(root, Path.GetDirectoryName(typeof(Part016Tests).Assembly.Location));
-            engine.SetResponseCallBack(feed);
-            engine.SetInput(args);
-            try
-            {
-                engine.Call(operation);
-            }
-            catch (RSBException e)
-            {
-                feed.Error = e;
-            }
-            engine.Dispose();
-            return feed;
+            return Engine.Run(operation, inputs);
         }
 
         /// <summary>
@@ -72,7 +44,7 @@ namespace MelmeTro.Server.Tests
                 string folder = Call("portCreatePort", "portid", port, "porttype", "AS2", "url", url, "as2identifier", port).Items.Single()["sendfolder"];
                 string file = Path.Combine(folder, "a.edi");
                 File.WriteAllText(file, "ISA*00*");
-                Feed sent = Call("as2connectorAs2SendFile", "portid", port, "file", "a.edi");
+                Engine.Feed sent = Call("as2connectorAs2SendFile", "portid", port, "file", "a.edi");
                 Assert.Equal("License", sent.Error.GetCode());
                 Assert.True(File.Exists(file));
                 Assert.False(partner.Pending());
@@ -94,7 +66,7 @@ namespace MelmeTro.Server.Tests
         {
             foreach (string operation in new[] { "as2connectorCheckLicense", "as2connectorAs2ReceiveMDN", "as2connectorAs2RestartFile" })
                 Assert.Equal("License", Call(operation, "portid", "p" + unique, "etag", "e", "filename", "f", "as2identifier", "a", "as2from", "a", "as2to", "b").Error.GetCode());
-            Feed info = Call("as2connectorGetLicenseInfo");
+            Engine.Feed info = Call("as2connectorGetLicenseInfo");
             Assert.Null(info.Error);
             Assert.Equal("0", info.Items.Single()["license:maxpartners"]);
         }
@@ -149,7 +121,7 @@ namespace MelmeTro.Server.Tests
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "part016-" + unique)).FullName;
             try
             {
-                Feed set = Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner, "friendlyname", "Partner " + unique, "url", "http://127.0.0.1:1/pub/Receive.rsb");
+                Engine.Feed set = Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner, "friendlyname", "Partner " + unique, "url", "http://127.0.0.1:1/pub/Receive.rsb");
                 Assert.Null(set.Error);
                 Assert.Equal(partner, set.Items.Single()["a2p:orgname"]);
                 Dictionary<string, string> listed = Call("AS2Connector34y.As2PartnerListOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2").Items.Single();
@@ -209,7 +181,7 @@ namespace MelmeTro.Server.Tests
             try
             {
                 Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner, "url", "http://127.0.0.1:1/a");
-                Feed again = Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner, "url", "http://127.0.0.1:1/b");
+                Engine.Feed again = Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner, "url", "http://127.0.0.1:1/b");
                 Assert.Contains("already exists", again.Items.Single()["a2p:warning"]);
                 Assert.Equal("http://127.0.0.1:1/a", Call("AS2Connector34y.PartnerConfigOperation2", "datadir", dir, "orgname", partner).Items.Single()["a2p:url"]);
                 Assert.Equal("a2p:GetPartner", Call("AS2Connector34y.PartnerConfigOperation2", "datadir", dir, "orgname", "q" + unique).Error.GetCode());

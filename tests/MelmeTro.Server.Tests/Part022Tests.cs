@@ -16,43 +16,15 @@ namespace MelmeTro.Server.Tests
     /// </summary>
     public class Part022Tests : IClassFixture<Part017OpsTests.AppRoot>
     {
-        private readonly string root;
 
         public Part022Tests(Part017OpsTests.AppRoot app)
         {
-            root = app.Root;
             Call("appWebStart");
         }
 
-        private sealed class Feed : RSBCallback
+        private static Engine.Feed Call(string operation, params string[] inputs)
         {
-            public List<Dictionary<string, string>> Items = new List<Dictionary<string, string>>();
-            public RSBException Error;
-
-            public void FireItem(RSBItem item)
-            {
-                Items.Add(item.ListAttrs().Distinct().ToDictionary(name => name, name => item.GetAttr(name)));
-            }
-        }
-
-        private Feed Call(string operation, params string[] inputs)
-        {
-            Hashtable args = new Hashtable();
-            for (int i = 0; i < inputs.Length; i += 2) args[inputs[i]] = inputs[i + 1];
-            Feed feed = new Feed();
-            RSBEngine engine = new RSBEngine(root, Path.GetDirectoryName(typeof(Part022Tests).Assembly.Location));
-            engine.SetResponseCallBack(feed);
-            engine.SetInput(args);
-            try
-            {
-                engine.Call(operation);
-            }
-            catch (RSBException e)
-            {
-                feed.Error = e;
-            }
-            engine.Dispose();
-            return feed;
+            return Engine.Run(operation, inputs);
         }
 
         /// <summary>
@@ -94,7 +66,7 @@ namespace MelmeTro.Server.Tests
             string data = Call("rsbProfile", "action", "get").Items.Single()["profile:default_datadir_global"];
             try
             {
-                Feed set = Call("sftpconnectorLocalSettings", "prop:logdebug", "true");
+                Engine.Feed set = Call("sftpconnectorLocalSettings", "prop:logdebug", "true");
                 Assert.Null(set.Error);
                 Dictionary<string, string> read = Call("sftpconnectorLocalSettings").Items.Single();
                 Assert.Equal("true", read["fa:logdebug"]);
@@ -118,7 +90,7 @@ namespace MelmeTro.Server.Tests
             foreach (string operation in new[] { "sftpconnectorAppSetTask", "sftpconnectorAppRunTasks" })
                 Assert.Equal("License", Call(operation, "filename", file, "taskname", "t", "script", "s").Error.GetCode());
             Assert.False(File.Exists(file));
-            Feed info = Call("sftpconnectorGetLicenseInfo");
+            Engine.Feed info = Call("sftpconnectorGetLicenseInfo");
             Assert.Null(info.Error);
             Assert.Equal("0", info.Items.Single()["license:maxhosts"]);
         }
