@@ -323,7 +323,8 @@ namespace MelmeTro.Server.Tests
         }
 
         // Ports created through the API (201, as its help page says) are listed by its JSON
-        // answer, whose body ends where the JSON ends (the chunk framing is the listener's only).
+        // answer, whose body ends where the JSON ends (the chunk framing is the listener's only),
+        // and the files in their folders by a $filter.
         [Fact]
         public void TheApiListsCreatedPortsAsJson()
         {
@@ -342,6 +343,14 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("\"portid\":\"pj017b\"", filtered);
             Assert.DoesNotContain("pj017a", filtered);
             Assert.Equal(HttpStatusCode.NotFound, Status(Send("GET", "api.torratia/ports('nosuch')", null, null, server.AdminToken)));
+            // The files resource's $filter on PortId and Folder lists that folder's files only.
+            string data = Path.Combine(Path.GetDirectoryName(server.Www), "data");
+            File.WriteAllText(Path.Combine(data, "pj017a", "Send", "s.txt"), "s");
+            File.WriteAllText(Path.Combine(data, "pj017a", "Receive", "r.txt"), "r");
+            File.WriteAllText(Path.Combine(data, "pj017b", "Send", "r.txt"), "r");
+            string files = Text(Send("GET", "api.torratia/files?@json&$filter=PortId%20eq%20'pj017a'%20and%20Folder%20eq%20'Send'", null, null, server.AdminToken));
+            Assert.Contains("\"filename\":\"s.txt\",", files);
+            Assert.DoesNotContain("r.txt", files);
         }
 
         // An OData $filter reaches the transactions' query: the recorded one matches, another

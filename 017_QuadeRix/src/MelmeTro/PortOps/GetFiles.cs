@@ -84,7 +84,7 @@ namespace MelmeTro.PortOps
                 // filter, each with its own operator set. Any other field rejects the whole
                 // request. If a field repeats, its last condition wins.
                 if (!FileUtils.IsNullOrEmpty(filter)) {
-                    ODataQueryBuilder query = ODataQueryBuilder.Parse(null, null, filter, null, null, null, null, null);
+                    ODataQueryBuilder query = ODataQueryBuilder.Parse(null, "files", null, filter, null, null, null, null);
                     TypedList<BinaryCondition2> filterCols = new TypedList<BinaryCondition2>();
                     As2Connector.CollectLeafConditions(query.Query.where, filterCols);
 
