@@ -45,3 +45,117 @@ rsb.sendTestEmail = function (button) {
     }
   });
 };
+
+// The ports page's buttons: the port drop-down (ports.rst), the Send and Receive tabs
+// (includes/portsSendPage, portsReceivePage) and the Events tab (includes/portsEventsPage).
+
+// Sends data to a handler page (url?@json, POST or the type given); done(error, items) gets the
+// answer's items and its error: the first item's rsb:emessage, a failed send's message
+// (src/getSendResult.rsb) or the request's failure.
+rsb.connect.callHandler = function (url, data, done, type) {
+  $.ajax({
+    url: url + "?@json",
+    type: type || "POST",
+    data: data,
+    dataType: "json",
+    success: function (data) {
+      var items = data.items || [], item = items[0] || {};
+      done(item["rsb:emessage"] || (item.result == "failed" ? item["ex:generalmsg"] + " " + item["ex:specificmsg"] : null), items);
+    },
+    error: function (xhr, status, error) {
+      done(error || status, []);
+    }
+  });
+};
+
+// Calls a handler for each checked one of the rows, one after the other (call(data) gives the row's
+// data its url, data and type), then shows the errors or the message and loads the table again.
+rsb.connect.callForRows = function (table, rows, call, button, resultContainer, message) {
+  var errors = [], i = 0;
+  rows = rows.has("input[type='checkbox']:checked");
+  button.button("loading");
+  (function next(error) {
+    if (error) errors.push(error);
+    if (i < rows.length) {
+      var c = call(table.DataTable().row(rows[i++]).data());
+      return rsb.connect.callHandler(c.url, c.data, next, c.type);
+    }
+    button.button("reset");
+    rsb.showResult(resultContainer, errors.length ? errors.join(" ") : message, !errors.length);
+    table.DataTable().ajax.reload();
+  })();
+};
+
+// The port drop-down: makes the port the session's current one (src/switchPort.rst) and shows it.
+rsb.connect.switchPort = function (portId) {
+  $.post("src/switchPort.rst", { newport: portId }, function () {
+    location.reload();
+  });
+};
+
+// Send: sends the checked unsent files (api/sendFile.rsb, a file a call).
+rsb.connect.sendFiles = function (portId, table, button, resultContainer) {
+  rsb.connect.callForRows(table, table.find("tbody tr.unsent-file"), function (row) {
+    return { url: "api/sendFile.rsb", data: { PortId: portId, File: row.filename } };
+  }, button, resultContainer, "The files were sent.");
+};
+
+// Restart: restarts the checked failed sends from their etag (api/restartFile.rsb).
+rsb.connect.restartFiles = function (portId, table, restart, button, resultContainer) {
+  rsb.connect.callForRows(table, table.find("tbody tr.send-error"), function (row) {
+    return { url: "api/restartFile.rsb", data: { PortId: portId, Filename: row.filename, etag: row.etag } };
+  }, button, resultContainer, "The files were restarted.");
+};
+
+// Delete: deletes the checked rows, an unsent file from the folder the filter names
+// ("$filter=Folder eq Send", api/files.rsd) or a transaction log (api/transactions.rsd).
+rsb.connect.deleteLogs = function (portId, table, button, resultContainer, filter) {
+  var folder = filter.split(" eq ")[1];
+  rsb.connect.callForRows(table, table.find("tbody tr"), function (row) {
+    return row.DT_RowClass == "unsent-file" ?
+      { url: "api/files.rsd", type: "DELETE", data: { PortId: portId, Folder: folder, Filename: row.filename, MessageId: row.messageid } } :
+      { url: "api/transactions.rsd", type: "DELETE", data: { PortId: portId, MessageId: row.messageid, Direction: folder } };
+  }, button, resultContainer, "Deleted.");
+};
+
+// Delete All Logs: deletes the port's transaction logs of the direction (api/deleteTransactions.rsb).
+rsb.connect.deleteAllLogs = function (portId, direction, table, resultContainer) {
+  rsb.connect.callHandler("api/deleteTransactions.rsb", { PortId: portId, Direction: direction }, function (error) {
+    rsb.showResult(resultContainer, error || "The logs were deleted.", !error);
+    table.DataTable().ajax.reload();
+  });
+};
+
+// Receive: downloads the port's files from its server (api/downloadFile.rsb).
+rsb.connect.downloadFiles = function (portId, button, resultContainer, table) {
+  button.button("loading");
+  rsb.connect.callHandler("api/downloadFile.rsb", { PortId: portId }, function (error, items) {
+    button.button("reset");
+    rsb.showResult(resultContainer, error || items.length + " file(s) received.", !error);
+    table.DataTable().ajax.reload();
+  });
+};
+
+// Create Test Files: puts the port's test file into its Send folder (src/createTestFiles.rsb); an
+// error shows in the result box above the table.
+rsb.connect.createTestFiles = function (portId, table) {
+  rsb.connect.callHandler("src/createTestFiles.rsb", { PortId: portId }, function (error) {
+    if (error) rsb.showResult(table.closest(".table-container").prev(".alert"), error, false);
+    table.DataTable().ajax.reload();
+  });
+};
+
+// Events tab, Save: saves the editor's script as the port's event (src/saveEvent.rsb, which takes
+// it XML-escaped); saved, the button no longer marks unsaved changes.
+rsb.connect.saveEvent = function (button, portId, name, editor, resultContainer) {
+  button.button("loading");
+  rsb.connect.callHandler("src/saveEvent.rsb", { portid: portId, name: name, data: rsb.xmlEscape(editor.getCode()) }, function (error, items) {
+    var saved = !error && items.length && items[0].result == "true";
+    button.button("reset");
+    rsb.showResult(resultContainer, error || items.length && items[0].message, saved);
+    if (saved) {
+      editor.clearHistory();
+      button.removeClass("btn-primary");
+    }
+  });
+};

@@ -61,11 +61,15 @@ rsb.formatTimestamp = function (data, type) {
 
 // A DataTables table over an API list (url?@json): options.preAjax(opt, request) sets
 // opt.requestData (the query, $filter ...) and opt.additionData (rows put first),
-// options.afterAjax(settings) runs after each load; errors show in resultContainer.
+// options.afterAjax(settings) runs after each load; errors show in resultContainer. A row put first
+// that holds only a count (a listing's total, asked with $count) is no row of the table.
 rsb.initTable = function (table, url, resultContainer, options) {
   options.ajax = function (request, callback, settings) {
     var opt = {};
     if (options.preAjax) options.preAjax(opt, request);
+    opt.additionData = $.grep(opt.additionData || [], function (row) {
+      return !("count" in row && Object.keys(row).length == 1);
+    });
     $.ajax({
       url: url + "?@json",
       type: "GET",
