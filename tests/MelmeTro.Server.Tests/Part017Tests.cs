@@ -324,7 +324,7 @@ namespace MelmeTro.Server.Tests
 
         // Ports created through the API (201, as its help page says) are listed by its JSON
         // answer, whose body ends where the JSON ends (the chunk framing is the listener's only),
-        // and the files in their folders by a $filter.
+        // and the files in their folders by a $filter and $top.
         [Fact]
         public void TheApiListsCreatedPortsAsJson()
         {
@@ -351,6 +351,8 @@ namespace MelmeTro.Server.Tests
             string files = Text(Send("GET", "api.torratia/files?@json&$filter=PortId%20eq%20'pj017a'%20and%20Folder%20eq%20'Send'", null, null, server.AdminToken));
             Assert.Contains("\"filename\":\"s.txt\",", files);
             Assert.DoesNotContain("r.txt", files);
+            // $top caps the files of all folders together.
+            Assert.Equal(2, Text(Send("GET", "api.torratia/files?@json&$top=1", null, null, server.AdminToken)).Split(new[] { "\"filename\":" }, StringSplitOptions.None).Length);
         }
 
         // An OData $filter reaches the transactions' query: the recorded one matches, another

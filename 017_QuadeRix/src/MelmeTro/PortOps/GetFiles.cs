@@ -294,7 +294,7 @@ namespace MelmeTro.PortOps
                     // A top of -1 means no limit. Otherwise top is a single budget that is
                     // decremented as items are visited, so it caps the total across every port and
                     // folder, not each folder. With top 2, the first two visited files use it up.
-                    for (System.Int32 j = start; (j < attachments.CountItems() && (top == -1 || top-- > 0)); j++) {
+                    for (System.Int32 j = start; (j < attachments.CountItems() && (top == -1 || top > 0 && top-- > 0)); j++) {
                         MimeMessage3 touch = (MimeMessage3)attachments.PeekAt(j);
                         if (!(FileUtils.IsNullOrEmpty(filenameVal) || FileUtils.IsNullOrEmpty(filenameVal))) {
                             System.String filename2 = touch.GetFileName();
