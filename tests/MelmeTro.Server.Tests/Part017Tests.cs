@@ -304,6 +304,27 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // A database port's ports page renders its settings form: databaseSettingsFormBegin.rst,
+        // the connection settings, databaseSettingsFormEnd.rst with its template editor.
+        [Fact]
+        public void ThePortsPageRendersADatabasePortsSettingsForm()
+        {
+            CookieContainer cookies = SignIn();
+            Text(Send("POST", "api/ports.rsd?@json", "portType=MySQL&portId=ptdb017", cookies));
+            try
+            {
+                string page = Text(Send("GET", "ports.rst?portid=ptdb017", null, cookies));
+                Assert.Contains("id=\"databaseSettingsForm\"", page);
+                Assert.Contains("name=\"servername\"", page);
+                Assert.Contains("id=\"templateEditorModal\"", page);
+                Assert.DoesNotContain("panel-danger", page);
+            }
+            finally
+            {
+                Text(Send("POST", "api/ports.rsd?@json", "PortId=ptdb017&%40x-http-method=DELETE", cookies));
+            }
+        }
+
         // The REST API with the admin user's token (x-melmetro-authtoken): ports are listed,
         // created and changed (JSON bodies) and deleted; the transactions list what was recorded, the logs what
         // went wrong (the read of the deleted port).

@@ -6,9 +6,28 @@ namespace QuadeRix
 	/// </summary>
 	public class RnifPortSettings : Port2
 	{
+		// The settings the RNIF port's form shows, added when the port has none yet: empty, or
+		// "true" where the getters below give true for an empty value (so the form's check boxes
+		// show, and save, what the port does).
+		private static readonly TypedTable<string, string> FormSettings = new TypedTable<string, string>();
+
+		static RnifPortSettings()
+		{
+			foreach (string key in "ackdeliverytype automationenabled businessidentifier businesslocation connectiontimeout encryptioncertificate encryptiontype requireencryption resendinterval resendmaxattempts rnifversion sslservercertificate url verificationcertificate".Split(' '))
+				FormSettings.Put(key, "");
+			foreach (string key in "acksigned autosendack issigndata requireack requiresignature".Split(' '))
+				FormSettings.Put(key, "true");
+		}
+
 		public RnifPortSettings(string dataDirectory, string portId) : base(dataDirectory, portId)
 		{
 			SetPortType("RNIF");
+		}
+
+		protected override void OnLoaded()
+		{
+			AddMissing(FormSettings);
+			base.OnLoaded();
 		}
 
 		/// <summary>

@@ -1,11 +1,15 @@
 namespace MelmeTro.includes
 {
 	/// <summary>
-	/// Holds the lock helper that the engine's synchronized blocks call (the page of this name is
-	/// not among the shipped includes).
+	/// The MySQL port's settings form (see DatabaseSettingsForm); it also holds the lock helper
+	/// that the engine's synchronized blocks call.
 	/// </summary>
-	internal static class mysqlPortSettingsForm_rst
+	internal sealed class mysqlPortSettingsForm_rst : DatabaseSettingsForm
 	{
+		public mysqlPortSettingsForm_rst() : base("servername port user password database")
+		{
+		}
+
 		/// <summary>
 		/// Enters the monitor of lockObject; the caller leaves it in its finally block. The last two
 		/// arguments are ignored.

@@ -4,9 +4,9 @@ namespace MelmeTro.includes {
   /// <summary>
   /// A reduced advanced form for script-based ports. It shares the header, the password decoy,
   /// portid and the local folders include, and of the other settings keeps only the excluded
-  /// extensions.
+  /// extensions. The ARIS port has it too.
   /// </summary>
-  sealed class scriptPortAdvancedForm_rst : HelpPageBase, IKeywordResolver {
+  class scriptPortAdvancedForm_rst : HelpPageBase, IKeywordResolver {
     public scriptPortAdvancedForm_rst() : base(null, null, null, "*") { }
     protected internal override void Exec(ScriptContext ctxi) {
       IFileAccessor lAa = ContextFactory.CreateWrapper();
@@ -38,4 +38,6 @@ namespace MelmeTro.includes {
       HelpPageBase.ApplyContext(this, ctxi);
     }
   } /* class scriptPortAdvancedForm_rst */
+
+  sealed class arisPortAdvancedForm_rst : scriptPortAdvancedForm_rst { }
 } //Namespace

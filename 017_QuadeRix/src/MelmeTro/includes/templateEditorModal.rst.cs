@@ -21,6 +21,7 @@ namespace MelmeTro.includes
             // SAMEORIGIN still lets the page be framed by pages of the same origin, so the admin
             // UI can embed it while other sites cannot.
             if ((httpres != null) && (ctxi.Format.Validity.Depth() <= 1)) httpres.CreateResponse().SetHeader("X-Frame-Options", "SAMEORIGIN");
+            // Printed as it stands (literal): its script's brackets and "\n" are the script's own.
             QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement(@"<div class=""modal fade bs-example-modal-lg"" id=""templateEditorModal"" tabindex=""-1"" role=""dialog"" aria-labelledby=""templateEditorModalLabel"" aria-hidden=""true"" data-keyboard='false' data-backdrop='static'>
   <div class=""modal-dialog modal-lg"" onclick=""rsb.stopPropagation(event)"">
     <div class=""modal-content"">
@@ -602,7 +603,7 @@ namespace MelmeTro.includes
     $(btn).removeClass(""btn-primary"");
   }
 </script>
-", false, false), ctxi);
+", false, true), ctxi);
         }
         /// <summary>
         /// This page is its own root keyword, so the lookup always returns this instance.
