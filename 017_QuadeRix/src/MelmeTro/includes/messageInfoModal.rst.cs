@@ -40,6 +40,8 @@ namespace MelmeTro.includes
   rsb.connect = rsb.connect || {};
   rsb.connect.showMessageInfo = function(e) {
     var row = e.data || {};
+    // The tables bind the cell again at each draw: one click asks once.
+    e.stopImmediatePropagation();
     var form = $(""#messageInfoForm"");
     form.find(""input\[name='PortId'\]"").val(row\[""portid""\]);
     form.find(""input\[name='MessageId'\]"").val(row\[""messageid""\]);
@@ -48,9 +50,8 @@ namespace MelmeTro.includes
     var details = $(""#messageInfoDetails"").empty();
     $.post(form.attr(""action"") + ""?@json"", form.serialize(), function(data) {
       $.each(data.items || \[\], function(i, item) {
-        $.each(item, function(name, value) {
-          details.append($(""<dt/>"").text(name), $(""<dd/>"").text(value));
-        });
+        if (item\[""rsb:emessage""\]) details.append($(""<dd/>"").addClass(""text-danger"").text(item\[""rsb:emessage""\]));
+        else details.append($(""<dt/>"").text(item.name), $(""<dd/>"").text(item.value));
       });
     }, ""json"");
     $(""#messageInfoModal"").modal(""show"");

@@ -159,3 +159,41 @@ rsb.connect.saveEvent = function (button, portId, name, editor, resultContainer)
     }
   });
 };
+
+// The ports page's tables (includes/portsSendPage, portsReceivePage; the status page's log too):
+// a log row's details and the File Size column. (The message info and Upload Files are the
+// scripts of includes/messageInfoModal and uploadFilesModal.)
+
+// A log row's plus icon (e.data: the row's data and the result box): shows the transaction's log
+// files (api/getTransactionLogs.rsb) in a row under it, each a link to the file (src/view.rst); a
+// second click hides them. The page binds the icon again at each draw, so one click runs it once.
+rsb.connect.showDetails = function (e) {
+  var icon = $(this).find("i.fa"), tr = $(this).closest("tr"), row = tr.closest("table").DataTable().row(tr), log = e.data.data;
+  e.stopImmediatePropagation();
+  if (row.child.isShown()) {
+    row.child.hide();
+    icon.removeClass("fa-minus-circle").addClass("fa-plus-circle");
+    return;
+  }
+  rsb.connect.callHandler("api/getTransactionLogs.rsb", { PortId: log.portid, MessageId: log.messageid, Direction: log.direction }, function (error, items) {
+    if (error) return rsb.showResult($(e.data.resultContainer), error, false);
+    var files = $('<table class="table table-condensed"/>');
+    $.each(items, function (i, item) {
+      var link = $('<a target="_blank"/>').attr("href", "src/view.rst?" + $.param({ file: item.path, fileName: item.file, portid: item.portid })).text(item.file);
+      files.append($("<tr/>").append($("<td/>").text(item.type), $("<td/>").append(link), $("<td/>").text(rsb.formatTimestamp(item.timecreated, "display"))));
+    });
+    row.child(items.length ? files : $("<span/>").text("No log files for this transaction.")).show();
+    icon.removeClass("fa-plus-circle").addClass("fa-minus-circle");
+  });
+};
+
+// A DataTables render: a size in bytes shown as 6 B, 120.6 KB, 2.2 MB ...
+rsb.connect.formatFileSize = function (data, type) {
+  var size = Number(data), units = ["B", "KB", "MB", "GB", "TB"], i = 0;
+  if (type != "display" || data === "" || data == null || isNaN(size)) return data;
+  while (size >= 1024 && i < units.length - 1) {
+    size /= 1024;
+    i++;
+  }
+  return (i ? size.toFixed(1) : size) + " " + units[i];
+};
