@@ -39,7 +39,7 @@ public void Exec(RSBContext ctx) {
 		inItem.SetAttr("path#", DbHelper.ReadDataPath(ctx));
 		RSBItem[] items = ctx.GetFeed("httpReceive", inItem);
 		if (items.Length > 0) { 
-			name = items[0].GetAttr("filename");
+			name = items[0].GetAttr("http:filename");
 		}
 
 	} else {
