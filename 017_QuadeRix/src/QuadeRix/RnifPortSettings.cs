@@ -117,25 +117,25 @@ namespace QuadeRix
 		/// <summary>"SYNC" or "ASYNC", the partner's response mode (an RNIF port has no send folder).</summary>
 		public new string GetSendFolder()
 		{
-			return FileUtils.DefaultIfEmpty(GetValue("syncmode"), "SYNC");
+			return FileUtils.DefaultIfEmpty(GetValue("ackdeliverytype"), "SYNC");
 		}
 
 		/// <summary>0 no encryption, 1 the service content, 2 the payload container too.</summary>
 		public int GetEncryptionLevel()
 		{
-			return FileUtils.ParseIntOrDefault(GetValue("encryptionlevel"), RequireEncryption() ? 1 : 0);
+			return FileUtils.ParseIntOrDefault(GetValue("encryptiontype"), RequireEncryption() ? 1 : 0);
 		}
 
 		/// <summary>Seconds to wait for the partner.</summary>
 		public int GetTimeout()
 		{
-			return FileUtils.ParseIntOrDefault(GetValue("timeout"), 60);
+			return FileUtils.ParseIntOrDefault(GetValue("connectiontimeout"), 60);
 		}
 
 		/// <summary>The partner's TLS server certificate ("*" accepts any).</summary>
 		public string GetSslServerCertificate()
 		{
-			return ResolveCertificate("sslservercert");
+			return ResolveCertificate("sslservercertificate");
 		}
 
 		private string ResolveCertificate(string key)
