@@ -1,7 +1,8 @@
 /* Stands in for the jQuery plugin ajaxfileupload (jQuery.ajaxFileUpload), which the npm registry does
    not serve. The pages call $.ajaxFileUpload({url, secureuri, fileContainerId, dataType, success});
    this posts the fields and files of the form that fileContainerId names, as multipart/form-data,
-   through jQuery.ajax. */
+   through jQuery.ajax. Asked for "xml", it hands over the answer as an HTML document, as the plugin's
+   iframe does (the pages' @html answers are HTML, not XML). */
 jQuery.ajaxFileUpload = function (s) {
   return jQuery.ajax({
     url: s.url,
@@ -10,6 +11,7 @@ jQuery.ajaxFileUpload = function (s) {
     processData: false,
     contentType: false,
     dataType: s.dataType,
+    converters: { "text xml": function (text) { return new DOMParser().parseFromString(text, "text/html"); } },
     success: s.success,
     error: s.error
   });

@@ -29,14 +29,20 @@ public class ImportPGPKey: RSBOperation {
          inItem.SetAttr("inputname#", ctx.GetInput("inputname"));
          inItem.SetAttr("path#", folder);
          RSBItem[] items = ctx.GetFeed("httpReceive", inItem);
-         if (items.Length == 0 || FileUtils.IsNullOrEmpty(items[0].GetAttr("filename"))) {
+         if (items.Length == 0 || FileUtils.IsNullOrEmpty(items[0].GetAttr("http:filename"))) {
             throw new RSBException("ImportPGPKey", "No key file was received.");
          }
+         string file = Path.Combine(folder, Path.GetFileName(items[0].GetAttr("http:filename")));
+         // The file's own key is read with no keyring open: after an import into the port's keyring
+         // its first key, not the imported one, is current.
+         PgpKeyCommands read = new PgpKeyCommands(null, this);
+         read.ImportKey(file, "*");
          PgpKeyCommands keys = new PgpKeyCommands(null, this);
          keys.OpenKeyring(port.HomeDirectory());
-         keys.ImportKey(Path.Combine(folder, Path.GetFileName(items[0].GetAttr("filename"))), "*");
-         PgpKey key = keys.GetSyncObject();
-         ctx.SetOutput("userid", key.GetName());
+         keys.ImportKey(file, "*");
+         PgpKey key = read.GetSyncObject();
+         // The user id, as ListKeys gives it (GetName is the key's algorithm).
+         ctx.SetOutput("userid", key.GetFingerprintHex());
          ctx.SetOutput("hassecretkey", key.HasSecretKey() ? "True" : "False");
          ctx.PushItem();
       } finally {
