@@ -216,19 +216,10 @@ rsb.connect.checkCertSelection = function (select) {
   select.data("cert", name);
   if (!name || name == "*") return subject.addClass("hidden");
   var password = $.parseJSON(select.attr("certificate") || "{}").password;
-  $.ajax({
-    url: "api/certificates.rsd?@json",
-    type: "GET",
-    data: { Name: name, Password: password ? $(password).val() : "" },
-    dataType: "json",
-    success: function (data) {
-      var item = (data.items || [])[0] || {}, error = item["rsb:emessage"];
-      rsb.showResult(subject, error || (item.subject || name) + " (expires " + item.expirationdate + ")", !error);
-    },
-    error: function (xhr, status, error) {
-      rsb.showResult(subject, error || status, false);
-    }
-  });
+  rsb.connect.callHandler("api/certificates.rsd", { Name: name, Password: password ? $(password).val() : "" }, function (error, items) {
+    var item = items[0] || {};
+    rsb.showResult(subject, error || (item.subject || name) + " (expires " + item.expirationdate + ")", !error);
+  }, "GET");
 };
 
 // The upload dialog's Upload Certificate: posts its form (the file field named as InputName) to the
@@ -263,19 +254,10 @@ rsb.connect.uploadCert = function (form, button) {
 // The OFTP profile's Import Trusted CA List (src/importTSL.rsb): its result, or its error.
 rsb.connect.importTSL = function (button, result) {
   button.button("loading");
-  $.ajax({
-    url: "src/importTSL.rsb?@json",
-    type: "POST",
-    dataType: "json",
-    success: function (data) {
-      button.button("reset");
-      var item = (data.items || [])[0] || {}, error = item["rsb:emessage"];
-      rsb.showResult(result, error || item.result || "No trusted CA list was received.", !error && !!item.result);
-    },
-    error: function (xhr, status, error) {
-      button.button("reset");
-      rsb.showResult(result, error || status, false);
-    }
+  rsb.connect.callHandler("src/importTSL.rsb", {}, function (error, items) {
+    var item = items[0] || {};
+    button.button("reset");
+    rsb.showResult(result, error || item.result || "No trusted CA list was received.", !error && !!item.result);
   });
 };
 
