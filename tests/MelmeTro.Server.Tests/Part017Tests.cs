@@ -417,6 +417,18 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("\"pubname\":\"pc017.cer\"", Text(Send("POST", "api/createCert.rsb?@json", form, cookies)));
         }
 
+        // The profile page's Add User form posted as a browser posts it (its privileges list's name
+        // once for each chosen method) adds a user with every chosen method.
+        [Fact]
+        public void TheProfilePageAddsAnApiUserWithEachChosenPrivilege()
+        {
+            CookieContainer cookies = SignIn();
+            string page = Text(Send("GET", "profile.rst", null, cookies));
+            string list = Uri.EscapeDataString(System.Text.RegularExpressions.Regex.Match(page, "<select class=\"form-control\" name=\"([^\"]+)\" multiple>").Groups[1].Value);
+            Text(Send("POST", "src/users.rsd?@json", "Active=True&User=api017&" + list + "=GET&" + list + "=POST", cookies));
+            Assert.Matches("<td>api017</td><td>[^<]+</td><td>GET,POST</td>", Text(Send("GET", "profile.rst", null, cookies)));
+        }
+
         private CookieContainer SignIn()
         {
             CookieContainer cookies = new CookieContainer();

@@ -31,7 +31,7 @@ namespace MelmeTro.includes
   <div class=""form-result-static alert alert-dismissible fade in hidden""><button type=""button"" class=""close"" onclick=""$(this).parent().hide();""><span aria-hidden=""true"">&times;</span><span class=""sr-only"">Close</span></button><content></content></div>
   <input type=""hidden"" name=""Active"" value=""True""/>
   <input type=""text"" class=""form-control"" name=""User"" placeholder=""User"" required/>
-  <select class=""form-control"" name=""Privileges#"" multiple>
+  <select class=""form-control"" name=""Privileges"" multiple>
     <option value=""GET"" selected>GET</option>
     <option value=""POST"">POST</option>
     <option value=""PUT"">PUT</option>

@@ -261,6 +261,16 @@ rsb.connect.importTSL = function (button, result) {
   });
 };
 
+// A database port's Test Connection (includes/databaseSettingsFormEnd): tests the port's connection
+// (src/testConnection.rsb) and shows its answer in the form's result box.
+rsb.connect.testConnection = function (form, button, portId) {
+  button.button("loading");
+  rsb.connect.callHandler("src/testConnection.rsb", { PortId: portId }, function (error) {
+    button.button("reset");
+    rsb.showResult(form.find(".form-result, .form-result-static").first(), error || "The connection test succeeded.", !error);
+  });
+};
+
 // The about page's Install License: its dialog (the form posts to src/installLicense.rsb).
 rsb.connect.installLicenseModal = function () {
   $("#installLicenseModal").modal("show");
