@@ -1521,10 +1521,10 @@ namespace App.Operations
 			for (int i = 0; i < row.n().Rows.Count; i++)
 			{
 				DataRow schemaRow = row.n().Rows[i];
-				data.SetAttr("colName", schemaRow["ColumnName"].ToString());
-				data.SetAttr("colType", ValueConverter.t((Type)schemaRow["SystemDataType"]));
+				data.SetAttr("colName", schemaRow["ColumnName"].ToString(), i);
+				data.SetAttr("colType", ValueConverter.t((Type)schemaRow["SystemDataType"]), i);
 				object val = row.g(i);
-				data.SetAttr("colValue", val == null ? "" : val.ToString());
+				data.SetAttr("colValue", val == null ? "" : val.ToString(), i);
 			}
 			cacheWriter.SetInput(data);
 			cacheWriter.Call(filePath);
