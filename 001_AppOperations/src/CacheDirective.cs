@@ -88,7 +88,8 @@ namespace App.Operations
 						!value.Equals("normal") &&
 						!value.Equals("abovenormal") &&
 						!value.Equals("high") &&
-						!value.Equals("notremoveable"))
+						!value.Equals("notremoveable") &&
+						!value.Equals("notremovable"))
 					{
 						throw new ScriptException("rsb:cache", "Cache priority must be one of the following: Low, BelowNormal, Normal, AboveNormal, High, NotRemovable.", this.element);
 					}
