@@ -36,6 +36,8 @@ namespace App.Operations
       if (dbfilepath == null || dbfilepath.Length <= 0)
         dbfilepath = ":memory:";
 
+      string fromClause = null;
+
       if (query == null || query.Length <= 0)
       {
         string qcriteria = context.GetInput("criteria");
@@ -43,7 +45,8 @@ namespace App.Operations
 
         if (!(StringUtils.ng(qcriteria) && StringUtils.ng(qorderby)))
         {
-          query = "SELECT * FROM [" + tablename + "]";
+          fromClause = "SELECT * FROM [" + tablename + "]";
+          query = fromClause;
           if (!StringUtils.ng(qcriteria))
             query += " WHERE " + qcriteria;
           if (!StringUtils.ng(qorderby))
@@ -65,13 +68,17 @@ namespace App.Operations
       }
       else
       {
-        SheetCache.sQ(workerid, new Lookup<string, SheetReader>());
+        if (!SheetCache.ContainsKey(workerid))
+          SheetCache.sQ(workerid, new Lookup<string, SheetReader>());
         reader = LoadSheetReader(context, Qt.Read);
         SheetCache.sj(workerid).sQ(upperName, reader);
       }
 
       if (reader == null)
         return;
+
+      if (fromClause != null)
+        query = "SELECT * FROM [" + reader.GetContext().nr() + "]" + query.Substring(fromClause.Length);
 
       if (query != null && query.Length > 0)
       {
