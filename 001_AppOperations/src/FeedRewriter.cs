@@ -508,7 +508,7 @@ namespace App.Operations
 			}
 			// The table is written as a description only when a plain RSS item (not a fragment)
 			// has custom fields, no description was written, and table output is enabled.
-			if (!(contentWritten || isFragmentMode || !hasCustomValues || !emitTableDescription))
+			if (!(contentWritten || isFragmentMode || isRssSource || !hasCustomValues || !emitTableDescription))
 			{
 				tableHtml += "</table>";
 				this.WriteElement("description", tableHtml, true, null, null);
@@ -553,7 +553,7 @@ namespace App.Operations
 				if (!(contentWritten || this.wrapInContent))
 				{
 					output.Append("<content type='xhtml'>");
-					output.Append("<div xmlns=\"http://www.w3.org/1999/xhtml\">" + tableHtml + "</div>");
+					output.Append("<div xmlns=\"http://www.w3.org/1999/xhtml\">" + tableHtml + (hasCustomValues ? "</table>" : "") + "</div>");
 					output.Append("</content>");
 					return;
 				}
@@ -561,7 +561,7 @@ namespace App.Operations
 		}
 		/// <summary>
 		/// Writes the RSS element for one rss:* field, restoring camelCase names. The first branch
-		/// handles channel-level fields (when not in fragment mode) and the second handles item
+		/// handles channel-level fields (in fragment mode) and the second handles item
 		/// fields; names that neither branch recognises fall through to the category and image
 		/// handling.
 		/// </summary>
@@ -570,7 +570,7 @@ namespace App.Operations
 			ObjectList values = this.source.GetValues("rss:" + name, false);
 			string first = (string)values.GetAt(0);
 			bool handled = true;
-			if (!isFragmentMode)
+			if (isFragmentMode)
 			{
 				if (name.Equals("title") || name.Equals("link") || name.Equals("generator") || name.Equals("language") || name.Equals("copyright") || name.Equals("ttl"))
 				{
@@ -777,9 +777,9 @@ namespace App.Operations
 			}
 			if (!handled)
 			{
-				// StartsWith also catches "category@domain" keys, and each of those writes the
-				// categories again.
-				if (name.StartsWith("category"))
+				// Categories are written once, on the "category" key; "category@domain" keys
+				// write nothing by themselves.
+				if (name.Equals("category"))
 				{
 					string[] attributeNames = new string[]
 					{
