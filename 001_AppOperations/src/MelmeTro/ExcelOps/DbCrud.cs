@@ -77,6 +77,7 @@ namespace MelmeTro.ExcelOps
 			{
 				for (int i = 0; i < colNames.Length;  i++)
 				{
+					isAnyMapped = false;
 					//iterate map column name 
 					for (int j = 0 ; j < mapNames.Length ; j++)
 					{
