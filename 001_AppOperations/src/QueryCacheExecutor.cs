@@ -336,7 +336,7 @@ namespace App.Operations
                         }
                         return new ReaderResult(session, reader);
                     }
-                    counts[0] = session.ExecuteNonQuery(CurrentQuery.GetSql(), parameters);
+                    counts[0] = session.ExecuteNonQuery(sql, parameters);
                     return new EmptyResult(counts[0]);
                 }
                 // Offline without passthrough, cache commands are accepted as no-ops returning
@@ -619,11 +619,12 @@ namespace App.Operations
             BaseRunner.SetStatement(statement);
             ParameterScope savedScope = CacheContext.primaryParameters;
             CacheContext.primaryParameters = new ParameterScope(statement, parameters, CacheContext);
+            QueryResult result = null;
             try
             {
                 try
                 {
-                    QueryResult result = BaseRunner.ExecuteStatement(0, parameters, counts);
+                    result = BaseRunner.ExecuteStatement(0, parameters, counts);
                     if (!cache.TableExists(tableName))
                     {
                         return new EmptyResult();
@@ -653,7 +654,7 @@ namespace App.Operations
                     cache.EndTable(true);
                     if (track)
                     {
-                        CacheContext.WriteCacheEnd(tableName, false);
+                        CacheContext.WriteCacheEnd(tableName, true);
                     }
                     counts[0] = affected;
                 }
@@ -670,6 +671,10 @@ namespace App.Operations
             finally
             {
                 CacheContext.primaryParameters = savedScope;
+                if (result != null)
+                {
+                    result.Close();
+                }
             }
             return new EmptyResult();
         }
