@@ -42,10 +42,11 @@ namespace App.Operations
 						{
 							// Keys are matched in lower case and by prefix, so "description" and
 							// "desc" both set Description.
-							string key = ((string)enumerator.Next()).ToLower();
-							// The lowered key is used for the lookup, so this finds the value only
-							// when the attribute key is already lower case.
-							string value = (string)script.Attributes.Get(key);
+							string rawKey = (string)enumerator.Next();
+							string key = rawKey.ToLower();
+							// The original key is used for the lookup, so the value is found
+							// whatever the case of the attribute key.
+							string value = (string)script.Attributes.Get(rawKey);
 							if (key.Equals("title"))
 							{
 								feed.Channel.Title = value;
