@@ -328,7 +328,7 @@ namespace App.Operations
 				// Parameter names that begin with digits, with or without "@", are taken as column
 				// positions. "@2" becomes the name of column index 2. Indexes past the column
 				// count keep their name, and the pattern never matches 0.
-				string pattern = "^@*([1-9]+)";
+				string pattern = "^@*([1-9][0-9]*)";
 				System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(pattern);
 				using (SafeEnumerator<ParameterItem> enumerator3 = parameters.sz())
 				{
