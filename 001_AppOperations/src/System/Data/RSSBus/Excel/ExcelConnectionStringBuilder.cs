@@ -570,6 +570,7 @@ namespace System.Data.RSSBus.Excel
 		/// </summary>
 		public override void Clear()
 		{
+			base.Clear();
 			allowFormula = true;
 			autoCache = false;
 			autoDiscoverColumnType = false;
@@ -1087,7 +1088,7 @@ namespace System.Data.RSSBus.Excel
 				this.Version = Convert.ToString(value);
 				return true;
 			}
-			else if (GetUndocumentedPropertyNames().Contains(key))
+			else if (GetUndocumentedPropertyNames().Contains(key.ToLower()))
 			{
 				// Undocumented values go only into the side dictionary and never through SetValue,
 				// so they are not written to the base keyword table. A later duplicate key
