@@ -78,6 +78,7 @@ namespace App.Operations
 					catch (System.Exception e)
 					{
 						this.context.ata.sr("Could not write to cache stream.", e);
+						this.cache = null;
 					}
 				}
 				else
@@ -104,6 +105,7 @@ namespace App.Operations
 					catch (System.Exception e)
 					{
 						this.context.ata.sr("Could not write to cache stream.", e);
+						this.cache = null;
 					}
 				}
 				else
