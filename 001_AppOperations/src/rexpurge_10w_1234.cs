@@ -112,7 +112,7 @@ namespace App.Operations
         }
     }
 
-    internal sealed class JsonpDataWriter : JsonResponseWriter, FeedWriterBase, IFeedWriter
+    internal sealed class JsonpDataWriter : JsonResponseWriter, IFeedWriter
     {
         public InfoElement requestParams = null;
         private OperationService operation = null;
