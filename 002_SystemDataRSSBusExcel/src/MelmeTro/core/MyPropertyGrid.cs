@@ -204,10 +204,9 @@ namespace MelmeTro.core
       if (this.refreshing)
         return;
 
-      // Changing the selection drops the filter and forgets the attribute, so Show Required
-      // filters nothing until FilterAttribute is set again.
+      // Changing the selection drops the filter, then reapplies it if Show Required is checked.
       this.RemoveFilterAttribute(this._myAttribute);
-      this._myAttribute = null;
+      this.RefreshBrowsableAttributes();
     }
   }
 }
