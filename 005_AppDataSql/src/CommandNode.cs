@@ -307,9 +307,10 @@ namespace App.Data.Sql {
         }
 
         /// <summary>
-        /// Static, so it applies to any parse that runs while it is set. ParseRequired resets it to
-        /// false in a finally block, even when parsing throws.
+        /// Thread static, so it applies to any parse on the same thread that runs while it is set.
+        /// ParseRequired resets it to false in a finally block, even when parsing throws.
         /// </summary>
+        [ThreadStatic]
         private static bool skipQualify = false;
 
         public SelectStatement2 GetSelect() {
