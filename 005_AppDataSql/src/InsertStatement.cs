@@ -53,7 +53,9 @@ namespace App.Data.Sql {
                 }
             }
             else {
-                this.ParseValues(statement);
+                if (!IsDistinct) {
+                    this.ParseValues(statement);
+                }
                 // Calls the base class method, not the INTO parser of the same name in this class.
                 base.CollectColumnNames(statement);
             }
