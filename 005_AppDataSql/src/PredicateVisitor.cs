@@ -242,7 +242,7 @@ namespace App.Data.Sql
             }
 
             // Each operator is swapped for its opposite, e.g. "<" to ">=" and "is" to "IS NOT". An
-            // operator not listed, such as LIKE, passes through lower-cased and is not negated.
+            // operator not listed passes through lower-cased and is not negated.
             string lowerOperator = comparison.Operator.ToLower();
             switch (lowerOperator)
             {
@@ -266,6 +266,9 @@ namespace App.Data.Sql
                     break;
                 case "is":
                     lowerOperator = "IS NOT";
+                    break;
+                case "like":
+                    lowerOperator = "NOT LIKE";
                     break;
             }
 
