@@ -79,6 +79,10 @@ namespace App.Data.Sql
                 // The _LAST_ modifier read by ParseCriteria is written straight after SELECT.
                 builder.Append("_LAST_ ");
             }
+            if (this.IsDistinct2)
+            {
+                builder.Append("DISTINCT ");
+            }
             // A negative MaxRows means no TOP or LIMIT was parsed.
             appendLimit = this.MaxRows >= 0;
             // When the formatter strips whitespace, the row limit goes out as TOP after SELECT,
@@ -311,7 +315,7 @@ namespace App.Data.Sql
             {
                 this.ParseTableReference(tokenizer, tables, naturalJoin);
                 Token token = tokenizer.PeekToken();
-                if (token.IsEmpty())
+                if (token.IsEmpty() || !token.Equals(")"))
                 {
                     throw tokenizer.CreateError("Missing closing parenthesis.");
                 }
