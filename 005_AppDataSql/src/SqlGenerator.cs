@@ -122,6 +122,7 @@ namespace App.Data.Sql
                     // For an aggregate, only the select list before the first "FROM" is kept. If
                     // "FROM" were absent, IndexOf would return -1 and Substring would throw.
                     int num = @text.IndexOf("FROM");
+                    string fullText = @text;
                     @text = @text.Substring(0, num);
                     // A "[GroupBy1]" reference and the word after it are replaced by -1. The
                     // select is then run once against sqlite_master with LIMIT 1.
@@ -139,6 +140,7 @@ namespace App.Data.Sql
                             CommandNode.FromStatement(rawStatement)
                         };
                     }
+                    @text = fullText;
                 }
                 // Non-aggregate queries, and aggregates without "[GroupBy1]", load the table rows,
                 // filtered by the shape's criteria when there are any.
