@@ -685,7 +685,8 @@ namespace App.Data.Sql
                     {
                         list = new ColumnList();
                     }
-                    while (!value.IsEmpty() && !value.Equals(")"))
+                    int nesting = 0;
+                    while (!value.IsEmpty() && !(value.Equals(")") && nesting == 0))
                     {
                         if (list != null)
                         {
@@ -714,6 +715,14 @@ namespace App.Data.Sql
                             {
                                 subquery.Append(value.Text);
                             }
+                        }
+                        if (!value.IsQuoted && value.Equals("("))
+                        {
+                            nesting++;
+                        }
+                        else if (!value.IsQuoted && value.Equals(")"))
+                        {
+                            nesting--;
                         }
                         value = tokenizer.NextToken();
                     }
