@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.Text;
 
 namespace App.Data.Sql
@@ -636,7 +637,7 @@ namespace App.Data.Sql
         }
         public override SqlExpression Clone()
         {
-            return new SqlComparison(this.Left, this.Operator, this.Right);
+            return new SqlComparison(this.Left, this.Operator, this.Right) { Subquery = this.Subquery };
         }
         public override void WriteTo(StringBuilder builder, NameFormatter formatter)
         {
@@ -749,9 +750,9 @@ namespace App.Data.Sql
             bool flag = token.Kind == SqlValueKind.Number;
             if (flag)
             {
-                // double.Parse follows the current culture's number format, so a literal it
+                // double.Parse uses the invariant number format, so a literal it
                 // rejects throws and is caught in Evaluate.
-                result = double.Parse(token.Text);
+                result = double.Parse(token.Text, CultureInfo.InvariantCulture);
             }
             else
             {
