@@ -828,7 +828,7 @@ namespace App.Data.Sql
 
         private static string[] Operators = new string[]
         {
-"+", "-", "*", "/", ">", "<", "==", ">=", "<=", "!="
+"==", ">=", "<=", "!=", "+", "-", "*", "/", ">", "<"
         };
     }
 }
