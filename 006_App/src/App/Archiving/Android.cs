@@ -1121,10 +1121,10 @@ namespace App.Archiving
 		{
 			try
 			{
-				// A rooted entry name is accepted as is only when no base folder is set.
+				// A rooted entry name is refused when no base folder is set.
 				if (this.BasePath.Length == 0 && Path.IsPathRooted(relativeName))
 				{
-					return true;
+					return false;
 				}
 
 				// With no BasePath, the check resolves against the current directory. The trailing
