@@ -40,6 +40,10 @@ namespace App.Archiving
 				string name = names[i];
 				// An entry removed since the name list was taken comes back as null here.
 				CacheTimestamp entry = manager.GetEntry(name);
+				if (entry == null)
+				{
+					continue;
+				}
 				bool expired = entry.IsExpired();
 				if (expired)
 				{
