@@ -60,6 +60,11 @@ namespace App.Archiving
             {
               ++idleCount;
               Xc.mD(this.queue, 100);
+              if (this.queue.mp() > 0)
+              {
+                pending = (PendingEvent)this.queue.ml(0);
+                this.queue.mY(0);
+              }
             }
 
             Xc.ml(this.queue);
