@@ -47,6 +47,7 @@ namespace App.Archiving
             string e = q.GetInput(InputKeys.Table);
             string f = q.GetInput(InputKeys.CacheKey);
             string g = q.GetInput(InputKeys.DatabasePath);
+            bool generatedQuery = false;
 
             if (g == null || g.Length == 0)
             {
@@ -59,7 +60,8 @@ namespace App.Archiving
                 string w = q.GetInput("orderby");
                 if (!ExpressionUtil.IsNullOrEmpty(i) || !ExpressionUtil.IsNullOrEmpty(w))
                 {
-                    b = "SELECT * FROM [" + (e == null ? e : e.Replace("]", "]]")) + "]";
+                    b = "";
+                    generatedQuery = true;
                     if (!ExpressionUtil.IsNullOrEmpty(i))
                     {
                         b += " WHERE " + i;
@@ -94,6 +96,12 @@ namespace App.Archiving
 
             if (null == by)
                 return;
+
+            if (generatedQuery)
+            {
+                string sn = by.GetSheet().GetName();
+                b = "SELECT * FROM [" + (sn == null ? sn : sn.Replace("]", "]]")) + "]" + b;
+            }
 
             if (b != null && b.Length > 0)
             {
