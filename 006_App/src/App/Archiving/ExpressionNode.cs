@@ -159,7 +159,7 @@ namespace App.Archiving
 			if (token.Equals("-")) {
 				// Minus is binary (42) after an operand or a closing parenthesis and unary (11) at
 				// the start or after another operator or "(".
-				return (preTokenType == 2 || prePriority < 10) ? 42 : 11;
+				return (preTokenType == 2 || prePriority == 2) ? 42 : 11;
 			}
 			if (token.Equals("!")) {
 				return 12;
