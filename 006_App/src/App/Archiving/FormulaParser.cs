@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using MelmeTro.ExcelOps.calc;
 namespace App.Archiving
 {
@@ -312,7 +313,7 @@ namespace App.Archiving
 						{
 							return ReferenceUtil.Q(strict, DependencyTracker.T, "Unexpected operand encountered. Offset: " + tokens.jO(), formula, log);
 						}
-						double number = double.Parse(token);
+						double number = double.Parse(token, CultureInfo.InvariantCulture);
 						operands.mA(new NumberLiteral(number));
 						state = 4;
 					}
