@@ -30,9 +30,8 @@ namespace App.Archiving
             object[] args = new object[this.args.Length];
             for (int a = 0; a < this.args.Length; a++)
             {
-                // The results array is freshly allocated, so each slot is still null when it is
-                // tested here.
-                if ((args[a] == Expression.PendingArgument) && !this.theFunc.IsRawArgument(a))
+                // The argument expression itself is tested here, before it is evaluated.
+                if ((this.args[a] == Expression.PendingArgument) && !this.theFunc.IsRawArgument(a))
                 {
                     return ErrorValue.m;
                 }
