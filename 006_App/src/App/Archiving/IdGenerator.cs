@@ -12,8 +12,8 @@ namespace App.Archiving
 	{
 		public static string NewId()
 		{
-			// Only the hash of a new GUID is kept, so ids are 32 bits of hex and can collide.
-			string id = Guid.NewGuid().GetHashCode().ToString("x");
+			// The full new GUID is kept, as 32 hex digits.
+			string id = Guid.NewGuid().ToString("N");
 			return id;
 		}
 
