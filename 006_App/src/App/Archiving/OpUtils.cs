@@ -76,7 +76,19 @@ namespace App.Archiving
                     {
                         byte[] inputStr = new byte[input.Length];
 
-                        input.Read(inputStr, 0, inputStr.Length);
+                        int offset = 0;
+
+                        while (offset < inputStr.Length)
+                        {
+                            int read = input.Read(inputStr, offset, inputStr.Length - offset);
+
+                            if (read <= 0)
+                            {
+                                break;
+                            }
+
+                            offset += read;
+                        }
 
                         File.WriteAllBytes(tmpFile, inputStr);
                     }
@@ -110,7 +122,15 @@ namespace App.Archiving
 
                 getter.CloseConnection(conn);
 
-                string location = ctxt.GetInput("headerlocation").ToLower();
+                string location = ctxt.GetInput("headerlocation");
+
+                // use default
+                if (location == null)
+                {
+                    location = "top";
+                }
+
+                location = location.ToLower();
                 
                 if (location != null)
                 {
@@ -411,7 +431,15 @@ namespace App.Archiving
 
                 getter.CloseConnection(conn);
 
-                string location = ctxt.GetInput("headerlocation").ToLower();
+                string location = ctxt.GetInput("headerlocation");
+
+                // use default
+                if (location == null)
+                {
+                    location = "top";
+                }
+
+                location = location.ToLower();
                 
                 if (location != null)
                 {
