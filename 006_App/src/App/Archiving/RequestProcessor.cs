@@ -447,6 +447,7 @@ namespace App.Archiving
 					string text2 = (string)input.SelectItems(text, true).GetAt(0);
 					if (text.StartsWith("@"))
 					{
+						flag = false;
 						// "@format=x" is rewritten to "@x" so it takes the same branches as the
 						// short form; the flag lets an unknown x become the format name as given.
 						if (text.Equals("@format"))
