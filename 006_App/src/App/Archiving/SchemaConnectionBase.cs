@@ -165,11 +165,10 @@ namespace App.Archiving
 					if (winner.GetAttrCount(name) == 1)
 					{
 						// The extra key is skipped when an attribute already has that name;
-						// Hashtable.Add throws on a duplicate key, so two names mapping to one
-						// table key would throw.
+						// when two names map to one table key, the later value is kept.
 						if (tablename != null && attrnames.Contains(tablename) == false)
 						{
-							result.Add(tablename, winner.GetAttr(name, i));
+							result[tablename] = winner.GetAttr(name, i);
 						}
 						result.Add(name, winner.GetAttr(name, i));
 					}
@@ -177,7 +176,7 @@ namespace App.Archiving
 					{
 						if (tablename != null && attrnames.Contains(tablename) == false)
 						{
-							result.Add(tablename +"#"+(i+1), winner.GetAttr(name, i));
+							result[tablename +"#"+(i+1)] = winner.GetAttr(name, i);
 						}
 						result.Add(name + "#" +(i+1), winner.GetAttr(name, i));
 					}
@@ -282,7 +281,7 @@ namespace App.Archiving
 				{
 					dataTable = this.GetProcedureParameters(restrictions);
 				}
-				else if( nameComparer.Compare( collectionName, "Index" ) == 0 )
+				else if( nameComparer.Compare( collectionName, "Indexes" ) == 0 || nameComparer.Compare( collectionName, "Index" ) == 0 )
 				{
 					dataTable = this.GetIndexes(restrictions);
 				}
@@ -488,7 +487,7 @@ namespace App.Archiving
 			// The parameter is passed even when no WHERE clause uses it.
 			DataTable tableData = QueryTable(sql, "@p1", tableName, new DataTable());
 			DataTable dataTable = new DataTable("ForgeinKeys");
-			dataTable.Columns.Add("TBALE_NAME", typeof(string));
+			dataTable.Columns.Add("TABLE_NAME", typeof(string));
 			dataTable.Columns.Add("COLUMN_NAME", typeof(string));
 			dataTable.Columns.Add("FOREIGN_KEY_TABLE_NAME", typeof(string));
 			dataTable.Columns.Add("FOREIGN_KEY_COLUMN_NAME", typeof(string));
