@@ -88,7 +88,10 @@ namespace App.Archiving
         var declaration = new NamespaceDeclaration(nsExpression.mA(processor));
         if (declaration != null)
         {
-          TargetItem.mB(declaration.Q, declaration.j);
+          if (TargetItem != null)
+          {
+            TargetItem.mB(declaration.Q, declaration.j);
+          }
         }
         else
         {
@@ -97,7 +100,7 @@ namespace App.Archiving
 
       }
 
-      // With no attr the whole named item is removed, except items whose names start with "_".
+      // With no attr and no ns the whole named item is removed, except items whose names start with "_".
       if (TargetItem != null)
       {
         if (AttrName != null)
@@ -106,7 +109,7 @@ namespace App.Archiving
         }
         else
         {
-          if (itemExpression != null)
+          if (itemExpression != null && nsExpression == null)
           {
             if (itemExpression.mA(processor).StartsWith("_"))
             {
