@@ -398,7 +398,7 @@ namespace App.Archiving {
 
         public static IItemProcessor CreateHandler(string rss, string sTmpResFPath)
         {
-            return UrlHelpers.CreateHandlerForUrl(null, rss, sTmpResFPath);
+            return UrlHelpers.CreateHandlerForUrl(null, sTmpResFPath, rss);
         }
 
         public static IItemProcessor CreateHandlerFor(RequestProcessor u, string item)
@@ -433,7 +433,7 @@ namespace App.Archiving {
 
             if (w != -1)
             {
-                ms = StringUtil.l(ms, 0, api);
+                ms = StringUtil.l(ms, 0, w);
             }
 
             if (u != null && u.GetResponse().ahv)
@@ -550,8 +550,8 @@ namespace App.Archiving {
         }
 
         /// <summary>
-        /// Reads the whole file as text in chunks of 10240 bytes, decoding each chunk as it
-        /// arrives. An IOException is rethrown as RSBException. The stream is closed in every case,
+        /// Reads the whole file in chunks of 10240 bytes and decodes the collected bytes as text
+        /// once. An IOException is rethrown as RSBException. The stream is closed in every case,
         /// and errors from closing are ignored.
         /// </summary>
         public static string ReadTextFile(RSBContext c, string s)
@@ -572,11 +572,16 @@ namespace App.Archiving {
 
                 byte[] b = new byte[10240];
                 int read = 0;
+                MemoryStream buffer = new MemoryStream();
 
                 while ((read = fis.Read(b, 0, 10240)) > 0)
                 {
-                    string read_str = EncodingUtils.h(b, 0, read);
-                    result = result + read_str;
+                    buffer.Write(b, 0, read);
+                }
+
+                if (buffer.Length > 0)
+                {
+                    result = EncodingUtils.h(buffer.GetBuffer(), 0, (int)buffer.Length);
                 }
             }
             catch (IOException e)
@@ -663,7 +668,7 @@ namespace App.Archiving {
             int k = rs.IndexOf("?");
             if (k != -1)
             {
-                rs = StringUtil.mD(rs, k);
+                rs = StringUtil.l(rs, 0, k);
             }
             return rs;
         }
@@ -1359,7 +1364,7 @@ namespace App.Archiving {
             if ((bind = ATVal.LastIndexOf("(")) != -1 && (eind = ATVal.LastIndexOf(")")) != -1 && eind > bind + 1)
             {
                 bRet = true;
-                string in1 = StringUtil.l(ATVal, bind + 1, eind - 1);
+                string in1 = StringUtil.l(ATVal, bind + 1, eind);
                 if (in1.IndexOf('\'') > -1)
                 {
                     string[] args = in1.Split(new char[] { '\'' });
