@@ -320,7 +320,16 @@ namespace App.Archiving
 
 		public override object Clone()
 		{
-			object b = MemberwiseClone();
+			XmlNode b = (XmlNode)MemberwiseClone();
+			b.content = new TextBuilder();
+			b.content.mA(GetText());
+			b.firstChild = null;
+			b.lastChild = null;
+			b.childCount = 0;
+			for (XmlNode e = this.firstChild; e != null; e = e.next)
+			{
+				b.AppendChild((XmlNode)e.Clone());
+			}
 			return b;
 		}
 	}
