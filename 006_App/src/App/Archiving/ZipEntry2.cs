@@ -380,8 +380,8 @@ namespace App.Archiving {
         }
 
         /// <summary>
-        /// Only tag 2 is handled; the masks are tested in order, so the first one that shares a bit
-        /// with sz decides the strength and the later branches run only when it does not.
+        /// Only tag 2 is handled; sz is compared with each algorithm ID in turn, and the one it
+        /// equals decides the strength.
         /// </summary>
         public void ParseWinZipAesHeader (byte[] data)
         {
@@ -394,11 +394,11 @@ namespace App.Archiving {
             {
                 this.aesMode = 1;
 
-                if ((sz & 0x660E) != 0)
+                if (sz == 0x660E)
                     this.aesStrength = 1;
-                else if ((sz & 0x660F) != 0)
+                else if (sz == 0x660F)
                     this.aesStrength = 2;
-                else if ((sz & 0x6610) != 0)
+                else if (sz == 0x6610)
                     this.aesStrength = 3;
 
                 return;
