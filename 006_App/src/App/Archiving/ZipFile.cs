@@ -917,10 +917,8 @@ internal class ZipFile
         if (this.suspended)
         {
             this.suspended = false;
-        } 
-        else 
-        {
-            this.source.uQ();
+            if (this.source.Kp())
+                this.source = new ArchiveSource (new ArchiveFile (this.archivePath), "r");
         }
 
         this.lastModified = 0L;
