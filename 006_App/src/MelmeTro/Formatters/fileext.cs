@@ -12,7 +12,7 @@ namespace MelmeTro.Formatters {
 		{
 			return @"<mirorel:info title='[rss:attr | "+this.GetType().Name+@"()]' desc='Returns the file extension from the path represented by attribute value.'>"+
 			Core.FPATHNS+
-			@"<output desc=""""The extension of the file, ie '.htm'.""""/></mirorel:info>";
+			@"<output desc=""The extension of the file, ie '.htm'.""/></mirorel:info>";
 		}
 
 		public override string Format( string aval, string[] param )
