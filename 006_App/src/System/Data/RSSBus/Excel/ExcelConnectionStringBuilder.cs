@@ -478,12 +478,13 @@ public class ExcelConnectionStringBuilder : DbConnectionStringBuilder
 	}
 	
 	/// <summary>
-	/// This resets only the fields and the extra properties. The entries held by the base are left
-	/// untouched here. The constructor calls this before any parsing, so these values are the
+	/// This resets the fields and the extra properties. The entries held by the base are cleared
+	/// as well. The constructor calls this before any parsing, so these values are the
 	/// starting state for every key that the connection string omits.
 	/// </summary>
 	public override void Clear()
 	{
+	    base.Clear();
 	    _allowFormula = true;
 	    _autoCache = false;
 	    _autoDiscoverColumnType = false;
