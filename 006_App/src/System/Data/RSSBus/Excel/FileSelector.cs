@@ -19,10 +19,11 @@ namespace System.Data.RSSBus.Excel{
 
         public override object EditValue (ITypeDescriptorContext context, IServiceProvider provider, object value) 
         {
-			// The result is read whether or not the dialog was accepted, so cancelling yields an
-			// empty name and the previous value is replaced.
+			// The result is read only when the dialog was accepted, so cancelling keeps the
+			// previous value.
 			FileDialog fd = new OpenFileDialog();
-			fd.ShowDialog();
+			if (fd.ShowDialog() != DialogResult.OK)
+				return value;
 			
 			return fd.FileName;
         }
@@ -44,10 +45,11 @@ namespace System.Data.RSSBus.Excel{
 
         public override object EditValue (ITypeDescriptorContext context, IServiceProvider provider, object value) 
         {
-			// As with the file picker, cancelling returns an empty path instead of the incoming
+			// As with the file picker, cancelling returns the incoming
 			// value.
 			FolderBrowserDialog fd = new FolderBrowserDialog();
-			fd.ShowDialog();
+			if (fd.ShowDialog() != DialogResult.OK)
+				return value;
 			return fd.SelectedPath;
         }
 
