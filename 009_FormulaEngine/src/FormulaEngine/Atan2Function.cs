@@ -2,7 +2,7 @@ using System;
 namespace FormulaEngine
 {
     /// <summary>
-    /// ATAN2 takes x then y, and passes them to Math.Atan2 in that order.
+    /// ATAN2 takes x then y, and passes them to Math.Atan2 as y then x.
     /// </summary>
     internal sealed class Atan2Function : SpreadsheetFunction
     {
@@ -20,7 +20,7 @@ namespace FormulaEngine
                     ? (object)ErrorValue.InvalidValue
                     : x[0] == 0.0 && y[0] == 0.0
                         ? (object)ErrorValue.DivideByZero
-                        : FormulaUtil.ToValueOrError(Math.Atan2(x[0], y[0]));
+                        : FormulaUtil.ToValueOrError(Math.Atan2(y[0], x[0]));
         }
 
         public override int MaxArgs()
