@@ -89,14 +89,15 @@ namespace FormulaEngine {
             } else {
                 // Example with 16-byte blocks: 20 input bytes give remainder 4 and padLength 12,
                 // so 32 bytes are encrypted. A remainder of 0 gives padLength 16, a whole extra
-                // block. CFB and OFB skip padding and keep the input length.
+                // block, except with Zeros padding, which then adds nothing. CFB and OFB skip
+                // padding and keep the input length.
                 int remainder = inputCount % inputBlockSize;
                 if (((mode != System.Security.Cryptography.CipherMode.CFB) && (mode != System.Security.Cryptography.CipherMode.OFB))) {
                     if (((remainder > 0) && (padding == System.Security.Cryptography.PaddingMode.None))) {
                         throw new System.Exception ("Length is not a multiple of InputBlockSize and Padding is set to None.");
                     }
                     if ((padding != System.Security.Cryptography.PaddingMode.None)) {
-                        int padLength = (inputBlockSize - remainder);
+                        int padLength = ((remainder == 0) && (padding == System.Security.Cryptography.PaddingMode.Zeros)) ? 0 : (inputBlockSize - remainder);
                         if (padLength > 0) {
                             byte[] result = new byte[inputCount + padLength];
                             System.Array.Copy (inputBuffer, inputOffset, result, 0, inputCount);
