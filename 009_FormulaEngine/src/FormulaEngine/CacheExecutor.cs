@@ -610,12 +610,13 @@ namespace FormulaEngine {
 			QueryCacheItem oldKeys = context.queryState;
 			context.queryState = new QueryCacheItem(delete, param, context);
 
+			RecordSource reader = null;
 			try {
 				int mode = 0;
 
 				// The rows to delete are read before checking that the table exists. If it is not
 				// cached, nothing is removed and the count stays as the executor left it.
-				RecordSource reader = executor.Execute(mode, param, counts);
+				reader = executor.Execute(mode, param, counts);
 
 				// Nothing to remove if the table is not cached.
 				if (!cache.TableExists(tableName)) {
@@ -650,9 +651,9 @@ namespace FormulaEngine {
 				cache.EndCaching(true);
 
 				if (persist) {
-					// The end of the transaction is written with false even after a successful
+					// The end of the transaction is written as successful after a successful
 					// run.
-					context.WriteEndTransaction(tableName, false);
+					context.WriteEndTransaction(tableName, true);
 				}
 
 				counts[0] = rows;
@@ -667,6 +668,9 @@ namespace FormulaEngine {
 			} finally {
 				// The caller's queryState is restored whether the delete succeeds or fails.
 				context.queryState = oldKeys;
+				if (reader != null) {
+					reader.Close();
+				}
 			}
 
 			return new EmptyRecordSource();
