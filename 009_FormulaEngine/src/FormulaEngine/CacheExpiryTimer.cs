@@ -29,7 +29,7 @@ namespace FormulaEngine
             foreach (string key in keys)
             {
                 CacheEntry entry = registry.GetEntry(key);
-                if (entry.IsExpired())
+                if (entry != null && entry.IsExpired())
                     registry.Invalidate(key);
             }
         }
