@@ -1,5 +1,6 @@
 using nsoftware.Sys.Internal.Public;
 using System;
+using System.Runtime.InteropServices;
 
 namespace FormulaEngine
 {
@@ -11,9 +12,9 @@ namespace FormulaEngine
 	{
 		internal unsafe static void SetSignatureObjId(byte[] objId, ref CERT_INFO certInfo)
 		{
-			// The pointer is stored past the end of the fixed block, so it stays valid only while
-			// the GC does not move objId.
-			fixed (byte* pszObjId = objId)
+			// The pointer is stored past the end of the block, so objId is held pinned by a handle
+			// that is never freed, which keeps the pointer valid.
+			byte* pszObjId = (byte*)GCHandle.Alloc(objId, GCHandleType.Pinned).AddrOfPinnedObject();
 			{
 				certInfo.SignatureAlgorithm.pszObjId = pszObjId;
 			}
@@ -24,7 +25,7 @@ namespace FormulaEngine
 			// The buffer is sized in chars, so it holds 2 * size bytes, twice what the export is
 			// told it may write.
 			char[] array = new char[size];
-			fixed (char* ptr = array)
+			char* ptr = (char*)GCHandle.Alloc(array, GCHandleType.Pinned).AddrOfPinnedObject();
 			{
 				CERT_PUBLIC_KEY_INFO* ptr2 = (CERT_PUBLIC_KEY_INFO*)ptr;
 				// 65537 is passed as the encoding type; on failure the last error is read but not
@@ -35,7 +36,7 @@ namespace FormulaEngine
 					throw new NSSystemException("Can't export public key.");
 				}
 				// Only the header struct is copied out; its inner pointers still point into the
-				// pinned array that goes out of scope here.
+				// array, which stays pinned by a handle that is never freed.
 				publicKeyInfo = *ptr2;
 			}
 		}
