@@ -402,8 +402,9 @@ namespace FormulaEngine
 			SCH_CRED.Version = 4;
 			SCH_CRED.EnabledProtocols = type;
 
-			// Credential use values: 1 is outbound, 2 is inbound, and 3 is both. A client doing
-			// client auth asks for both directions.
+			// Credential use values: 1 is inbound, 2 is outbound, and 3 is both. Callers pass the
+			// client flag as isServer (SecureChannel passes bIsClient), so the client gets outbound
+			// and a server that asks for client auth gets both.
 			int credentialUse = 2;
 			if (!isServer) {
 				if (doClientAuth)
@@ -411,8 +412,8 @@ namespace FormulaEngine
 				else
 					credentialUse = 1;
 			}
-			// When server validation is on, flag 64 is set. Otherwise flag 16 is set. Server
-			// credentials also get flag 8.
+			// When server validation is on, flag 64 is set. Otherwise flag 16 is set. Outbound
+			// (client) credentials also get flag 8.
 			if (validateServer)
 				SCH_CRED.Flags = 64u;
 			else
@@ -565,11 +566,12 @@ namespace FormulaEngine
 				// limit.
 				uint[] CipherList = (uint[]) CipherArray.ToArray(typeof(uint));
 				SCH_CRED.SupportedAlgorithmCount = (uint)CipherList.Length;
-				fixed(uint *pCipherList = CipherList) {
-					// The pointer is stored beyond the fixed block that pins CipherList. It is
-					// still read by the native call further down.
-					SCH_CRED.SupportedAlgorithms = pCipherList;
-				}
+				uint* pCipherList = stackalloc uint[CipherList.Length];
+				for (int j = 0; j < CipherList.Length; j++)
+					pCipherList[j] = CipherList[j];
+				// The list is copied to stack memory that stays valid until this method returns,
+				// so the native call further down can still read it.
+				SCH_CRED.SupportedAlgorithms = pCipherList;
 			}
 			
 			// acquire the specified credential
