@@ -300,17 +300,19 @@ namespace FormulaEngine
 			System.Text.StringBuilder sql = new System.Text.StringBuilder();
 			String prefix = database.GetParameterPrefix();
 			sql.Append("INSERT INTO ").Append(database.FormatIdentifier(cache.GetTableName())).Append(" (");
+			Boolean first = true;
 			for (int r = 1; r <= count; r++)
 			{
 				if (SchemaColumnHelper.IsExpressionColumn(schema, r))
 					continue;
 
-				// The separator depends on r > 1, not on a column already written, so a skipped
-				// first column still yields a leading comma.
-				if (r > 1)
+				// The separator depends on a column already written, so a skipped first column
+				// yields no leading comma.
+				if (!first)
 					sql.Append(", ");
 
 				sql.Append(database.FormatIdentifier(SchemaColumnHelper.GetColumnName(schema,r)));
+				first = false;
 			}
 			sql.Append(") VALUES (");
 
@@ -319,7 +321,7 @@ namespace FormulaEngine
 				if (SchemaColumnHelper.IsExpressionColumn(schema,r))
 					continue;
 
-				if (r > 1)
+				if (columns.GetCount() > 0)
 					sql.Append(", ");
 
 				// columns is only filled in the VALUES pass, in the same order as the
