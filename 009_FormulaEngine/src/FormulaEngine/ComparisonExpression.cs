@@ -41,11 +41,13 @@ namespace FormulaEngine
 		}
 
 		/// <summary>
-		/// Function is not copied, so a clone of a function comparison loses its left-hand call.
+		/// Function is copied too, so a clone of a function comparison keeps its left-hand call.
 		/// </summary>
 		public override Condition Clone()
 		{
-			return new ComparisonExpression(this.Left, this.Operator, this.Right);
+			ComparisonExpression clone = new ComparisonExpression(this.Left, this.Operator, this.Right);
+			clone.Function = this.Function;
+			return clone;
 		}
 
 		public override void AppendTo(StringBuilder builder, SqlNameFormatter formatter)
@@ -131,7 +133,7 @@ namespace FormulaEngine
 		{
 			if (value.Kind == ValueKind.Number)
 			{
-				return System.Double.Parse(value.Text);
+				return System.Double.Parse(value.Text, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			return NoResult;
 		}
