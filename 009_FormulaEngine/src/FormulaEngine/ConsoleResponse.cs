@@ -71,8 +71,7 @@ namespace FormulaEngine
 						string column = (String)names[count];
 						FeedItemState cd = RequestHelpers.ParseIdentifier(column);
 						// Columns from the rss namespace are left out of the grid. If that leaves
-						// no columns, every column is used, and then any name that does not parse
-						// would make cd null.
+						// no columns, every column whose name parses is used.
 						if (cd != null && (cd.Author == null || !cd.Author.Equals("rss")))
 						{
 							vcollection.Add(column);
@@ -88,6 +87,7 @@ namespace FormulaEngine
 						{
 							string column = (String)names[count];
 							FeedItemState cd = RequestHelpers.ParseIdentifier(column);
+							if (cd == null) continue;
 							vcollection.Add(column);
 
 	                        headerElements = headerElements + FormatString(cd.Content);
