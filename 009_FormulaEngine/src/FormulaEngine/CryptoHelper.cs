@@ -525,7 +525,7 @@ namespace FormulaEngine {
 			hashNames.Add("sha224");
 			hashNames.Add("sha-224");
 			keyedHashNames.Add("hmacsha1");
-			hashNames.Add("hmacsha256");
+			keyedHashNames.Add("hmacsha256");
 			randomNames.Add("rng");
 			if (aesType != null) {
 				symmetricNames.Add("aes");
@@ -633,6 +633,10 @@ namespace FormulaEngine {
 			string text = s.ToLower();
 			if (text.Equals("hmacsha1")) {
 				return new HMACSHA1();
+			}
+
+			if (text.Equals("hmacsha256")) {
+				return new HMACSHA256();
 			}
 
 			throw new CryptographicException("Could not create keyed hash algorithm: \"" + s + "\" not supported.");
@@ -782,12 +786,12 @@ namespace FormulaEngine {
 		}
 
 		/// <summary>
-		/// Tries the provider's hash factory first and falls back to CreateHashAlgorithm when it
+		/// Tries the provider's TLS hash factory first and falls back to CreateHashAlgorithm when it
 		/// fails.
 		/// </summary>
 		public override HashAlgorithm CreateTlsHashAlgorithm(string s) {
 			try {
-				return (HashAlgorithm)InvokeFactory(provider, "getHashAlgorithm", s, "tls hash algorithm");
+				return (HashAlgorithm)InvokeFactory(provider, "getTLSHashAlgorithm", s, "tls hash algorithm");
 			} catch (CryptographicException) {
 				return CreateHashAlgorithm(s);
 			}
@@ -932,8 +936,8 @@ namespace FormulaEngine {
 			var v1 = new byte[4][];
 			v1[0] = new byte[]{0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01, 0x01};
 			v1[1] = new byte[]{0xFE, 0xFE, 0xFE, 0xFE, 0xFE, 0xFE, 0xFE, 0xFE};
-			v1[2] = new byte[]{0x1F, 0x1F, 0x1F, 0x1F, 0x1F, 0x1F, 0x1F, 0x1F};
-			v1[3] = new byte[]{0xE0, 0xE0, 0xE0, 0xE0, 0xE0, 0xE0, 0xE0, 0xE0};
+			v1[2] = new byte[]{0x1F, 0x1F, 0x1F, 0x1F, 0x0E, 0x0E, 0x0E, 0x0E};
+			v1[3] = new byte[]{0xE0, 0xE0, 0xE0, 0xE0, 0xF1, 0xF1, 0xF1, 0xF1};
 			weakKeys = v1;
 			v1 = new byte[12][];
 			v1[0] = new byte[]{0x01, 0xFE, 0x01, 0xFE, 0x01, 0xFE, 0x01, 0xFE};
