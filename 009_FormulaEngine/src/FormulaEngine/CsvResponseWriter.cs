@@ -170,6 +170,7 @@ namespace FormulaEngine
 			this.buffer.Append (this.Quote ("rsb:ecode:: " + error.GetCode ()));
 			this.buffer.Append (this.separator);
 			this.buffer.Append (this.Quote ("rsb:emessage:: " + error.GetMessage ()));
+			this.rowCount++;
 			this.Flush (context);
 		}
 		/// <summary>
