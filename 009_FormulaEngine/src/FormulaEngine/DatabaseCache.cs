@@ -814,7 +814,7 @@ namespace FormulaEngine
 
 		/// <summary>
 		/// This returns false when the generator yields no select command, so SaveItem then falls
-		/// back to an insert. The reader is left open. Logging is at level 5.
+		/// back to an insert. The reader is closed before returning. Logging is at level 5.
 		/// </summary>
 		private bool ItemExists(CacheCommand item) 		{
 			DbCommand command = commandGenerator.GetSelectCommand(item);
@@ -825,7 +825,13 @@ namespace FormulaEngine
 			}
 			ListWrapper<QueryParameter> bindings = commandGenerator.GetBindings();
 			this.RunReaderCommand(command, commandGenerator.GetSelectSql(), CommandBehavior.Default, bindings, 5);
-			bool exists = database.Read();
+			bool exists;
+			try {
+				exists = database.Read();
+			}
+			finally {
+				database.CloseReader();
+			}
 			return exists;
 		}
 
