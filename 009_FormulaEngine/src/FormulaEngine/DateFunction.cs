@@ -35,9 +35,9 @@ namespace FormulaEngine
             {
                 par[0] += 1900.0;
             }
-            // Month and day are passed straight to DateTime, which throws for values such as month
-            // 13 or day 0 instead of rolling over.
-            return new DateTime((int)par[0], (int)mm[0], (int)dd[0]);
+            // Month and day are applied as offsets from the first of January, so values such as month
+            // 13 or day 0 roll over.
+            return new DateTime((int)par[0], 1, 1).AddMonths((int)mm[0] - 1).AddDays((int)dd[0] - 1);
         }
 
         public override int MaxArgs()
