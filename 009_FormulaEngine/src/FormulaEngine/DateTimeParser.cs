@@ -258,7 +258,7 @@ namespace FormulaEngine
                     date = DateTime.SpecifyKind(candidate, DateTimeKind.Utc);
                     parsed = true;
                 }
-                else if (!parsed && DateTime.TryParse(normalized, out candidate))
+                else if (!parsed && DateTime.TryParse(normalized, CultureInfo.CurrentCulture, DateTimeStyles.AdjustToUniversal, out candidate))
                 {
                     date = DateTime.SpecifyKind(candidate, DateTimeKind.Utc);
                     parsed = true;
