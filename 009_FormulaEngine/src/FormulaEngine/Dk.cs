@@ -259,7 +259,7 @@ namespace FormulaEngine
 
 
                 // Replaces positional parameter names with column names.
-                string pattern = @"^@*([1-9]+)";
+                string pattern = @"^@*([0-9]+)";
                 System.Text.RegularExpressions.Regex regex = new System.Text.RegularExpressions.Regex(pattern);
                 foreach (QueryParameter2 parameter in parameters)
                 {
