@@ -321,7 +321,15 @@ namespace FormulaEngine
 
         public void StartElement(string namespaceUri, string elementName, string qualifiedName, bool isEmpty)
         {
-            if (elementName.Equals("Default"))
+        }
+
+        public void EmptyElement(string namespaceUri, string elementName, string qualifiedName, bool isEmpty)
+        {
+            if (elementName.Equals("Types"))
+            {
+                root = ElementNode.CreateWithValue(elementName, reader.TakeOutput());
+            }
+            else if (elementName.Equals("Default"))
             {
                 // Each entry's raw tag text is taken immediately so it matches the element that
                 // triggered this callback.
@@ -330,14 +338,6 @@ namespace FormulaEngine
             else if (elementName.Equals("Override"))
             {
                 this.entries.Add(ContentTypeEntry.CreateOverride(parser.Y("PartName"), parser.Y("ContentType"), reader.TakeOutput()));
-            }
-        }
-
-        public void EmptyElement(string namespaceUri, string elementName, string qualifiedName, bool isEmpty)
-        {
-            if (elementName.Equals("Types"))
-            {
-                root = ElementNode.CreateWithValue(elementName, reader.TakeOutput());
             }
         }
 
@@ -459,6 +459,7 @@ namespace FormulaEngine
             parser.s(false);
             formats.Clear();
             cellFormats.Clear();
+            inCellXfs = false;
         }
 
         /// <summary>
@@ -521,7 +522,7 @@ namespace FormulaEngine
             else if (elementName.Equals("cellXfs"))
             {
                 // Only xf entries seen after this flag is set count as cell formats, so any xf
-                // elsewhere before it is skipped; the flag is never cleared.
+                // elsewhere before it is skipped; the flag is cleared only by Reset.
                 inCellXfs = true;
             }
             else if (elementName.Equals("xf") && inCellXfs)
