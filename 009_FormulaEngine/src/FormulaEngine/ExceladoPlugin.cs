@@ -107,9 +107,9 @@ namespace FormulaEngine
         
         public override void GenerateIV()
         {
-            // The IV is sized to the feedback size, which is set to the 128-bit block size here,
+            // The IV is sized to the 128-bit block size, whatever the feedback size,
             // so 16 bytes.
-            this.SetIV(CryptoHelper.GenerateRandomBytes(base.FeedbackSizeValue / 8));
+            this.SetIV(CryptoHelper.GenerateRandomBytes(base.BlockSizeValue / 8));
         }
 
         public override System.Security.Cryptography.ICryptoTransform CreateDecryptor(Byte[] key, Byte[] iv)
