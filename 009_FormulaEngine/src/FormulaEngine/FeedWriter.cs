@@ -155,7 +155,7 @@ namespace FormulaEngine
 												this.atomItem.AppendAttr("atom:link@href", text2);
 												this.atomItem.AppendAttr("atom:link@rel", "alternate");
 											}
-											values = this.sourceItem.FindValues("enclosure@url", false);
+											values = this.sourceItem.FindValues("rss:enclosure@url", false);
 											if (values != null)
 											{
 												for (int j = 0; j < values.CountItems(); j++)
@@ -790,7 +790,7 @@ namespace FormulaEngine
 			// declined the name.
 			if (!flag)
 			{
-				if (name.StartsWith("category"))
+				if (name.Equals("category"))
 				{
 					string[] array9 = new string[]
 					{
