@@ -216,6 +216,8 @@ namespace FormulaEngine
                 flags.SetVisible(op.ReturnsScalar());
                 flags.SetLocked(op.AcceptsReferences());
                 leftValue = left.EvaluateCore(row, column, sheet, flags);
+                flags.SetVisible(op.ReturnsScalar());
+                flags.SetLocked(op.AcceptsReferences());
                 rightValue = right.EvaluateCore(row, column, sheet, flags);
                 // When both operands are errors, the left error wins.
                 check = !(leftValue is ErrorValue);
