@@ -717,11 +717,11 @@ internal sealed class Worksheet: nsoftware.BribeNex.IEXMLpEvents, IWritablePart,
     if (localName.Equals("c")){
       // Throws away the buffered cell markup, since the cell is written from its model.
       reader.TakeOutput();
-    }else if (localName.Equals("v")){
+    }else if (localName.Equals("v")&&currentCell!=null){
       inValue=false;
       string text=valueText.Text();
-      // currentCell stays null if the cell's start failed in the guarded block, so a value after
-      // such a cell would throw here.
+      // currentCell is null if the cell's start failed in the guarded block, and a value after
+      // such a cell is skipped.
       switch (currentCell.GetKind()){
         case MelmeTro.ExcelOps.calc.CellKind.Boolean:
         // Boolean cells store "1" for true; any other text reads as false.
@@ -786,10 +786,10 @@ internal sealed class Worksheet: nsoftware.BribeNex.IEXMLpEvents, IWritablePart,
         break;
       }
       reader.TakeOutput();
-    }else if (localName.Equals("is")){
+    }else if (localName.Equals("is")&&currentCell!=null){
       // Inline string markup is kept raw, as it was read, for writing back.
       currentCell.SetValueText(reader.TakeOutput());
-    }else if (localName.Equals("f")){
+    }else if (localName.Equals("f")&&currentCell!=null){
       string formula=valueText.Text();
       if (formula.Length>0){
         try {
@@ -835,6 +835,7 @@ internal sealed class Worksheet: nsoftware.BribeNex.IEXMLpEvents, IWritablePart,
       string reference=parser.Y("r");
       string type=parser.Y("t");
       string style=parser.Y("s");
+      currentCell=null;
       try {
         currentCell=this.GetCellByRef(reference);
         // A missing attribute arrives as an empty string, so Length is checked rather than null.
