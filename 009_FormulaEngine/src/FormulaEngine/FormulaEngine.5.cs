@@ -1001,7 +1001,6 @@ namespace FormulaEngine
                     }
                     else if (order > definedNamesOrder)
                     {
-                        i--;
                         break;
                     }
                 }
@@ -1039,7 +1038,7 @@ namespace FormulaEngine
                     {
                         builder.StartElement("definedName");
                         builder.WriteAttribute("name", definedName.Name);
-                        builder.WriteRaw(definedName.Value);
+                        builder.WriteRaw(System.Security.SecurityElement.Escape(definedName.Value));
                         builder.EndElement();
                     }
                     builder.EndElement();
