@@ -335,6 +335,7 @@ namespace FormulaEngine
 
 		private void  OpenNextFile(string fileName)
 		{
+			bool isFirstFile = this.currentStream == null;
 			try
 			{
 				if (this.currentStream != null)
@@ -371,9 +372,8 @@ namespace FormulaEngine
 			
 			bool fileDoesNotExist = !new FileHandle(fileName).Exists();
 			
-			// Only the first file must exist: fileIndex is already 1 here when numbering is in
-			// use, so this check fires only for unnumbered names.
-			if (fileIndex == 0 && fileDoesNotExist)
+			// Only the first file must exist; a missing later file ends the series.
+			if (isFirstFile && fileDoesNotExist)
 			{
 				throw new ProcessingException(4, "File \"" + fileName + "\" does not exist.");
 			}
@@ -386,7 +386,7 @@ namespace FormulaEngine
 			{
 				// After the first file, an unopenable file marks the end of the series. fileIndex
 				// is stepped back so GetMemoryContents reports the files actually read.
-				if (fileIndex > 0)
+				if (!isFirstFile)
 				{
 					// if this isn't the first input file, and the file is unreadable, shut down with no messages,
 					// where a message indicates the last file to be used is the one before this current file
