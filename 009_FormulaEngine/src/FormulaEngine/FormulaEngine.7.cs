@@ -432,17 +432,17 @@ namespace FormulaEngine
       check = format == 2;
       if(check == true) {
         encryptionType = 1;
-        check = (algorithmId & 26126) != 0;
+        check = algorithmId == 26126;
         if(check == true) {
           encryptionMode = 1;
         }
         else {
-          check = (algorithmId & 26127) != 0;
+          check = algorithmId == 26127;
           if(check == true) {
             encryptionMode = 2;
           }
           else {
-            check = (algorithmId & 26128) != 0;
+            check = algorithmId == 26128;
             if(check == true) {
               encryptionMode = 3;
             }
