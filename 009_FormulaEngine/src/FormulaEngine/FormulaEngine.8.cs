@@ -677,9 +677,9 @@ namespace FormulaEngine {
        // present. A 10-byte name with no extras adds 40.
        archiveOffset += 30 + EncodeString(currentEntry.GetFileName()).Length + currentEntry.GetExtraData().Length + (currentEntry.GetUsesZip64() ? 20:0);
        
-       // Seeks back to the descriptor placeholder when the sink allows it, and remembers the
-       // current end for RewindToMark.
-       bool rewound = Sink.RestoreToPoint("descriptor");
+       // Seeks back to the descriptor placeholder when the sink allows it and the entry is not
+       // deferred, and remembers the current end for RewindToMark.
+       bool rewound = !currentEntry.IsDeferred() && Sink.RestoreToPoint("descriptor");
        
        // Without a rewind, or for deferred entries, the values follow the data as a data
        // descriptor: 16 bytes, or 24 in Zip64, with 64-bit sizes.
