@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using MelmeTro.ExcelOps.calc;
 namespace FormulaEngine
 {
@@ -189,7 +190,7 @@ namespace FormulaEngine
 						}
 						if (FormulaUtil.IsNumericText(token))
 						{
-							double number = double.Parse(token);
+							double number = double.Parse(token, CultureInfo.InvariantCulture);
 							operatorStack.Push(number);
 						}
 						else if (FormulaUtil.IsStringLiteral(token))
@@ -284,7 +285,7 @@ namespace FormulaEngine
 					{
 						return FormulaUtil.ReportParseError(errorMode, RecalcEngine.OpReference, "Unexpected operand encountered. Offset: " + tokenizer.GetPosition(), formula, logger);
 					}
-					double number = double.Parse(token);
+					double number = double.Parse(token, CultureInfo.InvariantCulture);
 					operandStack.Push(new NumberLiteral(number));
 					state = 4;
 				}
@@ -718,6 +719,10 @@ namespace FormulaEngine
 				if (sheetName.Length <= 0)
 				{
 					return null;
+				}
+				if (sheetName.StartsWith("'") && sheetName.EndsWith("'"))
+				{
+					sheetName = TextHelper.Slice(sheetName, 1, sheetName.Length - 1);
 				}
 				sheet = workbook.GetSheetByName(sheetName);
 				if (sheet == null)
