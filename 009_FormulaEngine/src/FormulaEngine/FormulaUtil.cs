@@ -63,17 +63,22 @@ namespace FormulaEngine
             // A lone sign such as "+" is not a number.
             if (index == text.Length)
             { return false; }
+            int digits = 0;
             while (index < text.Length && IsDigit(text[index]))
-            { index++; }
+            { index++; digits++; }
             if (index < text.Length && text[index] == '.')
             { index++; }
             while (index < text.Length && IsDigit(text[index]))
-            { index++; }
+            { index++; digits++; }
+            if (digits == 0)
+            { return false; }
             if (index < text.Length && text[index] == 'E')
             {
                 index++;
                 if (index < text.Length && (text[index] == '+' || text[index] == '-'))
                 { index++; }
+                if (index == text.Length || !IsDigit(text[index]))
+                { return false; }
             }
             while (index < text.Length && IsDigit(text[index]))
             { index++; }
