@@ -48,7 +48,7 @@ namespace FormulaEngine
                 else if (fun.Equals("MIN")) customFunctions.Exchange("MIN", new AggregateFunction("MIN", "double", 1, 1));
                 else if (fun.Equals("MAX")) customFunctions.Exchange("MAX", new AggregateFunction("MAX", "double", 1, 1));
                 else if (fun.Equals("COUNT")) customFunctions.Exchange("COUNT", new AggregateFunction("COUNT", "int", 1, 0));
-                else if (fun.Equals("TOTAL")) customFunctions.Exchange("TOTAL", new AggregateFunction("TOTAL", "int", 1, 1));
+                else if (fun.Equals("TOTAL")) customFunctions.Exchange("TOTAL", new AggregateFunction("TOTAL", "double", 1, 1));
             }
         }
 
