@@ -15,7 +15,7 @@ namespace FormulaEngine {
                 int suffix = 0;
                 while (seen.ContainsKey(key))
                 {
-                    key = header + (++suffix);
+                    key = (header + (++suffix)).ToLower();
                 }
                 if (suffix > 0)
                 {
