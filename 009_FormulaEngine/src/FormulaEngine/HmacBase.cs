@@ -175,6 +175,10 @@ namespace FormulaEngine
         {
             // The partial block goes last; the outer hash then covers the outer pad and the inner
             // result.
+            if (!this.hashing)
+            {
+                HashCore(new byte[0], 0, 0);
+            }
             innerHash.TransformFinalBlock(buffer, 0, bufferCount);
             bufferCount = 0;
             byte[] innerResult = CryptoHelper.GetHashValue(innerHash);
