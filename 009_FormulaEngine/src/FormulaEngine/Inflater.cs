@@ -28,6 +28,10 @@ namespace FormulaEngine
 		protected internal int TotalIn;
 		protected internal int TotalOut;
 		private DynamicHuffmanBuilder dynamicBuilder;
+		private int[] lengthBase;
+		private int[] lengthExtraBits;
+		private int[] distanceBase;
+		private int[] distanceExtraBits;
 		private HuffmanTable literalTable;
 		private HuffmanTable distanceTable;
 		protected internal virtual void InitTables()
@@ -159,6 +163,10 @@ namespace FormulaEngine
 		public Inflater()
 		{
 			this.InitTables();
+			this.lengthBase = (int[])Inflater.LengthBase.Clone();
+			this.lengthExtraBits = (int[])Inflater.LengthExtraBits.Clone();
+			this.distanceBase = (int[])Inflater.DistanceBase.Clone();
+			this.distanceExtraBits = (int[])Inflater.DistanceExtraBits.Clone();
 			this.TotalIn = 0;
 			this.TotalOut = 0;
 			this.Input = new BitReader();
@@ -205,8 +213,8 @@ namespace FormulaEngine
 					}
 					// Symbol 257 maps to index 0: symbol 266 gives base 13 with 1 extra bit, so
 					// lengths 13 to 14.
-					this.matchLength = Inflater.LengthBase[num - 257];
-					this.extraBits = Inflater.LengthExtraBits[num - 257];
+					this.matchLength = this.lengthBase[num - 257];
+					this.extraBits = this.lengthExtraBits[num - 257];
 					this.SubState = 11;
 				}
 				if (this.SubState == 11)
@@ -232,8 +240,8 @@ namespace FormulaEngine
 					{
 						return false;
 					}
-					this.matchDistance = Inflater.DistanceBase[num];
-					this.extraBits = Inflater.DistanceExtraBits[num];
+					this.matchDistance = this.distanceBase[num];
+					this.extraBits = this.distanceExtraBits[num];
 					this.SubState = 13;
 				}
 				if (this.SubState == 13)
