@@ -38,6 +38,7 @@ namespace FormulaEngine
             if (!this.itemAdded)
             {
                 ((FeedItem2)item).SetWritable(true);
+                this.itemAdded = true;
 
                 this.items.Add(item);
                 rowsReceived++;
