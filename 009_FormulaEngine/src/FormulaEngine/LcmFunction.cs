@@ -74,7 +74,7 @@ namespace FormulaEngine
 
         /// <summary>
         /// Returns 0 when both inputs are 0, so the GCD call never sees two zeros. Example: 4 and 6
-        /// give 24 / 2 = 12.
+        /// give 4 / 2 * 6 = 12.
         /// </summary>
         private int LeastCommonMultiple(int first, int second)
         {
@@ -85,9 +85,9 @@ namespace FormulaEngine
             }
             else
             {
-                // The product is taken in int before dividing, so large inputs can exceed the int
-                // range.
-                result = first * second / StatsMath.GreatestCommonDivisor(first, second);
+                // Dividing before multiplying keeps the intermediate value no larger than the
+                // result.
+                result = first / StatsMath.GreatestCommonDivisor(first, second) * second;
             }
             return result;
         }
