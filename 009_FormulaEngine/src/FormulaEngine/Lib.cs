@@ -158,7 +158,7 @@ namespace FormulaEngine
 				if (comparison == 0)
 				{
 					// this sets the startIndex to the proper location
-					int result = FindLastMatch(values, operand, middle, state.High());
+					int result = FindLastMatch(values, operand, middle, state.High() + 1);
 					return result;
 				}
 				// If the operand is below the middle key the upper half is dropped, otherwise the
@@ -202,7 +202,7 @@ namespace FormulaEngine
 		// compared with operand
 		private int ProbeForward(object[] values, Operand operand, BinarySearchState state, int start)
 		{
-			// Only indexes after start and below the current high are probed. Reaching high means
+			// Only indexes after start and up to the current high are probed. Passing high means
 			// nothing comparable lay to the right, so the range shrinks to below start.
 			int index = start;
 			int high = state.High();
@@ -211,7 +211,7 @@ namespace FormulaEngine
 		  {
 		    index++;
 				int comparison;
-				if (index >= high)
+				if (index > high)
 				{
 					state.Update(start, true);
 					return -1;
@@ -598,6 +598,8 @@ namespace FormulaEngine
 		private static string MinName;
 		private static string VarName;
 		private static string VarPName;
+		private static string StdDevName;
+		private static string StdDevPName;
 		private static string CharName;
 		private static string CleanName;
 		private static string CodeName;
@@ -900,6 +902,8 @@ namespace FormulaEngine
 			MinName = "MIN";
 			VarName = "VAR";
 			VarPName = "VARP";
+			StdDevName = "STDEV";
+			StdDevPName = "STDEVP";
 
 			// text functions
 			CharName = "CHAR";
@@ -1034,6 +1038,8 @@ namespace FormulaEngine
 			builtInFunctions.Put(CountIfName, CountIfFunction);
 			builtInFunctions.Put(VarName, VarFunction);
 			builtInFunctions.Put(VarPName, VarPFunction);
+			builtInFunctions.Put(StdDevName, StdDevFunction);
+			builtInFunctions.Put(StdDevPName, StdDevPFunction);
 			builtInFunctions.Put(SubtotalName, SubtotalFunction);
 			builtInFunctions.Put(TrimName, TrimFunction);
 			builtInFunctions.Put(MidName, MidFunction);
