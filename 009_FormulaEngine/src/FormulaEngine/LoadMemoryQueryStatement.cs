@@ -25,7 +25,7 @@ namespace FormulaEngine
 
 		protected internal override ColumnsRequest CloneEmpty()
 		{
-			return new MetaQueryStatement();
+			return new LoadMemoryQueryStatement { Name = this.Name };
 		}
 	}
 }
