@@ -125,7 +125,7 @@ namespace FormulaEngine
         }
 
         /// <summary>
-        /// Uses src and trg as given, without ResolveLocalPath. Overwriting happens only when flags
+        /// Resolves src and trg through ResolveLocalPath. Overwriting happens only when flags
         /// contain FileFlag.
         /// </summary>
         public void CopyFile(string src, string trg, string flags)
@@ -136,6 +136,9 @@ namespace FormulaEngine
             {
                 overwrite = false;
             }
+
+            src = ResolveLocalPath(src);
+            trg = ResolveLocalPath(trg);
 
             // When the target is a directory, the copy keeps the source file's name inside it.
             if (Directory.Exists(trg))
