@@ -56,9 +56,12 @@ namespace FormulaEngine
             while (true)
             {
                 byte[] qbuff = CryptoHelper.GenerateRandomBytes(sLength);
-                // Clearing the top byte keeps the random k at or below q before the byte-by-byte
-                // clamp.
-                qbuff[0] = 0;
+                // The random k is redrawn until it lies strictly between zero and q before the
+                // byte-by-byte clamp.
+                while (new BigNumber(1, qbuff).wf() == 0 || new BigNumber(1, qbuff).wH(q) >= 0)
+                {
+                    qbuff = CryptoHelper.GenerateRandomBytes(sLength);
+                }
                 int index = 0;
                 byte[] qBytes = q.wM();
 
@@ -276,6 +279,10 @@ namespace FormulaEngine
 
             BigNumber r = new BigNumber(1, rbuff);
             BigNumber s = new BigNumber(1, sbuff);
+            if (r.wf() <= 0 || r.wH(this.q) >= 0 || s.wf() <= 0 || s.wH(this.q) >= 0)
+            {
+                return false;
+            }
 
             BigNumber h = new BigNumber(1, rgbHash);
             BigNumber w = s.fc(this.q); //s^-1 mod q
