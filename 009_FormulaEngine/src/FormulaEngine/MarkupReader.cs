@@ -1258,7 +1258,7 @@ using System.Collections;
 						state = 8;
 						break;
 					}
-					state = (c == '=' ? 6 : 5);
+					state = (c == '=' ? 6 : 3);
 				}
 				else {
 					this.nameBuffer.AppendChar(c);
@@ -1282,6 +1282,10 @@ using System.Collections;
 					break;
 				case '=':
 					state = 6;
+					break;
+				case '/':
+					this.StoreAttribute();
+					state = 3;
 					break;
 				default:
 					this.StoreAttribute();
