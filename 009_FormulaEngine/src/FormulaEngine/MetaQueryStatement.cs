@@ -29,7 +29,7 @@ namespace FormulaEngine
 
 		protected internal override ColumnsRequest CloneEmpty()
 		{
-			return new MetaQueryStatement();
+			return new MetaQueryStatement { Query = this.Query };
 		}
 	}
 }
