@@ -89,7 +89,7 @@ namespace FormulaEngine
 				if (context.Connection.GetInnerQuery() != null) {
 					context.Connection = FormulaEngine.NameResolver.Parse(context.Connection.GetInnerQuery().Text);
 				}
-				else if (FormulaEngine.TextHelper.EqualsIgnoreCase(name, FormulaEngine.SqlQueryAttributes.QueryAttr)) {
+				if (FormulaEngine.TextHelper.EqualsIgnoreCase(name, FormulaEngine.SqlQueryAttributes.QueryAttr)) {
 					return context.Connection.GetQueryText();
 				}
 				else if (FormulaEngine.TextHelper.EqualsIgnoreCase(name, FormulaEngine.SqlQueryAttributes.InsertSelectAttr)) {
@@ -341,6 +341,7 @@ namespace FormulaEngine
 						if (context != null) {
 							string joinTables = "false";
 							if (context.Connection.GetSelectStatement() != null && context.Connection.GetSelectStatement().Joins != null && context.Connection.GetSelectStatement().Joins.GetCount() > 0) {
+								joinTables = "";
 								using (FormulaEngine.ListWrapperEnumerator<FormulaEngine.SelectColumn> enumerator = context.Connection.GetSelectStatement().Joins.CreateEnumerator())
 								{
 									while (enumerator.MoveNext())
@@ -349,7 +350,7 @@ namespace FormulaEngine
 										if (joinTables.Length > 0) {
 											joinTables += ",";
 										}
-										joinTables = join.Alias;
+										joinTables += join.Alias;
 									}
 								}
 							}
@@ -391,11 +392,11 @@ namespace FormulaEngine
 		}
 		/// <summary>
 		/// Writes the function as a call, for example "F(a,b)". The comma at the start is added
-		/// only when the builder already holds text.
+		/// only when the builder already holds text that does not end with an opening parenthesis.
 		/// </summary>
 		private void AppendFunction(FormulaEngine.FunctionCall function, FormulaEngine.TextBuilder builder)
 		{
-			if (builder.GetLength() > 0) {
+			if (builder.GetLength() > 0 && !builder.Text().EndsWith("(")) {
 				builder.Append(",");
 			}
 			bool first = true;
@@ -406,9 +407,8 @@ namespace FormulaEngine
 				{
 					FormulaEngine.ColumnMapping operand = operands.Current;
 					if (operand is FormulaEngine.FunctionCall) {
-						builder.Append((((FormulaEngine.FunctionCall)operand).Name + "("));
+						first = false;
 						this.AppendFunction(((FormulaEngine.FunctionCall)operand), builder);
-						builder.Append(")");
 					}
 					else {
 						if (!first) {
