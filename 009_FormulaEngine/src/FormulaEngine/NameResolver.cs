@@ -542,7 +542,7 @@ namespace FormulaEngine
 					}
 					// The prefix is kept only when the statement has joins, so single-table
 					// statements render bare column names.
-					if (statement.GroupItems.GetCount() > 0 && NameResolver.ResolveTable(parts[parts.Length - 2], statement) != null)
+					if (statement.GroupItems != null && statement.GroupItems.GetCount() > 0 && NameResolver.ResolveTable(parts[parts.Length - 2], statement) != null)
 					{
 						result = parts[parts.Length - 2] + ".";
 					}
@@ -577,7 +577,7 @@ namespace FormulaEngine
 					{
 						throw new Exception("No such table [" + table + "].");
 					}
-					if (statement.GroupItems.GetCount() > 0)
+					if (statement.GroupItems != null && statement.GroupItems.GetCount() > 0)
 					{
 						string tableName = NameResolver.ResolveTable(parts[parts.Length - 2], statement);
 						column.Name = parts[parts.Length - 2] + ".";
