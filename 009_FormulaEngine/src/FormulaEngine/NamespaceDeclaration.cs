@@ -81,7 +81,7 @@ namespace FormulaEngine
                     // "a" and Uri "u".
                     if (c == '=')
                     {
-                        if (exp[i + 1] == '"')
+                        if ((i + 1 < len) && (exp[i + 1] == '"'))
                         {
                             i++;
                             len--;
