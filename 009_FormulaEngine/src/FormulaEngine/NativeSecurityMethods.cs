@@ -208,6 +208,7 @@ namespace FormulaEngine {
 	internal sealed class CertSubjectBlob {
 		private CRYPT_BLOB blob;
 		private byte[] buffer;
+		private GCHandle handle;
 		internal CertSubjectBlob() {
 			this.buffer = new byte[0];
 			this.blob = default(CRYPT_BLOB);
@@ -215,14 +216,24 @@ namespace FormulaEngine {
 			this.blob.cbData = 0;
 		}
 		/// <summary>
-		/// pbData takes the address of the array while it is pinned. Once the fixed block ends,
-		/// that address is only valid until the garbage collector moves the array.
+		/// pbData takes the address of the array, which stays pinned until the array is
+		/// replaced or this object is finalized.
 		/// </summary>
 		internal unsafe void AllocateBuffer(int size) {
 			this.buffer = new byte[size];
-			fixed (byte* data = this.buffer) {
-				this.blob.pbData = (IntPtr)data;
-				this.blob.cbData = size;
+			this.PinBuffer();
+			this.blob.cbData = size;
+		}
+		private void PinBuffer() {
+			if (this.handle.IsAllocated) {
+				this.handle.Free();
+			}
+			this.handle = GCHandle.Alloc(this.buffer, GCHandleType.Pinned);
+			this.blob.pbData = this.handle.AddrOfPinnedObject();
+		}
+		~CertSubjectBlob() {
+			if (this.handle.IsAllocated) {
+				this.handle.Free();
 			}
 		}
 		internal CRYPT_BLOB GetBlob() {
@@ -245,13 +256,11 @@ namespace FormulaEngine {
 				throw new NSSystemException("Can't encode certificate subject.");
 			}
 			this.buffer = new byte[this.blob.cbData];
-			fixed (byte* data = this.buffer) {
-				this.blob.pbData = (IntPtr)data;
-				flag = NativeSecurityMethods.CertStrToName(65537, subject, 3, IntPtr.Zero, this.blob.pbData, ref this.blob.cbData, IntPtr.Zero);
-				if (!flag) {
-					this.blob.cbData = 0;
-					throw new NSSystemException("Can't encode certificate subject.");
-				}
+			this.PinBuffer();
+			flag = NativeSecurityMethods.CertStrToName(65537, subject, 3, IntPtr.Zero, this.blob.pbData, ref this.blob.cbData, IntPtr.Zero);
+			if (!flag) {
+				this.blob.cbData = 0;
+				throw new NSSystemException("Can't encode certificate subject.");
 			}
 		}
 	}
