@@ -665,8 +665,12 @@ namespace FormulaEngine {
 
     internal sealed class RepeatFunction : SpreadsheetFunction {
         public override object Evaluate(object[] args, FeatureFlags flags) {
-            // The first argument is converted to text without checking for an error value first;
-            // only the count is validated.
+            // An error in the first argument is returned as it is; otherwise the argument is
+            // converted to text and the count is validated.
+            if (args[0] is ErrorValue) {
+                return args[0];
+            }
+
             string text = FormulaUtil.ToText(args[0]);
             int[] number = new int[1];
             object result;
@@ -741,9 +745,7 @@ namespace FormulaEngine {
             if (start < 0 || start >= withinText.Length) {
                 result = ErrorValue.InvalidValue;
             } else if (findText == "") {
-                char[] chars = new char[1];
-                chars[0] = withinText[start];
-                result = new string(chars);
+                result = start + 1;
             } else {
                 // FIND uses ordinal-free String.IndexOf from the converted 0-based start. It is
                 // case-sensitive, unlike SEARCH.
@@ -900,6 +902,10 @@ namespace FormulaEngine {
                         result = ErrorValue.InvalidValue;
                     } else {
                         int instance = number[0];
+                        if (instance <= 0) {
+                            return ErrorValue.InvalidValue;
+                        }
+
                         int position = 0;
                         // Walk forward occurrence by occurrence. After the loop, position sits
                         // just past the chosen match. If fewer matches exist than requested, the
