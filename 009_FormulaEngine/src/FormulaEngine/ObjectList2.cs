@@ -154,8 +154,8 @@ namespace FormulaEngine
 			{
 				if (i > 0)
 					builder.Append(", ");
-				// A null element makes this throw NullReferenceException.
-				builder.Append(this[i].ToString());
+				// A null element contributes no text.
+				builder.Append(this[i]);
 			}
 			builder.Append(']');
 			return builder.ToString();
