@@ -79,6 +79,10 @@ namespace FormulaEngine
 			{
 				stringBuilder.Append("_LAST_ ");
 			}
+			if (this.Distinct2)
+			{
+				stringBuilder.Append("DISTINCT ");
+			}
 			// A Limit of -1 means no limit. An indexed formatter writes it as TOP after SELECT.
 			// Otherwise LIMIT is written at the end, and only when the formatter is quoted. With
 			// neither, the limit is not rendered.
@@ -281,7 +285,7 @@ namespace FormulaEngine
 			{
 				this.ParseTableReference(parser, tables, isNatural);
 				ColumnSpec current = parser.PeekToken();
-				if (current.IsEndOfInput())
+				if (current.IsEndOfInput() || (!current.Equals(")") && !current.Equals("(")))
 				{
 					throw parser.CreateError("Missing closing parenthesis.");
 				}
