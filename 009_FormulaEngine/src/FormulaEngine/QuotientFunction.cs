@@ -30,8 +30,16 @@ namespace FormulaEngine
 					else
 					{
 						// The int cast truncates, so -7 / 2 gives -3; a quotient outside the int
-						// range does not fit.
-						result = (int)(numerator / denominator);
+						// range is returned as a truncated double.
+						double quotient = System.Math.Truncate(numerator / denominator);
+						if (quotient >= int.MinValue && quotient <= int.MaxValue)
+						{
+							result = (int)quotient;
+						}
+						else
+						{
+							result = quotient;
+						}
 					}
 				}
 			}
