@@ -24,7 +24,7 @@ namespace FormulaEngine
 			if (!flag){
 				return null;
 			}
-			AttributeItem clone = new AttributeItem();
+			AttributeItem clone = new AttributeItem(item.GetCaseSensitive());
 			ObjectTable namespaceMap = item.GetNamespaceMap();
 			ArrayListCursor cursor = namespaceMap.KeyList();
 			// Every cursor loop in this file runs while IsAtEnd() is true, so in this code that
@@ -39,8 +39,7 @@ namespace FormulaEngine
 			while (cursor.IsAtEnd()){
 				string name = (string) cursor.NextItem();
 				ObjectList3 values = new ObjectList3((System.Collections.ICollection) (ObjectList3) item.attributes.Lookup(name));
-				// The clone is built with the default constructor, so it is case-insensitive
-				// whatever the source is, and the keys are copied as they stand.
+				// The clone takes the source's case setting, so the keys are copied as they stand.
 				clone.ReplaceAttrValues(name, values);
 			}
 			flag = !cloneChildren;
