@@ -27,9 +27,9 @@ namespace FormulaEngine
 			}
 			else
 			{
-				// Random.Next excludes its upper bound, so high itself is never returned, and
+				// The span is worked in long so that both bounds can be returned, and
 				// equal bounds always return low.
-				result = this.random.Next(low[0], high[0]);
+				result = (int)(low[0] + (long)(this.random.NextDouble() * ((long)high[0] - low[0] + 1)));
 			}
 			return result;
 		}
