@@ -409,7 +409,7 @@ namespace FormulaEngine
             string lower = url.ToLower();
             if (end != -1)
             {
-                lower = TextHelper.Slice(lower, 0, query);
+                lower = TextHelper.Slice(lower, 0, end);
             }
 
             if (context != null && context.GetOutputOptions().akt)
@@ -535,11 +535,14 @@ namespace FormulaEngine
                 MelmeTro.RSBFileService service = new FileServiceRouter(feedContext);
                 stream = service.Open(path, "r", false);
                 byte[] buffer = new byte[10240];
+                MemoryStream bytes = new MemoryStream();
                 int read;
                 while ((read = stream.Read(buffer, 0, 10240)) > 0)
                 {
-                    result += TextConverter.BytesToUtf8Range(buffer, 0, read);
+                    bytes.Write(buffer, 0, read);
                 }
+
+                result = TextConverter.BytesToUtf8Range(bytes.ToArray(), 0, (int)bytes.Length);
             }
             catch (IOException e)
             {
@@ -621,7 +624,7 @@ namespace FormulaEngine
             int index = url.IndexOf("?");
             if (index != -1)
             {
-                url = TextHelper.Tail(url, index);
+                url = TextHelper.Slice(url, 0, index);
             }
 
             return url;
@@ -1295,7 +1298,7 @@ namespace FormulaEngine
             if (!(open == -1 || close == -1 || !(close > open + 1)))
             {
                 found = true;
-                string arguments = TextHelper.Slice(call, open + 1, close - 1);
+                string arguments = TextHelper.Slice(call, open + 1, close);
                 if (arguments.IndexOf('\'') != -1)
                 {
                     string[] pieces = arguments.Split('\'');
