@@ -122,6 +122,7 @@ namespace FormulaEngine {
             }
             finally {
                 bool restore = this.restoreItem;
+                this.restoreItem = false;
                 if (restore) {
                     // The parent item is popped only when CollectResults pushed one.
                     this.callbackContext.TryPopItem(); // restore the session
@@ -152,6 +153,9 @@ namespace FormulaEngine {
                 popped.AddChild(current);
             }
 
+            if (this.restoreItem) {
+                this.callbackContext.TryPopItem(); // drop the item pushed for the previous record
+            }
             this.callbackContext.PushItem(popped);
             this.restoreItem = true; // we want to switch back at the end
             this.previousHandler.WriteRecord(this.callbackContext, this.output);
