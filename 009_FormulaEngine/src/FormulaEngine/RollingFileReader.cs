@@ -90,9 +90,10 @@ namespace FormulaEngine
 			
 			// Opening Existing Files
 			bool file_exists = (new FileEntry2(fileName)).ExistsOnDisk();
+			bool firstFile = (this.input == null);
 			
 			// Check if first file present when opening for input.
-			if (fileNumber == 0 && !file_exists)
+			if (firstFile && !file_exists)
 			{
 				throw new CodedException(4,  "File \"" + fileName + "\" does not exist.");
 			}
@@ -105,7 +106,7 @@ namespace FormulaEngine
 			catch (System.IO.IOException)
 			{
 				// A missing follow-up file ends the series
-				if (fileNumber > 0)
+				if (!firstFile)
 				{
 					this.input = null;
 					multiFile = false;
