@@ -61,6 +61,13 @@ namespace FormulaEngine
 		/// </param>
 		private void OpenNextFile(string fileName)
 		{
+			// Without a '?' placeholder every part would get the same name, so writing continues
+			// in the file already open.
+			if (this.Output != null && fileName.IndexOf("?") <= 0)
+			{
+				splitPosition = 0L;
+				return;
+			}
 			// Closing the previous part first keeps only one output file open at a time.
 			try
 			{
