@@ -66,10 +66,17 @@ namespace FormulaEngine
                 {
                     throw new RSBException("", "'*' must be the only column in the query when used.");
                 }
-            }
 
-            // Just add all the columns.
-            this.AddColumns(table, singleValues);
+                // Just add all the columns.
+                this.AddColumns(table, singleValues);
+            }
+            else
+            {
+                for (int i = 0; i < selectedColumns.GetCount(); i++)
+                {
+                    columns.Add(this.CreateColumn(table, selectedColumns.ElementAt(i), i));
+                }
+            }
         }
 
         /// <summary>
