@@ -746,9 +746,9 @@ namespace FormulaEngine
                 while (enumerator.MoveNext())
                 {
                     ColumnRule rule = enumerator.Current;
-                    // Any rule whose access is not Partial matches every column, whatever its
-                    // name; a Partial rule matches only its own column name, ignoring case.
-                    if (TextConverter.EqualsIgnoreCase(rule.ColumnName, name) || rule.Access != AccessLevel.Partial || rule.Access == AccessLevel.All)
+                    // An All rule matches every column, whatever its name; any other rule
+                    // matches only its own column name, ignoring case.
+                    if (TextConverter.EqualsIgnoreCase(rule.ColumnName, name) || rule.Access == AccessLevel.All)
                     {
                         return true;
                     }
