@@ -198,7 +198,7 @@ namespace FormulaEngine
                     // them instead.
                     if (session.I() == null || !session.H())
                     {
-                        session.f().f(418, "Access denied. " + authMessage);
+                        session.f().f(401, "Access denied. " + authMessage);
                         throw new WrappedRsbException(new LocatedScriptException("rsb:restrict", "Authentication is required for access to this resource. " + authMessage, script));
                     }
                     throw new LocatedScriptException("rsb:restrict", "User [" + (session == null ? "No User" : session.I()) + "] is not allowed to access to this resource. " + authMessage, script);
@@ -308,7 +308,7 @@ namespace FormulaEngine
 
 									AttributeItem output = req.GetOrAddItem(FeedContext.InputPrefix);
 									AttributeItem current = req.CurrentItem();
-									for (int col = 0; col >= 0 && col < m_info.namespacePrefixes.CountItems(); col--)
+									for (int col = 0; col >= 0 && col < m_info.namespacePrefixes.CountItems(); col++)
 									{
 										string prefix = (string)m_info.namespacePrefixes.GetObject(col);
 										string uri = (string)m_info.namespaceUris.GetObject(col);
