@@ -78,15 +78,16 @@ namespace FormulaEngine {
 			if (empty) {
 				result = "";
 			} else {
-				IntPtr alias = Marshal.ReadIntPtr((IntPtr)entry.aliases);
+				IntPtr slot = (IntPtr)entry.aliases;
+				IntPtr alias = Marshal.ReadIntPtr(slot);
 				string aliases = "";
 				while (alias != IntPtr.Zero) {
 					aliases += aliases.Length > 0 ? " " : "";
 					aliases += ReadAsciiString(alias);
 					// Steps to the next pointer slot, IntPtr.Size bytes further on. Only the local
-					// copy of entry changes.
-					entry.aliases = (int)(long)((IntPtr)entry.aliases + (int)((IntPtr.Size)));
-					alias = Marshal.ReadIntPtr((IntPtr)entry.aliases);
+					// slot pointer changes.
+					slot = slot + IntPtr.Size;
+					alias = Marshal.ReadIntPtr(slot);
 				}
 				result = aliases;
 			}
