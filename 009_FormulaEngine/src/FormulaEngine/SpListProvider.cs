@@ -242,19 +242,29 @@ namespace FormulaEngine
         public void Commit()
         {
             if (this.transaction != null)
+            {
                 this.transaction.Commit();
+                this.transaction.Dispose();
+                this.transaction = null;
+            }
         }
 
         public void Rollback()
         {
             if (this.transaction != null)
+            {
                 this.transaction.Rollback();
+                this.transaction.Dispose();
+                this.transaction = null;
+            }
         }
 
         private void BeginTransaction()
         {
             this.CheckOpen();
-            // The transaction is attached to every command in Execute until Close disposes it.
+            // The transaction is attached to every command in Execute until Commit, Rollback or Close disposes it.
+            if (this.transaction != null)
+                this.transaction.Dispose();
             this.transaction = this.connection.BeginTransaction();
         }
 
