@@ -4,8 +4,8 @@ using System.Text;
 namespace FormulaEngine
 {
 	/// <summary>
-	/// Parenthesized value list; quoted items are wrapped in single quotes without escaping inner
-	/// quotes.
+	/// Parenthesized value list; quoted items are wrapped in single quotes with inner quotes
+	/// doubled.
 	/// </summary>
 	internal class SqlArgumentList : ColumnSpec
 	{
@@ -31,7 +31,10 @@ namespace FormulaEngine
 				}
 				if (item.IsQuoted)
 				{
-					stringBuilder.Append("'").Append(item.Value).Append("'");
+					int start = stringBuilder.Length + 1;
+					stringBuilder.Append("'").Append(item.Value);
+					stringBuilder.Replace("'", "''", start, stringBuilder.Length - start);
+					stringBuilder.Append("'");
 				}
 				else
 				{
