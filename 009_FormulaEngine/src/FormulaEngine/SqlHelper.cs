@@ -66,8 +66,8 @@ namespace FormulaEngine
 
         public static void DropTable(SqliteDatabase database, string table)
         {
-            // The table name is not quoted here, unlike CreateTable and BuildInsert.
-            string sql = "DROP TABLE IF EXISTS " + table + " ;";
+            // The table name is quoted here, as in CreateTable and BuildInsert.
+            string sql = "DROP TABLE IF EXISTS " + QuoteName(table) + " ;";
             database.PrepareStatement(sql);
             database.ExecuteNonQuery();
         }
