@@ -108,7 +108,8 @@ namespace FormulaEngine
 
             StringBuilder builder = new StringBuilder();
             // Each dotted part is formatted on its own: "dbo.t" with the default becomes
-            // "[dbo].[t]". Existing brackets or dots inside a name are not escaped here.
+            // "[dbo].[t]". The closing quote of the format is doubled inside each part; dots
+            // inside a name are not escaped here.
             String[] parts = name.Split('.');
             for (int i = 0; i < parts.Length; i++)
             {
@@ -116,7 +117,14 @@ namespace FormulaEngine
                 {
                     builder.Append(".");
                 }
-                builder.Append(string.Format(nameFormat, parts[i]));
+                string part = parts[i];
+                int close = nameFormat.IndexOf("{0}") + 3;
+                if (close > 2 && close < nameFormat.Length)
+                {
+                    string quote = nameFormat.Substring(close, 1);
+                    part = part.Replace(quote, quote + quote);
+                }
+                builder.Append(string.Format(nameFormat, part));
             }
 
             return builder.ToString();
