@@ -242,8 +242,8 @@ namespace FormulaEngine
 		}
 
 		/// <summary>
-		/// First match wins in Operators order, so "==" at "==x" never matches because "=" is
-		/// absent but "&gt;=" is listed after "&gt;", meaning "&gt;=" is returned as "&gt;" alone.
+		/// First match wins in Operators order, so two-character operators such as "&gt;=" are
+		/// listed before their one-character prefixes and are returned whole.
 		/// </summary>
 		private ColumnSpec MatchOperatorAt(int index)
 		{
@@ -821,11 +821,11 @@ namespace FormulaEngine
 			"-",
 			"*",
 			"/",
+			">=",
+			"<=",
 			">",
 			"<",
 			"==",
-			">=",
-			"<=",
 			"!="
 		};
 	}
