@@ -147,11 +147,13 @@ namespace FormulaEngine
             // Retrieve the file properties.
             var azureUri = BuildAndValidateUri(uri);
             var metaRequest = new StorageRequest(azureUri);
-            var res = metaRequest.GetProperties();
-            // The value is converted to local time before its ticks are taken, so the result
-            // depends on the machine's time zone.
-            var dt = res.LastModified.ToLocalTime();
-            return UnixTime2.ToUnixMillis(dt.Ticks);
+            using (var res = metaRequest.GetProperties())
+            {
+                // The value is converted to local time before its ticks are taken, so the result
+                // depends on the machine's time zone.
+                var dt = res.LastModified.ToLocalTime();
+                return UnixTime2.ToUnixMillis(dt.Ticks);
+            }
         }
 
         private void EnsureContainer(StorageLocation location)
@@ -423,6 +425,9 @@ namespace FormulaEngine
                 try
                 {
                     response = (HttpWebResponse)request.GetResponse();
+                    // Only GET and HEAD callers use the response afterwards.
+                    if (request.Method != "GET" && request.Method != "HEAD")
+                        response.Close();
                 }
                 catch (WebException ex)
                 {
