@@ -47,9 +47,9 @@ namespace FormulaEngine
 			
 			try
 			{
-				// A null or empty charset falls back to US-ASCII, not to the system default.
+				// A null or empty charset uses the system default, as encoding does.
 				if (charsetName == null || charsetName.Length == 0)
-					charsetName = TextConverter.FallbackCharsetName;
+					return TextConverter.BytesToStringRange(data, offset, length);
 				
 				System.Text.Encoding encoding = System.Text.Encoding.GetEncoding(charsetName);
 				string result = encoding.GetString(data, offset, length);
@@ -524,10 +524,21 @@ namespace FormulaEngine
 				}
 			}
 
-			// The last part is added untrimmed and even when keepEmpty is false. A trailing
+			// The last part is trimmed like the others but added even when keepEmpty is false. A trailing
 			// separator never adds an empty final part.
 			if (start < text.Length)
-				parts.Add(TextHelper.Tail(text, start));
+			{
+				int lastFrom = start;
+				int lastTo = text.Length;
+				if (trim)
+				{
+					while (lastFrom < lastTo && char.IsWhiteSpace(chars[lastFrom]))
+						lastFrom++;
+					while (lastFrom < lastTo && char.IsWhiteSpace(chars[lastTo - 1]))
+						lastTo--;
+				}
+				parts.Add(TextHelper.Slice(text, lastFrom, lastTo));
+			}
 
 			return (string[])parts.ToArray(typeof(string));
 		}
