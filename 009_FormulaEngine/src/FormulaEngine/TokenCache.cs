@@ -36,9 +36,9 @@ namespace FormulaEngine
 				for (int i = this.tokens.Count - 1; i >= 0; i--)
 				{
 					CachedToken token = (CachedToken)tokens[i];
-					// Removes any entry that is expired or currently unused, so even a still-valid
-					// token is dropped once no client holds it.
-					if (!token.IsValid() || !token.IsInUse())
+					// Removes any entry that is currently unused, so even a still-valid token is
+					// dropped once no client holds it; an expired token still held is kept.
+					if (!token.IsInUse())
 					{
 						tokens.RemoveAt(i);
 						// Freed after removal and inside the cache lock, so FindToken cannot hand
