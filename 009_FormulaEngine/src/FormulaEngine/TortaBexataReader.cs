@@ -513,7 +513,7 @@ namespace FormulaEngine
                 while (selectColumns.MoveNext())
                 {
                     ColumnMapping column = selectColumns.Current;
-                    string mappedName = (column.M.IndexOf(".") != -1) ? column.M.Substring(column.M.IndexOf(".") + 1) : column.M;
+                    string mappedName = (column.M.LastIndexOf(".") != -1) ? column.M.Substring(column.M.LastIndexOf(".") + 1) : column.M;
                     if (!_columnNames.Contains(mappedName.ToUpper()) && !mappedName.Equals("*"))
                         throw ProviderErrors.CreateErrorWithDetail(400, "Column \"" + column.M + "\" doesn't exist.");
                 }
