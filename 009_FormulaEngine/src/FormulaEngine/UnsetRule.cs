@@ -111,9 +111,12 @@ namespace FormulaEngine
 				bool isValid = (declaration != null);
 				if (isValid)
 				{
-					// A namespace is removed before the target is checked, so a missing target
-					// fails here.
-					target.RemoveNamespaceMapping(declaration.Prefix, declaration.Uri);
+					// A namespace is removed before the target is checked; a missing target
+					// leaves nothing to remove.
+					if (target != null)
+					{
+						target.RemoveNamespaceMapping(declaration.Prefix, declaration.Uri);
+					}
 				}
 				else
 				{
