@@ -81,14 +81,14 @@ namespace FormulaEngine
             if (entry.MatchesKey("IgnoreBadAttributePrefixes"))
             {
                 if (entry.IsKeyOnly())
-                    return SyncBase.EmptyString + GetCharset();
+                    return SyncBase.EmptyString + !GetCharset();
                 else
-                    SetUseMasterThread(entry.GetBool());
+                    SetUseMasterThread(!entry.GetBool());
             }
             else if (entry.MatchesKey("IgnoreBadElementPrefixes"))
             {
                 if (entry.IsKeyOnly())
-                    return SyncBase.EmptyString + ThrowPendingException();
+                    return SyncBase.EmptyString + !ThrowPendingException();
                 else
                     SetSynchronizeEvents(entry.GetBool());
             }
@@ -695,6 +695,7 @@ namespace FormulaEngine
                 try {
                     name = ResolveAttributeName(attributeName);
                 } catch (CodedException) {
+                    if((prefixErrorFlags & 1) != 0) throw;
                     name = new UrlPattern(attributeName);
                 }
                 AddAttribute(name.Path, name.BaseUrl, name.Host, tokenBuffer.Text());
@@ -738,6 +739,7 @@ namespace FormulaEngine
             // A fresh list is created, not cleared, because the previous list now belongs to the
             // node just built.
             attributeList = new ObjectList3();
+            nodeNamespaces = new ObjectList3();
             elementName = "";
         }
 
@@ -905,6 +907,9 @@ namespace FormulaEngine
         {
             String s;
             NamespaceDeclaration3 ns = FindNamespace(prefix);
+            if(ns == null && (prefix == null || prefix.Length == 0)) {
+                ns = emptyNamespace;
+            }
             if(ns == null) {
                 CodedException fsge = new CodedException(202, "Unknown element prefix (can't find namespace).");
                 // Flag bit 2 turns an unknown element prefix into a thrown error; otherwise it is
