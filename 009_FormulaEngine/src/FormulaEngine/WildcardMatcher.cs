@@ -51,9 +51,9 @@ namespace FormulaEngine
 
                while (true)
                {
-                  // The end-of-pattern test comes after the indexing, so an unclosed set runs off
-                  // the pattern and throws instead of returning false.
-                  if (MExpInput [J] == WildcardMatcher.CloseChar || MExpInput.Length == J)
+                  // The end-of-pattern test comes before the indexing, so an unclosed set returns
+                  // false instead of running off the pattern.
+                  if (MExpInput.Length == J || MExpInput [J] == WildcardMatcher.CloseChar)
                   {
                      return false;
                   }
@@ -61,7 +61,7 @@ namespace FormulaEngine
                   {
                      break;
                   }
-                  else if (MExpInput [J + 1] == '-')
+                  else if (J + 1 < MExpInput.Length && MExpInput [J + 1] == '-')
                   {
                      if (MExpInput.Length <= J + 2)
                      {
@@ -85,7 +85,7 @@ namespace FormulaEngine
                }
 
                // Get to the end of the sequence
-               while ( MExpInput [J] != WildcardMatcher.CloseChar )
+               while ( MExpInput.Length == J || MExpInput [J] != WildcardMatcher.CloseChar )
                {
                   if ( MExpInput.Length == J )
                   {
