@@ -208,7 +208,7 @@ namespace FormulaEngine
 
                 string sql =
                     "SELECT TOP " + offset + " * FROM (" +
-                    "SELECT TOP " + offset + " * FROM (" + s.ToSql(h) + ") M ORDER BY " + orderByPhrase + (isDesc ? " DESC " : " ASC ") + ") N ORDER BY " + orderByPhrase + (isDesc ? " ASC " : " DESC ");
+                    "SELECT TOP " + offset + " * FROM (" + s.ToSql(h) + ") M ORDER BY " + orderByPhrase + (isDesc ? " ASC " : " DESC ") + ") N ORDER BY " + orderByPhrase + (isDesc ? " DESC " : " ASC ");
 
                 // Restores the Limit value that was present before the temporary increase.
                 limit.Limit = offset;
@@ -476,7 +476,14 @@ namespace FormulaEngine
 
         public override string BuildPagingSql(string currentName, string desiredName)
         {
-            return OracleProvider.BuildRenameStatement(currentName, desiredName, this.GetDialectSettings());
+            StringBuilder b = new StringBuilder();
+
+            b.Append("ALTER TABLE ");
+            b.Append(this.GetDialectSettings().FormatName(currentName));
+            b.Append(" RENAME TO ");
+            b.Append(this.GetDialectSettings().FormatName(desiredName));
+
+            return b.ToString();
         }
         #endregion
 
