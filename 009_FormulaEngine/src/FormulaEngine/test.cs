@@ -982,9 +982,9 @@ namespace FormulaEngine
 			for (int i=0; i < info.GetEntryCount();i++)
 			{
 				IpAddressEntry entry=info.GetEntries()[i];
-				// IndexOf must return more than 0, so a name that matches at the very first
-				// character is not taken as a match.
-				if (entry.ReadIpAddressString().ToUpper().IndexOf(adapter)>0)
+				// IndexOf must return 0 or more, so a name that matches at the very first
+				// character is taken as a match.
+				if (entry.ReadIpAddressString().ToUpper().IndexOf(adapter)>=0)
 				{
 					int ret=0;
 					//found it. release or renew it.
@@ -1160,8 +1160,10 @@ namespace FormulaEngine
 			{
 				nwIP=nwp.ReadAltDnsServer();
 				if (nwIP!=null)
+				{
 					ret.dnsServer=nwIP.GetFirstName().ReadIpAddressString();
-				nwIP=nwIP.GetNext();
+					nwIP=nwIP.GetNext();
+				}
 			}
 			ret.otherDNSServers=IpHelperNative.GetDnsServerList(nwIP);
 
