@@ -47,6 +47,7 @@ namespace MelmeTro.ExcelOps
 				int i;
 				for (i=0; i<m_colNames.Length; i++)
 				{
+					hasMapping = false;
 					int j;
 					for (j=0; j<m_mapNames.Length; j++)
 					{
