@@ -29,7 +29,7 @@ namespace MelmeTro.ExcelOps
           }
           else
           {
-            WorkbookOperations.InsertRows(rsbContext);
+            ExcelActions.RemoveCustomName(rsbContext);
           }
           return;
         }
