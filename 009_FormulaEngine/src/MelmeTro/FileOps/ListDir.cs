@@ -62,9 +62,8 @@ namespace MelmeTro.FileOps {
 				int lastSlash = tmpPath.LastIndexOf(FileEntry2.DirectorySeparatorString());
 				if (lastSlash != -1) {
 					path = ctx.MapPath(TextHelper.Slice(tmpPath, 0, lastSlash));
-					// The slice keeps the whole trimmed input, parent segment included, not only
-					// the text after the last separator.
-					mask = TextHelper.Slice(tmpPath, 0, tmpPath.Length);
+					// The slice keeps only the text after the last separator.
+					mask = TextHelper.Slice(tmpPath, lastSlash + FileEntry2.DirectorySeparatorString().Length, tmpPath.Length);
 				} else {
 					// A wildcard path with no separator, such as "*.txt", has no parent to list
 					// and is rejected.
