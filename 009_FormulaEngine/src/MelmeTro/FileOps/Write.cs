@@ -10,7 +10,7 @@ namespace MelmeTro.FileOps {
 					+ "<input name=file desc='The name of the file.' required=true/>"
 					+ "<input name=data desc='The data to be written to the file.' required=true/>"
 					+ "<input name=mode desc='The mode of writing.' values='truncate,append' default='truncate'/>"
-					+ "<input name=encoding desc='The encoding of the file. If none is specified the default encoding of the platform is used.' def='UTF-8'/>"
+					+ "<input name=encoding desc='The encoding of the file. If none is specified the default encoding of the platform is used.' default='UTF-8'/>"
 					+ "<output name=file desc='The full path of the file written to.'/>"
 					+ "<output name=cdate desc='The modified date of the file.'/></rsb:info>";
 			return inf;
@@ -44,8 +44,10 @@ namespace MelmeTro.FileOps {
 			
 			string data = ctx.GetInput("data");
 			
-			// The encoding input is required; a missing value fails on ToUpper.
-			string encoding = ctx.GetInput ("encoding").ToUpper();
+			// The encoding input is optional; a missing value falls back to UTF-8.
+			string encoding = ctx.GetInput ("encoding");
+			if (encoding == null) encoding = "UTF-8";
+			encoding = encoding.ToUpper();
 
 			string fileModes=FileConstants.WriteMode;
 			if (append) {
