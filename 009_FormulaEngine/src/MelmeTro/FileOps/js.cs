@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 
 using MelmeTro;
 
@@ -260,9 +261,9 @@ namespace MelmeTro.FileOps
 				}
 				else if (entry.Kind.Equals("file"))
 				{
-					// Files are copied only when RequestHelpers.EqualsIgnoreCase accepts the entry
-					// name against the mask. A null mask copies every file.
-					if (this.Mask != null && !RequestHelpers.EqualsIgnoreCase(entry.Name, this.Mask))
+					// Files are copied only when the entry name matches the wildcard mask, ignoring
+					// case. A null mask copies every file.
+					if (this.Mask != null && !MatchesMask(entry.Name, this.Mask))
 					{
 						continue;
 					}
@@ -270,6 +271,12 @@ namespace MelmeTro.FileOps
 					CopyFile(entry.Path, target);
 				}
 			}
+		}
+
+		private static bool MatchesMask(string name, string mask)
+		{
+			string pattern = "^" + Regex.Escape(mask).Replace("\\*", ".*").Replace("\\?", ".") + "$";
+			return Regex.IsMatch(name, pattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
 		}
 
 		internal string SourcePath = null;
