@@ -34,7 +34,7 @@ namespace MelmeTro.Formatters
       else
       {
         //The word to replace with
-        string replaceWord = "<span style='background-color:FFFF00'>" + GeneralHelper.HtmlEncode(param[0]) + "</span>";
+        string replaceWord = "<span style='background-color:#FFFF00'>$0</span>";
 
         //the keyword to search for, escaped so that it is matched literally
         string searchWord = "\\b" + GeneralHelper.RegexEscape(param[0]) + "\\b";
