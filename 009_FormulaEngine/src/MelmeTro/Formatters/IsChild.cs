@@ -34,9 +34,14 @@ namespace MelmeTro.Formatters
 
       try
       {
-        // This is a plain prefix test on full paths, so "C:\dir2" counts as a child of "C:\dir",
+        // This is a prefix test on full paths that must end at a path separator,
         // and a path counts as a child of itself.
-        ischild = (valpath.GetFullPath()).StartsWith(parampath.GetFullPath());
+        string childFull = valpath.GetFullPath();
+        string parentFull = parampath.GetFullPath();
+        ischild = childFull.StartsWith(parentFull)
+          && (childFull.Length == parentFull.Length
+              || parentFull.EndsWith("\\") || parentFull.EndsWith("/")
+              || childFull[parentFull.Length] == '\\' || childFull[parentFull.Length] == '/');
       }
       catch (Exception)
       {
