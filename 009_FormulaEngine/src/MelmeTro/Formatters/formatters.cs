@@ -78,13 +78,15 @@ namespace MelmeTro.Formatters {
 
             if (GeneralHelper.IsNullOrEmpty(aval)) return pFalse;
 
-            // Every character must be lowercase. A digit, space or punctuation mark anywhere gives
-            // the false value.
+            // Every cased character must be lowercase, and at least one must be present. Digits,
+            // spaces and punctuation marks are not considered.
+            bool cased = false;
             for (int x = 0; x < aval.Length; x++) {
                 char c = aval[x];
-                if (!Char.IsLower(c)) return pFalse;
+                if (Char.IsUpper(c)) return pFalse;
+                if (Char.IsLower(c)) cased = true;
             }
-            return pTrue;
+            return cased ? pTrue : pFalse;
         }
     }
 
@@ -129,12 +131,15 @@ namespace MelmeTro.Formatters {
 
             if (GeneralHelper.IsNullOrEmpty(aval)) return pFalse;
 
-            // Every character must be uppercase. Digits or spaces anywhere give the false value.
+            // Every cased character must be uppercase, and at least one must be present. Digits
+            // and spaces are not considered.
+            bool cased = false;
             for (int x = 0; x < aval.Length; x++) {
                 char c = aval[x];
-                if (!Char.IsUpper(c)) return pFalse;
+                if (Char.IsLower(c)) return pFalse;
+                if (Char.IsUpper(c)) cased = true;
             }
-            return pTrue;
+            return cased ? pTrue : pFalse;
         }
     }
 
