@@ -63,8 +63,8 @@ namespace MelmeTro.Formatters
 			for (int i = 0; i < pattern.Length; i++)
 			{
 				char c = pattern[i];
-				// Each underscore becomes ".+", one or more characters.
-				if (c == '_') { b.Append(".+"); } else { b.Append(c); }
+				// Each underscore becomes ".", exactly one character.
+				if (c == '_') { b.Append("."); } else { b.Append(c); }
 			}
 			pattern = b.Text();
 
