@@ -80,10 +80,10 @@ namespace MelmeTro.Formatters
 
 
 
-			// "#" prints nothing for zero, so zero switches to "0" to keep a digit.
+			// "#" prints no integer digit below one in magnitude, so such values switch to "0" to keep a digit.
 			string sFormat = "#";
 
-			if (result == 0) sFormat = "0";
+			if (Math.Abs(result) < 1) sFormat = "0";
 
 			// Pads with zeros to the input's decimal count: input "2.345" at length 1 prints
 			// "2.300".
