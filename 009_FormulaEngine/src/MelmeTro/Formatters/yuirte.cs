@@ -54,10 +54,10 @@ namespace MelmeTro.Formatters
             string imgpath = ".";
 
             // idd is written unescaped into JavaScript variable names, CSS class names and HTML
-            // attributes, so CheckIdentifier limits it to identifier characters. A null param[0]
-            // passes through unchanged, giving idd null and id "js". With idd "editor", id is
+            // attributes, so CheckIdentifier limits it to identifier characters. A null or empty
+            // param[0] keeps the default "editor". With idd "editor", id is
             // "jseditor".
-            if (param.Length > 0) { idd = CheckIdentifier(param[0]); } id = "js" + idd;
+            if ((param.Length > 0) && (!GeneralHelper.IsNullOrEmpty(param[0]))) { idd = CheckIdentifier(param[0]); } id = "js" + idd;
             if ((param.Length > 1) && (!GeneralHelper.IsNullOrEmpty(param[1]))) { type = param[1]; }
             if ((param.Length > 2) && (!GeneralHelper.IsNullOrEmpty(param[2]))) { content = param[2]; }
             if ((param.Length > 3) && (!GeneralHelper.IsNullOrEmpty(param[3]))) { height = param[3]; }
