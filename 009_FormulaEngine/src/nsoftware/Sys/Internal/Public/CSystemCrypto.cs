@@ -107,7 +107,6 @@ internal sealed class CSystemCrypto
 			{
 				if((IntPtr)certs[i] != IntPtr.Zero)
 				{
-					WinSSL.CertFreeCertificateContext(recCerts[i]);
 					NativeSecurityMethods.CertFreeCertificateContext(certs[i]);
 					certs[i] = null;
 				}
