@@ -9,9 +9,8 @@ namespace FormulaEngine
     {
         public static string NewId()
         {
-            // Only 32 bits of the GUID survive, written in lowercase hex without padding, so ids
-            // are short but can collide.
-            return Guid.NewGuid().GetHashCode().ToString("x");
+            // The full new GUID is kept, as 32 hex digits.
+            return Guid.NewGuid().ToString("N");
         }
 
         public IdGenerator()
