@@ -118,8 +118,8 @@ namespace App.Metadata {
     /// </summary>
     /// <returns></returns>
     public static string Generate() {
-      // This is only the 32-bit hash of a new GUID, in hex, so two identifiers can collide.
-      String _hash = Guid.NewGuid().GetHashCode().ToString("x");
+      // The full new GUID, as 32 hex digits.
+      String _hash = Guid.NewGuid().ToString("N");
       return _hash;
     }
   }
