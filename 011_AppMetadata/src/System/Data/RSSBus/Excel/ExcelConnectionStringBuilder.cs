@@ -495,12 +495,13 @@ internal partial class ExcelConnectionStringBuilder : System.Data.Common.DbConne
   }
 
   /// <summary>
-  /// Resets only the typed fields and the custom-value cache; the base dictionary entries are not
-  /// touched here. The defaults must match the DefaultValue attributes and the resets done in
+  /// Resets the typed fields, the custom-value cache and the base dictionary entries. The
+  /// defaults must match the DefaultValue attributes and the resets done in
   /// Remove.
   /// </summary>
   public override void Clear()
   {
+    base.Clear();
     _AllowFormula = true;
     _AutoCache = false;
     _AutoDiscoverColumnType = false;
