@@ -155,10 +155,10 @@ namespace MelmeTro.Server.Tests
                     Type(grid, "Header", "False");
                     Press(editor, "OK");
                 });
-                Assert.Equal("Excel File=/tmp/book.xlsx;Header=False;Offline=False", conn.ConnectionString);
+                Assert.Equal("Excel File=/tmp/book.xlsx;Header=False", conn.ConnectionString);
                 // Cancel leaves the string as it was
                 WithEditor(verb.Invoke, (editor, grid) => { Type(grid, "Header", "True"); Press(editor, "Cancel"); });
-                Assert.Equal("Excel File=/tmp/book.xlsx;Header=False;Offline=False", conn.ConnectionString);
+                Assert.Equal("Excel File=/tmp/book.xlsx;Header=False", conn.ConnectionString);
 
                 // the toolbox item that the connection names makes a connection with the string built in the editor
                 ToolboxItemAttribute toolbox = (ToolboxItemAttribute)TypeDescriptor.GetAttributes(typeof(ExcelConnection))[typeof(ToolboxItemAttribute)];
