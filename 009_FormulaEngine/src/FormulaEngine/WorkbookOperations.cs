@@ -56,7 +56,7 @@ namespace FormulaEngine {
                 DataTable table = sink.FillTable(query);
                 Range excelRange = new Range(context, table);
                 sink.CloseConnection(connection);
-                string headerLocation = context.GetInput("headerlocation").ToLower();
+                string headerLocation = (context.GetInput("headerlocation") ?? "top").ToLower();
                 switch (headerLocation)
                 {
                     case "none":
@@ -261,7 +261,7 @@ namespace FormulaEngine {
                 DataTable table = sink.FillTable(query);
                 Range excelRange = new Range(context, table);
                 sink.CloseConnection(connection);
-                switch (context.GetInput("headerlocation").ToLower())
+                switch ((context.GetInput("headerlocation") ?? "top").ToLower())
                 {
                     case "none":
                         {
@@ -374,7 +374,7 @@ namespace FormulaEngine {
                     throw new DateParseException("The specified Excel workbook can not be found.");
                 }
                 string range = GetSheetRange(sheet);
-                string headerLocation = context.GetInput("headerlocation").ToLower();
+                string headerLocation = context.GetInput("headerlocation");
                 if (string.IsNullOrEmpty(headerLocation))
                     headerLocation = "top";
                 headerLocation = headerLocation.ToLower();
