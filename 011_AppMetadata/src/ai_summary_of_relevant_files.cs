@@ -80,7 +80,7 @@ internal sealed class ExcelWorksheet
 
             // Determine the columns
             string[] headers = null;
-            switch (context.GetInput("headerlocation").ToLower())
+            switch ((context.GetInput("headerlocation") ?? "top").ToLower())
             {
                 case "none":
                     headers = range.GetColHeaders(table.Columns.Count, -1);
@@ -332,7 +332,7 @@ internal sealed class ExcelWorksheet
             // Determine the columns
             string[] headers = null;
 
-            switch (context.GetInput("headerlocation").ToLower())
+            switch ((context.GetInput("headerlocation") ?? "top").ToLower())
             {
                 case "none":
                     headers = range.GetColHeaders(table.Columns.Count, -1);
@@ -464,7 +464,7 @@ internal sealed class ExcelWorksheet
 
             // The headers are located at the top
 
-            var headerLocation  = context.GetInput("headerlocation").ToLower();
+            var headerLocation  = context.GetInput("headerlocation");
             if (string.IsNullOrEmpty(headerLocation))
             {
                 headerLocation = "top"; // default header location
