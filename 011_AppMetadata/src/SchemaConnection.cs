@@ -118,7 +118,7 @@ namespace App.Metadata
                 {
                     schemaTable = this.GetProcedureParameters(restrictions);
                 }
-                else if (NameComparer.Compare(collectionName, "Index") == 0)
+                else if (NameComparer.Compare(collectionName, "Indexes") == 0 || NameComparer.Compare(collectionName, "Index") == 0)
                 {
                     schemaTable = this.GetIndexes(restrictions);
                 }
@@ -403,7 +403,7 @@ namespace App.Metadata
             DataTable keycolumns = this.ReadRows(strForeignKeys, "@p1", tableName, new DataTable());
 
             DataTable dt = new DataTable("ForgeinKeys");
-            dt.Columns.Add("TBALE_NAME", typeof(string));
+            dt.Columns.Add("TABLE_NAME", typeof(string));
             dt.Columns.Add("COLUMN_NAME", typeof(string));
             dt.Columns.Add("FOREIGN_KEY_TABLE_NAME", typeof(string));
             dt.Columns.Add("FOREIGN_KEY_COLUMN_NAME", typeof(string));
