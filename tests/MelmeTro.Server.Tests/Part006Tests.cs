@@ -67,6 +67,13 @@ namespace MelmeTro.Server.Tests
             Assert.StartsWith("Invalid expression syntax.", e.Message);
         }
 
+        // A minus right after an opening parenthesis negates.
+        [Fact]
+        public void ExprFormatterNegatesAfterAnOpeningParenthesis()
+        {
+            Assert.Equal("-4", new MelmeTro.Formatters.expr().Format("", new[] { "2*(-3+1)" }));
+        }
+
         // A workbook made by the Excel operations is opened through the ADO.NET provider: a SELECT
         // returns its rows through a reader and a data adapter, INSERT, UPDATE and DELETE (and the
         // adapter's changes) write the workbook, and GetSchema lists its sheets and columns; a

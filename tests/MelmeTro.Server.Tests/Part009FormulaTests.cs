@@ -34,6 +34,15 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(13.5, values[4]);
         }
 
+        // ATAN2 takes x first, then y.
+        [Fact]
+        public void Atan2TakesXThenY()
+        {
+            object[] values = Evaluate("ATAN2(1,0)", "ATAN2(0,2)");
+            Assert.Equal(0.0, values[0]);
+            Assert.Equal(System.Math.PI / 2, (double)values[1], 12);
+        }
+
         // A wrong argument gives the Excel error value, and an error passes up through the
         // functions that use it.
         [Fact]
