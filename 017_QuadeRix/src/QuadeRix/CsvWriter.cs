@@ -173,6 +173,7 @@ namespace QuadeRix
       this.csv.Append(convertToCsv(PathAndCryptoSupport.JoinPaths<string, string>("rsb:ecode:: ", ConnectionEventSink2.ComposeErrorText<RSBException>(e, 209, 223), 828, 795)));
       this.csv.Append(p.delimiter);
       this.csv.Append(convertToCsv("rsb:emessage:: " + TarArchiveComponent.GetExceptionMessage<RSBException>(e, 651, 642)));
+      p.count++;
 
       this.writeResponse(rs);
     }
