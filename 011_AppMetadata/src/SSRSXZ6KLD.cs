@@ -684,8 +684,8 @@ namespace App.Metadata {
         }
 
         /// <summary>
-        /// An error is written as one more row of two escaped fields, code and message. itemCount
-        /// is not increased, so a row written after it gets no line break in between.
+        /// An error is written as one more row of two escaped fields, code and message, and counts
+        /// as a row, so a row written after it gets a line break in between.
         /// </summary>
         public void WriteError(RequestContext context, RSBException error) {
             if (itemCount != 0) {
@@ -695,6 +695,7 @@ namespace App.Metadata {
             buffer.uk(EscapeField("rsb:ecode:: " + error.GetCode()));
             buffer.uk(separator);
             buffer.uk(EscapeField("rsb:emessage:: " + error.GetMessage()));
+            itemCount++;
             FlushToResponse(context);
         }
 
