@@ -57,6 +57,7 @@ namespace shared30l
             this.buffer.Append(EscapeField(("rsb:ecode:: " + MelmeTro.FeedOps.Sort.ReadErrorField(error, 125, 44))));
             this.buffer.Append(separator);
             this.buffer.Append(EscapeField(("rsb:emessage:: " + ServiceException.ExtractMessage(error, 458, 469))));
+            itemCount++;
             FlushBuffer(session);
         }
 
