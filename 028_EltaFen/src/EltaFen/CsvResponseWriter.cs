@@ -201,6 +201,7 @@ namespace EltaFen {
             state.T.Append(this.EscapeValue("rsb:ecode:: " + MelmeTro.FeedOps.Union.A(error, 161, 225)));
             state.T.Append(this.delimiter);
             state.T.Append(this.EscapeValue("rsb:emessage:: " + ProxyChannel.GetErrorMessage(error, 480, 437)));
+            rowCount++;
             FlushResponse(context);
         }
         /// <summary>
