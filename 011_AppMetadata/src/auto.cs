@@ -517,6 +517,7 @@ namespace App.Metadata
 
             sb.Append("INSERT INTO ").Append(dialect.r(tableCache.GetChangeSetName())).Append(" (");
 
+            bool first = true;
             for (int i = 1; i <= count; i++)
             {
                 if (SchemaHelper.IsExpression(row, i))
@@ -524,16 +525,18 @@ namespace App.Metadata
                     continue;
                 }
 
-                if (i > 1)
+                if (!first)
                 {
                     sb.Append(", ");
                 }
 
                 sb.Append(dialect.r(SchemaHelper.GetColumnName(row, i)));
+                first = false;
             }
 
             sb.Append(") VALUES (");
 
+            first = true;
             for (int i = 1; i <= count; i++)
             {
                 if (SchemaHelper.IsExpression(row, i))
@@ -541,13 +544,14 @@ namespace App.Metadata
                     continue;
                 }
 
-                if (i > 1)
+                if (!first)
                 {
                     sb.Append(", ");
                 }
 
                 sb.Append(prefix + "p" + i);
                 columns.Add(i);
+                first = false;
             }
 
             sb.Append(")");
