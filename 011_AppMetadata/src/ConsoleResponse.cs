@@ -43,7 +43,7 @@ namespace App.Metadata
 						String key = (String)keypairs[j];
 						ParseState col = WebUtils.ParseQualifiedName(key);
 						// Names in the rss namespace are skipped unless that leaves no columns, in
-						// which case every name is used.
+						// which case every name that parses is used.
 						if (col == null || (col.Guid != null && col.Guid.Equals("rss")))
 							continue;
 						this.columns.Add(key);
@@ -57,6 +57,8 @@ namespace App.Metadata
 						{
 							String key = (String)keypairs[j];
 							ParseState col = WebUtils.ParseQualifiedName(key);
+							if (col == null)
+								continue;
 							this.columns.Add(key);
 							headerLine += this.PadColumn(col.Link);
 							rowLine += this.PadColumn(this.JoinValues(item.GetValues(key, true)));
