@@ -748,10 +748,12 @@ namespace App.Feeds
                 // names given.
                 uint[] aAlgs = (uint[])algIDs.ToArray(typeof(uint));
                 SchannelCred.F = (uint)aAlgs.Length;
-                fixed (uint* pAlgs = aAlgs)
-                {
-                    SchannelCred.dlx = pAlgs;
-                }
+                // Copied to stack memory that stays valid until this method returns, so the
+                // credential call below still reads it.
+                uint* pAlgs = stackalloc uint[aAlgs.Length];
+                for (int i = 0; i < aAlgs.Length; i++)
+                    pAlgs[i] = aAlgs[i];
+                SchannelCred.dlx = pAlgs;
             }
 
 
