@@ -64,9 +64,7 @@ namespace QuadeRix
 			SessionHandler.CollectState<ArrayList, object>(fipsHashNames, "sha512", 437, 464);
 			SessionHandler.CollectState<ArrayList, object>(fipsHashNames, "sha-512", 840, 813);
 			SessionHandler.CollectState<ArrayList, object>(keyedHashHolder.Entries, "hmacsha1", 688, 725);
-			// Note this name goes into the hash list, not the keyed-hash list, so
-			// IsKeyedHashSupported("hmacsha256") is false here.
-			SessionHandler.CollectState<ArrayList, object>(fipsHashNames, "hmacsha256", 920, 1021);
+			SessionHandler.CollectState<ArrayList, object>(keyedHashHolder.Entries, "hmacsha256", 920, 1021);
 			SessionHandler.CollectState<ArrayList, object>(base.FipsRandomNames, "rng", 821, 848);
 			noAes = (object)AesProviderType == null;
 			if (!noAes)
@@ -258,12 +256,16 @@ namespace QuadeRix
 		{
 			string key = TransferEventsBase.EncodeValue<string>(name, 'Ͽ', 996);
 			HashAlgorithm algorithm;
-			// Only HMAC-SHA1 can be created in FIPS mode.
+			// Only HMAC-SHA1 and HMAC-SHA256 can be created in FIPS mode.
 			bool notMatched = !TextHelper2.Matches<string, string>(key, "hmacsha1", 357, 338);
 
 			if (!notMatched)
 			{
 				algorithm = new HMACSHA1();
+			}
+			else if (TextHelper2.Matches<string, string>(key, "hmacsha256", 357, 338))
+			{
+				algorithm = new HMACSHA256();
 			}
 			else
 			{
