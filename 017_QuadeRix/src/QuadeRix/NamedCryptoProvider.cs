@@ -199,14 +199,12 @@ namespace QuadeRix
 
 			try
 			{
-				// The custom provider has no separate TLS factory; "tls hash algorithm" only
-				// changes the error message.
-				algorithm = (HashAlgorithm)CreateNamedInstance(providerInstance, "getHashAlgorithm", name, "tls hash algorithm");
+				algorithm = (HashAlgorithm)CreateNamedInstance(providerInstance, "getTLSHashAlgorithm", name, "tls hash algorithm");
 			}
 			catch (CryptographicException)
 			{
-				// On failure the same getHashAlgorithm call is retried through
-				// CreateHashAlgorithm, whose exception then reaches the caller.
+				// On failure getHashAlgorithm is tried through CreateHashAlgorithm, whose
+				// exception then reaches the caller.
 				algorithm = CreateHashAlgorithm(name);
 			}
 			return algorithm as HashAlgorithm;
