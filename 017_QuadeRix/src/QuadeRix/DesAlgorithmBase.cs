@@ -137,8 +137,8 @@ namespace QuadeRix
 			object table = new byte[4][];
 			((byte[][])table)[0] = new byte[8] { 1, 1, 1, 1, 1, 1, 1, 1 };
 			((byte[][])table)[1] = new byte[8] { 254, 254, 254, 254, 254, 254, 254, 254 };
-			(table as byte[][])[2] = new byte[8] { 31, 31, 31, 31, 31, 31, 31, 31 };
-			(table as byte[][])[3] = new byte[8] { 224, 224, 224, 224, 224, 224, 224, 224 };
+			(table as byte[][])[2] = new byte[8] { 31, 31, 31, 31, 14, 14, 14, 14 };
+			(table as byte[][])[3] = new byte[8] { 224, 224, 224, 224, 241, 241, 241, 241 };
 			weakKeys = (byte[][])table;
 			table = new byte[12][];
 			((byte[][])table)[0] = new byte[8] { 1, 254, 1, 254, 1, 254, 1, 254 };
