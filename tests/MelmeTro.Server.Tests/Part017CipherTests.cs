@@ -67,6 +67,16 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(new uint[] { 0x20776f4e, 0x74207369 }, words);
         }
 
+        // The four DES weak keys of FIPS 74, whose halves differ in two of them, are all found.
+        [Fact]
+        public void DesWeakKeysAreAllFound()
+        {
+            foreach (string key in new[] { "0101010101010101", "fefefefefefefefe", "1f1f1f1f0e0e0e0e", "e0e0e0e0f1f1f1f1" })
+            {
+                Assert.True(DesAlgorithmBase.IsWeakKey(Bytes(key)), key);
+            }
+        }
+
         // One block of each cipher DefaultCryptoProvider creates by name: FIPS 81 (DES), RFC 2268
         // (RC2, 64 effective bits), RFC 2144 B.1 (CAST5), Schneier's table (Blowfish), the Twofish
         // paper's zero-key vector, and the zero-key TEA, XTEA and XXTEA vectors.
