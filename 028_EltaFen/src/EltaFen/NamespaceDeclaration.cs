@@ -66,7 +66,7 @@ namespace EltaFen
 						{
 							// Skips the opening quote; reducing length by one also stops the loop
 							// before the closing quote, so "xmlns:a=\"u\"" gives Uri "u".
-							if (namespaceString[i + 1] == '\"')
+							if (i + 1 < length && namespaceString[i + 1] == '\"')
 							{
 								i = i + 1;
 								length = length - 1;
