@@ -77,7 +77,7 @@ namespace QuadeRix
         char ch = DotStuffedReader.CharAt<string>(text, pos, '\u0001', 17);
         if (ch == '=')
         {
-          if (DotStuffedReader.CharAt<string>(text, pos + 1, 'ˁ', 721) == '"')
+          if (pos + 1 < length && DotStuffedReader.CharAt<string>(text, pos + 1, 'ˁ', 721) == '"')
           {
             // Skips the opening quote and shortens the scan by one, so a closing quote in the last
             // position is left out of Uri. Example: xmlns:Ab="u" gives prefix "ab" and uri "u".
