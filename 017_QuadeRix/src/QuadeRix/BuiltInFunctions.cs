@@ -183,7 +183,7 @@ namespace QuadeRix
                 return ExcelError.Value;
 
             if (string.Equals(findText, ""))
-                return withinText[start].ToString();
+                return start + 1;
 
             // The comparison is ordinal, so case and culture matter.
             int index = withinText.IndexOf(findText, start, StringComparison.Ordinal);
