@@ -147,7 +147,7 @@ namespace FormulaEngine
 					sb.Append(", ");
 				}
 
-				sb.Append(this[i].ToString());
+				sb.Append(this[i]);
 			}
 
 			sb.Append(']');
