@@ -789,8 +789,8 @@ namespace MelmeTro.core.j2cs
         {
           sb.Append(", ");
         }
-        // Each element's ToString is called, so every element must be non-null.
-        sb.Append(this[i].ToString());
+        // A null element contributes no text.
+        sb.Append(this[i]);
       }
       sb.Append(']');
       return sb.ToString();
@@ -1135,7 +1135,7 @@ namespace MelmeTro.core.j2cs
         {
           sb.Append(", ");
         }
-        sb.Append(this[i].ToString());
+        sb.Append(this[i]);
       }
       sb.Append(']');
       return sb.ToString();
