@@ -34,8 +34,17 @@ namespace QuadeRix
 					}
 					else
 					{
-						// The int cast truncates toward zero: 7/2 gives 3, -7/2 gives -3.
-						result = (int)(dividend / divisor);
+						// The int cast truncates toward zero: 7/2 gives 3, -7/2 gives -3; a quotient
+						// outside the int range is returned as a truncated double.
+						double quotient = System.Math.Truncate(dividend / divisor);
+						if (quotient >= int.MinValue && quotient <= int.MaxValue)
+						{
+							result = (int)quotient;
+						}
+						else
+						{
+							result = quotient;
+						}
 					}
 				}
 			}
