@@ -57,7 +57,7 @@ namespace QuadeRix
 
 		public static void DropTable(SqlDatabase database, string tableName)
 		{
-			database.PrepareCommand("DROP TABLE IF EXISTS " + tableName + " ;");
+			database.PrepareCommand("DROP TABLE IF EXISTS [" + EscapeName(tableName) + "] ;");
 			database.ExecuteNonQuery();
 		}
 
