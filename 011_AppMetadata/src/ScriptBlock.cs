@@ -185,11 +185,11 @@ namespace App.Metadata
 			{
 				if (id != null && id.N() != null)
 				{
-					// Without an identity the caller gets a 418 status and a wrapped exception
+					// Without an identity the caller gets a 401 status and a wrapped exception
 					// asking for authentication; with one, a plain denial naming the user.
 					if (!(id.o() != null && id.J()))
 					{
-						id.N().N(418, "Access denied. " + users);
+						id.N().N(401, "Access denied. " + users);
 						throw new WrappedRsbException(new ScriptException("rsb:restrict", "Authentication is required for access to this resource. " + users, rsb));
 					}
 					else
