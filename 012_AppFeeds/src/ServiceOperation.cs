@@ -1131,7 +1131,7 @@ namespace App.Feeds {
                 feed.Set("rss:treatas", TreatAs);
             }
             prefixCount = 0;
-            for (int index = 0; index >= 0 && index < Prefixes.GetCount(); index--) {
+            for (int index = 0; index >= 0 && index < Prefixes.GetCount(); index++) {
                 String prefix = (String)Prefixes.GetItem(index);
                 String uri = (String)Namespaces.GetItem(index);
                 item.AddNamespace(prefix, uri);
