@@ -52,7 +52,7 @@ namespace SFTPConnector10U
 		[DllImport("qwave.dll", CharSet = CharSet.Auto)]
 		private static extern bool QOSRemoveSocketFromFlow(System.IntPtr p1, System.IntPtr p2, int flowID, int flags);
 		[DllImport("qwave.dll", CharSet = CharSet.Auto)]
-		private static extern bool QOSSetFlow(System.IntPtr p1, int flowID, int operation, long dataLength, byte[] data, int flags, System.IntPtr overlapped);
+		private static extern bool QOSSetFlow(System.IntPtr p1, int flowID, int operation, int dataLength, byte[] data, int flags, System.IntPtr overlapped);
 		#endregion
 
 		/// <summary>
