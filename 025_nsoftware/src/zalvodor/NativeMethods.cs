@@ -69,7 +69,7 @@ namespace zalvodor {
       extern static private bool QOSSetFlow(IntPtr          QOSHandle,
                                             int              FlowID,
                                             int              OperationId,
-                                            long             Size,
+                                            int              Size,
                                             byte[]           Buffer,
                                             int              IOFlags,
                                             IntPtr           Overlapped);
