@@ -54,6 +54,16 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("#NUM!", ((ErrorValue)values[2]).GetText());
         }
 
+        // FIND of an empty text gives the start position, and SUBSTITUTE of instance 0 is a
+        // wrong argument.
+        [Fact]
+        public void FindOfEmptyTextAndSubstituteOfInstanceZero()
+        {
+            object[] values = Evaluate("FIND(\"\",\"abc\",2)", "SUBSTITUTE(\"abc\",\"b\",\"x\",0)");
+            Assert.Equal(2.0, System.Convert.ToDouble(values[0]));
+            Assert.Equal("#VALUE!", ((ErrorValue)values[1]).GetText());
+        }
+
         // A workbook file is opened as the provider opens it: its zip entries, shared strings and
         // sheet markup are read, and the formula stored in the sheet is evaluated.
         [Fact]
