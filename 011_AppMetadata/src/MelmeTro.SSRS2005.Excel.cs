@@ -115,6 +115,7 @@ namespace MelmeTro.ExcelOps
 			{
 				for (int i = 0; i < columnNames.Length; i++)
 				{
+					flag = false;
 					for (int j = 0; j < mapNames.Length; j++)
 					{
 						if (columnNames[i].ToLower() == context.GetInput(mapNames[j]).ToLower())
