@@ -83,11 +83,10 @@ namespace QuadeRix
 				}
 			}
 
-			if (uat.nsPrefix != null)
+			if (uat.nsPrefix != null && item != null)
 			{
 				NamespaceDeclaration attributeDeclaration = new NamespaceDeclaration(uat.nsPrefix.EvaluateRequired(pg));
-				// The namespace is unregistered before the null check on item below, so it runs
-				// even when no item was found.
+				// The namespace is unregistered only when an item was found.
 				item.RemoveCustomAttribute(attributeDeclaration.Prefix, attributeDeclaration.Uri);
 			}
 
