@@ -626,8 +626,8 @@ namespace App.Metadata
 				}
 			}
 
-			// Namespace removal runs before the null check on target below.
-			if(this.nsTemplate!=null)
+			// Namespace removal runs only when a target was found.
+			if(this.nsTemplate!=null && target!=null)
 			{
 				XmlNamespaceDeclaration declaration=new XmlNamespaceDeclaration(this.nsTemplate.Render(context));
 				if(declaration!=null)
