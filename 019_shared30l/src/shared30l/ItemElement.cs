@@ -76,7 +76,7 @@ namespace shared30l
 					variableName = AttributeNameMatcher.rm(variableName, separatorIndex + 1);
 				}
 			}
-			if (namespaceDeclaration != null)
+			if (namespaceDeclaration != null && targetScope != null)
 			{
 				NamespaceDeclaration declaration = new NamespaceDeclaration(namespaceDeclaration.EvaluateAtRuntime(session));
 				if (declaration != null)
