@@ -78,7 +78,7 @@ namespace EltaFen {
           attrName = ByteConverter.SubstringFrom(attrName, j + 1);
         }
       }
-      if (node.m_nsNode != null) {
+      if (node.m_nsNode != null && rsbItem != null) {
         NamespaceDeclaration ns = new NamespaceDeclaration(node.m_nsNode.EvaluateRuntime(context));
         rsbItem.AddNamespace(ns.Prefix, ns.Uri);
       } 
