@@ -62,10 +62,11 @@ num_of_args > 1;
 _sum_range == null || !ExcelFormatting.IsRange(_sum_range))
                     return ExcelError.Name;
                 // The sum range is rebuilt to span the criteria range's rows, keeping only its own
-                // sheet and columns. So a sum range of another height is cut or stretched to line
-                // up with the criteria, and index i in both arrays means the same row.
+                // sheet and first column, with the criteria range's width. So a sum range of another
+                // size is cut or stretched to line up with the criteria, and index i in both arrays
+                // means the same cell.
                 _sum_range 
-= new CellRange2(_sum_range.GetSheetIndex(), ((CellRange2)_criteria).GetFirstRow(), _sum_range.GetFirstColumn(), ((CellRange2)_criteria).GetLastRow(), _sum_range.GetLastColumn());
+= new CellRange2(_sum_range.GetSheetIndex(), ((CellRange2)_criteria).GetFirstRow(), _sum_range.GetFirstColumn(), ((CellRange2)_criteria).GetLastRow(), _sum_range.GetFirstColumn() + ((CellRange2)_criteria).GetLastColumn() - ((CellRange2)_criteria).GetFirstColumn());
                 // The rebuilt range reads from the same source as the third argument. It is
                 // flattened so its elements pair one for one with _all_values below.
                 _sum_values 
