@@ -741,7 +741,7 @@ namespace App.Metadata
 			//
 			foreach(ColumnAssignment requested in query.aed)
 			{
-				string name=(requested.u.IndexOf(".") != -1 ? requested.u.Substring(requested.u.IndexOf(".")+1) : requested.u);
+				string name=(requested.u.LastIndexOf(".") != -1 ? requested.u.Substring(requested.u.LastIndexOf(".")+1) : requested.u);
 				if(consumedColumns.Contains(name.ToUpper()) == false && name.Equals("*")==false)
 				{
 					throw ErrorFactory.CreateWithDetail(400, "Column \""+requested.u+"\" doesn't exist.");
