@@ -102,7 +102,6 @@ namespace nsoftware.Sys.Internal.Public
 				{
 					if (rgpRecipientCerts[i] != null)
 					{
-						WinSSL.CertFreeCertificateContext(recCerts[i]);
 						zalvodor.NativeSecurityApi.CertFreeCertificateContext(rgpRecipientCerts[i]);
 						// Cleared after freeing so that a later pass cannot free the same context
 						// twice.
