@@ -134,7 +134,6 @@ namespace nsoftware.Sys.Internal.Public
 					// never freed twice from this array.
 					if ((IntPtr)recCerts2[i] != IntPtr.Zero)
 					{
-						WinSSL.CertFreeCertificateContext(recCerts[i]);
 						NativeSecurity.CertFreeCertificateContext(recCerts2[i]);
 						recCerts2[i] = null;
 					}
