@@ -110,7 +110,6 @@ namespace nsoftware.Sys.Internal.Public {
           // Null entries are skipped. Each freed slot is cleared so the same pointer is not freed
           // again within this loop.
           if ((IntPtr)(void*)array[i] != IntPtr.Zero) {
-            WinSSL.CertFreeCertificateContext(recCerts[i]);
             SFTPConnector10U.NativeCrypto.CertFreeCertificateContext(array[i]);
             array[i] = null;
           }
