@@ -43,6 +43,27 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(System.Math.PI / 2, (double)values[1], 12);
         }
 
+        // A sum range wider than the tested range is cut to the tested range's width, so each
+        // tested cell pairs with the cell in the sum range's first column on its row.
+        [Fact]
+        public void SumIfCutsAWiderSumRangeToTheTestedRangesWidth()
+        {
+            ExcelWorkbook workbook = new ExcelWorkbook();
+            Worksheet sheet = workbook.GetSheet(0);
+            sheet.SetCellValueByRef("A1", 2.0);
+            sheet.SetCellValueByRef("A2", 3.5);
+            sheet.SetCellValueByRef("A3", 10.0);
+            sheet.SetCellValueByRef("C1", 1.0);
+            sheet.SetCellValueByRef("C2", 2.0);
+            sheet.SetCellValueByRef("C3", 3.0);
+            sheet.SetCellValueByRef("D1", 100.0);
+            sheet.SetCellValueByRef("D2", 200.0);
+            sheet.SetCellValueByRef("D3", 300.0);
+            sheet.SetCellTextByRef("B1", "SUMIF(A1:A3,\">3\",C1:D3)");
+            workbook.GetCalcEngine().ProcessQueue(true);
+            Assert.Equal(5.0, sheet.GetCellByRef("B1").GetValue());
+        }
+
         // A wrong argument gives the Excel error value, and an error passes up through the
         // functions that use it.
         [Fact]

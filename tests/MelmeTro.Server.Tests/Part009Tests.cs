@@ -31,6 +31,14 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("2.340", Run(new round2(), "2.345", "2", "1"));
         }
 
+        // An underscore in a PATINDEX pattern stands for exactly one character.
+        [Fact]
+        public void PatindexUnderscoreMatchesExactlyOneCharacter()
+        {
+            Assert.Equal("3", Run(new patindex(), "%a_c%", "xxabcxx"));
+            Assert.Equal("0", Run(new patindex(), "%a_c%", "xxabbcxx"));
+        }
+
         [Fact]
         public void SqlStringFunctionsRepeatQuoteAndTrim()
         {
