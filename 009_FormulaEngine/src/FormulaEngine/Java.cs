@@ -213,7 +213,7 @@ namespace FormulaEngine
 							{
 								val = val.ToLower();
 								
-								if (!(val.Equals("low") || val.Equals("belownormal") || val.Equals("normal") || val.Equals("abovenormal") || val.Equals("high") || val.Equals("notremoveable")))
+								if (!(val.Equals("low") || val.Equals("belownormal") || val.Equals("normal") || val.Equals("abovenormal") || val.Equals("high") || val.Equals("notremoveable") || val.Equals("notremovable")))
 								{
 									throw new LocatedScriptException("rsb:cache", "Cache priority must be one of the following: Low, BelowNormal, Normal, AboveNormal, High, NotRemovable.", this.node);
 								}
