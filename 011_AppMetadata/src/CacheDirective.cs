@@ -47,7 +47,7 @@ namespace App.Metadata {
                     this.keyTemplate = new FormatTemplate (value, this.node);
                 } else if (name.Equals ("priority")) {
                     value = value.ToLower ();
-                    bool known = value.Equals ("low") || value.Equals ("belownormal") || value.Equals ("normal") || value.Equals ("abovenormal") || value.Equals ("high") || value.Equals ("notremoveable");
+                    bool known = value.Equals ("low") || value.Equals ("belownormal") || value.Equals ("normal") || value.Equals ("abovenormal") || value.Equals ("high") || value.Equals ("notremoveable") || value.Equals ("notremovable");
                     if (!known) {
                         throw new ScriptException ("rsb:cache", "Cache priority must be one of the following: Low, BelowNormal, Normal, AboveNormal, High, NotRemovable.", this.node);
                     }
