@@ -121,6 +121,7 @@ namespace FormulaEngine
                 catch (System.Exception be)
                 {
                     this.context.CacheManager.LogError("Could not write to cache stream.", be);
+                    this.secondaryStream = null;
                 }
             }
         }
@@ -145,6 +146,7 @@ namespace FormulaEngine
                 catch (System.Exception be)
                 {
                     this.context.CacheManager.LogError("Could not write to cache stream.", be);
+                    this.secondaryStream = null;
                 }
             }
         }
