@@ -69,6 +69,7 @@ namespace App.Metadata {
                         this.cacheStream.Write (data);
                     } catch (System.Exception ex) {
                         this.context.cacheStore.LogError ("Could not write to cache stream.", ex);
+                        this.cacheStream = null;
                     }
                 }
             }
@@ -89,6 +90,7 @@ namespace App.Metadata {
                         this.cacheStream.Write (value);
                     } catch (System.Exception ex) {
                         this.context.cacheStore.LogError ("Could not write to cache stream.", ex);
+                        this.cacheStream = null;
                     }
                 }
             }
