@@ -89,6 +89,7 @@ namespace shared30l
                         // The exception is logged and the output write above has already happened,
                         // so the response stays complete even if the cached copy does not.
                         session.userContext.m("Could not write to cache stream.", a);
+                        cache = null;
                     }
                 }
             }
@@ -117,6 +118,7 @@ namespace shared30l
                     catch (Exception a)
                     {
                         session.userContext.m("Could not write to cache stream.", a);
+                        cache = null;
                     }
                 }
             }
