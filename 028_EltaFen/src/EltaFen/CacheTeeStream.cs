@@ -95,6 +95,7 @@ namespace EltaFen
 					catch (Exception ex)
 					{
 						this.context.Session.p("Could not write to cache stream.", ex);
+						this.cache = null;
 					}
 					return;
 				}
@@ -122,6 +123,7 @@ namespace EltaFen
 					catch (Exception ex)
 					{
 						this.context.Session.p("Could not write to cache stream.", ex);
+						this.cache = null;
 					}
 					return;
 				}
