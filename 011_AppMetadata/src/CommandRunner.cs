@@ -314,9 +314,9 @@ namespace App.Metadata
 				
 				ItemList<RSBItem> tableItems = connection.GetTableItems(tableName);
 
-				// Matches names like "@3" or "3" and captures the digits; digit 0 is not matched,
-				// so "@10" captures only "1".
-				string pattern = "^@*([1-9]+)";
+				// Matches names like "@3" or "3" and captures the digits, so "@10" captures "10";
+				// a leading 0 is not matched.
+				string pattern = "^@*([1-9][0-9]*)";
 				
 				Regex regex = new Regex(pattern);
 
