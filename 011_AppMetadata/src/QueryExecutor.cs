@@ -564,9 +564,10 @@ namespace App.Metadata {
 			ResultItem previous = Context.PrimaryCache;
 			Context.PrimaryCache = new ResultItem(inner, parameters, Context);
 			ResultSource result;
+			ResultSource rows = null;
 			try {
 				int mode = 0;
-				ResultSource rows = Backend.Execute(mode, parameters, affected);
+				rows = Backend.Execute(mode, parameters, affected);
 				// If the target table does not exist, nothing is changed and affected stays at 0.
 				bool exists = cache.TableExists(table);
 				bool flag = !exists;
@@ -597,8 +598,7 @@ namespace App.Metadata {
 					cache.EndChangeSet(true);
 					flag = notify;
 					if(flag) {
-						// The end notification reports false even after a successful run.
-						Context.WriteCacheEnd(table, false);
+						Context.WriteCacheEnd(table, true);
 					}
 					affected[0] = count;
 					result = new ListResultSource();
@@ -613,6 +613,9 @@ namespace App.Metadata {
 			} finally {
 				// The caller's primary cache is restored whether or not this method fails.
 				Context.PrimaryCache = previous;
+				if(rows != null) {
+					rows.Reset();
+				}
 			}
 			return result;
 		}
