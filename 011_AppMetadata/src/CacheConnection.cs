@@ -1323,10 +1323,10 @@ namespace App.Metadata
       for (int i = 0; i < row.ToTable().Rows.Count; i++)
       {
         DataRow dataRow = row.ToTable().Rows[i];
-        input.SetAttr("colName", dataRow["ColumnName"].ToString());
-        input.SetAttr("colType", DataTypeHelper.GetTypeName((Type)dataRow["SystemDataType"]));
+        input.SetAttr("colName", dataRow["ColumnName"].ToString(), i);
+        input.SetAttr("colType", DataTypeHelper.GetTypeName((Type)dataRow["SystemDataType"]), i);
         object value = row.GetValue(i);
-        input.SetAttr("colValue", value == null ? "" : value.ToString());
+        input.SetAttr("colValue", value == null ? "" : value.ToString(), i);
       }
       RequestWriter.SetInput(input);
       RequestWriter.ExecuteCommand(script);
