@@ -28,13 +28,15 @@ namespace App.Metadata
 			{
 				tempDb = ":memory:";
 			}
+			string fromClause = null;
 			if (query == null || query.Length <= 0)
 			{
 				string criteria = context.GetInput("criteria");
 				string orderBy = context.GetInput("orderby");
 				if (!Utility.IsNullOrEmpty(criteria) || !Utility.IsNullOrEmpty(orderBy))
 				{
-					query = "SELECT * FROM [" + sheetName + "]";
+					fromClause = "SELECT * FROM [" + sheetName + "]";
+					query = fromClause;
 					if (!Utility.IsNullOrEmpty(criteria))
 					{
 						query = query + " WHERE " + criteria;
@@ -59,13 +61,20 @@ namespace App.Metadata
 			}
 			else
 			{
-				ExcelSheetOps.SheetCache.ue(connectionId, new ItemMap<string, SheetReader>());
+				if (!ExcelSheetOps.SheetCache.ContainsKey(connectionId))
+				{
+					ExcelSheetOps.SheetCache.ue(connectionId, new ItemMap<string, SheetReader>());
+				}
 				reader = ExcelSheetOps.LoadSheetReader(context, ContextMode.Read);
 				ExcelSheetOps.SheetCache.uk(connectionId).ue(text, reader);
 			}
 			if (reader == null)
 			{
 				return;
+			}
+			if (fromClause != null)
+			{
+				query = "SELECT * FROM [" + reader.GetContext().NY() + "]" + query.Substring(fromClause.Length);
 			}
 			if (query != null && query.Length > 0)
 			{
