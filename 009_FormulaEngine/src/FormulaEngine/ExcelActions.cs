@@ -31,11 +31,13 @@ namespace FormulaEngine
             if (tempDb == null || tempDb.Length == 0) {
                 tempDb = ":memory:";
             }
+            string fromClause = null;
             if (query == null || query.Length == 0) {
                 string criteria = context.GetInput("criteria");
                 string orderBy = context.GetInput("orderby");
                 if (!(GeneralHelper.IsNullOrEmpty(criteria) && GeneralHelper.IsNullOrEmpty(orderBy))) {
-                    query = "SELECT * FROM " + QuoteName(sheetName);
+                    fromClause = "SELECT * FROM " + QuoteName(sheetName);
+                    query = fromClause;
                     if (!GeneralHelper.IsNullOrEmpty(criteria)) {
                         query = query + " WHERE " + criteria;
                     }
@@ -56,10 +58,13 @@ namespace FormulaEngine
             } else if (connectionId == null) {
                 table = OpenTable(context, RecordMode.Read);
             } else {
-                WorkbookCache.Exchange(connectionId, new GenericTable<string, SheetTable>());
+                if (!WorkbookCache.ContainsKey(connectionId))
+                    WorkbookCache.Exchange(connectionId, new GenericTable<string, SheetTable>());
                 table = OpenTable(context, RecordMode.Read);
                 WorkbookCache.Lookup(connectionId).Exchange(sheetKey, table);
             }
+            if (table != null && fromClause != null)
+                query = "SELECT * FROM " + QuoteName(table.GetOwner().GetSheetName()) + query.Substring(fromClause.Length);
             if (table == null) {
             } else if (query != null && query.Length > 0) {
                 SqliteDatabase database = null;
