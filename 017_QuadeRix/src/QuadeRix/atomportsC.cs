@@ -718,7 +718,7 @@ else
 }
 catch (Exception r)
 {
-Context.request.Write("Could not write to cache stream.",r as Exception);
+Context.request.Write("Could not write to cache stream.",r as Exception);I=null;
 }
 
 }
@@ -748,7 +748,7 @@ else
 }
 catch (Exception r)
 {
-Context.request.Write("Could not write to cache stream.",r as Exception);
+Context.request.Write("Could not write to cache stream.",r as Exception);I=null;
 }
 
 }
