@@ -346,7 +346,7 @@ namespace QuadeRix
                 }
             }
 
-            if (!(contentWritten || useSubtitle || !hasCustomElements || !summaryEnabled))
+            if (!(contentWritten || useSubtitle || outputAsItem || !hasCustomElements || !summaryEnabled))
             {
                 state.Label = PathAndCryptoSupport.JoinPaths<string, string>(state.Label, "</table>", 29, 58);
                 WriteElement("description", state.Label, true, null, null);
@@ -375,7 +375,7 @@ namespace QuadeRix
                 if (!(contentWritten || emitDataServices))
                 {
                     output.Append("<content type='xhtml'>");
-                    output.Append("<div xmlns=\"http://www.w3.org/1999/xhtml\">" + state.Label + "</div>");
+                    output.Append("<div xmlns=\"http://www.w3.org/1999/xhtml\">" + state.Label + (hasCustomElements ? "</table>" : "") + "</div>");
                     output.Append("</content>");
                 }
             }
