@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace MelmeTro.Server.Tests
@@ -27,6 +28,26 @@ namespace MelmeTro.Server.Tests
                 Assert.Equal("3", read[0]["qty"]);
                 Assert.Equal("ink", read[1]["item"]);
                 Assert.Equal("pen!", read[1]["qty"]);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        // A sheet given with a range ("Stock#A1:B3") and criteria is queried from the table the
+        // sheet is loaded into, which bears the sheet's own name.
+        [Fact]
+        public void CriteriaOnASheetWithARangeQueryTheLoadedSheet()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+            try
+            {
+                Engine.Call("excelCreate", "file", file, "sheet", "Stock", "columnnames", "item,qty");
+                Engine.Call("excelAppend", "file", file, "sheet", "Stock", "headerlocation", "TOP", "cell", "item", "value", "pen", "cell", "qty", "value", "3");
+                Engine.Call("excelAppend", "file", file, "sheet", "Stock", "headerlocation", "TOP", "cell", "item", "value", "ink", "cell", "qty", "value", "5");
+                var read = Engine.Call("excelQuery", "file", file, "sheet", "Stock#A1:B3", "headerlocation", "TOP", "query", "", "criteria", "item = 'ink'");
+                Assert.Equal("5", read.Single()["qty"]);
             }
             finally
             {
