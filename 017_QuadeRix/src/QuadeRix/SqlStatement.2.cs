@@ -32,6 +32,7 @@ namespace QuadeRix {
 			Invalid = 20
 		};
 
+		[ThreadStatic]
 		private static bool skipQualify = false;
 		private StatementKind kind;
 		public SelectQuery2 Source;
