@@ -67,7 +67,10 @@ namespace SqliteOpsx
             }
             else
             {
-                ParseValues(parser);
+                if (!isDefault)
+                {
+                    ParseValues(parser);
+                }
                 // Column names are read only after the value list has bound one value to each
                 // column.
                 ReadColumnNames(parser);
