@@ -287,7 +287,10 @@ namespace QuadeRix
 			}
 			else
 			{
-				ParseValues(o);
+				if (!distinct)
+				{
+					ParseValues(o);
+				}
 				RecordColumnNames(o);
 			}
 		}
