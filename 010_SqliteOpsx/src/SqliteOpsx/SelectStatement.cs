@@ -82,6 +82,10 @@ namespace SqliteOpsx
 			{
 				sqlBuilder.v("_LAST_ ");
 			}
+			if (this.Distinct)
+			{
+				sqlBuilder.v("DISTINCT ");
+			}
 			// FirstColumnIndex holds the row count from TOP or LIMIT; it is negative when neither
 			// was given.
 			bool nc = this.FirstColumnIndex >= 0;
@@ -336,9 +340,9 @@ namespace SqliteOpsx
 			{
 				this.ParseTableSource(v, a, G);
 				Token listColumn = v.PeekToken();
-				// Loops until ")"; running out of tokens first is reported as a missing closing
-				// parenthesis.
-				if (listColumn.IsEmpty())
+				// Anything but ")" after the sources, the end of input too, is reported as a missing
+				// closing parenthesis.
+				if (listColumn.IsEmpty() || !DriverDescriptor.EqualsWithMask(listColumn, ")", 773, 771))
 				{
 					throw v.CreateSyntaxError(ErrorFactory.a("Missing closing parenthesis.", new object[0]));
 				}
