@@ -391,8 +391,8 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Depth goes up on entry and down only when the closing parenthesis is found. Reaching the
-		/// end of input first throws instead.
+		/// Depth goes up on entry and down only when the closing parenthesis is found. Anything else
+		/// after the sources, the end of input too, throws instead.
 		/// </summary>
 		private void ParseNestedSources(SqlParser parser, GenericStack<Token> tables, GenericStack<string> aliases, bool[] natural)
 		{
@@ -401,7 +401,7 @@ namespace QuadeRix
 			{
 				ParseTableSource(parser, tables, aliases, natural);
 				Token token = parser.Peek();
-				if (token.IsEmpty())
+				if (token.IsEmpty() || !ConnectionFacade5.ValuesEqual<object, object>(token, ")", 674, 763))
 				{
 					throw parser.CreateError(ExceptionFactory.Format("Missing closing parenthesis.", new object[0]));
 				}
