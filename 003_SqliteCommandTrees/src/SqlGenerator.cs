@@ -118,6 +118,7 @@ namespace SqliteCommandTrees
                 {
                     //  COUNT(*)
                     var fromIndex = commandText.IndexOf("FROM");
+                    var fullText = commandText;
                     commandText = commandText.Substring(0, fromIndex);
 
                     var groupBy = commandText.IndexOf("[GroupBy1]");
@@ -132,6 +133,7 @@ namespace SqliteCommandTrees
                         var fileSetStmt = new RawSql(stmt.ToString());
                         return new SqlBlock[] { SqlBlock.Create(fileSetStmt) };
                     }
+                    commandText = fullText;
                 }
 
                 SelectStatement childStmt = new SelectStatement();
