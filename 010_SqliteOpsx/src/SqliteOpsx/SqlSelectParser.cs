@@ -677,10 +677,11 @@ namespace SqliteOpsx
                     }
 
 
-                    // The loop ends on ')' or at end of input, so an unclosed list is not reported
-                    // here; a missing ')' leaves the collected value as it is.
+                    // The loop ends on the ')' that closes the list or at end of input, so an unclosed
+                    // list is not reported here; a missing ')' leaves the collected value as it is.
+                    int nesting = 0;
                     for (;
-                        !oValue.IsEmpty() && !DriverDescriptor.EqualsWithMask(oValue, ")", 375, 369);
+                        !oValue.IsEmpty() && !(DriverDescriptor.EqualsWithMask(oValue, ")", 375, 369) && nesting == 0);
                         oValue = parser.NextToken())
                     {
                         if (oList != null)
@@ -711,6 +712,14 @@ namespace SqliteOpsx
                             {
                                 oSubClause.v(oValue.Text);
                             }
+                        }
+                        if (!oValue.IsQuoted && DriverDescriptor.EqualsWithMask(oValue, "(", 375, 369))
+                        {
+                            nesting++;
+                        }
+                        else if (!oValue.IsQuoted && DriverDescriptor.EqualsWithMask(oValue, ")", 375, 369))
+                        {
+                            nesting--;
                         }
                     }
 
