@@ -1097,7 +1097,8 @@ namespace QuadeRix
                         values = new TokenList();
                     }
 
-                    while (!right.IsEmpty() && !ConnectionFacade5.ValuesEqual<object, object>(right, ")", 728, 641))
+                    int nesting = 0;
+                    while (!right.IsEmpty() && !(ConnectionFacade5.ValuesEqual<object, object>(right, ")", 728, 641) && nesting == 0))
                     {
                         if (values != null)
                         {
@@ -1125,6 +1126,14 @@ namespace QuadeRix
                             {
                                 subquery.Append(right.Text);
                             }
+                        }
+                        if (!right.Quoted && ConnectionFacade5.ValuesEqual<object, object>(right, "(", 728, 641))
+                        {
+                            nesting++;
+                        }
+                        else if (!right.Quoted && ConnectionFacade5.ValuesEqual<object, object>(right, ")", 728, 641))
+                        {
+                            nesting--;
                         }
 
                         right = parser.v();
