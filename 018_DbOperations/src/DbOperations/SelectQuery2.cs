@@ -566,7 +566,8 @@ namespace DbOperations {
                 } else {
                     items = new ExpressionList();
                 }
-                while (!value.IsWord() && !DateFormat.q<object, object>(value, ")", 673, 707)) {
+                int nesting = 0;
+                while (!value.IsWord() && !(DateFormat.q<object, object>(value, ")", 673, 707) && nesting == 0)) {
                     if (items != null) {
                         // Each placeholder gets the next numbered parameter, so the second one in
                         // a statement becomes @2. ParameterIndex is shared across the whole
@@ -586,6 +587,11 @@ namespace DbOperations {
                         } else {
                             subQuery.Append(value.Text);
                         }
+                    }
+                    if (!value.IsQuoted && DateFormat.q<object, object>(value, "(", 673, 707)) {
+                        nesting++;
+                    } else if (!value.IsQuoted && DateFormat.q<object, object>(value, ")", 673, 707)) {
+                        nesting--;
                     }
                     value = parser.NextToken();
                 }
