@@ -4,7 +4,7 @@ namespace QuadeRix
 
     public class SqlParser
     {
-        private static string[] operators = { "+", "-", "*", "/", ">", "<", "==", ">=", "<=", "!=" };
+        private static string[] operators = { "==", ">=", "<=", "!=", "+", "-", "*", "/", ">", "<" };
         private string text;
         private int position;
         private Token currentToken;
