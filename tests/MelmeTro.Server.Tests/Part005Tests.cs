@@ -114,6 +114,19 @@ namespace MelmeTro.Server.Tests
         }
 
         [Fact]
+        public void DefaultValuesInsertParses()
+        {
+            Assert.Equal("INSERT INTO [t] DEFAULT VALUES", Parse("INSERT INTO t DEFAULT VALUES"));
+        }
+
+        [Fact]
+        public void InSubqueryKeepsItsInnerParentheses()
+        {
+            Assert.Equal("SELECT * FROM [t] WHERE (([a] IN '(SELECT MAX ( b ) FROM u)') AND ([c] = 1))",
+                Parse("SELECT * FROM t WHERE a IN (SELECT MAX(b) FROM u) AND c = 1"));
+        }
+
+        [Fact]
         public void CacheAndResetStatementsParse()
         {
             Assert.Equal("CACHE [t] WITH TRUNCATE SELECT * FROM [t]", Parse("CACHE WITH TRUNCATE SELECT * FROM [t]"));
