@@ -64,6 +64,15 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(5.0, sheet.GetCellByRef("B1").GetValue());
         }
 
+        // DATE rolls a month or day outside its range over into the next or previous month.
+        [Fact]
+        public void DateRollsAMonthOrDayOutsideItsRangeOver()
+        {
+            object[] values = Evaluate("DATE(2024,13,1)", "DATE(2024,3,0)");
+            Assert.Equal(new System.DateTime(2025, 1, 1), values[0]);
+            Assert.Equal(new System.DateTime(2024, 2, 29), values[1]);
+        }
+
         // A wrong argument gives the Excel error value, and an error passes up through the
         // functions that use it.
         [Fact]
