@@ -40,8 +40,9 @@ namespace QuadeRix
             {
                 (year as double[])[0] = (year as double[])[0] + 1900;
             }
-            // Fractional parts are truncated by the int casts, so 3.9 is taken as 3.
-            return new DateTime((int)(year as double[])[0], (int)(month as double[])[0], (int)(day as double[])[0]);
+            // Fractional parts are truncated by the int casts, so 3.9 is taken as 3. Month and day
+            // are applied as offsets from the first of January, so month 13 or day 0 roll over.
+            return new DateTime((int)(year as double[])[0], 1, 1).AddMonths((int)(month as double[])[0] - 1).AddDays((int)(day as double[])[0] - 1);
         }
 
         public override int GetMinArgs(){return 3;}
