@@ -773,6 +773,10 @@ namespace QuadeRix
 				{
 					return null;
 				}
+				if (sheet.StartsWith("'") && sheet.EndsWith("'"))
+				{
+					sheet = EncodingHelper.Substring(sheet, 1, sheet.Length - 1);
+				}
 				sheetIndex = this.frame.Tertiary.CellTypes.S(sheet);
 				if (sheetIndex == -1)
 				{
