@@ -484,20 +484,18 @@ namespace QuadeRix
 			int reg2 = ZipArchive2.ReadUInt16(from, 4);
 			int reg3 = ZipArchive2.ReadUInt16(from, 6);
 
-			// The first two flag tests share bits, so the ModeOne branch catches almost every
-			// nonzero reg1, and the later branches rarely run.
 			if (sig == Reduced2)
 			{
 				encryptionKind = EncryptionOne;
-				if ((reg1 & 26126) != 0)
+				if (reg1 == 26126)
 				{
 					settings.Port = ModeOne;
 				}
-				else if ((reg1 & 26127) != 0)
+				else if (reg1 == 26127)
 				{
 					settings.Port = ModeTwo;
 				}
-				else if ((reg1 & 26128) != 0)
+				else if (reg1 == 26128)
 				{
 					settings.Port = EncryptionThree;
 				}
