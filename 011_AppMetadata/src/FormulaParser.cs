@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using MelmeTro.ExcelOps.calc;
 
 namespace App.Metadata
@@ -226,7 +227,7 @@ namespace App.Metadata
 						}
 						if (StringUtil.uS(token))
 						{
-							number = double.Parse(token);
+							number = double.Parse(token, CultureInfo.InvariantCulture);
 							operators.uk(number);
 						}
 						else if (StringUtil.uM(token))
@@ -326,7 +327,7 @@ namespace App.Metadata
 					{
 						return StringUtil.q(strict, CalcEngine.OperationCode106, "Unexpected operand encountered. Offset: " + reader.GetPosition(), formula, logger);
 					}
-					numberValue = double.Parse(token);
+					numberValue = double.Parse(token, CultureInfo.InvariantCulture);
 					operands.uk(new NumberLiteral(numberValue));
 					state = 4;
 				}
@@ -778,6 +779,10 @@ namespace App.Metadata
 				if (sheetName.Length <= 0)
 				{
 					return null;
+				}
+				if (sheetName.StartsWith("'") && sheetName.EndsWith("'"))
+				{
+					sheetName = StringHelper.L(sheetName, 1, sheetName.Length - 1);
 				}
 				sheet = book.FindSheet(sheetName);
 				if (sheet == null)
