@@ -101,10 +101,9 @@ namespace App.Metadata
 				year[0] = year[0] + 1900;
 			}
 
-			// The casts truncate fractional parts. A month outside 1 to 12, or a day beyond the
-			// month's length, makes the DateTime constructor throw ArgumentOutOfRangeException
-			// instead of returning an error value.
-			return new DateTime( (int)year[0], (int)month[0], (int)day[0] );
+			// The casts truncate fractional parts. Month and day are applied as offsets from the
+			// first of January, so a month outside 1 to 12 or a day beyond the month rolls over.
+			return new DateTime( (int)year[0], 1, 1 ).AddMonths( (int)month[0] - 1 ).AddDays( (int)day[0] - 1 );
 		}
 		public override int GetMinArgs()
 		{
