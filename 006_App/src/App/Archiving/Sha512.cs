@@ -505,9 +505,9 @@ namespace App.Archiving
         }
         public override void GenerateIV()
         {
-            // The IV length comes from the feedback size, 128 bits, so it is 16 bytes, matching
-            // the block.
-            ju(RandomBytes.jA(FeedbackSizeValue / 8));
+            // The IV length comes from the 128-bit block size, whatever the feedback size, so it
+            // is 16 bytes.
+            ju(RandomBytes.jA(BlockSizeValue / 8));
         }
         public override void SetKey(byte[] key)
         {
