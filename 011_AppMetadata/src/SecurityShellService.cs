@@ -725,9 +725,9 @@ namespace App.Metadata {
             this.SetKey(CryptoRandom.Nk(KeySizeValue / 8));
         }
         public override void GenerateIV() {
-            // The IV length comes from the feedback size, which is 128 / 8 = 16 bytes and matches
-            // the block size.
-            this.SetIV(CryptoRandom.Nk(FeedbackSizeValue / 8));
+            // The IV length comes from the block size, whatever the feedback size, which is
+            // 128 / 8 = 16 bytes.
+            this.SetIV(CryptoRandom.Nk(BlockSizeValue / 8));
         }
         public override System.Security.Cryptography.ICryptoTransform CreateDecryptor(byte[] key, byte[] iv) {
             System.Security.Cryptography.ICryptoTransform result = new AesDecryptor(key, iv, ModeValue, PaddingValue);
