@@ -156,7 +156,7 @@ namespace SyleNia
 		}
 		public override void GenerateIV()
 		{
-			WriteIV(BitMath.GetBytes(FeedbackSizeValue / 8));
+			WriteIV(BitMath.GetBytes(BlockSizeValue / 8));
 		}
 		public override ICryptoTransform CreateDecryptor(byte[] n, byte[] e)
 		{
