@@ -82,7 +82,7 @@ namespace shared30l
                         
                         if (c == '=')
                         {
-                            if (Asn1Object.GetCharAt(text, index + 1, 756, 760) == '"')
+                            if (index + 1 < length && Asn1Object.GetCharAt(text, index + 1, 756, 760) == '"')
                             {
                                 ++index;
                                 --length;
