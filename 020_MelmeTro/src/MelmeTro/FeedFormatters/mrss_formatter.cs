@@ -475,7 +475,7 @@ namespace MelmeTro.FeedFormatters
                         // loop stops before the closing quote. Example: xmlns:a="urn:x" gives
                         // prefix "a" and xnamespace "urn:x". A single quote is not stepped over
                         // and stays in xnamespace.
-                        if (xmlnsDecl[i + 1] == '\"')
+                        if (i + 1 < len && xmlnsDecl[i + 1] == '\"')
                         {
                             i++;
                             len--;
