@@ -79,9 +79,7 @@ namespace App.Metadata
                     matches = ch == '=';
 					if (matches == true)
 					{
-                        // When '=' is the last character, index + 1 reads past the end and throws
-                        // IndexOutOfRangeException.
-                        matches = declaration[index + 1] == '\"';
+                        matches = index + 1 < length && declaration[index + 1] == '\"';
                         if (matches == true)
                         {
                             // Skips the opening quote. Shortening length by one drops the closing
