@@ -3,8 +3,7 @@ using FormulaEngine;
 namespace MelmeTro.ExcelOps
 {
     /// <summary>
-    /// Uses the cached workbook to name the range; without the cache it falls back to the row
-    /// insert path.
+    /// Names a range of cells in the workbook.
     /// </summary>
     public class AddNamedRange: RSBOperation
     {
@@ -20,14 +19,13 @@ namespace MelmeTro.ExcelOps
 
         public void Exec(RSBContext rsbContext)
         {
-            // The cache path and the fallback take different actions for the same inputs.
             if (ExcelHelper.UseWorkbookCache(rsbContext))
             {
                 ExcelActions.NameRange(rsbContext);
             }
             else
             {
-                WorkbookOperations.InsertRows(rsbContext);
+                ExcelActions.NameRange(rsbContext);
             }
         }
     }
