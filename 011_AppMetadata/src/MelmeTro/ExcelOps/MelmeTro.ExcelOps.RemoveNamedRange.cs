@@ -19,12 +19,10 @@ namespace MelmeTro.ExcelOps {
       /// Removes the named range.
       /// </summary>
       public void Exec(RSBContext rsbContext) {
-        // Only the new model removes the named range; the other branch calls the row insert
-        // routine.
         if (ConnectionStringBuilder.UseNewModel(rsbContext)) {
           ExcelSheetOps.RemoveNamedRange(rsbContext);
         } else {
-          ExcelWorksheet.InsertRows(rsbContext);
+          ExcelSheetOps.RemoveNamedRange(rsbContext);
         }
       } 
 }
