@@ -241,7 +241,7 @@ namespace DbOperations {
 			while(true) {
 				ParseTableSource(parser,tables ,aliases,natural);
 				Token token=parser.PeekToken();
-				if(token.IsWord()){
+				if(token.IsWord() || !token.Equals(")")){
 					throw parser.CreateError(Messages.c("Missing closing parenthesis.",new object[0]));
 				}
 				if(token.Equals(")")) {
