@@ -19,7 +19,7 @@ internal sealed class HeaderNameUniquifier
                 int suffix = 0;
                 while (seen.ContainsKey(candidate))
                 {
-                    candidate = name + (++suffix);
+                    candidate = (name + (++suffix)).ToLower();
                 }
                 if (suffix > 0)
                     name = name + suffix;
