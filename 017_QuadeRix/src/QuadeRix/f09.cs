@@ -1103,7 +1103,7 @@ namespace QuadeRix {
         if (comparison == 0) {
           // Among equal keys the last one wins, so the scan continues right from the first hit
           // found.
-          return FindLastMatch(keys, key, middle, range.GetHigh());
+          return FindLastMatch(keys, key, middle, range.GetHigh() + 1);
         }
 
         range.Narrow(middle, comparison == -1);
@@ -1148,9 +1148,9 @@ namespace QuadeRix {
       int high = range.GetHigh();
       while (true) {
         index++;
-        // Reaching high without a comparable cell means nothing to the right can match, so the
+        // Passing high without a comparable cell means nothing to the right can match, so the
         // search continues only on the left of start.
-        if (index == high) {
+        if (index > high) {
           range.Narrow(start, true);
           return -1;
         }
