@@ -613,6 +613,9 @@ namespace QuadeRix {
 		/// followed by the inner digest, and its result is the MAC.
 		/// </summary>
 		protected override byte[] HashFinal() {
+			if (hashing == false) {
+				HashCore(new byte[0], 0, 0);
+			}
 			MelmeTro.OpenpgpportOps.AutomationService.TransformData<HashAlgorithm>(state.InnerAlgorithm, buffer, 0, bufferLength, 25, 90);
 			bufferLength = 0;
 			Array ra = CryptoHelper.GetHashValue(state.InnerAlgorithm);
