@@ -202,6 +202,10 @@ namespace SmtpOpsu
 		/// </summary>
 		protected override byte[] HashFinal()
 		{
+			if (!state.IsHashed)
+			{
+				HashCore(new byte[0], 0, 0);
+			}
 			// Finalize the original hash.
 			BlockEncryptor2.TransformFinal<System.Security.Cryptography.HashAlgorithm>(innerHash, pending, 0, state.Position, 923, 994);
 			state.Position = 0;
