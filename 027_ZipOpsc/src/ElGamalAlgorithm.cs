@@ -477,6 +477,9 @@ m_bHashing = false;
 
         protected override byte[] HashFinal()
         {
+            if (!m_bHashing) {
+                HashCore(new byte[0], 0, 0);
+            }
             // The partial block left over is completed into the inner digest.
             ZipOutputStream.H<System.Security.Cryptography.HashAlgorithm>(m_hash1,m_HashData,0,m_state.Size,913,906);
             m_state.Size = 0;
