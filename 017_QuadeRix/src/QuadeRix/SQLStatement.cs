@@ -579,9 +579,7 @@ namespace QuadeRix
 
 		protected internal override SelectQuery2 CreateEmpty()
 		{
-			// This returns a MetaQuery, not a LoadMemoryQuery, so a copy made through CreateEmpty
-			// has a different type.
-			var v = new MetaQuery();
+			var v = new LoadMemoryQuery(Key);
 			return v;
 		}
 	}
@@ -656,7 +654,7 @@ namespace QuadeRix
 
 		protected internal override SelectQuery2 CreateEmpty()
 		{
-			var v = new MetaQuery();
+			var v = new MetaQuery(Key);
 			return v;
 		}
 
