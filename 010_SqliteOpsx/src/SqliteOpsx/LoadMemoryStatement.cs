@@ -28,8 +28,7 @@ namespace SqliteOpsx
 
 		protected internal override SqlSelectParser Clone()
 		{
-			// The clone is a MetaStatement with no name, not a LoadMemoryStatement.
-			SqlSelectParser clone = new MetaStatement();
+			SqlSelectParser clone = new LoadMemoryStatement { Name = this.Name };
 			return clone;
 		}
 	}
