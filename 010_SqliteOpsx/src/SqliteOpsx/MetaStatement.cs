@@ -27,8 +27,7 @@ namespace SqliteOpsx
 
 		protected internal override SqlSelectParser Clone()
 		{
-			// The clone has no Name, so rendering it quotes a null name.
-			SqlSelectParser clone = new MetaStatement();
+			SqlSelectParser clone = new MetaStatement { Name = this.Name };
 			return clone;
 		}
 
