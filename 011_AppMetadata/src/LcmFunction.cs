@@ -63,7 +63,7 @@ namespace App.Metadata
         public override string GetName() => "LCM";
 
         /// <summary>
-        /// Returns first*second/gcd; for example 4 and 6 give 24/2 = 12.
+        /// Returns first/gcd*second; for example 4 and 6 give 4/2*6 = 12.
         /// </summary>
         private int LeastCommonMultiple(int first, int second)
         {
@@ -72,7 +72,7 @@ namespace App.Metadata
             {
                 return 0;
             }
-            return (first * second) / NumericHelper.GreatestCommonDivisor(first, second);
+            return first / NumericHelper.GreatestCommonDivisor(first, second) * second;
         }
     }
 }
