@@ -48,7 +48,7 @@ public class FunctionRegistry	{
 			else if (name.Equals("COUNT"))
 				userFunctions.ue("COUNT", new AttributeFunction("COUNT", "int", 1, 0));
 			else if (name.Equals("TOTAL"))
-				userFunctions.ue("TOTAL", new AttributeFunction("TOTAL", "int", 1, 1));
+				userFunctions.ue("TOTAL", new AttributeFunction("TOTAL", "double", 1, 1));
 		}
 	}
 	
