@@ -124,7 +124,7 @@ namespace App.Metadata
 
         /// <summary>
         /// Overwrites only when options contain the file marker. A directory target receives a file
-        /// with the source's name. Unlike the other methods, these paths are not resolved.
+        /// with the source's name. Like the other methods, these paths are resolved first.
         /// </summary>
         public void CopyFile(string source, string target, string options)
         {
@@ -135,6 +135,9 @@ namespace App.Metadata
             {
                 overwrite = false;
             }
+
+            source = ResolvePath(source);
+            target = ResolvePath(target);
 
             flag = System.IO.Directory.Exists(target);
             if (flag == true)
