@@ -73,6 +73,34 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(new System.DateTime(2024, 2, 29), values[1]);
         }
 
+        // A sorted lookup returns the last of equal keys and still reaches a key that sits after
+        // a text cell at the end of the range.
+        [Fact]
+        public void SortedLookupFindsTheLastKeyOfTheRange()
+        {
+            ExcelWorkbook workbook = new ExcelWorkbook();
+            Worksheet sheet = workbook.GetSheet(0);
+            object[] keys = { 1.0, 5.0, 5.0, 1.0, "x", 7.0 };
+            string[] names = { "a", "b", "c", "d", "e", "f" };
+            for (int i = 0; i < keys.Length; i++)
+            {
+                sheet.SetCellValueByRef("A" + (i + 1), keys[i]);
+                sheet.SetCellValueByRef("B" + (i + 1), names[i]);
+            }
+            sheet.SetCellTextByRef("C1", "VLOOKUP(5,A1:B3,2,TRUE)");
+            sheet.SetCellTextByRef("C2", "VLOOKUP(7,A4:B6,2,TRUE)");
+            workbook.GetCalcEngine().ProcessQueue(true);
+            Assert.Equal("c", sheet.GetCellByRef("C1").GetValue());
+            Assert.Equal("f", sheet.GetCellByRef("C2").GetValue());
+        }
+
+        [Fact]
+        public void StdevIsAKnownFunction()
+        {
+            object[] values = Evaluate("STDEV(A1:A3)");
+            Assert.Equal(4.25, System.Math.Round((double)values[0], 2));
+        }
+
         // A wrong argument gives the Excel error value, and an error passes up through the
         // functions that use it.
         [Fact]
