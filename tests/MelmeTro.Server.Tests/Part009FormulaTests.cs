@@ -34,13 +34,20 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(13.5, values[4]);
         }
 
-        // ATAN2 takes x first, then y.
+        // Functions at the edges of their arguments: ATAN2 takes x, then y; DATE rolls a month or
+        // day outside its range over; FIND of an empty text gives the start position; SUBSTITUTE
+        // of instance 0 is a wrong argument; STDEV is a known function.
         [Fact]
-        public void Atan2TakesXThenY()
+        public void FunctionsGiveExcelsResultsAtTheEdgesOfTheirArguments()
         {
-            object[] values = Evaluate("ATAN2(1,0)", "ATAN2(0,2)");
+            object[] values = Evaluate("ATAN2(1,0)", "ATAN2(0,2)", "DATE(2024,13,1)", "DATE(2024,3,0)", "FIND(\"\",\"abc\",2)", "SUBSTITUTE(\"abc\",\"b\",\"x\",0)", "STDEV(A1:A3)");
             Assert.Equal(0.0, values[0]);
             Assert.Equal(System.Math.PI / 2, (double)values[1], 12);
+            Assert.Equal(new System.DateTime(2025, 1, 1), values[2]);
+            Assert.Equal(new System.DateTime(2024, 2, 29), values[3]);
+            Assert.Equal(2.0, System.Convert.ToDouble(values[4]));
+            Assert.Equal("#VALUE!", ((ErrorValue)values[5]).GetText());
+            Assert.Equal(4.25, System.Math.Round((double)values[6], 2));
         }
 
         // A sum range wider than the tested range is cut to the tested range's width, so each
@@ -64,15 +71,6 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(5.0, sheet.GetCellByRef("B1").GetValue());
         }
 
-        // DATE rolls a month or day outside its range over into the next or previous month.
-        [Fact]
-        public void DateRollsAMonthOrDayOutsideItsRangeOver()
-        {
-            object[] values = Evaluate("DATE(2024,13,1)", "DATE(2024,3,0)");
-            Assert.Equal(new System.DateTime(2025, 1, 1), values[0]);
-            Assert.Equal(new System.DateTime(2024, 2, 29), values[1]);
-        }
-
         // A sorted lookup returns the last of equal keys and still reaches a key that sits after
         // a text cell at the end of the range.
         [Fact]
@@ -94,13 +92,6 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("f", sheet.GetCellByRef("C2").GetValue());
         }
 
-        [Fact]
-        public void StdevIsAKnownFunction()
-        {
-            object[] values = Evaluate("STDEV(A1:A3)");
-            Assert.Equal(4.25, System.Math.Round((double)values[0], 2));
-        }
-
         // A wrong argument gives the Excel error value, and an error passes up through the
         // functions that use it.
         [Fact]
@@ -110,16 +101,6 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("#VALUE!", ((ErrorValue)values[0]).GetText());
             Assert.Equal("#DIV/0!", ((ErrorValue)values[1]).GetText());
             Assert.Equal("#NUM!", ((ErrorValue)values[2]).GetText());
-        }
-
-        // FIND of an empty text gives the start position, and SUBSTITUTE of instance 0 is a
-        // wrong argument.
-        [Fact]
-        public void FindOfEmptyTextAndSubstituteOfInstanceZero()
-        {
-            object[] values = Evaluate("FIND(\"\",\"abc\",2)", "SUBSTITUTE(\"abc\",\"b\",\"x\",0)");
-            Assert.Equal(2.0, System.Convert.ToDouble(values[0]));
-            Assert.Equal("#VALUE!", ((ErrorValue)values[1]).GetText());
         }
 
         // A workbook file is opened as the provider opens it: its zip entries, shared strings and
