@@ -142,10 +142,10 @@ namespace App.Archiving {
                 
                 if (ddg != PaddingMode.None) {
                     // When remainder is 0, padLength equals ddb, so a full extra block of padding
-                    // is added even to aligned input. The decryptor depends on this, because it
-                    // always strips at least one pad byte. For example, with ddb = 16 and 16 input
-                    // bytes, the result is 32 bytes.
-                    int padLength = ddb - remainder;
+                    // is added even to aligned input (Zeros padding adds none). The decryptor
+                    // depends on this, because it always strips at least one pad byte. For example,
+                    // with ddb = 16 and 16 input bytes, the result is 32 bytes.
+                    int padLength = ((remainder == 0) && (ddg == PaddingMode.Zeros)) ? 0 : ddb - remainder;
                     if (padLength > 0) {
                         byte[] padded = new byte[inputCount + padLength];
                         System.Array.Copy(inputBuffer, inputOffset, padded, 0, inputCount);
