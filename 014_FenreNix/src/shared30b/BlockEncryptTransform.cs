@@ -105,7 +105,7 @@ namespace shared30b
 
                 if (paddingMode != PaddingMode.None)
                 {
-                    int padLength = blockSize - remainder;
+                    int padLength = (remainder == 0 && paddingMode == PaddingMode.Zeros) ? 0 : blockSize - remainder;
                     if (padLength > 0)
                     {
                         byte[] padded = new byte[count + padLength];
