@@ -350,10 +350,10 @@ namespace shared30y
 	                if (PaddingMode.None != padding)
 	                {
 	                    // With no remainder padLength equals blockSize, so a full extra block of
-	                    // padding is added. For PKCS7 with 32 input bytes and a 16-byte block, 16
+	                    // padding is added (Zeros adds none). For PKCS7 with 32 input bytes and a 16-byte block, 16
 	                    // bytes of value 16 are appended. With a 5-byte remainder, 11 bytes of
 	                    // value 11 are appended.
-	                    int padLength = blockSize - remainder;
+	                    int padLength = (remainder == 0 && PaddingMode.Zeros == padding) ? 0 : blockSize - remainder;
 
 	                    if (padLength > 0)
 	                    {
