@@ -155,7 +155,7 @@ namespace shared30v {
         if (paddingMode != System.Security.Cryptography.PaddingMode.None) {
           // Padding needed!
           // Calculate number of pad bytes needed.
-          int padSize_ = blockSize - leftOver_Size_;
+          int padSize_ = (leftOver_Size_ == 0 && paddingMode == System.Security.Cryptography.PaddingMode.Zeros) ? 0 : blockSize - leftOver_Size_;
           if (padSize_ > 0) {
             byte[] inputBuffer2_ = new byte[inputCount + padSize_];
             Buffer.BlockCopy(inputBuffer, inputOffset, inputBuffer2_, 0, inputCount);
