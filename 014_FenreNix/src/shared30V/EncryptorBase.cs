@@ -77,7 +77,7 @@ namespace shared30V {
           throw new Exception("Length is not a multiple of InputBlockSize and Padding is set to None.");
         }
         if (am != PaddingMode.None) {
-          int padCount = ah - remainder;
+          int padCount = (remainder == 0 && am == PaddingMode.Zeros) ? 0 : ah - remainder;
           if (padCount > 0) {
             byte padByte = 0;
             byte[] padded = new byte[inputCount + padCount];
