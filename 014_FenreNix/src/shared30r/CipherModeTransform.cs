@@ -91,7 +91,7 @@ namespace shared30r
                 }
                 if (padding != PaddingMode.None)
                 {
-                    int padCount = inputBlockSize - remainder;
+                    int padCount = (remainder == 0 && padding == PaddingMode.Zeros) ? 0 : inputBlockSize - remainder;
                     if (padCount > 0)
                     {
                         byte[] padded = new byte[inputCount + padCount];
