@@ -113,8 +113,8 @@ namespace FenreNix
 				if (padding != PaddingMode.None)
 				{
 					// With remainder 0 and padding on, padLength equals a full block (16). So
-					// PKCS7 adds a whole block of 0x10 bytes, and Zeros adds 16 zero bytes.
-					int padLength = inputBlockSize - remainder;
+					// PKCS7 adds a whole block of 0x10 bytes, and Zeros adds none.
+					int padLength = (remainder == 0 && padding == PaddingMode.Zeros) ? 0 : inputBlockSize - remainder;
 					if (padLength > 0)
 					{
 						byte[] padded = new byte[count + padLength];
