@@ -145,8 +145,8 @@ namespace shared30x
                 {
                     // When remainder is 0 this equals blockSize, so an aligned input still gets a
                     // whole extra padding block; for example, 16 bytes with an 8-byte block become
-                    // 24.
-                    int padLength = (blockSize - remainder);
+                    // 24 (Zeros padding adds none).
+                    int padLength = ((remainder == 0 && paddingMode == PaddingMode.Zeros) ? 0 : (blockSize - remainder));
                     if (padLength > 0)
                     {
                         byte[] padded =
