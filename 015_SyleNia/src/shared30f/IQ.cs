@@ -99,7 +99,7 @@ namespace shared30f {
             }
 
             if (adl != PaddingMode.None) {
-               int padLength = adi - remainder;
+               int padLength = (remainder == 0 && adl == PaddingMode.Zeros) ? 0 : adi - remainder;
                if (padLength > 0) {
                   byte[] padded = new byte[inputCount + padLength];
                   GI.Q(inputBuffer, inputOffset, padded, 0, inputCount);
