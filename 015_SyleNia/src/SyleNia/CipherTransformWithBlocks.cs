@@ -81,7 +81,7 @@ namespace SyleNia
                     throw new Exception("Length is not a multiple of InputBlockSize and Padding is set to None.");
                 if (this.padding != PaddingMode.None)
                 {
-                    int padLength = this.blockSize - remainder;
+                    int padLength = (remainder == 0 && this.padding == PaddingMode.Zeros) ? 0 : this.blockSize - remainder;
                     if (padLength > 0)
                     {
                         byte[] paddedInput = new byte[inputCount + padLength];
