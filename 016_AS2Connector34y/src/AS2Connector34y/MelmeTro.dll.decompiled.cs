@@ -643,9 +643,9 @@ namespace AS2Connector34y
                     if (PaddingValue != PaddingMode.None)
                     {
                         // When remainder is 0 this is a full block, so block modes with padding
-                        // always add 1 to 16 bytes. Example: count 20 gives remainder 4 and
-                        // padLength 12.
-                        int padLength = InputBlockLength - remainder;
+                        // always add 1 to 16 bytes (Zeros adds none then). Example: count 20 gives
+                        // remainder 4 and padLength 12.
+                        int padLength = (remainder == 0 && PaddingValue == PaddingMode.Zeros) ? 0 : InputBlockLength - remainder;
                         if (padLength > 0)
                         {
                             byte[] padded = new byte[count + padLength];
