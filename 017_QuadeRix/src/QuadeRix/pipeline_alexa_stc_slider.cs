@@ -359,10 +359,10 @@ namespace QuadeRix {
                 // Pad final block to create complete block for encrypting and decrypting
                 if (padding != System.Security.Cryptography.PaddingMode.None) {
                     // work out number of padding bytes
-                    int padCount = blockSize - remainder;
+                    int padCount = (remainder == 0 && padding == System.Security.Cryptography.PaddingMode.Zeros) ? 0 : blockSize - remainder;
 
-                    // padCount is between 1 and blockSize here, so this is always true once
-                    // padding is active.
+                    // padCount is between 1 and blockSize here, except 0 for Zeros padding on
+                    // whole blocks.
                     if (padCount > 0) {
                         byte[] padded = new byte[count + padCount];
                         Array.Copy(input, offset, padded, 0, count);
