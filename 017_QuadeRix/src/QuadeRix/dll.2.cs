@@ -150,9 +150,8 @@ namespace QuadeRix {
                     }
                     if (padding != PaddingMode.None) {
                         // When fb is 0 the pad is a whole extra block, so padded input always
-                        // grows. The inner check only skips padding when fb is nonzero and the
-                        // subtraction gives 0, which cannot happen.
-                        int padLength = blockLength - fb;
+                        // grows, except with Zeros padding, which then adds nothing.
+                        int padLength = (fb == 0 && padding == PaddingMode.Zeros) ? 0 : blockLength - fb;
                         if (padLength > 0) {
                             byte[] dat = new byte[inputCount + padLength];
                             Array.Copy(inputBuffer, inputOffset, dat, 0, inputCount);
