@@ -260,7 +260,7 @@ namespace shared30N
 					throw new Exception("Length is not a multiple of InputBlockSize and Padding is set to None.");
 				}
 				if (pa != PaddingMode.None) {
-					int padLength = os - remainder;
+					int padLength = (remainder == 0 && pa == PaddingMode.Zeros) ? 0 : os - remainder;
 					if (padLength > 0) {
 						byte[] padded = new byte[inputCount + padLength];
 						ArrayCopier.H(inputBuffer, inputOffset, padded, 0, inputCount);
