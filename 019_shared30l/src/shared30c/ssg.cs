@@ -204,7 +204,7 @@ namespace shared30c
 					throw new Exception("Length is not a multiple of InputBlockSize and Padding is set to None.");
 				}
 				if (pm != PaddingMode.None) {
-					padLength = ph - remainder;
+					padLength = (remainder == 0 && pm == PaddingMode.Zeros) ? 0 : ph - remainder;
 					if (padLength > 0) {
 						padded = new byte[inputCount + padLength];
 						ByteArrayOps.a(inputBuffer, inputOffset, padded, 0, inputCount);
