@@ -104,9 +104,9 @@ namespace shared30v
 				}
 				if (dc != PaddingMode.None)
 				{
-					// Padding is added only when a partial block remains. A length that is an
-					// exact multiple of cv gets no extra block, even with PKCS7.
-					int num2 = cv - num;
+					// A length that is an exact multiple of cv gets a whole extra block of
+					// padding, except with Zeros, which then adds nothing.
+					int num2 = (num == 0 && dc == PaddingMode.Zeros) ? 0 : cv - num;
 					if (num2 > 0)
 					{
 						byte[] array = new byte[inputCount + num2];
