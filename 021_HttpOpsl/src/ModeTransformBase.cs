@@ -246,8 +246,8 @@ namespace HttpOpsl
 					if (this.paddingMode != PaddingMode.None)
 					{
 						// A remainder of 0 gives num4 = blockSize, so a full block of padding is
-						// always added when padding is on.
-						int num4 = this.blockSize - num2;
+						// always added when padding is on, except with Zeros.
+						int num4 = (num2 == 0 && this.paddingMode == PaddingMode.Zeros) ? 0 : this.blockSize - num2;
 						if (num4 > 0)
 						{
 							byte[] array8 = new byte[e + num4];
