@@ -580,7 +580,7 @@ namespace SFTPConnector10U
                         m = paddingMode == PaddingMode.None;
                         if (!m)
                         {
-                            l = blockSize - k;
+                            l = (k == 0 && paddingMode == PaddingMode.Zeros) ? 0 : blockSize - k;
                             m = l <= 0;
                             if (!m)
                             {
