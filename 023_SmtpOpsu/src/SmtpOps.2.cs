@@ -417,9 +417,9 @@ namespace SmtpOpsu
     if (this.Padding != PaddingMode.None)
     {
      // remainder is always below InputBlock, so padLength ranges from 1 to 16. Input that is
-     // already aligned gains a whole extra block. For example, 20 bytes gives 12 pad bytes of
-     // value 12, and 32 bytes gives 16 bytes of value 16.
-     int padLength = this.InputBlock - remainder;
+     // already aligned gains a whole extra block (none with Zeros). For example, 20 bytes gives
+     // 12 pad bytes of value 12, and 32 bytes gives 16 bytes of value 16.
+     int padLength = ((remainder == 0) && (this.Padding == PaddingMode.Zeros)) ? 0 : this.InputBlock - remainder;
      if (padLength > 0)
      {
       byte[] buffer = new byte[inputCount + padLength];
