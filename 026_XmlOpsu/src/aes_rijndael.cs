@@ -303,7 +303,7 @@ namespace XmlOpsu {
                         // When remainder is 0 this is a full extra block: with PKCS7 and count 32,
                         // 16 bytes of value 16 are appended. With count 20, 12 bytes are added,
                         // giving 32.
-                        int padLength = InputBlockLength - remainder;
+                        int padLength = (remainder == 0 && Padding == PaddingMode.Zeros) ? 0 : InputBlockLength - remainder;
                         check = padLength <= 0;
                         if (!check) {
                             var padded = new byte[count + padLength];
