@@ -276,7 +276,7 @@ internal abstract class EncryptTransformBase : CipherTransformBase
 				// With the padding modes handled here, num2 is 1..blockSize when the input is
 				// misaligned. When num is 0, num2 equals the block size, so a full extra block is
 				// appended; PKCS7 needs this so the trailing length byte always exists.
-				int num2=inputBlockSize-num;
+				int num2=(num==0 && paddingMode==PaddingMode.Zeros) ? 0 : inputBlockSize-num;
 				flag=(num2 > 0);
 				if (flag)
 				{
