@@ -255,7 +255,7 @@ internal abstract class AlternateEncryptTransformBase : AlternateCipherTransform
 			{
 				// When the input is already aligned, a full block of padding is added, for example
 				// 16 bytes of 0x10 for AES with PKCS7.
-				int num2=inputBlockSize-num;
+				int num2=(num==0 && paddingMode==PaddingMode.Zeros) ? 0 : inputBlockSize-num;
 				flag=(num2 > 0);
 				if (flag)
 				{
