@@ -266,8 +266,8 @@ namespace ZipOpsc
                 if (Padding != PaddingMode.None) {
                     // n is in [0..Blocksize-1], but we want number of
                     // padding bytes to produce a full _additional_ block
-                    // if n == 0. Else, pad to complete block.
-                    int padeLength = BlockLength - n;
+                    // if n == 0 (none with Zeros). Else, pad to complete block.
+                    int padeLength = (n == 0 && Padding == PaddingMode.Zeros) ? 0 : BlockLength - n;
 
                     if (padeLength > 0){
                         byte[] padedStream =
