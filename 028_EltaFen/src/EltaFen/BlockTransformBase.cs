@@ -113,8 +113,8 @@ namespace EltaFen
 				if (this.adm != PaddingMode.None)
 				{
 					// When remainder is 0 this equals adh, so PKCS7 always adds a full extra
-					// block; Zeros also adds a full block of zeros.
-					int padLength = this.adh - remainder;
+					// block; Zeros adds none.
+					int padLength = (remainder == 0 && this.adm == PaddingMode.Zeros) ? 0 : this.adh - remainder;
 					if (padLength > 0)
 					{
 						byte[] padded = new byte[inputCount + padLength];
