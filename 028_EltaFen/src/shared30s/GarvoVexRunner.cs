@@ -338,9 +338,8 @@ namespace shared30s
                 if (padding != PaddingMode.None)
                 {
                     // When remainder is 0, padLength is a full block (16 - 0 = 16), so PKCS7
-                    // always adds a block; with Zeros a full block of zero bytes is appended as
-                    // well.
-                    int padLength = inputBlockSize - remainder;
+                    // always adds a block; with Zeros nothing is appended.
+                    int padLength = (remainder == 0 && padding == PaddingMode.Zeros) ? 0 : inputBlockSize - remainder;
 
                     if (padLength > 0)
                     {
