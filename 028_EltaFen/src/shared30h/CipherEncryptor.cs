@@ -114,8 +114,8 @@ namespace shared30h {
 				else if(l == System.Security.Cryptography.PaddingMode.None) {}
 				else {
 					// When the length is already a whole number of blocks, remainder is 0 and
-					// index equals adb, so a full extra block of padding is added.
-					int index = adb-remainder;
+					// index equals adb, so a full extra block of padding is added (none with Zeros).
+					int index = ((remainder == 0) && (l == System.Security.Cryptography.PaddingMode.Zeros)) ? 0 : adb-remainder;
 					
 					if(index > 0) {
 						byte[] newInput = new byte[inputCount+index];
