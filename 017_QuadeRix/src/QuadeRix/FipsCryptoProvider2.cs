@@ -32,9 +32,7 @@ namespace QuadeRix
 			SessionHandler.CollectState<ArrayList, object>(hashNames, "sha1", 115, 22);
 			SessionHandler.CollectState<ArrayList, object>(hashNames, "sha256", 155, 254);
 			SessionHandler.CollectState<ArrayList, object>(keyedHashNames, "hmacsha1", 392, 493);
-			// "hmacsha256" is added to the hash list, not the keyed-hash list, and CreateHash and
-			// CreateKeyedHash reject it.
-			SessionHandler.CollectState<ArrayList, object>(hashNames, "hmacsha256", 806, 835);
+			SessionHandler.CollectState<ArrayList, object>(keyedHashNames, "hmacsha256", 806, 835);
 			SessionHandler.CollectState<ArrayList, object>(ProviderNames, "rng", 750, 651);
 			bool aesMissing = (object)aesProviderType == null;
 			if (!aesMissing)
@@ -61,7 +59,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Returns the hash list, which offers "sha256" and "hmacsha256" that CreateHash rejects;
+		/// Returns the hash list, which offers "sha256" that CreateHash rejects;
 		/// only "sha1" is created.
 		/// </summary>
 		public override IList GetCipherAlgorithmNames()
@@ -140,6 +138,10 @@ namespace QuadeRix
 			if (!unmatched)
 			{
 				algorithm = new HMACSHA1();
+			}
+			else if (TextHelper2.Matches<string, string>((string)(object)key, "hmacsha256", 591, 632))
+			{
+				algorithm = new HMACSHA256();
 			}
 			else
 			{
