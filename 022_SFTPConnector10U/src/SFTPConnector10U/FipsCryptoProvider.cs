@@ -58,8 +58,7 @@ namespace SFTPConnector10U
 			CipherDecryptor.AppendItem<ArrayList, object>(V, "sha512", 'Ɍ', 'ɲ');
 			CipherDecryptor.AppendItem<ArrayList, object>(V, "sha-512", 'ɵ', 'ɋ');
 			CipherDecryptor.AppendItem<ArrayList, object>(keyedHashNames, "hmacsha1", 'K', 'u');
-			// "hmacsha256" is appended to V, the hash list, not to keyedHashNames.
-			CipherDecryptor.AppendItem<ArrayList, object>(V, "hmacsha256", 'ʦ', 'ʘ');
+			CipherDecryptor.AppendItem<ArrayList, object>(keyedHashNames, "hmacsha256", 'ʦ', 'ʘ');
 			CipherDecryptor.AppendItem<ArrayList, object>(randomNames, "rng", '˾', 'ˀ');
 			// "aes" is advertised only when the AES provider type resolved.
 			// CreateSymmetricAlgorithm applies the same null check, so the list and the factory
@@ -198,6 +197,10 @@ namespace SFTPConnector10U
 			if (CodeLengthEncoder.AreStringsEqual<string, string>(text, "hmacsha1", 'ȴ', 512))
 			{
 				result = new HMACSHA1();
+			}
+			else if (CodeLengthEncoder.AreStringsEqual<string, string>(text, "hmacsha256", 'ȴ', 512))
+			{
+				result = new HMACSHA256();
 			}
 			else
 			{
