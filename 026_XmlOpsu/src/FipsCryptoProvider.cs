@@ -32,9 +32,7 @@ namespace XmlOpsu
             SetOfAttributeValues.AddItem(this.hashAlgorithms, "sha224", 949, 975);
             SetOfAttributeValues.AddItem(this.hashAlgorithms, "sha-224", 926, 996);
             SetOfAttributeValues.AddItem(this.keyedHashAlgorithms, "hmacsha1", 563, 585);
-            // "hmacsha256" is added to the hash list here, not to the keyed-hash list, and
-            // CreateKeyedHashAlgorithm accepts only "hmacsha1".
-            SetOfAttributeValues.AddItem(this.hashAlgorithms, "hmacsha256", 821, 847);
+            SetOfAttributeValues.AddItem(this.keyedHashAlgorithms, "hmacsha256", 821, 847);
             SetOfAttributeValues.AddItem(this.randomNumberGenerators, "rng", 579, 569);
             // AES is advertised only when the system AES type could be resolved. This keeps the
             // list consistent with CreateSymmetricAlgorithm, which tests the same condition.
@@ -194,6 +192,10 @@ namespace XmlOpsu
             if (HmacSha1.StringsEqual(normalized, "hmacsha1", 559, 613))
             {
                 result = new HMACSHA1();
+            }
+            else if (HmacSha1.StringsEqual(normalized, "hmacsha256", 559, 613))
+            {
+                result = new HMACSHA256();
             }
             else
             {
