@@ -51,9 +51,7 @@ namespace AS2Connector34y
             lists.B.Add("sha-512");
 
             C.Add("hmacsha1");
-            // This name goes into the plain hash list, not the keyed-hash list, and
-            // CreateHashAlgorithm has no branch for it, so requesting it there throws.
-            lists.B.Add("hmacsha256");
+            C.Add("hmacsha256");
 
             Q.Add("rng");
 
@@ -155,6 +153,8 @@ namespace AS2Connector34y
             string falg = GetTaskCommand.TransformString<string>(alg, 'ͬ', '͕');
             if (ConnectorBase.AreEqual<string, string>(falg, "hmacsha1", 1020, 'υ'))
                 return new HMACSHA1();
+            else if (ConnectorBase.AreEqual<string, string>(falg, "hmacsha256", 1020, 'υ'))
+                return new HMACSHA256();
             else
                 throw new CryptographicException("Could not create keyed " +
                     "hash algorithm: \"" + alg + "\" not supported.");
@@ -315,14 +315,14 @@ namespace AS2Connector34y
         }
 
         /// <summary>
-        /// A failure here retries through CreateHashAlgorithm, which calls the same target method,
-        /// so the caller sees the second attempt's error with the plain "hash algorithm" label.
+        /// Tries the target's TLS hash factory first and falls back to CreateHashAlgorithm when it
+        /// fails.
         /// </summary>
         public override HashAlgorithm CreateTlsHashAlgorithm(string alg)
         {
             try
             {
-                return (HashAlgorithm)CreateAlgorithm(v, "getHashAlgorithm", alg, "tls hash algorithm");
+                return (HashAlgorithm)CreateAlgorithm(v, "getTLSHashAlgorithm", alg, "tls hash algorithm");
             }
             catch (CryptographicException)
             {
