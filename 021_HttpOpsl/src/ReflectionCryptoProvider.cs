@@ -148,7 +148,7 @@ namespace HttpOpsl
             {
                 // On any CryptographicException the request is retried through
                 // CreateHashAlgorithm, and a failure there propagates to the caller.
-                result = (HashAlgorithm)InvokeFactory(this.hi, "getHashAlgorithm", b, "tls hash algorithm");
+                result = (HashAlgorithm)InvokeFactory(this.hi, "getTLSHashAlgorithm", b, "tls hash algorithm");
             }
             catch (CryptographicException ex)
             {
