@@ -160,15 +160,15 @@ namespace SFTPConnector10U
 		}
 
 		/// <summary>
-		/// This calls the same provider method as CreateHashAlgorithm. On failure it retries
-		/// through CreateHashAlgorithm, which reports the error as a plain hash-algorithm failure.
+		/// This calls the provider's TLS hash method. On failure it retries through
+		/// CreateHashAlgorithm, which reports the error as a plain hash-algorithm failure.
 		/// </summary>
 		public override HashAlgorithm CreateTlsHashAlgorithm(string name)
 		{
 			HashAlgorithm result;
 			try
 			{
-				result = (HashAlgorithm) CreateFromProvider(i, "getHashAlgorithm", name, "tls hash algorithm");
+				result = (HashAlgorithm) CreateFromProvider(i, "getTLSHashAlgorithm", name, "tls hash algorithm");
 			}
 			catch (CryptographicException)
 			{
