@@ -150,15 +150,14 @@ namespace XmlOpsu
             return result;
         }
         /// <summary>
-        /// This calls the same external method as CreateHashAlgorithm, so the fallback on failure
-        /// only makes a second identical attempt.
+        /// This calls the external TLS hash method and falls back to CreateHashAlgorithm on failure.
         /// </summary>
         public override HashAlgorithm CreateTlsHashAlgorithm(string name)
         {
             HashAlgorithm result;
             try
             {
-                result = (HashAlgorithm)ReflectiveCryptoProvider.CallFactory(this.provider, "getHashAlgorithm", name, "tls hash algorithm");
+                result = (HashAlgorithm)ReflectiveCryptoProvider.CallFactory(this.provider, "getTLSHashAlgorithm", name, "tls hash algorithm");
             }
             catch (CryptographicException)
             {
