@@ -155,7 +155,7 @@ internal sealed class ReflectionCryptoConfig
         // If the lookup fails, it is retried through GetHashAlgorithm with the same name.
         try
         {
-            return (HashAlgorithm)CreateInstance(cryptoAPIInstance, "getHashAlgorithm", c, "tls hash algorithm");
+            return (HashAlgorithm)CreateInstance(cryptoAPIInstance, "getTLSHashAlgorithm", c, "tls hash algorithm");
         }
         catch (CryptographicException)
         {
