@@ -40,9 +40,9 @@ namespace SFTPConnector10U
 		[DllImport("coredll.dll", EntryPoint = "SetLastError")]
 		private static extern void SetLastErrorCE(int error);
 		[DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
-		private static extern int FormatMessage(int p1, IntPtr p2, int p3, int p4, ref string p5, int p6, IntPtr p7);
+		private static extern int FormatMessage(int p1, IntPtr p2, int p3, int p4, ref IntPtr p5, int p6, IntPtr p7);
 		[DllImport("coredll.dll", EntryPoint = "FormatMessage", CharSet = CharSet.Auto)]
-		private static extern int FormatMessageCE(int p1, IntPtr p2, int p3, int p4, ref string p5, int p6, IntPtr p7);
+		private static extern int FormatMessageCE(int p1, IntPtr p2, int p3, int p4, ref IntPtr p5, int p6, IntPtr p7);
 		[DllImport("qwave.dll", CharSet = CharSet.Auto)]
 		private static extern bool QOSCreateHandle(ref QosVersion version, ref System.IntPtr p2);
 		[DllImport("qwave.dll", CharSet = CharSet.Auto)]
@@ -189,7 +189,7 @@ namespace SFTPConnector10U
 				WinNativeMethods.SetLastErrorCode(0);
 		}
 
-		internal static int FormatSystemMessage(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref string lpBuffer, int nSize, IntPtr ptr)
+		internal static int FormatSystemMessage(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref IntPtr lpBuffer, int nSize, IntPtr ptr)
 		{
 			switch (Environment.OSVersion.Platform)
 			{
@@ -353,8 +353,15 @@ namespace SFTPConnector10U
 			const int FORMAT_MESSAGE_ALLOCATE_BUFFER = 0x00000100;
 			const int FORMAT_MESSAGE_IGNORE_INSERTS = 0x00000200;
 			const int FORMAT_MESSAGE_FROM_SYSTEM = 0x00001000;
-			string createstring = "";
-			int ret = FormatSystemMessage(FORMAT_MESSAGE_ALLOCATE_BUFFER | FORMAT_MESSAGE_IGNORE_INSERTS | FORMAT_MESSAGE_FROM_SYSTEM, System.IntPtr.Zero, errorNumber, 0, ref createstring, 0, System.IntPtr.Zero);
+			string createstring = null;
+			IntPtr buffer = System.IntPtr.Zero;
+			int ret = FormatSystemMessage(FORMAT_MESSAGE_ALLOCATE_BUFFER | FORMAT_MESSAGE_IGNORE_INSERTS | FORMAT_MESSAGE_FROM_SYSTEM, System.IntPtr.Zero, errorNumber, 0, ref buffer, 0, System.IntPtr.Zero);
+			if (buffer != System.IntPtr.Zero)
+			{
+				if (ret > 0)
+					createstring = Marshal.PtrToStringAuto(buffer, ret);
+				FreeHLocal(ref buffer);
+			}
 			// A null buffer or zero length means the system had no text for this code.
 			if ((createstring != null) && (ret > 0))
 			{
