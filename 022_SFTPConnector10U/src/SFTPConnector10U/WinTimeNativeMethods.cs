@@ -37,9 +37,9 @@ namespace SFTPConnector10U
 		[DllImport("coredll.dll", EntryPoint = "GetLastError")]
 		private static extern int GetLastErrorCE();
 		[DllImport("kernel32.dll", CharSet = CharSet.Auto)]
-		private static extern int FormatMessage(int p1, IntPtr p2, int p3, int p4, ref string p5, int p6, IntPtr p7);
+		private static extern int FormatMessage(int p1, IntPtr p2, int p3, int p4, ref IntPtr p5, int p6, IntPtr p7);
 		[DllImport("coredll.dll", EntryPoint = "FormatMessage", CharSet = CharSet.Auto)]
-		private static extern int FormatMessageCE(int p1, IntPtr p2, int p3, int p4, ref string p5, int p6, IntPtr p7);
+		private static extern int FormatMessageCE(int p1, IntPtr p2, int p3, int p4, ref IntPtr p5, int p6, IntPtr p7);
 
 		// END Native method(s)
 
@@ -182,7 +182,7 @@ namespace SFTPConnector10U
 			}
 		}
 
-		private static int FormatSystemMessage(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref string lpBuffer, int nSize, IntPtr ptr)
+		private static int FormatSystemMessage(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref IntPtr lpBuffer, int nSize, IntPtr ptr)
 		{
 			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
 			{
@@ -211,9 +211,16 @@ namespace SFTPConnector10U
 			const int FORMAT_MESSAGE_IGNORE_INSERTS = 0x00000200;
 			const int FORMAT_MESSAGE_FROM_SYSTEM = 0x00001000;
 			string str = "";
-			// Language 0 lets the system choose the language; the returned length is not used, so
-			// trailing line breaks stay in the text.
-			int num = FormatSystemMessage(FORMAT_MESSAGE_ALLOCATE_BUFFER | FORMAT_MESSAGE_IGNORE_INSERTS | FORMAT_MESSAGE_FROM_SYSTEM, System.IntPtr.Zero, WinTimeNativeMethods.GetLastErrorCode(), 0, ref str, 0, System.IntPtr.Zero);
+			IntPtr buffer = System.IntPtr.Zero;
+			// Language 0 lets the system choose the language; trailing line breaks stay in the
+			// text.
+			int num = FormatSystemMessage(FORMAT_MESSAGE_ALLOCATE_BUFFER | FORMAT_MESSAGE_IGNORE_INSERTS | FORMAT_MESSAGE_FROM_SYSTEM, System.IntPtr.Zero, WinTimeNativeMethods.GetLastErrorCode(), 0, ref buffer, 0, System.IntPtr.Zero);
+			if (buffer != System.IntPtr.Zero)
+			{
+				if (num > 0)
+					str = Marshal.PtrToStringAuto(buffer, num);
+				WinNativeMethods.FreeHLocal(ref buffer);
+			}
 			return str;
 		}
 	}
