@@ -122,12 +122,12 @@ namespace zalvodor {
 
       [DllImport(Kernel32, CharSet=CharSet.Auto, EntryPoint="FormatMessage")]
       extern static private int FormatMessage(int flags, IntPtr source, int msgid,
-                                                int langid, ref string buffer, int size,
+                                                int langid, ref IntPtr buffer, int size,
                                                 IntPtr args);
 
       [DllImport(coreDLL, CharSet=CharSet.Auto, EntryPoint="FormatMessage")]
       extern static private int FormatMessage_ce(int flags, IntPtr source, int msgid,
-                                                int langid, ref string buffer, int size,
+                                                int langid, ref IntPtr buffer, int size,
                                                 IntPtr args);
 
       static internal IntPtr AllocateLocalMemory(int cb) {
@@ -232,7 +232,7 @@ namespace zalvodor {
           }
       }
       static internal int FormatSystemMessage(int flags, IntPtr source, int msgid,
-                                             int langid, ref string buffer, int size,
+                                             int langid, ref IntPtr buffer, int size,
                                              IntPtr args) {
         switch (Environment.OSVersion.Platform) {
           case PlatformID.Win32NT: return FormatMessage(flags, source, msgid, langid, ref buffer, size, args);
@@ -369,10 +369,16 @@ namespace zalvodor {
           int flags = FORMAT_MESSAGE_FROM_SYSTEM |
                       FORMAT_MESSAGE_ALLOCATE_BUFFER |
                       FORMAT_MESSAGE_IGNORE_INSERTS;
-          resultMsg = "";
+          resultMsg = null;
+          IntPtr buffer = IntPtr.Zero;
           // With the allocate flag, the system supplies the buffer and size 0 is passed. A return
           // of 0 means no message was found.
-          int len = FormatSystemMessage(flags, IntPtr.Zero, result, 0, ref resultMsg, 0, IntPtr.Zero);
+          int len = FormatSystemMessage(flags, IntPtr.Zero, result, 0, ref buffer, 0, IntPtr.Zero);
+          if (buffer != IntPtr.Zero)
+          {
+              if (len > 0) resultMsg = Marshal.PtrToStringAuto(buffer, len);
+              FreeLocalMemory(ref buffer);
+          }
           if (resultMsg != null && len > 0)
           {
               // FormatMessage ends system messages with a line break, and len counts characters
