@@ -30,9 +30,9 @@ namespace AS2Connector34y {
 		[DllImport("coredll.dll", EntryPoint = "GetLastError")]
 		static extern int GetLastErrorCE();
 		[DllImport("kernel32.dll", CharSet = CharSet.Auto, EntryPoint = "FormatMessage")]
-		static extern int FormatMessageNT(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref string lpBuffer, int nSize, IntPtr ArgumentsPtr);
+		static extern int FormatMessageNT(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref IntPtr lpBuffer, int nSize, IntPtr ArgumentsPtr);
 		[DllImport("coredll.dll", CharSet = CharSet.Auto, EntryPoint = "FormatMessage")]
-		static extern int FormatMessageCE(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref string lpBuffer, int nSize, IntPtr ArgumentsPtr);
+		static extern int FormatMessageCE(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref IntPtr lpBuffer, int nSize, IntPtr ArgumentsPtr);
 		/// <summary>
 		/// Index 0 is a placeholder so SYSTEMTIME.wMonth, which runs 1 to 12, indexes the array
 		/// directly with no offset.
@@ -123,7 +123,7 @@ namespace AS2Connector34y {
 		
 			throw new SystemException(String.Format("GetLastError not supported on current operating system ({0}).", Environment.OSVersion.ToString()));
 		}
-		static int FormatMessage(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref string lpBuffer, int nSize, IntPtr ArgumentsPtr) {
+		static int FormatMessage(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref IntPtr lpBuffer, int nSize, IntPtr ArgumentsPtr) {
 			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
 				return FormatMessageNT(dwFlags, lpSource, dwMessageId, dwLanguageId, ref lpBuffer, nSize, ArgumentsPtr);
 
@@ -133,14 +133,19 @@ namespace AS2Connector34y {
 			throw new SystemException(String.Format("FormatMessage not supported on current operating system ({0}).", Environment.OSVersion.ToString()));
 		}
 		/// <summary>
-		/// The message length returned by FormatMessage is dropped here, so trailing line breaks
-		/// from the system text remain in the result.
+		/// Trailing line breaks from the system text remain in the result.
 		/// </summary>
 		static internal string GetLastErrorMessage() { 
 
 			int dwFlags = 0x1300; // FROM_SYSTEM | IGNORE_INSERTS | ALLOCATE_BUFFER
 			string buffer = "";
-			int length = FormatMessage(dwFlags, IntPtr.Zero, GetLastErrorCode(), 0, ref buffer, 0, IntPtr.Zero);
+			IntPtr pBuffer = IntPtr.Zero;
+			int length = FormatMessage(dwFlags, IntPtr.Zero, GetLastErrorCode(), 0, ref pBuffer, 0, IntPtr.Zero);
+			if (pBuffer != IntPtr.Zero) {
+				if (length > 0)
+					buffer = Marshal.PtrToStringAuto(pBuffer, length);
+				NSSystem.FreeHLocal(ref pBuffer);
+			}
 			return buffer;
 		}
 	}
