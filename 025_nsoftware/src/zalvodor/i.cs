@@ -202,10 +202,10 @@ namespace zalvodor {
 		private static extern int GetLastErrorCe();
 
 		[DllImport("kernel32.dll", CharSet = CharSet.Auto)]
-		private static extern int FormatMessage(int flags, IntPtr source, int messageId, int languageId, ref string buffer, int size, IntPtr arguments);
+		private static extern int FormatMessage(int flags, IntPtr source, int messageId, int languageId, ref IntPtr buffer, int size, IntPtr arguments);
 
 		[DllImport("coredll.dll", EntryPoint = "FormatMessage", CharSet = CharSet.Auto)]
-		private static extern int FormatMessageCe(int flags, IntPtr source, int messageId, int languageId, ref string buffer, int size, IntPtr arguments);
+		private static extern int FormatMessageCe(int flags, IntPtr source, int messageId, int languageId, ref IntPtr buffer, int size, IntPtr arguments);
 
 		[DllImport("kernel32.dll")]
 		internal static extern bool GetVersionEx(ref OsVersionInfo versionInfo);
@@ -288,7 +288,7 @@ namespace zalvodor {
 			throw new SystemException(string.Format("GetLastError not supported on current operating system ({0}).", Environment.OSVersion.ToString()));
 		}
 
-		private static int CallFormatMessage(int flags, IntPtr source, int messageId, int languageId, ref string buffer, int size, IntPtr arguments) {
+		private static int CallFormatMessage(int flags, IntPtr source, int messageId, int languageId, ref IntPtr buffer, int size, IntPtr arguments) {
 			if (CICMPDLL.e(IpHelperNative.GetOperatingSystem(509, 'ƣ'), '˜', 702) == PlatformID.Win32NT) {
 				return FormatMessage(flags, source, messageId, languageId, ref buffer, size, arguments);
 			}
@@ -301,8 +301,15 @@ namespace zalvodor {
 		internal static string GetLastErrorMessage() {
 			int num = 4864;
 			string s = "";
+			IntPtr buffer = IntPtr.Zero;
 			int errorCode = GetLastErrorCode();
-			CallFormatMessage(num, IntPtr.Zero, errorCode, 0, ref s, 0, IntPtr.Zero);
+			int length = CallFormatMessage(num, IntPtr.Zero, errorCode, 0, ref buffer, 0, IntPtr.Zero);
+			if (buffer != IntPtr.Zero) {
+				if (length > 0) {
+					s = Marshal.PtrToStringAuto(buffer, length);
+				}
+				NativeMethods.FreeLocalMemory(ref buffer);
+			}
 			return s;
 		}
 
