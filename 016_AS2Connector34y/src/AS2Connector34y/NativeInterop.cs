@@ -40,9 +40,9 @@ namespace AS2Connector34y {
 		[DllImport("coredll.dll", EntryPoint="SetLastError")]
 		static extern void SetLastErrorCE(int dwErrCode);
 		[DllImport("Kernel32.dll", CharSet=CharSet.Auto, EntryPoint="FormatMessage")]
-		static extern int FormatMessageNT(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref string lpBuffer, int nSize, IntPtr ArgumentsPtr);
+		static extern int FormatMessageNT(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref IntPtr lpBuffer, int nSize, IntPtr ArgumentsPtr);
 		[DllImport("coredll.dll", CharSet=CharSet.Auto, EntryPoint="FormatMessage")]
-		static extern int FormatMessageCE(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref string lpBuffer, int nSize, IntPtr ArgumentsPtr);
+		static extern int FormatMessageCE(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref IntPtr lpBuffer, int nSize, IntPtr ArgumentsPtr);
 
 		internal struct QosVersionInfo {
 			public ushort Version;
@@ -138,7 +138,7 @@ namespace AS2Connector34y {
 		/// in the common case.
 		/// </summary>
 		static internal void ClearLastError() { if (GetLastErrorCode() != 0) SetLastErrorValue(0); }
-		static internal int FormatMessageDispatch(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref string lpBuffer, int nSize, IntPtr ArgumentsPtr) {
+		static internal int FormatMessageDispatch(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId, ref IntPtr lpBuffer, int nSize, IntPtr ArgumentsPtr) {
 			switch (Environment.OSVersion.Platform) {
 			case PlatformID.Win32NT:
 				return FormatMessageNT(dwFlags, lpSource, dwMessageId, dwLanguageId, ref lpBuffer, nSize, ArgumentsPtr);
@@ -238,8 +238,12 @@ namespace AS2Connector34y {
 		/// </summary>
 		static internal string FormatErrorMessage(int nErrorCode) {
 			int dwFlags = 0x1300; // FROM_SYSTEM | IGNORE_INSERTS | ALLOCATE_BUFFER
-			string buffer = "";
-			int retFormat = FormatMessageDispatch(dwFlags, IntPtr.Zero, nErrorCode, 0, ref buffer, 0, IntPtr.Zero);
+			string buffer = null;
+			IntPtr pBuffer = IntPtr.Zero;
+			int retFormat = FormatMessageDispatch(dwFlags, IntPtr.Zero, nErrorCode, 0, ref pBuffer, 0, IntPtr.Zero);
+			if (pBuffer != IntPtr.Zero) {
+				if (retFormat > 0) buffer = Marshal.PtrToStringAuto(pBuffer, retFormat);
+				FreeHLocal(ref pBuffer); }
 			if (buffer != null && retFormat > 0) {
 				// Strips trailing CR and LF characters using the returned length. For example,
 				// "Access is denied.\r\n" has length 19 and becomes 17 characters, then "Access is
