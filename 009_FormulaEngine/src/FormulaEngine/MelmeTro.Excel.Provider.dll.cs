@@ -392,10 +392,10 @@ namespace FormulaEngine
         private static extern int GetLastErrorCe();
 
         [DllImport("kernel32.dll", EntryPoint = "FormatMessage", CharSet = CharSet.Auto)]
-        private static extern int FormatMessage(int flags, nint source, int messageId, int languageId, ref string buffer, int size, nint arguments);
+        private static extern int FormatMessage(int flags, nint source, int messageId, int languageId, ref nint buffer, int size, nint arguments);
 
         [DllImport("coredll.dll", EntryPoint = "FormatMessage", CharSet = CharSet.Auto)]
-        private static extern int FormatMessageCe(int flags, nint source, int messageId, int languageId, ref string buffer, int size, nint arguments);
+        private static extern int FormatMessageCe(int flags, nint source, int messageId, int languageId, ref nint buffer, int size, nint arguments);
 
         /// <summary>
         /// Converts a UTC file time to local time and formats it. format gets {0} day, {1} month
@@ -597,7 +597,7 @@ namespace FormulaEngine
             return result;
         }
 
-        private static int FormatPlatformMessage(int flags, nint source, int messageId, int languageId, ref string buffer, int size, nint arguments)
+        private static int FormatPlatformMessage(int flags, nint source, int messageId, int languageId, ref nint buffer, int size, nint arguments)
         {
             string message;
             int result;
@@ -628,7 +628,14 @@ namespace FormulaEngine
             // code is read before any other native call can overwrite it.
             int flags = 4864;
             string text = "";
-            int length = PlatformInterop.FormatPlatformMessage(flags, IntPtr.Zero, PlatformInterop.GetLastErrorCode(), 0, ref text, 0, IntPtr.Zero);
+            nint buffer = IntPtr.Zero;
+            int length = PlatformInterop.FormatPlatformMessage(flags, IntPtr.Zero, PlatformInterop.GetLastErrorCode(), 0, ref buffer, 0, IntPtr.Zero);
+            if (buffer != IntPtr.Zero)
+            {
+                if (length > 0)
+                    text = Marshal.PtrToStringAuto(buffer, length);
+                NSSystem.FreeHLocal(ref buffer);
+            }
             string result = text;
             return result;
         }
