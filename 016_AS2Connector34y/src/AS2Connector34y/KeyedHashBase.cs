@@ -197,6 +197,10 @@ namespace AS2Connector34y
 
       protected override byte[] HashFinal()
       {
+         if (hashStarted == false)
+         {
+            HashCore(new byte[0], 0, 0);
+         }
          // Complete the inner hashing
          HashFeeder.v(this.state.PrimaryHasher, this.state.Buffer, 0, this.state.Length, 702, 734);
          // This is reset so the next message starts with an empty buffer.
