@@ -133,6 +133,8 @@ namespace shared30l {
 
 			// The inner digest is H(ipad || data). The outer digest is H(opad || inner digest),
 			// cut to HashSizeValue / 8 bytes.
+			if (!hashing)
+				HashCore(new byte[0], 0, 0);
 			AssemblyOperationFinder.Y(innerHash, buffer, 0x00, bufferCount, 736, 657);
 			bufferCount = 0x00;
 			innerDigest = BufferFiller.o(innerHash);
