@@ -458,6 +458,9 @@ namespace SFTPConnector10U {
         }
 
         protected override byte[] HashFinal() {
+            if (!state.Ready) {
+                HashCore(new byte[0], 0, 0);
+            }
             // Flushes the partly filled buffer before taking the inner digest.
             HashBlockFinalizer.e<System.Security.Cryptography.HashAlgorithm>(this.innerHash, buffer, 0, bufferCount, 1021, '\u0382');
             bufferCount = 0;
