@@ -569,6 +569,10 @@ namespace App.Metadata
         protected internal int inputCount;
         protected internal int outputCount;
         private DynamicHeaderReader headerReader;
+        private int[] lengthBase;
+        private int[] lengthExtraBits;
+        private int[] distanceBase;
+        private int[] distanceExtraBits;
         private HuffmanTable literalTree;
         private HuffmanTable distanceTree;
 
@@ -609,6 +613,10 @@ namespace App.Metadata
         public InflaterBase()
         {
             this.InitTables();
+            this.lengthBase = (int[])LengthBase.Clone();
+            this.lengthExtraBits = (int[])LengthExtraBits.Clone();
+            this.distanceBase = (int[])DistanceBase.Clone();
+            this.distanceExtraBits = (int[])DistanceExtraBits.Clone();
             inputCount = 0;
             outputCount = 0;
             bits = new BitInput();
@@ -662,8 +670,8 @@ namespace App.Metadata
                     }
 
                     // For example, code 265 is index 8: base 11 plus 1 extra bit gives 11 or 12.
-                    copyLength = LengthBase[symbol - 257];
-                    pendingExtraBits = LengthExtraBits[symbol - 257];
+                    copyLength = this.lengthBase[symbol - 257];
+                    pendingExtraBits = this.lengthExtraBits[symbol - 257];
                     subState = 11;
                 }
 
@@ -694,8 +702,8 @@ namespace App.Metadata
                         return false;
                     }
 
-                    this.copyDistance = DistanceBase[symbol];
-                    pendingExtraBits = DistanceExtraBits[symbol];
+                    this.copyDistance = this.distanceBase[symbol];
+                    pendingExtraBits = this.distanceExtraBits[symbol];
                     subState = 13;
                 }
 
