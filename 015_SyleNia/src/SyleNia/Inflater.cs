@@ -37,6 +37,10 @@ namespace SyleNia
 		protected internal int totalIn;
 		protected internal int totalOut;
 		private lZ dynamicDecoder;
+		private int[] lengthBase;
+		private int[] lengthExtraBits;
+		private int[] distanceBase;
+		private int[] distanceExtraBits;
 		private KeyStore distanceTree;
 
 		private bool lastBlock = false;
@@ -176,6 +180,10 @@ namespace SyleNia
 		public Inflater()
 		{
 			InitTables();
+			lengthBase = (int[])LengthBase.Clone();
+			lengthExtraBits = (int[])LengthExtraBits.Clone();
+			distanceBase = (int[])DistanceBase.Clone();
+			distanceExtraBits = (int[])DistanceExtraBits.Clone();
 			totalIn = 0;
 			totalOut = 0;
 			bitInput = new HashFactory();
@@ -234,8 +242,8 @@ namespace SyleNia
 							state = 0;
 							return true;
 						}
-						repeatLength = LengthBase[a - 257];
-						extraBits = LengthExtraBits[a - 257];
+						repeatLength = lengthBase[a - 257];
+						extraBits = lengthExtraBits[a - 257];
 						this.currentBlockState = LengthExtra;
 						goto case 11;
 					case 11:
@@ -257,8 +265,8 @@ namespace SyleNia
 						{
 							return false;
 						}
-						repeatDistance = DistanceBase[a];
-						extraBits = DistanceExtraBits[a];
+						repeatDistance = distanceBase[a];
+						extraBits = distanceExtraBits[a];
 						this.currentBlockState = DistanceExtra;
 						goto case 13;
 					case 13:
