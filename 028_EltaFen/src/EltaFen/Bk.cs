@@ -37,6 +37,10 @@ namespace EltaFen
 		protected internal int TotalIn;
 		protected internal int TotalOut;
 		private DynamicHuffmanDecoder dynamicDecoder;
+		private int[] lengthBase;
+		private int[] lengthExtraBits;
+		private int[] distanceBase;
+		private int[] distanceExtraBits;
 		private HttpHeadersProvider.HeaderPair trees;
 		internal long ReadOffset;
 		internal ValueHolder Output;
@@ -178,6 +182,10 @@ namespace EltaFen
 		public Inflater()
 		{
 			InitTables();
+			lengthBase = (int[])LengthBase.Clone();
+			lengthExtraBits = (int[])LengthExtraBits.Clone();
+			distanceBase = (int[])DistanceBase.Clone();
+			distanceExtraBits = (int[])DistanceExtraBits.Clone();
 			TotalIn = 0;
 			TotalOut = 0;
 			input = new BitReader();
@@ -242,8 +250,8 @@ namespace EltaFen
 							return true;
 						}
 						// get length of block:
-						CopyLength = LengthBase[symbol - 257];
-						ExtraBits = LengthExtraBits[symbol - 257];
+						CopyLength = lengthBase[symbol - 257];
+						ExtraBits = lengthExtraBits[symbol - 257];
 						Step = DecodeLengthBits;
 						goto case DecodeLengthBits;
 						
@@ -275,8 +283,8 @@ namespace EltaFen
 							return false;
 						}
 						// get extra bits for distance (if any):
-						CopyDistance = DistanceBase[symbol];
-						ExtraBits = DistanceExtraBits[symbol];
+						CopyDistance = distanceBase[symbol];
+						ExtraBits = distanceExtraBits[symbol];
 						Step = DecodeDistanceBits;
 						goto case DecodeDistanceBits;
 						
