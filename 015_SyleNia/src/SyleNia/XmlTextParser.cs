@@ -2341,7 +2341,7 @@ private WrappedEncoding.SessionState state;
                     CloseStartTag();
                     break;
                 }
-                ReadOffset = o == '=' ? ScanAfterEquals : ScanAfterAttrName;
+                ReadOffset = o == '=' ? ScanAfterEquals : ScanInTag;
             }
             else
             {
@@ -2362,6 +2362,10 @@ private WrappedEncoding.SessionState state;
                 break;
             case '=':
                 ReadOffset = ScanAfterEquals;
+                break;
+            case '/':
+                EndAttribute();
+                ReadOffset = ScanInTag;
                 break;
             default:
                 EndAttribute();
