@@ -1396,7 +1396,7 @@ namespace AS2Connector34y {
                             options.Timeout = 8;
                             break;
                         }
-                        options.Timeout = a == '=' ? 6 : 5;
+                        options.Timeout = a == '=' ? 6 : 3;
                     } else {
                         options.Secondary.AppendChar(a);
                     }
@@ -1417,6 +1417,10 @@ namespace AS2Connector34y {
                         break;
                     case '=':
                         options.Timeout = 6;
+                        break;
+                    case '/':
+                        EndAttribute();
+                        options.Timeout = 3;
                         break;
                     default:
                         EndAttribute();
