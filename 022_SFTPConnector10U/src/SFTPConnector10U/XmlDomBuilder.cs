@@ -1800,7 +1800,7 @@ namespace SFTPConnector10U
 							state = 8;
 							break;
 						}
-						state = c == '=' ? 6 : 5;
+						state = c == '=' ? 6 : 3;
 					}
 					else
 					{
@@ -1831,6 +1831,11 @@ namespace SFTPConnector10U
 
 						case '=':
 							state = 6;
+							break;
+
+						case '/':
+							EndAttribute();
+							state = 3;
 							break;
 
 						// A new name after whitespace means the previous attribute had no value.
