@@ -58,27 +58,15 @@ namespace shared30v
 
 			int length = this.O.o() / 8;
 			byte[] nonceBytes = ArrayConverter.v(length);
-			nonceBytes[0] = 0;
-			int index = 0;
-			byte[] orderBytes = this.O.e();
+			BigNumber nonce = new BigNumber(1, nonceBytes);
 
-			// This loop keeps the nonce below orderBytes by working from the leading byte. A zero
-			// order byte forces a zero nonce byte and moves on. The first nonzero order byte caps
-			// the nonce byte at one less and ends the loop. For example, order 00 9F and nonce 00
-			// A3 give 00 9E.
-			while (index < length && nonceBytes[index] >= orderBytes[index])
+			// The nonce is redrawn until it lies above BigNumber.axm and below the order.
+			while (nonce.Xo(BigNumber.axm) <= 0 || nonce.Xo(this.O) >= 0)
 			{
-				if (orderBytes[index] == 0)
-				{
-					nonceBytes[index++] = 0;
-				}
-				else
-				{
-					nonceBytes[index] = (byte)(orderBytes[index] - 1);
-				}
+				nonceBytes = ArrayConverter.v(length);
+				nonce = new BigNumber(1, nonceBytes);
 			}
 
-			BigNumber nonce = new BigNumber(1, nonceBytes);
 			BigNumber hash = new BigNumber(1, rgbHash);
 			BigNumber r = this.k.r(nonce, this.ck).D(this.O);
 			BigNumber nonceInverse = nonce.b(this.O);
@@ -350,6 +338,11 @@ namespace shared30v
 			ArrayCopier.x(rgbSignature, 20, sBytes, 0, 20);
 			BigNumber r = new BigNumber(1, rBytes);
 			BigNumber s = new BigNumber(1, sBytes);
+			if (r.Xo(BigNumber.axm) <= 0 || r.Xo(this.O) >= 0 || s.Xo(BigNumber.axm) <= 0 || s.Xo(this.O) >= 0)
+			{
+				return false;
+			}
+
 			BigNumber hash = new BigNumber(1, rgbHash);
 			BigNumber sInverse = s.b(this.O);
 			BigNumber u1 = hash.y(sInverse).D(this.O);
