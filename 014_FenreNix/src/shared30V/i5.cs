@@ -56,25 +56,13 @@ namespace shared30V
 	        }
 	        int length = h.Kx() / 8;
 	        byte[] kBytes = BigIntegerBytes.G(length);
-	        // The top byte is forced to zero before the comparison below, which shrinks the range
-	        // the adjustment loop has to correct.
-	        kBytes[0] = 0;
-	        byte[] qBytes = h.KF();
-	        // Walks kBytes from the most significant byte while it is not below qBytes. A zero
-	        // byte in qBytes is matched with zero and the walk goes on. A nonzero byte is set one
-	        // below the qBytes byte and the walk stops. Over the first length bytes, kBytes then
-	        // ends lexicographically below qBytes.
-	        for (int index = 0; (index < length) && (kBytes[index] >= qBytes[index]);) 
-	        {
-	            if (qBytes[index] == 0) 
-	            {
-	                kBytes[index++] = 0;
-	                continue;
-	            }
-	            kBytes[index] = (byte) (qBytes[index] - 1);
-	            break;
-	        }
 	        BigNumber k = new BigNumber(1, kBytes);
+	        // Redraws k until it compares above bqw and below the Q value.
+	        while(k.hy(BigNumber.bqw) <= 0 || k.hy(h) >= 0) 
+	        {
+	            kBytes = BigIntegerBytes.G(length);
+	            k = new BigNumber(1, kBytes);
+	        }
 	        BigNumber hashValue = new BigNumber(1, rgbHash);
 	        BigNumber r = this.j.Z(k, cg).hm(h);
 	        BigNumber kInverse = k.hh(h);
@@ -307,6 +295,9 @@ namespace shared30V
 	        ArrayHelper.C(rgbSignature, 20, sBytes, 0, 20);
 	        BigNumber r = new BigNumber(1, rBytes);
 	        BigNumber s = new BigNumber(1, sBytes);
+	        if (r.hy(BigNumber.bqw) <= 0 || r.hy(h) >= 0 || s.hy(BigNumber.bqw) <= 0 || s.hy(h) >= 0) {
+	            return false;
+	        }
 	        BigNumber hashValue = new BigNumber(1, rgbHash);
 	        BigNumber w = s.hh(h);
 	        BigNumber u1 = hashValue.Kx(w).hm(h);
