@@ -40,25 +40,15 @@ namespace shared30b
             // DSA returns two numbers, r and s, which are both less than the modulus, q.
             int byteCount = Q.IK() / 8;
 
-            // Make sure k is in the range [0, q - 1].
+            // Make sure k is in the range [1, q - 1].
             byte[] sig = BigNumberHelpers.q(byteCount);
-            sig[0] = 0;
-            int count = 0;
-            byte[] qbin = Q.Ia();
-            while (count < byteCount && sig[count] >= qbin[count])
+            SV k = new SV(1, sig);
+            while (k.tU(BigNumber.aya) <= 0 || k.tU(Q) >= 0)
             {
-                if (qbin[count] == 0)
-                {
-                    sig[count++] = 0;
-                }
-                else
-                {
-                    sig[count] = (byte)(qbin[count] - 1);
-                    break;
-                }
+                sig = BigNumberHelpers.q(byteCount);
+                k = new SV(1, sig);
             }
 
-            SV k = new SV(1, sig);
             SV m = new SV(1, rgbHash);
 
             // r is calculated by raising G to k power mod P, then taking the modulus by Q.
@@ -258,6 +248,8 @@ namespace shared30b
 
             SV sigR = new SV(1, r);
             SV sigS = new SV(1, s);
+            if (sigR.tU(BigNumber.aya) <= 0 || sigR.tU(Q) >= 0 || sigS.tU(BigNumber.aya) <= 0 || sigS.tU(Q) >= 0)
+                return false;
             SV m = new SV(1, rgbHash);
             SV v = sigS.Ix(Q);
 
