@@ -29,8 +29,6 @@ namespace shared30r {
 		public override byte[] CreateSignature(byte[] hash) {
 			int byteCount;
 			byte[] randomBytes;
-			int index;
-			byte[] orderBytes;
 			BigNumber k;
 			BigNumber h;
 			BigNumber r;
@@ -55,19 +53,12 @@ namespace shared30r {
 
 			byteCount = this.x.kx() / 8;
 			randomBytes = shared30r.R.t(byteCount);
-			randomBytes[0] = 0;
-			index = 0;
-			orderBytes = this.x.ke();
-			while (index < byteCount && randomBytes[index] >= orderBytes[index]) {
-				if (orderBytes[index] == 0) {
-					randomBytes[index++] = 0;
-				} else {
-					randomBytes[index] = (byte)(orderBytes[index] - 1);
-					break;
-				}
+			k = new BigNumber(1, randomBytes);
+			while ((k.Qg(BigNumber.bco) <= 0) || (k.Qg(this.x) >= 0)) {
+				randomBytes = shared30r.R.t(byteCount);
+				k = new BigNumber(1, randomBytes);
 			}
 
-			k = new BigNumber(1, randomBytes);
 			h = new BigNumber(1, hash);
 			r = this.D.y(k, dn).kU(this.x);
 			kInverse = k.kh(this.x);
@@ -278,6 +269,10 @@ namespace shared30r {
 			BufferCopyHelper.g(signature, 20, sBytes, 0, 20);
 			r = new BigNumber(1, rBytes);
 			sValue = new BigNumber(1, sBytes);
+			if ((r.Qg(BigNumber.bco) <= 0) || (r.Qg(this.x) >= 0) || (sValue.Qg(BigNumber.bco) <= 0) || (sValue.Qg(this.x) >= 0)) {
+				return false;
+			}
+
 			h = new BigNumber(1, hash);
 			w = sValue.kh(this.x);
 			u1 = h.kR(w).kU(this.x);
