@@ -82,23 +82,11 @@ namespace shared30N {
             if (X == null)
                 throw new CryptographicException("Cannot sign without a private key.");
             int length = Q.So() / 8;
-            byte[] k = d.p(length);
-            // The leading byte is cleared first, so the comparison below starts with k[0] no
-            // larger than qBytes[0].
-            k[0] = 0;
-            int i = 0;
-            byte[] qBytes = Q.Sp();
-            // Scanning from the most significant byte, any k byte at or above Q's byte is either
-            // lowered to Q's byte minus one, which ends the loop, or zeroed when Q's byte is 0.
-            // For example, qBytes[1] = 0x9A and k[1] = 0xC0 turns k[1] into 0x99 and stops.
-            while (i < length && k[i] >= qBytes[i]) {
-                if (qBytes[i] != 0) {
-                    k[i] = (byte)(qBytes[i] - 1);
-                    break;
-                }
-                k[i++] = 0;
-            }
-            dX kValue = new dX(1, k);
+            dX kValue;
+            // k is drawn again until it lies above dX.bzq and below Q.
+            do {
+                kValue = new dX(1, d.p(length));
+            } while (kValue.LA(dX.bzq) <= 0 || kValue.LA(Q) >= 0);
             dX digest = new dX(1, rgbHash);
             dX r = G.Km(kValue, P).Ae(Q);
             dX kInverse = kValue.Ad(Q);
@@ -281,6 +269,8 @@ namespace shared30N {
             ArrayCopier.H(rgbSignature, 20, sSig, 0, 20);
             dX r = new dX(1, rSig);
             dX s = new dX(1, sSig);
+            if (r.LA(dX.bzq) <= 0 || r.LA(Q) >= 0 || s.LA(dX.bzq) <= 0 || s.LA(Q) >= 0)
+                return false;
             dX digest = new dX(1, rgbHash);
             dX w = s.Ad(Q);
             dX u1 = digest.Av(w).Ae(Q);
