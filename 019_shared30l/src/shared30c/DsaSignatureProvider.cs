@@ -122,23 +122,15 @@ namespace shared30c
             }
 
             int length = _q.OV() / 8;
-            byte[] nonce = ByteConverter.x(length);
-            nonce[0] = 0;
-            int i = 0;
-            byte[] limit = _q.Oa();
+            BigNumber k;
 
-            while(i < length && nonce[i] >= limit[i])
+            // Pick the nonce in the range (0, q).
+            do
             {
-                if(limit[i] != 0)
-                {
-                    nonce[i] = (byte)(limit[i] - 1);
-                    break;
-                }
-
-                nonce[i++] = 0;
+                k = new BigNumber(1, ByteConverter.x(length));
             }
+            while(k.Uc(BigNumber.bom) <= 0 || k.Uc(_q) >= 0);
 
-            BigNumber k = new BigNumber(1, nonce);
             BigNumber h = new BigNumber(1, rgbHash);
             BigNumber r = _g.Wa(k, _p).OF(_q);
             BigNumber kInverse = k.OZ(_q);
