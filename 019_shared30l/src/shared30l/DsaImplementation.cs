@@ -37,22 +37,11 @@ namespace shared30l {
 			if (privateKey == null)
 				throw new CryptographicException("Cannot sign without a private key.");
 			int length = subprime.a() / 0x08;
-			byte[] nonceBytes = BufferFiller.j(length);
-			// The nonce's first byte is forced to zero. The loop below then walks the bytes while
-			// each nonce byte is not below the subprime byte. At the first nonzero subprime byte
-			// it sets the nonce byte one lower and stops.
-			nonceBytes[0] = 0;
-			int i = 0;
-			byte[] subprimeBytes = subprime.I();
-			while (i < length && nonceBytes[i] >= subprimeBytes[i]) {
-				if (subprimeBytes[i] == 0)
-					nonceBytes[i++] = 0;
-				else {
-					nonceBytes[i] = (byte)(subprimeBytes[i] - 0x01);
-					break;
-				}
-			}
-			BigNumber nonce = new BigNumber(0x01, nonceBytes);
+			BigNumber nonce;
+			// Redraws until the nonce compares above BigNumber.bue and below the subprime.
+			do {
+				nonce = new BigNumber(0x01, BufferFiller.j(length));
+			} while (nonce.rG(BigNumber.bue) <= 0 || nonce.rG(subprime) >= 0);
 			BigNumber hashValue = new BigNumber(0x01, rgbHash);
 			BigNumber r = generator.o(nonce, prime).b(subprime);
 			BigNumber nonceInverse = nonce.rm(subprime);
@@ -257,6 +246,8 @@ namespace shared30l {
 
 			BigNumber r = new BigNumber(0x01, buffer);
 			BigNumber s = new BigNumber(0x01, buffer1);
+			if (r.rG(BigNumber.bue) <= 0 || r.rG(subprime) >= 0 || s.rG(BigNumber.bue) <= 0 || s.rG(subprime) >= 0)
+				return false;
 			BigNumber hashValue = new BigNumber(0x01, rgbHash);
 
 			BigNumber w = s.rm(subprime);
