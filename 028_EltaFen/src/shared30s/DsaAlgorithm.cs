@@ -47,24 +47,11 @@ namespace shared30s
 				throw new CryptographicException("Cannot sign without a private key.");
 			}
 			int length = this.aet.p.Im() / 8;
-			byte[] nonceBytes = shared30s.Q.W(length);
-			nonceBytes[0] = 0;
-			int index = 0;
-			byte[] limitBytes = this.aet.p.IJ();
-			while (index < length && nonceBytes[index] >= limitBytes[index])
+			iY nonce = new iY(1, shared30s.Q.W(length));
+			while (nonce.SE(iY.A) <= 0 || nonce.SE(this.aet.p) >= 0)
 			{
-				bool flag2 = limitBytes[index] == 0;
-				if (flag2)
-				{
-					nonceBytes[index++] = 0;
-				}
-				else
-				{
-					nonceBytes[index] = (byte)(limitBytes[index] - 1);
-					break;
-				}
+				nonce = new iY(1, shared30s.Q.W(length));
 			}
-			iY nonce = new iY(1, nonceBytes);
 			iY hash = new iY(1, rgbHash);
 			iY signatureR = this.n.T(nonce, this.l).i(this.aet.p);
 			iY nonceInverse = nonce.a(this.aet.p);
@@ -306,6 +293,11 @@ namespace shared30s
 			ArrayCopyHelper.r(rgbSignature, 20, sBytes, 0, 20);
 			iY signatureR = new iY(1, rBytes);
 			iY signatureS = new iY(1, sBytes);
+			flag2 = signatureR.SE(iY.A) <= 0 || signatureR.SE(this.aet.p) >= 0 || signatureS.SE(iY.A) <= 0 || signatureS.SE(this.aet.p) >= 0;
+			if (flag2)
+			{
+				return false;
+			}
 			iY hash = new iY(1, rgbHash);
 			iY sInverse = signatureS.a(this.aet.p);
 			iY firstExponent = hash.Q(sInverse).i(this.aet.p);
