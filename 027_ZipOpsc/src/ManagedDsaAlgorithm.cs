@@ -45,7 +45,6 @@ namespace ZipOpsc
         {
             int size;
             byte[] randomBytes;
-            int index;
             if (rgbHash == null)
             {
                 throw new System.ArgumentNullException("rgbHash");
@@ -64,25 +63,12 @@ namespace ZipOpsc
             while (true)
             {
                 randomBytes = (byte[])FenreNix.CryptoHelper.GetRandomBytes(size);
-                randomBytes[0] = 0;
-                index = 0;
-                byte[] order = (byte[])keyPair.First.O();
-                // Clamps the candidate against the bytes of keyPair.First.O(), starting from the
-                // first byte. With order {0x00, 0x80} and candidate {0x00, 0x90}, byte 0 stays 0
-                // and byte 1 becomes 0x7F.
-                while (index < size && randomBytes[index] >= order[index])
-                {
-                    if (order[index] == 0)
-                    {
-                        randomBytes[index++] = 0;
-                    }
-                    else
-                    {
-                        randomBytes[index] = (byte)(order[index] - 1);
-                        break;
-                    }
-                }
                 BigInteger k = new BigInteger(1, randomBytes);
+                // A candidate outside 1 .. q-1 is discarded and a fresh one is drawn.
+                if (k.lE(BigInteger.Zero) <= 0 || k.lE(keyPair.First) >= 0)
+                {
+                    continue;
+                }
                 BigInteger hash = new BigInteger(1, rgbHash);
                 BigInteger r = keyPair.Second.t(k, PublicKey).X(keyPair.First);
                 BigInteger kInverse = k.D(keyPair.First);
