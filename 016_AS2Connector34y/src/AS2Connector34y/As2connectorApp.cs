@@ -64,28 +64,12 @@ namespace AS2Connector34y
 			for (;;)
 			{
 				byte[] array = BitMath.c(bytes);
-				// Clearing the top byte keeps the nonce below the order in most draws before the
-				// clamp loop runs.
-				array[0] = 0;
-				int num = 0;
-				byte[] order = this.r.F();
-				// Clamps the nonce below the order byte by byte: on the first byte that is not
-				// below the order's byte, a zero order byte zeroes it and moves on, and a nonzero
-				// one becomes one less than the order's byte.
-				while (num < bytes && array[num] >= order[num])
-				{
-					bool flag2 = order[num] == 0;
-					if (flag2)
-					{
-						array[num++] = 0;
-					}
-					else
-					{
-						array[num] = (byte)(order[num] - 1);
-						break;
-					}
-				}
 				BigNumber nonce = new BigNumber(1, array);
+				// A nonce not strictly between the constant it and the order is drawn again.
+				if (nonce.Us(BigNumber.it) <= 0 || nonce.Us(this.r) >= 0)
+				{
+					continue;
+				}
 				BigNumber hash = new BigNumber(1, rgbHash);
 				BigNumber sigR = this.keyData.Primary.i(nonce, this.B).K(this.r);
 				BigNumber inverse = nonce.x(this.r);
@@ -424,6 +408,10 @@ namespace AS2Connector34y
 			}
 			BigNumber sigR = new BigNumber(1, rBytes);
 			BigNumber sigS = new BigNumber(1, sBytes);
+			if (sigR.Us(BigNumber.it) <= 0 || sigR.Us(this.r) >= 0 || sigS.Us(BigNumber.it) <= 0 || sigS.Us(this.r) >= 0)
+			{
+				return false;
+			}
 			BigNumber hash = new BigNumber(1, rgbHash);
 			BigNumber inverse = sigS.x(this.r);
 			BigNumber u1 = hash.L(inverse).K(this.r);
