@@ -30,8 +30,7 @@ namespace App.Data.Sql {
         }
 
         protected internal override SqlParserBase Clone() {
-            // The copy has no MetaName.
-            SqlParserBase message = new MetaQueryStatement();
+            SqlParserBase message = new MetaQueryStatement(MetaName);
             return message;
         }
     }
