@@ -26,8 +26,7 @@ namespace App.Data.Sql {
         }
 
         protected internal override SqlParserBase Clone() {
-            // The copy has no MemoryTable.
-            SqlParserBase message = new LoadMemoryQueryStatement();
+            SqlParserBase message = new LoadMemoryQueryStatement { MemoryTable = MemoryTable };
             return message;
         }
     }
