@@ -648,7 +648,7 @@ internal sealed class FeedBuilder
 
         // write out a table listing the nodes if the far end is supposed to derive the
         // description from it.
-        if (!contentWritten && !IsAtomSource && hasCustomNodes && GenerateDescription)
+        if (!contentWritten && !IsAtomSource && !OutputRss && hasCustomNodes && GenerateDescription)
         {
             // The table is closed only here, so the guid below hashes the closed table when a
             // description was written.
@@ -703,7 +703,7 @@ internal sealed class FeedBuilder
             if (!contentWritten && !EmitContentXml)
             {
                 output.uk("<content type='xhtml'>");
-                output.uk("<div xmlns=\"http://www.w3.org/1999/xhtml\">" + descriptionTable + "</div>");
+                output.uk("<div xmlns=\"http://www.w3.org/1999/xhtml\">" + descriptionTable + (hasCustomNodes ? "</table>" : "") + "</div>");
                 output.uk("</content>");
             }
         }
@@ -720,7 +720,7 @@ internal sealed class FeedBuilder
         bool
         handled = true;
 
-        if (!IsAtomSource)
+        if (IsAtomSource)
         {
             if (name.Equals("title") || name.Equals("link") || name.Equals("generator") || name.Equals("language") || name.Equals("copyright") || name.Equals("ttl"))
             {
@@ -872,7 +872,7 @@ internal sealed class FeedBuilder
         if (!handled)
         {
             // A domain is paired with each category value by index.
-            if (name.StartsWith("category"))
+            if (name.Equals("category"))
             {
                 string[]
                 attributeNames = new[] { "domain" };
