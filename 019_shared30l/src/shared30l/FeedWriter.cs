@@ -545,7 +545,7 @@ namespace shared30l
 					this.buffer.nq("</content>\n");
 				}
 			}
-			if (!this.ContentWritten && !this.SourceIsAtom && hasExtensions && this.WriteDescription)
+			if (!this.ContentWritten && !this.SourceIsAtom && !this.UseRss && hasExtensions && this.WriteDescription)
 			{
 				this.summaryTable = this.summaryTable + "</table>";
 				this.WriteElement("description", this.summaryTable, true, null, null);
@@ -587,7 +587,7 @@ namespace shared30l
 				if (!this.ContentWritten && !this.SkipContent)
 				{
 					this.buffer.nq("<content type='xhtml'>");
-					this.buffer.nq("<div xmlns=\"http://www.w3.org/1999/xhtml\">" + this.summaryTable + "</div>");
+					this.buffer.nq("<div xmlns=\"http://www.w3.org/1999/xhtml\">" + this.summaryTable + (hasExtensions ? "</table>" : "") + "</div>");
 					this.buffer.nq("</content>");
 				}
 			}
@@ -806,7 +806,7 @@ namespace shared30l
 			// Category and image fields are handled for both source kinds.
 			if (!handled)
 			{
-				if (name.StartsWith("category"))
+				if (name.Equals("category"))
 				{
 					string[] attrNames = new string[]
 					{
