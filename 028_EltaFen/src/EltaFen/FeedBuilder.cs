@@ -436,7 +436,7 @@ namespace EltaFen
                 }
             }
 
-            if (!contentWritten && !isChannelLevel && foundAddedRows && includeSummary)
+            if (!contentWritten && !isChannelLevel && !isRss && foundAddedRows && includeSummary)
             {
                 this.state.Description = String.Concat(this.state.Description, "</table>");
                 WriteXML("description", this.state.Description, true, null, null);
@@ -477,7 +477,7 @@ namespace EltaFen
                 if (!contentWritten && !useMetadata)
                 {
                     state.Output.Append("<content type='xhtml'>");
-                    state.Output.Append("<div xmlns=\"http://www.w3.org/1999/xhtml\">" + state.Description + "</div>");
+                    state.Output.Append("<div xmlns=\"http://www.w3.org/1999/xhtml\">" + state.Description + (foundAddedRows ? "</table>" : "") + "</div>");
                     state.Output.Append("</content>");
                 }
             }
@@ -590,7 +590,7 @@ namespace EltaFen
 
             if (!imported)
             {
-                if (name.StartsWith("category"))
+                if (name.Equals("category"))
                 {
                     String[] attr = new String[]{"domain"};
                     String[] values = new String[1];
