@@ -10,7 +10,7 @@ namespace App.Metadata
     /// </summary>
     public class SqlParser
     {
-        private static string[] operators = new string[] { "+", "-", "*", "/", ">", "<", "==", ">=", "<=", "!=" };
+        private static string[] operators = new string[] { "==", ">=", "<=", "!=", "+", "-", "*", "/", ">", "<" };
         private string sqlText;
         private int position;
         private ColumnValueSpec currentToken;
@@ -248,8 +248,8 @@ namespace App.Metadata
         /// </summary>
         private ColumnValueSpec FindOperatorAt(int position)
         {
-            // The list is tried in order and the first prefix match wins, so ">" matches before
-            // ">=" and a ">=" in the text comes back as ">".
+            // The list is tried in order and the first prefix match wins; two-character operators
+            // come first, so ">=" in the text comes back as ">=".
             foreach (string op_symbol in operators)
             {
                 if (position < sqlText.Length && StringHelper.Tail(sqlText, position).StartsWith(op_symbol))
