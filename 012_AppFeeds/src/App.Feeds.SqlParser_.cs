@@ -18,9 +18,9 @@ namespace App.Feeds
 	{
 		/// <summary>
 		/// Only consulted when StrictMode is on. The list is scanned in order and the first prefix
-		/// match wins, so "&gt;" matches before "&gt;=" and "&lt;" before "&lt;=" can be tried.
+		/// match wins, so the two-character operators come first.
 		/// </summary>
-		private static string[] operators = {"+", "-", "*", "/", ">", "<", "==", ">=", "<=", "!="};
+		private static string[] operators = {"==", ">=", "<=", "!=", "+", "-", "*", "/", ">", "<"};
 
 		private string	text;
 		private int		position;
