@@ -834,7 +834,8 @@ namespace App.Metadata
 				{
 					values = new ValueList();
 				}
-				while (!right.IsEnd() && !right.Equals(")"))
+				int nesting = 0;
+				while (!right.IsEnd() && !(right.Equals(")") && nesting == 0))
 				{
 					if (values != null)
 					{
@@ -871,6 +872,14 @@ namespace App.Metadata
 						{
 							stringBuilder.Append(right.Value);
 						}
+					}
+					if (!right.IsQuoted && right.Equals("("))
+					{
+						nesting++;
+					}
+					else if (!right.IsQuoted && right.Equals(")"))
+					{
+						nesting--;
 					}
 					right = parser.ReadToken();
 				}
