@@ -71,19 +71,11 @@ internal sealed class QosNativeInterop {
 
 	[DllImport("Kernel32.dll",EntryPoint="FormatMessage",CharSet=CharSet.Auto)]
 	static extern int FormatMessage(int flags, IntPtr pArgs, int msgId, int langId,
-		ref string buf, int nSize, IntPtr vaList);
+		ref IntPtr buf, int nSize, IntPtr vaList);
 
 	[DllImport("coredll.dll",EntryPoint="FormatMessage",CharSet=CharSet.Auto)]
 	static extern int FormatMessageCE(int dwFlags, IntPtr lpSource, int dwMessageId, int dwLanguageId,
-		ref string lpBuffer, int nSize, IntPtr arguments);
-
-	[DllImport("Kernel32.dll",EntryPoint="FormatMessage",CharSet=CharSet.Auto)]
-	static extern int FormatMessagePtr(int flags, IntPtr pArgs, int msgId, int langId,
-		ref IntPtr buf, int nSize, IntPtr vaList);
-
-	[DllImport("coredll.dll",EntryPoint="FormatMessage",CharSet=CharSet.Auto)]
-	static extern int FormatMessagePtrCE(int flags, IntPtr pArgs, int msgId, int langId,
-		ref IntPtr buf, int nSize, IntPtr vaList);
+		ref IntPtr lpBuffer, int nSize, IntPtr arguments);
 
 	#endregion
 
@@ -249,7 +241,7 @@ internal sealed class QosNativeInterop {
 	}
 
 	internal static int FormatMessageText(int flags, IntPtr pArgs, int msgId, int langId,
-		ref string buf, int nSize, IntPtr vaList) {
+		ref IntPtr buf, int nSize, IntPtr vaList) {
 		int ret;
 		switch(Environment.OSVersion.Platform) {
 		case PlatformID.Win32NT:
@@ -395,26 +387,13 @@ internal sealed class QosNativeInterop {
 		const int FORMAT_MESSAGE_IGNORE_INSERTS = 0x00000200;
 		string buf = null;
 		IntPtr pbuf = IntPtr.Zero;
-		int n;
 
 		// ALLOCATE_BUFFER makes the system allocate the text, so nSize is 0; IGNORE_INSERTS keeps
 		// %1-style placeholders literal because no arguments are supplied.
-		switch(Environment.OSVersion.Platform) {
-		case PlatformID.Win32NT:
-			n = FormatMessagePtr(
-				FORMAT_MESSAGE_ALLOCATE_BUFFER | FORMAT_MESSAGE_FROM_SYSTEM | FORMAT_MESSAGE_IGNORE_INSERTS,
-				IntPtr.Zero, errorCode, 0,
-				ref pbuf, 0, IntPtr.Zero);
-			break;
-		case PlatformID.WinCE:
-			n = FormatMessagePtrCE(
-				FORMAT_MESSAGE_ALLOCATE_BUFFER | FORMAT_MESSAGE_FROM_SYSTEM | FORMAT_MESSAGE_IGNORE_INSERTS,
-				IntPtr.Zero, errorCode, 0,
-				ref pbuf, 0, IntPtr.Zero);
-			break;
-		default:
-			throw new SystemException(string.Format("FormatMessage not supported on current operating system ({0}).", Environment.OSVersion.ToString()));
-		}
+		int n = FormatMessageText(
+			FORMAT_MESSAGE_ALLOCATE_BUFFER | FORMAT_MESSAGE_FROM_SYSTEM | FORMAT_MESSAGE_IGNORE_INSERTS,
+			IntPtr.Zero, errorCode, 0,
+			ref pbuf, 0, IntPtr.Zero);
 		if(pbuf != IntPtr.Zero) {
 			if(n > 0)
 				buf = Marshal.PtrToStringAuto(pbuf, n);

@@ -527,18 +527,7 @@ namespace FormulaEngine
 			// The last part is trimmed like the others but added even when keepEmpty is false. A trailing
 			// separator never adds an empty final part.
 			if (start < text.Length)
-			{
-				int lastFrom = start;
-				int lastTo = text.Length;
-				if (trim)
-				{
-					while (lastFrom < lastTo && char.IsWhiteSpace(chars[lastFrom]))
-						lastFrom++;
-					while (lastFrom < lastTo && char.IsWhiteSpace(chars[lastTo - 1]))
-						lastTo--;
-				}
-				parts.Add(TextHelper.Slice(text, lastFrom, lastTo));
-			}
+				parts.Add(trim ? TextHelper.Tail(text, start).Trim() : TextHelper.Tail(text, start));
 
 			return (string[])parts.ToArray(typeof(string));
 		}
