@@ -122,7 +122,7 @@ namespace nsoftware.Sys.Internal.Public
 			}
 			if (length != 0)
 			{
-				length = Math.Min(value.Length, length);
+				length = Math.Min(value.Length, this.ansi ? length : length / StructBase.CHAR_WIDTH);
 				IntPtr intPtr = new IntPtr(this.Handle.ToInt64() + (long)offset);
 				if (this.ansi)
 				{
