@@ -41,6 +41,7 @@ namespace MelmeTro.SqliteOps {
 			
 			// Fields must be set before ctx.Call, since FireItem reads them for every item.
 			_ctx        = ctx;
+			_affect     = 0;
 			_rec        = GetRecord(ctx);
 			_crud       = (IsUseNative())? (SqliteOpsx.SqliteDatabase)(new SqliteNativeDbCrud(4)) : (new SqliteDbCrud(4));
 
