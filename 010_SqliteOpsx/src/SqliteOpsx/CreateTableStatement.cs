@@ -180,7 +180,7 @@ namespace SqliteOpsx {
 					// Quoted defaults are re-wrapped in single quotes. Unquoted text is stored as
 					// is.
 					if (defVal.IsQuoted) {
-						cdef.DefaultValue = "'" + defVal.Text + "'";
+						cdef.DefaultValue = "'" + defVal.Text.Replace("'", "''") + "'";
 					} else {
 						cdef.DefaultValue = defVal.Text;
 					}
