@@ -266,9 +266,10 @@ namespace SqliteOpsx
             }
 
             myCmd.CommandText = this.BuildCommandText();
-            // The type is cast directly, without the 101/5 mapping that ExecuteQuery applies, and
-            // the return value parameter is never added.
-            myCmd.CommandType = (CommandType)m_querytype;
+            // The type uses the same 101/5 mapping that ExecuteQuery applies, and the return
+            // value parameter is never added.
+            myCmd.CommandType = (m_querytype == 101) ? CommandType.StoredProcedure
+                : (m_querytype == 5) ? CommandType.Text : (CommandType)m_querytype;
             myCmd.CommandTimeout = m_timeout;
 
             this.command = myCmd;
