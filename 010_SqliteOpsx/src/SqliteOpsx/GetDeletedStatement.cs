@@ -51,7 +51,10 @@ namespace SqliteOpsx
 
 		protected internal override SqlSelectParser Clone()
 		{
-			SqlSelectParser copySqliteStatement = new GetDeletedStatement();
+			GetDeletedStatement copySqliteStatement = new GetDeletedStatement();
+			copySqliteStatement.LastToken = LastToken;
+			copySqliteStatement.RawText = RawText;
+			copySqliteStatement.WhereClause = WhereClause;
 			return copySqliteStatement;
 		}
 
