@@ -385,7 +385,7 @@ namespace SqliteOpsx
 								table
 							});
 						}
-						if ((statement.Options.W() > 0) && (NameSanitizer.ResolveTableAlias(parts[parts.Length - 2], statement) != null))
+						if ((statement.Options != null) && (statement.Options.W() > 0) && (NameSanitizer.ResolveTableAlias(parts[parts.Length - 2], statement) != null))
 							qualified = MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(parts[parts.Length - 2], ".", 773, 882);
 					}
 					qualified += parts[parts.Length - 1];
@@ -432,7 +432,7 @@ namespace SqliteOpsx
 					// Unlike QualifyToken, the table part is kept whenever the statement has
 					// options. Name receives the resolved table, which is null when nothing
 					// matched.
-					if (statement.Options.W() > 0)
+					if ((statement.Options != null) && (statement.Options.W() > 0))
 					{
 						tableName = NameSanitizer.ResolveTableAlias(parts[parts.Length - 2], statement);
 						column.Name = MelmeTro.SqliteOps.SqliteNativeIxsaRenCommand.ConcatStrings(parts[parts.Length - 2], ".", 755, 644);
