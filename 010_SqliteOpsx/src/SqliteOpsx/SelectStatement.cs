@@ -60,6 +60,10 @@ namespace SqliteOpsx
 				{
 					this.ParseHaving(v);
 				}
+				if (DriverDescriptor.EqualsWithMask(v.GetCurrentToken(), "ORDER", 814, 808) && !flag)
+				{
+					this.ParseOrderBy(v);
+				}
 				if (DriverDescriptor.EqualsWithMask(v.GetCurrentToken(), "LIMIT", 848, 854))
 				{
 					this.ParseLimit(v);
@@ -599,6 +603,7 @@ namespace SqliteOpsx
 			else
 			{
 				this.HavingClause = base.ParseWhereCriteria(v);
+				v.NextToken();
 				return;
 			}
 		}
