@@ -363,6 +363,7 @@ namespace SqliteOpsx
 				context.SetOutput("transactionid", transactionId);
 				context.PushItem("End the transaction successfully.", "The transaction id is " + transactionId);
 			}
+			transactionId = null;
 			this.RemoveExpiredTransactions();
 		}
 
@@ -543,6 +544,9 @@ namespace SqliteOpsx
 				// A "*" entry ends the list. Columns named before it stay in the list, and any
 				// after it are ignored.
 				if (column == "*") {
+					if (columnList.GetLength() > 0) {
+						columnList.Append(", ");
+					}
 					columnList.Append("*");
 					break;
 				}
@@ -1008,6 +1012,14 @@ namespace SqliteOpsx
 				object key = keys.GetCurrent();
 				TransactionEntry entry = (TransactionEntry)transactions.Get(key);
 				if (entry.IsFinished()) {
+					try {
+						entry.GetTransaction().Rollback();
+					} catch (Exception) {
+					}
+					try {
+						entry.GetConnection().Close();
+					} catch (Exception) {
+					}
 					transactions.Remove(key);
 				}
 			}
