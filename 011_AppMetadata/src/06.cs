@@ -1295,6 +1295,11 @@ namespace App.Metadata
                 input.cc(headerStart + 0x1E);
                 Int32 extraLength = ReadUInt16();
 
+                /* Stored compressed and uncompressed sizes. */
+                input.cc(headerStart + 0x14);
+                long storedCompressed = ReadInt32() & 0xFFFFFFFFL;
+                long storedUncompressed = ReadInt32() & 0xFFFFFFFFL;
+
                 input.cc(headerStart);
 
                 if (remove[i] == true)
@@ -1306,10 +1311,10 @@ namespace App.Metadata
                 {
                     Int32 zip64Length = 0x00;
 
-                    if (entries[i].GetCompressedSize() > Limits.u)
+                    if (entries[i].GetCompressedSize() > Limits.u || storedCompressed == 0xFFFFFFFFL)
                         zip64Length += 0x08;
 
-                    if (entries[i].GetUncompressedSize() > Limits.u)
+                    if (entries[i].GetUncompressedSize() > Limits.u || storedUncompressed == 0xFFFFFFFFL)
                         zip64Length += 0x08;
 
                     if (newOffsets[i] > Limits.u)
@@ -1338,10 +1343,10 @@ namespace App.Metadata
                         WriteLittleEndian(output, 0x01, 0x02);
                         WriteLittleEndian(output, zip64Length - 0x04, 0x02);
 
-                        if (entries[i].GetUncompressedSize() > Limits.u)
+                        if (entries[i].GetUncompressedSize() > Limits.u || storedUncompressed == 0xFFFFFFFFL)
                             WriteLittleEndian(output, entries[i].GetUncompressedSize(), 0x08);
 
-                        if (entries[i].GetCompressedSize() > Limits.u)
+                        if (entries[i].GetCompressedSize() > Limits.u || storedCompressed == 0xFFFFFFFFL)
                             WriteLittleEndian(output, entries[i].GetCompressedSize(), 0x08);
 
                         if (newOffsets[i] > Limits.u)
