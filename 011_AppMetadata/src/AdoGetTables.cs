@@ -8,7 +8,7 @@ namespace App.Metadata {
       			"desc='Gets the table descriptors. Uses the internal cache if applicable.'>" +
 		  		"<ns prefix='ado' name='http://www.melmetro.com/ns?AdoOps/'/>" +
       		  "<input name='" + CacheConnection.ConnectionObjectKey + "' desc='The connection string used to initialize a connection.' req='true'/>" +
-      	   	  "<input name=sysresults desc='Should the listing be as exactly as it is from sys_tables scripts?' value='TRUE, FALSE' def='TRUE'/>" +
+      	   	  "<input name='sysresults' desc='Should the listing be as exactly as it is from sys_tables scripts?' value='TRUE, FALSE' def='TRUE'/>" +
       	   	  "<input name='tablename' desc='The tablename used to narrow the results.'/>" +
 
 	  "<output name='*:*' desc='The table descriptors.'/></rsb:info>";
