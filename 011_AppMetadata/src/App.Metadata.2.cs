@@ -576,15 +576,15 @@ if ((object)assembly == null)
 {
 throw new CalcException(CalcEngine.OperationCode122, "Unable to load the assembly [" + assemblyName + "].");
 }
-// Every type assignable to ICustomFunction is picked up, including interfaces or abstract types,
-// which then fail in CreateInstance.
+// Every concrete type assignable to ICustomFunction is picked up; interfaces and abstract types
+// are skipped.
 if ((object)assembly != null)
 {
 System.Type[] assemblyTypes = assembly.GetTypes();
 for (int index = 0; index < assemblyTypes.Length; index++)
 {
 System.Type type = assemblyTypes[index];
-if (typeof(MelmeTro.ICustomFunction).IsAssignableFrom(type))
+if (typeof(MelmeTro.ICustomFunction).IsAssignableFrom(type) && !type.IsAbstract)
 {
 types.Add(type);
 }
@@ -666,14 +666,19 @@ try
 byte[] data = ToBytes(sheetXml);
 string relationshipId = sheet.ND();
 // A sheet with no relationship id is new. It gets a relationship and a content-type override, and
-// both parts are rewritten before the sheet is written. The file number is the current sheet
-// count.
+// both parts are rewritten before the sheet is written. The file number starts at the current
+// sheet count and skips numbers already used by other sheets.
 if ((relationshipId != null) == false)
 {
-Relationship relationship = Relationship.Create(relationships.NextRelationshipId(), PackageRelationships.WorksheetRelType, string.Concat((object)"worksheets/sheet", (object)sheets.Nu(), (object)".xml"), null);
+int fileNumber = sheets.Nu();
+while (this.IsSheetTargetUsed(string.Concat((object)"worksheets/sheet", (object)fileNumber, (object)".xml")))
+{
+fileNumber++;
+}
+Relationship relationship = Relationship.Create(relationships.NextRelationshipId(), PackageRelationships.WorksheetRelType, string.Concat((object)"worksheets/sheet", (object)fileNumber, (object)".xml"), null);
 sheet.Nc(relationship.Id);
 relationships.AddRelationship(relationship);
-ContentTypeItem contentType = ContentTypeItem.CreateOverride(string.Concat((object)"/xl/worksheets/sheet", (object)sheets.Nu(), (object)".xml"), ContentTypeItem.WorksheetContentType, null);
+ContentTypeItem contentType = ContentTypeItem.CreateOverride(string.Concat((object)"/xl/worksheets/sheet", (object)fileNumber, (object)".xml"), ContentTypeItem.WorksheetContentType, null);
 contentTypes.AddEntry(contentType);
 string relationshipsXml = relationships.ToXml();
 package.WriteEntry(WorkbookRelsPath, ToBytes(relationshipsXml));
@@ -688,6 +693,19 @@ catch (System.Exception ex)
 {
 throw new CalcException(CalcEngine.OperationCode200, ex.Message);
 }
+}
+private bool IsSheetTargetUsed(string target)
+{
+for (int index = 0; index < sheets.Nu(); index++)
+{
+string id = sheets.uk(index).ND();
+Relationship used = (id != null) ? relationships.GetRelationship(id) : null;
+if (used != null && target.Equals(used.Target))
+{
+return true;
+}
+}
+return false;
 }
 private static byte[] ToBytes(string text)
 {
@@ -774,8 +792,8 @@ catch (System.Exception)
 private string BuildWorkbookXml()
 {
 // If defined names exist but the source had no definedNames element, one is inserted by schema
-// order. The scan starts at 1, and the first part with a higher order causes a step back one
-// place. If the scan finds neither, the element is appended at the end.
+// order. The scan starts at 1, and the element goes just before the first part with a higher
+// order. If the scan finds neither, the element is appended at the end.
 if (definedNames.Size() > 0)
 {
 bool found = false;
@@ -791,7 +809,6 @@ break;
 }
 if ((partOrder > definedNamesOrder))
 {
-index--;
 break;
 }
 index++;
@@ -844,8 +861,8 @@ for (int nameIndex = 0; nameIndex < names.Length; nameIndex++)
 MelmeTro.ExcelOps.calc.DefinedName definedName = names[nameIndex];
 builder.StartElement("definedName");
 builder.WriteAttribute("name", definedName.Name);
-// The formula text is written raw, so it is not XML-escaped here.
-builder.WriteRaw(definedName.Value);
+// The formula text is XML-escaped before it is written raw.
+builder.WriteRaw(System.Security.SecurityElement.Escape(definedName.Value));
 builder.EndElement();
 }
 builder.EndElement();
@@ -943,8 +960,8 @@ if (elementName.Equals("definedName"))
 {
 try
 {
-// Each name is added at the start of the next definedName, using the previous element's name and
-// text. The last definedName is therefore not added here. Invalid formulas are dropped silently.
+// This interface raises StartElement at an element's end tag (EndElement at its start tag), so
+// each name is added with the text gathered since its start. Invalid formulas are dropped silently.
 this.AddDefinedName(this.currentName, textBuffer.Nq(), true);
 }
 catch (System.Exception)
@@ -1149,9 +1166,8 @@ catch (System.IO.IOException)
 }
 }
 /// <summary>
-/// Collects shared strings in index order. A string is stored when the next "si" starts, from text
-/// gathered since the last reset. The "t" flags seem reversed, so text is gathered outside "t"
-/// elements and not inside them.
+/// Collects shared strings in index order, from text gathered inside "t" elements. This interface
+/// raises StartElement at an element's end tag and EndElement at its start tag.
 /// </summary>
 internal sealed class SharedStringTable : nsoftware.BribeNex.IEXMLpEvents, IPartLoader
 {
@@ -1229,8 +1245,7 @@ public void StartElement(string namespaceUri, string elementName, string qualifi
 {
 if (elementName.Equals("si"))
 {
-// The first string is added when the first "si" opens, so it holds whatever the buffer had before
-// that element. The text of the last "si" is never added.
+// Raised at the "si" end tag: the string holds the text gathered since its start tag.
 strings.Add(textBuffer.Nq());
 }
 else
