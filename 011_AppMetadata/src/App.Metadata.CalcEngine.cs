@@ -147,7 +147,7 @@ namespace App.Metadata
         public object[] Flatten(bool skipEmpty)
         {
             var arrayList = new System.Collections.Generic.List<object>();
-            if (values != null && values.Length > 0)
+            if (values != null)
             {
                 foreach (object[] current in values)
                 {
@@ -427,10 +427,11 @@ namespace App.Metadata
             // match the parameter order.
             DetachCells(sheet, -1, start);
             CollectDependents(sheet, -1, start);
-            // For inserts, cells are collected from start + count; for deletes from start.
-            // Example: insert 3 at 10 collects from 13.
+            // Kind 1 removes count rows at start, so moved cells are collected from start + count;
+            // the removed ones are not relocated.
             CollectShiftedCells(sheet, -1, start + count);
-            // The kind codes are 1 insert rows, 2 delete rows, 4 insert columns, 3 delete columns.
+            // The kind codes (as CellReference.Relocate reads them) are 1 delete rows, 2 insert
+            // rows, 4 delete columns, 3 insert columns.
             pendingChange = new SheetRange(sheet, 1, start, count);
             ApplyPendingChange();
             sheet.GetCellStore().InsertRows(start, count);
