@@ -205,7 +205,7 @@ namespace App.Metadata {
             }
             bool hasScript = context.outputOptions.Scripts.GetCount () > 0;
             if (!hasScript) {
-                string opName = this.metaItem.GetFirstValue ("_opname", false);
+                string opName = this.metaItem == null ? null : this.metaItem.GetFirstValue ("_opname", false);
                 if (opName != null) {
                     this.operation = (OperationExporter)context.outputOptions.Operations.Get (opName);
                 }
