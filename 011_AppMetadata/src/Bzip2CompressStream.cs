@@ -110,8 +110,8 @@ namespace App.Metadata
         /// <param name="count"></param>
         public void WriteBlock(byte[] array1, int index, int count)
         {
-            // Sink errors are ignored so progress reporting cannot stop compression; the bytes are
-            // counted either way.
+            // Sink errors are passed on to the caller; the bytes are counted only once they are
+            // written.
             if (sink != null)
             {
                 try
@@ -120,6 +120,7 @@ namespace App.Metadata
                 }
                 catch (System.Exception)
                 {
+                    throw;
                 }
             }
             TotalBytes += count;
