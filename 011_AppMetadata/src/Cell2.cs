@@ -348,9 +348,9 @@ namespace App.Metadata
 			{
 				// Cloned before relocation so that other holders of the old formula stay
 				// unchanged.
-				formula = (Formula2)formula.Clone();
-				formula = formula.Relocate(row, col, sheet, sheet.Np());
-				AssignFormula(formula);
+				Formula2 relocated = (Formula2)formula.Clone();
+				relocated = relocated.Relocate(row, col, sheet, sheet.Np());
+				AssignFormula(relocated);
 			}
 		}
 
@@ -450,7 +450,7 @@ namespace App.Metadata
 						if (flag)
 						{
 							xmlContext.uZ("t", "str");
-							value = "<v>" + cellValue.ToString() + "</v>";
+							value = "<v>" + System.Security.SecurityElement.Escape(cellValue.ToString()) + "</v>";
 						}
 						else
 						{
@@ -481,7 +481,7 @@ namespace App.Metadata
 			builder.WriteRaw(xmlContext.Nu());
 			if (((formulaText != null) && ((formulaText.Length > 0))))
 			{
-				builder.WriteRaw("<f>" + formulaText + "</f>");
+				builder.WriteRaw("<f>" + System.Security.SecurityElement.Escape(formulaText) + "</f>");
 			}
 			builder.WriteRaw(value);
 			builder.EndElement();
@@ -503,7 +503,7 @@ namespace App.Metadata
 		public bool IsBlank()
 		{
 			// A cell with an empty value but any formula text is not blank.
-			bool flag = (((cellValue == null) || cellValue.Equals("")) && ((pendingFormula == null) && (formulaR1C1 == null)) && (formulaA1 == null));
+			bool flag = (((cellValue == null) || cellValue.Equals("")) && ((pendingFormula == null) && (formulaR1C1 == null)) && (formulaA1 == null) && (formula == null));
 			return flag;
 		}
 	}
