@@ -134,8 +134,8 @@ namespace App.Metadata
             int rowIndex = asbRow.AddOffset(c);
 
             // && binds tighter than ||, so the upper-limit tests run even for unbounded bounds.
-            if (asbCol != RangeBound.Unbounded && colIndex < 0 || colIndex >= Worksheet.MaxColumns ||
-                asbRow != RangeBound.Unbounded && rowIndex < 0 || rowIndex >= Worksheet.MaxRows)
+            if (asbCol != RangeBound.Unbounded && colIndex < 0 || colIndex >= Worksheet.MaxRows ||
+                asbRow != RangeBound.Unbounded && rowIndex < 0 || rowIndex >= Worksheet.MaxColumns)
             {
                 return ErrorValue.InvalidReference.GetText();
             }
