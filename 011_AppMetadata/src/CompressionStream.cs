@@ -95,7 +95,7 @@ namespace App.Metadata
 
         internal int ReadInputByte()
         {
-            if (this.IsInputExhausted())
+            if (this.InputOffset >= this.InputEnd)
             {
                 return -1;
             }
