@@ -194,6 +194,7 @@ namespace App.Metadata {
            // An empty string becomes null for numeric, date and time types, but an empty string
            // stays an empty string for string types.
            case TypeCode.Int32:      { if(value.Equals(""))   { result = null; } else result = Convert.ToInt32(value, provider);  } break;
+           case TypeCode.Int64:      { if(value.Equals(""))   { result = null; } else result = Convert.ToInt64(value, provider);  } break;
            case TypeCode.Decimal:    { if(value.Equals(""))   { result = null; } else result = Convert.ToDecimal(value, provider);} break;
            case TypeCode.Double:     { if(value.Equals(""))   { result = null; } else result = Convert.ToDouble(value, provider); } break;
            case TypeCode.DateTime: { if(value.Equals(""))  { result = null; } else result = Utility.ParseDateTimeCore(value, false, provider); } break;
@@ -282,7 +283,7 @@ namespace App.Metadata {
       ConnectionStringPair pair;
       while((pair = parser.NextPair()) != null) {
         // When a key appears more than once, the first value is kept and later ones are ignored.
-        if(!pairs.ContainsKey(pair.Name)) {
+        if(pair.Name != null && !pairs.ContainsKey(pair.Name)) {
           pairs.ue(pair.Name, pair.Value);
         }
         
