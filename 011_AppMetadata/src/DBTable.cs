@@ -55,6 +55,10 @@ namespace App.Metadata
 			{
 				copy.Where = this.Where.Normalize();
 			}
+			if (this.Having != null)
+			{
+				copy.Having = this.Having.Normalize();
+			}
 			copy.Joins = new ItemList<JoinClause>();
 			ItemEnumerator<JoinClause> enumerator2 = this.Joins.GetItems();
 			try
@@ -954,6 +958,10 @@ namespace App.Metadata
 				if (token.IsEnd())
 				{
 					throw parser.CreateParseError("Statement ended prematurely before ')'.");
+				}
+				if (token.Equals(")") && this.Columns.GetCount() == 0)
+				{
+					break;
 				}
 				if (!token.Equals(ColumnValueSpec.ParameterMarker))
 				{
