@@ -273,7 +273,7 @@ namespace App.Metadata
                 StateFlag -= shift;
                 Mode -= shift;
             }
-            int count = System.Math.Min(65535 - StateFlag, InputEnd - InputOffset);
+            int count = System.Math.Min(65535 - Mode, InputEnd - InputOffset);
             ArrayUtility.k(InputBuffer, InputOffset, WorkBuffer, Mode, count);
             Mode += count;
             InputOffset += count;
