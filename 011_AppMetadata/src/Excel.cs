@@ -406,6 +406,7 @@ namespace App.Metadata
                     this.OnEndOfData();
                 }
 
+                // Despite its name, the flag asks for the base stream to be closed with this one.
                 if (leaveBaseOpen)
                 {
                     baseStream.Close();
@@ -919,13 +920,12 @@ namespace App.Metadata
         }
 
         /// <summary>
-        /// These tables are static, so every inflater shares them, and each InitTables call
-        /// overwrites them.
+        /// Each inflater holds its own tables, and its InitTables call fills them.
         /// </summary>
-        protected internal static int[] LengthBase = new int[29];
-        protected internal static int[] LengthExtraBits = new int[29];
-        protected internal static int[] DistanceBase = new int[32];
-        protected internal static int[] DistanceExtraBits = new int[32];
+        protected internal int[] LengthBase = new int[29];
+        protected internal int[] LengthExtraBits = new int[29];
+        protected internal int[] DistanceBase = new int[32];
+        protected internal int[] DistanceExtraBits = new int[32];
     }
 
     internal sealed class Deflate64Inflater : InflaterBase
