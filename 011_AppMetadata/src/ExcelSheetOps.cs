@@ -272,7 +272,7 @@ namespace App.Metadata
 			{
 				try
 				{
-					sheet.Np().DisableRecalc();
+					sheet.Np().SetRecalcMode(true);
 				}
 				catch (Exception ex3)
 				{
@@ -534,7 +534,7 @@ namespace App.Metadata
 			{
 				try
 				{
-					sheet.Np().DisableRecalc();
+					sheet.Np().SetRecalcMode(true);
 				}
 				catch (Exception ex3)
 				{
