@@ -254,7 +254,7 @@ namespace App.Metadata
             {
                 try
                 {
-                    output.AddNamespace("atom", "http://www.w3.org/2005/Atom/");
+                    output.AddNamespace("atom", "http://www.w3.org/2005/Atom");
                 }
                 catch (RSBException)
                 {
