@@ -36,15 +36,16 @@ namespace App.Metadata
 
             for (int counter = 0; counter < this.parameters.Length ; counter++ )
             {
-                // operandValues[counter] has not been assigned yet at this point, so the
-                // comparison reads a slot that is still unfilled.
+                context.SetEnabled(this.function.IsEnabled());
+                context.SetStrict(this.function.IsStrict());
+                operandValues[counter] = this.parameters[counter].EvaluateCore(c1, c2,
+                                                        formula, context);
+
+                // An omitted argument that the function does not accept is reported as missing.
                 if ( operandValues[counter] == Formula2.Sentinel && !this.function.AcceptsCount(counter))
                 {
                     return ErrorValue.MissingArgument;
                 }
-
-                operandValues[counter] = this.parameters[counter].EvaluateCore(c1, c2,
-                                                        formula, context);
 
                 // An error in one argument stops evaluation and is returned, unless the function
                 // reports itself volatile, in which case it gets the error value.
