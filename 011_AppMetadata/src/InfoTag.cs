@@ -1,4 +1,5 @@
 using System;
+using System.Security;
 using Microsoft.ReportingServices.DataProcessing;
 using MelmeTro;
 
@@ -98,9 +99,9 @@ namespace App.Metadata
 
             try
             {
-                // The attribute values are pasted in without escaping, so a value holding a double
-                // quote changes the markup that is parsed below.
-                string con = "<rsb:info description=\"" + description + "\" keywords=\"" + keywords + "\" title=\"" + title + "\" treatas=\"" + treatAs + "\" url=\"" + url + "\" properties=\"" + properties + "\">";
+                // The attribute values are escaped before they are pasted in, so a value holding a
+                // double quote or markup character cannot change the markup that is parsed below.
+                string con = "<rsb:info description=\"" + SecurityElement.Escape(description) + "\" keywords=\"" + SecurityElement.Escape(keywords) + "\" title=\"" + SecurityElement.Escape(title) + "\" treatas=\"" + SecurityElement.Escape(treatAs) + "\" url=\"" + SecurityElement.Escape(url) + "\" properties=\"" + SecurityElement.Escape(properties) + "\">";
 
                 ObjectEnumerator contentsEnum = element.GetChildren().CreateEnumerator();
                 while (contentsEnum.HasNext())
