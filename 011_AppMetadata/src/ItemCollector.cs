@@ -34,9 +34,9 @@ namespace App.Metadata {
     /// </summary>
     private RSBItem headerItem = null;
     /// <summary>
-    /// Determines whether or not the header row has been pushed thru.
+    /// Determines whether items are converted; while it is unset they are stored as they are.
     /// </summary>
-    private bool headerPushed = false;
+    private bool headerPushed = true;
     /// <summary>
     /// How many rows we've pushed so far.
     /// </summary>
