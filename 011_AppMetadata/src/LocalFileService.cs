@@ -369,7 +369,7 @@ namespace App.Metadata
             bool flag = entry.IsFile() == true;
             if (flag == true)
             {
-                path = System.IO.Path.GetDirectoryName(path);
+                path = System.IO.Path.GetDirectoryName(ResolvePath(path));
                 path = System.IO.Path.GetFullPath(path);
             }
 
