@@ -264,7 +264,7 @@ namespace MelmeTro.ExcelOps
                     context.SetOutput("col" + (i+1), value); 
                 }
                 
-                document += value; 
+                document += System.Net.WebUtility.HtmlEncode(value); 
                 document += "</td>"; 
             }
             
@@ -401,7 +401,7 @@ namespace MelmeTro.ExcelOps
                 }
                 
                 // Values are appended without cell separators, unlike ForEachColumn.
-                document += value;                 
+                document += System.Net.WebUtility.HtmlEncode(value);                 
             }
             
             document += "</tr></table>"; 
