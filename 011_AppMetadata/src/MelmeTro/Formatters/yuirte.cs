@@ -29,13 +29,13 @@ public class yuirte : RSBFormatter
     public string Info()
     {
        string info = "<rsb:info title='[rss:attr | yuirte([id][, type][, content][, height][, width][, editor][, title][, imgpath])]' desc='Creates a Rich Text Editor UI element.'>" + Core.HtmlNamespace +
-                        "<input name=id desc='Unique id for the rte element.' default='editor'/>" +
-                        "<input name=type desc='Type of rte to create. Specify either simple or advanced.' default=''/>" +
-                        "<input name=content desc='Starting content to be rendered inside the rte.' default=''/>" +
-                        "<input name=height desc='The height of the rte.' default='300'/>" +
-                        "<input name=width desc='The width of the rte' default='600'/>" +
-                        "<input name=editor desc='Should the rte have a code view? Specify true or false.' default=''/>" +
-                        "<input name=title desc='Title of the rte.' default=''/>" +
+                        "<input name='id' desc='Unique id for the rte element.' default='editor'/>" +
+                        "<input name='type' desc='Type of rte to create. Specify either simple or advanced.' default=''/>" +
+                        "<input name='content' desc='Starting content to be rendered inside the rte.' default=''/>" +
+                        "<input name='height' desc='The height of the rte.' default='300'/>" +
+                        "<input name='width' desc='The width of the rte' default='600'/>" +
+                        "<input name='editor' desc='Should the rte have a code view? Specify true or false.' default=''/>" +
+                        "<input name='title' desc='Title of the rte.' default=''/>" +
                         "<input name='imgpath' desc='The image path of the Rich Text Editor.' default='.'/>" +
                          "<output desc='YUI splitbutton element.'/>"+
                     "</rsb:info>";
@@ -63,10 +63,11 @@ public class yuirte : RSBFormatter
         string title = "";
         string jsid = ""; 
         string imgPath = ".";
-        // Only the id is validated, and an empty id passes because IsIdentifier accepts the empty
-        // string. The id is spliced raw into CSS selectors, element attributes and script variable
-        // names, so the identifier check is what keeps that output well-formed.
-        if (param.Length > 0)
+        // Only the id is validated, and an empty value keeps the default id, since IsIdentifier
+        // would accept the empty string. The id is spliced raw into CSS selectors, element
+        // attributes and script variable names, so the identifier check is what keeps that output
+        // well-formed.
+        if ((param.Length > 0) && (!Utility.IsNullOrEmpty(param[0])))
         {
             id = param[0];
         }
