@@ -179,6 +179,9 @@ namespace App.Metadata {
         switch (op) {
           case 0:
             QueryExecutor query = (QueryExecutor) item;
+            if (query.CurrentQuery.GetTarget() == null) {
+              break;
+            }
             string cacheable_table_name = query.CurrentQuery.GetTarget().TableName;
             // If the table could not be prepared, null is returned and the caller falls back to no
             // cache.
