@@ -358,7 +358,7 @@ namespace App.Metadata {
         {
           if (catalog != null)
           {
-            value = "false";
+            value = "";
             if (query.M() != null && query.M().aei != null && query.M().aei.Nu() > 0)
             {
               foreach (TableAlias alias in query.M().aei)
@@ -368,7 +368,7 @@ namespace App.Metadata {
                   value += ",";
                 }
 
-                value = alias.u;
+                value += alias.u;
               }
             }
           }
@@ -426,9 +426,18 @@ namespace App.Metadata {
       {
         if (argument is IdentityFunction)
         {
-          selected.uk(((IdentityFunction)argument).u + "(");
-          AppendFunction((IdentityFunction)argument, selected);
-          selected.uk(")");
+          if (!first)
+          {
+            selected.uk(",");
+          }
+          else
+          {
+            first = false;
+          }
+
+          TextBuilder inner = new TextBuilder();
+          AppendFunction((IdentityFunction)argument, inner);
+          selected.uk(inner.Nq());
         }
         else
         {
