@@ -22,7 +22,7 @@ namespace App.Metadata
                 {
                     result = ErrorValue.Value;
                 }
-                else if (times * text.Length > 32767)
+                else if ((long)times * text.Length > 32767)
                 {
                     result = ErrorValue.Value;
                 }
