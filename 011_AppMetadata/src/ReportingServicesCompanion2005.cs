@@ -179,10 +179,10 @@ namespace App.Metadata {
       {
         Int64 checksum = this.GetChecksum();
         byte[] bytes = new byte[4];
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < 4; i++)
         {
-          // The most significant byte comes first. A checksum of 0x12345678 gives bytes 0x12, 0x34
-          // and 0x56 at indexes 0, 1 and 2.
+          // The most significant byte comes first. A checksum of 0x12345678 gives bytes 0x12, 0x34,
+          // 0x56 and 0x78 at indexes 0, 1, 2 and 3.
           bytes[i] = (byte)((checksum >> (24 - 8 * i)) & 0xFF);
         }
         byte[] returnstuff = bytes;
