@@ -786,8 +786,8 @@ namespace App.Metadata
                         {
                             hasFormat = true;
                             // Once a @format name has been seen, hasFormat stays true for the rest
-                            // of the loop, so a later unknown @ name with no branch of its own
-                            // sets its value as the format.
+                            // of the loop, so a later unknown @ name with no branch of its own,
+                            // other than a namespace directive, sets its value as the format.
                             origArg = "@" + arg;
                         }
 
@@ -970,7 +970,7 @@ namespace App.Metadata
                         {
                             outputOptions.Domain = arg;
                         }
-                        else if (hasFormat)
+                        else if (hasFormat && !origArg.StartsWith("@ns:") && !origArg.StartsWith("@xmlns:"))
                         {
                             outputOptions.Description = arg;
                         }
