@@ -99,7 +99,7 @@ namespace App.Metadata
       // The top 3 bits of byteCount that the shift by 3 pushed out of word 14 carry into word 15,
       // together with lengthHigh shifted by 3. For example, byteCount = 0x20000000 gives word 14 =
       // 0 and word 15 = 1.
-      X[15] = (uint)((int)this.byteCount >> 29 | this.lengthHigh << 3);
+      X[15] = (uint)((uint)this.byteCount >> 29 | (uint)this.lengthHigh << 3);
       this.ProcessBlock(X);
       // The state words are written little-endian, in order, to give the 20-byte digest.
       HashValue = new byte[HashSizeValue / 8];
