@@ -590,6 +590,7 @@ namespace App.Metadata
 			FirstExecuted=false;
 			HasItems=false;
 			PendingError=null;
+			IsCached=false;
 
 			ItemIndex=0;
 			HasOutputScope=false;
