@@ -22,7 +22,7 @@ namespace App.Metadata
 			{
 				return null;
 			}
-			RsbItem copy = new RsbItem();
+			RsbItem copy = new RsbItem(source.IsCaseSensitive());
 			DatePartMap sourceNamespaces = source.GetNamespaces();
 			ObjectEnumerator keys = sourceNamespaces.uZ();
 			while (keys.HasNext())
@@ -745,9 +745,13 @@ namespace App.Metadata
 			{
 				if (state.IsEnabled)
 				{
+					if (state.ItemIndex == -1)
+					{
+						count = values.GetCount();
+					}
 					// With an explicit index the count is 1 when that position exists and 0
 					// otherwise.
-					if (values.GetCount() >= state.ItemIndex)
+					else if (values.GetCount() >= state.ItemIndex)
 					{
 						count = 1;
 					}
