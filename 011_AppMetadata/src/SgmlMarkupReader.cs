@@ -158,7 +158,7 @@ namespace App.Metadata {
 		/// is ignored, and that includes the null passed from ResetAll.
 		/// </summary>
 		public void AddNamespace(String q){
-			int d = q.IndexOf(":");
+			int d = (q == null) ? -1 : q.IndexOf(":");
 			
 			if(d > -1){
 				String prefix = PathUtility.I(q, 0, d);
@@ -764,7 +764,7 @@ namespace App.Metadata {
 				key += ":" + ns;
 			
 			ElementInfo N = (ElementInfo)namespaceTable[key];
-			if(N == null){
+			if(N == null || !String.Equals(N.N, ns)){
 				N = new ElementInfo(u, name, ns, q);
 				namespaceTable[key] = N;
 				if(ns != null && ns.Length > 0){
@@ -1222,7 +1222,7 @@ namespace App.Metadata {
 							if(q == '='){
 								state = TAG_ATT_START;
 							}else{
-								state = TAG_ATT_EQ;
+								state = TAG_POST;
 							}
 						}else{
 							nameBuffer.NG(q);
