@@ -41,9 +41,9 @@ namespace App.Metadata
                 {
                     return ErrorValue.N;
                 }
-                // The sum range is resized to the criteria range's columns but keeps its own rows,
-                // so sums line up cell for cell only when the row counts match.
-                sumSource = new CellRange(sumSource.GetSheet(), source.GetFirstCol(), sumSource.GetFirstRow(), source.GetLastCol(), sumSource.GetLastRow());
+                // The sum range keeps its top-left cell but is resized to the criteria range's size,
+                // so sums line up cell for cell.
+                sumSource = new CellRange(sumSource.GetSheet(), sumSource.GetFirstCol(), sumSource.GetFirstRow(), sumSource.GetFirstCol() + (source.GetLastCol() - source.GetFirstCol()), sumSource.GetFirstRow() + (source.GetLastRow() - source.GetFirstRow()));
                 sumValues = new ValueGrid(sumSource).Flatten(false);
             }
             Criteria criteria = CriteriaFactory.Create(args[1], options);
