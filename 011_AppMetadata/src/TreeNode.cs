@@ -178,10 +178,10 @@ namespace App.Metadata
 								return null;
 							}
 						}
-						child = lastChild;
+						child = u ? null : lastChild;
                         // Position is counted from the total child count, not from the matching
                         // children. With 5 children and "last()-1", position becomes 4.
-                        n = child.parent.childCount - s;
+                        n = childCount - s;
                         for (; child != null; child = child.previous)
 						{
 							if( child.MatchesName(m) ) 
