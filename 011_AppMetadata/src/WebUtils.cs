@@ -283,10 +283,9 @@ namespace App.Metadata
 			{
 				if (parts!=null && parts.Length>0)
 				{
-					// When a fragment was found, parts[0] is overwritten with that same fragment
-					// text instead of the path before it.
+					// When a fragment was found, parts[0] receives the path before it.
 					if ((p!=-1) && (parts.Length>1))
-                        parts[0] = StringHelper.L(url, p + 1, e);				
+                        parts[0] = StringHelper.L(url, 0, p);				
 					else
 						parts[0]=StringHelper.L(url,0,e);				
 				
@@ -387,8 +386,8 @@ namespace App.Metadata
 
 			int j = -1;
 
-			// j is the start of the query or fragment. However, the cut below always uses the '?'
-			// index i, even when '#' came first.
+			// j is the start of the query or fragment, whichever comes first, and the cut below
+			// uses it.
 			if (m!=-1 && m<i)
 				j=m;
 			else
@@ -399,7 +398,7 @@ namespace App.Metadata
 
 			if (j!=-1)
 			{
-				z=StringHelper.L(z,0,i);
+				z=StringHelper.L(z,0,j);
 			}
 			
 			
@@ -530,17 +529,18 @@ namespace App.Metadata
 					RSBFileService i=  new FileServiceRouter(k);
 
 					f = i.Open(path,"r",false);					
-					// Reads in 10 KB blocks and decodes each block separately. A multi-byte
-					// character that falls across a block boundary is decoded in two pieces.
+					// Reads in 10 KB blocks and decodes all bytes together once reading ends, so
+					// a multi-byte character is never split.
 					byte[] b = new byte[10240];
+					System.IO.MemoryStream ms = new System.IO.MemoryStream();
 					
 					int p=0;
 
 					while( (p=f.Read(b,0,10240))  > 0)
 					{
-						String z= NameMatcher.M(b,0,p);
-						rc=rc + z;
+						ms.Write(b,0,p);
 					}
+					rc = NameMatcher.M(ms.ToArray(),0,(int)ms.Length);
 										
 					return rc;																				
 			}
@@ -612,9 +612,8 @@ namespace App.Metadata
 			int zK=url.IndexOf("?");
 			if (zK!=-1)
 			{
-				// The result keeps the text from '?' onward, for example "a?x=1" gives "?x=1", not
-				// the part before it.
-				url=StringHelper.uS(url,zK);
+				// The result keeps the text before '?', for example "a?x=1" gives "a".
+				url=StringHelper.L(url,0,zK);
 			}
 			return url;
 		}
@@ -1226,7 +1225,7 @@ namespace App.Metadata
 			if((u1!=-1)&&(m!=-1)&&(m>u1+1))
 			{
 				rc=true;
-				String n = StringHelper.L(call,u1+1,m-1);
+				String n = StringHelper.L(call,u1+1,m);
 				// All single quotes are removed, so a quoted value cannot contain a comma. Each
 				// "k=v" piece sets k, and bare pieces overwrite "_defaultVALUE" in turn, so the
 				// last one wins.
