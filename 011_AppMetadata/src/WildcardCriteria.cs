@@ -99,6 +99,10 @@ namespace App.Metadata
 				}
 				builder.uk(ch);
 			}
+			if (anchored)
+			{
+				builder.uk("\\z");
+			}
 			System.Text.RegularExpressions.Regex regex1;
 			if (flag)
 			{
