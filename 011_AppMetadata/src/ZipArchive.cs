@@ -422,10 +422,11 @@ namespace App.Metadata
                 {
                     base.ThrowError(125, "Component is busy.");
                 }
-                // Both branches reopen the writer and load entries; the state check changes only
-                // whether state is set to 1 first.
+                // Both branches reopen the writer and load entries; an open reader is closed first,
+                // otherwise state is set to 1 first.
                 if (state == 1 && !ArchiveHandler.F())
                 {
+                    this.FinishWriting();
                     ArchiveHandler = new ArchiveWriter(archivePath, CreateCompressor(), encodingName, progressListener);
                     existing.LoadEntries(ArchiveHandler);
                 }
@@ -544,7 +545,7 @@ namespace App.Metadata
                     }
                     // The entry count is checked against 65534, the limit of the classic ZIP entry
                     // count field.
-                    if (dst.cc() + dst.cc() > 65534)
+                    if (ArchiveHandler.dzi + count > 65534)
                     {
                         ((ArchiveWriter)ArchiveHandler).WriteBool(true);
                     }
@@ -659,6 +660,13 @@ namespace App.Metadata
             catch (System.IO.IOException original)
             {
                 this.HandleException(original);
+            }
+            finally
+            {
+                if (state == 2)
+                {
+                    state = 0;
+                }
             }
         }
 
