@@ -155,13 +155,13 @@ namespace App.Metadata
 
 			string typeName=column.GetAttr(MetadataHelper.SystemDataTypeAttr);
 
-			// For boolean columns, text counts as true only for "true", "1" or the true marker.
-			// Any other text, including "True", becomes false.
+			// For boolean columns, text counts as true only for "true" (in any casing), "1" or the true marker.
+			// Any other text becomes false.
 			if(typeof(bool) == DataTypeHelper.ResolveType(typeName))
 			{
 				if (text != null)
 				{
-					if (text == "true" || text == "1" || text == "__1_true__")
+					if (string.Equals(text, "true", StringComparison.OrdinalIgnoreCase) || text == "1" || text == "__1_true__")
 					{
 						value = true;
 					}
