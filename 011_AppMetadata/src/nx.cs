@@ -57,6 +57,7 @@ namespace App.Metadata {
 		/// definition again.
 		/// </summary>
 		public SyncBlock[] GetSections() {
+			blocks = new ItemList<SyncBlock>();
 			parser.up(definition);
 			
 			if (error != null) {
@@ -191,6 +192,7 @@ namespace App.Metadata {
 			} else if (this.state == 3) {
 				// Inside a table element, each child element names a column.
 				currentName = localName;
+				currentText = "";
 			} else if (this.state != 0) {
 				error = new System.Exception("Unexpected element encountered: [" + elementName + "]");
 			}
