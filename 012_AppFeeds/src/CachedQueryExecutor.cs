@@ -791,12 +791,14 @@ namespace App.Feeds
 
             Session.sk = new QueryContext2(sourceCommand, parameters, Session);
 
+            QueryResult rows = null;
+
             try
             {
                 // fetch the data
 
                 int mode = 0;
-                QueryResult rows = FallbackExecutor.b(mode, parameters, affectedRows);
+                rows = FallbackExecutor.b(mode, parameters, affectedRows);
 
                 // If the target table does not exist on the connection, the rows just fetched are
                 // dropped and nothing is cached.
@@ -839,9 +841,8 @@ namespace App.Feeds
 
                 if (trackInSession)
                 {
-                    // On success the session state is still closed with false here, unlike
-                    // ApplyCacheUpdate, which passes true.
-                    Session.c(table, false);
+                    // On success the session state is closed with true, as in ApplyCacheUpdate.
+                    Session.c(table, true);
                 }
 
                 affectedRows[0] = rowCount;
@@ -861,6 +862,11 @@ namespace App.Feeds
             {
                 // reset the default caching approach
                 Session.sk = previousContext;
+
+                if (rows != null)
+                {
+                    rows.G();
+                }
             }
 
             return new NonQueryResult();
@@ -880,9 +886,9 @@ namespace App.Feeds
 
             CacheCommand cacheCommand = (CacheCommand)command.afm;
 
-            // Any cache statement that does not start, commit or roll back a transaction must
-            // carry a transaction id.
-            if (!cacheCommand.P && !cacheCommand.aet && !cacheCommand.aeu)
+            // Any cache statement that starts, commits or rolls back a transaction must carry a
+            // transaction id.
+            if (cacheCommand.P || cacheCommand.aet || cacheCommand.aeu)
             {
                 if (cacheCommand.aev == null || cacheCommand.aev.Length <= 0)
                 {
@@ -1317,7 +1323,10 @@ namespace App.Feeds
             CacheConnection connection = Session.pv;
             try
             {
-                connection.cq();
+                if (connection != null)
+                {
+                    connection.cq();
+                }
 
                 // If schema loading throws, the six internal schema tables are dropped so that the
                 // next schema query rebuilds them, and not a partial copy.
@@ -1356,7 +1365,10 @@ namespace App.Feeds
                     }
                 }
 
-                connection.ca();
+                if (connection != null)
+                {
+                    connection.ca();
+                }
 
                 throw ErrorFactory.F(ex);
             }
