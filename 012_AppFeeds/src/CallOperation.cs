@@ -563,6 +563,8 @@ namespace App.Feeds
 
 		protected internal void Initialize(RequestContext t)
 		{
+			orig_stream = t.auh.D;
+			currentcall.F = null;
 			t.cJ();
 			t.Hb(SchemaVersion);
 			FirstApplied = false;
@@ -588,8 +590,6 @@ namespace App.Feeds
 			{
 				FeedName = "feed";
 			}
-			currentcall.F = OperationItem.cP(t);
-			orig_stream = t.auh.D;
 			if (UserItem != null)
 			{
 				currentcall.m = UserItem.cP(t);
@@ -616,6 +616,7 @@ namespace App.Feeds
 				currentcall.akg = HttpHeadersItem.cP(t);
 			}
 			// Push the current call in the context; it is restored each time when rsb:call ends.
+			currentcall.F = OperationItem.cP(t);
 			t.cG(currentcall);
 			// Paging is turned on by a numeric page value even when it is zero or negative; the
 			// page size then stays at its previous value unless a page size item resets it below.
