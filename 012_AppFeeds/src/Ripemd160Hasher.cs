@@ -124,7 +124,7 @@ namespace App.Feeds
             x[14] = (uint)(this.count << 3);
             // Upper word of the bit length: the top three bits of count, plus countHigh shifted
             // left by 3.
-            x[15] = (uint)((int)this.count >> 29 | this.countHigh << 3);
+            x[15] = (uint)((uint)this.count >> 29 | (uint)this.countHigh << 3);
             // Last compression. The state after this call is the digest.
             Update(x);
 
