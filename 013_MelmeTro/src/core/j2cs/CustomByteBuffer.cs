@@ -194,7 +194,7 @@ internal class CustomByteBuffer {
         return true;
     }
     internal static int IndexOf(byte[] buffer, byte[] mark, int start) {
-        return IndexOf(buffer, mark, start, buffer.Length - mark.Length);
+        return IndexOf(buffer, mark, start, buffer.Length);
     }
 
     internal static int IndexOf(byte[] buffer, byte[] mark, int start, int end)
@@ -251,7 +251,7 @@ internal class CustomByteBuffer {
         return -1;
     }
     internal static int LastIndexOf(byte[] buffer, byte[] mark) {
-        return LastIndexOf(buffer, mark, buffer.Length - mark.Length, -1);
+        return LastIndexOf(buffer, mark, buffer.Length - 1, -1);
     }
     internal int LastIndexOf(byte[] mark, int end) {
         return LastIndexOf(buffer, mark, end, -1);
