@@ -67,6 +67,7 @@ internal abstract class DhKeyExchange {
 	
 	public void SetPublicValue(BigIntegerWrapper c) {
 		PublicValue = c;
+		SharedSecret = null;
 		this.SetPrimaryValue(Generator.z(PublicValue, Prime));
 	}
 	
@@ -86,6 +87,7 @@ internal abstract class DhKeyExchange {
 			}
 		}
 		object d = new BigIntegerWrapper(1, c);
+		SharedSecret = null;
 		this.SetSecondaryValue(((BigIntegerWrapper)(d)));
 	}
 	
