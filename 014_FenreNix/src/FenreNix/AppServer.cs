@@ -189,6 +189,7 @@ namespace FenreNix {
         internal static char[] CharBuffer;
         public void Save(ParseContext context, string fileName) {
             ByteSink sink = null;
+            bool written = false;
             try {
                 try {
                     // FileMode.Create truncates an existing file, so a save that fails partway
@@ -196,16 +197,20 @@ namespace FenreNix {
                     sink = (ByteSink)(System.IO.Stream)new System.IO.FileStream(fileName, System.IO.FileMode.Create);
                     WriteHeader(sink);
                     WriteNode(sink, (PathNode)context.Root);
+                    written = true;
                 } catch (System.Exception ex) {
                     throw new CodecException(ex);
                 }
             } finally {
-                // An IOException from closing is swallowed so it cannot replace an exception
-                // already raised inside the try.
+                // An IOException from closing is swallowed only after a failed write, so it cannot
+                // replace an exception already raised inside the try.
                 if (sink != null) {
                     try {
                         sink.Close();
-                    } catch (System.IO.IOException) {
+                    } catch (System.IO.IOException ex) {
+                        if (written) {
+                            throw new CodecException(ex);
+                        }
                     }
                 }
             }
