@@ -512,6 +512,11 @@ namespace FenreNix {
           registryKey.SetValue("Path", text);
           registryKey.SetValue("DllFullPath", text + "\\aspnet_isapi.dll");
         }
+        // The stored Path has no trailing separator, so one is added for the config paths.
+        flag = text.EndsWith("\\");
+        if (!flag) {
+          text = text + "\\";
+        }
       } catch {
       }
       flag = registryKey != null;
