@@ -251,6 +251,30 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // A BER name whose first RDN has an indefinite length and whose second has a short
+        // definite one, then a DER name: each name ends where its own bytes end.
+        [Fact]
+        public void BerNameWithAnIndefiniteThenADefiniteSetIsReadToItsEnd()
+        {
+            byte[] data =
+            {
+                0x30, 0x80,
+                0x31, 0x80, 0x30, 0x08, 0x06, 0x03, 0x55, 0x04, 0x03, 0x0C, 0x01, 0x41, 0x00, 0x00,
+                0x31, 0x0A, 0x30, 0x08, 0x06, 0x03, 0x55, 0x04, 0x0A, 0x0C, 0x01, 0x42,
+                0x00, 0x00,
+                0x30, 0x0C, 0x31, 0x0A, 0x30, 0x08, 0x06, 0x03, 0x55, 0x04, 0x0B, 0x0C, 0x01, 0x43
+            };
+            BerCodec reader = new BerCodec(data);
+            RdnSequenceName first = new RdnSequenceName();
+            first.DecodeFrom(reader);
+            RdnSequenceName second = new RdnSequenceName();
+            second.DecodeFrom(reader);
+            Assert.Equal(2, first.H.Count);
+            Assert.Equal("2.5.4.10", ((AttributeTypeAndValue)((RelativeDistinguishedName)first.H[1]).Items[0]).Encoder.Value);
+            Assert.Equal(1, second.H.Count);
+            Assert.Equal("2.5.4.11", ((AttributeTypeAndValue)((RelativeDistinguishedName)second.H[0]).Items[0]).Encoder.Value);
+        }
+
         internal static X509Certificate2 SelfSignedCertificate()
         {
             Org.BouncyCastle.Security.SecureRandom random = new Org.BouncyCastle.Security.SecureRandom();

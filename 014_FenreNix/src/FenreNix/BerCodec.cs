@@ -214,6 +214,17 @@ namespace FenreNix
 				else
 				{
 					ReadHeader();
+					if (Source != null)
+					{
+						try
+						{
+							Source.Skip(savedPosition - Position);
+						}
+						catch (Exception ex)
+						{
+							throw new CodecException(ex);
+						}
+					}
 					if (IsEndMarker)
 					{
 						result = false;
@@ -741,6 +752,7 @@ namespace FenreNix
 			}
 			else
 			{
+				IsIndefinite = false;
 				ContentLength = firstLengthByte;
 			}
 		}
