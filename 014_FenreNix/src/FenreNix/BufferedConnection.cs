@@ -778,8 +778,8 @@ namespace FenreNix
 		internal static int ComputePercent(long done, long total)
 		{
 			// A done count above total yields -1 rather than a percentage over 100. A total of
-			// zero with done zero divides by zero. Example: 250 of 1000 gives 25.
-			int percent = done <= total ? (int)(done * 100 / total) : -1;
+			// zero with done zero counts as complete. Example: 250 of 1000 gives 25.
+			int percent = done <= total ? (total == 0 ? 100 : (int)(done * 100 / total)) : -1;
 			return percent;
 		}
 
