@@ -107,9 +107,9 @@ namespace FenreNix
 
         internal ByteBuffer AssignOrAppendRange(byte[] data, int start, int end)
         {
-            // The third argument is an end index for AppendRange but a count for Assign, so the
-            // two branches read it differently unless start is 0.
-            return (this.length == 0) ? this.Assign(data, start, end) : this.AppendRange(data, start, end);
+            // The third argument is an end index for AppendRange but a count for Assign, so Assign
+            // is given end - start.
+            return (this.length == 0) ? this.Assign(data, start, end - start) : this.AppendRange(data, start, end);
         }
 
         internal ByteBuffer AppendBuffer(ByteBuffer other)
