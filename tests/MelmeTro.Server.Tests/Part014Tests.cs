@@ -275,6 +275,26 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("2.5.4.11", ((AttributeTypeAndValue)((RelativeDistinguishedName)second.H[0]).Items[0]).Encoder.Value);
         }
 
+        // The self-signed certificate of a PKCS #12 export carries its RSA modulus as a positive
+        // INTEGER, so a standard reader takes the key and checks the signature with it.
+        [Fact]
+        public void ExportedSelfSignedCertificateVerifiesWithItsOwnKey()
+        {
+            byte[] pfx = CertificateCodec.ExportPkcs12("CN=part014", 1, "key", 1, null, null, new TrackedArrayList(), 1024, "SHA256");
+            Org.BouncyCastle.Pkcs.Pkcs12Store store = new Org.BouncyCastle.Pkcs.Pkcs12StoreBuilder().Build();
+            store.Load(new MemoryStream(pfx), "key".ToCharArray());
+            foreach (string alias in store.Aliases)
+            {
+                Org.BouncyCastle.X509.X509Certificate certificate = store.GetCertificate(alias).Certificate;
+                Assert.Equal("CN=part014", certificate.SubjectDN.ToString());
+                certificate.Verify(certificate.GetPublicKey());
+                Org.BouncyCastle.Asn1.Asn1Sequence key = Org.BouncyCastle.Asn1.Asn1Sequence.GetInstance(certificate.CertificateStructure.SubjectPublicKeyInfo.ParsePublicKey());
+                Assert.Equal(1, Org.BouncyCastle.Asn1.DerInteger.GetInstance(key[0]).Value.SignValue);
+                return;
+            }
+            Assert.True(false, "no certificate");
+        }
+
         internal static X509Certificate2 SelfSignedCertificate()
         {
             Org.BouncyCastle.Security.SecureRandom random = new Org.BouncyCastle.Security.SecureRandom();

@@ -687,8 +687,8 @@ namespace FenreNix
 			{
 				RSAParameters publicRsaParameters = ObjectIdentifiers.ExportRsaParameters<RSA>((CustomRsaProvider)keyPair, false, '1', '{');
 				RsaPublicKeyHandler publicKey = new RsaPublicKeyHandler();
-				publicKey.ExponentHandler.payload = publicRsaParameters.Exponent;
-				publicKey.ModulusHandler.payload = publicRsaParameters.Modulus;
+				publicKey.ExponentHandler.payload = ToUnsignedInteger(publicRsaParameters.Exponent);
+				publicKey.ModulusHandler.payload = ToUnsignedInteger(publicRsaParameters.Modulus);
 				encoded = publicKey.Encode();
 				byte[] rsaKeyBits = new byte[encoded.Length + 1];
 				ByteHelper.CopyArray(encoded, 0, rsaKeyBits, 1, encoded.Length);
@@ -750,8 +750,8 @@ namespace FenreNix
 					dsaSigner.ImportParameters(issuerDsaParameters);
 					byte[] issuerSignature = dsaSigner.CreateSignature(certificate.Header.Encode());
 					ProfileCodec issuerDsaSignature = new ProfileCodec();
-					issuerDsaSignature.Header.payload = PemConverter.SafeSubArray(issuerSignature, 0, 20);
-					issuerDsaSignature.Body.payload = PemConverter.SafeSubArray(issuerSignature, 20, 20);
+					issuerDsaSignature.Header.payload = ToUnsignedInteger(PemConverter.SafeSubArray(issuerSignature, 0, 20));
+					issuerDsaSignature.Body.payload = ToUnsignedInteger(PemConverter.SafeSubArray(issuerSignature, 20, 20));
 					encoded = issuerDsaSignature.Encode();
 				}
 			}
@@ -765,8 +765,8 @@ namespace FenreNix
 				certificate.Payload.Oid.Value = signatureOid;
 				byte[] selfSignature = ((CustomDsaProvider)keyPair).CreateSignature(certificate.Header.Encode());
 				ProfileCodec selfDsaSignature = new ProfileCodec();
-				selfDsaSignature.Header.payload = PemConverter.SafeSubArray(selfSignature, 0, 20);
-				selfDsaSignature.Body.payload = PemConverter.SafeSubArray(selfSignature, 20, 20);
+				selfDsaSignature.Header.payload = ToUnsignedInteger(PemConverter.SafeSubArray(selfSignature, 0, 20));
+				selfDsaSignature.Body.payload = ToUnsignedInteger(PemConverter.SafeSubArray(selfSignature, 20, 20));
 				encoded = selfDsaSignature.Encode();
 			}
 
