@@ -548,6 +548,10 @@ namespace FenreNix {
 		public void AppendAllReplacements(TextBuilder builder, string replacement)
 		{
 			Reset();
+			if (!state.Found) {
+				builder.Append(GetTail());
+				return;
+			}
 			builder.Append(GetSegment());
 			bool v;
 			do {
