@@ -142,9 +142,9 @@ namespace FenreNix {
             bitLengthTree.K();
 
             // At least 4 code-length entries are always sent. The scan stops at the last nonzero
-            // entry in transmission order, and if none past index 4 is nonzero it stays 4.
+            // entry in transmission order, and if none from index 4 on is nonzero it stays 4.
             int codeCount=4;
-            for (int index=18; index > codeCount; index--) {
+            for (int index=18; index >= codeCount; index--) {
                 if (bitLengthTree.j[bitLengthOrder[index]] != 0) {
                     codeCount=index + 1;
                     break;
