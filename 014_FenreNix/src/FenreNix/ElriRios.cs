@@ -262,9 +262,7 @@ namespace FenreNix
                     if (handshaking) {
                         more = ContinueHandshake();
                     } else {
-                        if (context.IsClosed) {
-                            more = DecryptReceived();
-                        }
+                        more = context.IsClosed && DecryptReceived();
                     }
                 }
             }
