@@ -120,7 +120,7 @@ namespace FenreNix
 						byte[] padded = new byte[count + padLength];
 						ByteHelper.CopyArray(input, inputOffset, padded, 0, count);
 						byte padByte = 0;
-						// Padding modes other than PKCS7 fill the pad with zeros.
+						// Padding modes other than PKCS7 fill the pad with zeros; ANSI X9.23 and ISO 10126 end it with the pad length.
 						switch (padding)
 						{
 							case PaddingMode.PKCS7:
@@ -133,6 +133,10 @@ namespace FenreNix
 						for (int i = count; i < count + padLength; i++)
 						{
 							padded[i] = padByte;
+						}
+						if (padding == PaddingMode.ANSIX923 || padding == PaddingMode.ISO10126)
+						{
+							padded[count + padLength - 1] = (byte)padLength;
 						}
 						input = padded;
 						inputOffset = 0;
