@@ -193,11 +193,12 @@ namespace FenreNix {
                     // Value unchanged, but its contents are still consumed.
                     bool flag = !StringMatcher.StringEquals<string, string>(s, "1.3.6.1.4.1.311.20.2.3", 'h', '|');
                     if (!flag) {
-                        (obj as BerCodec).CloneReader();
+                        object obj3 = (obj as BerCodec).CloneReader();
                         int num2 = 0;
-                        // The content bytes are read from the same reader after the OID, so the
-                        // OID must be read first.
-                        object obj2 = ((BerCodec)obj).ReadContentBytes();
+                        // The content bytes are read from the nested reader opened after the OID,
+                        // so the OID must be read first.
+                        object obj2 = ((BerCodec)obj3).ReadContentBytes();
+                        ((BerCodec)obj3).ConsumeEndOfContents();
                         // Decoding stops at the first zero byte, so a value padded with zeros
                         // loses the padding. For example, 5 content bytes with a zero at index 3
                         // give a 3-byte string, and a leading zero gives an empty one.
@@ -409,11 +410,11 @@ namespace FenreNix {
             this.Exponent1.EncodeTo((BerCodec)obj);
             this.Exponent2.EncodeTo((BerCodec)obj);
             this.Coefficient.EncodeTo((BerCodec)obj);
-            // The extra primes are written only when marked present, and they are re-tagged as 160
-            // (context-specific constructed [0]) before encoding.
+            // The extra primes are written only when marked present, and they are tagged as 48
+            // (universal constructed SEQUENCE) before encoding.
             bool flag = !this.OtherPrimeInfos.IsDefiniteLength();
             if (!flag) {
-                this.OtherPrimeInfos.SetTag(160);
+                this.OtherPrimeInfos.SetTag(48);
                 this.OtherPrimeInfos.EncodeTo((BerCodec)obj);
             }
             (obj as BerCodec).SetCounter(base.Tag);
