@@ -429,6 +429,7 @@ namespace FenreNix {
         }
 
         internal LittleEndianPacketBuffer(int capacity) : this(new byte[capacity]) {
+            Length = 0;
         }
 
         protected internal override ArchiveStream CreateConverter() {
