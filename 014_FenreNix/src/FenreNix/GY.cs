@@ -271,6 +271,7 @@ namespace FenreNix
 		public override void EncodeTo(BerCodec writer)
 		{
 			writer.SetIsPrimary(false);
+			writer.WriteTaggedBytes(this.flags, Tag);
 		}
 		public override void DecodeFrom(BerCodec reader)
 		{
