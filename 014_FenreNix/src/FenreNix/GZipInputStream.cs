@@ -44,7 +44,7 @@ namespace FenreNix {
 
         /// <summary>
         /// Reads bytes up to a zero terminator; the terminator counts toward BytesConsumed, and
-        /// reaching the limit of 500 characters throws.
+        /// going past the limit of 500 characters throws.
         /// </summary>
         private string ReadZeroTerminatedString() {
             string str = "";
@@ -54,7 +54,7 @@ namespace FenreNix {
                 str = EntryContext.j<object, object>(str, (char)(byte)b, 29, 48);
             }
             BytesConsumed += i + ((b > 0) ? 0 : 1);
-            if (b == -1 || i == 500) {
+            if (b == -1 || i > 500) {
                 throw new CodecException(102, "File name unreadable.");
             }
             return str;
