@@ -66,11 +66,13 @@ namespace FenreNix
 		internal static byte[] NormalizeKey(HashAlgorithm hashAlgo, byte[] key)
 		{
 			byte[] temp;
-			// Keys longer than the block are hashed down; with MD5 this leaves 16 bytes, shorter
-			// than the 64 that ComputeHmac reads.
+			// Keys longer than the block are hashed down; with MD5 this leaves 16 bytes, which are
+			// zero-padded to the 64 that ComputeHmac reads.
 			if (key.Length > BLOCK_SIZE)
 			{
-				temp = PacketBuffer.ComputeHash<HashAlgorithm>(hashAlgo, key, 413, 440);
+				byte[] hashed = PacketBuffer.ComputeHash<HashAlgorithm>(hashAlgo, key, 413, 440);
+				temp = new byte[BLOCK_SIZE];
+				ByteHelper.CopyArray(hashed, 0, temp, 0, hashed.Length);
 			}
 			else
 			{
