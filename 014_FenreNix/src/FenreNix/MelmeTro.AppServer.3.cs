@@ -239,6 +239,7 @@ internal sealed class ExtendedCertificateOrCertificate : PrimitiveElement {
 		// with code 222, so an empty or unknown entry never decodes silently.
 		if (codec.TryReadByte() == 160) {
 			BodyChoice = new EncryptedContentInfo();
+			BodyChoice.Tag = 160;
 			BodyChoice.DecodeFrom(codec);
 		}
 		else if (codec.TryReadByte() == 48) {
