@@ -1100,8 +1100,9 @@ namespace FenreNix
 			{
 				WriteBlockData(buffer, length);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				throw new IOException(CodecException.GetMessage(ex));
 			}
 		}
 
