@@ -379,7 +379,11 @@ namespace FenreNix
 		}
 		public void RemoveByName(string name)
 		{
-			this.RemoveChild(this.FindNode(name));
+			PathNode2 child = this.FindNode(name);
+			if (child != null)
+			{
+				this.RemoveChild(child);
+			}
 		}
 		/// <summary>
 		/// A node owned by another parent is ignored; the removed node keeps its own links.
@@ -442,7 +446,9 @@ namespace FenreNix
 		}
 		public void InsertAt(PathNode2 child, int index)
 		{
-			this.InsertAfter(this.GetChildAt(index), child);
+			child.parent = this;
+			PathNode2 sibling = index <= 0 ? null : (index >= base.childCount ? this.lastChild : this.GetChildAt(index - 1));
+			this.InsertAfter(sibling, child);
 		}
 		public void AddAt(PathNode2 child, int index)
 		{
@@ -459,7 +465,10 @@ namespace FenreNix
 		}
 		public override object Clone()
 		{
-			return MemberwiseClone();
+			PathNode2 copy = (PathNode2) MemberwiseClone();
+			copy.valueBuffer = new TextBuilder();
+			copy.SetValueText(this.GetValueText());
+			return copy;
 		}
 	}
 }
