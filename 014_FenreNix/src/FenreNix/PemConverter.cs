@@ -142,12 +142,12 @@ namespace FenreNix
                 while (true)
                 {
                     int end = trimmed.IndexOf(EnvironmentInfo.NewLineText, start);
-                    value.Append(end == -1 ? TextConverter.TailOf(text, start) :
-                                             TextConverter.Substring(text, start, end));
+                    value.Append(end == -1 ? TextConverter.TailOf(trimmed, start) :
+                                             TextConverter.Substring(trimmed, start, end));
                     start = end + 2;
                     // A following line that begins with a space or tab continues the same value,
                     // so the loop appends it and keeps scanning.
-                    if (end != -1 && end + 2 < text.Length && (text[end + 2] == ' ' || text[end + 2] == '\t'))
+                    if (end != -1 && end + 2 < trimmed.Length && (trimmed[end + 2] == ' ' || trimmed[end + 2] == '\t'))
                         continue;
                     break;
                 }
@@ -650,10 +650,12 @@ namespace FenreNix
                 result = "";
             else {
                 count = Math.Min(count, values.Length - start);
+                int first = start;
+                count += start;
                 TextBuilder builder = new TextBuilder();
                 while (start < count)
                 {
-                    if (start != 0)
+                    if (start != first)
                         builder.Append(separator);
                     builder.Append(values[start]);
                     start++;
