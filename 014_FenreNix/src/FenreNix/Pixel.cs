@@ -218,10 +218,12 @@ namespace FenreNix
 			{
 				if (this.source != null)
 				{
-					// The position counter is advanced before the read and is not adjusted when
-					// the stream is at its end, so it can run past the real position.
-					this.cursor.Length = this.cursor.Length + 1L;
+					// The position counter is advanced only when a byte was read.
 					result = this.source.ReadByte();
+					if (result >= 0)
+					{
+						this.cursor.Length = this.cursor.Length + 1L;
+					}
 				}
 				else
 				{
@@ -249,10 +251,12 @@ namespace FenreNix
 			{
 				if (this.source != null)
 				{
-					// Advanced by the requested count, not by what Read returned, so a short read
-					// leaves GetPosition ahead of the stream.
-					this.cursor.Length = this.cursor.Length + (long)count;
+					// Advanced by what Read returned, so GetPosition follows the stream.
 					result = this.source.Read(buffer, offset, count);
+					if (result > 0)
+					{
+						this.cursor.Length = this.cursor.Length + (long)result;
+					}
 				}
 				else
 				{
@@ -462,8 +466,13 @@ namespace FenreNix
 			{
 				if (this.source != null)
 				{
+					int value = this.source.ReadByte();
+					if (value < 0)
+					{
+						throw new System.IO.IOException("End of input reached.");
+					}
 					this.cursor.Length = this.cursor.Length + 1L;
-					result = (byte)this.source.ReadByte();
+					result = (byte)value;
 				}
 				else
 				{
