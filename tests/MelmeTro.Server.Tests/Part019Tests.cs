@@ -4,7 +4,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using FenreNix;
 using Xunit;
 
@@ -142,6 +145,82 @@ namespace MelmeTro.Server.Tests
             challenge[0] = (byte)'X';
             Exception error = Assert.ThrowsAny<Exception>(() => client.ComputeAuthResponse("NTLM", "User", "Password", "proxy.test", Convert.ToBase64String(challenge)));
             Assert.Contains("invalid signature", error.Message);
+        }
+
+        // A proxy on 127.0.0.1 that answers the client's requests, each ended by a blank line,
+        // with the given replies in turn, and then keeps the connection open.
+        private static TcpListener FakeProxy(List<string> requests, params string[] replies)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                using (TcpClient accepted = listener.AcceptTcpClient())
+                {
+                    StreamReader reader = new StreamReader(accepted.GetStream(), Encoding.ASCII);
+                    foreach (string reply in replies)
+                    {
+                        string request = "";
+                        for (string line = reader.ReadLine(); !string.IsNullOrEmpty(line); line = reader.ReadLine())
+                        {
+                            request += line + "\n";
+                        }
+                        lock (requests)
+                        {
+                            requests.Add(request);
+                        }
+                        byte[] bytes = Encoding.ASCII.GetBytes(reply);
+                        accepted.GetStream().Write(bytes, 0, bytes.Length);
+                    }
+                    Thread.Sleep(30000);
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        private static ProxiedTcpClient ClientThrough(TcpListener proxy, int type)
+        {
+            ProxiedTcpClient client = new ProxiedTcpClient(new object(), new object());
+            client.SetPollCount(10);
+            FirewallSettings firewall = new FirewallSettings();
+            firewall.SetFirewallType(type);
+            firewall.SetHost("127.0.0.1");
+            firewall.SetPort(((IPEndPoint)proxy.LocalEndpoint).Port);
+            firewall.SetUser("Domain\\User");
+            firewall.SetPassword("Password");
+            client.SetFirewallSettings(firewall);
+            return client;
+        }
+
+        // A tunnel proxy that refuses CONNECT with a 5xx status fails the connect with a firewall
+        // error instead of leaving it waiting.
+        [Fact]
+        public void ProxyTunnelRefusedWithBadGatewayFailsTheConnect()
+        {
+            TcpListener proxy = FakeProxy(new List<string>(), "HTTP/1.0 502 Bad Gateway\r\n\r\n");
+            ProxiedTcpClient client = ClientThrough(proxy, 1);
+            CodecException error = Assert.Throws<CodecException>(() => client.Connect("127.0.0.1", 80));
+            proxy.Stop();
+            Assert.Contains("502 Bad Gateway", error.Message);
+        }
+
+        // An NTLM proxy whose 407 challenge has an empty body (Content-Length: 0) gets the second
+        // CONNECT with the type-3 answer, and its 200 completes the connect.
+        [Fact]
+        public void ProxyNtlmChallengeWithAnEmptyBodyGetsTheSecondConnect()
+        {
+            List<string> requests = new List<string>();
+            string challenge = Convert.ToBase64String(Challenge(Bytes("0123456789ABCDEF")));
+            TcpListener proxy = FakeProxy(requests,
+                "HTTP/1.0 407 Proxy Authentication Required\r\nProxy-Authenticate: NTLM " + challenge + "\r\nContent-Length: 0\r\n\r\n",
+                "HTTP/1.0 200 Connection established\r\n\r\n");
+            ProxiedTcpClient client = ClientThrough(proxy, 4);
+            client.Connect("127.0.0.1", 80);
+            Assert.True(client.IsConnected());
+            client.Disconnect();
+            proxy.Stop();
+            Assert.Equal(2, requests.Count);
+            Assert.StartsWith("CONNECT 127.0.0.1:80 HTTP/1.0\nProxy-Authorization: NTLM ", requests[1]);
         }
     }
 

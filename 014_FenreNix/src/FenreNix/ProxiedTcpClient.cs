@@ -1463,7 +1463,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 				// as a firewall error.
 				if (proxyStatusLine[9] == 50) {
 					CompleteConnection();
-				} else if (proxyStatusLine[9] == 52) {
+				} else {
 					throw new CodecException(118, "Firewall error. " + PemConverter.DecodeDefault(proxyStatusLine) + ".");
 				}
 			} catch (Exception) {
@@ -1575,6 +1575,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 				throw new CodecException(118, string.Concat(new object[] { "Firewall error: ", status, " ", reason }));
 			}
 			lineBuffer.Reset();
+			maxLineLength = -1;
 			proxyState = 2;
 			return;
 		case 2:
@@ -1599,13 +1600,17 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			// An empty line ends the header block, so the next lines are body.
 			if (data.Length == 0) {
 				proxyState = 3;
+				if (maxLineLength == 0) {
+					lineBuffer.Reset();
+					goto case 3;
+				}
 			}
 			lineBuffer.Reset();
 			return;
 		case 3:
 			// Each body line arrives without its CRLF, so 2 is added back. For example, a 10-byte
 			// body received as one 8-byte line counts as 8 + 2 = 10 and triggers the second
-			// request. With no Content-Length, both counters are 0 and the first body line already
+			// request. With no Content-Length, the limit is -1 and the first body line already
 			// satisfies the test.
 			minLineLength += data.Length + 2;
 			lineBuffer.Reset();
