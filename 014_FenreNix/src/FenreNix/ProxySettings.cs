@@ -157,10 +157,10 @@ internal sealed class ProxySettings : NodeBase
 	}
 
 	private void UpdateAuthorization() {
-		// The header is cleared when the user or the password yields zero, before the scheme
-		// decides whether to rebuild it.
+		// The header is cleared, and not rebuilt, when the user or the password yields zero.
 		if (ConfigurationRecord.GetHeaderIndex<string>(proxyUser, 120, 114) == 0 || ConfigurationRecord.GetHeaderIndex<string>(this.proxyData.Name, 94, 84) == 0) {
 			AuthorizationHeader = "";
+			return;
 		}
 		switch (this.proxyData.Version) {
 		// Scheme 0 builds "Basic " followed by the user and password joined by a colon and
