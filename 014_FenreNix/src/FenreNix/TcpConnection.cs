@@ -170,7 +170,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
       try {
         session.Close();
         System.Threading.ThreadPool.QueueUserWorkItem(state.aui, state.O);
-        while (base.localAddress == null) {
+        while (base.localAddress == null && session.lastError == null) {
           session.WaitRemaining();
         }
       }
@@ -836,7 +836,7 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
     if (bytesReceived > 0) {
       limit = System.Math.Min(bytesReceived, limit);
     }
-    if (WrapIndex(writeIndex, -state.F) >= limit) {
+    if (limit > 0 && WrapIndex(writeIndex, -state.F) >= limit) {
       result = new byte[limit];
       CopyFromRing(result, limit);
       state.q = WrapIndex(state.F, limit);
@@ -1140,10 +1140,10 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
     try {
       if (count > 0) {
         if (base.handler != null) {
-          // usingOwnBuffer means the first receive went straight into the ring at state.F, not
+          // usingOwnBuffer means the first receive went straight into the ring at writeIndex, not
           // into state.I.
           if (usingOwnBuffer) {
-            base.handler.WriteChunk(state.v, state.F, count);
+            base.handler.WriteChunk(state.v, writeIndex, count);
             usingOwnBuffer = false;
           }
           else {
