@@ -676,6 +676,10 @@ namespace FenreNix
 								}
 								state.isComplete = true;
 							}
+							else if (format == 0)
+							{
+								lastWrittenText = ReadHeaderLine();
+							}
 							if (bufferLimit != 0)
 							{
 								try
@@ -1610,7 +1614,8 @@ namespace FenreNix
 						string name = DeflaterEngine.E<object>(entity, 'ž', 286);
 						if (AsyncResultBase.MatchPrefix<string, string>(name, "#", '̕', 784))
 						{
-							result.Append((char) IntParser.y<string>(TextConverter.TailOf(name, 1), 'ü', 192));
+							string number = TextConverter.TailOf(name, 1);
+							result.Append((char) (number.StartsWith("x", StringComparison.OrdinalIgnoreCase) ? int.Parse(number.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture) : IntParser.y<string>(number, 'ü', 192)));
 						}
 						else if (TextConverter.EqualsIgnoreCase(name, "lt"))
 						{
