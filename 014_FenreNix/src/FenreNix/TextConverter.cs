@@ -316,7 +316,7 @@ namespace FenreNix
 
         public static int RoundUpToMultiple(int value, int multiple)
         {
-            int result = value + (multiple - value % multiple);
+            int result = value + (multiple - value % multiple) % multiple;
             return result;
         }
 
@@ -460,11 +460,11 @@ namespace FenreNix
                 do
                 {
                     end = text.IndexOf(AppEnvironment.NewLine, start);
-                    // The search runs on the trimmed text, but slicing uses the untrimmed headers.
-                    builder.Append(end == -1 ? TextConverter.TailOf(headers, start) : TextConverter.Substring(headers, start, end));
+                    // The search and the slicing both run on the trimmed text.
+                    builder.Append(end == -1 ? TextConverter.TailOf(text, start) : TextConverter.Substring(text, start, end));
                     start = end + 2;
                 }
-                while (end != -1 && end + 2 < headers.Length && (headers[end + 2] == ' ' || headers[end + 2] == '\t'));
+                while (end != -1 && end + 2 < text.Length && (text[end + 2] == ' ' || text[end + 2] == '\t'));
                 result = builder.ToString();
             }
             else
@@ -673,7 +673,7 @@ namespace FenreNix
         public static long ReadBigEndianFromEnd(byte[] data, int offset, int count)
         {
             long num = 0L;
-            while (count > 0 && offset + count < data.Length)
+            while (count > 0 && offset + count <= data.Length)
             {
                 // Takes bytes from the highest index downwards, so the last byte in the range
                 // becomes the most significant.
@@ -785,10 +785,12 @@ namespace FenreNix
             else
             {
                 count = Math.Min(count, items.Length - start);
+                int first = start;
+                int end = start + count;
                 StringBuilder stringBuilder = new StringBuilder();
-                while (start < count)
+                while (start < end)
                 {
-                    if (start != 0)
+                    if (start != first)
                     {
                         stringBuilder.Append(separator);
                     }
