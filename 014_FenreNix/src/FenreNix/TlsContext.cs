@@ -317,7 +317,7 @@ namespace FenreNix
 				BufferedTransform.TransformSegment<System.Security.Cryptography.HashAlgorithm>(i as System.Security.Cryptography.HashAlgorithm, b, 0, b.Length, b, 0, '{', 93);
 				CertificateHelper.HashBlock<System.Security.Cryptography.HashAlgorithm>(i as System.Security.Cryptography.HashAlgorithm, (byte[])ae, 0, ((byte[])ae).Length, 1004, 934);
 				System.Array af = CryptoHelper.I(i as System.Security.Cryptography.HashAlgorithm);
-				ByteHelper.CopyArray((byte[])af, 0, (byte[])o, z, ((byte[])(object)af).Length);
+				ByteHelper.CopyArray((byte[])af, 0, (byte[])o, z, Math.Min(((byte[])(object)af).Length, v));
 				v -= ((byte[])(object)af).Length;
 				z += ((byte[])(object)af).Length;
 				r++;
