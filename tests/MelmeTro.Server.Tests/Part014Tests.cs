@@ -59,6 +59,14 @@ namespace MelmeTro.Server.Tests
             return result;
         }
 
+        // A character set left open at the end of a pattern, with no member matching, is no match.
+        [Fact]
+        public void AnOpenCharacterSetThatNoMemberMatchesIsNoMatch()
+        {
+            Assert.True(WildcardMatcher.MatchWildcard("b.txt", "<ab>.txt"));
+            Assert.False(WildcardMatcher.MatchWildcard("c", "<ab"));
+        }
+
         // BitSieve takes a candidate's remainder by each small prime from Stepper.f.
         [Fact]
         public void StepperDividesByAWordAndKeepsTheRemainder()

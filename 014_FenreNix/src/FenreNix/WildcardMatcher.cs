@@ -77,7 +77,7 @@ namespace FenreNix
 					{
 						// Reaching '>' or the pattern end without a hit means the character is
 						// outside the set.
-						if (ByteSink.D<string>(pattern, patternIndex, 895, '\u0374') == GreaterThanChar || ConfigurationRecord.GetHeaderIndex<string>(pattern, 734, 724) == patternIndex)
+						if (ConfigurationRecord.GetHeaderIndex<string>(pattern, 734, 724) == patternIndex || ByteSink.D<string>(pattern, patternIndex, 895, '\u0374') == GreaterThanChar)
 						{
 							return false;
 						}
@@ -87,7 +87,7 @@ namespace FenreNix
 							break;
 						}
 
-						if (ByteSink.D<string>(pattern, patternIndex + 1, 446, '\u01B5') == '-')
+						if (patternIndex + 1 < pattern.Length && ByteSink.D<string>(pattern, patternIndex + 1, 446, '\u01B5') == '-')
 						{
 							if (ConfigurationRecord.GetHeaderIndex<string>(pattern, 887, 893) <= patternIndex + 2)
 							{
