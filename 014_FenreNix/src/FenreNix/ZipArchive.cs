@@ -11,8 +11,8 @@ namespace FenreNix
 
 		public const int MethodStore = 0;
 		public const int MethodShrink = 1;
-		public const int MethodDeflate = 2;
-		public const int MethodBzip2 = 3;
+		public const int MethodDeflate = 0;
+		public const int MethodBzip2 = 2;
 
 		// // // // //   PRIVATES   // // // // //
 
