@@ -1042,8 +1042,9 @@ namespace FenreNix
                 }
                 output.R(this.Entries[index].GetExtraData());
                 this.ArchiveStream.Skip(extraLength);
-                this.CopyBytes(this.ArchiveStream, output, (long)commentLength, null);
-                directorySize += 46 + nameLength + commentLength + this.Entries[index].GetExtraData().Length + zip64Length;
+                this.ArchiveStream.Skip(commentLength);
+                output.a(comment, 0, comment.Length);
+                directorySize += 46 + name.Length + comment.Length + this.Entries[index].GetExtraData().Length + zip64Length;
             }
             if (this.UseZip64)
             {
