@@ -61,7 +61,7 @@ using MelmeTro.core;
             // through TransformFinalBlock and gets PKCS7 padding. The prefix counts toward the
             // first buffer, so with an 8-byte block the first pass needs only 8000 minus
             // prefix.Length bytes from source.
-            while ((count = count + source.k(inBuffer, count, inBuffer.Length - count)) > 0)
+            while ((count = count + Math.Max(source.k(inBuffer, count, inBuffer.Length - count), 0)) > 0)
             {
                 // A buffer that is not full means the source is drained, so the remaining count
                 // bytes are left for the final block below instead of being passed to
@@ -454,7 +454,7 @@ using MelmeTro.core;
         internal int ReadByte()
         {
             int result;
-            if (this.IsInputExhausted())
+            if (this.InputIndex >= this.InputEnd)
             {
                 result = -1;
             }
@@ -558,6 +558,7 @@ using MelmeTro.core;
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
             base.TotalBytes += (long)len;
