@@ -147,6 +147,9 @@ internal sealed class FileCertificateStore : CertificateStore {
 				match = entry;
 			}
 		}
+		if (match == null) {
+			return "";
+		}
 		object obj = CertificateStore.GetPublicKeyPem(match.Signer);
 		return obj as string;
 	}
