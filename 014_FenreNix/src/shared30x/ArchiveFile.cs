@@ -810,6 +810,7 @@ namespace shared30x
             }
             catch (System.IO.IOException e3)
             {
+                vz = 0;
                 this.L(e3);
             }
         }
@@ -868,6 +869,7 @@ namespace shared30x
             }
             catch (System.IO.IOException e3)
             {
+                vz = 0;
                 this.L(e3);
             }
         }
@@ -1026,7 +1028,8 @@ namespace shared30x
             {
                 try
                 {
-                    new FileHelper(wm).a();
+                    if (wd == null)
+                        new FileHelper(wm).a();
                 }
                 catch (System.Exception)
                 {
