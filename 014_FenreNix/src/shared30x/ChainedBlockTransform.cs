@@ -138,7 +138,7 @@ namespace shared30x
                 case PaddingMode.PKCS7:
                     // The last byte gives the pad length; a value of 0 leaves the output untrimmed
                     // and the bytes it covers are not checked.
-                    padCount = result[result.Length - 1];
+                    padCount = result.Length > 0 ? result[result.Length - 1] : 0;
                     break;
                 case PaddingMode.Zeros:
                     // Zeros padding strips every trailing zero byte, including zeros that belonged
