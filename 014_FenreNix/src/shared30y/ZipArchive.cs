@@ -713,7 +713,7 @@ namespace shared30y
 						}
 						// The central directory count is limited to 65535 entries in classic zip,
 						// so Zip64 is turned on well before that limit.
-						if (entries.GetCount() + entries.GetCount() > 65534)
+						if (existing.entries.GetCount() + count > 65534)
 						{
 							((EntryWriter)reader).SetZip64(true);
 						}
