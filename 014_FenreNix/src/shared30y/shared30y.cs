@@ -566,7 +566,7 @@ namespace shared30y
 	                    case PaddingMode.Zeros:
 	                        // Zero padding strips every trailing zero byte. Plaintext that itself
 	                        // ends in zeros loses those bytes too.
-	                        for (; result[result.Length - (1 + padLength)] == 0; padLength++) ;
+	                        for (; padLength < result.Length && result[result.Length - (1 + padLength)] == 0; padLength++) ;
 	                        break;
 	                    default:
 	                        break;
