@@ -11,7 +11,7 @@ using Xunit;
 
 namespace MelmeTro.Server.Tests
 {
-    public class Part015Tests
+    public class Part015Tests : IClassFixture<Part017OpsTests.AppRoot>
     {
         private sealed class RecordingHandler : IVCardHandler
         {
@@ -93,22 +93,27 @@ namespace MelmeTro.Server.Tests
             }
         }
             [Fact]
-        public void AuthenticateUserSetsTheRequestUserAndRefusesABlankPassword()
+        public void AuthenticateUserSetsTheRequestUserAndRefusesAWrongOrBlankPassword()
         {
+            Engine.Call("appWebStart");
+            string user = "a" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string token = Engine.Call("appCreateUser", "user", user)[0]["authtoken"];
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(TextWriter.Null));
             try
             {
-                Engine.Call("rsbAuthenticateUser", "username", "alice", "password", "secret");
-                Assert.Equal("alice", HttpContext.Current.User.Identity.Name);
+                Engine.Call("rsbAuthenticateUser", "username", user, "password", token);
+                Assert.Equal(user, HttpContext.Current.User.Identity.Name);
                 Assert.Equal("Basic", HttpContext.Current.User.Identity.AuthenticationType);
 
                 HttpContext.Current.User = null;
-                Assert.Throws<RSBException>(() => Engine.Call("rsbAuthenticateUser", "username", "alice", "password", ""));
+                Assert.Throws<RSBException>(() => Engine.Call("rsbAuthenticateUser", "username", user, "password", "secret"));
+                Assert.Throws<RSBException>(() => Engine.Call("rsbAuthenticateUser", "username", user, "password", ""));
                 Assert.Null(HttpContext.Current.User);
             }
             finally
             {
                 HttpContext.Current = null;
+                Engine.Call("appDeleteUser", "user", user);
             }
         }
 

@@ -16,7 +16,11 @@ namespace MelmeTro.BeldeVio
 
 		public void Exec(RSBContext ctx) 
 		{
-			if(ctx.GetInput("username") == "" || ctx.GetInput("password") == "")
+			RSBItem login = ctx.CreateItem();
+			login.SetAttr("user", ctx.GetInput("username"));
+			login.SetAttr("password", ctx.GetInput("password"));
+			RSBItem[] result = ctx.GetFeed(QuadeRix.RsbConnection2.AuthenticateOperation, login);
+			if(ctx.GetInput("username") == "" || ctx.GetInput("password") == "" || result == null || result.Length == 0 || !"true".Equals(result[0].GetAttr("allow"), System.StringComparison.OrdinalIgnoreCase))
 			{
 				throw new RSBException("rsbAuthenticateUser", "User credentials were not validated.");
 			}
