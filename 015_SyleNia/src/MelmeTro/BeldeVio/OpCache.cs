@@ -69,9 +69,9 @@ namespace MelmeTro.BeldeVio
                 foreach (string key in this.olist.Keys)
                 {
                     OperationInfo op = (OperationInfo)this.olist[key];
-                    // Operations are picked only when the whole name equals the connector name,
-                    // while formatters below only need to start with it.
-                    if (op.Name.ToLower() == conname.ToLower())
+                    // Operations, like formatters below, are picked when the name starts with the
+                    // connector name.
+                    if (op.Name.ToLower().StartsWith(conname.ToLower()))
                     {
                         res += "<rsb:operation name=\"" + MU.Escape(op.Name) + "\" shortname=\"" + MU.Escape(op.ShortName) + "\" modname=\"" + MU.Escape(op.ModuleName) + "\">\n";
                         // The parameter text goes through XmlMarkup.Text inside an element named
@@ -370,12 +370,11 @@ namespace MelmeTro.BeldeVio
         public bool updateFromMem()
         {
 
-            // These clears run before the lock, on whatever lists this instance holds. After an
-            // earlier restore those lists are the shared stored ones, so clearing them also
-            // empties the store for every reader.
-            this.olist.Clear();
-            this.elist.Clear();
-            this.mlist.Clear();
+            // Fresh lists replace whatever lists this instance holds, so lists shared with the
+            // store after an earlier restore are left untouched.
+            this.olist = new SortedList();
+            this.elist = new SortedList();
+            this.mlist = new SortedList();
 
             int rtv = 0;
             try
