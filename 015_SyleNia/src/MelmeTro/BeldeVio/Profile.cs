@@ -93,7 +93,6 @@ namespace MelmeTro.BeldeVio
 
 			MelmeTro.RSBItem input = ctx.GetOutputItem();
 			MelmeTro.RSBItem globalItem = ctx.CreateItem();
-			globalItem.CopyFrom(input);
 
 			object identity = GetIdentity();
 
@@ -168,9 +167,9 @@ namespace MelmeTro.BeldeVio
 							    if(Regex.IsMatch(name as string, @"^profile:"))
 							    {
 								    input.SetAttr(name as string, store.GetAttr((string)name));
-								    // Attributes that also match "^_global" are kept aside in
+								    // Attributes that also end with "_global" are kept aside in
 								    // globalItem for the shared entry.
-								    if(Regex.IsMatch((string)name, @"^_global") )
+								    if(Regex.IsMatch((string)name, @"_global$") )
 								    {
 									    globalItem.SetAttr(name as string,store.GetAttr((string)name));
 								    }
