@@ -6,6 +6,7 @@ namespace MelmeTro.BeldeVio {
 public class ListFormatters : RSBOperation
 {
  public string fType;
+ private string fKind;
  public string Info() {
   return "<rsb:info desc='Lists the formatters, and their usage information if available.'>"+
                      "<rsb:group name='data'/>" +
@@ -78,6 +79,7 @@ public class ListFormatters : RSBOperation
   d.name = g.name;
   d.shortname = Util.ExtractShortName(g.name, g.MyIndex);
   d.info = s;
+  d.type = fKind;
   d.containingAssemblyFile = lib;
   RenderFormatter(ctx, d);
  }
@@ -108,14 +110,17 @@ public class ListFormatters : RSBOperation
    FormatterLibrary d = (FormatterLibrary)ci.Load(arname);
    if (fType == "all" || fType == "attribute")
    {
+    fKind = "Attribute";
     foreach (FormatterEntry ce in d.GetL(2)) { ChaseFormatter(ctx, ce); }
    }
    if (fType == "all" || fType == "item")
    {
+    fKind = "Item";
     foreach (FormatterEntry ce in d.GetL(3)) { ChaseFormatter(ctx, ce); }
    }
    if (fType == "all" || fType == "feed")
    {
+    fKind = "Feed";
     foreach (FormatterEntry ce in d.GetL(4)) { ChaseFormatter(ctx, ce); }
    }
   }
