@@ -180,6 +180,9 @@ namespace MelmeTro.FeedOps
 			// over.
 			filterParams.Clear();
 			filterParams.AddRange(ctx.GetInput("filter").Split(new char [] {' ', ','}, StringSplitOptions.RemoveEmptyEntries));
+			nodeSets.Clear();
+			generateBase = true;
+			numFeedItems = 0;
 
 			//build input for operation on superset feed
 			DiffFeedState asyncState = new DiffFeedState();			
@@ -219,6 +222,7 @@ namespace MelmeTro.FeedOps
 			// check for an exception from the base feed
 			if (bParallel)
 			{
+				asyncStateBase.DoneEvent.WaitOne(); // wait till the base feed is done
 				if (asyncStateBase.LastException != null)
 				{
 					throw new RSBException("feed:diff", FeedOp.GetExceptionFullMessage(asyncStateBase.LastException));
@@ -290,9 +294,9 @@ namespace MelmeTro.FeedOps
 				}
 				else
 				{
-					// With no value for a filter, the running count makes the key unique within
-					// one pass of items.
-					key += numFeedItems; // use tick to uniquely identify each node
+					// With no value for a filter, the pass marker and running count make the key
+					// unique across both passes of items.
+					key += (generateBase ? "f" : "b") + numFeedItems; // use tick to uniquely identify each node
 				}
 			}
 
