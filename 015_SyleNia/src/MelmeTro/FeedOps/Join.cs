@@ -250,7 +250,7 @@ namespace MelmeTro.FeedOps
 				for (int index = 0; index < rightAtts.Length; index++)
 				{
                     string AttName=null;
-					if (tempAtt.ContainsKey(rightAtts[index]))
+					if (tempAtt.ContainsKey(rightAtts[index]) && newItem.GetAttrCount((string)tempAtt[rightAtts[index]]) == 0)
 					{
 						AttName = (string)tempAtt[rightAtts[index]];
 					}
@@ -261,7 +261,7 @@ namespace MelmeTro.FeedOps
 						{
 							AttName += "_detail";
 						}
-						tempAtt.Add(rightAtts[index], AttName);
+						tempAtt[rightAtts[index]] = AttName;
 					}
                                             
 					for (int vindex = 0; vindex < right.GetAttrCount(rightAtts[index]); vindex++)
