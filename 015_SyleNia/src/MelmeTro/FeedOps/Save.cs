@@ -79,6 +79,10 @@ namespace MelmeTro.FeedOps
         // do save
         ctx.Call(ctx.GetInput("feed"), ctx.CreateItem(), this);
         ctx.GetOutputItem().ClearAttrs("rsb");
+        this.writer.End(this.ctx);
+        this.writer = null;
+        fileObj.Close();
+        fileObj = null;
         FileInfo fi = new FileInfo(filename);
 
         ctx.SetOutput("file", filename);
