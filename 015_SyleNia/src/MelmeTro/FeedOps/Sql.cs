@@ -125,7 +125,7 @@ namespace MelmeTro.FeedOps
 			Db conn = null;
 
 			object value = ctx.GetInput("database");
-			if (value is string && ((string)value).Length >= 0)
+			if (value is string && ((string)value).Length > 0)
 			{
 				value = IntOs.FS(((string)value));
 				Hashtable cache = ((ContextImpl)ctx).GetConnectionsCache().Cache;
