@@ -55,7 +55,7 @@ namespace MelmeTro.FeedOps {
 			}
 			for(int i = 0;i < feedThreads.Length; i++)
 			{
-			    Count = 0;
+			    if (i == 0) Count = 0;
 				FeedThread ft = feedThreads[i] as FeedThread;
 				currentFeed = ft.Feed;
 				NFRB.FeedQueue fq = ((NFRB.JobContext)ctx).getRsbContext().getSharedCache();
