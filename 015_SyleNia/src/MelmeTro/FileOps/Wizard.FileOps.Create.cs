@@ -64,8 +64,8 @@ namespace MelmeTro.FileOps
 
         string data = ctx.GetInput("data");
         string mode = ctx.GetInput("mode");
-        // Trim runs without a null check, so the encoding input must be present.
-        string encoding = ctx.GetInput("encoding").Trim();
+        // A missing encoding input falls back to UTF-8.
+        string encoding = (ctx.GetInput("encoding") ?? "UTF-8").Trim();
         
         if (mode == null) 
         {
