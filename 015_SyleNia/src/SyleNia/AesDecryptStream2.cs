@@ -95,7 +95,6 @@ namespace SyleNia
       {
         if (available <= 0)
           return -1;
-        this.ReadPosition += available;
         return available;
       }
       int toRead = 0;
