@@ -659,8 +659,8 @@ namespace SyleNia
 
 		protected internal int FindSeparatorIndex(string path)
 		{
-			int backslash = ObjectStack2.ComputeIndexOf(path, '\\', 259, 331);
-			int slash = ObjectStack2.ComputeIndexOf(path, '/', 568, 624);
+			int backslash = path.LastIndexOf('\\');
+			int slash = path.LastIndexOf('/');
 			if (backslash > slash)
 				return backslash;
 			else
