@@ -35,14 +35,14 @@ namespace SyleNia
 			current.Options = RegexOptions.None;
 			current.Pattern = "";
 			current.Options = RegexOptions.None;
-			// Single-line wins over multi-line: with flags 3 only Singleline is set, because the
-			// multi-line test sits in the else branch.
+			// Single-line and multi-line may be combined: with flags 3 both Singleline and
+			// Multiline are set.
 			if ((flags & 1) == 1)
 			{
 				AttributePattern self = this;
 				self.settings.Options = self.settings.Options | RegexOptions.Singleline;
 			}
-			else if ((flags & 2) == 2)
+			if ((flags & 2) == 2)
 			{
 				AttributePattern self = this;
 				self.settings.Options = self.settings.Options | RegexOptions.Multiline;
