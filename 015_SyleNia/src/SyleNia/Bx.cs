@@ -508,7 +508,7 @@ namespace SyleNia
 			object tsequ, ip7;
 			byte[] a;
 			int i;
-			// Case numbers not listed here, such as 3, 4, 5 and 8 upward, consume nothing and
+			// Case numbers not listed here, such as 3, 4, 5 and 8 upward, are skipped and
 			// leave TemplateName as it was, including the empty initial value.
 			switch (tagNo) {
 				case 0:
@@ -549,6 +549,10 @@ namespace SyleNia
 				case 7:
 					// Case 7 reads the content as an IP address rather than as text.
 					TemplateName = stream.ReadIpAddress();
+					
+					break;
+				default:
+					stream.ReadContent();
 					
 					break;
 			}
