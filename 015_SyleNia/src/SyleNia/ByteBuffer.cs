@@ -129,7 +129,7 @@ namespace SyleNia {
 
         // Stores the specified range of bytes when the buffer is empty, otherwise appends it.
         internal ByteBuffer StoreOrAppendRange(Byte[] bytes, int offset, int count) {
-            return this.state.length == 0 ? this.Store(bytes, offset, count) : this.AppendRange(bytes, offset, count);
+            return this.state.length == 0 ? this.Store(bytes, offset, count) : this.AppendRange(bytes, offset, offset + count);
         }
 
         #endregion Store
