@@ -115,7 +115,7 @@ namespace SyleNia
 
 		internal ByteBuffer2 AssignOrAppendRange(byte[] data, int offset, int count)
 		{
-			return (this.state.Index == 0) ? this.Assign(data, offset, count) : this.AppendRange(data, offset, count);
+			return (this.state.Index == 0) ? this.Assign(data, offset, count) : this.AppendRange(data, offset, offset + count);
 		}
 
 		internal ByteBuffer2 AppendBuffer(ByteBuffer2 other)
