@@ -614,8 +614,14 @@ namespace SyleNia
       // The signed long is taken as a positive magnitude.
       cert.Body.SerialNumber.content = new BigNumber(1, ByteArrayHelper.GetBytes(serialNumber)).ToByteArray();
       cert.Body.SignatureAlgorithm.ObjectId.Value = "1.2.840.113549.1.1.5";
-      // The issuer DN is parsed from the name saved by GetCertificateInfo.
-      cert.Body.Issuer.NameSequence = PemCodec.ParseDistinguishedName(this.sphandle);
+      // The issuer DN is parsed from the subject of the certificate whose key signs below.
+      string issuerName = this.sphandle;
+      foreach (X509Certificate2 current in certstore.Certificates) {
+        if (this.settings.Metadata.GetKeyword().Equals(current.FriendlyName) || this.settings.Metadata.GetKeyword().Equals(current.Subject)) {
+          issuerName = current.Subject;
+        }
+      }
+      cert.Body.Issuer.NameSequence = PemCodec.ParseDistinguishedName(issuerName);
       cert.Body.Validity.NotBefore.Timestamp = PemCodec.FormatUtcTime(DateTime.UtcNow);
       // UtcNow is read a second time here, so NotAfter is validDays after a moment slightly later
       // than NotBefore.
@@ -659,9 +665,9 @@ namespace SyleNia
       PaddedRsaProvider rsa = new PaddedRsaProvider();
       rsa.ImportParameters(parameters);
       object signature = rsa.SignHash(cert.Body.EncodeToBytes(), new Sha1Hash());
-      // A leading zero byte is added when the signature's first byte is nonzero, so the stored
+      // A leading zero byte is always added, so the stored
       // value begins with 0. An example is a 128-byte signature becoming 129 bytes.
-      if (signature is byte[] && ((byte[])signature).Length > 0 && ((byte[])signature)[0] != 0) {
+      if (signature is byte[] && ((byte[])signature).Length > 0) {
         byte[] padded = new byte[((byte[])signature).Length + 1];
         ArrayUtil.Copy((byte[])signature, 0, padded, 1, ((byte[])signature).Length);
         cert.Payload4.Content = padded;
