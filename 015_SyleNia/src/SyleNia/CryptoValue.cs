@@ -63,9 +63,9 @@ namespace SyleNia
 		
 		public override void Encode(BerStream z)
 		{
-			// Only switches the stream to indefinite length; no tag or Data bytes are written
-			// here.
+			// Switches the stream to indefinite length, then writes the tag and Data bytes.
 			z.SetDefiniteLength(false);
+			z.WriteTaggedBytes(this.Data, this.Tag);
 		}
 		
 		public override void Decode(BerStream ch)
