@@ -337,7 +337,7 @@ namespace SyleNia
 				Y -= c;
 			}
 			// Copies as much new input as fits.
-			int e = LocalAddressHelper.MinOf(M - q, base.x - aff, 582, 570);
+			int e = LocalAddressHelper.MinOf(M - Y, base.x - aff, 582, 570);
 			ArrayUtil.p(afe, aff, afd, Y, e);
 			Y += e;
 			aff += e;
@@ -370,7 +370,7 @@ namespace SyleNia
 				DeflateFast(false);
 				// When the block filled before the input ran out, it is written as non-final and
 				// the rest waits for a later call.
-				if (q != Y)
+				if (q != Y || aff < base.x)
 				{
 					blockEncoder.WriteBlock(n, false);
 					blockEncoder.Reset();
