@@ -31,6 +31,7 @@ namespace SyleNia
 				socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
 			}
 			byte[] output = new byte[2048];
+			GCHandle pin = GCHandle.Alloc(output, GCHandleType.Pinned);
 			socket.IOControl((int)SioAddressListQuery, new byte[0], output);
 			Marshal.Copy(output, 0, buffer, output.Length);
 			// The output starts with a SOCKET_ADDRESS_LIST: an int count, then entries each made
@@ -68,6 +69,7 @@ namespace SyleNia
 				addresses.Add(address);
 				index++;
 			}
+			pin.Free();
 			Marshal.FreeHGlobal(buffer);
 			return addresses;
 		}
