@@ -89,7 +89,7 @@ namespace SyleNia
 
         public bool HasCurrentMatch()
         {
-            return cache.Found;
+            return current != null;
         }
 
         public bool IsGroupEmpty(int group)
@@ -153,12 +153,15 @@ namespace SyleNia
         public void AppendAllMatches(StringBuilderWrapper builder, string replacement)
         {
             Reset();
-            builder.AppendString(GetTextBeforeMatch());
-            do
+            if (HasMatch())
             {
-                AppendReplacement(builder, replacement);
+                do
+                {
+                    builder.AppendString(GetTextBeforeMatch());
+                    AppendReplacement(builder, replacement);
+                }
+                while (MoveNextMatch());
             }
-            while (MoveNextMatch());
             builder.AppendString(GetTextAfterMatches());
             Reset();
         }
