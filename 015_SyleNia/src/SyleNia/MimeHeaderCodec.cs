@@ -294,6 +294,7 @@ namespace SyleNia
 					}
 					catch (System.Exception)
 					{
+						break;
 					}
 				}
 			}
@@ -429,7 +430,12 @@ namespace SyleNia
 				}
 				string encoding = TextCodec.Slice(text, separator, end);
 				end++;
-				position = PathNode.IndexOfFrom<string, string>(text, "?=", end, 'Ĵ', 273);
+				int close = PathNode.IndexOfFrom<string, string>(text, "?=", end, 'Ĵ', 273);
+				if (close == -1)
+				{
+					break;
+				}
+				position = close;
 				string payload = TextCodec.Slice(text, end, position);
 				try
 				{
@@ -556,8 +562,8 @@ namespace SyleNia
 				result.AppendAll(dot).AppendAll(dot);
 				start = 1;
 			}
-			// The loop test is > 0, not >= 0; an "\n." match at offset 0 is not escaped.
-			while ((index = source.FindFrom(lineDot, start)) > 0)
+			// The loop test is >= 0, so an "\n." match at offset 0 is escaped as well.
+			while ((index = source.FindFrom(lineDot, start)) >= 0)
 			{
 				result.AppendAll(source.Slice(start, index)).AppendAll(lineDot).AppendAll(dot);
 				start = index + 2;
