@@ -126,6 +126,7 @@ namespace SyleNia
                             current--;
                         }
                         part++;
+                        other = -1;
                     }
                 }
                 // The joined value is taken as charset'language'data, and only the charset part is
