@@ -71,6 +71,7 @@ namespace MelmeTro.SqliteOps
             //Collect context inputs and operation inputs for use throughout
             string SqliteDbUrl = this.GetSqliteDbUrl(ctx);
             this.ctx = ctx;
+            insertedRowCount = 0;
             // Kept in a field because FireItem, not Exec, builds the rows.
             feedValues = GetFieldValues(ctx);
 
