@@ -649,6 +649,7 @@ namespace QuadeRix
 			{
 				throw new BusException("The connection in transaction " + state.fileName + " was not found.");
 			}
+			state.fileName = null;
 			RemoveExpiredTransactions();
 		}
 
@@ -881,6 +882,10 @@ namespace QuadeRix
 				string column = EnumParser.TrimText(columns[i], 500, 510);
 				if (TextHelper2.Matches(column, "*", 238, 217))
 				{
+					if (columnList.Length > 0)
+					{
+						columnList.Append(", ");
+					}
 					columnList.Append("*");
 					break;
 				}
@@ -1479,6 +1484,20 @@ namespace QuadeRix
 				PendingTransaction pending = (PendingTransaction)transactions.Get(key);
 				if (pending.IsUnused())
 				{
+					try
+					{
+						pending.GetDbTransaction().Rollback();
+					}
+					catch (Exception)
+					{
+					}
+					try
+					{
+						pending.GetConnectionHandle().Close();
+					}
+					catch (Exception)
+					{
+					}
 					transactions.RemoveKey(key);
 				}
 			}
