@@ -36,6 +36,9 @@ namespace DbOperations {
 				if(parser.CurrentToken().Equals("HAVING")){
 					ParseHaving(parser);
 				}
+				if(parser.CurrentToken().Equals("ORDER")&&!orderParsed){
+					ParseOrderBy(parser,nested);
+				}
 				if(parser.CurrentToken().Equals("LIMIT")){
 					ParseLimit(parser);
 				}
@@ -662,6 +665,7 @@ namespace DbOperations {
 				throw Messages.q("QueryException", "Expected HAVING. Found: {0}", new object[]{token});
 			}
 			Having=ParseCriteria(parser); 
+			parser.NextToken();
 		}
 		private void ParseGroupByClause(SqlParser parser,bool nested) {
 			Token token=parser.CurrentToken() ;
