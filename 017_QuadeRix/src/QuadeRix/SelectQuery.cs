@@ -51,6 +51,10 @@ namespace QuadeRix
 				{
 					ParseHaving(parser);
 				}
+				if (ConnectionFacade5.ValuesEqual<object, object>(parser.Current(), "ORDER", 644, 733) && !orderParsed)
+				{
+					ParseOrderBy(parser, nested);
+				}
 				if (ConnectionFacade5.ValuesEqual<object, object>(parser.Current(), "LIMIT", 619, 562))
 				{
 					ParseLimit(parser);
@@ -1201,6 +1205,7 @@ namespace QuadeRix
 				throw ExceptionFactory.Create("QueryException", "Expected HAVING. Found: {0}", args);
 			}
 			having = base.ParseCriteria(parser);
+			parser.Next();
 		}
 
 		private void ParseGroupBy(SqlParser parser, bool nested)
