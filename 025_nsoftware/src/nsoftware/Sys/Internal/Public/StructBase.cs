@@ -161,7 +161,7 @@ namespace nsoftware.Sys.Internal.Public
 			}
 
 			// Cut off to space provided.
-			length = Math.Min(value.Length, length);
+			length = Math.Min(value.Length, ansi ? length : length / CHAR_WIDTH);
 
 			// Calculate destination pointer
 			ptr = new IntPtr(Handle.ToInt64() + offset);
