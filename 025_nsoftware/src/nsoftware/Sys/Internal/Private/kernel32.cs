@@ -71,7 +71,7 @@ public class StructBase : IDisposable {
     // nothing.
     if (offset + length > Size) length = Size - offset;
     if (length == 0) return;
-    length = Math.Min(value.Length, length);
+    length = Math.Min(value.Length, ansi ? length : length / CHAR_WIDTH);
     IntPtr head = new IntPtr(p.ToInt64() + offset);
     if (ansi) {
       // The cast keeps only the low 8 bits of each character.
