@@ -1529,6 +1529,7 @@ namespace MelmeTro.core.j2cs
       }
 
       byte[] byOutValue = new byte[2048];
+      System.Runtime.InteropServices.GCHandle hOutValue = System.Runtime.InteropServices.GCHandle.Alloc(byOutValue, System.Runtime.InteropServices.GCHandleType.Pinned);
       sock.IOControl(unchecked((int)SIO_ADDRESS_LIST_QUERY), new byte[0], byOutValue);
 
       System.Runtime.InteropServices.Marshal.Copy(byOutValue, 0, pAdapterAddresses, byOutValue.Length);
@@ -1573,6 +1574,7 @@ namespace MelmeTro.core.j2cs
         }
       }
 
+      hOutValue.Free();
       System.Runtime.InteropServices.Marshal.FreeHGlobal(pAdapterAddresses);
 
       return ret;
