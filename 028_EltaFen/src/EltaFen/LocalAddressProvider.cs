@@ -30,6 +30,7 @@ namespace EltaFen {
             }
 
             var outValue = new byte [2048];
+            GCHandle pinned = GCHandle.Alloc(outValue, GCHandleType.Pinned);
             socket.IOControl ((int)AddressListQuery, new byte[0], outValue);
             // The output is copied into native memory so the pointers it contains can be followed
             // with Marshal reads.
@@ -58,6 +59,7 @@ namespace EltaFen {
                 }
             }
 
+            pinned.Free();
             Marshal.FreeHGlobal(nativeBuffer);
             return (ArrayList)addresses;
         }
