@@ -849,9 +849,10 @@ namespace App.Metadata
       }
 
       // The default cache file is named after this assembly; a write test next to it decides
-      // whether it can be used, and the test file is deleted.
+      // whether it can be used, and a test file that the test created is deleted.
       string typename = "cache.db";
       bool worked = false;
+      bool existed = false;
 
       FileStream f = null;
       try
@@ -863,6 +864,7 @@ namespace App.Metadata
           if (!me.GlobalAssemblyCache)
           {
             ret = ResolveFile(typename, true);
+            existed = File.Exists(ret);
             f = File.Open(ret, FileMode.OpenOrCreate, FileAccess.ReadWrite);
             worked = true;
           }
@@ -878,7 +880,8 @@ namespace App.Metadata
           f.Close();
           try
           {
-            File.Delete(ret);
+            if (!existed)
+              File.Delete(ret);
           }
           catch
           {
