@@ -622,7 +622,7 @@ namespace App.Metadata
 			{
 				try
 				{
-					double number = Double.Parse(result);
+					double number = Double.Parse(result, System.Globalization.CultureInfo.InvariantCulture);
 					result = Utility.ToStringWithCulture((object) number, connection.GetCulture());
 				}
 				catch(Exception)
@@ -633,7 +633,7 @@ namespace App.Metadata
 			{
 				try
 				{
-					decimal number = Decimal.Parse(result);
+					decimal number = Decimal.Parse(result, System.Globalization.CultureInfo.InvariantCulture);
 					result = Utility.ToStringWithCulture((object) number, connection.GetCulture());
 				}
 				catch(Exception)
