@@ -639,6 +639,10 @@ namespace QuadeRix {
 				int commentLength = ReadUShort();
 				ArchiveReader.SeekTo(readOffset + 30);
 				int extraLength = ReadUShort();
+				// Stored sizes: 0xFFFFFFFF marks a value kept in the Zip64 field.
+				ArchiveReader.SeekTo(readOffset + 20);
+				long storedCompressed = ReadUInt() & 0xFFFFFFFFL;
+				long storedUncompressed = ReadUInt() & 0xFFFFFFFFL;
 				ArchiveReader.SeekTo(readOffset);
 
 				if (toDelete[i])
@@ -651,9 +655,9 @@ namespace QuadeRix {
 					// Each 32-bit value that no longer fits needs 8 bytes in a new Zip64 field,
 					// plus 4 bytes for its id and length.
 					int zip64Length = 0;
-					if (Entries[i].GetCompressedSize() > ZipConstants.Zip32Limit)
+					if (Entries[i].GetCompressedSize() > ZipConstants.Zip32Limit || storedCompressed == 0xFFFFFFFFL)
 						zip64Length += 8;
-					if (Entries[i].GetUncompressedSize() > ZipConstants.Zip32Limit)
+					if (Entries[i].GetUncompressedSize() > ZipConstants.Zip32Limit || storedUncompressed == 0xFFFFFFFFL)
 						zip64Length += 8;
 					if (startPosition[i] > ZipConstants.Zip32Limit)
 						zip64Length += 8;
@@ -684,12 +688,12 @@ namespace QuadeRix {
 					{
 						writeHeaderWithOffset(out_Renamed, 1, 2);
 						writeHeaderWithOffset(out_Renamed, zip64Length - 4, 2);
-						if (Entries[i].GetUncompressedSize() > ZipConstants.Zip32Limit)
+						if (Entries[i].GetUncompressedSize() > ZipConstants.Zip32Limit || storedUncompressed == 0xFFFFFFFFL)
 						{
 							writeHeaderWithOffset(out_Renamed, Entries[i].GetUncompressedSize(), 8);
 						}
 
-						if (Entries[i].GetCompressedSize() > ZipConstants.Zip32Limit)
+						if (Entries[i].GetCompressedSize() > ZipConstants.Zip32Limit || storedCompressed == 0xFFFFFFFFL)
 						{
 							writeHeaderWithOffset(out_Renamed, Entries[i].GetCompressedSize(), 8);
 						}
