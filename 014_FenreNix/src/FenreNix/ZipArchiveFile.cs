@@ -729,6 +729,10 @@ namespace FenreNix
                 int commentLength = this.ReadShort();
                 this.ArchiveStream.Seek(headerOffset + 30L);
                 int extraLength = this.ReadShort();
+                // Stored sizes: 4294967295 marks a value kept in the Zip64 block.
+                this.ArchiveStream.Seek(headerOffset + 20L);
+                long storedCompressed = (long)this.ReadInt() & 4294967295L;
+                long storedUncompressed = (long)this.ReadInt() & 4294967295L;
                 this.ArchiveStream.Seek(headerOffset);
                 if (remove[index])
                 {
@@ -740,11 +744,11 @@ namespace FenreNix
                     // The Zip64 block is rebuilt from scratch: 8 bytes per value that exceeds the
                     // 32-bit limit, plus a 4-byte header if any are present.
                     int zip64Length = 0;
-                    if (this.Entries[index].GetDataOffset() > ZipConstants.Zip32MaxSize)
+                    if (this.Entries[index].GetDataOffset() > ZipConstants.Zip32MaxSize || storedCompressed == 4294967295L)
                     {
                         zip64Length += 8;
                     }
-                    if (this.Entries[index].GetCheckpoint() > ZipConstants.Zip32MaxSize)
+                    if (this.Entries[index].GetCheckpoint() > ZipConstants.Zip32MaxSize || storedUncompressed == 4294967295L)
                     {
                         zip64Length += 8;
                     }
@@ -780,11 +784,11 @@ namespace FenreNix
                         // offset.
                         this.WriteLittleEndian(output, 1L, 2);
                         this.WriteLittleEndian(output, zip64Length - 4, 2);
-                        if (this.Entries[index].GetCheckpoint() > ZipConstants.Zip32MaxSize)
+                        if (this.Entries[index].GetCheckpoint() > ZipConstants.Zip32MaxSize || storedUncompressed == 4294967295L)
                         {
                             this.WriteLittleEndian(output, this.Entries[index].GetCheckpoint(), 8);
                         }
-                        if (this.Entries[index].GetDataOffset() > ZipConstants.Zip32MaxSize)
+                        if (this.Entries[index].GetDataOffset() > ZipConstants.Zip32MaxSize || storedCompressed == 4294967295L)
                         {
                             this.WriteLittleEndian(output, this.Entries[index].GetDataOffset(), 8);
                         }
