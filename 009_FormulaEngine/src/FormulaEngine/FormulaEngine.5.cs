@@ -747,7 +747,7 @@ namespace FormulaEngine
                         System.Type[] at = assembly.GetTypes();
                         foreach (System.Type t in at)
                         {
-                            if (typeof(MelmeTro.ICustomFunction).IsAssignableFrom(t))
+                            if (typeof(MelmeTro.ICustomFunction).IsAssignableFrom(t) && !t.IsAbstract)
                             {
                                 funcs.Add(t);
                             }
@@ -836,12 +836,17 @@ namespace FormulaEngine
                 string relationId = sheet.GetPrefix();
                 if (relationId == null)
                 {
-                    // it's a new one.
-                    Relationship relationship = Relationship.Create(this.relationships.NextId(), RelationshipsPart.WorksheetRelType, "worksheets/sheet" + this.sheets.GetCount() + ".xml", null);
+                    // it's a new one; its file number skips the numbers other sheets already use.
+                    int fileNumber = this.sheets.GetCount();
+                    while (this.IsSheetTargetUsed("worksheets/sheet" + fileNumber + ".xml"))
+                    {
+                        fileNumber++;
+                    }
+                    Relationship relationship = Relationship.Create(this.relationships.NextId(), RelationshipsPart.WorksheetRelType, "worksheets/sheet" + fileNumber + ".xml", null);
                     sheet.SetPrefix(relationship.Id);
                     this.relationships.Add(relationship);
 
-                    ContentTypeEntry contentType = ContentTypeEntry.CreateOverride("/xl/worksheets/sheet" + this.sheets.GetCount() + ".xml", ContentTypeEntry.WorksheetType, null);
+                    ContentTypeEntry contentType = ContentTypeEntry.CreateOverride("/xl/worksheets/sheet" + fileNumber + ".xml", ContentTypeEntry.WorksheetType, null);
                     this.contentTypes.Add(contentType);
                     string relationshipsXml = this.relationships.ToXml();
                     this.package.WriteEntry(WorkbookRelsPath, EncodeUtf8(relationshipsXml));
@@ -859,6 +864,20 @@ namespace FormulaEngine
             {
                 throw new FormulaException(RecalcEngine.OpRangeStart, e.Message);
             }
+        }
+
+        private bool IsSheetTargetUsed(string target)
+        {
+            for (int i = 0; i < this.sheets.GetCount(); i++)
+            {
+                string id = this.sheets.ElementAt(i).GetPrefix();
+                Relationship used = (id != null) ? this.relationships.GetById(id) : null;
+                if (used != null && target.Equals(used.Target))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         private static byte[] EncodeUtf8(string text)
