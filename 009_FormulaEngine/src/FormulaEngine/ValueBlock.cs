@@ -5,7 +5,7 @@ namespace FormulaEngine
 {
     /// <summary>
     /// Holds either a literal array of values or a cell range; the literal array takes precedence
-    /// whenever it is non-empty.
+    /// whenever it is set.
     /// </summary>
     sealed class ValueBlock
     {
@@ -23,7 +23,7 @@ namespace FormulaEngine
         {
             List<Object> items = new List<Object>();
 
-            if (values != null && values.Length > 0)
+            if (values != null)
             {
                 foreach (Object[] valueRow in values)
                 {
