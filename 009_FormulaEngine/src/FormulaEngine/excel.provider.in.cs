@@ -1214,9 +1214,9 @@ internal sealed class Cell2 : IPartBase
 		{
 			// The formula is cloned before relocation so that the source cell's tree, which may be
 			// shared, is not moved.
-			this.formula = (FormulaNode)this.formula.Clone();
-			this.formula = this.formula.Relocate(this.row, this.column, this.sheet, this.sheet.GetWorkbook());
-			this.SetFormula(this.formula);
+			FormulaNode relocated = (FormulaNode)this.formula.Clone();
+			relocated = relocated.Relocate(this.row, this.column, this.sheet, this.sheet.GetWorkbook());
+			this.SetFormula(relocated);
 		}
 	}
 	public void DetachFormula()
@@ -1354,7 +1354,7 @@ internal sealed class Cell2 : IPartBase
 	}
 	public bool IsEmpty()
 	{
-		bool result = (this.value == null || this.value.Equals("")) && this.pendingFormula == null && this.editText == null && this.formulaText == null;
+		bool result = (this.value == null || this.value.Equals("")) && this.pendingFormula == null && this.editText == null && this.formulaText == null && this.formula == null;
 		return result;
 	}
 }
