@@ -77,14 +77,14 @@ namespace QuadeRix
 			gate0 = output != null;
 			if (gate0)
 			{
-				// Errors from the downstream writer are swallowed, and TotalBytes still counts the
-				// chunk, so it counts bytes produced, not bytes delivered.
+				// Errors from the downstream writer are passed on to the caller.
 				try
 				{
 					output.WriteChunk(a, b, i);
 				}
 				catch (Exception)
 				{
+					throw;
 				}
 			}
 			TotalBytes += i;
