@@ -109,7 +109,7 @@ state = FullFlush;
 internal int ReadByte(){
 int ah;
 int aj;
-if (!NeedsInput()) {
+if (inputPos < this.inputEnd) {
 // The input byte is returned as a value from 0 to 255; -1 means no input is left.
 aj = input[inputPos++];
 ah = ((byte)aj) & 0xff;
