@@ -345,7 +345,7 @@ namespace QuadeRix
 
             // headerWritten holds the end of the buffered data here, and the copy never goes past
             // the buffer limit.
-            int num = MathHelper.ComputeMinimum(65535 - this.stateFlag, this.inputEnd - inputPos, 388, 386);
+            int num = MathHelper.ComputeMinimum(65535 - this.headerWritten, this.inputEnd - inputPos, 388, 386);
             ArrayUtil.A(input, inputPos, this.inputBuffer, this.headerWritten, num);
             this.headerWritten += num;
             inputPos += num;
