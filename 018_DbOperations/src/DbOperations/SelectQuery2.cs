@@ -30,8 +30,8 @@ namespace DbOperations {
         }
 
         /// <summary>
-        /// Deep-copies columns, WHERE, ORDER BY entries and both alias maps. GROUP BY tokens and
-        /// joins are shared with the source. HAVING, Suffix, ColumnTokens and ColumnNames are not
+        /// Deep-copies columns, WHERE, HAVING, ORDER BY entries and both alias maps. GROUP BY tokens
+        /// and joins are shared with the source. Suffix, ColumnTokens and ColumnNames are not
         /// copied. The subclass must supply the copy from CreateInstance.
         /// </summary>
         public SelectQuery2 Clone() {
@@ -50,6 +50,9 @@ namespace DbOperations {
             copy.TableName = TableName;
             if (Where != null) {
                 copy.Where = Where.CloneNode();
+            }
+            if (Having != null) {
+                copy.Having = Having.CloneNode();
             }
             copy.OrderBy = new ColumnList<DomainContext>();
             ColumnEnumerator<DomainContext> orderBy = (ColumnEnumerator<DomainContext>)OrderBy.V();
