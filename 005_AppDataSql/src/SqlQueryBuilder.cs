@@ -36,8 +36,8 @@ namespace App.Data.Sql
             this.Prefix = token.Text;
         }
         /// <summary>
-        /// Entered after '(' has been consumed. An empty list such as p() fails on the first token,
-        /// since ')' is not '?', so a call without arguments is written without parentheses.
+        /// Entered after '(' has been consumed. An empty list such as p() gives a call without
+        /// arguments, the form ToSqlWith writes for one.
         /// </summary>
         private void ParseParameters(Tokenizer tokenizer)
         {
@@ -47,6 +47,10 @@ namespace App.Data.Sql
                 if (token.IsEmpty())
                 {
                     throw tokenizer.CreateError("Statement ended prematurely before ')'.");
+                }
+                if (token.Equals(")") && this.SelectItems.CountItems() == 0)
+                {
+                    break;
                 }
                 if (token.Equals(Token.Placeholder))
                 {

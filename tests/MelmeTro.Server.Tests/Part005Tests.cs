@@ -119,6 +119,14 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("INSERT INTO [t] DEFAULT VALUES", Parse("INSERT INTO t DEFAULT VALUES"));
         }
 
+        // A call with an empty argument list parses to the form it is written in.
+        [Fact]
+        public void CallWithoutArgumentsParses()
+        {
+            Assert.Equal("{CALL [p]()}", Parse("CALL p()"));
+            Assert.Equal("{CALL [p](?, ?)}", Parse("CALL p(?, ?)"));
+        }
+
         [Fact]
         public void InSubqueryKeepsItsInnerParentheses()
         {
