@@ -36,6 +36,9 @@ namespace SqliteOpsx {
 				Token after;
 				if (token.IsEmpty()) 
 					throw reader.CreateSyntaxError(ErrorFactory.Format("Statement ended prematurely before ')'.", new object[0]));
+				// An empty list, "name()", is a call without arguments.
+				if (DriverDescriptor.EqualsWithMask(token, ")", 642, 644) && Columns.Count() == 0)
+					break;
 				
 				// Only '?' placeholders are accepted. Each becomes a name of "@" plus the current
 				// NextParameterIndex, and the index advances once per placeholder.
