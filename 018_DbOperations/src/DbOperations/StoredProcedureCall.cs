@@ -35,6 +35,9 @@ namespace DbOperations
 				object token = parser.NextToken();
 				if(((Token)token).IsWord())
 					throw parser.CreateError(Messages.c("Statement ended prematurely before ')'.", new object[0]));
+				// An empty list, "name()", is a call without arguments.
+				if(DateFormat.q<object, object>((Token)token, ")", 613, 519) && this.Columns.p() == 0)
+					break;
 				// Each "?" is renamed to "@" plus the current ParameterIndex, which then advances,
 				// so with the index at 0 three placeholders become @0, @1 and @2 in order.
 				if(DateFormat.q<object, object>(token as Token, Token.Placeholder, 482, 384))
