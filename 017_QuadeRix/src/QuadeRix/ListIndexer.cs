@@ -50,6 +50,12 @@ namespace QuadeRix
             ExceptionFactory.o("Statement ended prematurely before ')'.", new object[0]));
         }
 
+        // An empty list, "name()", is a call without arguments.
+        if (ConnectionFacade5.ValuesEqual<object, object>(token as Token, ")", 528, 585) && columns.GetItemCount() == 0)
+        {
+          break;
+        }
+
         // Only '?' placeholders are accepted as arguments; any literal value raises an error.
         if (ConnectionFacade5.ValuesEqual<object, object>((Token)token, Token.Placeholder, 657, 712))
         {
