@@ -163,6 +163,30 @@ namespace MelmeTro.Server.Tests
             Assert.Throws<CodecException>(() => adapter.ReadThroughStream(zlib));
         }
 
+        // A Deflate64 inflater made after a Deflate inflater leaves the Deflate inflater's tables
+        // as they are: runs of 258 bytes (length code 285) decode to the data.
+        [Fact]
+        public void InflaterKeepsItsTablesWhenADeflate64InflaterIsMade()
+        {
+            byte[] data = Encoding.ASCII.GetBytes(new string('a', 3000) + "end");
+            MemoryStream deflated = new MemoryStream();
+            using (DeflateStream writer = new DeflateStream(deflated, CompressionMode.Compress))
+            {
+                writer.Write(data, 0, data.Length);
+            }
+            Inflater inflater = new Inflater();
+            new LargeWindowInflater();
+            inflater.SetInput(deflated.ToArray());
+            byte[] buffer = new byte[8192];
+            MemoryStream decoded = new MemoryStream();
+            int count;
+            while ((count = inflater.Inflate(buffer, 0, buffer.Length)) > 0)
+            {
+                decoded.Write(buffer, 0, count);
+            }
+            Assert.Equal(data, decoded.ToArray());
+        }
+
         // ZIP method 98: the encoder writes the order and memory header, the model codes the
         // data, and the inflater of method 98 gives the data back.
         [Fact]

@@ -46,13 +46,12 @@ namespace FenreNix
         internal BufferedTransform ToLongHandle = null;
 
         /// <summary>
-        /// These tables are static and shared, so BuildTables in any instance, including a
-        /// subclass, overwrites them for every inflater.
+        /// Each inflater holds its own tables, and its BuildTables call fills them.
         /// </summary>
-        protected internal static int[] LengthBase = new int[29];
-        protected internal static int[] LengthExtra = new int[29];
-        protected internal static int[] DistanceBase = new int[32];
-        protected internal static int[] DistanceExtra = new int[32];
+        protected internal int[] LengthBase = new int[29];
+        protected internal int[] LengthExtra = new int[29];
+        protected internal int[] DistanceBase = new int[32];
+        protected internal int[] DistanceExtra = new int[32];
 
         /// <summary>
         /// Fills the length and distance tables.

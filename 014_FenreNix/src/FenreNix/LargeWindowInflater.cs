@@ -13,8 +13,8 @@ namespace FenreNix
         /// </summary>
         public LargeWindowInflater()
         {
-            // The base constructor has already run and filled the shared tables; calling
-            // BuildTables here overwrites them with the extended values.
+            // The base constructor has already run and filled this inflater's tables; calling
+            // BuildTables here fills them with the extended values.
             BuildTables();
 
             TotalIn = 0;
@@ -55,10 +55,10 @@ namespace FenreNix
                 7, 7, 8, 8, 9, 9, 10, 10, 11, 11, 12, 12, 13, 13, 14, 14
             };
 
-            Array.Copy(lengthBase, Inflater.LengthBase, lengthBase.Length);
-            Array.Copy(lengthExtra, Inflater.LengthExtra, lengthExtra.Length);
-            Array.Copy(distanceBase, Inflater.DistanceBase, distanceBase.Length);
-            Array.Copy(distanceExtra, Inflater.DistanceExtra, distanceExtra.Length);
+            Array.Copy(lengthBase, LengthBase, lengthBase.Length);
+            Array.Copy(lengthExtra, LengthExtra, lengthExtra.Length);
+            Array.Copy(distanceBase, DistanceBase, distanceBase.Length);
+            Array.Copy(distanceExtra, DistanceExtra, distanceExtra.Length);
         }
 
         internal static string K<T0>(T0 text, char key1, int key2) where T0 : class {
