@@ -1034,21 +1034,21 @@ namespace QuadeRix
 		/// Indexed by length symbol minus 257; the 29 entries cover symbols 257 to 285. Example:
 		/// symbol 265 has base 11 and one extra bit, so it encodes 11 or 12.
 		/// </summary>
-		protected internal static int[] LengthBase = new int[29];
+		protected internal int[] LengthBase = new int[29];
 
-		protected internal static int[] LengthExtraBits = new int[29];
+		protected internal int[] LengthExtraBits = new int[29];
 
 		/// <summary>
 		/// Only 30 of the 32 slots are filled, for distance codes 0 to 29. Example: code 4 has base
 		/// 5 and one extra bit, covering 5 and 6.
 		/// </summary>
-		protected internal static int[] DistanceBase = new int[32];
+		protected internal int[] DistanceBase = new int[32];
 
-		protected internal static int[] DistanceExtraBits = new int[32];
+		protected internal int[] DistanceExtraBits = new int[32];
 
 		public DecoderBase()
 		{
-			// The tables are static, so every new instance rewrites them with the same values.
+			// Each instance fills its own tables.
 			InitTables();
 			lengthBase = (int[])LengthBase.Clone();
 			lengthExtraBits = (int[])LengthExtraBits.Clone();
