@@ -862,6 +862,7 @@ namespace App.Operations
 			}
 			string fname = "cache.db";
 			bool directoryExists = false;
+			bool existed = false;
 			FileStream f = null;
 
 			try
@@ -869,11 +870,12 @@ namespace App.Operations
 				Assembly asm = Assembly.GetExecutingAssembly();
 				fname = asm.GetName().Name + ".db";
 				// Checks that the folder beside a non-GAC assembly is writable by creating the
-				// file and then deleting it. If the check fails, the per-user application data
+				// file and then deleting a file it created. If the check fails, the per-user application data
 				// folder is used. The method returns "" if that folder cannot be created.
 				if (!asm.GlobalAssemblyCache)
 				{
 					cacheFile = this.FindFilePath(fname, true);
+					existed = File.Exists(cacheFile);
 					f = File.Open(cacheFile, FileMode.OpenOrCreate, FileAccess.ReadWrite);
 					directoryExists = true;
 				}
@@ -888,7 +890,8 @@ namespace App.Operations
 					f.Close();
 					try
 					{
-						File.Delete(cacheFile);
+						if (!existed)
+							File.Delete(cacheFile);
 					}
 					catch
 					{
