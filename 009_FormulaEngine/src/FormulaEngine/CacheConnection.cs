@@ -670,6 +670,7 @@ namespace FormulaEngine {
 
 			string fileName = "cache.db";
 			bool writable = false;
+			bool existed = false;
 			FileStream stream = null;
 
 			try {
@@ -678,6 +679,7 @@ namespace FormulaEngine {
 
 				if (!assembly.GlobalAssemblyCache) {
 					path = this.FindFilePath(fileName, true);
+					existed = File.Exists(path);
 					stream = File.Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite);
 					writable = true;
 				}
@@ -687,7 +689,8 @@ namespace FormulaEngine {
 					stream.Close();
 
 					try {
-						File.Delete(path);
+						if (!existed)
+							File.Delete(path);
 					} catch {
 					}
 				}
