@@ -626,7 +626,7 @@ namespace App.Operations
 				{
 					try
 					{
-						double num = double.Parse(text2);
+						double num = double.Parse(text2, System.Globalization.CultureInfo.InvariantCulture);
 						text2 = DataUtils.ns(num, this.session.GetCulture());
 					}
 					catch (System.Exception)
@@ -640,7 +640,7 @@ namespace App.Operations
 					{
 						try
 						{
-							decimal num2 = decimal.Parse(text2);
+							decimal num2 = decimal.Parse(text2, System.Globalization.CultureInfo.InvariantCulture);
 							text2 = DataUtils.ns(num2, this.session.GetCulture());
 						}
 						catch (System.Exception)
