@@ -534,7 +534,7 @@ namespace FormulaEngine
                 {
                     try
                     {
-                        double number = double.Parse(converted);
+                        double number = double.Parse(converted, System.Globalization.CultureInfo.InvariantCulture);
                         converted = GeneralHelper.ToCultureString(number, connection.GetCulture());
                     }
                     catch (Exception) { };
@@ -543,7 +543,7 @@ namespace FormulaEngine
                 {
                     try
                     {
-                        decimal amount = decimal.Parse(converted);
+                        decimal amount = decimal.Parse(converted, System.Globalization.CultureInfo.InvariantCulture);
                         converted = GeneralHelper.ToCultureString(amount, connection.GetCulture());
                     }
                     catch (Exception) { };
