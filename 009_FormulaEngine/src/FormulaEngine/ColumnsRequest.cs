@@ -47,6 +47,9 @@ public class ColumnsRequest
 		if(Where != null) {
 			copy.Where = Where.Negated();
 		}
+		if(Having != null) {
+			copy.Having = Having.Negated();
+		}
 
 		copy.Orders = new ListWrapper<TableReference>();
 		using(ListWrapperEnumerator<TableReference> orders = Orders.CreateEnumerator()) {
