@@ -34,6 +34,11 @@ public class StoredProcedureStatement : ColumnsRequest {
 				throw tokenizer.CreateError("Statement ended prematurely before ')'.");
 			}
 
+			// An empty list, "name()", is a call without arguments.
+			if(token.Equals(")") && Columns.GetCount() == 0) {
+				break;
+			}
+
 			if(token.Equals(ColumnSpec.Placeholder)) {
 				token = new ColumnSpec("@" + (ParameterIndex++), ValueKind.Identifier);
 			}			
