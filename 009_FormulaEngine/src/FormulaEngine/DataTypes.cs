@@ -167,6 +167,7 @@ namespace FormulaEngine
                 // An empty string gives null for the numeric and date types, but overflow or bad
                 // text throws, e.g. "3000000000" for Int32.
                 case TypeCode.Int32: return value == "" ? (int?)null : System.Convert.ToInt32(value, ci);
+                case TypeCode.Int64: return value == "" ? (long?)null : System.Convert.ToInt64(value, ci);
                 case TypeCode.Decimal: return value == "" ? (Decimal?)null : System.Convert.ToDecimal(value, ci);
                 case TypeCode.Double: return value == "" ? (double?)null : System.Convert.ToDouble(value, ci);
                 case TypeCode.DateTime: return value == "" ? null : GeneralHelper.ParseDateFlexible(value, false, ci);
@@ -174,7 +175,7 @@ namespace FormulaEngine
                 case TypeCode.Boolean: return DataTypes.ParseBoolean(value);
                 default:
                     // TimeSpan reports TypeCode.Object, so it is caught by type here; it ignores
-                    // the culture. Any other type, including long, is returned as the raw string.
+                    // the culture. Any other type is returned as the raw string.
                     if (t == typeof(TimeSpan))
                     {
                         if (value == "")
@@ -285,7 +286,7 @@ namespace FormulaEngine
             while (null != (pair = parser.ReadNextSetting()))
             {
                 // When a key appears twice, the first value wins.
-                if (false == args.ContainsKey(pair.Key))
+                if (pair.Key != null && false == args.ContainsKey(pair.Key))
                 {
                     args.Exchange(pair.Key, pair.Value);
                 }
