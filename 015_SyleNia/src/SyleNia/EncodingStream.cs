@@ -82,9 +82,8 @@ namespace SyleNia
                 }
             }
             catch (System.Exception) {
-                // Sink failures are dropped, but the byte count still grows by e, so bytesWritten
-                // counts bytes offered, not bytes delivered.
-                ;
+                // Sink failures are passed on to the caller.
+                throw;
             }
             this.bytesWritten = (this.bytesWritten + ((long)(e)));
         }
