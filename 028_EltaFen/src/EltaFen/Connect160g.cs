@@ -480,6 +480,7 @@ namespace EltaFen
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
             TotalBytes += length;
