@@ -98,8 +98,8 @@ namespace ZipOpsc
 		
 		}
         /// <summary>
-        /// Counts bytes even with no chained writer, and a failing downstream writer is swallowed,
-        /// so totalBytes reflects produced output rather than delivered output.
+        /// Counts bytes even with no chained writer; a failing downstream writer's error is passed
+        /// on to the caller.
         /// </summary>
         public void WriteBytes(byte[] data, int offset, int count)
         {
@@ -114,6 +114,7 @@ namespace ZipOpsc
                 catch (Exception exception)
                 {
                     error = exception;
+                    throw;
                 }
             }
             this.totalBytes += count;
