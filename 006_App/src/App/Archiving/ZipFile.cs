@@ -648,6 +648,10 @@ internal class ZipFile
             int n2 =  this.ReadUInt16();
             this.source.KK(indice + 30);
             int n3 =  this.ReadUInt16();
+            // Stored sizes: 0xFFFFFFFF marks a value kept in the Zip64 field.
+            this.source.KK(indice + 20);
+            long storedCompressed = this.ReadUInt32() & 0xFFFFFFFFL;
+            long storedUncompressed = this.ReadUInt32() & 0xFFFFFFFFL;
 
             this.source.KK(indice); // rewind
 
@@ -662,9 +666,9 @@ internal class ZipFile
 
                 // Each field that is too big for 32 bits adds 8 bytes of Zip64 data, and 4 more
                 // are added for the tag and size when any are present.
-                if (this.entries[i].GetCompressedSize() > ZipLimits.m)
+                if (this.entries[i].GetCompressedSize() > ZipLimits.m || storedCompressed == 0xFFFFFFFFL)
                     extraHit += 8;
-                if (this.entries[i].GetUncompressedSize() > ZipLimits.m)
+                if (this.entries[i].GetUncompressedSize() > ZipLimits.m || storedUncompressed == 0xFFFFFFFFL)
                     extraHit += 8;
                 if (numArray[i] > ZipLimits.m)
                     extraHit += 8;
@@ -694,9 +698,9 @@ internal class ZipFile
                     this.WriteLittleEndian(mWriter, 0x0001, 2); // Header Tag
                     this.WriteLittleEndian(mWriter, extraHit - 4, 2); // Sizeof extra 
 
-                    if (this.entries[i].GetUncompressedSize() > ZipLimits.m)
+                    if (this.entries[i].GetUncompressedSize() > ZipLimits.m || storedUncompressed == 0xFFFFFFFFL)
                         this.WriteLittleEndian(mWriter, this.entries[i].GetUncompressedSize(), 8);
-                    if (this.entries[i].GetCompressedSize() > ZipLimits.m)
+                    if (this.entries[i].GetCompressedSize() > ZipLimits.m || storedCompressed == 0xFFFFFFFFL)
                         this.WriteLittleEndian(mWriter, this.entries[i].GetCompressedSize(), 8);
                     if (numArray[i] > ZipLimits.m)
                         this.WriteLittleEndian(mWriter, numArray[i], 8);
