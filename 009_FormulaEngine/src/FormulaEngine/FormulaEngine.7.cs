@@ -1240,6 +1240,10 @@ namespace FormulaEngine
         int commentLength = this.ReadInt16();
         Reader.wI(recordPosition + 30L);
         int extraLength = this.ReadInt16();
+        // Stored sizes: 0xFFFFFFFF marks a value kept in the Zip64 field.
+        Reader.wI(recordPosition + 20L);
+        long storedCompressed = this.ReadInt32() & 0xFFFFFFFFL;
+        long storedUncompressed = this.ReadInt32() & 0xFFFFFFFFL;
         Reader.wI(recordPosition);
         check = deleted[i];
         if(check == true) {
@@ -1250,11 +1254,11 @@ namespace FormulaEngine
           // The Zip64 field only carries values that do not fit in 32 bits, plus its 4-byte
           // header. For example, a 5 GB uncompressed size alone gives 8 + 4 = 12 bytes.
           int zip64Length = 0;
-          check = Entries[i].GetCompressedSize() > Zip64Limits.Zip32MaxValue;
+          check = Entries[i].GetCompressedSize() > Zip64Limits.Zip32MaxValue || storedCompressed == 0xFFFFFFFFL;
           if(check == true) {
             zip64Length += 8;
           }
-          check = Entries[i].GetUncompressedSize() > Zip64Limits.Zip32MaxValue;
+          check = Entries[i].GetUncompressedSize() > Zip64Limits.Zip32MaxValue || storedUncompressed == 0xFFFFFFFFL;
           if(check == true) {
             zip64Length += 8;
           }
@@ -1289,11 +1293,11 @@ namespace FormulaEngine
             // archive was marked Zip64), so a fresh block is written in front of it. The values
             // must follow the same order the reader expects: uncompressed, compressed, offset.
             this.WriteLittleEndian(output, zip64Length - 4, 2);
-            check = Entries[i].GetUncompressedSize() > Zip64Limits.Zip32MaxValue;
+            check = Entries[i].GetUncompressedSize() > Zip64Limits.Zip32MaxValue || storedUncompressed == 0xFFFFFFFFL;
             if(check == true) {
               this.WriteLittleEndian(output, Entries[i].GetUncompressedSize(), 8);
             }
-            check = Entries[i].GetCompressedSize() > Zip64Limits.Zip32MaxValue;
+            check = Entries[i].GetCompressedSize() > Zip64Limits.Zip32MaxValue || storedCompressed == 0xFFFFFFFFL;
             if(check == true) {
               this.WriteLittleEndian(output, Entries[i].GetCompressedSize(), 8);
             }
