@@ -750,6 +750,10 @@ internal class ZipArchive2
 			int commentLength = this.ReadUInt16();
 			this.ArchiveStream.Seek(headerStart + 30L);
 			int extraLength = this.ReadUInt16();
+			// Stored sizes: 0xFFFFFFFF marks a value kept in the Zip64 field.
+			this.ArchiveStream.Seek(headerStart + 20L);
+			long storedCompressed = this.ReadUInt32() & 0xFFFFFFFFL;
+			long storedUncompressed = this.ReadUInt32() & 0xFFFFFFFFL;
 			this.ArchiveStream.Seek(headerStart);
 			if (remove[i])
 			{
@@ -761,12 +765,12 @@ internal class ZipArchive2
 				int zip64Length = 0;
 				// Adds 8 bytes of Zip64 data for each value that no longer fits in 32 bits, plus
 				// the 4-byte record header when there is any such value.
-				if (this.Entries[i].p() > ZipConstants.MaxZip32Size)
+				if (this.Entries[i].p() > ZipConstants.MaxZip32Size || storedCompressed == 0xFFFFFFFFL)
 				{
 					zip64Length += 8;
 				}
 
-				if (this.Entries[i].c() > ZipConstants.MaxZip32Size)
+				if (this.Entries[i].c() > ZipConstants.MaxZip32Size || storedUncompressed == 0xFFFFFFFFL)
 				{
 					zip64Length += 8;
 				}
@@ -804,12 +808,12 @@ internal class ZipArchive2
 				{
 					this.WriteLittleEndian(writer, 1L, 2);
 					this.WriteLittleEndian(writer, (long)(zip64Length - 4), 2);
-					if (this.Entries[i].c() > ZipConstants.MaxZip32Size)
+					if (this.Entries[i].c() > ZipConstants.MaxZip32Size || storedUncompressed == 0xFFFFFFFFL)
 					{
 						this.WriteLittleEndian(writer, this.Entries[i].c(), 8);
 					}
 
-					if (this.Entries[i].p() > ZipConstants.MaxZip32Size)
+					if (this.Entries[i].p() > ZipConstants.MaxZip32Size || storedCompressed == 0xFFFFFFFFL)
 					{
 						this.WriteLittleEndian(writer, this.Entries[i].p(), 8);
 					}
