@@ -545,6 +545,10 @@ namespace SyleNia{
             int count2 = this.ReadUInt16();
             this.Reader.A(num6 + 30L);
             int count3 = this.ReadUInt16();
+            // Stored sizes: 0xFFFFFFFF marks a value kept in the Zip64 field.
+            this.Reader.A(num6 + 20L);
+            long storedCompressed = (long) this.ReadUInt32() & 0xFFFFFFFFL;
+            long storedUncompressed = (long) this.ReadUInt32() & 0xFFFFFFFFL;
             this.Reader.A(num6);
             if (a[index])
             {
@@ -556,9 +560,9 @@ namespace SyleNia{
               // Extra Zip64 bytes are 8 per oversize field plus a 4-byte header. Example: only the
               // offset is oversize, giving 8+4=12.
               int num7 = 0;
-              if (this.Entries[index].HQ() > ZipConstants.Zip64Limit)
+              if (this.Entries[index].HQ() > ZipConstants.Zip64Limit || storedCompressed == 0xFFFFFFFFL)
                 num7 += 8;
-              if (this.Entries[index].HH() > ZipConstants.Zip64Limit)
+              if (this.Entries[index].HH() > ZipConstants.Zip64Limit || storedUncompressed == 0xFFFFFFFFL)
                 num7 += 8;
               if (numArray[index] > ZipConstants.Zip64Limit)
                 num7 += 8;
@@ -583,9 +587,9 @@ namespace SyleNia{
               {
                 this.WriteLittleEndian(output, 1L, 2);
                 this.WriteLittleEndian(output, (long) (num7 - 4), 2);
-                if (this.Entries[index].HH() > ZipConstants.Zip64Limit)
+                if (this.Entries[index].HH() > ZipConstants.Zip64Limit || storedUncompressed == 0xFFFFFFFFL)
                   this.WriteLittleEndian(output, this.Entries[index].HH(), 8);
-                if (this.Entries[index].HQ() > ZipConstants.Zip64Limit)
+                if (this.Entries[index].HQ() > ZipConstants.Zip64Limit || storedCompressed == 0xFFFFFFFFL)
                   this.WriteLittleEndian(output, this.Entries[index].HQ(), 8);
                 if (numArray[index] > ZipConstants.Zip64Limit)
                   this.WriteLittleEndian(output, numArray[index], 8);
