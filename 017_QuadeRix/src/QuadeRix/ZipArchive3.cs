@@ -749,6 +749,10 @@ namespace QuadeRix
 				int commentLength = ReadShort();
 				Reader.SetPosition(headerStart + 30L);
 				int extraLength = ReadShort();
+				// Stored sizes: 0xFFFFFFFF marks a value kept in the Zip64 field.
+				Reader.SetPosition(headerStart + 20L);
+				long storedCompressed = ReadInt() & 0xFFFFFFFFL;
+				long storedUncompressed = ReadInt() & 0xFFFFFFFFL;
 				Reader.SetPosition(headerStart);
 				flag = remove[index];
 				if (flag)
@@ -759,12 +763,12 @@ namespace QuadeRix
 				else
 				{
 					int zip64Length = 0;
-					flag = Entries[index].GetLocalOffset() > ZipConstants2.MaxZip32Value;
+					flag = Entries[index].GetLocalOffset() > ZipConstants2.MaxZip32Value || storedCompressed == 0xFFFFFFFFL;
 					if (flag)
 					{
 						zip64Length += 8;
 					}
-					flag = Entries[index].GetTicks() > ZipConstants2.MaxZip32Value;
+					flag = Entries[index].GetTicks() > ZipConstants2.MaxZip32Value || storedUncompressed == 0xFFFFFFFFL;
 					if (flag)
 					{
 						zip64Length += 8;
@@ -799,12 +803,12 @@ namespace QuadeRix
 					{
 						WriteLittleEndian(writer, 1L, 2);
 						WriteLittleEndian(writer, zip64Length - 4, 2);
-						flag = Entries[index].GetTicks() > ZipConstants2.MaxZip32Value;
+						flag = Entries[index].GetTicks() > ZipConstants2.MaxZip32Value || storedUncompressed == 0xFFFFFFFFL;
 						if (flag)
 						{
 							WriteLittleEndian(writer, Entries[index].GetTicks(), 8);
 						}
-						flag = Entries[index].GetLocalOffset() > ZipConstants2.MaxZip32Value;
+						flag = Entries[index].GetLocalOffset() > ZipConstants2.MaxZip32Value || storedCompressed == 0xFFFFFFFFL;
 						if (flag)
 						{
 							WriteLittleEndian(writer, Entries[index].GetLocalOffset(), 8);
