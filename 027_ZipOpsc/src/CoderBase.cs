@@ -107,7 +107,7 @@ namespace ZipOpsc
         internal int ReadByte()
         {
             int value;
-            bool empty = this.IsInputEmpty();
+            bool empty = this.inPos >= this.inEnd;
             if (!empty)
             {
                 byte[] source = this.input;
