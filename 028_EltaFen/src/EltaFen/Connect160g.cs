@@ -375,7 +375,7 @@ namespace EltaFen
         internal int ReadByte()
         {
             int value;
-            if (!IsInputEmpty())
+            if (InputPos < InputEnd)
             {
                 value = InputData[InputPos++] & 255;
             }
