@@ -294,7 +294,7 @@ namespace QuadeRix
       object item = this.context.PeekExtraItem();
       object name = ((XPathNode)root).GetQualifiedName();
       string value = (root as XPathNode).GetValue();
-      ((ChannelInfo)item).uOg("atom", "http://www.w3.org/2005/Atom/");
+      ((ChannelInfo)item).uOg("atom", "http://www.w3.org/2005/Atom");
       bool flag = TextHelper2.Matches<string, string>(name as string, this.state.Filter, 420, 403);
       if (flag)
       {
