@@ -247,7 +247,7 @@ namespace FormulaEngine
             {
                 try
                 {
-                    context.AddNamespace("atom", "http://www.w3.org/2005/Atom/");
+                    context.AddNamespace("atom", "http://www.w3.org/2005/Atom");
                 }
                 catch (RSBException)
                 {
