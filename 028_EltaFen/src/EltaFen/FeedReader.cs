@@ -246,7 +246,7 @@ var item=this.state.u.PopScope() as FeedData;
 String elementName;
 elementName=node.GetSourceText();
 var namespaceUri=node.GetValue();
-item.yz("atom","http://www.w3.org/2005/Atom/");
+item.yz("atom","http://www.w3.org/2005/Atom");
 // Only an end tag named as the item element makes a record, and only while limit, error and stop
 // checks allow it; the counter rises before the record is handed on.
 if ((elementName == this.state.p))
