@@ -236,7 +236,7 @@ namespace shared30l
             {
                 try
                 {
-                    output.AddNamespace("atom", "http://www.w3.org/2005/Atom/");
+                    output.AddNamespace("atom", "http://www.w3.org/2005/Atom");
                 }
                 catch (MelmeTro.RSBException)
                 {
