@@ -400,7 +400,6 @@ namespace App.Metadata
 								continue;
 							}
 							reader.ClearLength();
-							state = 4;
 						}
 						if ((expr = this.ParseReferenceOrRange(token, row, col, book)) != null)
 						{
