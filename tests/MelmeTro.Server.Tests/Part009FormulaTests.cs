@@ -71,6 +71,18 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(5.0, sheet.GetCellByRef("B1").GetValue());
         }
 
+        // A function name that is also a cell reference (LOG10) reads that cell when no "(" follows.
+        [Fact]
+        public void AFunctionNameWithoutParenthesesIsACellReference()
+        {
+            ExcelWorkbook workbook = new ExcelWorkbook();
+            Worksheet sheet = workbook.GetSheet(0);
+            sheet.SetCellValueByRef("LOG10", 4.0);
+            sheet.SetCellTextByRef("B1", "LOG10*2");
+            workbook.GetCalcEngine().ProcessQueue(true);
+            Assert.Equal(8.0, sheet.GetCellByRef("B1").GetValue());
+        }
+
         // A sorted lookup returns the last of equal keys and still reaches a key that sits after
         // a text cell at the end of the range.
         [Fact]

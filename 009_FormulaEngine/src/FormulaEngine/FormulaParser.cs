@@ -360,7 +360,6 @@ namespace FormulaEngine
 								continue;
 							}
 							tokenizer.ResetToken();
-							state = 4;
 						}
 						// Any token still unmatched must be a cell, range or named reference. If
 						// it is none of these, the formula is rejected.
