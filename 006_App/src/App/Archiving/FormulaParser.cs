@@ -383,7 +383,6 @@ namespace App.Archiving
 									continue;
 								}
 								tokens.jX();
-								state = 4;
 							}
 							if ((operand = ParseOperand(token, row, column, shiftContext)) != null)
 							{
