@@ -991,9 +991,9 @@ namespace App.Metadata
 				return ErrorValue.cul;
 			}
 
-			// The arguments are passed in the order read. Math.Atan2 takes y as its first
+			// Math.Atan2 takes y as its first
 			// parameter.
-			return StringUtil.uZ( Math.Atan2( x[0], y[0] ) );
+			return StringUtil.uZ( Math.Atan2( y[0], x[0] ) );
 		}
 		public override int GetMinArgs()
 		{
