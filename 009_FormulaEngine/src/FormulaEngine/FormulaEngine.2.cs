@@ -436,6 +436,8 @@ namespace FormulaEngine
             object[] values = new object[arguments.Length];
             for (int i = 0; i < arguments.Length; i++)
             {
+                flags.SetVisible(function.ReturnsScalar());
+                flags.SetLocked(function.AcceptsReferences());
                 // The array entries start null, so this test passes for every present argument.
                 // Evaluation stops at the first failing argument, and arguments after it are never
                 // evaluated.
