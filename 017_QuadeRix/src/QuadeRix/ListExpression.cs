@@ -24,6 +24,8 @@ namespace QuadeRix
 			object[] values = new object[this.arguments.Length];
 			for (int i = 0; i < this.arguments.Length; i++)
 			{
+				evalContext.SetEnabled(this.function.IsDeterministic());
+				evalContext.SetStrict(this.function.IsVariadic());
 				if (values[i] == Expression2.EvalLock && !this.function.IsArgumentRef(i))
 				{
 					return ExcelError.NotAvailable;
