@@ -23,13 +23,12 @@ namespace App.Archiving
 
         protected internal override object EvaluateCore(int col, int row, Worksheet currentSheet, EvalOptions funcInEvalData)
         {
-            // The flags are set once for the whole call, so every argument is evaluated under the
-            // same options.
-            funcInEvalData.SetPreserveErrors(this.theFunc.IsLeftAssociative());
-            funcInEvalData.SetIgnoreBlanks(this.theFunc.IsPrefix());
             object[] args = new object[this.args.Length];
             for (int a = 0; a < this.args.Length; a++)
             {
+                // The flags are set again before each argument, since a nested call changes them.
+                funcInEvalData.SetPreserveErrors(this.theFunc.IsLeftAssociative());
+                funcInEvalData.SetIgnoreBlanks(this.theFunc.IsPrefix());
                 // The argument expression itself is tested here, before it is evaluated.
                 if ((this.args[a] == Expression.PendingArgument) && !this.theFunc.IsRawArgument(a))
                 {
