@@ -129,5 +129,25 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        // The description of a script's rsb:info keeps its quote, ampersand and angle brackets in
+        // the console's usage text.
+        [Fact]
+        public void AScriptsInfoDescriptionKeepsItsMarkupCharacters()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "info.rsb"), "<rsb:info title=\"T\" desc=\"it's &quot;b&quot; &amp; &lt;c&gt;\"></rsb:info>");
+                string stdout, stderr;
+                Part028Tests.RunConsole(dir, out stdout, out stderr, "info.rsb", "--help");
+                Assert.Contains("Description          : it's \"b\" & <c>", stdout);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

@@ -177,16 +177,16 @@ namespace QuadeRix {
 
 			try {
 				System.Text.StringBuilder x_generator = new System.Text.StringBuilder();
-				// Every value is placed between double quotes as it stands; all locals start as
+				// Every value is escaped and placed between double quotes; all locals start as
 				// strings, so the casts also hold for attributes that never appeared.
-				x_generator.Append("<rsb:info" + /**/ " description=" + /**/ "\"" + /**/ ((System.String) x_description) + 
-					/**/ "\"" + /**/ " keywords=" + /**/ "\"" + /**/ ((System.String) x_keywords) + /**/ "\"" + 
-					/**/ " title=" + /**/ "\"" + /**/ ((System.String) x_title) + /**/ "\"" + /**/ " treatas=" + 
-					/**/ "\"" + /**/ ((System.String) x_treat_as) + /**/ "\"" + /**/ " url=" + /**/ "\"" + /**/ 
-					((System.String) x_url) + /**/ "\"" + /**/ " properties=" + /**/ "\"" + /**/ 
-					((System.String) x_properties) + /**/ "\"" + /**/ " compileoptions=" + /**/ "\"" + /**/ 
-					((System.String) x_compile_options) + /**/ "\"" + /**/ " connection=" + /**/ "\"" + /**/ 
-					((System.String) x_connection_number) + /**/ "\"" + " ");
+				x_generator.Append("<rsb:info" + /**/ " description=" + /**/ "\"" + /**/ System.Security.SecurityElement.Escape((System.String) x_description) + 
+					/**/ "\"" + /**/ " keywords=" + /**/ "\"" + /**/ System.Security.SecurityElement.Escape((System.String) x_keywords) + /**/ "\"" + 
+					/**/ " title=" + /**/ "\"" + /**/ System.Security.SecurityElement.Escape((System.String) x_title) + /**/ "\"" + /**/ " treatas=" + 
+					/**/ "\"" + /**/ System.Security.SecurityElement.Escape((System.String) x_treat_as) + /**/ "\"" + /**/ " url=" + /**/ "\"" + /**/ 
+					System.Security.SecurityElement.Escape((System.String) x_url) + /**/ "\"" + /**/ " properties=" + /**/ "\"" + /**/ 
+					System.Security.SecurityElement.Escape((System.String) x_properties) + /**/ "\"" + /**/ " compileoptions=" + /**/ "\"" + /**/ 
+					System.Security.SecurityElement.Escape((System.String) x_compile_options) + /**/ "\"" + /**/ " connection=" + /**/ "\"" + /**/ 
+					System.Security.SecurityElement.Escape((System.String) x_connection_number) + /**/ "\"" + " ");
 				
 				// Validate is three-valued: -1 means the attribute was absent, so no validate
 				// attribute is written; 1 writes "true" and 0 writes "false".
