@@ -97,7 +97,7 @@ namespace FormulaEngine
 			
 			try
 			{
-				string result="<rsb:info description=\""+this.desc+"\" keywords=\""+this.keywords+"\" title=\""+this.title+"\" treatas=\""+treatAs+"\" url=\""+url+"\" properties=\""+properties+"\">";
+				string result="<rsb:info description=\""+System.Security.SecurityElement.Escape(this.desc)+"\" keywords=\""+System.Security.SecurityElement.Escape(this.keywords)+"\" title=\""+System.Security.SecurityElement.Escape(this.title)+"\" treatas=\""+System.Security.SecurityElement.Escape(treatAs)+"\" url=\""+System.Security.SecurityElement.Escape(url)+"\" properties=\""+System.Security.SecurityElement.Escape(properties)+"\">";
 				ObjectList3 c=this.tree.GetChildren();
 				enum1=c.CreateCursor();
 				while(enum1.IsAtEnd()) 
