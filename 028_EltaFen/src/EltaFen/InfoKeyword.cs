@@ -133,16 +133,16 @@ namespace EltaFen
             {
                 TextBuffer xmlInfo = new TextBuffer();
 
-                // Values are appended as they are, without escaping, so a quote or angle bracket
-                // in an attribute value reaches the XML text unchanged.
-                xmlInfo.Append("<rsb:info description=\"").Append(strDesc);
-                xmlInfo.Append("\" keywords=\"").Append(strKeywords);
-                xmlInfo.Append("\" title=\"").Append(strTitle);
-                xmlInfo.Append("\" treatas=\"").Append(strTreatAs);
-                xmlInfo.Append("\" url=\"").Append(strURL);
-                xmlInfo.Append("\" properties=\"").Append(strProperties);
-                xmlInfo.Append("\" compileoptions=\"").Append(strCompile);
-                xmlInfo.Append("\" connection=\"").Append(strConn);
+                // Values are escaped as they are appended, so a quote or angle bracket in an
+                // attribute value cannot change the XML text.
+                xmlInfo.Append("<rsb:info description=\"").Append(System.Security.SecurityElement.Escape(strDesc));
+                xmlInfo.Append("\" keywords=\"").Append(System.Security.SecurityElement.Escape(strKeywords));
+                xmlInfo.Append("\" title=\"").Append(System.Security.SecurityElement.Escape(strTitle));
+                xmlInfo.Append("\" treatas=\"").Append(System.Security.SecurityElement.Escape(strTreatAs));
+                xmlInfo.Append("\" url=\"").Append(System.Security.SecurityElement.Escape(strURL));
+                xmlInfo.Append("\" properties=\"").Append(System.Security.SecurityElement.Escape(strProperties));
+                xmlInfo.Append("\" compileoptions=\"").Append(System.Security.SecurityElement.Escape(strCompile));
+                xmlInfo.Append("\" connection=\"").Append(System.Security.SecurityElement.Escape(strConn));
                 xmlInfo.Append("\" ");
 
                 if (iValidate != -1)
