@@ -60,22 +60,21 @@ namespace App.Archiving
 			}
 			try
 			{
-				// Attribute values go into the markup without escaping, so a quote inside a value
-				// ends that attribute early.
+				// Attribute values are escaped before they go into the markup.
 				string str = string.Concat(new string[]
 				{
 					"<mirorel:info description=\"",
-					this.description,
+					System.Security.SecurityElement.Escape(this.description),
 					"\" keywords=\"",
-					this.keywords,
+					System.Security.SecurityElement.Escape(this.keywords),
 					"\" title=\"",
-					this.title,
+					System.Security.SecurityElement.Escape(this.title),
 					"\" treatas=\"",
-					this.treatAs,
+					System.Security.SecurityElement.Escape(this.treatAs),
 					"\" url=\"",
-					this.url,
+					System.Security.SecurityElement.Escape(this.url),
 					"\" properties=\"",
-					this.properties,
+					System.Security.SecurityElement.Escape(this.properties),
 					"\">"
 				});
 				ColumnDefinitions children = this.node.GetChildren();
