@@ -353,7 +353,7 @@ namespace FormulaEngine
 
         /// <summary>
         /// Returns the input unchanged unless it names an existing file. The directory is taken
-        /// from the unresolved path.
+        /// from the resolved path.
         /// </summary>
         public string GetParentPath(string path)
         {
@@ -363,7 +363,7 @@ namespace FormulaEngine
 
             if (file.IsFile())
             {
-                path = System.IO.Path.GetDirectoryName(path);
+                path = System.IO.Path.GetDirectoryName(ResolveLocalPath(path));
                 path = System.IO.Path.GetFullPath(path);
             }
             retPath = path;
