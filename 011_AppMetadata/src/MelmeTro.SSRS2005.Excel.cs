@@ -666,10 +666,10 @@ namespace App.Metadata
 				case HeaderMode.INLINE:
 					if (headerMode == HeaderMode.CELLS)
 					{
-						columnNames = new string[l - j + 1];
 						SheetData row = this.sheet.GetRows().GetRow(i, false);
 						if (row != null)
 						{
+							columnNames = new string[l - j + 1];
 							for (int i2 = j; i2 <= l; i2++)
 							{
 								int n = i2 - j;
