@@ -55,6 +55,22 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // A range whose header row holds no cells gets the column letters as its header names.
+        [Fact]
+        public void AnEmptyHeaderRowGivesTheColumnLetters()
+        {
+            FormulaEngine.ExcelWorkbook workbook = new FormulaEngine.ExcelWorkbook();
+            FormulaEngine.Worksheet sheet = workbook.GetSheet(0);
+            sheet.SetCellValueByRef("A1", "item");
+            sheet.SetCellValueByRef("A3", "pen");
+            sheet.SetCellValueByRef("B3", 3.0);
+            FormulaEngine.SheetTable table = new FormulaEngine.SheetTable();
+            table.SetMode(MelmeTro.ExcelOps.calc.ReadMode.Top);
+            table.AttachOwner(sheet);
+            table.SetOptions(new FormulaEngine.CellRange(sheet, "A2:B3"));
+            Assert.Equal(new[] { "A", "B" }, table.GetHeaders());
+        }
+
         // Every XML part of a created and appended workbook is one well-formed document.
         [Fact]
         public void CreatedWorkbookPartsAreWellFormed()

@@ -308,10 +308,10 @@ namespace FormulaEngine
                 case ReadMode.RowNoHeader:
                     if (mode == ReadMode.Row)
                     {
-                        headers = new string[endCol - startCol + 1];
                         Row headerData = owner.GetRowList().GetOrCreateRow(startRow, false);
                         if (headerData != null)
                         {
+                            headers = new string[endCol - startCol + 1];
                             for (int c = startCol; c <= endCol; c++)
                             {
                                 int index = c - startCol;
