@@ -288,10 +288,10 @@ namespace App.Operations
                     {
                         if (this.rangeMode == RangeMode.FirstRowHeader)
                         {
-                            this.columnNames = new string[right - left + 1];
                             Worksheet headerRow = this.context.nu().sB(top, false);
                             if (headerRow != null)
                             {
+                                this.columnNames = new string[right - left + 1];
                                 for (int col = left; col <= right; col++)
                                 {
                                     int index = col - left;
