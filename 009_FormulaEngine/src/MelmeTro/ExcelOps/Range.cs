@@ -218,7 +218,7 @@ namespace MelmeTro.ExcelOps
                 {
                   _rsbContext.SetOutput("col" + (col + 1), value);
                 }      
-                  htmlTipString +=  value ;
+                  htmlTipString +=  System.Net.WebUtility.HtmlEncode(value) ;
                   htmlTipString += "</td>";
             }
             htmlTipString +=  "</tr></table>";
@@ -340,7 +340,7 @@ namespace MelmeTro.ExcelOps
                 {
                   _rsbContext.SetOutput("row" + (row + 1), value);
                 }
-                htmlTipString += value ;
+                htmlTipString += System.Net.WebUtility.HtmlEncode(value) ;
             }
             htmlTipString += "</tr></table>";
             _rsbContext.PushItem(index, htmlTipString);
