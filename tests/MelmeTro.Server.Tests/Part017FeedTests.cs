@@ -100,6 +100,30 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // An RSS item written as Atom gets its pubDate as an RFC 3339 updated value and its
+        // enclosure as a link with the enclosure's length.
+        [Fact]
+        public void AnRssItemWrittenAsAtomHasAnAtomDateAndItsEnclosureLength()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName() + ".xml");
+            File.WriteAllText(file, "<rss version='2.0'><channel><title>Shop</title><item><title>Fig</title><link>http://x.example/fig</link>" +
+                "<pubDate>Tue, 10 Jun 2003 04:00:00 -0400</pubDate><enclosure url='http://x.example/a.mp3' length='1234' type='audio/mpeg'/></item></channel></rss>");
+            try
+            {
+                Hashtable inputs = new Hashtable();
+                inputs["feed"] = new List<string> { new System.Uri(file).AbsoluteUri };
+                inputs["sort"] = new List<string> { "rss:title" };
+                inputs["@format"] = new List<string> { "atom" };
+                string atom = Part013Tests.RunThroughEngine("feedSort", inputs);
+                Assert.Contains("<updated>2003-06-10T08:00:00Z</updated>", atom);
+                Assert.Contains("<link href=\"http://x.example/a.mp3\"  rel=\"enclosure\"  length=\"1234\" />", atom);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         [Fact]
         public void ScriptLoopsOverARangeAndAListWithAConditionInside()
         {

@@ -84,7 +84,7 @@ namespace QuadeRix
                     else if (TextHelper2.Matches<string, string>(localName, "pubdate", 290, 277))
                     {
                         if (state.Source.uOs("atom:updated", false) == null)
-                            state.Source.uOe("atom:updated", values);
+                            state.Source.uOe("atom:updated", ToAtomDate((string)values.GetAt(0)));
                     }
                     else if (TextHelper2.Matches<string, string>(localName, "link", 994, 981))
                     {
@@ -97,7 +97,7 @@ namespace QuadeRix
                                 state.Source.uOY("atom:link@rel", "alternate");
                             }
 
-                            UntypedList enclosures = item.uOs("enclosure@url", false) as UntypedList;
+                            UntypedList enclosures = item.uOs("rss:enclosure@url", false) as UntypedList;
                             if (enclosures != null)
                             {
                                 for (int enclosure = 0; enclosure < enclosures.CountItems(); enclosure++)
@@ -105,8 +105,8 @@ namespace QuadeRix
                                     string href = (string)enclosures.GetAt(enclosure);
                                     state.Source.uOY("atom:link@href", href);
                                     state.Source.uOY("atom:link@rel", "enclosure");
-                                    string length = (string)item.D("rss:enclosure@length", enclosure);
-                                    state.Source.uOM(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("atom:link@length#", (object)enclosure, 863, 850), length);
+                                    string length = (string)item.D("rss:enclosure@length", enclosure + 1);
+                                    state.Source.uOM(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("atom:link@length#", (object)(state.Source.uOs("atom:link@href", false) as UntypedList).CountItems(), 863, 850), length);
                                 }
                             }
                         }
@@ -204,6 +204,16 @@ namespace QuadeRix
             }
         }
 
+        // An RSS date (RFC 822) read as a date is written in the RFC 3339 form Atom requires;
+        // other text is kept as it is.
+        private static string ToAtomDate(string value)
+        {
+            DateTimeOffset parsed;
+            if (DateTimeOffset.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out parsed))
+                return parsed.UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", System.Globalization.CultureInfo.InvariantCulture);
+            return value;
+        }
+
         private void WriteLinks(string name)
         {
             string element = PathAndCryptoSupport.JoinPaths<string, string>("atom:", name, 965, 994);
@@ -224,7 +234,7 @@ namespace QuadeRix
                     output.Append(TransferPump.ReplaceText<string, string, string>(" hreflang=\"", RsbUtilities.EscapeXml((string)hreflangs.GetAt(index)), "\" ", 'ǟ', 'ǔ'));
                 if (!(titles == null || titles.CountItems() <= index || titles.GetAt(index) == null))
                     output.Append(TransferPump.ReplaceText<string, string, string>(" title=\"", RsbUtilities.EscapeXml((string)titles.GetAt(index)), "\" ", '®', '¥'));
-                if (!(lengths == null || lengths.CountItems() <= index || lengths.GetAt(index) == null))
+                if (!(lengths == null || lengths.CountItems() <= index || lengths.GetAt(index) == null || "".Equals(lengths.GetAt(index))))
                     output.Append(" length=\"" + RsbUtilities.EscapeXml((string)lengths.GetAt(index)) + "\" ");
                 output.Append("/>");
             }
