@@ -161,7 +161,7 @@ internal sealed class FeedBuilder
                 {
                     if (atomItem.GetValues("atom:updated", false) == null)
                     {
-                        atomItem.SetValues("atom:updated", values);
+                        atomItem.SetAttribute("atom:updated", ToAtomDate((string)values.GetAt(0)));
                     }
                 }
                 else if (localName.Equals("link"))
@@ -185,8 +185,8 @@ internal sealed class FeedBuilder
                         }
 
                         // Enclosures are appended after the alternate links, so their index in the
-                        // href list is offset by the number of links. Each length goes under its
-                        // own key with the enclosure index added, for example atom:link@length#0.
+                        // href list is offset by the number of links. Each length is set at its
+                        // link's 1-based position, for example atom:link@length#2 after one link.
                         values = this.item.GetValues("rss:enclosure@url", false);
 
                         if (values != null)
@@ -203,8 +203,8 @@ internal sealed class FeedBuilder
                                 atomItem.AppendAttribute("atom:link@href", href);
                                 atomItem.AppendAttribute("atom:link@rel", "enclosure");
                                 string
-                                length = this.item.GetAttrValueAt("rss:enclosure@length", j);
-                                atomItem.SetAttribute("atom:link@length#" + j, length);
+                                length = this.item.GetAttrValueAt("rss:enclosure@length", j + 1);
+                                atomItem.SetAttribute("atom:link@length#" + atomItem.GetValues("atom:link@href", false).GetCount(), length);
                             }
                         }
                     }
@@ -408,7 +408,7 @@ internal sealed class FeedBuilder
                 output.uk(" title=\"" + WebUtils.XmlEscape((string)titles.GetAt(i)) + "\" ");
             }
 
-            if (lengths != null && lengths.GetCount() > i && lengths.GetAt(i) != null)
+            if (lengths != null && lengths.GetCount() > i && lengths.GetAt(i) != null && !"".Equals(lengths.GetAt(i)))
             {
                 output.uk(" length=\"" + WebUtils.XmlEscape((string)lengths.GetAt(i)) + "\" ");
             }
@@ -1021,6 +1021,23 @@ internal sealed class FeedBuilder
     private void WriteEscapedElement(string name, string value, string[] attributeNames, string[] attributeValues)
     {
         WriteElement(name, value, true, attributeNames, attributeValues);
+    }
+
+    /// <summary>
+    /// An RSS date (RFC 822) read as a date is given in the RFC 3339 form Atom requires; other text
+    /// is kept as it is.
+    /// </summary>
+    private static string ToAtomDate(string value)
+    {
+        System.DateTimeOffset
+        parsed;
+
+        if (System.DateTimeOffset.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out parsed))
+        {
+            return parsed.UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        return value;
     }
 
     public static string XmlnsAttribute = "xmlns:x=\"" + EngineHost.AnonymousNamespace + "\"";
