@@ -136,7 +136,7 @@ namespace FormulaEngine
 								{
 									if (this.atomItem.FindValues("atom:updated", false) == null)
 									{
-										this.atomItem.ReplaceAttrValues("atom:updated", values);
+										this.atomItem.SetAttr("atom:updated", ToAtomDate((string)values.GetObject(0)));
 									}
 								}
 								else
@@ -163,11 +163,10 @@ namespace FormulaEngine
 													string text2 = (string)values.GetObject(j);
 													this.atomItem.AppendAttr("atom:link@href", text2);
 													this.atomItem.AppendAttr("atom:link@rel", "enclosure");
-													string text3 = this.sourceItem.GetNthValue("rss:enclosure@length", j);
-													// Length is stored under a name suffixed with the
-													// enclosure's index, not in a list that lines up
-													// with the hrefs.
-													this.atomItem.SetAttr("atom:link@length#" + j, text3);
+													string text3 = this.sourceItem.GetNthValue("rss:enclosure@length", j + 1);
+													// Length is set at its link's 1-based position in
+													// the length list, which lines up with the hrefs.
+													this.atomItem.SetAttr("atom:link@length#" + this.atomItem.FindValues("atom:link@href", false).CountItems(), text3);
 												}
 											}
 										}
@@ -312,6 +311,19 @@ namespace FormulaEngine
 			}
 		}
 		/// <summary>
+		/// An RSS date (RFC 822) read as a date is given in the RFC 3339 form Atom requires; other
+		/// text is kept as it is.
+		/// </summary>
+		private static string ToAtomDate(string value)
+		{
+			System.DateTimeOffset parsed;
+			if (System.DateTimeOffset.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out parsed))
+			{
+				return parsed.UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", System.Globalization.CultureInfo.InvariantCulture);
+			}
+			return value;
+		}
+		/// <summary>
 		/// Writes one self-closing link per href. The other attributes are matched to the href by
 		/// index, and each one is left out where its list is shorter.
 		/// </summary>
@@ -350,7 +362,7 @@ namespace FormulaEngine
 				{
 					this.output.Append(" title=\"" + RequestHelpers.EscapeXmlText((string)titles.GetObject(i)) + "\" ");
 				}
-				if (lengths != null && lengths.CountItems() > i && lengths.GetObject(i) != null)
+				if (lengths != null && lengths.CountItems() > i && lengths.GetObject(i) != null && !"".Equals(lengths.GetObject(i)))
 				{
 					this.output.Append(" length=\"" + RequestHelpers.EscapeXmlText((string)lengths.GetObject(i)) + "\" ");
 				}
