@@ -117,7 +117,7 @@ namespace App.Operations
 								{
 									if (atomValues.GetValues("atom:updated", false) == null)
 									{
-										atomValues.SetValues("atom:updated", values);
+										atomValues.SetValue("atom:updated", ToAtomDate((string)values.GetAt(0)));
 									}
 								}
 								else
@@ -145,11 +145,10 @@ namespace App.Operations
 													string href = (string)values.GetAt(k);
 													atomValues.AddValue("atom:link@href", href);
 													atomValues.AddValue("atom:link@rel", "enclosure");
-													string length = this.source.GetValueAt("rss:enclosure@length", k);
-													// The key carries a "#k" suffix, so it is stored
-													// separately from "atom:link@length", which is the
-													// list WriteLinks reads.
-													atomValues.SetValue("atom:link@length#" + k, length);
+													string length = this.source.GetValueAt("rss:enclosure@length", k + 1);
+													// The length is set at its link's 1-based position
+													// in "atom:link@length", the list WriteLinks reads.
+													atomValues.SetValue("atom:link@length#" + atomValues.GetValues("atom:link@href", false).ItemCount(), length);
 												}
 											}
 										}
@@ -305,6 +304,17 @@ namespace App.Operations
 				}
 			}
 		}
+		// An RSS date (RFC 822) read as a date is given in the RFC 3339 form Atom requires; other
+		// text is kept as it is.
+		private static string ToAtomDate(string value)
+		{
+			System.DateTimeOffset parsed;
+			if (System.DateTimeOffset.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out parsed))
+			{
+				return parsed.UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", System.Globalization.CultureInfo.InvariantCulture);
+			}
+			return value;
+		}
 		private void WriteLinks(string name)
 		{
 			string key = "atom:" + name;
@@ -340,7 +350,7 @@ namespace App.Operations
 				{
 					output.Append(" title=\"" + WebHelpers.XmlEncode((string)titles.GetAt(k)) + "\" ");
 				}
-				if (lengths != null && lengths.ItemCount() > k && lengths.GetAt(k) != null)
+				if (lengths != null && lengths.ItemCount() > k && lengths.GetAt(k) != null && !"".Equals(lengths.GetAt(k)))
 				{
 					output.Append(" length=\"" + WebHelpers.XmlEncode((string)lengths.GetAt(k)) + "\" ");
 				}
