@@ -113,7 +113,7 @@ namespace shared30l
 								{
 									if (this.atomValues.GetValues("atom:updated", false) == null)
 									{
-										this.atomValues.SetValues("atom:updated", values);
+										this.atomValues.SetAttr("atom:updated", ToAtomDate((string)values.y(0)));
 									}
 								}
 								else
@@ -139,12 +139,10 @@ namespace shared30l
 													string href = (string)values.y(k);
 													this.atomValues.AppendAttr("atom:link@href", href);
 													this.atomValues.AppendAttr("atom:link@rel", "enclosure");
-													string value = this.sourceValues.GetAttrAt("rss:enclosure@length", k);
-													// The length is keyed by enclosure index k, not by
-													// position in the href list, so it does not line up
-													// with the "atom:link@length" list that WriteLinks
-													// reads.
-													this.atomValues.SetAttr("atom:link@length#" + k, value);
+													string value = this.sourceValues.GetAttrAt("rss:enclosure@length", k + 1);
+													// The length is set at its link's 1-based position in
+													// the "atom:link@length" list that WriteLinks reads.
+													this.atomValues.SetAttr("atom:link@length#" + this.atomValues.GetValues("atom:link@href", false).nU(), value);
 												}
 											}
 										}
@@ -308,6 +306,19 @@ namespace shared30l
 			}
 		}
 		/// <summary>
+		/// An RSS date (RFC 822) read as a date is given in the RFC 3339 form Atom requires; other
+		/// text is kept as it is.
+		/// </summary>
+		private static string ToAtomDate(string value)
+		{
+			System.DateTimeOffset parsed;
+			if (System.DateTimeOffset.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out parsed))
+			{
+				return parsed.UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", System.Globalization.CultureInfo.InvariantCulture);
+			}
+			return value;
+		}
+		/// <summary>
 		/// Writes one self-closing link per href. The other attribute lists are matched by index
 		/// and skipped where they are shorter than the href list or hold null.
 		/// </summary>
@@ -367,7 +378,7 @@ namespace shared30l
 				{
 					if (lengths.nU() > i)
 					{
-						if (lengths.y(i) != null)
+						if (lengths.y(i) != null && !"".Equals(lengths.y(i)))
 						{
 							this.buffer.nq(" length=\"" + WebUtils.HtmlEncode((string)lengths.y(i)) + "\" ");
 						}
