@@ -109,7 +109,7 @@ namespace EltaFen
                         else if (a.Equals("pubdate"))
                         {
                             if (this.m_atom.GetValues("atom:updated", false) == null)
-                                this.m_atom.SetValues("atom:updated", m);
+                                this.m_atom.SetValue("atom:updated", ToAtomDate((string) m.ItemAt(0)));
                         }
                         else if (a.Equals("link"))
                         {
@@ -122,7 +122,7 @@ namespace EltaFen
                                     this.m_atom.AddValue("atom:link@rel", "alternate");
                                 }
 
-                                m = m_rss.GetValues("enclosure@url", false);
+                                m = m_rss.GetValues("rss:enclosure@url", false);
                                 if (m != null) // This is an enclosure tag.
                                 {
                                     for (int i = 0; i < m.Size(); i++)
@@ -131,9 +131,9 @@ namespace EltaFen
                                         this.m_atom.AddValue("atom:link@href", l);
                                         this.m_atom.AddValue("atom:link@rel", "enclosure");
 
-                                        object length = m_rss.GetValueAt("rss:enclosure@length", i);
+                                        object length = m_rss.GetValueAt("rss:enclosure@length", i + 1);
 
-                                        this.m_atom.SetValue("atom:link@length#" + i, (string) length);
+                                        this.m_atom.SetValue("atom:link@length#" + this.m_atom.GetValues("atom:link@href", false).Size(), (string) length);
                                     }
                                 }
                             }
@@ -247,6 +247,18 @@ namespace EltaFen
         }
 
         /// <summary>
+        /// An RSS date (RFC 822) read as a date is given in the RFC 3339 form Atom requires; other
+        /// text is kept as it is.
+        /// </summary>
+        private static string ToAtomDate(string value)
+        {
+            DateTimeOffset parsed;
+            if (DateTimeOffset.TryParse(value, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.AssumeUniversal, out parsed))
+                return parsed.UtcDateTime.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", System.Globalization.CultureInfo.InvariantCulture);
+            return value;
+        }
+
+        /// <summary>
         /// This function imports a link data version from RSS to ATOM.
         /// </summary>
         private void ImportLink(string el)
@@ -281,7 +293,7 @@ namespace EltaFen
                     state.Output.Append(String.Concat(" title=\"", ValueConverter.EscapeXml((String)v3.ItemAt(i)), "\" "));
                 }
 
-                if (v5 is ObjectList && v5.Size() > i && v5.ItemAt(i) != null)
+                if (v5 is ObjectList && v5.Size() > i && v5.ItemAt(i) != null && !"".Equals(v5.ItemAt(i)))
                 {
                     state.Output.Append(" length=\"" + ValueConverter.EscapeXml((String)v5.ItemAt(i)) + "\" ");
                 }
