@@ -184,7 +184,7 @@ namespace App.Metadata {
 		private void CheckJoinSupport(CacheDefinition query) {
 			bool supported = query.M() == null || query.M().aei.Nu() <= 0 || ExcelAdoDefaults.Settings.N("IsJoinSupport");
 			if(!supported) {
-				ErrorFactory.Create(402);
+				throw ErrorFactory.Create(402);
 			}
 		}
 
