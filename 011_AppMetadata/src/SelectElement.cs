@@ -688,7 +688,7 @@ namespace App.Metadata
 		/// <summary>
 		/// The worker exits after 20 consecutive empty polls, each waiting up to 100 ms, so it
 		/// stops after about 2 seconds idle. Dispatch starts a new worker when the old one is no
-		/// longer alive.
+		/// longer alive or is exiting.
 		/// </summary>
 		public void Process()
 		{
@@ -724,6 +724,10 @@ namespace App.Metadata
 					{
 						idleCount++;
 						MonitorHelper.Wait(this.queue,100);
+						if (this.queue.GetCount() > 0)
+							idleCount = 0;
+						else if (idleCount >= 20)
+							this.exiting = true;
 					}
 					MonitorHelper.PulseAll(this.queue);
 				}
@@ -791,6 +795,8 @@ namespace App.Metadata
 		private string logScriptPath = null;
 
 		public bool stopRequested = false;
+
+		internal bool exiting = false;
 	}
 	#endregion
 
@@ -962,8 +968,9 @@ namespace App.Metadata
 
 						// The thread is checked and started under the queue lock, so only one
 						// worker runs, even when Dispatch is called concurrently.
-						if (this.workerThread == null || !this.workerThread.IsAlive)
+						if (this.workerThread == null || !this.workerThread.IsAlive || this.worker.exiting)
 						{
+							this.worker.exiting = false;
 							this.workerThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.worker.Process));
 							this.workerThread.Start();
 						}
