@@ -41,6 +41,15 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("true", Run(new isgreater(), "10", "9"));
         }
 
+        // An empty first argument keeps the editor's default id, so the editor finds its textarea.
+        [Fact]
+        public void RichTextEditorKeepsItsDefaultIdForAnEmptyFirstArgument()
+        {
+            string html = new yuirte().Format(new[] { "" }, new[] { "", "advanced" });
+            Assert.Contains("<textarea id='editor' name='editor'", html);
+            Assert.Contains("new YAHOO.widget.Editor('editor'", html);
+        }
+
         [Fact]
         public void StringFormattersEscapeForTheirTargets()
         {

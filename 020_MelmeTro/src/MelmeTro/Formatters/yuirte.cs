@@ -45,7 +45,7 @@ namespace MelmeTro.Formatters
 			string imgpath = ".";
 
 			//params
-			if (param.Length > 0)
+			if (param.Length > 0 && !Formattersu.FormatterUtil.IsEmpty(param[0]))
 			{
 			    id = (string)param[0];
             }
