@@ -186,6 +186,10 @@ namespace App.Archiving
 				case 0:
 				{
 					QueryRequest request = (QueryRequest)argument;
+					if (request.tl.h() == null)
+					{
+						break;
+					}
 					string table = request.tl.h().acs;
 					if (!Prepare(request))
 					{
