@@ -148,6 +148,8 @@ namespace FormulaEngine
                     case 0:
                         {
                             CacheExecutor command = (CacheExecutor)argument;
+                            if (command.currentCommand.p() == null)
+                                break;
                             string table = command.currentCommand.p().afp;
                             // If the table cannot be cached the result is null.
                             if (!this.EnsureCached(command))
