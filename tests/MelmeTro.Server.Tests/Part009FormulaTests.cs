@@ -105,14 +105,15 @@ namespace MelmeTro.Server.Tests
         }
 
         // A wrong argument gives the Excel error value, and an error passes up through the
-        // functions that use it.
+        // functions that use it; a text repeated past 32767 characters is a wrong argument too.
         [Fact]
         public void WrongArgumentsGiveTheExcelErrorValue()
         {
-            object[] values = Evaluate("ROUND(\"abc\",1)", "SUM(A1,1/0)", "SQRT(-4)");
+            object[] values = Evaluate("ROUND(\"abc\",1)", "SUM(A1,1/0)", "SQRT(-4)", "REPT(\"ab\",2000000000)");
             Assert.Equal("#VALUE!", ((ErrorValue)values[0]).GetText());
             Assert.Equal("#DIV/0!", ((ErrorValue)values[1]).GetText());
             Assert.Equal("#NUM!", ((ErrorValue)values[2]).GetText());
+            Assert.Equal("#VALUE!", ((ErrorValue)values[3]).GetText());
         }
 
         // A workbook file is opened as the provider opens it: its zip entries, shared strings and

@@ -684,7 +684,7 @@ namespace FormulaEngine {
                 // while 80 repeats is 32000 and passes.
                 if (times < 0) {
                     result = ErrorValue.InvalidValue;
-                } else if (times * text.Length > 32767) {
+                } else if ((long)times * text.Length > 32767) {
                     result = ErrorValue.InvalidValue;
                 } else {
                     TextBuilder builder = new TextBuilder();
