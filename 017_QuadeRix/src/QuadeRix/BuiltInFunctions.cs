@@ -470,7 +470,7 @@ namespace QuadeRix
                 return ExcelError.Value;
 
             // The result is capped at 32767 characters; anything longer is a value error.
-            if (countOfRepetitions * o0.Length > 32767)
+            if ((long)countOfRepetitions * o0.Length > 32767)
                 return ExcelError.Value;
             object text = new TextBuffer3();
 
