@@ -485,7 +485,7 @@ namespace App.Archiving
 				return ErrorValue.VALUE;
 
 			// The result is limited to a maximum of 32767 chars
-			if (iCount * first.Length > 32767)
+			if ((long)iCount * first.Length > 32767)
 				return ErrorValue.VALUE;
 
 			TextBuilder sb = new TextBuilder();
