@@ -379,13 +379,11 @@ namespace SmtpOpsu
             byte[] bytes = new byte[4];
             int index = 0;
 
-            // The loop stops at index 3, so bytes[3] is never assigned and stays at the zero the
-            // array starts with.
-            for (; index < 3; )
+            for (; index < 4; )
             {
                 // The shift is 24 minus 8 times index. For 0x12345678, index 0 shifts by 24 and
-                // gives 0x12, index 1 shifts by 16 and gives 0x34, and index 2 shifts by 8 and
-                // gives 0x56.
+                // gives 0x12, index 1 shifts by 16 and gives 0x34, index 2 shifts by 8 and gives
+                // 0x56, and index 3 gives 0x78.
                 bytes[index] = (byte)(value >> 24 - 8 * index & 255L);
                 index++;
             }
