@@ -122,7 +122,7 @@ namespace XmlOpsu
             // of lengthLow move into word 15 along with lengthHigh. For example, lengthLow =
             // 0x20000000 gives 0 in word 14 and 1 in word 15.
             block[14] = (uint)((int)lengthLow << 3);
-            block[15] = (uint)((int)lengthLow >> 29 | lengthHigh << 3);
+            block[15] = (uint)((uint)lengthLow >> 29 | (uint)lengthHigh << 3);
             ProcessBlock(block);
             // A new array is allocated on each call, so a hash already returned to a caller is
             // never changed by later use of this instance.
