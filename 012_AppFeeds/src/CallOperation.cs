@@ -570,6 +570,7 @@ namespace App.Feeds
 			FirstApplied = false;
 			ItemMatched = false;
 			PendingError = null;
+			CacheSaved = false;
 			ItemIndex = 0;
 			HasMetaScope = false;
 			HasInputScope = false;
