@@ -686,6 +686,7 @@ namespace EltaFen {
 			SeparatorWritten = false;
 			ChildrenRendered = false;
 			PendingException = null;
+			FeedSaved = false;
 			ItemIndex = 0;
 			FlushOnScript = false;
 			FlushOnItem = false;
