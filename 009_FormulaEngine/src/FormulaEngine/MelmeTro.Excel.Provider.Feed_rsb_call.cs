@@ -673,6 +673,7 @@ namespace FormulaEngine
 			callPending = false;
 			
 			pendingException = null;
+			feedCalled = false;
 			itemIndex = 0;
             recordScopeOpened = false;
 			scriptScopeOpened = false;
