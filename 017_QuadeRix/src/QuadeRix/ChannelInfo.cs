@@ -608,7 +608,7 @@ namespace QuadeRix
    }
    if ( ( (object)h as UntypedList ) != null )
    {
-    if ( ( k as ColumnReader).IsAttribute == true && ( ( ( UntypedList ) (object)h).CountItems () >= (k as ColumnReader).Index ) ) 
+    if ( ( k as ColumnReader).IsAttribute == true && (k as ColumnReader).Index != -1 && ( ( ( UntypedList ) (object)h).CountItems () >= (k as ColumnReader).Index ) ) 
     {
      f = 1;
     }
