@@ -819,7 +819,7 @@ namespace FormulaEngine
 			flag = values == null;
 			if (!flag)
 			{
-				flag = !parsed.IsDirty;
+				flag = !parsed.IsDirty || parsed.Index == -1;
 				if (!flag)
 				{
 					// A counted name with an index counts as 1 when that index exists and 0
