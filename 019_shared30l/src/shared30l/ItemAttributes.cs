@@ -518,7 +518,7 @@ namespace shared30l{
 			if( values != null )
 			{
 				// For an indexed name the count is 1 when that position exists and 0 otherwise.
-				if( entry.IsRequired )
+				if( entry.IsRequired && entry.Index != -1 )
 				{
 					if( values.Size() >= entry.Index )
 					{
