@@ -697,7 +697,7 @@ namespace EltaFen
             {
                 // A name with a position in range counts as 1. Otherwise the full count is
                 // returned. With three values, "a#2" gives 1 and "a#5" gives 3.
-                if (parsedAttrMap.IsReady && (attrValues.t() >= parsedAttrMap.Position))
+                if (parsedAttrMap.IsReady && parsedAttrMap.Position != -1 && (attrValues.t() >= parsedAttrMap.Position))
                 {
                     returnValue = 1;
                 }
