@@ -63,6 +63,10 @@ namespace QuadeRix
 					{
 						idleCount++;
 						NetworkHelpers.Reserve(queueHolder.l, 100);
+						if (queueHolder.l.CountItems() > 0)
+						{
+							idleCount = 0;
+						}
 					}
 
 					NetworkHelpers.Release(queueHolder.l);
