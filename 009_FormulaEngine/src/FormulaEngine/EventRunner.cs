@@ -78,6 +78,8 @@ namespace FormulaEngine
 							// resets the count.
 							idleCount++;
 							SystemUtil.WaitMonitor(queue, 100);
+							if (queue.CountItems() > 0)
+								idleCount = 0;
 						}
 						else
 						{
