@@ -64,6 +64,10 @@ namespace shared30l
 					{
 						idleCount++;
 						NetworkHelper.ProcessCount(queue, 100);
+						if (queue.nU() > 0)
+						{
+							idleCount = 0;
+						}
 					}
 					NetworkHelper.DisposeObject(queue);
 				}
