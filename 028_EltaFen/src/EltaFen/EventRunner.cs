@@ -39,6 +39,9 @@ namespace EltaFen {
           } else {
             idleCount++;
             FileHelper.WaitFor(m_queue, 100);
+            if (m_queue.Size() > 0) {
+              idleCount = 0;
+            }
           }
           // Signalling while still holding the lock wakes any other waiters on the queue.
           FileHelper.Signal(m_queue);
