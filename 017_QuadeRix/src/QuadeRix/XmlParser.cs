@@ -2273,7 +2273,7 @@ namespace QuadeRix
 						this.Bz = StateAfterTag;
 						break;
 					}
-					this.Bz = ((c == '=') ? StateBeforeAttributeValue : StateAfterAttributeName);
+					this.Bz = ((c == '=') ? StateBeforeAttributeValue : StateInTag);
 				}
 				else
 				{
