@@ -2425,7 +2425,7 @@ namespace QuadeRix
                         }
                         else
                         {
-                            scan.Offset = (c == '=') ? 6 : 5;
+                            scan.Offset = (c == '=') ? 6 : 3;
                         }
                     }
                     else
