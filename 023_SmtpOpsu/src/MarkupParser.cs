@@ -1302,7 +1302,7 @@ namespace SmtpOpsu
                                 state.Length = 8;
                             }
                             else
-                                state.Length = 5;
+                                state.Length = 3;
                         }
                         break;
                     }
