@@ -1694,7 +1694,7 @@ namespace QuadeRix
 				key = key + ":" + uri;
 			}
 			NodeName name = (NodeName)this.nameTable[key];
-			if (name == null)
+			if (name == null || !string.Equals(name.localName, uri))
 			{
 				name = new NodeName(prefix, localName, uri, qualifiedName);
 				this.nameTable[key] = name;
