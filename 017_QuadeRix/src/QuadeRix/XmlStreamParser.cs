@@ -1785,7 +1785,7 @@ namespace QuadeRix
             if (xer != null)
             {
                 string prefix = ResolveElementPrefix(((NodeData)xer).x);
-                if (Extensions.MatchesValue<string, string>(prefix, ((NodeData)xer).K, 386, 404))
+                if (!Extensions.MatchesValue<string, string>(prefix, ((NodeData)xer).K, 386, 404))
                 {
                     xer = AddPrefix(tout, ((NodeData)xer).x, ((NodeData)xer).A, prefix);
                 }
@@ -1891,7 +1891,7 @@ namespace QuadeRix
             }
 
             object @out = (NodeData)NetworkHelpers.GetValue((System.Collections.IDictionary)prefixTable, (object)keyStr);
-            if (@out == null)
+            if (@out == null || !string.Equals(((NodeData)@out).K, qN5))
             {
                 @out = new NodeData(fon, qpk, qN5, key);
                 NetworkHelpers.SetValue((System.Collections.IDictionary)prefixTable, (object)keyStr, @out);
@@ -1967,7 +1967,7 @@ namespace QuadeRix
             if ((NodeData)cnache != null)
             {
                 string pref = ResolveAttributePrefix(((NodeData)cnache).x);
-                if (Extensions.MatchesValue<string, string>(pref, ((NodeData)cnache).K, 4, 18))
+                if (!Extensions.MatchesValue<string, string>(pref, ((NodeData)cnache).K, 4, 18))
                 {
                     cnache = AddPrefix(iGj, ((NodeData)cnache).x, ((NodeData)cnache).A, pref);
                 }
