@@ -1478,9 +1478,9 @@ namespace FormulaEngine
                         state = 8;
                         break;
                     }
-                    // A '/' ends the name and waits in state 5, where the next character either
+                    // A '/' ends the name and waits in state 3, where the next character either
                     // starts a new attribute or closes the tag.
-                    state = ch == '=' ? 6 : 5;
+                    state = ch == '=' ? 6 : 3;
                 } else {
                     tokenBuffer.Append(ch);
                 }
