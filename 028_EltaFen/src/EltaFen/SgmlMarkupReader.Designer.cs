@@ -1810,7 +1810,7 @@ namespace EltaFen
                             break;
                         }
 
-                        ByteCount = (c == '=') ? StateBeforeValue : StateAfterAttributeName;
+                        ByteCount = (c == '=') ? StateBeforeValue : StateInTag;
                         break;
                     }
                 case 5:
