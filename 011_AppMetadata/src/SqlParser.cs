@@ -492,8 +492,8 @@ namespace App.Metadata
             while (!this.IsAtEnd())
             {
                 char ch = this.ReadChar();
-                // ',', ')' and '=' end a number and are left in place for the next read.
-                if ((ch == ',' || ch == ')' || ch == '='))
+                // ',', ')', '=' and ';' end a number and are left in place for the next read.
+                if ((ch == ',' || ch == ')' || ch == '=' || ch == ';'))
                 {
                     this.StepBack();
                     break;
@@ -807,10 +807,11 @@ namespace App.Metadata
                     val.Append(",");
                 }
 
-                // Quoted items are written back in single quotes with no escaping.
+                // Quoted items are written back through the token formatting, so strings are
+                // escaped in single quotes and identifiers are quoted as identifiers.
                 if (val2.Quoted)
                 {
-                    val.Append("'").Append(val2.Value).Append("'");
+                    val.Append(SqlParser.FormatToken(val2));
                 }
                 else
                 {
