@@ -212,7 +212,7 @@ namespace App.Feeds
 				lastToken			= ParameterDefinition.Parameter;
 			}
 
-			else if((StrictMode == true) && ((lastToken = this.ReadOperator()) != ParameterDefinition.Empty))
+			else if((StrictMode == true) && !((current == '/') && (position + 1 < text.Length) && (text[position + 1] == '*')) && ((lastToken = this.ReadOperator()) != ParameterDefinition.Empty))
 				return lastToken;
 
 			else if(this.IsIdentifierStart(current) == true)
