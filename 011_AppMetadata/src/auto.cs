@@ -877,21 +877,11 @@ namespace MelmeTro.Formatters
                 App.Metadata.NumericParser.r("ATN2", param[0]);
             }
 
-            if (values[0] < 0)
-            {
-                App.Metadata.NumericParser.G("ATN2", param[0]);
-            }
-
             double x = values[0];
 
             if (!App.Metadata.NumericParser.p(param[1], values))
             {
                 App.Metadata.NumericParser.r("ATN2", param[1]);
-            }
-
-            if (values[0] < 0)
-            {
-                App.Metadata.NumericParser.G("ATN2", param[1]);
             }
 
             double y = values[0];
