@@ -293,7 +293,7 @@ namespace shared30l {
       string address=url.ToLower ();
 
       if (end != -1) {
-        address=address.Substring (0, queryIndex);
+        address=address.Substring (0, end);
       }
 
       if (address.StartsWith ("http") || address.StartsWith ("https")) {
@@ -742,13 +742,15 @@ namespace shared30l {
 
         RSBFileService files=new FileServiceRouter (session);
         byte[] buffer=new byte[10240];
+        MemoryStream bytes=new MemoryStream ();
         int count;
 
         stream=files.Open (path, "r", false);
 
         while ((count=stream.Read (buffer, 0, 10240)) > 0) {
-          text=text+ByteConverter.b (buffer, 0, count);
+          bytes.Write (buffer, 0, count);
         }
+        text=ByteConverter.b (bytes.ToArray (), 0, (int) bytes.Length);
       } catch (IOException e) {
         throw new RSBException ("CDortaRo", "Could not read the file "+path+". "+ServiceException.DescribeException (e));
       } finally {
@@ -832,7 +834,7 @@ namespace shared30l {
       int index=url.IndexOf ("?");
 
       if (index != -1) {
-        url=url.Substring (index);
+        url=url.Substring (0, index);
       }
 
       return url;
@@ -1249,7 +1251,7 @@ namespace shared30l {
       if (open != -1 && close != -1 && close > open+1) {
         found=true;
 
-        string text=call.Substring (open+1, (close-1)-(open+1));
+        string text=call.Substring (open+1, close-(open+1));
 
         if (text.IndexOf ('\'') != -1) {
           string[] pieces=text.Split (new char[] { '\'' });
