@@ -271,10 +271,9 @@ namespace App.Operations {
 			}
 			if (val != -1) {
 				if (p2 != null && p2.Length > 0) {
-					// With a fragment, slot 0 receives the text between '#' and '?', the same
-					// value as slot 1, instead of everything before '?'.
+					// With a fragment, slot 0 receives the text before '#'.
 					if (fragment != -1 && p2.Length > 1)
-						p2[0] = ReadModeOptions.M(p0, fragment+1, val);
+						p2[0] = ReadModeOptions.M(p0, 0, fragment);
 					else
 						p2[0] = ReadModeOptions.M(p0, 0, val);
 				}	
@@ -364,9 +363,7 @@ namespace App.Operations {
 			
 			String tmpString = n.ToLower();
 			if (pos != -1) {
-				// The cut is made at the '?' position, not at pos, so a '#' before the '?' stays
-				// in tmpString.
-				tmpString = tmpString.Substring(0, pos_quest);
+				tmpString = tmpString.Substring(0, pos);
 			}
 			
 			// Check for a resource string
@@ -504,17 +501,16 @@ namespace App.Operations {
 				MelmeTro.RSBFileService files = new FileService(provider);
 
 				inputStream = files.Open(path, "r", false);
-				// The file is read in 10240-byte chunks and each chunk is decoded on its own, so a
-				// multi-byte character split across chunks relies on how NameComparer.w handles
-				// partial sequences.
+				// The file is read in 10240-byte chunks and the bytes are decoded together once
+				// reading ends, so a multi-byte character is never split.
 				byte[] b_arr = new byte[10240]; // Reads the information in 10 KB chunks
+				System.IO.MemoryStream bytes = new System.IO.MemoryStream();
 				int nCount;
 
 				while ( ( nCount = inputStream.Read( b_arr , 0 , 10240)) > 0) {
-					// convert it to a string in possibly chunks
-                    String buf = NameComparer.w(b_arr, 0, nCount);
-					str+=buf;
+					bytes.Write(b_arr, 0, nCount);
 				}
+				str = NameComparer.w(bytes.ToArray(), 0, (int)bytes.Length);
 			} catch ( System.IO.IOException ex ) {
  				throw new MelmeTro.RSBException("CDortaRo", "Could not read the file "+path+". " + ExceptionFormatter.sM(ex));
 			} finally {
@@ -594,13 +590,13 @@ namespace App.Operations {
 
 		/// <summary>
 		/// <param name="p0">the query string to manipulate</param>
-		/// returns the query portion of a string, starting at the "?"
-		/// <returns>the query portion, or the string itself if it has none</returns>
+		/// returns the string without its query portion, which starts at the "?"
+		/// <returns>the part before the "?", or the string itself if it has none</returns>
 		/// </summary>
 		public static String StripQueryString(String qs) {
 			int pos = qs.IndexOf("?");
 			if (pos != -1) {
-				qs = qs.Substring(pos);
+				qs = qs.Substring(0, pos);
 			}
 
 			return qs;
@@ -1247,12 +1243,11 @@ namespace App.Operations {
 
             pos_a = p0.LastIndexOf("(");
             pos_b = p0.LastIndexOf(")");
-            // Needs at least one character between the last '(' and last ')'. Note that the upper
-            // index passed to the slice is pos_b - 1.
+            // Needs at least one character between the last '(' and last ')'.
             if (pos_a != -1 && pos_b != -1 && (pos_b > pos_a+1))
             {
                 ret = true;
-                string rest = ReadModeOptions.M(p0, pos_a + 1, pos_b-1);
+                string rest = ReadModeOptions.M(p0, pos_a + 1, pos_b);
 
                 // Single quotes are removed before splitting, so commas inside quoted values still
                 // split the arguments.
