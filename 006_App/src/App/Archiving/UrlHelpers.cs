@@ -325,7 +325,7 @@ namespace App.Archiving {
                 {
                     if (k != -1 && e.Length > 1)
                     {
-                        e[0] = StringUtil.l(q, k + 1, f);
+                        e[0] = StringUtil.l(q, 0, k);
                     }
                     else
                     {
