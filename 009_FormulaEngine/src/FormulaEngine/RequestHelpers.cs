@@ -270,8 +270,8 @@ namespace FormulaEngine
         /// <summary>
         /// Splits a call URL into its parts and stores each query pair on item. On return, parts[0]
         /// holds the URL with the query removed. parts[1] is set only when a '#' comes before the
-        /// '?' and something lies between them, and in that case parts[0] also takes that text. A
-        /// URL without '?' leaves parts[0] as the full URL.
+        /// '?' and something lies between them, and in that case parts[0] holds the text before
+        /// the '#'. A URL without '?' leaves parts[0] as the full URL.
         /// </summary>
         public static void ParseQueryInto(string url, AttributeItem item, string[] parts)
         {
@@ -306,7 +306,7 @@ namespace FormulaEngine
             {
                 if (hash != -1 && parts.Length > 1)
                 {
-                    parts[0] = TextHelper.Slice(url, hash + 1, query);
+                    parts[0] = TextHelper.Slice(url, 0, hash);
                 }
                 else
                 {
