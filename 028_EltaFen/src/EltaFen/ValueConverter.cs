@@ -280,7 +280,7 @@ namespace EltaFen {
                             && (w.Length > 0))) {
                     if (((ab != -1) 
                                 && (w.Length > 1))) {
-                        w[0] = ByteConverter.SubstringRange(f, (ab + 1), z);
+                        w[0] = ByteConverter.SubstringRange(f, 0, ab);
                     }
                     else {
                         w[0] = ByteConverter.SubstringRange(f, 0, z);
@@ -377,7 +377,7 @@ namespace EltaFen {
             }
             string ae = w.ToLower();
             if ((ad != -1)) {
-                ae = ByteConverter.SubstringRange(ae, 0, z);
+                ae = ByteConverter.SubstringRange(ae, 0, ad);
             }
             if ((ae.StartsWith("http://") 
                         || ae.StartsWith("https://"))) {
