@@ -414,7 +414,7 @@ namespace MelmeTro.FeedOps
 
             if (end != -1)
             {
-                table = table.Substring(0, q);
+                table = table.Substring(0, end);
             }
 
             string name = null;
