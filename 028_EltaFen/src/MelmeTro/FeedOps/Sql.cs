@@ -208,7 +208,7 @@ namespace MelmeTro.FeedOps
       int vegeta = (goku != -1 && goku < songoku) ? goku : songoku;
       String ret = url.ToLower();
       
-      if (vegeta != -1)       ret = ret.Substring(0, songoku);
+      if (vegeta != -1)       ret = ret.Substring(0, vegeta);
       
       String alias = null;
       if (ret.StartsWith("://")) 
