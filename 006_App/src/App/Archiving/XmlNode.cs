@@ -166,8 +166,9 @@ namespace App.Archiving
                                 }
                                 int lastPosition;
                                 // The stored position is childCount minus the offset, so with 5
-                                // children last()-1 stores 4 whatever the name filter.
-                                for (xm = this.lastChild, lastPosition = xm.parent.childCount - num2; xm != null; xm = xm.previous)
+                                // children last()-1 stores 4 whatever the name filter. When
+                                // matching self, no child is searched.
+                                for (xm = matchSelf ? null : this.lastChild, lastPosition = this.childCount - num2; xm != null; xm = xm.previous)
                                 {
                                     if (xm.MatchesName(text))
                                     {
