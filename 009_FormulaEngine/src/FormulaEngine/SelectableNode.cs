@@ -195,10 +195,10 @@ namespace FormulaEngine
                 return null;
               }
             }
-            matchedChild = m_last;
-            // m_last is set whenever m_first is, so it is non-null here. The recorded position
-            // counts all children; for example, 5 children and i = 1 give 4.
-            p = matchedChild.m_parent.m_numChildren - i;
+            // When matching self, no child is searched. The recorded position counts all
+            // children; for example, 5 children and i = 1 give 4.
+            matchedChild = b ? null : m_last;
+            p = m_numChildren - i;
             while (matchedChild != null && (!matchedChild.MatchesName(nodeName) || i-- != 0))
             {
               matchedChild = matchedChild.m_prev;
