@@ -195,9 +195,9 @@ namespace XmlOpsu
 							}
 						}
 
-						result = lastChild;
+						result = w ? null : lastChild;
 						// This position counts all children, not only matching ones.
-						indexPosition = result.parent.childCount - lastpos;
+						indexPosition = childCount - lastpos;
 
 						while (result != null)
 						{
