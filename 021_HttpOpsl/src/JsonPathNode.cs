@@ -194,14 +194,13 @@ namespace HttpOpsl {
 								return null;
 						}
 
-						// Tail is read without a null check; the Head check above only holds while
-						// Head and Tail are set together.
-						node = this.Tail;
+						// When matching self, no child is searched.
+						node = matchSelf ? null : this.Tail;
 
 						// Offset becomes the child count minus the last() offset: with 5 children
 						// and "last()-1" it is 4, even when the name filter picks a different
 						// node.
-						int last = node.state.Buffer.state.Start - offset;
+						int last = this.state.Start - offset;
 						for (; node != null; node = node.previous) 
 						{
 							if (node.Matches(text)) {
