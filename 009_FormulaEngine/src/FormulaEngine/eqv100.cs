@@ -333,11 +333,11 @@ namespace FormulaEngine {
 
                     string typeName = item.GetAttr(SchemaHelper.SystemDataTypeAttr);
                     // Bool columns are handled apart from Convert.ChangeType so that text such as
-                    // "1" or "true" maps to true; any other text, including "True" or "yes", maps
-                    // to false rather than throwing.
+                    // "1" or "true" (in any casing) maps to true; any other text, such as "yes",
+                    // maps to false rather than throwing.
                     if (typeof(bool) == DataTypes.ResolveType(typeName)) {
                         if (text != null) {
-                            value = text == "true" || text == "1" || text == "__1_true__";
+                            value = string.Equals(text, "true", StringComparison.OrdinalIgnoreCase) || text == "1" || text == "__1_true__";
                         }
                         else {
                             value = Convert.ToBoolean(value);
