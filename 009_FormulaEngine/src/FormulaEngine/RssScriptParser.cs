@@ -50,6 +50,7 @@ namespace FormulaEngine
         {
             // Parsing runs here through the callbacks; the first error they record is thrown after
             // it ends.
+            syncBlocks = new ListWrapper<RssSyncBlock>();
             this.parser.ApplyConfigText(script);
 
             if (error != null)
@@ -243,6 +244,7 @@ namespace FormulaEngine
             else if (this.state == 3)
             {
                 valueName = localName;
+                valueText = "";
             }
             else if (this.state != 0)
             {
