@@ -164,7 +164,7 @@ namespace FormulaEngine
 					this.ReadChar();
 					this.currentToken = ColumnSpec.Parameter;
 				}
-				else if (this.expressionMode && (this.currentToken = this.TryReadOperator()) != ColumnSpec.Empty)
+				else if (this.expressionMode && !(c == '/' && this.position + 1 < this.input.Length && this.input[this.position + 1] == '*') && (this.currentToken = this.TryReadOperator()) != ColumnSpec.Empty)
 				{
 					result = this.currentToken;
 					return result;
@@ -456,7 +456,7 @@ namespace FormulaEngine
 		}
 
 		/// <summary>
-		/// Collects characters until ',', ')', '=' or whitespace; text that the number parser
+		/// Collects characters until ',', ')', '=', ';' or whitespace; text that the number parser
 		/// rejects is kept as a String token.
 		/// </summary>
 		private ColumnSpec ReadNumber()
@@ -466,7 +466,7 @@ namespace FormulaEngine
 			while (!this.IsAtEnd())
 			{
 				char c = this.ReadChar();
-				if (c == ',' || c == ')' || c == '=')
+				if (c == ',' || c == ')' || c == '=' || c == ';')
 				{
 					this.Rewind();
 					break;
