@@ -165,7 +165,7 @@ namespace App.Metadata
                     this.ReadChar();
                     this.currentToken = ColumnValueSpec.Parameter;
                 }
-                else if (this.AllowOperators && ((this.currentToken = ReadStandardOperator()) != ColumnValueSpec.Empty))
+                else if (this.AllowOperators && !(ch == '/' && this.position + 1 < this.sqlText.Length && this.sqlText[this.position + 1] == '*') && ((this.currentToken = ReadStandardOperator()) != ColumnValueSpec.Empty))
                 {
                     return this.currentToken;
                 }
