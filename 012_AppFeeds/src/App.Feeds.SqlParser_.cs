@@ -555,8 +555,8 @@ namespace App.Feeds
 			{
 				char current		= Read();
 
-				// A comma, ")" or "=" is pushed back so that the next token can read it.
-				if((current == ',') || (current == ')') || (current == '='))
+				// A comma, ")", "=" or ";" is pushed back so that the next token can read it.
+				if((current == ',') || (current == ')') || (current == '=') || (current == ';'))
 				{
 					Unread();
 					break;
