@@ -643,6 +643,7 @@ namespace shared30x
 
                     if (vz == 1 && !archive.N())
                     {
+                        this.CloseArchive();
                         archive = new ArchiveWriter(wm, CreateCompressor(), ((ComponentBase)this).c, base.M);
                         zip1.LoadEntries(archive);
                     }
@@ -688,9 +689,9 @@ namespace shared30x
                         // would pass the size limit.
                         if (!(new FileHelper(wm).b_ + wl <= SizeLimits.aoy)) ((ArchiveWriter)archive).cj(true);
 
-                        // The list count is doubled as a rough guess at the total entry count, and
-                        // is compared with the 65534 limit.
-                        if (!(base.V.x() + base.V.x() <= 65534)) ((ArchiveWriter)archive).cj(true);
+                        // The entries already in the archive plus the new ones are compared with the
+                        // 65534 limit.
+                        if (!(zip1.V.x() + n <= 65534)) ((ArchiveWriter)archive).cj(true);
 
                         vz = 2;
                         for (int j = 0; j < base.V.x(); j++)
