@@ -671,6 +671,7 @@ namespace QuadeRix
                     }
                     if (!reopen)
                     {
+                        FlushArchive();
                         Archiver = new FileBackedZipWriter(ArchiveFile, CreateCodec(), CharsetName, Listener);
                         existing.LoadEntries(Archiver);
                     }
@@ -824,6 +825,13 @@ namespace QuadeRix
             {
                 HandleException(e);
             }
+            finally
+            {
+                if (Phase == 2)
+                {
+                    Phase = 0;
+                }
+            }
         }
 
         public void RemoveEntriesFromList(string pattern)
@@ -872,6 +880,13 @@ namespace QuadeRix
             catch (IOException e)
             {
                 HandleException(e);
+            }
+            finally
+            {
+                if (Phase == 2)
+                {
+                    Phase = 0;
+                }
             }
         }
 
