@@ -662,6 +662,10 @@ namespace SyleNia
 					{
 						State = StateReading;
 					}
+					else
+					{
+						CloseWriter();
+					}
 
 					Writer = new ArchiveFileStream(base.ArchiveFile, this.CreateCompressor(), Charset, EventSink);
 					existing.LoadEntries(Writer);
@@ -826,6 +830,13 @@ namespace SyleNia
 			{
 				HandleException(ex);
 			}
+			finally
+			{
+				if (State == StateWriting)
+				{
+					State = StateIdle;
+				}
+			}
 		}
 
 		/// <summary>
@@ -882,6 +893,13 @@ namespace SyleNia
 			catch (IOException ex)
 			{
 				HandleException(ex);
+			}
+			finally
+			{
+				if (State == StateWriting)
+				{
+					State = StateIdle;
+				}
 			}
 		}
 
