@@ -667,10 +667,11 @@ namespace shared30y
 					{
 						Fail(125, "Component is busy.");
 					}
-					// Both branches open a new writer and load entries; the else branch also moves
-					// state to 1 first.
+					// Both branches open a new writer and load entries; an open reader is closed
+					// first, otherwise state moves to 1 first.
 					if (!(state != 1 || reader.IsClosed()))
 					{
+						CloseStream();
 						reader = new EntryWriter(archiveFileName, CreateCipher(), encodingName, passwordProvider);
 						existing.LoadEntries(reader);
 					}
@@ -821,6 +822,13 @@ namespace shared30y
 			{
 				HandleError(ex);
 			}
+			finally
+			{
+				if (state == 2)
+				{
+					state = 0;
+				}
+			}
 		}
 
 		public void DeleteEntries(string pattern)
@@ -869,6 +877,13 @@ namespace shared30y
 			catch (IOException ex)
 			{
 				HandleError(ex);
+			}
+			finally
+			{
+				if (state == 2)
+				{
+					state = 0;
+				}
 			}
 		}
 
