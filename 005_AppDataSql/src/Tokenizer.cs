@@ -162,7 +162,7 @@ namespace App.Data.Sql
             }
             else
             {
-                if (this.MatchKeywords && (this.currentToken = this.MatchOperator()) != Token.Empty)
+                if (this.MatchKeywords && !(c == '/' && this.index + 1 < this.sql.Length && this.sql[this.index + 1] == '*') && (this.currentToken = this.MatchOperator()) != Token.Empty)
                 {
                     Token matched = this.currentToken;
                     return matched;
@@ -474,8 +474,8 @@ namespace App.Data.Sql
             while (!this.IsAtEnd())
             {
                 char c = this.ReadChar();
-                // ',', ')' and '=' end a number and are left in place for the next token.
-                if (c == ',' || c == ')' || c == '=')
+                // ',', ')', '=' and ';' end a number and are left in place for the next token.
+                if (c == ',' || c == ')' || c == '=' || c == ';')
                 {
                     this.Unread();
                     break;

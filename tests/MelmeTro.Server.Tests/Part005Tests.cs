@@ -26,6 +26,14 @@ namespace MelmeTro.Server.Tests
                 Parse("SELECT * FROM [Sheet1] WHERE Age >= 30 ORDER BY Name DESC LIMIT 2, 5"));
         }
 
+        // A closing ';' ends the statement and is not part of the number before it.
+        [Fact]
+        public void SemicolonAfterANumberEndsTheStatement()
+        {
+            Assert.Equal("SELECT * FROM [Sheet1] WHERE ([Age] = 30)", Parse("SELECT * FROM Sheet1 WHERE Age = 30;"));
+            Assert.Equal("SELECT * FROM [Sheet1] LIMIT 5", Parse("SELECT * FROM Sheet1 LIMIT 5;"));
+        }
+
         // The provider's dialect takes ORDER BY before GROUP BY; the SQL written for the database
         // puts GROUP BY first, as the database needs it.
         [Fact]
