@@ -83,6 +83,23 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(8.0, sheet.GetCellByRef("B1").GetValue());
         }
 
+        // A sum range on other rows than the tested range is read from its own top-left cell.
+        [Fact]
+        public void SumIfReadsTheSumRangeFromItsTopLeftCell()
+        {
+            ExcelWorkbook workbook = new ExcelWorkbook();
+            Worksheet sheet = workbook.GetSheet(0);
+            sheet.SetCellValueByRef("A1", 2.0);
+            sheet.SetCellValueByRef("A2", 3.5);
+            sheet.SetCellValueByRef("A3", 10.0);
+            sheet.SetCellValueByRef("C2", 1.0);
+            sheet.SetCellValueByRef("C3", 2.0);
+            sheet.SetCellValueByRef("C4", 3.0);
+            sheet.SetCellTextByRef("B1", "SUMIF(A1:A3,\">3\",C2:C4)");
+            workbook.GetCalcEngine().ProcessQueue(true);
+            Assert.Equal(5.0, sheet.GetCellByRef("B1").GetValue());
+        }
+
         // A sorted lookup returns the last of equal keys and still reaches a key that sits after
         // a text cell at the end of the range.
         [Fact]

@@ -39,10 +39,9 @@ namespace FormulaEngine
 				{
 					return ErrorValue.InvalidName;
 				}
-				// The sum range is resized to the row span of the test range, starting at its own
-				// first column, so rows line up by index. Its width is set to the width of the
-				// test range, so the two flattened arrays have equal length.
-				sumRange = new CellRange(sumRange.GetSheet(), range.GetFirstRow(), sumRange.GetFirstColumn(), range.GetLastRow(), sumRange.GetFirstColumn() + (range.GetLastColumn() - range.GetFirstColumn()));
+				// The sum range keeps its top-left cell but is resized to the test range's size, so
+				// the two flattened arrays line up cell for cell.
+				sumRange = new CellRange(sumRange.GetSheet(), sumRange.GetFirstRow(), sumRange.GetFirstColumn(), sumRange.GetFirstRow() + (range.GetLastRow() - range.GetFirstRow()), sumRange.GetFirstColumn() + (range.GetLastColumn() - range.GetFirstColumn()));
 				sumValues = new ValueBlock(sumRange).Flatten(false);
 			}
 			Criteria criteria = CriteriaFactory.Create(args[1], flags);
