@@ -100,6 +100,23 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(5.0, sheet.GetCellByRef("B1").GetValue());
         }
 
+        // A wildcard criterion matches the whole text, not only its start.
+        [Fact]
+        public void SumIfWildcardMatchesTheWholeText()
+        {
+            ExcelWorkbook workbook = new ExcelWorkbook();
+            Worksheet sheet = workbook.GetSheet(0);
+            sheet.SetCellValueByRef("A1", "abc");
+            sheet.SetCellValueByRef("A2", "abcd");
+            sheet.SetCellValueByRef("A3", "axc");
+            sheet.SetCellValueByRef("C1", 1.0);
+            sheet.SetCellValueByRef("C2", 10.0);
+            sheet.SetCellValueByRef("C3", 100.0);
+            sheet.SetCellTextByRef("B1", "SUMIF(A1:A3,\"a?c\",C1:C3)");
+            workbook.GetCalcEngine().ProcessQueue(true);
+            Assert.Equal(101.0, sheet.GetCellByRef("B1").GetValue());
+        }
+
         // A sorted lookup returns the last of equal keys and still reaches a key that sits after
         // a text cell at the end of the range.
         [Fact]

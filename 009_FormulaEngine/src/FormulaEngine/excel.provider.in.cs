@@ -763,8 +763,7 @@ internal sealed class TextCriterion : Criteria
 	private System.Text.RegularExpressions.Regex BuildRegex()
 	{
 		TextBuilder dc = new TextBuilder();
-		// With anchorStart set, the match is anchored at the start; the end is not anchored, so
-		// "ab" would match "abc" on the regex path.
+		// With anchorStart set, the match is anchored at the start and at the end.
 		if (this.anchorStart)
 		{
 			dc.Append("^");
@@ -820,6 +819,10 @@ internal sealed class TextCriterion : Criteria
 				dc.Append(ch);
 				break;
 			}
+		}
+		if (this.anchorStart)
+		{
+			dc.Append("\\z");
 		}
 		System.Text.RegularExpressions.Regex result;
 		// With no wildcard present, the regex stays null and Matches falls back to CompareTo; for
