@@ -165,22 +165,11 @@ namespace MelmeTro.Formatters
                 NumericHelper.ThrowCastToNumber("ATN2", param[0]);
             }
 
-            // Negative values on either side are rejected before Atan2 is called.
-            if (d[0] < 0)
-            {
-                NumericHelper.ThrowNotPositive("ATN2", param[0]);
-            }
-
             double X = d[0];
 
             if (!NumericHelper.TryParseDouble(param[1], d))
             {
                 NumericHelper.ThrowCastToNumber("ATN2", param[1]);
-            }
-
-            if (d[0] < 0)
-            {
-                NumericHelper.ThrowNotPositive("ATN2", param[1]);
             }
 
             double Y = d[0];
