@@ -504,7 +504,7 @@ namespace SqliteOpsx
 			while (!this.IsAtEnd())
 			{
 				char c = this.ReadChar();
-				if (c == ',' || c == ')' || c == '=')
+				if (c == ',' || c == ')' || c == '=' || c == ';')
 				{
 					this.StepBack();
 					break;
