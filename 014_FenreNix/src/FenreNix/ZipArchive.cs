@@ -590,6 +590,7 @@ namespace FenreNix
 					}
 					if (!changed)
 					{
+						FinishWriter();
 						archiveWriter = new FileBackedStream(ArchivePath, CreateCompressor(), EncodingName, Callback);
 						((ZipArchive)(temp)).LoadEntries(archiveWriter);
 					}
@@ -628,7 +629,7 @@ namespace FenreNix
 						if (check) {
 							((FileBackedStream)(archiveWriter)).SetWritable(true);
 						}
-						check = (Entries.CountItems() + Entries.CountItems() > 65534);
+						check = (((ZipArchive)(temp)).Entries.CountItems() + count > 65534);
 						if (check) {
 							((FileBackedStream)(archiveWriter)).SetWritable(true);
 						}
@@ -736,6 +737,13 @@ namespace FenreNix
 			{
 				RethrowError(ex);
 			}
+			finally
+			{
+				if (State == 2)
+				{
+					State = 0;
+				}
+			}
 		}
 
 		public void UpdateEntries(string pattern)
@@ -795,6 +803,13 @@ namespace FenreNix
 			catch (System.IO.IOException ex)
 			{
 				RethrowError(ex);
+			}
+			finally
+			{
+				if (State == 2)
+				{
+					State = 0;
+				}
 			}
 		}		
 
