@@ -599,6 +599,7 @@ namespace QuadeRix
                     }
                     if (OperationState == 1 && !this.Reader.HasPendingChanges())
                     {
+                        CloseArchive();
                         this.Reader = new ArchiveFileWriter(this.ArchivePath, this.CreateCompressor(), EncodingName, Listener);
                         existing.LoadEntries(this.Reader);
                     }
@@ -698,7 +699,7 @@ namespace QuadeRix
                         {
                             ((ArchiveFileWriter)this.Reader).SetZip64(true);
                         }
-                        if (items.GetCount() + items.GetCount() > 65534)
+                        if (this.Reader.EntryCount + count > 65534)
                         {
                             ((ArchiveFileWriter)this.Reader).SetZip64(true);
                         }
@@ -797,6 +798,13 @@ namespace QuadeRix
             {
                 ThrowWrappedError(ex);
             }
+            finally
+            {
+                if (this.OperationState == 2)
+                {
+                    this.OperationState = 0;
+                }
+            }
         }
         public void DeleteEntriesBackup(string aa)
         {
@@ -841,6 +849,13 @@ namespace QuadeRix
             catch (System.IO.IOException ex)
             {
                 ThrowWrappedError(ex);
+            }
+            finally
+            {
+                if (this.OperationState == 2)
+                {
+                    this.OperationState = 0;
+                }
             }
         }
         public void SetDataStream(StreamWrapper aa)
