@@ -1051,6 +1051,10 @@ namespace QuadeRix
             HasInputScope = false;
             HasOutScope = false;
             HasOpened = false;
+            // The current auth token is remembered before an authtoken attribute overrides it, and
+            // before the operation loads. Execute restores it in its finally block.
+            this.savedAuthToken = context.Format.E;
+            this.callState.Header.Link = null;
             // The op expression must be evaluated before anything else, because the operation must
             // load and a load failure is reported with the operation name.
             IEquatable<string> opName = OpExpr.EvaluateRequired(context);
@@ -1070,10 +1074,6 @@ namespace QuadeRix
                 FeedType = "feed";
             }
 
-            this.callState.Header.Link = OpExpr.EvaluateRequired(context);
-            // The current auth token is remembered before an authtoken attribute overrides it.
-            // Execute restores it in its finally block.
-            this.savedAuthToken = context.Format.E;
             if (null != UserExpr)
             {
                 this.callState.Header.Category = UserExpr.EvaluateRequired(context);
@@ -1193,6 +1193,7 @@ namespace QuadeRix
 
             // The header settings are registered only after all HTTP and proxy fields are filled.
             // Execute unregisters them when the link is set.
+            this.callState.Header.Link = OpExpr.EvaluateRequired(context);
             context.RegisterOperation(this.callState.Header);
             // With a numeric page and no pagesize, PageSize is 10. Page 3 then shows rows 21 to
             // 30. A non-numeric page leaves paging off unless pagesize is also set.
