@@ -173,5 +173,15 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        // A '#' before the query ends the path: the path and the fragment come back apart.
+        [Fact]
+        public void AFragmentBeforeTheQueryEndsThePath()
+        {
+            string[] parts = new string[2];
+            QuadeRix.RsbUtilities.ParseQueryParameters("fruit.rsb#json?x=1", new QuadeRix.ChannelInfo(), parts);
+            Assert.Equal("fruit.rsb", parts[0]);
+            Assert.Equal("json", parts[1]);
+        }
     }
 }

@@ -322,7 +322,7 @@ namespace QuadeRix
 				{
 					if ((hashIndex != -1) && (parts.Length > 1))
 					{
-						parts[0] = TextCodec.Substring(url, hashIndex + 1, queryIndex);
+						parts[0] = TextCodec.Substring(url, 0, hashIndex);
 					}
 					else
 					{
@@ -433,7 +433,7 @@ namespace QuadeRix
 
 			if (endIndex != -1)
 			{
-				path = path.Substring(0, queryIndex);
+				path = path.Substring(0, endIndex);
 			}
 
 			if (TextHelper2.Matches<string, string>(path, "http://", 67, 123)
