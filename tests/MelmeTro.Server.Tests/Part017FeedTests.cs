@@ -183,5 +183,13 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("fruit.rsb", parts[0]);
             Assert.Equal("json", parts[1]);
         }
+
+        // Quoted values of an IN list keep their quotes escaped; bracketed names stay names.
+        [Fact]
+        public void AnInListQuotesItsValuesAsTheStatementDoes()
+        {
+            Assert.Equal("SELECT * FROM [t] WHERE (n IN ('O''Brien',a,2))",
+                QuadeRix.SqlStatement.ParseText("SELECT * FROM t WHERE n IN ('O''Brien', [a], 2)").Render(QuadeRix.IdentifierQuoter.BracketQuoter));
+        }
     }
 }

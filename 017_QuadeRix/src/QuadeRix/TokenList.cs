@@ -49,10 +49,10 @@ namespace QuadeRix {
                 object tk = tokens.GetAt(i) as Token;
                 if (i > 0)
                     ((TextBuilder) builder).Append(",");
-                // Quoted tokens are put in single quotes. Embedded quotes are written as they are,
-                // with no escaping.
+                // Quoted tokens go through the token formatting, so strings are escaped in single
+                // quotes and identifiers are quoted as identifiers.
                 if ((tk as Token).Quoted)
-                    ((TextBuilder) builder).Append("'").Append(((Token) tk).Text).Append("'");
+                    ((TextBuilder) builder).Append(SqlParser.TokenToText((Token) tk));
                 else
                     ((TextBuilder) builder).Append((tk as Token).Text);
             }
