@@ -969,10 +969,10 @@ namespace App.Metadata {
 			ResultSource result;
 			SchemaDataReader schemaReader;
 			try {
-				cache.OpenConnection();
+				if(cache != null) {
+					cache.OpenConnection();
+				}
 				Context.SyncMetadata();
-				// cache is already dereferenced by OpenConnection above, so this check only guards
-				// the branch structure.
 				bool flag = cache != null;
 				if(flag) {
 					IDataReader reader = cache.ExecuteReader(CurrentQuery.uu().q, CommandBehavior.Default, Parameters);
@@ -998,7 +998,9 @@ namespace App.Metadata {
 					} catch(Exception) {
 					}
 				}
-				cache.ReleaseConnection();
+				if(cache != null) {
+					cache.ReleaseConnection();
+				}
 				throw ErrorFactory.Passthrough(ex);
 			}
 			return result;
