@@ -1058,7 +1058,9 @@ namespace FormulaEngine {
 			DatabaseCache cache = context.DesignTimeDb;
 
 			try {
-				cache.OpenConnection();
+				if (cache != null) {
+					cache.OpenConnection();
+				}
 
 				context.SyncMetadata();
 
@@ -1079,7 +1081,9 @@ namespace FormulaEngine {
 					}
 				}
 
-				cache.ReleaseConnection();
+				if (cache != null) {
+					cache.ReleaseConnection();
+				}
 				throw ProviderErrors.PassThrough(e);
 			}
 
