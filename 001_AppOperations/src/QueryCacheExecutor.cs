@@ -1045,7 +1045,10 @@ namespace App.Operations
             CacheSession session = CacheContext.metadataCache;
             try
             {
-                session.Open();
+                if (session != null)
+                {
+                    session.Open();
+                }
                 CacheContext.RefreshMetadataCache();
                 if (session != null)
                 {
@@ -1076,7 +1079,10 @@ namespace App.Operations
                     {
                     }
                 }
-                session.Disconnect();
+                if (session != null)
+                {
+                    session.Disconnect();
+                }
                 throw ErrorFactory.Wrap(ex);
             }
             return new EmptyResult();
