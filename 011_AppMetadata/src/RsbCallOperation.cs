@@ -389,8 +389,7 @@ namespace App.Metadata
 
 				if(HasItemScope) { context.PopItem(); }
 
-				// The previous auth token is restored even when Initialize failed before saving
-				// it; in that case the field still holds its value from an earlier run.
+				// The previous auth token is restored; Initialize saves it before anything can fail.
 				context.outputOptions.D = previousAuthToken;
 
 				if(requestOptions.Kind!=null)
@@ -597,6 +596,8 @@ namespace App.Metadata
 			HasInputScope=false;
 			HasItemScope=false;
 			HasNodeScope=false;
+			previousAuthToken = context.outputOptions.D;
+			requestOptions.Kind = null;
 
 			/// the operation name may also be a replacable text string
 			String opname = this.OperationExpression.Render(context);
@@ -616,8 +617,6 @@ namespace App.Metadata
 			{
 				FeedName="feed";
 			}
-			requestOptions.Kind = OperationExpression.Render(context);
-			previousAuthToken = context.outputOptions.D;
 			if (UserExpression != null)
 			{
 				requestOptions.Owner = UserExpression.Render(context);
@@ -643,6 +642,7 @@ namespace App.Metadata
 			{
 				requestOptions.Label = HttpHeadersExpression.Render(context);
 			}
+			requestOptions.Kind = OperationExpression.Render(context);
 			context.AddHeaderRecord(requestOptions);
 
 			// A page value that is an integer enables paging. The page size defaults to 10 when
