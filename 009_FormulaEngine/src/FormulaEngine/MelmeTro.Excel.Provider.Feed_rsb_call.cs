@@ -679,6 +679,10 @@ namespace FormulaEngine
 			scriptScopeOpened = false;
 			scopeOpened = false;
 			memoryScopeOpened = false;
+			// The token is saved before anything can fail, so the finally block in Execute can
+			// restore it.
+			savedAuthToken = context.OutputOptions.y;
+			fetchOptions.Password = null;
 			
 			//get operation name
 			System.String opName;
@@ -702,9 +706,6 @@ namespace FormulaEngine
 			}
 			
 			//Set HTTPAuthentication params
-			fetchOptions.Password = opExpr.Evaluate(context);
-			// The token is saved before any change so the finally block in Execute can restore it.
-			savedAuthToken = context.OutputOptions.y;
 			if (userExpr != null)
 			{
 				fetchOptions.Proxy = userExpr.Evaluate(context);
@@ -732,6 +733,7 @@ namespace FormulaEngine
                 fetchOptions.Name = headersExpr.Evaluate(context);
             }
 
+            fetchOptions.Password = opExpr.Evaluate(context);
             context.AddResponseItem(fetchOptions);
 
             //Handle paging
