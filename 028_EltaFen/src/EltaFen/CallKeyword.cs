@@ -692,6 +692,10 @@ namespace EltaFen {
 			FlushOnItem = false;
 			FlushOnFinish = false;
 			FlushOnExit = false;
+			// Saves the current context option before anything can fail or the auth token
+			// overrides it. RunCall restores it in finally.
+			State.key = context.Options.boe;
+			State.store.Password = null;
 
 			string opName = OpExpression.EvaluateRuntime(context);
 
@@ -705,13 +709,6 @@ namespace EltaFen {
 
 			if (SourceName != null && CacheKeyAttribute == null)
 				CacheKeyAttribute = "feed";
-
-			// The evaluated op name is stored in the connection options. RunCall's finally block
-			// uses that non-null value as the signal to remove the binding.
-			State.store.Password = OpExpression.EvaluateRuntime(context);
-			// Saves the current context option before the auth token overrides it. RunCall
-			// restores it in finally.
-			State.key = context.Options.boe;
 
 			if (UserExpression != null)
 				State.store.Database = UserExpression.EvaluateRuntime(context);
@@ -794,6 +791,9 @@ namespace EltaFen {
 				}
 			}
 
+			// The evaluated op name is stored in the connection options. RunCall's finally block
+			// uses that non-null value as the signal to remove the binding.
+			State.store.Password = OpExpression.EvaluateRuntime(context);
 			context.SetBinding(State.store);
 
 			if (PageExpression != null) {
