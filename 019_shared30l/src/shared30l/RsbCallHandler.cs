@@ -492,6 +492,9 @@ namespace shared30l
             this.CacheScopeActive = false;
             this.TemplateScopeActive = false;
             this.ScopeActive = false;
+            // The current token is kept before anything can fail, so the finally block in Process
+            // can put it back after the call.
+            previousToken = session.settings.Token;
 
             try
             {
@@ -510,9 +513,6 @@ namespace shared30l
                 SavedFeedName = "feed";
 
             registration.SubjectName = this.Operation.EvaluateAtRuntime(session);
-            // The current token is kept here so the finally block in Process can put it back after
-            // the call.
-            previousToken = session.settings.Token;
 
             if (this.User != null) registration.Password = this.User.EvaluateAtRuntime(session);
             if (this.Password != null) registration.StoreLocation = this.Password.EvaluateAtRuntime(session);
