@@ -53,7 +53,7 @@ num_of_args > 1;
             if 
 (p_args.Length > 2)
             {
-                // Values from the range in the third parameter, taken on the rows of _criteria, are added up instead:
+                // Values from the range in the third parameter, from its own top-left cell, are added up instead:
                if(
  ! (p_args[2] is DataGrid) )
                     return ExcelError.Value;
@@ -61,12 +61,11 @@ num_of_args > 1;
                 if (
 _sum_range == null || !ExcelFormatting.IsRange(_sum_range))
                     return ExcelError.Name;
-                // The sum range is rebuilt to span the criteria range's rows, keeping only its own
-                // sheet and first column, with the criteria range's width. So a sum range of another
-                // size is cut or stretched to line up with the criteria, and index i in both arrays
-                // means the same cell.
+                // The sum range is rebuilt from its own sheet and top-left cell to the criteria
+                // range's size. So a sum range of another size is cut or stretched to line up with
+                // the criteria, and index i in both arrays means the same cell.
                 _sum_range 
-= new CellRange2(_sum_range.GetSheetIndex(), ((CellRange2)_criteria).GetFirstRow(), _sum_range.GetFirstColumn(), ((CellRange2)_criteria).GetLastRow(), _sum_range.GetFirstColumn() + ((CellRange2)_criteria).GetLastColumn() - ((CellRange2)_criteria).GetFirstColumn());
+= new CellRange2(_sum_range.GetSheetIndex(), _sum_range.GetFirstRow(), _sum_range.GetFirstColumn(), _sum_range.GetFirstRow() + ((CellRange2)_criteria).GetLastRow() - ((CellRange2)_criteria).GetFirstRow(), _sum_range.GetFirstColumn() + ((CellRange2)_criteria).GetLastColumn() - ((CellRange2)_criteria).GetFirstColumn());
                 // The rebuilt range reads from the same source as the third argument. It is
                 // flattened so its elements pair one for one with _all_values below.
                 _sum_values 
