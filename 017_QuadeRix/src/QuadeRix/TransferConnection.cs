@@ -896,8 +896,8 @@ internal class TransferConnection : ProxyClient
 	internal static int ComputePercent(long aa, long ac)
 	{
 		// Returns -1 when the count exceeds the total. Example: 50 of 200 gives 25. A total of 0
-		// with a count of 0 divides by zero.
-		return aa <= ac ? (int)((aa * 100) / ac) : -1;
+		// with a count of 0 counts as complete.
+		return aa <= ac ? (ac == 0 ? 100 : (int)((aa * 100) / ac)) : -1;
 	}
 
 	public override void OnResult(int aa, String ac)
