@@ -595,9 +595,9 @@ namespace EltaFen
 		}
 		internal static int ComputePercent(long done, long total)
 		{
-			// Yields -1 when done exceeds total. A zero total with zero done divides by zero.
+			// Yields -1 when done exceeds total. A zero total with zero done counts as complete.
 			// Example: done 250, total 1000 gives 25.
-			int result = done <= total ? (int)(done * 100L / total) : -1;
+			int result = done <= total ? (total == 0 ? 100 : (int)(done * 100L / total)) : -1;
 			return result;
 		}
 		public override void OnMessage(int code, string text)
