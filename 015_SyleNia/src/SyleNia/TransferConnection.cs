@@ -639,7 +639,7 @@ internal class TransferConnection : SocketControl {
 	/// with done 0 divides by zero.
 	/// </summary>
 	internal static int ComputePercent(long done, long total) {
-		return done <= total ? (int)(done * 100L / total) : -1;
+		return done <= total ? (total == 0 ? 100 : (int)(done * 100L / total)) : -1;
 	}
 
 	public override void OnStatus(int code, string description) {
