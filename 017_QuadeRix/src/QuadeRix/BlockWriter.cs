@@ -170,7 +170,7 @@ namespace QuadeRix
             // At least 4 code-length codes are always sent, more up to the last non-zero one in
             // CodeLengthOrder.
             int num = 4;
-            for (int num2 = 18; num2 > num; num2--)
+            for (int num2 = 18; num2 >= num; num2--)
             {
                 if (this.CodeLenTree.Lengths[(int)this.CodeLengthOrder[num2]] != 0)
                 {
