@@ -167,7 +167,7 @@ namespace shared30l
 			// At least 4 code-length codes are always sent. The count grows to cover the last
 			// nonzero entry in CodeLengthOrder.
 			int num = 4;
-			for (int i = 18; i > num; i--)
+			for (int i = 18; i >= num; i--)
 			{
 				if (this.BitLengthTree.Lengths[(int)this.CodeLengthOrder[i]] != 0)
 				{
