@@ -734,7 +734,7 @@ namespace ZipOpsc
 			// At least four code-length lengths are always sent. Entries are trimmed from the end
 			// of BitLengthOrder while their length is zero.
 			int hclength = 4;
-			for (int l = 18; l > hclength; l--)
+			for (int l = 18; l >= hclength; l--)
 			{
 				if (LengthTree.Lengths[BitLengthOrder[l]] != 0)
 				{
