@@ -162,7 +162,7 @@ namespace EltaFen
 			// Finds the last code-length symbol, in send order, that has a nonzero length; at
 			// least four are always sent.
 			int lengthCodes = 4;
-			for (int i = 18; i > lengthCodes; i--)
+			for (int i = 18; i >= lengthCodes; i--)
 			{
 				bool flag = this.codeLengthTree.CodeLengths[(int)this.CodeLengthOrder[i]] != 0;
 				if (flag)
