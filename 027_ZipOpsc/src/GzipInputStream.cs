@@ -102,9 +102,9 @@ namespace ZipOpsc
             // m counts the characters kept; one more byte is added when the loop stopped on the
             // terminator or end of stream.
             this.TotalIn += (long) (m + (g > 0 ? 0 : 1));
-            // Both the end of the stream and hitting the 500-character cap are treated as an
+            // Both the end of the stream and going past the 500-character cap are treated as an
             // unreadable header.
-            if (g == -1 || m == 500)
+            if (g == -1 || m > 500)
             {
                 throw new ZipException((short) 102, "File name unreadable.");
             }
