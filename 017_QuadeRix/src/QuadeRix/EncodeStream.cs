@@ -725,14 +725,14 @@ namespace QuadeRix
 			string text = "";
 			int r;
 			int num = 0;
-			// Reads at most 500 bytes. Both end of stream and hitting the cap throw, and the
+			// Reads at most 500 bytes. Both end of stream and going past the cap throw, and the
 			// terminating zero byte is counted in totalRead.
 			while ((r = innerStream.ReadByte()) > 0 && num++ < 500)
 			{
 				text += (char)(byte)r;
 			}
 			totalRead += num + ((r > 0) ? 0 : 1);
-			if (r == -1 || num == 500)
+			if (r == -1 || num > 500)
 			{
 				throw new ConnectionException(102, "File name unreadable.");
 			}
