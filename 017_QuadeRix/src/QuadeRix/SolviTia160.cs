@@ -707,7 +707,7 @@ namespace QuadeRix
 
 			position += n + ((b > 0) ? 0 : 1);
 			// An end of stream before the zero terminator is reported as an unreadable file name.
-			if (b == -1 || n == 500)
+			if (b == -1 || n > 500)
 			{
 				throw new ProtocolException(102, @"File name unreadable.");
 			}
