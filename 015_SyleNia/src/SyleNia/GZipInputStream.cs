@@ -47,8 +47,8 @@ namespace SyleNia
 			}
 			// Adds one for the terminator when it was read.
 			position += q + ( ( (m > 0) ? 0 : 1 ) );
-			// End of source or hitting the 500-character limit rejects the header.
-			if (m == - 1 || (q == 500))
+			// End of source or going past the 500-character limit rejects the header.
+			if (m == - 1 || (q > 500))
 			{
 				throw new SslChainException(102, "File name unreadable.");
 			}
