@@ -39,11 +39,10 @@ internal  sealed class RsaPrivateKeySequence : AsnElement
       this.Exponent1.Encode(obj as BerStream);
       this.Exponent2.Encode(obj as BerStream);
       this.Coefficient.Encode(obj as BerStream);
-      // Other primes are written only when flagged present, with context tag 160 (0xA0) instead of
-      // a plain SEQUENCE.
+      // Other primes are written only when flagged present, as a plain SEQUENCE (tag 48).
       if (this.OtherPrimes.IsDefiniteLength())
       {
-        this.OtherPrimes.SetTag(160);
+        this.OtherPrimes.SetTag(48);
         this.OtherPrimes.Encode(obj as BerStream);
       }
       (obj as BerStream).SetTagNumber(this.tag);
