@@ -722,11 +722,10 @@ internal sealed class RsaPrivateKey3 : Asn1Element
             Exponent1.Write(inner);
             Exponent2.Write(inner);
             Coefficient.Write(inner);
-            // Write gives the extra primes tag 160, while Read looks for 48, so a key written with
-            // extra primes reads back without them unless the reader's tag check allows it.
+            // Write gives the extra primes the SEQUENCE tag 48, which Read looks for.
             if (OtherPrimes.IsDefinite())
             {
-                OtherPrimes.SetTag(160);
+                OtherPrimes.SetTag(48);
                 OtherPrimes.Write(inner);
             }
             inner.SetTagValue(base.Tag);
