@@ -56,12 +56,12 @@ namespace QuadeRix
 			this.Exponent1.WriteTo(Item);
 			this.Exponent2.WriteTo(Item);
 			this.Coefficient.WriteTo(Item);
-			// The extra primes are written, tagged 160, only when their presence is known;
+			// The extra primes are written, tagged 48, only when their presence is known;
 			// otherwise the key ends after the coefficient.
 			bool flag = !this.OtherPrimes.IsLengthKnown();
 			if (!flag)
 			{
-				this.OtherPrimes.SetTag(160);
+				this.OtherPrimes.SetTag(48);
 				this.OtherPrimes.WriteTo(Item);
 			}
 			Item.SetDepth(this.tag);
