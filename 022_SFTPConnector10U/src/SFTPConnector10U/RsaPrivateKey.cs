@@ -64,8 +64,8 @@ namespace SFTPConnector10U
 			bool skip = !this.OtherPrimes.GetAcceptsInput();
 			if (!skip)
 			{
-				// Written with context tag [0] (160) in place of its own SEQUENCE tag 48.
-				this.OtherPrimes.SetTag(160);
+				// Written with its own SEQUENCE tag 48.
+				this.OtherPrimes.SetTag(48);
 				this.OtherPrimes.WriteTo(content);
 			}
 			content.SetOffset(this.Tag);
