@@ -519,9 +519,9 @@ namespace shared30l {
 			Exponent2.Encode(content);
 			Coefficient.Encode(content);
 			if (OtherPrimes.IsEnabled()) {
-				// The tag is set to 160 before each encode. This overwrites the default of 48 from
-				// the OtherPrimeInfosSequence constructor.
-				OtherPrimes.SetTag(160);
+				// The tag is set to the SEQUENCE tag 48 before each encode, the default of the
+				// OtherPrimeInfosSequence constructor.
+				OtherPrimes.SetTag(48);
 				OtherPrimes.Encode(content);
 			}
 			content.SetTag(base.Tag);
