@@ -365,11 +365,11 @@ namespace SyleNia
             Trailer.Encode(inner as BerStream);
 
             // The optional block is written only when the implicit flag is set, so a decoded
-            // record without it re-encodes without it; 160 is the context-specific constructed tag
-            // [0].
+            // record without it re-encodes without it; 48 is the SEQUENCE tag that decoding looks
+            // for.
             if (OtherPrimes.IsImplicit())
             {
-                OtherPrimes.SetTag(160);
+                OtherPrimes.SetTag(48);
                 OtherPrimes.Encode(inner as BerStream);
             }
 
