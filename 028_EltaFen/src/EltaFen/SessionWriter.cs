@@ -21,6 +21,7 @@ namespace EltaFen
         public void Save(SgmlMarkupReader reader, string path)
         {
             object stream = null;
+            bool written = false;
             try
             {
                 try
@@ -29,6 +30,7 @@ namespace EltaFen
                     this.WriteHeader((StreamAdapter2)stream);
                     object root = reader.currentNode;
                     this.WriteNode(stream as StreamAdapter2, (ConfigNode)root);
+                    written = true;
                 }
                 catch (Exception exception)
                 {
@@ -39,8 +41,8 @@ namespace EltaFen
             }
             finally
             {
-                // A failing Close is swallowed so it cannot replace the exception already thrown
-                // from the try block.
+                // A failing Close is swallowed only after a failed write, so it cannot replace the
+                // exception already thrown from the try block.
                 object ignored;
                 bool noStream = (StreamAdapter2)stream == null;
                 if (!noStream)
@@ -52,6 +54,10 @@ namespace EltaFen
                     catch (IOException closeError)
                     {
                         ignored = closeError;
+                        if (written)
+                        {
+                            throw new ArchiveException(closeError);
+                        }
                     }
                 }
             }
