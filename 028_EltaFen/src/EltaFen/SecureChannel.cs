@@ -179,9 +179,9 @@ namespace EltaFen
                     {
                         more = this.ContinueHandshake();
                     }
-                    else if (this.canDecrypt)
+                    else
                     {
-                        more = this.DecryptIncoming();
+                        more = this.canDecrypt && this.DecryptIncoming();
                     }
                 }
             }
