@@ -391,11 +391,7 @@ namespace QuadeRix
                     }
                     else
                     {
-                        flag = session.IsAllowed;
-                        if (flag)
-                        {
-                            more = DecryptData();
-                        }
+                        more = session.IsAllowed && DecryptData();
                     }
                 }
             }
