@@ -287,9 +287,9 @@ namespace QuadeRix
                     {
                         more = ContinueHandshake();
                     }
-                    else if (base.i)
+                    else
                     {
-                        more = DecryptIncoming();
+                        more = base.i && DecryptIncoming();
                     }
                 }
             }
