@@ -208,8 +208,8 @@ namespace SFTPConnector10U {
 					}
 					if (this.m_state.IsWritable) {
 						more = ContinueHandshake();
-					} else if (m_bHandShakeDone) {
-						more = DecryptReceived();
+					} else {
+						more = m_bHandShakeDone && DecryptReceived();
 					}
 				}
 			}
