@@ -240,8 +240,8 @@ namespace XmlOpsu
                     }
                     if ((handshaking)) {
                         more = ContinueHandshake();
-                    } else if ((connected)) {
-                        more = DecryptRecords();
+                    } else {
+                        more = connected && DecryptRecords();
                     }
                 }
             }
