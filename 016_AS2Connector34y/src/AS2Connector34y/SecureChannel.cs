@@ -311,9 +311,9 @@ namespace AS2Connector34y
 					{
 						flag2 = HandleSSLHandshake();
 					}
-					else if (bConnected)
+					else
 					{
-						flag2 = DecryptReceivedData();
+						flag2 = bConnected && DecryptReceivedData();
 					}
 				}
 			}
