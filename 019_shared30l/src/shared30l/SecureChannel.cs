@@ -255,10 +255,7 @@ this.chainFlags = chainFlags;
           }
           else
           {
-            if (secureActive)
-            {
-              more = DecryptReceived();
-            }
+            more = secureActive && DecryptReceived();
           }
         }
       }
