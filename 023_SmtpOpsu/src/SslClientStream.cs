@@ -273,9 +273,9 @@ namespace SmtpOpsu
 					{
 						flag = ContinueHandshake();
 					}
-					else if (state.IsAuthenticated)
+					else
 					{
-						flag = DecryptIncoming();
+						flag = state.IsAuthenticated && DecryptIncoming();
 					}
 				}
 			}
