@@ -357,9 +357,9 @@ namespace HttpOpsl
 					{
 						more = ContinueHandshake();
 					}
-					else if (isProxyEnabled)
+					else
 					{
-						more = DecryptData();
+						more = isProxyEnabled && DecryptData();
 					}
 				}
 			}
