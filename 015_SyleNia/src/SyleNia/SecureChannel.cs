@@ -196,9 +196,9 @@ namespace SyleNia
 					{
 						more = this.ContinueHandshake();
 					}
-					else if (this.channel.IsInitialized)
+					else
 					{
-						more = this.DecryptReceived();
+						more = this.channel.IsInitialized && this.DecryptReceived();
 					}
 				}
 			}
