@@ -827,6 +827,7 @@ namespace EltaFen
 				}
 				else
 				{
+					this.IsIndefinite = false;
 					this.ContentLength = length;
 				}
 			}
