@@ -742,6 +742,7 @@ namespace QuadeRix
 			// Short-form length: a byte below 128 is the content length itself.
 			if ((lengthByte & 128) <= 0)
 			{
+				IsIndefiniteLength = false;
 				ContentLength = lengthByte;
 				return;
 			}
