@@ -748,6 +748,7 @@ namespace QuadeRix
 			}
 			else
 			{
+				this.isIndefinite = false;
 				this.contentLength = lengthByte;
 			}
 		}
