@@ -366,6 +366,7 @@ namespace SFTPConnector10U
             }
             else
             {
+                IsIndefinite = false;
                 Length = l_m;
             }
         }
