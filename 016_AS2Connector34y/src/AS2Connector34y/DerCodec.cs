@@ -412,6 +412,7 @@ namespace AS2Connector34y
                 }
                 else
                 {
+                    this.IsIndefinite = false;
                     this.ContentLength = num;
                 }
             }
