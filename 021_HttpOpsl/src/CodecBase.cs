@@ -432,6 +432,7 @@ namespace HttpOpsl
 			}
 			else
 			{
+				this.IsIndefiniteLength = false;
 				ContentLength = length;
 			}
 			// Four length bytes with the top bit set shift into a negative int, for example
