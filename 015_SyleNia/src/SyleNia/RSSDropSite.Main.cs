@@ -597,8 +597,8 @@ namespace SyleNia
 			{
 				RSAParameters parms = DigestAlgorithmSet.ExportRsaParameters<RSA>((PaddedRsaProvider)k, false, 975, 'ϡ');
 				RsaKeyCodec publicKey = new RsaKeyCodec();
-				publicKey.SecondSegment.content = parms.Exponent;
-				publicKey.FirstSegment.content = parms.Modulus;
+				publicKey.SecondSegment.content = PadPositive(parms.Exponent);
+				publicKey.FirstSegment.content = PadPositive(parms.Modulus);
 				encoded = publicKey.EncodeToBytes();
 				byte[] keyBits = new byte[encoded.Length + 1];
 				ArrayUtil.Copy(encoded, 0, keyBits, 1, encoded.Length);
@@ -660,8 +660,8 @@ namespace SyleNia
 					signer.ImportParameters(issuerParms);
 					byte[] sig = signer.SignBytes(cert.Body.EncodeToBytes());
 					CryptoSettingsNode dsaSig = new CryptoSettingsNode();
-					dsaSig.FirstPart.content = ByteArrayHelper.Slice(sig, 0, 20);
-					dsaSig.SecondPart.content = ByteArrayHelper.Slice(sig, 20, 20);
+					dsaSig.FirstPart.content = PadPositive(ByteArrayHelper.Slice(sig, 0, 20));
+					dsaSig.SecondPart.content = PadPositive(ByteArrayHelper.Slice(sig, 20, 20));
 					encoded = dsaSig.EncodeToBytes();
 				}
 			}
@@ -675,8 +675,8 @@ namespace SyleNia
 				cert.Identity.Algorithm.Oid = sigAlgorithm;
 				byte[] sig = ((DsaManaged)k).SignBytes(cert.Body.EncodeToBytes());
 				CryptoSettingsNode dsaSig = new CryptoSettingsNode();
-				dsaSig.FirstPart.content = ByteArrayHelper.Slice(sig, 0, 20);
-				dsaSig.SecondPart.content = ByteArrayHelper.Slice(sig, 20, 20);
+				dsaSig.FirstPart.content = PadPositive(ByteArrayHelper.Slice(sig, 0, 20));
+				dsaSig.SecondPart.content = PadPositive(ByteArrayHelper.Slice(sig, 20, 20));
 				encoded = dsaSig.EncodeToBytes();
 			}
 			
