@@ -597,8 +597,8 @@ internal sealed class CertificateCodec
 		{
 			RSAParameters publicParameters = RsaKeyExporter.ExportRsaParameters<RSA>((CustomRsaProvider)provider, false, 'Ɯ', 422);
 			RsaPublicKeyInfo publicKey = new RsaPublicKeyInfo();
-			publicKey.ExponentField.Magnitude = publicParameters.Exponent;
-			publicKey.ModulusField.Magnitude = publicParameters.Modulus;
+			publicKey.ExponentField.Magnitude = ToUnsignedInteger(publicParameters.Exponent);
+			publicKey.ModulusField.Magnitude = ToUnsignedInteger(publicParameters.Modulus);
 			encoded = publicKey.Encode2();
 			byte[] publicKeyBits = new byte[encoded.Length + 1];
 			ArrayUtil.Copy(encoded, 0, publicKeyBits, 1, encoded.Length);
@@ -657,8 +657,8 @@ internal sealed class CertificateCodec
 				signer.l(issuerParameters);
 				byte[] signature = signer.f(certificate.CertificateField.Encode2()) as byte[];
 				ModulusExponent signatureValue = new ModulusExponent();
-				signatureValue.Modulus.Magnitude = DataCodec.SliceBytes(signature, 0, 20);
-				signatureValue.Exponent.Magnitude = DataCodec.SliceBytes(signature, 20, 20);
+				signatureValue.Modulus.Magnitude = ToUnsignedInteger(DataCodec.SliceBytes(signature, 0, 20));
+				signatureValue.Exponent.Magnitude = ToUnsignedInteger(DataCodec.SliceBytes(signature, 20, 20));
 				encoded = signatureValue.Encode2();
 			}
 		}
@@ -672,8 +672,8 @@ internal sealed class CertificateCodec
 			certificate.AlgorithmField.ObjectId.Oid = signatureOid;
 			byte[] signature = ((DsaAlgorithm)provider).f(certificate.CertificateField.Encode2()) as byte[];
 			ModulusExponent signatureValue = new ModulusExponent();
-			signatureValue.Modulus.Magnitude = DataCodec.SliceBytes(signature, 0, 20);
-			signatureValue.Exponent.Magnitude = DataCodec.SliceBytes(signature, 20, 20);
+			signatureValue.Modulus.Magnitude = ToUnsignedInteger(DataCodec.SliceBytes(signature, 0, 20));
+			signatureValue.Exponent.Magnitude = ToUnsignedInteger(DataCodec.SliceBytes(signature, 20, 20));
 			encoded = signatureValue.Encode2();
 		}
 		byte[] signatureBits = new byte[encoded.Length + 1];
