@@ -1020,8 +1020,8 @@ namespace QuadeRix
 			{
 				RSAParameters rSAParameters = (RSAParameters)key;
 				RsaPublicKeyParser publicKey = new RsaPublicKeyParser();
-				publicKey.Exponent.i = rSAParameters.Exponent;
-				publicKey.Modulus.i = rSAParameters.Modulus;
+				publicKey.Exponent.i = CryptoKeyCodec.PrependZeroIfNegative(rSAParameters.Exponent);
+				publicKey.Modulus.i = CryptoKeyCodec.PrependZeroIfNegative(rSAParameters.Modulus);
 				encoded = publicKey.Encode();
 				byte[] array = new byte[encoded.Length + 1];
 				UtilityHelpers.CopyArray(encoded, 0, array, 1, encoded.Length);
@@ -1098,8 +1098,8 @@ namespace QuadeRix
 						dsa.l(issuerKey2);
 						byte[] signature = (byte[])dsa.f(certificate.SignedData.Encode());
 						TimeZoneSequence dsaSignature = new TimeZoneSequence();
-						dsaSignature.Start.i = EncodingHelper.SliceBytes(signature, 0, 20);
-						dsaSignature.End.i = EncodingHelper.SliceBytes(signature, 20, 20);
+						dsaSignature.Start.i = CryptoKeyCodec.PrependZeroIfNegative(EncodingHelper.SliceBytes(signature, 0, 20));
+						dsaSignature.End.i = CryptoKeyCodec.PrependZeroIfNegative(EncodingHelper.SliceBytes(signature, 20, 20));
 						encoded = dsaSignature.Encode();
 					}
 				}
@@ -1122,8 +1122,8 @@ namespace QuadeRix
 						dsa2.l((DSAParameters)key);
 						byte[] signature2 = (byte[])dsa2.f(certificate.SignedData.Encode());
 						TimeZoneSequence dsaSignature2 = new TimeZoneSequence();
-						dsaSignature2.Start.i = EncodingHelper.SliceBytes(signature2, 0, 20);
-						dsaSignature2.End.i = EncodingHelper.SliceBytes(signature2, 20, 20);
+						dsaSignature2.Start.i = CryptoKeyCodec.PrependZeroIfNegative(EncodingHelper.SliceBytes(signature2, 0, 20));
+						dsaSignature2.End.i = CryptoKeyCodec.PrependZeroIfNegative(EncodingHelper.SliceBytes(signature2, 20, 20));
 						encoded = dsaSignature2.Encode();
 					}
 				}
