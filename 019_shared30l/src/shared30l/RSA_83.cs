@@ -610,8 +610,8 @@ namespace shared30l
 			{
 				System.Security.Cryptography.RSAParameters rsaParameters = MelmeTro.FileOps.Delete.ExportRsaParameters((Pkcs1Rsa)keyPair, false, 6, 41);
 				ValidityPeriod rsaPublicKey = new ValidityPeriod();
-				rsaPublicKey.NotAfter.Value = rsaParameters.Exponent;
-				rsaPublicKey.NotBefore.Value = rsaParameters.Modulus;
+				rsaPublicKey.NotAfter.Value = PadPositive(rsaParameters.Exponent);
+				rsaPublicKey.NotBefore.Value = PadPositive(rsaParameters.Modulus);
 				encoded = rsaPublicKey.GetEncoded();
 				byte[] publicKeyBits = new byte[encoded.Length + 1];
 				BufferCopier.c(encoded, 0, publicKeyBits, 1, encoded.Length);
@@ -680,8 +680,8 @@ namespace shared30l
 						issuerDsa.ImportParameters(issuerDsaParameters);
 						byte[] signature = issuerDsa.f(certificate.Tbs.GetEncoded());
 						EnvironmentInfo dsaSignature = new EnvironmentInfo();
-						dsaSignature.Header.Value = ArraySlicer.m(signature, 0, 20);
-						dsaSignature.Body.Value = ArraySlicer.m(signature, 20, 20);
+						dsaSignature.Header.Value = PadPositive(ArraySlicer.m(signature, 0, 20));
+						dsaSignature.Body.Value = PadPositive(ArraySlicer.m(signature, 20, 20));
 						encoded = dsaSignature.GetEncoded();
 					}
 				}
@@ -702,8 +702,8 @@ namespace shared30l
 						certificate.Signature.Header.Oid = ObjectIdentifiers.DsaSignatureWithSha1;
 						byte[] signature = ((DsaImplementation)keyPair).f(certificate.Tbs.GetEncoded());
 						EnvironmentInfo dsaSignature = new EnvironmentInfo();
-						dsaSignature.Header.Value = ArraySlicer.m(signature, 0, 20);
-						dsaSignature.Body.Value = ArraySlicer.m(signature, 20, 20);
+						dsaSignature.Header.Value = PadPositive(ArraySlicer.m(signature, 0, 20));
+						dsaSignature.Body.Value = PadPositive(ArraySlicer.m(signature, 20, 20));
 						encoded = dsaSignature.GetEncoded();
 					}
 				}
