@@ -1069,8 +1069,8 @@ namespace SFTPConnector10U
          {
             RSAParameters rSAParameters = (RSAParameters)keyParameters;
             AlgorithmPair publicKey = new AlgorithmPair();
-            publicKey.Parameters.Content = rSAParameters.Exponent;
-            publicKey.Algorithm.Content = rSAParameters.Modulus;
+            publicKey.Parameters.Content = KeyCodec.ToUnsignedInteger(rSAParameters.Exponent);
+            publicKey.Algorithm.Content = KeyCodec.ToUnsignedInteger(rSAParameters.Modulus);
             encoded = publicKey.GetValueBytes();
             // A BIT STRING body begins with a count of unused bits. The extra leading zero byte
             // says all bits of the encoded key are used.
@@ -1166,8 +1166,8 @@ namespace SFTPConnector10U
                   KeyValueEncoder signatureValue = new KeyValueEncoder();
                   // The DSA signature is split into r and s of 20 bytes each (bytes 0 to 19 and 20
                   // to 39), as two INTEGERs in a SEQUENCE.
-                  signatureValue.Identifier.Content = PemCodec.Slice(signature, 0, 20);
-                  signatureValue.Value.Content = PemCodec.Slice(signature, 20, 20);
+                  signatureValue.Identifier.Content = KeyCodec.ToUnsignedInteger(PemCodec.Slice(signature, 0, 20));
+                  signatureValue.Value.Content = KeyCodec.ToUnsignedInteger(PemCodec.Slice(signature, 20, 20));
                   encoded = signatureValue.GetValueBytes();
                }
             }
@@ -1192,8 +1192,8 @@ namespace SFTPConnector10U
                   dsa.X((DSAParameters)keyParameters);
                   byte[] signature = dsa.D(certificate.Certificates.GetValueBytes());
                   KeyValueEncoder signatureValue = new KeyValueEncoder();
-                  signatureValue.Identifier.Content = PemCodec.Slice(signature, 0, 20);
-                  signatureValue.Value.Content = PemCodec.Slice(signature, 20, 20);
+                  signatureValue.Identifier.Content = KeyCodec.ToUnsignedInteger(PemCodec.Slice(signature, 0, 20));
+                  signatureValue.Value.Content = KeyCodec.ToUnsignedInteger(PemCodec.Slice(signature, 20, 20));
                   encoded = signatureValue.GetValueBytes();
                }
             }
