@@ -133,6 +133,10 @@ namespace EltaFen
 						{
 							padded[index] = padValue;
 						}
+						if (this.adm == PaddingMode.ANSIX923 || this.adm == PaddingMode.ISO10126)
+						{
+							padded[inputCount + padLength - 1] = (byte)padLength;
+						}
 						input = padded;
 						inputOffset = 0;
 						inputCount += padLength;
