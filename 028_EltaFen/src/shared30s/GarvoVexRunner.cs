@@ -363,6 +363,10 @@ namespace shared30s
                         {
                             (padded as byte[])[index] = padValue;
                         }
+                        if (padding == PaddingMode.ANSIX923 || padding == PaddingMode.ISO10126)
+                        {
+                            (padded as byte[])[count + padLength - 1] = (byte)padLength;
+                        }
 
                         // The padded copy replaces the input so the caller's buffer is never
                         // modified.
