@@ -140,6 +140,9 @@ namespace shared30h {
 						for(int i = inputCount;i < (inputCount+index);i++) {
 							newInput[i] = v;
 						}
+						if (l == System.Security.Cryptography.PaddingMode.ANSIX923 || l == System.Security.Cryptography.PaddingMode.ISO10126) {
+							newInput[inputCount + index - 1] = (byte)index;
+						}
 						
 						inputBuffer = newInput;
 						inputOffset = 0;
