@@ -381,6 +381,10 @@ namespace QuadeRix {
                         }
 
                         for (int i = count; i < count + padCount; i++) padded[i] = padValue;
+                        if (padding == System.Security.Cryptography.PaddingMode.ANSIX923 || padding == System.Security.Cryptography.PaddingMode.ISO10126)
+                        {
+                            padded[count + padCount - 1] = (byte)padCount;
+                        }
 
                         // start reading from padded buffer
                         input = padded;
