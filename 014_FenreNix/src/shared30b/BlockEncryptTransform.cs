@@ -124,6 +124,10 @@ namespace shared30b
 
                         for (int x = count; x < count + padLength; x++)
                             padded[x] = padValue;
+                        if (paddingMode == PaddingMode.ANSIX923 || paddingMode == PaddingMode.ISO10126)
+                        {
+                            padded[count + padLength - 1] = (byte)padLength;
+                        }
 
                         inputBuffer = padded;
                         inputOffset = 0;
