@@ -380,6 +380,10 @@ namespace shared30y
 	                        {
 	                            padded[i] = padByte;
 	                        }
+	                        if (padding == PaddingMode.ANSIX923 || padding == PaddingMode.ISO10126)
+	                        {
+	                            padded[length + padLength - 1] = (byte)padLength;
+	                        }
 	                        // The padded copy replaces the caller's input, so the caller's array
 	                        // is never modified.
 	                        input = padded;
