@@ -172,6 +172,9 @@ namespace shared30v {
             for (int i = inputCount; i < inputCount + padSize_; i++) {
               inputBuffer2_[i] = val_;
             }
+            if (paddingMode == System.Security.Cryptography.PaddingMode.ANSIX923 || paddingMode == System.Security.Cryptography.PaddingMode.ISO10126) {
+              inputBuffer2_[inputCount + padSize_ - 1] = (byte)padSize_;
+            }
             inputBuffer = inputBuffer2_;
             inputOffset = 0;
             inputCount += padSize_;
