@@ -93,6 +93,9 @@ namespace shared30V {
             for (int i = inputCount; i < inputCount + padCount; ++i) {
               padded[i] = padByte;
             }
+            if (am == PaddingMode.ANSIX923 || am == PaddingMode.ISO10126) {
+              padded[inputCount + padCount - 1] = (byte)padCount;
+            }
             inputBuffer = padded;
             inputOffset = 0;
             inputCount += padCount;
