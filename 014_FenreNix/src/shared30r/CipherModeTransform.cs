@@ -110,6 +110,10 @@ namespace shared30r
                         {
                             padded[i] = padValue;
                         }
+                        if (padding == PaddingMode.ANSIX923 || padding == PaddingMode.ISO10126)
+                        {
+                            padded[inputCount + padCount - 1] = (byte)padCount;
+                        }
                         inputBuffer = padded;
                         inputOffset = 0;
                         inputCount += padCount;
