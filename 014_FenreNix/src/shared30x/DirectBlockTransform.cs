@@ -155,7 +155,7 @@ namespace shared30x
                         BufferCopy.w(input, offset, padded, 0, count);
 
                         byte padByte = 0;
-                        // Any padding mode other than PKCS7 falls through with pad byte 0.
+                        // Any padding mode other than PKCS7 falls through with pad byte 0; ANSI X9.23 and ISO 10126 end with the pad length.
                         switch (paddingMode)
                         {
                         case PaddingMode.PKCS7:
@@ -169,6 +169,10 @@ namespace shared30x
                         for (int index = count; index < count + padLength; index++)
                         {
                             padded[index] = padByte;
+                        }
+                        if (paddingMode == PaddingMode.ANSIX923 || paddingMode == PaddingMode.ISO10126)
+                        {
+                            padded[count + padLength - 1] = (byte)padLength;
                         }
 
                         input = padded;
