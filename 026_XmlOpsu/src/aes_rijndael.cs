@@ -323,6 +323,9 @@ namespace XmlOpsu {
                             for (int index = count; index < count + padLength; index++) {
                                 padded[index] = padByte;
                             }
+                            if (Padding == PaddingMode.ANSIX923 || Padding == PaddingMode.ISO10126) {
+                                padded[count + padLength - 1] = (byte)padLength;
+                            }
 
                             // Padding works on a copy, so the caller's input array is never
                             // modified.
