@@ -285,7 +285,7 @@ internal abstract class EncryptTransformBase : CipherTransformBase
 					byte b=0;
 					PaddingMode padding=paddingMode;
 					// Only PKCS7 writes the pad length (3 bytes of 0x03 in the example above);
-					// every other mode leaves b at zero.
+					// every other mode leaves b at zero, and ANSI X9.23 and ISO 10126 end with the length.
 					if (padding != PaddingMode.PKCS7)
 					{
 						if (padding==PaddingMode.Zeros)
@@ -300,6 +300,10 @@ internal abstract class EncryptTransformBase : CipherTransformBase
 					for (int i=inputCount; i < inputCount+num2; i++)
 					{
 						array[i]=b;
+					}
+					if (padding == PaddingMode.ANSIX923 || padding == PaddingMode.ISO10126)
+					{
+						array[inputCount + num2 - 1] = (byte)num2;
 					}
 					inputBuffer=array;
 					inputOffset=0;
