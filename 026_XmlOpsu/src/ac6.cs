@@ -278,6 +278,10 @@ internal abstract class AlternateEncryptTransformBase : AlternateCipherTransform
 					{
 						array[i]=b;
 					}
+					if (padding == PaddingMode.ANSIX923 || padding == PaddingMode.ISO10126)
+					{
+						array[inputCount + num2 - 1] = (byte)num2;
+					}
 					inputBuffer=array;
 					inputOffset=0;
 					inputCount+=num2;
