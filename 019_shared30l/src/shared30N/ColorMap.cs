@@ -276,6 +276,9 @@ namespace shared30N
 						for (int i = inputCount; i < inputCount + padLength; i++) {
 							padded[i] = padValue;
 						}
+						if (pa == PaddingMode.ANSIX923 || pa == PaddingMode.ISO10126) {
+							padded[inputCount + padLength - 1] = (byte)padLength;
+						}
 						inputBuffer = padded;
 						inputOffset = 0;
 						inputCount += padLength;
