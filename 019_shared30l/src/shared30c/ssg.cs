@@ -220,6 +220,9 @@ namespace shared30c
 						for (index = inputCount; index < inputCount + padLength; index++) {
 							padded[index] = padByte;
 						}
+						if (pm == PaddingMode.ANSIX923 || pm == PaddingMode.ISO10126) {
+							padded[inputCount + padLength - 1] = (byte)padLength;
+						}
 						inputBuffer = padded;
 						inputOffset = 0;
 						inputCount += padLength;
