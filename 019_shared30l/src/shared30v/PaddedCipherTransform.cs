@@ -127,6 +127,10 @@ namespace shared30v
 						{
 							array[i] = b;
 						}
+						if (dc == PaddingMode.ANSIX923 || dc == PaddingMode.ISO10126)
+						{
+							array[inputCount + num2 - 1] = (byte)num2;
+						}
 						inputBuffer = array;
 						inputOffset = 0;
 						inputCount += num2;
