@@ -117,6 +117,9 @@ namespace shared30f {
                   for (int index = inputCount; index < inputCount + padLength; index++) {
                      padded[index] = padByte;
                   }
+                  if (adl == PaddingMode.ANSIX923 || adl == PaddingMode.ISO10126) {
+                     padded[inputCount + padLength - 1] = (byte)padLength;
+                  }
 
                   inputBuffer = padded;
                   inputOffset = 0;
