@@ -98,6 +98,10 @@ namespace SyleNia
                         }
                         for (int index = inputCount; index < inputCount + padLength; ++index)
                             paddedInput[index] = padByte;
+                        if (this.padding == PaddingMode.ANSIX923 || this.padding == PaddingMode.ISO10126)
+                        {
+                            paddedInput[inputCount + padLength - 1] = (byte)padLength;
+                        }
                         inputBuffer = paddedInput;
                         inputOffset = 0;
                         inputCount += padLength;
