@@ -70,11 +70,11 @@ namespace shared30V
 	        BigNumber s = kInverse.Kx(sum).hm(h);
 	        byte[] rBytes = BigIntegerBytes.s(r);
 	        byte[] sBytes = BigIntegerBytes.s(s);
-	        // The signature is r followed by s with no separator. VerifySignature splits it at
-	        // byte 20.
-	        byte[] signature = new byte[rBytes.Length+sBytes.Length];
-	        ArrayHelper.C(rBytes, 0, signature, 0, rBytes.Length);
-	        ArrayHelper.C(sBytes, 0, signature, rBytes.Length, sBytes.Length);
+	        // The signature is r followed by s, each left-padded with zeros to 20 bytes.
+	        // VerifySignature splits it at byte 20.
+	        byte[] signature = new byte[40];
+	        ArrayHelper.C(rBytes, 0, signature, 20 - rBytes.Length, rBytes.Length);
+	        ArrayHelper.C(sBytes, 0, signature, 40 - sBytes.Length, sBytes.Length);
 	        return signature;
         }
         
