@@ -74,11 +74,11 @@ namespace shared30v
 			BigNumber s = nonceInverse.y(sum).D(this.O);
 			byte[] rBytes = ArrayConverter.c(r);
 			byte[] sBytes = ArrayConverter.c(s);
-			// r and s are joined with no separator or length field. VerifySignature reads them
+			// r and s are each left-padded with zeros to 20 bytes. VerifySignature reads them
 			// back as two fixed 20-byte halves.
-			byte[] signature = new byte[rBytes.Length + sBytes.Length];
-			ArrayCopier.x(rBytes, 0, signature, 0, rBytes.Length);
-			ArrayCopier.x(sBytes, 0, signature, rBytes.Length, sBytes.Length);
+			byte[] signature = new byte[40];
+			ArrayCopier.x(rBytes, 0, signature, 20 - rBytes.Length, rBytes.Length);
+			ArrayCopier.x(sBytes, 0, signature, 40 - sBytes.Length, sBytes.Length);
 			return signature;
 		}
 
