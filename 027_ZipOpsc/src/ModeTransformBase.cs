@@ -242,7 +242,7 @@ namespace ZipOpsc
                         case PaddingMode.ISO10126:
                             // These three modes store the pad count in the last byte; only that
                             // byte is read.
-                            padCnt = outputBuffer[outputBuffer.Length - 1];
+                            padCnt = outputBuffer.Length > 0 ? outputBuffer[outputBuffer.Length - 1] : 0;
                             break;
                         case PaddingMode.Zeros:
                             // Strips every trailing zero, so zeros at the end of the data go too.
