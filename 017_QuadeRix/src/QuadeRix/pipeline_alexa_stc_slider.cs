@@ -543,7 +543,7 @@ namespace QuadeRix {
                             // The last decrypted byte is read as the pad length. Its value is not
                             // checked against the other pad bytes, and it is bounded only by the
                             // length test below.
-                            padCount = result[result.Length - 1];
+                            padCount = result.Length > 0 ? result[result.Length - 1] : 0;
                             break;
                         }
                     case System.Security.Cryptography.PaddingMode.Zeros: {
