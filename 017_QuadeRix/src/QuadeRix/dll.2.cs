@@ -368,7 +368,7 @@ namespace QuadeRix {
                         case PaddingMode.ISO10126:
                             // Only the final byte is read. Its value is not checked against the
                             // other pad bytes, and 0 removes nothing.
-                            padLength = resultBuffer[resultBuffer.Length-1];
+                            padLength = resultBuffer.Length > 0 ? resultBuffer[resultBuffer.Length-1] : 0;
                             break; 
                         case PaddingMode.Zeros:
                             // Zeros padding strips every trailing zero, including zeros that were
