@@ -931,7 +931,7 @@ namespace SmtpOpsu
      case PaddingMode.ISO10126:
       // The pad length is read from the last byte alone. For example, a trailing 0x03 drops 3
       // bytes, and the other pad bytes are not checked.
-      padLength = result[result.Length - 1];
+      padLength = result.Length > 0 ? result[result.Length - 1] : 0;
       break;
 
      case PaddingMode.Zeros:
