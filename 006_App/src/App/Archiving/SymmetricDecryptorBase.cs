@@ -130,7 +130,7 @@ namespace App.Archiving {
                     case PaddingMode.ISO10126:
                         // The last byte is taken as the pad length whatever the other pad bytes
                         // hold. For example, a last byte of 0x05 removes 5 bytes.
-                        padLength = result[result.Length - 1];
+                        padLength = result.Length > 0 ? result[result.Length - 1] : 0;
                         break;
                     case PaddingMode.Zeros:
                         // Every trailing zero is removed, including zeros that belong to the data.
