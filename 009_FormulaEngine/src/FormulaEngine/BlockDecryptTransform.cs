@@ -92,7 +92,7 @@ namespace FormulaEngine {
                   case System.Security.Cryptography.PaddingMode.ISO10126:
                     // The last byte is the pad length and must be 1 through the block size. A 0 or
                     // a larger value usually means a wrong key or corrupted data.
-                    padLength = output[output.Length - 1];
+                    padLength = output.Length > 0 ? output[output.Length - 1] : 0;
                     if (padLength == 0 || padLength > inputBlockSize || padLength > output.Length) {
                         throw new System.Security.Cryptography.CryptographicException ("Invalid padding. This may be an indication that the key is incorrect.");
                     }
