@@ -111,7 +111,7 @@ namespace EltaFen
 				case PaddingMode.PKCS7:
 					// PKCS7: the last byte gives the pad length, which must be 1..adh and no
 					// larger than the data, and every pad byte must equal it.
-					padLength = result[result.Length - 1];
+					padLength = result.Length > 0 ? result[result.Length - 1] : 0;
 					if (padLength == 0 || padLength > this.adh || padLength > result.Length)
 					{
 						throw new CryptographicException("Invalid padding. This may be an indication that the key is incorrect.");
