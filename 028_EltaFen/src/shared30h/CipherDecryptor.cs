@@ -108,7 +108,7 @@ namespace shared30h {
 					case System.Security.Cryptography.PaddingMode.PKCS7 :
 						// The last byte gives the pad length; a value of 0 strips nothing, and one
 						// longer than the output is rejected below.
-						length = output[output.Length-1];
+						length = output.Length > 0 ? output[output.Length-1] : 0;
 						break;
 					case System.Security.Cryptography.PaddingMode.Zeros:
 						// Every trailing zero byte is removed, including zeros that belonged to
