@@ -238,7 +238,7 @@ namespace SFTPConnector10U
             case System.Security.Cryptography.PaddingMode.ISO10126:
                 // Padding length is taken from the last byte alone, and the other pad bytes are
                 // not checked. A value of 0 removes nothing.
-                padding = output[output.Length - 1];
+                padding = output.Length > 0 ? output[output.Length - 1] : 0;
                 break;
             case System.Security.Cryptography.PaddingMode.Zeros:
                 // Zeros padding strips all trailing zero bytes, so plaintext that really ends in
