@@ -109,7 +109,7 @@ namespace shared30b
                 switch (paddingMode)
                 {
                     case PaddingMode.PKCS7:
-                        padLength = buffer[buffer.Length - 1];
+                        padLength = buffer.Length > 0 ? buffer[buffer.Length - 1] : 0;
                         break;
                     case PaddingMode.Zeros:
                         while (padLength < buffer.Length && buffer[buffer.Length - (1 + padLength)] == 0) padLength++;
