@@ -565,7 +565,7 @@ namespace shared30y
 	                        // PKCS7 removal trusts the last decrypted byte as the pad count. A
 	                        // wrong key typically gives a large value, which is caught by the
 	                        // check below.
-	                        padLength = result[result.Length - 1];
+	                        padLength = result.Length > 0 ? result[result.Length - 1] : 0;
 	                        break;
 	                    case PaddingMode.Zeros:
 	                        // Zero padding strips every trailing zero byte. Plaintext that itself
