@@ -273,7 +273,7 @@ namespace shared30v {
           case System.Security.Cryptography.PaddingMode.PKCS7:
             // Look at the very last byte in the output and remove that many bytes.
             // Added bounds check; if padding is greater than buffer size, fail as invalid.
-            Pad = Result[Result.Length-1];
+            Pad = Result.Length > 0 ? Result[Result.Length-1] : 0;
             break;
           case System.Security.Cryptography.PaddingMode.Zeros:
             // Look at the very last byte in the output and remove bytes until non-zero byte is encountered.
