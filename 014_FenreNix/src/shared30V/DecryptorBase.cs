@@ -82,7 +82,7 @@ namespace shared30V {
         padCount = 0;
         switch (am) {
           case PaddingMode.PKCS7:
-            padCount = result[result.Length - 1];
+            padCount = result.Length > 0 ? result[result.Length - 1] : 0;
             break;
           case PaddingMode.Zeros:
             while (result[result.Length - (1 + padCount)] == 0) {
