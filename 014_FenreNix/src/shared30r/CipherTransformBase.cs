@@ -85,7 +85,7 @@ namespace shared30r {
 				paddingLength = 0;
 				switch (bd) {
 				case PaddingMode.PKCS7:
-					paddingLength = output[output.Length - 1];
+					paddingLength = output.Length > 0 ? output[output.Length - 1] : 0;
 					if ((paddingLength == 0) || (paddingLength > au) || (paddingLength > output.Length)) {
 						throw new CryptographicException("Invalid padding. This may be an indication that the key is incorrect.");
 					}
