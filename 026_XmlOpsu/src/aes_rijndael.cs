@@ -478,7 +478,7 @@ namespace XmlOpsu {
                     case PaddingMode.PKCS7:
                         // PKCS7 length is taken from the last byte only; the other pad bytes are
                         // not compared. An empty output would make this index -1.
-                        padLength = output[output.Length - 1];
+                        padLength = output.Length > 0 ? output[output.Length - 1] : 0;
                         break;
                     case PaddingMode.Zeros:
                         // Zero padding strips every trailing zero, including zeros that belong to
