@@ -437,7 +437,7 @@ internal abstract class DecryptTransformBase : CipherTransformBase
 			case PaddingMode.PKCS7:
 				// PKCS7 trusts the last byte as the pad length without checking the other pad
 				// bytes; a value above the length triggers the exception below.
-				num=(int)array[array.Length-1];
+				num= array.Length > 0 ? (int)array[array.Length-1] : 0;
 				break;
 			default:
 				if (paddingMode==PaddingMode.Zeros)
