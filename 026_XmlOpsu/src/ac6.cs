@@ -407,7 +407,7 @@ internal abstract class AlternateDecryptTransformBase : AlternateCipherTransform
 			case PaddingMode.PKCS7:
 				// The last byte is taken as the pad length unchecked; only a length larger than
 				// the buffer is rejected.
-				num=(int)array[array.Length-1];
+				num= array.Length > 0 ? (int)array[array.Length-1] : 0;
 				break;
 			default:
 				if (paddingMode==PaddingMode.Zeros)
