@@ -260,7 +260,7 @@ public override byte[] TransformFinalBlock(byte[] input, Int32 inputOffset, Int3
 					case sl.PaddingMode.ISO10126:
 						// For PKCS7, ANSIX923 and ISO10126, the last byte states the pad length,
 						// from 1 to the block size.
-						padding = (plain[plain.Length - 1]);
+						padding = (plain.Length > 0 ? plain[plain.Length - 1] : 0);
 						if (!IsPaddingWellFormed(plain, padding))
 						{
 							throw new sl.CryptographicException("Invalid padding. This may be an indication that the key is incorrect.");
