@@ -412,7 +412,7 @@ namespace shared30N
 				int padLength = 0;
 				switch (pa) {
 					case PaddingMode.PKCS7:
-						padLength = output[output.Length - 1];
+						padLength = output.Length > 0 ? output[output.Length - 1] : 0;
 						break;
 					case PaddingMode.Zeros:
 						while (padLength < output.Length && output[output.Length - (1 + padLength)] == 0) {
