@@ -320,7 +320,7 @@ namespace shared30c
 				padLength = 0;
 				switch (pm) {
 				case PaddingMode.PKCS7:
-					padLength = decrypted[decrypted.Length - 1];
+					padLength = decrypted.Length > 0 ? decrypted[decrypted.Length - 1] : 0;
 					break;
 				case PaddingMode.Zeros:
 					while (padLength < decrypted.Length && decrypted[decrypted.Length - (1 + padLength)] == 0)
