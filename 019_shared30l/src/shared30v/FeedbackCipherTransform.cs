@@ -108,7 +108,7 @@ namespace shared30v
 					// With PKCS7 the pad length is read from the last byte. The pad bytes
 					// themselves are not checked; only the length is checked against the array
 					// length below.
-					num = (int)array[array.Length - 1];
+					num = array.Length > 0 ? (int)array[array.Length - 1] : 0;
 					break;
 				case PaddingMode.Zeros:
 					// With Zeros padding, all trailing zero bytes are stripped, so plaintext that
