@@ -241,7 +241,7 @@ namespace HttpOpsl
 					case PaddingMode.ISO10126:
 						// The last byte gives the pad length; the pad bytes are not checked and a
 						// value of 0 strips nothing.
-						num3 = (int)array8[array8.Length - 1];
+						num3 = array8.Length > 0 ? (int)array8[array8.Length - 1] : 0;
 						break;
 					case PaddingMode.Zeros:
 						// Zero padding strips every trailing zero, including zeros that were part
