@@ -95,7 +95,7 @@ namespace shared30E
                 switch (n)
                 {
                     case PaddingMode.PKCS7:
-                        padLength = result[result.Length - 1];
+                        padLength = result.Length > 0 ? result[result.Length - 1] : 0;
                         if (padLength == 0 || padLength > s || padLength > result.Length)
                             throw new CryptographicException("Invalid padding. This may be an indication that the key is incorrect.");
                         int mismatch = 0;
