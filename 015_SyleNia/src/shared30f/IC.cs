@@ -92,7 +92,7 @@ namespace shared30f {
                case PaddingMode.PKCS7:
                   // The last byte gives the pad length; only its size against the whole output is
                   // checked, not the values of the other pad bytes.
-                  padLength = output[output.Length - 1];
+                  padLength = output.Length > 0 ? output[output.Length - 1] : 0;
                   break;
                case PaddingMode.Zeros:
                   // Strips every trailing zero byte, including zeros that were part of the data;
