@@ -87,7 +87,7 @@ namespace SyleNia
 				switch (W)
 				{
 					case PaddingMode.PKCS7:
-						padLength = result[result.Length - 1];
+						padLength = result.Length > 0 ? result[result.Length - 1] : 0;
 						break;
 					case PaddingMode.Zeros:
 						while (padLength < result.Length && result[result.Length - (1 + padLength)] == 0)
