@@ -277,7 +277,7 @@ namespace shared30v {
             break;
           case System.Security.Cryptography.PaddingMode.Zeros:
             // Look at the very last byte in the output and remove bytes until non-zero byte is encountered.
-            while(Result[Result.Length - (1 + Pad)] == 0x00) Pad++;
+            while(Pad < Result.Length && Result[Result.Length - (1 + Pad)] == 0x00) Pad++;
             break;
         }
         if (Pad > Result.Length) throw new System.Security.Cryptography.CryptographicException("Invalid padding. This may be an indication that the key is incorrect.");
