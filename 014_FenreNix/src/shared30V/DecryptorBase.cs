@@ -85,7 +85,7 @@ namespace shared30V {
             padCount = result.Length > 0 ? result[result.Length - 1] : 0;
             break;
           case PaddingMode.Zeros:
-            while (result[result.Length - (1 + padCount)] == 0) {
+            while (padCount < result.Length && result[result.Length - (1 + padCount)] == 0) {
               padCount++;
             }
             break;
