@@ -330,7 +330,7 @@ namespace QuadeRix
 					sourceIndex: 0,
 					destinationArray: (byte[])s!,
 					destinationIndex: aa,
-					length: ((byte[])ae!).Length);
+					length: Math.Min(((byte[])ae!).Length, z));
 				
 				z -= (ae as byte[])!.Length;
 				aa += ((byte[])ae!).Length;
