@@ -793,7 +793,7 @@ namespace SFTPConnector10U
                 StreamBuffer.TransformHash<System.Security.Cryptography.HashAlgorithm>((System.Security.Cryptography.HashAlgorithm) obj, b, 0, b.Length, b, 0, 'ɧ', 'ȓ');
                 HashBlockFinalizer.e<System.Security.Cryptography.HashAlgorithm>(obj as System.Security.Cryptography.HashAlgorithm, obj4 as byte[], 0, ((byte[]) obj4).Length, 271, 'Ű');
                 object obj5 = CryptoHelper.Y((System.Security.Cryptography.HashAlgorithm) obj);
-                NetworkHelpers.CopyArray((byte[]) obj5, 0, (byte[]) obj2, num2, (obj5 as byte[]).Length);
+                NetworkHelpers.CopyArray((byte[]) obj5, 0, (byte[]) obj2, num2, Math.Min((obj5 as byte[]).Length, i));
                 i -= (obj5 as byte[]).Length;
                 num2 += (obj5 as byte[]).Length;
                 num++;
