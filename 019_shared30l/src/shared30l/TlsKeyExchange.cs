@@ -246,7 +246,7 @@ namespace shared30l
 				DotStuffedFileReader.TransformBlock(md5, secret, 0, secret.Length, secret, 0, 25, 23);
 				md5.TransformFinalBlock(sha1Hash, 0, sha1Hash.Length);
 				byte[] md5Hash = BufferFiller.o(md5);
-				BufferCopier.c(md5Hash, 0, output, offset, md5Hash.Length);
+				BufferCopier.c(md5Hash, 0, output, offset, Math.Min(md5Hash.Length, remaining));
 				remaining -= md5Hash.Length;
 				offset += md5Hash.Length;
 				iteration++;
