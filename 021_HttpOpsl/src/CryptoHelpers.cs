@@ -491,9 +491,8 @@ namespace HttpOpsl
                 P7bCertificateLoader.HashBlocks<HashAlgorithm>(md5, sha1Hash, 0, sha1Hash.Length, 374, 376);
                 byte[] md5Hash = (byte[])CryptoHelpers.e(md5);
 
-                // The full 16-byte digest is copied each round. The size must be a multiple of 16,
-                // or the last copy overruns result.
-                CertificateUtilities.o<Array, Array>(md5Hash, 0, result, nextIndex, md5Hash.Length, 882, 'ͻ');
+                // The 16-byte digest is copied each round; the last copy stops at the end of result.
+                CertificateUtilities.o<Array, Array>(md5Hash, 0, result, nextIndex, Math.Min(md5Hash.Length, length), 882, 'ͻ');
 
                 length -= md5Hash.Length;
 
