@@ -62,7 +62,7 @@ namespace Formattersu
 					{
 						// Reaching '>' or the pattern end without a hit means the input char is in
 						// none of the set's entries.
-						if( MelmeTro.Formatters.CharAccessor.r<string>(pattern, patternPos, '̌', 771) == GreaterThanChar || MelmeTro.Formatters.highlight.GetStringLength<string>(pattern, 664, 643) == patternPos )
+						if( MelmeTro.Formatters.highlight.GetStringLength<string>(pattern, 664, 643) == patternPos || MelmeTro.Formatters.CharAccessor.r<string>(pattern, patternPos, '̌', 771) == GreaterThanChar )
 						{
 							return false;
 						}
@@ -70,7 +70,7 @@ namespace Formattersu
 						{
 							break;
 						}
-						if( MelmeTro.Formatters.CharAccessor.r<string>(pattern, patternPos + 1, 'Ő', 351) == '-' ) // we have a '-' the start the range <1-5>
+						if( patternPos + 1 < pattern.Length && MelmeTro.Formatters.CharAccessor.r<string>(pattern, patternPos + 1, 'Ő', 351) == '-' ) // we have a '-' the start the range <1-5>
 						{
 							if(MelmeTro.Formatters.highlight.GetStringLength<string>(pattern, 448, 475) <= patternPos + 2)
 							{
