@@ -413,7 +413,7 @@ namespace ZipOpsc
 					patternIndex++;
 					while (true)
 					{
-						if ((XteaEncryptor.GetCharAt(pattern, patternIndex, 634, 560) == RangeEnd) || (Bzip2Decoder.l(pattern, 262, 341) == patternIndex))
+						if ((Bzip2Decoder.l(pattern, 262, 341) == patternIndex) || (XteaEncryptor.GetCharAt(pattern, patternIndex, 634, 560) == RangeEnd))
 						{
 							return false;
 						}
@@ -421,7 +421,7 @@ namespace ZipOpsc
 						{
 							break;
 						}
-						if (XteaEncryptor.GetCharAt(pattern, patternIndex + 1, 178, 248) == '-')
+						if (patternIndex + 1 < pattern.Length && XteaEncryptor.GetCharAt(pattern, patternIndex + 1, 178, 248) == '-')
 						{
 							if (Bzip2Decoder.l(pattern, 365, 318) <= patternIndex + 2)
 							{
