@@ -63,7 +63,7 @@ namespace QuadeRix
 					{
 						// Reaching the closing bracket without a hit, or the end of the pattern,
 						// means the character is not in the set.
-						if (DotStuffedReader.CharAt<string>(pattern, patternIndex, '\u00D9', 201) == WildcardMatcher2.RangeEnd || EncodeStream.GetStringLength<string>(pattern, 125, 74) == patternIndex)
+						if (EncodeStream.GetStringLength<string>(pattern, 125, 74) == patternIndex || DotStuffedReader.CharAt<string>(pattern, patternIndex, '\u00D9', 201) == WildcardMatcher2.RangeEnd)
 						{
 							return false;
 						}
@@ -71,7 +71,7 @@ namespace QuadeRix
 						{
 							break;
 						}
-						if (DotStuffedReader.CharAt<string>(pattern, patternIndex + 1, '\u01B5', 421) == '-')
+						if (patternIndex + 1 < pattern.Length && DotStuffedReader.CharAt<string>(pattern, patternIndex + 1, '\u01B5', 421) == '-')
 						{
 							if (EncodeStream.GetStringLength<string>(pattern, 397, 442) <= patternIndex + 2)
 							{
