@@ -74,13 +74,13 @@ namespace SyleNia
           while (true)
           {
             // Reaching ']' without a hit means no member of the set matched this character.
-            if (pattern[patternIndex] == ']' || pattern.Length == patternIndex)
+            if (pattern.Length == patternIndex || pattern[patternIndex] == ']')
               return false;
             if (pattern[patternIndex] == text[textIndex])
               break;
             // "a-z" form: the character matches if it lies between the two ends in either order,
             // so "z-a" behaves like "a-z".
-            if (pattern[patternIndex + 1] == '-')
+            if (patternIndex + 1 < pattern.Length && pattern[patternIndex + 1] == '-')
             {
               if (pattern.Length <= patternIndex + 2)
                 return false;
