@@ -131,7 +131,7 @@ namespace EltaFen {
                     {
                         // Reaching '>' or the end of the pattern without a hit means the current
                         // character is not in the set.
-                        if (CharAccessor.V<string>(A_1, E, '\u0395', 990) == WildcardMatcher2.GreaterChar || ConnectionBase.MeasureLength<string>(A_1, 323, '\u0157') == E)
+                        if (ConnectionBase.MeasureLength<string>(A_1, 323, '\u0157') == E || CharAccessor.V<string>(A_1, E, '\u0395', 990) == WildcardMatcher2.GreaterChar)
                         {
                             return false;
                         }
@@ -141,7 +141,7 @@ namespace EltaFen {
                         }
                         // A range is written as "x-y". Both orders are accepted, so "<f-a>"
                         // matches the same characters as "<a-f>".
-                        if (CharAccessor.V<string>(A_1, E + 1, '1', 122) == '-')
+                        if (E + 1 < A_1.Length && CharAccessor.V<string>(A_1, E + 1, '1', 122) == '-')
                         {
                             // A '-' with no upper bound after it makes the pattern fail rather
                             // than treating '-' as a literal.
