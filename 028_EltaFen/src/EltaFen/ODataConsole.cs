@@ -236,7 +236,7 @@ namespace EltaFen {
             // 64-byte block, so a 10-byte key gets 54 trailing zero bytes.
             if (A_1.Length > BlockSize)
             {
-                return HashComputer.ComputeDigest<HashAlgorithm>(A_0, A_1, '\u01CC', 485);
+                A_1 = HashComputer.ComputeDigest<HashAlgorithm>(A_0, A_1, '\u01CC', 485);
             }
             byte[] array = new byte[BlockSize];
             ArrayCopier.w(A_1, 0, array, 0, A_1.Length);
