@@ -315,6 +315,7 @@ namespace QuadeRix {
       bool hasCredentials = EncodeStream.GetStringLength<string>(settings.Comment, 299, 284) != 0 && EncodeStream.GetStringLength<string>(settings.Name, 702, 649) != 0;
       if (!hasCredentials) {
         AuthHeader = "";
+        return;
       }
       // The header is built only while the status order is BasicAuthMode. The Basic value is built
       // from user name and password joined by ':'.
