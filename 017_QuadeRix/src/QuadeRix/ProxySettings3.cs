@@ -162,6 +162,7 @@ namespace QuadeRix
             if(EncodeStream.GetStringLength<string>(base.j, 591, 632) == 0 || EncodeStream.GetStringLength<string>(options.k, 217, 238) == 0)
             {
                 AuthHeader = "";             
+                return;
             }                    
             switch (jft)
             {
