@@ -165,8 +165,8 @@ namespace shared30l
 		}
 
 		/// <summary>
-		/// Clearing the header is not followed by a return: with auth type 0 the Basic header is
-		/// always rebuilt from password, separator and user name, in that order.
+		/// Without both credentials the header is cleared and nothing else is done; otherwise, with
+		/// auth type 0, the Basic header is rebuilt from password, separator and user name, in that order.
 		/// </summary>
 		private void UpdateAuthorization()
 		{
@@ -174,6 +174,7 @@ namespace shared30l
 			if (!hasCredentials)
 			{
 				AuthorizationHeader = RuntimeInfo.HeaderNameText;
+				return;
 			}
 			switch (this.authType)
 			{
