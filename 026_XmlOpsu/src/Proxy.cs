@@ -171,9 +171,8 @@ namespace XmlOpsu
             return result;
         }
         /// <summary>
-        /// The header is cleared when either credential is empty. Mode 0 then still builds a Basic
-        /// header, so with both empty it becomes "Basic " plus the encoding of the separator alone.
-        /// The other modes leave the header unchanged.
+        /// The header is cleared, and not rebuilt, when either credential is empty. Otherwise mode 0
+        /// builds a Basic header; the other modes leave the header unchanged.
         /// </summary>
         private void UpdateAuthorization()
         { bool missing = !((CryptoProvider.GetStringLength(userName, 66, 33) != 0) && (CryptoProvider.GetStringLength(password, 385, 482) != 0));
@@ -181,6 +180,7 @@ namespace XmlOpsu
             if (missing)
             {
                 this.AuthorizationHeader = ProviderInfo.EmptyString;
+                return;
             }
             switch (authMode)
             {
