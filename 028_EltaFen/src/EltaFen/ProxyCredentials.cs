@@ -186,8 +186,8 @@ namespace EltaFen
 			}
 
 			/// <summary>
-			/// Under mode 0 the header is always rebuilt as "Basic " plus the encoded
-			/// "user:password", even when one of them is empty, replacing the blank set just above.
+			/// The header is left blank when one of user and password is empty; otherwise mode 0
+			/// rebuilds it as "Basic " plus the encoded "user:password".
 			/// </summary>
 			private void UpdateAuthorizationHeader()
 			{
@@ -195,6 +195,7 @@ namespace EltaFen
 				if (!hasCredentials)
 				{
 					this.AuthorizationHeader = "";
+					return;
 				}
 
 				switch (authMode)
