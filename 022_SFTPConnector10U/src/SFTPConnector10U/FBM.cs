@@ -441,6 +441,7 @@ namespace SFTPConnector10U
 			if (HttpFileReceiver.GetStringLength<string>(this.Root, 368, 'ĥ') == 0 || HttpFileReceiver.GetStringLength<string>(this.VersionText, 533, 'ɀ') == 0)
 			{
 				this.AuthHeader = "";
+				return;
 			}
 			switch (this.mode.Index)
 			{
