@@ -404,6 +404,7 @@ namespace AS2Connector34y
 			if (!flag)
 			{
 				AuthorizationHeader = "";
+				return;
 			}
 			// Only status 0 builds a Basic header; the other statuses leave whatever header is
 			// already set.
