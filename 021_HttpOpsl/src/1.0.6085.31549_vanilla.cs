@@ -620,8 +620,8 @@ namespace HttpOpsl
 		}
 
 		/// <summary>
-		/// Header is cleared when user name or password is empty, but for scheme 0 it is then
-		/// rebuilt as "Basic " plus the encoded "user:password" regardless.
+		/// Header is cleared, and not rebuilt, when user name or password is empty; otherwise scheme
+		/// 0 rebuilds it as "Basic " plus the encoded "user:password".
 		/// </summary>
 		private void UpdateAuthHeader()
 		{
@@ -629,6 +629,7 @@ namespace HttpOpsl
 			if (!flag)
 			{
 				this.authHeader = "";
+				return;
 			}
 			int num = this.scheme;
 			if (num == 0)
