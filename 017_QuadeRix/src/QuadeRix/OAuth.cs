@@ -529,6 +529,7 @@ namespace QuadeRix
       // Any other byte raises error 222.
       if (codec.TryReadUnsignedByte() == 160) {
         CertificateField = new Certificate2();
+        CertificateField.Tag = 160;
         CertificateField.Read(codec);
       } else if (codec.TryReadUnsignedByte() == 48) {
         ExtendedCertificateField = new CertificateBody();
