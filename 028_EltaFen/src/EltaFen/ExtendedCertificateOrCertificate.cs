@@ -50,6 +50,7 @@ namespace EltaFen
             if (e)
             {
                 this.ExtendedCertificate = new ConnectionCodec();
+                this.ExtendedCertificate.tag = 160;
                 this.ExtendedCertificate.Decode(d);
             }
             else
