@@ -61,6 +61,7 @@ namespace QuadeRix
         if ((int) this.ReadByte(b, ofs) == 160)
         {
           this.ExtendedCertificate = new SignerInfoParser();
+          this.ExtendedCertificate.SetTag(160);
           this.IsDirty = true;
         }
         else if ((int) this.ReadByte(b, ofs) == 48)
