@@ -59,6 +59,7 @@ internal sealed class ExtendedCertificateChoice : TextSearchHelper {
         d = !(this.ReadByteAt(data, offset) == 160);
         if ( !d ) {
           ExtendedCertificate = new ExtendedCertificateData();
+          ExtendedCertificate.Tag = 160;
           this.choiceSelected.Value = true;
         } else {
           d = !(this.ReadByteAt(data, offset) == 48);
