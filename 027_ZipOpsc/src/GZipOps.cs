@@ -191,11 +191,11 @@ namespace ZipOpsc
 		{
 			try
 			{
-				// IOExceptions from the writer are swallowed here; the caller is not told of them.
 				this.Writer.EncryptAndWrite(data, count);
 			}
 			catch (IOException)
 			{
+				throw;
 			}
 		}
 
