@@ -440,7 +440,7 @@ namespace SyleNia
         }
 
         /// <summary>
-        /// Any exception from D is discarded, so a failed write leaves no trace.
+        /// Any exception from D is passed on as an IOException.
         /// </summary>
         public void WriteOrIgnore(byte[] buffer, int offset, int count)
         {
@@ -448,8 +448,9 @@ namespace SyleNia
             {
                 D(buffer, count);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new IOException(ex.Message);
             }
         }
 
