@@ -1968,7 +1968,7 @@ namespace QuadeRix
                     {
                         CompleteConnection();
                     }
-                    else if (proxyStatusLine[9] == 52)
+                    else
                     {
                         throw new ProtocolException(118, TransferPump.ReplaceText<string, string, string>("Firewall error. ", DataCodec.DecodeDefault(proxyStatusLine), ".", '˲', '˹'));
                     }
@@ -2125,6 +2125,7 @@ namespace QuadeRix
                         throw new ProtocolException(118, MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(parts, 377, 'ĺ'));
                     }
                     handleState.Input.Reset();
+                    base.uy = -1;
                     uD = 2;
                     return;
                 case 2:
@@ -2147,6 +2148,11 @@ namespace QuadeRix
                     if (lineComplete && data.Length == 0)
                     {
                         uD = 3;
+                        if (base.uy == 0)
+                        {
+                            handleState.Input.Reset();
+                            goto case 3;
+                        }
                     }
                     handleState.Input.Reset();
                     return;
