@@ -2507,13 +2507,13 @@ namespace QuadeRix
       {
         try
         {
-          // Byte 9 is the first status digit in "HTTP/1.x NNN". 50 is ASCII '2' (success) and 52
-          // is ASCII '4'. Any other first digit is silently ignored here.
+          // Byte 9 is the first status digit in "HTTP/1.x NNN". 50 is ASCII '2' (success); any
+          // other first digit is a firewall error.
           if (receiveBuffer[9] == 50)
           {
             CompleteProxyConnection();
           }
-          else if (receiveBuffer[9] == 52)
+          else
           {
             throw new ConnectionException(ErrFirewallRelay, TransferPump.ReplaceText<string, string, string>("Firewall error. ", EncodingHelper.DecodeWithCharset(receiveBuffer, state.Key), ".", 'S', 'X'));
           }
@@ -2729,6 +2729,12 @@ namespace QuadeRix
             // compared against Content-Length.
             socketWrapper.SetSecureFlag(false);
             socketWrapper.SetPendingData(SessionBase.emptyBytes);
+            // An empty body leaves nothing to wait for, so the authorized request goes now.
+            if (cN == 0)
+            {
+              readOffset2 = 4;
+              goto case 4;
+            }
           }
           
           string headerName = MessageParser2.ExtractName(line);
