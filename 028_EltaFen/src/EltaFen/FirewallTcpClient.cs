@@ -2111,14 +2111,14 @@ namespace EltaFen
                 try
                 {
                     // Offset 9 is the first digit of the status code. For example, "HTTP/1.0 200
-                    // Connection established" has '2' (50) there. '4' (52) is reported as an
-                    // error; other digits leave the tunnel pending. A status line shorter than 10
-                    // bytes throws inside the try and is reported as a firewall error.
+                    // Connection established" has '2' (50) there. Any other digit is reported as
+                    // an error. A status line shorter than 10 bytes throws inside the try and is
+                    // reported as a firewall error.
                     if (tunnelResponse[9] == 50)
                     {
                         OnConnectionComplete();
                     }
-                    else if (tunnelResponse[9] == 52)
+                    else
                     {
                         throw new ArchiveException(118, "Firewall error. " + CertificateCodec.DecodeDefaultText(tunnelResponse) + ".");
                     }
@@ -2303,6 +2303,7 @@ namespace EltaFen
                             throw new ArchiveException(118, "Firewall error: " + num3 + " " + reason);
                         }
                         state.LineBuffer.Reset();
+                        contentLength = -1;
                         firewallState = 2;
                         return;
                     }
@@ -2330,6 +2331,11 @@ namespace EltaFen
                         if (ab && y.Length == 0)
                         {
                             firewallState = 3;
+                            if (contentLength == 0)
+                            {
+                                state.LineBuffer.Reset();
+                                goto case 3;
+                            }
                         }
                         state.LineBuffer.Reset();
                         return;
