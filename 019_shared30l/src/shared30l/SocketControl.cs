@@ -1828,7 +1828,7 @@ namespace shared30l
 					{
 						CompleteConnection();
 					}
-					else if(proxyStatusLine[9] == 52)
+					else
 					{
 						throw new ServiceException(ErrorFirewall, "Firewall error. " + ArraySlicer.ry(proxyStatusLine) + ".");
 					}
@@ -1981,6 +1981,7 @@ namespace shared30l
 					throw new ServiceException(ErrorFirewall, message);
 				}
 				lineBuffer.Reset();
+				contentLength = -1;
 				firewallStep = 2;
 				break;
 			case 2:
@@ -2003,6 +2004,11 @@ namespace shared30l
 				if(lineComplete && data.Length == 0)
 				{
 					firewallStep = 3;
+					if(contentLength == 0)
+					{
+						lineBuffer.Reset();
+						goto case 3;
+					}
 				}
 				lineBuffer.Reset();
 				break;
