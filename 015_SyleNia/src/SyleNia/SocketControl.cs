@@ -1958,12 +1958,12 @@ namespace SyleNia
 				{
 					// proxyResponse holds the status line, for example "HTTP/1.0 200 Connection
 					// established". Index 9 is the first digit of the status code (after the 9
-					// characters "HTTP/1.0 "). Byte 50 is ASCII '2' and 52 is '4'.
+					// characters "HTTP/1.0 "). Byte 50 is ASCII '2'; any other digit is an error.
 					if (proxyResponse[9] == 50)
 					{
 						OnFirewallComplete();
 					}
-					else if (proxyResponse[9] == 52)
+					else
 					{
 						throw new SslChainException(ErrorFirewall,
 							"Firewall error. " + ByteArrayHelper.xc(proxyResponse) + ".");
@@ -2125,6 +2125,7 @@ namespace SyleNia
 						string.Concat(new object[] { "Firewall error: ", code, " ", reason }));
 				}
 				lineBuffer.Reset();
+				base.QueueCount = -1;
 				state.BufferSize = 2;
 				return;
 			case 2:
@@ -2150,6 +2151,11 @@ namespace SyleNia
 				if (data.Length == 0)
 				{
 					state.BufferSize = 3;
+					if (base.QueueCount == 0)
+					{
+						lineBuffer.Reset();
+						goto case 3;
+					}
 				}
 
 				lineBuffer.Reset();
@@ -2161,7 +2167,7 @@ namespace SyleNia
 				lineBuffer.Reset();
 				// Once the whole 407/401 body is consumed, the CONNECT is sent again carrying a
 				// token computed from the challenge stored in EventQueue. A Content-Length of 0
-				// matches on the first body line.
+				// matches at once, at the end of the headers.
 				if (contentBytesRead >= base.QueueCount)
 				{
 					string token = GetAuthToken(GetAuthScheme(), Firewall.GetRuntimeName(), Firewall.GetPassword(), GetRemoteHost(), EventQueue.GetText());
