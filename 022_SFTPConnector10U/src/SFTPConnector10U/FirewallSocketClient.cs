@@ -2231,14 +2231,14 @@ namespace SFTPConnector10U
 				try
 				{
 					// proxyReply holds the status line, e.g. "HTTP/1.0 200 Connection
-					// established". Index 9 is the first digit of the status code, and 50 is '2'
-					// and 52 is '4'.
+					// established". Index 9 is the first digit of the status code, and 50 is '2';
+					// any other digit is an error.
 					if (proxyReply[9] == 50)
 					{
 						OnRemoteConnected();
 						return;
 					}
-					if (proxyReply[9] == 52)
+					else
 					{
 						throw new SftpException2(118, "Firewall error. " + PemCodec.DecodeText(proxyReply, state.Identity) + ".");
 					}
