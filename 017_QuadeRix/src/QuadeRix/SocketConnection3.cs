@@ -1269,7 +1269,7 @@ internal class SocketConnection3 : CipherRunner, IBufferStream {
         if (readLimit > 0)
             maxBytes = Math.Min(readLimit, maxBytes);
 
-        if (WrapIndex(writePosition, -readPosition) >= maxBytes) {
+        if (maxBytes > 0 && WrapIndex(writePosition, -readPosition) >= maxBytes) {
 
             result = new byte[maxBytes];
 
@@ -1711,7 +1711,7 @@ internal class SocketConnection3 : CipherRunner, IBufferStream {
 
                     if (usingReadBuffer) {
 
-                        streamHandler.WriteData(inputBuffer, readPosition, count);
+                        streamHandler.WriteData(inputBuffer, writePosition, count);
                         usingReadBuffer = false;
 
                     }// End of if
