@@ -1475,7 +1475,7 @@ namespace shared30l
 			int nReadLen = this.readChunkSize;
 			if(this.frameLength > 0) 
 				nReadLen = Math.Min(this.frameLength, nReadLen);
-			if(this.WrapIndex(writeIndex, -readIndex) >= nReadLen)
+			if(nReadLen > 0 && this.WrapIndex(writeIndex, -readIndex) >= nReadLen)
 			{
 				returnBuf	= new byte[nReadLen];
 
@@ -1911,7 +1911,7 @@ namespace shared30l
 							// The first receive after AttachHandler can land in the ring buffer,
 							// because the receive was posted before the handler existed; this
 							// branch forwards those bytes from the ring instead of tempBuffer.
-							streamHandler.WriteBytes(ringBuffer, this.readIndex, count);
+							streamHandler.WriteBytes(ringBuffer, this.writeIndex, count);
 							this.useTempBuffer = false;
 						}
 						else
