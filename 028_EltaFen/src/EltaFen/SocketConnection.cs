@@ -1149,7 +1149,7 @@ namespace EltaFen
 
       // Fixed-size chunks are cut once enough bytes are buffered. A partial chunk goes out only
       // when no delimiter is set; with a delimiter the bytes wait.
-      if (WrapIndex(m_rx_end, -ErrorCode) >= top)
+      if (top > 0 && WrapIndex(m_rx_end, -ErrorCode) >= top)
       {
         buf = new byte[top];
         CopyFromBuffer(buf, top);
@@ -1514,10 +1514,10 @@ namespace EltaFen
           if (SocketHandle != null)
           {
             // The first receive after a handler is attached went straight into ReceiveBuffer at
-            // ErrorCode. Later ones use m_handler_buffer.
+            // m_rx_end. Later ones use m_handler_buffer.
             if (ReadToCallerBuffer)
             {
-              SocketHandle.M(ReceiveBuffer, ErrorCode, count);
+              SocketHandle.M(ReceiveBuffer, m_rx_end, count);
               ReadToCallerBuffer = false;
             }
             else
