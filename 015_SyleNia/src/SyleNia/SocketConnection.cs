@@ -1365,7 +1365,7 @@ namespace SyleNia
             }
             // Example: with a cap of 2048 and 3000 bytes buffered, the first 2048 go out now and
             // the rest on the next loop pass.
-            if (WrapIndex(SendOffset, -ReceiveLength) >= size)
+            if (size > 0 && WrapIndex(SendOffset, -ReceiveLength) >= size)
             {
                 data = new byte[size];
                 CopyFromBuffer(data, size);
@@ -1764,7 +1764,7 @@ namespace SyleNia
                         // ring.
                         if (usingTempBuffer)
                         {
-                            ReadCallbackState.EnqueueReceived(ReceiveBuffer, ReceiveLength, received);
+                            ReadCallbackState.EnqueueReceived(ReceiveBuffer, SendOffset, received);
                             usingTempBuffer = false;
                         }
                         else
