@@ -392,7 +392,7 @@ namespace EltaFen
 		{
 			// An exact multiple still goes up by a full step, e.g. 16 with multiple 8 gives 24;
 			// multiple 0 throws DivideByZeroException.
-			return value + (multiple - value % multiple);
+			return value + (multiple - value % multiple) % multiple;
 		}
 
 		public static string JoinStrings(string separator, string[] values)
