@@ -740,7 +740,7 @@ namespace EltaFen
         /// </summary>
         public static int RoundUpToMultiple(int t, int z)
         {
-            int activeValue = t + (z - t % z);
+            int activeValue = t + (z - t % z) % z;
             return activeValue;
         }
 
