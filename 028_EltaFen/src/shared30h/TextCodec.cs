@@ -396,7 +396,7 @@ namespace shared30h
         {
             // Always adds at least one step, so an exact multiple moves to the next one, e.g.
             // (8,4) gives 12 and (9,4) gives 12. Zero multiple throws a division error.
-            int result = value + (multiple - value % multiple);
+            int result = value + (multiple - value % multiple) % multiple;
             return result;
         }
         public static string JoinStrings(string separator, string[] parts)
