@@ -489,7 +489,7 @@ namespace QuadeRix
         {
             // Always adds at least one step: 16 in units of 8 gives 24, not 16. A unit of zero
             // throws.
-            return value + (unit - value % unit);
+            return value + (unit - value % unit) % unit;
         }
 
         public static string JoinWith(string separator, string[] values)
