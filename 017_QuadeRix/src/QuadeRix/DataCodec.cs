@@ -691,7 +691,7 @@ namespace QuadeRix
 		public static int RoundUpToMultiple(int value, int mul)
 		{
 			// Example: 10 and 4 give 12. A mul of 0 throws DivideByZeroException.
-			return value + (mul - value % mul);
+			return value + (mul - value % mul) % mul;
 		}
 
 		public static string JoinStrings(string s, string[] names)
