@@ -285,11 +285,11 @@ internal sealed class TTs : TTB {
     return result.ToString();
   }
   /// <summary>
-  /// Rounds value up to the next multiple. A value already on a multiple still moves up a whole
-  /// step: X(8, 4) is 12 and X(5, 4) is 8. A multiple of zero throws from the modulo.
+  /// Rounds value up to the next multiple. A value already on a multiple stays where it is:
+  /// X(8, 4) is 8 and X(5, 4) is 8. A multiple of zero throws from the modulo.
   /// </summary>
   public static int X (int value, int multiple) {
-    return value + (multiple - value % multiple);
+    return value + (multiple - value % multiple) % multiple;
   }
   public static string L (string separator, string[] values) {
     return I(separator, values, 0, values != null ? values.Length : 0);
