@@ -164,7 +164,7 @@ namespace SyleNia
 		/// gives 12. A multiple of 0 throws.
 		/// </summary>
 		public static int RoundUpToMultiple(int value, int multiple)
-		{ int result = value + (multiple - value % multiple);return result; }
+		{ int result = value + (multiple - value % multiple) % multiple;return result; }
 		public static string JoinStrings(string separator, string[] items)
 		{ object result = JoinRange(separator, items, 0, null != items ? items.Length : 0);return (string)result; }
 		/// <summary>
