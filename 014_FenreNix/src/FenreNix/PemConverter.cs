@@ -634,7 +634,7 @@ namespace FenreNix
         }
         public static int RoundUpToMultiple(int value, int multiple)
         {
-            return value + (multiple - (value % multiple));
+            return value + (multiple - (value % multiple)) % multiple;
         }
         /// <summary>
         /// A null array is passed on with a count of 0.
