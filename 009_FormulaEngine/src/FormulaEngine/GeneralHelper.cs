@@ -659,11 +659,12 @@ namespace FormulaEngine
 		public static string JoinRange(string delimiter,string[] values,int start,int count) 
 		{ 		
 			if (values == null) return EmptyString;
-			count = Math.Min(count,values.Length - start);
+			count = start + Math.Min(count,values.Length - start);
+			int first = start;
 			TextBuilder builder = new TextBuilder();
 			for(;start < count;)
 			{
-				if (start != 0) builder.Append(delimiter);
+				if (start != first) builder.Append(delimiter);
 				builder.Append(values[start++]);
 			}
 			return builder.Text(); 
