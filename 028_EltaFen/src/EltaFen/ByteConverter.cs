@@ -405,15 +405,14 @@ namespace EltaFen
 			if (values == null)
 				return EmptyString;
 
-			// The loop runs while start < count, so count acts as an end index counted from zero,
-			// not as a number of items after start.
-			count = Math.Min(count, values.Length - start);
+			// count is the number of items after start; it becomes the end index of the loop.
+			count = start + Math.Min(count, values.Length - start);
+			int first = start;
 			TextBuffer result = new TextBuffer();
 			for (; start < count; start++)
 			{
-				// No separator is added before index 0, so a range starting at 0 has no leading
-				// separator.
-				if (start != 0)
+				// No separator is added before the first item of the range.
+				if (start != first)
 					result.Append(separator);
 				result.Append(values[start]);
 			}
