@@ -759,11 +759,12 @@ namespace EltaFen
             {
                 return "";
             }
-            ad = Math.Min(ad, z.Length - ab);
+            ad = ab + Math.Min(ad, z.Length - ab);
+            int first = ab;
             TextBuffer localObject1 = new TextBuffer();
             while (ab < ad)
             {
-                if (ab != 0)
+                if (ab != first)
                 {
                     localObject1.Append(t);
                 }
