@@ -811,12 +811,13 @@ namespace MelmeTro.core {
 			if (values == null) {
 				return emptyString;
 			}
-			// length acts as an end index, capped by the array size. The loop runs from offset up
-			// to length and puts separators before every item except index 0.
-			length = Math.Min(length, values.Length - offset);
+			// length is the number of items after offset, capped by the array size. The loop runs
+			// to offset + length and puts separators before every item except the first.
+			length = offset + Math.Min(length, values.Length - offset);
+			int first = offset;
 			ByteBuffer out1 = new ByteBuffer();
 			while (offset < length) {
-				if (offset != 0) {
+				if (offset != first) {
 					out1.Append(separator);
 				}
 				out1.Append(values[offset]);
