@@ -894,11 +894,12 @@ internal class EncodingHelper : EdiConstants2
 			return "";
 		}
 
-		count = Math.Min(count, items.Length - start);
+		count = start + Math.Min(count, items.Length - start);
+		int first = start;
 		TextBuffer3 result = new TextBuffer3();
 		for (; start < count; ++start)
 		{
-			if (start != 0)
+			if (start != first)
 			{
 				result.AppendString(separator);
 			}
