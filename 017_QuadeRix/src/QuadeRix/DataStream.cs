@@ -119,8 +119,10 @@ namespace QuadeRix
 			}
 			else if (inputStream != null)
 			{
-				this.streamPosition++;
-				return inputStream.aQ();
+				int value = inputStream.aQ();
+				if (value >= 0)
+					this.streamPosition++;
+				return value;
 			}
 			else
 			{
@@ -141,10 +143,11 @@ namespace QuadeRix
 			}
 			else if (inputStream != null)
 			{
-				// The position grows by the requested length even if fewer bytes, or -1, come
-				// back.
-				this.streamPosition += len;
-				return inputStream.Mf(a, off, len);
+				// The position grows by the bytes that came back.
+				int count = inputStream.Mf(a, off, len);
+				if (count > 0)
+					this.streamPosition += count;
+				return count;
 			}
 			else
 			{
@@ -331,8 +334,11 @@ namespace QuadeRix
 			}
 			else if (inputStream != null)
 			{
+				int value = inputStream.aQ();
+				if (value < 0)
+					throw new System.IO.IOException("End of input reached.");
 				this.streamPosition++;
-				return (byte)inputStream.aQ();
+				return (byte)value;
 			}
 			else
 			{
