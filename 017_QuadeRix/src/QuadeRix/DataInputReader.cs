@@ -342,9 +342,11 @@ namespace QuadeRix
 				{
 					longStreamPosition++;
 				}
+				else
+				{
+					throw new System.IO.IOException("End of input reached.");
+				}
 
-				// End of a stream gives -1, which the byte cast turns into 255 instead of an
-				// error.
 				return (byte)next_byte;
 			}
 
