@@ -264,10 +264,11 @@ namespace EltaFen {
             }
             else {
                 if (frame.Target != null) {
-                    StreamAdapter adapter = this;
-                    long next = adapter.frame.Offset + 1L;
-                    adapter.frame.Offset = next;
-                    return frame.Target.ReadByte();
+                    int value = frame.Target.ReadByte();
+                    if (value >= 0) {
+                        frame.Offset = frame.Offset + 1L;
+                    }
+                    return value;
                 }
                 else {
                     // Array mode throws at the end, unlike Read and Skip, which return -1.
@@ -293,10 +294,11 @@ namespace EltaFen {
             }
             else {
                 if (frame.Target != null) {
-                    StreamAdapter adapter = this;
-                    long next = adapter.frame.Offset + count;
-                    adapter.frame.Offset = next;
-                    return frame.Target.Read(buffer, offset, count);
+                    int read = frame.Target.Read(buffer, offset, count);
+                    if (read > 0) {
+                        frame.Offset = frame.Offset + read;
+                    }
+                    return read;
                 }
                 else {
                     if (this.position >= bytes.Length) {
@@ -461,10 +463,12 @@ namespace EltaFen {
             }
             else {
                 if (frame.Target != null) {
-                    StreamAdapter adapter = this;
-                    long next = adapter.frame.Offset + 1L;
-                    adapter.frame.Offset = next;
-                    return (byte)frame.Target.ReadByte();
+                    int value = frame.Target.ReadByte();
+                    if (value < 0) {
+                        throw new IOException("End of input reached.");
+                    }
+                    frame.Offset = frame.Offset + 1L;
+                    return (byte)value;
                 }
                 else {
                     // Unlike ReadByte, this returns the signed-free raw byte and throws only when
