@@ -861,8 +861,10 @@ namespace SyleNia {
                 b = file.I();
             } else {
                 if (stream != null) {
-                    streamPosition++;
                     b = stream.J();
+                    if (b >= 0) {
+                        streamPosition++;
+                    }
                 } else {
                     // The array source throws at its end here, while ReadInto and SkipBytes return
                     // -1.
@@ -882,8 +884,10 @@ namespace SyleNia {
                 f = file.t(b, c, d);
             } else {
                 if (stream != null) {
-                    streamPosition += d;
                     f = stream.K(b, c, d);
+                    if (f > 0) {
+                        streamPosition += f;
+                    }
                 } else {
                     if (position >= buffer.Length) {
                         f = -1;
@@ -1038,8 +1042,12 @@ namespace SyleNia {
                 b = file.Co();
             } else {
                 if (stream != null) {
+                    int value = stream.J();
+                    if (value < 0) {
+                        throw new System.IO.IOException("End of input reached.");
+                    }
                     streamPosition++;
-                    b = (byte) stream.J();
+                    b = (byte) value;
                 } else {
                     if (position == buffer.Length) {
                         throw new System.IO.IOException("End of input reached.");
