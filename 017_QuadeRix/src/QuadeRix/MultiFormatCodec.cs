@@ -1991,7 +1991,8 @@ namespace QuadeRix {
                         string entStr = entity.ToText();
 
                         if (TextHelper2.Matches<string, string>(entStr, "#", 425, 401)) {
-                            int chrCode = NumberParser.ParseIntValue<string>(EncodingHelper.SubstringFrom(entStr, 1), 306, 355);
+                            string number = EncodingHelper.SubstringFrom(entStr, 1);
+                            int chrCode = (number.StartsWith("x", System.StringComparison.OrdinalIgnoreCase) ? int.Parse(number.Substring(1), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture) : NumberParser.ParseIntValue<string>(number, 306, 355));
                             result2.AppendString(CodePointToString(chrCode));
                         } else if (EncodingHelper.EqualsIgnoreCaseText(entStr, "lt")) {
                             result2.AppendChar('<');
