@@ -1718,7 +1718,8 @@ namespace SmtpOpsu
 
 						if (name.StartsWith("#", StringComparison.Ordinal))
 						{
-							int codePoint = ParameterSequence.ParseInt(CertificateCodec.SubstringFrom(name, 1), 274, 282);
+							string number = CertificateCodec.SubstringFrom(name, 1);
+							int codePoint = (number.StartsWith("x", System.StringComparison.OrdinalIgnoreCase) ? int.Parse(number.Substring(1), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture) : ParameterSequence.ParseInt(number, 274, 282));
 							result.Append(FromCodePoint(codePoint));
 						}
 						else if (CertificateCodec.EqualsIgnoreCase(name, "lt"))
