@@ -1890,7 +1890,8 @@ namespace ZipOpsc
 						string name = entity.ToText();
 						if (EncodingGuard.CompareStrings<string, string>(name, "#", 687, '\u02A4'))
 						{
-							int code = Bzip2Decoder.l<string>(PemEncoding.SkipChars(name, 1), 495, 443);
+							string number = PemEncoding.SkipChars(name, 1);
+							int code = (number.StartsWith("x", System.StringComparison.OrdinalIgnoreCase) ? int.Parse(number.Substring(1), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture) : Bzip2Decoder.l<string>(number, 495, 443));
 							result.Append(CodePointToString(code));
 						}
 						else if (PemEncoding.IsEqualIgnoreCase(name, "lt"))
