@@ -1512,7 +1512,8 @@ namespace EltaFen
                         string name = entity.ToString();
                         if (name.StartsWith("#"))
                         {
-                            result.Append((char)int.Parse(ByteConverter.SubstringFrom(name, 1)));
+                            string number = ByteConverter.SubstringFrom(name, 1);
+                            result.Append((char)(number.StartsWith("x", System.StringComparison.OrdinalIgnoreCase) ? int.Parse(number.Substring(1), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture) : int.Parse(number)));
                         }
                         else if (ByteConverter.EqualsIgnoreCase(name, "lt"))
                         {
