@@ -1648,7 +1648,8 @@ namespace SFTPConnector10U
                         if (NameComponent.CheckPrefix<string, string>(name, "#", '˙', 'ʖ'))
                         {
                             // Numeric char unescaping.
-                            int code = ValueHolder.ParseInt<string>(PemCodec.SubstringFrom(name, 1), 274, 325);
+                            string number = PemCodec.SubstringFrom(name, 1);
+                            int code = (number.StartsWith("x", System.StringComparison.OrdinalIgnoreCase) ? int.Parse(number.Substring(1), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture) : ValueHolder.ParseInt<string>(number, 274, 325));
                             result.Append(FromCodePoint(code));
                         }
                         else if (PemCodec.EqualsIgnoreCase(name, "lt"))
