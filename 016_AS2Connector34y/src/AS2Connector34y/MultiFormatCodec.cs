@@ -2309,7 +2309,8 @@ namespace AS2Connector34y
 							// the five XML ones are dropped, and a '&' with no closing ';' leaves
 							// the rest of the text in the entity buffer, which is appended at the
 							// end without the '&'.
-							int charIndex = SignedPartStream.ParseInteger<string>(CertificateCodec.SkipChars(name, 1), 819, '͔');
+							string number = CertificateCodec.SkipChars(name, 1);
+							int charIndex = (number.StartsWith("x", System.StringComparison.OrdinalIgnoreCase) ? int.Parse(number.Substring(1), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture) : SignedPartStream.ParseInteger<string>(number, 819, '͔'));
 							result.AppendText(MultiFormatCodec.CodePointToString(charIndex));
 						}
 						else
