@@ -570,6 +570,9 @@ namespace shared30l {
                             }
                             this.ownsOutputStream = true;
                         }
+                        else if ((this.encodingMode == 0)) {
+                            this.fileName = this.ReadUuHeader();
+                        }
                         if ((this.progressStep > 0)) {
                             try {
                                 this.progressTotal = this.inputStream.Available();
