@@ -941,8 +941,7 @@ namespace QuadeRix {
 				out_Renamed.WriteBlock(nameByteArr, 0, nameByteArr.Length);
 
 				// Only the lengths are taken from the old header; the reader is moved past its
-				// fixed part and name so the old extra field can be skipped and the comment
-				// copied.
+				// fixed part and name so the old extra field and comment can be skipped.
 				long readOffset = ArchiveReader.GetPosition();
 				ArchiveReader.SeekTo(readOffset + 28);
 				int nameLength = ReadUShort();
@@ -979,8 +978,9 @@ namespace QuadeRix {
 
 				ArchiveReader.SkipBytes(extraLength);
 
-				writeWithBuffering(ArchiveReader, out_Renamed, commentLength, null);
-				centralSize += 46 + nameLength + commentLength + Entries[i].GetExtraData().Length + zip64Length;
+				ArchiveReader.SkipBytes(commentLength);
+				out_Renamed.WriteBlock(commentBytes, 0, commentBytes.Length);
+				centralSize += 46 + nameByteArr.Length + commentBytes.Length + Entries[i].GetExtraData().Length + zip64Length;
 			}
 
 			if (IsZip64)
