@@ -1057,8 +1057,9 @@ namespace QuadeRix
 				}
 				writer.uOW(Entries[index].GetExtraData());
 				Reader.Skip(extraLength);
-				CopyBytes(Reader, writer, commentLength, null);
-				directoryLength += 46 + nameLength + commentLength + Entries[index].GetExtraData().Length + zip64Length;
+				Reader.Skip(commentLength);
+				writer.MV(array, 0, array.Length);
+				directoryLength += 46 + bytes.Length + array.Length + Entries[index].GetExtraData().Length + zip64Length;
 				index++;
 			}
 			readLength = UseZip64;
