@@ -1070,8 +1070,9 @@ internal class ZipArchive2
 
 			writer.Write(this.Entries[i].Ex());
 			this.ArchiveStream.Skip(extraLength);
-			this.CopyBytes(this.ArchiveStream, writer, (long)commentLength, null);
-			centralSize += 46 + nameLength + commentLength + this.Entries[i].Ex().Length + zip64Length;
+			this.ArchiveStream.Skip(commentLength);
+			writer.WriteBytes(comment, 0, comment.Length);
+			centralSize += 46 + name.Length + comment.Length + this.Entries[i].Ex().Length + zip64Length;
 		}
 
 		if (this.Zip64Required)
