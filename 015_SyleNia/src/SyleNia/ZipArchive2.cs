@@ -762,7 +762,7 @@ namespace SyleNia{
               this.WriteInt((int) numArray[index], output);
             output.e(a4, 0, a4.Length);
             // The original header is still read and skipped to keep the reader aligned on the old
-            // central directory. Only its comment is copied from the old bytes.
+            // central directory.
             long num6 = this.Reader.Q();
             this.Reader.A(num6 + 28L);
             int count1 = this.ReadUInt16();
@@ -786,8 +786,9 @@ namespace SyleNia{
             }
             output.eC(this.Entries[index].HG());
             this.Reader.I(count3);
-            this.CopyBytes(this.Reader, output, count2, (ZipArchive) null);
-            num5 += 46 + count1 + count2 + this.Entries[index].HG().Length + num3;
+            this.Reader.I(count2);
+            output.e(a6, 0, a6.Length);
+            num5 += 46 + a4.Length + a6.Length + this.Entries[index].HG().Length + num3;
           }
           if (this.IsZip64)
           {
