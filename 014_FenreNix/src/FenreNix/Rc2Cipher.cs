@@ -65,7 +65,7 @@ internal sealed class Rc2Cipher
 		}
 		// A short read ends the loop with the partial buffer still held, so the final call pads
 		// exactly the leftover bytes.
-		while ((num2 = num2 + input.k(array2, num2, array2.Length - num2)) > 0) {
+		while ((num2 = num2 + Math.Max(input.k(array2, num2, array2.Length - num2), 0)) > 0) {
 			if (num2 != array2.Length) {
 				break;
 			}
