@@ -105,7 +105,7 @@ namespace QuadeRix {
 
 			// count starts at the prefix length, so the first read only fills the rest of the
 			// buffer. The prefix is encrypted and hashed together with the stream data.
-			while ((count = count + input.ReadBlock(inputBytes, count, inputBytes.Length - count)) > 0)
+			while ((count = count + Math.Max(input.ReadBlock(inputBytes, count, inputBytes.Length - count), 0)) > 0)
 			{	
 				// Only a completely full buffer goes through TransformBlock. A short read ends the
 				// loop and leaves its bytes for TransformFinalBlock, which adds the padding.
