@@ -78,7 +78,7 @@ namespace QuadeRix {
             // Reads append after whatever is already in the buffer, so the prefix and stream data
             // fill the first chunk together. The loop also ends when a read adds nothing and the
             // buffer is empty.
-            while ((count = count + input.Read(inBuffer as byte[], count, (inBuffer as byte[]).Length - count)) > 0) {
+            while ((count = count + Math.Max(input.Read(inBuffer as byte[], count, (inBuffer as byte[]).Length - count), 0)) > 0) {
                 // Only a completely full buffer goes through TransformBlock. A partial fill means
                 // the stream is exhausted, and those bytes are left for TransformFinalBlock.
                 if (count == (inBuffer as byte[]).Length) {
