@@ -91,7 +91,7 @@ namespace QuadeRix {
 
 			// The loop only keeps reading while each read completely fills the buffer. The first
 			// partial buffer, possibly empty, is encrypted by TransformFinalBlock after the loop.
-			while ((count = count + input.ReadBlock(inputBytes, count, inputBytes.Length - count)) > 0)
+			while ((count = count + Math.Max(input.ReadBlock(inputBytes, count, inputBytes.Length - count), 0)) > 0)
 			{	
 				if (count == inputBytes.Length)	// block multiple; use TransformBlock
 				{
