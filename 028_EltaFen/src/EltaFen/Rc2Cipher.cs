@@ -86,7 +86,7 @@ namespace EltaFen
             }
             // Reads accumulate after the prefix until the buffer is full; only full buffers go
             // through TransformBlock so the remainder is kept for the final padded block.
-            while ((numRead = numRead + source.Read(input, numRead, input.Length - numRead)) > 0)
+            while ((numRead = numRead + Math.Max(source.Read(input, numRead, input.Length - numRead), 0)) > 0)
             {
                 if (numRead == input.Length)
                 {
