@@ -831,7 +831,7 @@ namespace shared30l
             }
             // Only a completely full buffer is transformed in the loop. A short read breaks out,
             // and the remainder goes through TransformFinalBlock, which adds the padding.
-            while ((filled = filled + input.ReadRange(buffer, filled, buffer.Length - filled)) > 0)
+            while ((filled = filled + Math.Max(input.ReadRange(buffer, filled, buffer.Length - filled), 0)) > 0)
             {
                 if (filled != buffer.Length)
                 {
