@@ -224,7 +224,11 @@ internal sealed class CertificateStore4 : KeyStore
             }
         }
 
-        // If nothing matched, ad stays null and this line throws.
+        // If nothing matched, there is no key to give.
+        if (ad == null)
+        {
+            return "";
+        }
         string ag = KeyStore.GetPublicKeyPem(ad.Certificate);
         return ag;
     }
