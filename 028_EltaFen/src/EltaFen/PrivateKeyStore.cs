@@ -181,6 +181,10 @@ namespace EltaFen
                 }
             }
 
+            if (selected == null)
+            {
+                return "";
+            }
             return CertificateStore.GetPublicKeyPem(selected.Certificate);
         }
 
