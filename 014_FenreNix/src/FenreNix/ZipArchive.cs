@@ -735,6 +735,7 @@ namespace FenreNix
 			}
 			catch (System.IO.IOException ex)
 			{
+				State = 0;
 				RethrowError(ex);
 			}
 			finally
@@ -802,6 +803,7 @@ namespace FenreNix
 			}
 			catch (System.IO.IOException ex)
 			{
+				State = 0;
 				RethrowError(ex);
 			}
 			finally
