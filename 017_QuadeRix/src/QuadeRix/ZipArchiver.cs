@@ -796,6 +796,7 @@ namespace QuadeRix
             }
             catch (System.IO.IOException ex)
             {
+                this.OperationState = 0;
                 ThrowWrappedError(ex);
             }
             finally
@@ -848,6 +849,7 @@ namespace QuadeRix
             }
             catch (System.IO.IOException ex)
             {
+                this.OperationState = 0;
                 ThrowWrappedError(ex);
             }
             finally
