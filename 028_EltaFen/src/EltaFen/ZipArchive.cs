@@ -394,6 +394,7 @@ namespace EltaFen
       }
       catch (IOException exception)
       {
+        this.State = 0;
         this.ThrowWrapped(exception);
       }
     }
@@ -442,6 +443,7 @@ namespace EltaFen
       }
       catch (IOException exception)
       {
+        this.State = 0;
         this.ThrowWrapped(exception);
       }
     }
