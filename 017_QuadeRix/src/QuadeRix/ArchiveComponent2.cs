@@ -823,6 +823,7 @@ namespace QuadeRix
             }
             catch (IOException e)
             {
+                Phase = 0;
                 HandleException(e);
             }
             finally
@@ -879,6 +880,7 @@ namespace QuadeRix
             }
             catch (IOException e)
             {
+                Phase = 0;
                 HandleException(e);
             }
             finally
