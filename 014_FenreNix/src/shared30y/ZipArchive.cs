@@ -820,6 +820,7 @@ namespace shared30y
 			}
 			catch (IOException ex)
 			{
+				state = 0;
 				HandleError(ex);
 			}
 			finally
@@ -876,6 +877,7 @@ namespace shared30y
 			}
 			catch (IOException ex)
 			{
+				state = 0;
 				HandleError(ex);
 			}
 			finally
