@@ -828,6 +828,7 @@ namespace SyleNia
 			}
 			catch (IOException ex)
 			{
+				State = 0;
 				HandleException(ex);
 			}
 			finally
@@ -892,6 +893,7 @@ namespace SyleNia
 			}
 			catch (IOException ex)
 			{
+				State = 0;
 				HandleException(ex);
 			}
 			finally
