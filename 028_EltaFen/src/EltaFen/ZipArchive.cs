@@ -597,7 +597,8 @@ namespace EltaFen
       {
         try
         {
-          new EntryInfo(this.ArchivePath).Delete();
+          if (this.Output == null)
+            new EntryInfo(this.ArchivePath).Delete();
         }
         catch (Exception)
         {
