@@ -1037,7 +1037,8 @@ namespace QuadeRix
             {
                 try
                 {
-                    new FileInfoWrapper(ArchiveFile).Delete();
+                    if (ArchiveOutput == null)
+                        new FileInfoWrapper(ArchiveFile).Delete();
                 }
                 catch (Exception)
                 {
