@@ -1037,7 +1037,8 @@ namespace shared30y
 			{
 				try
 				{
-					new FilePath(archiveFileName).Delete();
+					if (outputStream == null)
+						new FilePath(archiveFileName).Delete();
 				}
 				catch (Exception)
 				{
