@@ -699,7 +699,7 @@ namespace QuadeRix
                         {
                             ((ArchiveFileWriter)this.Reader).SetZip64(true);
                         }
-                        if (this.Reader.EntryCount + count > 65534)
+                        if (existing.items.GetCount() + count > 65534)
                         {
                             ((ArchiveFileWriter)this.Reader).SetZip64(true);
                         }
