@@ -444,12 +444,13 @@ namespace EltaFen
 		}
 
 		/// <summary>
-		/// Inserts after the node at the index, so index 0 places the child second; an index past
-		/// the end places it first.
+		/// Inserts the child at the index, so index 0 places it first; an index past the end
+		/// places it last.
 		/// </summary>
 		public void InsertAt(ResourceNode child, int index)
 		{
-			ResourceNode after = GetAt(index);
+			child.Headers = this;
+			ResourceNode after = index <= 0 ? null : (index >= ContentLength ? (ResourceNode)link.Target : GetAt(index - 1));
 			InsertAfter(after, child);
 		}
 
@@ -471,7 +472,10 @@ namespace EltaFen
 
 		public override object Clone()
 		{
-			return MemberwiseClone();
+			ResourceNode copy = (ResourceNode)MemberwiseClone();
+			copy.Text = new TextBuffer();
+			copy.SetText(ReadText());
+			return copy;
 		}
 
 		internal sealed class Snapshot
