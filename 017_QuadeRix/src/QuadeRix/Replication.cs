@@ -254,14 +254,15 @@ namespace QuadeRix {
             callbacks.Writer = a as IByteWriter;
         }
         /// <summary>
-        /// Failures from the attached writer are swallowed. totalBytesRead grows by length even
-        /// when there is no writer or the write fails.
+        /// Failures from the attached writer are passed on. totalBytesRead grows by length even
+        /// when there is no writer.
         /// </summary>
         public void WriteQuietly(byte[] data, int offset, int length) {
             if (callbacks.Writer != null) {
                 try {
                     callbacks.Writer.WriteQuietly(data, offset, length);
                 } catch(Exception m) {
+                    throw;
                 }
             }
 
