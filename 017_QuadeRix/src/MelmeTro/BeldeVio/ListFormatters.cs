@@ -107,6 +107,7 @@ namespace MelmeTro.BeldeVio
             def.Name = RsbUtilities.ResolveFormatterKey(entry.Name, entry.ShortNameLength);
             def.Label = usage;
             def.Key = library;
+            def.Path = entry.ShortNameLength == 2 ? "Attribute" : entry.ShortNameLength == 3 ? "Item" : "Feed";
             
 			Discover(ctx, def);
 			
