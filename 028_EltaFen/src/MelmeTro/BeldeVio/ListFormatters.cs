@@ -16,6 +16,7 @@ namespace MelmeTro.BeldeVio
 	public class ListFormatters : RSBOperation
 	{
 		public string fType;
+		private string fKind;
 
 		public string Info()
 		{
@@ -105,6 +106,7 @@ namespace MelmeTro.BeldeVio
             odet.Issuer = ValueConverter.MakeShortPath(tinfo.Identifier, tinfo.ShortNameLength);
             odet.Title = t_name;
             odet.Subject = amodule;
+            odet.StoreName = fKind;
 
             PushFormatterInfo(ctx, odet);
         }
@@ -152,6 +154,7 @@ namespace MelmeTro.BeldeVio
             bool doformat = fType.Equals("all") || fType.Equals("attribute", StringComparison.CurrentCultureIgnoreCase);
             if(doformat)
             {
+                fKind = "Attribute";
                 IEnumerable<FormatterTypeInfo> finfo = pinfo.FetchRSBFormatters(2);
                 foreach(FormatterTypeInfo fi in finfo)
                 {
@@ -162,6 +165,7 @@ namespace MelmeTro.BeldeVio
             doformat = fType.Equals("all") || fType.Equals("item", StringComparison.CurrentCultureIgnoreCase);
             if(doformat)
             {
+                fKind = "Item";
                 IEnumerable<FormatterTypeInfo> finfo = pinfo.FetchRSBFormatters(3);
                 foreach(FormatterTypeInfo fi in finfo)
                 {
@@ -172,6 +176,7 @@ namespace MelmeTro.BeldeVio
             doformat = fType.Equals("all") || fType.Equals("feed", StringComparison.CurrentCultureIgnoreCase);
             if(doformat)
             {
+                fKind = "Feed";
                 IEnumerable<FormatterTypeInfo> finfo = pinfo.FetchRSBFormatters(4);
                 foreach(FormatterTypeInfo fi in finfo)
                 {
