@@ -72,6 +72,18 @@ namespace MelmeTro.Server.Tests
             Assert.Contains("\"feed:count\":\"1\",\"feed:description\":\"\",\"feed:link\":\"\"", union);
         }
 
+        [Fact]
+        public void FeedDiffKeepsTheItemsThatLackTheFilterAttribute()
+        {
+            string byId = RunFeedOp("feedDiff", "feed", "{fruit}", "base", "{colors}", "filter", "id");
+            Assert.Contains("\"name\":\"pear\"", byId);
+            Assert.DoesNotContain("apple", byId);
+            string diff = RunFeedOp("feedDiff", "feed", "{fruit}", "base", "{colors}", "filter", "size");
+            Assert.Contains("\"name\":\"pear\"", diff);
+            Assert.Contains("\"name\":\"apple\"", diff);
+            Assert.Contains("\"name\":\"fig\"", diff);
+        }
+
         /// <summary>
         /// A feed operation on an RSS document, whose channel title joins the operation's own in the
         /// output's meta item, writes its items as JSON and CSV.

@@ -103,8 +103,7 @@ namespace MelmeTro.FeedOps {
                 throw new RSBException("feed:diff", ProtocolException.GetMessage(diff_sub.Error));
 
             // Switching to removal mode: base items now delete matching keys and never add new
-            // ones. The counter reset means a base item missing a filter attribute gets a
-            // counter-based key that may equal one used by a main item, which then gets removed.
+            // ones.
             items_fetched = 0;
             reportMissing = false;
 
@@ -130,8 +129,8 @@ namespace MelmeTro.FeedOps {
 
         /// <summary>
         /// Builds a key of each filter name followed by its values, e.g. "rss:guid:" plus the guid.
-        /// An item lacking a filter attribute gets the running item counter instead, so such items
-        /// never collapse together within one pass.
+        /// An item lacking a filter attribute gets the pass and the running item counter instead, so
+        /// such items never collapse together, within one pass or across both.
         /// </summary>
         public void GroupItem(RSBItem xo) {
             var _xo = xo as RSBItem;
@@ -141,7 +140,7 @@ namespace MelmeTro.FeedOps {
                 var tfilter = filter.GetAt(i) as string;
                 _hkey += tfilter + ":";
                 if (_xo.GetAttrCount(tfilter) == 0) {
-                    _hkey += items_fetched;
+                    _hkey += (reportMissing ? "f" : "b") + items_fetched;
                 }
                 for (int j = 0; j < _xo.GetAttrCount(tfilter); ++j) {
                     _hkey += (string)_xo.GetAttr(tfilter, j);
