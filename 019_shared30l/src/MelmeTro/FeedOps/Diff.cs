@@ -81,6 +81,8 @@ namespace MelmeTro.FeedOps
 			lookup.Invoke();
 
 			// If allowing async, we will catch the exception that is thrown
+			if (async)
+				match.DoneEvent.WaitOne();
 			if ( async && match.LastException != null )
 				throw new RSBException("feed:diff", ServiceException.DescribeException(match.LastException));
 
@@ -150,7 +152,7 @@ namespace MelmeTro.FeedOps
 				// An item that lacks the attribute gets its running count in the key, so it never
 				// matches another item.
 				if(item.GetAttrCount(filter)==0)
-					joinlist=joinlist+itemCount;
+					joinlist=joinlist+(keepUnmatched ? "f" : "b")+itemCount;
 				
 				
 				for (int k=0; k<item.GetAttrCount(filter); k++) 
