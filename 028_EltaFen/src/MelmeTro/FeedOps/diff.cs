@@ -102,6 +102,8 @@ namespace MelmeTro.FeedOps
 
 			// Only the parallel path checks the base request's stored exception; the sequential
 			// call runs fs2.Invoke directly on this thread.
+			if (inParallel)
+				fs2.DoneEvent.WaitOne();
 			if (inParallel && fs2.LastException != null)
 				throw new RSBException("feed:diff", ArchiveException.k(fs2.LastException));
 
@@ -118,8 +120,6 @@ namespace MelmeTro.FeedOps
 			if (inParallel)
 				TryElement.WaitSignal(fs2.DoneEvent, 654, 'ʄ');
 
-			// The counter restarts for the base feed, so a base item lacking a filter attribute
-			// gets the same position number as the main item at that index and can remove it.
 			itemCount = 0;
 			// From here FireItem only deletes matching keys, which leaves the items present in
 			// feed but not in base.
@@ -173,10 +173,10 @@ namespace MelmeTro.FeedOps
 				hash += name + ":";
 
 				// When an item lacks an attribute, its running position stands in, so such items
-				// never collapse together within one feed.
+				// never collapse together, within one feed or across both.
 				if (item.GetAttrCount(name) == 0)
 				{
-					hash += "" + itemCount;
+					hash += (feedSuper ? "f" : "b") + itemCount;
 				}
 
 				for (int j = 0; j < item.GetAttrCount(name); j++)
