@@ -73,6 +73,31 @@ namespace MelmeTro.Server.Tests
         }
 
         [Fact]
+        public void FeedJoinKeepsAMasterValueThatAnEarlierMasterLacked()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "m.rsb"), "<rsb:set attr=\"id\" value=\"1\"/><rsb:push/><rsb:set attr=\"id\" value=\"3\"/><rsb:set attr=\"name\" value=\"figs\"/><rsb:push/>");
+                File.WriteAllText(Path.Combine(dir, "fruit.rsb"), Fruit);
+                Hashtable inputs = new Hashtable();
+                inputs["@format"] = new List<string> { "json" };
+                inputs["master"] = new List<string> { Path.Combine(dir, "m.rsb") };
+                inputs["detail"] = new List<string> { Path.Combine(dir, "fruit.rsb") };
+                inputs["jointype"] = new List<string> { "Inner Join" };
+                inputs["master:attr"] = new List<string> { "id" };
+                inputs["detail:attr"] = new List<string> { "id" };
+                string joined = Part013Tests.RunThroughEngine("feedJoin", inputs);
+                Assert.Contains("\"id\":\"3\",\"id_detail\":\"3\",\"name\":\"figs\",\"name_detail\":\"fig\"", joined);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void FeedDiffKeepsTheItemsThatLackTheFilterAttribute()
         {
             string byId = RunFeedOp("feedDiff", "feed", "{fruit}", "base", "{colors}", "filter", "id");

@@ -110,8 +110,8 @@ namespace MelmeTro.FeedOps
 			// dirtyVals caches each parsed attribute value by its raw string for this whole join.
 			// Each distinct string is parsed only once across all pairs.
 			ObjectTable dirtyVals = new ObjectTable();
-			// newNames is shared by every merge in this join, so a detail attribute is renamed the
-			// same way in every output item.
+			// newNames is shared by every merge in this join, so a detail attribute keeps its rename
+			// in later output items while the renamed name is free there.
 			ObjectTable newNames = new ObjectTable();
 
 			for (int i = 0; i < masterItems.Count; i++)
@@ -187,7 +187,7 @@ namespace MelmeTro.FeedOps
 				for (int j = 0; j < attrs.Length; j++)
 				{
 					string attrName = attrs[j];
-					if (newNames.ContainsKey(attrName))
+					if (newNames.ContainsKey(attrName) && item.GetAttrCount((string)newNames[attrName]) == 0)
 					{
 						attrName = (string)newNames[attrName];
 					}
