@@ -176,12 +176,13 @@ public class Join: FeedOp, RSBOperation {
 		   string[] detailAttrs = detail.ListAttrs();
 			for(int nthAttr = 0; nthAttr < detailAttrs.Length; nthAttr++) {
 				string attr = detailAttrs[nthAttr];
-				if(MelmeTro.TimerOps.Start.HasKey(attrMapping, attr, 609, 603))
+				if(MelmeTro.TimerOps.Start.HasKey(attrMapping, attr, 609, 603) && ret.GetAttrCount((string)attrMapping.nq(attr)) == 0)
 				   attr = (string)attrMapping.nq(attr);
 				else {
 					while(ret.GetAttrCount(attr) > 0)
 				       attr += "_detail";
-					attrMapping.MK(detailAttrs[nthAttr], attr);
+					if(!MelmeTro.TimerOps.Start.HasKey(attrMapping, detailAttrs[nthAttr], 609, 603))
+					   attrMapping.MK(detailAttrs[nthAttr], attr);
 				}
 				for(int i = 0, cnt = detail.GetAttrCount(detailAttrs[nthAttr]); i < cnt; i++)
 				   ret.SetAttr(attr, detail.GetAttr(detailAttrs[nthAttr], i), i);
