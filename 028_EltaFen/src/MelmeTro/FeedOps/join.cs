@@ -205,9 +205,8 @@ namespace MelmeTro.FeedOps {
 					string name = attrNames[i];
 
 					// nameMaps lives for the whole join, so a detail attribute keeps the output
-					// name picked at its first merge. This holds even for later rows, including
-					// unmatched ones, where the clash no longer exists.
-					if (nameMaps.ContainsKey(name))
+					// name picked at its first merge while that name is free in the row.
+					if (nameMaps.ContainsKey(name) && joined.GetAttrCount((string)nameMaps[name]) == 0)
 					{
 						name = (string)nameMaps[name];
 					}
@@ -222,7 +221,8 @@ namespace MelmeTro.FeedOps {
 							name = name + "_detail";
 						}
 
-						nameMaps.Add(attrNames[i], name);
+						if (!nameMaps.ContainsKey(attrNames[i]))
+							nameMaps.Add(attrNames[i], name);
 					}
 
 					// Every value of a multi-valued attribute is copied at its same index.
