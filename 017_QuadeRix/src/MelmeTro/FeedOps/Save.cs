@@ -69,6 +69,10 @@ namespace MelmeTro.FeedOps
 					writer.ReadExNonRssFlag(scriptContext);
 					((QuadeRix.OperationContext) context).Call(context.GetInput("feed"), context.CreateItem(), this);
 					context.GetOutputItem().ClearAttrs("rsb");
+					writer.WriteEnd(scriptContext);
+					writer = null;
+					((QuadeRix.InputStream) stream).aO();
+					stream = null;
 					System.Object fileInfo = new QuadeRix.FileInfoWrapper((System.String) file);
 					context.SetOutput("file", (System.String) file);
 					context.SetOutput("items", MelmeTro.BeldeVio.Profile.ToStringOf<System.Object, System.Object>("", (System.Object) ((maxItems != - 1 && itemCount > maxItems)?maxItems:itemCount), 76, 65));
