@@ -98,6 +98,14 @@ namespace MelmeTro.Server.Tests
         }
 
         [Fact]
+        public void FeedUnionKeepsApartTheItemsThatLackTheFilterAttribute()
+        {
+            string union = RunFeedOp("feedUnion", "feed", "{fruit}", "feed", "{colors}", "filter", "size");
+            Assert.DoesNotContain("\"feed:count\":\"2\"", union);
+            Assert.Equal(5, union.Split(new[] { "\"feed:count\":\"1\"" }, System.StringSplitOptions.None).Length - 1);
+        }
+
+        [Fact]
         public void FeedDiffKeepsTheItemsThatLackTheFilterAttribute()
         {
             string byId = RunFeedOp("feedDiff", "feed", "{fruit}", "base", "{colors}", "filter", "id");

@@ -105,9 +105,9 @@ namespace MelmeTro.FeedOps
 			ops[0].Completed.Set();
 			if( parallel )
 				FeedRequestHelpers.WaitForFeeds( ops );
+			nitems = 0;
 			for( int i=0; i<ops.Length; i++ )
 			{
-				nitems = 0;
 				AuthenticatedFeedRequest request = ops[i];
 				// Add reads this field to record the source, so it must be set before the feed's
 				// items are added.
@@ -170,9 +170,9 @@ namespace MelmeTro.FeedOps
 			{
 				string name = (string) filter.GetAt(i);
 				s = s + name + ":";
-				// An item missing a filter attribute gets the running item number instead, which
-				// in most cases keeps it apart from other such items. For example, the third item
-				// of a feed without a guid gives "rss:guid:3".
+				// An item missing a filter attribute gets the running item number across all feeds
+				// instead, which keeps it apart from other such items. For example, the third item
+				// of a first feed without a guid gives "rss:guid:3".
 				if( item.GetAttrCount( name ) == 0 )
 					s = s + nitems;
 				for( int j=0; j<item.GetAttrCount( name ); j++ )
