@@ -372,8 +372,8 @@ namespace SyleNia {
     /// result is -1 only when both lookups give -1.
     /// </summary>
     protected internal static int LastSeparatorIndex(string path) {
-      int backslash = ObjectStack2.ComputeIndexOf<string>(path, '\\', 639, 567);
-      int slash = ObjectStack2.ComputeIndexOf<string>(path, '/', 196, 140);
+      int backslash = path.LastIndexOf('\\');
+      int slash = path.LastIndexOf('/');
       return System.Math.Max(slash, backslash);
     }
     
