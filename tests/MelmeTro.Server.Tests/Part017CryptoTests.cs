@@ -30,6 +30,16 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(12, n.v());
         }
 
+        // A subject alternative name list of a directoryName (form 4) and a dNSName "a.b".
+        [Fact]
+        public void SubjectAltNamesSkipADirectoryName()
+        {
+            SecretList list = new SecretList();
+            System.Threading.Tasks.Task read = System.Threading.Tasks.Task.Run(() => list.ReadFrom(new byte[] { 0x30, 0x09, 0xA4, 0x02, 0x30, 0x00, 0x82, 0x03, 0x61, 0x2E, 0x62 }));
+            Assert.True(read.Wait(10000));
+            Assert.Equal("a.b", ((TextValue4)list.Entries.PeekAt(1)).Value);
+        }
+
         [Fact]
         public void BigIntegerValueRsaKnownAnswerAsCustomRsaProviderComputesIt()
         {

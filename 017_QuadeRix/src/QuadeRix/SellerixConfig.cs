@@ -478,7 +478,7 @@ internal sealed class TextValue4 : Asn1Element
             int tag = reader.TryReadUnsignedByte();
             // Only the low four bits of the tag byte choose the branch, so tag classes and the
             // constructed bit are ignored; a tag of 160 and one of 128 both land on case 0.
-            // Numbers not listed leave Value as it was and read nothing.
+            // Numbers not listed leave Value as it was and are skipped.
             switch (tag & 15)
             {
                 case 0:
@@ -515,6 +515,9 @@ internal sealed class TextValue4 : Asn1Element
                     break;
                 case 7:
                     this.Value = reader.ReadIPAddress();
+                    break;
+                default:
+                    reader.ReadRawValue();
                     break;
             }
         }
