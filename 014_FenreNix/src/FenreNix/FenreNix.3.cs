@@ -178,7 +178,7 @@ namespace FenreNix {
 
         /// <summary>
         /// The low four bits of the first byte select the name form. Only forms 0, 1, 2, 6 and 7
-        /// are read; any other leaves Value as it was, which is "" on a new instance.
+        /// are read; any other is skipped and leaves Value as it was, which is "" on a new instance.
         /// </summary>
         public override void DecodeFrom(BerCodec b) {
             int num = b.TryReadByte() & 15;
@@ -218,6 +218,9 @@ namespace FenreNix {
                 case 7:
                     // Form 7 is read as an IPv4 address.
                     this.Value = b.ReadIpv4Address();
+                    break;
+                default:
+                    b.ReadContentBytes();
                     break;
                 }
             } else {
