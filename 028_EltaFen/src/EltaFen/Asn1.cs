@@ -410,8 +410,8 @@ namespace EltaFen
         public override void Decode(BerStream stream)
         {
             // The low four bits of the leading tag byte pick the name form: 0 other name, 1 and 2
-            // text names, 6 URI, 7 IP address. Any other value is read past nothing and leaves
-            // Value unchanged.
+            // text names, 6 URI, 7 IP address. Any other value is skipped and leaves Value
+            // unchanged.
             int first = stream.TryReadByte();
             int kind = first & 15;
             switch (kind)
@@ -449,6 +449,9 @@ namespace EltaFen
                     break;
                 case 7:
                     this.Value = stream.ReadIPv4Address();
+                    break;
+                default:
+                    stream.ReadValueBytes();
                     break;
             }
         }
