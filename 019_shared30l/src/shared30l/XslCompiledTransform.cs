@@ -321,7 +321,7 @@ namespace shared30l {
 		public override void DecodeFrom(AsnStream stream) {
 			// Only the low four bits of the tag are used to pick the choice, so the class and
 			// constructed bits are ignored. Choices other than 0, 1, 2, 6 and 7 leave ValueText
-			// unchanged, and nothing is consumed from the stream.
+			// unchanged and are skipped.
 			int tag = stream.TryReadRawInt();
 			switch (tag & 15) {
 				case 0:
@@ -356,6 +356,9 @@ namespace shared30l {
 					break;
 				case 7:
 					this.ValueText = stream.ReadIpAddress();
+					break;
+				default:
+					stream.ReadContentBytes();
 					break;
 			}
 		}
