@@ -122,7 +122,7 @@ namespace QuadeRix
             if (state.length == 0)
                 return this.SetContent(data, offset, count);
             else
-                return this.AppendRange(data, offset, count);
+                return this.AppendRange(data, offset, offset + count);
         }
 
         public ByteBuffer2 AppendBuffer(ByteBuffer2 other)
