@@ -112,7 +112,7 @@ namespace QuadeRix
 
         internal ByteBuffer5 SetOrAppendRange(byte[] data, int offset, int count)
         {
-            return state.Length == 0 ? Assign(data, offset, count) : AppendRange(data, offset, count);
+            return state.Length == 0 ? Assign(data, offset, count) : AppendRange(data, offset, offset + count);
         }
 
         internal ByteBuffer5 AppendBuffer(ByteBuffer5 other)
