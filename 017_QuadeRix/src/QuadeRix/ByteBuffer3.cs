@@ -131,8 +131,7 @@ namespace QuadeRix
       {
         return AppendRange(data, start, end);
       }
-      // Here end is passed as a length, whereas AppendRange treats it as an end index.
-      return WriteRange(data, start, end);
+      return WriteRange(data, start, end - start);
     }
 
     internal ByteBuffer3 AppendBuffer(ByteBuffer3 other)
