@@ -81,7 +81,7 @@ internal class CustomByteBuffer {
         return (writeIndex == 0) ? Set(buffer) : Append(buffer);
     }
     internal CustomByteBuffer SetOrAppend(byte[] buffer, int offset, int length) {
-        return (writeIndex == 0) ? Set(buffer, offset, length) : Append(buffer, offset, length);
+        return (writeIndex == 0) ? Set(buffer, offset, length) : Append(buffer, offset, offset + length);
     }
     internal CustomByteBuffer Append(CustomByteBuffer customByteBuffer) {
         // GetBytes takes a copy first, so a buffer can append itself.
