@@ -611,9 +611,9 @@ namespace QuadeRix {
 			// The serial number is stored as an unsigned big integer.
 			certificate.SignedData.SerialNumber.content = new BigNumber(1, EncodingHelper.GetBytesInt64(serialNumber)).ToByteArray();
 			certificate.SignedData.SignatureAlgorithm.ObjectId.Value = "1.2.840.113549.1.1.5";
-			// The issuer name is the subject from the last lookup, so FindCertificate must run
-			// first to select the signing certificate.
-			certificate.SignedData.Issuer.Inner = CryptoKeyCodec.ParseKeyValueList(lookupSubject);
+			// The issuer name is the subject of the certificate the last lookup found, so
+			// FindCertificate must run first to select the signing certificate.
+			certificate.SignedData.Issuer.Inner = CryptoKeyCodec.ParseKeyValueList(lookupFound != null ? lookupFound.Subject : lookupSubject);
 			certificate.SignedData.Validity.NotBefore.Value = CryptoKeyCodec.FormatAsn1Time(DateTime.Now);
 			TimeValue notAfter = certificate.SignedData.Validity.NotAfter;
 			DateTime now = DateTime.Now;
@@ -688,9 +688,9 @@ namespace QuadeRix {
 			RSA rsa = new RsaOaepProvider();
 			rsa.ImportParameters(rsaParams);
 			byte[] signature = ((RsaOaepProvider)rsa).SignHash(certificate.SignedData.Encode(), CryptoProvider.GetActiveProvider().CreateHashAlgorithm(hashAlgorithm));
-			// When the first signature byte is nonzero, a zero byte is added in front. An empty or
-			// null signature is stored as it is.
-			if (signature != null && signature.Length > 0 && signature[0] != 0) {
+			// A zero byte (the unused-bits count) is added in front. An empty or null signature is
+			// stored as it is.
+			if (signature != null && signature.Length > 0) {
 				byte[] padded = new byte[signature.Length + 1];
 				UtilityHelpers.CopyArray(signature, 0, padded, 1, signature.Length);
 				certificate.SignatureValue.content = padded;
