@@ -723,10 +723,9 @@ namespace QuadeRix
             CustomRsaProvider certProvider = new CustomRsaProvider();
             certProvider.ImportParameters(rsa2);
             byte[] signature = certProvider.ComputeSignature(cert_Req.CertificateField.Encode2(), new Sha1HashAlgorithm());
-            // When the first signature byte is non-zero, a zero byte is put in front, as in
-            // ExportPublicKey, so the value starts with a BIT STRING unused-bits count of 0. A
-            // 128-byte signature becomes 129 bytes.
-            if (signature != null && signature.Length > 0 && signature[0] != 0)
+            // A zero byte is put in front, as in ExportPublicKey, so the value starts with a BIT
+            // STRING unused-bits count of 0. A 128-byte signature becomes 129 bytes.
+            if (signature != null && signature.Length > 0)
             {
                 byte[] newSig = new byte[signature.Length + 1];
                 Array.Copy(signature, 0, newSig, 1, signature.Length);
