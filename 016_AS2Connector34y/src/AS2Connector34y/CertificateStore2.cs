@@ -861,7 +861,7 @@ namespace AS2Connector34y
 			// crypto provider, while the certificate declares SHA-1 with RSA
 			// (1.2.840.113549.1.1.5) in both algorithm fields.
 			byte[] signature = (byte[])signer.SignHash(certificate.TbsCertificate.W(), CryptoProviderBase.e().T(hashAlgorithm));
-			if (signature != null && signature.Length > 0 && signature[0] != 0)
+			if (signature != null && signature.Length > 0)
 			{
 				// A zero byte is prepended to the signature as the BIT STRING unused-bits count,
 				// so the stored signature is one byte longer than the signature itself.
