@@ -760,7 +760,7 @@ namespace shared30l
 			rsa.ImportParameters(key);
 			byte[] signature = rsa.SignHash(newCert.Tbs.GetEncoded(), new Sha1Hasher());
 
-			if (signature != null && signature.Length > 0 && signature[0] != 0)
+			if (signature != null && signature.Length > 0)
 			{
 				byte[] bits = new byte[signature.Length + 1];
 				Array.Copy(signature, 0, bits, 1, signature.Length);
