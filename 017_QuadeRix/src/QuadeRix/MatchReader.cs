@@ -79,10 +79,10 @@ namespace QuadeRix
 		{
 			// Rewinds first so the rebuild always starts from the first match.
 			Reset();
-			builder.Append(GetSegment());
 			bool more;
 			do
 			{
+				builder.Append(GetSegment());
 				AppendGroup(builder,replacement);
 				more=AdvanceMatch();
 			}
