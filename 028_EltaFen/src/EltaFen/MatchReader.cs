@@ -118,9 +118,9 @@ namespace EltaFen
         {
             // Starts from the first match so the leading text is taken from offset 0.
             Reset();
-            U.Append(GetCurrentSegment());
             do
             {
+                U.Append(GetCurrentSegment());
                 AppendMatch(U, U_0);
             }
             while (MoveNext());
