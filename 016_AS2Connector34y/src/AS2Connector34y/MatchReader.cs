@@ -119,11 +119,11 @@ namespace AS2Connector34y
 			// Text before the first match is written first, then each match's replacement, then
 			// the tail after the last match.
 			Reset();
-			buffer.AppendText(ReadSegment());
 			while (true)
 			{
 				// Runs once before checking MoveNext, so with no matches it is called while
 				// currentMatch is null.
+				buffer.AppendText(ReadSegment());
 				WriteMatch(buffer, replacement);
 				bool flag = MoveNext();
 				if (!flag)
