@@ -596,9 +596,8 @@ namespace QuadeRix {
 				pos = 1;
 			}
 
-			// The loop continues only while the index is greater than zero, and a match at 0 is
-			// already handled above. Each "\n." gets one extra dot, so "a\n.b" becomes "a\n..b".
-			while ((index = buffer.FindFrom(lfDot, pos)) > 0) {
+			// Each "\n." gets one extra dot, so "a\n.b" becomes "a\n..b".
+			while ((index = buffer.FindFrom(lfDot, pos)) >= 0) {
 				newBuf.Append(buffer.GetRange(pos, index))
 					.Append(lfDot)
 					.Append(dot);
