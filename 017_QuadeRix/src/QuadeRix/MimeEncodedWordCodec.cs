@@ -457,9 +457,7 @@ namespace QuadeRix {
             result.Append(dot).Append(dot);
             position = 1;
          }
-         // The test is "> 0" because a match at 0 would be a leading dot, and that case is already
-         // handled above.
-         while ((found = data.IndexOfFrom(lineDot, position)) > 0) {
+         while ((found = data.IndexOfFrom(lineDot, position)) >= 0) {
             result.Append(data.CopyRange(position, found)).Append(lineDot).Append(dot);
             position = found + 2;
          }
