@@ -523,9 +523,8 @@ namespace SmtpOpsu
 				start = 1;
 			}
 
-			// Position 0 can't match here because "\n" must precede the dot; start = position + 2
-			// resumes after the copied dot.
-			while( ( position = data.IndexOf((byte[])lineDot, start) ) > 0 ) {
+			// start = position + 2 resumes after the copied dot.
+			while( ( position = data.IndexOf((byte[])lineDot, start) ) >= 0 ) {
 				(result as SmtpOpsu.ByteBuffer).Append(data.Slice(start, position)).Append((byte[])lineDot).Append(dot as byte[]);
 				start = position + 2;
 			}
