@@ -542,8 +542,7 @@ namespace shared30l
 				inc = 1;
 			}
 
-			// IndexOfFrom above 0 is required, so a match at offset 0 ends the loop.
-			while ((incidxOff = encode.IndexOfFrom(CRLFDot, inc)) > 0) {
+			while ((incidxOff = encode.IndexOfFrom(CRLFDot, inc)) >= 0) {
 				MIMEinc.AppendBytes(encode.GetRange(inc, incidxOff)).AppendBytes(CRLFDot).AppendBytes(CRDot);
 				// Resuming 2 bytes on leaves the dot that was found in the copied range, so with
 				// the added dot it appears twice.
