@@ -631,7 +631,7 @@ namespace AS2Connector34y
 
             // Each LF followed by a dot gets an extra dot. The search continues past the "\n."
             // just handled, so for example "a\n.b" becomes "a\n..b".
-            while ((len = inBuf.FindFrom(lfDot, start)) > 0)
+            while ((len = inBuf.FindFrom(lfDot, start)) >= 0)
             {
                 _r.Append(inBuf.Slice(start, len)).Append(lfDot).Append(dot);
                 start = len + 2;
