@@ -144,8 +144,8 @@ namespace shared30l
 					for ( part = 1, inner = 0 ;inner < list.nU() ; inner++ )
 					{
 						candidate = ( HeaderAttribute ) list.y ( inner );
-						// Parts are joined in numeric order; after each match part increases, so a
-						// part that appears before its predecessor in the list is skipped.
+						// Parts are joined in numeric order; after each match part increases and the
+						// scan starts again from the top.
 						if ( candidate.MatchesName ( ObjectConcatenator.ConcatObjects ( new object [ 4 ]{name,"*",part,"*"}, 24, 110 ) ) )
 						{
 							value = CryptoParameters.ConcatStrings ( value, candidate.GetValue(), 28, 3 );
@@ -157,6 +157,7 @@ namespace shared30l
 								index--;
 							}
 							part++;
+							inner = -1;
 						}
 					}
 					// The joined value has the form charset'language'data, so "utf-8'en'a%20b"
