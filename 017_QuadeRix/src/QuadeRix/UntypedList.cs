@@ -602,6 +602,7 @@ namespace QuadeRix
 				h = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.IP);
 			}
 			object i = new byte[2048];
+			System.Runtime.InteropServices.GCHandle pin = System.Runtime.InteropServices.GCHandle.Alloc(i, System.Runtime.InteropServices.GCHandleType.Pinned);
 			HttpConnectionFacade.PerformSocketControl<System.Net.Sockets.Socket>((System.Net.Sockets.Socket) h, 1207959574, new byte[0], (byte[]) i, '\u0099', '\u008F');
 			bool j;
 			LocalFileService.CopyBuffer((byte[]) i, 0, d, ((byte[]) i).Length, 176, '\u0098');
@@ -635,6 +636,7 @@ namespace QuadeRix
 				}
 				((ArrayList) f).Add((System.Net.IPAddress) h);
 			}
+			pin.Free();
 			System.Runtime.InteropServices.Marshal.FreeHGlobal(d);
 			object s = (ArrayList) f;
 			return (ArrayList) s;
