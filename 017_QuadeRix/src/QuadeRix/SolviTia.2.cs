@@ -30,6 +30,7 @@ namespace QuadeRix
                 socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
             }
             var buffer = new uint08[2048];
+            GCHandle pin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
             // The output buffer is a fixed 2048 bytes; the empty input array carries no request
             // data for this control code.
             HttpConnectionFacade.PerformSocketControl<Socket>(socket, unchecked((int)InterfaceListControlCode), new uint08[0], buffer, 'ɮ', 'ɸ');
@@ -74,6 +75,7 @@ namespace QuadeRix
             }
             // The native block is freed only on the normal path; an exception in the loop leaves
             // it allocated.
+            pin.Free();
             Marshal.FreeHGlobal(block);
             var result = addressList as ArrayList;
             return result;
