@@ -555,6 +555,7 @@ namespace shared30q {
 				socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.IP);
 			}
 			byte[] output = new byte[2048];
+			System.Runtime.InteropServices.GCHandle pin = System.Runtime.InteropServices.GCHandle.Alloc(output, System.Runtime.InteropServices.GCHandleType.Pinned);
 			socket.IOControl((int)AddressListQuery, new byte[0], output);
 			System.Runtime.InteropServices.Marshal.Copy(output, 0, buffer, output.Length);
 			int count = System.Runtime.InteropServices.Marshal.ReadInt32(buffer, 0);
@@ -583,6 +584,7 @@ namespace shared30q {
 			}
 			// The buffer is freed only on the normal path; an exception from IOControl or the
 			// reads leaves it allocated, and the socket is never closed.
+			pin.Free();
 			System.Runtime.InteropServices.Marshal.FreeHGlobal(buffer);
 			return addresses;
 		}
