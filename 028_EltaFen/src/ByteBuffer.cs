@@ -105,7 +105,7 @@ internal sealed class ByteBuffer {
 	}
 	
 	internal ByteBuffer SetRange(byte[] data, int offset, int count) {
-		object result = this.storage.D == 0 ? this.Assign(data, offset, count) : this.AppendRange(data, offset, count);
+		object result = this.storage.D == 0 ? this.Assign(data, offset, count) : this.AppendRange(data, offset, offset + count);
 		return result as ByteBuffer;
 	}
 	
