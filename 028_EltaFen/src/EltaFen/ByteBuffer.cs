@@ -113,9 +113,7 @@ namespace EltaFen
 
         public ByteBuffer AssignOrAppendRange(byte[] data, int start, int end)
         {
-            // When assigning, end is passed as a length. When appending, it is an exclusive end
-            // index. The two agree only when start is 0.
-            return (this.count == 0) ? this.Assign(data, start, end) : this.AppendRange(data, start, end);
+            return (this.count == 0) ? this.Assign(data, start, end - start) : this.AppendRange(data, start, end);
         }
 
         public ByteBuffer AppendBuffer(ByteBuffer other)
