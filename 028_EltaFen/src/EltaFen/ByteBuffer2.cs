@@ -100,7 +100,7 @@ namespace EltaFen
 
         internal ByteBuffer2 AssignOrAppendRange(byte[] e, int j, int l)
         {
-            return length == 0 ? AssignRange(e, j, l) : AppendRange(e, j, l);
+            return length == 0 ? AssignRange(e, j, l) : AppendRange(e, j, j + l);
         }
 
         internal ByteBuffer2 AppendBuffer(ByteBuffer2 e)
