@@ -101,7 +101,7 @@ namespace SFTPConnector10U
             if (state.O == 0) {
                 obj = SetRange(data, offset, count);
             } else {
-                obj = AppendRange(data, offset, count);
+                obj = AppendRange(data, offset, offset + count);
             }
             return obj as ByteBuffer;
         }
