@@ -111,7 +111,7 @@ internal sealed class ByteBuffer
 
 		internal ByteBuffer AssignOrAppendRange(byte[] data, int start, int end)
 		{
-			object result = ((this.length != 0) ? this.AppendRange(data, start, end) : this.Assign(data, start, end));
+			object result = ((this.length != 0) ? this.AppendRange(data, start, end) : this.Assign(data, start, end - start));
 			return result as ByteBuffer;
 		}
 
