@@ -106,7 +106,7 @@ namespace shared30q
 
 		internal ByteBuffer SetOrAppend(byte[] data, int start, int end)
 		{
-			return length == 0 ? Set(data, start, end) : Append(data, start, end);
+			return length == 0 ? Set(data, start, end - start) : Append(data, start, end);
 		}
 
 		internal ByteBuffer Append(ByteBuffer other)
