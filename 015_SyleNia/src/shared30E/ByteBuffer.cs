@@ -216,7 +216,7 @@ namespace shared30E
 		//     Number of bytes after the offset to copy.
 		public ByteBuffer AssignOrAppendRange(byte[] array, int offset, int count)
 		{
-			object a = (this.count == 0) ? SetBytes(array, offset, count) : AppendRange(array, offset, count);
+			object a = (this.count == 0) ? SetBytes(array, offset, count) : AppendRange(array, offset, offset + count);
 			return (ByteBuffer) a;
 		}
 
