@@ -149,11 +149,6 @@ namespace FormulaEngine
 			throw new RSBException(source, "Unable to cast [" + value + "] to number.");
 		}
 
-		public static void ThrowNotPositive(string source, string value)
-		{
-			throw new RSBException(source, "You must provide a positive number for this argument. Provided: [" + value + "].");
-		}
-
 		/// <summary>
 		/// Truncates toward zero.
 		/// </summary>
