@@ -122,6 +122,16 @@ namespace SqliteOpsx
         }
 
         /// <summary>
+        /// Command type 101 maps to StoredProcedure and 5 to Text. Any other value is cast
+        /// directly to CommandType, so it must be a valid enum value.
+        /// </summary>
+        private CommandType MapCommandType()
+        {
+            return (m_querytype == 101) ? CommandType.StoredProcedure
+                : (m_querytype == 5) ? CommandType.Text : (CommandType)m_querytype;
+        }
+
+        /// <summary>
         /// Executes the query and returns the result set.
         /// </summary>
         /// <returns></returns>
@@ -138,20 +148,7 @@ namespace SqliteOpsx
 
             myCmd.CommandText = this.BuildCommandText();
 
-            // Command type 101 maps to StoredProcedure and 5 to Text. Any other value is cast
-            // directly to CommandType, so it must be a valid enum value.
-            if (m_querytype == 101)
-            {
-                myCmd.CommandType = CommandType.StoredProcedure;
-            }
-            else if (m_querytype == 5)
-            {
-                myCmd.CommandType = CommandType.Text;
-            }
-            else
-            {
-                myCmd.CommandType = (CommandType)m_querytype;
-            }
+            myCmd.CommandType = this.MapCommandType();
 
             myCmd.CommandTimeout = m_timeout;
 
@@ -266,10 +263,9 @@ namespace SqliteOpsx
             }
 
             myCmd.CommandText = this.BuildCommandText();
-            // The type uses the same 101/5 mapping that ExecuteQuery applies, and the return
-            // value parameter is never added.
-            myCmd.CommandType = (m_querytype == 101) ? CommandType.StoredProcedure
-                : (m_querytype == 5) ? CommandType.Text : (CommandType)m_querytype;
+            // The type uses the same mapping as ExecuteQuery, and the return value parameter is
+            // never added.
+            myCmd.CommandType = this.MapCommandType();
             myCmd.CommandTimeout = m_timeout;
 
             this.command = myCmd;
