@@ -65,23 +65,15 @@ namespace FenreNix
 
 		internal static byte[] NormalizeKey(HashAlgorithm hashAlgo, byte[] key)
 		{
-			byte[] temp;
-			// Keys longer than the block are hashed down; with MD5 this leaves 16 bytes, which are
-			// zero-padded to the 64 that ComputeHmac reads.
+			// Keys longer than the block are hashed down; with MD5 this leaves 16 bytes.
 			if (key.Length > BLOCK_SIZE)
 			{
-				byte[] hashed = PacketBuffer.ComputeHash<HashAlgorithm>(hashAlgo, key, 413, 440);
-				temp = new byte[BLOCK_SIZE];
-				ByteHelper.CopyArray(hashed, 0, temp, 0, hashed.Length);
+				key = PacketBuffer.ComputeHash<HashAlgorithm>(hashAlgo, key, 413, 440);
 			}
-			else
-			{
-				// Shorter keys are zero-padded to 64 bytes; an empty key becomes 64 zero bytes.
-				temp = new byte[BLOCK_SIZE];
-				ByteHelper.CopyArray(key, 0, temp, 0, key.Length);
-			}
-
-			byte[] keyInternal = temp;
+			// The key is zero-padded to the 64 bytes that ComputeHmac reads; an empty key becomes
+			// 64 zero bytes.
+			byte[] keyInternal = new byte[BLOCK_SIZE];
+			ByteHelper.CopyArray(key, 0, keyInternal, 0, key.Length);
 			return keyInternal;
 		}
 
