@@ -13,10 +13,8 @@ namespace FenreNix
         /// </summary>
         public LargeWindowInflater()
         {
-            // The base constructor has already run and filled this inflater's tables; calling
-            // BuildTables here fills them with the extended values.
-            BuildTables();
-
+            // The base constructor has already run; its call of the virtual BuildTables reaches
+            // the override below, which fills this inflater's tables with the extended values.
             TotalIn = 0;
             TotalOut = 0;
 
