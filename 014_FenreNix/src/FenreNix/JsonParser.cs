@@ -76,10 +76,7 @@ namespace FenreNix
             state.Parent.Clear();
             // The name stack and lineHistory are cleared.
             CommandDispatcher.ClearCollection<ArrayList>(nameStack, ';', '\u0316');
-            while (lineHistory.Count() > 0)
-            {
-                lineHistory.RemoveAt(lineHistory.Count() - 1);
-            }
+            lineHistory.Clear();
             // Reset always installs a fresh raw-text buffer, so raw text is kept after any reset
             // even if buffering was switched off before.
             state.LeftChild = new CharBuffer();
