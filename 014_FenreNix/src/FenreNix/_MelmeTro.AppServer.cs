@@ -552,14 +552,7 @@ using MelmeTro.core;
         {
             if (this.Listener != null)
             {
-                try
-                {
-                    this.Listener.WriteBlock(buffer, offset, len);
-                }
-                catch (Exception)
-                {
-                    throw;
-                }
+                this.Listener.WriteBlock(buffer, offset, len);
             }
             base.TotalBytes += (long)len;
         }
