@@ -1601,7 +1601,6 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			if (data.Length == 0) {
 				proxyState = 3;
 				if (maxLineLength == 0) {
-					lineBuffer.Reset();
 					goto case 3;
 				}
 			}
