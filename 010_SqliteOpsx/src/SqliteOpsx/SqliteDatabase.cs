@@ -541,17 +541,14 @@ namespace SqliteOpsx
 			SqlBuilder columnList = new SqlBuilder();
 			for (int i = 0; i < columns.Length; i++) {
 				string column = columns[i].Trim();
+				if (columnList.GetLength() > 0) {
+					columnList.Append(", ");
+				}
 				// A "*" entry ends the list. Columns named before it stay in the list, and any
 				// after it are ignored.
 				if (column == "*") {
-					if (columnList.GetLength() > 0) {
-						columnList.Append(", ");
-					}
 					columnList.Append("*");
 					break;
-				}
-				if (columnList.GetLength() > 0) {
-					columnList.Append(", ");
 				}
 				columnList.Append(quoter.QuoteIdentifier(column));
 			}
