@@ -1615,7 +1615,7 @@ namespace FenreNix
 						if (AsyncResultBase.MatchPrefix<string, string>(name, "#", '̕', 784))
 						{
 							string number = TextConverter.TailOf(name, 1);
-							result.Append((char) (number.StartsWith("x", StringComparison.OrdinalIgnoreCase) ? int.Parse(number.Substring(1), NumberStyles.HexNumber, CultureInfo.InvariantCulture) : IntParser.y<string>(number, 'ü', 192)));
+							result.Append((char) (number.StartsWith("x", StringComparison.OrdinalIgnoreCase) ? TextConverter.ParseHexLong(number.Substring(1)) : IntParser.y<string>(number, 'ü', 192)));
 						}
 						else if (TextConverter.EqualsIgnoreCase(name, "lt"))
 						{
