@@ -487,8 +487,8 @@ namespace QuadeRix
 
         public static int RoundUpTo(int value, int unit)
         {
-            // Always adds at least one step: 16 in units of 8 gives 24, not 16. A unit of zero
-            // throws.
+            // A value already a multiple stays: 16 in units of 8 gives 16, 17 gives 24. A unit of
+            // zero throws.
             return value + (unit - value % unit) % unit;
         }
 
