@@ -1050,10 +1050,6 @@ namespace QuadeRix
 		{
 			// Each instance fills its own tables.
 			InitTables();
-			lengthBase = (int[])LengthBase.Clone();
-			lengthExtraBits = (int[])LengthExtraBits.Clone();
-			distanceBase = (int[])DistanceBase.Clone();
-			distanceExtraBits = (int[])DistanceExtraBits.Clone();
 			TotalIn = 0;
 			TotalOut = 0;
 			BitInput = new CertificateSettings();
@@ -1064,14 +1060,6 @@ namespace QuadeRix
 		protected internal int TotalIn;
 
 		protected internal int TotalOut;
-
-		private int[] lengthBase;
-
-		private int[] lengthExtraBits;
-
-		private int[] distanceBase;
-
-		private int[] distanceExtraBits;
 
 		private HuffmanTree literalTree;
 
@@ -1274,8 +1262,8 @@ namespace QuadeRix
 
 						// Symbols above 256 are length codes; CopyLength briefly holds their
 						// extra-bit count.
-						Length = lengthBase[symbol - 257];
-						CopyLength = lengthExtraBits[symbol - 257];
+						Length = LengthBase[symbol - 257];
+						CopyLength = LengthExtraBits[symbol - 257];
 						HuffmanState = HuffmanLengthBits;
 						goto case HuffmanLengthBits;
 
@@ -1299,8 +1287,8 @@ namespace QuadeRix
 						{
 							return false;
 						}
-						Distance = distanceBase[symbol];
-						CopyLength = distanceExtraBits[symbol];
+						Distance = DistanceBase[symbol];
+						CopyLength = DistanceExtraBits[symbol];
 						HuffmanState = HuffmanDistanceBits;
 						goto case HuffmanDistanceBits;
 
