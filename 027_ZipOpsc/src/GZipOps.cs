@@ -189,14 +189,7 @@ namespace ZipOpsc
 
 		public void WriteBlock (byte[] data, int offset, int count)
 		{
-			try
-			{
-				this.Writer.EncryptAndWrite(data, count);
-			}
-			catch (IOException)
-			{
-				throw;
-			}
+			this.Writer.EncryptAndWrite(data, count);
 		}
 
 

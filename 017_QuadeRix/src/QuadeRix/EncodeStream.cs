@@ -78,14 +78,7 @@ namespace QuadeRix
 			if (gate0)
 			{
 				// Errors from the downstream writer are passed on to the caller.
-				try
-				{
-					output.WriteChunk(a, b, i);
-				}
-				catch (Exception)
-				{
-					throw;
-				}
+				output.WriteChunk(a, b, i);
 			}
 			TotalBytes += i;
 		}

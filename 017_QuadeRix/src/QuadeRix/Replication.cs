@@ -259,11 +259,7 @@ namespace QuadeRix {
         /// </summary>
         public void WriteQuietly(byte[] data, int offset, int length) {
             if (callbacks.Writer != null) {
-                try {
-                    callbacks.Writer.WriteQuietly(data, offset, length);
-                } catch(Exception m) {
-                    throw;
-                }
+                callbacks.Writer.WriteQuietly(data, offset, length);
             }
 
             totalBytesRead += length;
