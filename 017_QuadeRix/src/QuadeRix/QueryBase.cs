@@ -880,18 +880,14 @@ namespace QuadeRix
 			for (int i = 0; i < columns.Length; i++)
 			{
 				string column = EnumParser.TrimText(columns[i], 500, 510);
-				if (TextHelper2.Matches(column, "*", 238, 217))
-				{
-					if (columnList.Length > 0)
-					{
-						columnList.Append(", ");
-					}
-					columnList.Append("*");
-					break;
-				}
 				if (columnList.Length > 0)
 				{
 					columnList.Append(", ");
+				}
+				if (TextHelper2.Matches(column, "*", 238, 217))
+				{
+					columnList.Append("*");
+					break;
 				}
 				columnList.Append(state.footerInfo.FormatValue(column));
 			}
