@@ -2150,7 +2150,6 @@ namespace QuadeRix
                         uD = 3;
                         if (base.uy == 0)
                         {
-                            handleState.Input.Reset();
                             goto case 3;
                         }
                     }
