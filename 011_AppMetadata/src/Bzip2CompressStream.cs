@@ -114,14 +114,7 @@ namespace App.Metadata
             // written.
             if (sink != null)
             {
-                try
-                {
-                    sink.WriteBlock(array1, index, count);
-                }
-                catch (System.Exception)
-                {
-                    throw;
-                }
+                sink.WriteBlock(array1, index, count);
             }
             TotalBytes += count;
         }
