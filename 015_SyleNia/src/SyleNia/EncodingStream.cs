@@ -76,14 +76,9 @@ namespace SyleNia
             h.sinkHolder.Payload = (SyleNia.IBlockWriter)(b);
         }
         public void WriteOrIgnore(byte[] b, int c, int e) {
-            try {
-                if ((this.sinkHolder.Payload != null)) {
-                    this.sinkHolder.Payload.WriteOrIgnore(b, c, e);
-                }
-            }
-            catch (System.Exception) {
-                // Sink failures are passed on to the caller.
-                throw;
+            // Sink failures are passed on to the caller.
+            if ((this.sinkHolder.Payload != null)) {
+                this.sinkHolder.Payload.WriteOrIgnore(b, c, e);
             }
             this.bytesWritten = (this.bytesWritten + ((long)(e)));
         }
