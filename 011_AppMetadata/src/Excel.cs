@@ -570,10 +570,6 @@ namespace App.Metadata
         protected internal int inputCount;
         protected internal int outputCount;
         private DynamicHeaderReader headerReader;
-        private int[] lengthBase;
-        private int[] lengthExtraBits;
-        private int[] distanceBase;
-        private int[] distanceExtraBits;
         private HuffmanTable literalTree;
         private HuffmanTable distanceTree;
 
@@ -614,10 +610,6 @@ namespace App.Metadata
         public InflaterBase()
         {
             this.InitTables();
-            this.lengthBase = (int[])LengthBase.Clone();
-            this.lengthExtraBits = (int[])LengthExtraBits.Clone();
-            this.distanceBase = (int[])DistanceBase.Clone();
-            this.distanceExtraBits = (int[])DistanceExtraBits.Clone();
             inputCount = 0;
             outputCount = 0;
             bits = new BitInput();
@@ -671,8 +663,8 @@ namespace App.Metadata
                     }
 
                     // For example, code 265 is index 8: base 11 plus 1 extra bit gives 11 or 12.
-                    copyLength = this.lengthBase[symbol - 257];
-                    pendingExtraBits = this.lengthExtraBits[symbol - 257];
+                    copyLength = LengthBase[symbol - 257];
+                    pendingExtraBits = LengthExtraBits[symbol - 257];
                     subState = 11;
                 }
 
@@ -703,8 +695,8 @@ namespace App.Metadata
                         return false;
                     }
 
-                    this.copyDistance = this.distanceBase[symbol];
-                    pendingExtraBits = this.distanceExtraBits[symbol];
+                    this.copyDistance = DistanceBase[symbol];
+                    pendingExtraBits = DistanceExtraBits[symbol];
                     subState = 13;
                 }
 
