@@ -424,32 +424,23 @@ namespace App.Metadata {
 
       foreach (ColumnAssignment argument in function.S())
       {
+        if (!first)
+        {
+          selected.uk(",");
+        }
+        else
+        {
+          first = false;
+        }
+
         if (argument is IdentityFunction)
         {
-          if (!first)
-          {
-            selected.uk(",");
-          }
-          else
-          {
-            first = false;
-          }
-
           TextBuilder inner = new TextBuilder();
           AppendFunction((IdentityFunction)argument, inner);
           selected.uk(inner.Nq());
         }
         else
         {
-          if (!first)
-          {
-            selected.uk(",");
-          }
-          else
-          {
-            first = false;
-          }
-
           selected.uk(argument.u);
         }
       }
