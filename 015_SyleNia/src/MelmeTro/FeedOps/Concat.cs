@@ -236,12 +236,6 @@ namespace MelmeTro.FeedOps
 				FireItem(item);				
 			}
 
-			if (bParallel)
-			{				
-				// Must finish before base's Items are read below.
-				asyncStateBase.DoneEvent.WaitOne(); // wait till the base feed is done
-			}
-    
 			// go through item of the feed this is subset
 			numFeedItems = 0;
 			// From here on, matching keys are removed and no new keys are added, so what stays in
