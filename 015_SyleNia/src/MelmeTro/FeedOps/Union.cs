@@ -53,9 +53,9 @@ namespace MelmeTro.FeedOps {
 			if (parallel)	{
 				RestoreProxySettings(feedThreads);
 			}
+			Count = 0;
 			for(int i = 0;i < feedThreads.Length; i++)
 			{
-			    if (i == 0) Count = 0;
 				FeedThread ft = feedThreads[i] as FeedThread;
 				currentFeed = ft.Feed;
 				NFRB.FeedQueue fq = ((NFRB.JobContext)ctx).getRsbContext().getSharedCache();
