@@ -386,8 +386,8 @@ namespace App.Metadata
 
 			int j = -1;
 
-			// j is the start of the query or fragment, whichever comes first, and the cut below
-			// uses it.
+			// j is the '#' when it comes before the '?', else the '?', and the cut below uses it;
+			// a '#' with no '?' is not cut.
 			if (m!=-1 && m<i)
 				j=m;
 			else
