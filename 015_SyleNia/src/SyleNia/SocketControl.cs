@@ -2153,7 +2153,6 @@ namespace SyleNia
 					state.BufferSize = 3;
 					if (base.QueueCount == 0)
 					{
-						lineBuffer.Reset();
 						goto case 3;
 					}
 				}

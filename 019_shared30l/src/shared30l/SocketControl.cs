@@ -2006,7 +2006,6 @@ namespace shared30l
 					firewallStep = 3;
 					if(contentLength == 0)
 					{
-						lineBuffer.Reset();
 						goto case 3;
 					}
 				}

@@ -2333,7 +2333,6 @@ namespace EltaFen
                             firewallState = 3;
                             if (contentLength == 0)
                             {
-                                state.LineBuffer.Reset();
                                 goto case 3;
                             }
                         }
