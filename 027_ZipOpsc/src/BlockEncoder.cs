@@ -103,19 +103,10 @@ namespace ZipOpsc
         /// </summary>
         public void WriteBytes(byte[] data, int offset, int count)
         {
-            object error = default(object);
             bool hasWriter = this.holder.M != null;
             if (hasWriter)
             {
-                try
-                {
-                    this.holder.M.WriteBytes(data, offset, count);
-                }
-                catch (Exception exception)
-                {
-                    error = exception;
-                    throw;
-                }
+                this.holder.M.WriteBytes(data, offset, count);
             }
             this.totalBytes += count;
 		

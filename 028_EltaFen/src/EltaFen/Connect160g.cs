@@ -474,14 +474,7 @@ namespace EltaFen
         {
             if (listener != null)
             {
-                try
-                {
-                    listener.WriteBytes(buffer, offset, length);
-                }
-                catch (Exception)
-                {
-                    throw;
-                }
+                listener.WriteBytes(buffer, offset, length);
             }
             TotalBytes += length;
         }
