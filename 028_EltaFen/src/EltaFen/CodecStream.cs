@@ -1513,7 +1513,7 @@ namespace EltaFen
                         if (name.StartsWith("#"))
                         {
                             string number = ByteConverter.SubstringFrom(name, 1);
-                            result.Append((char)(number.StartsWith("x", System.StringComparison.OrdinalIgnoreCase) ? int.Parse(number.Substring(1), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture) : int.Parse(number)));
+                            result.Append((char)(number.StartsWith("x", System.StringComparison.OrdinalIgnoreCase) ? ByteConverter.ParseHexLong(number.Substring(1)) : int.Parse(number)));
                         }
                         else if (ByteConverter.EqualsIgnoreCase(name, "lt"))
                         {
