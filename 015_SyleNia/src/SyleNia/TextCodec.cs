@@ -160,8 +160,8 @@ namespace SyleNia
 		internal static string NormalizeLineEndings(string text)
 		{ StringBuilderWrapper builder = new StringBuilderWrapper();char previous = '\0';for(int index = 0; index < text.Length; ++index) {char current = text[index];switch(current) {case '\n':if('\r' == previous) {previous = '\0';continue;}builder.AppendString("\r\n");break;case '\r':if('\n' == previous) {previous = '\0';continue;}builder.AppendString("\r\n");break;case '\t':case ' ':if(previous != '\n' && previous != '\r' && previous != '\0') {builder.AppendChar(' ');}previous = '\0';continue;default:builder.AppendChar(current);break;}previous = current;}return builder.ToString(); }
 		/// <summary>
-		/// Always moves to the next multiple, even when value is already one: 8 with multiple 4
-		/// gives 12. A multiple of 0 throws.
+		/// A value already a multiple stays: 8 with multiple 4 gives 8, 9 gives 12. A multiple of
+		/// 0 throws.
 		/// </summary>
 		public static int RoundUpToMultiple(int value, int multiple)
 		{ int result = value + (multiple - value % multiple) % multiple;return result; }

@@ -636,7 +636,7 @@ internal class TransferConnection : SocketControl {
 
 	/// <summary>
 	/// Returns -1 when done is larger than total. For example, 50 of 200 gives 25. A total of 0
-	/// with done 0 divides by zero.
+	/// with done 0 gives 100.
 	/// </summary>
 	internal static int ComputePercent(long done, long total) {
 		return done <= total ? (total == 0 ? 100 : (int)(done * 100L / total)) : -1;

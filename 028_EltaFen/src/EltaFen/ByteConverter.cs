@@ -390,7 +390,7 @@ namespace EltaFen
 
 		public static int RoundUpToMultiple(int value, int multiple)
 		{
-			// An exact multiple still goes up by a full step, e.g. 16 with multiple 8 gives 24;
+			// An exact multiple stays, e.g. 16 with multiple 8 gives 16 and 17 gives 24;
 			// multiple 0 throws DivideByZeroException.
 			return value + (multiple - value % multiple) % multiple;
 		}

@@ -736,7 +736,7 @@ namespace EltaFen
 
         /// <summary>
         /// Adds z minus the remainder, so 10 with z = 4 gives 12. A value that is already a
-        /// multiple still grows by a full z, so 8 gives 12. z must not be 0.
+        /// multiple stays, so 8 gives 8. z must not be 0.
         /// </summary>
         public static int RoundUpToMultiple(int t, int z)
         {
@@ -751,7 +751,7 @@ namespace EltaFen
         }
 
         /// <summary>
-        /// A null array gives "". The separator goes before every item except the one at index 0.
+        /// A null array gives "". The separator goes before every item except the first of the range.
         /// </summary>
         public static string JoinStringRange(string t, string[] z, int ab, int ad)
         {

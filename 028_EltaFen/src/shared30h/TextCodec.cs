@@ -394,8 +394,8 @@ namespace shared30h
         }
         public static int RoundUpToMultiple(int value, int multiple)
         {
-            // Always adds at least one step, so an exact multiple moves to the next one, e.g.
-            // (8,4) gives 12 and (9,4) gives 12. Zero multiple throws a division error.
+            // An exact multiple stays where it is, e.g. (8,4) gives 8 and (9,4) gives 12. Zero
+            // multiple throws a division error.
             int result = value + (multiple - value % multiple) % multiple;
             return result;
         }
