@@ -94,9 +94,6 @@ namespace MelmeTro.FeedOps
 				FireItem(item);
 			}
 
-			if (async)
-				match.DoneEvent.WaitOne();
-
 			itemCount = 0;
 			// From here on, base items only remove matching groups and never add new ones.
 			keepUnmatched = false;

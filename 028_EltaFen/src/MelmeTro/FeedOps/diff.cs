@@ -115,11 +115,6 @@ namespace MelmeTro.FeedOps
 				FireItem(item);
 			}
 
-			// In parallel mode the base fetch must be complete before its Sources are read, so
-			// this waits on its done event after the main feed has been keyed.
-			if (inParallel)
-				TryElement.WaitSignal(fs2.DoneEvent, 654, 'ʄ');
-
 			itemCount = 0;
 			// From here FireItem only deletes matching keys, which leaves the items present in
 			// feed but not in base.
