@@ -848,13 +848,12 @@ namespace shared30l
                 output.WriteBytesRange(encrypted, 0, written);
                 filled = 0;
             }
-            // A count of -1 is treated as 0, so the final block pads an empty remainder.
-            output.WriteBytes(transform.TransformFinalBlock(buffer, 0, (filled == -1) ? 0 : filled));
+            output.WriteBytes(transform.TransformFinalBlock(buffer, 0, filled));
             for (int i = 0; i < hashes.Length; i++)
             {
                 if (hashes[i] != null)
                 {
-                    hashes[i].TransformFinalBlock(buffer, 0, (filled == -1) ? 0 : filled);
+                    hashes[i].TransformFinalBlock(buffer, 0, filled);
                 }
             }
         }

@@ -107,14 +107,12 @@ namespace EltaFen
                 // Reset so the next read fills the buffer from the start.
                 numRead = 0;
             }
-            // A source returning -1 at end leaves numRead at -1, which is treated as zero bytes
-            // for the final block.
-            destination.Write(transform.TransformFinalBlock(input, 0, numRead == -1 ? 0 : numRead));
+            destination.Write(transform.TransformFinalBlock(input, 0, numRead));
             for (int ii = 0; ii < hashes.Length; ii++)
             {
                 if (hashes[ii] != null)
                 {
-                    hashes[ii].TransformFinalBlock(input, 0, numRead == -1 ? 0 : numRead);
+                    hashes[ii].TransformFinalBlock(input, 0, numRead);
                 }
             }
 			#pragma warning restore 618
