@@ -477,7 +477,7 @@ namespace XmlOpsu {
                     switch (Padding) {
                     case PaddingMode.PKCS7:
                         // PKCS7 length is taken from the last byte only; the other pad bytes are
-                        // not compared. An empty output would make this index -1.
+                        // not compared. An empty output gives 0.
                         padLength = output.Length > 0 ? output[output.Length - 1] : 0;
                         break;
                     case PaddingMode.Zeros:
