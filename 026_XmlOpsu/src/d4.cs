@@ -284,7 +284,7 @@ internal abstract class EncryptTransformBase : CipherTransformBase
 					Array.Copy(inputBuffer, inputOffset, array, 0, inputCount);
 					byte b=0;
 					PaddingMode padding=paddingMode;
-					// Only PKCS7 writes the pad length (3 bytes of 0x03 in the example above);
+					// Only PKCS7 fills the pad with its length (3 bytes of 0x03 in the example above);
 					// every other mode leaves b at zero, and ANSI X9.23 and ISO 10126 end with the length.
 					if (padding != PaddingMode.PKCS7)
 					{
