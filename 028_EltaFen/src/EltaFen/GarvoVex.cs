@@ -255,8 +255,8 @@ namespace EltaFen {
         }
 
         /// <summary>
-        /// Returns 0..255 in every mode. In stream mode the logical offset is advanced before
-        /// reading, so it counts bytes requested even if the stream returns fewer.
+        /// Returns 0..255 in every mode. In stream mode the logical offset is advanced after
+        /// reading, and only when a byte was read.
         /// </summary>
         public int ReadByte() {
             if (this.file != null) {
