@@ -232,7 +232,7 @@ namespace EltaFen {
         }
         internal static byte[] PrepareKey(HashAlgorithm A_0, byte[] A_1)
         {
-            // Keys longer than one block are hashed first. Shorter keys are copied into a zeroed
+            // Keys longer than one block are hashed first. The key is then copied into a zeroed
             // 64-byte block, so a 10-byte key gets 54 trailing zero bytes.
             if (A_1.Length > BlockSize)
             {
