@@ -158,7 +158,7 @@ namespace EltaFen
 
         /// <summary>
         /// Uses the same last-match selection as FindCertificate, but the name match is
-        /// case-sensitive. If nothing matches, selected stays null and the dereference throws.
+        /// case-sensitive. If nothing matches, the result is empty.
         /// </summary>
         public override string ExportPublicKey(string name, byte[] encoded)
         {
