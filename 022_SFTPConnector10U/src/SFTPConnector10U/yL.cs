@@ -347,8 +347,6 @@ namespace SFTPConnector10U
             if ((l_m & 0x80) > 0)
             {
                 l_m = (byte)(l_m & ~0x80);
-                // IsIndefinite is only set here, so a short-form length leaves the earlier value
-                // in place.
                 IsIndefinite = (l_m == 0);
                 if (IsIndefinite)
                 {
