@@ -212,9 +212,9 @@ namespace SyleNia
 				&& encoded[i] != 0) {
 				++i;
 			}
-			AppendBytes(encoded, 0, i);
+			AppendBytes(encoded, 0, i < encoded.Length ? i + 1 : i);
 			// A terminator is appended only when no zero byte was found, because otherwise the
-			// loop stopped at one without copying it.
+			// zero byte found was copied as the terminator.
 			if (i == encoded.Length) {
 				this.WriteByte(0);
 			}
