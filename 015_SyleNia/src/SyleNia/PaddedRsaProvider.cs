@@ -290,7 +290,7 @@ namespace SyleNia
 			if (this.key.Modulus == null)
 			{
 				this.publicExponent = new BigNumber("65537");
-				Random random = new Random();
+				Random random = new CryptoRandom();
 				this.key.P = new BigNumber(this.KeySizeValue / 2, 100, random);
 				this.key.Q = new BigNumber(this.KeySizeValue / 2, 100, random);
 				this.key.Modulus = this.key.P.Multiply(this.key.Q);
@@ -314,13 +314,13 @@ namespace SyleNia
 			RSAParameters result = default(RSAParameters);
 			result.Modulus = BitMath.ToBytes(this.key.Modulus);
 			result.Exponent = BitMath.ToBytes(this.publicExponent);
-			result.P = BitMath.ToBytes(this.key.P);
-			result.Q = BitMath.ToBytes(this.key.Q);
-			result.DP = BitMath.ToBytes(this.key.DP);
-			result.DQ = BitMath.ToBytes(this.exponentQ);
-			result.InverseQ = BitMath.ToBytes(this.key.InverseQ);
 			if (includePrivateParameters)
 			{
+				result.P = BitMath.ToBytes(this.key.P);
+				result.Q = BitMath.ToBytes(this.key.Q);
+				result.DP = BitMath.ToBytes(this.key.DP);
+				result.DQ = BitMath.ToBytes(this.exponentQ);
+				result.InverseQ = BitMath.ToBytes(this.key.InverseQ);
 				result.D = BitMath.ToBytes(this.privateExponent);
 			}
 			return result;
@@ -382,7 +382,7 @@ namespace SyleNia
 			{
 				if (this.privateExponent != null && this.key.P != null)
 				{
-					this.key.DP = this.privateExponent.ModInverse(this.key.P);
+					this.key.DP = this.privateExponent.Mod(this.key.P.Subtract(BigNumber.One));
 				}
 			}
 			if (parameters.DQ != null)
@@ -393,7 +393,7 @@ namespace SyleNia
 			{
 				if (this.privateExponent != null && this.key.Q != null)
 				{
-					this.exponentQ = this.privateExponent.ModInverse(this.key.Q);
+					this.exponentQ = this.privateExponent.Mod(this.key.Q.Subtract(BigNumber.One));
 				}
 			}
 			if (parameters.InverseQ != null)
@@ -532,6 +532,13 @@ namespace SyleNia
 				if (array[num2++] != 0)
 				{
 					return false;
+				}
+				for (int j = 0; j < prefix.Length; j++)
+				{
+					if (array[num2 + j] != prefix[j])
+					{
+						return false;
+					}
 				}
 			}
 			else
@@ -688,6 +695,32 @@ namespace SyleNia
 				return "http://www.w3.org/2000/09/xmldsig#rsa-sha1";
 			}
 		}
+		private sealed class CryptoRandom : Random
+		{
+			private readonly RandomNumberGenerator rng = new RNGCryptoServiceProvider();
+			protected override double Sample()
+			{
+				byte[] b = new byte[8];
+				this.rng.GetBytes(b);
+				return (BitConverter.ToUInt64(b, 0) >> 11) / (double)(1UL << 53);
+			}
+			public override int Next()
+			{
+				return (int)(this.Sample() * int.MaxValue);
+			}
+			public override int Next(int minValue, int maxValue)
+			{
+				if (minValue > maxValue)
+				{
+					throw new ArgumentOutOfRangeException("minValue");
+				}
+				return (int)((long)minValue + (long)(this.Sample() * ((long)maxValue - (long)minValue)));
+			}
+			public override void NextBytes(byte[] buffer)
+			{
+				this.rng.GetBytes(buffer);
+			}
+		}
 		~PaddedRsaProvider()
 		{
 			this.Dispose(false);
@@ -828,7 +861,7 @@ namespace SyleNia
 			PaddedRsaProvider.Sha512Prefix = new byte[]
 			{
 				48,
-				65,
+				81,
 				48,
 				13,
 				6,
