@@ -401,7 +401,10 @@ namespace SyleNia
 		public void RemoveByPath(string d)
 		{
 			object obj = SelectNode(d);
-			Unlink(obj as PathNode);
+			if (obj as PathNode != null)
+			{
+				Unlink(obj as PathNode);
+			}
 		}
 
 		public void Unlink(PathNode d)
@@ -498,6 +501,11 @@ namespace SyleNia
 		public override object Clone()
 		{
 			object obj = MemberwiseClone();
+			((PathNode)obj).state = new TimestampValue.LoaderState();
+			((PathNode)obj).state.Name = state.Name;
+			((PathNode)obj).state.Owner = state.Owner;
+			((PathNode)obj).text = new StringBuilderWrapper();
+			((PathNode)obj).text.AppendString(GetText());
 			return obj;
 		}
 
