@@ -67,7 +67,7 @@ namespace SyleNia
                 rgbCounterBytes[3] = (byte)pad;
 
                 byte[] A1 = new byte[h.HashSize / 8];
-                h.TransformBlock(rgbSeed, 0, rgbSeed.Length, A1, A1.Length);
+                h.TransformBlock(rgbSeed, 0, rgbSeed.Length, null, 0);
 
                 h.TransformFinalBlock(rgbCounterBytes, 0, 4);
                 byte[] A = h.Hash;
