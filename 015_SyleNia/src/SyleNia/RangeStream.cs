@@ -57,9 +57,8 @@ namespace SyleNia
 			int read = source.Read(buffer, offset, count);
 			if (read > 0)
 			{
-				// Advances by the requested count, not by read, so a short read still moves the
-				// position past unread bytes.
-				position += count;
+				// Advances by the bytes actually read, so a short read leaves unread bytes for later.
+				position += read;
 			}
 			return read;
 		}
