@@ -78,7 +78,7 @@ namespace SyleNia
             }
             // The loop keeps filling one buffer and handles it only once it is completely full; a
             // short fill leaves the loop, and that tail goes to TransformFinalBlock.
-            while ((inputLength += input.Read(inputBuffer, inputLength, inputBuffer.Length - inputLength)) > 0)
+            while ((inputLength += Math.Max(0, input.Read(inputBuffer, inputLength, inputBuffer.Length - inputLength))) > 0)
             {
                 if (inputLength != inputBuffer.Length)
                 {
