@@ -267,7 +267,7 @@ namespace SyleNia
 						this.channel.Session.SendBufferedEx(this.sendBuffer, 0, length, 1, chunk);
 						if (mode == 2)
 						{
-							byte[] copy = new byte[count];
+							byte[] copy = new byte[chunk];
 							Array.Copy(buffer, offset, copy, 0, chunk);
 							this.channel.Session.SendBuffered(copy);
 						}
