@@ -258,7 +258,7 @@ namespace SyleNia {
                     // host.ahx.
                     if (reserveEnd.GetPosition() - host.ahx.GetPosition() > d) {
                         reserveEnd.Advance(-d);
-                        return reserveEnd;
+                        return reserveEnd.Clone();
                     }
                     return null;
                 }
