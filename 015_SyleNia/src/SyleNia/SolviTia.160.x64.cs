@@ -31,13 +31,13 @@ namespace SyleNia
             // straight from a pointer.
             IntPtr  buffer = MelmeTroSerializer. AllocateUnmanaged ( length , 'ǘ' , 453 ) ;
             AsnElementBase. CopyBuffer ( data , 0 , buffer , length , 'ʕ' , 724 ) ;
-            int offset = PointerHelper. ToInt32 ( buffer , 'ļ' , 307 ) ;
+            int offset = 0 ;
             nsoftware.Sys.Internal.Public.KEYBLOB  blob = new  nsoftware.Sys.Internal.Public.KEYBLOB ( ) ;
-            blob. blobheader = (nsoftware.Sys.Internal.Public.BLOBHEADER) ExtendedHashtable. ReadStructure < Type > ( CharReader. ToIntPtr ( offset , 557 , 605 ) , typeof ( nsoftware.Sys.Internal.Public.BLOBHEADER ) , 790 , 868 ) ;
+            blob. blobheader = (nsoftware.Sys.Internal.Public.BLOBHEADER) ExtendedHashtable. ReadStructure < Type > ( new IntPtr ( buffer. ToInt64 ( ) + offset ) , typeof ( nsoftware.Sys.Internal.Public.BLOBHEADER ) , 790 , 868 ) ;
             // Each struct's marshalled size advances the offset, so the fields must be read in
             // this order.
             offset +=  CertificateCodec. GetMarshalSize < object > ( (object) blob. blobheader , 22 , 13 ) ;
-            blob. rsapubkey = (nsoftware.Sys.Internal.Public.RSAPUBKEY) ExtendedHashtable. ReadStructure < Type > ( CharReader. ToIntPtr ( offset , 104 , 24 ) , typeof ( nsoftware.Sys.Internal.Public.RSAPUBKEY ) , 521 , 635 ) ;
+            blob. rsapubkey = (nsoftware.Sys.Internal.Public.RSAPUBKEY) ExtendedHashtable. ReadStructure < Type > ( new IntPtr ( buffer. ToInt64 ( ) + offset ) , typeof ( nsoftware.Sys.Internal.Public.RSAPUBKEY ) , 521 , 635 ) ;
             offset +=  CertificateCodec. GetMarshalSize < object > ( (object) blob. rsapubkey , 132 , 159 ) ;
             // Any other magic value ends parsing before field sizes are derived from bitlen.
             if ( blob. rsapubkey. magic != 843141970)
@@ -49,24 +49,24 @@ namespace SyleNia
             // The field order and sizes follow bitlen. For bitlen 2048, the modulus and private
             // exponent take 256 bytes each, and each half-size field takes 128 bytes, so 1152
             // bytes follow the headers.
-            ReadField ( ref offset  , ref blob. modulus , blob. rsapubkey. bitlen / 8, reverse ) ;
-            ReadField ( ref offset  , ref blob. prime1 , blob. rsapubkey. bitlen / 16, reverse ) ;
-            ReadField ( ref offset  , ref blob. prime2 , blob. rsapubkey. bitlen / 16, reverse ) ;
-            ReadField ( ref offset  , ref blob. exponent1 , blob. rsapubkey. bitlen / 16, reverse ) ;
-            ReadField ( ref offset  , ref blob. exponent2 , blob. rsapubkey. bitlen / 16, reverse ) ;
-            ReadField ( ref offset  , ref blob. coefficient , blob. rsapubkey. bitlen / 16, reverse ) ;
-            ReadField ( ref offset  , ref blob. privateExponent , blob. rsapubkey. bitlen / 8, reverse ) ;
+            ReadField ( buffer , ref offset  , ref blob. modulus , blob. rsapubkey. bitlen / 8, reverse ) ;
+            ReadField ( buffer , ref offset  , ref blob. prime1 , blob. rsapubkey. bitlen / 16, reverse ) ;
+            ReadField ( buffer , ref offset  , ref blob. prime2 , blob. rsapubkey. bitlen / 16, reverse ) ;
+            ReadField ( buffer , ref offset  , ref blob. exponent1 , blob. rsapubkey. bitlen / 16, reverse ) ;
+            ReadField ( buffer , ref offset  , ref blob. exponent2 , blob. rsapubkey. bitlen / 16, reverse ) ;
+            ReadField ( buffer , ref offset  , ref blob. coefficient , blob. rsapubkey. bitlen / 16, reverse ) ;
+            ReadField ( buffer , ref offset  , ref blob. privateExponent , blob. rsapubkey. bitlen / 8, reverse ) ;
             Marshal. FreeHGlobal ( buffer ) ;
             return blob ;
             }
         /// <summary>
-        /// Copies size bytes at offset into a new array and moves offset past them. When reverse is
-        /// set, it flips the array's byte order.
+        /// Copies size bytes at buffer plus offset into a new array and moves offset past them.
+        /// When reverse is set, it flips the array's byte order.
         /// </summary>
-        private static void ReadField ( ref int offset , ref byte [] field , int size , bool reverse ) 
+        private static void ReadField ( IntPtr buffer , ref int offset , ref byte [] field , int size , bool reverse ) 
             {
             field = new byte [ size ];
-            Md5HmacKey. CopyFromPointer ( new IntPtr ( offset ) ,  field , 0 , size , 445 , 402 ) ;
+            Md5HmacKey. CopyFromPointer ( new IntPtr ( buffer. ToInt64 ( ) + offset ) ,  field , 0 , size , 445 , 402 ) ;
             offset +=  size ;
             if ( reverse )
                 StringBuilderWrapper. ReverseArrayRange < Array > (  field , 0 , size , '̆' , 825 ) ;
