@@ -237,7 +237,7 @@ using nsoftware.Sys.Internal.Public;
 
 		public DateValue AddTicks(long ticks)
 		{
-			moment = CommonHelpers.AddMillis(ref moment, ticks, 478, 'Ǐ');
+			moment = moment.AddTicks(ticks);
 			return this;
 		}
 
