@@ -191,11 +191,11 @@ namespace SyleNia
         {
             // The endpoint is fetched twice, once for the null check and once for the value. The
             // cast to IPEndPoint assumes an IP socket.
-            if (socket == null || PpmdEncodingStream.GetLocalEndPoint<Socket>(socket, 'ɒ', 580) == null)
+            if (socket == null || socket.RemoteEndPoint == null)
             {
                 return 0;
             }
-            return ((IPEndPoint)PpmdEncodingStream.GetLocalEndPoint<Socket>(socket, 'Ʃ', 447)).Port;
+            return ((IPEndPoint)socket.RemoteEndPoint).Port;
         }
 
         /// <summary>
@@ -203,11 +203,11 @@ namespace SyleNia
         /// </summary>
         public static string GetRemoteAddress(Socket socket)
         {
-            if (socket == null || PpmdEncodingStream.GetLocalEndPoint<Socket>(socket, 'ƫ', 445) == null)
+            if (socket == null || socket.RemoteEndPoint == null)
             {
                 return "";
             }
-            return ((IPEndPoint)PpmdEncodingStream.GetLocalEndPoint<Socket>(socket, 'g', 113)).Address.ToString();
+            return ((IPEndPoint)socket.RemoteEndPoint).Address.ToString();
         }
 
         /// <summary>
@@ -216,11 +216,11 @@ namespace SyleNia
         /// </summary>
         public static string GetLocalAddress(Socket socket)
         {
-            if (socket == null || SafeContentsSequence.GetRemoteEndPoint<Socket>(socket, 'ʛ', 'ʉ') == null)
+            if (socket == null || socket.LocalEndPoint == null)
             {
                 return "";
             }
-            return ((IPEndPoint)SafeContentsSequence.GetRemoteEndPoint<Socket>(socket, '\u000B', '\u0019')).Address.ToString();
+            return ((IPEndPoint)socket.LocalEndPoint).Address.ToString();
         }
 
         /// <summary>
@@ -228,11 +228,11 @@ namespace SyleNia
         /// </summary>
         public static int GetLocalPort(Socket socket)
         {
-            if (socket == null || SafeContentsSequence.GetRemoteEndPoint<Socket>(socket, 'ɧ', 'ɵ') == null)
+            if (socket == null || socket.LocalEndPoint == null)
             {
                 return 0;
             }
-            return ((IPEndPoint)SafeContentsSequence.GetRemoteEndPoint<Socket>(socket, 'Ƕ', 'Ǥ')).Port;
+            return ((IPEndPoint)socket.LocalEndPoint).Port;
         }
 
         public static bool IsNumericAddress(string value)
