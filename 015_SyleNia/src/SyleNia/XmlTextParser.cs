@@ -1858,7 +1858,7 @@ private WrappedEncoding.SessionState state;
 
         ServerAddress v = LookupName(o);
 
-        if (v != null)
+        if (v != null && ! v.Address.Equals("xml"))
         {
             String z = ResolveAttributeNamespace(v.Address);
             if (! z.Equals(v.BasePath))
@@ -1882,7 +1882,10 @@ private WrappedEncoding.SessionState state;
                 }
                 aa = o.Substring(ah + 1);
             }
-            ab = ResolveAttributeNamespace(ag);
+            if (! ag.Equals("xml"))
+            {
+                ab = ResolveAttributeNamespace(ag);
+            }
             v = RegisterElement(o, ag, aa, ab);
         }
 
@@ -2035,7 +2038,8 @@ private WrappedEncoding.SessionState state;
             else
             {
                 // While capturing, the entity name and its terminator are kept as text without
-                // resolution. The '&' itself was not stored.
+                // resolution. The '&' is kept in front of them.
+                AppendTextChar('&');
                 AppendTextString(state.Buffer.ToString());
                 AppendTextChar(o);
                 state.Buffer.g(0);
