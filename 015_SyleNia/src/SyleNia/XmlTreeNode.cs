@@ -618,6 +618,10 @@ namespace SyleNia
 			{
 				lastChild = child;
 			}
+			else
+			{
+				((RequestState)(next as XmlTreeNode)).ReadCursor = child;
+			}
 		}
 		
 		void PrependChild(XmlTreeNode child)
@@ -642,7 +646,10 @@ namespace SyleNia
 		public void RemoveChildNamed(string path)
 		{
 			  object child = this.SelectSingle(path);
-			  this.RemoveChild((XmlTreeNode)child);
+			  if ((child as XmlTreeNode) != null)
+			  {
+				  this.RemoveChild((XmlTreeNode)child);
+			  }
 		}
 		
 		/// <summary>
