@@ -25,6 +25,8 @@ namespace SyleNia
         internal long EntryBytesWritten = 0;
         internal long ArchiveBytesWritten = 0;
         internal string EntryEncodingName = "";
+        private int restoreEntryCount = 0;
+        private long restoreBytesWritten = 0;
 
         /// <summary>
         /// Sets the archive comment, not an entry name encoding. The text is encoded with
@@ -113,7 +115,8 @@ namespace SyleNia
 
         /// <summary>
         /// An explicit flag value on the entry (anything but -1) overrides every computed bit.
-        /// CanSeek is always false for ZipTargetStream, so bit 8 is never set for it.
+        /// CanSeek is always false for ZipTargetStream, so bit 8 is set for it only when the entry
+        /// requests a data descriptor.
         /// </summary>
         private int GetGeneralPurposeFlags(IZipEntry entry)
         {
@@ -126,7 +129,7 @@ namespace SyleNia
             {
                 flags |= 1;
             }
-            if (K.CanSeek() == true)
+            if (K.CanSeek() == true || entry.HW() == true)
             {
                 flags |= 8;
             }
@@ -159,12 +162,14 @@ namespace SyleNia
             if (K is ZipTargetStream)
             {
                 ((ZipTargetStream)K).AddEntry("restore");
+                restoreEntryCount = (y != null) ? y.GetCount() : 0;
+                restoreBytesWritten = ArchiveBytesWritten;
             }
         }
 
         /// <summary>
         /// Truncates the file at the last "restore" mark and writes a fresh central directory.
-        /// Entries closed after the mark stay in y, so they still appear in that directory.
+        /// Entries closed after the mark are dropped from y, so they do not appear in that directory.
         /// </summary>
         public void RestoreToMarkedPoint()
         {
@@ -177,6 +182,16 @@ namespace SyleNia
                     throw new SslChainException(199, "Unable to restore file.");
                 }
                 ((ZipTargetStream)K).RestoreToMark();
+                if (y != null)
+                {
+                    ObjectList kept = new ObjectList();
+                    for (int index = 0; index < restoreEntryCount && index < y.GetCount(); index++)
+                    {
+                        kept.Add((IZipEntry)y.GetValue(index));
+                    }
+                    y = kept;
+                    ArchiveBytesWritten = restoreBytesWritten;
+                }
                 WriteCentralDirectory();
             }
             else
@@ -336,6 +351,10 @@ namespace SyleNia
             bool marked = K.SeekEntry("descriptor");
             if (currentEntry.HW() == true || marked == false)
             {
+                if (marked == true)
+                {
+                    K.RestorePosition();
+                }
                 P(134695760);
                 P((int)currentEntry.D());
                 // The descriptor is 16 bytes (signature, CRC, two 4-byte sizes), or 24 bytes with
