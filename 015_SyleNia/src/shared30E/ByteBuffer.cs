@@ -498,7 +498,7 @@ namespace shared30E
 		//     Start index within the first array to start searching.
 		public static int IndexOfFrom(byte[] inThis, byte[] value, int startIndex)
 		{
-			int num = ByteBuffer.IndexOfRange(inThis, value, startIndex, inThis.Length - value.Length);
+			int num = ByteBuffer.IndexOfRange(inThis, value, startIndex, inThis.Length);
 			return num;
 		}
 		
@@ -854,7 +854,7 @@ namespace shared30E
 				{
 					matchOffset = 0;
 				}
-				flag = input.Length - offset != match.Length - matchOffset;
+				flag = input.Length - offset < count || match.Length - matchOffset < count;
 				if (flag)
 				{
 					result = false;
