@@ -207,7 +207,7 @@ namespace shared30E {
         }
         private bool AppendIfNext(TextBuilder builder, char expected) {
             bool flag;
-            if (this.state.g < TextMeasure.I<string>(this.text, 733, 647) && StringIndexer.G<string>(this.text, this.state.g + 1, 'ˆ', 644) == expected) {
+            if (this.state.g + 1 < TextMeasure.I<string>(this.text, 733, 647) && StringIndexer.G<string>(this.text, this.state.g + 1, 'ˆ', 644) == expected) {
                 builder.dG(expected);
                 this.state.g++;
                 flag = true;
