@@ -272,7 +272,7 @@ namespace shared30E
             MonitorHelper.u<object>(buffer, 18, 35);
             try
             {
-                bool finished = _i.Source == null || _worker.s();
+                bool finished = _i.Source == null || _worker == null || _worker.s();
                 idle = _i.Source.Q() != 0 ? false : finished;
             }
             finally
@@ -316,9 +316,10 @@ namespace shared30E
             {
                 BufferWriter.G<ArrayList, object>(_i.Source, line, 860, 773);
                 EnsureWorker();
-                // This enters the buffer monitor a second time, while the finally block exits it
-                // only once.
+                // This enters the buffer monitor a second time, and that entry is exited right
+                // after it.
                 LockBuffer(_i.Source);
+                Monitor.Exit(_i.Source);
             }
             finally
             {
