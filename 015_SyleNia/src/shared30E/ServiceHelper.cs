@@ -73,11 +73,14 @@ namespace shared30E
                 ((RegistryKey)regService).Close();
             }
             
-            // The registry value can be quoted; the quotes are trimmed here, but any arguments
-            // after the path remain.
+            // The registry value can be quoted; a quoted path is taken up to its closing quote,
+            // but any arguments after an unquoted path remain.
             if (filePath != null)
             {
-                filePath = (filePath as string).Trim(new char[] { '"' });
+                if (filePath.StartsWith("\"") && filePath.IndexOf('"', 1) > 0)
+                    filePath = filePath.Substring(1, filePath.IndexOf('"', 1) - 1);
+                else
+                    filePath = (filePath as string).Trim(new char[] { '"' });
             }
             return filePath as string;
         }
