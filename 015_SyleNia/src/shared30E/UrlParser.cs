@@ -85,7 +85,7 @@ namespace shared30E
 
         internal static DateTime FromFileTimeUtc(long fileTime, char b, char d)
         {
-            return DateTime.FromFileTime(fileTime);
+            return DateTime.FromFileTimeUtc(fileTime);
         }
 
         internal static int ReadInt<T0>(T0 reader, int ordinal, int d, char e) where T0 : DbDataReader
@@ -184,22 +184,22 @@ namespace shared30E
 
         public void AcquireWriterLock()
         {
-            this.readerWriterLock.AcquireReaderLock(1000);
+            this.readerWriterLock.AcquireWriterLock(1000);
         }
 
         public void AcquireReaderLock()
         {
-            this.readerWriterLock.ReleaseReaderLock();
+            this.readerWriterLock.AcquireReaderLock(1000);
         }
 
         public void ReleaseLock()
         {
-            this.readerWriterLock.UpgradeToWriterLock(1000);
+            this.readerWriterLock.ReleaseLock();
         }
 
         public void UpgradeLock()
         {
-            this.readerWriterLock.ReleaseWriterLock();
+            this.readerWriterLock.UpgradeToWriterLock(1000);
         }
 		
 		[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto)]
