@@ -100,7 +100,7 @@ namespace shared30f
 		}
 		public ByteBuffer Write(byte[] data, int start, int end)
 		{
-			return ((this.length != 0) ? ((ByteBuffer)this.Append(data, start, end)) : ((ByteBuffer)this.Set(data, start, end))) as ByteBuffer;
+			return ((this.length != 0) ? ((ByteBuffer)this.Append(data, start, end)) : ((ByteBuffer)this.Set(data, start, end - start))) as ByteBuffer;
 		}
 		public ByteBuffer Append(ByteBuffer other)
 		{
@@ -221,7 +221,7 @@ namespace shared30f
 		}
 		public static int IndexOf(byte[] data, byte[] pattern, int start)
 		{
-			return ByteBuffer.IndexOf(data, pattern, start, data.Length - pattern.Length);
+			return ByteBuffer.IndexOf(data, pattern, start, data.Length);
 		}
 		/// <summary>
 		/// end is an exclusive bound on where the match must finish. num is one past the last valid
@@ -293,7 +293,7 @@ namespace shared30f
 		}
 		public static int LastIndexOf(byte[] data, byte[] pattern)
 		{
-			return ByteBuffer.LastIndexOf(data, pattern, data.Length - pattern.Length, -1);
+			return ByteBuffer.LastIndexOf(data, pattern, data.Length - 1, -1);
 		}
 		public int LastIndexOf(byte[] pattern, int start)
 		{
