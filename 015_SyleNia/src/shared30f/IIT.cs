@@ -209,7 +209,7 @@ namespace shared30f
 		{
 			lock (pending)
 			{
-				bool stopped = pending == null || writer.IsStopped();
+				bool stopped = writer == null || writer.IsStopped();
 				return pending.f() == 0 && stopped;
 			}
 		}
@@ -636,9 +636,10 @@ namespace shared30f
 			}
 			if (token.Equals("-"))
 			{
-				// A minus counts as binary only after a value token (type 2) or after a paren.
-				// After any other operator, or at the very start, it is unary Negate.
-				return (previousType == 2 || previousOperator < ParenLimit) ? Subtract : Negate;
+				// A minus counts as binary only after a value token (type 2) or after a paren,
+				// unless the token right before it is an open paren. After any other operator,
+				// or at the very start, it is unary Negate.
+				return (previousType == 2 || previousOperator == CloseParen || (previousOperator == OpenParen && previousType != 1)) ? Subtract : Negate;
 			}
 			if (token.Equals("!"))
 			{
