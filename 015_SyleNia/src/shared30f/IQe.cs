@@ -169,7 +169,7 @@ namespace shared30f {
                         // DateTime is stored as text with millisecond precision, in the form
                         // yyyy-MM-dd HH:mm:ss.fff. The Kind is ignored, so no time-zone conversion
                         // happens.
-                        code = (IQP) IQX.hQ(d, j, change.ToString("yyyy-MM-dd HH:mm:ss.fff"), -1, null);
+                        code = (IQP) IQX.hQ(d, j, change.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture), -1, null);
                     } else if (type == typeof (decimal)) {
                         // The en-US culture fixes the decimal separator, so 1234.5 is written as
                         // "1234.5" on every machine rather than "1234,5" under some cultures.
