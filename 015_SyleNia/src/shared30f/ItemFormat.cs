@@ -57,15 +57,15 @@ namespace shared30f
       format = ov.K<string>(format as string, 601, 537);
 
       if (vm.I<string, string>(format as string, "XML", 205, 164))
-        SR = Xml;
+        SR = new IlK();
       else if (vm.I<string, string>(format as string, "JSON", 329, 288))
-        SR = Json;
+        SR = new IlB();
       else if (vm.I<string, string>(format as string, "RSS", 320, 297))
-        SR = Rss;
+        SR = new Ilz();
       else if (vm.I<string, string>(format as string, "ATOM", 303, 326))
-        SR = Atom;
+        SR = new IIl();
       else if (vm.I<string, string>((string)format, "VCARD", 172, 197))
-        SR = VCard;
+        SR = new IIQ();
 
       if (SR as ItemFormat == null)
         throw new RSBException("rsb:format", "Unable to read the item from the file. The format of the file is not supported.");
