@@ -56,6 +56,7 @@ namespace shared30f
                 for (int n; (n = input.Read(buf, 0, buf.Length)) > 0; )
                     dest.Write(buf, 0, n);
             }
+            new S3FileService.S3Request(source).Delete();
         }
         public void Delete(string uri)
         {
@@ -74,8 +75,11 @@ namespace shared30f
             var request = new S3FileService.S3Request(GetResource(uri) as S3FileService.S3Resource);
             // Returns UTC ticks, counted in 100 ns units from 0001-01-01. One second is 10,000,000
             // ticks.
-            DateTime lastModf = request.Head().LastModified.ToUniversalTime();
-            return (long)(lastModf.Ticks);
+            using (HttpWebResponse head = request.Head())
+            {
+                DateTime lastModf = head.LastModified.ToUniversalTime();
+                return (long)(lastModf.Ticks);
+            }
         }
         private void EnsureBucket(S3FileService.S3Resource resource)
         {
@@ -119,12 +123,14 @@ namespace shared30f
             private string bucket;
             private string comp;
             private string contentType;
+            private string scheme;
             public S3Resource(string uri)
             {
                 this.path = "";
                 Uri uriUri = new Uri(uri);
                 this.host = uriUri.Host;
                 this.port = uriUri.Port;
+                this.scheme = uriUri.Scheme;
                 this.ParsePath(uriUri.AbsolutePath);
                 ParseQuery(uriUri as Uri);
             }
@@ -137,6 +143,13 @@ namespace shared30f
                 get
                 {
                     return this.bucket as string;
+                }
+            }
+            public bool VirtualHosted
+            {
+                get
+                {
+                    return this.virtualHosted;
                 }
             }
             public string SecretKey
@@ -199,12 +212,15 @@ namespace shared30f
                 obj.secretKey = this.secretKey;
                 obj.accessKey = AccessKey;
                 obj.host = this.host;
-                obj.path = "/";
+                obj.scheme = this.scheme;
+                obj.virtualHosted = this.virtualHosted;
+                obj.path = this.virtualHosted ? "/" : "/" + this.bucket + "/";
                 return obj;
             }
             public Uri GetUri()
             {
                 var ub = new UriBuilder();
+                ub.Scheme = this.scheme;
                 ub.Host = this.host;
                 ub.Port = this.port;
                 ub.Path = this.path;
@@ -338,6 +354,7 @@ namespace shared30f
             {
                 request.Method = "DELETE";
                 this.Send();
+                this.response.Close();
             }
             public void CreateDirectory()
             {
@@ -347,6 +364,7 @@ namespace shared30f
                 request.Headers.Add(S3FileService.S3Request.AclHeader, "public-read");
                 request.ContentLength = 0L;
                 this.Send();
+                this.response.Close();
             }
             public void Send()
             {
@@ -408,9 +426,10 @@ namespace shared30f
             }
             private string GetCanonicalResource()
             {
-                // Canonical resource is "/" + bucket + path + comp query. For example, bucket
+                // Canonical resource is "/" + bucket + path + comp query; a path-style path already
+                // holds the bucket. For example, bucket
                 // "photos" and path "/a.jpg" give "/photos/a.jpg".
-                string path = "/" + this.resource.Bucket;
+                string path = this.resource.VirtualHosted ? "/" + this.resource.Bucket : "";
                 string resourcePath = this.resource.ResourcePath;
                 if (!string.IsNullOrEmpty(resourcePath))
                 {
