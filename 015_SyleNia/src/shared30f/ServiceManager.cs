@@ -67,9 +67,12 @@ namespace shared30f
 
             if ((path as string) != null)
             {
-                // The registry value can be quoted; trimming '"' leaves a plain path, but
-                // arguments appended after it are kept.
-                path = (path as string).Trim((object)new char[] { '"' } as char[]);
+                // The registry value can be quoted; a quoted path is taken up to its closing quote,
+                // but arguments appended after an unquoted path are kept.
+                if ((path as string).StartsWith("\"") && (path as string).IndexOf('"', 1) > 0)
+                    path = (path as string).Substring(1, (path as string).IndexOf('"', 1) - 1);
+                else
+                    path = (path as string).Trim((object)new char[] { '"' } as char[]);
             }
 
             return (path as string);
