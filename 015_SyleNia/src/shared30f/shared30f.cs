@@ -151,7 +151,7 @@ namespace MelmeTro.FeedOps {
 					if (!inQuotes && (word.Length > 0)) {
 						AddSearchelement((String) word);
 						word = "";
-					} else {
+					} else if (inQuotes) {
 						word = (String)(word + current);
 					}
 					break;
