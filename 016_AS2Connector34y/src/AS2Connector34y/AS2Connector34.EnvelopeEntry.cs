@@ -58,11 +58,10 @@ internal sealed class HeaderParameter
     for (i = 0; i < bytes.Length;)
     {
       num = bytes[i++];
-      if (num == '%')
+      if (num == '%' && i + 1 < bytes.Length)
       {
         num = MultiFormatCodec.HexDecodeByte(bytes, i);
-        // Skips the two hex digits; a '%' near the end of the text makes the read go past the
-        // array.
+        // Skips the two hex digits; a '%' near the end of the text is kept as it is.
         i += 2;
       }
 
