@@ -130,8 +130,8 @@ internal sealed class FirewallSettings : EdiNodeBase
     // Connected
     if (this.connected)
       throw new ConnectorException2(211, "Cannot change Firewall Password while connected.");
-    // Unlike SetUser, null is stored as given, and UpdateAuthorization then reads its Length.
-    this.password = value;
+    // Like SetUser, null is stored as an empty string before UpdateAuthorization reads its Length.
+    this.password = value == null ? "" : value;
     // The authorization value is rebuilt from user and password, so setting the password
     // overwrites any authorization set directly.
     this.UpdateAuthorization();
