@@ -114,8 +114,8 @@ internal sealed class Cookie : EdiNodeBase
   public override int GetHashCode()
   {
     int result = default;
-    // The hash comes from the base class, so it is not derived from the fields Equals compares.
-    result = base.GetHashCode();
+    // The hash comes from the cookie name, which every form of Equals compares.
+    result = this.fields.Value == null ? 0 : this.fields.Value.GetHashCode();
     return result;
   }
 
