@@ -144,12 +144,12 @@ namespace AS2Connector34y {
                     // The check below is made only when a special character occurs. Text without
                     // one never throws, even when no escape character is set.
                     if (this.IsSpecialCharacter(codepoint)) {
-                        if (this.GetSegmentTerminator() == '\0') {
+                        if (this.GetReleaseCharacter() == '\0') {
                             throw new ConnectorException2(1099, "The Release Character has not been set or this standard does not support it.");
                         }
                         // The escape character goes before the special character, so each special
                         // character adds two characters to the output.
-                        output.Append(this.GetSegmentTerminator());
+                        output.Append(this.GetReleaseCharacter());
                     }
                     // Every character of the input is copied, in order, whether or not it was
                     // escaped.
