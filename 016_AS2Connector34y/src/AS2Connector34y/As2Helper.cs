@@ -692,11 +692,14 @@ namespace AS2Connector34y
 			string[] matches = FileHelper.ListFiles(searchDirectory, extensionLess + ".*");
 			try
 			{
+				bool moved = true;
 				for (int j = 0; j < matches.Length; j++)
 				{
-					MoveFileToFolder(context, true, matches[j], successDirectory, otherDirectory, failureDirectory, location, settings);
+					if (MoveFileToFolder(context, true, matches[j], successDirectory, otherDirectory, failureDirectory, location, settings) == null)
+						moved = false;
 				}
-				FileHelper.DeleteFile(inboundFiles[i]);
+				if (moved)
+					FileHelper.DeleteFile(inboundFiles[i]);
 			}
 			catch
 			{
@@ -715,11 +718,14 @@ namespace AS2Connector34y
 			string[] matches = FileHelper.ListFiles(searchDirectory, extensionLess + ".*");
 			try
 			{
+				bool moved = true;
 				for (int j = 0; j < matches.Length; j++)
 				{
-					MoveFileToFolder(context, false, matches[j], successDirectory, otherDirectory, failureDirectory, location, settings);
+					if (MoveFileToFolder(context, false, matches[j], successDirectory, otherDirectory, failureDirectory, location, settings) == null)
+						moved = false;
 				}
-				FileHelper.DeleteFile(outboundFiles[i]);
+				if (moved)
+					FileHelper.DeleteFile(outboundFiles[i]);
 			}
 			catch
 			{
