@@ -3137,11 +3137,13 @@ namespace AS2Connector34y
 													SafeFile ha = new SafeFile(gh);
 													SafeFile hc = new SafeFile(go);
 													Matcher.SetContentType(go);
-													ha.TryCopyTo(hc);
+													if (!ha.TryCopyTo(hc))
+														throw new ConnectorException2(774, "Unable to write incoming data.");
 												}
 											}
 											catch (System.Exception)
 											{
+												throw;
 											}
 										}
 										catch (System.Exception lf)
