@@ -84,6 +84,10 @@ namespace AS2Connector34y
 			// Puts the carried-over bytes first so groups of 3 continue across block boundaries.
 			TimeUtilities.CopyArray( this.HeaderBytes, 0, input, 0, this.HeaderBytes.Length );
 			int read = ParentNode.ReadBytes( input, this.HeaderBytes.Length, input.Length - this.HeaderBytes.Length );
+			if( read < 0 )
+			{
+				read = 0;
+			}
 			int available = read + this.HeaderBytes.Length;
 			outputLength = this.readIndex = 0;
 			int groups = available / 3;
