@@ -215,7 +215,7 @@ namespace AS2Connector34y
 					}
 					else
 					{
-						if (this.Counter == this.state.C)
+						if (this.Counter >= this.state.C)
 						{
 							this.RefillBuffer();
 							this.FindBoundary();
