@@ -298,9 +298,9 @@ namespace AS2Connector34y
     // yet.
     for (int i = this.entries.Items.Count - 1; i >= 0; i--) {
      CredentialEntry entry = (CredentialEntry)this.entries.Items[i];
-     // An entry is removed when it has expired or has no holders left. The shown code removes an
-     // unused but still-valid entry too.
-     if (!entry.IsValid() || !entry.IsInUse()) {
+     // An entry is removed when it has no holders left. An entry that is still held stays until
+     // a later pass finds it unused.
+     if (!entry.IsInUse()) {
       // The entry is taken out of the list before its handle is freed, so FindCredential can no
       // longer return it once it is being torn down.
       this.entries.Items.RemoveAt(i);
