@@ -231,20 +231,22 @@ namespace AS2Connector34y
         public override void WriteBytes(byte[] buffer, int offset, int count)
         {
             // The array grows only to the exact size needed, with no extra room.
-            if (count + this.Position > this.Data.Length)
+            int end = this.Data.Length;
+
+            if (count > 0)
             {
               byte[] previous = new byte[this.Data.Length];
 
               TimeUtilities.CopyArray(this.Data, 0, previous, 0, this.Data.Length);
 
-              this.Data = new byte[count + this.Position];
+              this.Data = new byte[count + end];
 
               TimeUtilities.CopyArray(previous, 0, this.Data, 0, previous.Length);
             }
 
-            // Bytes are copied in at the current read position. Position itself is not moved by
+            // Bytes are appended after the existing data. Position itself is not moved by
             // writing.
-            TimeUtilities.CopyArray(buffer, offset, this.Data, Position, count);
+            TimeUtilities.CopyArray(buffer, offset, this.Data, end, count);
         }
 
         internal sealed class CompressorState
