@@ -171,12 +171,12 @@ namespace AS2Connector34y
         }
 
         /// <summary>
-        /// Marks the trailer present only when the next tag is 48 (SEQUENCE); in every case the
+        /// Marks the trailer present only when the next tag is 160 (context tag [0]); in every case the
         /// probe is recorded as done.
         /// </summary>
         private void CheckTrailer(byte[] data, int offset)
         {
-            if (this.PeekTag(data, offset) == 48)
+            if (this.PeekTag(data, offset) == 160)
             {
                 this.trailer.SetPresent(true);
             }
