@@ -171,7 +171,7 @@ namespace AS2Connector34y
 		/// </returns>
 		public int GetBlockSize()
 		{
-			int blockSize = cipherMethodBytes;
+			int blockSize = cipherMethodEngine.BlockSize / 8;
 			return blockSize;
 		}
 		/// <summary> 
@@ -487,7 +487,15 @@ namespace AS2Connector34y
 		public bool MatchesPattern(String padded)
 		{
 			string v=GetTaskCommand.TransformString<string>(SmimeMessageBuilder.ConvertToString<object>(this, 11, 51), 'Α', 'Ϋ');
-			bool rc=StringIndexer.IndexOf<string,string>(padded, v, 202, 237)>=0;
+			string[] list = CertificateCodec.SplitValuesWithOptions(padded, ";", true);
+			bool rc=false;
+			for (int i=0; i<list.Length; i++)
+			{
+				if (ConnectorBase.AreEqual<string, string>(list[i], v, 931, 'Κ'))
+				{
+					rc=true;
+				}
+			}
 			return rc;
 		}
 
