@@ -64,8 +64,8 @@ namespace AS2Connector34y
 
         public override void GenerateIV()
         {
-            // The IV is sized from the feedback size, 64/8 = 8 bytes.
-            this.WriteIVBytes(BitMath.c(FeedbackSizeValue / 8));
+            // The IV is sized from the block size, 64/8 = 8 bytes.
+            this.WriteIVBytes(BitMath.c(BlockSizeValue / 8));
         }
 
         /// <summary>
