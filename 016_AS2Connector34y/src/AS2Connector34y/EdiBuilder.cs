@@ -152,9 +152,8 @@ namespace AS2Connector34y
             for (int index = 0; index < children.CountItems(); index++)
             {
                 SchemaNode child = (SchemaNode)children.Get(index);
-                SchemaNode childDefinition = null;
-                // With no reference, childDefinition stays null and BuildElement reads it
-                // directly.
+                SchemaNode childDefinition = child;
+                // With no reference, the child entry itself is used as its definition.
                 if (!EdiUtility.IsNullOrEmpty(child.GetCodeValue()))
                 {
                     childDefinition = context.FindSegment(child.GetCodeValue());
