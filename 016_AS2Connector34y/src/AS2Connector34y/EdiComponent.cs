@@ -596,6 +596,7 @@ namespace AS2Connector34y
 		private void ResetRun()
 		{
 			this.parser.ResetState();
+			base.loopPath.Clear();
 			base.writer.IsAcknowledged();
 			this.state.IsBusy = false;
 			this.state.OpenStructures = 0;
@@ -794,6 +795,7 @@ namespace AS2Connector34y
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 		public void WriteFormatted(int code, string message, int line, string segment, string element, string component, string value, int severity)
