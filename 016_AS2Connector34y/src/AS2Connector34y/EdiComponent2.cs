@@ -285,12 +285,17 @@ namespace AS2Connector34y
 				{
 					return (string) RandomAccessFile.JoinStrings<object, object>("", (object) this.HasXPath(query.O()), '\u01F1', 469);
 				}
-				// Prints from the first child of the root, so the root element itself is not
+				// Prints every child of the root, so the root element itself is not
 				// included.
 				if (query.e("PrintXElements") && query.M())
 				{
 					TextBuffer output = new TextBuffer();
-					this.PrintNode(state.L.GetParent(), output, 0);
+					NodeBase child = state.L == null ? null : state.L.GetParent();
+					while (child != null)
+					{
+						this.PrintNode(child, output, 0);
+						child = child.GetNextSibling();
+					}
 					return output.b();
 				}
 				if (query.e("AllowShortISA"))
