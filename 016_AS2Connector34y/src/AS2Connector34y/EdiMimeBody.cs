@@ -42,7 +42,7 @@ namespace AS2Connector34y
 
 		public string GetCharset()
 		{
-			return parts.B;
+			return parts.N;
 		}
 
 		/// <summary>
