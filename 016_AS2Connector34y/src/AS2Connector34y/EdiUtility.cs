@@ -212,8 +212,8 @@ namespace AS2Connector34y {
                 }
                 buffer.F(value);
             } else {
-                // The non-padded branch calls L rather than F, unlike the padded branch.
-                buffer.L(value);
+                // The non-padded branch calls F, like the padded branch.
+                buffer.F(value);
             }
         }
 
