@@ -247,7 +247,7 @@ namespace AS2Connector34y
 
 		public string GetCurrentText()
 		{
-			bool flag = HasRepetitions();
+			bool flag = HasRepetitions() && GetRepetition(partCount) != null;
 			if (flag)
 			{
 				EdiSegmentState temp = GetRepetition(partCount);
@@ -261,7 +261,7 @@ namespace AS2Connector34y
 
 		public string GetCurrentValue()
 		{
-			bool flag = HasRepetitions();
+			bool flag = HasRepetitions() && GetRepetition(partCount) != null;
 			if (flag)
 			{
 				EdiSegmentState temp = GetRepetition(partCount);
