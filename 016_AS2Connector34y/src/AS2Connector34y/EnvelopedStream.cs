@@ -43,12 +43,12 @@ namespace AS2Connector34y
 		{
 			// State.V is the number of valid bytes in BodyBytes; it is -1 once everything has been
 			// sent.
-			if( !( position < state.V ) )
+			while( !( position < state.V ) )
 			{
 				LoadNextChunk();
-				// A chunk that loads as empty is reported as end of stream even when later stages
-				// still have data.
-				if( state.V <= 0 )
+				// A chunk that loads as empty leaves V at 0, so the loop tries the next stage;
+				// only -1 is reported as end of stream.
+				if( state.V < 0 )
 				{
 					return -1;
 				}
