@@ -420,7 +420,7 @@ namespace AS2Connector34y
 								bool flag8 = k.SendFileNameInContentType();
 								if (flag8)
 								{
-									this.sendState.Options.SetStringValue(this.sendState.Options.GetStringValue() + "; name=\"" + n + "\"");
+									this.sendState.Options.SetStringValue(this.sendState.Options.GetStringValue() + "; name=\"" + FileHelper.n(a, As2SettingsBuilder.StripFileMarkers(a, n)) + "\"");
 								}
 								bool flag9 = k.ParseFdaExtensions();
 								if (flag9)
