@@ -943,10 +943,10 @@ namespace AS2Connector34y
 						}
 					}
 				}
-				statusPath = FileHelper.L(this.GetOutPath(), ContextHelper.JoinStrings<string, string>(this.payloadReceivePlan.PayloadInstruction.ResponseId, ".uld", '̝', '͔'));
 				string requestPath = ContextHelper.JoinStrings<string, string>(client.GetSubject(), ".req", '\u0015', '\\');
-				if (FileHelper.V(requestPath))
+				if (plan.PayloadInstruction != null && FileHelper.V(requestPath))
 				{
+					statusPath = FileHelper.L(this.GetOutPath(), ContextHelper.JoinStrings<string, string>(plan.PayloadInstruction.ResponseId, ".uld", '̝', '͔'));
 					this.MoveFileSafely(requestPath, statusPath, true);
 				}
 				bool waiting = (HashDeriveBytes.GetStringLength<string>(error, '±', '¢') != 0 && this.settings.timeout < this.partCount);
@@ -1268,7 +1268,7 @@ namespace AS2Connector34y
 		public void MoveFileSafely(string source, string target, bool replace)
 		{
 			object targetFile = new ManagedFile(target);
-			bool keep = (!replace || (targetFile as ManagedFile).Exists() || !(targetFile as ManagedFile).IsAccessible());
+			bool keep = (!replace || !(targetFile as ManagedFile).Exists() || !(targetFile as ManagedFile).IsAccessible());
 			if (!keep)
 			{
 				((ManagedFile)targetFile).TryDelete();
