@@ -226,16 +226,10 @@ namespace AS2Connector34y
 				partner.SetAttr("ConnectionTimeout", "120");
 				partner.SetAttr("AsyncMDNTimeout", "600");
 				partner.SetAttr("asyncmdnresponsetimeout", "5");
-				MelmeTro.RSBItem query = this.Context.CreateItem();
-				query.SetAttr("as2identifier", identifier);
-				MelmeTro.RSBItem[] matches = this.Context.GetFeed("as2connectorGetPartners", query);
 				// Only the first attachment listed in the test case is staged.
 				string attachment = (string)testCase.GetAttachments().e(0);
 				string attachmentPath = FileHelper.L(this.GetPayload(), attachment);
 				ManagedFile attachmentFile = new ManagedFile(attachmentPath);
-				// matches[0] assumes the partner lookup finds at least one row; an empty result
-				// throws and the whole test case goes to the catch below.
-				string outgoingDirectory = matches[0].GetAttr("outgoingdirectory");
 				partner.SetAttr("AutomationRetryInterval", "1");
 				if (testCase.IsAs2Restart() || testCase.IsReliable())
 				{
@@ -263,6 +257,12 @@ namespace AS2Connector34y
 				partner.SetAttr("encryptionalgorithm", testCase.GetEncryptionAlgorithm());
 				partner.SetAttr("script", "~/api/partners.rsd");
 				this.Context.Call("as2connectorSetPartner", partner);
+				MelmeTro.RSBItem query = this.Context.CreateItem();
+				query.SetAttr("as2identifier", identifier);
+				MelmeTro.RSBItem[] matches = this.Context.GetFeed("as2connectorGetPartners", query);
+				// matches[0] assumes the partner lookup finds at least one row; an empty result
+				// throws and the whole test case goes to the catch below.
+				string outgoingDirectory = matches[0].GetAttr("outgoingdirectory");
 				if (testCase.IsOriginator())
 				{
 					if (StringUtil.EqualsIgnoreCase(attachment, "dgi200MB.dat") || StringUtil.EqualsIgnoreCase(attachment, "dgi512MB.dat") || StringUtil.EqualsIgnoreCase(attachment, "dgi1GB.dat"))
@@ -298,8 +298,8 @@ namespace AS2Connector34y
                 string[] killFiles = requestFolder.GetFilteredNames(new SettingsMatcher(".kill"));
                 for (int i = 0; i < killFiles.Length; i++)
                 {
-                    // The kill-file name plus ".kill.xml" gives the test-case file to cancel.
-                    string testFileName = killFiles[i] + ".kill" + ".xml";
+                    // The kill-file name with its ".kill" extension replaced by ".xml" gives the test-case file to cancel.
+                    string testFileName = killFiles[i].Substring(0, killFiles[i].Length - ".kill".Length) + ".xml";
                     string testFile = FileHelper.L(requestDirectory, testFileName);
                     string oldTestFile = FileHelper.L(oldDirectory, testFileName);
                     if (FileHelper.V(testFile))
@@ -344,9 +344,9 @@ namespace AS2Connector34y
                         }
                         else
                         {
-                            // This throw goes to the outer catch and stops every kill file left in
-                            // the list; the current kill file is also not moved to the old folder.
-                            throw new Exception("Killed file not found");
+                            // The missing test case is logged; the kill file is still moved to the
+                            // old folder and the remaining kill files are handled.
+                            this.LogError(new Exception("Killed file not found"));
                         }
                     }
                     FileHelper.V(FileHelper.L(requestDirectory, killFiles[i]), oldDirectory);
