@@ -205,6 +205,7 @@ namespace AS2Connector34y
          HashFeeder.v(this.state.PrimaryHasher, this.state.Buffer, 0, this.state.Length, 702, 734);
          // This is reset so the next message starts with an empty buffer.
          this.state.Length = 0;
+         hashStarted = false;
          // Finalize the original hash algorithm
          byte[] temp = BitMath.R(this.state.PrimaryHasher);
 
