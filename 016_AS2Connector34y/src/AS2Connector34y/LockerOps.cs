@@ -30,8 +30,8 @@ namespace AS2Connector34y
       string name = context.GetInput("name");
       try
       {
-        // A missing action makes ToUpper throw; the catch then reports false.
-        if (String.Equals(context.GetInput("action").ToUpper(), "RELEASE"))
+        // A missing action is treated as the default, GET.
+        if (String.Equals((context.GetInput("action") ?? "GET").ToUpper(), "RELEASE"))
         {
           blnRet = LockManager.ReleaseLock(context, name);
         }
@@ -72,16 +72,19 @@ namespace AS2Connector34y
     public static bool AcquireLock(RSBContext context, string name)
     {
       bool ret = false;
-      // A name can be taken when it is absent or its value is blank; the check and the set are not
+      // A name can be taken when it is absent or its value is blank; the check and the set are
       // done as one step.
-      if (!(LockManager.Lockers.ContainsKey(name) && !FileHelper.IsBlank(Convert.ToString(LockManager.Lockers.GetValue(name)))))
+      lock (LockManager.Lockers)
       {
-        LockManager.Lockers.SetValue(name, "lock");
-        ret = true;
-      }
-      else
-      {
-        ret = false;
+        if (!(LockManager.Lockers.ContainsKey(name) && !FileHelper.IsBlank(Convert.ToString(LockManager.Lockers.GetValue(name)))))
+        {
+          LockManager.Lockers.SetValue(name, "lock");
+          ret = true;
+        }
+        else
+        {
+          ret = false;
+        }
       }
       return ret;
     }
