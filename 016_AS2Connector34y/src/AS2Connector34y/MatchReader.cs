@@ -119,10 +119,9 @@ namespace AS2Connector34y
 			// Text before the first match is written first, then each match's replacement, then
 			// the tail after the last match.
 			Reset();
-			while (true)
+			while (hasMatch)
 			{
-				// Runs once before checking MoveNext, so with no matches it is called while
-				// currentMatch is null.
+				// Writes the text before the current match, then the match's replacement.
 				buffer.AppendText(ReadSegment());
 				WriteMatch(buffer, replacement);
 				bool flag = MoveNext();
