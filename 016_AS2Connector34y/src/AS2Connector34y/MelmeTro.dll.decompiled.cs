@@ -440,9 +440,12 @@ namespace AS2Connector34y
 
         internal uint[] KeyTable;
 
+        private byte[] initialIv;
+
         protected BlockCipherEngine(byte[] iv, int inputBlockLength, int outputBlockLength, CipherMode mode, PaddingMode padding)
             : base(iv, inputBlockLength, outputBlockLength, mode, padding)
         {
+            initialIv = (iv != null) ? (byte[])iv.Clone() : null;
         }
 
         protected override void ProcessEcb(byte[] input, int inputOffset, int count, byte[] output, int outputOffset)
@@ -578,7 +581,7 @@ namespace AS2Connector34y
         /// </summary>
         protected override byte[] FinalizeCts(byte[] input, int inputOffset, int count)
         {
-            byte[] head = new byte[count];
+            byte[] head = new byte[PendingCount + count];
             int headLength = TransformCts(input, inputOffset, count, head, 0);
             // At least one full block plus one more byte must remain, otherwise there is nothing
             // to steal from.
@@ -703,6 +706,8 @@ namespace AS2Connector34y
                 result = output;
             }
 
+            Iv = (initialIv != null) ? (byte[])initialIv.Clone() : null;
+            PendingCount = 0;
             return result;
         }
 
