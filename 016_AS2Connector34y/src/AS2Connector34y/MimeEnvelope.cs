@@ -323,9 +323,9 @@ namespace AS2Connector34y
         {
             DerCodec v = new DerCodec();
 
-            // Tag 1 is the universal BOOLEAN tag; it is forced here just before the version is
+            // Tag 2 is the universal INTEGER tag; it is forced here just before the version is
             // written.
-            VersionField.ASNTag = 1;
+            VersionField.ASNTag = 2;
 
             VersionField.Encode(v);
             this.ContentType.WriteSegment(v);
@@ -867,7 +867,7 @@ namespace AS2Connector34y
 
 
 
-        public override int Decode(byte[] a, int v)
+        protected internal override int Decode(byte[] a, int v)
         {
             int x = v;
 
@@ -899,6 +899,9 @@ namespace AS2Connector34y
                     oble = new ObjectIdentifierElement();
                     break;
                 case 7: //.ipAddress:
+                    oble = new DataEncoderBase();
+                    break;
+                default:
                     oble = new DataEncoderBase();
                     break;
             }
