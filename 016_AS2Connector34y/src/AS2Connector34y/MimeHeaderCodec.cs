@@ -186,6 +186,11 @@ namespace AS2Connector34y
             {
                 // Fold at the last space or tab
                 int foldAt = Math.Max(r.FindLastInBuffer(ParserBase.SpaceBytes), r.FindLastInBuffer(ParserBase.TabBytes));
+                // No space or tab to fold at
+                if (foldAt < 0)
+                {
+                    return (t);
+                }
                 // Start at the end and traverse backward
                 for (int i = foldAt - 1; i > 0; i--)
                 {
@@ -336,6 +341,7 @@ namespace AS2Connector34y
                     catch (Exception tempStr2)
                     {
                         tempStr = tempStr2;
+                        throw;
                     }
                 }
             }
@@ -562,6 +568,9 @@ namespace AS2Connector34y
                     break;
                 }
 
+                // Copy the plain text before this run
+                temp_str = temp_str + SliceString(rtn, text_end, text_start);
+
                 text_end = rtn.IndexOf("\u001B(B", text_start);
                 if (text_end == -1)
                 {
@@ -569,6 +578,7 @@ namespace AS2Connector34y
                 }
                 if (text_end == -1)
                 {
+                    text_end = text_start;
                     break;
                 }
 
@@ -584,8 +594,8 @@ namespace AS2Connector34y
                 }
             }
 
-            // Only text after the last decoded run is kept, so plain text between or before runs
-            // is dropped. The result is also trimmed of outer whitespace.
+            // The text after the last decoded run is appended as it is. The result is also
+            // trimmed of outer whitespace.
             if (text_end >= 0 && text_end < rtn.Length)
             {
                 temp_str = temp_str + SkipChars(rtn, text_end);
