@@ -176,7 +176,7 @@ namespace AS2Connector34y {
 
 			return QOSRemoveSocketFromFlow(QOSHandle, Socket.Handle, FlowId, Reserved); }
 		[DllImport("qwave.dll", CharSet=CharSet.Auto, EntryPoint="QOSSetFlow")]
-		static extern bool QOSSetFlow(IntPtr handle, int FlowId, int Operation, long Size, [MarshalAs(UnmanagedType.LPArray, ArraySubType=UnmanagedType.U1)] byte[] data, int Flags, IntPtr Overlapped);
+		static extern bool QOSSetFlow(IntPtr handle, int FlowId, int Operation, int Size, [MarshalAs(UnmanagedType.LPArray, ArraySubType=UnmanagedType.U1)] byte[] data, int Flags, IntPtr Overlapped);
 
 		static internal bool SetQosFlow(IntPtr handle, int FlowId, int Operation, byte[] data) {
 			if (Environment.OSVersion.Version.Major < 6 || Environment.OSVersion.Platform != PlatformID.Win32NT)
