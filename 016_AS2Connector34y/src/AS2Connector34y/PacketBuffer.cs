@@ -237,9 +237,9 @@ namespace AS2Connector34y
 			EnsureCapacity(count);
 			TimeUtilities.CopyArray(data, offset, Buffer, Cursor, count);
 			Cursor += count;
-			// Limit grows by count even when Cursor was moved back, so writing after ResetCursor
-			// over existing content still raises Limit.
-			Limit += count;
+			// Limit grows only when the write ends past it, so writing after ResetCursor over
+			// existing content does not raise Limit.
+			Limit = Math.Max(Limit, Cursor);
 		}
 
 		public void WriteString(string value)
@@ -427,14 +427,14 @@ namespace AS2Connector34y
 		{
 			int end = 0;
 			end = Cursor;
-			// The scan stops at Limit when no zero byte is found. end then equals Limit and is
-			// never greater, so the text up to Limit is returned and Cursor ends at Limit + 1.
+			// The scan stops at Limit when no zero byte is found. end then equals Limit, which
+			// means no terminator was found, so an exception is thrown.
 			while (end < Limit && Buffer[end] != 0)
 			{
 				end++;
 			}
 
-			if (end > Limit)
+			if (end >= Limit)
 			{
                 throw new ConnectorException2(0, "Could not find null terminator for string.");
             }
