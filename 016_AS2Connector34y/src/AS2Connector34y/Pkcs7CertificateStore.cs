@@ -141,16 +141,17 @@ namespace AS2Connector34y
  public override ConnectionSettings GetCertificateByData(string subject, byte[] data)
  {
  CertificateEntry found = null;
+ bool dataMatched = false;
  for (int i = 0; i < this.Entries.CountItems(); i++)
  {
  CertificateEntry entry = (CertificateEntry)this.Entries.Get(i);
  string entrySubject = CertificateStore.GetSubjectDn(entry.Certificate);
 
- if (subject == "*")
+ if (!dataMatched && (subject == "*"))
  {
  found = entry;
  }
- else if (CertificateCodec.EqualsIgnoreCase(entrySubject, subject))
+ else if (!dataMatched && CertificateCodec.EqualsIgnoreCase(entrySubject, subject))
  {
  found = entry;
  }
@@ -165,6 +166,7 @@ namespace AS2Connector34y
  if (CertificateCodec.BytesEqual(data, this.GetPublicKeyBytes(entry.Certificate)))
  {
  found = entry;
+ dataMatched = true;
  }
 
  }
