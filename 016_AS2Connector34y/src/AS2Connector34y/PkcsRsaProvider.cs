@@ -1033,13 +1033,13 @@ namespace AS2Connector34y
             RSAParameters rsaparameters = default(RSAParameters);
             rsaparameters.Modulus = this.state.first.F();
             rsaparameters.Exponent = BitMath.l(this.publicExponent);
-            rsaparameters.P = BitMath.l(this.primeP);
-            rsaparameters.Q = BitMath.l(this.primeQ);
-            rsaparameters.DP = BitMath.l(this.exponentP);
-            rsaparameters.DQ = BitMath.l(this.state.second);
-            rsaparameters.InverseQ = BitMath.l(this.inverseQ);
             if (includePrivateParameters)
             {
+                rsaparameters.P = BitMath.l(this.primeP);
+                rsaparameters.Q = BitMath.l(this.primeQ);
+                rsaparameters.DP = BitMath.l(this.exponentP);
+                rsaparameters.DQ = BitMath.l(this.state.second);
+                rsaparameters.InverseQ = BitMath.l(this.inverseQ);
                 rsaparameters.D = BitMath.l(this.privateExponent);
             }
             return rsaparameters;
@@ -1086,6 +1086,8 @@ namespace AS2Connector34y
             this.state.first = modulus;
             this.publicExponent = exponent;
             this.privateExponent = privateExponentValue;
+            this.primeP = (this.primeQ = (this.inverseQ = (this.exponentP = null)));
+            this.state.second = null;
             if (parameters.P != null && parameters.P.Length > 0)
             {
                 this.primeP = new BigNumber(1, parameters.P);
