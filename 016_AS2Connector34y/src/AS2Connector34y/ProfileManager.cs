@@ -91,6 +91,10 @@ namespace AS2Connector34y
                 if (!storeFile.Exists() && !storeFile.IsRooted())
                 {
                     storeFile = new SafeFile(_dataDirectory + SafeFile.DirectorySeparator() + store);
+                    if (storeFile.Exists())
+                    {
+                        store = storeFile.FullName();
+                    }
                 }
                 if (password != null)
                 {
