@@ -95,7 +95,7 @@ namespace AS2Connector34y
 					} else {
 						// Data is emitted only when no path is set. The empty filedata set just
 						// above keeps the output row aligned when a file is saved to disk.
-						ctx.SetOutput("filedata", FileHelper.Rj(part.t()), index);
+						ctx.SetOutput("filedata", FileHelper.Rj(part.t()));
 					}
 					ctx.SetOutput("filename", fileName);
 					ctx.PushItem(ContextHelper.JoinStrings<string, string>("Received ", fileName, 'ʲ', '˻'), (string)null);
