@@ -70,6 +70,7 @@ namespace AS2Connector34y
 			HttpResponse httpResponse = As2Helper.GetHttpResponse(context);
 			string currentMessageId = "";
 			bool verified = false;
+			bool replySent = false;
 			TypedArrayList<string> receivedFiles = null;
 
 			try {
@@ -130,6 +131,7 @@ namespace AS2Connector34y
 						httpResponse.AppendHeader("Content-Length", "8");
 						httpResponse.Write("200 OK\r\n");
 						httpResponse.Flush();
+						replySent = true;
 					}
 				} catch (Exception e) {
 					outputErrorMessage = "[ReceiveMDN] Receive Failed: " + FileHelper.GetFullExceptionMessage(e);
@@ -150,9 +152,11 @@ namespace AS2Connector34y
 						}
 					}
 
-					httpResponse.StatusCode = 400;
-					httpResponse.Write("ERROR: " + outputErrorMessage);
-					httpResponse.Flush();
+					if (!replySent) {
+						httpResponse.StatusCode = 400;
+						httpResponse.Write("ERROR: " + outputErrorMessage);
+						httpResponse.Flush();
+					}
 
 					// Rethrown after the 400 reply so Exec still reports the failure to its
 					// caller.
@@ -227,7 +231,7 @@ namespace AS2Connector34y
 		/// </summary>
 		private void AfterRecvEvent(RSBContext context, String file, ProtocolClient client, String partnerName, bool status, String errorMessage)
 		{
-			if (!FileHelper.IsEmpty(context.GetInput("afterrecvevent"))) {
+			if (!FileHelper.IsEmpty(context.GetInput("afterasyncmdnevent"))) {
 				RSBItem item = context.CreateItem();
 				item.SetAttr("AS2To", client.GetAuthToken());
 				item.SetAttr("AS2From", client.GetVersion());
@@ -237,7 +241,7 @@ namespace AS2Connector34y
 				item.SetAttr("EncodedMessageId", client.ReadAlias("EncodedMessageId"));
 				item.SetAttr("Status", (status ? "SUCCESS" : "FAIL"));
 				item.SetAttr("ErrorMessage", errorMessage);
-				context.Call(context.GetInput("afterrecvevent"), item);
+				context.Call(context.GetInput("afterasyncmdnevent"), item);
 			}
 		}
 
