@@ -272,8 +272,8 @@ namespace AS2Connector34y
 
  }
 
- // If no entry matches, found stays null when it is dereferenced here.
- return CertificateStore.GetPublicKeyPem(found.Certificate);
+ // If no entry matches, the result is empty.
+ return (found == null) ? "" : CertificateStore.GetPublicKeyPem(found.Certificate);
 
  }
  private byte[] DecryptData(byte[] data, string algorithm,
