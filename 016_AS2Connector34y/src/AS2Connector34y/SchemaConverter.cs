@@ -166,8 +166,8 @@ namespace AS2Connector34y
         }
 
         /// <summary>
-        /// Segment rules come from annotation/appInfo/recordInfo. Note the capital I, while notes
-        /// are read from appinfo. A segment without that path gets no rules.
+        /// Segment rules come from annotation/appinfo/recordInfo, the same path notes are read
+        /// from. A segment without that path gets no rules.
         /// </summary>
         private void AddSegmentRules(CertRef segment, XmlNode2 node)
         {
@@ -187,7 +187,7 @@ namespace AS2Connector34y
 
         private XmlNode2 GetRecordInfo(XmlNode2 node)
         {
-            PathQuery query = new PathQuery("annotation/appInfo/recordInfo", "/");
+            PathQuery query = new PathQuery("annotation/appinfo/recordInfo", "/");
             return node.SelectNode(query);
         }
 
