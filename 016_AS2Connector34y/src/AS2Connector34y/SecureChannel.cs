@@ -256,9 +256,14 @@ namespace AS2Connector34y
 			Monitor.Enter(sEx);
 			try
 			{
-				// Incoming bytes are appended after any partial record already held in F. Nothing
-				// checks that m_iExtraSize + numOfBytes stays within the 65536 bytes allocated in
-				// SetBufferStream.
+				// Incoming bytes are appended after any partial record already held in F. F is
+				// enlarged when m_iExtraSize + numOfBytes would exceed its current length.
+				if (m_iExtraSize + numOfBytes > m_objParameters.F.Length)
+				{
+					byte[] grown = new byte[m_iExtraSize + numOfBytes];
+					Array.Copy(m_objParameters.F, 0, grown, 0, m_iExtraSize);
+					m_objParameters.F = grown;
+				}
 				Array.Copy(bufferAry, offset, m_objParameters.F, m_iExtraSize, numOfBytes);
 				PrivateReceiveBytes(numOfBytes);
 			}
