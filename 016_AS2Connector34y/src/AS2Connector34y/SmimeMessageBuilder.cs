@@ -232,6 +232,7 @@ namespace AS2Connector34y
 				sin = new DigestingStream(sin, Transport, ".input", headers);
 			}
 			state.Info = new InputStream(sin, headers, hashAlgVal);
+			state.Reason = headers;
 			EdiStream current = state.Info;
 			if (compress && compressFirst)
 			{
