@@ -332,16 +332,16 @@ namespace AS2Connector34y
                     this.entry.Certificate.ComputeHash(this.entry.Certificate.RawData);
                     this.ExtractHeaders();
                 }
-                // Stores the signer context on the SignerCertificate before the finally block
-                // frees the local handle.
+                // Stores the signer context on the SignerCertificate, which keeps ownership of
+                // the handle.
                 this.entry.Certificate.SignerCertificate.SetNativeHandle(zero);
             }
             finally
             {
                 cryptProv.Release();
-                // Released only if a context was obtained; a zero handle means no signer
-                // certificate was available.
-                if (zero != System.IntPtr.Zero)
+                // Released only if a context was obtained that the SignerCertificate does not
+                // hold; a zero handle means no signer certificate was available.
+                if ((zero != System.IntPtr.Zero) && (zero != this.entry.Certificate.SignerCertificate.GetNativeHandle()))
                 {
                     WinSSL.CertFreeCertificateContext(zero);
                 }
