@@ -408,7 +408,7 @@ namespace AS2Connector34y
 			{
 				if (IsReady3())
 				{
-					result = (int) Socket.GetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.OutOfBandInline) != 0;
+					result = (int) Socket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.OutOfBandInline) != 0;
 				}
 				else
 				{
@@ -847,9 +847,9 @@ namespace AS2Connector34y
 			}
 			if (localAddress == null)
 			{
-				// With no local host resolved, binds to the wildcard of the family chosen by the
-				// NoDelay flag (state.IsReady): IPv6Any when set, otherwise Any.
-				localAddress = ((state.IsReady)?System.Net.IPAddress.IPv6Any:System.Net.IPAddress.Any);
+				// With no local host resolved, binds to the wildcard of the remote address's
+				// family: IPv6Any for IPv6, otherwise Any.
+				localAddress = ((remoteAddress.AddressFamily == AddressFamily.InterNetworkV6)?System.Net.IPAddress.IPv6Any:System.Net.IPAddress.Any);
 			}
 			if (NewSocket != null)
 			{
