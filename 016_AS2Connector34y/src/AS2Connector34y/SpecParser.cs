@@ -65,7 +65,11 @@ namespace AS2Connector34y
 
                     next = lexer.A();
                     segment.M(token.b() + ":" + next);
-                    lexer.A();
+                    next = lexer.A();
+                    if (EdiUtility.IsNullOrEmpty(next) || EdiUtility.IsSameValue(next, "%"))
+                    {
+                        break;
+                    }
                 }
                 else
                 {
@@ -165,9 +169,10 @@ namespace AS2Connector34y
                                 {
                                     lexer.s("Failed to parse CodeSet.");
                                 }
-                                // A "-" must be followed by a valid token, checked with y(). It
-                                // ends the code list at once.
-                                break;
+                                // A "-" must be followed by a valid token, checked with y(). The
+                                // values after it are stored as excluded.
+                                lexer.P(token);
+                                continue;
                             }
 
 
@@ -497,6 +502,7 @@ namespace AS2Connector34y
                     composite.M(component);
                 }
                 while (true);
+                lexer.P(token);
             }
 
             if (lexer.U(token.b(), ","))
