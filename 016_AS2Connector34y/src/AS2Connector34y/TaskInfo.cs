@@ -205,7 +205,7 @@ namespace AS2Connector34y
 		{
 			String output;
 			String[] ret_0 = new String[] { "<",tag,
-				">", val, "</", tag, ">",
+				">", System.Security.SecurityElement.Escape(val), "</", tag, ">",
 				FileHelper.NewLine };
 			output = String.Concat(ret_0);
 			return (String)output;
