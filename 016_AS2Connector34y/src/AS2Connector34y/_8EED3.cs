@@ -166,11 +166,10 @@ namespace AS2Connector34y
 			{
 				base.P = new ContentSource();
 				// With the override flag set, the owner segment's expanded values are appended
-				// into the exclusion list, not into the result, so every segment value is later
-				// removed from the result.
+				// to the result first.
 				if (lists.IsReady && owner != null)
 				{
-					this.AppendValues(lists.Tertiary, owner.GetValues(), false);
+					this.AppendValues(base.P, owner.GetValues(), false);
 				}
 				// A base id of zero or less means no parent. The parent is looked up only among
 				// the owner's code sets, so a code set with no owner never inherits.
