@@ -713,9 +713,12 @@ namespace AS2Connector34y
             }
             // The first container also creates a root node named "json" and pushes that name, so
             // every path starts under "json".
-            if (this.currentNode == null)
+            if (a && this.typeStack.GetCount() == 1)
             {
-                this.currentNode = new PathNode(this.currentNode, "json", this.position);
+                if (this.buildDom)
+                {
+                    this.currentNode = new PathNode(this.currentNode, "json", this.position);
+                }
                 this.PushName("json");
             }
             if (b == 2)
