@@ -27,7 +27,7 @@ namespace AS2Connector34y
             sizeLimit.Value = initial;
             this.written = 0L;
             this.fileIndex = 0;
-            long limit = maxSize;
+            long limit = StringIndexer.b<string, string>(path, "?", 672, 647) > 0 ? maxSize : 0L;
             sizeLimit.Value = limit;
             this.Label = path;
             this.overwrite = overwrite;
@@ -301,7 +301,7 @@ namespace AS2Connector34y
             bool fileExists = new SafeFile(path).Exists();
             // Only the first file must exist. After that, a missing file ends the series through
             // the open failure below.
-            bool missing = this.fileNumber == 0 && !fileExists;
+            bool missing = this.fileNumber <= 1 && !fileExists;
             if (missing)
             {
                 throw new ConnectorException2(4, MatchReader.JoinOrReplace<string, string, string>("File \"", path, "\" does not exist.", 126, 62));
@@ -315,7 +315,7 @@ namespace AS2Connector34y
                 // A failed open after the first file ends the series quietly. The counter is
                 // stepped back, so it again counts the files actually read, and reads then return
                 // end of stream.
-                bool inSequence = this.fileNumber > 0;
+                bool inSequence = this.fileNumber > 1;
                 if (inSequence)
                 {
                     this.state.Session = null;
