@@ -488,7 +488,7 @@ UpdateHash(buffer, offset, count);
 // The transfer encoding is inspected only on the first chunk that reaches this point. Later chunks
 // reuse the decision.
 if (checkTransferEncoding) {
-if (StringIndexer.IndexOf<string, string>(headers, "content-transfer-encoding", 917, 946) != -1 && StringIndexer.IndexOf<string, string>(headers, "base64", 243, 212) != -1) {
+if (StringIndexer.IndexOf<string, string>(headers.ToLowerInvariant(), "content-transfer-encoding", 917, 946) != -1 && StringIndexer.IndexOf<string, string>(headers.ToLowerInvariant(), "base64", 243, 212) != -1) {
 state.TransferInfo = new Base64Decoder();
 }
 checkTransferEncoding = false;
