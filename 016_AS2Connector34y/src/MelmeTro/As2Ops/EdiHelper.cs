@@ -598,7 +598,7 @@ namespace MelmeTro.As2Ops
 					string[] mimeTypes = AS2Connector32g.Fl.uF(mime1,"=");
 					if (mimeTypes.Length >= 2)
 					{
-						if (fileExt.Equals(AS2Connector32g.jZ.G(mimeTypes[0], 701, 762)) || mimeTypes[0].Equals("*") || mimeTypes[0].Equals(".*"))
+						if ((fileExt != null && fileExt.Equals(AS2Connector32g.jZ.G(mimeTypes[0], 701, 762))) || mimeTypes[0].Equals("*") || mimeTypes[0].Equals(".*"))
 						{
 							retval = mimeTypes[1];
 						}
