@@ -909,7 +909,7 @@ namespace MelmeTro.As2Ops {
                     // before final reporting.
                     InsituPoll.AppendToDatFile(this.inSituTestFile);
                 }
-                if (this.mdnRequested) {
+                if ((this.mdnRequested && (this.receiveMDNInstr != null))) {
                     this.Report(sender, message, this.receiveMDNInstr.reportInstructions, true);
                     this.Report(sender, message, this.receiveMDNInstr.uploadTransport, true);
                     if ((this.receiveMDNInstr.verSignature != null)) {
@@ -978,8 +978,10 @@ namespace MelmeTro.As2Ops {
             }
             // The transport upload is the raw request file, which is the receiver's base name plus
             // ".req".
-            dest = AS2Connector32g.ku.uk(this.GetStatusDir(), MelmeTro.As2profileOps.DeletePartner.B(pInstr.uploadTransport.ResponseID, ".uld", 795, 795));
-            this.MoveFile(MelmeTro.As2profileOps.DeletePartner.B(receiver.dA(), ".req", 866, 866), dest, true);
+            if ((pInstr.uploadTransport != null)) {
+                dest = AS2Connector32g.ku.uk(this.GetStatusDir(), MelmeTro.As2profileOps.DeletePartner.B(pInstr.uploadTransport.ResponseID, ".uld", 795, 795));
+                this.MoveFile(MelmeTro.As2profileOps.DeletePartner.B(receiver.dA(), ".req", 866, 866), dest, true);
+            }
             // The verification statuses below are written only once retries are over or not in
             // use. This mirrors the condition in ProcessMDN.
             if (((this.IsReliability() == false) 
