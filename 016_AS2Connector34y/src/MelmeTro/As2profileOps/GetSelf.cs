@@ -217,7 +217,7 @@ namespace MelmeTro.As2profileOps{
             ctx.SetOutput(AS2Constants.Params.OFTPSERVERPORT, c.GetProperty(SelfOperationBase.OFTP_SERVER_PORT));
             ctx.SetOutput(AS2Constants.Params.USESSLINCOMING, c.GetProperty(SelfOperationBase.OFTP_USE_SSL_INCOMING));
             ctx.SetOutput(AS2Constants.Params.OFTPDECPRTIONCERT, nsoftware.Base.Util.SmartFixPath(dataDir, c.GetProperty(SelfOperationBase.OFTP_DECRPTION_CERT)));
-            ctx.SetOutput(AS2Constants.Params.OFTPDECRYPTIONPASSWORD, nsoftware.Base.Util.SmartFixPath(dataDir, c.GetProperty(SelfOperationBase.OFTP_DECRPTION_PASSWORD)));
+            ctx.SetOutput(AS2Constants.Params.OFTPDECRYPTIONPASSWORD, c.GetProperty(SelfOperationBase.OFTP_DECRPTION_PASSWORD));
             ctx.SetOutput(AS2Constants.Params.OFTPDECRYPTIONPUBLICCERT, nsoftware.Base.Util.SmartFixPath(dataDir, c.GetProperty(SelfOperationBase.OFTP_DECRPTION_PUBLIC_CERT)));
             ctx.SetOutput(AS2Constants.Params.SSLSERVERCERT, nsoftware.Base.Util.SmartFixPath(dataDir, c.GetProperty(SelfOperationBase.OFTP_SSL_SERVER_CERT)));
             ctx.SetOutput(AS2Constants.Params.SSLCERTPASSWORD, c.GetProperty(SelfOperationBase.OFTP_SSL_CERT_PASSWORD));
@@ -234,7 +234,7 @@ namespace MelmeTro.As2profileOps{
             ctx.SetOutput(AS2Constants.Params.ROLLOVERDECRYPTIONPFX, nsoftware.Base.Util.SmartFixPath(dataDir, c.GetProperty(SelfOperationBase.OFTP_ROLLOVER_DECRYPTION_PFX)));
             ctx.SetOutput(AS2Constants.Params.ROLLOVERDECRYPTIONPFXPASSWORD, c.GetProperty(SelfOperationBase.OFTP_ROLLOVER_DECRYPTION_PFX_PASSWORD));
             ctx.SetOutput(AS2Constants.Params.ROLLOVERDECRYPTIONPUBLICCERT, nsoftware.Base.Util.SmartFixPath(dataDir, c.GetProperty(SelfOperationBase.OFTP_ROLLOVER_DECRYPTION_PUBLIC_CERT)));
-            ctx.SetOutput(AS2Constants.Params.VERIFYCERTS, nsoftware.Base.Util.SmartFixPath(dataDir, c.GetProperty(SelfOperationBase.OFTP_VERIFY_CERTS)));
+            ctx.SetOutput(AS2Constants.Params.VERIFYCERTS, c.GetProperty(SelfOperationBase.OFTP_VERIFY_CERTS));
             ctx.SetOutput(AS2Constants.Params.CERTTSLFILE, c.GetProperty(SelfOperationBase.OFTP_CERT_TSL_FILE));
             ctx.SetOutput(AS2Constants.Params.SYSTEMLOGPATH, c.GetProperty(SelfOperationBase.OFTP_SYSTEM_LOG_PATH));
             ctx.SetOutput(AS2Constants.Params.ENABLELOGGING, c.GetProperty(SelfOperationBase.OFTP_ENABLE_LOGGING ));
