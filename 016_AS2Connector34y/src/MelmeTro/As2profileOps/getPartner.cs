@@ -111,10 +111,10 @@ public string Info() {
 		"<output name='signcert' desc='OFTP data verification certificate.'/>" +
 		"<output name='receiptsigncert' desc='OFTP receipt verification certificate.'/>" +
 		"<output name='rollovercert' desc='OFTP rollover certificate.'/>" +
-		"<output name='routingpartner' desc='The partner via routing gateway'. />" +
+		"<output name='routingpartner' desc='The partner via routing gateway.' />" +
 		"<output name='filedescription' desc='The file description.' />" +
-		"<output name=syncdownloadmodel desc='The model download sync processing.'/>" +
-		"<output name=syncuploadmodel desc='The model upload sync processing.'/>" +
+		"<output name='syncdownloadmodel' desc='The model download sync processing.'/>" +
+		"<output name='syncuploadmodel' desc='The model upload sync processing.'/>" +
 		"</rsb:info>";
 }
     /// <summary>
