@@ -391,26 +391,26 @@ namespace nsoftware.Sys.Internal.Public {
 
 
             case DNSTypes.DNS_TYPE_AAAA:
-              // Each 16-bit word holds two address bytes and is split high byte first, giving the
-              // 16 bytes that IPAddress expects in order.
+              // Each 16-bit word holds two address bytes read little-endian from network-order
+              // memory, so it is split low byte first, giving the 16 bytes that IPAddress expects in order.
               DNS_IP6_ADDRESS dnsIP6 = ((DNS_AAAA_DATA)Data).Ip6Address;
               byte[] ipBuff = new byte[16];
-              ipBuff[0] = (byte)((dnsIP6.IP6Word1 >> 8) & 0xFF);
-              ipBuff[1] = (byte)(dnsIP6.IP6Word1 & 0xFF);
-              ipBuff[2] = (byte)((dnsIP6.IP6Word2 >> 8) & 0xFF);
-              ipBuff[3] = (byte)(dnsIP6.IP6Word2 & 0xFF);
-              ipBuff[4] = (byte)((dnsIP6.IP6Word3 >> 8) & 0xFF);
-              ipBuff[5] = (byte)(dnsIP6.IP6Word3 & 0xFF);
-              ipBuff[6] = (byte)((dnsIP6.IP6Word4 >> 8) & 0xFF);
-              ipBuff[7] = (byte)(dnsIP6.IP6Word4 & 0xFF);
-              ipBuff[8] = (byte)((dnsIP6.IP6Word5 >> 8) & 0xFF);
-              ipBuff[9] = (byte)(dnsIP6.IP6Word5 & 0xFF);
-              ipBuff[10] = (byte)((dnsIP6.IP6Word6 >> 8) & 0xFF);
-              ipBuff[11] = (byte)(dnsIP6.IP6Word6 & 0xFF);
-              ipBuff[12] = (byte)((dnsIP6.IP6Word7 >> 8) & 0xFF);
-              ipBuff[13] = (byte)(dnsIP6.IP6Word7 & 0xFF);
-              ipBuff[14] = (byte)((dnsIP6.IP6Word8 >> 8) & 0xFF);
-              ipBuff[15] = (byte)(dnsIP6.IP6Word8 & 0xFF);
+              ipBuff[0] = (byte)(dnsIP6.IP6Word1 & 0xFF);
+              ipBuff[1] = (byte)((dnsIP6.IP6Word1 >> 8) & 0xFF);
+              ipBuff[2] = (byte)(dnsIP6.IP6Word2 & 0xFF);
+              ipBuff[3] = (byte)((dnsIP6.IP6Word2 >> 8) & 0xFF);
+              ipBuff[4] = (byte)(dnsIP6.IP6Word3 & 0xFF);
+              ipBuff[5] = (byte)((dnsIP6.IP6Word3 >> 8) & 0xFF);
+              ipBuff[6] = (byte)(dnsIP6.IP6Word4 & 0xFF);
+              ipBuff[7] = (byte)((dnsIP6.IP6Word4 >> 8) & 0xFF);
+              ipBuff[8] = (byte)(dnsIP6.IP6Word5 & 0xFF);
+              ipBuff[9] = (byte)((dnsIP6.IP6Word5 >> 8) & 0xFF);
+              ipBuff[10] = (byte)(dnsIP6.IP6Word6 & 0xFF);
+              ipBuff[11] = (byte)((dnsIP6.IP6Word6 >> 8) & 0xFF);
+              ipBuff[12] = (byte)(dnsIP6.IP6Word7 & 0xFF);
+              ipBuff[13] = (byte)((dnsIP6.IP6Word7 >> 8) & 0xFF);
+              ipBuff[14] = (byte)(dnsIP6.IP6Word8 & 0xFF);
+              ipBuff[15] = (byte)((dnsIP6.IP6Word8 >> 8) & 0xFF);
 
               b.Append(new IPAddress(ipBuff));
 
