@@ -77,6 +77,9 @@ namespace MelmeTro.AppOps
 
                     #endregion End Read File system
 
+                    if (dbh != null)
+                        (dbh as BusDbConnector).GetAutoCommit();
+
                 }
                 else{
 
