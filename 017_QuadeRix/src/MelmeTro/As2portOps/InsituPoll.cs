@@ -366,8 +366,8 @@ namespace MelmeTro.As2portOps
                     else
                     {
                         // A request already moved to the old folder still gets a failure status;
-                        // without either copy the whole kill pass stops, and remaining kill files
-                        // wait for the next poll.
+                        // without either copy an error is logged and the remaining kill files are
+                        // still handled.
                         condition = FileUtils.FileExists(oldTestFile);
                         if (condition)
                         {
@@ -377,7 +377,7 @@ namespace MelmeTro.As2portOps
                         }
                         else
                         {
-                            throw new Exception("Killed file not found");
+                            this.AppendError(new Exception("Killed file not found"));
                         }
                     }
                     // The kill file is copied, not moved, to the old folder.
