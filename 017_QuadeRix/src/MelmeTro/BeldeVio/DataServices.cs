@@ -590,8 +590,8 @@ namespace MelmeTro.BeldeVio
 							else
 							{
 								buf.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-								buf.Append("<d:").Append(name).Append(" xmlns:d=\"http://schemas.microsoft.com/ado/2007/08/dataservices\" xmlns:m=\"http://schemas.microsoft.com/ado/2007/08/dataservices/metadata\"");
-								buf.Append(" m:type=\"").Append(type).Append("\">").Append(value).Append("</d:").Append(name).Append(">");
+								buf.Append("<d:").Append(FileUtils.XmlEscape(name)).Append(" xmlns:d=\"http://schemas.microsoft.com/ado/2007/08/dataservices\" xmlns:m=\"http://schemas.microsoft.com/ado/2007/08/dataservices/metadata\"");
+								buf.Append(" m:type=\"").Append(type).Append("\">").Append(FileUtils.XmlEscape(value)).Append("</d:").Append(FileUtils.XmlEscape(name)).Append(">");
 							}
 							context.configSource.uOW(FileUtils.GetUtf8Bytes(buf.ToString()));
 							context.configSource.aY();
