@@ -211,7 +211,7 @@ namespace MelmeTro.Formatters
 			if ( FileUtils.IsNullOrEmpty(aval) || aval.StartsWith("/") )
 			{
 				aval = "~" + aval;
-				resolved = aval;
+				resolved = new System.Web.UI.Control().ResolveUrl(aval);
 			}
 			else
 			{
