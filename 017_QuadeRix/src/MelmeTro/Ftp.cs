@@ -298,6 +298,7 @@ namespace MelmeTro
 							if (!QuadeRix.FileUtils.IsNullOrEmpty(smpl))
 							{
 								rpath = smpl;
+								rfilename = QuadeRix.FileUtils.CombineRelativePath(smpl, rfilename);
 							}
 							string lupfilepath = Settings.TempUploadExtension();
 							if (!QuadeRix.FileUtils.IsNullOrEmpty(lupfilepath))
@@ -335,10 +336,10 @@ namespace MelmeTro
 						this.WriteLog(QuadeRix.PathAndCryptoSupport.JoinPaths<string, string>(lsf, " uploaded successfully.", 114, 85));
 						if (!this.IsFreeVersion){
 							ExecuteCommands(Settings.CmdAfterPut(), "AfterPut");
-							if (!QuadeRix.TextHelper2.Matches<string, string>(rpath, rpath, 100, 83))
+							if (!QuadeRix.TextHelper2.Matches<string, string>(rpath, RemotePath, 100, 83))
 							{
-								this.WriteLog(MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[] { "Moving remote path from ", rpath, " to ", rpath, "..." }, 1002, 981));
-								this.Client.UploadFile(QuadeRix.FileUtils.CombineRelativePath(RemotePath, lsf));
+								this.WriteLog(MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[] { "Moving remote path from ", rpath, " to ", RemotePath, "..." }, 1002, 981));
+								this.Client.UploadFile(lsf);
 							} else if (!QuadeRix.TextHelper2.Matches<string, string>(rfilename, lsf, 937, 926))
 							{
 								this.WriteLog(MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[] { "Moving remote file from ", rfilename, " to ", lsf, "..." }, 534, 553));
@@ -424,7 +425,10 @@ namespace MelmeTro
 							EnsureDirectory(subd);
 						}
 					}
-					// This returns to the parent that the caller's remote directory refers to.
+				}
+				// This returns to the parent that the caller's remote directory refers to.
+				if (!QuadeRix.FileUtils.IsNullOrEmpty(RemotePath))
+				{
 					this.Client.SetKeyPassphrase("..");
 				}
             }
