@@ -245,7 +245,7 @@ namespace MelmeTro.OftpportOps
               // The file goes back to the send folder, flagged as processed once for this port,
               // unless its received entry has status 3. Automation re-gathers it later, subject to
               // the retry limits.
-              if (((OftpOpBase.OftpFile) this.ReceivedFileMap.k(sourcePath)).GetStatus() != 3) {
+              if ((this.ReceivedFileMap.k(sourcePath) as OftpOpBase.OftpFile)?.GetStatus() != 3) {
                 message.AddProcessResult(this.PartnerConfig.GetPortId(), 1);
                 message.SaveRaw(this.PartnerConfig.GetSendFolder());
               }
