@@ -121,6 +121,10 @@ namespace MelmeTro.PortOps
         public static string ResolveFilePath(Port2 port, string messageId, string fileName, string direction)
         {
             string fullFilename = null;
+            if (GetMessageInfo.HasParentSegment(messageId) || GetMessageInfo.HasParentSegment(fileName))
+            {
+                throw new RSBException("GetMessageInfo", "Invalid message path.");
+            }
             bool xc = !(FileUtils.IsNullOrEmpty(messageId));
             if (xc)
             {
@@ -147,6 +151,22 @@ namespace MelmeTro.PortOps
                 }
             }
             return fullFilename;
+        }
+
+        private static bool HasParentSegment(string value)
+        {
+            if (value == null)
+            {
+                return false;
+            }
+            foreach (string part in value.Split('/', '\\'))
+            {
+                if (part.Trim() == "..")
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         internal sealed class StateHolder
