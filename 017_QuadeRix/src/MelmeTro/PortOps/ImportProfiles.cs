@@ -347,7 +347,8 @@ namespace MelmeTro.PortOps
 					newPort.Save();
 				}
 			}
-			catch (Exception) {
+			catch (Exception e) {
+				throw new BusException(e.Message);
 			}
 			return true;
 		}
