@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Security.Principal;
 
@@ -51,6 +52,10 @@ public void Exec(RSBContext ctx) {
 
     if (TextHelper2.Matches<string, string>(fpath, dir, 498, 458)) {
         string tmp = FileUtils.CombineRelativePath(dir, (string)fileName);
+        string rootDir = Path.GetFullPath(dir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+        if (!Path.GetFullPath(tmp).StartsWith(rootDir, StringComparison.OrdinalIgnoreCase)) {
+            throw new RSBException("RSBSendKeyWord", "Invalid filename.");
+        }
         if (FileUtils.FileExists(tmp)) {
             MimeMessage3 src = MimeMessage3.LoadMessage((string)portId, tmp) as MimeMessage3;
             string afile = destPort.GetSendFolder();
