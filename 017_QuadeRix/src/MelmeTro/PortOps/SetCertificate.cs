@@ -70,7 +70,7 @@ public void Exec(RSBContext ctx) {
                 ctx.SetOutput("expirationdate", cert.ReadKeyText());
                 ctx.SetOutput("expirationdays", FileUtils.LongToString(FileUtils.DiffInUnit(FileUtils.ParseDateValue(cert.ReadKeyText()), FileUtils.GetUtcNow(), "day")));
 		    } else {
-                ctx.SetOutput("data", FileUtils.Base64DecodeUtf8Text(FileUtils.ReadAllText(fileName)));
+                ctx.SetOutput("data", FileUtils.Base64EncodeToString(FileUtils.ReadAllBytes(ctx, fileName)));
 		    }
 
             ctx.SetOutput("name", (string)name);
