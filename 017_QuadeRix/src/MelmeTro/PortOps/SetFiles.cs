@@ -36,6 +36,10 @@ public void Exec(RSBContext ctx) {
            
 		if (!FileUtils.IsNullOrEmpty((string)content)) {
             object targetFile = FileUtils.CombineRelativePath((string)folder, FileUtils.IsNullOrEmpty((string)messageId) ? (string)fileName : PathAndCryptoSupport.JoinPaths<string, string>((string)messageId, ".eml", 262, 289));
+			string baseDir = Path.GetFullPath((string)folder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+			if (!Path.GetFullPath((string)targetFile).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase)) {
+				throw new RSBException("SetFiles", "Invalid file name.");
+			}
 			if (FileUtils.FileExists((string)targetFile)) {
 				if (overwrite) {
 					FileUtils.DeleteDirectory((string)targetFile); 
