@@ -29,6 +29,10 @@ public void Exec(RSBContext ctx) {
 
 	}
 	
+    string msgIdText = msgId as string;
+    if (msgIdText != null && (msgIdText.IndexOf('/') >= 0 || msgIdText.IndexOf('\\') >= 0 || System.IO.Path.IsPathRooted(msgIdText))) {
+      throw new RSBException("SetMessageHeader", "Invalid message id.");
+    }
     object f = MimeMessage3.LoadMessage(((Port2)port).GetPortId(), FileUtils.CombineRelativePath((string)folder, PathAndCryptoSupport.JoinPaths<string, string>((string)msgId, ".eml", 781, 810)));
 
     if (!(f is MimeMessage3)) {
