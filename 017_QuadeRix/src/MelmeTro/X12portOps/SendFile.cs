@@ -174,7 +174,7 @@ namespace MelmeTro.X12portOps {
 
 	protected internal override String[] GetAckReferences()
 	{
-		return new String[] {"TA1MessageId", controlNumber, "FuncMessageId", funcAckMessageId};
+		return new String[] {"TA1MessageId", ta1MessageId, "FuncMessageId", funcAckMessageId};
 	}
 
 	protected internal override String GetSchemaPath(string path)
