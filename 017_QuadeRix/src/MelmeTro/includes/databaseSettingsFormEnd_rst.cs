@@ -165,18 +165,18 @@ namespace MelmeTro.includes
                     "      });\r\n            if (args.newTemplate) {\r\n              var lastRowId = ta" +
                     "ble.find(\"tbody tr th\").last().text();\r\n              if (lastRowId.length == 0) " +
                     "{\r\n                lastRowId = \"0\";\r\n              }\r\n              var html = " +
-                    "\'<tr class=\"hover pointercursor\" onclick=\"_templateEditor.edit(\\\'\' + name + \'\\\', {d" +
-                    "irection:\\\'\' + args.direction + \'\\\', newTemplate: false});\">\' +\r\n              \'<" +
+                    "\'<tr class=\"hover pointercursor\" data-templatename=\"\' + rsb.xmlEscape(name) + \'\" data-direction=\"\' + rsb.xmlEscape(args.direction) + \'\" onclick=\"_templateEditor.edit($(this).attr(\\\'data-templatename\\\'), {d" +
+                    "irection:$(this).attr(\\\'data-direction\\\'), newTemplate: false});\">\' +\r\n              \'<" +
                     "th scope=\"row\">\' + (parseInt(lastRowId) + 1) + \'</th>\' +\r\n              \'<td>\' " +
-                    "+ name +\r\n              \'<td class=\"db-tmplt-result\"></td><td>\' +\r\n              \'" +
+                    "+ rsb.xmlEscape(name) +\r\n              \'<td class=\"db-tmplt-result\"></td><td>\' +\r\n              \'" +
                     "<div class=\"pull-right hover-display\">\' +\r\n              \'<i class=\"fa fa-edit f" +
                     "a-fw\" data-toggle=\"tooltip\" data-placement=\"top\" title=\"Edit\"></i>\';\r\n          " +
                     "    if (isOutput) {\r\n                html += \'<i class=\"fa fa-play fa-fw\" data-to" +
                     "ggle=\"tooltip\" data-placement=\"top\" title=\"Execute\" onclick=\"rsb.DBSetting.execu" +
-                    "teTemplate(event, $(this), \\\'\' + name + \'\\\');\"></i>\';\r\n              }\r\n         " +
+                    "teTemplate(event, $(this), $(this).parents(\\\'tr:eq(0)\\\').attr(\\\'data-templatename\\\'));\"></i>\';\r\n              }\r\n         " +
                     "     html += \'<i class=\"fa fa-remove fa-fw\" data-toggle=\"tooltip\" data-placement=" +
                     "\"top\" title=\"Delete\" onclick=\"rsb.DBSetting.deleteTemplate(event, $(this).parents" +
-                    "(\\\'tr:eq(0)\\\'), \\\'\' + args.direction + \'\\\', \\\'\' + name + \'\\\');\"></i></div></td>" +
+                    "(\\\'tr:eq(0)\\\'), $(this).parents(\\\'tr:eq(0)\\\').attr(\\\'data-direction\\\'), $(this).parents(\\\'tr:eq(0)\\\').attr(\\\'data-templatename\\\'));\"></i></div></td>" +
                     "</tr>\';\r\n              table.find(\"tbody\").append(html);\r\n              table." +
                     "find(\"tbody tr\").last().find(\'\\[data-toggle=\"tooltip\"\\]\').tooltip();\r\n          " +
                     "  }\r\n          }\r\n        });\r\n      },\r\n      load : function(name, args, cal" +
