@@ -148,9 +148,9 @@ namespace MelmeTro.includes
             if ((QuadeRix.CheckStatement.EvaluateValue(new QuadeRix.CheckStatement(null, "out1.filename", "hasvalue", null, null, null, null), ctxi_1) == true))
             {
                 QuadeRix.PrintElement.WriteOutput(new QuadeRix.PrintElement("\r\n" +
-                        "            <option value=\"[out1.filename]\" [port.te" +
+                        "            <option value=\"[out1.filename | htmlencode]\" [port.te" +
                         "mplatefile | equals(\'[out1.filename]\', \'selecte" +
-                        "d\', \'\')]>[out1.filename]</option>", false, false), ctxi_1);
+                        "d\', \'\')]>[out1.filename | htmlencode]</option>", false, false), ctxi_1);
             }
         }
     }
