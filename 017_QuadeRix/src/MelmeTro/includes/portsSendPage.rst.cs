@@ -90,7 +90,7 @@ sealed class portsSendPage_rst : HelpPageBase, IKeywordResolver {
 		if (MatchElement.IsMatch (new MatchElement ("excel|script|sqlserver|mysql|oracle|pdf|soap", 2, "[port.porttype | tolower]"), ctxi)) {
 			SetTag.Execute (new SetTag (null, "page.hasTestFile", "false", null, null), ctxi);
 		}
-		if (CheckStatement.EvaluateValue (new CheckStatement (null, null, "hasvalue", null, null, null, "[page.hasTestFile]"), ctxi)) {
+		if (IfStatement.Evaluate (new IfStatement (null, "page.hasTestFile", "equalsignorecase", "true", null, null), ctxi)) {
 			PrintElement.WriteOutput (new PrintElement (@"
         <li><a href=""#"" onclick=""rsb.connect.createTestFiles('[page.currentportid]', $('#sendTable'))""><i class=""fa fa-copy""></i> Create Test Files</a></li>
         <li class=""divider""></li>", false, false), ctxi);
