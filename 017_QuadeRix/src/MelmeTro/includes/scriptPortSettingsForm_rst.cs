@@ -78,8 +78,8 @@ namespace MelmeTro.includes
 			RSBCallKeyWord.Execute(new RSBCallKeyWord("scriptportGetTranslationScript", "input", "output", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, (ItemCallback) delegate(ScriptContext ctxi_1)
 			{
 				// A saved script that trims to empty is treated like a missing one and replaced by
-				// the encoded sample. Otherwise the stored data is printed as is.
-				PrintElement.WriteOutput(new PrintElement(@"[output.data | trim | equals('', [sample.translationScript | htmlencode], [output.data])]", false, false), ctxi_1);
+				// the encoded sample. Otherwise the stored data is printed HTML-encoded.
+				PrintElement.WriteOutput(new PrintElement(@"[output.data | trim | equals('', [sample.translationScript | htmlencode], [output.data | htmlencode])]", false, false), ctxi_1);
 			}
 			, null, (ItemCallback) delegate(ScriptContext ctxi_1)
 			{
