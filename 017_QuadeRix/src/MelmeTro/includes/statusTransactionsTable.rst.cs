@@ -101,7 +101,8 @@ PrintElement.WriteOutput(new PrintElement(@"
           data: ""messageid""
         },
         {
-          data: ""filename""
+          data: ""filename"",
+          render: function (d) { return $('<div/>').text(d == null ? """" : d).html(); }
         },
         {
           data: ""filepath"",
