@@ -187,7 +187,7 @@ namespace MelmeTro.pub
     <kbd>curl --header ""x-[app.companyshort | tolower]-authtoken: MY_AUTH_TOKEN"" -X POST -H ""Content-Type: application/json"" -d '{[page.inItem]}' ""[page.url]/[action | urlencode]""</kbd>
     
     <h5>Response:</h5>
-    <kbd>{[page.outItem]}</kbd>
+    <kbd>[page.outItem]</kbd>
   </div>
   
   <div class=""ex-javascript"">
