@@ -35,9 +35,8 @@ namespace QuadeRix
 
         public static string NormalizeAddress(string address, string sender)
         {
-            // A '<' at position 0 is not treated as an angle-bracket form, so the sender is used
-            // whole.
-            bool flag = sender.IndexOf('<') > 0;
+            // A '<' at any position, including position 0, is treated as an angle-bracket form.
+            bool flag = sender.IndexOf('<') >= 0;
             if (flag)
             {
                 int num = sender.IndexOf('<') + 1;
