@@ -210,9 +210,8 @@ namespace SyleNia
                 {
                     WorkerState.ReleaseSession();
                     ConnectCallback.BeginInvoke(ConnectState, null, null);
-                    // Unlike SetLocalHost, this loop does not stop on PendingError, so a failed
-                    // lookup keeps it pumping.
-                    while (RemoteAddress == null)
+                    // As in SetLocalHost, this loop also stops when the lookup sets PendingError.
+                    while (RemoteAddress == null && WorkerState.PendingError == null)
                     {
                         WorkerState.ComputeRemaining();
                     }
@@ -1047,6 +1046,7 @@ namespace SyleNia
                 {
                     CloseConnection();
                     OnSendFailed(pendingError);
+                    pendingError = null;
                 }
             }
         }
@@ -1781,7 +1781,10 @@ namespace SyleNia
                     {
                         if (WriteBuffer != null)
                         {
-                            Buffer.BlockCopy(WriteBuffer, 0, ReceiveBuffer, SendOffset, received);
+                            int first = Math.Min(received, ReceiveBuffer.Length - SendOffset);
+                            Buffer.BlockCopy(WriteBuffer, 0, ReceiveBuffer, SendOffset, first);
+                            Buffer.BlockCopy(WriteBuffer, first, ReceiveBuffer, 0, received - first);
+                            WorkerState.RecordSendRange(1, WriteBuffer, 0, received);
                         }
                         else
                         {
@@ -1791,12 +1794,12 @@ namespace SyleNia
                         ReadCallbackState = null;
                         WriteBuffer = null;
                     }
-                    if (ReadCallbackState == null)
+                    else if (ReadCallbackState == null)
                     {
                         WorkerState.RecordSendRange(1, ReceiveBuffer, SendOffset, received);
                     }
-                    // This stays correct only when the data fits before the end of the array.
-                    // FlushSend passes ComputeFreeSpace, which never crosses the end.
+                    // WrapIndex also covers bytes from WriteBuffer that wrapped to the start of
+                    // the array. FlushSend passes ComputeFreeSpace, which never crosses the end.
                     SendOffset = WrapIndex(SendOffset, received);
                     sendPending = true;
                 }
