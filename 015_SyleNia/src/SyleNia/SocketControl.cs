@@ -1062,7 +1062,12 @@ namespace SyleNia
 					throw new SslChainException(ErrorNotConnected, "Action impossible while not connected.");
 				}
 
-				ResetPendingState();
+				bool timed = TimeoutCount > 0 && base.StartTicks == 0L;
+
+				if (timed)
+				{
+					ResetPendingState();
+				}
 
 				try
 				{
@@ -1071,9 +1076,14 @@ namespace SyleNia
 				}
 				finally
 				{
-					if (SynchronizeEvents)
+					if (timed)
 					{
-						PopMasterThread();
+						base.StartTicks = 0L;
+
+						if (SynchronizeEvents)
+						{
+							PopMasterThread();
+						}
 					}
 				}
 			}
