@@ -95,7 +95,7 @@ namespace SyleNia
             ++patternIndex;
           }
           // After a hit, skips the rest of the set up to its closing ']'.
-          while (pattern[patternIndex] != ']')
+          while (pattern.Length == patternIndex || pattern[patternIndex] != ']')
           {
             if (pattern.Length == patternIndex)
             {
