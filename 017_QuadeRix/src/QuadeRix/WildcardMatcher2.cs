@@ -94,7 +94,7 @@ namespace QuadeRix
 					}
 					// After a hit, skip ahead to the closing bracket, then consume it along with
 					// one text character.
-					while (pattern[patternIndex] != WildcardMatcher2.RangeEnd)
+					while (pattern.Length == patternIndex || pattern[patternIndex] != WildcardMatcher2.RangeEnd)
 					{
 						if (pattern.Length == patternIndex)
 						{
