@@ -96,7 +96,7 @@ namespace Formattersu
 
 					// After a hit, skips the rest of the set up to its closing '>', which is then
 					// passed by the increment below.
-					while (pattern[patternPos] != GreaterThanChar) /* go forward, look for '>' */
+					while (pattern.Length == patternPos || pattern[patternPos] != GreaterThanChar) /* go forward, look for '>' */
 					{
 						if ( pattern.Length == patternPos )
 						{
