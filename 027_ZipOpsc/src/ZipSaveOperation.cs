@@ -442,7 +442,7 @@ namespace ZipOpsc
 					}
 					// After a range has matched, the index skips ahead to the closing '>' so
 					// matching carries on after it.
-					while (pattern[patternIndex] != RangeEnd)
+					while (pattern.Length == patternIndex || pattern[patternIndex] != RangeEnd)
 					{
 						if (pattern.Length == patternIndex)
 						{
