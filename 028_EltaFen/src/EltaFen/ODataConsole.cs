@@ -164,7 +164,7 @@ namespace EltaFen {
                     }
                     // This skips the rest of the set up to its closing '>' so matching resumes
                     // after the bracket.
-                    while (A_1[E] != WildcardMatcher2.GreaterChar)
+                    while (A_1.Length == E || A_1[E] != WildcardMatcher2.GreaterChar)
                     {
                         if (A_1.Length == E)
                         {
