@@ -517,7 +517,7 @@ namespace QuadeRix
 			{
 				if (this.privateExponent != null && this.keyHolder.A != null)
 				{
-					this.keyHolder.x = this.privateExponent.wj(this.keyHolder.A);
+					this.keyHolder.x = this.privateExponent.q(this.keyHolder.A.D(BigIntegerValue.kda));
 				}
 			}
 			if (parameters.DQ != null)
@@ -528,7 +528,7 @@ namespace QuadeRix
 			{
 				if (this.privateExponent != null && this.primeQ != null)
 				{
-					this.exponentQ = this.privateExponent.wj(this.primeQ);
+					this.exponentQ = this.privateExponent.q(this.primeQ.D(BigIntegerValue.kda));
 				}
 			}
 			if (parameters.InverseQ != null)
@@ -672,6 +672,13 @@ namespace QuadeRix
 				{
 					return false;
 				}
+				for (int n = 0; n < prefix.Length; n++)
+				{
+					if (block[position + n] != prefix[n])
+					{
+						return false;
+					}
+				}
 			}
 			else
 			{
@@ -732,7 +739,7 @@ namespace QuadeRix
 			sha1Prefix = new byte[] { 48, 33, 48, 9, 6, 5, 43, 14, 3, 2, 26, 5, 0, 4, 20 };
 			sha256Prefix = new byte[] { 48, 49, 48, 13, 6, 9, 96, 134, 72, 1, 101, 3, 4, 2, 1, 5, 0, 4, 32 };
 			sha384Prefix = new byte[] { 48, 65, 48, 13, 6, 9, 96, 134, 72, 1, 101, 3, 4, 2, 2, 5, 0, 4, 48 };
-			sha512Prefix = new byte[] { 48, 65, 48, 13, 6, 9, 96, 134, 72, 1, 101, 3, 4, 2, 3, 5, 0, 4, 64 };
+			sha512Prefix = new byte[] { 48, 81, 48, 13, 6, 9, 96, 134, 72, 1, 101, 3, 4, 2, 3, 5, 0, 4, 64 };
 			sha224Prefix = new byte[] { 48, 45, 48, 13, 6, 9, 96, 134, 72, 1, 101, 3, 4, 2, 4, 5, 0, 4, 28 };
 			md5Sha1Marker = new byte[] { 36 };
 		}
