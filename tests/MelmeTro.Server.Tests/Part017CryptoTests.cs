@@ -53,6 +53,40 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(BigNumber.o(17), asBigNumber);
         }
 
+        // A key imported without DP and DQ, then signing a SHA-512 hash: the exported CRT
+        // exponents are d mod (p-1) and d mod (q-1), and the signature verifies elsewhere.
+        [Fact]
+        public void CustomRsaProviderDerivesCrtExponentsAndSignsSha512()
+        {
+            RSAParameters full;
+            using (RSACryptoServiceProvider reference = new RSACryptoServiceProvider(1024))
+            {
+                full = reference.ExportParameters(true);
+            }
+            RSAParameters partial = full;
+            partial.DP = null;
+            partial.DQ = null;
+            CustomRsaProvider rsa = new CustomRsaProvider();
+            rsa.ImportParameters(partial);
+            RSAParameters exported = rsa.ExportParameters(true);
+            Assert.Equal(full.DP.SkipWhile(b => b == 0), exported.DP.SkipWhile(b => b == 0));
+            Assert.Equal(full.DQ.SkipWhile(b => b == 0), exported.DQ.SkipWhile(b => b == 0));
+
+            byte[] hash;
+            using (SHA512 sha = SHA512.Create())
+            {
+                hash = sha.ComputeHash(Encoding.ASCII.GetBytes("abc"));
+            }
+            byte[] signature = rsa.ComputeSignatureNamed(hash, "SHA512");
+            using (RSACryptoServiceProvider verifier = new RSACryptoServiceProvider())
+            {
+                verifier.ImportParameters(new RSAParameters { Modulus = full.Modulus, Exponent = full.Exponent });
+                RSAPKCS1SignatureDeformatter deformatter = new RSAPKCS1SignatureDeformatter(verifier);
+                deformatter.SetHashAlgorithm("SHA512");
+                Assert.True(deformatter.VerifySignature(hash, signature));
+            }
+        }
+
         // M127 = 2^127 - 1 is prime (Fermat: a^(p-1) = 1 mod p); 2^127 + 1 is divisible by 3.
         [Fact]
         public void MultiWordModPowAndPrimalityOfMersenne127()
