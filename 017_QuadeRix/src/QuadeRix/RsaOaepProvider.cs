@@ -615,13 +615,13 @@ namespace QuadeRix
             RSAParameters parameters = new RSAParameters();
             parameters.Modulus = this.modulus.b();
             parameters.Exponent = CryptoHelper.ToUnsignedBytes(this.publicExponent);
-            parameters.P = CryptoHelper.ToUnsignedBytes(this.primeP);
-            parameters.Q = CryptoHelper.ToUnsignedBytes(this.keyParts.InsertCommand);
-            parameters.DP = CryptoHelper.ToUnsignedBytes(this.exponentP);
-            parameters.DQ = CryptoHelper.ToUnsignedBytes(this.keyParts.DeleteCommand);
-            parameters.InverseQ = CryptoHelper.ToUnsignedBytes(this.keyParts.UpdateCommand);
             if (h)
             {
+                parameters.P = CryptoHelper.ToUnsignedBytes(this.primeP);
+                parameters.Q = CryptoHelper.ToUnsignedBytes(this.keyParts.InsertCommand);
+                parameters.DP = CryptoHelper.ToUnsignedBytes(this.exponentP);
+                parameters.DQ = CryptoHelper.ToUnsignedBytes(this.keyParts.DeleteCommand);
+                parameters.InverseQ = CryptoHelper.ToUnsignedBytes(this.keyParts.UpdateCommand);
                 parameters.D = CryptoHelper.ToUnsignedBytes(this.privateExponent);
             }
 
