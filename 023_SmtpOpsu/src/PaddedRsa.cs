@@ -366,13 +366,14 @@ namespace SmtpOpsu {
             var parameters = new RSAParameters ();
             parameters.Modulus = keyParts.p.E ();
             parameters.Exponent = ArrayZeroer.B (publicExponent);
-            parameters.P = ArrayZeroer.B (primeP);
-            parameters.Q = ArrayZeroer.B (keyParts.G);
-            parameters.DP = ArrayZeroer.B (exponentP);
-            parameters.DQ = ArrayZeroer.B (keyParts.K);
-            parameters.InverseQ = ArrayZeroer.B (keyParts.O);
-            if (includePrivateParameters)
+            if (includePrivateParameters) {
+                parameters.P = ArrayZeroer.B (primeP);
+                parameters.Q = ArrayZeroer.B (keyParts.G);
+                parameters.DP = ArrayZeroer.B (exponentP);
+                parameters.DQ = ArrayZeroer.B (keyParts.K);
+                parameters.InverseQ = ArrayZeroer.B (keyParts.O);
                 parameters.D = ArrayZeroer.B (keyParts.u);
+            }
             return parameters;
         }
 
