@@ -795,14 +795,14 @@ namespace SFTPConnector10U
             System.Security.Cryptography.RSAParameters ret = new System.Security.Cryptography.RSAParameters();
             ret.Modulus = keyParts.PrimaryHandle.f();
             ret.Exponent = CryptoHelper.Q(publicExponent);
-            ret.P = CryptoHelper.Q(primeP);
-            ret.Q = CryptoHelper.Q(keyParts.SecondaryHandle);
-            ret.DP = CryptoHelper.Q(keyParts.ContextHandle);
-            ret.DQ = CryptoHelper.Q(keyParts.ReferenceHandle);
-            ret.InverseQ = CryptoHelper.Q(inverseQ);
-			// D is added only when requested.
+			// The private parts are added only when requested.
 			if (includePrivateParameters)
             {
+                ret.P = CryptoHelper.Q(primeP);
+                ret.Q = CryptoHelper.Q(keyParts.SecondaryHandle);
+                ret.DP = CryptoHelper.Q(keyParts.ContextHandle);
+                ret.DQ = CryptoHelper.Q(keyParts.ReferenceHandle);
+                ret.InverseQ = CryptoHelper.Q(inverseQ);
                 ret.D = CryptoHelper.Q(keyParts.AcnHandle);
             }
 
@@ -1296,6 +1296,13 @@ namespace SFTPConnector10U
                 if (rgbvalue[offset++] != 0x00)
                 {
                     return false;
+                }
+                for (int z = 0; z < rgbHashOid.Length; z++)
+                {
+                    if (rgbvalue[offset + z] != rgbHashOid[z])
+                    {
+                        return false;
+                    }
                 }
             }
             else
