@@ -569,13 +569,13 @@ internal sealed class PaddedRsaProvider : RSA
 		RSAParameters result = default(RSAParameters);
 		result.Modulus = modulus.d();
 		result.Exponent = CryptoHelpers.l(publicExponent);
-		result.P = CryptoHelpers.l(primeP);
-		result.Q = CryptoHelpers.l(primeQ);
-		result.DP = CryptoHelpers.l(keyNumbers.Result);
-		result.DQ = CryptoHelpers.l(exponentQ);
-		result.InverseQ = CryptoHelpers.l(keyNumbers.Exponent);
 		if (includePrivateParameters)
 		{
+			result.P = CryptoHelpers.l(primeP);
+			result.Q = CryptoHelpers.l(primeQ);
+			result.DP = CryptoHelpers.l(keyNumbers.Result);
+			result.DQ = CryptoHelpers.l(exponentQ);
+			result.InverseQ = CryptoHelpers.l(keyNumbers.Exponent);
 			result.D = CryptoHelpers.l(keyNumbers.Modulus);
 		}
 		return result;
