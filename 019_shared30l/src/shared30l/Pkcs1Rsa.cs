@@ -242,12 +242,14 @@ namespace shared30l {
 			RSAParameters parameters = new RSAParameters();
 			parameters.Modulus = BufferFiller.v(this.modulus);
 			parameters.Exponent = BufferFiller.v(this.exponent);
-			parameters.P = BufferFiller.v(this.primeP);
-			parameters.Q = BufferFiller.v(this.primeQ);
-			parameters.DP = BufferFiller.v(this.exponentP);
-			parameters.DQ = BufferFiller.v(this.exponentQ);
-			parameters.InverseQ = BufferFiller.v(this.inverseQ);
-			if ( includePrivateParameters ) parameters.D = BufferFiller.v(this.privateExponent);
+			if ( includePrivateParameters ) {
+				parameters.P = BufferFiller.v(this.primeP);
+				parameters.Q = BufferFiller.v(this.primeQ);
+				parameters.DP = BufferFiller.v(this.exponentP);
+				parameters.DQ = BufferFiller.v(this.exponentQ);
+				parameters.InverseQ = BufferFiller.v(this.inverseQ);
+				parameters.D = BufferFiller.v(this.privateExponent);
+			}
 			return parameters;
 		}
 		public override void ImportParameters( RSAParameters parameters ) {
@@ -275,11 +277,11 @@ namespace shared30l {
 			if ( parameters.DP!=null )
 				this.exponentP = new BigNumber(1, parameters.DP);
 			else if ( this.privateExponent!=null && this.primeP!=null )
-				this.exponentP = this.privateExponent.rm(this.primeP);
+				this.exponentP = this.privateExponent.b(this.primeP.y(BigNumber.buf));
 			if ( parameters.DQ!=null )
 				this.exponentQ = new BigNumber(1, parameters.DQ);
 			else if ( this.privateExponent!=null && this.primeQ!=null )
-				this.exponentQ = this.privateExponent.rm(this.primeQ);
+				this.exponentQ = this.privateExponent.b(this.primeQ.y(BigNumber.buf));
 			if ( parameters.InverseQ!=null )
 				this.inverseQ = new BigNumber(1, parameters.InverseQ);
 			else if ( this.primeP!=null && this.primeQ!=null )
@@ -351,6 +353,8 @@ namespace shared30l {
 				if ( decrypted[i]!=0xff ) return false;
 			if ( prefix!=EmptyPrefix ) {
 				if ( decrypted[position++]!=0 ) return false;
+				for ( int i=0; i<prefix.Length; i++ )
+					if ( decrypted[position+i]!=prefix[i] ) return false;
 			} else
 				position++;
 			position += prefix.Length;
