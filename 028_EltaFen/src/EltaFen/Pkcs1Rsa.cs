@@ -537,7 +537,7 @@ namespace EltaFen
 			{
 				if (this.privateExponent != null && this.primeP != null)
 				{
-					this.keyParts.TertiaryValue = this.privateExponent.d(this.primeP);
+					this.keyParts.TertiaryValue = this.privateExponent.G(this.primeP.s(BigNumber.bjj));
 				}
 			}
 			if (parameters.DQ != null)
@@ -548,7 +548,7 @@ namespace EltaFen
 			{
 				if (this.privateExponent != null && this.keyParts.SecondaryValue != null)
 				{
-					this.keyParts.QuaternaryValue = this.privateExponent.d(this.keyParts.SecondaryValue);
+					this.keyParts.QuaternaryValue = this.privateExponent.G(this.keyParts.SecondaryValue.s(BigNumber.bjj));
 				}
 			}
 			if (parameters.InverseQ != null)
@@ -952,7 +952,7 @@ namespace EltaFen
 			Pkcs1Rsa.Sha512DigestInfo = new byte[]
 			{
 				48,
-				65,
+				81,
 				48,
 				13,
 				6,
