@@ -326,14 +326,14 @@ namespace QuadeRix
         public void WriteCString(string value)
         {
             // The scan stops at the first zero byte in the encoded text, so anything after an
-            // embedded zero is not written.
+            // embedded zero is not written and that zero is copied as the terminator.
             var bytes = DataCodec.EncodeDefault(value);
             int end = 0;
             for (; end < bytes.Length && bytes[end] != 0; ++end)
             {
             }
 
-            this.WriteSegment(bytes as byte[], 0, end);
+            this.WriteSegment(bytes as byte[], 0, end < bytes.Length ? end + 1 : end);
             if (end == bytes.Length)
             {
                 this.WriteByte(0);
