@@ -186,13 +186,13 @@ namespace FenreNix {
         public void WriteCString(string text) {
             var bytes = PemConverter.EncodeDefault(text);
             int count = 0;
-            // Only the bytes before the first zero byte are written, so an embedded zero cuts the
-            // text short.
+            // Only the bytes up to the first zero byte are written, so an embedded zero cuts the
+            // text short and serves as its terminator.
             while (count < bytes.Length && bytes[count] != 0) {
                 count++;
             }
 
-            AppendRange(bytes, 0, count);
+            AppendRange(bytes, 0, count < bytes.Length ? count + 1 : count);
             bool truncated = !(count == bytes.Length);
             // The zero terminator is appended only when the encoded text held no zero byte.
             if (!truncated) {
