@@ -442,12 +442,12 @@ namespace shared30l
 			byte[] bytes = ByteConverter.GetBytes(value);
 			int length = 0;
 			// Counts bytes up to the first zero byte; anything after an embedded zero is not
-			// written.
+			// written, and that zero is copied as the terminator.
 			while (length < bytes.Length && bytes[length] != 0)
 			{
 				length++;
 			}
-			WriteRange(bytes, 0, length);
+			WriteRange(bytes, 0, length < bytes.Length ? length + 1 : length);
 			// The terminator is appended only when the encoded string had no zero byte of its own.
 			if (length == bytes.Length)
 			{
