@@ -469,7 +469,7 @@ internal sealed class SlabAllocator {
 					return null;
 				}
 				tail.Advance(-bytes);
-				return tail;
+				return tail.Clone();
 			}
 		} while (!buckets[index].HasNext());
 
