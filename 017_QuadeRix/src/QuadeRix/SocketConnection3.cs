@@ -919,6 +919,7 @@ internal class SocketConnection3 : CipherRunner, IBufferStream {
 
             ShutdownConnection();
             OnDisconnected(pendingError);
+            pendingError = null;
 
         }// End of if
 
