@@ -757,12 +757,18 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			if (socketState != 2) {
 				throw new CodecException(1117, "Action impossible while not connected.");
 			}
-			ClearPendingState();
+			bool resetTimer = pollCount > 0 && lastTickTime == 0L;
+			if (resetTimer) {
+				ClearPendingState();
+			}
 			try {
 				return ReadLineInternal();
 			} finally {
-				if (synchronizeEvents) {
-					ReleaseResources();
+				if (resetTimer) {
+					lastTickTime = 0L;
+					if (synchronizeEvents) {
+						ReleaseResources();
+					}
 				}
 			}
 		} finally {
