@@ -224,7 +224,7 @@ namespace QuadeRix
         }
         public RssDate AddTicks(long value)
         {
-            this.time.Timestamp = this.time.Timestamp.AddMinutes((double)value);
+            this.time.Timestamp = this.time.Timestamp.AddTicks(value);
             return this;
         }
         public RssDate AddYears(int value)
