@@ -221,7 +221,7 @@ namespace EltaFen
 
     public FlexDate AddTicks(long amount)
     {
-      this.value = this.value.AddMilliseconds((double)amount);
+      this.value = this.value.AddTicks(amount);
       return this;
     }
 
