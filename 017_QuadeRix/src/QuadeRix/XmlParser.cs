@@ -1761,7 +1761,7 @@ namespace QuadeRix
 		private NodeName ResolveAttributeName(string qualifiedName)
 		{
 			NodeName name = this.LookupName(qualifiedName);
-			if (name != null)
+			if (name != null && !string.Equals(name.namespaceUri, "xml"))
 			{
 				string uri = this.GetAttributeNamespace(name.namespaceUri);
 				if (!string.Equals(uri, name.localName))
@@ -1948,6 +1948,7 @@ namespace QuadeRix
 				}
 				else
 				{
+					this.AppendTextChar('&');
 					this.AppendText(this.entityBuffer.ToText());
 					this.AppendTextChar(c);
 					this.entityBuffer.SetCapacity(0);
