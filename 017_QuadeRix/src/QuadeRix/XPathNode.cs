@@ -539,6 +539,8 @@ namespace QuadeRix {
 				// The new node becomes the tail when it is linked after the old tail.
 				if(  next as XPathNode == null) {
 					this.handles.Primary = node;
+				} else {
+					( next as XPathNode).H = node;
 				}
 			}
 		}
