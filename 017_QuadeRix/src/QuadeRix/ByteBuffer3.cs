@@ -460,9 +460,8 @@ namespace QuadeRix
       {
         secondOffset = 0;
       }
-      // Both arrays must have the same number of bytes after their offsets, not just the compared
-      // length; negative offsets are treated as 0.
-      if (first.Length - firstOffset != second.Length - secondOffset)
+      // Both arrays must hold length bytes after their offsets; negative offsets are treated as 0.
+      if (first.Length - firstOffset < length || second.Length - secondOffset < length)
       {
         return false;
       }
