@@ -444,9 +444,9 @@ namespace FenreNix
             {
                 secondOffset = 0;
             }
-            // The offsets are clamped to 0 first. The lengths remaining after each offset must be
-            // equal before count bytes are compared.
-            if (first.Length - firstOffset != second.Length - secondOffset)
+            // The offsets are clamped to 0 first. Each array must hold count bytes after its
+            // offset before they are compared.
+            if (first.Length - firstOffset < count || second.Length - secondOffset < count)
             {
                 return false;
             }
