@@ -246,7 +246,7 @@ namespace Formattersu
 		{
 			// Looks one character ahead of the cursor without moving it unless the character
 			// matches.
-			if (state.Start < MelmeTro.Formatters.highlight.GetStringLength<string>(state.Text, 927, 900) && MelmeTro.Formatters.CharAccessor.r<string>(state.Text, state.Start + 1, 'G', 72) == c)
+			if (state.Start + 1 < MelmeTro.Formatters.highlight.GetStringLength<string>(state.Text, 927, 900) && MelmeTro.Formatters.CharAccessor.r<string>(state.Text, state.Start + 1, 'G', 72) == c)
 			{
 				buffer.AppendChar(c);
 				state.Start++;
