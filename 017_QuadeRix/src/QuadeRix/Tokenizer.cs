@@ -237,7 +237,7 @@ namespace QuadeRix
 
         private bool AppendIfNext(TextBuilder builder, char c)
         {
-            if (position.Count < EncodeStream.GetStringLength<string>(expression, 864, 855) && DotStuffedReader.CharAt<string>(expression, position.Count + 1, 'Ʊ', 417) == c)
+            if (position.Count + 1 < EncodeStream.GetStringLength<string>(expression, 864, 855) && DotStuffedReader.CharAt<string>(expression, position.Count + 1, 'Ʊ', 417) == c)
             {
                 builder.Append(c);
                 position.Count++;
