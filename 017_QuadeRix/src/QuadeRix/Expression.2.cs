@@ -315,8 +315,9 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// "-" counts as binary subtraction only after a parameter token or a parenthesis. Anywhere
-        /// else it is unary minus. Unknown text throws.
+        /// "-" counts as binary subtraction only after a parameter token or a parenthesis, unless the
+        /// token right before it is an open parenthesis. Anywhere else it is unary minus. Unknown
+        /// text throws.
         /// </summary>
         private static int ToOperatorCode(string tok, int pos, int curr)
         {
@@ -330,7 +331,7 @@ namespace QuadeRix
             }
             if ("-".Equals(tok))
             {
-                return (pos == 2 || curr < PrecedenceLimit) ? Expression.Subtract : Expression.UnaryMinus;
+                return (pos == 2 || curr == CloseParen || (curr == OpenParen && pos != 1)) ? Expression.Subtract : Expression.UnaryMinus;
             }
             if ("!".Equals(tok))
             {
