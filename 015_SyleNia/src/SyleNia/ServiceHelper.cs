@@ -43,14 +43,16 @@ namespace SyleNia
 			object path = null;
 			if (serviceKey != null)
 			{
-				// The result is null when the key or value is missing. Quotes are trimmed only at
-				// the two ends, so "\"C:\\a.exe\" -x" loses just its leading quote.
+				// The result is null when the key or value is missing. A quoted path is taken up to
+				// its closing quote, so "\"C:\\a.exe\" -x" gives C:\\a.exe.
 				path = serviceKey.GetValue("ImagePath") as string;
 				serviceKey.Close();
 			}
 
 
-			if (path as string != null)
+			if (path as string != null && (path as string).StartsWith("\"") && (path as string).IndexOf('"', 1) > 0)
+				path = (path as string).Substring(1, (path as string).IndexOf('"', 1) - 1);
+			else if (path as string != null)
 				path = (path as string).Trim(new char[1] { '\"' });
 
 			return (path as string);
