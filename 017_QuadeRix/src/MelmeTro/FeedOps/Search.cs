@@ -128,7 +128,7 @@ namespace MelmeTro.FeedOps
 				  AddCriterion(q);
 				  q = "";
 			    }
-			    else
+			    else if (isInSpecial)
 			  {
 				q = q + c2;
 			  }
