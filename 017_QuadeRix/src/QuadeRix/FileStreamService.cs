@@ -42,6 +42,7 @@ namespace QuadeRix
       private string _signingString = "";
       private string _contentType;
       private bool _isSigned;
+      private string _scheme;
       /// <summary>
       /// The host must be stored before SetPath runs, because SetPath takes the bucket name from
       /// it.
@@ -50,12 +51,15 @@ namespace QuadeRix
         Uri url = new Uri(url1);
         _signingString = url.Host;
         port = url.Port;
+        _scheme = url.Scheme;
         this.SetPath(url.AbsolutePath);
         this.parseQuery(url);
       }
       public S3Connection() {
       }
       public string BucketName => _bucketName;
+
+      public bool VirtualHosted => _isSigned;
 
       public string SecretKey => _secretKey;
 
@@ -75,19 +79,22 @@ namespace QuadeRix
       }
 
       /// <summary>
-      /// The path is reset to "/" and the content type is not copied, so the clone addresses the
-      /// bucket itself.
+      /// The path is reset to the bucket's root ("/", or "/bucket/" on a path-style address) and the
+      /// content type is not copied, so the clone addresses the bucket itself.
       /// </summary>
       public S3Connection Clone() {
         S3Connection result = new S3Connection {_bucketName = _bucketName, port = port, _secretKey = _secretKey};
         result._accessKey = _accessKey;
-        result._path = "/";
+        result._isSigned = _isSigned;
+        result._scheme = _scheme;
+        result._path = _isSigned ? "/" : "/" + _bucketName + "/";
         result._signingString = _signingString;
         return result;
       }
       public Uri ToUri()
       {
         UriBuilder builder = new UriBuilder();
+        builder.Scheme = _scheme;
         builder.Host = _signingString;
         builder.Port = port;
         builder.Path = _path;
@@ -203,6 +210,7 @@ namespace QuadeRix
       public void DeleteObject() {
         this.webRequest.Method = "DELETE";
         Execute();
+        this.webResponse.Close();
       }
       public void CreateBucket() {
         this.webRequest.Method = "PUT";
@@ -211,6 +219,7 @@ namespace QuadeRix
         // reads the headers at that point.
         this.webRequest.ContentLength = 0;
         Execute();
+        this.webResponse.Close();
       }
       public void Execute() {
         DateTime now = DateTime.UtcNow;
@@ -271,8 +280,8 @@ namespace QuadeRix
 
       private string CanonicalizedResource() {
         // For bucket "photos" and path "/a/b.txt" this gives "/photos/a/b.txt", plus any "?comp="
-        // query.
-        string resource = "/" + s3Item.BucketName;
+        // query. A path-style path already holds the bucket.
+        string resource = s3Item.VirtualHosted ? "/" + s3Item.BucketName : "";
         string path = s3Item.ObjectPath;
         if (!string.IsNullOrEmpty(path)) {
           if (!path.StartsWith("/")) {
@@ -341,7 +350,7 @@ namespace QuadeRix
       return this.Open(uri, mode + WriteModeChar, useIncludePath);
     }
     /// <summary>
-    /// Copies in 4096-byte chunks. The source object is left in place.
+    /// Copies in 4096-byte chunks, then deletes the source object.
     /// </summary>
     public void Move(string source, string target) {
       S3Connection sourceItem = ParseUri(source);      
@@ -357,6 +366,7 @@ namespace QuadeRix
           }
         }
       }
+      new S3Request(sourceItem).DeleteObject();
     }
       
     public void Delete(string uri) {
@@ -380,11 +390,12 @@ namespace QuadeRix
     public long GetLastModified(string uri) {
       S3Connection item = ParseUri(uri);
       S3Request conn = new S3Request(item);
-      HttpWebResponse response = conn.GetHeadResponse();
-      DateTime modified = response.LastModified;
-      modified = modified.ToLocalTime();
-      long timestamp = UnixTime.ToUnixMillis(modified.Ticks);
-      return timestamp;
+      using (HttpWebResponse response = conn.GetHeadResponse()) {
+        DateTime modified = response.LastModified;
+        modified = modified.ToLocalTime();
+        long timestamp = UnixTime.ToUnixMillis(modified.Ticks);
+        return timestamp;
+      }
     }
 
     private void CreateUri(S3Connection item) {
