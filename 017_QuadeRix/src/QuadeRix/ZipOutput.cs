@@ -26,6 +26,8 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 		private ArchiveEntry currentEntry;
 		internal long EntryBytesWritten;
 		internal long Offset;
+		private int restoreEntryCount;
+		private long restoreOffset;
 		internal string EncodingName;
 		private CDataMySqlProvider.ProviderInfo comment;
 		public void SetComment(string text)
@@ -138,7 +140,8 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 				}
 				// Bit 8 (data descriptor) is set when IsSeekable returns true; RestorableZipSink
 				// always returns false and BufferedZipSink returns true only when it cannot seek.
-				notSet = !Sink.IsSeekable();
+				// It is set, too, for an entry that asks for a descriptor.
+				notSet = !Sink.IsSeekable() && !entry.IsLocked();
 				if (!notSet)
 				{
 					flags |= 8;
@@ -185,12 +188,14 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 			if (!notRestorable)
 			{
 				((RestorableZipSink)Sink).MarkRestorePoint("restore");
+				restoreEntryCount = (Entries != null) ? Entries.GetCount() : 0;
+				restoreOffset = this.Offset;
 			}
 		}
 		/// <summary>
 		/// Clears the open entry, seeks back to the last "restore" mark and writes the central
-		/// directory from there, so entries written after the mark drop out of the file but stay in
-		/// the list.
+		/// directory from there, so entries written after the mark drop out of the file and of the
+		/// list.
 		/// </summary>
 		public void RollbackToRestorePoint()
 		{
@@ -204,6 +209,11 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 					throw new ConnectionException(199, "Unable to restore file.");
 				}
 				((RestorableZipSink)Sink).CommitRestore();
+				if (Entries != null)
+				{
+					Entries.RemoveRange(restoreEntryCount, Entries.GetCount() - restoreEntryCount);
+					this.Offset = restoreOffset;
+				}
 				this.WriteCentralDirectory();
 			}
 			else
@@ -364,6 +374,10 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 			// time-flagged; it is 16 bytes, or 24 with 8-byte sizes in Zip64 mode.
 			if (currentEntry.IsLocked() || !hasDescriptorMark)
 			{
+				if (hasDescriptorMark)
+				{
+					Sink.RewindToMark();
+				}
 				WriteInt(134695760);
 				WriteInt((int)currentEntry.GetCrc());
 				if (zip64)
