@@ -22,6 +22,8 @@ namespace QuadeRix
         private Crc32Calculator crc = null;
         internal long EntryStart = 0;
         internal long ArchiveOffset = 0;
+        private int restoreEntryCount = 0;
+        private long restoreOffset = 0;
         private bool useZip64 = false;
         internal System.String encodingName = "";
 
@@ -145,8 +147,9 @@ namespace QuadeRix
                 flags |= 1;
             }
 
-            // Bit 8 is only set when the writer can return to rewrite the header.
-            if (jyh.CanRestore())
+            // Bit 8 is only set when the writer can return to rewrite the header, or when the entry
+            // asks for a data descriptor.
+            if (jyh.CanRestore() || entry.GetHasDataDescriptor())
             {
                 flags |= 8;
             }
@@ -175,6 +178,8 @@ namespace QuadeRix
             if (jyh is ArchiveWriter3)
             {
                 ((ArchiveWriter3)jyh).MarkRestorePoint("restore");
+                restoreEntryCount = (this.P != null) ? this.P.Count : 0;
+                restoreOffset = ArchiveOffset;
             }
         }
 
@@ -189,6 +194,11 @@ namespace QuadeRix
                     throw new ProtocolException(199, "Unable to restore file.");
                 }
                 ((ArchiveWriter3)jyh).Commit();
+                if (this.P != null)
+                {
+                    this.P.RemoveRange(restoreEntryCount, this.P.Count - restoreEntryCount);
+                    ArchiveOffset = restoreOffset;
+                }
                 FinishArchive();
                 return;
             }
@@ -347,6 +357,10 @@ namespace QuadeRix
             // rewritten.
             if (this.x.GetHasDataDescriptor() || !restored)
             {
+                if (restored)
+                {
+                    jyh.ResetUnsupported();
+                }
                 H(134695760);
                 H((System.Int32)(this.x.GetSize()));
                 if (useZip64)
