@@ -708,6 +708,8 @@ namespace FenreNix
 		internal long EntryBytes = 0L;
 
 		internal long ArchiveOffset = 0L;
+		private int restoreEntryCount = 0;
+		private long restoreOffset = 0L;
 
 		internal string EntryEncoding = "";
 
@@ -806,7 +808,7 @@ namespace FenreNix
 			{
 				flags |= 1;
 			}
-			if (Output.IsOpen())
+			if (Output.IsOpen() || entry.GetUseZip64())
 			{
 				flags |= 8;
 			}
@@ -834,6 +836,8 @@ namespace FenreNix
 			if (Output is PlainTransport)
 			{
 				((PlainTransport)Output).SetLabel("restore");
+				restoreEntryCount = (WrittenEntries != null) ? WrittenEntries.Count : 0;
+				restoreOffset = ArchiveOffset;
 			}
 		}
 
@@ -847,6 +851,11 @@ namespace FenreNix
 					throw new CodecException(199, "Unable to restore file.");
 				}
 				((PlainTransport)Output).Shutdown();
+				if (WrittenEntries != null)
+				{
+					WrittenEntries.RemoveRange(restoreEntryCount, WrittenEntries.Count - restoreEntryCount);
+					ArchiveOffset = restoreOffset;
+				}
 				WriteCentralDirectory();
 			}
 			else
@@ -995,6 +1004,10 @@ namespace FenreNix
 			// A data descriptor is written when the header fields cannot be rewritten in place.
 			if (entry.GetUseZip64() || !hasDescriptor)
 			{
+				if (hasDescriptor)
+				{
+					Output.Release();
+				}
 				WriteInt(ZipConstants.DataDescriptorSignature);
 				WriteInt((int)entry.GetTimeoutTicks());
 				if (useZip64)
