@@ -501,9 +501,9 @@ namespace SyleNia {
                 otherIndex = 0;
             }
 
-            // Both arrays must have the same number of bytes remaining after their start indexes
-            // before count bytes are compared.
-            if ((array.Length - arrayIndex) != (other.Length - otherIndex)) {
+            // Both arrays must have count bytes remaining after their start indexes before they
+            // are compared.
+            if ((array.Length - arrayIndex) < count || (other.Length - otherIndex) < count) {
                 return false;
             }
             for (int i = 0; i < count; i++) {
