@@ -497,9 +497,9 @@ namespace SyleNia
 				{
 					offset2 = 0;
 				}
-				// The remaining lengths after each offset must match exactly, even when count is
-				// smaller. Only the first count bytes are then compared.
-				if (bytes1.Length - offset1 != bytes2.Length - offset2)
+				// Each array must hold count bytes after its offset. Only the first count bytes are
+				// then compared.
+				if (bytes1.Length - offset1 < count || bytes2.Length - offset2 < count)
 				{
 					result = false;
 				}
