@@ -449,7 +449,7 @@ namespace EltaFen
             {
                 secondOffset = 0;
             }
-            if ((first.Length - firstOffset) != (second.Length - secondOffset))
+            if ((first.Length - firstOffset) < length || (second.Length - secondOffset) < length)
             {
                 return false;
             }
