@@ -527,9 +527,9 @@ namespace EltaFen
 			{
 				firstOffset = ((firstOffset >= 0) ? firstOffset : 0);
 				secondOffset = ((secondOffset >= 0) ? secondOffset : 0);
-				// Offsets below zero are treated as 0. The bytes left after each offset must be
-				// equal in number, even when count is smaller.
-				if (first.Length - firstOffset != second.Length - secondOffset)
+				// Offsets below zero are treated as 0. Each array must hold count bytes after its
+				// offset.
+				if (first.Length - firstOffset < count || second.Length - secondOffset < count)
 				{
 					result = false;
 				}
