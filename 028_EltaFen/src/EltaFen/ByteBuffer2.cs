@@ -272,7 +272,7 @@ namespace EltaFen
 
         internal static int IndexOfFrom(byte[] e, byte[] j, int l)
         {
-            return IndexOfRange(e, j, l, e.Length - j.Length);
+            return IndexOfRange(e, j, l, e.Length);
         }
 
         /// <summary>
@@ -355,7 +355,7 @@ namespace EltaFen
 
         internal static int LastIndexOf(byte[] e, byte[] j)
         {
-            return LastIndexOfRange(e, j, e.Length - j.Length, -1);
+            return LastIndexOfRange(e, j, e.Length - 1, -1);
         }
 
         internal int FindLastFrom(byte[] e, int j)
@@ -444,7 +444,7 @@ namespace EltaFen
             {
                 y = 0;
             }
-            if (e.Length - j != l.Length - y)
+            if (e.Length - j < z || l.Length - y < z)
             {
                 return false;
             }
