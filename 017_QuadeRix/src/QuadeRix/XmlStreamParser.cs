@@ -1964,7 +1964,7 @@ namespace QuadeRix
         private NodeData NormalizeAttributeName(string iGj)
         {
             object cnache = LookupName(iGj);
-            if ((NodeData)cnache != null)
+            if ((NodeData)cnache != null && !TextHelper2.Matches<string, string>(((NodeData)cnache).x, "xml", 567, 512))
             {
                 string pref = ResolveAttributePrefix(((NodeData)cnache).x);
                 if (!Extensions.MatchesValue<string, string>(pref, ((NodeData)cnache).K, 4, 18))
