@@ -1108,7 +1108,8 @@ namespace SmtpOpsu
                     uri = "http://www.w3.org/XML/1998/namespace";
                 localName = name.Substring(index + 1);
             }
-            uri = ResolveAttributePrefix(prefix);
+            if (prefix != "xml")
+                uri = ResolveAttributePrefix(prefix);
             return new NodeLocation(prefix, localName, uri, name);
         }
 
