@@ -180,7 +180,7 @@ public class Search: FeedOp, RSBOperation, RSBCallback {
 					if(!insidePhrase && searchWord.Length > 0) {
 						AddSearchelement(searchWord);
 						searchWord = "";
-					} else {
+					} else if(insidePhrase) {
 						searchWord+=nextChar;
 					}
 					break;
