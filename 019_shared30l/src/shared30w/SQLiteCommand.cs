@@ -304,7 +304,7 @@ namespace shared30w {
                     // Dates are bound as text with millisecond precision, using the current
                     // culture's calendar and separators. For example, 2 March at 14:05:09.250
                     // becomes "yyyy-MM-dd HH:mm:ss.fff" filled in as year-03-02 14:05:09.250.
-                    rc = (SqliteResultCode)SqliteNative.qq(a, x, date.ToString("yyyy-MM-dd HH:mm:ss.fff"), -1, null);
+                    rc = (SqliteResultCode)SqliteNative.qq(a, x, date.ToString("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture), -1, null);
                 }
                 else if (type.Equals(typeof(decimal)))
                 {
