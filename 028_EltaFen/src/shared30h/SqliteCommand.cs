@@ -207,7 +207,7 @@ namespace shared30h
 						DateTime dtime_tmp = (DateTime) par.Value;
                         // Dates are stored as invariant-format text with milliseconds, e.g.
                         // "2001-02-03 04:05:06.007". Readers must parse this exact pattern.
-                        tc = NativeMethods.VX(st, i, dtime_tmp.ToString ("yyyy-MM-dd HH:mm:ss.fff",null), -1, null);
+                        tc = NativeMethods.VX(st, i, dtime_tmp.ToString ("yyyy-MM-dd HH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture), -1, null);
 						break;
 					case TypeCode.Decimal:
 						Decimal decimal_tmp = (Decimal) par.Value;
