@@ -69,6 +69,7 @@ namespace FormulaEngine
 					output.Write(buffer, 0, read);
 				}
 			}
+			new S3Request(sourceTarget).SendDelete();
 		}
 
 		public void Delete(string path)
@@ -99,9 +100,11 @@ namespace FormulaEngine
 			S3Target target = ParseTarget(path);
 
 			S3Request request = new S3Request(target);
-			HttpWebResponse response = request.SendHead();
-			long modified = UnixTime2.ToUnixMillis(response.LastModified.ToLocalTime().Ticks);
-			return modified;
+			using (HttpWebResponse response = request.SendHead())
+			{
+				long modified = UnixTime2.ToUnixMillis(response.LastModified.ToLocalTime().Ticks);
+				return modified;
+			}
 		}
 
 		private void EnsureBucket(S3Target target)
@@ -151,6 +154,7 @@ namespace FormulaEngine
 
 				this.host = parsed.Host;
 				this.port = parsed.Port;
+				this.scheme = parsed.Scheme;
 
 				this.SetPath(parsed.AbsolutePath);
 
@@ -164,6 +168,11 @@ namespace FormulaEngine
 			public string GetBucket()
 			{
 				return this.bucket;
+			}
+
+			public bool IsBucketInHost()
+			{
+				return this.bucketInHost;
 			}
 
 			public string GetSecretKey()
@@ -197,8 +206,9 @@ namespace FormulaEngine
 			}
 
 			/// <summary>
-			/// Only the host, port, bucket and keys are copied. The path becomes "/", so the
-			/// request addresses the bucket rather than an object.
+			/// Only the scheme, host, port, bucket and keys are copied. The path becomes the bucket's
+			/// root ("/", or "/bucket/" when the bucket is in the path), so the request addresses
+			/// the bucket rather than an object.
 			/// </summary>
 			public S3Target ToRootTarget()
 			{
@@ -208,9 +218,11 @@ namespace FormulaEngine
 				root.secretKey = this.secretKey;
 				root.accessKey = this.GetAccessKey();
 				root.host = this.host;
+				root.scheme = this.scheme;
+				root.bucketInHost = this.bucketInHost;
 
 				//reset the path to the root
-				root.path = "/";
+				root.path = this.bucketInHost ? "/" : "/" + this.bucket + "/";
 				return root;
 			}
 
@@ -222,6 +234,7 @@ namespace FormulaEngine
 			public Uri ToUri()
 			{
 				UriBuilder builder = new UriBuilder();
+				builder.Scheme = this.scheme;
 				builder.Host = this.host;
 				builder.Port = port;
 				builder.Path = path;
@@ -300,6 +313,7 @@ namespace FormulaEngine
 			private string component;
 			private string contentType;
 			private bool bucketInHost;
+			private string scheme;
 			private string path = "";
 		}
 
@@ -357,6 +371,7 @@ namespace FormulaEngine
 			{
 				this.request.Method = "DELETE";
 				this.SendRequest();
+				this.response.Close();
 			}
 
 			public void CreateFolder()
@@ -366,6 +381,7 @@ namespace FormulaEngine
 				this.request.Headers["x-amz-acl"] = "public-read";
 				this.request.ContentLength = 0L;
 				this.SendRequest();
+				this.response.Close();
 			}
 
 			public void SendRequest()
@@ -441,11 +457,11 @@ namespace FormulaEngine
 			/// <summary>
 			/// The resource is "/" + bucket + path + query. For example, host
 			/// "photos.s3.amazonaws.com" with path "/a.txt" gives "/photos/a.txt". A null bucket
-			/// contributes nothing, leaving "/" + path.
+			/// contributes nothing, leaving "/" + path. A path-style path already holds the bucket.
 			/// </summary>
 			private string CanonicalizeResource()
 			{
-				string str = "/" + this.target.GetBucket();
+				string str = this.target.IsBucketInHost() ? "/" + this.target.GetBucket() : "";
 
 				string path = this.target.GetPath();
 				if (!string.IsNullOrEmpty(path))
