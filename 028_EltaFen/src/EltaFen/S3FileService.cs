@@ -53,8 +53,8 @@ namespace EltaFen
       S3Location s3oSrc = ToS3Location(src);
       S3Location s3oDst = ToS3Location(dst);
 
-      // A move is a copy of the bytes through this process in 4096-byte chunks. The source is not
-      // deleted here.
+      // A move is a copy of the bytes through this process in 4096-byte chunks. The source is
+      // deleted after it.
       using (Stream input = new S3Request(s3oSrc).GetStream())
       {
         using (Stream output = new ZipEntryStream(s3oDst))
@@ -65,6 +65,7 @@ namespace EltaFen
             output.Write(data, 0, len);
         }
       }
+      new S3Request(s3oSrc).DeleteObject();
     }
 
     public void Delete(string fileName)
@@ -91,10 +92,12 @@ namespace EltaFen
     {
       S3Location s3o = ToS3Location(fileName);
       S3Request _request = new S3Request(s3o);
-      HttpWebResponse resp = _request.GetHeadResponse();
-      DateTime lastModified = resp.LastModified;
-      lastModified = ZipFileWriter.ConvertTime(ref lastModified, '\u027B', 585);
-      return TickConverter.d(lastModified.Ticks);
+      using (HttpWebResponse resp = _request.GetHeadResponse())
+      {
+        DateTime lastModified = resp.LastModified;
+        lastModified = ZipFileWriter.ConvertTime(ref lastModified, '\u027B', 585);
+        return TickConverter.d(lastModified.Ticks);
+      }
     }
 
     private void CreateDirectoryIgnoringErrors(S3Location s3o)
@@ -152,6 +155,7 @@ namespace EltaFen
       private string queryString;
       private CertificateCodec2.CertificateRecord properties;
       private string path = "";
+      private string scheme;
 
       public S3Location(string rawName)
       {
@@ -161,6 +165,7 @@ namespace EltaFen
         // The port is kept so ToUri rebuilds the same endpoint. It is -1 only if the URI has no
         // default port.
         properties.Version = uri.Port;
+        scheme = uri.Scheme;
 
         ParsePath(uri.AbsolutePath);
         ParseQuery(uri);
@@ -171,6 +176,11 @@ namespace EltaFen
       public string Container
       {
         get { return properties.Name; }
+      }
+
+      public bool HostStyle
+      {
+        get { return properties.IsValid; }
       }
 
       public string SecretKey
@@ -213,8 +223,9 @@ namespace EltaFen
       }
 
       /// <summary>
-      /// The copy points at the root "/" of the same bucket and endpoint. The query and content
-      /// type are not copied, so creating it sends no comp parameter.
+      /// The copy points at the root of the same bucket and endpoint ("/", or "/bucket/" for a
+      /// path-style address). The query and content type are not copied, so creating it sends no
+      /// comp parameter.
       /// </summary>
       public S3Location Clone()
       {
@@ -222,10 +233,12 @@ namespace EltaFen
 
         s3o.properties.Name = properties.Name;
         s3o.properties.Version = properties.Version;
+        s3o.properties.IsValid = properties.IsValid;
+        s3o.scheme = scheme;
         s3o.secretKey = secretKey;
         s3o.accessKey = AccessKey;
         s3o.bucket = bucket;
-        s3o.path = "/";
+        s3o.path = properties.IsValid ? "/" : "/" + properties.Name + "/";
 
         return s3o;
       }
@@ -233,6 +246,7 @@ namespace EltaFen
       public Uri ToUri()
       {
         UriBuilder uriBuilder = new UriBuilder();
+        uriBuilder.Scheme = scheme;
         uriBuilder.Host = bucket;
         uriBuilder.Port = properties.Version;
         uriBuilder.Path = path;
@@ -386,6 +400,7 @@ namespace EltaFen
       {
         webRequest.Method = "DELETE";
         Execute();
+        responseHolder.L.Close();
       }
 
       /// <summary>
@@ -398,6 +413,7 @@ namespace EltaFen
         // An explicit zero length lets the PUT be sent without opening a request body.
         webRequest.ContentLength = 0;
         Execute();
+        responseHolder.L.Close();
       }
 
       /// <summary>
@@ -491,13 +507,11 @@ namespace EltaFen
       private string BuildCanonicalResource()
       {
         // The resource starts with the bucket name. For a host such as "mybucket.s3.amazonaws.com"
-        // that is "mybucket", taken from the host. For path-style addresses it is the first path
-        // segment.
-        string canonicalizedResource = "/" + location.Container;
+        // that is "mybucket", taken from the host. A path-style path already holds the bucket as
+        // its first segment, so nothing is put in front of it.
+        string canonicalizedResource = location.HostStyle ? "/" + location.Container : "";
 
-        // Path already comes from Uri.AbsolutePath, so it normally starts with "/". For path-style
-        // addresses it still includes the bucket segment, so that segment appears twice in the
-        // resource.
+        // Path already comes from Uri.AbsolutePath, so it normally starts with "/".
         if (!String.IsNullOrEmpty(location.Path))
         {
           if (!location.Path.StartsWith("/"))
