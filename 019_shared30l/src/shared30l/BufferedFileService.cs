@@ -33,6 +33,7 @@ namespace shared30l
 			private string subresource;
 			private string contentType;
 			private bool isVirtualHost;
+			private string scheme;
 			/// <summary>
 			/// Throws RSBException when SecretKey or AccessKey is absent from the query string, so
 			/// every source built from a URL carries both keys.
@@ -43,6 +44,7 @@ namespace shared30l
 				Uri uri = new Uri(url);
 				this.hostName = uri.Host;
 				this.port = uri.Port;
+				this.scheme = uri.Scheme;
 				this.ParsePath(RSBTemplatePanel.ArgArrayTypeConverter.GetUriPart(uri, 787, 798));
 				this.ParseQuery(uri);
 			}
@@ -60,6 +62,13 @@ namespace shared30l
 				{
 					string value = this.bucket;
 					return value;
+				}
+			}
+			public bool VirtualHost
+			{
+				get
+				{
+					return this.isVirtualHost;
 				}
 			}
 			public string SecretKey
@@ -125,8 +134,8 @@ namespace shared30l
 				return query;
 			}
 			/// <summary>
-			/// Copies host, port, bucket and keys but not content type or subresource, and points
-			/// the path at the bucket root "/".
+			/// Copies scheme, host, port, bucket and keys but not content type or subresource, and
+			/// points the path at the bucket root ("/", or "/bucket/" for a path-style URL).
 			/// </summary>
 			public BufferedFileService.BufferSource WithRootPath()
 			{
@@ -136,7 +145,9 @@ namespace shared30l
 				root.secretKey = this.secretKey;
 				root.accessKey = this.AccessKey;
 				root.hostName = this.hostName;
-				root.path = "/";
+				root.scheme = this.scheme;
+				root.isVirtualHost = this.isVirtualHost;
+				root.path = this.isVirtualHost ? "/" : "/" + this.bucket + "/";
 				BufferedFileService.BufferSource result = root;
 				return result;
 			}
@@ -147,6 +158,7 @@ namespace shared30l
 			public Uri BuildUri()
 			{
 				UriBuilder builder = new UriBuilder();
+				builder.Scheme = this.scheme;
 				builder.Host = this.hostName;
 				builder.Port = this.port;
 				builder.Path = this.path;
@@ -312,6 +324,7 @@ namespace shared30l
 			{
 				this.request.Method = "DELETE";
 				this.Send();
+				this.response.Close();
 			}
 			/// <summary>
 			/// Zero-length PUT with a public-read ACL. The ACL header is set before Send so it is
@@ -323,6 +336,7 @@ namespace shared30l
 				this.request.Headers.Set(BufferedFileService.BufferReader.AmzAclHeader, "public-read");
 				this.request.ContentLength = 0L;
 				this.Send();
+				this.response.Close();
 			}
 			/// <summary>
 			/// The date header must be set before Sign, since it is one of the signed x-amz-
@@ -397,11 +411,11 @@ namespace shared30l
 			/// <summary>
 			/// "/" + bucket + path, with a '/' inserted when the path lacks one, plus the same
 			/// query the URI carries. Example: bucket "photos" and path "/a.jpg" give
-			/// "/photos/a.jpg".
+			/// "/photos/a.jpg". A path-style path already holds the bucket.
 			/// </summary>
 			private string GetCanonicalizedResource()
 			{
-				string resource = "/" + this.source.Host;
+				string resource = this.source.VirtualHost ? "/" + this.source.Host : "";
 				string path = this.source.BasePath;
 				bool isEmpty = string.IsNullOrEmpty(path);
 				if (!isEmpty)
@@ -523,6 +537,7 @@ namespace shared30l
 					}
 				}
 			}
+			new BufferedFileService.BufferReader(source).DeleteObject();
 		}
 		public void Delete(string path)
 		{
@@ -550,11 +565,13 @@ namespace shared30l
 		{
 			BufferedFileService.BufferSource source = this.CreateSource(path);
 			BufferedFileService.BufferReader reader = new BufferedFileService.BufferReader(source);
-			HttpWebResponse response = reader.GetMetadata();
 			long result;
-			DateTime modified = response.LastModified;
-			modified = modified.ToLocalTime();
-			result = ll.m(modified.Ticks);
+			using (HttpWebResponse response = reader.GetMetadata())
+			{
+				DateTime modified = response.LastModified;
+				modified = modified.ToLocalTime();
+				result = ll.m(modified.Ticks);
+			}
 			return result;
 		}
 		/// <summary>
