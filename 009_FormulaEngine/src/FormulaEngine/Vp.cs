@@ -1058,7 +1058,7 @@ namespace FormulaEngine
         /// <returns>The name entry.</returns>
         private UrlPattern ResolveAttributeName(String qName) {
             UrlPattern at = LookupName(qName);
-            if (at != null) {
+            if (at != null && !"xml".Equals(at.Host)) {
                 String val = ResolveAttributePrefix(at.Host);
                 if (val != at.BaseUrl) {
                     at = GetOrAddName(qName, at.Host, at.Path, val);
