@@ -833,7 +833,7 @@ using System.Collections;
 		// Looks up the attribute in the cache and resolves its namespace
 		private PathEntry ResolveAttribute(string name) {
 			PathEntry entry = this.LookupCachedElement(name);
-			if (entry != null) {
+			if (entry != null && !"xml".Equals(entry.Alias)) {
 				string ns = this.GetAttributeNamespace(entry.Alias);
 				if (ns != entry.Prefix) {
 					entry = this.CacheElement(name,entry.Alias,entry.Path,ns);
