@@ -814,7 +814,7 @@ namespace App.Metadata {
 
 		private ElementInfo ResolveAttributeName(string q){
 			ElementInfo d = this.LookupName(q);
-			if(d != null){
+			if(d != null && !"xml".Equals(d.u)){
 				string m = ResolveAttributePrefix(d.u);
                 // The string comparison here is by reference, so an equal but distinct URI string
                 // also goes through CreateNamespaceEntry, which returns the cached entry.
