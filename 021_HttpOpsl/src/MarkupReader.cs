@@ -941,7 +941,7 @@ namespace HttpOpsl
                 if (prefix == "xml") ns = "http://www.w3.org/XML/1998/namespace";
                 localName = CertificateCodec.SubstringFrom(str, i + 1);
             }
-            ns = LookupAttributeNamespace(prefix);
+            if (prefix != "xml") ns = LookupAttributeNamespace(prefix);
             return new NodeContext(prefix, localName, ns, str);
         }
 
