@@ -1339,7 +1339,7 @@ namespace SFTPConnector10U
 		private RemoteLocation ResolveAttributeName(string name)
 		{
 			RemoteLocation location = FindLocation(name);
-			if (location != null)
+			if (location != null && !string.Equals(location.Scope, "xml"))
 			{
 				string uri = AttributeNamespace(location.Scope);
 				if (TcpConnection.EvaluateState<string, string>(uri, location.BasePath, 293, 285))
