@@ -1219,7 +1219,7 @@ namespace XmlOpsu {
 
 			PathMatcher name = this.LookupName(qualifiedName);
 
-		    if (name!=null)
+		    if (name!=null && !"xml".Equals(name.Label))
 			{
 				string resolved=this.ResolveAttributeNamespace(name.Label);
 				if(CommonUtilities.IsDifferent(resolved,name.BasePath,666,685)){
