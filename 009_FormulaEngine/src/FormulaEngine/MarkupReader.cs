@@ -990,12 +990,13 @@ using System.Collections;
 				}
 				else {
 					// When secondary capture is active, the raw entity text is kept as written and
-					// not resolved. The leading '&' is not buffered here.
+					// not resolved. The leading '&' is put back in front of it.
 					if (!this.IsSecondaryCapturing()) {
 						this.ResolveEntity(c);
 						this.BufferText(entityValue.ToText());
 					}
 					else {
+						this.BufferChar('&');
 						this.BufferText(entityBuffer.ToText());
 						this.BufferChar(c);
 						entityBuffer.TruncateTo(0);
