@@ -952,12 +952,13 @@ namespace App.Metadata {
 						entityBuffer.NG(q);
 						break;
 					}
-					// While capturing, entities in text are written back out in their raw form
-					// instead of being resolved. Note that this branch does not add back the '&'.
+					// While capturing, entities in text are written back out in their raw form,
+					// '&' included, instead of being resolved.
 					if(!IsCapturing()){
 						ResolveEntity(q);
 						AppendString(entityValue.ca());
 					}else{
+						AppendChar('&');
 						AppendString(entityBuffer.ca());							
 						AppendChar(q);
 						entityBuffer.Nx(0);
