@@ -367,6 +367,10 @@ namespace QuadeRix
 				{
 					this.links.Secondary = (A_2 as TreeNode2);
 				}
+				else
+				{
+					((NodeBase2)(obj as TreeNode2)).y = A_2;
+				}
 			}
 		}
 		private void PrependChild(TreeNode2 A_1)
