@@ -322,6 +322,9 @@ namespace SFTPConnector10U {
                 if ((oup==null)) {
                     Stream =mref;
                 }
+                else {
+                    oup.Reader=mref;
+                }
 
             }
         }
