@@ -681,6 +681,8 @@ namespace EltaFen
             R.Request = j;
             if (j == null)
                 Proxy = R;
+            else
+                j.previous = R;
         }
         /// <summary>
         /// Insert the given item at the beginning of the list.
