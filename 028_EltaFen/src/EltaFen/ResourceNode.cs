@@ -354,6 +354,10 @@ namespace EltaFen
 				{
 					link.Target = child;
 				}
+				else
+				{
+					next.Queries = child;
+				}
 			}
 		}
 
