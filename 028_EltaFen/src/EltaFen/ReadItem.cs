@@ -60,23 +60,23 @@ namespace EltaFen
             ItemFormat reader = null;
             if (input == "XML")
             {
-                reader = Xml;
+                reader = new XmlFormat();
             }
             else if (input == "JSON")
             {
-                reader = Json;
+                reader = new JsonFormat();
             }
             else if (input == "RSS")
             {
-                reader = Rss;
+                reader = new RssWriter();
             }
             else if (input == "ATOM")
             {
-                reader = Atom;
+                reader = new AtomWriter();
             }
             else if (input == "VCARD")
             {
-                reader = VCard;
+                reader = new VCardFormat();
             }
 
             if (reader == null)
