@@ -7,8 +7,8 @@ using BeldeVioClass = MelmeTro.BeldeVio;
 namespace MelmeTro.BeldeVio
 {
 	/// <summary>
-	/// The serializers are shared static instances. GetSerializer resets them and binds them to the
-	/// calling context, so concurrent callers on different contexts share one object.
+	/// GetSerializer makes a new serializer for each call, resets it and binds it to the calling
+	/// context, so concurrent callers on different contexts do not share one object.
 	/// </summary>
 	internal abstract class RSBItemSerializer
 	{
@@ -31,15 +31,15 @@ namespace MelmeTro.BeldeVio
             format = format.ToUpper();
 
             if ("XML".Equals(format))
-				ser = XmlSerializer;
+				ser = new RSBItemXmlSerializer();
 			else if ("JSON".Equals(format))
-				ser = JsonSerializer;
+				ser = new RSBItemJSONSerializer();
 			else if ("RSS".Equals(format))
-				ser = RSSSerializer;
+				ser = new RSBItemRSSSerializer();
 			else if ("ATOM".Equals(format))
-				ser = AtomSerializer;
+				ser = new RSBItemAtomSerializer();
 			else if ("VCARD".Equals(format))
-				ser = VCardSerializer;
+				ser = new RSBItemVCardSerializer();
 
 			// Any format other than XML, JSON, RSS, ATOM or VCARD is rejected here.
 			if (ser == null)
