@@ -180,9 +180,9 @@ namespace Formattersu {
                 f = 2;
             }
             else if (b.Equals("-")) {
-                // Binary minus (42) follows a number, or comes after an operator code below 10.
-                // Otherwise it is unary negation (11).
-                f = c == 2 || e < 10 ? 42 : 11;
+                // Binary minus (42) follows a number, or comes after a parenthesis unless the
+                // token right before it is the open parenthesis. Otherwise it is unary negation (11).
+                f = c == 2 || e == 2 || (e == 1 && c != 1) ? 42 : 11;
             }
             else if (b.Equals("!")) {
                 f = 12;
