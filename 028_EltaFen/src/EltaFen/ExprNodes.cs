@@ -283,9 +283,9 @@ namespace EltaFen
 			if (S3FileService.S3Location.StringEquals<string, string>(token, "-", 5, 127))
 			{
 				// Unary and binary minus use the same symbol. The token is Subtract after an
-				// argument token (type 2) or after an operator code below 10; otherwise it is
-				// Negate.
-				return previousType == 2 || previousOperator < 10 ? Subtract : Negate;
+				// argument token (type 2) or after a parenthesis, unless the token right before it
+				// is an open parenthesis; otherwise it is Negate.
+				return previousType == 2 || previousOperator == RightParen || (previousOperator == LeftParen && previousType != 1) ? Subtract : Negate;
 			}
 			if (S3FileService.S3Location.StringEquals<string, string>(token, "!", 379, 257))
 			{
