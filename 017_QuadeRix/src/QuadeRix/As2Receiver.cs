@@ -2385,9 +2385,12 @@ namespace QuadeRix {
                                                 FileWrapper from = new FileWrapper(source);
                                                 FileWrapper to = new FileWrapper(target);
                                                 payload.SetName(target);
-                                                from.TryCopyTo(to);
+                                                if (!from.TryCopyTo(to)) {
+                                                    throw new ConnectionException(774, "Unable to write incoming data.");
+                                                }
                                             }
                                         } catch (Exception) {
+                                            throw;
                                         }
                                     } catch (Exception ex) {
                                         throw new ConnectionException(ex, 774, "Unable to write the incoming data to the directory specified in partner profile:" + ConnectionException.GetExceptionText(ex));
