@@ -399,12 +399,13 @@ namespace AS2Connector34y
 			}
 			else
 			{
-				// A raw signature is split with r taking as many bytes as the hash and s the rest,
-				// so it only parses when r's length matches the hash length.
-				rBytes = new byte[rgbHash.Length];
-				GetTaskCommand.I<Array, Array>(rgbSignature, 0, rBytes, 0, rgbHash.Length, 'Ê', 'ó');
-				sBytes = new byte[rgbSignature.Length - rgbHash.Length];
-				GetTaskCommand.I<Array, Array>(rgbSignature, rgbHash.Length, sBytes, 0, rgbSignature.Length - rgbHash.Length, 'Ƞ', 'ș');
+				// A raw signature is split with r taking the first half of the bytes and s the
+				// rest.
+				int half = rgbSignature.Length / 2;
+				rBytes = new byte[half];
+				GetTaskCommand.I<Array, Array>(rgbSignature, 0, rBytes, 0, half, 'Ê', 'ó');
+				sBytes = new byte[rgbSignature.Length - half];
+				GetTaskCommand.I<Array, Array>(rgbSignature, half, sBytes, 0, rgbSignature.Length - half, 'Ƞ', 'ș');
 			}
 			BigNumber sigR = new BigNumber(1, rBytes);
 			BigNumber sigS = new BigNumber(1, sBytes);
