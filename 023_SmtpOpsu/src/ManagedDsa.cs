@@ -73,7 +73,7 @@ namespace SmtpOpsu
                 byte[] sarray = ArrayZeroer.B(s);
                 // The signature is redrawn when r or s encodes to a length other than xLen. That
                 // keeps the raw output at a fixed 2*xLen bytes, which the raw branch of
-                // VerifySignature relies on when it splits at the hash length.
+                // VerifySignature relies on when it splits the signature in half.
                 if((rarray.Length != xLen) || (sarray.Length != xLen))
                     continue;
                 byte[] sigBits = null;
@@ -272,8 +272,8 @@ namespace SmtpOpsu
             if (this.m_dsaKeyPair.connection == null)
                 throw new CryptographicException("DSA parameters not set.");
 
-            // A raw signature is r||s, with r taken to be as long as the hash. So a signature
-            // shorter than the hash cannot be valid.
+            // A raw signature is r||s, split in half. A signature shorter than the hash is
+            // refused.
             if (rgbSignature.Length < rgbHash.Length)
                 return false;
 
@@ -304,13 +304,14 @@ namespace SmtpOpsu
 		    }
 		    else
 		    {
-		        sigBitsR = new byte[rgbHash.Length];
-		        ElGamalParameters.b<Array, Array>(rgbSignature, 0, sigBitsR, 0, rgbHash.Length, 755, 'ʒ');
-		        int sLen = rgbSignature.Length - rgbHash.Length;
+		        int half = rgbSignature.Length / 2;
+		        sigBitsR = new byte[half];
+		        ElGamalParameters.b<Array, Array>(rgbSignature, 0, sigBitsR, 0, half, 755, 'ʒ');
+		        int sLen = rgbSignature.Length - half;
 		        if (sLen <= 0)
 		            return false;
 		        sigBitsS = new byte[sLen];
-		        ElGamalParameters.b<Array, Array>(rgbSignature, rgbHash.Length, sigBitsS, 0, rgbSignature.Length - rgbHash.Length, 7, 'f');
+		        ElGamalParameters.b<Array, Array>(rgbSignature, half, sigBitsS, 0, rgbSignature.Length - half, 7, 'f');
 		    }
                 
 		    BigNum r = new BigNum(1, sigBitsR);
