@@ -351,15 +351,16 @@ namespace HttpOpsl{
                 if (signatureLength != (S_bytes.Length + signature.Length + 4))
                     return false;
             } else {
-                signature = new byte[rgbHash.Length];
-                Buffer.BlockCopy(rgbSignature, 0, signature, 0, rgbHash.Length);
+                var half = rgbSignature.Length / 2;
+                signature = new byte[half];
+                Buffer.BlockCopy(rgbSignature, 0, signature, 0, half);
 
-                var len = rgbSignature.Length - rgbHash.Length;
+                var len = rgbSignature.Length - half;
                 if (len <= 0) 
                     return false;
             
                 S_bytes = new byte[len];
-                Buffer.BlockCopy(rgbSignature, rgbHash.Length, S_bytes, 0, rgbSignature.Length - rgbHash.Length);
+                Buffer.BlockCopy(rgbSignature, half, S_bytes, 0, rgbSignature.Length - half);
             }
 
             var R_BN = new BigNumber(1, signature);
