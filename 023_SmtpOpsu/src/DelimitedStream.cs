@@ -154,7 +154,7 @@ namespace SmtpOpsu
 				state.IsComplete = true;
 				result = -2;
 			}
-			else if (state.Count == SearchLimit)
+			else if (state.Count >= SearchLimit)
 			{
 				Fill();
 				FindBoundary();
