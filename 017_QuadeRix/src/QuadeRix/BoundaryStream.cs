@@ -225,7 +225,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					ok = !(readCount == scanState.ItemIndex);
+					ok = !(readCount >= scanState.ItemIndex);
 					if (!ok)
 					{
 						ShiftAndFill();
