@@ -166,7 +166,7 @@ internal sealed class DelimitedStream : StreamAdapter
 			// -2 means a delimiter was consumed. -1 means the source is exhausted.
 			result = -2;
 		}
-		else if (bufferOffset == buffer.Length)
+		else if (bufferOffset >= buffer.Length)
 		{
 			Refill();
 			FindBoundary();
