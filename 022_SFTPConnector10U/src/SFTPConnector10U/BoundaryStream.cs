@@ -168,7 +168,7 @@ namespace SFTPConnector10U
 					}
 					else
 					{
-						l = state.Index == Capacity;
+						l = state.Index >= Capacity;
 						if (l)
 						{
 							FillBuffer();
