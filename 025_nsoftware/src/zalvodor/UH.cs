@@ -372,9 +372,9 @@ namespace zalvodor
 				// Walks backwards so RemoveAt does not shift entries that are still to be checked.
 				for (int d = this.entries.Count - 1; d >= 0; d--) {
 					ContextEntry a = (ContextEntry) this.entries[d];
-					// Entries that are both valid and referenced are kept; expired, uninitialized
-					// or unreferenced ones are removed and their credentials freed.
-					if (!(a.IsValid() && a.IsInUse())) {
+					// Referenced entries are kept, even expired or uninitialized ones; unreferenced
+					// ones are removed and their credentials freed.
+					if (!a.IsInUse()) {
 						this.entries.RemoveAt(d);
 						a.FreeCredentials();
 					}
