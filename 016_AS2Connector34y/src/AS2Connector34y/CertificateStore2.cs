@@ -320,8 +320,8 @@ namespace AS2Connector34y
 			}
 			// The cast assumes a CSP-backed key. A key whose provider does not implement
 			// ICspAsymmetricAlgorithm throws here instead of returning an empty name.
-			return found != null
-				? ((ICspAsymmetricAlgorithm)found.PublicKey.Key).CspKeyContainerInfo.KeyContainerName
+			return found != null && found.HasPrivateKey
+				? ((ICspAsymmetricAlgorithm)found.PrivateKey).CspKeyContainerInfo.KeyContainerName
 				: "";
 		}
 
