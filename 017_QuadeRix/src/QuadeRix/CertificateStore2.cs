@@ -270,8 +270,8 @@ namespace QuadeRix {
 					found = cert;
 			}
 
-			if (found != null)
-				return ((ICspAsymmetricAlgorithm)found.PublicKey.Key).CspKeyContainerInfo.KeyContainerName;
+			if (found != null && found.HasPrivateKey)
+				return ((ICspAsymmetricAlgorithm)found.PrivateKey).CspKeyContainerInfo.KeyContainerName;
 			else
 				return "";
 		}
