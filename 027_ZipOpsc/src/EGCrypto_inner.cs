@@ -222,8 +222,8 @@ internal class DesAlgorithm
 
     public override void GenerateIV()
     {
-        // The IV is one feedback unit: 64 / 8 = 8 bytes.
-        WriteIV(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
+        // The IV is one block: 64 / 8 = 8 bytes.
+        WriteIV(FenreNix.CryptoHelper.GetRandomBytes(BlockSizeValue / 8));
     }
 
     public override void WriteKey(
