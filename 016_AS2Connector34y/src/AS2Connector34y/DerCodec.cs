@@ -197,7 +197,7 @@ namespace AS2Connector34y
             // Starting from -1 when the first byte has its top bit set makes the shifts
             // sign-extend.
             int num2 = ((this.PeekByte() & 128) != 0) ? -1 : 0;
-            for (int num = 0; num < this.ContentLength; num++)
+            for (int num = 0; num < this.ContentLength && num < 4; num++)
             {
                 num2 = ((num2 << 8) | this.ReadByte());
             }
