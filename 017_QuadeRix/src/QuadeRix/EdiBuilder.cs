@@ -124,15 +124,14 @@ namespace QuadeRix
 			for (int i = 0; i < children.GetCount(); i++)
 			{
 				MessageNode child = (MessageNode)children.GetItem(i);
-				MessageNode childDefinition = null;
+				MessageNode childDefinition = child;
 				if (!EdiHelpers.IsNullOrEmpty(child.GetName()))
 					childDefinition = (MessageNode)builder.FindMessage(child.GetName());
 				// Children take the composite's name as their prefix, so repeated children count
 				// from 1 within this composite.
 				for (int n = 0; n < child.GetOrdinal(); n++)
 				{
-					// If a child has no name, childDefinition stays null, and CreateSimple reads
-					// from it.
+					// If a child has no name, the child itself is used as its definition.
 					SchemaFacet element = CreateSimple(child, childDefinition, builder, composite.GetName(), ++counter);
 					composite.AddChild(element);
 				}
