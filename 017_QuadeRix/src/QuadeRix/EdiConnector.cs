@@ -512,7 +512,11 @@ namespace QuadeRix{
 				result=MelmeTro.BeldeVio.Profile.ToStringOf<object,object>("",(object)this.HasXPath(option.GetValue()),279,282);
 			}else if(option.IsName("PrintXElements") && option.IsGet()){
 				TextBuffer2 buff=new TextBuffer2();
-				this.PrintElements((PathNode)this.rootElement.GetFirstChild(), buff,0);
+				PathNode child=this.rootElement==null ? null : (PathNode)this.rootElement.GetFirstChild();
+				while(child!=null){
+					this.PrintElements(child, buff,0);
+					child=(PathNode)child.GetNextSibling();
+				}
 				result = buff.GetText();
 			}else if(option.IsName("AllowShortISA")){
 				if(option.IsGet()){
