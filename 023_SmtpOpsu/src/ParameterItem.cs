@@ -69,7 +69,7 @@ namespace SmtpOpsu
 			{
 				byte b = ((byte[])value)[num++];
 				
-				if (b == 37)
+				if (b == 37 && num + 1 < ((byte[])value).Length)
 				{
 					b = MailCodec.ReadHexByte((byte[])value, num);
 					num += 2;
