@@ -244,7 +244,7 @@ namespace QuadeRix
 			{
 				if (length >= width)
 				{
-					output.L(text);
+					output.o(text);
 					return;
 				}
 				int padded = 0;
