@@ -249,7 +249,7 @@ namespace MelmeTro.As2Ops {
 
 							//if set, fill in filename
 							if (partnerInfo.IsSendFilenameInContentType()) {
-								as2Sender.SetEdiType(as2Sender.GetEdiType() + "; name=\"" + fileName + "\"");
+								as2Sender.SetEdiType(as2Sender.GetEdiType() + "; name=\"" + FileUtils.GetFilenameBase(ctx, trimmedFilename) + "\"");
 							}
 							if (licenseInfo.GetPaidVersion() > 0) {
 								EdiHelper.SetOtherHeaders(as2Sender, FileUtils.GetFilenameBase(ctx, fileName), selfInfo);
