@@ -101,7 +101,7 @@ namespace QuadeRix {
         /// then the last block, then the truncated second-to-last block.
         /// </summary>
         protected override byte[] TransformCiphertextStealing(byte[] j, int pos, int count) {
-            byte[] dataOut = new byte[count];
+            byte[] dataOut = new byte[this.pendingCount + count];
             int decLen = ProcessWithPending(j, pos, count, dataOut , 0);
             // Fewer than blockLength+1 bytes gives nothing to steal from. For example, 16 bytes
             // total fails here.
