@@ -206,7 +206,7 @@ namespace ZipOpsc
         protected override byte[] ProcessCtsFinal(byte[] inputBuffer, 
             int inputOffset, int inputCount) {
             
-            byte[] encdata = new byte[inputCount];
+            byte[] encdata = new byte[Buffered + inputCount];
             int full = ProcessCts (inputBuffer, inputOffset, inputCount, encdata, 0);
 
             // With a single block or less there is nothing to steal from. Exactly 16 bytes in
