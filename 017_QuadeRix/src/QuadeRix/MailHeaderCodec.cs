@@ -495,11 +495,14 @@ namespace QuadeRix {
 					break;
 				}
 
+				decoded = decoded + EncodingHelper.Substring(result, jisEnd, jisStart);
+
 				jisEnd = EventSinkBase6.FindIndexOf<string, string>(result, "\u001B(B", jisStart, 565, 'ɍ');
 				if (jisEnd == -1) {
 					jisEnd = EventSinkBase6.FindIndexOf<string, string>(result, "\u001B(J", jisStart, 968, 'ΰ');
 				}
 				if (jisEnd == -1) {
+					jisEnd = jisStart;
 					break;
 				}
 				jisEnd += 3;
@@ -510,8 +513,8 @@ namespace QuadeRix {
 				}
 			}
 
-			// Text before the first escape run, or between runs, is not added to decoded. When no
-			// run is found, jisEnd is still 0, so the whole result is kept.
+			// The text after the last run is added as it is. When no run is found, jisEnd is
+			// still 0, so the whole result is kept.
 			if ((jisEnd >= 0) && (jisEnd < result.Length)) {
 				decoded = decoded + EncodingHelper.SubstringFrom(result, jisEnd);
 			}
