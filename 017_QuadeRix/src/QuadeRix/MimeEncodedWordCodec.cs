@@ -391,6 +391,7 @@ namespace QuadeRix {
                index = EventSinkBase6.FindIndexOf<System.String, System.String>(result, "\u001B(J", escapeStart, 238, '\u0096');
             }
             if (index == -1) {
+               index = previousEnd;
                break;
             }
             // Moves past the three-char return sequence, so that index points just after the run.
