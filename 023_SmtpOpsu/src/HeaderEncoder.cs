@@ -476,6 +476,7 @@ namespace SmtpOpsu
 				}
 
 				if( segmentEnd == -1 ) {
+					segmentEnd = segmentStart;
 					break;
 				}
 
