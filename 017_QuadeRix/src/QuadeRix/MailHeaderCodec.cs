@@ -181,6 +181,10 @@ namespace QuadeRix {
 			lineLength = lineLength + data.Length;
 			if (lineLength > maxLength) {
 				int start = BoundsHelper.A(buffer.LastIndexOfContent(EdiConstants2.SpaceBytes), buffer.LastIndexOfContent(EdiConstants2.TabBytes), 542, 571);
+				// No space or tab to fold at
+				if (start < 0) {
+					return lineLength;
+				}
 				int index = start - 1;
 				// If only whitespace lies between the break point and an earlier CR or LF, a break
 				// already exists there, so no extra CRLF is added.
@@ -261,8 +265,7 @@ namespace QuadeRix {
 				maxLength = ((maxLength - 4 /* SPACE(CR or LF) + SPACE(SPACE or TAB) + SPACE("\n.") */ - overhead) * 3) / 4;
 
 				while (pos < text.Length) {
-					// A failing unit is skipped without output, but pos does not advance. If the
-					// failure repeats, the loop never ends.
+					// A failing unit ends the encoding with its exception.
 					try {
 						int limit = maxLength - lineLength; // RFC2047 limit for 1 encoded-word unit
 						// When the current line has too little room left, the budget is measured
@@ -314,6 +317,7 @@ namespace QuadeRix {
 						// with whitespace as a header continuation line requires.
 						unit.SetBytes(EdiConstants2.SpaceBytes);
 					} catch (System.Exception) {
+						throw;
 					}
 				}
 			}
