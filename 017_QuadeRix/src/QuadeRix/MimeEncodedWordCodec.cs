@@ -130,6 +130,10 @@ namespace QuadeRix {
          lineLength += data.Length;
          if (lineLength > lineWidth) {
             int lineStart = BoundsHelper.A(buffer.LastIndexOfAll(CodecBase.c), buffer.LastIndexOfAll(CodecBase.J), 382, 347);
+            // No space or tab to fold at
+            if (lineStart < 0) {
+               return lineLength;
+            }
             int index = lineStart - 1;
             // This walks back over spaces and tabs from the fold point. If it reaches a CR or LF
             // first, the line already ends there, so no fold is inserted.
@@ -241,6 +245,7 @@ namespace QuadeRix {
                   position = end;
                   encodedWord.AssignAll(CodecBase.c);
                } catch (System.Exception) {
+                  throw;
                }
             }
          }
