@@ -123,6 +123,10 @@ namespace SmtpOpsu
 			// buffer.
 			if( lineLength > maxLength ) {
 				int breakAt = SmtpOpsu.BufferedReadStream.F(buffer.LastIndexOf(SmtpOpsu.MailConstants.Space), buffer.LastIndexOf(SmtpOpsu.MailConstants.Tab), 264, 282);
+				// No space or tab to fold at
+				if( breakAt < 0 ) {
+					return lineLength;
+				}
 				int position = breakAt - 1;
 
 				while( position > 0 ) {
@@ -262,6 +266,7 @@ namespace SmtpOpsu
 				        encoded.Set(SmtpOpsu.MailConstants.Space);
                     }
                     catch( Exception ) {
+                        throw;
                     }
 				}
 			}
