@@ -670,6 +670,8 @@ namespace QuadeRix
             this.modulus = newModulus;
             this.publicExponent = newExponent;
             this.privateExponent = newPrivateExponent;
+            this.primeP = (this.keyParts.InsertCommand = (this.keyParts.UpdateCommand = (this.exponentP = null)));
+            this.keyParts.DeleteCommand = null;
             if ((h.P != null) && (h.P.Length > 0))
             {
                 this.primeP = new BigNumber(1, h.P);
