@@ -409,6 +409,8 @@ namespace SmtpOpsu {
             keyParts.p = modulus;
             publicExponent = exponent;
             keyParts.u = privateExponent;
+            primeP = (keyParts.G = (keyParts.O = (exponentP = null)));
+            keyParts.K = null;
 
             if ((parameters.P != null) && (parameters.P.Length > 0))
                 primeP = new BigNum (1, parameters.P);
