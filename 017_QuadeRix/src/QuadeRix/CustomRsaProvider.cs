@@ -501,6 +501,7 @@ namespace QuadeRix
 			this.modulus = newModulus;
 			this.exponent = newExponent;
 			this.privateExponent = newPrivateExponent;
+			this.keyHolder.A = (this.primeQ = (this.inverseQ = (this.keyHolder.x = (this.exponentQ = null))));
 			if (parameters.P != null)
 			{
 				this.keyHolder.A = new BigIntegerValue(1, parameters.P);
