@@ -577,6 +577,7 @@ namespace FenreNix
             this.modulus = newModulus;
             this.exponent = newExponent;
             this.privateExponent = newD;
+            this.primeP = (this.primeQ = (this.exponentP = (this.exponentQ = (this.coefficient = null))));
 
             if (parameters.P != null)
             {
