@@ -411,9 +411,9 @@ namespace AS2Connector34y
 			switch (base.r)
 			{
 			case 0:
-				// The header text is built from the password field, a colon, then the user field,
+				// The header text is built from the user field, a colon, then the password field,
 				// in that order.
-				AuthorizationHeader = "Basic " + CertificateCodec.TransformStringToText(1, credentials.k + ":" + credentials.d);
+				AuthorizationHeader = "Basic " + CertificateCodec.TransformStringToText(1, credentials.d + ":" + credentials.k);
 				break;
 			case 1:
 				break;
