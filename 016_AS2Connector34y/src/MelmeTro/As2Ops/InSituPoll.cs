@@ -394,9 +394,7 @@ namespace MelmeTro.As2Ops
 					}
 					else
 					{
-						// Throwing here ends the loop, so later .kill files wait for the next
-						// poll.
-						throw new Exception("Unable to find killed file");
+						Log(new Exception("Unable to find killed file"));
 					}
 					AS2Connector32g.ku.ul(AS2Connector32g.ku.uk(requestDir, killFiles[i]), archiveDir);
 				}
