@@ -559,8 +559,8 @@ namespace MelmeTro.BeldeVio
 							else
 							{
 								output.tI("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-								output.tI(shared30f.Bl.G<string, string>("<d:", property, 'ξ', 'ϙ')).tI(" xmlns:d=\"http://schemas.microsoft.com/ado/2007/08/dataservices\" xmlns:m=\"http://schemas.microsoft.com/ado/2007/08/dataservices/metadata\"");
-								output.tI(shared30f.mz.m<string, string, string>(" m:type=\"", type, "\">", 414, 492)).tI(value).tI(shared30f.mz.m<string, string, string>("</d:", property, ">", 618, 536));
+								output.tI(shared30f.Bl.G<string, string>("<d:", System.Security.SecurityElement.Escape(property), 'ξ', 'ϙ')).tI(" xmlns:d=\"http://schemas.microsoft.com/ado/2007/08/dataservices\" xmlns:m=\"http://schemas.microsoft.com/ado/2007/08/dataservices/metadata\"");
+								output.tI(shared30f.mz.m<string, string, string>(" m:type=\"", type, "\">", 414, 492)).tI(System.Security.SecurityElement.Escape(value)).tI(shared30f.mz.m<string, string, string>("</d:", System.Security.SecurityElement.Escape(property), ">", 618, 536));
 							}
 							this.runtime.j.cx(shared30f.IQY.db(shared30f.dP.x<object>(output, 691, 676)));
 							this.runtime.j.z();
