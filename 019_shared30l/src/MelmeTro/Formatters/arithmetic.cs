@@ -142,11 +142,9 @@ namespace MelmeTro.Formatters {
     }
 
     public override string Format(string aval, string[] param) {
-      // Null, empty and rooted values are returned as "~"-prefixed strings without resolving, e.g.
-      // "/img" gives "~/img".
       if ((VarUtils.IsNullOrEmpty(aval)) || (aval.StartsWith(@"/"))) {
         aval = "~" + aval;
-        return aval;
+        return new Control().ResolveUrl(aval);
       }
 
       Control control = new Control();
