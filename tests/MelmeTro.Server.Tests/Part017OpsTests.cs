@@ -555,6 +555,32 @@ namespace MelmeTro.Server.Tests
         }
 
         /// <summary>
+        /// The Insitu poll's kill pass: a kill file whose test request is nowhere is logged, and it
+        /// and the kill files after it still go to the old folder.
+        /// </summary>
+        [Fact]
+        public void AnInsituKillFileWithoutItsRequestDoesNotStopTheKillPass()
+        {
+            string insitu = Path.Combine(Path.GetTempPath(), "part017insitu-" + unique);
+            Directory.CreateDirectory(Path.Combine(insitu, "req"));
+            File.WriteAllText(Path.Combine(insitu, "req", "a.kill"), "");
+            File.WriteAllText(Path.Combine(insitu, "req", "b.kill"), "");
+            try
+            {
+                Call("portSetProfile", "type", "AS2", "insitudirectory", insitu);
+                Call("as2portInsituPoll");
+                Assert.Empty(Directory.GetFiles(Path.Combine(insitu, "req"), "*.kill"));
+                Assert.True(File.Exists(Path.Combine(insitu, "old", "a.kill")));
+                Assert.True(File.Exists(Path.Combine(insitu, "old", "b.kill")));
+            }
+            finally
+            {
+                Call("portSetProfile", "type", "AS2", "insitudirectory", "");
+                Directory.Delete(insitu, true);
+            }
+        }
+
+        /// <summary>
         /// 017's XML operations: a document written through a write handle (elements, an attribute
         /// that needs escaping, a namespaced element, a comment) reads back through a read handle
         /// by DOM search and DOM get; a closed handle is refused.
