@@ -64,10 +64,10 @@ namespace MelmeTro.ScriptportOps
 						string lockfile = null;
 						try
 						{
-							// A non-empty result means another run already holds this file, so it
+							// An empty result means another run already holds this file, so it
 							// is reported as "sending" and skipped.
 							lockfile = FileLockHelper.ReadLockedFile(context, (portObj as ScriptPort).GetLockFolder(), transObj.GetSourcePath());
-							if ( !FileUtils.IsNullOrEmpty(lockfile) )
+							if ( FileUtils.IsNullOrEmpty(lockfile) )
 							{
 								string message = "[" + transObj.GetSourcePath() + "] is translating already, so skip.";
 								RSBLogService log = (RSBLogService)context.GetService("log.service");
