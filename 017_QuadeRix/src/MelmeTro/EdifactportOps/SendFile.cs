@@ -150,7 +150,7 @@ namespace MelmeTro.EdifactportOps
 			return new string[4]
 			{
 				"TacMessageId",
-				controlNumber,
+				ta1MessageId,
 				"FuncMessageId",
 				funcAckMessageId
 			} as string[];
