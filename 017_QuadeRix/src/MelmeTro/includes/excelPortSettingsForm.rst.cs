@@ -115,7 +115,7 @@ namespace MelmeTro.includes
             if(CheckStatement.EvaluateValue(new CheckStatement(null, "out1.filename", "hasvalue", null, null, null, null), ctxi))
             {
                 PrintElement.WriteOutput(new PrintElement(@"
-            <option value=""[out1.filename]"" [port.templatefile | equals('[out1.filename]', 'selected', '')]>[out1.filename]</option>", false, false), ctxi);
+            <option value=""[out1.filename | htmlencode]"" [port.templatefile | equals('[out1.filename]', 'selected', '')]>[out1.filename | htmlencode]</option>", false, false), ctxi);
             }
         }
 
