@@ -37,9 +37,9 @@ namespace MelmeTro.includes {
       // whatever the call renders becomes the editor's initial text.
       RSBCallKeyWord.Execute(new RSBCallKeyWord("soapportGetEndpoint?Name=[port.endpoint]", null, "output", "_meta", null, null, null, null, null, null, null, null, null, null, null, null, null, I(), b(), null, null, null, null, null, null, false, null, new ItemCallback(delegate(ScriptContext ctxi_1) {
         // A saved endpoint whose content is blank after trimming shows the HTML-encoded sample
-        // script instead. Otherwise the stored content is written into the textarea as returned,
-        // without the htmlencode filter that the sample gets.
-        PrintElement.WriteOutput(new PrintElement("[output.Content | trim | equals('', [sample.endpointScript | htmlencode], [output.Content])]", false, false), ctxi_1);
+        // script instead. Otherwise the stored content is written into the textarea HTML-encoded,
+        // as the sample is.
+        PrintElement.WriteOutput(new PrintElement("[output.Content | trim | equals('', [sample.endpointScript | htmlencode], [output.Content | htmlencode])]", false, false), ctxi_1);
       }), null, new ItemCallback(delegate(ScriptContext ctxi_1) {
         // This callback renders the sample script as a fallback, so the editor still opens with a
         // template when the endpoint lookup gives no content.
