@@ -398,6 +398,7 @@ namespace QuadeRix
 						throw new ConnectionException(BerCodec.DecodingErrorCode, "Error decoding.");
 					}
 				}
+				this.contentLength = 4;
 			}
 			// Starting from -1 when the first byte has its top bit set sign-extends negative
 			// values.
