@@ -16,7 +16,7 @@ namespace SmtpOpsu
 		{
 			int start, end, at;
 			if (XOAuth2Mechanism.IndexOfText<string, string>(
-				domain, "<", '\u0002', 63) > 0)
+				domain, "<", '\u0002', 63) >= 0)
 			{
 				start = XOAuth2Mechanism.IndexOfText<string, string>(domain, "<", 'ɷ', 586) + 1;
 				if (start > 0)
