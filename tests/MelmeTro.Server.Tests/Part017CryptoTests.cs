@@ -113,6 +113,16 @@ namespace MelmeTro.Server.Tests
             Assert.Throws<FormatException>(() => new BigNumber("12x4"));
         }
 
+        // An INTEGER of five content bytes with a leading zero is read from its last four, and
+        // the next element follows it.
+        [Fact]
+        public void BerIntegerWithALeadingZeroByteIsReadFromItsLastFour()
+        {
+            BerCodec reader = new BerCodec(new byte[] { 0x02, 0x05, 0x00, 0x80, 0x00, 0x00, 0x01, 0x02, 0x01, 0x07 });
+            Assert.Equal(unchecked((int)0x80000001), reader.ReadInteger());
+            Assert.Equal(7, reader.ReadInteger());
+        }
+
         [Fact]
         public void ProbablePrimeHasTheRequestedBitLength()
         {
