@@ -182,7 +182,7 @@ namespace MelmeTro.As2portOps
 				}
 				else if (warnings)
 				{
-					ht.Put("Status", "Received Warning");
+					ht.Put("Status", "Receive Warning");
 				}
 				else
 				{
@@ -226,7 +226,7 @@ namespace MelmeTro.As2portOps
 
 		protected internal override string WarningStatus(Port2 port, bool @out)
 		{
-			return @out ? "MDN Warning" : "Received Warning";
+			return @out ? "MDN Warning" : "Receive Warning";
 		}
 		#endregion
 
