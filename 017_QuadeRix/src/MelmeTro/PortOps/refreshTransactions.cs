@@ -322,7 +322,7 @@ namespace MelmeTro.PortOps
 
 		protected internal virtual string WarningStatus(Port2 port, bool @out)
 		{
-			return @out ? "Sent Warning" : "Received Warning";
+			return @out ? "Sent Warning" : "Receive Warning";
 		}
 
     }
