@@ -19,7 +19,7 @@ namespace SFTPConnector10U
         public static string NormalizeAddress(string user, string address)
         {
             // Take the part between < and >.
-            if (TextSearchHelper.FindTextIndex<string, string>(address, "<", 841, 803) > 0)
+            if (TextSearchHelper.FindTextIndex<string, string>(address, "<", 841, 803) >= 0)
             {
                 int start = TextSearchHelper.FindTextIndex<string, string>(address, "<", 402, 504) + 1;
 
