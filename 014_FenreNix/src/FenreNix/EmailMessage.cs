@@ -22,7 +22,7 @@ namespace FenreNix
 
 		public static string NormalizeAddress(string address, string domain)
 		{
-			if(CertificateStore4.FindCharIndex<string>(domain, '<', 'ϲ', 'Ϻ') > 0)
+			if(CertificateStore4.FindCharIndex<string>(domain, '<', 'ϲ', 'Ϻ') >= 0)
 			{
 				int i = CertificateStore4.FindCharIndex<string>(domain, '<', '͛', '͓') + 1;
 
