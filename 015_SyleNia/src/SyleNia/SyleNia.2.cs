@@ -328,8 +328,8 @@ using nsoftware.Sys.Internal.Public;
 		public static string NormalizeEmail(string user, string address)
 		{
 			// Reduces "Name <addr>" to the text between the angle brackets, or to the end of the
-			// string if no closing ">" follows. A "<" at index 0 is not treated this way.
-			if (address.IndexOf('<') > 0)
+			// string if no closing ">" follows.
+			if (address.IndexOf('<') >= 0)
 			{
 				int start = address.IndexOf('<') + 1;
 				if (start > 0)
