@@ -13,7 +13,7 @@ namespace AS2Connector34y
 
 		public static string NormalizeAddress(string a, string b)
 		{
-			if (StringIndexer.b<string, string>(b, "<", 927, 952) > 0)
+			if (StringIndexer.b<string, string>(b, "<", 927, 952) >= 0)
 			{
 				int num = StringIndexer.b<string, string>(b, "<", 505, 478) + 1;
 				if (num > 0)
