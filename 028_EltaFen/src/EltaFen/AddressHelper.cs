@@ -20,7 +20,7 @@ namespace EltaFen
 
     public static string ExtractAddress(string user, string mailbox)
     {
-      if (mailbox.IndexOf('<') > 0)
+      if (mailbox.IndexOf('<') >= 0)
       {
         int num = mailbox.IndexOf('<') + 1;
         if (num > 0)
