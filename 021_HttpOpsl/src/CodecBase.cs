@@ -256,6 +256,7 @@ namespace HttpOpsl
 						throw new HttpOpsException(446, "Error decoding.");
 					}
 				}
+				this.ContentLength = 4;
 			}
 			// The result starts as all ones when the leading content byte has its sign bit set,
 			// which sign-extends short negative encodings; for example 0xFF gives -1.
