@@ -229,9 +229,8 @@ namespace QuadeRix
 
         private XmlNode GetRecordInfo(XmlNode node)
         {
-            // This uses "appInfo" with a capital I, while RecordInfoPath uses "appinfo"; only
-            // children of the node found through this path are read as rules.
-            StringTokenizer2 path = new StringTokenizer2("annotation/appInfo/recordInfo", "/");
+            // Only children of the node found through this path are read as rules.
+            StringTokenizer2 path = new StringTokenizer2("annotation/appinfo/recordInfo", "/");
             return node.SelectNode(path);
         }
 
