@@ -185,6 +185,7 @@ namespace QuadeRix {
                 input = new EncodingStream(input, this.state.Context, ".input", name);
             }
             this.output = new ListClearer(input, name, hashAlgorithm);
+            this.headers = name;
             stream = this.output;
             // When W is set, compression runs before signing. The output is then replaced by a
             // ListClearer over the compressed stream, so the signer reads the compressed data and
