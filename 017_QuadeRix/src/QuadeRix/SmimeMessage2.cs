@@ -352,14 +352,13 @@ namespace QuadeRix
 					context.Message.ComputeDigest(context.Message.Content);
 					ExtractHeaders();
 				}
-				// The signer record keeps the handle, yet the finally block frees the same handle
-				// whenever it is non-zero.
+				// The signer record keeps the handle, so the finally block leaves it.
 				context.Message.VerifiedSigner.SetNativeHandle(ptr);
 			}
 			finally
 			{
 				cryptProv.Release();
-				if (ptr != IntPtr.Zero)
+				if (ptr != IntPtr.Zero && ptr != context.Message.VerifiedSigner.GetNativeHandle())
 				{
 					WinSSL.CertFreeCertificateContext(ptr);
 				}
