@@ -330,9 +330,8 @@ namespace SFTPConnector10U
 			finally
 			{
 				smimecryptProv.Release();
-				// Frees the signer certificate context on every path, including after a failed
-				// verification.
-				if (CachedSession.AreHandlesDifferent(hStore, IntPtr.Zero, 531, 'ɗ'))
+				// Frees the signer certificate context unless the signature digital id holds it.
+				if (CachedSession.AreHandlesDifferent(hStore, IntPtr.Zero, 531, 'ɗ') && hStore != this.holder.Y.signatureDigitalId.GetNativeHandle())
 				{
 					WinSSL.CertFreeCertificateContext(hStore);
 				}
