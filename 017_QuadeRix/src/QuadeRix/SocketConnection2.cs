@@ -421,9 +421,7 @@ namespace QuadeRix
 			{
 				if (GetSignatureAlgorithm())
 				{
-					// The option is read at Tcp level while SetOutOfBandInline writes it at Socket
-					// level.
-					return (int)socket.GetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.OutOfBandInline) != 0;
+					return (int)socket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.OutOfBandInline) != 0;
 				}
 				else
 				{
@@ -887,9 +885,9 @@ namespace QuadeRix
 				}
 				if (options.Q == null)
 				{
-					// Without a local address the socket binds to any address of the family chosen
-					// by UseIPv6.
-					options.Q = options.O ? IPAddress.IPv6Any : IPAddress.Any;
+					// Without a local address the socket binds to any address of the remote
+					// address's family.
+					options.Q = options.i.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any;
 				}
 				// A socket handed in earlier is reused once and then forgotten.
 				if (pendingSocket != null)
