@@ -849,8 +849,8 @@ namespace SmtpOpsu
 			}
 			if (this.settings.Address == null)
 			{
-				// Unbound connections bind to the wildcard address of the chosen family.
-				this.settings.Address = (this.useIPv6 ? IPAddress.IPv6Any : IPAddress.Any);
+				// Unbound connections bind to the wildcard address of the remote address's family.
+				this.settings.Address = (this.remoteAddress.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any);
 			}
 			// A socket handed over earlier is reused instead of creating a new one.
 			if (this.pendingSocket != null)
