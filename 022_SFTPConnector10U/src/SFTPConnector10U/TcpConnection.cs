@@ -729,9 +729,9 @@ namespace SFTPConnector10U
 			}
 			if (localAddress == null)
 			{
-				// Without a LocalHost the socket binds to the wildcard address of the chosen
-				// family.
-				localAddress = connectionInfo.UseIPv6 ? IPAddress.IPv6Any : IPAddress.Any;
+				// Without a LocalHost the socket binds to the wildcard address of the remote
+				// address's family.
+				localAddress = connectionInfo.Address.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any;
 			}
 			// A socket supplied ahead of time in DataSocket is used once instead of creating a new
 			// one; if it is already connected, it skips bind and connect.
