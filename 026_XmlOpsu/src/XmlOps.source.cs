@@ -797,8 +797,8 @@ namespace XmlOpsu
 			if(localAddress==null)
 			{
 				// When no local host was given or the lookup failed, the socket binds to the
-				// wildcard address of the chosen family.
-				localAddress=useIPv6 ? IPAddress.IPv6Any : IPAddress.Any;
+				// wildcard address of the remote address's family.
+				localAddress=remoteAddress.AddressFamily==AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any;
 			}
 			// An accepted socket handed in through tz is used as it is. Since it is already
 			// connected, OnConnectComplete runs at once instead of the connect worker.
