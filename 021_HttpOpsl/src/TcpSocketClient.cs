@@ -374,7 +374,7 @@ namespace HttpOpsl
       lock (this.syncRoot)
       {
         if (this.GetCodePageFlag())
-          return (int) this.connectedSocket.GetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.OutOfBandInline) != 0;
+          return (int) this.connectedSocket.GetSocketOption(SocketOptionLevel.Socket, SocketOptionName.OutOfBandInline) != 0;
         else
           return false;
       }
@@ -740,9 +740,9 @@ namespace HttpOpsl
       this.connectionState = 0;
       if (this.remoteAddress == null)
         throw new HttpOpsException(102, "The RemoteHost address is invalid.");
-      // With no local address, this binds to the wildcard address of the preferred family.
+      // With no local address, this binds to the wildcard address of the remote address's family.
       if (this.localAddress == null)
-        this.localAddress = this.preferIPv6 ? IPAddress.IPv6Any : IPAddress.Any;
+        this.localAddress = this.remoteAddress.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any;
       if (this.baseSocket != null)
       {
         this.connectedSocket = this.baseSocket;
