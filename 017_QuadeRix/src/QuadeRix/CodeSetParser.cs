@@ -96,7 +96,11 @@ namespace QuadeRix
 				if (next == ":")
 				{
 					holder.AddValue(token + ":" + line.Next());
-					line.Next();
+					next = line.Next();
+					if (next.Length == 0 || next == "%")
+					{
+						break;
+					}
 				}
 				else
 				{
