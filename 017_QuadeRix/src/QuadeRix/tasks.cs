@@ -299,7 +299,7 @@ namespace QuadeRix
 		 */
 		public static string WrapElement(string tag, string data)
 		{
-			return MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[]{"<", tag, ">", data, "</", tag, ">", FileUtils.ValueSeparator}, 570, 517);
+			return MelmeTro.ScpportOps.DownloadFile.JoinStrings(new string[]{"<", tag, ">", System.Security.SecurityElement.Escape(data), "</", tag, ">", FileUtils.ValueSeparator}, 570, 517);
 		}
 		
 		
