@@ -177,11 +177,10 @@ namespace MelmeTro.AppOps {
 		}
 
 		/// <summary>
-		/// Values are inserted without escaping, so a value holding markup characters changes the
-		/// structure of the output.
+		/// Values are escaped, so a value holding markup characters keeps the output well formed.
 		/// </summary>
 		public static String SimpleElement(String name, String value) {
-			return "<" + name + ">" + value + "</" + name + ">" + Util.NL;  //$NON-NLS-1$ //$NON-NLS-2$ //$NON-NLS-3$ //$NON-NLS-4$
+			return "<" + name + ">" + System.Security.SecurityElement.Escape(value) + "</" + name + ">" + Util.NL;  //$NON-NLS-1$ //$NON-NLS-2$ //$NON-NLS-3$ //$NON-NLS-4$
 		}
 
 	}
