@@ -180,13 +180,12 @@ namespace SFTPConnector10U
 
         public static string XmlElement(string name, string value)
         {
-            // The parts give "<name>value</name>" followed by StringHelper.N. The value is
-            // concatenated exactly as passed in.
+            // The parts give "<name>value</name>" followed by StringHelper.N, the value escaped.
             string[] parts = new string[8];
             parts[0] = "<";
             parts[1] = name;
             parts[2] = ">";
-            parts[3] = value;
+            parts[3] = System.Security.SecurityElement.Escape(value);
             parts[4] = "</";
             parts[5] = name;
             parts[6] = ">";
