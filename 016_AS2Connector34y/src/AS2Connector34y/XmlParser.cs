@@ -1159,6 +1159,7 @@ namespace AS2Connector34y {
                                 FlushText(0);
                             }
                         } else {
+                            AppendToText('&');
                             AppendToText(entityBuffer.ToText());
                             AppendToText(a);
                             entityBuffer.EnsureCapacity(0);
