@@ -2065,6 +2065,7 @@ namespace QuadeRix
                         }
                         else
                         {
+                            AppendText('&');
                             AppendText(sb.ToString());
                             AppendText(c);
                             sb.SetLength(0);
