@@ -1441,7 +1441,8 @@ namespace SFTPConnector10U
 					else
 					{
 						// With a raw text buffer, entity references in content are passed through
-						// unresolved. The '&' was already consumed and is not restored here.
+						// unresolved, the consumed '&' restored first.
+						AppendContent('&');
 						AppendContent(entityName.ToText());
 						AppendContent(c);
 						entityName.J(0);
