@@ -2046,6 +2046,7 @@ namespace EltaFen
                         }
                         else
                         {
+                            AppendText('&');
                             AppendText(AesCounter.FormatValue<object>(state.Secondary, 446, 507));
                             AppendText(c);
                             state.Secondary.SetLength(0);
