@@ -788,9 +788,8 @@ namespace QuadeRix
 				lists.Divisor = new StringList();
 				if (nillable && owner != null)
 				{
-					// When nillable, the owner's distinct values are added to the excluded list
-					// rather than to the result, and this happens on the single build only.
-					AppendValues(excluded, owner.GetDistinctValues(), false);
+					// When nillable, the owner's distinct values are added to the result first.
+					AppendValues(lists.Divisor, owner.GetDistinctValues(), false);
 				}
 				if (occurrence > 0 && owner != null)
 				{
