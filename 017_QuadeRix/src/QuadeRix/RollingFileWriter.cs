@@ -17,7 +17,7 @@ namespace QuadeRix
 			this.total = 0L;
 			long start = 0L;
 			written.i = start;
-			total = maxSize;
+			total = ConnectionHandlerBase2.FindTextIndex(path, "?", 59, 83) > 0 ? maxSize : 0L;
 			pathPattern = path;
 			overwrite = overwriteExisting;
 			OpenNext(path);
@@ -224,7 +224,7 @@ namespace QuadeRix
 			}
 			exists = new FileWrapper(path).Exists();
 			// Only the first file has to exist; a later missing file just ends the series.
-			if ((codeValue == 0) && !(exists)) {
+			if ((codeValue <= 1) && !(exists)) {
 				throw new ConnectionException(4, "File \"" + path + "\" does not exist.");
 			}
 			try{
@@ -234,7 +234,7 @@ namespace QuadeRix
 				// Failing to open a later file means end of data. Clearing the stream and the
 				// numbered flag makes reads return -1 and keeps the index at the last file
 				// actually opened.
-				if (codeValue > 0) {
+				if (codeValue > 1) {
 					holder.H = null;
 					numbered = false;
 					codeValue--;
