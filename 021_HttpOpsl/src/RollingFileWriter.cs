@@ -22,7 +22,7 @@ namespace HttpOpsl
 			this.settings.C = 0L;
 			this.lengthHint = 0L;
 			this.rolloverCount = 0;
-			this.settings.C = maxSize;
+			this.settings.C = path.IndexOf('?') > 0 ? maxSize : 0L;
 			this.settings.b = path;
 			this.isAsync = overwrite;
 			this.OpenFile(path);
