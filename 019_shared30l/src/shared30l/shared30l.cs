@@ -24,14 +24,13 @@ namespace shared30l
 		long maxFileSize = 0L;
 		long currentSize = 0L;
 		/// <summary>
-		/// Counts the files opened so far. It is only advanced when the path holds a '?' run, so
-		/// without one every rollover reopens the same path.
+		/// Counts the files opened so far. It is only advanced when the path holds a '?' run.
 		/// </summary>
 		int fileCounter = 0;
 
 		public RollingFileWriter(string path, long fsize, bool overwrite)
 		{
-			maxFileSize = fsize;
+			maxFileSize = IndexFinder.M(path, "?", 100, 53) > 0 ? fsize : 0L;
 			basePath = path;
 			overwriteExisting = overwrite;
 			// The first file is opened at once, so a name clash or a create failure is raised by
@@ -342,7 +341,7 @@ namespace shared30l
 
 			// A single file must exist before it is opened.
 
-			if (fileCounter == 0 && !new IndexFinder(path).y())
+			if (fileCounter <= 1 && !new IndexFinder(path).y())
 			{
 				// This is the only file and it does not exist.
 
@@ -357,7 +356,7 @@ namespace shared30l
 			{
 				// Error opening the file.
 
-				if (fileCounter <= 0)
+				if (fileCounter <= 1)
 				{
 					// This is the first file, so raise an error.
 
