@@ -466,7 +466,7 @@ namespace QuadeRix {
 			if (state.flagged==true) {
 				// This check runs only once. Base64 is decoded only when the headers contain both
 				// content-transfer-encoding and base64.
-				if ((ConnectionHandlerBase2.IndexOf2<String, String>(this.headers, "content-transfer-encoding", 27, 115)!=-1 && ConnectionHandlerBase2.IndexOf2<String, String>(this.headers, "base64", 233, 129)!=-1)) {
+				if ((ConnectionHandlerBase2.IndexOf2<String, String>(TransferEventsBase.SubstringAt<String>(this.headers, 'ɼ', 615), "content-transfer-encoding", 27, 115)!=-1 && ConnectionHandlerBase2.IndexOf2<String, String>(TransferEventsBase.SubstringAt<String>(this.headers, 'ɐ', 587), "base64", 233, 129)!=-1)) {
 					state.buffer=new Base64Decoder();
 				}
 				state.flagged=false;
