@@ -513,8 +513,8 @@ namespace SFTPConnector10U {
 			{
 				// Base64 decoding is turned on only when the final headers contain both
 				// "content-transfer-encoding" and "base64".
-				if (TextSearchHelper.FindTextIndex<string, string>(m_State.UserName, "content-transfer-encoding", 756, 670) != -1
-					&& TextSearchHelper.FindTextIndex<string, string>(m_State.UserName, "base64", 434, 472) != -1)
+				if (TextSearchHelper.FindTextIndex<string, string>(m_State.UserName.ToLowerInvariant(), "content-transfer-encoding", 756, 670) != -1
+					&& TextSearchHelper.FindTextIndex<string, string>(m_State.UserName.ToLowerInvariant(), "base64", 434, 472) != -1)
 				{
 					B64StreamReader = new Base64Decoder();
 				}
