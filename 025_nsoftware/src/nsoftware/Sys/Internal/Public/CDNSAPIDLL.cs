@@ -218,32 +218,32 @@ public sealed class CDNSAPIDLL
 						DNS_IP6_ADDRESS IPv6 = ((DNS_AAAA_DATA)Data).Ip6Address;
 						byte[] address = new byte[16];
 						
-						// Each 16-bit word is split high byte first into the 16-byte array that
-						// IPAddress expects. For example, the word 0x0DB8 gives the bytes 0x0D and
-						// 0xB8.
-						address[0] = (byte)((IPv6.IP6Word1 >> 8) & 0xff);
-						address[1] = (byte)(IPv6.IP6Word1 & 0xff);
+						// Each 16-bit word is read little-endian from network-order memory, so it is
+						// split low byte first into the 16-byte array that IPAddress expects. For
+						// example, the bytes 0x0D and 0xB8 are read as the word 0xB80D.
+						address[0] = (byte)(IPv6.IP6Word1 & 0xff);
+						address[1] = (byte)((IPv6.IP6Word1 >> 8) & 0xff);
 						
-						address[2] = (byte)((IPv6.IP6Word2 >> 8) & 0xff);
-						address[3] = (byte)(IPv6.IP6Word2 & 0xff);
+						address[2] = (byte)(IPv6.IP6Word2 & 0xff);
+						address[3] = (byte)((IPv6.IP6Word2 >> 8) & 0xff);
 						
-						address[4] = (byte)((IPv6.IP6Word3 >> 8) & 0xff);
-						address[5] = (byte)(IPv6.IP6Word3 & 0xff);
+						address[4] = (byte)(IPv6.IP6Word3 & 0xff);
+						address[5] = (byte)((IPv6.IP6Word3 >> 8) & 0xff);
 						
-						address[6] = (byte)((IPv6.IP6Word4 >> 8) & 0xff);
-						address[7] = (byte)(IPv6.IP6Word4 & 0xff);
+						address[6] = (byte)(IPv6.IP6Word4 & 0xff);
+						address[7] = (byte)((IPv6.IP6Word4 >> 8) & 0xff);
 						
-						address[8] = (byte)((IPv6.IP6Word5 >> 8) & 0xff);
-						address[9] = (byte)(IPv6.IP6Word5 & 0xff);
+						address[8] = (byte)(IPv6.IP6Word5 & 0xff);
+						address[9] = (byte)((IPv6.IP6Word5 >> 8) & 0xff);
 						
-						address[10] = (byte)((IPv6.IP6Word6 >> 8) & 0xff);
-						address[11] = (byte)(IPv6.IP6Word6 & 0xff);
+						address[10] = (byte)(IPv6.IP6Word6 & 0xff);
+						address[11] = (byte)((IPv6.IP6Word6 >> 8) & 0xff);
 						
-						address[12] = (byte)((IPv6.IP6Word7 >> 8) & 0xff);
-						address[13] = (byte)(IPv6.IP6Word7 & 0xff);
+						address[12] = (byte)(IPv6.IP6Word7 & 0xff);
+						address[13] = (byte)((IPv6.IP6Word7 >> 8) & 0xff);
 						
-						address[14] = (byte)((IPv6.IP6Word8 >> 8) & 0xff);
-						address[15] = (byte)(IPv6.IP6Word8 & 0xff);
+						address[14] = (byte)(IPv6.IP6Word8 & 0xff);
+						address[15] = (byte)((IPv6.IP6Word8 >> 8) & 0xff);
 
 						retVal.Add(new IPAddress(address).ToString()); 
 						break;
