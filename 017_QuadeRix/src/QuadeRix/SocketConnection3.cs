@@ -941,7 +941,7 @@ internal class SocketConnection3 : CipherRunner, IBufferStream {
             throw new ProtocolException(ErrorInvalidRemoteHost, "The RemoteHost address is invalid.");
 
         if (localAddress == null)
-            localAddress = settings.IsEnabled ? IPAddress.IPv6Any : IPAddress.Any;
+            localAddress = settings.Address.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any;
 
         if (acceptedSocket != null) {
 
