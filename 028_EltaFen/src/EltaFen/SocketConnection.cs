@@ -896,7 +896,7 @@ namespace EltaFen
 
       if (m_local_addr == null)
       {
-        m_local_addr = m_use_ipv6 ? IPAddress.IPv6Any : IPAddress.Any;
+        m_local_addr = RemoteAddress.AddressFamily == AddressFamily.InterNetworkV6 ? IPAddress.IPv6Any : IPAddress.Any;
       }
 
       // A socket handed in through the constructor or SwapSocket is used once, in place of a new
