@@ -519,5 +519,27 @@ namespace MelmeTro.Server.Tests
                 Assert.DoesNotContain("could not be found", text);
             }
         }
+
+        // A connection to an IPv6 address with no local host set binds to the IPv6 wildcard and
+        // is made.
+        [Fact]
+        public void ConnectingToAnIPv6AddressIsMade()
+        {
+            TcpListener listener = new TcpListener(IPAddress.IPv6Loopback, 0);
+            listener.Start();
+            try
+            {
+                System.Threading.Tasks.Task<TcpClient> accept = listener.AcceptTcpClientAsync();
+                QuadeRix.ProxyClient client = new QuadeRix.ProxyClient(null, new object());
+                client.Connect("::1", ((IPEndPoint)listener.LocalEndpoint).Port);
+                Assert.True(accept.Wait(10000));
+                accept.Result.Close();
+                client.Disconnect();
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
     }
 }
