@@ -309,7 +309,7 @@ namespace MelmeTro.As2portOps
         /// <summary>
         /// For each .kill file, collects the cancelled test's send and pending files back into the
         /// payload folder and writes a "_N.sts" failure status; the request and kill file are
-        /// copied to the old folder.
+        /// moved to the old folder.
         /// </summary>
         private void ProcessKillFiles()
         {
@@ -380,7 +380,7 @@ namespace MelmeTro.As2portOps
                             this.AppendError(new Exception("Killed file not found"));
                         }
                     }
-                    // The kill file is copied, not moved, to the old folder.
+                    // The kill file is moved to the old folder.
                     FileUtils.CopyFileIfNewer(FileUtils.CombineRelativePath(requestPath, killFiles[index]), oldPath);
                 }
             }

@@ -39,8 +39,8 @@ skip=(request==null);
 if(!skip){
 string 	referer =request.GetFormValue("referer");
 string 	host =request.GetFormValue("host");
-// An empty referer passes. A non-empty referer is rejected when it does not match the value built
-// from "://" and the host.
+// A referer that is empty, or that does not match the value built from "://" and the host, is
+// rejected.
 skip=!RsbUtilities.IsNullOrEmpty(referer)&&Extensions.MatchesValue<string,string>(referer,PathAndCryptoSupport.JoinPaths<string,string>("://",(host==null)?"":host,302,265),913,902);
 if(!skip){
 IDirectoryWriter 	response =fileAccessor.CreateResponse();

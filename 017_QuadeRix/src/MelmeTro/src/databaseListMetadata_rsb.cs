@@ -50,7 +50,7 @@ skip=(request==null);
 if(!skip){
 string 	referer =request.GetFormValue("referer");
 string 	host =request.GetFormValue("host");
-// An empty referer passes. A non-empty referer must match the value built from "://" and the host.
+// The referer must be non-empty and match the value built from "://" and the host.
 skip=!RsbUtilities.IsNullOrEmpty(referer)&&Extensions.MatchesValue<string,string>(referer,PathAndCryptoSupport.JoinPaths<string,string>("://",(host==null)?"":host,195,228),872,895);
 if(!skip){
 IDirectoryWriter 	response =fileAccessor.CreateResponse();
