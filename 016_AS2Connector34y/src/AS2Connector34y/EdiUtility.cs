@@ -210,11 +210,8 @@ namespace AS2Connector34y {
                 for (int index = 0; index < minWidth - length; index++) {
                     buffer.V(fillChar);
                 }
-                buffer.F(value);
-            } else {
-                // The non-padded branch calls F, like the padded branch.
-                buffer.F(value);
             }
+            buffer.F(value);
         }
 
         /// <summary>Appends the specified prefix and a value padded to two digits to the specified buffer.</summary>
