@@ -158,7 +158,7 @@ namespace AS2Connector34y
 						httpResponse.Flush();
 					}
 
-					// Rethrown after the 400 reply so Exec still reports the failure to its
+					// Rethrown after the reply so Exec still reports the failure to its
 					// caller.
 					throw;
 				}
