@@ -777,25 +777,18 @@ namespace AS2Connector34y
 		}
 		private void WriteMappedElements(EdiSegment segment)
 		{
-			try
+			int index = 0;
+			while (index < segment.GetElementCount())
 			{
-				int index = 0;
-				while (index < segment.GetElementCount())
+				ElementCursor element = (ElementCursor)segment.GetElementAt(index);
+				string mapped = this.ApplyRenamingRule(element.GetText());
+				// An element renamed to an empty string is skipped. A null mapping is still
+				// written.
+				if (mapped == null || this.GetLength(mapped) != 0)
 				{
-					ElementCursor element = (ElementCursor)segment.GetElementAt(index);
-					string mapped = this.ApplyRenamingRule(element.GetText());
-					// An element renamed to an empty string is skipped. A null mapping is still
-					// written.
-					if (mapped == null || this.GetLength(mapped) != 0)
-					{
-						base.writer.WriteSegment(element, mapped);
-					}
-					index++;
+					base.writer.WriteSegment(element, mapped);
 				}
-			}
-			catch (Exception)
-			{
-				throw;
+				index++;
 			}
 		}
 		public void WriteFormatted(int code, string message, int line, string segment, string element, string component, string value, int severity)
