@@ -3129,21 +3129,14 @@ namespace AS2Connector34y
 										{
 											string gh = ev.SourceFile();
 											string gn = ev.GetDnName();
-											try
+											lock (fileLock)
 											{
-												lock (fileLock)
-												{
-													string go = ResolveFilePath(workDirectory, gn, "edi.data");
-													SafeFile ha = new SafeFile(gh);
-													SafeFile hc = new SafeFile(go);
-													Matcher.SetContentType(go);
-													if (!ha.TryCopyTo(hc))
-														throw new ConnectorException2(774, "Unable to write incoming data.");
-												}
-											}
-											catch (System.Exception)
-											{
-												throw;
+												string go = ResolveFilePath(workDirectory, gn, "edi.data");
+												SafeFile ha = new SafeFile(gh);
+												SafeFile hc = new SafeFile(go);
+												Matcher.SetContentType(go);
+												if (!ha.TryCopyTo(hc))
+													throw new ConnectorException2(774, "Unable to write incoming data.");
 											}
 										}
 										catch (System.Exception lf)
