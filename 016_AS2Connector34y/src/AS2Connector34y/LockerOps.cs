@@ -64,7 +64,10 @@ namespace AS2Connector34y
     {
       // Releasing blanks the entry instead of removing it, and it always reports success, even for
       // a name that was never locked.
-      LockManager.Lockers.SetValue(name, "");
+      lock (LockManager.Lockers)
+      {
+        LockManager.Lockers.SetValue(name, "");
+      }
       bool ret = true;
       return ret;
     }
