@@ -432,8 +432,7 @@ namespace EltaFen
         }
 
         /// <summary>
-        /// Negative offsets are clamped to 0. The remaining lengths of both arrays must be equal
-        /// even though only length bytes are compared.
+        /// Negative offsets are clamped to 0. Each array must hold length bytes after its offset.
         /// </summary>
         public static bool RegionEquals(byte[] first, int firstOffset, byte[] second, int secondOffset, int length)
         {

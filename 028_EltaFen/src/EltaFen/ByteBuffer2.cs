@@ -427,8 +427,8 @@ namespace EltaFen
         }
 
         /// <summary>
-        /// Negative offsets are clamped to zero. Both arrays must have the same number of bytes
-        /// after their offsets, and only the first z of those bytes are compared.
+        /// Negative offsets are clamped to zero. Each array must hold z bytes after its offset,
+        /// and only those z bytes are compared.
         /// </summary>
         internal static bool RangeEquals(byte[] e, int j, byte[] l, int y, int z)
         {
