@@ -407,18 +407,14 @@ namespace EltaFen
         {
             byte[] bytes = CertificateCodec.EncodeDefaultBytes(text);
             int count = 0;
-            // Counts bytes up to the first zero byte, so encoded text is cut at an embedded NUL,
-            // which is copied as the terminator.
+            // Counts bytes up to the first zero byte, so encoded text is cut at an embedded NUL.
             while (count < bytes.Length && bytes[count] != 0)
             {
                 count++;
             }
-            this.AppendRange(bytes, 0, count < bytes.Length ? count + 1 : count);
-            // When no zero byte was found, the whole string was copied and a single 0 byte is
-            // written as the terminator.
-            if (count == bytes.Length) {
-                this.WriteByteValue(0);
-            }
+            this.AppendRange(bytes, 0, count);
+            // A single 0 byte is written as the terminator, in place of any embedded NUL.
+            this.WriteByteValue(0);
         }
 
         /// <summary>
