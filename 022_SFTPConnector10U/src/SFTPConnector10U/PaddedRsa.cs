@@ -869,6 +869,7 @@ namespace SFTPConnector10U
             keyParts.PrimaryHandle = (modulus as BigNumber);
             publicExponent = (BigNumber)exponent;
             keyParts.AcnHandle = (privateExponent as BigNumber);
+            primeP = (keyParts.SecondaryHandle = (keyParts.ContextHandle = (keyParts.ReferenceHandle = (inverseQ = null))));
 
             if (parameters.P != null && parameters.P.Length > 0)
             {
