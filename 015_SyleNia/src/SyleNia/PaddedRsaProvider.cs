@@ -366,6 +366,7 @@ namespace SyleNia
 			this.key.Modulus = modulus;
 			this.publicExponent = exponent;
 			this.privateExponent = d;
+			this.key.P = (this.key.Q = (this.key.DP = (this.exponentQ = (this.key.InverseQ = null))));
 			if (parameters.P != null)
 			{
 				this.key.P = new BigNumber(1, parameters.P);
