@@ -272,6 +272,7 @@ namespace shared30l {
 			this.modulus = modulusValue;
 			this.exponent = exponentValue;
 			this.privateExponent = privateValue;
+			this.primeP = (this.primeQ = (this.exponentP = (this.exponentQ = (this.inverseQ = null))));
 			if ( parameters.P!=null ) this.primeP = new BigNumber(1, parameters.P);
 			if ( parameters.Q!=null ) this.primeQ = new BigNumber(1, parameters.Q);
 			if ( parameters.DP!=null )
