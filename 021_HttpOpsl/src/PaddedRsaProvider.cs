@@ -623,6 +623,7 @@ internal sealed class PaddedRsaProvider : RSA
 		modulus = modulusValue;
 		publicExponent = exponentValue;
 		keyNumbers.Modulus = privateExponent;
+		primeP = (primeQ = (keyNumbers.Result = (exponentQ = (keyNumbers.Exponent = null))));
 		if (parameters.P != null && parameters.P.Length > 0)
 		{
 			primeP = new BigNumber(1, parameters.P);
