@@ -521,6 +521,7 @@ namespace EltaFen
 			this.keyParts.PrimaryValue = modulus;
 			this.exponent = publicExponent;
 			this.privateExponent = secretExponent;
+			this.primeP = (this.keyParts.SecondaryValue = (this.keyParts.TertiaryValue = (this.keyParts.QuaternaryValue = (this.inverseQ = null))));
 			if (parameters.P != null)
 			{
 				this.primeP = new BigNumber(1, parameters.P);
