@@ -144,7 +144,6 @@ namespace MelmeTro.Formatters {
     public override string Format(string aval, string[] param) {
       if ((VarUtils.IsNullOrEmpty(aval)) || (aval.StartsWith(@"/"))) {
         aval = "~" + aval;
-        return new Control().ResolveUrl(aval);
       }
 
       Control control = new Control();
