@@ -184,12 +184,7 @@ namespace SyleNia
                 ((ZipTargetStream)K).RestoreToMark();
                 if (y != null)
                 {
-                    ObjectList kept = new ObjectList();
-                    for (int index = 0; index < restoreEntryCount && index < y.GetCount(); index++)
-                    {
-                        kept.Add((IZipEntry)y.GetValue(index));
-                    }
-                    y = kept;
+                    y.SetCount(restoreEntryCount);
                     ArchiveBytesWritten = restoreBytesWritten;
                 }
                 WriteCentralDirectory();
