@@ -339,11 +339,11 @@ namespace shared30l
 			}
 
 
-			// A single file must exist before it is opened.
+			// The first (or only) file must exist before it is opened.
 
 			if (fileCounter <= 1 && !new IndexFinder(path).y())
 			{
-				// This is the only file and it does not exist.
+				// This is the first (or only) file and it does not exist.
 
 				throw new ServiceException(4, RandomSource.JoinParts("File \"", path, "\" does not exist.", 557, 600));
 			}
