@@ -50,10 +50,13 @@ namespace SyleNia
 			}
 
 
-			if (path as string != null && (path as string).StartsWith("\"") && (path as string).IndexOf('"', 1) > 0)
-				path = (path as string).Substring(1, (path as string).IndexOf('"', 1) - 1);
-			else if (path as string != null)
-				path = (path as string).Trim(new char[1] { '\"' });
+			if (path as string != null)
+			{
+				if ((path as string).StartsWith("\"") && (path as string).IndexOf('"', 1) > 0)
+					path = (path as string).Substring(1, (path as string).IndexOf('"', 1) - 1);
+				else
+					path = (path as string).Trim(new char[1] { '\"' });
+			}
 
 			return (path as string);
 		}
