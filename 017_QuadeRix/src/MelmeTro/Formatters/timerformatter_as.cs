@@ -207,19 +207,12 @@ namespace MelmeTro.Formatters
 
 		public override string Format(string aval, string[] param)
 		{
-			string resolved;
 			if ( FileUtils.IsNullOrEmpty(aval) || aval.StartsWith("/") )
 			{
 				aval = "~" + aval;
-				resolved = new System.Web.UI.Control().ResolveUrl(aval);
 			}
-			else
-			{
-				System.Web.UI.Control control = new System.Web.UI.Control();
-				resolved = control.ResolveUrl(aval);
-			}
-
-			return resolved;
+			System.Web.UI.Control control = new System.Web.UI.Control();
+			return control.ResolveUrl(aval);
 		}
 	}
 }
