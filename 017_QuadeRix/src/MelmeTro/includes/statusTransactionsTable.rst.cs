@@ -102,7 +102,7 @@ PrintElement.WriteOutput(new PrintElement(@"
         },
         {
           data: ""filename"",
-          render: function (d) { return $('<div/>').text(d == null ? """" : d).html(); }
+          render: rsb.htmlEncode
         },
         {
           data: ""filepath"",
