@@ -519,7 +519,7 @@ namespace QuadeRix {
 
 			// The text after the last run is added as it is. When no run is found, jisEnd is
 			// still 0, so the whole result is kept.
-			if ((jisEnd >= 0) && (jisEnd < result.Length)) {
+			if (jisEnd < result.Length) {
 				decoded = decoded + EncodingHelper.SubstringFrom(result, jisEnd);
 			}
 
