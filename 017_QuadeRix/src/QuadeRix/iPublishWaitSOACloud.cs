@@ -777,9 +777,9 @@ namespace QuadeRix
 
 		/// <summary>
 		/// Builds the allowed value list once and caches it in Divisor; later changes to the lists
-		/// are not seen until Divisor is reset. Order: the inherited list from the child whose kind
-		/// equals occurrence, then Numerator unless nillable, then Fraction, and finally the
-		/// excluded values removed.
+		/// are not seen until Divisor is reset. Order: the owner's distinct values when nillable,
+		/// then the inherited list from the child whose kind equals occurrence, then Numerator
+		/// unless nillable, then Fraction, and finally the excluded values removed.
 		/// </summary>
 		public StringList BuildValues()
 		{
