@@ -352,16 +352,12 @@ namespace QuadeRix
 					context.Message.ComputeDigest(context.Message.Content);
 					ExtractHeaders();
 				}
-				// The signer record keeps the handle, so the finally block leaves it.
+				// The signer record keeps the handle; it is the record's own, so nothing frees it here.
 				context.Message.VerifiedSigner.SetNativeHandle(ptr);
 			}
 			finally
 			{
 				cryptProv.Release();
-				if (ptr != IntPtr.Zero && ptr != context.Message.VerifiedSigner.GetNativeHandle())
-				{
-					WinSSL.CertFreeCertificateContext(ptr);
-				}
 			}
 		}
 
