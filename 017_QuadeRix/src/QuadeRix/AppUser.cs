@@ -417,7 +417,7 @@ namespace QuadeRix
 
 		/// <summary>
 		/// Like FindByUsername, but matches the auth token; on non-database stores the match
-		/// ignores case.
+		/// is case-sensitive.
 		/// </summary>
 		public static AppUser FindByAuthToken(MelmeTro.RSBContext ctx, string authToken)
 		{
@@ -448,7 +448,7 @@ namespace QuadeRix
 						break;
 					}
 					object anon154 = (obj4 as TypedList<AppUser>).PeekAt(num1);
-					if (FileUtils.EqualsIgnoreCase(authToken, (anon154 as AppUser).GetAuthToken()))
+					if (string.Equals(authToken, (anon154 as AppUser).GetAuthToken(), StringComparison.Ordinal))
 					{
 						return (AppUser)anon154;
 					}
