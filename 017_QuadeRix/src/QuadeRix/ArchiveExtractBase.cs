@@ -583,6 +583,7 @@ namespace QuadeRix
 			{
 				return;
 			}
+			SessionHandler.CollectState<System.Collections.ArrayList, object>(existing, fullPath, 478, 443);
 			// A directory gets its own entry only when it has a non-empty entry name. The root of
 			// a recursive add is a folder without an entry of its own.
 			if (!isDirectory || EncodeStream.GetStringLength<string>(entryName, 363, 348) > 0)
