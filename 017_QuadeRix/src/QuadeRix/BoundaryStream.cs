@@ -84,7 +84,7 @@ namespace QuadeRix
 				index = ByteBuffer5.SearchForward(outBuffer, boundary, index, scanState.ItemCount);
 				// Only field scanning checks the byte after a match, and only when that byte is
 				// inside the buffer.
-				if (!(!scanningField || index == -1 || !(outBuffer.Length > index + boundary.Length)))
+				if (!(!scanningField || index == -1 || !(scanState.ItemCount > index + boundary.Length)))
 				{
 					byte next = outBuffer[index + boundary.Length];
 					// A real boundary is followed by '-', CR, LF, space or tab; any other byte
