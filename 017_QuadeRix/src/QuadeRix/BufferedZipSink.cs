@@ -86,7 +86,7 @@ internal sealed class BufferedZipSink : IAuthTokenSource
 			this.Write(null, 0, 0);
 			if (holder.Target != null)
 			{
-				holder.Target.Close();
+				holder.Target.Flush();
 			}
 		}
 		public void Close()
@@ -96,7 +96,7 @@ internal sealed class BufferedZipSink : IAuthTokenSource
 			{
 				if (directWrite)
 				{
-					holder.Target.Flush();
+					holder.Target.Close();
 				}
 			}
 		}
