@@ -163,7 +163,7 @@ namespace QuadeRix
 			int bufSize = Deflater.WriteStoredBlock( f_arrgnOutputBufData, 0, f_arrgnOutputBufData.GetLength( 0 ) );
 			if (bufSize > 0)
 			{
-				Output.WriteBlocks( f_arrgnOutputBufData, 0, bufSize );
+				this.EncryptAndWrite( f_arrgnOutputBufData, bufSize );
 			}
             
 			// 通知缓冲区数据读取完毕。
