@@ -458,9 +458,9 @@ namespace QuadeRix
                 {
                     secondOffset = 0;
                 }
-                // Both arrays must have the same number of bytes remaining from their offsets,
-                // even when count is smaller than that. Negative offsets are treated as 0.
-                if (first.Length - firstOffset != second.Length - secondOffset)
+                // Both arrays must have at least count bytes remaining from their offsets.
+                // Negative offsets are treated as 0.
+                if (first.Length - firstOffset < count || second.Length - secondOffset < count)
                 {
                     return false;
                 }
