@@ -103,7 +103,7 @@ public void SetFixedSize (bool a) { fixedSize = a; }
       return c as ByteBuffer6;
   }
   internal ByteBuffer6 WriteRange (byte [] a, int c, int d) {
-      object f = length == 0 ? this.Assign (a, c, d) : this.AppendRange (a, c, d);
+      object f = length == 0 ? this.Assign (a, c, d) : this.AppendRange (a, c, c + d);
       return f as ByteBuffer6;
   }
   internal ByteBuffer6 CopyFrom (ByteBuffer6 a) {
