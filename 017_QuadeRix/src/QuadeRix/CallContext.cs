@@ -385,7 +385,7 @@ namespace QuadeRix
 			{
 				while (((System.Collections.IEnumerator)enumerator).MoveNext())
 				{
-					names[index++] = ProfileEditor.U<System.Web.HttpCookie>((System.Web.HttpCookie)((System.Collections.IEnumerator)enumerator).Current, 55, 48);
+					names[index++] = (string)((System.Collections.IEnumerator)enumerator).Current;
 				}
 			}
 			finally
