@@ -27,7 +27,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = CellValueConverter.ToCellValue(Statistics.Floor(number[0] / significance[0]) * significance[0]);
+				result = CellValueConverter.ToCellValue(Math.Ceiling(number[0] / significance[0]) * significance[0]);
 			}
 			return result;
 		}
