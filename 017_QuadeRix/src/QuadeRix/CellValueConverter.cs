@@ -80,6 +80,7 @@ namespace QuadeRix {
                 // Summary:
                 //      Skip sign.
                 index = 0;
+                int digits = 0;
                 if ((index < text.Length) && ((text[index] == '+') || (text[index] == '-')))
                 {
                     index++;
@@ -96,6 +97,7 @@ namespace QuadeRix {
                     while ((index < text.Length) && IsDigitChar(text[index]))
                     {
                         index++;
+                        digits++;
                     }
 
                     // Summary:
@@ -110,16 +112,18 @@ namespace QuadeRix {
                     while ((index < text.Length) && IsDigitChar(text[index]))
                     {
                         index++;
+                        digits++;
                     }
 
                     // Only an upper-case 'E' starts an exponent. The index > 0 guard stops text
                     // that begins with 'E' (such as "E5") from being read as an exponent, so such
                     // text fails.
-                    if ((index > 0) && (index < text.Length) && (text[index] == 'E'))
+                    if ((index > 0) && (digits > 0) && (index < text.Length) && (text[index] == 'E'))
                     {
                         // Summary:
                         //      Consume 'E' - found. Skip.
                         index++;
+                        digits = 0;
 
                         // Summary:
                         //      A sign is fine.
@@ -134,11 +138,12 @@ namespace QuadeRix {
                     while ((index > 0) && (index < text.Length) && IsDigitChar(text[index]))
                     {
                         index++;
+                        digits++;
                     }
 
                     // The text is accepted only if every character was consumed. "-1.5E+3" passes,
                     // while "1,5", "1e3" and " 1" fail.
-                    result = index == text.Length;
+                    result = (index == text.Length) && (digits > 0);
                 }
             }
             return result;
@@ -194,7 +199,7 @@ namespace QuadeRix {
                         {
                             if ((index + 2 < text.Length) && (text[index + 1] == '"'))
                             {
-                                index += 2;
+                                index += 1;
                                 continue;
                             } 
                             else
