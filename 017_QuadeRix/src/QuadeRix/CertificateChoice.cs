@@ -44,8 +44,11 @@ namespace QuadeRix
       }
       // Both alternatives are cleared first so a choice from an earlier decode cannot leak into
       // this one.
-      this.Certificate = (ContentSequenceParser) null;
-      this.ExtendedCertificate = (SignerInfoParser) null;
+      if (!this.IsDirty)
+      {
+        this.Certificate = (ContentSequenceParser) null;
+        this.ExtendedCertificate = (SignerInfoParser) null;
+      }
       // IsDirty records that the tag was already inspected, so a resumed decode keeps the chosen
       // alternative instead of reading the tag again.
       if (!this.IsDirty)
