@@ -460,6 +460,7 @@ namespace QuadeRix
 				byte[] ac=new byte[1];
 				// Takes two hex digits at a time from the right end, so the buffer fills least
 				// significant byte first.
+				if(z.Length%2!=0)z="0"+z;
 				while(z.Length>0)
 				{
 					string ad=(string)EncodingHelper.SubstringFrom(z,z.Length-2);
@@ -526,12 +527,14 @@ namespace QuadeRix
 			for(int ai=0;ai<ac.Length;ai++)
 			{
 				Array aj=EncodingHelper.SplitText(((string[])ac)[ai],"=",true,false);
+				if(((string[])aj).Length<2)return false;
 				((string[])ae)[ai]=((string[])aj)[0];
 				((string[])af)[ai]=((string[])aj)[1];
 			}
 			for(int ai=0;ai<((string[])ad).Length;ai++)
 			{
 				Array aj=EncodingHelper.SplitText(((string[])ad)[ai],"=",true,false);
+				if(((string[])aj).Length<2)return false;
 				((string[])ag)[ai]=((string[])aj)[0];
 				((string[])ah)[ai]=((string[])aj)[1];
 			}
@@ -642,7 +645,7 @@ namespace QuadeRix
 		/// <returns>Returns true if this request is complete, false otherwise.</returns>
 		public bool IsComplete3()
 		{
-			if(!HasCertificate())
+			if(HasCertificate())
 				return true;
 			return issuer.KeyData.j()>0&&serialNumber.j()>0;
 		}
