@@ -327,7 +327,7 @@ namespace QuadeRix
 			{
 				CertificateEntry searchInfo = (CertificateEntry)this.certificates.PeekAt(i);
 				// Here the name test is a case-sensitive substring match with no exact-match pass.
-				// If nothing matches, certInfo is null when it is dereferenced below.
+				// If nothing matches, an exception is thrown below.
 				if (string.Equals(thumbprint, "*") == true)
 				{
 					certInfo = searchInfo;
@@ -341,6 +341,10 @@ namespace QuadeRix
 				{
 					certInfo = searchInfo;
 				}
+			}
+			if (certInfo == null)
+			{
+				throw new ProtocolException (272, "Cannot find specified certificate.");
 			}
 			return GetPublicKeyPem ((certInfo).i);
 		}
@@ -495,7 +499,7 @@ namespace QuadeRix
                 // PEM. Any other algorithm returns "".
                 if (string.Equals(privateKeyAlgorithm, "1.2.840.113549.1.1.1") == true)
                 {
-                    return DataCodec.DecodeDefault(DataCodec.WrapPem(k, "RSA PRIVATE KEY"));
+                    return DataCodec.DecodeDefault(DataCodec.WrapPem(k, "PRIVATE KEY"));
                 }
                 else if (string.Equals(privateKeyAlgorithm, "1.2.840.10040.4.1"))
                 {
