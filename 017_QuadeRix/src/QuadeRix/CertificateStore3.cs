@@ -56,16 +56,17 @@ namespace QuadeRix
     {
       // Slicing runs before the null check, so a null array throws from data.Length in the
       // overload above rather than closing the store.
-      cachedData = EncodingHelper.SliceBytes(data, offset, length);
+      byte[] slice = EncodingHelper.SliceBytes(data, offset, length);
+      cachedData = slice;
       // Empty data closes the current store. Any other data reopens it with the current store type
       // and password.
-      if (data == null || data.Length == 0)
+      if (slice == null || slice.Length == 0)
       {
         CloseStore();
       }
       else
       {
-        OpenStore(keyFormat, data, comment);
+        OpenStore(keyFormat, slice, comment);
       }
     }
 
@@ -320,7 +321,7 @@ namespace QuadeRix
 
     private int GetKeyAlgorithm(nint context)
     {
-      int algorithm = GetPosition();
+      int algorithm = keyFormat >= 6 ? GetPosition() : (LookupEntry.IsDifferent(context, IntPtr.Zero, 'ȍ', 540) ? -1 : 0);
       if (algorithm == -1)
       {
         string oid = MelmeTro.BeldeVio.DataServices.GetCertField(context, 1021, 1022);
@@ -400,8 +401,20 @@ namespace QuadeRix
         return base.ExportPublicKeyPem(subjectName, encoded);
       }
       nint context = FindCertificateHandle("", "", subjectName, encoded);
-      byte[] blob = ExportPublicKeyBlob(context);
-      int algorithm = GetKeyAlgorithm(context);
+      byte[] blob;
+      int algorithm;
+      try
+      {
+        blob = ExportPublicKeyBlob(context);
+        algorithm = GetKeyAlgorithm(context);
+      }
+      finally
+      {
+        if (LookupEntry.IsDifferent(context, IntPtr.Zero, '̆', 791))
+        {
+          SearchRange.FreeCertificate(context, 'ŀ', 329);
+        }
+      }
       if (algorithm == 1)
       {
         blob = EncodingHelper.WrapWithLabel(blob, "RSA PUBLIC KEY");
@@ -844,6 +857,7 @@ namespace QuadeRix
           try
           {
             MelmeTro.help.mft.pg_x12port_rst.SignCertificate(provider.ProviderHandle(), keySpec, certInfo, certInfo.SignatureAlgorithm, encoded, ref length, 850, 841);
+            Array.Resize(ref encoded, length);
           }
           catch (NSSystemException ex)
           {
