@@ -645,8 +645,8 @@ namespace QuadeRix {
       if(TextHelper2.Matches(issuerName, subjectName, 356, 339)) return;
       for(int index = 0; index < this.certificates.CountItems(); ++index) {
         CertificateEntry entry = (CertificateEntry)this.certificates.PeekAt(index);
-        string entryName = this.GetIssuerName(entry.i);
-        if(TextHelper2.Matches(subjectName, entryName, 656, 679)) {
+        string entryName = this.GetSubjectName(entry.i);
+        if(TextHelper2.Matches(issuerName, entryName, 656, 679)) {
           SessionHandler.CollectState<ArrayList, object>(chain, new Certificate(DataCodec.WrapPem(this.GetPublicKeyBytes(entry.i), "CERTIFICATE")), 353, 260);
           this.AddIssuerChain(this.GetIssuerName(entry.i), this.GetSubjectName(entry.i), chain);
           break;
