@@ -279,7 +279,7 @@ bool a = base.Marker > 0;
 public bool IsResponseTo(CimdMessage a) {
 // A response matches a request when its code is the request code plus 50 and the sequence numbers
 // are equal.
-bool d = a != null && a.ReadByte() == this.ReadByte() + 50 && a.GetSubSequence() == GetSubSequence();
+bool d = a != null && this.ReadByte() == a.ReadByte() + 50 && a.GetSubSequence() == GetSubSequence();
 		return d;
 	}
 public CimdMessage CreateResponse() {
