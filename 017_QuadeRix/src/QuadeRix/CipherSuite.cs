@@ -275,7 +275,15 @@ namespace QuadeRix
 	
 	    public bool MatchesName(string names)
 		{
-		    return ConnectionHandlerBase2.FindTextIndex<string, string>(names, EnumParser.TrimText<string>(EdiHelpers.FormatAsString<object>(this, '̝', 859), 972, 965), 634, 530) >= 0;
+		    string[] parts = (string[]) EncodingHelper.SplitTextSimple(names, ";", true);
+		    for (int index = 0; index < parts.Length; index++)
+			{
+			    if (TextHelper2.Matches<string, string>(parts[index], this.state.Text, 156, 171))
+				{
+				    return true;
+				}
+			}
+		    return false;
 		}
 	
 	    public bool IsVersionSupported(int version)
@@ -306,6 +314,18 @@ namespace QuadeRix
 			    {
 				    CipherSuite suite = CipherSuite.FindByName(parts[index]);
 				    if (suite != null && suite.IsVersionSupported(version))
+				    {
+					    SessionHandler.CollectState<ArrayList, object>(suites, suite, 592, 565);
+				    }
+			    }
+		    }
+		    else
+		    {
+			    suites = new ElementList();
+			    for (int index = 0; index < CipherSuite.suiteList.GetCount(); index++)
+			    {
+				    CipherSuite suite = (CipherSuite) CipherSuite.suiteList.GetItem(index);
+				    if (suite.IsVersionSupported(version))
 				    {
 					    SessionHandler.CollectState<ArrayList, object>(suites, suite, 592, 565);
 				    }
