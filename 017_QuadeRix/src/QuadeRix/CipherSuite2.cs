@@ -10,6 +10,7 @@ namespace QuadeRix {
 		private SheetRelationships.CryptoContext context;
 		private static ObjectTable suitesById = new ObjectTable();
 		private static UntypedList defaultSuites = new UntypedList();
+		private static UntypedList allSuites = new UntypedList();
 		public static byte[] InnerPadMd5 = new byte[] {
 			54, 54, 54, 54, 54, 54, 54, 54, 54, 54,
 			54, 54, 54, 54, 54, 54, 54, 54, 54, 54,
@@ -87,7 +88,8 @@ namespace QuadeRix {
 				return;
 			}
 			NetworkHelpers.SetValue(suitesById, id, this);
-			if ((id & 16711680) == 0) {
+			SessionHandler.CollectState(allSuites, this, 510, 411);
+			if ((id & 16711680) == 0 && !IsExportGrade() && !IsAnonymous() && keyLength > 8) {
 				SessionHandler.CollectState(defaultSuites, this, 510, 411);
 			}
 		}
@@ -325,8 +327,8 @@ namespace QuadeRix {
 		}
 
 		private static CipherSuite2 FindByName(string suiteName) {
-			for (int i = 0; i < defaultSuites.CountItems(); i++) {
-				CipherSuite2 suite = defaultSuites.PeekAt(i) as CipherSuite2;
+			for (int i = 0; i < allSuites.CountItems(); i++) {
+				CipherSuite2 suite = allSuites.PeekAt(i) as CipherSuite2;
 				if (TextHelper2.Matches(suiteName, suite.name, 315, 268)) {
 					return suite;
 				}
