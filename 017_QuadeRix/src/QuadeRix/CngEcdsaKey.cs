@@ -585,6 +585,8 @@ namespace QuadeRix
 			IntPtr zero5 = IntPtr.Zero;
 			IntPtr zero6 = IntPtr.Zero;
 			IntPtr zero7 = IntPtr.Zero;
+			IntPtr zero8 = IntPtr.Zero;
+			GCHandle arrayHandle = default(GCHandle);
 			try
 			{
 				// Both imports share the provider handle in zero3. The first call opens it, and
@@ -631,7 +633,8 @@ namespace QuadeRix
 					// This is the byte length of the UTF-16 name including its terminator;
 					// "SHA256" gives (6 + 1) * 2 = 14.
 					array[num].BufferLength = (text.Length + 1) * 2;
-					array[num].BufferPointer = Marshal.StringToHGlobalUni(text);
+					zero8 = Marshal.StringToHGlobalUni(text);
+					array[num].BufferPointer = zero8;
 					num++;
 				}
 				bool flag8 = aa.Equals(CngEcdsaKey.HmacPurpose);
@@ -670,7 +673,8 @@ namespace QuadeRix
 				num++;
 				CngEcdsaKey.DeriveKeyBuffers buffers = default(CngEcdsaKey.DeriveKeyBuffers);
 				buffers.BufferCount = array.Length;
-				buffers.BuffersPointer = Marshal.UnsafeAddrOfPinnedArrayElement(array, 0);
+				arrayHandle = GCHandle.Alloc(array, GCHandleType.Pinned);
+				buffers.BuffersPointer = arrayHandle.AddrOfPinnedObject();
 				buffers.Version = 0;
 				int num2 = 0;
 				// The first call passes no output buffer and only reports the required size in
@@ -705,6 +709,14 @@ namespace QuadeRix
 				if (flag14)
 				{
 					Marshal.FreeHGlobal(zero6);
+				}
+				if (zero8 != IntPtr.Zero)
+				{
+					Marshal.FreeHGlobal(zero8);
+				}
+				if (arrayHandle.IsAllocated)
+				{
+					arrayHandle.Free();
 				}
 				this.FreeHandle(ref zero3);
 				this.FreeHandle(ref zero);
