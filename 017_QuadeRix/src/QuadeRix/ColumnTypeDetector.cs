@@ -179,11 +179,11 @@ namespace QuadeRix  {
 				// Only the highest-ranked flag still set is verified here. Lower flags stay as the
 				// scan left them.
 				if(options.IsWhole){
-					// Integer is only confirmed by parsing when the value is exactly 10 digits, or
-					// 11 characters with a leading sign. Shorter values keep the integer flag
+					// Integer is only confirmed by parsing when the value is 10 digits or more, or
+					// 11 characters or more with a leading sign. Shorter values keep the integer flag
 					// unparsed, e.g. "-42" stays integer.
 					int length = (item[0] == m_DateSeperator) ? 11 : 10;
-					if(item.Length==length){
+					if(item.Length>=length){
 						int intValue = 0;
 						options.IsWhole = X12Processor.TryParseInt<string>(item, ref intValue, '\u0096', 137);
 					}
