@@ -103,7 +103,7 @@ namespace QuadeRix
     /// </summary>
     public long GetArchivePath()
     {
-      if(headerRead)
+      if(headerRead && work.N != null)
       {
         return work.N.GetTrailerCrc();
       }
@@ -268,6 +268,7 @@ namespace QuadeRix
     {
       base.SetArchivePath(path);
       archiveData = null;
+      headerRead = false;
       
       if(work.N != null)
       {
