@@ -448,8 +448,8 @@ namespace QuadeRix
 			buffer.L();
 			buffer.L("TYPE=3 ");
 			AppendValue(buffer, "CLIENT", GetClient());
-			AppendValue(buffer, "USER", GetUser());
-			AppendValue(buffer, "PASSWD", GetPassword());
+			AppendValue(buffer, "USER", GetUser(), true);
+			AppendValue(buffer, "PASSWD", GetPassword(), true);
 			AppendValue(buffer, "LANG", GetLanguage());
 			AppendValue(buffer, "DEST", GetDestination());
 			AppendValue(buffer, "GWHOST", GetFrameworkLabel());
