@@ -172,8 +172,10 @@ namespace QuadeRix
                         if (currentChar == ';' || currentChar == '\0') {
                             break;
                         }
-                        currentState = UserSearch;
-                        _builder.Append(currentChar);
+                        if (!Char.IsWhiteSpace(currentChar)) {
+                            currentState = UserSearch;
+                            _builder.Append(currentChar);
+                        }
                     }
                 }
                 else if (currentState == FinalChar) {
@@ -210,7 +212,7 @@ namespace QuadeRix
                     break;
                 case UserSearch         :
                     entry.Value = GetKeyValue(_builder, true);
-                    if ('\'' == entry.Value[entry.Value.Length - 1] || '"' == entry.Value[entry.Value.Length - 1]) {
+                    if (entry.Value.Length > 0 && ('\'' == entry.Value[entry.Value.Length - 1] || '"' == entry.Value[entry.Value.Length - 1])) {
                         throw ExceptionFactory.Create("ConnectionStringException", "Invalid connection string syntax at index: {0}", _decomInfo.length);
                     }
                     break;
