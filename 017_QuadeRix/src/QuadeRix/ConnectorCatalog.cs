@@ -70,6 +70,8 @@ namespace QuadeRix
               break;
             }
           }
+          if (c)
+            break;
         }
 
       // Operations and formatters are written only when a connector element was opened. Otherwise
@@ -471,10 +473,10 @@ namespace QuadeRix
 
     public bool RestoreCaches()
     {
-      // The lists are cleared before lookup, so a failed restore never leaves stale entries.
-      Operations.Clear();
-      this.Formatters.Clear();
-      Connectors.Clear();
+      // The lists are replaced with empty ones before lookup, so a failed restore never leaves stale entries.
+      Operations = new SortedList();
+      this.Formatters = new SortedList();
+      Connectors = new SortedList();
 
       int a = 0;
       try
