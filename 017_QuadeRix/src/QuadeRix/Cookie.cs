@@ -104,11 +104,10 @@ namespace QuadeRix {
 		}
 
 		/// <summary>
-		/// Hashing stays on the base implementation, so two cookies equal by name, domain and path
-		/// may still hash differently.
+		/// Hashing uses the name alone, so two cookies equal by name, domain and path hash the same.
 		/// </summary>
 		public override int GetHashCode() {
-			return base.GetHashCode();
+			return this.options.Value == null ? 0 : this.options.Value.GetHashCode();
 		}
 
 		public override string ToString() {
@@ -116,11 +115,16 @@ namespace QuadeRix {
 		}
 
 		/// <summary>
-		/// MemberwiseClone is shallow, so the clone shares the same ItemOptions instance; SetName
-		/// on either changes both.
+		/// MemberwiseClone is shallow, so the clone gets its own copy of the ItemOptions instance.
 		/// </summary>
 		public override object Clone() {
-			return MemberwiseClone();
+			Cookie copy = (Cookie)MemberwiseClone();
+			copy.options = new ReadOnlyItemException.ItemOptions();
+			copy.options.Value = this.options.Value;
+			copy.options.Label = this.options.Label;
+			copy.options.IsRequired = this.options.IsRequired;
+			copy.options.IsDefault = this.options.IsDefault;
+			return copy;
 		}
 	}
 }
