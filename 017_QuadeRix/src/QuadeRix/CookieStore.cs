@@ -104,9 +104,9 @@ namespace QuadeRix
 								SessionHandler.CollectState<ArrayList, object>(r, hn, 303, 330);
 						}
 					}
-					else
+					else if (WildcardMatcher2.MatchPattern(hn, ixpath) && WildcardMatcher2.MatchPattern(hn, KeyFilter))
 					{
-						// Bare cookie names are added without any pattern or filter check.
+						// Bare cookie names must also match the requested pattern and the clone's key filter.
 						r.Add(hn);
 					}
 				}
