@@ -652,7 +652,7 @@ namespace QuadeRix
                 {
                     pendingLength = MathHelper.ComputeMinimum(available, block.Length, 690, 692);
                 }
-                ArrayUtil.A(buffer, available - pendingLength, block, 0, pendingLength);
+                ArrayUtil.A(buffer, offset + available - pendingLength, block, 0, pendingLength);
                 available -= pendingLength;
                 hasPending = true;
                 // The output is written over the front of the same buffer. This relies on the
