@@ -238,7 +238,7 @@ internal sealed class CryptoHelpers
         buffer.TrimEnd();
         bool notPem = !buffer.StartsWith("-----BEGIN");
 
-        if (!notPem)
+        if (notPem)
         {
             result = false;
         }
