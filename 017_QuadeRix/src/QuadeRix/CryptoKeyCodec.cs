@@ -774,6 +774,7 @@ namespace QuadeRix
 						throw new ConnectionException(271, ConnectionException.GetExceptionText(e));
 					}
 					CryptoHelper.SetMode(symmetricAlgorithm, CipherMode.CBC);
+					CryptoHelper.SetPadding(symmetricAlgorithm, PaddingMode.None);
 					try
 					{
 						byte[] passphrase = EncodingHelper.EncodeDefault(password);
