@@ -500,11 +500,11 @@ namespace QuadeRix
 				iRemove = 0;
 				while(iRemove < this.mProperties.GetCount()) 
 				{
-					// iRemove is always reset to the first empty-name slot, so if that slot has a
-					// value the loop keeps returning to it until iRemove++ reaches the count.
-					if((iRemove = FindEmptyPropertyIndex()) == -1) 
+					// Each slot from iRemove onwards is checked in turn for an empty name.
+					if(!EncodingHelper.EqualsIgnoreCaseText("", this.GetDavProperty(iRemove).GetName())) 
 					{
-						break;
+						iRemove++;
+						continue;
 					}
 					if(TextHelper2.Matches<string, string>(this.GetDavProperty(iRemove).GetOsMajorVersion(), "", 527, 568)) 
 					{
@@ -555,7 +555,7 @@ namespace QuadeRix
 			base.ux();
 			mInfo.Path						= "";
 			mInfo.Kind						= "";
-			mInfo.Title						= "";
+			mInfo.Title						= DAV_LOCKTYPE_WRITE;
 			this.mLockScope					= "";
 			mInfo.Label						= "";
 			this.mDestPath					= "";
