@@ -191,14 +191,14 @@ namespace QuadeRix
 										buffer = new byte[128];
 										native.ConvertBcdToChar(data, data.Length, offset, buffer, 128);
 										text = EndianConverter.DecodeString(buffer, 0, 128, isUnicode);
-										EnumParser.TrimText(text, 444, 438);
+										text = EnumParser.TrimText(text, 444, 438);
 										Data3 = EncodingHelper.EncodeDefault(text);
 										result = 0;
 									}
 									else
 									{
 										// Other types keep the raw bytes, cut to MaxLength.
-										Data3 = EncodingHelper.SliceBytes(data, 0, num > maxLength ? maxLength : num);
+										Data3 = EncodingHelper.SliceBytes(data, 0, maxLength >= 0 && num > maxLength ? maxLength : num);
 										result = 0;
 									}
 								}
