@@ -180,6 +180,7 @@ public abstract class DbCommandBase
 		// reader as the result.
 		if (compositeRecordSet.HasParameters())
 		{
+			dataReader.Close();
 			return compositeRecordSet;
 		}
 		return new DataReaderRecordSet(dataReader);
