@@ -21,7 +21,7 @@ public class DbOperationBase : DatabaseFeed
         int type;
         // String-like names map to code 1; "varchar2" and "nvarchar2" are accepted along with the
         // plain forms.
-        bool notMatched = !TextCodec.EqualsIgnoreCase(typeName, "String") && !TextCodec.EqualsIgnoreCase(typeName, "char") && !TextCodec.EqualsIgnoreCase(typeName, "text") && !TextCodec.EqualsIgnoreCase(typeName, "varchar") && !TextCodec.EqualsIgnoreCase(typeName, "varchar2") && !TextCodec.EqualsIgnoreCase(typeName, "nvarchar2");
+        bool notMatched = !TextCodec.EqualsIgnoreCase(typeName, "String") && !TextCodec.EqualsIgnoreCase(typeName, "char") && !TextCodec.EqualsIgnoreCase(typeName, "text") && !TextCodec.EqualsIgnoreCase(typeName, "varchar") && !TextCodec.EqualsIgnoreCase(typeName, "nvarchar") && !TextCodec.EqualsIgnoreCase(typeName, "varchar2") && !TextCodec.EqualsIgnoreCase(typeName, "nvarchar2");
         if (!notMatched)
         {
             type = 1;
