@@ -278,7 +278,11 @@ namespace QuadeRix
             if (end == -1)
             {
                 // With no terminating comma the value runs to the end of the header.
-                end = header.Length - 1;
+                end = header.Length;
+                if (end > start && DotStuffedReader.CharAt<string>(header, end - 1, 'Ƽ', 428) == '"')
+                {
+                    end--;
+                }
             }
 
             return EncodingHelper.Substring(header, start, end);
