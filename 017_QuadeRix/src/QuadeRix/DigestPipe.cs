@@ -63,13 +63,13 @@ namespace QuadeRix
         public override void SetProcessorInput(int pProcessorIndex, String pData)
         {
             // Data from the last stage is hashed instead of being appended, and ByteCount grows by
-            // its ASCII byte length, e.g. "<a/>" adds 4.
+            // its UTF-8 byte length, e.g. "<a/>" adds 4.
             if (pProcessorIndex == GetProcessorCount() - 1)
             {
                 debugHashedData(pData);
-                // The bytes are hashed as ASCII, so the digest is defined only for text that is
-                // pure ASCII.
-                byte[] dataValue = EncodingHelper.EncodeAsciiText(pData);
+                // The bytes are hashed as UTF-8, so every character of the text is kept in the
+                // digest.
+                byte[] dataValue = System.Text.Encoding.UTF8.GetBytes(pData);
 
                 DigestPipe processorData = this;
                 long getStorage = processorData.engineData.ByteCount + dataValue.Length;
