@@ -142,7 +142,7 @@ namespace QuadeRix
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return (this.fragment == null ? 0 : StringComparer.CurrentCulture.GetHashCode(this.fragment)) ^ this.count;
 		}
 
 
