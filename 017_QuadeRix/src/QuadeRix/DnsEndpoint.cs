@@ -887,6 +887,7 @@ namespace QuadeRix
         private ProxyClient client;
         private int remaining;
         private int lengthBytes;
+        private ByteBuffer5 pending = new ByteBuffer5();
         private MelmeTro.unauth_rst.Context context = new MelmeTro.unauth_rst.Context();
 
         public DnsTcpHandler(DnsClient a, ProxyClient c)
@@ -901,6 +902,7 @@ namespace QuadeRix
         {
             remaining = 0;
             lengthBytes = 0;
+            pending = new ByteBuffer5();
             ByteBuffer5 message = new ByteBuffer5();
             message.AppendByte((byte)((a.Length >> 8) & 255));
             message.AppendByte((byte)(a.Length & 255));
@@ -933,10 +935,11 @@ namespace QuadeRix
                     NetworkHelper.CopyBuffer(a, d, payload, 0, payload.Length);
                     a = payload;
                 }
-                context.Target.OnDataReceived(a, client.Hx(), client.Hi());
+                pending.Append(a);
                 remaining -= a.Length;
                 if (remaining <= 0)
                 {
+                    context.Target.OnDataReceived(pending.ToArray(), client.Hx(), client.Hi());
                     try
                     {
                         client.c(false, false);
