@@ -201,7 +201,10 @@ namespace QuadeRix {
             string[] names = recordTypes[state.Count].FieldNames;
             for (int i = 0; i < names.Length; i++) {
                 if (EncodingHelper.EqualsIgnoreCaseText(name, names[i])) {
-                    return ParseFields(i);
+                    state.Info.ResetCapacity();
+                    byte[] value = ParseFields(i);
+                    state.Info.ResetCapacity();
+                    return value;
                 }
             }
             throw new ConnectionException(221, "No such field exists for this record type.");
@@ -224,8 +227,6 @@ namespace QuadeRix {
                 case 8:
                 case 9:
                 case 12:
-                case 19:
-                case 20:
                 case 39:
                     position = ReadName(message, position, state.Info);
                     break;
@@ -233,6 +234,7 @@ namespace QuadeRix {
                     byte[] colon = EncodingHelper.EncodeDefault(":");
                     byte[] doubleColon = EncodingHelper.EncodeDefault("::");
                     int end = position + 16;
+                    bool compressed = false;
                     while (position < end) {
                         if (position == end - 4 && state.Info.Length() == 2) {
                             state.Info.Append(EncodingHelper.EncodeDefault(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", message[position++] & 255, 922, 919))).AppendByte((byte)'.');
@@ -240,7 +242,8 @@ namespace QuadeRix {
                             state.Info.Append(EncodingHelper.EncodeDefault(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", message[position++] & 255, 9, 4))).AppendByte((byte)'.');
                             state.Info.Append(EncodingHelper.EncodeDefault(MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", message[position++] & 255, 604, 593)));
                         }
-                        else if (EncodingHelper.ReadBigEndianRange(message, position, 2) == 0) {
+                        else if (EncodingHelper.ReadBigEndianRange(message, position, 2) == 0 && (!compressed || state.Info.LastIndexOfContent(doubleColon) == state.Info.Length() - 2)) {
+                            compressed = true;
                             if (state.Info.Length() == 0) {
                                 state.Info.Append(doubleColon);
                             }
@@ -302,6 +305,8 @@ namespace QuadeRix {
                     position += 4;
                     break;
                 case 16:
+                case 19:
+                case 20:
                     state.Info.ResetCapacity();
                     state.Info.Append(EncodingHelper.SliceBytes(message, position + 1, message[position] & 255));
                     position += message[position] + 1;
@@ -351,7 +356,7 @@ namespace QuadeRix {
                     state.Info.ResetCapacity();
                     byte mask = 128;
                     int port = 0;
-                    for (; position < message.Length; position++) {
+                    for (; position < dataOffset + dataSize; position++) {
                         for (int bit = 0; bit < 8; bit++) {
                             if ((message[position] & mask >> bit) != 0) {
                                 if (state.Info.Length() > 0) {
@@ -396,15 +401,21 @@ namespace QuadeRix {
                     if (index == 1) {
                         break;
                     }
-                    position = ReadName(message, position, state.Info);
+                    state.Info.ResetCapacity();
+                    state.Info.Append(EncodingHelper.SliceBytes(message, position + 1, message[position] & 255));
+                    position += (message[position] & 255) + 1;
                     if (index == 2) {
                         break;
                     }
-                    position = ReadName(message, position, state.Info);
+                    state.Info.ResetCapacity();
+                    state.Info.Append(EncodingHelper.SliceBytes(message, position + 1, message[position] & 255));
+                    position += (message[position] & 255) + 1;
                     if (index == 3) {
                         break;
                     }
-                    position = ReadName(message, position, state.Info);
+                    state.Info.ResetCapacity();
+                    state.Info.Append(EncodingHelper.SliceBytes(message, position + 1, message[position] & 255));
+                    position += (message[position] & 255) + 1;
                     if (index == 4) {
                         break;
                     }
@@ -440,11 +451,11 @@ namespace QuadeRix {
                     }
                     position++;
                     state.Info.ResetCapacity();
-                    state.Info.Append(EncodingHelper.EncodeDefault(string.Concat("", EncodingHelper.DecodePlatformRange(message, position, 16 - prefixLength))));
+                    state.Info.Append(EncodingHelper.EncodeDefault(string.Concat("", EncodingHelper.DecodePlatformRange(message, position, (128 - prefixLength + 7) / 8))));
                     if (index == 1) {
                         break;
                     }
-                    ReadName(message, 16, state.Info);
+                    ReadName(message, position + (128 - prefixLength + 7) / 8, state.Info);
                     break;
                 }
                 default:
@@ -529,7 +540,8 @@ namespace QuadeRix {
             return next;
         }
         public override object Clone() {
-            object copy = MemberwiseClone();
+            DnsRecord copy = (DnsRecord)MemberwiseClone();
+            copy.state.Info = new ByteBuffer5();
             return copy;
         }
     }
