@@ -59,12 +59,12 @@ namespace QuadeRix
                 // copied once more on the next pass.
                 if (this.buffer[this.state.Count] == Period && this.atLineStart)
                 {
-                    destination[written++] = Period;
+                    destination[index + written++] = Period;
                     this.atLineStart = false;
                     continue;
                 }
                 this.atLineStart = this.buffer[this.state.Count] == LineFeed;
-                destination[written++] = this.buffer[this.state.Count++];
+                destination[index + written++] = this.buffer[this.state.Count++];
             }
             // Bytes that did not fit in this call remain pending for the next one.
             this.pendingOffset = end - this.state.Count;
