@@ -65,12 +65,12 @@ namespace QuadeRix
 				// is seen again with atLineStart false and copied normally.
 				if (readBuffer.Data[readBuffer.Length] == Period && this.atLineStart)
 				{
-					buffer[written++] = Period;
+					buffer[index + written++] = Period;
 					this.atLineStart = false;
 					continue;
 				}
 				this.atLineStart = readBuffer.Data[readBuffer.Length] == LineFeed;
-				buffer[written++] = readBuffer.Data[readBuffer.Length++];
+				buffer[index + written++] = readBuffer.Data[readBuffer.Length++];
 			}
 			// Whatever the loop could not fit into the caller's buffer stays pending for the next
 			// call.
