@@ -24,8 +24,7 @@ namespace QuadeRix
             if (!CellValueConverter.TryGetInt(Functions[1], months, strict)) return ExcelError.Value;
             // The shared ExcelDate.Default instance is overwritten here, so callers must not rely
             // on its earlier state.
-            ExcelDate.Default.Replace(dates[0]);
-            ExcelDate.Default.AddYears(months[0]);
+            ExcelDate.Default.Replace(dates[0].AddMonths(months[0]));
 
             return ExcelDate.Default.GetValue();
         }
