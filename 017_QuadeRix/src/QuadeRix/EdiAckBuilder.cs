@@ -25,7 +25,7 @@ namespace QuadeRix
 				// The search starts past the first tag, so a second TransactionSet means several
 				// messages. Those are wrapped in a generated functional group. A single
 				// TransactionSet is enveloped without a group.
-				if (content.Contains("<TransactionSet>") && content.IndexOf("<TransactionSet>", 16) > 0)
+				if (!content.Contains("<FunctionalGroup>") && content.Contains("<TransactionSet>") && content.IndexOf("<TransactionSet>", 16) > 0)
 				{
 					content = string.Concat("<FunctionalGroup>", FileUtils.ValueSeparator, EdiAckBuilder.BuildGroupMeta(connection, content), FileUtils.ValueSeparator, content, FileUtils.ValueSeparator, "</FunctionalGroup>");
 				}
@@ -371,9 +371,12 @@ namespace QuadeRix
 				builder.Append(EdiAckBuilder.BuildUcfSegment(groupValues, code));
 				// The message count is carried across groups so UCS positions keep counting
 				// through the whole interchange instead of restarting in each group.
-				string[] loopResult = EdiAckBuilder.WriteMessageLoops(navigator, groupPath, messageCount, true, builder);
-				code = loopResult[0];
-				messageCount = FileUtils.ParseIntOrDefault(loopResult[1], 0);
+				if (code.Equals("0"))
+				{
+					string[] loopResult = EdiAckBuilder.WriteMessageLoops(navigator, groupPath, messageCount, true, builder);
+					code = loopResult[0];
+					messageCount = FileUtils.ParseIntOrDefault(loopResult[1], 0);
+				}
 				builder.Append("</UCFLoop1>").Append(FileUtils.ValueSeparator);
 				groupPath = string.Concat("/Interchange/FunctionalGroup[", index, "]/");
 			}
