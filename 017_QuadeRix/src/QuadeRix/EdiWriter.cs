@@ -1230,11 +1230,11 @@ namespace QuadeRix
             {
                 if (output != null)
                 {
-                    output.Close();
-                    // Only released outputs have their memory bytes captured and the reference
-                    // dropped. A kept stream is reused by the next interchange.
+                    // Only released outputs are closed, have their memory bytes captured and the
+                    // reference dropped. A kept stream is flushed and reused by the next interchange.
                     if (state.IsEndOfFile)
                     {
+                        output.Close();
                         if (output is MemoryBufferStream)
                         {
                             state.Context.P(((MemoryBufferStream)output).ToArray2());
@@ -1242,6 +1242,10 @@ namespace QuadeRix
 
                         output.Flush();
                         output = null;
+                    }
+                    else
+                    {
+                        output.Flush();
                     }
                 }
             }
