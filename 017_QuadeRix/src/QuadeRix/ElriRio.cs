@@ -916,16 +916,17 @@ namespace QuadeRix
 
         public override void WriteBlock(byte[] data, int offset, int count)
         {
-            // Grows the buffer to exactly fit the write, keeping the existing bytes at their
-            // positions.
-            if (count + Position > buffer3.Length)
+            // Grows the buffer to exactly fit the write appended after the existing bytes,
+            // keeping those bytes at their positions.
+            int end = buffer3.Length;
+            if (count + end > buffer3.Length)
             {
                 byte[] previous = new byte[buffer3.Length];
                 UtilityHelpers.CopyArray(buffer3, 0, previous, 0, buffer3.Length);
-                buffer3 = new byte[count + Position];
+                buffer3 = new byte[count + end];
                 UtilityHelpers.CopyArray(previous, 0, buffer3, 0, previous.Length);
             }
-            UtilityHelpers.CopyArray(data, offset, buffer3, Position, count);
+            UtilityHelpers.CopyArray(data, offset, buffer3, end, count);
         }
 
         public override int ReadByte()
