@@ -386,12 +386,12 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Unlike the other getters, this one reads yx() only when KeyRingIo.H is true for the
+        /// Like the other getters, this one reads yx() only when KeyRingIo.H is false for the
         /// signature. Otherwise it returns false.
         /// </summary>
         public bool IsSignatureFlagSet()
         {
-            bool value = KeyRingIo.H(this.signature) && this.signature.yx();
+            bool value = !KeyRingIo.H(this.signature) && this.signature.yx();
             return value;
         }
 
