@@ -1,5 +1,6 @@
 namespace QuadeRix {
     using System;
+    using System.Numerics;
     using System.Security.Cryptography;
 
     /// <summary>
@@ -196,6 +197,7 @@ namespace QuadeRix {
                 rsaParams.D = GetDData();
                 rsaParams.P = GetPData();
                 rsaParams.Q = GetQData();
+                FillCrtParameters(ref rsaParams);
                 return rsaParams;
             case Dsa:
                 DSAParameters dsaParams = (DSAParameters)parameters;
@@ -435,6 +437,36 @@ namespace QuadeRix {
         #endregion
 
         #region Private Methods
+
+        private static void FillCrtParameters(ref RSAParameters rsaParams) {
+            if (rsaParams.D == null || rsaParams.P == null || rsaParams.Q == null || rsaParams.P.Length == 0 || rsaParams.Q.Length == 0) {
+                return;
+            }
+            BigInteger d = FromUnsigned(rsaParams.D);
+            BigInteger p = FromUnsigned(rsaParams.P);
+            BigInteger q = FromUnsigned(rsaParams.Q);
+            int length = rsaParams.P.Length;
+            rsaParams.DP = ToUnsigned(d % (p - 1), length);
+            rsaParams.DQ = ToUnsigned(d % (q - 1), length);
+            rsaParams.InverseQ = ToUnsigned(BigInteger.ModPow(q, p - 2, p), length);
+        }
+
+        private static BigInteger FromUnsigned(byte[] b) {
+            byte[] le = new byte[b.Length + 1];
+            for (int i = 0; i < b.Length; i++) {
+                le[i] = b[b.Length - 1 - i];
+            }
+            return new BigInteger(le);
+        }
+
+        private static byte[] ToUnsigned(BigInteger v, int length) {
+            byte[] le = v.ToByteArray();
+            byte[] be = new byte[length];
+            for (int i = 0; i < length && i < le.Length; i++) {
+                be[length - 1 - i] = le[i];
+            }
+            return be;
+        }
 
         private void DecryptVersion3(string passphrase) {
             if (GetAlgorithm() != RsaGeneral) {
