@@ -49,11 +49,10 @@ namespace QuadeRix
                 return ExcelError.Value;
             }
 
-            // The shared ExcelDate.Default instance is mutated step by step, so the order of these
-            // calls matters.
-            ExcelDate.Default.Replace(dates[0]);
-            ExcelDate.Default.AddYears(months[0]);
-            ExcelDate.Default.AddMonths(ExcelDate.Default.DaysInMonth() - ExcelDate.Default.Day());
+            // The shared ExcelDate.Default instance is overwritten here, so callers must not rely
+            // on its earlier state.
+            DateTime shifted = dates[0].AddMonths(months[0]);
+            ExcelDate.Default.Replace(shifted.AddDays(DateTime.DaysInMonth(shifted.Year, shifted.Month) - shifted.Day));
 
             return ExcelDate.Default.GetValue();
         }
