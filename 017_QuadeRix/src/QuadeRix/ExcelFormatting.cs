@@ -993,9 +993,8 @@ namespace QuadeRix
 				if (format.Equals("#,##0") || format.Equals("#,##0_);(#,##0)"))
 				{
 					number = Round(number, 0);
-					// "{0:N}" uses the current culture's group separator and its default decimal
-					// count.
-					text = string.Format("{0:N}", number);
+					// "{0:N0}" uses the current culture's group separator and shows no decimals.
+					text = string.Format("{0:N0}", number);
 					if (format.Equals("#,##0"))
 					{
 						return positive ? text : ("-" + text);
@@ -1037,7 +1036,7 @@ namespace QuadeRix
 				if (TryGetCurrencyFormat(format, style, decimals))
 				{
 					number = Round(number, decimals[0]);
-					text = string.Format("{0:N}", number);
+					text = string.Format("{0:N" + decimals[0] + "}", number);
 					if (style[0] == 1)
 					{
 						return positive ? ("$" + text) : ("($" + text + ")");
@@ -1148,6 +1147,7 @@ namespace QuadeRix
 				}
 				if (format.Equals("[&lt;=9999999]###\\-####;\\(###\\)\\ ###\\-####"))
 				{
+					text = string.Format("{0:0}", number);
 					if (text.Length > 4)
 					{
 						last = EncodingHelper.Substring(text, text.Length - 4, text.Length);
