@@ -550,7 +550,7 @@ namespace QuadeRix
 		/// <summary>Opens the record file, if one is set.</summary>
 		internal void StartRecording()
 		{
-			// Any earlier record stream is flushed and dropped first, so only one is ever active.
+			// Any earlier record stream is flushed, closed and dropped first, so only one is ever active.
 			StopRecording();
 
 			if (EncodeStream.GetStringLength<string>(recordFileName, 654, 697) > 0)
@@ -577,6 +577,7 @@ namespace QuadeRix
 					try
 					{
 						recordStream.Flush();
+						recordStream.Close();
 					}
 					catch (System.IO.IOException)
 					{
@@ -584,8 +585,8 @@ namespace QuadeRix
 				}
 				finally
 				{
-					// The reference is dropped even when the flush fails. Flush errors are
-					// ignored.
+					// The reference is dropped even when the flush or close fails. Flush and
+					// close errors are ignored.
 					recordStream = null;
 				}
 			}
