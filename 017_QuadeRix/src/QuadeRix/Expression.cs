@@ -455,8 +455,8 @@ namespace QuadeRix
         /// <returns>The cloned object</returns>
         public override Condition Clone()
         {
-            // The escape text is not carried over to the copy.
-            Condition a = new BinaryCondition2(this.leftToken, this.operatorText, this.rightToken);
+            // The escape text is carried over to the copy.
+            Condition a = new BinaryCondition2(this.leftToken, this.operatorText, this.rightToken, this.escapeText);
             (a as BinaryCondition2).rightOperand = this.rightOperand;
             (a as BinaryCondition2).leftOperand = this.leftOperand;
             object expr = a as BinaryCondition2;
