@@ -54,6 +54,10 @@ namespace QuadeRix
       if (this.Critical.IsLengthKnown())
       {
         ofs = this.Critical.Decode(b, ofs);
+        if (!this.Critical.finished)
+        {
+          return ofs;
+        }
       }
       ofs = this.Value.Decode(b, ofs);
       if (!this.Value.finished)
