@@ -65,7 +65,7 @@ namespace QuadeRix
 
 		public static Stream OpenReadStream(RSBContext ctx, string filename)
 		{
-			return OpenWriteStream(ctx, filename, false);
+			return OpenRead(ctx, filename);
 		}
 
 		public static Stream OpenWriteStream(RSBContext ctx, string filename, bool append)
@@ -1906,7 +1906,7 @@ namespace QuadeRix
 			}
 
 			string lcStr = TransferEventsBase.EncodeValue<string>(str, '̙', 770);
-			int index = ConnectionHandlerBase2.FindTextIndex<string, string>(lcStr, what, 328, 288);
+			int index = ConnectionHandlerBase2.FindTextIndex<string, string>(lcStr, ToLowerCase(what), 328, 288);
 
 			if (index != -1)
 			{
@@ -2075,7 +2075,7 @@ namespace QuadeRix
 			{
 				return "";
 			}
-			end = MathHelper.ComputeMinimum(end, ary.Length - start, 256, 262);
+			end = MathHelper.ComputeMinimum(end, ary.Length, 256, 262);
 			TextBuilder sb = new TextBuilder();
 			while (start < end)
 			{
