@@ -83,7 +83,7 @@ namespace QuadeRix
 			if (num >= 0)
 			{
 				type = description.Substring(0, num);
-				matchingRule = description.Substring(num + 4);
+				matchingRule = description.Substring(Math.Min(num + 4, description.Length));
 			}
 			else
 			{
