@@ -31,7 +31,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = Statistics.Ceiling(number[0] / significance[0]) * significance[0];
+				result = Math.Floor(number[0] / significance[0]) * significance[0];
 			}
 			return result;
 		}
