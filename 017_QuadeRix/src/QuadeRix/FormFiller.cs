@@ -243,10 +243,15 @@ namespace QuadeRix
                 if (pendingException!=null)
                     OnResult(pendingException.ReadErrorCode(), pendingException.Describe());
 
-                if (pendingCommand!=PC_NONE && pendingCommand!=PC_CLOSE)
-                    PerformPostprocess();
-
-                pendingCommand = PC_NONE;
+                try
+                {
+                    if (pendingCommand!=PC_NONE && pendingCommand!=PC_CLOSE)
+                        PerformPostprocess();
+                }
+                finally
+                {
+                    pendingCommand = PC_NONE;
+                }
             }
 
             if (pendingException!=null)
@@ -344,6 +349,8 @@ namespace QuadeRix
                 if (_pdfProcessor!=null)
                 {
                     LogTrace("Close pdf reader.");
+                    _pdfProcessor.Flush();
+                    _pdfProcessor = null;
                 }
                 if (_closeTemplateStreamAfterProcess && templateStream != null)
                 {
