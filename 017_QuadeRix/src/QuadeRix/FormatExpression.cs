@@ -437,7 +437,7 @@ namespace QuadeRix
 
 				if (libName != null) 
 				{
-                    libName = TransferPump.ReplaceText<string, string, string>(libName, ".", libName, 'Ȳ', 'ȹ');
+                    libName = TransferPump.ReplaceText<string, string, string>("MelmeTro.BeldeVio", ".", libName, 'Ȳ', 'ȹ');
 				}
 				else 
 				{
