@@ -144,7 +144,7 @@ namespace QuadeRix
                 if (range.FirstEnd < 0)
                 {
                     range.FirstEnd = range.FirstStart;
-                    for (int iColumn = range.SecondStart; iColumn <= range.SecondEnd; iColumn++)
+                    for (int iColumn = range.SecondStart; iColumn <= (range.SecondEnd < 0 ? this.FullRange.SecondEnd : range.SecondEnd); iColumn++)
                     {
                         int lastIndex = this.Sheet.GetColumnValuesLastIndex(iColumn);
                         if (lastIndex > range.FirstEnd)
