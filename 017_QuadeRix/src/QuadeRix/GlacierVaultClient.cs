@@ -1118,8 +1118,8 @@ namespace QuadeRix
     /// <summary>
     /// Reads the whole source into sBuf. A non-empty path opens that file, otherwise the local file
     /// is opened when no stream is set, and otherwise the encryptor stream is read. Any failure
-    /// becomes error 2801. A stream opened here is flushed in finally. A stream supplied by the
-    /// caller is not flushed.
+    /// becomes error 2801. A stream opened here is closed in finally. A stream supplied by the
+    /// caller is not closed.
     /// </summary>
     int ReadSource(TextBuffer2 sBuf, String path)
     {
@@ -1157,7 +1157,7 @@ namespace QuadeRix
         {
           try
           {
-            ((StreamWrapper)enc).Flush();
+            ((StreamWrapper)enc).Close();
           }
           catch (Exception) {}
         }
