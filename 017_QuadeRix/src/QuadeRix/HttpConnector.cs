@@ -858,8 +858,9 @@ namespace QuadeRix
             {
                 fileBytes = FileUtils.ReadAllBytes(Context, fileName);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new BusException(ex);
             }
 
             offset = ResponseBuffer.Length;
