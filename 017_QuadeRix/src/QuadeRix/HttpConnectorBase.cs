@@ -101,7 +101,7 @@ namespace QuadeRix
 					if (form.Length > 0){
 	                   form.Append("&");
 					}
-					form.Append(name);
+					form.Append(FileUtils.EscapeSingleQuote(name));
 					form.Append("=");
 					form.Append(FileUtils.EscapeSingleQuote((String)formParams.Get(name)));
 				}
