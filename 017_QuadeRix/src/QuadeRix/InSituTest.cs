@@ -458,6 +458,7 @@ namespace QuadeRix
             // requests a receipt only when it is true.
             try
             {
+                base.Codes.ValidateXPath(PathAndCryptoSupport.JoinPaths<string, string>(TransmissionPath, "/Settings/MDN", 602, 637));
                 settings.IsActive = this.IsTrue(this.GetAttrValue(PathAndCryptoSupport.JoinPaths<string, string>(TransmissionPath, "/Settings/MDN", 602, 637), "Signed"));
                 if (settings.IsActive)
                 {
