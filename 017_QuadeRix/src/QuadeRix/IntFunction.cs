@@ -18,7 +18,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = CellValueConverter.ToCellValue(Statistics.Ceiling(value[0]));
+				result = CellValueConverter.ToCellValue(Math.Floor(value[0]));
 			}
 			return result;
 		}
