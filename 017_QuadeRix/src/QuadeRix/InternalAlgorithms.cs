@@ -440,7 +440,7 @@ namespace QuadeRix {
 		private TextValue2.HashState state;
 
 		public static HashAlgorithm CreateDefault() {
-			return CreateByName("HMAC");
+			return CreateByName("HMACSHA1");
 		}
 
 		public static HashAlgorithm CreateByName(string c) {
