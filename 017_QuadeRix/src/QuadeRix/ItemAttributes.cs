@@ -87,11 +87,10 @@ namespace QuadeRix {
 			string[] pairs=FileUtils.SplitByString(otherAttrs,";");
 			for(int i=0;i<pairs.Length;i++) {
 				string pair=pairs[i];
-				// A pair with no '=' has one part, so a match on it throws
-				// IndexOutOfRangeException here.
+				// A pair with no '=' has one part, so a match on it yields "".
 				string[] parts=pair.Split(new char[] { '=' },2);
 				if(FileUtils.EqualsIgnoreCase(attr,parts[0])) {
-					return parts[1];
+					return parts.Length>1?parts[1]:"";
 				}
 			}
 			return "";
@@ -156,7 +155,11 @@ namespace QuadeRix {
 						if(!FileUtils.IsNullOrEmpty(item.GetAttr(attr))) {
 							value=item.GetAttr(attr);
 						}
-						table.Set(TransferEventsBase.EncodeValue<string>(value,(char)523,528),column);
+						if(byColumn) {
+							table.Set(column,TransferEventsBase.EncodeValue<string>(value,(char)523,528));
+						} else {
+							table.Set(TransferEventsBase.EncodeValue<string>(value,(char)523,528),column);
+						}
 					}
 				} finally {
 					IDisposable disposable=enumerator as IDisposable;
