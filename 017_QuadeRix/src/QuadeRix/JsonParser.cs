@@ -159,9 +159,8 @@ namespace QuadeRix
 		public void SetErrorOutputs()
 		{
 			int i;
-			// Errors are emitted only after a rejected certificate; the constructor starts
-			// CertificateAccepted as true, so no errors show until a check fails.
-			if (Errors == null || CertificateAccepted)
+			// Every collected error is emitted, whatever the certificate verdict.
+			if (Errors == null)
 			{
 				return;
 			}
