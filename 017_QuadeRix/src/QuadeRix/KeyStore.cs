@@ -84,7 +84,7 @@ namespace QuadeRix
 					// A block with no certificate label falls back to defaults chosen by store
 					// type. Types 6 to 9 cannot proceed without a label and fail here. Types 10
 					// and 13 are read as SSH2 keys.
-					if (certificateLabel == null || TransferEventsBase.EncodeValue<string> == null || EncodeStream.GetStringLength<string> (certificateLabel, 597, 610) == 0) {
+					if (certificateLabel == null || EncodeStream.GetStringLength<string> (certificateLabel, 597, 610) == 0) {
 						switch (storeType) {
 						case 6:
 						case 7:
