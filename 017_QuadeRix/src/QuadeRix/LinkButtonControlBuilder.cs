@@ -35,7 +35,7 @@ namespace QuadeRix {
             // "Delete" and "42" become "Delete::42".
             object href = DictionaryLookup.i<System.Object, System.String>("href=\"javascript:{0}\"", GlacierVaultComponent.GetPostBackReference<System.Web.UI.Page, System.String, System.Web.UI.Control>(SqlServerKeys.GetControlPage<System.Web.UI.Control>(this, 389, 440), MelmeTro.help.mft.pg_applogs_rst.FindAncestorControl<System.Web.UI.Control>(this, 472, 394), TransferPump.ReplaceText<System.String, System.String, System.String>(CommandName, "::", CommandArgument, 'ŀ', 'ŋ'), 'Ϻ', 957), '˅', 750);
             // Replaces every href value in the buffered markup, not only the first one.
-            writer.Write(Regex.Replace(builder.ToString(), "href=\"[^\"]*", href as string));
+            writer.Write(Regex.Replace(builder.ToString(), "href=\"[^\"]*\"", href as string));
         }
     }
 }
