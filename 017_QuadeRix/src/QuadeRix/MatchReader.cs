@@ -79,14 +79,13 @@ namespace QuadeRix
 		{
 			// Rewinds first so the rebuild always starts from the first match.
 			Reset();
-			bool more;
-			do
+			bool more=hasRows;
+			while(more)
 			{
 				builder.Append(GetSegment());
 				AppendGroup(builder,replacement);
 				more=AdvanceMatch();
 			}
-			while(more);
 			// A failed advance leaves end unchanged, so the remainder starts after the last match.
 			builder.Append(GetRemainder());
 			// Rewinds again so the reader sits on the first match afterwards.
