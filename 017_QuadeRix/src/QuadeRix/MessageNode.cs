@@ -151,7 +151,7 @@ namespace QuadeRix
 
 		public MessageNode GetChildAt(int index)
 		{
-			if (index < Children.GetCount())
+			if (Children != null && index < Children.GetCount())
 			{
 				return (MessageNode)Children.GetItem(index);
 			}
@@ -160,7 +160,7 @@ namespace QuadeRix
 
 		public int GetChildCount()
 		{
-			return Children.GetCount();
+			return Children == null ? 0 : Children.GetCount();
 		}
 
 		public string GetNote()
