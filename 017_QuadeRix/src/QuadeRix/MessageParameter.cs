@@ -54,7 +54,10 @@ namespace QuadeRix
         public void sf(int type) { SetTimeout(type); }
         public override object Clone()
         {
-            return this.MemberwiseClone();
+            MessageParameter copy = (MessageParameter)this.MemberwiseClone();
+            copy.nameInfo = new CDataMySqlProvider.ProviderInfo();
+            copy.nameInfo.Value = this.nameInfo.Value;
+            return copy;
         }
     }
 }
