@@ -778,7 +778,7 @@ namespace QuadeRix
 			for (int i = 0; i < headers.GetCount(); i++)
 			{
 				TextAccumulator2 header = (TextAccumulator2)headers.GetAt(i);
-				bool flag = true;
+				bool flag = false;
 				if (header.Matches("Content-Type"))
 				{
 					if (applyFields)
@@ -812,10 +812,6 @@ namespace QuadeRix
 					flag = true;
 				}
 				if (flag)
-				{
-					SessionHandler.CollectState<ArrayList, object>(this.Headers, header, 906, 1007);
-				}
-				else
 				{
 					this.ExtraHeaders.AddItem(header);
 				}
