@@ -601,9 +601,9 @@ internal class MimeMessage : ExpectSession {
   }
 
   public void RemovePart(int index) {
-      if (!(index >= 0 || index < NY))
+      if (!(index >= 0 && index < parts.GetCount()))
         throw new ConnectionException(ErrorInvalidIndex, "Invalid PartIdx index.");
-      parts.TrimTo(index);
+      parts.RemoveAt(index);
   }
 
   /// <summary>
@@ -790,7 +790,7 @@ internal class MimeMessage : ExpectSession {
     }
 
     // Header notifications report the root part as index -1.
-    int partIndex = this.parts.GetCount() - 1;
+    int partIndex = this.parts.GetCount();
     if (part == state.Reader)
       partIndex = -1;
 
