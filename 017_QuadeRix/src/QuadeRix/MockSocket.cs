@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 namespace QuadeRix {
@@ -197,6 +198,7 @@ namespace QuadeRix {
         /// Despite its name this is the receive path: the operation's buffer is filled from
         /// recorded incoming data, and it is queued when no data is available yet.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override System.IAsyncResult BeginSend(byte[] a, int h, int j, SocketFlags k, AsyncCallback r, System.Object s) {
             PendingOperation operation = new PendingOperation(r, s, a, h, j);
 
@@ -221,7 +223,10 @@ namespace QuadeRix {
         /// Ticks every 100 ms; after 30 ticks (about 3 s) or once the partial sent line is as long
         /// as the expected one, the timer stops and queued receives are retried.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void OnTimer(object a) {
+            if (flushTimer == null)
+                return;
             this.g++;
             if (this.g == 30 || this.pendingSent.Length >= f.Length) {
                 MelmeTro.DatabaseOps.DeleteTemplate.y<Timer>(flushTimer, '\u007F', 3);
@@ -248,6 +253,7 @@ namespace QuadeRix {
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override int Send(byte[] a, int h, int j, SocketFlags k) {
             int r = h;
             int s = h + j;
