@@ -28,7 +28,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				result = dividend[0] - divisor[0] * Statistics.Ceiling(dividend[0] / divisor[0]);
+				result = dividend[0] - divisor[0] * Math.Floor(dividend[0] / divisor[0]);
 			}
 			return result;
 		}
