@@ -607,9 +607,9 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// Only streams this instance opened itself (ownsInput or ownsOutput) are flushed. Flush
-        /// errors are ignored so cleanup cannot hide the original exception. Both fields are always
-        /// cleared.
+        /// Only streams this instance opened itself (ownsInput or ownsOutput) are flushed and
+        /// closed. Flush errors are ignored so cleanup cannot hide the original exception. Both
+        /// fields are always cleared.
         /// </summary>
         private void CloseStreams() {
             // release input and output streams
@@ -620,8 +620,20 @@ namespace QuadeRix {
             } catch (IOException) {}
 
             try {
+                if (ownsInput && activeStream != null) {
+                    activeStream.Close();
+                }
+            } catch (IOException) {}
+
+            try {
                 if (ownsOutput && outputStream != null) {
                     outputStream.Flush();
+                }
+            } catch (IOException) {}
+
+            try {
+                if (ownsOutput && outputStream != null) {
+                    outputStream.Close();
                 }
             } catch (IOException) {}
 
@@ -1963,8 +1975,8 @@ namespace QuadeRix {
 
         /// <summary>
         /// Reads all input and decodes "&amp;#NNN;" and the entities lt, gt, apos, quot and amp,
-        /// ignoring case. Other named entities are dropped. An '&amp;' with no closing ';' has its
-        /// collected text appended at the end.
+        /// ignoring case. Other named entities are dropped. An '&amp;' that does not start an
+        /// entity is kept as text together with the characters after it.
         /// </summary>
         private void DecodeHtml() {
             ByteBuffer5 result = new ByteBuffer5();
@@ -2008,8 +2020,16 @@ namespace QuadeRix {
 
                         getEntity = false;
                         entity.SetCapacity(0);
-                    } else {
+                    } else if (char.IsLetterOrDigit(c) || c == '#') {
                         entity.AppendChar(c);
+                    } else {
+                        result2.AppendChar('&');
+                        result2.AppendString(entity.ToText());
+                        entity.SetCapacity(0);
+                        if (c != '&') {
+                            getEntity = false;
+                            result2.AppendChar(c);
+                        }
                     }
                 } else {
                     if (c == '&') {
@@ -2020,7 +2040,8 @@ namespace QuadeRix {
                 }
             }
 
-            if (entity.Capacity > 0) {
+            if (getEntity) {
+                result2.AppendChar('&');
                 result2.AppendString(entity.ToText());
             }
 
@@ -2136,7 +2157,8 @@ namespace QuadeRix {
         /// </summary>
         internal string EncodeUrl(string context) {
             // Decodes UTF-7: bytes between the shift character ('+', or '&' in modified form) and
-            // '-' are base64 of big-endian UTF-16. "+-" (or "&-") stands for the shift character
+            // '-' (or the first character outside the base64 alphabet, which is kept) are base64
+            // of big-endian UTF-16. "+-" (or "&-") stands for the shift character
             // itself. With a text argument the result is returned; otherwise it goes to the output
             // stream.
             byte[] pevs = new byte[2];
@@ -2177,7 +2199,7 @@ namespace QuadeRix {
                     continue;
                 }
 
-                if (encoding && c == pevs[1]) {
+                if (encoding && (c == pevs[1] || base64Lookup[c] < 0 || c == '=') && !(useModifiedUtf7 && c == 0x2c)) {
                     encoding = false;
                     if (encode.Length() == 0) {
                         if (rc) {
@@ -2211,6 +2233,14 @@ namespace QuadeRix {
                             outputStream.Write(EncodingHelper.EncodeDefault(resultBuff.ToText()));
                         } else {
                             result.AppendString(resultBuff.ToText());
+                        }
+                    }
+
+                    if (c != pevs[1]) {
+                        if (rc) {
+                            outputStream.Write((int)c);
+                        } else {
+                            result.AppendChar((char)(c & 0xff));
                         }
                     }
 
