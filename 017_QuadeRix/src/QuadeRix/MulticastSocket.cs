@@ -63,7 +63,7 @@ namespace QuadeRix
                 {
                     try
                     {
-                        x12PortAdvancedForm_rst.ConfigureSocketOption(this.socket, SocketOptionLevel.Socket, SocketOptionName.MulticastLoopback, enabled, 169, 217);
+                        x12PortAdvancedForm_rst.ConfigureSocketOption(this.socket, this.useIPv6 ? SocketOptionLevel.IPv6 : SocketOptionLevel.IP, SocketOptionName.MulticastLoopback, enabled, 169, 217);
                     }
                     catch (Exception ex)
                     {
