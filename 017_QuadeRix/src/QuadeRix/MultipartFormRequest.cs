@@ -246,8 +246,8 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Only grows the list by adding empty file parts. A smaller count leaves the list
-        /// unchanged, so SetFileVarCount(0) during reset removes nothing.
+        /// Grows the list by adding empty file parts, or shrinks it to the given count, so
+        /// SetFileVarCount(0) during reset removes every file part.
         /// </summary>
         private void SetFileVarCount(int aa)
         {
@@ -256,6 +256,10 @@ namespace QuadeRix
             if (!flag)
             {
                 throw new ConnectionException(202, "Invalid FileVarCount.");
+            }
+            if (aa < fileVars.GetCount())
+            {
+                fileVars.TrimTo(aa);
             }
             flag = aa <= fileVars.GetCount();
             if (!flag)
