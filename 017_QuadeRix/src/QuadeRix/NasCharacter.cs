@@ -490,7 +490,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Row arrays, when present and not empty, take precedence; otherwise cells are read row by
+		/// Row arrays, when present (even empty), take precedence; otherwise cells are read row by
 		/// row across the range. With getbodyEntries set, empty non-formula cells are left out.
 		/// </summary>
 		public object[] ToArray(bool getbodyEntries)
@@ -501,7 +501,7 @@ namespace QuadeRix
 			
 			ElementList entries = new ElementList();
 
-			if (params_Renamed.Slots != null && params_Renamed.Slots.Length > 0)
+			if (params_Renamed.Slots != null)
 			{
 				object[] iterator_Renamed;
 
