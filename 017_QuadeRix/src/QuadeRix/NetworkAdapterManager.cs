@@ -399,7 +399,7 @@ namespace QuadeRix {
 
     /// <summary>
     /// Drops every pending request (limit 0) before reloading, so callbacks still queued for them
-    /// return without doing anything.
+    /// return without resolving anything.
     /// </summary>
     internal void Reset() {
       ResolvedAddresses = "";
@@ -519,13 +519,16 @@ namespace QuadeRix {
 
     /// <summary>
     /// Runs on a thread-pool thread. If the request is no longer in Pending (for example,
-    /// TrimRequestQueue or Reset removed it), it returns without resolving anything and without
-    /// completing the request.
+    /// TrimRequestQueue or Reset removed it), it returns without resolving anything and only
+    /// marks the request Completed.
     /// </summary>
     private void ResolveCallback(object o) {
       DnsRequest req = (DnsRequest)o;
-      if (!poState.Pending.Contains(req)) {
-        return;
+      lock (syncObject) {
+        if (!poState.Pending.Contains(req)) {
+          req.Completed = true;
+          return;
+        }
       }
       IPHostEntry hostEntry = null;
       try {
