@@ -68,11 +68,10 @@ namespace QuadeRix
 			int[] result = new int[count];
 			Array.Copy(components, 0, result, 0, count);
 			// The first encoded value packs two arcs as X*40+Y. Example: 42 gives 1.2. Values of
-			// 80 or more put everything above 2 into the second arc as 1.(n-40), since this uses a
-			// plain /40 split.
+			// 80 or more give first arc 2 with the remainder (n-80) in the second arc.
 			long first = (long)result[1];
-			result[0] = (int)(first / 40L);
-			result[1] = (int)(first % 40L);
+			result[0] = (first >= 80L) ? 2 : (int)(first / 40L);
+			result[1] = (first >= 80L) ? (int)(first - 80L) : (int)(first % 40L);
 			return result;
 		}
 
