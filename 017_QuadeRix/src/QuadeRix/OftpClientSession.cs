@@ -1835,7 +1835,7 @@ namespace QuadeRix
 		private void HandleAuthenticationChallenge()
 		{
 			int length = PacketBuffer.ToInt16Big(ReceiveBuffer[5], ReceiveBuffer[6]);
-			byte[] challenge = EncodingHelper.SliceBytes(ReceiveBuffer, 7, 7 + length);
+			byte[] challenge = EncodingHelper.SliceBytes(ReceiveBuffer, 7, length);
 			SmimeMessage message = new SmimeMessage(null, syncObject);
 			try
 			{
