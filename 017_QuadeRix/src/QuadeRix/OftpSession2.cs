@@ -2403,7 +2403,7 @@ namespace QuadeRix {
 		 */
 		private void HandleAuthenticationChallenge() {
 			int length = PacketBuffer.ToInt16Big(transferState.Buffer[1], transferState.Buffer[2]);
-			byte[] challenge = EncodingHelper.SliceBytes(transferState.Buffer, 3, 7 + length);
+			byte[] challenge = EncodingHelper.SliceBytes(transferState.Buffer, 3, length);
 			SmimeMessage smime = new SmimeMessage(null, syncObject);
 			try
 			{
