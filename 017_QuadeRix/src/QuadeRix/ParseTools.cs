@@ -304,27 +304,27 @@ namespace QuadeRix {
       }
       ElementList rowBounds = new ElementList();
       ElementList columnBounds = new ElementList();
-      // Each cell spans from one bound up to one less than the next bound. Because lastRow and
-      // lastColumn are used as end bounds, the final row and column of the range fall outside
-      // every cell.
+      // Each cell spans from one bound up to one less than the next bound. The end bounds are one
+      // past lastRow and lastColumn, so the final row and column of the range fall inside the last
+      // cells.
       SessionHandler.CollectState<ArrayList, object>(rowBounds, range.firstRow, 482, 391);
-      SessionHandler.CollectState<ArrayList, object>(rowBounds, range.lastRow, 468, 433);
+      SessionHandler.CollectState<ArrayList, object>(rowBounds, range.lastRow + 1, 468, 433);
       SessionHandler.CollectState<ArrayList, object>(columnBounds, range.firstColumn, 669, 760);
-      SessionHandler.CollectState<ArrayList, object>(columnBounds, range.lastColumn, 640, 741);
+      SessionHandler.CollectState<ArrayList, object>(columnBounds, range.lastColumn + 1, 640, 741);
       for (int i = 0; i < contained.GetCount(); i++) {
         CellRange p = (CellRange) contained.GetItem(i);
         // Duplicate bounds are skipped, so no cell comes out empty or inverted.
         if (!NameTextHolder.ContainsValue<object, ArrayList>(rowBounds, p.firstRow, 'Ǵ', 503)) {
           SessionHandler.CollectState<ArrayList, object>(rowBounds, p.firstRow, 537, 636);
         }
-        if (!NameTextHolder.ContainsValue<object, ArrayList>(rowBounds, p.lastRow, 'ǌ', 463)) {
-          SessionHandler.CollectState<ArrayList, object>(rowBounds, p.lastRow, 1012, 913);
+        if (!NameTextHolder.ContainsValue<object, ArrayList>(rowBounds, p.lastRow + 1, 'ǌ', 463)) {
+          SessionHandler.CollectState<ArrayList, object>(rowBounds, p.lastRow + 1, 1012, 913);
         }
         if (!NameTextHolder.ContainsValue<object, ArrayList>(columnBounds, p.firstColumn, 'ʑ', 658)) {
           SessionHandler.CollectState<ArrayList, object>(columnBounds, p.firstColumn, 103, 2);
         }
-        if (!NameTextHolder.ContainsValue<object, ArrayList>(columnBounds, p.lastColumn, 'ý', 254)) {
-          SessionHandler.CollectState<ArrayList, object>(columnBounds, p.lastColumn, 520, 621);
+        if (!NameTextHolder.ContainsValue<object, ArrayList>(columnBounds, p.lastColumn + 1, 'ý', 254)) {
+          SessionHandler.CollectState<ArrayList, object>(columnBounds, p.lastColumn + 1, 520, 621);
         }
       }
       SortAscending(rowBounds);
