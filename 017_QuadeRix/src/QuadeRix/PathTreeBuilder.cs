@@ -156,7 +156,6 @@ namespace QuadeRix {
                         }
 
                         if (positions[0] >= 0) {
-                            state.Node.SetNodeType(JsonNode.NodeTypeArray);
                             AddIndexed(positions, isLast, nodeType, text, valueType);
                         } else {
                             if (isLast) {
@@ -229,6 +228,9 @@ namespace QuadeRix {
             }
             catch (MelmeTro.RSBException ex) {
                 throw new BusException("Error adding XPath: " + (ex as MelmeTro.RSBException).GetDetails());
+            }
+            finally {
+                state.Node = null;
             }
         }
 
