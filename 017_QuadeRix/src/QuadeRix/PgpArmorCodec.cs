@@ -589,7 +589,10 @@ namespace QuadeRix {
               throw new ConnectionException(101, PgpUtil.Sy(101));
             line.db(PgpUtil.SL(BeginPrefix));
             blockType = Message;
-            // Block names are tried in enum order from Message up to Unused7. "PGP MESSAGE" is a
+            if (line.dE(GetBlockName(PartialMessage)))
+              blockType = PartialMessage;
+            // Block names are tried in enum order up to Unused7, starting at the part name when it
+            // matches and otherwise at Message. "PGP MESSAGE" is a
             // prefix of the part names, so a part header is matched there only if it is checked
             // before Message; blocks numbered 7 or above are rejected.
             while (blockType < Unused7) {
