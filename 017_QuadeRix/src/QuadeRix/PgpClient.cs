@@ -378,6 +378,7 @@ namespace QuadeRix {
 
 		public void Decrypt() {
 			byte[] encrypted = null;
+			bool isMime = false;
 			// Input counts as PGP/MIME only when the header mentions application/pgp-encrypted or
 			// a boundary. Otherwise the whole buffer is passed to decryption as raw encrypted
 			// data.
@@ -395,12 +396,16 @@ namespace QuadeRix {
 				// Part 0 is the application/pgp-encrypted version part, so the ciphertext is read
 				// from part 1.
 				encrypted = mime.GetPart(1).GetBody();
+				isMime = true;
 			}
 			byte[] decrypted = mode == ProviderMode ? ProviderDecrypt(encrypted) : BuiltInDecrypt(encrypted);
 			state.Buffer = decrypted;
 			// The decrypted output may carry the MIME headers that EncryptMessage put in front of
 			// the body, so it is split back into Label and Buffer here.
-			SplitHeaderAndBody();
+			if (state.Cached && isMime)
+				SplitHeaderAndBody();
+			else
+				state.Label = "";
 		}
 
 		public bool Verify() {
@@ -634,6 +639,10 @@ namespace QuadeRix {
 			gpg.GetConfigValue(
 				"AutoSelectDSASignatureHashAlgorithm=true");
 			gpg.ww(logLevel);
+
+			gpg.GetSignatureAlgorithm().Clear();
+			gpg.GetRecipientList().Clear();
+			gpg.GetKeyList().Clear();
 
 			PgpKey signer = new PgpKey(homeDir);
 			signer.SetKeyIdentity(ayd);
