@@ -1295,9 +1295,9 @@ namespace QuadeRix
 			}
 
 			pPrimaryKeyUserId = null;
-			// The search starts at index 1, so the first user id is never chosen as the primary
-			// one when there are several. It is then listed among the others.
-			for (int i = 1; i < m_parsedTags.m_UserIds.GetCount(); i++)
+			// The search starts at index 0, so every user id may be chosen as the primary one.
+			// The others are then listed after it.
+			for (int i = 0; i < m_parsedTags.m_UserIds.GetCount(); i++)
 			{
 				pUserId = (PgpKey2) m_parsedTags.m_UserIds.GetItem(i);
 				if (pPrimaryKeyUserId == null || pUserId.o(pPrimaryKeyUserId))
