@@ -228,9 +228,9 @@ internal sealed class PgpMessageTools {
       }
       return Armored2;
     }
-    // For binary data the first byte is read as a packet tag; an empty body would fail here at
-    // data[0].
-    if (PgpUtil.Su(data[0]) == false) {
+    // For binary data the first byte is read as a packet tag; an empty body is treated as
+    // plaintext.
+    if (data.Length > 0 && PgpUtil.Su(data[0]) == false) {
       int packetType = PgpUtil.Sw(data[0]);
       if (packetType == 2 && name.dy(".sig")) {
         return Detached2;
