@@ -60,7 +60,7 @@ namespace QuadeRix
 			//generate the page header, and a page for items.
 			items.Append(BuildPageHead(title));
 			items.Append("<div data-role=\"page\" id=\"items\">\n  <div data-role=\"header\">\n");
-			items.Append("    <h1>").Append(title).Append("</h1>\n");
+			items.Append("    <h1>").Append(RsbUtilities.EscapeXml(title)).Append("</h1>\n");
 			items.Append("  </div>\n  <div data-role=\"content\">\n    <ul data-role=\"listview\" data-filter=\"true\">\n");
 			WriteResponse(context);
 		}
