@@ -453,7 +453,8 @@ namespace QuadeRix {
         {
             Object expr = ParseExpression(cronExp);
             Object cursor = new TimeCursor(date);
-            return Next(cursor as TimeCursor, expr as CronExpression).ToDateTime();
+            Object next = Next(cursor as TimeCursor, expr as CronExpression);
+            return (next is TimeCursor) ? (next as TimeCursor).ToDateTime() : new TimeCursor(1970, 1, 1, 0, 0, 0).ToDateTime();
         }
 
         public static DateTime NextOccurrenceFromFields(String minutes, String hours, String daysOfMonth, String months, String daysOfWeek)
@@ -469,7 +470,8 @@ namespace QuadeRix {
         {
             Object expr = ParseExpression(minutes, hours, daysOfMonth, months, daysOfWeek);
             Object cursor = new TimeCursor(date);
-            return Next(cursor as TimeCursor, expr as CronExpression).ToDateTime();
+            Object next = Next(cursor as TimeCursor, expr as CronExpression);
+            return (next is TimeCursor) ? (next as TimeCursor).ToDateTime() : new TimeCursor(1970, 1, 1, 0, 0, 0).ToDateTime();
         }
 
         public static Boolean Matches(DateTime date, String cronExp) /* 判断这天是否符合设置的规则 */
