@@ -66,7 +66,7 @@ namespace QuadeRix
         public const string IdUid = "0.9.2342.19200300.100.1.1";
         public const string IdMail = "0.9.2342.19200300.100.1.3";
         public const string IdEmailAddress = "1.2.840.113549.1.9.1";
-        public const string IdDomainComponent = "0.9.2342.19200300.100.1.2.25";
+        public const string IdDomainComponent = "0.9.2342.19200300.100.1.25";
         public const string IdKeyUsage = "2.5.29.15";
         public const string IdSubjectAltName = "2.5.29.17";
         public const string IdBasicConstraints = "2.5.29.19";
