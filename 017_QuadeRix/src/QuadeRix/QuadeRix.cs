@@ -696,7 +696,7 @@ namespace QuadeRix
 				{
 					onReadBytes = Math.Min(onBytes, inputBuffer.Length);
 				}
-				Array.Copy(aInput2, onBytes - onReadBytes, inputBuffer, 0, onReadBytes);
+				Array.Copy(aInput2, startIndex + onBytes - onReadBytes, inputBuffer, 0, onReadBytes);
 				onBytes -= onReadBytes;
 				lastFinalBlock = true;
 				// Transforms in place. The output can be shorter than the input when the transform
