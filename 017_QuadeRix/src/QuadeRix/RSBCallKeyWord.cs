@@ -1046,6 +1046,7 @@ namespace QuadeRix
             this.SeparatorWritten = false;
             this.HasResponse = false;
             this.PendingException = null;
+            IsCachedRun = false;
             this.ItemIndex = 0;
             HasOutputScope = false;
             HasInputScope = false;
