@@ -456,8 +456,8 @@ namespace QuadeRix {
 			});
 
 			
-			UntypedList key = this.node.CollectNodes();
-			if(key.CountItems() > 0){
+			UntypedList key = this.node != null ? this.node.CollectNodes() : null;
+			if(key != null && key.CountItems() > 0){
 				_c.RemoveLast(1).Write("/*@*/) {/*@*/").NewLine().Indent();
 				
 				_c.Write("/*@*/protected void execChildren/*@*//*#, delegate#*/(RSBIntContext ").Write(_c.NextTempName()).Write(") throws RSBException {").NewLine().Indent();
