@@ -464,7 +464,7 @@ namespace QuadeRix {
 										// names a connection. That return is treated as the end of
 										// the hang-up. Until then, every intermediate state is
 										// reported to the listener.
-										disconnected = 6 == RasApi.Ras.RasGetConnectStatus.Invoke(connectionHandle, CompressedArchive.ToNativeHandle<RasApi.StructBase>(status, 404, 492));
+										disconnected = 6 == RasApi.Ras.RasGetConnectStatus.Invoke(dialHandle, CompressedArchive.ToNativeHandle<RasApi.StructBase>(status, 404, 492));
 										if (disconnected) {
 											NotifyState(8193, 0, "Disconnected", "OK");
 										} else {
@@ -475,7 +475,7 @@ namespace QuadeRix {
 									} while (!disconnected);
 									// Clearing the handle and setting runtime.idc makes the dial
 									// loop in ActionDial stop on its next pass.
-									connectionHandle = IntPtr.Zero;
+									dialHandle = IntPtr.Zero;
 									runtime.idc = true;
 								}
 								break;
