@@ -331,7 +331,7 @@ namespace QuadeRix
 			SessionHandler.CollectState<ArrayList, object>(state.Connection, newRepeat, 452, 417);
 			state.RequestInfo.Add("");
 			state.StartIndex += 1;
-			state.Length += 1;
+			state.Length = state.StartIndex - 1;
 		}
 
 		public void AppendField(ValueCursor field)
