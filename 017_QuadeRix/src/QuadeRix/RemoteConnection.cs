@@ -623,7 +623,7 @@ namespace QuadeRix
 
 		public void SetOptionValue(int i, string value) {
 			try {
-				((TextAccumulator2)ListItemGetter.x(state.Owner.fo(), i, 'Ɏ', 639)).SetText(value);
+				((TextAccumulator2)ListItemGetter.x(state.Owner.fo(), i, 'Ɏ', 639)).SetBuffer(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
@@ -636,7 +636,7 @@ namespace QuadeRix
 
 		public void SetOptionName(int i, string value) {
 			try {
-				((TextAccumulator2)ListItemGetter.x(state.Owner.fo(), i, 'Ϝ', 1005)).SetBuffer(value);
+				((TextAccumulator2)ListItemGetter.x(state.Owner.fo(), i, 'Ϝ', 1005)).SetText(value);
 			}
 			catch (ConnectionException e) {
 				throw new MelmeTroException(e);
