@@ -872,10 +872,6 @@ namespace QuadeRix
 
 		public void LoadQueryCatalog()
 		{
-			if (queryName.j() == 0)
-			{
-				throw new ConnectionException(-1, "QueryName not specified.");
-			}
 			SetFieldName("RSAQ_REMOTE_QUERY_CALL_CATALOG");
 			GetTransactionId();
 			GetRequestParameter("GENERIC_FUNCAREA", "*");
