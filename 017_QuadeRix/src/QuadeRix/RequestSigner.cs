@@ -650,7 +650,7 @@ namespace QuadeRix
 			{
 				// An offset of 86400 gives a date one day after the Unix epoch, written in RFC
 				// 1123 "R" form.
-				System.DateTime epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
+				System.DateTime epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc);
 				System.DateTime local = MelmeTro.about_rst.AddSecondsOrMinutes(ref epoch, offset, 456, 447);
 				epoch = pg_exevents_rst.ConvertToUtc(ref local, 391, 493);
 				return target.L(pg_op_excelget_rst.FormatDateValue<string>(ref epoch, "R", 512, 617));
