@@ -371,7 +371,7 @@ internal sealed class CertificateStore4 : KeyStore
             // algorithm yields an empty string.
             if (alg == "1.2.840.113549.1.1.1")
             {
-                _obj2 = EncodingHelper.DecodeBytesToText(EncodingHelper.WrapWithLabel(_obj3, "RSA PRIVATE KEY"));
+                _obj2 = EncodingHelper.DecodeBytesToText(EncodingHelper.WrapWithLabel(_obj3, "PRIVATE KEY"));
             }
             else if (alg == "1.2.840.10040.4.1")
             {
