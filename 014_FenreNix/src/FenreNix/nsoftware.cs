@@ -242,7 +242,7 @@ internal sealed class FileCertificateStore : CertificateStore {
 			byte[] keyBytes = GetPrivateKeyBytes(entry.keyInfo);
 			// Key algorithms other than RSA or DSA give an empty string rather than an error.
 			if (string.Equals(keyAlgorithmOid, "1.2.840.113549.1.1.1")) {
-				return PemConverter.DecodeDefault(PemConverter.ExtractPemSection(keyBytes, "RSA PRIVATE KEY"));
+				return PemConverter.DecodeDefault(PemConverter.ExtractPemSection(keyBytes, "PRIVATE KEY"));
 			}
 			if (string.Equals(keyAlgorithmOid, "1.2.840.10040.4.1")) {
 				return PemConverter.DecodeDefault(PemConverter.ExtractPemSection(keyBytes, "DSA PRIVATE KEY"));
