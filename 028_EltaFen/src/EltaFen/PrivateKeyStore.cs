@@ -314,7 +314,7 @@ namespace EltaFen
                 byte[] keyData = GetPrivateKeyBytes(keyEntry.PrivateKeyInfo);
                 if (S3FileService.S3Location.StringEquals<string, string>(keyAlgorithm, "1.2.840.113549.1.1.1", 452, 446))
                 {
-                    pem = CertificateCodec.DecodeDefaultText(CertificateCodec.WrapPemBytes(keyData, "RSA PRIVATE KEY"));
+                    pem = CertificateCodec.DecodeDefaultText(CertificateCodec.WrapPemBytes(keyData, "PRIVATE KEY"));
                 }
                 else if (S3FileService.S3Location.StringEquals<string, string>(keyAlgorithm, "1.2.840.10040.4.1", 17, 107))
                 {
