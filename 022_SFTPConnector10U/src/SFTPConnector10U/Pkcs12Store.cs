@@ -194,7 +194,7 @@ namespace SFTPConnector10U
 
         /// <summary>
         /// Uses the same selection rules as ExportItem and returns the public key as PEM. If
-        /// nothing matches, match is null and the dereference throws.
+        /// nothing matches, an exception is thrown.
         /// </summary>
         public override string ComputeHash(string subject, byte[] rawData)
         {
@@ -217,6 +217,10 @@ namespace SFTPConnector10U
                 }
             }
 
+            if (match == null)
+            {
+                throw new SftpException2(272, "Cannot find specified certificate.");
+            }
             return CertificateStore3.GetPublicKeyPem(match.Certificate);
         }
 
@@ -341,7 +345,7 @@ namespace SFTPConnector10U
 
                 if (CodeLengthEncoder.AreStringsEqual(this.Passphrase2, "1.2.840.113549.1.1.1", '\u0007', 51))
                 {
-                    return PemCodec.BytesToUtf8Text(PemCodec.ExtractPem(keyBytes, "RSA PRIVATE KEY"));
+                    return PemCodec.BytesToUtf8Text(PemCodec.ExtractPem(keyBytes, "PRIVATE KEY"));
                 }
 
                 if (CodeLengthEncoder.AreStringsEqual(this.Passphrase2, "1.2.840.10040.4.1", '«', 159))
