@@ -402,6 +402,10 @@ namespace shared30l
                     found = entry;
                 }
             }
+            if (found == null)
+            {
+                throw new ServiceException(272, "Cannot find specified certificate.");
+            }
             return PemCertificateStore.GetPemPublicKey(found.CertData);
         }
 		/// <summary>
@@ -543,7 +547,7 @@ namespace shared30l
 				keyData = this.DecryptPrivateKey(key.KeyBag);
                 if (StringChecks.p(this.keyAlgorithm, ObjectIdentifiers.RsaEncryption, 12, 111))
 				{
-					return ArraySlicer.ry(ArraySlicer.o(keyData, "RSA PRIVATE KEY"));
+					return ArraySlicer.ry(ArraySlicer.o(keyData, "PRIVATE KEY"));
 				}
                 if (StringChecks.p(this.keyAlgorithm, ObjectIdentifiers.DsaKey, 164, 199))
 				{
