@@ -375,7 +375,8 @@ namespace SmtpOpsu
 					selected = entry as CertificateEntry2; // selected certificate by thumbprint
 			}
  
-			// No match leaves selected null, and the cast then fails with an exception.
+			if (selected == null)
+				throw new SmtpException(272, "Cannot find specified certificate.");
 			return GetSignatureAlgorithm(((CertificateEntry2)selected).Certificate) as string;
 		}
 		
@@ -540,7 +541,7 @@ namespace SmtpOpsu
 				// Subject is set as a side effect of GetPrivateKeyBytes, so it names the algorithm
 				// of the key just decoded. Any other algorithm falls through to return "".
 				if (Subject == "1.2.840.113549.1.1.1")
-                    return CertificateCodec.DecodeDefault(CertificateCodec.ExtractPemBlock(keyBytes as byte[], "RSA PRIVATE KEY"));
+                    return CertificateCodec.DecodeDefault(CertificateCodec.ExtractPemBlock(keyBytes as byte[], "PRIVATE KEY"));
 
 				if (Subject == "1.2.840.10040.4.1")
                     return CertificateCodec.DecodeDefault(CertificateCodec.ExtractPemBlock(keyBytes as byte[], "DSA PRIVATE KEY"));
