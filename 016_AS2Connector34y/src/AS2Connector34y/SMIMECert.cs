@@ -468,7 +468,7 @@ namespace AS2Connector34y
  // keyAlgorithm is set as a side effect of DecodePrivateKey, so the call above must come first.
  if (this.keyAlgorithm == "1.2.840.113549.1.1.1")
  {
- return CertificateCodec.BytesToString(CertificateCodec.EncodePem(keyData, "RSA " +
+ return CertificateCodec.BytesToString(CertificateCodec.EncodePem(keyData,
 
  "PRIVATE KEY"));
 
