@@ -610,7 +610,7 @@ namespace QuadeRix {
 			certificate.SignedData.Version.Inner = version;
 			// The serial number is stored as an unsigned big integer.
 			certificate.SignedData.SerialNumber.content = new BigNumber(1, EncodingHelper.GetBytesInt64(serialNumber)).ToByteArray();
-			certificate.SignedData.SignatureAlgorithm.ObjectId.Value = "1.2.840.113549.1.1.5";
+			certificate.SignedData.SignatureAlgorithm.ObjectId.Value = CertificateCodec.GetSignatureOid(hashAlgorithm);
 			// The issuer name is the subject of the certificate the last lookup found, so
 			// FindCertificate must run first to select the signing certificate.
 			certificate.SignedData.Issuer.Inner = CryptoKeyCodec.ParseKeyValueList(lookupFound != null ? lookupFound.Subject : lookupSubject);
@@ -621,7 +621,7 @@ namespace QuadeRix {
 			certificate.SignedData.Subject = requestInfo.First.Subject;
 			certificate.SignedData.PublicKeyInfo.Algorithm.ObjectId.Value = "1.2.840.113549.1.1.1";
 			certificate.SignedData.PublicKeyInfo.PublicKeyBits = requestInfo.First.PublicKeyInfo.PublicKeyBits;
-			certificate.DigestAlgorithm.ObjectId.Value = "1.2.840.113549.1.1.5";
+			certificate.DigestAlgorithm.ObjectId.Value = CertificateCodec.GetSignatureOid(hashAlgorithm);
 
 			ConstructedValue attributes = requestInfo.First.Attributes;
 			if (attributes is PrivateKeyAttributes && ((PrivateKeyAttributes)attributes).GetChildCount() > 0) {
