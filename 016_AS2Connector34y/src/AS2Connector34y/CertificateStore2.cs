@@ -771,7 +771,7 @@ namespace AS2Connector34y
 			// The serial number is written as big-endian bytes of a 64-bit value and encoded as a
 			// positive integer.
 			certificate.TbsCertificate.v.ahh = new IntegerEncoder(1, CertificateCodec.LongToBigEndianBytes(serialNumber)).F();
-			certificate.TbsCertificate.S.u.u = "1.2.840.113549.1.1.5";
+			certificate.TbsCertificate.S.u.u = KeyConverter.GetSignatureOid(hashAlgorithm);
 			certificate.TbsCertificate.P.F = KeyConverter.ParseDistinguishedName(lastSubject);
 			certificate.TbsCertificate.p.m.S = KeyConverter.FormatAsn1Time(SocketConnectionBase.GetTimeFromSeed('ή', 917));
 			fM validity = certificate.TbsCertificate.p.W;
@@ -782,7 +782,7 @@ namespace AS2Connector34y
 			certificate.TbsCertificate.ane = certificateRequest.header.X;
 			certificate.TbsCertificate.anf.Algorithm.u.u = "1.2.840.113549.1.1.1";
 			certificate.TbsCertificate.anf.PublicKeyBits = certificateRequest.header.F.PublicKeyBits;
-			certificate.SignatureAlgorithm.u.u = "1.2.840.113549.1.1.5";
+			certificate.SignatureAlgorithm.u.u = KeyConverter.GetSignatureOid(hashAlgorithm);
 			ComposedSegment attributes = certificateRequest.header.L;
 			if (attributes != null && attributes.ItemCount() > 0)
 			{
@@ -858,8 +858,7 @@ namespace AS2Connector34y
 			PkcsRsaProvider signer = new PkcsRsaProvider();
 			ExtendedCertificateSet.ImportRsaParameters<RSA>(signer, parameters, 900, 968);
 			// The DER-encoded TBS part is signed. The hash algorithm name is resolved through the
-			// crypto provider, while the certificate declares SHA-1 with RSA
-			// (1.2.840.113549.1.1.5) in both algorithm fields.
+			// crypto provider, and both algorithm fields declare the same hash with RSA.
 			byte[] signature = (byte[])signer.SignHash(certificate.TbsCertificate.W(), CryptoProviderBase.e().T(hashAlgorithm));
 			if (signature != null && signature.Length > 0)
 			{
