@@ -289,7 +289,7 @@ namespace HttpOpsl
 			}
 			// Returns "" when no certificate matches. The cast fails if the key is not held by a
 			// CSP.
-			return (cert != null ? ((ICspAsymmetricAlgorithm) ((X509Certificate2) cert).PublicKey.Key).CspKeyContainerInfo.KeyContainerName : ""); 
+			return (cert != null ? ((ICspAsymmetricAlgorithm) (((X509Certificate2) cert).HasPrivateKey ? ((X509Certificate2) cert).PrivateKey : ((X509Certificate2) cert).PublicKey.Key)).CspKeyContainerInfo.KeyContainerName : ""); 
 		}
 
 		/// <summary>
@@ -806,9 +806,9 @@ namespace HttpOpsl
 			byte[]					signature = rsa.SignHash(cert.TbsCertificate.Encode(),
 										CryptoProviderBase.GetInstance().GetHashAlgorithm(signatureAlgorithm));
 
-			// A zero byte is put in front when the first signature byte is nonzero. A signature
-			// that already starts with zero, or an empty one, is stored unchanged.
-			if ((signature != null) && (signature.Length > 0) && (signature[0] != 0))
+			// A zero byte, the unused-bits count, is put in front of a nonempty signature. An
+			// empty signature is stored unchanged.
+			if ((signature != null) && (signature.Length > 0))
 			{
 				byte[]				padded = new byte[signature.Length + 1];
 				Array.Copy(signature, 0, padded, 1, signature.Length);
