@@ -555,6 +555,16 @@ namespace AS2Connector34y
 						nsoftware.Sys.Internal.Public.AdapterInfo.AddToList<object,System.Collections.ArrayList>(v, cn, 313, 330);
 				}
 			}
+			else
+			{
+				v=new SegmentArrayList();
+				for(i=0;i<cipherSuites.CountItems();i++)
+				{
+					CipherSuite cn=(CipherSuite)cipherSuites.Get(i);
+					if (cn.SupportsVersion(version))
+						nsoftware.Sys.Internal.Public.AdapterInfo.AddToList<object,System.Collections.ArrayList>(v, cn, 313, 330);
+				}
+			}
 
 			if (!allowExport)
 			{
