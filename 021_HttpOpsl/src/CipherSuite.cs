@@ -677,7 +677,7 @@ namespace HttpOpsl
         public bool IsEcdheKeyExchange() => this.state.M == 11 || this.state.M == 12;
 
         public bool ContainsName(string names) =>
-            GcmAes.GcmEncryptor.FindSubstringIndex<string, string>(names, FilterCriteria.ToUpperString<string>(this.name, 934, '΅'), 196, 167) >= 0;
+            Array.IndexOf(CertificateCodec.SplitStringTrimmed(names, ";", true), this.name) >= 0;
 
         public int GetPriority(int version)
             => version != 771 && !TlsContext.IsTls13Version((short)(version & 0xFFFF)) ?
