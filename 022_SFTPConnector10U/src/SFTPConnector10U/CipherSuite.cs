@@ -302,8 +302,15 @@ namespace SFTPConnector10U
         }
         public bool MatchesAlgorithm(string filter)
         {
-            var result = TextSearchHelper.FindTextIndex<string, string>(filter, AesTransform.GetUpperExtension<string>(ObjectStack.ConvertToStringOrNull<object>(this, 74, 't'), 305, 'ŷ'), 614, 524) >= 0;
-            return result;
+            string[] parts = (string[])PemCodec.SplitTextTrimmed(filter, ";", true);
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (CodeLengthEncoder.AreStringsEqual<string, string>(parts[i], name, 'ŕ', 353))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
         public bool IsCompatibleVersion(int version)
         {
@@ -350,6 +357,18 @@ namespace SFTPConnector10U
                 {
                     CipherSuite suite = FindByName(parts[i]);
                     if (suite != null && suite.IsCompatibleVersion(version))
+                    {
+                        CipherDecryptor.AppendItem<ArrayList, object>(selected, suite, '\u031F', '\u0321');
+                    }
+                }
+            }
+            else
+            {
+                selected = new ObjectList();
+                for (int i = 0; i < registeredSuites.GetCount(); i++)
+                {
+                    CipherSuite suite = (CipherSuite)registeredSuites.GetElementAt(i);
+                    if (suite.IsCompatibleVersion(version))
                     {
                         CipherDecryptor.AppendItem<ArrayList, object>(selected, suite, '\u031F', '\u0321');
                     }
