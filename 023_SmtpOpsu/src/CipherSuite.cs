@@ -1046,7 +1046,7 @@ namespace SmtpOpsu
 
 		public bool ContainsName(string names)
 		{
-			return names.IndexOf(name.ToUpper()) >= 0;
+			return Array.IndexOf(CertificateCodec.SplitTextIgnoreEmpty(names, ";", true), name) >= 0;
 		}
 
 		public int GetKeyStrength(int version)
