@@ -162,11 +162,11 @@ namespace EltaFen
 
 				if (isInteger)
 				{
-					// Only a value with the full width of 10 digits, or 11 with a minus sign, is
-					// parsed. Shorter digit runs always fit in an int and keep the integer result
+					// Only a value of 10 digits or more, or 11 characters or more with a minus sign,
+					// is parsed. Shorter digit runs always fit in an int and keep the integer result
 					// without parsing.
 					int rlength = value[0] == flags.SeparatorChar ? 11 : 10;
-					if (value.Length == rlength)
+					if (value.Length >= rlength)
 					{
 						isInteger = int.TryParse(value, out _);
 					}
