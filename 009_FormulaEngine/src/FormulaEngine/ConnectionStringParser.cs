@@ -202,7 +202,7 @@ namespace FormulaEngine
                     {
                         break;
                     }
-                    else
+                    else if (!char.IsWhiteSpace(ch))
                     {
                         state = 5;
                         this.buffer.Append(ch);
