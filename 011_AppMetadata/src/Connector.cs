@@ -533,7 +533,7 @@ namespace App.Metadata {
             else if(';' == ch || ch == '\0')  {
               break;
             }
-            else { state = 5; buffer.uk(ch); }
+            else if(!char.IsWhiteSpace(ch)) { state = 5; buffer.uk(ch); }
         }  else if(state == 10) {
           // Whitespace between a closing quote and ';' is allowed; anything else there is a syntax
           // error.
