@@ -29,9 +29,8 @@ namespace MelmeTro.BeldeVio
                 foreach (string key in mlist.Keys)
                 {
                     ModuleInfo mi = (ModuleInfo)mlist[key];
-                    // The attributes come from the first module whose Config has the name, and the
-                    // break below only leaves this inner loop. A later module with the same Config
-                    // key would append a second set of attributes to the same open tag.
+                    // The attributes come from the first module whose Config has the name; the
+                    // search stops there.
                     foreach (string idx in mi.Config.Keys)
                     {
                         if (idx.ToLower() == conname.ToLower())
@@ -57,6 +56,8 @@ namespace MelmeTro.BeldeVio
                             break;
                         }
                     }
+                    if (rtv)
+                        break;
                 }
             }
             if (!rtv)
