@@ -46,6 +46,8 @@ namespace MelmeTro.BeldeVio
                   break;
                }
             }
+            if (found)
+               break;
          }
          if (!found)
          {
@@ -334,9 +336,9 @@ namespace MelmeTro.BeldeVio
 
       public bool updateFromMem()
       {
-         olist.Clear();
-         elist.Clear();
-         mlist.Clear();
+         olist = new SortedList();
+         elist = new SortedList();
+         mlist = new SortedList();
 
          int count=0;
          SortedList templist;
