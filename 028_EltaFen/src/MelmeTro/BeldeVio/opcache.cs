@@ -42,6 +42,8 @@ namespace MelmeTro.BeldeVio {
 							break;
 						}
 					}
+					if (f)
+						break;
 				}
 			}
 			string s;
@@ -296,9 +298,9 @@ namespace MelmeTro.BeldeVio {
 		/// </summary>
 		/// <returns>true if update OK</returns>
 		public bool updateFromMem() {
-			olist.Clear();
-			elist.Clear();
-            mlist.Clear();
+			olist = new SortedList();
+			elist = new SortedList();
+            mlist = new SortedList();
 
 			int i = 0;
 			SortedList l;
