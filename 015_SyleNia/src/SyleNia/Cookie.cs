@@ -113,7 +113,7 @@ namespace SyleNia {
 		}
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return this.attributes.Text == null ? 0 : this.attributes.Text.GetHashCode();
 		}
 		/// <summary>
 		/// Builds "name=value"; for example, name "id" and value "42" give "id=42".
@@ -123,12 +123,17 @@ namespace SyleNia {
 			return (object)WideKeyCipher.ConcatThree<string, string, string>( this.attributes.Text, "=", this.value, 58, 'u' ) as string;
 		}
 		/// <summary>
-		/// This is a shallow copy, so the copy and the original share the same attributes object. A
-		/// name, expiry or secure flag changed through one is therefore seen through the other.
+		/// The copy gets its own attributes object, so a name changed through one is not seen
+		/// through the other.
 		/// </summary>
 		public override object Clone()
 		{
-			return this.MemberwiseClone();
+			Cookie copy = (Cookie)this.MemberwiseClone();
+			copy.attributes = new Dg.Rc2StateBag();
+			copy.attributes.Label = this.attributes.Label;
+			copy.attributes.Text = this.attributes.Text;
+			copy.attributes.IsEnabled = this.attributes.IsEnabled;
+			return copy;
 		}
 		static Cookie() {
 			AsnResolverElement.RegisterResolver();
