@@ -110,9 +110,8 @@ namespace shared30l
 		}
 		public override int GetHashCode()
 		{
-			// The hash comes from the base class and does not follow the name-domain-path equality
-			// above.
-			int result = base.GetHashCode();
+			// The hash comes from the name, so cookies equal by name, domain and path hash the same.
+			int result = this.name == null ? 0 : this.name.GetHashCode();
 			return result;
 		}
 		public override string ToString()
