@@ -129,9 +129,8 @@ namespace HttpOpsl
 
 		public override int GetHashCode()
 		{
-			// The hash is the base object hash, so two cookies that are Equal can still hash
-			// differently in a hash-based collection.
-			int result = base.GetHashCode();
+			// The hash comes from the name, so two cookies that are Equal hash the same.
+			int result = pair.Value == null ? 0 : pair.Value.GetHashCode();
 			return result;
 		}
 
