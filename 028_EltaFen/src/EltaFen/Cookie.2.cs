@@ -97,11 +97,10 @@ namespace EltaFen {
 				&& S3FileService.S3Location.StringEquals<string, string>(path, other.path, 685, 727);
 		}
 		/// <summary>
-		/// Uses the base hash, so cookies that compare equal can still hash differently in
-		/// dictionaries.
+		/// Uses the name, so cookies that compare equal hash the same.
 		/// </summary>
 		public override int GetHashCode(){
-			return base.GetHashCode();
+			return Reason == null ? 0 : Reason.GetHashCode();
 		}
 		public override string ToString(){
 			return AttributeEncoder.JoinText<string, string, string>(Reason, "=", this.Origin, 'u', 35) as string;
