@@ -143,6 +143,15 @@ namespace MelmeTro.Server.Tests
         }
 
         [Fact]
+        public void AConnectionStringWithSpacesAfterItsEqualsSignsIsParsed()
+        {
+            Feed feed = Call("appParseConnectionString", "connectionstring", "Server= 'db one';User=sa;Password= ;");
+            Assert.Null(feed.ErrorMessage);
+            Assert.Equal("db one", feed.Items.Single()["server"]);
+            Assert.Equal("sa", feed.Items.Single()["user"]);
+        }
+
+        [Fact]
         public void APortIsCreatedListedChangedAndDeleted()
         {
             string port = "p" + unique;
