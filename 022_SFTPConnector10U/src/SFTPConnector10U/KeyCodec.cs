@@ -808,6 +808,7 @@ namespace SFTPConnector10U
             throw new SftpException(271, SftpException.i(ex));
          }
          CryptoUtil.H(cipher, CipherMode.CBC);
+         CryptoUtil.a(cipher, PaddingMode.None);
          try
          {
             byte[] passwordBytes = PemCodec.EncodeUtf8(password);
