@@ -172,7 +172,10 @@ namespace DbOperations
             // not returned.
             RecordCursor resultsReader;
             if (!memresult.IsEmpty())
+            {
+                reader.Close();
                 resultsReader = memresult;
+            }
             else
                 resultsReader = new DataReaderCursor(reader);
 
