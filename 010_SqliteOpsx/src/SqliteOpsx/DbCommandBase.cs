@@ -201,6 +201,7 @@ namespace SqliteOpsx
             // around the main reader from ExecuteReader. The choice depends on IsBound.
             if (!torratia.IsBound())
             {
+                dr.Close();
                 newTORRATIA = torratia;
             }
             else
