@@ -34,6 +34,7 @@ namespace MelmeTro.DbOps
 				|| string.Compare(typeName, "char", true) == 0  
 				|| string.Compare(typeName, "text", true) == 0 
 				|| string.Compare(typeName, "varchar", true) == 0
+				|| string.Compare(typeName, "nvarchar", true) == 0
 				|| string.Compare(typeName, "varchar2", true) == 0
 				|| string.Compare(typeName, "nvarchar2", true) == 0)
 				return PARAM_TYPE_STRING;
