@@ -299,7 +299,11 @@ internal sealed class DigestAuthenticator
 		}
 		if (end == -1)
 		{
-			end = header.Length - 1;
+			end = header.Length;
+			if (end > start && header[end - 1] == '"')
+			{
+				end--;
+			}
 		}
 		return CertificateCodec.SliceString(header, start, end);
 	}
