@@ -253,9 +253,12 @@ namespace HttpOpsl
             }
             if (end == -1)
             {
-                // With no comma the value runs to the end; the last character is dropped, which
-                // takes off a trailing closing quote.
-                end = challenge.Length - 1;
+                // With no comma the value runs to the end, less a trailing closing quote.
+                end = challenge.Length;
+                if (end > start && challenge[end - 1] == '"')
+                {
+                    end--;
+                }
             }
             return CertificateCodec.Substring(challenge, start, end);
         }
