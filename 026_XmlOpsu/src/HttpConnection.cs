@@ -1176,7 +1176,11 @@ namespace XmlOpsu
                 }
             }
 
-            if (end == -1) { end = x.Length - 1; }
+            if (end == -1)
+            {
+                end = x.Length;
+                if (end > start && x[end - 1] == '"') { end--; }
+            }
 
             return CertificateEncoder.Substring(x, start, end);
         }
