@@ -315,8 +315,13 @@ internal sealed class DigestAuth
       e = end_ == -1;
       if (e)
       {
-         // A value with no comma after it runs to the end of the header.
-         end_ = a.Length - 1;
+         // A value with no comma after it runs to the end of the header, less a closing quote.
+         end_ = a.Length;
+         e = end_ > begin_ && a[end_ - 1] == '"';
+         if (e)
+         {
+            end_--;
+         }
       }
       return PemCodec.Substring(a, begin_, end_);
    }
