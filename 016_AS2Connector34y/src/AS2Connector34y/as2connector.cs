@@ -1156,8 +1156,8 @@ namespace AS2Connector34y
 
         public override int GetHashCode()
         {
-            // The hash code comes from the base class, not from the fields compared in Equals.
-            int ret = base.GetHashCode();
+            // The hash code comes from the fields compared in Equals.
+            int ret = (GetToken() == null ? 0 : GetToken().GetHashCode()) ^ number;
             return ret;
         }
 
