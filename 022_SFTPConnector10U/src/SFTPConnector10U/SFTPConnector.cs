@@ -520,7 +520,7 @@ internal sealed class NamedAddress: SessionBase
   }
    public override int GetHashCode()
   {
-    var p = base.GetHashCode();
+    var p = (this.address == null ? 0 : this.address.GetHashCode()) ^ this.state.J;
     return p;
   }
   public override object Clone()
