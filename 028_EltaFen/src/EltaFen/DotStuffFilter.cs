@@ -60,13 +60,13 @@ namespace EltaFen
 				// clears without advancing Position, so the next pass copies the same dot again.
 				if (this.buffer[this.state.Position] == Dot && this.state.Found)
 				{
-					output[written++] = Dot;
+					output[offset + written++] = Dot;
 					this.state.Found = false;
 					continue;
 				}
 
 				this.state.Found = this.buffer[this.state.Position] == LineFeed;
-				output[written++] = this.buffer[this.state.Position++];
+				output[offset + written++] = this.buffer[this.state.Position++];
 			}
 
 			// Bytes left unconsumed because output filled up stay counted in mode for the next
