@@ -177,6 +177,14 @@ namespace MelmeTro.Server.Tests
                 Hex(new HmacSha1(Enumerable.Repeat((byte)0x0b, 20).ToArray()).ComputeHash(Encoding.ASCII.GetBytes("Hi There"))));
         }
 
+        // Key text with a PEM header is PEM (read by LoadFromPem / ImportKeyFile); XML key text is not.
+        [Fact]
+        public void PemKeyTextIsTakenForPem()
+        {
+            Assert.True(CryptoHelpers.IsPemEncoded("  -----BEGIN PUBLIC KEY-----\nMA==\n-----END PUBLIC KEY-----"));
+            Assert.False(CryptoHelpers.IsPemEncoded("<RSAKeyValue><Modulus>AQ==</Modulus></RSAKeyValue>"));
+        }
+
         // The PKCS #12 file a new certificate is made as (portCreateCertificate) opens with its
         // password in the framework's certificate class, key included.
         [Fact]
