@@ -334,7 +334,7 @@ namespace QuadeRix
         /// </summary>
         private void FillWindow()
         {
-            if (this.headerWritten + this.inputEnd - inputPos >= 65535)
+            if (this.headerWritten + this.inputEnd - inputPos >= 65535 && this.stateFlag > 32768)
             {
                 int shift = this.stateFlag - 32768;
                 ArrayUtil.A(this.inputBuffer, shift, this.inputBuffer, 0, this.headerWritten - shift);
