@@ -547,7 +547,7 @@ namespace ZipOpsc
         {
             // Slides only when the incoming bytes would not fit in the 65535-byte buffer; the hash
             // positions must be rebased in the same step, or the chains would point at moved data.
-            if (this.TailPosition + this.InputEnd - this.InputIndex >= 65535)
+            if (this.TailPosition + this.InputEnd - this.InputIndex >= 65535 && this.HeadPosition > 32768)
             {
                 // Keeps the last 32768 bytes before the scan position, the full deflate
                 // back-reference distance, then moves them to the start of the buffer. Example:
