@@ -278,7 +278,7 @@ namespace SFTPConnector10U
     /// </summary>
     private void FillWindow()
     {
-      if (this.blockStart + this.inputEnd - this.inputPos >= (int) ushort.MaxValue)
+      if (this.blockStart + this.inputEnd - this.inputPos >= (int) ushort.MaxValue && this.matchStart > 32768)
       {
         int length = this.matchStart - 32768;
         NetworkHelpers.CopyArray(this.window, length, this.window, 0, this.blockStart - length);
