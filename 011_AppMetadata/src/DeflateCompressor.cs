@@ -265,7 +265,7 @@ namespace App.Metadata
         /// </summary>
         private void FillWindow()
         {
-            if (Mode + InputEnd - InputOffset >= 65535)
+            if (Mode + InputEnd - InputOffset >= 65535 && StateFlag > 32768)
             {
                 int shift = StateFlag - 32768;
                 ArrayUtility.k(WorkBuffer, shift, WorkBuffer, 0, Mode - shift);
