@@ -297,7 +297,7 @@ namespace EltaFen
 		/// </summary>
 		private void FillWindow()
 		{
-			bool flag = this.Step + this.InputEnd - this.InputPos < 65535;
+			bool flag = this.Step + this.InputEnd - this.InputPos < 65535 || this.Phase <= 32768;
 			if (!flag)
 			{
 				int offset = this.Phase - 32768;
