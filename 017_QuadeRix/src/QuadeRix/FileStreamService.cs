@@ -232,6 +232,7 @@ namespace QuadeRix
         try {
           this.webResponse = this.webRequest.GetResponse() as HttpWebResponse;
         } catch (WebException ex) {
+          if (ex.Response == null) throw;
           throw this.GetError(ex.Response);
         }
       }
