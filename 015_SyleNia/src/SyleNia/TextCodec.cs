@@ -168,11 +168,10 @@ namespace SyleNia
 		public static string JoinStrings(string separator, string[] items)
 		{ object result = JoinRange(separator, items, 0, null != items ? items.Length : 0);return (string)result; }
 		/// <summary>
-		/// end is clamped to items.Length - start, not to items.Length, so a non-zero start can
-		/// shorten the range. A separator goes before every item except index 0.
+		/// end is clamped to items.Length. A separator goes before every item except index 0.
 		/// </summary>
 		public static string JoinRange(string separator, string[] items, int start, int end)
-		{ string result;if(null == items) {result = EmptyString;} else {end = Math.Min(end, items.Length - start);StringBuilderWrapper builder = new StringBuilderWrapper();for(int index = start; index < end; index++) {if(0 != index) {builder.AppendString(separator);}builder.AppendString(items[index]);}result = builder.ToString();}return result; }
+		{ string result;if(null == items) {result = EmptyString;} else {end = Math.Min(end, items.Length);StringBuilderWrapper builder = new StringBuilderWrapper();for(int index = start; index < end; index++) {if(0 != index) {builder.AppendString(separator);}builder.AppendString(items[index]);}result = builder.ToString();}return result; }
 		/// <summary>
 		/// Each delimiter char ends a part, and the text after the last delimiter is added only if
 		/// it is non-empty, so "a," yields just "a". Empty parts between delimiters are kept only
