@@ -59,8 +59,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Returns the hash list, which offers "sha256" that CreateHash rejects;
-		/// only "sha1" is created.
+		/// Returns the hash list, "sha1" and "sha256".
 		/// </summary>
 		public override IList GetCipherAlgorithmNames()
 		{
@@ -122,6 +121,10 @@ namespace QuadeRix
 			if (!unmatched)
 			{
 				algorithm = new SHA1CryptoServiceProvider();
+			}
+			else if (TextHelper2.Matches<string, string>((string)(object)key, "sha256", 493, 474))
+			{
+				algorithm = new SHA256CryptoServiceProvider();
 			}
 			else
 			{
