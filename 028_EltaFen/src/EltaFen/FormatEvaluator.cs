@@ -362,8 +362,8 @@ namespace EltaFen
                 // Static function library
                 if ((pClass != null))
                 {
-                    // A given class name is joined to itself with a dot before the call.
-                    pClass = pClass + "." + pClass;
+                    // A given class name is looked up in the built-in library's namespace.
+                    pClass = "MelmeTro.BeldeVio." + pClass;
                 }
                 else
                 {
