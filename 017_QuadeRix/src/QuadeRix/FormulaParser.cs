@@ -671,7 +671,7 @@ namespace QuadeRix
 					inBracket = false;
 				}
 			}
-			if (DotStuffedReader.CharAt<string>(reference, position, 'ϗ', 967) == 'C')
+			if (position < reference.Length && DotStuffedReader.CharAt<string>(reference, position, 'ϗ', 967) == 'C')
 			{
 				position++;
 				hasColumn = true;
