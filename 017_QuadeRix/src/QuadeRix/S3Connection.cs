@@ -3157,7 +3157,7 @@ namespace QuadeRix
 				{
 					try
 					{
-						source.Flush();
+						source.Close();
 					}
 					catch (Exception)
 					{
