@@ -514,8 +514,9 @@ public class HttpServiceResponse : HttpServiceBase, IHttpResponseSink
         {
             b1 = NetUtilities.ReadFile(context, file);
         }
-        catch (System.Exception)
+        catch (System.Exception ex)
         {
+            throw new HttpServiceException(ex);
         }
 
         len = fileData.Length;
