@@ -193,8 +193,8 @@ namespace XmlOpsu
 		}
 
         /// <summary>
-        /// Joins every entry of the table as name=value pairs separated by "&amp;". Only the value
-        /// is URL-encoded; the name is appended as it stands. An empty table gives an empty string.
+        /// Joins every entry of the table as name=value pairs separated by "&amp;", both
+        /// URL-encoded. An empty table gives an empty string.
         /// For example, a=1 and b="x y" give "a=1&amp;b=" followed by the encoded "x y".
         /// </summary>
         protected internal string BuildQueryString(PropertyTable parms)
@@ -207,7 +207,7 @@ namespace XmlOpsu
                 // "name=". So "&" goes between pairs only, never at the start or the end.
                 if (buff.GetLength() > 0)
                     buff.AppendText("&");
-                buff.AppendText(name);
+                buff.AppendText(ConnectorHelpers.EncodeForUrl(name));
                 buff.AppendText("=");
                 buff.AppendText(ConnectorHelpers.EncodeForUrl((string)parms.GetValue(name)));
             }
