@@ -458,7 +458,7 @@ public class HttpServiceResponse : HttpServiceBase, IHttpResponseSink
             key = (string)keys.NextElement();
             if (sb.GetLength() > 0) sb.Append("&");
 
-            sb.Append(key);
+            sb.Append(NetUtilities.UrlEncode(key));
             sb.Append("=");
             sb.Append(NetUtilities.UrlEncode((string)fields.Get(key)));
         }
