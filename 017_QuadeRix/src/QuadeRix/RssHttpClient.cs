@@ -1813,7 +1813,7 @@ namespace QuadeRix {
                     result.Append("&");
                 }
 
-                result.Append(name);
+                result.Append(FileUtils.EscapeSingleQuote(name));
                 result.Append("=");
                 result.Append(FileUtils.EscapeSingleQuote((string)fields.Get(name)));
             }
