@@ -2183,7 +2183,7 @@ namespace HttpOpsl
 				{
 					builder.Append("&");
 				}
-				builder.Append(name);
+				builder.Append(OAuthValidator.UrlEncode(name));
 				builder.Append("=");
 				try
 				{
