@@ -540,11 +540,11 @@ namespace AS2Connector34y
                 context.contentType = this.GetAttrValue(TransmissionPath + "/Settings/PayloadSecurity/Signature/SigningCertificate", "Filename");
             }
 
-            // GetAttrValue catches its own errors and returns "". A missing MDN element therefore
-            // gives false flags rather than an exception. isAcknowledged becomes false only if
-            // ParseBool or the assignments throw.
+            // isAcknowledged becomes false when the MDN element is missing or the values cannot
+            // be read.
             try
             {
+                this.store.ValidateXPath(TransmissionPath + "/Settings/MDN");
                 context.isRequired = this.ParseBool(this.GetAttrValue(TransmissionPath + "/Settings/MDN", "Signed"));
                 if (context.isRequired)
                 {
