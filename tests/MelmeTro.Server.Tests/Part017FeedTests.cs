@@ -229,6 +229,26 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("json", parts[1]);
         }
 
+        // A formatter may name the library of the function it calls: [RSBFunctions.i18n(...)].
+        [Fact]
+        public void AFormatterCallsAFunctionOfTheLibraryItNames()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "f.rsb"), "<rsb:set attr=\"a\" value=\"[RSBFunctions.i18n('k', 'hello')]\"/><rsb:push/>");
+                Hashtable inputs = new Hashtable();
+                inputs["@format"] = new List<string> { "json" };
+                inputs["feed"] = new List<string> { Path.Combine(dir, "f.rsb") };
+                Assert.Contains("\"a\":\"hello\"", Part013Tests.RunThroughEngine("feedConcat", inputs));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         // Quoted values of an IN list keep their quotes escaped; bracketed names stay names.
         [Fact]
         public void AnInListQuotesItsValuesAsTheStatementDoes()
