@@ -30,6 +30,7 @@ namespace QuadeRix
 			try{
 				if (InnerStream != null) {
 					InnerStream.Flush();
+					InnerStream.Close();
 				}
 			}
 			catch (IOException){
@@ -195,6 +196,7 @@ namespace QuadeRix
 			try{
 				if (holder.H != null) {
 					holder.H.Flush();
+					holder.H.Close();
 				}
 			}
 			catch (IOException){
@@ -242,6 +244,14 @@ namespace QuadeRix
 				else {
 					throw new ConnectionException(4, "Cannot open file \"" + path + "\" for reading.");
 				}
+			}
+		}
+		
+		
+		public override void Close()
+		{
+			if (holder.H != null) {
+				holder.H.Close();
 			}
 		}
 		
