@@ -431,9 +431,9 @@ namespace QuadeRix {
 				}
 
 				string between = EncodingHelper.Substring(header, pos, start - 2);
-				// Text between encoded words is trimmed once result is non-empty, so the
-				// whitespace between adjacent encoded words is dropped.
-				result = PathAndCryptoSupport.JoinPaths<string, string>(result, (EncodeStream.GetStringLength<string>(result, 588, 635) > 0) ? EnumParser.TrimText<string>(between, 465, 475) : between, 690, 661);
+				// Once result is non-empty, text between encoded words that is only whitespace is
+				// dropped; other text is kept as it is.
+				result = PathAndCryptoSupport.JoinPaths<string, string>(result, (EncodeStream.GetStringLength<string>(result, 588, 635) > 0 && EnumParser.TrimText<string>(between, 465, 475).Length == 0) ? "" : between, 690, 661);
 
 				charsetEnd = EventSinkBase6.FindIndexOf<string, string>(header, "?", start, 493, 'ƕ');
 				if (charsetEnd == -1) {
@@ -476,11 +476,6 @@ namespace QuadeRix {
 				}
 
 				pos += 2;
-
-				// One space directly after "?=" is consumed.
-				if (EventSinkBase6.FindIndexOf<string, string>(header, " ", pos, 531, 'ɫ') == pos) {
-					pos = pos + 1;
-				}
 			}
 
 			result = PathAndCryptoSupport.JoinPaths<string, string>(result, EncodingHelper.SubstringFrom(header, pos), 93, 122);
