@@ -339,9 +339,9 @@ namespace QuadeRix {
                break;
             }
             System.String between = TextCodec.Substring(text, position, start - 2);
-            // Text between two words is passed through EnumParser.I once result is non-empty. At
-            // the very start it is kept as it is.
-            result = PathAndCryptoSupport.JoinPaths<System.String, System.String>(result, (EncodeStream.GetStringLength<System.String>(result, 281, 302) > 0) ? EnumParser.I<System.String>(between, 493, 487) : between, 721, 758);
+            // Once result is non-empty, text between two words that is only whitespace is
+            // dropped; other text is kept as it is.
+            result = PathAndCryptoSupport.JoinPaths<System.String, System.String>(result, (EncodeStream.GetStringLength<System.String>(result, 281, 302) > 0 && EnumParser.I<System.String>(between, 493, 487).Length == 0) ? "" : between, 721, 758);
             int charsetEnd = SearchHelper.FindIndex<System.String>(text, '?', start, 347, 259);
             if (charsetEnd == -1) {
                break;
@@ -371,11 +371,6 @@ namespace QuadeRix {
             } catch (System.Exception) {
             }
             position += 2;
-            // A single space right after "?=" is skipped, so that neighbouring encoded words join
-            // without a gap.
-            if (SearchHelper.FindIndex<System.String>(text, ' ', position, 34, 122) == position) {
-               position++;
-            }
          }
          result = PathAndCryptoSupport.JoinPaths<System.String, System.String>(result, TextCodec.TailOfString(text, position), 527, 552);
          System.String output = "";
