@@ -398,9 +398,9 @@ namespace SmtpOpsu
 				}
 
 				string between = SmtpOpsu.CertificateCodec.SubstringRange(value, position, start - 2);
-				// Text between encoded words is passed through H only after output has started;
-				// the first gap is kept as is.
-				result += ( result.Length > 0 ) ? SmtpOpsu.TextNormalizer.H<string>(between, 256, 348) : between;
+				// Once output has started, a gap that is only whitespace is dropped; other text is
+				// kept as is.
+				result += ( result.Length > 0 && SmtpOpsu.TextNormalizer.H<string>(between, 256, 348).Length == 0 ) ? "" : between;
 
 				int charsetEnd = SmtpOpsu.RandomKeyEncryptor.IndexOfText<string, string>(value, "?", start, 96, 10);
 
@@ -447,12 +447,6 @@ namespace SmtpOpsu
                 }
 
 				position += 2;
-
-				// A single space right after a word is consumed so adjacent encoded words join
-				// without a gap.
-				if( SmtpOpsu.RandomKeyEncryptor.IndexOfText<string, string>(value, " ", position, 544, 586) == position ) {
-					position += 1;
-				}
 			}
 
 			result += SmtpOpsu.CertificateCodec.SubstringFrom(value, position);
