@@ -386,9 +386,9 @@ namespace shared30l
 					break;
 				}
 				string plain = AttributeNameMatcher.Substring(value, pos, inc - 2);
-				// Plain text between encoded words is trimmed, except for the text in front of the
-				// first one.
-				decoded = CryptoParameters.ConcatStrings(decoded, StringChecks.LengthOf(decoded, 843, 808) > 0 ? HttpFileService.NormalizePath(plain, 962, 992) : plain, 546, 573);
+				// Once something is decoded, plain text between encoded words that is only blanks is
+				// dropped; other text is kept as it is.
+				decoded = CryptoParameters.ConcatStrings(decoded, StringChecks.LengthOf(decoded, 843, 808) > 0 && HttpFileService.NormalizePath(plain, 962, 992).Length == 0 ? "" : plain, 546, 573);
 				int charsetEnd = MelmeTro.RSBTemplatePanel.ArgConverter.FindIndex(value, "?", inc, 330, 298);
 				if (charsetEnd == -1) {
 					break;
@@ -418,12 +418,7 @@ namespace shared30l
 				} catch (System.Exception) {
 				}
 
-				// Steps over "?=" and one blank after it, so blanks between adjacent encoded words
-				// are dropped.
 				pos += 2;
-				if (MelmeTro.RSBTemplatePanel.ArgConverter.FindIndex(value, " ", pos, 644, 740) == pos) {
-					pos++;
-				}
 			}
 			decoded = CryptoParameters.ConcatStrings(decoded, AttributeNameMatcher.SubstringFrom(value, pos), 917, 906);
 
