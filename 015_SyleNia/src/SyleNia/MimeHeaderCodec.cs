@@ -413,9 +413,9 @@ namespace SyleNia
 					break;
 				}
 				string between = TextCodec.Slice(text, position, start - 2);
-				// Text between encoded words is trimmed once something has been decoded, since
-				// whitespace between adjacent encoded words is not part of the text.
-				result = DsaKeyBase.JoinStrings<string, string>(result, CharReader.GetStringLength<string>(result, 3, 'B') > 0 ? ToStringValue.f<string>(between, 'ƍ', 397) : between, 883, '͇');
+				// Once something has been decoded, text between encoded words that is only
+				// whitespace is dropped, since it is not part of the text; other text is kept.
+				result = DsaKeyBase.JoinStrings<string, string>(result, CharReader.GetStringLength<string>(result, 3, 'B') > 0 && ToStringValue.f<string>(between, 'ƍ', 397).Length == 0 ? "" : between, 883, '͇');
 				separator = IndexOfCharFrom.y<string>(text, '?', start, 'ǉ', 499);
 				if (separator == -1)
 				{
@@ -455,13 +455,7 @@ namespace SyleNia
 				catch (System.Exception)
 				{
 				}
-				// Skips "?=" plus one directly following space, the usual separator before the
-				// next encoded word.
 				position += 2;
-				if (IndexOfCharFrom.y<string>(text, ' ', position, 'Δ', 942) == position)
-				{
-					position++;
-				}
 			}
 			result = DsaKeyBase.JoinStrings<string, string>(result, TextCodec.SubstringFrom(text, position), 223, 'ë');
 			string decoded = "";
