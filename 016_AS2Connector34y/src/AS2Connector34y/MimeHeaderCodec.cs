@@ -488,9 +488,9 @@ namespace AS2Connector34y
                 }
 
                 string plainText = SliceString(source, src_idx, idx - 2);
-                // Text before the first encoded word is kept as it is. Later gaps pass through
-                // EdiElementNode2.NormalizeDirectory.
-                rtn = rtn + (rtn.Length > 0 ? EdiElementNode2.NormalizeDirectory<string>(plainText, 476, 457) : plainText);
+                // Text before the first encoded word is kept as it is. A later gap that is only
+                // whitespace is dropped; other text is kept.
+                rtn = rtn + (rtn.Length > 0 && plainText.Trim().Length == 0 ? "" : plainText);
 
                 m = source.IndexOf("?", idx);
                 if (m == -1)
@@ -540,12 +540,6 @@ namespace AS2Connector34y
                 }
 
                 src_idx += 2;
-
-                // Skip one space after the encoded word
-                if (source.IndexOf(" ", src_idx) == src_idx)
-                {
-                    src_idx++;
-                }
             }
 
             rtn = rtn + SkipChars(source, src_idx);
