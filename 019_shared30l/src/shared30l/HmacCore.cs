@@ -17,7 +17,7 @@ namespace shared30l {
 		private int bufferCount = 0;
 
 		public static HashAlgorithm CreateDefault() {
-			return Create("HMAC");
+			return Create("HMACSHA1");
 		}
 
 		public static new HashAlgorithm Create(String algorithmName) {
