@@ -212,7 +212,7 @@ namespace EltaFen
                 // Splits into at most two pieces, so a value may itself contain '='.
                 string[] parts = (string[])CallKeyword.SplitString<string>(pairs[index], new char[] { '=' }, 2, '\u008A', 201);
                 if (StringHelper.qX(name, parts[0])) {
-                    return parts[1];
+                    return parts.Length > 1 ? parts[1] : "";
                 }
             }
             return "";
@@ -292,10 +292,11 @@ namespace EltaFen
                         if (!StringHelper.EX(item.GetAttr(attribute))) {
                             value = item.GetAttr(attribute);
                         }
-                        // Unlike BuildColumnMap, this always maps lower-cased value to column
-                        // name, whatever columnFirst says. columnFirst only affects the otherattrs
-                        // entries.
-                        map.p(ObjectStack.ToLowerText<string>(value, 184, 133), columnName);
+                        if (columnFirst) {
+                            map.p(columnName, ObjectStack.ToLowerText<string>(value, 184, 133));
+                        } else {
+                            map.p(ObjectStack.ToLowerText<string>(value, 184, 133), columnName);
+                        }
                     }
                 } finally {
                     if (itemEnumerator != null) {
