@@ -56,7 +56,7 @@ namespace EltaFen
             string toReplace = CacheWriteStream.FormatMessage<string, object>("href=\"javascript:{0}\"", Deflate64Inflater.GetPostBackLink<string, Page, Control>(DotStuffingStream.GetOwnerPage<Control>(this, 'ǹ', 493), ControlLookup.h<Control>(this, 'Ò', 184), AttributeEncoder.JoinText<string, string, string>(CommandName, "::", CommandArgument, 'Ȃ', 596), '\u0379', 894), 1013, 977);
             // Every href attribute in the rendered markup is replaced, not just the first, so each
             // anchor this control emits gets the same script postback link.
-            string output = Regex.Replace(strBuild.ToString(), "href=\"[^\"]*", toReplace);
+            string output = Regex.Replace(strBuild.ToString(), "href=\"[^\"]*\"", toReplace);
             writer.Write(output);
         }
 
