@@ -118,6 +118,7 @@ namespace EltaFen
         {
             // Starts from the first match so the leading text is taken from offset 0.
             Reset();
+            if (hasMatch)
             do
             {
                 U.Append(GetCurrentSegment());
