@@ -491,9 +491,8 @@ internal sealed class MimeEntity: EncodedValueBase {
         }
         
         /// <summary>
-        /// e: whether Content-* headers also set the matching fields. The header list is cleared
-        /// and refilled from d in order. Entries are added to HeaderList through AddUnique, so
-        /// repeats are not stored twice there.
+        /// e: whether Content-* headers also set the matching fields. The header list is cleared;
+        /// other headers (MIME-Version only when n) go to Parts, from which it is rebuilt.
         /// </summary>
         public void LoadHeaderFields (BracketList d, bool e, bool n)
         {
@@ -503,7 +502,7 @@ internal sealed class MimeEntity: EncodedValueBase {
             for (int i = 0; i < d.GetCount(); i++)
             {
                 TextHolder hdr = (TextHolder) d.ElementAt(i);
-                bool added = true;
+                bool added = false;
                 
                 if (hdr.Contains("Content-Type"))
                 {
@@ -545,10 +544,6 @@ internal sealed class MimeEntity: EncodedValueBase {
                 }
                 
                 if (added)
-                {
-                    SequencePipeline.AddUnique<object, System.Collections.ArrayList>(HeaderList, hdr, 63, '\u001C');
-                }
-                else
                 {
                     this.Parts.AddItem(hdr);
                 }
