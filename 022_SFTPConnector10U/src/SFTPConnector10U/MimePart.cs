@@ -524,7 +524,8 @@ namespace SFTPConnector10U
 
 		/// <summary>
 		/// Both lists are emptied first. Content-* fields update the typed fields only when
-		/// copyMimeFields is true, and every field, including those, is added to Headers.
+		/// copyMimeFields is true; other fields (MIME-Version only when strict) go to SubParts,
+		/// from which Headers is rebuilt.
 		/// </summary>
 		public void ProcessEntities(ObjectList src, bool copyMimeFields, bool strict)
 		{
@@ -533,7 +534,7 @@ namespace SFTPConnector10U
 			for (int i = 0; (i < src.GetCount()); i++)
 			{
 				NameValuePair mimeField = (NameValuePair)src.GetItemAt(i);
-				var isMimeField = true;
+				var isMimeField = false;
 				if (mimeField.MatchesName("Content-Type"))
 				{
 					if (copyMimeFields)
@@ -570,10 +571,6 @@ namespace SFTPConnector10U
 					isMimeField = true;
 				}
 				if ((isMimeField))
-				{
-					CipherDecryptor.AppendItem<ArrayList, object>(Headers, (object)mimeField, 'Κ', 'Τ');
-				}
-				else
 				{
 					SubParts.H(mimeField);
 				}
