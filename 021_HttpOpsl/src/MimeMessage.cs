@@ -925,9 +925,9 @@ namespace HttpOpsl
                 ((TextHolder) h).SetText(valueStore.v(((TextHolder) h).GetStored()));
             }
 
-            // The root part reports headers with index -1. For a child, the index is computed from
-            // the queue count before that part is added.
-            int max=state.Queue.GetCount() - 1;
+            // The root part reports headers with index -1. For a child, the index is the queue
+            // count before that part is added.
+            int max=state.Queue.GetCount();
             if (Part == state.Handler)
             {
                 max=-1;
