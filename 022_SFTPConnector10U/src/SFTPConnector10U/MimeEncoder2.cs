@@ -761,7 +761,7 @@ namespace SFTPConnector10U
                 header.SetValue(HeaderFormatter.DecodeValue(header.GetValue()));
             }
 
-            int max = parts.GetCount() - 1;
+            int max = parts.GetCount();
             if (mpart == state.Options)
             {
                 max = -1;
