@@ -445,6 +445,7 @@ namespace SFTPConnector10U
                 if (session.IsEnabled && input != null)
                 {
                     input.Flush();
+                    input.Close();
                 }
             }
             catch (IOException)
@@ -455,6 +456,7 @@ namespace SFTPConnector10U
                 if (ownsOutput && output != null)
                 {
                     output.Flush();
+                    output.Close();
                 }
             }
             catch (IOException)
