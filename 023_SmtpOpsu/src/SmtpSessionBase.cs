@@ -29,7 +29,6 @@ namespace SmtpOpsu
 			Context = null;
 			CertificateData = null;
 			ErrorMessages = new ExtendedArrayList2();
-			// Starts out accepted, so error outputs stay hidden until a certificate check fails.
 			CertificateAccepted = true;
 			certificateInfo.UserName = null;
 			certificateInfo.Password = null;
@@ -85,8 +84,7 @@ namespace SmtpOpsu
 
 		public void SetErrorOutputs()
 		{
-			// Errors are only written out when the certificate was rejected.
-			if (ErrorMessages != null && !CertificateAccepted)
+			if (ErrorMessages != null)
 			{
 				for (int i = 0; i < ErrorMessages.GetCount(); i++)
 					Context.SetOutput("error#", (string)ErrorMessages.GetItemAt(i));
