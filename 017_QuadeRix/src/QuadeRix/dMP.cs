@@ -685,21 +685,19 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// AppendGroup runs at least once, so this assumes Found is true. Without any match the
-        /// current match is null. The closing Reset rewinds the enumerator so it can be reused.
+        /// Appends the gap before each match and its replacement, then the trailing text. The
+        /// closing Reset rewinds the enumerator so it can be reused.
         /// </summary>
         public void AppendAllGroups(TextBuffer3 a, string c)
         {
             this.Reset();
-            a.AppendString(GetLeadingText());
-            bool more;
-            do
+            bool more = state.Found;
+            while(more)
             {
-                // Only the leading gap before the first match is appended, and the gaps between
-                // later matches are not.
+                a.AppendString(GetLeadingText());
                 AppendGroup(a, c);
                 more = this.MoveNext();
-            } while(more);
+            }
             a.AppendString(GetTrailingText());
             this.Reset();
         }
