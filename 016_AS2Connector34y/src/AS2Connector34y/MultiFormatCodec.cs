@@ -2306,9 +2306,8 @@ namespace AS2Connector34y
 						if (flag4)
 						{
 							// A numeric entity is parsed after the '#'. Named entities other than
-							// the five XML ones are dropped, and a '&' with no closing ';' leaves
-							// the rest of the text in the entity buffer, which is appended at the
-							// end without the '&'.
+							// the five XML ones are dropped, and a '&' that does not start an
+							// entity is kept as text.
 							string number = CertificateCodec.SkipChars(name, 1);
 							int charIndex = (number.StartsWith("x", System.StringComparison.OrdinalIgnoreCase) ? int.Parse(number.Substring(1), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture) : SignedPartStream.ParseInteger<string>(number, 819, '͔'));
 							result.AppendText(MultiFormatCodec.CodePointToString(charIndex));
@@ -2356,9 +2355,20 @@ namespace AS2Connector34y
 						flag = false;
 						entity.EnsureCapacity(0);
 					}
-					else
+					else if (char.IsLetterOrDigit(c) || c == '#')
 					{
 						entity.AppendChar(c);
+					}
+					else
+					{
+						result.AppendChar('&');
+						result.AppendText(entity.ToText());
+						entity.EnsureCapacity(0);
+						if (c != '&')
+						{
+							flag = false;
+							result.AppendChar(c);
+						}
 					}
 				}
 				else
@@ -2374,9 +2384,9 @@ namespace AS2Connector34y
 					}
 				}
 			}
-			bool flag12 = entity.Capacity() > 0;
-			if (flag12)
+			if (flag)
 			{
+				result.AppendChar('&');
 				result.AppendText(entity.ToText());
 			}
 			this.outputStream.Write(TextEncoder.F(result.ToText()));
@@ -2567,7 +2577,7 @@ namespace AS2Connector34y
 				}
 				else
 				{
-					flag7 = (flag2 && b == array2[1]);
+					flag7 = (flag2 && (b == array2[1] || base64Values[b] < 0 || b == 61) && !(this.useModifiedUtf7 && b == 44));
 					if (flag7)
 					{
 						flag2 = false;
@@ -2611,6 +2621,18 @@ namespace AS2Connector34y
 							else
 							{
 								text.AppendText(part.ToText());
+							}
+						}
+						// A run ended by a character outside base64 keeps that character.
+						if (b != array2[1])
+						{
+							if (flag3)
+							{
+								this.outputStream.Write((int)b);
+							}
+							else
+							{
+								text.AppendChar((char)(b & 255));
 							}
 						}
 					}
