@@ -1677,9 +1677,20 @@ namespace SFTPConnector10U
                         inEntity = false;
                         entity.J(0);
                     }
-                    else
+                    else if (char.IsLetterOrDigit(ch) || ch == '#')
                     {
                         entity.Append(ch);
+                    }
+                    else
+                    {
+                        result.Append('&');
+                        result.Append(entity.ToText());
+                        entity.J(0);
+                        if (ch != '&')
+                        {
+                            inEntity = false;
+                            result.Append(ch);
+                        }
                     }
                 }
                 else if (ch == '&')
@@ -1691,8 +1702,9 @@ namespace SFTPConnector10U
                     result.Append(ch);
                 }
             }
-            if (entity.GetCapacity() > 0)
+            if (inEntity)
             {
+                result.Append('&');
                 result.Append(entity.ToText());
             }
             output.Write(HeaderFormatter.s(result.ToText()));
@@ -1842,7 +1854,7 @@ namespace SFTPConnector10U
                     inShift = true;
                     shifted.Reset();
                 }
-                else if (inShift && c == separator[1])
+                else if (inShift && (c == separator[1] || base64Lookup[c] < 0 || c == 61) && !(useModifiedUtf7 && c == ','))
                 {
                     inShift = false;
                     if (shifted.Length() == 0)
@@ -1879,6 +1891,18 @@ namespace SFTPConnector10U
                         else
                         {
                             result.Append(chars.ToText());
+                        }
+                    }
+                    // A run ended by a character outside base64 keeps that character.
+                    if (c != separator[1])
+                    {
+                        if (noheader)
+                        {
+                            output.Write(c);
+                        }
+                        else
+                        {
+                            result.Append((char)(c & 255));
                         }
                     }
                 }
