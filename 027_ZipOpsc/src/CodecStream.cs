@@ -1863,8 +1863,8 @@ namespace ZipOpsc
 
 		/// <summary>
 		/// Replaces "&amp;name;" with the named character for lt, gt, apos, quot and amp, and
-		/// "&amp;#...;" with a code point. Unknown names are dropped. Text after an unclosed
-		/// '&amp;' is kept without the '&amp;'.
+		/// "&amp;#...;" with a code point. Unknown names are dropped. An '&amp;' that does not
+		/// start an entity is kept as text.
 		/// </summary>
 		private void DecodeXml()
 		{
@@ -1907,9 +1907,20 @@ namespace ZipOpsc
 						inEntity = false;
 						entity.SetCapacity(0);
 					}
-					else
+					else if (char.IsLetterOrDigit(ch) || ch == '#')
 					{
 						entity.Append(ch);
+					}
+					else
+					{
+						result.Append('&');
+						result.Append(entity.ToText());
+						entity.SetCapacity(0);
+						if (ch != '&')
+						{
+							inEntity = false;
+							result.Append(ch);
+						}
 					}
 				}
 				else if (ch == '&')
@@ -1921,8 +1932,8 @@ namespace ZipOpsc
 					result.Append(ch);
 				}
 			}
-			if (entity.Capacity() > 0)
-				result.Append(entity.ToText());
+			if (inEntity)
+				result.Append("&" + entity.ToText());
 			outputStream.D(fk.pp(result.ToText()));
 		}
 
@@ -2074,7 +2085,7 @@ namespace ZipOpsc
 					inBase64 = true;
 					encoded.Reset();
 				}
-				else if (inBase64 && b == markers[1])
+				else if (inBase64 && (b == markers[1] || base64Values[b] < 0 || b == '=') && !(base.IsSuspended && b == ','))
 				{
 					inBase64 = false;
 					// An empty run such as "+-" or "&-" stands for the marker character itself.
@@ -2107,6 +2118,14 @@ namespace ZipOpsc
 							outputStream.D(PemEncoding.EncodeDefault(chars.ToText()));
 						else
 							result.Append(chars.ToText());
+					}
+					// A run ended by a character outside base64 keeps that character.
+					if (b != markers[1])
+					{
+						if (fromStream)
+							outputStream.D((int)b);
+						else
+							result.Append((char)(b & 255));
 					}
 				}
 				else if (!inBase64)
