@@ -1538,9 +1538,20 @@ namespace EltaFen
                         inEntity = false;
                         entity.SetLength(0);
                     }
-                    else
+                    else if (char.IsLetterOrDigit(current) || current == '#')
                     {
                         entity.Append(current);
+                    }
+                    else
+                    {
+                        result.Append('&');
+                        result.Append(entity.ToString());
+                        entity.SetLength(0);
+                        if (current != '&')
+                        {
+                            inEntity = false;
+                            result.Append(current);
+                        }
                     }
                 }
                 else if (current == '&')
@@ -1552,8 +1563,9 @@ namespace EltaFen
                     result.Append(current);
                 }
             }
-            if (entity.Length > 0)
+            if (inEntity)
             {
+                result.Append('&');
                 result.Append(entity.ToString());
             }
             Output.Write(CertificateCodec.EncodeDefaultBytes(result.ToString()));
