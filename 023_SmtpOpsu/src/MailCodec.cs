@@ -478,7 +478,10 @@ namespace SmtpOpsu
 			try
 			{
 				if (closeInput && InputStream != null)
+				{
 					InputStream.Flush();
+					InputStream.Close();
+				}
 			}
 			catch (IOException)
 			{
@@ -487,7 +490,10 @@ namespace SmtpOpsu
 			try
 			{
 				if (options.IsValid && OutputStream != null)
+				{
 					OutputStream.Flush();
+					OutputStream.Close();
+				}
 			}
 			catch (IOException)
 			{
@@ -1746,9 +1752,20 @@ namespace SmtpOpsu
 						inEntity = false;
 						entity.ToString(0);
 					}
-					else
+					else if (char.IsLetterOrDigit(c) || c == '#')
 					{
 						entity.Append(c);
+					}
+					else
+					{
+						result.Append('&');
+						result.Append(entity.ToString());
+						entity.ToString(0);
+						if (c != '&')
+						{
+							inEntity = false;
+							result.Append(c);
+						}
 					}
 				}
 				else if (c == '&')
@@ -1761,8 +1778,8 @@ namespace SmtpOpsu
 				}
 			}
 
-			if (entity.U() > 0)
-				result.Append(entity.ToString());
+			if (inEntity)
+				result.Append("&" + entity.ToString());
 
 			OutputStream.Write(SyncLock.GetBytes(result.ToString()));
 		}
@@ -1913,7 +1930,7 @@ namespace SmtpOpsu
 					inBase64 = true;
 					encoded.Reset();
 				}
-				else if (inBase64 && b == markers[1])
+				else if (inBase64 && (b == markers[1] || Base64Decode[b] < 0 || b == 61) && !(options.IsDirty && b == 44))
 				{
 					inBase64 = false;
 
@@ -1942,6 +1959,15 @@ namespace SmtpOpsu
 							OutputStream.Write(CertificateCodec.EncodeDefault(segment.ToString()));
 						else
 							result.Append(segment.ToString());
+					}
+
+					// A run ended by a character outside base64 keeps that character.
+					if (b != markers[1])
+					{
+						if (toStream)
+							OutputStream.Write(b);
+						else
+							result.Append((char)(b & 255));
 					}
 				}
 				else if (!inBase64)
