@@ -1640,9 +1640,20 @@ namespace FenreNix
 						inEntity = false;
 						entity.SetLength(0);
 					}
-					else
+					else if (char.IsLetterOrDigit(c) || c == '#')
 					{
 						entity.Append(c);
+					}
+					else
+					{
+						result.Append('&');
+						result.Append(entity.ToString());
+						entity.SetLength(0);
+						if (c != '&')
+						{
+							inEntity = false;
+							result.Append(c);
+						}
 					}
 				}
 				else if (c == '&')
@@ -1654,10 +1665,11 @@ namespace FenreNix
 					result.Append(c);
 				}
 			}
-			// An '&' with no closing ';' keeps the text gathered after it, but the '&' itself is
-			// not output. Unknown named entities are dropped.
-			if (entity.Length > 0)
+			// An '&' that does not start an entity is kept as text. Unknown named entities are
+			// dropped.
+			if (inEntity)
 			{
+				result.Append('&');
 				result.Append(entity.ToString());
 			}
 			writer.R(PemConverter.EncodeDefault(result.ToString()));
