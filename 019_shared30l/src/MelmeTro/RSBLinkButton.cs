@@ -29,9 +29,8 @@ namespace MelmeTro
             // The postback argument joins name and argument with "::", so CommandName "Save" and
             // CommandArgument "42" give "Save::42".
             string toReplace = string.Format("href=\"javascript:{0}\"", cM.r(Page, InputBuffer.C(this, 998, 923), CommandName + "::" + CommandArgument, 703, 674));
-            // The match stops before the closing quote, which the original markup keeps. Every
-            // href in the output is replaced.
-            string nResult = System.Text.RegularExpressions.Regex.Replace(sb.ToString(), "href=\"[^\"]*", toReplace);
+            // The match takes the closing quote too. Every href in the output is replaced.
+            string nResult = System.Text.RegularExpressions.Regex.Replace(sb.ToString(), "href=\"[^\"]*\"", toReplace);
 
             writer.Write(nResult);
         }
