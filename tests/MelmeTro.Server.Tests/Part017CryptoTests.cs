@@ -225,5 +225,20 @@ namespace MelmeTro.Server.Tests
                 Assert.Equal(known[2], Hex(CryptoHelper.CreateHashTransform(known[0]).ComputeHash(twoBlocks)));
             }
         }
+
+        // RFC 2047: only whitespace between two encoded words is dropped; other words stay apart.
+        [Fact]
+        public void DecodedHeaderWordsKeepTheTextBetweenThem()
+        {
+            Assert.Equal("Hello and World", MailHeaderCodec.DecodeEncodedWords("=?UTF-8?B?SGVsbG8=?= and =?UTF-8?B?V29ybGQ=?="));
+            Assert.Equal("ab", MailHeaderCodec.DecodeEncodedWords("=?UTF-8?Q?a?= =?UTF-8?Q?b?="));
+        }
+
+        // The regex replace that strips thousands separators from FTP listing sizes.
+        [Fact]
+        public void ARegexReplaceKeepsTheTextBetweenMatches()
+        {
+            Assert.Equal("1234567", ListingPatternParser.b("1,234,567", ",", ""));
+        }
 }
 }
