@@ -20,20 +20,21 @@ namespace SFTPConnector10U
         }
 
         /// <summary>
-        /// Grows to exactly the size needed, with no spare room. The copy starts at position, the
-        /// read cursor, and position is not advanced.
+        /// Grows to exactly the size needed, with no spare room. The copy is appended after the
+        /// existing bytes, and position is not advanced.
         /// </summary>
         public override void WriteBlock(byte[] b, int c, int l)
         {
             byte[] n;
-            if ( !(l + this.position <= buffer.Length))
+            int end = buffer.Length;
+            if ( !(l + end <= buffer.Length))
                 {
                 n = new byte[buffer.Length];
                 NetworkHelpers.CopyArray(buffer, 0, (byte[])n, 0, buffer.Length);
-                buffer = new byte[l + this.position];
+                buffer = new byte[l + end];
                 NetworkHelpers.CopyArray((byte[])n, 0, buffer, 0, ((byte[])n).Length);
                 }
-            NetworkHelpers.CopyArray(b, c, buffer, this.position, l);
+            NetworkHelpers.CopyArray(b, c, buffer, end, l);
         }
 
         public override int ReadByte()
