@@ -820,7 +820,7 @@ internal class EncodingHelper : EdiConstants2
 			return text;
 		}
 
-		int first = 0;
+		int first = text.Length;
 		int i;
 		for (i = 0; i < text.Length; ++i)
 		{
