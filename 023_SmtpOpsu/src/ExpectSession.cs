@@ -388,6 +388,7 @@ namespace SmtpOpsu {
             if (this.recordStream != null) {
                 try {
                     this.recordStream.Flush();
+                    this.recordStream.Close();
                 }
                 catch (IOException) {
                 }
