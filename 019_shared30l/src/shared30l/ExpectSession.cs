@@ -333,6 +333,7 @@ namespace shared30l
 			if (_recordFileHandle != null) {
 				try {
 					_recordFileHandle.flush();
+					_recordFileHandle.close();
 				}
 				catch(IOException) {
 					// ignore error
