@@ -601,6 +601,7 @@ namespace SFTPConnector10U {
                 try {
                     try {
                         base.Credentials.Flush();
+                        base.Credentials.Close();
                     }
                     catch (System.IO.IOException) {
                     }
