@@ -57,6 +57,9 @@ internal sealed class ExtensionSequence : AsnElement {
 
     if (CriticalFlag.IsAllowEmpty()) {
       count = CriticalFlag.ReadFrom(data, count);
+      if (!CriticalFlag.IsComplete) {
+        return count;
+      }
     }
     count = Value.ReadFrom(data, count);
     if (!Value.IsComplete) {
