@@ -497,6 +497,8 @@ namespace SFTPConnector10U
 			if (this.CriticalField.GetAcceptsInput())
 			{
 				idx = this.CriticalField.Decode(b, idx);
+				if (!this.CriticalField.IsComplete)
+					return idx;
 			}
 			idx = ValueField.Decode(b, idx);
 			if (!ValueField.IsComplete)
