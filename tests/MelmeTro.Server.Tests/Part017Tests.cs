@@ -541,5 +541,16 @@ namespace MelmeTro.Server.Tests
                 listener.Stop();
             }
         }
+
+        // EDATE and EOMONTH shift by months: 2024-01-31 plus one month is 2024-02-29, and the
+        // end of the month after 2024-01-15 is 2024-02-29.
+        [Fact]
+        public void EdateAndEomonthShiftByMonths()
+        {
+            object[] args = { new DateTime(2024, 1, 31), 1 };
+            Assert.Equal(new DateTime(2024, 2, 29), new QuadeRix.EdateFunction().Evaluate(args, false));
+            args = new object[] { new DateTime(2024, 1, 15), 1 };
+            Assert.Equal(new DateTime(2024, 2, 29), new QuadeRix.EomonthFunction().Evaluate(args, false));
+        }
     }
 }
