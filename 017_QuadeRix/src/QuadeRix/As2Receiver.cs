@@ -1646,7 +1646,7 @@ namespace QuadeRix {
         /// writes the full MDN.
         /// </summary>
         public void SendMdnHttp() {
-            if (dispositionNotificationTo == null || EncodeStream.GetStringLength<string>(dispositionNotificationTo, 830, 777) <= 0 || !TextHelper2.Matches<string, string>(receiptDeliveryOption, "", 222, 233)) {
+            if (dispositionNotificationTo != null && EncodeStream.GetStringLength<string>(dispositionNotificationTo, 830, 777) > 0 && TextHelper2.Matches<string, string>(receiptDeliveryOption, "", 222, 233)) {
                 return;
             }
             HttpContext context = ContextProvider.GetCurrentContext('\u0086', 'â') as HttpContext;
@@ -2056,8 +2056,12 @@ namespace QuadeRix {
                 if (stored != state.j.GetParts().GetCount()) {
                     throw new ConnectionException(774, "Unable to write incoming data.");
                 }
-                // The decoded temp file is removed once the attachments are stored.
-                new FileWrapper(da).TryRemove();
+                // The decoded temp file is removed once the attachments are stored. A payload
+                // decoded straight into the incoming directory is the stored file and stays.
+                bool decodedElsewhere = EncodeStream.GetStringLength<string>(decodeTempDirectory, 344, 367) > 0 && !TextHelper2.Matches<string, string>(decodeTempDirectory, incomingDirectory, 370, 325);
+                if (decodedElsewhere || (processMimeHeaders && isMultipartRelated)) {
+                    new FileWrapper(da).TryRemove();
+                }
             }
         }
 
@@ -2248,11 +2252,11 @@ namespace QuadeRix {
                         }
                     }
                 }
-                // From here on, the request behaves as if RequestFile had pointed at the
-                // reassembled restart file.
-                requestFile = restartFile.GetPathOrFallback();
+                // From here on, the request is read from the reassembled restart file; the
+                // configured RequestFile is left as it was.
+                string restartPath = restartFile.GetPathOrFallback();
                 try {
-                    requestStream = new FileReadStream(requestFile);
+                    requestStream = new FileReadStream(restartPath);
                     fromFile = true;
                 } catch (IOException ex) {
                     throw new ConnectionException(751, ConnectionException.GetExceptionText(ex));
@@ -2279,7 +2283,7 @@ namespace QuadeRix {
                             StartInSituUpload(fromFile);
                             // When the test result names an owner file, it is loaded from the
                             // request directory as the signer certificate for this message.
-                            if (inSituResult.Owner != null && Extensions.MatchesValue<string, string>(inSituResult.Owner, "", 524, 538)) {
+                            if (inSituResult.Owner != null && !Extensions.MatchesValue<string, string>(inSituResult.Owner, "", 524, 538)) {
                                 signerCert = new CertificateRecord(inSituRequestDir + inSituResult.Owner);
                             }
                         }
@@ -2414,10 +2418,9 @@ namespace QuadeRix {
                                     from.TryCopyTo(to);
                                 }
                             }
-                            // The reported file name is the filename parameter of
+                            // The payload file name is the filename parameter of
                             // Content-Disposition, or null when there is none.
-                            da = GetDispositionFileName(new MailHeaderCodec().DecodeHeader(EncodingHelper.ReadHeaderValue(headers, "content-disposition")));
-                            payloadFileName = da;
+                            payloadFileName = GetDispositionFileName(new MailHeaderCodec().DecodeHeader(EncodingHelper.ReadHeaderValue(headers, "content-disposition")));
                         }
                     }
                 } catch (ConnectionException ex) {
