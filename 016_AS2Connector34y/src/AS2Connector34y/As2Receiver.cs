@@ -2786,7 +2786,10 @@ namespace AS2Connector34y
 					ae = "Unable to write incoming data.";
 					throw new ConnectorException2(774, ae);
 				}
-				new SafeFile(settings.h).TryDelete();
+				if ((HashDeriveBytes.GetStringLength(settings.t, ']', 'N') > 0 && !ConnectorBase.AreEqual(settings.t, workDirectory, 307, 'Ċ')) || (settings.P && Paused))
+				{
+					new SafeFile(settings.h).TryDelete();
+				}
 			}
 		}
 
@@ -2956,10 +2959,9 @@ namespace AS2Connector34y
 						}
 					}
 				}
-				this.requestFile = cp.Path();
 				try
 				{
-					requestStream = new FileBackedStream(this.requestFile);
+					requestStream = new FileBackedStream(cp.Path());
 					ae = true;
 				}
 				catch (System.IO.IOException verr_67)
@@ -3166,8 +3168,7 @@ namespace AS2Connector34y
 									hg.TryCopyTo(hl);
 								}
 							}
-							settings.h = this.GetFileNameParameter(new MimeHeaderCodec().DecodeHeader(CertificateCodec.UnfoldHeaderValue(bb, "content-disposition")));
-							settings.b = settings.h;
+							settings.b = this.GetFileNameParameter(new MimeHeaderCodec().DecodeHeader(CertificateCodec.UnfoldHeaderValue(bb, "content-disposition")));
 						}
 					}
 				}
