@@ -1659,7 +1659,8 @@ namespace SFTPConnector10X
 					throw (new LM(774, message));
 				} // end of if-statement
 
-				new fw(this.uh).XB();
+				if ((this.rt.Length > 0 && this.rt != this.rv) || (this.ud && this.su))
+					new fw(this.uh).XB();
 			} // end of data directory test
 		} // end of ExportData
 
@@ -1758,10 +1759,9 @@ namespace SFTPConnector10X
 					}
 				} // end of finally
 
-				this.si = bufferFile.XP();
 				try
 				{
-					this.sa = new fP(this.si);
+					this.sa = new fP(bufferFile.XP());
 					ownsStream = true;
 				}
 				catch (IOException ex)
@@ -1943,8 +1943,7 @@ namespace SFTPConnector10X
 							fw targetFile = new fw(Path.Combine(this.rv, tempFile.Xy()));
 							tempFile.XL(targetFile);
 						}
-						this.uh = this.GetDispositionFileName(Lj.oA(headers, "content-disposition"));
-						this.ui = this.uh;
+						this.ui = this.GetDispositionFileName(Lj.oA(headers, "content-disposition"));
 					} // end of no MIME parsing
 				}
 				catch (LM ex)
