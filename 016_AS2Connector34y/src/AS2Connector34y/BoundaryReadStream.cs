@@ -92,9 +92,9 @@ namespace AS2Connector34y
 				{
 					num = ByteBuffer.FindBytes(this.state.h, this.ScratchBuffer, start, this.Index);
 					// With the check enabled, a match counts only if the byte after it is '-', CR,
-					// LF, space or tab, or if no byte follows in the array. Any other match is
+					// LF, space or tab, or if no byte follows in the filled data. Any other match is
 					// skipped and the search resumes after it.
-					if (!this.state.S || num == -1 || this.state.h.Length <= num + this.ScratchBuffer.Length || this.state.h[num + this.ScratchBuffer.Length] == 45 || this.state.h[num + this.ScratchBuffer.Length] == 13 || this.state.h[num + this.ScratchBuffer.Length] == 10 || this.state.h[num + this.ScratchBuffer.Length] == 32 || this.state.h[num + this.ScratchBuffer.Length] == 9)
+					if (!this.state.S || num == -1 || this.Index <= num + this.ScratchBuffer.Length || this.state.h[num + this.ScratchBuffer.Length] == 45 || this.state.h[num + this.ScratchBuffer.Length] == 13 || this.state.h[num + this.ScratchBuffer.Length] == 10 || this.state.h[num + this.ScratchBuffer.Length] == 32 || this.state.h[num + this.ScratchBuffer.Length] == 9)
 					{
 						break;
 					}
