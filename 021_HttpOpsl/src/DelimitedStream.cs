@@ -40,7 +40,7 @@ internal sealed class DelimitedStream : StreamAdapter
 			index = ByteBuffer.FindIndex(buffer.Data, pendingBuffer, index, dataEnd);
 			// In strict mode, a match counts only when it is followed by '-', CR, LF, space or
 			// tab. Otherwise the search resumes after the false match.
-			if (stopAtBoundary && index != -1 && buffer.Data.Length > index + pendingBuffer.Length)
+			if (stopAtBoundary && index != -1 && dataEnd > index + pendingBuffer.Length)
 			{
 				byte next = buffer.Data[index + pendingBuffer.Length];
 				if (!(next == 45 || next == 13 || next == 10 || next == 32 || next == 9))
