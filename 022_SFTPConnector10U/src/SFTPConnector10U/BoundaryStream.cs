@@ -46,7 +46,7 @@ namespace SFTPConnector10U
 				num = ByteBuffer.IndexOfBytesFrom(Buffer, boundary, num, length);
 				// After end of input, a match is accepted only if the byte after it is '-', CR,
 				// LF, space or tab; any other byte means the marker bytes are part of the data.
-				bool flag = Eof && num != -1 && Buffer.Length > num + boundary.Length;
+				bool flag = Eof && num != -1 && length > num + boundary.Length;
 				if (!flag)
 				{
 					break;
