@@ -50,7 +50,7 @@ namespace SmtpOpsu
 				index = ByteBuffer.IndexOfRange(data, state.Buffer, index, BufferEnd);
 				// With a terminator required, a match only counts when it is followed by '-', CR,
 				// LF, space or tab; other matches are skipped.
-				if (!RequireTerminator || index == -1 || data.Length <= index + state.Buffer.Length)
+				if (!RequireTerminator || index == -1 || BufferEnd <= index + state.Buffer.Length)
 				{
 					break;
 				}
