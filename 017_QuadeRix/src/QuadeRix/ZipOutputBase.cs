@@ -124,7 +124,7 @@ namespace QuadeRix
 			int count = this.Compressor.ReadWithFill(this.outputBuffer, 0, this.outputBuffer.Length);
 			if (count > 0)
 			{
-				this.Sink.Write(this.outputBuffer, 0, count);
+				this.WriteCompressed(this.outputBuffer, count);
 			}
 		}
 
