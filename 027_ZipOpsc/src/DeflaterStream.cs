@@ -134,7 +134,7 @@ namespace ZipOpsc
             int a = this.Deflater.ReadAligned(this.outputBuffer.Bytes, 0, this.outputBuffer.Bytes.Length);
             if (a > 0)
             {
-                this.Output.WriteData(this.outputBuffer.Bytes, 0, a);
+                this.EncryptBuffer(this.outputBuffer.Bytes, a);
             }
 
             this.Output.Finish();
