@@ -111,7 +111,7 @@ namespace EltaFen
             int length = this.Deflater.WriteHeader(this.buffer, 0, this.buffer.Length);
             if (length > 0)
             {
-                Output.e(this.buffer, 0, length);
+                this.EncryptAndWrite(this.buffer, length);
             }
             Output.lx();
         }
