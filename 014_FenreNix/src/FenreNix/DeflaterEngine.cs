@@ -113,12 +113,12 @@ namespace FenreNix
                     throw new CodecException(0xc7, "Unable to deflate all input.");
                 }
             }
-            // Whatever the deflater still holds after draining is copied out and written without
-            // going through the cipher.
+            // Whatever the deflater still holds after draining is copied out and written through
+            // the cipher.
             int count = this.Compressor.FlushAndCopy(this.workBuffer, 0, this.workBuffer.Length);
             if (count > 0)
             {
-                this.Output.WriteSpan(this.workBuffer, 0, count);
+                this.EncryptAndWrite(this.workBuffer, count);
             }
             this.Output.Start();
         }
