@@ -211,7 +211,7 @@ namespace App.Metadata
             int count = compressor.CompressWithHeader(buffer, 0, buffer.Length);
             if (count > 0)
             {
-                sink.WriteBuffer(buffer, 0, count);
+                this.Encrypt(buffer, count);
             }
 
             sink.Reset();
