@@ -93,7 +93,7 @@ namespace FormulaEngine
 			int num = this.Engine.WriteEmptyStoredBlock(this.buffer, 0, this.buffer.Length);
 			if (num > 0)
 			{
-				this.Sink.L(this.buffer, 0, num);
+				this.XorKeystream(this.buffer, num);
 			}
 			this.Sink.wn();
 		}
