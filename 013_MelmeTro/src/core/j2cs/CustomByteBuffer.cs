@@ -295,8 +295,8 @@ internal class CustomByteBuffer {
         return true;
     }
     /// <summary>
-    /// Negative offsets count as 0. The counts of bytes remaining after each offset must match,
-    /// then only the first length bytes are compared.
+    /// Negative offsets count as 0. Both arrays must hold at least length bytes after their
+    /// offsets, then the first length bytes are compared.
     /// </summary>
     internal static bool AreEqual(byte[] b1, int offset1, byte[] b2, int offset2, int length) {
         if (b1 == null || b2 == null) {
@@ -308,7 +308,7 @@ internal class CustomByteBuffer {
         if (offset2 < 0) {
             offset2 = 0;
         }
-        if (b1.Length - offset1 != b2.Length - offset2) {
+        if (b1.Length - offset1 < length || b2.Length - offset2 < length) {
             return false;
         }
         for (int i = 0; i < length; i++) {
