@@ -347,7 +347,7 @@ namespace shared30f
 			return true;
 		}
 		/// <summary>
-		/// The remaining lengths after the offsets must match, not just the first count bytes.
+		/// Both arrays must hold at least count bytes after the offsets.
 		/// Negative offsets count as 0.
 		/// </summary>
 		public static bool AreEqual(byte[] first, int firstOffset, byte[] second, int secondOffset, int count)
@@ -361,7 +361,7 @@ namespace shared30f
 			if (secondOffset < 0) {
 				secondOffset = 0;
 			}
-			if (first.Length - firstOffset != second.Length - secondOffset) {
+			if (first.Length - firstOffset < count || second.Length - secondOffset < count) {
 				return false;
 			}
 			for (int i = 0; i < count; i++) {
