@@ -398,9 +398,8 @@ namespace shared30q
 				{
 					secondOffset = 0;
 				}
-				// Besides the count bytes, the remaining lengths from each offset must be equal,
-				// so equal prefixes of arrays with different tails compare unequal.
-				if (first.Length - firstOffset != second.Length - secondOffset)
+				// Both arrays must hold at least count bytes from each offset.
+				if (first.Length - firstOffset < count || second.Length - secondOffset < count)
 				{
 					return false;
 				}
