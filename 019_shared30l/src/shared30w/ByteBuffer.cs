@@ -526,7 +526,7 @@ namespace shared30w {
 		}
 
 		/// <summary>
-		/// Checks if part of a byte array at an offset of the same byte array length are the same value contents.
+		/// Checks if parts of two byte arrays at their offsets have the same contents.
 		/// </summary>
 		internal static bool RegionEquals(byte[] a, int aOffset, byte[] b, int bOffset, int length) {
 			bool result = true;
@@ -543,9 +543,8 @@ namespace shared30w {
 					bOffset = 0;
 				}
 
-				// check that the remaining bytes have the same lengths
-				// accounting for the offset locations
-				if (a.Length - aOffset != b.Length - bOffset) {
+				// check that both arrays hold length bytes from their offsets
+				if (a.Length - aOffset < length || b.Length - bOffset < length) {
 					result = false;
 				} else {
 					for (int i = 0; i < length; i++) {
