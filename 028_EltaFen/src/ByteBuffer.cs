@@ -483,8 +483,8 @@ internal sealed class ByteBuffer {
 	}
 	
 	/// <summary>
-	/// Negative offsets are treated as 0. Both arrays must have the same number of bytes after
-	/// their offsets, or the result is false even when the first count bytes agree.
+	/// Negative offsets are treated as 0. Both arrays must have at least count bytes after their
+	/// offsets, else the result is false.
 	/// </summary>
 	internal static bool MatchAt(byte[] first, int firstOffset, byte[] second, int secondOffset, int count) {
 		int i;
@@ -506,7 +506,7 @@ internal sealed class ByteBuffer {
 		if (!flag) {
 			secondOffset = 0;
 		}
-		flag = first.Length - firstOffset != second.Length - secondOffset;
+		flag = first.Length - firstOffset < count || second.Length - secondOffset < count;
 		if (flag) {
 			result = false;
 			return result;
