@@ -146,7 +146,7 @@ namespace EltaFen
 
 		internal ByteBuffer3 AppendOrAssignRange(byte[] data, int offset, int count)
 		{
-			return (length == 0) ? Assign(data, offset, count) : AppendRange(data, offset, count);
+			return (length == 0) ? Assign(data, offset, count) : AppendRange(data, offset, offset + count);
 		}
 
 		internal ByteBuffer3 AppendBuffer(ByteBuffer3 other)
