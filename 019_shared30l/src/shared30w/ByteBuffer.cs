@@ -141,7 +141,7 @@ namespace shared30w {
 		/// Add bytes from a buffer to the end of a ByteBuffer buffer
 		/// </summary>
 		internal ByteBuffer AppendRange(byte[] data, int start, int length) {
-			return (0 == this.length) ? Assign(data, start, length) : AppendSegment(data, start, length);
+			return (0 == this.length) ? Assign(data, start, length) : AppendSegment(data, start, start + length);
 		}
 
 		/// <summary>
