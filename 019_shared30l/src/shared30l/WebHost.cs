@@ -260,8 +260,7 @@ namespace shared30l
 			IEnumerator cookies = AddressListHelper.x(StringTokenizer.GetCookies(m_request, 947, 931), 57, 98);
 			while (cookies.MoveNext())
 			{
-				HttpCookie c = (HttpCookie)cookies.Current;
-				retVal[i++] = RollingFileReader.GetCookieName(c, 436, 479);
+				retVal[i++] = (string)cookies.Current;
 			}
 			return retVal;
 		}
