@@ -479,9 +479,9 @@ namespace AS2Connector34y {
             if (this.ahk) {
                 return offset;
             }
-            this.CertificateField = null;
-            this.ExtendedField = null;
             if (this.w == false) {
+                this.CertificateField = null;
+                this.ExtendedField = null;
                 if (offset >= data.Length) {
                     return offset;
                 }
