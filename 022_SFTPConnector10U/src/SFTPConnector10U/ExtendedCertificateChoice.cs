@@ -43,9 +43,11 @@ internal sealed class ExtendedCertificateChoice : TextSearchHelper {
     if ( !d ) {
       result = offset;
     } else {
-      Certificate = null;
-      ExtendedCertificate = null;
       d = this.choiceSelected.Value;
+      if ( !d ) {
+        Certificate = null;
+        ExtendedCertificate = null;
+      }
       if ( !d ) {
         // With no bytes left the tag cannot be read yet, so the offset is returned and nothing is
         // chosen.
