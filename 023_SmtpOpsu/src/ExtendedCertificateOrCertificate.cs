@@ -50,13 +50,13 @@ namespace SmtpOpsu
             {
                 return offset;
             }
-            Certificate = null;
-            ExtendedCertificate = null;
             // The flag IsNegative records that a choice was made, so a resumed read keeps the same
             // alternative instead of checking the tag again.
             bool skip = this.IsNegative;
             if (!skip)
             {
+                Certificate = null;
+                ExtendedCertificate = null;
                 // With no bytes left, nothing is chosen yet and the offset is returned so the
                 // caller can supply more data.
                 skip = offset < data.Length;
