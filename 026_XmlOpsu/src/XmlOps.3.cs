@@ -1014,13 +1014,12 @@ namespace XmlOpsu
 				return offset;
 			}
 
-			SignedCertificate = null;
-			ExtendedCertificateValue = null;
-
 			// The choice is made only once. Later calls resume the decode of the alternative
 			// already picked.
 			if (!choiceResolved)
 			{
+				SignedCertificate = null;
+				ExtendedCertificateValue = null;
 				if (offset >= data.Length)
 					return offset;
 
