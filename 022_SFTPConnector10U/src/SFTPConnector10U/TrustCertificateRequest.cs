@@ -384,10 +384,11 @@ namespace SFTPConnector10U{
                 {
                     ByteBuffer ms = new ByteBuffer();
                     byte[] data = new byte[1];
+                    if (hexString.Length % 2 != 0) hexString = "0" + hexString;
                     while (hexString.Length > 0)
                     {
-                        // Two digits are taken from the end at a time, so an odd-length string
-                        // leaves a single digit as the last byte.
+                        // Two digits are taken from the end at a time; an odd-length string was
+                        // padded with a leading 0 above.
                         string hexCouple = PemCodec.SubstringFrom(hexString, hexString.Length - 2);
                         hexString = PemCodec.Substring(hexString, 0, hexString.Length - 2);
                         data[0] = (byte)PemCodec.ParseHexLong(hexCouple);
@@ -448,13 +449,14 @@ namespace SFTPConnector10U{
             for (int idx = 0; idx < keyvalues1.Length; idx++)
             {
                 string[] keyvalue = PemCodec.SplitText(keyvalues1[idx], "=", true, false);
-                // A part without "=" gives a one-element array, so reading index 1 throws.
+                if (keyvalue.Length < 2) return false;
                 keys1[idx] = keyvalue[0];
                 values1[idx] = keyvalue[1];
             }
             for (int idx = 0; idx < keyvalues2.Length; idx++)
             {
                 string[] keyvalue = PemCodec.SplitText(keyvalues2[idx], "=", true, false);
+                if (keyvalue.Length < 2) return false;
                 keys2[idx] = keyvalue[0];
                 values2[idx] = keyvalue[1];
             }
