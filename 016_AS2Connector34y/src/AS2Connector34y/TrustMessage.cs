@@ -430,6 +430,7 @@ namespace AS2Connector34y
 				{
 					ByteBuffer bC = new ByteBuffer();
 					byte[] array = new byte[1];
+					if (hexSerialNumber.Length % 2 != 0) hexSerialNumber = "0" + hexSerialNumber;
 					while (hexSerialNumber.Length > 0)
 					{
 						string javaString = CertificateCodec.SkipChars(hexSerialNumber, hexSerialNumber.Length - 2);
@@ -493,12 +494,14 @@ namespace AS2Connector34y
 				for (int i = 0; i < array.Length; i++)
 				{
 					string[] array7 = CertificateCodec.SplitValues(array[i], "=", true, false);
+					if (array7.Length < 2) return false;
 					array3[i] = array7[0];
 					array4[i] = array7[1];
 				}
 				for (int i = 0; i < array2.Length; i++)
 				{
 					string[] array8 = CertificateCodec.SplitValues(array2[i], "=", true, false);
+					if (array8.Length < 2) return false;
 					array5[i] = array8[0];
 					array6[i] = array8[1];
 				}
