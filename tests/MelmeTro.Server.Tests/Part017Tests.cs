@@ -552,5 +552,12 @@ namespace MelmeTro.Server.Tests
             args = new object[] { new DateTime(2024, 1, 15), 1 };
             Assert.Equal(new DateTime(2024, 2, 29), new QuadeRix.EomonthFunction().Evaluate(args, false));
         }
+
+        // CEILING rounds a number up to the next multiple of the significance.
+        [Fact]
+        public void CeilingRoundsUpToTheSignificance()
+        {
+            Assert.Equal(3.0, new QuadeRix.CeilingFunction().Evaluate(new object[] { 2.5, 1.0 }, false));
+        }
     }
 }
