@@ -1478,6 +1478,8 @@ namespace QuadeRix
         }
         finally
         {
+          base.startTicks = 0L;
+
           if (base.synchronizeEvents)
           {
             ThrowPendingErrors();
@@ -2121,11 +2123,12 @@ namespace QuadeRix
       {
         try
         {
-          // The stream is flushed at the end even after an error. Failures during that flush are
-          // swallowed so they do not replace the original error.
+          // The stream is flushed and closed at the end even after an error. Failures during that
+          // step are swallowed so they do not replace the original error.
           if (closeStream && stream != null)
           {
             stream.Flush();
+            stream.Close();
           }
         }
         catch (IOException)
