@@ -3039,21 +3039,6 @@ namespace QuadeRix
                 {
                 }
             }
-            if (lastError4 == null)
-            {
-                socketEngine.pendingSend = true;
-                socketEngine.BeginReceive();
-            }
-            else
-            {
-                try
-                {
-                    UpdateConnection(false, false);
-                }
-                catch (ProtocolException)
-                {
-                }
-            }
             if (readyState == 2 || error != null)
             {
                 FinishWithError(error);
