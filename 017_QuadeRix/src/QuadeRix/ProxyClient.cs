@@ -4174,22 +4174,6 @@ namespace QuadeRix
         }
       }
       
-      if (((SessionBase)this).lastError == null)
-      {
-        socketWrapper.SetConnected(true);
-        socketWrapper.OnStart();
-      }
-      else
-      {
-        try
-        {
-          ChangeConnection(false, false);
-        }
-        catch (ConnectionException)
-        {
-        }
-      }
-      
       if (state.Flags == 2 || error != null)
       {
         RaiseConnected(error);
