@@ -2385,15 +2385,6 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			} catch (CodecException) {
 			}
 		}
-		if (lastError == null) {
-			socketDriver.sendPending2 = true;
-			socketDriver.StartReceive();
-		} else {
-			try {
-				ConnectInternal(false, false);
-			} catch (CodecException) {
-			}
-		}
 		if (socketState == 2 || error != null) {
 			HandleConnectResult(error);
 		}
