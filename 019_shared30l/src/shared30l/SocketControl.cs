@@ -2879,21 +2879,6 @@ namespace shared30l
 				{
 				}
 			}
-			if(lastError == null)
-			{
-				transport.hasPendingRead = true;
-				transport.StartSend();
-			}
-			else
-			{
-				try
-				{
-					ChangeState(false, false);
-				}
-				catch(ServiceException)
-				{
-				}
-			}
 			if(connectionState == 2 || error != null)
 			{
 				OnDisconnect(error);
