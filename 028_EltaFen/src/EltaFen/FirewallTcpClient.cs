@@ -3423,21 +3423,6 @@ namespace EltaFen
                 {
                 }
             }
-            if (PrimaryError == null)
-            {
-                engine.ReadPending = true;
-                engine.ContinueReceive();
-            }
-            else
-            {
-                try
-                {
-                    ChangeConnection(false, false);
-                }
-                catch (ArchiveException)
-                {
-                }
-            }
             if (ConnectTimeout == 2 || y != null)
             {
                 FinishSslConnect(y);
