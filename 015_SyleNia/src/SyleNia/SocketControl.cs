@@ -3209,24 +3209,6 @@ namespace SyleNia
 
 		internal void FinishSsl(SslChainException error, object context, object data, bool succeeded)
 		{
-			// The flush-or-close step runs twice. A change to PendingError between the two passes
-			// is also acted on.
-			if (PendingError == null)
-			{
-				Transport.sendPending = true;
-				Transport.FlushSend();
-			}
-			else
-			{
-				try
-				{
-					Transition(false, false);
-				}
-				catch (SslChainException)
-				{
-				}
-			}
-
 			if (PendingError == null)
 			{
 				Transport.sendPending = true;
