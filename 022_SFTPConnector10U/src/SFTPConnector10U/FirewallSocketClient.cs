@@ -3696,27 +3696,8 @@ namespace SFTPConnector10U
 			FinishSslNegotiation(z, a, b, true);
 		}
 
-		/// <summary>
-		/// The success and failure branches appear twice with the same effect.
-		/// </summary>
 		internal void FinishSslNegotiation(SftpException2 z, object a, object b, bool c)
 		{
-			if (base.LastError == null)
-			{
-				Transport.SetAuthenticated(true);
-				Transport.CloseStream();
-			}
-			else
-			{
-				try
-				{
-					Connect(false, false);
-				}
-				catch (SftpException2)
-				{
-				}
-			}
-
 			if (base.LastError == null)
 			{
 				Transport.SetAuthenticated(true);
