@@ -61,6 +61,7 @@ namespace QuadeRix {
             Array outBuffer = new byte[(transform as ICryptoTransform).OutputBlockSize * 1000];
             int count = 0;
             int written = 0;
+            int read;
             // The prefix is copied to the front of the first chunk, so it must not be longer than
             // inBuffer.
             if (prefix.Length > 0) {
@@ -76,11 +77,12 @@ namespace QuadeRix {
                 }
             }
             // Reads append after whatever is already in the buffer, so the prefix and stream data
-            // fill the first chunk together. The loop also ends when a read adds nothing and the
-            // buffer is empty.
-            while ((count = count + Math.Max(input.Read(inBuffer as byte[], count, (inBuffer as byte[]).Length - count), 0)) > 0) {
-                // Only a completely full buffer goes through TransformBlock. A partial fill means
-                // the stream is exhausted, and those bytes are left for TransformFinalBlock.
+            // fill the first chunk together. The loop ends when a read adds nothing.
+            while ((read = input.Read(inBuffer as byte[], count, (inBuffer as byte[]).Length - count)) > 0) {
+                count = count + read;
+                // Only a completely full buffer goes through TransformBlock. A partial fill is
+                // kept and topped up by later reads; what remains at the end is left for
+                // TransformFinalBlock.
                 if (count == (inBuffer as byte[]).Length) {
                     written = (transform as ICryptoTransform).TransformBlock(inBuffer as byte[], 0, count, outBuffer as byte[], 0);
                     for (int p = 0; p < hashes.Length; p++) {
@@ -94,7 +96,7 @@ namespace QuadeRix {
 
                     output.Write(outBuffer as byte[], 0, written);
                 } else {
-                    break;
+                    continue;
                 }
 
                 // After a full chunk is written, the buffer is reused from the start.
@@ -124,16 +126,19 @@ namespace QuadeRix {
             transform = CipherRunner.CreateDecryptor(algorithm as SymmetricAlgorithm, key, ivCopy as byte[], '͇', 777);
             Array inBuffer = new byte[(transform as ICryptoTransform).InputBlockSize * 1000];
             int count = 0;
-            // Each read starts at offset 0. A short read breaks the loop with its count kept, so
-            // those bytes reach TransformFinalBlock.
-            while ((count = input.Read(inBuffer as byte[])) > 0) {
+            // Reads append after bytes already buffered. When the stream ends, the buffered count
+            // is kept, so those bytes reach TransformFinalBlock.
+            int read;
+            while ((read = input.Read(inBuffer as byte[], count, (inBuffer as byte[]).Length - count)) > 0) {
+                count = count + read;
                 Array outBuffer = new byte[(transform as ICryptoTransform).OutputBlockSize * 1000];
                 int written;
                 if (count == (inBuffer as byte[]).Length) {
                     written = (transform as ICryptoTransform).TransformBlock(inBuffer as byte[], 0, count, outBuffer as byte[], 0);
                     output.Write(outBuffer as byte[], 0, written);
+                    count = 0;
                 } else {
-                    break;
+                    continue;
                 }
             }
 
