@@ -37,6 +37,7 @@ namespace EltaFen
             byte[] outBuffer = new byte[transform.OutputBlockSize * 1000];
             int count = 0;
             int written = 0;
+            int read;
             int index;
             if (prefix.Length > 0)
             {
@@ -50,11 +51,12 @@ namespace EltaFen
                     hashes[index].Initialize();
                 }
             }
-            while ((count += input.Read(inBuffer, count, inBuffer.Length - count)) > 0)
+            while ((read = input.Read(inBuffer, count, inBuffer.Length - count)) > 0)
             {
+                count += read;
                 if (count != inBuffer.Length)
                 {
-                    break;
+                    continue;
                 }
                 written = transform.TransformBlock(inBuffer, 0, count, outBuffer, 0);
                 for (index = 0; index < hashes.Length; index++)
@@ -86,15 +88,18 @@ namespace EltaFen
             ICryptoTransform transform = algorithm.CreateDecryptor(key, ivCopy);
             byte[] inBuffer = new byte[transform.InputBlockSize * 1000];
             int count = 0;
-            while ((count = input.Read(inBuffer)) > 0)
+            int read;
+            while ((read = input.Read(inBuffer, count, inBuffer.Length - count)) > 0)
             {
+                count += read;
                 byte[] outBuffer = new byte[transform.OutputBlockSize * 1000];
                 if (count != inBuffer.Length)
                 {
-                    break;
+                    continue;
                 }
                 int written = transform.TransformBlock(inBuffer, 0, count, outBuffer, 0);
                 output.WriteBytes(outBuffer, 0, written);
+                count = 0;
             }
             output.Write(transform.TransformFinalBlock(inBuffer, 0, count == -1 ? 0 : count));
         }
