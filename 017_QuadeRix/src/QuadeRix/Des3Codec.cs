@@ -71,6 +71,7 @@ namespace QuadeRix {
 			byte[] inputBytes = new byte[((ICryptoTransform)symmObj).InputBlockSize * 1000];
 			byte[] outputBytes = new byte[((ICryptoTransform)symmObj).OutputBlockSize * 1000];
 			int count;
+			int read;
 			int outcount = 0;
 			// The prefix is copied into the head of the input buffer and counted as already read.
 			// It must fit in InputBlockSize * 1000 bytes.
@@ -89,10 +90,11 @@ namespace QuadeRix {
 					hashes[j].Initialize();
 			}
 
-			// The loop only keeps reading while each read completely fills the buffer. The first
-			// partial buffer, possibly empty, is encrypted by TransformFinalBlock after the loop.
-			while ((count = count + Math.Max(input.ReadBlock(inputBytes, count, inputBytes.Length - count), 0)) > 0)
+			// A partial buffer is topped up by later reads; what remains at the end, possibly
+			// empty, is encrypted by TransformFinalBlock after the loop.
+			while ((read = input.ReadBlock(inputBytes, count, inputBytes.Length - count)) > 0)
 			{	
+				count = count + read;
 				if (count == inputBytes.Length)	// block multiple; use TransformBlock
 				{
 					outcount = ((ICryptoTransform)symmObj).TransformBlock((byte[])inputBytes, 0, count, outputBytes, 0);
@@ -106,7 +108,7 @@ namespace QuadeRix {
 					output.WriteBlock(outputBytes, 0, outcount);  
 				}
 				else
-					break;
+					continue;
 				count = 0;
 			}
 
@@ -136,19 +138,22 @@ namespace QuadeRix {
 			symmObj = CipherRunner.CreateDecryptor<SymmetricAlgorithm>(dsCSP, key, ivCopy, '\u03E2', 940);
 
 			byte[] inputBytes = new byte[((ICryptoTransform)symmObj).InputBlockSize * 1000];
-			int count;
+			int count = 0;
+			int read;
 			// A fresh output buffer is made for each chunk. The last partial chunk is left for
 			// TransformFinalBlock, which removes the padding.
-			while ((count = input.Read(inputBytes)) > 0)
+			while ((read = input.ReadBlock(inputBytes, count, inputBytes.Length - count)) > 0)
 			{
+				count = count + read;
 				byte[] outputBytes = new byte[((ICryptoTransform)symmObj).OutputBlockSize * 1000];
 				if (count == inputBytes.Length)	// block multiple; use TransformBlock
 				{
 					int outcount = ((ICryptoTransform)symmObj).TransformBlock(inputBytes, 0, count, outputBytes, 0);
 					output.WriteBlock(outputBytes, 0, outcount);
+					count = 0;
 				}
 				else
-					break;
+					continue;
 			}
 
 			output.Write(((ICryptoTransform)symmObj).TransformFinalBlock(inputBytes, 0, (count == -1) ? 0 : count));
