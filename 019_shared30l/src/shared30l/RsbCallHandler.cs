@@ -486,6 +486,7 @@ namespace shared30l
             this.FirstExecuted = false;
             this.HasOutput = false;                        
             this.PendingError = null;
+            this.ItemsProcessed = false;
             this.CacheWritten = false;
             this.InvocationCount = 0;
             this.RecordScopeActive = false;
