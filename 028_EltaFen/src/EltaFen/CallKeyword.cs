@@ -686,6 +686,7 @@ namespace EltaFen {
 			SeparatorWritten = false;
 			ChildrenRendered = false;
 			PendingException = null;
+			CachedFeedLoaded = false;
 			FeedSaved = false;
 			ItemIndex = 0;
 			FlushOnScript = false;
