@@ -198,10 +198,8 @@ namespace EltaFen {
                 writer.WriteLocationComment(state.Cipher).NewLine();
             }
             writer.Write("RSBPushKeyWord.Exec(").WriteCall("RSBPushKeyWord", new object[] { itemFormatter, state.ContextSession, descriptionFormatter, metaFormatter, state.Credential });
-            // state.Cipher is dereferenced here without a check, so this path expects a node-built
-            // element.
-            ObjectList children = state.Cipher.ListChildren();
-            if (children.GetCount() > 0) {
+            ObjectList children = state.Cipher != null ? state.Cipher.ListChildren() : null;
+            if (children != null && children.GetCount() > 0) {
                 writer.Backtrack(1).Write("/*@*/) {/*@*/").NewLine().Indent();
                 writer.Write("/*@*/protected void execChildren/*@*//*#, delegate#*/(RSBIntContext ").Write(writer.NextContextName()).Write(") throws RSBException {").NewLine().Indent();
                 ListCursor cursor = children.GetCursor();
