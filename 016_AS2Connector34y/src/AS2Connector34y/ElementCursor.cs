@@ -293,7 +293,7 @@ namespace AS2Connector34y
 
 		/// <summary>
 		/// Adds a new empty value and component list together, so the two stay the same length. The
-		/// current repeat index advances by one.
+		/// new repeat becomes the current one.
 		/// </summary>
 		public void AddRepetition()
 		{
@@ -301,7 +301,7 @@ namespace AS2Connector34y
 			AdapterInfo.w<object, ArrayList>(parts, statement, 788, 871);
 			repeats.lengthField.H("");
 			repeats.lengthValue += 1;
-			maxParts += 1;
+			maxParts = repeats.lengthValue - 1;
 		}
 
 		/// <summary>
