@@ -1254,6 +1254,7 @@ namespace EltaFen
                 }
                 finally
                 {
+                    base.LastActivity = 0L;
                     if (SynchronizeEvents)
                     {
                         FinishReceive();
