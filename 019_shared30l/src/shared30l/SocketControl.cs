@@ -1021,6 +1021,7 @@ namespace shared30l
 				}
 				finally
 				{
+					StartTime = 0;
 					if(SynchronizeEvents)
 					{
 						GetAbsoluteTimeout();
