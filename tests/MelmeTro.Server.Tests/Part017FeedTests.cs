@@ -256,5 +256,17 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("SELECT * FROM [t] WHERE (n IN ('O''Brien',a,2))",
                 QuadeRix.SqlStatement.ParseText("SELECT * FROM t WHERE n IN ('O''Brien', [a], 2)").Render(QuadeRix.IdentifierQuoter.BracketQuoter));
         }
+
+        // An EDI element's repeat added after validation made the first repeat active again
+        // becomes the active one, so the next value goes to it.
+        [Fact]
+        public void ARepeatAddedAfterTheFirstWasMadeActiveBecomesActive()
+        {
+            QuadeRix.RecordCursor field = new QuadeRix.RecordCursor();
+            field.AddEmptyRepeat();
+            field.SetRepeatIndex(0);
+            field.AddEmptyRepeat();
+            Assert.Equal(2, field.GetRepeatIndex());
+        }
     }
 }
