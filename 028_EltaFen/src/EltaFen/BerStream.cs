@@ -736,8 +736,8 @@ namespace EltaFen
 			int[] result = new int[count];
 			ArrayCopier.Copy(components, 0, result, 0, count);
 			int first = result[1];
-			result[0] = first / 40;
-			result[1] = first % 40;
+			result[0] = (first >= 80) ? 2 : first / 40;
+			result[1] = (first >= 80) ? first - 80 : first % 40;
 			return result;
 		}
 
