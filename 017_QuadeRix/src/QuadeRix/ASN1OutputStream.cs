@@ -658,9 +658,9 @@ namespace QuadeRix
 			UtilityHelpers.CopyArray(array, 0, array2, 0, count);
 			value = array2[1];
 			// Splits the first value into the first two components; 42 becomes 1 and 2. Values of
-			// 80 and above yield a first component above 2.
-			array2[0] = value / 40;
-			array2[1] = value % 40;
+			// 80 and above give first component 2 and the remainder (n-80) as the second.
+			array2[0] = (value >= 80) ? 2 : value / 40;
+			array2[1] = (value >= 80) ? value - 80 : value % 40;
 			return array2;
 		}
 
