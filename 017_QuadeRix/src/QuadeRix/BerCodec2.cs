@@ -679,10 +679,10 @@ namespace QuadeRix
 			int[] result = new int[count];
 			ArrayUtil.A(ids, 0, result, 0, count);
 			// The first subidentifier packs two arcs as 40*a+b. For example, 43 becomes 1.3.
-			// Values of 80 or more give a first arc above 2 under this plain division.
+			// Values of 80 or more give first arc 2 with the remainder (n-80) in the second arc.
 			int first = result[1];
-			result[0] = first / 40;
-			result[1] = first % 40;
+			result[0] = (first >= 80) ? 2 : first / 40;
+			result[1] = (first >= 80) ? first - 80 : first % 40;
 			return result;
 		}
 
