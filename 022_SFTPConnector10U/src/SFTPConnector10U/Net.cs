@@ -789,8 +789,8 @@ namespace SFTPConnector10U
 			// The first encoded value packs two arcs as 40 * a + b; for example 42 splits into 1
 			// and 2.
 			int first = result[1];
-			result[0] = first / 40;
-			result[1] = first % 40;
+			result[0] = (first >= 80) ? 2 : first / 40;
+			result[1] = (first >= 80) ? first - 80 : first % 40;
 
 			return result;
 		}
