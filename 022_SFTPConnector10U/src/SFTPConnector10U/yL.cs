@@ -303,8 +303,8 @@ namespace SFTPConnector10U
             // The first subidentifier packs arcs one and two as 40*a+b. For example, 43 decodes to
             // 1 and 3.
             int l_ret = l_newlongyArray[1];
-            l_newlongyArray[0] = l_ret / 40;
-            l_newlongyArray[1] = l_ret % 40;
+            l_newlongyArray[0] = (l_ret >= 80) ? 2 : l_ret / 40;
+            l_newlongyArray[1] = (l_ret >= 80) ? l_ret - 80 : l_ret % 40;
             return l_newlongyArray;
         }
         internal string ReadOidAt(int l_tag)
