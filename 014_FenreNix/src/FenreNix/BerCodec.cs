@@ -659,8 +659,8 @@ namespace FenreNix
 			int[] result = new int[count];
 			Array.Copy(idArray, 0, result, 0, count);
 			currentValue = result[1];
-			result[0] = currentValue / 40;
-			result[1] = currentValue % 40;
+			result[0] = (currentValue >= 80) ? 2 : currentValue / 40;
+			result[1] = (currentValue >= 80) ? currentValue - 80 : currentValue % 40;
 			return result;
 		}
 
