@@ -346,8 +346,8 @@ namespace AS2Connector34y
                 // The first value holds two arcs as 40*a+b. For example, 42 gives 42/40 = 1 and
                 // 42%40 = 2.
                 int first = ((int[])result)[1];
-                ((int[])result)[0] = first / 40;
-                ((int[])result)[1] = first % 40;
+                ((int[])result)[0] = (first >= 80) ? 2 : first / 40;
+                ((int[])result)[1] = (first >= 80) ? first - 80 : first % 40;
                 return (result as int[]);
             }
             throw new ConnectorException2(446, "Error decoding.");
