@@ -846,8 +846,8 @@ namespace shared30l
 			BufferCopier.Copy(ids, 0, result, 0, count);
 			// The first subidentifier packs two arcs as 40*X+Y, e.g. 43 gives 1.3.
 			value = result[1];
-			result[0] = value / 40;
-			result[1] = value % 40;
+			result[0] = (value >= 80) ? 2 : value / 40;
+			result[1] = (value >= 80) ? value - 80 : value % 40;
 			return result;
 		}
 		/// <summary> Extracts the next rel obj id dotted notation string from a certain position in this buffer.
