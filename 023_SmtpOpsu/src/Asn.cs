@@ -448,8 +448,8 @@ namespace SmtpOpsu
 			SystemUtil.CopyArray(d, 0, l, 0, c);
 			// The first encoded value holds 40*X+Y; for example 42 becomes 1.2.
 			a = l[1];
-			l[0] = a / 40;
-			l[1] = a % 40;
+			l[0] = (a >= 80) ? 2 : a / 40;
+			l[1] = (a >= 80) ? a - 80 : a % 40;
 			return l;
 		}
 
