@@ -329,8 +329,8 @@ namespace SmtpOpsu
 			// The first subidentifier packs two arcs as 40*X+Y. For example, 42 splits into 1 and
 			// 2.
 			int first = w[1];
-			w[0] = first / 40;
-			w[1] = first % 40;
+			w[0] = (first >= 80) ? 2 : first / 40;
+			w[1] = (first >= 80) ? first - 80 : first % 40;
 			return w;
 		}
 
