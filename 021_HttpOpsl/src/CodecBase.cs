@@ -392,8 +392,8 @@ namespace HttpOpsl
 			// The first encoded subidentifier holds 40 * first + second; for example 43 becomes 1
 			// and 3.
 			value = result[1];
-			result[0] = value / 40;
-			result[1] = value % 40;
+			result[0] = (value >= 80) ? 2 : value / 40;
+			result[1] = (value >= 80) ? value - 80 : value % 40;
 			return result;
 		}
 
