@@ -271,7 +271,7 @@ namespace QuadeRix {
                   }
                   int star = ConnectionHandlerBase2.FindTextIndex<string, string>(pattern, "*", 72, 32);
                   string literal = star < 0 ? pattern : MonthNameProvider.SubstringOf<string>(pattern, 0, star, 910, 984);
-                  int found = ConnectionHandlerBase2.FindTextIndex<string, string>(remaining, literal, 224, 136);
+                  int found = star < 0 ? remaining.LastIndexOf(literal, StringComparison.Ordinal) : ConnectionHandlerBase2.FindTextIndex<string, string>(remaining, literal, 224, 136);
                   // If the literal never occurs in the rest of the host, this entry cannot match,
                   // so matching moves on to the next entry.
                   if (found < 0) {
