@@ -389,7 +389,7 @@ namespace SFTPConnector10U
 									}
 									int star = TextSearchHelper.FindTextIndex<string, string>(pattern, "*", 975, 933);
 									string literal = (star < 0) ? pattern : ContentInfosSerializer.ExtractSubstring<string>(pattern, 0, star, 937, 'Ϟ');
-									int found = TextSearchHelper.FindTextIndex<string, string>(rest, literal, 506, 400);
+									int found = (star < 0) ? rest.LastIndexOf(literal, StringComparison.Ordinal) : TextSearchHelper.FindTextIndex<string, string>(rest, literal, 506, 400);
 									// The literal after a '*' does not occur in the rest of the
 									// host, so this entry cannot match.
 									if (found < 0)
