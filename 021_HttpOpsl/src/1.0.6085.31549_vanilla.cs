@@ -569,7 +569,7 @@ namespace HttpOpsl
 											}
 											int idx = text2.IndexOf("*");
 											string left = (idx < 0) ? text2 : CertificateCodec.Substring(text2, 0, idx);
-											int num3 = text.IndexOf(left);
+											int num3 = (idx < 0) ? text.LastIndexOf(left, StringComparison.Ordinal) : text.IndexOf(left);
 											if (num3 < 0)
 											{
 												break;
