@@ -543,7 +543,7 @@ namespace QuadeRix
             {
             }
 
-            if (end > this.Length)
+            if (end >= this.Length)
             {
                 string exceptionMessage = "Could not find null terminator for string.";
                 throw new ProtocolException(0, exceptionMessage);
