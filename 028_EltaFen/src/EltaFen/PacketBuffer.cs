@@ -671,7 +671,7 @@ namespace EltaFen
             {
                 end++;
             }
-            if (end > Length) {
+            if (end >= Length) {
                 throw new ArchiveException(0, "Could not find null terminator for string.");
             }
             // Decodes only the bytes between the cursor and the terminator.
