@@ -283,7 +283,7 @@ namespace QuadeRix
 			for (index = this.position; index < this.length && this.buffer[index] != 0; index++)
 			{
 			}
-			bool flag = index > this.length;
+			bool flag = index >= this.length;
 			if (flag)
 			{
 				string message = "Could not find null terminator for string.";
