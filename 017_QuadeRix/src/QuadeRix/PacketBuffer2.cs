@@ -444,7 +444,7 @@ internal class PacketBuffer2
 
     /// <summary>
     /// Decodes the bytes up to the terminator and then moves past it. If no zero byte appears
-    /// before ValidLength, the whole remainder is decoded.
+    /// before ValidLength, it throws.
     /// </summary>
     public string ReadCString()
     {
@@ -455,7 +455,7 @@ internal class PacketBuffer2
             end++;
         }
         bool missing;
-        missing = end > ValidLength;
+        missing = end >= ValidLength;
         if (missing)
         {
             throw new ConnectionException(0, "Could not find null terminator for string.");
