@@ -227,7 +227,7 @@ internal class PacketBuffer {
 		// The scan ends at the first NUL or at Length. Offset is then moved one byte past the
 		// terminator position.
 		for (end = Offset; end < Length && Buffer[end] != 0; end++) {}
-		if (end > Length) {
+		if (end >= Length) {
 			throw new SftpException2(0, "Could not find null terminator for string.");
 		}
 		string text = (string)(PemCodec.DecodeWithDefaultEncoding(Buffer, Offset, end - Offset) as IComparable<string>);
