@@ -422,23 +422,21 @@ namespace XmlOpsu
 		{
 			int end = 0;
 			end = Cursor;
-			// The scan stops at Length, so an unterminated string ends at the end of the packet.
+			// The scan stops at Length.
 			while (end < Length && this.Data[end] != 0)
 			{
 				end++;
 			}
 			string message, text, result;
-			// end never passes Length, so this test always succeeds and an unterminated string is
-			// returned instead of throwing.
-			bool found = end <= Length;
+			// end reaches Length only when no zero byte was found, and then this throws.
+			bool found = end < Length;
 			if (!found)
 			{
 				message = "Could not find null terminator for string.";
 				throw new AsnDecodeException(0, message);
 			}
 			text = ArrayHelper.g(this.Data, Cursor, end - Cursor);
-			// Skips past the terminator; for an unterminated string this leaves Cursor one past
-			// Length.
+			// Skips past the terminator.
 			Cursor = end + 1;
 			result = text;
 			return result;
