@@ -655,7 +655,7 @@ namespace shared30l
 			{
 				end++;
 			}
-			if (end > DataLength)
+			if (end >= DataLength)
 			{
 				throw new ServiceException(0, "Could not find null terminator for string.");
 			}
