@@ -447,9 +447,8 @@ namespace SmtpOpsu
 			int i = 0;
 			// Scans from Position to the first zero byte or to Length, whichever comes first.
 			for (i = Position; i < Length && Buffer[i] != 0; i++);
-			// i never exceeds Length after the scan, so a missing terminator does not throw; the
-			// text to Length is returned and Position moves past Length.
-			if (i > Length) {
+			// i reaches Length only when the terminator is missing, and then this throws.
+			if (i >= Length) {
 				object tmpObject;
 				tmpObject = "Could not find null terminator for string.";
 				throw new SmtpException((int)0, (string) tmpObject);
