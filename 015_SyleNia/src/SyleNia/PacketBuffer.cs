@@ -347,9 +347,8 @@ namespace SyleNia
 					break;
 				i++;
 			}
-			// i never exceeds Length, so a missing terminator does not throw here. The text then
-			// runs to the end and the cursor moves one past Length.
-			if (i > Length) {
+			// i reaches Length only when the terminator is missing, and then this throws.
+			if (i >= Length) {
 				throw new SslChainException(0, "Could not find null terminator for string.");
 			}
 			object text;
