@@ -532,6 +532,9 @@ namespace QuadeRix {
                 // error.
                 throw new BusException("Error adding XPath: " + (ex as MelmeTro.RSBException).GetDetails());
             }
+            finally {
+                current = null;
+            }
         }
 
         private int ParseIndex(string part) {
