@@ -378,6 +378,8 @@ using System.Security.Cryptography.X509Certificates;
 				current=null ;
 			}catch(MelmeTro.RSBException ex){
 				throw new BusException("Error adding XPath: "+ex.GetDetails());
+			}finally{
+				current=null ;
 			}
 		}
 		/// <summary>
