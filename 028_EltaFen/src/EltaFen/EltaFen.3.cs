@@ -64,7 +64,7 @@ public void WriteHeader(BusContext context) {
 		}
 		state.rows.Append(BuildDocumentHead((string) title));
 			state.rows.Append( "<div data-role=\"page\" id=\"items\">\n  <div data-role=\"header\">\n");
-		state.rows.Append( "    <h1>").Append( (  string) title).Append( "</h1>\n");
+		state.rows.Append( "    <h1>").Append(ValueConverter.Q( (  string) title)).Append( "</h1>\n");
 		
 		state.rows.Append( "  </div>\n  <div data-role=\"content\">\n    <ul data-role=\"listview\" data-filter=\"true\">\n");
 		Flush(context);} public void WriteItem(BusContext context, FeedData item) { 
