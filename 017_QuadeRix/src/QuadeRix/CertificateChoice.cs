@@ -42,17 +42,14 @@ namespace QuadeRix
       {
         return ofs;
       }
-      // Both alternatives are cleared first so a choice from an earlier decode cannot leak into
-      // this one.
-      if (!this.IsDirty)
-      {
-        this.Certificate = (ContentSequenceParser) null;
-        this.ExtendedCertificate = (SignerInfoParser) null;
-      }
       // IsDirty records that the tag was already inspected, so a resumed decode keeps the chosen
       // alternative instead of reading the tag again.
       if (!this.IsDirty)
       {
+        // Both alternatives are cleared first so a choice from an earlier decode cannot leak into
+        // this one.
+        this.Certificate = (ContentSequenceParser) null;
+        this.ExtendedCertificate = (SignerInfoParser) null;
         // With no bytes left the choice cannot be made yet; the offset is returned unchanged so
         // decoding can resume later.
         if (ofs >= b.Length)
