@@ -438,7 +438,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Builds for example "TYPE=3  CLIENT=100 USER=X LANG=EN SYSNR=0" (two spaces after TYPE=3,
+		/// Builds for example "TYPE=3  CLIENT=100 USER="X" LANG=EN SYSNR=0" (two spaces after TYPE=3,
 		/// since each pair adds its own leading space). The buffer is cleared first, and the method
 		/// always returns 0.
 		/// </summary>
