@@ -518,9 +518,9 @@ namespace QuadeRix
         h = true;
       else
       {
-        Operations.Clear();
-        this.Formatters.Clear();
-        Connectors.Clear();
+        Operations = new SortedList();
+        this.Formatters = new SortedList();
+        Connectors = new SortedList();
         h = false;
       }
       return h;
