@@ -115,10 +115,10 @@ namespace QuadeRix {
                         digits++;
                     }
 
-                    // Only an upper-case 'E' starts an exponent. The index > 0 guard stops text
-                    // that begins with 'E' (such as "E5") from being read as an exponent, so such
-                    // text fails.
-                    if ((index > 0) && (digits > 0) && (index < text.Length) && (text[index] == 'E'))
+                    // Only an upper-case 'E' starts an exponent. The digits > 0 guard stops text
+                    // with no mantissa digit (such as "E5" or ".E5") from being read as an
+                    // exponent, so such text fails.
+                    if ((digits > 0) && (index < text.Length) && (text[index] == 'E'))
                     {
                         // Summary:
                         //      Consume 'E' - found. Skip.
