@@ -223,13 +223,12 @@ namespace QuadeRix {
                     }
 
                 }
-                // Reset so the next path starts again from the top-level nodes.
-                state.Node = null;
             }
             catch (MelmeTro.RSBException ex) {
                 throw new BusException("Error adding XPath: " + (ex as MelmeTro.RSBException).GetDetails());
             }
             finally {
+                // Reset so the next path starts again from the top-level nodes.
                 state.Node = null;
             }
         }
