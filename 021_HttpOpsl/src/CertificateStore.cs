@@ -287,9 +287,9 @@ namespace HttpOpsl
 					cert = currCert;
 				}
 			}
-			// Returns "" when no certificate matches. The cast fails if the key is not held by a
-			// CSP.
-			return (cert != null ? ((ICspAsymmetricAlgorithm) (((X509Certificate2) cert).HasPrivateKey ? ((X509Certificate2) cert).PrivateKey : ((X509Certificate2) cert).PublicKey.Key)).CspKeyContainerInfo.KeyContainerName : ""); 
+			// Returns "" when no certificate matches or it has no private key. The cast fails if the
+			// key is not held by a CSP.
+			return (cert != null && ((X509Certificate2) cert).HasPrivateKey ? ((ICspAsymmetricAlgorithm) ((X509Certificate2) cert).PrivateKey).CspKeyContainerInfo.KeyContainerName : ""); 
 		}
 
 		/// <summary>
