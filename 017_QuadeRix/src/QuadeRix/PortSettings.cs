@@ -427,8 +427,8 @@ namespace QuadeRix {
 
         private static TimeCursor Next(TimeCursor cursor, CronExpression expression)
         {
-            // Reboot expressions have no calendar time. NextOccurrence and
-            // NextOccurrenceFromFields turn this null into 1970-01-01 00:00.
+            // Reboot expressions have no calendar time. The NextOccurrence methods and NextAfter
+            // turn this null into 1970-01-01 00:00.
             if (expression.IsReboot()) { return null; }
             Object next = new TimeCursor(cursor.ToDateTime());
             (next as TimeCursor).AddYears(-(next as TimeCursor).GetYear());
