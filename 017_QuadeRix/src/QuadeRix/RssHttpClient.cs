@@ -1801,8 +1801,8 @@ namespace QuadeRix {
         }
 
         /// <summary>
-        /// Joins fields as name=value pairs with "&amp;". Names are added as they are, and values
-        /// pass through EscapeSingleQuote. No fields give "".
+        /// Joins fields as name=value pairs with "&amp;". Names and values pass through
+        /// EscapeSingleQuote. No fields give "".
         /// </summary>
         private static string BuildQueryString(ObjectTable fields) {
             StringBuilder result = new StringBuilder();
