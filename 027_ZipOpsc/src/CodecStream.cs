@@ -2051,10 +2051,10 @@ namespace ZipOpsc
 		}
 
 		/// <summary>
-		/// Despite the name, this decodes UTF-7: text between the shift marker and '-' is Base64 of
-		/// big-endian UTF-16. The marker is '+', or '&amp;' when IsSuspended (modified UTF-7) is
-		/// set. Given a string, it returns the result; otherwise it reads inputStream and writes
-		/// outputStream.
+		/// Despite the name, this decodes UTF-7: text between the shift marker and '-' (or the first
+		/// character outside the base64 alphabet, which is kept) is Base64 of big-endian UTF-16. The
+		/// marker is '+', or '&amp;' when IsSuspended (modified UTF-7) is set. Given a string, it
+		/// returns the result; otherwise it reads inputStream and writes outputStream.
 		/// </summary>
 		internal string EncodeModifiedUtf7(string c)
 		{
