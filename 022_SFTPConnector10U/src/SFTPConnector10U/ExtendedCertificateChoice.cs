@@ -47,8 +47,6 @@ internal sealed class ExtendedCertificateChoice : TextSearchHelper {
       if ( !d ) {
         Certificate = null;
         ExtendedCertificate = null;
-      }
-      if ( !d ) {
         // With no bytes left the tag cannot be read yet, so the offset is returned and nothing is
         // chosen.
         d = offset < data.Length;
