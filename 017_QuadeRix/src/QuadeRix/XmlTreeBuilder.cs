@@ -524,8 +524,6 @@ namespace QuadeRix {
                         }
                     }
                 }
-                // Reset so the next path starts again from the top-level elements.
-                current = null;
             }
             catch (MelmeTro.RSBException ex) {
                 // Path errors are rethrown as a BusException carrying the details of the original
@@ -533,6 +531,7 @@ namespace QuadeRix {
                 throw new BusException("Error adding XPath: " + (ex as MelmeTro.RSBException).GetDetails());
             }
             finally {
+                // Reset so the next path starts again from the top-level elements.
                 current = null;
             }
         }
