@@ -374,11 +374,10 @@ using System.Security.Cryptography.X509Certificates;
 						}
 					}
 				}
-				// Clears the cursor so the next path starts again from the roots.
-				current=null ;
 			}catch(MelmeTro.RSBException ex){
 				throw new BusException("Error adding XPath: "+ex.GetDetails());
 			}finally{
+				// Clears the cursor so the next path starts again from the roots.
 				current=null ;
 			}
 		}
