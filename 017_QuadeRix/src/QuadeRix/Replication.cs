@@ -137,12 +137,10 @@ namespace QuadeRix {
                     written = (transform as ICryptoTransform).TransformBlock(inBuffer as byte[], 0, count, outBuffer as byte[], 0);
                     output.Write(outBuffer as byte[], 0, written);
                     count = 0;
-                } else {
-                    continue;
                 }
             }
 
-            output.WriteBuffer((transform as ICryptoTransform).TransformFinalBlock(inBuffer as byte[], 0, count == -1 ? 0 : count));
+            output.WriteBuffer((transform as ICryptoTransform).TransformFinalBlock(inBuffer as byte[], 0, count));
         }
         /// <summary>
         /// Builds a transform only to report its input block size; key and IV must still be
