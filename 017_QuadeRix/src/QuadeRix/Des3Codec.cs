@@ -152,11 +152,9 @@ namespace QuadeRix {
 					output.WriteBlock(outputBytes, 0, outcount);
 					count = 0;
 				}
-				else
-					continue;
 			}
 
-			output.Write(((ICryptoTransform)symmObj).TransformFinalBlock(inputBytes, 0, (count == -1) ? 0 : count));
+			output.Write(((ICryptoTransform)symmObj).TransformFinalBlock(inputBytes, 0, count));
 		}
 		/// <summary>
 		/// Get Input Block Size for triple DES
