@@ -69,12 +69,12 @@ namespace EltaFen
                 output.WriteBytes(outBuffer, 0, written);
                 count = 0;
             }
-            output.Write(transform.TransformFinalBlock(inBuffer, 0, count == -1 ? 0 : count));
+            output.Write(transform.TransformFinalBlock(inBuffer, 0, count));
             for (index = 0; index < hashes.Length; index++)
             {
                 if (hashes[index] != null)
                 {
-                    hashes[index].TransformFinalBlock(inBuffer, 0, count == -1 ? 0 : count);
+                    hashes[index].TransformFinalBlock(inBuffer, 0, count);
                 }
             }
         }
@@ -101,7 +101,7 @@ namespace EltaFen
                 output.WriteBytes(outBuffer, 0, written);
                 count = 0;
             }
-            output.Write(transform.TransformFinalBlock(inBuffer, 0, count == -1 ? 0 : count));
+            output.Write(transform.TransformFinalBlock(inBuffer, 0, count));
         }
 
         public static int GetBlockSize(byte[] key, byte[] iv)
