@@ -414,11 +414,11 @@ namespace MelmeTro.BeldeVio
 
             if (rtv != 3)
             {
-                // On partial success any list already taken from the store is cleared here, which
-                // empties that shared entry as well.
-                this.olist.Clear();
-                this.elist.Clear();
-                this.mlist.Clear();
+                // On partial success the lists are replaced with empty ones, so the shared entries
+                // already taken from the store stay as they are.
+                this.olist = new SortedList();
+                this.elist = new SortedList();
+                this.mlist = new SortedList();
                 return false;
             }
             else
