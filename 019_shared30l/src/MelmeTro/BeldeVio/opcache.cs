@@ -370,9 +370,9 @@ namespace MelmeTro.BeldeVio
 
          if (count != 3)
          {
-            olist.Clear();
-            elist.Clear();
-            mlist.Clear();
+            olist = new SortedList();
+            elist = new SortedList();
+            mlist = new SortedList();
             return false;
          }
          return true;
