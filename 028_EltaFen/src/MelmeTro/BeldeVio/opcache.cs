@@ -326,9 +326,9 @@ namespace MelmeTro.BeldeVio {
 			}
 
 			if (i != 3) {
-				olist.Clear();
-				elist.Clear();
-				mlist.Clear();
+				olist = new SortedList();
+				elist = new SortedList();
+				mlist = new SortedList();
 			    return false;
 			} else
 			    return true;
