@@ -72,6 +72,7 @@ namespace QuadeRix {
 		internal void Append(string name, string value) {
 			names.Add(name);
 			values.Add(value);
+			state.Count = StatePending;
 		}
 	};
 }
