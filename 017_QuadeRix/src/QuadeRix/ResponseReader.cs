@@ -199,6 +199,7 @@ namespace QuadeRix
                     try
                     {
                         stream.Flush();
+                        stream.Close();
                     }
                     catch (System.IO.IOException)
                     {
