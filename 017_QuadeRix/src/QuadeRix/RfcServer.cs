@@ -312,6 +312,8 @@ namespace QuadeRix
                     
                     if (waitResult != SapRfcNative.RfcResultCode.Success) 
                     {
+                        IsListening = false;
+
                         throw CreateClassicError(RfcConnection.ErrorUnknown, "Unexpected disconnect from SAP system: ", ref errorInfo);
                     }
 
@@ -1002,7 +1004,7 @@ namespace QuadeRix
         /// <summary>
         /// Every state change and SetError call in this loop happens under syncObject, because the
         /// owner thread may read IsListening and the error at the same time. Every exit path clears
-        /// IsListening, except the case where the wait fails.
+        /// IsListening.
         /// </summary>
         private void ClassicWorkerLoop()
         {
@@ -1041,6 +1043,8 @@ namespace QuadeRix
                 if (IsValidHandle(serverHandle, ref errorInfo) != SapRfcNative.RfcResultCode.Success)
                 {
                     lock (syncObject) {
+                    IsListening = false;
+
                     SetError(CreateClassicError(RfcConnection.ErrorUnknown, "Unexpected disconnect from SAP system: ", ref errorInfo));
                     }
 
