@@ -663,10 +663,10 @@ namespace QuadeRix {
       string startId = "";
       string payloadDescription = "";
       MimeMessage payloadMessage = message;
-      // With encryption on, the service header, the service content and the attachments go into a
-      // separate inner message. That message is encrypted and added to the outer message as one
-      // part. Without encryption they are added straight after the preamble and the delivery
-      // header.
+      // With encryption on, the service content, the attachments and, with container encryption,
+      // the service header go into a separate inner message. That message is encrypted and added
+      // to the outer message as one part. Otherwise they are added straight after the preamble and
+      // the delivery header.
       if (encryptionType != EncryptNone)
         payloadMessage = new MimeMessage(null, syncObject);
       // With container encryption, the inner "start" parameter names the service header. With
@@ -678,7 +678,7 @@ namespace QuadeRix {
         startId = serviceContentId;
         payloadDescription = PayloadDescription;
       }
-      payloadMessage.GetParts().AddItem(serviceHeaderPart);
+      (encryptionType == EncryptPayload ? message : payloadMessage).GetParts().AddItem(serviceHeaderPart);
       payloadMessage.GetParts().AddItem(serviceContentPart);
       ElementList attachments = GetAttachments();
       for (int index = 0; index < attachments.GetCount(); index++) {
@@ -809,10 +809,10 @@ namespace QuadeRix {
         payload.SetBody(output.ToArray2());
         payload.GetHashAlgorithm();
         partIndex = 0;
+        partType = payload.GetPart(partIndex).GetContentType() as string;
         // With container encryption, the service header was inside the encrypted part and must be
         // its first part.
         if (!headerFound) {
-          partType = payload.GetPart(partIndex).GetContentType() as string;
           if (!EncodingHelper.EqualsIgnoreCaseText(partType, "application/XML"))
             throw new ConnectionException(3003, "Cannot find service header.");
           serviceHeaderText = EncodingHelper.DecodeBytesToText(payload.GetPart(partIndex++).GetBody());
