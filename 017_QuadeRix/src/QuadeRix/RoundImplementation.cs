@@ -38,16 +38,16 @@ namespace QuadeRix
 					{
 						value *= scale;
 					}
-					// Negative values subtract 0.5 and floor, the others add 0.5 and take the
-					// ceiling.
+					// Negative values subtract 0.5 and take the ceiling, the others add 0.5 and
+					// floor.
 					flag = !(value < 0);
 					if (!flag)
 					{
-						value = Statistics.Floor(value - 0.5);
+						value = Statistics.Ceiling(value - 0.5);
 					}
 					else
 					{
-						value = Statistics.Ceiling(value + 0.5);
+						value = Statistics.Floor(value + 0.5);
 					}
 					// Must mirror the scaling above, or the result keeps the wrong magnitude.
 					flag = places >= 0;
