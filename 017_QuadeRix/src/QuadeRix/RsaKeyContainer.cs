@@ -544,10 +544,26 @@ namespace QuadeRix
 
         public override object Clone()
         {
-            // A shallow copy: the clone shares the same buffers, so a change to one key is seen by
-            // the other.
-            var clone = this.MemberwiseClone();
+            // Each buffer is copied, so a change to one key is not seen by the other.
+            var clone = (RsaKeyContainer)this.MemberwiseClone();
+            clone.keys.EncryptKey = CopyBuffer(this.keys.EncryptKey);
+            clone.keys.DecryptKey = CopyBuffer(this.keys.DecryptKey);
+            clone.keys.MacKey = CopyBuffer(this.keys.MacKey);
+            clone.keys.ClientIv = CopyBuffer(this.keys.ClientIv);
+            clone.keys.ServerIv = CopyBuffer(this.keys.ServerIv);
+            clone.dqBuffer = CopyBuffer(this.dqBuffer);
+            clone.keys.ClientMacKey = CopyBuffer(this.keys.ClientMacKey);
+            clone.keys.ServerMacKey = CopyBuffer(this.keys.ServerMacKey);
+            clone.output = CopyBuffer(this.output);
+            clone.keys.Padding = CopyBuffer(this.keys.Padding);
             return clone;
+        }
+
+        private static TextBuffer2 CopyBuffer(TextBuffer2 source)
+        {
+            var copy = new TextBuffer2();
+            copy.S(source.A(), source.j());
+            return copy;
         }
     }
 }
