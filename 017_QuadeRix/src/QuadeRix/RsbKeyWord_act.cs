@@ -354,8 +354,8 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Inputs are rebuilt from the URI plus any extra query only when the operation is resolved
-		/// here. When the operation was given directly, inputs are left empty.
+		/// Inputs are rebuilt from the URI plus any extra query on every run when the runner was
+		/// built from a URI. When the operation was given directly, inputs are left empty.
 		/// </summary>
 		public void ReadFile(ScriptContext a, bool suppress)
 		{
@@ -363,6 +363,9 @@ namespace QuadeRix
 			if (target.h == null)
 			{
 				target.h = (RSBOperation)a.GetOperation(target.o);
+			}
+			if (!RsbUtilities.IsNullOrEmpty(uri))
+			{
 				RsbUtilities.ParseQueryParameters(PathAndCryptoSupport.JoinPaths<string, string>(uri, extraQuery, 266, 301), inputs, null);
 			}
 			Execute(target.h, a);
