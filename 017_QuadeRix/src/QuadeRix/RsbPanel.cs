@@ -268,6 +268,7 @@ namespace QuadeRix
         {
           string vv = v[a];
           string[] values = vv.Split(new Char[] {'='});
+          if (values.Length < 2) continue;
           SetParameter(values[0],values[1]);
         }
       }
@@ -364,7 +365,12 @@ namespace QuadeRix
 
       foreach(Control c in deferredControls)
       {
+        StringWriter sw = new StringWriter();
+        itemWriter = new HtmlTextWriter(sw);
         c.RenderControl(itemWriter);
+        itemWriter.Flush();
+        byte[] output = DataCodec.EncodeDefault(sw.ToString());
+        outputStream.Write(output, 0, output.Length);
       }
     }
     
