@@ -723,7 +723,7 @@ namespace QuadeRix {
 							key = null;
 						}
 					}
-					else if (InArrayKey && SumXMinusY2Function.HashtableContainsKey<Hashtable, object>(ResolvedKeys, keyPath, 656, 'ˋ')) {
+					else if (InArrayKey && SumXMinusY2Function.HashtableContainsKey<Hashtable, object>(ResolvedKeys, TransferPump.ReplaceText<string, string, string>(keyPath, "@", Writer.GetElementValue(attr), '\u009E', '\u0095'), 656, 'ˋ')) {
 						key = (string)ResolvedKeys.Get(TransferPump.ReplaceText<string, string, string>(keyPath, "@", Writer.GetElementValue(attr), '\u009E', '\u0095'));
 					}
 					else if (SumXMinusY2Function.HashtableContainsKey<Hashtable, object>(ContentMap, fullAttr, 390, 'ǝ')) {
