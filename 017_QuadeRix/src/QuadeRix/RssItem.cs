@@ -296,9 +296,10 @@ namespace QuadeRix
 
 			object copy;
 		
-			// The copy receives the default title, description and link children before cloned
-			// children are appended.
+			// The default title, description and link children of the copy are cleared before
+			// cloned children are appended.
 			RssItem item = new RssItem();
+			item.Clear();
 			for ( int index = 0; (index < GetCount()); index++  ) {
 				
 				if((GetAt(index) is ICloneable)) {
