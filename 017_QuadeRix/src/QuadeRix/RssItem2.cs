@@ -370,9 +370,9 @@ namespace QuadeRix
 			int index = FindAttribute(name);
 			if (index == -1)
 			{
-				// A new slot number equals the current name count. This holds only while names are
-				// never removed, because RemoveAttributes leaves gaps in the slots.
-				index = attributes.CountEntries();
+				// A new slot number is one past the highest slot in use, so gaps left by
+				// RemoveAttributes never lead to a live slot being reused.
+				index = NextSlot();
 				attributes.Set(name, index);
 				PlaceValue(value, index);
 				if (value == null)
@@ -431,10 +431,25 @@ namespace QuadeRix
 			int index = FindAttribute(name);
 			if (index == -1)
 			{
-				index = attributes.CountEntries();
+				index = NextSlot();
 				attributes.Set(name, index);
 			}
 			PlaceValue(value, index);
+		}
+
+		private int NextSlot()
+		{
+			int next = 0;
+			ListCursor keys = (ListCursor)RsbUtilities.GetCurrentRecord(attributes);
+			while (keys.HasNext())
+			{
+				int slot = (int)attributes.Get((string)keys.Next());
+				if (slot + 1 > next)
+				{
+					next = slot + 1;
+				}
+			}
+			return next;
 		}
 
 		/// <summary>
@@ -468,9 +483,8 @@ namespace QuadeRix
 			TextBuilder builder = new TextBuilder();
 			for (int i = 0; i < values.CountItems(); i++)
 			{
-				// Every stored value is cast to string here, so this only works while no slot
-				// holds a list.
-				string value = (string)values.GetAt(i);
+				// Every stored value is converted to text here, whether a string or a list.
+				string value = Convert.ToString(values.GetAt(i));
 				builder.Append("[").Append(i).Append("]").Append("=");
 				builder.Append(value);
 				builder.Append("\r\n");
