@@ -440,7 +440,7 @@ namespace QuadeRix
 			Monitor.Enter(lockObject = worker.Payload);
 			try
 			{
-				if (worker.WorkerThread == null)
+				if (worker.WorkerThread == null && worker.Retries == 0)
 				{
 					worker.WorkerThread = new Thread(new ThreadStart(Run));
 					worker.WorkerThread.IsBackground = true;
