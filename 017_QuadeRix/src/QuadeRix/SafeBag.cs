@@ -51,17 +51,19 @@ namespace QuadeRix {
 				// DerivedPairSequenceCodec and a cert bag uses DigestAlgorithmCodec.
 				if (TextHelper2.Matches<string, string>(BagId.Oid, "1.2.840.113549.1.12.10.1.2", 350, 361)) {	// PKCS8ShroudedKeyBag
 					offset = BagValue.DecodeWith(data, offset, new DerivedPairSequenceCodec());
-					if (!BagId.finished)
+					if (!BagValue.finished)
 						return (offset);
 				}
 				else
 				if (TextHelper2.Matches<string, string>(BagId.Oid, "1.2.840.113549.1.12.10.1.3", 429, 410)) {	// CertBag
 					offset = BagValue.DecodeWith(data, offset, new DigestAlgorithmCodec());
-					if (!BagId.finished)
+					if (!BagValue.finished)
 						return (offset);
 				}
 				else
 					exception = new ConnectionException(224, "Unrecognized Content-Type object identifier " + BagId.Oid);
+				if (exception != null)
+					throw exception;
 
 				// At the end of the data the attributes are treated as absent and the probe stays
 				// pending.
