@@ -211,6 +211,35 @@ public class SchemaColumnReader
 
 		public IDisposable Disposable;
 
+		private bool openedConnection;
+
+		private void ReleaseResources()
+		{
+			IDataReader reader = Reader;
+			Reader = null;
+			IDbCommand command = Command;
+			Command = null;
+			try
+			{
+				if (reader != null)
+				{
+					reader.Dispose();
+				}
+				if (command != null)
+				{
+					command.Dispose();
+				}
+			}
+			finally
+			{
+				if (openedConnection)
+				{
+					openedConnection = false;
+					Connection.Close();
+				}
+			}
+		}
+
 		[DebuggerHidden]
 		IEnumerator IEnumerable.GetEnumerator()
 		{
@@ -249,10 +278,11 @@ public class SchemaColumnReader
 				{
 					state = -1;
 					// A connection the caller already opened is used as is; one opened here is
-					// never closed by this class.
+					// closed again when enumeration ends or the enumerator is disposed.
 					if (Connection.State == ConnectionState.Closed)
 					{
 						Connection.Open();
+						openedConnection = true;
 					}
 					Command = Connection.CreateCommand();
 					TableName = EnumParser.TrimText<string>(TableName, 293, 303);
@@ -319,6 +349,7 @@ public class SchemaColumnReader
 				{
 					Disposable.Dispose();
 				}
+				ReleaseResources();
 				finished = true;
 				return false;
 			}
@@ -350,8 +381,9 @@ public class SchemaColumnReader
 
 		void IDisposable.Dispose()
 		{
+			ReleaseResources();
 			// Only states 1 and 2 hold a row enumerator; disposing in any other state does
-			// nothing.
+			// nothing more.
 			switch (state)
 			{
 				default:
