@@ -19,6 +19,8 @@ namespace QuadeRix
 		private MessageNode current;
 		private MessageNode parent;
 		private ConnectionError.ParameterStore state;
+		private System.Collections.Generic.Stack<MessageNode> parents = new System.Collections.Generic.Stack<MessageNode>();
+		private int skippedSegments;
 
 		public SchemaHandler(SegmentBuilder builder) : base(null, new object())
 		{
@@ -33,6 +35,8 @@ namespace QuadeRix
 		{
 			current = null;
 			parent = null;
+			parents.Clear();
+			skippedSegments = 0;
 			state.t.w();
 			GetAttributeValue(Level_None);
 			ResetParser();
@@ -115,6 +119,7 @@ namespace QuadeRix
 			tagName.z();
 			if (tagName.dn("data"))
 			{
+				parents.Push(parent);
 				parent = current;
 				current = new MessageNode();
 				GetAttributeValue(Level_Data);
@@ -122,6 +127,7 @@ namespace QuadeRix
 			}
 			else if (tagName.dn("composite"))
 			{
+				parents.Push(parent);
 				parent = current;
 				current = new MessageNode();
 				GetAttributeValue(Level_Composite);
@@ -130,7 +136,7 @@ namespace QuadeRix
 			else if (tagName.dn("segment"))
 			{
 				// A segment tag is handled only at the top level; nested segment tags push no
-				// state, yet their end tag still pops it.
+				// state and are counted so that their end tag is skipped.
 				if (parentType == 0)
 				{
 					//top segment marker
@@ -138,6 +144,10 @@ namespace QuadeRix
 					current = new MessageNode();
 					GetAttributeValue(Level_Segment);
 					ApplyAttributes();
+				}
+				else
+				{
+					skippedSegments++;
 				}
 			}
 		}
@@ -159,6 +169,7 @@ namespace QuadeRix
 					else
 						parent.AddChild(current);
 					current = parent;
+					parent = parents.Pop();
 					PopState();
 				}
 			}
@@ -171,6 +182,7 @@ namespace QuadeRix
 					else
 						parent.AddChild(current);
 					current = parent;
+					parent = parents.Pop();
 					PopState();
 				}
 			}
@@ -178,10 +190,17 @@ namespace QuadeRix
 			{
 				// Registers the finished segment as a group and clears both pointers for the next
 				// segment.
-				builder.RegisterGroup(current);
-				PopState();
-				parent = null;
-				current = null;
+				if (skippedSegments > 0)
+				{
+					skippedSegments--;
+				}
+				else
+				{
+					builder.RegisterGroup(current);
+					PopState();
+					parent = null;
+					current = null;
+				}
 			}
 		}
 	}
