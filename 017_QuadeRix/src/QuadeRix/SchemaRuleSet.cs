@@ -345,6 +345,7 @@ namespace QuadeRix {
 			{
 				if(stream != null) {
 					stream.Flush();
+					stream.Close();
 				}
 			}
 		}
