@@ -481,7 +481,7 @@ namespace QuadeRix
                 SendFile(ae, aa, FileNameOf(ac), DirectoryOf(ac), ad.Length);
             } finally {
                 try {
-                    ae.Flush();
+                    ae.Close();
                 }catch (IOException) {
                 }
             }
@@ -904,18 +904,18 @@ namespace QuadeRix
                             }
                         }
                         finally {
-                            // The output is closed in every case; only streams opened here are
-                            // flushed, and ignored IO errors do not stop the loop.
+                            // The output is flushed in every case; only streams opened here are
+                            // closed, and ignored IO errors do not stop the loop.
                             scpState.n = false;
                             if (gew != null) {
                                 try {
-                                    gew.Close();
+                                    gew.Flush();
                                 }catch (IOException) {
                                 }
 
                                 if (be) {
                                     try {
-                                        gew.Flush();
+                                        gew.Close();
                                     } catch (IOException) {
                                     }
                                 }
@@ -928,7 +928,7 @@ namespace QuadeRix
                         UpdateFileTimes(scpState.d, false);
 
                         // Do we fail?
-                        if (((SessionBase) this).lastError != null && ((SessionBase) this).lastError.ReadErrorCode() == 201) {
+                        if (((SessionBase) this).lastError != null && (!ae || ((SessionBase) this).lastError.ReadErrorCode() == 201)) {
                             throw ((SessionBase) this).lastError;
                         }
                     } // Closing file download loop...
