@@ -640,6 +640,7 @@ namespace QuadeRix
 			for (int i = 0; i < names.CountItems(); i++)
 			{
 				string name = (string)names.GetAt(i);
+				customFormat = false;
 				string value = (string)input.uOs(name, true).GetAt(0);
 				if (!TextHelper2.Matches<string, string>(name, "@", 785, 809))
 				{
