@@ -120,9 +120,20 @@ namespace QuadeRix
 
         // ICloneable impl
         public object Clone() {
-            // A memberwise copy shares the attribute list with the original, so attributes added
-            // to one show up in both.
-            object retval = this.MemberwiseClone();
+            // The name buffer, the attribute list and each attribute are copied, so changes to
+            // one item do not show up in the other.
+            SdbItem retval = (SdbItem)this.MemberwiseClone();
+            retval.name = new TextBuffer2();
+            retval.name.L(GetItemName());
+            retval.state.PendingDocument = new ElementList();
+            for (int i = 0; i < CountAttributes(); i++) {
+                SdbAttribute source = (SdbAttribute)state.PendingDocument.GetItem(i);
+                SdbAttribute copy = new SdbAttribute();
+                copy.SetName((string)source.GetName());
+                copy.SetValue((string)source.GetValue());
+                copy.SetReplace((bool)source.IsReplace());
+                retval.AddAttribute(copy);
+            }
             return retval;
         }
     }
