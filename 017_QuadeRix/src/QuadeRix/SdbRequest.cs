@@ -249,6 +249,8 @@ namespace QuadeRix {
             
             base.SendGetRequest();
             
+            QueryPrefix.L();
+            
             cache.wf("/ListDomainsResponse/ListDomainsResult");
 
             TextBuffer2 xpath = new TextBuffer2();
@@ -592,6 +594,8 @@ namespace QuadeRix {
             base.SendGetRequest();
             
             TextBuffer2 xpath = new TextBuffer2();
+            
+            QueryPrefix.L();
             
             cache.wf("/SelectResponse/SelectResult");
             
