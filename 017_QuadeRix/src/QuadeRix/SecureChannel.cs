@@ -476,7 +476,7 @@ namespace QuadeRix
                         flag = (mode == 2);
                         if (flag)
                         {
-                            byte[] copy = new byte[count];
+                            byte[] copy = new byte[chunk];
                             ArrayCopier.o<Array, Array>(data, offset, copy, 0, chunk, 369, 'Ĕ');
                             session.Options.ResendSaved(copy);
                         }
@@ -555,6 +555,16 @@ namespace QuadeRix
                 finally
                 {
                     nsoftware.Sys.Internal.Public.SSLSockFilter.FreeContextBuffer(outBuffer);
+                }
+            }
+            else
+            {
+                flag = (status < 0);
+                if (flag)
+                {
+                    object message = DictionaryLookup.i<object, string>("Error during handshake: {0}", ErrorCodeException.BuildMessage(status, 42, 121), 'Ȇ', 557);
+                    azc = false;
+                    throw new ConnectionException(276, message as string);
                 }
             }
         }
