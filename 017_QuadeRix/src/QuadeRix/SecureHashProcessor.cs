@@ -480,6 +480,7 @@ namespace QuadeRix
                 if (this.closeInput && this.InputSource != null)
                 {
                     this.InputSource.Flush();
+                    this.InputSource.Close();
                     // Clearing the reference lets the next run reopen from the file name or
                     // buffer.
                     this.InputSource = null;
