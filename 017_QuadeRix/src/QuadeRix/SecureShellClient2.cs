@@ -259,6 +259,7 @@ namespace QuadeRix
             try
             {
                 SetTransferState(StateReady);
+                lastError = null;
                 RunCommand(command);
             }
             finally
@@ -321,13 +322,14 @@ namespace QuadeRix
         private void UploadCore()
         {
             StreamWrapper stream = null;
+            StreamWrapper file = null;
             hostName = null;
 
             try
             {
                 commandDone = false;
 
-                stream = new FileReadStream(settings.localFile);
+                stream = file = new FileReadStream(settings.localFile);
                 stream.SeekTo(resumeOffset);
 
                 if (encryptionPassword != null && encryptionPassword.Length > 0)
@@ -372,6 +374,12 @@ namespace QuadeRix
                     try
                     {
                         stream.Flush();
+                    }
+                    catch (IOException) {}
+
+                    try
+                    {
+                        file.Close();
                     }
                     catch (IOException) {}
 
