@@ -61,9 +61,8 @@ namespace QuadeRix
 			count = this.Source.ReadInto(buffer, offset, length);
 			if (count > 0)
 			{
-				// Advances by the requested length, not by count, so a short read still moves past
-				// the unread bytes.
-				this.Position += (long)length;
+				// Advances by count, so a short read leaves the unread bytes for the next read.
+				this.Position += (long)count;
 			}
 			result = count;
 			return result;
