@@ -426,14 +426,17 @@ namespace QuadeRix
                             }
                             else
                             {
+                                TextBuilder starBuilder = new TextBuilder();
                                 using (ListWrapperEnumerator<MelmeTro.RSBItem> columnEnumerator = tableColumns.GetTypedEnumerator())
                                 {
                                     while (columnEnumerator.MoveNext())
                                     {
                                         MelmeTro.RSBItem tableColumn = (MelmeTro.RSBItem)columnEnumerator.Current;
-                                        WriteAliasedName(builder, tableColumn.GetAttr("columnname"), maxLength, keepNames);
+                                        WriteAliasedName(starBuilder, tableColumn.GetAttr("columnname"), maxLength, keepNames);
                                     }
                                 }
+
+                                builder.Append(starBuilder);
                             }
                         }
                         else
