@@ -768,22 +768,23 @@ namespace QuadeRix
 				if (!asd)
 				{
 					ListClearer.ClearList<ArrayList>(this.qualityElements, '\u00CF', '\u009C');
-					// The element index is built as count + 1 for the XPath index. Because the
-					// list is cleared just before, only the first QualityOfServiceElement is ever
-					// read.
+					// The element index is built as count + 1 for the XPath index. Elements are
+					// read in order until an index is missing.
 					object[] pathParts = new object[4];
 					pathParts[0] = "QualityOfServiceElement[";
-					pathParts[1] = this.qualityElements.GetCount();
-					pathParts[2] = 1;
+					pathParts[1] = this.qualityElements.GetCount() + 1;
+					pathParts[2] = "";
 					pathParts[3] = "]";
 					asd = !this.RequireField(MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(pathParts, 1013, '\u03B6'), false);
-					if (!asd)
+					while (!asd)
 					{
 						TextBuffer2 code = new TextBuffer2();
 						TextBuffer2 value = new TextBuffer2();
 						this.SetFieldValue(code, "QualityOfServiceClassificationCode", true);
 						this.SetRequiredField(value, "../Value", "../..", true);
 						this.qualityElements.AddItem(new ConnectionSettings(code.y(), value.y()));
+						pathParts[1] = this.qualityElements.GetCount() + 1;
+						asd = !this.RequireField(MelmeTro.includes.as2PortSettingsForm_rst.ConcatArgsAsString(pathParts, 1013, '\u03B6'), false);
 					}
 					this.RequireField("..", true);
 				}
