@@ -134,7 +134,7 @@ namespace QuadeRix
 					}
 				}
 				((TextBuilder)output).Append(TransferPump.ReplaceText<string, string, string>("</", SettingsFolder, ">\n", '\u019f', '\u0194'));
-				if (app != null)
+				if (app != null && propertiesQuery.Length > 0)
 				{
 					SqliteOperations.BuildQueryRows(context, provider, conn, "INSERT OR REPLACE INTO cdata_properties(group_id, prop_name, prop_value) " + EdiHelpers.FormatAsString<object>(propertiesQuery, 'm', 43), "", propertiesParams, 2);
 				}
