@@ -435,12 +435,12 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Once inside a phonetic run, every element starts capture, unlike the sheet reader, which
-        /// skips phonetic text.
+        /// Inside a phonetic run, "t" text belongs to the reading guide and is not captured, as in
+        /// the sheet reader.
         /// </summary>
         public override void OnElementStart(string a, string b, string c, bool f)
         {
-            if (string.Equals(b, "t") || phoneticState.Count == 1)
+            if (string.Equals(b, "t") && phoneticState.Count != 1)
             {
                 capturing = true;
             }
