@@ -490,9 +490,9 @@ namespace QuadeRix
 			}
 			if (requestData != null && ((SessionBase)this).AddSignedElementId(requestData) > 0)
 			{
-				// When GetOnly is false this path throws, so a body is only accepted while GetOnly
-				// is true.
-				if (!GetOnly)
+				// When GetOnly is true this path throws, so a body is only accepted while GetOnly
+				// is false.
+				if (GetOnly)
 				{
 					throw new ConnectionException(601, "This component only supports GETs. You cannot use this method to PUT custom requests containing RequestData.");
 				}
