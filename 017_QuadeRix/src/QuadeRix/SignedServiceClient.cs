@@ -299,7 +299,7 @@ namespace QuadeRix
 					(ag as TextBuffer2).Append(SessionBase.NewLine);
 					(ag as TextBuffer2).Append("Date: ");
 					((TextBuffer2) ag).Append(((TextBuffer2) ae).GetText());
-					((TextBuffer2) ah).Set(this.Payload());
+					((TextBuffer2) ah).Set(RemoveSignatureHeaders(this.Payload()));
 					al = !(((TextBuffer2) ah).GetLength() == 0);
 					if (!al) 
 					{
@@ -418,6 +418,7 @@ namespace QuadeRix
 		{
 			int ac = 0;
 			object ad = new TextBuffer2();
+			config.ResetAll();
 			PrepareSignature("POST", aa);
 			object ae, af;
 			System.Exception ag;
@@ -619,8 +620,8 @@ namespace QuadeRix
 			}
 			
 			// Sorts the names and values by name so the canonical headers and the SignedHeaders
-			// list come out in a fixed order. Names are lowercased only later, inside the loop, so
-			// the sort runs on names with their original case.
+			// list come out in a fixed order. Names are lowercased only later, inside the loop, but
+			// the sort compares them in lowercase.
 			this.SortHeaders((af as StringList), (ag as StringList));
 			ay = new TextBuffer2();
 			at = 0;
@@ -806,6 +807,36 @@ namespace QuadeRix
 		}
 		
 		/// <summary>
+		/// Returns the header text without any X-Amzn-Authorization or Date lines.
+		/// </summary>
+		private string RemoveSignatureHeaders(string aa)
+		{
+			StringList ac = new StringList();
+			TextBuffer2 ad = new TextBuffer2();
+			SplitIntoList(aa, SessionBase.NewLine, ac);
+			int ae = 0;
+			while (ae < ac.Count())
+			{
+				TextBuffer2 af = new TextBuffer2();
+				af.Set(ac.Get(ae));
+				bool ag = af.StartsWith("X-Amzn-Authorization:") || af.StartsWith("Date:");
+				if (!ag) 
+				{
+					if (ad.GetLength() > 0) 
+					{
+						ad.Append(SessionBase.NewLine);
+					}
+					
+					ad.Append(ac.Get(ae));
+				}
+				
+				ae++;
+			}
+			
+			return ad.GetText();
+		}
+
+		/// <summary>
 		/// Runs an in-place exchange sort that keeps each value paired with its name. The cost is
 		/// quadratic in the number of headers.
 		/// </summary>
@@ -826,7 +857,7 @@ namespace QuadeRix
 					((TextBuffer2) af).Set(aa.Get(aj));
 					(ag as TextBuffer2).Set(ac.Get(ai));
 					(ah as TextBuffer2).Set(ac.Get(aj));
-					bool an = RequestSigner.CompareStrings2((ae as TextBuffer2).GetText(), (af as TextBuffer2).GetText()) <= 0;
+					bool an = RequestSigner.CompareStrings2((ae as TextBuffer2).GetText().ToLowerInvariant(), (af as TextBuffer2).GetText().ToLowerInvariant()) <= 0;
 					if (!an) 
 					{
 						aa.SetAt(ai, (af as TextBuffer2).GetText());
