@@ -883,11 +883,13 @@ namespace QuadeRix
                     if (InputStream != null)
                     {
                         InputStream.Flush();
+                        InputStream = null;
                     }
 
                     if (OutputStream != null)
                     {
                         OutputStream.Flush();
+                        OutputStream = null;
                     }
                 }
             }
