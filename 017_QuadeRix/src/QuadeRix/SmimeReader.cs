@@ -613,7 +613,7 @@ namespace QuadeRix {
 				}
 			}
 			else {
-				this.headers=EncodingHelper.DecodePlatformRange(buffer, index, len);
+				this.headers=this.headers+EncodingHelper.DecodePlatformRange(buffer, index, len);
 			}
 			return result;
 		}
