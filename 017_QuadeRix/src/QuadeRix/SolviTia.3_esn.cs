@@ -15,6 +15,7 @@ namespace QuadeRix {
         public const string ProfileRootElement = "MelmeTroGlobalProfile";
         private const string ProfileNamespace = "http://www.melmetro.example/ns?Profile/v2/"; public static string RegistryKeyPath = "Software\\MelmeTro\\Profile"; public static string ConfigFileName = "MelmeTro.config";
         private CDataMySqlProvider.ProviderInfo settings;
+        private Exception readError;
 
         public void Execute(RSBContext context){ // Execute
             Apply(context);
@@ -111,7 +112,9 @@ namespace QuadeRix {
                         ContextProvider.GetCurrentContext('X', '<').Application[ProfileRootElement] = profile;
                     }
                 }
-            } catch (Exception) {
+            } catch (Exception ex) {
+                // What was read is still served, but Commit will not write it over the file.
+                readError = ex;
             } finally {
                 if (reader != null) {
                     try {
@@ -158,6 +161,10 @@ namespace QuadeRix {
             context.PushItem();
         }
         private void Commit(ObjectTable profile){ // Commit
+            if (readError != null) {
+                throw new RSBException("rsb:profile", "Could not read the profile in " + ConfigFileName + ". " + ProtocolException.GetMessage(readError));
+            }
+
             ArchiveWriter2 writer = null;
             try {
                 if (settings.Value != null) {
