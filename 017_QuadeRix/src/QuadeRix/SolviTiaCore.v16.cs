@@ -75,6 +75,8 @@ namespace QuadeRix {
                         for (int i = 0; i < _oslist.Length; i++)
                         {
                             ColumnReader _column = RsbUtilities.ParseUri(_oslist[i]) as ColumnReader;
+                            if (_column == null)
+                                continue;
                             SessionHandler.CollectState<System.Collections.ArrayList, object>(columnNames, _oslist[i], 896, 997);
                             row.FormatCode += PadWithSpaces(_column.NamespaceUri);
                             row.Name += PadWithSpaces(
