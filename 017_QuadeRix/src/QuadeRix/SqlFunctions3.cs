@@ -41,7 +41,7 @@ namespace QuadeRix
 		/// <summary>
 		/// The bounds come back normalised so that from &lt;= to on both axes. An axis missing on
 		/// both ends covers the whole sheet; for example, a range of columns alone gets rows
-		/// 0..RowCount().
+		/// 0..RowCount()-1.
 		/// </summary>
 		public CellRange2 ComputeRange(int domIndex, int rowIndex, int outputDI)
 		{
@@ -108,12 +108,12 @@ namespace QuadeRix
 			if (fromr == -1 && tor == -1)
 			{
 				fromr = 0;
-				tor = obj.RowCount();
+				tor = obj.RowCount() - 1;
 			}
 			if (fromc == -1 && toc == -1)
 			{
 				fromc = 0;
-				toc = obj.ColumnCount();
+				toc = obj.ColumnCount() - 1;
 			}
 			// The corners are swapped so that a reference like B5:A1 gives the same range as
 			// A1:B5.
@@ -774,10 +774,10 @@ namespace QuadeRix
 				if (sf.SpillCells == null)
 				{
 					sf.SpillCells = new ElementList();
-					if (!NameTextHolder.ContainsValue<object, System.Collections.ArrayList>(sf.SpillCells, cell, 'à', 227))
-					{
-						sf.SpillCells.AddItem(cell);
-					}
+				}
+				if (!NameTextHolder.ContainsValue<object, System.Collections.ArrayList>(sf.SpillCells, cell, 'à', 227))
+				{
+					sf.SpillCells.AddItem(cell);
 				}
 			}
 		}
