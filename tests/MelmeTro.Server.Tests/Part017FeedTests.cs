@@ -253,7 +253,7 @@ namespace MelmeTro.Server.Tests
         [Fact]
         public void AnInListQuotesItsValuesAsTheStatementDoes()
         {
-            Assert.Equal("SELECT * FROM [t] WHERE (n IN ('O''Brien',a,2))",
+            Assert.Equal("SELECT * FROM [t] WHERE ([n] IN ('O''Brien',[a],2))",
                 QuadeRix.SqlStatement.ParseText("SELECT * FROM t WHERE n IN ('O''Brien', [a], 2)").Render(QuadeRix.IdentifierQuoter.BracketQuoter));
         }
 

@@ -314,7 +314,7 @@ namespace QuadeRix
         internal static string ResolveName(string name, IdentifierQuoter quoter)
         {
             string trimmed = EnumParser.TrimText<string>(name, 512, 522);
-            if (Extensions.MatchesValue<string, string>(trimmed, "*", 664, 654))
+            if (!Extensions.MatchesValue<string, string>(trimmed, "*", 664, 654))
             {
                 return quoter.QuoteIdentifier(trimmed);
             }
