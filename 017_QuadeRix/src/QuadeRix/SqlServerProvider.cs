@@ -147,15 +147,18 @@ namespace QuadeRix
 
         public override string BuildPagedQuery(SqlStatement c)
         {
-            return SqlServerProvider.BuildSqlServerPagedSql(c, this.GetSettings());
+            return SqlServerProvider.BuildSqlServerPagedSql(c, this.GetSettings(), true);
         }
 
         /// <summary>
         /// Paging applies only when both limit and offset are positive, and it needs at least one
         /// ordering entry. Example: offset 20, limit 10 renders the inner query with TOP 30. The
-        /// middle query takes TOP 10 in reversed order and the outer query restores the order.
+        /// middle query takes TOP 10 in reversed order and the outer query restores the order. With
+        /// countRemaining (SQL Server) the middle TOP is the number of rows left after the offset, at
+        /// most 10, so a short last page holds no rows of the page before; Access takes no query in
+        /// TOP.
         /// </summary>
-        internal static string BuildSqlServerPagedSql(SqlStatement c, IdentifierQuoter f)
+        internal static string BuildSqlServerPagedSql(SqlStatement c, IdentifierQuoter f, bool countRemaining = false)
         {
             SelectQuery select = c.AsSelect() as SelectQuery;
             string sql;
@@ -175,7 +178,9 @@ namespace QuadeRix
                 // The limit is raised temporarily so the rendered inner query covers offset+limit
                 // rows. It is restored right after rendering so the statement is left unchanged.
                 select.limit += offset;
-                sql = "SELECT TOP " + limit.ToString() + " * FROM (SELECT TOP " + limit.ToString() + " * FROM (" + c.Render(f) + ") M ORDER BY " + orderColumn + (flag ? " DESC " : " ASC ") + ") N ORDER BY " + orderColumn + (flag ? " ASC " : " DESC ");
+                string inner = c.Render(f);
+                string remaining = countRemaining ? "(SELECT CASE WHEN COUNT(*) > " + offset.ToString() + " THEN COUNT(*) - " + offset.ToString() + " ELSE 0 END FROM (" + inner + ") C)" : limit.ToString();
+                sql = "SELECT TOP " + limit.ToString() + " * FROM (SELECT TOP " + remaining + " * FROM (" + inner + ") M ORDER BY " + orderColumn + (flag ? " DESC " : " ASC ") + ") N ORDER BY " + orderColumn + (flag ? " ASC " : " DESC ");
                 select.limit = limit;
             }
             return sql;
