@@ -183,7 +183,9 @@ namespace QuadeRix {
 
 		private static SqlStatement ParseNext(SqlParser reader, bool skipQualification) {
 			skipQualify = skipQualification;
-			return ParseStatement(reader);
+			SqlStatement statement = ParseStatement(reader);
+			skipQualify = false;
+			return statement;
 		}
 
 		private static SqlStatement ParseStatement(SqlParser reader) {
