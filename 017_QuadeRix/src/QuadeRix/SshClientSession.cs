@@ -1433,12 +1433,13 @@ namespace QuadeRix
 					byte[] signatureBlob = certificate.ReadFrame();
 					PacketBuffer2 signature = new PacketBuffer2(signatureBlob);
 					string signatureType = signature.ReadStringValue();
+					string hashName = EncodingHelper.EqualsIgnoreCaseText(signatureType, "rsa-sha2-512") ? "SHA512" : (EncodingHelper.EqualsIgnoreCaseText(signatureType, "rsa-sha2-256") ? "SHA256" : "SHA1");
 					byte[] signatureData = signature.ReadFrame();
 					bool flag = CryptoHelper.VerifyData(new RSAParameters
 					{
 						Exponent = caExponent,
 						Modulus = caModulus
-					}, signatureData, signedData, "SHA1");
+					}, signatureData, signedData, hashName);
 					if (!flag)
 					{
 						this.LogMessage("Failed to verify signed host key.");
