@@ -82,7 +82,7 @@ namespace QuadeRix
 
         public bool IsServer()
         {
-            return state.F;
+            return !state.F;
         }
 
         public void SetLocalCertificate(Certificate certificate)
@@ -135,7 +135,7 @@ namespace QuadeRix
 
         public string GetTargetHost()
         {
-            return state.h;
+            return state.J;
         }
 
         public void SetServerName(string name)
@@ -481,10 +481,10 @@ namespace QuadeRix
         private void SendHandshakeMessage(PacketBuffer3 message)
         {
             SetHandshakeLength(message);
-            handshakeMessages.WriteBytes(message.GetBuffer());
+            handshakeMessages.WriteSegment(message.GetBuffer(), 0, message.GetLength());
             if (state.A && handshakeBuffer != null)
             {
-                handshakeBuffer.WriteBytes(message.GetBuffer());
+                handshakeBuffer.WriteSegment(message.GetBuffer(), 0, message.GetLength());
             }
             else
             {
@@ -819,7 +819,8 @@ namespace QuadeRix
             }
             else if (level == 2)
             {
-                HandleException(new ProtocolException(ErrorBadPadding, PathAndCryptoSupport.JoinPaths<string, string>("Received fatal alert: ", alertName, 409, 446)));
+                handshakeState = StateClosed;
+                throw new ProtocolException(ErrorBadPadding, PathAndCryptoSupport.JoinPaths<string, string>("Received fatal alert: ", alertName, 409, 446));
             }
             else
             {
@@ -1915,6 +1916,8 @@ namespace QuadeRix
             catch (Exception ex)
             {
                 ReportError(ErrorCertificateValidation, MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("Error verifying certificate chain: ", ex, 473, 468));
+                status = TlsConstants2.CertStatusUntrustedRoot;
+                message = "The certification chain could not be built or validated.";
             }
             if (state.F)
             {
