@@ -65,7 +65,8 @@ namespace QuadeRix
 				int num = c;
 				BerElement element = null;
 				// The choice comes from the low four bits of the identifier byte; a choice other
-				// than 0, 1, 2, 6 or 7 leaves element null.
+				// than 0, 1, 2, 6 or 7 (a directory name, a registered ID ...) is read as raw bytes and
+				// gets no text, so the lists of names leave it out.
 				int kind = ReadByte(a, c) & 15;
 				this.LastTag = kind;
 				switch (kind)
@@ -79,6 +80,7 @@ namespace QuadeRix
 					element = new Ia5String();
 					break;
 				case 7:
+				default:
 					element = new OctetString2();
 					break;
 				}
@@ -125,7 +127,7 @@ namespace QuadeRix
 						}
 						else
 						{
-							this.Text = EncodingHelper.DecodeBytesToText(element.content);
+							this.Text = kind <= 2 || kind == 6 ? EncodingHelper.DecodeBytesToText(element.content) : null;
 						}
 					}
 					base.length = element.length;
