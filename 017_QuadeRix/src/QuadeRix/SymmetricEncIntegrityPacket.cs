@@ -254,9 +254,9 @@ namespace QuadeRix
 
                 gets_cfb.b(m_Cipher.transform.TransformFinalBlock(GetPartialFlag(), offset, GetTag() - offset));
 
-                // Hashes everything except the 20-byte digest, so the two trailer bytes 211, 20
-                // are included in the hash.
-                PgpUtil.G(integrityHash, gets_cfb.A(), gets_cfb.j() - 20);
+                // Hashes everything except the 22-byte trailer; VerifyTrailer hashes the two
+                // trailer bytes 211, 20.
+                PgpUtil.X(integrityHash, gets_cfb.A(), gets_cfb.j() - 22);
 
                 // The 22 bytes are the trailer and the SHA-1 digest. They are moved to session for
                 // VerifyTrailer and cut from the plaintext returned.
