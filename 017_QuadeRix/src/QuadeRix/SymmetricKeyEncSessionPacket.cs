@@ -53,6 +53,8 @@ namespace QuadeRix
         /// <returns>Symmetric key algorithm byte value</returns>
         public byte GetSymmetricAlgorithm()
         {
+            Parse();
+
             byte ret_type = Flag3;
             return ret_type;
         }
