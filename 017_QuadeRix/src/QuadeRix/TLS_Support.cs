@@ -1054,7 +1054,7 @@ namespace QuadeRix
 			{
 				BerCodec rrrrr=new BerCodec(signedHash);
 				rrrrr.TruncateToValue();
-				byte[] aa = TlsUtilities.Concat(StripLeadingZero(rrrrr.ReadBytes()), StripLeadingZero(rrrrr.ReadBytes()));
+				byte[] aa = TlsUtilities.Concat(PadLeft(StripLeadingZero(rrrrr.ReadBytes()), 20), PadLeft(StripLeadingZero(rrrrr.ReadBytes()), 20));
                 k = CryptoHelper.VerifyHash(GetDsaPublicKey(eeee), aa, originalhash, charset);
             }
 			
@@ -1074,7 +1074,7 @@ namespace QuadeRix
 
 			if (cert.GetKeyKind() == 1)
 			{
-				k = StripLeadingZero(CryptoHelper.SignHash(GetRsaPrivateKey(cert), v, (hashAlgorithm == 1) ? "SHA256" : "MD5SHA1"));
+				k = CryptoHelper.SignHash(GetRsaPrivateKey(cert), v, (hashAlgorithm == 1) ? "SHA256" : "MD5SHA1");
 			} else
 			{
 				byte[] q = CryptoHelper.SignHash(GetDsaPrivateKey(cert), v, "SHA1");
@@ -1110,6 +1110,15 @@ namespace QuadeRix
 				k = b;
 			}
 			return k;
+		}
+
+		private static byte[] PadLeft(byte[] b, int len)
+		{
+			if (b.Length >= len)
+				return b;
+			byte[] r = new byte[len];
+			Array.Copy(b, 0, r, len - b.Length, b.Length);
+			return r;
 		}
 
 		/// <summary>
