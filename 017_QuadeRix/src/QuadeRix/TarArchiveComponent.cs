@@ -391,7 +391,7 @@ namespace QuadeRix {
 				if(output != null) {
 					output.WriteBlock(buffer, 0, read);
 				}
-				padding = 512 - (padding + read) % 512;
+				padding = 512 - ((512 - padding) + read) % 512;
 				OnSocketTimeout(0);
 			}
 			input.Flush();
