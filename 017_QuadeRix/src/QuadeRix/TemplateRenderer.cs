@@ -208,9 +208,6 @@ namespace QuadeRix
 
                     m++;
                 }
-                // Pushed here and popped in the finally below, so the stack stays balanced even
-                // when execution throws.
-                b.Format.Validity.P((object)script.GetRootKeyWord());
 
                 if (a.options.j != null)
                 {
@@ -274,6 +271,10 @@ namespace QuadeRix
                     }
                 }
 
+                // Pushed here and popped in the finally below, so the stack stays balanced even
+                // when execution throws.
+                b.Format.Validity.P((object)script.GetRootKeyWord());
+
                 try
                 {
                     try
@@ -335,6 +336,7 @@ namespace QuadeRix
                         catch (RSBException handlerError)
                         {
                             a.error = handlerError;
+                            handled = true;
                         }
 
                         if (!handled)
