@@ -670,6 +670,18 @@ namespace QuadeRix
 						}
 					}
 
+					// A stream the client opened itself is a System.IO.Stream, not a StreamWrapper,
+					// so it is closed here.
+					if (base.downloadStream == null && ac is IDisposable)
+					{
+						((IDisposable) ac).Dispose();
+					}
+
+					if (base.uploadStream == null && uploadSource is IDisposable)
+					{
+						((IDisposable) uploadSource).Dispose();
+					}
+
 					this.BoolToString(false);
 					lock (((SessionBase)this).syncObject)
 					{
