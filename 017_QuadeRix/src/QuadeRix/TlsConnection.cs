@@ -485,7 +485,7 @@ namespace QuadeRix
 
 		private bool ConfirmCertificate(byte[] encoded, CertificateRecord certificate, uint status, String description)
 		{
-			bool accepted = true;
+			bool accepted = status == TlsUtilities.gnb;
 
 			if (this.state.S != null)
 			{
@@ -1330,7 +1330,7 @@ namespace QuadeRix
 			this.pendingContext.gnf = sessionId;
 			this.pendingContext.gng = challenge;
 			this.pendingContext.l.SetChannel(suite);
-			this.pendingContext.gnk.SetChannel(suite);
+			this.pendingContext.gnk.SetChannel(suite.CloneSuite());
 			this.pendingContext.l.SetCounter(0);
 			this.pendingContext.gnk.SetCounter(0);
 			this.pendingContext.v();
@@ -2704,6 +2704,8 @@ namespace QuadeRix
 			catch (System.Exception ex)
 			{
 				this.ReportError(ChainErrorCode, "Error verifying certificate chain: " + ex);
+				status = TlsUtilities.gnd;
+				description = "Error verifying certificate chain: " + ex.Message;
 			}
 
 			if (this.isClient)
