@@ -15,10 +15,10 @@ namespace QuadeRix
         #region overrides
         public override object Evaluate(object[] Functions, bool strict)
         {
-            // The shared ExcelDate.Default instance is overwritten with the current moment, then
-            // reduced to its date part.
-            ExcelDate.Default.Replace(ExcelDate.Now());
-            return ExcelDate.Default.GetDatePart();
+            // The current moment is reduced to its date part without the shared ExcelDate.Default,
+            // so no other call's date is overwritten.
+            System.DateTime now = ExcelDate.Now();
+            return new System.DateTime(now.Date.Ticks);
         }
 
         #region API methods
