@@ -26,7 +26,7 @@ namespace QuadeRix {
             if (address == null) {
                 address = (IPAddress)OlapCubeCommand.GetHostAddresses<IPHostEntry>(ElseElement.ResolveHost<string>(host, 293, 369), '?', 'H')[0];
             }
-            Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            Socket socket = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             socketHolder.a = socket;
             try {
                 // If the first connect fails and the host is local, the test harness is started
@@ -94,10 +94,12 @@ namespace QuadeRix {
                 int port = 0;
                 byte[] buffer = new byte[4096];
                 // Keeps receiving until a result: line arrives. A reply line split across two
-                // receives is not joined, and a closed connection yielding zero bytes repeats
-                // forever.
+                // receives is not joined, and a closed connection yielding zero bytes throws.
                 while (result == null) {
                     int count = PropertyEntry.ReceiveInto<Socket>(socketHolder.a, buffer, 423, 422);
+                    if (count == 0) {
+                        throw new IOException("Connection closed before a result line was received.");
+                    }
                     string[] lines = MelmeTro.RnifportOps.ReceiveFile.SplitString<string>(MelmeTro.SellanexOps.WebStart.GetDecodedString<Encoding>(StringLiteral.GetEncoding('ö', 162), buffer, 0, count, 70, 89), ConfigKeys5.ConvertToChars<string>("\r\n", 767, 658), 'Ʉ', 615);
                     foreach (string line in lines) {
                         string key = TransferEventsBase.EncodeValue<string>(line, 'κ', 929);
