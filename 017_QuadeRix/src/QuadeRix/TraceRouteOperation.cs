@@ -413,7 +413,10 @@ namespace QuadeRix {
 
                 NotifyHopAddress(hop + 1, 0, record.GetHostName());
             }
-            waitState.index++;
+            lock (((SessionBase)this).syncObject)
+            {
+                waitState.index++;
+            }
         }
 
         /// <summary>
