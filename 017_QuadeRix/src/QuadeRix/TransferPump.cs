@@ -534,7 +534,7 @@ namespace QuadeRix {
 
 		public override void OnClosed(Int32 code, String description) {
 			this.SetState(StateDraining);
-			base.OnError(code, description);
+			base.OnClosed(code, description);
 		}
 
 		/// <summary>The keys select the operation: 12 (their exclusive or) replaces second with third in first, 77 replaces what the pattern second matches; else the three are joined.</summary>
