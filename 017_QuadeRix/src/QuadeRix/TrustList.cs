@@ -202,7 +202,7 @@ internal sealed class TrustList {
 							break;
 						}
 					}
-					if (!found && HasInvalidSignature(element)) {
+					if (!found && IsInvalidLink(element)) {
 						break;
 					}
 				}
@@ -214,9 +214,9 @@ internal sealed class TrustList {
 			throw new ConnectionException(690, ex.Message);
 		}
 	}
-	private static bool HasInvalidSignature(X509ChainElement element) {
+	private static bool IsInvalidLink(X509ChainElement element) {
 		foreach (X509ChainStatus status in element.ChainElementStatus) {
-			if ((status.Status & X509ChainStatusFlags.NotSignatureValid) != 0) {
+			if ((status.Status & (X509ChainStatusFlags.NotSignatureValid | X509ChainStatusFlags.InvalidBasicConstraints | X509ChainStatusFlags.NotValidForUsage)) != 0) {
 				return true;
 			}
 		}
