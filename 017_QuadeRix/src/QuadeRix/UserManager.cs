@@ -38,7 +38,10 @@ namespace QuadeRix
         /// </summary>
         ~UserManager()
         {
-            this.RevertImpersonation();
+            if (this.token != IntPtr.Zero)
+            {
+                CloseHandle(this.token);
+            }
         }
 
         internal void ImpersonateUser(string user, string password)
