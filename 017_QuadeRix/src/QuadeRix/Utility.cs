@@ -155,7 +155,7 @@ namespace QuadeRix
 
 		public override int GetHashCode( )
 		{
-			return base.GetHashCode( );
+			return StringComparer.OrdinalIgnoreCase.GetHashCode( this.BareJid ?? "" );
 		}
 	}
 
@@ -433,13 +433,21 @@ namespace QuadeRix
 
 		public void CloseStreams( bool force )
 		{
-			// Streams this object opened itself are always flushed; streams supplied by the caller
-			// are flushed only when force is true.
+			// Streams this object opened itself are always flushed and closed; streams supplied by
+			// the caller are flushed and closed only when force is true.
 			if ( outputStream != null && ( outputOwned || force ) )
+			{
 				outputStream.Flush( );
+				( (Stream) outputStream ).Close( );
+				outputStream = null;
+			}
 
 			if ( inputStream != null && ( inputOwned || force ) )
+			{
 				inputStream.Flush( );
+				( (Stream) inputStream ).Close( );
+				inputStream = null;
+			}
 		}
 
 		/// <summary>
@@ -1050,7 +1058,7 @@ namespace QuadeRix
     {
       try
       {
-        ProviderCommand.TransformChunk<System.Security.Cryptography.HashAlgorithm>(this.algorithm, data, offset, count, data, 0, 678, 734);
+        ProviderCommand.TransformChunk<System.Security.Cryptography.HashAlgorithm>(this.algorithm, data, offset, count, data, offset, 678, 734);
       }
       catch (CryptographicException ex)
       {
