@@ -381,11 +381,12 @@ namespace QuadeRix {
 
 						string v;
 
-						// Keeps what follows the first ':'. For "tel:+1-555;ext=12" this gives tel
-						// "+1-555" and ext "12".
+						// Keeps what follows the first ':', or the whole value when there is none.
+						// For "tel:+1-555;ext=12" this gives tel "+1-555" and ext "12".
 						d.SetInput(value);
 						d.SetSeparator(':');
-						d.ReadField();
+						if (value.IndexOf(':') > -1)
+							d.ReadField();
 						v = StringHelpers2.ToSafeString(d.ReadRest());
 
 						if (v.IndexOf("ext") > -1) {
@@ -407,7 +408,9 @@ namespace QuadeRix {
 					} else if (tatr.Equals("GEO")) {
 						d.SetSeparator(':');
 						d.SetInput(value);
-						HashOut(Q, "geo#" + pS.occurrence, StringHelpers2.ToSafeString(d.ReadField()));
+						if (value.IndexOf(':') > -1)
+							d.ReadField();
+						HashOut(Q, "geo#" + pS.occurrence, StringHelpers2.ToSafeString(d.ReadRest()));
 
 					} else if (tatr.Equals("CLIENTPIDMAP")) {
 						d.SetSeparator(';');
