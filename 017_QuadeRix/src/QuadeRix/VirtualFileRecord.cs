@@ -275,9 +275,9 @@ namespace QuadeRix
             record.C = EnumParser.TrimText<string>(EncodingHelper.DecodePlatformRange(data, offset + 56, 25), 955, 945);
             originator = EnumParser.TrimText<string>(EncodingHelper.DecodePlatformRange(data, offset + 81, 25), 952, 946);
             // Level 3 may carry a two-byte big-endian length, payload, then the same for a
-            // signature. A zero low byte of the length skips both blocks, and any length running
-            // past the buffer leaves them empty instead of throwing.
-            if (level == 3 && HasRange(data, offset + 106, 2) && data[offset + 107] != 0)
+            // signature. Any length running past the buffer leaves them empty instead of
+            // throwing.
+            if (level == 3 && HasRange(data, offset + 106, 2))
             {
                 int payloadLength = PacketBuffer.ToInt16Big(data[offset + 106], data[offset + 107]);
                 if (HasRange(data, offset + 108, payloadLength))
@@ -325,7 +325,7 @@ namespace QuadeRix
             record.q = EncodingHelper.DecodePlatformRange(data, offset + 131, reasonLength);
             // Optional blocks follow the reason text; their position moves with reasonLength, e.g.
             // a 10-byte reason puts the payload length at offset+141.
-            if (level == 3 && HasRange(data, offset + 131 + reasonLength, 2) && data[offset + 131 + reasonLength + 1] != 0)
+            if (level == 3 && HasRange(data, offset + 131 + reasonLength, 2))
             {
                 int position = offset + 131 + reasonLength;
                 int payloadLength = PacketBuffer.ToInt16Big(data[position], data[position + 1]);
