@@ -101,9 +101,9 @@ namespace QuadeRix
 				}
 				i++;
 			}
-			// The regex is kept only when no wildcard was seen. Otherwise the field stays null and
+			// The regex is kept only when a wildcard was seen. Otherwise the field stays null and
 			// Matches falls back to plain string comparison.
-			flag = !flag2;
+			flag = flag2;
 			object result;
 			if (flag)
 			{
