@@ -55,9 +55,9 @@ namespace QuadeRix
 				flag = TextHelper2.Matches<string, string>(b, "workbookPr", 668, 683);
 				if (flag)
 				{
-					// The 1904 date system is enabled only when date1904 equals "1". It stays off
+					// The 1904 date system is enabled only when date1904 equals "1" or "true". It stays off
 					// otherwise.
-					flag = TextHelper2.Matches<string, string>("1", this.connection.GetAttributeValueByName("date1904"), 431, 408);
+					flag = TextHelper2.Matches<string, string>("1", this.connection.GetAttributeValueByName("date1904"), 431, 408) || "true".Equals(this.connection.GetAttributeValueByName("date1904"));
 					if (flag)
 					{
 						this.flags.enabled = true;
