@@ -65,8 +65,8 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Compressed chunks from the encoder go to the writer. Any IOException is swallowed here,
-        /// so callers do not see it.
+        /// Compressed chunks from the encoder go to the writer. Any IOException is passed on here,
+        /// so callers see it.
         /// </summary>
         public void WriteChunk(byte[] data, int offset, int count)
         {
@@ -76,6 +76,7 @@ namespace QuadeRix
             }
             catch (IOException)
             {
+                throw;
             }
         }
     }
