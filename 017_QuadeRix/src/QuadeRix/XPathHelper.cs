@@ -92,13 +92,16 @@ namespace QuadeRix
                 }
                 else if(name.Equals("..")) //parent node
                 {
-                    // For "a/b/.." names is [a, b], so the path becomes "a/". Names are not
-                    // removed, so a second ".." drops the same one only.
+                    // For "a/b/.." names is [a, b], so the path becomes "a/". The last name is
+                    // dropped from names too, so a second ".." steps up once more.
                     path = new StringBuilder();
+                    TypedList<string> kept = new TypedList<string>();
                     for(int j = 0; j < names.CountItems() - 1; ++j)
                     {
                         path.Append(names.PeekAt(j)).Append("/");
+                        kept.Add((string)names.PeekAt(j));
                     }
+                    names = kept;
                 }
                 else
                 {
