@@ -164,7 +164,7 @@ namespace QuadeRix {
 		public XPathNode GetLastChild() {
 			// u is the head of the child chain. PrependChild writes the head here.
 			NodeBase2 child;
-			child = u;
+			child = this.handles.Primary;
 			return child as XPathNode;
 		}
 		/// <summary>
@@ -172,7 +172,7 @@ namespace QuadeRix {
 		public XPathNode GetFirstChild() {
 			// handles.Primary is the tail of the child chain. InsertChildAfter moves it forward
 			// when a node is linked after the current tail.
-			return (XPathNode)(this.handles.Primary as XPathNode);
+			return (XPathNode)(this.u as XPathNode);
 		}
 		/// <summary>
 		/// Gets the node's next sibling element node.</summary>
