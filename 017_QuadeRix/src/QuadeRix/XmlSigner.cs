@@ -580,10 +580,11 @@ internal sealed class XmlSigner : TransformBase
             hmac.SetAlgorithm(11);
             hmac.SetKey(signedInfoBytes);
             bool hasSecret = signatureBuffer.GetLength() > 0;
-            if (hasSecret)
+            if (!hasSecret)
             {
-                hmac.SetInput(signatureBuffer.GetBytes());
+                throw new ConnectionException(604, "Failed to verify signature: no shared secret is set.");
             }
+            hmac.SetInput(signatureBuffer.GetBytes());
 
             hmac.GetSigningCertificate();
             computed.SetValue(EncodingHelper.DecodePlatformText(EncodingHelper.ProcessBytes(hmac.FinishHash(), false)));
