@@ -39,7 +39,7 @@ namespace QuadeRix {
                     try {
                         AddPathValue(FileUtils.DefaultIfEmpty((string)paths.PeekAt(i), ""), FileUtils.DefaultIfEmpty((string)values.PeekAt(i), ""));
                     } catch (Exception xex1) {
-
+                        current = null;
                     }
                 }
             }
@@ -282,7 +282,7 @@ namespace QuadeRix {
                                             }
                                             // Arrays whose items are "Row" wrappers get no bare
                                             // value appended here.
-                                            if (!TextHelper2.Matches(existing.GetChild(0).GetElementName(), "Row", 490, 477))
+                                            if (existing.GetChildren().CountItems() == 0 || !TextHelper2.Matches(existing.GetChild(0).GetElementName(), "Row", 490, 477))
                                             {
                                                 JsonElement item = new JsonElement("", value, kind);
                                                 existing.AddChild(item);
@@ -309,7 +309,7 @@ namespace QuadeRix {
                                                 // rows moves its current children into a first
                                                 // "Row". A second, empty "Row" is then added and
                                                 // becomes the target.
-                                                if (!TextHelper2.Matches(existing.GetChild(0).GetElementName(), "Row", 844, 891))
+                                                if (existing.GetChildren().CountItems() == 0 || !TextHelper2.Matches(existing.GetChild(0).GetElementName(), "Row", 844, 891))
                                                 {
                                                     JsonElement row = new JsonElement("Row", JsonElement.ObjectType, new UntypedList((ICollection)existing.GetChildren()));
                                                     existing.ClearChildren();
