@@ -712,7 +712,7 @@ namespace QuadeRix
 
 			// num is the read cursor. Each struct or component read adds its byte size, so num
 			// always points at the next unread field.
-			int num = ptr.ToInt32();
+			long num = ptr.ToInt64();
 			
 			object obj = new KEYBLOB();
 			
@@ -768,7 +768,7 @@ namespace QuadeRix
 		/// Copies ad bytes from address aa into a new array, then moves aa forward by ad. When ae
 		/// is true the bytes are reversed in place, which flips the byte order.
 		/// </summary>
-		private static void ReadKeyComponent(ref int aa, ref byte[] ac, int ad, bool ae)
+		private static void ReadKeyComponent(ref long aa, ref byte[] ac, int ad, bool ae)
 		{
 			ac = new byte[ad];
 			
