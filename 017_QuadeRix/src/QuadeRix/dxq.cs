@@ -89,10 +89,10 @@ namespace QuadeRix {
         public void SetAlgorithm(string str) {
             str = EnumParser.TrimText<string>(str, 607, 598);
             this.state.Text = (string)EncodingHelper.NullToEmptyString(str);
-            if (TextHelper2.Matches<string, string>(this.state.Text, "RC2CBC40", 736, 727) || TextHelper2.Matches<string, string>(this.state.Text, "1.2.840.113549.3.2", 17, 38)) {
+            if (TextHelper2.Matches<string, string>(this.state.Text, "RC2CBC40", 736, 727)) {
                 this.state.Index = 40;
             }
-            else if (TextHelper2.Matches<string, string>(this.state.Text, "RC2CBC64", 663, 672) || TextHelper2.Matches<string, string>(this.state.Text, "1.2.840.113549.3.2", 878, 857)) {
+            else if (TextHelper2.Matches<string, string>(this.state.Text, "RC2CBC64", 663, 672)) {
                 this.state.Index = 64;
             }
             else if (TextHelper2.Matches<string, string>(this.state.Text, "RC2CBC128", 345, 366) || TextHelper2.Matches<string, string>(this.state.Text, "1.2.840.113549.3.2", 594, 613)) {
