@@ -160,8 +160,8 @@ namespace QuadeRix
 			string NameServers;
 			using (RegistryKey RK970 = Registry.LocalMachine.OpenSubKey(KeyPath))
 			{
-				NameServers = (string)RK970.GetValue("NameServer", "");
-				if (NameServers.Length == 0)
+				NameServers = RK970 == null ? "" : (string)RK970.GetValue("NameServer", "");
+				if (NameServers.Length == 0 && RK970 != null)
 				{
 					NameServers = (string)RK970.GetValue("DhcpNameServer", "");
 				}
