@@ -94,6 +94,7 @@ namespace QuadeRix
 		public DataResult ScheduleJob(string a_0, ListWrapper<ScriptParameter> a_1)
 		{
 			object obj = GetConnection();
+			(obj as BusDbConnector).ResetCommand();
 			DatabaseStorage.AddParameters(obj as BusDbConnector, a_1);
 			object obj2 = (obj as BusDbConnector).Query(a_0);
 			return (DataResult)obj2;
