@@ -103,11 +103,11 @@ namespace QuadeRix {
 						{
 							fileNameAttr = state.Value + ":" + fileNameAttr;
 						}
-						if (!FileUtils.IsNullOrEmpty(syncTimeAttr))
+						if (!FileUtils.IsNullOrEmpty(syncTimeAttr) && !FileUtils.IsNullOrEmpty(state.Value))
 						{
 							syncTimeAttr = state.Value + ":" + syncTimeAttr;
 						}
-						if (!FileUtils.IsNullOrEmpty(syncSizeAttr))
+						if (!FileUtils.IsNullOrEmpty(syncSizeAttr) && !FileUtils.IsNullOrEmpty(state.Value))
 						{
 							syncSizeAttr = state.Value + ":" + syncSizeAttr;
 						}
@@ -210,7 +210,7 @@ namespace QuadeRix {
 								// upload only.
 								state.Source.Clear();
 								args.uuW(LocalFileKey, file);
-								args.uuW(context.GetInput("op:filename"), sourceName);
+								args.uuW(context.GetInput("op:filename"), uploadName);
 								if (recurse)
 								{
 									string outgoingPrefix = args.q(DirOutgoingKey) + FileInfoWrapper.d;
@@ -224,11 +224,11 @@ namespace QuadeRix {
 									{
 										subDirectory = FileUtils.FirstNonEmpty(subDirectory, FileInfoWrapper.d + name, "");
 									}
-									args.uuW(context.GetInput("op:remotepath"), FileUtils.CombineRelativePath(remotePath, subDirectory));
+									args.uuW(context.GetInput("op:remotepath"), FileUtils.CombineRelativePath(uploadPath, subDirectory));
 								}
 								else
 								{
-									args.uuW(context.GetInput("op:remotepath"), remotePath);
+									args.uuW(context.GetInput("op:remotepath"), uploadPath);
 								}
 								RunProcess(context, args.q(CmdBeforeSendKey), args.q("CmdBeforeSendArgs"), args);
 								FireUploadEvent(context, appPrefix, args.q(ProfileNameKey), file, true, true, "");
