@@ -50,6 +50,10 @@ namespace QuadeRix
 					{
 						writer.WriteError(null, ex);
 					}
+					else
+					{
+						throw;
+					}
 				}
 				finally
 				{
@@ -242,7 +246,7 @@ namespace QuadeRix
 					{
 						// The backward scan stops at 1 so the header or marker at index 0 is never
 						// compared as an item.
-						for (int cachedIndex = itemIndex - 1; cachedIndex >= 1 && cachedIndex < cached.CountItems(); cachedIndex--)
+						for (int cachedIndex = System.Math.Min(itemIndex - 1, cached.CountItems() - 1); cachedIndex >= 1 && cachedIndex < cached.CountItems(); cachedIndex--)
 						{
 							if (IsSameItem(item, (ChannelInfo) cached.GetAt(cachedIndex), UseLinkMatch))
 							{
@@ -845,6 +849,7 @@ namespace QuadeRix
 				parser.SetDocType("rsb:");
 				state.Key = "";
 				sourceText = text;
+				scriptText = text;
 				// The script is wrapped in an rsb:script root with the rsb namespace, so bare
 				// keyword files parse as one document.
 				if (WrapInRoot)
