@@ -370,7 +370,9 @@ namespace QuadeRix
             {
                 SqlFunction function = ParseFunction(reader);
 
-                string comparisonOperator = ParseOperator(reader);
+                next = reader.Peek();
+                string comparisonOperator = (FileUtils.EqualsIgnoreCase(next.Text, "and") || FileUtils.EqualsIgnoreCase(next.Text, "or")
+                    || FileUtils.EqualsIgnoreCase(next.Text, ")")) ? null : ParseOperator(reader);
                 if (FileUtils.IsNullOrEmpty(comparisonOperator) && function is SqlFunction)
                 {
                     if (TextHelper2.Matches<string, string>(function.Alias, "substringof", 804, 787)
