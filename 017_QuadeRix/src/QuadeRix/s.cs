@@ -79,14 +79,14 @@ namespace QuadeRix
 				byte[] array = null;
 				try
 				{
-					array = (SinImplementation.A<HttpWorkerRequest>(this.k.t, 541, 545) as byte[]);
+					array = (this.k.K <= 0) ? (SinImplementation.A<HttpWorkerRequest>(this.k.t, 541, 545) as byte[]) : this.k.o;
 					this.k.o = array;
 				}
 				catch (Exception)
 				{
 					this.k.o = null;
 				}
-				flag = (this.k.o != null && this.k.o.Length > 0);
+				flag = (this.k.K < 0 && this.k.o != null && this.k.o.Length > 0);
 				if (flag)
 				{
 					this.k.K = 0;
