@@ -217,7 +217,7 @@ namespace DbOperations
         }
 
         /// <summary>
-        /// Unlike ExecuteReader2, the command type here is cast directly with no 101/5 mapping, and
+        /// The command type uses the same 101/5 mapping as ExecuteReader2, but unlike ExecuteReader2
         /// no return-value parameter is ever added.
         /// </summary>
         public int ExecuteNonQuery2()
@@ -232,7 +232,12 @@ namespace DbOperations
             
             //and the command text
             command.CommandText = GetSQL();
-            command.CommandType = (CommandType)_commandType;
+            if (_commandType == 101)
+                command.CommandType = CommandType.StoredProcedure;
+            else if (_commandType == 5)
+                command.CommandType = CommandType.Text;
+            else
+                command.CommandType = (CommandType)_commandType;
             command.CommandTimeout = ((_tabTimeout == -1) ? 30 : _tabTimeout);
             
             //and any parameters on the command
