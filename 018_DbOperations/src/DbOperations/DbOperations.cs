@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.Runtime.InteropServices;
 
 using Community.CsharpSqlite.SQLiteClient;
@@ -369,7 +370,7 @@ namespace DbOperations
 
 		internal static double ParseDouble<T0>(T0 text, char key, short seed) where T0 : class
 		{
-			return double.Parse((string)(object)text);
+			return double.Parse((string)(object)text, CultureInfo.InvariantCulture);
 		}
 
 		[StructLayout(LayoutKind.Auto)]
