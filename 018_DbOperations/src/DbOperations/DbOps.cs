@@ -239,7 +239,7 @@ namespace DbOperations
                 if(f)
                 {
                     DateTime utc = this.timestamp.ToUniversalTime();
-                    ret = utc.ToString(a);
+                    ret = new DateTimeOffset(utc).ToString(a);
                 }
                 else 
                 {
