@@ -255,7 +255,7 @@ namespace DbOperations
                 {
                     // Names listed in nullparams overwrite any inparam value of the same name with
                     // the "__rssbusnull__" marker, so the null request wins over a supplied value.
-                    inParams.SetValue(nullParams[i], "__rssbusnull__");
+                    inParams.SetValue(SelectStatement2.ConvertToLower(nullParams[i], 381, 270), "__rssbusnull__");
                 }
             }
             return inParams;
