@@ -22,7 +22,7 @@ namespace DbOperations
 		}
 		protected internal override SelectQuery2 CreateInstance()
 		{
-			return new MetaQueryCommand();
+			return new LoadMemoryQuery { TableName2 = TableName2 };
 		}
 
 		internal static System.Text.Encoding GetEncoding(int reserved1, int reserved2)
