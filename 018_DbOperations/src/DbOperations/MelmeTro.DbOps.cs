@@ -534,9 +534,9 @@ namespace DbOperations {
 		/// <param name="statement"></param>
 		/// <returns></returns>
 		public override string GetPagedSql(SqlStatement statement) { 
-			return BuildTopNSql(statement, this.GetSyntax()); 
+			return BuildTopNSql(statement, this.GetSyntax(), true); 
 		}
-		internal static string BuildTopNSql(SqlStatement statement, QuoteStyle style) {
+		internal static string BuildTopNSql(SqlStatement statement, QuoteStyle style, bool countRemaining = false) {
 			SelectQuery2 select = statement.GetSelect();
 			// Plain rendering is used unless both Limit and Offset are positive, so a query with
 			// only a limit or only an offset is never wrapped in TOP subqueries here.
@@ -552,7 +552,9 @@ namespace DbOperations {
 			string column = style.QuoteIdentifier(order.SourceName);
 			// The first ORDER BY column decides direction. The middle query sorts it the opposite
 			// way and the outer query sorts it back, so the last rows of the inner set come out in
-			// the requested order.
+			// the requested order. With countRemaining (SQL Server) the middle TOP is the number of
+			// rows left after the offset, so a short last page holds no rows of the page before; Access
+			// takes no query in TOP.
 			bool ascending = order.Listener == default(EventSink);
 			int offset = select.Offset;
 			int limit = select.Limit;
@@ -561,13 +563,14 @@ namespace DbOperations {
 			// and Limit 10 render the inner query with a limit of 30. Any change here must keep
 			// the restore below, because the SelectQuery2 object is shared with the caller.
 			select.Limit += offset;
+			string inner = statement.Render(style);
 			string sql = Condition.ConcatValues(new object[] {
 				"SELECT TOP ",
 				limit,
 				" * FROM (SELECT TOP ",
-				limit,
+				countRemaining ? "(SELECT CASE WHEN COUNT(*) > " + offset + " THEN COUNT(*) - " + offset + " ELSE 0 END FROM (" + inner + ") C)" : limit.ToString(),
 				" * FROM (",
-				statement.Render(style),
+				inner,
 				") M ORDER BY ",
 				column,
 				ascending ? " DESC " : " ASC ",
@@ -730,7 +733,7 @@ namespace DbOperations {
 			return BuildPagedSql(statement, this.GetSyntax()); 
 		}
 		public override string GetRenameSql(string oldName, string newName) { 
-			return BuildRenameSql(oldName, newName, this.GetSyntax()); 
+			return "ALTER TABLE " + this.GetSyntax().QuoteIdentifier(oldName) + " RENAME TO " + this.GetSyntax().QuoteIdentifier(newName); 
 		}
 		#endregion Virtuals方法
 
