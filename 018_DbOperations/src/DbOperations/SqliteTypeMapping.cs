@@ -140,12 +140,12 @@ namespace DbOperations
                 int autoIncrementCount = 0;
                 foreach (ColumnDefinition column in (copy as SqlStatement).GetCreate().Columns2)
                 {
-                    // Any column that already carries a constraint must be the auto-increment
-                    // column, must be the only such column and must be typed INTEGER; otherwise
-                    // error 406, 407 or 408 is thrown.
-                    if (column.Constraint != null && column.Constraint.Length > 0)
+                    // An auto-increment column must be a primary key column, must be the only
+                    // such column and must be typed INTEGER; otherwise error 406, 407 or 408 is
+                    // thrown.
+                    if (!InputHelper.IsEmpty(column.AutoIncrement))
                     {
-                        if (InputHelper.IsEmpty(column.AutoIncrement))
+                        if (!column.PrimaryKey)
                         {
                             throw DbErrors.Create(406);
                         }
@@ -162,9 +162,8 @@ namespace DbOperations
 
                         autoIncrementColumn = column;
                     }
-                    // Counted separately so that auto-increment columns without a constraint are
-                    // also caught by the check below.
-                    if (!InputHelper.IsEmpty(column.AutoIncrement))
+                    // Primary key columns are counted for the check below.
+                    if (column.PrimaryKey)
                     {
                         autoIncrementCount++;
                     }
@@ -172,17 +171,17 @@ namespace DbOperations
 
                 if (autoIncrementColumn != null)
                 {
-                    // Only one auto-increment column is allowed once a constrained key exists; two
-                    // or more raise error 409.
+                    // The auto-increment column must be the whole primary key; a key of two or
+                    // more columns raises error 409.
                     if (autoIncrementCount > 1)
                     {
                         throw DbErrors.Create(409);
                     }
 
-                    // The flag is cleared so the renderer does not emit auto-increment a second
-                    // time alongside the inline constraint text.
-                    autoIncrementColumn.AutoIncrement = "";
-                    autoIncrementColumn.Constraint = "PRIMARY KEY AUTOINCREMENT";
+                    // The key flag is cleared so the renderer does not also list the column in a
+                    // PRIMARY KEY(...) clause; the inline text is written in its place.
+                    autoIncrementColumn.PrimaryKey = false;
+                    autoIncrementColumn.AutoIncrement = "PRIMARY KEY AUTOINCREMENT";
                 }
             }
 
