@@ -67,7 +67,8 @@ namespace MelmeTro.DbOps
 
             // Each provider gets its own quoting: double quotes for Oracle, backticks for MySQL,
             // the driver's quote for ODBC, brackets for everything else. Embedded quote characters
-            // are doubled, so "a]b" becomes [a]]b].
+            // are doubled, so "a]b" becomes [a]]b]. A name made only of bracketed parts, such as
+            // [dbo].[orders], is used as given.
             if (provider.ToLower().IndexOf("oracle.dataaccess.client") >= 0 && !table.StartsWith("\"") && !table.EndsWith("\""))
                 command.CommandText = "SELECT * FROM \"" + table.Replace("\"", "\"\"") + "\"";
             else if (provider.ToLower().IndexOf("mysql.data.mysqlclient") >= 0)
@@ -85,7 +86,7 @@ namespace MelmeTro.DbOps
                 string quoted = new System.Data.Odbc.OdbcCommandBuilder().QuoteIdentifier(table, (System.Data.Odbc.OdbcConnection)connection);
                 command.CommandText = "SELECT * FROM " + (table.StartsWith(quoted.Substring(0, 1)) ? table : quoted);
             }
-            else if (!table.StartsWith("[") && !table.EndsWith("]"))
+            else if (!System.Text.RegularExpressions.Regex.IsMatch(table, @"^\[([^\]]|\]\])*\](\.\[([^\]]|\]\])*\])*$"))
                 command.CommandText = "SELECT * FROM [" + table.Replace("]", "]]") + "]";
             else
                 command.CommandText = "SELECT * FROM " + table;
