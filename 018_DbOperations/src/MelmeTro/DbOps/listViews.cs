@@ -70,7 +70,7 @@ namespace MelmeTro.DbOps {
 	    // Views whose schema differs from the connection's database are skipped; a view with no
 	    // schema is kept.
 	    if(!string.IsNullOrEmpty(tschema)) {
-	      if(!tschema.ToLower().Equals(conn.Database)) {
+	      if(!tschema.ToLower().Equals(conn.Database.ToLower())) {
 		continue;
 	      }
 	    }
