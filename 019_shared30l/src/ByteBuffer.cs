@@ -177,11 +177,11 @@ internal sealed class ByteBuffer
     
     internal ByteBuffer Place(byte[] bytes, int offset, int length)
     {
-        // When the buffer is not empty, length is passed to AppendRange, which treats it as an
-        // exclusive end index.
+        // When the buffer is not empty, offset + length is passed to AppendRange, which treats it
+        // as an exclusive end index.
         var result = this.count == 0
             ? this.SetContent(bytes, offset, length)
-            : this.AppendRange(bytes, offset, length);
+            : this.AppendRange(bytes, offset, offset + length);
         return result;
     }
 
@@ -646,8 +646,8 @@ internal sealed class ByteBuffer
             secondOffset = 0;
         }
 
-        // The arrays are only compared when the same number of bytes remains after each offset.
-        if ((first.Length - firstOffset) != (second.Length - secondOffset))
+        // The arrays are only compared when at least length bytes remain after each offset.
+        if ((first.Length - firstOffset) < length || (second.Length - secondOffset) < length)
         {
             return false;
         }
