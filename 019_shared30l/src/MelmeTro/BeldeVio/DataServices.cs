@@ -37,6 +37,7 @@ namespace MelmeTro.BeldeVio {
 		RSBContext ctx = null;
 		ItemAttributes OsdConfig = null;
 		QuerySession rsb;
+		string requestedFormat = null;
 		
 		public DataServices() {
 		}
@@ -60,6 +61,7 @@ namespace MelmeTro.BeldeVio {
 			
 			// Get reference to the engine session
 			rsb = ((RssScriptContext)ctx).GetContext();
+			requestedFormat = rsb.GetSettings().M;
 			// Sets the output format before anything else; CreateMetaDataDoc and CreateService
 			// later overwrite it for their documents.
 			rsb.GetSettings().M = ConfigKeys.Odata;
@@ -93,13 +95,13 @@ namespace MelmeTro.BeldeVio {
 			string path = OsdConfig.GetFirstValue("odata:path", true);
 			// Path and query fall back to the current web request only when the input is missing
 			// or empty and a request context exists.
-			if (path == null || (StringChecks.p(path, "", 962, 929) && RequestContextFactory.CreateRequestContext() != null)) {
+			if ((path == null || StringChecks.p(path, "", 962, 929)) && RequestContextFactory.CreateRequestContext() != null) {
 				IAttributeSet item = RequestContextFactory.CreateRequestContext().MW();
 				path = item.GetSource();
 			}
 
 			var query = OsdConfig.GetFirstValue("odata:query", true);
-			if (query == null || (StringChecks.p(query, "", 508, 415) && RequestContextFactory.CreateRequestContext() != null)) {
+			if ((query == null || StringChecks.p(query, "", 508, 415)) && RequestContextFactory.CreateRequestContext() != null) {
 				IAttributeSet item = RequestContextFactory.CreateRequestContext().MW();
 				query = item.GetTarget();
 			}
@@ -190,6 +192,7 @@ namespace MelmeTro.BeldeVio {
 			if (providerprefix == null || StringChecks.e(providerprefix, 641, 738) == 0) {
 				// A direct call to the table i.e not through any provider - this will be almost
 				// always to be a call to a directly included file.
+				process_configInit(ctx);
 				GetTableInformation(tableparam);
 
 			} else if (StringChecks.p(_method, "get", 887, 788) && ((accesslevel & DEF_GET) == DEF_GET)) {
@@ -621,7 +624,7 @@ namespace MelmeTro.BeldeVio {
 			}
 
 			// Script files are resolved against the current script location before running.
-			if (StringChecks.p(file, ".rsb", 705, 677) || StringChecks.p(file, ".rsd", 725, 689)) {
+			if (file.EndsWith(".rsb", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".rsd", StringComparison.OrdinalIgnoreCase)) {
 				file = WebUtils.ResolveFilePath(rsb, file);
 			}
 
@@ -685,7 +688,7 @@ namespace MelmeTro.BeldeVio {
 						throw new RSBException("rsb:dataservices", ServiceException.ExtractMessage(e, 744, 759));
 					}
 				}
-			} else if (rsb.GetSettings().M == null || !StringChecks.p(rsb.GetSettings().M, "rss", 92, 63)) {
+			} else if (requestedFormat == null || !StringChecks.p(requestedFormat, "rss", 92, 63)) {
 				rsb.GetSettings().M = ConfigKeys.DsDefault;
 				var enumerator = Operations.nB();
 				while (enumerator.nl()) {
