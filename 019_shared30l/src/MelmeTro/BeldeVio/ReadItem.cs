@@ -45,7 +45,7 @@ namespace MelmeTro.BeldeVio
           StreamReader _inStream = null;
           try
           {
-            _in = new FileStream((String)file, FileMode.Open);
+            _in = new FileStream((String)file, FileMode.Open, FileAccess.Read);
             _inStream = new StreamReader(_in, Encoding.UTF8);
             rsb.Read(_inStream);
           }
