@@ -59,17 +59,18 @@ namespace MelmeTro.BeldeVio
                         if (b != -1) ok1 = false;
                     }
 
-                    if (saveto!=null)
-                    {
-                        var fil = new FileInfo(saveto);
-                        if (fil.Exists) fil.Delete();
-                        outstream2 = new FileStream(saveto,FileMode.Create);
-                        outstream2.Write(res1,0,res1.Length);
-                    }
-
                     if (!ok1) {
                         res = "The output and the expected output do not match.";
                     }
+                }
+
+                if (saveto!=null)
+                {
+                    byte[] res2 = ms.ToArray();
+                    var fil = new FileInfo(saveto);
+                    if (fil.Exists) fil.Delete();
+                    outstream2 = new FileStream(saveto,FileMode.Create);
+                    outstream2.Write(res2,0,res2.Length);
                 }
 
             } catch (Exception e){
