@@ -32,8 +32,6 @@ namespace MelmeTro.FileOps
 
       try
       {
-        fs = svc.OpenWrite(file, "w", true);
-
         //Return the inputstream and write it to our file.
         RSBRequest _in = ZalroRex.GetContext().GetRequest();
         
@@ -41,6 +39,7 @@ namespace MelmeTro.FileOps
         if (ctx.GetInput("ReadFromRequest") != null && String.Equals(ctx.GetInput("ReadFromRequest"), "true", StringComparison.OrdinalIgnoreCase))
         {
           Stream req = _in.GetInputStream();
+          fs = svc.OpenWrite(file, "w", true);
           byte[] buffer = new byte[0x10000];
           int read;
 
@@ -60,6 +59,7 @@ namespace MelmeTro.FileOps
           {
             byteData = Convert.FromBase64String((String)data);
           }
+          fs = svc.OpenWrite(file, "w", true);
           fs.Write(byteData, 0, byteData.Length);
         }
  
