@@ -32,7 +32,7 @@ namespace MelmeTro.Formatters
           String nfo = "";
           try
           {
-            nfo = HttpContext.Current.Request.ApplicationPath;
+            nfo = HttpContext.Current.Request.PhysicalApplicationPath;
           }
           catch (Exception nfoEx)
           {
