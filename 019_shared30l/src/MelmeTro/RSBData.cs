@@ -15,6 +15,7 @@ public class RSBData : System.Web.UI.Page, IRequiresSessionState {
   /// RSBDataCollection.
   /// </summary>
   protected override void OnInit(EventArgs e) {
+    this.Error += new EventHandler(myError);
     //setup the engine...
     string root = Context.Request.PhysicalApplicationPath;
     String bin = Context.Server.MapPath("~/bin");
