@@ -290,8 +290,8 @@ namespace MelmeTro
 		}
 
 		/// <summary>
-		/// The return value is the item count. It is -1 when the engine was not run, either because
-		/// this is not a data-binding pass or because ItemTemplate is null, and it is 0 when the
+		/// The return value is the item count. On a non-binding pass it is the number of placeholders;
+		/// otherwise it is -1 when ItemTemplate is null, and it is 0 when the
 		/// feed returned nothing. Only 0 adds the empty template.
 		/// </summary>
 		protected override int CreateChildControls( System.Collections.IEnumerable dataSource, bool dataBinding )
@@ -302,8 +302,10 @@ namespace MelmeTro
 			if (!dataBinding)
 			{
 				// create fake rows to render
+				count = 0;
 				foreach ( System.Object item in dataSource )
 				{
+					count++;
 					// On a non-binding pass there is one placeholder per data source entry with no
 					// data, and no data binding or ItemCreated event.
 					children.Add( CreateDataItem( ItemTemplate, null, false ) );
