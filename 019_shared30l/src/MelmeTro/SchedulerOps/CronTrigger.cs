@@ -302,7 +302,8 @@ namespace MelmeTro.SchedulerOps {
 		public static System.DateTime NextRunTime(System.DateTime dt, string expr) {
 			CronValues cron = GetCronValues(expr);
 			CalendarValues time = new CalendarValues(dt);
-			return GetNextRun(time, cron).ToDateTime();
+			CalendarValues next = GetNextRun(time, cron);
+			return ((next != null) ? next.ToDateTime() : new CalendarValues(1970, 1, 1, 0, 0, 0).ToDateTime());
 		}
 
 		public static System.DateTime NextRunTime(string minutes, string hours, string daysOfMonth, string months, string daysOfWeek) {
@@ -314,7 +315,8 @@ namespace MelmeTro.SchedulerOps {
 		public static System.DateTime NextRunTime(System.DateTime dt, string minutes, string hours, string daysOfMonth, string months, string daysOfWeek) {
 			CronValues cron = GetCronValues(minutes, hours, daysOfMonth, months, daysOfWeek);
 			CalendarValues time = new CalendarValues(dt);
-			return GetNextRun(time, cron).ToDateTime();
+			CalendarValues next = GetNextRun(time, cron);
+			return (next == null ? new CalendarValues(1970, 1, 1, 0, 0, 0).ToDateTime() : next.ToDateTime());
 		}
 
 		public static bool CheckCron(System.DateTime dt, string expr) {
