@@ -24,13 +24,13 @@ namespace shared30N {
         }
         public override bool CanWrite {
             get {
-                System.Boolean canWrite = false;
+                System.Boolean canWrite = true;
                 return canWrite;
             }
         }
         public override bool CanSeek {
             get {
-                System.Boolean canSeek = true;
+                System.Boolean canSeek = false;
                 return canSeek;
             }
         }
