@@ -344,6 +344,17 @@ namespace shared30l
 					{
 						result = this.Position + this.ContentLength - 1 < this.Limit;
 					}
+					if (Source != null)
+					{
+						try
+						{
+							Source.SeekRelative(savedPosition - this.Position);
+						}
+						catch (System.Exception e)
+						{
+							throw new ServiceException(e);
+						}
+					}
 				}
 			}
 			catch (ServiceException e)
@@ -1225,8 +1236,8 @@ namespace shared30l
 		}
 		internal void WriteObjectIdentifierTagged(string oid, int type)
 		{
-			// The type argument is ignored; the universal OBJECT IDENTIFIER tag is always written.
-			WriteOid(ParseOid(oid), 6);
+			// The type argument is written as the tag of the encoded object identifier.
+			WriteOid(ParseOid(oid), type);
 		}
 		internal void WriteObjectIdentifier(string oid)
 		{
