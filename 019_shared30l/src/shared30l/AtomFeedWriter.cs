@@ -77,6 +77,8 @@ namespace shared30l
             }
             catch (MelmeTro.RSBException ex)
             {
+                buffer = new OutputBuffer();
+                headerFailed = true;
                 this.Fail(session, ex);
             }
         }
@@ -234,6 +236,10 @@ namespace shared30l
             {
                 this.WriteHeader(session, item);
             }
+            if (headerFailed)
+            {
+                return;
+            }
             if (singleEntry)
             {
                 if (!entryWritten)
@@ -273,7 +279,7 @@ namespace shared30l
                 {
                     if (session.GetItem(HttpHeaderAttributes.HttpHeadersName) != null)
                     {
-                        session.GetItem(HttpHeaderAttributes.HttpHeadersName).SetAttr("Location", CryptoParameters.ConcatStrings(baseUrl, this.BuildKey(item), 453, 474));
+                        session.GetItem(HttpHeaderAttributes.HttpHeadersName).SetAttr("Location", string.Concat(baseUrl, title, this.BuildKey(item)));
                         session.GetItem(ResponseContext.ResponseKey).SetAttr("statuscode", "201");
                     }
                 }
@@ -324,6 +330,7 @@ namespace shared30l
         private bool headerWritten = false;
         private bool entryWritten = false;
         private bool multipleEntries = false;
+        private bool headerFailed = false;
         public ByteStream ResponseOutput = null;
         private AttributeMap namespaces = new AttributeMap();
         private ItemAttributes input = null;
