@@ -60,7 +60,7 @@ namespace shared30l
     }
 
     /// <summary>
-    /// Copies the blob to the destination in 4 KB chunks and never deletes the source.
+    /// Copies the blob to the destination in 4 KB chunks, then deletes the source.
     /// </summary>
     public void Move(string src, string dst) 
     {
@@ -77,6 +77,7 @@ namespace shared30l
             ws.Write(buf, 0, len);
         }
       }
+      Delete(src);
     }
 
     public void Delete(string name) 
@@ -105,7 +106,13 @@ namespace shared30l
       AzureBlobLocation uri = ToBlobLocation(name);
       AzureBlobRequest request = new AzureBlobRequest(uri);
       HttpWebResponse response = request.GetHeadResponse();
-      DateTime dt = response.LastModified;
+      DateTime dt;
+      try {
+        dt = response.LastModified;
+      }
+      finally {
+        response.Close();
+      }
       // LastModified is turned into local time before ticks are converted, so the value depends on
       // the machine's time zone.
       dt = dt.ToLocalTime();
@@ -332,7 +339,7 @@ namespace shared30l
 
       void ParseQueryOptions(Uri u)
       {
-        StringList nv = NameValuePair2.Parse(RSBTemplatePanel.ArgArrayTypeConverter.GetUriPart(u), '&');
+        StringList nv = NameValuePair2.Parse(u.Query.TrimStart('?'), '&');
         
         foreach(NameValuePair2 q in nv)
         {
@@ -427,6 +434,7 @@ namespace shared30l
         this.request.Method = "DELETE";
 
         this.Send();
+        this.response.Close();
       }
 
       public void CreateContainer()
@@ -438,6 +446,7 @@ namespace shared30l
         this.request.ContentLength = 0L;
 
         this.Send();
+        this.response.Close();
       }
 
       public void Send()
