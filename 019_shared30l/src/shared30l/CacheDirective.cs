@@ -33,7 +33,7 @@ namespace shared30l
             PrefixedEntry o;
             string w, x;
             // The parent must be a script element, since only script results can be cached.
-            bool ab = StringChecks.p(node.GetParent().GetBaseUri(), "script", 248, 155);
+            bool ab = StringChecks.p(node.GetParent().GetLocalName(), "script", 248, 155);
             if (!ab)
             {
                 throw new RssScriptException("rsb:cache", "Only results of a script can be cached, rsb:cache cannot be a child of " + node.GetParent().GetLocalName() + ".", node);
