@@ -291,6 +291,7 @@ namespace shared30l
 						// be split by whitespace.
 						tempToken.Assign(RuntimeInfo.SeparatorBytes);
 					} catch (System.Exception) {
+						throw;
 					}
 				}
 			}
@@ -404,16 +405,16 @@ namespace shared30l
 				pos = MelmeTro.RSBTemplatePanel.ArgConverter.FindIndex(value, "?=", encodingEnd, 797, 893);
 				string content = AttributeNameMatcher.Substring(value, encodingEnd, pos);
 				try {
-					codec.SetEncodedData(ToRawBytes(content));
 					// "B" selects Base64; any other encoding is decoded as quoted-printable, where
 					// '_' stands for a blank.
 					int format = AttributeNameMatcher.EqualsIgnoreCase(encoding, "b") ? 1 : 2;
+					if (format == 2) {
+						content = IpAddressUtils.ReplaceChar(content, '_', ' ', 625, 633);
+					}
+					codec.SetEncodedData(ToRawBytes(content));
 					codec.SetFormat(format);
 					codec.Process(1);
 					string text = DecodeWith(codec.GetDecodedData(), charset);
-					if (format == 2) {
-						text = IpAddressUtils.ReplaceChar(text, '_', ' ', 625, 633);
-					}
 					decoded = CryptoParameters.ConcatStrings(decoded, text, 425, 438);
 				} catch (System.Exception) {
 				}
@@ -434,11 +435,13 @@ namespace shared30l
 				if (j == -1) {
 					break;
 				}
+				parts += AttributeNameMatcher.Substring(decoded, i, j);
 				i = MelmeTro.RSBTemplatePanel.ArgConverter.FindIndex(decoded, "\u001B(B", j, 663, 759);
 				if (i == -1) {
 					i = MelmeTro.RSBTemplatePanel.ArgConverter.FindIndex(decoded, "\u001B(J", j, 803, 835);
 				}
 				if (i == -1) {
+					i = j;
 					break;
 				}
 				i = i + 3;
@@ -447,7 +450,7 @@ namespace shared30l
 				} catch (System.Exception) {
 				}
 			}
-			// Text after the last JIS run is kept; text in front of or between runs is dropped.
+			// Text after the last JIS run is kept as well.
 			if (i < decoded.Length)
 			{
 				parts += AttributeNameMatcher.SubstringFrom(decoded, i);
