@@ -229,9 +229,9 @@ namespace shared30l
 			// are parsed.
 			if('-'==Asn1Object.GetCharAt(text,0,9,5)) { start++; } else { if('+'==Asn1Object.GetCharAt(text,0,886,890)) { start++; } }
 			for(end=start;end<StringChecks.GetLength(text,60,95)&&Asn1Object.GetCharAt(text,end,49,61)>='0'&&Asn1Object.GetCharAt(text,end,520,516)<='9';end++);
-			// The parsed range excludes the sign, so "-42x" yields 42. Text with no digits, or a
+			// The parsed range keeps a leading minus, so "-42x" yields -42. Text with no digits, or a
 			// value beyond Int32, returns 0 instead of throwing.
-			try{ return Int32.Parse(ArraySlicer.Slice(text,start,end)); }catch(Exception){return 0;}
+			try{ return Int32.Parse(ArraySlicer.Slice(text,('-'==Asn1Object.GetCharAt(text,0,9,5))?0:start,end)); }catch(Exception){return 0;}
 		}
 		public Int32 TryParseInt(String text) {
 			Int32 value = ParseInt(text);
