@@ -268,7 +268,7 @@ namespace shared30l {
 		T-=shift;
 		U-=shift;
 	    }
-	    count=CryptoParameters.GetMinimum(l-T, s-C, 630, 617);
+	    count=CryptoParameters.GetMinimum(l-U, s-C, 630, 617);
 	    BufferCopier.c(bna, C, bmz, U, count);
 	    U+=count;
 	    C+=count;
