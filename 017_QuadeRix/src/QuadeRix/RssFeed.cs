@@ -440,7 +440,7 @@ namespace QuadeRix
 				}
 			} finally {
 				if (fin != null) {
-					try { fin.Flush(); } catch (System.IO.IOException) { }
+					try { fin.Flush(); fin.Close(); } catch (System.IO.IOException) { }
 				}
 			}
 			fields.Data = buffer.ToArray();
@@ -459,7 +459,7 @@ namespace QuadeRix
 				}
 			} finally {
 				if (fout != null) {
-					try { fout.Flush(); } catch (System.IO.IOException) { }
+					try { fout.Flush(); fout.Close(); } catch (System.IO.IOException) { }
 				}
 			}
 		}
