@@ -181,12 +181,30 @@ namespace HttpOpsl
 		}
 
 		/// <summary>
-		/// Shallow copy: the clone shares the same component holders, so clearing one clears the
-		/// other.
+		/// Each component holder is copied, so clearing one does not clear the other.
 		/// </summary>
 		public override object Clone()
 		{
-			object V = MemberwiseClone();
+			RsaKeyParams V = (RsaKeyParams)MemberwiseClone();
+			V.components = new DigestAuthenticator.ParameterSet();
+			V.components.Count = components.Count;
+			V.components.Primary = Copy(components.Primary);
+			V.components.Secondary = Copy(components.Secondary);
+			V.components.Tertiary = Copy(components.Tertiary);
+			V.components.Quaternary = Copy(components.Quaternary);
+			V.components.Quinary = Copy(components.Quinary);
+			V.components.Senary = Copy(components.Senary);
+			V.components.Septenary = Copy(components.Septenary);
+			V.Modulus = Copy(Modulus);
+			V.Owner = Copy(Owner);
+			V.RSAPrivateKey = Copy(RSAPrivateKey);
+			return V;
+		}
+
+		private static OperationHandler Copy(OperationHandler source)
+		{
+			OperationHandler V = new OperationHandler();
+			V.SetBytes(source.GetBytes(), source.GetLength());
 			return V;
 		}
 
