@@ -347,7 +347,10 @@ namespace QuadeRix
             }
             else
             {
-                labelHash = Sha1EmptyHash;
+                using (HashAlgorithm sha1 = SHA1.Create())
+                {
+                    labelHash = sha1.ComputeHash(k);
+                }
             }
             for (int m = 0; m < hashLength; m++)
             {
@@ -491,7 +494,10 @@ namespace QuadeRix
             }
             else
             {
-                labelHash = Sha1EmptyHash;
+                using (HashAlgorithm sha1 = SHA1.Create())
+                {
+                    labelHash = sha1.ComputeHash(r);
+                }
             }
             int dstOffset = 0;
             Array.Copy(labelHash, 0, dataBlock, dstOffset, labelHash.Length);
@@ -613,7 +619,7 @@ namespace QuadeRix
                 this.GenerateKey();
             }
             RSAParameters parameters = new RSAParameters();
-            parameters.Modulus = this.modulus.b();
+            parameters.Modulus = CryptoHelper.ToUnsignedBytes(this.modulus);
             parameters.Exponent = CryptoHelper.ToUnsignedBytes(this.publicExponent);
             if (h)
             {
