@@ -324,7 +324,10 @@ internal sealed class PaddedRsaProvider : RSA
 		}
 		else
 		{
-			labelHash = Sha1EmptyHash;
+			using (HashAlgorithm sha1 = SHA1.Create())
+			{
+				labelHash = sha1.ComputeHash(label);
+			}
 		}
 		for (int index = 0; index < hashLength; index++)
 		{
@@ -463,7 +466,10 @@ internal sealed class PaddedRsaProvider : RSA
 		}
 		else
 		{
-			labelHash = Sha1EmptyHash;
+			using (HashAlgorithm sha1 = SHA1.Create())
+			{
+				labelHash = sha1.ComputeHash(label);
+			}
 		}
 		int position = 0;
 		CertificateUtilities.o<byte[], byte[]>(labelHash, 0, dataBlock, position, labelHash.Length, 594, 'ɛ');
@@ -567,7 +573,7 @@ internal sealed class PaddedRsaProvider : RSA
 			GenerateKeyPair();
 		}
 		RSAParameters result = default(RSAParameters);
-		result.Modulus = modulus.d();
+		result.Modulus = CryptoHelpers.l(modulus);
 		result.Exponent = CryptoHelpers.l(publicExponent);
 		if (includePrivateParameters)
 		{
