@@ -793,7 +793,7 @@ namespace SFTPConnector10U
             }
 
             System.Security.Cryptography.RSAParameters ret = new System.Security.Cryptography.RSAParameters();
-            ret.Modulus = keyParts.PrimaryHandle.f();
+            ret.Modulus = CryptoHelper.Q(keyParts.PrimaryHandle);
             ret.Exponent = CryptoHelper.Q(publicExponent);
 			// The private parts are added only when requested.
 			if (includePrivateParameters)
