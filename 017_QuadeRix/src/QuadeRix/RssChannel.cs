@@ -400,9 +400,10 @@ namespace QuadeRix
 
 			object copy;
 
-			// The copy starts from a fresh channel, so it also holds the default generator and
-			// docs children. Elements that cannot be cloned are shared by reference.
+			// The default children of the fresh channel are cleared before the children are
+			// copied. Elements that cannot be cloned are shared by reference.
 			RssChannel channel = new RssChannel();
+			channel.Clear();
 			
 			for ( int index = 0; (index < GetCount()); index++ ) {
 				{
