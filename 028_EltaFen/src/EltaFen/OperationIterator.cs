@@ -292,12 +292,12 @@ namespace EltaFen
 		private void StartAndWait(int millis)
 		{
 			// The worker starts lazily on the first read that finds the queue empty; it is never
-			// restarted, because workerThread is only nulled after an abort.
+			// restarted, because it starts only from the idle state.
 			if (this.context.Pending.Count <= 0)
 			{
 				lock (syncRoot)
 				{
-					if (workerThread == null)
+					if (workerThread == null && state == StateIdle)
 					{
 						workerThread = new Thread(new ThreadStart(Run));
 						workerThread.IsBackground = true;
