@@ -103,21 +103,22 @@ namespace HttpOpsl {
             HttpOpsException unrecognized = null;
             // The certBag type is identified by object identifier 1.2.840.113549.1.12.10.1.3 and
             // the keyBag types by 1.2.840.113549.1.12.10.1.x, so only these two bag types get a
-            // typed body reader; any other type only records an error and leaves the body unread.
+            // typed body reader; any other type is rejected with an error.
             if (CharsetComparer.y<string, string>(this.Header.h, "1.2.840.113549.1.12.10.1.2", '͕', 790)) {
                 offset = this.Body.ChainTo(data, offset, new CertificateKeyReader());
-                if (!this.Header.a) {
+                if (!this.Body.a) {
                     return offset;
                 }
             } else if (CharsetComparer.y<string, string>(this.Header.h, "1.2.840.113549.1.12.10.1.3", 'ş', 284)) {
                 offset = this.Body.ChainTo(data, offset, new ContentTypeCodec());
-                if (!this.Header.a) {
+                if (!this.Body.a) {
                     return offset;
                 }
             } else {
-                // The error is built but not thrown here, so decoding continues past an
-                // unrecognized bag type and the attributes and trailer are still consumed.
                 unrecognized = new HttpOpsException(224, FeedbackTransformBase.JoinParts<string, string>("Unrecognized Content-Type object identifier ", this.Header.h, 'Ȩ', 567));
+            }
+            if (unrecognized != null) {
+                throw unrecognized;
             }
             // Attributes are optional and trail the body; when the data ends right after the body
             // there is nothing to probe, and peeking would read past the array.
