@@ -61,7 +61,7 @@ namespace MelmeTro.DbOps
                 connection.Open();
 
             //and command
-            IDbCommand command = connection.CreateCommand();
+            using IDbCommand command = connection.CreateCommand();
 
             table = table.Trim();
 
@@ -93,7 +93,7 @@ namespace MelmeTro.DbOps
 
             // SchemaOnly returns column metadata without any rows, and KeyInfo is what fills in
             // the IsKey column of the schema table.
-            IDataReader reader = command.ExecuteReader(CommandBehavior.SchemaOnly|CommandBehavior.KeyInfo);
+            using IDataReader reader = command.ExecuteReader(CommandBehavior.SchemaOnly|CommandBehavior.KeyInfo);
             DataTable schemaTable = reader.GetSchemaTable();
             foreach (DataRow row in schemaTable.Rows)
                 yield return new InformationSchema.Column(row);
