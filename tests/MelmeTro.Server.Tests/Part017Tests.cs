@@ -559,5 +559,13 @@ namespace MelmeTro.Server.Tests
         {
             Assert.Equal(3.0, new QuadeRix.CeilingFunction().Evaluate(new object[] { 2.5, 1.0 }, false));
         }
+
+        // ROUND, as FIXED calls it, takes 2.3 to 2 and -2.3 to -2.
+        [Fact]
+        public void RoundGoesToTheNearestInteger()
+        {
+            Assert.Equal(2.0, QuadeRix.FunctionRegistry.RoundFunction.Evaluate(new object[] { 2.3, 0 }, false));
+            Assert.Equal(-2.0, QuadeRix.FunctionRegistry.RoundFunction.Evaluate(new object[] { -2.3, 0 }, false));
+        }
     }
 }
