@@ -87,6 +87,20 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // A public key exported from RsaOaepProvider carries the modulus it was given.
+        [Fact]
+        public void RsaOaepProviderExportsTheModulusItWasGiven()
+        {
+            RSAParameters full;
+            using (RSACryptoServiceProvider reference = new RSACryptoServiceProvider(1024))
+            {
+                full = reference.ExportParameters(true);
+            }
+            RsaOaepProvider rsa = new RsaOaepProvider();
+            rsa.ImportParameters(full);
+            Assert.Equal(full.Modulus, rsa.ExportParameters(false).Modulus);
+        }
+
         // M127 = 2^127 - 1 is prime (Fermat: a^(p-1) = 1 mod p); 2^127 + 1 is divisible by 3.
         [Fact]
         public void MultiWordModPowAndPrimalityOfMersenne127()
