@@ -749,7 +749,10 @@ namespace AS2Connector34y
                 }
                 else
                 {
-                    labelHash = PkcsRsaProvider.EmptySha1Hash;
+                    using (HashAlgorithm sha1 = SHA1.Create())
+                    {
+                        labelHash = sha1.ComputeHash(label);
+                    }
                 }
             }
             for (int i = 0; i < hashLength; i++)
@@ -918,7 +921,10 @@ namespace AS2Connector34y
                 }
                 else
                 {
-                    labelHash = PkcsRsaProvider.EmptySha1Hash;
+                    using (HashAlgorithm sha1 = SHA1.Create())
+                    {
+                        labelHash = sha1.ComputeHash(label);
+                    }
                 }
             }
             int offset = 0;
