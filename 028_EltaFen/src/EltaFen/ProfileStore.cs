@@ -17,6 +17,8 @@ namespace EltaFen
 
 		private Utf8StringValue.ContentHolder pathHolder;
 
+		private Exception readError;
+
 		public ProfileStore(string configRoot)
 		{
 			pathHolder = new Utf8StringValue.ContentHolder();
@@ -123,8 +125,9 @@ namespace EltaFen
 					}
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				readError = ex;
 			}
 			finally
 			{
@@ -161,6 +164,10 @@ namespace EltaFen
 
 		private void SaveProfile(ArgumentTable profile)
 		{
+			if (readError != null)
+			{
+				throw new RSBException("rsb:profile", "Could not read the profile in " + ConfigFileName + ". " + ArchiveException.GetMessage(readError));
+			}
 			ArchiveWriter writer = null;
 			try
 			{
