@@ -816,6 +816,8 @@ namespace shared30l
 					{
 						string name = names[i];
 						RegistryEntry entry = WebUtils.LookupEntry(name);
+						if ( entry == null )
+							continue;
 						Asn1Object.AddOrIndexOf(columnNames, name, 60, 48);
 						header = header + Pad(entry.Description);
 						body = body + Pad(JoinValues(item.GetValues(name, true)));
