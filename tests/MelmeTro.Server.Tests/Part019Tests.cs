@@ -490,5 +490,29 @@ namespace MelmeTro.Server.Tests
                 else if (!had) File.Delete(config);
             }
         }
+
+        /// <summary>
+        /// An update does not write over a profile file that cannot be read, so its keys stay.
+        /// </summary>
+        [Fact]
+        public void AnUpdateKeepsAProfileFileThatCannotBeRead()
+        {
+            string home = Path.GetFullPath(RSBEngine.GetAppRoot());
+            string config = Path.Combine(home, "MelmeTro.config");
+            string saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            string broken = "<MelmeTroGlobalProfile>\n<" + key + ">1</" + key + ">\n<b>2";
+            Directory.CreateDirectory(home);
+            File.WriteAllText(config, broken);
+            try
+            {
+                Assert.Equal("rsb:profile", Assert.Throws<RSBException>(() => Profile("action", "update", "profile:x" + key, "2")).GetCode());
+                Assert.Equal(broken, File.ReadAllText(config));
+            }
+            finally
+            {
+                if (saved != null) File.WriteAllText(config, saved);
+                else File.Delete(config);
+            }
+        }
     }
 }
