@@ -1022,7 +1022,8 @@ namespace QuadeRix
 			}
 			else if (level == 2)
 			{
-				this.HandleException(new ConnectionException(InvalidPaddingCode, string.Concat("Received fatal alert: ", description)));
+				this.handshakeState = 20;
+				throw new ConnectionException(InvalidPaddingCode, string.Concat("Received fatal alert: ", description));
 			}
 			else
 			{
