@@ -83,7 +83,7 @@ namespace EltaFen {
         #region Methods
         public bool IsServer()
         {
-            return isClient;
+            return !isClient;
         }
 
         public void SetLocalCertificate(Certificate certificate)
@@ -811,8 +811,8 @@ namespace EltaFen {
             }
             if (level == 2)
             {
-                this.HandleError(new ArchiveException(BadMacErrorCode, EventDispatcher.JoinPair<string, string>("Received fatal alert: ", text, 153, 221)));
-                return;
+                state = StateClosed;
+                throw new ArchiveException(BadMacErrorCode, EventDispatcher.JoinPair<string, string>("Received fatal alert: ", text, 153, 221));
             }
             this.Log(EventDispatcher.JoinPair<string, string>("Warning Alert: ", text, 717, 649));
         }
