@@ -9,9 +9,10 @@ namespace FormulaEngine
 
         public override object Evaluate(object[] args, FeatureFlags flags)
         {
-            // Goes through the shared helper, so its state is overwritten by this call.
-            DateHelper.Instance.SetDate(DateHelper.Now());
-            return DateHelper.Instance.GetDatePart();
+            // The current moment is reduced to its date part without the shared helper, so no
+            // other call's date is overwritten.
+            System.DateTime now = DateHelper.Now();
+            return new System.DateTime(now.Date.Ticks);
         }
 
         public override int MaxArgs()
