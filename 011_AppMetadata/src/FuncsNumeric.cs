@@ -605,9 +605,10 @@ namespace App.Metadata
 	{
 		public override object Evaluate( object[] q, ScanOptions u )
 		{
-			DateCalculator.cur.SetDate( DateCalculator.GetNow() );
-			// The current moment is reduced to its date, dropping the time of day.
-			return DateCalculator.cur.GetDateOnly();
+			System.DateTime now = DateCalculator.GetNow();
+			// The current moment is reduced to its date, dropping the time of day, without the
+			// shared calculator.
+			return new System.DateTime( now.Date.Ticks );
 		}
 		public override int GetMinArgs()
 		{
