@@ -468,7 +468,7 @@ namespace QuadeRix
 			object s;
 			if (((Certificate)(object)c!).GetKeyUsage() == 1)
 			{
-				s = StripLeadingZero(CryptoHelper2.SignData((object)GetPrivateRsaParameters((c as Certificate)!), a, "MD5SHA1")!);
+				s = CryptoHelper2.SignData((object)GetPrivateRsaParameters((c as Certificate)!), a, "MD5SHA1")!;
 			}
 			else
 			{
