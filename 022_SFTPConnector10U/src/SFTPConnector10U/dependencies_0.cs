@@ -913,7 +913,7 @@ namespace SFTPConnector10U
             {
                 obj = new Asn1Reader(e);
                 ((Asn1Reader) obj).G();
-                obj3 = TlsCrypto.ConcatBytes(TlsConnection.TrimLeadingZero(((Asn1Reader) obj).P()), TlsConnection.TrimLeadingZero(((Asn1Reader) obj).P()));
+                obj3 = TlsCrypto.ConcatBytes(TlsConnection.PadLeft(TlsConnection.TrimLeadingZero(((Asn1Reader) obj).P()), 20), TlsConnection.PadLeft(TlsConnection.TrimLeadingZero(((Asn1Reader) obj).P()), 20));
                 flag = CryptoHelper.O((object) this.GetDsaPublicParameters(b), (byte[]) obj3, d, f);
             }
             return flag;
@@ -932,7 +932,7 @@ namespace SFTPConnector10U
             bool flag = !(((Certificate) obj).GetKeyAlgorithmCode() == 1);
             if (!flag)
             {
-                obj2 = TlsConnection.TrimLeadingZero(CryptoHelper.M((object) this.GetRsaPrivateParameters((Certificate) obj), b, this.HashVariant == 1 ? "SHA256" : "MD5SHA1"));
+                obj2 = CryptoHelper.M((object) this.GetRsaPrivateParameters((Certificate) obj), b, this.HashVariant == 1 ? "SHA256" : "MD5SHA1");
             }
             else
             {
@@ -970,6 +970,15 @@ namespace SFTPConnector10U
                 k = b;
             }
             return (byte[]) k;
+        }
+
+        private static byte[] PadLeft(byte[] b, int len)
+        {
+            if (b.Length >= len)
+                return b;
+            byte[] r = new byte[len];
+            NetworkHelpers.CopyArray(b, 0, r, len - b.Length, b.Length);
+            return r;
         }
         
         /// <summary>
