@@ -523,7 +523,7 @@ namespace ZipOpsc
 				{
 					output.Write(buffer, 0, read);
 				}
-				padding = 512 - (padding + read) % 512;
+				padding = 512 - ((512 - padding) + read) % 512;
 				((ExpectSession)this).WaitTimeout(0);
 			}
 			((ReadStream)source).Close();
