@@ -88,7 +88,6 @@ namespace EltaFen
       throw new LocatedRsbException("rsb:render", "Unable to render template because scripts " + "circular references.", keyword.state.owner);
      }
     }
-    context.Options.I.W(fw.qT());
     object child = null;
     if (keyword.state.context != null) {
      string savePath = (string) ValueConverter.W(context, ((string) context.PathStack.m()), keyword.state.context.EvaluateRuntime(context));
@@ -125,6 +124,7 @@ namespace EltaFen
       ((BusContext) child).Items.p(((FeedData) Cur).g, ((FeedData) Cur));
      }
     }
+    context.Options.I.W(fw.qT());
     try {
      try {
       fw.qP(((BusContext) child));
@@ -158,6 +158,7 @@ namespace EltaFen
        wasHandled = keyword.HandleCatch(ex, context);
       } catch (MelmeTro.RSBException excep) {
        keyword.state.error = excep;
+       wasHandled = true;
       }
       if (!wasHandled) {
        keyword.state.error = ex;
