@@ -210,10 +210,10 @@ namespace shared30l
             {
                 // exception in catch or finally block.
                 this.pendingError = inner;
+                handled = true;
             }
 
-            // When no handler takes it, the original error replaces any pending error and goes
-            // back to the caller.
+            // When no handler takes it, the original error goes back to the caller.
             if (!handled)
             {
                 // Return exception to caller
