@@ -268,5 +268,33 @@ namespace MelmeTro.Server.Tests
             field.AddEmptyRepeat();
             Assert.Equal(2, field.GetRepeatIndex());
         }
+
+        /// <summary>
+        /// rsb:render: a render that fails before the template runs (an input item that does not
+        /// exist) leaves the template free to render again, and an error thrown by the render's own
+        /// rsb:catch is the one that reaches the caller.
+        /// </summary>
+        [Fact]
+        public void RenderRunsATemplateAgainAfterAFailedRenderAndPassesOnItsCatchHandlersError()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017render-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "t.rsb"), "HELLO");
+                File.WriteAllText(Path.Combine(dir, "bad.rsb"), "<rsb:throw code=\"inner\" desc=\"x\"/>");
+                File.WriteAllText(Path.Combine(dir, "main.rsb"),
+                    "<rsb:try><rsb:render template=\"t.rsb\" input=\"nosuchitem\"/><rsb:catch code=\"*\"/></rsb:try><rsb:render template=\"t.rsb\"/>" +
+                    "<rsb:try><rsb:render template=\"bad.rsb\"><rsb:catch code=\"*\"><rsb:throw code=\"mine\" desc=\"y\"/></rsb:catch></rsb:render>" +
+                    "<rsb:catch code=\"mine\">CAUGHT-MINE</rsb:catch></rsb:try>");
+                string output = Part013Tests.RunThroughEngine(Path.Combine(dir, "main.rsb"), new Hashtable());
+                Assert.Contains("HELLO", output);
+                Assert.Contains("CAUGHT-MINE", output);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
