@@ -15,12 +15,12 @@ namespace shared30E
 		internal const int ProviderDefault = 0;
 
 		/// <summary>
-		/// The finalizer reverts on the finalizer thread, which is not the thread that began
-		/// impersonation, so callers should call Revert themselves.
+		/// Closes the token handle if the caller never reverted.
 		/// </summary>
 		~Impersonator()
 		{
-			Revert();
+			if (token != IntPtr.Zero)
+				CloseHandle(token);
 		}
 
 		[DllImport("advapi32.dll", SetLastError = true)]
