@@ -3,8 +3,8 @@ using System;
 namespace SyleNia
 {
 	/// <summary>
-	/// Holds at most one logon token and one impersonation context at a time. The finalizer reverts
-	/// both.
+	/// Holds at most one logon token and one impersonation context at a time. The finalizer closes
+	/// the token if the caller never reverted.
 	/// </summary>
 	internal sealed class Impersonator
 	{
@@ -37,7 +37,10 @@ namespace SyleNia
 
 		~Impersonator()
 		{
-			Revert();
+			if (!(this.token == System.IntPtr.Zero))
+			{
+				CloseHandle(token);
+			}
 		}
 
 		internal void Impersonate(string user, string password)
