@@ -351,7 +351,8 @@ namespace shared30E {
                 } else if (ValueMatcher.TextChecks<string, string>(name, "TEL", 935, 'ϧ')) {
                     tokenizer.SetInput(value);
                     tokenizer.SetDelimiter(':');
-                    tokenizer.ReadField();
+                    if (value.IndexOf(':') > -1)
+                        tokenizer.ReadField();
                     string number = StringUtil.AsText(tokenizer.ReadRemainder());
                     if (SearchHelper.IndexOfOrdinal<string, string>(number, "ext", 547, 'Ȏ') > -1) {
                         tokenizer.SetDelimiter(';');
@@ -370,7 +371,9 @@ namespace shared30E {
                 } else if (name.Equals("GEO")) {
                     tokenizer.SetDelimiter(':');
                     tokenizer.SetInput(value);
-                    AddOutput(context, string.Concat("geo#", counter.Value), StringUtil.AsText(tokenizer.ReadField()));
+                    if (value.IndexOf(':') > -1)
+                        tokenizer.ReadField();
+                    AddOutput(context, string.Concat("geo#", counter.Value), StringUtil.AsText(tokenizer.ReadRemainder()));
                 } else if (name.Equals("CLIENTPIDMAP")) {
                     tokenizer.SetDelimiter(';');
                     tokenizer.SetInput(value);
