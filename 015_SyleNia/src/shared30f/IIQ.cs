@@ -448,7 +448,8 @@ namespace shared30f
 				{
 					tokenizer.l(value);
 					tokenizer.C(':');
-					tokenizer.l();
+					if (value.IndexOf(':') > -1)
+						tokenizer.l();
 					string number = IIC.Y(tokenizer.w());
 					if (Ar.w<string, string>(number, "ext", 44, 123) > -1)
 					{
@@ -471,7 +472,9 @@ namespace shared30f
 				{
 					tokenizer.C(':');
 					tokenizer.l(value);
-					SetValue(context, "geo#" + counter.I, IIC.Y(tokenizer.l()));
+					if (value.IndexOf(':') > -1)
+						tokenizer.l();
+					SetValue(context, "geo#" + counter.I, IIC.Y(tokenizer.w()));
 				}
 				else if (name.Equals("CLIENTPIDMAP"))
 				{
