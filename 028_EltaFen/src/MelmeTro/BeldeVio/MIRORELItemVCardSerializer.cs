@@ -521,7 +521,8 @@ namespace MelmeTro.BeldeVio
 				{
 					tokens.SetInput(value);
 					tokens.SetDelimiter(':');
-					tokens.NextToken();
+					if (value.IndexOf(':') > -1)
+						tokens.NextToken();
 					string tel = TextUtils.AsString(tokens.UntokenizedString());
 					if (tel.IndexOf("ext") > -1) 
 					{
@@ -544,7 +545,9 @@ namespace MelmeTro.BeldeVio
 				{
 					tokens.SetDelimiter(':');
 					tokens.SetInput(value);
-					SetOutput(ctx, "geo#"+counter.count, TextUtils.AsString(tokens.NextToken()));
+					if (value.IndexOf(':') > -1)
+						tokens.NextToken();
+					SetOutput(ctx, "geo#"+counter.count, TextUtils.AsString(tokens.UntokenizedString()));
 				} 
 				else if (name.Equals("CLIENTPIDMAP")) 
 				{
