@@ -530,7 +530,8 @@ namespace EltaFen
 				{
 					new_tag.SetInput(data);
 					new_tag.SetDelimiter(':');
-					new_tag.ReadField();
+					if (data.IndexOf(':') > -1)
+						new_tag.ReadField();
 					string telvalue = TextHelper.ToText(new_tag.ReadRest());
 
 					if (telvalue.IndexOf("ext") > -1)
@@ -555,7 +556,9 @@ namespace EltaFen
 				{
 					new_tag.SetDelimiter(':');
 					new_tag.SetInput(data);
-					setattrib(ctxt, "geo#" + idxobj.Index, TextHelper.ToText( new_tag.ReadField()));
+					if (data.IndexOf(':') > -1)
+						new_tag.ReadField();
+					setattrib(ctxt, "geo#" + idxobj.Index, TextHelper.ToText( new_tag.ReadRest()));
 				}
 				else if (tag.Equals("CLIENTPIDMAP"))
 				{
