@@ -484,7 +484,7 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 			}
 		}
 		/// <summary>
-		/// Exceptions thrown by WriteCompressed are swallowed here.
+		/// Exceptions thrown by WriteCompressed are passed on here, so callers see them.
 		/// </summary>
 		public void WriteChunk(byte[] buffer, int offset, int count)
 		{
@@ -494,6 +494,7 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 			}
 			catch (System.Exception)
 			{
+				throw;
 			}
 		}
 		private byte[] EncodeName(string text)
