@@ -1658,12 +1658,13 @@ namespace QuadeRix
 
                 if (!x)
                 {
-                    documentRoot.Marker = documentRoot.Column;
+                    documentRoot.Marker = lastCountB;
                 }
                 else
                 {
-                    // For a self-closing element, Marker is set to the offset of its '<'.
-                    documentRoot.Marker = lastCountB;
+                    // For a self-closing element, Marker is set to the end of its tag, so the
+                    // inner range is empty.
+                    documentRoot.Marker = documentRoot.Column;
                 }
 
                 // A node is attached to its parent only when it closes, and the cursor then moves
