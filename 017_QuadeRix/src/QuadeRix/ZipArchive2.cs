@@ -784,7 +784,7 @@ namespace QuadeRix {
 		/// <summary>
 		/// Like RemoveEntries, but flagged entries are written again from the matching item instead
 		/// of being dropped, and the central directory is built from the entry objects. The old
-		/// directory is still read in step to copy each entry's comment.
+		/// directory is still read in step to skip past each old header.
 		/// </summary>
 		public void UpdateEntries(bool[] toUpdate, ElementList items, ZipArchiver progress) {
 			if (!ArchiveReader.HasFile()) {
