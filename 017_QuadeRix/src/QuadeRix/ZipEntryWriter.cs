@@ -476,6 +476,12 @@ namespace QuadeRix
         {
             try
             {
+                if (offset != 0)
+                {
+                    byte[] part = new byte[count];
+                    System.Array.Copy(buffer, offset, part, 0, count);
+                    buffer = part;
+                }
                 A(buffer, count);
             }
             catch (System.Exception)
