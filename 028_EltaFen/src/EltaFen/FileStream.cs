@@ -556,6 +556,11 @@ namespace EltaFen
 		public void WriteQuietly( byte[] e, int f, int j ) {
 			// Every exception from the write is discarded, so callers get no sign of failure.
 			try {
+				if( f != 0 ) {
+					byte[] part = new byte[j];
+					System.Array.Copy( e, f, part, 0, j );
+					e = part;
+				}
 				this.s( e, j );			
 			} catch( System.Exception ) {
 			}
