@@ -490,6 +490,12 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 		{
 			try
 			{
+				if (offset != 0)
+				{
+					byte[] part = new byte[count];
+					System.Array.Copy(buffer, offset, part, 0, count);
+					buffer = part;
+				}
 				WriteCompressed(buffer, count);
 			}
 			catch (System.Exception)
