@@ -72,6 +72,12 @@ namespace QuadeRix
         {
             try
             {
+                if (offset != 0)
+                {
+                    byte[] part = new byte[count];
+                    System.Array.Copy(data, offset, part, 0, count);
+                    data = part;
+                }
                 this.writer.WriteCompressed(data, count);
             }
             catch (IOException)
