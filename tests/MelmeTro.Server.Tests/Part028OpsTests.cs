@@ -41,5 +41,32 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        // A plain TEL number (no "tel:" scheme) and a GEO URI keep their values.
+        [Fact]
+        public void ReadItemKeepsAPlainTelAndGeoCoordinates()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "p028tel-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string file = Path.Combine(dir, "bo.vcf");
+                File.WriteAllText(file, "BEGIN:VCARD\r\nVERSION:3.0\r\nFN:Bo\r\nTEL:+1-555-9876\r\nGEO:geo:37.38,-122.08\r\nEND:VCARD\r\n");
+                MemoryStream output = new MemoryStream();
+                using (RSBEngine engine = new RSBEngine(dir, Path.GetDirectoryName(typeof(Part028OpsTests).Assembly.Location)))
+                {
+                    engine.SetResponseStream(output);
+                    engine.SetInput(new Hashtable { { "file", file }, { "format", "VCARD" } });
+                    engine.Call("BeldeVio.ReadItem");
+                }
+                string rss = Encoding.UTF8.GetString(output.ToArray());
+                Assert.Contains("<rsb:tel>+1-555-9876</rsb:tel>", rss);
+                Assert.Contains("<rsb:geo>37.38,-122.08</rsb:geo>", rss);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
