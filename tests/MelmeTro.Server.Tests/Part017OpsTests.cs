@@ -626,6 +626,24 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // A map path that climbs two levels from a repeated element reaches the grandparent.
+        [Fact]
+        public void XmlDomGetClimbsTwoParentSteps()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "part017up-" + unique + ".xml");
+            File.WriteAllText(file, "<doc id=\"7\"><group><item>a</item></group></doc>");
+            try
+            {
+                string reader = Call("xmlOpen", "uri", file).Items.Single()["handle"];
+                Assert.Equal("7", Call("xmlDOMGet", "handle", reader, "repeatelement", "/doc/group/item", "map:id", "../../@id").Items.Single()["id"]);
+                Call("xmlClose", "handle", reader);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         /// <summary>
         /// An OpenPGP port's key page: a key created in the port's keyring (its home directory) is
         /// listed with its secret part, and exported as an armored public key whose key packet
