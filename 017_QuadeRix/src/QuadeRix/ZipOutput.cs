@@ -146,7 +146,7 @@ internal sealed class ZipOutput : ZipOutputBase, IChunkWriter2
 				{
 					flags |= 8;
 				}
-				notSet = EncodingHelper.IsNullOrEmpty(EncodingName);
+				notSet = EncodingHelper.IsNullOrEmpty(EncodingName) || !(string.Equals(EncodingName, "UTF-8", System.StringComparison.OrdinalIgnoreCase) || string.Equals(EncodingName, "UTF8", System.StringComparison.OrdinalIgnoreCase));
 				if (!notSet)
 				{
 					flags |= 2048;
