@@ -502,8 +502,8 @@ namespace FormulaEngine {
        if (Sink.IsNonSeekable()) {
          flags |= 8;
        }
-       // Bit 11 flags file names as encoded with the configured charset.
-       if (!EncodingHelpers.IsNullOrEmpty(encodingName)) {
+       // Bit 11 flags file names as UTF-8, so it is set only when that is the configured charset.
+       if (string.Equals(encodingName, "UTF-8", StringComparison.OrdinalIgnoreCase) || string.Equals(encodingName, "UTF8", StringComparison.OrdinalIgnoreCase)) {
          flags |= 0x800;
        }
        
