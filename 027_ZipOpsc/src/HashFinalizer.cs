@@ -107,7 +107,7 @@ namespace ZipOpsc
 			{
 				c |= 8;
 			}
-			if (!PemEncoding.IsNullOrEmpty(EncodingName))
+			if (string.Equals(EncodingName, "UTF-8", StringComparison.OrdinalIgnoreCase) || string.Equals(EncodingName, "UTF8", StringComparison.OrdinalIgnoreCase))
 			{
 				c |= 2048;
 			}
