@@ -85,10 +85,10 @@ _sum_range == null || !ExcelFormatting.IsRange(_sum_range))
                 // not match never causes an error.
                 if (_cond.Matches(_all_values[i]))
                 {
-                    // A matching cell whose paired sum value cannot be read as a number stops the
-                    // whole function with a value error. It is not skipped.
+                    // A matching cell whose paired sum value cannot be read as a number is
+                    // skipped.
                     if (!CellValueConverter.TryGetDouble(_sum_values[i], _num, strict))
-                        return ExcelError.Value;
+                        continue;
                     _sum += _num[0];
                 }
             }
