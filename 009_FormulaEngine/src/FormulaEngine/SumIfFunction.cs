@@ -51,11 +51,10 @@ namespace FormulaEngine
 			{
 				if (criteria.Matches(values[i]))
 				{
-					// A matched cell that cannot be read as a number makes the whole result an
-					// invalid value.
+					// A matched cell that cannot be read as a number is skipped.
 					if (!FormulaUtil.TryGetDouble(sumValues[i], number, flags.IsEnabled()))
 					{
-						return ErrorValue.InvalidValue;
+						continue;
 					}
 					sum += number[0];
 				}
