@@ -55,11 +55,10 @@ namespace App.Metadata
                 // entries as values.
                 if (criteria.uv(values[i]))
                 {
-                    // A matched cell that does not convert to a number makes the whole result an
-                    // error.
+                    // A matched cell that does not convert to a number is skipped.
                     if (!StringUtil.f(sumValues[i], number, options.GetSkipHeader()))
                     {
-                        return ErrorValue.k;
+                        continue;
                     }
                     sum += number[0];
                 }
