@@ -34,13 +34,13 @@ namespace QuadeRix
 		{
 			IntPtr buffer = HopRecord.AllocateNativeBlock(length, 704, 674);
 			LocalFileService.CopyBuffer(blob, 0, buffer, length, 643, 'ʫ');
-			int num = AutomationService.ResolveIndex(buffer, 934, 'ϋ');
+			long num = buffer.ToInt64();
 			KEYBLOB keyBlob = new KEYBLOB();
-			keyBlob.blobheader = (BLOBHEADER)RsaKeyFactory2.ReadStructure(BufferHandlerBase.AllocateBuffer(num, 29, 68), typeof(BLOBHEADER), 94, 85);
+			keyBlob.blobheader = (BLOBHEADER)RsaKeyFactory2.ReadStructure(new IntPtr(num), typeof(BLOBHEADER), 94, 85);
 			// The offset moves past each header struct by its size, so the key parts start right
 			// after RSAPUBKEY.
 			num += lRJ.o((object)keyBlob.blobheader, 'ȉ', 612);
-			keyBlob.rsapubkey = (RSAPUBKEY)RsaKeyFactory2.ReadStructure(BufferHandlerBase.AllocateBuffer(num, 610, 571), typeof(RSAPUBKEY), 324, 335);
+			keyBlob.rsapubkey = (RSAPUBKEY)RsaKeyFactory2.ReadStructure(new IntPtr(num), typeof(RSAPUBKEY), 324, 335);
 			num += lRJ.o((object)keyBlob.rsapubkey, 'Ǎ', 416);
 			// The magic value must match the private key signature. A public-only blob or any
 			// other blob is rejected here, before any parts are read.
@@ -67,7 +67,7 @@ namespace QuadeRix
 		/// Copies length bytes from the address held in offset into a new array, then moves offset
 		/// past them. With reverseBytes set, the copy is reversed in place.
 		/// </summary>
-		private static void ReadKeyComponent(ref int offset, ref byte[] target, int length, bool reverseBytes)
+		private static void ReadKeyComponent(ref long offset, ref byte[] target, int length, bool reverseBytes)
 		{
 			target = new byte[length];
 			pg_edifactacksoriginator_rst.CopyFromPointer(new IntPtr(offset), target, 0, length, 'Ϗ', 909);
