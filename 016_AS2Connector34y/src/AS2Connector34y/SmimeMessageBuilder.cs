@@ -92,13 +92,13 @@ namespace AS2Connector34y
 		{
 			S = GetTaskCommand.TransformString(S, 'ϙ', 'ϣ');
 			serversymcrypt = CertificateCodec.NullToEmpty(S);
-			if (ConnectorBase.AreEqual(serversymcrypt, "RC2CBC40", 72, 'q') || ConnectorBase.AreEqual(serversymcrypt, "1.2.840.113549.3.2", 428, 'ƕ'))
+			if (ConnectorBase.AreEqual(serversymcrypt, "RC2CBC40", 72, 'q'))
 			{
 				serversymkeylen = 40;
 			}
 			else
 			{
-				if (ConnectorBase.AreEqual(serversymcrypt, "RC2CBC64", 487, 'Ǟ') || ConnectorBase.AreEqual(serversymcrypt, "1.2.840.113549.3.2", 173, '\u0094'))
+				if (ConnectorBase.AreEqual(serversymcrypt, "RC2CBC64", 487, 'Ǟ'))
 				{
 					serversymkeylen = 64;
 				}
