@@ -142,8 +142,8 @@ namespace MelmeTro.AppOps {
 						this.files.Clear();
 
 						pm.SetProperty(LOCAL_FILE, localFile);
-						pm.SetProperty(ctx.GetInput("op:filename"), fileFrom);  //$NON-NLS-1$
-						pm.SetProperty(ctx.GetInput("op:remotepath"), tempRemotePath);  //$NON-NLS-1$
+						pm.SetProperty(ctx.GetInput("op:filename"), remoteFileTo);  //$NON-NLS-1$
+						pm.SetProperty(ctx.GetInput("op:remotepath"), tempRemoteDir);  //$NON-NLS-1$
 
 						RunScript(ctx, pm.GetProperty(BEFORE_SEND), pm.GetProperty(BEFORE_SEND_ARGS), pm); // run the before.send.sh file
 
