@@ -128,7 +128,7 @@ namespace FormulaEngine
                     }
                     if (!found)
                     {
-                        for (int position = index - 1; position >= 1 && position < cached.CountItems(); position--)
+                        for (int position = System.Math.Min(index - 1, cached.CountItems() - 1); position >= 1 && position < cached.CountItems(); position--)
                         {
                             if (this.IsSameItem(item, (AttributeItem)cached.GetObject(position), UseLinkMatching))
                             {
@@ -296,6 +296,10 @@ namespace FormulaEngine
                         if (formatter != null)
                         {
                             formatter.WriteErrorItem(null, feedError);
+                        }
+                        else
+                        {
+                            throw;
                         }
                     }
                 }
