@@ -55,6 +55,9 @@ namespace shared30l {
 				if (gen != null) {
 					gen.Fail(null, e);
 				}
+				else {
+					throw;
+				}
 			}
 			finally {
 				// Start is called on every path once the writer exists, including after a failure,
@@ -279,7 +282,7 @@ namespace shared30l {
 
 					// Check in both directions.
 					if (!bInvariant) {
-						j = i-1;
+						j = System.Math.Min(i-1, newData.nU()-1);
 						// The j < nU test matters because newData grows inside this loop when key
 						// entries are appended.
 						while (j >= 1 && j < newData.nU()) {
