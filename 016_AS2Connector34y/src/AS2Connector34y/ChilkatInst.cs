@@ -1178,8 +1178,8 @@ namespace AS2Connector34y
                 this.requestBuffer.bufferBytes = null;
             }
 
-            // Any non-empty preloaded body restarts at offset 0 on each call.
-            if (this.requestBuffer.bufferBytes != null && this.requestBuffer.bufferBytes.Length > 0)
+            // A non-empty preloaded body starts at offset 0 only when no offset is set yet.
+            if (this.requestBuffer.bufferOffset < 0 && this.requestBuffer.bufferBytes != null && this.requestBuffer.bufferBytes.Length > 0)
             {
                 this.requestBuffer.bufferOffset = 0;
             }
