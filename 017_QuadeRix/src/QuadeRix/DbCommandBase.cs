@@ -224,9 +224,8 @@ public abstract class DbCommandBase
 			dbCommand.Transaction = Transaction;
 		}
 		dbCommand.CommandText = BuildCommandText();
-		// Unlike ExecuteReader2, the kind is cast without mapping 101 or 5, so callers must use
-		// real CommandType values here.
-		dbCommand.CommandType = (CommandType)settings.Position;
+		// As in ExecuteReader2, kind 101 stands for a stored procedure and 5 for plain text.
+		dbCommand.CommandType = settings.Position == 101 ? CommandType.StoredProcedure : settings.Position == 5 ? CommandType.Text : (CommandType)settings.Position;
 		dbCommand.CommandTimeout = ((settings.Length == -1) ? 30 : settings.Length);
 		CurrentCommand = dbCommand;
 		BindParameters(dbCommand, false);
