@@ -320,7 +320,7 @@ namespace FormulaEngine
             // same conversion for any format.
             if (format.ToLower().Equals("r") || (format.Equals("u") || utcFlag))
             {
-                return this.date.ToUniversalTime().ToString(format);
+                return new DateTimeOffset(this.date.ToUniversalTime()).ToString(format);
             }
             str = this.date.ToString(format);
             return str;
