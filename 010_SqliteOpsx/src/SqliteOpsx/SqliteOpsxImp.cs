@@ -355,7 +355,7 @@ namespace SqliteOpsx
 			// "r" is matched without regard to case but "u" only in lower case; both, and any
 			// format when aDefault is set, print universal time, since the offset is not kept in
 			// the output.
-			if (String.Compare( fmt, "r" , true) == 0 || fmt == "u" || aDefault) return this.value.ToUniversalTime().ToString( fmt );
+			if (String.Compare( fmt, "r" , true) == 0 || fmt == "u" || aDefault) return new DateTimeOffset( this.value.ToUniversalTime() ).ToString( fmt );
 			// Without a provider the current culture formats the value.
 			if (opt_provider != null) return this.value.ToString( fmt, opt_provider );
 
