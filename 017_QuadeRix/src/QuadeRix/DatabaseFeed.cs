@@ -490,9 +490,9 @@ namespace QuadeRix
 			String[] nullparams = GetSplitInput(h, "nullparams");
 			if (nullparams != null) {
 				for(int i = 0; i < nullparams.Length; i++) {
-					// Names from nullparams are stored as given, while GetAttrDictionary
-					// lowercases inparam keys. "ID" and "id" become separate entries.
-					inparam.Set(nullparams[i], NullValueMarker);
+					// Names from nullparams are lowercased like the inparam keys of
+					// GetAttrDictionary, so "ID" replaces the entry "id".
+					inparam.Set(nullparams[i].ToLower(), NullValueMarker);
 				}
 			}
 			return inparam;
