@@ -100,6 +100,21 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(5.0, sheet.GetCellByRef("B1").GetValue());
         }
 
+        // A matching row whose sum cell holds text is skipped, not turned into a value error.
+        [Fact]
+        public void SumIfSkipsATextSumCell()
+        {
+            ExcelWorkbook workbook = new ExcelWorkbook();
+            Worksheet sheet = workbook.GetSheet(0);
+            sheet.SetCellValueByRef("A1", 5.0);
+            sheet.SetCellValueByRef("A2", 6.0);
+            sheet.SetCellValueByRef("C1", "n/a");
+            sheet.SetCellValueByRef("C2", 2.0);
+            sheet.SetCellTextByRef("B1", "SUMIF(A1:A2,\">3\",C1:C2)");
+            workbook.GetCalcEngine().ProcessQueue(true);
+            Assert.Equal(2.0, sheet.GetCellByRef("B1").GetValue());
+        }
+
         // A wildcard criterion matches the whole text, not only its start.
         [Fact]
         public void SumIfWildcardMatchesTheWholeText()
