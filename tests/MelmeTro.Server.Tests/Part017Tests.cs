@@ -385,6 +385,13 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("{\"items\":[]}", Text(Send("GET", "api.torratia/transactions?@json&$filter=MessageId%20eq%20'none'", null, null, server.AdminToken)));
         }
 
+        // A bare contains() joined by "and" to a comparison is a valid $filter.
+        [Fact]
+        public void TheApiFiltersTransactionsByContainsAndAComparison()
+        {
+            Assert.Contains("\"messageid\":\"m017web\"", Text(Send("GET", "api.torratia/transactions?@json&$filter=contains(MessageId,'017w')%20and%20Status%20eq%20'Sent'", null, null, server.AdminToken)));
+        }
+
         // A partner's MDN to pub/ReceiveMDN.rsb (AS2-From an AS2 port) reaches the MDN handling of
         // as2portReceiveMDN: it reads the original message id and refuses it, as no message of
         // that id waits for an MDN (901).
