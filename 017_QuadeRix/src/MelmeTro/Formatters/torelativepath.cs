@@ -46,7 +46,7 @@ namespace MelmeTro.Formatters
 						string left = "";
 						try
 						{
-							left = HttpContext.Current.Request.ApplicationPath;
+							left = HttpContext.Current.Request.PhysicalApplicationPath;
 						}
 						catch (Exception)
 						{
