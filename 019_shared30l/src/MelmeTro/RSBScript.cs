@@ -21,6 +21,7 @@ public class RSBScript : System.Web.UI.Page, IRequiresSessionState {
   /// the output is whatever the engine wrote.
   /// </summary>
   protected override void OnInit(EventArgs e) {
+    this.Error += new EventHandler(myError);
     //setup the engine...
     string root = Context.Request.PhysicalApplicationPath;
     string bin = Context.Server.MapPath("~/bin");
