@@ -14,6 +14,7 @@ public class RSBDataCollection : System.Web.UI.Page, IRequiresSessionState {
   /// Works like RSBScript but also applies the OData input after the normal request input.
   /// </summary>
   protected override void OnInit(EventArgs e) {
+    this.Error += new EventHandler(myError);
     //setup the engine...
     string root = Context.Request.PhysicalApplicationPath;
     string bin = Context.Server.MapPath("~/bin");
