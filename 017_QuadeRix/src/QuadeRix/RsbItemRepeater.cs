@@ -132,7 +132,9 @@ namespace QuadeRix {
                 // When recreating, each entry adds one template instance with no item attached and
                 // raises no event. Such an instance added here is recorded in the list twice, once
                 // by AddItem and once by this Add.
+                count = 0;
                 foreach (object entry in dataSource) {
+                    count++;
                     items.Add(this.AddItem(ItemTemplate, null, false));
                 }
             } else {
