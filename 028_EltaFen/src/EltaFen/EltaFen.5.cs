@@ -316,8 +316,8 @@ namespace EltaFen
             // the count would otherwise include items from an earlier call.
             this._Items.Clear();
 
-            // Stays -1 on postback (no data binding) and when ItemTemplate is null, so the empty
-            // template only shows after a real bind that produced zero items.
+            // Stays -1 when binding with no ItemTemplate; on postback it counts the recreated
+            // items, so a bind that produced zero items shows the empty template again.
             int numberOfItems = -1;
 
             // Read item data
@@ -326,8 +326,10 @@ namespace EltaFen
                 // On postback the items are rebuilt from the saved item count, one per entry, with
                 // no data item and no event, so the control tree matches the one from the first
                 // request.
+                numberOfItems = 0;
                 foreach (object o in dataSource)
                 {
+                    numberOfItems++;
                     // Write out the item
                     this._Items.Add(this.CreateControlHierarchy(this.ItemTemplate, null, false));
                 }
