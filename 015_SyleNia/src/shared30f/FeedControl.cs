@@ -110,8 +110,8 @@ namespace shared30f
 		/// <summary>
 		/// Rebuilds the item list from scratch on every call. When b is false the same number of
 		/// items is recreated from a, each with a null item; when b is true and an item template is
-		/// set, the operation runs and its callbacks fill the list. The count is returned only in
-		/// the second case; otherwise the result stays -1.
+		/// set, the operation runs and its callbacks fill the list. The result is the item count, or
+		/// -1 when b is true and no item template is set.
 		/// </summary>
 		protected override int CreateChildControls(System.Collections.IEnumerable a, bool b)
 		{
@@ -121,8 +121,10 @@ namespace shared30f
 			int result = -1;
 			if (!b)
 			{
+				result = 0;
 				foreach (System.Object obj in a)
 				{
+					result++;
 					MelmeTro.FeedOps.Union.EL.M<System.Collections.ArrayList, object>(items, this.CreateItem(this.ItemTemplate, null, false), 'Ɲ', 436);
 				}
 			}
@@ -131,8 +133,8 @@ namespace shared30f
 				this.CallOperation();
 				result = items.Count;
 			}
-			// The empty template is used only after a live call that produced zero items, never on
-			// the a/b-false path, where result is -1.
+			// The empty template is used whenever there are zero items, also when they are
+			// recreated on postback.
 			if (result == 0 && this.EmptyTemplate != null)
 			{
 				this.CreateItem(this.EmptyTemplate, null, false);
