@@ -254,7 +254,8 @@ namespace QuadeRix
 		protected internal bool HasMoreData()
 		{
 			// This is a look-ahead. It reads the next identifier and then restores Position,
-			// ContentLength and Tag, so the caller's cursor does not move in buffer mode.
+			// ContentLength and Tag, and seeks a stream source back, so the caller's cursor does
+			// not move.
 			int savedPosition = Position;
 			int savedContentLength = ContentLength;
 			int savedTag = Tag;
@@ -268,6 +269,17 @@ namespace QuadeRix
 				else
 				{
 					ReadIdentifier();
+					if (Source != null)
+					{
+						try
+						{
+							Source.uOa(savedPosition - Position);
+						}
+						catch (Exception ex)
+						{
+							throw new ProtocolException(ex);
+						}
+					}
 					// An end-of-contents marker ends the current indefinite-length level.
 					if (IsShortForm)
 					{
