@@ -261,6 +261,17 @@ namespace EltaFen
 				else
 				{
 					this.ReadHeader();
+					if (this.Source != null)
+					{
+						try
+						{
+							this.Source.Seek((long)(position - this.Position));
+						}
+						catch (Exception ex2)
+						{
+							throw new ArchiveException(ex2);
+						}
+					}
 					if (this.IsEndOfContents)
 					{
 						result = false;
