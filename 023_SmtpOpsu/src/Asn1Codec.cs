@@ -524,7 +524,7 @@ namespace SmtpOpsu
 
 		internal void WriteOidWithTag(string a, int f)
 		{
-			this.WriteOidComponents(ParseOid(a), 6);
+			this.WriteOidComponents(ParseOid(a), f);
 		}
 
 		internal void WriteOid(string a)
