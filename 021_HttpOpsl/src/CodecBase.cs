@@ -541,7 +541,7 @@ namespace HttpOpsl
 
 		internal void WriteOid(System.String oid) { this.EncodeOid(BerReader.ParseOid(oid), 6); }
 
-		internal void WriteOidWithTag(System.String oid, int tag) { this.EncodeOid(BerReader.ParseOid(oid), 6); }
+		internal void WriteOidWithTag(System.String oid, int tag) { this.EncodeOid(BerReader.ParseOid(oid), tag); }
 
 		internal void WriteSequenceStart() 
 		{
