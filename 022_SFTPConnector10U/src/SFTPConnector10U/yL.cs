@@ -479,7 +479,7 @@ namespace SFTPConnector10U
         }
         internal void WriteOid(string l_x, int l_tag)
         {
-            WriteOidComponents(ParseOid(l_x), 6);
+            WriteOidComponents(ParseOid(l_x), l_tag);
         }
         internal void WriteOid(string l_oidValue)
         {
