@@ -573,7 +573,7 @@ namespace AS2Connector34y
         internal void WriteOidWithTag(string oid, int tag)
         {
             int[] a = DerCodec.ParseOid(oid);
-            this.WriteOidValues(a, 6);
+            this.WriteOidValues(a, tag);
         }
 
         internal void WriteOid(string oid)
