@@ -46,8 +46,8 @@ namespace QuadeRix
             return Open(path, (mode + WriteModeChar), flag);
         }
         /// <summary>
-        /// Copies the source to the target by streaming 4 KB at a time. The source blob is not
-        /// deleted afterwards.
+        /// Copies the source to the target by streaming 4 KB at a time, then deletes the source
+        /// blob.
         /// </summary>
         public void Move(string source, string target)
         {
@@ -66,6 +66,7 @@ namespace QuadeRix
                     }
                 }
             }
+            Delete(source);
         }
         public void Delete(string path)
         {
@@ -87,9 +88,11 @@ namespace QuadeRix
         {
             AzureBlobFileService.BlobLocation location = ResolveBlobLocation(path);
             AzureBlobFileService.BlobRequest request = new AzureBlobFileService.BlobRequest(location);
-            HttpWebResponse response = request.GetProperties();
-            // Last-Modified is converted to local time before DosTime.H receives its ticks.
-            return UnixTime.ToUnixMillis(response.LastModified.ToLocalTime().Ticks);
+            using (HttpWebResponse response = request.GetProperties())
+            {
+                // Last-Modified is converted to local time before DosTime.H receives its ticks.
+                return UnixTime.ToUnixMillis(response.LastModified.ToLocalTime().Ticks);
+            }
         }
         /// <summary>
         /// All errors are ignored here, including a container that already exists; a real failure
@@ -356,6 +359,7 @@ namespace QuadeRix
             {
                 state.WebRequest.Method = "DELETE";
                 SendRequest();
+                response.Close();
             }
             public void CreateContainer()
             {
@@ -365,6 +369,7 @@ namespace QuadeRix
                 state.WebRequest.Headers.Set(AzureBlobFileService.BlobRequest.PublicAccessHeader, "true");
                 state.WebRequest.ContentLength = 0L;
                 SendRequest();
+                response.Close();
             }
             public void SendRequest()
             {
