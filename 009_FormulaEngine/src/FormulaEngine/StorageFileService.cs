@@ -65,7 +65,7 @@ namespace FormulaEngine
         }
 
         /// <summary>
-        /// Copies the specified file from the source uri to the destination uri.
+        /// Moves the specified file from the source uri to the destination uri.
         /// </summary>
         /// <param name="sourceUri">The uri of the source file.</param>
         /// <param name="destUri">The destination uri where the source file will be written to.</param>
@@ -105,6 +105,7 @@ namespace FormulaEngine
                 if (src != null)
                     src.Dispose();
             }
+            Delete(sourceUri);
         }
 
         /// <summary>
