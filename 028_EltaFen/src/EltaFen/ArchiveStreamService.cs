@@ -53,8 +53,8 @@ namespace EltaFen
 		}
 
 		/// <summary>
-		/// Move copies the bytes into the destination in 4096-byte chunks. The source blob is not
-		/// deleted here.
+		/// Move copies the bytes into the destination in 4096-byte chunks, then deletes the source
+		/// blob.
 		/// </summary>
 		public void Move(string srcUrl, string destUrl)
 		{
@@ -73,6 +73,7 @@ namespace EltaFen
 					}
 				}
 			}
+			Delete(srcUrl);
 		}
 
 		public void Delete(string storageUrl)
@@ -99,7 +100,11 @@ namespace EltaFen
 		{
 			StorageUri storageUri = ToBlobUri(storageUrl);
 			StorageRequest request = new StorageRequest(storageUri);
-			DateTime lastModified = request.GetProperties().LastModified;
+			DateTime lastModified;
+			using (HttpWebResponse response = request.GetProperties())
+			{
+				lastModified = response.LastModified;
+			}
 			lastModified = ZipFileWriter.ConvertTime(ref lastModified, 'Ô', 230);
 			return DosTimeConverter.d(lastModified.Ticks);
 		}
@@ -406,6 +411,7 @@ namespace EltaFen
 			{
 				request.s.Method = "DELETE";
 				Execute();
+				request.j.Close();
 			}
 
 			public void CreateContainer()
@@ -413,6 +419,7 @@ namespace EltaFen
 				request.s.Method = "PUT";
 				request.s.ContentLength = 0L;
 				Execute();
+				request.j.Close();
 			}
 
 			public void Execute()
