@@ -558,7 +558,7 @@ namespace ZipOpsc
                 this.HeadPosition -= shift;
                 this.TailPosition -= shift;
             }
-            int num = MathUtil.U(65535 - this.HeadPosition, this.InputEnd - this.InputIndex, 'ɗ', 'ȝ');
+            int num = MathUtil.U(65535 - this.TailPosition, this.InputEnd - this.InputIndex, 'ɗ', 'ȝ');
             ZipUtilities.CopyBlock(this.Input, this.InputIndex, this.WorkBuffer, this.TailPosition, num);
             this.TailPosition += num;
             this.InputIndex += num;
