@@ -288,7 +288,7 @@ namespace SFTPConnector10U
         this.matchStart -= length;
         this.blockStart -= length;
       }
-      int num = MelmeTro.SftpconnectorOps.Util.GetMinimum((int) ushort.MaxValue - this.matchStart, this.inputEnd - this.inputPos, 339, 'ē');
+      int num = MelmeTro.SftpconnectorOps.Util.GetMinimum((int) ushort.MaxValue - this.blockStart, this.inputEnd - this.inputPos, 339, 'ē');
       NetworkHelpers.CopyArray(this.inputBuffer, this.inputPos, this.window, this.blockStart, num);
       this.blockStart += num;
       this.inputPos += num;
