@@ -306,7 +306,7 @@ namespace EltaFen
 				this.Phase -= offset;
 				this.Step -= offset;
 			}
-			int count = ItemFilter.SmallerOf(65535 - this.Phase, this.InputEnd - this.InputPos, '\u03FC', '\u03A2');
+			int count = ItemFilter.SmallerOf(65535 - this.Step, this.InputEnd - this.InputPos, '\u03FC', '\u03A2');
 			ArrayCopier.w(this.InputData, this.InputPos, this.InputBuffer, this.Step, count);
 			this.Step += count;
 			this.InputPos += count;
