@@ -298,7 +298,7 @@ namespace shared30l
 
 			if (cert != null)
 			{
-				return ((ICspAsymmetricAlgorithm)cert.PublicKey.Key).CspKeyContainerInfo.KeyContainerName;
+				return ((ICspAsymmetricAlgorithm)(cert.HasPrivateKey ? cert.PrivateKey : cert.PublicKey.Key)).CspKeyContainerInfo.KeyContainerName;
 			}
 
 			return CryptoProviderBase.emptyString;
@@ -652,13 +652,17 @@ namespace shared30l
 		public void Rename(string fileName, string alt_password)
 		{
 			_certStore.Open(OpenFlags.ReadWrite);
+			X509Certificate2Collection matches = new X509Certificate2Collection();
 			foreach (X509Certificate2 cert in _certStore.Certificates)
 			{
 				if (_fName == "*" || PemKeyFormatter.ContainsAlgorithm(_fName, cert.Subject))
 				{
-					File.WriteAllBytes(fileName, cert.Export(X509ContentType.Pfx, (alt_password.Length == 0 ? null : alt_password)));
+					matches.Add(cert);
 				}
 			}
+
+			if (matches.Count > 0)
+				File.WriteAllBytes(fileName, matches.Export(X509ContentType.Pfx, (alt_password.Length == 0 ? null : alt_password)));
 
 			// Clean-up
 			_certStore.Close();
@@ -729,7 +733,7 @@ namespace shared30l
 			IChunkSource signer		= (IChunkSource)Lookup(_cert.GetFriendlyName(), _password);
 			IPayloadSource publicKey	= (IPayloadSource)Load(_fName, _salt);
 
-			if (signer == null && publicKey == null)
+			if (signer == null)
 				return null;
 
 			RSAParameters key = default(RSAParameters);
