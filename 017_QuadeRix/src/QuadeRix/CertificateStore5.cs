@@ -252,8 +252,8 @@ namespace QuadeRix
         }
 
         /// <summary>
-        /// Casts the public key to ICspAsymmetricAlgorithm, so the key must come from a CSP-based
-        /// provider.
+        /// Casts the private key, or the public key when there is none, to ICspAsymmetricAlgorithm,
+        /// so the key must come from a CSP-based provider.
         /// </summary>
         public string GetKeyContainerName(string name)
         {
@@ -267,7 +267,7 @@ namespace QuadeRix
             }
 
             if (cert != null)
-                return ((ICspAsymmetricAlgorithm)cert.PublicKey.Key).CspKeyContainerInfo.KeyContainerName;
+                return ((ICspAsymmetricAlgorithm)(cert.HasPrivateKey ? cert.PrivateKey : cert.PublicKey.Key)).CspKeyContainerInfo.KeyContainerName;
             return "";
         }
 
@@ -614,18 +614,21 @@ namespace QuadeRix
 
         /// <summary>
         /// Writes every certificate whose subject matches the filter saved by GetCertificateInfo,
-        /// or every certificate when the filter is "*". All of them go to the same path, so the
-        /// file ends up holding the last one written. An empty password is passed as null.
+        /// or every certificate when the filter is "*". All of them go together into the one file.
+        /// An empty password is passed as null.
         /// </summary>
         public void ExportPfx(string filePath, string password)
         {
             store.Open(OpenFlags.ReadWrite);
+            X509Certificate2Collection matches = new X509Certificate2Collection();
             foreach (X509Certificate2 cert in store.Certificates)
             {
                 if (certificateFilter == "*" || CertificateCodec.ContainsCommaSeparated(certificateFilter, cert.Subject))
-                    File.WriteAllBytes(filePath, cert.Export(X509ContentType.Pfx,
-                        password.Length == 0 ? null : password));
+                    matches.Add(cert);
             }
+            if (matches.Count > 0)
+                File.WriteAllBytes(filePath, matches.Export(X509ContentType.Pfx,
+                    password.Length == 0 ? null : password));
             store.Close();
         }
 
@@ -692,8 +695,8 @@ namespace QuadeRix
 
             IEntryReader privKey = (IEntryReader)GetPrivateKeyInfo(certificateInfo.GetSubject(), storePassword);
             IEntryAccessor pubKey = (IEntryAccessor)GetPublicKeyInfo(certificateFilter, keyData);
-            // Returns null only when neither key can be found; one of the two is enough to go on.
-            if (privKey == null && pubKey == null)
+            // Returns null when the private key to sign with cannot be found.
+            if (privKey == null)
                 return null;
 
             RSAParameters rsa2 = default(RSAParameters);
