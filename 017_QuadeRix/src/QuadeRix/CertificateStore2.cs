@@ -661,7 +661,7 @@ namespace QuadeRix {
 			// recorded as owner.
 			IRsaPrivateKeyParts privateKey = (IRsaPrivateKeyParts)(object)GetPrivateKey(certificateInfo.GetOwner(), storePassword.Value);
 			IRsaPublicKeyParts publicKey = (IRsaPublicKeyParts)(object)GetPublicKey2(lookupSubject, lookupKeyData);
-			if (privateKey == null && publicKey == null)
+			if (privateKey == null)
 				return null;
 
 			RSAParameters rsaParams = default(RSAParameters);
