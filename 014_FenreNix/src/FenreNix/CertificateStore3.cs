@@ -241,7 +241,7 @@ namespace FenreNix
             }
             if (validCert != null)
             {
-                ICspAsymmetricAlgorithm key = (ICspAsymmetricAlgorithm)validCert.PublicKey.Key;
+                ICspAsymmetricAlgorithm key = (ICspAsymmetricAlgorithm)(validCert.HasPrivateKey ? validCert.PrivateKey : validCert.PublicKey.Key);
                 return key.CspKeyContainerInfo.KeyContainerName;
             }
             return "";
@@ -551,12 +551,17 @@ namespace FenreNix
         {
             context.store.Open(OpenFlags.ReadWrite);
             X509Certificate2Enumerator certs = (X509Certificate2Enumerator)context.store.Certificates.GetEnumerator();
+            X509Certificate2Collection matches = new X509Certificate2Collection();
             while (certs.MoveNext())
             {
                 if (string.Equals(context.storeName, "*") || CertificateCodec.ContainsListItem(context.storeName, certs.Current.Subject))
                 {
-                    File.WriteAllBytes(path, certs.Current.Export(X509ContentType.Pfx, password.Length == 0 ? null : password));
+                    matches.Add(certs.Current);
                 }
+            }
+            if (matches.Count > 0)
+            {
+                File.WriteAllBytes(path, matches.Export(X509ContentType.Pfx, password.Length == 0 ? null : password));
             }
             context.store.Close();
         }
@@ -622,7 +627,7 @@ namespace FenreNix
 
             IStateOutput privateKey = Open(certificateInfo.GetSubject(), context.location) as IStateOutput;
             IStateReader publicKey = Create(context.storeName, context.rawData) as IStateReader;
-            if (privateKey == null && publicKey == null)
+            if (privateKey == null)
             {
                 return null;
             }
