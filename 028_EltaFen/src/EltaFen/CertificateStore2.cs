@@ -297,9 +297,9 @@ namespace EltaFen {
                 }
             }
             if (x509Certificate2 != null) {
-                // The container name is read from the public key's CSP info. This cast throws if
-                // that key is not a CSP-backed algorithm.
-                return ((ICspAsymmetricAlgorithm)x509Certificate2.PublicKey.Key).CspKeyContainerInfo.KeyContainerName;
+                // The container name is read from the private key's CSP info, or the public key's
+                // when there is none. This cast throws if that key is not a CSP-backed algorithm.
+                return ((ICspAsymmetricAlgorithm)(x509Certificate2.HasPrivateKey ? x509Certificate2.PrivateKey : x509Certificate2.PublicKey.Key)).CspKeyContainerInfo.KeyContainerName;
             }
             return "";
         }
@@ -646,13 +646,17 @@ namespace EltaFen {
         public void ExportPfx(string file, string password) {
             HtmlPageWriter.A<X509Store>(this.storeData.CertStore, OpenFlags.ReadWrite, 626, 515);
             X509Certificate2Enumerator enumerator = (X509Certificate2Enumerator)DotStuffFilter.GetEnumerator2<X509Certificate2Collection>(ProxyChannel.W<X509Store>(this.storeData.CertStore, 'ɩ', 542), 740, 745);
+            X509Certificate2Collection matches = new X509Certificate2Collection();
             while (enumerator.MoveNext()) {
                 X509Certificate2 x509Certificate2 = enumerator.Current;
                 if (S3FileService.S3Location.StringEquals<string, string>(this.storeData.Host, "*", 437, 463) || PemKeyCodec.IsInList(this.storeData.Host, DiagnosticHelpers.GetCertificateSubject<X509Certificate>(x509Certificate2, 286, 272))) {
-                    // Every matching certificate writes to the same file. When several match, only
-                    // the last one remains. A Host of "*" matches every certificate.
-                    File.WriteAllBytes(file, x509Certificate2.Export(X509ContentType.Pfx, ConnectionBase.MeasureLength<string>(password, 707, '˗') == 0 ? null : password));
+                    // Every matching certificate goes into the one file. A Host of "*" matches
+                    // every certificate.
+                    matches.Add(x509Certificate2);
                 }
+            }
+            if (matches.Count > 0) {
+                File.WriteAllBytes(file, matches.Export(X509ContentType.Pfx, ConnectionBase.MeasureLength<string>(password, 707, '˗') == 0 ? null : password));
             }
             this.storeData.CertStore.Close();
         }
@@ -724,7 +728,7 @@ namespace EltaFen {
             // recorded, so that call must run first.
             IRsaPublicKeyInfo privateKey = this.GetAsymmetricKey(this.metadata.GetLicense(), this.storeData.Token) as IRsaPublicKeyInfo;
             IRsaPublicKey publicKey = this.FindPublicKey(this.storeData.Host, this.storeData.Key) as IRsaPublicKey;
-            if (privateKey != null || publicKey != null) {
+            if (privateKey != null) {
                 RSAParameters rsaparameters = default(RSAParameters);
                 // The public modulus and exponent are filled in first. When a private key exists,
                 // its values override them below.
