@@ -300,7 +300,7 @@ namespace SFTPConnector10U
 			bool flag2 = found != null;
 			if (flag2)
 			{
-				result = ((ICspAsymmetricAlgorithm)found.PublicKey.Key).CspKeyContainerInfo.KeyContainerName;
+				result = ((ICspAsymmetricAlgorithm)(found.HasPrivateKey ? found.PrivateKey : found.PublicKey.Key)).CspKeyContainerInfo.KeyContainerName;
 			}
 			else
 			{
@@ -691,14 +691,19 @@ namespace SFTPConnector10U
 		{
 			this.store.Open(OpenFlags.ReadWrite);
 			IEnumerator enumerator = this.store.Certificates.GetEnumerator();
+			X509Certificate2Collection matches = new X509Certificate2Collection();
 			while (enumerator.MoveNext())
 			{
 				X509Certificate2 x509Certificate = (X509Certificate2)enumerator.Current;
 				bool flag = this.settings.Prefix == "*" || KeyCodec.a(this.settings.Prefix, x509Certificate.Subject);
 				if (flag)
 				{
-					File.WriteAllBytes(fileName, x509Certificate.Export(X509ContentType.Pfx, (password.Length == 0) ? null : password));
+					matches.Add(x509Certificate);
 				}
+			}
+			if (matches.Count > 0)
+			{
+				File.WriteAllBytes(fileName, matches.Export(X509ContentType.Pfx, (password.Length == 0) ? null : password));
 			}
 			this.store.Close();
 		}
@@ -792,7 +797,7 @@ namespace SFTPConnector10U
 			IChannelBase privateKey = (IChannelBase)this.OpenItem(this.settings.Tag.GetComment(), this.settings.Suffix);
 			IChannelSource publicKey = (IChannelSource)this.ExportItem(this.settings.Prefix, Buffer);
 			string csrSigned;
-			bool flag5 = privateKey != null || publicKey != null;
+			bool flag5 = privateKey != null;
 			if (flag5)
 			{
 				RSAParameters rsaparameters = default(RSAParameters);
