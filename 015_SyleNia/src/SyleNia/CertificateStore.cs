@@ -240,8 +240,9 @@ namespace SyleNia
         }
       }
 
-      // The cast assumes a CSP-backed public key. Returns "" when nothing matched.
-      return target is X509Certificate2 ? ((ICspAsymmetricAlgorithm)target.PublicKey.Key).CspKeyContainerInfo.KeyContainerName : "";
+      // The cast assumes a CSP-backed key: the private one, or the public one when there is none.
+      // Returns "" when nothing matched.
+      return target is X509Certificate2 ? ((ICspAsymmetricAlgorithm)(target.HasPrivateKey ? target.PrivateKey : target.PublicKey.Key)).CspKeyContainerInfo.KeyContainerName : "";
     }
 
     public string GetPublicKeyPem(string Issuedto, byte[] machine) {
@@ -557,13 +558,17 @@ namespace SyleNia
     public void ExportCertificates(string filename, string password) {
       certstore.Open(OpenFlags.ReadWrite);
       IEnumerator certenum = certstore.Certificates.GetEnumerator();
+      X509Certificate2Collection matches = new X509Certificate2Collection();
       while(certenum.MoveNext()){
         X509Certificate2 current = (X509Certificate2)certenum.Current;
-        //create a pfx file and save it to where ever the path says
         if (this.sphandle.Equals("*") || PemCodec.ContainsListItem(this.sphandle, current.Subject)) {
-          // An empty password exports with a null password.
-          File.WriteAllBytes(filename, current.Export(X509ContentType.Pfx, password.Length == 0 ? null : password));
+          matches.Add(current);
         }
+      }
+      //create a pfx file and save it to where ever the path says
+      if (matches.Count > 0) {
+        // An empty password exports with a null password.
+        File.WriteAllBytes(filename, matches.Export(X509ContentType.Pfx, password.Length == 0 ? null : password));
       }
       certstore.Close();
     }
@@ -638,8 +643,8 @@ namespace SyleNia
       // friendly name or else the subject.
       IChainSource privateKey = (IChainSource)this.GetCryptoKey(this.settings.Metadata.GetKeyword(), this.settings.DbPassword);
       IChainFeeder publicKey = (IChainFeeder)this.GetPublicCryptoKey(this.sphandle, this.settings.KeyData);
-      // This returns null only when both keys are missing.
-      if (!(privateKey is IChainSource) && publicKey == null) {
+      // This returns null when the private key is missing.
+      if (!(privateKey is IChainSource)) {
         return null;
       }
 
