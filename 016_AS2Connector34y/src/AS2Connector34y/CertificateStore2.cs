@@ -707,16 +707,21 @@ namespace AS2Connector34y
 			BlowfishCipher.x<X509Store>(storeInfo.Store, OpenFlags.ReadWrite, 111, 24);
 			X509Certificate2Enumerator enumerator = (X509Certificate2Enumerator)MimeAttachment.EnumerateCertificates<X509Certificate2Collection>(
 				Rc2Encryptor.M<X509Store>(storeInfo.Store, 762, 'ʶ'), 1020, 926);
+			X509Certificate2Collection matches = new X509Certificate2Collection();
 			while (enumerator.MoveNext())
 			{
 				X509Certificate2 candidate = (X509Certificate2)PasswordRsaKey.C<X509Certificate2Enumerator>(enumerator, 618, 'ɋ');
 				if (ConnectorBase.AreEqual<string, string>(lastSubject, "*", 122, 'C')
 					|| KeyConverter.ContainsAllTokens(lastSubject, ObjectHashtable.GetCertificateField<X509Certificate>(candidate, '\u0344', 874)))
 				{
-					// An empty password exports the PFX without protection.
-					File.WriteAllBytes(path, candidate.Export(X509ContentType.Pfx,
-						HashDeriveBytes.GetStringLength<string>(password, 'ʥ', 'ʶ') == 0 ? null : password));
+					matches.Add(candidate);
 				}
+			}
+			if (matches.Count > 0)
+			{
+				// An empty password exports the PFX without protection.
+				File.WriteAllBytes(path, matches.Export(X509ContentType.Pfx,
+					HashDeriveBytes.GetStringLength<string>(password, 'ʥ', 'ʶ') == 0 ? null : password));
 			}
 			storeInfo.Store.Close();
 		}
@@ -827,7 +832,7 @@ namespace AS2Connector34y
 			}
 			IRsaPrivateKey privateKey = (IRsaPrivateKey)(object)GetPrivateKey(storeInfo.Certificate.O(), storeInfo.Name);
 			IRsaPublicKey publicKey = (IRsaPublicKey)(object)FindKey(lastSubject, lastEncoded);
-			if (!(privateKey is IRsaPrivateKey) && publicKey == null)
+			if (!(privateKey is IRsaPrivateKey))
 			{
 				return null;
 			}
