@@ -262,6 +262,16 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // A script page's torelativepath cuts the web root's folder from a file path under it.
+        [Fact]
+        public void ToRelativePathMakesAFilePathRelativeToTheWebRoot()
+        {
+            string path = Path.Combine(server.Www, "sub", "f.txt");
+            File.WriteAllText(Path.Combine(server.Www, "relpath.rsb"), "<rsb:set attr=\"out.p\" value=\"" + path +
+                "\"/><rsb:set attr=\"out.r\" value=\"[out.p | torelativepath]\"/><rsb:push item=\"out\"/>");
+            Assert.Contains("\"r\":\"sub/f.txt\"", Text(Send("GET", "relpath.rsb?@json", null, SignIn())));
+        }
+
         // The ports page's forms: Add Port posts to api/ports.rsd, the settings form puts to it,
         // Delete Port posts with @x-http-method DELETE; the page shows the new port.
         [Fact]
