@@ -143,6 +143,8 @@ namespace App.Metadata
 			}
 			catch (RSBException error)
 			{
+				FeedBuffer.SetLength(0);
+				headerFailed = true;
 				this.HandleError(context, error);
 			}
 		}
@@ -303,6 +305,10 @@ namespace App.Metadata
 			{
 				this.EnsureHeader(context, item);
 			}
+			if (headerFailed)
+			{
+				return;
+			}
 			this.WriteEntry(context, item);
 		}
 
@@ -392,7 +398,7 @@ namespace App.Metadata
 				}
 				else
 				{
-					context.FindItem(HttpHeadersItem.HttpHeadersTempName).SetAttribute("Location", BaseUri + path);
+					context.FindItem(HttpHeadersItem.HttpHeadersTempName).SetAttribute("Location", BaseUri + FeedTitle + path);
 					context.FindItem(ResponseProvider.ProviderName).SetAttribute("statuscode", "201");
 				}
 			}
@@ -667,6 +673,7 @@ namespace App.Metadata
 
 		protected internal TextBuilder FeedBuffer = new TextBuilder();
 		private bool headerWritten = false;
+		private bool headerFailed = false;
 		private bool entryFound = false;
 		private bool multipleEntries = false;
 		public OutputStreamWrapper ResponseStream = null;
