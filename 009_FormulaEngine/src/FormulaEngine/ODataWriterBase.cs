@@ -28,6 +28,7 @@ namespace FormulaEngine
         private bool m_bOverrideOutput = false;
         private bool m_bWriteFlagged=false;
         private bool m_bItemsFound = false;
+        private bool m_bHeaderFailed = false;
         
         private void BeginOutput(FeedContext poContext, AttributeItem poResult)
         {
@@ -36,6 +37,8 @@ namespace FormulaEngine
                  this.WriteFeedHeader(poContext, poResult);
             }
             catch(RSBException exp){
+                output.Truncate(0);
+                m_bHeaderFailed = true;
                 this.SetErrorStatus(poContext, exp);
             }
         }
@@ -162,6 +165,7 @@ namespace FormulaEngine
         public void WriteEntry(FeedContext poContext, AttributeItem poInternalResult){
             if (m_bOverrideOutput == false && m_bWriteFlagged == false)
                  this.BeginOutput(poContext, poInternalResult);
+            if (m_bHeaderFailed) return;
             this.WriteEntryContent(poContext, poInternalResult);
         }
 
@@ -217,7 +221,7 @@ namespace FormulaEngine
             {
                 if (poContext.GetItem(HttpHeadersItem.HttpHeadersLabel) != null)
                 {
-                    poContext.GetItem(HttpHeadersItem.HttpHeadersLabel).SetAttr("Location", baseUri + sSearchNew);
+                    poContext.GetItem(HttpHeadersItem.HttpHeadersLabel).SetAttr("Location", baseUri + feedTitle + sSearchNew);
                     poContext.GetItem(ResponseVariables.Name).SetAttr("statuscode", "201" );
                 }
             }
