@@ -20,6 +20,7 @@ internal class AtomFeedWriter : ODataWriterBase {
   protected internal int ChunkEntryCount;
   protected internal int EntryCount;
   private bool headersWritten;
+  private bool headerFailed;
   protected internal bool SelectAllProperties;
   private TemplatePage.RequestState state;
   internal string SchemaName;
@@ -100,6 +101,7 @@ internal class AtomFeedWriter : ODataWriterBase {
   public override void WriteEntry(BusContext context, FeedData row) {
     bool started = base.HasContent || this.IsSingleEntry;
     if (!started) this.StartFeed(context, row);
+    if (this.headerFailed) return;
     bool writeEntry = true;
     string top = context.PeekItem().o("odata:top");
     if (!LogSettings.EX(top) && S3FileService.S3Location.StringEquals<string, string>(top, "0", 62, 68)) writeEntry = false;
@@ -309,6 +311,8 @@ internal class AtomFeedWriter : ODataWriterBase {
     try {
       this.WriteFeedStart(context, row);
     } catch (RSBException ex) {
+      OutputBuffer.SetLength(0);
+      this.headerFailed = true;
       this.HandleException(context, ex);
     }
   }
