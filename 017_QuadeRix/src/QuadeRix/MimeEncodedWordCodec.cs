@@ -357,16 +357,16 @@ namespace QuadeRix {
             position = EventSinkBase6.FindIndexOf<System.String, System.String>(text, "?=", encodingEnd, 197, '½');
             System.String encoded = TextCodec.Substring(text, encodingEnd, position);
             try {
-               decoder.SetOutputBytes(DataCodec.EncodeAsciiOrLatin1(encoded));
                // "B" (either case) selects decoder mode 1. Anything else is taken as Q encoding,
                // which also turns "_" into a space.
                int decodeMode = TextCodec.EqualsIgnoreCase(encoding, "b") ? 1 : 2;
+               if (decodeMode == 2) {
+                  encoded = ServiceClient.ReplaceCharacters<System.String>(encoded, '_', ' ', 741, 'ˍ');
+               }
+               decoder.SetOutputBytes(DataCodec.EncodeAsciiOrLatin1(encoded));
                decoder.SetMode(decodeMode);
                decoder.RunOperation(1);
                System.String decoded = DataCodec.DecodeWithEncodingName(decoder.GetInputBytes(), charset);
-               if (decodeMode == 2) {
-                  decoded = ServiceClient.ReplaceCharacters<System.String>(decoded, '_', ' ', 741, 'ˍ');
-               }
                result = PathAndCryptoSupport.JoinPaths<System.String, System.String>(result, decoded, 293, 258);
             } catch (System.Exception) {
             }
