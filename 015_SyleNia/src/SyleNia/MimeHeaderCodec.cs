@@ -439,17 +439,17 @@ namespace SyleNia
 				string payload = TextCodec.Slice(text, end, position);
 				try
 				{
-					decoder.m(ByteArrayHelper.xR(payload));
 					// "B" (any case) selects Base64; every other encoding is taken as Q, where '_'
 					// stands for a space.
 					int mode = TextCodec.EqualsIgnoreCase(encoding, "b") ? 1 : 2;
+					if (mode == 2)
+					{
+						payload = ModeAwareNarrowKeyCipher.ReplaceText<string>(payload, '_', ' ', '\u0090', 140);
+					}
+					decoder.m(ByteArrayHelper.xR(payload));
 					decoder.Ug(mode);
 					decoder.UQ(1);
 					string decodedWord = ByteArrayHelper.Kj(decoder.V(), charset);
-					if (mode == 2)
-					{
-						decodedWord = ModeAwareNarrowKeyCipher.ReplaceText<string>(decodedWord, '_', ' ', '\u0090', 140);
-					}
 					result = DsaKeyBase.JoinStrings<string, string>(result, decodedWord, 370, 'ņ');
 				}
 				catch (System.Exception)
