@@ -202,11 +202,11 @@ namespace DbOperations {
 		public void ParseTableSource(SqlParser parser,CriterionStack<Token> tables, CriterionStack<string> aliases, bool[] natural) {
 			Token token=parser.PeekToken();
 			// For a source beginning with an open brace, the brace and the token after it are
-			// consumed, and the token after those is consumed as the current source token.
+			// consumed, and the token after those is peeked as the current source token.
 			if(token.Equals(Token.OpenBrace)) {
 				parser.NextToken();
 				parser.NextToken();
-				token=parser.NextToken();
+				token=parser.PeekToken();
 			}
 			if(token.Equals("(")) {
 				parser.NextToken();
