@@ -93,7 +93,7 @@ return result as string;
 }
 protected internal override SelectQuery2 CreateInstance()
 {
-object result = new MetaQueryCommand();
+object result = new MetaQueryCommand { Source = Source };
 return result as SelectQuery2;
 }
 }
