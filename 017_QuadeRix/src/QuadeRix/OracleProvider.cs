@@ -117,7 +117,7 @@ namespace QuadeRix
 
         public override string RenameTableSql(string c, string f)
         {
-            return OracleProvider.BuildRenameSql(c, f, this.GetSettings());
+            return "ALTER TABLE " + this.GetSettings().QuoteIdentifier(c) + " RENAME TO " + this.GetSettings().QuoteIdentifier(f);
         }
 
         internal static string BuildRenameSql(string c, string f, IdentifierQuoter h)
