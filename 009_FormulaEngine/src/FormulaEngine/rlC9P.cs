@@ -206,9 +206,10 @@ namespace FormulaEngine
                 // the statement is not left changed.
                 limit.Limit += noOfRows;
 
+                string inner = s.ToSql(h);
                 string sql =
                     "SELECT TOP " + offset + " * FROM (" +
-                    "SELECT TOP " + offset + " * FROM (" + s.ToSql(h) + ") M ORDER BY " + orderByPhrase + (isDesc ? " ASC " : " DESC ") + ") N ORDER BY " + orderByPhrase + (isDesc ? " DESC " : " ASC ");
+                    "SELECT TOP (SELECT CASE WHEN COUNT(*) > " + noOfRows + " THEN COUNT(*) - " + noOfRows + " ELSE 0 END FROM (" + inner + ") C) * FROM (" + inner + ") M ORDER BY " + orderByPhrase + (isDesc ? " ASC " : " DESC ") + ") N ORDER BY " + orderByPhrase + (isDesc ? " DESC " : " ASC ");
 
                 // Restores the Limit value that was present before the temporary increase.
                 limit.Limit = offset;
