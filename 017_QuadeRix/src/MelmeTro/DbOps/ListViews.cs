@@ -94,7 +94,7 @@ namespace MelmeTro.DbOps
 
 					if (((String)provider).ToLower().Equals("mysql.data.mysqlclient"))
 					{
-						if (!String.IsNullOrEmpty(schema) && !schema.ToLower().Equals(((DbConnection) inner).Database))
+						if (!String.IsNullOrEmpty(schema) && !schema.ToLower().Equals(((DbConnection) inner).Database.ToLower()))
 						{
 							continue;
 						}
