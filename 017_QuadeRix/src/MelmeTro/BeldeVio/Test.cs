@@ -58,17 +58,18 @@ namespace MelmeTro.BeldeVio
                         }
                     }
 
-                    if ((saveto as string) != null) {
-                        FileInfo f = new FileInfo((string)saveto);
-                        if (f.Exists) { f.Delete(); }
-
-                        sfstream = new FileStream((string)saveto, FileMode.Create);
-                        RsaPublicKeyDecoder.WriteToStream((FileStream)sfstream, (byte[])m1, 0, ((byte[])m1).Length, 976, 997);
-                    }
-
                     if (!passed) {
                         result = "The output and the expected output do not match.";
                     }
+                }
+
+                if ((saveto as string) != null) {
+                    byte[] m2 = (byte[])(ScheduledTask2.ToBytes((MemoryStream)m, '\u0303', '\u0323'));
+                    FileInfo f = new FileInfo((string)saveto);
+                    if (f.Exists) { f.Delete(); }
+
+                    sfstream = new FileStream((string)saveto, FileMode.Create);
+                    RsaPublicKeyDecoder.WriteToStream((FileStream)sfstream, (byte[])m2, 0, ((byte[])m2).Length, 976, 997);
                 }
             }
 			catch (Exception e) {
