@@ -54,16 +54,17 @@ namespace MelmeTro.BeldeVio {
 							match = false;
 					}
 					
-					if (saveto != null) {
-						FileInfo toFile = new FileInfo(saveto);
-						if (toFile.Exists)
-							toFile.Delete();
-						fos = new FileStream(saveto, FileMode.Create);
-						fos.Write(barray, 0, barray.Length);
-					}
-					
 					if (!match)
 						str = "The output and the expected output do not match.";
+				}
+				
+				if (saveto != null) {
+					byte[] saved = baos.ToArray();
+					FileInfo toFile = new FileInfo(saveto);
+					if (toFile.Exists)
+						toFile.Delete();
+					fos = new FileStream(saveto, FileMode.Create);
+					fos.Write(saved, 0, saved.Length);
 				}
 				
 			} catch (Exception e) {
