@@ -37,15 +37,16 @@ public class Test : RSBOperation
      if (rf.ReadByte() != b[i]) { f = false;break;}
     }
     if (f) { if (rf.ReadByte() != -1) { f = false; }}
-    if (output != null)
-    {
-      FileInfo anything = new FileInfo(output);
-      if (anything.Exists)
-        anything.Delete();
-      fs = new FileStream(output, FileMode.Create);
-      fs.Write(b, 0, b.Length);
-    }
     if (!f) result = "The output and the expected output do not match.";
+   }
+   if (output != null)
+   {
+     byte[] saved = outputStream.ToArray();
+     FileInfo anything = new FileInfo(output);
+     if (anything.Exists)
+       anything.Delete();
+     fs = new FileStream(output, FileMode.Create);
+     fs.Write(saved, 0, saved.Length);
    }
   } catch ( Exception x) {
    result = x.ToString();
