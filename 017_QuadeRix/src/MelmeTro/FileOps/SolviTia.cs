@@ -151,13 +151,13 @@ namespace MelmeTro.FileOps
 			InputStream stream = null;
 			try
 			{
-				stream = (InputStream)((RSBFileService)rSBFileService).OpenWrite(text, "w", true);
 				IFileAccessor accessor = (IFileAccessor)ContextFactory.CreateWrapper();
 				IFileInfoReader request = (IFileInfoReader)accessor.CreateRequest();
 				string readFromRequest = context.GetInput("ReadFromRequest");
 				if (readFromRequest != null && TextCodec.EqualsIgnoreCase(readFromRequest, "true"))
 				{
 					InputStream inputStream = (InputStream)request.GetBrowser();
+					stream = (InputStream)((RSBFileService)rSBFileService).OpenWrite(text, "w", true);
 					byte[] array = new byte[65536];
 					int count;
 					while ((count = inputStream.Read(array, 0, array.Length)) > 0)
@@ -178,6 +178,7 @@ namespace MelmeTro.FileOps
 					{
 						bytes = RsbUtilities.ConvertBytes(bytes);
 					}
+					stream = (InputStream)((RSBFileService)rSBFileService).OpenWrite(text, "w", true);
 					stream.Write(bytes, 0, bytes.Length);
 				}
 				context.SetOutput("file", text);
