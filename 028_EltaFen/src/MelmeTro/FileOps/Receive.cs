@@ -39,8 +39,6 @@ namespace MelmeTro.FileOps
 
 			try
 			{
-				writer = (StreamAdapter2)fileService.OpenWrite(FilePath, "w", true);
-
 				Session session = SessionHost.GetCurrentSession();
 				Channel channel = session.GetChannel();
 				
@@ -48,6 +46,7 @@ namespace MelmeTro.FileOps
 				if (readFromRequest != null && readFromRequest.ToLower().Equals("true"))
 				{
 					StreamAdapter2 reader = channel.GetRequestStream();
+					writer = (StreamAdapter2)fileService.OpenWrite(FilePath, "w", true);
 
 					byte[] buffer = new byte[65536];
 					int read = 0;
@@ -74,6 +73,7 @@ namespace MelmeTro.FileOps
 						data = Convert.FromBase64String(inData);
 					}
 
+					writer = (StreamAdapter2)fileService.OpenWrite(FilePath, "w", true);
 					writer.WriteBytes(data, 0, data.Length);
 				}
 
