@@ -19,7 +19,6 @@ namespace MelmeTro.FileOps
 			RSBStream stream = null;
 			try 
 			{
-				stream = (RSBStream)service.OpenWrite(file, "w", true);
                 ServerContext serverContext = ServerContext.GetCurrent();
                 ServerRequest request = serverContext.GetRequest();
                
@@ -28,6 +27,7 @@ namespace MelmeTro.FileOps
                 if(null != encoding && Util.EqualsIgnoreCase(encoding, "true"))
                 {
                     RSBStream input = request.GetInputStream();
+                    stream = (RSBStream)service.OpenWrite(file, "w", true);
                     byte[] fourKb = new byte[1024 * 64];
                     int bytesRead = 0;
                     while((bytesRead = input.Read(fourKb, 0, fourKb.Length) ) > 0) 
@@ -49,6 +49,7 @@ namespace MelmeTro.FileOps
 				    if(null != transfer && Util.EqualsIgnoreCase((string)transfer, "base64"))
 					    fileData = Util.Base64Decode(fileData);
 
+                    stream = (RSBStream)service.OpenWrite(file, "w", true);
                     stream.Write(fileData, 0, fileData.Length);
                 }
         		
