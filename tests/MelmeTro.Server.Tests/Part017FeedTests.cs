@@ -296,5 +296,22 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void TheTestOperationSavesTheOutputWithoutAnExpectedFile()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017test-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "page.rst"), "hello");
+                Assert.Equal("OK", Engine.Call("rsbTest", "file", Path.Combine(dir, "page.rst"), "saveto", Path.Combine(dir, "saved.txt"))[0]["rsb:result"]);
+                Assert.Equal("hello", File.ReadAllText(Path.Combine(dir, "saved.txt")));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
