@@ -537,6 +537,17 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // A script's fileReceive call without data refuses it and leaves the file named as it was.
+        [Fact]
+        public void AReceiveWithoutDataKeepsTheExistingFile()
+        {
+            string file = Path.Combine(server.Www, "kept.txt");
+            File.WriteAllText(file, "kept");
+            File.WriteAllText(Path.Combine(server.Www, "receive.rsb"), "<rsb:call op=\"fileReceive\" xmlns:rsb=\"http://www.rssbus.com/ns/rsbscript/2\"><rsb:push/></rsb:call>");
+            Assert.Contains("File contents must be specified.", Text(Send("GET", "receive.rsb?File=" + Uri.EscapeDataString(file) + "&@json", null, SignIn())));
+            Assert.Equal("kept", File.ReadAllText(file));
+        }
+
         // A connection to an IPv6 address with no local host set binds to the IPv6 wildcard and
         // is made.
         [Fact]
