@@ -588,6 +588,7 @@ namespace FormulaEngine
 
 					if(name.StartsWith("@"))
 					{
+						treatAsGenericFormat = false;
 						if(name.Equals("@format"))
 						{
 							treatAsGenericFormat = true;
