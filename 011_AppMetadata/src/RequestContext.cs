@@ -782,12 +782,12 @@ namespace App.Metadata
                     if (origArg.StartsWith("@"))
                     {
                         // "@format=x" is turned into "@x", so "@format=json" acts like "@json".
+                        hasFormat = false;
                         if (origArg.Equals("@format"))
                         {
                             hasFormat = true;
-                            // Once a @format name has been seen, hasFormat stays true for the rest
-                            // of the loop, so a later unknown @ name with no branch of its own,
-                            // other than a namespace directive, sets its value as the format.
+                            // hasFormat holds for this name only: a format value with no branch
+                            // of its own is set as the format.
                             origArg = "@" + arg;
                         }
 
