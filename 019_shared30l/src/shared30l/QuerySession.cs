@@ -662,10 +662,8 @@ namespace shared30l
 						// @format is rewritten to "@" plus its value, so "@format=json" acts like
 						// "@json". An unknown value falls through to the branch that sets Link to
 						// the raw value.
+						dformatinext = false;
 						if (StringChecks.p (key, "@format", 425, 458)) {
-							// The flag stays set for the rest of the loop, so every later
-							// unmatched "@" name also sets Link to its own value instead of being
-							// cleared.
 							dformatinext = true;
 							key = "@" + val;
 						}
