@@ -513,6 +513,7 @@ namespace EltaFen
         string value = input.yw(name, true).v(0) as string;
         if (CertificateCodec2.StartsWithText<string, string>(name, "@", 202, 196))
         {
+          flag = false;
           if (S3FileService.S3Location.StringEquals<string, string>(name, "@format", 72, 50))
           {
             flag = true;
