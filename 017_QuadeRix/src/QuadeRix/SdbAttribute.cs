@@ -93,9 +93,14 @@ namespace QuadeRix
 
         // ICloneable impl
         public object Clone() {
-            // A memberwise copy shares the name and holder objects, so a setter on the copy also
-            // changes the original.
-            object retval = this.MemberwiseClone();
+            // The name and holder are copied, so a setter on the copy leaves the original.
+            SdbAttribute retval = (SdbAttribute)this.MemberwiseClone();
+            retval.name = new TextBuffer2();
+            retval.name.L(GetName());
+            retval.holder = new ConfigHolder();
+            retval.holder.Options = new TextBuffer2();
+            retval.holder.Options.L(GetValue());
+            retval.holder.IsEnabled = IsReplace();
             return retval;
         }
 
