@@ -371,6 +371,9 @@ namespace FenreNix
                     // sending it fails.
                     SSLSockFilter.FreeContextBuffer(outToken);
                 }
+            } else if (status < 0) {
+                handshaking = false;
+                throw new CodecException(276, string.Format("Error during handshake: {0}", RsaPrivateKey.FormatError(status, 440, 428)));
             }
         }
 
