@@ -316,6 +316,11 @@ namespace SyleNia
 					SSLSockFilter.FreeContextBuffer(token);
 				}
 			}
+			else if (status < 0)
+			{
+				this.channel.IsCompleted = false;
+				throw new SslChainException(276, string.Format("Error during handshake: {0}", FileStreamWrapper.g(status, 371, 'Ţ')));
+			}
 		}
 
 		private bool ContinueHandshake()
