@@ -481,6 +481,12 @@ namespace AS2Connector34y
 					SSLSockFilter.FreeContextBuffer(outSecBuffer);
 				}
 			}
+			else if (i < 0)
+			{
+				bInHandshake = false;
+
+				throw new ConnectorException2(276, string.Format("Error during handshake: {0}", NSSystem.FormatMessage(i)));
+			}
 		}
 
 		private bool HandleSSLHandshake()
