@@ -419,6 +419,11 @@ namespace QuadeRix
                     SSLSockFilter.FreeContextBuffer(token);
                 }
             }
+            else if (status < SecEOk)
+            {
+                state.IsBusy = false;
+                throw new ProtocolException(276, string.Format("Error during handshake: {0}", ErrorCodeException.BuildMessage(status, 787, 832)));
+            }
         }
 
         private bool ContinueHandshake()
