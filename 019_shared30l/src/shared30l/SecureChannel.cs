@@ -377,6 +377,11 @@ this.chainFlags = chainFlags;
           SSLSockFilter.FreeContextBuffer(token);
         }
       }
+      else if (status < 0)
+      {
+        handshaking = false;
+        throw new ServiceException(276, ServiceHelpers.FormatString("Error during handshake: {0}", ODataQueryWriter.FormatErrorMessage(status, 230, 233), 660, 767));
+      }
     }
     private bool ContinueHandshake()
     {
