@@ -426,11 +426,10 @@ namespace HttpOpsl
 							throw new HttpOpsException(ex, 283, ExceptionHelper.L<Exception>(ex, 689, '\u028D'));
 						}
 						state.connection.L(sendBuffer, 0, num2, 1, num);
-						// Mode 2 hands the connection a copy of the plaintext chunk. Only the
-						// first num bytes of the copy are filled.
+						// Mode 2 hands the connection a copy of the plaintext chunk.
 						if (mode == 2)
 						{
-							byte[] copy = new byte[length];
+							byte[] copy = new byte[num];
 							CertificateUtilities.o<Array, Array>(pData, offset, copy, 0, num, 947, '\u03BA');
 							state.connection.Hz(copy);
 						}
@@ -486,6 +485,11 @@ namespace HttpOpsl
 			bool flag = initializeSecurityContext == 590610L && output.cbBuffer != 0 && ElGamalBase.CompareHandles(StreamProxy.GetBufferPointer(output, 448, 491), IntPtr.Zero, '\u021E', 553);
 			if (!flag)
 			{
+				if (initializeSecurityContext < 0)
+				{
+					handshaking = false;
+					throw new HttpOpsException(276, ElGamalCipher.FormatMessage<object, string>("Error during handshake: {0}", HeaderReader.GY(initializeSecurityContext, 338, 333), 671, '\u0281'));
+				}
 				return;
 			}
 			try
