@@ -271,7 +271,7 @@ namespace SFTPConnector10U {
                         this.m_state.ArsSettings.WriteBlock(this.m_state.ReceiveBuffer, 0, encrypted, 1, chunk);
 
                         if (mode == 2) {
-                            byte[] chunkData = new byte[count];
+                            byte[] chunkData = new byte[chunk];
                             MdnMessage.S<Array, Array>(buffer, offset, chunkData, 0, chunk, 695, 687);
                             this.m_state.ArsSettings.WriteAll(chunkData);
                         }
@@ -312,6 +312,10 @@ namespace SFTPConnector10U {
 				finally {
 					SSLSockFilter.FreeContextBuffer(output);
 				}
+			}
+			else if (status < 0) {
+				this.m_state.IsWritable = false;
+				throw new SftpException2(276, "Error during handshake: " + NSSystem.FormatMessage(status));
 			}
 		}
 
