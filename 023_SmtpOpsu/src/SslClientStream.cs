@@ -349,7 +349,7 @@ namespace SmtpOpsu
 						writer.Send(state.Challenge, 0, num3, 1, num2);
 						if (j == 2)
 						{
-							byte[] array = new byte[i2];
+							byte[] array = new byte[num2];
 							Array.Copy(b, i, array, 0, num2);
 							writer.WriteRecord(array);
 						}
@@ -409,6 +409,11 @@ namespace SmtpOpsu
 				{
 					SSLSockFilter.FreeContextBuffer(sb);
 				}
+			}
+			else if (num < 0)
+			{
+				state.IsServer = false;
+				throw new SmtpException(276, "Error during handshake: " + OtherName.FormatErrorMessage(num, 371, 269));
 			}
 		}
 		/// <summary>
