@@ -295,7 +295,7 @@ namespace XmlOpsu
                         }
                         stream.k(sendBuffer, 0, length, 1, chunk);
                         if ((mode == 2)) {
-                            byte[] copy = new byte[count];
+                            byte[] copy = new byte[chunk];
                             Array.Copy(buffer, offset, copy, 0, chunk);
                             stream.wl(copy);
                         } else if ((mode == 3)) {
@@ -330,6 +330,9 @@ namespace XmlOpsu
                 } finally {
                     SSLSockFilter.FreeContextBuffer(token);
                 }
+            } else if ((status < 0)) {
+                handshaking = false;
+                throw new Command(276, string.Format("Error during handshake: {0}", DsaBlobPrivateKey.FormatErrorMessage(status, 31, 64)));
             }
         }
         private bool ContinueHandshake()
