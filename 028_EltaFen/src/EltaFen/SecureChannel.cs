@@ -252,9 +252,7 @@ namespace EltaFen
                         this.session.context.SendData(base.RecordBuffer, 0, num, 1, chunk);
                         if (mode == 2)
                         {
-                            // The array is sized count, the bytes still unsent. Only the first
-                            // chunk bytes are filled from this record.
-                            byte[] value = new byte[count];
+                            byte[] value = new byte[chunk];
                             Array.Copy(buffer, offset, value, 0, chunk);
                             this.session.context.SetLastSentData(value);
                         }
@@ -299,6 +297,11 @@ namespace EltaFen
                     // if sending throws.
                     SSLSockFilter.FreeContextBuffer(output);
                 }
+            }
+            else if (status < 0)
+            {
+                this.session.isConnected = false;
+                throw new ArchiveException(276, string.Format("Error during handshake: {0}", TableItemFormatter.FormatErrorMessage(status, 'Ď', 'Ŗ')));
             }
         }
         private bool ContinueHandshake()
