@@ -389,6 +389,7 @@ namespace QuadeRix {
          try {
             if (this.closeStream && this.dataSource != null) {
                this.dataSource.Flush();
+               this.dataSource.Close();
                this.dataSource = null;
             }
          } catch (IOException) {
