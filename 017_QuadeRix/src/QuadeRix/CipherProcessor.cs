@@ -842,6 +842,7 @@ namespace QuadeRix
                 if (((this).closeInputStream && ((this).inputStream != null)))
                 {
                     (this).inputStream.Flush();
+                    (this).inputStream.Close();
                     (this).inputStream = null;
                 }
 
