@@ -795,6 +795,7 @@ namespace QuadeRix
 				if (this.closeInput && this.InputStream != null)
 				{
 					this.InputStream.Flush();
+					this.InputStream.Close();
 					this.InputStream = null;
 				}
 
