@@ -61,9 +61,7 @@ namespace EltaFen
 			int num = this.Source2.Read(d, f, i);
 			if (num > 0)
 			{
-				// This advances by the requested count i, not by num, so a short read from Source2
-				// moves the position further than the data returned.
-				this.Position3 += (long)i;
+				this.Position3 += (long)num;
 			}
 			return num;
 		}
