@@ -245,9 +245,7 @@ namespace FenreNix
 			int count = Source.ReadBytes(buffer, offset, length);
 			if (count > 0)
 			{
-				// Position advances by the requested length, not by count. A short read from the
-				// source therefore skips the unread bytes.
-				Position += length;
+				Position += count;
 			}
 			return count;
 		}
