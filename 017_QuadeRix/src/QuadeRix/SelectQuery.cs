@@ -911,7 +911,7 @@ namespace QuadeRix
 					BusConnection9 innerColumn = FindColumn(alias, Subquery.columns);
 					if (innerColumn != null)
 					{
-						string path = FileUtils.IsNullOrEmpty(column.Path) ? "" : outerColumn.Path;
+						string path = FileUtils.IsNullOrEmpty(column.Path) ? "" : (outerColumn != null ? outerColumn.Path : column.Path);
 						BusConnection9 resolved = new BusConnection9(address, innerColumn.Alias, path, innerColumn.Transport);
 						resolved.Security = innerColumn.Security;
 						return resolved;
