@@ -17,6 +17,8 @@ namespace AS2Connector34y
 	internal sealed class MessageWalker : XmlParser
 	{
 		private XteaEncryptTransform.KeyState parentHolder;
+		private System.Collections.Generic.Stack<SchemaNode> parents = new System.Collections.Generic.Stack<SchemaNode>();
+		private int skippedSegments;
 
 		/// <summary>
 		/// Clears the current and saved parent nodes and the state before parsing, so a reused
@@ -26,6 +28,8 @@ namespace AS2Connector34y
 		{
 			SecondaryBuffer = null;
 			parentHolder.KeySchedule = null;
+			parents.Clear();
+			skippedSegments = 0;
 			ContentProvider.V();
 			SetState(0);
 			Restart();
@@ -139,6 +143,7 @@ namespace AS2Connector34y
 			(nameBuffer as TextBuffer).V();
 			if ((nameBuffer as TextBuffer).b("data"))
 			{
+				parents.Push(parentHolder.KeySchedule);
 				parentHolder.KeySchedule = SecondaryBuffer;
 				SecondaryBuffer = new SchemaNode();
 				SetState(1);
@@ -146,6 +151,7 @@ namespace AS2Connector34y
 			}
 			else if ((nameBuffer as TextBuffer).b("composite"))
 			{
+				parents.Push(parentHolder.KeySchedule);
 				parentHolder.KeySchedule = SecondaryBuffer;
 				SecondaryBuffer = new SchemaNode();
 				SetState(2);
@@ -161,6 +167,10 @@ namespace AS2Connector34y
 					SecondaryBuffer = new SchemaNode();
 					SetState(3);
 					ApplyAttributes();
+				}
+				else
+				{
+					skippedSegments++;
 				}
 			}
 		}
@@ -191,6 +201,7 @@ namespace AS2Connector34y
 					// Restoring the parent here lets the next sibling element attach to the same
 					// parent.
 					SecondaryBuffer = parentHolder.KeySchedule;
+					parentHolder.KeySchedule = parents.Pop();
 					Reset();
 				}
 			}
@@ -207,17 +218,25 @@ namespace AS2Connector34y
 						HelperStream.n(SecondaryBuffer);
 					}
 					SecondaryBuffer = parentHolder.KeySchedule;
+					parentHolder.KeySchedule = parents.Pop();
 					Reset();
 				}
 			}
 			else if ((nameBuffer as TextBuffer).b("segment"))
 			{
 				// The finished segment tree is passed on, and all state is cleared so the next
-				// segment starts fresh.
-				HelperStream.G(SecondaryBuffer);
-				Reset();
-				parentHolder.KeySchedule = null;
-				SecondaryBuffer = null;
+				// segment starts fresh; the end tag of a nested segment is skipped.
+				if (skippedSegments > 0)
+				{
+					skippedSegments--;
+				}
+				else
+				{
+					HelperStream.G(SecondaryBuffer);
+					Reset();
+					parentHolder.KeySchedule = null;
+					SecondaryBuffer = null;
+				}
 			}
 		}
 
