@@ -570,6 +570,20 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // An EDI segment definition, read as MessageParser reads a .segment include, keeps an
+        // unnamed composite with its data elements under its segment.
+        [Fact]
+        public void AnUnnamedCompositeStaysUnderItsSegment()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<segments><segment name=\"N1\"><composite><data ref=\"a\"/><data ref=\"b\"/></composite></segment></segments>");
+            QuadeRix.SegmentBuilder builder = new QuadeRix.SegmentBuilder();
+            new QuadeRix.SchemaHandler(builder).SetDefaultNamespace(file);
+            File.Delete(file);
+            QuadeRix.MessageNode composite = (QuadeRix.MessageNode)builder.FindGroup("N1").GetChildren().GetItem(0);
+            Assert.Equal(2, composite.GetChildren().GetCount());
+        }
+
         // EDATE and EOMONTH shift by months: 2024-01-31 plus one month is 2024-02-29, and the
         // end of the month after 2024-01-15 is 2024-02-29.
         [Fact]
