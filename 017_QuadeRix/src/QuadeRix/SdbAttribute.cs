@@ -94,14 +94,7 @@ namespace QuadeRix
         // ICloneable impl
         public object Clone() {
             // The name and holder are copied, so a setter on the copy leaves the original.
-            SdbAttribute retval = (SdbAttribute)this.MemberwiseClone();
-            retval.name = new TextBuffer2();
-            retval.name.L(GetName());
-            retval.holder = new ConfigHolder();
-            retval.holder.Options = new TextBuffer2();
-            retval.holder.Options.L(GetValue());
-            retval.holder.IsEnabled = IsReplace();
-            return retval;
+            return new SdbAttribute(GetName(), GetValue(), IsReplace());
         }
 
         internal static bool IsSurrogatePairPresent(char high, char low, int key1, int key2)
