@@ -1195,13 +1195,12 @@ namespace AS2Connector34y
                 RecordDefinition.CopyArray(this.requestBuffer.bufferBytes, this.requestBuffer.bufferOffset, buffer, offset, count, 357, 256);
 
                 offset = offset + count;
-                // Count is zeroed here, before the offset advance and the return below, which
-                // therefore both use zero.
-                count = count - count;
-
                 this.requestBuffer.bufferOffset = this.requestBuffer.bufferOffset + count;
 
-                return count;
+                int copied = count;
+                count = count - count;
+
+                return copied;
             }
 
             // Otherwise the whole remainder is copied and the preloaded body is released, so later
