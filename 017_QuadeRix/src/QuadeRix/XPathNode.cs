@@ -162,7 +162,8 @@ namespace QuadeRix {
 		/// <summary>
 		/// Gets the node's last child element node.</summary>
 		public XPathNode GetLastChild() {
-			// u is the head of the child chain. PrependChild writes the head here.
+			// handles.Primary is the tail of the child chain. InsertChildAfter moves it forward
+			// when a node is linked after the current tail.
 			NodeBase2 child;
 			child = this.handles.Primary;
 			return child as XPathNode;
@@ -170,8 +171,7 @@ namespace QuadeRix {
 		/// <summary>
 		/// Gets the node's first child element node.</summary>
 		public XPathNode GetFirstChild() {
-			// handles.Primary is the tail of the child chain. InsertChildAfter moves it forward
-			// when a node is linked after the current tail.
+			// u is the head of the child chain. PrependChild writes the head here.
 			return (XPathNode)(this.u as XPathNode);
 		}
 		/// <summary>
