@@ -39,7 +39,7 @@ namespace QuadeRix {
                     try {
                         AddPathValue(FileUtils.DefaultIfEmpty((string)paths.PeekAt(i), ""), FileUtils.DefaultIfEmpty((string)values.PeekAt(i), ""));
                     } catch (Exception xex1) {
-                        current = null;
+
                     }
                 }
             }
@@ -73,8 +73,7 @@ namespace QuadeRix {
 
         /// <summary>
         /// Walks one path and leaves "current" reset to null at the end, so the next path starts
-        /// again from the top-level elements. A failure that escapes mid-path leaves "current" set,
-        /// and the next call then continues from that element.
+        /// again from the top-level elements, also after a failure that escapes mid-path.
         /// </summary>
         public void AddPathCore(string path, string value, int kind, bool nestValue) {
             try {
