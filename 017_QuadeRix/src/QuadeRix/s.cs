@@ -79,17 +79,12 @@ namespace QuadeRix
 				byte[] array = null;
 				try
 				{
-					array = (this.k.K <= 0) ? (SinImplementation.A<HttpWorkerRequest>(this.k.t, 541, 545) as byte[]) : this.k.o;
+					array = (SinImplementation.A<HttpWorkerRequest>(this.k.t, 541, 545) as byte[]);
 					this.k.o = array;
 				}
 				catch (Exception)
 				{
 					this.k.o = null;
-				}
-				flag = (this.k.K < 0 && this.k.o != null && this.k.o.Length > 0);
-				if (flag)
-				{
-					this.k.K = 0;
 				}
 				// If count covers everything left, the preloaded array is dropped and K set to -1,
 				// so later calls return 0 from here.
