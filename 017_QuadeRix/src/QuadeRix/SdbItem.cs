@@ -127,12 +127,7 @@ namespace QuadeRix
             retval.name.L(GetItemName());
             retval.state.PendingDocument = new ElementList();
             for (int i = 0; i < CountAttributes(); i++) {
-                SdbAttribute source = (SdbAttribute)state.PendingDocument.GetItem(i);
-                SdbAttribute copy = new SdbAttribute();
-                copy.SetName((string)source.GetName());
-                copy.SetValue((string)source.GetValue());
-                copy.SetReplace((bool)source.IsReplace());
-                retval.AddAttribute(copy);
+                retval.AddAttribute((SdbAttribute)((SdbAttribute)state.PendingDocument.GetItem(i)).Clone());
             }
             return retval;
         }
