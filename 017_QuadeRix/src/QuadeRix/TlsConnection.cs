@@ -1331,7 +1331,7 @@ namespace QuadeRix
 			this.pendingContext.gnf = sessionId;
 			this.pendingContext.gng = challenge;
 			this.pendingContext.l.SetChannel(suite);
-			this.pendingContext.gnk.SetChannel(suite.CloneSuite());
+			this.pendingContext.gnk.SetChannel(suite);
 			this.pendingContext.l.SetCounter(0);
 			this.pendingContext.gnk.SetCounter(0);
 			this.pendingContext.v();
