@@ -201,7 +201,7 @@ namespace QuadeRix
 			x = ((DsaPrivateKeyParameters)pair.Private).X;
 		}
 
-		private static byte[] Pad(byte[] value, int length)
+		internal static byte[] Pad(byte[] value, int length)
 		{
 			if (value.Length >= length)
 			{

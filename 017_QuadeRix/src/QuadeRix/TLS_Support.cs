@@ -1054,7 +1054,7 @@ namespace QuadeRix
 			{
 				BerCodec rrrrr=new BerCodec(signedHash);
 				rrrrr.TruncateToValue();
-				byte[] aa = TlsUtilities.Concat(PadLeft(StripLeadingZero(rrrrr.ReadBytes()), 20), PadLeft(StripLeadingZero(rrrrr.ReadBytes()), 20));
+				byte[] aa = TlsUtilities.Concat(DsaAlgorithm.Pad(StripLeadingZero(rrrrr.ReadBytes()), 20), DsaAlgorithm.Pad(StripLeadingZero(rrrrr.ReadBytes()), 20));
                 k = CryptoHelper.VerifyHash(GetDsaPublicKey(eeee), aa, originalhash, charset);
             }
 			
@@ -1110,15 +1110,6 @@ namespace QuadeRix
 				k = b;
 			}
 			return k;
-		}
-
-		private static byte[] PadLeft(byte[] b, int len)
-		{
-			if (b.Length >= len)
-				return b;
-			byte[] r = new byte[len];
-			Array.Copy(b, 0, r, len - b.Length, b.Length);
-			return r;
 		}
 
 		/// <summary>

@@ -451,7 +451,7 @@ namespace QuadeRix
 			{
 				f = new BerCodec2(d!);
 				(f as BerCodec2)!.Trim();
-				m = TlsConstants2.Concat(PadToLength(StripLeadingZero((f as BerCodec2)!.ReadRawValue()!), 20), PadToLength(StripLeadingZero(((BerCodec2)(object)f!).ReadRawValue()!), 20));
+				m = TlsConstants2.Concat(DsaAlgorithm.Pad(StripLeadingZero((f as BerCodec2)!.ReadRawValue()!), 20), DsaAlgorithm.Pad(StripLeadingZero(((BerCodec2)(object)f!).ReadRawValue()!), 20));
 				r = CryptoHelper2.VerifyData((object)GetPublicDsaParameters(a), (m as byte[])!, c, "SHA1");
 			}
 
@@ -523,18 +523,6 @@ namespace QuadeRix
 			}
 
 			return (d as byte[])!;
-		}
-
-		private static byte[] PadToLength(byte[] a, int n)
-		{
-			if (a.Length >= n)
-			{
-				return a;
-			}
-
-			byte[] c = new byte[n];
-			Array.Copy(a, 0, c, n - a.Length, a.Length);
-			return c;
 		}
 
 		private System.Security.Cryptography.RSAParameters GetPrivateRsaParameters(Certificate a)
