@@ -106,6 +106,18 @@ namespace DbOperations
         #region General methods
 
         /// <summary>
+        /// Kind 101 stands for a stored procedure and 5 for plain text; any other kind is a CommandType value.
+        /// </summary>
+        private CommandType MapCommandType()
+        {
+            if (_commandType == 101)
+                return CommandType.StoredProcedure;
+            if (_commandType == 5)
+                return CommandType.Text;
+            return (CommandType)_commandType;
+        }
+
+        /// <summary>
         /// Command type 101 maps to StoredProcedure and 5 maps to Text. Any other value is cast
         /// straight to CommandType.
         /// </summary>
@@ -124,12 +136,7 @@ namespace DbOperations
             command.CommandText = GetSQL();
 
             //set the type of command
-            if (_commandType == 101)
-                command.CommandType = CommandType.StoredProcedure;
-            else if (_commandType == 5)
-                command.CommandType = CommandType.Text;
-            else
-                command.CommandType = (CommandType)_commandType;
+            command.CommandType = MapCommandType();
 
             //timeout
             command.CommandTimeout = ((_tabTimeout == -1) ? 30 : _tabTimeout);
@@ -232,12 +239,7 @@ namespace DbOperations
             
             //and the command text
             command.CommandText = GetSQL();
-            if (_commandType == 101)
-                command.CommandType = CommandType.StoredProcedure;
-            else if (_commandType == 5)
-                command.CommandType = CommandType.Text;
-            else
-                command.CommandType = (CommandType)_commandType;
+            command.CommandType = MapCommandType();
             command.CommandTimeout = ((_tabTimeout == -1) ? 30 : _tabTimeout);
             
             //and any parameters on the command
