@@ -35,8 +35,10 @@ namespace shared30l
         public void FireEventAsync(string name, sbscore30.RSBItem item, sbscore30.RSBEventCallback callback)
         {
             ItemAttributes attributes = ((RssItemWrapper)item).GetAttrSet();
-            this.callback = callback;
-            this.session.responseBuilder.q(name, attributes, this);
+            // Each call gets its own writer, so a later call does not take over this callback.
+            EventBridge writer = new EventBridge(this.session);
+            writer.callback = callback;
+            this.session.responseBuilder.q(name, attributes, writer);
         }
 
         public sbscore30.RSBItem[] FireEventSync(string name, sbscore30.RSBItem item)
