@@ -155,6 +155,8 @@ namespace shared30l
 
                 this.ExtendedChoiceValue = new ExtendedChoice();
 
+                this.ExtendedChoiceValue.Tag = 160;
+
                 this.ExtendedChoiceValue.DecodeFrom(input);
 
             }
