@@ -54,6 +54,7 @@ namespace shared30l
         {
             string details = "";
             if (((node != null) 
+                        && (node.Context != null) 
                         && (node.Context.FilePath != null)))
             {
                 details = (((("\n File: " 
