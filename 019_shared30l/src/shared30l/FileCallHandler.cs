@@ -71,12 +71,15 @@ internal sealed class FileCallHandler : IContentStore
 				reader = (ByteStream) fs.Open(url, "r", false);
 
 				feedError = new FeedReader(session);
-				// Reading continues until Read returns -1, and each chunk of up to 2048 bytes is
-				// parsed on its own, in order.
+				// Reading continues until Read returns -1; the chunks of up to 2048 bytes are
+				// collected in order and the whole content is parsed once.
+				MemoryStream content = new MemoryStream();
 				while((read = reader.Read(buffer)) != -1) {
-					strBuffer = ArraySlicer.G(buffer, 0, read);
-					feedError.ParseText(strBuffer);
+					content.Write(buffer, 0, read);
 				}
+				byte[] allBytes = content.ToArray();
+				strBuffer = ArraySlicer.G(allBytes, 0, allBytes.Length);
+				feedError.ParseText(strBuffer);
 
 				// Parse errors are collected by the reader and raised only after the whole file
 				// has been read.
