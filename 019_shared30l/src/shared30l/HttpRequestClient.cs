@@ -929,7 +929,7 @@ namespace shared30l
 								{
 									if ( mlngMaxTransferredData > 0L )
 									{
-										lngBytesRead = Math.Min(lngBytesRead, (int)(mlngMaxTransferredData - mlngTotalContent));
+										lngBytesRead = Math.Max(0, Math.Min(lngBytesRead, (int)(mlngMaxTransferredData - (mlngTotalContent - lngBytesRead))));
 									}
 									if ( lngBytesRead > 0 )
 									{
@@ -1737,11 +1737,13 @@ namespace shared30l
 								}            
 								mobjDecompressor.SetInput(buffer, lngACount, lngBytesRead - lngACount);
 								lngZippedBytes = 0;
+								long lngRemainingBefore;
 								do
 								{
+									lngRemainingBefore = mobjDecompressor.GetRemaining();
 									lngZippedBytes = mobjDecompressor.Inflate(mbytDecompressedRead, 0, mbytDecompressedRead.Length);
 									mobjTempBuf.WriteBytes(mbytDecompressedRead, 0, lngZippedBytes);
-								} while (mobjDecompressor.GetRemaining() > 0);
+								} while (mobjDecompressor.GetRemaining() > 0 && (lngZippedBytes > 0 || mobjDecompressor.GetRemaining() < lngRemainingBefore));
 								buffer = mobjTempBuf.TakeBytes();
 								lngBytesRead = buffer.Length;
 								mobjTempBuf.ClearBuffer();
@@ -2185,6 +2187,7 @@ namespace shared30l
 				arrScheme[0] = mstrUrlScheme;
 				arrServer[0] = mstrUrlServer;
 				arrPort[0] = mlngServerPort;
+				arrPath[0] = mstrUrlPath;
 			}
 			else
 			{
