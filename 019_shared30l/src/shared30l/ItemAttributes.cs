@@ -405,7 +405,7 @@ namespace shared30l{
 					// bound to that URI instead of using it as a prefix.
 					if( entry.IsHidden )
 					{
-						values = this.GetValuesQualified( entry.Link, entry.Description, recurse );
+						values = this.GetValuesQualified( entry.Description, entry.Link, recurse );
 					}
 					else
 					{
@@ -470,7 +470,7 @@ namespace shared30l{
 			{
 				if( entry.IsHidden )
 				{
-					values = this.GetValuesQualified( entry.Link, entry.Description, recurse );
+					values = this.GetValuesQualified( entry.Description, entry.Link, recurse );
 				}
 				else
 				{
@@ -508,7 +508,7 @@ namespace shared30l{
 			{
 				if( entry.IsHidden )
 				{
-					values = GetValuesQualified( entry.Link, entry.Description, recurse );
+					values = GetValuesQualified( entry.Description, entry.Link, recurse );
 				}
 				else
 				{
@@ -1092,7 +1092,10 @@ namespace shared30l{
 			while( keys.HasMoreElements() )
 			{
 				string key = (string)keys.NextElement();
-				names.Add( key );
+				if( ErrorMatcher.Matches( key, pattern ) && ErrorMatcher.Matches( key, this.Pattern ) )
+				{
+					names.Add( key );
+				}
 			}
 			StringList result = names;
 			return result;
