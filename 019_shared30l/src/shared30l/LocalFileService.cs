@@ -119,6 +119,9 @@ return modified;	}
  // existing target makes the copy throw.
  if( IndexFinder.M( options, FileConstants.FileTypeCode, 929, 1008 ) < 0 ) { overwrite = false; }
 
+ source = ResolvePath( source );
+ target = ResolvePath( target );
+
  // When the target names a folder, the source file name is appended, so copying "a/x.txt" to "b"
  // writes "b/x.txt".
  if( MelmeTro.BeldeVio.DataServices.IsFileOrFolderPath( target, 965, 1009 ) )
@@ -126,8 +129,7 @@ return modified;	}
  target = System.IO.Path.Combine( target, OperationEntry.ExtractFileName( source, 227, 184 ) );
  }
 
- // The copy uses the raw paths, not ResolvePath, so relative paths here depend on the process
- // working directory.
+ // The copy uses the paths as resolved by ResolvePath, like the other members.
  System.IO.File.Copy( source, target, overwrite );	}
 
 		public string ResolvePath( string  path ) {
