@@ -164,7 +164,7 @@ namespace shared30l
 				while (i < StringHelper.e(th, 870, 773) && IsSpace(Asn1Object.GetCharAt(th, i, 337, 349))) i++;
 				string value = StringSlicer.rm(th, i).Trim();
 				// An empty name adds the value to the last header already in the list.
-				if (head.Length == 0) 
+				if (head.Length == 0 && list.nU() > 0)
 					((NameValuePair3) list.nl()).AppendValue(value);
 
 				else list.r((object) new NameValuePair3(head, value));
