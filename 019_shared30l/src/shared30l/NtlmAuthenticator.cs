@@ -398,6 +398,7 @@ namespace shared30l
 			{
 				throw new ServiceException(0, "Could not process server's NTLM authentication token: no NTLM version negotiated.");
 			}
+			this.negotiatedFlags &= serverFlags | ~FlagNtlm2;
 			
 			condition = (serverFlags & FlagRequestTarget) == FlagRequestTarget;
 			if (condition)
