@@ -116,7 +116,7 @@ namespace shared30l {
 
 		public static string EmailAddress = "1.2.840.113549.1.9.1";
 
-		public static string DomainComponent = "0.9.2342.19200300.100.1.2.25";
+		public static string DomainComponent = "0.9.2342.19200300.100.1.25";
 		//Extensions
 		public static string KeyUsageExtension = "2.5.29.15";
 
