@@ -50,15 +50,13 @@ class ProfileStore {
         }
         xml = xml + "</MelmeTroGlobalProfile>";
 
-        // Truncate needs an existing file, so the first write to a missing config file fails and
-        // is reported as an RSBException.
-        fs = new FileStream(configFilePath, FileMode.Truncate);
+        // Create makes the config file if it is missing and truncates it otherwise.
+        fs = new FileStream(configFilePath, FileMode.Create);
         byte[] info = ByteConverter.GetBytes(xml);
         fs.Write(info, 0, info.Length);
         if(HttpContext.Current != null){
-          // Storing the caller's table replaces the cached profile, so later reads return exactly
-          // what was written, with no key lowercasing.
-          HttpContext.Current.Application.Set(GlobalProfileName, prof);
+          // Dropping the cached profile makes the next read reload the file, with keys lowercased.
+          HttpContext.Current.Application.Remove(GlobalProfileName);
         }
       }
     } catch(Exception ex) {
