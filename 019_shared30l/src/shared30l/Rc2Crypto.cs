@@ -75,7 +75,7 @@ namespace shared30l
 			// A chunk is transformed only once the buffer is completely full. A short read ends
 			// the loop, and the remainder goes through TransformFinalBlock so that padding is
 			// applied exactly once, at the end.
-			while (((filled += input.ReadRange(buf, filled, buf.Length - filled)) > 0))
+			while (((filled += Math.Max(0, input.ReadRange(buf, filled, buf.Length - filled))) > 0))
 			{
 				if (filled == buf.Length)
 				{
@@ -92,16 +92,14 @@ namespace shared30l
 				else
 					break;
 			}
-			// A filled count of -1 is treated as zero bytes, so the final block then holds padding
-			// only.
-			output.WriteBytes(transform.TransformFinalBlock(buf, 0, (filled == -1) ? 0 : filled));
+			output.WriteBytes(transform.TransformFinalBlock(buf, 0, filled));
 			for (i = 0; i < hashes.Length; i++)
 			{
 				if (hashes[i] == null)
 					continue;
 				// The hashes are finished on the same trailing bytes that were encrypted, which
 				// completes each digest.
-				hashes[i].TransformFinalBlock(buf, 0, (filled == -1) ? 0 : filled);
+				hashes[i].TransformFinalBlock(buf, 0, filled);
 			}
 		}
 
