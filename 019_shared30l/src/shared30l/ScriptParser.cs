@@ -300,6 +300,7 @@ namespace shared30l {
 				m_strErrors = m_strErrors + "Code: " + MelmeTro.FeedOps.Sort.ReadErrorField(e, 59, 106) + "\nMessage: " + ServiceException.DescribeException(e) + "\n";
 			}
 
+			m_oPrintData = null;
 			m_bSentPrint = true;
 		}
 
@@ -328,6 +329,7 @@ namespace shared30l {
 				m_strErrors = m_strErrors + "Code: " + MelmeTro.FeedOps.Sort.ReadErrorField(e, 219, 138) + "\nMessage: " + ServiceException.DescribeException(e) + "\n";
 			}
 
+			m_oPrintData = null;
 			m_bSentPrint = true;
 		}
 
@@ -591,7 +593,7 @@ namespace shared30l {
 
 				// Remove original signature from the script.
 				String decSource = null;
-				if (StringChecks.p(type, ConfigKeys.HashSemantic, 164, 199)) {
+				if (IndexFinder.M(type, ConfigKeys.HashSemantic, 164, 199) != -1) {
 					decSource = Script.GetProcessName();
 					ds = WebUtils.ComputeScriptHash(decSource);
 				}
