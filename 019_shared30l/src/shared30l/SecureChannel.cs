@@ -434,6 +434,7 @@ this.chainFlags = chainFlags;
         handshaking = false;
         this.CompleteHandshake(new ServiceException(276, message));
         Abort();
+        return false;
       }
       // Input bytes the handshake did not use are kept, because they belong to the next message.
       bufferCount = plainCount;
