@@ -68,20 +68,19 @@ namespace shared30l
             }
             bool hasTitle = false;
             string name = "";
-            string prefix = "";
+            string key = "";
             if (item != null)
             {
                 StringList names = item.ListAttrNames(null, false);
                 for (int i = 0; i < names.Count(); i++)
                 {
-                    // The prefix keeps its last value from an earlier name. An unprefixed "title"
-                    // attribute is therefore looked up with that stale prefix, or with ":title" if
-                    // no earlier name had a prefix.
+                    // The full name is kept as the lookup key, so a "title" attribute is looked
+                    // up by its own name, with or without a prefix.
                     name = (string)names.ItemAt(i);
+                    key = name;
                     int colon = AlternatePacket.FindCharIndex(name, ':', 767, 755);
                     if (colon != -1)
                     {
-                        prefix = AttributeNameMatcher.Substring(name, 0, colon);
                         name = AttributeNameMatcher.Substring(name, colon + 1);
                     }
                     if (AttributeNameMatcher.EqualsIgnoreCase(name, "title"))
@@ -95,10 +94,10 @@ namespace shared30l
                 if (hasTitle)
                 {
                     buffer.Append(CryptoParameters.ConcatStrings(Indent2, "<collection href=\"", 929, 958));
-                    buffer.Append(WebUtils.HtmlEncode(item.GetAttr(RandomSource.JoinParts(prefix, ":", name, 146, 231))));
+                    buffer.Append(WebUtils.HtmlEncode(item.GetAttr(key)));
                     buffer.Append("\">\r\n");
                     buffer.Append(CryptoParameters.ConcatStrings(Indent3, "<atom:title>", 900, 923));
-                    buffer.Append(WebUtils.HtmlEncode(item.GetAttr(RandomSource.JoinParts(prefix, ":", name, 417, 468))));
+                    buffer.Append(WebUtils.HtmlEncode(item.GetAttr(key)));
                     buffer.Append("</atom:title>\r\n");
                     buffer.Append(Indent2 + "</collection>\r\n");
                 }
