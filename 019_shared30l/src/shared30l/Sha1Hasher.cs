@@ -20,7 +20,7 @@ namespace shared30l
 		private bool finalized = false;
 		private bool overflow = false;
 		private const int HashLength = 20;
-		private static uint[] roundConstants;
+		private static uint[] roundConstants = new uint[] { 0x5a827999, 0x6ed9eba1, 0x8f1bbcdc, 0xca62c1d6 };
 
 		public Sha1Hasher() {
 			this.HashSizeValue = 160;
