@@ -50,9 +50,8 @@ namespace shared30l
 			while ((check ^ key) != 64)
 			{
 			}
-			// GetBuffer returns the whole internal buffer, which can be longer than the data
-			// written.
-			return stream.GetBuffer();
+			// ToArray copies only the data written, not the whole internal buffer.
+			return stream.ToArray();
 		}
 	}
 }
