@@ -489,7 +489,7 @@ namespace shared30l
 		public override bool AtEnd()
 		{
 			// After the series ends, source is null here.
-			return source.s();
+			return source != null && source.s();
 		}
 
 
@@ -582,7 +582,7 @@ namespace shared30l
 
 				// "[]" is left at -1. A non-numeric index makes int.Parse throw, and that error is
 				// not wrapped in ServiceException.
-				if (close != pos)
+				if (close > pos + 1)
 				{
 					arrayIndex = int.Parse(AttributeNameMatcher.o(key, pos + 1, close));
 				}
