@@ -237,7 +237,7 @@ namespace shared30q
 
             try
             {
-                FileStream iotest = new FileStream(file.FullName, FileMode.CreateNew);
+                FileStream iotest = new FileStream(file.FullName, FileMode.Open, FileAccess.ReadWrite);
                 iotest.Close();
                 rt = true;
             }
@@ -250,6 +250,10 @@ namespace shared30q
                 }
                 else
                     throw e;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                rt = false;
             }
 
             return rt;
@@ -574,7 +578,7 @@ namespace shared30q
             {
                 if (i > 0)
                     sb.Append(", ");
-                sb.Append(this[i].ToString());
+                sb.Append(this[i] == null ? "null" : this[i].ToString());
             }
             sb.Append(']');
             string rt = sb.ToString();
