@@ -41,12 +41,12 @@ namespace shared30v
 			}
 
 			/// <summary>
-			/// Flush forwards to the same helper that Dispose uses to close the stream. Nothing is
+			/// Flush forwards to the inner stream's Flush and leaves it open. Nothing is
 			/// buffered in this wrapper.
 			/// </summary>
 			public override void Flush()
 			{
-				StreamHelper.o(cjm, 303, 313);
+				cjm.Flush();
 			}
 
 			public override int Read(byte[] buffer, int offset, int count)
