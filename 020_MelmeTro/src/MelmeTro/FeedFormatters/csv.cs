@@ -72,7 +72,7 @@ namespace MelmeTro.FeedFormatters
                 }
                 else
                 {
-                    val = RemoveCRLF(val);
+                    val = RemoveCRLF(val).Replace("\"", "\"\"");
                 }
                 sb.AppendString("\"" + val + "\"");
 
