@@ -17,7 +17,7 @@ namespace MelmeTro.FeedFormatters
             sb.AppendString("<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n");
             sb.AppendString("<kml xmlns=\"http://earth.google.com/kml/2.1\">\r\n");
             sb.AppendString("<Document>\r\n");
-            sb.AppendString("<name>" + ToString(metaItem.GetAttr( "rss:title", 1))
+            sb.AppendString("<name>" + Formattersu.FormatterUtil.L(ToString(metaItem.GetAttr( "rss:title", 1)))
                 + "</name>\r\n");
             sb.AppendString("<description><![CDATA[" +  ToString(metaItem.GetAttr( "rss:description", 1))
                 + "]]></description>\r\n");
