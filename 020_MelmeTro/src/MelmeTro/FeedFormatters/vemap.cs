@@ -48,7 +48,7 @@ namespace MelmeTro.FeedFormatters
 
             if (metaItem.GetAttr("CreateJsonDataSet") != null)
 			{
-                datasetProvided = true;
+                datasetProvided = String.Equals(metaItem.GetAttr("CreateJsonDataSet").Trim(), "false", StringComparison.OrdinalIgnoreCase);
 			}
 
             if (metaItem.GetAttr("JsonDataSetName") != null)
@@ -218,7 +218,8 @@ namespace MelmeTro.FeedFormatters
             sb.Append("            var shape = new VEShape(VEShapeType.Pushpin, findPlaceResults);\r\n");
             sb.Append("            shape.SetTitle(JSONVar[position][titleVar]);\r\n");
             sb.Append("            shape.SetDescription(JSONVar[position][descriptionVar]);\r\n");
-            sb.Append("            buildMapLayer(layer, shape);\r\n");
+            sb.Append("            layer.AddShape(shape);\r\n");
+            sb.Append("            buildMapLayer(layer);\r\n");
             sb.Append("            position++;\r\n");
             sb.Append("        }\r\n");
             sb.Append("        catch (e) {\r\n");
