@@ -57,7 +57,7 @@ namespace MelmeTro.FeedFormatters
 
 			string tAttrs = metaItem.GetAttr("YUITableAttrs");
 			string tLabels = metaItem.GetAttr("YUITableLabels");
-			if((tLabels != null && tAttrs == null) || (tLabels == null && tAttrs != null))
+			if(tLabels != null && tAttrs == null)
 				throw new RSBException("yuitable", "To use YUITableLabels should should also specify YUITableAttrs.");
 
 			if(tAttrs != null)
@@ -191,7 +191,7 @@ namespace MelmeTro.FeedFormatters
 						}
 					}
 					
-					dcoldefs = dcoldefs + "\n]";
+					dcoldefs = (dcoldefs == null ? "[" : dcoldefs) + "\n]";
 				}
 				if(dfields == null)
 				{
@@ -210,7 +210,7 @@ namespace MelmeTro.FeedFormatters
 
 						dfields = dfields + "{key:\""+JsString(props1[i])+"\",parser:\"string\"}";
 					}
-					dfields = dfields + "\n]"; 
+					dfields = (dfields == null ? "[" : dfields) + "\n]"; 
 				}
 			}
 			else
@@ -272,12 +272,12 @@ namespace MelmeTro.FeedFormatters
 			
 			out1 = out1 + "   YAHOO.example.Basic = function() {\n";
 			
-			out1 = out1 + "   var " + cdn + " = " + dcoldefs + ";\n";
+			out1 = out1 + "   var " + cdn + " = " + (dcoldefs == null ? "[]" : dcoldefs) + ";\n";
 			
 
 			out1 = out1 + dss + ".responseType =  YAHOO.util.DataSource.TYPE_JSARRAY;\n";
 			out1 = out1 + dss + ".responseSchema = {\n";
-			out1 = out1 + "   resultNode:\"items\",fields:" + dfields + "};\n";
+			out1 = out1 + "   resultNode:\"items\",fields:" + (dfields == null ? "[]" : dfields) + "};\n";
 			
 			if (dconfigs == null)
 			{
