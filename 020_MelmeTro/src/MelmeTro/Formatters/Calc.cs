@@ -102,7 +102,7 @@ namespace MelmeTro.Formatters
                     switch (tokenizer.GetState())
                     {
                         case CalcTokenizer.ARG:
-                            vals.Push(Convert.ToDouble(token));
+                            vals.Push(Convert.ToDouble(token, System.Globalization.CultureInfo.InvariantCulture));
                             break;
 
                         case CalcTokenizer.OP:
