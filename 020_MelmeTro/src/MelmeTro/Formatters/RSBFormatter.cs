@@ -189,13 +189,13 @@ string desc = @"<rsb:info title='[rss:attr | arraymedian]' desc='Returns the med
 			}
 			Array.Sort<double>(array);
 			// Example: sorted {1,3,8} gives the middle element 3, and sorted {1,3,5,9} gives
-			// (3+5)/2 = 4. An empty array goes to the even branch and indexes -1.
+			// (3+5)/2 = 4. An empty array gives 0.
 			if (array.Length % 2 == 1)
 			{
 				int num = (array.Length - 1) / 2;
 				result = array[num];
 			}
-			else
+			else if (array.Length > 0)
 			{
 				int num = (array.Length) / 2;
 				result = (array[num - 1] + array[num]) / 2;
@@ -263,7 +263,7 @@ string desc = @"<rsb:info title='[rss:attr | arraymode([index])]' desc='Returns 
 			int num2 = 0;
 			for (int i = 0; aval != null && i < aval.Length; i++)
 			{
-				string text = aval[i];
+				string text = aval[i] ?? "";
 				int num3 = 1;
 				// Counts are keyed on the raw strings, so "1" and "1.0" count separately.
 				if (hashtable.ContainsKey(text))
