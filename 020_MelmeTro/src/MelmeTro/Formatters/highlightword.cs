@@ -23,7 +23,7 @@ namespace MelmeTro.Formatters
       if(!Formattersu.FormatterUtil.isValidString(param[0]))  
         return aval;
       else {  
-        string replace = "<span style='background-color:#FFFF00'>" + param[0]  + "</span>";
+        string replace = "<span style='background-color:#FFFF00'>$0</span>";
         string find = @"\b" + Formattersu.FormatterUtil.RegexEncode(param[0])  + @"\b";
 
         return Regex.Replace(aval, find, replace, RegexOptions.IgnoreCase);
