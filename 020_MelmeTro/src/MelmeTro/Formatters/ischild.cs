@@ -36,9 +36,11 @@ namespace MelmeTro.Formatters
 			// raised.
 			try
 			{
-				// This is a plain string prefix test on the resolved paths, so a path is also
-				// reported as a child of itself.
-				isChild = svalPath.ReadPath().StartsWith(compPath.ReadPath());
+				// This is a string prefix test on the resolved paths that must end at a separator,
+				// so a path is also reported as a child of itself.
+				string attrPath = svalPath.ReadPath();
+				string parmPath = compPath.ReadPath();
+				isChild = attrPath.StartsWith(parmPath) && (attrPath.Length == parmPath.Length || parmPath.EndsWith("\\") || parmPath.EndsWith("/") || attrPath[parmPath.Length] == '\\' || attrPath[parmPath.Length] == '/');
 			} catch (Exception)
 			{
 				isChild = false;
