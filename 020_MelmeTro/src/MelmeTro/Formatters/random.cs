@@ -41,7 +41,12 @@ namespace MelmeTro.Formatters
             }
 
             // A negative maxnum makes Next throw.
-            string returnVal = FormatterUtil.n(rand.Next(0, maxnum));
+            int next;
+            lock (rand)
+            {
+                next = rand.Next(0, maxnum);
+            }
+            string returnVal = FormatterUtil.n(next);
 
             return returnVal;
         }
