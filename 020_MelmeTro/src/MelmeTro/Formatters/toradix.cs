@@ -41,6 +41,8 @@ namespace MelmeTro.Formatters
 			long value = number;
 			Stack<string> stack = new Stack<string>();
 			StringBuilder sb = new StringBuilder(0);
+			if(N < 2)
+				throw new ArgumentException("Output radix must be at least 2.");
 			while(value != 0)
 			{
 				// Digits come out least significant first, so the stack reverses them. A remainder
@@ -70,9 +72,11 @@ namespace MelmeTro.Formatters
 				int readval;
 				for(i = len - 1; i >= 0; i--)
 				{
-					// Lookup is case-sensitive: 'A' is 10 and 'a' is 36. For example, "FF" in base
-					// 16 is 15*1 + 15*16 = 255.
-					readval = mask.IndexOf(caInput[i]);
+					// Lookup is case-sensitive above base 36: 'A' is 10 and 'a' is 36; up to base 36
+					// 'a' is read as 'A'. For example, "FF" in base 16 is 15*1 + 15*16 = 255.
+					readval = mask.IndexOf(N <= 36 ? Char.ToUpperInvariant(caInput[i]) : caInput[i]);
+					if(readval < 0 || readval >= N)
+						throw new FormatException("Invalid digit '" + caInput[i] + "' for radix " + N + ".");
 					value += readval * xp;
 					xp *= N;
 				}
