@@ -203,10 +203,10 @@ namespace MelmeTro.ItemFormatters
 
             string startcolor = input.GetAttr("startcolor");
             string endcolor = input.GetAttr("endcolor");
-            string offcolor = input.GetAttr("offcolor");
-            // Color range is written only when all three colors are set, as
-            // offcolor,startcolor,endcolor.
-            if (!(FormatterUtil.IsEmpty(startcolor) || FormatterUtil.IsEmpty(endcolor) || FormatterUtil.IsEmpty(offcolor)))
+            string offcolor = FormatterUtil.EmptyAttr(input.GetAttr("offcolor"), "FFFFFF");
+            // Color range is written only when the start and end colors are set, as
+            // offcolor,startcolor,endcolor; offcolor defaults to FFFFFF.
+            if (!(FormatterUtil.IsEmpty(startcolor) || FormatterUtil.IsEmpty(endcolor)))
                 url += "&chco=" + offcolor + "," + startcolor + "," + endcolor;
 
             // build list of countries/states
