@@ -28,11 +28,12 @@ namespace MelmeTro.core
                 }
                 else
                 {
-                    // Last attempt reshapes the string: every space becomes "T" and every colon is
-                    // dropped. It then goes to the format list and zone-abbreviation handling.
+                    // Last attempt sends the string as given, then a reshaped copy (every space becomes
+                    // "T" and every colon is dropped), to the format list and zone-abbreviation handling.
+                    string original = s;
                     s = s.Replace(" ", "T");
                     s = s.Replace(":", "");
-                    if (parse(s, out ret))
+                    if (parse(original, out ret) || parse(s, out ret))
                     {
                         return ret;
                     }
@@ -104,52 +105,52 @@ namespace MelmeTro.core
             if (s.EndsWith("UTC", StringComparison.OrdinalIgnoreCase))
             {
                 // UTC
-                ret = s.Substring(0, s.LastIndexOf("UTC") + 1) + "Z";
+                ret = s.Substring(0, s.Length - 3) + "Z";
             }
             else if (s.EndsWith("GMT", StringComparison.OrdinalIgnoreCase))
             {
                 // GMT
-                ret = s.Substring(0, s.LastIndexOf("GMT") + 1) + "Z";
+                ret = s.Substring(0, s.Length - 3) + "Z";
             }
             else if (s.EndsWith("EST", StringComparison.OrdinalIgnoreCase))
             {
                 // EST
-                ret = s.Substring(0, s.LastIndexOf("EST") + 1) + "-05:00";
+                ret = s.Substring(0, s.Length - 3) + "-05:00";
             }
             else if (s.EndsWith("MST", StringComparison.OrdinalIgnoreCase))
             {
                 // MST
-                ret = s.Substring(0, s.LastIndexOf("MST") + 1) + "-07:00";
+                ret = s.Substring(0, s.Length - 3) + "-07:00";
             }
             else if (s.EndsWith("PST", StringComparison.OrdinalIgnoreCase))
             {
                 // PST
-                ret = s.Substring(0, s.LastIndexOf("PST") + 1) + "-08:00";
+                ret = s.Substring(0, s.Length - 3) + "-08:00";
             }
             else if (s.EndsWith("CST", StringComparison.OrdinalIgnoreCase))
             {
                 // CST
-                ret = s.Substring(0, s.LastIndexOf("CST") + 1) + "-06:00";
+                ret = s.Substring(0, s.Length - 3) + "-06:00";
             }
             else if (s.EndsWith("EDT", StringComparison.OrdinalIgnoreCase))
             {
                 // EDT
-                ret = s.Substring(0, s.LastIndexOf("EDT") + 1) + "-04:00";
+                ret = s.Substring(0, s.Length - 3) + "-04:00";
             }
             else if (s.EndsWith("MDT", StringComparison.OrdinalIgnoreCase))
             {
                 // MDT
-                ret = s.Substring(0, s.LastIndexOf("MDT") + 1) + "-06:00";
+                ret = s.Substring(0, s.Length - 3) + "-06:00";
             }
             else if (s.EndsWith("PDT", StringComparison.OrdinalIgnoreCase))
             {
                 // PDT
-                ret = s.Substring(0, s.LastIndexOf("PDT") + 1) + "-07:00";
+                ret = s.Substring(0, s.Length - 3) + "-07:00";
             }
             else if (s.EndsWith("CDT", StringComparison.OrdinalIgnoreCase))
             {
                 // CDT
-                ret = s.Substring(0, s.LastIndexOf("CDT") + 1) + "-05:00";
+                ret = s.Substring(0, s.Length - 3) + "-05:00";
             }
             else
             {
@@ -201,21 +202,21 @@ namespace MelmeTro.core
                     tryFormats = new string[] {
 DateTimeFormatInfo.CurrentInfo.SortableDateTimePattern,
 
-"ddd, d MMM yyy HH':'mm':'ss K",
-"MMM, d ddd yyy HH':'mm':'ss K",
-"yyy, MMM d ddd HH':'mm':'ss K",
+"ddd, d MMM yyyy HH':'mm':'ss K",
+"MMM, d ddd yyyy HH':'mm':'ss K",
+"yyyy, MMM d ddd HH':'mm':'ss K",
 
-"ddd, d MMM yyy HH':'mm':'ss",
-"MMM, d ddd yyy HH':'mm':'ss",
-"yyy, MMM d ddd HH':'mm':'ss",
+"ddd, d MMM yyyy HH':'mm':'ss",
+"MMM, d ddd yyyy HH':'mm':'ss",
+"yyyy, MMM d ddd HH':'mm':'ss",
 
-"ddd, d MMM yyy HH':'mm K",
-"MMM, d ddd yyy HH':'mm K",
-"yyy, MMM d ddd HH':'mm K",
+"ddd, d MMM yyyy HH':'mm K",
+"MMM, d ddd yyyy HH':'mm K",
+"yyyy, MMM d ddd HH':'mm K",
 
-"ddd, d MMM yyy HH':'mm",
-"MMM, d ddd yyy HH':'mm",
-"yyy, MMM d ddd HH':'mm"
+"ddd, d MMM yyyy HH':'mm",
+"MMM, d ddd yyyy HH':'mm",
+"yyyy, MMM d ddd HH':'mm"
                     };
                 }
 
