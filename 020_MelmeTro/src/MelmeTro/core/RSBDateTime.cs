@@ -531,32 +531,32 @@ namespace MelmeTro.core {
             ret = s;
 
             if (s.EndsWith("Z", StringComparison.OrdinalIgnoreCase)) {
-                ret = s.Substring(0, ret.LastIndexOf("Z") + 1) + "+00:00";
+                ret = s.Substring(0, s.Length - 1) + "+00:00";
                 return ret;
             }
 
             if (s.EndsWith("-05:00", StringComparison.OrdinalIgnoreCase)) {
-                ret = s.Substring(0, ret.LastIndexOf("-05:00") + 1) + "-05:00";
+                ret = s.Substring(0, ret.LastIndexOf("-05:00")) + "-05:00";
                 return ret;
             }
 
             if (s.EndsWith("-04:00", StringComparison.OrdinalIgnoreCase)) {
-                ret = s.Substring(0, ret.LastIndexOf("-04:00") + 1) + "-04:00";
+                ret = s.Substring(0, ret.LastIndexOf("-04:00")) + "-04:00";
                 return ret;
             }
 
             if (s.EndsWith("-06:00", StringComparison.OrdinalIgnoreCase)) {
-                ret = s.Substring(0, ret.LastIndexOf("-06:00") + 1) + "-06:00";
+                ret = s.Substring(0, ret.LastIndexOf("-06:00")) + "-06:00";
                 return ret;
             }
 
             if (s.EndsWith("-07:00", StringComparison.OrdinalIgnoreCase)) {
-                ret = s.Substring(0, ret.LastIndexOf("-07:00") + 1) + "-07:00";
+                ret = s.Substring(0, ret.LastIndexOf("-07:00")) + "-07:00";
                 return ret;
             }
 
             if (s.EndsWith("-09:00", StringComparison.OrdinalIgnoreCase)) {
-                ret = s.Substring(0, ret.LastIndexOf("-09:00") + 1) + "-09:00";
+                ret = s.Substring(0, ret.LastIndexOf("-09:00")) + "-09:00";
                 return ret;
             }
 
