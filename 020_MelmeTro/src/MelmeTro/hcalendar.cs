@@ -47,6 +47,8 @@ v_result = v_result +"<rsb:info title='[item.* | hcalendar()]' desc='Returns an 
                 result += "\" class=\"vevent\">\n";
 
                 string cal_url = item.GetAttr("url");
+                if (IsValid (cal_url) && !IsSafeUrl (cal_url))
+                    cal_url = null;
                 if (IsValid (cal_url))
 	                result += "<a href=\"" + HttpUtility.HtmlAttributeEncode (cal_url) + "\" class=\"url\">\n";
 
@@ -94,6 +96,18 @@ v_result = v_result +"<rsb:info title='[item.* | hcalendar()]' desc='Returns an 
             private static bool IsValid(string value)
             {
                 return !string.IsNullOrEmpty(value);
+            }
+
+            private static bool IsSafeUrl(string value)
+            {
+                string url = "";
+                foreach (char c in value)
+                    if (c > ' ') url += c;
+                int colon = url.IndexOf(':');
+                if (colon < 0 || url.IndexOfAny(new char[] { '/', '?', '#' }, 0, colon) >= 0)
+                    return true;
+                string scheme = url.Substring(0, colon).ToLowerInvariant();
+                return scheme == "http" || scheme == "https" || scheme == "ftp" || scheme == "mailto";
             }
 
 	}
