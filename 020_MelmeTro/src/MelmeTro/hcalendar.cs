@@ -98,7 +98,7 @@ v_result = v_result +"<rsb:info title='[item.* | hcalendar()]' desc='Returns an 
                 return !string.IsNullOrEmpty(value);
             }
 
-            private static bool IsSafeUrl(string value)
+            internal static bool IsSafeUrl(string value)
             {
                 string url = "";
                 foreach (char c in value)

@@ -76,6 +76,8 @@ v_result = v_result +"<rsb:info title='[item.* | hcard()]' desc='Returns an HCar
 
 				//Name Start
 				string nameurl = item.GetAttr("url");
+				if (IsValid (nameurl) && !hcalendar.IsSafeUrl (nameurl))
+					nameurl = "";
 
 
 				if (IsValid (nameurl))
