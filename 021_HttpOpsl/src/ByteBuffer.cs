@@ -173,11 +173,10 @@ namespace HttpOpsl
 		/// <returns>Current object instance.</returns>
 		internal ByteBuffer AppendSegment(byte[] data, int pos, int length)
 		{
-			// As in Append, an empty buffer takes the Assign path; there length is a count, while
-			// AppendRange treats it as an end index, so the same arguments can add different
-			// amounts.
+			// As in Append, an empty buffer takes the Assign path; Assign takes a count, so the end
+			// index is turned into one and both paths add the same amount.
 			if (buffer_size == 0)
-				return Assign(data, pos, length);
+				return Assign(data, pos, length - pos);
 			else
 				return AppendRange(data, pos, length);
 		}
