@@ -20,12 +20,12 @@ namespace HttpOpsl
 
         public virtual int GetFeedbackBits()
         {
-            return MelmeTro.HttpOps.Get.GetKeySize<SymmetricAlgorithm>(this, 'ɵ', 631);
+            return FeedbackSize;
         }
 
         public virtual void SetFeedbackBits(int bits)
         {
-            XmlNamespace.SetKeySize<SymmetricAlgorithm>(this, bits, 136, 'Ë');
+            FeedbackSize = bits;
         }
 
         public virtual int GetBlockBits()
