@@ -861,7 +861,7 @@ namespace HttpOpsl
                     continue;
                 }
 
-                if (certificate.GetKeyAlgorithm() != 3 || !suite.IsDiffieHellman() || !hasEccGroup)
+                if (certificate.GetKeyAlgorithm() != 3 || !suite.IsDiffieHellman() || suite.IsAnonymous() || !hasEccGroup)
                 {
                     continue;
                 }
