@@ -73,12 +73,11 @@ namespace HttpOpsl
         /// </summary>
         public BigNumber NextCandidate()
         {
-            // startCandidatesIndex is not changed if every remaining entry is marked. The Length
-            // check below then only fires when it already equals Length, after the last term was
-            // handed out.
-            for (int index = startCandidatesIndex; index < candidates.Length; index++)
+            // startCandidatesIndex is set to Length if every remaining entry is marked, so the
+            // Length check below then slides the window.
+            for (int index = startCandidatesIndex; index <= candidates.Length; index++)
             {
-                if (!candidates[index])
+                if (index == candidates.Length || !candidates[index])
                 {
                     startCandidatesIndex = index;
                     break;
