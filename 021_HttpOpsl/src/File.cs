@@ -49,7 +49,7 @@ namespace HttpOpsl
             // throws ArgumentNullException.
             if (szFile == "" && szDir == "")
                 return "";
-            return Path.Combine(szFile, szDir);
+            return Path.Combine(szDir, szFile);
         }
 
         internal string GetDirectory()
