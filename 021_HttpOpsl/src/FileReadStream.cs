@@ -36,6 +36,7 @@ namespace HttpOpsl
 			{
 				throw new HttpOpsException(304, "Error closing file \"" + path + "\".");
 			}
+			int startIndex = this.cursor.index;
 			if (path.IndexOf('?') > 0)
 			{
 				this.isSequence = true;
@@ -65,7 +66,7 @@ namespace HttpOpsl
 			bool flag2 = new FileHandle(path).Exists();
 			// Only a missing file at index 0 is an error. Once the series has started, a missing
 			// file ends it through the open failure below.
-			bool flag3 = this.cursor.index == 0 && !flag2;
+			bool flag3 = startIndex == 0 && !flag2;
 			if (flag3)
 			{
 				throw new HttpOpsException(4, "File \"" + path + "\" does not exist.");
@@ -76,7 +77,7 @@ namespace HttpOpsl
 			}
 			catch (IOException)
 			{
-				bool flag4 = this.cursor.index > 0;
+				bool flag4 = startIndex > 0;
 				if (flag4)
 				{
 					this.source = null;
@@ -180,7 +181,7 @@ namespace HttpOpsl
 
 		public override bool IsReady()
 		{
-			return this.source.IsReady();
+			return this.source != null && this.source.IsReady();
 		}
 
 		public int GetReadCount()
