@@ -276,6 +276,11 @@ namespace HttpOpsl
           value = HeadersFrame.ReadHeaderString(buffer);
           table.InsertEntry(62, name, value);
         }
+        else if ((first & 32) == 32)
+        {
+          HeadersFrame.DecodeInteger(buffer, 5);
+          continue;
+        }
         else if ((first & 16) == 16)
         {
           if (first != 16)
