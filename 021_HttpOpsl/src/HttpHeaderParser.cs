@@ -135,8 +135,8 @@ namespace HttpOpsl
                 string value = line.Substring(index).Trim();
 
                 // A line starting with a colon has an empty name and is appended to the previous
-                // entry; this assumes an earlier entry exists in col.
-                if (name.Length == 0)
+                // entry when one exists in col; otherwise it is kept as an entry with an empty name.
+                if (name.Length == 0 && col.GetCount() > 0)
                     ((TextHolder)col.PeekLast()).Append(value);
                 else
                     col.AddItem(new TextHolder(name, value));
