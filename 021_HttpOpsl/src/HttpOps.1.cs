@@ -73,13 +73,12 @@ namespace HttpOpsl
 				isReusable=true;
 				canTransformMultipleBlocks=true;
 				passThrough=true;
-				// Any exception from setting up the core is swallowed, so the object is built even
-				// when key, IV or associated data are rejected.
+				// Any exception from setting up the core is passed on to the caller.
 				try {
 					Core.g(key,iv,authData,null,keyBits,p_Value,true);
 				}
 				catch(Exception) {
-
+					throw;
 				}
 			}
 			public override void PrepareCounter(byte[] inputBuffer,byte[] outputBuffer,int inputCount) {
@@ -121,7 +120,7 @@ namespace HttpOpsl
 					_gcm.g(p_CreateClient,p_Mode,p_Name,p_Tag,16,exception,false);
 				}
 				catch(Exception) {
-
+					throw;
 				}
 			}
 			public override void InitializeCounter(byte[] inputBuffer,byte[] outputBuffer,byte[] p_LogicalSize,int p_ConnectionString) {
