@@ -644,7 +644,7 @@ namespace HttpOpsl
 
             LegalKeySizesValue = new KeySizes[]
                                 {
-						            new KeySizes(128, 256, 8)
+						            new KeySizes(128, 256, 64)
 					    };
 
             // Tag lengths from 96 to 128 bits, in whole bytes.
@@ -921,13 +921,15 @@ namespace HttpOpsl
 
                 // Any differing byte throws with the same message as a length mismatch. On failure
                 // no plaintext is returned from this call.
+                int diff = 0;
                 for (t = 0; t < expectedTag.Length; t++)
                 {
-                    valid = ((byte[])m)[t] == expectedTag[t];
-                    if (!(valid))
-                    {
-                        throw new HttpOpsException(2001, q as string);
-                    }
+                    diff |= ((byte[])m)[t] ^ expectedTag[t];
+                }
+                valid = diff == 0;
+                if (!(valid))
+                {
+                    throw new HttpOpsException(2001, q as string);
                 }
 
                 z = (byte[])b;
