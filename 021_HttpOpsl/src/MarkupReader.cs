@@ -1036,7 +1036,7 @@ namespace HttpOpsl
                                 length = cursor - 1;
                                 this.FlushText(0);
                                 string entity = this.ResolveEntity(ch);
-                                textEnd = cursor;
+                                textEnd = (ch != ';') ? cursor - 1 : cursor;
                                 EmitEntityText(entity);
                                 state.Offset = 0;
                                 // If the terminator is not ';', it belongs to the following
@@ -1567,6 +1567,12 @@ namespace HttpOpsl
                             bool flag = ch == '>';
                             if (ch == '&')
                             {
+                                if (!hasEntityValue)
+                                {
+                                    hasEntityValue = true;
+                                    valueBuilder.TruncateTo(0);
+                                }
+                                state.Remaining = cursor - 1;
                                 state.Offset = 15;
                                 entityStart = cursor;
                                 break;
