@@ -534,7 +534,7 @@ namespace HttpOpsl
 
 		public void SetInitialWindow(int value)
 		{
-			maxConcurrentStreams = value;
+			windowSize = value;
 		}
 
 		public void SetConnectionWindow(int value)
@@ -907,9 +907,9 @@ namespace HttpOpsl
 				// The data length excludes the pad-length byte and the padding, e.g. length 20
 				// with pad 5 leaves 14 data bytes.
 				payloadLength = payloadLength - 1 - padding.index;
-				// Rejects padding not smaller than the remaining data length as a protocol error,
+				// Rejects padding not smaller than the frame payload length as a protocol error,
 				// before any data is read.
-				if (GetPadLength() >= payloadLength)
+				if (GetPadLength() >= GetLength())
 				{
 					object[] parts = new object[5];
 					parts[0] = "PROTOCOL_ERROR: Receive Data Frame with PadLength ";
