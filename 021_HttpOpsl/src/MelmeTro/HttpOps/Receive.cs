@@ -95,6 +95,7 @@ namespace MelmeTro.HttpOps
                     finally
                     {
                         outStream.Flush();
+                        ((Stream)outStream).Close();
                     }
                 }
 
