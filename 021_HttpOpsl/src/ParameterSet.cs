@@ -67,7 +67,7 @@ namespace HttpOpsl
                     int iVal;
                     iSemic = _Value.Length;
 
-                    if (_Value[iSemic - 1] == '\"')
+                    if (iSemic > 1 && _Value[iSemic - 1] == '\"')
                     {
                         iSemic--;
                     }
