@@ -55,7 +55,7 @@ namespace HttpOpsl
       }
       this.Limit = buffer.ReadInt32();
       this.promise.h = (byte[]) buffer.ReadBytesChecked(length - 4);
-      this.Trailers = HeadersFrame.DecodeHeaders(this.promise.h, 0, this.promise.h.Length - this.promise.J, this.promise.G.GetConnection().o());
+      this.Trailers = HeadersFrame.DecodeHeaders(this.promise.h, 0, this.promise.h.Length, this.promise.G.GetConnection().o());
     }
   }
 }
