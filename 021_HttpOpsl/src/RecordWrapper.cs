@@ -109,9 +109,9 @@ namespace HttpOpsl {
 							}
 						}
 
-						// The whole entry, alias included, must pass HasExtension before the split
-						// path is checked again.
-						if (descriptionPaths != null) foreach (string fromFacts in descriptionPaths) if (d.HasExtension(fromFacts)) {
+						// Each entry is split into path and alias, and only the path is checked
+						// with HasExtension.
+						if (descriptionPaths != null) foreach (string fromFacts in descriptionPaths) {
 							string fromxpath = fromFacts;
 							string alias = null;
 							if (fromFacts.IndexOf('@') > -1 && fromFacts.IndexOf('@') < (fromFacts.Length - 1)) {
