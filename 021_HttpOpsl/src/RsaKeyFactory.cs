@@ -217,8 +217,8 @@ namespace HttpOpsl
 				// Version 0 of the RSAPrivateKey structure; readers expect it before the modulus.
 				writer.WriteInteger(0);
 				writer.WriteTaggedBytes(modulus.d(), 2);
-				writer.WriteTaggedBytes(components.f.d(), 2);
 				writer.WriteTaggedBytes(publicExponent.d(), 2);
+				writer.WriteTaggedBytes(components.f.d(), 2);
 				writer.WriteTaggedBytes(components.M.d(), 2);
 				writer.WriteTaggedBytes(components.y.d(), 2);
 				writer.WriteTaggedBytes(primeExponentP.d(), 2);
