@@ -346,7 +346,7 @@ namespace HttpOpsl
 			sigParams = default(RSAParameters);
 			if (hasCertificate && state.Target.IsEmpty())
 			{
-				sigParams = GetPublicKeyParameters(state.Token, false);
+				sigParams = GetPublicKeyParameters(state.Token, true);
 			}
 			else
 			{
