@@ -18,7 +18,7 @@ namespace HttpOpsl
 			BigNumber q,
 			BigNumber crtc,
 			BigNumber dP,
-			BigNumber dQ) : base(modulus, privexp)
+			BigNumber dQ) : base(modulus, pubexp)
 		{
 			values = new XteaAlgorithm2.NumberPair();
 			PrivateExponent = null;
@@ -27,7 +27,7 @@ namespace HttpOpsl
 			values.Second = null;
 			exponentP = null;
 			CrtCoefficient = null;
-			PrivateExponent = pubexp;
+			PrivateExponent = privexp;
 			values.First = p;
 			primeQ = q;
 			values.Second = crtc;
