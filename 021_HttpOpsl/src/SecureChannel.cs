@@ -711,7 +711,7 @@ namespace HttpOpsl
 			}
 			else if (retCode == 590625)
 			{
-				if (renegotiationFlag)
+				if (!renegotiationFlag)
 				{
 					state.renegotiatePending = true;
 				}
