@@ -140,10 +140,10 @@ namespace HttpOpsl {
             // Check and determine provider for the specified Store format
             CreateHandler();
 
-            // This reads the certificate using the raw byteCert argument, not the copied TagBytes.
+            // This reads the certificate using TagBytes.
             // For CAPI types, CreateHandler may already have overwritten TagBytes with the store
             // bytes.
-            entry.Owner = (CertificateInfo) handler.FindCertificate(storePassword, byteCert);
+            entry.Owner = (CertificateInfo) handler.FindCertificate(storePassword, TagBytes);
 
             entry.Key = (string) storePassword;
 
@@ -487,7 +487,7 @@ namespace HttpOpsl {
 
             // Check and load the Certificate
             if (entry.Owner == null)
-                return password;
+                return subjectName;
 
             return entry.Owner.xA();
         }
