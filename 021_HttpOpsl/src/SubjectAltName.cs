@@ -90,6 +90,7 @@ namespace HttpOpsl
 				element = new be();
 				break;
 			case 7:
+			default:
 				element = new Asn1Container();
 				break;
 			}
