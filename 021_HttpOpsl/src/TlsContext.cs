@@ -115,13 +115,7 @@ namespace HttpOpsl {
             for (i = 0; i < 64; i++) {
                 buffer.AppendByte(32);
             }
-            if (this.IsClient) {
-                if (useServerScheme) {
-                    buffer.AppendAll(TlsUtilities.ClientCertificateVerifyLabel);
-                } else {
-                    buffer.AppendAll(TlsUtilities.ServerCertificateVerifyLabel);
-                }
-            } else if (useServerScheme) {
+            if (useServerScheme) {
                 buffer.AppendAll(TlsUtilities.ServerCertificateVerifyLabel);
             } else {
                 buffer.AppendAll(TlsUtilities.ClientCertificateVerifyLabel);
@@ -261,7 +255,7 @@ namespace HttpOpsl {
         public bool VerifyCertificateSignature(StoreCertificate certificate, byte[] data, byte[] signature, string hashName) {
             bool result;
             if (certificate.GetKeyAlgorithm() == 1) {
-                result = CryptoHelpers.O(this.GetRsaPublicParameters(certificate), signature, data, hashName, this.IsPssScheme(this.ClientSignatureScheme), hashName, -1);
+                result = CryptoHelpers.O(this.GetRsaPublicParameters(certificate), signature, data, hashName, this.IsPssScheme(this.IsClient ? this.ServerSignatureScheme : this.ClientSignatureScheme), hashName, -1);
             } else if (certificate.GetKeyAlgorithm() == 3) {
                 result = CryptoHelpers.V(this.GetEcKey(certificate), signature, data, hashName);
             } else {
