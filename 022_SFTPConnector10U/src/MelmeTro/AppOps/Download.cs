@@ -125,7 +125,8 @@ namespace MelmeTro.AppOps
                         tempDestinationFile = IOUtility.AppendFile(tempDestinationFile, fileNameWithoutExt);
 
                         if (!(propertyMgr.GetPropertyAsBoolean(Base.DOWNLOAD_OVERWRITE)
-                            || !IOUtility.FileExists(tempDestinationFile)))
+                            || (!IOUtility.FileExists(tempDestinationFile)
+                                && !IOUtility.FileExists(IOUtility.AppendFile(downloadPath, IOUtility.GetFileName(ctx, updatedSourceFileName))))))
                             throw new RSBException(interfaceName, "Can not download " + updatedSourceFileName + ", it already exists in download folder.");
 
                         this.tmpLogs.Clear();
