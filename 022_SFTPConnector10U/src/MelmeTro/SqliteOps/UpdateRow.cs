@@ -41,6 +41,8 @@ namespace MelmeTro.SqliteOps
             string SqliteDbUrl = this.GetSqliteDbUrl(ctx);
 
             SFTPConnector10X.DBContainer dc = new SFTPConnector10X.SqlDBContainer(4);
+            try
+            {
             dc.Open(GetProvider(ctx), SqliteDbUrl, GetUser(ctx), GetPassword(ctx));
 
             //set dialect from Input
@@ -54,6 +56,15 @@ namespace MelmeTro.SqliteOps
             // Rows are matched by the where clause together with the key fields. GetKeyFields is
             // given 0 here, while GetFieldTypes is given 4.
             dc.Update(ctx, GetTableName(ctx), GetWhereClause(ctx), GetKeyFields(0, ctx));
+            }
+            finally
+            {
+                System.IDisposable disposable = (object)dc as System.IDisposable;
+                if (disposable != null)
+                {
+                    disposable.Dispose();
+                }
+            }
         }
 
         #endregion
