@@ -105,7 +105,7 @@ namespace SFTPConnector10U
 			array[13] = new AlgorithmOidMap("DES", "1.3.14.3.2.7");
 			array[14] = new AlgorithmOidMap("3DES", "1.2.840.113549.3.7");
 			array[15] = new AlgorithmOidMap("DESCBC", "1.3.14.3.2.7");
-			array[16] = new AlgorithmOidMap("3DESCBC", "1.3.14.3.2.7");
+			array[16] = new AlgorithmOidMap("3DESCBC", "1.2.840.113549.3.7");
 			array[17] = new AlgorithmOidMap("DES_EDE3_CBC", "1.2.840.113549.3.7");
 			array[18] = new AlgorithmOidMap("AES", "2.16.840.1.101.3.4.1.2");
 			array[19] = new AlgorithmOidMap("AESCBC128", "2.16.840.1.101.3.4.1.2");
