@@ -388,10 +388,18 @@ namespace SFTPConnector10U
                             line = StringJoiner.JoinStrings<string, string>(pending.ToText(), PemCodec.Substring(line, 0, pos), 393, 'ǻ');
                             if (TcpConnection.EvaluateState<string, string>(fileName, SftpConnectionBase.Backslash, 881, 838))
                             {
+                                if (!StaysInFolder(fileName, line))
+                                {
+                                    throw new SftpException2(1, "Protocol error. Invalid file name in begin line.");
+                                }
                                 fileName = StringJoiner.JoinStrings<string, string>(fileName, line, 506, 'ƈ');
                             }
                             else
                             {
+                                if (!StaysInFolder("", line))
+                                {
+                                    throw new SftpException2(1, "Protocol error. Invalid file name in begin line.");
+                                }
                                 fileName = line;
                             }
                             return fileName;
@@ -405,6 +413,24 @@ namespace SFTPConnector10U
                         }
                         break;
                 }
+            }
+        }
+
+        private static bool StaysInFolder(string folder, string name)
+        {
+            try
+            {
+                string root = Path.GetFullPath(folder.Length > 0 ? folder : Directory.GetCurrentDirectory());
+                if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                {
+                    root += Path.DirectorySeparatorChar;
+                }
+                string full = Path.GetFullPath(Path.Combine(root, name));
+                return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
 
@@ -1795,12 +1821,44 @@ namespace SFTPConnector10U
         {
             byte[] buffer = new byte[2048];
             int read;
-            while ((read = input.ReadBlock(buffer, 0, buffer.Length)) > 0)
+            int kept = 0;
+            while ((read = input.ReadBlock(buffer, kept, buffer.Length - kept)) > 0)
             {
                 ReportProgress();
-                byte[] converted = CsvRecordParser.ConvertEncoding<Encoding, Encoding>(TextEncodingWrapper.GetTextEncoding(745, 767), PemCodec.DefaultEncoding(), buffer, 0, read, 'Ǎ', 444);
+                read += kept;
+                int end = CompleteUtf8Length(buffer, read);
+                byte[] converted = CsvRecordParser.ConvertEncoding<Encoding, Encoding>(TextEncodingWrapper.GetTextEncoding(745, 767), PemCodec.DefaultEncoding(), buffer, 0, end, 'Ǎ', 444);
+                output.WriteBlock(converted, 0, converted.Length);
+                kept = read - end;
+                if (kept > 0)
+                {
+                    NetworkHelpers.CopyArray(buffer, end, buffer, 0, kept);
+                }
+            }
+            if (kept > 0)
+            {
+                byte[] converted = CsvRecordParser.ConvertEncoding<Encoding, Encoding>(TextEncodingWrapper.GetTextEncoding(745, 767), PemCodec.DefaultEncoding(), buffer, 0, kept, 'Ǎ', 444);
                 output.WriteBlock(converted, 0, converted.Length);
             }
+        }
+
+        // Returns the length up to the last complete UTF-8 sequence.
+        private static int CompleteUtf8Length(byte[] data, int length)
+        {
+            int i = length - 1;
+            int back = 0;
+            while (i >= 0 && back < 3 && (data[i] & 0xC0) == 0x80)
+            {
+                i--;
+                back++;
+            }
+            if (i < 0)
+            {
+                return length;
+            }
+            int lead = data[i] & 0xFF;
+            int need = lead >= 0xF0 ? 4 : lead >= 0xE0 ? 3 : lead >= 0xC0 ? 2 : 1;
+            return length - i < need ? i : length;
         }
 
         private void EncodeUtf8()
@@ -2371,7 +2429,10 @@ namespace SFTPConnector10U
                 // Final line may or may not contain a newline.
                 if (ch == -1)
                 {
-                    fname = PemCodec.DecodeAsciiOrLatin1(buf, 0, i);
+                    if (i > 0 || fname == null)
+                    {
+                        fname = PemCodec.DecodeAsciiOrLatin1(buf, 0, i);
+                    }
                     break;
                 }
                 if (ch != '\r' && ch != '\n')
