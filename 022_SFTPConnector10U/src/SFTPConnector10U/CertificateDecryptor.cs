@@ -66,14 +66,15 @@ namespace SFTPConnector10U
 						firstChunk = false;
 					}
 
+					byte[] chunk = buffer;
 					if (decoder != null)
 					{
-						// Decoded output replaces buffer, so count must follow its new length;
+						// Decoded output is held apart from buffer, so count must follow its length;
 						// fewer bytes come out than went in.
-						buffer = decoder.DecodeBytes(buffer, 0, count);
-						count = buffer.Length;
+						chunk = decoder.DecodeBytes(buffer, 0, count);
+						count = chunk.Length;
 					}
-					ProcessChunk(buffer, 0, count);
+					ProcessChunk(chunk, 0, count);
 					// Parsing stops once the recipient list is complete, so the rest of the stream
 					// is never read.
 					if (state.Options.ContentType.j is SignedDataBlock && (state.Options.ContentType.j as SignedDataBlock).Issuer.IsComplete)
