@@ -283,6 +283,14 @@ namespace SFTPConnector10U
 						{
 							rsaParameters.Q = PemCodec.DecodeBase64(child.GetPath());
 						}
+						else if (child.MatchesFilter("DP"))
+						{
+							rsaParameters.DP = PemCodec.DecodeBase64(child.GetPath());
+						}
+						else if (child.MatchesFilter("DQ"))
+						{
+							rsaParameters.DQ = PemCodec.DecodeBase64(child.GetPath());
+						}
 						else if (child.MatchesFilter("InverseQ"))
 						{
 							rsaParameters.InverseQ = PemCodec.DecodeBase64(child.GetPath());
