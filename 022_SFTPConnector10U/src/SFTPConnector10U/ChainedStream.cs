@@ -237,6 +237,7 @@ namespace SFTPConnector10U
 			public virtual void Close()
 			{
 				IdeaEncryptor.FlushStream<Stream>(this.InnerStream, 215, 'Ñ');
+				this.InnerStream.Close();
 			}
 
 			internal static TimeZone GetLocalTimeZone(char key1, short key2)
