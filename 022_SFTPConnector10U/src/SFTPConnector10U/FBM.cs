@@ -110,13 +110,16 @@ namespace SFTPConnector10U
 		{
 			this.Reset();
 			buffer.Append(this.CurrentPart());
-			bool more;
-			do
+			bool more = this.hasCurrent;
+			while (more)
 			{
 				this.WriteMatch(buffer, replacement);
 				more = this.MoveNext();
+				if (more)
+				{
+					buffer.Append(this.CurrentPart());
+				}
 			}
-			while (more);
 			buffer.Append(this.LeadingText());
 			this.Reset();
 		}
@@ -433,7 +436,7 @@ namespace SFTPConnector10U
 		}
 
 		/// <summary>
-		/// In mode 0 the header is "Basic " followed by Root, ':' and VersionText, passed through
+		/// In mode 0 the header is "Basic " followed by VersionText, ':' and Root, passed through
 		/// PemCodec.IntToText. Other modes keep whatever header they already have.
 		/// </summary>
 		private void UpdateAuthHeader()
@@ -446,7 +449,7 @@ namespace SFTPConnector10U
 			switch (this.mode.Index)
 			{
 				case 0:
-					this.AuthHeader = "Basic " + PemCodec.IntToText(1, this.Root + ":" + this.VersionText);
+					this.AuthHeader = "Basic " + PemCodec.IntToText(1, this.VersionText + ":" + this.Root);
 					break;
 				default:
 					break;
