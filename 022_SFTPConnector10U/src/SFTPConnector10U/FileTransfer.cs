@@ -113,7 +113,7 @@ namespace SFTPConnector10U
             {
                 try
                 {
-                    this.state.Attributes.Close();
+                    this.state.Attributes.Flush();
                 }
                 catch (IOException)
                 {
@@ -122,7 +122,7 @@ namespace SFTPConnector10U
                 {
                     try
                     {
-                        this.state.Attributes.Flush();
+                        this.state.Attributes.Close();
                     }
                     catch (IOException)
                     {
@@ -137,6 +137,7 @@ namespace SFTPConnector10U
                     try
                     {
                         this.activeStream.Flush();
+                        this.activeStream.Close();
                     }
                     catch (IOException)
                     {
