@@ -673,7 +673,7 @@ namespace SFTPConnector10U {
 			{
 				// No header end was found, so the text is held for the next chunk and an empty
 				// array is returned.
-				m_State.UserName = PemCodec.DecodeAsciiOrLatin1(Buffer, Index, Length);
+				m_State.UserName = m_State.UserName + PemCodec.DecodeAsciiOrLatin1(Buffer, Index, Length);
 			}
 			
 			return result;
