@@ -394,9 +394,9 @@ namespace SFTPConnector10U
 				for (int i = this.sessionList.Count - 1; i >= 0; i--)
 				{
 					CachedSession session = this.sessionList[i] as CachedSession;
-					// An entry is dropped when it has expired or nobody holds a reference; entries
-					// that are still valid and in use stay cached.
-					bool flag = !session.IsValid() || !session.HasReferences();
+					// An entry is dropped only when nobody holds a reference; entries that are
+					// still in use stay cached, even after they expire.
+					bool flag = !session.HasReferences();
 					if (flag)
 					{
 						this.sessionList.RemoveAt(i);
