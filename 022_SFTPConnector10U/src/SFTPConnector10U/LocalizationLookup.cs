@@ -178,9 +178,9 @@ public static string MarkFailed(RSBContext context, LocalSettingsFeed settings, 
     return target;
   } catch(Exception ex) {
     ((RSBLogService) context.GetService("log.service")).LogError("File could not be marked as failed: " + CS.Qx(ex) + "\r\n\t" + path + " is unchanged.");
-    // Returns the path the caller should keep using. If the rename failed before a target was
-    // computed, that is the original path.
-    return CS.Z(target) ? path : target;
+    // Returns the path the caller should keep using. Since the rename did not happen, that is the
+    // original path.
+    return path;
   }
 }
 
