@@ -65,6 +65,15 @@ namespace SFTPConnector10U
 				}
 				else
 				{
+					// In indefinite form a 00 00 pair where a new child would start closes the set.
+					if (IsIndefinite && offset + 1 < data.Length && ReadByteAt(data, offset) == 0 && ReadByteAt(data, offset + 1) == 0)
+					{
+						IsComplete = true;
+						ContentLength = offsetState.J;
+						offset += 2;
+						continue;
+					}
+
 					child = CreateChildElement();
 					CipherDecryptor.AppendItem<ArrayList, object>(Children, child, 'c', ']');
 				}
@@ -84,7 +93,7 @@ namespace SFTPConnector10U
 				child.UseDecodedTag();
 				// The child's full encoded size is added to the running count, so this relies on
 				// the child's header and content lengths being set once it is complete.
-				offset = AdvanceOffset(child.HeaderLength + child.ContentLength, data, offset);
+				offset = AdvanceOffset(child.HeaderLength + child.ContentLength + (child.IsIndefinite ? 2 : 0), data, offset);
 			}
 
 			return offset;
@@ -109,6 +118,7 @@ namespace SFTPConnector10U
 				if (!check)
 				{
 					IsComplete = true;
+					ContentLength = offsetState.J;
 					offset += 2;
 				}
 			}
@@ -347,6 +357,7 @@ namespace SFTPConnector10U
 						{
 							// Indefinite length - no further information in the header
 							HeaderDecoded = true; // Since all information is processed the flag is TRUE
+							HeaderLength = headerBytes;
 							return offset; // Nothing left to process in this header
 						}
 
