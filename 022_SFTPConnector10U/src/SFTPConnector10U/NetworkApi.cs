@@ -55,9 +55,9 @@ adapterName = AesTransform.GetUpperExtension<string>(adapterName, 607, 'ș');
 int index = 0;
 while (index < (adapters as AdapterCollection).o())
 {
-// The match test is "> 0", not ">= 0", so a name found at the very start of an adapter name is not
+// The match test is ">= 0", so a name found at the very start of an adapter name is
 // counted as a match under this rule.
-if ((TextSearchHelper.FindTextIndex<string, string>(AesTransform.GetUpperExtension<string>(((AdapterEntry)(object)(adapters as AdapterCollection).H()[index]).D(), 341, 'ē'), adapterName, 416, 458) > 0)) {
+if ((TextSearchHelper.FindTextIndex<string, string>(AesTransform.GetUpperExtension<string>(((AdapterEntry)(object)(adapters as AdapterCollection).H()[index]).D(), 341, 'ē'), adapterName, 416, 458) >= 0)) {
 int result = 0;
 if (release) {
 // The adapter entry itself is passed as the native pointer, so it must stay alive until the call
@@ -207,7 +207,7 @@ object parameters = new nsoftware.Sys.Internal.Public.NetworkParameters();
 NetworkNode server = ((NetworkInfoProvider)(object)provider).a();
 if (((object)server as DnsServerNode) != null) {
 ((nsoftware.Sys.Internal.Public.NetworkParameters)parameters).dnsServer = (((DnsServerNode)(object)server).x().Q());
-server = ((object)provider as NetworkInfoProvider).V();
+server = ((DnsServerNode)(object)server).M();
 } else {
 server = ((object)provider as NetworkInfoProvider).V();
 if ((DnsServerNode)(object)server != null) {
