@@ -18,9 +18,9 @@ namespace SFTPConnector10U {
     /// exactly that many payload bytes.
     /// </summary>
     internal Packet(PacketBuffer buffer) {
-      Code = buffer.ReadInt16();
+      Code = buffer.ReadInt16() & 0xFFFF;
 
-      int length = buffer.ReadInt16();
+      int length = buffer.ReadInt16() & 0xFFFF;
       this.Payload = buffer.ReadBytes(length);
 
     }
