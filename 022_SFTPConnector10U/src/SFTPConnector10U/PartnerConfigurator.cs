@@ -208,7 +208,8 @@ namespace SFTPConnector10U
           SqliteCommands.Query(context, Provider, ConnectionString, "INSERT INTO cdata_groups (group_name, app_id) VALUES (@group, @appid)", "", parameters);
           rows = SqliteCommands.Query(context, Provider, ConnectionString, "SELECT id FROM cdata_groups WHERE group_name=@group AND app_id=@appid", "", parameters);
           }
-        else if (StringHelper.Z(context.GetInput("orgname")))
+        else if (StringHelper.Z(context.GetInput("orgname"))
+            || (!StringHelper.Z(OrgName) && !OrgName.Equals(orgName)))
           {
           AddWarning(context, "The name '" + OrgName + "' already exists, please try other name.");
           // The output item is pushed before the early return so the caller still receives the
@@ -219,6 +220,7 @@ namespace SFTPConnector10U
         GroupId = rows[0].GetAttr("id");
         // A fresh parameter item and a counter reset to zero make the first property's parameter
         // @propvalue0.
+        Sql = new Formattersu.TextBuilder();
         SqlParameters = context.CreateItem();
         SqlParameterCount = 0;
         if (!StringHelper.Z(orgName))
