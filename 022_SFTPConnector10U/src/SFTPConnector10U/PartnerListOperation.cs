@@ -118,6 +118,7 @@ public class PartnerListOperation : PathHelper, RSBOperation, IDirectoryOps  {
             // The in-memory group is replaced rather than merged, so values from an earlier pass
             // on this instance do not survive an update.
             state.Payload.ReplaceValue(key, group);
+            group.ReplaceValue("orgname", key);
             group.ReplaceValue("FriendlyName", friendlyname);
             group.ReplaceValue("PartnerType", type);
             group.ReplaceValue("AutomateSend", automsend);
