@@ -103,7 +103,7 @@ internal class PemCodec : ProtocolConstants
  internal static string ParseHeaderValue(string text, string name)
  {
   string lowered = SetOfAttributeEntries.ReadEnvironmentVariable(text, 731, 687);
-  name = StringJoiner.JoinStrings(name, ": ", 237, '\u009F');
+  name = SetOfAttributeEntries.ReadEnvironmentVariable(StringJoiner.JoinStrings(name, ": ", 237, '\u009F'), 731, 687);
   int start = (NameComponent.CheckPrefix(lowered, name, 'ɼ', 'ȳ') ? 0 : TextSearchHelper.FindTextIndex(lowered, StringJoiner.JoinStrings(LineBreak, name, 550, 'ɔ'), 5, 111) + 2);
   if (start == -1 || start == 1)
   {
@@ -505,6 +505,13 @@ internal class PemCodec : ProtocolConstants
     {
      return EmptyBytes;
     }
+    finally
+    {
+     if (stream != null)
+     {
+      stream.Close();
+     }
+    }
    }
    start = buffer.IndexOf(begin);
   }
@@ -586,10 +593,11 @@ internal class PemCodec : ProtocolConstants
    return "";
   }
   count = MelmeTro.SftpconnectorOps.Util.GetMinimum(count, values.Length - start, 271, 'ŏ');
+  int first = start;
   TextBuffer buffer = new TextBuffer();
-  while (start < count)
+  while (start < first + count)
   {
-   if (start != 0)
+   if (start != first)
    {
     buffer.Append(separator);
    }
