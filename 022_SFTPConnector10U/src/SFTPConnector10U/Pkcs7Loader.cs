@@ -39,9 +39,10 @@ namespace SFTPConnector10U
                 // add stale bytes.
                 byte[] buffer = new byte[0x10000];
                 int count = 0;
+                FileBackedStream stream = null;
                 try
                 {
-                    FileBackedStream stream = new FileBackedStream(file);
+                    stream = new FileBackedStream(file);
                     while ((count = stream.Read(buffer)) > 0)
                     {
                         content.AppendRange(buffer, 0, count);
@@ -52,6 +53,13 @@ namespace SFTPConnector10U
                 catch (Exception)
                 {
                     throw new SftpException2(305, StringJoiner2.K<string, string, string>("Could not read file (", file.GetName(), ").", 611, 631));
+                }
+                finally
+                {
+                    if (stream != null)
+                    {
+                        stream.Close();
+                    }
                 }
 
                 data = content.ToArray();
