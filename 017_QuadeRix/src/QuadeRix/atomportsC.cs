@@ -313,7 +313,7 @@ else
 		
 		
 		private static string BuildLocationText(XPathNode a) {
-			string c=""; if ((a!=null)&&(a.scope.fallbackText!=null))
+			string c=""; if ((a!=null)&&(a.scope!=null)&&(a.scope.fallbackText!=null))
 {
 	// The reported line is relative to the scope. For example, Position 120 with LineOffset 100
 	// gives Line 20.
