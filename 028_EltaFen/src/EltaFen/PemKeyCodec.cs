@@ -258,7 +258,7 @@ namespace EltaFen
 
 		private static int GetStringTag(string oid)
 		{
-			bool flag = S3FileService.S3Location.StringEquals<string, string>(oid, "1.2.840.113549.1.9.1", 932, 990) || S3FileService.S3Location.StringEquals<string, string>(oid, "0.9.2342.19200300.100.1.2.25", 720, 682) || S3FileService.S3Location.StringEquals<string, string>(oid, "0.9.2342.19200300.100.1.3", 498, 392) || S3FileService.S3Location.StringEquals<string, string>(oid, "1.2.840.113549.1.9.2", 478, 420);
+			bool flag = S3FileService.S3Location.StringEquals<string, string>(oid, "1.2.840.113549.1.9.1", 932, 990) || S3FileService.S3Location.StringEquals<string, string>(oid, "0.9.2342.19200300.100.1.25", 720, 682) || S3FileService.S3Location.StringEquals<string, string>(oid, "0.9.2342.19200300.100.1.3", 498, 392) || S3FileService.S3Location.StringEquals<string, string>(oid, "1.2.840.113549.1.9.2", 478, 420);
 			int result;
 			if (flag)
 			{
