@@ -3179,7 +3179,7 @@ namespace QuadeRix
 
 			public const String EmailOid = "1.2.840.113549.1.9.1";
 
-			public const String DomainComponentOid = "0.9.2342.19200300.100.1.2.25";
+			public const String DomainComponentOid = "0.9.2342.19200300.100.1.25";
 
 			public const String UnstructuredNameOid = "1.2.840.113549.1.9.2";
 
