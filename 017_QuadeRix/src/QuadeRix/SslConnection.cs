@@ -2138,7 +2138,7 @@ namespace QuadeRix
             public const string UserIdOid = "0.9.2342.19200300.100.1.1";
             public const string MailOid = "0.9.2342.19200300.100.1.3";
             public const string EmailAddressOid = "1.2.840.113549.1.9.1";
-            public const string DomainComponentOid = "0.9.2342.19200300.100.1.2.25";
+            public const string DomainComponentOid = "0.9.2342.19200300.100.1.25";
             public const string UnstructuredNameOid = "1.2.840.113549.1.9.2";
             public const string UnstructuredAddressOid = "1.2.840.113549.1.9.8";
 
