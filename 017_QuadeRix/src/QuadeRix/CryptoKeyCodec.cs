@@ -260,7 +260,7 @@ namespace QuadeRix
 		private static int GetStringTag(string oid)
 		{
 			int result;
-			if (TextHelper2.Matches(oid, "1.2.840.113549.1.9.1", 249, 206) || TextHelper2.Matches(oid, "0.9.2342.19200300.100.1.2.25", 124, 75) || TextHelper2.Matches(oid, "0.9.2342.19200300.100.1.3", 245, 194) || TextHelper2.Matches(oid, "1.2.840.113549.1.9.2", 592, 615))
+			if (TextHelper2.Matches(oid, "1.2.840.113549.1.9.1", 249, 206) || TextHelper2.Matches(oid, "0.9.2342.19200300.100.1.25", 124, 75) || TextHelper2.Matches(oid, "0.9.2342.19200300.100.1.3", 245, 194) || TextHelper2.Matches(oid, "1.2.840.113549.1.9.2", 592, 615))
 			{
 				result = 22;
 			}
