@@ -215,7 +215,7 @@ internal sealed class CertificateCodec
 
 	private static int GetStringTag(string oid)
 	{
-		if (TextHelper2.Matches(oid, "1.2.840.113549.1.9.1", 89, 110) || TextHelper2.Matches(oid, "0.9.2342.19200300.100.1.2.25", 1009, 966) || TextHelper2.Matches(oid, "0.9.2342.19200300.100.1.3", 704, 759) || TextHelper2.Matches(oid, "1.2.840.113549.1.9.2", 456, 511))
+		if (TextHelper2.Matches(oid, "1.2.840.113549.1.9.1", 89, 110) || TextHelper2.Matches(oid, "0.9.2342.19200300.100.1.25", 1009, 966) || TextHelper2.Matches(oid, "0.9.2342.19200300.100.1.3", 704, 759) || TextHelper2.Matches(oid, "1.2.840.113549.1.9.2", 456, 511))
 		{
 			return 22;
 		}
