@@ -226,7 +226,7 @@ namespace FenreNix
 
 		private static int GetValueTag(string oid)
 		{
-			if (StringMatcher.StringEquals<string, string>(oid, "1.2.840.113549.1.9.1", '˽', '˩') || StringMatcher.StringEquals<string, string>(oid, "0.9.2342.19200300.100.1.2.25", '¸', '¬') || StringMatcher.StringEquals<string, string>(oid, "0.9.2342.19200300.100.1.3", 'ͯ', 'ͻ') || StringMatcher.StringEquals<string, string>(oid, "1.2.840.113549.1.9.2", 'Y', 'M'))
+			if (StringMatcher.StringEquals<string, string>(oid, "1.2.840.113549.1.9.1", '˽', '˩') || StringMatcher.StringEquals<string, string>(oid, "0.9.2342.19200300.100.1.25", '¸', '¬') || StringMatcher.StringEquals<string, string>(oid, "0.9.2342.19200300.100.1.3", 'ͯ', 'ͻ') || StringMatcher.StringEquals<string, string>(oid, "1.2.840.113549.1.9.2", 'Y', 'M'))
 			{
 				return 22;
 			}
