@@ -191,7 +191,7 @@ namespace SyleNia
 		private static int GetStringType(string oid)
 		{
 			if (OidMatcher.IsSame<string, string>(oid, "1.2.840.113549.1.9.1", 371, 274)
-			    || OidMatcher.IsSame<string, string>(oid, "0.9.2342.19200300.100.1.2.25", 294, 327) 
+			    || OidMatcher.IsSame<string, string>(oid, "0.9.2342.19200300.100.1.25", 294, 327) 
 			    || OidMatcher.IsSame<string, string>(oid, "0.9.2342.19200300.100.1.3", 1004, 909)
 			    || OidMatcher.IsSame<string, string>(oid, "1.2.840.113549.1.9.2", 655, 750))
 				return 22; // IA5
