@@ -152,7 +152,7 @@ namespace SyleNia
 
 		public const string EmailAddress = "1.2.840.113549.1.9.1";
 
-		public const string DomainComponent = "0.9.2342.19200300.100.1.2.25";
+		public const string DomainComponent = "0.9.2342.19200300.100.1.25";
 
 		/// <summary>
 		/// Certificate extension identifiers, all under the 2.5.29 arc.
