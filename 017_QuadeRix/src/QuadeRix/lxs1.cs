@@ -446,14 +446,16 @@ namespace QuadeRix
 				stream = (InputStream) (fileService.Open(fileName, "r", false));
 
 				parser = new FeedParser(context);
-				// Reading continues until the stream returns -1. Each 2048-byte chunk is decoded
-				// on its own, so a multi-byte character split across chunks depends on
-				// DecodeDefaultRange.
+				// Reading continues until the stream returns -1; the 2048-byte chunks are collected
+				// in order and the whole content is decoded and parsed once.
+				System.IO.MemoryStream content = new System.IO.MemoryStream();
 				while ((count = stream.uOK(buffer)) != -1)
 				{
-					string text = DataCodec.DecodeDefaultRange(buffer, 0, count);
-					parser.ProcessText(text);
+					content.Write(buffer, 0, count);
 				}
+				byte[] allBytes = content.ToArray();
+				string text = DataCodec.DecodeDefaultRange(allBytes, 0, allBytes.Length);
+				parser.ProcessText(text);
 				// Parser errors are raised only after the whole file has been fed in.
 				if (parser.GetErrorCode() != null)
 				{
