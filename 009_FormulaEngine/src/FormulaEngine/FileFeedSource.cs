@@ -38,11 +38,14 @@ namespace FormulaEngine
                 fileService = (RSBFileService)context.CreateHandler(ConfigKeys.FileService);
                 stream = (StreamWrapper3)fileService.Open(target, "r", false);
                 parser = new FeedParser(context);
+                System.IO.MemoryStream content = new System.IO.MemoryStream();
                 while ((count = stream.Read(buffer)) != -1)
                 {
-                    text = TextConverter.BytesToStringRange(buffer, 0, count);
-                    parser.ParseFeed(text);
+                    content.Write(buffer, 0, count);
                 }
+                byte[] allBytes = content.ToArray();
+                text = TextConverter.BytesToStringRange(allBytes, 0, allBytes.Length);
+                parser.ParseFeed(text);
                 if (parser.GetErrorCode() != null)
                 {
                     throw new RSBException(parser.GetErrorCode(), parser.GetErrorMessage());
