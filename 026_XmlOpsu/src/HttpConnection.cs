@@ -817,7 +817,7 @@ namespace XmlOpsu
 
                                 if (transferMode == 1)
                                 {
-                                    if (transferredDataLimit > 0) { numBytes = (int)System.Math.Min(numBytes, transferredDataLimit - bytesReceived); }
+                                    if (transferredDataLimit > 0) { numBytes = (int)System.Math.Max(0, System.Math.Min(numBytes, transferredDataLimit - (bytesReceived - numBytes))); }
                                     if (numBytes > 0)
                                     {
                                         transferredData.Write(buffer, 0, numBytes);
