@@ -313,5 +313,24 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void AFeedFileKeepsACharacterThatStraddlesTwoReadChunks()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string title = new string('\u20AC', 1000);
+                byte[] bytes = System.Text.Encoding.UTF8.GetBytes("<rss><channel><item><title>" + title + "</title></item></channel></rss>");
+                Assert.Equal(0x80, bytes[2048] & 0xC0);
+                File.WriteAllBytes(Path.Combine(dir, "euro.xml"), bytes);
+                Assert.Contains(title.Replace("\u20AC", "\\u20ac"), RunFeedOp("feedRange", "feed", "file://" + Path.Combine(dir, "euro.xml"), "first", "0", "last", "end"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
