@@ -267,14 +267,18 @@ namespace QuadeRix {
 		}
 
 		/// <summary>
-		/// The returned list ignores both the attr argument and Pattern. It is the shared
-		/// AboutProperties instance, not a copy.
+		/// A null request pattern means all names, but the item's own Pattern still applies.
 		/// </summary>
 		public override UntypedList FindChildren( string attr, bool bDiff) {
 			if (attr == null) {
 				attr = "*";
 			}
-			UntypedList ret = AboutProperties;
+			UntypedList ret = new UntypedList();
+			foreach (string key in AboutProperties) {
+				if (WildcardMatcher2.MatchPattern(key, attr) && WildcardMatcher2.MatchPattern(key, Pattern)) {
+					ret.Add(key);
+				}
+			}
 			return ret;
 		}
 
