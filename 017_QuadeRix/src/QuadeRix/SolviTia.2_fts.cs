@@ -4,8 +4,7 @@ using MelmeTro;
 
 namespace QuadeRix {
     /// <summary>
-    /// Serves paths on local disk. Every path goes through ResolvePath first, except in CopyFile,
-    /// which passes its paths to File.Copy exactly as given.
+    /// Serves paths on local disk. Every path goes through ResolvePath first.
     /// </summary>
     internal sealed class LocalFileService : IFileService, RSBFileService {
         internal ScriptContext source;
@@ -97,6 +96,8 @@ namespace QuadeRix {
             if (!hasFlag) {
                 overwrite = false;
             }
+            path = ResolvePath(path);
+            target = ResolvePath(target);
 
             // When the target passes CheckPathState, the source's file label is appended to it, so
             // copying into a folder keeps the source name.
