@@ -175,9 +175,8 @@ namespace QuadeRix
                         colon++;
                     }
                     string value = EncodingHelper.SubstringFrom(line, colon).Trim();
-                    // An empty name appends the value to the previous entry; this throws if no
-                    // entry has been added yet.
-                    if (name.Length == 0)
+                    // An empty name appends the value to the previous entry, if there is one.
+                    if (name.Length == 0 && list.Count > 0)
                     {
                         ((TextAccumulator2)list.GetLast()).AppendWord(value);
                     }
