@@ -192,6 +192,8 @@ namespace shared30l {
 
 			if (parameters.X != null)
 				privateKey = new BigNumber(0x01, parameters.X);
+			else
+				privateKey = null;
 
 		}
 
