@@ -254,6 +254,10 @@ namespace FormulaEngine
             {
                 this.x = new BigNumber(1, parameters.X);
             }
+            else
+            {
+                this.x = null;
+            }
         }
 
         public override bool VerifySignature(byte[] rgbHash, byte[] rgbSignature)
