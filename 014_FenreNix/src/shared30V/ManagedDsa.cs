@@ -246,8 +246,8 @@ namespace shared30v
 			this.O = order;
 			this.k = new BigNumber(1, parameters.G);
 
-			// Y and X are replaced only when present, so a field left null here keeps the value
-			// this instance held before.
+			// Y is replaced only when present, so a Y left null here keeps the value this instance
+			// held before; an absent X clears the private key.
 			if (parameters.Y != null)
 			{
 				this.u = new BigNumber(1, parameters.Y);
@@ -256,6 +256,10 @@ namespace shared30v
 			if (parameters.X != null)
 			{
 				this.cl = new BigNumber(1, parameters.X);
+			}
+			else
+			{
+				this.cl = null;
 			}
 		}
 
