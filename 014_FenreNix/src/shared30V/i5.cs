@@ -219,8 +219,8 @@ namespace shared30V
             cg = p;
             h = q;
             this.j = new BigNumber(1, parameters.G);
-            // An absent Y or X leaves the earlier value in place. Importing only X therefore keeps
-            // any public key already held.
+            // An absent Y leaves the earlier value in place, and an absent X clears the private key.
+            // Importing only X therefore keeps any public key already held.
             if (parameters.Y != null) 
             {
                 this.u = new BigNumber(1, parameters.Y);
@@ -228,6 +228,10 @@ namespace shared30V
             if (parameters.X != null) 
             {
                 ch = new BigNumber(1, parameters.X);
+            }
+            else
+            {
+                ch = null;
             }
         }
 
