@@ -197,6 +197,8 @@ namespace shared30b
                 Y = new SV(1, parameters.Y);
             if (parameters.X != null)
                 X = new SV(1, parameters.X);
+            else
+                X = null;
         }
 
         public byte[] SignStream(StreamSource source)
