@@ -187,6 +187,8 @@ namespace shared30r {
 
 			if (parameters.X != null) {
 				dq = new BigNumber(1, parameters.X);
+			} else {
+				dq = null;
 			}
 		}
 
