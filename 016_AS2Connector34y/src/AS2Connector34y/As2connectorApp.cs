@@ -307,6 +307,10 @@ namespace AS2Connector34y
 			{
 				this.privateKey = new BigNumber(1, parameters.X);
 			}
+			else
+			{
+				this.privateKey = null;
+			}
 		}
 
 		public byte[] SignData(byte[] buffer)
