@@ -216,6 +216,8 @@ namespace shared30N {
                 Y = new dX(1, parameters.Y);
             if (parameters.X != null)
                 X = new dX(1, parameters.X);
+            else
+                X = null;
         }
 
         public byte[] SignStream(ByteSink inputStream) {
