@@ -344,6 +344,10 @@ namespace shared30c
             {
                 _x = new BigNumber(1, parameters.X);
             }
+            else
+            {
+                _x = null;
+            }
         }
 
 
