@@ -235,6 +235,8 @@ namespace SmtpOpsu
 
 			if (p.X != null)
                 fd = new BigNum(1, p.X);
+			else
+                fd = null;
 		}
 
         public byte[] SignHash(byte[] rgb, string str)
