@@ -282,6 +282,10 @@ namespace ZipOpsc
             {
                 SignatureBuffer = new BigInteger(1, parameters.X);
             }
+            else
+            {
+                SignatureBuffer = null;
+            }
         }
         /// <summary>
         /// Accepts either layout CreateSignature produces. r or s outside the checked range returns
