@@ -216,6 +216,10 @@ namespace shared30s
 			{
 				this.V = new iY(1, parameters.X);
 			}
+			else
+			{
+				this.V = null;
+			}
 		}
 
 		public byte[] SignStream(hn inputStream)
