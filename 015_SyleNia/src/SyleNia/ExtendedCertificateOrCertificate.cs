@@ -51,6 +51,7 @@ namespace SyleNia
       if (!b)
       {
         this.ExtendedCertificate = new ExtendedCertificate();
+        this.ExtendedCertificate.Tag = 160;
         this.ExtendedCertificate.Decode(a);
       }
       else
