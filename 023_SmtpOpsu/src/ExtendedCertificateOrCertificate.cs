@@ -69,6 +69,7 @@ namespace SmtpOpsu
                 if (!skip)
                 {
                     ExtendedCertificate = new ExtendedCertificateSet();
+                    ExtendedCertificate.ExpectedTag = 160;
                     this.IsNegative = true;
                 }
                 else
