@@ -199,6 +199,28 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        [Fact]
+        public void EnumOverTheAboutItemListsOnlyTheNamesThatMatchThePattern()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string script = Path.Combine(dir, "about.rsb");
+                File.WriteAllText(script, "<rsb:enum attr=\"_about.app*\"><rsb:set attr=\"n\" value=\"[_attr]\"/><rsb:push/></rsb:enum>");
+                Hashtable inputs = new Hashtable();
+                inputs["@format"] = new List<string> { "json" };
+                string json = Part013Tests.RunThroughEngine(script, inputs);
+                Assert.Contains("\"n\":\"appbin\"", json);
+                Assert.Contains("\"n\":\"approot\"", json);
+                Assert.DoesNotContain("nodeid", json);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
         // The description of a script's rsb:info keeps its quote, ampersand and angle brackets in
         // the console's usage text.
         [Fact]
