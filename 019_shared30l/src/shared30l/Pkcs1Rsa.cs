@@ -33,6 +33,8 @@ namespace shared30l {
 		private static byte[] GetDigestPrefix(HashAlgorithm hash) {
 			if ( hash is Md5Hash ) return Md5Prefix;
 			if ( hash is Sha1Hasher ) return Sha1Prefix;
+			if ( hash.HashSize==256 ) return Sha256Prefix;
+			if ( hash.HashSize==384 ) return Sha384Prefix;
 			return Sha512Prefix;
 		}
 		private static byte[] GetDigestPrefixByName(string name) {
