@@ -188,7 +188,7 @@ namespace EltaFen
 					writer.Write(buffer, 0, buffer.Length);
 					if (HttpContext.Current != null)
 					{
-						HttpContext.Current.Application[ProfileRootName] = profile;
+						HttpContext.Current.Application.Remove(ProfileRootName);
 					}
 				}
 			}
