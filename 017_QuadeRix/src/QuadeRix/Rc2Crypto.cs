@@ -68,7 +68,7 @@ namespace QuadeRix
                 }
             }
             
-            while ((totalInRead += inFile.Read(inBuffer, totalInRead, inBuffer.Length - totalInRead)) > 0)
+            while ((totalInRead += Math.Max(0, inFile.Read(inBuffer, totalInRead, inBuffer.Length - totalInRead))) > 0)
             {                
                 if (totalInRead != inBuffer.Length)
                 {
