@@ -752,6 +752,7 @@ namespace QuadeRix
 				}
 				// After a doctype or declaration, the following text is marked pending, so it gets
 				// flushed before the next element.
+				state.Source = null;
 				state.IsRequired = true;
 			}
 		}
@@ -778,6 +779,7 @@ namespace QuadeRix
 				{
 					state.Key = state.Key + "Code: " + ConnectionEventSink2.ComposeErrorText<MelmeTro.RSBException>(ex, 443, 437) + "\nMessage: " + ProtocolException.GetMessage(ex) + "\n";
 				}
+				state.Source = null;
 				state.IsRequired = true;
 			}
 		}
