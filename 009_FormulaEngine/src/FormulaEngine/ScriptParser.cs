@@ -179,6 +179,7 @@ namespace FormulaEngine
                 {
                     errors += "Code: " + error.GetCode() + "\nMessage: " + CodedException.GetExceptionMessage(error) + "\n";
                 }
+                currentPrint = null;
                 hasText = true;
             }
         }
@@ -203,6 +204,7 @@ namespace FormulaEngine
                 {
                     errors += "Code: " + error.GetCode() + "\nMessage: " + CodedException.GetExceptionMessage(error) + "\n";
                 }
+                currentPrint = null;
                 hasText = true;
             }
         }
