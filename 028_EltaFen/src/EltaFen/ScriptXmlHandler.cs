@@ -302,6 +302,7 @@ namespace EltaFen
             {
                 this.errorText = this.errorText + "Code: " + Union.A<RSBException>(ex, 1004, 940) + "\nMessage: " + CryptoException.k(ex) + "\n";
             }
+            this.state.certificate = null;
             ScriptXmlHandler handler = (ScriptXmlHandler)this;            
             bool open = true;
             handler.state.isOpen = open;
@@ -336,6 +337,7 @@ namespace EltaFen
             {
                 this.errorText = this.errorText + "Code: " + Union.A<RSBException>(ex, 710, 646) + "\nMessage: " + CryptoException.k(ex) + "\n";
             }
+            this.state.certificate = null;
             ScriptXmlHandler handler = (ScriptXmlHandler)this;            
             bool open = true;
             handler.state.isOpen = open;
