@@ -292,6 +292,26 @@ namespace MelmeTro.Server.Tests
         }
 
         /// <summary>
+        /// Text after a processing instruction or a declaration is printed after it, not joined to
+        /// the text before it.
+        /// </summary>
+        [Fact]
+        public void ScriptPrintsTextAroundAProcessingInstructionAndADeclarationInOrder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017pi-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "pi.rsb"), "A<?pi x?>B<!DOCTYPE y>C");
+                Assert.Equal("A<?pi x?>B<!DOCTYPE y>C", Part013Tests.RunThroughEngine(Path.Combine(dir, "pi.rsb"), new Hashtable()));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        /// <summary>
         /// rsb:render: a render that fails before the template runs (an input item that does not
         /// exist) leaves the template free to render again, and an error thrown by the render's own
         /// rsb:catch is the one that reaches the caller.
