@@ -194,10 +194,10 @@ namespace QuadeRix {
                     writer = new ArchiveWriter2(settings.Value, false);
                     byte[] data = DataCodec.EncodeDefaultAlt(xml);
                     writer.MV(data, 0, data.Length);
-                    // The cache is updated only after the bytes are written, so a failed write
-                    // never replaces the cached profile.
+                    // The cache is dropped only after the bytes are written, so the next read
+                    // loads the file again, with its keys lowercased.
                     if (ContextProvider.GetCurrentContext('\u0096', 'ò') != null) {
-                        ContextProvider.GetCurrentContext('Ȃ', 'ɦ').Application[ProfileRootElement] = profile;
+                        ContextProvider.GetCurrentContext('Ȃ', 'ɦ').Application.Remove(ProfileRootElement);
                     }
                 }
             } catch (Exception ex) {
