@@ -75,12 +75,10 @@ internal sealed class SubjectAltName : AsnElement {
         tempObj = new BufferFrame();
         break;
       case 7:  // IP Address
+      default:  // other kinds are read as raw bytes
         tempObj = new KeyFrame();
         break;
-      default:  // not supported
-        break;
     }
-    // For an unsupported kind tempObj stays null, so the next line fails.
     ExpectedTag = newTagType | 128;
 
     tempObj.SetTag(ReadByte(data, count));
