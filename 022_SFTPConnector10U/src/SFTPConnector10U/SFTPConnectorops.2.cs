@@ -639,8 +639,7 @@ namespace SFTPConnector10U
 			// gives 7, which is read as an address.
 			int nameType = this.ReadByteAt(b, idx) & 15;
 			this.NameType = nameType;
-			// Only forms 0, 1, 2, 6 and 7 set an element. Any other value leaves element null, and
-			// the next call then throws.
+			// Forms other than 0, 1, 2 and 6 are read as raw bytes.
 			switch (nameType)
 			{
 				case 0:
@@ -659,6 +658,7 @@ namespace SFTPConnector10U
 					element = new AsnIa5StringElement();
 					break;
 				case 7:
+				default:
 					element = new AsnOctetStringElement();
 					break;
 			}
