@@ -376,7 +376,7 @@ namespace QuadeRix
 					FileUtils.CreateDirectory ( context, tmpDir );
 
 					//File exists option.
-					if ( !args.IsTrue ( "OverwriteDownload" ) && FileUtils.FileExists ( fileToSave ) && !fileSyncFlag )
+					if ( !args.IsTrue ( "OverwriteDownload" ) && ( FileUtils.FileExists ( fileToSave ) || FileUtils.FileExists ( destCheck ) ) && !fileSyncFlag )
 					{
 						throw new RSBException ( oper, "Can not download " + destFileName + ", it already exists in download folder." );
 					}
