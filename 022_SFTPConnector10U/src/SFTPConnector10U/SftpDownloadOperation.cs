@@ -509,7 +509,7 @@ namespace SFTPConnector10U
 
 					// An existing local file blocks the download only when overwrite is off and
 					// sync is off.
-					bk = Settings.OverwriteLocal() || !StringHelper.x((string)(object)of) || ConnectionInitialized;
+					bk = Settings.OverwriteLocal() || (!StringHelper.x((string)(object)of) && !StringHelper.x(StringHelper.i(FolderName, (String)rd))) || ConnectionInitialized;
 
 					if (bk == false)
 					{
