@@ -237,6 +237,10 @@ namespace QuadeRix
 						rsaParameters.P = EncodingHelper.DecodeBase64ToBytes (child.GetTextContent ());
 					} else if (child.MatchesName ("Q")) {
 						rsaParameters.Q = EncodingHelper.DecodeBase64ToBytes (child.GetTextContent ());
+					} else if (child.MatchesName ("DP")) {
+						rsaParameters.DP = EncodingHelper.DecodeBase64ToBytes (child.GetTextContent ());
+					} else if (child.MatchesName ("DQ")) {
+						rsaParameters.DQ = EncodingHelper.DecodeBase64ToBytes (child.GetTextContent ());
 					} else if (child.MatchesName ("InverseQ")) {
 						rsaParameters.InverseQ = EncodingHelper.DecodeBase64ToBytes (child.GetTextContent ());
 					}
