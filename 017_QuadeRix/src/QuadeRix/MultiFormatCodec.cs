@@ -2127,15 +2127,44 @@ namespace QuadeRix {
         private void DecodeCharset() {
             byte[] data = new byte[2048];
             int expectedLength;
+            int kept = 0;
 
-            while ((expectedLength = activeStream.ReadBlock(data, 0, data.Length)) > 0) {
+            while ((expectedLength = activeStream.ReadBlock(data, kept, data.Length - kept)) > 0) {
                 UpdateProgress();
+                expectedLength += kept;
+                // A UTF-8 sequence cut at the end of the chunk is kept for the next one.
+                int end = CompleteUtf8Length(data, expectedLength);
 
                 byte[] converted = DigestAlgorithm.ConvertBytes<System.Text.Encoding, System.Text.Encoding>(RsaKeyBase2.GetEncoding(179, 'Á'),
                                               EncodingHelper.CreateDefaultEncoding(),
-                                              data, 0, expectedLength, 302, 'ď');
+                                              data, 0, end, 302, 'ď');
+                outputStream.WriteBlock(converted, 0, converted.Length);
+                kept = expectedLength - end;
+                UtilityHelpers.CopyArray(data, end, data, 0, kept);
+            }
+
+            if (kept > 0) {
+                byte[] converted = DigestAlgorithm.ConvertBytes<System.Text.Encoding, System.Text.Encoding>(RsaKeyBase2.GetEncoding(179, 'Á'),
+                                              EncodingHelper.CreateDefaultEncoding(),
+                                              data, 0, kept, 302, 'ď');
                 outputStream.WriteBlock(converted, 0, converted.Length);
             }
+        }
+
+        // Returns the length up to the last complete UTF-8 sequence.
+        private static int CompleteUtf8Length(byte[] data, int length) {
+            int i = length - 1;
+            int back = 0;
+            while (i >= 0 && back < 3 && (data[i] & 0xC0) == 0x80) {
+                i--;
+                back++;
+            }
+            if (i < 0) {
+                return length;
+            }
+            int lead = data[i] & 0xFF;
+            int need = lead >= 0xF0 ? 4 : lead >= 0xE0 ? 3 : lead >= 0xC0 ? 2 : 1;
+            return length - i < need ? i : length;
         }
 
         private void EncodeCharset() {
