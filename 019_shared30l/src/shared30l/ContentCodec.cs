@@ -1501,18 +1501,43 @@ namespace shared30l {
         
         private void ConvertFromUtf8() {
             byte[] buffer = new byte[2048];
+            int kept = 0;
             for (
             ; true; 
             ) {
                 int count;
-                count = this.inputStream.ReadRange(buffer, 0, buffer.Length);
+                count = this.inputStream.ReadRange(buffer, kept, buffer.Length - kept);
                 if ((count <= 0)) {
                     break;
                 }
                 this.UpdateProgress();
-                byte[] converted = EventRunner.ConvertBytes(Block64CipherB.GetUtf8Encoding(91, 87), ByteConverter.r(), buffer, 0, count, 454, 423);
+                count += kept;
+                int end = CompleteUtf8Length(buffer, count);
+                byte[] converted = EventRunner.ConvertBytes(Block64CipherB.GetUtf8Encoding(91, 87), ByteConverter.r(), buffer, 0, end, 454, 423);
+                this.outputStream.WriteBytesRange(converted, 0, converted.Length);
+                kept = count - end;
+                System.Array.Copy(buffer, end, buffer, 0, kept);
+            }
+            if ((kept > 0)) {
+                byte[] converted = EventRunner.ConvertBytes(Block64CipherB.GetUtf8Encoding(91, 87), ByteConverter.r(), buffer, 0, kept, 454, 423);
                 this.outputStream.WriteBytesRange(converted, 0, converted.Length);
             }
+        }
+        
+        // Returns the length up to the last complete UTF-8 sequence.
+        private static int CompleteUtf8Length(byte[] data, int length) {
+            int i = length - 1;
+            int back = 0;
+            while (i >= 0 && back < 3 && (data[i] & 0xC0) == 0x80) {
+                i--;
+                back++;
+            }
+            if (i < 0) {
+                return length;
+            }
+            int lead = data[i] & 0xFF;
+            int need = lead >= 0xF0 ? 4 : lead >= 0xE0 ? 3 : lead >= 0xC0 ? 2 : 1;
+            return length - i < need ? i : length;
         }
         
         private void ConvertToUtf8() {
@@ -1753,7 +1778,9 @@ namespace shared30l {
                     throw new ServiceException(exception);
                 }
                 if ((current == -1)) {
-                    trailer = ByteConverter.q(line, 0, length);
+                    if (length > 0 || trailer == null) {
+                        trailer = ByteConverter.q(line, 0, length);
+                    }
                     break;
                 }
                 if (((current != 10) 
