@@ -2511,12 +2511,41 @@ namespace AS2Connector34y
 		{
 			byte[] array = new byte[2048];
 			int num;
-			while ((num = this.inputStream.ReadBytes(array, 0, array.Length)) > 0)
+			int kept = 0;
+			while ((num = this.inputStream.ReadBytes(array, kept, array.Length - kept)) > 0)
 			{
 				this.ReportProgress();
-				byte[] converted = (byte[])ObjectStack.ConvertBytes<Encoding, Encoding>(BeginOperation.GetEncoding(334, 'ī'), CertificateCodec.GetDefaultEncoding(), array, 0, num, 177, 177);
+				num += kept;
+				int end = CompleteUtf8Length(array, num);
+				byte[] converted = (byte[])ObjectStack.ConvertBytes<Encoding, Encoding>(BeginOperation.GetEncoding(334, 'ī'), CertificateCodec.GetDefaultEncoding(), array, 0, end, 177, 177);
+				this.outputStream.WriteBytes(converted, 0, converted.Length);
+				kept = num - end;
+				Array.Copy(array, end, array, 0, kept);
+			}
+			if (kept > 0)
+			{
+				byte[] converted = (byte[])ObjectStack.ConvertBytes<Encoding, Encoding>(BeginOperation.GetEncoding(334, 'ī'), CertificateCodec.GetDefaultEncoding(), array, 0, kept, 177, 177);
 				this.outputStream.WriteBytes(converted, 0, converted.Length);
 			}
+		}
+
+		// Returns the length up to the last complete UTF-8 sequence.
+		private static int CompleteUtf8Length(byte[] data, int length)
+		{
+			int i = length - 1;
+			int back = 0;
+			while (i >= 0 && back < 3 && (data[i] & 0xC0) == 0x80)
+			{
+				i--;
+				back++;
+			}
+			if (i < 0)
+			{
+				return length;
+			}
+			int lead = data[i] & 0xFF;
+			int need = lead >= 0xF0 ? 4 : lead >= 0xE0 ? 3 : lead >= 0xC0 ? 2 : 1;
+			return length - i < need ? i : length;
 		}
 
 		private void ConvertToCharset()
