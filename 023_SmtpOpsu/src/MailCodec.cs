@@ -1871,13 +1871,43 @@ namespace SmtpOpsu
 		{
 			byte[] buffer = new byte[2048];
 			int count;
+			int kept = 0;
 
-			while ((count = InputStream.ReadRange(buffer, 0, buffer.Length)) > 0)
+			while ((count = InputStream.ReadRange(buffer, kept, buffer.Length - kept)) > 0)
 			{
 				UpdateProgress();
-				byte[] converted = Encoding.Convert(DsaKeySpec.GetEncoding(968, 'Ϛ'), CertificateCodec.DefaultEncoding(), buffer, 0, count);
+				count += kept;
+				int end = CompleteUtf8Length(buffer, count);
+				byte[] converted = Encoding.Convert(DsaKeySpec.GetEncoding(968, 'Ϛ'), CertificateCodec.DefaultEncoding(), buffer, 0, end);
+				OutputStream.WriteBuffer(converted, 0, converted.Length);
+				kept = count - end;
+				Array.Copy(buffer, end, buffer, 0, kept);
+			}
+
+			if (kept > 0)
+			{
+				byte[] converted = Encoding.Convert(DsaKeySpec.GetEncoding(968, 'Ϛ'), CertificateCodec.DefaultEncoding(), buffer, 0, kept);
 				OutputStream.WriteBuffer(converted, 0, converted.Length);
 			}
+		}
+
+		// Returns the length up to the last complete UTF-8 sequence.
+		private static int CompleteUtf8Length(byte[] data, int length)
+		{
+			int i = length - 1;
+			int back = 0;
+			while (i >= 0 && back < 3 && (data[i] & 0xC0) == 0x80)
+			{
+				i--;
+				back++;
+			}
+			if (i < 0)
+			{
+				return length;
+			}
+			int lead = data[i] & 0xFF;
+			int need = lead >= 0xF0 ? 4 : lead >= 0xE0 ? 3 : lead >= 0xC0 ? 2 : 1;
+			return length - i < need ? i : length;
 		}
 
 		private void EncodeCharset()
