@@ -22,7 +22,7 @@ namespace QuadeRix
 
         public virtual int ReadFeedbackSize()
         {
-            int size = RsbPanel.GetBlockSize<SymmetricAlgorithm>(this, 339, 'ļ');
+            int size = FeedbackSize;
             return size;
         }
 
