@@ -1190,7 +1190,7 @@ namespace SmtpOpsu
 					{
 						list.Add(cs);
 					}
-					else if (certificate.GetKeyAlgorithmId() == 3 && cs.IsEcdh() && supportedCurve)
+					else if (certificate.GetKeyAlgorithmId() == 3 && cs.IsEcdh() && !cs.IsAnonymous() && supportedCurve)
 					{
 						if (!(cs.IsStaticEcdh() && !certificateCurveOffered))
 						{
