@@ -766,10 +766,10 @@ namespace MelmeTro.core {
 			String result = body;
 
 			String body2 = body.ToLower();
-			// The body is lower-cased but the search is not, so an upper-case search never
-			// matches. Only the first occurrence is replaced. The index comes from the lowered
-			// copy and is applied to the original.
-			int i = body2.IndexOf(search);
+			// The body and the search are both lower-cased before matching. Only the first
+			// occurrence is replaced. The index comes from the lowered copy and is applied to
+			// the original.
+			int i = body2.IndexOf(search.ToLower());
 			bool found = (i != -1);
 			if (found) {
 				String s1 = result.Substring(0, i);
@@ -1036,8 +1036,9 @@ namespace MelmeTro.core {
 				}
 			}
 
-			// An entity left open at the end of the text is written back without its '&'.
-			if (unicode.Length > 0) {
+			// An entity left open at the end of the text is written back with its '&'.
+			if (readUnicode) {
+				result.Append('&');
 				result.Append(unicode.ToString());
 			}
 
