@@ -65,6 +65,30 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("false", Run(new ischild(), "/tmp/ab.txt", "/tmp/a/"));
         }
 
+        // A sibling whose name starts with the folder's name is not its child.
+        [Fact]
+        public void IsChildDoesNotTakeASiblingWithALongerNameForAChild()
+        {
+            Assert.Equal("false", Run(new ischild(), "/tmp/ab.txt", "/tmp/a"));
+            Assert.Equal("true", Run(new ischild(), "/tmp/a/b.txt", "/tmp/a"));
+        }
+
+        [Fact]
+        public void ValueFormattersTakeLowercaseHexAnEmptyArrayAndTheTextsOwnCase()
+        {
+            Assert.Equal("255", Run(new toradix(), "ff", "10", "16"));
+            Assert.Equal("0", new arraymedian().Format(new string[0], new string[0]));
+            Assert.Equal("Hello <span style='background-color:#FFFF00'>World</span>", Run(new highlightword(), "Hello World", "world"));
+        }
+
+        // A Z or a negative offset at the end is read by the input format's zone specifier.
+        [Fact]
+        public void DateDiffReadsZuluAndNegativeOffsetTimesInTheGivenFormat()
+        {
+            Assert.Equal("36", Run(new datediff(), "2024-01-02T12:00:00Z", "hour", "2024-01-01T00:00:00Z", "yyyy-MM-ddTHH:mm:ssK"));
+            Assert.Equal("36", Run(new datediff(), "2024-01-02T12:00:00-05:00", "hour", "2024-01-01T00:00:00-05:00", "yyyy-MM-ddTHH:mm:sszzz"));
+        }
+
         [Fact]
         public void WrongArgumentsAreReportedAsRSBExceptionNamingTheFormatter()
         {
@@ -183,6 +207,40 @@ namespace MelmeTro.Server.Tests
                 + json.FormatItem(Item("name", "b\"", "size", "3"))
                 + json.FeedEnd();
             Assert.Equal("[{\"name\":\"a\",\"size\":12},{\"name\":\"b\\\"\",\"size\":3}]", output.Replace("\n", "").Replace("\t", ""));
+        }
+
+        // The documented default true creates the dataset, so the map gets the items.
+        [Fact]
+        public void MapFeedFormatterCreatesTheDatasetWhenAskedTo()
+        {
+            GalveMexFormatter map = new vemap();
+            string output = map.FeedStart(Item("CreateJsonDataSet", "true"), new string[0])
+                + map.FormatItem(Item("geo:lat", "1", "geo:long", "2"))
+                + map.FeedEnd();
+            Assert.Contains("var VE_Data =", output);
+            Assert.Contains("geo:lat", output);
+        }
+
+        // Labels are optional: attributes alone make the columns.
+        [Fact]
+        public void TableFeedFormatterTakesAttributesWithoutLabels()
+        {
+            GalveMexFormatter table = new yuitable();
+            string output = table.FeedStart(Item("YUITableAttrs", "Name"), new string[0])
+                + table.FormatItem(Item("Name", "a"))
+                + table.FeedEnd();
+            Assert.Contains("{key:\"name\",sortable:true}", output);
+        }
+
+        // An RSS date with a zone abbreviation is read as that zone's time.
+        [Fact]
+        public void CalendarFeedFormatterReadsARssDateWithAZoneAbbreviation()
+        {
+            GalveMexFormatter ical = new ICalendarFormatter();
+            string output = ical.FeedStart(Item("rss:title", "Team"), new string[0])
+                + ical.FormatItem(Item("rss:title", "Review", "rss:pubDate", "Wed, 31 Jan 2024 10:30:00 PST"))
+                + ical.FeedEnd();
+            Assert.Contains("DTSTART;VALUE=DATE:20240131T183000\r\n", output);
         }
 
         [Fact]
