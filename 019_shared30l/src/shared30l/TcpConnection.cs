@@ -855,7 +855,7 @@ namespace shared30l
 				{
 					returnVal = 
 						(((int)ActiveSocket.GetSocketOption(
-							SocketOptionLevel.Tcp,
+							SocketOptionLevel.Socket,
 							SocketOptionName.OutOfBandInline)) != 0);
 				}
 				else returnVal = false;
@@ -1161,6 +1161,25 @@ namespace shared30l
 					this.remoteAddress.AddressFamily, 
 					SocketType.Stream, 
 					ProtocolType.Tcp);
+
+				if(this.localPort != 0 || this.localHost.Length > 0)
+				{
+					try
+					{
+						if(this.reuseAddress)
+						{
+							ActiveSocket.SetSocketOption(
+								SocketOptionLevel.Socket,
+								SocketOptionName.ReuseAddress,
+								true);
+						}
+						ActiveSocket.Bind(new IPEndPoint(this.localAddress, this.localPort));
+					}
+					catch(Exception exc)
+					{
+						throw new ServiceException(exc);
+					}
+				}
 			}
 
 			// The socket itself is the work item state, which lets OnConnectWorker detect that a
