@@ -38,8 +38,12 @@ namespace shared30l
 
 		public string GetTitle()
 		{
-			// Unlike GetDescription, this does not check for a null user or identity first.
-			string retVal = MakeDir.n(m_context, 299, 301).Identity.AuthenticationType;
+			string retVal;
+			// Like GetDescription, this returns null when there is no user or no identity.
+			if(MakeDir.n(m_context, 299, 301) != null && MakeDir.n(m_context, 299, 301).Identity != null)
+				retVal = MakeDir.n(m_context, 299, 301).Identity.AuthenticationType;
+			else
+				retVal = null;
 			return retVal;
 		}
 
