@@ -74,7 +74,11 @@ namespace QuadeRix
 		//----------------------------------------------------------------------------
 		public string GetAuthenticationType()
 		{
-			object authenticationType = CryptoServiceProxy.f<HttpContext>(context.Context, 569, 'ɣ').Identity.AuthenticationType;
+			object authenticationType = null;
+			if ((CryptoServiceProxy.f<HttpContext>(context.Context, 569, 'ɣ') != null) && (CryptoServiceProxy.f<HttpContext>(context.Context, 569, 'ɣ').Identity != null))
+			{
+				authenticationType = CryptoServiceProxy.f<HttpContext>(context.Context, 569, 'ɣ').Identity.AuthenticationType;
+			}
 			return authenticationType as string;
 		}
 		//----------------------------------------------------------------------------
