@@ -347,7 +347,7 @@ namespace QuadeRix
 		
 		public override bool EnsureDirectory()
 		{
-			bool result = ((StreamWrapper)holder.H).EnsureDirectory();
+			bool result = holder.H != null && ((StreamWrapper)holder.H).EnsureDirectory();
 			return result;
 		}
 		
