@@ -253,7 +253,7 @@ namespace FormulaEngine
 					s.Append(", ");
 				}
 				
-				s.Append(this[i].ToString());
+				s.Append(this[i] == null ? "null" : this[i].ToString());
 			}
 		
 			s.Append(']');
