@@ -198,6 +198,17 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("\"name\",\"size\"\r\n\"a.txt\",\"12\"\r\n\"b.txt\",\"3\"\r\n", output);
         }
 
+        // A quote in a value is doubled, so the field does not end early.
+        [Fact]
+        public void CsvFeedFormatterDoublesAQuoteInAValue()
+        {
+            GalveMexFormatter csv = new csv();
+            string output = csv.FeedStart(Item(), new string[0])
+                + csv.FormatItem(Item("name", "say \"hi\""))
+                + csv.FeedEnd();
+            Assert.Equal("\"name\"\r\n\"say \"\"hi\"\"\"\r\n", output);
+        }
+
         [Fact]
         public void JsonFeedFormatterWritesOneObjectPerItemWithNumericAttributesUnquoted()
         {
