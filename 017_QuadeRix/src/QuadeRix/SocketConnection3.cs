@@ -954,6 +954,23 @@ internal class SocketConnection3 : CipherRunner, IBufferStream {
 
             ActiveSocket = new Socket(settings.Address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 
+            if (localPort != 0 || localHost.Length > 0) {
+
+                try {
+
+                    if (settings.IsCancelled)
+                        ActiveSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+
+                    ActiveSocket.Bind(new IPEndPoint(localAddress, localPort));
+
+                }	catch (Exception exc) {
+
+                    throw new ProtocolException(exc);
+
+                }// End of catch
+
+            }// End of if
+
         }// End of if
 
         ThreadPool.QueueUserWorkItem(settings.OnFinish, ActiveSocket);
