@@ -31,6 +31,7 @@ namespace SmtpOpsu
 			{
 				throw new SmtpException(304, "Error closing file \"" + path + "\".");
 			}
+			int startMark = this.Mark;
 			// Same numbering as the writer: parts are looked up from 0 upward with the same zero
 			// padding.
 			if (path.IndexOf('?') > 0)
@@ -59,7 +60,7 @@ namespace SmtpOpsu
 			}
 			bool flag = new FileEntry(path).Exists();
 			// Only a missing file at the very start is an error.
-			if (this.Mark == 0 && !flag)
+			if (startMark == 0 && !flag)
 			{
 				throw new SmtpException(4, "File \"" + path + "\" does not exist.");
 			}
@@ -71,7 +72,7 @@ namespace SmtpOpsu
 			{
 				// Failing to open a later part marks the end of the sequence: reading stops and
 				// the count is rolled back to the parts actually opened.
-				if (this.Mark > 0)
+				if (startMark > 0)
 				{
 					this.source = null;
 					this.multiFile = false;
@@ -170,7 +171,7 @@ namespace SmtpOpsu
 
 		public override bool CanRead()
 		{
-			bool result = this.source.CanRead();
+			bool result = this.source != null && this.source.CanRead();
 			return result;
 		}
 
