@@ -34,6 +34,7 @@ s=aFileName;
 		}
 
 
+            int startIndex = lG.Index;
             bool bb2 = (aFileName.IndexOf('?')>0);
             bool bb3 = bb2;
 			if(bb3)
@@ -64,7 +65,7 @@ lG.Index++;
 			bool bb5 = (!((new RemoteFile(aFileName)).Exists()));
 			// A missing file is an error only for the first name tried; later parts are attempted
 			// anyway and end the series through the catch below.
-			bool bb6 = bb5 && (lG.Index==0);
+			bool bb6 = bb5 && (startIndex==0);
 			if(bb6)
 			{
 				throw(new SftpException2(4, "File \"" + aFileName + "\" does not exist."));
@@ -78,7 +79,7 @@ lG.Index++;
 			{
 				// If a later part fails to open, the series is treated as finished. Parent becomes
 				// null, so reads return -1 and the size becomes 0. The index is stepped back.
-				bool bb7 = (lG.Index>0);
+				bool bb7 = (startIndex>0);
 				if(bb7)
 				{
 					Parent = null;
@@ -209,7 +210,7 @@ lG.Index++;
 
         public override bool HasPendingData()
         {
-            bool result = Parent.HasPendingData();
+            bool result = Parent != null && Parent.HasPendingData();
             return result;
 		}
 		/// <summary>
