@@ -382,6 +382,7 @@ internal sealed class FileReadStream : StreamAdapter2 {
      throw new ArchiveException(304,"Error closing file \"" + d + "\".");
    }
 
+   int startCount = RenameCount;
    if (ItemFilter.IndexOfChar<string>(d, '?', 219, 209) > 0)
    {
      bool k = true;
@@ -413,7 +414,7 @@ internal sealed class FileReadStream : StreamAdapter2 {
    bool file= new EntryInfo(d).o();
 
    // Only the first file must exist; a missing later file ends the sequence instead of failing.
-   if (RenameCount == 0 && !file) {
+   if (startCount == 0 && !file) {
      throw new ArchiveException(4,"File \"" + d + "\" does not exist.");
    }
 
@@ -425,7 +426,7 @@ internal sealed class FileReadStream : StreamAdapter2 {
    {
      // Past the first file, failing to open means the sequence has ended: numbering stops, Reader
      // becomes null and the counter steps back to the last file opened.
-     if (RenameCount > 0) {
+     if (startCount > 0) {
        Reader = null;
        bool jm = false;
        Options.t = jm;
@@ -524,7 +525,7 @@ internal sealed class FileReadStream : StreamAdapter2 {
 
  public override bool CanRead()
  {
-   return Reader.CanRead();
+   return Reader != null && Reader.CanRead();
  }
 
  public int GetRenameCount()
