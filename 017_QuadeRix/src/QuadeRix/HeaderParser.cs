@@ -126,7 +126,7 @@ namespace QuadeRix
                     colon++;
                 }
                 string value = TextCodec.TailOfString(header, colon).Trim();
-                if (name.Length == 0)
+                if (name.Length == 0 && list.Count > 0)
                 {
                     ((RemoteEndpoint)list.Pop()).AppendLabel(value);
                 }
