@@ -124,8 +124,8 @@ namespace SmtpOpsu
             ++index2;
           string value = CertificateCodec.SubstringFrom(s, index2).Trim();
 
-          // An empty name adds the value to the previous entry; this requires one to exist.
-          if (name.Length == 0)
+          // An empty name adds the value to the previous entry when one exists.
+          if (name.Length == 0 && list.Count > 0)
             ((HostEndpoint) list.GetLast()).AppendValue(value);
           else
             list.AddItem(new HostEndpoint(name, value));
