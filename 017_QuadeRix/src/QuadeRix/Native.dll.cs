@@ -598,11 +598,11 @@ namespace QuadeRix
             {
                 new KeySizes(128, 128, 0)
             };
-            // Keys may be 128 to 256 bits in 8-bit steps. Tags may be 96 to 128 bits in byte
+            // Keys may be 128, 192 or 256 bits. Tags may be 96 to 128 bits in byte
             // steps, for example 96, 104, 112, 120 or 128.
             this.LegalKeySizesValue = new KeySizes[]
             {
-                new KeySizes(128, 256, 8)
+                new KeySizes(128, 256, 64)
             };
             this.ValidTagSizes = new KeySizes[]
             {
