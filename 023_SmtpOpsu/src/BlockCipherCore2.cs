@@ -549,7 +549,7 @@ namespace SmtpOpsu
     }
 
     /// <summary>
-    /// AES-GCM accepts keys of 128 to 256 bits in 8-bit steps, a 128-bit block, and tags of 96,
+    /// AES-GCM accepts keys of 128, 192 or 256 bits, a 128-bit block, and tags of 96,
     /// 104, 112, 120 or 128 bits.
     /// </summary>
     internal class AesGcmAlgorithm : AeadAlgorithm
@@ -562,7 +562,7 @@ namespace SmtpOpsu
             };
             this.LegalKeySizesValue = new KeySizes[]
             {
-                new KeySizes(128, 256, 8)
+                new KeySizes(128, 256, 64)
             };
             this.TagSizes = new KeySizes[]
             {
@@ -806,13 +806,14 @@ namespace SmtpOpsu
                 Array array3 = new byte[this.tag.Length];
                 // Computed after DecryptPayload, so the tag covers the ciphertext just processed.
                 QuadeRix.GaloisCounterMode.GenerateTag(this.BlockEngine, (byte[])array3);
+                int diff = 0;
                 for (int i = 0; i < this.tag.Length; i++)
                 {
-                    bool flag4 = ((byte[])array3)[i] != this.tag[i];
-                    if (flag4)
-                    {
-                        throw new SmtpException(2001, message);
-                    }
+                    diff |= ((byte[])array3)[i] ^ this.tag[i];
+                }
+                if (diff != 0)
+                {
+                    throw new SmtpException(2001, message);
                 }
                 object obj = array2;
                 return obj as byte[];
