@@ -1382,6 +1382,12 @@ namespace SmtpOpsu
                         bool isClose = ch == '>';
                         if (ch == '&')
                         {
+                            if (!state.HasValue)
+                            {
+                                state.HasValue = true;
+                                state.Buffer.ToString(0);
+                            }
+                            base.I = position - 1;
                             state.Length = 15;
                             entityStart = position;
                             break;
@@ -1459,7 +1465,7 @@ namespace SmtpOpsu
                         state.Offset = position - 1;
                         FlushText(0);
                         string value = ResolveEntity(ch);
-                        base.j = position;
+                        base.j = (ch != ';') ? position - 1 : position;
                         AppendResolvedText(value);
                         state.Length = 0;
                         if (ch != ';')
