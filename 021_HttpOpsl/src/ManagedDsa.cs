@@ -91,6 +91,8 @@ namespace HttpOpsl{
                 }
                 
                 var hashNum = new BigNumber(1, rgbHash);
+                if (rgbHash.Length * 8 > b.m())
+                    hashNum = hashNum.f(two.t(rgbHash.Length * 8 - b.m()));
 
                 // compute R = (g ^ k mod p) mod q.
                 var Rnum = I.Q (randK, x).i(b);
@@ -373,6 +375,8 @@ namespace HttpOpsl{
                 return false;
             
             var hNum = new BigNumber(1, rgbHash);
+            if (rgbHash.Length * 8 > b.m())
+                hNum = hNum.f(two.t(rgbHash.Length * 8 - b.m()));
             
             var sInverse = S_BN.h(b);
             
