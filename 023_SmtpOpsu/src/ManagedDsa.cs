@@ -63,6 +63,8 @@ namespace SmtpOpsu
                 if(ValueFrame.ValuesEqual<object, object>(kint, BigNum.n, 370, 290) || !(kint.ht(this.q) < 0))
                     continue;
                 BigNum bigHash = new BigNum(1, rgbHash);
+                if (rgbHash.Length * 8 > this.q.P())
+                    bigHash = bigHash.M(BigTwo.j(rgbHash.Length * 8 - this.q.P()));
                 // r = (g^k mod p) mod q. The s computation below follows the DSA form s = k^-1 (H
                 // + x*r) mod q.
                 BigNum r = this.m_dsaKeyPair.connection.F(kint, base.t).z(this.q);
@@ -326,6 +328,8 @@ namespace SmtpOpsu
 				return false;
 
 			BigNum bigHash = new BigNum(1, rgbHash);
+            if (rgbHash.Length * 8 > q.P())
+                bigHash = bigHash.M(BigTwo.j(rgbHash.Length * 8 - q.P()));
             BigNum w = s.hh(q);
             BigNum u1 = bigHash.v(w as BigNum).z(q);
             BigNum u2 = r.v(w).z(q);
