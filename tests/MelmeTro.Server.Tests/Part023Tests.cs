@@ -215,6 +215,27 @@ namespace MelmeTro.Server.Tests
             }
         }
 
+        // smtpSendMessage with an html body keeps the text around an entity written without its ';'
+        // and the whole of an unquoted attribute value that holds an entity.
+        [Fact]
+        public void SendMessageKeepsTheHtmlAroundAnEntity()
+        {
+            using (SmtpServer server = new SmtpServer())
+            {
+                Hashtable input = new Hashtable();
+                input["smtpserver"] = "127.0.0.1";
+                input["smtpport"] = "" + server.Port;
+                input["from"] = "ann@example.com";
+                input["to"] = "bob@example.com";
+                input["subject"] = "Hello";
+                input["html"] = "<p>Tom &amp Jerry</p><a href=http://example.com/?a=1&amp;b=2>list</a>";
+                string output = Call("smtpSendMessage", input);
+                Assert.DoesNotContain("rsb:ecode", output);
+                Assert.Contains("Tom & Jerry", server.Data);
+                Assert.Contains("href=3D\"http://example.com/?a=3D1&amp;b=3D2\"", server.Data);
+            }
+        }
+
         // smtpVerifyAddress gives the server's answer to VRFY.
         [Fact]
         public void VerifyAddressGivesTheServersAnswer()
