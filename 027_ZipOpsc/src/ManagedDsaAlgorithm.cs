@@ -69,6 +69,7 @@ namespace ZipOpsc
                 {
                     continue;
                 }
+                if (rgbHash.Length > keyPair.First.Y() / 8) System.Array.Resize(ref rgbHash, keyPair.First.Y() / 8);
                 BigInteger hash = new BigInteger(1, rgbHash);
                 BigInteger r = keyPair.Second.t(k, PublicKey).X(keyPair.First);
                 BigInteger kInverse = k.D(keyPair.First);
@@ -335,6 +336,7 @@ namespace ZipOpsc
             {
                 return false;
             }
+            if (rgbHash.Length > keyPair.First.Y() / 8) System.Array.Resize(ref rgbHash, keyPair.First.Y() / 8);
             BigInteger hash = new BigInteger(1, rgbHash);
             BigInteger sInverse = s.D(keyPair.First);
             BigInteger u1 = hash.c(sInverse).X(keyPair.First);
