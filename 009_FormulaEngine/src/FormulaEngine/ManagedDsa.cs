@@ -81,6 +81,7 @@ namespace FormulaEngine
                 }
                 Q = new BigNumber(1, qbuff);
 
+                if (rgbHash.Length > q.wU() / 8) Array.Resize(ref rgbHash, q.wU() / 8);
                 BigNumber M = new BigNumber(1, rgbHash);
                 BigNumber r = g.fk(Q, p).fL(q);                   // r = g^k mod p mod q
                 BigNumber temp2 = M.fV(this.x.fx(r));             // M + x * r -> temp2
@@ -288,6 +289,7 @@ namespace FormulaEngine
                 return false;
             }
 
+            if (rgbHash.Length > this.q.wU() / 8) Array.Resize(ref rgbHash, this.q.wU() / 8);
             BigNumber h = new BigNumber(1, rgbHash);
             BigNumber w = s.fc(this.q); //s^-1 mod q
             BigNumber U1 = h.fx(w).fL(this.q);
