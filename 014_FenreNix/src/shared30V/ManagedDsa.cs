@@ -67,6 +67,7 @@ namespace shared30v
 				nonce = new BigNumber(1, nonceBytes);
 			}
 
+			if (rgbHash.Length > this.O.o() / 8) System.Array.Resize(ref rgbHash, this.O.o() / 8);
 			BigNumber hash = new BigNumber(1, rgbHash);
 			BigNumber r = this.k.r(nonce, this.ck).D(this.O);
 			BigNumber nonceInverse = nonce.b(this.O);
@@ -347,6 +348,7 @@ namespace shared30v
 				return false;
 			}
 
+			if (rgbHash.Length > this.O.o() / 8) System.Array.Resize(ref rgbHash, this.O.o() / 8);
 			BigNumber hash = new BigNumber(1, rgbHash);
 			BigNumber sInverse = s.b(this.O);
 			BigNumber u1 = hash.y(sInverse).D(this.O);
