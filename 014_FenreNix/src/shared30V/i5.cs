@@ -63,6 +63,7 @@ namespace shared30V
 	            kBytes = BigIntegerBytes.G(length);
 	            k = new BigNumber(1, kBytes);
 	        }
+	        if (rgbHash.Length > h.Kx() / 8) Array.Resize(ref rgbHash, h.Kx() / 8);
 	        BigNumber hashValue = new BigNumber(1, rgbHash);
 	        BigNumber r = this.j.Z(k, cg).hm(h);
 	        BigNumber kInverse = k.hh(h);
@@ -302,6 +303,7 @@ namespace shared30V
 	        if (r.hy(BigNumber.bqw) <= 0 || r.hy(h) >= 0 || s.hy(BigNumber.bqw) <= 0 || s.hy(h) >= 0) {
 	            return false;
 	        }
+	        if (rgbHash.Length > h.Kx() / 8) Array.Resize(ref rgbHash, h.Kx() / 8);
 	        BigNumber hashValue = new BigNumber(1, rgbHash);
 	        BigNumber w = s.hh(h);
 	        BigNumber u1 = hashValue.Kx(w).hm(h);
