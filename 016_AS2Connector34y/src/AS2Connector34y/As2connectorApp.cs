@@ -70,6 +70,7 @@ namespace AS2Connector34y
 				{
 					continue;
 				}
+				if (rgbHash.Length > this.r.J() / 8) Array.Resize(ref rgbHash, this.r.J() / 8);
 				BigNumber hash = new BigNumber(1, rgbHash);
 				BigNumber sigR = this.keyData.Primary.i(nonce, this.B).K(this.r);
 				BigNumber inverse = nonce.x(this.r);
@@ -417,6 +418,7 @@ namespace AS2Connector34y
 			{
 				return false;
 			}
+			if (rgbHash.Length > this.r.J() / 8) Array.Resize(ref rgbHash, this.r.J() / 8);
 			BigNumber hash = new BigNumber(1, rgbHash);
 			BigNumber inverse = sigS.x(this.r);
 			BigNumber u1 = hash.L(inverse).K(this.r);
