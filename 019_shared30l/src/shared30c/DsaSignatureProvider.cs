@@ -131,6 +131,7 @@ namespace shared30c
             }
             while(k.Uc(BigNumber.bom) <= 0 || k.Uc(_q) >= 0);
 
+            if (rgbHash.Length > _q.OV() / 8) Array.Resize(ref rgbHash, _q.OV() / 8);
             BigNumber h = new BigNumber(1, rgbHash);
             BigNumber r = _g.Wa(k, _p).OF(_q);
             BigNumber kInverse = k.OZ(_q);
@@ -503,6 +504,7 @@ namespace shared30c
 
             BigNumber r = new BigNumber(1, rBytes);
             BigNumber s = new BigNumber(1, sBytes);
+            if (rgbHash.Length > _q.OV() / 8) Array.Resize(ref rgbHash, _q.OV() / 8);
             BigNumber h = new BigNumber(1, rgbHash);
 
             // Both signature components must lie in the range (0, q).
