@@ -607,7 +607,7 @@ namespace SFTPConnector10U
          {
             try
             {
-               stream.Flush();
+               stream.Close();
             }
             catch (IOException)
             {
