@@ -584,7 +584,7 @@ namespace QuadeRix
 			{
 				try
 				{
-					fileStream.Flush();
+					fileStream.Close();
 				}
 				catch (IOException)
 				{
