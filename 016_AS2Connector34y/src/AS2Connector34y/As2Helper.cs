@@ -191,7 +191,7 @@ namespace AS2Connector34y
 		{
 			RSBLogService ls = (RSBLogService)context.GetService("log.service");
 			ls.LogError("File could not be marked as failed: " + FileHelper.GetErrorMessage(ex) + "\r\n\t" + filePath + " is unchanged.");
-			return FileHelper.IsEmpty(failedPath) ? filePath : failedPath;
+			return FileHelper.IsEmpty(failedPath) || FileHelper.FileExists(filePath) ? filePath : failedPath;
 		}
 	}
 
