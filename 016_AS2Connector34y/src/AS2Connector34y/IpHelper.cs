@@ -79,7 +79,7 @@ namespace AS2Connector34y
 			while (i < adapters.j())
 			{
 				object adapter = adapters.s()[i];
-				if (StringIndexer.b(GetTaskCommand.TransformString(((NamedAdapter)adapter).Q(), 'ç', 'Ý'), adapterName, 290, 261) > 0)
+				if (StringIndexer.b(GetTaskCommand.TransformString(((NamedAdapter)adapter).Q(), 'ç', 'Ý'), adapterName, 290, 261) >= 0)
 				{
 					int result = 0;
 					if (release)
@@ -236,7 +236,7 @@ namespace AS2Connector34y
 			if (node is DnsServerNode)
 			{
 				parameters.dnsServer = ((DnsServerNode)node).F().D();
-				node = info.F();
+				node = ((DnsServerNode)node).e();
 			}
 			else
 			{
