@@ -196,7 +196,8 @@ namespace AS2Connector34y
         }
         else
         {
-          if (QuadeRix.FileUtils.IsNullOrEmpty(context.GetInput("orgname")))
+          if (QuadeRix.FileUtils.IsNullOrEmpty(context.GetInput("orgname"))
+              || (!QuadeRix.FileUtils.IsNullOrEmpty(this.OrgName) && !this.OrgName.Equals(strOrgname)))
           {
             Warning(context, "The name '" + this.OrgName + "' already exists, please try other name.");
             context.PushItem();
@@ -204,6 +205,7 @@ namespace AS2Connector34y
           }
         }
         GroupId = (string)orgs[0].GetAttr("id");
+        Builder = new App.Data.Sql.TextBuilder();
 
         if (!QuadeRix.FileUtils.IsNullOrEmpty(strOrgname))
         {
