@@ -702,6 +702,13 @@ internal class EncodingHelper : EdiConstants2
 				{
 					return EmptyBytes;
 				}
+				finally
+				{
+					if (stream != null)
+					{
+						stream.Close();
+					}
+				}
 			}
 			start = buffer.FindInContent(begin);
 		}
