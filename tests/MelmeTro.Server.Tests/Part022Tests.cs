@@ -128,5 +128,40 @@ namespace MelmeTro.Server.Tests
                 if (folder != null) Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(folder)), true);
             }
         }
+
+        /// <summary>
+        /// Renaming a partner to the name of another partner is refused with a warning and leaves
+        /// the other partner as it was; a list built from the folders (updatecache) sorts partners
+        /// that lack the sort attribute by their name.
+        /// </summary>
+        [Fact]
+        public void APartnerIsNotRenamedOntoAnotherAndTheUpdatedListSorts()
+        {
+            string partner = "p" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string other = partner + "b";
+            string database = Path.Combine(Path.GetTempPath(), "part022-" + partner + ".db");
+            string[] db = { "provider", "System.Data.SQLite", "conn", "Data Source=" + database, "app", "sftp" };
+            string folder = null;
+            try
+            {
+                Assert.Null(Call("sftpconnectorAs2profileSetPartner", db.Concat(new[] { "neworgname", partner, "friendlyname", "A" }).ToArray()).Error);
+                Assert.Null(Call("sftpconnectorAs2profileSetPartner", db.Concat(new[] { "neworgname", other, "friendlyname", "B" }).ToArray()).Error);
+                folder = Path.GetDirectoryName(Call("sftpconnectorAs2profileGetPartner", "orgname", partner).Items.Single()["a2p:dirincoming"]);
+                Engine.Feed renamed = Call("sftpconnectorAs2profileSetPartner", db.Concat(new[] { "orgname", partner, "neworgname", other, "friendlyname", "A" }).ToArray());
+                Assert.Contains("already exists", renamed.Items.Single()["a2p:warning"]);
+                Dictionary<string, string> listed = Call("sftpconnectorAs2profileListPartners", db).Items.Single(i => i["a2p:orgname"] == other);
+                Assert.Equal("B", listed["a2p:friendlyname"]);
+
+                Engine.Feed sorted = Call("sftpconnectorAs2profileListPartners", db.Concat(new[] { "updatecache", "true", "sortattr", "automationenabled" }).ToArray());
+                Assert.Null(sorted.Error);
+                Assert.Equal(new[] { partner, other }, sorted.Items.Select(i => i["a2p:orgname"]).ToArray());
+            }
+            finally
+            {
+                foreach (string file in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(database) + "*"))
+                    File.Delete(file);
+                if (folder != null) Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(folder)), true);
+            }
+        }
     }
 }
