@@ -221,5 +221,32 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(Path.Combine(data, "as2connector"), true);
             }
         }
+
+        /// <summary>
+        /// Renaming a partner to the name of another partner is refused with a warning and leaves
+        /// the other partner as it was.
+        /// </summary>
+        [Fact]
+        public void APartnerIsNotRenamedOntoAnother()
+        {
+            string database = Path.Combine(Path.GetTempPath(), "part016-" + unique + ".db");
+            string db = "Data Source=" + database;
+            string partner = "p" + unique;
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "part016-" + unique)).FullName;
+            try
+            {
+                Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner, "url", "http://127.0.0.1:1/a");
+                Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "neworgname", partner + "b", "url", "http://127.0.0.1:1/b");
+                Engine.Feed renamed = Call("AS2Connector34y.PartnerConfigOperation", "datadir", dir, "provider", "System.Data.SQLite", "conn", db, "app", "as2", "orgname", partner, "neworgname", partner + "b", "url", "http://127.0.0.1:1/a");
+                Assert.Contains("already exists", renamed.Items.Single()["a2p:warning"]);
+                Assert.Equal("http://127.0.0.1:1/b", Call("AS2Connector34y.PartnerConfigOperation2", "datadir", dir, "orgname", partner + "b").Items.Single()["a2p:url"]);
+            }
+            finally
+            {
+                foreach (string file in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(database) + "*"))
+                    File.Delete(file);
+                Directory.Delete(dir, true);
+            }
+        }
 }
 }
