@@ -175,6 +175,7 @@ namespace QuadeRix
 						if (this.indefinite)
 						{
 							this.headerRead = true;
+							this.length = headerLength;
 							result = pos;
 							return result;
 						}
