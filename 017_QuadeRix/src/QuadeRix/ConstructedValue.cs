@@ -60,6 +60,14 @@ namespace QuadeRix
 				}
 				else
 				{
+					// In indefinite form a 00 00 pair where a new child would start closes the set.
+					if (this.indefinite && buf.Length > pos + 1 && this.ReadByte(buf, pos) == 0 && this.ReadByte(buf, pos + 1) == 0)
+					{
+						this.finished = true;
+						this.contentLength = this.consumedBytes;
+						pos += 2;
+						continue;
+					}
 					child = this.CreateChild();
 					SessionHandler.CollectState<System.Collections.ArrayList, object>(this.Children, child, 296, 333);
 				}
@@ -71,7 +79,7 @@ namespace QuadeRix
 					return pos;
 				}
 				child.CopyTagFromInput();
-				pos = this.UpdateConsumed(child.length + child.contentLength, buf, pos);
+				pos = this.UpdateConsumed(child.length + child.contentLength + (child.indefinite ? 2 : 0), buf, pos);
 			}
 			return pos;
 		}
@@ -89,6 +97,7 @@ namespace QuadeRix
 				if (buf.Length > pos + 1 && this.ReadByte(buf, pos) == 0 && this.ReadByte(buf, pos + 1) == 0)
 				{
 					this.finished = true;
+					this.contentLength = this.consumedBytes;
 					pos += 2;
 				}
 			}
