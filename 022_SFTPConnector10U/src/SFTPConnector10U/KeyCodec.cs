@@ -193,7 +193,7 @@ namespace SFTPConnector10U
       static int GetStringTag(string oid)
       {
          int result;
-         bool flag = oid.Equals("1.2.840.113549.1.9.1") || oid.Equals("0.9.2342.19200300.100.1.2.25") || oid.Equals("0.9.2342.19200300.100.1.3") || oid.Equals("1.2.840.113549.1.9.2");
+         bool flag = oid.Equals("1.2.840.113549.1.9.1") || oid.Equals("0.9.2342.19200300.100.1.25") || oid.Equals("0.9.2342.19200300.100.1.3") || oid.Equals("1.2.840.113549.1.9.2");
          if (flag)
             result = 22;
          else
