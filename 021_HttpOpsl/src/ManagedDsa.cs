@@ -268,6 +268,8 @@ namespace HttpOpsl{
             }
             if (parameters.X != null) {
                 privateKey = new BigNumber(1, parameters.X);
+            } else {
+                privateKey = null;
             }
         }
 
