@@ -1026,6 +1026,7 @@ namespace XmlOpsu
 				if (N(data, offset) == 160)
 				{
 					ExtendedCertificateValue = new ExtendedCertificate();
+					ExtendedCertificateValue.x = 160;
 					choiceResolved = true;
 				}
 				else if (N(data, offset) == 48)
