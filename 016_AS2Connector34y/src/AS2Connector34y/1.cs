@@ -487,6 +487,7 @@ namespace AS2Connector34y {
                 }
                 if (this.V(data, offset) == 160) {
                     this.ExtendedField = new ExtendedCertificate();
+                    this.ExtendedField.u = 160;
                     this.w = true;
                 }
                 else {
