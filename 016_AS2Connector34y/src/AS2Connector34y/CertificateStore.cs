@@ -352,6 +352,14 @@ namespace AS2Connector34y
 					{
 						rsaParameters.Q = CertificateCodec.Base64ToBytes(child.GetText());
 					}
+					else if (child.Matches("DP"))
+					{
+						rsaParameters.DP = CertificateCodec.Base64ToBytes(child.GetText());
+					}
+					else if (child.Matches("DQ"))
+					{
+						rsaParameters.DQ = CertificateCodec.Base64ToBytes(child.GetText());
+					}
 					else if (child.Matches("InverseQ"))
 					{
 						rsaParameters.InverseQ = CertificateCodec.Base64ToBytes(child.GetText());
