@@ -334,6 +334,14 @@ namespace SmtpOpsu
                     {
                         parameters.Q = CertificateCodec.FromBase64String(child.GetText());
                     }
+                    else if (child.IsNameTest("DP"))
+                    {
+                        parameters.DP = CertificateCodec.FromBase64String(child.GetText());
+                    }
+                    else if (child.IsNameTest("DQ"))
+                    {
+                        parameters.DQ = CertificateCodec.FromBase64String(child.GetText());
+                    }
                     else if (child.IsNameTest("InverseQ"))
                     {
                         parameters.InverseQ = CertificateCodec.FromBase64String(child.GetText());
