@@ -540,10 +540,13 @@ namespace QuadeRix
 
                 stream = (InputStream)b.Open(cacheFile, "r", false);
 
+                System.IO.MemoryStream content = new System.IO.MemoryStream();
                 while ((read = stream.uOK(buffer)) != -1)
                 {
-                    parser.ProcessText(DataCodec.DecodeDefaultRange(buffer, 0, read));
+                    content.Write(buffer, 0, read);
                 }
+                byte[] allBytes = content.ToArray();
+                parser.ProcessText(DataCodec.DecodeDefaultRange(allBytes, 0, allBytes.Length));
 
                 cached = true;
             }
