@@ -468,6 +468,7 @@ namespace shared30l
                 o = new byte[2048];
                 a = (ByteStream)fileService.Open(filePath, "r", false);
                 w = 0;
+                System.IO.MemoryStream content = new System.IO.MemoryStream();
                 while (true)
                 {
                     ab = !((w = a.Read(o)) == -1);
@@ -475,10 +476,11 @@ namespace shared30l
                     {
                         break;
                     }
-                    // The file is parsed chunk by chunk, so the feed reader has to cope with text
-                    // split across reads.
-                    b.ParseText(ArraySlicer.G(o, 0, w));
+                    // The chunks are collected in order and the whole file is parsed once.
+                    content.Write(o, 0, w);
                 }
+                byte[] allBytes = content.ToArray();
+                b.ParseText(ArraySlicer.G(allBytes, 0, allBytes.Length));
                 completed = true;
                 session.settings.cdz = true;
             }
