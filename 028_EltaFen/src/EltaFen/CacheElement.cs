@@ -499,12 +499,14 @@ namespace EltaFen {
         byte[] buffer = new byte[2048];
         input = (StreamAdapter2) fileService.Open(cacheFile, "r", false);
         int count;
+        // The 2048-byte chunks are collected in order and the whole file is decoded and parsed once.
+        System.IO.MemoryStream content = new System.IO.MemoryStream();
         while ((count = input.Read(buffer)) != -1) 
         {
-          // Each 2048-byte chunk is decoded on its own and passed to the feed reader as it is
-          // read.
-          reader.ParseText(CertificateCodec.DecodeDefaultRange(buffer, 0, count));
+          content.Write(buffer, 0, count);
         }
+        byte[] allBytes = content.ToArray();
+        reader.ParseText(CertificateCodec.DecodeDefaultRange(allBytes, 0, allBytes.Length));
         state.IsValid = true;
       }
       catch (Exception) {}
