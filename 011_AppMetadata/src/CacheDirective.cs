@@ -275,11 +275,14 @@ namespace App.Metadata {
                 byte[] array = new byte[2048];
                 input = (OutputStreamWrapper)fileService.Open (this.cacheFile, "r", false);
                 int count;
-                // Each 2048-byte chunk is decoded and parsed separately, so the FeedReader must
-                // tolerate a feed that arrives split across chunks.
+                // The 2048-byte chunks are collected in order and the whole file is decoded and
+                // parsed once.
+                System.IO.MemoryStream content = new System.IO.MemoryStream ();
                 while ((count = input.Read (array)) != -1) {
-                    reader.ParseFeed (NameMatcher.DecodeString (array, 0, count));
+                    content.Write (array, 0, count);
                 }
+                byte[] allBytes = content.ToArray ();
+                reader.ParseFeed (NameMatcher.DecodeString (allBytes, 0, allBytes.Length));
                 this.cached = true;
             } catch (System.Exception) {
             } finally {
