@@ -509,10 +509,13 @@ namespace FormulaEngine
 					byte[] bytes = new byte[2048];
 					int len;
 					inputStream = (StreamWrapper3) pg.Open(cachedPath, "r", false);
+					MemoryStream content = new MemoryStream();
 					while ((len = inputStream.Read(bytes)) != - 1)
 					{
-						parser.ParseFeed(TextConverter.BytesToStringRange(bytes, 0, len));
+						content.Write(bytes, 0, len);
 					}
+					byte[] allBytes = content.ToArray();
+					parser.ParseFeed(TextConverter.BytesToStringRange(allBytes, 0, allBytes.Length));
 					this.cacheLoaded = true;
 				}
 				catch (System.Exception)
