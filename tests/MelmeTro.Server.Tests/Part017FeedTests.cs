@@ -357,6 +357,30 @@ namespace MelmeTro.Server.Tests
         }
 
         [Fact]
+        public void ACachedFeedKeepsACharacterThatStraddlesTwoReadChunks()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string title = new string('\u20AC', 1000);
+                byte[] bytes = System.Text.Encoding.UTF8.GetBytes("<rss><channel><item><title>" + title + "</title></item></channel></rss>");
+                Assert.Equal(0x80, bytes[2048] & 0xC0);
+                string script = Path.Combine(dir, "cached.rsb");
+                File.WriteAllText(script, "<rsb:cache file=\"euro.xml\" duration=\"10\"><rsb:set attr=\"title\" value=\"none\"/><rsb:push/></rsb:cache>");
+                File.SetLastWriteTimeUtc(script, System.DateTime.UtcNow.AddMinutes(-5));
+                File.WriteAllBytes(Path.Combine(dir, "euro.xml"), bytes);
+                Hashtable inputs = new Hashtable();
+                inputs["@format"] = new List<string> { "json" };
+                Assert.Contains(title.Replace("\u20AC", "\\u20ac"), Part013Tests.RunThroughEngine(script, inputs));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void AFeedFileKeepsACharacterThatStraddlesTwoReadChunks()
         {
             string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
