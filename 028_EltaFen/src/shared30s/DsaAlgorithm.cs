@@ -52,6 +52,7 @@ namespace shared30s
 			{
 				nonce = new iY(1, shared30s.Q.W(length));
 			}
+			if (rgbHash.Length > this.aet.p.Im() / 8) Array.Resize(ref rgbHash, this.aet.p.Im() / 8);
 			iY hash = new iY(1, rgbHash);
 			iY signatureR = this.n.T(nonce, this.l).i(this.aet.p);
 			iY nonceInverse = nonce.a(this.aet.p);
@@ -302,6 +303,7 @@ namespace shared30s
 			{
 				return false;
 			}
+			if (rgbHash.Length > this.aet.p.Im() / 8) Array.Resize(ref rgbHash, this.aet.p.Im() / 8);
 			iY hash = new iY(1, rgbHash);
 			iY sInverse = signatureS.a(this.aet.p);
 			iY firstExponent = hash.Q(sInverse).i(this.aet.p);
