@@ -49,6 +49,7 @@ namespace shared30b
                 k = new SV(1, sig);
             }
 
+            if (rgbHash.Length > Q.IK() / 8) Array.Resize(ref rgbHash, Q.IK() / 8);
             SV m = new SV(1, rgbHash);
 
             // r is calculated by raising G to k power mod P, then taking the modulus by Q.
@@ -252,6 +253,7 @@ namespace shared30b
             SV sigS = new SV(1, s);
             if (sigR.tU(BigNumber.aya) <= 0 || sigR.tU(Q) >= 0 || sigS.tU(BigNumber.aya) <= 0 || sigS.tU(Q) >= 0)
                 return false;
+            if (rgbHash.Length > Q.IK() / 8) Array.Resize(ref rgbHash, Q.IK() / 8);
             SV m = new SV(1, rgbHash);
             SV v = sigS.Ix(Q);
 
