@@ -59,6 +59,7 @@ namespace shared30r {
 				k = new BigNumber(1, randomBytes);
 			}
 
+			if (hash.Length > this.x.kx() / 8) Array.Resize(ref hash, this.x.kx() / 8);
 			h = new BigNumber(1, hash);
 			r = this.D.y(k, dn).kU(this.x);
 			kInverse = k.kh(this.x);
@@ -275,6 +276,7 @@ namespace shared30r {
 				return false;
 			}
 
+			if (hash.Length > this.x.kx() / 8) Array.Resize(ref hash, this.x.kx() / 8);
 			h = new BigNumber(1, hash);
 			w = sValue.kh(this.x);
 			u1 = h.kR(w).kU(this.x);
