@@ -87,6 +87,7 @@ namespace shared30N {
             do {
                 kValue = new dX(1, d.p(length));
             } while (kValue.LA(dX.bzq) <= 0 || kValue.LA(Q) >= 0);
+            if (rgbHash.Length > Q.So() / 8) Array.Resize(ref rgbHash, Q.So() / 8);
             dX digest = new dX(1, rgbHash);
             dX r = G.Km(kValue, P).Ae(Q);
             dX kInverse = kValue.Ad(Q);
@@ -273,6 +274,7 @@ namespace shared30N {
             dX s = new dX(1, sSig);
             if (r.LA(dX.bzq) <= 0 || r.LA(Q) >= 0 || s.LA(dX.bzq) <= 0 || s.LA(Q) >= 0)
                 return false;
+            if (rgbHash.Length > Q.So() / 8) Array.Resize(ref rgbHash, Q.So() / 8);
             dX digest = new dX(1, rgbHash);
             dX w = s.Ad(Q);
             dX u1 = digest.Av(w).Ae(Q);
