@@ -42,6 +42,7 @@ namespace shared30l {
 			do {
 				nonce = new BigNumber(0x01, BufferFiller.j(length));
 			} while (nonce.rG(BigNumber.bue) <= 0 || nonce.rG(subprime) >= 0);
+			if (rgbHash.Length > subprime.a() / 8) Array.Resize(ref rgbHash, subprime.a() / 8);
 			BigNumber hashValue = new BigNumber(0x01, rgbHash);
 			BigNumber r = generator.o(nonce, prime).b(subprime);
 			BigNumber nonceInverse = nonce.rm(subprime);
@@ -250,6 +251,7 @@ namespace shared30l {
 			BigNumber s = new BigNumber(0x01, buffer1);
 			if (r.rG(BigNumber.bue) <= 0 || r.rG(subprime) >= 0 || s.rG(BigNumber.bue) <= 0 || s.rG(subprime) >= 0)
 				return false;
+			if (rgbHash.Length > subprime.a() / 8) Array.Resize(ref rgbHash, subprime.a() / 8);
 			BigNumber hashValue = new BigNumber(0x01, rgbHash);
 
 			BigNumber w = s.rm(subprime);
