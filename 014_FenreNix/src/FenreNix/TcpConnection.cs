@@ -628,6 +628,14 @@ internal class TcpConnection : FenreNix.SocketConnection, FenreNix.IByteSink {
     }
     else {
       socket2 = new System.Net.Sockets.Socket(base.localAddress.AddressFamily, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+      if (localPort != 0 || base.hostName.Length > 0) {
+        try {
+          socket2.Bind(new System.Net.IPEndPoint(base.remoteAddress, localPort));
+        }
+        catch (System.Exception ex) {
+          throw new FenreNix.CodecException(ex);
+        }
+      }
     }
     System.Threading.ThreadPool.QueueUserWorkItem(state.L, (object)socket2);
   }
