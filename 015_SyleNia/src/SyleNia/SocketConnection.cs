@@ -1078,6 +1078,21 @@ namespace SyleNia
             else
             {
                 socket = new Socket(RemoteAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+                if (BytesSent != 0 || options.Text.Length > 0)
+                {
+                    try
+                    {
+                        if (reuseAddress)
+                        {
+                            socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                        }
+                        socket.Bind(new IPEndPoint(localAddress, BytesSent));
+                    }
+                    catch (Exception ex)
+                    {
+                        throw new SslChainException(ex);
+                    }
+                }
             }
             ThreadPool.QueueUserWorkItem(CloseCallback, socket);
         }
