@@ -909,6 +909,22 @@ namespace EltaFen
       else
       {
         ActiveSocket = new Socket(RemoteAddress.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+
+        if (SendCount != 0 || m_state.Text.Length > 0)
+        {
+          try
+          {
+            if (IsConnected)
+            {
+              ActiveSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            }
+            ActiveSocket.Bind(new IPEndPoint(m_local_addr, SendCount));
+          }
+          catch (Exception ex)
+          {
+            throw new ArchiveException(ex);
+          }
+        }
       }
 
       ThreadPool.QueueUserWorkItem(CloseCallback, ActiveSocket);
