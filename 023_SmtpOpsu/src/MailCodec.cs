@@ -1877,7 +1877,7 @@ namespace SmtpOpsu
 			{
 				UpdateProgress();
 				count += kept;
-				int end = CompleteUtf8Length(buffer, count);
+				int end = QuadeRix.MultiFormatCodec.CompleteUtf8Length(buffer, count);
 				byte[] converted = Encoding.Convert(DsaKeySpec.GetEncoding(968, 'Ϛ'), CertificateCodec.DefaultEncoding(), buffer, 0, end);
 				OutputStream.WriteBuffer(converted, 0, converted.Length);
 				kept = count - end;
@@ -1889,25 +1889,6 @@ namespace SmtpOpsu
 				byte[] converted = Encoding.Convert(DsaKeySpec.GetEncoding(968, 'Ϛ'), CertificateCodec.DefaultEncoding(), buffer, 0, kept);
 				OutputStream.WriteBuffer(converted, 0, converted.Length);
 			}
-		}
-
-		// Returns the length up to the last complete UTF-8 sequence.
-		private static int CompleteUtf8Length(byte[] data, int length)
-		{
-			int i = length - 1;
-			int back = 0;
-			while (i >= 0 && back < 3 && (data[i] & 0xC0) == 0x80)
-			{
-				i--;
-				back++;
-			}
-			if (i < 0)
-			{
-				return length;
-			}
-			int lead = data[i] & 0xFF;
-			int need = lead >= 0xF0 ? 4 : lead >= 0xE0 ? 3 : lead >= 0xC0 ? 2 : 1;
-			return length - i < need ? i : length;
 		}
 
 		private void EncodeCharset()

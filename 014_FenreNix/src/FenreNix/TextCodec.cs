@@ -1741,7 +1741,7 @@ namespace FenreNix
 			{
 				this.ReportProgress();
 				read += kept;
-				int end = CompleteUtf8Length(buffer, read);
+				int end = QuadeRix.MultiFormatCodec.CompleteUtf8Length(buffer, read);
 				byte[] converted = (byte[]) SecurityHelper.ConvertBytes<Encoding, Encoding>(ExtendedCertificateOrCertificate.GetEncoding(757, 643), PemConverter.GetDefaultEncoding(), buffer, 0, end, 'Ã', 147);
 				writer.a(converted, 0, converted.Length);
 				kept = read - end;
@@ -1752,25 +1752,6 @@ namespace FenreNix
 				byte[] converted = (byte[]) SecurityHelper.ConvertBytes<Encoding, Encoding>(ExtendedCertificateOrCertificate.GetEncoding(757, 643), PemConverter.GetDefaultEncoding(), buffer, 0, kept, 'Ã', 147);
 				writer.a(converted, 0, converted.Length);
 			}
-		}
-
-		// Returns the length up to the last complete UTF-8 sequence.
-		private static int CompleteUtf8Length(byte[] data, int length)
-		{
-			int i = length - 1;
-			int back = 0;
-			while (i >= 0 && back < 3 && (data[i] & 0xC0) == 0x80)
-			{
-				i--;
-				back++;
-			}
-			if (i < 0)
-			{
-				return length;
-			}
-			int lead = data[i] & 0xFF;
-			int need = lead >= 0xF0 ? 4 : lead >= 0xE0 ? 3 : lead >= 0xC0 ? 2 : 1;
-			return length - i < need ? i : length;
 		}
 		
 		private void EncodeUtf8()

@@ -2152,7 +2152,7 @@ namespace QuadeRix {
         }
 
         // Returns the length up to the last complete UTF-8 sequence.
-        private static int CompleteUtf8Length(byte[] data, int length) {
+        internal static int CompleteUtf8Length(byte[] data, int length) {
             int i = length - 1;
             int back = 0;
             while (i >= 0 && back < 3 && (data[i] & 0xC0) == 0x80) {
