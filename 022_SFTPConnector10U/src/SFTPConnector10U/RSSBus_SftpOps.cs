@@ -70,14 +70,14 @@ namespace SFTPConnector10U {
 
     /// <summary>
     /// Strips at most one quote from each end; quotes inside the field are kept. A single-character
-    /// field of just a quote still has start below end, so the resulting string is empty.
+    /// field of just a quote is stripped once, so the resulting string is empty.
     /// </summary>
     private static void AddField(char[] chars, int start, int end, ItemList list) {
       if (chars[start] == '"') {
         start++;
       }
 
-      if (chars[end - 1] == '"') {
+      if (end > start && chars[end - 1] == '"') {
         end--;
       }
 
