@@ -47,7 +47,7 @@ namespace SFTPConnector10U {
             while (howmuch < len && pending.Offset < aresend) {
                 if (pending.Bytes[pending.Offset] == '.') {
                     if (Flushed) {
-                        b[howmuch++] = (byte)'.';
+                        b[off + howmuch++] = (byte)'.';
                         Flushed = false;
                         continue;
                     }
@@ -58,7 +58,7 @@ namespace SFTPConnector10U {
                     Flushed = true;
                 }
 
-                b[howmuch++] = pending.Bytes[pending.Offset++];
+                b[off + howmuch++] = pending.Bytes[pending.Offset++];
             }
 
             pending.Length = aresend - pending.Offset;
