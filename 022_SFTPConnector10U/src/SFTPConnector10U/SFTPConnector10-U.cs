@@ -73,6 +73,8 @@ namespace SFTPConnector10U {
             }
             if (parameters.X != null) {
                 p = new BigNumber(1, parameters.X);
+            } else {
+                p = null;
             }
         }
 
