@@ -47,6 +47,7 @@ namespace SFTPConnector10U
                 }
             } else {
                 error = new SftpException2(224, StringJoiner.JoinStrings<string, string>("Unrecognized Content-Type object identifier ", BagId.ObjectIdentifier, 621, 'ȟ'));
+                throw error;
             }
             // The attribute SET is optional and trails the bag value. It is only looked for when
             // at least one more byte is present to peek at.
@@ -325,6 +326,7 @@ namespace SFTPConnector10U
                 }
             } else {
                 error = new SftpException2(224, StringJoiner.JoinStrings<string, string>("Unrecognized Content-Type object identifier ", CertId.ObjectIdentifier, 573, 'ɏ'));
+                throw error;
             }
             offset = this.DecodeEndOfContent(data, offset);
             return offset;
