@@ -157,6 +157,8 @@ namespace SFTPConnector10U
 
         protected byte[] chainIv = null;
 
+        protected byte[] initialIv = null;
+
         protected CipherMode cipherMode = CipherMode.ECB;
 
         protected PaddingMode paddingMode = PaddingMode.None;
@@ -178,6 +180,7 @@ namespace SFTPConnector10U
             cipherMode = h;
             paddingMode = k;
             chainIv = a != null ? (byte[])a.Clone() : null;
+            initialIv = a != null ? (byte[])a.Clone() : null;
             feedbackRegister = new byte[blockSize];
             pendingBuffer = new byte[(blockSize * 2)];
             pendingCount = 0;
@@ -518,7 +521,7 @@ namespace SFTPConnector10U
 
         protected override byte[] ProcessCtsFinal(byte[] a, int c, int f)
         {
-            byte[] h = new byte[f];
+            byte[] h = new byte[pendingCount + f];
             int k = ProcessCtsBuffered(a, c, f, h, 0);
             bool l = pendingCount <= blockSize;
             if (!l)
@@ -633,6 +636,12 @@ namespace SFTPConnector10U
                     DispatchByMode(a, c, f, p, 0);
                     h = p;
                 }
+            }
+
+            pendingCount = 0;
+            if (initialIv != null)
+            {
+                Array.Copy(initialIv, 0, chainIv, 0, initialIv.Length);
             }
 
             return h;
