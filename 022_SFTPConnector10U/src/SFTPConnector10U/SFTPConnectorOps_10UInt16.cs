@@ -869,6 +869,7 @@ namespace SFTPConnector10U
 	      // if next member bytes are the optional version
 	      if (ReadByteAt(a, d) == 0xa0) d = this.Version.Decode(a, d);
 	      else this.Version.SetAcceptsInput(false);
+	      if (this.Version.GetAcceptsInput() && !this.Version.IsComplete) return d;
     
 	      // decode all members in the order of their declaration
 	      d = SerialNumber.Decode(a, d);
