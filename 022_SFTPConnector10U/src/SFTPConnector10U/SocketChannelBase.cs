@@ -580,8 +580,15 @@ namespace SFTPConnector10U {
                         if (SecondaryBuffer != null)
                         {
                             // After detaching, the bytes read into SecondaryBuffer are plain data.
-                            // They are moved into the receive stream at BufferEnd.
-                            Array.Copy(SecondaryBuffer, 0, ReceiveBuffer, BufferEnd, i);
+                            // They are moved into the receive stream at BufferEnd, wrapping at the
+                            // array end and cut to the free space in the ring.
+                            i = Math.Min(i, WrapIndex(BufferStart, -BufferEnd - 1));
+                            int t = Math.Min(i, ReceiveBuffer.Length - BufferEnd);
+                            Array.Copy(SecondaryBuffer, 0, ReceiveBuffer, BufferEnd, t);
+                            Array.Copy(SecondaryBuffer, t, ReceiveBuffer, 0, i - t);
+                            Transport2.RecordSend(1, SecondaryBuffer, 0, i);
+                            BufferEnd = WrapIndex(BufferEnd, i);
+                            i = 0;
                         }
                         else
                         {
