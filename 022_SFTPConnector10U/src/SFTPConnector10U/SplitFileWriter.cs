@@ -31,7 +31,7 @@ namespace SFTPConnector10U{
 			try
 			{
                 bool bb1 = (Target!=null);
-                if(bb1) Target.Flush();
+                if(bb1) { Target.Flush(); Target.Close(); }
 			}
 			catch(IOException)
 			{
