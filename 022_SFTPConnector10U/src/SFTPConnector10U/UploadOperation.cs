@@ -10,6 +10,7 @@ namespace SFTPConnector10U {
     /// </summary>
     public class UploadOperation : SftpTransferBase, RSBOperation
     {
+        private int uploadedTotal = 0;
 
         /// <summary>
         /// This is a constructor
@@ -295,6 +296,7 @@ namespace SFTPConnector10U {
 
 
             int count = 0;
+            int uploadedBefore = uploadedTotal;
 
             for(int i = 0; i < localFiles.CountItems(); i++)
             {
@@ -394,6 +396,7 @@ namespace SFTPConnector10U {
 
                         Client.C();
                         count += 1;
+                        uploadedTotal += 1;
                         WriteLog(srcfile + " uploaded successfully.");
 
                         FireEvent(Settings.J(), sourceFileInRemote, false, true, "");
@@ -489,7 +492,10 @@ namespace SFTPConnector10U {
 
                     String directory = StringHelper.n (sourcePath, FileHandle.GetSeparator (), "");
 
-                    UploadPath (directory, sourceFileInRemote, (max == - 1 ? max : max - localFiles.CountItems ()));
+                    int remaining = (max == - 1 ? max : max - (uploadedTotal - uploadedBefore));
+                    if (max != - 1 && remaining <= 0)
+                        break;
+                    UploadPath (directory, sourceFileInRemote, remaining);
                     if (!ConnectionInitialized && Settings.o ()) {
                         CreateDirectory (sourceFileInRemote);
                     }
