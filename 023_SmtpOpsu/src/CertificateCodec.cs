@@ -556,7 +556,6 @@ namespace SmtpOpsu
 						// fill the buffer up to the file length.
 						while ((read = reader.ReadRange(data, pos, data.Length - pos)) > 0)
 							pos += read;
-						reader.Flush();
 
 						pemBuffer.Set(data);
 					}
@@ -565,6 +564,12 @@ namespace SmtpOpsu
 						// An IOException while reading the file gives the shared empty array
 						// instead of an exception.
 						return MailConstants.EmptyBytes as byte[];
+					}
+					finally
+					{
+						// Flush closes the base stream.
+						if (reader != null)
+							reader.Flush();
 					}
 				}
 
