@@ -383,13 +383,26 @@ namespace SmtpOpsu
         // decrypt the specified private key
         private byte[] DecryptData(byte[] data, string algorithmId, AsnElement parameters)
         {
-            object decrypted = DecryptWithPassword(data, algorithmId, parameters);
+            object decrypted = null;
+            Exception firstError = null;
+
+            try
+            {
+                decrypted = DecryptWithPassword(data, algorithmId, parameters);
+            }
+            catch (Exception ex)
+            {
+                if (!(passphrase == "" || passphrase == "\0"))
+                    throw;
+
+                firstError = ex;
+            }
     
             // An empty password and a single NUL character are both tried, because the same
             // "empty" password is encoded one of the two ways depending on how the store was
             // written. If the first result is not well-formed ASN.1, the other form is tried, and
             // the retry is kept only if it parses; otherwise the first result stands.
-            if ((passphrase == "" || passphrase == "\0") && !Asn1Codec.IsWellFormed((byte[])decrypted))
+            if ((passphrase == "" || passphrase == "\0") && (decrypted == null || !Asn1Codec.IsWellFormed((byte[])decrypted)))
             {
                 object savedPassword = passphrase;
 
@@ -406,6 +419,9 @@ namespace SmtpOpsu
                 }
                 catch (Exception) {}
                 finally { passphrase = savedPassword as string; }
+
+                if (decrypted == null)
+                    throw firstError;
             }
     
     	    return (byte[])decrypted;
