@@ -66,14 +66,14 @@ namespace SmtpOpsu
         // byte, giving "..".
         if (this.pending.data[this.pending.offset] == (byte) 46 && this.atLineStart)
         {
-          buffer[written++] = (byte) 46;
+          buffer[offset + written++] = (byte) 46;
           this.atLineStart = false;
         }
         else
         {
           // Only LF marks a new line, so "\r\n." and "\n." both get stuffed.
           this.atLineStart = this.pending.data[this.pending.offset] == (byte) 10;
-          buffer[written++] = this.pending.data[this.pending.offset++];
+          buffer[offset + written++] = this.pending.data[this.pending.offset++];
         }
       }
 
