@@ -16,7 +16,7 @@ namespace SmtpOpsu
 
         public override byte[] GetSharedSecretPadded()
         {
-            System.Array word = GetFirstValueBytes();
+            System.Array word = GetSharedSecretRaw();
             return word as System.Byte[];
         }
 
