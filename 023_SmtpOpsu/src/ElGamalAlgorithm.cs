@@ -73,9 +73,7 @@ namespace SmtpOpsu
       this.r.Generator = new BigNum(1, ec.G);
       if (ec.Y != null)
         this.r.PublicValue = new BigNum(1, ec.Y);
-      if (ec.X == null)
-        return;
-      this.r.PrivateValue = new BigNum(1, ec.X);
+      this.r.PrivateValue = ec.X == null ? (BigNum) null : new BigNum(1, ec.X);
     }
 
     public override string KeyExchangeAlgorithm
