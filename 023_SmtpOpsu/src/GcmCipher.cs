@@ -89,15 +89,8 @@ namespace SmtpOpsu
                 this.Reusable = true;
                 this.MultipleBlocks = true;
                 this.Started = true;
-                try
-                {
-                    // The last argument true selects encryption; any exception from Configure is
-                    // swallowed, leaving the transform unconfigured.
-                    this.cipher.Configure(a, array2, array3, null, num10, num11, true);
-                }
-                catch (Exception ex)
-                {
-                }
+                // The last argument true selects encryption.
+                this.cipher.Configure(a, array2, array3, null, num10, num11, true);
             }
 
             public override void OnInitialize(byte[] array, byte[] array2, int num)
@@ -162,15 +155,9 @@ namespace SmtpOpsu
                 this.Reusable = true;
                 this.MultipleBlocks = true;
                 this.Started = true;
-                try
-                {
-                    // Tag length is fixed at 16 and the final false selects decryption; array4
-                    // supplies the expected tag.
-                    this.holder.Target.Configure(a, array2, array3, array4, 16, num7, false);
-                }
-                catch (Exception ex)
-                {
-                }
+                // Tag length is fixed at 16 and the final false selects decryption; array4
+                // supplies the expected tag.
+                this.holder.Target.Configure(a, array2, array3, array4, 16, num7, false);
             }
 
             public override void OnInitialize(byte[] array, byte[] array2, byte[] array3, int num)
