@@ -24,7 +24,7 @@ namespace SmtpOpsu
 		{
 			SecureMailSession.FillRandomBytes<System.Random>(this, this.scratch, 'Ȑ', 'ȇ');
 
-			return RsaCrtKeySpec.ReadInt32(this.scratch, 0, 607, 'ɐ');
+			return RsaCrtKeySpec.ReadInt32(this.scratch, 0, 607, 'ɐ') & 0x7FFFFFFF;
 		}
 
 		public override int Next(int maxValue)
