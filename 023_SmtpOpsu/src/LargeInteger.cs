@@ -302,7 +302,7 @@ namespace SmtpOpsu
             int Ls = shift & 31;
 
             // Shifting out more words than exist leaves zero.
-            if (SW > input.Length)
+            if (SW >= input.Length)
             {
                 input.Length = 1;
                 input.Digits[0] = 0;
