@@ -68,12 +68,12 @@ namespace SmtpOpsu
     static MimePart()
     {
       NetHelper.SetItem(mht_MimeTypes, "avi", new string[] { "video/avi", EncodingTypes[2] });
-      NetHelper.SetItem(mht_MimeTypes, "bmp", new string[] { "image/bmp", EncodingTypes[1] });
+      NetHelper.SetItem(mht_MimeTypes, "bmp", new string[] { "image/bmp", EncodingTypes[2] });
       NetHelper.SetItem(mht_MimeTypes, "com", new string[] { "application/octet-stream", EncodingTypes[2] });
       NetHelper.SetItem(mht_MimeTypes, "css", new string[] { "text/css", EncodingTypes[1] });
       NetHelper.SetItem(mht_MimeTypes, "doc", new string[] { "application/msword", EncodingTypes[2] });
       NetHelper.SetItem(mht_MimeTypes, "exe", new string[] { "application/octet-stream", EncodingTypes[2] });
-      NetHelper.SetItem(mht_MimeTypes, "gif", new string[] { "image/gif", EncodingTypes[1] });
+      NetHelper.SetItem(mht_MimeTypes, "gif", new string[] { "image/gif", EncodingTypes[2] });
       NetHelper.SetItem(mht_MimeTypes, "htm", new string[] { "text/html", EncodingTypes[1] });
       NetHelper.SetItem(mht_MimeTypes, "html", new string[] { "text/html", EncodingTypes[1] });
       NetHelper.SetItem(mht_MimeTypes, "jpg", new string[] { "image/jpeg", EncodingTypes[2] });
@@ -560,6 +560,7 @@ namespace SmtpOpsu
         // rather than null.
         SetContentDisposition(String.Empty);
         SetFileName(String.Empty);
+        mstrContentLocation = String.Empty;
         m_encoding = String.Empty;
         m_ContentType = String.Empty;
       }
