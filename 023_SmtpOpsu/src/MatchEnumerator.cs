@@ -105,11 +105,14 @@ namespace SmtpOpsu
             this.Reset();
             builder.Append(this.GetSegment());
 
-            // Only the text before the first match is copied; text between later matches isn't
-            // appended.
-            do {
-                this.AppendMatch(builder, replacement);
-            } while( this.MoveNext() );
+            // The text before the first match is copied above; text between later matches is
+            // appended before each of them.
+            if( this.HasMatch() ) {
+                do {
+                    if( this.state.Tag > 1 ) builder.Append(this.GetSegment());
+                    this.AppendMatch(builder, replacement);
+                } while( this.MoveNext() );
+            }
 
             builder.Append(this.GetRemainder());
             // Resets again afterwards so the enumerator is back at the first match for later use.
