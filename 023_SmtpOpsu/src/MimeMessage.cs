@@ -790,9 +790,8 @@ namespace SmtpOpsu
 			}
 
 			// The root reports headers with index -1. Any other part reports with the count of
-			// parts already listed minus one, because it is added only after its headers are
-			// parsed.
-			int index = m_listPart.GetSize() - 1;
+			// parts already listed, because it is added only after its headers are parsed.
+			int index = m_listPart.GetSize();
 			if (part == Monitor)
 			{
 				index = -1;
