@@ -22,15 +22,15 @@ namespace SmtpOpsu
 		{
 			// The checks run in order RSA, DSA, EC. An unmatched name throws rather than returning
 			// null.
-			if (!NodeLocation.MatchesText<string, string>(name, "RSA", 53, '\n'))
+			if (NodeLocation.MatchesText<string, string>(name, "RSA", 53, '\n'))
 			{
 				return new RsaKeyFactory(provider);
 			}
-			if (!NodeLocation.MatchesText<string, string>(name, "DSA", 529, 'Ȯ'))
+			if (NodeLocation.MatchesText<string, string>(name, "DSA", 529, 'Ȯ'))
 			{
 				return new DsaKeyFactory(provider);
 			}
-			if (!NodeLocation.MatchesText<string, string>(name, "EC", 615, 'ɘ'))
+			if (NodeLocation.MatchesText<string, string>(name, "EC", 615, 'ɘ'))
 			{
 				return new EcKeyFactory(provider);
 			}
