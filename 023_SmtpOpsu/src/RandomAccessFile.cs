@@ -79,8 +79,7 @@ namespace SmtpOpsu
           // back one byte.
           if (value != 10 && value != -1)
           {
-            Stream D1;
-            DesDecryptor.TruncateStream<Stream>(D1 = this.handle.D, StreamMath.h<Stream>(D1, 512, 549) - 1L, 711, 730);
+            PrimeField.SeekStream<Stream>(this.handle.D, -1L, SeekOrigin.Current, 951, 'η');
           }
           break;
         }
