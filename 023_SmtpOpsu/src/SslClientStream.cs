@@ -495,10 +495,10 @@ namespace SmtpOpsu
 			CertificateHelper2.SaveExtraData(state.Token, data, ref receivedLength, 499, 409);
 			if (num == 0)
 			{
-				// The certificate is checked here only when this side acts as client and
-				// verifyPeer is false. In that case the chain is verified by this code rather than
-				// by the provider, and the result is reported through the data event.
-				if (flag && !verifyPeer)
+				// The peer certificate is checked here whenever this side acts as client, and on
+				// the server side when verifyPeer is set. The chain is verified by this code rather
+				// than by the provider, and the result is reported through the data event.
+				if (!flag || verifyPeer)
 				{
 					IntPtr intPtr = IntPtr.Zero;
 					string text2 = null;
