@@ -1131,12 +1131,12 @@ namespace SmtpOpsu {
         EcPublicParams cert_req = (EcPublicParams) GetKeyHandle(selection.D.GetHost(), base.n);
         EcParamsSet cert_signed = (EcParamsSet) FindCertificateForKey(selection.T, keyHash);
 
-        // Runs when either handle is found; both are then used without their own null checks.
+        // Runs when either handle is found; each is used only when it was found.
         if (cert_req != null || cert_signed != null)
         {
             RSAParameters RS = new RSAParameters();
                 
-            if (ExportPublicKeyText(selection.T, keyHash).Length > 0)
+            if (cert_signed != null && ExportPublicKeyText(selection.T, keyHash).Length > 0)
             {
                 // The issuer's public modulus and exponent are filled in first.
                 RS.Modulus = ToBytes(cert_signed.FirstPart());
@@ -1145,7 +1145,7 @@ namespace SmtpOpsu {
 
             // When the private key is present it replaces the modulus and adds the private parts
             // for signing.
-            if (HasPrivateKey(selection.D.GetHost()))
+            if (cert_req != null && HasPrivateKey(selection.D.GetHost()))
             {
                 RS.Modulus = ToBytes(cert_req.FirstPart());
                 RS.D = ToBytes(cert_req.SecondPart());
