@@ -63,7 +63,7 @@ namespace MelmeTro.SysOps
                     osSearcher = new ManagementObjectSearcher(wscope, osquery);
                     osCollection = osSearcher.Get();
                 }
-                catch (Exception) { return; }
+                catch (Exception) { continue; }
 
                 if (osCollection != null)
                 {
@@ -119,7 +119,7 @@ namespace MelmeTro.SysOps
 
                         }
                     }
-                    catch (Exception) { return; }
+                    catch (Exception) { continue; }
                 }
                 osSearcher.Dispose();
 
