@@ -77,7 +77,7 @@ namespace MelmeTro.SysOps
                 }
                 catch(Exception)
                 {
-                    return;
+                    continue;
                 }
 
                 if(processes != null)
