@@ -95,7 +95,7 @@ String logIn = ctx.GetInput( "log" ).Trim() ;
         }
         // This comparison uses the parsed values, so an empty FROM with a past TO fails here,
         // since FROM defaults to now.
-        if  (startDate > endDate) {
+        if  (startDate.Date > endDate.Date) {
             throw new RSBException("evt04", "FROM date is greater than TO date [" + startDateIn + " > " + endDateIn + "]");
         }
 
@@ -233,10 +233,10 @@ String logIn = ctx.GetInput( "log" ).Trim() ;
                             // Check for limit to only certain severity levels
                             if (severity.Length > 0) {
                                 // Severity is rechecked client side by taking the first letter of
-                                // the Type text in lower case and looking it up in the sev codes,
+                                // the last word of the Type text in lower case and looking it up in the sev codes,
                                 // so an entry passes only when that letter is one of the codes
                                 // given.
-                                if (severity.IndexOf(Mo["Type"].ToString().Substring(0,1).ToLower()) < 0) continue;
+                                if (severity.IndexOf(Mo["Type"].ToString().Trim().Substring(Mo["Type"].ToString().Trim().LastIndexOf(' ') + 1, 1).ToLower()) < 0) continue;
                             }
                             // Process this record
                             DateTime logRecordDate = DateTime.ParseExact(Mo["TimeGenerated"].ToString().Substring(0,14),"yyyyMMddHHmmss",null);
