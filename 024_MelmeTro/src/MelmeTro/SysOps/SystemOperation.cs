@@ -57,7 +57,7 @@ namespace MelmeTro.SysOps
                        Res = NetServerEnum(null, 101, out Ptr, MaxPref, ref Read, ref Ent, 0xFFFFFFFF, null, 0);
 
                        int i;
-                       int iter = Ptr.ToInt32();
+                       long iter = Ptr.ToInt64();
                        for (i = 0; i < Read; i++)
                        {
                            SERVER_INFO_101 ctlrInfo = (SERVER_INFO_101)Marshal.PtrToStructure(new IntPtr(iter), typeof(SERVER_INFO_101));
