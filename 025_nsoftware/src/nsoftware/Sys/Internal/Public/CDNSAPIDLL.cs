@@ -510,6 +510,7 @@ public sealed class CDNSAPIDLL
 			// Turns an enum name into its short form, such as "DNS_TYPE_MX" into "MX". The value
 			// 255 has two names, ALL and ANY, and GetName returns one of them.
 			string typeName = DNSTypes.GetName(typeof(DNSTypes), dType);
+			if (typeName == null) return ((int)dType).ToString();
 			int index = typeName.LastIndexOf("_");
 			if (index >= 0) typeName = typeName.Substring(index + 1);
 			return typeName;
