@@ -452,12 +452,12 @@ namespace zalvodor
 			}
 		}
 		/// <summary>
-		/// Joins the three parts with '-', so the parts "a-b", "c", "d" and "a", "b-c", "d" give
-		/// the same key.
+		/// Joins the three parts with '-', prefixing the first two with their lengths so that
+		/// parts containing '-' cannot give the same key as other parts.
 		/// </summary>
 		public static string BuildKey(string a, string c, string d)
 		{
-			System.Collections.Generic.IEnumerable<char> u = CIPHLPDLL.FormatString<string, object, object, object>("{0}-{1}-{2}", a, c, d, 'Ʀ', 'Ƣ');
+			System.Collections.Generic.IEnumerable<char> u = (a ?? "").Length + ":" + a + "-" + (c ?? "").Length + ":" + c + "-" + d;
 			return u as string;
 		}
 		public void FreeCredentials()
