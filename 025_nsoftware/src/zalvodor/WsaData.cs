@@ -15,12 +15,12 @@ namespace zalvodor
         private static readonly int HighVersionOffset = VersionOffset + 2;
         private static readonly int DescriptionOffset = HighVersionOffset + 2;
         private static readonly int SystemStatusOffset = DescriptionOffset + StructBase.CHAR_WIDTH * 257;
-        private static readonly int MaxSocketsOffset = SystemStatusOffset + StructBase.CHAR_WIDTH * 257;
+        private static readonly int MaxSocketsOffset = SystemStatusOffset + StructBase.CHAR_WIDTH * 129;
         private static readonly int MaxUdpDatagramOffset = MaxSocketsOffset + 2;
         private static readonly int VendorInfoOffset = MaxUdpDatagramOffset + 2;
         /// <summary>
         /// No padding is added, so the size is the plain sum. If CHAR_WIDTH is 1 and PTR_SIZE is 4,
-        /// the offsets run 0, 2, 4, 261, 518, 520, 522 and the size is 526.
+        /// the offsets run 0, 2, 4, 261, 390, 392, 394 and the size is 398.
         /// </summary>
         private static readonly int StructSize = VendorInfoOffset + StructBase.PTR_SIZE;
 
