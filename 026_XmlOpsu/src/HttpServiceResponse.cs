@@ -26,7 +26,7 @@ public class HttpServiceResponse : HttpServiceBase, IHttpResponseSink
     }
     public override Stream GetStream()
     {
-        if (responseText != null) return new MemoryStream(Encoding.Unicode.GetBytes(responseText));
+        if (responseBytes != null) return new MemoryStream(responseBytes);
 
         return null;
     }
