@@ -94,9 +94,9 @@ namespace XmlOpsu {
                     treeSize += end - start >> 16 - bits;
                 }
             }
-            // A complete code sums to a multiple of 32768 with the low 15 bits zero. Any gap or
+            // A usable code sums to a multiple of 32768 no greater than 65536. Any gap or
             // oversubscription fails here, before the table is allocated.
-            if ((code & 32767) != 0) throw new Command(101, "Code lengths don't add up ");
+            if ((code & 32767) != 0 || code > 65536) throw new Command(101, "Code lengths don't add up ");
             this.tree = new short[treeSize];
             int treePtr = 512;
             // Going from the longest length down means a prefix shared at a length boundary falls
