@@ -397,6 +397,7 @@ namespace XmlOpsu
 				{
 					if ((c == '\\'))
 					{
+						BufferChar(c);
 						pendingEscapes = 1;
 					}
 					else
