@@ -550,7 +550,7 @@ namespace XmlOpsu
 				if(
 				setting.IsGet() && this.certificate != null)
 				{
-					result = this.certificate.GetIssuer();
+					result = this.certificate.GetFriendlyName();
 				}
 			}
 			else if(
