@@ -72,7 +72,7 @@ public class Core
 				
 				if (isNotValidUrl) {
 					byte[] body = ConnectorHelpers.ReadAllBytes(ctx, doc);
-					text = Encoding.ASCII.GetString(body);
+					text = Encoding.UTF8.GetString(body);
 				} else {
 		        	HttpConnection2 request = new HttpConnection2(ctx);
 		        	request.SetUrl(doc);
@@ -116,7 +116,7 @@ public class Core
 						}
 		        	}
 
-					if (currMethod.Equals("GET") || currMethod.Equals("DELETE")) {
+					if ("GET".Equals(currMethod) || "DELETE".Equals(currMethod)) {
 			      		if (credentials.GetLength() > 0) {	// only if not empty
 			      			if (doc.IndexOf('?') > 0) {
 				      			doc = doc + "&" + credentials.ToText();
@@ -126,7 +126,7 @@ public class Core
 				      		}
 		      			}
 			      		request.SetUrl(doc);
-		        	} else if (currMethod.Equals("POST") || currMethod.Equals("PUT")) {
+		        	} else if ("POST".Equals(currMethod) || "PUT".Equals(currMethod)) {
                         //We set "application/x-www-form-urlencoded" as default content type which is used for given form params without content type.                   
                    	    if(ConnectorHelpers.IsBlank(contentType))                       
                        	contentType = "application/x-www-form-urlencoded";
