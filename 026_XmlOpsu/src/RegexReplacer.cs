@@ -101,6 +101,10 @@ namespace XmlOpsu
             {
                 AppendMatch(buffer, replacement);
                 more = MoveNext();
+                if (more)
+                {
+                    buffer.hR(GetSegmentText());
+                }
             } while (more);
             buffer.hR(GetRemainder());
 
