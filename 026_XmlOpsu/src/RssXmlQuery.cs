@@ -306,7 +306,7 @@ public class RssXmlQuery
 				}
 				// Each "rawxml#" input names a relative path whose match is written into the
 				// record as XML text.
-				string[] rawInputs = this.context.GetInputItem().ListAttrs("rawxml#");
+				string[] rawInputs = this.context != null ? this.context.GetInputItem().ListAttrs("rawxml#") : new string[0];
 				for (int raw = 0; raw < rawInputs.Length; raw++)
 				{
 					this.ReadValue((string)paths.GetItem(index), this.context.GetInput(rawInputs[raw]), true, raw, record);
@@ -584,10 +584,10 @@ public class RssXmlQuery
 			else {
 				isAttribute = false;
 			}
-			// When parent contains a slash, its last two characters are removed before the
+			// When parent ends in a slash, that trailing slash is removed before the
 			// relative path is appended.
 			if (StringMatchHelper.MatchSuffixOrContains(parent, "/", 159, 234)) {
-				parent = StringSplitter.Substring(parent, 0, CryptoProvider.GetStringLength(parent, 81, 50) - 2);
+				parent = StringSplitter.Substring(parent, 0, CryptoProvider.GetStringLength(parent, 81, 50) - 1);
 			}
 			if (StreamWrapper.StartsWithText(relative, "/", 906, 991)) {
 				relative = StringSplitter.SubstringFrom(relative, 1);
