@@ -18,6 +18,7 @@ internal abstract class AlternateCipherTransformBase : ICryptoTransform
 	protected CipherMode cipherMode;
 	protected PaddingMode paddingMode;
 	protected bool disposed;
+	protected byte[] initialIv;
 	protected AlternateCipherTransformBase(byte[] iv, int inputSize, int outputSize, CipherMode mode, PaddingMode padding)
 	{
 		canReuse=false;
@@ -38,6 +39,7 @@ internal abstract class AlternateCipherTransformBase : ICryptoTransform
 			// IV is cloned so the caller's array is not mutated by chaining; a null IV breaks CBC,
 			// OFB and CFB on first use.
 			feedback=(byte[])iv.Clone();
+			initialIv=(byte[])iv.Clone();
 		}
 		else
 		{
@@ -290,6 +292,10 @@ internal abstract class AlternateEncryptTransformBase : AlternateCipherTransform
 		}
 		byte[] array2=new byte[inputCount];
 		this.DispatchByMode(inputBuffer, inputOffset, inputCount, array2, 0);
+		if (initialIv!=null)
+		{
+			feedback=(byte[])initialIv.Clone();
+		}
 		return array2;
 	}
 }
