@@ -61,9 +61,9 @@ namespace ZipOpsc
                 Header = new AesStrength(strength);
                 Salt = new byte[Header.SaltSize()];
 
-                input.Read(Salt, 0, Header.SaltSize());
+                ReadFully(input, Salt, Header.SaltSize());
 
-                input.Read(Verifier, 0, 2);
+                ReadFully(input, Verifier, 2);
 
                 keys.DeriveKeys(password, Salt, Header);
 
@@ -99,6 +99,18 @@ namespace ZipOpsc
             int rounded = ((value + (multiple - 1)) / multiple) * multiple;
 
             return rounded;
+        }
+
+        private static void ReadFully(ReadStream input, byte[] data, int length)
+        {
+            int offset = 0;
+            while (offset < length)
+            {
+                int read = input.Read(data, offset, length - offset);
+                if (read <= 0)
+                    throw new System.IO.IOException("Unexpected EOF; AES header not found.");
+                offset += read;
+            }
         }
 
         private int FillBuffer(int count)
