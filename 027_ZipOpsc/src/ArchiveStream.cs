@@ -215,8 +215,11 @@ namespace ZipOpsc
 				{
 					streamPosition++;
 				}
-				// At end of stream -1 is cast to 255 without error, unlike the byte-array case,
-				// which throws.
+				// At end of stream this throws, like the byte-array case.
+				if (value < 0)
+				{
+					throw new IOException("End of input reached.");
+				}
 				result = (byte)value;
 			}
 			else
