@@ -61,7 +61,7 @@ namespace ZipOpsc
                         {
                             // Finishing before any data was encoded still needs a match finder to
                             // flush.
-                            this.matchFinder = new MatchFinder(null, this.level, this, count);
+                            this.matchFinder = new MatchFinder(null, this.level, this, count > 0 ? count : 4096);
                         }
                         this.matchFinder.X();
                         this.mode = 2;
