@@ -50,7 +50,7 @@ namespace ZipOpsc
                     if (textValue.StartsWith("\""))
                     {
                         int lastquote = textValue.Length;
-                        if (textValue[lastquote - 1] == '"') { lastquote--; }
+                        if (lastquote > 1 && textValue[lastquote - 1] == '"') { lastquote--; }
                         textValue = textValue.Substring(1, lastquote - 1);
                         if (unescape)
                         {
