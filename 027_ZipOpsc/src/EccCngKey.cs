@@ -111,6 +111,10 @@ namespace ZipOpsc
                 this.privateKey.Bytes = new byte[parameters.buffer.Length];
                 BufferedReadStream.K<Array, Array>(parameters.buffer, 0, this.privateKey.Bytes, 0, this.privateKey.Bytes.Length, 818, 822);
             }
+            else
+            {
+                this.privateKey.Bytes = null;
+            }
 
             this.keyLength = parameters.length;
         }
@@ -131,6 +135,7 @@ namespace ZipOpsc
                 throw new ZipException("Invalid CNGKey");
             }
 
+            this.keyLength = partLength == 32 ? CurveIdP256 : (partLength == 48 ? CurveIdP384 : (partLength == 66 ? CurveIdP521 : this.keyLength));
             this.keyBytes = new byte[partLength];
             this.keyData = new byte[partLength];
             // Parts follow the 8-byte header in the order X, Y, then D.
@@ -143,6 +148,10 @@ namespace ZipOpsc
                 this.privateKey.Bytes = new byte[partLength];
                 offset += partLength;
                 Array.Copy(blob, offset, this.privateKey.Bytes, 0, this.privateKey.Bytes.Length);
+            }
+            else
+            {
+                this.privateKey.Bytes = null;
             }
         }
 
