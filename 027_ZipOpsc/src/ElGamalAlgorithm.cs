@@ -82,6 +82,8 @@ namespace ZipOpsc
                 dk = new NO(1, parameters.PublicValue);
             if (parameters.PrivateValue != null)
                 dl = new NO(1, parameters.PrivateValue);
+            else
+                dl = null;
         }
 
         public override string KeyExchangeAlgorithm
