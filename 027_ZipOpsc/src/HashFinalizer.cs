@@ -273,7 +273,7 @@ namespace ZipOpsc
 			ArchiveOffset += 30 + EncodeName(ms.GetEntryName()).Length + ms.GetEncryptionKeyData().Length + (ms.IsEncrypted() ? 20 : 0);
 			// True only when the sink could seek back to the descriptor mark. Then the local
 			// header is patched in place; otherwise a data descriptor is appended after the data.
-			bool e = x.ShouldSkipEntry("descriptor");
+			bool e = !ms.IsStreamed() && x.ShouldSkipEntry("descriptor");
 			if (ms.IsStreamed() || !e)
 			{
 				// Data descriptor record: signature, checksum slot, then both sizes. The sizes are
@@ -383,13 +383,7 @@ namespace ZipOpsc
 
 		public void WriteBytes(byte[] a, int c, int e)
 		{
-			try
-			{
-				s(a, e);
-			}
-			catch (Exception)
-			{
-			}
+			s(a, e);
 		}
 
 		private byte[] EncodeName(string a)
