@@ -110,7 +110,7 @@ namespace ZipOpsc
 		{
 			try
 			{
-				int flags = Utilities.ComputeHash(value);
+				int flags = System.Int32.Parse(value);
 				SetOptionFlags(flags);
 				return ;
 			}
