@@ -326,6 +326,7 @@ namespace ZipOpsc
                 {
                     c = new string[1];
                     ((string[])c)[0] = ArchivePath;
+                    EnsureDirectory(ArchivePath);
                     f = PrepareTargetFile((string[])c, 0);
                     // PrepareTargetFile may have replaced the path, so the possibly renamed one is
                     // kept.
