@@ -8,17 +8,16 @@ namespace EltaFen
 	{
 		/// <summary>
 		/// Base match length for each length symbol 257..285, indexed by symbol minus 257. The
-		/// tables are static, so every instance shares them and the most recently constructed
-		/// inflater sets their contents.
+		/// tables belong to each instance, so every inflater keeps the contents it set itself.
 		/// </summary>
-		protected internal static int[] LengthBase = new int[29];
-		protected internal static int[] LengthExtraBits = new int[29];
+		protected internal int[] LengthBase = new int[29];
+		protected internal int[] LengthExtraBits = new int[29];
 		/// <summary>
 		/// Base copy distance for each distance symbol. The standard inflater fills only indices
 		/// 0..29, and the 64 KB variant also fills 30 and 31.
 		/// </summary>
-		protected internal static int[] DistanceBase = new int[32];
-		protected internal static int[] DistanceExtraBits = new int[32];
+		protected internal int[] DistanceBase = new int[32];
+		protected internal int[] DistanceExtraBits = new int[32];
 		protected internal const int StepHeader = 0;
 		protected internal const int StepTableInit = 1;
 		protected internal const int StepCodeLengths = 2;
@@ -50,7 +49,7 @@ namespace EltaFen
 		internal int StoredLength = 0;
 		private bool lastBlock = false;
 		/// <summary>
-		/// Fills the shared tables with standard deflate values. Codes with more extra bits cover
+		/// Fills the tables with standard deflate values. Codes with more extra bits cover
 		/// wider ranges, e.g. length symbol 265 has base 11 and 1 extra bit, giving lengths 11 or
 		/// 12.
 		/// </summary>
