@@ -26,8 +26,8 @@ namespace EltaFen {
     }
 
     public override void GenerateIV() {
-      // IV length follows the feedback size, 64 bits, giving 8 bytes.
-      WriteIV(KeyUtility.GenerateEntropy(FeedbackSizeValue / 8));
+      // IV length follows the block size, 64 bits, giving 8 bytes.
+      WriteIV(KeyUtility.GenerateEntropy(BlockSizeValue / 8));
     }
 
     public override ICryptoTransform CreateDecryptor(byte[] rgbKey,
