@@ -132,7 +132,7 @@ namespace EltaFen
 			// Only the name is matched case-insensitively against the lowered copy; the value is
 			// cut from the original headers, so its case is kept.
 			string lowered = headers.ToLower();
-			name = name + ": ";
+			name = name.ToLower() + ": ";
 			// IndexOf returns -1 when the name is absent, and the +2 makes that 1, which the check
 			// below treats as not found.
 			int start = lowered.StartsWith(name) ? 0 : lowered.IndexOf(NewLine + name) + 2;
