@@ -685,6 +685,7 @@ namespace EltaFen {
 			// run more than once.
 			SeparatorWritten = false;
 			ChildrenRendered = false;
+			PagingEnabled = false;
 			PendingException = null;
 			CachedFeedLoaded = false;
 			FeedSaved = false;
