@@ -497,7 +497,10 @@ namespace EltaFen
                     }
                 }
                 // If no entry matched, including when the store has no entries, found is null and
-                // this line throws.
+                // a not-found error is raised.
+                if (found == null) {
+                    throw new ArchiveException(272, "Cannot find specified certificate.");
+                }
                 publicKey = CreatePublicKey(found.Certificate);
             }
             return (DsaKeyMaterial) publicKey;
