@@ -55,12 +55,13 @@ namespace EltaFen
 					tempJsonStr += ShortenKey(GetValue((style.Result((string)key, true))));
 					columnCount++;
 				}
-				// If no key qualified, every key becomes a column, which assumes each one resolves
-				// to a stream.
+				// If no key qualified, every key that resolves to a stream becomes a column.
 				if (columnCount == 0) {
 					for (int i = 0; i < keys.Length; i++) {
 						string key = (string)keys[i];
 						Object alias = ValueConverter.IdentifierToQueryForm(key);
+						if (!(alias is StreamInfo))
+							continue;
 
 						headersTransform.Add(key);
 						tempHeaderStr += ShortenKey(((StreamInfo)alias).Tag);
