@@ -239,7 +239,7 @@ namespace EltaFen
                 }
 				else
 				{
-                   node.SetAttributeValue(name, ResolveValue(childResourceName, createNodes));
+                   node.SetAttributeValue(childResourceName, ResolveValue(childResourceName, createNodes));
 				}
 			}
 			
