@@ -41,6 +41,13 @@ namespace EltaFen
 		/// </summary>
 		private ArchiveStreamService.TransferState state;
 
+		/// <summary>
+		/// Number of closed entries and archive offset at the last restore point.
+		/// </summary>
+		private int restoreEntryCount;
+
+		private long restoreArchiveOffset;
+
 //------------------------------------------------------------------
 
 		/// <summary>
@@ -235,6 +242,8 @@ namespace EltaFen
 			bool e = !(this.bed is RestorableStream );
 			if( !e ) {
 				((RestorableStream)this.bed).MarkRestorePoint( "restore" );
+				this.restoreEntryCount = ( this.L != null ) ? this.L.t() : 0;
+				this.restoreArchiveOffset = this.archiveOffset;
 			}			
 		}
 		
@@ -253,6 +262,10 @@ namespace EltaFen
 					throw new ArchiveException(199, "Unable to restore file.");
 				} else {
 					((RestorableStream)this.bed).RewindToMark();
+					if( this.L != null ) {
+						this.L.RemoveRange( this.restoreEntryCount, this.L.t() - this.restoreEntryCount );
+						this.archiveOffset = this.restoreArchiveOffset;
+					}
 					this.Finish();
 				}
 			} else {
@@ -421,7 +434,7 @@ namespace EltaFen
 			// This seeks back to the CRC field of the local header when a "descriptor" mark
 			// exists. A data descriptor is written instead when u() holds or no such mark can be
 			// restored.
-			f = this.bed.TryRestore( "descriptor" );
+			f = !this.state.Source.u( ) && this.bed.TryRestore( "descriptor" );
 			l = this.state.Source.u( ) ? false : f;
 			if( !l ) {
 				this.k(0x08074b50); // Write out the descriptor
