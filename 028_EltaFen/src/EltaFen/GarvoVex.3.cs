@@ -205,6 +205,8 @@ namespace EltaFen
 		{
 			bool overwrite = true;
 			if (options.IndexOf("f", StringComparison.Ordinal) < 0) overwrite = false;
+			source = ResolveLocalPath(source);
+			destination = ResolveLocalPath(destination);
 			if (EmptyChecker.IsDirectoryPath(destination, 'ȃ', 580)) destination = Path.Combine(destination, PathNormalizer.NormalizePath(source, 281, 'Ą'));
 			System.IO.File.Copy(source, destination, overwrite);
 		}
