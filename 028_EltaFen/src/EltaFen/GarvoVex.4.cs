@@ -285,7 +285,7 @@ namespace EltaFen {
 			// The children go inside the emitted if-block and the else branch, when present, into
 			// an else-block, mirroring Write.
 			writer.Write("if (RSBMatchKeyWord.Exec(").WriteCall("RSBMatchKeyWord", new object[] {pattern, w.M, w.n}).Write(", ").Pop().Write(")) {").NewLine().Indent();
-			ObjectList children = (ObjectList)node.ListChildren();
+			ObjectList children = node != null ? (ObjectList)node.ListChildren() : new ObjectList();
 			ListCursor cursor = (ListCursor)children.i();
 			for (; cursor.HasNext(); ) {
 				ExecutableNode child = (ExecutableNode)((ConfigNode)cursor.Next()).tag;
