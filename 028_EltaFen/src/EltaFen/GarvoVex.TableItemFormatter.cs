@@ -32,7 +32,7 @@ namespace EltaFen {
                     attrValue = attrValue + "</table>";
                 }
                 else
-                    attrValue = WebUtility.HtmlEncode(item.GetAttr(ValueConverter.Q(attrs[i])));
+                    attrValue = WebUtility.HtmlEncode(ValueConverter.Q(item.GetAttr(attrs[i])));
                 // The value is already encoded, so only the attribute name is encoded here;
                 // encoding the value again would double-escape it.
                 table = table + "<tr><td>" + WebUtility.HtmlEncode(attrs[i]) + "</td><td>" + attrValue + "</td></tr>";
