@@ -154,8 +154,8 @@ namespace EltaFen
 
 				string value = ByteConverter.SubstringFrom(header, colon).Trim();
 				// A field with an empty name is appended to the last entry in the list. If the
-				// list is empty at that point, this cast fails.
-				if (name.Length == 0)
+				// list is empty at that point, the field is stored as its own entry.
+				if (name.Length == 0 && list.t() > 0)
 				{
 					((ResourceLocator)list.Q()).AppendPath(value);
 				}
