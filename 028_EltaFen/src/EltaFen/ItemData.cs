@@ -287,9 +287,8 @@ namespace EltaFen
             int index = this.FindIndex(name);
             if (index == -1)
             {
-                // New slots are numbered by the current attribute count, so indexes stay dense
-                // only while no attribute has been removed.
-                index = attributes.Size();
+                // New slots are numbered past every slot in use, so indexes never collide.
+                index = NextSlot();
                 attributes.Put(name, index);
                 this.StoreItemAt(value, index);
                 if (value == null)
@@ -355,7 +354,7 @@ namespace EltaFen
             int index = this.FindIndex(name);
             if (index == -1)
             {
-                index = attributes.Size();
+                index = NextSlot();
                 attributes.Put(name, index);
             }
             this.StoreItemAt(value, index);
@@ -432,7 +431,7 @@ namespace EltaFen
                 {
                     string key = (string)cursor.Next();
                     int index = (int)source.attributes.Get(key);
-                    object value = source.values.ElementAt(index);
+                    object value = source.GetItemAt(index);
                     SetObject(key, value);
                 }
             }
@@ -443,14 +442,30 @@ namespace EltaFen
         {
             this.caseSensitive = caseSensitive;
         }
+
+        private int NextSlot()
+        {
+            int next = values.Size();
+            ListCursor cursor = ValueConverter.GetKeyCursor(attributes);
+            while (cursor.HasNext())
+            {
+                int index = (int)attributes.Get((string)cursor.Next());
+                if (index >= next)
+                {
+                    next = index + 1;
+                }
+            }
+            return next;
+        }
         
         public override string ToString()
         {
             TextBuffer buffer = new TextBuffer();
             for (int i = 0; i < values.Size(); i++)
             {
-                // Each slot is cast to string, so a slot holding an ObjectList makes this throw.
-                string value = (string)values.ElementAt(i);
+                // A slot holding an ObjectList is printed through its own text form.
+                object item = values.ElementAt(i);
+                string value = item is ObjectList ? item.ToString() : (string)item;
                 buffer.Append("[").Append(i).Append("]").Append("=");
                 buffer.Append(value);
                 buffer.Append("\r\n");
