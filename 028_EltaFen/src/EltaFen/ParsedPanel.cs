@@ -185,7 +185,7 @@ namespace EltaFen
                     op = op + "\" page=\"" + this.pageIndex + "\" pagesize=\"" + this.pageSize;
                 }
                 op = op + "\">\r\n";
-                end = "<rsb:push></rsb:call>\r\n";
+                end = "<rsb:push/></rsb:call>\r\n";
             }
             xml = xml + op;
 
