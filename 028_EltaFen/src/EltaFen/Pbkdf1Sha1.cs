@@ -57,8 +57,8 @@ internal sealed class Pbkdf1Sha1 : oy {
       F[1] = (byte) (n >> 16);
       F[2] = (byte) (n >> 8);
       F[3] = (byte) n;
-      byte[] w = new byte[KeyUtility.q(I)];
-      DigestAlgorithmIdentifiers.TransformBlock<HashAlgorithm>(I, b, 0, b.Length, w, w.Length, '\u0250', 531);
+      byte[] w = new byte[b.Length];
+      DigestAlgorithmIdentifiers.TransformBlock<HashAlgorithm>(I, b, 0, b.Length, w, 0, '\u0250', 531);
       MatchElement.HashBytes<HashAlgorithm>(I, F, 0, 4, 720, '\u02A4');
       byte[] zs = KeyUtility.E(I);
       // The last block is cut to the bytes still missing; d = 30 with SHA-1 takes 20 then 10.
