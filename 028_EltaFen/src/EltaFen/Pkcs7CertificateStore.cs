@@ -99,6 +99,7 @@ namespace EltaFen
                 if (CertificateCodec.BytesEqual(encoded, GetEncoded(entry.Certificate)))
                 {
                     selected = entry;
+                    break;
                 }
             }
 
