@@ -189,7 +189,10 @@ namespace EltaFen
         {
             foreach(AssemblyEntry pinfo in amgr.LoadFromAsms())
             {
-                state.Payload.LogMessage("verbose", "Reporting assembly " + pinfo.asm.FullName);
+                if(state.Payload != null)
+                {
+                    state.Payload.LogMessage("verbose", "Reporting assembly " + pinfo.asm.FullName);
+                }
             }
             
             object rinfo = amgr.LoadFromAsms();
