@@ -79,16 +79,16 @@ namespace EltaFen
         /// <param name="brisaRo">RSSBus Object</param>
         public void Execute(BusContext brisaRo, bool useSaved)
         {
-            // The parameters are reset on every run; they are parsed again from the label plus
-            // base path only when the operation was still unresolved.
+            // The parameters are reset on every run and parsed again from the label plus
+            // base path.
             m_opData.Details = new FeedData();
             if(m_oOp==null)
             {
 
                 m_oOp = brisaRo.GetOperation(m_opData.Key);
 
-                ValueConverter.P(m_opData.Label + m_ssBasePath, m_opData.Details, null);
             }
+            ValueConverter.P(m_opData.Label + m_ssBasePath, m_opData.Details, null);
             RunOperation(m_oOp, brisaRo);
         }
 
@@ -387,6 +387,7 @@ namespace EltaFen
             ((FeedData)scriptRT).qg(m_state.algorithm);
             child.ApplyFormatOptions();
             child.IsActive = rt.IsActive;
+            m_state.isValid = false;
             collected = new ObjectList();
             try {
                 executor.qP(child);
