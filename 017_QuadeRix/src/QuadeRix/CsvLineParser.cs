@@ -86,7 +86,7 @@ namespace QuadeRix
 				begin++;
 			}
 
-			if (chs[end - 1] == '"')
+			if (end > begin && chs[end - 1] == '"')
 			{
 				end--;
 			}
