@@ -124,6 +124,8 @@ namespace QuadeRix {
 			}
 			if (!(parameters.PrivateKey == null)) {
 				PrivateKey = new BigNumber(1, parameters.PrivateKey);
+			} else {
+				PrivateKey = null;
 			}
 		}
 
