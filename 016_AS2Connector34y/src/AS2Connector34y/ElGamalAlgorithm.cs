@@ -107,6 +107,8 @@ namespace AS2Connector34y
             this.Order = new IntegerEncoder(1, parameters.PublicValue);
          if (parameters.PrivateValue != null)
             this.keyState.Secondary = new IntegerEncoder(1, parameters.PrivateValue);
+         else
+            this.keyState.Secondary = null;
       }
       public override string KeyExchangeAlgorithm
       {
