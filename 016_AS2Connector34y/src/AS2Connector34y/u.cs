@@ -258,6 +258,7 @@ namespace AS2Connector34y
 					else
 					{
 						error = new ConnectorException2(224, ContextHelper.JoinStrings<string, string>("Unrecognized Content-Type object identifier ", Header.u, 'â', '«'));
+						throw error;
 					}
 				}
 				ok = offset >= data.Length;
