@@ -8,7 +8,8 @@ namespace QuadeRix {
         /// Encryption-side mode logic. Subclasses supply EncryptBlock, which transforms workBlock
         /// in place.
         /// </summary>
-        protected EncryptionModeTransform(byte[] rgbIV, int iBlockSize, int iFeedbackSize, System.Security.Cryptography.CipherMode m, System.Security.Cryptography.PaddingMode p) : base(rgbIV, iBlockSize, iFeedbackSize, m, p) {}
+        protected EncryptionModeTransform(byte[] rgbIV, int iBlockSize, int iFeedbackSize, System.Security.Cryptography.CipherMode m, System.Security.Cryptography.PaddingMode p) : base(rgbIV, iBlockSize, iFeedbackSize, m, p) { initialIv = iv != null ? (byte[]) iv.Clone() : null; }
+        protected byte[] initialIv;
         protected override void TransformEcbBlocks(byte[] i, int inofs, int len, byte[] o, int outofs) {
             while (len > 0) {
                 Array.Copy(i, inofs, workBlock, 0, blockLength);
@@ -189,6 +190,9 @@ namespace QuadeRix {
                 ProcessByMode(inputBuffer, inputOffset, inputCount, resultBuffer, 0);
                 result = resultBuffer;
             }
+            pendingCount = 0;
+            if (initialIv != null)
+                Array.Copy(initialIv, 0, iv, 0, initialIv.Length);
             return result;
         }
     }
