@@ -427,6 +427,7 @@ namespace SFTPConnector10U
 				bakcup = false;
 
 				Object objCompleteFileName2 = null;
+				String objPartialFileName = null;
 				try
 				{
 
@@ -520,6 +521,7 @@ namespace SFTPConnector10U
 					}
 
 					objCompleteFileName2 = (StreamWrapper)StringHelper.G(Context, (String)(object)of, true);
+					objPartialFileName = (String)(object)of;
 
 					this.Client.cH((System.IO.Stream)objCompleteFileName2);
 
@@ -599,11 +601,11 @@ namespace SFTPConnector10U
 
 					}
 
-					object of = StringHelper.i(FolderName, relo3.Name);
+					object of = objPartialFileName;
 
 					// A partial local file is removed only when its size differs from the remote
-					// size and it lies inside the folder.
-					bk = IsInsideFolder(FolderName, (string)of) && StringHelper.x((string)of) && StringHelper.Q((string)of) != relo3.Size;
+					// size and this download opened it for writing.
+					bk = of != null && StringHelper.x((string)of) && StringHelper.Q((string)of) != relo3.Size;
 
 					if (bk == true)
 					{
