@@ -15,6 +15,7 @@ namespace MelmeTro
         {
             private string errors = "";
             private string localPath = "";
+            private int uploadedTotal = 0;
             public SendFile() { this.CommandName = "upload"; this.DisplayName = "Upload"; this.UsesOwnOutput = true; }
         
             public string Info() {
@@ -220,6 +221,7 @@ namespace MelmeTro
                     }
                 }
                 int files_sent = 0;
+                int uploadedBefore = uploadedTotal;
 				// Only files actually sent count toward maxfiles; skipped or failed files do not.
 				// With maxfiles 5 and 8 files ready, the loop stops after the fifth success. A
 				// maxfiles of zero or less means no cap.
@@ -333,6 +335,7 @@ namespace MelmeTro
 						// "result" output, so every attempted file leaves a record.
 						rtval = 2;
 						files_sent++;
+						uploadedTotal++;
 						this.WriteLog(QuadeRix.PathAndCryptoSupport.JoinPaths<string, string>(lsf, " uploaded successfully.", 114, 85));
 						if (!this.IsFreeVersion){
 							ExecuteCommands(Settings.CmdAfterPut(), "AfterPut");
@@ -377,8 +380,8 @@ namespace MelmeTro
 				}
 				// Subfolders are walked only for an active port, and only when this folder was not
 				// already walked through wf and the cap is not used up. The remaining allowance
-				// passed down is maxfiles minus the files that were ready here, for example 10 - 4
-				// = 6.
+				// passed down is maxfiles minus the files sent from here and the subfolders walked
+				// so far, for example 10 - 4 = 6.
 				if (this.IsPortActive && !wf && (maxfiles == -1 || maxfiles > wb.CountItems()))
 				{
 					System.String[] subdir = QuadeRix.FileUtils.SplitStringStrict(LocalPath, "*");
@@ -417,7 +420,10 @@ namespace MelmeTro
 						System.String subd = subdir[i];
 						System.String lsd = QuadeRix.FileUtils.GetFileName3(Context, subd);
                         lsd = QuadeRix.FileUtils.FirstNonEmpty(lsd, QuadeRix.FileInfoWrapper.d, "");
-						verifyPath(lsd, subd, (maxfiles == -1) ? maxfiles : (maxfiles - wb.CountItems()));
+						int remaining = (maxfiles == -1) ? maxfiles : (maxfiles - (uploadedTotal - uploadedBefore));
+						if (maxfiles != -1 && remaining <= 0)
+							break;
+						verifyPath(lsd, subd, remaining);
 						if (!this.ExtraFlag)
 						{
 							// Without a sync model, each local subfolder is checked with
