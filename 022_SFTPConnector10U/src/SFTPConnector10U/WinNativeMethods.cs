@@ -268,7 +268,7 @@ namespace SFTPConnector10U
 		{
 			if ((Environment.OSVersion.Version.Major >= 6) && (Environment.OSVersion.Platform == PlatformID.Win32NT))
 			{
-				// data.Length is widened to long to match the native dataLength parameter.
+				// data.Length is passed as the 32-bit native dataLength parameter.
 				return QOSSetFlow(quosHandle, flowID, operation, data.Length, data, 0, System.IntPtr.Zero);
 			}
 			else
