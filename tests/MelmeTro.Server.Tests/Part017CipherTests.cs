@@ -148,6 +148,25 @@ namespace MelmeTro.Server.Tests
             Assert.ThrowsAny<CryptographicException>(() => ours.CreateDecryptor(key, iv).TransformFinalBlock(damaged, 0, damaged.Length));
         }
 
+        // The AES encryptor the "aes" provider name gives: a second message on the same transform
+        // starts from the IV again, so both match the framework's.
+        [Fact]
+        public void AesEncryptorStartsEachMessageFromTheIv()
+        {
+            SymmetricAlgorithm ours = new RijndaelCore();
+            SymmetricAlgorithm framework = new RijndaelManaged();
+            ours.Mode = CipherMode.CBC;
+            ours.Padding = PaddingMode.PKCS7;
+            byte[] key = Bytes("000102030405060708090a0b0c0d0e0f");
+            byte[] iv = Bytes("0f0e0d0c0b0a09080706050403020100");
+            byte[] plain = Encoding.ASCII.GetBytes("The quick brown fox jumps over the lazy dog");
+            string expected = Hex(framework.CreateEncryptor(key, iv).TransformFinalBlock(plain, 0, plain.Length));
+
+            ICryptoTransform encryptor = ours.CreateEncryptor(key, iv);
+            Assert.Equal(expected, Hex(encryptor.TransformFinalBlock(plain, 0, plain.Length)));
+            Assert.Equal(expected, Hex(encryptor.TransformFinalBlock(plain, 0, plain.Length)));
+        }
+
         private static byte[] Run(ICryptoTransform transform, byte[] data, int piece)
         {
             using (System.IO.MemoryStream output = new System.IO.MemoryStream())
