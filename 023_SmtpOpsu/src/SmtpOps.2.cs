@@ -22,7 +22,8 @@ namespace SmtpOpsu
         /// </summary>
         public virtual void OnInitialize(byte[] a, byte[] e, int q) {}
 
-        protected EncryptTransformBase(byte[] iv, int blockSize, int feedbackSize, CipherMode mode, PaddingMode padding) : base(iv, blockSize, feedbackSize, mode, padding) {}
+        protected EncryptTransformBase(byte[] iv, int blockSize, int feedbackSize, CipherMode mode, PaddingMode padding) : base(iv, blockSize, feedbackSize, mode, padding) { this.initialIv = this.KeyBytes != null ? (byte[])this.KeyBytes.Clone() : null; }
+        protected byte[] initialIv;
 
         /// <summary>
         /// Steps whole blocks only. inputCount is expected to be a multiple of InputBlock; any
@@ -379,6 +380,9 @@ namespace SmtpOpsu
     982,
     'η'
    );
+   this.BufferedLength = 0;
+   if (this.initialIv != null)
+    Array.Copy(this.initialIv, 0, this.KeyBytes, 0, this.initialIv.Length);
    return result;
         }
 
@@ -474,6 +478,8 @@ namespace SmtpOpsu
     result,
     0
    );
+   if (this.initialIv != null)
+    Array.Copy(this.initialIv, 0, this.KeyBytes, 0, this.initialIv.Length);
    return result;
         }
     }
