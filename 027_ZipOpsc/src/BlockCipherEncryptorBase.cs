@@ -28,7 +28,10 @@ namespace ZipOpsc
             CipherMode modeValue, PaddingMode paddingValue) 
             : base(iv, blockSizeValue, 
             outputBlockSizeValue, modeValue, paddingValue) {
+            initialIv = Iv != null ? (byte[])Iv.Clone() : null;
         }
+
+        protected byte[] initialIv;
 
         protected abstract void ProcessBlock();
 
@@ -235,6 +238,9 @@ namespace ZipOpsc
             // block_n is cut to the length of the partial block (24 - 16 = 8 in the example), so
             // the output length equals the input length.
             Buffer.BlockCopy (block_n, 0, final, full + block_nm1.Length, Buffered - BlockLength);
+            Buffered = 0;
+            if (initialIv != null)
+                Array.Copy(initialIv, 0, Iv, 0, initialIv.Length);
             return final;
         }
 
@@ -323,6 +329,9 @@ namespace ZipOpsc
             byte[] outputBuffer = new byte[inputCount];
             // Continues chaining from the Iv left by earlier TransformBlock calls.
             TransformData(inputBuffer, inputOffset, inputCount, outputBuffer, 0);
+
+            if (initialIv != null)
+                Array.Copy(initialIv, 0, Iv, 0, initialIv.Length);
 
             return outputBuffer;
         } // TransformFinalBlock()
