@@ -1700,7 +1700,7 @@ namespace SFTPConnector10X
 
 			if (nsoftware.Sys.Internal.Public.CSystemException.R(this.si, "", 728, 686) && (this.rz.Length > 0) && (LS.o(headers.ToLower(), "etag", 761, 693) > -1))
 			{
-				string etag = IK.et(this.GetHeader("Etag"));
+				string etag = GetLeafName(IK.et(this.GetHeader("Etag")));
 				string contentRange = this.GetHeader("Content-Range");
 				fw bufferFile = new fw(MC.R(this.rz, etag, 496, 487));
 				fG output = null;
@@ -1909,18 +1909,12 @@ namespace SFTPConnector10X
 										}
 									}
 
-									try
+									lock (sh)
 									{
-										lock (sh)
-										{
-											string target = this.GetUniqueFileName(baseName, extension);
-											fw sourceFile = new fw(source);
-											fw targetFile = new fw(target);
-											sourceFile.XL(targetFile);
-										}
-									}
-									catch (Exception)
-									{
+										string target = this.GetUniqueFileName(baseName, extension);
+										fw sourceFile = new fw(source);
+										fw targetFile = new fw(target);
+										sourceFile.XL(targetFile);
 									}
 								}
 								catch (Exception ex)
