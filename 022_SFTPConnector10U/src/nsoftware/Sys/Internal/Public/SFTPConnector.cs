@@ -17,8 +17,8 @@ namespace nsoftware.Sys.Internal.Public {
     /// <summary>
     /// Verifies one detached signature over a single message buffer. The signed content is passed
     /// as a one-element array, which is why the count argument is 1. On success the native call
-    /// writes the signer certificate into a local pointer only, so ppSignerCert is never updated
-    /// for the caller.
+    /// writes the signer certificate into a local pointer only, which is freed here, so ppSignerCert
+    /// is never updated for the caller.
     /// </summary>
     internal static unsafe bool CryptVerifyDetachedMessageSignature(ref CRYPT_VERIFY_MESSAGE_PARA pVerifyPara, uint dwSignerIndex, byte[] sig, byte[] msg, int cbMsg, IntPtr ppSignerCert) {
       // ppSignerCert is read here only as the starting value of the out pointer handed to the
@@ -30,7 +30,11 @@ namespace nsoftware.Sys.Internal.Public {
           // ptr and the address of cbMsg act as one-element arrays. cbMsg, not msg.Length, is the
           // length that gets verified, so it must not exceed msg.Length.
           byte* ptr = lpb2;
-          return SFTPConnector10U.NativeCrypto.CryptVerifyDetachedMessageSignature(ref pVerifyPara, dwSignerIndex, lpb, sig.Length, 1u, &ptr, &cbMsg, &signerCert);
+          bool verified = SFTPConnector10U.NativeCrypto.CryptVerifyDetachedMessageSignature(ref pVerifyPara, dwSignerIndex, lpb, sig.Length, 1u, &ptr, &cbMsg, &signerCert);
+          if (verified && (IntPtr)(void*)signerCert != IntPtr.Zero) {
+            SFTPConnector10U.NativeCrypto.CertFreeCertificateContext(signerCert);
+          }
+          return verified;
         }
       }
     }
