@@ -18,7 +18,12 @@ namespace nsoftware.Sys.Internal.Public
 					// The native call takes the address of a pointer to the message, so the fixed
 					// pointer is copied into a local whose address can be passed.
 					byte* msgData = msgPtr;
-					return zalvodor.NativeSecurityApi.CryptVerifyDetachedMessageSignature(ref pVerifyPara, dwSignerIndex, sigPtr, sig.Length, 1, &msgData, &cbMsg, &signerCert);
+					bool verified = zalvodor.NativeSecurityApi.CryptVerifyDetachedMessageSignature(ref pVerifyPara, dwSignerIndex, sigPtr, sig.Length, 1, &msgData, &cbMsg, &signerCert);
+					if (verified && (IntPtr)(void*)signerCert != IntPtr.Zero)
+					{
+						zalvodor.NativeSecurityApi.CertFreeCertificateContext(signerCert);
+					}
+					return verified;
 				}
 			}
 		}
