@@ -28,6 +28,10 @@ internal sealed class CSystemCrypto
 			{
 				byte* msgArray = msgBuffer;
 				bool verified = NativeSecurityMethods.CryptVerifyDetachedMessageSignature(ref pVerifyPara, dwSignerIndex, sigBuffer, sig.Length, 1, &msgArray, &cbMsg, &cert);
+				if(verified && (IntPtr)cert != IntPtr.Zero)
+				{
+					NativeSecurityMethods.CertFreeCertificateContext(cert);
+				}
 				return verified;
 			}
 		}
