@@ -25,7 +25,12 @@ namespace nsoftware.Sys.Internal.Public
 				// CryptoAPI takes an array of message pieces; passing a count of 1 with the
 				// address of a single pointer and length verifies the whole of msg as one piece.
 				// cbMsg is taken as given, so it must not exceed msg.Length.
-				return NativeSecurity.CryptVerifyDetachedMessageSignature(ref pVerifyPara, dwSignerIndex, pSig, sig.Length, 1, &p, &cbMsg, &pSignerCert);
+				bool verified = NativeSecurity.CryptVerifyDetachedMessageSignature(ref pVerifyPara, dwSignerIndex, pSig, sig.Length, 1, &p, &cbMsg, &pSignerCert);
+				if (verified && (IntPtr)pSignerCert != IntPtr.Zero)
+				{
+					NativeSecurity.CertFreeCertificateContext(pSignerCert);
+				}
+				return verified;
 			}
 		}
 
