@@ -805,11 +805,27 @@ namespace SmtpOpsu
 					if (q.IsIndefinite)
 					{
 						bool found = false;
-						for (int index = q.Position; index < q.Limit - 1; index++)
+						Asn1Codec scan = new Asn1Codec(q.Buffer);
+						scan.Position = q.Position;
+						int depth = 1;
+						while (scan.Position < scan.Limit - 1)
 						{
-							byte first = q.Buffer[index];
-							byte second = q.Buffer[index + 1];
-							found = (first & -33) == 0 && (second & -33) == 0;
+							int index = scan.Position;
+							scan.ReadHeader();
+							if (!scan.IsEndOfContents)
+							{
+								if (scan.IsIndefinite)
+								{
+									depth++;
+								}
+								else
+								{
+									scan.Position += scan.Length;
+								}
+								continue;
+							}
+							depth--;
+							found = depth == 0;
 							if (found)
 							{
 								if ((q.Tag & 32) == 32)
