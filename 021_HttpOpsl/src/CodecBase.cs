@@ -784,13 +784,25 @@ namespace HttpOpsl
 					if (reader.IsIndefiniteLength)
 					{
 						bool found = false;
-						// For indefinite length, the first zero pair ends the contents; the bytes
-						// after it are queued as the following values.
-						for (int index = reader.Position; index < reader.Limit - 1; index++)
+						// For indefinite length, the end marker that closes this element ends the
+						// contents; the bytes after it are queued as the following values.
+						BerReader scan = new BerReader(reader.Buffer);
+						scan.Position = reader.Position;
+						int depth = 1;
+						while (scan.Position < scan.Limit - 1)
 						{
-							byte first = reader.Buffer[index];
-							byte second = reader.Buffer[index + 1];
-							found = (first & -33) == 0 && (second & -33) == 0;
+							int index = scan.Position;
+							scan.ReadHeader();
+							if (!scan.IsEndMarker)
+							{
+								if (scan.IsIndefiniteLength)
+									depth++;
+								else
+									scan.Position += scan.ContentLength;
+								continue;
+							}
+							depth--;
+							found = depth == 0;
 							if ((found))
 							{
 								if ((reader.Tag & 32) == 32)
