@@ -566,9 +566,10 @@ namespace QuadeRix
 				FileInfoWrapper file = new FileInfoWrapper(DecodeDefault(data));
 				if (file.Re())
 				{
+					FileReader reader = null;
 					try
 					{
-						FileReader reader = new FileReader(file.GetPath());
+						reader = new FileReader(file.GetPath());
 						data = new byte[(int)file.R];
 						int read;
 						int total = 0;
@@ -578,12 +579,16 @@ namespace QuadeRix
 						{
 							total += read;
 						}
-						reader.aO();
 						buffer.AssignAll(data);
 					}
 					catch (IOException)
 					{
 						return SessionBase.emptyBytes;
+					}
+					finally
+					{
+						if (reader != null)
+							reader.aO();
 					}
 				}
 				start = buffer.IndexOfAll(begin);
