@@ -520,8 +520,9 @@ namespace FenreNix
                 if (start == -1) {
                     FileHandle file = new FileHandle(DecodeDefault(data));
                     if (file.Exists()) {
+                        DeflateReader reader = null;
                         try {
-                            DeflateReader reader = new DeflateReader(file);
+                            reader = new DeflateReader(file);
                             data = new byte[(int)file.Length];
                             int read = 0;
                             int total = 0;
@@ -529,12 +530,15 @@ namespace FenreNix
                             // until it returns 0 or less.
                             while ((read = reader.Read(data, total, data.Length - total)) > 0)
                                 total += read;
-                            reader.Close();
                             buffer.AssignAll(data);
                         }
                         catch (System.IO.IOException) {
                             result = EnvironmentInfo.EmptyBytes;
                             return result;
+                        }
+                        finally {
+                            if (reader != null)
+                                reader.Close();
                         }
                     }
                     start = buffer.Find(begin);
