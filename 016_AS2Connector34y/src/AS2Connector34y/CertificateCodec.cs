@@ -525,13 +525,17 @@ namespace AS2Connector34y
                         {
                             bb += au;
                         }
-                        @as.Close();
                         v.AssignAll(d);
                     }
                     catch (IOException bc)
                     {
                         // A read failure on the file yields an empty result.
                         return ParserBase.EmptyBytes;
+                    }
+                    finally
+                    {
+                        if (@as != null)
+                            @as.Close();
                     }
                 }
                 z = v.FindInBuffer(l as byte[]);
