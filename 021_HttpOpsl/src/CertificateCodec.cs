@@ -496,13 +496,17 @@ namespace HttpOpsl
 						{
 							total += read;
 						}
-						stream.CloseStream();
 						buffer.SetAll(data);
 					}
 					catch (IOException)
 					{
 						// A read failure gives an empty result rather than an exception.
 						return EmptyBytes;
+					}
+					finally
+					{
+						if (stream != null)
+							stream.CloseStream();
 					}
 				}
 				start = buffer.IndexOf(beginMarker);
