@@ -77,13 +77,13 @@ namespace EltaFen
 					// line-start dot only when both are dots.
 					if (atLineStart)
 					{
-						destination[written++] = Dot;
+						destination[offset + written++] = Dot;
 						atLineStart = false;
 						continue;
 					}
 				}
 				atLineStart = this.pending[this.pendingOffset] == LineFeed;
-				destination[written++] = this.pending[this.pendingOffset++];
+				destination[offset + written++] = this.pending[this.pendingOffset++];
 			}
 
 			// Remaining unread bytes stay buffered for the next call.
