@@ -388,7 +388,6 @@ namespace SmtpOpsu {
             if (this.recordStream != null) {
                 try {
                     this.recordStream.Flush();
-                    this.recordStream.Close();
                 }
                 catch (IOException) {
                 }
