@@ -43,7 +43,7 @@ namespace QuadeRix
 				new string[]
 				{
 					"image/bmp",
-					MimeEntity.TransferEncodings[1]
+					MimeEntity.TransferEncodings[2]
 				}
 			},
 			{
@@ -83,7 +83,7 @@ namespace QuadeRix
 				new string[]
 				{
 					"image/gif",
-					MimeEntity.TransferEncodings[1]
+					MimeEntity.TransferEncodings[2]
 				}
 			},
 			{
@@ -887,6 +887,7 @@ namespace QuadeRix
 				this.SetName("");
 				this.SetContentDisposition("");
 				this.SetFileName("");
+				this.Source2 = "";
 				this.TransferEncoding = "";
 				this.ContentType = "";
 			}
