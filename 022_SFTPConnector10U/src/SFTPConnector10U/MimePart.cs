@@ -87,12 +87,12 @@ namespace SFTPConnector10U
 			// Filled once per type, so every instance shares the same extension table.
 			MimeTypes = new Hashtable();
 			MimeTypeTable.j(MimeTypes, "avi", new string[]{"video/avi", TransferEncodings[2]});
-			MimeTypeTable.j(MimeTypes, "bmp", new string[]{"image/bmp", TransferEncodings[1]});
+			MimeTypeTable.j(MimeTypes, "bmp", new string[]{"image/bmp", TransferEncodings[2]});
 			MimeTypeTable.j(MimeTypes, "com", new string[]{"application/octet-stream", TransferEncodings[2]});
 			MimeTypeTable.j(MimeTypes, "css", new string[]{"text/css", TransferEncodings[1]});
 			MimeTypeTable.j(MimeTypes, "doc", new string[]{"application/msword", TransferEncodings[2]});
 			MimeTypeTable.j(MimeTypes, "exe", new string[]{"application/octet-stream", TransferEncodings[2]});
-			MimeTypeTable.j(MimeTypes, "gif", new string[]{"image/gif", TransferEncodings[1]});
+			MimeTypeTable.j(MimeTypes, "gif", new string[]{"image/gif", TransferEncodings[2]});
 			MimeTypeTable.j(MimeTypes, "htm", new string[]{"text/html", TransferEncodings[1]});
 			MimeTypeTable.j(MimeTypes, "html", new string[]{"text/html", TransferEncodings[1]});
 			MimeTypeTable.j(MimeTypes, "jpg", new string[]{"image/jpeg", TransferEncodings[2]});
@@ -655,6 +655,7 @@ namespace SFTPConnector10U
 				SetName("");
 				SetDisposition("");
 				SetFileName("");
+				FilePath = "";
 				TransferEncoding = "";
 				MediaType = "";
 			}
