@@ -54,12 +54,12 @@ internal sealed class MimeEntity: EncodedValueBase {
             // encoding.
             ExtensionTypes = new System.Collections.Hashtable();
             NetworkHelpers.SetItem(ExtensionTypes, "avi", new string[] {"video/avi", TransferEncodings[2]});
-            NetworkHelpers.SetItem(ExtensionTypes, "bmp", new string[] {"image/bmp", TransferEncodings[1]});
+            NetworkHelpers.SetItem(ExtensionTypes, "bmp", new string[] {"image/bmp", TransferEncodings[2]});
             NetworkHelpers.SetItem(ExtensionTypes, "com", new string[] {"application/octet-stream", TransferEncodings[2]});
             NetworkHelpers.SetItem(ExtensionTypes, "css", new string[] {"text/css", TransferEncodings[1]});
             NetworkHelpers.SetItem(ExtensionTypes, "doc", new string[] {"application/msword", TransferEncodings[2]});
             NetworkHelpers.SetItem(ExtensionTypes, "exe", new string[] {"application/octet-stream", TransferEncodings[2]});
-            NetworkHelpers.SetItem(ExtensionTypes, "gif", new string[] {"image/gif", TransferEncodings[1]});
+            NetworkHelpers.SetItem(ExtensionTypes, "gif", new string[] {"image/gif", TransferEncodings[2]});
             NetworkHelpers.SetItem(ExtensionTypes, "htm", new string[] {"text/html", TransferEncodings[1]});
             NetworkHelpers.SetItem(ExtensionTypes, "html", new string[] {"text/html", TransferEncodings[1]});
             NetworkHelpers.SetItem(ExtensionTypes, "jpg", new string[] {"image/jpeg", TransferEncodings[2]});
