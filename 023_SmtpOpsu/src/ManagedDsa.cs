@@ -234,6 +234,8 @@ namespace SmtpOpsu
 
 			if (p.Y != null)
 				pub_key = new BigNum(1, p.Y);
+			else
+				pub_key = null;
 
 			if (p.X != null)
                 fd = new BigNum(1, p.X);
@@ -334,7 +336,7 @@ namespace SmtpOpsu
             BigNum u1 = bigHash.v(w as BigNum).z(q);
             BigNum u2 = r.v(w).z(q);
             BigNum v1 = this.m_dsaKeyPair.connection.F(u1 as BigNum, base.t);
-            BigNum v2 = this.pub_key.F(u2 as BigNum, base.t);
+            BigNum v2 = (this.pub_key ?? this.m_dsaKeyPair.connection.F(this.fd, base.t)).F(u2 as BigNum, base.t);
             // Standard DSA check: v = (g^u1 * y^u2 mod p) mod q, with u1 = H*w and u2 = r*w, where
             // w = s^-1 mod q. The signature holds when v equals r.
             BigNum v = v1.v(v2 as BigNum).z(base.t).z(q);
