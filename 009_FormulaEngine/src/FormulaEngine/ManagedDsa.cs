@@ -251,6 +251,10 @@ namespace FormulaEngine
             {
                 y = new BigNumber(1, parameters.Y);
             }
+            else
+            {
+                y = null;
+            }
             if (parameters.X != null)
             {
                 this.x = new BigNumber(1, parameters.X);
@@ -295,7 +299,7 @@ namespace FormulaEngine
             BigNumber U1 = h.fx(w).fL(this.q);
             BigNumber U2 = r.fx(w).fL(this.q);
             BigNumber v1 = this.g.fk(U1, p);
-            BigNumber v2 = this.y.fk(U2, p);
+            BigNumber v2 = (this.y ?? g.fk(this.x, this.p)).fk(U2, p);
             // Valid when (g^u1 * y^u2 mod p) mod q equals r.
             BigNumber v = v1.fx(v2).fL(this.p).fL(this.q);
             bool bRes = v.Equals(r);
