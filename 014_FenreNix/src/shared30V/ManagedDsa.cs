@@ -253,6 +253,10 @@ namespace shared30v
 			{
 				this.u = new BigNumber(1, parameters.Y);
 			}
+			else
+			{
+				this.u = null;
+			}
 
 			if (parameters.X != null)
 			{
@@ -354,7 +358,7 @@ namespace shared30v
 			BigNumber u1 = hash.y(sInverse).D(this.O);
 			BigNumber u2 = r.y(sInverse).D(this.O);
 			BigNumber generatorPart = this.k.r(u1, this.ck);
-			BigNumber publicPart = this.u.r(u2, this.ck);
+			BigNumber publicPart = (this.u ?? this.k.r(this.cl, this.ck)).r(u2, this.ck);
 			BigNumber v = generatorPart.y(publicPart).D(this.ck).D(this.O);
 			return DsaVerifier.C(v, r, 385, 483);
 		}
