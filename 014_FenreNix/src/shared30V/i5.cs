@@ -226,6 +226,10 @@ namespace shared30V
             {
                 this.u = new BigNumber(1, parameters.Y);
             }
+            else
+            {
+                this.u = null;
+            }
             if (parameters.X != null) 
             {
                 ch = new BigNumber(1, parameters.X);
@@ -309,7 +313,7 @@ namespace shared30V
 	        BigNumber u1 = hashValue.Kx(w).hm(h);
 	        BigNumber u2 = r.Kx(w).hm(h);
 	        BigNumber v1 = this.j.Z(u1, cg);
-	        BigNumber v2 = this.u.Z(u2, cg);
+	        BigNumber v2 = (this.u ?? this.j.Z(ch, cg)).Z(u2, cg);
 	        BigNumber v = v1.Kx(v2).hm(cg).hm(h);
 	        bool verified = HashVerifier.K(v, r, 804, 888);
 	        return verified;
