@@ -196,6 +196,8 @@ namespace shared30b
             G = new SV(1, parameters.G);
             if (parameters.Y != null)
                 Y = new SV(1, parameters.Y);
+            else
+                Y = null;
             if (parameters.X != null)
                 X = new SV(1, parameters.X);
             else
@@ -260,7 +262,7 @@ namespace shared30b
             SV u1 = m.IO(v).Im(Q);
             SV u2 = sigR.IO(v).Im(Q);
             SV u1p = G.e(u1, P);
-            SV u2p = Y.e(u2, P);
+            SV u2p = (Y ?? G.e(X, P)).e(u2, P);
 
             SV va = u1p.IO(u2p).Im(P).Im(Q);
             return DsaVerifier.B(va, sigR, 941, 943);
