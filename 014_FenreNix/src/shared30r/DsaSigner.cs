@@ -184,6 +184,8 @@ namespace shared30r {
 			this.D = new BigNumber(1, parameters.G);
 			if (parameters.Y != null) {
 				dp = new BigNumber(1, parameters.Y);
+			} else {
+				dp = null;
 			}
 
 			if (parameters.X != null) {
@@ -282,7 +284,7 @@ namespace shared30r {
 			u1 = h.kR(w).kU(this.x);
 			u2 = r.kR(w).kU(this.x);
 			gPower = this.D.y(u1, dn);
-			yPower = dp.y(u2, dn);
+			yPower = (dp ?? this.D.y(dq, dn)).y(u2, dn);
 			v = gPower.kR(yPower).kU(dn).kU(this.x);
 			result = DsaVerifier.x(v, r, 822, 777);
 			return result;
