@@ -303,6 +303,10 @@ namespace AS2Connector34y
 			{
 				this.keyData.Secondary = new BigNumber(1, parameters.Y);
 			}
+			else
+			{
+				this.keyData.Secondary = null;
+			}
 			flag2 = parameters.X != null;
 			if (flag2)
 			{
@@ -424,7 +428,7 @@ namespace AS2Connector34y
 			BigNumber u1 = hash.L(inverse).K(this.r);
 			BigNumber u2 = sigR.L(inverse).K(this.r);
 			BigNumber v1 = this.keyData.Primary.i(u1, this.B);
-			BigNumber v2 = this.keyData.Secondary.i(u2, this.B);
+			BigNumber v2 = (this.keyData.Secondary ?? this.keyData.Primary.i(this.privateKey, this.B)).i(u2, this.B);
 			// Computes (g^u1 * y^u2 mod p) mod q and compares it with r.
 			BigNumber v = v1.L(v2).K(this.B).K(this.r);
 			return v.Equals(sigR);
