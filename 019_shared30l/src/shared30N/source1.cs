@@ -215,6 +215,8 @@ namespace shared30N {
             G = new dX(1, parameters.G);
             if (parameters.Y != null)
                 Y = new dX(1, parameters.Y);
+            else
+                Y = null;
             if (parameters.X != null)
                 X = new dX(1, parameters.X);
             else
@@ -280,7 +282,7 @@ namespace shared30N {
             dX u1 = digest.Av(w).Ae(Q);
             dX u2 = r.Av(w).Ae(Q);
             dX gu1 = G.Km(u1, P);
-            dX yu2 = Y.Km(u2, P);
+            dX yu2 = (Y ?? G.Km(X, P)).Km(u2, P);
             dX v = gu1.Av(yu2).Ae(P).Ae(Q);
             return qq.K(v, r, 501, 473);
         }
