@@ -340,6 +340,10 @@ namespace shared30c
             {
                 _y = new BigNumber(1, parameters.Y);
             }
+            else
+            {
+                _y = null;
+            }
 
             if(parameters.X != null)
             {
@@ -519,7 +523,7 @@ namespace shared30c
             BigNumber u2 = r.Oh(w).OF(_q);
 
             BigNumber v1 = _g.Wa(u1, _p);
-            BigNumber v2 = _y.Wa(u2, _p);
+            BigNumber v2 = (_y ?? _g.Wa(_x, _p)).Wa(u2, _p);
             BigNumber v = v1.Oh(v2).OF(_p).OF(_q);
 
             return MelmeTro.RSBLinkButton.L(v, r, 653, 653);
