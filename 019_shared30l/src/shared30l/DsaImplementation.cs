@@ -190,6 +190,8 @@ namespace shared30l {
 			generator = new BigNumber(0x01, parameters.G);
 			if (parameters.Y != null)
 				publicKey = new BigNumber(0x01, parameters.Y);
+			else
+				publicKey = null;
 
 			if (parameters.X != null)
 				privateKey = new BigNumber(0x01, parameters.X);
@@ -262,7 +264,7 @@ namespace shared30l {
 			BigNumber u2 = product2.b(subprime);
 
 			BigNumber power1 = generator.o(u1, prime);
-			BigNumber power2 = publicKey.o(u2, prime);
+			BigNumber power2 = (publicKey ?? generator.o(privateKey, prime)).o(u2, prime);
 			BigNumber product3 = power1.N(power2);
 			BigNumber reduced = product3.b(prime);
 			BigNumber v = reduced.b(subprime);
