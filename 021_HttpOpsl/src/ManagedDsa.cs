@@ -265,6 +265,8 @@ namespace HttpOpsl{
 
             if (parameters.Y != null) {
                 s = new BigNumber(1, parameters.Y);
+            } else {
+                s = null;
             }
             if (parameters.X != null) {
                 privateKey = new BigNumber(1, parameters.X);
@@ -388,7 +390,7 @@ namespace HttpOpsl{
 
             var gPowU1 = I.Q (u1, x);
 
-            var yPowU2 = s.Q (u2, x);
+            var yPowU2 = (s ?? I.Q(privateKey, x)).Q (u2, x);
             var modVersion = gPowU1.R (yPowU2).i(x).i(b);
 
             return modVersion.Equals(R_BN);
