@@ -279,6 +279,10 @@ namespace ZipOpsc
             {
                 PrivateKey = new BigInteger(1, parameters.Y);
             }
+            else
+            {
+                PrivateKey = null;
+            }
             if (parameters.X != null)
             {
                 SignatureBuffer = new BigInteger(1, parameters.X);
@@ -343,7 +347,7 @@ namespace ZipOpsc
             BigInteger u2 = r.c(sInverse).X(keyPair.First);
             BigInteger first = keyPair.Second.t(u1, PublicKey);
             // This step uses Y, so verification needs Y to be present.
-            BigInteger second = PrivateKey.t(u2, PublicKey);
+            BigInteger second = (PrivateKey ?? keyPair.Second.t(SignatureBuffer, PublicKey)).t(u2, PublicKey);
             BigInteger v = first.c(second).X(PublicKey).X(keyPair.First);
             bool verified = v.Equals((object)r);
             return verified;
