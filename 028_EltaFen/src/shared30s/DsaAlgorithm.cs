@@ -212,6 +212,10 @@ namespace shared30s
 			{
 				this.aet.u = new iY(1, parameters.Y);
 			}
+			else
+			{
+				this.aet.u = null;
+			}
 			bool flag5 = parameters.X != null;
 			if (flag5)
 			{
@@ -309,7 +313,7 @@ namespace shared30s
 			iY firstExponent = hash.Q(sInverse).i(this.aet.p);
 			iY secondExponent = signatureR.Q(sInverse).i(this.aet.p);
 			iY firstPower = this.n.T(firstExponent, this.l);
-			iY secondPower = this.aet.u.T(secondExponent, this.l);
+			iY secondPower = (this.aet.u ?? this.n.T(this.V, this.l)).T(secondExponent, this.l);
 			iY combined = firstPower.Q(secondPower).i(this.l).i(this.aet.p);
 			bool result = jj.t<object, object>(combined, signatureR, '¥', 'º');
 			return result;
