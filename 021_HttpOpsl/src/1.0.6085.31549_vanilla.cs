@@ -115,22 +115,16 @@ namespace HttpOpsl
 			return CertificateCodec.SubstringFrom(this.state.Input, this.state.Position);
 		}
 
-		/// <summary>
-		/// Appends only the text before the first match before looping, and the loop appends a
-		/// replacement before testing MoveNext, so an empty collection reaches Result on a null
-		/// CurrentMatch; check HasMatch first.
-		/// </summary>
 		public void ReplaceAll(TextBuilder2 Msg, string pattern)
 		{
 			this.Reset();
-			Msg.Append(this.CurrentValue());
-			bool flag;
-			do
+			bool flag = this.hasMatch;
+			while (flag)
 			{
+				Msg.Append(this.CurrentValue());
 				this.AppendReplacement(Msg, pattern);
 				flag = this.MoveNext();
 			}
-			while (flag);
 			Msg.Append(this.Remainder());
 			// Resets again so the enumerator can be reused for another replacement from the start.
 			this.Reset();
