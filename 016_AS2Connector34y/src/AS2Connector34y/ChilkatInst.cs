@@ -778,10 +778,9 @@ namespace AS2Connector34y
                 NameValue header=(NameValue)headers.GetAt(index);
                 header.SetValue(TextBuffer.DecodeWord(header.GetCharsetName()));
             }
-            // Callbacks receive -1 for top-level headers, otherwise count-1. That is the index of
-            // the last part already added, because the new part is appended only after its headers
-            // are parsed.
-            int partIndex=parts.CountItems()-1;
+            // Callbacks receive -1 for top-level headers, otherwise the count of parts already
+            // added, because the new part is appended only after its headers are parsed.
+            int partIndex=parts.CountItems();
             if(part==state.Header)
             {
                 partIndex=-1;
