@@ -421,8 +421,8 @@ namespace zalvodor {
         // other result must be released with FreeLocalMemory.
         if (srcArray == null) return IntPtr.Zero;
 
-        IntPtr destPtr = AllocateLocalMemory(srcArray.Length);
-        Marshal.Copy(srcArray, 0, destPtr, srcArray.Length);
+        IntPtr destPtr = AllocateLocalMemory(size);
+        Marshal.Copy(srcArray, offset, destPtr, size);
         return destPtr;
       }
 
