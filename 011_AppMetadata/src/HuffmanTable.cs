@@ -91,7 +91,7 @@ namespace App.Metadata
                 }
             }
             // A remainder in the low 15 bits means the lengths do not form a valid prefix code.
-            if ((code & 32767) != 0)
+            if ((code & 32767) != 0 || code > 65536)
                 throw new ArchiveException(101, "Code lengths don't add up ");
             this.table = new short[size];
             int treePointer = 512;
