@@ -105,7 +105,7 @@ namespace SyleNia
       }
       // The weights must total a multiple of 32768. One length-1 code gives 32768 and passes;
       // lengths 1 and 2 give 49152 and throw 101.
-      if ((code & 32767) != 0)
+      if ((code & 32767) != 0 || code > 65536)
         throw new SslChainException(101, "Code lengths don't add up ");
     
       table = new short[treeSize];
