@@ -111,7 +111,7 @@ namespace EltaFen
 			}
 			// Leftover low 15 bits mean the lengths do not fill a whole code. The 101 error is
 			// what the fixed-table factories turn into null.
-			bool invalid = (code & 32767) != 0;
+			bool invalid = (code & 32767) != 0 || code > 65536;
 			if (invalid)
 			{
 				throw new ArchiveException(101, "Code lengths don't add up ");
