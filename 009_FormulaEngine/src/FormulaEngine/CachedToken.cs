@@ -83,9 +83,9 @@ namespace FormulaEngine
 		/*-----------------------------------------------------------------------*/
 		public static string BuildKey(string userName, string domain, string target)
 		{
-			// Null parts become empty text, so user "a" with domain null and target "t" gives
-			// "a--t".
-			string result = string.Format("{0}-{1}-{2}", userName, domain, target);
+			// The user and domain are prefixed with their lengths, so user "a" with domain null and
+			// target "t" gives "1:a-0:-t", and parts containing '-' cannot give another's key.
+			string result = (userName ?? "").Length + ":" + userName + "-" + (domain ?? "").Length + ":" + domain + "-" + target;
 			return result;
 		}
 
