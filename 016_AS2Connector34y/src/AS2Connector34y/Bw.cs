@@ -386,9 +386,9 @@ namespace AS2Connector34y
   }
   public static string BuildKey(string first, string second, string third)
   {
-   // With "p", "d" and "t" the key is "p-d-t". Because the parts are joined with '-', parts that
-   // contain '-' can give the same key for different inputs.
-   return string.Format("{0}-{1}-{2}", first, second, third);
+   // With "p", "d" and "t" the key is "1:p-1:d-t". The first two parts are prefixed with their
+   // lengths, so parts that contain '-' cannot give the same key for different inputs.
+   return (first ?? "").Length + ":" + first + "-" + (second ?? "").Length + ":" + second + "-" + third;
   }
   public void FreeCredentials()
   {
