@@ -474,9 +474,9 @@ namespace SFTPConnector10U
 
 		public static string BuildKey(string cacheName, string username, string password)
 		{
-			// The key joins the three values with hyphens, so "a-b", "c", "d" and "a", "b-c", "d"
-			// produce the same key "a-b-c-d".
-			object result = string.Format("{0}-{1}-{2}", cacheName, username, password);
+			// The key joins the three values with hyphens, the first two prefixed with their
+			// lengths, so "a-b", "c", "d" and "a", "b-c", "d" give different keys.
+			object result = (cacheName ?? "").Length + ":" + cacheName + "-" + (username ?? "").Length + ":" + username + "-" + password;
 			return result as string;
 		}
 
