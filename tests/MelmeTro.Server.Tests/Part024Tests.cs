@@ -32,6 +32,8 @@ namespace MelmeTro.Server.Tests
             Assert.Equal(Environment.MachineName, self["computer"]);
             Assert.Contains("xunit", self["cmd"]);
             Assert.Matches(@"^\.?\d*\.\d{3}$", self["usrcpu"]);
+            // A computer of the list that can't be reached leaves the others listed.
+            Assert.Contains(Call("sysProcesses", "computer", "otherbox " + Environment.MachineName), i => i["pid"] == pid);
         }
 
         [Fact]
