@@ -78,6 +78,10 @@ namespace MelmeTro.Server.Tests
                 Assert.Empty(Call("sysReadEventLog", "log", "APPLICATION", "sev", "w", "id", "8 9"));
                 Assert.Equal("evt04", Assert.Throws<RSBException>(() => Call("sysReadEventLog", "log", "APPLICATION", "sev", "w", "dateto", "20000101")).GetCode());
                 Assert.Equal("rsb:info_check", Assert.Throws<RSBException>(() => Call("sysReadEventLog", "log", "sys")).GetCode());
+                // Up to today, with no FROM date; and audit entries by their code.
+                Assert.Single(Call("sysReadEventLog", "log", "APPLICATION", "sev", "w", "dateto", DateTime.Now.ToString("yyyyMMdd")));
+                Assert.Empty(Call("sysWriteEventLog", "log", "APPLICATION", "src", "part024", "sev", "s", "msg", "logon", "id", "8"));
+                Assert.Equal("logon", Assert.Single(Call("sysReadEventLog", "log", "APPLICATION", "sev", "s"))["msg"]);
             }
             finally
             {
