@@ -217,12 +217,12 @@ namespace SyleNia
 				return null;
 
 			RSAParameters parms = default(RSAParameters);
-			if (CharReader.GetStringLength<string>(cert.GetContainerName(), 34, 'c') > 0)
+			if (publicKey != null && CharReader.GetStringLength<string>(cert.GetContainerName(), 34, 'c') > 0)
 			{
 				parms.Modulus = GetBytes(publicKey.GetModulus());
 				parms.Exponent = GetBytes(publicKey.GetPublicExponent());
 			}
-			if (cert.HasPrivateKey())
+			if (privateKey != null && cert.HasPrivateKey())
 			{
 				parms.Modulus = GetBytes(privateKey.GetModulus());
 				parms.D = GetBytes(privateKey.GetPrivateExponent());
@@ -249,12 +249,12 @@ namespace SyleNia
 
 			DSAParameters parms = default(DSAParameters);
 			object iparms = null;
-			if (CharReader.GetStringLength<string>(cert.GetContainerName(), 277, 'Ŕ') > 0)
+			if (publicKey != null && CharReader.GetStringLength<string>(cert.GetContainerName(), 277, 'Ŕ') > 0)
 			{
 				parms.Y = GetBytes(publicKey.GetPublicValue());
 				iparms = publicKey.GetParameters();
 			}
-			if (cert.HasPrivateKey())
+			if (privateKey != null && cert.HasPrivateKey())
 			{
 				parms.X = GetBytes(privateKey.GetPublicValue());
 				iparms = privateKey.GetParameters();
