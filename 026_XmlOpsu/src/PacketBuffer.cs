@@ -246,13 +246,8 @@ namespace XmlOpsu
 				count++;
 			}
 			this.WriteBytes(bytes, 0, count);
-			// A terminator is written only when no zero byte was found; otherwise count stops
-			// before that zero and no terminator is written.
-			bool terminated = !(count == bytes.Length);
-			if (!terminated)
-			{
-				this.WriteByteFromInt(0);
-			}
+			// A terminator is always written after the bytes kept.
+			this.WriteByteFromInt(0);
 		}
 
 		/// <summary>Appends a byte onto the packet.</summary>
