@@ -268,8 +268,7 @@ internal class PacketBuffer2
     }
 
     /// <summary>
-    /// Encoding stops at the first zero byte. The terminator is added only when the encoded text
-    /// had no embedded zero.
+    /// Encoding stops at the first zero byte. The terminator is always added.
     /// </summary>
     public void WriteNullTerminatedString(string text)
     {
@@ -282,12 +281,7 @@ internal class PacketBuffer2
             count++;
         }
         AppendRange(bytes, 0, count);
-        bool truncated;
-        truncated = count != bytes.Length;
-        if (!truncated)
-        {
-            WriteByte(0);
-        }
+        WriteByte(0);
     }
 
     public void WriteBool(bool value)
