@@ -294,12 +294,7 @@ namespace SmtpOpsu
 
 			this.WriteRange(strBytes, 0, (int) i);
 
-			// The terminator is added only when no zero byte was found; when one was, it is not
-			// copied either, so nothing terminates the string.
-			if (i == ((byte[])strBytes).Length) 
-			{
-				this.WriteByteFromInt((int)0);
-			}
+			this.WriteByteFromInt((int)0);
 		}
 
 		/// <summary>   Puts an unsigned byte into the Packet.   </summary>
