@@ -247,20 +247,14 @@ namespace AS2Connector34y
 			byte[] bytes = CertificateCodec.EncodeDefault(value);
 			int length = 0;
 
-			// The string is cut at the first zero byte. A terminator is added only if no zero byte
-			// was found, and the byte at that zero position is never written, so a string holding
-			// a zero ends up with no terminator in the buffer.
+			// The string is cut at the first zero byte, and a terminator is always added.
 			while (length < bytes.Length && bytes[length] != 0)
 			{
 				length++;
 			}
 
 			WriteRange(bytes, 0, length);
-
-			if (length == bytes.Length)
-			{
-				WriteByteInt(0);
-			}
+			WriteByteInt(0);
 		}
 		/// <summary>
 		/// Appends a 1 byte number to the end of this byte buffer.
