@@ -137,11 +137,7 @@ internal class PacketBuffer {
 			count++;
 		}
 		AppendRange(bytes as byte[], 0, count);
-		// A terminator is appended only when there was no embedded NUL; when there was one,
-		// nothing ends the string that was written.
-		if (count == bytes.Length) {
-			AppendByteInt(0);
-		}
+		AppendByteInt(0);
 	}
 	public void WriteBool(bool value) {
 		AppendByte((byte)(value ? 1 : 0));
