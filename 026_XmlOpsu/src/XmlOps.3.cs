@@ -192,7 +192,7 @@ namespace XmlOpsu
 			{
 				// The whole body is already in the buffer, so it is handed over or copied in one
 				// step.
-				if (im && offset + ik <= data.Length)
+				if (im && PartialLength == 0 && offset + ik <= data.Length)
 				{
 					if (Processor != null)
 					{
@@ -561,6 +561,7 @@ namespace XmlOpsu
 		private bool issuerUniqueIdChecked = false;
 		private bool subjectUniqueIdChecked = false;
 		private bool extensionsChecked = false;
+		private bool versionChecked = false;
 
 		/// <summary>
 		/// The unique IDs and extensions default to absent and are switched on only when their tag
@@ -626,13 +627,24 @@ namespace XmlOpsu
 			if (offset >= data.Length)
 				return offset;
 
-			if (N(data, offset) == 160)
+			if (!versionChecked)
+			{
+				if (N(data, offset) != 160)
+				{
+					VersionTag.f(false);
+				}
+
+				versionChecked = true;
+			}
+
+			if (((AsnElement)VersionTag).w)
 			{
 				offset = VersionTag.Decode(data, offset);
-			}
-			else
-			{
-				VersionTag.f(false);
+
+				if (!VersionTag.io)
+				{
+					return offset;
+				}
 			}
 
 			offset = SerialNumber.Decode(data, offset);
