@@ -24,6 +24,7 @@ namespace XmlOpsu {
         protected int OutputBlockLength = 0;
         protected byte[] WorkingBlock = null;
         protected byte[] InitialVector = null;
+        protected byte[] StartVector = null;
         protected CipherMode Mode = CipherMode.ECB;
         protected PaddingMode Padding = PaddingMode.None;
         protected bool PassThrough = false;
@@ -37,6 +38,7 @@ namespace XmlOpsu {
             // The IV is cloned because the CBC, OFB and CFB routines overwrite it with chaining
             // state after each call.
             InitialVector = iv != null ? (byte[])CryptoProvider.CloneArray(iv, 717, 686) : null;
+            StartVector = iv != null ? (byte[])iv.Clone() : null;
             WorkingBlock = new byte[InputBlockLength];
         }
 
@@ -338,6 +340,9 @@ namespace XmlOpsu {
 
                 var output = new byte[count];
                 this.ProcessBlocks(input, inputOffset, count, output, 0);
+                if (StartVector != null) {
+                    Array.Copy(StartVector, 0, InitialVector, 0, StartVector.Length);
+                }
                 var result = output;
                 return result;
             }
@@ -470,15 +475,27 @@ namespace XmlOpsu {
 
                 var output = new byte[count];
                 this.ProcessBlocks(input, inputOffset, count, output, 0);
+                if (StartVector != null) {
+                    Array.Copy(StartVector, 0, InitialVector, 0, StartVector.Length);
+                }
 
                 check = Mode == CipherMode.CFB || Mode == CipherMode.OFB;
                 if (!check) {
                     int padLength = 0;
                     switch (Padding) {
                     case PaddingMode.PKCS7:
-                        // PKCS7 length is taken from the last byte only; the other pad bytes are
-                        // not compared. An empty output gives 0.
+                        // PKCS7 length is taken from the last byte and every pad byte is compared.
+                        // An empty output gives 0.
                         padLength = output.Length > 0 ? output[output.Length - 1] : 0;
+                        bool badPad = output.Length > 0 && (padLength == 0 || padLength > InputBlockLength);
+                        for (int i = 1; !badPad && i <= padLength && i <= output.Length; i++) {
+                            badPad = output[output.Length - i] != padLength;
+                        }
+
+                        if (badPad) {
+                            throw new CryptographicException(
+                                "Invalid padding. This may be an indication that the key is incorrect.");
+                        }
                         break;
                     case PaddingMode.Zeros:
                         // Zero padding strips every trailing zero, including zeros that belong to
