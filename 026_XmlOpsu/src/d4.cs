@@ -18,6 +18,7 @@ internal abstract class CipherTransformBase : ICryptoTransform
 	protected CipherMode cipherMode;
 	protected PaddingMode paddingMode;
 	protected bool disposed;
+	protected byte[] initialFeedback;
 	protected CipherTransformBase(byte[] iv, int inputSize, int outputSize, CipherMode mode, PaddingMode padding)
 	{
 		canReuse=false;
@@ -38,6 +39,7 @@ internal abstract class CipherTransformBase : ICryptoTransform
 			// The IV is cloned so chaining updates to feedback never write back into the caller's
 			// array. A null IV leaves feedback null, so CBC, OFB and CFB would fail on first use.
 			feedback=(byte[])iv.Clone();
+			initialFeedback=(byte[])iv.Clone();
 		}
 		else
 		{
@@ -314,6 +316,10 @@ internal abstract class EncryptTransformBase : CipherTransformBase
 		byte[] array2=new byte[inputCount];
 		// The return value is ignored; the output is sized to the padded input.
 		this.DispatchByMode(inputBuffer, inputOffset, inputCount, array2, 0);
+		if (initialFeedback!=null)
+		{
+			feedback=(byte[])initialFeedback.Clone();
+		}
 		return array2;
 	}
 }
@@ -427,6 +433,10 @@ internal abstract class DecryptTransformBase : CipherTransformBase
 		}
 		byte[] array=new byte[inputCount];
 		this.DispatchByMode(inputBuffer, inputOffset, inputCount, array, 0);
+		if (initialFeedback!=null)
+		{
+			feedback=(byte[])initialFeedback.Clone();
+		}
 		// Padding is removed only for ECB and CBC, matching where the encryptor added it.
 		flag=(cipherMode!=CipherMode.CFB && cipherMode!=CipherMode.OFB);
 		if (flag)
@@ -435,7 +445,9 @@ internal abstract class DecryptTransformBase : CipherTransformBase
 			switch (paddingMode)
 			{
 			case PaddingMode.PKCS7:
-				// PKCS7 trusts the last byte as the pad length without checking the other pad
+			case PaddingMode.ANSIX923:
+			case PaddingMode.ISO10126:
+				// The last byte is trusted as the pad length without checking the other pad
 				// bytes; a value above the length triggers the exception below.
 				num= array.Length > 0 ? (int)array[array.Length-1] : 0;
 				break;
