@@ -527,7 +527,7 @@ using MelmeTro.core;
                     case 1:
                         if (this.Encoder == null)
                         {
-                            this.Encoder = new BlockWriter((ByteSink)null, this.WindowBits, (IBlockWriter)this, outlen);
+                            this.Encoder = new BlockWriter((ByteSink)null, this.WindowBits, (IBlockWriter)this, (outlen > 0) ? outlen : 4096);
                         }
                         this.Encoder.F();
                         base.State = 2;
