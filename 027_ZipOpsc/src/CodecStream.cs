@@ -1699,7 +1699,7 @@ namespace ZipOpsc
 				byte[] hash = (byte[])ZipArchiveWorker.ComputeChecksum<HashAlgorithm, Stream>((KeyedHashAlgorithm)algorithm, (Stream)inputStream, 700, 708);
 				int length = hash.Length;
 				if (parts.Length > sizeIndex)
-					length = BlockMath.U(length, Bzip2Decoder.l<string>(parts[sizeIndex], 749, 697) / 8, 'U', '\u001F');
+					length = BlockMath.U(length, int.Parse(parts[sizeIndex], CultureInfo.InvariantCulture) / 8, 'U', '\u001F');
 				outputStream.K(hash, 0, length);
 			}
 			catch (Exception ex)
@@ -1891,7 +1891,7 @@ namespace ZipOpsc
 						if (EncodingGuard.CompareStrings<string, string>(name, "#", 687, '\u02A4'))
 						{
 							string number = PemEncoding.SkipChars(name, 1);
-							int code = (number.StartsWith("x", System.StringComparison.OrdinalIgnoreCase) ? int.Parse(number.Substring(1), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture) : Bzip2Decoder.l<string>(number, 495, 443));
+							int code = (number.StartsWith("x", System.StringComparison.OrdinalIgnoreCase) ? int.Parse(number.Substring(1), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture) : int.Parse(number, CultureInfo.InvariantCulture));
 							result.Append(CodePointToString(code));
 						}
 						else if (PemEncoding.IsEqualIgnoreCase(name, "lt"))
@@ -2030,10 +2030,20 @@ namespace ZipOpsc
 		{
 			byte[] buffer = new byte[2048];
 			int read;
-			while ((read = inputStream.a(buffer, 0, buffer.Length)) > 0)
+			int kept = 0;
+			while ((read = inputStream.a(buffer, kept, buffer.Length - kept)) > 0)
 			{
 				UpdateProgress();
-				byte[] converted = (byte[])BlockMath.J<Encoding, Encoding>(HmacSha256.GetUtf8Encoding(435, 406), PemEncoding.DefaultEncoding(), buffer, 0, read, '\u00A1', 171);
+				read += kept;
+				int end = QuadeRix.MultiFormatCodec.CompleteUtf8Length(buffer, read);
+				byte[] converted = (byte[])BlockMath.J<Encoding, Encoding>(HmacSha256.GetUtf8Encoding(435, 406), PemEncoding.DefaultEncoding(), buffer, 0, end, '\u00A1', 171);
+				outputStream.K(converted, 0, converted.Length);
+				kept = read - end;
+				Array.Copy(buffer, end, buffer, 0, kept);
+			}
+			if (kept > 0)
+			{
+				byte[] converted = (byte[])BlockMath.J<Encoding, Encoding>(HmacSha256.GetUtf8Encoding(435, 406), PemEncoding.DefaultEncoding(), buffer, 0, kept, '\u00A1', 171);
 				outputStream.K(converted, 0, converted.Length);
 			}
 		}
