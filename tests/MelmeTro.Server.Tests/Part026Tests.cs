@@ -87,6 +87,14 @@ namespace MelmeTro.Server.Tests
         }
 
         [Fact]
+        public void GetReadsNonAsciiTextOfAUtf8DocumentFile()
+        {
+            string file = Path.Combine(dir, "city.xml");
+            File.WriteAllText(file, "<a><b>Z\u00fcrich</b></a>");
+            Assert.Equal("Z\u00fcrich", Call("xmlGet", "document", file, "item", "/a").Items.Single()["pxml:b"]);
+        }
+
+        [Fact]
         public void ListAttributesAndListChildrenListWhatAnElementHolds()
         {
             Feed attributes = Call("xmlListAttributes", "text", Rss, "item", "/rss/channel/item");
