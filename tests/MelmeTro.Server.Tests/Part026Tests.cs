@@ -131,6 +131,7 @@ namespace MelmeTro.Server.Tests
             Assert.Equal("library", Call("xmlXPath", "text", lib, "expression", "/library").Items.Single()["pxml:name"]);
             Assert.Equal("Bern", Call("xmlXPath", "text", lib, "expression", "/library/@city").Items.Single()["pxml:value"]);
             Assert.Equal(new[] { "b1", "b3" }, Call("xmlGet", "text", lib, "item", "/library/book[@lang='en']").Items.Select(i => i["pxml:id"]).ToArray());
+            Assert.Equal("One|Two|Three", Call("xmlGet", "text", lib, "item", "/library", "attr", "book/title").Items.Single()["pxml:book_title"]);
         }
 
         [Fact]
