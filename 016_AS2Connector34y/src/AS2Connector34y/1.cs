@@ -198,6 +198,7 @@ namespace AS2Connector34y {
         internal ExplicitElement SubjectUniqueId = new ExplicitElement();
         internal ExplicitElement Extensions = new ExplicitElement();
         private bool subjectUniqueIdChecked = false;
+        private bool versionChecked = false;
         private Pq.OptionFlags flags = new Pq.OptionFlags();
         public TbsCertificate() {
             this.flags.IsSigned = false;
@@ -242,11 +243,17 @@ namespace AS2Connector34y {
 
         protected internal override int DecodeContent(byte[] data, int offset) {
             if (offset < data.Length) {
-                if (this.V(data, offset) == 0xa0) {
-                    offset = this.Version.Decode(data, offset);
+                if (this.versionChecked == false) {
+                    if (this.V(data, offset) != 0xa0) {
+                        this.Version.F(false);
+                    }
+                    this.versionChecked = true;
                 }
-                else {
-                    this.Version.F(false);
+                if (this.Version.ahi) {
+                    offset = this.Version.Decode(data, offset);
+                    if (!this.Version.ahk) {
+                        return offset;
+                    }
                 }
                 offset = this.SerialNumber.Decode(data, offset);
                 if (this.SerialNumber.ahk) {
