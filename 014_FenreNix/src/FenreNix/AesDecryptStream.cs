@@ -46,8 +46,8 @@ namespace FenreNix
 
 				// Salt and verifier are read first, before any ciphertext; the verifier check
 				// rejects a wrong password before decryption starts.
-				input.Read(this.Salt, 0, KeyInfo.GetSaltSize());
-				input.Read(PasswordVerifier, 0, 2);
+				ReadFully(input, this.Salt, KeyInfo.GetSaltSize());
+				ReadFully(input, PasswordVerifier, 2);
 
 				keys.DeriveKeys(password, this.Salt, this.KeyInfo);
 				this.Key = keys.GetKey();
@@ -77,6 +77,15 @@ namespace FenreNix
 			// Example: RoundUp(17, 16) = 32.
 			int q = ((value + (multiple - 1)) / multiple) * multiple;
 			return q;
+		}
+
+		private static void ReadFully(ByteSink input, byte[] data, int length)
+		{
+			for (int offset = 0, read; offset < length; offset += read)
+			{
+				if ((read = input.Read(data, offset, length - offset)) <= 0)
+					throw new System.IO.IOException("Unexpected EOF; AES header not found.");
+			}
 		}
 
 		private int FillBuffer(int count)
