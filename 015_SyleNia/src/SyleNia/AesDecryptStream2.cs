@@ -46,8 +46,8 @@ namespace SyleNia
         this.Salt = new byte[this.KeySettings.GetSaltLength()];
         // The salt and verifier must be read before key derivation, since the salt is an input and
         // the verifier is checked against the result.
-        baseStream.Read(this.Salt, 0, this.KeySettings.GetSaltLength());
-        baseStream.Read(this.PasswordVerifierRead, 0, 2);
+        ReadFully(baseStream, this.Salt, this.KeySettings.GetSaltLength());
+        ReadFully(baseStream, this.PasswordVerifierRead, 2);
         keyMaterial.Derive(password, this.Salt, this.KeySettings);
         this.EncryptionKey = keyMaterial.GetEncryptionKey();
         this.AuthKey = keyMaterial.GetAuthenticationKey();
@@ -73,6 +73,15 @@ namespace SyleNia
       // Example: value 17 with block size 16 gives 32.
       int rounded = (value + (blockSize - 1)) / blockSize * blockSize;
       return rounded;
+    }
+
+    private static void ReadFully(ByteStream input, byte[] data, int length)
+    {
+      for (int offset = 0, read; offset < length; offset += read)
+      {
+        if ((read = input.Read(data, offset, length - offset)) <= 0)
+          throw new System.IO.IOException("Unexpected EOF; AES header not found.");
+      }
     }
 
     /// <summary>
