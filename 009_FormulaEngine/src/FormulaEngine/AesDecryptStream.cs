@@ -57,9 +57,9 @@ namespace FormulaEngine
 				
 				// Entry layout: salt, 2-byte verifier, encrypted data, then a 10-byte
 				// authentication code.
-				source.ReadBytes(this.SaltBuffer, 0, Strength.SaltSize());
+				ReadFully(source, this.SaltBuffer, Strength.SaltSize());
 				
-				source.ReadBytes(this.VerifierBuffer, 0, 2);
+				ReadFully(source, this.VerifierBuffer, 2);
 				
 				keys.DeriveKeys(password, this.SaltBuffer, Strength);
 				
@@ -91,6 +91,15 @@ namespace FormulaEngine
 			// Example: RoundUp(17, 16) is 32 and RoundUp(32, 16) is 32.
 			int result = (value + (multiple - 1)) / multiple * multiple;
 			return result;
+		}
+		
+		private static void ReadFully(StreamWrapper2 input, byte[] data, int length)
+		{
+			for (int offset = 0, read; offset < length; offset += read)
+			{
+				if ((read = input.ReadBytes(data, offset, length - offset)) <= 0)
+					throw new System.IO.IOException("Unexpected EOF; AES header not found.");
+			}
 		}
 		
 		private int FillBuffer(int count)
