@@ -222,7 +222,7 @@ namespace QuadeRix
       {
         if (managedConfig.q() && certificate != null)
         {
-          return certificate.GetIssuerName();
+          return certificate.GetFriendlyName();
         }
       }
       else if (managedConfig.q("CertificateOutputFormat"))
