@@ -187,7 +187,7 @@ namespace SyleNia {
                 SetKeyType(settings.II());
             } else if (settings.Q("CertFriendlyName")) {
                 if (settings.Q() && ReadState != null) {
-                    return ReadState.GetIssuerCommonName();
+                    return ReadState.GetFriendlyName();
                 }
             } else if (settings.Q("CertificateOutputFormat")) {
                 if (settings.Q()) {
