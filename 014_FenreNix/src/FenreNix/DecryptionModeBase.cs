@@ -106,6 +106,8 @@ namespace FenreNix
 				switch (padding)
 				{
 					case PaddingMode.PKCS7:
+					case PaddingMode.ANSIX923:
+					case PaddingMode.ISO10126:
 						if (output.Length > 0)
 						{
 							// The PKCS7 pad length is taken from the last byte alone; the other
