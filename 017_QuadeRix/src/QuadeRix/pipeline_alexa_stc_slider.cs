@@ -280,8 +280,7 @@ namespace QuadeRix {
 
         protected override void TransformCbc(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
             // CBC encryption starts from ivBlock, and the last ciphertext block is written back
-            // afterwards, so a later call continues the same chain. The transform is reusable only
-            // as one continuous stream.
+            // afterwards, so a later call continues the same chain until TransformFinalBlock.
             Array.Copy(ivBlock, 0, registerBlock, 0, blockSize);
             while (count > 0) {
                 for (int i = 0; i < blockSize; i++) registerBlock[i] ^= input[inputOffset++];
@@ -539,7 +538,9 @@ namespace QuadeRix {
                 // process final padded block if required
                 int padCount = 0;
                 switch (padding) {
-                    case System.Security.Cryptography.PaddingMode.PKCS7: {
+                    case System.Security.Cryptography.PaddingMode.PKCS7:
+                    case System.Security.Cryptography.PaddingMode.ANSIX923:
+                    case System.Security.Cryptography.PaddingMode.ISO10126: {
                             // The last decrypted byte is read as the pad length. Its value is not
                             // checked against the other pad bytes, and it is bounded only by the
                             // length test below.
