@@ -172,7 +172,7 @@ namespace FormulaEngine
 					int l = this.value.Length;
 					// One pair of surrounding quotes is stripped. A missing closing quote only
 					// drops the opening one, e.g. "\"abc" gives "abc".
-					if (this.value[l - 1] == '"')
+					if (l > 1 && this.value[l - 1] == '"')
 						l--;
 					this.value = this.value.Substring(1, (l) - (1));
 				}
