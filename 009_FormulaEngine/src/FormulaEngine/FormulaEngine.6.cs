@@ -543,7 +543,7 @@ namespace FormulaEngine
 					int tempLen = this.value.Length;
 					// A missing closing quote is allowed; everything after the opening quote is
 					// kept.
-					if (this.value[tempLen - 1] == '"')
+					if (tempLen > 1 && this.value[tempLen - 1] == '"')
 						tempLen--;
 					this.value = EncodingHelpers.SubstringRange(this.value, 1, tempLen);
 
