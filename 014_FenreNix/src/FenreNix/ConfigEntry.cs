@@ -63,7 +63,7 @@ namespace FenreNix
                     // missing closing quote, as in "\"abc", also gives abc, because only the
                     // opening quote is removed.
                     int e = this.value.Length;
-                    if (this.value[e-1] == '"') {
+                    if (e > 1 && this.value[e-1] == '"') {
                         e--;
                     }
 
