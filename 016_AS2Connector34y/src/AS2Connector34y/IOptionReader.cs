@@ -44,7 +44,7 @@ namespace AS2Connector34y
 					if (this.value.StartsWith("\""))
 					{
 						int length = this.value.Length;
-						if (this.value[length - 1] == '"')
+						if (length > 1 && this.value[length - 1] == '"')
 						{
 							length--;
 						}
