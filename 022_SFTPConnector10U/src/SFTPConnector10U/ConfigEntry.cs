@@ -39,7 +39,7 @@ namespace SFTPConnector10U
 
         if (this.rawValue.StartsWith("\""))
         {  // Deal with " at the start of the value. Remove it, and the closing " if there is one.
-          if ('"' == this.rawValue[this.rawValue.Length - 1])
+          if (this.rawValue.Length > 1 && '"' == this.rawValue[this.rawValue.Length - 1])
             this.rawValue = rawValue.Substring(1, this.rawValue.Length - 2);
           else
             this.rawValue = this.rawValue.Substring(1);
