@@ -42,7 +42,7 @@ sealed class ConfigSource
 		if(value.StartsWith("\""))
 		{
 			int num2 = value.Length;
-			if(value[num2 - 1] == '"')
+			if(num2 > 1 && value[num2 - 1] == '"')
 			{
 				num2--;
 			}
