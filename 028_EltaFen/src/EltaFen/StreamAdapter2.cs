@@ -571,7 +571,7 @@ internal sealed class FileReadStream : StreamAdapter2 {
         // "\"abc" becomes "abc".
         if (entry.Value.StartsWith("\"")) {
           int j = entry.Value.Length;
-          if (entry.Value[j-1] == '"') {
+          if (j > 1 && entry.Value[j-1] == '"') {
             j--;
           }
           entry.Value = entry.Value.Substring(1,j-1);
