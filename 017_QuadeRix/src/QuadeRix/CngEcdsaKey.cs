@@ -369,6 +369,10 @@ namespace QuadeRix
 				base.q = new byte[z.H.Length];
 				Array.Copy(z.H, 0, base.q, 0, base.q.Length);
 			}
+			else
+			{
+				base.q = null;
+			}
 			this.parameters.x = z.h;
 		}
 
@@ -740,6 +744,7 @@ namespace QuadeRix
 			{
 				throw new ConnectionException("Invalid CNGKey");
 			}
+			this.parameters.x = num2 == 32 ? 0 : (num2 == 48 ? 1 : (num2 == 66 ? 2 : this.parameters.x));
 			this.publicKeyX = new byte[num2];
 			this.parameters.A = new byte[num2];
 			int num3 = 8;
