@@ -333,6 +333,7 @@ namespace App.Archiving
 			{
 				string[] path = new string[1];
 				path[0] = ArchivePath;
+				this.EnsureDirectory(ArchivePath);
 				bool ready = this.PrepareOutputFile(path, 0);
 				// The listener may replace the path during preparation, so the possibly changed
 				// path is stored back.
