@@ -287,6 +287,7 @@ namespace FormulaEngine
             try
             {
                 string[] paths = new string[] { ArchivePath };
+                this.CreateOutputDirectory(ArchivePath);
                 bool prepared = this.PrepareOutputFile(paths, 0);
                 // PrepareOutputFile may have redirected the path, so the possibly changed name is
                 // written back.
