@@ -329,6 +329,7 @@ namespace App.Metadata
 			try
 			{
 				string[] array = new string[1] { archivePath };
+				this.EnsureParentDirectory(archivePath);
 				bool flag = this.PrepareOutputFile(array, 0);
 				archivePath = array[0];
 				if (flag)
