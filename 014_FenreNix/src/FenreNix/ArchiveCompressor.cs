@@ -346,6 +346,7 @@ namespace FenreNix {
                         object ah;
                         ah = new string[1];
                         ((string[])(ah))[0] = ArchivePath;
+                        EnsureDirectory(ArchivePath);
                         ae = PrepareOutput(((string[])(ah)), 0);
                         // Keeps any path the overwrite callback substituted.
                         ArchivePath = ((string[])(ah))[0];
