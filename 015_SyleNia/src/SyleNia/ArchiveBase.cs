@@ -325,6 +325,7 @@ namespace SyleNia
 			try
 			{
 				paths = new String[]{archiveName};
+				this.CreateOutputDirectories(archiveName);
 				prepared = (PrepareOutputFile(paths, 0));
 				archiveName = (paths[0]);
 				if (prepared)
