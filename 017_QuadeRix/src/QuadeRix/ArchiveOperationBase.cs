@@ -326,11 +326,10 @@ namespace QuadeRix {
 						((string[])pathRef)[0] = ArchivePath;
 						// The callback may rename the archive, so the possibly changed name is
 						// written back to ArchivePath.
+						EnsureParentDirectory(ArchivePath);
 						bool pathCreated = CheckOutputFile((string[])pathRef, 0); //ensure output path
 						ArchivePath = ((string[])pathRef)[0];
 						if (pathCreated) {
-							// The parent directory is only created when the output file check
-							// passed.
 							EnsureParentDirectory(ArchivePath);
 						}
 						return pathCreated;
