@@ -366,6 +366,7 @@ namespace EltaFen
 			try
 			{
                 var output = new[] { ArchivePath };
+				EnsureParentDirectory(ArchivePath);
 				var res = PrepareOutputFile(output, 0);
 			    ArchivePath = output[0];
 
