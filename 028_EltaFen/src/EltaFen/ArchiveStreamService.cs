@@ -436,8 +436,12 @@ namespace EltaFen
 				}
 				catch (WebException ex)
 				{
-					// Every WebException is turned into an RSBException built from the XML error
-					// body. ex.Response is null when no reply arrived, e.g. on timeout.
+					// A WebException with a reply is turned into an RSBException built from the XML
+					// error body; one without a reply, e.g. on timeout, is rethrown as is.
+					if (ex.Response == null)
+					{
+						throw;
+					}
 					throw this.ParseError(ex.Response);
 				}
 			}
