@@ -31,9 +31,9 @@ namespace App.Archiving {
         }
         
         public override void GenerateIV() {
-            // The IV length follows FeedbackSizeValue, which is set to 64 here, so it matches the
+            // The IV length follows BlockSizeValue, which is set to 64 here, so it matches the
             // 8-byte block.
-            ju(RandomBytes.jA(FeedbackSizeValue / 8));
+            ju(RandomBytes.jA(BlockSizeValue / 8));
         }
         
         public override void SetKey(byte[] key) {
