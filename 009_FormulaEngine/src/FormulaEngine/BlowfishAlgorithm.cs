@@ -32,8 +32,8 @@ namespace FormulaEngine {
         }
 
         public override void GenerateIV () {
-            // FeedbackSizeValue / 8 gives an 8-byte IV, one block.
-            this.SetIV (CryptoHelper.GenerateRandomBytes (FeedbackSizeValue / 8));
+            // BlockSizeValue / 8 gives an 8-byte IV, one block.
+            this.SetIV (CryptoHelper.GenerateRandomBytes (BlockSizeValue / 8));
         }
 
         public override void SetKey (byte[] key) {
