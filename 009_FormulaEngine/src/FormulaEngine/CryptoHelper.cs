@@ -852,11 +852,11 @@ namespace FormulaEngine {
 		}
 
 		/// <summary>
-		/// The IV length follows the feedback size: 64 / 8 = 8 bytes, which matches the 8-byte
+		/// The IV length follows the block size: 64 / 8 = 8 bytes, which matches the 8-byte
 		/// block.
 		/// </summary>
 		public override void GenerateIV() {
-			SetIV(CryptoHelper.GenerateRandomBytes(FeedbackSizeValue / 8));
+			SetIV(CryptoHelper.GenerateRandomBytes(BlockSizeValue / 8));
 		}
 
 		/// <summary>
