@@ -37,8 +37,8 @@ namespace FormulaEngine
 
         public override void GenerateIV()
         {
-            // The IV length follows the feedback size, 8 bytes by default.
-            SetIV(CryptoHelper.GenerateRandomBytes(FeedbackSizeValue / 8));
+            // The IV length follows the block size, 8 bytes by default.
+            SetIV(CryptoHelper.GenerateRandomBytes(BlockSizeValue / 8));
         }        
 
         public override void SetKey(byte[] key)
