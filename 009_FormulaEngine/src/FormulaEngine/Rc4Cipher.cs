@@ -26,7 +26,7 @@ namespace FormulaEngine
 
         public override void GenerateIV()
         {
-            SetIV(CryptoHelper.GenerateRandomBytes(FeedbackSizeValue/8));
+            SetIV(CryptoHelper.GenerateRandomBytes(BlockSizeValue/8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
