@@ -15,7 +15,7 @@ namespace SyleNia {
             WriteKey(BitMath.RandomBytes(KeySizeValue / 8));
         }
         public override void GenerateIV() {
-            WriteIV(BitMath.RandomBytes(FeedbackSizeValue / 8));
+            WriteIV(BitMath.RandomBytes(BlockSizeValue / 8));
         }
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV) {
             return new ModeAwareIntKeyCipher(rgbKey, rgbIV, ModeValue, PaddingValue);
