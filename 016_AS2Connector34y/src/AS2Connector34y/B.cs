@@ -510,7 +510,7 @@ namespace AS2Connector34y
 
         public override void GenerateIV()
         {
-            WriteIVBytes(BitMath.c(FeedbackSizeValue / 8));
+            WriteIVBytes(BitMath.c(BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
@@ -904,7 +904,7 @@ namespace AS2Connector34y
 
         public override void GenerateIV()
         {
-            WriteIVBytes(BitMath.c(FeedbackSizeValue / 8));
+            WriteIVBytes(BitMath.c(BlockSizeValue / 8));
         }
 
         public override void WriteKeyBytes(byte[] b)
