@@ -30,8 +30,8 @@ namespace AS2Connector34y
       }
       public override void GenerateIV()
       {
-         // FeedbackSizeValue / 8 gives 8 bytes, one block. GenerateKey gives 128 / 8 = 16 bytes.
-         this.WriteIVBytes(BitMath.c(FeedbackSizeValue / 8));
+         // BlockSizeValue / 8 gives 8 bytes, one block. GenerateKey gives 128 / 8 = 16 bytes.
+         this.WriteIVBytes(BitMath.c(BlockSizeValue / 8));
       }
       public override void WriteKeyBytes(byte[] value)
       {
