@@ -39,7 +39,7 @@ namespace AS2Connector34y
 
         public override void GenerateIV()
         {
-            byte[] rgbIV = BitMath.GetRandomBytes(FeedbackSizeValue / 8);
+            byte[] rgbIV = BitMath.GetRandomBytes(BlockSizeValue / 8);
             WriteIVBytes(rgbIV);
         }
 
