@@ -24,7 +24,7 @@ namespace AS2Connector34y
         }
         public override void GenerateIV()
         {
-            this.WriteIVBytes(BitMath.c(this.FeedbackSizeValue / 8));
+            this.WriteIVBytes(BitMath.c(this.BlockSizeValue / 8));
         }
         public override ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
         {
