@@ -38,7 +38,7 @@ namespace AS2Connector34y
 
         public override void GenerateIV()
         {
-            WriteIVBytes(BitMath.GetRandomBytes(FeedbackSizeValue / 8));
+            WriteIVBytes(BitMath.GetRandomBytes(BlockSizeValue / 8));
         }
 
         public override void WriteKeyBytes(byte[] value)
