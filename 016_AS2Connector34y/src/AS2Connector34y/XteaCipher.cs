@@ -44,7 +44,7 @@ namespace AS2Connector34y
 
 		public override void GenerateIV()
 		{
-			WriteIVBytes(BitMath.c(FeedbackSizeValue / 8));
+			WriteIVBytes(BitMath.c(BlockSizeValue / 8));
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
@@ -281,7 +281,7 @@ namespace AS2Connector34y
 
 		public override void GenerateIV()
 		{
-			WriteIVBytes(BitMath.c(FeedbackSizeValue / 8));
+			WriteIVBytes(BitMath.c(BlockSizeValue / 8));
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
