@@ -26,8 +26,8 @@ namespace QuadeRix {
             SetKeyBytes(CryptoHelper2.GenerateRandomBytes(KeySizeValue / 8));
         }
         public override void GenerateIV() {
-            // The IV length is taken from the feedback size, which is set to one 64-bit block.
-            SetIVBytes(CryptoHelper2.GenerateRandomBytes(FeedbackSizeValue / 8));
+            // The IV length is taken from the block size, which is set to one 64-bit block.
+            SetIVBytes(CryptoHelper2.GenerateRandomBytes(BlockSizeValue / 8));
         }
         public override ICryptoTransform CreateDecryptor(byte[] key, byte[] iv) {
             return new DecryptorTransform(key, iv, ModeValue, PaddingValue);
