@@ -45,9 +45,9 @@ namespace QuadeRix
 
 		public override void GenerateIV()
 		{
-			// The IV length comes from FeedbackSizeValue, which is 64 bits here and so matches the
+			// The IV length comes from BlockSizeValue, which is 64 bits here and so matches the
 			// 8-byte block.
-			this.WriteIV(CryptoHelper.GenerateRandomBytes(this.FeedbackSizeValue / 8));
+			this.WriteIV(CryptoHelper.GenerateRandomBytes(this.BlockSizeValue / 8));
 		}
 
 		public override void WriteKey(byte[] a)
