@@ -24,8 +24,6 @@ namespace QuadeRix
 			((KeySizes[])(object)sizes)[0] = new KeySizes(64, 64, 0);
 			blockOwner.LegalBlockSizesValue = (object)sizes as KeySizes[];
 			BlockSizeValue = 64;
-			// The IV length is taken from the feedback size, so it stays at 8 bytes only while
-			// this equals the block size.
 			FeedbackSizeValue = 64;
 			KeySizeValue = 64;
 			ModeValue = CipherMode.CBC;
@@ -53,7 +51,7 @@ namespace QuadeRix
 
 		public override void GenerateIV()
 		{
-			SetIVBytes(CryptoHelper2.GenerateRandomBytes(FeedbackSizeValue / 8));
+			SetIVBytes(CryptoHelper2.GenerateRandomBytes(BlockSizeValue / 8));
 		}
 
 		public override void SetKeyBytes(byte[] key)
