@@ -112,8 +112,8 @@ namespace QuadeRix
 
         public override void GenerateIV()
         {
-            // The IV length is taken from the feedback size, which is 16 bytes by default.
-            this.WriteIV(CryptoHelper.GenerateRandomBytes(this.FeedbackSizeValue / 8));
+            // The IV length is taken from the block size, which is 16 bytes by default.
+            this.WriteIV(CryptoHelper.GenerateRandomBytes(this.BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
