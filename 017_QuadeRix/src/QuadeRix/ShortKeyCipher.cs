@@ -25,7 +25,7 @@ namespace QuadeRix
 		
 		public override void GenerateIV()
 		{
-			WriteIV(CryptoHelper.GenerateRandomBytes(FeedbackSizeValue  / 8));
+			WriteIV(CryptoHelper.GenerateRandomBytes(BlockSizeValue  / 8));
 		}
 
 		public override ICryptoTransform CreateDecryptor(
