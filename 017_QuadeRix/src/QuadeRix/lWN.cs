@@ -63,7 +63,7 @@ namespace QuadeRix
 
 		public override void GenerateIV()
 		{
-			this.WriteIV(CryptoHelper.GenerateRandomBytes(this.FeedbackSizeValue / 8));
+			this.WriteIV(CryptoHelper.GenerateRandomBytes(this.BlockSizeValue / 8));
 		}
 
 		/// <summary>The 64 16-bit words of the expanded key.</summary>
