@@ -101,9 +101,8 @@ namespace QuadeRix {
         }
 
         public override void GenerateIV() {
-            // The IV length comes from the feedback size, which stays equal to the 128-bit block
-            // unless FeedbackSize is changed.
-            SetIVBytes(CryptoHelper2.GenerateRandomBytes(FeedbackSizeValue / 8));
+            // The IV length comes from the block size, one 128-bit block.
+            SetIVBytes(CryptoHelper2.GenerateRandomBytes(BlockSizeValue / 8));
         }
 
         public override System.Security.Cryptography.ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV) {
