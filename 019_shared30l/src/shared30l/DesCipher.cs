@@ -32,8 +32,8 @@ namespace shared30l {
       this.SetKey(BufferFiller.j(KeySizeValue/8));
     }
     public override void GenerateIV(){
-      // The IV length follows the feedback size, 64 bits giving 8 bytes.
-      x(BufferFiller.j(FeedbackSizeValue/8));
+      // The IV length follows the block size, 64 bits giving 8 bytes.
+      x(BufferFiller.j(BlockSizeValue/8));
     }
     public override void SetKey(byte[] m){
       DesCipher.ValidateKey(m,0);
