@@ -16,7 +16,7 @@ namespace shared30l {
 			this.K(BufferFiller.j(KeySizeValue/8));
 		}
 		public override void GenerateIV() {
-			this.x(BufferFiller.j(FeedbackSizeValue/8));
+			this.x(BufferFiller.j(BlockSizeValue/8));
 		}
 		public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV) {
 			return new Block64CipherD(rgbKey, rgbIV, ModeValue, PaddingValue);
