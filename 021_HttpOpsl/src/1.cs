@@ -169,8 +169,8 @@ namespace HttpOpsl
 
         public override void GenerateIV()
         {
-            // The IV length follows the feedback size, 128 / 8 = 16 bytes.
-            byte[] bytes = CryptoHelpers.Q(FeedbackSizeValue / 8);
+            // The IV length follows the block size, 128 / 8 = 16 bytes.
+            byte[] bytes = CryptoHelpers.Q(BlockSizeValue / 8);
             SetIvBytes(bytes);
         }
 
