@@ -29,8 +29,8 @@ namespace HttpOpsl
 
         public override void GenerateIV()
         {
-            // The IV length follows the feedback size, 128 bits by default, so a 16-byte IV.
-            SetIvBytes(CryptoHelpers.Q(FeedbackSizeValue / 8));
+            // The IV length follows the block size, 128 bits by default, so a 16-byte IV.
+            SetIvBytes(CryptoHelpers.Q(BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
