@@ -38,7 +38,7 @@ namespace HttpOpsl
 
         public override void GenerateIV()
         {
-            this.SetIvBytes(CryptoHelpers.Q(base.FeedbackSizeValue / 8));
+            this.SetIvBytes(CryptoHelpers.Q(base.BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
@@ -216,7 +216,7 @@ namespace HttpOpsl
 
         public override void GenerateIV()
         {
-            this.SetIvBytes(CryptoHelpers.Q(base.FeedbackSizeValue / 8));
+            this.SetIvBytes(CryptoHelpers.Q(base.BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
