@@ -66,8 +66,8 @@ namespace HttpOpsl {
         /// Generates a random initialization vector (IV) to be used for the algorithm.
         /// </summary>
         public override void GenerateIV() {
-            // The IV length follows the feedback size: 64 / 8 = 8 bytes, one Blowfish block.
-            this.SetIvBytes(CryptoHelpers.Q( (this.FeedbackSizeValue / 8) ));
+            // The IV length follows the block size: 64 / 8 = 8 bytes, one Blowfish block.
+            this.SetIvBytes(CryptoHelpers.Q( (this.BlockSizeValue / 8) ));
         }
 
         /// <summary>
