@@ -181,9 +181,8 @@ namespace HttpOpsl
 
         public override void GenerateIV()
         {
-            // The IV length follows FeedbackSizeValue, so it matches the 8-byte block only while
-            // both stay 64.
-            SetIvBytes(CryptoHelpers.Q(FeedbackSizeValue / 8));
+            // The IV length follows BlockSizeValue, so it matches the 8-byte block.
+            SetIvBytes(CryptoHelpers.Q(BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
