@@ -49,8 +49,8 @@ namespace HttpOpsl
 
     public override void GenerateIV()
     {
-      // The IV length follows the feedback size, 64 / 8 = 8 bytes, the same as one DES block.
-      this.SetIvBytes(CryptoHelpers.Q(this.FeedbackSizeValue / 8));
+      // The IV length follows the block size, 64 / 8 = 8 bytes, the same as one DES block.
+      this.SetIvBytes(CryptoHelpers.Q(this.BlockSizeValue / 8));
     }
 
     public override void SetKeyBytes(byte[] value)
