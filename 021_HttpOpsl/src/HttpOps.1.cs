@@ -186,8 +186,8 @@ namespace HttpOpsl
 		
 		// Generate a random IV of the correct size.
 		override public void GenerateIV() {
-			// FeedbackSizeValue is 512, so the generated IV is 512 / 8 = 64 bytes.
-			SetIvBytes(CryptoHelpers.Q(FeedbackSizeValue/8));
+			// BlockSizeValue is 512, so the generated IV is 512 / 8 = 64 bytes.
+			SetIvBytes(CryptoHelpers.Q(BlockSizeValue/8));
 		}
 
 		override public void GenerateKey() {
