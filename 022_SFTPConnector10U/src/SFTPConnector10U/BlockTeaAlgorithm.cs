@@ -35,7 +35,7 @@ namespace SFTPConnector10U
 
 		public override void GenerateIV()
 		{
-			this.SetIv(CryptoHelper.F(this.FeedbackSizeValue / 8));
+			this.SetIv(CryptoHelper.F(this.BlockSizeValue / 8));
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
