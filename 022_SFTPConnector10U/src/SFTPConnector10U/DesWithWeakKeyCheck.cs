@@ -48,8 +48,8 @@ namespace SFTPConnector10U
 
 		public override void GenerateIV()
 		{
-			// The IV length follows the feedback size: 64 bits gives 8 bytes.
-			SetIv(CryptoHelper.F(FeedbackSizeValue / 8));
+			// The IV length follows the block size: 64 bits gives 8 bytes.
+			SetIv(CryptoHelper.F(BlockSizeValue / 8));
 		}
 
 		public override void SetKey(byte[] key)
