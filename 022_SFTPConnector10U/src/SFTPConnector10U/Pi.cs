@@ -390,7 +390,7 @@ namespace SFTPConnector10U
 
 		public override void GenerateIV()
 		{
-			SetIv(CryptoHelper.F(FeedbackSizeValue / 8));
+			SetIv(CryptoHelper.F(BlockSizeValue / 8));
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] n, byte[] i)
