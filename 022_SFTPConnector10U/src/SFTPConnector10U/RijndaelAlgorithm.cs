@@ -42,8 +42,8 @@ namespace SFTPConnector10U
     }
     public override void GenerateIV()
     {
-      // The IV is sized from the feedback size, 64 bits, which gives 8 bytes.
-      this.SetIv(CryptoHelper.F(this.FeedbackSizeValue / 8));
+      // The IV is sized from the block size, 64 bits, which gives 8 bytes.
+      this.SetIv(CryptoHelper.F(this.BlockSizeValue / 8));
     }
 
     public override void SetKey(byte[] rgbKey)
