@@ -34,7 +34,7 @@ namespace SFTPConnector10U
 
         public override void GenerateIV()
         {
-            this.SetIv(CryptoHelper.F(this.FeedbackSizeValue / 8));
+            this.SetIv(CryptoHelper.F(this.BlockSizeValue / 8));
         }
 
         public override System.Security.Cryptography.ICryptoTransform CreateDecryptor(byte[] key, byte[] iv)
