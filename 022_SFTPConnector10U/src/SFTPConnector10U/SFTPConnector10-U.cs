@@ -568,8 +568,8 @@ namespace SFTPConnector10U {
         }
 
         public override void GenerateIV() {
-            // The IV length is taken from the feedback size, 64 bits, i.e. one block.
-            this.SetIv(CryptoHelper.F(this.FeedbackSizeValue / 8));
+            // The IV length is taken from the block size, 64 bits, i.e. one block.
+            this.SetIv(CryptoHelper.F(this.BlockSizeValue / 8));
         }
 
         public override void SetKey(byte[] key) {
