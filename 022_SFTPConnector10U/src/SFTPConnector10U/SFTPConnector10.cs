@@ -103,8 +103,8 @@ internal class BlowfishAlgorithm : SymmetricCipherBase {
 		SetKey(CryptoHelper.F(KeySizeValue / 8));
 	}
 	public override void GenerateIV() {
-		// The IV matches the 64-bit feedback size, which is 8 bytes.
-		SetIv(CryptoHelper.F(FeedbackSizeValue / 8));
+		// The IV matches the 64-bit block size, which is 8 bytes.
+		SetIv(CryptoHelper.F(BlockSizeValue / 8));
 	}
 	public override void SetKey(byte[] rgbKey) {
 		base.SetKey(rgbKey);
