@@ -111,7 +111,7 @@ namespace SFTPConnector10U
 
         public override void GenerateIV()
         {
-            SetIv(CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
+            SetIv(CryptoHelper.GetRandomBytes(BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] a, byte[] c)
