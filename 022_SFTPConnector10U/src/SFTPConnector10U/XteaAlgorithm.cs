@@ -39,11 +39,11 @@ namespace SFTPConnector10U
 		}
 
 		/// <summary>
-		/// IV length is taken from the feedback size, 64 bits giving 8 bytes, one block.
+		/// IV length is taken from the block size, 64 bits giving 8 bytes, one block.
 		/// </summary>
 		public override void GenerateIV()
 		{
-			this.SetIv(CryptoHelper.F(this.FeedbackSizeValue / 8));
+			this.SetIv(CryptoHelper.F(this.BlockSizeValue / 8));
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
