@@ -216,7 +216,6 @@ namespace SFTPConnector10U
             sizes[0] = new System.Security.Cryptography.KeySizes(128, 128, 0);
             LegalBlockSizesValue = sizes;
             BlockSizeValue = 128;
-            // The feedback size equals the 128-bit block, so GenerateIV produces a 16-byte IV.
             FeedbackSizeValue = 128;
             KeySizeValue = 256;
             ModeValue = System.Security.Cryptography.CipherMode.CBC;
@@ -244,7 +243,7 @@ namespace SFTPConnector10U
 
         public override void GenerateIV()
         {
-            SetIv(CryptoHelper.F(FeedbackSizeValue / 8));
+            SetIv(CryptoHelper.F(BlockSizeValue / 8));
         }
 
         public override void SetKey(byte[] key)
