@@ -29,8 +29,8 @@ namespace SmtpOpsu
 
 		public override void GenerateIV()
 		{
-			// The IV length follows the feedback size: 128 bits gives 16 bytes.
-			SetIV(ArrayZeroer.CreateRandomBytes(FeedbackSizeValue / 8));
+			// The IV length follows the block size: 128 bits gives 16 bytes.
+			SetIV(ArrayZeroer.CreateRandomBytes(BlockSizeValue / 8));
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
