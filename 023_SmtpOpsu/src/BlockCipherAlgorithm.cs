@@ -39,8 +39,8 @@ namespace SmtpOpsu
 
 		public override void GenerateIV() 
 		{ 
-			// The IV is one feedback unit long: 64 bits gives 8 bytes.
-			SetIV(ArrayZeroer.q(FeedbackSizeValue/8));
+			// The IV is one block long: 64 bits gives 8 bytes.
+			SetIV(ArrayZeroer.q(BlockSizeValue/8));
 		}
 
 		public override void SetKey(byte[] key) 
