@@ -61,8 +61,8 @@ namespace SmtpOpsu
 
         public override void GenerateIV()
         {
-            // A generated IV is 64 bytes, one full feedback block.
-            SetIV(ArrayZeroer.q(FeedbackSizeValue / 8));
+            // A generated IV is 64 bytes, one full block.
+            SetIV(ArrayZeroer.q(BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
