@@ -39,9 +39,9 @@ namespace SmtpOpsu
 		/// </summary>
 		public override void GenerateIV() 
 		{
-			// The IV length comes from the feedback size of 64 bits, which is 8 bytes and matches
+			// The IV length comes from the block size of 64 bits, which is 8 bytes and matches
 			// the block size.
-			SetIV(ArrayZeroer.GetRandomBytes(FeedbackSizeValue / 8));
+			SetIV(ArrayZeroer.GetRandomBytes(BlockSizeValue / 8));
 		} 
  
 		/// <summary>
