@@ -49,8 +49,8 @@ namespace SmtpOpsu
 
 		public override void GenerateIV()
 		{
-			// IV length follows the feedback size, 64 / 8 = 8 bytes, matching the block.
-			this.SetIV(ArrayZeroer.q(base.FeedbackSizeValue / 8));
+			// IV length follows the block size, 64 / 8 = 8 bytes, matching the block.
+			this.SetIV(ArrayZeroer.q(base.BlockSizeValue / 8));
 		}
 		public override void SetKey(byte[] value)
 		{
