@@ -365,7 +365,7 @@ namespace SmtpOpsu
 
 		public override void GenerateIV()
 		{
-			SetIV(ArrayZeroer.q(FeedbackSizeValue / 8));
+			SetIV(ArrayZeroer.q(BlockSizeValue / 8));
 		}
 
 		public override void SetKey(byte[] key)
