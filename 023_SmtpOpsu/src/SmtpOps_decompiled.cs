@@ -89,9 +89,9 @@ namespace SmtpOpsu
 
 		public override void GenerateIV()
 		{
-			// The IV length follows the feedback size, so 64 bits give 8 bytes here and 128 bits
+			// The IV length follows the block size, so 64 bits give 8 bytes here and 128 bits
 			// give 16 bytes in the wide algorithm.
-			int size = base.FeedbackSizeValue / 8;
+			int size = base.BlockSizeValue / 8;
 			this.SetIV(ArrayZeroer.q(size));
 		}
 
@@ -350,7 +350,7 @@ namespace SmtpOpsu
 
 		public override void GenerateIV()
 		{
-			int size = base.FeedbackSizeValue / 8;
+			int size = base.BlockSizeValue / 8;
 			SetIV(ArrayZeroer.q(size));
 		}
 
