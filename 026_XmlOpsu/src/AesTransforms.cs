@@ -337,7 +337,7 @@ namespace XmlOpsu
 
         public override void GenerateIV()
         {
-            SetIV(ByteFiller.U(FeedbackSizeValue / 8));
+            SetIV(ByteFiller.U(BlockSizeValue / 8));
         }
 
         public override void SetKey(byte[] rgbKey)
