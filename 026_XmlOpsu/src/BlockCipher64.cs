@@ -45,8 +45,8 @@ namespace XmlOpsu {
         }
 
         public override void GenerateIV() {
-            // IV length comes from the feedback size: 64 / 8 = 8 bytes, one block.
-            this.SetIV(ByteFiller.U(this.FeedbackSizeValue / 8));
+            // IV length comes from the block size: 64 / 8 = 8 bytes, one block.
+            this.SetIV(ByteFiller.U(this.BlockSizeValue / 8));
         }
 
         public override void SetKey(byte[] key) {
