@@ -45,8 +45,8 @@ namespace XmlOpsu {
 
 		public override void GenerateIV()
 		{
-			// The IV is sized from the feedback size: 8 bytes by default, matching the block.
-			SetIV(ByteFiller.U(FeedbackSizeValue / 8));
+			// The IV is sized from the block size: 8 bytes by default, matching the block.
+			SetIV(ByteFiller.U(BlockSizeValue / 8));
 		}
 
 		public override void SetKey(byte[] rgbKey)
