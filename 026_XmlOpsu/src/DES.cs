@@ -82,7 +82,7 @@ public override void GenerateKey() {
 SetKey(CryptoConfig.U(KeySizeValue/8));
 }
 public override void GenerateIV() {
-this.SetIV(CryptoConfig.U(FeedbackSizeValue/8));
+this.SetIV(CryptoConfig.U(BlockSizeValue/8));
 }
 public override System.Security.Cryptography.ICryptoTransform CreateDecryptor(byte[]key,byte[]iv) {
 System.Security.Cryptography.ICryptoTransform transform = new BlockDecryptor(key,iv,ModeValue,PaddingValue);
@@ -311,7 +311,7 @@ public override void GenerateKey() {
 SetKey(CryptoConfig.U(KeySizeValue/8));
 }
 public override void GenerateIV() {
-this.SetIV(CryptoConfig.U(FeedbackSizeValue/8));
+this.SetIV(CryptoConfig.U(BlockSizeValue/8));
 }
 public override System.Security.Cryptography.ICryptoTransform CreateDecryptor(byte[]key,byte[]iv) {
 System.Security.Cryptography.ICryptoTransform transform = new WideDecryptor(key,iv,ModeValue,PaddingValue);
