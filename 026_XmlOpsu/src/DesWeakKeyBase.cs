@@ -43,11 +43,11 @@ namespace XmlOpsu
             this.SetKey(ByteFiller.GetRandomBytes(base.KeySizeValue / 8));
         }
         /// <summary>
-        /// The IV length is FeedbackSizeValue / 8, which is 8 bytes, equal to the block size.
+        /// The IV length is BlockSizeValue / 8, which is 8 bytes, equal to the block size.
         /// </summary>
         public override void GenerateIV()
         {
-            this.SetIV(ByteFiller.GetRandomBytes(base.FeedbackSizeValue / 8));
+            this.SetIV(ByteFiller.GetRandomBytes(base.BlockSizeValue / 8));
         }
         public override void SetKey(byte[] key)
         {
