@@ -77,9 +77,9 @@ namespace XmlOpsu {
         }
 
         public override void GenerateIV() {
-            // The IV length comes from the feedback size, 128 / 8 = 16 bytes, which equals one
+            // The IV length comes from the block size, 128 / 8 = 16 bytes, which equals one
             // block here.
-            this.SetIV(global::CryptoConfig.GetRandomBytes(FeedbackSizeValue / 8));
+            this.SetIV(global::CryptoConfig.GetRandomBytes(BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] key, byte[] iv) {
