@@ -32,9 +32,8 @@ namespace ZipOpsc
 
         public override void GenerateIV()
         {
-            // The IV length comes from the feedback size, so it is 16 bytes only while the
-            // feedback size stays at 128.
-            WriteIV(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
+            // The IV length comes from the block size, so it is 16 bytes.
+            WriteIV(FenreNix.CryptoHelper.GetRandomBytes(BlockSizeValue / 8));
         }
 
         /// <summary>
