@@ -39,8 +39,8 @@ namespace ZipOpsc {
         }
 
         public override void GenerateIV() {
-            // The IV length follows the 64-bit feedback size, so it is 8 bytes.
-            G(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
+            // The IV length follows the 64-bit block size, so it is 8 bytes.
+            G(FenreNix.CryptoHelper.GetRandomBytes(BlockSizeValue / 8));
         }
         public override void WriteKey(byte[] key) {
             base.WriteKey(key);
