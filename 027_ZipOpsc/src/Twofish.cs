@@ -436,8 +436,8 @@ namespace ZipOpsc
 
         public override void GenerateIV()
         {
-            // IV length comes from FeedbackSizeValue: 64 bits gives 8 bytes, the block size.
-            WriteIV(FenreNix.CryptoHelper.GetRandomBytes(FeedbackSizeValue / 8));
+            // IV length comes from BlockSizeValue: 64 bits gives 8 bytes, the block size.
+            WriteIV(FenreNix.CryptoHelper.GetRandomBytes(BlockSizeValue / 8));
 
         }
 
