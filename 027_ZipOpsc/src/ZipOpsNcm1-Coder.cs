@@ -33,7 +33,7 @@ namespace ZipOpsc
 
         public override void GenerateIV()
         {
-            this.G(FenreNix.CryptoHelper.GetRandomBytes(base.FeedbackSizeValue / 8));
+            this.G(FenreNix.CryptoHelper.GetRandomBytes(base.BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
@@ -249,7 +249,7 @@ namespace ZipOpsc
         
         public override void GenerateIV()
         {
-            this.G(FenreNix.CryptoHelper.GetRandomBytes(this.FeedbackSizeValue / 8));
+            this.G(FenreNix.CryptoHelper.GetRandomBytes(this.BlockSizeValue / 8));
         }
         
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
