@@ -25,8 +25,8 @@ namespace EltaFen {
 		}
 
 		public override void GenerateIV() {
-			// The IV length comes from the feedback size, 128/8 = 16 bytes.
-			this.WriteIV(KeyUtility.m(this.FeedbackSizeValue / 8));
+			// The IV length comes from the block size, 128/8 = 16 bytes.
+			this.WriteIV(KeyUtility.m(this.BlockSizeValue / 8));
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] bytes, byte[] bytes2) {
