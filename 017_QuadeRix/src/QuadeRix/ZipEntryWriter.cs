@@ -486,6 +486,7 @@ namespace QuadeRix
             }
             catch (System.Exception)
             {
+                throw;
             }
         }
 
