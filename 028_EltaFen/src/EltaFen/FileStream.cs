@@ -564,10 +564,9 @@ namespace EltaFen
 		}
 
 		/// <summary>
-		/// Writes the data, ignoring any error.
+		/// Writes the data; an error from the write is passed on.
 		/// </summary>
 		public void WriteQuietly( byte[] e, int f, int j ) {
-			// Every exception from the write is discarded, so callers get no sign of failure.
 			try {
 				if( f != 0 ) {
 					byte[] part = new byte[j];
@@ -576,6 +575,7 @@ namespace EltaFen
 				}
 				this.s( e, j );			
 			} catch( System.Exception ) {
+				throw;
 			}
 		}
 		#endregion
