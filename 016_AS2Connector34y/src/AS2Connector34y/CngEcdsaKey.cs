@@ -112,6 +112,10 @@ namespace AS2Connector34y
                 this.KeyData = new byte[d.MainBytes.Length];
                 GetTaskCommand.I<Array, Array>(d.MainBytes, 0, this.KeyData, 0, this.KeyData.Length, '\u02CD', '\u02F4');
             }
+            else
+            {
+                this.KeyData = null;
+            }
             this.KeyLength = d.Size;
         }
         /// <summary>
@@ -131,6 +135,7 @@ namespace AS2Connector34y
             {
                 throw new ConnectorException2("Invalid CNGKey");
             }
+            this.KeyLength = num1 == 32 ? 0 : (num1 == 48 ? 1 : (num1 == 66 ? 2 : this.KeyLength));
             this.publicX = new byte[num1];
             CngEcdsaKey asd = this;
             object objA = new byte[num1];
