@@ -242,6 +242,8 @@ namespace HttpOpsl {
                 if (key.Prime != null) {
                     this.privateKey = new byte[key.Prime.Length];
                     CertificateUtilities.o<System.Array, System.Array>(key.Prime, 0, this.privateKey, 0, this.privateKey.Length, 125, 't');
+                } else {
+                    this.privateKey = null;
                 }
 
                 // Version overrides the curve index set by SetCurveType.
@@ -359,6 +361,7 @@ namespace HttpOpsl {
                 throw new HttpOpsException("Invalid CNGKey");
             }
 
+            base.KeyLength = size == 32 ? 0 : (size == 48 ? 1 : (size == 66 ? 2 : base.KeyLength));
             base.KeyBytes = new byte[size];
             state.Data = new byte[size];
             int offset = 8;
