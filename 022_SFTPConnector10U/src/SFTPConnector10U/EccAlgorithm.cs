@@ -95,6 +95,8 @@ namespace SFTPConnector10U {
                 if (keyParams.C != null) {
                     this.G = new byte[keyParams.C.Length];
                     Buffer.BlockCopy(keyParams.C, 0, this.G, 0, this.G.Length);
+                } else {
+                    this.G = null;
                 }
                 this.t = keyParams.ge;
             }
@@ -112,6 +114,7 @@ namespace SFTPConnector10U {
                 if (partLength < 32)
                     throw new SftpException2("Invalid CNGKey");
 
+                this.t = partLength == 32 ? CurveP256 : (partLength == 48 ? CurveP384 : (partLength == 66 ? CurveP521 : this.t));
                 V = new byte[partLength];
                 publicY.data = new byte[partLength];
                 int tmpOffset = 8;
