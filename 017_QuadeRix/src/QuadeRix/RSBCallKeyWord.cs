@@ -1047,6 +1047,7 @@ namespace QuadeRix
             this.HasResponse = false;
             this.PendingException = null;
             IsCachedRun = false;
+            IsPaged = false;
             this.ItemIndex = 0;
             HasOutputScope = false;
             HasInputScope = false;
