@@ -571,6 +571,7 @@ namespace App.Feeds
 			ItemMatched = false;
 			PendingError = null;
 			CacheSaved = false;
+			IsPaged = false;
 			ItemIndex = 0;
 			HasMetaScope = false;
 			HasInputScope = false;
