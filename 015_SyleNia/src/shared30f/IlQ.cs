@@ -29,7 +29,7 @@ namespace shared30f
             // reaches the real writer.
             base.RenderControl(htmlWriter);
             string s = stringWriter.ToString();
-            System.Text.RegularExpressions.Regex regex = new Regex("href=\"[^\"]*");
+            System.Text.RegularExpressions.Regex regex = new Regex("href=\"[^\"]*\"");
             // The postback argument is CommandName and CommandArgument joined by "::"; the parent
             // must split on that separator to read them back.
             s = regex.Replace(s, String.Format("href=\"javascript:{0}\"", Page.ClientScript.GetPostBackEventReference(this.Parent, CommandName + "::" + CommandArgument)));
