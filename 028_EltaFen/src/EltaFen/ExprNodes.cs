@@ -187,6 +187,7 @@ namespace EltaFen
 								// itself stops the loop and is dropped, not pushed back.
 								while ((top = PopInt(operators)) > UnaryLimit)
 								{
+									lastOperator = top;
 									ApplyOperator(operands, top, flags);
 								}
 							}
@@ -198,8 +199,8 @@ namespace EltaFen
 				}
 
 				// This drains all remaining operators down to the Sentinel pushed at the start.
-				// Only this final pass records lastOperator, so an operator applied earlier on a
-				// ")" or on a precedence pop is never recorded.
+				// This pass and the ")" handling record lastOperator, so the last operator applied,
+				// the root of the tree, is the one recorded.
 				while ((op = PopInt(operators)) < Sentinel)
 				{
 					lastOperator = op;
