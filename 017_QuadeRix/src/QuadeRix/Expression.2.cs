@@ -220,6 +220,7 @@ namespace QuadeRix
                                     while ((currP = PopInt(operators)) > PrecedenceLimit)
                                     {
                                         // process...
+                                        pos = currP;
                                         Reduce(operands, currP, evalFlags);
                                     }
                                 }
