@@ -553,6 +553,7 @@ namespace shared30f
 							int top = global::shared30f.Expression.PopOperator(operators);
 							while (top > global::shared30f.Expression.ParenLimit)
 							{
+								lastOperator = top;
 								global::shared30f.Expression.Reduce(operands, top, flags);
 								top = global::shared30f.Expression.PopOperator(operators);
 							}
