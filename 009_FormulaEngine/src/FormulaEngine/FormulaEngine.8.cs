@@ -431,6 +431,8 @@ namespace FormulaEngine {
      
      internal long entryBytes = 0;
      internal long archiveOffset = 0;
+     private int restoreEntryCount;
+     private long restoreOffset;
      
      internal string encodingName = "";
      
@@ -524,6 +526,8 @@ namespace FormulaEngine {
      public void MarkRestore() {
        if (Sink is PositivalneNixingStream) {
          ((PositivalneNixingStream)Sink).MarkRestorePoint("restore");
+         restoreEntryCount = (entries != null) ? entries.Count : 0;
+         restoreOffset = archiveOffset;
        }
      }
      
@@ -535,6 +539,10 @@ namespace FormulaEngine {
            throw new ProcessingException(199, "Unable to restore file.");
          }
          ((PositivalneNixingStream)Sink).FlushToPosition();
+         if (entries != null) {
+           entries.RemoveRange(restoreEntryCount, entries.Count - restoreEntryCount);
+           archiveOffset = restoreOffset;
+         }
          Finish();
        } else {
          throw new ProcessingException(199, "No restore point marked.");
