@@ -466,7 +466,7 @@ namespace EltaFen
                             text = name.ToString() + ByteConverter.SubstringRange(text, 0, index);
                             if (fileName.Contains(BackslashString))
                             {
-                                fileName = fileName + text;
+                                fileName = fileName.Substring(0, fileName.LastIndexOf(BackslashString) + BackslashString.Length) + text;
                             }
                             else
                             {
@@ -1670,10 +1670,20 @@ namespace EltaFen
         {
             byte[] buffer = new byte[2048];
             int count;
-            while ((count = Input.Read(buffer, 0, buffer.Length)) > 0)
+            int kept = 0;
+            while ((count = Input.Read(buffer, kept, buffer.Length - kept)) > 0)
             {
                 ReportProgress();
-                byte[] converted = Encoding.Convert(CertificateCodec.DefaultEncoding(), WildcardMatcher.GetEncoding(88, 39), buffer, 0, count);
+                count += kept;
+                int end = CompleteUtf8Length(buffer, count);
+                byte[] converted = Encoding.Convert(CertificateCodec.DefaultEncoding(), WildcardMatcher.GetEncoding(88, 39), buffer, 0, end);
+                Output.WriteBytes(converted, 0, converted.Length);
+                kept = count - end;
+                Array.Copy(buffer, end, buffer, 0, kept);
+            }
+            if (kept > 0)
+            {
+                byte[] converted = Encoding.Convert(CertificateCodec.DefaultEncoding(), WildcardMatcher.GetEncoding(88, 39), buffer, 0, kept);
                 Output.WriteBytes(converted, 0, converted.Length);
             }
         }
