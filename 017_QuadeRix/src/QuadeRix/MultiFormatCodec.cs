@@ -2170,13 +2170,25 @@ namespace QuadeRix {
         private void EncodeCharset() {
             byte[] data = new byte[2048];
             int expectedLength;
+            int kept = 0;
 
-            while ((expectedLength = activeStream.ReadBlock(data, 0, data.Length)) > 0) {
+            while ((expectedLength = activeStream.ReadBlock(data, kept, data.Length - kept)) > 0) {
                 UpdateProgress();
+                expectedLength += kept;
+                int end = CompleteUtf8Length(data, expectedLength);
 
                 byte[] converted = DigestAlgorithm.ConvertBytes<System.Text.Encoding, System.Text.Encoding>(EncodingHelper.CreateDefaultEncoding(),
                                               RsaKeyBase2.GetEncoding(30, 'l'),
-                                              data, 0, expectedLength, 511, 'Ǟ');
+                                              data, 0, end, 511, 'Ǟ');
+                outputStream.WriteBlock(converted, 0, converted.Length);
+                kept = expectedLength - end;
+                UtilityHelpers.CopyArray(data, end, data, 0, kept);
+            }
+
+            if (kept > 0) {
+                byte[] converted = DigestAlgorithm.ConvertBytes<System.Text.Encoding, System.Text.Encoding>(EncodingHelper.CreateDefaultEncoding(),
+                                              RsaKeyBase2.GetEncoding(30, 'l'),
+                                              data, 0, kept, 511, 'Ǟ');
                 outputStream.WriteBlock(converted, 0, converted.Length);
             }
         }
