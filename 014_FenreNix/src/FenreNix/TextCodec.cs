@@ -1758,10 +1758,20 @@ namespace FenreNix
 		{
 			byte[] buffer = new byte[2048];
 			int read;
-			while ((read = reader2.k(buffer, 0, buffer.Length)) > 0)
+			int kept = 0;
+			while ((read = reader2.k(buffer, kept, buffer.Length - kept)) > 0)
 			{
 				this.ReportProgress();
-				byte[] converted = (byte[]) SecurityHelper.ConvertBytes<Encoding, Encoding>(PemConverter.GetDefaultEncoding(), ExtendedCertificateOrCertificate.GetEncoding(102, 16), buffer, 0, read, 'ˆ', 662);
+				read += kept;
+				int end = QuadeRix.MultiFormatCodec.CompleteUtf8Length(buffer, read);
+				byte[] converted = (byte[]) SecurityHelper.ConvertBytes<Encoding, Encoding>(PemConverter.GetDefaultEncoding(), ExtendedCertificateOrCertificate.GetEncoding(102, 16), buffer, 0, end, 'ˆ', 662);
+				writer.a(converted, 0, converted.Length);
+				kept = read - end;
+				Array.Copy(buffer, end, buffer, 0, kept);
+			}
+			if (kept > 0)
+			{
+				byte[] converted = (byte[]) SecurityHelper.ConvertBytes<Encoding, Encoding>(PemConverter.GetDefaultEncoding(), ExtendedCertificateOrCertificate.GetEncoding(102, 16), buffer, 0, kept, 'ˆ', 662);
 				writer.a(converted, 0, converted.Length);
 			}
 		}
