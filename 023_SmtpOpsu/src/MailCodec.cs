@@ -1895,11 +1895,22 @@ namespace SmtpOpsu
 		{
 			byte[] buffer = new byte[2048];
 			int count;
+			int kept = 0;
 
-			while ((count = InputStream.ReadRange(buffer, 0, buffer.Length)) > 0)
+			while ((count = InputStream.ReadRange(buffer, kept, buffer.Length - kept)) > 0)
 			{
 				UpdateProgress();
-				byte[] converted = Encoding.Convert(CertificateCodec.DefaultEncoding(), DsaKeySpec.GetEncoding(180, '¦'), buffer, 0, count);
+				count += kept;
+				int end = QuadeRix.MultiFormatCodec.CompleteUtf8Length(buffer, count);
+				byte[] converted = Encoding.Convert(CertificateCodec.DefaultEncoding(), DsaKeySpec.GetEncoding(180, '¦'), buffer, 0, end);
+				OutputStream.WriteBuffer(converted, 0, converted.Length);
+				kept = count - end;
+				Array.Copy(buffer, end, buffer, 0, kept);
+			}
+
+			if (kept > 0)
+			{
+				byte[] converted = Encoding.Convert(CertificateCodec.DefaultEncoding(), DsaKeySpec.GetEncoding(180, '¦'), buffer, 0, kept);
 				OutputStream.WriteBuffer(converted, 0, converted.Length);
 			}
 		}
