@@ -2552,10 +2552,20 @@ namespace AS2Connector34y
 		{
 			byte[] array = new byte[2048];
 			int num;
-			while ((num = this.inputStream.ReadBytes(array, 0, array.Length)) > 0)
+			int kept = 0;
+			while ((num = this.inputStream.ReadBytes(array, kept, array.Length - kept)) > 0)
 			{
 				this.ReportProgress();
-				byte[] converted = (byte[])ObjectStack.ConvertBytes<Encoding, Encoding>(CertificateCodec.GetDefaultEncoding(), BeginOperation.GetEncoding(118, '\u0013'), array, 0, num, 686, 686);
+				num += kept;
+				int end = CompleteUtf8Length(array, num);
+				byte[] converted = (byte[])ObjectStack.ConvertBytes<Encoding, Encoding>(CertificateCodec.GetDefaultEncoding(), BeginOperation.GetEncoding(118, '\u0013'), array, 0, end, 686, 686);
+				this.outputStream.WriteBytes(converted, 0, converted.Length);
+				kept = num - end;
+				Array.Copy(array, end, array, 0, kept);
+			}
+			if (kept > 0)
+			{
+				byte[] converted = (byte[])ObjectStack.ConvertBytes<Encoding, Encoding>(CertificateCodec.GetDefaultEncoding(), BeginOperation.GetEncoding(118, '\u0013'), array, 0, kept, 686, 686);
 				this.outputStream.WriteBytes(converted, 0, converted.Length);
 			}
 		}
