@@ -1865,10 +1865,23 @@ namespace SFTPConnector10U
         {
             byte[] buffer = new byte[2048];
             int read;
-            while ((read = input.ReadBlock(buffer, 0, buffer.Length)) > 0)
+            int kept = 0;
+            while ((read = input.ReadBlock(buffer, kept, buffer.Length - kept)) > 0)
             {
                 ReportProgress();
-                byte[] converted = CsvRecordParser.ConvertEncoding<Encoding, Encoding>(PemCodec.DefaultEncoding(), TextEncodingWrapper.GetTextEncoding(247, 225), buffer, 0, read, 'Ϯ', 927);
+                read += kept;
+                int end = CompleteUtf8Length(buffer, read);
+                byte[] converted = CsvRecordParser.ConvertEncoding<Encoding, Encoding>(PemCodec.DefaultEncoding(), TextEncodingWrapper.GetTextEncoding(247, 225), buffer, 0, end, 'Ϯ', 927);
+                output.WriteBlock(converted, 0, converted.Length);
+                kept = read - end;
+                if (kept > 0)
+                {
+                    NetworkHelpers.CopyArray(buffer, end, buffer, 0, kept);
+                }
+            }
+            if (kept > 0)
+            {
+                byte[] converted = CsvRecordParser.ConvertEncoding<Encoding, Encoding>(PemCodec.DefaultEncoding(), TextEncodingWrapper.GetTextEncoding(247, 225), buffer, 0, kept, 'Ϯ', 927);
                 output.WriteBlock(converted, 0, converted.Length);
             }
         }
