@@ -398,5 +398,35 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        // An rsb:call run again in a loop with a non-numeric page lists every item: the page window
+        // of the run before does not stay on.
+        [Fact]
+        public void ACallRunAgainWithANonNumericPageIsNotPaged()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(dir, "data"));
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "data", "a.txt"), "1");
+                File.WriteAllText(Path.Combine(dir, "data", "b.txt"), "2");
+                File.WriteAllText(Path.Combine(dir, "page.rsb"),
+                    "<rsb:set attr=\"in.path\" value=\"[_input.folder]\" />\n" +
+                    "<rsb:enum list=\"2,all\" separator=\",\">\n" +
+                    "  <rsb:call op=\"fileListDir\" in=\"in\" page=\"[_value]\">\n" +
+                    "    <rsb:set attr=\"out.found\" value=\"[file:name]\" />\n" +
+                    "    <rsb:push item=\"out\" />\n" +
+                    "  </rsb:call>\n" +
+                    "</rsb:enum>\n");
+                string stdout, stderr;
+                Assert.Equal(0, Part028Tests.RunConsole(dir, out stdout, out stderr, "page.rsb", "-folder", "data", "@json"));
+                Assert.Contains("{\"found\":\"a.txt\"}", stdout);
+                Assert.Contains("{\"found\":\"b.txt\"}", stdout);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
