@@ -149,7 +149,7 @@ namespace EltaFen
         internal static string FindHeaderValue(string t, string z)
         {
             string currentValue = ObjectStack.ToLowerText<string>(t, 124, 65);
-            z = z + ": ";
+            z = z.ToLower() + ": ";
             // A match at the start gives 0. Otherwise the CRLF-prefixed match index gets 2 added
             // to skip the CRLF, so a failed IndexOf (-1) turns into 1. That is why 1 is treated as
             // "not found" below.
