@@ -32,7 +32,7 @@ namespace QuadeRix
                     val += "</table>";
                 }
                 else
-                    val = item.GetAttr(RsbUtilities.EscapeXml(names[i]));
+                    val = RsbUtilities.EscapeXml(item.GetAttr(names[i]));
                                                     
                 str = str + "<tr><td>" + names[i] + "</td><td>" + val + "</td></tr>";
             }
