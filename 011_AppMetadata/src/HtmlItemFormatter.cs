@@ -42,9 +42,7 @@ namespace App.Metadata
 				}
 				else
 				{
-					// The name is escaped before the lookup, so a name containing XML special
-					// characters looks up the escaped form.
-					cell = item.GetAttr(WebUtils.XmlEscape(names[nameIndex]));
+					cell = item.GetAttr(names[nameIndex]);
 					if (cell != null)
 					{
 						cell = WebUtils.XmlEscape(cell);
