@@ -126,9 +126,9 @@ namespace AS2Connector34y
 					i++;
 				string value = CertificateCodec.SkipChars(line, i).Trim();
 
-				// An empty name (line starting with ':') adds its value to the previous header. On
-				// a first line there is no previous header, so PeekLast has nothing to extend.
-				if (name.Length == 0)
+				// An empty name (line starting with ':') adds its value to the previous header when
+				// one exists.
+				if (name.Length == 0 && headers.CountItems() > 0)
 					((NameValue)headers.PeekLast()).AppendValue(value);
 				else
 					headers.AddItem(new NameValue(name, value));
