@@ -113,7 +113,7 @@ internal sealed class HeaderParser
                     while (k < key.Length && isWhiteSpace(key[k]))
                         k++;
                     value = CertificateEncoder.wP(key, k).Trim();
-                    if (name.Length == 0)
+                    if (name.Length == 0 && headers.Count > 0)
                     {
                         // an empty string, add the value to the last header 
                         ((NameValuePair) headers.LastItem()).AppendValue(value);
