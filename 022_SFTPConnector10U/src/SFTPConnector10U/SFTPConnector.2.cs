@@ -305,7 +305,7 @@ namespace SFTPConnector10U {
                         index2++;
                     }
                     string key = PemCodec.SubstringFrom(text, index2).Trim();
-                    if (strA.Length == 0)
+                    if (strA.Length == 0 && items.Count > 0)
                     {
                         ((NameValuePair)items.PeekLast()).AppendValue(key);
                     }
