@@ -71,7 +71,7 @@ namespace QuadeRix
 				{
 					string key = (string)keys.Next();
 					int index = (int)source.attributes.Get(key);
-					object value = source.values.GetAt(index);
+					object value = source.GetValueAt(index);
 					SetAttribute(key, value);
 				}
 			}
