@@ -239,7 +239,7 @@ namespace EltaFen
 			Array.Copy(decrypted, 0, encoded, size - decrypted.Length, decrypted.Length);
 			Pbkdf1Sha1 maskGenerator = new Pbkdf1Sha1();
 			byte[] dataBlock = new byte[size - 20 - 1];
-			Array.Copy(encoded, 0, dataBlock, 0, size - 20 - 1);
+			Array.Copy(encoded, 21, dataBlock, 0, size - 20 - 1);
 			byte[] seedMask = maskGenerator.GetBytes(dataBlock, 20);
 			byte[] seed = new byte[20];
 			int i = 0;
