@@ -87,8 +87,8 @@ namespace QuadeRix
 				string name = this.GetIssuerName (searchInfo.i);
 				// "*" selects the last certificate. An exact issuer-name match overrides earlier
 				// matches, while a case-insensitive substring match only applies when nothing has
-				// matched yet. A serial match on the public key bytes wins over both, and the last
-				// match in the list takes precedence.
+				// matched yet. A serial match on the public key bytes wins over both and ends the
+				// search.
 				if (string.Equals (thumbprint, "*") == true)
 				{
 					certInfo = searchInfo;
@@ -105,6 +105,7 @@ namespace QuadeRix
 				if (DataCodec.BytesEqual (serialNumber, this.GetPublicKeyBytes (searchInfo.i)) == true)
 				{
 					certInfo = searchInfo;
+					break;
 				}
 			}
 
@@ -340,6 +341,7 @@ namespace QuadeRix
 				if (DataCodec.BytesEqual (serialNumber, this.GetPublicKeyBytes((searchInfo).i)) == true)
 				{
 					certInfo = searchInfo;
+					break;
 				}
 			}
 			if (certInfo == null)
@@ -704,6 +706,7 @@ namespace QuadeRix
                 if (DataCodec.BytesEqual(serial, this.GetPublicKeyBytes((certInfo).i)) == true)
                 {
                     cert = certInfo;
+                    break;
                 }
             }
             return (cert == null) ? null : this.CreateKeyObject(cert.i) as ICertificate;
