@@ -127,6 +127,7 @@ internal sealed class Pkcs7CertificateReader : QuadeRix.KeyStore, QuadeRix.IFile
 			if (QuadeRix.EncodingHelper.BytesEqual(encoded, this.GetPublicKeyBytes(info.Certificate)))
 			{
 				match = info;
+				break;
 			}
 		}
 		QuadeRix.ConnectionSettings14 settings;
