@@ -129,7 +129,7 @@ namespace SmtpOpsu
 
                 IEnumerable commonName = GetCommonName(((CertificateEntry2)entry).Certificate);
 
-                // The loop does not stop on a match, so later matches override earlier ones. "*"
+                // The loop stops only on a thumbprint match, so later matches override earlier ones. "*"
                 // selects the last certificate, an exact name match wins over a substring match,
                 // and a thumbprint match, checked last, wins over both.
                 if (name == "*")
@@ -140,7 +140,10 @@ namespace SmtpOpsu
                     selected = (CertificateEntry2)entry;	
                 
                 if (CertificateCodec.BytesEqual(thumbprint, GetKeyBytes(((CertificateEntry2)entry).Certificate)))
+                {
                     selected = entry as CertificateEntry2; // selected certificate by thumbprint
+                    break;
+                }
             }
  
             // create Certificate class
@@ -364,7 +367,7 @@ namespace SmtpOpsu
 				object entry = (CertificateEntry2)entries.ItemAt(i);
 
 				// The same selection order applies as in FindCertificateByKey: the last match wins
-				// and a thumbprint match overrides a name match. Matching by name is a
+				// and a thumbprint match overrides a name match and ends the search. Matching by name is a
 				// case-sensitive substring test.
 				if (name == "*")
 					selected = (CertificateEntry2)entry; // any certificate
@@ -372,7 +375,10 @@ namespace SmtpOpsu
 					selected = (CertificateEntry2)entry;	
 
 				if (CertificateCodec.BytesEqual(thumbprint, GetKeyBytes((entry as CertificateEntry2).Certificate)))
+				{
 					selected = entry as CertificateEntry2; // selected certificate by thumbprint
+					break;
+				}
 			}
  
 			if (selected == null)
@@ -760,7 +766,10 @@ namespace SmtpOpsu
                     selected = entry as CertificateEntry2;	
                 
                 if (CertificateCodec.BytesEqual(thumbprint, GetKeyBytes((entry as CertificateEntry2).Certificate)))
+                {
                     selected = (CertificateEntry2)entry; // selected certificate by thumbprint
+                    break;
+                }
 			}
 
             // return if not found
