@@ -128,6 +128,7 @@ namespace HttpOpsl
 				if (CertificateCodec.BytesEqual(encoded, j(entry.Certificate)))
 				{
 					found = entry;
+					break;
 				}
 			}
 
