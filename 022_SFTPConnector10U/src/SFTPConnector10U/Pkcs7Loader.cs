@@ -131,9 +131,9 @@ namespace SFTPConnector10U
 
         /// <summary>
         /// Picks a certificate and fills a HostConfig with its fields and its MD5, SHA1 and SHA256
-        /// fingerprints. The fingerprints are computed over the raw certificate bytes. The loop
-        /// never breaks early, so the last entry that matches wins. A raw-bytes match overrides any
-        /// subject match made earlier in the same pass.
+        /// fingerprints. The fingerprints are computed over the raw certificate bytes. The last
+        /// entry that matches by subject wins; a raw-bytes match overrides any subject match and
+        /// ends the search.
         /// </summary>
         public override HostConfig ReadRecord(string subject, byte[] rawData)
         {
@@ -162,6 +162,7 @@ namespace SFTPConnector10U
                 if (PemCodec.BytesEqual(rawData, GetRawKeyBytes(entry.Certificate)))
                 {
                     match = entry;
+                    break;
                 }
             }
 
