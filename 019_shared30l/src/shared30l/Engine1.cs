@@ -83,7 +83,7 @@ namespace shared30l
 		/// <summary>
 		/// Selects one certificate and returns its details. Every entry is tested in order, and a
 		/// later match replaces an earlier one. So "*" ends on the last entry, and a public-key
-		/// match beats a name match on an earlier entry.
+		/// match beats any name match and ends the search.
 		/// </summary>
 		public override StringChecks OpenFile(string name, byte[] publicKey)
 		{
@@ -110,6 +110,7 @@ namespace shared30l
 				if (ArraySlicer.a(publicKey, this.GetPublicKeyBytes(entry.CertData)))
 				{
 					found = entry;
+					break;
 				}
 			}
             StringChecks info = new StringChecks();
@@ -400,6 +401,7 @@ namespace shared30l
                 if (ArraySlicer.a(publicKey, this.GetPublicKeyBytes(entry.CertData)))
                 {
                     found = entry;
+                    break;
                 }
             }
             if (found == null)
@@ -717,6 +719,7 @@ namespace shared30l
 				if (ArraySlicer.a(publicKey, this.GetPublicKeyBytes(entry.CertData)))
 				{
 					found = entry;
+					break;
 				}
 			}
             if (found == null)
