@@ -428,5 +428,24 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        // [x.*] formats an item as an HTML table; a single value is escaped like each of several.
+        [Fact]
+        public void AnItemFormattedAsATableEscapesItsValue()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "part017feed-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "table.rsb"), "<rsb:set item=\"x\" attr=\"a\" value=\"1 &lt; 2\"/><rsb:set attr=\"t\" value=\"[x.*]\"/><rsb:push/>");
+                Hashtable inputs = new Hashtable();
+                inputs["@format"] = new List<string> { "json" };
+                Assert.Contains("<td>1 &lt; 2<", Part013Tests.RunThroughEngine(Path.Combine(dir, "table.rsb"), inputs));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
