@@ -15,11 +15,11 @@ namespace FormulaEngine {
 		private static int HighVersionOffset = VersionOffset + 2;
 		private static int DescriptionOffset = HighVersionOffset + 2;
 		/// <summary>
-		/// The description and status fields each hold 257 characters, and their byte width depends
-		/// on CHAR_WIDTH.
+		/// The description field holds 257 characters and the status field 129, and their byte
+		/// width depends on CHAR_WIDTH.
 		/// </summary>
 		private static int SystemStatusOffset = DescriptionOffset + CHAR_WIDTH * 257;
-		private static int MaxSocketsOffset = SystemStatusOffset + CHAR_WIDTH * 257;
+		private static int MaxSocketsOffset = SystemStatusOffset + CHAR_WIDTH * 129;
 		private static int MaxUdpDatagramOffset = MaxSocketsOffset + 2;
 		private static int VendorInfoOffset = MaxUdpDatagramOffset + 2;
 		private static int TotalSize = VendorInfoOffset + PTR_SIZE;
