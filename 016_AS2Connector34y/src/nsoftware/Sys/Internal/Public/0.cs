@@ -467,10 +467,11 @@ namespace AS2Connector34y
 		private static int SecondShortOffset = FirstShortOffset + 2;
 		private static int FirstNameOffset = SecondShortOffset + 2;
 		/// <summary>
-		/// Each name field holds 257 characters, with CHAR_WIDTH bytes per character.
+		/// The first name field holds 257 characters and the second 129, with CHAR_WIDTH bytes per
+		/// character.
 		/// </summary>
 		private static int SecondNameOffset = FirstNameOffset + nsoftware.Sys.Internal.Public.StructBase.CHAR_WIDTH * 257;
-		private static int ThirdShortOffset = SecondNameOffset + nsoftware.Sys.Internal.Public.StructBase.CHAR_WIDTH * 257;
+		private static int ThirdShortOffset = SecondNameOffset + nsoftware.Sys.Internal.Public.StructBase.CHAR_WIDTH * 129;
 		private static int FourthShortOffset = ThirdShortOffset + 2;
 		private static int PointerOffset = FourthShortOffset + 2;
 		/// <summary>
