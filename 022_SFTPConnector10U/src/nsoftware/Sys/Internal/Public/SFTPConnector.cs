@@ -508,8 +508,8 @@ namespace SFTPConnector10U {
     /// <summary>
     /// Field offsets for a native struct, built up cumulatively. Each offset depends on the one
     /// before it, so the order of these static initialisers must not change. The two text fields
-    /// are 257 characters each, scaled by CHAR_WIDTH. For example, with 1-byte characters
-    /// StatusOffset is 4 + 257 = 261, and TotalSize is 261 + 257 + 2 + 2 + PTR_SIZE.
+    /// are 257 and 129 characters, scaled by CHAR_WIDTH. For example, with 1-byte characters
+    /// StatusOffset is 4 + 257 = 261, and TotalSize is 261 + 129 + 2 + 2 + PTR_SIZE.
     /// </summary>
     private static int VersionOffset;
 
@@ -519,7 +519,7 @@ namespace SFTPConnector10U {
 
     private static int StatusOffset = DescriptionOffset + CHAR_WIDTH * 257;
 
-    private static int MaxSocketsOffset = StatusOffset + CHAR_WIDTH * 257;
+    private static int MaxSocketsOffset = StatusOffset + CHAR_WIDTH * 129;
 
     private static int MaxDatagramOffset = MaxSocketsOffset + 2;
 
