@@ -87,17 +87,16 @@ namespace XmlOpsu
             return text;
         }
         /// <summary>
-        /// The do-while appends the current match before checking MoveNext, which assumes at least
-        /// one match exists after Reset. With an empty collection the first AppendMatch runs with a
-        /// null currentMatch. The closing Reset leaves the replacer reusable for another pass.
+        /// The loop runs only when Reset found a match, and appends the current match before
+        /// checking MoveNext. The closing Reset leaves the replacer reusable for another pass.
         /// </summary>
         public void AppendAll(CharBuffer buffer, string replacement)
         {         Reset();
 
             buffer.hR(GetSegmentText());
 
-            bool more;
-            do
+            bool more = hasMatch;
+            while (more)
             {
                 AppendMatch(buffer, replacement);
                 more = MoveNext();
@@ -105,7 +104,7 @@ namespace XmlOpsu
                 {
                     buffer.hR(GetSegmentText());
                 }
-            } while (more);
+            }
             buffer.hR(GetRemainder());
 
             Reset();
