@@ -8,7 +8,10 @@ namespace shared30r
         protected CipherModeTransform(byte[] iv, int inputBlockSize, int outputBlockSize, CipherMode mode, PaddingMode padding)
             : base(iv, inputBlockSize, outputBlockSize, mode, padding)
         {
+            initialIv = iv != null ? (byte[])iv.Clone() : null;
         }
+
+        protected byte[] initialIv;
 
         protected abstract void EncryptBlock();
 
@@ -122,6 +125,8 @@ namespace shared30r
             }
             byte[] result = new byte[inputCount];
             TransformBlockCore(inputBuffer, inputOffset, inputCount, result, 0);
+            if (initialIv != null)
+                Array.Copy(initialIv, 0, chainBlock, 0, initialIv.Length);
             return result;
         }
     }
