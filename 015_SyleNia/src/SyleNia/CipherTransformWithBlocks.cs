@@ -8,7 +8,10 @@ namespace SyleNia
         protected CipherTransformWithBlocks(byte[] initVector, int blockSize, int outputSize, CipherMode mode, PaddingMode padding)
             : base(initVector, blockSize, outputSize, mode, padding)
         {
+            initialIv = initVector != null ? (byte[])initVector.Clone() : null;
         }
+
+        protected byte[] initialIv;
 
         protected override void EncryptEcbBlocks(byte[] input, int inputOffset, int count, byte[] output, int outputOffset)
         {
@@ -110,6 +113,8 @@ namespace SyleNia
             }
             byte[] outputBytes = new byte[inputCount];
             this.ProcessBlocks(inputBuffer, inputOffset, inputCount, outputBytes, 0);
+            if (initialIv != null)
+                Array.Copy(initialIv, 0, this.iv, 0, initialIv.Length);
             return outputBytes;
         }
     }
