@@ -487,6 +487,7 @@ namespace shared30l
             this.HasOutput = false;                        
             this.PendingError = null;
             this.ItemsProcessed = false;
+            this.Paged = false;
             this.CacheWritten = false;
             this.InvocationCount = 0;
             this.RecordScopeActive = false;
