@@ -53,7 +53,10 @@ namespace HttpOpsl
 
 		protected ModeTransformBase(byte[] c, int d, int e, CipherMode i, PaddingMode j): base(c, d, e, i, j)
 		{
+			this.initialIv = this.iv != null ? (byte[])this.iv.Clone() : null;
 		}
+
+		protected byte[] initialIv;
 
 		protected override void ProcessEcb(byte[] c, int d, int e, byte[] i, int j)
 		{
@@ -210,6 +213,9 @@ namespace HttpOpsl
 			// Only bufferedCount - blockSize bytes of the earlier ciphertext are kept; e.g. 20
 			// buffered bytes keep 4.
 			CertificateUtilities.o(array5, 0, array7, num + array6.Length, this.bufferedCount - this.blockSize, 214, 'ß');
+			this.bufferedCount = 0;
+			if (this.initialIv != null)
+				Array.Copy(this.initialIv, 0, this.iv, 0, this.initialIv.Length);
 			return array7;
 		}
 
@@ -292,6 +298,8 @@ namespace HttpOpsl
 			}
 			byte[] array10 = new byte[e];
 			this.TransformWithMode(c, d, e, array10, 0);
+			if (this.initialIv != null)
+				Array.Copy(this.initialIv, 0, this.iv, 0, this.initialIv.Length);
 			return array10;
 		}
 	}
