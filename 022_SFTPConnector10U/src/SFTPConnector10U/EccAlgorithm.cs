@@ -125,6 +125,8 @@ namespace SFTPConnector10U {
                     this.G = new byte[partLength];
                     tmpOffset += partLength;
                     Buffer.BlockCopy(blob, tmpOffset, this.G, 0, this.G.Length);
+                } else {
+                    this.G = null;
                 }
             }
 
