@@ -144,13 +144,17 @@ namespace AS2Connector34y
             GetTaskCommand.I<Array, Array>(d, num2, this.publicX, 0, this.publicX.Length, '\u0334', '\u030D');
             num2 += num1;
             GetTaskCommand.I<Array, Array>(d, num2, this.publicY.KeyBytes, 0, this.publicY.KeyBytes.Length, '\u01E6', '\u01DF');
-            // A two-part blob leaves KeyData as it was.
+            // A two-part blob clears KeyData.
             bool flag3 = !flag;
             if (!flag3)
             {
                 this.KeyData = new byte[num1];
                 num2 += num1;
                 Array.Copy(d, num2, this.KeyData, 0, this.KeyData.Length);
+            }
+            else
+            {
+                this.KeyData = null;
             }
         }
         /// <summary>
