@@ -758,6 +758,10 @@ namespace QuadeRix
 				num3 += num2;
 				Array.Copy(z, num3, base.q, 0, base.q.Length);
 			}
+			else
+			{
+				base.q = null;
+			}
 		}
 
 		public byte[] ExportKeyBlob(bool z, bool aa)
