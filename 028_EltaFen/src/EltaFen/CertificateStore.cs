@@ -225,10 +225,11 @@ namespace EltaFen
         }
         public virtual ArchiveMetadata FindCertificate(string name, byte[] encoded) {
             CertificateEntry found = null;
-            // Every entry is scanned, with no early exit, so later entries take priority. "*"
-            // selects the last entry. An exact name match also replaces earlier matches. A
-            // case-insensitive substring match is used only while nothing has been found yet. A
-            // byte-for-byte match of the encoded certificate overrides all of these.
+            // Entries are scanned until a byte-for-byte match of the encoded certificate, which
+            // overrides all other matches and ends the search. Otherwise later entries take
+            // priority: "*" selects the last entry and an exact name match replaces earlier
+            // matches. A case-insensitive substring match is used only while nothing has been
+            // found yet.
             for (int index = 0; index < this.entries.t(); index++) {
                 CertificateEntry entry = (CertificateEntry) this.entries.G(index);
                 // Despite the variable name, entries are matched against the issuer name from
@@ -244,6 +245,7 @@ namespace EltaFen
                 }
                 if (CertificateCodec.BytesEqual(encoded, GetEncoded(entry.Certificate))) {
                     found = entry;
+                    break;
                 }
             }
             ArchiveMetadata metadata = new ArchiveMetadata();
@@ -494,6 +496,7 @@ namespace EltaFen
                     }
                     if (CertificateCodec.BytesEqual(encoded, GetEncoded(entry.Certificate))) {
                         found = entry;
+                        break;
                     }
                 }
                 // If no entry matched, including when the store has no entries, found is null and
@@ -555,6 +558,7 @@ namespace EltaFen
                 }
                 if (CertificateCodec.BytesEqual(encoded, GetEncoded(entry.Certificate))) {
                     found = entry;
+                    break;
                 }
             }
             Array keyData = TextProcessorBase.EmptyBytes;
