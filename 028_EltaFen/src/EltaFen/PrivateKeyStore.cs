@@ -178,6 +178,7 @@ namespace EltaFen
                 if (CertificateCodec.BytesEqual(encoded, GetEncoded(entry.Certificate)))
                 {
                     selected = entry;
+                    break;
                 }
             }
 
@@ -500,6 +501,7 @@ namespace EltaFen
                 if (CertificateCodec.BytesEqual(encoded, GetEncoded(entry.Certificate)))
                 {
                     selected = entry;
+                    break;
                 }
             }
 
