@@ -124,12 +124,11 @@ namespace AS2Connector34y
         }
 
         /// <summary>
-        /// The IV is sized from FeedbackSize, which is 128 bits by default, so 16 bytes, matching
-        /// one block.
+        /// The IV is sized from the block size, 128 bits, so 16 bytes, matching one block.
         /// </summary>
         public override void GenerateIV()
         {
-            WriteIVBytes(BitMath.c(FeedbackSize / 8));
+            WriteIVBytes(BitMath.c(BlockSizeValue / 8));
         }
 
         public override ICryptoTransform CreateDecryptor(byte[] rgbKey, byte[] rgbIV)
