@@ -83,7 +83,7 @@ namespace SyleNia
 		/// whitespace is kept.
 		/// </summary>
 		internal static string UnfoldHeader(string headers, string name)
-		{ string source = (string)(object)Win32ServiceMonitor.NormalizeDirectory(headers, 766, 760); name = name + ": ";int start = source.StartsWith(name) ? 0 : source.IndexOf(NewLine + name) + 2;if(start != -1 && start != 1) {start += name.Length;StringBuilderWrapper builder = new StringBuilderWrapper();int lineEnd;do {lineEnd = source.IndexOf(NewLine, start);builder.AppendString(-1 == lineEnd ? SubstringFrom(source, start) : Slice(source, start, lineEnd));start = lineEnd + 2;} while(-1 != lineEnd && lineEnd + 2 < source.Length && (source[lineEnd + 2] == ' ' || source[lineEnd + 2] == '\t'));return builder.ToString();}return EmptyString; }
+		{ string source = (string)(object)Win32ServiceMonitor.NormalizeDirectory(headers, 766, 760); name = (string)(object)Win32ServiceMonitor.NormalizeDirectory(name, 766, 760) + ": ";int start = source.StartsWith(name) ? 0 : source.IndexOf(NewLine + name) + 2;if(start != -1 && start != 1) {start += name.Length;StringBuilderWrapper builder = new StringBuilderWrapper();int lineEnd;do {lineEnd = source.IndexOf(NewLine, start);builder.AppendString(-1 == lineEnd ? SubstringFrom(source, start) : Slice(source, start, lineEnd));start = lineEnd + 2;} while(-1 != lineEnd && lineEnd + 2 < source.Length && (source[lineEnd + 2] == ' ' || source[lineEnd + 2] == '\t'));return builder.ToString();}return EmptyString; }
 
 		/// <summary>
 		/// Any parse failure, including null, yields 0, so it cannot be told apart from a real "0".
