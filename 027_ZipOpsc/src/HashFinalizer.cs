@@ -383,6 +383,12 @@ namespace ZipOpsc
 
 		public void WriteBytes(byte[] a, int c, int e)
 		{
+			if (c != 0)
+			{
+				byte[] part = new byte[e];
+				Array.Copy(a, c, part, 0, e);
+				a = part;
+			}
 			s(a, e);
 		}
 
