@@ -1109,6 +1109,12 @@ namespace FenreNix
 		{
 			try
 			{
+				if (offset != 0)
+				{
+					byte[] part = new byte[length];
+					Array.Copy(buffer, offset, part, 0, length);
+					buffer = part;
+				}
 				WriteBlockData(buffer, length);
 			}
 			catch (Exception ex)
