@@ -399,7 +399,7 @@ namespace SFTPConnector10U
 		      d = h + ContentLength;
 		    }
 		  }
-		  else if (HeaderDecoded && d + ContentLength <= a.Length)
+		  else if (HeaderDecoded && WrittenCount == 0 && d + ContentLength <= a.Length)
 		  {
 		    // constructed encoding: decode the enclosed chunks
 		    if ((DecodedTag & 32) == 32)
@@ -774,6 +774,7 @@ namespace SFTPConnector10U
 	    internal AsnUncheckedElement Extensions;
     
 	    private bool extensionsChecked; // set once the [3] tag has been looked for
+	    private bool versionChecked; // set once the [0] tag has been looked for
 	    private FormatBase.FlagBox subjectIdState;
     
 
@@ -867,8 +868,12 @@ namespace SFTPConnector10U
 	      if (d >= a.Length) return d;
     
 	      // if next member bytes are the optional version
-	      if (ReadByteAt(a, d) == 0xa0) d = this.Version.Decode(a, d);
-	      else this.Version.SetAcceptsInput(false);
+	      if (versionChecked == false)
+	      {
+	        if (ReadByteAt(a, d) != 0xa0) this.Version.SetAcceptsInput(false);
+	        versionChecked = true;
+	      }
+	      if (this.Version.GetAcceptsInput()) d = this.Version.Decode(a, d);
 	      if (this.Version.GetAcceptsInput() && !this.Version.IsComplete) return d;
     
 	      // decode all members in the order of their declaration
