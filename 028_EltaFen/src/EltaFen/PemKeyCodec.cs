@@ -301,13 +301,13 @@ namespace EltaFen
 			else
 			{
 				RSAParameters rsaparameters = default(RSAParameters);
-				flag = (certificate.GetKeyName().Length > 0);
+				flag = publicKey != null && certificate.GetKeyName().Length > 0;
 				if (flag)
 				{
 					rsaparameters.Modulus = PemKeyCodec.GetBytes(publicKey.lA());
 					rsaparameters.Exponent = PemKeyCodec.GetBytes(publicKey.lI());
 				}
-				flag = certificate.HasPrivateKey();
+				flag = privateKey != null && certificate.HasPrivateKey();
 				if (flag)
 				{
 					rsaparameters.Modulus = PemKeyCodec.GetBytes(privateKey.lA());
@@ -343,13 +343,13 @@ namespace EltaFen
 			{
 				DSAParameters dsaparameters = default(DSAParameters);
 				FileMetadata domainParameters = null;
-				flag = (certificate.GetKeyName().Length > 0);
+				flag = publicKey != null && certificate.GetKeyName().Length > 0;
 				if (flag)
 				{
 					dsaparameters.Y = PemKeyCodec.GetBytes(publicKey.lV());
 					domainParameters = (FileMetadata)publicKey.lP();
 				}
-				flag = certificate.HasPrivateKey();
+				flag = privateKey != null && certificate.HasPrivateKey();
 				if (flag)
 				{
 					dsaparameters.X = PemKeyCodec.GetBytes(privateKey.lO());
