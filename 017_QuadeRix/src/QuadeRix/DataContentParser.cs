@@ -88,7 +88,7 @@ namespace QuadeRix
 			}
 			else
 			{
-				bool available = headerRead && position + contentLength <= buffer.Length;
+				bool available = headerRead && ConsumedBytes == 0 && position + contentLength <= buffer.Length;
 				if (available)
 				{
 					// Bit 32 of the tag marks a constructed string made of inner segments bounded
