@@ -75,7 +75,7 @@ namespace AS2Connector34y
 					offset = position + this.r;
 				}
 			}
-			else if (q && offset + this.r <= data.Length)
+			else if (q && bytesRead == 0 && offset + this.r <= data.Length)
 			{
 				if ((ahj & 0x20) == 32)
 				{
