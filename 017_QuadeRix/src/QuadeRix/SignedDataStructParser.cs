@@ -24,6 +24,7 @@ namespace QuadeRix
 		internal NoValidationDecoder OptionalFieldB;
 		internal NoValidationDecoder OptionalFieldC;
 		private bool optionalFieldBChecked;
+		private bool versionChecked;
 
 		// The fields of the certificate body under the names its callers give them.
 		internal TaggedParameterCodec l { get { return Version; } set { Version = value; } }
@@ -115,15 +116,25 @@ namespace QuadeRix
 			}
 			else
 			{
-				// The version is present only when the next byte is its context tag 160.
-				flag = ReadByte(buffer, position) == 160;
+				// The version is present only when the next byte is its context tag 160. The tag is
+				// looked at once, so a later call does not read it from a different position.
+				if (!versionChecked)
+				{
+					flag = ReadByte(buffer, position) == 160;
+					if (!flag)
+					{
+						this.Version.SetLengthKnown(false);
+					}
+					versionChecked = true;
+				}
+				flag = this.Version.IsLengthKnown();
 				if (flag)
 				{
 					position = this.Version.Decode(buffer, position);
-				}
-				else
-				{
-					this.Version.SetLengthKnown(false);
+					if (!this.Version.finished)
+					{
+						return position;
+					}
 				}
 				position = this.DigestAlgorithms.Decode(buffer, position);
 				flag = this.DigestAlgorithms.finished;
