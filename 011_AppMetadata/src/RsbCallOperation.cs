@@ -590,6 +590,7 @@ namespace App.Metadata
 			HasItems=false;
 			PendingError=null;
 			IsCached=false;
+			IsPaged=false;
 
 			ItemIndex=0;
 			HasOutputScope=false;
