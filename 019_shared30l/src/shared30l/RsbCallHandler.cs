@@ -489,6 +489,7 @@ namespace shared30l
             this.ItemsProcessed = false;
             this.Paged = false;
             this.CacheWritten = false;
+            this.Paged = false;
             this.InvocationCount = 0;
             this.RecordScopeActive = false;
             this.CacheScopeActive = false;
