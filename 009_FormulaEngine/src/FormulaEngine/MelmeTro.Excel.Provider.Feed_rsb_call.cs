@@ -674,6 +674,7 @@ namespace FormulaEngine
 			
 			pendingException = null;
 			feedCalled = false;
+			paged = false;
 			itemIndex = 0;
             recordScopeOpened = false;
 			scriptScopeOpened = false;
