@@ -89,6 +89,7 @@ namespace Formattersu {
                                 // is the matching "(" (1), which is consumed here and not pushed
                                 // back.
                                 while ((top = PopInt(operators)) > 10) {
+                                    lastOp = top;
                                     ReduceOperator(operands, top, c);
                                 }
                             }
