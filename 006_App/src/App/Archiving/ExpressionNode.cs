@@ -38,7 +38,7 @@ namespace App.Archiving
 				return null;
 			}
 
-			// Stays -1 when the final pass reduces nothing, so a lone operand prints as a number.
+			// Stays -1 when nothing is reduced, so a lone operand prints as a number.
 			int expIndex = -1;
 			ValueStack stack = new ValueStack();
 			ValueStack priority = new ValueStack();
@@ -84,6 +84,7 @@ namespace App.Archiving
 								// A closing parenthesis reduces down to the matching "(" (priority
 								// 1), which is dropped; the marker 100000 also stops it.
 								while ((top = PopInt(priority)) > 10) {
+									expIndex = top;
 									Reduce(stack, top);
 								}
 							}
