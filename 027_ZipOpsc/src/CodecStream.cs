@@ -2052,10 +2052,20 @@ namespace ZipOpsc
 		{
 			byte[] buffer = new byte[2048];
 			int read;
-			while ((read = inputStream.a(buffer, 0, buffer.Length)) > 0)
+			int kept = 0;
+			while ((read = inputStream.a(buffer, kept, buffer.Length - kept)) > 0)
 			{
 				UpdateProgress();
-				byte[] converted = (byte[])BlockMath.J<Encoding, Encoding>(PemEncoding.DefaultEncoding(), HmacSha256.GetUtf8Encoding(850, 887), buffer, 0, read, '\u00AA', 160);
+				read += kept;
+				int end = QuadeRix.MultiFormatCodec.CompleteUtf8Length(buffer, read);
+				byte[] converted = (byte[])BlockMath.J<Encoding, Encoding>(PemEncoding.DefaultEncoding(), HmacSha256.GetUtf8Encoding(850, 887), buffer, 0, end, '\u00AA', 160);
+				outputStream.K(converted, 0, converted.Length);
+				kept = read - end;
+				Array.Copy(buffer, end, buffer, 0, kept);
+			}
+			if (kept > 0)
+			{
+				byte[] converted = (byte[])BlockMath.J<Encoding, Encoding>(PemEncoding.DefaultEncoding(), HmacSha256.GetUtf8Encoding(850, 887), buffer, 0, kept, '\u00AA', 160);
 				outputStream.K(converted, 0, converted.Length);
 			}
 		}
