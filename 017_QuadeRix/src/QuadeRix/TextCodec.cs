@@ -142,7 +142,7 @@ namespace QuadeRix
         internal static string UnfoldHeaderValue(string str, string h)
         {
             string encoded = TransferEventsBase.EncodeValue<string>(str, '\u0010', 11);
-            h = PathAndCryptoSupport.JoinPaths<string, string>(h, ": ", 655, 680);
+            h = PathAndCryptoSupport.JoinPaths<string, string>(h.ToLower(), ": ", 655, 680);
             // A header at the very start matches without a leading line break; otherwise the
             // search needs a line break before the name, and the +2 skips that break.
             int position = TextHelper2.Matches<string, string>(encoded, h, 60, 4) ? 0 : ConnectionHandlerBase2.FindTextIndex<string, string>(encoded, PathAndCryptoSupport.JoinPaths<string, string>(PlatformInfo.NewLineString, h, 383, 344), 334, 294) + 2;
