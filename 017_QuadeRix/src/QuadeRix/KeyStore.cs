@@ -528,6 +528,7 @@ namespace QuadeRix
 					}
 					if (EncodingHelper.BytesEqual (certificateBytes, GetPublicKeyBytes (entry.Certificate))) {
 						match = entry;
+						break;
 					}
 				}
 			}
@@ -809,6 +810,7 @@ namespace QuadeRix
 					}
 					if (EncodingHelper.BytesEqual (certificateBytes, GetPublicKeyBytes (entry.Certificate))) {
 						match = entry;
+						break;
 					}
 				}
 				// When no entry matches, the result is null, not an error.
@@ -877,6 +879,7 @@ namespace QuadeRix
 				}
 				if (EncodingHelper.BytesEqual (certificateBytes, GetPublicKeyBytes (entry.Certificate))) {
 					match = entry;
+					break;
 				}
 			}
 			byte[] keyBytes = SessionBase.emptyBytes;
