@@ -246,7 +246,7 @@ namespace QuadeRix {
         } else if(found == null && ConnectionHandlerBase2.FindTextIndex(TransferEventsBase.EncodeValue(issuer, '`', 123), TransferEventsBase.EncodeValue(subject, 'Ȫ', 561), 978, 954) > -1) {
           found = entry;
         }
-        if(DataCodec.BytesEqual(key, this.GetPublicKeyBytes(entry.i))) found = entry;
+        if(DataCodec.BytesEqual(key, this.GetPublicKeyBytes(entry.i))) { found = entry; break; }
       }
       CertificateInfo2 info = new CertificateInfo2();
       // Key stores take priority: when PublicKeyBytes is set, only the key data and its MD5 and
@@ -489,7 +489,7 @@ namespace QuadeRix {
           } else if(found == null && ConnectionHandlerBase2.FindTextIndex(this.GetIssuerName(entry.i), subject, 722, 698) > -1) {
             found = entry;
           }
-          if(DataCodec.BytesEqual(key, this.GetPublicKeyBytes(entry.i))) found = entry;
+          if(DataCodec.BytesEqual(key, this.GetPublicKeyBytes(entry.i))) { found = entry; break; }
         }
         result = this.CreateKeyObject(found.i);
       }
@@ -541,7 +541,7 @@ namespace QuadeRix {
           found = entry;
         else if(found == null && ConnectionHandlerBase2.FindTextIndex(this.GetIssuerName(entry.i), subject, 199, 175) > -1)
           found = entry;
-        if(DataCodec.BytesEqual(key, this.GetPublicKeyBytes(entry.i))) found = entry;
+        if(DataCodec.BytesEqual(key, this.GetPublicKeyBytes(entry.i))) { found = entry; break; }
       }
       byte[] encoded = new byte[]{};
       IEntryBytes publicKey = null;
