@@ -224,6 +224,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 			}
 			if (PemConverter.BytesEqual(rawData, GetRawData(entry.Signer))) {
 				selected = entry;
+				break;
 			}
 		}
 		ConfigurationRecord record = new ConfigurationRecord();
@@ -482,6 +483,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 				}
 				if (PemConverter.BytesEqual(rawData, GetRawData(entry.Signer))) {
 					selected = entry;
+					break;
 				}
 			}
 			result = selected == null ? null : BuildKeyParameters(selected.Signer);
@@ -535,6 +537,7 @@ internal class CertificateStore : SocketConnection, IBusGateway {
 			}
 			if (PemConverter.BytesEqual(rawData, GetRawData(entry.Signer))) {
 				selected = entry;
+				break;
 			}
 		}
 		byte[] keyBytes = ConnectionBase.emptyBytes;
