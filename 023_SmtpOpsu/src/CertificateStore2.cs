@@ -1079,11 +1079,11 @@ namespace SmtpOpsu
                     }
 
                     // A matching certificate encoding replaces whatever was chosen, even a partial
-                    // name match. The loop carries on, though, so a later partial match can still
-                    // apply if found was null.
+                    // name match, and ends the search.
                     if (CertificateCodec.BytesEqual(keyBytes, GetKeyBytes(entry.Certificate)))
                     {
                         found = entry;
+                        break;
                     }
                 }
 
@@ -1334,6 +1334,7 @@ namespace SmtpOpsu
                     if (CertificateCodec.BytesEqual(keyBytes, GetKeyBytes(entry.Certificate)))
                     {
                         found = entry;
+                        break;
                     }
 
                     index++;
@@ -1388,6 +1389,7 @@ namespace SmtpOpsu
                 if (CertificateCodec.BytesEqual(keyBytes, GetKeyBytes(entry.Certificate)))
                 {
                     found = entry;
+                    break;
                 }
 
                 index++;
