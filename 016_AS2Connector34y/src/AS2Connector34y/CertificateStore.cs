@@ -774,11 +774,11 @@ namespace AS2Connector34y
 					{
 						found = entry;
 					}
-					// A match on the certificate bytes overrides any subject match so far.
-					// Matching continues, so the last entry whose bytes match wins.
+					// A match on the certificate bytes overrides any subject match and ends the search.
 					if (CertificateCodec.BytesEqual(certificateData, this.GetPublicKeyBytes(entry.Certificate)))
 					{
 						found = entry;
+						break;
 					}
 				}
 				index++;
@@ -1181,6 +1181,7 @@ namespace AS2Connector34y
 					if (CertificateCodec.BytesEqual(certificateData, this.GetPublicKeyBytes(entry.Certificate)))
 					{
 						found = entry;
+						break;
 					}
 					index++;
 				}
@@ -1275,6 +1276,7 @@ namespace AS2Connector34y
 				if (CertificateCodec.BytesEqual(certificateData, this.GetPublicKeyBytes(entry.Certificate)))
 				{
 					found = entry;
+					break;
 				}
 				index++;
 			}
