@@ -342,6 +342,7 @@ namespace shared30l
 				if (ArraySlicer.BytesEqual(publicKey, this.GetPublicKeyBytes(x.CertData)))
 				{
 					item = x;
+					break;
 				}
 			}
 			StringChecks res = new StringChecks();
@@ -678,6 +679,7 @@ namespace shared30l
 				if (ArraySlicer.BytesEqual(publicKey, this.GetPublicKeyBytes(x.CertData)))
 				{
 					item = x;
+					break;
 				}
 			}
 			if (item == null)
@@ -753,6 +755,7 @@ namespace shared30l
 				if (ArraySlicer.BytesEqual(publicKey, this.GetPublicKeyBytes(x.CertData)))
 				{
 					item = x;
+					break;
 				}
 			}
 			byte[] buffer = CryptoProviderBase.emptyBytes;
