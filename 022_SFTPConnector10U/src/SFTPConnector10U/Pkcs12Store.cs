@@ -214,6 +214,7 @@ namespace SFTPConnector10U
                 if (PemCodec.BytesEqual(rawData, GetRawKeyBytes(entry.Certificate)))
                 {
                     match = entry;
+                    break;
                 }
             }
 
@@ -551,6 +552,7 @@ namespace SFTPConnector10U
                 if (PemCodec.BytesEqual(rawData, GetRawKeyBytes(entry.Certificate)))
                 {
                     match = entry;
+                    break;
                 }
             }
 
