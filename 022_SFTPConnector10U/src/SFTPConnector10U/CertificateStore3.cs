@@ -677,6 +677,7 @@ namespace SFTPConnector10U
 					if (PemCodec.BytesEqual(keyBytes, GetRawKeyBytes(entry.Certificate)))
 					{
 						found = entry;
+						break;
 					}
 				}
 			}
@@ -1051,6 +1052,7 @@ namespace SFTPConnector10U
 					if (PemCodec.BytesEqual(keyBytes, GetRawKeyBytes(entry.Certificate)))
 					{
 						found = entry;
+						break;
 					}
 				}
 				// When no record matches, BuildPublicKey receives null and returns null.
@@ -1131,6 +1133,7 @@ namespace SFTPConnector10U
 				if (PemCodec.BytesEqual(keyBytes, GetRawKeyBytes(entry.Certificate)))
 				{
 					found = entry;
+					break;
 				}
 			}
 			// Uses the public key from a matching certificate first, then falls back to the loaded
