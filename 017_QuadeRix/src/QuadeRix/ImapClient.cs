@@ -2504,7 +2504,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     }
 
     private void AddHeader(string name, string value, bool unchanged) {
-        if (string.IsNullOrEmpty(name) && !(settings.M != -1 && settings.V.GetCount() > settings.M)) {
+        if (string.IsNullOrEmpty(name) && settings.V.GetCount() > 0 && !(settings.M != -1 && settings.V.GetCount() > settings.M)) {
             ((TextAccumulator2) settings.V.GetLast()).AppendWordIf(value, unchanged);
         } else if (settings.M == -1 || settings.V.GetCount() < settings.M) {
             settings.V.AddItem(new TextAccumulator2(name, value));
