@@ -1125,7 +1125,7 @@ namespace QuadeRix {
       // A nameless header is appended to the previous header. Skips limits how many headers are
       // stored, with -1 meaning no limit and 0 meaning none are stored. The listener receives
       // every header whatever the limit.
-      if (EncodeStream.GetStringLength<string>(aa,798,809) == 0 && this.Skips != 0 && (this.Skips == -1 || this.headers.GetCount() <= this.Skips)) {
+      if (EncodeStream.GetStringLength<string>(aa,798,809) == 0 && this.headers.GetCount() > 0 && this.Skips != 0 && (this.Skips == -1 || this.headers.GetCount() <= this.Skips)) {
         ((TextAccumulator2)this.headers.GetLast()).AppendWord(ac);
       } else if (this.Skips == -1 || this.headers.GetCount() < this.Skips) {
         this.headers.AddItem(new TextAccumulator2(aa,ac));
