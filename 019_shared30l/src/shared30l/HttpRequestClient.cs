@@ -3301,7 +3301,7 @@ namespace shared30l
 
 		public void AddHeader(String stName, String stValue)
 		{
-			if ( StringChecks.GetLength(stName, 266, 361) == 0 && !(mlngMaxHeaders != -1 && mcolHeaders.GetCount() > mlngMaxHeaders) )
+			if ( StringChecks.GetLength(stName, 266, 361) == 0 && mcolHeaders.GetCount() > 0 && !(mlngMaxHeaders != -1 && mcolHeaders.GetCount() > mlngMaxHeaders) )
 			{
 				((NameValuePair3)mcolHeaders.LastItem()).AppendValue(stValue);
 			}
