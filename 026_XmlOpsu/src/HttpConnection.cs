@@ -2754,7 +2754,7 @@ namespace XmlOpsu
 
         public void RecordHeader(string x, string w)
         {
-            if (CryptoProvider.GetStringLength(x, 494, 397) == 0 && !(maxHeaders != -1 && parsedHeaders.ItemCount() > maxHeaders))
+            if (CryptoProvider.GetStringLength(x, 494, 397) == 0 && parsedHeaders.ItemCount() > 0 && !(maxHeaders != -1 && parsedHeaders.ItemCount() > maxHeaders))
             {
                 ((NameValuePair)parsedHeaders.LastItem()).AppendValue(w);
             }
