@@ -48,7 +48,7 @@ namespace QuadeRix
                 if (m_sValue.IndexOf("\"") != -1)
                 {
                     name_value_end = m_sValue.Length - 1;
-                    if (m_sValue[name_value_end] == '"')
+                    if (name_value_end > 0 && m_sValue[name_value_end] == '"')
                         name_value_end--;
 
                     // Strips the first character and a trailing quote if there is one. For "abc"
