@@ -57,7 +57,7 @@ namespace App.Metadata
                         {
                             if (encoder == null)
                             {
-                                encoder = new Bzip2Encoder(null, blockSize, this, count);
+                                encoder = new Bzip2Encoder(null, blockSize, this, (count > 0) ? count : 4096);
                             }
                             encoder.cW();
                             Phase = 2;
