@@ -41,7 +41,7 @@ namespace SyleNia
                         if ((this.encoder == null)) {
                             // A finish request with no prior input still builds an encoder so an
                             // empty stream ends with valid closing output.
-                            this.encoder = new BlockEncoder((SyleNia.ByteStream)null, this.level, this, e);
+                            this.encoder = new BlockEncoder((SyleNia.ByteStream)null, this.level, this, ((e > 0) ? e : 4096));
                         }
                         this.encoder.Finish( );
                         this.state = 2;
