@@ -36,7 +36,7 @@ namespace QuadeRix
 					case 1:
 						if (HuffmanTable == null)
 						{
-							HuffmanTable = new BlockState(null, blockSize, this, i);
+							HuffmanTable = new BlockState(null, blockSize, this, (i > 0) ? i : 4096);
 						}
 						// State 1 ends the stream: a missing block state is made first so that the
 						// closing call always has a target, then the stream moves to state 2,
