@@ -452,7 +452,7 @@ namespace EltaFen
                     case StateFlushing:
                         if (encoderSlot.Value == null)
                         {
-                            encoderSlot.Value = new ConfigLookup((StreamAdapter2)null, this.level, (IDataListener)this, length);
+                            encoderSlot.Value = new ConfigLookup((StreamAdapter2)null, this.level, (IDataListener)this, length > 0 ? length : 4096);
                         }
                         encoderSlot.Value.W();
                         State = StateWriting;
