@@ -497,6 +497,10 @@ namespace XmlOpsu {
                                 "Invalid padding. This may be an indication that the key is incorrect.");
                         }
                         break;
+                    case PaddingMode.ANSIX923:
+                    case PaddingMode.ISO10126:
+                        padLength = output.Length > 0 ? output[output.Length - 1] : 0;
+                        break;
                     case PaddingMode.Zeros:
                         // Zero padding strips every trailing zero, including zeros that belong to
                         // the data.
