@@ -20,8 +20,8 @@ namespace QuadeRix
 				this.Salt = new byte[this.Params.GetIvLength()];
 				// Salt length depends on the key length, so Params must be built before the salt
 				// is read.
-				inStr.Read(this.Salt, 0, this.Params.GetIvLength());
-				inStr.Read(this.PasswordCheck, 0, 2);
+				ReadFully(inStr, this.Salt, this.Params.GetIvLength());
+				ReadFully(inStr, this.PasswordCheck, 2);
 				keyParams.DeriveKeys(mPwd, this.Salt, this.Params);
 				this.Key = keyParams.GetSessionKey();
 				this.AuthKey = keyParams.GetSessionIv();
@@ -45,6 +45,15 @@ namespace QuadeRix
 			// Position starts past the salt and password check, so the ciphertext ends at
 			// TotalLength - 10.
 			this.Position = (long)this.Salt.Length + 2L;
+		}
+
+		private static void ReadFully(InputStream input, byte[] data, int length)
+		{
+			for (int offset = 0, read; offset < length; offset += read)
+			{
+				if ((read = input.Read(data, offset, length - offset)) <= 0)
+					throw new System.IO.IOException("Unexpected EOF; AES header not found.");
+			}
 		}
 
 		/// <summary>
