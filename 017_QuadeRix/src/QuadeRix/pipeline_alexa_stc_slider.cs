@@ -126,6 +126,7 @@ namespace QuadeRix {
         protected int feedbackSize;
         protected byte[] registerBlock;
         protected byte[] ivBlock;
+        protected byte[] startIv;
         protected System.Security.Cryptography.CipherMode mode;
         protected System.Security.Cryptography.PaddingMode padding;
         private PdfDocument.PdfFlags disposeState = new PdfDocument.PdfFlags();
@@ -150,6 +151,7 @@ namespace QuadeRix {
             // The IV is cloned so that later chaining updates to ivBlock do not change the
             // caller's array. A null IV leaves ivBlock null, and only ECB works without one.
             ivBlock = iv != null ? (byte[])SinkBase.CloneObject<System.Array>(iv, 767, '˲') : null;
+            startIv = iv != null ? (byte[])iv.Clone() : null;
 
             registerBlock = new byte[blockSize];
         }
@@ -400,6 +402,7 @@ namespace QuadeRix {
 
             // process the whole padded input buffer
             TransformBlocksByMode(input, offset, count, outputBuffer, 0);
+            if (startIv != null) Array.Copy(startIv, 0, ivBlock, 0, startIv.Length);
 
             // if there was no padding mode then the input buffer will be returned unpadded
 
@@ -532,6 +535,7 @@ namespace QuadeRix {
             byte[] result = new byte[count];
 
             TransformBlocksByMode(input, offset, count, result, 0);
+            if (startIv != null) Array.Copy(startIv, 0, ivBlock, 0, startIv.Length);
 
             if (mode != System.Security.Cryptography.CipherMode.CFB && mode != System.Security.Cryptography.CipherMode.OFB) {
                 // process final padded block if required
