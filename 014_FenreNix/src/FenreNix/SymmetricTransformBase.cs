@@ -18,6 +18,7 @@ namespace FenreNix
 		protected int outputBlockSize;
 		protected byte[] workBlock;
 		protected byte[] iv;
+		protected byte[] startIv;
 		protected CipherMode mode = CipherMode.ECB;
 		protected PaddingMode padding = PaddingMode.None;
 		private bool disposed;
@@ -32,6 +33,7 @@ namespace FenreNix
 			// state after each call. A null IV is kept as null, and any non-ECB mode will then
 			// fail when it copies from it.
 			this.iv = iv != null ? (byte[])iv.Clone() : null;
+			startIv = iv != null ? (byte[])iv.Clone() : null;
 			workBlock = new byte[this.inputBlockSize];
 		}
 
