@@ -146,6 +146,10 @@ namespace FenreNix
 			}
 			byte[] output = new byte[count];
 			TransformByMode(input, inputOffset, count, output, 0);
+			if (startIv != null)
+			{
+				Array.Copy(startIv, 0, iv, 0, startIv.Length);
+			}
 			return output;
 		}
 	}
