@@ -100,6 +100,10 @@ namespace FenreNix
 			}
 			byte[] output = new byte[count];
 			TransformByMode(input, inputOffset, count, output, 0);
+			if (startIv != null)
+			{
+				Array.Copy(startIv, 0, iv, 0, startIv.Length);
+			}
 			if (!streamMode)
 			{
 				int padLength = 0;
