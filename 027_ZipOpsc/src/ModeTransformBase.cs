@@ -29,7 +29,10 @@ namespace ZipOpsc
 
         protected ModeTransformBase(byte[] iv, int blockSize, int feedbackSize, CipherMode mode, PaddingMode padding) : base(iv, blockSize, feedbackSize, mode, padding)
         {
+            initialIv = Iv != null ? (byte[])Iv.Clone() : null;
         }
+
+        protected byte[] initialIv;
 
         /// <summary>
         /// length must be a whole number of blocks; each pass moves exactly BlockLength bytes.
@@ -231,6 +234,8 @@ namespace ZipOpsc
                 // Do the deBlock and remove any trailing bytes
                 byte[] outputBuffer = new byte[inputCount];
                 TransformData(inputBuffer, inputOffset, inputCount, outputBuffer, 0);
+                if (initialIv != null)
+                    Array.Copy(initialIv, 0, Iv, 0, initialIv.Length);
                 if ((ChainMode != CipherMode.CFB) && (ChainMode != CipherMode.OFB))
                 {
                     // PaddingMode.None leaves padCnt at 0, so nothing is trimmed.
