@@ -562,6 +562,8 @@ namespace shared30y
 	                switch (padding)
 	                {
 	                    case PaddingMode.PKCS7:
+	                    case PaddingMode.ANSIX923:
+	                    case PaddingMode.ISO10126:
 	                        // PKCS7 removal trusts the last decrypted byte as the pad count. A
 	                        // wrong key typically gives a large value, which is caught by the
 	                        // check below.
