@@ -412,6 +412,8 @@ namespace shared30N
 				int padLength = 0;
 				switch (pa) {
 					case PaddingMode.PKCS7:
+					case PaddingMode.ANSIX923:
+					case PaddingMode.ISO10126:
 						padLength = output.Length > 0 ? output[output.Length - 1] : 0;
 						break;
 					case PaddingMode.Zeros:
