@@ -320,6 +320,8 @@ namespace shared30c
 				padLength = 0;
 				switch (pm) {
 				case PaddingMode.PKCS7:
+				case PaddingMode.ANSIX923:
+				case PaddingMode.ISO10126:
 					padLength = decrypted.Length > 0 ? decrypted[decrypted.Length - 1] : 0;
 					break;
 				case PaddingMode.Zeros:
