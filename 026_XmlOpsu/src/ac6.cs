@@ -411,6 +411,8 @@ internal abstract class AlternateDecryptTransformBase : AlternateCipherTransform
 			switch (paddingMode)
 			{
 			case PaddingMode.PKCS7:
+			case PaddingMode.ANSIX923:
+			case PaddingMode.ISO10126:
 				// The last byte is taken as the pad length unchecked; only a length larger than
 				// the buffer is rejected.
 				num= array.Length > 0 ? (int)array[array.Length-1] : 0;
