@@ -572,6 +572,8 @@ namespace shared30s
                 switch (padding)
                 {
                     case PaddingMode.PKCS7:
+                    case PaddingMode.ANSIX923:
+                    case PaddingMode.ISO10126:
                         // PKCS7 trusts the last byte as the pad length without checking the other
                         // pad bytes; an empty result gives 0.
                         padLength = (result as byte[]).Length > 0 ? (result as byte[])[(result as byte[]).Length - 1] : 0;
