@@ -474,20 +474,13 @@ namespace QuadeRix
 
         public void WriteQuietly(byte[] buffer, int offset, int count)
         {
-            try
+            if (offset != 0)
             {
-                if (offset != 0)
-                {
-                    byte[] part = new byte[count];
-                    System.Array.Copy(buffer, offset, part, 0, count);
-                    buffer = part;
-                }
-                A(buffer, count);
+                byte[] part = new byte[count];
+                System.Array.Copy(buffer, offset, part, 0, count);
+                buffer = part;
             }
-            catch (System.Exception)
-            {
-                throw;
-            }
+            A(buffer, count);
         }
 
         private byte[] EncodeName(System.String text)

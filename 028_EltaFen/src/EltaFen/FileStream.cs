@@ -567,16 +567,12 @@ namespace EltaFen
 		/// Writes the data; an error from the write is passed on.
 		/// </summary>
 		public void WriteQuietly( byte[] e, int f, int j ) {
-			try {
-				if( f != 0 ) {
-					byte[] part = new byte[j];
-					System.Array.Copy( e, f, part, 0, j );
-					e = part;
-				}
-				this.s( e, j );			
-			} catch( System.Exception ) {
-				throw;
+			if( f != 0 ) {
+				byte[] part = new byte[j];
+				System.Array.Copy( e, f, part, 0, j );
+				e = part;
 			}
+			this.s( e, j );			
 		}
 		#endregion
 
