@@ -232,10 +232,10 @@ namespace EltaFen
 
         public int Read(byte[] buffer, int offset, int count)
         {
-            // The scratch array holds exactly count characters. Its length sets the upper bound
-            // for the offset and count passed to ReadChars.
+            // The scratch array holds exactly count characters and is filled from its start; the
+            // caller's offset applies only to buffer.
             System.Array chars = new char[count];
-            count = ReadChars((char[]) chars, offset, count);
+            count = ReadChars((char[]) chars, 0, count);
             System.Array source;
             int result;
             bool hasData = !(count == -1);
@@ -245,7 +245,11 @@ namespace EltaFen
             }
             else
             {
-                source = null;
+                source = new byte[count];
+                for (int i = 0; i < count; i++)
+                {
+                    ((byte[]) source)[i] = (byte) (((char[]) chars)[i] & 255);
+                }
                 AttributeValueSet.s(source as byte[], 0, buffer, offset, count, 978, 961);
                 result = count;
             }
