@@ -41,7 +41,7 @@ using nsoftware.Sys.Internal.Public;
 					SgmlMarkupReader reader = new SgmlMarkupReader(this, this);
 					// The input is wrapped in an enclosing element so that a fragment with several
 					// top-level nodes or bare text still parses as one document.
-					reader.H(AttributeEncoder.JoinText<string, string, string>("<xmlInput>", xml, "<xmlInput>", 'ʎ', 728));
+					reader.H(AttributeEncoder.JoinText<string, string, string>("<xmlInput>", xml, "</xmlInput>", 'ʎ', 728));
 				}
 				catch (Exception)
 				{
