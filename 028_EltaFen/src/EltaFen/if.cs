@@ -219,7 +219,7 @@ namespace EltaFen
       bool test = obj as StreamAdapter2 == null;
       if (test)
         return;
-      object file = tag.C.K.EvaluateRuntime(context);
+      object file = tag.C.K == null ? null : tag.C.K.EvaluateRuntime(context);
       try
       {
         // A null or empty file name includes nothing and raises no error.
@@ -374,7 +374,7 @@ namespace EltaFen
     {
       if (tag.language != null)
         return;
-      CompiledScript script = tag.LoadScript(context, tag.file.EvaluateRuntime(context));
+      CompiledScript script = tag.file == null ? null : tag.LoadScript(context, tag.file.EvaluateRuntime(context));
       if (script != null)
       {
         // The include stack is capped at 200 entries, so a script that includes itself, directly
