@@ -393,12 +393,6 @@ namespace EltaFen
                     string placeholder = AttributeEncoder.JoinText<string, string, string>("{", ObjectStack.ToLowerText<string>(name, 447, 386), "}", '͍', 795);
                     if (MelmeTro.BeldeVio.GetProfile.ContainsText<string, string>(result, placeholder, 767, 682)) {
                         result = MelmeTro.BeldeVio.ListFormatters.ReplaceText<string, string, string>(result, placeholder, part.Format, 639, 'ȿ');
-                        // On a match, the part just before it is also moved into the used list and
-                        // out of parts. At position 0 there is no earlier part.
-                        if (position > 0) {
-                            used.Add(parts.Q(position - 1));
-                            parts.Remove(parts.Q(position - 1));
-                        }
                         used.Add(part);
                         parts.Remove(part);
                     } else {
