@@ -63,14 +63,15 @@ internal sealed class KeyValue2
 	}
 
 	/// <summary>
-	/// Only values containing a comma are quoted, with inner quotes escaped as \", e.g. a,"b
-	/// becomes "a,\"b".
+	/// Only values containing a comma, quote or backslash are quoted, with backslashes escaped as \\
+	/// and inner quotes escaped as \", e.g. a,"b becomes "a,\"b".
 	/// </summary>
 	public string Quote()
 	{
 		string text = TextHelper.ToText(Value);
-		if (ItemFilter.IndexOfChar<string>(text, ',', 253, 247) > -1)
+		if (ItemFilter.IndexOfChar<string>(text, ',', 253, 247) > -1 || text.IndexOf('"') > -1 || text.IndexOf('\\') > -1)
 		{
+			text = text.Replace("\\", "\\\\");
 			text = ListFormatters.ReplaceText<string, string, string>(text, "\"", "\\\"", 647, 'ˇ');
 			text = AttributeEncoder.JoinText<string, string, string>("\"", text, "\"", 'ȗ', 577);
 		}
