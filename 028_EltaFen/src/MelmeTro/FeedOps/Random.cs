@@ -51,9 +51,9 @@ namespace MelmeTro.FeedOps
                 int count = feeditems.t();
                 for (int pushed = 0; pushed < count; pushed++)
                 {
-                    // The bound is the current list size minus one, re-read every pass so the
+                    // The exclusive bound is the current list size, re-read every pass so the
                     // index always falls within the remaining items.
-                    int index = AssemblyTypeDiscoverer.NextRandomValue<SystemRandom>(rand, AuthSafeEntry.CountItems<ArrayList>(feeditems, '͂', 845) - 1, 1005, 1017);
+                    int index = AssemblyTypeDiscoverer.NextRandomValue<SystemRandom>(rand, AuthSafeEntry.CountItems<ArrayList>(feeditems, '͂', 845), 1005, 1017);
                     RSBItem selected = (RSBItem)feeditems.L(index);
                     ctx.GetOutputItem().CopyFrom(selected);
                     // Removing the chosen item keeps each item from being pushed twice; over all
