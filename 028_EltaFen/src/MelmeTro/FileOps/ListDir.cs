@@ -47,7 +47,7 @@ namespace MelmeTro.FileOps
 		{
 			RSBItem query = _ctx.CreateItem();
 			RSBItem resources = _ctx.CreateItem();
-			query.SetAttr("path", _ctx.GetInput("file"));
+			query.SetAttr("path", path);
 
 			_ctx.Call("rdListBlobs", query, this, resources, null);
 		}
