@@ -43,6 +43,8 @@ namespace shared30s
 
     abstract internal partial class SymmetricTransformBase : ICryptoTransform, IDisposable
     {
+        protected byte[] initialIv;
+
         protected SymmetricTransformBase(byte[] ivBytes, int inputSize, int outputSize, CipherMode cipherMode, PaddingMode paddingMode)
         {
             canTransformMultipleBlocks = false;
@@ -61,6 +63,8 @@ namespace shared30s
             // The IV is copied so that chaining, which overwrites iv after each call, never
             // changes the caller's array.
             iv = (ivBytes != null) ? (byte[])TypeCaster.s<Array>(ivBytes, 'ŗ', 'ź') : null;
+            // A second copy keeps the starting IV so the chain can begin again after a final block.
+            initialIv = (iv != null) ? (byte[])iv.Clone() : null;
             // workBlock holds one block and is reused for every block, so a transform must not be
             // used from two threads at once.
             workBlock = new byte[inputBlockSize];
@@ -380,6 +384,10 @@ namespace shared30s
             // In CFB and OFB no padding is applied, so the output is exactly as long as the input.
             Object result = new byte[count];
             ProcessBlocks(input, offset, count, (byte[])result, 0);
+            if (initialIv != null)
+            {
+                Array.Copy(initialIv, iv, initialIv.Length);
+            }
 
             return result as byte[];
         }
@@ -565,6 +573,10 @@ namespace shared30s
 
             Object result = new byte[count];
             ProcessBlocks(input, offset, count, (byte[])result, 0);
+            if (initialIv != null)
+            {
+                Array.Copy(initialIv, iv, initialIv.Length);
+            }
 
             if (!((mode == CipherMode.CFB) || (mode == CipherMode.OFB)))
             {
