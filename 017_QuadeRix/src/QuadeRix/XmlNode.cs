@@ -537,6 +537,7 @@ namespace QuadeRix
 
         public void InsertChildAt(XmlNode node, int index)
             {
+            node.parent = this;
             InsertAfter((XmlNode)GetChildAt(index), node);
             }
 
