@@ -456,8 +456,8 @@ namespace QuadeRix
 		}
 		public void InsertAt(TreeNode2 NewItem, int aPos)
 		{
-			// The new node goes after the child at aPos, and its parent link is not set here,
-			// unlike AddChild.
+			// The new node goes after the child at aPos.
+			((NodeBase2)NewItem).h = this;
 			object obj = this.GetChildAt(aPos);
 			InsertAfter((obj as TreeNode2), NewItem);
 		}
