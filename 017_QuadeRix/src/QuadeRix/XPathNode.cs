@@ -636,6 +636,7 @@ namespace QuadeRix {
 		public void InsertAt( XPathNode node, int index) {
 			// An index past the end yields a null predecessor, so the node is inserted at the
 			// head, not the end.
+			node.P = this;
 			object previous = GetChildAt( index);
 			InsertChildAfter( (XPathNode)previous, node);
 		}
