@@ -703,6 +703,7 @@ namespace FenreNix
 
         public void InsertAt(PathNode node, int index)
         {
+            node.nodeList = this;
             PathNode previous = GetChildAt(index);
             InsertAfter(previous, node);
         }
