@@ -576,6 +576,7 @@ internal sealed class XPathNode : CertificateBase {
     }
 
     public void InsertAt(XPathNode node, int pos) {
+        node.parent = this;
         XPathNode prev = GetChildAt(pos);
         InsertAfter(prev, node);
     }
