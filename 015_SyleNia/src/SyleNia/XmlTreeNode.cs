@@ -737,6 +737,7 @@ namespace SyleNia
 		/// </summary>
 		public void InsertChildAt(XmlTreeNode child, int index)
 		{
+			child.links.Left = this;
 			object previous = this.GetChildAt(index);
 			InsertAfter(previous as XmlTreeNode, child);
 		}
