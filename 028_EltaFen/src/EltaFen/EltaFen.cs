@@ -767,6 +767,7 @@ namespace EltaFen
         /// </summary>
         public void InsertAt(ConfigNode d, int PT)
         {
+            d.links.Cipher = this;
             var f = GetChildAt(PT);
             InsertAfter(f, d);
         }
