@@ -379,6 +379,10 @@ namespace SyleNia
 			{
 				lastChild = j;
 			}
+			else
+			{
+				((PathNode)obj).state.Owner = j;
+			}
 		}
 
 		private void Prepend(PathNode d)
@@ -476,6 +480,7 @@ namespace SyleNia
 		{
 			// The new node goes after the child at index j, not before it; an out-of-range j sends
 			// it to the front.
+			d.ReadBuffer = this;
 			object obj = GetChildAt(j);
 			InsertAfter(obj as PathNode, d);
 		}
