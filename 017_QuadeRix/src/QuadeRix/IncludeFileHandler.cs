@@ -40,7 +40,7 @@ namespace QuadeRix
       InputStream output = (InputStream)context.GetConfigSource();
       if (output != null) 
       {
-        string file = handler.fileExpr.EvaluateRequired(context);
+        string file = handler.fileExpr == null ? null : handler.fileExpr.EvaluateRequired(context);
         try 
         {
           if (file != null && !TextHelper2.Matches<string, string>(file, "", 628, 579)) 
