@@ -69,7 +69,7 @@ namespace QuadeRix
     {
       if (handler.state.Label == null) 
       {
-        IKeywordResolver engine = handler.LoadEngine(context, handler.fileExpr.EvaluateRequired(context));
+        IKeywordResolver engine = handler.fileExpr == null ? null : handler.LoadEngine(context, handler.fileExpr.EvaluateRequired(context));
         if (engine != null) 
         {
           if (context.Format.Validity.Depth() > 200) 
