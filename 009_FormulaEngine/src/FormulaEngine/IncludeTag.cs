@@ -58,7 +58,7 @@ namespace FormulaEngine {
                 // ahead of the included script's output.
                 context.ExecuteDeferred();
                 context.SetPosition(this.node.ordinal);
-                script = this.LoadScript(context, fileExpr.Evaluate(context));
+                script = fileExpr == null ? null : this.LoadScript(context, fileExpr.Evaluate(context));
                 if (script != null) {
                     // The check runs before the push, so up to 201 includes can nest before this
                     // error. It also catches a file that includes itself, which would otherwise
