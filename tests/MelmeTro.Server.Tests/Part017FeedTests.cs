@@ -447,5 +447,15 @@ namespace MelmeTro.Server.Tests
                 Directory.Delete(dir, true);
             }
         }
+
+        // An include tag without a file includes nothing, as an empty file name does.
+        [Fact]
+        public void IncludeWithoutFileIncludesNothing()
+        {
+            string script = Path.Combine(Path.GetTempPath(), "part017inc-" + Path.GetRandomFileName() + ".rsb");
+            File.WriteAllText(script, "A<rsb:include/><rsb:includec/>B");
+            try { Assert.Contains("AB", Part013Tests.RunThroughEngine(script, new Hashtable())); }
+            finally { File.Delete(script); }
+        }
     }
 }
