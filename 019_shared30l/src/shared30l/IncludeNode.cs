@@ -64,10 +64,10 @@ namespace shared30l {
       StringList children;
       AttributeEnumerator enumerator;
       XPathNode child;
-      bool runChildren = !fileName.HasFormatter() && !deferred;
+      bool runChildren = fileName != null && !fileName.HasFormatter() && !deferred;
       if (!runChildren) {
         // A null result means an empty path, and then nothing runs.
-        processor = LoadProcessor(session, fileName.EvaluateAtRuntime(session));
+        processor = fileName == null ? null : LoadProcessor(session, fileName.EvaluateAtRuntime(session));
         if (processor != null) {
           processor.Process(session);
         }
