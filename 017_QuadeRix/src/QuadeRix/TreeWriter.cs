@@ -15,6 +15,7 @@ namespace QuadeRix
         public void Save(XmlParser parser, string path)
         {
             StreamWrapper stream = null;
+            bool written = false;
             try
             {
                 try
@@ -22,6 +23,7 @@ namespace QuadeRix
                     stream = (StreamWrapper)FileWrapper.OpenStream(path, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
                     WriteSignature(stream);
                     WriteNode(stream, parser.rootNode as XmlNode);
+                    written = true;
                 }
                 catch (Exception ex)
                 {
@@ -30,16 +32,20 @@ namespace QuadeRix
             }
             finally
             {
-                // The stream is flushed but not closed here; flush errors are swallowed so they
-                // cannot hide the original exception.
+                // The stream is flushed but not closed here; flush errors are swallowed only after a
+                // failed write, so they cannot hide the original exception.
                 if (stream != null)
                 {
                     try
                     {
                         stream.Flush();
                     }
-                    catch (IOException)
+                    catch (IOException ex)
                     {
+                        if (written)
+                        {
+                            throw new ConnectionException(ex);
+                        }
                     }
                 }
             }
