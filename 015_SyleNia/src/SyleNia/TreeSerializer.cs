@@ -8,6 +8,7 @@ namespace SyleNia
         public void Save(XmlTextParser parser, string path)
         {
             ByteStream stream = null;
+            bool written = false;
             try
             {
                 try
@@ -15,6 +16,7 @@ namespace SyleNia
                     stream = (ByteStream)(System.IO.Stream)new System.IO.FileStream(path, System.IO.FileMode.Create);
                     WriteSignature(stream);
                     WriteNode(stream, parser.rootNode as XmlTreeNode);
+                    written = true;
                 }
                 catch (System.Exception ex)
                 {
@@ -29,8 +31,12 @@ namespace SyleNia
                     {
                         stream.b();
                     }
-                    catch (System.IO.IOException)
+                    catch (System.IO.IOException ex)
                     {
+                        if (written)
+                        {
+                            throw new SslChainException(ex);
+                        }
                     }
                 }
             }
