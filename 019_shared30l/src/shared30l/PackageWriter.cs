@@ -10,17 +10,19 @@ namespace shared30l
 
         /// <summary>
         /// Any failure, including opening the file, is wrapped in a ServiceException; the stream is
-        /// closed either way and close errors are dropped.
+        /// closed either way and close errors are dropped only after a failed write.
         /// </summary>
         public void Save(Archive archive, string path)
         {
             ByteStream stream = null;
+            bool written = false;
             try
             {
                 stream = (ByteStream)new FileStream(path, FileMode.Create);
                 this.WriteSignature(stream);
                 XPathNode root = archive.aqh;
                 this.WriteNode(stream, root);
+                written = true;
             }
             catch (Exception exc)
             {
@@ -34,7 +36,7 @@ namespace shared30l
                     {
                         stream.Close();
                     }
-                    catch (IOException e) { } // ignore
+                    catch (IOException e) { if (written) throw new ServiceException(e); }
                 }
             }
         }
