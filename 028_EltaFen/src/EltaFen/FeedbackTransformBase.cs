@@ -9,8 +9,12 @@ namespace EltaFen
 	/// </summary>
 	internal abstract class FeedbackTransformBase : SymmetricTransformBase
 	{
+		// The starting IV, put back in adk after a final block so the next message starts the chain again.
+		private byte[] startIv;
+
 		protected FeedbackTransformBase(byte[] iv, int inputBlockSize, int outputBlockSize, CipherMode mode, PaddingMode padding) : base(iv, inputBlockSize, outputBlockSize, mode, padding)
 		{
+			startIv = (this.adk != null) ? (byte[])this.adk.Clone() : null;
 		}
 
 		protected override void S(byte[] input, int inputOffset, int inputCount, byte[] output, int outputOffset)
@@ -103,6 +107,10 @@ namespace EltaFen
 			}
 			byte[] result = new byte[inputCount];
 			this.L(input, inputOffset, inputCount, result, 0);
+			if (startIv != null)
+			{
+				Buffer.BlockCopy(startIv, 0, this.adk, 0, startIv.Length);
+			}
 			if (this.adl != CipherMode.CFB && this.adl != CipherMode.OFB)
 			{
 				int padLength = 0;
