@@ -8,9 +8,12 @@ namespace shared30h {
 	/// the block in adc in place, with adb as the block size.
 	/// </summary>
 	internal abstract class CipherEncryptor:ab {
+		// The starting IV, put back in ade after a final block so the next message starts the chain again.
+		private byte[] startIv;
+
 		protected CipherEncryptor(byte[] rgbIV, int inputSize, int outputSize, System.Security.Cryptography.CipherMode mode,
 			System.Security.Cryptography.PaddingMode padMode)
-		:base(rgbIV, inputSize, outputSize, mode, padMode) {}
+		:base(rgbIV, inputSize, outputSize, mode, padMode) { startIv = (ade != null) ? (byte[])ade.Clone() : null; }
 		
 		/// <summary>
 		/// ECB encrypts each block on its own with no chaining state, so inputLen is expected to be
@@ -154,6 +157,9 @@ namespace shared30h {
 			// The output is the same length as the padded input.
 			byte[] numArray = new byte[inputCount];
 			this.u(inputBuffer,inputOffset,inputCount,numArray,0);
+			if(startIv != null) {
+				Array.Copy(startIv, 0, ade, 0, startIv.Length);
+			}
 
 			return numArray;
 		}
