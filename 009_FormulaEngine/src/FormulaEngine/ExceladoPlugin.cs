@@ -132,6 +132,8 @@ namespace FormulaEngine
         protected int outputBlockSize = 0;
         protected byte[] buffer = null;
         protected byte[] iv = null;
+        // The starting IV, put back in iv after a final block so the next message starts the chain again.
+        protected byte[] startIv = null;
         protected System.Security.Cryptography.CipherMode mode = System.Security.Cryptography.CipherMode.ECB;
         protected System.Security.Cryptography.PaddingMode padding = System.Security.Cryptography.PaddingMode.None;
         protected bool finalized = false;
@@ -144,6 +146,7 @@ namespace FormulaEngine
             this.mode = mode;
             this.padding = padding;
             this.iv = iv != null ? (byte[])iv.Clone() : null;
+            this.startIv = iv != null ? (byte[])iv.Clone() : null;
             this.buffer = new byte[this.inputBlockSize];
         }
         public virtual bool IsReusable()
