@@ -84,6 +84,7 @@ namespace FormulaEngine {
             }
             byte[] output = new byte[inputCount];
             TransformByMode (inputBuffer, inputOffset, inputCount, output, 0);
+            if (startIv != null) System.Array.Copy (startIv, 0, iv, 0, startIv.Length);
             if (!streamMode) {
                 int padLength = 0;
                 switch (padding) {
