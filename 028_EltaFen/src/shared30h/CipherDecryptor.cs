@@ -6,9 +6,12 @@ namespace shared30h {
 	/// Decrypting side of the block transforms; DecryptBlock works in place on adc.
 	/// </summary>
 	internal abstract class CipherDecryptor:ab {
+		// The starting IV, put back in ade after a final block so the next message starts the chain again.
+		private byte[] startIv;
+
 		protected CipherDecryptor(byte[] rgbIV, int inputSize, int outputSize, System.Security.Cryptography.CipherMode mode,
 			System.Security.Cryptography.PaddingMode padMode)
-		:base(rgbIV, inputSize, outputSize, mode, padMode) {}
+		:base(rgbIV, inputSize, outputSize, mode, padMode) { startIv = (ade != null) ? (byte[])ade.Clone() : null; }
 		
 		protected override void ProcessEcb(byte[] input, int ibOffset, int inputLen, byte[] output, int obOffset) {
 			while(inputLen > 0) {
@@ -101,6 +104,9 @@ namespace shared30h {
 			
 			byte[] output = new byte[inputCount];
 			this.u(inputBuffer,inputOffset,inputCount,output,0);
+			if(startIv != null) {
+				Array.Copy(startIv, 0, ade, 0, startIv.Length);
+			}
 			
 			if(!((adf == CipherMode.CFB) || (adf == CipherMode.OFB))) {
 				int length = 0;
