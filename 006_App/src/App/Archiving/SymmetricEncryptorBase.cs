@@ -6,10 +6,13 @@ namespace App.Archiving {
     /// ProcessBlock, which must transform the ddb bytes held in ddd in place.
     /// </summary>
     internal abstract class SymmetricEncryptorBase: SymmetricTransformBase {
+        // The starting IV, put back in dde after a final block so the next message starts the chain again.
+        private byte[] startIv;
         
         
         protected SymmetricEncryptorBase(byte[] iv, int inputBlockSize, int outputBlockSize, CipherMode mode,
                            PaddingMode padding): base(iv, inputBlockSize, outputBlockSize, mode, padding) {
+            startIv = (dde != null) ? (byte[])dde.Clone() : null;
         }
         
         /// <summary>
@@ -186,6 +189,7 @@ namespace App.Archiving {
             // do not change the length.
             byte[] result = new byte[inputCount];
             A(inputBuffer, inputOffset, inputCount, result, 0);
+            if (startIv != null) Array.Copy(startIv, 0, dde, 0, startIv.Length);
             return result;
         }
     }
