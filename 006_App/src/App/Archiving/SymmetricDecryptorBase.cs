@@ -6,9 +6,12 @@ namespace App.Archiving {
      /// OFB, where subclasses switch to the forward cipher.
      /// </summary>
      internal abstract class SymmetricDecryptorBase: SymmetricTransformBase {
+        // The starting IV, put back in dde after a final block so the next message starts the chain again.
+        private byte[] startIv;
         
         protected SymmetricDecryptorBase(byte[] iv, int inputBlockSize, int outputBlockSize, CipherMode mode,
                      PaddingMode padding): base(iv, inputBlockSize, outputBlockSize, mode, padding) {
+            startIv = (dde != null) ? (byte[])dde.Clone() : null;
         }
         
         protected abstract void ProcessBlock();
@@ -122,6 +125,7 @@ namespace App.Archiving {
             }
             byte[] result = new byte[inputCount];
             A(inputBuffer, inputOffset, inputCount, result, 0);
+            if (startIv != null) Array.Copy(startIv, 0, dde, 0, startIv.Length);
             if ((ddf != CipherMode.CFB) && (ddf != CipherMode.OFB)) {
                 int padLength = 0; 
                 switch (ddg) {
