@@ -11,7 +11,10 @@ namespace shared30b
     /// </summary>
     internal abstract class BlockEncryptTransform : CipherTransformBase
     {
-        protected BlockEncryptTransform(byte[] IV, int blockSizeBytes, int feedbackSizeBytes, CipherMode cipherMode, PaddingMode paddingMode) : base(IV, blockSizeBytes, feedbackSizeBytes, cipherMode, paddingMode) { }
+        // The starting IV, put back in cbcVector after a final block so the next message starts the chain again.
+        private byte[] startIv;
+
+        protected BlockEncryptTransform(byte[] IV, int blockSizeBytes, int feedbackSizeBytes, CipherMode cipherMode, PaddingMode paddingMode) : base(IV, blockSizeBytes, feedbackSizeBytes, cipherMode, paddingMode) { startIv = (cbcVector != null) ? (byte[])cbcVector.Clone() : null; }
 
         protected abstract void EncryptBlock();
 
@@ -138,6 +141,7 @@ namespace shared30b
 
             byte[] buffer = new byte[count];
             TransformByMode(inputBuffer, inputOffset, count, buffer, 0);
+            if (startIv != null) Array.Copy(startIv, 0, cbcVector, 0, startIv.Length);
             return buffer;
         }
 
