@@ -10,7 +10,10 @@ namespace shared30b
     /// </summary>
     internal abstract class BlockDecryptTransform : CipherTransformBase
     {
-        protected BlockDecryptTransform(byte[] IV, int blockSizeBytes, int feedbackSizeBytes, CipherMode cipherMode, PaddingMode paddingMode) : base(IV, blockSizeBytes, feedbackSizeBytes, cipherMode, paddingMode) { }
+        // The starting IV, put back in cbcVector after a final block so the next message starts the chain again.
+        private byte[] startIv;
+
+        protected BlockDecryptTransform(byte[] IV, int blockSizeBytes, int feedbackSizeBytes, CipherMode cipherMode, PaddingMode paddingMode) : base(IV, blockSizeBytes, feedbackSizeBytes, cipherMode, paddingMode) { startIv = (cbcVector != null) ? (byte[])cbcVector.Clone() : null; }
 
         protected abstract void DecryptBlock();
 
@@ -102,6 +105,7 @@ namespace shared30b
 
             byte[] buffer = new byte[count];
             TransformByMode(inputBuffer, inputOffset, count, buffer, 0);
+            if (startIv != null) Array.Copy(startIv, 0, cbcVector, 0, startIv.Length);
 
             if (cipherMode != CipherMode.CFB && cipherMode != CipherMode.OFB)
             {
