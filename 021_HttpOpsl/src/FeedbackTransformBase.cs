@@ -43,7 +43,10 @@ namespace HttpOpsl
 
 		protected FeedbackTransformBase(byte[] c, int d, int e, CipherMode i, PaddingMode j): base(c, d, e, i, j)
 		{
+			this.initialIv = this.iv != null ? (byte[])this.iv.Clone() : null;
 		}
+
+		protected byte[] initialIv;
 
 		protected override void ProcessEcb(byte[] c, int d, int e, byte[] i, int j)
 		{
@@ -229,6 +232,8 @@ namespace HttpOpsl
 			}
 			byte[] array8 = new byte[e];
 			this.TransformWithMode(c, d, e, array8, 0);
+			if (this.initialIv != null)
+				Array.Copy(this.initialIv, 0, this.iv, 0, this.initialIv.Length);
 			if (this.cipherMode != CipherMode.CFB)
 			{
 				if (this.cipherMode != CipherMode.OFB)
