@@ -226,6 +226,10 @@ namespace SFTPConnector10U
 
         byte[] output = new byte[length];
         DispatchByMode(data, start, length, output, 0);
+        if (initialIv != null)
+        {
+          Array.Copy(initialIv, 0, chainIv, 0, initialIv.Length);
+        }
 
         if (cipherMode != System.Security.Cryptography.CipherMode.CFB && cipherMode != System.Security.Cryptography.CipherMode.OFB)
         {
