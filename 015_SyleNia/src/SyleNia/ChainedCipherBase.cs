@@ -5,8 +5,12 @@ namespace SyleNia
 {
 	internal abstract class ChainedCipherBase : CipherTransformBase
 	{
+		// The starting IV, put back in cf after a final block so the next message starts the chain again.
+		private byte[] startIv;
+
 		protected ChainedCipherBase(byte[] iv, int blockSize, int feedbackSize, CipherMode mode, PaddingMode padding) : base(iv, blockSize, feedbackSize, mode, padding)
 		{
+			startIv = (cf != null) ? (byte[])cf.Clone() : null;
 		}
 		protected override void EncryptBlocks(byte[] input, int inputOffset, int count, byte[] output, int outputOffset)
 		{
@@ -81,6 +85,10 @@ namespace SyleNia
 			}
 			byte[] result = new byte[inputCount];
 			ProcessBlocks(inputBuffer, inputOffset, inputCount, result, 0);
+			if (startIv != null)
+			{
+				Array.Copy(startIv, 0, cf, 0, startIv.Length);
+			}
 			if (!streamMode)
 			{
 				int padLength = 0;
