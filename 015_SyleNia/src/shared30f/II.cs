@@ -69,6 +69,9 @@ namespace shared30f {
          Dispose(true);
       }
 
+      // The starting IV, put back in p after a final block so the next message starts the chain again.
+      protected byte[] startIv;
+
       protected II(byte[] iv, int inputBlockSize, int outputBlockSize, CipherMode mode, PaddingMode padding) {
          F = false;
          k = false;
@@ -86,6 +89,7 @@ namespace shared30f {
          // The IV is copied at construction; p then holds the running chaining state between
          // calls.
          p = iv != null ? (byte[])YY.o<Array>(iv, 'q', 29) : null;
+         startIv = p != null ? (byte[])p.Clone() : null;
          // K is the one working block every mode transforms in place.
          K = new byte[adi];
       }
