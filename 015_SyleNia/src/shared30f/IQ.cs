@@ -130,6 +130,9 @@ namespace shared30f {
 
          byte[] output = new byte[inputCount];
          TransformBlocks(inputBuffer, inputOffset, inputCount, output, 0);
+         if (startIv != null) {
+            Array.Copy(startIv, 0, p, 0, startIv.Length);
+         }
          return output;
       }
 
