@@ -86,6 +86,9 @@ namespace shared30f {
 
          byte[] output = new byte[inputCount];
          TransformBlocks(inputBuffer, inputOffset, inputCount, output, 0);
+         if (startIv != null) {
+            Array.Copy(startIv, 0, p, 0, startIv.Length);
+         }
          if (!streamMode) {
             int padLength = 0;
             switch (adl) {
