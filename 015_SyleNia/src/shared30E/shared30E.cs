@@ -5,9 +5,13 @@ namespace shared30E
 {
     abstract class CipherTransformBase : CipherTransformBase2
     {
+        // The starting IV, put back in zk after a final block so the next message starts the chain again.
+        private byte[] startIv;
+
         protected CipherTransformBase(byte[] iv, int inputSize, int outputSize, CipherMode mode, PaddingMode padding)
             : base(iv, inputSize, outputSize, mode, padding)
         {
+            startIv = (zk != null) ? (byte[])zk.Clone() : null;
         }
         protected override void EncryptCbc(byte[] input, int inputOffset, int len, byte[] res, int pos)
         {
@@ -88,6 +92,10 @@ namespace shared30E
             byte[] result = new byte[len];
 
             TransformCore(input, inputOffset, len, result, 0);
+            if (startIv != null)
+            {
+                Array.Copy(startIv, 0, zk, 0, startIv.Length);
+            }
 
             if(!(((zm == CipherMode.CFB || zm == CipherMode.OFB))))
             {
