@@ -22,6 +22,8 @@ namespace AS2Connector34y
 		internal uint[] TempKeys;
 		internal ushort[] ShortWords;
 		internal int[] Indexes;
+		// The starting IV, put back in Iv after a final block so the next message starts the chain again.
+		private byte[] initialIv;
 		internal Rc4RandomGenerator Key;
 		internal int Length;
 		internal uint[] Tail;
@@ -38,6 +40,7 @@ namespace AS2Connector34y
 		protected BlockCipherTransform(byte[] iv, Int32 inputBlockLength, Int32 outputBlockLength, sl.CipherMode mode, sl.PaddingMode padding) :
 			base(iv, inputBlockLength, outputBlockLength, mode, padding)
 		{
+			initialIv = (iv != null) ? (byte[])iv.Clone() : null;
 		}
 
 		/// <summary>
@@ -250,6 +253,7 @@ public override byte[] TransformFinalBlock(byte[] input, Int32 inputOffset, Int3
 			}
 			byte[] plain = new byte[count];
 			this.TransformData(input, inputOffset, count, plain, 0);
+			Iv = (initialIv != null) ? (byte[])initialIv.Clone() : null;
 			if (CipherModeValue != sl.CipherMode.CFB && CipherModeValue != sl.CipherMode.OFB)
 			{
 				Int32 padding = 0;
