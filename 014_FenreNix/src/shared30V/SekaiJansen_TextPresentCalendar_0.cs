@@ -19,8 +19,11 @@ namespace shared30v {
       cipherMode = mode;
       paddingMode = padding;
       iv = key != null ? (byte[])key.Clone() : null;
+      startIv = key != null ? (byte[])key.Clone() : null;
       state = new byte[blockSize];
     }
+    // The starting IV, put back in iv after a final block so the next message starts the chain again.
+    protected byte[] startIv;
     public virtual bool IsReusable() {
       bool result_ = canReuse;
       return result_;
@@ -183,6 +186,7 @@ namespace shared30v {
       }
       byte[] outputBuffer_ = new byte[inputCount];
       DispatchTransform(inputBuffer, inputOffset, inputCount, outputBuffer_, 0);
+      if (startIv != null) System.Array.Copy(startIv, 0, iv, 0, startIv.Length);
       // Return result.
       byte[] result_ = outputBuffer_;
       return result_;
@@ -266,6 +270,7 @@ namespace shared30v {
         if(inputCount % blockSize != 0) throw new System.Exception("Length must be a multiple of InputBlockSize.");
       byte[] Result = new byte[inputCount];
       DispatchTransform(inputBuffer, inputOffset, inputCount, Result, 0);
+      if (startIv != null) System.Array.Copy(startIv, 0, iv, 0, startIv.Length);
       // Remove padding.
       if (cipherMode != System.Security.Cryptography.CipherMode.CFB && cipherMode != System.Security.Cryptography.CipherMode.OFB) {
         int Pad = 0;
