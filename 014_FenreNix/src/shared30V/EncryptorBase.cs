@@ -5,7 +5,11 @@ using System.Security.Cryptography;
 
 namespace shared30V {
   internal abstract class EncryptorBase : CipherTransformBase {
+    // The starting IV, put back in ak after a final block so the next message starts the chain again.
+    private byte[] startIv;
+
     protected EncryptorBase(byte[] iv, int blockSize, int feedbackSize, CipherMode mode, PaddingMode padding) : base(iv, blockSize, feedbackSize, mode, padding) {
+      startIv = (ak != null) ? (byte[])ak.Clone() : null;
 	  return;
     }
 
@@ -104,6 +108,7 @@ namespace shared30V {
       }
       result = new byte[inputCount];
       ProcessBlocks(inputBuffer, inputOffset, inputCount, result, 0);
+      if (startIv != null) Buffer.BlockCopy(startIv, 0, ak, 0, startIv.Length);
       byte[] final = result;
       return final;
     }
