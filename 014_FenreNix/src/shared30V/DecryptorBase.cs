@@ -5,7 +5,11 @@ using System.Security.Cryptography;
 
 namespace shared30V {
   internal abstract class DecryptorBase : CipherTransformBase {
+    // The starting IV, put back in ak after a final block so the next message starts the chain again.
+    private byte[] startIv;
+
     protected DecryptorBase(byte[] iv, int blockSize, int feedbackSize, CipherMode mode, PaddingMode padding) : base(iv, blockSize, feedbackSize, mode, padding) {
+      startIv = (ak != null) ? (byte[])ak.Clone() : null;
 	  return;
     }
 
@@ -78,6 +82,7 @@ namespace shared30V {
       }
       result = new byte[inputCount];
       ProcessBlocks(inputBuffer, inputOffset, inputCount, result, 0);
+      if (startIv != null) Buffer.BlockCopy(startIv, 0, ak, 0, startIv.Length);
       if (al != CipherMode.CFB && al != CipherMode.OFB) {
         padCount = 0;
         switch (am) {
