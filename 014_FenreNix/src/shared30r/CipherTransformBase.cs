@@ -4,8 +4,12 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 namespace shared30r {
 	internal abstract class CipherTransformBase : SymmetricTransformBase {
+		// The starting IV, put back in bb after a final block so the next message starts the chain again.
+		private byte[] startIv;
+
 		protected CipherTransformBase(byte[] iv, int inputBlockSize, int outputBlockSize, CipherMode mode, PaddingMode padding)
 			: base(iv, inputBlockSize, outputBlockSize, mode, padding) {
+			startIv = (bb != null) ? (byte[])bb.Clone() : null;
 		}
 
 		protected override void EncryptChained(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
@@ -81,6 +85,9 @@ namespace shared30r {
 
 			output = new byte[inputCount];
 			this.TransformBlockCore(inputBuffer, inputOffset, inputCount, output, 0);
+			if (startIv != null) {
+				Array.Copy(startIv, 0, bb, 0, startIv.Length);
+			}
 			if ((bc != CipherMode.CFB) && (bc != CipherMode.OFB)) {
 				paddingLength = 0;
 				switch (bd) {
