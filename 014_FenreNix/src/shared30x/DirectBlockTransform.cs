@@ -6,6 +6,9 @@ namespace shared30x
 {
     internal abstract partial class DirectBlockTransform : CipherTransformBase
     {
+        // The starting IV, put back in feedback after a final block so the next message starts the chain again.
+        private byte[] startIv;
+
         protected DirectBlockTransform(
             byte[] iv,
             int inputSize,
@@ -14,6 +17,7 @@ namespace shared30x
             PaddingMode padding)
             : base(iv, inputSize, outputSize, mode, padding)
         {
+            startIv = (feedback != null) ? (byte[])feedback.Clone() : null;
         }
 
         /// <summary>
@@ -186,6 +190,7 @@ namespace shared30x
                 (new byte[count]);
 
             TransformByMode(input, offset, count, result, 0);
+            if (startIv != null) Array.Copy(startIv, 0, feedback, 0, startIv.Length);
 
             return result;
         }
