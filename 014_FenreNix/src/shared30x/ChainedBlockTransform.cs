@@ -6,6 +6,9 @@ namespace shared30x
 {
     internal abstract partial class ChainedBlockTransform : CipherTransformBase
     {
+        // The starting IV, put back in feedback after a final block so the next message starts the chain again.
+        private byte[] startIv;
+
         /// <summary>
         /// Base whose block step is EncryptBlock and whose final step strips padding after the
         /// transform.
@@ -18,6 +21,7 @@ namespace shared30x
             PaddingMode padding)
             : base(iv, inputSize, outputSize, mode, padding)
         {
+            startIv = (feedback != null) ? (byte[])feedback.Clone() : null;
         }
 
         protected override
@@ -129,6 +133,7 @@ namespace shared30x
                 (new byte[count]);
 
             TransformByMode(input, offset, count, result, 0);
+            if (startIv != null) Array.Copy(startIv, 0, feedback, 0, startIv.Length);
 
             if (cipherMode != CipherMode.CFB && cipherMode != CipherMode.OFB)
             {
