@@ -19,6 +19,8 @@ namespace shared30y
 	        protected int feedbackSize = 0;
 	        protected byte[] buffer = null;
 	        protected byte[] iv = null;
+	        // The starting IV, put back in iv after a final block so the next message starts the chain again.
+	        protected byte[] startIv = null;
 	        protected CipherMode mode = CipherMode.ECB;
 	        protected PaddingMode padding = PaddingMode.None;
 	        protected bool disposed = false;
@@ -33,6 +35,7 @@ namespace shared30y
 	            // caller's array is never changed through this object. A null iv is only usable in
 	            // ECB mode, since the other modes read it.
 	            this.iv = (null != iv) ? ((byte[])iv.Clone()) : null;
+	            this.startIv = (null != iv) ? ((byte[])iv.Clone()) : null;
 	            // The single working register, one block long, shared by every mode routine.
 	            buffer = new byte[this.blockSize];
 	        }
@@ -395,6 +398,7 @@ namespace shared30y
 
 	            byte[] result = new byte[length];
 	            TransformBlocksByMode(input, inputOffset, length, result, 0);
+	            if (startIv != null) Array.Copy(startIv, 0, iv, 0, startIv.Length);
 	            return result;
 	        }
 
@@ -555,6 +559,7 @@ namespace shared30y
 	            // The whole input is decrypted first. Padding can only be read from the plaintext
 	            // of the last block.
 	            TransformBlocksByMode(input, inputOffset, length, result, 0);
+	            if (startIv != null) Array.Copy(startIv, 0, iv, 0, startIv.Length);
 
 	            if (CipherMode.CFB != mode && CipherMode.OFB != mode)
 	            {
