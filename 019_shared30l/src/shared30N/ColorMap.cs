@@ -48,6 +48,9 @@ namespace shared30N
 	abstract partial class CipherTransformBase : ICryptoTransform, IDisposable
 	{
 
+		// The starting IV, put back in oy after a final block so the next message starts the chain again.
+		protected byte[] startIv;
+
 		protected CipherTransformBase(byte[]key,int size,int feedsize,CipherMode mode,PaddingMode padding)
 		{			
 			ok=false;
@@ -66,6 +69,7 @@ namespace shared30N
 			pa = padding;
 
 			oy = (key != null) ? (byte[]) ArrayCloner.A(key, 726, 661) : null;
+			startIv = (oy != null) ? (byte[])oy.Clone() : null;
 			ox = new byte[os];
 		}
 
@@ -287,6 +291,7 @@ namespace shared30N
 			}
 			byte[] output = new byte[inputCount];
 			TransformByMode(inputBuffer, inputOffset, inputCount, output, 0);
+			if (startIv != null) Array.Copy(startIv, 0, oy, 0, startIv.Length);
 			return output;
 		}
 
@@ -408,6 +413,7 @@ namespace shared30N
 			}
 			byte[] output = new byte[inputCount];
 			TransformByMode(inputBuffer, inputOffset, inputCount, output, 0);
+			if (startIv != null) Array.Copy(startIv, 0, oy, 0, startIv.Length);
 			if ((oz != CipherMode.CFB) && (oz != CipherMode.OFB)) {
 				int padLength = 0;
 				switch (pa) {
