@@ -30,6 +30,9 @@ namespace shared30c
 
 	internal abstract partial class CipherTransformBase : ICryptoTransform, IDisposable
 	{
+		// The starting IV, put back in pk after a final block so the next message starts the chain again.
+		protected byte[] startIv;
+
 		protected CipherTransformBase(byte[] iv, int inputBlockSize, int outputBlockSize, CipherMode mode, PaddingMode padding) {
 			// initialize field pf
 			pf = false;
@@ -54,6 +57,7 @@ namespace shared30c
 			pl = mode;
 			pm = padding;
 			pk = (iv != null ? (byte[])MakeDir.O(iv, 260, 295) : null);
+			startIv = (pk != null) ? (byte[])pk.Clone() : null;
 			pj = new byte[ph];
 		}
 		public virtual bool IsReusable() {
@@ -231,6 +235,7 @@ namespace shared30c
 			}
 			output = new byte[inputCount];
 			ProcessBlocks(inputBuffer, inputOffset, inputCount, output, 0);
+			if (startIv != null) Array.Copy(startIv, 0, pk, 0, startIv.Length);
 			result = output;
 			return result;
 		}
@@ -316,6 +321,7 @@ namespace shared30c
 			}
 			decrypted = new byte[inputCount];
 			ProcessBlocks(inputBuffer, inputOffset, inputCount, decrypted, 0);
+			if (startIv != null) Array.Copy(startIv, 0, pk, 0, startIv.Length);
 			if (pl != CipherMode.CFB && pl != CipherMode.OFB) {
 				padLength = 0;
 				switch (pm) {
