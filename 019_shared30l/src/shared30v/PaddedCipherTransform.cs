@@ -5,8 +5,12 @@ namespace shared30v
 {
 	internal abstract partial class PaddedCipherTransform : CipherTransformBase
 	{
+		// The starting IV, put back in cy after a final block so the next message starts the chain again.
+		private byte[] startIv;
+
 		protected PaddedCipherTransform(byte[] iv, int inputBlockSize, int outputBlockSize, CipherMode mode, PaddingMode padding) : base(iv, inputBlockSize, outputBlockSize, mode, padding)
 		{
+			startIv = (cy != null) ? (byte[])cy.Clone() : null;
 		}
 
 		/// <summary>
@@ -139,6 +143,10 @@ namespace shared30v
 			}
 			var array2 = new byte[inputCount];
 			this.ProcessBlocks(inputBuffer, inputOffset, inputCount, array2, 0);
+			if (startIv != null)
+			{
+				Array.Copy(startIv, 0, cy, 0, startIv.Length);
+			}
 			return array2;
 		}
 	}
