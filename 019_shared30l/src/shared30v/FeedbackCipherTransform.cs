@@ -6,12 +6,16 @@ namespace shared30v
 {
 	internal abstract partial class FeedbackCipherTransform : CipherTransformBase
 	{
+		// The starting IV, put back in cy after a final block so the next message starts the chain again.
+		private byte[] startIv;
+
 		/// <summary>
 		/// Decrypting counterpart. For CFB and OFB, EncryptBlock in the subclasses still runs the
 		/// forward cipher, because those modes decrypt by regenerating the same keystream.
 		/// </summary>
 		protected FeedbackCipherTransform(byte[] iv, int inputBlockSize, int outputBlockSize, CipherMode mode, PaddingMode padding) : base(iv, inputBlockSize, outputBlockSize, mode, padding)
 		{
+			startIv = (cy != null) ? (byte[])cy.Clone() : null;
 		}
 
 		protected override void TransformEcb(byte[] inputBuffer, int inputOffset, int inputCount, byte[] outputBuffer, int outputOffset)
@@ -99,6 +103,10 @@ namespace shared30v
 			}
 			var array = new byte[inputCount];
 			this.ProcessBlocks(inputBuffer, inputOffset, inputCount, array, 0);
+			if (startIv != null)
+			{
+				Array.Copy(startIv, 0, cy, 0, startIv.Length);
+			}
 			if (cz != CipherMode.CFB && cz != CipherMode.OFB)
 			{
 				int num = 0;
