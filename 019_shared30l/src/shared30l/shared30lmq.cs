@@ -7,8 +7,11 @@ using System.Text;
 using System.Threading;
 namespace shared30l{
 internal abstract partial class BlockCipherBase : CipherTransformBase {
+// The starting IV, put back in abh after a final block so the next message starts the chain again.
+private byte[] startIv;
 #region Constructors
 protected BlockCipherBase(byte[] iv, int inputBlockSize, int outputBlockSize, CipherMode mode, PaddingMode padding) : base(iv, inputBlockSize, outputBlockSize, mode, padding) {
+startIv = (abh != null) ? (byte[])abh.Clone() : null;
 }
 #endregion Constructors
 #region Methods
@@ -71,6 +74,7 @@ if (!valid) throw new Exception("Length must be a multiple of InputBlockSize.");
 }
 byte[] result = new byte[count];
 ProcessBlocks(input, inputOffset, count, result, 0);
+if (startIv != null) Array.Copy(startIv, 0, abh, 0, startIv.Length);
 valid = abi == CipherMode.CFB || abi == CipherMode.OFB;
 if (!valid) {
 int padLength = 0;
