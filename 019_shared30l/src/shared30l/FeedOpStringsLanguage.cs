@@ -86,7 +86,7 @@ namespace MelmeTro.FeedOps {
 				count = itemCollector.GetCount();
 				pushed = 0;
 				while (pushed < count) {
-					index = shared30l.ThrowElement.NextRandom(random, shared30l.TryElement.CountItems(itemCollector, 297, 282) - 1, 835, 770);
+					index = shared30l.ThrowElement.NextRandom(random, shared30l.TryElement.CountItems(itemCollector, 297, 282), 835, 770);
 					item = (RSBItem) itemCollector.GetItem(index);
 					ctx.GetOutputItem().CopyFrom(item);
 					shared30l.ListHelpers.RemoveItem(itemCollector, item, 674, 748);
