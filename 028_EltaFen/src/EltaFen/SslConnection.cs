@@ -408,7 +408,7 @@ namespace EltaFen {
 
         private void WaitForHandshake()
         {
-            if (context.parent != null)
+            if (connection != null)
             {
                 connection.yA();
             }
@@ -1059,6 +1059,11 @@ namespace EltaFen {
                     handshakeState.bbn = cached.GetMetaData();
                     sessionResumed = true;
                     this.DeriveKeys(handshakeState);
+                    if (useHandshakeLog)
+                    {
+                        this.FlushHandshakeBatch();
+                        this.BeginHandshakeBatch();
+                    }
                     this.SendChangeCipherSpec();
                     this.SendFinished(handshakeState);
                 }
