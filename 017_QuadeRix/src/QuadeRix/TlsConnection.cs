@@ -520,7 +520,7 @@ namespace QuadeRix
 
 		private void WaitForHandshake()
 		{
-			if (this.state.S != null)
+			if (this.processor != null)
 			{
 				this.processor.Tick();
 			}
