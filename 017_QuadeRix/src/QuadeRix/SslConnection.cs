@@ -1071,6 +1071,11 @@ namespace QuadeRix
                     pending.ServerRandom = cached.GetSignature();
                     sessionResumed = true;
                     DeriveKeys(pending);
+                    if (state.A)
+                    {
+                        FlushHandshakeBuffer();
+                        BeginHandshakeBuffering();
+                    }
                     SendChangeCipherSpec();
                     SendFinished(pending);
                 }
