@@ -236,18 +236,14 @@ namespace QuadeRix {
 				ListWrapper<ItemAttributes.TemplateSegment> used=new ListWrapper<ItemAttributes.TemplateSegment>();
 				result=parts[t];
 				int index=0;
-				// index is not advanced after a replacement, so a placeholder is matched again
-				// against the shifted list; the preceding segment is also taken out with it.
+				// index is not advanced after a replacement: the matched segment is taken out, so
+				// the same index then holds the next segment.
 				while(index<segments.GetItemCount()) {
 					ItemAttributes.TemplateSegment segment=segments.GetAt(index);
 					string key=usePrefix?segment.Prefix:segment.Key;
 					string placeholder="{"+TransferEventsBase.EncodeValue<string>(key,(char)575,548)+"}";
 					if(result.Contains(placeholder)) {
 						result=result.Replace(placeholder,segment.Value);
-						if(index>0) {
-							used.Add(segments.GetAt(index-1));
-							segments.Remove(segments.GetAt(index-1));
-						}
 						used.Add(segment);
 						segments.Remove(segment);
 					} else {
