@@ -32,7 +32,7 @@ internal sealed class CertificateSequenceEncoder : AsnElement {
         this.signatureEncoder.T(t);
         this.issuerUidEncoder.T(t);
         if (this.otherPrimeInfos.G()) {
-            this.otherPrimeInfos.G(160);
+            this.otherPrimeInfos.G(48);
             this.otherPrimeInfos.T(t);
         }
         t.SetLength(this.th);
