@@ -32,12 +32,12 @@ namespace XmlOpsu
 			this.IssuerUniqueId.Encode(content);
 			this.SubjectUniqueId.Encode(content);
 			Extensions.Encode(content);
-			// The list is written only when marked present, and it is tagged 160 (0xA0) just
-			// before encoding so it is emitted under that tag rather than its own 48.
+			// The list is written only when marked present, tagged as a SEQUENCE (48), the tag
+			// Decode looks for.
 			bool absent = !((AsnElement)Padding).wN();
 			if (!absent) 
 			{
-				Padding.A(160);
+				Padding.A(48);
 				Padding.Encode(content);
 			}
 			content.f(base.x);
