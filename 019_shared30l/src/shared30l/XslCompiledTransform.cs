@@ -543,9 +543,8 @@ namespace shared30l {
 			Exponent1.DecodeFrom(content);
 			Exponent2.DecodeFrom(content);
 			Coefficient.DecodeFrom(content);
-			// The optional trailing list is recognised by the SEQUENCE tag 48. When the list is
-			// encoded, its tag is set to 160, so the decoder only accepts the form written with
-			// tag 48.
+			// The optional trailing list is recognised by the SEQUENCE tag 48, the tag Encode gives
+			// it.
 			if (content.TryReadRawInt() == 48) {
 				OtherPrimes.SetEnabled(true);
 				OtherPrimes.DecodeFrom(content);
