@@ -70,7 +70,7 @@ internal sealed class RecordValue {
 		RecordValue copy = new RecordValue();
 		copy.Tag = Tag;
 		copy.Length = Length;
-		copy.Link = Link.Clone();
+		copy.Link = Link == null ? null : Link.Clone();
 		return copy;
 	}
 
@@ -262,6 +262,9 @@ internal sealed partial class RecordPointer : Matcher {
 
 	public void Skip(int count) {
 		offset += count * 6;
+		if (cursor != null) {
+			cursor.offset = offset;
+		}
 	}
 
 	public FieldCursor GetCursor() {
