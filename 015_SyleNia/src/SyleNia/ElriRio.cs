@@ -117,9 +117,9 @@ namespace SyleNia {
     /// </summary>
     public RecordSlot MovePrevious(){Position-=6;base.Cursor = new BufferCursor(base.Buffer,Position);BufferPosition a;bool b=!(base.Cursor == null);if(!b){base.Cursor = new BufferCursor(base.Buffer,Position);}else{base.Cursor.Offset=Position;}a=this;return (RecordSlot)(object)a;}
     /// <summary>
-    /// Moves Position by a records of 6 characters but leaves the cursor where it was.
+    /// Moves Position by a records of 6 characters and keeps the cursor in step.
     /// </summary>
-    public void Skip(int a){Position+=a * 6;}
+    public void Skip(int a){Position+=a * 6;if(base.Cursor != null){base.Cursor.Offset=Position;}}
     public BufferCursor GetCursor(){object a=base.Cursor;return (BufferCursor)a;}
     /// <summary>
     /// The copy shares the same held RecordEntry, so in detached mode writes through either slot
