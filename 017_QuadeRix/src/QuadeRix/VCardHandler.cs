@@ -616,14 +616,15 @@ namespace QuadeRix {
 		}
 
 		/// <summary>
-		/// Only values containing a comma are quoted, with inner quotes backslash-escaped:
-		/// home,work becomes "home,work".
+		/// Only values containing a comma, quote or backslash are quoted, with backslashes and inner
+		/// quotes backslash-escaped: home,work becomes "home,work".
 		/// </summary>
 		public string QuoteValue()
 		{
 			string value = StringHelpers2.ToSafeString(Value);
-			if (value.IndexOf(',') > -1)
+			if (value.IndexOf(',') > -1 || value.IndexOf('"') > -1 || value.IndexOf('\\') > -1)
 			{
+				value = value.Replace("\\", "\\\\");
 				value = value.Replace("\"", "\\\"");
 				value = "\"" + value + "\"";
 			}
