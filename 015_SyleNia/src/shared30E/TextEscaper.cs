@@ -93,8 +93,9 @@ namespace shared30E
 		}
 
 		/// <summary>
-		/// Only values holding a comma are quoted; embedded quotes are first escaped with a
-		/// backslash, so a,"b" becomes "a,\"b\"". Values without a comma pass through unchanged.
+		/// Only values holding a comma, quote or backslash are quoted; embedded backslashes and quotes
+		/// are first escaped with a backslash, so a,"b" becomes "a,\"b\"". Other values pass through
+		/// unchanged.
 		/// </summary>
 		public string QuoteForCsv()
 		{
@@ -102,9 +103,10 @@ namespace shared30E
 			convertible = StringUtil.AsText(Text);
 			ICloneable cloneable;
 			bool flag = false;
-			flag = IndexFinder.R<string>((object)convertible as string, ',', 282, 'ă') > -1;
+			flag = IndexFinder.R<string>((object)convertible as string, ',', 282, 'ă') > -1 || ((object)convertible as string).IndexOf('"') > -1 || ((object)convertible as string).IndexOf('\\') > -1;
 			if (flag)
 			{
+				convertible = ((object)convertible as string).Replace("\\", "\\\\");
 				convertible = StringReplacer.S<string, string, string>((object)convertible as string, "\"", "\\\"", 484, 444);
 				convertible = MessageFormatter.h<string, string, string>("\"", (string)convertible, "\"", 816, 815);
 			}
