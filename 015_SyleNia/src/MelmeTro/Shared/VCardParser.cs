@@ -64,7 +64,7 @@ namespace MelmeTro.Shared
         public string GetQuotedValue()
         {
             string result = StringUtil.Escape(Value);
-            if (result.IndexOf(',') > -1)
+            if (result.IndexOf(',') > -1 || result.IndexOf('"') > -1)
             {
                 result = result.Replace("\"", "\\\"");
                 result = "\"" + result + "\"";
