@@ -148,10 +148,10 @@ namespace MelmeTro.Server.Tests
             Assert.ThrowsAny<CryptographicException>(() => ours.CreateDecryptor(key, iv).TransformFinalBlock(damaged, 0, damaged.Length));
         }
 
-        // The AES encryptor the "aes" provider name gives: a second message on the same transform
-        // starts from the IV again, so both match the framework's.
+        // The AES encryptor and decryptor the "aes" provider name gives: a second message on the
+        // same transform starts from the IV again, so both match the framework's.
         [Fact]
-        public void AesEncryptorStartsEachMessageFromTheIv()
+        public void AesTransformsStartEachMessageFromTheIv()
         {
             SymmetricAlgorithm ours = new RijndaelCore();
             SymmetricAlgorithm framework = new RijndaelManaged();
@@ -165,6 +165,11 @@ namespace MelmeTro.Server.Tests
             ICryptoTransform encryptor = ours.CreateEncryptor(key, iv);
             Assert.Equal(expected, Hex(encryptor.TransformFinalBlock(plain, 0, plain.Length)));
             Assert.Equal(expected, Hex(encryptor.TransformFinalBlock(plain, 0, plain.Length)));
+
+            byte[] cipher = Bytes(expected);
+            ICryptoTransform decryptor = ours.CreateDecryptor(key, iv);
+            Assert.Equal(plain, decryptor.TransformFinalBlock(cipher, 0, cipher.Length));
+            Assert.Equal(plain, decryptor.TransformFinalBlock(cipher, 0, cipher.Length));
         }
 
         private static byte[] Run(ICryptoTransform transform, byte[] data, int piece)

@@ -234,7 +234,8 @@ namespace QuadeRix {
     }
     internal abstract partial class DecryptionModeTransform : BlockCipherTransform
     {
-        protected DecryptionModeTransform(byte[] rgbIV, int iBlockSize, int iFeedbackSize, System.Security.Cryptography.CipherMode m, System.Security.Cryptography.PaddingMode p) : base(rgbIV, iBlockSize, iFeedbackSize, m, p) {}
+        protected DecryptionModeTransform(byte[] rgbIV, int iBlockSize, int iFeedbackSize, System.Security.Cryptography.CipherMode m, System.Security.Cryptography.PaddingMode p) : base(rgbIV, iBlockSize, iFeedbackSize, m, p) { initialIv = iv != null ? (byte[]) iv.Clone() : null; }
+        protected byte[] initialIv;
         protected override void TransformEcbBlocks(byte[] input, int inofs, int len, byte[] output, int outofs) {
             while(len > 0) {
                 Array.Copy(input, inofs, workBlock, 0, blockLength);
@@ -364,6 +365,8 @@ namespace QuadeRix {
                 }
                 byte[] resultBuffer = new byte[inputCount];
                 ProcessByMode(inputBuffer, inputOffset, inputCount, resultBuffer, 0);
+                if (initialIv != null)
+                    Array.Copy(initialIv, 0, iv, 0, initialIv.Length);
                 if (mode != CipherMode.CFB && mode != CipherMode.OFB) {
                     int padLength = 0;
                     switch (padding) {
