@@ -520,7 +520,8 @@ namespace SmtpOpsu
         /// </summary>
         public virtual void OnInitialize(byte[] a, byte[] e, byte[] m, int q) {}
 
-        protected DecryptTransformBase(byte[] iv, int blockSize, int feedbackSize, CipherMode mode, PaddingMode padding) : base(iv, blockSize, feedbackSize, mode, padding) {}
+        protected DecryptTransformBase(byte[] iv, int blockSize, int feedbackSize, CipherMode mode, PaddingMode padding) : base(iv, blockSize, feedbackSize, mode, padding) { this.initialIv = this.KeyBytes != null ? (byte[])this.KeyBytes.Clone() : null; }
+        protected byte[] initialIv;
 
         protected override void TransformEcb(byte[] input, int inputOffset, int inputCount, byte[] output, int outputOffset)
         {
@@ -927,6 +928,8 @@ namespace SmtpOpsu
     result,
     0
    );
+   if (this.initialIv != null)
+    Array.Copy(this.initialIv, 0, this.KeyBytes, 0, this.initialIv.Length);
    if ((this.Mode != CipherMode.CFB) && (this.Mode != CipherMode.OFB))
    {
     int padLength = 0;
