@@ -1749,7 +1749,7 @@ namespace QuadeRix {
             } catch (ConnectionException ex) {
                 // When the request is being tee'd to a log file, the rest of the body is drained
                 // so the .req log holds the whole request even after a failure.
-                if (requestStream is AC) {
+                if (requestStream is LoggingTeeStream) {
                     try {
                         byte[] buffer = new byte[262144];
                         while (requestStream.Read(buffer) > 0) ;
@@ -2238,7 +2238,7 @@ namespace QuadeRix {
                         throw new ConnectionException(701, "Unable to write log file " + restartFile.GetName() + ": " + ConnectionException.GetExceptionText(ex));
                     }
                 } finally {
-                    if (fromFile || requestStream is AC) {
+                    if (fromFile || requestStream is LoggingTeeStream) {
                         try {
                             requestStream.Flush();
                         } catch (Exception) {
@@ -2435,7 +2435,7 @@ namespace QuadeRix {
                 } else {
                     state.u += "[AS2Receiver] Finished with ParseRequest. ";
                 }
-                if (fromFile || requestStream is AC) {
+                if (fromFile || requestStream is LoggingTeeStream) {
                     try {
                         requestStream.Flush();
                     } catch (Exception) {
@@ -2549,7 +2549,7 @@ namespace QuadeRix {
                 if (!logHeadersToSeparateFile) {
                     ((FileWriteStream)output).WriteBlock(data, 0, data.Length);
                 }
-                requestStream = new AC(requestStream, output, fromFile);
+                requestStream = new LoggingTeeStream(requestStream, output, fromFile);
             } catch (IOException ex) {
                 throw new ConnectionException(701, "Unable to write log file " + file.GetName() + ": " + ConnectionException.GetExceptionText(ex));
             }
@@ -3129,7 +3129,7 @@ namespace QuadeRix {
             byte[] headers = EncodingHelper.EncodeDefault(GetRequestHeadersText());
             RsaPublicKeyDecoder.WriteToStream<Stream>((FileStream)stream, headers, 0, headers.Length, 148, 161);
             RsaPublicKeyDecoder.WriteToStream<Stream>((FileStream)stream, SessionBase.crLfBytes, 0, 2, 844, 889);
-            requestStream = new AC(requestStream, (StreamWrapper)stream, fromFile);
+            requestStream = new LoggingTeeStream(requestStream, (StreamWrapper)stream, fromFile);
         }
         /// <summary>
         /// Writes the per-item pass or fail status files for an InSitu test after parsing.

@@ -3179,7 +3179,7 @@ namespace QuadeRix
 				try
 				{
 					FileWriteStream @as = new FileWriteStream(aq, false);
-					ae = new AC(ae, @as);
+					ae = new LoggingTeeStream(ae, @as);
 				}
 				catch (IOException at)
 				{
@@ -3312,7 +3312,7 @@ namespace QuadeRix
 						bc.Write(ba);
 					}
 
-					ae = new AC(ae, bc);
+					ae = new LoggingTeeStream(ae, bc);
 				}
 				catch (IOException bd)
 				{
@@ -3823,7 +3823,7 @@ namespace QuadeRix
 							aw.Write(ch);
 						}
 
-						cc = new AC(cc, aw);
+						cc = new LoggingTeeStream(cc, aw);
 					}
 					catch (IOException ac)
 					{

@@ -5,18 +5,18 @@ namespace QuadeRix
     /// the log stream. Flush flushes and closes the log, so the log file is complete once the
     /// message has been read; Close also closes the source when this wrapper owns it.
     /// </summary>
-    internal sealed class AC : StreamWrapper
+    internal sealed class LoggingTeeStream : StreamWrapper
     {
         private readonly StreamWrapper source;
         private readonly StreamWrapper log;
         private readonly bool ownsSource;
         private bool logClosed;
 
-        public AC(StreamWrapper source, StreamWrapper log) : this(source, log, false)
+        public LoggingTeeStream(StreamWrapper source, StreamWrapper log) : this(source, log, false)
         {
         }
 
-        public AC(StreamWrapper source, StreamWrapper log, bool ownsSource) : base((System.IO.Stream)source)
+        public LoggingTeeStream(StreamWrapper source, StreamWrapper log, bool ownsSource) : base((System.IO.Stream)source)
         {
             this.source = source;
             this.log = log;
