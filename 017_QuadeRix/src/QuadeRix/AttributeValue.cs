@@ -5,7 +5,7 @@ namespace QuadeRix
 		/// <summary>
 		/// The RC4 state: R is the 256-entry permutation, l the two indexes.
 		/// </summary>
-		internal sealed class afq
+		internal sealed class Rc4State
 		{
 			internal int[] R;
 			internal int[] l;

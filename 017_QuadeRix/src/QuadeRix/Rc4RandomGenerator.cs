@@ -8,14 +8,14 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class Rc4RandomGenerator : RandomNumberGenerator
 	{
-		private AttributeValue.afq rc4;
+		private AttributeValue.Rc4State rc4;
 
 		/// <summary>
 		/// Construction of an object.
 		/// </summary>
 		public Rc4RandomGenerator()
 		{
-			rc4 = new AttributeValue.afq();
+			rc4 = new AttributeValue.Rc4State();
 			rc4.R = new int[256];
 			rc4.l = new int[2];
 			rc4.l[0] = rc4.l[1] = 0;
