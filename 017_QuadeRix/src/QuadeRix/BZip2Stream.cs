@@ -30,7 +30,7 @@ namespace QuadeRix
 		/// SignedQueryRequest's state: d the service name, b the region, R the parameter names, n
 		/// the buffer values are encoded in, o whether the response is JSON.
 		/// </summary>
-		internal sealed class ajt
+		internal sealed class SignedQueryState
 		{
 			internal TextBuffer2 d;
 			internal TextBuffer2 b;

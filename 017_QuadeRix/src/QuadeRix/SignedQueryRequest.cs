@@ -26,7 +26,7 @@ namespace QuadeRix
 		protected internal RequestSigner signer;
 		private StringList queryValues;
 
-		private BZip2Stream.ajt state;
+		private BZip2Stream.SignedQueryState state;
 		internal string[] ExcludedParams;
 		internal TextBuffer2 CanonicalRequest;
 		internal TextBuffer2 PayloadBuffer;
@@ -96,7 +96,7 @@ namespace QuadeRix
 
 		public SignedQueryRequest(object handler, object options) : base(handler, options)
 		{
-			state = new BZip2Stream.ajt();
+			state = new BZip2Stream.SignedQueryState();
 			accessKeyId = new TextBuffer2();
 			secretKey = new TextBuffer2();
 			base.PrimaryChannel = new TextBuffer2();
