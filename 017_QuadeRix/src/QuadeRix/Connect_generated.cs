@@ -733,7 +733,7 @@ namespace QuadeRix
     internal sealed class FileSender : As2Sender2, IRecordEvents, IClientSession
     {
         private bool logonAfterProcessing;
-        private ByteBuffer.l transfer = new ByteBuffer.l();
+        private ByteBuffer.FileSenderState transfer = new ByteBuffer.FileSenderState();
 
         public FileSender(object owner, object context) : base(owner, context)
         {

@@ -7,7 +7,7 @@ namespace QuadeRix
 		/// adapter (P), whether the connection stays open after a transfer (T) and whether the
 		/// processing percent is calculated (u).
 		/// </summary>
-		internal sealed class l {
+		internal sealed class FileSenderState {
 			internal ClientBase H;
 			internal ForwardingAdapter P;
 			internal bool T, u;
