@@ -199,7 +199,7 @@ namespace QuadeRix
     {
         internal ForwardingAdapter protocol;
         private bool stayConnected;
-        private CA listener;
+        private IFileRequestListener listener;
         private PdfDocument.PdfFlags readyFlags;
 
         public FileRequestSender(object owner, object syncRoot) : base(owner, syncRoot)
@@ -210,9 +210,9 @@ namespace QuadeRix
 
         public override void SetOwner(object owner)
         {
-            if (owner is CA)
+            if (owner is IFileRequestListener)
             {
-                this.listener = (CA)owner;
+                this.listener = (IFileRequestListener)owner;
             }
             base.SetOwner(owner);
         }

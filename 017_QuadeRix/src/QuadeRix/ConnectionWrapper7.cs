@@ -9,7 +9,7 @@ namespace QuadeRix
 	/// <summary>
 	/// Wraps a file request sender and forwards its events to a listener.
 	/// </summary>
-	internal class ConnectionWrapper7 : CA, IClientSession, IDisposable
+	internal class ConnectionWrapper7 : IFileRequestListener, IClientSession, IDisposable
 	{
 		internal sealed class ConnectionHolder {
 			internal CalDavConnection target;
@@ -2669,18 +2669,18 @@ namespace QuadeRix
 			OnError(message);
 		}
 
-		void CA.uN(string name, int code, string text) { OnMessage(name, code, text); }
+		void IFileRequestListener.uN(string name, int code, string text) { OnMessage(name, code, text); }
 
-		void CA.OJ(int code, string text) { OnStatus(code, text); }
+		void IFileRequestListener.OJ(int code, string text) { OnStatus(code, text); }
 
-		void CA.f(string source, string target, bool direction, long size, string text) { OnTransfer(source, target, direction, size, text); }
+		void IFileRequestListener.f(string source, string target, bool direction, long size, string text) { OnTransfer(source, target, direction, size, text); }
 
-		void CA.Bd(int percent) { OnProgress(percent); }
+		void IFileRequestListener.Bd(int percent) { OnProgress(percent); }
 
-		void CA.Os(int code, string text) { OnEntry(code, text); }
+		void IFileRequestListener.Os(int code, string text) { OnEntry(code, text); }
 
-		void CA.BJ(int code) { OnCode(code); }
+		void IFileRequestListener.BJ(int code) { OnCode(code); }
 
-		void CA.p(int direction, long position, int length, byte[] data) { OnChunk(direction, position, length, data); }
+		void IFileRequestListener.p(int direction, long position, int length, byte[] data) { OnChunk(direction, position, length, data); }
 	}
 }

@@ -6,7 +6,7 @@ namespace QuadeRix
 	/// progress (Bd), an entry (Os), a code (BJ) and a chunk (p); the payload (J) and an error
 	/// text (uN) come through IClientSession.
 	/// </summary>
-	internal interface CA : IClientSession
+	internal interface IFileRequestListener : IClientSession
 	{
 		void uN(string name, int code, string text);
 
