@@ -8,11 +8,11 @@ namespace QuadeRix
 	/// read by SmimeReader. H collects the part's body (base64 when its headers say so); y decodes
 	/// it, unpacks the CMS compressed-data (ZLIB) and hands the content on: to the signed layer
 	/// when the part lies outside the signature (quoted false), to the plain content when inside.
-	/// It also holds SshConnection's session holder (D).
+	/// It also holds SshConnection's session holder (SshSessionHolder).
 	/// </summary>
 	internal sealed class CmsCompressionStream
 	{
-		internal sealed class D
+		internal sealed class SshSessionHolder
 		{
 			internal FileAttributeHelper i;
 		}

@@ -24,7 +24,7 @@ namespace QuadeRix
         /// set are dropped.
         /// </summary>
         private IRecordReader listener;
-        private CmsCompressionStream.D sessionHolder = new CmsCompressionStream.D();
+        private CmsCompressionStream.SshSessionHolder sessionHolder = new CmsCompressionStream.SshSessionHolder();
         /// <summary>
         /// This builds a connection with no listener. One can be attached later with SetListener.
         /// </summary>
