@@ -39,7 +39,7 @@ namespace QuadeRix
 		public const int SegmentTransactionFooter = 9;
 		public const int SegmentFunctionalGroupFooter = 10;
 		public const int SegmentInterchangeFooter = 11;
-		private CountOrValueResult.O state;
+		private CountOrValueResult.EdiConnectionState state;
 
 		public EdiConnection2() :
 				this((IRequestWriter)null)

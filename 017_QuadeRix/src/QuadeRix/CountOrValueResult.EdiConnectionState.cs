@@ -6,7 +6,7 @@ namespace QuadeRix
         /// An EdiConnection2's state: the connector it wraps (k) and the listener its events go
         /// to (V). A value type, so the connection's field needs no allocation.
         /// </summary>
-        internal struct O
+        internal struct EdiConnectionState
         {
             internal EdiConnector k;
             internal IRequestWriter V;
