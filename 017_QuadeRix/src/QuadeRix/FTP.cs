@@ -617,7 +617,7 @@ namespace QuadeRix
 		}
 	}
 
-	internal class SecureServerAdapter : ConnectionHost, FW
+	internal class SecureServerAdapter : ConnectionHost, ISecureServer
 	{
 		private IStoreSession session;
 

@@ -1,7 +1,7 @@
 namespace QuadeRix
 {
 	/// <summary>The kind of server SecureServerAdapter is (a host that secures its connections); it asks for no members.</summary>
-	internal interface FW
+	internal interface ISecureServer
 	{
 	}
 }
