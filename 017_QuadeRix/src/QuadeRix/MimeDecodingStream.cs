@@ -15,7 +15,7 @@ namespace QuadeRix {
 
         private byte[] decodedBytes;
 
-        private HY.l streamState;
+        private MimeDecodingStreamData.State streamState;
 
         /// <summary>
         /// Initializes a new instance of the MimeDecodingStream class with the specified path and options.
@@ -30,7 +30,7 @@ namespace QuadeRix {
         /// 
         /// <exception cref="ConnectionException" />
         public MimeDecodingStream(string cacheFolder, string headers, bool decodeQuotedPrintable, string rawCopyPath, StreamWrapper output, IFileErrorSink listener) {
-            streamState = new HY.l();
+            streamState = new MimeDecodingStreamData.State();
             rawCopyStream = null;
             streamState.aww = null;
             bufferPosition = 0;
