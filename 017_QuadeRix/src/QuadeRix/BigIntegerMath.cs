@@ -5,7 +5,7 @@ using Numeric = System.Numerics.BigInteger;
 namespace QuadeRix
 {
 	/// <summary>
-	/// The arithmetic behind BigNumber, BigIntegerValue and Hg (RSA, DSA, ElGamal and Diffie-Hellman
+	/// The arithmetic behind BigNumber, BigIntegerValue and MutableBigInteger (RSA, DSA, ElGamal and Diffie-Hellman
 	/// keys): byte and text forms, modular arithmetic and probable primes, on System.Numerics.BigInteger.
 	/// Byte arrays are big-endian, as in ASN.1 INTEGER contents.
 	/// </summary>

@@ -49,7 +49,7 @@ namespace QuadeRix
 		{
 		}
 
-		internal BigNumber(Hg magnitude, int sign) : this(sign < 0 ? -magnitude.ToNumeric() : magnitude.ToNumeric())
+		internal BigNumber(MutableBigInteger magnitude, int sign) : this(sign < 0 ? -magnitude.ToNumeric() : magnitude.ToNumeric())
 		{
 		}
 

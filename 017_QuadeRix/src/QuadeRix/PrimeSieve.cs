@@ -58,8 +58,8 @@ namespace QuadeRix {
             int index = smallPrimes.NextUnmarked(smallPrimes.limit, offset);
             int prime = index * 2 + 1;
 
-            Hg work = new Hg();
-            Hg scratch = new Hg();
+            MutableBigInteger work = new MutableBigInteger();
+            MutableBigInteger scratch = new MutableBigInteger();
 
             for (;;)
             {

@@ -8,7 +8,7 @@ namespace QuadeRix {
 	using System.Drawing.Imaging;
 	using System.Drawing.Text;
 	/// Signed arbitrary-precision integer built on an unsigned magnitude.
-	internal sealed class SignedBigInteger : Hg {
+	internal sealed class SignedBigInteger : MutableBigInteger {
 		
 		
 		
@@ -23,7 +23,7 @@ namespace QuadeRix {
 		internal SignedBigInteger(int c) : base(c) {
 			
 		}
-		internal SignedBigInteger(Hg c) : base(c) {
+		internal SignedBigInteger(MutableBigInteger c) : base(c) {
 			
 		}
 		/// Adds a signed value.
@@ -37,7 +37,7 @@ namespace QuadeRix {
 return ;
 		}
 		/// Adds a non-negative magnitude.
-		internal void AddMagnitude(Hg c) {
+		internal void AddMagnitude(MutableBigInteger c) {
 			bool d=!(Sign==1);
 
 			if (d) {
@@ -57,7 +57,7 @@ return ;
 return ;
 		}
 		/// Subtracts a non-negative magnitude.
-		internal void SubtractMagnitude(Hg c) {
+		internal void SubtractMagnitude(MutableBigInteger c) {
 			bool d=!(Sign==1);
 
 			if (d) {
@@ -74,7 +74,7 @@ d=!(base.i==0);
 return ;
 		}
 		public override string ToString() {
-			BigNumber c=new BigNumber((Hg)this, Sign);
+			BigNumber c=new BigNumber((MutableBigInteger)this, Sign);
 			System.ICloneable d=EdiHelpers.FormatAsString<Object>(c,'?',121);
 			return (Object)d as string;
 		}

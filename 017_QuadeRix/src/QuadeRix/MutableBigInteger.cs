@@ -7,7 +7,7 @@ namespace QuadeRix
 	/// Mutable unsigned magnitude: big-endian 32-bit words H[u .. u + i), as used by PrimeSieve and
 	/// SignedBigInteger.
 	/// </summary>
-	internal class Hg
+	internal class MutableBigInteger
 	{
 		/// <summary>Words of the value.</summary>
 		internal int[] H;
@@ -18,18 +18,18 @@ namespace QuadeRix
 		/// <summary>Number of words in use; zero for the value zero.</summary>
 		internal int i;
 
-		internal Hg()
+		internal MutableBigInteger()
 		{
 			this.H = new int[1];
 		}
 
-		internal Hg(int value)
+		internal MutableBigInteger(int value)
 		{
 			this.H = new int[] { value };
 			this.i = value == 0 ? 0 : 1;
 		}
 
-		internal Hg(Hg other)
+		internal MutableBigInteger(MutableBigInteger other)
 		{
 			this.H = new int[Math.Max(other.i, 1)];
 			Array.Copy(other.H, other.u, this.H, 0, other.i);
@@ -58,7 +58,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>Divides by one unsigned word: the quotient goes to quotient, the remainder stays here.</summary>
-		internal void h(int divisor, Hg quotient)
+		internal void h(int divisor, MutableBigInteger quotient)
 		{
 			Numeric d = (uint)divisor;
 			Numeric n = ToNumeric();
@@ -67,13 +67,13 @@ namespace QuadeRix
 		}
 
 		/// <summary>Adds a magnitude.</summary>
-		internal void I(Hg other)
+		internal void I(MutableBigInteger other)
 		{
 			Set(ToNumeric() + other.ToNumeric());
 		}
 
 		/// <summary>Leaves |this - other| here and returns the sign of this - other.</summary>
-		internal int f(Hg other)
+		internal int f(MutableBigInteger other)
 		{
 			Numeric difference = ToNumeric() - other.ToNumeric();
 			Set(Numeric.Abs(difference));
