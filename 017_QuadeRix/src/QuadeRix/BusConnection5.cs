@@ -10,7 +10,7 @@ namespace QuadeRix
     /// and actions turn a ConnectionException into ErrorCodeException2, so callers see one error
     /// type. Getters do not wrap and let exceptions pass unchanged.
     /// </summary>
-    internal class BusConnection5 : II, IConnectionBase2, IClientSession, IDisposable { 
+    internal class BusConnection5 : IIdocFacade, IConnectionBase2, IClientSession, IDisposable { 
         public const int ModeDefault = 0;
         public const int ModeAlternate = 1;
         public const int ModeExtended = 2;
