@@ -2603,7 +2603,7 @@ namespace QuadeRix
       }
       else if (this.encryptionAlgorithm == 4)
       {
-        n = new Ng(e2.ToBytes(), e1.ToBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);
+        n = new IdeaDecryptTransform(e2.ToBytes(), e1.ToBytes(), System.Security.Cryptography.CipherMode.CBC, System.Security.Cryptography.PaddingMode.PKCS7);
       }
       else if (this.encryptionAlgorithm == 5)
       {

@@ -6,11 +6,11 @@ namespace QuadeRix
 	/// IDEA decryption (IdeaCipherBase's decryptor): the inverted key schedule, except in CFB and OFB,
 	/// which decrypt by encrypting the register and so keep the forward one.
 	/// </summary>
-	internal sealed class Ng : DecryptionModeTransform
+	internal sealed class IdeaDecryptTransform : DecryptionModeTransform
 	{
 		private readonly ushort[] schedule = new ushort[52];
 
-		internal Ng(byte[] key, byte[] iv, CipherMode cipherMode, PaddingMode padding) : base(iv, 8, 8, cipherMode, padding)
+		internal IdeaDecryptTransform(byte[] key, byte[] iv, CipherMode cipherMode, PaddingMode padding) : base(iv, 8, 8, cipherMode, padding)
 		{
 			if (this.mode == CipherMode.CFB || this.mode == CipherMode.OFB)
 			{

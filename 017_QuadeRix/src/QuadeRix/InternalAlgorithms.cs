@@ -781,7 +781,7 @@ namespace QuadeRix {
 		}
 
 		public override ICryptoTransform CreateDecryptor(byte[] a, byte[] c) {
-			return new Ng(a,c,ModeValue,PaddingValue);
+			return new IdeaDecryptTransform(a,c,ModeValue,PaddingValue);
 		}
 
 		public override ICryptoTransform CreateEncryptor(byte[] a, byte[] c) {

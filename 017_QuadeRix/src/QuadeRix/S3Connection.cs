@@ -1377,7 +1377,7 @@ namespace QuadeRix
 					decryptor = new Cipher3Decryptor(key.A(), iv.A(), mode, padding);
 					break;
 				case 4:
-					decryptor = new Ng(key.A(), iv.A(), mode, padding);
+					decryptor = new IdeaDecryptTransform(key.A(), iv.A(), mode, padding);
 					break;
 				case 5:
 					decryptor = new DecryptTransform(key.A(), iv.A(), mode, padding);
