@@ -28,7 +28,7 @@ namespace QuadeRix
 					// the text between matches.
 					start=end;
 					state.Count=CreateTableStatement.GetCaptureIndex<Capture>(current,132,185);
-					end=state.Count+Ix.f<Capture>(current,864,878);
+					end=state.Count+RfcStructMarshaller.f<Capture>(current,864,878);
 				}
 				else
 				{

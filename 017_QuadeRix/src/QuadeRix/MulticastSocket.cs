@@ -125,7 +125,7 @@ namespace QuadeRix
                         }
                         // Only the first resolved address is used.
                         byte[] interfaceBytes = EltaFen.DnsResolver.GetAddressBytes(OlapCubeCommand.GetHostAddresses(ElseElement.ResolveHost(address, 761, 685), '˺', 'ʍ')[0]);
-                        Ix.i(this.socket, this.useIPv6 ? SocketOptionLevel.IPv6 : SocketOptionLevel.IP, SocketOptionName.MulticastInterface, interfaceBytes, 's', 16);
+                        RfcStructMarshaller.i(this.socket, this.useIPv6 ? SocketOptionLevel.IPv6 : SocketOptionLevel.IP, SocketOptionName.MulticastInterface, interfaceBytes, 's', 16);
                     }
                     catch (Exception ex)
                     {

@@ -615,9 +615,9 @@ namespace QuadeRix
                     state.EndIndex = state.StartIndex;
                     matchStart = CreateTableStatement.GetCaptureIndex<System.Text.RegularExpressions.Capture>
                     (currentMatch, 329, 372);
-                    // StartIndex becomes the current match's index plus the value from Ix.f, which
+                    // StartIndex becomes the current match's index plus the value from RfcStructMarshaller.f, which
                     // marks where the trailing text starts.
-                    state.StartIndex = matchStart + Ix.f<System.Text.RegularExpressions.Capture>(currentMatch,
+                    state.StartIndex = matchStart + RfcStructMarshaller.f<System.Text.RegularExpressions.Capture>(currentMatch,
                     288, 302);
                 }
                 else

@@ -8,7 +8,7 @@ namespace QuadeRix
 	/// of their native layout, so they can be placed in a native block and read back after the
 	/// call. Arrays are laid out element after element.
 	/// </summary>
-	internal static class Ix
+	internal static class RfcStructMarshaller
 	{
 		/// <summary>The length of a capture; the last two arguments are not used.</summary>
 		internal static int f<T0>(T0 capture, int key1, int key2) where T0 : class
