@@ -823,7 +823,7 @@ namespace QuadeRix
 				}
 				else
 				{
-					manager = new ResourceManager(PathAndCryptoSupport.JoinPaths<string, string>("MelmeTro.As2connectOps.resx.", resourceSet, 44, 11), NAV.GetTypeAssembly(typeof(As2Connector), '̬', '̌'));
+					manager = new ResourceManager(PathAndCryptoSupport.JoinPaths<string, string>("MelmeTro.As2connectOps.resx.", resourceSet, 44, 11), AssemblyLookup.GetTypeAssembly(typeof(As2Connector), '̬', '̌'));
 					resourceManagers.Set(resourceSet, manager);
 				}
 				// An empty culture falls back to the current culture of the thread.

@@ -44,7 +44,7 @@ namespace QuadeRix {
 			try {
 				result = holder.context.b(name);
 				if ((result as IFolderNavigator) == null) {
-					Assembly assembly = NAV.LoadAssembly(new AssemblyName(name), 828, '\u0338');
+					Assembly assembly = AssemblyLookup.LoadAssembly(new AssemblyName(name), 828, '\u0338');
 					result = GenericAssembly(assembly);
 				}
 			}
@@ -66,11 +66,11 @@ namespace QuadeRix {
 		public TypeHandle FindFormatter(string name, int ver) {
 			TypeHandle result = (TypeHandle)holder.context.y(name, ver);
 			if (result == null) {
-			    object type = NAV.ResolveType(name, false, true, 324, 334);
+			    object type = AssemblyLookup.ResolveType(name, false, true, 324, 334);
 				if ((type as Type) != null) {
 					result = new TypeHandle();
 					result.Type = (Type)type;
-					GenericAssembly(NAV.GetTypeAssembly(result.Type, '\u03D0', '\u03F0'));
+					GenericAssembly(AssemblyLookup.GetTypeAssembly(result.Type, '\u03D0', '\u03F0'));
 				}
 			}
 			return(result);
@@ -108,7 +108,7 @@ namespace QuadeRix {
 		
 		private void FromAppDomain(AssemblyAction callback) {
 			string baseDir = MelmeTro.help.mft.pg_x12acksrecipient_rst.M(AlgorithmSequence.GetAppDomain(740, '\u02E1'), 809, 881) as string;
-			string privatePath = NAV.GetRelativeSearchPath(AlgorithmSequence.GetAppDomain(617, '\u026C'), 417, '\u0192') as string;
+			string privatePath = AssemblyLookup.GetRelativeSearchPath(AlgorithmSequence.GetAppDomain(617, '\u026C'), 417, '\u0192') as string;
 			if(privatePath != null) {
 				string[] bdirs = (string[])MelmeTro.RnifportOps.ReceiveFile.SplitString(privatePath, new char[] { ';' }, '\u01D5', 502);
 				foreach(string v in bdirs) {
@@ -141,7 +141,7 @@ namespace QuadeRix {
 		private void FromEntryAssem(AssemblyAction callback) {
 			try {
 				string[] assems = new string[1];
-				assems[0] = MatchElement.GetAssemblyLocation(NAV.GetTypeAssembly(typeof(AssemblyCatalog), '\u0300', '\u0320'), ']', 65);
+				assems[0] = MatchElement.GetAssemblyLocation(AssemblyLookup.GetTypeAssembly(typeof(AssemblyCatalog), '\u0300', '\u0320'), ']', 65);
 				FromBinFormWithStream(assems, callback);
 			}
 			catch(Exception loadEx) {

@@ -100,7 +100,7 @@ namespace MelmeTro.BeldeVio
         {
             string usage = entry.GetUsage();
 
-            string library = TransferEventsBase.EncodeValue(ValidateElement.GetFileLabel(MatchElement.GetAssemblyLocation(NAV.GetTypeAssembly(XmlDecryptionHandler.ResolveType(entry.TypeName, 864, 796), '\u033A', '\u031A'), '\u00AE', 178), 359, 337), '\u01D3', 456);
+            string library = TransferEventsBase.EncodeValue(ValidateElement.GetFileLabel(MatchElement.GetAssemblyLocation(AssemblyLookup.GetTypeAssembly(XmlDecryptionHandler.ResolveType(entry.TypeName, 864, 796), '\u033A', '\u031A'), '\u00AE', 178), 359, 337), '\u01D3', 456);
 
             ConnectorInfo def = new ConnectorInfo();
             def.TypeName = entry.Name;

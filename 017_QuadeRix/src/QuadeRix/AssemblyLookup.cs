@@ -6,7 +6,7 @@ namespace QuadeRix
 	/// <summary>
 	/// Loads assemblies and types by name for the engine's type discovery.
 	/// </summary>
-	internal static class NAV
+	internal static class AssemblyLookup
 	{
 		internal static Type ResolveType(string name, bool throwOnError, bool ignoreCase, int key1, int key2)
 		{
