@@ -7,7 +7,7 @@ namespace QuadeRix
 		/// the result (j), the attributes it copies (S), an error found while building (D), the
 		/// input item (K), what to do on error (v), its label (M) and the finally block (R).
 		/// </summary>
-		internal sealed class G
+		internal sealed class RenderOptions
 		{
 			internal FormatParser x;
 			internal FormatParser e;

@@ -19,7 +19,7 @@ namespace QuadeRix
         private bool isCompiled;
         private bool runLocal;
         private ErrorCallback errorHandler;
-        private KeyRingIo.G options;
+        private KeyRingIo.RenderOptions options;
 
         /// <summary>
         /// Builds the renderer from the keyword's attributes; an unknown attribute name fails at
@@ -27,7 +27,7 @@ namespace QuadeRix
         /// </summary>
         public TemplateRenderer(XPathNode a)
         {
-            options = new KeyRingIo.G();
+            options = new KeyRingIo.RenderOptions();
             template = null;
             templateData = null;
             options.j = null;
@@ -111,7 +111,7 @@ namespace QuadeRix
         /// </summary>
         public TemplateRenderer(string templateValue, string templateDataValue, string input, string output, string to, string saveAs, string onError, bool local, string label, ErrorCallback catchHandler, ItemCallback finallyHandler)
         {
-            options = new KeyRingIo.G();
+            options = new KeyRingIo.RenderOptions();
             template = null;
             templateData = null;
             options.j = null;
