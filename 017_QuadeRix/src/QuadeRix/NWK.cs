@@ -1,13 +1,13 @@
 namespace QuadeRix
 {
 	/// <summary>
-	/// The input stream of a bzip2 entry: an InflateStream over an NWF, which it hands itself to, so
+	/// The input stream of a bzip2 entry: an InflateStream over an Bzip2EntryInflater, which it hands itself to, so
 	/// that the decoder pulls the next chunk of compressed data (NN) whenever it has used what it
 	/// was given.
 	/// </summary>
 	internal sealed class NWK : InflateStream
 	{
-		public NWK(StreamWrapper m, NWF r, int v, int z, bool aa) : base(m, r, v, z, aa)
+		public NWK(StreamWrapper m, Bzip2EntryInflater r, int v, int z, bool aa) : base(m, r, v, z, aa)
 		{
 			r.SetCallback(this);
 		}

@@ -9,7 +9,7 @@ namespace QuadeRix
 	/// an AuthReadStream of its input (which asks NWK for more when the input is used up) and
 	/// copies the decoded bytes into the output window.
 	/// </summary>
-	internal sealed class NWF : FenreNix.Inflater
+	internal sealed class Bzip2EntryInflater : FenreNix.Inflater
 	{
 		private const int StateStarting = 1;
 		private const int StateFinished = 14;
