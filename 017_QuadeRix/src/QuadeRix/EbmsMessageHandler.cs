@@ -2364,7 +2364,7 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
   }
 
 
-    internal sealed class aac
+    internal sealed class OperationInfoState
     {
         internal XmlStreamParser d;
         internal TypedTable<string, string> o;

@@ -44,11 +44,11 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 	internal bool DefaultValidate;
 	internal string Connection;
 	public bool UseUsageLines;
-	private EbmsMessageHandler.aac rsbRuntime;
+	private EbmsMessageHandler.OperationInfoState rsbRuntime;
 
 	public OperationInfo(string infoStr)
 	{
-		rsbRuntime = new EbmsMessageHandler.aac();
+		rsbRuntime = new EbmsMessageHandler.OperationInfoState();
 		// Default values.
 		NamePattern = "*";
 
@@ -89,7 +89,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 
 	public OperationInfo(ChannelInfo rsbInformationElementItem)
 	{
-		rsbRuntime = new EbmsMessageHandler.aac();
+		rsbRuntime = new EbmsMessageHandler.OperationInfoState();
 		// Default values.
 		NamePattern = "*";
 
