@@ -17,7 +17,7 @@ namespace QuadeRix {
 			return ((System.Text.StringBuilder)(object)builder).Append(value);
 		}
 
-        MelmeTro.api.profile_rsd.K groups = new MelmeTro.api.profile_rsd.K();
+        MelmeTro.api.profile_rsd.TemplateGroupsHolder groups = new MelmeTro.api.profile_rsd.TemplateGroupsHolder();
 
         public override System.Web.UI.Design.TemplateGroupCollection TemplateGroups {
             get {

@@ -12,7 +12,7 @@ namespace MelmeTro.api {
   /// PATCH save it through portSetProfile.
   /// </summary>
   sealed class profile_rsd : HelpPageBase, IKeywordResolver {
-      internal sealed class K {
+      internal sealed class TemplateGroupsHolder {
           internal System.Web.UI.Design.TemplateGroupCollection TemplateGroups;
       }
     public profile_rsd () : base(null, null, null, @"*") {
