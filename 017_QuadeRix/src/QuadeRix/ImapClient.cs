@@ -101,10 +101,10 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     protected internal string storeFlagList;
 	private bool includeHeaders;
 
-	private NHK.ImapSettings settings;
+	private ImapClientData.ImapSettings settings;
 
 	public ImapClient(object owner, object settingsObject) : base(owner, settingsObject) {
-		settings = new NHK.ImapSettings();
+		settings = new ImapClientData.ImapSettings();
 		this.aclUser = string.Empty;
 		settings.o = string.Empty;
 		this.currentAction = 0;

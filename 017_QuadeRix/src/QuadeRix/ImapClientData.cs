@@ -1,7 +1,7 @@
 namespace QuadeRix
 {
 	/// <summary>Holds ImapClient's settings and the state of the message it works on.</summary>
-	internal static class NHK
+	internal static class ImapClientData
 	{
 		/// <summary>
 		/// The mailbox, message set, flags, message headers and text, byte range, lists and options of
