@@ -6,17 +6,17 @@ namespace QuadeRix
 	/// </summary>
 	internal sealed class SchemaItem : EdiNodeBase
 	{
-		private NKK.RelationshipData data;
+		private SchemaItemData.RelationshipData data;
 
 		private System.String tag;
 
 		public SchemaItem()
 		{
-			data = new NKK.RelationshipData();
+			data = new SchemaItemData.RelationshipData();
 		}
 		public SchemaItem(System.String title, System.String description)
 		{
-			data = new NKK.RelationshipData();
+			data = new SchemaItemData.RelationshipData();
 			Title5(title);
 			Description4(description);
 		}

@@ -1,7 +1,7 @@
 namespace QuadeRix
 {
 	/// <summary>Holder of the fields of a named schema item (SchemaItem).</summary>
-	internal sealed class NKK
+	internal sealed class SchemaItemData
 	{
 		internal sealed class RelationshipData
 		{
