@@ -2366,8 +2366,8 @@ internal abstract class EbmsMessageHandler : ISoapClientEngine, IFileNameResolve
 
     internal sealed class OperationInfoState
     {
-        internal XmlStreamParser d;
-        internal TypedTable<string, string> o;
+        internal XmlStreamParser Parser;
+        internal TypedTable<string, string> CompileOptions;
     }
 }
 }

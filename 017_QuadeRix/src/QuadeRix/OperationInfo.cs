@@ -76,7 +76,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		Connection = "";
 		UseUsageLines = false;
 
-		rsbRuntime.d = null;
+		rsbRuntime.Parser = null;
 
 		Inputs = new UntypedList();
 		Outputs = new UntypedList();
@@ -117,7 +117,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		Connection = "";
 		UseUsageLines = false;
 
-		rsbRuntime.d = null;
+		rsbRuntime.Parser = null;
 
 		Inputs = new UntypedList();
 		Outputs = new UntypedList();
@@ -586,9 +586,9 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		Attributes = new UntypedList();
 		try
 		{
-			rsbRuntime.d = new XmlStreamParser(this, this);
-			rsbRuntime.d.SetTreeEnabled(true);
-			rsbRuntime.d.WriteRaw(xmlFileName);
+			rsbRuntime.Parser = new XmlStreamParser(this, this);
+			rsbRuntime.Parser.SetTreeEnabled(true);
+			rsbRuntime.Parser.WriteRaw(xmlFileName);
 		}
 		catch (Exception)
 		{
@@ -606,14 +606,14 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 		Attributes = new UntypedList();
 		try
 		{
-			rsbRuntime.d = new XmlStreamParser(this, this);
-			rsbRuntime.d.SetTreeEnabled(true);
+			rsbRuntime.Parser = new XmlStreamParser(this, this);
+			rsbRuntime.Parser.SetTreeEnabled(true);
 			try
 			{
 				FileInfoWrapper xs = new FileInfoWrapper(infoStr);
 				if (xs.Re())
 				{
-					rsbRuntime.d.ParseString(infoStr); // this is xml
+					rsbRuntime.Parser.ParseString(infoStr); // this is xml
 					return;
 				}
 			}
@@ -621,7 +621,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 			{
 				// not xml!
 			}
-			rsbRuntime.d.WriteRaw(infoStr); // this is raw text.
+			rsbRuntime.Parser.WriteRaw(infoStr); // this is raw text.
 		}
 		catch (Exception)
 		{
@@ -987,7 +987,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 
 	public void ProcessEntry(string name, string tag, string innerXmlStr, bool isSelfClosing)
 	{ // Parser callback.
-		object root = rsbRuntime.d.documentRoot;
+		object root = rsbRuntime.Parser.documentRoot;
 		XPathNode node = (XPathNode)root;
 		if (TextHelper2.Matches<string, string>(tag, "info", 324, 371))
 		{
@@ -1038,7 +1038,7 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 				}
 				else if (TextCodec.EqualsIgnoreCase(pname, "compileoptions"))
 				{
-					rsbRuntime.o = localOption(sValue);
+					rsbRuntime.CompileOptions = localOption(sValue);
 				}
 				else if (TextCodec.EqualsIgnoreCase(pname, "connection"))
 				{
@@ -2448,13 +2448,13 @@ internal sealed class OperationInfo : IFolderWriter	// info class
 
 	public string LookupOption(string option)
 	{
-		if (rsbRuntime.o == null || RsbUtilities.IsNullOrEmpty(option) || !rsbRuntime.o.ContainsKey(TransferEventsBase.EncodeValue<string>(option, '͛', 832)))
+		if (rsbRuntime.CompileOptions == null || RsbUtilities.IsNullOrEmpty(option) || !rsbRuntime.CompileOptions.ContainsKey(TransferEventsBase.EncodeValue<string>(option, '͛', 832)))
 		{
 			return null;
 		}
 		else
 		{
-			return rsbRuntime.o.Get(TransferEventsBase.EncodeValue<string>(option, 'Ȧ', 573)) as string;
+			return rsbRuntime.CompileOptions.Get(TransferEventsBase.EncodeValue<string>(option, 'Ȧ', 573)) as string;
 		}
 	}
 
