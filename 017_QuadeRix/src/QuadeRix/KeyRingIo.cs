@@ -3,22 +3,22 @@ namespace QuadeRix
 	internal partial class KeyRingIo
 	{
 		/// <summary>
-		/// The options of an rsb:render: the input (x), output (e) and to (F) names, where to save
-		/// the result (j), the attributes it copies (S), an error found while building (D), the
-		/// input item (K), what to do on error (v), its label (M) and the finally block (R).
+		/// The options of an rsb:render: the input, output and to names, where to save the result,
+		/// its rsb:catch statements, an error found while building, the input item, what to do on
+		/// error, its label and the finally block.
 		/// </summary>
 		internal sealed class RenderOptions
 		{
-			internal FormatParser x;
-			internal FormatParser e;
-			internal FormatParser F;
-			internal FormatParser j;
-			internal UntypedList S;
-			internal string D;
-			internal ChannelInfo K;
-			internal string v;
-			internal string M;
-			internal ItemCallback R;
+			internal FormatParser Input;
+			internal FormatParser Output;
+			internal FormatParser To;
+			internal FormatParser SaveAs;
+			internal UntypedList CatchStatements;
+			internal string ChildError;
+			internal ChannelInfo InputItem;
+			internal string OnError;
+			internal string Label;
+			internal ItemCallback FinallyHandler;
 		}
 	}
 }

@@ -30,20 +30,20 @@ namespace QuadeRix
             options = new KeyRingIo.RenderOptions();
             template = null;
             templateData = null;
-            options.j = null;
+            options.SaveAs = null;
             finallyScript = null;
-            options.S = new UntypedList();
-            options.D = null;
+            options.CatchStatements = new UntypedList();
+            options.ChildError = null;
             error = null;
-            options.K = new ChannelInfo("rsb:render input item");
-            options.v = null;
+            options.InputItem = new ChannelInfo("rsb:render input item");
+            options.OnError = null;
             isCompiled = false;
-            options.M = null;
+            options.Label = null;
             runLocal = true;
-            options.R = null;
+            options.FinallyHandler = null;
             errorHandler = null;
             node = a;
-            options.S = new UntypedList();
+            options.CatchStatements = new UntypedList();
             ListCursor iterator = (ListCursor)a.Namespaces.GetIterator();
             while (iterator.HasNext())
             {
@@ -57,19 +57,19 @@ namespace QuadeRix
                 }
                 else if (TextCodec.EqualsIgnoreCase(name, "in") || TextCodec.EqualsIgnoreCase(name, "input"))
                 {
-                    options.x = new FormatParser(value, node);
+                    options.Input = new FormatParser(value, node);
                 }
                 else if (TextCodec.EqualsIgnoreCase(name, "out") || TextCodec.EqualsIgnoreCase(name, "output"))
                 {
-                    options.e = new FormatParser(value, node);
+                    options.Output = new FormatParser(value, node);
                 }
                 else if (TextCodec.EqualsIgnoreCase(name, "to"))
                 {
-                    options.F = new FormatParser(value, node);
+                    options.To = new FormatParser(value, node);
                 }
                 else if (TextCodec.EqualsIgnoreCase(name, "saveas"))
                 {
-                    options.j = new FormatParser(value, node);
+                    options.SaveAs = new FormatParser(value, node);
                 }
                 else if (TextHelper2.Matches(name, "runlocal", 481, 473))
                 {
@@ -78,7 +78,7 @@ namespace QuadeRix
                 }
                 else if (TextCodec.EqualsIgnoreCase(name, "onerror"))
                 {
-                    options.v = value;
+                    options.OnError = value;
                 }
                 else if (TextHelper2.Matches(TransferEventsBase.EncodeValue(name, (char)902, 925), "template", 585, 625))
                 {
@@ -97,11 +97,11 @@ namespace QuadeRix
                 throw new RsbScriptException("rsb:render", "The parameter template must be specified.", node);
             }
 
-            // options.D holds an error left by AttachChild for a disallowed child element,
+            // options.ChildError holds an error left by AttachChild for a disallowed child element,
             // reported here once parsing is done.
-            if (options.D != null)
+            if (options.ChildError != null)
             {
-                throw new RsbScriptException("rsb:render", options.D, node);
+                throw new RsbScriptException("rsb:render", options.ChildError, node);
             }
         }
 
@@ -114,20 +114,20 @@ namespace QuadeRix
             options = new KeyRingIo.RenderOptions();
             template = null;
             templateData = null;
-            options.j = null;
+            options.SaveAs = null;
             finallyScript = null;
-            options.S = new UntypedList();
-            options.D = null;
+            options.CatchStatements = new UntypedList();
+            options.ChildError = null;
             error = null;
-            options.K = new ChannelInfo("rsb:render input item");
-            options.v = null;
+            options.InputItem = new ChannelInfo("rsb:render input item");
+            options.OnError = null;
             isCompiled = false;
-            options.M = null;
+            options.Label = null;
             runLocal = true;
-            options.R = null;
+            options.FinallyHandler = null;
             errorHandler = null;
             errorHandler = catchHandler;
-            options.R = finallyHandler;
+            options.FinallyHandler = finallyHandler;
             isCompiled = true;
             if (templateValue != null)
             {
@@ -139,23 +139,23 @@ namespace QuadeRix
             }
             if (input != null)
             {
-                options.x = new FormatParser(input, (XPathNode)null);
+                options.Input = new FormatParser(input, (XPathNode)null);
             }
             if (output != null)
             {
-                options.e = new FormatParser(output, (XPathNode)null);
+                options.Output = new FormatParser(output, (XPathNode)null);
             }
             if (to != null)
             {
-                options.F = new FormatParser(to, (XPathNode)null);
+                options.To = new FormatParser(to, (XPathNode)null);
             }
             if (saveAs != null)
             {
-                options.j = new FormatParser(saveAs, (XPathNode)null);
+                options.SaveAs = new FormatParser(saveAs, (XPathNode)null);
             }
-            options.v = onError;
+            options.OnError = onError;
             runLocal = local;
-            options.M = label;
+            options.Label = label;
         }
 
         public void WriteTo(ScriptContext a)
@@ -209,10 +209,10 @@ namespace QuadeRix
                     m++;
                 }
 
-                if (a.options.j != null)
+                if (a.options.SaveAs != null)
                 {
                     string directory = (string)b.separators.A();
-                    string path = RsbUtilities.ResolvePath(b, directory, a.options.j.EvaluateRequired(b));
+                    string path = RsbUtilities.ResolvePath(b, directory, a.options.SaveAs.EvaluateRequired(b));
 
                     try
                     {
@@ -224,7 +224,7 @@ namespace QuadeRix
                     }
                     context = b.Clone(a, (InputStream)null, output);
                 }
-                else if (a.options.F == null && (a.options.v == null || !TextHelper2.Matches(TransferEventsBase.EncodeValue(a.options.v, (char)838, 861), "clear", 648, 703)))
+                else if (a.options.To == null && (a.options.OnError == null || !TextHelper2.Matches(TransferEventsBase.EncodeValue(a.options.OnError, (char)838, 861), "clear", 648, 703)))
                 {
                     context = b.Clone(a, (InputStream)null, b.GetConfigField());
                 }
@@ -236,15 +236,15 @@ namespace QuadeRix
                 context.Format = b.Format;
                 context.outputs = b.outputs;
                 ChannelInfo input = (ChannelInfo)context.GetOrCreateItem("_input");
-                // Query parameters parsed from the template name into options.K become part of
+                // Query parameters parsed from the template name into options.InputItem become part of
                 // _input, ahead of any named input items.
-                input.udl(a.options.K);
+                input.udl(a.options.InputItem);
 
-                if (a.options.x != null)
+                if (a.options.Input != null)
                 {
                     // Named input items must already exist; their fields are merged into _input in
                     // the listed order.
-                    UntypedList names = (UntypedList)RsbUtilities.SplitTokens(TransferEventsBase.EncodeValue(a.options.x.EvaluateRequired(b), (char)994, 1017), null);
+                    UntypedList names = (UntypedList)RsbUtilities.SplitTokens(TransferEventsBase.EncodeValue(a.options.Input.EvaluateRequired(b), (char)994, 1017), null);
 
                     for (m = 0; m < names.CountItems(); m++)
                     {
@@ -258,11 +258,11 @@ namespace QuadeRix
                     }
                 }
 
-                if (a.options.e != null)
+                if (a.options.Output != null)
                 {
                     // Output items are created in the caller's scope and registered in the child
                     // context, so the script writes straight into them.
-                    UntypedList names = (UntypedList)RsbUtilities.SplitTokens(TransferEventsBase.EncodeValue(a.options.e.EvaluateRequired(b), (char)88, 67), null);
+                    UntypedList names = (UntypedList)RsbUtilities.SplitTokens(TransferEventsBase.EncodeValue(a.options.Output.EvaluateRequired(b), (char)88, 67), null);
 
                     for (m = 0; m < names.CountItems(); m++)
                     {
@@ -289,13 +289,13 @@ namespace QuadeRix
                             {
                                 if (data != null && data.Length > 0)
                                 {
-                                    if (a.options.F == null)
+                                    if (a.options.To == null)
                                     {
                                         b.GetConfigField().uOW(data);
                                     }
                                     else
                                     {
-                                        string target = a.options.F.EvaluateRequired(b);
+                                        string target = a.options.To.EvaluateRequired(b);
                                         // "item.attr" writes to that item; with no dot, or a
                                         // leading dot, the whole target names an attribute on the
                                         // current extra item.
@@ -385,9 +385,9 @@ namespace QuadeRix
 
         protected internal void RunFinally(ScriptContext a)
         {
-            if (options.R != null)
+            if (options.FinallyHandler != null)
             {
-                options.R(a);
+                options.FinallyHandler(a);
             }
             else if (finallyScript != null)
             {
@@ -406,9 +406,9 @@ namespace QuadeRix
                 return errorHandler(a, b);
             }
 
-            for (int c = 0; c < options.S.CountItems(); c++)
+            for (int c = 0; c < options.CatchStatements.CountItems(); c++)
             {
-                CatchStatement statement = (CatchStatement)options.S.GetAt(c);
+                CatchStatement statement = (CatchStatement)options.CatchStatements.GetAt(c);
                 statement.SetException(a);
                 statement.WriteTo(b);
 
@@ -443,7 +443,7 @@ namespace QuadeRix
                     name = TextCodec.TailOfString(name, EncodeStream.GetStringLength("template://", 507, 460));
                 }
                 string[] parts = new string[2];
-                RsbUtilities.ParseQueryParameters(name, options.K, parts);
+                RsbUtilities.ParseQueryParameters(name, options.InputItem, parts);
 
                 if (!isRich && parts[0] != null && MelmeTro.DatabaseOps.GetTemplate.MatchesSuffix(parts[0], ".xlsx", 524, (char)529))
                 {
@@ -503,7 +503,7 @@ namespace QuadeRix
             if (a.pendingValue is CatchStatement)
             {
                 node.RemoveChild(a);
-                options.S.Push(a.pendingValue);
+                options.CatchStatements.Push(a.pendingValue);
             }
             else if (a.pendingValue is FinallyElement)
             {
@@ -519,7 +519,7 @@ namespace QuadeRix
             }
             else
             {
-                options.D = "Only rsb:catch or rsb:finally may be used within rsb:render.";
+                options.ChildError = "Only rsb:catch or rsb:finally may be used within rsb:render.";
             }
         }
 
@@ -538,21 +538,21 @@ namespace QuadeRix
                 a.WriteFieldReference(node).NewLine();
             }
             CodeWriter call = a.Write("RSBRenderKeyWord.Exec(");
-            object[] arguments = new object[] { template, templateData, options.x, options.e, options.F, options.j, options.v, runLocal, "getWorkingDirectory()" };
+            object[] arguments = new object[] { template, templateData, options.Input, options.Output, options.To, options.SaveAs, options.OnError, runLocal, "getWorkingDirectory()" };
             call.q("RSBRenderKeyWord", arguments);
 
-            if (finallyScript != null || options.S.CountItems() > 0)
+            if (finallyScript != null || options.CatchStatements.CountItems() > 0)
             {
                 a.X(1).Write("/*@*/) {/*@*/").NewLine().Indent();
 
-                if (options.S.CountItems() > 0)
+                if (options.CatchStatements.CountItems() > 0)
                 {
                     a.Write("/*@*/protected boolean execCatches/*@*//*#, delegate#*/(RSBException exr, RSBIntContext ").Write(a.NextTempName()).Write(") throws RSBException {").NewLine().Indent();
                     a.Write("boolean caughtEx = false").EndStatement();
 
-                    for (int b = 0; b < options.S.CountItems(); b++)
+                    for (int b = 0; b < options.CatchStatements.CountItems(); b++)
                     {
-                        CatchStatement statement = (CatchStatement)options.S.GetAt(b);
+                        CatchStatement statement = (CatchStatement)options.CatchStatements.GetAt(b);
                         statement.Compile(a);
                     }
                     a.Write("return caughtEx").EndStatement();
