@@ -23,52 +23,52 @@ namespace QuadeRix
 
 		public string GetLookupText()
 		{
-			return data.k as System.String;
+			return data.Name as System.String;
 		}
 		public void Name8(System.String value)
 		{
-			data.k = value;
+			data.Name = value;
 		}
 		public string GetDotNetLabelText()
 		{
-			return data.V as System.String;
+			return data.Title as System.String;
 		}
 		public void Title5(System.String value)
 		{
-			data.V = value;
+			data.Title = value;
 		}
 		public string GetFrameworkLabel()
 		{
-			return data.E as System.String;
+			return data.Description as System.String;
 		}
 		public void Description4(System.String value)
 		{
-			data.E = value;
+			data.Description = value;
 			// Leaving the description empty or null marks the item active; giving a non-empty one
 			// clears the flag.
-			data.j = ODataClient.IsNullOrEmpty(value);
+			data.Active = ODataClient.IsNullOrEmpty(value);
 		}
 		public string GetOsMajorVersion()
 		{
-			return data.p as string;
+			return data.Path as string;
 		}
 		internal void Path(System.String value)
 		{
-			data.p = value;
+			data.Path = value;
 		}
 		public bool IsActive()
 		{
-			return data.j;
+			return data.Active;
 		}
 		public void IsActive(bool value)
 		{
-			data.j = value;
+			data.Active = value;
 
 			// Setting active wipes the description to an empty string, so the text and the flag
 			// stay in step. Clearing the flag leaves the text as it is.
 			if (value)
 			{
-				data.E = "";
+				data.Description = "";
 			}
 		}
 		public string Tag5()

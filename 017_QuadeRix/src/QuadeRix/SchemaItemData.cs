@@ -6,15 +6,15 @@ namespace QuadeRix
 		internal sealed class RelationshipData
 		{
 			/// <summary>Name.</summary>
-			internal string k;
+			internal string Name;
 			/// <summary>Title.</summary>
-			internal string V;
+			internal string Title;
 			/// <summary>Description.</summary>
-			internal string E;
+			internal string Description;
 			/// <summary>Active: true while the description is empty.</summary>
-			internal bool j;
+			internal bool Active;
 			/// <summary>Path.</summary>
-			internal string p;
+			internal string Path;
 		}
 	}
 }
