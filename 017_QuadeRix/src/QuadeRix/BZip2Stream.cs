@@ -27,16 +27,16 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// SignedQueryRequest's state: d the service name, b the region, R the parameter names, n
-		/// the buffer values are encoded in, o whether the response is JSON.
+		/// SignedQueryRequest's state: the service name, the region, the parameter names, the
+		/// buffer values are encoded in and whether the response is JSON.
 		/// </summary>
 		internal sealed class SignedQueryState
 		{
-			internal TextBuffer2 d;
-			internal TextBuffer2 b;
-			internal StringList R;
-			internal TextBuffer2 n;
-			internal bool o;
+			internal TextBuffer2 ServiceName;
+			internal TextBuffer2 Region;
+			internal StringList ParameterNames;
+			internal TextBuffer2 ValueBuffer;
+			internal bool IsJson;
 		}
 	}
 }

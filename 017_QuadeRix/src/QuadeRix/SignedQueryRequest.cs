@@ -108,15 +108,15 @@ namespace QuadeRix
 			signer = new RequestSigner();
 			base.Handler = null;
 
-			state.d = new TextBuffer2();
-			state.b = new TextBuffer2();
+			state.ServiceName = new TextBuffer2();
+			state.Region = new TextBuffer2();
 			ErrorChannel = new TextBuffer2();
 			base.CloseChannel = new TextBuffer2();
 			base.Requests = new StringList();
 			Batches = new StringList();
-			state.R = new StringList();
+			state.ParameterNames = new StringList();
 			queryValues = new StringList();
-			state.n = new TextBuffer2();
+			state.ValueBuffer = new TextBuffer2();
 			if (handler is bS)
 			{
 				base.Handler = (bS)handler;
@@ -126,7 +126,7 @@ namespace QuadeRix
 
 			GetOnly = true;
 			interrupted = false;
-			state.o = false;
+			state.IsJson = false;
 		}
 
 		protected internal int ApplyResult(HeaderCollection result)
@@ -273,7 +273,7 @@ namespace QuadeRix
 		protected internal void AppendParamValue(string path, TextBuffer2 value)
 		{
 			value.L();
-			if (state.o)
+			if (state.IsJson)
 			{
 				if (base.Transport.AddSignedElementId(path))
 				{
@@ -315,7 +315,7 @@ namespace QuadeRix
 		protected internal int CountParams(string path)
 		{
 			int count;
-			if (state.o)
+			if (state.IsJson)
 			{
 				base.Transport.ValidatePath(path);
 				count = base.Transport.GetSelectedCount();
@@ -347,7 +347,7 @@ namespace QuadeRix
 		{
 			// The flag is cleared first so that the parse choice from a previous reply does not
 			// carry over if the send fails.
-			state.o = false;
+			state.IsJson = false;
 			if (reset)
 			{
 				ResetRequest();
@@ -397,8 +397,8 @@ namespace QuadeRix
 				response.P(fj());
 				if (response.j() != 0)
 				{
-					state.o = IsJsonContent();
-					if (state.o)
+					state.IsJson = IsJsonContent();
+					if (state.IsJson)
 					{
 						base.Transport.WriteString(response.y());
 						TextBuffer2 part = new TextBuffer2();
@@ -434,8 +434,8 @@ namespace QuadeRix
 				}
 				throw new ConnectionException(601, message.y());
 			}
-			state.o = IsJsonContent();
-			if (state.o)
+			state.IsJson = IsJsonContent();
+			if (state.IsJson)
 			{
 				base.Transport.WriteString(EncodingHelper.DecodeAsciiText(fj()));
 			}
@@ -558,7 +558,7 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Sends a signature version 4 GET. The query is split off the URL into state.R and
+		/// Sends a signature version 4 GET. The query is split off the URL into state.ParameterNames and
 		/// queryValues. Any text after the first "/" following "://" becomes the path, and what is
 		/// left becomes the base URL.
 		/// </summary>
@@ -642,7 +642,7 @@ namespace QuadeRix
 				string value = pair.D();
 				if (((SessionBase)this).AddSignedElementId(name) != 0)
 				{
-					state.R.q(name);
+					state.ParameterNames.q(name);
 					queryValues.q(value);
 				}
 			}
@@ -850,12 +850,12 @@ namespace QuadeRix
 
 		public string GetServiceName()
 		{
-			return state.d.y();
+			return state.ServiceName.y();
 		}
 
 		public string GetRegion()
 		{
-			return state.b.y();
+			return state.Region.y();
 		}
 
 		public string GetPath()
@@ -879,14 +879,14 @@ namespace QuadeRix
 
 		public void SetServiceName(string value)
 		{
-			state.d.L(value);
-			state.d.z();
+			state.ServiceName.L(value);
+			state.ServiceName.z();
 			UpdateEndpoint();
 		}
 
 		public void SetRegion(string value)
 		{
-			state.b.L(value);
+			state.Region.L(value);
 			UpdateEndpoint();
 		}
 
@@ -909,16 +909,16 @@ namespace QuadeRix
 			TextBuffer2 url = new TextBuffer2();
 			url.o(this.GetUrl());
 			url.o(GetPath());
-			if (state.R.S() > 0)
+			if (state.ParameterNames.S() > 0)
 			{
 				url.o("?");
-				for (int i = 0; i < state.R.S(); i++)
+				for (int i = 0; i < state.ParameterNames.S(); i++)
 				{
 					if (i > 0)
 					{
 						url.o("&");
 					}
-					url.o(state.R.G(i));
+					url.o(state.ParameterNames.G(i));
 					url.o("=");
 					url.o(queryValues.G(i));
 				}
@@ -949,9 +949,9 @@ namespace QuadeRix
 		{
 			TextBuffer2 url = new TextBuffer2();
 			url.o(base.Ug() ? "https://" : "http://");
-			url.o(state.d.y());
+			url.o(state.ServiceName.y());
 			url.o(".");
-			url.o(state.b.y());
+			url.o(state.Region.y());
 			url.o(".amazonaws.com/");
 			IndexOfUrl(url.y());
 		}
@@ -985,7 +985,7 @@ namespace QuadeRix
 		/// <summary>
 		/// Sorts the query names with their values by exchange sort, using CompareStrings2, and
 		/// writes them as "name=value" joined by "&amp;", ending in a newline. The sorted order is
-		/// written back into state.R and queryValues, so the query list stays reordered after
+		/// written back into state.ParameterNames and queryValues, so the query list stays reordered after
 		/// signing.
 		/// </summary>
 		private void AppendCanonicalQuery(TextBuffer2 output)
@@ -996,30 +996,30 @@ namespace QuadeRix
 			TextBuffer2 secondValue = new TextBuffer2();
 			// The names and values are swapped as a pair so that each value stays with its own
 			// name.
-			for (int i = 0; i < state.R.S() - 1; i++)
+			for (int i = 0; i < state.ParameterNames.S() - 1; i++)
 			{
-				for (int j = i + 1; j < state.R.S(); j++)
+				for (int j = i + 1; j < state.ParameterNames.S(); j++)
 				{
-					firstName.L(state.R.G(i));
+					firstName.L(state.ParameterNames.G(i));
 					firstValue.L(queryValues.G(i));
-					secondName.L(state.R.G(j));
+					secondName.L(state.ParameterNames.G(j));
 					secondValue.L(queryValues.G(j));
 					if (RequestSigner.CompareStrings2(firstName.y(), secondName.y()) > 0)
 					{
-						state.R.H(i, secondName.y());
-						state.R.H(j, firstName.y());
+						state.ParameterNames.H(i, secondName.y());
+						state.ParameterNames.H(j, firstName.y());
 						queryValues.H(i, secondValue.y());
 						queryValues.H(j, firstValue.y());
 					}
 				}
 			}
-			for (int i = 0; i < state.R.S(); i++)
+			for (int i = 0; i < state.ParameterNames.S(); i++)
 			{
 				if (i > 0)
 				{
 					output.o("&");
 				}
-				output.o(state.R.G(i));
+				output.o(state.ParameterNames.G(i));
 				output.o("=");
 				output.o(queryValues.G(i));
 			}
@@ -1080,7 +1080,7 @@ namespace QuadeRix
 
 		protected internal void ClearQueryState()
 		{
-			state.R.w();
+			state.ParameterNames.w();
 			queryValues.w();
 		}
 
@@ -1098,7 +1098,7 @@ namespace QuadeRix
 		{
 			if (value != defaultValue)
 			{
-				state.R.q(EncodeValue(name));
+				state.ParameterNames.q(EncodeValue(name));
 				queryValues.y(value);
 			}
 		}
@@ -1107,7 +1107,7 @@ namespace QuadeRix
 		{
 			if (((SessionBase)this).CompareOrdinal(value, defaultValue) != 0)
 			{
-				state.R.q(EncodeValue(name));
+				state.ParameterNames.q(EncodeValue(name));
 				queryValues.q(EncodeValue(value));
 			}
 		}
@@ -1402,9 +1402,9 @@ namespace QuadeRix
 
 		protected internal string EncodeValue(string value)
 		{
-			state.n.L();
-			EncodeUnreserved(value, state.n);
-			return state.n.y();
+			state.ValueBuffer.L();
+			EncodeUnreserved(value, state.ValueBuffer);
+			return state.ValueBuffer.y();
 		}
 
 		protected internal override void WriteAuthHeaders(TextBuffer3 output)
