@@ -737,7 +737,7 @@ namespace QuadeRix
 
         public FileSender(object owner, object context) : base(owner, context)
         {
-            transfer.H = owner as ClientBase;
+            transfer.Owner = owner as ClientBase;
         }
 
         protected internal override string ApplyConfigProperty(OptionSet setting)
@@ -754,9 +754,9 @@ namespace QuadeRix
             {
                 if (setting.D())
                 {
-                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)transfer.u, 347, 342) as string;
+                    return MelmeTro.BeldeVio.Profile.ToStringOf<object, object>("", (object)transfer.CalculatePercent, 347, 342) as string;
                 }
-                transfer.u = setting.o();
+                transfer.CalculatePercent = setting.o();
             }
             else if (setting.H("LogonAfterProcessing"))
             {
@@ -768,7 +768,7 @@ namespace QuadeRix
             }
             else
             {
-                return transfer.P.ApplyConfigProperty(setting);
+                return transfer.Adapter.ApplyConfigProperty(setting);
             }
             return "";
         }
@@ -794,10 +794,10 @@ namespace QuadeRix
             {
                 throw new ConnectionException(901, "You must specify a filename.");
             }
-            transfer.P.iM(fileName);
-            if (!transfer.P.TH())
+            transfer.Adapter.iM(fileName);
+            if (!transfer.Adapter.TH())
             {
-                transfer.P.Retr();
+                transfer.Adapter.Retr();
             }
             // Logging to files is used only when a message file path is set; otherwise any earlier
             // log path is cleared.
@@ -813,8 +813,8 @@ namespace QuadeRix
                 Logger2.ClearPath();
             }
             string tempPath = Logger2.ResolvePath(".as3-mdn");
-            transfer.P.SetUser(tempPath);
-            transfer.P.GetFileSize();
+            transfer.Adapter.SetUser(tempPath);
+            transfer.Adapter.GetFileSize();
             byte[] fileBytes = null;
             StreamWrapper reader = null;
             try
@@ -870,7 +870,7 @@ namespace QuadeRix
                 {
                     input = GetRequestStream() as StreamWrapper;
                     long totalBytes = -1L;
-                    if (transfer.u)
+                    if (transfer.CalculatePercent)
                     {
                         try
                         {
@@ -894,7 +894,7 @@ namespace QuadeRix
                     }
                     // This connect runs only when the session is not connected and logging on is
                     // not deferred until after processing.
-                    if (!(transfer.P.TH() || logonAfterProcessing))
+                    if (!(transfer.Adapter.TH() || logonAfterProcessing))
                     {
                         GetLogDirectory();
                     }
@@ -909,13 +909,13 @@ namespace QuadeRix
                         byte[] buffer = new byte[SessionBase.MaxBufferSize];
                         int bytesRead;
                         long totalBytesRead = 0L;
-                        if (transfer.u)
+                        if (transfer.CalculatePercent)
                         {
                             RemoveColumn(0);
                         }
                         while ((bytesRead = input.ReadBlock(buffer, 0, buffer.Length)) > 0)
                         {
-                            if (transfer.u)
+                            if (transfer.CalculatePercent)
                             {
                                 totalBytesRead += bytesRead;
                                 int percentDone = -1;
@@ -936,7 +936,7 @@ namespace QuadeRix
                             writer.WriteBlock(buffer, 0, bytesRead);
                         }
                         writer.Flush();
-                        if (transfer.u)
+                        if (transfer.CalculatePercent)
                         {
                             ClearRow(0);
                         }
@@ -953,13 +953,13 @@ namespace QuadeRix
                     }
                     // This is the mirror of the check at 819: when logon was deferred, the connect
                     // happens now, after the temp file is written and before the upload.
-                    if (!(transfer.P.TH() || !logonAfterProcessing))
+                    if (!(transfer.Adapter.TH() || !logonAfterProcessing))
                     {
                         GetLogDirectory();
                     }
-                    transfer.P.SetUser(tempFile);
-                    transfer.P.iM(remoteFileName);
-                    transfer.P.ListNames();
+                    transfer.Adapter.SetUser(tempFile);
+                    transfer.Adapter.iM(remoteFileName);
+                    transfer.Adapter.ListNames();
                     // The temp file is kept only when a log path is set, so it stays as a record.
                     // Otherwise it is removed after the upload.
                     if (!Logger2.IsPathSet())
@@ -1017,17 +1017,17 @@ namespace QuadeRix
 
         public void WriteRecord(string name, int code, string text)
         {
-            if (transfer.H != null)
+            if (transfer.Owner != null)
             {
-                transfer.H.ul(name, code, text);
+                transfer.Owner.ul(name, code, text);
             }
         }
 
         public override void OnResult(int code, string text)
         {
-            if (transfer.H != null)
+            if (transfer.Owner != null)
             {
-                transfer.H.ON(code, text);
+                transfer.Owner.ON(code, text);
             }
         }
 
@@ -1043,49 +1043,49 @@ namespace QuadeRix
 
         public ElementList ListRemoteDirectory()
         {
-            return transfer.P.GetDirEntries() as ElementList;
+            return transfer.Adapter.GetDirEntries() as ElementList;
         }
 
         public void SetRemoteFileName(string fileName)
         {
-            transfer.P.SetFileName(fileName);
+            transfer.Adapter.SetFileName(fileName);
         }
 
         public long SetAs2To(string fileName)
         {
-            transfer.P.iM(fileName);
-            return transfer.P.GetFileSizeSafe();
+            transfer.Adapter.iM(fileName);
+            return transfer.Adapter.GetFileSizeSafe();
         }
 
         public string GetRemoteFileTime(string fileName)
         {
-            transfer.P.iM(fileName);
-            return transfer.P.GetModifiedTimeSafe() as string;
+            transfer.Adapter.iM(fileName);
+            return transfer.Adapter.GetModifiedTimeSafe() as string;
         }
 
         public string GetAsyncInfoDir()
         {
-            return ((TransferConnection)transfer.P).GetResponseText();
+            return ((TransferConnection)transfer.Adapter).GetResponseText();
         }
 
         public string GetPayload()
         {
-            return transfer.P.Wh() as string;
+            return transfer.Adapter.Wh() as string;
         }
 
         public void SetAs2Version(string fileName)
         {
-            transfer.P.iM(fileName);
+            transfer.Adapter.iM(fileName);
         }
 
         public string GetReceiptDeliveryOption()
         {
-            return transfer.P.ParseWorkingDirectory() as string;
+            return transfer.Adapter.ParseWorkingDirectory() as string;
         }
 
         public void SetPayload(string value)
         {
-            transfer.P.ig(value);
+            transfer.Adapter.ig(value);
         }
 
         /// <summary>
@@ -1096,12 +1096,12 @@ namespace QuadeRix
         {
             base.ResetState();
             base.SetAs2Version("1.0");
-            transfer.T = false;
-            transfer.P = new ForwardingAdapter(this, ((SessionBase)this).syncObject);
+            transfer.KeepOpen = false;
+            transfer.Adapter = new ForwardingAdapter(this, ((SessionBase)this).syncObject);
             try
             {
-                transfer.P.SetTransferType(2);
-                transfer.P.GetRecipient(3);
+                transfer.Adapter.SetTransferType(2);
+                transfer.Adapter.GetRecipient(3);
                 SetTimeout(timeoutSeconds);
             }
             catch (Exception)
@@ -1111,232 +1111,232 @@ namespace QuadeRix
 
         public void Logoff()
         {
-            // When transfer.T is set, the connection is kept open instead of being closed.
-            if (!transfer.T)
+            // When transfer.KeepOpen is set, the connection is kept open instead of being closed.
+            if (!transfer.KeepOpen)
             {
-                transfer.P.GetSigningCertificate2();
+                transfer.Adapter.GetSigningCertificate2();
             }
         }
 
         public void SetLocalFile(string fileName)
         {
-            transfer.P.SetLocalFilePath(fileName);
+            transfer.Adapter.SetLocalFilePath(fileName);
         }
 
         public void SetRequestUrl(string fileName)
         {
-            transfer.P.iM(fileName);
-            transfer.P.Quit();
+            transfer.Adapter.iM(fileName);
+            transfer.Adapter.Quit();
         }
 
         public void DeleteRemoteFile(string fileName)
         {
-            transfer.P.iM(fileName);
-            transfer.P.GetSignatureAlgorithm();
+            transfer.Adapter.iM(fileName);
+            transfer.Adapter.GetSignatureAlgorithm();
         }
 
         public void GetLogDirectory()
         {
-            transfer.P.Retr();
+            transfer.Adapter.Retr();
         }
 
         public void GetAs2From()
         {
-            transfer.P.Stor();
+            transfer.Adapter.Stor();
         }
 
         public void Logon()
         {
-            transfer.P.WaitShort();
+            transfer.Adapter.WaitShort();
         }
 
         public void Interrupt()
         {
-            transfer.P.Abort();
+            transfer.Adapter.Abort();
         }
 
         public bool GetOutgoingFile()
         {
-            return transfer.P.TH();
+            return transfer.Adapter.TH();
         }
 
         public void SetConnection(bool value)
         {
-            transfer.P.ConnectOrDisconnect(value);
+            transfer.Adapter.ConnectOrDisconnect(value);
         }
 
         public string GetOriginalMic()
         {
-            return transfer.P.Wa() as string;
+            return transfer.Adapter.Wa() as string;
         }
 
         public void ShouldLog(string value)
         {
-            transfer.P.ib(value);
+            transfer.Adapter.ib(value);
         }
 
         public string GetHashAlgorithmName()
         {
-            return transfer.P.Wc() as string;
+            return transfer.Adapter.Wc() as string;
         }
 
         public void SetRemoteHost(string value)
         {
-            transfer.P.iV(value);
+            transfer.Adapter.iV(value);
         }
 
         public string GetRemoteHost()
         {
-            return transfer.P.Hx();
+            return transfer.Adapter.Hx();
         }
 
         public void SetRemotePassword(string value)
         {
-            transfer.P.SetHeaderText(value);
+            transfer.Adapter.SetHeaderText(value);
         }
 
         public int GetRemotePort()
         {
-            return transfer.P.Hi();
+            return transfer.Adapter.Hi();
         }
 
         public void SetRemotePort(int value)
         {
-            transfer.P.Uc(value);
+            transfer.Adapter.Uc(value);
         }
 
         public int GetRemoteTimeout()
         {
-            return transfer.P.GetTimeoutSeconds();
+            return transfer.Adapter.GetTimeoutSeconds();
         }
 
         public override void SetTimeout(int value)
         {
-            if (transfer.P != null)
+            if (transfer.Adapter != null)
             {
-                transfer.P.SetTimeout(value);
+                transfer.Adapter.SetTimeout(value);
             }
         }
 
         public override void SetMasterThread(bool value)
         {
             base.SetMasterThread(value);
-            if (transfer.P != null)
+            if (transfer.Adapter != null)
             {
-                transfer.P.SetMasterThread(value);
+                transfer.Adapter.SetMasterThread(value);
             }
         }
 
         public void WriteRow(string name, string text, bool flag, long size, string details)
         {
-            if (transfer.H != null)
+            if (transfer.Owner != null)
             {
-                transfer.H.V(name, text, flag, size, details);
+                transfer.Owner.V(name, text, flag, size, details);
             }
         }
 
         public void ClearRow(int code)
         {
-            if (transfer.H != null)
+            if (transfer.Owner != null)
             {
-                transfer.H.Bs(code);
+                transfer.Owner.Bs(code);
             }
         }
 
         public void SetColumn(int code, string text)
         {
-            if (transfer.H != null)
+            if (transfer.Owner != null)
             {
-                transfer.H.Ol(code, text);
+                transfer.Owner.Ol(code, text);
             }
         }
 
         public void RemoveColumn(int code)
         {
-            if (transfer.H != null)
+            if (transfer.Owner != null)
             {
-                transfer.H.BC(code);
+                transfer.Owner.BC(code);
             }
         }
 
         public void WriteBlock(int code, long total, int percent, byte[] data)
         {
-            if (transfer.H != null)
+            if (transfer.Owner != null)
             {
-                transfer.H.t(code, total, percent, data);
+                transfer.Owner.t(code, total, percent, data);
             }
         }
 
         public void HandleSslParameters(string message)
         {
-            if (transfer.H != null)
+            if (transfer.Owner != null)
             {
-                transfer.H.uN(message);
+                transfer.Owner.uN(message);
             }
         }
 
         public void NotifyAttachments(byte[] messageInfo, string dispositionRecipient, string smtpStatus, string hostname, bool[] continueSending)
         {
-            if (transfer.H != null)
+            if (transfer.Owner != null)
             {
-                transfer.H.J(messageInfo, dispositionRecipient, smtpStatus, hostname, continueSending);
+                transfer.Owner.J(messageInfo, dispositionRecipient, smtpStatus, hostname, continueSending);
             }
         }
 
         public void SetFirewall(FirewallSettings value)
         {
-            if (transfer.P != null)
+            if (transfer.Adapter != null)
             {
-                transfer.P.Us(value);
+                transfer.Adapter.Us(value);
             }
         }
 
         public FirewallSettings GetFirewall()
         {
-            return (transfer.P != null ? transfer.P.HK() : null) as FirewallSettings;
+            return (transfer.Adapter != null ? transfer.Adapter.HK() : null) as FirewallSettings;
         }
 
         public void SetDebugMode(bool value)
         {
-            if (transfer.P != null)
+            if (transfer.Adapter != null)
             {
-                transfer.P.iD(value);
+                transfer.Adapter.iD(value);
             }
         }
 
         public bool IsDebugMode()
         {
-            return transfer.P.WR();
+            return transfer.Adapter.WR();
         }
 
         public void SetTransferStream(CertificateRecord value)
         {
-            transfer.P.Uf(value);
+            transfer.Adapter.Uf(value);
         }
 
         public CertificateRecord GetTransferStream()
         {
-            return transfer.P.HM() as CertificateRecord;
+            return transfer.Adapter.HM() as CertificateRecord;
         }
 
         public void SetTransferReader(CertificateRecord value)
         {
-            transfer.P.uC(value);
+            transfer.Adapter.uC(value);
         }
 
         public CertificateRecord GetTransferReader()
         {
-            return transfer.P.ug() as CertificateRecord;
+            return transfer.Adapter.ug() as CertificateRecord;
         }
 
         public int GetTransferBufferSize()
         {
-            return transfer.P.HN();
+            return transfer.Adapter.HN();
         }
 
         public void SetTransferBufferSize(int value)
         {
-            transfer.P.GetRecipient(value);
+            transfer.Adapter.GetRecipient(value);
         }
 
         internal sealed class EngineHolder
