@@ -3,12 +3,12 @@ namespace QuadeRix
 	internal partial class AttributeValue
 	{
 		/// <summary>
-		/// The RC4 state: R is the 256-entry permutation, l the two indexes.
+		/// The RC4 state: the 256-entry permutation and the two indexes.
 		/// </summary>
 		internal sealed class Rc4State
 		{
-			internal int[] R;
-			internal int[] l;
+			internal int[] Permutation;
+			internal int[] Indexes;
 		}
 	}
 }

@@ -16,9 +16,9 @@ namespace QuadeRix
 		public Rc4RandomGenerator()
 		{
 			rc4 = new AttributeValue.Rc4State();
-			rc4.R = new int[256];
-			rc4.l = new int[2];
-			rc4.l[0] = rc4.l[1] = 0;
+			rc4.Permutation = new int[256];
+			rc4.Indexes = new int[2];
+			rc4.Indexes[0] = rc4.Indexes[1] = 0;
 		}
 		
 		/// <summary>
@@ -27,7 +27,7 @@ namespace QuadeRix
 		/// <param name="key">Secret key to seed the keystream.</param>
 		public void Seed(byte[] key)
 		{
-			rc4.l[0] = rc4.l[1] = 0;
+			rc4.Indexes[0] = rc4.Indexes[1] = 0;
 
 			if (key == null || key.Length == 0)
 			{
@@ -36,7 +36,7 @@ namespace QuadeRix
 
 			for (int i = 0; i < 256; i++)
 			{
-				rc4.R[i] = i;
+				rc4.Permutation[i] = i;
 			}
 
 			int j = 0;
@@ -44,10 +44,10 @@ namespace QuadeRix
 
 			for (int i = 0; i < 256; i++)
 			{
-				j = (j + rc4.R[i] + key[i % key.Length]) & 255;
-				n1 = rc4.R[i];
-				rc4.R[i] = rc4.R[j];
-				rc4.R[j] = n1;
+				j = (j + rc4.Permutation[i] + key[i % key.Length]) & 255;
+				n1 = rc4.Permutation[i];
+				rc4.Permutation[i] = rc4.Permutation[j];
+				rc4.Permutation[j] = n1;
 			}
 		}
 
@@ -57,7 +57,7 @@ namespace QuadeRix
 		/// <returns>int[].</returns>
 		public int[] GetState()
 		{
-			return rc4.R;
+			return rc4.Permutation;
 		}
 		
 		public override void GetBytes(byte[] data)
@@ -78,23 +78,23 @@ namespace QuadeRix
 				return;
 			}
 
-			int i = rc4.l[0];
-			int j = rc4.l[1];
+			int i = rc4.Indexes[0];
+			int j = rc4.Indexes[1];
 			int n1 = 0;
 
 			for (int n = 0; n < data.Length; n++)
 			{
 				i = (i + 1) & 255;
-				j = (j + rc4.R[i]) & 255;
+				j = (j + rc4.Permutation[i]) & 255;
 
-				n1 = rc4.R[i];
-				rc4.R[i] = rc4.R[j];
-				rc4.R[j] = n1;
+				n1 = rc4.Permutation[i];
+				rc4.Permutation[i] = rc4.Permutation[j];
+				rc4.Permutation[j] = n1;
 
-				data[saveActionObject_resultMark++] = (byte)(rc4.R[(rc4.R[i] + rc4.R[j]) & 255]);
+				data[saveActionObject_resultMark++] = (byte)(rc4.Permutation[(rc4.Permutation[i] + rc4.Permutation[j]) & 255]);
 			}
-			rc4.l[0] = i;
-			rc4.l[1] = j;
+			rc4.Indexes[0] = i;
+			rc4.Indexes[1] = j;
 		}
 	}
 }
