@@ -3,13 +3,13 @@ namespace QuadeRix
     internal sealed partial class CountOrValueResult
     {
         /// <summary>
-        /// An EdiConnection2's state: the connector it wraps (k) and the listener its events go
-        /// to (V). A value type, so the connection's field needs no allocation.
+        /// An EdiConnection2's state: the connector it wraps and the listener its events go
+        /// to. A value type, so the connection's field needs no allocation.
         /// </summary>
         internal struct EdiConnectionState
         {
-            internal EdiConnector k;
-            internal IRequestWriter V;
+            internal EdiConnector Connector;
+            internal IRequestWriter Listener;
         }
     }
 }

@@ -6,7 +6,7 @@ namespace QuadeRix
 	/// <summary>
 	/// Wraps one EdiConnector and exposes its settings as numeric codes and as names; it passes
 	/// itself to the connector as the parse-event sink and forwards each event to the optional
-	/// listener held in state.V.
+	/// listener held in state.Listener.
 	/// </summary>
 	internal class EdiConnection2 : IParseListener, System.IDisposable
 	{
@@ -47,26 +47,26 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// A null listener is allowed; every Notify method checks state.V for null before
+		/// A null listener is allowed; every Notify method checks state.Listener for null before
 		/// forwarding.
 		/// </summary>
 		public EdiConnection2(IRequestWriter listener)
 		{
-			state.k = null;
-			state.V = null;
-			state.V = listener;
+			state.Connector = null;
+			state.Listener = null;
+			state.Listener = listener;
 			// A ConnectionException while building or priming the connector is swallowed, so the
-			// object can be left with a null or partly set-up state.k, and later members then fail
+			// object can be left with a null or partly set-up state.Connector, and later members then fail
 			// on first use rather than here.
 			try
 			{
-				state.k = new EdiConnector(this, this);
+				state.Connector = new EdiConnector(this, this);
 				// The connector starts at scope 0, standard 0 and format 0, with an empty path
 				// string, so a new instance reads back as ENTIRE_DOCUMENT, X12 and AUTOMATIC.
-				state.k.SetParseState(0);
-				state.k.SetMode(0);
-				state.k.SetCount(0);
-				state.k.ValidateXPath("");
+				state.Connector.SetParseState(0);
+				state.Connector.SetMode(0);
+				state.Connector.SetCount(0);
+				state.Connector.ValidateXPath("");
 			}
 			catch (ConnectionException)
 			{
@@ -74,15 +74,15 @@ namespace QuadeRix
 		}
 
 		/// <summary>
-		/// Calling Dispose more than once is allowed, because state.k is set to null after the
+		/// Calling Dispose more than once is allowed, because state.Connector is set to null after the
 		/// first call; any other member used after disposal will dereference null.
 		/// </summary>
 		public void Dispose()
 		{
-			if (state.k != null)
+			if (state.Connector != null)
 			{
-				state.k.Dispose();
-				state.k = null;
+				state.Connector.Dispose();
+				state.Connector = null;
 			}
 		}
 
@@ -92,7 +92,7 @@ namespace QuadeRix
 		/// </summary>
 		public void SetListener(IRequestWriter listener)
 		{
-			state.V = listener;
+			state.Listener = listener;
 		}
 
 		/// <summary>
@@ -102,7 +102,7 @@ namespace QuadeRix
 		public int GetState()
 		{
 			int rv;
-			rv = state.k.GetParseState();
+			rv = state.Connector.GetParseState();
 			return rv;
 		}
 
@@ -143,7 +143,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.k.SetParseState(value);
+				state.Connector.SetParseState(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -196,7 +196,7 @@ namespace QuadeRix
 			int rv;
 			// The cast to SchemaDefinition throws InvalidCastException if the connector does not
 			// derive from it, and that exception is not wrapped.
-			rv = ((SchemaDefinition)state.k).GetKind();
+			rv = ((SchemaDefinition)state.Connector).GetKind();
 			return rv;
 		}
 
@@ -228,7 +228,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.k.SetMode(value);
+				state.Connector.SetMode(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -267,28 +267,28 @@ namespace QuadeRix
 			string rv;
 			// The "as string" cast yields null instead of throwing when the value is not a string,
 			// while the direct casts elsewhere throw InvalidCastException.
-			rv = ((SchemaDefinition)state.k).GetCurrentValue() as string;
+			rv = ((SchemaDefinition)state.Connector).GetCurrentValue() as string;
 			return rv;
 		}
 
 		public string GetSettingValue()
 		{
 			string rv;
-			rv = (string)(object)state.k.GetAttachments();
+			rv = (string)(object)state.Connector.GetAttachments();
 			return rv;
 		}
 
 		public long GetSettingSize()
 		{
 			long rv;
-			rv = state.k.GetPosition();
+			rv = state.Connector.GetPosition();
 			return rv;
 		}
 
 		public int GetFormatCode()
 		{
 			int rv;
-			rv = state.k.GetCount();
+			rv = state.Connector.GetCount();
 			return rv;
 		}
 
@@ -330,7 +330,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.k.SetCount(value);
+				state.Connector.SetCount(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -382,7 +382,7 @@ namespace QuadeRix
 		public int GetCount()
 		{
 			int rv;
-			rv = state.k.GetCurrentValue();
+			rv = state.Connector.GetCurrentValue();
 			return rv;
 		}
 
@@ -394,7 +394,7 @@ namespace QuadeRix
 		public int GetElementCount()
 		{
 			int rv;
-			rv = state.k.GetNodeObject().Count;
+			rv = state.Connector.GetNodeObject().Count;
 			return rv;
 		}
 
@@ -403,14 +403,14 @@ namespace QuadeRix
 			int rv;
 			// Each node is cast to RecordCursor, and the cast throws if the node is of any other
 			// type.
-			rv = ((RecordCursor)state.k.GetNodeObject()[index]).GetElementCount();
+			rv = ((RecordCursor)state.Connector.GetNodeObject()[index]).GetElementCount();
 			return rv;
 		}
 
 		public int GetElementLevel(int index)
 		{
 			int rv;
-			rv = ((RecordCursor)state.k.GetNodeObject()[index]).GetCurrentPosition();
+			rv = ((RecordCursor)state.Connector.GetNodeObject()[index]).GetCurrentPosition();
 			return rv;
 		}
 
@@ -422,7 +422,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((RecordCursor)state.k.GetNodeObject()[index]).SetPosition(value);
+				((RecordCursor)state.Connector.GetNodeObject()[index]).SetPosition(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -433,49 +433,49 @@ namespace QuadeRix
 		public string GetElementText(int index)
 		{
 			string rv;
-			rv = (string)(object)((RecordCursor)state.k.GetNodeObject()[index]).GetFieldText();
+			rv = (string)(object)((RecordCursor)state.Connector.GetNodeObject()[index]).GetFieldText();
 			return rv;
 		}
 
 		public string GetElementName(int index)
 		{
 			string rv;
-			rv = ((RecordCursor)state.k.GetNodeObject()[index]).GetFieldLengthText() as string;
+			rv = ((RecordCursor)state.Connector.GetNodeObject()[index]).GetFieldLengthText() as string;
 			return rv;
 		}
 
 		public string GetElementValue(int index)
 		{
 			string rv;
-			rv = (string)(object)((RecordCursor)state.k.GetNodeObject()[index]).GetFieldName();
+			rv = (string)(object)((RecordCursor)state.Connector.GetNodeObject()[index]).GetFieldName();
 			return rv;
 		}
 
 		public string GetElementKey(int index)
 		{
 			string rv;
-			rv = (string)(object)((RecordCursor)state.k.GetNodeObject()[index]).GetTypeName();
+			rv = (string)(object)((RecordCursor)state.Connector.GetNodeObject()[index]).GetTypeName();
 			return rv;
 		}
 
 		public string GetElementLabel(int index)
 		{
 			string rv;
-			rv = ((RecordCursor)state.k.GetNodeObject()[index]).GetBuffer() as string;
+			rv = ((RecordCursor)state.Connector.GetNodeObject()[index]).GetBuffer() as string;
 			return rv;
 		}
 
 		public int GetElementPosition(int index)
 		{
 			int rv;
-			rv = ((RecordCursor)state.k.GetNodeObject()[index]).GetFrameworkLabel();
+			rv = ((RecordCursor)state.Connector.GetNodeObject()[index]).GetFrameworkLabel();
 			return rv;
 		}
 
 		public int GetElementOffset(int index)
 		{
 			int rv;
-			rv = ((RecordCursor)state.k.GetNodeObject()[index]).GetRepeatIndex();
+			rv = ((RecordCursor)state.Connector.GetNodeObject()[index]).GetRepeatIndex();
 			return rv;
 		}
 
@@ -483,7 +483,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				((RecordCursor)state.k.GetNodeObject()[index]).SetRepeatIndex(value);
+				((RecordCursor)state.Connector.GetNodeObject()[index]).SetRepeatIndex(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -494,14 +494,14 @@ namespace QuadeRix
 		public string GetElementTag(int index)
 		{
 			string rv;
-			rv = (object)((RecordCursor)state.k.GetNodeObject()[index]).GetCurrentAsString() as string;
+			rv = (object)((RecordCursor)state.Connector.GetNodeObject()[index]).GetCurrentAsString() as string;
 			return rv;
 		}
 
 		public string GetSessionId()
 		{
 			string rv;
-			rv = (string)(object)state.k.GetBufferText();
+			rv = (string)(object)state.Connector.GetBufferText();
 			return rv;
 		}
 
@@ -509,7 +509,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.k.ValidateXPath(value);
+				state.Connector.ValidateXPath(value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -520,21 +520,21 @@ namespace QuadeRix
 		public string GetSessionLabel()
 		{
 			string rv;
-			rv = (string)(object)state.k.GetPrintEnabled();
+			rv = (string)(object)state.Connector.GetPrintEnabled();
 			return rv;
 		}
 
 		public int GetSessionFlag()
 		{
 			int rv;
-			rv = state.k.GetSigningCertificate2();
+			rv = state.Connector.GetSigningCertificate2();
 			return rv;
 		}
 
 		public int GetSegmentCode()
 		{
 			int rv;
-			rv = state.k.GetHashAlgorithm();
+			rv = state.Connector.GetHashAlgorithm();
 			return rv;
 		}
 
@@ -585,14 +585,14 @@ namespace QuadeRix
 		public string GetSessionText()
 		{
 			string rv;
-			rv = (string)(object)state.k.GetCharsValue();
+			rv = (string)(object)state.Connector.GetCharsValue();
 			return rv;
 		}
 
 		public string GetSessionName()
 		{
 			string rv;
-			rv = (string)(object)state.k.GetFlag();
+			rv = (string)(object)state.Connector.GetFlag();
 			return rv;
 		}
 
@@ -600,7 +600,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.k.SetAttribute(name, value);
+				state.Connector.SetAttribute(name, value);
 			}
 			catch (ConnectionException ex)
 			{
@@ -613,7 +613,7 @@ namespace QuadeRix
 			object rv;
 			try
 			{
-				rv = state.k.GetConfigValue(name);
+				rv = state.Connector.GetConfigValue(name);
 			}
 			catch (ConnectionException ex)
 			{
@@ -628,7 +628,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.k.CheckTransactionsClosed();
+				state.Connector.CheckTransactionsClosed();
 			}
 			catch (ConnectionException ex)
 			{
@@ -640,7 +640,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.k.ParseString(text);
+				state.Connector.ParseString(text);
 			}
 			catch (ConnectionException ex)
 			{
@@ -652,7 +652,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.k.SaveSchema(text);
+				state.Connector.SaveSchema(text);
 			}
 			catch (ConnectionException ex)
 			{
@@ -666,7 +666,7 @@ namespace QuadeRix
 			{
 				// The Stream is cast to StreamWrapper, so only callers that pass a StreamWrapper
 				// instance succeed; any other stream throws InvalidCastException.
-				state.k.SaveDocument((StreamWrapper)stream);
+				state.Connector.SaveDocument((StreamWrapper)stream);
 			}
 			catch (ConnectionException ex)
 			{
@@ -678,7 +678,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.k.StringToString(path);
+				state.Connector.StringToString(path);
 			}
 			catch (ConnectionException ex)
 			{
@@ -690,7 +690,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.k.ParseStream((StreamWrapper)stream);
+				state.Connector.ParseStream((StreamWrapper)stream);
 			}
 			catch (ConnectionException ex)
 			{
@@ -702,7 +702,7 @@ namespace QuadeRix
 		{
 			try
 			{
-				state.k.Restart();
+				state.Connector.Restart();
 			}
 			catch (ConnectionException ex)
 			{
@@ -716,97 +716,97 @@ namespace QuadeRix
 		/// </summary>
 		public virtual void NotifyIssueFound(string name, string text, int code, string detail)
 		{
-			if (state.V != null)
+			if (state.Listener != null)
 			{
-				state.V.OnSessionOpened(name, text, code, detail);
+				state.Listener.OnSessionOpened(name, text, code, detail);
 			}
 		}
 
 		public virtual void NotifyFileSaved(string name, string text, string detail)
 		{
-			if (state.V != null)
+			if (state.Listener != null)
 			{
-				state.V.OnSessionClosed(name, text, detail);
+				state.Listener.OnSessionClosed(name, text, detail);
 			}
 		}
 
 		public virtual void NotifyDone()
 		{
-			if (state.V != null)
+			if (state.Listener != null)
 			{
-				state.V.OnReset();
+				state.Listener.OnReset();
 			}
 		}
 
 		public virtual void NotifyWarning(string name, string text, int code, string detail)
 		{
-			if (state.V != null)
+			if (state.Listener != null)
 			{
-				state.V.OnRetry(name, text, code, detail);
+				state.Listener.OnRetry(name, text, code, detail);
 			}
 		}
 
 		public virtual void NotifyMessage(int code, string text)
 		{
-			if (state.V != null)
+			if (state.Listener != null)
 			{
-				state.V.OnProgress(code, text);
+				state.Listener.OnProgress(code, text);
 			}
 		}
 
 		public virtual void NotifyRecordUpdated(string name, string text)
 		{
-			if (state.V != null)
+			if (state.Listener != null)
 			{
-				state.V.OnWarning(name, text);
+				state.Listener.OnWarning(name, text);
 			}
 		}
 
 		public virtual void NotifyErrorDetail(string name, string text, string detail, string extra)
 		{
-			if (state.V != null)
+			if (state.Listener != null)
 			{
-				state.V.OnCertificateFound(name, text, detail, extra);
+				state.Listener.OnCertificateFound(name, text, detail, extra);
 			}
 		}
 
 		public virtual void NotifyBatchStart(string name, string text, string detail)
 		{
-			if (state.V != null)
+			if (state.Listener != null)
 			{
-				state.V.OnAliasFound(name, text, detail);
+				state.Listener.OnAliasFound(name, text, detail);
 			}
 		}
 
 		public virtual void NotifyBatchEnd(string name, string text, string detail)
 		{
-			if (state.V != null)
+			if (state.Listener != null)
 			{
-				state.V.OnLoaded(name, text, detail);
+				state.Listener.OnLoaded(name, text, detail);
 			}
 		}
 
 		public virtual void NotifyReferenceAdded(string text)
 		{
-			if (state.V != null)
+			if (state.Listener != null)
 			{
-				state.V.OnCancel(text);
+				state.Listener.OnCancel(text);
 			}
 		}
 
 		public virtual void NotifyValidationError(string name, string text, string detail, string extra)
 		{
-			if (state.V != null)
+			if (state.Listener != null)
 			{
-				state.V.OnFinished(name, text, detail, extra);
+				state.Listener.OnFinished(name, text, detail, extra);
 			}
 		}
 
 		public virtual void NotifyFullSegment(int code, string name, int position, string tag, string text, string detail, string extra, int length)
 		{
-			if (state.V != null)
+			if (state.Listener != null)
 			{
-				state.V.OnDetailed(code, name, position, tag, text, detail, extra, length);
+				state.Listener.OnDetailed(code, name, position, tag, text, detail, extra, length);
 			}
 		}
 
