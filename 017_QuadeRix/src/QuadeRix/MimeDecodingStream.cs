@@ -32,10 +32,10 @@ namespace QuadeRix {
         public MimeDecodingStream(string cacheFolder, string headers, bool decodeQuotedPrintable, string rawCopyPath, StreamWrapper output, IFileErrorSink listener) {
             streamState = new MimeDecodingStreamData.State();
             rawCopyStream = null;
-            streamState.aww = null;
+            streamState.Output = null;
             bufferPosition = 0;
-            streamState.P = new byte[65536];
-            streamState.Q = "";
+            streamState.Buffer = new byte[65536];
+            streamState.ContentType = "";
             upperName = "";
             fileName = "";
             base64Decoder = null;
@@ -51,7 +51,7 @@ namespace QuadeRix {
                     quotedPrintableDecoder = new QuotedPrintableDecoder();
                 }
             }
-            streamState.Q = TransferEventsBase.EncodeValue<string>(SmimeMessage.FindHeaderValue(headerList, "Content-Type"), '}', 102);
+            streamState.ContentType = TransferEventsBase.EncodeValue<string>(SmimeMessage.FindHeaderValue(headerList, "Content-Type"), '}', 102);
             bool noFileName = false; bool renamed = false; bool pathChanged = false;
             string name = ExtractFileName(SmimeMessage.FindHeaderValue(headerList, "Content-Disposition"));
             noFileName = EncodingHelper.IsNullOrEmpty(name);
@@ -65,13 +65,13 @@ namespace QuadeRix {
                 folder.TryCreateDirectory();
             }
             string extension = ""; string basePath = "";
-            if (ConnectionHandlerBase2.FindTextIndex<string, string>(streamState.Q, "x12", 836, 812) > -1) {
+            if (ConnectionHandlerBase2.FindTextIndex<string, string>(streamState.ContentType, "x12", 836, 812) > -1) {
                 extension = ".x12";
             } else {
-                if (ConnectionHandlerBase2.FindTextIndex<string, string>(streamState.Q, "edifact", 314, 338) > -1) {
+                if (ConnectionHandlerBase2.FindTextIndex<string, string>(streamState.ContentType, "edifact", 314, 338) > -1) {
                     extension = ".edifact";
                 } else {
-                    if (ConnectionHandlerBase2.FindTextIndex<string, string>(streamState.Q, "xml", 195, 171) > -1) {
+                    if (ConnectionHandlerBase2.FindTextIndex<string, string>(streamState.ContentType, "xml", 195, 171) > -1) {
                         extension = ".xml";
                     } else {
                         extension = ".edi";
@@ -90,22 +90,22 @@ namespace QuadeRix {
                 basePath = PathAndCryptoSupport.JoinPaths<string, string>(cacheFolder, DateTimeHelper.FormatDate(""), 529, 569);
             }
             fileName = name;
-            if (ConnectionHandlerBase2.FindTextIndex<string, string>(TransferEventsBase.EncodeValue<string>(streamState.Q, 'b', 121), "application/ediint-cert-exchange+xml", 330, 290) > -1) {
+            if (ConnectionHandlerBase2.FindTextIndex<string, string>(TransferEventsBase.EncodeValue<string>(streamState.ContentType, 'b', 121), "application/ediint-cert-exchange+xml", 330, 290) > -1) {
                 fileName = ""; cacheFolder = ""; listener = null; output = null;
             }
             if (output != null) {
-                streamState.aww = output;
+                streamState.Output = output;
             } else {
                 if (!TextHelper2.Matches<string, string>(cacheFolder, "", 781, 826)) {
                     try {
                         upperName = GetUniquePath(basePath, extension);
-                        streamState.aww = new FileWriteStream(upperName);
+                        streamState.Output = new FileWriteStream(upperName);
                         pathChanged = !TextHelper2.Matches<string, string>(upperName, PathAndCryptoSupport.JoinPaths<string, string>(basePath, extension, 435, 404), 530, 549);
                     } catch (System.Exception error) {
                         throw new ConnectionException(304, ConnectionException.GetExceptionText(error));
                     }
                 } else {
-                    streamState.aww = new MemoryBufferStream();
+                    streamState.Output = new MemoryBufferStream();
                 }
             }
             try {
@@ -117,11 +117,11 @@ namespace QuadeRix {
                     }
                 }
                 if (listener != null && listener is IExtendedRecorder) {
-                    ((IExtendedRecorder)listener).WriteFlags(fileName, streamState.Q, noFileName, renamed, pathChanged);
+                    ((IExtendedRecorder)listener).WriteFlags(fileName, streamState.ContentType, noFileName, renamed, pathChanged);
                 }
             } catch (ConnectionException failure) {
                 try {
-                    streamState.aww.Flush();
+                    streamState.Output.Flush();
                 } catch (System.IO.IOException) {
                 }
                 try {
@@ -144,10 +144,10 @@ namespace QuadeRix {
         }
 
         public override void Write(int value) {
-            if (bufferPosition >= streamState.P.Length) {
+            if (bufferPosition >= streamState.Buffer.Length) {
                 ProcessBuffer();
             }
-            streamState.P[bufferPosition++] = (byte)value;
+            streamState.Buffer[bufferPosition++] = (byte)value;
         }
 
         public override void Write(byte[] data) {
@@ -157,26 +157,26 @@ namespace QuadeRix {
         public override void WriteBlock(byte[] data, int offset, int count) {
             int written = 0;
             for (; written < count; ) {
-                if (bufferPosition >= streamState.P.Length) {
+                if (bufferPosition >= streamState.Buffer.Length) {
                     ProcessBuffer();
                 }
-                int chunk = MathHelper.ComputeMinimum(streamState.P.Length - bufferPosition, count - written, 425, 431);
-                UtilityHelpers.CopyArray(data, offset, streamState.P, bufferPosition, chunk);
+                int chunk = MathHelper.ComputeMinimum(streamState.Buffer.Length - bufferPosition, count - written, 425, 431);
+                UtilityHelpers.CopyArray(data, offset, streamState.Buffer, bufferPosition, chunk);
                 bufferPosition += chunk; offset += chunk; written += chunk;
             }
         }
 
         private void ProcessBuffer() {
             if (rawCopyStream != null) {
-                rawCopyStream.WriteBlock(streamState.P, 0, bufferPosition);
+                rawCopyStream.WriteBlock(streamState.Buffer, 0, bufferPosition);
             }
             if (base64Decoder != null) {
-                streamState.aww.Write(base64Decoder.Decode(streamState.P, 0, bufferPosition));
+                streamState.Output.Write(base64Decoder.Decode(streamState.Buffer, 0, bufferPosition));
             } else {
                 if (quotedPrintableDecoder != null) {
-                    streamState.aww.Write(quotedPrintableDecoder.Decode(streamState.P, 0, bufferPosition));
+                    streamState.Output.Write(quotedPrintableDecoder.Decode(streamState.Buffer, 0, bufferPosition));
                 } else {
-                    streamState.aww.WriteBlock(streamState.P, 0, bufferPosition);
+                    streamState.Output.WriteBlock(streamState.Buffer, 0, bufferPosition);
                 }
             }
             bufferPosition = 0;
@@ -187,7 +187,7 @@ namespace QuadeRix {
             if (rawCopyStream != null) {
                 rawCopyStream.Close();
             }
-            streamState.aww.Close();
+            streamState.Output.Close();
         }
 
         public override void Flush() {
@@ -195,13 +195,13 @@ namespace QuadeRix {
                 Close();
             } catch (System.Exception) {
             }
-            if (streamState.aww is MemoryBufferStream) {
-                decodedBytes = ((MemoryBufferStream)streamState.aww).ToArray2();
+            if (streamState.Output is MemoryBufferStream) {
+                decodedBytes = ((MemoryBufferStream)streamState.Output).ToArray2();
             }
             if (rawCopyStream != null) {
                 rawCopyStream.Flush();
             }
-            streamState.aww.Flush();
+            streamState.Output.Flush();
         }
 
         public byte[] GetDecodedBytes() {
@@ -209,7 +209,7 @@ namespace QuadeRix {
         }
 
         public string GetContentType() {
-            return streamState.Q;
+            return streamState.ContentType;
         }
 
         public string GetFileName() {
