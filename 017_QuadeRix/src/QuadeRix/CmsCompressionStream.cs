@@ -14,7 +14,7 @@ namespace QuadeRix
 	{
 		internal sealed class SshSessionHolder
 		{
-			internal FileAttributeHelper i;
+			internal FileAttributeHelper Session;
 		}
 
 		private readonly IBlockSink owner;

@@ -40,7 +40,7 @@ namespace QuadeRix
         {
             // The holder is cleared first, so it stays empty if the session constructor throws
             // before the assignment below.
-            this.sessionHolder.i = default(FileAttributeHelper);
+            this.sessionHolder.Session = default(FileAttributeHelper);
             // The field is cleared and then assigned straight away, so it ends up holding the
             // caller's listener, which may be null.
             this.listener = null;
@@ -50,27 +50,27 @@ namespace QuadeRix
                 // The session receives this instance twice, once for each sink interface it
                 // implements. That is how session callbacks reach the On and Raise methods below.
                 SshClientSession session = new FileAttributeHelper(this, this);
-                this.sessionHolder.i = (FileAttributeHelper)session;
+                this.sessionHolder.Session = (FileAttributeHelper)session;
                 // The value 0 is the default reported later by GetKeyFormat.
-                this.sessionHolder.i.SetLocalPort(0);
+                this.sessionHolder.Session.SetLocalPort(0);
                 // The value 2 matches AuthPassword, so a new connection starts with password login
                 // until SetAuthMethod changes it.
-                this.sessionHolder.i.SetAuthMode(2);
+                this.sessionHolder.Session.SetAuthMode(2);
                 // This is the default compression list, read back through GetServerBanner. "none"
                 // is listed before "zlib".
-                this.sessionHolder.i.SetCompressionList("none,zlib");
-                ((SshTransport)this.sessionHolder.i).SetCulture("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com");
+                this.sessionHolder.Session.SetCompressionList("none,zlib");
+                ((SshTransport)this.sessionHolder.Session).SetCulture("aes256-ctr,aes192-ctr,aes128-ctr,aes256-cbc,aes192-cbc,aes128-cbc,3des-ctr,3des-cbc,blowfish-cbc,arcfour256,arcfour128,arcfour,cast128-cbc,aes256-gcm@openssh.com,aes128-gcm@openssh.com");
                 // An empty string is passed here as the starting value for the setting that
                 // SetServerPath later changes.
-                this.sessionHolder.i.GetConfigValue("");
+                this.sessionHolder.Session.GetConfigValue("");
                 // This starts the value changed later by SetServerHost as an empty string.
-                this.sessionHolder.i.SetResponseText("");
-                ((SshTransport)this.sessionHolder.i).SetIntSetting(22);
+                this.sessionHolder.Session.SetResponseText("");
+                ((SshTransport)this.sessionHolder.Session).SetIntSetting(22);
                 // This starts the value changed later by SetServerUser as an empty string.
-                this.sessionHolder.i.SetCulture("");
+                this.sessionHolder.Session.SetCulture("");
                 // The default of 60 is the value that GetServerTimeout returns until
                 // SetServerTimeout changes it.
-                this.sessionHolder.i.SetTimeout(60);
+                this.sessionHolder.Session.SetTimeout(60);
             }
             catch (ConnectionException)
             {
@@ -82,11 +82,11 @@ namespace QuadeRix
         /// </summary>
         public void Dispose()
         {
-            if (this.sessionHolder.i != null)
+            if (this.sessionHolder.Session != null)
             {
-                this.sessionHolder.i.Dispose();
+                this.sessionHolder.Session.Dispose();
                 // Clearing the reference is what makes a repeated Dispose do nothing.
-                this.sessionHolder.i = null;
+                this.sessionHolder.Session = null;
             }
         }
         /// <summary>
@@ -106,8 +106,8 @@ namespace QuadeRix
             #pragma warning disable 162
             // The array is sized from the current key count, so CopyTo fills it exactly. The
             // collection must not change between these two lines.
-            object[] keys = new object[((SshTransport)this.sessionHolder.i).GetChannels().Keys.Count];
-            ((SshTransport)this.sessionHolder.i).GetChannels().Keys.CopyTo(keys, 0);
+            object[] keys = new object[((SshTransport)this.sessionHolder.Session).GetChannels().Keys.Count];
+            ((SshTransport)this.sessionHolder.Session).GetChannels().Keys.CopyTo(keys, 0);
             return keys;
             #pragma warning restore 162
         }
@@ -120,14 +120,14 @@ namespace QuadeRix
         public int GetIntValue(object key)
         {
             #pragma warning disable 162
-            return ((SshChannel)((SshTransport)this.sessionHolder.i).GetChannels()[key]).j();
+            return ((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).j();
             #pragma warning restore 162
         }
 
         public string GetStringValue(object key)
         {
             #pragma warning disable 162
-            return (string)((SshChannel)((SshTransport)this.sessionHolder.i).GetChannels()[key]).y();
+            return (string)((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).y();
             #pragma warning restore 162
         }
 
@@ -140,7 +140,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshChannel)((SshTransport)this.sessionHolder.i).GetChannels()[key]).y(value != null ? (byte[])value.Clone() : null);
+                ((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).y(value != null ? (byte[])value.Clone() : null);
             }
             catch (ConnectionException ex)
             {
@@ -158,7 +158,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshChannel)((SshTransport)this.sessionHolder.i).GetChannels()[key]).y(EncodingHelper.SliceBytes(value, offset, length));
+                ((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).y(EncodingHelper.SliceBytes(value, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -176,7 +176,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshChannel)((SshTransport)this.sessionHolder.i).GetChannels()[key]).y(EncodingHelper.EncodeDefault(value));
+                ((SshChannel)((SshTransport)this.sessionHolder.Session).GetChannels()[key]).y(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -191,7 +191,7 @@ namespace QuadeRix
         public bool IsOpen()
         {
             #pragma warning disable 162
-            return this.sessionHolder.i.TH();
+            return this.sessionHolder.Session.TH();
             #pragma warning restore 162
         }
 
@@ -200,7 +200,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.OpenConnection(value);
+                this.sessionHolder.Session.OpenConnection(value);
             }
             catch (ConnectionException ex)
             {
@@ -218,7 +218,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.Us(new FirewallSettings());
+                this.sessionHolder.Session.Us(new FirewallSettings());
             }
             catch (ConnectionException ex)
             {
@@ -229,7 +229,7 @@ namespace QuadeRix
         public bool GetBoolOption()
         {
             #pragma warning disable 162
-            return this.sessionHolder.i.HK().GetFrameworkLabel();
+            return this.sessionHolder.Session.HK().GetFrameworkLabel();
             #pragma warning restore 162
         }
         public void SetFlagValue(bool value)
@@ -237,7 +237,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.HK().SetAutoDetect(value);
+                this.sessionHolder.Session.HK().SetAutoDetect(value);
             }
             catch (ConnectionException ex)
             {
@@ -249,7 +249,7 @@ namespace QuadeRix
         public int GetIntOption()
         {
             #pragma warning disable 162
-            return this.sessionHolder.i.HK().GetFirewallType();
+            return this.sessionHolder.Session.HK().GetFirewallType();
             #pragma warning restore 162
         }
 
@@ -297,7 +297,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.HK().SetFirewallType(value);
+                this.sessionHolder.Session.HK().SetFirewallType(value);
             }
             catch (ConnectionException ex)
             {
@@ -354,7 +354,7 @@ namespace QuadeRix
         public string GetProxyHost()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.HK().GetHost();
+            return (string)this.sessionHolder.Session.HK().GetHost();
             #pragma warning restore 162
         }
 
@@ -363,7 +363,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.HK().SetHost(value);
+                this.sessionHolder.Session.HK().SetHost(value);
             }
             catch (ConnectionException ex)
             {
@@ -375,7 +375,7 @@ namespace QuadeRix
         public string GetProxyUser()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.HK().GetPassword();
+            return (string)this.sessionHolder.Session.HK().GetPassword();
             #pragma warning restore 162
         }
 
@@ -384,7 +384,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.HK().SetPassword(value);
+                this.sessionHolder.Session.HK().SetPassword(value);
             }
             catch (ConnectionException ex)
             {
@@ -396,7 +396,7 @@ namespace QuadeRix
         public int GetProxyPort()
         {
             #pragma warning disable 162
-            return this.sessionHolder.i.HK().GetPort();
+            return this.sessionHolder.Session.HK().GetPort();
             #pragma warning restore 162
         }
 
@@ -405,7 +405,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.HK().SetPort(value);
+                this.sessionHolder.Session.HK().SetPort(value);
             }
             catch (ConnectionException ex)
             {
@@ -417,7 +417,7 @@ namespace QuadeRix
         public string GetProxyPassword()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.HK().GetUser();
+            return (string)this.sessionHolder.Session.HK().GetUser();
             #pragma warning restore 162
         }
 
@@ -426,7 +426,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.HK().SetUser(value);
+                this.sessionHolder.Session.HK().SetUser(value);
             }
             catch (ConnectionException ex)
             {
@@ -438,7 +438,7 @@ namespace QuadeRix
         public string GetKeyPath()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetLocalHost();
+            return (string)this.sessionHolder.Session.GetLocalHost();
             #pragma warning restore 162
         }
 
@@ -447,7 +447,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetLocalHost(value);
+                this.sessionHolder.Session.SetLocalHost(value);
             }
             catch (ConnectionException ex)
             {
@@ -459,7 +459,7 @@ namespace QuadeRix
         public int GetKeyFormat()
         {
             #pragma warning disable 162
-            return this.sessionHolder.i.GetLocalPort();
+            return this.sessionHolder.Session.GetLocalPort();
             #pragma warning restore 162
         }
 
@@ -468,7 +468,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetLocalPort(value);
+                this.sessionHolder.Session.SetLocalPort(value);
             }
             catch (ConnectionException ex)
             {
@@ -486,7 +486,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetHostKey2(new CertificateRecord());
+                this.sessionHolder.Session.SetHostKey2(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -500,7 +500,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetHostKey2(new CertificateRecord(value));
+                this.sessionHolder.Session.SetHostKey2(new CertificateRecord(value));
             }
             catch (ConnectionException ex)
             {
@@ -516,7 +516,7 @@ namespace QuadeRix
             {
                 // The bytes are cloned so that later changes to the caller's array cannot alter
                 // the stored key. A null value stays null.
-                this.sessionHolder.i.SetHostKey2(new CertificateRecord(value != null ? (byte[])value.Clone() : null));
+                this.sessionHolder.Session.SetHostKey2(new CertificateRecord(value != null ? (byte[])value.Clone() : null));
             }
             catch (ConnectionException ex)
             {
@@ -534,7 +534,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetHostKey2(new CertificateRecord(storeType, store, password, subject));
+                this.sessionHolder.Session.SetHostKey2(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -548,7 +548,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetHostKey2(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])encoded.Clone() : null));
+                this.sessionHolder.Session.SetHostKey2(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])encoded.Clone() : null));
             }
             catch (ConnectionException ex)
             {
@@ -562,7 +562,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetHostKey2(new CertificateRecord(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, subject));
+                this.sessionHolder.Session.SetHostKey2(new CertificateRecord(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -577,7 +577,7 @@ namespace QuadeRix
             try
             {
                 // Both byte arrays are cloned separately, and each one may be null on its own.
-                this.sessionHolder.i.SetHostKey2(new CertificateRecord(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, encoded != null ? (byte[])encoded.Clone() : null));
+                this.sessionHolder.Session.SetHostKey2(new CertificateRecord(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, encoded != null ? (byte[])encoded.Clone() : null));
             }
             catch (ConnectionException ex)
             {
@@ -589,14 +589,14 @@ namespace QuadeRix
         public string GetOutputText()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetValidFromText();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetValidFromText();
             #pragma warning restore 162
         }
 
         public byte[] GetOutputBytes()
         {
             #pragma warning disable 162
-            return (byte[])this.sessionHolder.i.GetSigningCertificate().GetExportData();
+            return (byte[])this.sessionHolder.Session.GetSigningCertificate().GetExportData();
             #pragma warning restore 162
         }
 
@@ -608,7 +608,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().LoadFromData(value != null ? (byte[])value.Clone() : null);
+                this.sessionHolder.Session.GetSigningCertificate().LoadFromData(value != null ? (byte[])value.Clone() : null);
             }
             catch (ConnectionException ex)
             {
@@ -626,7 +626,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+                this.sessionHolder.Session.GetSigningCertificate().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -644,7 +644,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
+                this.sessionHolder.Session.GetSigningCertificate().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -656,14 +656,14 @@ namespace QuadeRix
         public string GetOutputName()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetValidToText();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetValidToText();
             #pragma warning restore 162
         }
 
         public string GetOutputLabel()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetEnhancedKeyUsage();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetEnhancedKeyUsage();
             #pragma warning restore 162
         }
 
@@ -672,7 +672,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().SetEnhancedKeyUsage(value);
+                this.sessionHolder.Session.GetSigningCertificate().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -684,49 +684,49 @@ namespace QuadeRix
         public string GetOutputId()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetSshPublicKey();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetSshPublicKey();
             #pragma warning restore 162
         }
 
         public string GetOutputKey()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetSerialNumber();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetSerialNumber();
             #pragma warning restore 162
         }
 
         public string GetOutputValue()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetTextData();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetTextData();
             #pragma warning restore 162
         }
 
         public bool IsOutputEnabled()
         {
             #pragma warning disable 162
-            return this.sessionHolder.i.GetSigningCertificate().HasPrivateKey();
+            return this.sessionHolder.Session.GetSigningCertificate().HasPrivateKey();
             #pragma warning restore 162
         }
 
         public string GetOutputSource()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetKeyContainer();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetKeyContainer();
             #pragma warning restore 162
         }
 
         public string GetOutputTarget()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetCharData();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetCharData();
             #pragma warning restore 162
         }
 
         public string GetOutputPath()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetKeyAlgorithmName();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetKeyAlgorithmName();
             #pragma warning restore 162
         }
 
@@ -735,7 +735,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().SetKeyAlgorithm(value);
+                this.sessionHolder.Session.GetSigningCertificate().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -747,28 +747,28 @@ namespace QuadeRix
         public int GetOutputCount()
         {
             #pragma warning disable 162
-            return this.sessionHolder.i.GetSigningCertificate().GetVersion();
+            return this.sessionHolder.Session.GetSigningCertificate().GetVersion();
             #pragma warning restore 162
         }
 
         public string GetOutputDescription()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetFriendlyName();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetFriendlyName();
             #pragma warning restore 162
         }
 
         public string GetOutputTag()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetSubjectSummary();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetSubjectSummary();
             #pragma warning restore 162
         }
 
         public byte[] GetOutputData()
         {
             #pragma warning disable 162
-            return (byte[])this.sessionHolder.i.GetSigningCertificate().GetStoreBytes();
+            return (byte[])this.sessionHolder.Session.GetSigningCertificate().GetStoreBytes();
             #pragma warning restore 162
         }
 
@@ -777,7 +777,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().SetStoreData(value != null ? (byte[])value.Clone() : null);
+                this.sessionHolder.Session.GetSigningCertificate().SetStoreData(value != null ? (byte[])value.Clone() : null);
             }
             catch (ConnectionException ex)
             {
@@ -791,7 +791,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+                this.sessionHolder.Session.GetSigningCertificate().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -805,7 +805,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
+                this.sessionHolder.Session.GetSigningCertificate().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -817,7 +817,7 @@ namespace QuadeRix
         public string GetOutputAlias()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetDotNetLabelText();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetDotNetLabelText();
             #pragma warning restore 162
         }
 
@@ -826,7 +826,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().SetStorePath(value);
+                this.sessionHolder.Session.GetSigningCertificate().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -838,7 +838,7 @@ namespace QuadeRix
         public int GetOutputType()
         {
             #pragma warning disable 162
-            return this.sessionHolder.i.GetSigningCertificate().GetStoreType();
+            return this.sessionHolder.Session.GetSigningCertificate().GetStoreType();
             #pragma warning restore 162
         }
 
@@ -910,7 +910,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().SetStoreType(value);
+                this.sessionHolder.Session.GetSigningCertificate().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -1004,7 +1004,7 @@ namespace QuadeRix
         public string GetOutputFormat()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetSubjectName();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetSubjectName();
             #pragma warning restore 162
         }
 
@@ -1017,7 +1017,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().LoadBySubject(value);
+                this.sessionHolder.Session.GetSigningCertificate().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -1029,28 +1029,28 @@ namespace QuadeRix
         public string GetOutputOwner()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetSubjectAltNameText();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetSubjectAltNameText();
             #pragma warning restore 162
         }
 
         public string GetOutputGroup()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetThumbprintText();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetThumbprintText();
             #pragma warning restore 162
         }
 
         public string GetOutputMode()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetIssuerText();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetIssuerText();
             #pragma warning restore 162
         }
 
         public string GetOutputScope()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetKeyUsageText();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetKeyUsageText();
             #pragma warning restore 162
         }
 
@@ -1059,7 +1059,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().SetKeyUsageText(value);
+                this.sessionHolder.Session.GetSigningCertificate().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1071,7 +1071,7 @@ namespace QuadeRix
         public int GetOutputLimit()
         {
             #pragma warning disable 162
-            return this.sessionHolder.i.GetSigningCertificate().GetKeyUsageFlags();
+            return this.sessionHolder.Session.GetSigningCertificate().GetKeyUsageFlags();
             #pragma warning restore 162
         }
 
@@ -1080,7 +1080,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetSigningCertificate().SetKeyUsageFlags(value);
+                this.sessionHolder.Session.GetSigningCertificate().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -1092,14 +1092,14 @@ namespace QuadeRix
         public string GetOutputHint()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetSigningCertificate().GetPrivateKeyName();
+            return (string)this.sessionHolder.Session.GetSigningCertificate().GetPrivateKeyName();
             #pragma warning restore 162
         }
 
         public int GetAuthMethod()
         {
             #pragma warning disable 162
-            return this.sessionHolder.i.GetHostKey();
+            return this.sessionHolder.Session.GetHostKey();
             #pragma warning restore 162
         }
 
@@ -1150,7 +1150,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetAuthMode(value);
+                this.sessionHolder.Session.SetAuthMode(value);
             }
             catch (ConnectionException ex)
             {
@@ -1217,7 +1217,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetHostKey(new CertificateRecord());
+                this.sessionHolder.Session.SetHostKey(new CertificateRecord());
             }
             catch (ConnectionException ex)
             {
@@ -1231,7 +1231,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetHostKey(new CertificateRecord(value));
+                this.sessionHolder.Session.SetHostKey(new CertificateRecord(value));
             }
             catch (ConnectionException ex)
             {
@@ -1247,7 +1247,7 @@ namespace QuadeRix
             {
                 // The bytes are cloned so the stored record does not change with the caller's
                 // array. A null value is passed through as null.
-                this.sessionHolder.i.SetHostKey(new CertificateRecord(value != null ? (byte[])value.Clone() : null));
+                this.sessionHolder.Session.SetHostKey(new CertificateRecord(value != null ? (byte[])value.Clone() : null));
             }
             catch (ConnectionException ex)
             {
@@ -1261,7 +1261,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetHostKey(new CertificateRecord(storeType, store, password, subject));
+                this.sessionHolder.Session.SetHostKey(new CertificateRecord(storeType, store, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1275,7 +1275,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetHostKey(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])encoded.Clone() : null));
+                this.sessionHolder.Session.SetHostKey(new CertificateRecord(storeType, store, password, encoded != null ? (byte[])encoded.Clone() : null));
             }
             catch (ConnectionException ex)
             {
@@ -1289,7 +1289,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetHostKey(new CertificateRecord(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, subject));
+                this.sessionHolder.Session.SetHostKey(new CertificateRecord(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, subject));
             }
             catch (ConnectionException ex)
             {
@@ -1303,7 +1303,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetHostKey(new CertificateRecord(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, encoded != null ? (byte[])encoded.Clone() : null));
+                this.sessionHolder.Session.SetHostKey(new CertificateRecord(storeType, storeData != null ? (byte[])storeData.Clone() : null, password, encoded != null ? (byte[])encoded.Clone() : null));
             }
             catch (ConnectionException ex)
             {
@@ -1315,14 +1315,14 @@ namespace QuadeRix
         public string GetHostKeyName()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetValidFromText();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetValidFromText();
             #pragma warning restore 162
         }
 
         public byte[] GetHostKeyBytes()
         {
             #pragma warning disable 162
-            return (byte[])((SshTransport)this.sessionHolder.i).GetHostKey().GetExportData();
+            return (byte[])((SshTransport)this.sessionHolder.Session).GetHostKey().GetExportData();
             #pragma warning restore 162
         }
 
@@ -1334,7 +1334,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().LoadFromData(value != null ? (byte[])value.Clone() : null);
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().LoadFromData(value != null ? (byte[])value.Clone() : null);
             }
             catch (ConnectionException ex)
             {
@@ -1352,7 +1352,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().LoadFromData(EncodingHelper.SliceBytes(value, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1366,7 +1366,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().LoadFromData(EncodingHelper.EncodeDefault(value));
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().LoadFromData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1378,14 +1378,14 @@ namespace QuadeRix
         public string GetHostKeyId()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetValidToText();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetValidToText();
             #pragma warning restore 162
         }
 
         public string GetHostKeyLabel()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetEnhancedKeyUsage();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetEnhancedKeyUsage();
             #pragma warning restore 162
         }
 
@@ -1394,7 +1394,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().SetEnhancedKeyUsage(value);
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().SetEnhancedKeyUsage(value);
             }
             catch (ConnectionException ex)
             {
@@ -1406,49 +1406,49 @@ namespace QuadeRix
         public string GetHostKeyAlgorithm()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetSshPublicKey();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetSshPublicKey();
             #pragma warning restore 162
         }
 
         public string GetHostKeyValue()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetSerialNumber();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetSerialNumber();
             #pragma warning restore 162
         }
 
         public string GetHostKeyFingerprint()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetTextData();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetTextData();
             #pragma warning restore 162
         }
 
         public bool IsHostKeyTrusted()
         {
             #pragma warning disable 162
-            return ((SshTransport)this.sessionHolder.i).GetHostKey().HasPrivateKey();
+            return ((SshTransport)this.sessionHolder.Session).GetHostKey().HasPrivateKey();
             #pragma warning restore 162
         }
 
         public string GetHostKeySource()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetKeyContainer();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetKeyContainer();
             #pragma warning restore 162
         }
 
         public string GetHostKeyTarget()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetCharData();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetCharData();
             #pragma warning restore 162
         }
 
         public string GetHostKeyPath()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetKeyAlgorithmName();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetKeyAlgorithmName();
             #pragma warning restore 162
         }
 
@@ -1457,7 +1457,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().SetKeyAlgorithm(value);
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().SetKeyAlgorithm(value);
             }
             catch (ConnectionException ex)
             {
@@ -1469,28 +1469,28 @@ namespace QuadeRix
         public int GetHostKeyCount()
         {
             #pragma warning disable 162
-            return ((SshTransport)this.sessionHolder.i).GetHostKey().GetVersion();
+            return ((SshTransport)this.sessionHolder.Session).GetHostKey().GetVersion();
             #pragma warning restore 162
         }
 
         public string GetHostKeyHint()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetFriendlyName();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetFriendlyName();
             #pragma warning restore 162
         }
 
         public string GetHostKeyTag()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetSubjectSummary();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetSubjectSummary();
             #pragma warning restore 162
         }
 
         public byte[] GetHostKeyData()
         {
             #pragma warning disable 162
-            return (byte[])((SshTransport)this.sessionHolder.i).GetHostKey().GetStoreBytes();
+            return (byte[])((SshTransport)this.sessionHolder.Session).GetHostKey().GetStoreBytes();
             #pragma warning restore 162
         }
 
@@ -1499,7 +1499,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().SetStoreData(value != null ? (byte[])value.Clone() : null);
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().SetStoreData(value != null ? (byte[])value.Clone() : null);
             }
             catch (ConnectionException ex)
             {
@@ -1513,7 +1513,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().SetStoreData(EncodingHelper.SliceBytes(value, offset, length));
             }
             catch (ConnectionException ex)
             {
@@ -1527,7 +1527,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().SetStoreData(EncodingHelper.EncodeDefault(value));
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().SetStoreData(EncodingHelper.EncodeDefault(value));
             }
             catch (ConnectionException ex)
             {
@@ -1539,7 +1539,7 @@ namespace QuadeRix
         public string GetHostKeyAlias()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetDotNetLabelText();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetDotNetLabelText();
             #pragma warning restore 162
         }
 
@@ -1548,7 +1548,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().SetStorePath(value);
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().SetStorePath(value);
             }
             catch (ConnectionException ex)
             {
@@ -1560,7 +1560,7 @@ namespace QuadeRix
         public int GetHostKeyType()
         {
             #pragma warning disable 162
-            return ((SshTransport)this.sessionHolder.i).GetHostKey().GetStoreType();
+            return ((SshTransport)this.sessionHolder.Session).GetHostKey().GetStoreType();
             #pragma warning restore 162
         }
 
@@ -1628,7 +1628,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().SetStoreType(value);
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().SetStoreType(value);
             }
             catch (ConnectionException ex)
             {
@@ -1722,7 +1722,7 @@ namespace QuadeRix
         public string GetHostKeyOwner()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetSubjectName();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetSubjectName();
             #pragma warning restore 162
         }
 
@@ -1734,7 +1734,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().LoadBySubject(value);
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().LoadBySubject(value);
             }
             catch (ConnectionException ex)
             {
@@ -1746,28 +1746,28 @@ namespace QuadeRix
         public string GetHostKeyGroup()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetSubjectAltNameText();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetSubjectAltNameText();
             #pragma warning restore 162
         }
 
         public string GetHostKeyMode()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetThumbprintText();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetThumbprintText();
             #pragma warning restore 162
         }
 
         public string GetHostKeyScope()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetIssuerText();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetIssuerText();
             #pragma warning restore 162
         }
 
         public string GetHostKeyHint2()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetKeyUsageText();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetKeyUsageText();
             #pragma warning restore 162
         }
 
@@ -1776,7 +1776,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().SetKeyUsageText(value);
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().SetKeyUsageText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1788,7 +1788,7 @@ namespace QuadeRix
         public int GetHostKeyLimit()
         {
             #pragma warning disable 162
-            return ((SshTransport)this.sessionHolder.i).GetHostKey().GetKeyUsageFlags();
+            return ((SshTransport)this.sessionHolder.Session).GetHostKey().GetKeyUsageFlags();
             #pragma warning restore 162
         }
 
@@ -1797,7 +1797,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).GetHostKey().SetKeyUsageFlags(value);
+                ((SshTransport)this.sessionHolder.Session).GetHostKey().SetKeyUsageFlags(value);
             }
             catch (ConnectionException ex)
             {
@@ -1809,14 +1809,14 @@ namespace QuadeRix
         public string GetHostKeyDescription()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetHostKey().GetPrivateKeyName();
+            return (string)((SshTransport)this.sessionHolder.Session).GetHostKey().GetPrivateKeyName();
             #pragma warning restore 162
         }
 
         public string GetServerBanner()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetEncryptionType();
+            return (string)this.sessionHolder.Session.GetEncryptionType();
             #pragma warning restore 162
         }
 
@@ -1828,7 +1828,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetCompressionList(value);
+                this.sessionHolder.Session.SetCompressionList(value);
             }
             catch (ConnectionException ex)
             {
@@ -1840,7 +1840,7 @@ namespace QuadeRix
         public string GetServerVersion()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GetClientEncryption();
+            return (string)this.sessionHolder.Session.GetClientEncryption();
             #pragma warning restore 162
         }
 
@@ -1853,7 +1853,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).SetCulture(value);
+                ((SshTransport)this.sessionHolder.Session).SetCulture(value);
             }
             catch (ConnectionException ex)
             {
@@ -1865,7 +1865,7 @@ namespace QuadeRix
         public string GetServerPath()
         {
             #pragma warning disable 162
-            return (string)((SshTransport)this.sessionHolder.i).GetSigningCertificate();
+            return (string)((SshTransport)this.sessionHolder.Session).GetSigningCertificate();
             #pragma warning restore 162
         }
 
@@ -1874,7 +1874,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetConfigValue(value);
+                this.sessionHolder.Session.GetConfigValue(value);
             }
             catch (ConnectionException ex)
             {
@@ -1886,7 +1886,7 @@ namespace QuadeRix
         public string GetServerName()
         {
             #pragma warning disable 162
-            return (string)((SshClientSession)this.sessionHolder.i).GetRemoteVersion();
+            return (string)((SshClientSession)this.sessionHolder.Session).GetRemoteVersion();
             #pragma warning restore 162
         }
 
@@ -1895,7 +1895,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetResponseText(value);
+                this.sessionHolder.Session.SetResponseText(value);
             }
             catch (ConnectionException ex)
             {
@@ -1907,7 +1907,7 @@ namespace QuadeRix
         public int GetServerPort()
         {
             #pragma warning disable 162
-            return ((SshTransport)this.sessionHolder.i).ReadIntSetting();
+            return ((SshTransport)this.sessionHolder.Session).ReadIntSetting();
             #pragma warning restore 162
         }
 
@@ -1919,7 +1919,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).SetIntSetting(value);
+                ((SshTransport)this.sessionHolder.Session).SetIntSetting(value);
             }
             catch (ConnectionException ex)
             {
@@ -1931,7 +1931,7 @@ namespace QuadeRix
         public string GetServerUser()
         {
             #pragma warning disable 162
-            return (string)this.sessionHolder.i.GenerateKeyParameters();
+            return (string)this.sessionHolder.Session.GenerateKeyParameters();
             #pragma warning restore 162
         }
 
@@ -1940,7 +1940,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetCulture(value);
+                this.sessionHolder.Session.SetCulture(value);
             }
             catch (ConnectionException ex)
             {
@@ -1952,7 +1952,7 @@ namespace QuadeRix
         public int GetServerTimeout()
         {
             #pragma warning disable 162
-            return this.sessionHolder.i.GetTimeoutSeconds();
+            return this.sessionHolder.Session.GetTimeoutSeconds();
             #pragma warning restore 162
         }
 
@@ -1964,7 +1964,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.SetTimeout(value);
+                this.sessionHolder.Session.SetTimeout(value);
             }
             catch (ConnectionException ex)
             {
@@ -1978,7 +1978,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.T(name, value);
+                this.sessionHolder.Session.T(name, value);
             }
             catch (ConnectionException ex)
             {
@@ -1992,7 +1992,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.CloseChannelById(value);
+                this.sessionHolder.Session.CloseChannelById(value);
             }
             catch (ConnectionException ex)
             {
@@ -2010,7 +2010,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                return (string)((SessionBase)this.sessionHolder.i).GetConfigValue(value);
+                return (string)((SessionBase)this.sessionHolder.Session).GetConfigValue(value);
             }
             catch (ConnectionException ex)
             {
@@ -2024,7 +2024,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                return (byte[])this.sessionHolder.i.FromHex(value);
+                return (byte[])this.sessionHolder.Session.FromHex(value);
             }
             catch (ConnectionException ex)
             {
@@ -2038,7 +2038,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.WaitShort();
+                this.sessionHolder.Session.WaitShort();
             }
             catch (ConnectionException ex)
             {
@@ -2052,7 +2052,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                return (string)this.sessionHolder.i.ToHex(value);
+                return (string)this.sessionHolder.Session.ToHex(value);
             }
             catch (ConnectionException ex)
             {
@@ -2066,7 +2066,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetResponseText();
+                this.sessionHolder.Session.GetResponseText();
             }
             catch (ConnectionException ex)
             {
@@ -2080,7 +2080,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                return (string)this.sessionHolder.i.EncodeString(data, name);
+                return (string)this.sessionHolder.Session.EncodeString(data, name);
             }
             catch (ConnectionException ex)
             {
@@ -2094,7 +2094,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                return (byte[])this.sessionHolder.i.DecodeBytes(data, name);
+                return (byte[])this.sessionHolder.Session.DecodeBytes(data, name);
             }
             catch (ConnectionException ex)
             {
@@ -2108,7 +2108,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.A(text, value);
+                this.sessionHolder.Session.A(text, value);
             }
             catch (ConnectionException ex)
             {
@@ -2122,7 +2122,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                ((SshTransport)this.sessionHolder.i).A(name, data);
+                ((SshTransport)this.sessionHolder.Session).A(name, data);
             }
             catch (ConnectionException ex)
             {
@@ -2136,7 +2136,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                return (byte[])this.sessionHolder.i.E(data, name, key);
+                return (byte[])this.sessionHolder.Session.E(data, name, key);
             }
             catch (ConnectionException ex)
             {
@@ -2150,7 +2150,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.GetState();
+                this.sessionHolder.Session.GetState();
             }
             catch (ConnectionException ex)
             {
@@ -2168,7 +2168,7 @@ namespace QuadeRix
             #pragma warning disable 162
             try
             {
-                this.sessionHolder.i.Connect(host, port);
+                this.sessionHolder.Session.Connect(host, port);
             }
             catch (ConnectionException ex)
             {
