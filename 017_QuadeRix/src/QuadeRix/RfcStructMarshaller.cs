@@ -74,52 +74,52 @@ namespace QuadeRix
 			}
 		}
 
-		public static byte[] T(NativeApi.ClassicErrorInfo error, bool unicode)
+		public static byte[] ErrorInfoToBytes(NativeApi.ClassicErrorInfo error, bool unicode)
 		{
 			return ToBytes(error);
 		}
 
-		public static void D(byte[] bytes, ref NativeApi.ClassicErrorInfo error, bool unicode)
+		public static void ErrorInfoFromBytes(byte[] bytes, ref NativeApi.ClassicErrorInfo error, bool unicode)
 		{
 			error = FromBytes<NativeApi.ClassicErrorInfo>(bytes, 0);
 		}
 
-		public static byte[] D(NativeApi.vg callInfo, bool unicode)
+		public static byte[] CallInfoToBytes(NativeApi.vg callInfo, bool unicode)
 		{
 			return ToBytes(callInfo);
 		}
 
-		public static void y(byte[] bytes, ref NativeApi.vg callInfo, bool unicode)
+		public static void CallInfoFromBytes(byte[] bytes, ref NativeApi.vg callInfo, bool unicode)
 		{
 			callInfo = FromBytes<NativeApi.vg>(bytes, 0);
 		}
 
-		public static byte[] w(NativeApi.ClassicAttributes attributes, bool unicode)
+		public static byte[] AttributesToBytes(NativeApi.ClassicAttributes attributes, bool unicode)
 		{
 			return ToBytes(attributes);
 		}
 
-		public static void S(byte[] bytes, ref NativeApi.ClassicAttributes attributes, bool unicode)
+		public static void AttributesFromBytes(byte[] bytes, ref NativeApi.ClassicAttributes attributes, bool unicode)
 		{
 			attributes = FromBytes<NativeApi.ClassicAttributes>(bytes, 0);
 		}
 
-		public static byte[] S(NativeApi.ParamDesc[] parameters)
+		public static byte[] ParametersToBytes(NativeApi.ParamDesc[] parameters)
 		{
 			return ArrayToBytes(parameters);
 		}
 
-		public static void H(byte[] bytes, ref NativeApi.ParamDesc[] parameters)
+		public static void ParametersFromBytes(byte[] bytes, ref NativeApi.ParamDesc[] parameters)
 		{
 			ArrayFromBytes(bytes, parameters);
 		}
 
-		public static byte[] v(NativeApi.TableDesc[] tables)
+		public static byte[] TablesToBytes(NativeApi.TableDesc[] tables)
 		{
 			return ArrayToBytes(tables);
 		}
 
-		public static void v(byte[] bytes, ref NativeApi.TableDesc[] tables)
+		public static void TablesFromBytes(byte[] bytes, ref NativeApi.TableDesc[] tables)
 		{
 			ArrayFromBytes(bytes, tables);
 		}

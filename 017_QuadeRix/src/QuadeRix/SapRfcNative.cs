@@ -1007,7 +1007,7 @@ namespace QuadeRix {
             }
             // The serialized layout depends on isUnicodeMode, so the flag must not change between
             // this step and the deserialization below.
-            byte[] buffer = (byte[])RfcStructMarshaller.T(error, isUnicodeMode);
+            byte[] buffer = (byte[])RfcStructMarshaller.ErrorInfoToBytes(error, isUnicodeMode);
             IntPtr pointer = HopRecord.AllocateNativeBlock(buffer.Length, 105, 11);
             LocalFileService.CopyBuffer(buffer, 0, pointer, buffer.Length, 562, 'Ț');
             RfcResultCode result = function(handle, pointer);
@@ -1015,7 +1015,7 @@ namespace QuadeRix {
             MelmeTro.help.mft.pg_edifactacksoriginator_rst.CopyFromPointer(pointer, buffer, 0, buffer.Length, '¿', 253);
             IsErrFunction.U(pointer, 53, '0');
             // Only now does the caller's error struct receive the native output.
-            RfcStructMarshaller.D(buffer, ref error, isUnicodeMode);
+            RfcStructMarshaller.ErrorInfoFromBytes(buffer, ref error, isUnicodeMode);
             return result;
         }
 
@@ -1042,13 +1042,13 @@ namespace QuadeRix {
             if (function == null){
                 return 1;
             }
-            byte[] buffer = (byte[])RfcStructMarshaller.w(attributes, isUnicodeMode);
+            byte[] buffer = (byte[])RfcStructMarshaller.AttributesToBytes(attributes, isUnicodeMode);
             IntPtr pointer = HopRecord.AllocateNativeBlock(buffer.Length, 314, 344);
             LocalFileService.CopyBuffer(buffer, 0, pointer, buffer.Length, 210, 'ú');
             int result = function(handle, pointer);
             MelmeTro.help.mft.pg_edifactacksoriginator_rst.CopyFromPointer(pointer, buffer, 0, buffer.Length, 'Ϸ', 949);
             IsErrFunction.U(pointer, 766, '˻');
-            RfcStructMarshaller.S(buffer, ref attributes, isUnicodeMode);
+            RfcStructMarshaller.AttributesFromBytes(buffer, ref attributes, isUnicodeMode);
             return result;
         }
 
@@ -1061,13 +1061,13 @@ namespace QuadeRix {
             if (function == null){
                 return 0;
             }
-            byte[] buffer = (byte[])RfcStructMarshaller.T(error, isUnicodeMode);
+            byte[] buffer = (byte[])RfcStructMarshaller.ErrorInfoToBytes(error, isUnicodeMode);
             IntPtr pointer = HopRecord.AllocateNativeBlock(buffer.Length, 930, 960);
             LocalFileService.CopyBuffer(buffer, 0, pointer, buffer.Length, 391, 'Ư');
             int result = function(pointer);
             MelmeTro.help.mft.pg_edifactacksoriginator_rst.CopyFromPointer(pointer, buffer, 0, buffer.Length, 'Ǫ', 424);
             IsErrFunction.U(pointer, 747, 'ˮ');
-            RfcStructMarshaller.D(buffer, ref error, isUnicodeMode);
+            RfcStructMarshaller.ErrorInfoFromBytes(buffer, ref error, isUnicodeMode);
             return result;
         }
 
@@ -1080,13 +1080,13 @@ namespace QuadeRix {
             if (function == null){
                 return IntPtr.Zero;
             }
-            byte[] buffer = (byte[])RfcStructMarshaller.T(error, isUnicodeMode);
+            byte[] buffer = (byte[])RfcStructMarshaller.ErrorInfoToBytes(error, isUnicodeMode);
             IntPtr pointer = HopRecord.AllocateNativeBlock(buffer.Length, 672, 706);
             LocalFileService.CopyBuffer(buffer, 0, pointer, buffer.Length, 48, '\u0018');
             IntPtr result = function(connectString, pointer);
             MelmeTro.help.mft.pg_edifactacksoriginator_rst.CopyFromPointer(pointer, buffer, 0, buffer.Length, 'ɝ', 543);
             IsErrFunction.U(pointer, 939, 'ή');
-            RfcStructMarshaller.D(buffer, ref error, isUnicodeMode);
+            RfcStructMarshaller.ErrorInfoFromBytes(buffer, ref error, isUnicodeMode);
             return result;
         }
 
@@ -1147,9 +1147,9 @@ namespace QuadeRix {
             if (function == null){
                 return RfcResultCode.SystemException;
             }
-            byte[] exportBuffer = (byte[])RfcStructMarshaller.S(exporting);
-            byte[] importBuffer = (byte[])RfcStructMarshaller.S(importing);
-            byte[] tableBuffer = (byte[])RfcStructMarshaller.v(tables);
+            byte[] exportBuffer = (byte[])RfcStructMarshaller.ParametersToBytes(exporting);
+            byte[] importBuffer = (byte[])RfcStructMarshaller.ParametersToBytes(importing);
+            byte[] tableBuffer = (byte[])RfcStructMarshaller.TablesToBytes(tables);
             IntPtr exportPointer = HopRecord.AllocateNativeBlock(exportBuffer.Length, 222, 188);
             IntPtr importPointer = HopRecord.AllocateNativeBlock(importBuffer.Length, 768, 866);
             IntPtr tablePointer = HopRecord.AllocateNativeBlock(tableBuffer.Length, 282, 376);
@@ -1166,9 +1166,9 @@ namespace QuadeRix {
             IsErrFunction.U(exportPointer, 54, '3');
             IsErrFunction.U(importPointer, 838, '̓');
             IsErrFunction.U(tablePointer, 231, 'â');
-            RfcStructMarshaller.H(exportBuffer, ref exporting);
-            RfcStructMarshaller.H(importBuffer, ref importing);
-            RfcStructMarshaller.v(tableBuffer, ref tables);
+            RfcStructMarshaller.ParametersFromBytes(exportBuffer, ref exporting);
+            RfcStructMarshaller.ParametersFromBytes(importBuffer, ref importing);
+            RfcStructMarshaller.TablesFromBytes(tableBuffer, ref tables);
             // The exception name is read with the encoding that matches the loaded library: UTF-16
             // for the Unicode build and ANSI otherwise. A zero pointer yields null.
             if (isUnicodeMode){
@@ -1229,8 +1229,8 @@ namespace QuadeRix {
             if (function == null){
                 return RfcResultCode.SystemException;
             }
-            byte[] exportBuffer = (byte[])RfcStructMarshaller.S(exporting);
-            byte[] tableBuffer = (byte[])RfcStructMarshaller.v(tables);
+            byte[] exportBuffer = (byte[])RfcStructMarshaller.ParametersToBytes(exporting);
+            byte[] tableBuffer = (byte[])RfcStructMarshaller.TablesToBytes(tables);
             IntPtr exportPointer = HopRecord.AllocateNativeBlock(exportBuffer.Length, 787, 881);
             IntPtr tablePointer = HopRecord.AllocateNativeBlock(tableBuffer.Length, 232, 138);
             LocalFileService.CopyBuffer(exportBuffer, 0, exportPointer, exportBuffer.Length, 524, 'Ȥ');
@@ -1258,8 +1258,8 @@ namespace QuadeRix {
             // FreeCoTaskMem. Any change to that allocator must keep the two matched.
             Marshal.FreeCoTaskMem(transactionPointer);
             text.CopyTo(0, transactionId, 0, text.Length);
-            RfcStructMarshaller.H(exportBuffer, ref exporting);
-            RfcStructMarshaller.v(tableBuffer, ref tables);
+            RfcStructMarshaller.ParametersFromBytes(exportBuffer, ref exporting);
+            RfcStructMarshaller.TablesFromBytes(tableBuffer, ref tables);
             return result;
         }
 
@@ -1356,13 +1356,13 @@ namespace QuadeRix {
             if (function == null){
                 return RfcResultCode.SystemException;
             }
-            byte[] buffer = (byte[])RfcStructMarshaller.D(callInfo, isUnicodeMode);
+            byte[] buffer = (byte[])RfcStructMarshaller.CallInfoToBytes(callInfo, isUnicodeMode);
             IntPtr pointer = HopRecord.AllocateNativeBlock(buffer.Length, 168, 202);
             LocalFileService.CopyBuffer(buffer, 0, pointer, buffer.Length, 716, 'ˤ');
             RfcResultCode result = function(handle, pointer);
             MelmeTro.help.mft.pg_edifactacksoriginator_rst.CopyFromPointer(pointer, buffer, 0, buffer.Length, 'Ǝ', 460);
             IsErrFunction.U(pointer, 607, 'ɚ');
-            RfcStructMarshaller.y(buffer, ref callInfo, isUnicodeMode);
+            RfcStructMarshaller.CallInfoFromBytes(buffer, ref callInfo, isUnicodeMode);
             return result;
         }
 
@@ -1383,8 +1383,8 @@ namespace QuadeRix {
             if (function == null){
                 return RfcResultCode.SystemException;
             }
-            byte[] parameterBuffer = (byte[])RfcStructMarshaller.S(parameters);
-            byte[] tableBuffer = (byte[])RfcStructMarshaller.v(tables);
+            byte[] parameterBuffer = (byte[])RfcStructMarshaller.ParametersToBytes(parameters);
+            byte[] tableBuffer = (byte[])RfcStructMarshaller.TablesToBytes(tables);
             IntPtr parameterPointer = HopRecord.AllocateNativeBlock(parameterBuffer.Length, 171, 201);
             IntPtr tablePointer = HopRecord.AllocateNativeBlock(tableBuffer.Length, 520, 618);
             LocalFileService.CopyBuffer(parameterBuffer, 0, parameterPointer, parameterBuffer.Length, 832, 'ͨ');
@@ -1394,8 +1394,8 @@ namespace QuadeRix {
             MelmeTro.help.mft.pg_edifactacksoriginator_rst.CopyFromPointer(tablePointer, tableBuffer, 0, tableBuffer.Length, '˩', 683);
             Marshal.FreeHGlobal(parameterPointer);
             Marshal.FreeHGlobal(tablePointer);
-            RfcStructMarshaller.H(parameterBuffer, ref parameters);
-            RfcStructMarshaller.v(tableBuffer, ref tables);
+            RfcStructMarshaller.ParametersFromBytes(parameterBuffer, ref parameters);
+            RfcStructMarshaller.TablesFromBytes(tableBuffer, ref tables);
             return result;
         }
 
@@ -1424,8 +1424,8 @@ namespace QuadeRix {
             if (function == null){
                 return RfcResultCode.SystemException;
             }
-            byte[] parameterBuffer = (byte[])RfcStructMarshaller.S(parameters);
-            byte[] tableBuffer = (byte[])RfcStructMarshaller.v(tables);
+            byte[] parameterBuffer = (byte[])RfcStructMarshaller.ParametersToBytes(parameters);
+            byte[] tableBuffer = (byte[])RfcStructMarshaller.TablesToBytes(tables);
             IntPtr parameterPointer = HopRecord.AllocateNativeBlock(parameterBuffer.Length, 415, 509);
             IntPtr tablePointer = HopRecord.AllocateNativeBlock(tableBuffer.Length, 697, 731);
             LocalFileService.CopyBuffer(parameterBuffer, 0, parameterPointer, parameterBuffer.Length, 880, '͘');
@@ -1435,8 +1435,8 @@ namespace QuadeRix {
             MelmeTro.help.mft.pg_edifactacksoriginator_rst.CopyFromPointer(tablePointer, tableBuffer, 0, tableBuffer.Length, 'ɋ', 521);
             Marshal.FreeHGlobal(parameterPointer);
             Marshal.FreeHGlobal(tablePointer);
-            RfcStructMarshaller.H(parameterBuffer, ref parameters);
-            RfcStructMarshaller.v(tableBuffer, ref tables);
+            RfcStructMarshaller.ParametersFromBytes(parameterBuffer, ref parameters);
+            RfcStructMarshaller.TablesFromBytes(tableBuffer, ref tables);
             return result;
         }
 
