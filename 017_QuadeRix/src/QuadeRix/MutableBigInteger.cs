@@ -4,61 +4,61 @@ using Numeric = System.Numerics.BigInteger;
 namespace QuadeRix
 {
 	/// <summary>
-	/// Mutable unsigned magnitude: big-endian 32-bit words H[u .. u + i), as used by PrimeSieve and
+	/// Mutable unsigned magnitude: big-endian 32-bit words Words[Offset .. Offset + WordCount), as used by PrimeSieve and
 	/// SignedBigInteger.
 	/// </summary>
 	internal class MutableBigInteger
 	{
 		/// <summary>Words of the value.</summary>
-		internal int[] H;
+		internal int[] Words;
 
 		/// <summary>Index of the first word in use.</summary>
-		internal int u;
+		internal int Offset;
 
 		/// <summary>Number of words in use; zero for the value zero.</summary>
-		internal int i;
+		internal int WordCount;
 
 		internal MutableBigInteger()
 		{
-			this.H = new int[1];
+			this.Words = new int[1];
 		}
 
 		internal MutableBigInteger(int value)
 		{
-			this.H = new int[] { value };
-			this.i = value == 0 ? 0 : 1;
+			this.Words = new int[] { value };
+			this.WordCount = value == 0 ? 0 : 1;
 		}
 
 		internal MutableBigInteger(MutableBigInteger other)
 		{
-			this.H = new int[Math.Max(other.i, 1)];
-			Array.Copy(other.H, other.u, this.H, 0, other.i);
-			this.i = other.i;
+			this.Words = new int[Math.Max(other.WordCount, 1)];
+			Array.Copy(other.Words, other.Offset, this.Words, 0, other.WordCount);
+			this.WordCount = other.WordCount;
 		}
 
 		internal Numeric ToNumeric()
 		{
-			return BigIntegerMath.FromWords(this.H, this.u, this.i);
+			return BigIntegerMath.FromWords(this.Words, this.Offset, this.WordCount);
 		}
 
 		private void Set(Numeric value)
 		{
 			int[] words = BigIntegerMath.ToWords(value);
-			this.H = words.Length == 0 ? new int[1] : words;
-			this.u = 0;
-			this.i = words.Length;
+			this.Words = words.Length == 0 ? new int[1] : words;
+			this.Offset = 0;
+			this.WordCount = words.Length;
 		}
 
 		/// <summary>Copies the given words in.</summary>
-		internal void U(int[] words)
+		internal void SetWords(int[] words)
 		{
-			this.H = words.Length == 0 ? new int[1] : (int[])words.Clone();
-			this.u = 0;
-			this.i = words.Length;
+			this.Words = words.Length == 0 ? new int[1] : (int[])words.Clone();
+			this.Offset = 0;
+			this.WordCount = words.Length;
 		}
 
 		/// <summary>Divides by one unsigned word: the quotient goes to quotient, the remainder stays here.</summary>
-		internal void h(int divisor, MutableBigInteger quotient)
+		internal void DivideByWord(int divisor, MutableBigInteger quotient)
 		{
 			Numeric d = (uint)divisor;
 			Numeric n = ToNumeric();
@@ -67,13 +67,13 @@ namespace QuadeRix
 		}
 
 		/// <summary>Adds a magnitude.</summary>
-		internal void I(MutableBigInteger other)
+		internal void AddUnsigned(MutableBigInteger other)
 		{
 			Set(ToNumeric() + other.ToNumeric());
 		}
 
 		/// <summary>Leaves |this - other| here and returns the sign of this - other.</summary>
-		internal int f(MutableBigInteger other)
+		internal int SubtractUnsigned(MutableBigInteger other)
 		{
 			Numeric difference = ToNumeric() - other.ToNumeric();
 			Set(Numeric.Abs(difference));

@@ -63,12 +63,12 @@ namespace QuadeRix {
 
             for (;;)
             {
-                work.U(start.avz);
-                work.h(prime, scratch);
+                work.SetWords(start.avz);
+                work.DivideByWord(prime, scratch);
 
                 // Subtracting this value from prime gives the distance from start to the next
                 // multiple of prime.
-                offset = work.H[work.u];
+                offset = work.Words[work.Offset];
                 offset = prime - offset;
 
                 // Only odd distances land on a bit, since bit i covers offset 2*i+1. Adding prime

@@ -31,8 +31,8 @@ namespace QuadeRix {
 			bool d=!(Sign==c.Sign);
 
 			if (d) {
-				 Sign*= f(c);} else {
- I(c);
+				 Sign*= SubtractUnsigned(c);} else {
+ AddUnsigned(c);
 }
 return ;
 		}
@@ -41,8 +41,8 @@ return ;
 			bool d=!(Sign==1);
 
 			if (d) {
-				 Sign*= f(c);} else {
- I(c);
+				 Sign*= SubtractUnsigned(c);} else {
+ AddUnsigned(c);
 }
 return ;
 		}
@@ -51,8 +51,8 @@ return ;
 			bool d=!(Sign==c.Sign);
 
 			if (d) {
-				 I(c);} else {
- Sign*= f(c);
+				 AddUnsigned(c);} else {
+ Sign*= SubtractUnsigned(c);
 }
 return ;
 		}
@@ -61,12 +61,12 @@ return ;
 			bool d=!(Sign==1);
 
 			if (d) {
-				 I(c);} else {
- Sign*= f(c);
+				 AddUnsigned(c);} else {
+ Sign*= SubtractUnsigned(c);
 }
 
-// A magnitude whose i is zero gets its sign reset to +1, so zero never stays negative.
-d=!(base.i==0);
+// A magnitude whose WordCount is zero gets its sign reset to +1, so zero never stays negative.
+d=!(base.WordCount==0);
 
 			if (!d) {
 				Sign=1;
