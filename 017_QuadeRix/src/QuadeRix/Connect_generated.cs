@@ -382,7 +382,7 @@ namespace QuadeRix
         {
             if (this.listener != null)
             {
-                this.listener.uN(name, code, text);
+                this.listener.OnMessage(name, code, text);
             }
         }
 
@@ -390,7 +390,7 @@ namespace QuadeRix
         {
             if (this.listener != null)
             {
-                this.listener.OJ(code, text);
+                this.listener.OnStatus(code, text);
             }
         }
 
@@ -621,7 +621,7 @@ namespace QuadeRix
         {
             if (this.listener != null)
             {
-                this.listener.f(name, text, flag, size, details);
+                this.listener.OnTransfer(name, text, flag, size, details);
             }
         }
 
@@ -629,7 +629,7 @@ namespace QuadeRix
         {
             if (this.listener != null)
             {
-                this.listener.Bd(code);
+                this.listener.OnProgress(code);
             }
         }
 
@@ -637,7 +637,7 @@ namespace QuadeRix
         {
             if (this.listener != null)
             {
-                this.listener.Os(code, text);
+                this.listener.OnEntry(code, text);
             }
         }
 
@@ -645,7 +645,7 @@ namespace QuadeRix
         {
             if (this.listener != null)
             {
-                this.listener.BJ(code);
+                this.listener.OnCode(code);
             }
         }
 
@@ -653,7 +653,7 @@ namespace QuadeRix
         {
             if (this.listener != null)
             {
-                this.listener.p(code, total, percent, data);
+                this.listener.OnChunk(code, total, percent, data);
             }
         }
 

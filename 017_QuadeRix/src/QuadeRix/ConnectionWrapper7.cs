@@ -2669,18 +2669,18 @@ namespace QuadeRix
 			OnError(message);
 		}
 
-		void IFileRequestListener.uN(string name, int code, string text) { OnMessage(name, code, text); }
+		void IFileRequestListener.OnMessage(string name, int code, string text) { OnMessage(name, code, text); }
 
-		void IFileRequestListener.OJ(int code, string text) { OnStatus(code, text); }
+		void IFileRequestListener.OnStatus(int code, string text) { OnStatus(code, text); }
 
-		void IFileRequestListener.f(string source, string target, bool direction, long size, string text) { OnTransfer(source, target, direction, size, text); }
+		void IFileRequestListener.OnTransfer(string source, string target, bool direction, long size, string text) { OnTransfer(source, target, direction, size, text); }
 
-		void IFileRequestListener.Bd(int percent) { OnProgress(percent); }
+		void IFileRequestListener.OnProgress(int percent) { OnProgress(percent); }
 
-		void IFileRequestListener.Os(int code, string text) { OnEntry(code, text); }
+		void IFileRequestListener.OnEntry(int code, string text) { OnEntry(code, text); }
 
-		void IFileRequestListener.BJ(int code) { OnCode(code); }
+		void IFileRequestListener.OnCode(int code) { OnCode(code); }
 
-		void IFileRequestListener.p(int direction, long position, int length, byte[] data) { OnChunk(direction, position, length, data); }
+		void IFileRequestListener.OnChunk(int direction, long position, int length, byte[] data) { OnChunk(direction, position, length, data); }
 	}
 }

@@ -2,24 +2,23 @@ namespace QuadeRix
 {
 	/// <summary>
 	/// The events FileRequestSender (Connect_generated.cs) passes to its owner when the owner
-	/// takes them (ConnectionWrapper7): a message (uN), the result (OJ), a transfer (f), the
-	/// progress (Bd), an entry (Os), a code (BJ) and a chunk (p); the payload (J) and an error
-	/// text (uN) come through IClientSession.
+	/// takes them (ConnectionWrapper7): a message, the result, a transfer, the progress, an entry,
+	/// a code and a chunk; the payload (J) and an error text (uN) come through IClientSession.
 	/// </summary>
 	internal interface IFileRequestListener : IClientSession
 	{
-		void uN(string name, int code, string text);
+		void OnMessage(string name, int code, string text);
 
-		void OJ(int code, string text);
+		void OnStatus(int code, string text);
 
-		void f(string source, string target, bool direction, long size, string text);
+		void OnTransfer(string source, string target, bool direction, long size, string text);
 
-		void Bd(int percent);
+		void OnProgress(int percent);
 
-		void Os(int code, string text);
+		void OnEntry(int code, string text);
 
-		void BJ(int code);
+		void OnCode(int code);
 
-		void p(int direction, long position, int length, byte[] data);
+		void OnChunk(int direction, long position, int length, byte[] data);
 	}
 }
