@@ -106,85 +106,85 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 	public ImapClient(object owner, object settingsObject) : base(owner, settingsObject) {
 		settings = new ImapClientData.ImapSettings();
 		this.aclUser = string.Empty;
-		settings.o = string.Empty;
+		settings.AclRights = string.Empty;
 		this.currentAction = 0;
 		settings.gxl = 0;
-		settings.N = string.Empty;
-		settings.l = "Inbox";
+		settings.CustomCommand = string.Empty;
+		settings.Mailbox = "Inbox";
 		this.mailboxFlags = string.Empty;
-		settings.W = string.Empty;
+		settings.MessageContentEncoding = string.Empty;
 		this.Caption = string.Empty;
 		this.contentType = string.Empty;
 		this.messageCount = 0;
-		settings.H = string.Empty;
+		settings.MessageDate = string.Empty;
 		this.internalDate = string.Empty;
-		settings.J = string.Empty;
-		settings.b = string.Empty;
-		settings.M = -1;
-		settings.V = new ElementList();
+		settings.MessageFlags = string.Empty;
+		settings.MessageFrom = string.Empty;
+		settings.HeaderLimit = -1;
+		settings.MessageHeaders = new ElementList();
 		this.messageUid = string.Empty;
 		this.inReplyTo = string.Empty;
-		settings.R = string.Empty;
-		settings.P = string.Empty;
+		settings.MessageId = string.Empty;
+		settings.MessageReplyTo = string.Empty;
 		this.sender = string.Empty;
-		settings.F = string.Empty;
-		settings.C = string.Empty;
-		settings.A = string.Empty;
-		settings.g = string.Empty;
-		settings.K = 0L;
+		settings.MessageSet = string.Empty;
+		settings.GmailMessageId = string.Empty;
+		settings.GmailThreadId = string.Empty;
+		settings.GmailLabels = string.Empty;
+		settings.MessageSize = 0L;
 		this.messageSize = 0L;
 		this.Footer = string.Empty;
-		settings.I = new ByteBuffer5();
-		settings.q = string.Empty;
-		settings.T = string.Empty;
+		settings.MessageText = new ByteBuffer5();
+		settings.MessageTextCharset = string.Empty;
+		settings.NewMailboxName = string.Empty;
 		this.Url = string.Empty;
 		this.password = string.Empty;
 		this.TotalSize = 0;
 		this.partHeaders = string.Empty;
-		settings.S = string.Empty;
-		settings.Y = string.Empty;
+		settings.SearchCriteria = string.Empty;
+		settings.SortCriteria = string.Empty;
 		this.Origin = "(FLAGS INTERNALDATE RFC822.SIZE ENVELOPE BODYSTRUCTURE)";
-		settings.e = false;
-		settings.U = false;
-		settings.x = false;
+		settings.EnableIdle = false;
+		settings.UidMode = false;
+		settings.PeekMode = false;
 		this.user = string.Empty;
 		this.Target = null;
-		settings.z = false;
-		settings.@do = false;
-		settings.dd = 0L;
-		settings.dN = 0L;
-		settings.dl = false;
-		settings.dW = false;
+		settings.MailboxSelected = false;
+		settings.Overwrite = false;
+		settings.StartByte = 0L;
+		settings.EndByte = 0L;
+		settings.IgnoreEmptyHeaderFields = false;
+		settings.AutoDecodeParts = false;
 		this.autoDecodeHeaders = true;
 		this.alwaysReturnUids = false;
-		settings.dH = string.Empty;
+		settings.UidValidity = string.Empty;
 		this.IsVerified = false;
 		this.Greeting = string.Empty;
 		this.extraFlag = false;
 		this.Response = string.Empty;
 		this.Request = string.Empty;
 		this.tagCounter = 0;
-		settings.dJ = null;
+		settings.EventSink = null;
 		this.ThreadCount = -1;
-		settings.db = -1;
+		settings.MessageInfoLimit = -1;
 		this.ThreadLimit = -1;
-		settings.dM = new ElementList();
+		settings.Recipients = new ElementList();
 		this.messageParts = new ElementList();
 		this.messageInfos = new ElementList();
-		settings.dV = new ElementList();
-		settings.dR = true;
-		settings.dP = new MultiFormatCodec(null, new object());
+		settings.MailboxList = new ElementList();
+		settings.Utf7MailboxNames = true;
+		settings.Codec = new MultiFormatCodec(null, new object());
 		this.appendDateTime = string.Empty;
-		settings.dF = true;
+		settings.UseAttachmentNameParam = true;
 		this.storeFlagName = string.Empty;
 		this.storeFlagList = string.Empty;
 		this.includeHeaders = false;
 		if ((owner is IMetadataWriter)) {
-			settings.dJ = (IMetadataWriter) owner;
+			settings.EventSink = (IMetadataWriter) owner;
 		}
 		UI(SessionBase.crLfBytes);
 
-		settings.dP.SetUseModifiedUtf7(true);
+		settings.Codec.SetUseModifiedUtf7(true);
 		try {
 			SetBufferSize(262144);
 			Uc(ImapClient.DefaultPort);
@@ -196,7 +196,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 
 	public override void SetSettingsObject(object value) {
 		if ((value is IMetadataWriter)) {
-			settings.dJ = (IMetadataWriter) value;
+			settings.EventSink = (IMetadataWriter) value;
 		}
 		base.SetSettingsObject(value);
 	}
@@ -234,9 +234,9 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 			this.Origin = option.w();
 		} else if (option.H("EnableIMAPIDLE")) {
 			if (option.D()) {
-				return "" + settings.e;
+				return "" + settings.EnableIdle;
 			}
-			settings.e = option.o();
+			settings.EnableIdle = option.o();
 		} else if (option.H("MessagePartLimit")) {
 			if (option.D()) {
 				return "" + this.ThreadCount;
@@ -244,9 +244,9 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 			this.ThreadCount = option.y();
 		} else if (option.H("MessageInfoLimit")) {
 			if (option.D()) {
-				return "" + settings.db;
+				return "" + settings.MessageInfoLimit;
 			}
-			settings.db = option.y();
+			settings.MessageInfoLimit = option.y();
 		} else if (option.H("MailboxLimit")) {
 			if (option.D()) {
 				return "" + this.ThreadLimit;
@@ -254,14 +254,14 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 			this.ThreadLimit = option.y();
 		} else if (option.H("HeaderLimit")) {
 			if (option.D()) {
-				return "" + settings.M;
+				return "" + settings.HeaderLimit;
 			}
-			settings.M = option.y();
+			settings.HeaderLimit = option.y();
 		} else if (option.H("IgnoreEmptyHeaderFields")) {
 			if (option.D()) {
-				return "" + settings.dl;
+				return "" + settings.IgnoreEmptyHeaderFields;
 			}
-			settings.dl = option.o();
+			settings.IgnoreEmptyHeaderFields = option.o();
 		} else if (option.H("AuthorizationIdentity")) {
 			if (option.D()) {
 				return "" + this.Greeting;
@@ -290,9 +290,9 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 			return this.partHeaders;
 		} else if (option.H("UTF7MailboxNames")) {
 			if (option.D()) {
-				return "" + settings.dR;
+				return "" + settings.Utf7MailboxNames;
 			}
-			settings.dR = option.o();
+			settings.Utf7MailboxNames = option.o();
 		} else if (option.H("AppendToMailboxDateTime")) {
 			if (option.D()) {
 				return this.appendDateTime;
@@ -300,9 +300,9 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 			this.appendDateTime = option.w();
 		} else if (option.H("UseAttachmentNameParam")) {
 			if (option.D()) {
-				return "" + settings.dF;
+				return "" + settings.UseAttachmentNameParam;
 			}
-			settings.dF = option.o();
+			settings.UseAttachmentNameParam = option.o();
 		} else if (option.H("AuthMechanism")) {
 			if (option.D()) {
 				return "" + GetAttachments();
@@ -395,7 +395,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     /// </summary>
     public void DecodeString(string aclUserName, string rights) {
         aclUser = aclUserName;
-        settings.o = rights;
+        settings.AclRights = rights;
         DoAction(ActionSetAcl);
     }
 
@@ -403,7 +403,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     	this.IsVerified = true;
 
     	try {
-            Search(settings.S);
+            Search(settings.SearchCriteria);
             int index = this.Target.IndexOf(" ");
             if (index == -1) {
                 return string.Empty;
@@ -461,7 +461,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     /// </summary>
     /// <param name="partId">Id of the part to fetch.</param>
     public void StringToString(string partId) {
-        if (!settings.@do && !string.IsNullOrEmpty(this.TargetFilePath)) {
+        if (!settings.Overwrite && !string.IsNullOrEmpty(this.TargetFilePath)) {
             FileWrapper file = new FileWrapper(this.TargetFilePath);
             if (file.Exists()) {
                 throw new ConnectionException(ImapClient.ErrFileExists, "LocalFile already exists and Overwrite is False.");
@@ -469,7 +469,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         }
 
 	    SetPartId(partId);
-        if (settings.dW) {
+        if (settings.AutoDecodeParts) {
             this.Response = string.Empty;
             this.Request = string.Empty;
             DoAction(ActionFetchMimeHeaders);
@@ -498,7 +498,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     /// Fetches the message text.
     /// </summary>
     public void FetchMessageText() {
-        if (!settings.@do && !string.IsNullOrEmpty(this.TargetFilePath)) {
+        if (!settings.Overwrite && !string.IsNullOrEmpty(this.TargetFilePath)) {
             FileWrapper file = new FileWrapper(this.TargetFilePath);
             if (file.Exists()) {
                 throw new ConnectionException(ImapClient.ErrFileExists, "LocalFile already exists and Overwrite is False.");
@@ -561,7 +561,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     /// Renames the mailbox.
     /// </summary>
     public void RenameMailbox(string newName) {
-        settings.T = newName;
+        settings.NewMailboxName = newName;
         DoAction(ActionRename);
     }
 
@@ -576,7 +576,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     /// Searches for messages on the selected mailbox.
     /// </summary>
     public void Search(string criteria) {
-        settings.S = ((criteria == null) ? string.Empty : criteria);
+        settings.SearchCriteria = ((criteria == null) ? string.Empty : criteria);
         DoAction(ActionSearch);
     }
 
@@ -591,7 +591,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     /// Adds flags to messages.
     /// </summary>
     public void AddMessageFlags(string flags) {
-        settings.J = flags;
+        settings.MessageFlags = flags;
         DoAction(ActionAddFlags);
     }
 
@@ -633,9 +633,9 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         ExecuteAction(ActionFetchPartHeaders, partId);
     }
 
-    public bool IsPeekMode() { return settings.x; }
+    public bool IsPeekMode() { return settings.PeekMode; }
     public void SetPlainText(bool value) {
-        settings.x = value;
+        settings.PeekMode = value;
     }
 
     public string GetAuthorizationIdentity() { return this.Greeting; }
@@ -646,14 +646,14 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     public int GetCurrentAction() { return this.currentAction; }
 
     public void SetStartByte(long value) {
-        settings.dd = value;
+        settings.StartByte = value;
     }
-    public long GetStartByte() { return settings.dd; }
+    public long GetStartByte() { return settings.StartByte; }
 
     public void SetEndByte(long value) {
-        settings.dN = value;
+        settings.EndByte = value;
     }
-    public long GetEndByte() { return settings.dN; }
+    public long GetEndByte() { return settings.EndByte; }
 
     public void SetCulture(string value) {
         this.storeFlagName = value;
@@ -667,18 +667,18 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     /// Sends a custom command.
     /// </summary>
     public void SendCustomCommand(string value) {
-        settings.N = value == null ? "" : value;
+        settings.CustomCommand = value == null ? "" : value;
 
-        if (settings.e && EncodingHelper.EqualsIgnoreCaseText(value, "IDLE")) {
+        if (settings.EnableIdle && EncodingHelper.EqualsIgnoreCaseText(value, "IDLE")) {
             DoAction(ActionIdle);
         } else {
             DoAction(ActionCustom);
         }
     }
 
-    public string GetMailbox() { return settings.l; }
+    public string GetMailbox() { return settings.Mailbox; }
     public void SetMailbox(string value) {
-        settings.l = value == null ? "" : value;
+        settings.Mailbox = value == null ? "" : value;
     }
 
     public string GetMailboxFlags() { return mailboxFlags; }
@@ -688,39 +688,39 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     /// </summary>
     public DisplayText GetRecipient(int index) {
         EnsureRecipient(index);
-        return (DisplayText) settings.dM.GetAt(index);
+        return (DisplayText) settings.Recipients.GetAt(index);
     }
     internal void EnsureRecipient(int index) {
-        if (index < 0 || index >= settings.dM.GetCount()) {
+        if (index < 0 || index >= settings.Recipients.GetCount()) {
             throw new ConnectionException(202, "Invalid RecipientIndex.");
         }
 
-        if (settings.dM.GetAt(index) == null) {
-            settings.dM.InsertBefore(new DisplayText(), index);
+        if (settings.Recipients.GetAt(index) == null) {
+            settings.Recipients.InsertBefore(new DisplayText(), index);
         }
     }
 
-    public ElementList GetRecipients() { return settings.dM; }
+    public ElementList GetRecipients() { return settings.Recipients; }
 
     public string GetToAddresses() {
-        return (string) TypeSignatureParser.JoinNames(settings.dM, RecipientTo);
+        return (string) TypeSignatureParser.JoinNames(settings.Recipients, RecipientTo);
     }
 
     public string GetCcAddresses() {
-        return (string) TypeSignatureParser.JoinNames(settings.dM, RecipientCc);
+        return (string) TypeSignatureParser.JoinNames(settings.Recipients, RecipientCc);
     }
 
     public int GetRecipientCount() {
-        return settings.dM.GetCount();
+        return settings.Recipients.GetCount();
     }
 
     public void SetRecipientCount(int value) {
         if (value >= 0) {
-            if (value <= settings.dM.GetCount()) {
-                settings.dM.TrimTo(value);
+            if (value <= settings.Recipients.GetCount()) {
+                settings.Recipients.TrimTo(value);
             } else {
-                for (int i = settings.dM.GetCount(); i < value; i++) {
-                    settings.dM.Add(new DisplayText());
+                for (int i = settings.Recipients.GetCount(); i < value; i++) {
+                    settings.Recipients.Add(new DisplayText());
                 }
             }
         }
@@ -739,29 +739,29 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     /// </summary>
     public KeyedValue GetMailboxItem(int index) {
         EnsureMailboxItem(index);
-        return (KeyedValue) settings.dV.GetAt(index);
+        return (KeyedValue) settings.MailboxList.GetAt(index);
     }
     internal void EnsureMailboxItem(int index) {
-        if (index < 0 || index >= settings.dV.GetCount()) {
+        if (index < 0 || index >= settings.MailboxList.GetCount()) {
             throw new ConnectionException(202, "Invalid MailboxIndex.");
         }
 
-        if (settings.dV.GetAt(index) == null) {
-            settings.dV.InsertBefore(new KeyedValue(), index);
+        if (settings.MailboxList.GetAt(index) == null) {
+            settings.MailboxList.InsertBefore(new KeyedValue(), index);
         }
     }
 
-    public ElementList GetMailboxList() { return settings.dV; }
+    public ElementList GetMailboxList() { return settings.MailboxList; }
 
-    public int GetMailboxCount() { return settings.dV.GetCount(); }
+    public int GetMailboxCount() { return settings.MailboxList.GetCount(); }
 
     public void SetMailboxCount(int value) {
         if (value >= 0) {
-            if (value <= settings.dV.GetCount()) {
-                settings.dV.TrimTo(value);
+            if (value <= settings.MailboxList.GetCount()) {
+                settings.MailboxList.TrimTo(value);
             } else {
-                for (int i = settings.dV.GetCount(); i < value; i++) {
-                    settings.dV.Add(new KeyedValue());
+                for (int i = settings.MailboxList.GetCount(); i < value; i++) {
+                    settings.MailboxList.Add(new KeyedValue());
                 }
             }
         }
@@ -781,28 +781,28 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         SetHeaderText(value);
     }
 
-    public string GetMessageContentEncoding() { return settings.W; }
+    public string GetMessageContentEncoding() { return settings.MessageContentEncoding; }
 
     public string GetMessageContentType() { return contentType; }
 
     public int GetMessageCount() { return messageCount; }
 
     public string GetMessageDate() {
-        return settings.H;
+        return settings.MessageDate;
     }
 
     public string GetMessageInternalDate() { return this.internalDate; }
 
-    public string GetMessageFlags() { return settings.J; }
+    public string GetMessageFlags() { return settings.MessageFlags; }
 
     public void SetMessageFlags(string value) {
-        settings.J = ((value == null) ? string.Empty : value);
+        settings.MessageFlags = ((value == null) ? string.Empty : value);
     }
 
-    public string GetMessageFrom() { return settings.b; }
+    public string GetMessageFrom() { return settings.MessageFrom; }
 
     public ElementList GetMessageHeaders() {
-        return settings.V;
+        return settings.MessageHeaders;
     }
 
     public string GetMessageHeadersString() {
@@ -810,46 +810,46 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     }
 
     public void SetMessageHeadersString(string value) {
-        MessageParser2.ParseLines(settings.V, value);
+        MessageParser2.ParseLines(settings.MessageHeaders, value);
     }
 
     public string GetMessageUid() { return this.messageUid; }
 
     public string GetMessageInReplyTo() { return this.inReplyTo; }
 
-    public string GetMessageId() { return settings.R; }
+    public string GetMessageId() { return settings.MessageId; }
 
     public string GetMessageReplyTo() {
-        return settings.P;
+        return settings.MessageReplyTo;
     }
 
     public string GetMessageSender() { return this.sender; }
 
-    public string GetMessageSet() { return settings.F; }
+    public string GetMessageSet() { return settings.MessageSet; }
 
     public void SetMessageSet(string value) {
-        settings.F = ((value == null) ? string.Empty : value);
+        settings.MessageSet = ((value == null) ? string.Empty : value);
     }
 
-    public long GetMessageSize() { return settings.K; }
+    public long GetMessageSize() { return settings.MessageSize; }
 
     public string GetMessageSubject() { return this.Footer; }
 
     public string GetMessageText() {
-        return (!string.IsNullOrEmpty(settings.q) ? EncodingHelper.DecodeWithCharset(settings.I.ToArray(), settings.q) : timeoutWaiter.DecodeBytes(settings.I.ToArray()));
+        return (!string.IsNullOrEmpty(settings.MessageTextCharset) ? EncodingHelper.DecodeWithCharset(settings.MessageText.ToArray(), settings.MessageTextCharset) : timeoutWaiter.DecodeBytes(settings.MessageText.ToArray()));
     }
 
     public void SetMessageText(string value) {
-        settings.I.SetBytes(timeoutWaiter.EncodeString(value == null ? "" : value));
-        settings.q = string.Empty;
+        settings.MessageText.SetBytes(timeoutWaiter.EncodeString(value == null ? "" : value));
+        settings.MessageTextCharset = string.Empty;
     }
 
     public void SetAutoDecodeParts(bool value) {
-        settings.dW = value;
+        settings.AutoDecodeParts = value;
     }
 
     public bool GetAutoDecodeParts() {
-        return settings.dW;
+        return settings.AutoDecodeParts;
     }
 
     public void SetAutoDecodeHeaders(bool value) {
@@ -858,10 +858,10 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 
     public bool GetAutoDecodeHeaders() { return this.autoDecodeHeaders; }
 
-    public bool GetOverwrite() { return settings.@do; }
+    public bool GetOverwrite() { return settings.Overwrite; }
 
     public void SetOverwrite(bool value) {
-        settings.@do = value;
+        settings.Overwrite = value;
     }
 
     public string GetPartId() {
@@ -883,7 +883,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     public int GetRecentMessageCount() { return this.TotalSize; }
 
     public string GetSortCriteria() {
-        return settings.Y;
+        return settings.SortCriteria;
     }
 
     public void SetSortCriteria(string value) {
@@ -900,19 +900,19 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             value = EncodingHelper.Substring(value, 1, endingPos);
         }
 
-        settings.Y = value;
+        settings.SortCriteria = value;
     }
 
     public bool GetUidMode() {
-        return settings.U;
+        return settings.UidMode;
     }
 
     public string GetUidValidity() {
-        return settings.dH;
+        return settings.UidValidity;
     }
 
     public void SetUidMode(bool value) {
-        settings.U = value;
+        settings.UidMode = value;
     }
 
     public string GetUser() {
@@ -1077,7 +1077,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             if (end == -1) {
 		        return;
             }
-            settings.dH = EncodingHelper.Substring(this.ResponseText, start, end).Trim();
+            settings.UidValidity = EncodingHelper.Substring(this.ResponseText, start, end).Trim();
         }
     }
 
@@ -1138,34 +1138,34 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 
     private void ParseEnvelope(string envelope) {
         Tokenizer tokens = new Tokenizer(envelope, true);
-        settings.H = NilToEmpty(tokens.A());
+        settings.MessageDate = NilToEmpty(tokens.A());
         this.Footer = DecodeHeaderValue(tokens.A());
 
-        settings.b = ParseAddressList(tokens.T(false));
+        settings.MessageFrom = ParseAddressList(tokens.T(false));
         this.sender = ParseAddressList(tokens.T(false));
-        settings.P = ParseAddressList(tokens.T(false));
+        settings.MessageReplyTo = ParseAddressList(tokens.T(false));
         ElementList to = ParseAddresses(tokens.T(false));
         for (int i = 0; i < to.GetCount(); i++) {
             DisplayText recipient = (DisplayText) to.GetAt(i);
             recipient.SetCount(RecipientTo);
-            settings.dM.Add(recipient);
+            settings.Recipients.Add(recipient);
         }
 
         ElementList cc = ParseAddresses(tokens.T(false));
         for (int i = 0; i < cc.GetCount(); i++) {
             DisplayText recipient = (DisplayText) cc.GetAt(i);
             recipient.SetCount(RecipientCc);
-            settings.dM.Add(recipient);
+            settings.Recipients.Add(recipient);
         }
         ElementList bcc = ParseAddresses(tokens.T(false));
         for (int i = 0; i < bcc.GetCount(); i++) {
             DisplayText recipient = (DisplayText) bcc.GetAt(i);
             recipient.SetCount(RecipientBcc);
-            settings.dM.Add(recipient);
+            settings.Recipients.Add(recipient);
         }
 
         inReplyTo = NilToEmpty(tokens.A());
-        settings.R = NilToEmpty(tokens.A());
+        settings.MessageId = NilToEmpty(tokens.A());
     }
 
     private bool IsUntaggedUpdate() {
@@ -1215,11 +1215,11 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             this.Caption = GetParameterValue(tokens.A(), "CHARSET");
             tokens.A();
             tokens.A();
-            settings.W = tokens.A();
+            settings.MessageContentEncoding = tokens.A();
             token = tokens.A();
             long size = ImapClient.ToInt64Safe(token);
             messageSize = size;
-            settings.K = size;
+            settings.MessageSize = size;
         }
     }
 
@@ -1290,7 +1290,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 
             string fileName = GetParameterValue(parameterList, "NAME");
 
-            if (!settings.dF || (fileName.Length == 0 && disposition.Length > 0)) {
+            if (!settings.UseAttachmentNameParam || (fileName.Length == 0 && disposition.Length > 0)) {
                 string value = "";
                 bool extended = false;
                 while (true) {
@@ -1373,7 +1373,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         string name;
         while (!string.IsNullOrEmpty(name = items.A())) {
             string value = items.T(false);
-            if (settings.dW && EncodingHelper.EqualsIgnoreCaseText(name, "BODY[" + this.Url + ".MIME]")) {
+            if (settings.AutoDecodeParts && EncodingHelper.EqualsIgnoreCaseText(name, "BODY[" + this.Url + ".MIME]")) {
                 MessageParser2 parser = new MessageParser2(value);
                 for (int i = 0; i < parser.Count(); i++) {
                     string header = parser.GetName(i);
@@ -1396,7 +1396,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     }
 
     private void ProcessPartHeadersResponse() {
-        settings.V.Clear();
+        settings.MessageHeaders.Clear();
         Tokenizer tokens = new Tokenizer(this.ResponseText);
         tokens.A();
         tokens.A();
@@ -1416,23 +1416,23 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         messageUid = uid;
         Footer = string.Empty;
         contentType = string.Empty;
-        settings.W = string.Empty;
+        settings.MessageContentEncoding = string.Empty;
         inReplyTo = string.Empty;
-        settings.R = string.Empty;
-        settings.J = string.Empty;
-        settings.b = string.Empty;
+        settings.MessageId = string.Empty;
+        settings.MessageFlags = string.Empty;
+        settings.MessageFrom = string.Empty;
         sender = string.Empty;
-        settings.P = string.Empty;
-        settings.H = string.Empty;
+        settings.MessageReplyTo = string.Empty;
+        settings.MessageDate = string.Empty;
         internalDate = string.Empty;
-        settings.I = new ByteBuffer5();
-        settings.q = string.Empty;
-        settings.C = string.Empty;
-        settings.A = string.Empty;
-        settings.g = string.Empty;
-        settings.V.Clear();
-        settings.K = 0L;
-        settings.dM = new ElementList();
+        settings.MessageText = new ByteBuffer5();
+        settings.MessageTextCharset = string.Empty;
+        settings.GmailMessageId = string.Empty;
+        settings.GmailThreadId = string.Empty;
+        settings.GmailLabels = string.Empty;
+        settings.MessageHeaders.Clear();
+        settings.MessageSize = 0L;
+        settings.Recipients = new ElementList();
         string name;
         while (!string.IsNullOrEmpty(name = items.A())) {
             string value = items.T(false);
@@ -1440,7 +1440,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 messageUid = value;
             }
             else if (EncodingHelper.EqualsIgnoreCaseText(name, "FLAGS")) {
-                settings.J = NilToEmpty(value);
+                settings.MessageFlags = NilToEmpty(value);
             }
             else if (EncodingHelper.EqualsIgnoreCaseText(name, "INTERNALDATE")) {
                 internalDate = NilToEmpty(value);
@@ -1448,7 +1448,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             else if (EncodingHelper.EqualsIgnoreCaseText(name, "RFC822.SIZE")) {
                 long size = ImapClient.ToInt64Safe(value);
                 messageSize = size;
-                settings.K = size;
+                settings.MessageSize = size;
             }
             else if (EncodingHelper.EqualsIgnoreCaseText(name, "ENVELOPE")) {
                 ParseEnvelope(value);
@@ -1457,24 +1457,24 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 ParseBodyStructure(value);
             }
             else if (EncodingHelper.EqualsIgnoreCaseText(name, "X-GM-THRID")) {
-                settings.A = NilToEmpty(value);
+                settings.GmailThreadId = NilToEmpty(value);
             }
             else if (EncodingHelper.EqualsIgnoreCaseText(name, "X-GM-MSGID")) {
-                settings.C = NilToEmpty(value);
+                settings.GmailMessageId = NilToEmpty(value);
             }
             else if (EncodingHelper.EqualsIgnoreCaseText(name, "X-GM-LABELS")) {
-                settings.g = this.DecodeMailboxName(NilToEmpty(value));
+                settings.GmailLabels = this.DecodeMailboxName(NilToEmpty(value));
             }
         }
         // Trigger the event
-        this.OnMessageInfo(messageUid, Footer, settings.H, settings.b, settings.J, settings.K, settings.C, settings.A, settings.g);
+        this.OnMessageInfo(messageUid, Footer, settings.MessageDate, settings.MessageFrom, settings.MessageFlags, settings.MessageSize, settings.GmailMessageId, settings.GmailThreadId, settings.GmailLabels);
     }
 
     private void ProcessHeadersResponse() {
         if (IsUntaggedUpdate()) {
             return;
         }
-        settings.V.Clear();
+        settings.MessageHeaders.Clear();
         Tokenizer tokens = new Tokenizer(this.ResponseText);
         tokens.A();
         tokens.A();
@@ -1519,7 +1519,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 if (colon > 0) {
                     name = EncodingHelper.Substring(value, 0, colon);
                     value = EncodingHelper.SubstringFrom(value, colon + 1);
-                } else if (colon == 0 && settings.dl) {
+                } else if (colon == 0 && settings.IgnoreEmptyHeaderFields) {
                     name = EncodingHelper.SubstringFrom(value, colon + 1).Trim();
                     value = "";
                 }
@@ -1545,16 +1545,16 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             return EncodingHelper.DecodeBase64ToBytes(text);
         }
 
-        this.settings.dP.SetHandleProgress(false);
-        this.settings.dP.SetOutputBytes(timeoutWaiter.EncodeString(text));
-        this.settings.dP.SetMode(mode);
+        this.settings.Codec.SetHandleProgress(false);
+        this.settings.Codec.SetOutputBytes(timeoutWaiter.EncodeString(text));
+        this.settings.Codec.SetMode(mode);
         try {
-            this.settings.dP.GetSyncObject();
+            this.settings.Codec.GetSyncObject();
         } catch (ConnectionException) {
             // The received string is not encoded
             return SessionBase.emptyBytes;
         }
-        return settings.dP.GetInputBytes();
+        return settings.Codec.GetInputBytes();
     }
 
     private void ProcessTextLine(string line, int received) {
@@ -1563,8 +1563,8 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 
         try {
             string encoding = "";
-            if (settings.dW) {
-                encoding = (currentAction == ActionFetchText) ? settings.W : this.Response;
+            if (settings.AutoDecodeParts) {
+                encoding = (currentAction == ActionFetchText) ? settings.MessageContentEncoding : this.Response;
             }
             if (!string.IsNullOrEmpty(encoding)) {
                 if (EncodingHelper.EqualsIgnoreCaseText(encoding, "quoted-printable")) {
@@ -1606,7 +1606,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         }
 
         else {
-            settings.I.SetOrAppend(data);
+            settings.MessageText.SetOrAppend(data);
         }
 
         OnTransfer(1, received, line);
@@ -1658,7 +1658,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             }
         }
 
-        settings.I = new ByteBuffer5();
+        settings.MessageText = new ByteBuffer5();
         if (HasPendingWrite() && !includeHeaders) {
             try {
                 if (!string.IsNullOrEmpty(this.TargetFilePath)) {
@@ -1688,15 +1688,15 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
         }
         OnFinished(1);
         if (this.currentAction == ActionFetchText && !string.IsNullOrEmpty(Caption)) {
-            settings.q = Caption;
+            settings.MessageTextCharset = Caption;
         }
 
-        else if (settings.dW && Request.Length > 0) {
-            settings.q = Request;
+        else if (settings.AutoDecodeParts && Request.Length > 0) {
+            settings.MessageTextCharset = Request;
         }
 
         else {
-            settings.q = "";
+            settings.MessageTextCharset = "";
         }
     }
 
@@ -1840,14 +1840,14 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     }
 
     internal void CheckMailboxSelected() {
-        if (!settings.z) {
+        if (!settings.MailboxSelected) {
             throw new ConnectionException(ImapClient.ErrNoMailbox, "Please select a mailbox first.");
         }
     }
 
     private void CheckMessageSet() {
         RunSort();
-        if (string.IsNullOrEmpty(settings.F)) {
+        if (string.IsNullOrEmpty(settings.MessageSet)) {
             throw new ConnectionException(ImapClient.ErrInvalidArgument, "MessageSet cannot be empty for this Action.");
         }
     }
@@ -1937,7 +1937,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 if (!this.IsConnected()) {
 		            this.OnMessage(2, "Connecting to IMAP server.");
 
-                    settings.z = false;
+                    settings.MailboxSelected = false;
                     base.GenerateKeyParameters();
 		            bool greeted = false;
 		            int sslMode = this.GetSslStartMode();
@@ -2049,32 +2049,32 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             case ActionSelect: {
                 mailboxFlags = "";
                 messageCount = TotalSize = 0;
-                settings.dH = "";
-                SendCommand("SELECT", EncodeMailboxName(settings.l));
-                settings.z = true;
+                settings.UidValidity = "";
+                SendCommand("SELECT", EncodeMailboxName(settings.Mailbox));
+                settings.MailboxSelected = true;
                 break;
             }
 
             case ActionExamine: {
                 mailboxFlags = "";
                 messageCount = TotalSize = 0;
-                SendCommand("EXAMINE", EncodeMailboxName(settings.l));
-                settings.z = true;
+                SendCommand("EXAMINE", EncodeMailboxName(settings.Mailbox));
+                settings.MailboxSelected = true;
                 break;
             }
 
             case ActionCreate: {
-                SendCommand("CREATE", EncodeMailboxName(settings.l));
+                SendCommand("CREATE", EncodeMailboxName(settings.Mailbox));
                 break;
             }
 
             case ActionDelete: {
-                SendCommand("DELETE", EncodeMailboxName(settings.l));
+                SendCommand("DELETE", EncodeMailboxName(settings.Mailbox));
                 break;
             }
 
             case ActionRename: {
-                SendCommand("RENAME", EncodeMailboxName(settings.l), EncodeMailboxName(settings.T));
+                SendCommand("RENAME", EncodeMailboxName(settings.Mailbox), EncodeMailboxName(settings.NewMailboxName));
                 break;
             }
 
@@ -2084,14 +2084,14 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 this.messageInfos.Clear();
 
                 string command = "";
-                string criteria = settings.S;
+                string criteria = settings.SearchCriteria;
 
-                if (!string.IsNullOrEmpty(settings.Y)) {
+                if (!string.IsNullOrEmpty(settings.SortCriteria)) {
                     string charset = ((SessionBase) this).GetSigningCertificate();
                     if (string.IsNullOrEmpty(charset)) {
                         charset = "UTF-8";
                     }
-                    command = "SORT (" + settings.Y + ") " + charset;
+                    command = "SORT (" + settings.SortCriteria + ") " + charset;
                     if (string.IsNullOrEmpty(criteria)) {
                         criteria = "ALL";
                     }
@@ -2102,32 +2102,32 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                     criteria = BuildSearchCriteria(criteria);
                 }
 
-                if (settings.U || alwaysReturnUids) {
+                if (settings.UidMode || alwaysReturnUids) {
                     command = "UID " + command;
                 }
 
                 SendCommand(command, criteria);
 
                 if (this.IsVerified) {
-                    settings.g = "";
-                    settings.A = "";
-                    settings.C = "";
+                    settings.GmailLabels = "";
+                    settings.GmailThreadId = "";
+                    settings.GmailMessageId = "";
                     internalDate = "";
-                    settings.H = "";
-                    settings.P = "";
+                    settings.MessageDate = "";
+                    settings.MessageReplyTo = "";
                     sender = "";
-                    settings.b = "";
-                    settings.J = "";
-                    settings.R = "";
+                    settings.MessageFrom = "";
+                    settings.MessageFlags = "";
+                    settings.MessageId = "";
                     inReplyTo = "";
                     messageUid = "";
-                    settings.W = "";
+                    settings.MessageContentEncoding = "";
                     contentType = "";
                     Footer = "";
                     SetMessageText("");
-                    settings.K = 0L;
-                    settings.V.Clear();
-                    settings.dM.Clear();
+                    settings.MessageSize = 0L;
+                    settings.MessageHeaders.Clear();
+                    settings.Recipients.Clear();
                     Tokenizer tokens = new Tokenizer(Target);
                     tokens.A();
                     tokens.A();
@@ -2144,7 +2144,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                     tokens.A();
                     tokens.A();
                     settings.gxl = ActionSearchFetch;
-		            string fetch = ((settings.U || alwaysReturnUids) ? "UID FETCH" : "FETCH");
+		            string fetch = ((settings.UidMode || alwaysReturnUids) ? "UID FETCH" : "FETCH");
                     string id;
                     while (!string.IsNullOrEmpty(id = tokens.A())) {
                         SendCommand(fetch, id, Origin);
@@ -2155,10 +2155,10 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 
             case ActionAppend: {
                 CheckMailboxSelected();
-                string message = (settings.V.GetCount() > 0 ? (this.BuildHeadersString(true) + SessionBase.NewLine) : "") + GetMessageText();
+                string message = (settings.MessageHeaders.GetCount() > 0 ? (this.BuildHeadersString(true) + SessionBase.NewLine) : "") + GetMessageText();
                 string flags = null;
-                if (!string.IsNullOrEmpty(settings.J)) {
-                    flags = EnsureParentheses(settings.J);
+                if (!string.IsNullOrEmpty(settings.MessageFlags)) {
+                    flags = EnsureParentheses(settings.MessageFlags);
                 }
                 if (!string.IsNullOrEmpty(appendDateTime)) {
                     if (!string.IsNullOrEmpty(flags)) {
@@ -2174,29 +2174,29 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                         flags = flags + "\"";
                     }
                 }
-                SendCommand("APPEND", EncodeMailboxName(settings.l), flags, message);
+                SendCommand("APPEND", EncodeMailboxName(settings.Mailbox), flags, message);
                 break;
             }
 
             case ActionCopy: {
                 CheckMailboxSelected();
                 CheckMessageSet();
-                SendCommand(settings.U ? "UID COPY" : "COPY", settings.F, EncodeMailboxName(settings.l));
+                SendCommand(settings.UidMode ? "UID COPY" : "COPY", settings.MessageSet, EncodeMailboxName(settings.Mailbox));
                 break;
             }
 
             case ActionMove: {
                 CheckMailboxSelected();
                 CheckMessageSet();
-                SendCommand(settings.U ? "UID COPY" : "COPY", settings.F, EncodeMailboxName(settings.l));
-                SendCommand(settings.U ? "UID STORE" : "STORE", settings.F, "+FLAGS (\\Deleted)");
+                SendCommand(settings.UidMode ? "UID COPY" : "COPY", settings.MessageSet, EncodeMailboxName(settings.Mailbox));
+                SendCommand(settings.UidMode ? "UID STORE" : "STORE", settings.MessageSet, "+FLAGS (\\Deleted)");
                 break;
             }
 
             case ActionMarkDeleted: {
                 CheckMailboxSelected();
                 CheckMessageSet();
-                SendCommand(settings.U ? "UID STORE" : "STORE", settings.F, "+FLAGS (\\Deleted)");
+                SendCommand(settings.UidMode ? "UID STORE" : "STORE", settings.MessageSet, "+FLAGS (\\Deleted)");
                 break;
             }
 
@@ -2219,23 +2219,23 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             }
 
             case ActionList: {
-                settings.dV.Clear();
-                SendCommand("LIST \"\"", EncodeMailboxName(settings.l));
+                settings.MailboxList.Clear();
+                SendCommand("LIST \"\"", EncodeMailboxName(settings.Mailbox));
                 break;
             }
 
             case ActionListSubscribed: {
-                SendCommand("LSUB \"\"", EncodeMailboxName(settings.l));
+                SendCommand("LSUB \"\"", EncodeMailboxName(settings.Mailbox));
                 break;
             }
 
             case ActionSubscribe: {
-                SendCommand("SUBSCRIBE", EncodeMailboxName(settings.l));
+                SendCommand("SUBSCRIBE", EncodeMailboxName(settings.Mailbox));
                 break;
             }
 
             case ActionUnsubscribe: {
-                SendCommand("UNSUBSCRIBE", EncodeMailboxName(settings.l));
+                SendCommand("UNSUBSCRIBE", EncodeMailboxName(settings.Mailbox));
                 break;
             }
 
@@ -2244,94 +2244,94 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 CheckMailboxSelected();
                 CheckMessageSet();
                 items = GetFetchItems();
-                SendCommand(settings.U ? "UID FETCH" : "FETCH", settings.F, items);
+                SendCommand(settings.UidMode ? "UID FETCH" : "FETCH", settings.MessageSet, items);
                 break;
             }
 
             case ActionFetchHeaders: {
                 CheckMailboxSelected();
                 CheckMessageSet();
-                items = settings.x ? "BODY.PEEK[HEADER]" : "RFC822.HEADER";
+                items = settings.PeekMode ? "BODY.PEEK[HEADER]" : "RFC822.HEADER";
                 if (alwaysReturnUids) {
                     items = "(" + items + " UID)";
                 }
-                SendCommand(settings.U ? "UID FETCH" : "FETCH", settings.F, items);
+                SendCommand(settings.UidMode ? "UID FETCH" : "FETCH", settings.MessageSet, items);
                 break;
             }
 
             case ActionFetchText: {
                 CheckMailboxSelected();
                 CheckMessageSet();
-                if (settings.dd > 0L || settings.dN > 0L) {
-                    items = "BODY.PEEK[]<" + (settings.dd == 0L ? 0L : settings.dd - 1L) + "." + (settings.dN > 0L ? settings.dN - settings.dd + 1L : 0L) + ">";
+                if (settings.StartByte > 0L || settings.EndByte > 0L) {
+                    items = "BODY.PEEK[]<" + (settings.StartByte == 0L ? 0L : settings.StartByte - 1L) + "." + (settings.EndByte > 0L ? settings.EndByte - settings.StartByte + 1L : 0L) + ">";
                 } else {
-                    items = settings.x ? "BODY.PEEK[TEXT]" : "RFC822.TEXT";
+                    items = settings.PeekMode ? "BODY.PEEK[TEXT]" : "RFC822.TEXT";
                 }
 
                 if (alwaysReturnUids) {
                     items = "(" + items + " UID)";
                 }
 
-                SendCommand(settings.U ? "UID FETCH" : "FETCH", settings.F, items);
+                SendCommand(settings.UidMode ? "UID FETCH" : "FETCH", settings.MessageSet, items);
                 break;
             }
 
             case ActionFetchMimeHeaders: {
                 CheckMailboxSelected();
-                if (string.IsNullOrEmpty(Url) || settings.dN < settings.dd) {
+                if (string.IsNullOrEmpty(Url) || settings.EndByte < settings.StartByte) {
                     throw new ConnectionException(ErrInvalidArgument, "A valid PartId is required for this Action.");
                 }
                 items = "BODY[" + Url + ".MIME]";
-                SendCommand(settings.U ? "UID FETCH" : "FETCH", settings.F, items);
+                SendCommand(settings.UidMode ? "UID FETCH" : "FETCH", settings.MessageSet, items);
                 break;
             }
 
             case ActionFetchPart: {
                 CheckMailboxSelected();
-                if (string.IsNullOrEmpty(Url) || settings.dN < settings.dd) {
+                if (string.IsNullOrEmpty(Url) || settings.EndByte < settings.StartByte) {
                     throw new ConnectionException(ErrInvalidArgument, "A valid PartId is required for this Action.");
                 }
-                items = "BODY" + (settings.x ? ".PEEK" : "") + "[" + Url + "]";
-                if (settings.dd > 0L || settings.dN > 0L) {
-                    items = items + "<" + (settings.dd == 0L ? 0L : settings.dd - 1L) + "." + (settings.dN > 0L ? settings.dN - settings.dd + 1L : 0L) + ">";
+                items = "BODY" + (settings.PeekMode ? ".PEEK" : "") + "[" + Url + "]";
+                if (settings.StartByte > 0L || settings.EndByte > 0L) {
+                    items = items + "<" + (settings.StartByte == 0L ? 0L : settings.StartByte - 1L) + "." + (settings.EndByte > 0L ? settings.EndByte - settings.StartByte + 1L : 0L) + ">";
                 }
-                SendCommand(settings.U ? "UID FETCH" : "FETCH", settings.F, items);
+                SendCommand(settings.UidMode ? "UID FETCH" : "FETCH", settings.MessageSet, items);
                 break;
             }
 
             case ActionSetFlags: {
                 CheckMailboxSelected();
                 CheckMessageSet();
-                SendCommand(settings.U ? "UID STORE" : "STORE", settings.F, this.BuildFlagsArgument(ActionSetFlags));
+                SendCommand(settings.UidMode ? "UID STORE" : "STORE", settings.MessageSet, this.BuildFlagsArgument(ActionSetFlags));
                 break;
             }
 
             case ActionAddFlags: {
                 CheckMailboxSelected();
                 CheckMessageSet();
-                SendCommand(settings.U ? "UID STORE" : "STORE", settings.F, this.BuildFlagsArgument(ActionAddFlags));
+                SendCommand(settings.UidMode ? "UID STORE" : "STORE", settings.MessageSet, this.BuildFlagsArgument(ActionAddFlags));
                 break;
             }
 
             case ActionRemoveFlags: {
                 CheckMailboxSelected();
                 CheckMessageSet();
-                SendCommand(settings.U ? "UID STORE" : "STORE", settings.F, this.BuildFlagsArgument(ActionRemoveFlags));
+                SendCommand(settings.UidMode ? "UID STORE" : "STORE", settings.MessageSet, this.BuildFlagsArgument(ActionRemoveFlags));
                 break;
             }
 
             case ActionGetAcl: {
-                SendCommand("GETACL", EncodeMailboxName(settings.l));
+                SendCommand("GETACL", EncodeMailboxName(settings.Mailbox));
                 break;
             }
 
             case ActionDeleteAcl: {
-                SendCommand("DELETEACL", EncodeMailboxName(settings.l), aclUser);
+                SendCommand("DELETEACL", EncodeMailboxName(settings.Mailbox), aclUser);
                 break;
             }
 
             case ActionSetAcl: {
-                SendCommand("SETACL", EncodeMailboxName(settings.l), aclUser + " " + settings.o);
+                SendCommand("SETACL", EncodeMailboxName(settings.Mailbox), aclUser + " " + settings.AclRights);
                 break;
             }
 
@@ -2340,12 +2340,12 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
                 CheckMessageSet();
                 partHeaders = "";
                 items = "BODY[" + partId + ".MIME]";
-                SendCommand(settings.U ? "UID FETCH" : "FETCH", settings.F, items);
+                SendCommand(settings.UidMode ? "UID FETCH" : "FETCH", settings.MessageSet, items);
                 break;
             }
 
             case ActionCustom: {
-                SendCommand(settings.N);
+                SendCommand(settings.CustomCommand);
                 break;
             }
             }
@@ -2386,7 +2386,7 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     	}
 
 		if (string.IsNullOrEmpty(storeFlagName)) {
-    		result = result + "FLAGS " + EnsureParentheses(settings.J);
+    		result = result + "FLAGS " + EnsureParentheses(settings.MessageFlags);
     	}
 
     	else {
@@ -2399,9 +2399,9 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     private string EncodeMailboxName(string name) {
         name = Tokenizer.A(name, true);
 
-        if (settings.dR) {
+        if (settings.Utf7MailboxNames) {
             try {
-                name = settings.dP.DecodeUrl(name);
+                name = settings.Codec.DecodeUrl(name);
             } catch (System.IO.IOException ex) {
                 throw new ConnectionException(ex);
             }
@@ -2410,9 +2410,9 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     }
 
     private string DecodeMailboxName(string name) {
-        if (settings.dR) {
+        if (settings.Utf7MailboxNames) {
             try {
-                name = settings.dP.EncodeUrl(name);
+                name = settings.Codec.EncodeUrl(name);
             } catch (System.IO.IOException ex) {
                 throw new ConnectionException(ex);
             }
@@ -2421,23 +2421,23 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     }
 
     private void RunSort() {
-        if (string.IsNullOrEmpty(settings.Y)) {
+        if (string.IsNullOrEmpty(settings.SortCriteria)) {
             return;
         }
         CheckMailboxSelected();
         Target = "";
-        string criteria = (GetSortCriteria().StartsWith("(") ? "" : "(") + settings.Y + (GetSortCriteria().EndsWith(")") ? "" : ")");
+        string criteria = (GetSortCriteria().StartsWith("(") ? "" : "(") + settings.SortCriteria + (GetSortCriteria().EndsWith(")") ? "" : ")");
         string charset = !string.IsNullOrEmpty(((SessionBase) this).GetSigningCertificate()) ? ((SessionBase) this).GetSigningCertificate() : "UTF-8";
-        string search = !string.IsNullOrEmpty(GetMessageSet()) ? settings.F : (!string.IsNullOrEmpty(settings.S) ? settings.S : "ALL");
+        string search = !string.IsNullOrEmpty(GetMessageSet()) ? settings.MessageSet : (!string.IsNullOrEmpty(settings.SearchCriteria) ? settings.SearchCriteria : "ALL");
         settings.gxl = ActionSort;
-        SendCommand(settings.U ? "UID SORT" : "SORT", criteria + " " + charset + " " + search);
+        SendCommand(settings.UidMode ? "UID SORT" : "SORT", criteria + " " + charset + " " + search);
         settings.gxl = ActionNone;
     }
 
     internal string BuildHeadersString(bool fold) {
         string result = "";
-        for (int i = 0; i < settings.V.GetCount(); i++) {
-            TextAccumulator2 header = (TextAccumulator2) settings.V.GetAt(i);
+        for (int i = 0; i < settings.MessageHeaders.GetCount(); i++) {
+            TextAccumulator2 header = (TextAccumulator2) settings.MessageHeaders.GetAt(i);
             if (fold) {
                 result = result + timeoutWaiter.DecodeWithCharset(header.GetFrameworkLabel() + ": ", header.GetBuffer(), 72) + SessionBase.NewLine;
             }
@@ -2468,46 +2468,46 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
     /// </summary>
     public void SetMessageBytes(byte[] data) { this.SetMessageBytes(data, true); }
     public void SetMessageBytes(byte[] data, bool resetCharset) {
-        settings.I.SetBytes(data);
+        settings.MessageText.SetBytes(data);
         if (resetCharset) {
-            settings.q = "";
+            settings.MessageTextCharset = "";
         }
     }
 
     /// <summary>
     /// Gets the message content.
     /// </summary>
-    public byte[] GetMessageBytes() { return settings.I.ToArray(); }
+    public byte[] GetMessageBytes() { return settings.MessageText.ToArray(); }
 
     public override void OnMessageReceived(string name, int code, string text, string extra) {
-        if (settings.dJ != null) {
-            settings.dJ.OnMessageEvent(name, code, text);
+        if (settings.EventSink != null) {
+            settings.EventSink.OnMessageEvent(name, code, text);
         }
     }
 
     public override void OnProgress(int direction) {
-        if (settings.dJ != null) {
-            settings.dJ.OnIndexChanged(direction);
+        if (settings.EventSink != null) {
+            settings.EventSink.OnIndexChanged(direction);
         }
     }
 
     public override void OnFinished(int direction) {
-        if (settings.dJ != null) {
-            settings.dJ.OnCountChanged(direction);
+        if (settings.EventSink != null) {
+            settings.EventSink.OnCountChanged(direction);
         }
     }
 
     public virtual void OnHeader(string name, string value) {
-        if (settings.dJ != null) {
-            settings.dJ.OnTextChanged(name, value);
+        if (settings.EventSink != null) {
+            settings.EventSink.OnTextChanged(name, value);
         }
     }
 
     private void AddHeader(string name, string value, bool unchanged) {
-        if (string.IsNullOrEmpty(name) && settings.V.GetCount() > 0 && !(settings.M != -1 && settings.V.GetCount() > settings.M)) {
-            ((TextAccumulator2) settings.V.GetLast()).AppendWordIf(value, unchanged);
-        } else if (settings.M == -1 || settings.V.GetCount() < settings.M) {
-            settings.V.AddItem(new TextAccumulator2(name, value));
+        if (string.IsNullOrEmpty(name) && settings.MessageHeaders.GetCount() > 0 && !(settings.HeaderLimit != -1 && settings.MessageHeaders.GetCount() > settings.HeaderLimit)) {
+            ((TextAccumulator2) settings.MessageHeaders.GetLast()).AppendWordIf(value, unchanged);
+        } else if (settings.HeaderLimit == -1 || settings.MessageHeaders.GetCount() < settings.HeaderLimit) {
+            settings.MessageHeaders.AddItem(new TextAccumulator2(name, value));
         }
 
         OnHeader(name, value);
@@ -2515,34 +2515,34 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
 
     public override void OnMessage(int direction, string text) {
         CheckTimeout(0);
-        if (settings.dJ != null) {
-            settings.dJ.OnItemNamed(direction, text);
+        if (settings.EventSink != null) {
+            settings.EventSink.OnItemNamed(direction, text);
         }
     }
 
     public void OnMailboxAcl(string mailbox, string identifier, string rights) {
-        if (settings.dJ != null) {
-            settings.dJ.OnMailboxEvent(mailbox, identifier, rights);
+        if (settings.EventSink != null) {
+            settings.EventSink.OnMailboxEvent(mailbox, identifier, rights);
         }
     }
 
     public virtual void OnMailboxListed(string mailbox, string delimiter, string flags) {
         if (ThreadLimit == -1 || (ThreadLimit > 0 && GetMailboxCount() < ThreadLimit)) {
             KeyedValue item = new KeyedValue(mailbox, delimiter, flags);
-            settings.dV.AddItem(item);
+            settings.MailboxList.AddItem(item);
         }
-        if (settings.dJ != null) {
-            settings.dJ.OnDeliveryEvent(mailbox, delimiter, flags);
+        if (settings.EventSink != null) {
+            settings.EventSink.OnDeliveryEvent(mailbox, delimiter, flags);
         }
     }
 
     public virtual void OnMessageInfo(string uid, string subject, string date, string from, string flags, long size, string messageId, string threadId, string labels) {
-        if (settings.db == -1 || (settings.db > 0 && GetMessageInfoCount() < settings.db)) {
+        if (settings.MessageInfoLimit == -1 || (settings.MessageInfoLimit > 0 && GetMessageInfoCount() < settings.MessageInfoLimit)) {
             RecordEntry info = new RecordEntry(uid, subject, date, from, flags, size, messageId, threadId, labels);
             this.messageInfos.AddItem(info);
         }
-        if (settings.dJ != null) {
-            settings.dJ.OnFetchEvent(uid, subject, date, from, flags, size);
+        if (settings.EventSink != null) {
+            settings.EventSink.OnFetchEvent(uid, subject, date, from, flags, size);
         }
     }
 
@@ -2552,14 +2552,14 @@ internal partial class ImapClient : QuadeRix.TransferConnection {
             this.messageParts.AddItem(part);
         }
 
-        if (settings.dJ != null) {
-            settings.dJ.OnHeaderEvent(partId, size, type, fileName, encoding, parameters, multipartMode, contentId, disposition);
+        if (settings.EventSink != null) {
+            settings.EventSink.OnHeaderEvent(partId, size, type, fileName, encoding, parameters, multipartMode, contentId, disposition);
         }
     }
 
     public virtual void OnTransfer(int direction, int bytesTransferred, string text) {
-        if (settings.dJ != null) {
-            settings.dJ.OnProgress(direction, bytesTransferred, Chunks[direction].w(bytesTransferred), text);
+        if (settings.EventSink != null) {
+            settings.EventSink.OnProgress(direction, bytesTransferred, Chunks[direction].w(bytesTransferred), text);
         }
     }
 
