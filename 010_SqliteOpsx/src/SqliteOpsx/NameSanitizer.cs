@@ -81,7 +81,7 @@ namespace SqliteOpsx
 			}
 			else if (DriverDescriptor.EqualsWithMask(keyword, "UPSERT", 848, 854))
 			{
-				command = new GD(parser);
+				command = new UpsertStatement(parser);
 			}
 			else if (DriverDescriptor.EqualsWithMask(keyword, "UPDATE", 280, 286))
 			{
