@@ -93,7 +93,7 @@ namespace SqliteOpsx
 			}
 			else if (DriverDescriptor.EqualsWithMask(keyword, "REPLICATE", 202, 204))
 			{
-				command = new GK(parser);
+				command = new ReplicateStatement(parser);
 			}
 			else if (DriverDescriptor.EqualsWithMask(keyword, "GETDELETED", 474, 476))
 			{

@@ -3,9 +3,9 @@ namespace SqliteOpsx
     /// <summary>
     /// A REPLICATE statement; the tokens after the keyword are kept as they were read.
     /// </summary>
-    public class GK : SqlSelectParser
+    public class ReplicateStatement : SqlSelectParser
     {
-        public GK(SqlParser parser)
+        public ReplicateStatement(SqlParser parser)
         {
             for (Token token = parser.NextToken(); !token.IsEmpty(); token = parser.NextToken())
             {
