@@ -89,7 +89,7 @@ namespace SqliteOpsx
 			}
 			else if (DriverDescriptor.EqualsWithMask(keyword, "CACHE", 493, 491))
 			{
-				command = new aE(parser);
+				command = new CacheStatement(parser);
 			}
 			else if (DriverDescriptor.EqualsWithMask(keyword, "REPLICATE", 202, 204))
 			{

@@ -3,9 +3,9 @@ namespace SqliteOpsx
     /// <summary>
     /// A CACHE statement; the tokens after the keyword are kept as they were read.
     /// </summary>
-    public class aE : SqlSelectParser
+    public class CacheStatement : SqlSelectParser
     {
-        public aE(SqlParser parser)
+        public CacheStatement(SqlParser parser)
         {
             for (Token token = parser.NextToken(); !token.IsEmpty(); token = parser.NextToken())
             {
