@@ -517,7 +517,7 @@ namespace SqliteOpsx
 			if ((index < Community.CsharpSqlite.SQLiteClient.SqliteSyntaxException.GetStringLength(text, 375, 328))
 			    && (Community.CsharpSqlite.SQLiteClient.SqliteSyntaxException.GetCharAt(text, index, 165, 225) == '<'))
 			{
-				Gl markup = new Gl(text);
+				MarkupStatement markup = new MarkupStatement(text);
 				return new NameSanitizer(text, markup);
 			}
 			return null;

@@ -3,9 +3,9 @@ namespace SqliteOpsx
     /// <summary>
     /// A command written as markup rather than SQL; its text is kept whole.
     /// </summary>
-    public class Gl : SqlSelectParser
+    public class MarkupStatement : SqlSelectParser
     {
-        public Gl(string text)
+        public MarkupStatement(string text)
         {
             RawText = text;
         }
