@@ -3,7 +3,7 @@ namespace SqliteOpsx
     /// <summary>
     /// Reads an optional input as text, empty when it is not given.
     /// </summary>
-    internal static class GQ
+    internal static class OptionalInput
     {
         public static string b(string value)
         {
