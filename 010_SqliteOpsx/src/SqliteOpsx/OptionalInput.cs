@@ -5,7 +5,7 @@ namespace SqliteOpsx
     /// </summary>
     internal static class OptionalInput
     {
-        public static string b(string value)
+        public static string AsText(string value)
         {
             return value == null ? "" : value;
         }

@@ -112,7 +112,7 @@ namespace MelmeTro.SqliteOps {
 		/// Either) keeps the default from the static check.
 		/// </summary>
 		protected internal void CheckUseNative (RSBContext ctx) {
-			string druTy = SqliteOpsx.OptionalInput.b(ctx.GetInput("drivertype"));
+			string druTy = SqliteOpsx.OptionalInput.AsText(ctx.GetInput("drivertype"));
 			
 			if (druTy.Equals(Const.DRIVER_TYPE_NATIVE)) {
 				useNative = true;
