@@ -52,9 +52,9 @@ namespace FenreNix
 	/// <summary>
 	/// HMAC-MD5.
 	/// </summary>
-	internal sealed class xV : ArrayCastHelper
+	internal sealed class HmacMd5 : ArrayCastHelper
 	{
-		public xV(byte[] key) : base(new HMACMD5(key)) {
+		public HmacMd5(byte[] key) : base(new HMACMD5(key)) {
 		}
 
 		/// <summary>

@@ -10,7 +10,7 @@ namespace FenreNix
 
         private string encodingName;
 
-        private xV.BufferState state;
+        private HmacMd5.BufferState state;
 
         public void SetReadOnly(bool value)
         {

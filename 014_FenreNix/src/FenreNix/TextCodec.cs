@@ -1790,7 +1790,7 @@ namespace FenreNix
 				}
 				else if (PemConverter.EqualsIgnoreCase("MD5", parts[0]))
 				{
-					hmac = new xV(outputBuffer);
+					hmac = new HmacMd5(outputBuffer);
 				}
 				else
 				{
