@@ -33,7 +33,7 @@ namespace FenreNix
 		internal long TotalLength = 0, Position = 0;
 		internal int BufferPos = 0, BufferEnd = 0;
 		internal bool FinalBlockRead = false;
-		internal xc Hmac = null;
+		internal HmacSha1 Hmac = null;
 
 		public AesDecryptStream(ByteSink input, byte[] password, int strength, long totalLength, AesKeyDerivation keys)
 		{
@@ -58,7 +58,7 @@ namespace FenreNix
 					throw new CodecException(105, "The password is missing or incorrect.");
 
 				this.CtrCipher = new AesCtrKeystream(this.Key);
-				this.Hmac = new xc(this.AuthKey);
+				this.Hmac = new HmacSha1(this.AuthKey);
 				PpmdEncoderStream.ResetAlgorithm<System.Security.Cryptography.HashAlgorithm>(this.Hmac, 840, 840);
 			}
 			catch (System.Security.Cryptography.CryptographicException exc)

@@ -70,9 +70,9 @@ namespace FenreNix
 	/// <summary>
 	/// HMAC-SHA1; ZipAesHmac is another name of this class.
 	/// </summary>
-	internal sealed class xc : ArrayCastHelper
+	internal sealed class HmacSha1 : ArrayCastHelper
 	{
-		public xc(byte[] key) : base(new HMACSHA1(key)) {
+		public HmacSha1(byte[] key) : base(new HMACSHA1(key)) {
 		}
 
 		internal static void U<T0, T1>(T0 list, int index, T1 element, int key1, int key2) where T0 : ArrayList {

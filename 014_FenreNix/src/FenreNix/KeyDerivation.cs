@@ -36,7 +36,7 @@ internal sealed class KeyDerivation
 
 	private byte[] ComputeHmac(byte[] key, byte[] data) {
 		// The keyed hash is expected to yield 20 bytes, the size ComputeBlock accumulates into.
-		byte[] array = ProgressTracker.ComputeHashBytes<HashAlgorithm>(new xc(key), data, 33, 120);
+		byte[] array = ProgressTracker.ComputeHashBytes<HashAlgorithm>(new HmacSha1(key), data, 33, 120);
 		return array;
 	}
 

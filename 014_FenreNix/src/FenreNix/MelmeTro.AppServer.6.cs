@@ -477,7 +477,7 @@ namespace FenreNix
 			try
 			{
 				Encryptor = new AesCtrKeystream(CipherKey);
-				Hmac = new xc(MacKey);
+				Hmac = new HmacSha1(MacKey);
 				PpmdEncoderStream.ResetAlgorithm<HashAlgorithm>(Hmac, 648, 648);
 			}
 			catch (Exception ex)
@@ -498,7 +498,7 @@ namespace FenreNix
 
 		internal AesCtrKeystream Encryptor = null;
 
-		internal xc Hmac = null;
+		internal HmacSha1 Hmac = null;
 
 		internal int BytesWritten = 0;
 

@@ -1786,7 +1786,7 @@ namespace FenreNix
 				string[] parts = PemConverter.SplitStringKeepEmpty(hmacAlgorithm, "-", true);
 				if (PemConverter.EqualsIgnoreCase("SHA1", parts[0]))
 				{
-					hmac = new xc(outputBuffer);
+					hmac = new HmacSha1(outputBuffer);
 				}
 				else if (PemConverter.EqualsIgnoreCase("MD5", parts[0]))
 				{

@@ -46,7 +46,7 @@ namespace FenreNix
 
         internal virtual void InsertItem(object element,int index)
         {
-            xc.U<System.Collections.ArrayList,object>(this,index,element,637,571);
+            HmacSha1.U<System.Collections.ArrayList,object>(this,index,element,637,571);
         }
 
         internal virtual void AppendItem(object element)
@@ -195,7 +195,7 @@ namespace FenreNix
 
         internal virtual void InsertItem(ca element,int index)
         {
-            xc.U<System.Collections.ArrayList,object>(this,index,element,520,590);
+            HmacSha1.U<System.Collections.ArrayList,object>(this,index,element,520,590);
         }
 
         internal virtual void AppendItem(ca element)
