@@ -66,13 +66,13 @@ namespace FenreNix {
         /// </summary>
         private sealed class DsaPublicKey: IDuplexChannel, IStateSetProvider, IPublicKey, IBytesSource {
             private BigIntegerWrapper keyValue;
-            private Ya.KeyHolder holder;
+            private StateHolders.KeyHolder holder;
             /// <summary>
             /// The triple's read, write and sync slots are taken from the spec in the order shown,
             /// and GetBytes and Equals read them back in that same order.
             /// </summary>
             internal DsaPublicKey(DsaPublicKeySpec spec) {
-                this.holder = new Ya.KeyHolder();
+                this.holder = new StateHolders.KeyHolder();
                 this.keyValue = null;
                 object empty = null;
                 this.holder.w = empty as IStateTriple;
@@ -144,9 +144,9 @@ namespace FenreNix {
         /// </summary>
         private sealed class DsaPrivateKey: IRecordChannel, IStateSetProvider, IPrivateKey, IBytesSource {
             private BigIntegerWrapper keyValue;
-            private Ya.KeyHolder holder;
+            private StateHolders.KeyHolder holder;
             internal DsaPrivateKey(DsaPrivateKeySpec spec) {
-                this.holder = new Ya.KeyHolder();
+                this.holder = new StateHolders.KeyHolder();
                 this.keyValue = null;
                 object empty = null;
                 this.holder.w = empty as IStateTriple;

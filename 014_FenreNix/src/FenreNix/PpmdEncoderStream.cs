@@ -6,13 +6,13 @@ namespace FenreNix {
 
         /// <summary>The PPMd settings.</summary>
         /// <remarks>The PPMd settings.</remarks>
-        private Ya.w settings;
+        private StateHolders.w settings;
 
         /// <summary>
         /// The 16 and 64 defaults are overwritten at once by the b and d arguments.
         /// </summary>
         public PpmdEncoderStream(int b, int d) {
-            settings = new Ya.w();
+            settings = new StateHolders.w();
             propertiesWritten = false;
             settings.K = 16;
             settings.i = 64;

@@ -3,7 +3,7 @@ namespace FenreNix
 	/// <summary>
 	/// Holders of state that the DSA key specifications and the PPMd encoder keep.
 	/// </summary>
-	internal sealed class Ya
+	internal sealed class StateHolders
 	{
 		/// <summary>
 		/// The three states (read, write, sync) of a DSA key specification.
