@@ -6,13 +6,13 @@ namespace FenreNix {
 
         /// <summary>The PPMd settings.</summary>
         /// <remarks>The PPMd settings.</remarks>
-        private StateHolders.w settings;
+        private StateHolders.PpmdSettings settings;
 
         /// <summary>
         /// The 16 and 64 defaults are overwritten at once by the b and d arguments.
         /// </summary>
         public PpmdEncoderStream(int b, int d) {
-            settings = new StateHolders.w();
+            settings = new StateHolders.PpmdSettings();
             propertiesWritten = false;
             settings.K = 16;
             settings.i = 64;

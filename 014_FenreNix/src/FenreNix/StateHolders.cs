@@ -16,7 +16,7 @@ namespace FenreNix
 		/// <summary>
 		/// The PPMd settings: K the model order, i the memory size in MB, g the model.
 		/// </summary>
-		internal sealed class w
+		internal sealed class PpmdSettings
 		{
 			internal int K;
 
