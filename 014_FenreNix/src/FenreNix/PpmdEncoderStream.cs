@@ -14,10 +14,10 @@ namespace FenreNix {
         public PpmdEncoderStream(int b, int d) {
             settings = new StateHolders.PpmdSettings();
             propertiesWritten = false;
-            settings.K = 16;
-            settings.i = 64;
-            settings.K = b;
-            settings.i = d;
+            settings.Order = 16;
+            settings.MemorySize = 64;
+            settings.Order = b;
+            settings.MemorySize = d;
             Bits = new BitBuffer();
             State = 0;
             TotalBytes = 0L;
@@ -31,16 +31,16 @@ namespace FenreNix {
             try {
                 switch (State) {
                     case 0: {
-                        // Packs K-1 into the low four bits and i-1 from bit 4 up, then writes it
-                        // as two bytes, low byte first. With K=16 and i=64 this is 15 | (63 << 4)
+                        // Packs Order-1 into the low four bits and MemorySize-1 from bit 4 up, then writes it
+                        // as two bytes, low byte first. With Order=16 and MemorySize=64 this is 15 | (63 << 4)
                         // = 1023, written as 255 then 3.
-                        int parameter = MaxUInt16 & ((settings.K - 1) | ((settings.i - 1) << 4));
+                        int parameter = MaxUInt16 & ((settings.Order - 1) | ((settings.MemorySize - 1) << 4));
                         Bits.WriteBits(parameter & 255, 8);
                         Bits.WriteBits((parameter >> 8) & 255, 8);
-                        settings.g = new ac(settings.K, settings.i);
+                        settings.Model = new ac(settings.Order, settings.MemorySize);
                         // The model's allocation must succeed before any data is encoded; failure
                         // raises code 153.
-                        if (!settings.g.D(0L)) {
+                        if (!settings.Model.D(0L)) {
                             throw new CodecException(153, "Memory allocation for PPMd failed!");
                         }
                         // Header done; later calls enter case 3 and go straight to encoding.
@@ -53,18 +53,18 @@ namespace FenreNix {
                     // input.
                     case 1: {
                         if (!propertiesWritten) {
-                            int parameter = MaxUInt16 & ((settings.K - 1) | ((settings.i - 1) << 4));
+                            int parameter = MaxUInt16 & ((settings.Order - 1) | ((settings.MemorySize - 1) << 4));
                             Bits.WriteBits(parameter & 255, 8);
                             Bits.WriteBits((parameter >> 8) & 255, 8);
                         }
-                        if (settings.g == null) {
-                            settings.g = new ac(settings.K, settings.i);
-                            if (!settings.g.D(0L)) {
+                        if (settings.Model == null) {
+                            settings.Model = new ac(settings.Order, settings.MemorySize);
+                            if (!settings.Model.D(0L)) {
                                 throw new CodecException(153, "Memory allocation for PPMd failed!");
                             }
                         }
                         ac.R flushStream = new ac.R();
-                        settings.g.I(flushStream, Bits);
+                        settings.Model.I(flushStream, Bits);
                         int flushedBytes = CopyOut(b, d, f);
                         State = 2;
                         // State 2 is terminal; later calls fall to the default and return 0.
@@ -84,7 +84,7 @@ namespace FenreNix {
                 // time.
                 propertiesWritten = true;
                 ac.R ppmdInStream = new ac.R(this);
-                int status = settings.g.I(ppmdInStream, Bits);
+                int status = settings.Model.I(ppmdInStream, Bits);
                 int numBytes = CopyOut(b, d, f);
                 // A status of 1 from the model ends the stream the same way a flush does.
                 if (status == 1) {

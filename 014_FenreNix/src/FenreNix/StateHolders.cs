@@ -14,15 +14,15 @@ namespace FenreNix
 		}
 
 		/// <summary>
-		/// The PPMd settings: K the model order, i the memory size in MB, g the model.
+		/// The PPMd settings: Order the model order, MemorySize the memory size in MB, Model the model.
 		/// </summary>
 		internal sealed class PpmdSettings
 		{
-			internal int K;
+			internal int Order;
 
-			internal int i;
+			internal int MemorySize;
 
-			internal ac g;
+			internal ac Model;
 		}
 	}
 }
