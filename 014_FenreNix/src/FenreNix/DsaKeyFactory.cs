@@ -75,17 +75,17 @@ namespace FenreNix {
                 this.holder = new StateHolders.KeyHolder();
                 this.keyValue = null;
                 object empty = null;
-                this.holder.w = empty as IStateTriple;
+                this.holder.States = empty as IStateTriple;
                 this.keyValue = spec.GetPrime();
                 object parameters = new DsaKeyFactory.DsaDomainParameters(spec.GetSubprime(), spec.GetGenerator(), spec.GetValue());
-                this.holder.w = parameters as IStateTriple;
+                this.holder.States = parameters as IStateTriple;
             }
             public BigIntegerWrapper GetChannelState() {
                 object value = this.keyValue;
                 return value as BigIntegerWrapper;
             }
             public IStateTriple GetStates() {
-                object states = this.holder.w;
+                object states = this.holder.States;
                 return states as IStateTriple;
             }
             /// <summary>
@@ -94,9 +94,9 @@ namespace FenreNix {
             /// </summary>
             public byte[] GetBytes() {
                 object codec = new BerCodec();
-                ((BerCodec) codec).WriteTaggedBytes(this.holder.w.GetReadState().l(), 2);
-                ((BerCodec) codec).WriteTaggedBytes(this.holder.w.GetWriteState().l(), 2);
-                (codec as BerCodec).WriteTaggedBytes(this.holder.w.GetSyncState().l(), 2);
+                ((BerCodec) codec).WriteTaggedBytes(this.holder.States.GetReadState().l(), 2);
+                ((BerCodec) codec).WriteTaggedBytes(this.holder.States.GetWriteState().l(), 2);
+                (codec as BerCodec).WriteTaggedBytes(this.holder.States.GetSyncState().l(), 2);
                 object parameters = ((BerCodec) codec).ToEncodedBytes();
                 codec = new BerCodec();
                 (codec as BerCodec).WriteObjectIdText("1.2.840.10040.4.1");
@@ -133,7 +133,7 @@ namespace FenreNix {
                 }
                 IStateSetProvider other = (IDuplexChannel) obj;
                 System.Object states = (other as IDuplexChannel).GetStates();
-                bool equal = EqualitySettings.AreEqual<object, object>((states as IStateTriple).GetReadState(), this.holder.w.GetReadState(), 164, 'Ó') && EqualitySettings.AreEqual<object, object>(((IStateTriple) states).GetWriteState(), this.holder.w.GetWriteState(), 473, 'Ʈ') && EqualitySettings.AreEqual<object, object>(((IStateTriple) states).GetSyncState(), this.holder.w.GetSyncState(), 313, 'Ŏ') && (other as IDuplexChannel).GetChannelState().Equals(this.keyValue);
+                bool equal = EqualitySettings.AreEqual<object, object>((states as IStateTriple).GetReadState(), this.holder.States.GetReadState(), 164, 'Ó') && EqualitySettings.AreEqual<object, object>(((IStateTriple) states).GetWriteState(), this.holder.States.GetWriteState(), 473, 'Ʈ') && EqualitySettings.AreEqual<object, object>(((IStateTriple) states).GetSyncState(), this.holder.States.GetSyncState(), 313, 'Ŏ') && (other as IDuplexChannel).GetChannelState().Equals(this.keyValue);
                 return equal;
             }
           
@@ -149,19 +149,19 @@ namespace FenreNix {
                 this.holder = new StateHolders.KeyHolder();
                 this.keyValue = null;
                 object empty = null;
-                this.holder.w = empty as IStateTriple;
+                this.holder.States = empty as IStateTriple;
                 this.keyValue = spec.GetPrivateValue();
                 // Prime, subprime and generator fill the read, write and sync slots in that order,
                 // which GetBytes and Equals rely on.
                 object parameters = new DsaKeyFactory.DsaDomainParameters(spec.GetPrime(), spec.GetSubprime(), spec.GetGenerator());
-                this.holder.w = parameters as IStateTriple;
+                this.holder.States = parameters as IStateTriple;
             }
             public BigIntegerWrapper GetRecordState() {
                 object value = this.keyValue;
                 return (BigIntegerWrapper) value;
             }
             public IStateTriple GetStates() {
-                object states = this.holder.w;
+                object states = this.holder.States;
                 return (IStateTriple) states;
             }
             /// <summary>
@@ -170,9 +170,9 @@ namespace FenreNix {
             /// </summary>
             public byte[] GetBytes() {
                 object codec = new BerCodec();
-                ((BerCodec) codec).WriteTaggedBytes(this.holder.w.GetReadState().l(), 2);
-                (codec as BerCodec).WriteTaggedBytes(this.holder.w.GetWriteState().l(), 2);
-                ((BerCodec) codec).WriteTaggedBytes(this.holder.w.GetSyncState().l(), 2);
+                ((BerCodec) codec).WriteTaggedBytes(this.holder.States.GetReadState().l(), 2);
+                (codec as BerCodec).WriteTaggedBytes(this.holder.States.GetWriteState().l(), 2);
+                ((BerCodec) codec).WriteTaggedBytes(this.holder.States.GetSyncState().l(), 2);
                 object parameters = (codec as BerCodec).ToEncodedBytes();
                 codec = new BerCodec();
                 (codec as BerCodec).WriteObjectIdText("1.2.840.10040.4.1");
@@ -204,7 +204,7 @@ namespace FenreNix {
                 }
                 IStateSetProvider other = (IRecordChannel) obj;
                 System.Object states = (other as IRecordChannel).GetStates();
-                bool equal = EqualitySettings.AreEqual<object, object>(((IStateTriple) states).GetReadState(), this.holder.w.GetReadState(), 525, 'ɺ') && EqualitySettings.AreEqual<object, object>((states as IStateTriple).GetWriteState(), this.holder.w.GetWriteState(), 593, 'Ȧ') && EqualitySettings.AreEqual<object, object>(((IStateTriple) states).GetSyncState(), this.holder.w.GetSyncState(), 395, 'Ǽ') && (other as IRecordChannel).GetRecordState().Equals(this.keyValue);
+                bool equal = EqualitySettings.AreEqual<object, object>(((IStateTriple) states).GetReadState(), this.holder.States.GetReadState(), 525, 'ɺ') && EqualitySettings.AreEqual<object, object>((states as IStateTriple).GetWriteState(), this.holder.States.GetWriteState(), 593, 'Ȧ') && EqualitySettings.AreEqual<object, object>(((IStateTriple) states).GetSyncState(), this.holder.States.GetSyncState(), 395, 'Ǽ') && (other as IRecordChannel).GetRecordState().Equals(this.keyValue);
                 return equal;
             }
         }

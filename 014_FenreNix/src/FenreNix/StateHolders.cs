@@ -10,7 +10,7 @@ namespace FenreNix
 		/// </summary>
 		internal sealed class KeyHolder
 		{
-			internal IStateTriple w;
+			internal IStateTriple States;
 		}
 
 		/// <summary>
