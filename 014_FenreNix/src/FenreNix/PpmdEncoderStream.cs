@@ -37,7 +37,7 @@ namespace FenreNix {
                         int parameter = MaxUInt16 & ((settings.Order - 1) | ((settings.MemorySize - 1) << 4));
                         Bits.WriteBits(parameter & 255, 8);
                         Bits.WriteBits((parameter >> 8) & 255, 8);
-                        settings.Model = new ac(settings.Order, settings.MemorySize);
+                        settings.Model = new PpmdModel(settings.Order, settings.MemorySize);
                         // The model's allocation must succeed before any data is encoded; failure
                         // raises code 153.
                         if (!settings.Model.D(0L)) {
@@ -58,12 +58,12 @@ namespace FenreNix {
                             Bits.WriteBits((parameter >> 8) & 255, 8);
                         }
                         if (settings.Model == null) {
-                            settings.Model = new ac(settings.Order, settings.MemorySize);
+                            settings.Model = new PpmdModel(settings.Order, settings.MemorySize);
                             if (!settings.Model.D(0L)) {
                                 throw new CodecException(153, "Memory allocation for PPMd failed!");
                             }
                         }
-                        ac.R flushStream = new ac.R();
+                        PpmdModel.R flushStream = new PpmdModel.R();
                         settings.Model.I(flushStream, Bits);
                         int flushedBytes = CopyOut(b, d, f);
                         State = 2;
@@ -83,7 +83,7 @@ namespace FenreNix {
                 // Marks the header as written so a following case 1 does not write it a second
                 // time.
                 propertiesWritten = true;
-                ac.R ppmdInStream = new ac.R(this);
+                PpmdModel.R ppmdInStream = new PpmdModel.R(this);
                 int status = settings.Model.I(ppmdInStream, Bits);
                 int numBytes = CopyOut(b, d, f);
                 // A status of 1 from the model ends the stream the same way a flush does.

@@ -22,7 +22,7 @@ namespace FenreNix
 
 			internal int MemorySize;
 
-			internal ac Model;
+			internal PpmdModel Model;
 		}
 	}
 }

@@ -8,14 +8,14 @@ namespace FenreNix
 	/// The PPMd (variant I, revision 1) model that PpmdEncoderStream encodes ZIP method 98 with:
 	/// K the model order, i the memory size in MB. The coding itself is SharpCompress's PPMd coder.
 	/// </summary>
-	internal sealed class ac
+	internal sealed class PpmdModel
 	{
 		private int order;
 		private int memorySize;
 		private MemoryStream output = new MemoryStream();
 		private PpmdStream coder;
 
-		internal ac(int order, int memorySize) {
+		internal PpmdModel(int order, int memorySize) {
 			this.order = order;
 			this.memorySize = memorySize;
 		}
