@@ -40,7 +40,7 @@ namespace FenreNix {
                         settings.Model = new PpmdModel(settings.Order, settings.MemorySize);
                         // The model's allocation must succeed before any data is encoded; failure
                         // raises code 153.
-                        if (!settings.Model.D(0L)) {
+                        if (!settings.Model.Allocate(0L)) {
                             throw new CodecException(153, "Memory allocation for PPMd failed!");
                         }
                         // Header done; later calls enter case 3 and go straight to encoding.
@@ -59,12 +59,12 @@ namespace FenreNix {
                         }
                         if (settings.Model == null) {
                             settings.Model = new PpmdModel(settings.Order, settings.MemorySize);
-                            if (!settings.Model.D(0L)) {
+                            if (!settings.Model.Allocate(0L)) {
                                 throw new CodecException(153, "Memory allocation for PPMd failed!");
                             }
                         }
-                        PpmdModel.R flushStream = new PpmdModel.R();
-                        settings.Model.I(flushStream, Bits);
+                        PpmdModel.CodingInput flushStream = new PpmdModel.CodingInput();
+                        settings.Model.Encode(flushStream, Bits);
                         int flushedBytes = CopyOut(b, d, f);
                         State = 2;
                         // State 2 is terminal; later calls fall to the default and return 0.
@@ -83,8 +83,8 @@ namespace FenreNix {
                 // Marks the header as written so a following case 1 does not write it a second
                 // time.
                 propertiesWritten = true;
-                PpmdModel.R ppmdInStream = new PpmdModel.R(this);
-                int status = settings.Model.I(ppmdInStream, Bits);
+                PpmdModel.CodingInput ppmdInStream = new PpmdModel.CodingInput(this);
+                int status = settings.Model.Encode(ppmdInStream, Bits);
                 int numBytes = CopyOut(b, d, f);
                 // A status of 1 from the model ends the stream the same way a flush does.
                 if (status == 1) {

@@ -6,7 +6,7 @@ namespace FenreNix
 {
 	/// <summary>
 	/// The PPMd (variant I, revision 1) model that PpmdEncoderStream encodes ZIP method 98 with:
-	/// K the model order, i the memory size in MB. The coding itself is SharpCompress's PPMd coder.
+	/// order the model order, memorySize the memory size in MB. The coding itself is SharpCompress's PPMd coder.
 	/// </summary>
 	internal sealed class PpmdModel
 	{
@@ -23,7 +23,7 @@ namespace FenreNix
 		/// <summary>
 		/// Allocates the model; false when its memory cannot be had.
 		/// </summary>
-		internal bool D(long reserved) {
+		internal bool Allocate(long reserved) {
 			try {
 				coder = new PpmdStream(new PpmdProperties(memorySize << 20, order), output, true);
 				return true;
@@ -33,10 +33,10 @@ namespace FenreNix
 		}
 
 		/// <summary>
-		/// Encodes all the input that the stream of R holds and writes the coded bytes to bits. An
-		/// R without a stream ends the coding: the model is flushed and 1 comes back, else 0.
+		/// Encodes all the input that the stream of the CodingInput holds and writes the coded bytes to bits. A
+		/// CodingInput without a stream ends the coding: the model is flushed and 1 comes back, else 0.
 		/// </summary>
-		internal int I(R input, BitBuffer bits) {
+		internal int Encode(CodingInput input, BitBuffer bits) {
 			int status = 0;
 			if (input.Source == null) {
 				coder.Dispose();
@@ -57,14 +57,14 @@ namespace FenreNix
 		/// <summary>
 		/// The input of one coding step: the encoder stream whose input is taken, or none to end.
 		/// </summary>
-		internal sealed class R
+		internal sealed class CodingInput
 		{
 			internal CodecBase Source;
 
-			internal R() {
+			internal CodingInput() {
 			}
 
-			internal R(CodecBase source) {
+			internal CodingInput(CodecBase source) {
 				Source = source;
 			}
 		}
