@@ -16,7 +16,7 @@ namespace FenreNix
         /// </summary>
         public ZipArchiveFile(IChunkWriter handler)
         {
-            this.state = new bE.ArchiveState();
+            this.state = new ZipArchiveStateHolder.ArchiveState();
             this.UseZip64 = false;
             this.state.y = false;
             this.Encryption = null;
@@ -1297,7 +1297,7 @@ namespace FenreNix
         private IChunkWriter handler;
         internal byte[] ExtraData;
         private byte[] copyBuffer;
-        private bE.ArchiveState state;
+        private ZipArchiveStateHolder.ArchiveState state;
         internal static long Zip64Threshold = 4294967295L;
     }
 }

@@ -3,7 +3,7 @@ namespace FenreNix
 	/// <summary>
 	/// Holds the state of a ZipArchiveFile.
 	/// </summary>
-	internal static class bE
+	internal static class ZipArchiveStateHolder
 	{
 		/// <summary>
 		/// y: headers are read leniently; D: saved since the last reset; L: the file's write time
