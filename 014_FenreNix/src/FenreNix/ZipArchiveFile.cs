@@ -18,7 +18,7 @@ namespace FenreNix
         {
             this.state = new ZipArchiveStateHolder.ArchiveState();
             this.UseZip64 = false;
-            this.state.y = false;
+            this.state.Lenient = false;
             this.Encryption = null;
             this.CentralDirectoryOffset = 0L;
             this.TextEncoding = "";
@@ -27,8 +27,8 @@ namespace FenreNix
             this.Password = new byte[0];
             this.EntryCount = -1;
             this.ExtraData = null;
-            this.state.L = 0L;
-            this.state.D = false;
+            this.state.SavedWriteTicks = 0L;
+            this.state.Saved = false;
             this.handler = handler;
         }
         /// <summary>
@@ -37,7 +37,7 @@ namespace FenreNix
         /// </summary>
         public ZipArchiveFile(string path, string encoding, IChunkWriter handler, bool lenient) : this(handler)
         {
-            this.state.y = lenient;
+            this.state.Lenient = lenient;
             this.TextEncoding = encoding;
             this.ArchivePath = path;
             FileHandle file = new FileHandle(path);
@@ -67,7 +67,7 @@ namespace FenreNix
         /// </summary>
         public ZipArchiveFile(byte[] data, string encoding, IChunkWriter handler, bool lenient) : this(handler)
         {
-            this.state.y = lenient;
+            this.state.Lenient = lenient;
             this.TextEncoding = encoding;
             this.ArchivePath = "";
             this.ArchiveStream = new HybridStream(data);
@@ -79,7 +79,7 @@ namespace FenreNix
         /// </summary>
         public ZipArchiveFile(ByteSink stream, string encoding, IChunkWriter handler, bool lenient) : this(handler)
         {
-            this.state.y = lenient;
+            this.state.Lenient = lenient;
             this.TextEncoding = encoding;
             this.ArchivePath = "";
             this.ArchiveStream = new HybridStream(stream);
@@ -195,7 +195,7 @@ namespace FenreNix
             // The absolute offset of the Zip64 end-of-central-directory record.
             long zip64EndOffset = this.ReadLong();
             // The total disk count must be 1 unless the lenient flag from the constructor is set.
-            if (!(this.state.y || this.ReadInt() == 1))
+            if (!(this.state.Lenient || this.ReadInt() == 1))
             {
                 throw new CodecException(101, "Archives spanning multiple disks are not supported.");
             }
@@ -211,7 +211,7 @@ namespace FenreNix
             this.ReadShort();
             int versionNeeded = this.ReadShort();
             // Version 45 is the Zip64 level (4.5). Anything higher is rejected unless lenient.
-            if (!this.state.y && versionNeeded > 45)
+            if (!this.state.Lenient && versionNeeded > 45)
             {
                 throw new CodecException(101, "The archive was created using an unsupported version of Zip.");
             }
@@ -1218,7 +1218,7 @@ namespace FenreNix
         /// </summary>
         public virtual void Close2()
         {
-            if (!this.state.D)
+            if (!this.state.Saved)
             {
                 this.ArchiveStream.Flush();
             }
@@ -1230,23 +1230,23 @@ namespace FenreNix
         public void MarkSaved()
         {
             this.ArchiveStream.Flush();
-            this.state.D = true;
+            this.state.Saved = true;
             if (this.ArchiveStream.HasRandomAccess())
             {
-                this.state.L = new FileHandle(this.ArchivePath).GetLastWriteTicks();
+                this.state.SavedWriteTicks = new FileHandle(this.ArchivePath).GetLastWriteTicks();
             }
         }
         public void Reset()
         {
-            if (this.state.D)
+            if (this.state.Saved)
             {
-                this.state.D = false;
+                this.state.Saved = false;
             }
             else
             {
                 this.ArchiveStream.Flush();
             }
-            this.state.L = 0L;
+            this.state.SavedWriteTicks = 0L;
         }
         /// <summary>
         /// Reopens the file and rereads the directory only when its write time differs from the
@@ -1256,9 +1256,9 @@ namespace FenreNix
         {
             if (this.ArchiveStream.HasRandomAccess())
             {
-                this.state.D = false;
+                this.state.Saved = false;
                 this.ArchiveStream = new HybridStream(new FileHandle(this.ArchivePath), "r");
-                if (this.state.L != new FileHandle(this.ArchivePath).GetLastWriteTicks())
+                if (this.state.SavedWriteTicks != new FileHandle(this.ArchivePath).GetLastWriteTicks())
                 {
                     this.Entries = null;
                     try
@@ -1282,7 +1282,7 @@ namespace FenreNix
             {
                 return false;
             }
-            return this.state.L != new FileHandle(this.ArchivePath).GetLastWriteTicks();
+            return this.state.SavedWriteTicks != new FileHandle(this.ArchivePath).GetLastWriteTicks();
         }
         protected internal bool UseZip64;
         internal AesKeyDerivation Encryption;

@@ -6,14 +6,14 @@ namespace FenreNix
 	internal static class ZipArchiveStateHolder
 	{
 		/// <summary>
-		/// y: headers are read leniently; D: saved since the last reset; L: the file's write time
+		/// Lenient: headers are read leniently; Saved: saved since the last reset; SavedWriteTicks: the file's write time
 		/// when it was saved.
 		/// </summary>
 		internal sealed class ArchiveState
 		{
-			internal bool y;
-			internal bool D;
-			internal long L;
+			internal bool Lenient;
+			internal bool Saved;
+			internal long SavedWriteTicks;
 		}
 	}
 }
