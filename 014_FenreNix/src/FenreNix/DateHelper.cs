@@ -226,7 +226,7 @@ namespace FenreNix
 
 		public int Month()
 		{
-			return (int) bb.CC(ref stamp.Timestamp, 607, 'ɀ');
+			return (int) HttpGetClient.CC(ref stamp.Timestamp, 607, 'ɀ');
 		}
 
 		public int Day()

@@ -3,7 +3,7 @@ using System.Text.RegularExpressions;
 
 namespace FenreNix
 {
-	internal sealed class RsaKeyHelper : bb
+	internal sealed class RsaKeyHelper : HttpGetClient
 	{
 		public RsaKeyHelper(object first, object second)
 			: base(first, second)

@@ -8,12 +8,12 @@ namespace FenreNix
 	/// A plain HTTP client: A fetches a URL with GET and reads the answer, telling the event
 	/// target, when it is an IHeaderWriter, each response header; QR sets the timeout in seconds.
 	/// </summary>
-	internal class bb
+	internal class HttpGetClient
 	{
 		private object eventTarget;
 		private int timeoutSeconds = 100;
 
-		public bb(object eventTarget, object state) {
+		public HttpGetClient(object eventTarget, object state) {
 			this.eventTarget = eventTarget;
 		}
 
