@@ -361,8 +361,8 @@ namespace FenreNix {
         }
         url.Append("default.rst");
         RsaKeyHelper warmUpRequest = new RsaKeyHelper(this, new object());
-        warmUpRequest.QR(1);
-        warmUpRequest.A(url.ToString());
+        warmUpRequest.SetTimeout(1);
+        warmUpRequest.Fetch(url.ToString());
         Debugger.TR("Application initialization was successful.");
       } catch (Exception ex) {
         Debugger.W("Application initialization failed {0}", new object[] { ex.Message });

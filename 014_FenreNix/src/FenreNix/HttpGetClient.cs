@@ -5,8 +5,8 @@ using System.Net;
 namespace FenreNix
 {
 	/// <summary>
-	/// A plain HTTP client: A fetches a URL with GET and reads the answer, telling the event
-	/// target, when it is an IHeaderWriter, each response header; QR sets the timeout in seconds.
+	/// A plain HTTP client: Fetch fetches a URL with GET and reads the answer, telling the event
+	/// target, when it is an IHeaderWriter, each response header; SetTimeout sets the timeout in seconds.
 	/// </summary>
 	internal class HttpGetClient
 	{
@@ -17,11 +17,11 @@ namespace FenreNix
 			this.eventTarget = eventTarget;
 		}
 
-		public void QR(int seconds) {
+		public void SetTimeout(int seconds) {
 			timeoutSeconds = seconds;
 		}
 
-		public void A(string url) {
+		public void Fetch(string url) {
 			HttpWebRequest request = (HttpWebRequest) WebRequest.Create(url);
 			request.Timeout = timeoutSeconds * 1000;
 			using (HttpWebResponse response = (HttpWebResponse) request.GetResponse()) {
