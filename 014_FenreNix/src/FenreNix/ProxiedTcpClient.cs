@@ -2149,7 +2149,7 @@ internal class ProxiedTcpClient : ExpectSession, IConfigStore, IHeaderWriter {
 			if (!IsSslSupported()) {
 				channel = new SslChannel(sslClientMode, isBlocking, GetOrder(), GetLabel(), GetHeight(), settings.J, certChainFlags);
 			} else {
-				channel = new Os(sslClientMode);
+				channel = new SslStreamChannel(sslClientMode);
 			}
 			channel.SetHeader(this);
 			channel.SetRoute(sslCertificate);

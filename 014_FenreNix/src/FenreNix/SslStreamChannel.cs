@@ -19,7 +19,7 @@ namespace FenreNix
 	/// waits for ReadChunk). The presented certificate goes to the connection's WriteHeader, which
 	/// decides whether it is accepted.
 	/// </summary>
-	internal sealed class Os : IStreamWriter
+	internal sealed class SslStreamChannel : IStreamWriter
 	{
 		private bool clientMode;
 		private bool verifyPeer;
@@ -40,7 +40,7 @@ namespace FenreNix
 		private int deferring;
 		private byte[] pending = new byte[0];
 
-		public Os(bool clientMode) {
+		public SslStreamChannel(bool clientMode) {
 			this.clientMode = clientMode;
 		}
 
@@ -305,11 +305,11 @@ namespace FenreNix
 		/// </summary>
 		private sealed class Transport : Stream
 		{
-			private Os owner;
+			private SslStreamChannel owner;
 			private byte[] current = new byte[0];
 			private int index;
 
-			internal Transport(Os owner) {
+			internal Transport(SslStreamChannel owner) {
 				this.owner = owner;
 			}
 
