@@ -2,14 +2,14 @@ namespace shared30f
 {
 using System;
 
-class IQC : MelmeTro.RSBException
+class WrappedBusException : MelmeTro.RSBException
 {
- public IQC ( string message) : base( "", message ) {
+ public WrappedBusException ( string message) : base( "", message ) {
 }
 /// <summary>
 /// A null inner failure gives an empty message instead of throwing.
 /// </summary>
-public IQC ( Exception inner) : base( "", inner == null ? "" : inner . Message, inner ) {
+public WrappedBusException ( Exception inner) : base( "", inner == null ? "" : inner . Message, inner ) {
 }
 /// <summary>
 /// Returns the message-loop state only when the two characters XOR to 63; otherwise false.
