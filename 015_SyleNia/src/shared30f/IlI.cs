@@ -15,7 +15,7 @@ namespace shared30f
     #region Class IlI
 
     /// <summary>
-    /// Control builder that swaps child link buttons for IlQ so their links post back through
+    /// Control builder that swaps child link buttons for JavaScriptLinkButton so their links post back through
     /// script.
     /// </summary>
     class IlI : System.Web.UI.ControlBuilder 

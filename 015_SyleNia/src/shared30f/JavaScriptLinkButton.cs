@@ -13,12 +13,12 @@ using System.Management;
 
 namespace shared30f
 {
-    #region Class IlQ
+    #region Class JavaScriptLinkButton
 
     /// <summary>
     /// Link button whose rendered href is rewritten into a postback to the parent control.
     /// </summary>
-    class IlQ : LinkButton
+    class JavaScriptLinkButton : LinkButton
     {
         public override void RenderControl(System.Web.UI.HtmlTextWriter writer)
         {
