@@ -10,19 +10,19 @@ using System.Management;
 
 namespace shared30f
 {
-	#region Class Ill
+	#region Class NameTextEventArgs
 
 	/// <summary>
 	/// Event data carrying a name and a text, both read-only once constructed.
 	/// </summary>
-	class Ill : System.EventArgs
+	class NameTextEventArgs : System.EventArgs
     {
         private string name;
         private string text;
 
         #region Constructors
 
-        public Ill(System.String name, System.String text)
+        public NameTextEventArgs(System.String name, System.String text)
         {
             this.name = name;
             this.text = text;
