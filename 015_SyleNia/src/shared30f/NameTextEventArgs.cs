@@ -32,7 +32,7 @@ namespace shared30f
 
         #region Properties
 
-        public System.String N
+        public System.String Name
         {
             get
             {
@@ -40,7 +40,7 @@ namespace shared30f
             }
         }
 
-        public System.String y
+        public System.String Text
         {
             get
             {
