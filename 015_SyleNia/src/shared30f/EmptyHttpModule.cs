@@ -9,12 +9,12 @@ using System.Management;
 
 namespace shared30f
 {
-    #region Class Iln
+    #region Class EmptyHttpModule
 
     /// <summary>
     /// HTTP module whose Init and Dispose do nothing, so registering it adds no request handling.
     /// </summary>
-    class Iln : System.Web.IHttpModule
+    class EmptyHttpModule : System.Web.IHttpModule
     {
         public void Dispose()
         {
