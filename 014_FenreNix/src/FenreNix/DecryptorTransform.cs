@@ -17,7 +17,7 @@ namespace FenreNix
 		/// <summary>
 		/// k holds the exported RSA key.
 		/// </summary>
-		internal sealed class be
+		internal sealed class ExportedRsaKey
 		{
 			internal RSAParameters k;
 		}
