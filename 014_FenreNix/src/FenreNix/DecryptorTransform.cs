@@ -15,11 +15,11 @@ namespace FenreNix
 		}
 
 		/// <summary>
-		/// k holds the exported RSA key.
+		/// Parameters holds the exported RSA key.
 		/// </summary>
 		internal sealed class ExportedRsaKey
 		{
-			internal RSAParameters k;
+			internal RSAParameters Parameters;
 		}
 	}
 }
