@@ -836,10 +836,10 @@ namespace HttpOpsl {
 /// </summary>
 public class OAuthMessages : ResourceProvider
 {
-private Qf.MessageStore messages;
+private OAuthMessageHolder.MessageStore messages;
 protected internal OAuthMessages()
 {
-    this.messages= new Qf.MessageStore();
+    this.messages= new OAuthMessageHolder.MessageStore();
     this.messages.N= new QuadeRix.TypedTable<string, string>();
     // Lookups use the exact English text as the key, so any change to the wording at a call site
     // loses its translation.

@@ -1,7 +1,7 @@
 namespace HttpOpsl
 {
     /// <summary>Holds the message table OAuthMessages fills and reads its translations from.</summary>
-    internal sealed class Qf
+    internal sealed class OAuthMessageHolder
     {
         internal sealed class MessageStore
         {
