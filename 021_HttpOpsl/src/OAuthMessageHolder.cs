@@ -5,7 +5,7 @@ namespace HttpOpsl
     {
         internal sealed class MessageStore
         {
-            internal QuadeRix.TypedTable<string, string> N;
+            internal QuadeRix.TypedTable<string, string> Translations;
         }
     }
 }

@@ -840,32 +840,32 @@ private OAuthMessageHolder.MessageStore messages;
 protected internal OAuthMessages()
 {
     this.messages= new OAuthMessageHolder.MessageStore();
-    this.messages.N= new QuadeRix.TypedTable<string, string>();
+    this.messages.Translations= new QuadeRix.TypedTable<string, string>();
     // Lookups use the exact English text as the key, so any change to the wording at a call site
     // loses its translation.
-    this.messages.N.Put("Timeout. Please try again.", "タイムアウトしました。再度試してください。");
-    this.messages.N.Put("The verifier property must be set before calling this method.", "このメソッドを呼び出す前にVerifierプロパティを設定する必要があります。");
-    this.messages.N.Put("Unknown signature method.", "不明な署名方法。");
-    this.messages.N.Put("Cryptographic packages not available, unable to compute HMAC.", "暗号パッケージは利用不可能です。HMACを計算できません。。");
-    this.messages.N.Put("oauth signature must be specified.", "oauth_signatureを指定する必要があります。");
-    this.messages.N.Put("Unable to set the oauth signature.", "oauth_signatureを設定できません。");
-    this.messages.N.Put("No access token URL specified.", "アクセストークンURLは指定されていません。");
-    this.messages.N.Put("No client Id specified in ClientId property.", "ClientIdプロパティにクライアントIDは指定されていません。");
-    this.messages.N.Put("No client secret specified in ClientSecret property.", "ClientSecretプロパティにクライアントコードは指定されていません。");
-    this.messages.N.Put("Invalid authorization grant type.", "無効な承認許可タイプ。");
-    this.messages.N.Put("RefreshToken is required to refresh the access token.", "アクセストークンを更新するにはRefreshTokenが必要です。");
-    this.messages.N.Put("No request token URL specified.", "リクエストトークンURLは指定されていません。");
-    this.messages.N.Put("No authorization URL specified.", "承認URLは指定されていません。");
-    this.messages.N.Put("No token specified in Token property.", "Tokenプロパティにトークンは指定されていません。");
-    this.messages.N.Put("Invalid URL.", "無効なURL。");
-    this.messages.N.Put("Invalid CallbackURL \'{0}\'. Protocol scheme must be specified.", "無効なCallbackURL \'{0}\'。プロトコルスキームを指定する必要があります。");
-    this.messages.N.Put("Unknown JWT signature algorithm.", "不明なJWT署名アルゴリズム。");
-    this.messages.N.Put("The OAuth JWT Issuer, OAuth JWT Scope, OAuth JWT Audience properties must be specified.", "OAuth JWT Issuer、OAuth JWT Scope、OAuth JWT Audienceプロパティを指定する必要があります。");
-    this.messages.N.Put("The OAuth JWT Store Path, OAuth JWT Store Password, OAuth JWT Scope properties must be specified.", "OAuth JWT Store Path、OAuth JWT Store Password、OAuth JWT Scopeプロパティを指定する必要があります。");
-    this.messages.N.Put("Invalid URL.", "無効なURL。");
-    this.messages.N.Put("The RSA-SHA1 oauth signature must be specified.", "RSA-SHA1 oauth_signatureを指定する必要があります。");
-    this.messages.N.Put("Unable to set the oauth signature.", "OAuth署名を設定できません。");
-    this.messages.N.Put("No AuthorizationCode specified.", "No AuthorizationCode specified.");
+    this.messages.Translations.Put("Timeout. Please try again.", "タイムアウトしました。再度試してください。");
+    this.messages.Translations.Put("The verifier property must be set before calling this method.", "このメソッドを呼び出す前にVerifierプロパティを設定する必要があります。");
+    this.messages.Translations.Put("Unknown signature method.", "不明な署名方法。");
+    this.messages.Translations.Put("Cryptographic packages not available, unable to compute HMAC.", "暗号パッケージは利用不可能です。HMACを計算できません。。");
+    this.messages.Translations.Put("oauth signature must be specified.", "oauth_signatureを指定する必要があります。");
+    this.messages.Translations.Put("Unable to set the oauth signature.", "oauth_signatureを設定できません。");
+    this.messages.Translations.Put("No access token URL specified.", "アクセストークンURLは指定されていません。");
+    this.messages.Translations.Put("No client Id specified in ClientId property.", "ClientIdプロパティにクライアントIDは指定されていません。");
+    this.messages.Translations.Put("No client secret specified in ClientSecret property.", "ClientSecretプロパティにクライアントコードは指定されていません。");
+    this.messages.Translations.Put("Invalid authorization grant type.", "無効な承認許可タイプ。");
+    this.messages.Translations.Put("RefreshToken is required to refresh the access token.", "アクセストークンを更新するにはRefreshTokenが必要です。");
+    this.messages.Translations.Put("No request token URL specified.", "リクエストトークンURLは指定されていません。");
+    this.messages.Translations.Put("No authorization URL specified.", "承認URLは指定されていません。");
+    this.messages.Translations.Put("No token specified in Token property.", "Tokenプロパティにトークンは指定されていません。");
+    this.messages.Translations.Put("Invalid URL.", "無効なURL。");
+    this.messages.Translations.Put("Invalid CallbackURL \'{0}\'. Protocol scheme must be specified.", "無効なCallbackURL \'{0}\'。プロトコルスキームを指定する必要があります。");
+    this.messages.Translations.Put("Unknown JWT signature algorithm.", "不明なJWT署名アルゴリズム。");
+    this.messages.Translations.Put("The OAuth JWT Issuer, OAuth JWT Scope, OAuth JWT Audience properties must be specified.", "OAuth JWT Issuer、OAuth JWT Scope、OAuth JWT Audienceプロパティを指定する必要があります。");
+    this.messages.Translations.Put("The OAuth JWT Store Path, OAuth JWT Store Password, OAuth JWT Scope properties must be specified.", "OAuth JWT Store Path、OAuth JWT Store Password、OAuth JWT Scopeプロパティを指定する必要があります。");
+    this.messages.Translations.Put("Invalid URL.", "無効なURL。");
+    this.messages.Translations.Put("The RSA-SHA1 oauth signature must be specified.", "RSA-SHA1 oauth_signatureを指定する必要があります。");
+    this.messages.Translations.Put("Unable to set the oauth signature.", "OAuth署名を設定できません。");
+    this.messages.Translations.Put("No AuthorizationCode specified.", "No AuthorizationCode specified.");
 }
 /// <summary>
 /// Returns the message unchanged unless the culture matches the Japanese culture and the exact
@@ -876,7 +876,7 @@ public string Localize(string culture, string message)
     string result= message;
     if (CharsetComparer.y<string, string>(culture, ErrorFactory.JapaneseCulture, (char)259, 320))
     {
-        string translated= this.messages.N.Get(message) as string;
+        string translated= this.messages.Translations.Get(message) as string;
         if (translated != null)
         {
             result= translated;
