@@ -16,7 +16,7 @@ namespace SFTPConnector10U {
       // A null or zero-length text yields no records, so enumeration returns nothing.
       bool empty = text == null || !(QuadeRix.EncodeStream.GetStringLength<string>(text, 588, 'ș') > 0);
       if (!empty) {
-        lines = CS.u(text, true, "\r\n") as string[];
+        lines = FileStringHelper.u(text, true, "\r\n") as string[];
         fields = new ItemList();
         for (int index = 0; index < lines.Length; index++) {
           // Empty lines are skipped and produce no record, so record positions do not match line

@@ -77,9 +77,9 @@ namespace SFTPConnector10U
 		public ItemEnumerator CreateEnumerator() { return new ItemEnumerator(this); }
 	}
 
-	// CS is StringHelper under the name LocalizationLookup calls it by; the members StringHelper lacks
+	// FileStringHelper is StringHelper as LocalizationLookup calls it; the members StringHelper lacks
 	// are 017's FileUtils members under the names that file calls.
-	internal class CS : StringHelper
+	internal class FileStringHelper : StringHelper
 	{
 		public static readonly string N = Environment.NewLine;
 		public static byte[] JP(string text, string encoding) { return GetEncodedBytes(text, encoding); }
