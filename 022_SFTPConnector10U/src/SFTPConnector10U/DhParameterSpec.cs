@@ -9,11 +9,11 @@ namespace SFTPConnector10U
 	{
 		private BigNumber modulus;
 		private BigNumber privateExponent;
-		private HashBlockFinalizer.W b2;
+		private HashBlockFinalizer.BigNumberPair b2;
 		
 		public DhParameterSpec(BigNumber p, BigNumber q, BigNumber g, BigNumber y)
 		{
-			b2 = new HashBlockFinalizer.W();
+			b2 = new HashBlockFinalizer.BigNumberPair();
 			modulus = null;
 			b2.D = null;
 			privateExponent = null;

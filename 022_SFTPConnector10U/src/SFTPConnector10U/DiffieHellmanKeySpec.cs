@@ -8,11 +8,11 @@ namespace SFTPConnector10U
 	internal sealed class DiffieHellmanKeySpec : KeySpec
 	{
 		private BigNumber first, third;
-		private HashBlockFinalizer.W m;
+		private HashBlockFinalizer.BigNumberPair m;
 		
 		public DiffieHellmanKeySpec(BigNumber modulus, BigNumber exponent, BigNumber p1, BigNumber p2)
 		{
-			m = new HashBlockFinalizer.W();
+			m = new HashBlockFinalizer.BigNumberPair();
 			first = null;
 			m.D = null;
 			third = null;

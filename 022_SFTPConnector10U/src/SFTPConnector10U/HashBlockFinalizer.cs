@@ -5,7 +5,7 @@ namespace SFTPConnector10U
 		/// <summary>
 		/// Two numbers of a key spec: D the first (modulus), g the second (exponent).
 		/// </summary>
-		internal sealed class W
+		internal sealed class BigNumberPair
 		{
 			internal BigNumber D;
 			internal BigNumber g;

@@ -6,11 +6,11 @@ namespace SFTPConnector10U
 	/// </summary>
 	internal sealed class RsaPublicKeySpec : KeySpec
 	{
-		private HashBlockFinalizer.W b;
+		private HashBlockFinalizer.BigNumberPair b;
 		
 		public RsaPublicKeySpec(BigNumber modulus, BigNumber exponent)
 		{
-			b = new HashBlockFinalizer.W();
+			b = new HashBlockFinalizer.BigNumberPair();
 			b.D = null;
 			b.g = null;
 			b.D = modulus;
