@@ -15,13 +15,13 @@ namespace SFTPConnector10U
 		{
 			b2 = new HashBlockFinalizer.BigNumberPair();
 			modulus = null;
-			b2.D = null;
+			b2.First = null;
 			privateExponent = null;
-			b2.g = null;
+			b2.Second = null;
 			modulus = p;
-			b2.D = q;
+			b2.First = q;
 			privateExponent = g;
-			b2.g = y;
+			b2.Second = y;
 		}
 		
 		public BigNumber GetModulus()
@@ -32,7 +32,7 @@ namespace SFTPConnector10U
 		
 		public BigNumber GetPublicExponent()
 		{
-			object tmp = b2.D;
+			object tmp = b2.First;
 			return tmp as BigNumber;
 		}
 		
@@ -44,7 +44,7 @@ namespace SFTPConnector10U
 		
 		public BigNumber GetCoefficient()
 		{
-			object tmp = b2.g;
+			object tmp = b2.Second;
 			return tmp as BigNumber;
 		}
 		

@@ -14,13 +14,13 @@ namespace SFTPConnector10U
 		{
 			m = new HashBlockFinalizer.BigNumberPair();
 			first = null;
-			m.D = null;
+			m.First = null;
 			third = null;
-			m.g = null;
+			m.Second = null;
 			first = modulus;
-			m.D = exponent;
+			m.First = exponent;
 			third = p1;
-			m.g = p2;
+			m.Second = p2;
 		}
 		
 		public BigNumber GetFirst()
@@ -31,7 +31,7 @@ namespace SFTPConnector10U
 		
 		public BigNumber GetSecond()
 		{
-			object tmp = m.D;
+			object tmp = m.First;
 			return tmp as BigNumber;
 		}
 		
@@ -43,7 +43,7 @@ namespace SFTPConnector10U
 		
 		public BigNumber GetFourth()
 		{
-			object tmp = m.g;
+			object tmp = m.Second;
 			return tmp as BigNumber;
 		}
 		

@@ -3,12 +3,12 @@ namespace SFTPConnector10U
 	internal sealed class HashBlockFinalizer
 	{
 		/// <summary>
-		/// Two numbers of a key spec: D the first (modulus), g the second (exponent).
+		/// Two numbers of a key spec: First (the modulus), Second (the exponent).
 		/// </summary>
 		internal sealed class BigNumberPair
 		{
-			internal BigNumber D;
-			internal BigNumber g;
+			internal BigNumber First;
+			internal BigNumber Second;
 		}
 	}
 }

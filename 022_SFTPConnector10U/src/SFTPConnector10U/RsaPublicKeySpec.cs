@@ -11,21 +11,21 @@ namespace SFTPConnector10U
 		public RsaPublicKeySpec(BigNumber modulus, BigNumber exponent)
 		{
 			b = new HashBlockFinalizer.BigNumberPair();
-			b.D = null;
-			b.g = null;
-			b.D = modulus;
-			b.g = exponent;
+			b.First = null;
+			b.Second = null;
+			b.First = modulus;
+			b.Second = exponent;
 		}
 		
 		public BigNumber GetModulus()
 		{
-			object tmp = b.D;
+			object tmp = b.First;
 			return tmp as BigNumber;
 		}
 		
 		public BigNumber GetExponent()
 		{
-			object tmp = b.g;
+			object tmp = b.Second;
 			return tmp as BigNumber;
 		}
 		
