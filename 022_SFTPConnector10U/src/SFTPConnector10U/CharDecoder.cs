@@ -5,7 +5,7 @@ namespace SFTPConnector10U
 		/// <summary>
 		/// The numbers of a private key spec that its base spec does not hold: J, V and G.
 		/// </summary>
-		internal sealed class b
+		internal sealed class KeySpecParts
 		{
 			internal BigNumber J;
 			internal BigNumber V;

@@ -7,7 +7,7 @@ namespace SFTPConnector10U
 	/// </summary>
 	internal sealed class DsaPrivateKeySpec : DsaPublicKeySpec
 	{
-		private CharDecoder.b parts;
+		private CharDecoder.KeySpecParts parts;
 		
 		/// <summary>
 		/// The base receives modulus and privateExponent, so GetPrime returns modulus and the base
@@ -15,7 +15,7 @@ namespace SFTPConnector10U
 		/// </summary>
 		public DsaPrivateKeySpec(BigNumber modulus, BigNumber publicExponent, BigNumber privateExponent, BigNumber prime1, BigNumber prime2, BigNumber exponent1, BigNumber exponent2, BigNumber coefficient):base(modulus, privateExponent)
 		{
-			parts = new CharDecoder.b();
+			parts = new CharDecoder.KeySpecParts();
 			parts.J = null;
 			parts.V = null;
 			Prime = null;
