@@ -3,13 +3,13 @@ namespace SFTPConnector10U
 	internal sealed class CharDecoder
 	{
 		/// <summary>
-		/// The numbers of a private key spec that its base spec does not hold: J, V and G.
+		/// The numbers of a private key spec that its base spec does not hold: PublicExponent, Prime1 and Exponent2.
 		/// </summary>
 		internal sealed class KeySpecParts
 		{
-			internal BigNumber J;
-			internal BigNumber V;
-			internal BigNumber G;
+			internal BigNumber PublicExponent;
+			internal BigNumber Prime1;
+			internal BigNumber Exponent2;
 		}
 	}
 }

@@ -16,23 +16,23 @@ namespace SFTPConnector10U
 		public DsaPrivateKeySpec(BigNumber modulus, BigNumber publicExponent, BigNumber privateExponent, BigNumber prime1, BigNumber prime2, BigNumber exponent1, BigNumber exponent2, BigNumber coefficient):base(modulus, privateExponent)
 		{
 			parts = new CharDecoder.KeySpecParts();
-			parts.J = null;
-			parts.V = null;
+			parts.PublicExponent = null;
+			parts.Prime1 = null;
 			Prime = null;
 			Subprime = null;
-			parts.G = null;
+			parts.Exponent2 = null;
 			Generator = null;
-			parts.J = publicExponent;
-			parts.V = prime1;
+			parts.PublicExponent = publicExponent;
+			parts.Prime1 = prime1;
 			Prime = prime2;
 			Subprime = exponent1;
-			parts.G = exponent2;
+			parts.Exponent2 = exponent2;
 			Generator = coefficient;
 		}
 		
 		public BigNumber GetModulus()
 		{
-			object t = parts.J;
+			object t = parts.PublicExponent;
 			return t as BigNumber;
 		}
 
@@ -42,7 +42,7 @@ namespace SFTPConnector10U
 		/// </summary>
 		public new BigNumber GetSubprime()
 		{
-			object t = parts.V;
+			object t = parts.Prime1;
 			return t as BigNumber;
 		}
 		
@@ -60,7 +60,7 @@ namespace SFTPConnector10U
 		
 		public BigNumber GetCofactor()
 		{
-			object t = parts.G;
+			object t = parts.Exponent2;
 			return t as BigNumber;
 		}
 		
