@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 
 namespace SmtpOpsu
 {
-    internal sealed class ManagedDsa : CJ
+    internal sealed class ManagedDsa : ManagedDsaBase
     {
 		private HashAlgorithm m_hash;
         private BigNum q;

@@ -7,7 +7,7 @@ namespace SmtpOpsu
     /// flag, the prime modulus, the private key, the key context, the decrypt-only flag and the
     /// signature format).
     /// </summary>
-    internal abstract class CJ : DSA
+    internal abstract class ManagedDsaBase : DSA
     {
         internal int E;
 
