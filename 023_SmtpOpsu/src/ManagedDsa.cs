@@ -17,17 +17,17 @@ namespace SmtpOpsu
         public ManagedDsa(bool decryptOnly)
         {
             this.m_dsaKeyPair = new ExtendedMailClient.ConnectionState();
-            this.E = 0;
+            this.KeySizeFlag = 0;
             this.m_hash = new Hash160Algorithm();
-            base.t = null;
+            base.Prime = null;
             this.q = null;
             this.m_dsaKeyPair.connection = null;
             this.pub_key = null;
-            this.fd = null;
+            this.PrivateKey = null;
             this.keyContext = null;
-            this.y = false;
-            this.fe = 0;
-            this.y = decryptOnly;
+            this.DecryptOnly = false;
+            this.SignatureFormat = 0;
+            this.DecryptOnly = decryptOnly;
             KeySizes[] ks = new KeySizes[1];
             ks[0] = new KeySizes(0x200, 0x1000, 0x40);
             this.LegalKeySizesValue = ks;
@@ -35,7 +35,7 @@ namespace SmtpOpsu
         }
         public void SetSignatureFormat(int a)
         {
-            this.fe = a;
+            this.SignatureFormat = a;
         }
         public override byte[] CreateSignature(byte[] rgbHash)
         {
@@ -47,7 +47,7 @@ namespace SmtpOpsu
             {
                 throw new CryptographicException("DSA parameters not set.");
             }
-            if (this.fd == null)
+            if (this.PrivateKey == null)
             {
                 throw new CryptographicException("Cannot sign without a private key.");
             }
@@ -67,9 +67,9 @@ namespace SmtpOpsu
                     bigHash = bigHash.M(BigTwo.j(rgbHash.Length * 8 - this.q.P()));
                 // r = (g^k mod p) mod q. The s computation below follows the DSA form s = k^-1 (H
                 // + x*r) mod q.
-                BigNum r = this.m_dsaKeyPair.connection.F(kint, base.t).z(this.q);
+                BigNum r = this.m_dsaKeyPair.connection.F(kint, base.Prime).z(this.q);
                 BigNum kInv = kint.hh(this.q);
-                BigNum temp = bigHash.R(this.fd.v(r));
+                BigNum temp = bigHash.R(this.PrivateKey.v(r));
                 BigNum s = kInv.v(temp).z(this.q);
                 byte[] rarray = ArrayZeroer.B(r);
                 byte[] sarray = ArrayZeroer.B(s);
@@ -81,13 +81,13 @@ namespace SmtpOpsu
                 byte[] sigBits = null;
                 // Format 0 is the raw r||s concatenation. Format 1 is a DER SEQUENCE of two
                 // INTEGERs.
-                if (this.fe == 0)
+                if (this.SignatureFormat == 0)
                 {
                     sigBits = new byte[rarray.Length + sarray.Length];
                     ElGamalParameters.b<Array, Array>(rarray, 0, sigBits, 0, rarray.Length, 464, 'Ʊ');
                     ElGamalParameters.b<Array, Array>(sarray, 0, sigBits, rarray.Length, sarray.Length, 308, 'ŕ');
                 }
-                else if (this.fe == 1)
+                else if (this.SignatureFormat == 1)
                 {
                     // The six extra bytes are the SEQUENCE tag and length plus a tag and length
                     // for each INTEGER. With 20-byte r and s the total is 46 bytes and the
@@ -149,27 +149,27 @@ namespace SmtpOpsu
             do
             {
                 q = ArrayZeroer.g(i, j, BigNum.n, BigNum.C, rng);
-                base.t = ArrayZeroer.g(M, N, BigNum.C, q, rng);
+                base.Prime = ArrayZeroer.g(M, N, BigNum.C, q, rng);
             }
-            while(base.t == null);
+            while(base.Prime == null);
             BigNum g = BigTwo;
             // head = (p-1)/q. Raising a candidate h to this power gives an element of order q. A
             // result of 1 is rejected and the next h is tried, counting up from 2.
-            BigNum head = base.t.t(BigNum.C).M(q);
-            while(g.ht(base.t.t(BigNum.C)) < 0)
+            BigNum head = base.Prime.t(BigNum.C).M(q);
+            while(g.ht(base.Prime.t(BigNum.C)) < 0)
             {
-                m_dsaKeyPair.connection = g.F(head, base.t);
+                m_dsaKeyPair.connection = g.F(head, base.Prime);
                 if (m_dsaKeyPair.connection.ht(BigNum.C) > 0)
                     break;
                 g = g.R(BigNum.C);
             }
-            this.fd = new BigNum(L, rng);
+            this.PrivateKey = new BigNum(L, rng);
             // The private key x is redrawn until 0 < x < q.
-            while (this.fd.ht(BigNum.n) <= 0 || this.fd.ht(this.q) >= 0)
+            while (this.PrivateKey.ht(BigNum.n) <= 0 || this.PrivateKey.ht(this.q) >= 0)
             {
-                this.fd = new BigNum(L, rng);
+                this.PrivateKey = new BigNum(L, rng);
             }
-            this.pub_key = m_dsaKeyPair.connection.F(fd, base.t);
+            this.pub_key = m_dsaKeyPair.connection.F(PrivateKey, base.Prime);
 		}
 
 		public override DSAParameters ExportParameters(bool includePrivate)
@@ -183,7 +183,7 @@ namespace SmtpOpsu
 
 			DSAParameters r = new DSAParameters();
 
-			r.P = ArrayZeroer.B(base.t);
+			r.P = ArrayZeroer.B(base.Prime);
 			r.Q = ArrayZeroer.B(q);
 			r.G = ArrayZeroer.B(m_dsaKeyPair.connection);
 
@@ -196,7 +196,7 @@ namespace SmtpOpsu
 			if(includePrivate == false)
 				return r;
 
-			r.X = ArrayZeroer.B(fd);
+			r.X = ArrayZeroer.B(PrivateKey);
 
 			return r;
 		}
@@ -225,10 +225,10 @@ namespace SmtpOpsu
 
             // In this mode, a modulus size outside the legal sizes goes to ArrayZeroer.N. Import
             // then continues with that size.
-            if (this.y && !ArrayZeroer.h(LegalKeySizesValue, P.P()))
+            if (this.DecryptOnly && !ArrayZeroer.h(LegalKeySizesValue, P.P()))
                 ArrayZeroer.N(LegalKeySizesValue);
 			KeySizeValue = P.P();
-			base.t = P;
+			base.Prime = P;
 			this.q = Q;
             this.m_dsaKeyPair.connection = new BigNum(1, p.G);
 
@@ -238,9 +238,9 @@ namespace SmtpOpsu
 				pub_key = null;
 
 			if (p.X != null)
-                fd = new BigNum(1, p.X);
+                PrivateKey = new BigNum(1, p.X);
 			else
-                fd = null;
+                PrivateKey = null;
 		}
 
         public byte[] SignHash(byte[] rgb, string str)
@@ -335,11 +335,11 @@ namespace SmtpOpsu
             BigNum w = s.hh(q);
             BigNum u1 = bigHash.v(w as BigNum).z(q);
             BigNum u2 = r.v(w).z(q);
-            BigNum v1 = this.m_dsaKeyPair.connection.F(u1 as BigNum, base.t);
-            BigNum v2 = (this.pub_key ?? this.m_dsaKeyPair.connection.F(this.fd, base.t)).F(u2 as BigNum, base.t);
+            BigNum v1 = this.m_dsaKeyPair.connection.F(u1 as BigNum, base.Prime);
+            BigNum v2 = (this.pub_key ?? this.m_dsaKeyPair.connection.F(this.PrivateKey, base.Prime)).F(u2 as BigNum, base.Prime);
             // Standard DSA check: v = (g^u1 * y^u2 mod p) mod q, with u1 = H*w and u2 = r*w, where
             // w = s^-1 mod q. The signature holds when v equals r.
-            BigNum v = v1.v(v2 as BigNum).z(base.t).z(q);
+            BigNum v = v1.v(v2 as BigNum).z(base.Prime).z(q);
             return v.Equals(r as BigNum);
 		}
 

@@ -9,16 +9,16 @@ namespace SmtpOpsu
     /// </summary>
     internal abstract class ManagedDsaBase : DSA
     {
-        internal int E;
+        internal int KeySizeFlag;
 
-        internal BigNum t;
+        internal BigNum Prime;
 
-        internal BigNum fd;
+        internal BigNum PrivateKey;
 
         internal object keyContext;
 
-        internal bool y;
+        internal bool DecryptOnly;
 
-        internal int fe;
+        internal int SignatureFormat;
     }
 }
