@@ -7,7 +7,7 @@ namespace SmtpOpsu
 	
 	internal sealed class FileEntry
 	{
-		private RegistryStoreHandler.co state;
+		private RegistryStoreHandler.FileState state;
 		private FileNotFoundException notFoundError = null;
 		internal FileEntry(string path)
 		{
